@@ -1,0 +1,10 @@
+public abstract class ComponentBase
+{
+    protected ComponentBase()
+    {
+    }
+
+    internal virtual void Initialize()
+    {
+    }
+}

@@ -1,0 +1,630 @@
+using Microsoft.Win32;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using CsvHelper;
+using VHelper;
+
+namespace CorridorEditor
+{
+    /// <summary>
+    /// Build Travel Times Window.
+    /// </summary>
+    public sealed partial class TravelTimeImportWindow : Window
+    {
+        #region Private Variables
+
+        private LinkSelectionHelper linkSelection;
+        private readonly MainWindow2 mainWindow;
+
+        #endregion
+
+        #region Constructors & Destructors
+
+        /// <summary>
+        /// Default Constructor.
+        /// </summary>
+        /// <param name="owner">The owner window.</param>
+        public TravelTimeImportWindow(MainWindow2 owner)
+        {
+            InitializeComponent();
+
+            //Set the owner.
+            mainWindow = owner ?? throw new ArgumentNullException(StringTable.Lookup(114466159));
+            Owner = owner;
+
+            InitializeSelection();
+        }
+
+        #endregion
+
+        #region Private Event Handlers
+
+        /// <summary>
+        /// Sets up the link selection controls.
+        /// </summary>
+        private void InitializeSelection()
+        {
+            linkSelection = new LinkSelectionHelper(startComboBox, endComboBox, refreshButton, nodeListBox);
+            linkSelection.lct(mainWindow.VHelperFile);
+        }
+
+        /// <summary>
+        /// Occurs when one of items in the drop down boxes is selected.
+        /// </summary>
+        private void StartComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            linkSelection?.lct();
+        }
+
+        /// <summary>
+        /// Occurs when the second combo drop down box is selected.
+        /// </summary>
+        private void EndComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            linkSelection?.lcu();
+        }
+
+        /// <summary>
+        /// Occurs when the refresh button is clicked.
+        /// </summary>
+        private void RefreshButton_Click(object sender, RoutedEventArgs e)
+        {
+            linkSelection?.lcv();
+        }
+
+        /// <summary>
+        /// Occurs when the Build button is clicked.
+        /// </summary>
+        private void BuildButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (AppInfo.bvk(0.1))
+            {
+                return;
+            }
+
+            string path = nodeListBox.Text.Trim();
+
+            VHelper.VISSIMNetwork network = mainWindow.networkProvider.vyk();
+            if (network == null)
+            {
+                MessageBox.Show(StringTable.Lookup(114353844), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
+
+            //Check for valid input.
+            if (string.IsNullOrEmpty(path))
+            {
+                MessageBox.Show(StringTable.Lookup(114466164), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
+
+            //Determine the start ID.
+            long startID = VHelper.Properties.Settings.Default.BuildTTStartID;
+
+            //Determine build type.
+            if (nameModeRadio.IsChecked == true)
+            {
+                string list = nameFilterBox.Text.Trim();
+                if (string.IsNullOrEmpty(list))
+                {
+                    MessageBox.Show(StringTable.Lookup(114466488), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    return;
+                }
+
+                ImportFromFile(network, path, list, startID);
+            }
+            else if (listModeRadio.IsChecked == true)
+            {
+                BuildAlongPath(network, path, nodeNameBox.Text.Trim(), linkNameBox.Text.Trim(), startID);
+            }
+        }
+
+        private void BuildAlongPath(VHelper.VISSIMNetwork network, string linkList, string nodeNames, string linkNames, long nextID)
+        {
+            List<string> linkIDs = new List<string>(linkList.Split(new string[] { StringTable.Lookup(114327192) }, StringSplitOptions.RemoveEmptyEntries));
+            List<LinkConnector> connectors = new List<LinkConnector>();
+            foreach (string text in linkIDs)
+            {
+                long linkID = Convert.ToInt64(text);
+                if (network.LinkConnectorsDict.ContainsKey(linkID))
+                {
+                    connectors.Add(network.LinkConnectorsDict[linkID]);
+                }
+            }
+
+            List<long> nodeIDs = network.GetOrderedNodeIDsAlongPath(linkIDs);
+            if (!string.IsNullOrEmpty(nodeNames))
+            {
+                List<string> nodeNameList = new List<string>(nodeNames.Split(new string[] { StringTable.Lookup(114327192) }, StringSplitOptions.RemoveEmptyEntries));
+                nodeIDs = nodeIDs.Where(candidate => nodeNameList.Contains(candidate.ToString())).ToList();
+            }
+
+            if (!string.IsNullOrEmpty(linkNames))
+            {
+                List<string> linkNameList = new List<string>(linkNames.Split(new string[] { StringTable.Lookup(114327192) }, StringSplitOptions.RemoveEmptyEntries));
+                nodeIDs = nodeIDs.Where(candidate => linkNameList.Contains(candidate.ToString())).ToList();
+            }
+
+            List<PathNode> pathNodes = new List<PathNode>();
+            foreach (long nodeID in nodeIDs)
+            {
+                pathNodes.Add(network.Nodes[nodeID].vag(connectors));
+            }
+
+            List<RouteSegment2> measurements = new List<RouteSegment2>();
+            for (int i = 0; i < pathNodes.Count - 1; ++i)
+            {
+                LinkConnector startLink = network.LinkConnectorsDict[pathNodes[i].LinkID];
+                LinkConnector endLink = network.LinkConnectorsDict[pathNodes[i + 1].LinkID];
+                double startPos = startLink.gvt(pathNodes[i].crr(), pathNodes[i].twr());
+                double endPos = endLink.gvt(pathNodes[i + 1].crr(), pathNodes[i + 1].twr());
+                nextID = AddMeasurement(network, nextID, string.Format(StringTable.Lookup(114466559), nodeIDs[i], nodeIDs[i + 1]), startLink, startPos, endLink, endPos, measurements);
+            }
+
+            List<string> messages = new List<string>();
+            int count = AddMeasurementsToNetwork(network, measurements, messages, out int duplicates);
+            if (count > 0)
+            {
+                mainWindow.nja();
+                mainWindow.VHelperFile.HasUnsavedVISSIMChanges = true;
+                network.TravelTimesChanged = true;
+            }
+
+            mainWindow.ResetRoutingSelection();
+
+            if (measurements.Count == 0)
+            {
+                messages.Add(StringTable.Lookup(114466506));
+            }
+
+            ShowResults(StringTable.Lookup(114466320), StringTable.Lookup(114466420), measurements.Count, count, 0, duplicates, 0, 0, messages);
+        }
+
+        private void ImportFromFile(VHelper.VISSIMNetwork network, string linkList, string filePath, long nextID)
+        {
+            int rowCount = 0;
+            int addedCount = 0;
+            int duplicateCount = 0;
+
+            int errInvalidID = 0;
+            int errParse = 0;
+            int errMapping = 0;
+
+            List<string> messages = new List<string>();
+            string fileName = Path.GetFileName(filePath);
+
+            mainWindow.ClearErrorMessages();
+            try
+            {
+                int iColID = -1;
+
+                int iColFromID = -1;
+                int iColToID = -1;
+
+                int iColDir = -1;
+                int iColName = -1;
+
+                int iColFromLat = -1;
+                int iColFromLon = -1;
+                int iColToLat = -1;
+                int iColToLon = -1;
+                int iColFeet = -1;
+
+                bool headerFound = false;
+                List<RouteSegment2> buildList = new List<RouteSegment2>();
+
+                var config = new CsvHelper.Configuration.CsvConfiguration(System.Globalization.CultureInfo.InvariantCulture)
+                {
+                    HasHeaderRecord = false,
+                    TrimOptions = CsvHelper.Configuration.TrimOptions.Trim
+                };
+
+                using (StreamReader sr = File.OpenText(filePath))
+                using (CsvReader csv = new CsvReader(sr, config))
+                {
+                    while (csv.Read())
+                    {
+                        string[] parts = csv.Parser.Record;
+                        if (parts == null || parts.All(string.IsNullOrWhiteSpace))
+                        {
+                            continue;
+                        }
+
+                        if (!headerFound)
+                        {
+                            headerFound = true;
+
+                            // Map headers by exact canonical names
+                            for (int i = 0; i < parts.Length; i++)
+                            {
+                                string h = parts[i].Trim().ToLowerInvariant();
+
+                                if (h == StringTable.Lookup(114466378) ||
+                                    h == StringTable.Lookup(114466384) ||
+                                    h == StringTable.Lookup(114466727))
+                                {
+                                    iColID = i;
+                                }
+                                else if (h == StringTable.Lookup(114446581) || h == StringTable.Lookup(114466742))
+                                {
+                                    iColFromID = i;
+                                }
+                                else if (h == StringTable.Lookup(114466694))
+                                {
+                                    iColToID = i;
+                                }
+                                else if (h == StringTable.Lookup(114466710))
+                                {
+                                    iColDir = i;
+                                }
+                                else if (h == StringTable.Lookup(114466712))
+                                {
+                                    iColName = i;
+                                }
+                                else if (h == StringTable.Lookup(114466805) || h == StringTable.Lookup(114466752))
+                                {
+                                    iColFromLat = i;
+                                }
+                                else if (h == StringTable.Lookup(114466779) || h == StringTable.Lookup(114466613))
+                                {
+                                    iColFromLon = i;
+                                }
+                                else if (h == StringTable.Lookup(114466575) || h == StringTable.Lookup(114466588))
+                                {
+                                    iColToLat = i;
+                                }
+                                else if (h == StringTable.Lookup(114466665) || h == StringTable.Lookup(114466629))
+                                {
+                                    iColToLon = i;
+                                }
+                                else if (h == StringTable.Lookup(114466641))
+                                {
+                                    iColFeet = i;
+                                }
+                            }
+
+                            List<string> missingHeaders = new List<string>();
+                            if (iColID < 0) missingHeaders.Add(StringTable.Lookup(114462885));
+                            if (iColFromLat < 0) missingHeaders.Add(StringTable.Lookup(114466805));
+                            if (iColFromLon < 0) missingHeaders.Add(StringTable.Lookup(114466779));
+                            if (iColToLat < 0) missingHeaders.Add(StringTable.Lookup(114466575));
+                            if (iColToLon < 0) missingHeaders.Add(StringTable.Lookup(114466665));
+
+                            if (missingHeaders.Count > 0)
+                            {
+                                errParse++;
+                                string pendingHeaderError = StringTable.Lookup(114462904) + string.Join(StringTable.Lookup(114315561), missingHeaders) + StringTable.Lookup(114315568);
+                                messages.Add(StringTable.Lookup(114462953) + pendingHeaderError);
+                                TextValidator.eso(network, StringTable.Lookup(114462925), pendingHeaderError, StringTable.Lookup(114462767));
+                                break;
+                            }
+
+                            continue;
+                        }
+
+                        rowCount++;
+
+                        long rowNumber = csv.Parser.Row;
+
+                        string id = GetField(parts, iColID).Trim();
+                        if (string.IsNullOrEmpty(id))
+                        {
+                            errInvalidID++;
+                            messages.Add(string.Format(StringTable.Lookup(114462822), rowNumber));
+                            continue;
+                        }
+
+                        string key = id;
+                        if (iColFromID > -1)
+                        {
+                            key += StringTable.Lookup(114390148) + GetField(parts, iColFromID).Trim();
+                        }
+
+                        if (iColToID > -1)
+                        {
+                            key += StringTable.Lookup(114390148) + TextValidator.ufk(GetField(parts, iColToID));
+                        }
+
+                        if (iColDir > -1 && iColToID == -1)
+                        {
+                            key += StringTable.Lookup(114390148) + GetField(parts, iColDir).Trim();
+                        }
+
+                        if (iColName > -1)
+                        {
+                            key += StringTable.Lookup(114390148) + FormatHelper.but(GetField(parts, iColName)).Trim();
+                        }
+
+                        if (iColFeet > -1)
+                        {
+                            string feetText = GetField(parts, iColFeet).Trim();
+                            if (!double.TryParse(feetText, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out double feet) || double.IsNaN(feet) || double.IsInfinity(feet) || feet < 0)
+                            {
+                                errInvalidID++;
+                                messages.Add(string.Format(StringTable.Lookup(114462792), rowNumber, id, feetText));
+                                continue;
+                            }
+
+                            key += StringTable.Lookup(114390148) + System.Math.Round(feet * 5280, 0).ToString();
+                        }
+
+                        string latFromStr = GetField(parts, iColFromLat).Trim();
+                        string lonFromStr = GetField(parts, iColFromLon).Trim();
+                        string latToStr = GetField(parts, iColToLat).Trim();
+                        string lonToStr = GetField(parts, iColToLon).Trim();
+
+                        if (!TryParseCoordinate(latFromStr, out float fromLat) ||
+                            !TryParseCoordinate(lonFromStr, out float fromLon) ||
+                            !TryParseCoordinate(latToStr, out float toLat) ||
+                            !TryParseCoordinate(lonToStr, out float toLon))
+                        {
+                            errInvalidID++;
+                            messages.Add(string.Format(StringTable.Lookup(114463211), rowNumber, id, latFromStr, lonFromStr, latToStr, lonToStr));
+                            continue;
+                        }
+
+                        System.Windows.Point startPt = network.LatLongToVHelperXY(fromLat, fromLon);
+                        System.Windows.Point endPt = network.LatLongToVHelperXY(toLat, toLon);
+
+                        LinkConnector fromLink = network.GetLinkConnectorContainPoint(startPt, linkList);
+                        LinkConnector toLink = network.GetLinkConnectorContainPoint(endPt, linkList);
+
+                        if (fromLink != null && toLink != null)
+                        {
+                            nextID = AddMeasurement(network, nextID, key, fromLink, startPt, toLink, endPt, buildList);
+                        }
+                        else
+                        {
+                            errMapping++;
+                            List<string> mappingErrs = new List<string>();
+                            if (fromLink == null) mappingErrs.Add(StringTable.Lookup(114462989));
+                            if (toLink == null) mappingErrs.Add(StringTable.Lookup(114463074));
+                            messages.Add(string.Format(StringTable.Lookup(114463097), rowNumber, id, string.Join(StringTable.Lookup(114315561), mappingErrs)));
+                            System.Windows.Point vStartPt = network.LatLongToVissimXY(fromLat, fromLon);
+                            System.Windows.Point vEndPt = network.LatLongToVissimXY(toLat, toLon);
+                            messages.Add(DescribePoint(StringTable.Lookup(114463403), fromLat, fromLon, vStartPt, startPt, fromLink));
+                            messages.Add(DescribePoint(StringTable.Lookup(114463423), toLat, toLon, vEndPt, endPt, toLink));
+                        }
+                    }
+                }
+
+                if (!headerFound)
+                {
+                    errParse++;
+                    messages.Add(StringTable.Lookup(114463365));
+                    TextValidator.eso(network, StringTable.Lookup(114462925), StringTable.Lookup(114463434), StringTable.Lookup(114463234));
+                }
+
+                if (errParse == 0 && buildList.Count > 0)
+                {
+                    List<RouteSegment2> ordered = OrderByLinks(buildList, linkList);
+
+                    addedCount = AddMeasurementsToNetwork(network, ordered, messages, out duplicateCount);
+                    if (addedCount > 0)
+                    {
+                        mainWindow.nja();
+                        mainWindow.VHelperFile.HasUnsavedVISSIMChanges = true;
+                        network.TravelTimesChanged = true;
+                    }
+                }
+
+                ShowResults(StringTable.Lookup(114463357), fileName, rowCount, addedCount, errMapping, duplicateCount, errInvalidID, errParse, messages);
+            }
+            catch (Exception ex)
+            {
+                errParse++;
+                messages.Add(StringTable.Lookup(114463324) + ex);
+                ShowResults(StringTable.Lookup(114463357), fileName, rowCount, addedCount, errMapping, duplicateCount, errInvalidID, errParse, messages);
+                MessageBox.Show(StringTable.Lookup(114463673), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+            finally
+            {
+                mainWindow.ResetRoutingSelection();
+                mainWindow.RefreshErrorMessages();
+            }
+        }
+
+        private static string GetField(string[] pKeyParts, int index)
+        {
+            if (pKeyParts == null || index < 0 || index >= pKeyParts.Length)
+            {
+                return string.Empty;
+            }
+
+            return pKeyParts[index] ?? string.Empty;
+        }
+
+        private static bool TryParseCoordinate(string latStr, out float result)
+        {
+            return float.TryParse(latStr, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result) && !float.IsNaN(result) && !float.IsInfinity(result);
+        }
+
+        private static string DescribePoint(string label, float lat, float lon, System.Windows.Point vissimPoint, System.Windows.Point point, LinkConnector link)
+        {
+            string linkText = (link == null) ? StringTable.Lookup(114392787) : string.Format(System.Globalization.CultureInfo.InvariantCulture, StringTable.Lookup(114473906), link is ConnectorRecord ? StringTable.Lookup(114480407) : StringTable.Lookup(114327379), link.ID);
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, StringTable.Lookup(114463707), label, lat, lon, vissimPoint.X, vissimPoint.Y, point.X, point.Y, linkText);
+        }
+
+        private long AddMeasurement(VHelper.VISSIMNetwork network, long nextID, string key, LinkConnector fromLink, double fromPos, LinkConnector toLink, double toPos, List<RouteSegment2> buildList)
+        {
+            while (network.TravelTimeMeasurements.ContainsKey(nextID))
+            {
+                ++nextID;
+            }
+
+            buildList.Add(new RouteSegment2()
+            {
+                ID = nextID,
+                Name = key,
+                StartLinkID = fromLink.ID,
+                StartLinkPos = TextValidator.eso(fromPos, 0, fromLink.Length - 0.05),
+                EndLinkID = toLink.ID,
+                EndLinkPos = TextValidator.eso(toPos, 0, toLink.Length - 0.05)
+            });
+
+            long result = nextID + 1;
+            return result;
+        }
+
+        private long AddMeasurement(VHelper.VISSIMNetwork network, long nextID, string key, LinkConnector fromLink, System.Windows.Point fromPoint, LinkConnector toLink, System.Windows.Point toPoint, List<RouteSegment2> buildList)
+        {
+            double fromPos = fromLink.urc(fromPoint);
+            double toPos = toLink.urc(toPoint);
+            long result = AddMeasurement(network, nextID, key, fromLink, fromPos, toLink, toPos, buildList);
+            return result;
+        }
+
+        private List<RouteSegment2> OrderByLinks(List<RouteSegment2> buildList, string linkList)
+        {
+            if (string.IsNullOrEmpty(linkList))
+            {
+                return buildList;
+            }
+
+            List<long> availableIds = buildList.Select(b => b.ID).OrderBy(id => id).ToList();
+
+            List<RouteSegment2> ordered = new List<RouteSegment2>();
+            string[] split = linkList.Split(new string[] { StringTable.Lookup(114327192) }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (string token in split)
+            {
+                ordered.AddRange(buildList.Where(b => b.Name.Split(new string[] { StringTable.Lookup(114327192) }, StringSplitOptions.RemoveEmptyEntries).Contains(token)).OrderBy(b => b.StartLinkPos));
+            }
+
+            for (int i = 0; i < ordered.Count; ++i)
+            {
+                ordered[i].ID = availableIds[i];
+            }
+
+            return ordered;
+        }
+
+        private int AddMeasurementsToNetwork(VHelper.VISSIMNetwork network, IEnumerable<RouteSegment2> measurements, IList<string> messages, out int duplicates)
+        {
+            int added = 0;
+            duplicates = 0;
+
+            foreach (RouteSegment2 measurement in measurements)
+            {
+                if (network.TravelTimeMeasurements.Any(existing => existing.Value.StartLinkID == measurement.StartLinkID && existing.Value.StartLinkPos == measurement.StartLinkPos && existing.Value.EndLinkID == measurement.EndLinkID && existing.Value.EndLinkPos == measurement.EndLinkPos))
+                {
+                    ++duplicates;
+                    if (messages != null)
+                    {
+                        messages.Add(StringTable.Lookup(114463924) + measurement.Name + StringTable.Lookup(114463881));
+                    }
+                    continue;
+                }
+
+                network.TravelTimeMeasurements.Add(measurement.ID, measurement);
+                ++added;
+            }
+
+            return added;
+        }
+
+        private void ShowResults(string title, string source, int rowCount, int addedCount, int errMapping, int duplicateCount, int errInvalidID, int errParse, IEnumerable<string> messages)
+        {
+            StringBuilder text = new StringBuilder();
+            text.AppendLine(title);
+            text.AppendLine(StringTable.Lookup(114463987) + source);
+            text.AppendLine(StringTable.Lookup(114463940) + DateTime.Now.ToString(StringTable.Lookup(114391427), System.Globalization.CultureInfo.CurrentCulture));
+            text.AppendLine();
+            text.AppendLine(string.Format(StringTable.Lookup(114463954), rowCount));
+            text.AppendLine(string.Format(StringTable.Lookup(114463807), addedCount));
+            text.AppendLine(string.Format(StringTable.Lookup(114463772), errMapping));
+            text.AppendLine(string.Format(StringTable.Lookup(114463867), duplicateCount));
+            text.AppendLine(string.Format(StringTable.Lookup(114464174), errInvalidID));
+            text.AppendLine(string.Format(StringTable.Lookup(114464131), errParse));
+
+            List<string> lines = messages?.Where(line => !string.IsNullOrWhiteSpace(line)).ToList() ?? new List<string>();
+            if (lines.Count > 0)
+            {
+                text.AppendLine();
+                text.AppendLine(StringTable.Lookup(114464228));
+                text.AppendLine(new string('-', 80));
+                foreach (string line in lines)
+                {
+                    text.AppendLine(line);
+                }
+            }
+
+            resultText.Text = text.ToString().TrimEnd();
+            summaryText.Text = string.Format(System.Globalization.CultureInfo.CurrentCulture, StringTable.Lookup(114464246), addedCount, errMapping, errInvalidID);
+            resultExpander.IsExpanded = errMapping > 0 || duplicateCount > 0 || errInvalidID > 0 || errParse > 0 || (rowCount == 0 && lines.Count > 0);
+        }
+
+        /// <summary>
+        /// Occurs when the Copy to Clipboard button is clicked.
+        /// </summary>
+        private void CopyButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (!string.IsNullOrWhiteSpace(resultText.Text) && !LinkValidator.buw(resultText.Text))
+            {
+                MessageBox.Show(this, StringTable.Lookup(114368394), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
+            }
+        }
+
+        /// <summary>
+        /// Occurs when the Clear button is clicked.
+        /// </summary>
+        private void ClearButton_Click(object sender, RoutedEventArgs e)
+        {
+            resultText.Clear();
+            summaryText.Text = StringTable.Lookup(114464071);
+            resultExpander.IsExpanded = false;
+        }
+
+        /// <summary>
+        /// Occurs when the Cancel button is clicked.
+        /// </summary>
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        /// <summary>
+        /// Occurs when the Browse button is clicked.
+        /// </summary>
+        private void BrowseButton_Click(object sender, RoutedEventArgs e)
+        {
+            OpenFileDialog dialog = new OpenFileDialog
+            {
+                Title = StringTable.Lookup(114464095),
+                RestoreDirectory = true,
+                Filter = StringTable.Lookup(114481795),
+                Multiselect = false, FilterIndex = 1, DefaultExt = StringTable.Lookup(114318617)
+            };
+
+            if (dialog.ShowDialog() == true)
+            {
+                nameFilterBox.Text = dialog.FileName;
+            }
+        }
+
+        /// <summary>
+        /// Occurs when text is pasted into one of the number boxes.
+        /// </summary>
+        private void NumberBox_Pasting(object sender, DataObjectPastingEventArgs e)
+        {
+            if (e.DataObject.GetDataPresent(typeof(string)))
+            {
+                string text = (string)e.DataObject.GetData(typeof(string));
+                if (!TextValidator.esr(text))
+                {
+                    e.CancelCommand();
+                }
+            }
+            else
+            {
+                e.CancelCommand();
+            }
+        }
+
+        #endregion
+    }
+}

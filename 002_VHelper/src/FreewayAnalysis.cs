@@ -1,0 +1,9 @@
+internal static partial class FreewayAnalysis
+{
+    /// <summary>
+    /// Static and mutable, so one change applies to every caller; starts enabled.
+    /// </summary>
+    internal static bool IsEnabled = true;
+
+    internal static Mode2 Mode = default(Mode2);
+}

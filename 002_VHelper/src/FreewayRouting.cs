@@ -1,0 +1,25 @@
+/*
+ * Declares private helper types for freeway routing: a holder for shared delegates and an
+ * immutable sample of one segment.
+ */
+using System;
+using Clipper2Lib;
+using OsmSharp;
+using Newtonsoft.Json;
+using System.Diagnostics;
+using NLog;
+
+        internal static partial class FreewayRouting {
+            /// <summary>
+            /// Static slots for a segment filter, a time-window selector, and length and speed
+            /// selectors over samples; each stays null until assigned, and Instance is one shared
+            /// object created when the type loads.
+            /// </summary>
+            [System.Serializable]
+            private sealed class DelegateCache { public static Func<SegmentLaneSet, bool> SegmentFilter; public static Func<SegmentLaneSet, TimeWindowSettings> SegmentSelector; public static Func<FreewayRouting.SegmentSample, double> LengthSelector; public static Func<FreewayRouting.SegmentSample, int> SpeedSelector; public static readonly FreewayRouting.DelegateCache Instance = new FreewayRouting.DelegateCache(); public DelegateCache() { } }
+            /// <summary>
+            /// Each sample keeps a lane, its length, an optional parent id and a speed, all fixed
+            /// at construction.
+            /// </summary>
+            private sealed class SegmentSample { [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)] private readonly FreewayRouting.Lane lane; [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)] private readonly double length; [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)] private readonly System.Nullable<int> parentId; [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)] private readonly int speed; private SegmentSample(FreewayRouting.Lane lane, double length, System.Nullable<int> parentId, int speed) { this.lane = lane; this.length = length; this.parentId = parentId; this.speed = speed; } }
+        }

@@ -1,0 +1,21 @@
+/*
+ * Holds one text value behind get and set methods.
+ */
+using System.Diagnostics;
+using System.Runtime;
+
+public sealed class LabelHolder
+{
+	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+	private string text;
+
+	public string GetText()
+	{
+		return text;
+	}
+
+	public void SetText(string value)
+	{
+		text = value;
+	}
+}

@@ -1,0 +1,38 @@
+using System.Windows;
+
+public sealed class LocatedDistance
+{
+    private Point _location;
+
+    private double _distance;
+
+    public LocatedDistance()
+    {
+    }
+
+    public LocatedDistance(double distance, Point location)
+    {
+        _distance = distance;
+        _location = location;
+    }
+
+    public Point Location
+    {
+        get
+        {
+            var location = _location;
+            return location;
+        }
+        set => _location = value;
+    }
+
+    public double Distance
+    {
+        get
+        {
+            var distance = _distance;
+            return distance;
+        }
+        set => _distance = value;
+    }
+}

@@ -1,0 +1,483 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Media;
+using VHelper;
+
+public static class NodeDiagramRenderer
+{
+    public static readonly string[] ApproachKeys = { "EastToWest", "WestToEast", "NorthToSouth", "SouthToNorth", "EastToNorth", "EastToSouth", "WestToNorth", "WestToSouth" };
+
+    public static string ResolveNodeLabel()
+    {
+        string labelField = VHelper.Properties.Settings.Default.MapTurnSource;
+        if (labelField == "TurnColors")
+            return "Volume";
+        if (labelField == "TurnLabels")
+            return VHelper.Properties.Settings.Default.MapTurnEvaluationMetric == "Delay" ||
+                VHelper.Properties.Settings.Default.MapTurnEvaluationMetric == "QueueLength" ||
+                VHelper.Properties.Settings.Default.MapTurnEvaluationMetric == "QueueLengthMax" ? VHelper.Properties.Settings.Default.MapTurnEvaluationMetric : "Volume";
+        return VHelper.Properties.Settings.Default.NodeDiagramLabel;
+    }
+
+    public static void DrawNodeResults(DrawingVisual drawingVisual, Point center, IEnumerable<NodeEvalResult> results, double kronaStrokeThickness, int kronaPadding, Pen borderPen, double pixelsPerDip, Typeface labelFont, NodeDiagramOptions status)
+    {
+        List<NodeEvalResult> list = results != null ? results.ToList() : new List<NodeEvalResult>();
+        if (list.Count == 0)
+            return;
+        var result = list[0];
+        if (status.NodeDiagramLabel == "Delay" && status.ShowNodeResultsByApproach)
+        {
+            var iv = result.FromVector;
+            if (status.NodeOrthogonalize)
+                iv = result.FromVectorOrtho;
+            long totalVolume = list.Sum(x => x.Volume);
+            double delay = 0;
+            if (totalVolume > 0)
+            {
+                double totalDelay = list.Sum(x => x.Delay);
+                delay = totalDelay / totalVolume;
+            }
+            DrawLabel(drawingVisual, center, delay, result.FromDirectionLabel, iv, pixelsPerDip, labelFont, status);
+            return;
+        }
+        var kv = GetApproachDirection(result, status);
+        var large = GetKronaOffsetVector(kv, kronaStrokeThickness, kronaPadding);
+        foreach (var r in list)
+        {
+            DrawNodeDiagramKronaCenter(drawingVisual, center, r, borderPen, pixelsPerDip, labelFont, status);
+            center += large;
+        }
+    }
+
+    private static Vector GetKronaOffsetVector(Vector kv, double kronaStrokeThickness, int kronaPadding)
+    {
+        var ortho = GetKronaOrthoVector(kv);
+        return ortho * kronaStrokeThickness * kronaPadding;
+    }
+
+    private static Vector GetKronaOrthoVector(Vector v)
+    {
+        var ortho = new Vector(-v.Y, v.X);
+        if (ortho.LengthSquared > 0)
+            ortho.Normalize();
+        return ortho;
+    }
+
+    public static Point OffsetPoint(Point start, Vector unitVector, double stub, double kronaStrokePadding)
+    {
+        if (unitVector.LengthSquared <= 0)
+            return start;
+
+        unitVector.Normalize();
+        var unitOpp = unitVector;
+        unitOpp.Negate();
+
+        var ortho = GetKronaOrthoVector(unitVector);
+        return start + unitOpp * stub + ortho * kronaStrokePadding;
+    }
+
+    public static int DirectionSign(bool clockwise)
+    {
+        if (clockwise)
+            return -1;
+        return 1;
+    }
+
+    public static double LabelOffset(NodeDiagramOptions status, double fontsize)
+    {
+        return fontsize + (status.ScaledLabelFontSize() * 1.5) + status.LabelPadding();
+    }
+
+    internal static double MeasureResultExtent(IEnumerable<ConnectorPath> specs, NodeDiagramOptions status, double pixelsPerDip, Typeface labelFont)
+    {
+        return GetMaxNodeResultsRadiusFromResults(specs, status, pixelsPerDip, labelFont);
+    }
+
+    internal static double MeasureResultExtent(IEnumerable<NodeEvalResult> results, NodeDiagramOptions status, double pixelsPerDip, Typeface labelFont)
+    {
+        return GetMaxNodeResultsRadiusFromResults(results.Select(r => GetNodeEvalResultSpec(r, status)), status, pixelsPerDip, labelFont);
+    }
+
+    private static double GetMaxNodeResultsRadiusFromResults(IEnumerable<ConnectorPath> specs, NodeDiagramOptions status, double pixelsPerDip, Typeface labelFont)
+    {
+        double kronaRadiusMax = Math.Max(status.ScaledLabelFontSize() / 2 + 3, status.NodeLabelFontSize * 1.2);
+        double minx = 0;
+        double maxx = 0;
+
+        foreach (var spec in specs)
+        {
+            // don't know how to do this without creating a DrawingVisual
+            DrawingVisual labelDrawingVisual = new DrawingVisual();
+            DrawNodeResultSpec(labelDrawingVisual, new Point(0, 0), spec, CorridorEditor.BrushFactory.DefaultPen, pixelsPerDip, labelFont, status);
+            Rect bounds = labelDrawingVisual.DescendantBounds;
+            GetKronaSpecVectors(spec, status, out Vector v1Main, out Vector v2Main);
+            if (bounds.IsEmpty || v1Main.LengthSquared < 1e-06) continue;
+
+            v1Main.Normalize();
+            var orthoMain = GetKronaOrthoVector(v1Main);
+            Point[] corners = { bounds.TopLeft, bounds.TopRight, bounds.BottomLeft, bounds.BottomRight };
+            foreach (Point corner in corners)
+            {
+                double projection = Vector.Multiply((Vector)corner, orthoMain);
+                minx = Math.Min(minx, projection);
+                maxx = Math.Max(maxx, projection);
+            }
+        }
+
+        kronaRadiusMax = Math.Max(kronaRadiusMax, maxx - minx);
+        return kronaRadiusMax + status.LabelPadding();
+    }
+
+    public static string NormalizeSuffix(string label)
+    {
+        if (string.IsNullOrWhiteSpace(label))
+            return string.Empty;
+        string upper = label.Trim().ToUpperInvariant();
+        if (upper.EndsWith("SUFFIX_A"))
+            return "SUFFIX_A";
+        if (upper.EndsWith("SUFFIX_B"))
+            return "SUFFIX_B";
+        if (upper.EndsWith("SUFFIX_C"))
+            return "SUFFIX_C";
+        if (upper.EndsWith("SUFFIX_D"))
+            return "SUFFIX_D";
+        return string.Empty;
+    }
+
+    public static string FindApproachPrefix(string label)
+    {
+        string[] prefixes = { "EastToNorth", "EastToSouth", "WestToNorth", "WestToSouth", "EastToWest", "WestToEast", "SouthToNorth", "NorthToSouth" };
+        foreach (string prefix in prefixes)
+        {
+            if (label.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+                return prefix;
+        }
+        return string.Empty;
+    }
+
+    public static Vector GetDirectionVector(string approach)
+    {
+        Vector direction;
+        switch (approach)
+        {
+            case "EastToWest":
+                return new Vector(0, 1);
+            case "WestToEast":
+                return new Vector(0, -1);
+            case "SouthToNorth":
+                return new Vector(1, 0);
+            case "NorthToSouth":
+                return new Vector(-1, 0);
+            case "EastToNorth":
+                direction = new Vector(1, 1);
+                break;
+            case "EastToSouth":
+                direction = new Vector(-1, 1);
+                break;
+            case "WestToNorth":
+                direction = new Vector(1, -1);
+                break;
+            case "WestToSouth":
+                direction = new Vector(-1, -1);
+                break;
+            default:
+                return default(Vector);
+        }
+        direction.Normalize();
+        return direction;
+    }
+
+    public static void DrawLabel(DrawingVisual drawingVisual, Point center, double delay, string fromDirectionLabel, Vector vectorFrom, double pixelsPerDip, Typeface fontface, NodeDiagramOptions status)
+    {
+        DrawingVisual labelVisual = new DrawingVisual();
+        var drawingContext = labelVisual.RenderOpen();
+
+        string text = DiagnosticReporter.FormatValue(delay, status.NodeLabelPrecision) + " s" + " of " + CorridorEditor.BrushFactory.GetDelayLabel(delay);
+        vectorFrom = GeometryHelper.RotateVector180DecimalPlaces(vectorFrom);
+        int dmax = 9;
+
+        var formattedText = new FormattedText(text, System.Globalization.CultureInfo.InvariantCulture, FlowDirection.LeftToRight, fontface, status.NodeLabelFontSize, Brushes.Black, pixelsPerDip);
+        formattedText.TextAlignment = TextAlignment.Center;
+        Point labelLocation = GeometryHelper.GetKronaLocationPoint(center, 0, dmax);
+        if (fromDirectionLabel == "NorthToSouth")
+            labelLocation = GeometryHelper.GetKronaLocationPoint(center, dmax + formattedText.Width, 0 - (formattedText.Height / 2));
+        else if (fromDirectionLabel == "SouthToNorth")
+            labelLocation = GeometryHelper.GetKronaLocationPoint(center, 0 - dmax - formattedText.Width, 0 - (formattedText.Height / 2));
+        else if (fromDirectionLabel == "WestToEast" || fromDirectionLabel == "WestToSouth" || fromDirectionLabel == "WestToNorth")
+            labelLocation = GeometryHelper.GetKronaLocationPoint(center, 0, 0 - formattedText.Height - dmax);
+        drawingContext.DrawText(formattedText, labelLocation);
+        drawingContext.Close();
+
+        if (fromDirectionLabel != "NorthToSouth" && fromDirectionLabel != "SouthToNorth")
+        {
+            //here rotate the visual so the text follows main angle
+            TransformGroup group = new TransformGroup();
+            Vector tva1Main = vectorFrom;
+            double angle = Vector.AngleBetween(new Vector(1, 0), tva1Main);
+            if (angle >= 90 && angle <= 270)
+                angle -= 180;
+            else
+                if (angle > -180 && angle < -90)
+                angle += 180;
+            group.Children.Add(new RotateTransform(angle, labelLocation.X, labelLocation.Y));
+            if (status.NodeOrthogonalize && (fromDirectionLabel == "EastToWest" || fromDirectionLabel == "WestToEast"))
+                group.Children.Add(new TranslateTransform(0 - (formattedText.Height / 2), (formattedText.Width / 2)));
+            labelVisual.Transform = group;
+        }
+        labelVisual.Drawing.Freeze();
+
+        drawingVisual.Children.Add(labelVisual);
+    }
+
+    public static Vector GetApproachDirection(NodeEvalResult r, NodeDiagramOptions status)
+    {
+        var kv = r.FromVector;
+        if (status.NodeOrthogonalize)
+            kv = r.FromVectorOrtho;
+        kv = GeometryHelper.RotateVector180DecimalPlaces(kv);
+        if (kv.LengthSquared > 0)
+            kv.Normalize();
+        return kv;
+    }
+
+    private static void DrawNodeDiagramKronaCenter(DrawingVisual drawingVisual, Point center, NodeEvalResult r, Pen borderPen, double pixelsPerDip, Typeface fontface, NodeDiagramOptions status)
+    {
+        if (r == null)
+            throw new ArgumentNullException("NodeEvalResult r");
+        var spec = GetNodeEvalResultSpec(r, status);
+        DrawNodeResultSpec(drawingVisual, center, spec, borderPen, pixelsPerDip, fontface, status);
+    }
+
+    private static ConnectorPath GetNodeEvalResultSpec(NodeEvalResult r, NodeDiagramOptions status)
+    {
+        var spec = new ConnectorPath();
+        spec.SetFromVector(r.FromVector);
+        spec.SetToVector(r.ToVector);
+        spec.SetFromVectorOrtho(r.FromVectorOrtho);
+        spec.SetToVectorOrtho(r.ToVectorOrtho);
+        spec.SetCenterPoint(r.FromPoint);
+        spec.FromDirectionLabel = r.FromDirectionLabel;
+        spec.SetTurnAngle(r.TurnAngle);
+        spec.SetSortValue(NodeEvalResultLabelText(r, status));
+        return spec;
+    }
+
+    private static string NodeEvalResultLabelText(NodeEvalResult r, NodeDiagramOptions status)
+    {
+        string labelField = status.NodeDiagramLabel;
+        if (labelField == "Volume")
+            return r.Volume.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        double value = 0;
+        if (labelField == "Delay")
+            value = r.Delay;
+        else if (labelField == "QueueLength")
+            value = r.QueueLength;
+        else if (labelField == "QueueLengthMax")
+            value = r.QueueLengthMax;
+        return DiagnosticReporter.FormatValue(value, status.NodeLabelPrecision);
+    }
+
+    public static void DrawTurns(DrawingVisual drawingVisual, Point center, IEnumerable<ConnectorPath> results, double kronaStrokeThickness, int kronaPadding, Pen borderPen, double pixelsPerDip, Typeface fontface, bool disableDoNotWalk, NodeDiagramOptions status)
+    {
+        var list = results.ToList();
+        if (list.Count == 0)
+            return;
+        var kv = GeometryHelper.RotateVector180DecimalPlaces(list[0].GetFromVector());
+        if (kv.LengthSquared > 0)
+            kv.Normalize();
+        var layerStep = GetKronaOffsetVector(kv, kronaStrokeThickness, kronaPadding);
+        foreach (var r in list)
+        {
+            if (disableDoNotWalk && r.GetSortValue() == "DoNotWalk")
+                center += layerStep;
+            else
+            {
+                DrawNodeResultSpecIfPresent(drawingVisual, center, r, borderPen, pixelsPerDip, fontface, status);
+                center += layerStep;
+            }
+        }
+    }
+
+    private static void DrawNodeResultSpecIfPresent(DrawingVisual drawingVisual, Point center, ConnectorPath r, Pen borderPen, double pixelsPerDip, Typeface fontface, NodeDiagramOptions status)
+    {
+        if (r == null)
+            return;
+        DrawNodeResultSpec(drawingVisual, center, r, borderPen, pixelsPerDip, fontface, status);
+    }
+
+    private static void DrawNodeResultSpec(DrawingVisual drawingVisual, Point center, ConnectorPath r, Pen borderPen, double pixelsPerDip, Typeface fontface, NodeDiagramOptions status)
+    {
+        if (r == null)
+        {
+            throw new ArgumentNullException("NodeResultSpec r");
+        }
+        double stub = status.ScaledLabelFontSize() / 2;
+
+        GetKronaSpecVectors(r, status, out Vector v1, out Vector v2);
+        double angle = Vector.AngleBetween(r.GetFromVector(), r.GetToVector());
+        var v1Visual = new DrawingVisual();
+        var drawingContext = v1Visual.RenderOpen();
+        StreamGeometry geometry = new StreamGeometry();
+        StreamGeometryContext geometryContext = geometry.Open();
+        geometryContext.BeginFigure(center, false, false);
+        var start = center + (v1 * status.ScaledLabelFontSize());
+
+        if (NumericExtensions.IsWithin(Math.Abs(angle), 180, 5))
+        {
+            GetKronaUTurnPoint(geometryContext, center, v1, stub, status.ScaledLabelFontSize(), out start);
+        }
+        else
+        {
+            geometryContext.LineTo(start, true, true);
+        }
+
+        var end = start + (v2 * stub);
+        geometryContext.LineTo(end, true, true);
+        VisualFactory.AppendStandardArrowTip(geometryContext, end, v2);
+        geometryContext.Close();
+        geometry.Freeze();
+
+        drawingContext.DrawGeometry(borderPen.Brush, borderPen, geometry);
+        drawingContext.Close();
+        v1Visual.Drawing.Freeze();
+        DrawingVisual node = BuildNodeLabelVisual(center, r, v1, pixelsPerDip, fontface, status);
+        v1Visual.Children.Add(node);
+        drawingVisual.Children.Add(v1Visual);
+    }
+
+    private static DrawingVisual BuildNodeLabelVisual(Point center, ConnectorPath r, Vector kv, double pixelsPerDip, Typeface fontface, NodeDiagramOptions status)
+    {
+        FormattedText formattedText = new FormattedText(r.GetSortValue() ?? string.Empty, System.Globalization.CultureInfo.InvariantCulture, FlowDirection.LeftToRight, fontface, status.NodeLabelFontSize, Brushes.Black, pixelsPerDip);
+        DrawingVisual node = new DrawingVisual();
+        using (DrawingContext drawingContext = node.RenderOpen())
+            drawingContext.DrawText(formattedText, new Point(-formattedText.Width / 2, -formattedText.Height / 2));
+        if (kv.LengthSquared > 0)
+            kv.Normalize();
+        double angle = Vector.AngleBetween(new Vector(1, 0), kv);
+        if (angle >= 90)
+            angle -= 180;
+        else
+            if (angle < -90)
+            angle += 180;
+        Point position = center - kv * (formattedText.Width / 2 + status.LabelPadding());
+        TransformGroup group = new TransformGroup();
+        group.Children.Add(new RotateTransform(angle));
+        group.Children.Add(new TranslateTransform(position.X, position.Y));
+        node.Transform = group;
+        node.Drawing?.Freeze();
+        return node;
+    }
+
+    private static void GetKronaSpecVectors(ConnectorPath r, NodeDiagramOptions status, out Vector v1, out Vector v2)
+    {
+        v1 = r.GetFromVector();
+        v2 = r.GetToVector();
+        if (status.NodeOrthogonalize)
+        {
+            v1 = r.GetFromVectorOrtho();
+            v2 = r.GetToVectorOrtho();
+        }
+
+        v1 = GeometryHelper.RotateVector180DecimalPlaces(v1);
+        v2 = GeometryHelper.RotateVector180DecimalPlaces(v2);
+    }
+
+    private static void GetKronaUTurnPoint(StreamGeometryContext geometryContext, Point center, Vector unitVector1, double stub, double kronaStrokeThickness, out Point start)
+    {
+        start = center + (unitVector1 * kronaStrokeThickness);
+        geometryContext.LineTo(start, true, true);
+        var matrix = System.Windows.Media.Matrix.Identity;
+        matrix.Rotate(-90);
+        var unitVector2 = matrix.Transform(unitVector1);
+        unitVector2.Normalize();
+        start = start + (unitVector2 * stub);
+        geometryContext.ArcTo(start,
+            new Size(2.5, 2.5), 180, false, SweepDirection.Counterclockwise, true, true);
+    }
+
+    public static Dictionary<string, NodeEvaluation> GroupByApproach(IEnumerable<NodeEvalResult> results, bool ascending)
+    {
+        var resultsFilteredAndSorted = results != null ? results.ToList() : new List<NodeEvalResult>();
+        Dictionary<string, NodeEvaluation> dic = new Dictionary<string, NodeEvaluation>(StringComparer.OrdinalIgnoreCase);
+        var flows = ApproachKeys;
+        foreach (string flow in flows)
+        {
+            var data = resultsFilteredAndSorted.Where(x => x.FromDirectionLabel == flow);
+            if (ascending)
+                data = data.OrderBy(x => x.GetSortValue());
+            else
+                data = data.OrderByDescending(x => x.GetSortValue());
+            var evaluation = new NodeEvaluation();
+            evaluation.SetName(flow);
+            evaluation.SetResults(data.ToList());
+            dic.Add(flow, evaluation);
+        }
+
+        return dic;
+    }
+
+    public static string MapSuffix(string fromDirectionLabel, string suffix)
+    {
+        switch (fromDirectionLabel)
+        {
+            case "EastToWest":
+                switch (suffix)
+                {
+                    case "SUFFIX_A":
+                        return "NorthToSouth";
+                    case "SUFFIX_B":
+                        return "EastToWest";
+                    case "SUFFIX_C":
+                        return "SouthToNorth";
+                    case "SUFFIX_D":
+                        return "WestToEast";
+                }
+                break;
+
+            case "WestToEast":
+                switch (suffix)
+                {
+                    case "SUFFIX_A":
+                        return "SouthToNorth";
+                    case "SUFFIX_B":
+                        return "WestToEast";
+                    case "SUFFIX_C":
+                        return "NorthToSouth";
+                    case "SUFFIX_D":
+                        return "EastToWest";
+                }
+                break;
+
+            case "SouthToNorth":
+                switch (suffix)
+                {
+                    case "SUFFIX_A":
+                        return "EastToWest";
+                    case "SUFFIX_B":
+                        return "SouthToNorth";
+                    case "SUFFIX_C":
+                        return "WestToEast";
+                    case "SUFFIX_D":
+                        return "NorthToSouth";
+                }
+                break;
+
+            case "NorthToSouth":
+                switch (suffix)
+                {
+                    case "SUFFIX_A":
+                        return "WestToEast";
+                    case "SUFFIX_B":
+                        return "NorthToSouth";
+                    case "SUFFIX_C":
+                        return "EastToWest";
+                    case "SUFFIX_D":
+                        return "SouthToNorth";
+                }
+                break;
+        }
+        return string.Empty;
+    }
+}

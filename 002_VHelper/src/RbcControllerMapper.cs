@@ -1,0 +1,1275 @@
+/*
+ * Turns a signal controller's timing file into editable phase, ring-sequence, overlap, detector,
+ * preemption and transit tables, and pushes the chosen pattern's cycle length, offset and
+ * coordination flag onto the controller. Ring-barrier controllers are read from JSON into a
+ * VisualSource object model. Actuated and adaptive controllers are read through CorridorFileLoader
+ * into a GridCellIndex, and the Legacy methods copy its indexed arrays. LoadControllerCached is
+ * the single entry point that reads files. It keeps one parsed result per controller, and on a
+ * repeat request it only re-applies pattern timing. The Build and Apply methods are pure copies
+ * from the loaded model onto the row objects the caller supplies or receives.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using VHelper;
+using static LabelExtensions;
+
+public static partial class RbcControllerMapper
+{
+    /// <summary>
+    /// One sink per thread, so a capture started by BeginLogCapture only redirects the progress
+    /// messages written on that same thread. It is null until a capture begins, and the loader then
+    /// skips its progress message.
+    /// </summary>
+    [ThreadStatic]
+    private static Action<string> logSink;
+
+    /// <summary>
+    /// Keyed by controller reference. The weak table lets a controller and its cached parse be
+    /// collected together, and GetValue creates the entry on first use.
+    /// </summary>
+    private static readonly ConditionalWeakTable<VISSIMSignalController, ControllerCacheEntry> controllerCache = new ConditionalWeakTable<VISSIMSignalController, ControllerCacheEntry>();
+
+    /// <summary>
+    /// Returns only the ring-barrier model, so for actuated or adaptive controllers the result is
+    /// null even when loading succeeds. A missing file path also gives null. Any load or parse
+    /// failure is logged and turned into null instead of being thrown.
+    /// </summary>
+    public static VisualSource LoadRbcController(VISSIMSignalController controller, string simFileFolder, int? patternNumber)
+    {
+        // This path is resolved here only for the early exit and the error message.
+        // LoadControllerCached resolves it again and makes it absolute.
+        string resolvedVapPath = GetControllerFilePath(controller, simFileFolder);
+        if (string.IsNullOrEmpty(resolvedVapPath))
+        {
+            return null;
+        }
+
+        try
+        {
+            return LoadControllerCached(controller, simFileFolder, patternNumber).ControllerConfig;
+        }
+        catch (Exception ex)
+        {
+            AppUtilities.Log.Error(ex, LocalizationHelper.GetLocalizedString("ApplyLegacyTiming.Error") + resolvedVapPath);
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Always returns exactly four sequences, one per ring, even when the controller has no barrier
+    /// groups. Within each barrier group, every ring is padded with zero entries to the same width,
+    /// so the barriers line up across all four rings.
+    /// </summary>
+    public static List<RBCSequence> BuildRbcSequences(VisualSource pRBC)
+    {
+        List<RBCSequence> list = new List<RBCSequence>();
+        for (int i = 1; i <= 4; i++)
+        {
+            RBCSequence item = new RBCSequence(string.Format(LocalizationHelper.GetLocalizedString("ExtractSequence.SeqName"), i));
+            list.Add(item);
+        }
+
+        // A missing controller, sequence or barrier list leaves the four sequences empty. They
+        // still get their phase strings filled below.
+        if (pRBC?.Controller?.Sequence?.BarrierGroups is List<BarrierGroup> barrierGroups)
+        {
+            // Presentation data is optional and matched to barrier groups by position. A barrier
+            // group without a presentation entry gets zero offsets.
+            List<BarrierGroupPresentation> barrierGroupPresentations = pRBC?.GUI?.SequencePresentation?.BarrierGroupPresentations;
+            for (int i = 0; i < barrierGroups.Count; i++)
+            {
+                BarrierGroup barrierGroup = barrierGroups[i];
+                // num2 becomes the barrier's width: the widest ring counted as its signal groups
+                // plus their leading gap slots. Example: ring 0 holds [1,2] with no offsets, and
+                // ring 1 holds [5,6] with offset 1 on its first group. That gives widths 2 and 3,
+                // so num2 = 3.
+                int num = barrierGroup.RingGroups?.Count ?? 0;
+                BarrierGroupPresentation barrierGroupPresentation = barrierGroupPresentations != null && i < barrierGroupPresentations.Count ? barrierGroupPresentations[i] : null;
+                int num2 = 0;
+                // All ring groups count toward the width, including any past the fourth. Only the
+                // first four are written out below.
+                for (int j = 0; j < num; j++)
+                {
+                    if (barrierGroup.RingGroups[j].VehicleSignalGroups is List<int> vehicleSignalGroups)
+                    {
+                        int num3 = vehicleSignalGroups.Count;
+                        for (int k = 0; k < vehicleSignalGroups.Count; k++)
+                        {
+                            num3 += GetSignalGroupOffset(barrierGroupPresentation, j, k);
+                        }
+
+                        num2 = Math.Max(num2, num3);
+                    }
+                }
+
+                // Continuing the example, ring 0 gets [1,2,0] and ring 1 gets [0,5,6]. Rings 2 and
+                // 3 get [0,0,0] because the barrier has no ring group for them.
+                for (int l = 0; l < 4; l++)
+                {
+                    List<int> phases = list[l].Phases;
+                    // count is the ring's length before this barrier, so the padding below is
+                    // measured from the barrier's start and not from the start of the whole
+                    // sequence.
+                    int count = phases.Count;
+                    if (l < num && barrierGroup.RingGroups[l].VehicleSignalGroups is List<int> vehicleSignalGroups2)
+                    {
+                        for (int m = 0; m < vehicleSignalGroups2.Count; m++)
+                        {
+                            int num5 = GetSignalGroupOffset(barrierGroupPresentation, l, m);
+                            // The offset is placed as zero entries before the signal group, which
+                            // shifts that group later within its ring.
+                            while (num5 > 0)
+                            {
+                                phases.Add(0);
+                                num5--;
+                            }
+
+                            int num6 = vehicleSignalGroups2[m];
+                            phases.Add(num6);
+                            // Only the first signal group of each ring in a barrier is recorded as
+                            // its entry point, together with the barrier's index.
+                            if (m == 0)
+                            {
+                                list[l].AtBarrierEntry.Add(num6, i);
+                            }
+                        }
+                    }
+
+                    // Pads the ring out to the barrier width. A ring with no ring group in this
+                    // barrier becomes all zeros for the barrier's span.
+                    while (phases.Count < count + num2)
+                    {
+                        phases.Add(0);
+                    }
+                }
+            }
+        }
+
+        foreach (RBCSequence item2 in list)
+        {
+            // Phase strings are built once, after every barrier has been appended, so they show
+            // the padded layout.
+            item2.FillPhaseString();
+        }
+
+        return list;
+    }
+
+    /// <summary>
+    /// Missing presentation, ring-group or offset entries all give 0, and negative stored offsets
+    /// are clamped to 0. The padding loops therefore never run a negative number of times.
+    /// </summary>
+    private static int GetSignalGroupOffset(BarrierGroupPresentation barrierGroupPresentation, int ringGroupIndex, int signalGroupIndex)
+    {
+        List<RingGroupPresentation> ringGroupPresentations = barrierGroupPresentation?.RingGroupPresentations;
+        List<int> list = ((ringGroupPresentations != null && ringGroupIndex < ringGroupPresentations.Count) ? ringGroupPresentations[ringGroupIndex]?.SignalGroupOffsets : null);
+        int result = ((list != null && signalGroupIndex < list.Count) ? Math.Max(0, list[signalGroupIndex]) : 0);
+        return result;
+    }
+
+    /// <summary>
+    /// Picks the pattern of the first schedule item that starts at time 0. A null Pattern on that
+    /// item gives 0. With no schedule, or no item at time 0, the result is also 0.
+    /// </summary>
+    public static int GetInitialPattern(VisualSource rbc)
+    {
+        if (rbc.Controller.PatternSchedule?.PatternScheduleItems != null)
+        {
+            foreach (PatternScheduleItem patternScheduleItem in rbc.Controller.PatternSchedule.PatternScheduleItems)
+            {
+                if (patternScheduleItem.StartTime == 0)
+                {
+                    return patternScheduleItem.Pattern.GetValueOrDefault();
+                }
+            }
+        }
+
+        return 0;
+    }
+
+    /// <summary>
+    /// Projects each schedule item to a (start time, pattern) pair and lets
+    /// SignalTimingPlan.LookupScheduleValue pick the value in force at the given time. A null
+    /// controller or schedule becomes an empty list. Every item's Pattern must have a value,
+    /// because the explicit cast throws on null.
+    /// </summary>
+    public static int FindPatternScheduleIndex(VisualSource rbc, int time)
+    {
+        return SignalTimingPlan.LookupScheduleValue((rbc?.Controller?.PatternSchedule?.PatternScheduleItems ?? new List<PatternScheduleItem>()).Select((PatternScheduleItem i) => (i.StartTime, (int)i.Pattern)), time);
+    }
+
+    /// <summary>
+    /// Returns (cycle length, offset, coordinated) for the pattern scheduled at time 0. A null
+    /// source gives (0, 0, false).
+    /// </summary>
+    public static Tuple<double, double, bool> GetInitialPatternTiming(VisualSource rbc)
+    {
+        if (rbc == null)
+        {
+            return Tuple.Create(0.0, 0.0, item3: false);
+        }
+
+        return GetPatternTiming(rbc, GetInitialPattern(rbc));
+    }
+
+    /// <summary>
+    /// Matches the first pattern with the requested number. An unknown number, or a null controller
+    /// or pattern list, gives (0, 0, false).
+    /// </summary>
+    public static Tuple<double, double, bool> GetPatternTiming(VisualSource rbc, int pattern)
+    {
+        Pattern pattern2 = rbc?.Controller?.Patterns?.FirstOrDefault((Pattern p) => p.PatternNumber == pattern);
+        if (pattern2 == null)
+        {
+            return Tuple.Create(0.0, 0.0, item3: false);
+        }
+
+        // Stored values are divided by ten, so a stored cycle of 900 becomes 90.0 and an offset of
+        // 125 becomes 12.5. A controller counts as coordinated only when this cycle is positive.
+        double num = pattern2.CycleLength / 10.0;
+        return Tuple.Create(num, pattern2.Offset / 10.0, num > 0.0);
+    }
+
+    /// <summary>
+    /// Builds one phase per vehicle signal group in file order. It then merges pedestrian data and
+    /// the time-0 pattern values into those phases by number. A forceKeepPattern of -1 means that
+    /// the pattern scheduled at time 0 is used instead of a fixed one.
+    /// </summary>
+    public static List<RBCPhase> BuildRbcPhases(VisualSource rbc, int forceKeepPattern)
+    {
+        List<RBCPhase> list = new List<RBCPhase>();
+        if (rbc != null)
+        {
+            foreach (VehicleSignalGroup vehicleSignalGroup in rbc.Controller.VehicleSignalGroups ?? new List<VehicleSignalGroup>())
+            {
+                RBCPhase rBCPhase = new RBCPhase();
+                ApplyVehicleSignalGroup(rBCPhase, vehicleSignalGroup);
+                list.Add(rBCPhase);
+            }
+
+            foreach (PedestrianSignalGroup pedestrianSignalGroup in rbc.Controller.PedestrianSignalGroups ?? new List<PedestrianSignalGroup>())
+            {
+                // A pedestrian group is merged into the first phase whose PedSGNumber equals the
+                // group's ID. Pedestrian groups with no matching phase are dropped.
+                int num = list.FindIndex((RBCPhase a) => a.PedSGNumber == pedestrianSignalGroup.ID);
+                if (num >= 0)
+                {
+                    RBCPhase phase = list[num];
+                    ApplyPedSignalGroup(phase, pedestrianSignalGroup);
+                }
+            }
+
+            int num2 = GetInitialPattern(rbc);
+            if (forceKeepPattern != -1)
+            {
+                num2 = forceKeepPattern;
+            }
+
+            if (rbc.Controller.Patterns != null)
+            {
+                // If the chosen pattern number is not among the patterns, the phases keep only
+                // their base timings and get no PatternTime0 values.
+                int num3 = rbc.Controller.Patterns.FindIndex((Pattern a) => a.PatternNumber == num2);
+                if (num3 >= 0)
+                {
+                    Pattern pattern = rbc.Controller.Patterns[num3];
+                    foreach (VehicleSignalGroupsInPattern item in pattern.VehicleSignalGroupsInPattern ?? new List<VehicleSignalGroupsInPattern>())
+                    {
+                        // Pattern entries are matched to phases by vehicle signal-group number.
+                        // Entries for numbers with no phase are skipped.
+                        int num4 = list.FindIndex((RBCPhase a) => a.Number == item.SignalGroup);
+                        if (num4 >= 0)
+                        {
+                            RBCPhase phase2 = list[num4];
+                            ApplyVehiclePatternTime0(phase2, item);
+                        }
+                    }
+
+                    foreach (PedestrianSignalGroupsInPattern item2 in pattern.PedestrianSignalGroupsInPattern ?? new List<PedestrianSignalGroupsInPattern>())
+                    {
+                        int num5 = list.FindIndex((RBCPhase a) => a.PedSGNumber == item2.PedestrianSignalGroup);
+                        if (num5 >= 0)
+                        {
+                            RBCPhase phase3 = list[num5];
+                            ApplyPedPatternTime0(phase3, item2);
+                        }
+                    }
+                }
+            }
+        }
+
+        return list;
+    }
+
+    /// <summary>
+    /// Fills only the PatternTime0 fields that the phase grid shows for the active pattern. Times
+    /// are divided by ten, as in GetPatternTiming.
+    /// </summary>
+    public static void ApplyVehiclePatternTime0(RBCPhase p, VehicleSignalGroupsInPattern item)
+    {
+        p.PatternTime0Splits = (double)item.Split / 10.0;
+        p.PatternTime0MinGreen = (double)item.OverridingMinGreen / 10.0;
+        p.PatternTime0Coordinated = item.Coordinated;
+        p.PatternTime0MaxRecall = item.MaxRecall;
+        p.PatternTime0MinRecall = item.MinRecall;
+    }
+
+    public static void ApplyPedPatternTime0(RBCPhase p, PedestrianSignalGroupsInPattern item)
+    {
+        p.PatternTime0PedRecall = item.PedRecall;
+    }
+
+    /// <summary>
+    /// Only slots 1 to 8 exist on a phase, so any other index is silently ignored. All time fields
+    /// are divided by ten, while the flags are copied as they are.
+    /// </summary>
+    public static void ApplyVehiclePatternSettings(RBCPhase p, VehicleSignalGroupsInPattern item, int index)
+    {
+        if (index >= 1 && index <= 8)
+        {
+            RBCPhasePattern pattern = p.GetPattern(index);
+            pattern.Coordinated = item.Coordinated;
+            pattern.ForceOff = (double)item.ForceOff / 10.0;
+            pattern.MaxInhibit = item.InhibitMaxGreen;
+            pattern.Lead = item.Lead;
+            pattern.MaxRecall = item.MaxRecall;
+            pattern.MinRecall = item.MinRecall;
+            pattern.AlternativeMax = (double)item.OverridingMaxGreen / 10.0;
+            pattern.MinGreen = (double)item.OverridingMinGreen / 10.0;
+            pattern.VehExt = (double)item.OverridingVehExtension / 10.0;
+            pattern.PermEnd = (double)item.PermissivePeriodEnd / 10.0;
+            pattern.PermStart = (double)item.PermissivePeriodStart / 10.0;
+            pattern.Splits = (double)item.Split / 10.0;
+            pattern.Max2 = item.UseMaxGreen2;
+            pattern.Max3 = item.UseMaxGreen3;
+        }
+    }
+
+    /// <summary>
+    /// Times are divided by ten. Yellow takes the Yellow value when it is positive and otherwise
+    /// falls back to Amber. When both are zero or negative, p.Yellow keeps whatever it had before.
+    /// </summary>
+    public static void ApplyVehicleSignalGroup(RBCPhase p, VehicleSignalGroup item)
+    {
+        p.IsDualEntry = item.DualEntry;
+        p.Number = item.ID;
+        p.Max1 = (double)item.MaxGreen1 / 10.0;
+        p.Max2 = (double)item.MaxGreen2 / 10.0;
+        p.Max3 = (double)item.MaxGreen3 / 10.0;
+        p.IsMaxRecalls = item.MaxRecall;
+        p.MinGreen = (double)item.MinGreen / 10.0;
+        p.IsMinRecalls = item.MinRecall;
+        p.SGName = item.Name;
+        p.RedClearance = (double)item.RedClearance / 10.0;
+        p.IsStartUp = item.StartUp;
+        p.VehExtension = (double)item.VehExtension / 10.0;
+        if (item.Yellow > 0)
+        {
+            p.Yellow = (double)item.Yellow / 10.0;
+            return;
+        }
+
+        if (item.Amber > 0)
+        {
+            p.Yellow = (double)item.Amber / 10.0;
+        }
+    }
+
+    /// <summary>
+    /// The pedestrian ID written here becomes the key that BuildRbcPhases uses to match pedestrian
+    /// pattern entries.
+    /// </summary>
+    public static void ApplyPedSignalGroup(RBCPhase p, PedestrianSignalGroup item)
+    {
+        p.FDW = (double)item.FlashingDontWalk / 10.0;
+        p.PedSGNumber = item.ID;
+        p.IsPedRecalls = item.PedRecall;
+        p.Walk = (double)item.Walk / 10.0;
+    }
+
+    /// <summary>
+    /// Signal-group lists become comma-separated text, such as "2,6". string.Join throws on a null
+    /// list, so CalledSGs and ExtendedSGs must be present.
+    /// </summary>
+    public static void ApplyVehicleDetector(RBCVehDetector item, VehicleDetector ws)
+    {
+        item.Number = ws.ID;
+        item.Call = string.Join(",", ws.CalledSGs);
+        item.ExtendPhases = string.Join(",", ws.ExtendedSGs);
+    }
+
+    /// <summary>
+    /// The JSON path joins lists with commas, while the legacy overlap path below uses
+    /// JoinActiveIndices and gets space-separated lists.
+    /// </summary>
+    public static void ApplyOverlapSignalGroup(RBCOverlapPhase item, VehicleOverlapSignalGroup ws)
+    {
+        item.DelayEnable = string.Join(",", ws.DelayEnable);
+        item.DelayGreen = (double)ws.DelayGreen / 10.0;
+        item.Number = ws.ID;
+        item.ParentPhase = string.Join(",", ws.Parents);
+        item.RedClr = (double)ws.RedClearance / 10.0;
+        item.TrailEnable = string.Join(",", ws.TrailEnable);
+        item.TrailGreen = (double)ws.TrailGreen / 10.0;
+        item.YellowClr = (double)ws.Yellow / 10.0;
+    }
+
+    public static void ApplyPedDetector(RBCPedDetector item, PedestrianDetector ws)
+    {
+        item.Number = ws.ID;
+        item.Call = string.Join(",", ws.CalledSGs);
+    }
+
+    /// <summary>
+    /// Normalises the stored controller file reference into a path to combine with the simulation
+    /// folder. A null input throws from Trim.
+    /// </summary>
+    internal static string ResolveControllerPath(string detectorPathValue, string simFileFolder)
+    {
+        string text = detectorPathValue.Trim();
+        string result;
+        // For this prefix, the first ten characters are dropped. Then the longest text shared with
+        // simFileFolder is removed everywhere it appears, and leading slashes and backslashes are
+        // trimmed.
+        if (text.StartsWith("\\\\Repository\\", StringComparison.OrdinalIgnoreCase))
+        {
+            text = text.Substring(10);
+            string text2 = AppUtilities.LongestCommonSubstring(text, simFileFolder ?? string.Empty);
+            if (!string.IsNullOrEmpty(text2))
+            {
+                text = text.Replace(text2, string.Empty);
+            }
+
+            result = text.TrimStart('\\', '/');
+        }
+        else if (text.StartsWith("#1", StringComparison.Ordinal))
+        {
+            // For "#1" references, every brace-delimited segment is removed. For example
+            // "#1{x}/a.json" becomes "#1/a.json". The leading '#' means TrimStart changes nothing
+            // here.
+            result = Regex.Replace(text, "\\{[^\\}]*\\}", string.Empty).TrimStart('\\', '/');
+        }
+        else
+        {
+            result = text;
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// "{1}" marks where the controller file's stem is inserted by ReplaceFileStem.
+    /// </summary>
+    internal static bool HasWildcard(string fileName)
+    {
+        return !string.IsNullOrWhiteSpace(fileName) && fileName.Contains("{1}");
+    }
+
+    /// <summary>
+    /// Builds a companion file name next to the controller file. The "{1}" in the template is
+    /// replaced by the controller file's stem, and its extension is kept. Example:
+    /// "C:\net\ctl.json" with template "{1}_seed" gives "C:\net\ctl_seed.json". A template without
+    /// "{1}" throws ArgumentException.
+    /// </summary>
+    internal static string ReplaceFileStem(string resolvedVapPath, string reportSeedDetectorFileName)
+    {
+        if (!HasWildcard(reportSeedDetectorFileName))
+        {
+            throw new ArgumentException(LocalizationHelper.GetLocalizedString("AppTimingFileResolver.ReportSeedFileNameMissingPlaceholder"));
+        }
+
+        string text = resolvedVapPath ?? string.Empty;
+        // num is the start of the file name: one past the last separator, or 0 when there is none.
+        int num = text.LastIndexOfAny(new char[2] { '\\', '/' }) + 1;
+        // A "#1" reference without separators treats everything up to and including the next '#'
+        // as the folder part. For example "#1#ctl.json" keeps "#1#" as the prefix.
+        if (num == 0 && text.StartsWith("#1", StringComparison.Ordinal))
+        {
+            int num2 = text.IndexOf('#', 1);
+            if (num2 > 0)
+            {
+                num = num2 + 1;
+            }
+        }
+
+        string text2 = text.Substring(num);
+        // The extension begins at the last dot. With no dot, the whole name is the stem and
+        // nothing is appended after the template.
+        int num3 = text2.LastIndexOf('.');
+        string arg = ((num3 < 0) ? text2 : text2.Substring(0, num3));
+        string arg2 = ((num3 < 0) ? string.Empty : text2.Substring(num3));
+        return text.Substring(0, num) + reportSeedDetectorFileName.Replace("{1}", arg) + arg2;
+    }
+
+    /// <summary>
+    /// Counterpart of LoadRbcController for actuated and adaptive controllers. It returns
+    /// ControllerData, which is null for a ring-barrier controller. Any failure is logged and gives
+    /// null.
+    /// </summary>
+    public static GridCellIndex LoadLegacyController(VISSIMSignalController controller, string simFileFolder)
+    {
+        string resolvedVapPath = GetControllerFilePath(controller, simFileFolder);
+        if (string.IsNullOrEmpty(resolvedVapPath))
+        {
+            return null;
+        }
+
+        try
+        {
+            // Passing null for the pattern applies the default timing on a fresh load and never
+            // triggers a re-application on a cache hit.
+            return LoadControllerCached(controller, simFileFolder, null).ControllerData;
+        }
+        catch (Exception ex)
+        {
+            AppUtilities.Log.Error(ex, LocalizationHelper.GetLocalizedString("ApplyLegacyTiming.ErrorMajor") + Path.Combine(simFileFolder, resolvedVapPath));
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Scans the columns of the two-row array from kmr. It returns the row-0 value of the first
+    /// column whose row-1 value is 0, and returns 0 when there is no such column or the data is
+    /// missing.
+    /// </summary>
+    public static int GetDefaultPatternNumber(GridCellIndex majorTiming)
+    {
+        int[,] intervalPatterns = majorTiming?.Forecasts()?.kmr();
+        if (intervalPatterns == null)
+        {
+            return 0;
+        }
+
+        for (int i = 0; i < intervalPatterns.GetLength(1); i++)
+        {
+            if (intervalPatterns[1, i] == 0)
+            {
+                return intervalPatterns[0, i];
+            }
+        }
+
+        return 0;
+    }
+
+    /// <summary>
+    /// Unlike the JSON path, these values are used unscaled. Only patterns 1 to 8 are read. Any
+    /// other default pattern gives a zero cycle and offset, and the flag is then false.
+    /// </summary>
+    public static Tuple<double, double, bool> GetLegacyPatternTiming(GridCellIndex majorTiming)
+    {
+        double cycleLength = 0.0;
+        double offset = 0.0;
+        Tuple<double, double, bool> tuple = Tuple.Create(cycleLength, offset, item3: false);
+        if (majorTiming != null)
+        {
+            int num = GetDefaultPatternNumber(majorTiming);
+            if (num > 0 && num <= 8)
+            {
+                VHelper.LegacyRbc.PatternSettings patternSettings = majorTiming.GetPattern(num).Pattern();
+                cycleLength = patternSettings.cyLen;
+                offset = patternSettings.OffsetValue;
+            }
+
+            tuple = Tuple.Create(cycleLength, offset, cycleLength > 0.0);
+        }
+
+        return tuple;
+    }
+
+    /// <summary>
+    /// Copies the active pattern's per-phase values at this phase's slot. Pattern numbers outside 1
+    /// to 8 leave the PatternTime0 fields untouched.
+    /// </summary>
+    public static void ApplyLegacyPatternPhase(RBCPhase p, GridCellIndex majorTiming, int index, int pattern)
+    {
+        if (pattern >= 1 && pattern <= 8)
+        {
+            SignalTimingCalculator settings = majorTiming.GetPattern(pattern);
+            p.PatternTime0Splits = settings.ArrivalTimes()[index];
+            p.PatternTime0MinGreen = settings.GreenTimes()[index];
+            p.PatternTime0Coordinated = settings.ForceOffFlags()[index];
+            p.PatternTime0PedRecall = settings.RecallFlags()[index];
+            p.PatternTime0MinRecall = settings.GapOutFlags()[index];
+            p.PatternTime0MaxRecall = settings.MaxOutFlags()[index];
+        }
+    }
+
+    /// <summary>
+    /// The legacy model has sixteen fixed phase slots. Only slots with a positive tsa entry become
+    /// phases, so unused slots are skipped and the list can be shorter than sixteen.
+    /// </summary>
+    public static List<RBCPhase> BuildLegacyPhases(GridCellIndex majorTiming)
+    {
+        List<RBCPhase> list = new List<RBCPhase>();
+        if (majorTiming != null)
+        {
+            int pattern = GetDefaultPatternNumber(majorTiming);
+            for (int i = 0; i < 16; i++)
+            {
+                if (majorTiming.Discharge().tsa()[i] > 0)
+                {
+                    RBCPhase rBCPhase = new RBCPhase();
+                    ApplyLegacyPhaseBasics(rBCPhase, majorTiming, i);
+                    ApplyLegacyPatternPhase(rBCPhase, majorTiming, i, pattern);
+                    list.Add(rBCPhase);
+                }
+            }
+        }
+
+        return list;
+    }
+
+    public static void ApplyLegacyPhaseBasics(RBCPhase p, GridCellIndex majorTiming, int index)
+    {
+        // The phase number comes from the same tsa array that JoinActiveIndices uses elsewhere to
+        // turn slot bits into phase numbers.
+        p.Number = majorTiming.Discharge().tsa()[index];
+        p.SGName = majorTiming.Discharge().asez()[index];
+        p.MinGreen = majorTiming.Discharge().asfa()[index];
+        p.VehExtension = majorTiming.Discharge().tsb()[index];
+        p.Max1 = majorTiming.Discharge().tsc()[index];
+        p.Yellow = majorTiming.Discharge().tsd()[index];
+        p.RedClearance = majorTiming.Discharge().tse()[index];
+        p.PedSGNumber = majorTiming.Discharge().asfc()[index];
+        p.Walk = majorTiming.Discharge().tsf()[index];
+        p.FDW = majorTiming.Discharge().tsg()[index];
+        p.BalanceMaxSpeed = majorTiming.Discharge().asff()[index];
+        p.IsStartUp = majorTiming.Discharge().asfb()[index];
+        p.IsMinRecalls = majorTiming.Discharge().asfd()[index];
+        p.IsMaxRecalls = majorTiming.Discharge().asfe()[index];
+        p.IsPedRecalls = majorTiming.Discharge().asfg()[index];
+        p.IsSoftRecall = majorTiming.Discharge().asfh()[index];
+        p.IsNSETypeRecall = majorTiming.Discharge().asfj()[index];
+        p.IsDualEntry = majorTiming.Discharge().asfi()[index];
+    }
+
+    public static void ApplyLegacyPhaseExtras(RBCPhase p, GridCellIndex majorTiming, int index)
+    {
+        p.Max2 = majorTiming.Storage().sdh()[index];
+        p.Max3 = majorTiming.Storage().sdi()[index];
+        p.MaxExt = majorTiming.Storage().sdj()[index];
+        p.RedRevert = majorTiming.Storage().sdq()[index];
+        p.CSMinGreen = majorTiming.Storage().sdr()[index];
+        p.AddedInitial = majorTiming.Storage().sdk()[index];
+        p.MaxInitial = majorTiming.Storage().sdl()[index];
+        p.MinGap = majorTiming.Storage().sdm()[index];
+        p.ReduceAfter = majorTiming.Storage().sdn()[index];
+        p.TTReduce = majorTiming.Storage().sdo()[index];
+        p.WalkExpand = majorTiming.Storage().arwx()[index];
+        p.WalkRest = majorTiming.Storage().arwy()[index];
+        p.DelayWalk = majorTiming.Storage().sdp()[index];
+        p.PedRecycle = majorTiming.Storage().arwz()[index];
+        p.PedScramble = majorTiming.Storage().arxa()[index];
+        p.YelLock = majorTiming.Storage().arxb()[index];
+        p.RedLock = majorTiming.Storage().arxc()[index];
+        p.NoTermCall = majorTiming.Storage().arxd()[index];
+        p.CondService = majorTiming.Storage().arxe()[index];
+        p.CNA = majorTiming.Storage().arxg()[index];
+    }
+
+    /// <summary>
+    /// Unlike ApplyLegacyPatternPhase, pattern is not range-checked here. It is passed straight to
+    /// both GetPattern calls.
+    /// </summary>
+    public static void ApplyLegacyPatternSettings(RBCPhase p, GridCellIndex majorTiming, int index, int pattern)
+    {
+        RBCPhasePattern pattern2 = p.GetPattern(pattern);
+        SignalTimingCalculator timingPlanSettings = majorTiming.GetPattern(pattern);
+        pattern2.Splits = timingPlanSettings.ArrivalTimes()[index];
+        pattern2.SplitsExt = timingPlanSettings.ArrivalTimes()[index];
+        pattern2.FloatingGreen = timingPlanSettings.LaneOffsets()[index];
+        pattern2.PermMinGreen = timingPlanSettings.SpeedLimits()[index];
+        pattern2.ForceOff = timingPlanSettings.StopLineDistances()[index];
+        pattern2.PermStart = timingPlanSettings.ClearanceTimes()[index];
+        pattern2.PermEnd = timingPlanSettings.RedTimes()[index];
+        pattern2.MinGreen = timingPlanSettings.GreenTimes()[index];
+        pattern2.AlternativeMax = timingPlanSettings.QueueLengths()[index];
+        pattern2.VehExt = timingPlanSettings.__nbea4e8de76c96a536df281f5()[index];
+        pattern2.TransitionMin = timingPlanSettings.MinGreens()[index];
+        pattern2.TransitionMax = timingPlanSettings.MaxGreens()[index];
+        pattern2.BalanceWFDelay = timingPlanSettings.SplitTimes()[index];
+        pattern2.BalanceWFNumStops = timingPlanSettings.__n4da583703491736acee853c9()[index];
+        pattern2.BalanceWFQueueLen = timingPlanSettings.CycleTimes()[index];
+        pattern2.Max2 = timingPlanSettings.BlockedLanes()[index];
+        pattern2.Max3 = timingPlanSettings.PhaseGreen()[index];
+        pattern2.FloatForceOff = timingPlanSettings.ActiveLanes()[index];
+        pattern2.Coordinated = timingPlanSettings.ForceOffFlags()[index];
+        pattern2.WalkRest = timingPlanSettings.CallFlags()[index];
+        pattern2.PedRecall = timingPlanSettings.RecallFlags()[index];
+        pattern2.MinRecall = timingPlanSettings.GapOutFlags()[index];
+        pattern2.MaxRecall = timingPlanSettings.MaxOutFlags()[index];
+        pattern2.NSEMaxRecall = timingPlanSettings.__nbea4e8de76c96a536df281f5()[index];
+        pattern2.VehOmit = timingPlanSettings.TurnAllowed()[index];
+        pattern2.PedOmit = timingPlanSettings.LeftTurnFlags()[index];
+        pattern2.MaxInhibit = timingPlanSettings.ConflictFlags()[index];
+        pattern2.Lead = timingPlanSettings.ProtectedFlags()[index];
+        pattern2.CNA = timingPlanSettings.__n4da583703491736acee853c9()[index];
+        pattern2.VehPedPermissive = timingPlanSettings.OverlapFlags()[index];
+    }
+
+    /// <summary>
+    /// Copies the transit-priority minimum greens at this phase's slot, three from Signs and one
+    /// from Sensors.
+    /// </summary>
+    public static void ApplyTspPhaseSettings(RBCPhase p, GridCellIndex majorTiming, int index)
+    {
+        p.TSPCoordinationMinGreen = majorTiming.Signs().gqf()[index];
+        p.TSPCoordinationRecoveryMinGreen = majorTiming.Signs().gqg()[index];
+        p.TSPCoordinationPriorityProgression = majorTiming.Signs().apqt()[index];
+        p.TSPFreeMinGreen = majorTiming.Sensors().uht()[index];
+    }
+
+    /// <summary>
+    /// Overlap membership is stored as sixteen bit flags per overlap. These are turned into
+    /// space-separated numbers, with most lists mapped through tsa and the negative-overlap list
+    /// mapped through atkg.
+    /// </summary>
+    public static void ApplyLegacyOverlap(RBCOverlapPhase p, GridCellIndex majorTiming, int index)
+    {
+        p.Number = majorTiming.Corridors().atkg()[index];
+        p.DelayGreen = majorTiming.Corridors().aagc()[index];
+        p.TrailGreen = majorTiming.Corridors().aagd()[index];
+        p.YellowClr = majorTiming.Corridors().aage()[index];
+        p.RedClr = majorTiming.Corridors().aagf()[index];
+        p.ParentPhase = JoinActiveIndices(majorTiming.Corridors().atkh()[index], majorTiming.Discharge().tsa(), 16, 1);
+        p.NegativeGreen = JoinActiveIndices(majorTiming.Corridors().atki()[index], majorTiming.Discharge().tsa(), 16, 1);
+        p.DelayEnable = JoinActiveIndices(majorTiming.Corridors().atkj()[index], majorTiming.Discharge().tsa(), 16, 1);
+        p.TrailEnable = JoinActiveIndices(majorTiming.Corridors().atkk()[index], majorTiming.Discharge().tsa(), 16, 1);
+        p.NegativeVehicle = JoinActiveIndices(majorTiming.Corridors().aagg()[index], majorTiming.Discharge().tsa(), 16, 1);
+        p.NegativeOverlap = JoinActiveIndices(majorTiming.Corridors().aagh()[index], majorTiming.Corridors().atkg(), 16, 1);
+    }
+
+    /// <summary>
+    /// Mode fields become display labels through the LabelExtensions lookups. The phase sets are
+    /// sixteen bit flags per detector, mapped to phase numbers through tsa.
+    /// </summary>
+    public static void ApplyLegacyVehDetector(RBCVehDetector v, GridCellIndex majorTiming, int index)
+    {
+        v.Number = majorTiming.Demand().ovd()[index];
+        v.Delay = majorTiming.Demand().Delay[index];
+        v.Extend = majorTiming.Demand().argw()[index];
+        v.CarryOver = majorTiming.Demand().ove()[index];
+        v.QueueLimit = majorTiming.Demand().argz()[index];
+        v.BalanceCallID = majorTiming.Demand().arhd()[index];
+        v.BalanceSubCallID = majorTiming.Demand().ovi()[index];
+        v.DetectorMode = AskPrimaryLabel(majorTiming.Demand(), majorTiming.Demand().ovf()[index]);
+        v.InitialMode = AskSecondaryLabel(majorTiming.Demand(), majorTiming.Demand().ovg()[index]);
+        v.Call = JoinActiveIndices(majorTiming.Demand().argx()[index], majorTiming.Discharge().tsa(), 16, 1);
+        v.YellowLock = JoinActiveIndices(majorTiming.Demand().arha()[index], majorTiming.Discharge().tsa(), 16, 1);
+        v.RedLock = JoinActiveIndices(majorTiming.Demand().arhb()[index], majorTiming.Discharge().tsa(), 16, 1);
+        v.ExtendPhases = JoinActiveIndices(majorTiming.Demand().arhc()[index], majorTiming.Discharge().tsa(), 16, 1);
+        v.XSwitchPhases = JoinActiveIndices(majorTiming.Demand().ovh()[index], majorTiming.Discharge().tsa(), 16, 1);
+    }
+
+    /// <summary>
+    /// Called phases are mapped through asfc and not tsa, so the list shows the numbers from that
+    /// array.
+    /// </summary>
+    public static void ApplyLegacyPedDetector(RBCPedDetector p, GridCellIndex majorTiming, int index)
+    {
+        p.Number = majorTiming.Tolerances().nvh()[index];
+        p.Call = JoinActiveIndices(majorTiming.Tolerances().arcb()[index], majorTiming.Discharge().asfc(), 16, 1);
+    }
+
+    /// <summary>
+    /// Queue detectors are numbered from one by slot. When GetAskValueAt gives no positive
+    /// detector, only Number is written and every other field keeps its previous value.
+    /// </summary>
+    public static void ApplyLegacyQueueDetector(RBCQueueDetector v, GridCellIndex majorTiming, int index)
+    {
+        v.Number = index + 1;
+        int who = GetAskValueAt(majorTiming.Demand(), majorTiming.Traffic().adfg()[index]);
+        if (who > 0)
+        {
+            v.DetectorNumber = who;
+            v.DelayOn = majorTiming.Traffic().adfh()[index];
+            v.DelayOff = majorTiming.Traffic().adfi()[index];
+            v.Control = DatPrimaryLabel(majorTiming.Traffic(), majorTiming.Traffic().adfj()[index]);
+            v.Action = DatSecondaryLabel(majorTiming.Traffic(), majorTiming.Traffic().adfk()[index]);
+            // The action's label decides how the raw value is rendered; see FormatPhaseToken for
+            // the cases.
+            v.ActionIndex = FormatPhaseToken(v.Action, majorTiming.Traffic().adfl()[index], index, majorTiming.Discharge().tsa());
+        }
+    }
+
+    /// <summary>
+    /// Rows are numbered from one by slot. The Index column depends on the hyz kind: kind 0 or a
+    /// raw index of 0 or less gives an empty cell, and kind 1 shows the raw index. Any other kind
+    /// is mapped through asfk. Example: kind 1 with index 3 shows "3".
+    /// </summary>
+    public static void ApplyLegacyScComm(RBCSCCommunication c, GridCellIndex majorTiming, int index)
+    {
+        c.Number = index + 1;
+        c.ChannelNumber = majorTiming.Timing().hyx()[index];
+        c.ConnectTo = ObPrimaryLabel(majorTiming.Timing(), majorTiming.Timing().hyz()[index]);
+        c.InOut = ObSecondaryLabel(majorTiming.Timing(), majorTiming.Timing().hyy()[index]);
+        int num = majorTiming.Timing().hyz()[index];
+        int num2 = majorTiming.Timing().Index[index];
+        c.Index = ((num == 0 || num2 <= 0) ? string.Empty : ((num != 1) ? majorTiming.Discharge().asfk(num2).ToString() : num2.ToString()));
+    }
+
+    /// <summary>
+    /// Preempt rows are numbered from one by slot. Bit-flag sets are mapped through tsa, asfc or
+    /// atkg according to their column.
+    /// </summary>
+    public static void ApplyLegacyPreempt(RBCPreempt p, GridCellIndex majorTiming, int index)
+    {
+        p.Number = index + 1;
+        p.Enabled = CdbPrimaryLabel(majorTiming.Incidents(), majorTiming.Incidents().xiu()[index]);
+        p.ExitMode = CdbSecondaryLabel(majorTiming.Incidents(), majorTiming.Incidents().xis()[index]);
+        p.ChangePhaseNext = CdbToggleLabel(majorTiming.Incidents(), majorTiming.Incidents().xit()[index]);
+        p.StartGreen = majorTiming.Incidents().xiw()[index];
+        p.StartWalk = majorTiming.Incidents().xix()[index];
+        p.StartPedClr = majorTiming.Incidents().xiy()[index];
+        p.ReserviceInSame = majorTiming.Incidents().xiz()[index];
+        p.ReserviceInAll = majorTiming.Incidents().xja()[index];
+        p.ServicePriority = majorTiming.Incidents().xiv()[index];
+        p.EnablePhases = JoinActiveIndices(majorTiming.Incidents().aswb()[index], majorTiming.Discharge().tsa(), 16, 1);
+        // Inputs have no number map, so bit i is shown as i+1. For example, bits 0 and 2 give "1
+        // 3".
+        p.PreemptInputs = JoinActiveIndices(majorTiming.Incidents().aswd()[index], null, 10, 1);
+        p.ZeroPhaseWalk = JoinActiveIndices(majorTiming.Incidents().aswf()[index], majorTiming.Discharge().asfc(), 16, 1);
+        p.ZeroPhasePedClr = JoinActiveIndices(majorTiming.Incidents().aswg()[index], majorTiming.Discharge().asfc(), 16, 1);
+        p.ZeroPhaseGreen = JoinActiveIndices(majorTiming.Incidents().aswh()[index], majorTiming.Discharge().tsa(), 16, 1);
+        p.ZeroOVLGreen = JoinActiveIndices(majorTiming.Incidents().aswi()[index], majorTiming.Corridors().atkg(), 16, 1);
+        p.TrackClearance1 = majorTiming.Routes().qeu()[index];
+        p.TC1VehPermit = JoinActiveIndices(majorTiming.Routes().arnt()[index], majorTiming.Discharge().tsa(), 16, 1);
+        p.TC1PedPermit = JoinActiveIndices(majorTiming.Routes().qev()[index], majorTiming.Discharge().asfc(), 16, 1);
+        p.TC1OvlPermit = JoinActiveIndices(majorTiming.Routes().qew()[index], majorTiming.Corridors().atkg(), 16, 1);
+        p.TrackClearance2 = majorTiming.Routes().arnv()[index];
+        p.TC2VehPermit = JoinActiveIndices(majorTiming.Routes().qex()[index], majorTiming.Discharge().tsa(), 16, 1);
+        p.TC2PedPermit = JoinActiveIndices(majorTiming.Routes().qey()[index], majorTiming.Discharge().asfc(), 16, 1);
+        p.TC2OvlPermit = JoinActiveIndices(majorTiming.Routes().qez()[index], majorTiming.Corridors().atkg(), 16, 1);
+        p.DwellVehPermit = JoinActiveIndices(majorTiming.Vehicles().qlx()[index], majorTiming.Discharge().tsa(), 16, 1);
+        p.DwellPedPermit = JoinActiveIndices(majorTiming.Vehicles().qly()[index], majorTiming.Discharge().asfc(), 16, 1);
+        p.DwellOvlPermit = JoinActiveIndices(majorTiming.Vehicles().qlz()[index], majorTiming.Corridors().atkg(), 16, 1);
+        p.ExitVehPermit = JoinActiveIndices(majorTiming.Vehicles().qma()[index], majorTiming.Discharge().tsa(), 16, 1);
+        p.ExitPedPermit = JoinActiveIndices(majorTiming.Vehicles().qmb()[index], majorTiming.Discharge().asfc(), 16, 1);
+        p.DetectorType = BybPrimaryLabel(majorTiming.Speeds(), majorTiming.Speeds().wdx()[index]);
+        p.DelayCallTime = majorTiming.Speeds().wdy()[index];
+        p.CheckOutLimitTime = majorTiming.Speeds().wdz()[index];
+        p.Lateness = majorTiming.Speeds().web()[index];
+        p.CallingPoint = majorTiming.Speeds().asra()[index];
+        p.LockedCall = BybSecondaryLabel(majorTiming.Speeds(), majorTiming.Speeds().wea()[index]);
+        p.Presence = majorTiming.Speeds().wdu()[index];
+        p.CheckIn = majorTiming.Speeds().wdv()[index];
+        p.CheckOut = majorTiming.Speeds().wdw()[index];
+    }
+
+    /// <summary>
+    /// Both alternate-sequence settings are labelled with the same BjhPrimaryLabel lookup.
+    /// </summary>
+    public static void ApplyLegacyTransitGlobal(RBCTransitGlobal p, GridCellIndex majorTiming)
+    {
+        p.DetectorSlack = majorTiming.Events().swq();
+        p.DetectorThreshold = majorTiming.Events().swr();
+        p.FreeAltSequence = BjhPrimaryLabel(majorTiming.Events(), majorTiming.Events().sws());
+        p.CoordAltSequence = BjhPrimaryLabel(majorTiming.Events(), majorTiming.Events().swt());
+    }
+
+    /// <summary>
+    /// Transit signal groups are numbered from 301 upward by slot, so slot 0 is 301. They are used
+    /// as a signal group only when abnl is positive.
+    /// </summary>
+    public static void ApplyLegacyTransitSg(RBCTransitSG item, GridCellIndex majorTiming, int index)
+    {
+        item.Number = index + 301;
+        item.UseAsSG = (majorTiming.Weather().abnl()[index] > 0) ? true : false;
+        item.MinGreen = majorTiming.Weather().atqp()[index];
+        item.Yellow = majorTiming.Weather().atqq()[index];
+        item.RedClearance = majorTiming.Weather().atqs()[index];
+        item.AdvancedCallTime = majorTiming.Weather().atqr()[index];
+        item.Extension = majorTiming.Weather().atqt()[index];
+        item.AdvancedCallTime = majorTiming.Weather().atqr()[index];
+        item.CallMode = CtyPrimaryLabel(majorTiming.Weather(), majorTiming.Weather().abno()[index]);
+        item.Priority = majorTiming.Weather().abnp()[index];
+        item.ReserviceSame = majorTiming.Weather().abnq()[index];
+        item.ReserviceAll = majorTiming.Weather().abnr()[index];
+        item.ParentPhase = JoinActiveIndices(majorTiming.Weather().atqo()[index], majorTiming.Discharge().tsa(), 16, 1);
+        item.NoCallPhase = JoinActiveIndices(majorTiming.Weather().abnm()[index], majorTiming.Discharge().tsa(), 16, 1);
+        item.PriorityPhase = JoinActiveIndices(majorTiming.Weather().abnn()[index], majorTiming.Discharge().tsa(), 16, 1);
+        item.CoordExtendLimit = majorTiming.Lanes().aqmc()[index];
+        item.CoordPriorityMode = AcmPrimaryLabel(majorTiming.Lanes(), majorTiming.Lanes().aqmb()[index]);
+        item.CoordPedPhaseOmits = JoinActiveIndices(majorTiming.Lanes().kzr()[index], majorTiming.Discharge().asfc(), 16, 1);
+        item.CoordVehiclePhaseOmits = JoinActiveIndices(majorTiming.Lanes().kzq()[index], majorTiming.Discharge().tsa(), 16, 1);
+        item.FreeExtendLimit = majorTiming.Costs().ataf()[index];
+        item.FreePriorityMode = CglPrimaryLabel(majorTiming.Costs(), majorTiming.Costs().atae()[index]);
+        item.FreeRecoveryMode = CglSecondaryLabel(majorTiming.Costs(), majorTiming.Costs().yei()[index]);
+        item.FreePedPhaseOmits = JoinActiveIndices(majorTiming.Costs().yeh()[index], majorTiming.Discharge().asfc(), 16, 1);
+        item.FreeVehiclePhaseOmits = JoinActiveIndices(majorTiming.Costs().yeg()[index], majorTiming.Discharge().tsa(), 16, 1);
+    }
+
+    /// <summary>
+    /// Rows are numbered from one by slot. The phase call set maps through tsa, while the two sets
+    /// without a map use fixed offsets.
+    /// </summary>
+    public static void ApplyLegacyTransitDetector(RBCTransitDetector p, GridCellIndex majorTiming, int index)
+    {
+        p.Number = index + 1;
+        p.DetectorType = CncPrimaryLabel(majorTiming.Reports(), majorTiming.Reports().zwd()[index]);
+        p.CheckoutMode = CncSecondaryLabel(majorTiming.Reports(), majorTiming.Reports().atiu()[index]);
+        p.DelayTime = majorTiming.Reports().atip()[index];
+        p.ExtendTime = majorTiming.Reports().atis()[index];
+        p.TravelTime = majorTiming.Reports().TravelTime[index];
+        p.TravelTimeSlack = majorTiming.Reports().atiq()[index];
+        p.AdjustStep = majorTiming.Reports().zwe()[index];
+        p.AdjustMax = majorTiming.Reports().zwf()[index];
+        p.Lateness = majorTiming.Reports().zwg()[index];
+        p.CheckoutLimit = majorTiming.Reports().atit()[index];
+        p.CallingPoint = majorTiming.Reports().atir()[index];
+        p.PresenceNumber = majorTiming.Reports().zwh()[index];
+        p.CheckinNumber = majorTiming.Reports().zwi()[index];
+        p.CheckoutNumber = majorTiming.Reports().zwj()[index];
+        p.Call = JoinActiveIndices(majorTiming.Reports().zwa()[index], majorTiming.Discharge().tsa(), 16, 1);
+        // Eight bits offset by 301, so bit 2 appears as "303" and matches the transit signal-group
+        // numbering above.
+        p.CallLRV = JoinActiveIndices(majorTiming.Reports().zwb()[index], null, 8, 301);
+        // A zero offset shows the raw bit position, so bit 2 appears as "2".
+        p.CheckOut = JoinActiveIndices(majorTiming.Reports().zwc()[index], null, 8, 0);
+    }
+
+    /// <summary>
+    /// Fills the sixteen sequence columns from row index of the signal table. A value of 0 or less
+    /// gives an empty cell, and a positive value is mapped through asfk.
+    /// </summary>
+    public static void ApplyLegacySequence(RBCSequence p, GridCellIndex majorTiming, int index)
+    {
+        p.P1 = ((majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 0] > 0) ? majorTiming.Discharge().asfk(majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 0]).ToString() : string.Empty);
+        p.P2 = ((majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 1] > 0) ? majorTiming.Discharge().asfk(majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 1]).ToString() : string.Empty);
+        p.P3 = ((majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 2] > 0) ? majorTiming.Discharge().asfk(majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 2]).ToString() : string.Empty);
+        p.P4 = ((majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 3] > 0) ? majorTiming.Discharge().asfk(majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 3]).ToString() : string.Empty);
+        p.P5 = ((majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 4] > 0) ? majorTiming.Discharge().asfk(majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 4]).ToString() : string.Empty);
+        p.P6 = ((majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 5] > 0) ? majorTiming.Discharge().asfk(majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 5]).ToString() : string.Empty);
+        p.P7 = ((majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 6] > 0) ? majorTiming.Discharge().asfk(majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 6]).ToString() : string.Empty);
+        p.P8 = ((majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 7] > 0) ? majorTiming.Discharge().asfk(majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 7]).ToString() : string.Empty);
+        p.P9 = ((majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 8] > 0) ? majorTiming.Discharge().asfk(majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 8]).ToString() : string.Empty);
+        p.P10 = ((majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 9] > 0) ? majorTiming.Discharge().asfk(majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 9]).ToString() : string.Empty);
+        p.P11 = ((majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 10] > 0) ? majorTiming.Discharge().asfk(majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 10]).ToString() : string.Empty);
+        p.P12 = ((majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 11] > 0) ? majorTiming.Discharge().asfk(majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 11]).ToString() : string.Empty);
+        p.P13 = ((majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 12] > 0) ? majorTiming.Discharge().asfk(majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 12]).ToString() : string.Empty);
+        p.P14 = ((majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 13] > 0) ? majorTiming.Discharge().asfk(majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 13]).ToString() : string.Empty);
+        p.P15 = ((majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 14] > 0) ? majorTiming.Discharge().asfk(majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 14]).ToString() : string.Empty);
+        p.P16 = ((majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 15] > 0) ? majorTiming.Discharge().asfk(majorTiming.Signals().__nc4ab5376b4a28209e4276b59()[index, 15]).ToString() : string.Empty);
+    }
+
+    /// <summary>
+    /// Normalises one schedule row by comparing it with localized marker strings. A pattern equal
+    /// to the maximum marker becomes the normal marker. A row with the normal pattern and the
+    /// maximum start time is then cleared, but only when the scheduler has at least one entry.
+    /// Because the two checks run in order, a row whose pattern and start time both hold the
+    /// maximum marker is cleared.
+    /// </summary>
+    public static void ClampPatternSchedule(RBCPatternSchedule p, int patternSchedulerCount)
+    {
+        if (p.PatternNumber == LocalizationHelper.GetLocalizedString("ExtractPatternSchedules.PatternMaxValue"))
+        {
+            p.PatternNumber = LocalizationHelper.GetLocalizedString("ExtractPatternSchedules.PatternNormal");
+        }
+
+        if (p.PatternNumber == LocalizationHelper.GetLocalizedString("ExtractPatternSchedules.PatternNormal") && p.PatternStartTime == LocalizationHelper.GetLocalizedString("ExtractPatternSchedules.PatternMaxValue") && patternSchedulerCount > 0)
+        {
+            p.PatternStartTime = string.Empty;
+            p.PatternNumber = string.Empty;
+        }
+    }
+
+    /// <summary>
+    /// Renders a queue-detector action value for a slot. A slot outside 0 to 15 or an empty label
+    /// gives an empty string.
+    /// </summary>
+    public static string FormatPhaseToken(string value, int rawInterval, int zeroBasedIndex, int[] map)
+    {
+        if (zeroBasedIndex < 0 || zeroBasedIndex >= 16 || string.IsNullOrEmpty(value))
+        {
+            return string.Empty;
+        }
+
+        string text = value;
+        string result;
+        switch (text)
+        {
+            case "PHASESIGNALGROUP":
+            case "PHASEINTERVALNO":
+                {
+                    // rawInterval is one-based into map. Example: 3 gives map[2], and 0 or values
+                    // beyond the map give an empty string. map must be non-null for these labels.
+                    if (rawInterval <= 0 || rawInterval > map.Length)
+                    {
+                        result = string.Empty;
+                        break;
+                    }
+
+                    int num = map[rawInterval - 1];
+                    result = num.ToString() ?? "";
+                    break;
+                }
+            case "DYNAMICPRESENCE":
+                {
+                    // Dynamic presence numbers follow the 301-based transit numbering, so 2 gives
+                    // "303".
+                    int num2 = rawInterval + 301;
+                    result = num2.ToString() ?? "";
+                    break;
+                }
+            case "DETECTORPHASE":
+                // Chooses one of three fixed text values: one for 1, one for 2 and a third for
+                // anything else.
+                switch (rawInterval)
+                {
+                    case 1:
+                        result = RuntimeGuard.Lookup(1924353347);
+                        break;
+                    case 2:
+                        result = RuntimeGuard.Lookup(1924353715);
+                        break;
+                    default:
+                        result = RuntimeGuard.Lookup(1924631050);
+                        break;
+                }
+
+                break;
+            default:
+                result = string.Empty;
+                break;
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// Lists the set bit positions among the first length entries of bits, separated by single
+    /// spaces. Each position is mapped through decodeMap when one is given, and otherwise has
+    /// reportIndexOffset added. Example: bits set at 0 and 3 with no map and offset 1 give "1 4".
+    /// No set bits give an empty string. bits, and decodeMap when present, must hold at least
+    /// length entries.
+    /// </summary>
+    public static string JoinActiveIndices(bool[] bits, int[] decodeMap, int length, int reportIndexOffset)
+    {
+        string text = string.Empty;
+        List<int> list = new List<int>();
+        for (int i = 0; i < length; i++)
+        {
+            if (bits[i])
+            {
+                list.Add(i);
+            }
+        }
+
+        foreach (int item in list)
+        {
+            if (decodeMap != null)
+            {
+                text = text + decodeMap[item] + " ";
+            }
+            else
+            {
+                text = text + (item + reportIndexOffset) + " ";
+            }
+        }
+
+        // Removes the trailing space that every appended item leaves.
+        if (text.EndsWith(" "))
+        {
+            text = text.Substring(0, text.Length - 1);
+        }
+
+        return text;
+    }
+
+    /// <summary>
+    /// Routes this thread's loader progress messages through a new scope that holds stateSink and
+    /// the sink it replaces. Disposing the returned object runs the scope's Restore. Captures
+    /// should be disposed in reverse order of creation, because each scope remembers only the sink
+    /// that was active when it began.
+    /// </summary>
+    internal static IDisposable BeginLogCapture(Action<string> stateSink)
+    {
+        LogRedirectScope scope = new LogRedirectScope();
+        scope.LogAction = stateSink;
+        scope.PreviousLogSink = logSink;
+        scope.Depth = 0;
+        logSink = new Action<string>(scope.Forward);
+        return new ActionDisposable(new Action(scope.Restore));
+    }
+
+    /// <summary>
+    /// Resolves the controller file to an absolute path and returns the cached parse when the path
+    /// and signal type are unchanged. Otherwise it reads and parses the file and applies pattern
+    /// timing to the controller. The whole check-and-load runs under the controller's cache-entry
+    /// lock, so concurrent calls for one controller parse the file only once.
+    /// </summary>
+    internal static ConversionContext LoadControllerCached(VISSIMSignalController controller, string simFileFolder, int? resolvedPatternNumber)
+    {
+        string text = GetControllerFilePath(controller, simFileFolder);
+        if (string.IsNullOrWhiteSpace(text))
+        {
+            throw new InvalidDataException(LocalizationHelper.GetLocalizedString("GetVapData.NotFind"));
+        }
+
+        // Relative paths need a simulation folder to resolve against. Rooted paths are used as
+        // they are.
+        if (!Path.IsPathRooted(text))
+        {
+            if (string.IsNullOrWhiteSpace(simFileFolder))
+            {
+                throw new InvalidDataException(LocalizationHelper.GetLocalizedString("XMLFileNoAssign"));
+            }
+
+            text = Path.Combine(simFileFolder, text);
+        }
+
+        // Normalising to a full path lets different spellings of the same file, such as
+        // "a\..\b.json" and "b.json", hit the same cache entry.
+        text = Path.GetFullPath(text);
+        ControllerCacheEntry cacheEntry = controllerCache.GetValue(controller, (VISSIMSignalController signalController) => new ControllerCacheEntry());
+
+        lock (cacheEntry)
+        {
+            // A cache hit needs loaded data, the same signal type and the same path, with path
+            // case ignored. Changing the controller type therefore forces a reparse even for the
+            // same file.
+            if (cacheEntry.LoadedData != null && cacheEntry.SignalType == controller.SignalType && string.Equals(cacheEntry.FilePath, text, StringComparison.OrdinalIgnoreCase))
+            {
+                // Timing is reapplied only when a pattern value is given and differs from the one
+                // last applied. A null request on a hit leaves the controller's current timing as
+                // it is.
+                bool flag = resolvedPatternNumber.HasValue && cacheEntry.LoadedOffset != resolvedPatternNumber;
+                if (flag)
+                {
+                    ApplyLoadedTiming(controller, cacheEntry, cacheEntry.LoadedData, resolvedPatternNumber);
+                }
+
+                return cacheEntry.LoadedData;
+            }
+
+            // Cleared before parsing so that a load which throws leaves the controller marked as
+            // having no loaded timing.
+            controller.HasLoadedTiming = false;
+            logSink?.Invoke(string.Format(LocalizationHelper.GetLocalizedString("AppTimingContext.LoadingFileFormat"), controller.ID, Path.GetFileName(text)));
+            ConversionContext loadedControllerData = new ConversionContext();
+            switch (controller.SignalType)
+            {
+                default:
+                    throw new InvalidDataException(LocalizationHelper.GetLocalizedString("GetVapData.NotSupportController"));
+                case VISSIMSignalControllerType.RINGBARRIERCONTROLLER:
+                    // The raw JSON tree is kept alongside the typed model in the returned context.
+                    loadedControllerData.JsonRoot = JObject.Parse(File.ReadAllText(text));
+                    loadedControllerData.ControllerConfig = ((JToken)loadedControllerData.JsonRoot).ToObject<VisualSource>();
+                    // A JSON file that parses but has no Controller section is rejected, so a
+                    // later BuildRbcPhases call never sees a null Controller from this path.
+                    if (loadedControllerData.ControllerConfig?.Controller == null)
+                    {
+                        throw new InvalidDataException(LocalizationHelper.GetLocalizedString("ValidFile") + text + LocalizationHelper.GetLocalizedString("GetVapData.NotSupportPRBC"));
+                    }
+
+                    break;
+                case VISSIMSignalControllerType.TRAFFICACTUATEDCONTROLLER:
+                case VISSIMSignalControllerType.TRAFFICADAPTIVECONTROLLER:
+                    loadedControllerData.ControllerData = CorridorFileLoader.LoadFromFile(text);
+                    break;
+            }
+
+            // Cache fields are written only after timing is applied successfully. A failed load
+            // leaves the entry's previous path and data, so the next call with the new path misses
+            // again and retries.
+            ApplyLoadedTiming(controller, cacheEntry, loadedControllerData, resolvedPatternNumber);
+            cacheEntry.FilePath = text;
+            cacheEntry.SignalType = controller.SignalType;
+            cacheEntry.LoadedData = loadedControllerData;
+            return loadedControllerData;
+        }
+    }
+
+    /// <summary>
+    /// Writes cycle length, offset and coordination onto the controller. For JSON controllers, a
+    /// requested value is looked up as a time in the pattern schedule and the resulting pattern's
+    /// timing is used. With no request, the time-0 pattern is used. Legacy controllers always use
+    /// their default pattern and ignore the request.
+    /// </summary>
+    private static void ApplyLoadedTiming(VISSIMSignalController controller, ControllerCacheEntry context, ConversionContext loadedData, int? resolvedPatternNumber)
+    {
+        Tuple<double, double, bool> tuple = ((loadedData.ControllerConfig != null) ? (resolvedPatternNumber.HasValue ? GetPatternTiming(loadedData.ControllerConfig, FindPatternScheduleIndex(loadedData.ControllerConfig, resolvedPatternNumber.Value)) : GetInitialPatternTiming(loadedData.ControllerConfig)) : GetLegacyPatternTiming(loadedData.ControllerData));
+        controller.CycleLength = tuple.Item1;
+        controller.OffSet = tuple.Item2;
+        controller.IsCoordinated = tuple.Item3;
+        controller.HasLoadedTiming = true;
+        // Records the request, or null when none was given, so LoadControllerCached can tell
+        // whether a cache hit needs this step again.
+        context.LoadedOffset = resolvedPatternNumber;
+    }
+
+    /// <summary>
+    /// Dropping the entry forces the next LoadControllerCached call to reread and reparse the file.
+    /// </summary>
+    internal static void ClearLoadedTiming(VISSIMSignalController controller)
+    {
+        controllerCache.Remove(controller);
+        controller.HasLoadedTiming = false;
+    }
+
+    private sealed partial class LogRedirectScope
+    {
+        /// <summary>
+        /// The sink that was passed to BeginLogCapture.
+        /// </summary>
+        public Action<string> LogAction;
+
+        /// <summary>
+        /// Starts at 0 when a capture begins.
+        /// </summary>
+        public int Depth;
+
+        /// <summary>
+        /// The sink that was active before this capture, kept so it can be put back.
+        /// </summary>
+        public Action<string> PreviousLogSink;
+    }
+
+    /// <summary>
+    /// Runs the given action once for each Dispose call, with no guard against running it twice.
+    /// </summary>
+    private sealed class ActionDisposable : IDisposable
+    {
+        private readonly Action disposeAction;
+
+        internal ActionDisposable(Action action)
+        {
+            disposeAction = action;
+        }
+
+        public void Dispose()
+        {
+            disposeAction();
+        }
+    }
+
+    /// <summary>
+    /// Per-controller cache state, guarded by locking the entry itself in LoadControllerCached.
+    /// </summary>
+    private sealed class ControllerCacheEntry
+    {
+        /// <summary>
+        /// Full, normalised path of the parsed file, compared case-insensitively.
+        /// </summary>
+        internal string FilePath;
+
+        /// <summary>
+        /// Signal type at parse time. A change forces a reparse because JSON and legacy files load
+        /// into different models.
+        /// </summary>
+        internal VISSIMSignalControllerType SignalType;
+
+        internal ConversionContext LoadedData;
+
+        /// <summary>
+        /// The pattern value last applied to the controller. Null means the default pattern was
+        /// applied.
+        /// </summary>
+        internal int? LoadedOffset;
+    }
+}

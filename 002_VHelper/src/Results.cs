@@ -1,0 +1,667 @@
+/*
+ * Turns simulation result rows into the rows shown for one requested run, backed by a fixed,
+ * ordered table of processing stages whose name, file and row handlers come from shared delegate
+ * caches. SelectRunRows splits rows with two predicates and then either relabels them, filters
+ * them to one run, or merges runs group by group. AverageRows reduces rows to one row whose
+ * numeric columns hold rounded means. Small context objects carry the run key or column name into
+ * LINQ queries through their own members. Separate helpers find the output folder, build unit
+ * labels and metric/imperial conversions from the network's 0/1 settings, and hold solver
+ * parameters with defaults.
+ */
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using VHelper;
+using VHelper.Api;
+using Views;
+
+/// <summary>
+/// Event data pairing a NetworkObjectKind, read through GetSender, with any item; both are set once
+/// in the constructor and have no public setter.
+/// </summary>
+public sealed class ItemEventArgs3 : EventArgs
+{
+    public ItemEventArgs3(NetworkObjectKind kind, object item)
+    {
+        SetSender(kind);
+        Item = item;
+    }
+
+    public NetworkObjectKind GetSender()
+    {
+        return sender;
+    }
+
+    private void SetSender(NetworkObjectKind value)
+    {
+        sender = value;
+    }
+
+    public object Item
+    {
+        get
+        {
+            return item;
+        }
+
+        private set
+        {
+            item = value;
+        }
+    }
+
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    private NetworkObjectKind sender;
+
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    private object item;
+}
+
+internal static partial class ResultProcessor
+{
+    /// <summary>
+    /// Ordered table of six stages, which GetStageNames reports in this order. Only the first two
+    /// set ExtractKey; the rest keep the default given on the field declaration.
+    /// </summary>
+    private static readonly ProcessingStage[] stages =
+    [
+        new ProcessingStage
+        {
+            Name = RuntimeGuard.Lookup(1924532520),
+            ProcessFile = DelegateCache.Instance.Stage1File,
+            ProcessRows = DelegateCache.Instance.Stage1Rows,
+            ExtractKey = DelegateCache.Instance.Stage1Key
+        },
+        new ProcessingStage
+        {
+            Name = RuntimeGuard.Lookup(1924533100),
+            ProcessFile = DelegateCache.Instance.Stage2File,
+            ProcessRows = DelegateCache.Instance.Stage2Rows,
+            ExtractKey = DelegateCache.Instance.Stage2Key
+        },
+        new ProcessingStage
+        {
+            Name = RuntimeGuard.Lookup(1924544711),
+            ProcessFile = DelegateCache.Instance.Stage3File,
+            ProcessRows = DelegateCache.Instance.Stage3Rows
+        },
+        new ProcessingStage
+        {
+            Name = RuntimeGuard.Lookup(1924534565),
+            ProcessFile = DelegateCache.Instance.Stage4File,
+            ProcessRows = DelegateCache.Instance.Stage4Rows
+        },
+        new ProcessingStage
+        {
+            Name = RuntimeGuard.Lookup(1924534550),
+            ProcessFile = DelegateCache.Instance.Stage5File,
+            ProcessRows = DelegateCache.Instance.Stage5Rows
+        },
+        new ProcessingStage
+        {
+            Name = RuntimeGuard.Lookup(1924534540),
+            ProcessFile = DelegateCache.Instance.Stage6File,
+            ProcessRows = DelegateCache.Instance.Stage6Rows
+        }
+    ];
+
+    internal static IReadOnlyList<string> GetStageNames()
+    {
+        // Copies into a new list, so callers cannot change the stages array through the returned
+        // list.
+        return stages.Select(DelegateCache.Instance.StageNameSelector).ToList();
+    }
+
+    /// <summary>
+    /// Logging and reporting are independent: a result with an error and a description is both
+    /// logged and added to messages, and one with neither leaves no trace.
+    /// </summary>
+    internal static void CollectResultMessage(ErrorResult result, List<string> messages)
+    {
+        if (result.Error != null)
+        {
+            AppUtilities.Log.Error(result.Error, result.Source);
+        }
+
+        var message = result.Describe();
+        if (message != null)
+        {
+            messages.Add(message);
+        }
+    }
+
+    /// <summary>
+    /// Picks the rows for one run key. The two predicates are applied separately, so a row matching
+    /// neither is dropped and a row matching both lands in both lists.
+    /// </summary>
+    private static List<ResultRow> SelectRunRows(ProcessingStage stage, List<ResultRow> rows, string runKey, List<string> messages)
+    {
+        var context = new StageContext
+        {
+            runKey = runKey,
+            stage = stage
+        };
+        var primaryRows = rows.Where(DelegateCache.Instance.RowPredicate).ToList();
+        var otherRows = rows.Where(DelegateCache.Instance.RowPredicateAlt).ToList();
+        // For this key, primary rows get the same Run label that AverageRows writes and are
+        // returned after all other rows, so both sets come back together.
+        if (context.runKey == RuntimeGuard.Lookup(1924534635))
+        {
+            foreach (var row in primaryRows)
+            {
+                // Changes the caller's row objects in place, not copies.
+                row.Run = RuntimeGuard.Lookup(1924545232);
+            }
+
+            return otherRows.Concat(primaryRows).ToList();
+        }
+
+        // Any key other than the averaged label selects a single run through context.MatchesRun
+        // over otherRows only; primary rows are ignored.
+        if (context.runKey != RuntimeGuard.Lookup(1924545232))
+        {
+            var matching = otherRows.Where(context.MatchesRun).ToList();
+            // The message naming the distinct keys present is added only when rows existed but
+            // none matched; empty input returns an empty list without a message. Example: three
+            // rows spread over two keys and an unmatched requested key give an empty list and a
+            // message naming both keys.
+            if (matching.Count == 0 && otherRows.Count > 0)
+            {
+                messages.Add(RuntimeGuard.Lookup(1924545507) + context.runKey + RuntimeGuard.Lookup(1924545496) + string.Join(RuntimeGuard.Lookup(1924542309), otherRows.Select(DelegateCache.Instance.RowStringKeySelector).Distinct()) + RuntimeGuard.Lookup(1924545334));
+            }
+
+            return matching;
+        }
+
+        // For the averaged label, existing primary rows take precedence and are returned
+        // relabelled; only when there are none are other rows grouped by context.GroupKey, and
+        // each group becomes one row through GroupToRow.
+        if (primaryRows.Count > 0)
+        {
+            foreach (var row in primaryRows)
+            {
+                row.Run = RuntimeGuard.Lookup(1924545232);
+            }
+
+            return primaryRows;
+        }
+
+        return otherRows.GroupBy(context.GroupKey).Select(DelegateCache.Instance.GroupToRow).ToList();
+    }
+
+    /// <summary>
+    /// Builds one row carrying the first row's object id and times plus the averaged Run label.
+    /// rows must be non-empty, because rows[0] throws otherwise; columns come from the first row
+    /// only, so a column present only in later rows is dropped.
+    /// </summary>
+    private static ResultRow AverageRows(List<ResultRow> rows)
+    {
+        var first = rows[0];
+        var result = new ResultRow
+        {
+            ObjectId = first.ObjectId,
+            Run = RuntimeGuard.Lookup(1924545232),
+            StartTime = first.StartTime,
+            EndTime = first.EndTime
+        };
+        foreach (var key in first.Values.Keys)
+        {
+            var column = new ColumnContext
+            {
+                columnName = key
+            };
+            var value = first.Values[column.columnName];
+            // Strings, booleans and four named columns are copied from the first row unchanged;
+            // values in later rows for these columns are ignored.
+            var keepAsIs = value is string || value is bool || column.columnName == RuntimeGuard.Lookup(1924531688) || column.columnName == RuntimeGuard.Lookup(1924533870) || column.columnName == RuntimeGuard.Lookup(1924532656) || column.columnName == RuntimeGuard.Lookup(1924532623);
+            if (keepAsIs)
+            {
+                result.Values[column.columnName] = value;
+            }
+            else
+            {
+                // Each row's value is read through column.ValueOf, filtered by ObjectPredicate and
+                // converted to double, so filtered rows do not count toward the mean. Example: 10,
+                // 11 and one filtered value give 10.5. If every value is filtered out, the column
+                // becomes null instead of Average throwing on an empty list.
+                var numbers = rows.Select(column.ValueOf).Where(DelegateCache.Instance.ObjectPredicate).Select(DelegateCache.Instance.ObjectToDouble).ToList();
+                result.Values[column.columnName] = numbers.Count == 0 ? null : Math.Round(numbers.Average(), 3);
+            }
+        }
+
+        return result;
+    }
+
+    internal static string ResolveOutputDirectory(NetworkImportSettings settings, out bool hasFiles)
+    {
+        // The evaluation output directory is passed as null when VISSIMEval is null.
+        var directory = SqliteHelper.BuildOutputPath(settings.fileName, settings.network.VISSIMEval?.OutputDirectory);
+        // hasFiles is true only if the folder exists and at least one file matches the search
+        // pattern; Any stops the enumeration at the first match.
+        hasFiles = Directory.Exists(directory) && Directory.EnumerateFiles(directory, RuntimeGuard.Lookup(1924534946)).Any();
+        return directory;
+    }
+
+    internal static string FormatOutputPath(string name)
+    {
+        // Wraps name between two fixed strings; a null name adds nothing, since string
+        // concatenation treats null as empty.
+        return RuntimeGuard.Lookup(1924534935) + name + RuntimeGuard.Lookup(1924535029);
+    }
+
+    /// <summary>
+    /// A unit setting of 1 picks one label and any other value, not only 0, picks the other,
+    /// whereas UnitConverter throws for values other than 0 or 1. The distance and speed labels use
+    /// the same lookups as DistanceUnitLabel and SpeedUnitLabel, so a given setting yields the same
+    /// text here and there.
+    /// </summary>
+    private static Dictionary<string, string> BuildUnitLabels(VISSIMNetwork network)
+    {
+        return new Dictionary<string, string>
+        {
+            [RuntimeGuard.Lookup(1924531885)] = network.ShortDistanceUnit == 1 ? RuntimeGuard.Lookup(1924532095) : RuntimeGuard.Lookup(1924532087),
+            [RuntimeGuard.Lookup(1924544633)] = network.SpeedUnit == 1 ? RuntimeGuard.Lookup(1924532401) : RuntimeGuard.Lookup(1924532044),
+            [RuntimeGuard.Lookup(1924534029)] = network.LongDistanceUnit == 1 ? RuntimeGuard.Lookup(1924532037) : RuntimeGuard.Lookup(1924532050),
+            [RuntimeGuard.Lookup(1924535206)] = RuntimeGuard.Lookup(1924535211)
+        };
+    }
+
+    /// <summary>
+    /// A null run becomes an empty string; when a name appears twice in values, the later tuple
+    /// overwrites the earlier one.
+    /// </summary>
+    private static ResultRow CreateRow(string objectId, string run, int startTime, int? endTime, params (string, object)[] values)
+    {
+        var row = new ResultRow
+        {
+            ObjectId = objectId,
+            Run = run ?? string.Empty,
+            StartTime = startTime,
+            EndTime = endTime
+        };
+        foreach (var (name, value) in values)
+        {
+            row.Values[name] = value;
+        }
+        return row;
+    }
+
+    private static string FormatNumber(long value)
+    {
+        // The invariant culture keeps the text the same whatever the current thread's culture.
+        return value.ToString(CultureInfo.InvariantCulture);
+    }
+
+    private static double RoundValue(double value)
+    {
+        // Three decimals, the same precision AverageRows uses; Math.Round rounds midpoints to the
+        // even digit by default.
+        return Math.Round(value, 3);
+    }
+
+    private static double? RoundValue(double? value)
+    {
+        // null passes through unchanged.
+        return value.HasValue ? Math.Round(value.Value, 3) : (double? )null;
+    }
+
+    private sealed partial class StageContext
+    {
+        /// <summary>
+        /// Run key that MatchesRun compares against; it must be set before the context is used in a
+        /// query.
+        /// </summary>
+        public string runKey;
+
+        public ProcessingStage stage;
+    }
+
+    private sealed partial class ProcessingStage
+    {
+        internal string Name;
+
+        /// <summary>
+        /// Takes the network data, a string and a file, and reports its outcome as an ErrorResult
+        /// that CollectResultMessage can log and collect.
+        /// </summary>
+        internal Func<NetworkData, string, VHelperFile, ErrorResult> ProcessFile;
+
+        internal Func<NetworkData, IEnumerable<ResultRow>> ProcessRows;
+
+        /// <summary>
+        /// Default key selector for stages that do not set one, taken from a single shared
+        /// instance.
+        /// </summary>
+        internal Func<ResultRow, string> ExtractKey = StageDelegates.Instance.KeySelector;
+
+        internal sealed partial class StageDelegates
+        {
+            public static readonly StageDelegates Instance = new StageDelegates();
+        }
+    }
+
+    private sealed partial class DelegateCache
+    {
+        public static readonly DelegateCache Instance = new DelegateCache();
+    }
+
+    private sealed partial class ColumnContext
+    {
+        /// <summary>
+        /// Column name read by ValueOf; AverageRows creates one context per column, so each query
+        /// sees its own name.
+        /// </summary>
+        public string columnName;
+    }
+}
+
+/// <summary>
+/// Mutable solver parameters with defaults; no setter checks its value, so zero, negative or NaN
+/// values are stored as given.
+/// </summary>
+internal sealed class SimulationSettings
+{
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    private int maxIterations = 2000;
+
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    private double startValue = 0;
+
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    private double step = 0.01;
+
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    private double damping = 0.65;
+
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    private double tolerance = 1.0E-06;
+
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    private int minSamples = 10;
+
+    public int GetMaxIterations()
+    {
+        return maxIterations;
+    }
+
+    public void SetMaxIterations(int value)
+    {
+        maxIterations = value;
+    }
+
+    public double GetStartValue()
+    {
+        return startValue;
+    }
+
+    public void SetStartValue(double value)
+    {
+        startValue = value;
+    }
+
+    public double GetStep()
+    {
+        return step;
+    }
+
+    public void SetStep(double value)
+    {
+        step = value;
+    }
+
+    public double GetDamping()
+    {
+        return damping;
+    }
+
+    public void SetDamping(double value)
+    {
+        damping = value;
+    }
+
+    public double GetTolerance()
+    {
+        return tolerance;
+    }
+
+    public void SetTolerance(double value)
+    {
+        tolerance = value;
+    }
+
+    public int GetMinSamples()
+    {
+        return minSamples;
+    }
+
+    public void SetMinSamples(int value)
+    {
+        minSamples = value;
+    }
+}
+
+/// <summary>
+/// Conversions use 0.3048 m per foot and 1.609344 km per mile. The setting-to-unit methods throw
+/// for settings other than 0 or 1, while the ...IfRequested and ...IfImperial helpers treat any
+/// value other than 1 as metric.
+/// </summary>
+public static class UnitConverter
+{
+    public static double MetersToFeet(double value)
+    {
+        var result = value / 0.3048;
+        return result;
+    }
+
+    public static double FeetToMeters(double value)
+    {
+        var result = value * 0.3048;
+        return result;
+    }
+
+    public static double KilometersToMiles(double value)
+    {
+        var result = value / 1.609344;
+        return result;
+    }
+
+    public static double MilesToKilometers(double value)
+    {
+        var result = value * 1.609344;
+        return result;
+    }
+
+    public static double MetersToMiles(double value)
+    {
+        // 1609.344 m make one mile, so 3218.688 m gives 2.
+        var result = value / 1609.344;
+        return result;
+    }
+
+    public static string FormatDistance(double meters, DistanceUnit unit, int decimals)
+    {
+        // Rejects negative decimals before any conversion. The text is the converted value
+        // formatted with a fixed prefix plus the decimals count in the current culture, followed
+        // by a separator and the unit label.
+        if (decimals < 0)
+        {
+            throw new ArgumentOutOfRangeException(RuntimeGuard.Lookup(1924152030));
+        }
+
+        var converted = ConvertMetersToUnit(meters, unit);
+        var label = DistanceUnitLabel(unit);
+        var text = converted.ToString(RuntimeGuard.Lookup(1924406796) + decimals.ToString(), CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924540373) + label;
+        return text;
+    }
+
+    public static double ConvertMetersToUnit(double meters, DistanceUnit unit)
+    {
+        var selected = unit;
+        var current = selected;
+        // Km divides by 1000; an enum value outside the four listed throws.
+        var result = current switch
+        {
+            DistanceUnit.Meter => meters,
+            DistanceUnit.Feet => MetersToFeet(meters),
+            DistanceUnit.Km => meters / 1000,
+            DistanceUnit.Mi => MetersToMiles(meters),
+            _ => throw new ArgumentOutOfRangeException(RuntimeGuard.Lookup(1924152003)),
+        };
+        return result;
+    }
+
+    public static string DistanceUnitLabel(DistanceUnit unit)
+    {
+        var selected = unit;
+        var current = selected;
+        var label = current switch
+        {
+            DistanceUnit.Meter => RuntimeGuard.Lookup(1924532087),
+            DistanceUnit.Feet => RuntimeGuard.Lookup(1924532095),
+            DistanceUnit.Km => RuntimeGuard.Lookup(1924532050),
+            DistanceUnit.Mi => RuntimeGuard.Lookup(1924532037),
+            _ => throw new ArgumentOutOfRangeException(RuntimeGuard.Lookup(1924151860)),
+        };
+        return label;
+    }
+
+    public static DistanceUnit ToShortDistanceUnit(int setting)
+    {
+        var selected = setting;
+        var current = selected;
+        // 0 means metres and 1 means feet; any other setting throws, and so do ShortDistanceLabel
+        // and FormatDistanceFor.
+        var unit = current switch
+        {
+            0 => DistanceUnit.Meter,
+            1 => DistanceUnit.Feet,
+            _ => throw new ArgumentOutOfRangeException(RuntimeGuard.Lookup(1924151865)),
+        };
+        return unit;
+    }
+
+    public static DistanceUnit ToLongDistanceUnit(int setting)
+    {
+        var selected = setting;
+        var current = selected;
+        // 0 means kilometres and 1 means miles; any other setting throws.
+        var unit = current switch
+        {
+            0 => DistanceUnit.Km,
+            1 => DistanceUnit.Mi,
+            _ => throw new ArgumentOutOfRangeException(RuntimeGuard.Lookup(1924151842)),
+        };
+        return unit;
+    }
+
+    public static string ShortDistanceLabel(int setting)
+    {
+        var label = DistanceUnitLabel(ToShortDistanceUnit(setting));
+        return label;
+    }
+
+    public static string LongDistanceLabel(int setting)
+    {
+        var label = DistanceUnitLabel(ToLongDistanceUnit(setting));
+        return label;
+    }
+
+    public static string SpeedUnitLabel(int setting)
+    {
+        var selected = setting;
+        var current = selected;
+        var label = current switch
+        {
+            0 => RuntimeGuard.Lookup(1924532044),
+            1 => RuntimeGuard.Lookup(1924532401),
+            _ => throw new ArgumentOutOfRangeException(RuntimeGuard.Lookup(1924151831)),
+        };
+        return label;
+    }
+
+    public static double ToMilesIfRequested(double value, int setting)
+    {
+        // Only setting 1 converts; any other value is returned unchanged.
+        var result = setting == 1 ? KilometersToMiles(value) : value;
+        return result;
+    }
+
+    public static double ToKilometersIfRequested(double value, int setting)
+    {
+        // Works the opposite way to ToMilesIfRequested: setting 1 returns the value unchanged, and
+        // any other setting multiplies by 1.609344.
+        var result = setting == 1 ? value : MilesToKilometers(value);
+        return result;
+    }
+
+    public static double SpeedToUnit(double value, int setting)
+    {
+        var result = setting == 1 ? MetersPerSecondToMph(value) : MetersPerSecondToKmh(value);
+        return result;
+    }
+
+    public static double ComputeSpeed(double meters, double seconds, int setting)
+    {
+        // Distance is in miles for setting 1 and kilometres otherwise, and the rate is scaled from
+        // per second to per hour. Example: 1000 m in 60 s at setting 0 gives 1 / 60 * 3600 = 60.
+        // Zero seconds gives infinity or NaN rather than an exception, as with any double
+        // division.
+        var distance = setting == 1 ? MetersToMiles(meters) : meters / 1000;
+        var speed = distance / seconds * 3600;
+        return speed;
+    }
+
+    public static double FromMetersIfImperial(double value, int setting)
+    {
+        var result = setting == 1 ? MetersToFeet(value) : value;
+        return result;
+    }
+
+    public static double ToMetersIfImperial(double value, int setting)
+    {
+        var result = setting == 1 ? FeetToMeters(value) : value;
+        return result;
+    }
+
+    public static string FormatDistanceFor(double meters, int setting)
+    {
+        var text = FormatDistance(meters, ToShortDistanceUnit(setting), 0);
+        return text;
+    }
+
+    public static string FormatSpeedFor(double meters, int setting)
+    {
+        // The input is metres, formatted in long units (kilometres or miles) to two decimals; no
+        // time is involved.
+        var text = FormatDistance(meters, ToLongDistanceUnit(setting), 2);
+        return text;
+    }
+
+    public static double MphToMetersPerSecond(double value)
+    {
+        // Example: 36 mph gives 36 * 1.609344 / 3.6 = 16.09344 m/s.
+        var result = value * 1.609344 / 3.6;
+        return result;
+    }
+
+    public static double MetersPerSecondToMph(double value)
+    {
+        // Example: 10 m/s gives 36 km/h, and 36 / 1.609344 ≈ 22.37 mph.
+        var result = value * 3.6 / 1.609344;
+        return result;
+    }
+
+    public static double KmhToMetersPerSecond(double value)
+    {
+        var result = value / 3.6;
+        return result;
+    }
+
+    public static double MetersPerSecondToKmh(double value)
+    {
+        var result = value * 3.6;
+        return result;
+    }
+}

@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+public sealed class RoadSegment : LinkConnector
+{
+    private double _Position;
+
+    private long _LinkId;
+
+    private double _Speed;
+
+    private long _SourceId;
+
+    private Dictionary<int, int> _LaneSpeeds;
+
+    public RoadSegment()
+    {
+        this._LaneSpeeds= new Dictionary<int, int>();
+    }
+
+    public double GetPosition()
+    {
+        return this._Position;
+    }
+
+    public void SetPosition(double value)
+    {
+        this._Position= value;
+    }
+
+    public long GetLinkId()
+    {
+        return this._LinkId;
+    }
+
+    public void SetLinkId(long value)
+    {
+        this._LinkId= value;
+    }
+
+    public double GetSpeed()
+    {
+        return this._Speed;
+    }
+
+    public void SetSpeed(double value)
+    {
+        this._Speed= value;
+    }
+
+    public long GetSourceId()
+    {
+        return this._SourceId;
+    }
+
+    public void SetSourceId(long value)
+    {
+        this._SourceId= value;
+    }
+
+    public Dictionary<int, int> GetLaneSpeeds()
+    {
+        return this._LaneSpeeds;
+    }
+
+    public void SetLaneSpeeds(Dictionary<int, int> value)
+    {
+        this._LaneSpeeds= value;
+    }
+
+    public void UpdateLanes(int laneNumber, ConnectorEnd end)
+    {
+        if (end == ConnectorEnd.Start)
+        {
+            if (GetFromLanes()[0] > laneNumber) GetFromLanes()[0] = laneNumber;
+            NumofLanes = System.Math.Min(NumofLanes, laneNumber - GetFromLanes()[0] + 1);
+        }
+        else
+        {
+            if (GetToLanes()[0] > laneNumber) GetToLanes()[0] = laneNumber;
+            NumofLanes = System.Math.Min(NumofLanes, laneNumber - GetToLanes()[0] + 1);
+        }
+
+        if (GetLanes().Count > NumofLanes)
+        {
+            GetLanes().RemoveAt(GetLanes().Count - 1);
+        }
+
+        var startId = GetFromLanes()[0];
+        var endId = GetToLanes()[0];
+        GetFromLanes().Clear();
+        GetToLanes().Clear();
+
+        for (var i = 1; i <= NumofLanes; i++)
+        {
+            GetFromLanes().Add(startId++);
+            GetToLanes().Add(endId++);
+        }
+    }
+
+    public void MoveVertex(int laneId, System.Windows.Vector arrowVector, double angle, ConnectorSide2 side)
+    {
+        GetVertices()[laneId] = GeometryHelper.OffsetPoint(GetVertices()[laneId], arrowVector, angle, side);
+        GetNodes()[laneId] = new SurveyPoint(GetVertices()[laneId].X, GetVertices()[laneId].Y, GetNodes()[laneId].GetZ());
+    }
+
+    public override void ComputeSpeedLimit()
+    {
+        var approach = GetApproach();
+        var speed = 0.0;
+        var pathLinkId = 0;
+        var displayType = TimeSeriesMath.ToDisplayType(GetIntervalLinkType());
+        VehicleCounts counts = null;
+
+        if (approach != null)
+        {
+            counts = approach.GetRouteSlots();
+            if (displayType == StringTable.Lookup(114306337))
+            {
+                var initialSpeed = 500.0;
+                if (counts != null)
+                {
+                    foreach (var item in counts.GetCounts())
+                    {
+                        if (GetModel().SpeedDistributions.ContainsKey(item.Value) && initialSpeed > GetModel().SpeedDistributions[item.Value].GetFreeFlowSpeed())
+                        {
+                            initialSpeed = GetModel().SpeedDistributions[item.Value].GetFreeFlowSpeed();
+                        }
+                    }
+                }
+                speed = initialSpeed;
+            }
+            else if (counts != null)
+            {
+                pathLinkId = counts[Convert.ToInt32(displayType)];
+                if (GetModel().SpeedDistributions.ContainsKey(pathLinkId))
+                {
+                    speed = GetModel().SpeedDistributions[pathLinkId].GetFreeFlowSpeed();
+                }
+            }
+        }
+
+        UpdateSpeedMPS(speed);
+    }
+
+    public override void FindNearestNode()
+    {
+        ApproachDistance nearest = null;
+
+        if (GetApproaches().Count > 0)
+        {
+            double track = 0;
+            var j = 0;
+            var i = 0;
+            foreach (var item in GetApproaches())
+            {
+                if (i == 0)
+                {
+                    j = i;
+                    track = item.Value.Distance;
+                }
+                else if (i == GetApproaches().Count - 1)
+                {
+                    if (track < Length - item.Value.Distance)
+                    {
+                        track = Length - item.Value.Distance;
+                        j = i;
+                    }
+                }
+                else
+                {
+                    if (i > 0)
+                    {
+                        if (track < item.Value.Distance - GetApproaches().Values[i - 1].Distance)
+                        {
+                            track = item.Value.Distance - GetApproaches().Values[i - 1].Distance;
+                            j = i;
+                        }
+                    }
+                }
+                i++;
+            }
+            nearest = GetApproaches().Values[j];
+        }
+        else
+        {
+            Link3 link = GetModel().Links[GetLinkId()];
+            if (link.GetApproaches().ContainsKey(GetPosition()))
+            {
+                nearest = link.GetApproaches()[GetPosition()];
+            }
+        }
+
+        UpdateIntervalPath(nearest);
+    }
+
+    public override double Length
+    {
+        get
+        {
+            return GetPolyline().Last().Key;
+        }
+
+        set
+        {
+        }
+    }
+}

@@ -1,0 +1,70 @@
+/*
+ * Builds a display row for a vehicle mix from its number, ID, name, a described driving behavior
+ * and the mix's shares as ordered entries. Create is the only code here that fills the entries;
+ * Links and Usage keep their defaults unless a caller sets them. The two Describe helpers look a
+ * number up in the network's tables and fall back to the bare number.
+ */
+using System.Collections.Generic;
+using System.Linq;
+
+using VHelper;
+
+public sealed class SegmentGroup
+{
+    private IReadOnlyList<VehicleEntry> routeLinks;
+
+    public int Number { get; set; }
+    public int ID { get; set; }
+    public string Name { get; set; }
+    public string BehaviorDescription { get; set; }
+    public int Links { get; set; }
+    public string Usage { get; set; }
+
+    public IReadOnlyList<VehicleEntry> GetRouteLinks() => routeLinks;
+    public void SetRouteLinks(IReadOnlyList<VehicleEntry> links) => routeLinks = links;
+
+    public static SegmentGroup Create(int number,
+                                      VehicleTypeMix mix,
+                                      VISSIMNetwork network)
+    {
+        var description = DescribeDrivingBehavior(mix.GetPosition(), network);
+
+        var group = new SegmentGroup()
+        {
+            Number = number,
+            ID = mix.ID,
+            Name = mix.Name,
+            BehaviorDescription = description,
+        };
+        // Shares are sorted by key, and each entry's ID is its zero-based position after sorting.
+        // Shares {50: 0.3, 30: 0.7} give entry 0 with FromSpeed 30 and DesiredSpeed 0.7, then
+        // entry 1 with FromSpeed 50 and DesiredSpeed 0.3.
+        group.SetRouteLinks(mix.GetShares()
+                               .OrderBy(pair => pair.Key)
+                               .Select((pair, id) => new VehicleEntry()
+                               {
+                                   ID = id,
+                                   FromSpeed = pair.Key,
+                                   DesiredSpeed = pair.Value
+                               })
+                               .ToList());
+        return group;
+    }
+
+    internal static string DescribeDrivingBehavior(int number, VISSIMNetwork network)
+    {
+        // A known number 4 named "Urban" gives "4 (Urban)"; an unknown number gives just "4".
+        var result = network.DrivingBehaviorTypes.TryGetValue(number, out var res)
+            ? $"{number} ({res.Name})"
+            : number.ToString();
+        return result;
+    }
+
+    internal static string DescribeVehicleClass(int number, VISSIMNetwork network)
+    {
+        var result = network.VehicleClasses.TryGetValue(number, out var res)
+            ? $"{number} ({res.Name})"
+            : number.ToString();
+        return result;
+    }
+}

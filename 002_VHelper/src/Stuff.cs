@@ -1,0 +1,763 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+using VHelper;
+
+/// <summary>
+/// Groups point-to-point segments by link or connector number.
+/// </summary>
+internal sealed class SegmentIndex
+{
+    readonly Dictionary<long, List<RouteSegment4>> segmentsByObject = new Dictionary<long, List<RouteSegment4>>();
+
+    /// <summary>
+    /// Adds a segment for an object, skipping invalid ids and segments of 0.1 or less in length.
+    /// </summary>
+    /// <param name="objectId">Link or connector number.</param>
+    /// <param name="start">Segment start point.</param>
+    /// <param name="end">Segment end point.</param>
+    public void AddSegment(long objectId, Point start, Point end)
+    {
+        if (objectId <= 0 || (end - start).Length <= 0.1)
+            return;
+
+        if (!segmentsByObject.TryGetValue(objectId, out List<RouteSegment4> segments))
+        {
+            segments = new List<RouteSegment4>();
+            segmentsByObject.Add(objectId, segments);
+        }
+
+        segments.Add(new RouteSegment4(start, end));
+    }
+
+    /// <summary>
+    /// Gets the segments for one object.
+    /// </summary>
+    /// <param name="objectId">Link or connector number.</param>
+    /// <returns>Stored segments, or an empty list.</returns>
+    public IReadOnlyList<RouteSegment4> GetSegments(long objectId)
+    {
+        if (segmentsByObject.TryGetValue(objectId, out List<RouteSegment4> segments))
+            return segments;
+
+        return new RouteSegment4[0];
+    }
+}
+
+/// <summary>
+/// Represents one source record with a comment and its time steps.
+/// </summary>
+public sealed class SourceRecord
+{
+    public long ID { get; set; }
+
+    public string Name { get; set; }
+
+    string comment;
+    public string GetComment() => comment;
+
+    public void SetComment(string value) => comment = value;
+
+    IDictionary<string, int?> timeSteps = new Dictionary<string, int?>();
+
+    public IDictionary<string, int?> GetTimeSteps()
+    {
+        return timeSteps;
+    }
+
+    public void SetTimeSteps(IDictionary<string, int?> value)
+    {
+        timeSteps = value;
+    }
+}
+
+/// <summary>
+/// Event arguments carrying a single object payload.
+/// </summary>
+internal sealed class PayloadEventArgs : System.EventArgs
+{
+    object payload;
+
+    public PayloadEventArgs(object value)
+    {
+        SetPayload(value);
+    }
+
+    public object GetPayload() => payload;
+
+    private void SetPayload(object value) => payload = value;
+}
+
+/// <summary>
+/// Holds a result table and its row count.
+/// </summary>
+internal sealed class TableInfo
+{
+    System.Data.DataTable table;
+    long rowCount;
+    internal System.Data.DataTable GetTable() => table;
+    internal void SetTable(System.Data.DataTable value) => table = value;
+    internal long GetRowCount() => rowCount;
+    internal void SetRowCount(long value) => rowCount = value;
+}
+
+/// <summary>
+/// Represents one issue found in the network.
+/// </summary>
+public sealed class ConflictIssue
+{
+    public string Item { get; set; }
+
+    public string Description { get; set; }
+
+    public string ActionOrOutcome { get; set; }
+
+    CorridorEditor.ParkingKind? routing;
+    public CorridorEditor.ParkingKind? RoutingType { get => routing; set => routing = value; }
+
+    long? startId;
+    public long? GetStartId() => startId;
+
+    public void SetStartId(long? value) => startId = value;
+
+    long? route;
+    public long? RouteID { get => route; set => route = value; }
+
+    long? conflictAreaId;
+    public long? GetConflictAreaId() => conflictAreaId;
+
+    public void SetConflictAreaId(long? value) => conflictAreaId = value;
+
+    List<long> conflictingIds = new List<long>();
+
+    public List<long> GetConflictingIds() => conflictingIds;
+
+    public void SetConflictingIds(List<long> value) => conflictingIds = value;
+
+    PlacementIssue proposedFix;
+    public PlacementIssue ProposedFix { get => proposedFix; set => proposedFix = value; }
+
+    public bool HasProposedFix
+    {
+        get
+        {
+            bool r = ProposedFix != null;
+            return r;
+        }
+    }
+
+    bool acknowledged;
+
+    public bool IsAcknowledged() => acknowledged;
+
+    public void SetAcknowledged(bool value) => acknowledged = value;
+
+    IssueSeverity fixDetail;
+
+    public IssueSeverity GetFixDetail() => fixDetail;
+
+    public void SetFixDetail(IssueSeverity value) => fixDetail = value;
+
+    public ConflictIssue()
+    {
+    }
+
+    /// <summary>
+    /// Creates an issue entry.
+    /// </summary>
+    public ConflictIssue(string item, string description, string actionOrOutcome, Point location, CorridorEditor.ParkingKind? routingType = null, long? startId = null, long? routeId = null, long? conflictAreaId = null, PlacementIssue proposedFix = null, bool acknowledged = false)
+    {
+        Item = item;
+        Description = description;
+        ActionOrOutcome = actionOrOutcome;
+        SetLocation(location);
+        RoutingType = routingType;
+        SetStartId(startId);
+        RouteID = routeId;
+        SetConflictAreaId(conflictAreaId);
+        ProposedFix = proposedFix;
+        SetAcknowledged(acknowledged);
+    }
+
+    Point point;
+
+    public Point GetLocation() => point;
+
+    public void SetLocation(Point value) => point = value;
+
+    /// <summary>
+    /// Looks up the conflict area this issue refers to.
+    /// </summary>
+    /// <param name="network">Loaded network.</param>
+    /// <returns>The conflict area, or null when there is none.</returns>
+    internal ConflictArea FindConflictArea(VISSIMNetwork network)
+    {
+        ConflictArea area;
+        var r = !GetConflictAreaId().HasValue || network == null || !network.ConflictAreas.TryGetValue(GetConflictAreaId().Value, out area) ? (ConflictArea)null : area;
+        return r;
+    }
+
+    public override string ToString()
+    {
+        string r = Item + StringTable.Lookup(114325387) + Description + StringTable.Lookup(114325387) + ActionOrOutcome;
+        return r;
+    }
+
+    public string GetCategoryName()
+    {
+        string r = StringTable.Lookup(114460144);
+        return r;
+    }
+}
+
+/// <summary>
+/// Converts a time distribution number into a descriptive label.
+/// </summary>
+internal sealed class TimeDistributionLabelConverter : IValueConverter
+{
+    private readonly VISSIMNetwork network;
+
+    public TimeDistributionLabelConverter(VISSIMNetwork network)
+    {
+        this.network = network;
+    }
+
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        if (!(value is int))
+            return StringTable.Lookup(114311449);
+
+        int id = (int)value;
+        TimeDistribution distribution;
+        if (network == null || !network.TimeDistributions.TryGetValue(id, out distribution))
+            return id.ToString() + StringTable.Lookup(114296114);
+
+        string format = StringTable.Lookup(114312955);
+        string summary;
+        if (distribution.Type == StringTable.Lookup(114551339))
+        {
+            summary = StringTable.Lookup(114545667) + distribution.Mean.ToString(format, culture)
+                + StringTable.Lookup(114545687) + distribution.StdDev.ToString(format, culture)
+                + StringTable.Lookup(114295839);
+        }
+        else if (distribution.gho().Count <= 0)
+        {
+            summary = StringTable.Lookup(114545704);
+        }
+        else
+        {
+            summary = distribution.umh().ToString(format, culture) + StringTable.Lookup(114295818)
+                + distribution.ghp().ToString(format, culture) + StringTable.Lookup(114295839);
+        }
+
+        return id.ToString() + StringTable.Lookup(114327192) + distribution.Name + StringTable.Lookup(114315431) + summary + StringTable.Lookup(114318631);
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        return Binding.DoNothing;
+    }
+}
+
+/// <summary>
+/// Holds the user's choices for importing traffic counts and notifies bound views of changes.
+/// </summary>
+public sealed class CountImportViewModel : INotifyPropertyChanged
+{
+    bool IsEnabledValue;
+    string HourLabelValue;
+    string SimulationTimeRangeValue;
+    string LayoutFilePathValue;
+    string WorksheetNameValue;
+    string RangeAddressValue;
+    ObservableCollection<string> AvailableWorksheetNamesValue;
+    bool IsValidValue;
+    bool HasValidationErrorValue;
+    bool HasImportWarningValue;
+    string ValidationMessageValue;
+
+    VHelper.CountImportType CountTypeValue = VHelper.CountImportType.TurningMovement;
+
+    public CountImportViewModel()
+    {
+        IsEnabledValue = true;
+        ValidationMessageValue = StringTable.Lookup(114323564);
+        AvailableWorksheetNames = new ObservableCollection<string>();
+    }
+
+
+    #region Properties
+    public VHelper.CountImportType CountType
+    {
+        get => CountTypeValue;
+        set
+        {
+            var r = CountTypeValue == value;
+            if (r) return;
+
+            CountTypeValue = value;
+            Write(StringTable.Lookup(114303952));
+            Write(StringTable.Lookup(114303776));
+            Write(StringTable.Lookup(114303805));
+            Write(StringTable.Lookup(114303774));
+            Write(StringTable.Lookup(114303860));
+            Write(StringTable.Lookup(114303816));
+            Write(StringTable.Lookup(114304168));
+            Write(StringTable.Lookup(114304128));
+            ResetValidationState();
+        }
+    }
+
+    public bool UsesWorksheetTimeHeaders
+    {
+        get
+        {
+            var r = CountType == VHelper.CountImportType.Link || CountType == VHelper.CountImportType.FifteenMinuteDistribution;
+            return r;
+        }
+    }
+
+    public bool IsTimeInputReadOnly
+    {
+        get
+        {
+            var r = UsesWorksheetTimeHeaders || CountType == VHelper.CountImportType.StreetLightOD;
+            return r;
+        }
+    }
+
+    public string TimePeriodDisplayText
+    {
+        get
+        {
+            string r;
+            if (CountType == VHelper.CountImportType.StreetLightOD)
+            {
+                r = StringTable.Lookup(114304228);
+            }
+            else
+            {
+                r = UsesWorksheetTimeHeaders ? StringTable.Lookup(114304241) : HourLabel;
+            }
+            return r;
+        }
+        set
+        {
+            var r = !IsTimeInputReadOnly;
+            if (r)
+            {
+                HourLabel = value;
+            }
+        }
+    }
+
+    public string SimulationTimeDisplayText
+    {
+        get
+        {
+            string r;
+            if (CountType == VHelper.CountImportType.StreetLightOD)
+            {
+                r = StringTable.Lookup(114304206);
+            }
+            else
+            {
+                r = UsesWorksheetTimeHeaders ? StringTable.Lookup(114304241) : SimulationTimeRange;
+            }
+            return r;
+        }
+        set
+        {
+            var r = !IsTimeInputReadOnly;
+            if (r)
+            {
+                SimulationTimeRange = value;
+            }
+        }
+    }
+
+    public string TimePeriodToolTip
+    {
+        get
+        {
+            string r;
+            if (CountType == VHelper.CountImportType.StreetLightOD)
+            {
+                r = StringTable.Lookup(114304039);
+            }
+            else
+            {
+                r = UsesWorksheetTimeHeaders ? StringTable.Lookup(114304416) : StringTable.Lookup(114304078);
+            }
+            return r;
+        }
+    }
+
+    public string SimulationTimeToolTip
+    {
+        get
+        {
+            string r;
+            if (CountType == VHelper.CountImportType.StreetLightOD)
+            {
+                r = StringTable.Lookup(114304462);
+            }
+            else
+            {
+                r = UsesWorksheetTimeHeaders ? StringTable.Lookup(114304379) : StringTable.Lookup(114304267);
+            }
+            return r;
+        }
+    }
+
+    public string RangeToolTip
+    {
+        get
+        {
+            string r;
+            switch (CountType)
+            {
+                default:
+                    r = StringTable.Lookup(114304791);
+                    break;
+                case VHelper.CountImportType.Link:
+                    r = StringTable.Lookup(114304662);
+                    break;
+                case VHelper.CountImportType.StreetLightOD:
+                    r = StringTable.Lookup(114304622);
+                    break;
+                case VHelper.CountImportType.FifteenMinuteDistribution:
+                    r = StringTable.Lookup(114304917);
+                    break;
+            }
+            return r;
+        }
+    }
+
+    public bool IsEnabled
+    {
+        get
+        {
+            bool r = IsEnabledValue;
+            return r;
+        }
+        set
+        {
+            bool r = IsEnabledValue == value;
+            if (r)
+            {
+                return;
+            }
+
+            IsEnabledValue = value;
+            Write(StringTable.Lookup(114315889));
+        }
+    }
+
+    public string HourLabel
+    {
+        get
+        {
+            var r = HourLabelValue;
+            return r;
+        }
+        set
+        {
+            var r = HourLabelValue == value;
+            if (r)
+            {
+                return;
+            }
+
+            HourLabelValue = value;
+            Write(StringTable.Lookup(114301073));
+            Write(StringTable.Lookup(114303860));
+            ResetValidationState();
+        }
+    }
+
+    public string SimulationTimeRange
+    {
+        get
+        {
+            var r = SimulationTimeRangeValue;
+            return r;
+        }
+        set
+        {
+            var r = SimulationTimeRangeValue == value;
+            if (r)
+            {
+                return;
+            }
+
+            SimulationTimeRangeValue = value;
+            Write(StringTable.Lookup(114301153));
+            Write(StringTable.Lookup(114301127));
+            Write(StringTable.Lookup(114301143));
+            Write(StringTable.Lookup(114303816));
+            ResetValidationState();
+        }
+    }
+
+    public int StartTime
+    {
+        get
+        {
+            var r = TryParseSimulationTimeRange(out var start, out var _) ? start : -1;
+            return r;
+        }
+    }
+
+    public int EndTime
+    {
+        get
+        {
+            var r = TryParseSimulationTimeRange(out var _, out var end) ? end : -1;
+            return r;
+        }
+    }
+
+    public string FilePath
+    {
+        get => LayoutFilePathValue;
+        set
+        {
+            var r = LayoutFilePathValue == value;
+            if (r)
+            {
+                return;
+            }
+
+            LayoutFilePathValue = value;
+            Write(StringTable.Lookup(114301145));
+            ResetValidationState();
+        }
+    }
+
+    public string WorksheetName
+    {
+        get
+        {
+            var r = WorksheetNameValue;
+            return r;
+        }
+        set
+        {
+            var r = WorksheetNameValue == value;
+            if (r)
+            {
+                return;
+            }
+
+            WorksheetNameValue = value;
+            Write(StringTable.Lookup(114300970));
+            ResetValidationState();
+        }
+    }
+
+    public string RangeAddress
+    {
+        get
+        {
+            var r = RangeAddressValue;
+            return r;
+        }
+        set
+        {
+            var r = RangeAddressValue == value;
+            if (r)
+            {
+                return;
+            }
+
+            RangeAddressValue = value;
+            Write(StringTable.Lookup(114300934));
+            ResetValidationState();
+        }
+    }
+
+    public bool IsValid
+    {
+        get
+        {
+            bool r = IsValidValue;
+            return r;
+        }
+        set
+        {
+            bool r = IsValidValue == value;
+            if (r)
+            {
+                return;
+            }
+
+            IsValidValue = value;
+            Write(StringTable.Lookup(114300947));
+        }
+    }
+
+    public bool HasValidationError
+    {
+        get
+        {
+            var r = HasValidationErrorValue;
+            return r;
+        }
+        set
+        {
+            var r = HasValidationErrorValue == value;
+            if (r)
+            {
+                return;
+            }
+
+            HasValidationErrorValue = value;
+            Write(StringTable.Lookup(114301029));
+        }
+    }
+
+    public bool HasImportWarning
+    {
+        get
+        {
+            var r = HasImportWarningValue;
+            return r;
+        }
+        set
+        {
+            var r = HasImportWarningValue == value;
+            if (r)
+            {
+                return;
+            }
+
+            HasImportWarningValue = value;
+            Write(StringTable.Lookup(114301052));
+        }
+    }
+
+    public string ValidationMessage
+    {
+        get
+        {
+            var r = ValidationMessageValue;
+            return r;
+        }
+        set
+        {
+            var r = ValidationMessageValue == value;
+            if (r)
+            {
+                return;
+            }
+
+            ValidationMessageValue = value;
+            Write(StringTable.Lookup(114301013));
+        }
+    }
+
+    public ObservableCollection<string> AvailableWorksheetNames { get => AvailableWorksheetNamesValue; private set => AvailableWorksheetNamesValue = value; }
+    #endregion
+
+    #region Methods
+    /// <summary>
+    /// Parses the edited simulation time range of the form "start-end".
+    /// </summary>
+    /// <param name="startTime">Receives the simulation start.</param>
+    /// <param name="endTime">Receives the simulation end.</param>
+    /// <returns>True when the range is valid.</returns>
+    public bool TryParseSimulationTimeRange(out int startTime, out int endTime)
+    {
+        startTime = 0;
+        endTime = 0;
+
+        if (string.IsNullOrWhiteSpace(SimulationTimeRange))
+            return false;
+
+        var parts = SimulationTimeRange.Split(new[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+        if (parts.Length != 2)
+            return false;
+
+        if (!int.TryParse(parts[0].Trim(), out startTime))
+            return false;
+
+        if (!int.TryParse(parts[1].Trim(), out endTime))
+            return false;
+
+        var r = startTime >= 0 && endTime > startTime;
+        return r;
+    }
+
+    /// <summary>
+    /// Clears the validation state after any edited value changes.
+    /// </summary>
+    public void ResetValidationState()
+    {
+        IsValid = false;
+        HasValidationError = false;
+        HasImportWarning = false;
+        ValidationMessage = string.IsNullOrWhiteSpace(FilePath) ? StringTable.Lookup(114323564) : StringTable.Lookup(114301357);
+    }
+
+    /// <summary>
+    /// Clears every editable input value.
+    /// </summary>
+    public void ResetAll()
+    {
+        HourLabel = string.Empty;
+        SimulationTimeRange = string.Empty;
+        FilePath = string.Empty;
+        WorksheetName = string.Empty;
+        RangeAddress = string.Empty;
+        AvailableWorksheetNames.Clear();
+        IsValid = false;
+        HasValidationError = false;
+        HasImportWarning = false;
+        ValidationMessage = StringTable.Lookup(114323564);
+    }
+    #endregion
+
+    public event PropertyChangedEventHandler PropertyChanged;
+
+    void Write(string propertyName)
+    {
+        var r = PropertyChanged;
+        if (r != null)
+        {
+            r(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}
+
+/// <summary>
+/// Holds two values and a list of indexes.
+/// </summary>
+internal sealed class FlowSummary
+{
+    double FirstValue;
+    double SecondValue;
+    List<int> IndexesValue = new List<int>();
+
+    internal double GetFirstValue() => FirstValue;
+
+    internal void SetFirstValue(double value) => FirstValue = value;
+
+    internal double GetSecondValue() => SecondValue;
+
+    internal void SetSecondValue(double value) => SecondValue = value;
+
+    internal List<int> GetIndexes() => IndexesValue;
+
+    internal void SetIndexes(List<int> value) => IndexesValue = value;
+
+    internal bool HasIndexes()
+    {
+        var r = GetIndexes().Count > 0;
+        return r;
+    }
+}

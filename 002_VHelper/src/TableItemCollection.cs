@@ -1,0 +1,5 @@
+using System.Collections.ObjectModel;
+
+public sealed class TableItemCollection : ObservableCollection<ModelItem>
+{
+}

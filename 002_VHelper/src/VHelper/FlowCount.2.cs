@@ -1,0 +1,11 @@
+namespace VHelper
+{
+    class FlowCount
+    {
+        public FlowCount()
+        {
+        }
+        public double Flow { get; set; }
+        public double Count { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+/*
+ * Holds one queue detector record: the detector it points to by number, on and off delays as ints,
+ * and control and action settings as unparsed strings.
+ */
+namespace VHelper
+{
+    public class RBCQueueDetector
+    {
+        public RBCQueueDetector() { }
+        public int Number { get; set; }
+        public int DetectorNumber { get; set; }
+        public int DelayOn { get; set; }
+        public int DelayOff { get; set; }
+        public string Control { get; set; }
+        public string Action { get; set; }
+        public string ActionIndex { get; set; }
+    }
+}

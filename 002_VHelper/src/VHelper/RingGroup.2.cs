@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace VHelper
+{
+    public class RingGroup
+    {
+        public List<int> VehicleSignalGroups { get; set; }
+    }
+}

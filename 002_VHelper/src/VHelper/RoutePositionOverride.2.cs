@@ -1,0 +1,8 @@
+namespace VHelper
+{
+    public class RoutePositionOverride
+    {
+        public long LinkId { get; set; }
+        public int DistanceMeters { get; set; }
+    }
+}

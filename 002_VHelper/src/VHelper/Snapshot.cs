@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+
+namespace VHelper
+{
+    public sealed class Snapshot
+    {
+        public Snapshot()
+        {
+            this.Items(new List<PatternItem>());
+        }
+
+        public DateTime Timestamp()
+        {
+            return this.timestamp;
+        }
+
+        private void Timestamp(DateTime value)
+        {
+            this.timestamp = value;
+        }
+
+        public List<PatternItem> Items()
+        {
+            return this.items;
+        }
+
+        private void Items(List<PatternItem> value)
+        {
+            this.items = value;
+        }
+
+        public IEnumerable<ReportRow> Outcomes()
+        {
+            return from dv in this.Items()
+                   from vcm in dv.uii()
+                   select vcm;
+        }
+
+        public int SumValues()
+        {
+            return this.Items().Sum((PatternItem dv) => dv.uij());
+        }
+
+        public int DistinctIds()
+        {
+            return (from dv in this.Items()
+                    from vcm in dv.uii()
+                    select ((VehicleClasses)vcm.VehicleMassID).flr()).Distinct<long>().Count<long>();
+        }
+
+        public static Snapshot Create(IEnumerable<PatternItem> dvs)
+        {
+            return Snapshot.Create(dvs, DateTime.Now);
+        }
+
+        public static Snapshot Create(IEnumerable<PatternItem> dvs, DateTime timeSource)
+        {
+            Snapshot snapshot = new Snapshot();
+            snapshot.Timestamp(timeSource);
+            if (dvs != null)
+            {
+                snapshot.Items().AddRange(dvs);
+            }
+            return snapshot;
+        }
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private DateTime timestamp;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private List<PatternItem> items;
+    }
+}

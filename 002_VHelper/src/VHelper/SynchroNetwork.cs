@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+
+namespace VHelper
+{
+    internal partial class SynchroNetwork
+    {
+        public IEnumerable<SynchroLink> GetOutgoingLinks(string nodeId)
+        {
+            foreach (SynchroLink synchroLink in this.Links.Values)
+            {
+                if (synchroLink.SourceNodeID == nodeId)
+                {
+                    yield return synchroLink;
+                }
+            }
+        }
+
+        public IEnumerable<SynchroLink> GetIncomingLinks(string nodeId)
+        {
+            foreach (SynchroLink synchroLink in this.Links.Values)
+            {
+                if (synchroLink.TargetNodeID == nodeId)
+                {
+                    yield return synchroLink;
+                }
+            }
+        }
+    }
+}

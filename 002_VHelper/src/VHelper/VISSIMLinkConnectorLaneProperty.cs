@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+
+namespace VHelper
+{
+    public class VISSIMLinkConnectorLaneProperty : ChangeNotifier
+    {
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private SortedDictionary<int, List<int>> laneClosures = new SortedDictionary<int, List<int>>();
+        public VISSIMLinkConnectorLaneProperty() { }
+        public int Count => LaneClosures.Count;
+        public SortedDictionary<int, List<int>> LaneClosures
+        {
+            get { return laneClosures; }
+            set { laneClosures = value; }
+        }
+        public string LanePropertyString
+        {
+            get
+            {
+                string result = string.Empty;
+                foreach (var item in LaneClosures)
+                {
+                    result += ResourceStrings.hpl(752222873) + item.Key.ToString() + ResourceStrings.hpl(752239428);
+                    foreach (var item1 in item.Value)
+                    {
+                        result += item1.ToString() + ResourceStrings.hpl(752231661);
+                    }
+                    result = result.Substring(0, result.Length - 1);
+                }
+                return string.IsNullOrEmpty(result) ? result : result.Substring(1);
+            }
+        }
+        public void Add(int lane, List<int> closures)
+        {
+            if (!ContainLane(lane))
+            {
+                LaneClosures.Add(lane, closures);
+                gew(ResourceStrings.hpl(751986197));
+            }
+        }
+        public void Add(int lane, int vClass)
+        {
+            if (ContainLane(lane) && !LaneClosures[lane].Contains(vClass))
+            {
+                LaneClosures[lane].Add(vClass);
+                gew(ResourceStrings.hpl(751986197));
+            }
+        }
+        public void Clear()
+        {
+            LaneClosures.Clear();
+            gew(ResourceStrings.hpl(751986197));
+        }
+        public bool ContainLane(int lane)
+        {
+            return LaneClosures.ContainsKey(lane);
+        }
+        public void Remove(int lane, int vClass)
+        {
+            if (ContainLane(lane) && LaneClosures[lane].Contains(vClass))
+            {
+                LaneClosures[lane].Remove(vClass);
+                gew(ResourceStrings.hpl(751986197));
+            }
+        }
+        public void Remove(int lane)
+        {
+            if (ContainLane(lane))
+            {
+                LaneClosures.Remove(lane);
+                gew(ResourceStrings.hpl(751986197));
+            }
+        }
+        public List<int> VehicleClassesonLane(int lane)
+        {
+            return ContainLane(lane) ? LaneClosures[lane] : null;
+        }
+    }
+}

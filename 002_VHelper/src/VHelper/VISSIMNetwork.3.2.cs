@@ -1,0 +1,600 @@
+using System;
+using System.Collections.Generic;
+
+namespace VHelper
+{
+    public partial class VISSIMNetwork
+    {
+        private void AccumulateSignalGroupDistances(System.Collections.Generic.Dictionary<string, double> signalGroups,
+            long linkId, double fromPos, double toPos,
+            System.Collections.Generic.Dictionary<long, double> pathDistances,
+            System.Collections.Generic.Dictionary<long, double> linkOffsets)
+        {
+            double distance;
+            System.Collections.Generic.List<VISSIMSignalHead> heads = GetSignalHeads(linkId, fromPos, toPos);
+            bool isNew, isCloser;
+            foreach (VISSIMSignalHead head in heads)
+            {
+                distance = DiagnosticReporter.eso(pathDistances, linkOffsets, head.Distance, linkId);
+                isNew = !signalGroups.ContainsKey(head.SignalGroup);
+                if (isNew)
+                {
+                    signalGroups.Add(head.SignalGroup, distance);
+                }
+                else
+                {
+                    isCloser = distance < signalGroups[head.SignalGroup];
+                    if (isCloser)
+                    {
+                        signalGroups[head.SignalGroup] = distance;
+                    }
+                }
+            }
+        }
+        private void ApplyDrivingBehaviorSettings()
+        {
+            VISSIMDrivingBehavior entry;
+            int distributionNo;
+            bool matchesModel, hasDistribution, distributionExists, convertUnits;
+            foreach (VISSIMDrivingBehavior behavior in DrivingBehaviorTypes.Values)
+            {
+                matchesModel = string.Equals(behavior.carFollowModType, StringTable.Lookup(114314610), System.StringComparison.CurrentCultureIgnoreCase);
+                if (matchesModel)
+                {
+                    behavior.decelRedDistOwn_Default = 200d;
+                    behavior.decelRedDistTrail_Default = 200d;
+                }
+                else
+                {
+                    behavior.decelRedDistOwn_Default = 100d;
+                    behavior.decelRedDistTrail_Default = 100d;
+                }
+                distributionNo = behavior.w99cc1Distr;
+                hasDistribution = !(distributionNo == -1);
+                if (hasDistribution)
+                {
+                    distributionExists = TimeDistributions.ContainsKey(distributionNo);
+                    if (distributionExists)
+                    {
+                        behavior.w99cc1 = TimeDistributions[distributionNo].ghq();
+                    }
+                }
+                behavior.w99cc0_RangeMin = VHelper.Properties.Settings.Default.CC0RangeMin;
+                behavior.w99cc0_RangeMax = VHelper.Properties.Settings.Default.CC0RangeMax;
+                behavior.w99cc1_RangeMin = VHelper.Properties.Settings.Default.CC1RangeMin;
+                behavior.w99cc1_RangeMax = VHelper.Properties.Settings.Default.CC1RangeMax;
+                behavior.w99cc2_RangeMin = VHelper.Properties.Settings.Default.CC2RangeMin;
+                behavior.w99cc2_RangeMax = VHelper.Properties.Settings.Default.CC2RangeMax;
+                behavior.w74ax_RangeMin = VHelper.Properties.Settings.Default.w74axRangeMin;
+                behavior.w74ax_RangeMax = VHelper.Properties.Settings.Default.w74axRangeMax;
+                behavior.w74bxAdd_RangeMin = VHelper.Properties.Settings.Default.w74bxAddRangeMin;
+                behavior.w74bxAdd_RangeMax = VHelper.Properties.Settings.Default.w74bxAddRangeMax;
+                behavior.w74bxMult_RangeMin = VHelper.Properties.Settings.Default.w74bxMultRangeMin;
+                behavior.w74bxMult_RangeMax = VHelper.Properties.Settings.Default.w74bxMultRangeMax;
+                behavior.maxDecelOwn_RangeMin = VHelper.Properties.Settings.Default.maxDecelOwnRangeMin;
+                behavior.maxDecelOwn_RangeMax = VHelper.Properties.Settings.Default.maxDecelOwnRangeMax;
+                behavior.maxDecelTrail_RangeMin = VHelper.Properties.Settings.Default.maxDecelTrailRangeMin;
+                behavior.maxDecelTrail_RangeMax = VHelper.Properties.Settings.Default.maxDecelTrailRangeMax;
+                behavior.accDecelOwn_RangeMin = VHelper.Properties.Settings.Default.accDecelOwnRangeMin;
+                behavior.accDecelOwn_RangeMax = VHelper.Properties.Settings.Default.accDecelOwnRangeMax;
+                behavior.accDecelTrail_RangeMin = VHelper.Properties.Settings.Default.accDecelTrailRangeMin;
+                behavior.accDecelTrail_RangeMax = VHelper.Properties.Settings.Default.accDecelTrailRangeMax;
+                behavior.decelRedDistOwn_RangeMin = VHelper.Properties.Settings.Default.decelRedDistOwnRangeMin;
+                behavior.decelRedDistOwn_RangeMax = VHelper.Properties.Settings.Default.decelRedDistOwnRangeMax;
+                behavior.decelRedDistTrail_RangeMin = VHelper.Properties.Settings.Default.decelRedDistTrailRangeMin;
+                behavior.decelRedDistTrail_RangeMax = VHelper.Properties.Settings.Default.decelRedDistTrailRangeMax;
+                behavior.minHdwy_RangeMin = VHelper.Properties.Settings.Default.minHdwyRangeMin;
+                behavior.minHdwy_RangeMax = VHelper.Properties.Settings.Default.minHdwyRangeMax;
+                behavior.safDistFactLnChg_RangeMin = VHelper.Properties.Settings.Default.safDistFactLnChgRangeMin;
+                behavior.safDistFactLnChg_RangeMax = VHelper.Properties.Settings.Default.safDistFactLnChgRangeMax;
+                behavior.coopDecel_RangeMin = VHelper.Properties.Settings.Default.coopDecelRangeMin;
+                behavior.coopDecel_RangeMax = VHelper.Properties.Settings.Default.coopDecelRangeMax;
+                convertUnits = ShortDistanceUnit == 1;
+                if (convertUnits)
+                {
+                    behavior.w99cc0 = UnitConverter.gml(behavior.w99cc0);
+                    behavior.w99cc0_Min = UnitConverter.gml(behavior.w99cc0_Min);
+                    behavior.w99cc0_Max = UnitConverter.gml(behavior.w99cc0_Max);
+                    behavior.w99cc0_Default = UnitConverter.gml(behavior.w99cc0_Default);
+                    behavior.w99cc0_RangeMin = UnitConverter.gml(behavior.w99cc0_RangeMin);
+                    behavior.w99cc0_RangeMax = UnitConverter.gml(behavior.w99cc0_RangeMax);
+                    entry = behavior;
+                    entry.w99cc0_Description = entry.w99cc0_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.w99cc0, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.w99cc0_Default, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.w99cc0_RangeMin, 2) + StringTable.Lookup(114523367) + FormatHelper.bus((object)behavior.w99cc0_RangeMax, 2) + StringTable.Lookup(114445623);
+                    behavior.w99cc2 = UnitConverter.gml(behavior.w99cc2);
+                    behavior.w99cc2_Min = UnitConverter.gml(behavior.w99cc2_Min);
+                    behavior.w99cc2_Max = UnitConverter.gml(behavior.w99cc2_Max);
+                    behavior.w99cc2_Default = UnitConverter.gml(behavior.w99cc2_Default);
+                    behavior.w99cc2_RangeMin = UnitConverter.gml(behavior.w99cc2_RangeMin);
+                    behavior.w99cc2_RangeMax = UnitConverter.gml(behavior.w99cc2_RangeMax);
+                    entry = behavior;
+                    entry.w99cc2_Description = entry.w99cc2_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.w99cc2, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.w99cc2_Default, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.w99cc2_RangeMin, 2) + StringTable.Lookup(114523367) + FormatHelper.bus((object)behavior.w99cc2_RangeMax, 2) + StringTable.Lookup(114445623);
+                    behavior.w74ax = UnitConverter.gml(behavior.w74ax);
+                    behavior.w74ax_Min = UnitConverter.gml(behavior.w74ax_Min);
+                    behavior.w74ax_Max = UnitConverter.gml(behavior.w74ax_Max);
+                    behavior.w74ax_Default = UnitConverter.gml(behavior.w74ax_Default);
+                    behavior.w74ax_RangeMin = UnitConverter.gml(behavior.w74ax_RangeMin);
+                    behavior.w74ax_RangeMax = UnitConverter.gml(behavior.w74ax_RangeMax);
+                    entry = behavior;
+                    entry.w74ax_Description = entry.w74ax_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.w74ax, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.w74ax_Default, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.w74ax_RangeMin, 2) + StringTable.Lookup(114523367) + FormatHelper.bus((object)behavior.w74ax_RangeMax, 2) + StringTable.Lookup(114445623);
+                    behavior.maxDecelOwn = UnitConverter.gml(behavior.maxDecelOwn);
+                    behavior.maxDecelOwn_Min = UnitConverter.gml(behavior.maxDecelOwn_Min);
+                    behavior.maxDecelOwn_Max = UnitConverter.gml(behavior.maxDecelOwn_Max);
+                    behavior.maxDecelOwn_Default = UnitConverter.gml(behavior.maxDecelOwn_Default);
+                    behavior.maxDecelOwn_RangeMin = UnitConverter.gml(behavior.maxDecelOwn_RangeMin);
+                    behavior.maxDecelOwn_RangeMax = UnitConverter.gml(behavior.maxDecelOwn_RangeMax);
+                    entry = behavior;
+                    entry.maxDecelOwn_Description = entry.maxDecelOwn_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.maxDecelOwn, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.maxDecelOwn_Default, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.maxDecelOwn_RangeMin, 2) + StringTable.Lookup(114523389) + FormatHelper.bus((object)behavior.maxDecelOwn_RangeMax, 2) + StringTable.Lookup(114523370);
+                    behavior.maxDecelTrail = UnitConverter.gml(behavior.maxDecelTrail);
+                    behavior.maxDecelTrail_Min = UnitConverter.gml(behavior.maxDecelTrail_Min);
+                    behavior.maxDecelTrail_Max = UnitConverter.gml(behavior.maxDecelTrail_Max);
+                    behavior.maxDecelTrail_Default = UnitConverter.gml(behavior.maxDecelTrail_Default);
+                    behavior.maxDecelTrail_RangeMin = UnitConverter.gml(behavior.maxDecelTrail_RangeMin);
+                    behavior.maxDecelTrail_RangeMax = UnitConverter.gml(behavior.maxDecelTrail_RangeMax);
+                    entry = behavior;
+                    entry.maxDecelTrail_Description = entry.maxDecelTrail_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.maxDecelTrail, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.maxDecelTrail_Default, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.maxDecelTrail_RangeMin, 2) + StringTable.Lookup(114523389) + FormatHelper.bus((object)behavior.maxDecelTrail_RangeMax, 2) + StringTable.Lookup(114523370);
+                    behavior.accDecelOwn = UnitConverter.gml(behavior.accDecelOwn);
+                    behavior.accDecelOwn_Min = UnitConverter.gml(behavior.accDecelOwn_Min);
+                    behavior.accDecelOwn_Max = UnitConverter.gml(behavior.accDecelOwn_Max);
+                    behavior.accDecelOwn_Default = UnitConverter.gml(behavior.accDecelOwn_Default);
+                    behavior.accDecelOwn_RangeMin = UnitConverter.gml(behavior.accDecelOwn_RangeMin);
+                    behavior.accDecelOwn_RangeMax = UnitConverter.gml(behavior.accDecelOwn_RangeMax);
+                    entry = behavior;
+                    entry.accDecelOwn_Description = entry.accDecelOwn_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.accDecelOwn, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.accDecelOwn_Default, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.accDecelOwn_RangeMin, 2) + StringTable.Lookup(114523389) + FormatHelper.bus((object)behavior.accDecelOwn_RangeMax, 2) + StringTable.Lookup(114523370);
+                    behavior.accDecelTrail = UnitConverter.gml(behavior.accDecelTrail);
+                    behavior.accDecelTrail_Min = UnitConverter.gml(behavior.accDecelTrail_Min);
+                    behavior.accDecelTrail_Max = UnitConverter.gml(behavior.accDecelTrail_Max);
+                    behavior.accDecelTrail_Default = UnitConverter.gml(behavior.accDecelTrail_Default);
+                    behavior.accDecelTrail_RangeMin = UnitConverter.gml(behavior.accDecelTrail_RangeMin);
+                    behavior.accDecelTrail_RangeMax = UnitConverter.gml(behavior.accDecelTrail_RangeMax);
+                    entry = behavior;
+                    entry.accDecelTrail_Description = entry.accDecelTrail_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.accDecelTrail, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.accDecelTrail_Default, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.accDecelTrail_RangeMin, 2) + StringTable.Lookup(114523389) + FormatHelper.bus((object)behavior.accDecelTrail_RangeMax, 2) + StringTable.Lookup(114523370);
+                    behavior.minHdwy = UnitConverter.gml(behavior.minHdwy);
+                    behavior.minHdwy_Min = UnitConverter.gml(behavior.minHdwy_Min);
+                    behavior.minHdwy_Max = UnitConverter.gml(behavior.minHdwy_Max);
+                    behavior.minHdwy_Default = UnitConverter.gml(behavior.minHdwy_Default);
+                    behavior.minHdwy_RangeMin = UnitConverter.gml(behavior.minHdwy_RangeMin);
+                    behavior.minHdwy_RangeMax = UnitConverter.gml(behavior.minHdwy_RangeMax);
+                    entry = behavior;
+                    entry.minHdwy_Description = entry.minHdwy_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.minHdwy, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.minHdwy_Default, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.minHdwy_RangeMin, 2) + StringTable.Lookup(114523367) + FormatHelper.bus((object)behavior.minHdwy_RangeMax, 2) + StringTable.Lookup(114445623);
+                    behavior.coopDecel = UnitConverter.gml(behavior.coopDecel);
+                    behavior.coopDecel_Min = UnitConverter.gml(behavior.coopDecel_Min);
+                    behavior.coopDecel_Max = UnitConverter.gml(behavior.coopDecel_Max);
+                    behavior.coopDecel_Default = UnitConverter.gml(behavior.coopDecel_Default);
+                    behavior.coopDecel_RangeMin = UnitConverter.gml(behavior.coopDecel_RangeMin);
+                    behavior.coopDecel_RangeMax = UnitConverter.gml(behavior.coopDecel_RangeMax);
+                    entry = behavior;
+                    entry.coopDecel_Description = entry.coopDecel_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.coopDecel, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.coopDecel_Default, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.coopDecel_RangeMin, 2) + StringTable.Lookup(114523389) + FormatHelper.bus((object)behavior.coopDecel_RangeMax, 2) + StringTable.Lookup(114523370);
+                }
+                entry = behavior;
+                entry.w99cc1_Description = entry.w99cc1_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.w99cc1, 2) + StringTable.Lookup(114295839) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.w99cc1_Default, 2) + StringTable.Lookup(114295839) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.w99cc1_RangeMin, 2) + StringTable.Lookup(114523341) + FormatHelper.bus((object)behavior.w99cc1_RangeMax, 2) + StringTable.Lookup(114295839);
+                entry = behavior;
+                entry.w74bxAdd_Description = entry.w74bxAdd_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.w74bxAdd, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.w74bxAdd_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.w74bxAdd_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelper.bus((object)behavior.w74bxAdd_RangeMax, 2);
+                entry = behavior;
+                entry.w74bxMult_Description = entry.w74bxMult_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.w74bxMult, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.w74bxMult_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.w74bxMult_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelper.bus((object)behavior.w74bxMult_RangeMax, 2);
+                entry = behavior;
+                entry.decelRedDistOwn_Description = entry.decelRedDistOwn_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.decelRedDistOwn, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.decelRedDistOwn_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.decelRedDistOwn_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelper.bus((object)behavior.decelRedDistOwn_RangeMax, 2);
+                entry = behavior;
+                entry.decelRedDistTrail_Description = entry.decelRedDistTrail_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.decelRedDistTrail, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.decelRedDistTrail_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.decelRedDistTrail_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelper.bus((object)behavior.decelRedDistTrail_RangeMax, 2);
+                entry = behavior;
+                entry.safDistFactLnChg_Description = entry.safDistFactLnChg_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.safDistFactLnChg, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.safDistFactLnChg_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.safDistFactLnChg_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelper.bus((object)behavior.safDistFactLnChg_RangeMax, 2);
+            }
+        }
+        private System.Collections.Generic.List<NodeEvalResult> CollectNodeEvalResults(System.Collections.Generic.List<long> nodeIds, int startTime)
+        {
+            System.Collections.Generic.List<NodeEvalResult> results = new System.Collections.Generic.List<NodeEvalResult>();
+            bool isSelected, matches;
+            foreach (NodeTurnData node in Nodes.Values)
+            {
+                isSelected = nodeIds.Contains(node.NodeId);
+                if (isSelected)
+                {
+                    foreach (NodeEvalResult result in node.GetEvalResults().Values)
+                    {
+                        matches = result.StartTime == startTime;
+                        if (matches)
+                        {
+                            results.Add(result);
+                        }
+                    }
+                }
+            }
+            {
+                System.Collections.Generic.List<NodeEvalResult> collected = results;
+                return collected;
+            }
+        }
+        public System.Collections.Generic.IEnumerable<RouteSegment> Routes
+        {
+            get
+            {
+                VISSIMNetwork.RouteEnumerator enumerator = new VISSIMNetwork.RouteEnumerator(-2);
+                enumerator.thu = this;
+                System.Collections.Generic.IEnumerable<RouteSegment> routes = enumerator;
+                return routes;
+            }
+        }
+
+        public System.Collections.Generic.Dictionary<string, double> GetSignalGroupsLocAlongPath(string path)
+        {
+            int index;
+            string[] elements;
+            long elementId;
+            System.Collections.Generic.Dictionary<string, double> result = new System.Collections.Generic.Dictionary<string, double>();
+            LinkConnector linkConnector;
+            System.ValueTuple<System.Collections.Generic.Dictionary<long, double>, System.Collections.Generic.Dictionary<long, double>, double> offsets;
+            double startPos, endPos;
+            RoadSegment inConnector, outConnector;
+            bool hasPath = !string.IsNullOrEmpty(path);
+            System.Collections.Generic.Dictionary<long, double> pathDistances, linkOffsets;
+            bool isKnown, isLinkElement, hasPrevious, hasNext;
+            if (hasPath)
+            {
+                linkConnector = null;
+                elements = path.Split(new string[]{StringTable.Lookup(114327192)}, System.StringSplitOptions.RemoveEmptyEntries);
+                offsets = PathUtilities.BuildPathOffsets(this, elements);
+                pathDistances = offsets.Item1;
+                linkOffsets = offsets.Item2;
+                // For each link on the path
+                for (index = 0; index < elements.Length; index++)
+                {
+                    elementId = System.Convert.ToInt64(elements[index]);
+                    isKnown = LinkConnectorsDict.ContainsKey(elementId);
+                    if (isKnown)
+                    {
+                        linkConnector = LinkConnectorsDict[elementId];
+                        startPos = 0d;
+                        endPos = linkConnector.Length;
+                        isLinkElement = IsLink(elementId);
+                        if (isLinkElement)
+                        {
+                            // link: use connector start (if existing) and end (if existing) for distance
+                            inConnector = null;
+                            outConnector = null;
+                            hasPrevious = index > 0;
+                            if (hasPrevious)
+                            {
+                                inConnector = Connectors[System.Convert.ToInt64(elements[index - 1])];
+                                startPos = inConnector.GetSpeed();
+                            }
+                            hasNext = index < elements.Length - 1;
+                            if (hasNext)
+                            {
+                                outConnector = Connectors[System.Convert.ToInt64(elements[index + 1])];
+                                endPos = outConnector.GetPosition();
+                            }
+                        }
+                        this.AccumulateSignalGroupDistances(result, elementId, startPos, endPos, pathDistances, linkOffsets);
+                    }
+                }
+            }
+            System.Collections.Generic.Dictionary<string, double> signalGroups = result;
+            return signalGroups;
+        }
+        private void AddVehicleRecordDistance(System.Collections.Generic.Dictionary<long, System.Collections.Generic.Dictionary<float, double>> records,
+            System.Collections.Generic.Dictionary<long, double> pathDistances,
+            System.Collections.Generic.Dictionary<long, double> linkOffsets,
+            long linkId, float time, long vehicleId, double position,
+            int startTime, int endTime)
+        {
+            bool isOnPath = pathDistances != null && linkOffsets != null && pathDistances.ContainsKey(linkId) && linkOffsets.ContainsKey(linkId) && time >= startTime && time <= endTime;
+            if (isOnPath)
+            {
+                bool isNew = !records.ContainsKey(vehicleId);
+                if (isNew)
+                {
+                    records.Add(vehicleId, new System.Collections.Generic.Dictionary<float, double>());
+                }
+                records[vehicleId][time] = pathDistances[linkId] + position - linkOffsets[linkId];
+            }
+        }
+        public void ReadVehicleRecordFile(string sVehRecordFileName, string path1, string path2, int startTime, int endTime)
+        {
+            try
+            {
+                VehicleRecordsPath1 = new System.Collections.Generic.Dictionary<long, System.Collections.Generic.Dictionary<float, double>>();
+                VehicleRecordsPath2 = new System.Collections.Generic.Dictionary<long, System.Collections.Generic.Dictionary<float, double>>();
+                VehiclRecordIsStart_to_EndPath1 = new System.Collections.Generic.Dictionary<long, bool>();
+                VehicleRecordIsStart_to_EndPath2 = new System.Collections.Generic.Dictionary<long, bool>();
+                int column;
+                string[] header;
+                string line;
+                long vehicleId, linkId;
+                string[] pathElements1, pathElements2;
+                System.IO.StreamReader reader;
+                string[] fields;
+                double position;
+                System.ValueTuple<System.Collections.Generic.Dictionary<long, double>, System.Collections.Generic.Dictionary<long, double>, double> offsets1, offsets2;
+                System.Collections.Generic.Dictionary<long, bool> passedStart1 = new System.Collections.Generic.Dictionary<long, bool>();
+                System.Collections.Generic.Dictionary<long, bool> passedEnd1 = new System.Collections.Generic.Dictionary<long, bool>();
+                System.Collections.Generic.Dictionary<long, bool> passedStart2 = new System.Collections.Generic.Dictionary<long, bool>();
+                System.Collections.Generic.Dictionary<long, bool> passedEnd2 = new System.Collections.Generic.Dictionary<long, bool>();
+                System.Collections.Generic.Dictionary<long, double> pathDistances1, linkOffsets1, pathDistances2, linkOffsets2;
+                long startLink1, endLink1, startLink2, endLink2;
+                int timeColumn, vehicleColumn, linkColumn, positionColumn;
+                bool headerRead;
+                float time;
+                bool logging = VHelper.Properties.Settings.Default.Logging;
+                if (logging)
+                {
+                    DiagnosticReporter.AppLog.Info(StringTable.Lookup(114523345) + sVehRecordFileName);
+                }
+                pathDistances1 = null;
+                linkOffsets1 = null;
+                pathDistances2 = null;
+                linkOffsets2 = null;
+                startLink1 = 0L;
+                endLink1 = 0L;
+                startLink2 = 0L;
+                endLink2 = 0L;
+                bool hasPath1 = !string.IsNullOrEmpty(path1);
+                bool hasElements1;
+                if (hasPath1)
+                {
+                    pathElements1 = path1.Split(new string[]{StringTable.Lookup(114327192)}, System.StringSplitOptions.RemoveEmptyEntries);
+                    offsets1 = PathUtilities.BuildPathOffsets(this, pathElements1);
+                    pathDistances1 = offsets1.Item1;
+                    linkOffsets1 = offsets1.Item2;
+                    VehicleRecordPath1Distance = offsets1.Item3;
+                    hasElements1 = pathElements1.Length != 0;
+                    if (hasElements1)
+                    {
+                        startLink1 = System.Convert.ToInt64(pathElements1[0]);
+                        endLink1 = System.Convert.ToInt64(pathElements1[pathElements1.Length - 1]);
+                    }
+                }
+                bool hasPath2 = !string.IsNullOrEmpty(path2);
+                bool hasElements2;
+                if (hasPath2)
+                {
+                    pathElements2 = path2.Split(new string[]{StringTable.Lookup(114327192)}, System.StringSplitOptions.RemoveEmptyEntries);
+                    offsets2 = PathUtilities.BuildPathOffsets(this, pathElements2);
+                    pathDistances2 = offsets2.Item1;
+                    linkOffsets2 = offsets2.Item2;
+                    VehicleRecordPath2Distance = offsets2.Item3;
+                    hasElements2 = pathElements2.Length != 0;
+                    if (hasElements2)
+                    {
+                        startLink2 = System.Convert.ToInt64(pathElements2[0]);
+                        endLink2 = System.Convert.ToInt64(pathElements2[pathElements2.Length - 1]);
+                    }
+                }
+                reader = System.IO.File.OpenText(sVehRecordFileName);
+                bool hasText, isHeader, isTime, isLink, isVehicle, isPosition, canParse, convertUnits, atStart1, atEnd1, atStart2, atEnd2;
+                try
+                {
+                    line = reader.ReadLine();
+                    header = new string[0];
+                    timeColumn = 0;
+                    vehicleColumn = 0;
+                    linkColumn = 0;
+                    positionColumn = 0;
+                    headerRead = false;
+                    while (line != null)
+                    {
+                        hasText = !string.IsNullOrEmpty(line);
+                        if (hasText)
+                        {
+                            isHeader = line.Trim().StartsWith(StringTable.Lookup(114481404));
+                            if (isHeader)
+                            {
+                                header = line.Trim().Split(new string[]{StringTable.Lookup(114317474)}, System.StringSplitOptions.None);
+                                for (column = 0; column < header.Length; column++)
+                                {
+                                    isTime = header[column] == StringTable.Lookup(114523184);
+                                    if (isTime)
+                                    {
+                                        timeColumn = column;
+                                    }
+                                    else
+                                    {
+                                        isLink = header[column] == StringTable.Lookup(114481191) || header[column] == StringTable.Lookup(114481204);
+                                        if (isLink)
+                                        {
+                                            linkColumn = column;
+                                        }
+                                        else
+                                        {
+                                            isVehicle = header[column] == StringTable.Lookup(114481360);
+                                            if (isVehicle)
+                                            {
+                                                vehicleColumn = column;
+                                            }
+                                            else
+                                            {
+                                                isPosition = header[column] == StringTable.Lookup(114523146);
+                                                if (isPosition)
+                                                {
+                                                    positionColumn = column;
+                                                }
+                                            }
+                                        }
+                                    }
+                                }
+                                headerRead = true;
+                            }
+                            else
+                            {
+                                canParse = headerRead;
+                                if (canParse)
+                                {
+                                    fields = line.Trim().Split(new string[]{StringTable.Lookup(114317474)}, System.StringSplitOptions.None);
+                                    vehicleId = System.Convert.ToInt64(fields[vehicleColumn].Trim());
+                                    linkId = System.Convert.ToInt64(fields[linkColumn].Trim());
+                                    position = System.Convert.ToDouble(fields[positionColumn].Trim());
+                                    convertUnits = ShortDistanceUnit == 1;
+                                    if (convertUnits)
+                                    {
+                                        position = System.Math.Round(UnitConverter.gmm(position));
+                                    }
+                                    time = System.Convert.ToSingle(fields[timeColumn].Trim());
+                                    atStart1 = startLink1 == linkId;
+                                    if (atStart1)
+                                    {
+                                        passedStart1[vehicleId] = true;
+                                    }
+                                    atEnd1 = endLink1 == linkId;
+                                    if (atEnd1)
+                                    {
+                                        passedEnd1[vehicleId] = true;
+                                    }
+                                    atStart2 = startLink2 == linkId;
+                                    if (atStart2)
+                                    {
+                                        passedStart2[vehicleId] = true;
+                                    }
+                                    atEnd2 = endLink2 == linkId;
+                                    if (atEnd2)
+                                    {
+                                        passedEnd2[vehicleId] = true;
+                                    }
+                                    this.AddVehicleRecordDistance(VehicleRecordsPath1, pathDistances1, linkOffsets1, linkId, time, vehicleId, position, startTime, endTime);
+                                    this.AddVehicleRecordDistance(VehicleRecordsPath2, pathDistances2, linkOffsets2, linkId, time, vehicleId, position, startTime, endTime);
+                                }
+                            }
+                        }
+                        line = reader.ReadLine();
+                    }
+                }
+                finally
+                {
+                    if (reader != null) {
+                        reader.Dispose();
+                    }
+                }
+                bool complete1, complete2;
+                foreach (System.Collections.Generic.KeyValuePair<long, System.Collections.Generic.Dictionary<float, double>> record in VehicleRecordsPath1)
+                {
+                    complete1 = passedStart1.ContainsKey(record.Key) && passedEnd1.ContainsKey(record.Key);
+                    if (complete1)
+                    {
+                        VehiclRecordIsStart_to_EndPath1[record.Key] = true;
+                    }
+                }
+                foreach (System.Collections.Generic.KeyValuePair<long, System.Collections.Generic.Dictionary<float, double>> record in VehicleRecordsPath2)
+                {
+                    complete2 = passedStart2.ContainsKey(record.Key) && passedEnd2.ContainsKey(record.Key);
+                    if (complete2)
+                    {
+                        VehicleRecordIsStart_to_EndPath2[record.Key] = true;
+                    }
+                }
+            }
+            catch (System.Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message, VHelper.Properties.Settings.Default.Title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+            }
+        }
+        public void ReadSignalChangeRecordFile(string sSignalChangeRecordFileName, int startTime, int endTime)
+        {
+            try
+            {
+                SignalGroupsRecordPath1 = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.SortedList<float, string>>();
+                SignalGroupsRecordPath2 = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.SortedList<float, string>>();
+                string signalGroup;
+                float time;
+                string line;
+                System.IO.StreamReader reader;
+                string[] fields;
+                int lineNo;
+                string state;
+                bool logging = VHelper.Properties.Settings.Default.Logging;
+                if (logging)
+                {
+                    DiagnosticReporter.AppLog.Info(StringTable.Lookup(114523152) + sSignalChangeRecordFileName);
+                }
+                reader = System.IO.File.OpenText(sSignalChangeRecordFileName);
+                try
+                {
+                    line = reader.ReadLine();
+                    lineNo = 0;
+                    while (line != null)
+                    {
+                        bool isData = !string.IsNullOrEmpty(line) && lineNo > 8 && !line.StartsWith(StringTable.Lookup(114523257));
+                        bool onPath1, isNew1, onPath2, isNew2;
+                        if (isData)
+                        {
+                            fields = line.Trim().Split(new string[]{StringTable.Lookup(114317474)}, System.StringSplitOptions.RemoveEmptyEntries);
+                            time = System.Convert.ToSingle(fields[0].Trim());
+                            signalGroup = fields[2].Trim() + StringTable.Lookup(114327192) + fields[3].Trim();
+                            state = fields[4].Trim();
+                            onPath1 = SignalGroupsLocationPath1.ContainsKey(signalGroup) && time >= startTime && time <= endTime;
+                            if (onPath1)
+                            {
+                                isNew1 = !SignalGroupsRecordPath1.ContainsKey(signalGroup);
+                                if (isNew1)
+                                {
+                                    SignalGroupsRecordPath1.Add(signalGroup, new System.Collections.Generic.SortedList<float, string>());
+                                }
+                                SignalGroupsRecordPath1[signalGroup].Add(time, state);
+                            }
+                            onPath2 = SignalGroupsLocationPath2.ContainsKey(signalGroup) && time >= startTime && time <= endTime;
+                            if (onPath2)
+                            {
+                                isNew2 = !SignalGroupsRecordPath2.ContainsKey(signalGroup);
+                                if (isNew2)
+                                {
+                                    SignalGroupsRecordPath2.Add(signalGroup, new System.Collections.Generic.SortedList<float, string>());
+                                }
+                                SignalGroupsRecordPath2[signalGroup].Add(time, state);
+                            }
+                        }
+                        line = reader.ReadLine();
+                        lineNo++;
+                    }
+                }
+                finally
+                {
+                    if (reader != null) {
+                        reader.Dispose();
+                    }
+                }
+            }
+            catch (System.Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message, VHelper.Properties.Settings.Default.Title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+            }
+        }
+        public void InsertLinkConnectorCoordinates(LinkConnector link, System.Collections.Generic.List<System.Windows.Point> pts)
+        {
+            foreach (System.Windows.Point point in pts)
+            {
+                SurveyPoint surveyPoint = new SurveyPoint(point.X, point.Y, 0d);
+                link.uoh().Add(surveyPoint);
+            }
+            link.gvt(this);
+        }
+        /// <summary>Coordinate transformation. Returns position in VISSIM net system coordinates (short distance unit).</summary>
+        /// <param name="lat">latitude</param>
+        /// <param name="lng">longitude</param>
+        /// <param name="refPointMap">map coordinates of reference point</param>
+        /// <param name="refPointNet">network coordinates of reference point</param>
+        public static System.Windows.Point LatLongToXY(double lat, double lng, System.Windows.Point refPointMap, System.Windows.Point refPointNet)
+        {
+            double mapX;
+            double scaling = GetLocalScaling(refPointMap);
+            mapX = lng * 6.378137e+06 * 0.017453292519943295 / 1.001120232;
+            double mapY = System.Math.Log(System.Math.Tan((lat * 3.141592653589793 / 180d + 1.5707963267948966) / 2d)) * 6.378137e+06 / 1.001120232;
+            mapX = RoundToScale(mapX, refPointMap.X);
+            double netX = (mapX - refPointMap.X) / scaling + refPointNet.X;
+            double netY = (mapY - refPointMap.Y) / scaling + refPointNet.Y;
+            System.Windows.Point result = new System.Windows.Point(netX, netY);
+            return result;
+        }
+        private static double RoundToScale(double value, double reference)
+        {
+            double steps;
+            bool isInvalid = double.IsNaN(value) || double.IsInfinity(value) || double.IsNaN(reference) || double.IsInfinity(reference);
+            double result;
+            if (isInvalid)
+            {
+                result = value;
+            }
+            else
+            {
+                steps = System.Math.Round((reference - value) / CoordinateScale);
+                result = value + steps * CoordinateScale;
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+
+namespace VHelper
+{
+    public class VISSIMRunErrorMessages : List<RunErrorMessage>
+    {
+
+    }
+}

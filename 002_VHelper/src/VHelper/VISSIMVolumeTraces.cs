@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace VHelper
+{
+    public class VISSIMVolumeTraces : List<VolumeTrace>
+    {
+    }
+}

@@ -1,0 +1,1110 @@
+/*
+ * Runs the corridor demand-estimation and network-drawing workflows of the analysis window as
+ * resumable async routines, and holds the small context objects that their callbacks and filters
+ * capture. AsyncLoadState first validates the inputs. It then takes one of three paths, an
+ * arterial optimization, a HOT feasibility check, or an exported Fratar job on the thread pool,
+ * and turns the outcome into a loaded result matrix or a message. AssignSegmentsStateMachine
+ * builds a demand scenario, balances it, and then either retries or excludes counts one by one
+ * until a result is accepted. ApplyStateMachine splits the cached path segments into congestion
+ * sections off the UI thread and redraws the view. Each routine keeps its resume point in a state
+ * field (0 to 2 while awaiting, -1 running, -2 done) and clears its held references before
+ * completing its builder.
+ */
+#nullable disable
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Markup;
+using System.Windows.Media;
+using VHelper;
+
+namespace Views;
+
+public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+{
+  private sealed partial class AsyncLoadState : IAsyncStateMachine
+  {
+    /// <summary>
+    /// Called once to start and again after each awaited task completes; alug tells which of the
+    /// two it is.
+    /// </summary>
+    void IAsyncStateMachine.MoveNext()
+    {
+      bool result;
+      // Values 0 to 2 mean an await is resuming, so PrepareRun must be skipped; any other value is
+      // a fresh start.
+      int currentState = alug;
+      try
+      {
+        // If PrepareRun returns false, a validation step has already set result and control falls
+        // through to SetResult without running anything.
+        if ((currentState >= 0 && currentState <= 2) || PrepareRun(out result))
+        {
+          // ExecuteRun returns false only after it has registered a continuation, so the task must
+          // stay incomplete and MoveNext just returns.
+          if (!ExecuteRun(currentState, out result))
+            return;
+        }
+      }
+      catch (Exception ex)
+      {
+        // The failure path marks the routine finished and drops its references before faulting the
+        // task, mirroring the success path below.
+        alug = -2;
+        alum = null;
+        alun = null;
+        aluo = null;
+        builder.SetException(ex);
+        return;
+      }
+      // On the success path, result holds the bool from whichever step finished: a validation
+      // failure, a branch result or CompleteFratar.
+      alug = -2;
+      alum = null;
+      alun = null;
+      aluo = null;
+      builder.SetResult(result);
+    }
+
+    /// <summary>
+    /// Creates the progress context, clears earlier results and runs three guard checks in order.
+    /// The first failing check makes FailWithMessage's return value the task result and returns
+    /// false. Returning true means the run may start.
+    /// </summary>
+    private bool PrepareRun(out bool result)
+    {
+      result = false;
+      // DemandContext carries the owner, simulation id and run number so that alum.ReportProgress
+      // can be handed to Progress<T> without a reference to this routine.
+      alum = new CorridorAnalysisWindow.DemandContext();
+      alum.owner = alul;
+      alum.simulationId = alui;
+      alum.runNumber = runNumber;
+      // Results are reset before validation, so a rejected run still leaves no stale results
+      // behind.
+      alul.ResetResults();
+      if (!alul.TryValidateVehicleClass(out alun))
+      {
+        result = alul.FailWithMessage(alun, aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
+        return false;
+      }
+      if (!alul.ValidateRules(out alun))
+      {
+        result = alul.FailWithMessage(alun, aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
+        return false;
+      }
+      // This check applies only when the selected demand class is the enum's default value,
+      // eligible demand paths exist and the zone cache is not valid. It uses the information icon
+      // rather than the exclamation used for the other two checks.
+      if (alul.SelectedCorridorDemandClass == default(VHelper.CorridorDemandClass) && alul.HasEligibleDemandPaths() && !alul.IsZoneCacheValid())
+      {
+        alup = RuntimeGuard.Lookup(1924445474);
+        result = alul.FailWithMessage(alup, aluk, RuntimeGuard.Lookup(1924445948), MessageBoxImage.Asterisk, null);
+        return false;
+      }
+      // aluo is one of two labels, picked by whether the class is HOT; it prefixes the progress
+      // text, the status text and the warning log below.
+      aluo = alul.SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413);
+      // Progress 0 marks the start of the run; CompleteFratar reports 100 on success.
+      alul.ReportStepProgress(alum.simulationId, alum.runNumber, 0, RuntimeGuard.Lookup(1924445934) + aluo + RuntimeGuard.Lookup(1924445918));
+      // The matrix is cleared and the status set before any branch runs, so a run that fails
+      // part-way shows the new status rather than the old matrix.
+      alul.ClearResultMatrix();
+      alul.ODMEResultMatrixStatus = aluo + RuntimeGuard.Lookup(1924445899);
+      return true;
+    }
+
+    /// <summary>
+    /// Returns false only when suspended on an await and true when result is final. A fresh run
+    /// takes the first matching branch in this order: arterial optimization, HOT feasibility check,
+    /// then export plus Fratar job. Exceptions from any branch, including those rethrown by
+    /// GetResult after resuming, become a message.
+    /// </summary>
+    private bool ExecuteRun(int currentState, out bool result)
+    {
+      result = false;
+      try
+      {
+        TaskAwaiter<bool> awaiter;
+        AsyncLoadState machine;
+        // State 0 resumes the arterial optimization; the stored awaiter is cleared and the state
+        // is set to running before its result is read.
+        if (currentState == 0)
+        {
+          awaiter = alve;
+          alve = default(TaskAwaiter<bool>);
+          alug = -1;
+          aluy = awaiter.GetResult();
+          result = aluy;
+          return true;
+        }
+        if (currentState == 1)
+        {
+          awaiter = alve;
+          alve = default(TaskAwaiter<bool>);
+          alug = -1;
+          aluz = awaiter.GetResult();
+          result = aluz;
+          return true;
+        }
+        // State 2 resumes the Fratar job; its result is handled the same way as when the job
+        // finishes synchronously.
+        if (currentState == 2)
+        {
+          TaskAwaiter<FratarResult> pending = itemAwaiter;
+          itemAwaiter = default(TaskAwaiter<FratarResult>);
+          alug = -1;
+          result = CompleteFratar(pending);
+          return true;
+        }
+        // Only the export branch fills the runner's settings and progress; the other two branches
+        // never use it.
+        executionData = new CorridorAnalysisWindow.ProgressRunner();
+        // Arterial corridors always take the optimization path, even when HOT demand could be
+        // used.
+        if (alul.IsArterialCorridor)
+        {
+          awaiter = alul.RunOptimizationAsync(alum.simulationId, alum.runNumber).GetAwaiter();
+          if (!awaiter.IsCompleted)
+          {
+            // The state and awaiter are stored before the continuation is registered so the
+            // resumed MoveNext can find them. An already completed task is read at once instead.
+            alug = 0;
+            alve = awaiter;
+            machine = this;
+            builder.AwaitUnsafeOnCompleted(ref awaiter, ref machine);
+            return false;
+          }
+          aluy = awaiter.GetResult();
+          result = aluy;
+          return true;
+        }
+        if (alul.CanUseHotDemand())
+        {
+          awaiter = alul.CheckFeasibilityAsync(alum.simulationId, alum.runNumber, aluk).GetAwaiter();
+          if (!awaiter.IsCompleted)
+          {
+            alug = 1;
+            alve = awaiter;
+            machine = this;
+            builder.AwaitUnsafeOnCompleted(ref awaiter, ref machine);
+            return false;
+          }
+          aluz = awaiter.GetResult();
+          result = aluz;
+          return true;
+        }
+        // On success, alur and executionData.settings hold the export and its settings, and both
+        // are needed later by EvaluateResult; on failure alus holds the message shown.
+        if (!alul.TryExportDemand(out alur, out executionData.settings, out alus))
+        {
+          result = alul.FailWithMessage(alus, aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
+          return true;
+        }
+        // Progress<T> captures the current synchronization context here, so progress reported by
+        // the background job reaches alum.ReportProgress through that context.
+        executionData.progress = new Progress<Dimensions>(new Action<Dimensions>(alum.ReportProgress));
+        // RunJob runs on a thread-pool thread via Task.Run.
+        TaskAwaiter<FratarResult> fratarAwaiter = Task.Run<FratarResult>(new Func<FratarResult>(executionData.RunJob)).GetAwaiter();
+        if (!fratarAwaiter.IsCompleted)
+        {
+          alug = 2;
+          itemAwaiter = fratarAwaiter;
+          machine = this;
+          builder.AwaitUnsafeOnCompleted(ref fratarAwaiter, ref machine);
+          return false;
+        }
+        result = CompleteFratar(fratarAwaiter);
+        return true;
+      }
+      catch (Exception ex)
+      {
+        // Every failure is logged as a warning with the aluo prefix, then shown; the task result
+        // is whatever FailWithMessage returns.
+        caughtException = ex;
+        AppUtilities.Log.Warn(caughtException, aluo + RuntimeGuard.Lookup(1924445802));
+        // alvd is true only for arterial corridors whose exception message contains a fixed marker
+        // text (ordinal, case-sensitive match). It switches both the caption and the icon from
+        // error to exclamation.
+        alvd = alul.IsArterialCorridor && caughtException.Message.IndexOf(RuntimeGuard.Lookup(1924445767), StringComparison.Ordinal) >= 0;
+        result = alul.FailWithMessage(RuntimeGuard.Lookup(1924445494) + caughtException.Message, aluk, alvd ? RuntimeGuard.Lookup(1924446120) : RuntimeGuard.Lookup(1924445010), alvd ? MessageBoxImage.Exclamation : MessageBoxImage.Hand, caughtException.Message);
+        return true;
+      }
+    }
+
+    /// <summary>
+    /// Reads the job output and evaluates it against the export and settings, then branches on the
+    /// mode kind. Failed and Invalid show a message, Aborted hands over to FailOdmeRun and returns
+    /// false, and any other kind loads, stores and reports the result matrix.
+    /// </summary>
+    private bool CompleteFratar(TaskAwaiter<FratarResult> awaiter)
+    {
+      alva = awaiter.GetResult();
+      alut = alva;
+      alva = null;
+      processResult = FratarRunner.EvaluateResult(alur, executionData.settings, alut);
+      item = processResult.GetModeKind();
+      switch (item)
+      {
+        // Failed passes the output name as the message detail and builds its caption around aluo.
+        case ModeKind.Failed:
+          return alul.FailWithMessage(processResult.GetSettingsName(), aluk, string.Concat(RuntimeGuard.Lookup(1924607911), aluo, RuntimeGuard.Lookup(1924445705)), MessageBoxImage.Exclamation, processResult.GetOutputName());
+        // Aborted shows no message box here and makes the task result false.
+        case ModeKind.Aborted:
+          alul.FailOdmeRun(processResult.GetSettingsName());
+          return false;
+        case ModeKind.Invalid:
+          return alul.FailWithMessage(processResult.GetSettingsName(), aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
+        default:
+          aluv = processResult.GetImportOptions();
+          // Zone names come from the calibration result of the export settings, while values and
+          // targets come from the evaluated import options.
+          resultBuilder = executionData.settings.GetCalibrationResult();
+          alul.LoadResultMatrix(resultBuilder.GetZoneNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets());
+          // The tab switch is skipped when there is no VolumeTabs control.
+          if (alul.VolumeTabs != null)
+            alul.VolumeTabs.SelectedItem = alul.ResultMatrixTab;
+          alux = processResult.GetSettingsName();
+          // The stored record keeps the convergence flag, the iteration count and the largest row,
+          // column and relative differences; the settings name serves as both the stored note and
+          // the status text.
+          alul.StoreOdmeResult(resultBuilder.GetZoneNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets(), aluv.Converged(), aluv.Iterations(), aluv.MaxRowDifference(), aluv.MaxColumnDifference(), aluv.MaxRelativeDifference(), alux);
+          alul.ODMEResultMatrixStatus = alux;
+          alul.ReportStepProgress(alum.simulationId, alum.runNumber, 100, aluo + RuntimeGuard.Lookup(1924445821));
+          return true;
+      }
+    }
+
+    /// <summary>
+    /// Left empty because the builder already works with this instance, which is a reference type.
+    /// </summary>
+    [DebuggerHidden]
+    void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+    {
+    }
+  }
+
+  /// <summary>
+  /// Predicate holder for volume filtering; the comparison is inclusive, so with minimumVolume 50
+  /// an entry of 50 passes and one of 49 does not.
+  /// </summary>
+  private sealed class FlowFilterContext
+  {
+    public int minimumVolume;
+
+    internal bool MatchesMinimumVolume(VolumeEntry entry) => entry.Volume >= this.minimumVolume;
+  }
+
+  /// <summary>
+  /// Carries one freewaypath apply operation: ComputeSegments does the heavy part with progress and
+  /// cancellation, and ApplyNetworkResults pushes its output into the cache and the view.
+  /// </summary>
+  private sealed class PathApplyContext
+  {
+    public CorridorAnalysisWindow owner;
+    
+    public VHelper.VISSIMNetwork network;
+    
+    public FreewayPathRecord pathRecord;
+    
+    public List<SignalTimings> connectors;
+    
+    public CorridorPathSet pathSet;
+
+    internal bool IsMatchingPath(FreewayPathRecord record)
+    {
+      // A record matches only when it is non-null, its entry path exists with the same Id as the
+      // window's SelectedPath, and it has at least one segment.
+      return record != null && record.GetEntryPath() != null && record.GetEntryPath().Id == this.owner.SelectedPath.Id && record.GetSegments() != null && record.GetSegments().Count > 0;
+    }
+
+    internal List<SegmentLaneSet> ComputeSegments(IProgress<int> progress, CancellationToken cancellationToken)
+    {
+      // The segment results depend on the project's CalcVolumeBySegment setting; progress and the
+      // token are passed straight through to the calculator.
+      return FreewayVolumeCalculator.BuildSegmentResults(this.network, (IReadOnlyList<VHelper.FreewaySegment>) this.pathRecord.GetSegments(), (IReadOnlyList<SignalTimings>) this.connectors, this.network.ProjectSettings.CalcVolumeBySegment, progress, cancellationToken);
+    }
+
+    /// <summary>
+    /// The steps run in a fixed order: store the raw results, record the corridor and entry path
+    /// ids and the filter, clear the earlier congestion data, then lay out, render, switch the view
+    /// mode and refresh.
+    /// </summary>
+    internal void ApplyNetworkResults(List<SegmentLaneSet> results)
+    {
+      this.owner.GetNetworkSession().GetCache().SetItems(results);
+      FilterState cache = this.owner.GetNetworkSession().GetCache();
+      VHelper.FreewayCorridorDefinition corridor = this.pathSet.Corridor;
+      int? corridorId;
+      // When the path set has no corridor, the selected corridor's id is used, and it may be null
+      // when nothing is selected.
+      if (corridor == null)
+        corridorId = this.owner.SelectedCorridor?.Id;
+      else
+        corridorId = new int?(corridor.Id);
+      cache.SetPageIndex(corridorId);
+      this.owner.GetNetworkSession().GetCache().SetPageSize(new int?(this.pathRecord.GetEntryPath().Id));
+      this.owner.GetNetworkSession().GetCache().SetFilter(this.pathRecord);
+      // Columns and settings from an earlier congestion run are dropped, because they were built
+      // for the previous set of segments.
+      this.owner.GetNetworkSession().GetCache().ClearColumnsAndSettings();
+      // The layout reads back the items just stored, using the file's schematic target length
+      // together with two fixed sizes.
+      List<SegmentLaneSet> segments = NetworkHelpers.LayoutFreewaySegments(this.owner.GetNetworkSession().GetCache().GetItems(), (double) this.owner.VHelperFile.SchematicSegmentTargetLength, 250.0, 150.0);
+      this.owner.GetNetworkSession().GetCache().SetReadOnlyItems(segments);
+      this.owner.GetNetworkView().Render(this.network, ImportMode.FreewayPath, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, (IReadOnlyList<SegmentLaneSet>) segments, (IReadOnlyList<CorridorSegmentInfo>) null, (ItemCollection2) null, true, this.owner.CreateSelectionState());
+      this.owner.ApplyViewModeWithOptions(CorridorAnalysisWindow.CorridorStage.PathSegments, this.pathSet.Corridor?.Id, false, false);
+      this.owner.GetNetworkView().Refresh();
+      // Connector labels are shown only when the user setting equals one fixed mode value.
+      if (VHelper.Properties.Settings.Default.LinkConnectorLabelMode == RuntimeGuard.Lookup(1924535688))
+        this.owner.GetAnalysisContext().ShowLinkConnectorLabels();
+      // The status reports how many connectors were used.
+      this.owner.ShowPathDemandStatus(this.connectors.Count);
+    }
+  }
+
+  /// <summary>
+  /// Click handler for the congestion analysis, built on AsyncVoidMethodBuilder, so nothing awaits
+  /// it and its exceptions go through the builder.
+  /// </summary>
+  private sealed class ApplyStateMachine : IAsyncStateMachine
+  {
+    /// <summary>
+    /// 0 means resuming after the split task; any other starting value means a fresh click.
+    /// </summary>
+    public int state;
+    public AsyncVoidMethodBuilder builder;
+    /// <summary>
+    /// sender, eventArgs and owner must be set before the first MoveNext.
+    /// </summary>
+    public object sender;
+    public RoutedEventArgs eventArgs;
+    public CorridorAnalysisWindow owner;
+    
+    private VHelper.VISSIMNetwork network;
+    
+    private string previousStatus;
+    
+    private CancellableOperation busyScope;
+    
+    private string configPath;
+    
+    private Visual visual;
+    
+    private CorridorAnalysisWindow.CorridorSplitInput splitInput;
+    
+    private Dictionary<int, double> zoneVolumes;
+    
+    private Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>> splitResult;
+    
+    private List<CorridorSegmentInfo> segmentList;
+    
+    private Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>> loadedSegments;
+    
+    private Exception error;
+    
+    private TaskAwaiter<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>> awaiter;
+
+    void IAsyncStateMachine.MoveNext()
+    {
+      int currentState = this.state;
+      try
+      {
+        // If TryBegin refuses, the handler completes at once; RunAnalysis returns true only while
+        // it is suspended.
+        if ((currentState == 0 || this.TryBegin()) && this.RunAnalysis(currentState))
+          return;
+      }
+      catch (Exception ex)
+      {
+        this.state = -2;
+        this.network = (VHelper.VISSIMNetwork) null;
+        this.previousStatus = (string) null;
+        this.busyScope = (CancellableOperation) null;
+        this.configPath = (string) null;
+        this.visual = (Visual) null;
+        this.builder.SetException(ex);
+        return;
+      }
+      this.state = -2;
+      this.network = (VHelper.VISSIMNetwork) null;
+      this.previousStatus = (string) null;
+      this.busyScope = (CancellableOperation) null;
+      this.configPath = (string) null;
+      this.visual = (Visual) null;
+      this.builder.SetResult();
+    }
+
+    /// <summary>
+    /// Returns false with no visible effect when busy, with a status message when there is no
+    /// network, and with a message box when the cache holds no segments. Otherwise it saves the
+    /// status, disables the button and opens a busy scope. It also records the state key and the
+    /// current visual so a late result can be detected.
+    /// </summary>
+    private bool TryBegin()
+    {
+      if (AppInfo2.IsBusy(0.1))
+        return false;
+      this.network = this.owner.GetNetwork();
+      if (this.network == null)
+      {
+        this.owner.GetOrCreateCommand().SetStatus(RuntimeGuard.Lookup(1924404506));
+        return false;
+      }
+      if (this.owner.GetNetworkSession().GetCache().GetItems() == null || this.owner.GetNetworkSession().GetCache().GetItems().Count == 0)
+      {
+        MessageBox.Show(RuntimeGuard.Lookup(1924442941), RuntimeGuard.Lookup(1924443006), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+        return false;
+      }
+      // The previous status is restored in the finally block only if the status still shows the
+      // busy text set here.
+      this.previousStatus = this.owner.CongestionStatus;
+      this.owner.CongestionStatus = RuntimeGuard.Lookup(1924442963);
+      this.owner.matrixButtonEight.IsEnabled = false;
+      this.busyScope = this.owner.StartBackgroundTask(RuntimeGuard.Lookup(1924443308));
+      // Storing the scope on the owner lets the finally block clear it only if no newer run has
+      // replaced it.
+      this.owner.exportScope = this.busyScope;
+      this.configPath = this.owner.CorridorStateKey();
+      this.visual = this.owner.GetNetworkView().Surface.GetCurrentVisual();
+      // Progress is set to null while working and reset to 0 when the run ends.
+      this.owner.GetAnalysisContext().SetProgress(new int?());
+      return true;
+    }
+
+    /// <summary>
+    /// Builds the split input on the calling thread and runs SplitCorridors on the thread pool. If
+    /// the corridor state and visual have not changed meanwhile, it fills the cache and renders the
+    /// congestion view. Returns true only when suspended; errors are reported and not rethrown.
+    /// </summary>
+    private bool RunAnalysis(int currentState)
+    {
+      try
+      {
+        try
+        {
+          TaskAwaiter<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>> pending;
+          if (currentState != 0)
+          {
+            this.splitInput = new CorridorAnalysisWindow.CorridorSplitInput();
+            // zoneVolumes here holds the network's link capacities, which are passed to the
+            // analyzer.
+            this.zoneVolumes = CapacityCalculator.GetLinkCapacities(this.network);
+            this.splitInput.segments = this.owner.GetNetworkSession().GetCache().GetItems();
+            this.splitInput.adjustments = this.owner.GetBottleneckAdjustments();
+            this.splitInput.queueModel = QueueModel.FromFileOrDefault(this.owner.VHelperFile);
+            // The analyzer combines the queue model's congestion capacity per lane and discharge
+            // headway with the link capacities and the bottleneck adjustments.
+            this.splitInput.analyzer = new FreewayAnalyzer(this.splitInput.queueModel.CongestionCapacityPerLane(), this.splitInput.queueModel.DischargeHeadway(), this.zoneVolumes, this.splitInput.adjustments, null);
+            pending = Task.Run<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>>(new Func<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>>(this.splitInput.SplitCorridors)).GetAwaiter();
+            if (!pending.IsCompleted)
+            {
+              // Setting currentState to 0 as well as the field stops the finally block from
+              // restoring the UI while the split is still running.
+              this.state = currentState = 0;
+              this.awaiter = pending;
+              ApplyStateMachine machine = this;
+              this.builder.AwaitUnsafeOnCompleted(ref pending, ref machine);
+              return true;
+            }
+          }
+          else
+          {
+            pending = this.awaiter;
+            this.awaiter = default(TaskAwaiter<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>>);
+            // currentState becomes -1 so that the finally block does its cleanup after the resumed
+            // work ends.
+            this.state = currentState = -1;
+          }
+          this.loadedSegments = pending.GetResult();
+          this.splitResult = this.loadedSegments;
+          this.loadedSegments = null;
+          this.segmentList = this.splitResult.Item1.ToList<CorridorSegmentInfo>();
+          // A changed state key or visual means the view moved on during the split; the results
+          // are dropped, but the finally block still restores the UI.
+          if (!this.owner.CheckVisualStillValid(this.configPath, this.visual))
+            return false;
+          // Item1 becomes the cache columns; Item2 is used only to build the congestion section
+          // settings.
+          this.owner.GetNetworkSession().GetCache().SetColumns((IList<CorridorSegmentInfo>) this.segmentList);
+          this.owner.GetNetworkSession().GetCache().SetSettings(this.owner.BuildCongestionSection(this.network, this.splitInput.segments, (IList<CorridorSegmentInfo>) this.segmentList, this.splitResult.Item2, (IReadOnlyDictionary<int, FactorSet>) this.splitInput.adjustments));
+          this.owner.GetNetworkView().Render(this.network, ImportMode.Congestion, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, this.owner.GetNetworkSession().GetCache().GetReadOnlyItems(), (IReadOnlyList<CorridorSegmentInfo>) this.segmentList, (ItemCollection2) null, true, this.owner.CreateSelectionState().WithSettings(this.owner.GetNetworkSession().GetCache().GetSettings()));
+          this.owner.ApplyViewModeWithOptions(CorridorAnalysisWindow.CorridorStage.Congestion, this.owner.SelectedCorridor?.Id, false, false);
+          this.owner.GetNetworkView().Refresh();
+          this.owner.ShowCongestionStatus(this.segmentList.Count, this.owner.GetNetworkSession().GetCache().GetSettings());
+          // Clears the large intermediate data once rendering is done.
+          this.splitInput = null;
+          this.zoneVolumes = null;
+          this.splitResult = null;
+          this.segmentList = null;
+        }
+        catch (Exception ex)
+        {
+          // Errors are logged, shown in the status and a message box, and then swallowed, so the
+          // handler itself still completes normally.
+          this.error = ex;
+          AppUtilities.Log.Error(this.error, RuntimeGuard.Lookup(1924443264));
+          this.owner.CongestionStatus = RuntimeGuard.Lookup(1924443373);
+          MessageBox.Show(this.error.Message, RuntimeGuard.Lookup(1924443337), MessageBoxButton.OK, MessageBoxImage.Hand);
+        }
+      }
+      finally
+      {
+        // Runs on every exit except suspension: a refused start never reaches RunAnalysis, and an
+        // await leaves currentState at 0.
+        if (currentState < 0)
+        {
+          if (this.owner.CongestionStatus == RuntimeGuard.Lookup(1924442963))
+            this.owner.CongestionStatus = this.previousStatus;
+          this.owner.GetAnalysisContext().SetProgress(new int?(0));
+          this.owner.matrixButtonEight.IsEnabled = true;
+          // Clears the owner's export scope only if it is still this run's scope, then disposes
+          // this run's scope.
+          if (this.owner.exportScope == this.busyScope)
+            this.owner.exportScope = null;
+          this.busyScope?.Dispose();
+        }
+      }
+      return false;
+    }
+
+    [DebuggerHidden]
+    void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+    {
+    }
+  }
+
+  /// <summary>
+  /// Accepts an element only if it is non-null, accepts origins and has both a parent id and a lane
+  /// count; the lane count value is what is looked up in allowedIds.
+  /// </summary>
+  private sealed class AllowedZoneFilter
+  {
+    public ISet<int> allowedIds;
+
+    internal bool IsInAllowedSet(NetworkElement element)
+    {
+      return element != null && element.AcceptsOrigin() && element.GetParentId().HasValue && element.GetLaneCount().HasValue && this.allowedIds.Contains(element.GetLaneCount().Value);
+    }
+  }
+
+  private sealed class PathChangeContext
+  {
+    public object sender;
+
+    /// <summary>
+    /// Compares by reference, so only the exact sender object matches, not an equal path.
+    /// </summary>
+    internal bool IsSelectedPath(VHelper.FreewayPathDefinition path) => this.sender == (object) path;
+  }
+
+  private sealed class ResultComparisonState
+  {
+    public bool includeDirection;
+
+    /// <summary>
+    /// Formats the element's zone name, with direction included when includeDirection is set.
+    /// </summary>
+    internal string FormatZoneLabel(NetworkElement element) => CorridorZoneUtils.FormatZoneName(element, this.includeDirection);
+  }
+
+  /// <summary>
+  /// A mutable holder for the HOT flag, shared with ProviderContext.ViewMode so both see the same
+  /// value.
+  /// </summary>
+  private sealed class DemandClassFlag
+  {
+    public bool isHot;
+  }
+
+  private sealed class CorridorLabelContext
+  {
+    public CorridorAnalysisWindow owner;
+    
+    public int originId;
+    
+    public int destinationId;
+
+    internal string BuildCorridorLabel(VHelper.FreewayCorridorDefinition corridor) => this.owner.BuildDemandLabel(corridor, this.originId, this.destinationId);
+
+    /// <summary>
+    /// Returns null when the owner has no name stored for the corridor.
+    /// </summary>
+    internal string LookupCorridorLabel(VHelper.FreewayCorridorDefinition corridor)
+    {
+      string label;
+      return this.owner.corridorNames.TryGetValue(corridor, out label) ? label : (string) null;
+    }
+  }
+
+  private sealed class ZoneMatchFilter
+  {
+    public string firstZoneId;
+    public string secondZoneId;
+
+    /// <summary>
+    /// Compares the zone id formatted with the invariant culture, as an exact string; for example
+    /// zone 12 matches "12" but not "012".
+    /// </summary>
+    internal bool MatchesFirstZone(NetworkElement element)
+    {
+      return element.ZoneId.ToString((IFormatProvider) CultureInfo.InvariantCulture) == this.firstZoneId;
+    }
+
+    internal bool MatchesSecondZone(NetworkElement element)
+    {
+      return element.ZoneId.ToString((IFormatProvider) CultureInfo.InvariantCulture) == this.secondZoneId;
+    }
+  }
+
+  /// <summary>
+  /// Immutable menu-style entry; isEnabled defaults to true and isChecked to false. Its fields are
+  /// hidden from debugger windows and read through the accessors.
+  /// </summary>
+  private sealed class CommandEntry
+  {
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private readonly string label;
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private readonly Action<string> callback;
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private readonly string hint;
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private readonly bool isEnabled;
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private readonly bool isChecked;
+
+    internal CommandEntry(string label, Action<string> callback, string hint, bool isEnabled = true, bool isChecked = false)
+    {
+      this.label = label;
+      this.callback = callback;
+      this.hint = hint;
+      this.isEnabled = isEnabled;
+      this.isChecked = isChecked;
+    }
+
+    internal string Name => this.label;
+
+    internal Action<string> GetCallback() => this.callback;
+
+    internal string GetHint() => this.hint;
+
+    internal bool GetIsEnabled() => this.isEnabled;
+
+    internal bool GetIsChecked() => this.isChecked;
+  }
+
+  private sealed class ConnectionContext
+  {
+    public VHelper.FreewayPathDefinition path;
+  }
+
+  private sealed class CorridorMatchFilter
+  {
+    public CorridorSection section;
+
+    /// <summary>
+    /// Any null along bundle, plan or corridor gives false; otherwise the corridor Id must equal
+    /// the section's source id.
+    /// </summary>
+    internal bool IsInCorridor(RoutePlanBundle bundle)
+    {
+      return bundle?.GetPlan()?.GetCorridor() != null && bundle.GetPlan().GetCorridor().Id == this.section.GetSourceId();
+    }
+  }
+
+  /// <summary>
+  /// Plain field bag of view-mode options handed between methods.
+  /// </summary>
+  private sealed class ExecutionOptions
+  {
+    public VHelper.VHelperFile file;
+    public CorridorAnalysisWindow.CorridorStage mode;
+    public string label;
+    public bool showResult;
+    public int? corridorId;
+    public int? parentId;
+    public bool isRefresh;
+    public bool isInitial;
+  }
+
+  private sealed class FeasibilityContext
+  {
+    public CorridorAnalysisWindow owner;
+    
+    public CorridorAnalysisWindow.CommandEntry request;
+
+    internal void SetFeasibilityStatus(string status) => this.owner.FeasibilityMatrixStatus = status;
+
+    /// <summary>
+    /// Since &amp;&amp; binds tighter than ||, this is true when both owner fields are set;
+    /// otherwise it shows the OD error and returns ShowOdError's result.
+    /// </summary>
+    internal bool HasFeasibilityMatrix() => this.owner.feasibilityZoneNames != null && this.owner.feasibilityMatrix != null || this.owner.ShowOdError(this.request, RuntimeGuard.Lookup(1924441936), true);
+
+    internal Tuple<IList<string>, double[,]> GetFeasibilityMatrix()
+    {
+      // Wraps the owner's current fields directly in the tuple.
+      return Tuple.Create<IList<string>, double[,]>((IList<string>) this.owner.feasibilityZoneNames, this.owner.feasibilityMatrix);
+    }
+  }
+
+  /// <summary>
+  /// Binds a work delegate to its progress sink and token so that RunWork can be passed as a
+  /// parameterless Func; ReportProgress forwards values to the analysis context.
+  /// </summary>
+  private sealed class BackgroundTask<T>
+  {
+    public CorridorAnalysisWindow owner;
+    
+    public Func<IProgress<int>, CancellationToken, T> work;
+    
+    public IProgress<int> progress;
+    
+    public CancellationToken cancellation;
+
+    internal void ReportProgress(int value) => this.owner.GetAnalysisContext().SetProgress(new int?(value));
+
+    internal T RunWork() => this.work(this.progress, this.cancellation);
+  }
+
+  /// <summary>
+  /// Estimates corridor demand and loads the result; its task always ends with true, and failures
+  /// surface only as exceptions.
+  /// </summary>
+  private sealed class AssignSegmentsStateMachine : IAsyncStateMachine
+  {
+    public int state;
+    public AsyncTaskMethodBuilder<bool> builder;
+    public int simulationId;
+    public int runNumber;
+    public CorridorAnalysisWindow owner;
+    
+    private CorridorAnalysisWindow.DemandClassFlag flag;
+    
+    private List<NetworkElement> zones;
+    
+    private Dictionary<int, double> zoneVolumes;
+    
+    private ImportContext importContext;
+    
+    private List<SequenceMatcher> matchers;
+    
+    private ScenarioData scenario;
+    
+    private AnalysisResult result;
+    
+    private bool hasReported;
+    
+    private string statusText;
+    
+    private CorridorAnalysisWindow.ProviderContext providerContext;
+    
+    private List<string> missingNames;
+    
+    private AnalysisResult firstResult;
+    
+    private CorridorAnalysisWindow.RunContext runContext;
+    
+    private ImportContext retryContext;
+    
+    private AnalysisResult retryResult;
+    
+    private AnalysisResult pendingRetryResult;
+    
+    private TaskAwaiter<AnalysisResult> awaiter;
+
+    /// <summary>
+    /// Begin runs only on a fresh start (states 0 and 1 are resumes); Advance returns false while
+    /// suspended and true once a result is accepted, after which Finish applies it.
+    /// </summary>
+    void IAsyncStateMachine.MoveNext()
+    {
+      int currentState = this.state;
+      try
+      {
+        if (currentState != 0 && currentState != 1)
+          this.Begin();
+        if (!this.Advance(currentState))
+          return;
+        this.Finish();
+      }
+      catch (Exception ex)
+      {
+        this.state = -2;
+        this.flag = (CorridorAnalysisWindow.DemandClassFlag) null;
+        this.zones = (List<NetworkElement>) null;
+        this.zoneVolumes = (Dictionary<int, double>) null;
+        this.importContext = (ImportContext) null;
+        this.matchers = (List<SequenceMatcher>) null;
+        this.scenario = (ScenarioData) null;
+        this.result = (AnalysisResult) null;
+        this.statusText = (string) null;
+        this.builder.SetException(ex);
+        return;
+      }
+      this.state = -2;
+      this.flag = (CorridorAnalysisWindow.DemandClassFlag) null;
+      this.zones = (List<NetworkElement>) null;
+      this.zoneVolumes = (Dictionary<int, double>) null;
+      this.importContext = (ImportContext) null;
+      this.matchers = (List<SequenceMatcher>) null;
+      this.scenario = (ScenarioData) null;
+      this.result = (AnalysisResult) null;
+      this.statusText = (string) null;
+      this.builder.SetResult(true);
+    }
+
+    /// <summary>
+    /// Throws when corridor zones cannot be loaded or odmeSettings is null. Non-HOT runs get an
+    /// ImportContext that tracks seen names, lanes and warnings. HOT runs get null, which turns off
+    /// missing-name handling, retry and exclusion.
+    /// </summary>
+    private void Begin()
+    {
+      this.flag = new CorridorAnalysisWindow.DemandClassFlag();
+      this.flag.isHot = this.owner.SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT;
+      if (!this.owner.LoadCorridorZones(false) || this.owner.odmeSettings == null)
+        throw new InvalidOperationException(RuntimeGuard.Lookup(1924444607));
+      this.zones = this.owner.GetDisplayZones(true);
+      CorridorAnalyzer.PrepareZones((IList<NetworkElement>) this.zones);
+      this.zoneVolumes = this.owner.ComputeZoneVolumes();
+      CorridorAnalyzer.AdjustVolumes(this.flag.isHot, (IDictionary<int, double>) this.zoneVolumes);
+      this.importContext = this.flag.isHot ? (ImportContext) null : new ImportContext();
+      this.owner.ReportStepProgress(this.simulationId, this.runNumber, 10, RuntimeGuard.Lookup(1924444646) + (this.flag.isHot ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413)) + RuntimeGuard.Lookup(1924444638));
+      // hasReported is never reset during a run, so the retry attempt below happens at most once
+      // per run.
+      this.hasReported = false;
+    }
+
+    /// <summary>
+    /// Loops: build a scenario, run it, then accept, retry once, or exclude one count and rebuild.
+    /// Resume state 0 continues after the first job and state 1 after the retry job.
+    /// </summary>
+    private bool Advance(int currentState)
+    {
+      TaskAwaiter<AnalysisResult> pending;
+      AssignSegmentsStateMachine machine;
+      bool resumeFirst = currentState == 0;
+      bool resumeRetry = currentState == 1;
+      while (true)
+      {
+        if (resumeRetry)
+        {
+          resumeRetry = false;
+          pending = this.awaiter;
+          this.awaiter = default(TaskAwaiter<AnalysisResult>);
+          this.state = -1;
+          if (this.RetryFinished(pending))
+            return true;
+        }
+        else
+        {
+          if (resumeFirst)
+          {
+            resumeFirst = false;
+            pending = this.awaiter;
+            this.awaiter = default(TaskAwaiter<AnalysisResult>);
+            this.state = -1;
+          }
+          else
+          {
+            this.providerContext = new CorridorAnalysisWindow.ProviderContext();
+            this.providerContext.ViewMode = this.flag;
+            this.matchers = this.owner.GetOdmeResultsForDisplay();
+            this.scenario = this.owner.CreateOdmeRunner().BuildScenario(this.zones, this.providerContext.ViewMode.isHot, this.owner.HasEligibleDemandPaths(), (IDictionary<int, double>) this.zoneVolumes, this.matchers, this.owner.odmeSettings, new Func<MatrixResult>(this.owner.BuildHotDemandSnapshot), this.importContext);
+            // Missing names can only be found when an ImportContext exists; a HOT run always gets
+            // an empty list.
+            this.missingNames = this.importContext == null ? new List<string>() : CorridorAnalyzer.FindMissingNames(this.scenario, this.importContext.Lanes, (IList<NetworkElement>) this.zones);
+            if (this.missingNames.Count > 0)
+            {
+              // Missing names are added to SeenNames and the scenario is rebuilt without running
+              // the job; this repeats until none are found.
+              this.importContext.SeenNames.UnionWith((IEnumerable<string>) this.missingNames);
+              continue;
+            }
+            this.providerContext.Source = this.scenario;
+            // CreateSettings runs on the thread pool against the scenario just built.
+            pending = Task.Run<AnalysisResult>(new Func<AnalysisResult>(this.providerContext.CreateSettings)).GetAwaiter();
+            if (!pending.IsCompleted)
+            {
+              this.state = 0;
+              this.awaiter = pending;
+              machine = this;
+              this.builder.AwaitUnsafeOnCompleted(ref pending, ref machine);
+              return false;
+            }
+          }
+          this.firstResult = pending.GetResult();
+          this.result = this.firstResult;
+          this.firstResult = (AnalysisResult) null;
+          // Accepted as final when there is no import context, when the context has no lanes, or
+          // when the result is both IsValid and GetHasErrors.
+          if (this.importContext == null || this.importContext.Lanes.Count == 0 || this.result.IsValid && this.result.GetHasErrors())
+            return true;
+          if (!this.hasReported)
+          {
+            this.runContext = new CorridorAnalysisWindow.RunContext();
+            this.runContext.runner = this.providerContext;
+            this.hasReported = true;
+            this.retryContext = new ImportContext();
+            this.retryContext.SeenNames.UnionWith((IEnumerable<string>) this.importContext.SeenNames);
+            // The retry context excludes every name already seen plus the key of every lane from
+            // the first attempt.
+            this.retryContext.SeenNames.UnionWith(this.importContext.Lanes.Select<SequenceMatcher, string>(new Func<SequenceMatcher, string>(CorridorAnalysisWindow.DelegateCache.PredicateHost.GetMatcherKey)));
+            // The retry builds its own scenario, but this.scenario, this.matchers and this.result
+            // stay those of the first attempt, and Finish uses them.
+            this.runContext.path = this.owner.CreateOdmeRunner().BuildScenario(this.zones, this.runContext.runner.ViewMode.isHot, this.owner.HasEligibleDemandPaths(), (IDictionary<int, double>) this.zoneVolumes, this.owner.GetOdmeResultsForDisplay(), this.owner.odmeSettings, new Func<MatrixResult>(this.owner.BuildHotDemandSnapshot), this.retryContext);
+            pending = Task.Run<AnalysisResult>(new Func<AnalysisResult>(this.runContext.CreateOptions)).GetAwaiter();
+            if (!pending.IsCompleted)
+            {
+              this.state = 1;
+              this.awaiter = pending;
+              machine = this;
+              this.builder.AwaitUnsafeOnCompleted(ref pending, ref machine);
+              return false;
+            }
+            if (this.RetryFinished(pending))
+              return true;
+          }
+        }
+        // Adds the single count chosen by SelectExclusion to SeenNames, then loops back to build a
+        // new scenario.
+        this.importContext.SeenNames.Add(CorridorAnalyzer.SelectExclusion(this.scenario, this.importContext.Lanes).Name);
+        this.providerContext = (CorridorAnalysisWindow.ProviderContext) null;
+        this.missingNames = (List<string>) null;
+      }
+    }
+
+    /// <summary>
+    /// Returns true, ending the loop with the first attempt's result, when the retry result is not
+    /// IsValid or not GetHasErrors. Otherwise it clears the retry state and returns false so that
+    /// one count is excluded and the loop goes on.
+    /// </summary>
+    private bool RetryFinished(TaskAwaiter<AnalysisResult> pending)
+    {
+      this.pendingRetryResult = pending.GetResult();
+      this.retryResult = this.pendingRetryResult;
+      this.pendingRetryResult = (AnalysisResult) null;
+      if (!this.retryResult.IsValid || !this.retryResult.GetHasErrors())
+        return true;
+      this.runContext = (CorridorAnalysisWindow.RunContext) null;
+      this.retryContext = (ImportContext) null;
+      this.retryResult = (AnalysisResult) null;
+      return false;
+    }
+
+    /// <summary>
+    /// Applies the accepted result to the zones, shows it and stores it with converged set to true.
+    /// For HOT runs it also shows per-zone results and updates the zone value cache.
+    /// </summary>
+    private void Finish()
+    {
+      CorridorAnalyzer.ApplyResult(this.scenario, this.result, this.flag.isHot, (IList<NetworkElement>) this.zones, (IEnumerable<SequenceMatcher>) this.matchers);
+      if (this.flag.isHot)
+      {
+        this.owner.ShowOdResults((IList<NetworkElement>) this.zones, this.result);
+        this.owner.UpdateZoneValueCache((IEnumerable<NetworkElement>) this.zones);
+      }
+      this.owner.LoadResultMatrix(this.scenario.GetNames(), this.result.Values, this.result.GetWeights(), this.result.GetOffsets());
+      // The displayed result is trimmed to the zone count, while the loaded and stored matrix uses
+      // the full result.
+      this.owner.ShowOdResults(this.scenario.GetNames(), CorridorAnalyzer.TrimResult(this.result, this.zones.Count));
+      this.statusText = RuntimeGuard.Lookup(1924444478) + (this.flag.isHot ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413)) + RuntimeGuard.Lookup(1924444462) + CorridorAnalyzer.DescribeImport(this.importContext) + CorridorAnalyzer.DescribeResult(this.result);
+      this.owner.StoreOdmeResult(this.scenario.GetNames(), this.result.Values, this.result.GetWeights(), this.result.GetOffsets(), true, this.result.GetCount(), this.result.GetMinimum(), this.result.GetMinimum(), this.result.GetMaximum(), this.statusText);
+      this.owner.ODMEResultMatrixStatus = this.statusText;
+      bool showWarnings;
+      // Warnings are shown only when there is an import context with warnings and the session, if
+      // present, has neither the Silent nor the Batch flag. With no session at all, the warnings
+      // are shown.
+      if (this.importContext != null && this.importContext.Warnings.Count > 0 && this.owner.GetNetworkSession()?.GetLookupTable().IsSet(TaskKind.Silent) != true)
+      {
+        NetworkSession session = this.owner.GetNetworkSession();
+        showWarnings = session == null || !session.GetLookupTable().IsSet(TaskKind.Batch);
+      }
+      else
+        showWarnings = false;
+      if (showWarnings)
+        this.owner.GetAnalysisContext()?.ShowWarnings();
+      this.owner.VolumeTabs.SelectedItem = (object) this.owner.ResultMatrixTab;
+      // Progress 100 carries the same status text that was stored with the result.
+      this.owner.ReportStepProgress(this.simulationId, this.runNumber, 100, this.statusText);
+    }
+
+    [DebuggerHidden]
+    void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+    {
+    }
+  }
+
+  /// <summary>
+  /// Holds the data for working out the volume a zone has left after the corridor demand.
+  /// </summary>
+  private sealed class RecordBuildState
+  {
+    /// <summary>
+    /// baseVolumes must be set; extraVolumes may be null, and a missing entry counts as 0.
+    /// </summary>
+    public Dictionary<int, double> baseVolumes;
+    public Dictionary<int, double> extraVolumes;
+    public CorridorAnalysisWindow owner;
+    public VHelper.VISSIMNetwork network;
+    public int originIndex;
+    public int destinationIndex;
+    public ISet<string> allowedKeys;
+    public Func<NetworkElement, bool> zoneFilter;
+
+    /// <summary>
+    /// Returns base plus extra minus corridor demand, floored at zero; for example base 120, extra
+    /// 30 and demand 100 give 50, while demand 200 gives 0.
+    /// </summary>
+    internal double ComputeRemainingVolume(NetworkElement element)
+    {
+      double baseVolume;
+      double extraVolume = 0.0;
+      this.baseVolumes.TryGetValue(element.ZoneId, out baseVolume);
+      this.extraVolumes?.TryGetValue(element.ZoneId, out extraVolume);
+      return Math.Max(0.0, baseVolume + extraVolume - this.owner.GetCorridorDemand(this.network, element, this.originIndex, this.destinationIndex));
+    }
+
+    /// <summary>
+    /// A null allowedKeys set rejects every element.
+    /// </summary>
+    internal bool IsAllowedKey(NetworkElement element) => this.allowedKeys != null && this.allowedKeys.Contains(element.GetName());
+  }
+
+  private sealed class ArterialElementContext
+  {
+    public VHelper.ArterialObservedElementType elementType;
+    public long elementId;
+
+    /// <summary>
+    /// A flow matches only when both its element type and its element id are equal to the stored
+    /// ones.
+    /// </summary>
+    internal bool MatchesObservedFlow(VHelper.ArterialObservedFlowDefinition flow)
+    {
+      return flow != null && flow.ElementType == this.elementType && flow.ElementId == this.elementId;
+    }
+  }
+
+  private sealed partial class DemandContext
+  {
+    /// <summary>
+    /// Set by PrepareRun, together with simulationId and runNumber, before the Progress callback is
+    /// created.
+    /// </summary>
+    public CorridorAnalysisWindow owner;
+    
+    public int simulationId;
+    
+    public int runNumber;
+  }
+}

@@ -1,0 +1,319 @@
+/*
+ * Manages the corridor editor window's corridor list, its lane paths and the corridor network
+ * grid, and applies origin-destination estimation results for each time window. Edits change the
+ * selected corridor and then call RefreshViews, which refreshes the sorted and grouped selector
+ * view and raises change notices for the bound text properties. Corridor-wide data comes from a
+ * cached CorridorBuilder3 held in albs; clearing albs makes the next GetCorridorModel call rebuild
+ * it from the loaded network. RunAllPeriods first applies the estimation results, then runs
+ * calibration, optimization and network steps window by window, and restores the working period
+ * start time afterwards.
+ */
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
+using VHelper;
+namespace Views {
+    public sealed partial class CorridorAnalysisWindow : Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+        internal bool ApplyFitRawCounts(bool a) {
+            if (SelectedCorridor == null)
+                return false;
+            if (SelectedCorridor.Bottleneck == null)
+                SelectedCorridor.Bottleneck = new VHelper.CorridorBottleneckSettings();
+            // Returns false when the flag already has the requested value, so an unchanged setting
+            // triggers no rebuild and no refresh.
+            if (SelectedCorridor.Bottleneck.FitRawCounts == a)
+                return false;
+            SelectedCorridor.Bottleneck.FitRawCounts = a;
+            var f = GetNetwork();
+            // The chain yields null when there is no network, no built corridor or no
+            // general-purpose path; it takes the first general-purpose path only.
+            var g = f == null ? null : new CorridorPathBuilder(f).BuildCorridor(SelectedCorridor)?.Paths?.FirstOrDefault(h => h.PathType == VHelper.FreewayPathType.GeneralPurpose);
+            if (g != null) {
+                var i = LinkConnectorQueries.GetDistinctConnectorIds(f);
+                // Falls back to the full link connector id list when no distinct connector ids are
+                // found.
+                if (i.Count == 0)
+                    i = LinkConnectorQueries.GetLinkConnectorIds(f);
+                // albr is recomputed only when a general-purpose path was found; otherwise it
+                // keeps its earlier value while the views still refresh below.
+                albr = FreewayAnalysis.ffh(f, SelectedCorridor, g, i, CapacityCalculator.GetLinkCapacities(f), QueueModel.FromFileOrDefault(VHelperFile),
+                    VHelperFile?.CountStations, FreewayAnalysis.ffh(f, VHelperFile));
+            }
+            RefreshViews(false, false, false);
+            return true;
+        }
+        internal bool ApplyFitCountHours(bool a) {
+            if (SelectedCorridor == null)
+                return false;
+            if (SelectedCorridor.Bottleneck == null)
+                SelectedCorridor.Bottleneck = new VHelper.CorridorBottleneckSettings();
+            if (SelectedCorridor.Bottleneck.FitCountHoursToEstimate == a)
+                return false;
+            // Unlike ApplyFitRawCounts, this flag only triggers a view refresh and does not
+            // recompute albr.
+            SelectedCorridor.Bottleneck.FitCountHoursToEstimate = a;
+            RefreshViews(false, false, false);
+            return true;
+        }
+        internal bool TrySetZoneTarget(ZoneDefinition a, int c, double? e) {
+            // A zone is rejected if it is an internal transfer, has no name, or accepts neither
+            // origins nor destinations. SetTypedZoneTarget is the last test in the chain, so it
+            // only runs once every other check has passed, and its false result also rejects the
+            // change.
+            if (a == null || SelectedCorridor == null || IsArterialCorridor || a.IsInternalTransfer() ||
+                string.IsNullOrWhiteSpace(a.GetName()) ||
+                !a.AcceptsOrigin() && !a.AcceptsDestination() ||
+                !SelectedCorridor.SetTypedZoneTarget(a.GetName(), c, e))
+                return false;
+            RefreshAfterChange();
+            return true;
+        }
+
+        private void RefreshAfterChange() {
+            // Zones are refreshed first so that the results restored for the corridor and the
+            // redrawn views use the current zone set.
+            RefreshGeneralPurposeZones();
+            RestoreResultsForCorridor();
+            RefreshViews(false, false, false);
+        }
+        internal string ApplyOdmeResults(RoutingContext a, bool b) {
+            if (a?.Routes() == null || a.Name() != null || VHelperFile == null || SelectedCorridor == null)
+                return "Open a corridor network database first.";
+            // On failure, f holds the message that is returned to the caller.
+            if (!TryResolveVehicleClasses(out var d, out var e, out var f))
+                return f;
+            // The corridor key is computed once and stamped on every slice result. h counts the
+            // zones processed, whether or not their export succeeded.
+            var g = BuildCorridorKey(); int h = 0;
+            string i = null;
+            foreach (var j in a.AllZones()) {
+                foreach (var n in CorridorOdmeEstimator.CreateSliceResults(a, j, SelectedCorridor, d, e)) {
+                    n.NetworkDefinitionSignature = g;
+                    n.ODPairRuleSignature = DescribeTypedTargets(n.DemandClass, n.StartTime);
+                    n.ZoneSetFingerprint = ComputeZoneFingerprint(n.ZoneKeys);
+                    // The result is upserted before the export is attempted, so it stays in the
+                    // project file even if the export below throws.
+                    VHelperFile.UpsertCorridorODMEResult(n);
+                    try {
+                        // Only HelperException is caught. i keeps the message of the latest failed
+                        // export, and any other exception ends the loop.
+                        NetworkStore.SaveNetwork(GetNetworkSession().lvo(), n);
+                    } catch (HelperException k) { Logger2.Log.Error(k, "Corridor assignment export failed"); i = k.Message; }
+                }
+                h++;
+            }
+            RestoreResultsForCorridor();
+            // For example, two zones in a partial context give "2 windows completed for Step 3
+            // ODME: …", plus the export warning when i is set.
+            var t = h + (h == 1 ? " window" : " windows") + " completed for " +
+                (a.IsPartial() ? "Step 3 ODME" : "Step 4 Combined ODME") + ": " +
+                string.Join(", ", a.AllZones().Select(u => u.DisplayName)) +
+                ". VISSIM results updated without saving the .inpx." +
+                (i != null ? " Result-table export warning: " + i : string.Empty);
+            WindowStatus = t;
+            // The warning dialog appears only when b requests interactive feedback and an export
+            // failed.
+            if (b && i != null)
+                MessageBox.Show(this, i, "Assignment Status", MessageBoxButton.OK, MessageBoxImage.Warning);
+            return t;
+        }
+        internal string RunAllPeriods(RoutingContext a, bool b) {
+            if (a?.Routes() == null || a.Name() != null || VHelperFile == null || SelectedCorridor == null)
+                return "Open a corridor network database first.";
+            // A true result means the run must stop, and d carries the message to return.
+            if (ValidateOdmeAvailability(b, "Rebuilding ordinary links", out var d))
+                return d;
+            // The results are applied first, and their status text becomes the first line of the
+            // returned report.
+            var e = new System.Collections.Generic.List<string> { ApplyOdmeResults(a, b) };
+            int f = 0;
+            // The working period start is saved here because the loop overwrites it for each zone;
+            // the finally block restores it even if a step throws.
+            var g = VHelperFile.WorkingPeriodStartTime;
+            try {
+                using (StartBackgroundTask("Step 3-4 Link Geometry")) {
+                    foreach (var h in a.AllZones()) {
+                        VHelperFile.WorkingPeriodStartTime = h.GetPhaseCount();
+                        string i = null;
+                        // The steps short-circuit: optimization runs only after calibration
+                        // succeeds, and the network step only after both succeed. i holds the
+                        // message from whichever step failed.
+                        var j = TryRunCalibration(false, null, null, out i) && TryRunOptimization(false, null, null, out i) && TryRunNetwork(false, out i, null, null);
+                        if (j)
+                            f++;
+                        e.Add(CorridorSection.FormatTimeRange(h.GetPhaseCount()) + ": " + (j ? "complete" : "failed: " + i));
+                        // The first failed window stops the loop, so later windows are never run.
+                        if (!j)
+                            break;
+                    }
+                }
+            } finally {
+                VHelperFile.WorkingPeriodStartTime = g;
+                UpdateNetworkSummary();
+            }
+            int k = a.AllZones().Count();
+            // This replaces the status text set by ApplyOdmeResults. For example, with k = 3 and f
+            // = 1 it reads "Stopped after 1 of 3 window(s); remaining windows were skipped."
+            WindowStatus = f == k ? "Step 3 assignment and Step 4 ODME complete for " + k + (k == 1 ? " window" : " windows") + "."
+                : "Stopped after " + f + " of " + k + " window(s); remaining windows were skipped.";
+            return string.Join(Environment.NewLine, e);
+        }
+        public ICollectionView CorridorSelectorView {
+            get {
+                // The view is rebuilt only when the Corridors collection instance has been
+                // replaced; otherwise the cached view is reused and only refreshed.
+                if (albt == null || !ReferenceEquals(albt.SourceCollection, Corridors)) {
+                    albt = new ListCollectionView(Corridors) { CustomSort = new CorridorComparer(Corridors) };
+                    albt.GroupDescriptions.Add(new CorridorGroupDescription()); }
+                return albt; }
+        }
+        public System.Collections.Generic.List<VHelper.CorridorNetworkRow> CorridorNetworkRows { get { return albu; } }
+        /// <summary>
+        /// This property and the handoff rows below are rebuilt from the corridor model on every
+        /// read.
+        /// </summary>
+        public string SelectedCorridorDescription { get { return SelectedCorridor == null ? "No selected corridor" : GetCorridorModel().DescribeLinks(SelectedCorridor, Corridors.ToList()); } }
+        public System.Collections.Generic.List<VHelper.CorridorHandoffRow> SelectedCorridorHandoffs { get { return GetCorridorModel().BuildHandoffRows(SelectedCorridor, Corridors.ToList()); } }
+        /// <summary>
+        /// A null selection is treated as non-arterial and shows the freeway header.
+        /// </summary>
+        public string SelectedCorridorHandoffsHeader { get { return SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial ? "Arterial Arrivals" : "Onramp Handoffs"; } }
+        public string SelectedCorridorHandoffsHelp { get { return SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial ? "VISSIM zones whose selected direction(s) or cross-street vehicles arrive at the selected arterial, including raw origin counts outside the corridor boundary." : "VISSIM zones whose direction or cross-street vehicles arrive at the selected freeway corridor. These are separate from the selected corridor link geometry rows."; } }
+        private void OnCorridorItemsChanged(object a, System.Collections.Specialized.NotifyCollectionChangedEventArgs b) {
+            // Only added items are handled; removals and resets change nothing.
+            if (b.NewItems == null || SelectedCorridor == null)
+                return;
+            var d = GetCorridorModel();
+            bool e = SelectedCorridor.CorridorType == VHelper.CorridorType.Arterial;
+            foreach (var x in b.NewItems.OfType<ZoneDefinition>()) {
+                if (e) {
+                    // For an arterial, the first corridor that matches the zone's coordinates or
+                    // name supplies the label; with no match, Code falls back to the zone name.
+                    var y = d.GetCorridors().FirstOrDefault(h => h.atlf((decimal?)x.aalm, (decimal?)x.aaln) || h.atll(x.GetName()));
+                    x.Code = y != null ? (y.IsActive() ? "Potential generation adjacent to " : "Check existing data near ") + y.Downstream().Name + " (" + y.Timestamp().ToString(System.Globalization.CultureInfo.InvariantCulture) : x.GetZoneName(); }
+                else {
+                    // For a freeway, every matching corridor is collected. Code becomes their
+                    // names joined by "; ", or null when none match.
+                    var h = d.GetCorridors().Where(o => o.atls(x.GetName()) || o.atlf((decimal?)x.aalm, (decimal?)x.aaln)).ToList();
+                    x.Code = h.Count == 0 ? null : string.Join("; ", h.Select(i => i.aals().Name)); } }
+        }
+        /// <summary>
+        /// Builds the model lazily and caches it until albs is cleared. If building throws, the
+        /// error is logged and an empty CorridorBuilder3 is cached instead.
+        /// </summary>
+        private CorridorBuilder3 GetCorridorModel() { if (albs == null) { try { albs = CorridorBuilder3.xoc(GetNetwork(), VHelperFile, Corridors.ToList()); } catch (System.Exception g) { DiagnosticLog.Warn(g, "Unable to aggregate the current VISSIM network data"); albs = new CorridorBuilder3(); } } return albs; }
+        /// <summary>
+        /// Clearing albs forces a rebuild. With a true argument the timer is restarted so several
+        /// quick changes end in one tick; otherwise the views refresh at once.
+        /// </summary>
+        private void ResetAndRestartTimer(bool a) { albs = null; alfr.Stop(); if (a) alfr.Start(); else RefreshViews(); }
+        /// <summary>
+        /// The timer is stopped first so each start yields one tick, and alft suppresses the
+        /// refresh. alby is a one-shot flag: it is cleared before the arterial intersections are
+        /// rebuilt.
+        /// </summary>
+        private void OnRefreshTimerTick(object a, System.EventArgs b) { alfr.Stop(); if (alft) return; RefreshViews(); GetAnalysisContext()?.__nb36fc6911590081097fda7fe(); if (alby) { alby = false; if (IsArterialCorridor) RebuildArterialIntersections(); } }
+        /// <summary>
+        /// Network rows are rebuilt only while the network tab is showing, because building them
+        /// walks every corridor.
+        /// </summary>
+        private void RefreshViews() { albt?.Refresh(); UpdateStatusTexts(); if (ReferenceEquals(MainTabs?.SelectedItem, NetworkTab)) RefreshNetworkRows(); }
+
+        private void UpdateStatusTexts() {
+            NotifyPropertyChanged("CorridorSelectorView");
+            NotifyPropertyChanged("SelectedCorridorDescription");
+            NotifyPropertyChanged("SelectedCorridorHandoffs");
+            NotifyPropertyChanged("SelectedCorridorHandoffsHeader");
+        }
+        internal void RefreshNetworkRows() {
+            // The window start falls back to 0 when no project file is open.
+            int b = VHelperFile?.WorkingPeriodStartTime ?? 00; string c = GetEndTime();
+            var d = Corridors.ToList();
+            // Corridors without a stored name string map to an empty string.
+            albu = GetCorridorModel().BuildNetworkRows(d, g => corridorNames.TryGetValue(g, out string h) ? h : string.Empty, e => corridorNameFilter).ToList();
+            NotifyPropertyChanged("CorridorNetworkRows");
+            // The counts come from the corridor types. For example, 3 freeway and 2 arterial
+            // corridors with start 420 and end "08:00" give "3 segments (2 from freeway mainline).
+            // Window 420, 08:00."
+            SelectNetworkRow(); CorridorNetworkSummary = string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0} segments ({1} from freeway mainline). Window {2}, {3}.", d.Count(g => g.CorridorType == VHelper.CorridorType.Freeway), d.Count(g => g.CorridorType == VHelper.CorridorType.Arterial), b, c);
+        }
+        /// <summary>
+        /// The summary is stored in corridorNameFilter, the same field that RefreshNetworkRows
+        /// passes to BuildNetworkRows. The next rebuild therefore receives the summary text set by
+        /// the previous one.
+        /// </summary>
+        public string CorridorNetworkSummary { get => corridorNameFilter; private set { corridorNameFilter = value; NotifyPropertyChanged(); } }
+        /// <summary>
+        /// A demand class counts as enabled when no run is stored for it or its stored run is
+        /// enabled. For example, a freeway with a HOT path whose HOT run is disabled gives "GP +
+        /// HOT disabled"; with no project file the label is empty.
+        /// </summary>
+        private string BuildDemandLabel(VHelper.FreewayCorridorDefinition a, int b, int c) { if (VHelperFile == null) return string.Empty; Func<VHelper.CorridorDemandClass, string, string> d = (e, n) => (VHelperFile.GetOptionalODMERun(a.Id, string.Empty, b, c, e)?.Enabled ?? true) ? n : null; var f = d(VHelper.CorridorDemandClass.GeneralPurpose, "GP"); var g = d(VHelper.CorridorDemandClass.HOT, "HOT"); bool h = a.CorridorType != VHelper.CorridorType.Arterial && a.Paths.Any(p => p.PathType == VHelper.FreewayPathType.HOV || p.PathType == VHelper.FreewayPathType.HOT); var i = new System.Collections.Generic.List<string> { f ?? "GP skipped" }; if (g != null) i.Add(g); else if (h) i.Add("HOT disabled"); return string.Join(" + ", i); }
+        /// <summary>
+        /// When alci is set, each corridor gets the records whose avoz is null or equals that
+        /// corridor, and only when there is at least one such record. Otherwise the selected
+        /// corridor gets all records.
+        /// </summary>
+        private void RebuildCorridorSummaries() { if (ResultRecords == null) return; if (alci) foreach (var a in Corridors) { var b = ResultRecords.Where(c => c.avoz == null || c.avoz == a).ToList(); if (b.Count > 0) corridorNames[a] = JoinZoneNames(b); } else if (SelectedCorridor != null) corridorNames[SelectedCorridor] = JoinZoneNames(ResultRecords); if (ReferenceEquals(MainTabs?.SelectedItem, NetworkTab)) RefreshNetworkRows(); }
+        /// <summary>
+        /// The row with the same UnderFreeway as the last clicked row is preferred, with the
+        /// corridor's first row as the fallback. isLoading stops OnNetworkRowSelected from treating
+        /// this programmatic selection as a user click.
+        /// </summary>
+        private void SelectNetworkRow() { if (CorridorGrid == null) return; var a = lastNetworkRow != null && ReferenceEquals(lastNetworkRow.Corridor, SelectedCorridor) ? lastNetworkRow.UnderFreeway : null; isLoading = true; try { CorridorGrid.SelectedItem = albu.FirstOrDefault(r => ReferenceEquals(r.Corridor, SelectedCorridor) && r.UnderFreeway == a) ?? albu.FirstOrDefault(r => ReferenceEquals(r.Corridor, SelectedCorridor)); } finally { isLoading = false; } } private void OnNetworkRowSelected(object a, System.Windows.Controls.SelectionChangedEventArgs b) { if (isLoading || !(CorridorGrid.SelectedItem is VHelper.CorridorNetworkRow c)) return; lastNetworkRow = c; SelectedCorridor = c.Corridor; WindowStatus = "Selected corridor segment: " + c.Corridor.Name; } private void OnNetworkGridMouseDown(object a, System.Windows.Input.MouseButtonEventArgs b) { if (CorridorGrid.SelectedItem is VHelper.CorridorNetworkRow) MainTabs.SelectedItem = DefinitionTab; }
+
+        /// <summary>
+        /// Clearing albs makes the row rebuild read the current VISSIM network data.
+        /// </summary>
+        private void OnResetClicked(object a, System.Windows.RoutedEventArgs b) { albs = null; RefreshNetworkRows(); UpdateStatusTexts(); WindowStatus = "Corridor network results were refreshed from the loaded VISSIM network."; } private void OnAddFreewayClicked(object a, System.Windows.RoutedEventArgs b) => AddCorridor(VHelper.CorridorType.Freeway); private void OnAddArterialClicked(object a, System.Windows.RoutedEventArgs b) => AddCorridor(VHelper.CorridorType.Arterial);
+        internal void AddCorridor(VHelper.CorridorType a) {
+            string b = a == VHelper.CorridorType.Arterial ? "Arterial Corridor" : "Freeway Corridor"; int c = 1; string d;
+            // Numbers are tried from 1 with a case-insensitive name check. For example, if
+            // "Freeway Corridor 1" exists, the new corridor is named "Freeway Corridor 2".
+            do { d = b + " " + c++; } while (Corridors.Any(e => string.Equals(e.Name, d, System.StringComparison.OrdinalIgnoreCase)));
+            // The corridor is subscribed before selection so its changes reach the window. Ids are
+            // the current maximum plus one, or 1 when the list is empty, and path ids ignore
+            // connection entries. Deletion stops if TryPersistStartTime fails, and selection then
+            // moves to the clamped old index: removing index 2 of 3 selects index 1.
+            var f = CreateCorridor(d); f.CorridorType = a; Corridors.Add(f); SubscribeCorridor(f); SelectedCorridor = f; RefreshViews(true, false, true); MainTabs.SelectedItem = DefinitionTab; WindowStatus = "Added selected-link corridor " + d + "."; } private void OnToggleCorridorTypeClicked(object a, System.Windows.RoutedEventArgs b) { var c = SelectedCorridor; if (c == null) return; var d = c.CorridorType == VHelper.CorridorType.Arterial ? VHelper.CorridorType.Freeway : VHelper.CorridorType.Arterial; string e = d == VHelper.CorridorType.Arterial ? "arterial" : "freeway"; if (MessageBox.Show(this, "Change '" + c.Name + "' to a " + e + " corridor?\r\n\r\n" + "This changes only the type stored and used by this program. It does not edit the VISSIM network.\r\n\r\n" + "If you proceed, typed demand targets for small origins, crossing streets, closed-end turns, and all placement nodes will be stored for the new corridor type.", "Confirm corridor type", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) != MessageBoxResult.Yes) return; c.CorridorType = d; RefreshViews(true, false, true); WindowStatus = "Changed '" + c.Name + "' to a " + e + " corridor."; } private VHelper.FreewayCorridorDefinition CreateCorridor(string a) { int b = NextCorridorId(); var c = new VHelper.FreewayCorridorDefinition { Id = b, Name = a, DisplayOrientation = "LeftToRight" }; c.Paths.Add(new VHelper.FreewayPathDefinition { Id = 1, Name = "GP", PathType = VHelper.FreewayPathType.GeneralPurpose, ParentPathId = null, UserEnteredLinkConnectorSequence = string.Empty, LinkConnectorSequence = string.Empty }); return c; } private int NextCorridorId() => Corridors.Count == 0 ? 1 : Corridors.Max(b => b.Id) + 1; private static int NextPathId(VHelper.FreewayCorridorDefinition a) => a?.Paths == null || !a.Paths.Any(b => !(b is VHelper.FreewayPathConnectionDefinition)) ? 1 : a.Paths.Where(b => !(b is VHelper.FreewayPathConnectionDefinition)).Max(b => b.Id) + 1; private static int NextPathConnectionId(VHelper.FreewayCorridorDefinition a) => a?.PathConnections == null || !a.PathConnections.Any() ? 1 : a.PathConnections.Max(b => b.Id) + 1; private void OnDeleteCorridorClicked(object a, System.Windows.RoutedEventArgs b) { if (SelectedCorridor == null) return; if (MessageBox.Show(this, "Remove the selected corridor, its path definitions, and stored corridor ODME results from this project database?\r\n\r\nThe VISSIM network file is not changed until you explicitly use Save Source.", "Remove corridor", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes) return; int c = SelectedCorridor.Id; if (!TryPersistStartTime(c, "removing this corridor")) return; VHelperFile.RemoveCorridorODMEResults(c); int i = Corridors.IndexOf(SelectedCorridor); UnsubscribeCorridor(SelectedCorridor); Corridors.Remove(SelectedCorridor); SelectedCorridor = Corridors.Count == 0 ? null : Corridors[System.Math.Max(0, System.Math.Min(i, Corridors.Count - 1))]; RefreshViews(true, false, true); }
+        private void OnAddPathClicked(object a, System.Windows.RoutedEventArgs b) {
+            if (SelectedCorridor == null)
+                return;
+            // An arterial corridor is limited to two paths, matching its two generated directions.
+            if (SelectedCorridor.CorridorType == VHelper.CorridorType.Arterial && SelectedCorridor.Paths.Count >= 2) {
+                MessageBox.Show(this, "The arterial corridor editor uses two generated linear directions. Use the existing Direction choice instead of adding another path.", "Add Arterial Direction", MessageBoxButton.OK, MessageBoxImage.Information); return;
+            }
+            // Name and PathType are set separately. A freeway path is parented to the
+            // general-purpose path, while an arterial path has no parent.
+            var d = new VHelper.FreewayPathDefinition {
+                Id = NextPathId(SelectedCorridor),
+                Name = SelectedCorridor.CorridorType == VHelper.CorridorType.Arterial ? (SelectedCorridor.Paths.Count == 0 ? "Path 1" : "Path 2") : "HOV",
+                PathType = VHelper.FreewayPathType.CD,
+                ParentPathId = SelectedCorridor.CorridorType == VHelper.CorridorType.Arterial ? null : SelectedCorridor.GetGeneralPurposePath()?.Id,
+                UserEnteredLinkConnectorSequence = string.Empty,
+                LinkConnectorSequence = string.Empty
+            };
+            SelectedCorridor.Paths.Add(d);
+            // The handler is attached so later edits to this path reach OnPathChanged.
+            d.PropertyChanged += OnPathChanged;
+            SelectedPath = d;
+            PathGrid.ScrollIntoView(d);
+            RefreshViews(true, false, true);
+            RebuildParentPathOptions();
+            RebuildPathConnectionOptions();
+            // aldu, aldv and the zone cache are cleared after the path list changes, so the
+            // corridor and intersection rebuilds that follow start from fresh data.
+            aldu = null;
+            aldv = null;
+            ClearZoneCache();
+            RefreshAllCorridors();
+            RebuildArterialIntersections();
+        }
+    }
+}

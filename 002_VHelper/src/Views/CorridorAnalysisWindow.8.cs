@@ -1,0 +1,1052 @@
+/*
+ * Manages a corridor's origin–destination zones inside the analysis window: it loads them, keeps
+ * per-pair rules and per-zone targets, filters and summarises the grid, and finds zones on the
+ * diagram. LoadCorridorZones fills CorridorODZones and sets alee. It takes one of two routes: the
+ * arterial route builds and caches a subgraph, and the freeway route reads a snapshot from
+ * FratarRunner. Rule edits go through EnsureCorridorsEditable and then RefreshAfterRuleChange,
+ * which clears or keeps results and rebuilds the views. The aldw/aldx/aldy fields form a
+ * zone-value cache. It counts as valid only for the corridor Id and working-period start time it
+ * was built for, and ResetCorridorZones or ClearZoneCache drop it.
+ */
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Threading;
+using VHelper;
+
+namespace Views
+{
+	public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+	{
+		private void OnExcludeClicked(object sender, RoutedEventArgs e)
+		{
+			// An exclusion carries no value, so 0.0 is passed and ApplyOdPairRule stores 0 anyway.
+			// Results are cleared because keepResults is false.
+			this.ApplyOdPairRule(CorridorODPairRuleMode.Excluded, 0.0, false);
+		}
+
+		private void OnFixedValueClicked(object sender, RoutedEventArgs e)
+		{
+			double text;
+			// Zero is accepted, but text that will not parse, NaN, infinity and negatives are
+			// rejected. For example, "12.5" passes and "-1" shows the warning. Parsing uses the
+			// current culture, so the decimal separator follows the user's locale.
+			bool flag = !double.TryParse(this.targetValueBox.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out text) || double.IsNaN(text) || double.IsInfinity(text) || text < 0.0;
+			if (flag)
+			{
+				MessageBox.Show(this, RuntimeGuard.Lookup(1924451677), RuntimeGuard.Lookup(1924451988), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+			}
+			else
+			{
+				this.ApplyOdPairRule(CorridorODPairRuleMode.FixedValue, text, false);
+			}
+		}
+
+		private void OnClearRulesClicked(object sender, RoutedEventArgs e)
+		{
+			this.RemoveOdPairRules(false);
+		}
+
+		/// <summary>
+		/// Removes the rules matched by alli from the selected corridor. It does nothing when the
+		/// corridor or its rule list is null, or when edits are blocked. The views are refreshed
+		/// only if at least one rule was actually removed, so a no-op click leaves results in
+		/// place.
+		/// </summary>
+		private void RemoveOdPairRules(bool keepResults)
+		{
+			bool flag = this.SelectedCorridor?.ODPairRules == null || this.EnsureCorridorsEditable();
+			if (!flag)
+			{
+				int num = this.SelectedCorridor.ODPairRules.RemoveAll(new Predicate<CorridorODPairRule>(this.alli));
+				bool flag2 = num > 0;
+				if (flag2)
+				{
+					this.RefreshAfterRuleChange(keepResults);
+				}
+			}
+		}
+
+		private void ApplyOdPairRule(CorridorODPairRuleMode mode, double fixedValue, bool keepResults)
+		{
+			// EnsureCorridorsEditable returns true when edits are blocked, so true here means
+			// stop.
+			bool flag = this.SelectedCorridor == null || this.EnsureCorridorsEditable();
+			if (!flag)
+			{
+				List<NetworkElement> list = this.GetDisplayZones(false);
+				// The pair is the first origin zone and the first destination zone among the zones
+				// shown for the current demand class. Any further matches are ignored.
+				NetworkElement ozone = Enumerable.FirstOrDefault<NetworkElement>(list, new Func<NetworkElement, bool>(this.IsOriginZone));
+				NetworkElement ozone2 = Enumerable.FirstOrDefault<NetworkElement>(list, new Func<NetworkElement, bool>(this.IsDestinationZone));
+				// Both zones must exist and must accept their role, and they must have different
+				// ZoneIds. A zone paired with itself gets the same notice as a missing zone.
+				bool flag2 = ozone == null || ozone2 == null || !ozone.AcceptsOrigin() || !ozone2.AcceptsDestination() || ozone.ZoneId == ozone2.ZoneId;
+				if (flag2)
+				{
+					MessageBox.Show(this, RuntimeGuard.Lookup(1924451968), RuntimeGuard.Lookup(1924451988), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+				}
+				else
+				{
+					// Reachability is checked only for fixed values. An exclusion can be placed on
+					// a pair that has no path.
+					bool flag3 = mode == CorridorODPairRuleMode.FixedValue && !this.IsZonePairReachable(ozone, ozone2);
+					if (flag3)
+					{
+						MessageBox.Show(this, RuntimeGuard.Lookup(1924452050), RuntimeGuard.Lookup(1924451988), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+					}
+					else
+					{
+						bool flag4 = this.SelectedCorridor.ODPairRules == null;
+						if (flag4)
+						{
+							this.SelectedCorridor.ODPairRules = new List<CorridorODPairRule>();
+						}
+						// Any earlier rules matched by allj are removed before the new one is
+						// added, so reapplying replaces rather than stacks.
+						this.SelectedCorridor.ODPairRules.RemoveAll(new Predicate<CorridorODPairRule>(this.allj));
+						this.SelectedCorridor.ODPairRules.Add(new CorridorODPairRule
+						{
+							DemandClass = this.SelectedCorridorDemandClass,
+							OriginZoneKey = this.fileNameFilter,
+							DestinationZoneKey = this.destinationZoneKey,
+							Mode = mode,
+							FixedValue = ((mode == CorridorODPairRuleMode.FixedValue) ? fixedValue : 0.0)
+						});
+						this.RefreshAfterRuleChange(keepResults);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Shared tail for every rule change. It first clears the result matrix unless keepResults
+		/// is set, then marks the result status and redraws the views. Feasibility is recomputed
+		/// only when aldp already exists. Saved results for the corridor are restored and the rule
+		/// list is rebuilt last, so the list reflects the final state.
+		/// </summary>
+		private void RefreshAfterRuleChange(bool keepResults)
+		{
+			bool flag = !keepResults;
+			if (flag)
+			{
+				this.ClearResultMatrix();
+			}
+			this.ODMEResultMatrixStatus = RuntimeGuard.Lookup(1924464284);
+			this.RefreshViews(true, false, true);
+			bool flag2 = this.aldp != null;
+			if (flag2)
+			{
+				this.ComputeFeasibility();
+			}
+			this.RestoreResultsForCorridor();
+			this.RebuildRuleList();
+		}
+
+		/// <summary>
+		/// Inverted sense: returns false when CanChangeCorridors allows edits. It returns true,
+		/// after writing a status message, when edits must be refused.
+		/// </summary>
+		private bool EnsureCorridorsEditable()
+		{
+			bool flag = this.CanChangeCorridors;
+			bool flag2;
+			if (flag)
+			{
+				flag2 = false;
+			}
+			else
+			{
+				this.WindowStatus = RuntimeGuard.Lookup(1924451853);
+				flag2 = true;
+			}
+			return flag2;
+		}
+
+		private bool IsZoneCacheValid()
+		{
+			// The cache is trusted only if it was built for the currently selected corridor Id and
+			// the file's current WorkingPeriodStartTime. Changing either makes it stale without
+			// clearing it.
+			bool flag = this.aldw != null && this.aldx != null && this.SelectedCorridor != null && this.aldx.Value == this.SelectedCorridor.Id && this.aldy != null && this.VHelperFile != null && this.aldy.Value == this.VHelperFile.WorkingPeriodStartTime;
+			return flag;
+		}
+
+		private void UpdateZoneValueCache(IEnumerable<NetworkElement> zones)
+		{
+			// Missing corridor, file or zones drops the cache rather than leaving old values
+			// tagged as current.
+			bool flag = this.SelectedCorridor == null || this.VHelperFile == null || zones == null;
+			if (flag)
+			{
+				this.ClearZoneCache();
+			}
+			else
+			{
+				// Keys are built from zones where atbj() is true, grouped by GetZoneKey with
+				// ordinal comparison, so duplicate keys collapse into one entry. Each key's value
+				// is the GetStartIndex of the first internal-transfer zone in its group, with null
+				// read as 0. A group with no internal-transfer zone gets 0, because FirstOrDefault
+				// of double yields 0.
+				this.aldw = Enumerable.ToDictionary<IGrouping<string, NetworkElement>, string, double>(Enumerable.GroupBy<NetworkElement, string>(Enumerable.Where<NetworkElement>(zones, (NetworkElement zone) => zone.atbj()), new Func<NetworkElement, string>(CorridorAnalysisWindow.GetZoneKey), StringComparer.Ordinal), (IGrouping<string, NetworkElement> group) => group.Key, delegate(IGrouping<string, NetworkElement> group)
+				{
+					IEnumerable<NetworkElement> source = from zone in @group
+					where zone.IsInternalTransfer()
+					select zone;
+					return Enumerable.FirstOrDefault<double>(from zone in source
+					select zone.GetStartIndex() ?? 0.0);
+				});
+				// The corridor Id and period are recorded after the dictionary is built.
+				// IsZoneCacheValid checks these two values against the current state.
+				this.aldx = new int?(this.SelectedCorridor.Id);
+				this.aldy = new int?(this.VHelperFile.WorkingPeriodStartTime);
+			}
+		}
+
+		private void RefreshZoneGrid()
+		{
+			// With a stale or empty cache the measured flows are not reapplied and the grid keeps
+			// its previous values.
+			bool flag = !this.IsZoneCacheValid();
+			if (!flag)
+			{
+				DemandFlowHelper.ApplyMeasuredFlows(this.CorridorODZones, this.aldw, this.HasEligibleDemandPaths(), this.GetCorridorLinkIds());
+				bool flag2 = this.OdZoneGrid != null;
+				if (flag2)
+				{
+					this.OdZoneGrid.Items.Refresh();
+				}
+				this.UpdateSummaryText();
+			}
+		}
+
+		private void ClearZoneCache()
+		{
+			this.aldw = null;
+			this.aldx = null;
+			this.aldy = null;
+		}
+
+		/// <summary>
+		/// Returns true only when at least one zone was loaded. Every failure route calls
+		/// ResetCorridorZones so the grid never shows zones from a previous corridor. When
+		/// showMessages is false, failures are reported only through the log and WindowStatus,
+		/// except for a new invalid-error message.
+		/// </summary>
+		internal bool LoadCorridorZones(bool showMessages)
+		{
+			VISSIMNetwork vissimnetwork = this.GetNetwork();
+			bool flag = vissimnetwork == null;
+			bool flag2;
+			if (flag)
+			{
+				this.ResetCorridorZones();
+				if (showMessages)
+				{
+					this.GetOrCreateCommand().__n54559afdaf35b8b71a3cd764(RuntimeGuard.Lookup(1924404506));
+				}
+				flag2 = false;
+			}
+			else
+			{
+				// The explicitly selected corridor takes precedence, and the file's selected
+				// freeway corridor is the fallback.
+				FreewayCorridorDefinition selectedCorridor = this.SelectedCorridor;
+				if (selectedCorridor == null)
+				{
+					VHelperFile vhelperFile = this.VHelperFile;
+					selectedCorridor = ((vhelperFile != null) ? vhelperFile.GetSelectedFreewayCorridor() : null);
+				}
+				FreewayCorridorDefinition freewayCorridorDefinition = selectedCorridor;
+				bool flag3 = freewayCorridorDefinition == null;
+				if (flag3)
+				{
+					this.ResetCorridorZones();
+					if (showMessages)
+					{
+						this.ShowAnalysisWarning();
+					}
+					flag2 = false;
+				}
+				else
+				{
+					bool flag4 = freewayCorridorDefinition.CorridorType == CorridorType.Arterial;
+					if (flag4)
+					{
+						bool result;
+						try
+						{
+							List<NetworkElement> list = this.PrepareNetworkData();
+							this.CorridorODZones.Clear();
+							foreach (NetworkElement item in list)
+							{
+								this.CorridorODZones.Add(item);
+							}
+							CorridorAnalyzer networkManager = this.CreateOdmeRunner();
+							HashSet<long> hashSet = networkManager.ArterialNodeIds();
+							// The string returned by rpa serves as a key for the cached subgraph
+							// in albo. That subgraph is rebuilt only when there is none yet, when
+							// the key differs from albn, or when the network object has changed.
+							string text = networkManager.rpa(list, this.albh, hashSet);
+							bool flag5 = this.albo == null || this.albn != text || this.vissimNetwork != vissimnetwork;
+							if (flag5)
+							{
+								this.albo = new NetworkGraphBuilder(vissimnetwork).BuildSubgraph(list, this.GetCorridorRoadIds(), this.albh, hashSet);
+								this.albn = text;
+								this.vissimNetwork = vissimnetwork;
+							}
+							// Arterial corridors use the cached subgraph as the pair filter that
+							// IsOdPairAllowed passes on.
+							this.alee = this.albo;
+							this.RefreshZoneResults();
+							this.ReapplyOdmeResults();
+							// Saved results are not restored while an ODME run is active, so a
+							// running estimation is not overwritten.
+							bool flag6 = !this.IsODMERunning;
+							if (flag6)
+							{
+								this.RestoreResultsForCorridor();
+							}
+							this.UpdateRunButtonState();
+							result = list.Count > 0;
+						}
+						catch (Exception ex)
+						{
+							AppUtilities.Log.Warn(ex, RuntimeGuard.Lookup(1924451917));
+							this.ResetCorridorZones();
+							this.alee = null;
+							this.WindowStatus = ex.Message;
+							bool flag7 = showMessages;
+							if (flag7)
+							{
+								MessageBox.Show(this, ex.Message, RuntimeGuard.Lookup(1924452242));
+							}
+							result = false;
+						}
+						return result;
+					}
+					// Freeway corridors need a general-purpose path, and without one no zones are
+					// loaded.
+					bool flag8 = freewayCorridorDefinition.GetGeneralPurposePath() == null;
+					if (flag8)
+					{
+						this.ResetCorridorZones();
+						bool flag9 = showMessages;
+						if (flag9)
+						{
+							MessageBox.Show(this, RuntimeGuard.Lookup(1924452234), RuntimeGuard.Lookup(1924452288), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+						}
+						flag2 = false;
+					}
+					else
+					{
+						ContextSnapshot freewayODZoneRulebook = FratarRunner.gtp(vissimnetwork, this.VHelperFile, freewayCorridorDefinition);
+						bool flag10 = freewayODZoneRulebook.GetError() != null;
+						if (flag10)
+						{
+							Exception exception = freewayODZoneRulebook.GetError();
+							AppUtilities.Log.Warn(exception, RuntimeGuard.Lookup(1924452153));
+							this.ResetCorridorZones();
+							bool flag11 = showMessages;
+							if (flag11)
+							{
+								MessageBox.Show(this, exception.Message, RuntimeGuard.Lookup(1924452217), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+							}
+							flag2 = false;
+						}
+						else
+						{
+							bool flag12 = freewayODZoneRulebook.GetInvalidError() != null;
+							if (flag12)
+							{
+								InvalidOperationException ex2 = freewayODZoneRulebook.GetInvalidError();
+								AppUtilities.Log.Warn(ex2, RuntimeGuard.Lookup(1924452184));
+								this.ResetCorridorZones();
+								this.alee = null;
+								// The invalid-error dialog appears when showMessages is set or
+								// when the message differs from the last one. Silent reloads
+								// therefore do not repeat the same dialog.
+								bool flag13 = showMessages || !string.Equals(this.lastErrorMessage, ex2.Message, StringComparison.Ordinal);
+								if (flag13)
+								{
+									MessageBox.Show(this, ex2.Message, RuntimeGuard.Lookup(1924452536), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+								}
+								this.lastErrorMessage = ex2.Message;
+								flag2 = false;
+							}
+							else
+							{
+								// A successful load forgets the last invalid-error message, so the
+								// same error shows again if it recurs later.
+								this.lastErrorMessage = null;
+								List<NetworkElement> list2 = freewayODZoneRulebook.GetItems();
+								this.CorridorODZones.Clear();
+								foreach (NetworkElement item2 in list2)
+								{
+									this.CorridorODZones.Add(item2);
+								}
+								this.alee = freewayODZoneRulebook.GetFilter();
+								// A pending error only warns. The zones and filter just loaded are
+								// kept and processing continues.
+								bool flag14 = freewayODZoneRulebook.GetPendingError() != null;
+								if (flag14)
+								{
+									Exception exception2 = freewayODZoneRulebook.GetPendingError();
+									AppUtilities.Log.Warn(exception2, RuntimeGuard.Lookup(1924452504));
+									bool flag15 = showMessages;
+									if (flag15)
+									{
+										MessageBox.Show(this, exception2.Message, RuntimeGuard.Lookup(1924452561), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+									}
+								}
+								this.RefreshGeneralPurposeZones();
+								this.UpdateZoneStatus();
+								bool flag16 = !this.IsODMERunning;
+								if (flag16)
+								{
+									this.RestoreResultsForCorridor();
+								}
+								this.UpdateRunButtonState();
+								flag2 = (list2.Count > 0);
+							}
+						}
+					}
+				}
+			}
+			return flag2;
+		}
+
+		/// <summary>
+		/// Clears the zones together with everything derived from them: the pair filter, aldu/aldv
+		/// and the value cache. Status and run-button state are then updated to match the empty
+		/// list.
+		/// </summary>
+		private void ResetCorridorZones()
+		{
+			this.CorridorODZones.Clear();
+			this.alee = null;
+			this.aldu = null;
+			this.aldv = null;
+			this.ClearZoneCache();
+			this.UpdateZoneStatus();
+			this.UpdateRunButtonState();
+		}
+
+		private void UpdateZoneStatus()
+		{
+			// With no file loaded, period 0 is passed for the signal warning.
+			this.CorridorODZoneHourWarning = DemandFlowHelper.BuildSignalWarning(this.GetDisplayZones(true), (this.VHelperFile != null) ? this.VHelperFile.WorkingPeriodStartTime : 0);
+			bool flag = this.IsArterialCorridor && this.CorridorODZones.Count > 0;
+			if (flag)
+			{
+				// Arterial corridors with zones show albf when it is set, and a default message
+				// otherwise.
+				this.CorridorODZoneMappingStatus = this.albf ?? RuntimeGuard.Lookup(1924452415);
+			}
+			else
+			{
+				bool flag2 = this.CorridorODZones.Count == 0;
+				if (flag2)
+				{
+					this.CorridorODZoneMappingStatus = RuntimeGuard.Lookup(1924452449);
+				}
+				else
+				{
+					int num = Enumerable.Count<NetworkElement>(this.CorridorODZones, (NetworkElement zone) => zone.IsInternalTransfer());
+					int num2 = Enumerable.Count<NetworkElement>(this.CorridorODZones, (NetworkElement zone) => zone.atbj());
+					List<NetworkElement> list = this.GetSortedDisplayZones();
+					string text = this.BuildZoneCountSummary();
+					// Three message shapes are possible. There is one when no zone is an internal
+					// transfer, and one when every zone is an internal transfer, because the
+					// sorted non-internal list is empty. Otherwise all counts are shown, for
+					// example 10 non-internal, 4 internal and 9 with atbj().
+					bool flag3 = num == 0;
+					if (flag3)
+					{
+						this.CorridorODZoneMappingStatus = string.Format(RuntimeGuard.Lookup(1924452797), num2, text);
+					}
+					else
+					{
+						bool flag4 = list.Count == 0;
+						if (flag4)
+						{
+							this.CorridorODZoneMappingStatus = string.Format(RuntimeGuard.Lookup(1924452806), num, num2, text);
+						}
+						else
+						{
+							this.CorridorODZoneMappingStatus = string.Format(RuntimeGuard.Lookup(1924452676), new object[]
+							{
+								list.Count,
+								num,
+								num2,
+								text
+							});
+						}
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Non-internal-transfer zones ordered by ZoneId. Only its Count is used in this window's
+		/// status text.
+		/// </summary>
+		private List<NetworkElement> GetSortedDisplayZones()
+		{
+			List<NetworkElement> result = Enumerable.ToList<NetworkElement>(Enumerable.OrderBy<NetworkElement, int>(Enumerable.Where<NetworkElement>(this.CorridorODZones, (NetworkElement zone) => !zone.IsInternalTransfer()), (NetworkElement zone) => zone.ZoneId));
+			return result;
+		}
+
+		private string BuildZoneCountSummary()
+		{
+			List<NetworkElement> list = this.GetDisplayZones(true);
+			bool flag = list.Count == 0;
+			string result;
+			if (flag)
+			{
+				result = RuntimeGuard.Lookup(1924452933);
+			}
+			else
+			{
+				int num = Enumerable.Count<NetworkElement>(list, (NetworkElement zone) => zone.IsInternalTransfer());
+				// For example, 12 displayed zones of which 3 are internal transfers give 3 and 9.
+				int num2 = list.Count - num;
+				result = string.Format(RuntimeGuard.Lookup(1924453311), CorridorAnalysisWindow.DescribeCountTargetType(this.SelectedCountTargetType), num, num2);
+			}
+			return result;
+		}
+
+		private void RefreshGeneralPurposeZones()
+		{
+			bool isArterialCorridor = this.IsArterialCorridor;
+			if (isArterialCorridor)
+			{
+				this.RefreshZoneResults();
+			}
+			else
+			{
+				// aldu/aldv are dropped unless the class is GeneralPurpose and the value cache is
+				// still valid for this corridor and period.
+				bool flag = this.SelectedCorridorDemandClass != CorridorDemandClass.GeneralPurpose || !this.IsZoneCacheValid();
+				if (flag)
+				{
+					this.aldu = null;
+					this.aldv = null;
+				}
+				DemandFlowHelper.ApplyCorridorDemand(this.GetNetwork(), this.CorridorODZones, this.SelectedCorridor, this.Corridors, (this.VHelperFile != null) ? this.VHelperFile.WorkingPeriodStartTime : 0, this.SelectedCorridorDemandClass, this.SelectedCountTargetType, this.HasEligibleDemandPaths(), this.GetDemandFactors());
+				bool flag2 = this.OdZoneGrid != null;
+				if (flag2)
+				{
+					this.OdZoneGrid.Items.Refresh();
+				}
+				this.UpdateSummaryText();
+			}
+		}
+
+		private void OnZoneTargetEditEnding(object sender, DataGridCellEditEndingEventArgs e)
+		{
+			// Only committed edits in the aliz column are handled, and cancelled edits or other
+			// columns fall through with no effect.
+			bool flag = this.aliz != e.Column || e.EditAction != DataGridEditAction.Commit;
+			if (flag)
+			{
+			}
+			else
+			{
+				NetworkElement zone = e.Row.Item as NetworkElement;
+				bool flag2 = zone == null;
+				if (!flag2)
+				{
+					TextBox textBox = e.EditingElement as TextBox;
+					bool flag3 = textBox == null || this.VHelperFile == null || this.SelectedCorridor == null;
+					if (!flag3)
+					{
+						CultureInfo currentCulture = CultureInfo.CurrentCulture;
+						string text = textBox.Text.Trim();
+						int workingPeriodStartTime = this.VHelperFile.WorkingPeriodStartTime;
+						// Used only in status messages. A zone without a description is named by a
+						// prefix plus its ZoneId.
+						string text2 = string.IsNullOrWhiteSpace(zone.Description) ? (RuntimeGuard.Lookup(1924558212) + zone.ZoneId.ToString(currentCulture)) : zone.Description;
+						double? num = zone.GetSpeed();
+						double value;
+						string text3;
+						if (num == null)
+						{
+							text3 = string.Empty;
+						}
+						else
+						{
+							num = zone.GetSpeed();
+							value = num.Value;
+							text3 = value.ToString(RuntimeGuard.Lookup(1924548024), currentCulture);
+						}
+						string currentText = text3;
+						// The trimmed input is compared ordinally with the zone's current speed
+						// value, formatted the same way. An unchanged cell does nothing, and a
+						// cell that showed nothing and is left empty also does nothing.
+						bool flag4 = string.Equals(text, currentText, StringComparison.Ordinal);
+						if (!flag4)
+						{
+							bool isArterialCorridor = this.IsArterialCorridor;
+							// Arterial corridors do not take typed targets here, so only a status
+							// message is written.
+							if (isArterialCorridor)
+							{
+								this.WindowStatus = RuntimeGuard.Lookup(1924453275) + text2 + RuntimeGuard.Lookup(1924453318);
+							}
+							else
+							{
+								// Targets are stored by zone name, so nameless zones, internal
+								// transfers and zones that accept neither origin nor destination
+								// are refused.
+								bool flag5 = zone.IsInternalTransfer() || string.IsNullOrWhiteSpace(zone.GetName()) || (!zone.AcceptsOrigin() && !zone.AcceptsDestination());
+								if (flag5)
+								{
+									this.WindowStatus = RuntimeGuard.Lookup(1924453180) + text2 + RuntimeGuard.Lookup(1924453318);
+								}
+								else
+								{
+									// Clearing the cell removes the target for this period by
+									// passing null.
+									bool flag6 = text.Length == 0;
+									if (flag6)
+									{
+										// If SetTypedZoneTarget reports no change, nothing is
+										// refreshed and the status is left untouched.
+										bool flag7 = !this.SelectedCorridor.SetTypedZoneTarget(zone.GetName(), workingPeriodStartTime, null);
+										if (flag7)
+										{
+											return;
+										}
+										this.WindowStatus = text2 + RuntimeGuard.Lookup(1924453130) + workingPeriodStartTime.ToString() + RuntimeGuard.Lookup(1924429626);
+									}
+									else
+									{
+										double num2;
+										// Thousands separators are allowed in the current culture,
+										// and negative values are refused without storing
+										// anything.
+										bool flag8 = double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, currentCulture, out num2) && num2 >= 0.0;
+										if (!flag8)
+										{
+											this.WindowStatus = RuntimeGuard.Lookup(1924575151) + text + RuntimeGuard.Lookup(1924575226);
+											return;
+										}
+										bool flag9 = !this.SelectedCorridor.SetTypedZoneTarget(zone.GetName(), workingPeriodStartTime, new double?(num2));
+										if (flag9)
+										{
+											return;
+										}
+										string[] array = new string[8];
+										array[0] = text2;
+										array[1] = RuntimeGuard.Lookup(1924575421);
+										array[2] = num2.ToString(RuntimeGuard.Lookup(1924548024), currentCulture);
+										array[3] = RuntimeGuard.Lookup(1924447946);
+										array[4] = workingPeriodStartTime.ToString();
+										array[5] = RuntimeGuard.Lookup(1924453192);
+										int num3 = 6;
+										num = zone.GetDemand();
+										string text4;
+										if (num == null)
+										{
+											text4 = string.Empty;
+										}
+										else
+										{
+											string arg = RuntimeGuard.Lookup(1924530603);
+											num = zone.GetDemand();
+											value = num.Value;
+											text4 = arg + value.ToString(RuntimeGuard.Lookup(1924548024), currentCulture);
+										}
+										array[num3] = text4;
+										array[7] = RuntimeGuard.Lookup(1924453545);
+										this.WindowStatus = string.Concat(array);
+									}
+									// The refresh is queued at Background priority, so it runs
+									// after this cell-edit event has returned and the grid has
+									// finished its commit.
+									base.Dispatcher.BeginInvoke(new Action(this.RefreshAfterChange), DispatcherPriority.Background, new object[0]);
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Only applies DemandFlowHelper.ClearExpressDemand to every loaded zone.
+		/// </summary>
+		private void ExportCorridorZones()
+		{
+			DemandFlowHelper.ClearExpressDemand(this.CorridorODZones);
+		}
+
+		/// <summary>
+		/// Only applies DemandFlowHelper.AssignGeneralDemand to every loaded zone.
+		/// </summary>
+		private void ExportZoneReport()
+		{
+			DemandFlowHelper.AssignGeneralDemand(this.CorridorODZones);
+		}
+
+		private static string DescribeCountTargetType(VehicleClass targetType)
+		{
+			return DemandFlowHelper.GetClassLabel(targetType);
+		}
+
+		private HashSet<long> GetCorridorLinkIds()
+		{
+			return CorridorLinkCollector.CollectAllLinks(this.SelectedCorridor);
+		}
+
+		private HashSet<long> GetCorridorNodeIds()
+		{
+			return CorridorLinkCollector.CollectExpressLaneLinks(this.SelectedCorridor);
+		}
+
+		internal List<NetworkElement> GetDisplayZones(bool includeAll)
+		{
+			List<NetworkElement> result = this.GetZonesForDemandClass(this.SelectedCorridorDemandClass, includeAll);
+			return result;
+		}
+
+		internal List<NetworkElement> GetZonesForDemandClass(CorridorDemandClass demandClass, bool includeAll)
+		{
+			return DemandFlowHelper.SelectCorridorPaths(this.CorridorODZones, demandClass, includeAll);
+		}
+
+		/// <summary>
+		/// Decided by CorridorMatrices using the current alee filter and demand class. When no
+		/// zones are loaded, alee is null.
+		/// </summary>
+		private bool IsOdPairAllowed(NetworkElement origin, NetworkElement destination)
+		{
+			return CorridorMatrices.EvaluateCorridorPair(this.alee, origin, destination, this.SelectedCorridorDemandClass);
+		}
+
+		private void OnSearchKeyDown(object sender, KeyEventArgs e)
+		{
+			bool flag = e.Key != Key.Return;
+			if (!flag)
+			{
+				this.ApplySearchFilter();
+				e.Handled = true;
+			}
+		}
+
+		private void OnRefreshClicked2(object sender, RoutedEventArgs e)
+		{
+			this.ApplySearchFilter();
+		}
+
+		private void OnClearSearchClicked(object sender, RoutedEventArgs e)
+		{
+			this.SearchTextBox.Clear();
+			this.ApplySearchFilter();
+		}
+
+		/// <summary>
+		/// The selection is cleared first so that no hidden row stays selected. The trimmed text is
+		/// kept in aleo, and an empty search removes the view filter instead of applying a
+		/// predicate that would match everything.
+		/// </summary>
+		private void ApplySearchFilter()
+		{
+			this.OdZoneGrid.UnselectAll();
+			this.aleo = this.SearchTextBox.Text.Trim();
+			this.alen.View.Filter = (string.IsNullOrEmpty(this.aleo) ? null : new Predicate<object>(this.alli));
+			this.UpdateSummaryText();
+		}
+
+		private static bool MatchesSearchTerms(NetworkElement zone, string terms)
+		{
+			CorridorAnalysisWindow.FilterContext e = new CorridorAnalysisWindow.FilterContext();
+			bool flag = zone == null;
+			bool result;
+			if (flag)
+			{
+				result = false;
+			}
+			else
+			{
+				// Many zone properties are joined into one searchable string. Null values become
+				// empty text in string.Join, so missing properties do not break matching.
+				e.filterText = string.Join(RuntimeGuard.Lookup(1924540373), new object[]
+				{
+					zone.ZoneId,
+					zone.GetName(),
+					zone.Description,
+					zone.Type,
+					zone.Kind,
+					zone.LinkId,
+					zone.GetLinkNumber(),
+					zone.NodeId,
+					zone.GetOrder(),
+					zone.GetLabel(),
+					zone.PathType,
+					zone.StreetLightZoneId,
+					zone.DisplayName,
+					zone.GetSpeed(),
+					zone.MinSpeed,
+					zone.MaxSpeed,
+					zone.GetPathMode(),
+					zone.GetLaneCount(),
+					zone.GetStartIndex(),
+					zone.GetStartNodeId(),
+					zone.GetZoneName(),
+					zone.Alias
+				});
+				// Terms are split on spaces with empty entries dropped, and each term must be
+				// accepted by Matches. For example, "12 ramp" keeps a row only if both "12" and
+				// "ramp" match. An all-space search leaves no terms and so matches every zone.
+				result = Enumerable.All<string>(terms.Split(new char[]
+				{
+					' '
+				}, StringSplitOptions.RemoveEmptyEntries), new Func<string, bool>(e.Matches));
+			}
+			return result;
+		}
+
+		private void UpdateSummaryText()
+		{
+			bool flag = this.CorridorODZones == null;
+			if (!flag)
+			{
+				bool flag2 = this.alir != null;
+				if (flag2)
+				{
+					// The visible count comes from the filtered view and the total from the full
+					// list. For example, searching might show "3 of 40", while no search shows the
+					// total with a singular or plural word.
+					int num = Enumerable.Count<object>(Enumerable.Cast<object>(this.CorridorODZonesView));
+					int num2 = this.CorridorODZones.Count;
+					this.alir.Text = (string.IsNullOrEmpty(this.aleo) ? string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924547729), num2, (num2 == 1) ? RuntimeGuard.Lookup(1924653802) : RuntimeGuard.Lookup(1924453592)) : string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924453605), num, num2));
+				}
+				bool flag3 = this.alit == null;
+				if (!flag3)
+				{
+					List<NetworkElement> source = Enumerable.ToList<NetworkElement>(Enumerable.Where<NetworkElement>(this.CorridorODZones, (NetworkElement zone) => !zone.IsInternalTransfer()));
+					// Sums GetStartIndex over non-internal zones, split by whether atbj() is true.
+					// The two sums are shown side by side together with their difference.
+					double num3 = CorridorReport.SumWhere(source, (NetworkElement zone) => zone.atbj(), (NetworkElement zone) => zone.GetStartIndex());
+					double num4 = CorridorReport.SumWhere(source, (NetworkElement zone) => !zone.atbj(), (NetworkElement zone) => zone.GetStartIndex());
+					List<string> list = new List<string>
+					{
+						CorridorAnalysisWindow.FormatSummaryLine(RuntimeGuard.Lookup(1924572630), num3, num4)
+					};
+					// The general-purpose and HOT lines are added only for arterial corridors that
+					// have express-lane links.
+					bool flag4 = this.SelectedCorridor != null && this.SelectedCorridor.CorridorType == CorridorType.Arterial && this.GetCorridorNodeIds().Count > 0;
+					if (flag4)
+					{
+						List<NetworkElement> source2 = this.GetZonesForDemandClass(CorridorDemandClass.GeneralPurpose, true);
+						double num5 = CorridorReport.SumWhere(source2, (NetworkElement zone) => zone.atbj(), (NetworkElement zone) => zone.atbh());
+						double num6 = CorridorReport.SumWhere(source2, (NetworkElement zone) => !zone.atbj(), (NetworkElement zone) => zone.atbh());
+						List<NetworkElement> list2 = Enumerable.ToList<NetworkElement>(Enumerable.Where<NetworkElement>(this.GetZonesForDemandClass(CorridorDemandClass.HOT, true), (NetworkElement zone) => zone.atbj()));
+						double num7 = CorridorReport.SumWhere(list2, (NetworkElement zone) => zone.atbj(), (NetworkElement zone) => zone.atbh());
+						double num8 = CorridorReport.SumWhere(list2, (NetworkElement zone) => !zone.atbj(), (NetworkElement zone) => zone.atbh());
+						list.Add(CorridorAnalysisWindow.FormatSummaryLine(RuntimeGuard.Lookup(1924554413), num5, num6));
+						list.Add(CorridorAnalysisWindow.FormatSummaryLine(RuntimeGuard.Lookup(1924554388), num7, num8));
+					}
+					this.alit.Text = string.Join(Environment.NewLine, list);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The fourth value is first minus second. For example, 120 and 80 give 40, and a negative
+		/// result means the second sum is larger.
+		/// </summary>
+		private static string FormatSummaryLine(string label, double first, double second)
+		{
+			string result = string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924453580), new object[]
+			{
+				label,
+				first,
+				second,
+				first - second
+			});
+			return result;
+		}
+
+		private void OnZoneActionClicked(object sender, RoutedEventArgs e)
+		{
+			FrameworkElement frameworkElement = sender as FrameworkElement;
+			NetworkElement zone = frameworkElement?.DataContext as NetworkElement;
+			bool flag = zone == null;
+			if (!flag)
+			{
+				// A null analysis context counts as false, so the click falls through to
+				// AddZoneToCorridor.
+				bool flag2 = this.GetAnalysisContext()?.__nc72510b94307cb70d1f8a8ac() == true;
+				if (flag2)
+				{
+					this.HighlightZone(zone);
+				}
+				else
+				{
+					this.AddZoneToCorridor(zone);
+				}
+			}
+		}
+
+		private void OnZoneIncludedChanged(object sender, RoutedEventArgs e)
+		{
+			CheckBox checkBox = sender as CheckBox;
+			NetworkElement zone = checkBox?.DataContext as NetworkElement;
+			FreewayCorridorDefinition corridor = this.SelectedCorridor;
+			// Only standard connectors with a name are toggled, because inclusion is stored
+			// against the zone name.
+			bool flag = zone == null || corridor == null || !zone.IsStandardConnector || string.IsNullOrWhiteSpace(zone.GetName());
+			if (!flag)
+			{
+				bool? isChecked = checkBox.IsChecked;
+				// Only an explicit false unchecks. Both true and the indeterminate null count as
+				// included.
+				bool flag2 = !(!isChecked.GetValueOrDefault() & isChecked != null);
+				zone.IsEnabled = flag2;
+				corridor.SetZoneIncludedInODME(zone.GetName(), flag2);
+				// Inclusion changes the set of zones feeding ODME, so the cache, the feasibility
+				// matrix and the results are all discarded before the views are rebuilt.
+				this.ClearZoneCache();
+				this.ClearFeasibilityMatrix();
+				this.ClearResultMatrix();
+				this.RefreshViews(true, false, true);
+				this.RebuildStreetLightOdMatrix();
+				this.UpdateZoneStatus();
+				this.WindowStatus = (flag2 ? (RuntimeGuard.Lookup(1924558212) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453453)) : (RuntimeGuard.Lookup(1924558212) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453382)));
+			}
+		}
+
+		private bool AddZoneToCorridor(NetworkElement zone)
+		{
+			VISSIMNetwork vissimnetwork = this.GetNetwork();
+			bool flag = vissimnetwork == null;
+			bool result;
+			if (flag)
+			{
+				this.GetOrCreateCommand().__n54559afdaf35b8b71a3cd764(RuntimeGuard.Lookup(1924404506));
+				result = false;
+			}
+			else
+			{
+				LinkModel link;
+				// The zone must resolve to a link road. Otherwise the status names the connector
+				// link Id and the zone Id, and false is returned.
+				bool flag2 = !this.TryGetLinkRoad(vissimnetwork, zone, out link);
+				if (flag2)
+				{
+					this.WindowStatus = string.Concat(new string[]
+					{
+						RuntimeGuard.Lookup(1924453796),
+						CorridorZoneBuilder.GetConnectorLinkId(zone).ToString(),
+						RuntimeGuard.Lookup(1924453763),
+						zone.ZoneId.ToString(),
+						RuntimeGuard.Lookup(1924545334)
+					});
+					result = false;
+				}
+				else
+				{
+					this.GetAnalysisContext().__n00a3b1e79256a6fb87324742();
+					this.GetAnalysisContext().__n00a3b1e79256a6fb87324742(link.GetExtent());
+					this.WindowStatus = RuntimeGuard.Lookup(1924453862) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453824);
+					result = true;
+				}
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Looks for the zone's visual first. If it is not found, the diagram is rendered once and
+		/// the search is retried, and a second miss reports the zone in WindowStatus. A failed
+		/// render returns false without changing the status.
+		/// </summary>
+		private bool HighlightZone(NetworkElement zone)
+		{
+			System.Windows.Media.DrawingVisual drawingVisual;
+			bool flag = !this.FindZoneVisual(zone, out drawingVisual);
+			bool result;
+			if (flag)
+			{
+				bool flag2 = !this.ShowZoneOnStickDiagram(zone);
+				if (flag2)
+				{
+					result = false;
+				}
+				else
+				{
+					bool flag3 = !this.FindZoneVisual(zone, out drawingVisual);
+					if (flag3)
+					{
+						this.WindowStatus = RuntimeGuard.Lookup(1924453681) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453662);
+						result = false;
+					}
+					else
+					{
+						this.GetAnalysisContext().__nc72510b94307cb70d1f8a8ac();
+						this.ZoomToVisual(drawingVisual);
+						this.WindowStatus = RuntimeGuard.Lookup(1924453862) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453733);
+						result = true;
+					}
+				}
+			}
+			else
+			{
+				this.GetAnalysisContext().__nc72510b94307cb70d1f8a8ac();
+				this.ZoomToVisual(drawingVisual);
+				this.WindowStatus = RuntimeGuard.Lookup(1924453862) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453733);
+				result = true;
+			}
+			return result;
+		}
+
+		private bool ShowZoneOnStickDiagram(NetworkElement zone)
+		{
+			// For internal-transfer zones this sets ShowInternalCorridorODZonesOnStickDiagram to
+			// true before rendering. Nothing here sets it back to false.
+			bool flag = zone != null && zone.IsInternalTransfer();
+			if (flag)
+			{
+				this.ShowInternalCorridorODZonesOnStickDiagram = true;
+			}
+			bool result = this.RenderDiagram(true, true, true);
+			return result;
+		}
+
+		private bool FindZoneVisual(NetworkElement zone, out System.Windows.Media.DrawingVisual visual)
+		{
+			// visual is null on every route that returns false.
+			visual = null;
+			// No search is made without a zone or a network view, when akqg is missing, or when
+			// auyl() returns true.
+			bool flag = zone == null || this.GetNetworkView() == null || this.GetNetworkView().akqg == null || this.GetNetworkView().akqg.auyl();
+			bool result;
+			if (flag)
+			{
+				result = false;
+			}
+			else
+			{
+				System.Windows.Media.DrawingVisual drawingVisual = this.GetNetworkView().akqg.auyn();
+				bool flag2 = drawingVisual == null;
+				if (flag2)
+				{
+					result = false;
+				}
+				else
+				{
+					result = this.FindVisualByZoneId(drawingVisual, zone.ZoneId, out visual);
+				}
+			}
+			return result;
+		}
+	}
+}

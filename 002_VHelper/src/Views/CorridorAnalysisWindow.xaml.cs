@@ -1,0 +1,765 @@
+/*
+ * Handles the corridor editor's lane-path and connector grids, their validation checks, the
+ * network count summary and the arterial intersection list for the selected corridor. Add, delete
+ * and move handlers change SelectedCorridor.Paths or PathConnections, then run a shared refresh
+ * sequence: RefreshViews, the option-list rebuilds, resetting aldu and aldv, ClearZoneCache and
+ * RebuildArterialIntersections. The validation handlers first commit pending grid edits, then
+ * check each sequence against GetNetwork() with NetworkHelpers.BuildRouteSummary and show every
+ * finding in one message box. RebuildArterialIntersections builds ArterialIntersectionRows from
+ * the corridor's path nodes and generated zones while the aled flag is set.
+ * OnIntersectionPropertyChanged writes the user's show/hide toggles back as display overrides, and
+ * the aled flag stops the rebuild from triggering those writes.
+ */
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
+using System.Windows.Documents;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Media.Effects;
+using System.Windows.Threading;
+using Microsoft.Win32;
+using VHelper;
+
+namespace Views
+{
+    public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChanged
+    {
+        /// <summary>
+        /// Deletes the selected path, refused in four cases: an arterial corridor would lose its
+        /// last path, the path is the freeway general purpose path, the freeway corridor still has
+        /// any auxiliary path, or a freeway connector names this path as its From or To end.
+        /// </summary>
+        private void DeleteSelectedPath(object sender, RoutedEventArgs e)
+        {
+            if (SelectedCorridor == null || SelectedPath == null)
+            {
+                return;
+            }
+            bool isArterial = SelectedCorridor.CorridorType == CorridorType.Arterial;
+            if (isArterial && SelectedCorridor.Paths.Count <= 1)
+            {
+                MessageBox.Show(this, "An arterial corridor must contain at least one driving lane.", "Freeway Manager", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                return;
+            }
+            bool isGeneralPurposePath = !isArterial && SelectedPath.PathType == FreewayPathType.GeneralPurpose;
+            if (isGeneralPurposePath)
+            {
+                MessageBox.Show(this, "The general purpose through path cannot be deleted in freeway corridor mode.", "Freeway Manager", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                return;
+            }
+            // The check looks at the whole corridor, not the selected path, so in freeway mode
+            // while any auxiliary path exists no path can be deleted, the auxiliary path included.
+            bool hasAuxiliaryPaths = !isArterial && SelectedCorridor.Paths.Any((FreewayPathDefinition path) => path.PathType == FreewayPathType.Auxiliary);
+            if (hasAuxiliaryPaths)
+            {
+                MessageBox.Show(this, "Delete auxiliary lanes after deleting General Purpose lanes so the reduced lanes can be used as the generated merge retainers.", "Freeway Manager", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                return;
+            }
+            // Connector ends are matched by path Id. Arterial corridors skip this check because
+            // connectors are only added in freeway mode.
+            bool isReferencedByConnector = !isArterial && SelectedCorridor.PathConnections != null && SelectedCorridor.PathConnections.Any((FreewayPathConnectionDefinition connection) => connection.FromPathId == SelectedPath.Id || connection.ToPathId == SelectedPath.Id);
+            if (isReferencedByConnector)
+            {
+                MessageBox.Show(this, "Remove any connectors that reference this path before deleting it.", "Freeway Manager", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                return;
+            }
+            // The index is taken before removal so the selection can fall to the item that takes
+            // its place. Deleting index 2 of four paths selects the former index 3; deleting index
+            // 2 of three selects Min(2, 1) = 1.
+            int index = SelectedCorridor.Paths.IndexOf(SelectedPath);
+            // Unsubscribing before removal means later changes to the detached path no longer
+            // reach OnPathChanged.
+            SelectedPath.PropertyChanged -= OnPathChanged;
+            SelectedCorridor.Paths.Remove(SelectedPath);
+            SelectedPath = ((SelectedCorridor.Paths.Count != 0) ? SelectedCorridor.Paths[Math.Min(index, SelectedCorridor.Paths.Count - 1)] : null);
+            RefreshViews(true, false, true);
+            RebuildParentPathOptions();
+            RebuildPathConnectionOptions();
+            // aldu and aldv are reset together with the zone cache, as in every handler here that
+            // changes the path or connector set.
+            aldu = null;
+            aldv = null;
+            ClearZoneCache();
+            RefreshAllCorridors();
+            RebuildArterialIntersections();
+        }
+
+        private void MoveSelectedPathUp(object sender, RoutedEventArgs e)
+        {
+            MovePath(-1);
+        }
+
+        private void MoveSelectedPathDown(object sender, RoutedEventArgs e)
+        {
+            MovePath(1);
+        }
+
+        /// <summary>
+        /// Shifts the selected path by offset places: -1 moves it up and +1 moves it down. A move
+        /// past either end is ignored, so moving index 0 up gives -1 and nothing changes.
+        /// </summary>
+        private void MovePath(int offset)
+        {
+            if (SelectedCorridor?.Paths == null || SelectedPath == null || offset == 0)
+            {
+                return;
+            }
+            // The cell edit is committed first, then the row, so a value still being typed is
+            // written to its path before the rows are reordered.
+            PathGrid.CommitEdit(DataGridEditingUnit.Cell, exitEditingMode: true);
+            PathGrid.CommitEdit(DataGridEditingUnit.Row, exitEditingMode: true);
+            int currentIndex = SelectedCorridor.Paths.IndexOf(SelectedPath);
+            if (currentIndex < 0)
+            {
+                return;
+            }
+            int index = currentIndex + offset;
+            if (index >= 0 && index < SelectedCorridor.Paths.Count)
+            {
+                // ObservableCollection.Move keeps the same path objects, so their OnPathChanged
+                // subscriptions stay in place and no resubscription is needed.
+                SelectedCorridor.Paths.Move(currentIndex, index);
+                SelectedPath = SelectedCorridor.Paths[index];
+                // The grid selection and scroll position are set again because the row now sits at
+                // its new index.
+                PathGrid.SelectedItem = SelectedPath;
+                PathGrid.ScrollIntoView(SelectedPath);
+                RefreshViews(true, false, true);
+                RebuildParentPathOptions();
+                RebuildPathConnectionOptions();
+                RebuildArterialIntersections();
+            }
+        }
+
+        /// <summary>
+        /// Checks every path of the selected corridor against the loaded network and lists all
+        /// problems in one message. If nothing is found, it shows the success text instead.
+        /// </summary>
+        private void ShowPathValidation(object sender, RoutedEventArgs e)
+        {
+            PathGrid.CommitEdit(DataGridEditingUnit.Cell, exitEditingMode: true);
+            PathGrid.CommitEdit(DataGridEditingUnit.Row, exitEditingMode: true);
+            // A null corridor, a null path list and an empty path list all lead to the same
+            // prompt.
+            bool hasNoPaths = SelectedCorridor == null || SelectedCorridor.Paths == null || SelectedCorridor.Paths.Count == 0;
+            if (hasNoPaths)
+            {
+                GetOrCreateCommand().SetPropertyAndShow("Add at least one corridor path before validating lane sequences.");
+                return;
+            }
+            VISSIMNetwork vissimNetwork = GetNetwork();
+            bool hasNoNetwork = vissimNetwork == null;
+            if (hasNoNetwork)
+            {
+                GetOrCreateCommand().SetPropertyAndShow("Open a VISSIM network before validating lane sequences.");
+                return;
+            }
+            StringBuilder stringBuilder = new StringBuilder();
+            bool isArterialCorridor = SelectedCorridor.CorridorType == CorridorType.Arterial;
+            List<string> orientations = new List<string>();
+            foreach (FreewayPathDefinition path in SelectedCorridor.Paths)
+            {
+                bool isMissing = path == null;
+                if (!isMissing)
+                {
+                    // A blank name falls back to a generated label. A freeway auxiliary path with
+                    // Id 3 becomes "Auxiliary Lane 3", and an arterial path with Id 3 becomes
+                    // "Driving Lane 3".
+                    string pathName = (string.IsNullOrWhiteSpace(path.Name) ? ((SelectedCorridor.CorridorType != CorridorType.Arterial) ? path.PathType.ToString() + " Lane " + path.Id : "Driving Lane " + path.Id) : path.Name);
+                    if (isArterialCorridor)
+                    {
+                        // In arterial mode each path's display orientation is resolved through
+                        // NetworkNodeQueries.GetNodeName. A null result is reported, and any other
+                        // result is kept for the consistency check below. This runs before the
+                        // lane-text check, so one path can get both messages.
+                        string orientation = NetworkNodeQueries.GetNodeName(path.DisplayOrientation);
+                        if (orientation == null)
+                        {
+                            stringBuilder.AppendLine("- " + pathName + " has an empty display orientation.");
+                        }
+                        else
+                        {
+                            orientations.Add(orientation);
+                        }
+                    }
+                    if (string.IsNullOrWhiteSpace(path.LinkConnectorSequence))
+                    {
+                        stringBuilder.AppendLine("- " + pathName + " has empty lane text.");
+                        // Empty lane text skips the route check, because there is no sequence to
+                        // check.
+                        continue;
+                    }
+                    // BuildRouteSummary gets the network, the sequence and the failure line for
+                    // this path. Its result is added only when it is not blank.
+                    string validationMessage = NetworkHelpers.BuildRouteSummary(vissimNetwork, path.LinkConnectorSequence, "- " + pathName + " is not a continuable VISSIM lane sequence.", 4);
+                    if (!string.IsNullOrWhiteSpace(validationMessage))
+                    {
+                        stringBuilder.AppendLine(validationMessage);
+                    }
+                }
+            }
+            // Every collected orientation is compared with the first one, ignoring case. "North"
+            // and "north" pass, while "North" and "South" add one line however many paths differ.
+            // Freeway corridors collect none, so this never fires for them.
+            bool hasMixedOrientations = orientations.Count > 1 && orientations.Skip(1).Any((string orientation) => !string.Equals(orientation, orientations[0], StringComparison.OrdinalIgnoreCase));
+            if (hasMixedOrientations)
+            {
+                stringBuilder.AppendLine("- Arterial lanes must share one display orientation.");
+            }
+            string message = ((stringBuilder.Length == 0) ? "Lane sequences complete and average driving-lane display orientation is consistent." : stringBuilder.ToString());
+            MessageBox.Show(this, message, "Lane Sequence Validation", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+        }
+
+        /// <summary>
+        /// Adds a connector to a freeway corridor; arterial corridors are ignored. The From end
+        /// falls back from the selected path to the general purpose path and then to the first
+        /// path.
+        /// </summary>
+        private void AddPathConnection(object sender, RoutedEventArgs e)
+        {
+            if (SelectedCorridor == null || SelectedCorridor.CorridorType == CorridorType.Arterial)
+            {
+                return;
+            }
+            FreewayPathDefinition fromPath = SelectedPath ?? SelectedCorridor.GetGeneralPurposePath() ?? SelectedCorridor.Paths.FirstOrDefault();
+
+            // The To end is the first path that is not the From path. With only one path, or none,
+            // it is null, and the connector is created with a null ToPathId that the user must
+            // set.
+            FreewayPathDefinition toPath = SelectedCorridor.Paths.FirstOrDefault((FreewayPathDefinition path) => path != fromPath);
+            FreewayPathConnectionDefinition freewayPathConnectionDefinition = new FreewayPathConnectionDefinition
+            {
+                Id = NextPathConnectionId(SelectedCorridor),
+                Name = "Path Connector",
+                FromPathId = fromPath?.Id,
+                ToPathId = toPath?.Id,
+                LinkConnectorSequence = string.Empty,
+                IsDisplayed = true
+            };
+            SelectedCorridor.PathConnections.Add(freewayPathConnectionDefinition);
+            // The handler is attached once the connector is in the collection;
+            // DeletePathConnection detaches it again.
+            freewayPathConnectionDefinition.PropertyChanged += OnPathConnectionChanged;
+            SelectedPathConnection = freewayPathConnectionDefinition;
+            pathGrid.ScrollIntoView(freewayPathConnectionDefinition);
+            aldu = null;
+            aldv = null;
+            ClearZoneCache();
+            RefreshViews(true, false, true);
+        }
+
+        /// <summary>
+        /// Removes the selected freeway connector. The selection then moves to the neighbour at the
+        /// same index, clamped to the new last index, the same way path deletion does.
+        /// </summary>
+        private void DeletePathConnection(object sender, RoutedEventArgs e)
+        {
+            if (SelectedCorridor == null || SelectedCorridor.CorridorType == CorridorType.Arterial || SelectedPathConnection == null)
+            {
+                return;
+            }
+            int index = SelectedCorridor.PathConnections.IndexOf(SelectedPathConnection);
+            SelectedPathConnection.PropertyChanged -= OnPathConnectionChanged;
+            SelectedCorridor.PathConnections.Remove(SelectedPathConnection);
+            SelectedPathConnection = ((SelectedCorridor.PathConnections.Count != 0) ? SelectedCorridor.PathConnections[Math.Min(index, SelectedCorridor.PathConnections.Count - 1)] : null);
+            aldu = null;
+            aldv = null;
+            ClearZoneCache();
+            RefreshViews(true, false, true);
+        }
+
+        /// <summary>
+        /// Checks every freeway connector's sequence against the loaded network.
+        /// </summary>
+        private void ShowPathConnectionLinks(object sender, RoutedEventArgs e)
+        {
+            if (SelectedCorridor == null || SelectedCorridor.CorridorType == CorridorType.Arterial || SelectedCorridor.PathConnections == null)
+            {
+                return;
+            }
+            VISSIMNetwork vissimNetwork = GetNetwork();
+            bool hasNoNetwork = vissimNetwork == null;
+            if (hasNoNetwork)
+            {
+                GetOrCreateCommand().SetPropertyAndShow("Open a VISSIM network before validating lane sequences.");
+                return;
+            }
+            StringBuilder stringBuilder = new StringBuilder();
+            foreach (FreewayPathConnectionDefinition pathConnection in SelectedCorridor.PathConnections)
+            {
+                bool isMissing = pathConnection == null;
+                if (!isMissing)
+                {
+                    string connectionName = (string.IsNullOrWhiteSpace(pathConnection.Name) ? ("Connector " + pathConnection.Id) : pathConnection.Name);
+                    // Unlike path validation, every result is added, blank ones too. AppendLine
+                    // always adds a line break, so "No connectors to validate." appears only when
+                    // the list has no non-null connectors.
+                    stringBuilder.AppendLine(NetworkHelpers.BuildRouteSummary(vissimNetwork, pathConnection.LinkConnectorSequence, "- " + connectionName + " is not a continuable VISSIM lane sequence.", 4));
+                }
+            }
+            string message = ((stringBuilder.Length == 0) ? "No connectors to validate." : stringBuilder.ToString());
+            MessageBox.Show(this, message, "Connector Link/Connector Sequence Validation", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+        }
+
+        /// <summary>
+        /// The clicked element's DataContext supplies the connector. The selection changes only
+        /// when ValidateSequenceInput accepts its sequence under the "FreewayConnector" kind.
+        /// </summary>
+        private void SelectPathConnection(object sender, RoutedEventArgs e)
+        {
+            if (!((sender as FrameworkElement)?.DataContext is FreewayPathConnectionDefinition freewayPathConnectionDefinition))
+            {
+                return;
+            }
+            bool isValid = ValidateSequenceInput(freewayPathConnectionDefinition.LinkConnectorSequence, "FreewayConnector", freewayPathConnectionDefinition.Name);
+            if (isValid)
+            {
+                SelectedPathConnection = freewayPathConnectionDefinition;
+            }
+        }
+
+        /// <summary>
+        /// The same as SelectPathConnection, for paths under the "FreewayPath" kind. Any exception
+        /// is logged as a warning and shown in WindowStatus instead of escaping the click handler.
+        /// </summary>
+        private void SelectPath(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (!((sender as FrameworkElement)?.DataContext is FreewayPathDefinition freewayPathDefinition))
+                {
+                    return;
+                }
+                if (ValidateSequenceInput(freewayPathDefinition.LinkConnectorSequence, "FreewayPath", freewayPathDefinition.Name))
+                {
+                    SelectedPath = freewayPathDefinition;
+                }
+            }
+            catch (Exception ex)
+            {
+                DiagnosticLog.Warn(ex, "Comparer");
+                WindowStatus = "Error selecting path from Google Maps.";
+            }
+        }
+
+        /// <summary>
+        /// Cancels edits to the PathRoleColumn and alhi columns in two cases. In arterial mode both
+        /// columns are locked for every row. In freeway mode they are locked only for general
+        /// purpose rows.
+        /// </summary>
+        private void OnPathGridBeginningEdit(object sender, DataGridBeginningEditEventArgs e)
+        {
+            // The casts to object make these reference comparisons against the column instances.
+            if (SelectedCorridor?.CorridorType == CorridorType.Arterial && ((object)e.Column == PathRoleColumn || (object)e.Column == alhi))
+            {
+                e.Cancel = true;
+                WindowStatus = "Use selected-lane direction fields to change arterial lane direction.";
+                return;
+            }
+            FreewayPathDefinition freewayPathDefinition = e.Row.Item as FreewayPathDefinition;
+            if ((object)e.Column == PathRoleColumn)
+            {
+                if (freewayPathDefinition != null && freewayPathDefinition.PathType == FreewayPathType.GeneralPurpose)
+                {
+                    e.Cancel = true;
+                    WindowStatus = "General purpose lane direction is inherited from the exit and cannot be edited.";
+                }
+            }
+            else if ((object)e.Column == alhi && freewayPathDefinition != null && freewayPathDefinition.PathType == FreewayPathType.GeneralPurpose)
+            {
+                e.Cancel = true;
+                WindowStatus = "Rename General Purpose lanes by changing the selected corridor exit name.";
+            }
+        }
+
+        /// <summary>
+        /// Runs only on commit. The edited control's binding is pushed to its source right away, so
+        /// the path already holds the new value when RebuildArterialIntersections runs later at
+        /// Background priority, after the grid has finished the edit.
+        /// </summary>
+        private void OnCellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
+        {
+            if (e.EditAction == DataGridEditAction.Commit)
+            {
+                FreewayPathDefinition path = e.Row.Item as FreewayPathDefinition;
+                if ((object)e.Column == PathNameColumn)
+                {
+                    TextBox textBox = e.EditingElement as TextBox;
+                    BindingExpression bindingExpression = textBox?.GetBindingExpression(TextBox.TextProperty);
+                    if ((object)bindingExpression != null)
+                    {
+                        bindingExpression.UpdateSource();
+                    }
+                    Dispatcher.BeginInvoke(new Action(() => RebuildArterialIntersections()), DispatcherPriority.Background);
+                }
+                else if ((object)e.Column == PathRoleColumn)
+                {
+                    ComboBox comboBox = e.EditingElement as ComboBox;
+                    BindingExpression bindingExpression2 = comboBox?.GetBindingExpression(Selector.SelectedValueProperty);
+                    if ((object)bindingExpression2 != null)
+                    {
+                        bindingExpression2.UpdateSource();
+                    }
+                    Dispatcher.BeginInvoke(new Action(() => RebuildArterialIntersections()), DispatcherPriority.Background);
+                }
+                else if ((object)e.Column == alhi && e.EditingElement is ComboBox comboBox2 && path != null && comboBox2.SelectedValue != null)
+                {
+                    FreewayPathType freewayPathType = (FreewayPathType)comboBox2.SelectedValue;
+                    // Choosing General Purpose cancels the commit before the binding updates, so
+                    // the path keeps its earlier type.
+                    if (freewayPathType == FreewayPathType.GeneralPurpose)
+                    {
+                        e.Cancel = true;
+                        MessageBox.Show(this, "General Purpose lanes are defined only by their highway exit names. Change the exit name from Freeway Manager instead.", "Freeway Manager", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        return;
+                    }
+                    BindingExpression bindingExpression3 = comboBox2.GetBindingExpression(Selector.SelectedValueProperty);
+                    if ((object)bindingExpression3 != null)
+                    {
+                        bindingExpression3.UpdateSource();
+                    }
+                    Dispatcher.BeginInvoke(new Action(() => RebuildArterialIntersections()), DispatcherPriority.Background);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Brings column visibility, read-only flags, tab choices and help text into line with the
+        /// selected corridor's type. It ends by refreshing the flow summary and the intersection
+        /// list.
+        /// </summary>
+        private void RefreshCorridorView()
+        {
+            // Raises PropertyChanged for "FreewayTypeChange" so bindings that depend on the
+            // corridor type are read again.
+            NotifyPropertyChanged("FreewayTypeChange");
+            bool isArterialCorridor = IsArterialCorridor;
+            if ((object)ArterialTypeColumn != null)
+            {
+                ArterialTypeColumn.Visibility = (isArterialCorridor ? Visibility.Visible : Visibility.Collapsed);
+            }
+            if ((object)ArterialIntersectionsTab != null && isArterialCorridor && alip.SelectedItem == ArterialIntersectionsTab)
+            {
+                alip.SelectedItem = aliq;
+            }
+            if ((object)AddPathButton != null)
+            {
+                // Adding paths is disabled while IsOdmeTaskRunning reports a running task.
+                AddPathButton.IsEnabled = !IsOdmeTaskRunning();
+            }
+            UpdateCompareTooltip();
+            UpdateRunButtonState();
+            if ((object)aliv != null)
+            {
+                Visibility visibility = (isArterialCorridor ? Visibility.Visible : Visibility.Collapsed);
+                // aliy is shown in the opposite case to aliw and alix. LinkLengthColumn is visible
+                // in both modes, while LinkSpeedColumn follows the arterial setting.
+                aliy.Visibility = (isArterialCorridor ? Visibility.Collapsed : Visibility.Visible);
+                aliw.Visibility = visibility;
+                alix.Visibility = visibility;
+                LinkLengthColumn.Visibility = Visibility.Visible;
+                LinkSpeedColumn.Visibility = visibility;
+            }
+            if ((object)alhi != null)
+            {
+                alhi.IsReadOnly = isArterialCorridor;
+                alhi.Visibility = (isArterialCorridor ? Visibility.Collapsed : Visibility.Visible);
+            }
+            if ((object)PathRoleColumn != null)
+            {
+                PathRoleColumn.IsReadOnly = isArterialCorridor;
+                PathRoleColumn.Visibility = (isArterialCorridor ? Visibility.Collapsed : Visibility.Visible);
+            }
+            // If the selected tab in alhe does not exist in the current mode (alho in arterial
+            // mode, alhs in freeway mode), the selection falls back to GeneralTab.
+            if ((object)alhe != null && (object)GeneralTab != null && ((isArterialCorridor && alhe.SelectedItem == alho) || (!isArterialCorridor && alhe.SelectedItem == alhs)))
+            {
+                alhe.SelectedItem = GeneralTab;
+            }
+            // In freeway mode, a selection of alje or aljk in alip falls back to aliq.
+            if (!isArterialCorridor && (alip?.SelectedItem == alje || alip?.SelectedItem == aljk))
+            {
+                alip.SelectedItem = aliq;
+            }
+            if ((object)CorridorTypeLabel != null)
+            {
+                CorridorTypeLabel.Text = (isArterialCorridor ? "Use the numbered click points to define the arterial lane segments, then join them at CP1/CP2 so each sequence is continuable." : "Lane entries are edited directly. Use the check button to validate each freeway path sequence and average displayed heading before generating.");
+            }
+            UpdateObservedFlowSummary();
+            RebuildArterialIntersections();
+        }
+
+        /// <summary>
+        /// Fills the three count texts and enables their buttons from the loaded network. It does
+        /// nothing if any of the three text targets is null, or while a traffic-loading task runs;
+        /// in that case the earlier text stays.
+        /// </summary>
+        private void UpdateNetworkSummary()
+        {
+            if ((object)alie == null || (object)alig == null || (object)alii == null)
+            {
+                return;
+            }
+            if (GetNetworkSession()?.GetTaskTracker().IsRunning(TaskKind.TrafficLoading) ?? false)
+            {
+                return;
+            }
+            VISSIMNetwork vissimNetwork = GetNetwork();
+            // Without a network, all three texts show the same placeholder and all three buttons
+            // are disabled.
+            if (vissimNetwork == null)
+            {
+                alie.Text = "No network loaded";
+                alig.Text = "No network loaded";
+                alii.Text = "No network loaded";
+                alid.IsEnabled = false;
+                alif.IsEnabled = false;
+                alih.IsEnabled = false;
+                return;
+            }
+            int compositionCount = vissimNetwork.VehicleCompositions.Count;
+            int vehicleInputCount = vissimNetwork.GetVehicleInputCount();
+            int decisionCount = vissimNetwork.StaticRoutingDecisions.Count;
+            // Relative flows are summed over all static decisions. Two decisions holding 3 and 1
+            // flows give "2 static decisions, 4 relative flows".
+            int relativeFlowCount = vissimNetwork.StaticRoutingDecisions.Values.Sum((VehicleInput2 decision) => decision.RelativeFlows.Count);
+            alie.Text = FormatCount(compositionCount, " composition is loaded.", " compositions are loaded.");
+            alig.Text = FormatCount(vehicleInputCount, " vehicle input is loaded.", " vehicle inputs are loaded.");
+            alii.Text = decisionCount.ToString("N0", CultureInfo.CurrentCulture) + ((decisionCount == 1) ? " static decision" : " static decisions") + ", " + relativeFlowCount.ToString("N0", CultureInfo.CurrentCulture) + ((relativeFlowCount == 1) ? " relative flow" : " relative flows");
+            // Each button is enabled only when its count is above zero.
+            alid.IsEnabled = compositionCount > 0;
+            alif.IsEnabled = vehicleInputCount > 0;
+            alih.IsEnabled = decisionCount > 0;
+        }
+
+        /// <summary>
+        /// Formats the count with group separators for the current culture, then a line feed, the
+        /// wording and a trailing carriage return. The singular form is used only for exactly 1, so
+        /// 0 and 2 both take the plural. In en-US, 1200 gives "1,200" followed by the plural text.
+        /// </summary>
+        private static string FormatCount(int count, string singularText, string pluralText)
+        {
+            string text = count.ToString("N0", CultureInfo.CurrentCulture) + (char)10 + ((count == 1) ? singularText : pluralText) + (char)13;
+            return text;
+        }
+
+        /// <summary>
+        /// Rebuilds the arterial intersection rows from the selected corridor. A non-arterial
+        /// corridor, no network, or a display path with no sequence leaves the list empty.
+        /// </summary>
+        private void RebuildArterialIntersections()
+        {
+            if (ArterialIntersectionRows == null)
+            {
+                return;
+            }
+            // aled stays true while rows are cleared and created, so OnIntersectionPropertyChanged
+            // does not write overrides during the rebuild. The finally block resets it after early
+            // returns and exceptions too.
+            aled = true;
+            try
+            {
+                // Old rows are unsubscribed before Clear so they stop reaching the handler.
+                foreach (JunctionDetails item in ArterialIntersectionRows)
+                {
+                    if (item != null)
+                    {
+                        item.PropertyChanged -= OnIntersectionPropertyChanged;
+                    }
+                }
+                ArterialIntersectionRows.Clear();
+                FreewayCorridorDefinition selectedCorridor = SelectedCorridor;
+                VISSIMNetwork vissimNetwork = GetNetwork();
+                FreewayPathDefinition displayPath = selectedCorridor?.GetDisplayPath();
+                if (selectedCorridor?.CorridorType != CorridorType.Arterial || vissimNetwork == null || displayPath == null || string.IsNullOrWhiteSpace(displayPath.LinkConnectorSequence))
+                {
+                    return;
+                }
+                List<long> nodeIDsForDriveDirection = CorridorPathResolver.CollectPathNodes(vissimNetwork, selectedCorridor);
+                List<IList<long>> linkSequences = new List<IList<long>>();
+                foreach (FreewayPathDefinition path in selectedCorridor.Paths)
+                {
+                    // Only paths whose sequence parses to at least one id add a link sequence to
+                    // the route build.
+                    if (path != null && IdParser.TryParseIdList(path.LinkConnectorSequence, out var linkIds) && linkIds.Count > 0)
+                    {
+                        linkSequences.Add(linkIds);
+                    }
+                }
+                bool hasValidZones = true;
+                List<NetworkElement> zones;
+                try
+                {
+                    // If no path parsed, no routes are built. If BuildRoutes throws
+                    // InvalidOperationException, the zone list is empty and hasValidZones is
+                    // false, so rows are still listed but with blank zone summaries.
+                    zones = ((linkSequences.Count == 0) ? new List<NetworkElement>() : RouteBuilder2.BuildRoutes(vissimNetwork, linkSequences, GetCorridorRoadIds(), null, CorridorBuilder2.CollectArterialLinkIds(VHelperFile?.FreewayCorridors, selectedCorridor), out var _));
+                }
+                catch (InvalidOperationException exception)
+                {
+                    AppUtilities.Log.Warn(exception, "Checked driving-lane alignments did not produce a continuable arterial traffic split/turn model.");
+                    zones = new List<NetworkElement>();
+                    hasValidZones = false;
+                }
+                try
+                {
+                    // Zone assignment runs even with an empty list. A failed count check here only
+                    // blanks the summaries through hasValidZones.
+                    CorridorZoneBuilder.AssignGeneratedZones(VHelperFile, selectedCorridor, zones);
+                }
+                catch (InvalidRouteException exception2)
+                {
+                    AppUtilities.Log.Warn(exception2, "Arterial turning-movement count validation failed while refreshing the corridor DTA tile.");
+                    hasValidZones = false;
+                }
+                // Only zones with a TargetLinkID are grouped, by SourceNodeAccessPointKey with
+                // ordinal matching. This guarantees that JoinZoneNames can read .Value on every
+                // zone it is given.
+                Dictionary<string, List<NetworkElement>> zonesByAccessPoint = zones.Where((NetworkElement zone) => zone.TargetLinkID.HasValue)
+                    .GroupBy((NetworkElement zone) => zone.SourceNodeAccessPointKey, StringComparer.Ordinal)
+                    .ToDictionary((IGrouping<string, NetworkElement> group) => group.Key, (IGrouping<string, NetworkElement> group) => group.ToList(), StringComparer.Ordinal);
+                // Holds the keys of all saved overrides. A hidden intersection keeps its row even
+                // after its zones and counts are gone, so the user can show it again.
+                HashSet<string> overriddenKeys = new HashSet<string>((selectedCorridor.ArterialIntersectionDisplayOverrides ?? new ObservableCollection<ArterialIntersectionDisplayOverride>()).Where((ArterialIntersectionDisplayOverride displayOverride) => displayOverride.AccessPointKey != null).Select((ArterialIntersectionDisplayOverride displayOverride) => displayOverride.AccessPointKey), StringComparer.Ordinal);
+                // Distinct gives one row per node even when several paths pass through it. Nodes
+                // missing from the network are skipped.
+                foreach (long nodeId in nodeIDsForDriveDirection.Distinct())
+                {
+                    if (!vissimNetwork.Nodes.TryGetValue(nodeId, out var node))
+                    {
+                        continue;
+                    }
+                    string accessPointKey = "SIGNALIZED_NODE_" + node.ID;
+                    bool hasCounts = CorridorPathResolver.HasDisplayOverrides(node);
+                    zonesByAccessPoint.TryGetValue(accessPointKey, out var nodeZones);
+                    // A signalized node is listed if it has imported counts, generated zones or a
+                    // saved override. A node with none of the three gets no row.
+                    bool skip = !hasCounts && (nodeZones == null || nodeZones.Count == 0) && !overriddenKeys.Contains(accessPointKey);
+                    if (!skip)
+                    {
+                        JunctionDetails row = new JunctionDetails
+                        {
+                            AccessPointKey = accessPointKey,
+                            JunctionType = "Signalized",
+                            Reference = node.ID.ToString(CultureInfo.InvariantCulture),
+                            NodeName = (string.IsNullOrWhiteSpace(node.Name) ? "Unnamed node" : node.Name.Trim()),
+                            ZoneSummary = (hasValidZones ? JoinZoneNames(nodeZones) : string.Empty),
+                            HasImportedTurningMovementCounts = hasCounts,
+                            IsIncluded = CorridorPathResolver.IsDisplayedFor(selectedCorridor, node)
+                        };
+                        row.PropertyChanged += OnIntersectionPropertyChanged;
+                        ArterialIntersectionRows.Add(row);
+                    }
+                }
+                // Unsignalized rows come only from zone keys with the "OTHER_NODE_" prefix, after
+                // all signalized rows. They are sorted by ordinal string order, so "OTHER_NODE_10"
+                // comes before "OTHER_NODE_9".
+                foreach (KeyValuePair<string, List<NetworkElement>> entry in zonesByAccessPoint
+                    .Where((KeyValuePair<string, List<NetworkElement>> pair) => pair.Key.StartsWith("OTHER_NODE_", StringComparison.Ordinal))
+                    .OrderBy((KeyValuePair<string, List<NetworkElement>> pair) => pair.Key, StringComparer.Ordinal))
+                {
+                    string reference = entry.Key.Substring(10);
+                    JunctionDetails row2 = new JunctionDetails
+                    {
+                        AccessPointKey = entry.Key,
+                        JunctionType = "Unsignalized",
+                        Reference = reference,
+                        NodeName = "Unsignalized node " + reference,
+                        ZoneSummary = (hasValidZones ? JoinZoneNames(entry.Value) : string.Empty),
+                        HasImportedTurningMovementCounts = false,
+                        IsIncluded = CorridorPathResolver.IsDisplayedFor(selectedCorridor, entry.Key)
+                    };
+                    row2.PropertyChanged += OnIntersectionPropertyChanged;
+                    ArterialIntersectionRows.Add(row2);
+                }
+            }
+            finally
+            {
+                aled = false;
+            }
+        }
+
+        /// <summary>
+        /// Writes a row's show/hide choice back to the corridor. It acts only on IsIncluded changes
+        /// made outside a rebuild, and only for an arterial corridor.
+        /// </summary>
+        private void OnIntersectionPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (!(aled || !(e.PropertyName == "IsIncluded")))
+            {
+                JunctionDetails junctionDetails = sender as JunctionDetails;
+                FreewayCorridorDefinition selectedCorridor = SelectedCorridor;
+                if (junctionDetails != null && selectedCorridor?.CorridorType == CorridorType.Arterial)
+                {
+                    if (selectedCorridor.ArterialIntersectionDisplayOverrides == null)
+                    {
+                        selectedCorridor.ArterialIntersectionDisplayOverrides = new ObservableCollection<ArterialIntersectionDisplayOverride>();
+                    }
+                    // The loop runs backwards so RemoveAt does not shift entries that have not
+                    // been visited yet. It removes null entries and every entry for this row's
+                    // key, so at most one entry per key is left.
+                    for (int index = selectedCorridor.ArterialIntersectionDisplayOverrides.Count - 1; index >= 0; index--)
+                    {
+                        ArterialIntersectionDisplayOverride arterialIntersectionDisplayOverride = selectedCorridor.ArterialIntersectionDisplayOverrides[index];
+                        if ((arterialIntersectionDisplayOverride == null || string.Equals(arterialIntersectionDisplayOverride.AccessPointKey, junctionDetails.AccessPointKey, StringComparison.Ordinal)))
+                        {
+                            selectedCorridor.ArterialIntersectionDisplayOverrides.RemoveAt(index);
+                        }
+                    }
+                    // Only hidden intersections get an override. Showing one again just removes
+                    // its entry, so the collection records exclusions only.
+                    if (!junctionDetails.IsIncluded)
+                    {
+                        selectedCorridor.ArterialIntersectionDisplayOverrides.Add(new ArterialIntersectionDisplayOverride
+                        {
+                            AccessPointKey = junctionDetails.AccessPointKey,
+                            IsDisplayed = junctionDetails.IsIncluded
+                        });
+                    }
+
+                    RefreshViews(true, false, true);
+                    bool isDiagramTabSelected = IsDiagramTabSelected();
+                    if (isDiagramTabSelected)
+                    {
+                        // The diagram's zones and OD cell selection are reloaded only when that
+                        // tab is visible.
+                        LoadCorridorZones(false);
+                        PrepareOdCellSelection();
+                    }
+                    WindowStatus = "Arterial intersection display scope changed.";
+                }
+            }
+        }
+
+        /// <summary>
+        /// Joins the zones' target link ids in Sequence order. Zones with Sequence 2 and target 105
+        /// and Sequence 1 and target 42 give "42, 105". A null list gives an empty string.
+        /// </summary>
+        private static string JoinZoneNames(IEnumerable<NetworkElement> zones)
+        {
+            string summary = ((zones == null) ? string.Empty : string.Join(", ", from zone in zones.OrderBy((NetworkElement item) => item.Sequence)
+                                                                              select zone.TargetLinkID.Value));
+            return summary;
+        }
+
+        /// <summary>
+        /// Rebuilds the list on request and reports in the status whether any intersection rows
+        /// were produced.
+        /// </summary>
+        private void OnRefreshIntersections(object sender, RoutedEventArgs e)
+        {
+            RebuildArterialIntersections();
+            WindowStatus = ((ArterialIntersectionRows.Count == 0) ? "No arterial intersections could be detected from the click-point street." : "Arterial intersections refreshed from the click-point street.");
+        }
+    }
+}

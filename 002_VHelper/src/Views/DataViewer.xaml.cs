@@ -1,0 +1,328 @@
+/*
+ * Filters routing decisions and their routes by search text and a separate filter, shows the
+ * matching routes in a grid, and keeps the labels, tooltips, enabled states and hints of the
+ * route-editing controls in step with what is typed and selected. The decision-list overload maps
+ * each route to its decision, refilters the route view and reports counts. UpdateCountLabels
+ * recomputes the totals and passes every route to the route-list overload, which recalculates the
+ * buttons. Builder methods turn network and snapshot data into rows for compositions, link counts
+ * (one column per start time and vehicle class), turning counts and origin-destination entries.
+ * ApplyFilter sets the predicate on the current editor's view, and OnReset restores the type list
+ * and then queues focus to the search box.
+ */
+using System.Collections;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using Xceed.Wpf.Toolkit;
+using VHelper;
+
+namespace Views
+{
+    public sealed partial class NetworkBrowserControl : UserControl
+    {
+        #region Route browser decision/route analysis
+
+        private void OnVehicleInputsLoaded(IList<VehicleInput2> a)
+        {
+            Dictionary<RouteChoice, VehicleInput2> om = new Dictionary<RouteChoice, VehicleInput2>();
+            // Each route is mapped back to the decision that owns it, so the filter can test a
+            // route together with its decision; if the same route object sits in two decisions,
+            // the last one wins.
+            foreach (VehicleInput2 rd in a) { foreach (RouteChoice item in rd.Routes.Values) om[item] = rd; }
+            // Pending edits are cancelled before the filter changes, because WPF refuses to
+            // refresh a collection view while an edit transaction is open.
+            DataGridEdits.CancelEdits(CompositionGrid);
+            // The filter keeps only RouteChoice items that appear in the map and pass MatchesRoute
+            // with their owning decision, so routes from decisions not in the list drop out.
+            DataGridSortHelper.PreserveSortOrder(CompositionGrid, () => aiph.View.Filter = p => p is RouteChoice route && om.TryGetValue(route, out VehicleInput2 decision) && MatchesRoute(route, decision));
+            AddColumns(om.Keys);
+            // With no decisions a fixed message is shown; with one, its RoutingType and ID (for
+            // example "Layer X-4"); otherwise the count, as in "3 layers".
+            aiul.Text = a.Count == 0 ? "No matching route layers." : a.Count == 1 ? $"Layer {a[0].RoutingType}-{a[0].ID}" : string.Format(CultureInfo.CurrentCulture, "{0} layers", a.Count);
+            // Enumerating the view counts only the items that passed the filter just set.
+            aiun.Text = string.Format("{0} matching route(s)", aiph.View.Cast<object>().Count());
+        }
+
+        /// <summary>
+        /// Returns true when the decision's own text matches and aion has no active filter, or when
+        /// at least one of its routes passes MatchesRoute; an empty search counts as a text match.
+        /// </summary>
+        private bool MatchesDecision(VehicleInput2 a) { if (a == null) return false; string s = airi.Text.Trim(); bool textMatches = string.IsNullOrEmpty(s) || MatchesSearch(a, s); return textMatches && !aion.HasActiveFilter() || a.Routes.Values.Any(r => MatchesRoute(r, a)); }
+        /// <summary>
+        /// A route must first pass aion's filter, and an empty search then accepts it. If the
+        /// owning decision matches the search, the route does too. When FilterExpression.rgk
+        /// returns an object for the text, the decision result alone decides. Otherwise every
+        /// search term must appear in the joined route fields.
+        /// </summary>
+        private bool MatchesRoute(RouteChoice a, VehicleInput2 b) { if (a == null || !aion.PassesFilter(a)) return false; string s = airi.Text.Trim(); if (string.IsNullOrEmpty(s)) return true; bool dec = b != null && MatchesSearch(b, s); if (dec || FilterExpression.rgk(s) != null) return dec; return ContainsAllTerms(string.Join(" | ", a.ID, a.Name, a.RouteDecisionID, a.RoutingType, a.VehicleClass, a.FractionsString, a.StartLinkID, a.EndLinkID, a.StartDistance, a.EndDistance, a.EndParkingLot, a.Formula, string.Join(" | ", a.FullComponentList)), s); }
+        /// <summary>
+        /// When FilterExpression.rgk returns an object, only the decision ID is tested against it;
+        /// otherwise every term must appear in the joined decision fields.
+        /// </summary>
+        private static bool MatchesSearch(VehicleInput2 a, string b) { FilterExpression f = FilterExpression.rgk(b); return f != null ? f.rgk(a.ID) : ContainsAllTerms(string.Join(" | ", a.ID, a.Name, a.RoutingType, a.StartLinkID, a.StartDistance, a.VehicleClassString, a.Notes, a.GetLabel()), b); }
+        private IEnumerable<RouteChoice> GetMatchingRoutes(VehicleInput2 a) { return a.Routes.Values.Where(r => MatchesRoute(r, a)); }
+        /// <summary>
+        /// Splits the search on spaces and requires every term to occur case-insensitively, in any
+        /// order. For example, "12 truck" matches "12 | Truck lane". Text made only of spaces gives
+        /// no terms, and All then returns true.
+        /// </summary>
+        private static bool ContainsAllTerms(string a, string b) { return b.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).All(t => a.IndexOf(t, StringComparison.OrdinalIgnoreCase) >= 0); }
+
+        private void UpdateCountLabels()
+        {
+            // The decision count comes from aipg's filtered view once it exists, and from
+            // GetRoutingDecisionsByKind before that.
+            int decisions = aipg == null ? GetRoutingDecisionsByKind().Count : aipg.View.Cast<object>().Count(); var routes = GetAllRoutes();
+            // Passing the route list selects the RouteChoice overload, which refreshes the edit
+            // buttons for all routes.
+            aitw.Text = string.Format("{0} routing decisions", decisions); airo.Text = string.Format("{0} loaded | {1} shown | {2} visible", GetRoutingTypeText(), decisions, routes.Count); OnVehicleInputsLoaded(routes);
+        }
+
+        private void OnVehicleInputsLoaded(IList<RouteChoice> a)
+        {
+            // Named controls can still be null before the XAML has loaded, so the method does
+            // nothing until every one it touches exists.
+            if (aion == null || DeleteDecisionButton == null || AddAllButton == null || ValueBox == null || SecondValueBox == null || MoveButton == null || aitx == null || DetailsBorder == null) return;
+            int added = aipi.Count(b => b.auzi); DeleteDecisionButton.ToolTip = added == 0 ? "No added routes" : string.Format(CultureInfo.CurrentCulture, "Delete {0} added route {1}. Original routes unchanged", added, added == 1 ? "route" : "routes", added == 1 ? "is" : "are"); DeleteDecisionButton.IsEnabled = added > 0;
+            if (ApplyDecisionsButton != null) { int addedDecisions = aupw().Count(b => b.auwb()); ApplyDecisionsButton.ToolTip = addedDecisions == 0 ? "No added decisions" : string.Format(CultureInfo.CurrentCulture, "Delete {0} added routing decision {1} and its routes; original decisions unchanged", addedDecisions, addedDecisions == 1 ? "decision" : "decisions", addedDecisions == 1 ? "its" : "their", addedDecisions == 1 ? "is" : "are"); ApplyDecisionsButton.IsEnabled = addedDecisions > 0; }
+            // A null list falls back to all routes; only routes with auzi set can be deleted by
+            // this button.
+            a = a ?? GetAllRoutes(); int selectedAdded = a.Count(b => b.auzi); AddAllButton.Content = string.Format("Delete Selected ({0} added)", selectedAdded, selectedAdded == 1 ? "route" : "routes"); AddAllButton.IsEnabled = selectedAdded > 0;
+            // n means filter text is typed, dv means aion has applied text, d means the typed text
+            // equals the applied text exactly, and e means the typed text contains a semicolon.
+            string id = GetFilterText(), y = GetSearchText(); bool n = !string.IsNullOrWhiteSpace(id), dv = !string.IsNullOrWhiteSpace(aion.GetAppliedText()); bool d = dv && string.Equals(id, aion.GetAppliedText(), StringComparison.Ordinal), e = id.Contains(";");
+            // Routes are split out only when the typed text is already applied and has no
+            // semicolon; set keeps those that also satisfy aurb.
+            bool del = string.Equals(id, y, StringComparison.Ordinal); List<RouteChoice> clone = d && !e ? a.Where(r => aion.PassesFilter(r)).ToList() : new List<RouteChoice>(), set = clone.Where(aurb).ToList();
+            // skip counts filtered routes failing aurb and normal counts routes outside the
+            // filter. For example, 10 routes with 6 filtered and 4 in set give skip 2, normal 4
+            // and the label "Set Selected (4 routes)".
+            int skip = clone.Count - set.Count, normal = a.Count - clone.Count; aiud.IsEnabled = n && !d; aiue.IsEnabled = dv || n || !string.IsNullOrWhiteSpace(y); ((UIElement)SecondValueBox).IsEnabled = n && !e; MoveUpButton.IsEnabled = n && !e; MoveButton.IsEnabled = d && !e && !string.IsNullOrWhiteSpace(y) && !del && set.Count > 0; MoveButton.Content = $"Set Selected ({set.Count} {(set.Count == 1 ? "route" : "routes")})";
+            string tip = normal > 0 & d && !e ? string.Format("Set the preselected value on {0} selected {1}. Select routes with a different value to set their original routes", normal, normal == 1 ? "route" : "routes") : "Select routes matching the preselected value";
+            // The extra tooltip line is produced by VISSIMNetwork.DescribeVehicleCount, whose flag
+            // is the negation of aiow.SavesAsInp.
+            if (skip > 0) tip += "\nSet Selected writes " + VISSIMNetwork.DescribeVehicleCount(!aiow.SavesAsInp, skip); MoveButton.ToolTip = tip;
+            // When applied text exists, the edit box is highlighted. Otherwise ClearValue drops
+            // the local values, so the style or default look returns instead of a fixed colour.
+            if (dv) { aity.Text = string.Format("Edit Selected Route ({0} selected)", a.Count); aitx.ToolTip = string.Format("Route update: {0}", aion.GetAppliedText()); aitx.Background = new SolidColorBrush(Color.FromRgb(221, 235, 247)); aitx.BorderBrush = Brushes.SteelBlue; aitx.FontWeight = FontWeights.SemiBold; }
+            else { aity.Text = "Edit Selected Routes"; aitx.ToolTip = "Choose compatible columns from the quick menu once for successive 'Set Selected' operations"; aitx.ClearValue(Control.BackgroundProperty); aitx.ClearValue(Control.BorderBrushProperty); aitx.ClearValue(Control.FontWeightProperty); }
+            // The hint follows a priority chain: no typed value, then a semicolon in the value,
+            // then typed but not applied, then filter equal to the search, then routes outside the
+            // filter, then the plain count.
+            if (!n) aiug.Text = "Type a preselected value so values from a selected route can be picked without overwriting the original route"; else if (e) aiug.Text = d ? string.Format("{0} route(s) selected. Update the route field directly, or enter one route value for Set Selected", a.Count) : "Choose routes that match the preselected route field, or change the field to update one route"; else if (!d) aiug.Text = "Set Selected writes the typed value. Select the source route when also copying another selected field"; else if (del && !string.IsNullOrWhiteSpace(y)) aiug.Text = "Copy-and-Set can change delimited IDs only. Replace the preselected route ID first"; else if (normal > 0) aiug.Text = string.Format("Set Selected updates {0} selected route(s). Select routes with '{1}' to set their original routes", a.Count, a.Count == 1 ? "route" : "routes", set.Count, normal); else aiug.Text = string.Format("Set Selected updates {0} selected route(s)", a.Count, a.Count == 1 ? "route" : "routes");
+        }
+
+        #region Data browser helpers
+        /// <summary>
+        /// The rows come from the current editor's akab delegate; an empty array is used when aiow
+        /// is null, the delegate is missing or it returns null.
+        /// </summary>
+        private IEnumerable BuildItemsSource() => aiow != null ? GetCurrentEditor().akab?.Invoke(this) ?? new object[0] : new object[0];
+        private IList<TrafficCompositionBrowserRow> BuildTrafficCompositionRows()
+        {
+            if (aiow == null || aiow.VehicleTypes == null || aiow.VehicleCompositions == null) return new List<TrafficCompositionBrowserRow>();
+            Dictionary<int, VISSIMVehicleType> vehicleTypes = aiow.VehicleTypes.Where(p => p != null).GroupBy(p => p.ID).ToDictionary(g => g.Key, g => g.First());
+            // Compositions are sorted by ID and null entries are skipped, so the grid order does
+            // not depend on dictionary order.
+            return aiow.VehicleCompositions.Values.Where(p => p != null).OrderBy(p => p.ID).Select(composition => new TrafficCompositionBrowserRow { ID = composition.ID, Name = composition.Name, VehicleTypeCount = composition.aujw(), VehicleTypeFlowRelativeTotal = composition.auuf(), Route = composition.aujd() }).ToList();
+        }
+
+        private IList<ImportedLinkCountBrowserRow> BuildLinkCountRows()
+        {
+            if (aiow == null) return new List<ImportedLinkCountBrowserRow>();
+            List<CounterRequest> columns = BuildCountColumns();
+            // Every row receives the same column list, so all link rows expose identical count
+            // columns.
+            return aiow.LinkConnectorsDict.Values.Where(p => p != null).OrderBy(p => p.Number).Select(p => new ImportedLinkCountBrowserRow(p, columns)).ToList();
+        }
+
+        private List<CounterRequest> BuildCountColumns()
+        {
+            List<CounterRequest> a = new List<CounterRequest>();
+            if (aiow == null) return a;
+            // Start times are gathered from every connector's aszk, then made distinct and sorted
+            // ascending; they drive both the column order and the interval labels.
+            List<int> timeStarts = aiow.LinkConnectorsDict.Values.Where(p => p != null).SelectMany(p => p.aszk).Distinct().OrderBy(p => p).ToList();
+            foreach (int start in timeStarts)
+            {
+                // The classes are tried in a fixed order, and a column is added only when some
+                // connector has counts of that class at this start. For example, start 900 with
+                // Truck gives the key "900 Truck".
+                foreach (VehicleClass type in new[] { VehicleClass.Total, VehicleClass.Truck, VehicleClass.GeneralPurpose, VehicleClass.Express })
+                {
+                    if (!HasLinkCountsForType(start, type)) continue;
+                    CounterRequest column = new CounterRequest { Key = MakeColumnKey(start, type) };
+                    column.SetLabel(GetCountTypeName(type) + " | " + FormatTimeInterval(start, timeStarts));
+                    column.StartTime = start;
+                    column.CountType = type;
+                    a.Add(column);
+                }
+                // A raw column is added when any connector has an atsz entry at this start,
+                // whatever its class.
+                if (aiow.LinkConnectorsDict.Values.Any(p => p != null && p.atsz.Any(t => t.StartTime == start)))
+                {
+                    CounterRequest raw = new CounterRequest { Key = start.ToString(CultureInfo.InvariantCulture) + " Raw" };
+                    raw.SetLabel("Raw | " + FormatTimeInterval(start, timeStarts));
+                    raw.StartTime = start;
+                    raw.Raw = true;
+                    a.Add(raw);
+                }
+            }
+            return a;
+        }
+
+        private bool HasLinkCountsForType(int a, VehicleClass b) => aiow.LinkConnectorsDict.Values.Any(p => p != null && p.atsz.Any(t => t.StartTime == a && t.CountType == b));
+        private static string MakeColumnKey(int a, VehicleClass b) => a.ToString(CultureInfo.InvariantCulture) + " " + b;
+        private static string GetCountTypeName(VehicleClass a) => a == VehicleClass.Truck ? "Truck" : a == VehicleClass.GeneralPurpose ? "GP" : a == VehicleClass.Express ? "Express" : "Total";
+
+        private static string FormatTimeInterval(int a, IList<int> b)
+        {
+            int index = b.IndexOf(a);
+            // The interval runs to the next start. For example, with starts [0, 900, 1800], 900
+            // gives "900-1800".
+            if (index >= 0 && index < b.Count - 1) return string.Format(CultureInfo.InvariantCulture, "{0}-{1}", a, b[index + 1]);
+            if (b.Count > 1)
+            {
+                // The last start, or a value not in the list, borrows the gap between the final
+                // two starts: 1800 in the example above gives "1800-2700".
+                int step = b[b.Count - 1] - b[b.Count - 2];
+                return string.Format(CultureInfo.InvariantCulture, "{0}-{1}", a, a + step);
+            }
+            // With a single start there is no gap to borrow, so 0 gives "0+".
+            return a.ToString(CultureInfo.InvariantCulture) + "+";
+        }
+
+        private IList<ImportedTurningCountBrowserRow> BuildTurningCountRows()
+        {
+            if (aiow == null) return new List<ImportedTurningCountBrowserRow>();
+            IList<string> columns = GetDistinctNodeNames();
+            // Nodes are taken in ID order, and each turning becomes a row through afmt using the
+            // shared node-name columns.
+            return aiow.Nodes.Values.Where(p => p != null).OrderBy(p => p.ID).SelectMany(node => node.asid.Values.Where(p => p != null).Select(turning => afmt(turning, columns))).ToList();
+        }
+
+        private IList<ImportedStreetLightODBrowserRow> BuildStreetLightRows()
+        {
+            Snapshot odData = document?.StreetLightODData;
+            if (odData?.GetEntries() == null) return new List<ImportedStreetLightODBrowserRow>();
+            // Each non-null period is flattened with its non-null OD rows into one row per
+            // origin-destination pair; zone names are looked up through the period's atco.
+            return odData.GetEntries().Where(p => p != null).SelectMany(period => period.ThZoneODData.Values.Where(p => p != null).Select(row => new ImportedStreetLightODBrowserRow { PeriodID = period.atch(), PeriodName = period.PeriodName, OriginZone = row.OZoneId, OriginZoneName = period.atco(row.OZoneId), DestinationZone = row.DZoneId, DestinationZoneName = period.atco(row.DZoneId), Total = row.TTotal, Truck = row.IsTruck, Car = row.IsCar, Transit = row.IsTransit, GeneralPurpose = row.IsGeneralPurpose, Bike = row.IsBike, Pedestrian = row.IsPedestrian, Express = row.IsExpress, Unknown = row.IsUnknown })).ToList();
+        }
+
+        private IList<string> GetDistinctNodeNames()
+        {
+            if (aiow == null) return new List<string>();
+            // Names are collected from every node's asid values, through auzx and auzj, to atjm().
+            // Blank names are dropped, and duplicates are removed case-insensitively. They are
+            // ordered by BuildSortKey, then by the name itself.
+            return aiow.Nodes.Values.Where(p => p != null).SelectMany(p => p.asid.Values).Where(p => p != null).SelectMany(p => p.auzx.Values.Where(q => q != null).SelectMany(q => q.auzj.Values).Where(q => q != null).Select(q => q.atjm())).Where(p => !string.IsNullOrWhiteSpace(p)).Distinct(StringComparer.OrdinalIgnoreCase).OrderBy(BuildSortKey).ThenBy(p => p).ToList();
+        }
+
+        private static string BuildSortKey(string a)
+        {
+            // Blank input sorts under "ZZ".
+            if (string.IsNullOrWhiteSpace(a)) return "ZZ";
+            string s = a.Trim().ToUpperInvariant();
+            const string phi = "02956782410";
+            const string psi = "1201120122";
+            // The primary character is the first one; the secondary is the third, or the second
+            // when the name has only two characters.
+            char primary = s.Length > 0 ? s[0] : 'Z', secondary = s.Length > 2 ? s[2] : s.Length > 1 ? s[1] : 'Z';
+            int p = phi.IndexOf(primary), z = psi.IndexOf(secondary);
+            // The key is the primary's position in phi, then the secondary's position in psi, then
+            // the uppercased name, with 99 for a character not found. For example, "X1Y" gives
+            // "9999X1Y".
+            return string.Format(CultureInfo.InvariantCulture, "{0}{1}{2}", p < 0 ? 99 : p, z < 0 ? 99 : z, s);
+        }
+
+        private TrafficCompositionRelativeFlowBrowserRow CreateRelativeFlowRow(ItemInfo parent, int vehicleTypeID, int number, System.Collections.Generic.IDictionary<int, VISSIMVehicleType> vehicleTypes)
+        {
+            // The value that GetCounts holds for this vehicle type becomes the desired speed
+            // distribution ID; when no entry exists, the ID stays null and the display text is
+            // empty.
+            bool hasDrivingBehavior = parent.GetCounts().TryGetValue(vehicleTypeID, out int drivingBehaviorID);
+            // A missing weight leaves RelativeFlow null rather than zero, so an absent flow can be
+            // told apart from a zero one.
+            bool hasFlow = parent.GetWeights().TryGetValue(vehicleTypeID, out float flow);
+            var row = new TrafficCompositionRelativeFlowBrowserRow { CompositionID = parent.ID, Number = number, VehicleTypeID = vehicleTypeID, VehicleTypeDisplay = GetVehicleTypeDisplay(vehicleTypeID, vehicleTypes), DesiredSpeedDistributionID = hasDrivingBehavior ? drivingBehaviorID : (int?)null, DesiredSpeedDistributionDisplay = hasDrivingBehavior ? GetSpeedDistributionDisplay(drivingBehaviorID) : string.Empty, RelativeFlow = hasFlow ? flow : (float?)null };
+            return row;
+        }
+
+        /// <summary>
+        /// The result is shown as "id: name" when the type exists with a non-blank name, and as the
+        /// bare ID otherwise.
+        /// </summary>
+        private static string GetVehicleTypeDisplay(int id, System.Collections.Generic.IDictionary<int, VISSIMVehicleType> dict) => dict.TryGetValue(id, out VISSIMVehicleType v) && v != null && !string.IsNullOrWhiteSpace(v.Name) ? id.ToString() + ": " + v.Name : id.ToString(CultureInfo.InvariantCulture);
+        private string GetSpeedDistributionDisplay(int id) => aiow.SpeedDistributions.TryGetValue(id, out SpeedProfile d) && d != null && !string.IsNullOrWhiteSpace(d.Name) ? id.ToString() + ": " + d.Name : id.ToString(CultureInfo.InvariantCulture);
+
+        #endregion
+        private void ApplyFilter()
+        {
+            // DTA matrices are not filtered here at all.
+            if (currentEditorKey == NetworkObjectKind.DTAMatrices) return;
+            BrowserSection vmOpt = GetCurrentEditor();
+            // An editor that supplies its own akac filter handles the whole step itself.
+            if (vmOpt.akac != null) { vmOpt.akac(this); return; }
+            if (aipa == null || aipa.View == null) return;   // not loaded yet — bail early
+            // Edits are committed before the view filter changes, because WPF throws if a view is
+            // refreshed during an edit transaction.
+            DataGridEdits.CommitEdits(aist);
+            aist.UnselectAll();
+
+            string w = airi.Text.Trim();
+            bool hasFilter = !string.IsNullOrEmpty(w);
+
+            if (currentEditorKey == NetworkObjectKind.TransitLines)
+            {
+                aipa.View.Filter = p => aujt(p, w);
+                RefreshTransitLineCount();
+                ReselectFirstMatch();
+                return;
+            }
+            if (currentEditorKey == NetworkObjectKind.DTAPaths)
+            {
+                aipa.View.Filter = p => auzy(p, w);
+                RefreshDtaPathCount();
+                ReselectFirstMatch();
+                return;
+            }
+
+            // An empty search clears the filter entirely rather than installing one that accepts
+            // everything.
+            aipa.View.Filter = hasFilter ? new Predicate<object>(p => MatchesFilterValue(p, w)) : null;
+            ReselectFirstMatch();
+        }
+
+        private bool MatchesFilterValue(object a, string b)
+        {
+            FilterExpression c = FilterExpression.rgk(b);
+            // When the text yields an expression, the number to test comes from the editor's akap
+            // delegate, or else from INumberedItem.Number; if neither exists, the code falls back
+            // to term matching against DescribeRow.
+            long? t = c != null ? GetCurrentEditor().akap?.Invoke(a) ?? (a as INumberedItem)?.Number : null;
+            return t.HasValue ? c.rgk(t.Value) : ContainsAllTerms(DescribeRow(a), b);
+        }
+
+        private void OnReset(object a, RoutedEventArgs b)
+        {
+            // aipd stays true only while airc is cleared and aird's source and selection are
+            // reset.
+            aipd = true;
+            airc.Clear();
+            aird.ItemsSource = sourceItems;
+            aird.SelectedItem = sourceItems.FirstOrDefault(IsMatchingSelectedType);
+            aipd = false;
+            // BeginInvoke at Input priority defers focusing the search box until work already
+            // queued at higher priority has run.
+            Dispatcher.BeginInvoke((Action)(FocusSearchBox), System.Windows.Threading.DispatcherPriority.Input);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,778 @@
+/*
+ * Drives the corridor analysis window's toolbar actions against the current simulation network.
+ * Each handler first checks that a network exists (some also check ShutdownHelper.IsBlocked). It
+ * then resolves a corridor or a link/connector sequence, loads segments or volumes into the
+ * network and passes them to GetNetworkView().ShowDiagram. After that, ApplyViewModeWithOptions
+ * records the stage. Corridor runs go through TryBuildCorridorPaths, which writes the display
+ * path's segments into visNet.FreewaySegments before volumes are calculated. Bottleneck editing
+ * reads the selected file's corridor id, path index and segments, and converts the segments the
+ * same way for both reading and writing adjustments so their indices line up.
+ */
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using VHelper;
+
+namespace Views {
+    public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChanged {
+
+        /// <summary>
+        /// Builds every path of the valid corridor and picks the display path; returns true only
+        /// when that path has at least one segment. Message boxes are shown only when the caller
+        /// asks for them and suppressMessages is off.
+        /// </summary>
+        private bool TryBuildCorridorPaths(VISSIMNetwork visNet, out CorridorPathSet experiment, bool logMessages) {
+            // Folding suppressMessages in here lets every later check test a single flag.
+            logMessages = logMessages && !suppressMessages;
+            experiment = null;
+
+            if (visNet == null) {
+                return false;
+            }
+
+            FreewayCorridorDefinition corridor = GetValidCorridor(logMessages, () => ShowInfoMessage());
+            if (corridor == null) {
+                return false;
+            }
+
+            // Arterial corridors use the per-path builder below; every other corridor type is
+            // built in one call by CorridorPathBuilder.
+            if (corridor.CorridorType == CorridorType.Arterial) {
+                experiment = BuildCorridorResult(visNet, corridor);
+            } else {
+                var modeller = new CorridorPathBuilder(visNet);
+                experiment = modeller.BuildCorridor(corridor);
+            }
+            var path = FindDisplayPath(experiment);
+
+            // A null path, a path with null segments and a path with an empty segment list all
+            // fail here. The message text differs only when a display path exists but is marked
+            // invalid; then it includes the path's name and label.
+            if (path?.GetSegments() == null || path.GetSegments().Count == 0) {
+                if (logMessages) {
+                    MessageBox.Show(this,
+                        path != null && !path.IsValid ?
+                        LocalizedStrings.GetString(1924456689) + Environment.NewLine + Environment.NewLine + DescribeCorridorPath(path) + Environment.NewLine + Environment.NewLine + LocalizedStrings.GetString(1924456484) :
+                        LocalizedStrings.GetString(1924456626),
+                        path != null && !path.IsValid ? LocalizedStrings.GetString(1924456530) : LocalizedStrings.GetString(1924456569),
+                        MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
+                return false;
+            }
+
+            // Reaching this line means path is non-null, and FindDisplayPath returns a path only
+            // from a non-null experiment. Validation messages are warnings only: the method still
+            // succeeds.
+            if (logMessages && experiment.GetValidationMessages().Count > 0) {
+                MessageBox.Show(this,
+                    LocalizedStrings.GetString(1924456886) + Environment.NewLine + Environment.NewLine + string.Join(Environment.NewLine, experiment.GetValidationMessages()) +
+                    Environment.NewLine + Environment.NewLine + LocalizedStrings.GetString(1924456936),
+                    LocalizedStrings.GetString(1924456750),
+                    MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
+
+            // This side effect is what later steps work on: the network's freeway segments become
+            // the display path's segments.
+            visNet.FreewaySegments = path.GetSegments();
+            return true;
+        }
+
+        /// <summary>
+        /// Builds a readable name for a message box. It uses the path's own name when it isn't
+        /// blank, else a localized prefix plus the entry path id, else a localized fallback, then
+        /// appends the path label.
+        /// </summary>
+        private static string DescribeCorridorPath(FreewayPathRecord path) {
+            if (path == null) {
+                return LocalizedStrings.GetString(1924456717);
+            }
+
+            string pathName = !string.IsNullOrWhiteSpace(path.Name) ? path.Name :
+                path.GetEntryPath() != null ?
+                    LocalizedStrings.GetString(1924589818) + path.GetEntryPath().Id.ToString() :
+                    LocalizedStrings.GetString(1924607262);
+            return pathName + LocalizedStrings.GetString(1924562068) + path.GetLabel();
+        }
+
+        /// <summary>
+        /// Arterial variant of corridor building. General-purpose-flow paths are skipped; every
+        /// other path is built, passed to ValidatePath and then added, whatever the validation
+        /// found.
+        /// </summary>
+        private static CorridorPathSet BuildCorridorResult(VISSIMNetwork visNet, FreewayCorridorDefinition corridor) {
+            var experiment = new CorridorPathSet {
+                Corridor = corridor
+            };
+            var builder = new FreewayPathBuilder(visNet, visNet.ProjectSettings, null);
+            foreach (var path in corridor.Paths.Where(path => !path.IsArterialGeneralPurposeFlow)) {
+                FreewayPathRecord analysis = builder.BuildPlan(path);
+                experiment.ValidatePath(analysis);
+                experiment.Paths.Add(analysis);
+            }
+            return experiment;
+        }
+
+        /// <summary>
+        /// Returns the built record whose entry path equals (==) the corridor's display path, or
+        /// null when there is no experiment, corridor, display path or match.
+        /// </summary>
+        private static FreewayPathRecord FindDisplayPath(CorridorPathSet experiment) {
+            var displayPath = experiment?.Corridor?.GetDisplayPath();
+            return displayPath == null ? null : experiment.Paths.FirstOrDefault(path => path.GetEntryPath() == displayPath);
+        }
+
+        /// <summary>
+        /// Asks the routing code for OD volumes over the corridor's non-general-purpose paths at
+        /// the working-period start time. It reports, through out parameters, how many paths were
+        /// expected and whether the routing returned all of them.
+        /// </summary>
+        private List<SegmentLaneSet> CalculatePathSegments(
+            VISSIMNetwork visNet,
+            CorridorPathSet experiment,
+            out int expectedPathCount,
+            out bool returnedAllPaths) {
+            var expectedPaths = experiment.Paths.Where(path => !path.IsArterialGeneralPurposeFlow).ToList();
+            expectedPathCount = expectedPaths.Count;
+            List<SegmentLaneSet> odVolumes = FreewayRouting.BuildODVolumesFromCalculatedVolumes(
+                visNet,
+                expectedPaths,
+                CorridorBuilder.CollectLinkIds(experiment.Corridor),
+                VHelperFile.WorkingPeriodStartTime,
+                out returnedAllPaths,
+                CorridorLinkCollector.CollectAllLinks(experiment.Corridor));
+
+            return odVolumes;
+        }
+
+        /// <summary>
+        /// Corridor-flow run: build paths, calculate volumes, then draw the flow diagram. Any
+        /// failed step stops the run before the output is cleared.
+        /// </summary>
+        private void OnRunClick(object sender, RoutedEventArgs e) {
+            VISSIMNetwork visNet = GetNetwork();
+            if (visNet == null) {
+                GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924404506));
+                return;
+            }
+            if (!TryBuildCorridorPaths(visNet, out CorridorPathSet experiment, logMessages: true)) {
+                return;
+            }
+
+            List<SegmentLaneSet> observedODVolumes = CalculatePathSegments(visNet, experiment,
+                out int expectedPathCount, out bool returnedAllPaths);
+            // The zero-paths warning is shown even when suppressMessages is set, unlike the
+            // incomplete-routing message just below.
+            if (expectedPathCount == 0) {
+                MessageBox.Show(LocalizedStrings.GetString(1924446173), LocalizedStrings.GetString(1924442645),
+                    MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+            if (returnedAllPaths == false) {
+                if (suppressMessages == false) {
+                    MessageBox.Show(this, LocalizedStrings.GetString(1924456806),
+                        LocalizedStrings.GetString(1924457128), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                }
+                return;
+            }
+
+            // The OD zone fields are set before ShowDiagram. Because of the &&, LoadCorridorZones
+            // is only called when the option is on, and internal zones count only when corridor
+            // zones are shown.
+            GetAnalysisContext().ClearOutput();
+            bool showCorridorOdZones = this.ShowCorridorODZonesOnStickDiagram && LoadCorridorZones(false);
+            odZonesVisible = showCorridorOdZones;
+            internalOdZonesVisible = showCorridorOdZones && this.ShowInternalCorridorODZonesOnStickDiagram;
+            odZoneList = showCorridorOdZones ? CorridorODZones.ToList() : null;
+
+            bool success = GetNetworkView().ShowDiagram(
+                visNet,
+                ImportMode.CorridorFlow,
+                VHelperFile,
+                null,
+                observedODVolumes,
+                null,
+                null,
+                !suppressMessages,
+                CreateSelectionState());
+            // On failure the view mode and status are left as they were.
+            if (success == false) {
+                return;
+            }
+
+            ApplyViewModeWithOptions(CorridorStage.CorridorFlow, experiment.Corridor?.Id, showCorridorOdZones, showCorridorOdZones && this.ShowInternalCorridorODZonesOnStickDiagram);
+            GetNetworkView().FinishTask();
+            // The status line reports the number of expected paths, for example 3 with the
+            // localized text on either side.
+            WindowStatus = string.Concat(LocalizedStrings.GetString(1924457095), expectedPathCount.ToString(),
+                LocalizedStrings.GetString(1924457186));
+        }
+
+        /// <summary>
+        /// Returns early until the window has loaded, so events raised during start-up do nothing.
+        /// In the demand-flow stage, and only while no run is in progress, it refreshes the view
+        /// instead of just updating the status text.
+        /// </summary>
+        private void UpdateStatusText(object sender, RoutedEventArgs e) {
+            if (!IsLoaded) return;
+            if (currentStage == CorridorStage.DemandFlow &&
+                !GetNetworkSession().GetRunState().IsRunning()) {
+                OnRefreshClick(sender, e);
+            } else {
+                // With flow bands off, one text is shown; with bands on, the text depends on
+                // whether the diagram style setting equals a given localized string.
+                WindowStatus = !VHelper.Properties.Settings.Default.CorridorDemandFlowBands ?
+                    LocalizedStrings.GetString(1924457395) :
+                    VHelper.Properties.Settings.Default.CorridorFlowDiagramStyle == LocalizedStrings.GetString(1924445978) ?
+                        LocalizedStrings.GetString(1924456960) :
+                        LocalizedStrings.GetString(1924457159);
+            }
+        }
+
+        private void OnSelectionChanged(object sender, SelectionChangedEventArgs e) {
+            UpdateStatusText(sender, e);
+        }
+
+        private static void ShowError(Exception ex) {
+            MessageBox.Show(ex.Message, LocalizedStrings.GetString(1924457471), MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+
+        /// <summary>
+        /// Calculates segment results for each path in turn and maps each path's 0–100 progress
+        /// into that path's share of the overall bar. With 4 paths, path i=1 covers 25 to 50, so an
+        /// inner report of 40 becomes 25 + 40*25/100 = 35 (integer division).
+        /// </summary>
+        private static List<List<SegmentLaneSet>> ComputeAllPaths(VISSIMNetwork visNet, IList<FreewayPathRecord> paths, List<SignalTimings> odVolumesBySeedTime, IProgress<int> progress, CancellationToken cancel) {
+            var outerProgress = progress;
+            var reports = new List<List<SegmentLaneSet>>();
+            for (int i = 0; i < paths.Count; i++) {
+                // Cancellation is checked between paths; within a path, the token is also passed
+                // on to BuildSegmentResults.
+                cancel.ThrowIfCancellationRequested();
+                FreewayPathRecord path = paths[i];
+                int outerProgressReport = (i * 100 / paths.Count);
+                int outerProgressReport2 = ((i + 1) * 100 / paths.Count);
+                IProgress<int> innerProgress = new Progress<int>(
+                    n => outerProgress.Report(
+                        Math.Min(100, outerProgressReport + (n * (outerProgressReport2 - outerProgressReport)) / 100)));
+                reports.Add(FreewayVolumeCalculator.BuildSegmentResults(visNet,
+                    path.GetSegments(), odVolumesBySeedTime, visNet.ProjectSettings.CalcVolumeBySegment, innerProgress, cancel));
+            }
+            outerProgress.Report(100);
+            return reports;
+        }
+
+        /// <summary>
+        /// Needs segments on the selected file, a corridor and a path index. It converts the
+        /// segments once and passes that list to both AdjustmentsBySegmentIndex and
+        /// SetPathAdjustments, so the indices the dialog shows are the indices written back.
+        /// </summary>
+        private void OnAdjustBottleneckClick(object sender, RoutedEventArgs e) {
+            if (GetNetworkSession().GetSelectedFile().GetFreewaySegments() == null ||
+                GetNetworkSession().GetSelectedFile().GetFreewaySegments().Count == 0) {
+                MessageBox.Show(LocalizedStrings.GetString(1924457432), LocalizedStrings.GetString(1924443006), MessageBoxButton.OK,
+                    MessageBoxImage.Information);
+                return;
+            }
+
+            FreewayCorridorDefinition corridor = GetSelectedCorridor();
+            int? pathIndex = GetNetworkSession().GetSelectedFile().GetAdjustmentPathIndex();
+            if (corridor == null || !pathIndex.HasValue) {
+                MessageBox.Show(LocalizedStrings.GetString(1924457219), LocalizedStrings.GetString(1924443006), MessageBoxButton.OK,
+                    MessageBoxImage.Information);
+                return;
+            }
+
+            List<FreewaySegment> segments = GetNetworkSession().GetSelectedFile().GetFreewaySegments()
+                .Select(segment => segment.ToFreewaySegment()).ToList();
+            var dialog = new SegmentInputDialog(
+                GetNetworkSession().GetSelectedFile().GetFreewaySegments(),
+                corridor.Bottleneck.AdjustmentsBySegmentIndex(pathIndex.Value, segments)) {
+                Owner = this
+            };
+
+            // A cancelled or closed dialog changes nothing and keeps the bottleneck start time.
+            if (dialog.ShowDialog() != true) {
+                return;
+            }
+
+            bool adjustmentsChanged = corridor.Bottleneck.SetPathAdjustments(
+                pathIndex.Value,
+                segments,
+                dialog.GetFlowData());
+            // Views are refreshed only when SetPathAdjustments reports a change, but the start
+            // time is cleared on every accepted dialog.
+            if (adjustmentsChanged) {
+                RefreshViews(true, false, true);
+            }
+            GetNetworkSession().GetSelectedFile().ClearBottleneckStartTime();
+        }
+
+        /// <summary>
+        /// Looks up the corridor by the selected file's adjustment corridor id. It creates an empty
+        /// Bottleneck when one is missing, so callers can use corridor.Bottleneck without a null
+        /// check.
+        /// </summary>
+        private FreewayCorridorDefinition GetSelectedCorridor() {
+            int? corridorId = GetNetworkSession().GetSelectedFile().GetAdjustmentCorridorId();
+            FreewayCorridorDefinition corridor = corridorId.HasValue
+                ? Corridors.FirstOrDefault(c => c.Id == corridorId.Value)
+                : null;
+
+            if (corridor != null && corridor.Bottleneck == null) {
+                corridor.Bottleneck = new CorridorBottleneckSettings();
+            }
+
+            return corridor;
+        }
+
+        /// <summary>
+        /// Returns the bottleneck adjustments keyed by segment index for the selected corridor and
+        /// path. It returns an empty dictionary when the corridor, the path index or the segments
+        /// are missing.
+        /// </summary>
+        private Dictionary<int, FactorSet> GetBottleneckAdjustments() {
+            FreewayCorridorDefinition corridor = GetSelectedCorridor();
+            int? pathIndex = GetNetworkSession().GetSelectedFile().GetAdjustmentPathIndex();
+
+            return corridor == null || !pathIndex.HasValue || GetNetworkSession().GetSelectedFile().GetFreewaySegments() == null
+                ? new Dictionary<int, FactorSet>()
+                : corridor.Bottleneck.AdjustmentsBySegmentIndex(
+                    pathIndex.Value,
+                    GetNetworkSession().GetSelectedFile().GetFreewaySegments().Select(segment => segment.ToFreewaySegment()).ToList());
+        }
+
+        /// <summary>
+        /// Opens the bottleneck editor for the selected non-arterial corridor and preselects the
+        /// selected path when there is one. The editor is given RefreshAfterApply as a callback.
+        /// </summary>
+        internal void OnEditCorridorClick(object sender, RoutedEventArgs e) {
+            if (ShutdownHelper.IsBlocked(0.1)) {
+                return;
+            }
+
+            VISSIMNetwork visNet = GetNetwork();
+            if (visNet == null) {
+                GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924404506));
+                return;
+            }
+
+            if (SelectedCorridor == null || IsArterialCorridor) {
+                MessageBox.Show(this,
+                    LocalizedStrings.GetString(1924457726),
+                    LocalizedStrings.GetString(1924457515),
+                    MessageBoxButton.OK,
+                    MessageBoxImage.Information);
+                return;
+            }
+
+            var editor = new BottleneckEditorWindow(visNet, VHelperFile, GetNetworkSession().GetDocument(),
+                SelectedCorridor, SelectedPath?.Id, () => RefreshAfterApply()) {
+                Owner = this
+            };
+            editor.ShowDialog();
+        }
+
+        /// <summary>
+        /// Draws a schematic of the selected section. It needs both a selected section and a
+        /// section source.
+        /// </summary>
+        internal void OnSchematicClick(object sender, RoutedEventArgs e) {
+            if (ShutdownHelper.IsBlocked(0.1)) {
+                return;
+            }
+
+            VISSIMNetwork visNet = GetNetwork();
+            if (visNet == null) {
+                GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924404506));
+                return;
+            }
+
+            CorridorSection section = GetNetworkSession().GetSelectedFile().GetSelectedSection();
+            // When both are missing, the message chosen is the one for the missing source, because
+            // that condition is tested first.
+            if (section == null || GetNetworkSession().GetSelectedFile().GetSectionSource() == null) {
+                MessageBox.Show(this,
+                    GetNetworkSession().GetSelectedFile().GetSectionSource() == null ?
+                        LocalizedStrings.GetString(1924457857) :
+                        LocalizedStrings.GetString(1924457477),
+                    LocalizedStrings.GetString(1924457766),
+                    MessageBoxButton.OK,
+                    MessageBoxImage.Information);
+                return;
+            }
+
+            // Uses the merged vehicle list when MergeVehicleLists returns one, otherwise the
+            // section's own vehicles.
+            List<SegmentLaneSet> vehicles = section.MergeVehicleLists() ?? section.GetVehicles();
+            List<SegmentLaneSet> layout = NetworkHelpers.LayoutFreewaySegments(vehicles, VHelperFile.SchematicSegmentTargetLength, 250d, 150d);
+            GetAnalysisContext().ClearOutput();
+            bool success = GetNetworkView().ShowDiagram(
+                visNet,
+                ImportMode.CorridorFlow,
+                VHelperFile,
+                null,
+                layout,
+                null,
+                null,
+                true,
+                CreateSelectionState());
+            if (success == false) {
+                return;
+            }
+
+            // The corridor id comes from the selected file's adjustment corridor id, not from
+            // SelectedCorridor.
+            ApplyViewModeWithOptions(CorridorStage.Schematic, GetNetworkSession().GetSelectedFile().GetAdjustmentCorridorId(), false, false);
+            GetNetworkView().FinishTask();
+            WindowStatus = string.Concat(LocalizedStrings.GetString(1924457752), section.GetLabel(),
+                LocalizedStrings.GetString(1924584562), section.BuildSummary());
+        }
+
+        /// <summary>
+        /// Gets the general-purpose path's link/connector sequence for the selected corridor and
+        /// validates it. The out value is always assigned, and is empty when a check fails before
+        /// the sequence is read.
+        /// </summary>
+        private bool TryGetPathSequence(VISSIMNetwork visNet, out string sequence) {
+            sequence = string.Empty;
+            if (visNet == null) {
+                GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924404506));
+                return false;
+            }
+
+            if (SelectedCorridor == null) {
+                GetOrCreateCommand().LogWarning(LocalizedStrings.GetString(1924457855));
+                return false;
+            }
+
+            FreewayPathDefinition path = SelectedCorridor.GetGeneralPurposePath();
+            if (path == null) {
+                GetOrCreateCommand().LogWarning(LocalizedStrings.GetString(1924457806));
+                return false;
+            }
+
+            // A null sequence becomes empty, which TryValidateSequence then rejects.
+            sequence = path.LinkConnectorSequence?.Trim() ?? string.Empty;
+            return TryValidateSequence(visNet, sequence);
+        }
+
+        /// <summary>
+        /// Rejects an empty sequence. It then lets NetworkHelpers.ValidateRouteIds check the ids
+        /// against the network and logs its message between two localized texts when it fails.
+        /// </summary>
+        private bool TryValidateSequence(VISSIMNetwork visNet, string sequence) {
+            if (string.IsNullOrEmpty(sequence)) {
+                GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924458120));
+                return false;
+            }
+
+            (bool valid, string message) = NetworkHelpers.ValidateRouteIds(visNet, sequence);
+            if (!valid) {
+                GetOrCreateCommand().LogError(string.Concat(LocalizedStrings.GetString(1924458177), message,
+                    LocalizedStrings.GetString(1924458023)), null);
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Adds an info-level issue for each connector on the general-purpose path whose
+        /// lane-change distance is exactly 200, is not per lane and has distribution id 0. It then
+        /// logs a summary of how many ids were checked and flagged.
+        /// </summary>
+        private void OnMarkLaneChangeClick(object sender, RoutedEventArgs e) {
+            VISSIMNetwork visNet = GetNetwork();
+            if (visNet == null) {
+                GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924404506));
+                return;
+            }
+
+            if (!TryGetPathSequence(visNet, out string sequence)) {
+                return;
+            }
+
+            // The sequence is normalized before splitting so that the ids parsed below are the
+            // network's connector ids.
+            string normalizedSequence = NetworkHelpers.NormalizeLinkPath(visNet, sequence, null);
+            string[] ids = IdParser.SplitIds(normalizedSequence);
+            int flaggedCount = 0;
+            GetAnalysisContext().BeginBatch();
+            try {
+                foreach (string id in ids) {
+                    // Ids that don't resolve to a connector, and a network with no connector
+                    // collection, give null and are skipped.
+                    SegmentProfile connector = visNet.Connectors?[IdParser.ParseId(id)];
+                    if (connector != null &&
+                        connector.LaneChangeDistance == 200d &&
+                        !connector.IsLaneChangeDistancePerLane &&
+                        connector.LaneChangeDistanceDistributionID == 0) {
+                        flaggedCount++;
+                        AppUtilities.AddIssueRecord(
+                            visNet,
+                            string.Format(LocalizedStrings.GetString(1924458004), connector.ID),
+                            LocalizedStrings.GetString(1924457984),
+                            LocalizedStrings.GetString(1924540373),
+                            connector.GetMidpoint(),
+                            null,
+                            null,
+                            null,
+                            null,
+                            null,
+                            false,
+                            null,
+                            IssueSeverity.Info,
+                            new long[] { connector.ID });
+                    }
+                }
+            }
+            finally {
+                // EndBatch runs in finally so the batch opened above is always closed, even if
+                // adding an issue throws.
+                GetAnalysisContext().EndBatch();
+            }
+
+            // All three outcomes are logged through LogError: no ids, ids but none flagged, or the
+            // flagged count out of the total, for example 2 of 15.
+            if (ids.Length == 0) {
+                GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924458094));
+            } else if (flaggedCount == 0) {
+                GetOrCreateCommand().LogError(string.Format(LocalizedStrings.GetString(1924458393), ids.Length));
+            } else {
+                GetOrCreateCommand().LogError(string.Format(LocalizedStrings.GetString(1924458295), flaggedCount, ids.Length));
+            }
+        }
+
+        /// <summary>
+        /// Draws the freeway diagram for the general-purpose path using the data source picked by
+        /// the radio buttons. If none is checked, the provider is left unchanged.
+        /// </summary>
+        private void OnApplyDiagramClick(object sender, RoutedEventArgs e) {
+            if (ShutdownHelper.IsBlocked(0.1)) {
+                return;
+            }
+
+            VISSIMNetwork visNet = GetNetwork();
+            if (visNet == null) {
+                GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924404506));
+                return;
+            }
+
+            if (!TryGetPathSequence(visNet, out string sequence)) {
+                return;
+            }
+
+            double routeLength = NetworkHelpers.GetRouteLength(visNet, sequence);
+            // The pixel length grows with route length in steps of 100. For example, 10000 gives
+            // 10000/8000*1200/100 = 15, so 1500, and 5000 gives 7.5, which Math.Round takes to 8
+            // (round half to even), so 800.
+            int diagramLength = (int)(Math.Round(routeLength / 8000d * 1200d / 100d) * 100d);
+            // The stored length only ever grows here; a shorter route keeps the larger earlier
+            // value.
+            if (VHelperFile.FreewayDiagramLengthPixels < diagramLength) {
+                VHelperFile.FreewayDiagramLengthPixels = diagramLength;
+            }
+            VHelper.Properties.Settings.Default.Save();
+
+            if (demandRadioButton.IsChecked.GetValueOrDefault()) {
+                AppState.SetProvider(DiagramDataSource.Demand);
+            } else if (dcmRadioButton.IsChecked.GetValueOrDefault()) {
+                AppState.SetProvider(DiagramDataSource.Dcm);
+                // With no DCM entries, or only null ones, drawing goes on only when LogError
+                // returns true.
+                if (!visNet.DCMsDictionary.Any() || !visNet.DCMsDictionary.Any(pair => pair.Value != null)) {
+                    if (!GetOrCreateCommand().LogError(string.Concat(LocalizedStrings.GetString(1924458309),
+                        Environment.NewLine, LocalizedStrings.GetString(1924458629)))) {
+                        return;
+                    }
+                }
+            } else if (ModeTwoRadio.IsChecked.GetValueOrDefault()) {
+                AppState.SetProvider(DiagramDataSource.TravelTime);
+                // Travel times must be built along the sequence before the diagram can show them;
+                // a failed build stops here.
+                if (!visNet.BuildTravelTimes_AlongPath(sequence, GetNetworkSession().GetProjectSettings())) {
+                    return;
+                }
+            }
+
+            var builder = new FreewayPathBuilder(visNet, GetNetworkSession().GetProjectSettings(), null);
+            if (builder.LoadFreewaySegments(sequence)) {
+                // For the DCM source, the DCMs are built from the sequence only after the segments
+                // have loaded.
+                if (dcmRadioButton.IsChecked.GetValueOrDefault() && !builder.TryBuildDcms(sequence)) {
+                    return;
+                }
+                GetAnalysisContext().ClearOutput();
+                GetNetworkView().ShowDiagram(
+                    visNet,
+                    ImportMode.FreewayPath,
+                    GetNetworkSession().GetProjectSettings(),
+                    null,
+                    null,
+                    null,
+                    null,
+                    true,
+                    CreateSelectionState());
+                ApplyViewModeWithOptions(CorridorStage.FreewayDiagram, SelectedCorridor?.Id, false, false);
+            }
+        }
+
+        /// <summary>
+        /// Opens the speed heatmap dialog for the selected corridor. When it is accepted, the
+        /// analysis context is refreshed and the heatmap is drawn along the dialog's link sequence.
+        /// </summary>
+        private void OnPostProcessClick(object sender, RoutedEventArgs e) {
+            if (ShutdownHelper.IsBlocked(0.1)) {
+                return;
+            }
+
+            VISSIMNetwork visNet = GetNetwork();
+            if (visNet == null) {
+                GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924404506));
+                return;
+            }
+
+            if (SelectedCorridor == null) {
+                GetOrCreateCommand().LogWarning(LocalizedStrings.GetString(1924457855));
+                return;
+            }
+
+            var heatmapWindow = new SpeedHeatmapWindow(visNet, SelectedCorridor,
+                GetNetworkSession().GetProjectSettings(), GetNetworkSession().GetDocument());
+            if (!heatmapWindow.ShowAsDialog(this)) {
+                return;
+            }
+
+            // A refresh failure is logged as a warning and shown as a status message, and does not
+            // stop the heatmap from being drawn.
+            try {
+                GetAnalysisContext().Refresh();
+            }
+            catch (Exception ex) {
+                AppUtilities.Log.Warn(ex, LocalizedStrings.GetString(1924458548));
+                GetAnalysisContext().ShowStatus(string.Concat(LocalizedStrings.GetString(1924431419), ex.Message), 8);
+            }
+
+            // The dialog's sequence goes through the same validation as the general-purpose path
+            // before it is drawn.
+            if (TryValidateSequence(visNet, heatmapWindow.LinkSequence())) {
+                ApplySpeedHeatmap(visNet, heatmapWindow.LinkSequence(), heatmapWindow.Heatmap());
+            }
+        }
+
+        /// <summary>
+        /// Stores the heatmap on the network, grows the diagram length by the same rule as
+        /// OnApplyDiagramClick, and draws the freeway diagram with the heatmap as the data source.
+        /// Nothing is drawn if the segments fail to load.
+        /// </summary>
+        internal void ApplySpeedHeatmap(VISSIMNetwork visNet, string sequence, InrixSpeedHeatmapData heatmapData) {
+            double routeLength = NetworkHelpers.GetRouteLength(visNet, sequence);
+            int diagramLength = (int)(Math.Round(routeLength / 8000d * 1200d / 100d) * 100d);
+            if (VHelperFile.FreewayDiagramLengthPixels < diagramLength) {
+                VHelperFile.FreewayDiagramLengthPixels = diagramLength;
+            }
+
+            visNet.InrixSpeedHeatmap = heatmapData;
+            AppState.SetProvider(DiagramDataSource.InrixHeatmap);
+            var builder = new FreewayPathBuilder(visNet, GetNetworkSession().GetProjectSettings(), null);
+            if (!builder.LoadFreewaySegments(sequence)) {
+                return;
+            }
+
+            GetAnalysisContext().ClearOutput();
+            GetNetworkView().ShowDiagram(
+                visNet,
+                ImportMode.FreewayPath,
+                GetNetworkSession().GetProjectSettings(),
+                null,
+                null,
+                null,
+                null,
+                true,
+                CreateSelectionState());
+            ApplyViewModeWithOptions(CorridorStage.FreewayDiagram, SelectedCorridor?.Id, false, false);
+        }
+
+        /// <summary>
+        /// Draws the travel-time diagram for the general-purpose path. A failed build and a result
+        /// with no value at the project's travel-time start time each log a different error and
+        /// draw nothing.
+        /// </summary>
+        private void OnTravelTimeClick(object sender, RoutedEventArgs e) {
+            if (ShutdownHelper.IsBlocked(0.1)) {
+                return;
+            }
+
+            VISSIMNetwork visNet = GetNetwork();
+            if (visNet == null) {
+                GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924404506));
+                return;
+            }
+
+            if (!TryGetPathSequence(visNet, out string sequence)) {
+                return;
+            }
+
+            var builder = new FreewayPathBuilder(visNet, GetNetworkSession().GetProjectSettings(), null);
+            if (builder.LoadFreewaySegments(sequence)) {
+                if (!visNet.BuildTravelTimes_AlongPath(sequence, GetNetworkSession().GetProjectSettings())) {
+                    GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924458522));
+                } else if (!visNet.GetTravelTimesAlongPath(GetNetworkSession().GetProjectSettings().TTStartTime).Any(time => time.HasValue)) {
+                    GetOrCreateCommand().LogError(string.Concat(LocalizedStrings.GetString(1924458591),
+                        Environment.NewLine, LocalizedStrings.GetString(1924458996)));
+                } else {
+                    GetAnalysisContext().ClearOutput();
+                    GetNetworkView().ShowDiagram(
+                        visNet,
+                        ImportMode.TravelTime,
+                        GetNetworkSession().GetProjectSettings(),
+                        null,
+                        null,
+                        null,
+                        null,
+                        true,
+                        CreateSelectionState());
+                    ApplyViewModeWithOptions(CorridorStage.FreewayDiagram, SelectedCorridor?.Id, false, false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Groups zones by corridor id, dropping zones without one. Within each group, it sums
+        /// demand per link id. For example, two zones on link 7 with demand 100 and 50 give
+        /// OriginDemand[7] = 150.
+        /// </summary>
+        internal static List<CorridorOdGroup> GroupOdZonesByCorridor(IEnumerable<NetworkElement> zones, Func<NetworkElement, double> demandSelector) {
+            var groups = new List<CorridorOdGroup>();
+            foreach (IGrouping<long, NetworkElement> corridorZones in zones
+                .Where(zone => zone.CorridorId.HasValue)
+                .GroupBy(zone => zone.CorridorId.Value)) {
+                var group = new CorridorOdGroup { CorridorId = corridorZones.Key };
+                foreach (NetworkElement zone in corridorZones) {
+                    group.Zones.Add(zone);
+                    // On a missing key TryGetValue sets demand to 0, so the first zone on a link
+                    // just stores its own demand.
+                    group.OriginDemand.TryGetValue(zone.LinkId, out double demand);
+                    group.OriginDemand[zone.LinkId] = demand + demandSelector(zone);
+                }
+                groups.Add(group);
+            }
+            return groups;
+        }
+
+        /// <summary>
+        /// Returns the corridor OD zones whose id is in allowedIds. The list is empty when the set
+        /// is null or the selected corridor is not arterial.
+        /// </summary>
+        private List<NetworkElement> FilterArterialOdZones(ISet<int> allowedIds) {
+            if (allowedIds == null || !IsArterialCorridor) {
+                return new List<NetworkElement>();
+            }
+            return CorridorODZones.Where(zone => allowedIds.Contains(zone.Id)).ToList();
+        }
+    }
+}

@@ -1,0 +1,810 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using MapControl;
+using VHelper;
+
+namespace Views
+{
+    public sealed partial class NetworkMapView : UserControl
+    {
+        private bool UpdateHoverOrDrag(MouseEventArgs e)
+        {
+            if (!IsPriorityEditing() || GetRouteNetwork() == null)
+            {
+                return false;
+            }
+            System.Windows.Point position = e.GetPosition(OverlayLayer);
+            lastPointer = position;
+            if (HasFirstPosition())
+            {
+                LanePosition item = FindLanePositionAt(position, out var laneIndex);
+                if (!item.afdb())
+                {
+                    pendingConflict = item;
+                    pendingLane = laneIndex;
+                    ruleTooltip = ResourceStrings.hpl(752025943) + DescribeConnectorId(item.rce(), 0L) + ResourceStrings.hpl(752114805) + laneIndex.ToString(CultureInfo.CurrentCulture) + ResourceStrings.hpl(752027296);
+                    RefreshOverlay();
+                    RefreshInfoPanel();
+                }
+                return true;
+            }
+            if (dragPoint.HasValue && (e.GetPosition(MapView) - dragPoint.Value).Length >= 5.0)
+            {
+                isDragging3 = true;
+            }
+            if (isMarkerDragging)
+            {
+                if (isDragging3)
+                {
+                    dragPosition = FindLanePositionAt(position, out draggedLane);
+                    MapView.Cursor = (dragPosition.afdb() ? GetDefaultCursor() : Cursors.SizeAll);
+                    string text = ((conflictMarkerIndex < 0) ? ResourceStrings.hpl(752136542) : ResourceStrings.hpl(752136526));
+                    ruleTooltip = (dragPosition.afdb() ? ResourceStrings.hpl(752027293) : (ResourceStrings.hpl(752040352) + text + ResourceStrings.hpl(752257559) + DescribeConnectorId(dragPosition.rce(), 0L) + FormatLaneText(draggedLane) + ResourceStrings.hpl(752237291)));
+                    RefreshOverlay();
+                }
+                return true;
+            }
+            if (e.LeftButton == MouseButtonState.Pressed || e.RightButton == MouseButtonState.Pressed)
+            {
+                return true;
+            }
+            long num = FindConflictMarkerAt(position, out var markerIndex);
+            MapView.Cursor = ((num != 0) ? Cursors.Hand : (FindLinkConnector(position, false).afdb() ? Cursors.Arrow : Cursors.Cross));
+            ruleTooltip = ((num != 0L) ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.hpl(752027382), (markerIndex < 0) ? ResourceStrings.hpl(752136542) : ResourceStrings.hpl(752136526), num) : null);
+            RefreshInfoPanel();
+            return true;
+        }
+
+        private bool HandleMouseUp4(MouseButtonEventArgs e)
+        {
+            if (!IsPriorityEditing() || GetRouteNetwork() == null)
+            {
+                return false;
+            }
+            if (HasFirstPosition())
+            {
+                return true;
+            }
+            bool flag = dragPoint.HasValue && !isDragging3;
+            dragPoint = null;
+            if (isMarkerDragging)
+            {
+                LanePosition source = dragPosition;
+                int laneIndex = draggedLane;
+                CancelMarkerDrag();
+                e.Handled = true;
+                if (!flag && !source.afdb())
+                {
+                    ActionResult result = GetRouteNetwork().mqh(focusedMarkerId, conflictMarkerIndex, source.rce().ID, laneIndex, source.Distance);
+                    PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
+                }
+            }
+            else if (flag)
+            {
+                FocusPriorityRule(0L, -1);
+            }
+            return true;
+        }
+
+        private void CancelMarkerDrag()
+        {
+            if (!isMarkerDragging)
+            {
+                return;
+            }
+            isMarkerDragging = false;
+            dragPosition = default(LanePosition);
+            if (MapView.IsMouseCaptured)
+            {
+                MapView.ReleaseMouseCapture();
+            }
+            MapView.Cursor = Cursors.Arrow;
+            ruleTooltip = null;
+            RefreshOverlay();
+            UpdateHitTestMode();
+        }
+
+        private bool HandleEditKeyDown2(KeyEventArgs e)
+        {
+            if (!IsPriorityEditing() || GetRouteNetwork() == null || InputBox.IsKeyboardFocusWithin || Keyboard.Modifiers != ModifierKeys.None)
+            {
+                return false;
+            }
+            Key key = e.Key;
+            switch (key)
+            {
+                case Key.Escape:
+                    {
+                        if (HasFirstPosition())
+                        {
+                            ClearFirstPosition();
+                        }
+                        else if (isMarkerDragging)
+                        {
+                            CancelMarkerDrag();
+                        }
+                        else if (focusedMarkerId != 0L)
+                        {
+                            FocusPriorityRule(0L, -1);
+                        }
+                        else
+                        {
+                            StopPriorityEditing();
+                        }
+                        break;
+                    }
+                case Key.Delete:
+                    {
+                        if (focusedMarkerId != 0L)
+                        {
+                            DeleteSelectedConflict();
+                            break;
+                        }
+                        return false;
+                    }
+                default:
+                    return false;
+            }
+            e.Handled = true;
+            return true;
+        }
+
+        internal void DeleteSelectedConflict()
+        {
+            VISSIMPriorityRule rule = GetSelectedRule();
+            if (rule != null && GetRouteNetwork() != null)
+            {
+                bool flag = conflictMarkerIndex >= 0 && rule.ConflictMarkers.Count > 1;
+                ActionResult result = ((!flag) ? GetRouteNetwork().mqw(new long[1] { rule.ID }) : GetRouteNetwork().mqh(rule.ID, conflictMarkerIndex));
+                if (result.kqr())
+                {
+                    FocusPriorityRule(flag ? rule.ID : 0L, -1);
+                }
+                PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
+            }
+        }
+
+        internal void SelectLinkConflict(long ruleId, int markerIndex)
+        {
+            PriorityRuleContext context = new PriorityRuleContext
+            {
+                Owner = this,
+                Key = ruleId,
+                Formatter = GetRouteNetwork()
+            };
+            if (context.Formatter != null && GetRuleFactory() != null && CurrentNetwork() != null && CurrentNetwork().PriorityRules.TryGetValue(context.Key, out context.Priority))
+            {
+                context.Rule = context.Formatter.mqh(context.Priority, Math.Min(Math.Max(0, markerIndex), Math.Max(0, context.Priority.ConflictMarkers.Count - 1)));
+                base.Dispatcher.BeginInvoke(new Action(context.Run));
+            }
+        }
+
+        private void RefreshRenderState()
+        {
+            ConnectorLocator locator = new ConnectorLocator
+            {
+                Owner = this
+            };
+            routeState.leq = default(LanePosition);
+            routeState.les = null;
+            routeState.lev = -2;
+            if (CurrentNetwork() == null)
+            {
+                return;
+            }
+            locator.LocateFunc = new Func<long, double, LanePosition>(locator.Locate);
+            if (HasFirstPosition())
+            {
+                routeState.leq = firstPosition;
+                routeState.ler = firstLaneIndex;
+                RouteState state = routeState;
+                List<Tuple<LanePosition, int>> markers;
+                if (!pendingConflict.afdb())
+                {
+                    markers = new List<Tuple<LanePosition, int>>();
+                    markers.Add(Tuple.Create(pendingConflict, pendingLane));
+                }
+                else
+                {
+                    markers = null;
+                }
+                state.les = markers;
+                routeState.leu = true;
+                return;
+            }
+            routeState.leu = false;
+            if (pendingLinkRef != null)
+            {
+                routeState.leq = locator.LocateFunc(pendingLinkRef.oxj, pendingLinkRef.oxl);
+                routeState.ler = pendingLinkRef.oxk;
+                routeState.les = new List<Tuple<LanePosition, int>> { Tuple.Create(locator.LocateFunc(pendingLinkRef.oxt, pendingLinkRef.oxv), pendingLinkRef.oxu) };
+                return;
+            }
+            VISSIMPriorityRule rule = GetSelectedRule();
+            if (rule != null)
+            {
+                routeState.leq = locator.LocateFunc(rule.LinkID, rule.Position);
+                routeState.ler = (rule.AllLanes ? 0 : rule.LaneID);
+                routeState.les = rule.ConflictMarkers.Select(new Func<VISSIMConflictMarker, Tuple<LanePosition, int>>(locator.Locate)).ToList();
+                routeState.lev = conflictMarkerIndex;
+                if (isMarkerDragging && !dragPosition.afdb())
+                {
+                    if (conflictMarkerIndex < 0)
+                    {
+                        routeState.leq = dragPosition;
+                        if (!rule.AllLanes)
+                        {
+                            routeState.ler = draggedLane;
+                        }
+                    }
+                    else if (conflictMarkerIndex < rule.ConflictMarkers.Count)
+                    {
+                        routeState.les[conflictMarkerIndex] = Tuple.Create(dragPosition, rule.ConflictMarkers[conflictMarkerIndex].AllLanes ? 0 : draggedLane);
+                    }
+                }
+            }
+        }
+
+        private bool UpdateStatusPanel()
+        {
+            if (!IsPriorityEditing())
+            {
+                return false;
+            }
+            infoBorder.Visibility = Visibility.Visible;
+            VISSIMPriorityRule rule = GetSelectedRule();
+            StatusTitle.Text = ((!HasFirstPosition()) ? ((rule == null) ? ResourceStrings.hpl(752027259) : (ResourceStrings.hpl(752137656) + rule.ID.ToString(CultureInfo.CurrentCulture) + ((conflictMarkerIndex >= 0) ? (ResourceStrings.hpl(752027138) + (conflictMarkerIndex + 1).ToString(CultureInfo.CurrentCulture)) : ResourceStrings.hpl(752027152)))) : ResourceStrings.hpl(752027216));
+            DetailText.Text = ruleTooltip ?? ((rule != null) ? ResourceStrings.hpl(752027208) : ResourceStrings.hpl(752027437));
+            return true;
+        }
+
+        internal bool HasCurrentResult()
+        {
+            return activeOverlay != null;
+        }
+
+        internal void ApplyLinkSelection(IEnumerable<long> ids)
+        {
+            SelectionContext selection = new SelectionContext
+            {
+                Engine = GetRouteNetwork()
+            };
+            if (selection.Engine == null)
+            {
+                return;
+            }
+            ClearResult();
+            selection.Ids = (ids ?? Enumerable.Empty<long>()).ToList();
+            EditedItemsProvider.OverlayStyle overlay = selection.Engine.aemv(selection.Ids);
+            Func<ActionResult> select = selection.Select;
+            if (CurrentNetwork().IsNewXMLFormat && overlay.olv.Count != 0 && !overlay.omi())
+            {
+                ShowResultPanel(overlay, select);
+            }
+            else
+            {
+                ApplyResultAction(select);
+            }
+        }
+
+        internal void ApplyMarkerSelections(IDictionary<long, IList<int>> markers)
+        {
+            DictionaryContext context = new DictionaryContext
+            {
+                Engine = GetRouteNetwork()
+            };
+            if (context.Engine == null)
+            {
+                return;
+            }
+            ClearResult();
+            context.Map = new Dictionary<long, IList<int>>(markers ?? new Dictionary<long, IList<int>>());
+            EditedItemsProvider.BulkPriorityResult bulkResult = context.Engine.mqh(context.Map);
+            Func<ActionResult> compute = context.Compute;
+            if (bulkResult.oxa != null || !bulkResult.owy.omg)
+            {
+                ApplyResultAction(compute);
+            }
+            else
+            {
+                ShowResultPanel(bulkResult.owy, compute);
+            }
+        }
+
+        private void ShowResultPanel(EditedItemsProvider.OverlayStyle overlay, Func<ActionResult> action)
+        {
+            activeOverlay = overlay;
+            currentResultProvider = action;
+            TooltipTitle.Text = overlay.Title;
+            ActionButton.Content = ((overlay.ome != null && overlay.ome.StartsWith(ResourceStrings.hpl(752234195), StringComparison.Ordinal)) ? ResourceStrings.hpl(752234195) : ResourceStrings.hpl(752214226));
+            List<string> list = overlay.aeuc();
+            TooltipItems.ItemsSource = list;
+            TooltipListLabel.Visibility = (TooltipItems.Visibility = ((list.Count > 0) ? Visibility.Visible : Visibility.Collapsed));
+            TooltipDescription.Text = overlay.aeud() ?? string.Empty;
+            TooltipDescription.Visibility = ((overlay.aeud() == null) ? Visibility.Collapsed : Visibility.Visible);
+            string warning = overlay.Warning;
+            WarningText.Text = warning ?? string.Empty;
+            WarningBorder.Visibility = ((warning == null) ? Visibility.Collapsed : Visibility.Visible);
+            TooltipBorder.Visibility = Visibility.Visible;
+            PositionTooltip(overlay);
+            RefreshOverlay();
+            Focus();
+        }
+
+        private void ConfirmResult()
+        {
+            if (activeOverlay == null)
+            {
+                return;
+            }
+            Func<ActionResult> func = currentResultProvider;
+            ClearResult();
+            ApplyResultAction(func);
+        }
+
+        internal void ClearResult()
+        {
+            if (activeOverlay != null)
+            {
+                activeOverlay = null;
+                currentResultProvider = null;
+                TooltipBorder.Visibility = Visibility.Hidden;
+                RefreshOverlay();
+            }
+        }
+
+        private void ApplyResultAction(Func<ActionResult> action)
+        {
+            ActionResult result = action();
+            if (result.kqr() && AppState.fai() != 0L && CurrentNetwork().GetLinkConnector(AppState.fai()) == null)
+            {
+                ClearHighlights((DrawingVisual)null);
+                AppState.fai(0L);
+            }
+            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
+        }
+
+        private bool HandleResultKey(KeyEventArgs e)
+        {
+            if (activeOverlay == null || InputBox.IsKeyboardFocusWithin)
+            {
+                return false;
+            }
+            Key key = e.Key;
+            if (key == Key.Return)
+            {
+                ConfirmResult();
+            }
+            else
+            {
+                if (key != Key.Escape)
+                {
+                    return false;
+                }
+                ClearResult();
+            }
+            e.Handled = true;
+            return true;
+        }
+
+        private void OnConfirmClick(object sender, RoutedEventArgs e)
+        {
+            ConfirmResult();
+        }
+
+        private void OnCancelClick(object sender, RoutedEventArgs e)
+        {
+            ClearResult();
+        }
+
+        private void PositionTooltip(EditedItemsProvider.OverlayStyle overlay)
+        {
+            TooltipBorder.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            Size desiredSize = TooltipBorder.DesiredSize;
+            double actualWidth = OverlayCanvas2.ActualWidth;
+            double actualHeight = OverlayCanvas2.ActualHeight;
+            double num = 16.0;
+            double num2 = 60.0;
+            VISSIMLinkConnector linkConnector = CurrentNetwork().GetLinkConnector(overlay.aeub());
+            if (linkConnector != null && OverlayLayer.TryTransformToAncestor(linkConnector.GetPointFromDistance(linkConnector.Length / 2.0), out var anchor))
+            {
+                System.Windows.Point point = OverlayLayer.TranslatePoint(anchor, OverlayCanvas2);
+                if (point.X >= 0.0 && point.Y >= 0.0 && point.X <= actualWidth && point.Y <= actualHeight)
+                {
+                    num = point.X + 24.0;
+                    num2 = point.Y + 24.0;
+                    if (num + desiredSize.Width > actualWidth)
+                    {
+                        num = point.X - 24.0 - desiredSize.Width;
+                    }
+                    if (num2 + desiredSize.Height > actualHeight)
+                    {
+                        num2 = point.Y - 24.0 - desiredSize.Height;
+                    }
+                }
+            }
+            Canvas.SetLeft(TooltipBorder, Math.Max(8.0, Math.Min(num, actualWidth - desiredSize.Width - 8.0)));
+            Canvas.SetTop(TooltipBorder, Math.Max(8.0, Math.Min(num2, actualHeight - desiredSize.Height - 8.0)));
+        }
+
+        internal bool HasRouteStart()
+        {
+            return routeStartPoint.HasValue;
+        }
+
+        internal void AddConnectorSelected(EventHandler<long> handler)
+        {
+            EventHandler<long> eventHandler = this.connectorSelected;
+            EventHandler<long> eventHandler2;
+            do
+            {
+                eventHandler2 = eventHandler;
+                EventHandler<long> value = (EventHandler<long>)Delegate.Combine(eventHandler2, handler);
+                eventHandler = Interlocked.CompareExchange(ref this.connectorSelected, value, eventHandler2);
+            }
+            while (eventHandler != eventHandler2);
+        }
+
+        internal void RemoveConnectorSelected(EventHandler<long> handler)
+        {
+            EventHandler<long> eventHandler = this.connectorSelected;
+            EventHandler<long> eventHandler2;
+            do
+            {
+                eventHandler2 = eventHandler;
+                EventHandler<long> value = (EventHandler<long>)Delegate.Remove(eventHandler2, handler);
+                eventHandler = Interlocked.CompareExchange(ref this.connectorSelected, value, eventHandler2);
+            }
+            while (eventHandler != eventHandler2);
+        }
+
+        internal bool ConsumeSuppressClick()
+        {
+            bool num = mouseHandled;
+            mouseHandled = false;
+            return num;
+        }
+
+        internal void SetReferencePoint(System.Windows.Point viewPoint)
+        {
+            Location location = MapView.ViewToLocation(viewPoint);
+            if (location != null && CurrentNetwork() != null)
+            {
+                CurrentNetwork().CreateRefPoints(location.Latitude, location.Longitude);
+                BoundingBox boundingBox = CurrentNetwork().GetBoundingBox(null);
+                if (boundingBox != null)
+                {
+                    MapPanel.SetBoundingBox(OverlayLayer, boundingBox);
+                }
+                MapView.UpdateLayout();
+            }
+        }
+
+        internal void RefreshBounds()
+        {
+            if (CurrentNetwork() != null)
+            {
+                OverlayLayer.SetContentBounds(CurrentNetwork().Bounds);
+                BoundingBox boundingBox = CurrentNetwork().GetBoundingBox(null);
+                if (boundingBox != null)
+                {
+                    MapPanel.SetBoundingBox(OverlayLayer, boundingBox);
+                }
+            }
+        }
+
+        private void OnCanvasMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            mouseHandled = false;
+            if ((Keyboard.Modifiers & ModifierKeys.Control) != 0)
+            {
+                return;
+            }
+            if ((IsEditing() || IsEditing2()) && GetRouteNetwork() != null && CurrentNetwork()?.IsRefPointProvisional == true && !HasCurrentResult())
+            {
+                SetReferencePoint(e.GetPosition(MapView));
+            }
+            if (IsBusModeEnabled() && GetRouteNetwork() != null && !HasCurrentResult())
+            {
+                OnBusMouseDown(e);
+                mouseHandled = true;
+                e.Handled = true;
+            }
+            else if (IsEditing3() && GetRouteNetwork() != null && !HasCurrentResult())
+            {
+                HandleEditModeMouseDown(e);
+                mouseHandled = true;
+                e.Handled = true;
+            }
+            else if (IsPriorityEditing() && GetRouteNetwork() != null && !HasCurrentResult())
+            {
+                HandlePriorityMouseDown(e);
+                mouseHandled = true;
+                e.Handled = true;
+            }
+            else if (HasPendingChanges() && GetRouteNetwork() != null && !HasCurrentResult())
+            {
+                OnLinkMouseDown(e);
+                mouseHandled = true;
+                e.Handled = true;
+            }
+            else if (IsEditing2() && GetRouteNetwork() != null && !HasCurrentResult())
+            {
+                HandleMouseDown(e);
+                mouseHandled = true;
+                e.Handled = true;
+            }
+            else if (RequiresLane(GetEditKind()) && GetRouteNetwork() != null && !HasCurrentResult())
+            {
+                HandleMousePressed(e);
+                mouseHandled = true;
+                e.Handled = true;
+            }
+            else if ((IsViewMode() || HasEditKind() || IsRouteModeActive()) && GetRouteNetwork() != null && !HasCurrentResult())
+            {
+                System.Windows.Point position = e.GetPosition(OverlayLayer);
+                if (IsViewMode())
+                {
+                    HandleViewDoubleClick(position);
+                }
+                else if (HasEditKind())
+                {
+                    SelectAt(position);
+                }
+                else
+                {
+                    AddDecisionAt(position);
+                }
+                mouseHandled = true;
+                e.Handled = true;
+            }
+            else
+            {
+                if (!IsEditing() || GetRouteNetwork() == null || CurrentNetwork() == null || !CurrentNetwork().IsNewXMLFormat || HasCurrentResult() || !OverlayLayer.TryTransformToLocal(e.GetPosition(OverlayLayer), out System.Windows.Point localPoint))
+                {
+                    return;
+                }
+                ResetSelection2();
+                routeStartPoint = e.GetPosition(MapView);
+                isRouteModified = false;
+                routePoints.Clear();
+                routePoints.Add(localPoint);
+                lastRoutePoint = localPoint;
+                routeStartConflict = FindLinkConnector(e.GetPosition(OverlayLayer), true);
+                MapView.CaptureMouse();
+                Focus();
+                e.Handled = true;
+            }
+        }
+
+        private void OnCanvasMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            if (HandleMouseReleased(e) || EndDrag(e))
+            {
+                return;
+            }
+            if (!HasRouteStart())
+            {
+                return;
+            }
+            bool moved = isRouteModified || routePoints.Count > 1;
+            System.Windows.Point position = e.GetPosition(OverlayLayer);
+            List<System.Windows.Point> list = new List<System.Windows.Point>(routePoints);
+            LanePosition startLink = routeStartConflict;
+            bool flag = OverlayLayer.TryTransformToLocal(position, out var localPoint);
+            ResetRouteDraft();
+            e.Handled = true;
+            mouseHandled = true;
+            if (moved && flag)
+            {
+                CompleteRoute(list, startLink, FindLinkConnector(position, true), localPoint);
+                return;
+            }
+            LanePosition source = ((!flag) ? default(LanePosition) : FindLinkConnector(position, false));
+            if (!source.afdb())
+            {
+                ReportConnectorAt(source.rce(), localPoint);
+            }
+            else
+            {
+                PublishMessage(ResourceStrings.hpl(752026798));
+            }
+        }
+
+        internal Func<EditedItemsProvider.RouteRequest, Action<IList<float>>, EditedItemsProvider.RouteRequest> GetRouteSolver()
+        {
+            return routeSolver;
+        }
+
+        internal void SetRouteSolver(Func<EditedItemsProvider.RouteRequest, Action<IList<float>>, EditedItemsProvider.RouteRequest> solver)
+        {
+            routeSolver = solver;
+        }
+
+        private void CompleteRoute(List<System.Windows.Point> points, LanePosition start, LanePosition end, System.Windows.Point endPoint)
+        {
+            RouteComputation computation = new RouteComputation
+            {
+                Owner = this,
+                Points = points
+            };
+            computation.Model = GetRouteNetwork();
+            if (!start.afdb() && !end.afdb())
+            {
+                ApplyActionResult(computation.Model.mqh(start.rce().ID, start.Distance, computation.Points[0], end.rce().ID, end.Distance, endPoint, computation.Points.Skip(1).ToList()));
+                return;
+            }
+            computation.Points.Add(endPoint);
+            long fai = AppState.fai();
+            computation.Key = (CurrentNetwork().IsLink(fai) ? fai : 0);
+            if (GetRouteSolver() == null)
+            {
+                ApplyActionResult(computation.Model.mqh(computation.Points, computation.Key, (EditedItemsProvider.RouteRequest)null));
+                return;
+            }
+            computation.Request = computation.Model.mqh(computation.Points, computation.Key);
+            routeState.lfn = computation.Points;
+            routeState.lfo = computation.Request.nrx;
+            RefreshOverlay();
+            base.Dispatcher.BeginInvoke(new Action(computation.Run));
+        }
+
+        private void ApplyActionResult(ActionResult result)
+        {
+            if (result.kqr() && result.aedj() is VISSIMLinkConnector connector)
+            {
+                PublishMessage(result.aedi() + ResourceStrings.hpl(752337108));
+                this.connectorSelected?.Invoke(this, connector.ID);
+            }
+            else
+            {
+                PublishMessage(result.aedi());
+            }
+        }
+
+        private bool HandleRoutePointAdd(MouseButtonEventArgs e)
+        {
+            if (!HasRouteStart())
+            {
+                return false;
+            }
+            if (OverlayLayer.TryTransformToLocal(e.GetPosition(OverlayLayer), out var localPoint) && (localPoint - routePoints[routePoints.Count - 1]).Length >= 1.0)
+            {
+                routePoints.Add(localPoint);
+                isRouteModified = true;
+                UpdateRoutePreview();
+            }
+            e.Handled = true;
+            return true;
+        }
+
+        private bool SwallowRouteMouseUp(MouseButtonEventArgs e)
+        {
+            if (!HasRouteStart())
+            {
+                return false;
+            }
+            e.Handled = true;
+            return true;
+        }
+
+        private bool HandleRouteDrag(MouseEventArgs e)
+        {
+            if (!HasRouteStart())
+            {
+                return false;
+            }
+            lastPointer = e.GetPosition(OverlayLayer);
+            if ((e.GetPosition(MapView) - routeStartPoint.Value).Length >= 6.0)
+            {
+                isRouteModified = true;
+            }
+            if (OverlayLayer.TryTransformToLocal(lastPointer, out var localPoint))
+            {
+                lastRoutePoint = localPoint;
+            }
+            if (isRouteModified)
+            {
+                UpdateRoutePreview();
+            }
+            return true;
+        }
+
+        private bool HandleRouteKeyDown(KeyEventArgs e)
+        {
+            if (!HasRouteStart() || e.Key != Key.Escape)
+            {
+                return false;
+            }
+            ResetRouteDraft();
+            PublishMessage(ResourceStrings.hpl(752026663));
+            e.Handled = true;
+            return true;
+        }
+
+        private void ResetRouteDraft()
+        {
+            if (!HasRouteStart())
+            {
+                return;
+            }
+            routeStartPoint = null;
+            routePoints.Clear();
+            routeStartConflict = default(LanePosition);
+            defaultText = null;
+            routeState.lfn = null;
+            routeState.lfp = default(LanePosition);
+            routeState.lfq = default(LanePosition);
+            if (MapView.IsMouseCaptured)
+            {
+                MapView.ReleaseMouseCapture();
+            }
+            MapView.Cursor = null;
+            RefreshOverlay();
+        }
+
+        private void UpdateRoutePreview()
+        {
+            LanePosition item = FindLinkConnector(lastPointer, true);
+            bool connected = !routeStartConflict.afdb() && !item.afdb();
+            List<float> list;
+            if (connected)
+            {
+                int num = Math.Min(routeStartConflict.rce().NumofLanes, item.rce().NumofLanes);
+                float num2 = routeStartConflict.rce().LaneWidth.DefaultIfEmpty(3.5f).Average();
+                list = Enumerable.Repeat(num2, Math.Max(1, num)).ToList();
+            }
+            else
+            {
+                List<float> list2 = GetRouteNetwork()?.aemr((CurrentNetwork().IsLink(AppState.fai()) ? AppState.fai() : 0));
+                if (list2 == null)
+                {
+                    list2 = new List<float>();
+                    list2.Add(3.5f);
+                }
+                list = list2;
+            }
+            routeState.lfn = new List<System.Windows.Point>(routePoints) { lastRoutePoint };
+            routeState.lfo = list;
+            routeState.lfp = connected ? routeStartConflict : default(LanePosition);
+            routeState.lfq = connected ? item : default(LanePosition);
+            MapView.Cursor = Cursors.Pen;
+            defaultText = ResourceStrings.hpl(752026648) + (connected ? ResourceStrings.hpl(752027112) : (routeStartConflict.afdb() ? ResourceStrings.hpl(752027051) : ResourceStrings.hpl(752026700))) + ResourceStrings.hpl(752027296);
+            RefreshOverlay();
+        }
+
+        private bool UpdateDetailsPanel()
+        {
+            if (!HasRouteStart())
+            {
+                return false;
+            }
+            if (routeState.lfn == null || GetRouteNetwork() == null)
+            {
+                DetailsPanel.Visibility = Visibility.Hidden;
+                return true;
+            }
+            bool connected = !routeState.lfp.afdb();
+            DetailsConflictText.Text = (connected ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.hpl(752026932), routeState.lfp.rce().ID, routeState.lfq.rce().ID) : ResourceStrings.hpl(752027077));
+            int num2 = routeState.lfo?.Count ?? 1;
+            typeText.Text = ResourceStrings.hpl(752038605);
+            idText.Text = num2.ToString(CultureInfo.CurrentCulture);
+            DetailsLabelText.Text = ResourceStrings.hpl(752026906);
+            distanceText.Text = routeState.lfn.Count.ToString(CultureInfo.CurrentCulture);
+            DetailsNoteText.Text = ResourceStrings.hpl(752269437);
+            DetailsNoteText.Visibility = Visibility.Visible;
+            DetailsDistanceText.Visibility = Visibility.Visible;
+            DetailsDistanceText.Text = GetRouteNetwork().mqi(ArrayHelpers.eiu(routeState.lfn).Last());
+            DetailsPanel.Visibility = Visibility.Visible;
+            PositionInfoPanel();
+            return true;
+        }
+    }
+}

@@ -1,0 +1,833 @@
+/*
+ * Builds the network browser panel: filtered grids for signal controllers, vehicle input groups
+ * with their intervals, and traffic compositions with their relative flows, plus short display
+ * labels for link names and map positions for items. InitializeBrowsers must run first, because it
+ * creates the binders that the Reload methods later run against the trimmed search box text. After
+ * each reload the binder refreshes its count text, element visibility is updated and a
+ * selection-committed notification is raised. WireGridEvents hooks edit, delete-key and paste
+ * handling into the grids and their context menus. Lane-count edits pass through
+ * ApplyLaneCountEdit. Delegates used as selectors are created once and kept in shared static
+ * caches.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Media;
+using System.Windows.Media.Media3D;
+using VHelper;
+
+namespace Views
+{
+	public sealed partial class NetworkBrowserControl : UserControl, IComponentConnector, IStyleConnector
+	{
+		
+		/// <summary>
+		/// Tries the patterns in a fixed order and the first match wins. Null or blank input gives
+		/// an empty string, and a name no pattern matches comes back trimmed without its trailing
+		/// dots. For example "transferSignalStd_12." is trimmed to "transferSignalStd_12" and
+		/// becomes "TSS12".
+		/// </summary>
+		internal static string FormatLinkLabel(string text)
+		{
+			checked
+			{
+				string result;
+				if (string.IsNullOrWhiteSpace(text))
+				{
+					result = string.Empty;
+				}
+				else
+				{
+					NetworkBrowserControl.LinkNameParser parser = new NetworkBrowserControl.LinkNameParser();
+					// Trailing periods are removed before matching so the "$" anchors in the
+					// patterns still match; "channel_3_default.." is tested as
+					// "channel_3_default".
+					parser.Text = text.Trim().TrimEnd(new char[]
+					{
+						'.'
+					});
+					// Each branch tests parser.Text through this delegate, and the assignment
+					// inside each condition keeps the match whose groups that branch reads.
+					Func<string, Match> func = new Func<string, Match>(parser.MatchPattern);
+					Match match;
+					if ((match = func("^transferSignalStd_(\\d+)$")).Success)
+					{
+						// Group 1 holds only digits, so the whitespace TrimEnd leaves "TSS" plus
+						// the number.
+						result = ("TSS" + match.Groups[1].Value).TrimEnd(Array.Empty<char>());
+					}
+					else if (func("^transferSignalExt_")
+.Success)
+					{
+						// Only the prefix is tested, so every name starting with it maps to this
+						// one label.
+						result = "ExtendedTransferSignal";
+					}
+					else if ((match = func("^channel_(\\d+)_default(_(\\d+)_.*)?$")).Success)
+					{
+						// Traced example: "channel_4_default_2_x" gives group 1 "4", group 2
+						// "_2_x" and group 3 "2", so the label is the prefix followed by
+						// "4-_2_x-2cd". Without the optional tail, as in "channel_4_default", only
+						// the prefix and "4" remain.
+						result = "デフォルトCH" + match.Groups[1].Value + (match.Groups[2].Success ? "-" + match.Groups[2].Value + "-" + match.Groups[3].Value + "cd" : string.Empty);
+					}
+					else if ((match = func("^(channel_(\\d+))__(.+)$")).Success)
+					{
+						// Group 1 is the whole "channel_N" text and group 2 is N. For
+						// "channel_7__foo" the label ends in "channel_7-7", and the part after the
+						// double underscore is not used.
+						result = "願示CH" + match.Groups[1].Value + "-" + match.Groups[2].Value;
+					}
+					else if ((match = func("^(SIG-BAR|HOMAREA|PEDLIGHT)-default$")).Success)
+					{
+						result = "デフォルト" + match.Groups[1].Value;
+					}
+					else if ((match = func("^(DVT-BEEP|DVT-Vibration)-default$")).Success)
+					{
+						result = "default" + match.Groups[1].Value;
+					}
+					else if ((match = func("^HOMAREA-AutoBusStop-姫路.*_(\\d+)_(\\d+)_\\d+s$")).Success)
+					{
+						// The two captured numbers come before the final "_<n>s" suffix; a name
+						// ending in "_30_2_10s" yields a label ending in "30cd-2".
+						result = "自動走行バス実験設定-" + match.Groups[1].Value + "cd-" + match.Groups[2].Value;
+					}
+					else if ((match = func("^DVT-BEEP__DVTBeep_avoid_conflict$")).Success)
+					{
+						// This pattern has no capture group, so Groups[1].Value is empty and the
+						// label is the fixed text alone.
+						result = "DVT-BEEP-互いに衝突しない" + match.Groups[1].Value;
+					}
+					else if ((match = func("^VTF_DynamicSpeedControl_示あり_國定$")).Success)
+					{
+						// As above, there is no group 1 here, so the label is the fixed text.
+						result = "動的速度制御-示あり" + match.Groups[1].Value;
+					}
+					else
+					{
+						result = parser.Text;
+					}
+				}
+				return result;
+			}
+		}
+
+		/// <summary>
+		/// Sections are looked up in the static aiob by kind, so every control instance shares the
+		/// same section objects.
+		/// </summary>
+		internal static NetworkBrowserControl.BrowserSection GetEditor(NetworkObjectKind kind)
+		{
+			return NetworkBrowserControl.aiob[kind];
+		}
+
+		private NetworkBrowserControl.BrowserSection GetCurrentEditor()
+		{
+			return NetworkBrowserControl.aiob[this.currentEditorKey];
+		}
+
+		/// <summary>
+		/// Puts the typed provider and location selector inside a CellValueSource&lt;T&gt; so the
+		/// section's untyped count, list and convert delegates reach typed data. With no predicate
+		/// given, a type test for T is used, cached once per T in TypeCache&lt;T&gt;. With no item
+		/// selector the provider's own list is used, sorting defaults to "Name", and a text
+		/// formatter is made only when textSelector is supplied.
+		/// </summary>
+		private static NetworkBrowserControl.BrowserSection CreateSection<T>(NetworkObjectKind kind, string header, NetworkElementProvider<T> source, string title, DrawStyle fill, AlignmentMode alignment, Func<NetworkBrowserControl, IEnumerable<ColumnSpec>> columnsSelector, Func<T, object[]> textSelector, NetworkBrowserControl.ColumnHandler columnHandler, Action<ObjectPanel> colorRules, Func<VHelper.VISSIMNetwork, T, TimedSample2> locationSelector, Func<NetworkBrowserControl, IEnumerable> itemsSelector, Func<object, bool> predicate, bool flag, string[] sortProperties, Func<Brush> brushFactory, Action<NetworkBrowserControl, bool> onSetFlag, Func<NetworkBrowserControl, FrameworkElement[]> extraElements) where T :  class, INumberedItem
+		{
+			NetworkBrowserControl.CellValueSource<T> valueSource = new NetworkBrowserControl.CellValueSource<T>();
+			valueSource.Source = source;
+			valueSource.ItemFactory = locationSelector;
+			return new NetworkBrowserControl.BrowserSection
+			{
+				Kind = kind,
+				Header = header,
+				Source = valueSource.Source,
+				Title = title,
+				Fill = fill,
+				BrushFactory = brushFactory,
+				akat = alignment,
+				OnSetFlag = onSetFlag,
+				akag = extraElements,
+				Predicate = (predicate ?? ((NetworkBrowserControl.TypeCache<T>.Predicate != null) ? NetworkBrowserControl.TypeCache<T>.Predicate : (NetworkBrowserControl.TypeCache<T>.Predicate = new Func<object, bool>(NetworkBrowserControl.TypeCache<T>.Instance.IsT0)))),
+				CountSelector = new Func<NetworkBrowserControl, int>(valueSource.CountItems),
+				akab = (itemsSelector ?? new Func<NetworkBrowserControl, IEnumerable>(valueSource.ListItems)),
+				akal = (sortProperties ?? new string[]
+				{
+					"Name"
+				}),
+				akam = columnsSelector,
+				akan = flag,
+				TextSelector = ((textSelector != null) ? NetworkBrowserControl.CreateValueFormatter<T>(textSelector) : null),
+				akas = columnHandler,
+				akar = colorRules,
+				akau = new Func<VHelper.VISSIMNetwork, object, TimedSample2>(valueSource.ConvertItem)
+			};
+		}
+
+		/// <summary>
+		/// Captures the selector in a scope object and returns an untyped formatter that ignores
+		/// nothing but the typing of its argument.
+		/// </summary>
+		private static Func<object, string> CreateValueFormatter<T>(Func<T, object[]> valuesSelector) where T :  class
+		{
+			NetworkBrowserControl.CellTextScope<T> scope = new NetworkBrowserControl.CellTextScope<T>();
+			scope.valuesSelector = valuesSelector;
+			return new Func<object, string>(scope.FormatCellText);
+		}
+
+		/// <summary>
+		/// The two conditions are wrapped in evaluators and applied together by ApplyColors each
+		/// time the returned action is run on a panel.
+		/// </summary>
+		private static Action<ObjectPanel> CreateColorRule(Expression<Func<bool>> firstCondition, Color firstColor, Expression<Func<bool>> secondCondition, Func<Color> secondColor)
+		{
+			NetworkBrowserControl.ColorRuleBuilder builder = new NetworkBrowserControl.ColorRuleBuilder();
+			builder.firstColor = firstColor;
+			builder.secondColorFunc = secondColor;
+			builder.firstBinding = new NetworkBrowserControl.ConditionEvaluator(firstCondition);
+			builder.ajce = new NetworkBrowserControl.ConditionEvaluator(secondCondition);
+			return new Action<ObjectPanel>(builder.ApplyColors);
+		}
+
+		/// <summary>
+		/// Gives the panel getter/setter pairs for object visibility, object colour and label
+		/// settings. Each delegate is created on first use and then reused from the static cache,
+		/// so repeated calls allocate nothing new.
+		/// </summary>
+		private static void ApplyColorRules(ObjectPanel panel)
+		{
+			panel.SetShowObjectsAccessors((NetworkBrowserControl.DelegateCache.GetBoolA != null) ? NetworkBrowserControl.DelegateCache.GetBoolA : (NetworkBrowserControl.DelegateCache.GetBoolA = new Func<bool>(NetworkBrowserControl.DelegateCache.Instance.autl)), (NetworkBrowserControl.DelegateCache.SetBoolA != null) ? NetworkBrowserControl.DelegateCache.SetBoolA : (NetworkBrowserControl.DelegateCache.SetBoolA = new Action<bool>(NetworkBrowserControl.DelegateCache.Instance.ajug)));
+			// No colour setter is passed here, only a getter and the "CornerRadius" argument.
+			panel.SetObjectColorAccessors((NetworkBrowserControl.DelegateCache.GetColorA != null) ? NetworkBrowserControl.DelegateCache.GetColorA : (NetworkBrowserControl.DelegateCache.GetColorA = new Func<Color>(NetworkBrowserControl.DelegateCache.Instance.autm)), null, "CornerRadius");
+			panel.SetLabelAccessors((NetworkBrowserControl.DelegateCache.ajnd != null) ? NetworkBrowserControl.DelegateCache.ajnd : (NetworkBrowserControl.DelegateCache.ajnd = new Func<bool>(NetworkBrowserControl.DelegateCache.Instance.ajuh)), (NetworkBrowserControl.DelegateCache.SetBoolB != null) ? NetworkBrowserControl.DelegateCache.SetBoolB : (NetworkBrowserControl.DelegateCache.SetBoolB = new Action<bool>(NetworkBrowserControl.DelegateCache.Instance.ajuh)), (NetworkBrowserControl.DelegateCache.GetBoolC != null) ? NetworkBrowserControl.DelegateCache.GetBoolC : (NetworkBrowserControl.DelegateCache.GetBoolC = new Func<bool>(NetworkBrowserControl.DelegateCache.Instance.ajui)), (NetworkBrowserControl.DelegateCache.ajng != null) ? NetworkBrowserControl.DelegateCache.ajng : (NetworkBrowserControl.DelegateCache.ajng = new Action<bool>(NetworkBrowserControl.DelegateCache.Instance.ajui)), (NetworkBrowserControl.DelegateCache.GetColorB != null) ? NetworkBrowserControl.DelegateCache.GetColorB : (NetworkBrowserControl.DelegateCache.GetColorB = new Func<Color>(NetworkBrowserControl.DelegateCache.Instance.auto)), (NetworkBrowserControl.DelegateCache.SetColorA != null) ? NetworkBrowserControl.DelegateCache.SetColorA : (NetworkBrowserControl.DelegateCache.SetColorA = new Action<Color>(NetworkBrowserControl.DelegateCache.Instance.ajug)));
+		}
+
+		/// <summary>
+		/// The selection-committed notification is raised only when changed is true; false does
+		/// nothing.
+		/// </summary>
+		private static void RefreshOnChange(NetworkBrowserControl control, bool changed)
+		{
+			checked
+			{
+				if (changed)
+				{
+					control.RaiseSelectionCommitted();
+				}
+			}
+		}
+
+		/// <summary>
+		/// A route choice maps to its bounding rectangle as a zone, and a vehicle input maps to the
+		/// point at StartDistance along its start link. Any other object, or an input whose start
+		/// link is not in the network, gives null, so callers must handle a null location.
+		/// </summary>
+		private static TimedSample2 GetItemLocation(VHelper.VISSIMNetwork network, object item)
+		{
+			checked
+			{
+				RouteChoice route = item as RouteChoice;
+				TimedSample2 result;
+				if (route != null)
+				{
+					result = new TimedSample2
+					{
+						Zone = new Rect?(network.GetBounds(route))
+					};
+				}
+				else
+				{
+					VehicleInput2 input = item as VehicleInput2;
+					LinkModel road;
+					if (input != null && network.TryGetRoad(input.StartLinkID, out road))
+					{
+						result = new TimedSample2
+						{
+							Position = new Point?(road.GetPointAtDistance(input.StartDistance))
+						};
+					}
+					else
+					{
+						result = null;
+					}
+				}
+				return result;
+			}
+		}
+
+		/// <summary>
+		/// Both links must resolve in the network, otherwise the result is null.
+		/// </summary>
+		private static TimedSample2 GetLinkConnectionLocation(VHelper.VISSIMNetwork network, LinkSettings connection)
+		{
+			checked
+			{
+				NetworkBrowserControl.LaneRangeScope scope = new NetworkBrowserControl.LaneRangeScope();
+				TimedSample2 result;
+				LinkModel link;
+				LinkModel link2;
+				if (!network.TryGetRoad(connection.Link1, out link) || !network.TryGetRoad(connection.Link2, out link2))
+				{
+					result = null;
+				}
+				else
+				{
+					// The tuple holds two parallel per-lane lists, Item1 and Item2, read below as
+					// the start and end of each lane's span.
+					scope.ajel = RoadGeometry.GetLaneSpanBounds(link, link2);
+					// FirstOrDefault yields 0 when no lane index passes IsLaneInRange, so lane 0
+					// is used in that case.
+					int num = Enumerable.FirstOrDefault<int>(Enumerable.Range(0, scope.ajel.Item1.Count), new Func<int, bool>(scope.IsLaneInRange));
+					// A span with end greater than start gives its midpoint on Link1: 10 to 30
+					// gives 20. An empty or reversed span, such as 30 to 30, falls back to half of
+					// Link1's length, so a length of 80 gives 40.
+					result = TimedSample2.Create(connection.Link1, (scope.ajel.Item2[num] > scope.ajel.Item1[num]) ? (scope.ajel.Item1[num] + scope.ajel.Item2[num]) / 2.0 : (link.Length / 2.0));
+				}
+				return result;
+			}
+		}
+
+		/// <summary>
+		/// The busy indicator is requested only when showBusy is true and aipe is set; the reload
+		/// methods below all pass false.
+		/// </summary>
+		private NetworkBrowserControl.BusyScope CreateBusyScope(bool showBusy)
+		{
+			return new NetworkBrowserControl.BusyScope(this, showBusy && this.aipe);
+		}
+
+		/// <summary>
+		/// Creates the five binders stored in aioc to aiog, so it must run before any Reload method
+		/// uses them. Grid binders pull items from their own source with a filter and key selector.
+		/// The two list binders instead show the children of the parent rows handed to them through
+		/// UpdateItems.
+		/// </summary>
+		private void InitializeBrowsers()
+		{
+			NetworkBrowserControl control = this;
+			NetworkBrowserControl.FilteredGridBinder<VISSIMSignalController, long> signalBinder = new NetworkBrowserControl.FilteredGridBinder<VISSIMSignalController, long>();
+			signalBinder.Grid = this.aivo;
+			signalBinder.CountLabel = this.signalControllerLabel;
+			signalBinder.SingularLabel = "CellEditWidthSample_IdOnly";
+			signalBinder.PluralLabel = "CellEditWidthSample_IdOnly";
+			signalBinder.ItemSource = new Func<IEnumerable<VISSIMSignalController>>(this.GetSignalControllers);
+			signalBinder.SortPropertyNames = new string[]
+			{
+				"Name"
+			};
+			signalBinder.FilterMatcher = new Func<VISSIMSignalController, string, bool>(NetworkBrowserControl.MatchesSignalFilter);
+			Func<VISSIMSignalController, long> signalKeySelector;
+			// The key selector is taken from the shared cache and created only on the first call.
+			if ((signalKeySelector = NetworkBrowserControl.DelegateCache.SignalControllerKeyB) == null)
+			{
+				signalKeySelector = (NetworkBrowserControl.DelegateCache.SignalControllerKeyB = new Func<VISSIMSignalController, long>(NetworkBrowserControl.DelegateCache.Instance.ajuh));
+			}
+			signalBinder.KeySelector = signalKeySelector;
+			control.aioc = signalBinder;
+			NetworkBrowserControl control2 = this;
+			NetworkBrowserControl.FilteredGridBinder<VehicleInputBrowserGroup, string> inputBinder = new NetworkBrowserControl.FilteredGridBinder<VehicleInputBrowserGroup, string>();
+			inputBinder.Grid = this.VehicleInputsGrid;
+			inputBinder.CountLabel = this.vehicleGroupLabel;
+			inputBinder.SingularLabel = "CellEditWidthSample_NameOnly";
+			inputBinder.PluralLabel = "CellEditWidthSample_NameOnly";
+			inputBinder.ItemSource = new Func<IEnumerable<VehicleInputBrowserGroup>>(this.GetVehicleInputGroups);
+			// Input groups sort by AllBrowserName first and then by Name within equal values.
+			inputBinder.SortPropertyNames = new string[]
+			{
+				"AllBrowserName",
+				"Name"
+			};
+			inputBinder.FilterMatcher = new Func<VehicleInputBrowserGroup, string, bool>(NetworkBrowserControl.MatchesInputGroupFilter);
+			Func<VehicleInputBrowserGroup, string> inputKeySelector;
+			if ((inputKeySelector = NetworkBrowserControl.DelegateCache.InputGroupLabel) == null)
+			{
+				inputKeySelector = (NetworkBrowserControl.DelegateCache.InputGroupLabel = new Func<VehicleInputBrowserGroup, string>(NetworkBrowserControl.DelegateCache.Instance.ajug));
+			}
+			inputBinder.KeySelector = inputKeySelector;
+			control2.aiod = inputBinder;
+			NetworkBrowserControl control3 = this;
+			// This binder has no item source of its own; its rows come from ChildSelector applied
+			// to the groups passed in OnVehicleInputsLoaded.
+			NetworkBrowserControl.FilteredListBinder<VehicleInputBrowserGroup, VehicleInputIntervalBrowserRow> intervalBinder = new NetworkBrowserControl.FilteredListBinder<VehicleInputBrowserGroup, VehicleInputIntervalBrowserRow>();
+			intervalBinder.Grid = this.aiva;
+			intervalBinder.ChildSelector = (NetworkBrowserControl.DelegateCache.InputGroupIntervals ?? (NetworkBrowserControl.DelegateCache.InputGroupIntervals = new Func<VehicleInputBrowserGroup, IEnumerable<VehicleInputIntervalBrowserRow>>(NetworkBrowserControl.DelegateCache.Instance.autr)));
+			intervalBinder.SortPropertyNames = new string[]
+			{
+				"IntervalBrowserName",
+				"StartTime",
+				"EndTime"
+			};
+			intervalBinder.CountLabel = this.vehicleIntervalLabel;
+			intervalBinder.EmptyLabel = "IntervalCell-Time";
+			// SingleItemLabel gives the caption text for a lone parent group, and CountFormat is
+			// the label key used for the count.
+			intervalBinder.SingleItemLabel = (NetworkBrowserControl.DelegateCache.InputGroupName ?? (NetworkBrowserControl.DelegateCache.InputGroupName = new Func<VehicleInputBrowserGroup, string>(NetworkBrowserControl.DelegateCache.Instance.ajuh)));
+			intervalBinder.CountFormat = "IntervalCell-MaxOfAllStr";
+			intervalBinder.VisibleCountLabel = this.vehicleIntervalCountLabel;
+			intervalBinder.SingularLabel = "CellEditLineEditBox";
+			intervalBinder.ajks = "IntervalCell-AllButton";
+			control3.aioe = intervalBinder;
+			NetworkBrowserControl control4 = this;
+			NetworkBrowserControl.FilteredGridBinder<TrafficCompositionBrowserRow, int> compositionBinder = new NetworkBrowserControl.FilteredGridBinder<TrafficCompositionBrowserRow, int>();
+			compositionBinder.Grid = this.aivg;
+			compositionBinder.CountLabel = this.compositionLabel;
+			compositionBinder.SingularLabel = "CellEditWidthSample_FIDAndName";
+			compositionBinder.PluralLabel = "CellEditWidthSample_FIDOnly";
+			compositionBinder.ItemSource = new Func<IEnumerable<TrafficCompositionBrowserRow>>(this.BuildTrafficCompositionRows);
+			compositionBinder.SortPropertyNames = new string[]
+			{
+				"Name"
+			};
+			compositionBinder.FilterMatcher = new Func<TrafficCompositionBrowserRow, string, bool>(NetworkBrowserControl.MatchesCompositionFilter);
+			Func<TrafficCompositionBrowserRow, int> compositionKeySelector;
+			if ((compositionKeySelector = NetworkBrowserControl.DelegateCache.CompositionRowOrder) == null)
+			{
+				compositionKeySelector = (NetworkBrowserControl.DelegateCache.CompositionRowOrder = new Func<TrafficCompositionBrowserRow, int>(NetworkBrowserControl.DelegateCache.Instance.ajug));
+			}
+			compositionBinder.KeySelector = compositionKeySelector;
+			control4.aiof = compositionBinder;
+			NetworkBrowserControl control5 = this;
+			// Mirrors the interval binder: relative-flow rows are the children of the composition
+			// rows.
+			NetworkBrowserControl.FilteredListBinder<TrafficCompositionBrowserRow, TrafficCompositionRelativeFlowBrowserRow> flowBinder = new NetworkBrowserControl.FilteredListBinder<TrafficCompositionBrowserRow, TrafficCompositionRelativeFlowBrowserRow>();
+			flowBinder.Grid = this.compositionFlowGrid;
+			flowBinder.ChildSelector = (NetworkBrowserControl.DelegateCache.CompositionRelativeRows ?? (NetworkBrowserControl.DelegateCache.CompositionRelativeRows = new Func<TrafficCompositionBrowserRow, IEnumerable<TrafficCompositionRelativeFlowBrowserRow>>(NetworkBrowserControl.DelegateCache.Instance.autu)));
+			flowBinder.SortPropertyNames = new string[]
+			{
+				"RFlowBrowserName",
+				"TimeIntervalStr"
+			};
+			flowBinder.CountLabel = this.compositionFlowLabel;
+			flowBinder.EmptyLabel = "PerInterval-Cell";
+			flowBinder.SingleItemLabel = (NetworkBrowserControl.DelegateCache.CompositionRowLabel ?? (NetworkBrowserControl.DelegateCache.CompositionRowLabel = new Func<TrafficCompositionBrowserRow, string>(NetworkBrowserControl.DelegateCache.Instance.autv)));
+			flowBinder.CountFormat = "PerInterval-MaxOfAllStr";
+			flowBinder.VisibleCountLabel = this.aivi;
+			flowBinder.SingularLabel = "CellEditLineEditBox";
+			flowBinder.ajks = "PerInterval-AllButton";
+			control5.aiog = flowBinder;
+		}
+
+		/// <summary>
+		/// The signal binder reloads with the trimmed search text and no completion callback.
+		/// Signal groups, count text and visibility follow. Routing listeners are notified only
+		/// when notifyRouting is true, while selection-committed is always raised.
+		/// </summary>
+		private void ReloadSignalControllers(bool reload, bool notifyRouting)
+		{
+			using (NetworkBrowserControl.BusyScope busyScope = this.CreateBusyScope(false))
+			{
+				this.aioc.ajht(reload, this.airi.Text.Trim(), null);
+			}
+			this.RefreshSignalGroups();
+			this.aioc.UpdateCountText(this.airo);
+			this.UpdateElementVisibility();
+			checked
+			{
+				if (notifyRouting)
+				{
+					this.RaiseRoutingChanged();
+				}
+				this.RaiseSelectionCommitted();
+			}
+		}
+
+		private void ReloadVehicleInputs(bool reload)
+		{
+			// Pending edits in both input grids are committed before their rows are reloaded.
+			DataGridEdits.CommitEdits(this.VehicleInputsGrid);
+			DataGridEdits.CommitEdits(this.aiva);
+			using (NetworkBrowserControl.BusyScope busyScope = this.CreateBusyScope(false))
+			{
+				this.aiod.ajht(reload, this.airi.Text.Trim(), new Action<IList<VehicleInputBrowserGroup>>(this.OnVehicleInputsLoaded));
+			}
+			this.aiod.UpdateCountText(this.airo);
+			this.UpdateElementVisibility();
+			this.RaiseSelectionCommitted();
+		}
+
+		/// <summary>
+		/// Runs as the reload callback: it commits interval edits, rebuilds the options for aivd,
+		/// then hands the new groups to the interval binder so the child list follows them.
+		/// </summary>
+		private void OnVehicleInputsLoaded(IList<VehicleInputBrowserGroup> groups)
+		{
+			DataGridEdits.CommitEdits(this.aiva);
+			this.aivd.ItemsSource = this.BuildVehicleTypeOptions();
+			this.aioe.UpdateItems(groups);
+		}
+
+		/// <summary>
+		/// Uses the same busy, count, visibility and notification steps as the other reloads, with
+		/// the composition binder.
+		/// </summary>
+		private void ReloadCompositions(bool reload)
+		{
+			using (NetworkBrowserControl.BusyScope busyScope = this.CreateBusyScope(false))
+			{
+				this.aiof.ajht(reload, this.airi.Text.Trim(), new Action<IList<TrafficCompositionBrowserRow>>(this.OnVehicleInputsLoaded));
+			}
+			this.aiof.UpdateCountText(this.airo);
+			this.UpdateElementVisibility();
+			this.RaiseSelectionCommitted();
+		}
+
+		/// <summary>
+		/// Adds the handler without a lock. The compare-exchange succeeds only if aioh still holds
+		/// the value read, and otherwise the loop retries with the newer value, so concurrent
+		/// subscribers are not lost.
+		/// </summary>
+		internal void AddConflictMarkersChanged(EventHandler<LinkIdsEventArgs> handler)
+		{
+			EventHandler<LinkIdsEventArgs> eventHandler = this.aioh;
+			for (;;)
+			{
+				EventHandler<LinkIdsEventArgs> eventHandler2 = eventHandler;
+				eventHandler = Interlocked.CompareExchange<EventHandler<LinkIdsEventArgs>>(ref this.aioh, (EventHandler<LinkIdsEventArgs>)Delegate.Combine(eventHandler2, handler), eventHandler2);
+				if (object.ReferenceEquals(eventHandler, eventHandler2))
+				{
+					break;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Same retry loop for removal; removing a handler that is not subscribed leaves the list
+		/// unchanged.
+		/// </summary>
+		internal void RemoveConflictMarkersChanged(EventHandler<LinkIdsEventArgs> handler)
+		{
+			EventHandler<LinkIdsEventArgs> eventHandler = this.aioh;
+			for (;;)
+			{
+				EventHandler<LinkIdsEventArgs> eventHandler2 = eventHandler;
+				eventHandler = Interlocked.CompareExchange<EventHandler<LinkIdsEventArgs>>(ref this.aioh, (EventHandler<LinkIdsEventArgs>)Delegate.Remove(eventHandler2, handler), eventHandler2);
+				if (object.ReferenceEquals(eventHandler, eventHandler2))
+				{
+					break;
+				}
+			}
+		}
+
+		/// <summary>
+		/// The wirer object holds this control for its menu and command callbacks. Paste items and
+		/// separators are inserted at the top of the existing context menus, and each menu's Opened
+		/// event refreshes its items. The Loaded event triggers a refresh, and columns are bound
+		/// last.
+		/// </summary>
+		private void WireGridEvents()
+		{
+			NetworkBrowserControl.GridEventWirer wirer = new NetworkBrowserControl.GridEventWirer();
+			wirer.ajig = this;
+			this.aist.BeginningEdit += new EventHandler<DataGridBeginningEditEventArgs>(this.OnBeginningEdit);
+			this.aist.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(this.OnCellEditEnding);
+			this.aist.PreviewKeyDown += new KeyEventHandler(this.OnPreviewDelete);
+			this.vehicleGroupNameColumn.Binding = new Binding("Name")
+			{
+				Mode = BindingMode.TwoWay,
+				Converter = NetworkBrowserControl.BindingConverters.Instance
+			};
+			checked
+			{
+				Binding binding = new Binding("Link1Name")
+				{
+					Mode = BindingMode.TwoWay,
+					Converter = NetworkBrowserControl.BindingConverters.Instance,
+					StringFormat = "F1"
+				};
+				// Format "F1" shows one decimal place, so 12.345 displays as "12.3".
+				this.aivc.Binding = binding;
+				this.aivd.SelectedValueBinding = new Binding("Link2Behavior")
+				{
+					Mode = BindingMode.TwoWay,
+					Converter = NetworkBrowserControl.BindingConverters.Instance
+				};
+				// Clipboard copies read Link2Behavior directly, without the display converter.
+				this.aivd.ClipboardContentBinding = new Binding("Link2Behavior");
+				this.VehicleInputsGrid.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(this.OnInputNameEdited);
+				this.VehicleInputsGrid.PreviewKeyDown += new KeyEventHandler(this.HandleLinkDeleteKey);
+				this.aiva.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(this.aivy);
+				// Paste on the interval grid is routed through the wirer, which decides both
+				// whether the command can run and what it does.
+				this.aiva.CommandBindings.Add(new CommandBinding(ApplicationCommands.Paste, new ExecutedRoutedEventHandler(wirer.OnCommandExecuted), new CanExecuteRoutedEventHandler(wirer.OnCommandCanExecute)));
+				ContextMenu contextMenu = this.aist.ContextMenu;
+				this.aioj = new MenuItem
+				{
+					InputGestureText = "Ctrl+V"
+				};
+				this.aioj.Click += new RoutedEventHandler(wirer.OnCommandClick);
+				this.aiok = new Separator();
+				// Indices 0 and 1 place the paste item and its separator ahead of the menu's
+				// existing entries.
+				contextMenu.Items.Insert(0, this.aioj);
+				contextMenu.Items.Insert(1, this.aiok);
+				contextMenu.Opened += new RoutedEventHandler(wirer.UpdateEditMenu);
+				ContextMenu contextMenu2 = this.VehicleInputsGrid.ContextMenu;
+				wirer.MainMenuItem = new MenuItem
+				{
+					InputGestureText = "Ctrl+V"
+				};
+				wirer.MainMenuItem.Click += new RoutedEventHandler(wirer.OnEditClick);
+				contextMenu2.Items.Insert(0, wirer.MainMenuItem);
+				contextMenu2.Items.Insert(1, new Separator());
+				contextMenu2.Opened += new RoutedEventHandler(wirer.UpdateMainMenu);
+				wirer.SecondaryMenuItem = new MenuItem();
+				wirer.SecondaryMenuItem.Click += new RoutedEventHandler(wirer.ajin);
+				// Insert at index 2 requires the composition menu to already hold at least two
+				// items, or ItemCollection.Insert throws.
+				this.CompositionGrid.ContextMenu.Items.Insert(2, wirer.SecondaryMenuItem);
+				this.CompositionGrid.ContextMenu.Opened += new RoutedEventHandler(wirer.UpdateSecondaryMenu);
+				this.Loaded += new EventHandler(wirer.OnRefreshRequested);
+				this.BindColumns();
+			}
+		}
+
+		/// <summary>
+		/// Null gives "NoSelection"; otherwise a SegmentProfile is labelled "Link" and anything
+		/// else "Connector", followed by the ID in the current culture, so ID 42 on a segment gives
+		/// "Link42".
+		/// </summary>
+		private static string DescribeRoad(LinkModel road)
+		{
+			string result;
+			if (road == null)
+			{
+				result = "NoSelection";
+			}
+			else
+			{
+				result = ((road is SegmentProfile) ? "Link" : "Connector") + road.ID.ToString(CultureInfo.CurrentCulture);
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Returns a lazily enumerated sequence bound to this control; nothing is produced until it
+		/// is enumerated.
+		/// </summary>
+		private IEnumerable<ColumnSpec> GetRoadRowSources()
+		{
+			checked
+			{
+				return new NetworkBrowserControl.ReportSectionEnumerator(-2)
+				{
+					ajzl = this
+				};
+			}
+		}
+
+		/// <summary>
+		/// The preview handler sees the press first. The second handler is registered with
+		/// handledEventsToo set to true, so pending selection is flushed even when the grid marks
+		/// the event handled.
+		/// </summary>
+		private void AttachMouseSelection(DataGrid grid, Action onComplete)
+		{
+			NetworkBrowserControl.GridMouseSelector selector = new NetworkBrowserControl.GridMouseSelector();
+			selector.ajag = grid;
+			selector.onComplete = onComplete;
+			selector.owner = this;
+			selector.pendingItems = null;
+			selector.ajak = null;
+			selector.ajal = null;
+			selector.ajam = new Action<List<object>>(selector.SyncSelection);
+			selector.ajag.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(selector.ajap);
+			selector.ajag.AddHandler(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(selector.FlushPendingSelection), true);
+		}
+
+		/// <summary>
+		/// Tests start itself first, then walks up, using the visual tree for Visual and Visual3D
+		/// nodes and the logical tree for others, such as content elements. The walk stops before
+		/// stopAt or at the root and returns null when no T is found.
+		/// </summary>
+		private static T FindVisualAncestor<T>(DependencyObject start, DependencyObject stopAt) where T : DependencyObject
+		{
+			while (start != null && start != stopAt)
+			{
+				if (start is T)
+				{
+					return (T)((object)start);
+				}
+				start = (((start is Visual) || (start is Visual3D)) ? VisualTreeHelper.GetParent(start) : LogicalTreeHelper.GetParent(start));
+			}
+			return default(T);
+		}
+
+		/// <summary>
+		/// The returned handler carries the key selector and edit action in a scope object tied to
+		/// this control.
+		/// </summary>
+		private Action<DataGridCellEditEndingEventArgs> CreateCellEditHandler<T>(Func<T, long> keySelector, Action<T, List<long>, DataGridCellEditEndingEventArgs> editAction) where T : class
+		{
+			NetworkBrowserControl.EditHandlerScope<T> scope = new NetworkBrowserControl.EditHandlerScope<T>();
+			scope.editAction = editAction;
+			scope.owner = this;
+			scope.keySelector = keySelector;
+			return new Action<DataGridCellEditEndingEventArgs>(scope.aiyo);
+		}
+
+		private Action<DataGridCellEditEndingEventArgs> CreateRoadCellEditHandler(Action<LinkModel, List<long>, DataGridCellEditEndingEventArgs> editAction)
+		{
+			return this.CreateCellEditHandler<LinkModel>((NetworkBrowserControl.DelegateCache.LinkKeyA ?? (NetworkBrowserControl.DelegateCache.LinkKeyA = new Func<LinkModel, long>(NetworkBrowserControl.DelegateCache.Instance.ajug))), editAction);
+		}
+
+		/// <summary>
+		/// The text is parsed as an integer in the current culture, and an unparsable value only
+		/// shows a status message. A single-row edit equal to the current lane count is a no-op.
+		/// Otherwise the keys are resolved and filtered into links. If the count is at least 1 and
+		/// those links pass the any/all checks, a per-link map keyed by link id is applied. Every
+		/// other case, including "0", goes through RunOnDispatcher.
+		/// </summary>
+		private void ApplyLaneCountEdit(LinkModel road, List<long> ids, DataGridCellEditEndingEventArgs e)
+		{
+			checked
+			{
+				NetworkBrowserControl.CellEditHandler handler = new NetworkBrowserControl.CellEditHandler();
+				handler.owner = this;
+				handler.keys = ids;
+				string text = ((TextBox)e.EditingElement).Text.Trim();
+				bool flag = !int.TryParse(text, NumberStyles.Integer, CultureInfo.CurrentCulture, out handler.index);
+				if (flag)
+				{
+					this.RaiseStatusMessage("値が無効です");
+				}
+				else
+				{
+					bool flag2 = handler.keys.Count == 1 && handler.index == road.NumofLanes;
+					if (!flag2)
+					{
+						List<LinkModel> list = Enumerable.ToList<LinkModel>(Enumerable.Where<LinkModel>(Enumerable.Select<long, LinkModel>(handler.keys, new Func<long, LinkModel>(handler.ajbj)), NetworkBrowserControl.DelegateCache.LinkFilterA ?? (NetworkBrowserControl.DelegateCache.LinkFilterA = new Func<LinkModel, bool>(NetworkBrowserControl.DelegateCache.Instance.autw))));
+						bool flag3 = handler.index >= 1 && Enumerable.Any<LinkModel>(list, new Func<LinkModel, bool>(handler.ajbj)) && Enumerable.All<LinkModel>(list, new Func<LinkModel, bool>(handler.ajbk));
+						if (flag3)
+						{
+							// Only links passing ajbl enter the map, and each link id must be
+							// unique or ToDictionary throws.
+							this.ApplyVehicleTypeMap(Enumerable.ToDictionary<LinkModel, long, IList<int>>(Enumerable.Where<LinkModel>(list, new Func<LinkModel, bool>(handler.ajbl)), (NetworkBrowserControl.DelegateCache.LinkKeyB ?? (NetworkBrowserControl.DelegateCache.LinkKeyB = new Func<LinkModel, long>(NetworkBrowserControl.DelegateCache.Instance.ajuh))), new Func<LinkModel, IList<int>>(handler.ausu)));
+						}
+						else
+						{
+							this.RunOnDispatcher(new Func<NetworkEditor, ValidationResult>(handler.ajbj));
+						}
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Measures each text that passes the filter with the grid's typeface and DPI and returns
+		/// the widest. DefaultIfEmpty makes an empty input return 0.0 instead of letting Max throw.
+		/// </summary>
+		private double AddColumns(IEnumerable<string> texts)
+		{
+			checked
+			{
+				double result;
+				NetworkBrowserControl.TextWidthMeasurer measurer = new NetworkBrowserControl.TextWidthMeasurer();
+				measurer.ajer = this;
+				measurer.typeface = new Typeface(this.aist.FontFamily, this.aist.FontStyle, this.aist.FontWeight, this.aist.FontStretch);
+				measurer.ajes = VisualTreeHelper.GetDpi(this.aist).PixelsPerDip;
+				result = Enumerable.Max(Enumerable.DefaultIfEmpty<double>(Enumerable.Select<string, double>(Enumerable.Where<string>(texts, NetworkBrowserControl.DelegateCache.TextFilterA ?? (NetworkBrowserControl.DelegateCache.TextFilterA = new Func<string, bool>(NetworkBrowserControl.DelegateCache.Instance.ajug))), new Func<string, double>(measurer.ajet)), 0.0));
+				return result;
+			}
+		}
+
+		/// <summary>
+		/// Returns 1 only when a network is loaded and its ShortDistanceUnit is 1; a missing
+		/// network gives 0.
+		/// </summary>
+		private int GetDistanceUnitIndex()
+		{
+			VHelper.VISSIMNetwork network = this.aiow;
+			int result;
+			if (network != null && network.ShortDistanceUnit == 1)
+			{
+				result = 1;
+			}
+			else
+			{
+				result = 0;
+			}
+			return result;
+		}
+
+		private string GetDistanceUnitLabel()
+		{
+			return UnitConverter.ShortDistanceLabel(this.GetDistanceUnitIndex());
+		}
+
+		/// <summary>
+		/// The factory is created on first request and reused afterwards.
+		/// </summary>
+		private NetworkBrowserControl.ContextMenuFactory GetContextMenuFactory()
+		{
+			return this.aioi ?? (this.aioi = new NetworkBrowserControl.ContextMenuFactory(new Func<int>(this.GetPrecision)));
+		}
+
+		private IEnumerable<ColumnSpec> GetLinkRowSources()
+		{
+			checked
+			{
+				return new NetworkBrowserControl.CompositionRowSource(-2)
+				{
+					ajdq = this
+				};
+			}
+		}
+
+		private Style CreateRowStyle()
+		{
+			return GridColumnFactory2.CreateRowStyle(new Binding("Name"), null, "IntervalCell-AllButton", this.GetCellStyle(), false);
+		}
+
+		/// <summary>
+		/// Despite its name, this sets read-only state: a column with no spec, or whose spec has no
+		/// cell-edit-ending handling, becomes read-only.
+		/// </summary>
+		private void GetSelectedItems()
+		{
+			checked
+			{
+				foreach (DataGridColumn dataGridColumn in this.aist.Columns)
+				{
+					ColumnSpec spec = this.GetSpec(dataGridColumn);
+					dataGridColumn.IsReadOnly = spec == null || !spec.HasCellEditEnding();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Merges the network's link behavior types, as an id-to-name map, with the type ids the
+		/// links actually use. Without a network both arguments are null.
+		/// </summary>
+		private IList<NetworkBrowserControl.TypeOption> GetLinkBehaviorTypeOptions()
+		{
+			VHelper.VISSIMNetwork network = this.aiow;
+			Dictionary<int, string> optionDict = (network != null) ? Enumerable.ToDictionary<KeyValuePair<int, VehicleTypeMix>, int, string>(network.LinkBehaviorTypes, ((NetworkBrowserControl.DelegateCache.ajoc != null) ? NetworkBrowserControl.DelegateCache.ajoc : (NetworkBrowserControl.DelegateCache.ajoc = new Func<KeyValuePair<int, VehicleTypeMix>, int>(NetworkBrowserControl.DelegateCache.Instance.ajug))), ((NetworkBrowserControl.DelegateCache.ajod != null) ? NetworkBrowserControl.DelegateCache.ajod : (NetworkBrowserControl.DelegateCache.ajod = new Func<KeyValuePair<int, VehicleTypeMix>, string>(NetworkBrowserControl.DelegateCache.Instance.auup)))) : null;
+			VHelper.VISSIMNetwork network2 = this.aiow;
+			IEnumerable<int> optionTypes = (network2 != null) ? Enumerable.Select<LinkModel, int>(network2.LinkConnectorsDict.Values, ((NetworkBrowserControl.DelegateCache.LinkOrderA != null) ? NetworkBrowserControl.DelegateCache.LinkOrderA : (NetworkBrowserControl.DelegateCache.LinkOrderA = new Func<LinkModel, int>(NetworkBrowserControl.DelegateCache.Instance.autx)))) : null;
+			return this.MergeTypeOptions(optionDict, optionTypes);
+		}
+
+		/// <summary>
+		/// Same merge for display types and the display type ids used by links.
+		/// </summary>
+		private IList<NetworkBrowserControl.TypeOption> GetDisplayTypeOptions()
+		{
+			VHelper.VISSIMNetwork network = this.aiow;
+			Dictionary<int, string> optionDict = (network != null) ? Enumerable.ToDictionary<KeyValuePair<int, LegendStyle>, int, string>(network.DisplayTypes, ((NetworkBrowserControl.DelegateCache.KeyedOrderB != null) ? NetworkBrowserControl.DelegateCache.KeyedOrderB : (NetworkBrowserControl.DelegateCache.KeyedOrderB = new Func<KeyValuePair<int, LegendStyle>, int>(NetworkBrowserControl.DelegateCache.Instance.ajug))), ((NetworkBrowserControl.DelegateCache.ajog != null) ? NetworkBrowserControl.DelegateCache.ajog : (NetworkBrowserControl.DelegateCache.ajog = new Func<KeyValuePair<int, LegendStyle>, string>(NetworkBrowserControl.DelegateCache.Instance.auuq)))) : null;
+			VHelper.VISSIMNetwork network2 = this.aiow;
+			IEnumerable<int> optionTypes = (network2 != null) ? Enumerable.Select<LinkModel, int>(network2.LinkConnectorsDict.Values, ((NetworkBrowserControl.DelegateCache.LinkOrderB != null) ? NetworkBrowserControl.DelegateCache.LinkOrderB : (NetworkBrowserControl.DelegateCache.LinkOrderB = new Func<LinkModel, int>(NetworkBrowserControl.DelegateCache.Instance.auub)))) : null;
+			return this.MergeTypeOptions(optionDict, optionTypes);
+		}
+	}
+}

@@ -1,0 +1,635 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Views
+{
+    public sealed partial class NetworkMapView : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    {
+        private void SetStatusText(string a)
+        {
+            this.pendingNote = string.IsNullOrEmpty(a) ? a : System.Char.ToUpper(a[0], System.Globalization.CultureInfo.CurrentCulture).ToString() + a.Substring(1);
+            this.RefreshInfoPanel();
+        }
+        private void RefreshInfoPanel()
+        {
+            if (this.infoBorder == null) { return; }
+            this.TryGetSelectedDecision(out var a, out var b);
+            if (this.HasSelectedPoint())
+            {
+                this.infoBorder.Visibility = System.Windows.Visibility.Visible;
+                this.StatusTitle.Text = ResourceStrings.hpl(752036753);
+                this.DetailText.Text = this.pendingNote ?? string.Empty;
+                return;
+            }
+            if (this.ShowConnectorDetails() || this.ShowSelectionHeader() || this.UpdateInfoPanel() || this.UpdateInfoPanel2() || this.UpdateStatusPanel() || this.UpdateConflictPanel() || this.UpdateInfoPanel3())
+            {
+                return;
+            }
+            if (this.IsEditing())
+            {
+                var x = this.GetSelectedConnector();
+                this.infoBorder.Visibility = System.Windows.Visibility.Visible;
+                this.StatusTitle.Text = x == null ? ResourceStrings.hpl(752235653) : ((x is Connector ? ResourceStrings.hpl(752285956) : ResourceStrings.hpl(752228448)) + x.ID.ToString(System.Globalization.CultureInfo.CurrentCulture));
+                this.DetailText.Text = (this.defaultText ?? (x == null ? ResourceStrings.hpl(752036616) : ResourceStrings.hpl(752036750)));
+            }
+            else
+            {
+                var z = this.IsRouteModeActive() || (a != null);
+                this.infoBorder.Visibility = z ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+                if (!z) { return; }
+                this.StatusTitle.Text = b != null ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752035848), a.ID, b.ID, DescribeConnectorId(this.CurrentNetwork().GetLinkConnector(b.EndLinkID), b.EndLinkID)) : a != null ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752035894), a.ID, a.StartLinkID, a.Routes.Count == 1 ? ResourceStrings.hpl(752035866) : (a.Routes.Count.ToString() + ResourceStrings.hpl(752313940))) : ResourceStrings.hpl(752036050);
+                this.DetailText.Text = (this.pendingNote ?? this.DescribeLinkState(a, b));
+            }
+        }
+        private string DescribeLinkState(RoutingDecision a, LinkEnd b)
+        {
+            return this.IsRouteModeActive() ? (b != null ? ResourceStrings.hpl(752035939) : (a != null ? ResourceStrings.hpl(752036330) : ResourceStrings.hpl(752036217))) : ResourceStrings.hpl(752037605);
+        }
+        private string DescribeNearestLink(LinkLocation a)
+        {
+            var lxl = DescribeConnectorId(a.rce(), 0L) + ResourceStrings.hpl(752037385);
+            return lxl + (this.GetRouteNetwork()?.mqh(a.Distance) ?? a.Distance.ToString(ResourceStrings.hpl(752311845), System.Globalization.CultureInfo.CurrentCulture));
+        }
+        private static string DescribeConnectorId(VHelper.VISSIMLinkConnector a, long b)
+        {
+            return (a is Connector ? ResourceStrings.hpl(752117425) : ResourceStrings.hpl(752116045)) + (a?.ID ?? b).ToString(System.Globalization.CultureInfo.CurrentCulture);
+        }
+
+        private void PublishMessage(string a)
+        {
+            if (!string.IsNullOrEmpty(a)) { this.messageRaised?.Invoke(this, a); }
+            this.RefreshInfoPanel();
+        }
+        private void WireEventHandlers()
+        {
+            AppState.fai(new System.EventHandler(this.OnHostReset)); this.Loaded += new System.Windows.RoutedEventHandler(this.OnLoadedSubscribe); this.Unloaded += new System.Windows.RoutedEventHandler(this.OnUnloadedUnsubscribe);
+        }
+        private void OnHostReset(object a, System.EventArgs b)
+        {
+            this.ResetSelection2();
+            this.routeState.lec = -1;
+            this.RefreshOverlay();
+        }
+
+        internal bool IsEditing()
+        {
+            return this.isEditing;
+        }
+        private void SetEditing(bool a)
+        {
+            this.isEditing = a;
+        }
+        internal void AddEditingStartedHandler(System.EventHandler a)
+        {
+            var b = this.editingStarted;
+            System.EventHandler x;
+            do
+            {
+                x = b;
+                var d = (System.EventHandler)System.Delegate.Combine(x, a);
+                b = System.Threading.Interlocked.CompareExchange(ref this.editingStarted, d, x);
+            } while (b != x);
+        }
+        internal void RemoveEditingStartedHandler(System.EventHandler a)
+        {
+            var b = this.editingStarted;
+            System.EventHandler x;
+            do
+            {
+                x = b;
+                var d = (System.EventHandler)System.Delegate.Remove(x, a);
+                b = System.Threading.Interlocked.CompareExchange(ref this.editingStarted, d, x);
+            } while (b != x);
+        }
+        internal void StartEditing()
+        {
+            if (this.IsEditing() || this.GetRouteNetwork() == null) { return; }
+            this.EndEditMode();
+            this.StopViewMode();
+            this.CancelEditKind();
+            this.ExitEditMode();
+            this.DeactivateLinkMode();
+            this.StopPriorityEditing();
+            this.StopEditing2();
+            this.DeactivateBusMode();
+            this.HideSelectionOverlay();
+            this.xtz();
+            this.afzf().gip();
+            this.SetEditing(true);
+            this.RefreshOverlay();
+            this.RefreshToolChecks();
+            this.editingStarted?.Invoke(this, System.EventArgs.Empty);
+            this.Focus();
+        }
+        internal void StopEditing()
+        {
+            if (!this.IsEditing()) { return; }
+            this.ResetSelection2();
+            this.ResetRouteDraft();
+            this.SetEditing(false);
+            this.routeState.lec = -1;
+            this.MapView.Cursor = null;
+            this.RefreshOverlay();
+            this.RefreshToolChecks();
+        }
+
+        private VHelper.VISSIMLinkConnector GetSelectedConnector()
+        {
+            var a = AppState.fai();
+            return (a != 0L && !this.IsInfoVisible() && this.IsEditing()) ? this.CurrentNetwork()?.GetLinkConnector(a) : null;
+        }
+        private bool HasSelectedPoint()
+        {
+            return this.routeState.ldy >= 0;
+        }
+        private int FindNearestCenterPoint(System.Windows.Point a)
+        {
+            System.Windows.Point @do = default;
+            var x = this.GetSelectedConnector(); if (x?.CenterLinePoints == null) { return -1; }
+            var b = -1;
+            var d = 7.0;
+            for (var i = 0; i < x.CenterLinePoints.Count; i++)
+            {
+                if (!GeometryHelper2.hlq(x, i) || !this.OverlayLayer.TryTransformToAncestor(x.CenterLinePoints[i], out @do)) { continue; }
+                var xlx = (@do - a).Length;
+                if (xlx <= d)
+                {
+                    d = xlx; b = i;
+                }
+            }
+            return b;
+        }
+        private bool HandleMouseDown2(System.Windows.Input.MouseButtonEventArgs a)
+        {
+            var x = this.FindNearestCenterPoint(a.GetPosition(this.OverlayLayer)); if (x < 0) { return this.TrySelectConnector(a); }
+            this.Focus();
+            this.routeState.ldy = x; this.routeState.lea = this.GetSelectedConnector().CenterLinePoints[x];
+            this.dragStart = a.GetPosition(this.MapView); this.hasDragged = false;
+            this.MapView.CaptureMouse();
+            a.Handled = true;
+            this.UpdateStatusInfo(); this.RefreshOverlay();
+            return true;
+        }
+        private bool HandleMouseMove(System.Windows.Input.MouseEventArgs a)
+        {
+            var b = a.GetPosition(this.OverlayLayer); if (this.draggedConnector != null) { this.DragConnector(a, b); return true; }
+            if (this.HasSelectedPoint())
+            {
+                if (this.dragStart.HasValue && (a.GetPosition(this.MapView) - this.dragStart.Value).Length >= 5) { this.hasDragged = true; }
+                if (this.hasDragged && this.OverlayLayer.TryTransformToLocal(b, out var x))
+                {
+                    this.routeState.leb = GeometryHelper2.hlq(this.GetSelectedConnector(), this.routeState.ldy, b, 7.0, this.TryGetMapPoint); this.routeState.lea = this.routeState.leb >= 0 ? this.GetSelectedConnector().CenterLinePoints[this.routeState.leb] : x;
+                    this.UpdateStatusInfo(); this.RefreshOverlay();
+                }
+                return true;
+            }
+            if (a.LeftButton == System.Windows.Input.MouseButtonState.Pressed || this.GetSelectedConnector() == null) { return false; }
+            var d = this.FindNearestCenterPoint(b);
+            if (d != this.routeState.lec) { this.routeState.lec = d; this.RefreshOverlay(); }
+            if (d < 0) { return false; }
+            this.MapView.Cursor = System.Windows.Input.Cursors.SizeAll;
+            return true;
+        }
+        private bool HandleMouseUp(System.Windows.Input.MouseButtonEventArgs a)
+        {
+            if (this.draggedConnector != null) { this.CompleteConnectorDrag(a); return true; }
+            if (!this.HasSelectedPoint()) { return false; }
+            var b = this.hasDragged;
+            var x = this.GetSelectedConnector();
+            var d = this.routeState.ldy;
+            var i = this.routeState.leb;
+            var j = this.routeState.lea;
+            this.ResetSelection2();
+            a.Handled = true;
+            if (b && x != null && this.GetRouteNetwork() != null) { this.PublishMessage((i >= 0 ? this.GetRouteNetwork().mqh(x.ID, d, i) : this.GetRouteNetwork().mqh(x.ID, d, j)).aedi()); }
+            return true;
+        }
+        private bool TrySelectConnector(System.Windows.Input.MouseButtonEventArgs a)
+        {
+            if (!this.IsEditing() || this.GetRouteNetwork() == null || this.CurrentNetwork() == null || !this.CurrentNetwork().IsNewXMLFormat || a.ClickCount > 1) { return false; }
+            var b = a.GetPosition(this.OverlayLayer);
+            var x = this.FindLinkConnector(b, false);
+            if (x.afdb() || x.rce() is Connector || !this.OverlayLayer.TryTransformToLocal(b, out var @do)) { return false; }
+            this.Focus();
+            if (AppState.fai() != x.rce().ID) { this.ShowLinkIdAsync(x.rce().ID); }
+            this.draggedConnector = x.rce();
+            this.dragOffset = @do;
+            this.dragStart = a.GetPosition(this.MapView);
+            this.hasDragged = false;
+            this.MapView.CaptureMouse();
+            a.Handled = true;
+            return true;
+        }
+        private void DragConnector(System.Windows.Input.MouseEventArgs a, System.Windows.Point b)
+        {
+            if (this.dragStart.HasValue && (a.GetPosition(this.MapView) - this.dragStart.Value).Length >= 5) { this.hasDragged = true; }
+            if (!this.hasDragged || !this.OverlayLayer.TryTransformToLocal(b, out var x)) { return; }
+            var d = x - this.dragOffset;
+            this.routeState.ldz = d;
+            this.MapView.Cursor = System.Windows.Input.Cursors.SizeAll;
+
+            this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037500), this.draggedConnector.ID, this.FormatDistance(d.Length));
+            this.RefreshOverlay(); this.RefreshInfoPanel();
+        }
+        private void CompleteConnectorDrag(System.Windows.Input.MouseButtonEventArgs a)
+        {
+            var b = this.draggedConnector;
+            var x = this.hasDragged;
+            var d = this.routeState.ldz.GetValueOrDefault();
+            this.CancelConnectorDrag();
+            a.Handled = true;
+            if (x && b != null && this.GetRouteNetwork() != null) { var xlx = this.GetRouteNetwork().mqh(b.ID, d); this.PublishMessage(xlx.kqr() ? (xlx.aedi() + ResourceStrings.hpl(752337108)) : xlx.aedi()); }
+        }
+        private void CancelConnectorDrag()
+        {
+            if (this.draggedConnector == null) { return; }
+            this.draggedConnector = null;
+            this.routeState.ldz = null;
+            this.dragStart = null;
+            this.hasDragged = false;
+            if (this.MapView.IsMouseCaptured) { this.MapView.ReleaseMouseCapture(); }
+            this.MapView.Cursor = null;
+
+            this.pendingNote = null;
+            this.RefreshOverlay();
+        }
+        private void ResetSelection2()
+        {
+            this.CancelConnectorDrag();
+            if (!this.HasSelectedPoint()) { return; }
+            this.routeState.ldy = -1;
+            this.routeState.leb = -1;
+            this.dragStart = null;
+            this.hasDragged = false;
+            if (this.MapView.IsMouseCaptured) { this.MapView.ReleaseMouseCapture(); }
+
+            this.pendingNote = null;
+            this.RefreshOverlay();
+        }
+        private bool HandleEditKeyDown(System.Windows.Input.KeyEventArgs a)
+        {
+            //删除
+            if (a.Key == System.Windows.Input.Key.Delete && this.IsEditing() && System.Windows.Input.Keyboard.Modifiers == default && !this.InputBox.IsKeyboardFocusWithin && !this.HasSelectedPoint() && this.draggedConnector == null)
+            {
+                this.DeleteSelectedConnector(); a.Handled = true; return true;
+            }
+            if (a.Key != System.Windows.Input.Key.Escape || !this.IsEditing()) { return false; }
+            if (this.HasSelectedPoint() || this.draggedConnector != null) { this.ResetSelection2(); } else { this.StopEditing(); }
+            a.Handled = true; return true;
+        }
+        internal void DeleteSelectedConnector()
+        {
+            var a = AppState.fai(); if (a == 0L || this.GetRouteNetwork() == null) { this.PublishMessage(ResourceStrings.hpl(752037775)); return; }
+            this.ApplyLinkSelection(new[] { a });
+        }
+        internal void ShowLinkDialog(LinkSegment2 a, System.Windows.Point b)
+        {
+            if (a == null || this.GetRouteNetwork() == null || this.CurrentNetwork() == null) { return; }
+            var d = this.OverlayLayer.TryTransformToLocal(b, out var x) ? LinkLocation.rce(a, x).Distance : (a.Length / 2.0);
+            var i = this.GetRouteNetwork().mqh(a.ID, d, out var j);
+            if (i == null) { this.PublishMessage(j); return; }
+            var n = new LinkEditDialog(i, this.CurrentNetwork().ShortDistanceUnit == 1 ? 1 : 0, this.CurrentNetwork().LinkConnectorsDict.ContainsKey) { Owner = System.Windows.Window.GetWindow(this) };
+            if (!n.ShowDialog().GetValueOrDefault()) { return; }
+            var y = this.GetRouteNetwork().mqh(a.ID, n.ynn(), n.agfz(), n.agga());
+            if (y.kqr()) { this.ShowLinkIdAsync(a.ID); }
+            this.PublishMessage(y.aedi());
+        }
+        internal void HandleConnectorClick(VHelper.VISSIMLinkConnector a, System.Windows.Point b)
+        {
+            if (this.OverlayLayer.TryTransformToLocal(b, out var x)) { this.ReportConnectorAt(a, x); }
+
+        }
+        internal void ReportConnectorAt(VHelper.VISSIMLinkConnector a, System.Windows.Point b)
+        {
+            if (a == null || this.GetRouteNetwork() == null) { return; }
+            this.ShowLinkIdAsync(a.ID);
+            this.PublishMessage(this.GetRouteNetwork().mqh(a.ID, b).aedi());
+        }
+        internal void ShowLinkIdAsync(long a)
+        {
+            AppState.fai(a); AppState.fai(0); this.Dispatcher.BeginInvoke(new System.Action(() =>
+            {
+                AppState.xiw(a);
+                this.ApplyLinkSelection(new[] { a });
+            }), System.Windows.Threading.DispatcherPriority.ContextIdle);
+        }
+        private void UpdateStatusInfo()
+        {
+            var a = this.GetSelectedConnector(); if (a == null || !this.HasSelectedPoint()) { return; }
+            var b = this.routeState.ldy;
+            var x = GeometryHelper2.hlq(this.routeState);
+            var d = 0.0;
+            for (int i = 1; i < x.Count; i++) { d += (x[i] - x[i - 1]).Length; }
+            var j = (a is Connector ? ResourceStrings.hpl(752266253) : ResourceStrings.hpl(752231461));
+            var n = this.routeState.leb;
+
+            if (n >= 0) { var y = a.CenterLinePoints.Count - x.Count; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037832), j, a.ID, b + 1, n + 1, y > 1 ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752116475), y) : string.Empty, this.FormatDistance(d), this.FormatDistance(a.Length)); }
+            else { var z = (this.routeState.lea - a.CenterLinePoints[b]).Length; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037706), j, a.ID, b + 1, x.Count, this.FormatDistance(z), this.FormatDistance(d), this.FormatDistance(a.Length)); }
+        }
+        private string FormatDistance(double a)
+        {
+            return this.GetRouteNetwork()?.mqh(a) ?? (a.ToString(ResourceStrings.hpl(752311845), System.Globalization.CultureInfo.CurrentCulture) + ResourceStrings.hpl(752128433));
+        }
+
+        internal bool IsViewMode()
+        {
+            return this.isViewMode;
+        }
+        private void SetViewMode(bool a)
+        {
+            this.isViewMode = a;
+        }
+        internal long GetSelectedInputId()
+        {
+            return this.focusedDecisionId;
+        }
+        internal void AddSelectionChangedHandler2(System.EventHandler a)
+        {
+            var b = this.selectionChanged2;
+            System.EventHandler x;
+            do
+            {
+                x = b;
+                var d = (System.EventHandler)System.Delegate.Combine(x, a);
+                b = System.Threading.Interlocked.CompareExchange(ref this.selectionChanged2, d, x);
+            } while (b != x);
+        }
+        internal void RemoveSelectionChangedHandler2(System.EventHandler a)
+        {
+            var b = this.selectionChanged2;
+            System.EventHandler x;
+            do
+            {
+                x = b;
+                var d = (System.EventHandler)System.Delegate.Remove(x, a);
+                b = System.Threading.Interlocked.CompareExchange(ref this.selectionChanged2, d, x);
+            } while (b != x);
+        }
+        internal void AddModeEnteredHandler(System.EventHandler a)
+        {
+            var b = this.modeEntered;
+            System.EventHandler x;
+            do
+            {
+                x = b;
+                var d = (System.EventHandler)System.Delegate.Combine(x, a);
+                b = System.Threading.Interlocked.CompareExchange(ref this.modeEntered, d, x);
+            } while (b != x);
+        }
+        internal void RemoveModeEnteredHandler(System.EventHandler a)
+        {
+            var b = this.modeEntered;
+            System.EventHandler x;
+            do
+            {
+                x = b;
+                var d = (System.EventHandler)System.Delegate.Remove(x, a);
+                b = System.Threading.Interlocked.CompareExchange(ref this.modeEntered, d, x);
+            } while (b != x);
+        }
+        internal void StartViewMode()
+        {
+            if (this.IsViewMode() || this.GetRouteNetwork() == null) { return; }
+            this.EndEditMode();
+            this.StopEditing();
+            this.CancelEditKind();
+            this.ExitEditMode();
+            this.DeactivateLinkMode();
+            this.StopPriorityEditing();
+            this.StopEditing2();
+            this.DeactivateBusMode();
+            this.HideSelectionOverlay();
+            this.xtz();
+            this.afzf().gip();
+            this.SetViewMode(true);
+            this.OverlayLayer.SetMouseSuppressed(true);
+            this.ClearHighlights(null);
+            this.ResetSelection3();
+            this.RefreshOverlay();
+            this.RefreshToolChecks();
+            this.modeEntered?.Invoke(this, System.EventArgs.Empty);
+            this.Focus();
+        }
+        internal void StopViewMode()
+        {
+            if (!this.IsViewMode()) { return; }
+            this.EndViewPan();
+            this.SetViewMode(false);
+            this.OverlayLayer.SetMouseSuppressed(false);
+            this.MapView.Cursor = null;
+            this.ResetSelection3();
+            this.RefreshOverlay();
+            this.RefreshToolChecks();
+        }
+        internal void SetSelectedInputId(long a)
+        {
+            if (a == this.focusedDecisionId) { return; }
+            this.focusedDecisionId = a;
+            this.RefreshOverlay();
+            this.selectionChanged2?.Invoke(this, System.EventArgs.Empty);
+        }
+        private VHelper.VISSIMLinkConnector FindVehicleInputLink(long a, out VehicleInput b)
+        {
+            b = a == 0L || this.CurrentNetwork() == null ? null : this.CurrentNetwork().VehicleInputs.Values.FirstOrDefault(v => v.ID == a);
+            return b == null ? null : this.CurrentNetwork().GetLinkConnector(b.LinkID);
+        }
+        private long FindInputAtPoint(System.Windows.Point a)
+        {
+            if (this.CurrentNetwork() == null) { return 0L; }
+            var b = 0L;
+            var d = 8.0;
+            foreach (var x in this.CurrentNetwork().VehicleInputs.Values.GroupBy(v => v.ID))
+            {
+                var i = this.CurrentNetwork().GetLinkConnector(x.First().LinkID);
+                if (i?.SortedCenterLinePoints == null || i.SortedCenterLinePoints.Count < 2) { continue; }
+                var j = LinkLocation.rce(i, 0.0, out var n);
+                var y = new System.Windows.Vector(-n.Y, n.X) * (i.TotalWidth / 2f);
+                if (!this.OverlayLayer.TryTransformToAncestor(j - y, out var z) || !this.OverlayLayer.TryTransformToAncestor(j + y, out var w)) { continue; }
+                var k = GeometryHelper.cuo(a, z, w, out _);
+                if (k <= d)
+                {
+                    d = k; b = x.Key;
+                }
+            }
+            return b;
+        }
+        private long FindFirstInputForLink(long a)
+        {
+            var b = this.CurrentNetwork();
+            return b == null ? 0L : b.VehicleInputs.Values.Where(v => v.LinkID == a).Select(v => v.ID).OrderBy(v => v).FirstOrDefault();
+        }
+        private bool HandleViewMouseDown(System.Windows.Input.MouseButtonEventArgs a)
+        {
+            if (!this.IsViewMode() || this.GetRouteNetwork() == null) { return false; }
+            this.Focus();
+            this.pressPosition = a.GetPosition(this.MapView);
+            this.hasMoved = false;
+            var b = this.FindInputAtPoint(a.GetPosition(this.OverlayLayer));
+            if (b != 0L)
+            {
+                this.SetSelectedInputId(b);
+                this.isPanning = true;
+                this.MapView.CaptureMouse();
+                a.Handled = true;
+                this.UpdateHitTestMode();
+            }
+            return true;
+        }
+        private bool HandleViewMouseMove(System.Windows.Input.MouseEventArgs a)
+        {
+            if (!this.IsViewMode() || this.GetRouteNetwork() == null) { return false; }
+            var b = a.GetPosition(this.OverlayLayer);
+            this.lastPointer = b;
+            if (this.pressPosition.HasValue && (a.GetPosition(this.MapView) - this.pressPosition.Value).Length >= 5) { this.hasMoved = true; }
+            if (this.isPanning)
+            {
+                if (this.hasMoved) { this.UpdateHoverState(b); }
+                return true;
+            }
+            if (a.LeftButton == System.Windows.Input.MouseButtonState.Pressed || a.RightButton == System.Windows.Input.MouseButtonState.Pressed)
+            {
+                if (this.hasMoved) { this.ResetSelection3(); }
+                return true;
+            }
+            this.UpdateViewCursor(b);
+            return true;
+        }
+        private bool HandleViewMouseUp(System.Windows.Input.MouseButtonEventArgs a)
+        {
+            if (!this.IsViewMode() || this.GetRouteNetwork() == null) { return false; }
+            var b = this.pressPosition.HasValue && !this.hasMoved;
+            this.pressPosition = null;
+            var x = a.GetPosition(this.OverlayLayer);
+            if (this.isPanning)
+            {
+                this.EndViewPan();
+                a.Handled = true;
+                if (!b) { this.ActivateInputAt(x); }
+                return true;
+            }
+            if (!b) { return true; }
+            var d = this.FindLinkConnector(x, false);
+            if (d.afdb()) { this.SetSelectedInputId(0L); return true; }
+            var i = d.rce() is LinkSegment2 ? this.FindFirstInputForLink(d.rce().ID) : 0L;
+            if (i != 0L) { this.SetSelectedInputId(i); }
+            else
+            {
+                this.SetSelectedInputId(0L);
+                this.PublishMessage(ResourceStrings.hpl(752037057));
+            }
+            this.UpdateViewCursor(x);
+            return true;
+        }
+        private void ActivateInputAt(System.Windows.Point a)
+        {
+            var b = this.focusedDecisionId;
+            var d = this.FindLinkConnector(a, false);
+            if (d.afdb())
+            {
+                var x = this.GetRouteNetwork().mrb(new[] { b });
+                if (x.kqr()) { this.SetSelectedInputId(0L); }
+                this.PublishMessage(x.kqr() ? (x.aedi() + ResourceStrings.hpl(752337108)) : x.aedi());
+                return;
+            }
+            if (!(d.rce() is LinkSegment2)) { this.PublishMessage(ResourceStrings.hpl(752124032)); return; }
+            if (this.FindVehicleInputLink(b, out _)?.ID == d.rce().ID) { return; }
+            this.PublishMessage(this.GetRouteNetwork().mqi(b, d.rce().ID).aedi());
+        }
+        private void EndViewPan()
+        {
+            if (!this.isPanning) { return; }
+            this.isPanning = false;
+            if (this.MapView.IsMouseCaptured) { this.MapView.ReleaseMouseCapture(); }
+            this.ResetSelection3();
+            this.RefreshOverlay();
+        }
+        private bool HandleViewKeyDown(System.Windows.Input.KeyEventArgs a)
+        {
+            if (!this.IsViewMode() || this.GetRouteNetwork() == null || this.InputBox.IsKeyboardFocusWithin || System.Windows.Input.Keyboard.Modifiers != default) { return false; }
+            switch (a.Key)
+            {
+                case System.Windows.Input.Key.Escape:
+                    if (this.isPanning) { this.EndViewPan(); }
+                    else if (this.focusedDecisionId != 0L) { this.SetSelectedInputId(0L); }
+                    else { this.StopViewMode(); }
+                    break;
+                case System.Windows.Input.Key.Delete:
+                    if (this.focusedDecisionId == 0L) { return false; }
+                    this.DeleteSelectedInput();
+                    break;
+                default:
+                    return false;
+            }
+            a.Handled = true; return true;
+        }
+        internal void DeleteSelectedInput()
+        {
+            if (this.focusedDecisionId == 0L || this.GetRouteNetwork() == null) { return; }
+            var a = this.GetRouteNetwork().mrb(new[] { this.focusedDecisionId });
+            if (a.kqr()) { this.SetSelectedInputId(0L); }
+            this.PublishMessage(a.kqr() ? (a.aedi() + ResourceStrings.hpl(752337108)) : a.aedi());
+        }
+        internal long GetInputAtPoint(System.Windows.Point a)
+        {
+            return this.IsViewMode() ? this.FindInputAtPoint(a) : 0L;
+        }
+        internal void HandleViewDoubleClick(System.Windows.Point a)
+        {
+            var x = this.FindLinkConnector(a, true);
+            if (this.GetRouteNetwork() == null || x.afdb()) { this.PublishMessage(ResourceStrings.hpl(752036888)); return; }
+            this.StartViewMode();
+            var b = this.FindFirstInputForLink(x.rce().ID);
+            if (b != 0L)
+            {
+                this.SetSelectedInputId(b);
+                this.PublishMessage(string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752036946), x.rce().ID, b));
+                return;
+            }
+            var d = this.GetRouteNetwork().mqj(x.rce().ID);
+            if (d.kqr()) { this.SetSelectedInputId((long)d.aedj()); }
+            this.PublishMessage(d.aedi());
+        }
+        private void UpdateViewCursor(System.Windows.Point a)
+        {
+            var b = this.FindInputAtPoint(a);
+            this.routeState.leg = default(LinkLocation);
+            this.routeState.leh = true;
+            if (b != 0L)
+            {
+                this.MapView.Cursor = System.Windows.Input.Cursors.Hand;
+                this.hoverText = ResourceStrings.hpl(752037295) + b.ToString() + ResourceStrings.hpl(752037364);
+            }
+            else
+            {
+                var d = this.FindLinkConnector(a, false);
+                if (d.afdb())
+                {
+                    this.MapView.Cursor = System.Windows.Input.Cursors.Arrow;
+                    this.hoverText = null;
+                }
+                else if (!(d.rce() is LinkSegment2))
+                {
+                    this.MapView.Cursor = this.GetDefaultCursor();
+                    this.hoverText = ResourceStrings.hpl(752124032);
+                }
+                else
+                {
+                    var i = this.FindFirstInputForLink(d.rce().ID);
+                    if (i != 0L)
+                    {
+                        this.MapView.Cursor = System.Windows.Input.Cursors.Hand;
+                        this.hoverText = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037336), d.rce().ID, i);
+                    }
+                    else
+                    {
+                        this.MapView.Cursor = System.Windows.Input.Cursors.Cross;
+                        this.routeState.leg = new LinkLocation(d.rce(), 0.0, 0.0);
+                        this.hoverText = DescribeConnectorId(d.rce(), 0L) + ResourceStrings.hpl(752037138);
+                    }
+                }
+            }
+            this.RefreshOverlay();
+        }
+    }
+}

@@ -1,0 +1,745 @@
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using Newtonsoft.Json;
+using VHelper;
+
+namespace Views
+{
+	public sealed partial class NetworkMapView : UserControl, global::System.Windows.Markup.IComponentConnector, global::System.Windows.Markup.IStyleConnector
+	{
+		private sealed partial class DelegateCache
+		{
+			public static Func<Point, bool> IsNearStart;
+
+			public static Func<Point, bool> IsNearEnd;
+
+			public static Func<Point, bool> IsNearCursor;
+
+			public static Func<VehicleInput, long> LinkKey;
+
+			public static Func<VehicleInput, long> LinkWeight;
+
+			public static Func<long, long> KeyMap;
+
+			public static Func<VISSIMStopSign, ConnectionInfo> StopSignSelector;
+
+			public static Func<EditedItemsProvider.StopSignRecord, long> StopSignKey;
+
+			public static Func<VISSIMSignalHead, ConnectionInfo> SignalHeadSelector;
+
+			public static Func<EditedItemsProvider.SignalHeadRecord, long> SignalHeadKey;
+
+			public static Func<DesiredSpeedDecision, ConnectionInfo> SpeedDecisionSelector;
+
+			public static Func<EditedItemsProvider.DetectorUpdate, long> SpeedDecisionKey;
+
+			public static Func<ReducedSpeedArea2, ConnectionInfo> ReducedSpeedAreaSelector;
+
+			public static Func<EditedItemsProvider.ReducedSpeedAreaRecord, long> ReducedSpeedAreaKey;
+
+			public static Func<VISSIMVehicleAttributeDecision, ConnectionInfo> VehicleAttributeSelector;
+
+			public static Func<EditedItemsProvider.VehicleAttributeRecord, long> VehicleAttributeKey;
+
+			public static Func<PavementMarking, ConnectionInfo> PavementSelector;
+
+			public static Func<EditedItemsProvider.PavementRecord, long> PavementKey;
+
+			public static Func<BusStop, ConnectionInfo> BusStopSelector;
+
+			public static Func<EditedItemsProvider.BusStopRecord, long> BusStopKey;
+
+			public static Func<VISSIMParkingLot, ConnectionInfo> ParkingLotSelector;
+
+			public static Func<EditedItemsProvider.ParkingLotRecord, long> ParkingLotKey;
+
+			public static Func<ConnectorElement, ConnectionInfo> LaneSelector;
+
+			public static Func<long, Func<Tuple<ActionResult, long>>> DeferredRouteFactory;
+
+			public static Func<ReducedSpeedArea, ConnectionInfo> SignalGroupSelector;
+
+			public static Func<long, Func<Tuple<ActionResult, long>>> DeferredConnectorFactory;
+
+			public static Func<Detector, ConnectionInfo> ParkingRecordSelector;
+
+			public static Func<EditedItemsProvider.DecisionRecord, long> DecisionKey;
+
+			public static Func<EdgeInfo, Tuple<long, List<Point>, string>> LinkPointsSelector;
+
+			public static Func<NodeInfo, Tuple<long, List<Point>, string>> PolylineSelector;
+
+			public static Func<NodeRecord, Tuple<long, List<Point>, string>> ShapeSelector;
+
+			public static Func<Tuple<long, List<Point>, string>, long> ShapeLengthSelector;
+
+			public static Func<Tuple<VISSIMLinkConnector, double, double, int>, bool> ConnectorFitPredicate;
+
+			public static Func<Tuple<Connector2, double>, double> ConnectorOffsetSelector;
+
+			public static Func<Tuple<Connector2, double>, Connector2> ConnectorOffsetPicker;
+
+			public static Func<ItemDescriptor, bool> VisibilityPredicate;
+
+			public static Func<RadioButton, bool> IsFirstOptionChecked;
+
+			public static Func<RadioButton, bool> IsSecondOptionChecked;
+
+			public static Func<RunError, bool> IsVisualChecked;
+
+			public static Func<RunError, VISSIMVisualBuilder.LinkLegendItem> VisualItemSelector;
+
+			public static Func<VISSIMVisualBuilder.LinkLegendItem, bool> IsVisualItemVisible;
+
+			public static Func<VISSIMVisualBuilder.LinkLegendItem, VISSIMVisualBuilder.LegendGroupKey> VisualGroupSelector;
+
+			public static Func<IGrouping<VISSIMVisualBuilder.LegendGroupKey, VISSIMVisualBuilder.LinkLegendItem>, VISSIMVisualBuilder.LinkLegendItem> VisualGroupFirst;
+
+			public static Func<VISSIMVisualBuilder.LinkLegendItem, VISSIMVisualBuilder.LegendGroupKey> VisualGroupKey;
+
+			public static readonly DelegateCache Instance = new DelegateCache();
+		}
+
+		private sealed class OptionalProjection<T0> where T0 : class
+		{
+			public Func<T0, T0> Transform;
+
+			public T0 Value;
+
+			public Func<T0, ActionResult> NodeSelector;
+
+			public Func<T0, long> KeySelector;
+
+			internal Tuple<ActionResult, long> Project()
+			{
+				T0 val = Transform(Value);
+				return ((val == null) ? null : Tuple.Create(NodeSelector(val), KeySelector(val)));
+			}
+		}
+
+		private sealed class RsaScope
+		{
+			public ReducedSpeedArea2 Area;
+
+			public long AreaId;
+
+			public DescriptorContext Context;
+
+			internal EditedItemsProvider.ReducedSpeedAreaRecord TransformArea(EditedItemsProvider.ReducedSpeedAreaRecord record)
+			{
+				return Context.Owner.GetRsaMapper()(record, Area);
+			}
+
+			internal ActionResult ToRoutePoint(EditedItemsProvider.ReducedSpeedAreaRecord record)
+			{
+				return Context.Engine.Apply(AreaId, record);
+			}
+		}
+
+		private sealed class ResultApplier
+		{
+			public Func<Tuple<ActionResult, long>> ResultSource;
+
+			public NetworkMapView Owner;
+
+			public EditKind Target;
+
+			internal void Apply()
+			{
+				Tuple<ActionResult, long> tuple = ResultSource();
+				if (tuple == null)
+				{
+					return;
+				}
+				if (tuple.Item1.IsSuccess())
+				{
+					Owner.SetSelection(Target, tuple.Item2);
+					Owner.PublishMessage(string.Concat(tuple.Item1.GetMessage(), ResourceStrings.GetString(752337108)));
+				}
+				else if (tuple.Item1.GetMessage() != ResourceStrings.GetString(752343727))
+				{
+					Owner.PublishMessage(tuple.Item1.GetMessage());
+				}
+			}
+		}
+
+		private sealed class MouseMoveState
+		{
+			public NetworkMapView Owner;
+
+			public Point Anchor;
+
+			internal Point SelectPoint(Point point, int index)
+			{
+				return (index == Owner.draggedVertexIndex) ? Anchor : point;
+			}
+		}
+
+		private sealed class DistanceMatcher
+		{
+			public int Index;
+
+			public LanePosition Position;
+
+			internal bool IsWithinRange(Tuple<int, double, double> range)
+			{
+				return range.Item1 == Index && Position.Distance >= range.Item2 - 0.2 && Position.Distance <= range.Item3 + 0.2;
+			}
+		}
+
+		private sealed class RouteComputation
+		{
+			public NetworkMapView Owner;
+
+			public EditedItemsProvider.RouteRequest Request;
+
+			public EditedItemsProvider Model;
+
+			public List<Point> Points;
+
+			public long Key;
+
+			public Action<IList<float>> OnProgress;
+
+			internal void Run()
+			{
+				EditedItemsProvider.RouteRequest route;
+				try
+				{
+					route = Owner.GetRouteSolver()(Request, OnProgress ?? (OnProgress = Run));
+				}
+				finally
+				{
+					Owner.routeState.ActiveRequest = null;
+					Owner.RefreshOverlay();
+				}
+				if (route == null)
+				{
+					Owner.PublishMessage(ResourceStrings.GetString(752016431));
+				}
+				else
+				{
+					Owner.ApplyActionResult(Model.Apply(Points, Key, route));
+				}
+			}
+
+			internal void Run(IList<float> progress)
+			{
+				Owner.routeState.Progress = progress;
+				Owner.RefreshOverlay();
+			}
+		}
+
+		private sealed class SourceFilter
+		{
+			public object Source;
+
+			internal bool Matches(LayerEntry entry)
+			{
+				return (object)entry.SecondToggle == Source;
+			}
+		}
+
+		private sealed class AddressSearchMachine : IAsyncStateMachine
+		{
+			public int State;
+
+			public AsyncTaskMethodBuilder Builder;
+
+			public NetworkMapView Owner;
+
+			private TaskAwaiter searchAwaiter;
+
+			void IAsyncStateMachine.MoveNext()
+			{
+				try
+				{
+					if (State != 0)
+					{
+						searchAwaiter = SearchAsync().GetAwaiter();
+						if (!searchAwaiter.IsCompleted)
+						{
+							State = 0;
+							AddressSearchMachine machine = this;
+							Builder.AwaitUnsafeOnCompleted(ref searchAwaiter, ref machine);
+							return;
+						}
+					}
+					State = -1;
+					searchAwaiter.GetResult();
+				}
+				catch (Exception exception)
+				{
+					State = -2;
+					Builder.SetException(exception);
+					return;
+				}
+				State = -2;
+				Builder.SetResult();
+			}
+
+			private async Task SearchAsync()
+			{
+				if (Owner.isSearching)
+				{
+					return;
+				}
+				string query = Owner.InputBox.Text.Trim();
+				bool isCoordinate = Regex.IsMatch(query, ResourceStrings.GetString(752016397));
+				if (string.IsNullOrEmpty(query))
+				{
+					Owner.ShowSearchMessage(ResourceStrings.GetString(752016510));
+					return;
+				}
+				if (!isCoordinate && Regex.IsMatch(query, ResourceStrings.GetString(752016453)))
+				{
+					Owner.ShowSearchMessage(ResourceStrings.GetString(752016820));
+					return;
+				}
+				if (!isCoordinate && query.Length < 3)
+				{
+					Owner.ShowSearchMessage(ResourceStrings.GetString(752016791));
+					return;
+				}
+				Owner.HideSelectionOverlay();
+				Owner.isSearching = true;
+				Owner.InputBox.IsEnabled = false;
+				Owner.SearchButton.IsEnabled = false;
+				Owner.SearchButton.Content = ResourceStrings.GetString(752226036);
+				Owner.MessageText.Visibility = Visibility.Collapsed;
+				Owner.ResultsScroller.Visibility = Visibility.Collapsed;
+				Owner.ResultsPanel.Children.Clear();
+				try
+				{
+					string requestUrl = isCoordinate ? string.Concat(ResourceStrings.GetString(752016670), query) : string.Concat(ResourceStrings.GetString(752016873), Uri.EscapeDataString(query), ResourceStrings.GetString(752016688));
+					if (!isCoordinate && Regex.IsMatch(query, ResourceStrings.GetString(752016762), RegexOptions.IgnoreCase))
+					{
+						requestUrl += ResourceStrings.GetString(752016708);
+					}
+					else if (!isCoordinate && Regex.IsMatch(query, ResourceStrings.GetString(752034480), RegexOptions.IgnoreCase))
+					{
+						requestUrl += ResourceStrings.GetString(752034464);
+					}
+					HttpResponseMessage response = await httpClient.GetAsync(requestUrl);
+					try
+					{
+						if (response.StatusCode == HttpStatusCode.NotFound)
+						{
+							Owner.ShowSearchMessage(ResourceStrings.GetString(752034451));
+							return;
+						}
+						response.EnsureSuccessStatusCode();
+						string body = await response.Content.ReadAsStringAsync();
+						if (isCoordinate)
+						{
+							SearchResult singleResult = NetworkMapView.ParseSingleLocation(body, query);
+							if (singleResult == null)
+							{
+								Owner.ShowSearchMessage(ResourceStrings.GetString(752034549));
+								return;
+							}
+							Owner.GoToSearchResult(singleResult);
+						}
+						else
+						{
+							List<SearchResult> resultList = NetworkMapView.ParseLocationList(body);
+							if (resultList.Count == 0)
+							{
+								Owner.ShowSearchMessage(ResourceStrings.GetString(752034499));
+								return;
+							}
+							if (resultList.Count == 1)
+							{
+								Owner.GoToSearchResult(resultList[0]);
+							}
+							else
+							{
+								Owner.ApplyLinkSelection(resultList);
+							}
+						}
+					}
+					finally
+					{
+						if (response != null)
+						{
+							response.Dispose();
+						}
+					}
+				}
+				catch (HttpRequestException)
+				{
+					Owner.ShowSearchMessage(ResourceStrings.GetString(752034305));
+				}
+				catch (TaskCanceledException)
+				{
+					Owner.ShowSearchMessage(ResourceStrings.GetString(752034392));
+				}
+				catch (JsonException)
+				{
+					Owner.ShowSearchMessage(ResourceStrings.GetString(752034732));
+				}
+				finally
+				{
+					Owner.isSearching = false;
+					Owner.InputBox.IsEnabled = true;
+					Owner.SearchButton.IsEnabled = true;
+					Owner.SearchButton.Content = ResourceStrings.GetString(752034808);
+				}
+			}
+
+			[global::System.Diagnostics.DebuggerHidden]
+			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+			{
+			}
+		}
+
+		private sealed class SearchResult
+		{
+			private double start;
+
+			private double span;
+
+			private double end;
+
+			public string Label { get; set; }
+
+			public double Start()
+			{
+				return this.start;
+			}
+
+			public void Start(double value)
+			{
+				this.start = value;
+			}
+
+			public double Span()
+			{
+				return this.span;
+			}
+
+			public void Span(double value)
+			{
+				this.span = value;
+			}
+
+			public double End()
+			{
+				return this.end;
+			}
+
+			public void End(double value)
+			{
+				this.end = value;
+			}
+		}
+
+		private sealed class ConnectorHolder
+		{
+			public Connector2 Connector;
+		}
+
+		private sealed partial class DescriptorContext
+		{
+			public VISSIMNetwork Network;
+
+			public EditedItemsProvider Engine;
+
+			public NetworkMapView Owner;
+
+			public Func<EditedItemsProvider.StopSignRecord, object, EditedItemsProvider.StopSignRecord> StopSignFilter;
+
+			public Func<EditedItemsProvider.SignalHeadRecord, object, EditedItemsProvider.SignalHeadRecord> SignalHeadFilter;
+
+			public Func<EditedItemsProvider.DetectorUpdate, object, EditedItemsProvider.DetectorUpdate> SpeedDecisionFilter;
+
+			public Func<EditedItemsProvider.ReducedSpeedAreaRecord, object, EditedItemsProvider.ReducedSpeedAreaRecord> ReducedSpeedAreaFilter;
+
+			public Func<EditedItemsProvider.VehicleAttributeRecord, object, EditedItemsProvider.VehicleAttributeRecord> VehicleAttributeFilter;
+
+			public Func<EditedItemsProvider.PavementRecord, object, EditedItemsProvider.PavementRecord> PavementFilter;
+
+			public Func<EditedItemsProvider.BusStopRecord, object, EditedItemsProvider.BusStopRecord> BusStopFilter;
+
+			public Func<EditedItemsProvider.ParkingLotRecord, object, EditedItemsProvider.ParkingLotRecord> ParkingLotFilter;
+
+			public Func<EditedItemsProvider.DecisionRecord, object, EditedItemsProvider.DecisionRecord> DecisionFilter;
+
+			internal IEnumerable<ConnectionInfo> StopSignItems()
+			{
+				return Enumerable.Select(this.Network.StopSigns.Values, DelegateCache.StopSignSelector ?? (DelegateCache.StopSignSelector = DelegateCache.Instance.Map));
+			}
+
+			internal ActionResult StopSignRouteNode(long id)
+			{
+				return this.Engine.RemoveStopSigns(new long[1] { id });
+			}
+
+			internal ConnectorBundle BuildStopSignConnector(VISSIMLinkConnector connector, int lane, double position, double length)
+			{
+				double arg = position;
+				double arg2 = 0.0;
+				EditedItemsProvider.StopSignRecord record = this.Engine.CreateStopSign(connector.ID, lane, position);
+				Func<EditedItemsProvider.StopSignRecord, ActionResult> arg3 = this.Engine.Apply;
+				Func<EditedItemsProvider.StopSignRecord, object, EditedItemsProvider.StopSignRecord> arg4 = (Owner.GetStopSignMapper() != null) ? (this.StopSignFilter ?? (this.StopSignFilter = ApplyStopSignFilter)) : null;
+				return NetworkMapView.CreateMarkerInfo(arg, arg2, record, arg3, arg4);
+			}
+
+			internal EditedItemsProvider.StopSignRecord ApplyStopSignFilter(EditedItemsProvider.StopSignRecord record, object state)
+			{
+				return Owner.GetStopSignMapper().Invoke(record, null);
+			}
+
+			internal Func<Tuple<ActionResult, long>> CreateStopSignLoader(long id)
+			{
+				StopSignBinder binder = new StopSignBinder();
+				binder.Context = this;
+				binder.LinkId = id;
+				if (Owner.GetStopSignMapper() != null && this.Network.StopSigns.TryGetValue(binder.LinkId, out binder.StopSign))
+				{
+					return NetworkMapView.CreateEntrySupplier(this.Engine.ToRecord(binder.StopSign), binder.Transform, binder.Resolve, DelegateCache.StopSignKey ?? (DelegateCache.StopSignKey = DelegateCache.Instance.Map));
+				}
+				return null;
+			}
+
+			internal IEnumerable<ConnectionInfo> SignalHeadItems()
+			{
+				return Enumerable.Select(this.Network.AllSignalHeads, DelegateCache.SignalHeadSelector ?? (DelegateCache.SignalHeadSelector = DelegateCache.Instance.Map));
+			}
+
+			internal ActionResult SignalHeadRouteNode(long id)
+			{
+				return this.Engine.RemoveSignalHeads(new long[1] { id });
+			}
+
+			internal ConnectorBundle BuildSignalHeadConnector(VISSIMLinkConnector connector, int lane, double position, double length)
+			{
+				double arg = position;
+				double arg2 = 0.0;
+				EditedItemsProvider.SignalHeadRecord record = this.Engine.CreateSignalHead(connector.ID, lane, position);
+				Func<EditedItemsProvider.SignalHeadRecord, ActionResult> arg3 = this.Engine.Apply;
+				Func<EditedItemsProvider.SignalHeadRecord, object, EditedItemsProvider.SignalHeadRecord> arg4 = (Owner.GetSignalHeadMapper() != null) ? (this.SignalHeadFilter ?? (this.SignalHeadFilter = ApplySignalHeadFilter)) : null;
+				return NetworkMapView.CreateMarkerInfo(arg, arg2, record, arg3, arg4);
+			}
+
+			internal EditedItemsProvider.SignalHeadRecord ApplySignalHeadFilter(EditedItemsProvider.SignalHeadRecord record, object state)
+			{
+				return Owner.GetSignalHeadMapper().Invoke(record, null);
+			}
+
+			internal Func<Tuple<ActionResult, long>> CreateSignalHeadLoader(long id)
+			{
+				SignalHeadClosure closure = new SignalHeadClosure();
+				closure.Context = this;
+				closure.Key = id;
+				closure.SignalHead = this.Engine.FindSignalHead(closure.Key);
+				Func<Tuple<ActionResult, long>> result;
+				if (Owner.GetSignalHeadMapper() != null && closure.SignalHead != null)
+				{
+					result = NetworkMapView.CreateEntrySupplier(this.Engine.ToRecord(closure.SignalHead), closure.Apply, closure.Resolve, DelegateCache.SignalHeadKey ?? (DelegateCache.SignalHeadKey = DelegateCache.Instance.Map));
+				}
+				else
+				{
+					result = null;
+				}
+				return result;
+			}
+
+			internal IEnumerable<ConnectionInfo> SpeedDecisionItems()
+			{
+				return Enumerable.Select(this.Network.DesiredSpeedDecisions.Values, DelegateCache.SpeedDecisionSelector ?? (DelegateCache.SpeedDecisionSelector = DelegateCache.Instance.Map));
+			}
+
+			internal ActionResult SpeedDecisionRouteNode(long id)
+			{
+				return this.Engine.RemoveSpeedDecisions(new long[1] { id });
+			}
+
+			internal ConnectorBundle BuildSpeedDecisionConnector(VISSIMLinkConnector connector, int lane, double position, double length)
+			{
+				double arg = position;
+				double arg2 = 0.0;
+				EditedItemsProvider.DetectorUpdate record = this.Engine.CreateSpeedDecision(connector.ID, lane, position);
+				Func<EditedItemsProvider.DetectorUpdate, ActionResult> arg3 = this.Engine.ApplySpeedDecision;
+				Func<EditedItemsProvider.DetectorUpdate, object, EditedItemsProvider.DetectorUpdate> arg4 = (Owner.GetDesiredSpeedMapper() != null) ? (this.SpeedDecisionFilter ?? (this.SpeedDecisionFilter = ApplySpeedDecisionFilter)) : null;
+				return NetworkMapView.CreateMarkerInfo(arg, arg2, record, arg3, arg4);
+			}
+
+			internal EditedItemsProvider.DetectorUpdate ApplySpeedDecisionFilter(EditedItemsProvider.DetectorUpdate record, object state)
+			{
+				return Owner.GetDesiredSpeedMapper().Invoke(record, null);
+			}
+
+			internal Func<Tuple<ActionResult, long>> CreateSpeedDecisionLoader(long id)
+			{
+				DetectorContext context = new DetectorContext();
+				context.Context = this;
+				context.Key = id;
+				if (Owner.GetDesiredSpeedMapper() != null && this.Network.DesiredSpeedDecisions.TryGetValue(context.Key, out context.Connector))
+				{
+					return NetworkMapView.CreateEntrySupplier(this.Engine.ToRecord(context.Connector), context.Transform, context.Resolve, DelegateCache.SpeedDecisionKey ?? (DelegateCache.SpeedDecisionKey = DelegateCache.Instance.Map));
+				}
+				return null;
+			}
+
+			internal IEnumerable<ConnectionInfo> ReducedSpeedAreaItems()
+			{
+				return Enumerable.Select(this.Network.RSAs.Values, DelegateCache.ReducedSpeedAreaSelector ?? (DelegateCache.ReducedSpeedAreaSelector = DelegateCache.Instance.Map));
+			}
+
+			internal ActionResult ReducedSpeedAreaRouteNode(long id)
+			{
+				return this.Engine.RemoveReducedSpeedAreas(new long[1] { id });
+			}
+
+			internal ConnectorBundle BuildReducedSpeedAreaConnector(VISSIMLinkConnector connector, int lane, double position, double length)
+			{
+				EditedItemsProvider.ReducedSpeedAreaRecord record = this.Engine.CreateReducedSpeedArea(connector.ID, lane, position, length);
+				double arg = record.Position;
+				double arg2 = record.Length;
+				EditedItemsProvider.ReducedSpeedAreaRecord arg3 = record;
+				Func<EditedItemsProvider.ReducedSpeedAreaRecord, ActionResult> arg4 = this.Engine.Apply;
+				Func<EditedItemsProvider.ReducedSpeedAreaRecord, object, EditedItemsProvider.ReducedSpeedAreaRecord> arg5 = (Owner.GetRsaMapper() != null) ? (this.ReducedSpeedAreaFilter ?? (this.ReducedSpeedAreaFilter = ApplyReducedSpeedAreaFilter)) : null;
+				return NetworkMapView.CreateMarkerInfo(arg, arg2, arg3, arg4, arg5);
+			}
+
+			internal EditedItemsProvider.ReducedSpeedAreaRecord ApplyReducedSpeedAreaFilter(EditedItemsProvider.ReducedSpeedAreaRecord record, object state)
+			{
+				return Owner.GetRsaMapper().Invoke(record, null);
+			}
+
+			internal Func<Tuple<ActionResult, long>> CreateReducedSpeedAreaLoader(long id)
+			{
+				RsaScope scope = new RsaScope();
+				scope.Context = this;
+				scope.AreaId = id;
+				if (Owner.GetRsaMapper() != null && this.Network.RSAs.TryGetValue(scope.AreaId, out scope.Area))
+				{
+					return NetworkMapView.CreateEntrySupplier(this.Engine.ToRecord(scope.Area), scope.TransformArea, scope.ToRoutePoint, DelegateCache.ReducedSpeedAreaKey ?? (DelegateCache.ReducedSpeedAreaKey = DelegateCache.Instance.Map));
+				}
+				return null;
+			}
+
+			internal IEnumerable<ConnectionInfo> VehicleAttributeItems()
+			{
+				return Enumerable.Select(this.Network.VehicleAttributeDecisions.Values, DelegateCache.VehicleAttributeSelector ?? (DelegateCache.VehicleAttributeSelector = DelegateCache.Instance.Map));
+			}
+
+			internal ActionResult VehicleAttributeRouteNode(long id)
+			{
+				return this.Engine.RemoveVehicleAttributes(new long[1] { id });
+			}
+
+			internal ConnectorBundle BuildVehicleAttributeConnector(VISSIMLinkConnector connector, int lane, double position, double length)
+			{
+				double arg = position;
+				double arg2 = 0.0;
+				EditedItemsProvider.VehicleAttributeRecord record = this.Engine.CreateVehicleAttribute(connector.ID, lane, position);
+				Func<EditedItemsProvider.VehicleAttributeRecord, ActionResult> arg3 = this.Engine.Apply;
+				Func<EditedItemsProvider.VehicleAttributeRecord, object, EditedItemsProvider.VehicleAttributeRecord> arg4 = (Owner.GetVehicleAttributeMapper() != null) ? (this.VehicleAttributeFilter ?? (this.VehicleAttributeFilter = ApplyVehicleAttributeFilter)) : null;
+				return NetworkMapView.CreateMarkerInfo(arg, arg2, record, arg3, arg4);
+			}
+
+			internal EditedItemsProvider.VehicleAttributeRecord ApplyVehicleAttributeFilter(EditedItemsProvider.VehicleAttributeRecord record, object state)
+			{
+				return Owner.GetVehicleAttributeMapper().Invoke(record, null);
+			}
+
+			internal Func<Tuple<ActionResult, long>> CreateVehicleAttributeLoader(long id)
+			{
+				VehicleAttributeBinder binder = new VehicleAttributeBinder();
+				binder.Context = this;
+				binder.LinkId = id;
+				if (Owner.GetVehicleAttributeMapper() != null && this.Network.VehicleAttributeDecisions.TryGetValue(binder.LinkId, out binder.Decision))
+				{
+					return NetworkMapView.CreateEntrySupplier(this.Engine.ToRecord(binder.Decision), binder.Transform, binder.Resolve, DelegateCache.VehicleAttributeKey ?? (DelegateCache.VehicleAttributeKey = DelegateCache.Instance.Map));
+				}
+				return null;
+			}
+
+			internal IEnumerable<ConnectionInfo> PavementItems()
+			{
+				return Enumerable.Select(this.Network.PavementMarkings.Values, DelegateCache.PavementSelector ?? (DelegateCache.PavementSelector = DelegateCache.Instance.Map));
+			}
+
+			internal ActionResult PavementRouteNode(long id)
+			{
+				return this.Engine.RemovePavementMarkings(new long[1] { id });
+			}
+
+			internal ConnectorBundle BuildPavementConnector(VISSIMLinkConnector connector, int lane, double position, double length)
+			{
+				EditedItemsProvider.PavementRecord record = this.Engine.CreatePavementMarking(connector.ID, lane, position);
+				double arg = record.Position;
+				double arg2 = record.Length;
+				EditedItemsProvider.PavementRecord arg3 = record;
+				Func<EditedItemsProvider.PavementRecord, ActionResult> arg4 = this.Engine.Apply;
+				Func<EditedItemsProvider.PavementRecord, object, EditedItemsProvider.PavementRecord> arg5 = (Owner.GetPavementMarkingMapper() != null) ? (this.PavementFilter ?? (this.PavementFilter = ApplyPavementFilter)) : null;
+				return NetworkMapView.CreateMarkerInfo(arg, arg2, arg3, arg4, arg5);
+			}
+
+			internal EditedItemsProvider.PavementRecord ApplyPavementFilter(EditedItemsProvider.PavementRecord record, object state)
+			{
+				return Owner.GetPavementMarkingMapper().Invoke(record, null);
+			}
+
+			internal Func<Tuple<ActionResult, long>> CreatePavementLoader(long id)
+			{
+				ControlBinder binder = new ControlBinder();
+				binder.Context = this;
+				binder.Id = id;
+				if (Owner.GetPavementMarkingMapper() != null && !(binder.Id > 2147483647L) && this.Network.PavementMarkings.TryGetValue((int)binder.Id, out binder.Control))
+				{
+					return NetworkMapView.CreateEntrySupplier(this.Engine.ToRecord(binder.Control), binder.Transform, binder.Resolve, DelegateCache.PavementKey ?? (DelegateCache.PavementKey = DelegateCache.Instance.Map));
+				}
+				return null;
+			}
+
+			internal IEnumerable<ConnectionInfo> BusStopItems()
+			{
+				return Enumerable.Select(this.Network.BusStopDictionary.Values, DelegateCache.BusStopSelector ?? (DelegateCache.BusStopSelector = DelegateCache.Instance.Map));
+			}
+
+			internal ActionResult BusStopRouteNode(long id)
+			{
+				return this.Engine.RemoveBusStops(new long[1] { id });
+			}
+
+			internal ConnectorBundle BuildBusStopConnector(VISSIMLinkConnector connector, int lane, double position, double length)
+			{
+				EditedItemsProvider.BusStopRecord record = this.Engine.CreateBusStop(connector.ID, lane, position, length);
+				double arg = record.Position;
+				double arg2 = record.Length;
+				EditedItemsProvider.BusStopRecord arg3 = record;
+				Func<EditedItemsProvider.BusStopRecord, ActionResult> arg4 = this.Engine.Apply;
+				Func<EditedItemsProvider.BusStopRecord, object, EditedItemsProvider.BusStopRecord> arg5 = (Owner.GetBusStopMapper() != null) ? (this.BusStopFilter ?? (this.BusStopFilter = ApplyBusStopFilter)) : null;
+				return NetworkMapView.CreateMarkerInfo(arg, arg2, arg3, arg4, arg5);
+			}
+
+			internal EditedItemsProvider.BusStopRecord ApplyBusStopFilter(EditedItemsProvider.BusStopRecord record, object state)
+			{
+				return Owner.GetBusStopMapper().Invoke(record, null);
+			}
+
+			internal Func<Tuple<ActionResult, long>> CreateBusStopLoader(long id)
+			{
+				BusStopClosure closure = new BusStopClosure();
+				closure.Context = this;
+				closure.Key = id;
+				if (Owner.GetBusStopMapper() != null && this.Network.BusStopDictionary.TryGetValue(closure.Key, out closure.Source))
+				{
+					return NetworkMapView.CreateEntrySupplier(this.Engine.ToRecord(closure.Source), closure.Transform, closure.Resolve, DelegateCache.BusStopKey ?? (DelegateCache.BusStopKey = DelegateCache.Instance.Map));
+				}
+				return null;
+			}
+		}
+	}
+}

@@ -1,0 +1,649 @@
+namespace Views
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Windows;
+    using System.Windows.Input;
+    using System.Windows.Markup;
+    using MapControl;
+    using MapUiTools;
+    using VHelper;
+    using System.Windows.Media;
+
+    public sealed partial class NetworkMapView : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    {
+        private void RebuildEditResult()
+        {
+            routeState.StartPosition = default(LanePosition);
+            routeState.EndPosition = default(LanePosition);
+            routeState.LinkIds = null;
+            routeState.StopTuples = null;
+            if (GetRouteNetwork() == null || CurrentNetwork() == null) return;
+            long link, end_link;
+            string offsetPropName = null;
+            double end_dist;
+            if (IsBusAnchorSet())
+            {
+                link = busAnchorStart.GetConnector().ID;
+                end_link = busAnchorEnd.IsEmpty() ? link : busAnchorEnd.GetConnector().ID;
+                end_dist = busAnchorEnd.IsEmpty() ? 0 : busAnchorEnd.Distance;
+            }
+            else if (pendingBusRoute != null)
+            {
+                link = pendingBusRoute.StartLinkId;
+                end_link = pendingBusRoute.EndLinkId;
+                end_dist = pendingBusRoute.EndDistance;
+                offsetPropName = pendingBusRoute.ColorText;
+            }
+            else if (GetSelectedBusLine() != null)
+            {
+                var traj = GetSelectedBusLine();
+                link = traj.StartLinkID; end_link = traj.EndLinkID;
+                end_dist = traj.EndDistance;
+                offsetPropName = traj.GetColorText();
+                if (isDraggingBusAnchor && !dragBusAnchor.IsEmpty())
+                {
+                    if (dragAtStartBusAnchor)
+                        link = dragBusAnchor.GetConnector().ID;
+                    else
+                    {
+                        end_link = dragBusAnchor.GetConnector().ID;
+                        end_dist = dragBusAnchor.Distance;
+                    }
+                }
+            }
+            else
+                return;
+
+            var sc = CurrentNetwork().GetLinkConnector(link);
+            var ec = CurrentNetwork().GetLinkConnector(end_link);
+            if (sc == null || ec == null) return;
+
+            routeState.StartPosition = new LanePosition(sc, 0, 0);
+            routeState.EndPosition = new LanePosition(ec, end_dist, 0);
+            routeState.RouteBrush = CreateColorBrush(offsetPropName);
+
+            string msg;
+            var points = routeState.LinkIds = GetRouteNetwork().FindRoute(link, end_link, end_dist, out msg);
+            routeState.HasRoute = points != null;
+            if(points != null)
+            {
+                routeState.StopTuples =  GetRouteNetwork().GetRouteStops(points, end_dist).Select(CreateLinkTuple).Where(x => x != null).ToList();
+            }
+            if (IsBusAnchorSet())
+                busStatusText = points == null ? ResourceStrings.GetString(752041422) : string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752041346), FormatStopCount(routeState.StopTuples?.Count ?? 0));
+        }
+
+        private static string FormatStopCount(int count)
+        {
+            return count == 1 ? ResourceStrings.GetString(752041317) : (count.ToString(System.Globalization.CultureInfo.CurrentCulture) + ResourceStrings.GetString(752041328));
+        }
+        internal static System.Windows.Media.Brush CreateColorBrush(string colorText)
+        {
+            uint hex;
+            if (string.IsNullOrWhiteSpace(colorText) || !uint.TryParse(colorText.Trim(), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out hex))
+                hex = 0xFFC00000;
+            var br = new System.Windows.Media.SolidColorBrush(
+                System.Windows.Media.Color.FromArgb(255, (byte)(hex >> 16), (byte)(hex >> 8), (byte)hex));
+            br.Freeze();
+            return br;
+        }
+
+
+        private bool UpdateInfoPanel3()
+        {
+            if (!IsBusModeEnabled()) return false;
+            infoBorder.Visibility = System.Windows.Visibility.Visible;
+            var traj = GetSelectedBusLine();
+            StatusTitle.Text = IsBusAnchorSet() ? ResourceStrings.GetString(752041295) : (traj == null ? ResourceStrings.GetString(752041322) : ResourceStrings.GetString(752261622) + traj.ID.ToString(System.Globalization.CultureInfo.CurrentCulture) + (string.IsNullOrWhiteSpace(traj.Name) ? string.Empty : ResourceStrings.GetString(752235934) + traj.Name));
+            DetailText.Text = busStatusText ?? (traj == null ? ResourceStrings.GetString(752026172) : ResourceStrings.GetString(752026287));
+            return true;
+        }
+
+        internal bool IsEditing3()
+        {
+            return this.isActive;
+        }
+
+        private void SetEditing3(bool value)
+        {
+            this.isActive = value;
+        }
+
+        internal long GetSelectedConflictId()
+        {
+            return this.focusedConflictAreaId;
+        }
+
+        internal void AddSelectedConflictChangedHandler(System.EventHandler handler)
+        {
+            System.EventHandler original;
+            System.EventHandler current = this.SelectedConflictChanged;
+            do
+            {
+                original = current;
+                System.EventHandler value = (System.EventHandler)System.Delegate.Combine(original, handler);
+                current = System.Threading.Interlocked.CompareExchange<System.EventHandler>(ref this.SelectedConflictChanged, value, original);
+            }
+            while (current != original);
+        }
+
+        internal void RemoveSelectedConflictChangedHandler(System.EventHandler handler)
+        {
+            System.EventHandler original;
+            System.EventHandler current = this.SelectedConflictChanged;
+            do
+            {
+                original = current;
+                System.EventHandler value = (System.EventHandler)System.Delegate.Remove(original, handler);
+                current = System.Threading.Interlocked.CompareExchange<System.EventHandler>(ref this.SelectedConflictChanged, value, original);
+            }
+            while (current != original);
+        }
+
+        internal void AddConflictEditStartedHandler(System.EventHandler handler)
+        {
+            System.EventHandler original;
+            System.EventHandler current = this.EditingStarted;
+            do
+            {
+                original = current;
+                System.EventHandler value = (System.EventHandler)System.Delegate.Combine(original, handler);
+                current = System.Threading.Interlocked.CompareExchange<System.EventHandler>(ref this.EditingStarted, value, original);
+            }
+            while (current != original);
+        }
+
+        internal void RemoveConflictEditStartedHandler(System.EventHandler handler)
+        {
+            System.EventHandler original;
+            System.EventHandler current = this.EditingStarted;
+            do
+            {
+                original = current;
+                System.EventHandler value = (System.EventHandler)System.Delegate.Remove(original, handler);
+                current = System.Threading.Interlocked.CompareExchange<System.EventHandler>(ref this.EditingStarted, value, original);
+            }
+            while (current != original);
+        }
+
+        internal void StartEditing2()
+        {
+            if (IsEditing3() || GetRouteNetwork() == null) return;
+
+            EndEditMode(); StopEditing(); StopViewMode(); CancelEditKind(); ExitEditMode(); DeactivateLinkMode(); StopPriorityEditing(); DeactivateBusMode(); HideSelectionOverlay(); ResetActiveTool(); GetSelectionManager().ClearAll();
+            this.SetEditing3(true);
+            this.OverlayLayer.SetMouseSuppressed(true);
+            this.ClearHighlights(null);
+            this.ShowEditedRoads();
+            this.RefreshOverlay();
+            this.RefreshToolChecks();
+            EditingStarted?.Invoke(this, EventArgs.Empty);
+            Focus();
+        }
+
+        internal void StopEditing2()
+        {
+            if (!this.IsEditing3()) return;
+
+            this.SetEditing3(false);
+            this.OverlayLayer.SetMouseSuppressed(false);
+            this.MapView.Cursor = null;
+            this.conflictTooltip = null;
+            this.RefreshOverlay();
+            this.RefreshToolChecks();
+        }
+
+        internal void SetSelectedConflictId(long id)
+        {
+            if (id == this.focusedConflictAreaId) return;
+            this.focusedConflictAreaId = id;
+            this.RefreshOverlay();
+            this.SelectedConflictChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void ShowEditedRoads()
+        {
+            var vissim = GetRouteNetwork();
+            if (vissim == null || CurrentNetwork() == null) return;
+
+            var gi = CurrentNetwork().StructureEditedRoadIDs.Concat(CurrentNetwork().GeometryEditedRoadIDs).Distinct().Concat(CurrentNetwork().GetNewRoadIDs()).Where(HasLinkConnector);
+            var errs = vissim.UpdateConflictAreas(gi.ToList());
+            if (errs != null)
+                PublishMessage(errs.IsSuccess() ? (errs.GetMessage() + ResourceStrings.GetString(752337108)) : errs.GetMessage());
+        }
+
+        private void ClearConflictCache()
+        {
+            conflictAreaCache = null;
+        }
+
+        private ConflictAreaInfo GetConflictAreaInfo(aky area)
+        {
+            if (conflictAreaCache == null) conflictAreaCache = new System.Collections.Generic.Dictionary<long, ConflictAreaInfo>();
+            ConflictAreaInfo val;
+            if (conflictAreaCache.TryGetValue(area.ID, out val))
+                return val;
+            val = new ConflictAreaInfo();
+            val.FirstConnector = CurrentNetwork().GetLinkConnector(area.Link1);
+            val.SecondConnector = CurrentNetwork().GetLinkConnector(area.Link2);
+            if (val.FirstConnector != null && val.SecondConnector != null
+                && val.FirstConnector.CenterLinePoints?.Count >= 2
+                && val.SecondConnector.CenterLinePoints?.Count >= 2)
+            {
+                var segments = GeometryHelper.ComputeConflictSegments(val.FirstConnector, val.SecondConnector);
+                for (int i = 0; i < segments.Item1.Count && i < val.FirstConnector.NumofLanes; i++)
+                    if (segments.Item2[i] > segments.Item1[i])
+                        val.FirstSegments.Add(System.Tuple.Create(i + 1, segments.Item1[i], segments.Item2[i]));
+                for (int i = 0; i < segments.Item3.Count && i < val.SecondConnector.NumofLanes; i++)
+                    if (segments.Item4[i] > segments.Item3[i])
+                        val.SecondSegments.Add(System.Tuple.Create(i + 1, segments.Item3[i], segments.Item4[i]));
+                foreach (var s in val.FirstSegments) { val.Bounds.Union(LanePosition.GetPoint(val.FirstConnector, s.Item2)); val.Bounds.Union(LanePosition.GetPoint(val.FirstConnector, s.Item3)); }
+                foreach (var s in val.SecondSegments) { val.Bounds.Union(LanePosition.GetPoint(val.SecondConnector, s.Item2)); val.Bounds.Union(LanePosition.GetPoint(val.SecondConnector, s.Item3)); }
+                if (!val.Bounds.IsEmpty) val.Bounds.Inflate(System.Math.Max(val.FirstConnector.TotalWidth, val.SecondConnector.TotalWidth), System.Math.Max(val.FirstConnector.TotalWidth, val.SecondConnector.TotalWidth));
+            }
+            conflictAreaCache[area.ID] = val;
+            return val;
+        }
+
+        private long FindConflictAreaAt(System.Windows.Point point)
+        {
+            if (CurrentNetwork() == null || !OverlayLayer.TryTransformToLocal(point, out var pos)) return 0;
+            var showPassive = VHelper.Properties.Settings.Default.ShowPassiveConflictArea;
+            foreach (var area in CurrentNetwork().ConflictAreas.Values.OrderBy(GetLinkIndex))
+            {
+                if (!showPassive && area.Status == ResourceStrings.GetString(752243717)) continue;
+                var rectI = GetConflictAreaInfo(area);
+                if (rectI.Bounds.IsEmpty || !rectI.Bounds.Contains(pos)
+                    || (!IsOnConflictSegment(rectI.FirstConnector, rectI.FirstSegments, pos) && !IsOnConflictSegment(rectI.SecondConnector, rectI.SecondSegments, pos))) continue;
+                return area.ID;
+            }
+            return 0;
+        }
+
+        private static bool IsOnConflictSegment(VHelper.VISSIMLinkConnector connector, System.Collections.Generic.List<System.Tuple<int, double, double>> segments, System.Windows.Point point)
+        {
+            var matcher = new DistanceMatcher();
+            if (segments.Count == 0) return false;
+            matcher.Position = LanePosition.FromPoint(connector, point);
+            if (matcher.Position.IsEmpty() || matcher.Position.GetLateralOffset() > connector.TotalWidth / 2f + 0.3) return false; // outside link
+            matcher.Index = SimulationService.GetLaneIndex(connector, matcher.Position.Distance, point);
+            return segments.Any(matcher.IsWithinRange);
+        }
+
+        private void HandleConflictClick(System.Windows.Input.MouseButtonEventArgs e)
+        {
+            var caID = FindConflictAreaAt(e.GetPosition(OverlayLayer));
+            if (caID == 0)
+                PublishMessage(ResourceStrings.GetString(752026530));
+            else
+            {
+                SetSelectedConflictId(caID);
+                var errs = GetRouteNetwork().EditConflictArea(caID);
+                PublishMessage(errs.IsSuccess() ? (errs.GetMessage() + ResourceStrings.GetString(752337108)) : errs.GetMessage());
+                this.UpdateConflictHover(e.GetPosition(OverlayLayer));
+            }
+        }
+
+        private bool HandleConflictMouseDown(System.Windows.Input.MouseButtonEventArgs e)
+        {
+            if (!this.IsEditing3() || GetRouteNetwork() == null) return false;
+
+            this.Focus();
+            this.dragStartPoint = new Point?(e.GetPosition(this.MapView));
+
+            long areaId = this.FindConflictAreaAt(e.GetPosition(OverlayLayer));
+            if (areaId != 0L)
+            {
+                this.SetSelectedConflictId(areaId);
+                e.Handled = true;
+            }
+            return true;
+        }
+
+        private bool HandleConflictMouseMove(System.Windows.Input.MouseEventArgs e)
+        {
+            if (!this.IsEditing3() || GetRouteNetwork() == null) return false;
+            var loc = e.GetPosition(this.OverlayLayer); lastPointer = loc;
+            if (e.LeftButton == MouseButtonState.Pressed || e.RightButton == MouseButtonState.Pressed)
+                return true;
+            UpdateConflictHover(loc);
+            return true;
+        }
+
+        private void UpdateConflictHover(System.Windows.Point point)
+        {
+            var m = FindConflictAreaAt(point);
+            if (m != 0 && CurrentNetwork().ConflictAreas.TryGetValue(m, out var ca))
+            {
+                MapView.Cursor = Cursors.Hand;
+                conflictTooltip = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752026562),
+                        m, DescribeConnectorId(CurrentNetwork().GetLinkConnector(ca.Link1), 0), DescribeConnectorId(CurrentNetwork().GetLinkConnector(ca.Link2), 0), ca.StatusDisplayName.ToLowerInvariant());
+            }
+            else
+            {
+                MapView.Cursor = Cursors.Arrow;
+                conflictTooltip = null;
+            }
+
+            RefreshInfoPanel();
+        }
+
+        private bool HandleConflictMouseUp(System.Windows.Input.MouseButtonEventArgs e)
+        {
+            if (!this.IsEditing3() || GetRouteNetwork() == null) return false;
+
+            bool isClick = this.dragStartPoint.HasValue && (e.GetPosition(this.MapView) - this.dragStartPoint.Value).Length < 5.0;
+            this.dragStartPoint = null;
+            if (isClick && this.FindConflictAreaAt(e.GetPosition(this.OverlayLayer)) == 0L)
+                this.SetSelectedConflictId(0L);
+            return true;
+        }
+
+        private bool HandleConflictKeyDown(System.Windows.Input.KeyEventArgs e)
+        {
+            if (!this.IsEditing3() || GetRouteNetwork() == null || this.InputBox.IsKeyboardFocusWithin || Keyboard.Modifiers != ModifierKeys.None) 
+                return false;
+
+            switch (e.Key)
+            {
+                case System.Windows.Input.Key.Escape:
+                    if (this.focusedConflictAreaId != 0L) this.SetSelectedConflictId(0);
+                    else this.StopEditing2();
+                    break;
+
+                case System.Windows.Input.Key.Delete:
+                    if (this.focusedConflictAreaId == 0L) return false;
+                    var errs = GetRouteNetwork().RemoveConflictAreas(new[] { focusedConflictAreaId }, SimulationService.RemoveMode.None);
+                    PublishMessage(errs.IsSuccess() ? (errs.GetMessage() + ResourceStrings.GetString(752025748)) : errs.GetMessage() == ResourceStrings.GetString(752343727) ? (ResourceStrings.GetString(752026483) + focusedConflictAreaId.ToString() + ResourceStrings.GetString(752026472)) : errs.GetMessage());
+                    break;
+                default:
+                    return false;
+            }
+            e.Handled = true;
+            return true;
+        }
+
+        private void BuildHighlightData()
+        {
+            routeState.ConflictLines = null;
+            if (focusedConflictAreaId == 0 || CurrentNetwork() == null || !CurrentNetwork().ConflictAreas.TryGetValue(focusedConflictAreaId, out var area)) return;
+
+            var geo = this.GetConflictAreaInfo(area);
+            System.Collections.Generic.List<System.Tuple<LanePosition, int, double>> locs = new System.Collections.Generic.List<Tuple<LanePosition, int, double>>();
+            if (geo.FirstConnector != null)
+                locs.AddRange(geo.FirstSegments.Select(s => Tuple.Create(new LanePosition(geo.FirstConnector, s.Item2, 0), s.Item1, SimulationService.GetAngle(geo.FirstConnector, s.Item2))));
+            if (geo.SecondConnector != null)
+                locs.AddRange(geo.SecondSegments.Select(s => Tuple.Create(new LanePosition(geo.SecondConnector, s.Item2, 0), s.Item1, SimulationService.GetAngle(geo.SecondConnector, s.Item2))));
+            routeState.ConflictLines = locs.Count == 0 ? null : locs;
+        }
+
+        private bool UpdateConflictPanel()
+        {
+            if (!this.IsEditing3()) return false;
+
+            this.infoBorder.Visibility = System.Windows.Visibility.Visible;
+            aky selectedArea = this.focusedConflictAreaId != 0 && CurrentNetwork() != null && CurrentNetwork().ConflictAreas.TryGetValue(focusedConflictAreaId, out var ca) ? ca : null;
+            this.StatusTitle.Text = selectedArea == null ? ResourceStrings.GetString(752025657) : (string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752025796), selectedArea.ID, selectedArea.StatusDisplayName));
+            this.DetailText.Text = conflictTooltip ?? ResourceStrings.GetString(752025622);
+            return true;
+        }
+
+        internal bool IsPriorityEditing()
+        {
+            return this.isPriorityEditing;
+        }
+
+        private void SetPriorityEditing(bool value)
+        {
+            this.isPriorityEditing = value;
+        }
+
+        internal long GetSelectedRuleId()
+        {
+            return this.focusedMarkerId;
+        }
+
+        internal bool HasFirstPosition()
+        {
+            return !this.firstPosition.IsEmpty();
+        }
+
+        internal void AddPriorityRuleChangedHandler(System.EventHandler handler)
+        {
+            System.EventHandler original;
+            System.EventHandler current = this.PriorityRuleChanged;
+            do
+            {
+                original = current;
+                System.EventHandler value = (System.EventHandler)System.Delegate.Combine(original, handler);
+                current = System.Threading.Interlocked.CompareExchange<System.EventHandler>(ref this.PriorityRuleChanged, value, original);
+            }
+            while (current != original);
+        }
+
+        internal void RemovePriorityRuleChangedHandler(System.EventHandler handler)
+        {
+            System.EventHandler original;
+            System.EventHandler current = this.PriorityRuleChanged;
+            do
+            {
+                original = current;
+                System.EventHandler value = (System.EventHandler)System.Delegate.Remove(original, handler);
+                current = System.Threading.Interlocked.CompareExchange<System.EventHandler>(ref this.PriorityRuleChanged, value, original);
+            }
+            while (current != original);
+        }
+
+        internal void AddPriorityEditStartedHandler(System.EventHandler handler)
+        {
+            System.EventHandler original;
+            System.EventHandler current = this.PriorityEditStarted;
+            do
+            {
+                original = current;
+                System.EventHandler value = (System.EventHandler)System.Delegate.Combine(original, handler);
+                current = System.Threading.Interlocked.CompareExchange<System.EventHandler>(ref this.PriorityEditStarted, value, original);
+            }
+            while (current != original);
+        }
+
+        internal void RemovePriorityEditStartedHandler(System.EventHandler handler)
+        {
+            System.EventHandler original;
+            System.EventHandler current = this.PriorityEditStarted;
+            do
+            {
+                original = current;
+                System.EventHandler value = (System.EventHandler)System.Delegate.Remove(original, handler);
+                current = System.Threading.Interlocked.CompareExchange<System.EventHandler>(ref this.PriorityEditStarted, value, original);
+            }
+            while (current != original);
+        }
+
+        internal System.Func<EditedItemsProvider.PendingLinkRef, VHelper.VISSIMPriorityRule, EditedItemsProvider.PendingLinkRef> GetRuleFactory()
+        {
+            return this.ruleFactory;
+        }
+
+        internal void ApplyResultAction(System.Func<EditedItemsProvider.PendingLinkRef, VHelper.VISSIMPriorityRule, EditedItemsProvider.PendingLinkRef> factory)
+        {
+            this.ruleFactory = factory;
+        }
+
+        internal void StartPriorityEditing()
+        {
+            if (IsPriorityEditing() || GetRouteNetwork() == null) return;
+
+            EndEditMode(); StopEditing(); StopViewMode(); CancelEditKind(); ExitEditMode(); DeactivateLinkMode(); StopEditing2(); DeactivateBusMode(); HideSelectionOverlay(); ResetActiveTool(); GetSelectionManager().ClearAll();
+            SetPriorityEditing(true);
+            this.OverlayLayer.SetMouseSuppressed(true);
+            this.ClearHighlights(null);
+            this.RefreshOverlay();
+            this.RefreshToolChecks();
+            this.PriorityEditStarted?.Invoke(this, EventArgs.Empty);
+            Focus();
+        }
+
+        internal void StopPriorityEditing()
+        {
+            if (!IsPriorityEditing()) return;
+            ClearFirstPosition();
+            CancelMarkerDrag();
+            SetPriorityEditing(false);
+            this.OverlayLayer.SetMouseSuppressed(false);
+            this.MapView.Cursor = null;
+            ruleTooltip = null;
+            this.RefreshOverlay();
+            this.RefreshToolChecks();
+        }
+
+        internal void SelectPriorityRule(long ruleId, int markerIndex)
+        {
+            if (ruleId == focusedMarkerId && markerIndex == conflictMarkerIndex) return;
+            bool changed = !(ruleId == focusedMarkerId);
+            focusedMarkerId = ruleId; conflictMarkerIndex = ruleId == 0L ? -1 : markerIndex;
+            this.RefreshOverlay();
+            if(changed) PriorityRuleChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        private VHelper.VISSIMPriorityRule GetSelectedRule()
+        {
+            return focusedMarkerId != 0L && CurrentNetwork() != null && CurrentNetwork().PriorityRules.TryGetValue(focusedMarkerId, out var mark) ? mark : null;
+        }
+
+        private LanePosition FindLanePosition(System.Windows.Point point, out int lane)
+        {
+            lane = 0;
+            var pos = this.FindLinkConnector(point, false);
+            if(pos.IsEmpty() || !OverlayLayer.TryTransformToLocal(point, out Point pos1))
+                return default(LanePosition);
+            lane = SimulationService.GetLaneIndex(pos.GetConnector(), pos.Distance, pos1);
+            return pos;
+        }
+
+        private long FindPriorityRuleAt(System.Windows.Point point, out int markerIndex)
+        {
+            markerIndex = -1;
+            long rule = 0;
+            double dist = 8.0;
+            foreach (var i in CurrentNetwork()?.PriorityRules.Values ?? Enumerable.Empty<VHelper.VISSIMPriorityRule>())
+            {
+                for (int j = -1; j < i.ConflictMarkers.Count; j++)
+                {
+                    long linkID = j < 0 ? i.LinkID : i.ConflictMarkers[j].LinkID;
+                    int lane = j < 0 ? (i.AllLanes ? 0 : i.LaneID) : (i.ConflictMarkers[j].AllLanes ? 0 : i.ConflictMarkers[j].LaneID);
+                    double onLink = j < 0 ? i.Position : i.ConflictMarkers[j].Position;
+                    var conn = CurrentNetwork().GetLinkConnector(linkID);
+                    if (conn?.SortedCenterLinePoints == null || conn.SortedCenterLinePoints.Count < 2 || lane > conn.LaneWidth.Count)
+                        continue;
+                    var info = LanePosition.GetPoint(conn, onLink, out var perPt);
+                    var onLane = lane < 1 ? info : SimulationService.GetLanePoint(conn, onLink, new[] { lane });
+                    var dir = new Vector(-perPt.Y, perPt.X) * (lane < 1 ? conn.TotalWidth / 2 : conn.LaneWidth[lane - 1] / 2);
+                    if (!OverlayLayer.TryTransformToAncestor(onLane - dir, out Point p1) || !OverlayLayer.TryTransformToAncestor(onLane + dir, out Point p2))
+                        continue;
+                    var d1 = GeometryHelper.DistanceToSegment(point, p1, p2, out Point p3);
+                    if (d1 <= dist)
+                    { dist = d1; rule = i.ID; markerIndex = j; }
+                }
+            }
+            return rule;
+        }
+
+        private void HandlePriorityClick(System.Windows.Input.MouseButtonEventArgs e)
+        {
+            var pos = this.FindLanePosition(e.GetPosition(OverlayLayer), out int lane);
+            if (pos.IsEmpty())
+            { PublishMessage(this.HasFirstPosition() ? ResourceStrings.GetString(752026088) : ResourceStrings.GetString(752025988)); return; }
+
+            if (this.HasFirstPosition())
+            {
+                var start = firstPosition;
+                var startLane = firstLaneIndex;
+                ClearFirstPosition();
+                this.CreatePriorityRule(start, startLane, pos, lane);
+            }
+            else
+            {
+                if (GetSelectedRule() != null && Keyboard.Modifiers == ModifierKeys.Shift)
+                {
+                    var errs = GetRouteNetwork().AddConflictMarker(focusedMarkerId, pos.GetConnector().ID, lane, pos.Distance);
+                    if (errs.IsSuccess()) this.SelectPriorityRule(focusedMarkerId, GetSelectedRule().ConflictMarkers.Count - 1);
+                    PublishMessage(errs.IsSuccess() ? (errs.GetMessage() + ResourceStrings.GetString(752337108)) : errs.GetMessage());
+                    return;
+                }
+                this.SelectPriorityRule(0L, -1);
+
+                firstPosition = pos; firstLaneIndex = lane; pendingConflict = pos; pendingLane = lane;
+                ruleTooltip = ResourceStrings.GetString(752025914) + DescribeConnectorId(pos.GetConnector(), 0) + ResourceStrings.GetString(752114805) + lane.ToString(System.Globalization.CultureInfo.CurrentCulture) + ResourceStrings.GetString(752025878);
+                this.RefreshOverlay();
+                Focus();
+            }
+        }
+
+        internal void CreatePriorityRule(LanePosition from, int fromLane, LanePosition to, int toLane)
+        {
+            var vissim = GetRouteNetwork();
+            if (vissim == null || from.IsEmpty() || to.IsEmpty()) return;
+            if(!CurrentNetwork().IsNewXMLFormat)
+                PublishMessage(ResourceStrings.GetString(752136589));
+            else
+            {
+                this.StartPriorityEditing();
+                var linkRef = vissim.CreatePriorityRuleRef(from.GetConnector().ID, fromLane, from.Distance, to.GetConnector().ID, toLane, to.Distance);
+
+                if(GetRuleFactory() == null)
+                    ApplyPriorityResult(vissim.ApplyPriorityRule(linkRef));
+                else
+                {
+                    pendingLinkRef = linkRef;
+                    this.RefreshOverlay();
+                    this.Dispatcher.BeginInvoke((System.Action)(() =>
+                    { ApplyPriorityResult(vissim.ApplyPriorityRule(linkRef, GetRuleFactory())); }));
+                }
+            }
+        }
+
+        private void ApplyPriorityResult(ActionResult result)
+        {
+            if (result.IsSuccess() && result.GetResult() is VHelper.VISSIMPriorityRule w)
+            {
+                this.SelectPriorityRule(w.ID, -1);
+                PublishMessage(result.GetMessage() + ResourceStrings.GetString(752337108));
+            }
+            else
+                PublishMessage(result.GetMessage());
+        }
+
+        private void ClearFirstPosition()
+        {
+            if (!this.HasFirstPosition()) return;
+
+            firstPosition = default(LanePosition);
+            pendingConflict = default(LanePosition);
+            ruleTooltip = null;
+            this.RefreshOverlay();
+        }
+
+        private bool HandlePriorityMouseDown(System.Windows.Input.MouseButtonEventArgs e)
+        {
+            if (!this.IsPriorityEditing() || GetRouteNetwork() == null) return false;
+            this.Focus();
+            if (this.HasFirstPosition()) return true;
+
+            dragPoint = new Point?(e.GetPosition(this.MapView));
+            isDragging3 = false;
+            long ruleId = this.FindPriorityRuleAt(e.GetPosition(this.OverlayLayer), out int markerIndex);
+            if (ruleId == 0L) return true;
+
+            this.SelectPriorityRule(ruleId, markerIndex);
+
+            e.Handled = true;
+            if (e.ClickCount >= 2) { dragPoint = null; this.SelectLinkConflict(ruleId, Math.Max(0, markerIndex)); return true; }
+
+            isMarkerDragging = true; dragPosition = default(LanePosition); this.MapView.CaptureMouse();
+            UpdateHitTestMode(); return true;
+        }
+    }
+}

@@ -1,0 +1,536 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Media;
+using VHelper;
+
+namespace Views
+{
+    public sealed partial class NetworkMapView : UserControl
+    {
+        private void AssignToolTips()
+        {
+            this.SetToolTip(this.linkConnectorsRadio, ResourceStrings.hpl(752235653), ResourceStrings.hpl(752026888), new string[] { ResourceStrings.hpl(752026947), ResourceStrings.hpl(752028348), ResourceStrings.hpl(752028411), ResourceStrings.hpl(752028380), ResourceStrings.hpl(752028212), ResourceStrings.hpl(752028216), ResourceStrings.hpl(752028277), ResourceStrings.hpl(752028256), ResourceStrings.hpl(752028583), ResourceStrings.hpl(752028561), ResourceStrings.hpl(752028643), ResourceStrings.hpl(752028637), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752028479), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028538), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752027833) });
+            this.SetToolTip(this.vehicleInputsRadio, ResourceStrings.hpl(752038430), ResourceStrings.hpl(752027798), new string[] { ResourceStrings.hpl(752027685), ResourceStrings.hpl(752027678), ResourceStrings.hpl(752027749), ResourceStrings.hpl(752027730), ResourceStrings.hpl(752027714), ResourceStrings.hpl(752028094), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752028060), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752027833) });
+            this.SetToolTip(this.signalHeadsRadio, ResourceStrings.hpl(752104608), ResourceStrings.hpl(752028135), new string[] { ResourceStrings.hpl(752029368), ResourceStrings.hpl(752029329), ResourceStrings.hpl(752029410), ResourceStrings.hpl(752027730), ResourceStrings.hpl(752029380), ResourceStrings.hpl(752029239), ResourceStrings.hpl(752029229), ResourceStrings.hpl(752029190), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752029288), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752027833) });
+            this.SetToolTip(this.stopSignsRadio, ResourceStrings.hpl(752104631), ResourceStrings.hpl(752029622), new string[] { ResourceStrings.hpl(752029368), ResourceStrings.hpl(752029447), ResourceStrings.hpl(752029526), ResourceStrings.hpl(752027730), ResourceStrings.hpl(752029380), ResourceStrings.hpl(752029239), ResourceStrings.hpl(752029518), ResourceStrings.hpl(752029190), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752028837), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752027833) });
+            this.SetToolTip(this.desiredSpeedRadio, ResourceStrings.hpl(752104537), ResourceStrings.hpl(752028801), new string[] { ResourceStrings.hpl(752029368), ResourceStrings.hpl(752028780), ResourceStrings.hpl(752029088), ResourceStrings.hpl(752027730), ResourceStrings.hpl(752029380), ResourceStrings.hpl(752029239), ResourceStrings.hpl(752029072), ResourceStrings.hpl(752029190), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752029063), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752027833) });
+            this.SetToolTip(this.reducedSpeedRadio, ResourceStrings.hpl(752104551), ResourceStrings.hpl(752029136), new string[] { ResourceStrings.hpl(752030373), ResourceStrings.hpl(752030363), ResourceStrings.hpl(752029088), ResourceStrings.hpl(752027730), ResourceStrings.hpl(752029380), ResourceStrings.hpl(752029239), ResourceStrings.hpl(752029072), ResourceStrings.hpl(752029190), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752030422), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752027833) });
+            this.SetToolTip(this.detectorsRadio, ResourceStrings.hpl(752104567), ResourceStrings.hpl(752030267), new string[] { ResourceStrings.hpl(752030373), ResourceStrings.hpl(752030594), ResourceStrings.hpl(752029088), ResourceStrings.hpl(752027730), ResourceStrings.hpl(752029380), ResourceStrings.hpl(752029239), ResourceStrings.hpl(752029072), ResourceStrings.hpl(752029190), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752030699), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752027833) });
+            this.SetToolTip(this.nodesRadio, ResourceStrings.hpl(752235657), ResourceStrings.hpl(752030518), new string[] { ResourceStrings.hpl(752029863), ResourceStrings.hpl(752029841), ResourceStrings.hpl(752029380), ResourceStrings.hpl(752029948), ResourceStrings.hpl(752029732), ResourceStrings.hpl(752029719), ResourceStrings.hpl(752029820), ResourceStrings.hpl(752029800), ResourceStrings.hpl(752029767), ResourceStrings.hpl(752030137), ResourceStrings.hpl(752030098), ResourceStrings.hpl(752030092), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752030200), ResourceStrings.hpl(752030175), ResourceStrings.hpl(752030005), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156) });
+            this.SetToolTip(this.parkingLotsRadio, ResourceStrings.hpl(752104650), ResourceStrings.hpl(752029956), new string[] { ResourceStrings.hpl(752030373), ResourceStrings.hpl(752031483), ResourceStrings.hpl(752029088), ResourceStrings.hpl(752027730), ResourceStrings.hpl(752029380), ResourceStrings.hpl(752029239), ResourceStrings.hpl(752029072), ResourceStrings.hpl(752029190), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752031439), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752027833) });
+            this.SetToolTip(this.vehicleAttributesRadio, ResourceStrings.hpl(752104595), ResourceStrings.hpl(752031253), new string[] { ResourceStrings.hpl(752029368), ResourceStrings.hpl(752031736), ResourceStrings.hpl(752029088), ResourceStrings.hpl(752027730), ResourceStrings.hpl(752029380), ResourceStrings.hpl(752029239), ResourceStrings.hpl(752029072), ResourceStrings.hpl(752029190), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752031687), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752027833) });
+            this.SetToolTip(this.transitLinesRadio, ResourceStrings.hpl(752041322), ResourceStrings.hpl(752031525), new string[] { ResourceStrings.hpl(752028411), ResourceStrings.hpl(752030882), ResourceStrings.hpl(752030945), ResourceStrings.hpl(752030937), ResourceStrings.hpl(752030752), ResourceStrings.hpl(752030739), ResourceStrings.hpl(752029380), ResourceStrings.hpl(752029239), ResourceStrings.hpl(752030729), ResourceStrings.hpl(752030805), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752031136), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752031111) });
+            this.SetToolTip(this.busStopsRadio, ResourceStrings.hpl(752104661), ResourceStrings.hpl(752031201), new string[] { ResourceStrings.hpl(752030373), ResourceStrings.hpl(752032444), ResourceStrings.hpl(752029088), ResourceStrings.hpl(752027730), ResourceStrings.hpl(752029380), ResourceStrings.hpl(752029239), ResourceStrings.hpl(752029072), ResourceStrings.hpl(752029190), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752032409), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752027833) });
+            this.SetToolTip(this.dataCollectionRadio, ResourceStrings.hpl(752104485), ResourceStrings.hpl(752032477), new string[] { ResourceStrings.hpl(752029368), ResourceStrings.hpl(752032654), ResourceStrings.hpl(752029088), ResourceStrings.hpl(752027730), ResourceStrings.hpl(752029072), ResourceStrings.hpl(752029190), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752032726), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752027833) });
+            this.SetToolTip(this.travelTimeRadio, ResourceStrings.hpl(752041525), ResourceStrings.hpl(752032550), new string[] { ResourceStrings.hpl(752028411), ResourceStrings.hpl(752031911), ResourceStrings.hpl(752030945), ResourceStrings.hpl(752031877), ResourceStrings.hpl(752031956), ResourceStrings.hpl(752031937), ResourceStrings.hpl(752031782), ResourceStrings.hpl(752031762), ResourceStrings.hpl(752029380), ResourceStrings.hpl(752029239), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752031870), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752031111) });
+            this.SetToolTip(this.queueCountersRadio, ResourceStrings.hpl(752104474), ResourceStrings.hpl(752031812), new string[] { ResourceStrings.hpl(752028411), ResourceStrings.hpl(752032005), ResourceStrings.hpl(752029088), ResourceStrings.hpl(752027730), ResourceStrings.hpl(752029072), ResourceStrings.hpl(752029190), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752032086), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752027833) });
+            this.SetToolTip(this.conflictAreasRadio, ResourceStrings.hpl(752025657), ResourceStrings.hpl(752033470), new string[] { ResourceStrings.hpl(752033352), ResourceStrings.hpl(752033702), ResourceStrings.hpl(752029088), ResourceStrings.hpl(752027730), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752033769), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752033588) });
+            this.SetToolTip(this.priorityRulesRadio, ResourceStrings.hpl(752027259), ResourceStrings.hpl(752033552), new string[] { ResourceStrings.hpl(752029368), ResourceStrings.hpl(752032967), ResourceStrings.hpl(752030945), ResourceStrings.hpl(752032815), ResourceStrings.hpl(752032890), ResourceStrings.hpl(752032850), ResourceStrings.hpl(752029088), ResourceStrings.hpl(752033187), ResourceStrings.hpl(752029380), ResourceStrings.hpl(752029239), ResourceStrings.hpl(752029072), ResourceStrings.hpl(752033271), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752033253), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752031111) });
+            this.SetToolTip(this.obstaclesRadio, ResourceStrings.hpl(752150707), ResourceStrings.hpl(752033069), new string[] { ResourceStrings.hpl(752050692), ResourceStrings.hpl(752050808), ResourceStrings.hpl(752051126), ResourceStrings.hpl(752051115), ResourceStrings.hpl(752051174), ResourceStrings.hpl(752051160), ResourceStrings.hpl(752029088), ResourceStrings.hpl(752029719), ResourceStrings.hpl(752029380), ResourceStrings.hpl(752029239), ResourceStrings.hpl(752051002), ResourceStrings.hpl(752050975), ResourceStrings.hpl(752029767), ResourceStrings.hpl(752030137), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752051063), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752031111) });
+            this.SetToolTip(this.sectionsRadio, ResourceStrings.hpl(752151380), ResourceStrings.hpl(752051026), new string[] { ResourceStrings.hpl(752029863), ResourceStrings.hpl(752050213), ResourceStrings.hpl(752050179), ResourceStrings.hpl(752050278), ResourceStrings.hpl(752050250), ResourceStrings.hpl(752029719), ResourceStrings.hpl(752029820), ResourceStrings.hpl(752050592), ResourceStrings.hpl(752029767), ResourceStrings.hpl(752030137), ResourceStrings.hpl(752030098), ResourceStrings.hpl(752050586), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752050673), ResourceStrings.hpl(752030175), ResourceStrings.hpl(752050643), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156) });
+            this.SetToolTip(this.pavementMarkingsRadio, ResourceStrings.hpl(752104701), ResourceStrings.hpl(752050477), new string[] { ResourceStrings.hpl(752029368), ResourceStrings.hpl(752051744), ResourceStrings.hpl(752029088), ResourceStrings.hpl(752027730), ResourceStrings.hpl(752029380), ResourceStrings.hpl(752029239), ResourceStrings.hpl(752029072), ResourceStrings.hpl(752029190), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752051829), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752027833) });
+            this.SetToolTip(this.routingDecisionsRadio, ResourceStrings.hpl(752051799), ResourceStrings.hpl(752051788), new string[] { ResourceStrings.hpl(752027685), ResourceStrings.hpl(752052161), ResourceStrings.hpl(752052006), ResourceStrings.hpl(752051985), ResourceStrings.hpl(752031782), ResourceStrings.hpl(752052070), ResourceStrings.hpl(752052041), ResourceStrings.hpl(752051366), ResourceStrings.hpl(752051335), ResourceStrings.hpl(752051453), ResourceStrings.hpl(752214226), ResourceStrings.hpl(752051409), ResourceStrings.hpl(752028419), ResourceStrings.hpl(752028156), ResourceStrings.hpl(752027831), ResourceStrings.hpl(752027833) });
+        }
+
+        private void SetToolTip(FrameworkElement a, string b, string d, string[] i)
+        {
+            this.toolTipFactories[a] = () => NetworkMapView.BuildToolTip(b, d, i);
+            this.toolTipSummaries[a] = new KeyValuePair<string, string>(b, NetworkMapView.FormatToolTipLines(i));
+            a.ToolTip = NetworkMapView.BuildToolTip(b, d, i);
+            ToolTipService.SetShowDuration(a, 30000);
+        }
+
+        private ToolTip GetToolTip(FrameworkElement a)
+        {
+            Func<ToolTip> b;
+            return this.toolTipFactories.TryGetValue(a, out b) ? b() : null;
+        }
+
+        private static string FormatToolTipLines(string[] a)
+        {
+            List<int> b = new List<int> { 0 };
+            for (int i = 2; i + 1 < a.Length; i += 2)
+                if (a[i] == ResourceStrings.hpl(752028419))
+                    b.Add(i);
+            for (int num, di = a.Length - 2; di >= 2; di -= 2)
+                if (a[num = di].Contains(ResourceStrings.hpl(752027831)))
+                {
+                    b.Add(num);
+                    break;
+                }
+            List<string> li = new List<string>();
+            foreach (int num2 in b)
+            {
+                if (num2 + 1 < a.Length)
+                {
+                    string b2 = a[num2];
+                    char c = char.ToLowerInvariant(a[num2 + 1][0]);
+                    li.Add(b2 + ResourceStrings.hpl(752235934) + c + a[num2 + 1].Substring(1));
+                }
+            }
+            return string.Join(ResourceStrings.hpl(752209506), li);
+        }
+
+        private static ToolTip BuildToolTip(string a, string b, string[] d)
+        {
+            Grid grid = new Grid
+            {
+                Margin = new Thickness(0.0, 4.0, 0.0, 4.0)
+            };
+            grid.ColumnDefinitions.Add(new ColumnDefinition
+            {
+                Width = GridLength.Auto
+            });
+            grid.ColumnDefinitions.Add(new ColumnDefinition
+            {
+                Width = GridLength.Auto
+            });
+            for (int i = 0; i + 1 < d.Length; i += 2)
+            {
+                grid.RowDefinitions.Add(new RowDefinition
+                {
+                    Height = GridLength.Auto
+                });
+                TextBlock textBlock = new TextBlock
+                {
+                    Text = d[i],
+                    FontWeight = FontWeights.SemiBold,
+                    Margin = new Thickness(0.0, 1.0, 12.0, 1.0)
+                };
+                TextBlock textBlock2 = new TextBlock
+                {
+                    Text = d[i + 1],
+                    Margin = new Thickness(0.0, 1.0, 0.0, 1.0)
+                };
+                Grid.SetRow(textBlock, i / 2);
+                Grid.SetRow(textBlock2, i / 2);
+                Grid.SetColumn(textBlock2, 1);
+                grid.Children.Add(textBlock);
+                grid.Children.Add(textBlock2);
+            }
+            StackPanel stackPanel = new StackPanel
+            {
+                MaxWidth = 460.0
+            };
+            stackPanel.Children.Add(new TextBlock
+            {
+                Text = a,
+                FontWeight = FontWeights.Bold
+            });
+            stackPanel.Children.Add(grid);
+            if (!string.IsNullOrEmpty(b))
+            {
+                stackPanel.Children.Add(new TextBlock
+                {
+                    Text = b,
+                    Foreground = Brushes.DimGray,
+                    TextWrapping = TextWrapping.Wrap
+                });
+            }
+            return new ToolTip
+            {
+                Content = stackPanel
+            };
+        }
+
+        private bool TryGetRouteDistance(RoutingDecision a, LinkEnd b, ConnectorItem d, out double i)
+        {
+            return this.CurrentNetwork().TryLocateOnRoute(a.StartLinkID, a.StartDistance, b.ComponentLinkConnector, b.EndLinkID, b.EndDistance, d, out int num, out i);
+        }
+
+        private List<ConnectorItem> GetSortedConnectors(RoutingDecision a, LinkEnd b)
+        {
+            Tuple<long, long> key = Tuple.Create<long, long>(a.ID, b.ID);
+            if (!this.reverseRouteLinks.TryGetValue(key, out List<ConnectorItem> list) || list.Count == 0)
+                return new List<ConnectorItem>();
+            List<Tuple<ConnectorItem, double>> list2 = new List<Tuple<ConnectorItem, double>>();
+            foreach (ConnectorItem route in list)
+                if (this.TryGetRouteDistance(a, b, route, out double item))
+                    list2.Add(Tuple.Create(route, item));
+            List<ConnectorItem> list3 = list2.OrderBy(c => c.Item2).Select(c => c.Item1).ToList<ConnectorItem>();
+            this.reverseRouteLinks[key] = list3;
+            return new List<ConnectorItem>(list3);
+        }
+
+        private NetworkMapView.ConnectorSelection ClassifyConnectors(RoutingDecision a, LinkEnd b, double d)
+        {
+            NetworkMapView.ConnectorSelection selection = new NetworkMapView.ConnectorSelection();
+            double num = double.NegativeInfinity;
+            double num2 = double.PositiveInfinity;
+            foreach (ConnectorItem route in this.GetSortedConnectors(a, b))
+            {
+                double num3;
+                if (this.TryGetRouteDistance(a, b, route, out num3))
+                    if (num3 <= d && num3 > num)
+                    {
+                        selection.First = route;
+                        num = num3;
+                    }
+                    else if (num3 > d && num3 < num2)
+                    {
+                        selection.Second = route;
+                        num2 = num3;
+                    }
+            }
+            foreach (ConnectorItem route2 in this.GetCachedPaths(a.ID, b.ID))
+            {
+                double num4;
+                if (this.TryGetRouteDistance(a, b, route2, out num4))
+                    if (num4 <= num)
+                        selection.Fixed.Add(route2);
+                    else if (num4 >= num2)
+                        selection.Trailing.Add(route2);
+                    else
+                        selection.Candidates.Add(route2);
+            }
+            return selection;
+        }
+
+        private NetworkMapView.ConnectorSelection HitTestRoute(object a, Point b)
+        {
+            RoutingDecision bt;
+            LinkEnd bfn;
+            if (!this.TryGetSelectedDecision(out bt, out bfn) || bfn == null)
+                return null;
+            if (a is VISSIMRouteEndMarker)
+                return this.ClassifyConnectors(bt, bfn, double.PositiveInfinity);
+            if (!(a is NetworkMapView.ConnectorTarget))
+                return null;
+            LinkLocation bjg = this.FindRouteSnapAt(b);
+            if (!bjg.afdb() && this.TryGetRouteDistance(bt, bfn, new ConnectorItem(bjg.rce().ID, bjg.Distance), out double num))
+                return this.ClassifyConnectors(bt, bfn, num);
+            return this.ClassifyConnectors(bt, bfn, 0.0);
+        }
+
+        private PathResult FindBestInsertion(RoutingDecision a, LinkEnd b, NetworkMapView.ConnectorSelection d, ConnectorItem i, out List<ConnectorItem> j, out double n)
+        {
+            j = null;
+            n = 0.0;
+            PathResult best = null;
+            for (int num = 0; num <= d.Candidates.Count; num++)
+            {
+                List<ConnectorItem> list = new List<ConnectorItem>(d.Candidates);
+                list.Insert(num, i);
+                double actualRouteLength;
+                PathResult kh = this.GetRouteNetwork().mqh(a.ID, b.ID, d.First, d.Second, list, b.EndLinkID, b.EndDistance, out actualRouteLength);
+                if (kh.adgq() && (best == null || kh.eus() < best.eus()))
+                {
+                    best = kh;
+                    j = list;
+                    n = actualRouteLength;
+                }
+            }
+            return best;
+        }
+
+        private void ToggleRouteConnector(Point a)
+        {
+            LinkEnd bfn;
+            RoutingDecision bt;
+            if (!this.TryGetSelectedDecision(out bt, out bfn) || bfn == null)
+                return;
+            LinkLocation bjg = this.FindRouteSnapAt(a);
+            if (bjg.afdb())
+                return;
+            List<ConnectorItem> list = this.GetSortedConnectors(bt, bfn);
+            ConnectorItem ib = this.FindConnectorAt(list, a);
+            string text = this.DescribeNearestLink(bjg);
+            if (ib != null)
+            {
+                list.Remove(ib);
+                this.PublishMessage(ResourceStrings.hpl(752051237) + this.DescribeConnectorId(this.CurrentNetwork().GetLinkConnector(ib.ejl()), ib.ejl()) + ResourceStrings.hpl(752237291));
+            }
+            else
+            {
+                list.Add(new ConnectorItem(bjg.rce().ID, bjg.Distance));
+                this.PublishMessage(ResourceStrings.hpl(752051225) + text + ResourceStrings.hpl(752051317) + bt.ID.ToString() + ResourceStrings.hpl(752231661) + bfn.ID.ToString() + ResourceStrings.hpl(752051309));
+            }
+            this.reverseRouteLinks[Tuple.Create<long, long>(bt.ID, bfn.ID)] = list;
+            this.GetSortedConnectors(bt, bfn);
+            this.RefreshOverlay();
+        }
+
+        private ConnectorItem FindConnectorAt(IEnumerable<ConnectorItem> a, Point b)
+        {
+            NetworkMapView.ConnectorHitTester c = new NetworkMapView.ConnectorHitTester();
+            c.Owner = this;
+            if (!this.OverlayLayer.xcr(b, out c.Location))
+            {
+                return null;
+            }
+            c.Tolerance = 8.0 / Math.Max(this.OverlayLayer.afye(), 1E-09);
+            return a.FirstOrDefault(new Func<ConnectorItem, bool>(c.IsNearConnector));
+        }
+
+        private bool HasConnectorAt(Point a)
+        {
+            RoutingDecision bt;
+            LinkEnd bfn;
+            return this.TryGetSelectedDecision(out bt, out bfn) && bfn != null && this.FindConnectorAt(this.GetSortedConnectors(bt, bfn), a) != null;
+        }
+
+        private List<LinkLocation> GetConnectorsOnRoute(RoutingDecision a, LinkEnd b)
+        {
+            List<LinkLocation> list = new List<LinkLocation>();
+            if (a == null || b == null)
+                return list;
+            foreach (ConnectorItem route in this.GetSortedConnectors(a, b))
+            {
+                VISSIMLinkConnector linkConnector = this.CurrentNetwork().GetLinkConnector(route.ejl());
+                if (linkConnector != null)
+                    list.Add(new LinkLocation(linkConnector, route.Distance, 0.0));
+            }
+            return list;
+        }
+
+        private void PruneStaleRoutes()
+        {
+            foreach (Tuple<long, long> tuple in this.reverseRouteLinks.Keys.ToList<Tuple<long, long>>())
+            {
+                RoutingDecision bt;
+                if (!this.CurrentNetwork().StaticRoutingDecisions.TryGetValue(tuple.Item1, out bt) || !bt.Routes.ContainsKey(tuple.Item2))
+                    this.reverseRouteLinks.Remove(tuple);
+            }
+        }
+
+        private static string DescribeRouteState(NetworkMapView.ConnectorSelection a)
+        {
+            if (a == null || !a.HasSelection())
+            {
+                return string.Empty;
+            }
+            if (a.First != null && a.Second != null)
+            {
+                return ResourceStrings.hpl(752051593);
+            }
+            if (a.First != null)
+            {
+                return ResourceStrings.hpl(752051602);
+            }
+            return ResourceStrings.hpl(752051642);
+        }
+
+        internal void AddChangedHandler(EventHandler a)
+        {
+            EventHandler eventHandler = this.changedHandler;
+            EventHandler eventHandler2;
+            do
+            {
+                eventHandler2 = eventHandler;
+                EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, a);
+                eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.changedHandler, value2, eventHandler2);
+            }
+            while (eventHandler != eventHandler2);
+        }
+
+        internal void RemoveChangedHandler(EventHandler a)
+        {
+            EventHandler eventHandler = this.changedHandler;
+            EventHandler eventHandler2;
+            do
+            {
+                eventHandler2 = eventHandler;
+                EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, a);
+                eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.changedHandler, value2, eventHandler2);
+            }
+            while (eventHandler != eventHandler2);
+        }
+
+        internal void AddDismissedHandler(EventHandler a)
+        {
+            EventHandler eventHandler = this.dismissedHandler;
+            EventHandler eventHandler2;
+            do
+            {
+                eventHandler2 = eventHandler;
+                EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, a);
+                eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.dismissedHandler, value2, eventHandler2);
+            }
+            while (eventHandler != eventHandler2);
+        }
+
+        internal void RemoveDismissedHandler(EventHandler a)
+        {
+            EventHandler eventHandler = this.dismissedHandler;
+            EventHandler eventHandler2;
+            do
+            {
+                eventHandler2 = eventHandler;
+                EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, a);
+                eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.dismissedHandler, value2, eventHandler2);
+            }
+            while (eventHandler != eventHandler2);
+        }
+
+        private void InitializeBindings()
+        {
+            this.radioSettings = new Dictionary<RadioButton, ButtonInfo>
+            {
+                {
+                    this.linkConnectorsRadio,
+                    ButtonInfo.LinkConnectors
+                },
+                {
+                    this.desiredSpeedRadio,
+                    ButtonInfo.DesiredSpeedDecisions
+                },
+                {
+                    this.reducedSpeedRadio,
+                    ButtonInfo.ReducedSpeedAreas
+                },
+                {
+                    this.conflictAreasRadio,
+                    ButtonInfo.ConflictAreas
+                },
+                {
+                    this.priorityRulesRadio,
+                    ButtonInfo.PriorityRules
+                },
+                {
+                    this.stopSignsRadio,
+                    ButtonInfo.StopSigns
+                },
+                {
+                    this.signalHeadsRadio,
+                    ButtonInfo.SignalHeads
+                },
+                {
+                    this.detectorsRadio,
+                    ButtonInfo.Detectors
+                },
+                {
+                    this.vehicleInputsRadio,
+                    ButtonInfo.VehicleInputs
+                },
+                {
+                    this.routingDecisionsRadio,
+                    ButtonInfo.RoutingDecisions
+                },
+                {
+                    this.vehicleAttributesRadio,
+                    ButtonInfo.VehicleAttributeDecisions
+                },
+                {
+                    this.parkingLotsRadio,
+                    ButtonInfo.ParkingLots
+                },
+                {
+                    this.busStopsRadio,
+                    ButtonInfo.BusStops
+                },
+                {
+                    this.transitLinesRadio,
+                    ButtonInfo.TransitLines
+                },
+                {
+                    this.nodesRadio,
+                    ButtonInfo.Nodes
+                },
+                {
+                    this.dataCollectionRadio,
+                    ButtonInfo.DataCollectionPoints
+                },
+                {
+                    this.travelTimeRadio,
+                    ButtonInfo.TravelTimeMeasurements
+                },
+                {
+                    this.queueCountersRadio,
+                    ButtonInfo.QueueCounters
+                },
+                {
+                    this.sectionsRadio,
+                    ButtonInfo.Sections
+                },
+                {
+                    this.pavementMarkingsRadio,
+                    ButtonInfo.PavementMarkings
+                },
+                {
+                    this.obstaclesRadio,
+                    ButtonInfo.Obstacles
+                }
+            };
+            this.layerEntries = new List<NetworkMapView.LayerEntry>
+            {
+                NetworkMapView.CreateToolGroup(ResourceStrings.hpl(752051683), this.firstGroupPanel, this.firstGroupContent, this.firstGroupToggle, this.firstGroupIcon, this.firstGroupPinToggle),
+                NetworkMapView.CreateToolGroup(ResourceStrings.hpl(752051675), this.secondGroupPanel, this.secondGroupContent, this.secondGroupToggle, this.secondGroupIcon, this.secondGroupPinToggle),
+                NetworkMapView.CreateToolGroup(ResourceStrings.hpl(752152476), this.thirdGroupPanel, this.thirdGroupContent, this.thirdGroupToggle, this.thirdGroupIcon, this.thirdGroupPinToggle),
+                NetworkMapView.CreateToolGroup(ResourceStrings.hpl(752238827), this.fourthGroupPanel, this.fourthGroupContent, this.fourthGroupToggle, this.fourthGroupIcon, this.fourthGroupPinToggle)
+            };
+            this.AddConnectorSelected(new EventHandler(this.OnRefreshRequested));
+            this.itemsPopup.Closed += this.ResetToggleState;
+            this.groupPopup.Closed += this.ResetOtherToggle;
+            this.SizeChanged += this.OnSizeChangedUpdate;
+            this.infoPanel.SizeChanged += this.OnPanelResized;
+            this.legendPanel.SizeChanged += this.OnMapResized;
+            this.legendPanel.IsVisibleChanged += this.OnPropertyChanged;
+            this.toolPanel.IsVisibleChanged += this.OnLayerPropertyChanged;
+            this.Loaded += this.OnRoutedRefresh;
+            this.RefreshToolChecks();
+        }
+
+        private static NetworkMapView.LayerEntry CreateToolGroup(string a, Panel b, FrameworkElement d, ToggleButton i, Image j, ToggleButton n)
+        {
+            List<RadioButton> right = b.Children.OfType<RadioButton>().ToList<RadioButton>();
+            return new NetworkMapView.LayerEntry
+            {
+                Filter = a,
+                Overlay = b,
+                Panel = d,
+                Toggle = i,
+                Icon = j,
+                SecondToggle = n,
+                RadioButtons = right,
+                FirstRadio = right[0]
+            };
+        }
+
+        internal void ApplyLinkSelection(IEnumerable<ItemDescriptor> a)
+        {
+            List<ItemDescriptor> right = ((a != null) ? a : Enumerable.Empty<ItemDescriptor>()).Where(c => c.agds()).ToList<ItemDescriptor>();
+            this.optionItems.Clear();
+            List<OptionItem> list = right.Select(new Func<ItemDescriptor, int, OptionItem>(this.ResolveItemInfo)).ToList<OptionItem>();
+            NetworkMapView.SubscribeItems(list);
+            this.itemsList.ItemsSource = list;
+            foreach (NetworkMapView.LayerEntry entry in this.layerEntries)
+            {
+                NetworkMapView.GroupFilter filter = new NetworkMapView.GroupFilter();
+                filter.Types = new HashSet<ButtonInfo>(entry.RadioButtons.Select(new Func<RadioButton, ButtonInfo>(this.GetRadioSetting)));
+                entry.Items = right.Where(new Func<ItemDescriptor, bool>(filter.Accepts)).Select(new Func<ItemDescriptor, OptionItem>(this.ResolveItem)).ToList<OptionItem>();
+                NetworkMapView.SubscribeItems(entry.Items);
+            }
+            this.itemsPanel.Visibility = ((list.Count > 0 && !this.IsInfoVisible()) ? Visibility.Visible : Visibility.Collapsed);
+            this.itemsToggle.Visibility = ((list.Count > 0 && !this.IsInfoVisible()) ? Visibility.Visible : Visibility.Collapsed);
+            if (list.Count == 0)
+            {
+                this.itemsPopup.IsOpen = false;
+                this.groupPopup.IsOpen = false;
+            }
+            this.RefreshToolChecks();
+            this.RelayoutPanels();
+        }
+
+        private OptionItem CreateItem(ItemDescriptor a, bool b)
+        {
+            OptionItem item = new OptionItem(a, b, this.radioSettings.ContainsValue(a.Type));
+            this.optionItems.Add(item);
+            return item;
+        }
+
+        private static void SubscribeItems(List<OptionItem> a)
+        {
+            NetworkMapView.ItemSubscriber subscriber = new NetworkMapView.ItemSubscriber();
+            subscriber.Items = a;
+            foreach (OptionItem item in subscriber.Items)
+            {
+                item.qvz(subscriber.Handler ?? (subscriber.Handler = new EventHandler(subscriber.CollapseItems)));
+            }
+        }
+    }
+}

@@ -1,0 +1,647 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using System.Windows.Media;
+using Xceed.Wpf.Toolkit;
+
+namespace Views
+{
+    public sealed partial class NetworkMapView : UserControl, IComponentConnector, IStyleConnector
+    {
+        private sealed partial class DescriptorContext
+        {
+            internal IEnumerable<ConnectionInfo> BuildParkingLotItems()
+            {
+                return Enumerable.Select(Network.ParkingLots.Values, DelegateCache.ParkingLotSelector ?? (DelegateCache.ParkingLotSelector = new Func<VHelper.VISSIMParkingLot, ConnectionInfo>(DelegateCache.Instance.xzx)));
+            }
+
+            internal LayerData ParkingLotLayer(long id)
+            {
+                return Engine.mqq((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
+            }
+
+            internal ConnectorBundle ParkingLotRoute(VHelper.VISSIMLinkConnector connector, int lane, double position, double offset)
+            {
+                SimulationService.RouteResult record = Engine.aenw(connector.ID, lane, position, offset);
+                double x = record.oeb;
+                double y = record.oec;
+                SimulationService.RouteResult item = record;
+                Func<SimulationService.RouteResult, LayerData> commit = Engine.aeon;
+                Func<SimulationService.RouteResult, object, SimulationService.RouteResult> filter;
+                if (Owner.GetParkingLotMapper() != null)
+                {
+                    filter = ParkingLotFilter ?? (ParkingLotFilter = ApplyParkingLotFilter);
+                }
+                else
+                {
+                    filter = null;
+                }
+
+                {
+                    ConnectorBundle bundle = CreateMarkerInfo(x, y, item, commit, filter);
+                    return bundle;
+                }
+            }
+
+            internal SimulationService.RouteResult ApplyParkingLotFilter(SimulationService.RouteResult record, object state)
+            {
+                return Owner.GetParkingLotMapper().Invoke(record, null);
+            }
+
+            internal Func<System.Tuple<LayerData, long>> CreateParkingLotLoader(long id)
+            {
+                ParkingLotCaptureScope scope = new ParkingLotCaptureScope();
+                scope.Context = this;
+                scope.Id = id;
+                return ((Owner.GetParkingLotMapper() == null || !Network.ParkingLots.TryGetValue(scope.Id, out scope.ParkingLot)) ? null : CreateEntrySupplier(Engine.mqh(scope.ParkingLot), new Func<SimulationService.RouteResult, SimulationService.RouteResult>(scope.MapRecord), new Func<SimulationService.RouteResult, LayerData>(scope.Commit), DelegateCache.ParkingLotKey ?? (DelegateCache.ParkingLotKey = new Func<SimulationService.RouteResult, long>(DelegateCache.Instance.xzx))));
+            }
+
+            internal IEnumerable<ConnectionInfo> BuildDcpItems()
+            {
+                return Enumerable.Select(Network.DCPsDictionary.Values, DelegateCache.LaneSelector ?? (DelegateCache.LaneSelector = new Func<DcpItem, ConnectionInfo>(DelegateCache.Instance.xzx)));
+            }
+
+            internal LayerData DcpLayer(long id)
+            {
+                return Engine.mqp((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
+            }
+
+            internal ConnectorBundle DcpRoute(VHelper.VISSIMLinkConnector connector, int lane, double position, double offset)
+            {
+                LinkCountContext context = new LinkCountContext();
+                context.Context = this;
+                context.Connector = connector;
+                context.Index = lane;
+                context.Factor = position;
+                return new ConnectorBundle
+                {
+                    OffsetX = context.Factor,
+                    ShapeFactory = context.Compute
+                };
+            }
+
+            internal IEnumerable<ConnectionInfo> BuildQueueCounterItems()
+            {
+                return Enumerable.Select(Network.QueueCounters.Values, DelegateCache.SignalGroupSelector ?? (DelegateCache.SignalGroupSelector = new Func<QueueCounterItem, ConnectionInfo>(DelegateCache.Instance.xzx)));
+            }
+
+            internal LayerData QueueCounterLayer(long id)
+            {
+                return Engine.mqo((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
+            }
+
+            internal LayerData LocateOnLink(long linkId, long itemId, int lane, double position)
+            {
+                return Engine.mqi(linkId, itemId, position);
+            }
+
+            internal ConnectorBundle QueueCounterRoute(VHelper.VISSIMLinkConnector connector, int lane, double position, double offset)
+            {
+                LinkCaptureContext context = new LinkCaptureContext();
+                context.Context = this;
+                context.Connector = connector;
+                context.Distance = position;
+                return new ConnectorBundle
+                {
+                    OffsetX = context.Distance,
+                    ShapeFactory = context.Capture
+                };
+            }
+
+            internal IEnumerable<ConnectionInfo> BuildDetectorItems()
+            {
+                return Enumerable.Select(Network.Detectors.Values, DelegateCache.ParkingRecordSelector ?? (DelegateCache.ParkingRecordSelector = new Func<DetectorItem, ConnectionInfo>(DelegateCache.Instance.xzx)));
+            }
+
+            internal LayerData DetectorLayer(long id)
+            {
+                return Engine.mqm((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
+            }
+
+            internal ConnectorBundle DetectorRoute(VHelper.VISSIMLinkConnector connector, int lane, double position, double offset)
+            {
+                SimulationService.DetectorResult record = Engine.aenv(connector.ID, lane, position, offset);
+                double x = record.okx;
+                double y = record.oky;
+                SimulationService.DetectorResult item = record;
+                Func<SimulationService.DetectorResult, LayerData> commit = Engine.mqh;
+                Func<SimulationService.DetectorResult, object, SimulationService.DetectorResult> filter;
+                if (Owner.GetDetectorMapper() != null)
+                {
+                    filter = DecisionFilter ?? (DecisionFilter = ApplyDetectorFilter);
+                }
+                else
+                {
+                    filter = null;
+                }
+
+                {
+                    ConnectorBundle bundle = CreateMarkerInfo(x, y, item, commit, filter);
+                    return bundle;
+                }
+            }
+
+            internal SimulationService.DetectorResult ApplyDetectorFilter(SimulationService.DetectorResult record, object state)
+            {
+                return Owner.GetDetectorMapper().Invoke(record, null);
+            }
+
+            internal Func<System.Tuple<LayerData, long>> CreateDetectorLoader(long id)
+            {
+                DetectorCaptureScope scope = new DetectorCaptureScope();
+                scope.Context = this;
+                scope.Id = id;
+                return ((Owner.GetDetectorMapper() == null || !Network.Detectors.TryGetValue(scope.Id, out scope.Detector)) ? null : CreateEntrySupplier(Engine.mqh(scope.Detector), new Func<SimulationService.DetectorResult, SimulationService.DetectorResult>(scope.MapRecord), new Func<SimulationService.DetectorResult, LayerData>(scope.Commit), DelegateCache.DecisionKey ?? (DelegateCache.DecisionKey = new Func<SimulationService.DetectorResult, long>(DelegateCache.Instance.xzx))));
+            }
+        }
+
+        private sealed class VehicleAttributeBinder
+        {
+            public VHelper.VISSIMVehicleAttributeDecision Decision;
+
+            public long LinkId;
+
+            public DescriptorContext Context;
+
+            internal SimulationService.VehicleAttributeRecord MapRecord(SimulationService.VehicleAttributeRecord record)
+            {
+                return Context.Owner.GetVehicleAttributeMapper().Invoke(record, Decision);
+            }
+
+            internal LayerData Commit(SimulationService.VehicleAttributeRecord record)
+            {
+                return Context.Engine.mqh(LinkId, record);
+            }
+        }
+
+        private sealed class HitTestContext
+        {
+            public Point Point;
+
+            internal bool ContainsPoint(System.Tuple<long, System.Collections.Generic.List<System.Windows.Point>, string> shape)
+            {
+                return shape.Item2.Count >= 3 && GeometryHelper.cuo(Point, shape.Item2);
+            }
+        }
+
+        private sealed class DragState
+        {
+            public Vector Offset;
+
+            internal Point Translate(Point point)
+            {
+                return point + Offset;
+            }
+        }
+
+        private sealed class ConflictHighlight
+        {
+            public ConflictAreaInfo Area;
+
+            internal System.Tuple<LinkLocation, int, double> ToFirstSection(System.Tuple<int, double, double> section)
+            {
+                return Tuple.Create(new LinkLocation(Area.FirstConnector, section.Item2, 0.0), section.Item1, section.Item3 - section.Item2);
+            }
+
+            internal System.Tuple<LinkLocation, int, double> ToSecondSection(System.Tuple<int, double, double> section)
+            {
+                return Tuple.Create(new LinkLocation(Area.SecondConnector, section.Item2, 0.0), section.Item1, section.Item3 - section.Item2);
+            }
+        }
+
+        private sealed class ToolTipContext
+        {
+            public string Title;
+
+            public string Description;
+
+            public string[] Lines;
+
+            internal ToolTip CreateToolTip()
+            {
+                return BuildToolTip(Title, Description, Lines);
+            }
+        }
+
+        private sealed class OptionFilter
+        {
+            public OptionItem Big;
+
+            internal bool Matches(KeyValuePair<RadioButton, ButtonInfo> entry)
+            {
+                return entry.Value == Big.Option.Type;
+            }
+        }
+
+        private sealed class ConflictAreaInfo
+        {
+            public VHelper.VISSIMLinkConnector FirstConnector;
+
+            public VHelper.VISSIMLinkConnector SecondConnector;
+
+            public List<Tuple<int, double, double>> FirstSegments = new List<Tuple<int, double, double>>();
+
+            public List<Tuple<int, double, double>> SecondSegments = new List<Tuple<int, double, double>>();
+
+            public Rect Bounds = Rect.Empty;
+        }
+
+        private sealed class ConnectorTarget
+        {
+        }
+
+        private sealed class IdCaptureScope
+        {
+            public long Id;
+
+            public NetworkMapView Owner;
+        }
+
+        private sealed class StopSignBinder
+        {
+            public VHelper.VISSIMStopSign StopSign;
+
+            public long LinkId;
+
+            public DescriptorContext Context;
+
+            internal SimulationService.StopSignRecord MapRecord(SimulationService.StopSignRecord record)
+            {
+                return Context.Owner.GetStopSignMapper().Invoke(record, StopSign);
+            }
+
+            internal LayerData Commit(SimulationService.StopSignRecord record)
+            {
+                return Context.Engine.mqh(LinkId, record);
+            }
+        }
+
+        private sealed class ControlBinder
+        {
+            public ControlItem Control;
+
+            public long Id;
+
+            public DescriptorContext Context;
+
+            internal SimulationService.PavementRecord MapRecord(SimulationService.PavementRecord record)
+            {
+                return Context.Owner.GetPavementMarkingMapper().Invoke(record, Control);
+            }
+
+            internal LayerData Commit(SimulationService.PavementRecord record)
+            {
+                return Context.Engine.mqh(Id, record);
+            }
+        }
+
+        private sealed class ClosestSearchState
+        {
+            public long Id;
+
+            public Func<Tuple<long, List<Point>, string>, int> Comparison;
+
+            internal int CompareToId(Tuple<long, List<Point>, string> shape)
+            {
+                return (shape.Item1 == Id) ? 0 : 1;
+            }
+        }
+
+        private sealed class EditNodeState
+        {
+            public NetworkMapView Owner;
+
+            public SimulationService.NodeShape Shape;
+
+            public DecisionItem Item;
+
+            public SimulationService Service;
+
+            public long Id;
+
+            internal void UpdateSelection()
+            {
+                SimulationService.NodeShape shape = Owner.GetNodeFactory().Invoke(Shape, Item);
+                LayerData result;
+                if (shape == null) return;
+                result = Service.mqh(Id, shape);
+                if (result.kqr())
+                {
+                    Owner.SetSelectedNodeId(shape.nxm);
+                    Owner.PublishMessage(result.aedi() + ResourceStrings.hpl(752337108));
+                }
+                else if (result.aedi() != ResourceStrings.hpl(752343727))
+                {
+                    Owner.PublishMessage(result.aedi());
+                }
+            }
+        }
+
+        private sealed class PriorityRuleCommand
+        {
+            public NetworkMapView Owner;
+
+            public SimulationService.PendingLinkRef PendingLink;
+
+            public SimulationService Service;
+
+            internal void LoadPriorityRule()
+            {
+                SimulationService.PendingLinkRef rule;
+                try
+                {
+                    rule = Owner.GetRuleFactory().Invoke(PendingLink, null);
+                }
+                finally
+                {
+                    Owner.pendingLinkRef = null;
+                    Owner.RefreshOverlay();
+                }
+
+                if (rule == null)
+                {
+                    Owner.PublishMessage(ResourceStrings.hpl(752016576));
+                }
+                else
+                {
+                    Owner.xub(Service.mqh(rule));
+                }
+            }
+        }
+
+        private sealed class ConnectorHitTester
+        {
+            public NetworkMapView Owner;
+
+            public Point Point;
+
+            public double Tolerance;
+
+            internal bool IsNearConnector(ConnectorItem item)
+            {
+                VHelper.VISSIMLinkConnector connector = Owner.CurrentNetwork().GetLinkConnector(item.ejl());
+                Vector offset;
+                return connector != null && (offset = LinkLocation.rce(connector, item.Distance) - Point).Length <= Tolerance;
+            }
+        }
+
+        private sealed class CheckedOptionMatcher
+        {
+            public OptionItem Item;
+
+            internal bool Matches(KeyValuePair<RadioButton, ButtonInfo> entry)
+            {
+                return entry.Value == Item.Option.Type && entry.Key.IsChecked.GetValueOrDefault();
+            }
+        }
+
+        private sealed class CachedTileSource : MapControl.TileSource
+        {
+            private readonly MapControl.TileSource Inner;
+
+            public CachedTileSource(MapControl.TileSource inner)
+            {
+                Inner = inner;
+            }
+
+            public override Uri GetUri(int x, int y, int zoomLevel)
+            {
+                return Inner.GetUri(x, y, zoomLevel);
+            }
+
+            public override async Task<System.Windows.Media.ImageSource> LoadImageAsync(int x, int y, int zoomLevel)
+            {
+                string key = string.Format(ResourceStrings.hpl(752034785), zoomLevel, x, y);
+                Microsoft.Extensions.Caching.Distributed.IDistributedCache cache = MapControl.TileImageLoader.Cache;
+                byte[] buffer = ((cache == null) ? null : (await cache.GetAsync(key).ConfigureAwait(false)));
+                if (buffer != null)
+                {
+                    System.Windows.Media.ImageSource cachedImage = await MapControl.ImageLoader.LoadImageAsync(buffer).ConfigureAwait(false);
+                    if (cachedImage != null)
+                    {
+                        return cachedImage;
+                    }
+
+                    await cache.RemoveAsync(key).ConfigureAwait(false);
+                }
+
+                using (HttpResponseMessage response = await MapControl.ImageLoader.HttpClient.GetAsync(GetUri(x, y, zoomLevel)).ConfigureAwait(false))
+                {
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        return null;
+                    }
+
+                    buffer = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                    System.Windows.Media.ImageSource image = await MapControl.ImageLoader.LoadImageAsync(buffer).ConfigureAwait(false);
+                    if (image != null && cache != null)
+                    {
+                        await cache.SetAsync(key, buffer, new Microsoft.Extensions.Caching.Distributed.DistributedCacheEntryOptions
+                        {
+                            AbsoluteExpirationRelativeToNow = TimeSpan.FromDays(185.0)
+                        }, default(System.Threading.CancellationToken)).ConfigureAwait(false);
+                    }
+
+                    return image;
+                }
+            }
+        }
+
+        private sealed class ConnectorSelection
+        {
+            public ConnectorItem First;
+
+            public ConnectorItem Second;
+
+            public readonly List<ConnectorItem> Fixed = new List<ConnectorItem>();
+
+            public readonly List<ConnectorItem> Candidates = new List<ConnectorItem>();
+
+            public readonly List<ConnectorItem> Trailing = new List<ConnectorItem>();
+
+            public bool HasSelection()
+            {
+                return First != null || Second != null;
+            }
+
+            public List<ConnectorItem> Combine(IEnumerable<ConnectorItem> middle)
+            {
+                return Enumerable.ToList(Enumerable.Concat(Enumerable.Concat(Fixed, middle), Trailing));
+            }
+        }
+
+        private sealed class LinkFilter
+        {
+            public long Timestamp;
+        }
+
+        private sealed class DetectorCaptureScope
+        {
+            public DetectorItem Detector;
+
+            public long Id;
+
+            public DescriptorContext Context;
+
+            internal SimulationService.DetectorResult MapRecord(SimulationService.DetectorResult record)
+            {
+                return Context.Owner.GetDetectorMapper().Invoke(record, Detector);
+            }
+
+            internal LayerData Commit(SimulationService.DetectorResult record)
+            {
+                return Context.Engine.mqh(Id, record);
+            }
+        }
+
+        private sealed class ParkingLotCaptureScope
+        {
+            public VHelper.VISSIMParkingLot ParkingLot;
+
+            public long Id;
+
+            public DescriptorContext Context;
+
+            internal SimulationService.RouteResult MapRecord(SimulationService.RouteResult record)
+            {
+                return Context.Owner.GetParkingLotMapper().Invoke(record, ParkingLot);
+            }
+
+            internal LayerData Commit(SimulationService.RouteResult record)
+            {
+                return Context.Engine.mqh(Id, record);
+            }
+        }
+
+        private sealed class CommitPointsState
+        {
+            public NetworkMapView Owner;
+
+            public SimulationService.ConflictRule Rule;
+
+            public IList<Point> Points;
+
+            public SimulationService Service;
+
+            internal void RunSearch()
+            {
+                SimulationService.ConflictRule rule;
+                try
+                {
+                    rule = Owner.GetGeometryFactory().Invoke(Rule, null, Points);
+                }
+                finally
+                {
+                    Owner.committedPoints = null;
+                    Owner.RefreshOverlay();
+                }
+
+                if (rule == null)
+                {
+                    Owner.PublishMessage(ResourceStrings.hpl(752017248));
+                }
+                else
+                {
+                    Owner.ApplyResult(Service.mqh(Points, rule));
+                }
+            }
+        }
+
+        private sealed class LinkTravelRequest
+        {
+            public NetworkMapView Owner;
+
+            public SimulationService.RouteModel Route;
+
+            public VehicleItem Vehicle;
+
+            public SimulationService Service;
+
+            public long Id;
+
+            internal void UpdateSelectionFromRoute()
+            {
+                SimulationService.RouteModel route = Owner.GetRouteResolver().Invoke(Route, Vehicle);
+                LayerData result;
+                if (route == null) return;
+                result = Service.mqh(Id, route);
+                if (result.kqr())
+                {
+                    Owner.SetSelectedTravelTime(route.nfb);
+                    Owner.PublishMessage(result.aedi() + ResourceStrings.hpl(752337108));
+                }
+                else if (result.aedi() != ResourceStrings.hpl(752343727))
+                {
+                    Owner.PublishMessage(result.aedi());
+                }
+            }
+        }
+
+        private sealed class ConnectorLocator
+        {
+            public NetworkMapView Owner;
+
+            public Func<long, double, LinkLocation> LocateFunc;
+
+            internal LinkLocation Locate(long linkId, double position)
+            {
+                VHelper.VISSIMLinkConnector connector = Owner.CurrentNetwork().GetLinkConnector(linkId);
+                LinkLocation empty;
+                LinkLocation result;
+                if (connector != null)
+                {
+                    result = new LinkLocation(connector, position, 0.0);
+                }
+                else
+                {
+                    empty = default(LinkLocation);
+                    result = empty;
+                }
+
+                LinkLocation location = result;
+                return location;
+            }
+
+            internal Tuple<LinkLocation, int> Locate(VHelper.VISSIMConflictMarker marker)
+            {
+                return Tuple.Create(LocateFunc(marker.LinkID, marker.Position), marker.AllLanes ? 0 : marker.LaneID);
+            }
+        }
+
+        private sealed class ItemSubscriber
+        {
+            public List<OptionItem> Items;
+
+            public EventHandler Handler;
+
+            internal void CollapseItems(object sender, System.EventArgs e)
+            {
+                ItemExcludeContext context = new ItemExcludeContext();
+                context.Excluded = sender;
+                foreach (OptionItem item in Enumerable.Where(Items, context.Predicate ?? (context.Predicate = context.Accepts)))
+                {
+                    item.IsExpanded = false;
+                }
+            }
+        }
+
+        private sealed partial class StateMachineHolder
+        {
+            public MapControl.Caching.ImageFileCache Cache;
+
+            internal async void OnCleanClick(object sender, RoutedEventArgs e)
+            {
+                await Task.Delay(2000);
+                await Cache.CleanAsync();
+            }
+        }
+    }
+}

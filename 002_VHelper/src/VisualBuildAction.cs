@@ -1,0 +1,17 @@
+/// <summary>
+/// Rebuilds the time-space visuals of a render context when reset
+/// </summary>
+public sealed class VisualBuildAction : IResettable
+{
+    private readonly IRenderContext m_RenderContext;
+
+    public VisualBuildAction(IRenderContext a_RenderContext)
+    {
+        m_RenderContext = a_RenderContext;
+    }
+
+    public void Reset()
+    {
+        m_RenderContext.GetTimeSpaceRenderer().BuildTimeSpaceVisuals();
+    }
+}

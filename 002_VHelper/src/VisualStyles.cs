@@ -1,0 +1,485 @@
+/*
+ * Defines the map legend's fixed catalogue of network-element styles and the label and pen
+ * callbacks they use. The static constructor builds each LegendItem with looked-up texts, swatch
+ * and label colours, a conflict-marker kind, a build action and zero or more ChartRenderOptions.
+ * It then lists all items in All and indexes every render option by its ChartData for FindStyle.
+ * Label callbacks check the current context's legend state before drawing anything, and instance
+ * callbacks come from the single BuilderHolder instance.
+ */
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Media;
+using VHelper;
+using Views;
+
+internal static partial class VisualStyles
+{
+    public static readonly LegendItem StreetStyle;
+    public static readonly LegendItem LaneStyle;
+    public static readonly LegendItem VehicleCompositionStyle;
+    public static readonly LegendItem InputFlowStyle;
+    public static readonly LegendItem LinkStyle;
+    public static readonly LegendItem VehicleTypeStyle;
+    public static readonly LegendItem ZoneStyle;
+    public static readonly LegendItem SignalHeadStyle;
+    public static readonly LegendItem PhaseStyle;
+    public static readonly LegendItem PriorityRuleStyle;
+    public static readonly LegendItem VehicleAttributeDecisionStyle;
+    public static readonly LegendItem SectionStyle;
+    public static readonly LegendItem ConnectorStyle;
+    public static readonly LegendItem VehicleInputStyle;
+    public static readonly LegendItem ParkingLotStyle;
+    public static readonly LegendItem DetectorStyle;
+    public static readonly LegendItem NodeStyle;
+    public static readonly LegendItem RouteStyle;
+    public static readonly LegendItem TravelTimeStyle;
+    /// <summary>
+    /// Holds the nineteen style items in legend order; the array is assigned only after every
+    /// individual style field has been set.
+    /// </summary>
+    public static readonly IReadOnlyList<LegendItem> All;
+    /// <summary>
+    /// Maps each ChartData value to the one render option that draws it. The map is built from All,
+    /// so only items that carry render options contribute keys.
+    /// </summary>
+    private static readonly Dictionary<ChartData, ChartRenderOptions> stylesByData;
+
+    /// <summary>
+    /// Every static field here is assigned in this constructor, and All and stylesByData must come
+    /// last so they see the finished items. If anything throws in here, the first use of
+    /// VisualStyles fails with a TypeInitializationException.
+    /// </summary>
+    static VisualStyles()
+    {
+        // The streets, lanes and vehicle-composition items carry no render options, so they add no
+        // entries to stylesByData and FindStyle never returns them.
+        LegendItem streets = new LegendItem(RuntimeGuard.Lookup(1924543303), RuntimeGuard.Lookup(1924314994), RuntimeGuard.Lookup(1924314979), Array.Empty<ChartRenderOptions>());
+        streets.SetColor(NetworkPalette.Gray);
+        streets.LabelColor = Color.FromRgb(69, 90, 100);
+        streets.Kind = ConflictMarkerRules.Streets;
+        // Only these first three items call SetVisible(true); the other items keep whatever
+        // visibility a new LegendItem starts with.
+        streets.SetVisible(true);
+        streets.SetBuildAction(BuilderHolder.Instance.BuildStreets);
+        StreetStyle = streets;
+
+        // Lanes get no swatch colour or label colour. They set the same looked-up key as both the
+        // resource key and the alternate resource key.
+        LegendItem lanes = new LegendItem(RuntimeGuard.Lookup(1924466535), RuntimeGuard.Lookup(1924314974), RuntimeGuard.Lookup(1924314952), Array.Empty<ChartRenderOptions>());
+        lanes.SetResourceKey(RuntimeGuard.Lookup(1924315296));
+        lanes.SetAlternateResourceKey(RuntimeGuard.Lookup(1924315296));
+        lanes.Kind = ConflictMarkerRules.Lanes;
+        lanes.SetVisible(true);
+        lanes.SetBuildAction(BuilderHolder.Instance.BuildLanes);
+        LaneStyle = lanes;
+
+        LegendItem compositions = new LegendItem(RuntimeGuard.Lookup(1924466516), RuntimeGuard.Lookup(1924315293), RuntimeGuard.Lookup(1924315278), Array.Empty<ChartRenderOptions>());
+        compositions.SetColor(NetworkPalette.Gray);
+        compositions.LabelColor = Color.FromRgb(69, 90, 100);
+        compositions.Kind = ConflictMarkerRules.VehicleCompositions;
+        compositions.SetVisible(true);
+        compositions.SetBuildAction(BuilderHolder.Instance.BuildVehicleCompositions);
+        VehicleCompositionStyle = compositions;
+
+        // Input flows are drawn with two options, the flow itself and its path. Only the flow
+        // option has a label, and it is not bold. This item is given no Kind.
+        LegendItem inputFlows = new LegendItem(RuntimeGuard.Lookup(1924314612), RuntimeGuard.Lookup(1924315361), RuntimeGuard.Lookup(1924315347), new[]
+        {
+            new ChartRenderOptions
+            {
+                chartData = ChartData.VehicleInputFlow,
+                colorSelector = BuilderHolder.Instance.InputFlowPen,
+                isVisible = true,
+                style = CreateLabelStyle<VehicleInput2>(BuilderHolder.Instance.InputFlowText, false)
+            },
+            new ChartRenderOptions
+            {
+                chartData = ChartData.VehicleInputFlowPath,
+                colorSelector = BuilderHolder.Instance.InputFlowPathPen,
+                isVisible = true
+            }
+        });
+        inputFlows.SetColor(NetworkPalette.Violet);
+        inputFlows.LabelColor = Color.FromRgb(123, 31, 162);
+        inputFlows.SetBuildAction(BuilderHolder.Instance.BuildInputFlows);
+        InputFlowStyle = inputFlows;
+
+        // Links get one visible option whose label text comes from BuilderHolder.LinkText, drawn
+        // in the normal weight.
+        LegendItem links = new LegendItem(RuntimeGuard.Lookup(1924314433), RuntimeGuard.Lookup(1924315339), RuntimeGuard.Lookup(1924315168), new[]
+        {
+            new ChartRenderOptions
+            {
+                chartData = ChartData.Link,
+                colorSelector = BuilderHolder.Instance.LinkPen,
+                isVisible = true,
+                style = CreateLabelStyle<LinkConnector>(BuilderHolder.Instance.LinkText, false)
+            }
+        });
+        links.SetColor(NetworkPalette.Purple);
+        links.LabelColor = Color.FromRgb(106, 61, 154);
+        links.Kind = ConflictMarkerRules.Links;
+        links.SetBuildAction(BuilderHolder.Instance.BuildLinks);
+        LinkStyle = links;
+
+        // Vehicle types, zones, signal heads and sections use BuilderHolder's own label drawers
+        // instead of CreateLabelStyle, and their options do not set isVisible.
+        LegendItem vehicleTypes = new LegendItem(RuntimeGuard.Lookup(1924314813), RuntimeGuard.Lookup(1924315143), RuntimeGuard.Lookup(1924315239), new[]
+        {
+            new ChartRenderOptions
+            {
+                chartData = ChartData.VehicleType,
+                colorSelector = BuilderHolder.Instance.VehicleTypePen,
+                style = BuilderHolder.Instance.DrawVehicleTypeLabel
+            }
+        });
+        vehicleTypes.SetColor(NetworkPalette.MidnightBlue);
+        vehicleTypes.LabelColor = Color.FromRgb(25, 25, 112);
+        vehicleTypes.Kind = ConflictMarkerRules.VehicleTypes;
+        vehicleTypes.SetBuildAction(BuilderHolder.Instance.BuildVehicleTypes);
+        VehicleTypeStyle = vehicleTypes;
+
+        // Zones are drawn as outlines, not filled shapes.
+        LegendItem zones = new LegendItem(RuntimeGuard.Lookup(1924314769), RuntimeGuard.Lookup(1924315202), RuntimeGuard.Lookup(1924315558), new[]
+        {
+            new ChartRenderOptions
+            {
+                chartData = ChartData.Zone,
+                colorSelector = BuilderHolder.Instance.ZonePen,
+                settings = ChartSettings.Outline,
+                style = BuilderHolder.Instance.DrawZoneLabel
+            }
+        });
+        zones.SetColor(NetworkPalette.RoyalBlue);
+        zones.LabelColor = Color.FromRgb(65, 105, 225);
+        zones.Kind = ConflictMarkerRules.Zones;
+        zones.SetBuildAction(BuilderHolder.Instance.BuildZones);
+        ZoneStyle = zones;
+
+        LegendItem signalHeads = new LegendItem(RuntimeGuard.Lookup(1924314761), RuntimeGuard.Lookup(1924315521), RuntimeGuard.Lookup(1924315644), new[]
+        {
+            new ChartRenderOptions
+            {
+                chartData = ChartData.SignalHead,
+                colorSelector = BuilderHolder.Instance.SignalHeadPen,
+                style = BuilderHolder.Instance.DrawSignalHeadLabel
+            }
+        });
+        signalHeads.SetColor(NetworkPalette.Maroon);
+        signalHeads.LabelColor = Color.FromRgb(128, 0, 0);
+        signalHeads.Kind = ConflictMarkerRules.SignalHeads;
+        signalHeads.SetBuildAction(BuilderHolder.Instance.BuildSignalHeads);
+        SignalHeadStyle = signalHeads;
+
+        // This item draws ChartData.StopSign elements with the phase pen and labels each one with
+        // its number at its lane position.
+        LegendItem phases = new LegendItem(RuntimeGuard.Lookup(1924314875), RuntimeGuard.Lookup(1924315601), RuntimeGuard.Lookup(1924315597), new[]
+        {
+            new ChartRenderOptions
+            {
+                chartData = ChartData.StopSign,
+                colorSelector = BuilderHolder.Instance.PhasePen,
+                style = DrawNumberedLaneLabel
+            }
+        });
+        phases.SetColor(NetworkPalette.Crimson);
+        phases.Kind = ConflictMarkerRules.StopSigns;
+        phases.SetBuildAction(BuilderHolder.Instance.BuildPhases);
+        PhaseStyle = phases;
+
+        // The conflict option has no style, so priority-rule conflicts get a pen but never a
+        // label. Only the rule option is labelled by number.
+        LegendItem priorityRules = new LegendItem(RuntimeGuard.Lookup(1924314859), RuntimeGuard.Lookup(1924315428), RuntimeGuard.Lookup(1924315420), new[]
+        {
+            new ChartRenderOptions
+            {
+                chartData = ChartData.PriorityRule,
+                colorSelector = BuilderHolder.Instance.PriorityRulePen,
+                style = DrawNumberedLaneLabel
+            },
+            new ChartRenderOptions
+            {
+                chartData = ChartData.PriorityRuleConflict,
+                colorSelector = BuilderHolder.Instance.PriorityRuleConflictPen
+            }
+        });
+        priorityRules.SetColor(NetworkPalette.BrightRed);
+        priorityRules.Kind = ConflictMarkerRules.PriorityRules;
+        priorityRules.SetBuildAction(BuilderHolder.Instance.BuildPriorityRules);
+        PriorityRuleStyle = priorityRules;
+
+        LegendItem attributeDecisions = new LegendItem(RuntimeGuard.Lookup(1924314823), RuntimeGuard.Lookup(1924315507), RuntimeGuard.Lookup(1924315487), new[]
+        {
+            new ChartRenderOptions
+            {
+                chartData = ChartData.VehicleAttributeDecision,
+                colorSelector = BuilderHolder.Instance.VehicleAttributeDecisionPen,
+                style = DrawNumberedLaneLabel
+            }
+        });
+        attributeDecisions.SetColor(NetworkPalette.Orange);
+        attributeDecisions.Kind = ConflictMarkerRules.VehicleAttributeDecisions;
+        attributeDecisions.SetBuildAction(BuilderHolder.Instance.BuildVehicleAttributeDecisions);
+        VehicleAttributeDecisionStyle = attributeDecisions;
+
+        LegendItem sections = new LegendItem(RuntimeGuard.Lookup(1924314586), RuntimeGuard.Lookup(1924315814), RuntimeGuard.Lookup(1924315783), new[]
+        {
+            new ChartRenderOptions
+            {
+                chartData = ChartData.Section,
+                colorSelector = BuilderHolder.Instance.SectionPen,
+                style = BuilderHolder.Instance.DrawSectionLabel
+            }
+        });
+        sections.SetColor(NetworkPalette.Brown);
+        sections.LabelColor = Color.FromRgb(127, 89, 63);
+        sections.Kind = ConflictMarkerRules.Sections;
+        sections.SetBuildAction(BuilderHolder.Instance.BuildSections);
+        SectionStyle = sections;
+
+        // The connector item renders ChartData.Conflict as filled shapes, with the pen chosen per
+        // conflict type by GetConflictPen. Its swatch colour is given as a literal RGB value
+        // instead of a palette entry.
+        LegendItem connectors = new LegendItem(RuntimeGuard.Lookup(1924314431), RuntimeGuard.Lookup(1924315875), RuntimeGuard.Lookup(1924315864), new[]
+        {
+            new ChartRenderOptions
+            {
+                chartData = ChartData.Conflict,
+                colorSelector = GetConflictPen,
+                settings = ChartSettings.Fill
+            }
+        });
+        connectors.SetColor(Color.FromRgb(191, 0, 0));
+        connectors.Kind = ConflictMarkerRules.Connectors;
+        connectors.SetBuildAction(BuilderHolder.Instance.BuildConnectors);
+        ConnectorStyle = connectors;
+
+        // Vehicle inputs use a bold label and, like input flows, are given no Kind.
+        LegendItem vehicleInputs = new LegendItem(RuntimeGuard.Lookup(1924541686), RuntimeGuard.Lookup(1924315711), RuntimeGuard.Lookup(1924315671), new[]
+        {
+            new ChartRenderOptions
+            {
+                chartData = ChartData.VehicleInput,
+                colorSelector = BuilderHolder.Instance.VehicleInputPen,
+                isVisible = true,
+                style = CreateLabelStyle<VehicleInput>(BuilderHolder.Instance.VehicleInputText, true)
+            }
+        });
+        vehicleInputs.SetColor(NetworkPalette.Black);
+        vehicleInputs.LabelColor = Color.FromRgb(0, 0, 0);
+        vehicleInputs.SetBuildAction(BuilderHolder.Instance.BuildVehicleInputs);
+        VehicleInputStyle = vehicleInputs;
+
+        // Parking lots are the only option here with an explicit line width (0.5); the others
+        // leave lineWidth at its default.
+        LegendItem parkingLots = new LegendItem(RuntimeGuard.Lookup(1924314455), RuntimeGuard.Lookup(1924315658), RuntimeGuard.Lookup(1924315745), new[]
+        {
+            new ChartRenderOptions
+            {
+                chartData = ChartData.ParkingLot,
+                colorSelector = BuilderHolder.Instance.ParkingLotPen,
+                lineWidth = 0.5,
+                settings = ChartSettings.Outline,
+                style = BuilderHolder.Instance.DrawParkingLotLabel
+            }
+        });
+        parkingLots.SetColor(NetworkPalette.Navy);
+        parkingLots.LabelColor = Color.FromRgb(0, 0, 128);
+        parkingLots.Kind = ConflictMarkerRules.ParkingLots;
+        parkingLots.SetBuildAction(BuilderHolder.Instance.BuildParkingLots);
+        ParkingLotStyle = parkingLots;
+
+        LegendItem detectors = new LegendItem(RuntimeGuard.Lookup(1924466640), RuntimeGuard.Lookup(1924315738), RuntimeGuard.Lookup(1924316087), new[]
+        {
+            new ChartRenderOptions
+            {
+                chartData = ChartData.Detector,
+                colorSelector = BuilderHolder.Instance.DetectorPen,
+                settings = ChartSettings.Outline,
+                style = BuilderHolder.Instance.DrawDetectorLabel
+            }
+        });
+        detectors.SetColor(NetworkPalette.DarkBlue);
+        detectors.LabelColor = Color.FromRgb(0, 0, 128);
+        detectors.Kind = ConflictMarkerRules.Detectors;
+        detectors.SetBuildAction(BuilderHolder.Instance.BuildDetectors);
+        DetectorStyle = detectors;
+
+        // Nodes are filled at 0.7 opacity and have no label style.
+        LegendItem nodes = new LegendItem(RuntimeGuard.Lookup(1924314377), RuntimeGuard.Lookup(1924316078), RuntimeGuard.Lookup(1924316032), new[]
+        {
+            new ChartRenderOptions
+            {
+                chartData = ChartData.Node,
+                colorSelector = BuilderHolder.Instance.NodePen,
+                settings = ChartSettings.Fill,
+                opacity = 0.7
+            }
+        });
+        nodes.SetColor(NetworkPalette.Teal);
+        nodes.Kind = ConflictMarkerRules.Nodes;
+        nodes.SetBuildAction(BuilderHolder.Instance.BuildNodes);
+        NodeStyle = nodes;
+
+        // Both route options use DrawNamedObjectLabel, the decision drawn as an outline and the
+        // segment as a fill.
+        LegendItem routes = new LegendItem(RuntimeGuard.Lookup(1924314470), RuntimeGuard.Lookup(1924316128), RuntimeGuard.Lookup(1924316114), new[]
+        {
+            new ChartRenderOptions
+            {
+                chartData = ChartData.RouteDecision,
+                colorSelector = BuilderHolder.Instance.RouteDecisionPen,
+                settings = ChartSettings.Outline,
+                style = DrawNamedObjectLabel
+            },
+            new ChartRenderOptions
+            {
+                chartData = ChartData.RouteSegment,
+                colorSelector = BuilderHolder.Instance.RouteSegmentPen,
+                settings = ChartSettings.Fill,
+                style = DrawNamedObjectLabel
+            }
+        });
+        routes.SetColor(NetworkPalette.DarkRed);
+        routes.LabelColor = Color.FromRgb(128, 0, 0);
+        routes.Kind = ConflictMarkerRules.Routes;
+        routes.SetBuildAction(BuilderHolder.Instance.BuildRoutes);
+        RouteStyle = routes;
+
+        // The swatch is light pink but the label colour is dark blue, so travel-time labels do not
+        // take the swatch colour. Only the measurement option has a bold label.
+        LegendItem travelTimes = new LegendItem(RuntimeGuard.Lookup(1924314663), RuntimeGuard.Lookup(1924316106), RuntimeGuard.Lookup(1924315925), new[]
+        {
+            new ChartRenderOptions
+            {
+                chartData = ChartData.TravelTimeMeasurement,
+                colorSelector = BuilderHolder.Instance.TravelTimePen,
+                isVisible = true,
+                style = CreateLabelStyle<TravelTimeMeasurement>(BuilderHolder.Instance.TravelTimeText, true)
+            },
+            new ChartRenderOptions
+            {
+                chartData = ChartData.TravelTimeSection,
+                colorSelector = BuilderHolder.Instance.TravelTimeSectionPen,
+                isVisible = true
+            }
+        });
+        travelTimes.SetColor(NetworkPalette.LightPink);
+        travelTimes.LabelColor = Color.FromRgb(0, 51, 102);
+        travelTimes.Kind = ConflictMarkerRules.TravelTimeMeasurements;
+        travelTimes.SetBuildAction(BuilderHolder.Instance.BuildTravelTimes);
+        TravelTimeStyle = travelTimes;
+
+        // The order of this array is the order of the legend entries. A new style field must also
+        // be added here, or it stays out of both the legend list and the lookup map.
+        All = new LegendItem[]
+        {
+            StreetStyle, LaneStyle, VehicleCompositionStyle, InputFlowStyle, LinkStyle, VehicleTypeStyle, ZoneStyle,
+            SignalHeadStyle, PhaseStyle, PriorityRuleStyle, VehicleAttributeDecisionStyle, SectionStyle, ConnectorStyle,
+            VehicleInputStyle, ParkingLotStyle, DetectorStyle, NodeStyle, RouteStyle, TravelTimeStyle
+        };
+        // SelectMany flattens every item's render options, and ToDictionary keys them by
+        // ChartData. If two options share a ChartData, ToDictionary throws ArgumentException,
+        // which breaks the static constructor. For example, RouteDecision and RouteSegment are
+        // separate keys, so they can coexist.
+        stylesByData = All
+            .SelectMany<LegendItem, ChartRenderOptions>(BuilderHolder.Instance.GetOptions)
+            .ToDictionary<ChartRenderOptions, ChartData>(BuilderHolder.Instance.GetChartData);
+    }
+
+    /// <summary>
+    /// Returns null for a ChartData that no render option declares, rather than throwing.
+    /// </summary>
+    public static ChartRenderOptions FindStyle(ChartData chartData)
+    {
+        ChartRenderOptions options;
+        return stylesByData.TryGetValue(chartData, out options) ? options : null;
+    }
+
+    /// <summary>
+    /// Builds a label callback for elements of type T. The bold flag is fixed when the style is
+    /// created: the vehicle-input and travel-time labels pass true, and the input-flow and link
+    /// labels pass false.
+    /// </summary>
+    private static ChartStyle CreateLabelStyle<T>(Func<T, string> textSelector, bool isBold) where T : class
+    {
+        return (builder, item, visual, drawable, sample) =>
+        {
+            // The target becomes null when labels are hidden for this item in the current context,
+            // or when the drawable is not a T. Either way nothing is drawn.
+            T target = builder.GetCurrentContext().GetLegendState(item).IsLabelVisible() ? drawable as T : null;
+            if (target != null)
+            {
+                // The label uses the item's key and swatch colour, the context's label colour, and
+                // the sample's position, link and distance.
+                builder.DrawConflictLabel(visual, textSelector(target), item.Key, item.GetColor(), builder.GetCurrentContext().GetLegendState(item).LabelColor, sample.Position, sample.Link, sample.Distance, isBold);
+            }
+        };
+    }
+
+    /// <summary>
+    /// Draws an element's number as a lane label, unlike CreateLabelStyle, which takes its text
+    /// from a selector.
+    /// </summary>
+    private static void DrawNumberedLaneLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample)
+    {
+        if (!builder.GetCurrentContext().GetLegendState(item).IsLabelVisible())
+        {
+            return;
+        }
+        // The drawable must be both numbered and lane-referencing; if either cast gives null, no
+        // label is drawn.
+        INumberedItem numbered = drawable as INumberedItem;
+        ILaneReference lane = drawable as ILaneReference;
+        if (numbered != null && lane != null)
+        {
+            // The number is formatted with the invariant culture, so the label text does not
+            // change with the user's locale. The distance comes from the element itself instead of
+            // from sample.Distance. The explicit cast throws InvalidCastException if a lane
+            // reference does not also implement ILinkPosition.
+            builder.DrawLaneLabel(visual, numbered.Number.ToString(CultureInfo.InvariantCulture), item.Key, item.GetColor(), builder.GetCurrentContext().GetLegendState(item).LabelColor, sample.Position, sample.Link, ((ILinkPosition)lane).GetDistance(), lane.GetLaneNumber(), false);
+        }
+    }
+
+    /// <summary>
+    /// Does not check label visibility itself. The drawable is passed as a LaneRecord, which is
+    /// null when it is some other type.
+    /// </summary>
+    private static void DrawNamedObjectLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample)
+    {
+        builder.AddNamedObjectLabel(item, visual, drawable as LaneRecord, sample);
+    }
+
+    /// <summary>
+    /// Rear-end, lane-change and crossing conflicts get dedicated pens from the legend builder.
+    /// </summary>
+    private static Pen GetConflictPen(DisplaySettings settings, ConflictDisplayType type)
+    {
+        switch (type)
+        {
+            case ConflictDisplayType.RearEnd:
+                return settings.GetLegendBuilder().GetRearEndPen();
+            case ConflictDisplayType.LaneChange:
+                return settings.GetLegendBuilder().GetLaneChangePen();
+            case ConflictDisplayType.Crossing:
+                return settings.GetLegendBuilder().GetCrossingPen();
+            // Any other conflict type borrows the pen from the detector style's legend state, so
+            // changing the detector pen also changes these conflicts.
+            default:
+                return settings.GetLegendState(DetectorStyle).GetPen();
+        }
+    }
+
+    [Serializable]
+    private sealed partial class BuilderHolder
+    {
+        /// <summary>
+        /// The single instance whose methods are bound as build actions, pens, texts and label
+        /// drawers throughout the static constructor. It is created when BuilderHolder is first
+        /// accessed, which happens the first time the static constructor reads Instance.
+        /// </summary>
+        public static readonly BuilderHolder Instance = new BuilderHolder();
+    }
+}

@@ -1,0 +1,145 @@
+using System;
+using System.Runtime.InteropServices;
+using VISSIMLIB;
+using System.IO;
+
+namespace VISSIMCOM
+{
+    public class VISSIMCOM2026 : IVISSIMCOM
+    {
+        VISSIMLIB.Vissim Vissim_instance;
+        string filePath;
+        string layoutPath;
+
+        public VISSIMCOM2026()
+        {
+            try
+            {
+                var Vissim_type = Marshal.GetTypeFromCLSID(new Guid("A93F962D-8DE3-48FC-9F71-B12A0F730FA3"));
+                Vissim_instance = (VISSIMLIB.Vissim)Activator.CreateInstance(Vissim_type);
+
+                if (Vissim_instance != null)
+                { IsSuccess = true; }
+                else
+                { IsSuccess = false; }
+            }
+            catch { IsSuccess = false; }
+
+        }
+        public bool IsSuccess { get; set; }
+        public string FilePath { get => filePath; set { filePath = value; } }
+        public string LayoutPath { get => layoutPath; set { layoutPath = value; } }
+        public string FileName
+        {
+            get
+            {
+                if (!string.IsNullOrEmpty(FilePath))
+                {
+                    return Path.GetFileName(FilePath);
+                }
+                return null;
+            }
+        }
+        public string LayoutName
+        {
+            get
+            {
+                if (!string.IsNullOrEmpty(LayoutPath))
+                {
+                    return Path.GetFileName(LayoutPath);
+                }
+                return null;
+            }
+        }
+        public int NumPreviousResults => Vissim_instance.Net.SimulationRuns.Count;
+
+        public void LoadNet(string filePath, bool isAdditional = false)
+        {
+            if (!string.IsNullOrEmpty(filePath) && File.Exists(filePath))
+            {
+                FilePath = filePath;
+                Vissim_instance.LoadNet(filePath, isAdditional);
+            }
+        }
+        public void LoadNet(string filePath, string layoutPath, bool isAdditional = false)
+        {
+            LoadNet(filePath, isAdditional);
+            LoadLayout(layoutPath);
+        }
+        public void LoadLayout(string layoutPath)
+        {
+            if (!string.IsNullOrEmpty(layoutPath))
+            {
+                LayoutPath = layoutPath;
+                Vissim_instance.LoadLayout(layoutPath);
+            }
+        }
+        public void SaveNet()
+        {
+            Vissim_instance.SaveNet(false);
+        }
+        public void SaveLayout(string layoutPath = "")
+        {
+            Vissim_instance.SaveLayout(layoutPath);
+        }
+        public void SaveNetAs(string filePath = "")
+        {
+            Vissim_instance.SaveNetAs(filePath, false);
+        }
+        public void Exit()
+        {
+            Vissim_instance.Exit();
+            Vissim_instance = null;
+        }
+        public void RunSingleStep()
+        {
+            Vissim_instance.Simulation.RunSingleStep();
+        }
+        public void RunContinuous()
+        {
+            Vissim_instance.Simulation.RunContinuous();
+        }
+        public void Stop()
+        {
+            Vissim_instance.Simulation.Stop();
+        }
+        public void RemoveSimulationRun()
+        {
+            foreach (ISimulationRun result in Vissim_instance.Net.SimulationRuns)
+            {
+                Vissim_instance.Net.SimulationRuns.RemoveSimulationRun(result);
+            }
+        }
+
+        //Net
+        public void AddLink(long linkID, string linestring, object widths)
+        {
+            Vissim_instance.Net.Links.AddLink(linkID, linestring, widths);
+        }
+        public void AddLinkBehaviorType(int ID) {
+            Vissim_instance.Net.LinkBehaviorTypes.AddLinkBehaviorType(ID);
+        }
+
+        public void AddDrivingBehavior(long DriveBehaviorID)
+        {
+            Vissim_instance.Net.DrivingBehaviors.AddDrivingBehavior(DriveBehaviorID);
+        }
+        public void AddTimeDistributionNormal(int ID)
+        {
+            Vissim_instance.Net.TimeDistributions.AddTimeDistributionNormal(ID);
+        }
+        public void AddSpeedDistributionDataPoints(int speedDistributionID, object[] SpeedDistrDatPts1)
+        {
+            Vissim_instance.Net.SpeedDistributions.AddSpeedDistribution(speedDistributionID, SpeedDistrDatPts1);
+        }
+        public void AddDataCollectionMeasurement(int dcmID)
+        {
+            Vissim_instance.Net.DataCollectionMeasurements.AddDataCollectionMeasurement(dcmID);
+        }
+        public void Zoom(double x1, double y1, double x2, double y2)
+        {
+            Vissim_instance.Graphics.CurrentNetworkWindow.ZoomTo(x1, y1, x2, y2);
+        }
+
+    }
+}
