@@ -1,0 +1,13 @@
+/*
+ * LocalizedStrings: the program's hidden-string table. Its table is not shipped: each look-up returns
+ * the number it was given, as text, and never a decoded string.
+ */
+using System.Globalization;
+
+internal static class LocalizedStrings
+{
+    internal static string GetString(long id)
+    {
+        return id.ToString(CultureInfo.InvariantCulture);
+    }
+}

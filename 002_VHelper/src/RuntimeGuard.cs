@@ -1,0 +1,18 @@
+/*
+ * RuntimeGuard: the program's hidden-string table. Its table is not shipped: each look-up returns
+ * the number it was given, as text, and never a decoded string.
+ */
+using System.Globalization;
+
+internal static class RuntimeGuard
+{
+    internal static string Lookup(long id)
+    {
+        return id.ToString(CultureInfo.InvariantCulture);
+    }
+
+    internal static string GetString(long id)
+    {
+        return Lookup(id);
+    }
+}
