@@ -33,6 +33,7 @@ namespace VISSIMCOM
         }
 
         public bool IsSuccess { get; set; }
+        Vissim IVISSIMCOM.Instance => Vissim_instance;
         public string FilePath { get { return filePath; } set { filePath = value; } }
         public string LayoutPath { get { return layoutPath; } set { layoutPath = value; } }
         public string FileName

@@ -34,6 +34,7 @@ namespace VISSIMCOM
 
         #region Interface Props
         public bool IsSuccess { get; set; }
+        Vissim IVISSIMCOM.Instance => Vissim_instance;
 
         public string FilePath
         {

@@ -31,6 +31,7 @@ namespace VISSIMCOM
 
         #region Attributes
         public bool IsSuccess { get; set; }
+        Vissim IVISSIMCOM.Instance => Vissim_instance;
         public string FilePath 
         { 
             get 

@@ -34,6 +34,7 @@ namespace VISSIMCOM
         }
 
         public bool IsSuccess { get; set; }
+        Vissim IVISSIMCOM.Instance => Vissim_instance;
         public string FilePath { get => filePath; set => filePath = value; }
         public string LayoutPath { get => layoutPath; set => layoutPath = value; }
         public string FileName

@@ -31,6 +31,7 @@ namespace VISSIMCOM
         #region Implement IVISSIMCOM
 
         public bool IsSuccess { get; set; }
+        Vissim IVISSIMCOM.Instance => Vissim_instance;
 
         public string FilePath { get => filePath; set => filePath = value; }
         public string LayoutPath { get => layoutPath; set => layoutPath = value; }

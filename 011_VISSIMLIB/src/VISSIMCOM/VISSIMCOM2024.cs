@@ -44,6 +44,7 @@ namespace VISSIMCOM
         /// Has been successfully hooked into a VISSIM instance? (True/False)
         /// </summary>
         public bool IsSuccess { get; set; }
+        Vissim IVISSIMCOM.Instance => Vissim_instance;
 
         /// <summary>
         /// Gets path for current network file

@@ -33,6 +33,7 @@ namespace VISSIMCOM
             }
         }
         public bool IsSuccess { get; set; }
+        Vissim IVISSIMCOM.Instance => Vissim_instance;
 		#endregion
 
 		#region File_Functions

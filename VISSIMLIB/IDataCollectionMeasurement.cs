@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>A data collection measurement.</summary>
+public interface IDataCollectionMeasurement
+{
+}

@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of IDataCollectionMeasurementContainer.</summary>
+public interface IDataCollectionMeasurementContainerBase
+{
+}

@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of IDataCollectionPointContainer.</summary>
+public interface IDataCollectionPointContainerBase
+{
+}

@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of IDrivingBehavior.</summary>
+public interface IDrivingBehaviorBase
+{
+}

@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of IEvaluation.</summary>
+public interface IEvaluationBase
+{
+}

@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>A lane of a link.</summary>
+public interface ILane
+{
+}

@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of ILaneContainer.</summary>
+public interface ILaneContainerBase
+{
+}

@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of ILink.</summary>
+public interface ILinkBase
+{
+}

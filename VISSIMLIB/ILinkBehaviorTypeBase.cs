@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of ILinkBehaviorType.</summary>
+public interface ILinkBehaviorTypeBase
+{
+}

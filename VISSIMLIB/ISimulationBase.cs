@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of ISimulation.</summary>
+public interface ISimulationBase
+{
+}

@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of ISimulationRunContainer.</summary>
+public interface ISimulationRunContainerBase
+{
+}

@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of ITimeDistribution.</summary>
+public interface ITimeDistributionBase
+{
+}

@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of IVehicle.</summary>
+public interface IVehicleBase
+{
+}

@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of IVehicleComposition.</summary>
+public interface IVehicleCompositionBase
+{
+}

@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of IVehicleContainer.</summary>
+public interface IVehicleContainerBase
+{
+}

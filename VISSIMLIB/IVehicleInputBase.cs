@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of IVehicleInput.</summary>
+public interface IVehicleInputBase
+{
+}

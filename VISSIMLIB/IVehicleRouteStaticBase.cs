@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of IVehicleRouteStatic.</summary>
+public interface IVehicleRouteStaticBase
+{
+}

@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of IVehicleRoutingDecisionStatic.</summary>
+public interface IVehicleRoutingDecisionStaticBase
+{
+}

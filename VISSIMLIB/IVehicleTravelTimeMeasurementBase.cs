@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of IVehicleTravelTimeMeasurement.</summary>
+public interface IVehicleTravelTimeMeasurementBase
+{
+}

@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of IVehicleTravelTimeMeasurementContainer.</summary>
+public interface IVehicleTravelTimeMeasurementContainerBase
+{
+}

@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>A vehicle type.</summary>
+public interface IVehicleType
+{
+}

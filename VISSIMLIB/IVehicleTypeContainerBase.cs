@@ -1,0 +1,6 @@
+namespace VISSIMLIB;
+
+/// <summary>Base of IVehicleTypeContainer.</summary>
+public interface IVehicleTypeContainerBase
+{
+}
