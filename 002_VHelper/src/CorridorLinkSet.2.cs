@@ -5,7 +5,7 @@
  */
 using System.Collections.Generic;
 
-internal sealed class CorridorLinkSet
+internal sealed partial class CorridorLinkSet
 {
     internal static IEnumerable<VHelper.FreewayPathConnectionDefinition> GetConnections(VHelper.FreewayCorridorDefinition corridor, bool expressLanesOnly)
     {

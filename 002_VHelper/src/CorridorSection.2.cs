@@ -5,7 +5,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-internal sealed class CorridorSection
+internal sealed partial class CorridorSection
 {
     internal static IEnumerable<int> GetTimeSlots(IList<CorridorSegmentInfo> segments)
     {

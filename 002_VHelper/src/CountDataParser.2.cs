@@ -8,7 +8,7 @@ using ClosedXML.Excel;
 using ClosedXML.Excel.Drawings;
 using System.Windows.Media.Media3D;
 
-static class CountDataParser
+static partial class CountDataParser
 {
     /// <summary>
     /// Null connectors are skipped, and a connector touching the link at both ends is yielded once.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MatrixLib;
 
-internal static class CountFitSolver
+internal static partial class CountFitSolver
 {
     public static ConnectionCache SolveFit(CorridorNetwork linkPathModel, SolverSettings2 options, System.Threading.CancellationToken cancellationToken, IProgress<VHelper.CountFitProgress> progress)
     {

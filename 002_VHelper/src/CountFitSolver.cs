@@ -12,7 +12,7 @@ using System.Linq;
 using System.Threading;
 using VHelper;
 
-internal static class CountFitSolver
+internal static partial class CountFitSolver
 {
     public static CountFitResult Fit(double[] initialValues, IList<CountFitControl> controls, SimulationSettings settings, CancellationToken cancellationToken, IProgress<NumericValues> progress)
     {

@@ -7,7 +7,7 @@ using System.Linq;
 using System.IO;
 using ClosedXML.Excel;
 
-static class CsvRouteReader
+static partial class CsvRouteReader
 {
     /// <summary>
     /// Only trimmed lines that start with a digit count, and splitting stops at four parts, so

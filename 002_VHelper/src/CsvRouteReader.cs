@@ -7,7 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 
-internal static class CsvRouteReader
+internal static partial class CsvRouteReader
 {
 	internal static IEnumerable<ReplacementRule> ReadRecords(string path)
 	{
