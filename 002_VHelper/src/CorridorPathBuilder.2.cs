@@ -6,7 +6,7 @@ using VHelper;
 /// <summary>
 /// Builds the paths of a freeway corridor and links each auxiliary path to the ramps of its parent path.
 /// </summary>
-public sealed partial class CorridorPathBuilder
+public sealed class CorridorPathBuilder
 {
     private readonly PathTravelTimeBuilder pathBuilder;
 

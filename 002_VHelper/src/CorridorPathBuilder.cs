@@ -12,7 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using VHelper;
 
-public sealed partial class CorridorPathBuilder
+public sealed class CorridorPathBuilder
 {
     /// <summary>
     /// Shared by BuildCorridor and ExpandChildPaths, so the general path and every child are

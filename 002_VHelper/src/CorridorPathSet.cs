@@ -4,7 +4,7 @@
 /// that adds to a returned list changes this set directly. A setter given null leaves later Add
 /// calls or queries on that list to throw.
 /// </summary>
-public sealed partial class CorridorPathSet {
+public sealed class CorridorPathSet {
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private VHelper.FreewayCorridorDefinition corridor;
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]

@@ -15,7 +15,7 @@ using System.Linq;
 /// <summary>
 /// Each Render call clears and overwrites the per-render state left by the previous call.
 /// </summary>
-public sealed partial class CorridorRenderer
+public sealed class CorridorRenderer
 {
     #region Fields
 
