@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using VHelper;
 
 internal sealed partial class ChangeTrackingCache
 {
@@ -145,5 +146,9 @@ internal sealed partial class ChangeTrackingCache
     private sealed partial class ObjectKeyComparer : IEqualityComparer<object>
     {
         public static readonly ObjectKeyComparer Instance = new ObjectKeyComparer();
+
+        public new bool Equals(object x, object y) => ReferenceEquals(x, y);
+
+        public int GetHashCode(object obj) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
     }
 }
