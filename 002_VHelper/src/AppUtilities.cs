@@ -1,6 +1,7 @@
 /*
  * Static helpers for numeric tests and formatting, a cached internet check, simple HTTP GETs,
- * string comparison and cleanup, de-duplicated recording of review issues, and a JSON deep copy.
+ * string comparison and cleanup, and a JSON deep copy (de-duplicated recording of review issues is
+ * in AppUtilities.Issues.cs, beside the network model it needs).
  * LastCheck and IsOnline are the only shared state. RefreshConnectivity updates them so that
  * callers get a cached answer for up to 30 minutes.
  */
@@ -14,7 +15,7 @@ using System.Windows;
 using VHelper;
 using Views;
 
-internal static class AppUtilities
+internal static partial class AppUtilities
 {
     public static DateTime LastCheck;
     public static bool IsOnline;
@@ -196,23 +197,6 @@ internal static class AppUtilities
     }
 
 
-    public static void AddIssueRecord(VISSIMNetwork network, string oldobject, string newobject, string type, Point coord, ZoneType? zonetype, long? linkid, long? lanenumber, long? linkindex, ReviewRecord record, bool copiedobject, VISSIMDiagnosticIssues errordiagnoses, IssueSeverity severity, IEnumerable<long> relatedids)
-    {
-        ReviewIssue issue = new ReviewIssue(oldobject, newobject, type, coord, zonetype, linkid, lanenumber, linkindex, record, copiedobject);
-        issue.SetCategory(severity);
-        issue.SetLinkIds(relatedids == null ? new System.Collections.Generic.List<long>() : new System.Collections.Generic.List<long>(relatedids));
-        // Falls back to the network's own ErrorMessages when no list is given. The lock makes the
-        // existence test and the add one step, so concurrent callers cannot both add matching
-        // issues.
-        errordiagnoses = errordiagnoses ?? network.ErrorMessages;
-        lock (errordiagnoses)
-        {
-            if (!errordiagnoses.Exists(e => e.Match(issue)))
-            {
-                errordiagnoses.Add(issue);
-            }
-        }
-    }
     public static string PositiveNumber(double input, string format = "0.#")
     {
         // Zero and negative values give an empty string. The default format keeps at most one

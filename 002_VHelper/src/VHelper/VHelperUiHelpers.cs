@@ -3,8 +3,8 @@
  * double-click fill and an Enter-to-click handler to a TextBox whenever its property changes. Each
  * handler is removed before it is added, so it is never attached twice. NeedsOpenNetwork binds
  * IsEnabled to a property of the main window and swaps the tooltip while the element is disabled,
- * keeping the original tooltip in a private attached property. The file also holds an exception
- * that carries a licence kind and two plain data classes.
+ * keeping the original tooltip in a private attached property. The file also holds two plain data
+ * classes.
  */
 using System;
 using System.Globalization;
@@ -15,19 +15,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 
 namespace VHelper {
-    /// <summary>
-    /// Carries the licence kind that was needed, which a catcher reads with GetLicense. The
-    /// constructor is internal, so only this assembly can create it.
-    /// </summary>
-    public sealed class LicenseRequiredException : System.Exception {
-        private readonly AppInfo2.LicenseKind requiredLicense;
-        internal LicenseRequiredException(AppInfo2.LicenseKind requiredProduct, string message) : base(message) {
-            requiredLicense = requiredProduct;
-        }
-        internal AppInfo2.LicenseKind GetLicense() {
-            return requiredLicense;
-        }
-    }
     public static class LinkPathBox {
         /// <summary>
         /// The default value Any attaches no paste handler; only other values attach one, in
