@@ -38,10 +38,23 @@ internal static class ServiceLocator
         return runtime ?? currentInstance;
     }
 
+    /// <summary>
+    /// Without a window to show them in, warnings and errors go to the application log.
+    /// </summary>
     private sealed class DefaultService : IAnalysisCommand
     {
         public DefaultService()
         {
+        }
+
+        public void LogWarning(string message)
+        {
+            AppUtilities.Log.Warn(message);
+        }
+
+        public void LogError(string message, Exception exception)
+        {
+            AppUtilities.Log.Error(exception, message);
         }
     }
 }
