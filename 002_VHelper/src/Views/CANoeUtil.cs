@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -136,27 +137,9 @@ public sealed class Segment2
 
 namespace Views
 {
-    public sealed partial class RecentFilesWindow : Window, IComponentConnector, IStyleConnector
+    public sealed partial class RecentFilesWindow : Window
     {
         private readonly Action<string> _applySelection;
-
-        internal TextBox SearchBox;
-
-        internal TextBlock HintText;
-
-        internal Button ForgetButton;
-
-        internal Button PinButton;
-
-        internal TextBlock PinLabel;
-
-        internal Button RemoveButton;
-
-        internal DataGrid FilesGrid;
-
-        internal TextBlock StatusText;
-
-        private bool _contentLoaded;
 
         internal RecentFilesWindow(Action<string> applySelection)
         {
@@ -289,86 +272,6 @@ namespace Views
             this.Close();
         }
 
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "9.0.21.0")]
-        public void InitializeComponent()
-        {
-            bool flag = this._contentLoaded;
-            if (!flag)
-            {
-                this._contentLoaded = true;
-                Uri resourceLocator = new Uri(LocalizedStrings.GetString(1924374737), UriKind.Relative);
-                Application.LoadComponent(this, resourceLocator);
-            }
-        }
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "9.0.21.0")]
-        internal Delegate CreateHandler(Type delegateType, string handler)
-        {
-            return Delegate.CreateDelegate(delegateType, this, handler);
-        }
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "9.0.21.0")]
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            int _num = connectionId;
-            switch (_num)
-            {
-                case 1:
-                    this.SearchBox = (TextBox)target;
-                    this.SearchBox.TextChanged += this.OnSearchTextChanged;
-                    this.SearchBox.PreviewKeyDown += this.OnSearchKeyDown;
-                    break;
-                case 2:
-                    this.HintText = (TextBlock)target;
-                    break;
-                case 3:
-                    ((Button)target).Click += this.OnCloseClick;
-                    break;
-                case 4:
-                    this.ForgetButton = (Button)target;
-                    this.ForgetButton.Click += this.OnRemoveClick;
-                    break;
-                case 5:
-                    this.PinButton = (Button)target;
-                    this.PinButton.Click += this.OnPinClick;
-                    break;
-                case 6:
-                    this.PinLabel = (TextBlock)target;
-                    break;
-                case 7:
-                    this.RemoveButton = (Button)target;
-                    this.RemoveButton.Click += this.OnOpenClick;
-                    break;
-                case 8:
-                    this.FilesGrid = (DataGrid)target;
-                    this.FilesGrid.MouseDoubleClick += this.OnGridDoubleClick;
-                    this.FilesGrid.SelectionChanged += this.OnSelectionChanged;
-                    break;
-                case 10:
-                    this.StatusText = (TextBlock)target;
-                    break;
-                default:
-                    this._contentLoaded = true;
-                    break;
-            }
-        }
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "9.0.21.0")]
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        void IStyleConnector.Connect(int connectionId, object target)
-        {
-            int _num = connectionId;
-            if (_num == 9)
-            {
-                ((Button)target).Click += this.OnRowPinClick;
-            }
-        }
-
         private void OnStoreChanged(object sender, EventArgs e)
         {
             base.Dispatcher.BeginInvoke(new Action(this.RefreshList), Array.Empty<object>());
@@ -378,6 +281,27 @@ namespace Views
         {
             this.RefreshList();
             this.SearchBox.Focus();
+        }
+
+        /// <summary>
+        /// Fills the grid with the recent entries whose path contains the search text, keeps the
+        /// selected file selected, and shows the hint when nothing matches.
+        /// </summary>
+        private void RefreshList()
+        {
+            SourceFile selected = this.GetSelectedFile();
+            string filter = this.SearchBox.Text.Trim();
+            List<RecentItemView> items = RecentFilesStore.GetRecentEntries()
+                .Where(file => filter.Length == 0 || file.Path.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0)
+                .Select(file => new RecentItemView(file))
+                .ToList();
+            this.FilesGrid.ItemsSource = items;
+            this.FilesGrid.SelectedItem = selected == null
+                ? null
+                : items.FirstOrDefault(item => string.Equals(item.GetFile().Path, selected.Path, StringComparison.OrdinalIgnoreCase));
+            this.HintText.Visibility = items.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
+            this.StatusText.Text = items.Count.ToString(CultureInfo.CurrentCulture);
+            this.UpdateButtons();
         }
 
         private sealed class TextPair
@@ -401,6 +325,10 @@ namespace Views
                 this._exists = RecentFilesStore.IsEntryAvailable(file);
             }
 
+            public SourceFile GetFile() => this._file;
+
+            public string LastOpened => RecentFilesStore.FormatRelativeTime(this.GetFile().GetModified());
+
             public bool Exists => this._exists;
 
             public string FileName => this.GetFile().FileName;
@@ -422,6 +350,11 @@ namespace Views
         private sealed partial class ClosedHandlerHolder
         {
             public EventHandler Handler;
+
+            public void OnClosed(object sender, EventArgs e)
+            {
+                RecentFilesStore.RemoveChangeListener(this.Handler);
+            }
         }
     }
 
