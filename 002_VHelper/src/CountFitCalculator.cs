@@ -10,11 +10,43 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using VHelper;
 using VHelper.Api;
 
 internal static class CountFitCalculator
 {
+    /// <summary>
+    /// Opens the network with its project read-only, reads the link evaluation results and fits
+    /// the requested run (averaged when left out) against the project's hourly counts over the
+    /// window, by default the project's working period to its input end.
+    /// </summary>
+    internal static SimulationCountComparison Compare(CountComparisonRequest request, Action<string> progress, CancellationToken cancellation)
+    {
+        var path = InputHelpers.ValidateFilePath(request.NetworkPath);
+        var messages = new List<OptionEntry>();
+        var settings = VHelperFileLoader.LoadProject(path, progress, messages);
+        var file = settings.vhelperFile ?? new VHelperFile();
+        var result = new SimulationCountComparison
+        {
+            NetworkPath = path,
+            Run = string.IsNullOrWhiteSpace(request.Run) ? RuntimeGuard.Lookup(1924545232) : request.Run.Trim(),
+            StartTime = request.StartTime ?? file.WorkingPeriodStartTime,
+            EndTime = request.EndTime ?? file.InputEndTime
+        };
+        result.Warnings.AddRange(messages.Select(entry => entry.vvf()));
+        var data = ResultProcessor.ReadLinkResults(settings, result.Warnings, out var found);
+        result.Found = found;
+        if (!found)
+        {
+            return result;
+        }
+
+        cancellation.ThrowIfCancellationRequested();
+        ComputeCountFit(data, result);
+        return result;
+    }
+
     internal static void ComputeCountFit(NetworkData data, SimulationCountComparison result)
     {
         VISSIMNetwork source = data.GetNetwork();

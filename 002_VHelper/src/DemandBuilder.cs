@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using VHelper;
 using VHelper.Api;
 
@@ -31,6 +32,35 @@ internal static class DemandBuilder
         if (request.StartTime.HasValue && request.EndTime.HasValue && request.EndTime <= request.StartTime)
             throw new ArgumentException("end_time must be greater than start_time.");
         return path;
+    }
+
+    /// <summary>
+    /// Opens the network with its project read-only, calculates the demand for the request's window
+    /// (the project's working period and input end when left out) and reports it. The project's
+    /// own demand settings hold where the request's options are left out.
+    /// </summary>
+    internal static DemandResult Calculate(DemandRequest request, Action<string> progress, CancellationToken cancellation)
+    {
+        var path = ValidateDemandRequest(request);
+        var messages = new List<OptionEntry>();
+        var app = VHelperFileLoader.LoadProject(path, progress, messages);
+        cancellation.ThrowIfCancellationRequested();
+        var network = app.network;
+        var file = app.vhelperFile ?? new VHelperFile();
+        var options = ResolveSettings(file, request.Options);
+        var start = request.StartTime ?? file.WorkingPeriodStartTime;
+        var end = request.EndTime ?? file.InputEndTime;
+        if (end <= start)
+            throw new ArgumentException("end_time must be greater than start_time.");
+        var period = RoutingBuilder.BuildRouting(network, start, end);
+        var routings = RoutingBuilder.BuildRoutings(network, period, options);
+        progress?.Invoke("Calculating demand");
+        if (file.CalcVolumeBySegment)
+            network.RunSegmentVolumeCalculation(period, routings, null, cancellation, options);
+        else
+            network.RunVolumeCalculation(period, routings, null, cancellation, options);
+        var warnings = messages.Select(entry => entry.vvf()).ToList();
+        return BuildDemandResult(app, period, options, warnings);
     }
 
     /// <summary>
@@ -116,8 +146,8 @@ internal static class DemandBuilder
             .OrderBy(route => route.Key.ToString(), StringComparer.Ordinal)
             .Select(route => new RouteDemand
             {
-                Route = route.Key.ToString(),
-                Count = Round(route.Value.TotalVolume)
+                Id = route.Key.ToString(),
+                Volume = Round(route.Value.TotalVolume)
             })
             .ToList();
 

@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using VHelper;
 using VHelper.Api;
 
@@ -30,6 +31,33 @@ internal static partial class NetworkEditHelpers
         RuntimeGuard.Lookup(1924530711),
         RuntimeGuard.Lookup(1924530223)
     };
+
+    /// <summary>
+    /// Opens the network with its project, applies the edits in their order with NetworkEditor and
+    /// reports each one. The network is saved only when every edit succeeded; otherwise nothing is
+    /// written and Saved stays false.
+    /// </summary>
+    internal static EditNetworkResult Edit(EditNetworkRequest request, Action<string> progress, CancellationToken cancellation)
+    {
+        Tuple<string, string> paths = ValidateRequest(request);
+        List<OptionEntry> messages = new List<OptionEntry>();
+        NetworkImportSettings settings = VHelperFileLoader.LoadProject(paths.Item1, progress, messages);
+        EditNetworkResult result = new EditNetworkResult { NetworkPath = paths.Item1 };
+        result.Warnings.AddRange(messages.Select<OptionEntry, string>((OptionEntry entry) => entry.vvf()));
+        NetworkEditor editor = new NetworkEditor(settings.network);
+        for (int index = 0; index < request.Edits.Count; index++)
+        {
+            cancellation.ThrowIfCancellationRequested();
+            NetworkEdit edit = request.Edits[index];
+            ValidationResult failure = ApplyEdit(editor, settings.network, edit);
+            result.Edits.Add(new EditOutcome { Index = index, Op = edit.Op, Succeeded = failure == null, Message = failure?.GetMessage() });
+        }
+        if (result.Edits.All((EditOutcome outcome) => outcome.Succeeded))
+        {
+            SaveEditedNetwork(settings, paths.Item1, paths.Item2, result);
+        }
+        return result;
+    }
 
     /// <summary>
     /// Saves under a new path when outputPath differs from networkPath, ignoring case, and

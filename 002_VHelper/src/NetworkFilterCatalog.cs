@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 using VHelper;
 using VHelper.Api;
@@ -70,6 +71,80 @@ internal static partial class NetworkFilterCatalog
     }
 
     /// <summary>
+    /// Opens the network with its project read-only and reports its version, units, periods and
+    /// the number of objects of each counted type.
+    /// </summary>
+    internal static NetworkSummary Summarize(NetworkRequest request, Action<string> progress, CancellationToken cancellation)
+    {
+        string path = InputHelpers.ValidateFilePath(request.NetworkPath);
+        var messages = new List<OptionEntry>();
+        NetworkImportSettings app = VHelperFileLoader.LoadProject(path, progress, messages);
+        cancellation.ThrowIfCancellationRequested();
+        VISSIMNetwork network = app.network;
+        var summary = new NetworkSummary
+        {
+            NetworkPath = path,
+            VissimVersion = network.VissimVersion + " / " + network.NetworkVersion,
+            ProjectSettingsFound = app.overwrite,
+            SimulationPeriod = network.VISSIMSimuSetting.SimPeriod,
+            WorkingPeriodStart = app.vhelperFile.WorkingPeriodStartTime,
+            DisplayUnits = ResultProcessor.BuildUnitLabels(network),
+            VehicleInputIntervals = network.VehicleInputs.Values.Select(input => input.StartTime).Distinct().OrderBy(time => time).ToList(),
+            StaticRoutingIntervals = network.StaticRoutingStartTimes.Distinct().OrderBy(time => time).ToList()
+        };
+        foreach (var counter in Counters)
+            summary.Counts[counter.Label] = counter.Count(network);
+        summary.Warnings.AddRange(messages.Select(entry => entry.vvf()));
+        return summary;
+    }
+
+    /// <summary>
+    /// Lists the objects of one catalog type, narrowed by ids and by link, then paged; Total is the
+    /// count before paging. An unknown type is an argument error naming the known ones.
+    /// </summary>
+    internal static ListObjectsResult List(ListObjectsRequest request, Action<string> progress, CancellationToken cancellation)
+    {
+        string path = InputHelpers.ValidateFilePath(request.NetworkPath);
+        CatalogEntry entry = Entries.FirstOrDefault(item => string.Equals(item.Label, request.Type?.Trim(), StringComparison.OrdinalIgnoreCase));
+        if (entry == null)
+            throw new ArgumentException("Unknown object type '" + request.Type + "'. Types: " + string.Join(", ", GetCatalogNames()) + ".");
+        var messages = new List<OptionEntry>();
+        NetworkImportSettings app = VHelperFileLoader.LoadProject(path, progress, messages);
+        cancellation.ThrowIfCancellationRequested();
+        IEnumerable<NetworkObject> objects = entry.Query(app.network);
+        if (request.Ids != null && request.Ids.Count > 0)
+        {
+            var ids = new HashSet<string>(request.Ids);
+            objects = objects.Where(networkObject => ids.Contains(networkObject.Id));
+        }
+        if (request.LinkId.HasValue)
+            objects = objects.Where(networkObject => MatchesLink(networkObject, request.LinkId.Value));
+        List<NetworkObject> all = objects.ToList();
+        var result = new ListObjectsResult
+        {
+            NetworkPath = path,
+            Type = entry.Label,
+            Total = all.Count,
+            Offset = request.Offset,
+            Objects = all.Skip(request.Offset).Take(request.Limit).ToList()
+        };
+        result.Warnings.AddRange(messages.Select(item => item.vvf()));
+        return result;
+    }
+
+    // The untyped groups are the exporter's: links, connectors and signal controllers first, then
+    // conflict areas, the static and partial routing decisions and routes, and vehicle inputs.
+    private static IEnumerable<NetworkObject> EnumerateFirstGroup(VISSIMNetwork network) => NetworkObjectExporter.ExportLinks(network);
+    private static IEnumerable<NetworkObject> EnumerateSecondGroup(VISSIMNetwork network) => NetworkObjectExporter.ExportConnectors(network);
+    private static IEnumerable<NetworkObject> EnumerateThirdGroup(VISSIMNetwork network) => NetworkObjectExporter.ExportSignalControllers(network);
+    private static IEnumerable<NetworkObject> EnumerateDefaultGroupA(VISSIMNetwork network) => NetworkObjectExporter.ExportConflictAreas(network);
+    private static IEnumerable<NetworkObject> EnumerateDefaultGroupB(VISSIMNetwork network) => NetworkObjectExporter.ExportRoutingDecisions(network, network.StaticRoutingDecisions, "static_");
+    private static IEnumerable<NetworkObject> EnumerateDefaultGroupC(VISSIMNetwork network) => NetworkObjectExporter.ExportRoutingDecisions(network, network.PartialRoutingDecisions, "partial_");
+    private static IEnumerable<NetworkObject> EnumerateDefaultGroupD(VISSIMNetwork network) => NetworkObjectExporter.ExportRoutes(network, network.StaticRoutingDecisions, "static_");
+    private static IEnumerable<NetworkObject> EnumerateDefaultGroupE(VISSIMNetwork network) => NetworkObjectExporter.ExportRoutes(network, network.PartialRoutingDecisions, "partial_");
+    private static IEnumerable<NetworkObject> EnumerateLastGroup(VISSIMNetwork network) => NetworkObjectExporter.ExportVehicleInputs(network);
+
+    /// <summary>
     /// The closure captures the rule, so every call counts again through CountRuleItems on the
     /// network given at that call.
     /// </summary>
@@ -100,7 +175,7 @@ internal static partial class NetworkFilterCatalog
     /// When ToRoundedCoordinates returns null, both X and Y stay null; otherwise they take elements
     /// 0 and 1. A null name becomes an empty string.
     /// </summary>
-    private static NetworkObject CreateObject(VISSIMNetwork network, string type, string id, string name, Point point)
+    internal static NetworkObject CreateObject(VISSIMNetwork network, string type, string id, string name, Point point)
     {
         double[] coordinates = InputHelpers.ToRoundedCoordinates(network, point);
         var networkObject = new NetworkObject { Type = type, Id = id };
@@ -114,7 +189,7 @@ internal static partial class NetworkFilterCatalog
     /// The invariant culture keeps the id text, such as the sign of a negative number, independent
     /// of the current culture's number format.
     /// </summary>
-    private static string FormatId(long number)
+    internal static string FormatId(long number)
     {
         return number.ToString(CultureInfo.InvariantCulture);
     }
@@ -123,7 +198,7 @@ internal static partial class NetworkFilterCatalog
     /// An unknown link number gives a default Point, which still goes through coordinate conversion
     /// rather than yielding null coordinates.
     /// </summary>
-    private static Point GetPoint(VISSIMNetwork network, long linkNumber, double position)
+    internal static Point GetPoint(VISSIMNetwork network, long linkNumber, double position)
     {
         LinkModel link = network.GetRoad(linkNumber);
         Point point = link != null ? link.GetPointAtDistance(position) : default(Point);
@@ -134,7 +209,7 @@ internal static partial class NetworkFilterCatalog
     /// Rounds to three decimals, for example 12.34567 becomes 12.346; exact midpoints use
     /// Math.Round's default to-even rule.
     /// </summary>
-    private static double RoundPosition(double value)
+    internal static double RoundPosition(double value)
     {
         return Math.Round(value, 3);
     }

@@ -7,6 +7,16 @@ using VHelper.Api;
 
 internal static partial class NetworkObjectExporter
 {
+	// Objects are built the catalog's way: invariant ids, positions rounded to three decimals and
+	// coordinates from the point on the link.
+	private static NetworkObject CreateNetworkObject(VISSIMNetwork network, string type, string id, string name, Point point) => NetworkFilterCatalog.CreateObject(network, type, id, name, point);
+
+	private static string FormatValue(long id) => NetworkFilterCatalog.FormatId(id);
+
+	private static double FormatValue(double position) => NetworkFilterCatalog.RoundPosition(position);
+
+	private static Point GetPointOnLink(VISSIMNetwork network, long linkId, double position) => NetworkFilterCatalog.GetPoint(network, linkId, position);
+
 	internal static IEnumerable<NetworkObject> ExportDetectors(VISSIMNetwork network)
 	{
 		foreach (Detector detector in network.Detectors.Values.OrderBy((Detector d) => d.ID))

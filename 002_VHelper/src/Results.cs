@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using VHelper;
 using VHelper.Api;
 using Views;
@@ -112,6 +113,104 @@ internal static partial class ResultProcessor
         // Copies into a new list, so callers cannot change the stages array through the returned
         // list.
         return stages.Select(DelegateCache.Instance.StageNameSelector).ToList();
+    }
+
+    /// <summary>
+    /// Opens the network with its project read-only and summarises every result type found in its
+    /// results folder: rows, objects and interval starts, in the network's display units.
+    /// </summary>
+    internal static ResultsOverview Overview(NetworkRequest request, Action<string> progress, CancellationToken cancellation)
+    {
+        var path = InputHelpers.ValidateFilePath(request.NetworkPath);
+        var messages = new List<OptionEntry>();
+        var settings = VHelperFileLoader.LoadProject(path, progress, messages);
+        var overview = new ResultsOverview { NetworkPath = path, Units = BuildUnitLabels(settings.network) };
+        overview.Warnings.AddRange(messages.Select(entry => entry.vvf()));
+        overview.ResultsFolder = ResolveOutputDirectory(settings, out var hasFiles);
+        overview.Found = hasFiles;
+        if (!hasFiles)
+        {
+            return overview;
+        }
+
+        var data = new NetworkData(settings.network, false);
+        foreach (var stage in stages)
+        {
+            cancellation.ThrowIfCancellationRequested();
+            progress?.Invoke(stage.Name);
+            CollectResultMessage(stage.ProcessFile(data, overview.ResultsFolder, settings.vhelperFile), overview.Warnings);
+            var rows = stage.ProcessRows(data).ToList();
+            overview.Types[stage.Name] = new ResultTypeSummary
+            {
+                Rows = rows.Count,
+                Objects = rows.Select(row => row.ObjectId).Distinct().Count(),
+                IntervalStarts = rows.Select(row => row.StartTime).Distinct().OrderBy(start => start).ToList()
+            };
+        }
+
+        return overview;
+    }
+
+    /// <summary>
+    /// Reads the rows of one result type for the requested run (averaged over the runs when left
+    /// out), narrowed by object ids and interval start, then paged; Total is the count before
+    /// paging. An unknown type is an argument error naming the known ones.
+    /// </summary>
+    internal static ResultsTable Read(ResultsRequest request, Action<string> progress, CancellationToken cancellation)
+    {
+        var path = InputHelpers.ValidateFilePath(request.NetworkPath);
+        var stage = stages.FirstOrDefault(item => string.Equals(item.Name, request.Type?.Trim(), StringComparison.OrdinalIgnoreCase));
+        if (stage == null)
+        {
+            throw new ArgumentException("Unknown result type '" + request.Type + "'. Types: " + string.Join(", ", GetStageNames()) + ".");
+        }
+
+        var messages = new List<OptionEntry>();
+        var settings = VHelperFileLoader.LoadProject(path, progress, messages);
+        var table = new ResultsTable { NetworkPath = path, Type = stage.Name, Run = string.IsNullOrWhiteSpace(request.Run) ? RuntimeGuard.Lookup(1924545232) : request.Run.Trim(), Offset = request.Offset, Units = BuildUnitLabels(settings.network) };
+        table.Warnings.AddRange(messages.Select(entry => entry.vvf()));
+        var folder = ResolveOutputDirectory(settings, out var hasFiles);
+        if (!hasFiles)
+        {
+            throw new FileNotFoundException("No simulation results were found for this network.", folder);
+        }
+
+        cancellation.ThrowIfCancellationRequested();
+        var data = new NetworkData(settings.network, false);
+        CollectResultMessage(stage.ProcessFile(data, folder, settings.vhelperFile), table.Warnings);
+        var rows = SelectRunRows(stage, stage.ProcessRows(data).ToList(), table.Run, table.Warnings);
+        if (request.Ids != null && request.Ids.Count > 0)
+        {
+            var ids = new HashSet<string>(request.Ids);
+            rows = rows.Where(row => ids.Contains(row.ObjectId)).ToList();
+        }
+
+        if (request.StartTime.HasValue)
+        {
+            rows = rows.Where(row => row.StartTime == request.StartTime.Value).ToList();
+        }
+
+        table.Total = rows.Count;
+        table.Rows = rows.Skip(request.Offset).Take(request.Limit).ToList();
+        return table;
+    }
+
+    /// <summary>
+    /// Reads the link evaluation results (the first stage) of the network's results folder into a
+    /// new NetworkData; found is false, and the data null, when the folder has no results.
+    /// </summary>
+    internal static NetworkData ReadLinkResults(NetworkImportSettings settings, List<string> messages, out bool found)
+    {
+        var folder = ResolveOutputDirectory(settings, out found);
+        if (!found)
+        {
+            messages.Add("No simulation results were found in " + folder + ".");
+            return null;
+        }
+
+        var data = new NetworkData(settings.network, false);
+        CollectResultMessage(stages[0].ProcessFile(data, folder, settings.vhelperFile), messages);
+        return data;
     }
 
     /// <summary>
@@ -257,7 +356,7 @@ internal static partial class ResultProcessor
     /// the same lookups as DistanceUnitLabel and SpeedUnitLabel, so a given setting yields the same
     /// text here and there.
     /// </summary>
-    private static Dictionary<string, string> BuildUnitLabels(VISSIMNetwork network)
+    internal static Dictionary<string, string> BuildUnitLabels(VISSIMNetwork network)
     {
         return new Dictionary<string, string>
         {
