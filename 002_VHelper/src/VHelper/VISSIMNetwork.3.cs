@@ -196,34 +196,34 @@ namespace VHelper
     }
     #endregion
 
-    public ReferenceFrame Frame
+    public MercatorViewport Frame
     {
       get
       {
         // Built on first read from GetAllConnectorPoints and cached in LinkGeometry until one of
         // the setters replaces it.
-        return LinkGeometry ?? (LinkGeometry = ReferenceFrame.CreateLazy(GetAllConnectorPoints));
+        return LinkGeometry ?? (LinkGeometry = MercatorViewport.CreateLazy(GetAllConnectorPoints));
       }
     }
     /// <summary>
     /// A null frame is rejected so the cached frame is never cleared back to the lazy default.
     /// </summary>
-    internal void SetReferenceFrame(ReferenceFrame Frame) => LinkGeometry = Frame ?? throw new ArgumentNullException(ResourceStrings.Lookup(1924144299));
+    internal void SetReferenceFrame(MercatorViewport Frame) => LinkGeometry = Frame ?? throw new ArgumentNullException(ResourceStrings.Lookup(1924144299));
     public Point RefPointMap => Frame.GetViewStart();
     public Point OriginalVISSIMRefPointNet => Frame.GetViewEnd();
     public bool IsRefPointProvisional => Frame.IsRelative();
-    public BoundingBox2 Bounds => Frame.GetBox();
+    public FitMetrics Bounds => Frame.GetBox();
     /// <summary>
     /// Without explicit bounds, the network's own Bounds are converted.
     /// </summary>
-    public MapControl.BoundingBox GetBoundingBox(BoundingBox2 bounds = null) => Frame.GetBoundingBox(bounds ?? Bounds);
+    public MapControl.BoundingBox GetBoundingBox(FitMetrics bounds = null) => Frame.GetBoundingBox(bounds ?? Bounds);
 
     #region Methods for API & Plugins
     /// <summary>
     /// A Route gets bounds built from its path, any RoadElement its own extent, and any other
     /// object null.
     /// </summary>
-    public BoundingBox2 GetBounds(object vissim_obj)
+    public FitMetrics GetBounds(object vissim_obj)
     {
       return vissim_obj switch
       {
@@ -240,7 +240,7 @@ namespace VHelper
     /// LinkConnectorsDict are skipped. For example, if the start segment index is 1, the start link
     /// adds its distance point and then vertices from index 2 onward.
     /// </summary>
-    private BoundingBox2 BuildRouteGeometry(Route tPt)
+    private FitMetrics BuildRouteGeometry(Route tPt)
     {
       try
       {
@@ -291,7 +291,7 @@ namespace VHelper
     {
       // Keeps the current network-side point and replaces only the map-side point with the
       // projected coordinates. The change is recorded so the reference point counts as edited.
-      LinkGeometry = Frame.WithView(ReferenceFrame.ProjectLatLon(latitude, longitude), Frame.GetViewEnd(), false);
+      LinkGeometry = Frame.WithView(MercatorViewport.ProjectLatLon(latitude, longitude), Frame.GetViewEnd(), false);
       GetEditTracker().MarkChanged(NetworkChangeKind.ReferencePoint);
     }
     public bool NeedsRefPoints
@@ -312,12 +312,12 @@ namespace VHelper
     public void PlaceProvisionally(double latitude, double longitude)
     {
       var dist = 500.0;
-      var bounds = new BoundingBox2();
+      var bounds = new FitMetrics();
       bounds.SetBias(-dist);
       bounds.SetRootMeanSquaredError(dist);
       bounds.SetMeanAbsoluteError(-dist);
       bounds.SetCorrelation(dist);
-      LinkGeometry = new ReferenceFrame(ReferenceFrame.ProjectLatLon(latitude, longitude), new Point(0, 0), bounds, true);
+      LinkGeometry = new MercatorViewport(MercatorViewport.ProjectLatLon(latitude, longitude), new Point(0, 0), bounds, true);
     }
     #endregion
     #region Properties
@@ -328,7 +328,7 @@ namespace VHelper
     public VHelperFile ProjectSettings { get; private set; }
 
     private void SetProjectSettings(VHelperFile vHelperFile) => ProjectSettings = vHelperFile;
-    public DemandData Demand { get; private set; }
+    public VehicleInputData Demand { get; private set; }
     public int? DemandVolumeStartTime => Demand?.StartTime;
     public int? DemandVolumeEndTime => Demand?.EndTime;
     public bool DemandVolumeCalculatedBySegment => Demand?.IsCumulative() ?? false;
@@ -339,7 +339,7 @@ namespace VHelper
     /// </summary>
     public IReadOnlyCollection<long> DemandVolumeUnderstatedLinkIDs => Demand?.GetLinkIds() ?? new long[0];
 
-    public ParkingDemandData ParkingDemand => Demand?.GetInputSettings();
+    public GlobalSettings2 ParkingDemand => Demand?.GetInputSettings();
     public bool HasValidDemandVolume => Demand != null;
     /// <summary>
     /// Scales the demand period to an hour, or gives NaN when there is no demand or the period is
@@ -362,16 +362,16 @@ namespace VHelper
     public Dictionary<int, BackgroundImage>? BackgroundImages { get; set; }
 
 
-    public Dictionary<int, LinkBehaviorType>? LinkBehaviorTypes { get; set; }
+    public Dictionary<int, VehicleTypeMix>? LinkBehaviorTypes { get; set; }
     public Dictionary<int, VISSIMDrivingBehavior>? DrivingBehaviorTypes { get; set; }
-    public Dictionary<long, Node2>? Nodes { get; set; }
-    public Dictionary<long, NetworkSection>? Sections { get; set; }
+    public Dictionary<long, Intersection>? Nodes { get; set; }
+    public Dictionary<long, MapElement>? Sections { get; set; }
     public List<PathDCM>? DCMsAlongPath { get; set; }
     public Dictionary<long, LaneChangeDecision>? DCMsDictionary { get; set; }
     public Dictionary<long, DecisionPoint>? DCPsDictionary { get; set; }
 
 
-    public Dictionary<long, SpeedDecisionData>? DesiredSpeedDecisions { get; set; }
+    public Dictionary<long, LaneSpeedRecord>? DesiredSpeedDecisions { get; set; }
     public Dictionary<long, VISSIMStopSign>? StopSigns { get; set; }
     public Dictionary<long, VISSIMVehicleAttributeDecision>? VehicleAttributeDecisions { get; set; }
     public Dictionary<long, VISSIMPriorityRule>? PriorityRules { get; set; }
@@ -382,8 +382,8 @@ namespace VHelper
     /// </summary>
     public IEnumerable<VISSIMSignalHead> AllSignalHeads => SignalControllers.Values.SelectMany(c => c.SignalGroups).SelectMany(g => g.SignalHeads).Concat(UngroupedSignalHeads);
 
-    public Dictionary<long, ReducedSpeedArea>? RSAs { get; set; }
-    public Dictionary<int, DisplayType>? DisplayTypes { get; set; }
+    public Dictionary<long, LaneSegment>? RSAs { get; set; }
+    public Dictionary<int, DisplayStyle>? DisplayTypes { get; set; }
 
     public VISSIMDiagnosticIssues? ErrorMessages { get; set; }
     /// <summary>
@@ -394,9 +394,9 @@ namespace VHelper
     public Dictionary<long, TravelTimeMeasurement>? TravelTimeMeasurements { get; set; }
     public HashSet<long> DelayMeasurementTravelTimeIDs { get; } = [];
     public HashSet<long> DetectorPtStopIDs { get; } = [];
-    public Dictionary<int, VehicleClass2>? VehicleClasses { get; set; }
-    public Dictionary<int, VehicleComposition>? VehicleCompositions { get; set; }
-    public Dictionary<VehicleInputKey, VehicleInput>? VehicleInputs { get; set; }
+    public Dictionary<int, SignalSettings>? VehicleClasses { get; set; }
+    public Dictionary<int, ItemInfo>? VehicleCompositions { get; set; }
+    public Dictionary<Position2, VehicleInput>? VehicleInputs { get; set; }
     public List<int>? VehicleInputTimeIntervals { get; set; }
     /// <returns>Count of actual vehicle inputs.</returns>
     public int GetVehicleInputCount()
@@ -429,8 +429,8 @@ namespace VHelper
     public Dictionary<long, Detector> Detectors { get; set; }
 
     public List<VISSIMMatrix>? Matrices { get; set; }
-    public Dictionary<long, BusStop>? BusStopDictionary { get; set; }
-    public Dictionary<long, BusLine>? BusLineDictionary { get; set; }
+    public Dictionary<long, LaneRecord>? BusStopDictionary { get; set; }
+    public Dictionary<long, VehicleRoute>? BusLineDictionary { get; set; }
     public Dictionary<string, NetworkLevel>? Levels { get; set; }
     /// <summary>
     /// Starts empty; it is not filled in this part of the class.
@@ -470,11 +470,11 @@ namespace VHelper
     /// Uses the demand data's route volumes when demand is present and returns some. Otherwise it
     /// falls back to RouteDefinitionsByKey.
     /// </summary>
-    public IReadOnlyDictionary<RouteKey, PassByVolume> PassByComboVolumeDict => Demand?.GetRouteVolumes() ?? RouteDefinitionsByKey;
+    public IReadOnlyDictionary<RouteKey, VehicleVolumes> PassByComboVolumeDict => Demand?.GetRouteVolumes() ?? RouteDefinitionsByKey;
 
-    public Dictionary<long, QueueCounter>? QueueCounters { get; set; } = null;
-    public Dictionary<long, RoutingDecision>? StaticRoutingDecisions { get; set; } = null;
-    public Dictionary<long, RoutingDecision>? PartialRoutingDecisions { get; set; } = null;
+    public Dictionary<long, LinkConnector>? QueueCounters { get; set; } = null;
+    public Dictionary<long, VehicleInput2>? StaticRoutingDecisions { get; set; } = null;
+    public Dictionary<long, VehicleInput2>? PartialRoutingDecisions { get; set; } = null;
     #endregion
   }
 }

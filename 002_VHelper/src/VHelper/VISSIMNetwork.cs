@@ -24,26 +24,18 @@ public partial class VISSIMNetwork
 	/// </summary>
 	internal readonly List<GradeSeparatedConflictFinding> GradeSeparatedFindings = new List<GradeSeparatedConflictFinding>();
 
-	internal List<ConflictCandidate> ConflictCandidates = new List<ConflictCandidate>();
 
 	internal readonly Dictionary<long, List<Point>> PolylinesById = new Dictionary<long, List<Point>>();
 
 	public List<SSAMConflict> SSAMConflicts = new List<SSAMConflict>();
 	private NetworkSource NetworkDataSource;
-	private LinkGeometryIndex LinkGeometry;
-	private TimeSeriesBuffer TravelTimeSeries;
+	private MercatorViewport LinkGeometry;
 	private Func<Point, Point> CoordinateTransform;
 	private Dictionary<long, double> NodeOffsets;
 	private bool HasChanges;
 	private bool IsLoading;
-	internal MappingInterface SourceInterface;
-	internal MappingInterface TargetInterface;
-	/// <summary>
-	/// Spatial index of conflict records; IsSpatialIndexBuilt records whether it has been filled,
-	/// so code that queries it must check that flag first.
-	/// </summary>
-	private RBush<ConflictRecord> SpatialIndex;
-	private bool IsSpatialIndexBuilt;
+	internal OsmFileSource SourceInterface;
+	internal OsmFileSource TargetInterface;
 	private BaseDataFileReferences BaseDataReferences;
 	private int ImportedFileCount;
 	private string ProjectPath;
@@ -54,7 +46,7 @@ public partial class VISSIMNetwork
 	private int ConnectorCount;
 	private List<TravelTimeMeasurement> TravelTimeBuffer;
 	private InrixSpeedHeatmapData SpeedHeatmap;
-	private readonly NetworkBuilder NetworkBuilderInstance;
+	private readonly NetworkData NetworkBuilderInstance;
 	/// <summary>
 	/// Starts as true, so automatic refresh is on until it is switched off.
 	/// </summary>
@@ -65,89 +57,73 @@ public partial class VISSIMNetwork
 	private int? SpeedDisplayStartTime;
 	private int? SpeedDisplayEndTime;
 	private string SpeedDisplayVehicleTypes;
-	private PathFinder PathFinderInstance;
+	private NetworkStateTracker PathFinderInstance;
 	/// <summary>
 	/// Routing graph over road nodes; IsGraphBuilt and IsGraphDirty track whether it exists and
 	/// whether it must be rebuilt after the network changes.
 	/// </summary>
-	private AdjacencyGraph<RoadNode, TaggedEdge<RoadNode, EdgeTag>> navigationGraph;
+	private AdjacencyGraph<LocatedDistance, TaggedEdge<LocatedDistance, SpanSection>> navigationGraph;
 	private bool IsGraphBuilt;
 	/// <summary>
 	/// A bidirectional incidence view of road nodes and tagged edges, which lets both incoming and
 	/// outgoing edges of a node be queried.
 	/// </summary>
-	private IBidirectionalIncidenceGraph<RoadNode, TaggedEdge<RoadNode, EdgeTag>> RoadGraphView;
+	private IBidirectionalIncidenceGraph<LocatedDistance, TaggedEdge<LocatedDistance, SpanSection>> RoadGraphView;
 	private bool IsGraphDirty;
 	private VHelperFile ProjectFile = new VHelperFile();
 	private double CoordinateScale = 1.0;
 	private readonly List<string> LogMessages = new List<string>();
 	private VISSIMEval EvaluationCache = new VISSIMEval();
 	private VISSIMSimulationSetting SimulationSettingCache = new VISSIMSimulationSetting();
-	private Dictionary<int, AgentRecord> AgentsById = new Dictionary<int, AgentRecord>();
-	private Dictionary<int, VehicleRouteRecord> VehicleRoutesById = new Dictionary<int, VehicleRouteRecord>();
 	private Dictionary<int, VISSIMDrivingBehavior> DrivingBehaviorsById = new Dictionary<int, VISSIMDrivingBehavior>();
-	private Dictionary<long, NetworkNode> NodesById = new Dictionary<long, NetworkNode>();
 	private Dictionary<long, LinkRecord> LinksById = new Dictionary<long, LinkRecord>();
-	private List<PathDCM> PathDcmList = new List<PathDCM>();
-	private Dictionary<long, DcmRecord> DcmsById = new Dictionary<long, DcmRecord>();
-	private Dictionary<long, DcpRecord> DcpsById = new Dictionary<long, DcpRecord>();
-	private Dictionary<long, CounterSite> CounterSitesById = new Dictionary<long, CounterSite>();
 	private Dictionary<long, VISSIMStopSign> StopSignsById = new Dictionary<long, VISSIMStopSign>();
 	private Dictionary<long, VISSIMVehicleAttributeDecision> VehicleAttributeDecisionsById = new Dictionary<long, VISSIMVehicleAttributeDecision>();
 	private Dictionary<long, VISSIMPriorityRule> PriorityRulesById = new Dictionary<long, VISSIMPriorityRule>();
 	private List<VISSIMSignalHead> SignalHeads = new List<VISSIMSignalHead>();
 	private Dictionary<long, LaneSegment> SegmentsById = new Dictionary<long, LaneSegment>();
 	private Dictionary<int, LegendStyle> LegendStylesById = new Dictionary<int, LegendStyle>();
-	private Dictionary<long, QueueCounter> QueueCountersById = new Dictionary<long, QueueCounter>();
 	private Dictionary<long, SignalRecord> SignalsById = new Dictionary<long, SignalRecord>();
 	/// <summary>
 	/// Node and connector signals are kept in their own maps, apart from SignalsById, even though
 	/// all three store the same SignalRecord type.
 	/// </summary>
-	private Dictionary<long, SignalRecord> NodeSignalsById = new Dictionary<long, SignalRecord>();
-	private Dictionary<long, SignalRecord> ConnectorSignalsById = new Dictionary<long, SignalRecord>();
+	private Dictionary<long, VehicleInput2> ConnectorSignalsById = new Dictionary<long, VehicleInput2>();
 	private Dictionary<long, VISSIMSignalController> SignalControllersById = new Dictionary<long, VISSIMSignalController>();
-	private Dictionary<int, ScenarioTimes> ScenarioTimesById = new Dictionary<int, ScenarioTimes>();
-	private Dictionary<int, ReleaseTimes> ReleaseTimesById = new Dictionary<int, ReleaseTimes>();
-	private Dictionary<int, LaneGroup> LaneGroupsById = new Dictionary<int, LaneGroup>();
-	private Dictionary<int, Platoon> PlatoonsById = new Dictionary<int, Platoon>();
-	private Dictionary<int, ParkingSpace> ParkingSpacesById = new Dictionary<int, ParkingSpace>();
-	private Dictionary<int, BusRoute> BusRoutesById = new Dictionary<int, BusRoute>();
-	private Dictionary<int, SurveyPoint> SurveyPointsById = new Dictionary<int, SurveyPoint>();
+	private Dictionary<int, SpeedProfile> ScenarioTimesById = new Dictionary<int, SpeedProfile>();
+	private Dictionary<int, NamedItemGroup> LaneGroupsById = new Dictionary<int, NamedItemGroup>();
+	private Dictionary<int, IdNamePair> PlatoonsById = new Dictionary<int, IdNamePair>();
+	private Dictionary<int, RouteGroup> ParkingSpacesById = new Dictionary<int, RouteGroup>();
+	private Dictionary<int, DetectorGroup> BusRoutesById = new Dictionary<int, DetectorGroup>();
+	private Dictionary<int, TimingProfile> SurveyPointsById = new Dictionary<int, TimingProfile>();
 	private List<int> RemovedLinkIds = new List<int>();
 	private List<int> RemovedNodeIds = new List<int>();
 	private List<int> RemovedZoneIds = new List<int>();
-	private Dictionary<long, CountingPoint> CountingPointsById = new Dictionary<long, CountingPoint>();
 	public List<VISSIMUserDefinedAttribute> UserDefinedAttributes = new List<VISSIMUserDefinedAttribute>();
-	public Dictionary<long, ObstacleRecord> Obstacles = new Dictionary<long, ObstacleRecord>();
+	public Dictionary<long, ElevatedObstacle> Obstacles = new Dictionary<long, ElevatedObstacle>();
 	public Dictionary<int, LaneMarkingRecord> LaneMarkingTypes = new Dictionary<int, LaneMarkingRecord>();
 	public Dictionary<int, PavementMarkingRecord> PavementMarkings = new Dictionary<int, PavementMarkingRecord>();
 	private readonly HashSet<long> VisitedNodeIds = new HashSet<long>();
 	private readonly Dictionary<object, object> ExtraMetadata = new Dictionary<object, object>();
 	private readonly HashSet<RouteKey> UniqueRoutes = new HashSet<RouteKey>();
-	public Dictionary<long, ConflictArea> ConflictAreas = new Dictionary<long, ConflictArea>();
+	public Dictionary<long, LinkSettings> ConflictAreas = new Dictionary<long, LinkSettings>();
 	private Dictionary<long, List<ConnectorCrossing>> ConflictsByNodeId = new Dictionary<long, List<ConnectorCrossing>>();
 	/// <summary>
 	/// The node and link indexes are backed by hash dictionaries, while the conflict index below
 	/// uses a SortedDictionary, so its entries stay in ascending id order.
 	/// </summary>
-	private readonly LookupIndex<NodeItem> NodeIndex = new LookupIndex<NodeItem>(new Dictionary<long, NodeItem>());
-	private readonly LookupIndex<LinkItem> LinkIndex = new LookupIndex<LinkItem>(new Dictionary<long, LinkItem>());
-	private readonly LookupIndex<ConflictRecord> SortedConflictIndex = new LookupIndex<ConflictRecord>(new SortedDictionary<long, ConflictRecord>());
+	private readonly MutableEntityMap<LinkGeometry> NodeIndex = new MutableEntityMap<LinkGeometry>(new Dictionary<long, LinkGeometry>());
+	private readonly MutableEntityMap<SegmentProfile> LinkIndex = new MutableEntityMap<SegmentProfile>(new Dictionary<long, SegmentProfile>());
+	private readonly MutableEntityMap<LinkModel> SortedConflictIndex = new MutableEntityMap<LinkModel>(new SortedDictionary<long, LinkModel>());
 
 	private VISSIMDiagnosticIssues DiagnosticIssueLog = new VISSIMDiagnosticIssues();
 
-	private List<FreewaySegment> FreewaySegments = new List<FreewaySegment>();
 
 	private Dictionary<long, TravelTimeMeasurement> TravelTimeMeasurementsById = new Dictionary<long, TravelTimeMeasurement>();
 	private readonly HashSet<long> ProcessedLinkIds = new HashSet<long>();
 	private readonly HashSet<long> ProcessedNodeIds = new HashSet<long>();
 	private Dictionary<long, List<long>> ConnectedLinkIds = new Dictionary<long, List<long>>();
-	private Dictionary<int, LinkSetRecord> LinkSetsById = new Dictionary<int, LinkSetRecord>();
-	private Dictionary<int, ConnectorSetRecord> ConnectorSetsById = new Dictionary<int, ConnectorSetRecord>();
-	private Dictionary<TurnKey, TurnMovement> TurnMovementsByKey = new Dictionary<TurnKey, TurnMovement>();
 	private List<int> PendingIds = new List<int>();
-	private List<VISSIMVehicleType> VehicleTypes = new List<VISSIMVehicleType>();
 	private List<RouteKey> RouteKeyList = new List<RouteKey>();
 	private List<long> OrphanNodeIds = new List<long>();
 	private List<long> OrphanLinkIds = new List<long>();
@@ -155,9 +131,6 @@ public partial class VISSIMNetwork
 	private Dictionary<long, VISSIMParkingLot> ParkingLotsById = new Dictionary<long, VISSIMParkingLot>();
 	private List<VISSIMZone> ZoneList = new List<VISSIMZone>();
 	private Dictionary<long, Detector> DetectorsById = new Dictionary<long, Detector>();
-	private List<VISSIMMatrix> Matrices = new List<VISSIMMatrix>();
-	private Dictionary<long, BusStop> VehicleInputsById = new Dictionary<long, BusStop>();
-	private Dictionary<long, BusLine> ModelsById = new Dictionary<long, BusLine>();
 	private Dictionary<string, NamedItem> NamedItemsByKey = new Dictionary<string, NamedItem>();
 
 	/// <summary>
