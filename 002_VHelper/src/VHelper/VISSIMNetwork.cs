@@ -83,11 +83,6 @@ public partial class VISSIMNetwork
 	private List<VISSIMSignalHead> SignalHeads = new List<VISSIMSignalHead>();
 	private Dictionary<long, LaneSegment> SegmentsById = new Dictionary<long, LaneSegment>();
 	private Dictionary<int, LegendStyle> LegendStylesById = new Dictionary<int, LegendStyle>();
-	private Dictionary<long, SignalRecord> SignalsById = new Dictionary<long, SignalRecord>();
-	/// <summary>
-	/// Node and connector signals are kept in their own maps, apart from SignalsById, even though
-	/// all three store the same SignalRecord type.
-	/// </summary>
 	private Dictionary<long, VehicleInput2> ConnectorSignalsById = new Dictionary<long, VehicleInput2>();
 	private Dictionary<long, VISSIMSignalController> SignalControllersById = new Dictionary<long, VISSIMSignalController>();
 	private Dictionary<int, SpeedProfile> ScenarioTimesById = new Dictionary<int, SpeedProfile>();
@@ -420,7 +415,7 @@ public partial class VISSIMNetwork
 	/// Static, so one empty map is shared by every network instance, and it is only exposed through
 	/// a read-only interface.
 	/// </summary>
-	private static readonly IReadOnlyDictionary<RouteKey, RouteDefinition> RouteDefinitionsByKey = new Dictionary<RouteKey, RouteDefinition>();
+	private static readonly IReadOnlyDictionary<RouteKey, VehicleVolumes> RouteDefinitionsByKey = new Dictionary<RouteKey, VehicleVolumes>();
 
 	internal NetworkSource GetNetworkSource()
 	{
