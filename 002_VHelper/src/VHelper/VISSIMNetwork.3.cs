@@ -1,7 +1,7 @@
 /*
  * Imports a road network, merges the import's diagnostics into the network's issue list, runs
  * coding checks, manages the geographic reference frame and exposes the network's element
- * collections. ImportNetwork only builds and returns a NetworkLoadResult. ApplyImportResult is a
+ * collections. ImportNetwork only builds and returns a AnalysisState. ApplyImportResult is a
  * separate call that copies that result's issues, findings, direct-link connectors and source
  * interface onto this instance. The coding checks and LoadSynchroNetwork write into issue lists
  * through IssueReporter. Every reference-point property reads through Frame, which is cached in
@@ -20,10 +20,10 @@ namespace VHelper
 
     /// <summary>
     /// Runs the import steps strictly in the order written and collects their output in a fresh
-    /// NetworkLoadResult. It does not call ApplyImportResult, so nothing reaches ErrorMessages
+    /// AnalysisState. It does not call ApplyImportResult, so nothing reaches ErrorMessages
     /// until the caller applies the returned result.
     /// </summary>
-    internal NetworkLoadResult ImportNetwork(string folder, VHelperFile file, Action<string> log, ImportOptions options, System.Threading.CancellationToken token)
+    internal AnalysisState ImportNetwork(string folder, VHelperFile file, Action<string> log, CheckSettingsSnapshot options, System.Threading.CancellationToken token)
     {
       var context = new ImportContext();
       context.Token = token;
@@ -33,14 +33,14 @@ namespace VHelper
       context.File = file;
       context.Loader = options;
       // When the caller passes no options, the options come from ProjectSettings.
-      context.Loader = context.Loader ?? ImportOptions.FromHelperFile(ProjectSettings);
+      context.Loader = context.Loader ?? CheckSettingsSnapshot.FromHelperFile(ProjectSettings);
       // The log-capture scope is disposed on return or on an exception from any step, so capture
       // covers exactly the steps run here.
       using (ProgressScope.BeginLogCapture(context.Log))
       {
         var steps = new ImportSteps();
         steps.Controller = context;
-        steps.Context = new NetworkLoadResult();
+        steps.Context = new AnalysisState();
         steps.RunStep(ResourceStrings.Lookup(1924143090), ResourceStrings.Lookup(1924544711), steps.Step1);
         steps.RunStep(ResourceStrings.Lookup(1924143051), ResourceStrings.Lookup(1924544714), steps.Step2);
         steps.RunStep(ResourceStrings.Lookup(1924142852), ResourceStrings.Lookup(1924544714), steps.Step3);
@@ -67,7 +67,7 @@ namespace VHelper
     /// errMsgs rather than an exception, and synchronization is skipped. IsRunning is set true here
     /// and is not reset by this method.
     /// </summary>
-    private void LoadSynchroNetwork(string folder, VHelperFile pf, NetworkLoadResult errMsgs)
+    private void LoadSynchroNetwork(string folder, VHelperFile pf, AnalysisState errMsgs)
     {
       errMsgs.IsRunning = true;
       string synchroFileFullPath;
@@ -111,7 +111,7 @@ namespace VHelper
     /// added from this result, are skipped. Findings and direct-link connectors are replaced
     /// wholesale. SourceInterface keeps its old value when the result has none.
     /// </summary>
-    internal void ApplyImportResult(NetworkLoadResult errMsgs)
+    internal void ApplyImportResult(AnalysisState errMsgs)
     {
       ErrorMessages.RemoveAll(m => m.Origin == IssueOrigin.Import);
       var hashset = new HashSet<Tuple<string, string, string>>(ErrorMessages.Select(m => Tuple.Create(m.Item, m.Description, m.ActionOrOutcome)));
@@ -161,7 +161,7 @@ namespace VHelper
     /// last segment. Roads whose ID is also a reduced speed area ID are skipped. Links are skipped
     /// when longer than CheckRsaLinkLength or pedestrian; connectors are checked at any length.
     /// </summary>
-    private void CheckSharpCurves(VISSIMDiagnosticIssues issues, ImportOptions options)
+    private void CheckSharpCurves(VISSIMDiagnosticIssues issues, CheckSettingsSnapshot options)
     {
       var decisions = new HashSet<long>(RSAs.Values.Select(r => r.ID));
       foreach (var road in LinkConnectorsDict.Values)
