@@ -8,7 +8,7 @@ internal sealed class NetworkImportSettings
 {
     internal VISSIMNetwork network;
 
-    internal VHelperFile parameter;
+    internal VHelperFile vhelperFile;
 
     internal string fileName;
 
