@@ -483,7 +483,7 @@ namespace VHelper
             return distance.ToString("#,0", CultureInfo.CurrentCulture) + ResourceStrings.Lookup(1924540373) + unit + (distance == 1 ? string.Empty : "s");
         }
 
-        private BoundingBox2 GetAllConnectorPoints()
+        private FitMetrics GetAllConnectorPoints()
         {
             // Bounds cover every point of every link and connector in LinkConnectorsDict.
             return GeometryBuilder.ComputeBounds(LinkConnectorsDict.Values.SelectMany(r => r.Points));
