@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using ClosedXML.Excel;
 
-public sealed class ExcelLinkReader : IPathSource
+public sealed partial class ExcelLinkReader : IPathSource
 {
     public ExcelLinkReader()
     {

@@ -14,7 +14,7 @@ using System.IO;
 using System.Windows;
 using ClosedXML.Excel;
 
-public sealed class ExcelLinkReader : ReaderBase
+public sealed partial class ExcelLinkReader : ReaderBase
 {
 	/// <summary>
 	/// Path, file existence, settings, sheet name and range address are all checked before the

@@ -10,7 +10,7 @@ using System;
 using System.Collections.Generic;
 using VHelper.LegacyRbc;
 
-public sealed class GridCellIndex
+public sealed partial class GridCellIndex
 {
     private readonly List<string> tags = new List<string>();
     /// <summary>

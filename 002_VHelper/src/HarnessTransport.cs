@@ -267,26 +267,6 @@ internal sealed class ValidationFailureException : InvalidOperationException
     }
 }
 
-public sealed class LabelHolder
-{
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private string label;
-
-    public LabelHolder()
-    {
-    }
-
-    public string GetLabel()
-    {
-        return label;
-    }
-
-    public void SetLabel(string value)
-    {
-        label = value;
-    }
-}
-
 internal static class FreewayCorridorHelper
 {
     internal static List<long> GetCorridorNodeIds(VISSIMNetwork Network, FreewayCorridorDefinition Corridor)

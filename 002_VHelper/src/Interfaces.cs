@@ -56,21 +56,21 @@ internal interface IFreewayCommands
 
 internal interface ILinkPosition
 {
-    void MoveTo(long linkNumber);
-    void MoveTo(double position);
+    long LinkID { get; set; }
+    double Position { get; set; }
 }
 
 internal interface AlternateScalarSource
 {
-    void SetValue(double value);
+    double Length { get; set; }
 }
 
 /// <summary>
-/// It inherits both MoveTo overloads, so an implementer supplies three methods.
+/// It inherits LinkID and Position, so an implementer supplies three properties.
 /// </summary>
 internal interface ILaneReference : ILinkPosition
 {
-    void SetLane(int lane);
+    int LaneID { get; set; }
 }
 
 public interface NetworkTable
@@ -86,6 +86,7 @@ internal interface IAsyncState
 internal interface INumberedItem
 {
     long Number { get; }
+    string Name { get; }
 }
 
 internal interface AnalysisContext

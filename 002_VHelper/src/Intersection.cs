@@ -123,10 +123,7 @@ public sealed class Intersection : INumberedItem
     /// <summary>
     /// Explicit interface member that returns Name, which is null until a name is set.
     /// </summary>
-    string INumberedItem.__nd1a9d5542724706e503098e6()
-    {
-        return this.Name;
-    }
+    string INumberedItem.Name => this.Name;
 
     public bool GetIsActive()
     {

@@ -9,12 +9,12 @@ public sealed class LabelHolder
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	private string text;
 
-	public string GetText()
+	public string GetLabel()
 	{
 		return text;
 	}
 
-	public void SetText(string value)
+	public void SetLabel(string value)
 	{
 		text = value;
 	}

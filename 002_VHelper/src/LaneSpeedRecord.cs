@@ -11,17 +11,14 @@ using System.Linq;
 public sealed class LaneSpeedRecord : INumberedItem, ILaneReference, ILinkPosition
 {
     long INumberedItem.Number => ID;
-    string INumberedItem.GetName() => Name;
-    long ILinkPosition.GetLinkId() => LinkID;
-    void ILinkPosition.SetLinkId(long value) => LinkID = value;
-    double ILinkPosition.GetDistance() => Distance;
+    string INumberedItem.Name => Name;
+    long ILinkPosition.LinkID { get => LinkID; set => LinkID = value; }
     /// <summary>
-    /// The setter narrows the double to float, so a distance read back through GetDistance may
+    /// The setter narrows the double to float, so a distance read back through Position may
     /// differ slightly from the value set.
     /// </summary>
-    void ILinkPosition.SetDistance(double value) => Distance = (float)value;
-    int ILaneReference.GetLaneId() => LaneID;
-    void ILaneReference.SetLaneId(int value) => LaneID = value;
+    double ILinkPosition.Position { get => Distance; set => Distance = (float)value; }
+    int ILaneReference.LaneID { get => LaneID; set => LaneID = value; }
 
     public float Distance { get; set; }
     public double EndTime { get; set; }

@@ -90,10 +90,7 @@ public sealed class LinkSettings : INumberedItem
     /// Always returns an empty string, so this item supplies no description text through the
     /// interface.
     /// </summary>
-    string INumberedItem.GetDescription()
-    {
-        return string.Empty;
-    }
+    string INumberedItem.Name => string.Empty;
 
     public float FrontGap() => this._frontGap;
 

@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 
-internal sealed class LinkSpatialIndex
+internal sealed partial class LinkSpatialIndex
 {
     internal static IEnumerable<long> GetTileKeys(Rect bounds)
     {
