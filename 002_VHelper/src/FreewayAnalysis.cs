@@ -5,5 +5,5 @@ internal static partial class FreewayAnalysis
     /// </summary>
     internal static bool IsEnabled = true;
 
-    internal static Mode2 Mode = default(Mode2);
+    internal static ControlMode Mode = default(ControlMode);
 }
