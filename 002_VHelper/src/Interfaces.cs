@@ -11,11 +11,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 
-internal interface IResettable
-{
-    void Reset();
-}
-
 internal interface FlowSolverBase
 {
     void Solve(IProgress<int> progress, CancellationToken cancellationToken, bool initialize, List<VHelper.GapTime> gapTimes);

@@ -248,48 +248,6 @@ internal sealed class RoadLink
 }
 
 /// <summary>
-/// A matrix paired with its position, for selection lists.
-/// </summary>
-public sealed class MatrixEntry
-{
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private VISSIMMatrix matrix;
-
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private int index;
-
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private string displayName;
-
-    public MatrixEntry(VISSIMMatrix matrix, int index)
-    {
-        SetMatrix(matrix);
-        Index = index;
-        // A null matrix or a blank name falls back to a 1-based label. For example, index 0 gives
-        // "Matrix 1".
-        DisplayName = matrix == null || string.IsNullOrWhiteSpace(matrix.Name)
-            ? "Matrix " + (index + 1).ToString(CultureInfo.CurrentCulture)
-            : matrix.Name;
-    }
-
-    public VISSIMMatrix GetMatrix() => matrix;
-
-    private void SetMatrix(VISSIMMatrix value) => matrix = value;
-
-    public int Index
-    {
-        get => index;
-        private set => index = value;
-    }
-
-    public string DisplayName
-    {
-        get => displayName;
-        private set => displayName = value;
-    }
-}
-
-/// <summary>
 /// One review finding. Its optional ids and text let FindConflictArea and FindLinkConnector locate
 /// the affected element.
 /// </summary>
