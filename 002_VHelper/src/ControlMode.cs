@@ -2,7 +2,7 @@
 /// How the freeway analyzer meters on-ramp demand into a congested merge: continuously, or split
 /// in proportion to the ramp demands.
 /// </summary>
-internal enum ControlMode
+public enum ControlMode
 {
     Continuous,
     DiscreteProportional,

@@ -158,7 +158,7 @@ public interface ReaderBase
 
 public interface ProfileReaderBase
 {
-    IReadOnlyList<LinkFlow> ReadProfiles(string path, ExcelRange range);
+    IReadOnlyList<LinkFlow> Read(string path, ExcelRange range);
 }
 
 public interface NameCodeReaderBase

@@ -27,6 +27,10 @@ public sealed class LinkConnector : INumberedItem, ILinkPosition
 
     long INumberedItem.Number => ID;
 
+    long ILinkPosition.LinkID { get => LinkConnectorID; set => LinkConnectorID = value; }
+
+    double ILinkPosition.Position { get => Distance; set => Distance = value; }
+
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private string name = string.Empty;
 

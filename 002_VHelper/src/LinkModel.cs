@@ -37,6 +37,8 @@ public partial class LinkModel : ISpatialData
     /// </summary>
     Envelope _Envelope;
 
+    public ref readonly Envelope Envelope => ref _Envelope;
+
     /// <summary>
     /// Backs GetDisplayWidth and SetDisplayWidth; nothing else in this class reads it.
     /// </summary>
