@@ -1,5 +1,4 @@
 using VHelper;
-using VHelper.Widgets.ViewModel.TreeViewPane;
 
 public sealed class DrivingBehaviorEntry
 {
