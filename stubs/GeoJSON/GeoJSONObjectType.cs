@@ -1,0 +1,11 @@
+// Stand-in for GeoJSON.Net.GeoJSONObjectType: the GeoJSON "type" member, written by name.
+namespace GeoJSON.Net
+{
+    public enum GeoJSONObjectType
+    {
+        Point,
+        LineString,
+        Feature,
+        FeatureCollection
+    }
+}
