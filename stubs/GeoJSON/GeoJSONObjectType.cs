@@ -3,7 +3,6 @@ namespace GeoJSON.Net
 {
     public enum GeoJSONObjectType
     {
-        Point,
         LineString,
         Feature,
         FeatureCollection
