@@ -106,6 +106,10 @@ namespace VHelper
     {
         Calculated,
         Difference,
+        BandwidthOnly,
+        VolumeBandwidth,
+        Grid,
+        Standard,
     }
 
     public enum WholeLinkCountingMode

@@ -268,140 +268,6 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
 
     private VISSIMCOM.IVISSIMCOM vissimConnection;
 
-    /// <summary>
-    /// Named elements from the XAML markup. InitializeComponent assigns them through
-    /// IComponentConnector, so they are null until the constructor has called it.
-    /// </summary>
-    internal MainWindow2 mainWindow;
-    internal ContextMenu mapContextMenu;
-    internal MenuItem targetNameItem;
-    internal MenuItem contextMenuItem2;
-    internal MenuItem addRouteItem;
-    internal MenuItem contextMenuItem4;
-    internal MenuItem routeEndMarkerItem;
-    internal MenuItem hoverInfoItem;
-    internal MenuItem signalHeadItem;
-    internal MenuItem hoverHeaderItem;
-    internal MenuItem selectLinkItem;
-    internal MenuItem hoverLinkIdItem;
-    internal MenuItem stopSignItem;
-    internal MenuItem hoverNodeIdItem;
-    internal MenuItem hoverNodeInfoItem;
-    internal MenuItem connectorItem;
-    internal MenuItem contextMenuItem15;
-    internal MenuItem contextMenuItem16;
-    internal Separator contextSeparator;
-    internal MenuItem contextMenuItem17;
-    internal Xceed.Wpf.Toolkit.BusyIndicator LoadingIndicator;
-    internal ToolBar MainToolBar;
-    internal MenuItem RecentFilesMenu;
-    internal Button primaryToolTipButton;
-    internal Button secondaryToolTipButton;
-    internal System.Windows.Controls.Primitives.ToggleButton runModeToggle;
-    internal Border IssueBadge;
-    internal TextBlock IssueBadgeText;
-    internal ProgressBar BusyProgressBar;
-    internal Button toolbarButton1;
-    internal Button toolbarButton2;
-    internal System.Windows.Controls.Primitives.Popup SettingsPopup;
-    internal Xceed.Wpf.Toolkit.IntegerUpDown StartTimeUpDown;
-    internal Xceed.Wpf.Toolkit.IntegerUpDown EndTimeUpDown;
-    internal Button MenuButton;
-    internal Button SplitButton;
-    internal Border statusAlertBorder;
-    internal System.Windows.Controls.Image statusAlertIcon;
-    internal TextBlock statusAlertText;
-    internal ColumnDefinition navigationColumn;
-    internal ColumnDefinition contentColumn;
-    internal RowDefinition splitterRow;
-    internal RowDefinition bottomPaneRow;
-    internal TabControl MainTabs;
-    internal Grid networkGrid;
-    internal RouteEditorControl NetworkHost;
-    internal Border startScreenBorder;
-    internal StackPanel recentFilesPanel;
-    internal System.Windows.Controls.ItemsControl recentFilesList;
-    internal TextBlock moreRecentText;
-    internal System.Windows.Documents.Run versionRun;
-    internal Border contentBorder1;
-    internal Border contentBorder2;
-    internal NetworkViewControl networkView;
-    internal System.Windows.Controls.GridSplitter bottomSplitter;
-    internal TabControl panelTabs;
-    internal TabItem networkTab;
-    internal NetworkBrowserControl networkBrowser;
-    internal TabItem simulationTab;
-    internal NetworkDataView TrafficHost;
-    internal TabItem signalTab;
-    internal NetworkBrowserControl signalBrowser;
-    internal TabItem evaluationTab;
-    internal EvaluationView evaluationView;
-    internal NavigationBar navigationBar;
-    internal NavigationPane filterPane;
-    internal Xceed.Wpf.Toolkit.CheckComboBox vehicleTypeCombo;
-    internal System.Windows.Controls.CheckBox optionCheckBox1;
-    internal Slider volumeSlider;
-    internal System.Windows.Controls.CheckBox optionCheckBox2;
-    internal Button paneButton1;
-    internal Button paneButton2;
-    internal Button paneButton3;
-    internal TextBlock DetailText;
-    internal DataGrid detailsDataGrid;
-    internal NumTextBox.NumTextBox numberBox1;
-    internal NumTextBox.NumTextBox numberBox2;
-    internal NumTextBox.NumTextBox startTextBox;
-    internal NumTextBox.NumTextBox endTextBox;
-    internal NumTextBox.NumTextBox numberBox3;
-    internal System.Windows.Controls.TextBox nameTextBox;
-    internal Button detailButton1;
-    internal Button detailButton2;
-    internal Button detailButton3;
-    internal NumTextBox.NumTextBox routeIdTextBox;
-    internal NumTextBox.NumTextBox signalIdTextBox;
-    internal Button detailButton4;
-    internal Button connectorButton;
-    internal Grid DetailsGrid;
-    internal TextBlock networkSummaryText;
-    internal Xceed.Wpf.Toolkit.WatermarkTextBox OutputPathBox;
-    internal System.Windows.Controls.CheckBox RemoveResultsCheck;
-    internal Button outputButton;
-    internal DataGrid defaultsGrid;
-    internal Button behaviorButton1;
-    internal Button behaviorButton2;
-    internal ActiproSoftware.Windows.Controls.PopupButton corridorPopupButton;
-    internal Button paneButton4;
-    internal Button paneButton5;
-    internal NavigationPane queueNavigationPane;
-    internal Button queueButton1;
-    internal Button queueButton2;
-    internal Button queueButton3;
-    internal System.Windows.Controls.CheckBox queueCheckBox;
-    internal Button queueButton4;
-    internal Button queueButton5;
-    internal Button queueButton6;
-    internal Button queueButton7;
-    internal NavigationPane primaryPane;
-    internal Button browseFileButton;
-    internal System.Windows.Controls.TextBox FilePathBox;
-    internal System.Windows.Controls.TextBox FirstXBox;
-    internal System.Windows.Controls.TextBox FirstYBox;
-    internal System.Windows.Controls.TextBox SecondXBox;
-    internal System.Windows.Controls.TextBox SecondYBox;
-    internal System.Windows.Controls.TextBox ThirdXBox;
-    internal System.Windows.Controls.TextBox ThirdYBox;
-    internal System.Windows.Controls.TextBox FourthXBox;
-    internal System.Windows.Controls.TextBox FourthYBox;
-    internal Xceed.Wpf.Toolkit.WatermarkTextBox exportFolderBox;
-    internal Button browseExportButton;
-    internal Xceed.Wpf.Toolkit.WatermarkTextBox exportNameBox;
-    internal NumTextBox.NumTextBox signalIdsBox;
-    internal Button signalExportButton;
-    internal Border DropOverlay;
-    internal Border DropHighlight;
-    internal TextBlock DropTitleText;
-    internal TextBlock DropDetailText;
-
-    private bool isComponentLoaded;
 
     public MainWindow2()
     {
@@ -434,7 +300,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         // the view keeps the source list unsorted while the grid shows sorted rows.
         ListCollectionView listCollectionView = new ListCollectionView(AppState.GetDefaults());
         listCollectionView.SortDescriptions.Add(new SortDescription(LocalizedStrings.GetString(1924488293), ListSortDirection.Ascending));
-        defaultsGrid.DataContext = listCollectionView;
+        resultsGrid.DataContext = listCollectionView;
         BindCommands();
         Title = ServiceLocator.VersionLabel;
         // In restricted mode the status text of the route editor and the scale label of the
@@ -442,11 +308,11 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         if (AppInfo2.IsRestricted())
         {
             NetworkHost.ClearStatusText();
-            networkView.ClearScaleLabel();
+            NetworkView.ClearScaleLabel();
         }
         // The combo gets a single entry, which is also selected at start.
-        vehicleTypeCombo.Items.Add(LocalizedStrings.GetString(1924627199));
-        vehicleTypeCombo.SelectedValue = LocalizedStrings.GetString(1924627199);
+        VehicleTypeSelector.Items.Add(LocalizedStrings.GetString(1924627199));
+        VehicleTypeSelector.SelectedValue = LocalizedStrings.GetString(1924627199);
         BuildSummaries();
         // WPF raises Activated every time the window comes to the foreground, not only on first
         // display.
@@ -664,7 +530,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
             NetworkHost.ResetOptions();
             BingMapsTileLayer.ApiKey = Settings.Default.BingMapsKey.Trim();
             NetworkHost.UpdateBackground();
-            networkView.RefreshBackground();
+            NetworkView.RefreshBackground();
             RenderStyles.Reset();
             ApplyBaseLineWidth();
             // Turning queue counters off clears that result kind from the selection. Turning them
@@ -718,7 +584,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
     private void OnCorridorVolumeClick(object a, RoutedEventArgs b)
     {
         // The popup is closed before the project check, so it also closes when no project is open.
-        corridorPopupButton.IsPopupOpen = false;
+        exportPopupButton.IsPopupOpen = false;
         if (!HasOpenProject)
         {
             return;
@@ -731,7 +597,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
 
     private void OnCorridorExportClick(object a, RoutedEventArgs b)
     {
-        corridorPopupButton.IsPopupOpen = false;
+        exportPopupButton.IsPopupOpen = false;
         if (!HasOpenProject)
         {
             return;
@@ -749,7 +615,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         // Switches the side panel to the evaluation tab on its links page and collapses the panes
         // before the node pane is refreshed.
         evaluationView.ShowLinksPage();
-        panelTabs.SelectedItem = evaluationTab;
+        PanelTabs.SelectedItem = evaluationTab;
         SetPanesExpanded(false);
         RefreshNodePane();
     }
@@ -834,7 +700,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         {
             changeTracker.ApplyState(null);
             NetworkHost.ResetView();
-            networkBrowser.RefreshSelection();
+            NetworkBrowser.RefreshSelection();
             RefreshNetworkView();
             // Asks WPF to re-query CanExecute on all commands so toolbar and menu states follow
             // the reset.

@@ -420,7 +420,7 @@ namespace Views
 				Mouse.OverrideCursor = Cursors.Wait;
 				// The tracker is reset to the new path before the current project is closed and
 				// the session flushed.
-				this.Owner.changeTracker.Reset(CloseReason.None, this.FilePath);
+				this.Owner.changeTracker.Reset(CalcState.OK, this.FilePath);
 				if (this.Owner.HasOpenProject)
 				{
 					this.Owner.CloseProject();

@@ -23,6 +23,45 @@ using System.Windows.Input;
 namespace Views{
 public sealed partial class MainWindow2 : System.Windows.Window
 {
+   /// <summary>
+   /// Ctrl+K: reloads the network and runs the coding checks (ProcessFileStateMachine).
+   /// </summary>
+   private void RefreshAllAsync()
+   {
+      MainWindow2.ProcessFileStateMachine stateMachine = new MainWindow2.ProcessFileStateMachine();
+      stateMachine.Builder = System.Runtime.CompilerServices.AsyncVoidMethodBuilder.Create();
+      stateMachine.Owner = this;
+      stateMachine.State = -1;
+      stateMachine.Builder.Start(ref stateMachine);
+   }
+
+   /// <summary>
+   /// Ctrl+U: builds routings and calculates the demand volumes (VolumeCalculationStateMachine).
+   /// </summary>
+   private void OnRunDiagnosticsAsync(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
+   {
+      MainWindow2.VolumeCalculationStateMachine stateMachine = new MainWindow2.VolumeCalculationStateMachine();
+      stateMachine.Builder = System.Runtime.CompilerServices.AsyncVoidMethodBuilder.Create();
+      stateMachine.Sender = sender;
+      stateMachine.Args = e;
+      stateMachine.Owner = this;
+      stateMachine.State = -1;
+      stateMachine.Builder.Start(ref stateMachine);
+   }
+
+   /// <summary>
+   /// Checks for a newer version off the UI thread and prompts the user (RefreshState).
+   /// </summary>
+   private void RefreshDrawingsAsync(bool silent)
+   {
+      MainWindow2.RefreshState stateMachine = new MainWindow2.RefreshState();
+      stateMachine.Builder = System.Runtime.CompilerServices.AsyncVoidMethodBuilder.Create();
+      stateMachine.Silent = silent;
+      stateMachine.Owner = this;
+      stateMachine.State = -1;
+      stateMachine.Builder.Start(ref stateMachine);
+   }
+
    private sealed partial class ContextHolder
    {
       /// <summary>

@@ -364,11 +364,11 @@ namespace Views
         protected override void OnClosing(CancelEventArgs a)
         {
             base.OnClosing(a);
-            // The item-changed notice with CloseReason.Closing is raised only when no Closing
+            // The item-changed notice with CalcState.Unloaded is raised only when no Closing
             // handler cancelled the close.
             if (!a.Cancel)
             {
-                changeTracker.RaiseItemChanged(CloseReason.Closing, null);
+                changeTracker.RaiseItemChanged(CalcState.Unloaded, null);
             }
         }
 

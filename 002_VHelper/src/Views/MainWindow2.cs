@@ -123,10 +123,10 @@ namespace Views
 			InputBindings.Add(new InputBinding(ApplicationCommands.Redo, new KeyGesture(Key.Y, ModifierKeys.Control)));
 			InputBindings.Add(new InputBinding(ApplicationCommands.Redo, new KeyGesture(Key.Z, ModifierKeys.Control | ModifierKeys.Shift)));
 			CommandBindings.Add(new CommandBinding(ApplicationCommands.SaveAs, new ExecutedRoutedEventHandler(OnSaveAsCommandExecuted), new CanExecuteRoutedEventHandler(handlers.CanEditFile)));
-			CommandBindings.Add(new CommandBinding(VHelperCommands.ShowStatsCommand, new ExecutedRoutedEventHandler(ShowStatsCommand_Executed), new CanExecuteRoutedEventHandler(handlers.CanCloseFile)));
+			CommandBindings.Add(new CommandBinding(VHelperCommands.ShowStatsCommand, new ExecutedRoutedEventHandler(OnNetworkInfoExecuted), new CanExecuteRoutedEventHandler(handlers.CanCloseFile)));
 			InputBindings.Add(new InputBinding(VHelperCommands.ShowStatsCommand, new KeyGesture(Key.I, ModifierKeys.Control)));
-			CommandBindings.Add(new CommandBinding(ApplicationCommands.Properties, new ExecutedRoutedEventHandler(ShowSettingsCommand_Executed)));
-			CommandBindings.Add(new CommandBinding(ApplicationCommands.Help, new ExecutedRoutedEventHandler(HelpCommand_Executed)));
+			CommandBindings.Add(new CommandBinding(ApplicationCommands.Properties, new ExecutedRoutedEventHandler(OnSettingsExecuted)));
+			CommandBindings.Add(new CommandBinding(ApplicationCommands.Help, new ExecutedRoutedEventHandler(OnHelpExecuted)));
 			InputBindings.Add(new InputBinding(ApplicationCommands.Help, new KeyGesture(Key.F1)));
 			CommandBindings.Add(new CommandBinding(ApplicationCommands.Print, new ExecutedRoutedEventHandler((OnPrintExecuted)), new CanExecuteRoutedEventHandler((handlers.CanPrintFile))));
 			InputBindings.Add(new InputBinding(ApplicationCommands.Print, new KeyGesture(Key.P, ModifierKeys.Control)));
@@ -154,7 +154,7 @@ namespace Views
 			CommandBindings.Add(new CommandBinding(VHelperCommands.MeasureDistanceCommand, new ExecutedRoutedEventHandler(handlers.ExecuteSaveFile), new CanExecuteRoutedEventHandler(handlers.HasNetwork)));
 			InputBindings.Add(new InputBinding(VHelperCommands.MeasureDistanceCommand, new KeyGesture(Key.M, ModifierKeys.Control)));
 			CommandBindings.Add(new CommandBinding(VHelperCommands.ToggleLinkLabelModeCommand, new ExecutedRoutedEventHandler(ApplyLabelModeCommand)));
-			CommandBindings.Add(new CommandBinding(VHelperCommands.CompareCommand, new ExecutedRoutedEventHandler(CompareCommand_Executed)));
+			CommandBindings.Add(new CommandBinding(VHelperCommands.CompareCommand, new ExecutedRoutedEventHandler(OnCompareFilesExecuted)));
 			InputBindings.Add(new InputBinding(VHelperCommands.CompareCommand, new KeyGesture(Key.R, ModifierKeys.Control)));
 			CommandBindings.Add(new CommandBinding(VHelperCommands.ToggleLinkColorCommand, new ExecutedRoutedEventHandler(ApplyColorModeCommand)));
 			InputBindings.Add(new InputBinding(VHelperCommands.ToggleLinkColorCommand, new KeyGesture(Key.T, ModifierKeys.Control)));

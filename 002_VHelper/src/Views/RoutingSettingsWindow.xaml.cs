@@ -557,7 +557,7 @@ namespace Views
         /// </summary>
         private void Session_ItemChanged(object sender, ChangeEventArgs e)
         {
-            if (e.GetItem() == CloseReason.Closed || e.GetItem() == CloseReason.Changed && !e.GetIsActive())
+            if (e.GetItem() == CalcState.Closed || e.GetItem() == CalcState.Modified && !e.GetIsActive())
             {
                 Close();
             }
