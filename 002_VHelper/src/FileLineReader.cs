@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-internal static class FileLineReader
+internal static partial class FileLineReader
 {
     internal static IEnumerable<Tuple<int, string>> ReadLines(string path)
     {

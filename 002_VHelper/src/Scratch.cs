@@ -13,7 +13,7 @@ using System.Windows;
 using System.Windows.Media;
 using VHelper;
 
-internal sealed class VisualHitTester
+internal sealed partial class VisualHitTester
 {
     private int index;
     private readonly List<DrawingVisual> drawingsUnderCursor = new List<DrawingVisual>();

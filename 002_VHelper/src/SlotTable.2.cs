@@ -1,6 +1,6 @@
 using System;
 
-public sealed class SlotTable : ComponentBase
+public sealed partial class SlotTable
 {
     private string[] Labels;
 
@@ -63,6 +63,7 @@ public sealed class SlotTable : ComponentBase
         DoneFlags = new bool[16];
         CheckedFlags = new bool[16];
         GroupIds = new int[16];
+        InitFlagRows();
     }
 
     internal void SetIds(int[] a)

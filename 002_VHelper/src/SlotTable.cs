@@ -1,36 +1,24 @@
 /*
- * Keeps a 16-entry count array, sixteen rows of sixteen flags and a running highest value.
+ * Keeps (beside the slot arrays of SlotTable.2.cs) sixteen rows of sixteen flags and a running highest value.
  */
 using System.Collections.Generic;
 
-public sealed class SlotTable : ResettableBase
+public sealed partial class SlotTable : ResettableBase
 {
     private int highest;
-    private int[] counts;
     private List<bool[]> flagRows;
 
-    public SlotTable()
+    /// <summary>
+    /// Called from the constructor: sixteen rows of sixteen flags.
+    /// </summary>
+    private void InitFlagRows()
     {
-        SetCounts(new int[16]);
         SetFlagRows(new List<bool[]>());
         for (int i = 0; i < 16; i++)
         {
             GetFlagRows().Add(new bool[16]);
         }
         highest = 0;
-    }
-
-    /// <summary>
-    /// Returns the live array, so callers update the counts in place.
-    /// </summary>
-    public int[] GetCounts()
-    {
-        return counts;
-    }
-
-    internal void SetCounts(int[] value)
-    {
-        counts = value;
     }
 
     public List<bool[]> GetFlagRows()

@@ -30,7 +30,7 @@ internal static class SqliteHelper
         if (!string.IsNullOrWhiteSpace(overridePath))
         {
             string relative = overridePath!.StartsWith(@"%NETWORKDIR%", StringComparison.OrdinalIgnoreCase)
-                ? overridePath.Substring(6).TrimStart('\\', '/')
+                ? overridePath.Substring("%NETWORKDIR%".Length).TrimStart('\\', '/')
                 : overridePath;
             cacheDir = relative.Length == 0
                 ? networkDir

@@ -8,47 +8,6 @@ using System.Windows.Data;
 using VHelper;
 
 /// <summary>
-/// Groups point-to-point segments by link or connector number.
-/// </summary>
-internal sealed class SegmentIndex
-{
-    readonly Dictionary<long, List<RouteSegment4>> segmentsByObject = new Dictionary<long, List<RouteSegment4>>();
-
-    /// <summary>
-    /// Adds a segment for an object, skipping invalid ids and segments of 0.1 or less in length.
-    /// </summary>
-    /// <param name="objectId">Link or connector number.</param>
-    /// <param name="start">Segment start point.</param>
-    /// <param name="end">Segment end point.</param>
-    public void AddSegment(long objectId, Point start, Point end)
-    {
-        if (objectId <= 0 || (end - start).Length <= 0.1)
-            return;
-
-        if (!segmentsByObject.TryGetValue(objectId, out List<RouteSegment4> segments))
-        {
-            segments = new List<RouteSegment4>();
-            segmentsByObject.Add(objectId, segments);
-        }
-
-        segments.Add(new RouteSegment4(start, end));
-    }
-
-    /// <summary>
-    /// Gets the segments for one object.
-    /// </summary>
-    /// <param name="objectId">Link or connector number.</param>
-    /// <returns>Stored segments, or an empty list.</returns>
-    public IReadOnlyList<RouteSegment4> GetSegments(long objectId)
-    {
-        if (segmentsByObject.TryGetValue(objectId, out List<RouteSegment4> segments))
-            return segments;
-
-        return new RouteSegment4[0];
-    }
-}
-
-/// <summary>
 /// Represents one source record with a comment and its time steps.
 /// </summary>
 public sealed class SourceRecord
@@ -73,23 +32,6 @@ public sealed class SourceRecord
     {
         timeSteps = value;
     }
-}
-
-/// <summary>
-/// Event arguments carrying a single object payload.
-/// </summary>
-internal sealed class PayloadEventArgs : System.EventArgs
-{
-    object payload;
-
-    public PayloadEventArgs(object value)
-    {
-        SetPayload(value);
-    }
-
-    public object GetPayload() => payload;
-
-    private void SetPayload(object value) => payload = value;
 }
 
 /// <summary>

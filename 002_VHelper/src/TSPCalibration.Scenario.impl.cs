@@ -1,9 +1,8 @@
 /*
- * Turns override text into sorted rule lists and passes each list, with the raw text, to the
- * RoutingGenerationSettings replace method chosen by OverrideKind. All parsers read through
- * ReadLines, which yields numbered, trimmed, non-blank entries and skips those that start with a
- * looked-up prefix. Each parser keys its rules in a dictionary, so a later entry for the same key
- * replaces an earlier one; link closures are the exception and merge instead. A malformed entry
+ * Turns an override file into sorted rule lists and passes each list, with the file's path, to
+ * the RoutingGenerationSettings replace method chosen by OverrideKind. All parsers read the file
+ * through ReadLines (FileLineReader.cs), which yields numbered, trimmed, non-blank lines. Each
+ * parser keys its rules in a dictionary, so a later entry for the same key replaces an earlier one; link closures are the exception and merge instead. A malformed entry
  * throws FormatException with its number. Parsing always finishes before the replace call, so the
  * settings are left unchanged when it throws.
  */
@@ -12,7 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using VHelper;
 
-internal static class FileLineReader
+internal static partial class FileLineReader
 {
     /// <summary>
     /// The four listed kinds each get their own looked-up text. Every other value, which
@@ -64,40 +63,6 @@ internal static class FileLineReader
                 settings.ReplaceLinkClosureRules(FileLineReader.ParseLinkClosures(text), text);
                 break;
         }
-    }
-
-    /// <summary>
-    /// Lazy iterator: nothing is split until the caller enumerates it. Splitting on two looked-up
-    /// separators drops empty pieces before numbering, so the 1-based number counts only the pieces
-    /// that remain. A whitespace-only piece is still counted but then skipped as blank. A null text
-    /// throws on the first enumeration.
-    /// </summary>
-    private static IEnumerable<Tuple<int, string>> ReadLines(string text)
-    {
-        string[] array = (from m in text.Split(new string[2]
-        {
-            RuntimeGuard.Lookup(1923725859),
-            RuntimeGuard.Lookup(1923719252)
-        }, StringSplitOptions.RemoveEmptyEntries)
-                          select m.Trim()).ToArray<string>();
-        for (int index = 0; index < array.Length; index++)
-        {
-            string line = (array[index] ?? string.Empty).Trim();
-            bool flag = line.Length == 0;
-            bool flag2 = flag;
-            if (!flag2)
-            {
-                // Pieces that start with the looked-up prefix, compared ordinally after trimming,
-                // are skipped but still use up a number.
-                bool flag3 = !line.StartsWith(RuntimeGuard.Lookup(1924380530), StringComparison.Ordinal);
-                bool flag4 = flag3;
-                if (flag4)
-                {
-                    yield return Tuple.Create<int, string>(index + 1, line);
-                }
-            }
-        }
-        yield break;
     }
 
     /// <summary>

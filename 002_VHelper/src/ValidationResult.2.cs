@@ -1,4 +1,4 @@
-public sealed class ValidationResult
+public sealed partial class ValidationResult
 {
     public ValidationResult(
         int? firstNumber,

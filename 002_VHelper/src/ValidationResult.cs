@@ -2,7 +2,7 @@
 /// Immutable result of a check. Valid carries a message and a payload, while Invalid and Warning
 /// carry only a message, and both report IsValid as false. IsWarning is true only for Warning.
 /// </summary>
-internal sealed class ValidationResult
+public sealed partial class ValidationResult
 {
     private readonly bool _isValid;
     private readonly bool _isWarning;

@@ -1,6 +1,6 @@
 using VHelper;
 
-public sealed class VehicleRecord
+public sealed partial class VehicleRecord
 {
     public int Number { get; set; }
 

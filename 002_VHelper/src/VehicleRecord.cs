@@ -4,7 +4,7 @@
  */
 using System.Diagnostics.CodeAnalysis;
 
-public sealed class VehicleRecord
+public sealed partial class VehicleRecord
 {
     public string VehClass { get; set; }
     public string Attribute1 { get; set; }

@@ -10,7 +10,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 
-internal sealed class VisualHitTester {
+internal sealed partial class VisualHitTester {
     /// <summary>
     /// Attached to a hit visual, it names the link drawing whose coordinate space the pointer
     /// position is mapped into.

@@ -7,7 +7,7 @@ using NLog;
 using System.Collections.Generic;
 using System.Xml;
 
-public sealed class XmlDescendantWalker
+public sealed partial class XmlDescendantWalker
 {
     /// <summary>
     /// Children are pushed in order, so later siblings are yielded first, and non-element children
