@@ -1,9 +1,9 @@
 /*
- * Wraps one string, which is null until SetText is called; there are no checks.
+ * Wraps one string, which is null until SetText (or SetLabel) is called; there are no checks.
  */
 using System.Diagnostics;
 
-public sealed class LabelHolder2
+public sealed partial class LabelHolder2
 {
   [DebuggerBrowsable(DebuggerBrowsableState.Never)]
   private string text;

@@ -1,7 +1,7 @@
 using System;
 using VHelper;
 
-public sealed class RouteNode
+public sealed partial class RouteNode
 {
     private string? label;
     private int? priority;

@@ -4,6 +4,7 @@
  * SampleStatistics from the current samples on every call.
  */
 using System.Collections.Generic;
+using VHelper;
 
 public sealed class SampleSet
 {

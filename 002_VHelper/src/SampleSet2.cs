@@ -3,6 +3,7 @@
  * predicate, projects the matches with its own selector and builds statistics from the result.
  */
 using System.Collections.Generic;
+using VHelper;
 using System.Linq;
 
 public sealed partial class SampleSet2

@@ -1,5 +1,5 @@
 using System.Collections.ObjectModel;
 
-public sealed class TableItemCollection : ObservableCollection<ModelItem>
+public sealed class TableItemCollection : ObservableCollection<RunSettings>
 {
 }

@@ -1,9 +1,5 @@
 using System.Windows;
 
-using VISSIMLIB;
-
-using VHelper.Widgets.ViewModel.TreeViewPane;
-
 public sealed class TrafficBuffers : ComponentBase
 {
     private int[] _indexes;

@@ -5,54 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows.Media;
 
-public sealed class PathTable {
-    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private Dictionary<string, string> nameLookup = new Dictionary<string, string>();
-
-    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private Dictionary<long, PathRecord> paths = new Dictionary<long, PathRecord>();
-
-    public PathTable() {
-    }
-
-
-
-    public Dictionary<string, string> GetNameLookup() {
-        return nameLookup;
-    }
-
-
-    public void SetNameLookup(Dictionary<string, string> value) {
-        nameLookup = value;
-    }
-
-    public Dictionary<long, PathRecord> Paths {
-        get => paths;
-        set => paths = value;
-    }
-}
-public sealed class SegmentCollection {
-    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private List<VISSIMVehicleRoute> segments;
-
-    public SegmentCollection() {
-        SetSegments(new List<VISSIMVehicleRoute>());
-    }
-
-    public List<VISSIMVehicleRoute> GetSegments() {
-        return segments;
-    }
-
-    private void SetSegments(List<VISSIMVehicleRoute> value) {
-        segments = value;
-    }
-
-    public double TotalLength() {
-        double total = Enumerable.Sum(GetSegments(), 
-                                      (VISSIMVehicleRoute route) => route.Length);
-        return total;
-    }
-}
 public sealed class RouteSettings {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private bool includeReverseLinks;
@@ -199,22 +151,19 @@ public sealed class RouteSettings {
         maxPathCount = value;
     }
 }
-public sealed class LabelHolder2 {
-    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private string label;
-
+public sealed partial class LabelHolder2 {
     public LabelHolder2() {
     }
 
 
 
     public string GetLabel() {
-        return label;
+        return GetText();
     }
 
 
     public void SetLabel(string value) {
-        label = value;
+        SetText(value);
     }
 }
 internal sealed class LinkTimeKey<T0, T1, T2> {

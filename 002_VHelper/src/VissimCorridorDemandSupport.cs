@@ -223,7 +223,7 @@ internal static class CorridorFlowBuilder
 /// while ordering uses only Distance, so two nodes at the same distance compare as 0 even when
 /// their ids differ.
 /// </summary>
-internal sealed class RouteNode : IComparable<RouteNode>
+public sealed partial class RouteNode : IComparable<RouteNode>
 {
     private bool _flag = false;
 

@@ -5,7 +5,7 @@ public sealed class VolumeRecord2
     private int count;
     private string name;
     private bool enabled;
-    private List<MatrixCell2> items;
+    private List<VHelper.DTAMatrixBrowserCell> items;
     private double ratio;
 
     public VolumeRecord2(int epoch, string timeString, bool ok)
@@ -13,7 +13,7 @@ public sealed class VolumeRecord2
         this.SetCount(epoch);
         this.SetName(timeString);
         this.SetEnabled(ok);
-        this.SetItems(new List<MatrixCell2>());
+        this.SetItems(new List<VHelper.DTAMatrixBrowserCell>());
     }
 
     public int GetCount()
@@ -46,12 +46,12 @@ public sealed class VolumeRecord2
         this.enabled = value;
     }
 
-    public List<MatrixCell2> GetItems()
+    public List<VHelper.DTAMatrixBrowserCell> GetItems()
     {
         return this.items;
     }
 
-    private void SetItems(List<MatrixCell2> value)
+    private void SetItems(List<VHelper.DTAMatrixBrowserCell> value)
     {
         this.items = value;
     }

@@ -1,0 +1,7 @@
+/*
+ * The unit system of a signal-timing project (GlobalSettings.Units).
+ */
+public enum ClassKind
+{
+    Metric
+}

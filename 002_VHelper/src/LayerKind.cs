@@ -1,0 +1,6 @@
+/*
+ * The start and end rule of a timing pattern (PatternSettings.StartRule/EndRule), read as a byte from the saved data.
+ */
+public enum LayerKind
+{
+}
