@@ -10,7 +10,7 @@ using Properties = VHelper.Properties;
 
 public sealed class SpeedHeatmapRenderer : IResettable
 {
-    private readonly IRenderContext _context;
+    private readonly NetworkRenderContext _context;
     private readonly IViewController _renderer;
     private double legendHeight = 0;
     private double labelWidth = 0;
@@ -22,7 +22,7 @@ public sealed class SpeedHeatmapRenderer : IResettable
     private VHelperFile vHelperFile => _context.VHelperFile;
     private string GetExcludedPeriodsText() => vHelperFile?.SpeedHeatmapExcludedTimePeriods ?? string.Empty;
 
-    public SpeedHeatmapRenderer(IRenderContext context, IViewController renderer)
+    public SpeedHeatmapRenderer(NetworkRenderContext context, IViewController renderer)
     {
         _context = context;
         _renderer = renderer;

@@ -3,9 +3,9 @@
 /// </summary>
 public sealed class VisualBuildAction : IResettable
 {
-    private readonly IRenderContext m_RenderContext;
+    private readonly NetworkRenderContext m_RenderContext;
 
-    public VisualBuildAction(IRenderContext a_RenderContext)
+    public VisualBuildAction(NetworkRenderContext a_RenderContext)
     {
         m_RenderContext = a_RenderContext;
     }
