@@ -70,8 +70,12 @@ public sealed class SpeedHeatmapRenderer : DiagramRendererBase
 
   private HashSet<int> GetExcludedTimePeriods()
   {
-    // A missing file or missing list gives an empty set, so no period is skipped.
-    return GetVHelperFile()?.SpeedHeatmapExcludedTimePeriods?.ToHashSet() ?? new HashSet<int>();
+    // A missing file or an empty list gives an empty set, so no period is skipped. The list is
+    // the comma-separated start times that the project file keeps; entries that are no number are
+    // ignored.
+    return (GetVHelperFile()?.SpeedHeatmapExcludedTimePeriods ?? string.Empty).Split(',')
+      .Select(p => int.TryParse(p.Trim(), out int start) ? (int?)start : null)
+      .Where(p => p.HasValue).Select(p => p.Value).ToHashSet();
   }
 
   private ColorScale GetColorScale()
