@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-public sealed class PathRecord
+public sealed partial class PathRecord
 {
     public PathRecord()
     {

@@ -2,7 +2,7 @@
 /// Holds the timings and flags of one numbered signal phase; only the number is set at
 /// construction, so a phase counts as used only once MaxGreen or Yellow is raised above zero.
 /// </summary>
-internal sealed class SignalPhase
+internal sealed partial class SignalPhase
 {
     public SignalPhase(int number)
     {

@@ -36,7 +36,7 @@ public sealed class SegmentPoint
 /// Mutable record of one route path: its key, entry and exit labels, start and end time and
 /// distance, optional overrides, retained path IDs and a speed profile.
 /// </summary>
-public sealed class PathRecord
+public sealed partial class PathRecord
 {
     /// <summary>
     /// Uses ordinal comparison, so keys that differ only in case or culture stay distinct.

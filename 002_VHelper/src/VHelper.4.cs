@@ -590,60 +590,12 @@ internal sealed partial class PolygonDrawer
         }
     }
 }
-internal sealed class SignalPhase
+internal sealed partial class SignalPhase
 {
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private int number;
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private string brp;
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private string sgName;
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private double minGreen;
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private double maxGreen;
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private double vehExtension;
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private double yellow;
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private double redClearance;
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private bool hasPedPhase;
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private double walk;
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private double fdw;
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private int recall;
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private int brpPosition;
-    public SignalPhase(int phaseNumber)
-    {
-        Number = phaseNumber;
-    }
-    public int Number
-    {
-        get
-        {
-            return number;
-        }
-        set
-        {
-            number = value;
-        }
-    }
-    public string BRP
-    {
-        get
-        {
-            return brp;
-        }
-        set
-        {
-            brp = value;
-        }
-    }
     public string SGName
     {
         get
@@ -653,105 +605,6 @@ internal sealed class SignalPhase
         set
         {
             sgName = value;
-        }
-    }
-    public double MinGreen
-    {
-        get
-        {
-            return minGreen;
-        }
-        set
-        {
-            minGreen = value;
-        }
-    }
-    public double MaxGreen
-    {
-        get
-        {
-            return maxGreen;
-        }
-        set
-        {
-            maxGreen = value;
-        }
-    }
-    public double VehExtension
-    {
-        get
-        {
-            return vehExtension;
-        }
-        set
-        {
-            vehExtension = value;
-        }
-    }
-    public double Yellow
-    {
-        get
-        {
-            return yellow;
-        }
-        set
-        {
-            yellow = value;
-        }
-    }
-    public double RedClearance
-    {
-        get
-        {
-            return redClearance;
-        }
-        set
-        {
-            redClearance = value;
-        }
-    }
-    public bool HasPedPhase
-    {
-        get
-        {
-            return hasPedPhase;
-        }
-        set
-        {
-            hasPedPhase = value;
-        }
-    }
-    public double Walk
-    {
-        get
-        {
-            return walk;
-        }
-        set
-        {
-            walk = value;
-        }
-    }
-    public double FDW
-    {
-        get
-        {
-            return fdw;
-        }
-        set
-        {
-            fdw = value;
-        }
-    }
-    public int Recall
-    {
-        get
-        {
-            return recall;
-        }
-        set
-        {
-            recall = value;
         }
     }
     public int BRPPosition
