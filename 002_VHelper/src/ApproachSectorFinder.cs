@@ -10,7 +10,7 @@ using System.Linq;
 using System.Windows;
 using Vector = System.Windows.Vector;
 
-internal static class ApproachSectorFinder
+internal static partial class ApproachSectorFinder
 {
     internal static IEnumerable<Vector> GetAllVisibleVerticalVectors(ZonePolygon zone, LinkPath link)
     {

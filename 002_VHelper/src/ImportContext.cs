@@ -5,7 +5,7 @@
 using System;
 using System.Collections.Generic;
 
-internal sealed class ImportContext
+internal sealed partial class ImportContext
 {
     internal readonly HashSet<string> SeenNames = new HashSet<string>(StringComparer.Ordinal);
     internal List<RoadLink> Roads = new List<RoadLink>();

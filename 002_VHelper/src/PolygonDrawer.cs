@@ -17,7 +17,7 @@ using VHelper;
 // Interactive map polygon creator for OSM downloads.
 // Clicks add points, double click or the button completes the polygon.
 // The finished polygon can then be removed or the whole list cleared by the user.
-internal sealed class PolygonDrawer
+internal sealed partial class PolygonDrawer
 {
     /// <summary>
     /// Fired after any change to the open polygon, the status text or the completed list.

@@ -6,7 +6,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-public static class RoadGeometry2
+public static partial class RoadGeometry2
 {
     internal static IEnumerable<List<VehicleSnapshot>> GetRunGroups(List<VehicleSnapshot> snapshots)
     {

@@ -97,7 +97,7 @@ public sealed partial class PathRecord
     public string SpeedProfileDisplay => string.Join(RuntimeGuard.Lookup(1924560001), GetSpeedProfile().Select(item => $"{item.Key}:{item.Value:0.###########}"));
 }
 
-public static class RoadGeometry2
+public static partial class RoadGeometry2
 {
     /// <summary>
     /// Keeps the profile order, so canvas point i belongs to profile[i], which is the index

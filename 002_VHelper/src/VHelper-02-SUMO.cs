@@ -6,34 +6,7 @@ using System.IO;
 using System.Linq;
 using ClosedXML.Excel;
 
-internal sealed class NetworkData {
-    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private VHelper.VISSIMNetwork network;
-
-    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private IList<ElementDifference> links;
-
-    public NetworkData() {
-    }
-
-    internal VHelper.VISSIMNetwork GetNetwork() {
-        return network;
-    }
-
-    internal void SetNetwork(VHelper.VISSIMNetwork value) {
-        network = value;
-    }
-
-    internal IList<ElementDifference> GetLinks() {
-        return links;
-    }
-
-    internal void SetLinks(IList<ElementDifference> value) {
-        links = value;
-    }
-}
-
-internal sealed class ImportContext {
+internal sealed partial class ImportContext {
     internal VHelper.PRBC PrbcData;
 
     internal Newtonsoft.Json.Linq.JObject JsonDocument;

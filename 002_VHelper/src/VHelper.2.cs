@@ -351,21 +351,6 @@ public sealed partial class RoutingSnapshot
 	}
 }
 
-internal sealed class NetworkHolder
-{
-	[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-	private global::VHelper.VISSIMNetwork network;
-
-	internal global::VHelper.VISSIMNetwork GetNetwork()
-	{
-		return network;
-	}
-
-	internal void SetNetwork(global::VHelper.VISSIMNetwork value)
-	{
-		network = value;
-	}
-}
 
 internal sealed class Dimensions
 {

@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-public static class ApproachSectorFinder
+internal static partial class ApproachSectorFinder
 {
     public static List<int> SelectSectorIndices(Intersection a, IEnumerable<LinkModel> b, ISet<long> d, Vector e)
     {
