@@ -36,7 +36,7 @@ internal static partial class NetworkLoader
             int inpdQuantity = -1;
             bool isRecognitionFile = false;
             string[] section = Array.Empty<string>();
-            network.NodeResultsList = new List<NodeEvalResult>();
+            network.NodeResultsList = new List<QueueCounterRecord>();
 
             foreach (NodeTurnData node in network.Nodes.Values)
             {
@@ -183,7 +183,7 @@ internal static partial class NetworkLoader
                             string timeIntervall = split[inpdZeitintervall];
                             int dash = timeIntervall.IndexOf('-');
 
-                            NodeEvalResult nodeEvalResult = new()
+                            QueueCounterRecord nodeEvalResult = new()
                             {
                                 SimRun = split[inpdAbfluss],
                                 NodeID = nodeNumber
@@ -245,15 +245,15 @@ internal static partial class NetworkLoader
 
             if (!network.NodeResultsList.Any(y => y.FromPosition > 0))
             {
-                List<NodeEvalResult> combineList = network.NodeResultsList
+                List<QueueCounterRecord> combineList = network.NodeResultsList
                     .GroupBy(y => new { y.NodeID, y.FromLink, y.FromPosition, y.ToLink, y.ToPosition, y.StartTime, y.EndTime })
                     .Select(y => y.First()).ToList();
                 network.NodeResultsList.AddRange(combineList);
             }
-            List<NodeEvalResult> toDict = network.NodeResultsList.Where(y => y.HasData()).ToList();
+            List<QueueCounterRecord> toDict = network.NodeResultsList.Where(y => y.HasData()).ToList();
 
             // Collect in dictonary
-            foreach (NodeEvalResult entry in toDict)
+            foreach (QueueCounterRecord entry in toDict)
             {
                 string dictKey = entry.StartTime.ToString() + "-" + entry.FromLink.ToString() + "-" + entry.ToLink.ToString();
 
@@ -300,7 +300,7 @@ internal static partial class NetworkLoader
             int inpdStops = 0;
             bool start = false;
             string[] section = Array.Empty<string>();
-            network.QueueCounterResultsList = new List<QueueCounterEvalResult>();
+            network.QueueCounterResultsList = new List<RunSummary>();
             string ausgelesen, timeAsKey;
             string[] split;
             StreamReader streamReader;
@@ -360,7 +360,7 @@ internal static partial class NetworkLoader
                             string timeIntervall = split[inpdZeitintervall];
                             int dash = timeIntervall.IndexOf('-');
 
-                            QueueCounterEvalResult queueCountRes = new()
+                            RunSummary queueCountRes = new()
                             {
                                 SimRun = split[inpdAbfluss],
                                 QCID = queueCountID
@@ -387,16 +387,16 @@ internal static partial class NetworkLoader
 
             if (!network.QueueCounterResultsList.Any(y => string.IsNullOrEmpty(y.SimRun)))
             {
-                List<QueueCounterEvalResult> combineList = network.QueueCounterResultsList
+                List<RunSummary> combineList = network.QueueCounterResultsList
                         .GroupBy(y => new { y.QCID, y.StartTime, y.EndTime })
                         .Select(y => y.First()).ToList();
                 network.QueueCounterResultsList.AddRange(combineList);
             }
 
-            List<QueueCounterEvalResult> toDict = network.QueueCounterResultsList.Where(y => y.HasData()).ToList();
+            List<RunSummary> toDict = network.QueueCounterResultsList.Where(y => y.HasData()).ToList();
 
             // Collect in dictonary
-            foreach (QueueCounterEvalResult entry in toDict)
+            foreach (RunSummary entry in toDict)
             {
                 timeAsKey = entry.StartTime.ToString();
                 // Check if dictKey already exists in Dictionary and overwrite

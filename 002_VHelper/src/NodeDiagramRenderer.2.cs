@@ -21,9 +21,9 @@ public static class NodeDiagramRenderer
         return VHelper.Properties.Settings.Default.NodeDiagramLabel;
     }
 
-    public static void DrawNodeResults(DrawingVisual drawingVisual, Point center, IEnumerable<NodeEvalResult> results, double kronaStrokeThickness, int kronaPadding, Pen borderPen, double pixelsPerDip, Typeface labelFont, NodeDiagramOptions status)
+    public static void DrawNodeResults(DrawingVisual drawingVisual, Point center, IEnumerable<QueueCounterRecord> results, double kronaStrokeThickness, int kronaPadding, Pen borderPen, double pixelsPerDip, Typeface labelFont, NodeDiagramOptions status)
     {
-        List<NodeEvalResult> list = results != null ? results.ToList() : new List<NodeEvalResult>();
+        List<QueueCounterRecord> list = results != null ? results.ToList() : new List<QueueCounterRecord>();
         if (list.Count == 0)
             return;
         var result = list[0];
@@ -95,7 +95,7 @@ public static class NodeDiagramRenderer
         return GetMaxNodeResultsRadiusFromResults(specs, status, pixelsPerDip, labelFont);
     }
 
-    internal static double MeasureResultExtent(IEnumerable<NodeEvalResult> results, NodeDiagramOptions status, double pixelsPerDip, Typeface labelFont)
+    internal static double MeasureResultExtent(IEnumerable<QueueCounterRecord> results, NodeDiagramOptions status, double pixelsPerDip, Typeface labelFont)
     {
         return GetMaxNodeResultsRadiusFromResults(results.Select(r => GetNodeEvalResultSpec(r, status)), status, pixelsPerDip, labelFont);
     }
@@ -231,7 +231,7 @@ public static class NodeDiagramRenderer
         drawingVisual.Children.Add(labelVisual);
     }
 
-    public static Vector GetApproachDirection(NodeEvalResult r, NodeDiagramOptions status)
+    public static Vector GetApproachDirection(QueueCounterRecord r, NodeDiagramOptions status)
     {
         var kv = r.FromVector;
         if (status.NodeOrthogonalize)
@@ -242,15 +242,15 @@ public static class NodeDiagramRenderer
         return kv;
     }
 
-    private static void DrawNodeDiagramKronaCenter(DrawingVisual drawingVisual, Point center, NodeEvalResult r, Pen borderPen, double pixelsPerDip, Typeface fontface, NodeDiagramOptions status)
+    private static void DrawNodeDiagramKronaCenter(DrawingVisual drawingVisual, Point center, QueueCounterRecord r, Pen borderPen, double pixelsPerDip, Typeface fontface, NodeDiagramOptions status)
     {
         if (r == null)
-            throw new ArgumentNullException("NodeEvalResult r");
+            throw new ArgumentNullException("QueueCounterRecord r");
         var spec = GetNodeEvalResultSpec(r, status);
         DrawNodeResultSpec(drawingVisual, center, spec, borderPen, pixelsPerDip, fontface, status);
     }
 
-    private static ConnectorPath GetNodeEvalResultSpec(NodeEvalResult r, NodeDiagramOptions status)
+    private static ConnectorPath GetNodeEvalResultSpec(QueueCounterRecord r, NodeDiagramOptions status)
     {
         var spec = new ConnectorPath();
         spec.SetFromVector(r.FromVector);
@@ -264,7 +264,7 @@ public static class NodeDiagramRenderer
         return spec;
     }
 
-    private static string NodeEvalResultLabelText(NodeEvalResult r, NodeDiagramOptions status)
+    private static string NodeEvalResultLabelText(QueueCounterRecord r, NodeDiagramOptions status)
     {
         string labelField = status.NodeDiagramLabel;
         if (labelField == "Volume")
@@ -397,9 +397,9 @@ public static class NodeDiagramRenderer
             new Size(2.5, 2.5), 180, false, SweepDirection.Counterclockwise, true, true);
     }
 
-    public static Dictionary<string, NodeEvaluation> GroupByApproach(IEnumerable<NodeEvalResult> results, bool ascending)
+    public static Dictionary<string, NodeEvaluation> GroupByApproach(IEnumerable<QueueCounterRecord> results, bool ascending)
     {
-        var resultsFilteredAndSorted = results != null ? results.ToList() : new List<NodeEvalResult>();
+        var resultsFilteredAndSorted = results != null ? results.ToList() : new List<QueueCounterRecord>();
         Dictionary<string, NodeEvaluation> dic = new Dictionary<string, NodeEvaluation>(StringComparer.OrdinalIgnoreCase);
         var flows = ApproachKeys;
         foreach (string flow in flows)

@@ -2,20 +2,20 @@ using System;
 
 public sealed class NodeEvalEventArgs : EventArgs
 {
-    public NodeEvalEventArgs(VHelper.NodeEvalResult result)
+    public NodeEvalEventArgs(QueueCounterRecord result)
     {
         SetResult(result);
     }
 
-    public VHelper.NodeEvalResult Result()
+    public QueueCounterRecord Result()
     {
         return result;
     }
 
-    private void SetResult(VHelper.NodeEvalResult value)
+    private void SetResult(QueueCounterRecord value)
     {
         result = value;
     }
 
-    private VHelper.NodeEvalResult result;
+    private QueueCounterRecord result;
 }

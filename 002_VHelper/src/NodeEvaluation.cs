@@ -8,7 +8,7 @@ public sealed class NodeEvaluation
 		private string name;
 
 		[System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-		private List<NodeEvalResult> results;
+		private List<QueueCounterRecord> results;
 
 		public string GetName()
 		{
@@ -20,12 +20,12 @@ public sealed class NodeEvaluation
 			this.name = value;
 		}
 
-		public List<NodeEvalResult> GetResults()
+		public List<QueueCounterRecord> GetResults()
 		{
 			return this.results;
 		}
 
-		public void SetResults(List<NodeEvalResult> value)
+		public void SetResults(List<QueueCounterRecord> value)
 		{
 			this.results = value;
 		}
@@ -36,20 +36,20 @@ public sealed class NodeEvaluation
 			return result;
 		}
 
-		public NodeEvalResult GetFirstResult()
+		public QueueCounterRecord GetFirstResult()
 		{
-			NodeEvalResult result = (this.HasResults()) ? this.GetResults()[0] : null;
+			QueueCounterRecord result = (this.HasResults()) ? this.GetResults()[0] : null;
 			return result;
 		}
 
-		public NodeEvalResult GetLastResult()
+		public QueueCounterRecord GetLastResult()
 		{
-			NodeEvalResult result = (this.HasResults()) ? this.GetResults()[this.GetResults().Count - 1] : null;
+			QueueCounterRecord result = (this.HasResults()) ? this.GetResults()[this.GetResults().Count - 1] : null;
 			return result;
 		}
 
 		public NodeEvaluation()
 		{
-			this.SetResults(new List<NodeEvalResult>());
+			this.SetResults(new List<QueueCounterRecord>());
 		}
 }

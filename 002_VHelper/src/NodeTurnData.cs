@@ -26,7 +26,7 @@ public sealed class NodeTurnData
 
     private readonly List<KeyValuePair<string, string>> linkPairs = new List<KeyValuePair<string, string>>();
 
-    private Dictionary<string, NodeEvalResult> evalResults = new Dictionary<string, NodeEvalResult>();
+    private Dictionary<string, QueueCounterRecord> evalResults = new Dictionary<string, QueueCounterRecord>();
 
     private double baseDelay;
 
@@ -128,7 +128,7 @@ public sealed class NodeTurnData
 
     public int CountDistinctFromLabels(int timeInterval)
     {
-        int count = GetTurnsForNode(timeInterval).Select((NodeEvalResult c) =>
+        int count = GetTurnsForNode(timeInterval).Select((QueueCounterRecord c) =>
         {
             string result = c.ToDirectionLabel;
             return result;
@@ -231,12 +231,12 @@ public sealed class NodeTurnData
         return linkPairs;
     }
 
-    public Dictionary<string, NodeEvalResult> GetEvalResults()
+    public Dictionary<string, QueueCounterRecord> GetEvalResults()
     {
         return evalResults;
     }
 
-    public void SetEvalResults(Dictionary<string, NodeEvalResult> value)
+    public void SetEvalResults(Dictionary<string, QueueCounterRecord> value)
     {
         evalResults = value;
     }
@@ -364,7 +364,7 @@ public sealed class NodeTurnData
         SetLabelList(GetLabelLinks().Select(x => x.Key).Distinct().ToList());
     }
 
-    public IEnumerable<NodeEvalResult> GetTurnsForNode(int timeInterval)
+    public IEnumerable<QueueCounterRecord> GetTurnsForNode(int timeInterval)
     {
         var result = GetEvalResults().Values
             .Where(x => x.Node == NodeId && x.TimeInterval == timeInterval);
@@ -373,7 +373,7 @@ public sealed class NodeTurnData
         return result;
     }
 
-    public IEnumerable<NodeEvalResult> GetTurnsTo(int timeInterval)
+    public IEnumerable<QueueCounterRecord> GetTurnsTo(int timeInterval)
     {
         var result = GetEvalResults().Values
             .Where(x => x.Node == NodeId && x.FromLink == 0 && x.TimeInterval == timeInterval);

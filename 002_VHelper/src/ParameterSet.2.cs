@@ -1,4 +1,4 @@
-public sealed class ParameterSet
+public sealed partial class ParameterSet
 {
     private string keyword;
 

@@ -2,7 +2,7 @@
 /// Plain holder for a label, a count, a scale, a maximum and a threshold. Each is stored and
 /// returned unchanged with no validation, so they read null, zero and 0.0 until set.
 /// </summary>
-public sealed class ParameterSet
+public sealed partial class ParameterSet
 {
     private string label;
     private int count;

@@ -6,18 +6,18 @@ using VHelper;
 /// </summary>
 public sealed class QueueCounterEvalEventArgs : EventArgs
 {
-    public QueueCounterEvalEventArgs(QueueCounterEvalResult a)
+    public QueueCounterEvalEventArgs(RunSummary a)
     {
         SetEvalResult(a);
     }
 
-    private QueueCounterEvalResult m_EvalPoint;
-    public QueueCounterEvalResult GetEvalResult()
+    private RunSummary m_EvalPoint;
+    public RunSummary GetEvalResult()
     {
         return m_EvalPoint;
     }
 
-    private void SetEvalResult(QueueCounterEvalResult a)
+    private void SetEvalResult(RunSummary a)
     {
         this.m_EvalPoint = a;
     }

@@ -100,12 +100,9 @@ public sealed class QueueCounterRecord {
         set;
     }
 
-    public string GetToDirectionLabel() {
-        return toDirectionLabel;
-    }
-
-    public void SetToDirectionLabel(string value) {
-        toDirectionLabel = value;
+    public string ToDirectionLabel {
+        get => toDirectionLabel;
+        set => toDirectionLabel = value;
     }
 
     public long ToLink {
@@ -171,5 +168,10 @@ public sealed class QueueCounterRecord {
             + Volume.ToString()
             + CDS16D8C7Q8("")
             + Delay.ToString();
+    }
+
+    // Stands in for the obfuscated separator accessor: it decodes nothing and returns its argument.
+    private static string CDS16D8C7Q8(string text) {
+        return text;
     }
 }

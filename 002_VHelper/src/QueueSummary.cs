@@ -5,7 +5,7 @@ public sealed class QueueSummary
     private long id;
     private long linkCode;
     private double distance;
-    private Dictionary<string, VHelper.QueueCounterEvalResult> counters = new Dictionary<string, VHelper.QueueCounterEvalResult>();
+    private Dictionary<string, RunSummary> counters = new Dictionary<string, RunSummary>();
 
     public long ID
     {
@@ -29,12 +29,12 @@ public sealed class QueueSummary
         set { this.distance = value; }
     }
 
-    public Dictionary<string, VHelper.QueueCounterEvalResult> GetCounters()
+    public Dictionary<string, RunSummary> GetCounters()
     {
         return this.counters;
     }
 
-    public void SetCounters(Dictionary<string, VHelper.QueueCounterEvalResult> value)
+    public void SetCounters(Dictionary<string, RunSummary> value)
     {
         this.counters = value;
     }
@@ -44,7 +44,7 @@ public sealed class QueueSummary
         get
         {
             string text = StringTable.Lookup(114491441);
-            foreach (KeyValuePair<string, VHelper.QueueCounterEvalResult> keyValuePair in this.GetCounters())
+            foreach (KeyValuePair<string, RunSummary> keyValuePair in this.GetCounters())
             {
                 text = string.Concat(new string[]
                 {

@@ -1,10 +1,7 @@
-public sealed class ReportRow
+public sealed partial class ReportRow
 {
     private string name;
-    private string code;
-    private string category;
     private string notes;
-    private double amount;
 
     public string GetName()
     {

@@ -5,7 +5,7 @@
  */
 using System.Diagnostics;
 
-public sealed class ReportRow
+public sealed partial class ReportRow
 {
     /// <summary>
     /// The string fields start as null and amount starts at 0, so an unset row reads back null text

@@ -274,7 +274,7 @@ public sealed class RouteSegment
     #endregion Properties
 
     #region methods
-    public double GetFractionFor(TimePeriod reader)
+    internal double GetFractionFor(TimePeriod reader)
     {
         double fraction = GetFractionByType(reader.TSysSetITSstaticVol(), reader.TSysSetITSpartialVol(), reader.TSysSetITSparkingVol());
 

@@ -11,7 +11,7 @@ using System.Data.SQLite;
 using VHelper;
 
 
-internal sealed class RunOptions
+internal sealed partial class RunOptions
 {
     #region Properties
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]

@@ -6,7 +6,7 @@
 using System.Collections.Generic;
 using VHelper;
 
-internal sealed class RunOptions {
+internal sealed partial class RunOptions {
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private int laneCount;
 
