@@ -36,7 +36,7 @@ internal static partial class NetworkLoader
             BusStop busStop = new BusStop();
             BusLine busLine = new BusLine();
             DataCollectionPoint collectionPoint = new DataCollectionPoint();
-            DesiredSpeedDecision speedDecision = new DesiredSpeedDecision();
+            LaneSpeedRecord speedDecision = new LaneSpeedRecord();
             NodeTurnData node = new NodeTurnData();
             SegmentRecord speedArea = new SegmentRecord();
             RouteSegment2 travelTime = new RouteSegment2();
@@ -688,7 +688,7 @@ internal static partial class NetworkLoader
                             key = tokens[0];
                             if (key == StringTable.Lookup(114514363))
                             {
-                                speedDecision = new DesiredSpeedDecision();
+                                speedDecision = new LaneSpeedRecord();
                                 speedDecision.ID = Convert.ToInt32(tokens[1]);
                                 if (TryReadQuotedText(line, out string name))
                                 {

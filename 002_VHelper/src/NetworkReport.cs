@@ -177,7 +177,7 @@ public static class NetworkReport
 				hoverInfo = string.Format(StringTable.Lookup(114471140), dataCollectionPoint.ID) + Environment.NewLine +
 				            $"- Link {dataCollectionPoint.LinkID}";
 				break;
-			case DesiredSpeedDecision SpeedDist:
+			case LaneSpeedRecord SpeedDist:
 				segmentInfo = $"Speed Distribution Point {SpeedDist.ID}{Environment.NewLine}- Link {SpeedDist.LinkID}";
 				foreach (KeyValuePair<int, int> KVP in SpeedDist.GetDistributionsByVehType())
 				{

@@ -53,7 +53,7 @@ public sealed class PlacementIssue
         distance = value;
     }
 
-    public static PlacementIssue CreateFromPlacement(DesiredSpeedDecision decision, RoadSegment segment)
+    public static PlacementIssue CreateFromPlacement(LaneSpeedRecord decision, RoadSegment segment)
     {
         PlacementIssue issue = new PlacementIssue();
         issue.Kind = ReviewCategory.ReviewDesiredSpeedDecisionPlacement;
