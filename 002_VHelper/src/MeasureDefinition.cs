@@ -175,7 +175,7 @@ internal sealed partial class MeasureDefinition
             case LosMetric.Speed:
                 definition = new MeasureDefinition();
                 definition.Name = RuntimeGuard.Lookup(1924535357);
-                definition.Kind(EditorMode.Continuous);
+                definition.Kind(EditorMode.Absolute);
                 // Scale maximum; the ratio and categorical cases never set it and keep 0.
                 definition.MaxValue(150);
                 definition.Footnote(RuntimeGuard.Lookup(1924629156));
@@ -190,7 +190,7 @@ internal sealed partial class MeasureDefinition
             case LosMetric.Density:
                 definition = new MeasureDefinition();
                 definition.Name = RuntimeGuard.Lookup(1924629065);
-                definition.Kind(EditorMode.Continuous);
+                definition.Kind(EditorMode.Absolute);
                 definition.MaxValue(1000);
                 definition.Footnote(RuntimeGuard.Lookup(1924629156));
                 definition.IsReversed(true);
@@ -206,7 +206,7 @@ internal sealed partial class MeasureDefinition
             case LosMetric.ThroughputDemand:
                 definition = new MeasureDefinition();
                 definition.Name = RuntimeGuard.Lookup(1924629335);
-                definition.Kind(EditorMode.Ratio);
+                definition.Kind(EditorMode.Relative);
                 definition.Footnote(RuntimeGuard.Lookup(1924610369));
                 definition.Levels(new string[] { RuntimeGuard.Lookup(1924629321), RuntimeGuard.Lookup(1924629673) });
                 definition.Labels(BuildLabels(RuntimeGuard.Lookup(1924629755), 4));
@@ -217,7 +217,7 @@ internal sealed partial class MeasureDefinition
             case LosMetric.DemandCapacity:
                 definition = new MeasureDefinition();
                 definition.Name = RuntimeGuard.Lookup(1924629537);
-                definition.Kind(EditorMode.Ratio);
+                definition.Kind(EditorMode.Relative);
                 definition.Footnote(RuntimeGuard.Lookup(1924629529));
                 definition.IsReversed(true);
                 definition.Levels(new string[] { RuntimeGuard.Lookup(1924629504) });

@@ -220,8 +220,8 @@ internal sealed class NetworkRenderer2
             DrawingContext drawingContext = drawingVisual.RenderOpen();
             Vector vector = target.Location - source.Location;
             vector.Normalize();
-            Point point = GeometryHelper.hwd(source.Location, vector, (double)num, default(ConnectorSide2));
-            Point point2 = GeometryHelper.hwd(target.Location, vector, (double)num, default(ConnectorSide2));
+            Point point = RoadGeometry.OffsetPointByMode(source.Location, vector, (double)num, default(OffsetSide));
+            Point point2 = RoadGeometry.OffsetPointByMode(target.Location, vector, (double)num, default(OffsetSide));
             drawingContext.DrawLine(pen, point, point2);
             bool showLinkDirectionArrows = VHelper.Properties.Settings.Default.ShowLinkDirectionArrows;
             if (showLinkDirectionArrows)
@@ -242,8 +242,8 @@ internal sealed class NetworkRenderer2
             {
                 string label = string.Format(StringTable.Lookup(114473024),
                     Math.Round(link.Flow, 0), Math.Round(link.Count, 0));
-                Point midpoint = GeometryHelper.uxg(source.Location, target.Location);
-                Point point4 = GeometryHelper.hwd(midpoint, vector, (double)num, default(ConnectorSide2));
+                Point midpoint = RoadGeometry.GetMidpoint(source.Location, target.Location);
+                Point point4 = RoadGeometry.OffsetPointByMode(midpoint, vector, (double)num, default(OffsetSide));
                 DrawingVisual drawingVisual2 = VisualFactory.CreateTextVisual(label,
                     point4, VHelper.Properties.Settings.Default.NetworkObjectLabelFontSize,
                     LabelPen.Brush, TextAlignment.Center, false, false, 2, null, 2.5);

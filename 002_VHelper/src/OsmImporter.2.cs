@@ -85,7 +85,7 @@ internal sealed class OsmImporter
 									list.RemoveAt(list.Count - 1);
 								}
 							}
-							Boolean flag = GeometryHelper.uxh(list);
+							Boolean flag = RoadGeometry.IsClockwise(list);
 							if (flag)
 							{
 								list.Reverse();
@@ -185,14 +185,14 @@ internal sealed class OsmImporter
 				if (reverse)
 				{
 					List<Point> list = new List<Point>();
-					GeometryHelper.hwd(list, points, num / 2.0, ConnectorSide2.Left, false, -1.0);
+					RoadGeometry.BuildOffsetPolyline(list, points, num / 2.0, OffsetSide.Left, false, -1.0);
 					list.Reverse();
 					network.InsertLinkConnectorCoordinates(link, list);
 				}
 				else
 				{
 					List<Point> list = new List<Point>();
-					GeometryHelper.hwd(list, points, num / 2.0, ConnectorSide2.Right, false, -1.0);
+					RoadGeometry.BuildOffsetPolyline(list, points, num / 2.0, OffsetSide.Right, false, -1.0);
 					network.InsertLinkConnectorCoordinates(link, list);
 				}
 			}

@@ -156,7 +156,7 @@ public static class PathUtilities
         string[] links,
         double rangeBegin,
         double rangeEnd,
-        PathMode commandType,
+        SegmentRole commandType,
         VHelper.VHelperFile helperFileMetadata)
     {
         List<RoadSegment> list = new List<RoadSegment>();
@@ -167,7 +167,7 @@ public static class PathUtilities
             if (!network.IsConnector(linkID)) continue;
 
             RoadSegment connector = network.Connectors[linkID];
-            if ((commandType == PathMode.UpdateFreeway2 || (commandType == PathMode.CreatePath && links.Length == 1)) &&
+            if ((commandType == SegmentRole.Link || (commandType == SegmentRole.Path && links.Length == 1)) &&
                 (link.Length - connector.GetPosition() < freewayStartSkipLength)) continue;
 
             if (connector.GetPosition() < rangeBegin - 0.01 || connector.GetPosition() > rangeEnd + 0.01) continue;
@@ -180,7 +180,7 @@ public static class PathUtilities
             if (!network.IsConnector(linkID)) continue;
 
             var connector = network.Connectors[linkID];
-            if (commandType == PathMode.CreatePath && connector.GetSpeed() < freewayEndSkipLength) continue;
+            if (commandType == SegmentRole.Path && connector.GetSpeed() < freewayEndSkipLength) continue;
 
             if (connector.GetSpeed() < rangeBegin || connector.GetSpeed() > rangeEnd) continue;
             if (links.Contains(linkID.ToString()) || links.Contains(connector.GetLinkId().ToString())) continue;

@@ -71,7 +71,7 @@ public sealed class RoadSegment : LinkConnector
 
     public void UpdateLanes(int laneNumber, ConnectorEnd end)
     {
-        if (end == ConnectorEnd.Start)
+        if (end == ConnectorEnd.From)
         {
             if (GetFromLanes()[0] > laneNumber) GetFromLanes()[0] = laneNumber;
             NumofLanes = System.Math.Min(NumofLanes, laneNumber - GetFromLanes()[0] + 1);
@@ -99,9 +99,9 @@ public sealed class RoadSegment : LinkConnector
         }
     }
 
-    public void MoveVertex(int laneId, System.Windows.Vector arrowVector, double angle, ConnectorSide2 side)
+    public void MoveVertex(int laneId, System.Windows.Vector arrowVector, double angle, OffsetSide side)
     {
-        GetVertices()[laneId] = GeometryHelper.OffsetPoint(GetVertices()[laneId], arrowVector, angle, side);
+        GetVertices()[laneId] = RoadGeometry.OffsetPointByMode(GetVertices()[laneId], arrowVector, angle, side);
         GetNodes()[laneId] = new SurveyPoint(GetVertices()[laneId].X, GetVertices()[laneId].Y, GetNodes()[laneId].GetZ());
     }
 
