@@ -58,14 +58,14 @@ internal sealed partial class ReductionEditorWindow : ValidatedDialogBase<Networ
         // A null seed throws before any control is built.
         m_Seed = seed ?? throw new ArgumentNullException(Wording.BottleneckCloneSeedRequired);
         m_DefaultEndTime = defaultEndTime;
-        SetValueWidth(22);
+        SetValueMinWidth(22);
         string unitLabel = FormatShortDistance();
 
         // First Row Grid
         Grid grid1 = CreateFormGrid(10, 4, new double[] { 100, 130, 90 });
         m_NumberTextBox = CreateRightAlignedTextBox(seed.Number.ToString(CultureInfo.CurrentCulture));
         m_RemarkTextBox = CreateTextBox(seed.Remark);
-        m_LaneComboBox = CreateComboBoxByValue(CreateLaneOptions(network, seed.LinkNo, seed.Lane), seed.Lane);
+        m_LaneComboBox = CreateComboBoxByValue(CreateLaneOptionsCached(network, seed.LinkNo, seed.Lane), seed.Lane);
         // Positions are formatted with the same Lookup key that TryUpdateValue receives when
         // parsing them back.
         m_FromPositionTextBox = CreateRightAlignedTextBox(FormatDistanceValue(seed.FromPosition, RuntimeGuard.Lookup(1924565114)));
