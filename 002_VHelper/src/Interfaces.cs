@@ -11,11 +11,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 
-internal interface IResettable
-{
-    void Reset();
-}
-
 internal interface FlowSolverBase
 {
     void Solve(IProgress<int> progress, CancellationToken cancellationToken, bool initialize, List<VHelper.GapTime> gapTimes);
@@ -56,21 +51,21 @@ internal interface IFreewayCommands
 
 internal interface ILinkPosition
 {
-    void MoveTo(long linkNumber);
-    void MoveTo(double position);
+    long LinkID { get; set; }
+    double Position { get; set; }
 }
 
 internal interface AlternateScalarSource
 {
-    void SetValue(double value);
+    double Length { get; set; }
 }
 
 /// <summary>
-/// It inherits both MoveTo overloads, so an implementer supplies three methods.
+/// It inherits LinkID and Position, so an implementer supplies three properties.
 /// </summary>
 internal interface ILaneReference : ILinkPosition
 {
-    void SetLane(int lane);
+    int LaneID { get; set; }
 }
 
 public interface NetworkTable
@@ -86,6 +81,7 @@ internal interface IAsyncState
 internal interface INumberedItem
 {
     long Number { get; }
+    string Name { get; }
 }
 
 internal interface AnalysisContext
@@ -162,7 +158,7 @@ public interface ReaderBase
 
 public interface ProfileReaderBase
 {
-    IReadOnlyList<LinkFlow> ReadProfiles(string path, ExcelRange range);
+    IReadOnlyList<LinkFlow> Read(string path, ExcelRange range);
 }
 
 public interface NameCodeReaderBase
