@@ -120,19 +120,19 @@ namespace CorridorEditor
                 return;
             }
 
-            this.AddEntries(ofd.FileNames.Select(file => new SimulationEntry
+            this.AddEntries(ofd.FileNames.Select(file => new RunSettings
             {
                 VISSIMFile = file,
             }));
         }
 
-        internal void AddEntries(IEnumerable<SimulationEntry> rows)
+        internal void AddEntries(IEnumerable<RunSettings> rows)
         {
             HashSet<string> existingFiles = new HashSet<string>(RuntimeState.GetSharedInstance().Select(existingRow => NormalizePath(existingRow.VISSIMFile)), StringComparer.OrdinalIgnoreCase);
             int added = 0;
             int duplicated = 0;
-            SimulationEntry lastAdded = null;
-            foreach (SimulationEntry row in rows)
+            RunSettings lastAdded = null;
+            foreach (RunSettings row in rows)
             {
                 bool isDuplicate = !existingFiles.Add(NormalizePath(row.VISSIMFile));
                 if (isDuplicate)
@@ -161,10 +161,10 @@ namespace CorridorEditor
 
         private void MyButtonRemove_Click(object sender, RoutedEventArgs e)
         {
-            List<SimulationEntry> selectedItems = this.fileGrid.SelectedItems.Cast<SimulationEntry>().ToList();
+            List<RunSettings> selectedItems = this.fileGrid.SelectedItems.Cast<RunSettings>().ToList();
             this.fileGrid.CancelEdit(DataGridEditingUnit.Cell);
             this.fileGrid.CancelEdit(DataGridEditingUnit.Row);
-            foreach (SimulationEntry currentItem in selectedItems)
+            foreach (RunSettings currentItem in selectedItems)
             {
                 _ = RuntimeState.GetSharedInstance().Remove(currentItem);
             }
@@ -172,11 +172,11 @@ namespace CorridorEditor
             this.UpdateStatus(null, false);
         }
 
-        internal static bool ValidateEntries(IEnumerable<SimulationEntry> rows, out SimulationEntry firstOffender, out string failureMessage)
+        internal static bool ValidateEntries(IEnumerable<RunSettings> rows, out RunSettings firstOffender, out string failureMessage)
         {
             HashSet<string> seenFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             int index = 0;
-            foreach (SimulationEntry currentRow in rows)
+            foreach (RunSettings currentRow in rows)
             {
                 index++;
                 firstOffender = currentRow;
@@ -207,7 +207,7 @@ namespace CorridorEditor
                 return false;
             }
 
-            if (!ValidateEntries(RuntimeState.GetSharedInstance(), out SimulationEntry badRow, out string message))
+            if (!ValidateEntries(RuntimeState.GetSharedInstance(), out RunSettings badRow, out string message))
             {
                 this.fileGrid.SelectedItem = badRow;
                 if (badRow != null)
@@ -275,7 +275,7 @@ namespace CorridorEditor
             try
             {
                 bool awayplyBaselineOnLoad = RuntimeState.GetSharedInstance().Count == 0 && !this.HasUnsavedChanges();
-                List<SimulationEntry> loadedRows;
+                List<RunSettings> loadedRows;
                 using (StreamReader reader = new StreamReader(ofd.FileName, Encoding.Default, true))
                 {
                     loadedRows = ReadEntries(reader);
@@ -296,10 +296,10 @@ namespace CorridorEditor
         /// <summary>
         /// Parses a Run Results Remover CSV config file. The file has no column headers. Every data row must have exactly three fields: the VISSIM file path, the LayoutFile path, and the RemoveRunResults boolean.
         /// </summary>
-        internal static List<SimulationEntry> ReadEntries(TextReader reader)
+        internal static List<RunSettings> ReadEntries(TextReader reader)
         {
             bool removeRunResults = false;
-            List<SimulationEntry> rows = new List<SimulationEntry>();
+            List<RunSettings> rows = new List<RunSettings>();
 
             CsvConfiguration configuration = new CsvConfiguration(CultureInfo.InvariantCulture)
             {
@@ -324,7 +324,7 @@ namespace CorridorEditor
                         throw new FormatException("Row " + reader2.Parser.RawRow + " is not in the form of '<path to VISSIM file>,<path to LayoutFile>,<True|False>'");
                     }
 
-                    rows.Add(new SimulationEntry(reader2.GetField(0), reader2.GetField(1), removeRunResults));
+                    rows.Add(new RunSettings(reader2.GetField(0), reader2.GetField(1), removeRunResults));
                 }
             }
 
@@ -334,11 +334,11 @@ namespace CorridorEditor
         /// <summary>
         /// Emits the minimal RFC-4180-compliant CSV - no header row.
         /// </summary>
-        internal static void WriteEntries(TextWriter writer, IEnumerable<SimulationEntry> rows)
+        internal static void WriteEntries(TextWriter writer, IEnumerable<RunSettings> rows)
         {
             using (CsvWriter csv = new CsvWriter(writer, CultureInfo.InvariantCulture, true))
             {
-                foreach (SimulationEntry row in rows)
+                foreach (RunSettings row in rows)
                 {
                     csv.WriteField(row.VISSIMFile ?? string.Empty);
                     csv.WriteField(row.LayoutFile ?? string.Empty);
@@ -365,10 +365,10 @@ namespace CorridorEditor
             e.Cancel = (result == MessageBoxResult.Cancel) || ((result == MessageBoxResult.Yes) && !this.TrySaveConfig());
         }
 
-        private SimulationEntry GetOwningRow(object sender)
+        private RunSettings GetOwningRow(object sender)
         {
-            SimulationEntry row = (sender as FrameworkElement)?.DataContext as SimulationEntry;
-            SimulationEntry owningRow = (row != null) && this.CommitPendingEdits() ? row : null;
+            RunSettings row = (sender as FrameworkElement)?.DataContext as RunSettings;
+            RunSettings owningRow = (row != null) && this.CommitPendingEdits() ? row : null;
             return owningRow;
         }
 
@@ -398,7 +398,7 @@ namespace CorridorEditor
 
         private void RowButtonVissim_Click(object sender, RoutedEventArgs e)
         {
-            SimulationEntry owningRow = this.GetOwningRow(sender);
+            RunSettings owningRow = this.GetOwningRow(sender);
             if (owningRow is null)
             {
                 return;
@@ -419,7 +419,7 @@ namespace CorridorEditor
 
         private void RowButtonLayout_Click(object sender, RoutedEventArgs e)
         {
-            SimulationEntry owningRow = this.GetOwningRow(sender);
+            RunSettings owningRow = this.GetOwningRow(sender);
             if (owningRow is null)
             {
                 return;
