@@ -837,7 +837,7 @@ namespace CorridorEditor
             }
 
             networkHost.detectorsById.Clear();
-            foreach (KeyValuePair<int, LinkOverride> entry in editor.GetDemandResults())
+            foreach (KeyValuePair<int, FactorSet> entry in editor.GetDemandResults())
             {
                 networkHost.detectorsById[entry.Key] = entry.Value;
             }

@@ -45,7 +45,7 @@ namespace CorridorEditor
 
             public static Func<CorridorItem, string> DlNameSelector;
 
-            public static Func<ModelItem, ModelItem> YyIdentity;
+            public static Func<RunSettings, RunSettings> YyIdentity;
 
             public static Func<KeyValuePair<int, VHelper.VISSIMDrivingBehavior>, bool> DrivingBehaviorFilter;
 

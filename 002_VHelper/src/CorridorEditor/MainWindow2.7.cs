@@ -554,11 +554,11 @@ namespace CorridorEditor
         private sealed class FileResolver
         {
             public MainWindow2 window;
-            public ModelItem[] sourceFiles;
+            public RunSettings[] sourceFiles;
             public FileResolver()
             {
             }
-            internal bool IsCurrentFile(ModelItem item) {
+            internal bool IsCurrentFile(RunSettings item) {
                 return MainWindow2.nih(item.VISSIMFile, this.window.CurrentFilePath);
             }
             internal List<CorridorItem> ResolveFiles(Action<string> report) {

@@ -274,13 +274,13 @@ namespace CorridorEditor
 
 		private long? lastSavedTicks;
 
-		public List<RouteItem> routes;
+		public List<SegmentLaneSet> routes;
 
-		public IReadOnlyList<RouteItem> readOnlyRoutes;
+		public IReadOnlyList<SegmentLaneSet> readOnlyRoutes;
 
 		public IList<ScenarioItem> scenarios;
 
-		public readonly Dictionary<int, DetectorItem> detectorsById = new Dictionary<int, DetectorItem>();
+		public readonly Dictionary<int, FactorSet> detectorsById = new Dictionary<int, FactorSet>();
 
 		private VHelperFile vhelperFile = new VHelperFile();
 

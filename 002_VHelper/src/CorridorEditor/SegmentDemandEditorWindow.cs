@@ -13,9 +13,9 @@ namespace CorridorEditor
         #region Private fields -
 
         // 数据格子行列表.
-        private readonly ObservableCollection< AdjustSegmentFlowAndCapacityRow > rows;
+        private readonly ObservableCollection< PathSegmentState > rows;
 
-        private Dictionary< int, DetectorItem > demandResults; // 修改后的路段流量百分比结果.
+        private Dictionary< int, FactorSet > demandResults; // 修改后的路段流量百分比结果.
 
         #endregion Private fields
 
@@ -23,35 +23,35 @@ namespace CorridorEditor
         #region Public properties -
 
         // 数据格子行列表.
-        public ObservableCollection< AdjustSegmentFlowAndCapacityRow > Rows => rows;
+        public ObservableCollection< PathSegmentState > Rows => rows;
 
         #endregion Public properties
         #endregion Members
 
-        public SegmentDemandEditorWindow( IList< RouteItem > items,
-            IReadOnlyDictionary< int, DetectorItem > percent )
+        public SegmentDemandEditorWindow( IList< SegmentLaneSet > items,
+            IReadOnlyDictionary< int, FactorSet > percent )
         {
             if( items == null )
                 throw new ArgumentNullException( StringTable.Lookup( 114306282 ) );
 
             InitializeComponent();
 
-            rows = new ObservableCollection< AdjustSegmentFlowAndCapacityRow >();
+            rows = new ObservableCollection< PathSegmentState >();
 
             // 构建编辑格子行.
             for( var i = 0; i < items.Count; i++ ) {
-                var seg = items[i].ecb();
-                DetectorItem per = null;
+                var seg = items[i].GetSegment();
+                FactorSet per = null;
                 if( percent != null ) percent.TryGetValue( i, out per );
 
-                Rows.Add( new AdjustSegmentFlowAndCapacityRow
+                Rows.Add( new PathSegmentState
                 {
                     OriginalSegmentIndex = i,
                     PathNumber = i + 1,
                     LinkID = seg.LinkID,
                     SegmentType = seg.SegmentType.ToString(),
-                    DemandPercent = (per?.hbw() ?? 1) * 100, // 可能为 null
-                    CapacityPercent = (per?.hbx() ?? 1) * 100, // 可能为 null
+                    DemandPercent = (per?.GetPrimaryScale() ?? 1) * 100, // 可能为 null
+                    CapacityPercent = (per?.GetSecondaryScale() ?? 1) * 100, // 可能为 null
                 } );
             }
 
@@ -59,12 +59,12 @@ namespace CorridorEditor
         }
 
         // 确认后的结果.
-        public Dictionary< int, DetectorItem > GetDemandResults()
+        public Dictionary< int, FactorSet > GetDemandResults()
         {
             return demandResults;
         }
 
-        private void SetDemandResults( Dictionary< int, DetectorItem > results )
+        private void SetDemandResults( Dictionary< int, FactorSet > results )
         {
             demandResults = results;
         }
@@ -72,12 +72,12 @@ namespace CorridorEditor
         private void ApplyToSelected_Click( object sender , RoutedEventArgs e )
         {
             // 套用到选中的行.
-            foreach( var row in SegmentGrid.SelectedItems.Cast< AdjustSegmentFlowAndCapacityRow >().ToList() ) row.dds();
+            foreach( var row in SegmentGrid.SelectedItems.Cast< PathSegmentState >().ToList() ) row.ResetPercentages();
         }
         private void ApplyToAll_Click( object sender , RoutedEventArgs e )
         {
             // 套用到所有.
-            foreach( var row in Rows ) row.dds();
+            foreach( var row in Rows ) row.ResetPercentages();
         }
         private void Ok_Click( object sender , RoutedEventArgs e )
         {
@@ -98,7 +98,7 @@ namespace CorridorEditor
                     return;
                 }
 
-            var result = new Dictionary< int, DetectorItem >();
+            var result = new Dictionary< int, FactorSet >();
             foreach( var row in Rows ) {
                 var perPercent = row.DemandPercent / 100d;
                 var capPercent = row.CapacityPercent / 100d;
@@ -106,9 +106,9 @@ namespace CorridorEditor
                 if( NumericExtensions.IsWithinTolerance( perPercent , 1 , 1e-06 , false ) &&
                     NumericExtensions.IsWithinTolerance( capPercent , 1 , 1e-06 , false ) ) continue; // 都是 1, 不需要记录.
 
-                var demand = new DetectorItem();
-                demand.hbw( perPercent );
-                demand.hbx( capPercent );
+                var demand = new FactorSet();
+                demand.SetPrimaryScale( perPercent );
+                demand.SetSecondaryScale( capPercent );
                 result[row.OriginalSegmentIndex] = demand;
             }
 
