@@ -50,7 +50,7 @@ namespace CorridorEditor
 		/// </summary>
 		private void CopyToClipboard(string text)
         {
-            if (!LinkValidator.CopyText(text))
+            if (!ClipboardHelper.TrySetClipboardText(text))
                 MessageBox.Show((Window)this, StringTable.Lookup(114368394), Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
 
@@ -81,7 +81,7 @@ namespace CorridorEditor
                     return;
                 }
 
-                if (!TextValidator.IsOnline())
+                if (!AppUtilities.RefreshConnectivity(false))
                 {
                     MessageBox.Show(StringTable.Lookup(114487076), Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
