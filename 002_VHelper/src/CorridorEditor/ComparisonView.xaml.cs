@@ -89,7 +89,7 @@ namespace CorridorEditor
         {
             try
             {
-                CompareResult comparison = await Task.Run(() => m.hac(leftFile, rightFile, tolerance), source.Token);
+                CompareResult comparison = await Task.Run(() => LineDiffer.Compare(File.ReadAllText(leftFile), File.ReadAllText(rightFile), tolerance, source.Token), source.Token);
                 if (run != this.generation)
                 {
                     return;

@@ -944,7 +944,7 @@ namespace CorridorEditor
                     }
 
                     {
-                        bool @do = !LinkValidator.buw(e.ToString().TrimEnd(Array.Empty<char>()));
+                        bool @do = !ClipboardHelper.TrySetClipboardText(e.ToString().TrimEnd(Array.Empty<char>()));
                         if (@do)
                         {
                             MessageBox.Show(this, StringTable.Lookup(114368394), Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);

@@ -381,7 +381,7 @@ namespace CorridorEditor
 			if (flag)
 			{
 				string str = (string)e.DataObject.GetData(typeof(string));
-				bool flag2 = !TextValidator.IsValid(str);
+				bool flag2 = !AppUtilities.IsDigitText(str);
 				if (flag2)
 				{
 					e.CancelCommand();

@@ -539,7 +539,7 @@ namespace CorridorEditor
                 fraction = Convert.ToSingle(fractionText.Replace(",", ""));
             }
 
-            if (!String.IsNullOrEmpty(connectorIdText) && TextValidator.IsNumeric(connectorIdText))
+            if (!String.IsNullOrEmpty(connectorIdText) && AppUtilities.IsNumeric(connectorIdText))
             {
                 EndLinkMatcher endLinkMatcher = new EndLinkMatcher();
                 endLinkMatcher.Parent = nameContext;
@@ -575,13 +575,13 @@ namespace CorridorEditor
 
                             if (!m.IsComplete() && !(linkNo == endLinkId))
                             {
-                                TextValidator.ReportIssue(document.networkProvider.GetNetwork(), StringTable.Lookup(114320822), m.GetLabel(), StringTable.Lookup(114320880), default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
+                                AppUtilities.AddIssueRecord(document.networkProvider.GetNetwork(), StringTable.Lookup(114320822), m.GetLabel(), StringTable.Lookup(114320880), default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
                             }
                         }
 
                         if (!TryComputeRouteEndDistance(r3, out double calcRouteLength))
                         {
-                            TextValidator.ReportIssue(document.networkProvider.GetNetwork(), StringTable.Lookup(114320822), String.Format("Route end could not be determined for route from destination link {0} with arithmetics. Please report this case to the VisVAP Developers.", endLinkId), StringTable.Lookup(114320880), default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
+                            AppUtilities.AddIssueRecord(document.networkProvider.GetNetwork(), StringTable.Lookup(114320822), String.Format("Route end could not be determined for route from destination link {0} with arithmetics. Please report this case to the VisVAP Developers.", endLinkId), StringTable.Lookup(114320880), default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
                             return false;
                         }
 
@@ -616,7 +616,7 @@ namespace CorridorEditor
                     }
                     else
                     {
-                        TextValidator.ReportIssue(document.networkProvider.GetNetwork(), string.Format(StringTable.Lookup(114321129), r3.Name, r3.RouteDecisionID, r3.ID), string.Format(StringTable.Lookup(114321088), componentIndex, r3.StartLinkID, r3.EndLinkID, r3.VehicleClass, r3.Name), string.Empty, default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
+                        AppUtilities.AddIssueRecord(document.networkProvider.GetNetwork(), string.Format(StringTable.Lookup(114321129), r3.Name, r3.RouteDecisionID, r3.ID), string.Format(StringTable.Lookup(114321088), componentIndex, r3.StartLinkID, r3.EndLinkID, r3.VehicleClass, r3.Name), string.Empty, default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
 
                         r3.Fractions[componentIndex] = fraction;
                     }
@@ -667,7 +667,7 @@ namespace CorridorEditor
 
                 if (!TryComputeRouteEndDistance(existingRoute, out double calcRouteLength))
                 {
-                    TextValidator.ReportIssue(document.networkProvider.GetNetwork(), StringTable.Lookup(114320822), String.Format("Route end could not be determined for route from destination link {0} with arithmetics. Please report this case to the VisVAP Developers.", targetId), StringTable.Lookup(114320880), default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
+                    AppUtilities.AddIssueRecord(document.networkProvider.GetNetwork(), StringTable.Lookup(114320822), String.Format("Route end could not be determined for route from destination link {0} with arithmetics. Please report this case to the VisVAP Developers.", targetId), StringTable.Lookup(114320880), default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
                     return false;
                 }
 
@@ -701,7 +701,7 @@ namespace CorridorEditor
                 }
                 else
                 {
-                    TextValidator.ReportIssue(document.networkProvider.GetNetwork(), string.Format(StringTable.Lookup(114321129), existingRoute.Name, existingRoute.RouteDecisionID, existingRoute.ID), string.Format(StringTable.Lookup(114320966), componentIndex, existingRoute.StartLinkID, existingRoute.EndLinkID, existingRoute.VehicleClass), string.Empty, default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
+                    AppUtilities.AddIssueRecord(document.networkProvider.GetNetwork(), string.Format(StringTable.Lookup(114321129), existingRoute.Name, existingRoute.RouteDecisionID, existingRoute.ID), string.Format(StringTable.Lookup(114320966), componentIndex, existingRoute.StartLinkID, existingRoute.EndLinkID, existingRoute.VehicleClass), string.Empty, default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
 
                     existingRoute.Fractions[componentIndex] = fraction;
                 }

@@ -633,7 +633,7 @@ namespace CorridorEditor
 
 		private void OnNameChanged(object sender, RoutedEventArgs e)
 		{
-			if (!LinkValidator.IsValidName(this.nameBox.Text))
+			if (!ClipboardHelper.TrySetClipboardText(this.nameBox.Text))
 			{
 				this.ShowStatus(StringTable.Lookup(114368394U), 4);
 			}

@@ -369,7 +369,7 @@ namespace CorridorEditor
                             break;
                     }
                 }
-                if (!LinkValidator.TryCopyToClipboard(text))
+                if (!ClipboardHelper.TrySetClipboardText(text))
                 {
                     ShowStatusMessage(StringTable.Lookup(114368394), 4);
                 }
@@ -384,7 +384,7 @@ namespace CorridorEditor
             if (e.DataObject.GetDataPresent(typeof(string)))
             {
                 string text = (string)e.DataObject.GetData(typeof(string));
-                if (!TextValidator.IsValidText(text))
+                if (!AppUtilities.IsLetterText(text))
                     e.CancelCommand();
             }
             else
@@ -395,7 +395,7 @@ namespace CorridorEditor
             if (e.DataObject.GetDataPresent(typeof(string)))
             {
                 string text = (string)e.DataObject.GetData(typeof(string));
-                if (!TextValidator.IsValidNumber(text))
+                if (!AppUtilities.IsDigitText(text))
                     e.CancelCommand();
             }
             else
@@ -760,7 +760,7 @@ namespace CorridorEditor
             var items = SelectionManager.GetSelectedObjects();
             if (items.Count == 0)
                 return;
-            if (!LinkValidator.TryCopyToClipboard(string.Join(StringTable.Lookup(114327192), items.Select(item => item.ID))))
+            if (!ClipboardHelper.TrySetClipboardText(string.Join(StringTable.Lookup(114327192), items.Select(item => item.ID))))
             {
                 ShowStatusMessage(StringTable.Lookup(114368394), 4);
             }

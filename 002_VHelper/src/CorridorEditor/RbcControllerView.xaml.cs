@@ -480,7 +480,7 @@ namespace CorridorEditor
 				TextBlock columnHeader = new TextBlock();
 				Grid.SetRow(columnHeader, 0);
 				Grid.SetColumn(columnHeader, i + 1);
-				columnHeader.Text = TextValidator.PositiveNumber(project.GetNodeList().GetPhaseNumbers()[i]);
+				columnHeader.Text = AppUtilities.PositiveNumber(project.GetNodeList().GetPhaseNumbers()[i]);
 				columnHeader.HorizontalAlignment = HorizontalAlignment.Center;
 				MatrixGrid.Children.Add(columnHeader);
 			}
@@ -489,7 +489,7 @@ namespace CorridorEditor
 				TextBlock rowHeader = new TextBlock();
 				Grid.SetRow(rowHeader, j);
 				Grid.SetColumn(rowHeader, 0);
-				rowHeader.Text = TextValidator.PositiveNumber(project.GetNodeList().GetPhaseNumbers()[j]);
+				rowHeader.Text = AppUtilities.PositiveNumber(project.GetNodeList().GetPhaseNumbers()[j]);
 				MatrixGrid.Children.Add(rowHeader);
 			}
 			for (int k = 0; k < 15; k++)

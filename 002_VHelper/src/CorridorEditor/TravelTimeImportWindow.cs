@@ -300,7 +300,7 @@ namespace CorridorEditor
                                 errParse++;
                                 string pendingHeaderError = StringTable.Lookup(114462904) + string.Join(StringTable.Lookup(114315561), missingHeaders) + StringTable.Lookup(114315568);
                                 messages.Add(StringTable.Lookup(114462953) + pendingHeaderError);
-                                TextValidator.eso(network, StringTable.Lookup(114462925), pendingHeaderError, StringTable.Lookup(114462767));
+                                DiagnosticReporter.eso(network, StringTable.Lookup(114462925), pendingHeaderError, StringTable.Lookup(114462767));
                                 break;
                             }
 
@@ -397,7 +397,7 @@ namespace CorridorEditor
                 {
                     errParse++;
                     messages.Add(StringTable.Lookup(114463365));
-                    TextValidator.eso(network, StringTable.Lookup(114462925), StringTable.Lookup(114463434), StringTable.Lookup(114463234));
+                    DiagnosticReporter.eso(network, StringTable.Lookup(114462925), StringTable.Lookup(114463434), StringTable.Lookup(114463234));
                 }
 
                 if (errParse == 0 && buildList.Count > 0)
@@ -462,9 +462,9 @@ namespace CorridorEditor
                 ID = nextID,
                 Name = key,
                 StartLinkID = fromLink.ID,
-                StartLinkPos = TextValidator.eso(fromPos, 0, fromLink.Length - 0.05),
+                StartLinkPos = AppUtilities.Clamp(fromPos, 0, fromLink.Length - 0.05),
                 EndLinkID = toLink.ID,
-                EndLinkPos = TextValidator.eso(toPos, 0, toLink.Length - 0.05)
+                EndLinkPos = AppUtilities.Clamp(toPos, 0, toLink.Length - 0.05)
             });
 
             long result = nextID + 1;
@@ -563,7 +563,7 @@ namespace CorridorEditor
         /// </summary>
         private void CopyButton_Click(object sender, RoutedEventArgs e)
         {
-            if (!string.IsNullOrWhiteSpace(resultText.Text) && !LinkValidator.buw(resultText.Text))
+            if (!string.IsNullOrWhiteSpace(resultText.Text) && !ClipboardHelper.TrySetClipboardText(resultText.Text))
             {
                 MessageBox.Show(this, StringTable.Lookup(114368394), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
             }
@@ -614,7 +614,7 @@ namespace CorridorEditor
             if (e.DataObject.GetDataPresent(typeof(string)))
             {
                 string text = (string)e.DataObject.GetData(typeof(string));
-                if (!TextValidator.esr(text))
+                if (!AppUtilities.IsDigitText(text))
                 {
                     e.CancelCommand();
                 }

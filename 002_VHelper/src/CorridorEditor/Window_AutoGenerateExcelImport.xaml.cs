@@ -333,7 +333,7 @@ namespace CorridorEditor
       if (args.DataObject.GetDataPresent(typeof(String)))
       {
         string clipboard = (string)args.DataObject.GetData(typeof(String));
-        if (!TextValidator.esr(clipboard)) args.CancelCommand();
+        if (!AppUtilities.IsDigitText(clipboard)) args.CancelCommand();
       }
       else
       {
