@@ -10,3 +10,15 @@ global using NavigationVertex = LocatedDistance;
 global using ConnectorPath = ApproachGeometry;
 // Per-vehicle-type volume (TotalVolume, ContainsVehicleType, ClearEachVehicleTypeVolume) = VISSIMVolumebyVehicleType.
 global using Volume = VHelper.VISSIMVolumebyVehicleType;
+// Map radio-button object kind: every member used (LinkConnectors, Nodes, StopSigns, ...) is a NetworkObjectKind member.
+global using ButtonInfo = Views.NetworkObjectKind;
+// Chart point (X, Y) used by global-namespace charts: VHelper.PointRecord.
+global using PointRecord = VHelper.PointRecord;
+// Path-file import progress report (PathType, FileName, file/record counts, percent) = CorridorEditor.ImportProgress.
+global using PathDescriptor = CorridorEditor.ImportProgress;
+// Routing decision type (Static, Partial, Parking): VISSIMRouteDecisionStatic.RoutingType is RoutingEnums.ZoneType = Views.ZoneType.
+global using VISSIMRoutingType = Views.ZoneType;
+// Time distribution (ID, Name, Mean, StdDev, Type, values): VISSIMNetwork.4 keeps TimeDistributions as Dictionary<int, DistributionStatistics>.
+global using TimeDistribution = DistributionStatistics;
+// Editor style/destination of a browser section or map layer (None, Links, Inputs, ..., Routings): ImportRequest.Destination is AlignmentMode, same members.
+global using ShowMode = AlignmentMode;

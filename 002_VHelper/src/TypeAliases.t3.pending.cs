@@ -16,3 +16,15 @@ global using BusStop = LaneRecord;
 global using RouteConnector = SegmentPoint;
 // Route via point in the other map-view version: new ConnectorItem(linkId, distance), .Distance (its ejl() is GetSegmentId()).
 global using ConnectorItem = SegmentPoint;
+// Travel time measurement (ID, Start/EndLinkID, Start/EndLinkPos, Cumulative*LinkPos) = VHelper.TravelTimeMeasurement.
+global using VISSIMTravelTimeMeasurement = VHelper.TravelTimeMeasurement;
+// Map engine change event args: the engine is built from the network with a history like NetworkEditor, whose change event carries NotificationArgs.
+global using NetworkChangedArgs = NotificationArgs;
+// Render pass context: new IRenderContext(network, visual, pixelsPerDip, builder, file), .VHelperFile = NetworkRenderContext (gzh/ust/usu are its getters).
+global using IRenderContext = NetworkRenderContext;
+// The program's main window (Application.MainWindow, CurrentFilePath, INotifyPropertyChanged) = Views.MainWindow2.
+global using NetworkWindow = Views.MainWindow2;
+// Link or connector in VISSIMNetwork.6.2 (GetLinkConnector returns a link or a Connector2 = RoadSegment): their base LinkConnector.
+global using LinkConnectorInfo = LinkConnector;
+// Desired speed decision: VISSIMNetwork.3 keeps DesiredSpeedDecisions as Dictionary<long, LaneSpeedRecord>.
+global using VISSIMDesiredSpeedDecision = LaneSpeedRecord;
