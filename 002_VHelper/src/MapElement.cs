@@ -1,8 +1,7 @@
 /*
  * Represents a named map geometry with an id, display type, level, visibility flag and point list.
- * It serves INumberedItem code by giving ID as the number and Name from
- * __nd1a9d5542724706e503098e6. Its bounds come from RoadGeometry.ComputeBounds applied to its
- * points.
+ * It serves INumberedItem code by giving ID as the number and its Name. Its bounds come from
+ * RoadGeometry.ComputeBounds applied to its points.
  */
 using System.Collections.Generic;
 using System.Windows;
@@ -34,10 +33,7 @@ public sealed class MapElement : INumberedItem
 
     long INumberedItem.Number => ID;
 
-    string INumberedItem.__nd1a9d5542724706e503098e6()
-    {
-        return Name;
-    }
+    string INumberedItem.Name => Name;
 
     public long ID
     {

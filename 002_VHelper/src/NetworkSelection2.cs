@@ -230,7 +230,7 @@ internal sealed class NetworkSelection2
         else
         {
             filter = new NetworkContext();
-            filter.Network = newNetwork;
+            filter.Network(newNetwork);
         }
         SetSignalFilter(filter);
     }

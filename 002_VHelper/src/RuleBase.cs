@@ -1,9 +1,9 @@
 /*
  * Base for rules that supply numbered items from a network, configure change commands for them and
- * derive id answers from those items. Subclasses provide GetItems, BuildRoute and the two
- * Configure methods, and set the name and category texts through protected setters. The base turns
- * the items into link ids and hands them, with the network's edit tracker for this rule, to
- * RoutingIdHelper.
+ * derive id answers from those items. Subclasses provide GetItems, FindItem, BuildRoute, the
+ * link, record, id and type answers for one item and the two Configure methods, and set the name
+ * and category texts through protected setters. The base turns the items into link ids and hands
+ * them, with the network's edit tracker for this rule, to RoutingIdHelper.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -29,6 +29,16 @@ internal abstract class RuleBase
     public abstract void ConfigureLink(NetworkEditor editor,
                                        ChangeCommand command,
                                        INumberedItem item);
+
+    public abstract INumberedItem FindItem(VISSIMNetwork network, long number);
+
+    public abstract IEnumerable<ValueBindingContext> GetLinks(INumberedItem item);
+
+    public abstract IEnumerable<CallbackHolder2> GetRecords(INumberedItem item);
+
+    public abstract long GetId(INumberedItem item);
+
+    public abstract bool Accepts(INumberedItem item);
 
     public string Name { get; protected set; }
     public string GetCategory() => category;
@@ -77,8 +87,8 @@ internal abstract class RuleBase
         return result;
     }
 
-    public bool ContainsId(VISSIMNetwork network,
-                           long id)
+    public virtual bool ContainsId(VISSIMNetwork network,
+                                   long id)
     {
         // Answers from the tracker that zpo returns for this rule, without consulting GetItems.
         var tracker = network.GetEditTracker().zpo(this);
