@@ -199,14 +199,6 @@ namespace Views
         Classification
     }
 
-    public enum ComparisonResult
-    {
-        Same,
-        IgnoredNumericFormat,
-        Different,
-        Missing
-    }
-
     public enum LosMetric
     {
         Speed,
