@@ -372,6 +372,7 @@ namespace Views
             AppDomain.CurrentDomain.UnhandledException += this.OnDomainUnhandledException;
             base.DispatcherUnhandledException += this.OnDispatcherUnhandledException;
             TaskScheduler.UnobservedTaskException += OnUnobservedTaskException;
+            CorridorEditor.App.ApplyCultureSettings();
             VHelper.Api.VHelperRuntime.Initialize();
             ServiceLocator.SetInstance(new MessageService(null));
             DiagnosticLog.SetEnabled(VHelper.Properties.Settings.Default.Logging);
