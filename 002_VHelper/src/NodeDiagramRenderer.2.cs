@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Media;
 using VHelper;
 
-public static class NodeDiagramRenderer
+public sealed partial class NodeDiagramRenderer
 {
     public static readonly string[] ApproachKeys = { "EastToWest", "WestToEast", "NorthToSouth", "SouthToNorth", "EastToNorth", "EastToSouth", "WestToNorth", "WestToSouth" };
 
