@@ -22,3 +22,24 @@ global using VISSIMRoutingType = Views.ZoneType;
 global using TimeDistribution = DistributionStatistics;
 // Editor style/destination of a browser section or map layer (None, Links, Inputs, ..., Routings): ImportRequest.Destination is AlignmentMode, same members.
 global using ShowMode = AlignmentMode;
+// Why a reachable-segment search branch stopped (Complete, LimitReached, DeadEnd, Cycle): the same kinds as RouteEndReason in the other version.
+global using PathStepKind = VHelper.RouteEndReason;
+// Network level (ID, Name, Visible, zCoord; VISSIMNetwork.Levels values; NetworkDataView lists them as MapLayerItem2).
+global using Level = MapLayerItem2;
+global using NetworkLevel = MapLayerItem2;
+// Route-name replacement row (Find, ReplaceWith, VehicleClass, Comments) edited in the grids = ReplacementRule.
+global using EditorState = ReplacementRule;
+// Row of a StreetLight O-D group (origin, destination, day type/part, trips): ZoneMatrixLoader fills group rows with ReportRow.
+global using StreetLightRow = ReportRow;
+// Simulation run settings new X(1, 3, 60) in MainWindow2: the other MainWindow2 version holds the same field as RenderSettings(1, 3, 60).
+global using RetryPolicy = RenderSettings;
+// Link evaluation measure (Density, Speed, Volume) read per segment and lane = EvalMetric ("measure read from a link evaluation").
+global using MoeType = EvalMetric;
+// Command handlers' event args in files that lack the using: WPF's own System.Windows.Input.ExecutedRoutedEventArgs.
+global using ExecutedRoutedEventArgs = System.Windows.Input.ExecutedRoutedEventArgs;
+// Routing-type choice (display text, optional Static/Partial/Parking) for a combo box = RoutingOption.
+global using ConnectorOption = RoutingOption;
+// Offset reference of the legacy controller's global settings (LeadGreen, ...): BinaryTableReader reads GlobalSettings().OffsetReference as LagType.
+global using CoordinationPhase = LagType;
+// INotifyPropertyChanged base (its subclass raises PropertyChanged through gew(name)) = VHelper.ObservableObject, the fullest such base.
+global using ChangeNotifier = VHelper.ObservableObject;

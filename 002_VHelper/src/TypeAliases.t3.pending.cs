@@ -28,3 +28,27 @@ global using NetworkWindow = Views.MainWindow2;
 global using LinkConnectorInfo = LinkConnector;
 // Desired speed decision: VISSIMNetwork.3 keeps DesiredSpeedDecisions as Dictionary<long, LaneSpeedRecord>.
 global using VISSIMDesiredSpeedDecision = LaneSpeedRecord;
+// O-D estimation session (IsVissim, Original, Targets, Zones; djt = the static link key) = VHelper.NetworkODMESession.
+global using NetworkScenario = VHelper.NetworkODMESession;
+// OSM road graph cached on the network (VISSIMNetwork.ConnectorGraph): RoadNetworkBuilder stores itself there (network.ConnectorGraph = res).
+global using ConnectorGraph2 = RoadNetworkBuilder;
+// Base of ExcelRangeReader (reads NameCodeMap rows from a path and a WorksheetRange) = NameCodeReaderBase (its ReadMaps is ExcelRangeReader.Read).
+global using mb = NameCodeReaderBase;
+// Field-data study of a FieldDataStudyItem (kind, site, date, analyst, FilePath): the other version types Study as ServiceRecord.
+global using aef = ServiceRecord;
+// NetworkView.LoadVisualNetwork passes it to VISSIMVisualBuilder.CreateMainVisual as odArcData, whose type is ItemCollection2.
+global using VisualSettings = ItemCollection2;
+// Network whose ShortDistanceUnit formats a link connector's volume segments (VolumeSegmentFactory) = VHelper.VISSIMNetwork.
+global using VISSIMSimulationData = VHelper.VISSIMNetwork;
+// The network's run error messages (list with Count, Find, Where over RunErrorMessage) = VHelper.VISSIMRunErrorMessages.
+global using RunErrorList = VHelper.VISSIMRunErrorMessages;
+// Visual host's hit tester (clear, hit test at a point, step through hits) = VisualHitTester (its ftk overloads are ClearSelection/HitTest/...).
+global using HitTester = VisualHitTester;
+// Stored position on an element (target, value getter/setter, optional getter/setter, Kind, ID, SetAttachment, SetIdSetter) = ValueBinding.
+global using ElementReference = ValueBinding;
+// Main window's document model: GetDocumentModel() returns the changeTracker field, a NetworkSession.
+global using DocumentModel = NetworkSession;
+// Item of VISSIMNetwork.ErrorMessages (Item text, GetFixDetail) = ConflictIssue, the list's element type.
+global using DiagnosticIssue = ConflictIssue;
+// Link/conflict window the corridor editor opens (Window; an EventHandler and an EventHandler<LinkEventArgs> to subscribe; network setter) = CorridorEditor.FilterSet.
+global using DataSaver = CorridorEditor.FilterSet;

@@ -1,6 +1,7 @@
 /*
  * Why an upstream queue trace stopped: it reached the wanted length, hit the search limit, ran
- * into a road with nothing upstream, or came back to a stretch it had already used.
+ * into a road with nothing upstream, or came back to a stretch it had already used. Complete and
+ * LimitReached are the first two under the names the other version of the trace uses.
  */
 namespace VHelper
 {
@@ -9,6 +10,8 @@ namespace VHelper
         LengthReached,
         SearchLimit,
         DeadEnd,
-        Cycle
+        Cycle,
+        Complete = LengthReached,
+        LimitReached = SearchLimit
     }
 }
