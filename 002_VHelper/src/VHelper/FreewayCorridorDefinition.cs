@@ -14,7 +14,7 @@ using System.Xml.Serialization;
 
 namespace VHelper
 {
-    public sealed class FreewayCorridorDefinition : ObservableObject
+    public sealed partial class FreewayCorridorDefinition : ObservableObject
     {
         private int _id;
         private string _name;
@@ -255,7 +255,7 @@ namespace VHelper
         /// </summary>
         public FreewayPathDefinition GetGeneralPurposePath()
         {
-            return Paths?.FirstOrDefault(p => p.PathType == FreewayPathType.GP);
+            return Paths?.FirstOrDefault(p => p.PathType == FreewayPathType.GeneralPurpose);
         }
 
         /// <summary>
@@ -272,7 +272,7 @@ namespace VHelper
 
             return Paths?
                 .Where(p => p != null)
-                .OrderBy(p => p.PathType == FreewayPathType.GP ? 0 : 1)
+                .OrderBy(p => p.PathType == FreewayPathType.GeneralPurpose ? 0 : 1)
                 .ThenBy(p => p.Id)
                 .FirstOrDefault();
         }
@@ -357,7 +357,7 @@ namespace VHelper
         }
     }
 
-    public sealed class FreewayPathDefinition : ObservableObject
+    public sealed partial class FreewayPathDefinition : ObservableObject
     {
         private int _id;
         private string _name;

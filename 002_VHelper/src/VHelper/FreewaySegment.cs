@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace VHelper
 {
-	public class FreewaySegment
+	public partial class FreewaySegment
 	{
 		private long _linkID;
 		/// <summary>
@@ -25,7 +25,7 @@ namespace VHelper
 		private double _linkExitDistance = Double.MaxValue;
 		private FreewaySegmentType _segmentType;
 		private int _alignmentOffsetLanes;
-		private List<FreewayRamp> _ramps = new List<FreewayRamp>();
+		private List<TrackEntry> _ramps = new List<TrackEntry>();
 		public FreewaySegment()
 		{
 		}
@@ -87,12 +87,12 @@ namespace VHelper
 		/// <summary>
 		/// Ramps associated with this segment.
 		/// </summary>
-		public List<FreewayRamp> Ramps
+		public List<TrackEntry> Ramps
 		{
 			get { return _ramps; }
 		}
 
-		private void SetRamps(List<FreewayRamp> ramps)
+		private void SetRamps(List<TrackEntry> ramps)
 		{
 			_ramps = ramps;
 		}
@@ -100,7 +100,7 @@ namespace VHelper
 		/// <summary>
 		/// Find a ramp by its connector ID.
 		/// </summary>
-		public FreewayRamp FindRamp(long connectorID)
+		public TrackEntry FindRamp(long connectorID)
 		{
 			// Returns the first ramp whose ID equals the connector ID, or null when none matches.
 			return Ramps.FirstOrDefault(r => r.ID == connectorID);
@@ -117,7 +117,7 @@ namespace VHelper
 			// therefore replaced right after with clones of each ramp; without that step, the copy
 			// would share the original list.
 			var copy = (FreewaySegment)this.MemberwiseClone();
-			copy.SetRamps(Ramps.Select(r => (FreewayRamp)r.Clone()).ToList());
+			copy.SetRamps(Ramps.Select(r => (TrackEntry)r.Clone()).ToList());
 			return copy;
 		}
 	}

@@ -1,57 +1,7 @@
 namespace VHelper
 {
-    public class RBCPhase
+    public partial class RBCPhase
     {
-        public RBCPhase()
-        {
-
-        }
-        public int Number { get; set; }
-        public string SGName { get; set; }
-        public double MinGreen { get; set; }
-        public double VehExtension { get; set; }
-        public double Max1 { get; set; }
-        public double Yellow { get; set; }
-        public double RedClearance { get; set; }
-        public int PedSGNumber { get; set; }
-        public double Walk { get; set; }
-        public double FDW { get; set; }
-        public int BalanceMaxSpeed { get; set; }
-        public bool IsStartUp { get; set; }
-        public bool IsMinRecalls { get; set; }
-        public bool IsMaxRecalls { get; set; }
-        public bool IsPedRecalls { get; set; }
-        public bool IsSoftRecall { get; set; }
-        public bool IsNSETypeRecall { get; set; }
-        public bool IsDualEntry { get; set; }
-        public double Max2 { get; set; }
-        public double Max3 { get; set; }
-        public double MaxExt { get; set; }
-        public double RedRevert { get; set; }
-        public double CSMinGreen { get; set; }
-        public double AddedInitial { get; set; }
-        public double MaxInitial { get; set; }
-        public double MinGap { get; set; }
-        public double ReduceAfter { get; set; }
-        public double TTReduce { get; set; }
-        public bool WalkExpand { get; set; }
-        public bool WalkRest { get; set; }
-        public double DelayWalk { get; set; }
-        public bool PedRecycle { get; set; }
-        public bool PedScramble { get; set; }
-        public bool YelLock { get; set; }
-        public bool RedLock { get; set; }
-        public bool NoTermCall { get; set; }
-        public bool CondService { get; set; }
-        public bool CNA { get; set; }
-        public double PatternTime0Splits { get; set; }
-        public double PatternTime0MinGreen { get; set; }
-        public bool PatternTime0FloatForceOff { get; set; }
-        public bool PatternTime0Coordinated { get; set; }
-        public bool PatternTime0PedRecall { get; set; }
-        public bool PatternTime0MinRecall { get; set; }
-        public bool PatternTime0MaxRecall { get; set; }
-        public bool PatternTime0MaxInhibit { get; set; }
         public double Pattern1Splits { get; set; }
         public double Pattern1SplitsExt { get; set; }
         public double Pattern1FloatingGreen { get; set; }
@@ -292,9 +242,5 @@ namespace VHelper
         public bool Pattern8Lead { get; set; }
         public bool Pattern8CNA { get; set; }
         public bool Pattern8VehPedPermissive { get; set; }
-        public int TSPCoordinationMinGreen { get; set; }
-        public int TSPCoordinationRecoveryMinGreen { get; set; }
-        public bool TSPCoordinationPriorityProgression { get; set; }
-        public int TSPFreeMinGreen { get; set; }
     }
 }

@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace VHelper
 {
-    public class RBCPhase
+    public partial class RBCPhase
     {
         public RBCPhase() { }
         public int Number { get; set; }

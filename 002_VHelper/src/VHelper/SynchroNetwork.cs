@@ -4,7 +4,7 @@ namespace VHelper
 {
     internal partial class SynchroNetwork
     {
-        public IEnumerable<SynchroLink> GetOutgoingLinks(string nodeId)
+        public IEnumerable<SynchroLink> GetOutgoingLinks(long nodeId)
         {
             foreach (SynchroLink synchroLink in this.Links.Values)
             {
@@ -15,7 +15,7 @@ namespace VHelper
             }
         }
 
-        public IEnumerable<SynchroLink> GetIncomingLinks(string nodeId)
+        public IEnumerable<SynchroLink> GetIncomingLinks(long nodeId)
         {
             foreach (SynchroLink synchroLink in this.Links.Values)
             {

@@ -34,16 +34,4 @@ namespace VHelper
     }
 
 
-    public class TravelTimeEvalVehClass
-    {
-        public string ARG_TIMEINTERVAL { get; set; }
-        public string ARG_VEHICLECLASS { get; set; }
-        public string OBJECT_ID { get; set; }
-        public long VEHS { get; set; }
-        public double TRAVTM { get; set; }
-        public double DISTTRAV { get; set; }
-    }
-
-
-
 }
