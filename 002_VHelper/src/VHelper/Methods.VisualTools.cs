@@ -662,77 +662,6 @@ namespace VHelper
         public IList<VehicleInputIntervalBrowserRow> Intervals { get; set; }
     }
 
-    public sealed class VehicleInputIntervalBrowserRow
-    {
-        public string InputID { get; set; }
-        public int InputSortNumber { get; set; }
-        public int Number { get; set; }
-        public VehicleInput Input { get; set; }
-        public string TimeInterval { get; set; }
-        public string CompositionDisplay { get; set; }
-
-        /// <summary>
-        /// These pass-through properties read Input on every access, so they reflect later changes
-        /// to it and throw if Input is null.
-        /// </summary>
-        public bool Cont => Input.Cont;
-        public float Volume => Input.Volume;
-        public string VolType => Input.VolType;
-        public float StartTime => Input.StartTime;
-    }
-
-    public class VehicleOverlapSignalGroup
-    {
-        public List<int> DelayEnable { get; set; }
-        public int DelayGreen { get; set; }
-        public int ID { get; set; }
-        public List<int> Parents { get; set; }
-        public int RedClearance { get; set; }
-        public List<object> TrailEnable { get; set; }
-        public int TrailGreen { get; set; }
-        public int Yellow { get; set; }
-    }
-
-    public class VehicleSignalGroup
-    {
-        public int Amber { get; set; }
-        public int CoordPriorityMinGreen { get; set; }
-        public int CoordRecoveryMinGreen { get; set; }
-        public bool DualEntry { get; set; }
-        public int FreeRunPriorityMinGreen { get; set; }
-        public int ID { get; set; }
-        public int MaxGreen1 { get; set; }
-        public int MaxGreen2 { get; set; }
-        public int MaxGreen3 { get; set; }
-        public bool MaxRecall { get; set; }
-        public int MinGreen { get; set; }
-        public bool MinRecall { get; set; }
-        public string Name { get; set; }
-        public int RedClearance { get; set; }
-        public bool StartUp { get; set; }
-        public int VehExtension { get; set; }
-        public int Yellow { get; set; }
-    }
-
-    public class VehicleSignalGroupsInPattern
-    {
-        public bool Coordinated { get; set; }
-        public int ForceOff { get; set; }
-        public bool InhibitMaxGreen { get; set; }
-        public bool Lead { get; set; }
-        public bool MaxRecall { get; set; }
-        public bool MinRecall { get; set; }
-        public int OverridingMaxGreen { get; set; }
-        public int OverridingMinGreen { get; set; }
-        public int OverridingVehExtension { get; set; }
-        public int PermissivePeriodEnd { get; set; }
-        public int PermissivePeriodStart { get; set; }
-        public int Split { get; set; }
-        public bool UseMaxGreen2 { get; set; }
-        public bool UseMaxGreen3 { get; set; }
-        public int VehicleSignalGroup { get; set; }
-    }
-
     public sealed class VehicleTypeRow : UsageRowBase
     {
         public int UsedBy { get; set; }
@@ -780,24 +709,4 @@ namespace VHelper
         }
     }
 
-    internal sealed class VissimNetworkTemplate
-    {
-        /// <summary>
-        /// Path.GetFullPath resolves a relative path against the current working directory at
-        /// construction time, so later changes to that directory do not affect the stored path. An
-        /// invalid path throws here.
-        /// </summary>
-        internal VissimNetworkTemplate(int version, string path)
-        {
-            Version = version;
-            FilePath = Path.GetFullPath(path);
-        }
-
-        public int Version { get; }
-        /// <summary>
-        /// The invariant culture keeps the version text the same under every locale.
-        /// </summary>
-        public string DisplayName => Version.ToString(CultureInfo.InvariantCulture);
-        public string FilePath { get; }
-    }
 }

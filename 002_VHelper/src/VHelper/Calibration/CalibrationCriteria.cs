@@ -324,11 +324,7 @@ namespace VHelper.Calibration
                 IsAbsolute = b.IsAbsolute,
             }).ToList();
             // A null rule list becomes an empty list in the clone.
-            clone.LocationRules = (LocationRules ?? new List<CalibrationLocationRule>()).Select(r => new CalibrationLocationRule
-            {
-                AreaType = r.AreaType, RoadClass = r.RoadClass, Measure = r.Measure,
-                BothDirections = r.BothDirections, Vissim = r.Vissim,
-            }).ToList();
+            clone.LocationRules = (LocationRules ?? new List<CalibrationLocationRule>()).Select(r => r.Clone()).ToList();
             return clone;
         }
 

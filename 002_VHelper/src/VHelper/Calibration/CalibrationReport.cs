@@ -746,6 +746,19 @@ namespace VHelper.Calibration
                 return null;
             }
         }
+
+        /// <summary>
+        /// A path without a check has no data to judge, so it is undecided.
+        /// </summary>
+        private static bool PathUndecided(CalibrationVariationPath path)
+        {
+            return path.Check == null;
+        }
+
+        private static bool PathMet(CalibrationVariationPath path)
+        {
+            return path.Check.MeetsAll;
+        }
     }
 
     public sealed class CalibrationVariationRun
