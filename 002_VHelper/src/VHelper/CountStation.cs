@@ -31,6 +31,35 @@ namespace VHelper
             // is null or no interval starts then, and later duplicates are ignored.
             return Counts?.FirstOrDefault(c => c.StartTime == startTime)?.Count;
         }
+
+        /// <summary>
+        /// A station is shown, and may be matched, only once it has been placed on a link.
+        /// </summary>
+        internal static bool IsVisibleCountStation(CountStation station)
+        {
+            return station != null && station.LinkId > 0;
+        }
+
+        /// <summary>
+        /// The position of the link among the station's links: 0 for its own link, -1 otherwise.
+        /// </summary>
+        internal int FindLinkIndex(long linkId)
+        {
+            return LinkId == linkId ? 0 : -1;
+        }
+
+        /// <summary>
+        /// True when the link sequence, walked backwards from its last link, reaches each earlier
+        /// link as the adjacent link of the one after it, and ends on this station's link.
+        /// </summary>
+        internal bool ReverseLinkSequenceClosedUsingAdjacentLinks(IList<int> linkIds, Func<int, int?> getAdjacentLinkId)
+        {
+            for (int i = linkIds.Count - 1; i > 0; i--)
+            {
+                if (getAdjacentLinkId(linkIds[i]) != linkIds[i - 1]) return false;
+            }
+            return linkIds.Count > 0 && linkIds[0] == LinkId;
+        }
     }
 
     public sealed class CountStationCount
@@ -49,6 +78,11 @@ namespace VHelper
 
         [XmlAttribute]
         public string Values { get; set; }
+
+        /// <summary>
+        /// The length of one count interval in minutes.
+        /// </summary>
+        internal int Step => IntervalMinutes;
 
         /// <summary>
         /// Null unless Date is exactly yyyy-MM-dd, so callers must handle a date that does not
