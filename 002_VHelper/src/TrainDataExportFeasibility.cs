@@ -36,7 +36,7 @@ public sealed class SegmentPoint
 /// Mutable record of one route path: its key, entry and exit labels, start and end time and
 /// distance, optional overrides, retained path IDs and a speed profile.
 /// </summary>
-public sealed class PathRecord
+public sealed partial class PathRecord
 {
     /// <summary>
     /// Uses ordinal comparison, so keys that differ only in case or culture stay distinct.
@@ -97,7 +97,7 @@ public sealed class PathRecord
     public string SpeedProfileDisplay => string.Join(RuntimeGuard.Lookup(1924560001), GetSpeedProfile().Select(item => $"{item.Key}:{item.Value:0.###########}"));
 }
 
-public static class RoadGeometry2
+public static partial class RoadGeometry2
 {
     /// <summary>
     /// Keeps the profile order, so canvas point i belongs to profile[i], which is the index

@@ -114,14 +114,6 @@ namespace VHelper
         NumbersSpacesAndCommas
     }
 
-    internal enum NetworkODMETargetKind
-    {
-        Turn,
-        Link,
-        Origin,
-        Destination
-    }
-
     public enum ParkingLotType : byte
     {
         ABSTRACTPARKINGLOT,
@@ -177,7 +169,11 @@ namespace VHelper
     public enum VolumeBandwidthMode
     {
         Calculated,
-        Difference
+        Difference,
+        BandwidthOnly,
+        VolumeBandwidth,
+        Grid,
+        Standard
     }
 
     public enum WholeLinkCountingMode
