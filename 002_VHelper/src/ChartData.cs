@@ -1,0 +1,41 @@
+/*
+ * The kind of network object a map layer draws (render options, layer builders, issue targets).
+ */
+public enum ChartData
+{
+    Link,
+    LinkConnector,
+    LinkEnd,
+    Node,
+    Zone,
+    Section,
+    VehicleType,
+    VehicleInput,
+    VehicleInputFlow,
+    VehicleInputFlowPath,
+    RoutingDecision,
+    RouteDecision,
+    RouteSegment,
+    RouteEndMarker,
+    SignalHead,
+    StopSign,
+    PriorityRule,
+    PriorityRuleConflict,
+    ConflictMarker,
+    ConflictArea,
+    Conflict,
+    Detector,
+    DataCollectionPoint,
+    QueueCounter,
+    TravelTimeMeasurement,
+    TravelTimeSection,
+    TravelTimeStart,
+    TravelTimeEnd,
+    ReducedSpeedArea,
+    DesiredSpeedDecisions,
+    VehicleAttributeDecision,
+    VehicleAttributeDecisions,
+    BusStop,
+    ActiveBusStop,
+    ParkingLot
+}
