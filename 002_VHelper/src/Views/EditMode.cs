@@ -1,0 +1,13 @@
+/*
+ * What the map view is editing: nothing, nodes, sections or obstacles.
+ */
+namespace Views
+{
+    public enum EditMode
+    {
+        None,
+        Node,
+        Section,
+        Obstacle
+    }
+}
