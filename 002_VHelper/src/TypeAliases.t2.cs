@@ -11,3 +11,13 @@ global using LaneItem = TimeWindowSettings;
 global using PassByComboVolume = VehicleVolumes;
 // The 4x16 slot matrix owned by a SlotTable; InternalSolverOptions, SaveDataReader and PatternLayout read its Slots and Owner.
 global using SlotGrid = VHelper.SlotGrid;
+// The diagram kind the map builds: NetworkMapView.7 and NetworkView pass it straight to VISSIMVisualBuilder.CreateMainVisual's DiagramType parameter.
+global using ViewOptions = DiagramType;
+// The 8-entry occupancy/reservation/limit table: SaveDataReader.ReadRelayRecords fills its Occupancy and Reservations lists, as VHelper.SignalGrid holds them.
+global using SignalGrid = VHelper.SignalGrid;
+// The routing-decision type (Static, Partial, Parking): VISSIMNetwork_Related_Objects compares RoutingType with it, which NetworkReport compares with CorridorEditor.ParkingKind.
+global using IssueCategory = CorridorEditor.ParkingKind;
+// One link-evaluation row (SimRun, LinkID, LaneID, SegStartDistance, SegLength, StartTime, Density, Volume, Speed?): the same fields LaneSampleRecord holds.
+global using LinkEvalResult = LaneSampleRecord;
+// A badge tone (Neutral, Good, Warning, Problem, Muted): BadgeColumn.2's ToneOf returns the members of Views.StatusLevel.
+global using StatusTone = Views.StatusLevel;
