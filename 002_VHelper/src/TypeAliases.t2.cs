@@ -21,3 +21,7 @@ global using IssueCategory = CorridorEditor.ParkingKind;
 global using LinkEvalResult = LaneSampleRecord;
 // A badge tone (Neutral, Good, Warning, Problem, Muted): BadgeColumn.2's ToneOf returns the members of Views.StatusLevel.
 global using StatusTone = Views.StatusLevel;
+// The eight block-52 channel records (times, durations, masks, IDs): BinaryTableReader.ReadAbnTable fills SignalPlanData from the same offsets SaveDataReader.ReadChannelSets reads into SignalTimingBuffers.
+global using SignalPlanData = SignalTimingBuffers;
+// The diagram kind VISSIMVisualBuilder.cs switches on: the same ten members as DiagramType.
+global using DiagramKind = DiagramType;
