@@ -1,0 +1,22 @@
+/*
+ * An item paired with its position in a sequence (what Select((item, index) => ...) yields for the
+ * corridor window's zone lookups): cfv() is the item, cfw() its index.
+ */
+namespace CorridorEditor
+{
+    internal sealed class IndexedSegment<TItem, TIndex>
+    {
+        private readonly TItem item;
+        private readonly TIndex index;
+
+        internal IndexedSegment(TItem item, TIndex index)
+        {
+            this.item = item;
+            this.index = index;
+        }
+
+        internal TItem cfv() => item;
+
+        internal TIndex cfw() => index;
+    }
+}
