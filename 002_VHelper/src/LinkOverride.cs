@@ -2,7 +2,7 @@
  * Per-segment calibration of the freeway flow model: factors applied to demand and to capacity.
  * Both start at 1, which leaves the segment as computed.
  */
-internal sealed class LinkOverride
+public sealed class LinkOverride
 {
     private double demandFactor = 1.0;
     private double capacityFactor = 1.0;
