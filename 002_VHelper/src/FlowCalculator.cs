@@ -125,7 +125,7 @@ public static class FlowCalculator
         foreach (LinkBehaviorType linkBehavior in network.LinkBehaviorTypes.Values)
         {
             int id = linkBehavior.ID;
-            if (!network.DrivingBehaviorTypes.TryGetValue(linkBehavior.GetDrivingBehaviorId(), out VISSIMDrivingBehavior behavior) || behavior == null)
+            if (!network.DrivingBehaviorTypes.TryGetValue(linkBehavior.GetPosition(), out VISSIMDrivingBehavior behavior) || behavior == null)
             {
                 continue;
             }

@@ -22,6 +22,8 @@ public sealed class Item : UsageRowBase
         return children;
     }
 
+    public IReadOnlyList<ColorEntry> Distrib => Children();
+
     public void SetChildren(IReadOnlyList<ColorEntry> value)
     {
         children = value;

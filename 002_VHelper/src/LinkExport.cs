@@ -29,9 +29,9 @@ public sealed partial class LinkExport
             Number = number,
             ID = definition.ID,
             Name = definition.Name,
-            Description = DescribeDrivingBehavior(definition.GetDrivingBehaviorId(), context.Network)
+            Description = DescribeDrivingBehavior(definition.GetPosition(), context.Network)
         };
-        export.SetConnections(definition.GetVehicleClassEntries().OrderBy(pair => OrderFilters.Instance.GetOrderKey(pair)).Select((pair, index) => context.CreateRecord(pair, index)).ToList());
+        export.SetConnections(definition.GetShares().OrderBy(pair => OrderFilters.Instance.GetOrderKey(pair)).Select((pair, index) => context.CreateRecord(pair, index)).ToList());
         return export;
     }
 

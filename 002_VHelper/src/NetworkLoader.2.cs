@@ -316,7 +316,7 @@ internal static partial class NetworkLoader
                             }
                             else if (key == StringTable.Lookup(114517972))
                             {
-                                linkBehavior.SetDrivingBehaviorId(Convert.ToInt32(tokens[2]));
+                                linkBehavior.SetPosition(Convert.ToInt32(tokens[2]));
                             }
                             break;
 

@@ -183,7 +183,7 @@ internal sealed partial class OsmFileSource
         // reading from the newest one, since IndexGeometry lets later readings replace earlier
         // ones.
         cache.IndexGeometry(network, rect, loadedSources
-            .OrderBy(source => source.Timestamp)
+            .OrderBy(source => source.CreatedUtc)
             .Select<CompressedPackage, Func<IEnumerable<OsmGeo>>>(source => () => ReadSource(source)));
 
         // With throwIfEmpty false an empty index is returned, on which AreConflicting always

@@ -14,10 +14,10 @@ internal sealed class OsmGeoSource
     /// </summary>
     public static IEnumerable<OsmGeo> ReadGeos(OsmDataFile data)
     {
-        using (Stream stream = data.OpenStream())
+        using (Stream stream = data.OpenPayloadStream())
         {
             OsmStreamSource source;
-            if (data.Format == ResourceStrings.Get(752163668))
+            if (data.ContentType == ResourceStrings.Get(752163668))
             {
                 source = new PBFOsmStreamSource(stream);
             }

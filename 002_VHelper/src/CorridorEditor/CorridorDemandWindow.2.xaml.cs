@@ -46,7 +46,7 @@ namespace CorridorEditor
             VehicleClasses.Clear();
             if (network?.VehicleClasses != null)
             {
-                foreach (VehicleClass2 item in network.VehicleClasses.Values.Where(itemX => itemX != null).OrderBy(itemX => itemX.Id))
+                foreach (VehicleClass2 item in network.VehicleClasses.Values.Where(itemX => itemX != null).OrderBy(itemX => itemX.ID))
                 {
                     VehicleClasses.Add(item);
                 }

@@ -101,7 +101,7 @@ namespace CorridorEditor
         public void SetCurrentTarget(NetworkObjectKind kind)
         {
             BuildItems();
-            this.OnSelectionChanged(displayItems.FirstOrDefault(x => (x.Kind == kind)));
+            this.OnSelectionChanged(displayItems.FirstOrDefault(x => (x.Type == kind)));
         }
 
         public void ResetItems()
@@ -280,7 +280,7 @@ namespace CorridorEditor
                 return false;
             }
 
-            DisplayItem node_tab = displayItems.FirstOrDefault(x => (x.Kind == NetworkObjectKind.LinkConnectors));
+            DisplayItem node_tab = displayItems.FirstOrDefault(x => (x.Type == NetworkObjectKind.LinkConnectors));
             if ((node_tab == null))
             {
                 return false;
@@ -332,7 +332,7 @@ namespace CorridorEditor
                 return false;
             }
 
-            DisplayItem target_tab_item = displayItems.FirstOrDefault(x => (x.Kind == target_tab));
+            DisplayItem target_tab_item = displayItems.FirstOrDefault(x => (x.Type == target_tab));
             if ((target_tab_item == null))
             {
                 return false;
@@ -461,7 +461,7 @@ namespace CorridorEditor
                 return false;
             }
 
-            DisplayItem decisions_tab = displayItems.FirstOrDefault(x => (x.Kind == NetworkObjectKind.RoutingDecisions));
+            DisplayItem decisions_tab = displayItems.FirstOrDefault(x => (x.Type == NetworkObjectKind.RoutingDecisions));
             if ((decisions_tab == null))
             {
                 return false;

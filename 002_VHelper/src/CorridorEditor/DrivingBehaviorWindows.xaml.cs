@@ -1212,7 +1212,7 @@ namespace CorridorEditor
         private SpeedDistributionRow CreateSpeedRow(KeyValuePair<int, SpeedProfile> pair, int index) => SpeedDistributionRow.Create(index + 1, pair.Value, this.network.SpeedUnit);
         private PathSummary CreateModelDistributionRow(KeyValuePair<int, Model2D3DDistribution> pair, int index) => PathSummary.Create(index + 1, pair.Value, (IDictionary<int, NamedGroup>)this.network.Models2D3D);
         private VehicleTypeRow CreateVehicleTypeRow(VISSIMVehicleType vehicleType, int index) => VehicleTypeRow.Create(index + 1, vehicleType, this.network);
-        private VehicleClassRow CreateVehicleClassRow(KeyValuePair<int, VehicleClass2> pair, int index) => VehicleClassRow.Create(index + 1, pair.Value, this.network);
+        private VehicleClassRow CreateVehicleClassRow(KeyValuePair<int, VehicleClass2> pair, int index) => VehicleClassRow.CreateFromComposition(index + 1, pair.Value, this.network);
         private LinkExport CreateLinkBehaviorRow(KeyValuePair<int, LinkBehaviorType> pair, int index) => LinkExport.CreateFromDefinition(index + 1, pair.Value, this.network);
     }
 }

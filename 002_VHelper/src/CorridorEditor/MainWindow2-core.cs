@@ -396,7 +396,7 @@ namespace CorridorEditor {
             var list = context.corridors.Where(CachedDelegates.Instance.nqb).ToList();
             foreach (CorridorItem item in list) {
                 if (Properties.Settings.Default.Logging) {
-                    DiagnosticReporter.AppLog.Error(item.tue(), StringTable.Lookup(114360387) + item.ccf());
+                    DiagnosticReporter.AppLog.Error(item.GetError(), StringTable.Lookup(114360387) + item.GetPath());
                 }
             }
 

@@ -200,14 +200,14 @@ namespace CorridorEditor
                 if (lastCorridor != null && this.window.networkProvider.vyk() != null)
                 {
                     report(StringTable.Lookup(114369212));
-                    this.window.networkProvider.vyk().VISSIMEval.OutputDirectory = lastCorridor.ccg();
+                    this.window.networkProvider.vyk().VISSIMEval.OutputDirectory = lastCorridor.GetMessage();
                     this.window.exportPanel.vvw();
                     this.window.nja();
                 }
                 return Task.CompletedTask;
             }
             internal bool MatchesCorridor(CorridorItem item) {
-                return item.ccg() != null && MainWindow2.nih(item.ccf(), this.window.CurrentFilePath);
+                return item.GetMessage() != null && MainWindow2.nih(item.GetPath(), this.window.CurrentFilePath);
             }
         }
         private sealed class CorridorUpdateContext
