@@ -393,8 +393,8 @@ internal sealed partial class RouteBuilder3
         {
             // Does nothing without an IProgress. Every value comes from the last file, with an
             // empty name and zeros when there are no files. E.g. three files weighing 5, 8 and 2
-            // give segment count 3, first index 3, and last index and offset 2, while length is
-            // always 100.
+            // give file index 3, file count 3, and record index and record count 2, while the
+            // percent is always 100.
             int last = this.fileNames.Count - 1;
             IProgress<PathDescriptor> reporter = this.progress;
             if (reporter != null)
@@ -402,11 +402,11 @@ internal sealed partial class RouteBuilder3
                 PathDescriptor descriptor = new PathDescriptor();
                 descriptor.PathType = this.pathType;
                 descriptor.FileName = ((last < 0) ? string.Empty : System.IO.Path.GetFileName(this.fileNames[last]));
-                descriptor.SetSegmentCount(this.fileNames.Count);
-                descriptor.SetFirstIndex(this.fileNames.Count);
-                descriptor.SetLastIndex((last < 0) ? 0 : this.sizes[last]);
-                descriptor.SetOffset((last < 0) ? 0 : this.sizes[last]);
-                descriptor.SetLength(100);
+                descriptor.FileIndex = this.fileNames.Count;
+                descriptor.FileCount = this.fileNames.Count;
+                descriptor.RecordIndex = (last < 0) ? 0 : this.sizes[last];
+                descriptor.RecordCount = (last < 0) ? 0 : this.sizes[last];
+                descriptor.Percent = 100;
                 reporter.Report(descriptor);
             }
         }

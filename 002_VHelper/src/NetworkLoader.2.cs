@@ -651,7 +651,7 @@ internal static partial class NetworkLoader
                             }
                             else if (key == StringTable.Lookup(114517544))
                             {
-                                speedArea.GetLaneMap().Add(Convert.ToInt32(tokens[1]), Convert.ToInt32(tokens[3]));
+                                speedArea.GetVehicleClassCounts().Add(Convert.ToInt32(tokens[1]), Convert.ToInt32(tokens[3]));
                             }
                             else if (key == StringTable.Lookup(114514167))
                             {

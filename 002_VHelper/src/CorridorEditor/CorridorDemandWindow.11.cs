@@ -405,7 +405,7 @@ namespace CorridorEditor
 
             internal bool Matches(SegmentRecord a)
             {
-                return a != null && a.LinkID == linkId && a.GetLaneMap() != null && a.GetLaneMap().Count > 0;
+                return a != null && a.LinkID == linkId && a.GetVehicleClassCounts() != null && a.GetVehicleClassCounts().Count > 0;
             }
 
             internal bool Matches(KeyValuePair<int?, int> a)

@@ -114,9 +114,9 @@ namespace CorridorEditor
 			if (!invalid)
 			{
 				List<KeyValuePair<int?, int>> entries;
-				foreach (SegmentRecord segment in network.RSAs.Values.Where((SegmentRecord item) => item != null && item.LinkID == linkId && item.DistanceOnLink >= 0.0).OrderBy((SegmentRecord item) => item.DistanceOnLink).ThenBy((SegmentRecord item) => item.ID))
+				foreach (SegmentRecord segment in network.RSAs.Values.Where((SegmentRecord item) => item != null && item.LinkID == linkId && item.Position >= 0.0).OrderBy((SegmentRecord item) => item.Position).ThenBy((SegmentRecord item) => item.ID))
 				{
-					entries = segment.GetLaneMap().Select((KeyValuePair<int, int> item) => new KeyValuePair<int?, int>(new int?(item.Key), item.Value)).Where((KeyValuePair<int?, int> item) => item.Key != null && item.Value != 0 && network.VehicleClasses != null && network.VehicleClasses.ContainsKey(item.Key.Value)).ToList<KeyValuePair<int?, int>>();
+					entries = segment.GetVehicleClassCounts().Select((KeyValuePair<int, int> item) => new KeyValuePair<int?, int>(new int?(item.Key), item.Value)).Where((KeyValuePair<int?, int> item) => item.Key != null && item.Value != 0 && network.VehicleClasses != null && network.VehicleClasses.ContainsKey(item.Key.Value)).ToList<KeyValuePair<int?, int>>();
 					bool noEntries = entries.Count == 0;
 					if (!noEntries)
 					{

@@ -304,7 +304,7 @@ namespace CorridorEditor
                     text = speedArea == null ? string.Empty : string.Join(separator, new object[]
                     {
                         speedArea.ID, speedArea.Name, speedArea.LinkID, speedArea.LaneID, speedArea.Position, speedArea.Length,
-                        speedArea.LaneMapKeysText, speedArea.StartTime, speedArea.EndTime, speedArea.EndTimeText
+                        speedArea.VehicleClassesDisplay, speedArea.StartTime, speedArea.EndTime, speedArea.EndTimeDisplay
                     });
                     break;
                 case NetworkObjectKind.SignalHeads:
