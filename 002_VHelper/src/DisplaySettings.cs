@@ -606,6 +606,10 @@ internal sealed partial class DisplaySettings
 		return this.legendEntries[item];
 	}
 
+	public abo GetStyleSettings(LegendItem item) => GetLegendEntry(item);
+
+	public abo GetLegendSettings(LegendItem item) => GetLegendEntry(item);
+
 	/// <summary>
 	/// Copies the node-related values into a new NodeDisplaySettings and takes the label from the
 	/// caller instead of from NodeDiagramLabel. The show-labels and show-legend flags come from the

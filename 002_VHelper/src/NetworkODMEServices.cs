@@ -43,6 +43,8 @@ internal sealed class LinkStyle
         return isVisible;
     }
 
+    public bool IsLabelVisible() => IsVisible();
+
     public bool IsDashed()
     {
         return isDashed;

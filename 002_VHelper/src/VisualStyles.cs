@@ -409,12 +409,12 @@ internal static partial class VisualStyles
         {
             // The target becomes null when labels are hidden for this item in the current context,
             // or when the drawable is not a T. Either way nothing is drawn.
-            T target = builder.GetCurrentContext().GetLegendState(item).IsLabelVisible() ? drawable as T : null;
+            T target = builder.GetCurrentContext().GetLegendEntry(item).IsLabelVisible() ? drawable as T : null;
             if (target != null)
             {
                 // The label uses the item's key and swatch colour, the context's label colour, and
                 // the sample's position, link and distance.
-                builder.DrawConflictLabel(visual, textSelector(target), item.Key, item.GetColor(), builder.GetCurrentContext().GetLegendState(item).LabelColor, sample.Position, sample.Link, sample.Distance, isBold);
+                builder.DrawConflictLabel(visual, textSelector(target), item.Key, item.GetColor(), builder.GetCurrentContext().GetLegendEntry(item).LabelColor, sample.Position, sample.Link, sample.Distance, isBold);
             }
         };
     }
@@ -425,7 +425,7 @@ internal static partial class VisualStyles
     /// </summary>
     private static void DrawNumberedLaneLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample)
     {
-        if (!builder.GetCurrentContext().GetLegendState(item).IsLabelVisible())
+        if (!builder.GetCurrentContext().GetLegendEntry(item).IsLabelVisible())
         {
             return;
         }
@@ -439,7 +439,7 @@ internal static partial class VisualStyles
             // change with the user's locale. The distance comes from the element itself instead of
             // from sample.Distance. The explicit cast throws InvalidCastException if a lane
             // reference does not also implement ILinkPosition.
-            builder.DrawLaneLabel(visual, numbered.Number.ToString(CultureInfo.InvariantCulture), item.Key, item.GetColor(), builder.GetCurrentContext().GetLegendState(item).LabelColor, sample.Position, sample.Link, ((ILinkPosition)lane).GetDistance(), lane.GetLaneNumber(), false);
+            builder.DrawLaneLabel(visual, numbered.Number.ToString(CultureInfo.InvariantCulture), item.Key, item.GetColor(), builder.GetCurrentContext().GetLegendEntry(item).LabelColor, sample.Position, sample.Link, ((ILinkPosition)lane).GetDistance(), lane.GetLaneNumber(), false);
         }
     }
 
@@ -468,7 +468,7 @@ internal static partial class VisualStyles
             // Any other conflict type borrows the pen from the detector style's legend state, so
             // changing the detector pen also changes these conflicts.
             default:
-                return settings.GetLegendState(DetectorStyle).GetPen();
+                return settings.GetLegendEntry(DetectorStyle).GetPen();
         }
     }
 

@@ -547,10 +547,10 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
         if (dataSaver == null)
         {
             dataSaver = new DataSaver { Owner = this };
-            dataSaver.Subscribe(new EventHandler(OnDataSaved));
-            dataSaver.Subscribe(new EventHandler<LinkEventArgs>(OnLinkSelected));
+            dataSaver.AddConflictSelected(new EventHandler(OnDataSaved));
+            dataSaver.AddConflictDoubleClicked(new EventHandler<LinkEventArgs>(OnLinkSelected));
         }
-        dataSaver.SetNetwork(networkProvider.GetNetwork());
+        dataSaver.ChangeNetwork(networkProvider.GetNetwork());
         if (!dataSaver.IsVisible)
         {
             dataSaver.Show();

@@ -84,8 +84,8 @@ namespace CorridorEditor
                 RaisePropertyChanged(StringTable.Lookup(114367705));
             }
         }
-        public bool IsVolumeBandwidthOverlayVisible => eventLogger.IsOverlayShown(OverlayKind.VolumeBandwidth);
-        public bool IsQueueZonesOverlayVisible => eventLogger.IsOverlayShown(OverlayKind.QueueZones);
+        public bool IsVolumeBandwidthOverlayVisible => eventLogger.HasKind(OverlayKind.VolumeBandwidth);
+        public bool IsQueueZonesOverlayVisible => eventLogger.HasKind(OverlayKind.QueueZones);
 
         public string VolumeBandwidthStatusText
         {
