@@ -966,9 +966,9 @@ internal static partial class NetworkLoader
                                         {
                                             break;
                                         }
-                                        if (!timeDistribution.GetValueMap().ContainsKey(value))
+                                        if (!timeDistribution.GetValues().ContainsKey(value))
                                         {
-                                            timeDistribution.GetValueMap().Add(value, share);
+                                            timeDistribution.GetValues().Add(value, share);
                                         }
                                     }
                                 }

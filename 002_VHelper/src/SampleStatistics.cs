@@ -28,7 +28,7 @@ public sealed class SampleStatistics
 
     public static SampleStatistics Create(int index, TimeDistribution curve)
     {
-        var distributionPoints = curve.GetDistributionPoints()
+        var distributionPoints = curve.GetValues()
             .OrderBy(static p => p.Key)
             .Select((p, i) => new PointRecord { X = p.Key, Y = p.Value })
             .ToList();

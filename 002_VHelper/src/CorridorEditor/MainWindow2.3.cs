@@ -298,7 +298,7 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
                 // Configure simulations for calibration
                 vissimCom.UseMaxSimSpeed = true;
 
-                int runs = retryPolicy.GetIterations();
+                int runs = retryPolicy.Scale();
                 vissimCom.NumRuns = runs;
 
                 vissimCom.RandSeed = 1;
