@@ -615,8 +615,8 @@ private static HashSet<long> CollectPathLinkIds(VHelper.VISSIMNetwork network, C
             isRefreshing = true;
             try
             {
-                ReplaceItems(AvailableStreetLightODDayTypes, DistinctZoneIds(records.Select(pii => pii.DayType)));
-                ReplaceItems(AvailableStreetLightODDayParts, DistinctZoneIds(records.Select(pii => pii.DayPart)));
+                ReplaceItems(AvailableStreetLightODDayTypes, DistinctZoneIds(records.Select(pii => pii.Unit())));
+                ReplaceItems(AvailableStreetLightODDayParts, DistinctZoneIds(records.Select(pii => pii.Description())));
 
                 if (string.IsNullOrWhiteSpace(SelectedStreetLightODDayType) || !ContainsId(AvailableStreetLightODDayTypes, SelectedStreetLightODDayType))
                     SelectedStreetLightODDayType = AvailableStreetLightODDayTypes.FirstOrDefault();
