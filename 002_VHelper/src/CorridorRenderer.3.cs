@@ -24,10 +24,10 @@ public sealed partial class CorridorRenderer {
     }
     private static readonly Typeface LabelTypeface = new Typeface(StringTable.Lookup(114319220));
     private VISSIMNetwork GetNetwork() {
-        return renderContext.gzh();
+        return renderContext.GetNetwork();
     }
     private DrawingVisual GetVisual() {
-        return renderContext.ust();
+        return renderContext.GetVisual();
     }
     private VHelperFile GetFile() {
         return renderContext.VHelperFile;
@@ -92,7 +92,7 @@ public sealed partial class CorridorRenderer {
         }
 
         bool multiplePaths = corridor.Paths.Count(DelegateCache.CachedFreewayPathFilter ?? (DelegateCache.CachedFreewayPathFilter = new Func<FreewayPathDefinition, bool>(DelegateCache.Instance.FilterFreewayPath))) > 1;
-        de.cag(GetVisual(), renderContext.usu(), pathOrientation, diagramLen, multiplePaths, mainPathOffset, arterialPathOffset, arterialOrientation);
+        de.cag(GetVisual(), renderContext.GetScale(), pathOrientation, diagramLen, multiplePaths, mainPathOffset, arterialPathOffset, arterialOrientation);
         DrawMovements(movements, length, diagramLen, pathOrientation);
         if (routeNodes != null) {
             DrawRouteNodeLabels(corridor, routeNodes, segments, movements, length, diagramLen, pathOrientation);
@@ -726,11 +726,11 @@ public sealed partial class CorridorRenderer {
             center = OffsetPoint(center, length, diagramLen, pathOrientation, movement.GetEndOffset());
             FormattedText idText = new FormattedText(
                 movement.GetNode() == null ? movement.GetNodeId().ToString(CultureInfo.InvariantCulture).TrimStart('-') : movement.GetNode().NodeId.ToString(CultureInfo.InvariantCulture),
-                CultureInfo.InvariantCulture, FlowDirection.LeftToRight, LabelTypeface, 10d, Brushes.Black, renderContext.usu());
+                CultureInfo.InvariantCulture, FlowDirection.LeftToRight, LabelTypeface, 10d, Brushes.Black, renderContext.GetScale());
             double radius = Math.Max(7d, Math.Sqrt(idText.Width * idText.Width + idText.Height * idText.Height) / 2d + 3d);
-            DrawingVisual turnVisual = movement.GetNode() == null ? null : TurnPathFactory.CreateTurnVisual(movement.GetNode(), renderContext.VHelperFile.WorkingPeriodStartTime, center, renderContext.usu(), LabelTypeface, CreateNodeDiagramOptions(), radius);
+            DrawingVisual turnVisual = movement.GetNode() == null ? null : TurnPathFactory.CreateTurnVisual(movement.GetNode(), renderContext.VHelperFile.WorkingPeriodStartTime, center, renderContext.GetScale(), LabelTypeface, CreateNodeDiagramOptions(), radius);
             Rect turnBounds = turnVisual?.DescendantBounds ?? Rect.Empty;
-            FormattedText labelText = new FormattedText(movement.Label, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, LabelTypeface, 12d, Brushes.Black, renderContext.usu());
+            FormattedText labelText = new FormattedText(movement.Label, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, LabelTypeface, 12d, Brushes.Black, renderContext.GetScale());
             Point labelPosition = GetLabelPosition(center, labelText, pathOrientation, index, movement.GetTurnSides().Count > 0, turnBounds, radius);
             Rect labelBox = new Rect(labelPosition, new Size(labelText.Width, labelText.Height));
             bool horizontal = pathOrientation == StringTable.Lookup(114319184) || pathOrientation == StringTable.Lookup(114315396);
@@ -812,7 +812,7 @@ public sealed partial class CorridorRenderer {
         double previous = 0d;
         double previousRadius = 0d;
         foreach (MovementEntry movement in movements) {
-            FormattedText text = new FormattedText(Math.Abs(movement.GetNodeId()).ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture, FlowDirection.LeftToRight, LabelTypeface, 10d, Brushes.Black, renderContext.usu());
+            FormattedText text = new FormattedText(Math.Abs(movement.GetNodeId()).ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture, FlowDirection.LeftToRight, LabelTypeface, 10d, Brushes.Black, renderContext.GetScale());
             double radius = Math.Max(7d, Math.Sqrt(text.Width * text.Width + text.Height * text.Height) / 2d + 3d);
             double minimum = previousRadius == 0d ? radius + 12d : previous + Math.Max(80d, previousRadius + radius + 24d);
             double position = Math.Max(movement.GetStartOffset() / length * diagramLen, minimum);

@@ -16,7 +16,7 @@ internal sealed class LinkLabelPlacer
 
     internal void PlaceLabels(bool option)
     {
-        List<LinkRecord> records = new LabelBuilder(context.gzh(), context.VHelperFile).jqp(option);
+        List<LinkRecord> records = new LabelBuilder(context.GetNetwork(), context.VHelperFile).jqp(option);
         Dictionary<string, int> duplicateCounts = new Dictionary<string, int>(StringComparer.Ordinal);
         List<Rect> placedBounds = new List<Rect>();
 
@@ -24,7 +24,7 @@ internal sealed class LinkLabelPlacer
             .ThenBy(z => z.kyl)
             .ThenBy(z => z.Id ? long.MaxValue : 0L))
         {
-            bool skip = !TryBuildLeaderLine(context.gzh(), record.vjc(), out LeaderLine line);
+            bool skip = !TryBuildLeaderLine(context.GetNetwork(), record.vjc(), out LeaderLine line);
             if (skip)
             {
                 continue;
@@ -218,7 +218,7 @@ internal sealed class LinkLabelPlacer
             LabelTypeface,
             Math.Max(5.0, radius * 1.35),
             brush,
-            context.usu());
+            context.GetScale());
         return text;
     }
 
@@ -273,7 +273,7 @@ internal sealed class LinkLabelPlacer
             LabelTypeface,
             Math.Max(3.5, line.tzf() * 1.15),
             textBrush,
-            context.usu());
+            context.GetScale());
         labelText.TextAlignment = TextAlignment.Center;
         FormattedText zoneText = CreateZoneText(record.vjc(), line.tzf(), lineBrush);
         Rect zoneBounds = GetZoneTextBounds(zoneText, line);
@@ -288,6 +288,6 @@ internal sealed class LinkLabelPlacer
         }
         visual.SetValue(FrameworkElement.TagProperty, new CorridorPlacement(record.lbw(), record.vjc(), line.dii()));
         visual.Drawing.Freeze();
-        context.ust().Children.Add(visual);
+        context.GetVisual().Children.Add(visual);
     }
 }

@@ -18,20 +18,20 @@ namespace CorridorEditor
 
             foreach (var pathResult in corridorPathResults ?? Enumerable.Empty<OdmeRampInput>())
             {
-                var pathOutput = pathResult.mqv();
-                var segmentCount = Math.Min(pathOutput.vil().Count, pathResult.vrm().Count);
+                var pathOutput = pathResult.GetPlan();
+                var segmentCount = Math.Min(pathOutput.GetSegments().Count, pathResult.GetChecks().Count);
 
                 for (var i = 0; i < segmentCount; i++)
                 {
-                    var segment = pathOutput.vil()[i];
-                    var segmentBeh = pathResult.vrm()[i];
+                    var segment = pathOutput.GetSegments()[i];
+                    var segmentBeh = pathResult.GetChecks()[i];
 
-                    if (segmentBeh?.ubs() == null || segmentBeh.ubs().Count == 0) continue;
+                    if (segmentBeh?.GetLanes() == null || segmentBeh.GetLanes().Count == 0) continue;
 
-                    var pair = segmentBeh.ubs()[0];
-                    var isXLPath = pathOutput.kyk().PathType == FreewayPathType.ExpressLanes;
+                    var pair = segmentBeh.GetLanes()[0];
+                    var isXLPath = pathOutput.GetEntryPath().PathType == FreewayPathType.ExpressLanes;
                     if (TryFindLinkVolume(network, segment.LinkID, segmentLimit, isXLPath ? VehicleClass.ExpressLane : VehicleClass.All, isXLPath, out var limit))
-                        data.Add(new ElementDifference(pathOutput.kyk().Name, segment.LinkID, StringTable.Lookup(114387907), limit, pair.geu()));
+                        data.Add(new ElementDifference(pathOutput.GetEntryPath().Name, segment.LinkID, StringTable.Lookup(114387907), limit, pair.geu()));
 
                     for (var j = 0; j < segment.RampIDs.Count; j++)
                     {
@@ -46,7 +46,7 @@ namespace CorridorEditor
                         if (!found)
                             found = TryFindLinkVolume(network, rampId, segmentLimit, addLimit, addXL, out limit);
                         if (found)
-                            data.Add(new ElementDifference(pathOutput.kyk().Name, isCon ? opp : rampId, StringTable.Lookup(114387924), limit, rate));
+                            data.Add(new ElementDifference(pathOutput.GetEntryPath().Name, isCon ? opp : rampId, StringTable.Lookup(114387924), limit, rate));
                     }
                 }
             }
