@@ -62,13 +62,13 @@ public partial class VISSIMNetwork
 	/// Routing graph over road nodes; IsGraphBuilt and IsGraphDirty track whether it exists and
 	/// whether it must be rebuilt after the network changes.
 	/// </summary>
-	private AdjacencyGraph<LocatedDistance, TaggedEdge<LocatedDistance, SpanSection>> navigationGraph;
+	private AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>> navigationGraph;
 	private bool IsGraphBuilt;
 	/// <summary>
 	/// A bidirectional incidence view of road nodes and tagged edges, which lets both incoming and
 	/// outgoing edges of a node be queried.
 	/// </summary>
-	private IBidirectionalIncidenceGraph<LocatedDistance, TaggedEdge<LocatedDistance, SpanSection>> RoadGraphView;
+	private IBidirectionalIncidenceGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>> RoadGraphView;
 	private bool IsGraphDirty;
 	private VHelperFile ProjectFile = new VHelperFile();
 	private double CoordinateScale = 1.0;

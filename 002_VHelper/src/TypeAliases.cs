@@ -1,0 +1,35 @@
+// Types that stand under a second name from another version of the network model: each old name
+// points at the class that holds the type now (the evidence is the backing field each property of
+// the two versions shares, and what the callers read from it).
+global using VISSIMLink = global::LinkGeometry;
+global using Link3 = global::LinkGeometry;
+global using VISSIMConnector = global::SegmentProfile;
+global using VISSIMLinkConnector = global::LinkModel;
+global using RoadElement = global::LinkModel;
+global using RoutingDecision = global::VehicleInput2;
+global using VISSIMRoutingDecision = global::VehicleInput2;
+global using SpeedDecisionData = global::LaneSpeedRecord;
+global using VISSIMDesiredSpeedDecision = global::LaneSpeedRecord;
+global using ReducedSpeedArea = global::VHelper.LaneSegment;
+global using VISSIMReducedSpeedArea = global::VHelper.LaneSegment;
+global using ConflictArea = global::LinkSettings;
+global using DemandData = global::VehicleInputData;
+global using PassByVolume = global::VehicleVolumes;
+global using ReferenceFrame = global::MercatorViewport;
+global using BoundingBox2 = global::FitMetrics;
+global using ImportOptions = global::CheckSettingsSnapshot;
+global using NetworkLoadResult = global::AnalysisState;
+global using BusLine = global::VehicleRoute;
+global using BusStop = global::LaneRecord;
+global using VehicleComposition = global::ItemInfo;
+global using VISSIMVehicleComposition = global::ItemInfo;
+global using DisplayType = global::DisplayStyle;
+global using VISSIMTravelTimeMeasurement = global::VHelper.TravelTimeMeasurement;
+global using VISSIMNode = global::Intersection;
+global using NavigationVertex = global::LocationDistance;
+global using IdNamePair = global::NamedOption;
+global using LaneMarkingRecord = global::DetectorRecord;
+global using GlobalSettings2 = global::CountDataSet;
+global using RunErrorList = global::VHelper.VISSIMRunErrorMessages;
+global using LinkSegment = global::SpanSection;
+global using NavigationEdgeTag = global::SpanSection;
