@@ -1,6 +1,6 @@
 internal sealed class SpanSection
 {
-    private LinkModel _road;
+    private LinkConnector _road;
     private double _position;
     private double _length;
     private double _endDistance;
@@ -9,20 +9,20 @@ internal sealed class SpanSection
     {
     }
 
-    public SpanSection(LinkModel road, double position, double? length = null, double startDistance = 0, double? endDistance = null)
+    public SpanSection(LinkConnector road, double position, double? length = null, double startDistance = 0, double? endDistance = null)
     {
-        SetLink(road);
-        SetOffset(position);
+        SetRoad(road);
+        SetPosition(position);
         SetLength(length ?? position);
         StartDistance = startDistance;
         SetEndDistance(endDistance ?? startDistance + GetLength());
     }
 
-    public LinkModel GetLink() => _road;
-    public void SetLink(LinkModel value) => _road = value;
+    public LinkConnector GetRoad() => _road;
+    public void SetRoad(LinkConnector value) => _road = value;
 
-    public double GetOffset() => _position;
-    public void SetOffset(double value) => _position = value;
+    public double GetPosition() => _position;
+    public void SetPosition(double value) => _position = value;
 
     public double GetLength() => _length;
     public void SetLength(double value) => _length = value;

@@ -42,27 +42,5 @@ namespace VHelper
             }
         }
 
-        /// <summary>
-        /// Returns the vehicle inputs on the given link whose time span overlaps the given time range.
-        /// </summary>
-        public IEnumerable<VehicleInput> GetVehicleInputs(Link2 link, TimeInterval timeRange)
-        {
-            // Null arguments give an empty sequence instead of an exception; as an iterator, this
-            // check runs only when enumeration begins.
-            if (link == null || timeRange == null)
-                yield break;
-
-            foreach (var input in VehicleInputs.Values)
-            {
-                if (input.LinkID != link.ID)
-                    continue;
-
-                // Strict comparisons mean spans that only touch are excluded: for an input from 0
-                // to 600 and a range from 600 to 1200, 0 < 1200 holds but 600 > 600 fails.
-                bool overlaps = input.StartTime < timeRange.GetEnd() && input.EndTime > timeRange.GetStart();
-                if (overlaps)
-                    yield return input;
-            }
-        }
     }
 }

@@ -153,16 +153,16 @@ namespace VHelper
                 entry.safDistFactLnChg_Description = entry.safDistFactLnChg_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.safDistFactLnChg, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.safDistFactLnChg_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.safDistFactLnChg_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelper.bus((object)behavior.safDistFactLnChg_RangeMax, 2);
             }
         }
-        private System.Collections.Generic.List<NodeEvalResult> CollectNodeEvalResults(System.Collections.Generic.List<long> nodeIds, int startTime)
+        private System.Collections.Generic.List<QueueCounterRecord> CollectNodeEvalResults(System.Collections.Generic.List<long> nodeIds, int startTime)
         {
-            System.Collections.Generic.List<NodeEvalResult> results = new System.Collections.Generic.List<NodeEvalResult>();
+            System.Collections.Generic.List<QueueCounterRecord> results = new System.Collections.Generic.List<QueueCounterRecord>();
             bool isSelected, matches;
             foreach (NodeTurnData node in Nodes.Values)
             {
                 isSelected = nodeIds.Contains(node.NodeId);
                 if (isSelected)
                 {
-                    foreach (NodeEvalResult result in node.GetEvalResults().Values)
+                    foreach (QueueCounterRecord result in node.GetEvalResults().Values)
                     {
                         matches = result.StartTime == startTime;
                         if (matches)
@@ -173,7 +173,7 @@ namespace VHelper
                 }
             }
             {
-                System.Collections.Generic.List<NodeEvalResult> collected = results;
+                System.Collections.Generic.List<QueueCounterRecord> collected = results;
                 return collected;
             }
         }

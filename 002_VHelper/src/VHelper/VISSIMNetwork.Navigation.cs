@@ -256,12 +256,12 @@ namespace VHelper
         /// RoadGraphView holds the bidirectional view; null means it must be rebuilt from the
         /// current forward graph.
         /// </summary>
-        private IBidirectionalIncidenceGraph<NavigationVertex, TaggedEdge<NavigationVertex, NavigationEdgeTag>> GetReverseNavigationGraph()
+        private IBidirectionalIncidenceGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>> GetReverseNavigationGraph()
         {
             return RoadGraphView;
         }
 
-        private void SetReverseNavigationGraph(IBidirectionalIncidenceGraph<NavigationVertex, TaggedEdge<NavigationVertex, NavigationEdgeTag>> graph)
+        private void SetReverseNavigationGraph(IBidirectionalIncidenceGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>> graph)
         {
             RoadGraphView = graph;
         }
@@ -312,7 +312,7 @@ namespace VHelper
         /// <summary>
         /// 找出最接近路段／连接器边界的封装点
         /// </summary>
-        public NavigationVertex GetNodeBoundaryNavigationVertex(long pathElementID, List<System.Windows.Point> points, bool useUpstreamBoundary = true)
+        public LocationDistance GetNodeBoundaryNavigationVertex(long pathElementID, List<System.Windows.Point> points, bool useUpstreamBoundary = true)
         {
             // For a connector, the candidates are its crossing vertices in ConflictsByNodeId, and
             // null is returned when there are none. The upstream case targets the smallest point
@@ -351,7 +351,7 @@ namespace VHelper
             return null;
         }
 
-        internal IEnumerable<TaggedEdge<NavigationVertex, NavigationEdgeTag>> GetNavigationEdges()
+        internal IEnumerable<TaggedEdge<LocationDistance, LinkSegment>> GetNavigationEdges()
         {
             // Building first means callers always receive edges for the current setting.
             EnsureNavigationGraphBuilt();
@@ -377,7 +377,7 @@ namespace VHelper
             EnsureNavigationVertices();
             // The constructor argument allows parallel edges, so two edges between the same pair
             // of vertices are both kept.
-            navigationGraph = new AdjacencyGraph<NavigationVertex, TaggedEdge<NavigationVertex, NavigationEdgeTag>>(true);
+            navigationGraph = new AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>>(true);
             // 先根据当前集合建立导航节点
             foreach (var link in Links)
             {
@@ -391,8 +391,8 @@ namespace VHelper
                     // end distances.
                     if (indexNew > 0)
                     {
-                        navigationGraph.AddEdge(new TaggedEdge<NavigationVertex, NavigationEdgeTag>(link.Value.GetSections().Values[indexNew-1], 
-                            navVertex.Value, new NavigationEdgeTag(link.Value, navVertex.Value.Distance - link.Value.GetSections().Values[indexNew-1].Distance, navVertex.Value.Distance - link.Value.GetSections().Values[indexNew-1].Distance, link.Value.GetSections().Values[indexNew-1].Distance, navVertex.Value.Distance)));
+                        navigationGraph.AddEdge(new TaggedEdge<LocationDistance, LinkSegment>(link.Value.GetSections().Values[indexNew-1], 
+                            navVertex.Value, new LinkSegment(link.Value, navVertex.Value.Distance - link.Value.GetSections().Values[indexNew-1].Distance, navVertex.Value.Distance - link.Value.GetSections().Values[indexNew-1].Distance, link.Value.GetSections().Values[indexNew-1].Distance, navVertex.Value.Distance)));
                     }
                     indexNew++;
                 }
@@ -417,10 +417,10 @@ namespace VHelper
                     // weight comes from ComputeConnectorCost instead of the raw length.
                     double edgeLen = Math.Max(0, cur.Distance - prev.Distance);
                     double weight = ComputeConnectorCost(connector.Value, edgeLen);
-                    navigationGraph.AddEdge(new TaggedEdge<NavigationVertex, NavigationEdgeTag>(
+                    navigationGraph.AddEdge(new TaggedEdge<LocationDistance, LinkSegment>(
                         prev.GetLinkNode(),
                         cur.GetLinkNode(),
-                        new NavigationEdgeTag(connector.Value, weight, edgeLen, prev.Distance, cur.Distance)));
+                        new LinkSegment(connector.Value, weight, edgeLen, prev.Distance, cur.Distance)));
                 }
             }
         }
@@ -432,7 +432,7 @@ namespace VHelper
                 return;
             // The adapter supplies InEdges over the forward graph, which BuildReachableSegments
             // uses to step upstream.
-            SetReverseNavigationGraph(new BidirectionAdapterGraph<NavigationVertex, TaggedEdge<NavigationVertex, NavigationEdgeTag>>(navigationGraph));
+            SetReverseNavigationGraph(new BidirectionAdapterGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>>(navigationGraph));
         }
 
         /// <summary>
@@ -600,7 +600,7 @@ namespace VHelper
             return finalRes;
         }
 
-        private bool TryFindNearestBoundaryVertex(RoadElement road, double distance, out NavigationVertex vertex, out double vertexDistance)
+        private bool TryFindNearestBoundaryVertex(RoadElement road, double distance, out LocationDistance vertex, out double vertexDistance)
         {
             // For a link, the candidates are the section entries accepted by the threshold filter,
             // and the entry with the greatest distance key wins. When none passes, the default
@@ -650,7 +650,7 @@ namespace VHelper
             finalRes.GetEntries().Add(newItem);
         }
 
-        private static string DescribeNavigationEdge(NavigationEdgeTag edgeTag)
+        private static string DescribeNavigationEdge(LinkSegment edgeTag)
         {
             // The key is formatted with the invariant culture, so equal edges give equal strings
             // whatever the current locale. It combines link ID, start distance and end distance,
@@ -694,7 +694,7 @@ namespace VHelper
             return null;
         }
 
-        private TryFunc<NavigationVertex, IEnumerable<TaggedEdge<NavigationVertex, NavigationEdgeTag>>> CreateShortestPathFinder(NavigationVertex start, PathCostMode costMode)
+        private TryFunc<LocationDistance, IEnumerable<TaggedEdge<LocationDistance, LinkSegment>>> CreateShortestPathFinder(LocationDistance start, PathCostMode costMode)
         {
             var edgeFilter = new EdgeFilter();
             edgeFilter.Network = this;
@@ -707,7 +707,7 @@ namespace VHelper
             EnsureNavigationGraphBuilt();
 
             // 建立只含可通行边的临时图
-            var routeAllowedGraph = new FilteredVertexAndEdgeListGraph<NavigationVertex, TaggedEdge<NavigationVertex, NavigationEdgeTag>, AdjacencyGraph<NavigationVertex, TaggedEdge<NavigationVertex, NavigationEdgeTag>>>(navigationGraph,
+            var routeAllowedGraph = new FilteredVertexAndEdgeListGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>, AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>>>(navigationGraph,
                 vertex => true, edgeFilter.IsEdgeAllowed);
             // The filtered view keeps every vertex but only the edges IsEdgeAllowed accepts for
             // the given mode, and Dijkstra runs once from start. The returned function yields the
@@ -715,14 +715,14 @@ namespace VHelper
             return routeAllowedGraph.ShortestPathsDijkstra(CreateEdgeCostFunction(edgeFilter.Mode), start);
         }
 
-        private Func<TaggedEdge<NavigationVertex, NavigationEdgeTag>, double> CreateEdgeCostFunction(PathCostMode costMode)
+        private Func<TaggedEdge<LocationDistance, LinkSegment>, double> CreateEdgeCostFunction(PathCostMode costMode)
         {
             // Edge costs come from EdgeCostCalculator bound to this network and the given mode, so
             // the same mode drives both edge filtering and weighting.
             var costCalculator = new EdgeCostCalculator();
             costCalculator.Network = this;
             costCalculator.vehicleClassInfo = costMode;
-            Func<TaggedEdge<NavigationVertex, NavigationEdgeTag>, double> res = costCalculator.GetEdgeCost;
+            Func<TaggedEdge<LocationDistance, LinkSegment>, double> res = costCalculator.GetEdgeCost;
             return res;
         }
     }

@@ -502,14 +502,14 @@ namespace VHelper
         }
 
         /// <summary>
-        /// Plain mutable pair of a distance and a NavigationVertex with no logic of its own.
+        /// Plain mutable pair of a distance and a LocationDistance with no logic of its own.
         /// </summary>
         private sealed class ConnectorCrossing
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             private double distanceValue;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            private NavigationVertex linkNode;
+            private LocationDistance linkNode;
 
             public double Distance
             {
@@ -517,12 +517,12 @@ namespace VHelper
                 set { distanceValue = value; }
             }
 
-            public NavigationVertex GetLinkNode()
+            public LocationDistance GetLinkNode()
             {
                 return linkNode;
             }
 
-            public void SetLinkNode(NavigationVertex value)
+            public void SetLinkNode(LocationDistance value)
             {
                 linkNode = value;
             }
