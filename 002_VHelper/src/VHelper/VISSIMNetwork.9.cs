@@ -14,7 +14,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using VHelper.TrafficMicrosimulators;
 
 namespace VHelper
 {

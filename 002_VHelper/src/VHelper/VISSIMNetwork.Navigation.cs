@@ -465,7 +465,7 @@ namespace VHelper
             {
                 return finalRes;
             }
-            List<PathSegment> vec = new();
+            List<Segment> vec = new();
             // The stretch between that vertex and the start is covered first. With the start at
             // 120 and the vertex at 100, up to 20 is taken, giving a segment from 100 to 120 with
             // clip range 0 to 20, measured from the start.
@@ -474,7 +474,7 @@ namespace VHelper
             if (distToAdd > 1E-06)
             {
                 // 第一个局部需要先处理接入的这一节
-                var firstSegment = new PathSegment();
+                var firstSegment = new Segment();
                 firstSegment.SetItem(startRoadObj);
                 firstSegment.SetStart(startDistance - distToAdd);
                 firstSegment.SetEnd(startDistance);
@@ -500,12 +500,12 @@ namespace VHelper
             // of 50, the start state needs 30 more from an offset of 20.
             Queue<RouteState> queue = new();
             var start = new RouteState();
-            start.Node2(vertex);
-            start.Cost2(laneChangeLength - distInCurrentRoad);
-            start.Heuristic2(distInCurrentRoad);
-            start.Rank2(0);
-            start.Segments2(vec);
-            start.Tags2(new HashSet<string>());
+            start.Node2 = vertex;
+            start.Cost2 = laneChangeLength - distInCurrentRoad;
+            start.Heuristic2 = distInCurrentRoad;
+            start.Rank2 = 0;
+            start.Segments2 = vec;
+            start.Tags2 = new HashSet<string>();
             queue.Enqueue(start);
             
             int countDetail = 0;
@@ -516,22 +516,22 @@ namespace VHelper
                 ++countDetail;
                 // At most 4096 states are dequeued, and no branch goes 256 edges deep; a state
                 // beyond either limit is recorded as LimitReached instead of being expanded.
-                if (countDetail > 4096 || element.Rank2() >= 256)
+                if (countDetail > 4096 || element.Rank2 >= 256)
                 {
-                    AddPathStep(finalRes, element.Segments2(), PathStepKind.LimitReached);
+                    AddPathStep(finalRes, element.Segments2, PathStepKind.LimitReached);
                     continue;
                 }
 
                 // Sorting by link ID and then start distance keeps the order of the resulting
                 // steps the same from run to run.
-                var inEdges = GetReverseNavigationGraph().InEdges(element.Node2())
+                var inEdges = GetReverseNavigationGraph().InEdges(element.Node2)
                     .Where(edgeTagFilter.IsRoutable)
                     .OrderBy(e => e.Tag.GetLink().ID)
                     .ThenBy(e => e.Tag.StartDistance)
                     .ToList();
                 if (inEdges.Count == 0)
                 {
-                    AddPathStep(finalRes, element.Segments2(), PathStepKind.DeadEnd);
+                    AddPathStep(finalRes, element.Segments2, PathStepKind.DeadEnd);
                     continue;
                 }
                 
@@ -549,49 +549,49 @@ namespace VHelper
                     // used, so the branch ends as a Cycle step. The check is per branch, so other
                     // branches may still use that edge.
                     var hashStr = DescribeNavigationEdge(edge.Tag);
-                    if (element.Tags2().Contains(hashStr))
+                    if (element.Tags2.Contains(hashStr))
                     {
                         // 这个情况认为是图中存在一个环路，引发了这种情况
                         // 大概是 A -> B -> C -> A 这样的循环，需要跳过链接。
-                        AddPathStep(finalRes, element.Segments2(), PathStepKind.Cycle);
+                        AddPathStep(finalRes, element.Segments2, PathStepKind.Cycle);
                         continue;
                     }
                     // The list and the set are copied so that sibling branches expanded from the
                     // same state never share them.
-                    var path = new List<PathSegment>(element.Segments2());
-                    var newHashSet = new HashSet<string>(element.Tags2());
+                    var path = new List<Segment>(element.Segments2);
+                    var newHashSet = new HashSet<string>(element.Tags2);
                     newHashSet.Add(hashStr);
                     double nextRoadDelt = Math.Max(0, edge.Tag.GetLength());
                     // Only the length still needed is taken, from the downstream end of the edge.
                     // In the example, an edge of 60 with 30 left gives a segment from end−30 to
                     // end with clip range 20 to 50.
-                    double nextRoadSE = Math.Min(element.Cost2(), nextRoadDelt);
+                    double nextRoadSE = Math.Min(element.Cost2, nextRoadDelt);
                     if (nextRoadSE > 1E-06)
                     {
-                        var segment = new PathSegment();
+                        var segment = new Segment();
                         segment.SetItem(edge.Tag.GetLink());
                         segment.SetStart(edge.Tag.GetEndDistance() - nextRoadSE);
                         segment.SetEnd(edge.Tag.GetEndDistance());
-                        segment.SetClipStart(element.Heuristic2());
-                        segment.SetClipEnd(element.Heuristic2() + nextRoadSE);
+                        segment.SetClipStart(element.Heuristic2);
+                        segment.SetClipEnd(element.Heuristic2 + nextRoadSE);
                         path.Add(segment);
                     }
                     // If the edge covers what was left, the branch is Complete. Otherwise the next
                     // state starts at the edge's source, with the edge length subtracted from what
                     // is left and added to what is covered.
-                    if (element.Cost2() <= nextRoadDelt + 1E-06)
+                    if (element.Cost2 <= nextRoadDelt + 1E-06)
                     {
                         // 这样说明从这个图就搜索完了，没必要再往前拓展了
                         AddPathStep(finalRes, path, PathStepKind.Complete);
                         continue;
                     }
                     var nestedEle = new RouteState();
-                    nestedEle.Node2(edge.Source);
-                    nestedEle.Cost2(element.Cost2() - nextRoadDelt);
-                    nestedEle.Heuristic2(element.Heuristic2() + nextRoadDelt);
-                    nestedEle.Rank2(element.Rank2() + 1);
-                    nestedEle.Segments2(path);
-                    nestedEle.Tags2(newHashSet);
+                    nestedEle.Node2 = edge.Source;
+                    nestedEle.Cost2 = element.Cost2 - nextRoadDelt;
+                    nestedEle.Heuristic2 = element.Heuristic2 + nextRoadDelt;
+                    nestedEle.Rank2 = element.Rank2 + 1;
+                    nestedEle.Segments2 = path;
+                    nestedEle.Tags2 = newHashSet;
                     queue.Enqueue(nestedEle);
                 }
             }
@@ -640,12 +640,12 @@ namespace VHelper
             return true;
         }
 
-        private static void AddPathStep(PathPlan finalRes, IEnumerable<PathSegment> path, PathStepKind type)
+        private static void AddPathStep(PathPlan finalRes, IEnumerable<Segment> path, PathStepKind type)
         {
             var newItem = new PathStep();
             // The segment list is copied, so the stored step does not change with the list the
             // caller keeps using.
-            newItem.SetItems(new List<PathSegment>(path));
+            newItem.SetItems(new List<Segment>(path));
             newItem.SetMode(type);
             finalRes.GetEntries().Add(newItem);
         }
