@@ -46,10 +46,10 @@ namespace VHelper
         #region Explicit interface implementations
 
         /// <summary>
-        /// Number and Name2 are read-only mirrors of ID and Name.
+        /// Number and Name are read-only mirrors of ID and Name.
         /// </summary>
         long INumberedItem.Number { get { return ID; } }
-        string INumberedItem.Name2 { get { return Name; } }
+        string INumberedItem.Name { get { return Name; } }
 
         /// <summary>
         /// The link, position, lane and length interface members write straight through to the
@@ -151,7 +151,7 @@ namespace VHelper
         #region Explicit interface implementations
 
         long INumberedItem.Number { get { return ID; } }
-        string INumberedItem.Name2 { get { return Name; } }
+        string INumberedItem.Name { get { return Name; } }
 
         long ILinkPosition.LinkID { get { return LinkID; } set { LinkID = value; } }
         double ILinkPosition.Position { get { return Position; } set { Position = value; } }
@@ -277,7 +277,7 @@ namespace VHelper
         #region Explicit interface implementations
 
         long INumberedItem.Number { get { return ID; } }
-        string INumberedItem.Name2 { get { return Name; } }
+        string INumberedItem.Name { get { return Name; } }
 
         /// <summary>
         /// The head's LinkConnectorID and Distance appear to interface code as LinkID and Position.

@@ -886,7 +886,7 @@ namespace VHelper
                 {
                     tpv = this.GetDisplayNameFromVissimPath(pair.Key);
                 }
-                VolumeTraces.Add(new VolumeTrace(pair.Key, pair.Value, tpv));
+                VolumeTraces.Add(new VolumeSource(pair.Key, pair.Value, tpv));
             }
 
             return VolumeTraces;
@@ -903,7 +903,7 @@ namespace VHelper
             {
                 foreach (var contributor in GetRouteVolumeComponents())  
                 {
-                    VolumeTraces.Add(new VolumeTrace(contributor.Key, contributor.Value.Values.Sum(), GetDisplayNameFromVissimPath(contributor.Key)));
+                    VolumeTraces.Add(new VolumeSource(contributor.Key, contributor.Value.Values.Sum(), GetDisplayNameFromVissimPath(contributor.Key)));
                 }
             }
             else
@@ -936,18 +936,18 @@ namespace VHelper
                             long routeID = Convert.ToInt64(string.IsNullOrEmpty(idText) ? ResourceStrings.hpl(752240802) : idText);
                             tpv = this.Network.GetRouteName(decisionID, routeID, isPartial);
                         }
-                        VolumeTraces.Add(new VolumeTrace(item, Network.PassByComboVolumeDict[item].TotalVolume, tpv));
+                        VolumeTraces.Add(new VolumeSource(item, Network.PassByComboVolumeDict[item].TotalVolume, tpv));
                     }
                 }
                 
                 foreach (var item in OverflowDownstreamComboVolume)   //// 2020-08-05，只有一项
                 {
-                    VolumeTraces.Add(new VolumeTrace("VOLCOMBO"+ item.Key, item.Value.TotalVolume));
+                    VolumeTraces.Add(new VolumeSource("VOLCOMBO"+ item.Key, item.Value.TotalVolume));
                 }
 
                 foreach (var item in this.Network.GetVehicleInputs(this, calculationPeriod))
                 {
-                    VolumeTraces.Add(new VolumeTrace("INPUT" + item.ID.ToString(), item.adey().TotalVolume));
+                    VolumeTraces.Add(new VolumeSource("INPUT" + item.ID.ToString(), item.adey().TotalVolume));
                 }
 
                 foreach (var item in this.RouteEndMarkers)
@@ -958,7 +958,7 @@ namespace VHelper
                         item.AvailableVolumebyVT.TotalVolume > 0 &&
                         item.RoutingType == VISSIMRoutingType.Static) // 起始Link上的静态路径交通量并非在此添加
                     {
-                        VolumeTraces.Add(new VolumeTrace(item.RouteDecisionID.ToString() + "_Routeid_" + item.RouteID.ToString(), item.AvailableVolumebyVT.TotalVolume, tpv));
+                        VolumeTraces.Add(new VolumeSource(item.RouteDecisionID.ToString() + "_Routeid_" + item.RouteID.ToString(), item.AvailableVolumebyVT.TotalVolume, tpv));
                     }
                 }
             }

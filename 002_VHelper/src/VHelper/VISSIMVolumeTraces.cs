@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace VHelper
 {
-    public class VISSIMVolumeTraces : List<VolumeTrace>
+    public class VISSIMVolumeTraces : List<VolumeSource>
     {
     }
 }

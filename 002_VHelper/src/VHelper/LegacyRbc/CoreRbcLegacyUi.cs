@@ -8,7 +8,7 @@ namespace VHelper.LegacyRbc {
     public sealed class GlobalSettings {
         [System.ComponentModel.Category("Globals")]
         [System.ComponentModel.ReadOnly(true)]
-        public CoordinationPhase OffsetReference { get; internal set; } = CoordinationPhase.LeadGreen;
+        public LagType OffsetReference { get; internal set; } = LagType.LeadGreen;
         public GlobalSettings() {}
         [System.ComponentModel.Category("Globals")]
         [System.ComponentModel.ReadOnly(true)]
