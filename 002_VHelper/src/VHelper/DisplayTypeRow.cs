@@ -14,7 +14,7 @@ namespace VHelper
     /// One row in the Display Types results grid. Colors are exposed as both
     /// hex strings and WPF brushes, so the grid can show a readable swatch.
     /// </summary>
-    public sealed class DisplayTypeRow : DistributionRowBase
+    public sealed class DisplayTypeRow : UsageRowBase
     {
         public int UsedBy { get; set; }
         public string Usage { get; set; }

@@ -15,7 +15,7 @@ namespace VHelper
         public double FX { get; set; }
     }
 
-    public sealed class DistanceDistributionRow : DistributionRowBase
+    public sealed class DistanceDistributionRow : UsageRowBase
     {
         public int UsedBy { get; set; }
         public string Usage { get; set; }

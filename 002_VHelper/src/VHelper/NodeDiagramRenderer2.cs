@@ -119,8 +119,8 @@ namespace VHelper
                 state.SecondaryLabel = StringTable.Lookup(114315410);
             }
             NodeTurnData fromNode = Network().Nodes[fromNodeId];
-            bool fromHasFirst = fromNode.GetEvalResults().Values.Any(new Func<NodeEvalResult, bool>(state.fgw));
-            bool fromHasSecond = fromNode.GetEvalResults().Values.Any(new Func<NodeEvalResult, bool>(state.fgx));
+            bool fromHasFirst = fromNode.GetEvalResults().Values.Any(new Func<QueueCounterRecord, bool>(state.fgw));
+            bool fromHasSecond = fromNode.GetEvalResults().Values.Any(new Func<QueueCounterRecord, bool>(state.fgx));
             double startColumnOffset = 0d;
             double startRowOffset = 0d;
             if (fromHasFirst | fromHasSecond)
@@ -150,8 +150,8 @@ namespace VHelper
             }
             Point start = GeometryHelper.hwd(fromRow, fromCol, columnGaps, rowGaps, totalSize, layoutWidth, startColumnOffset, startRowOffset);
             NodeTurnData toNode = Network().Nodes[toNodeId];
-            bool toHasFirst = toNode.GetEvalResults().Values.Any(new Func<NodeEvalResult, bool>(state.fgy));
-            bool toHasSecond = toNode.GetEvalResults().Values.Any(new Func<NodeEvalResult, bool>(state.fgz));
+            bool toHasFirst = toNode.GetEvalResults().Values.Any(new Func<QueueCounterRecord, bool>(state.fgy));
+            bool toHasSecond = toNode.GetEvalResults().Values.Any(new Func<QueueCounterRecord, bool>(state.fgz));
             double endColumnOffset = 0d;
             double endRowOffset = 0d;
             if (toHasFirst | toHasSecond)
@@ -351,7 +351,7 @@ namespace VHelper
 
         public void DrawNodeBlock(DrawingVisual target, NodeTurnData node, bool useSankey, ref int position)
         {
-            IEnumerable<NodeEvalResult> results = node.GetTurnsForNode(EvalStartTime());
+            IEnumerable<QueueCounterRecord> results = node.GetTurnsForNode(EvalStartTime());
             node.ResetTurnDisplay(EvalStartTime());
             node.RebuildLabels(EvalStartTime());
             if (VHelper.Properties.Settings.Default.NodeOrthogonalize)
@@ -360,7 +360,7 @@ namespace VHelper
             }
             node.ApplyNodeFilters(EvalStartTime(), renderContext.VHelperFile.NodeOverrideTurns, CurrentFile(), null);
 
-            if (results.Count<NodeEvalResult>() > 0)
+            if (results.Count<QueueCounterRecord>() > 0)
             {
                 position++;
                 Point center = GeometryHelper.hwd(position, VHelper.Properties.Settings.Default.NodeDiagramNodesPerRow, VHelper.Properties.Settings.Default.NodeDiagramSquareSize);
@@ -641,8 +641,8 @@ namespace VHelper
                             {
                                 center = GeometryHelper.hwd(row, col, columnGaps, rowGaps, totalSize, layoutWidth, 0.0, 0.0);
                             }
-                            IEnumerable<NodeEvalResult> results = node.GetTurnsForNode(EvalStartTime());
-                            if (results.Count<NodeEvalResult>() > 0)
+                            IEnumerable<QueueCounterRecord> results = node.GetTurnsForNode(EvalStartTime());
+                            if (results.Count<QueueCounterRecord>() > 0)
                             {
                                 if (useSankey)
                                 {
@@ -689,19 +689,19 @@ namespace VHelper
             }
         }
 
-        public void DrawNodeFlows(DrawingVisual target, NodeTurnData node, Point center, IEnumerable<NodeEvalResult> results, long scaleVolume, long outerVolume, long innerVolume, bool drawFrame)
+        public void DrawNodeFlows(DrawingVisual target, NodeTurnData node, Point center, IEnumerable<QueueCounterRecord> results, long scaleVolume, long outerVolume, long innerVolume, bool drawFrame)
         {
             Pen outline = ConnectorEnums.BrushFactory.pal;
-            IOrderedEnumerable<NodeEvalResult> firstGroup = results
+            IOrderedEnumerable<QueueCounterRecord> firstGroup = results
                 .Where(DelegateCache.PositiveResultFilter ?? (DelegateCache.PositiveResultFilter = DelegateCache.Instance.fgn))
                 .OrderByDescending(DelegateCache.ResultOrderKey ?? (DelegateCache.ResultOrderKey = DelegateCache.Instance.uhe));
-            IOrderedEnumerable<NodeEvalResult> secondGroup = results
+            IOrderedEnumerable<QueueCounterRecord> secondGroup = results
                 .Where(DelegateCache.PositiveOutboundFilter ?? (DelegateCache.PositiveOutboundFilter = DelegateCache.Instance.fgo))
                 .OrderByDescending(DelegateCache.OutboundOrderKey ?? (DelegateCache.OutboundOrderKey = DelegateCache.Instance.uhf));
-            IOrderedEnumerable<NodeEvalResult> thirdGroup = results
+            IOrderedEnumerable<QueueCounterRecord> thirdGroup = results
                 .Where(DelegateCache.PositiveInboundFilter ?? (DelegateCache.PositiveInboundFilter = DelegateCache.Instance.fgp))
                 .OrderByDescending(DelegateCache.InboundOrderKey ?? (DelegateCache.InboundOrderKey = DelegateCache.Instance.uhg));
-            IOrderedEnumerable<NodeEvalResult> fourthGroup = results
+            IOrderedEnumerable<QueueCounterRecord> fourthGroup = results
                 .Where(DelegateCache.PositiveThroughputFilter ?? (DelegateCache.PositiveThroughputFilter = DelegateCache.Instance.fgq))
                 .OrderByDescending(DelegateCache.ThroughputOrderKey ?? (DelegateCache.ThroughputOrderKey = DelegateCache.Instance.uhh));
 
@@ -1005,7 +1005,7 @@ namespace VHelper
             }
         }
 
-        public void DrawNodeSummary(DrawingVisual target, NodeTurnData node, Point center, IEnumerable<NodeEvalResult> results, bool drawFrame, bool drawArrows)
+        public void DrawNodeSummary(DrawingVisual target, NodeTurnData node, Point center, IEnumerable<QueueCounterRecord> results, bool drawFrame, bool drawArrows)
         {
             NodeDiagramOptions options = CreateOptions();
             Dictionary<string, NodeEvaluation> byApproach = NodeDiagramRenderer.GroupByApproach(results, options.NodeResultsVisible());
@@ -1089,7 +1089,7 @@ namespace VHelper
             {
                 return;
             }
-            NodeEvalResult first = evaluation.GetResults()[0];
+            QueueCounterRecord first = evaluation.GetResults()[0];
             firstVector = first.FromVector;
             DrawDirectionArrow(center, firstVector, length, evaluation.GetName());
             if (VHelper.Properties.Settings.Default.NodeOrthogonalize)
@@ -1104,7 +1104,7 @@ namespace VHelper
             {
                 return;
             }
-            NodeEvalResult second = evaluation.GetResults()[1];
+            QueueCounterRecord second = evaluation.GetResults()[1];
             if (second.FromLink == first.FromLink)
             {
                 return;
@@ -1447,14 +1447,14 @@ namespace VHelper
             public static Func<NodeTurnData, long> MaxNodeOutboundScaled;
             public static Func<NodeTurnData, long> MaxNodeThroughputScaled;
 
-            public static Func<NodeEvalResult, bool> PositiveResultFilter;
-            public static Func<NodeEvalResult, double> ResultOrderKey;
-            public static Func<NodeEvalResult, bool> PositiveOutboundFilter;
-            public static Func<NodeEvalResult, double> OutboundOrderKey;
-            public static Func<NodeEvalResult, bool> PositiveInboundFilter;
-            public static Func<NodeEvalResult, double> InboundOrderKey;
-            public static Func<NodeEvalResult, bool> PositiveThroughputFilter;
-            public static Func<NodeEvalResult, double> ThroughputOrderKey;
+            public static Func<QueueCounterRecord, bool> PositiveResultFilter;
+            public static Func<QueueCounterRecord, double> ResultOrderKey;
+            public static Func<QueueCounterRecord, bool> PositiveOutboundFilter;
+            public static Func<QueueCounterRecord, double> OutboundOrderKey;
+            public static Func<QueueCounterRecord, bool> PositiveInboundFilter;
+            public static Func<QueueCounterRecord, double> InboundOrderKey;
+            public static Func<QueueCounterRecord, bool> PositiveThroughputFilter;
+            public static Func<QueueCounterRecord, double> ThroughputOrderKey;
             public static Func<NodeEvaluation, bool> ActiveNodeFilter;
         }
 

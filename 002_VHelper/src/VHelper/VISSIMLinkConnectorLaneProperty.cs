@@ -3,7 +3,7 @@ using System.Diagnostics;
 
 namespace VHelper
 {
-    public class VISSIMLinkConnectorLaneProperty : ChangeNotifier
+    public class VISSIMLinkConnectorLaneProperty : ObservableObject
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private SortedDictionary<int, List<int>> laneClosures = new SortedDictionary<int, List<int>>();
@@ -36,7 +36,7 @@ namespace VHelper
             if (!ContainLane(lane))
             {
                 LaneClosures.Add(lane, closures);
-                gew(ResourceStrings.hpl(751986197));
+                NotifyPropertyChanged(ResourceStrings.hpl(751986197));
             }
         }
         public void Add(int lane, int vClass)
@@ -44,13 +44,13 @@ namespace VHelper
             if (ContainLane(lane) && !LaneClosures[lane].Contains(vClass))
             {
                 LaneClosures[lane].Add(vClass);
-                gew(ResourceStrings.hpl(751986197));
+                NotifyPropertyChanged(ResourceStrings.hpl(751986197));
             }
         }
         public void Clear()
         {
             LaneClosures.Clear();
-            gew(ResourceStrings.hpl(751986197));
+            NotifyPropertyChanged(ResourceStrings.hpl(751986197));
         }
         public bool ContainLane(int lane)
         {
@@ -61,7 +61,7 @@ namespace VHelper
             if (ContainLane(lane) && LaneClosures[lane].Contains(vClass))
             {
                 LaneClosures[lane].Remove(vClass);
-                gew(ResourceStrings.hpl(751986197));
+                NotifyPropertyChanged(ResourceStrings.hpl(751986197));
             }
         }
         public void Remove(int lane)
@@ -69,7 +69,7 @@ namespace VHelper
             if (ContainLane(lane))
             {
                 LaneClosures.Remove(lane);
-                gew(ResourceStrings.hpl(751986197));
+                NotifyPropertyChanged(ResourceStrings.hpl(751986197));
             }
         }
         public List<int> VehicleClassesonLane(int lane)

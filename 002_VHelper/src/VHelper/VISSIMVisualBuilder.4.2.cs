@@ -154,10 +154,10 @@ namespace VHelper
         /// <summary>
         /// 为可视化映射方便做过滤
         /// </summary>
-        internal static IEnumerable<NodeEvalResult> FilterQueueResults(IEnumerable<NodeEvalResult> lst, Func<NodeEvalResult, double> selector, bool showAllTurns)
+        internal static IEnumerable<QueueCounterRecord> FilterQueueResults(IEnumerable<QueueCounterRecord> lst, Func<QueueCounterRecord, double> selector, bool showAllTurns)
         {
             if (lst == null || selector == null)
-                return Enumerable.Empty<NodeEvalResult>();
+                return Enumerable.Empty<QueueCounterRecord>();
 
             return showAllTurns ? lst : GroupQueueResultsByMovement(lst, selector);
         }
@@ -166,17 +166,17 @@ namespace VHelper
         /// <summary>
         /// 该方法主要用于统计节点处的队列长度
         /// </summary>
-        internal static IEnumerable<NodeEvalResult> GroupQueueResultsByMovement(
-             IEnumerable<NodeEvalResult> lst, Func<NodeEvalResult, double> selector)
+        internal static IEnumerable<QueueCounterRecord> GroupQueueResultsByMovement(
+             IEnumerable<QueueCounterRecord> lst, Func<QueueCounterRecord, double> selector)
         {
             if (lst == null || selector == null)
-                return Enumerable.Empty<NodeEvalResult>();
+                return Enumerable.Empty<QueueCounterRecord>();
 
             return lst.GroupBy(node => new LinkTimeKey<long, long, int>(node.NodeID, node.ToLink, node.ToLane))
                 .Select(g => g.OrderByDescending(selector).First());
         }
 
-        private double GetQueueLengthForStatistic(NodeEvalResult item)
+        private double GetQueueLengthForStatistic(QueueCounterRecord item)
         {
             double queueLength = 0;
             if (Settings.Default.QueueLengthStatistic == StringTable.Lookup(114298181))
@@ -245,7 +245,7 @@ namespace VHelper
         public void BuildEvaluatedNodeTurnMovementsVisualsMap(
         DrawingVisual mainVisual,
         NodeTurnData node,
-        IEnumerable<NodeEvalResult> nodeResults)
+        IEnumerable<QueueCounterRecord> nodeResults)
         {
             NodeDiagramOptions options = CreateNodeDiagramOptions();
 
