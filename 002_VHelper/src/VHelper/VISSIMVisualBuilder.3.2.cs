@@ -26,76 +26,9 @@ namespace VHelper
             }
         }
 
-        /// <summary>
-        /// Build queue counter markers using DrawingVisual
-        /// </summary>
-        public void BuildQueueCounter_DV()
-        {
-            foreach (var queue in Network.QueueCounters)
-            {
-                var e = Network.GetLinkConnector(queue.Value.GetLinkCode());
-                if (e != null && Network.LCLevelVisible(e.ID, e.GetAttFromParent()))
-                {
-                    BuildNetworkObjectLineDV(e, queue.Value.Distance, queue.Value, ObjectType.QUEUECOUNTER);
-                }
-            }
-        }
 
 
-        public void BuildTTM_MarkerDV()
-        {
-            try
-            {
-                foreach (var ttm in Network.TravelTimeMeasurements)
-                {
-                    var e = Network.GetLinkConnector(ttm.Value.StartLinkID);
 
-                    if (e != null && Network.LCLevelVisible(e.ID, e.GetAttFromParent()))
-                    {
-                        BuildNetworkObjectLineDV(e, ttm.Value.StartLinkPos, ttm.Value, ObjectType.TRAVELTIME_MEASUREMENT_START);
-                    }
-
-                    var e2 = Network.GetLinkConnector(ttm.Value.EndLinkID);
-
-                    if (e2 != null && Network.LCLevelVisible(e2.ID, e2.GetAttFromParent()))
-                    {
-                        BuildNetworkObjectLineDV(e2, ttm.Value.EndLinkPos, ttm.Value, ObjectType.TRAVELTIME_MEASUREMENT_END);
-                    }
-                }
-
-            }
-            catch (Exception ex)
-            {
-                System.Windows.MessageBox.Show(ex.Message, VHelper.Properties.Settings.Default.Title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
-            }
-        }
-
-        public void BuildInputDV()
-        {
-            try
-            {
-                LinkConnector e;
-                Dictionary<string, bool> inputName_Visible = new Dictionary<string, bool>();
-                foreach (var vehInput in Network.VehicleInputs.Values)
-                {
-                    string nameKey = vehInput.ID.Split(new[] { StringTable.Lookup(114327293) }, StringSplitOptions.RemoveEmptyEntries)[0].Trim();
-                    if (inputName_Visible.ContainsKey(nameKey))
-                    {
-                        continue;
-                    }
-                    e = Network.GetLinkConnector(vehInput.LinkID);
-                    if (e != null && Network.LCLevelVisible(e.ID, e.GetAttFromParent()))
-                    {
-                        inputName_Visible.Add(nameKey, true);
-                        BuildNetworkObjectLineDV(e, 0, vehInput, ObjectType.VEHICLEINPUT);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                System.Windows.MessageBox.Show(ex.Message, VHelper.Properties.Settings.Default.Title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
-            }
-        }
 
         /// <summary>
         /// Build line based network object using DrawingVisual 
@@ -258,134 +191,11 @@ namespace VHelper
             MainVisual.Children.Add(visual);
         }
 
-        /// <summary>
-        /// Build routing decision markers
-        /// </summary>
-        public void BuildRoutingMarkerDV()
-        {
-            try
-            {
-                List<RoutingDecision> generalMarkerList = new List<RoutingDecision>();
-                foreach (var routingDecision in Network.StaticRoutingDecisions)
-                {
-                    generalMarkerList.Add(routingDecision.Value);
-                }
-
-                foreach (var routingDecision in Network.PartialRoutingDecisions)
-                {
-                    generalMarkerList.Add(routingDecision.Value);
-                }
-
-                foreach (var routingDecision in Network.ParkingRoutingDecisions)
-                {
-                    generalMarkerList.Add(routingDecision.Value);
-                }
-
-                LinkConnector linkByDecision;
-                foreach (var marker in generalMarkerList)
-                {
-                    linkByDecision = Network.GetLinkConnector(marker.StartLinkID);
-                    if (linkByDecision == null || !Network.LCLevelVisible(linkByDecision.ID, linkByDecision.GetAttFromParent()))
-                    {
-                        continue;
-                    }
-                    BuildNetworkObjectLineDV(linkByDecision, marker.StartDistance, marker, ObjectType.ROUTING_DECISION_STATIC);
-                }
-
-                // static routing relative flow
-                foreach (var link in Network.Links.Values)
-                {
-                    if (!Network.IsLevelVisible(link.GetAttFromParent()))
-                    {
-                        continue;
-                    }
-                    foreach (var relativeFlow in link.RelativeFlows())
-                    {
-                        BuildNetworkObjectLineDV(link, relativeFlow.Distance, relativeFlow, ObjectType.RELATIVEFLOW);
-                    }
-                }
-                foreach (var connector in Network.Connectors.Values)
-                {
-                    if (!Network.LCLevelVisible(connector.ID, connector.GetAttFromParent()))
-                    {
-                        continue;
-                    }
-                    foreach (var relativeFlow in connector.RelativeFlows())
-                    {
-                        BuildNetworkObjectLineDV(connector, relativeFlow.Distance, relativeFlow, ObjectType.RELATIVEFLOW);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                System.Windows.MessageBox.Show(ex.Message, VHelper.Properties.Settings.Default.Title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
-            }
-        }
-
-        /// <summary>
-        /// Build RSA using DrawingVisual
-        /// </summary>
-        public void BuildRSADV()
-        {
-            foreach (var rsa in Network.RSAs.Values)
-            {
-                var e = Network.GetLinkConnector(rsa.LinkID);
-                var len = rsa.Length;
-                if (e != null && len > 0 && Network.LCLevelVisible(e.ID, e.GetAttFromParent()))
-                {
-                    BuildNetworkObjectPolygonDVLink(e, rsa, len, rsa.Position + len, rsa.LaneID, ObjectType.RSA, ConflictDisplayType.red);
-                }
-            }
-        }
-
-        /// <summary>
-        /// Build Detector using DrawingVisual
-        /// </summary>
-        public void BuildDetectorDV()
-        {
-            foreach (var detector in Network.Detectors.Values)
-            {
-                var e = Network.GetLinkConnector(detector.LinkID);
-                var len = detector.Length;
-                if (len > 0 && Network.LCLevelVisible(e.ID, e.GetAttFromParent()))
-                {
-                    BuildNetworkObjectPolygonDVLink(e, detector, len, detector.Position + len, detector.LaneID, ObjectType.DETECTOR, ConflictDisplayType.red);
-                }
-            }
-        }
-
-        /// <summary>
-        /// Build Pavement marking using DrawingVisual
-        /// </summary>
-        public void BuildPavementMarkingDV()
-        {
-            foreach (var pavement in Network.PavementMarkings.Values)
-            {
-                var linkConnector = Network.GetLinkConnector(pavement.LinkID);
-
-                if (Network.LCLevelVisible(linkConnector.ID, linkConnector.GetAttFromParent()))
-                {
-                    BuildPavementDV_Link(linkConnector, pavement);
-                }
-            }
-        }
 
 
-        /// <summary>
-        /// Build BusStop using DrawingVisual
-        /// </summary>
-        public void BuildBusStopDV()
-        {
-            foreach (var stop in Network.BusStopDictionary.Values)
-            {
-                var e = Network.GetLinkConnector(stop.LinkID);
-                var length = stop.Length;
-                if (length > 0 && Network.LCLevelVisible(e.ID, e.GetAttFromParent()))
-                {
-                    BuildNetworkObjectPolygonDVLink(e, stop, length, stop.Position + length, stop.LaneID, ObjectType.BUSSTOP, ConflictDisplayType.red);
-                }
-            }
-        }
+
+
+
 
         /// <summary>
         /// Build the visual of an active bus stop
@@ -402,97 +212,9 @@ namespace VHelper
         }
 
 
-        public void BuildParkingLotDV()
-        {
-            foreach (var parkingLot in Network.ParkingLots.Values)
-            {
-                int numLotSpace;
-                var e = Network.GetLinkConnector(parkingLot.LinkID);
-                var length = parkingLot.Length;
-                if (length > 0 && Network.LCLevelVisible(e.ID, e.GetAttFromParent()))
-                {
-                    BuildNetworkObjectPolygonDVLink(e, parkingLot, length, parkingLot.Position + length, parkingLot.LaneID, ObjectType.PARKINGLOT, ConflictDisplayType.red);
-                    if (parkingLot.LotType == ParkingLotType.REALPARKINGSPACE)
-                    {
-                        numLotSpace = (int)(parkingLot.Length / parkingLot.LengthPerSpace);
-                        for (int idx = 1; idx <= numLotSpace; idx++)
-                        {
-                            BuildNetworkObjectLineDV(e, parkingLot.Position + parkingLot.LengthPerSpace * idx, parkingLot, ObjectType.PARKINGLOT, parkingLot.LaneID);
-                        }
-                    }
-                }
-            }
-        }
 
-        public void BuildSignalHeadDV()
-        {
-            foreach (var signalController in Network.SignalControllers)
-            {
-                foreach (var signalGroup in signalController.Value.SignalGroups)
-                {
-                    foreach (var signalHead in signalGroup.Value.SignalHeads)
-                    {
-                        var e = Network.GetLinkConnector(signalHead.LinkConnectorID);
-                        if (e != null && Network.LCLevelVisible(e.ID, e.GetAttFromParent()))
-                            BuildNetworkObjectLineDV(e, signalHead.Distance, signalHead, ObjectType.SIGNAL_HEAD, signalHead.LaneID);
-                    }
-                }
-            }
-        }
 
-        /// <summary>
-        /// Build DCP using DrawingVisual
-        /// </summary>
-        public void BuildDCPDV()
-        {
-            foreach (var dcp in Network.DCPsDictionary.Values)
-            {
-                var e = Network.GetLinkConnector(dcp.LinkID);
-                var lane = dcp.LaneID;
-                if (e != null && Network.LCLevelVisible(e.ID, e.GetAttFromParent()))
-                    BuildNetworkObjectLineDV(e, dcp.PositionDistance, dcp, ObjectType.DCP, lane);
-            }
-        }
 
-        /// <summary>
-        /// Build Conflict area using DrawingVisual
-        /// </summary>
-        public void BuildConflictAreaDV()
-        {
-            int i;
-            int j;
-            Tuple<List<double>, List<double>, List<double>, List<double>> conflictAreaLaneRanges;
-            double len;
-            foreach (var area in Network.ConflictAreas.Values)
-            {
-                ConflictDisplayType brushStart, brushEnd;
-                ParseConflictStates(area.Status, out brushStart, out brushEnd);
-                if (VHelper.Properties.Settings.Default.ShowPassiveConflictArea || area.Status != StringTable.Lookup(114308892))
-                {
-                    var eLinkConnectorStart = Network.GetLinkConnector(area.GivewayLinkConnectorID());
-                    var eLinkConnectorEnd = Network.GetLinkConnector(area.ReceiveLinkConnectorID());
-                    conflictAreaLaneRanges = GeometryHelper.LaneRange_DistanceListFromConflictArea(eLinkConnectorStart, eLinkConnectorEnd);
-                    len = 0;
-                    for (i = 0; i < eLinkConnectorStart.NumofLanes; i++)
-                    {
-                        len = conflictAreaLaneRanges.Item2[i] - conflictAreaLaneRanges.Item1[i];
-                        if (len > 0 && Network.LCLevelVisible(eLinkConnectorStart.ID, eLinkConnectorStart.GetAttFromParent()))
-                        {
-                            BuildNetworkObjectPolygonDVLink(eLinkConnectorStart, area, len, conflictAreaLaneRanges.Item2[i], i + 1, ObjectType.CONFLICT_AREA, brushStart);
-                        }
-                    }
-                    for (j = 0; j < eLinkConnectorEnd.NumofLanes; j++)
-                    {
-                        len = conflictAreaLaneRanges.Item4[j] - conflictAreaLaneRanges.Item3[j];
-                        if (len > 0 && Network.LCLevelVisible(eLinkConnectorEnd.ID, eLinkConnectorEnd.GetAttFromParent()))
-                        {
-                            BuildNetworkObjectPolygonDVLink(eLinkConnectorEnd, area, len, conflictAreaLaneRanges.Item4[j], j + 1, ObjectType.CONFLICT_AREA, brushEnd);
-                        }
-                    }
-
-                }
-            }
-        }
 
         private static Brush ConflictBrush(ConflictDisplayType state)
         {
@@ -667,18 +389,6 @@ namespace VHelper
             overallTextRect = overallRect;
         }
 
-        /// <summary>
-        /// Build DSD
-        /// </summary>
-        public void BuildDSDDV()
-        {
-            foreach (var dsd in Network.DesiredSpeedDecisions.Values)
-            {
-                var e = Network.GetLinkConnector(dsd.LinkID);
-                if (e != null && Network.LCLevelVisible(e.ID, e.GetAttFromParent()))
-                    BuildNetworkObjectLineDV(e, dsd.Distance, dsd, ObjectType.DESIRED_SPEED_DECISION, dsd.LaneID);
-            }
-        }
 
         #region BuildVolumeNetwork
         internal static bool IsBandwidthCalculated(bool help, VolumeBandwidthMode mode)

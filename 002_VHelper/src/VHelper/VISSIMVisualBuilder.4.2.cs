@@ -101,55 +101,6 @@ namespace VHelper
             MainVisual.Children.Add(DV);
         }
 
-        public void BuildNode_QueueDVInMap()
-        {
-
-            int nodeEvalStartTime = helperFile.NodeEvalStartTime;
-
-            foreach (NodeTurnData node in Network.Nodes.Values)
-            {
-                node.ResetTurnDisplay(nodeEvalStartTime);
-                node.RebuildLabels(nodeEvalStartTime);
-                node.ApplyNodeFilters(nodeEvalStartTime, helperFile.NodeOverrideTurns, helperFile, null);
-
-                var tmpNodeEvaList = node.GetTurnsForNode(nodeEvalStartTime);
-                var nonBicycleMovements = tmpNodeEvaList.Where(e => e.VeType != 0).ToList();
-                var nodeEvaList = VISSIMVisualBuilder.FilterQueueResults(nonBicycleMovements, GetQueueLengthForStatistic, Settings.Default.DrawNodeQueueZonesByMovement);
-
-                foreach (var nitem in nodeEvaList)
-                {
-                    var lc = Network.GetLinkConnector(nitem.FromLink);
-                    double queueLength = GetQueueLengthForStatistic(nitem);
-                    double fromPosition = nitem.FromPosition;
-                    queueLength = UnitConverter.GetDistanceForCodeList(queueLength, Network.ShortDistanceUnit);
-                    bool shouldDraw = lc != null && queueLength > 0;
-                    if (shouldDraw)
-                    {
-                        var vehicleForQC = nonBicycleMovements.Count(e => e.FromLink == nitem.FromLink
-                            && e.FromLane == nitem.FromLane
-                            && e.ToLink == nitem.ToLink
-                            && e.ToLane == nitem.ToLane);
-                        string qcContent;
-                        if (Settings.Default.DrawNodeQueueZonesByMovement)
-                        {
-                            qcContent = string.Format(StringTable.Lookup(114552052), new object[] { nitem.NodeID, Settings.Default.QueueLengthStatistic, nitem.FromLink, nitem.ToLink, UnitConverter.FormatDistance(queueLength, Network.ShortDistanceUnit) });
-                        }
-                        else
-                        {
-                            qcContent = string.Format(StringTable.Lookup(114551845), nitem.NodeID, Settings.Default.QueueLengthStatistic, UnitConverter.FormatDistance(queueLength, Network.ShortDistanceUnit));
-                            if (vehicleForQC > 1)
-                            {
-                                qcContent += string.Format(StringTable.Lookup(114551822), vehicleForQC);
-                            }
-                        }
-                        BuildQueueLengthDV(lc, queueLength, fromPosition, qcContent);
-                    }
-                }
-
-
-
-            }
-        }
 
         /// <summary>
         /// 为可视化映射方便做过滤
@@ -196,29 +147,6 @@ namespace VHelper
         }
 
 
-        public void BuildNodesTurnVisualsInMap(DrawingVisual mainVisual)
-        {
-
-            var curTime = helperFile.NodeEvalStartTime;
-            foreach (NodeTurnData node in Network.Nodes.Values)
-            {
-                if (NodeDiagramRenderer.ResolveNodeLabel() == StringTable.Lookup(114319175))
-                {
-                    AddNodeLabelVisual(mainVisual, node);
-                    continue;
-                }
-                node.ResetTurnDisplay(curTime);
-                node.RebuildLabels(curTime);
-                node.ApplyNodeFilters(
-                    curTime, helperFile.NodeOverrideTurns, helperFile, NodeDiagramRenderer.ResolveNodeLabel());
-
-                var evaList = node.GetTurnsForNode(curTime);
-                if (evaList.Count() > 0)
-                {
-                    BuildEvaluatedNodeTurnMovementsVisualsMap(mainVisual, node, evaList);
-                }
-            }
-        }
 
         /// <summary>
         /// 为单个节点构建转向路径标签。

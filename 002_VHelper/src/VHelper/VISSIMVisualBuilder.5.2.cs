@@ -287,40 +287,6 @@ namespace VHelper {
             MainVisual.Children.Add(dv);
         }
 
-        internal Color GetConflictColor(SSAMConflict conflict) {
-            Color rectColor = Colors.Yellow;
-
-            switch (Settings.Default.ConflictColorType) {
-                case "Conflict_Color":
-                    switch (conflict.ConflictType) {
-                        case "LaneChange":
-                            rectColor = Settings.Default.ConflictLaneChangeColor;
-                            break;
-                        case "RearEnd":
-                            rectColor = Settings.Default.ConflictRearEndColor;
-                            break;
-                        case "Crossing":
-                        default:
-                            rectColor = Settings.Default.ConflictCrossingColor;
-                            break;
-                    }
-                    break;
-                case "TTC_Color":
-                default:
-                    float ttc = conflict.TTC;
-                    if (ttc == 0) {
-                        rectColor = Settings.Default.ConflictTTC0Color;
-                    } else if (ttc <= 0.5) {
-                        rectColor = Settings.Default.ConflictTTC1Color;
-                    } else if (ttc <= 1) {
-                        rectColor = Settings.Default.ConflictTTC2Color;
-                    } else {
-                        rectColor = Settings.Default.ConflictTTC3Color;
-                    }
-                    break;
-            }
-            return rectColor;
-        }
 
         internal DrawingVisual CreateConflictShape(Point midPoint, string shape, int rectSize, Color rectColor) {
             DrawingVisual dv = null;
@@ -343,25 +309,6 @@ namespace VHelper {
         }
 
         #endregion
-        /// <summary>
-        /// Draw link and connector errors in graphics
-        /// </summary>
-        public void BuildVISSIMRunErrorsDV() {
-            Dictionary<string, Tuple<double, double>> groupMinMax = new Dictionary<string, Tuple<double, double>>();
-            var groupResults = Network.RunErrorMessages.Where(x => x.ErrorType.StartsWith("Conn_") || x.ErrorType.StartsWith("Link_"))
-                .GroupBy(x => x.ErrorType)
-                .Select(group => new {
-                    ErrorType = group.Key,
-                    MinNumber = group.Min(x => x.Number),
-                    MaxNumber = group.Max(x => x.Number) });
-            foreach (var groupResult in groupResults) {
-                groupMinMax.Add(groupResult.ErrorType, Tuple.Create(groupResult.MinNumber, groupResult.MaxNumber));
-            }
-            //Process
-            foreach (RunErrorMessage errorMessage in Network.RunErrorMessages.Where(x => x.ErrorType.StartsWith("Conn_") || x.ErrorType.StartsWith("Link_"))) {
-                BuildVISSIMRunErrorDV(errorMessage, groupMinMax);
-            }
-        }
 
         public void BuildVISSIMRunErrorDV(RunErrorMessage errorMessage, Dictionary<string, Tuple<double, double>> groupMinMax) {
             string errorType = errorMessage.ErrorType;
@@ -448,126 +395,7 @@ namespace VHelper {
             return ellipseSize;
         }
 
-        /// <summary>
-        /// Build path DrawingVisual
-        /// </summary>
-        public void BuildPathDV(List<long> path_LCIDs, double startDistance, double endDistance, Pen drawingPen, double opacity = 0.8, Pen underlayPen = null) {
-            if (path_LCIDs == null)
-                return;
 
-            for (int i = 0; i < path_LCIDs.Count; i++) {
-                long lcID = path_LCIDs[i];
 
-                if (Network.IsLink(lcID)) {
-                    LinkConnector link = Network.Links[lcID];
-
-                    if (Settings.Default.LinkDisplayMode != "Left_Hand") {
-                        link.Select_Order_Reorder(false, false);
-                    }
-
-                    int startIndex = 0;
-                    int endIndex = 0;
-
-                    long previousLcID = 0;
-                    long nextLcID = 0;
-
-                    if (i > 0)
-                        previousLcID = path_LCIDs[i - 1];
-
-                    if (i < path_LCIDs.Count - 1)
-                        nextLcID = path_LCIDs[i + 1];
-
-                    List<Point> points_Start = Network.GetLC_Path_StartPoints(i == 0, link, startDistance, ref startIndex, previousLcID);
-                    Point mainPointStart = points_Start[0];
-                    Point auxiPointStart = points_Start[1];
-
-                    List<Point> points_End = Network.GetLC_Path_EndPoints(i == path_LCIDs.Count - 1, link, endDistance, ref endIndex, nextLcID);
-                    Point mainPointEnd = points_End[0];
-                    Point auxiPointEnd = points_End[1];
-
-                    // Note that the point collection in link is in oder form 
-                    BuildLC_HighlightDV(link, startIndex, endIndex, mainPointStart, auxiPointStart, mainPointEnd, auxiPointEnd, drawingPen, opacity, underlayPen);
-                }
-                else if (Network.IsConnector(lcID)) {
-                    LinkConnector conn = Network.Connectors[lcID];
-                    if (Settings.Default.LinkDisplayMode != "Left_Hand") {
-                        conn.Select_Order_Reorder(!Network.IsNewXMLFormat, true);
-                    }
-
-                    if (conn != null) {
-                        int startIndex = 0;
-                        int endIndex = conn.GetPoints().Count - 1;
-
-                        List<Point> points_Start = Network.GetLC_Path_StartPoints(i == 0, conn, startDistance, ref startIndex, 0);
-                        Point mainPointStart = points_Start[0];
-                        Point auxiPointStart = points_Start[1];
-
-                        List<Point> points_End = Network.GetLC_Path_EndPoints(i == path_LCIDs.Count - 1, conn, endDistance, ref endIndex, 0);
-                        Point mainPointEnd = points_End[0];
-                        Point auxiPointEnd = points_End[1];
-
-                        // Note that the point collection in connector is original form since the connector in XML give the exact direction of travel
-                        BuildLC_HighlightDV(conn, startIndex, endIndex, mainPointStart, auxiPointStart, mainPointEnd, auxiPointEnd, drawingPen, opacity, underlayPen);
-                    }
-                }
-            }
-        }
-
-        /// <summary>
-        /// Build highlighted Travel Time Path
-        /// </summary>
-        public void BuildTTHighlightPathDV() {
-            try {
-                RouteSegment2 travelTimePath = null;
-                foreach (string id in Network.HighlightTravelTimePathIDs) {
-                    long key = Convert.ToInt64(id);
-                    travelTimePath = null;
-                    if (Network.TravelTimeMeasurements.ContainsKey(key)) {
-                        travelTimePath = Network.TravelTimeMeasurements[key];
-                    }
-                    if (travelTimePath != null) {
-                        List<long> shortestPath = Network.FindShortestPathBetweenElements(travelTimePath.StartLinkID, new List<int>(), new List<int>(), travelTimePath.EndLinkID, true, string.Empty, null).Path;
-                        BuildPathDV(shortestPath, travelTimePath.StartLinkPos, travelTimePath.EndLinkPos, BrushFactory.TravelTimePathPen, 0.7, BrushFactory.TravelTimePathUnderlayPen);
-                    }
-                }
-            } catch (Exception ex) {
-                MessageBox.Show(ex.Message + "\n" + ex.StackTrace, Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Error);
-            }
-        }
-        /// <summary>
-        /// Build shortest path package highlight DrawingVisual
-        /// </summary>
-        public void BuildShortestPathDV(List<long> shortestPath) {
-            double distance = 10;
-            if (shortestPath != null) {
-                if (shortestPath.Count > 0) {
-                    long link_connID = shortestPath[shortestPath.Count - 1];
-                    distance = Network.LinkConnectorsDict[link_connID].Length;
-                }
-                BuildPathDV(shortestPath, 0, distance, BrushFactory.ShortestPathPen, 0.8, BrushFactory.ShortestPathUnderlayPen);
-            }
-        }
-
-        /// <summary>
-        /// Build replace path DrawingVisual
-        /// </summary>
-        public void BuildReplacePathDV(List<long> replacedPath, List<long> replacementPath) {
-            double distance = 10;
-            if (replacedPath != null) {
-                if (replacedPath.Count > 0) {
-                    long link_connID = replacedPath[replacedPath.Count - 1];
-                    distance = Network.LinkConnectorsDict[link_connID].Length;
-                }
-                BuildPathDV(replacedPath, 0, distance, BrushFactory.ReplacedPathPen, 0.8);
-            }
-            if (replacementPath != null) {
-                if (replacementPath.Count > 0) {
-                    long link_connID = replacementPath[replacementPath.Count - 1];
-                    distance = Network.LinkConnectorsDict[link_connID].Length;
-                }
-
-                BuildPathDV(replacementPath, 0, distance, BrushFactory.ReplacementPathPen, 0.8);
-            }
-        }
     }
 }

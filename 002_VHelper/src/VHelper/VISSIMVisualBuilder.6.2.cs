@@ -6,151 +6,16 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using CorridorEditor;
-using VHelper.MapModels;
 
 namespace VHelper
 {
     public partial class VISSIMVisualBuilder
     {
-        public void BuildSelectedCorridorPathDV(List<long> path)
-        {
-            if (path == null || path.Count == 0) return;
-
-            var connectorPath = path.Where(id => id > 0).ToList();
-            if (connectorPath.Count == 0) return;
-
-            double corridorEnd = 10;
-            var lastLinkID = connectorPath[connectorPath.Count - 1];
-            if (Network.LinkConnectorsDict.ContainsKey(lastLinkID))
-                corridorEnd = Network.LinkConnectorsDict[lastLinkID].Length;
-
-            var pen = BrushFactory.GetWpfSketchPen(Properties.Settings.Default.SelectedCorridorPathColor,
-                Math.Max(Properties.Settings.Default.BaseDrawingLineWidth + 3.0, 7.0));
-            BuildPathDV(connectorPath, 0, corridorEnd, pen, 0.9);
-        }
 
 
-        public void BuildDTAHighlightPathDV()
-        {
-            foreach (var id in this.Network.HighlightDTAPathIDs)
-            {
-                if (this.Network.DTAPathDict.ContainsKey(id))
-                {
-                    var dtaPath = this.Network.DTAPathDict[id];
 
-                    if (dtaPath != null)
-                    {
-                        try
-                        {
-                            var path = dtaPath.Arc_Path.ConvertAll(x => Convert.ToInt64(x));
-                            var startOffset = 0.0;
-                            var endOffset = 0.1;
 
-                            if (this.Network.ParkingLots.ContainsKey(dtaPath.FromPNR))
-                            {
-                                startOffset = this.Network.ParkingLots[dtaPath.FromPNR].Position;
-                            }
-                            if (this.Network.ParkingLots.ContainsKey(dtaPath.ToPnr))
-                            {
-                                endOffset = this.Network.ParkingLots[dtaPath.ToPnr].Position;
-                            }
 
-                            this.BuildPathDV(path,
-                                startOffset,
-                                endOffset,
-                                BrushFactory.DTAHighlightPath,
-                                0.8,
-                                BrushFactory.HighlightPathUnderlayPen);
-                        }
-                        catch { }
-                    }
-                }
-            }
-        }
-
-        public void BuildBusLineHighlightDV()
-        {
-            foreach (var id in this.Network.HighlightBusLineIDs)
-            {
-                if (this.Network.BusLineDictionary.ContainsKey(id))
-                {
-                    var bl = this.Network.BusLineDictionary[id];
-
-                    if (bl != null)
-                    {
-                        var path = new List<long>(bl.ComponentLinkConnector);
-                        path.Insert(0, bl.StartLinkID);
-                        path.Add(bl.EndLinkID);
-                        this.BuildPathDV(path,
-                                            0,
-                                            bl.BusLineLength,
-                                            BrushFactory.HighlightBusLinePath,
-                                            0.8,
-                                            BrushFactory.HighlightPathUnderlayPen);
-                        foreach (var busStopID in bl.ActiveStops)
-                        {
-                            if (Network.BusStopDictionary.ContainsKey(busStopID))
-                            {
-                                var bs = Network.BusStopDictionary[busStopID];
-                                this.BuildActiveBusStopDV(bs);
-                            }
-                        }
-                    }
-                }
-            }
-        }
-
-        public void BuildTransitLinePathsDV()
-        {
-            foreach (var bl in this.Network.BusLineDictionary.Values)
-            {
-                if (bl == null) continue;
-                try
-                {
-                    var path = new List<long>(bl.ComponentLinkConnector);
-                    path.Insert(0, bl.StartLinkID);
-                    path.Add(bl.EndLinkID);
-
-                    this.BuildPathDV(path,
-                                    0,
-                                    bl.BusLineLength,
-                                    BrushFactory.HighlightBusLinePath,
-                                    0.55);
-                }
-                catch
-                {
-                }
-            }
-        }
-
-        public void BuildRouteHighlightPathDV()
-        {
-            foreach (var s in this.Network.HighlightRouteIDs)
-            {
-                var route = this.Network.GetVISSIMRouteFromHighlightString(s);
-
-                if (route != null)
-                {
-                    RoutingDecision routeDecision = null;
-
-                    if (route.RoutingType == ParkingKind.Static)
-                    {
-                        routeDecision = Network.StaticRoutingDecisions[route.RouteDecisionID];
-                    }
-                    else if (route.RoutingType == ParkingKind.Partial)
-                    {
-                        routeDecision = Network.PartialRoutingDecisions[route.RouteDecisionID];
-                    }
-                    else if (route.RoutingType == ParkingKind.Parking)
-                    {
-                        routeDecision = Network.ParkingRoutingDecisions[route.RouteDecisionID];
-                    }
-
-                    var path = Network.GetRoutePath(route);
-                    BuildPathDV(path, routeDecision.StartDistance, route.EndDistance, BrushFactory.HighlightRoutePath, 0.8, BrushFactory.HighlightRoutUnderlayPen);
-                }
-            }
-        }
 
         /// <summary>
         /// Build selected link connectors or lanes visual.
@@ -411,25 +276,6 @@ namespace VHelper
             return result;
         }
 
-        /// <summary>
-        /// Draw poly line.
-        /// </summary>
-        /// <param name="drawContext"></param>
-        /// <param name="points"></param>
-        /// <param name="pen"></param>
-        static void DrawPolyline(DrawingContext drawContext, List<Point> points, Pen pen)
-        {
-            if (points.Count < 2) return;
-            StreamGeometry pathGeometry = new StreamGeometry();
-            using (StreamGeometryContext sgc = pathGeometry.Open())
-            {
-                sgc.BeginFigure(points[0], false, false);
-                for (int i = 1; i < points.Count; i++)
-                    sgc.LineTo(points[i], true, false);
-            }
-            pathGeometry.Freeze();
-            drawContext.DrawGeometry(null, pen, pathGeometry);
-        }
 
         static void DrawArrowheads(DrawingContext drawContext, List<Point> points, double scale, Brush brush)
         {
@@ -515,13 +361,6 @@ namespace VHelper
             this.MainVisual.Children.Add(DV);
         }
 
-        private static Pen CreateThinPen(Pen drawingPen)
-        {
-            var pen = new Pen(drawingPen.Brush, Math.Min(drawingPen.Thickness, 1.25))
-                { StartLineCap = PenLineCap.Flat, EndLineCap = PenLineCap.Flat, LineJoin = PenLineJoin.Round };
-            pen.Freeze();
-            return pen;
-        }
 
         static void DrawLaneHighlightGeometry(DrawingContext dc, LinkConnector lc, int start_index, int end_index,
             Point startRightPoint, Point startLeftPoint,
@@ -552,38 +391,6 @@ namespace VHelper
             }
             geometry.Freeze();
             return geometry;
-        }
-        /// <summary>
-        /// Build queue length drawings for the queue counter results.
-        /// </summary>
-        public void BuildQC_QueueDVInMap()
-        {
-            foreach (var r in Network.QueueCounterResultsList.Where(r => Network.QueueCounters.ContainsKey(r.QCID)))
-            {
-                var queueCounter = Network.QueueCounters[r.QCID];
-                var parent = Network.GetLinkConnector(queueCounter.GetLinkCode());
-
-                // Determine which stat to use
-                double corridorQueueLength = r.AverageLength;
-                if (Properties.Settings.Default.QueueLengthStatistic == StringTable.Lookup(114298181))
-                {
-                    corridorQueueLength = r.MaxLength;
-                }
-                else if (Properties.Settings.Default.QueueLengthStatistic == StringTable.Lookup(114551916))
-                {
-                    var maxCorridorResult = Network.QueueCounterResultsList
-                        .FirstOrDefault(res => res.QCID == r.QCID);
-                    corridorQueueLength = (maxCorridorResult != null) ? maxCorridorResult.MaxLength : 0.0;
-                }
-
-                // Convert length if needed
-                corridorQueueLength = UnitConverter.ConvertLength(corridorQueueLength, Network.ShortDistanceUnit);
-
-                if (corridorQueueLength > 0.0)
-                    BuildQueueLengthDV(parent, corridorQueueLength, queueCounter.Distance,
-                        string.Format(StringTable.Lookup(114552259), r.QCID, Properties.Settings.Default.QueueLengthStatistic,
-                            UnitConverter.ToStringLength(corridorQueueLength, Network.ShortDistanceUnit)));
-            }
         }
 
         /// <summary>

@@ -405,7 +405,7 @@ namespace VHelper
         /// Entry point for one diagram. A null network returns at once and leaves the previous root
         /// visual in place. A null file throws after the network has already been assigned.
         /// </summary>
-        public void CreateMainVisual(VISSIMNetwork network, DiagramKind vType, VHelperFile vHelperFile, IList<FreewaySegment> segments = null, IReadOnlyList<SegmentLaneSet> segmentVolumeData = null, IReadOnlyList<CorridorSegmentInfo> congestionData = null, ItemCollection2 odArcData = null, LookupState diagramRequest = null)
+        public void CreateMainVisual(VISSIMNetwork network, ImportMode vType, VHelperFile vHelperFile, IList<FreewaySegment> segments = null, IReadOnlyList<SegmentLaneSet> segmentVolumeData = null, IReadOnlyList<CorridorSegmentInfo> congestionData = null, ItemCollection2 odArcData = null, LookupState diagramRequest = null)
         {
             this.Network = network;
             if (this.Network == null)
@@ -432,7 +432,7 @@ namespace VHelper
             }
         }
 
-        private void BuildDiagram(DiagramKind vType, IList<FreewaySegment> segments, IReadOnlyList<SegmentLaneSet> segmentVolumeData, IReadOnlyList<CorridorSegmentInfo> congestionData, ItemCollection2 odArcData, LookupState diagramRequest)
+        private void BuildDiagram(ImportMode vType, IList<FreewaySegment> segments, IReadOnlyList<SegmentLaneSet> segmentVolumeData, IReadOnlyList<CorridorSegmentInfo> congestionData, ItemCollection2 odArcData, LookupState diagramRequest)
         {
             // One shared context gives every renderer the same network, root visual, DPI scale,
             // builder, file, settings and request.
@@ -441,14 +441,14 @@ namespace VHelper
             FreewayCorridorDefinition corridor;
             switch (vType)
             {
-                case DiagramKind.Network:
+                case ImportMode.Network:
                     new MapRefreshAction(context).RenderAll();
                     break;
-                case DiagramKind.SpeedContourDiagram:
+                case ImportMode.SpeedContourDiagram:
                     var diagram = new CorridorDiagram(context);
                     new SpeedHeatmapRenderer(context, diagram).RenderAll();
                     break;
-                case DiagramKind.FreewayDiagram:
+                case ImportMode.FreewayDiagram:
                     corridor = this._vHelperFile.GetSelectedFreewayCorridor();
                     // Arterial corridors go to CorridorRenderer. A missing or non-arterial
                     // corridor goes to CorridorDiagram with a resolved request, which is null when
@@ -462,12 +462,12 @@ namespace VHelper
                         new CorridorDiagram(context).Render(VISSIMVisualBuilder.ResolveCorridorRequest(this.Network, this._vHelperFile));
                     }
                     break;
-                case DiagramKind.NodeDiagram:
+                case ImportMode.NodeDiagram:
                     new NodeDiagramRenderer(context).RenderAll();
                     break;
                 // Explicitly passed segments take priority. Without them, the selected corridor
                 // decides the renderer, as in the freeway diagram case.
-                case DiagramKind.FreewayStickDiagram:
+                case ImportMode.FreewayStickDiagram:
                     if (segments == null)
                     {
                         corridor = this._vHelperFile.GetSelectedFreewayCorridor();
@@ -485,12 +485,12 @@ namespace VHelper
                         new CorridorDiagram(context).Render(segments);
                     }
                     break;
-                case DiagramKind.VolumeStickDiagram:
+                case ImportMode.VolumeStickDiagram:
                     new CorridorDiagram(context).Render(segmentVolumeData, odArcData, null);
                     break;
                 // The congestion diagram needs both the volume data and the congestion data;
                 // either one missing throws before anything is drawn.
-                case DiagramKind.CongestionDiagram:
+                case ImportMode.CongestionDiagram:
                     if (segmentVolumeData == null)
                     {
                         throw new ArgumentNullException(RuntimeGuard.Lookup(1924173081), RuntimeGuard.Lookup(1924173058));
@@ -503,7 +503,7 @@ namespace VHelper
 
                     new CorridorDiagram(context).Render(segmentVolumeData, congestionData);
                     break;
-                case DiagramKind.ODArcStickDiagram:
+                case ImportMode.ODArcStickDiagram:
                     corridor = this._vHelperFile.GetSelectedFreewayCorridor();
                     if (corridor?.CorridorType == CorridorType.Arterial)
                     {
@@ -514,10 +514,10 @@ namespace VHelper
                         new CorridorDiagram(context).Render(VISSIMVisualBuilder.ResolveCorridorRequest(this.Network, this._vHelperFile), odArcData, null);
                     }
                     break;
-                case DiagramKind.TravelTimeDiagram:
+                case ImportMode.TravelTimeDiagram:
                     new TravelTimeRenderer(context).RenderAll();
                     break;
-                case DiagramKind.TimeSpaceDiagram:
+                case ImportMode.TimeSpaceDiagram:
                     new TimeSpaceDiagramRenderer(context).RenderAll();
                     break;
                 // Any diagram kind not listed above throws and draws nothing.

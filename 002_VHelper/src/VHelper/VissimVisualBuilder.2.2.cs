@@ -311,39 +311,6 @@ public partial class VISSIMVisualBuilder
         return result;
     }
 
-    private static List<Point> ClipPolylineToRange(List<Point> points, double[] distances, double start, double end)
-    {
-        var result = new List<Point>();
-        var offset = (distances.Length - points.Count) / 2;
-        if (offset < 0 || distances.Length - points.Count != offset * 2)
-        {
-            return result;
-        }
-
-        var lastIndex = offset + points.Count - 1;
-        start = Math.Max(start, distances[offset]);
-        end = Math.Min(end, distances[lastIndex]);
-        if (end <= start)
-        {
-            return result;
-        }
-
-        result.Add(InterpolatePointAt(points, distances, offset, start));
-        var index = 1;
-        while (index < points.Count - 1)
-        {
-            var inside = distances[offset + index] > start && distances[offset + index] < end;
-            if (inside)
-            {
-                result.Add(points[index]);
-            }
-
-            index++;
-        }
-
-        result.Add(InterpolatePointAt(points, distances, offset, end));
-        return result;
-    }
 
     private static Point InterpolatePointAt(List<Point> points, double[] distances, int offset, double distance)
     {
@@ -428,88 +395,10 @@ public partial class VISSIMVisualBuilder
         }
     }
 
-    public void BuildNodePolygonDV()
-    {
-        foreach (NodeTurnData node in Network.Nodes.Values)
-        {
-            var hasPoints = node.GetPoints().Count > 0;
-            if (hasPoints)
-            {
-                var drawingVisual = BuildPolygonDV(node.GetPoints(), node.NodeId.ToString(), BrushFactory.NodePen, isTransparent: true, Properties.Settings.Default.ShowNodeLabels, BrushFactory.GetLabelBrush(StringTable.Lookup(114322827), BrushFactory.ResolveColor(StringTable.Lookup(114322827), BrushFactory.NodeColor), Properties.Settings.Default.NodeLabelColor));
-                drawingVisual.SetValue(FrameworkElement.TagProperty, node);
-            }
-        }
-    }
 
-    public void BuildObstaclePolygonDV()
-    {
-        foreach (KeyValuePair<long, Obstacle> obstacle in Network.Obstacles)
-        {
-            var hasPolygon = obstacle.Value.GetPolygon().Count > 0;
-            if (hasPolygon)
-            {
-                var pen = Network.DisplayTypes[obstacle.Value.GetColor()].GetOutlinePen().Clone();
-                pen.Thickness = Properties.Settings.Default.BaseDrawingLineWidth;
-                pen.Freeze();
-                var drawingVisual = BuildPolygonDV(obstacle.Value.GetPolygon(), obstacle.Value.ID.ToString(), pen, isTransparent: false, Properties.Settings.Default.ShowObstacleLabels, BrushFactory.GetLabelBrush(StringTable.Lookup(114408090), ((SolidColorBrush)pen.Brush).Color, Properties.Settings.Default.NodeLabelColor));
-                drawingVisual.SetValue(FrameworkElement.TagProperty, obstacle.Value);
-            }
-        }
-    }
 
-    public void BuildSectionPolygonDV()
-    {
-        var drawingPen = BrushFactory.CreatePen(Properties.Settings.Default.SectionColor, 2.0);
-        foreach (NetworkShape value in Network.Sections.Values)
-        {
-            var isEmpty = value.GetVertices().Count == 0;
-            if (!isEmpty)
-            {
-                var drawingVisual = BuildPolygonDV(value.GetVertices(), string.Empty, drawingPen, isTransparent: true, showLabel: false);
-                drawingVisual.SetValue(FrameworkElement.TagProperty, value);
-            }
-        }
-    }
 
-    public DrawingVisual BuildPolygonDV(List<Point> Points, string LabelName, Pen drawingPen, bool isTransparent = true, bool showLabel = true, SolidColorBrush labelBrush = null)
-    {
-        var drawingVisual = new DrawingVisual();
-        var drawingContext = drawingVisual.RenderOpen();
-        var streamGeometry = new StreamGeometry();
-        var streamGeometryContext = streamGeometry.Open();
-        streamGeometryContext.BeginFigure(Points[0], isFilled: true, isClosed: true);
-        for (var i = 1; i < Points.Count; i++)
-        {
-            streamGeometryContext.LineTo(Points[i], isStroked: true, isSmoothJoin: true);
-        }
 
-        streamGeometryContext.Close();
-        streamGeometry.Freeze();
-        drawingContext.DrawGeometry(isTransparent ? Brushes.Transparent : drawingPen.Brush, drawingPen, streamGeometry);
-        drawingContext.Close();
-        drawingVisual.Drawing.Freeze();
-        BuildPolygonLabel(drawingVisual, LabelName, GeometryHelper.Centroid(Points), labelBrush ?? BrushFactory.DefaultLabelBrush, showLabel);
-        MainVisual.Children.Add(drawingVisual);
-        return drawingVisual;
-    }
-
-    public void BuildPolygonLabel(DrawingVisual visual, string labelText, Point labelPoint, SolidColorBrush brush, bool showLabel)
-    {
-        var drawLabel = showLabel && !string.IsNullOrEmpty(labelText);
-        if (drawLabel)
-        {
-            var drawingVisual = new DrawingVisual();
-            var drawingContext = drawingVisual.RenderOpen();
-            var formattedText = new FormattedText(labelText, System.Globalization.CultureInfo.InvariantCulture, FlowDirection.LeftToRight, labelTypeface, Properties.Settings.Default.NetworkObjectLabelFontSize, brush, pixelsPerDip)
-            {
-                TextAlignment = TextAlignment.Center
-            };
-            drawingContext.DrawText(formattedText, labelPoint);
-            drawingContext.Close();
-            drawingVisual.Drawing.Freeze();
-            visual.Children.Add(drawingVisual);
-        }
-    }
 
     public void BuildPavementDV_Link(LinkConnector linkConnector, LaneSegment pavementMarking)
     {
