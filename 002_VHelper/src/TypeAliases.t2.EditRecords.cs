@@ -1,5 +1,8 @@
 // Global alias (helper t2), in a file of its own until its target type is in the build.
-// Edit records of the map view: NetworkMapView.cs names them bare, NetworkMapView.3/4 as EditedItemsProvider.PavementRecord, .RouteModel and .BusStopRecord.
-global using PavementRecord = EditedItemsProvider.PavementRecord;
-global using RouteModel = EditedItemsProvider.RouteModel;
-global using BusStopRecord = EditedItemsProvider.BusStopRecord;
+// The map view's edit records: NetworkMapView.cs lists its record factories in the same order as RouteEditorControl.cs lists NetworkEditor's
+// (pavement ↔ connectorMapper SignalHeadData/LaneInfo, bus stop ↔ queueCounterMapper LinkData/LaneRecord, obstacle ↔ nodeBuilder SignalData/ElevatedObstacle,
+// route ↔ timeCombiner TravelTimeData/TravelTimeMeasurement); t1 joins EditedItemsProvider and SimulationService to NetworkEditor.
+global using PavementRecord = NetworkEditor.SignalHeadData;
+global using BusStopRecord = NetworkEditor.LinkData;
+global using ConflictRule = NetworkEditor.SignalData;
+global using RouteModel = NetworkEditor.TravelTimeData;
