@@ -31,3 +31,5 @@ global using aq = LegendStyle;
 global using RouteResult = RoutePlan;
 // A found route with its cost and validity: RouteEditorControl compares candidates by GetIsValid/GetCost, as RoutePlan holds them.
 global using PathSearchResult = RoutePlan;
+// A data collection point row: DataBrowserControl lists DcpRecord items for NetworkObjectKind.DataCollectionPoints, whose values VISSIMNetwork.2.2 keeps as VISSIMDataCollectionPoint.
+global using DcpRecord = VHelper.VISSIMDataCollectionPoint;
