@@ -5,32 +5,6 @@ namespace VHelper
 {
     public partial class VISSIMNetwork
     {
-        private void AccumulateSignalGroupDistances(System.Collections.Generic.Dictionary<string, double> signalGroups,
-            long linkId, double fromPos, double toPos,
-            System.Collections.Generic.Dictionary<long, double> pathDistances,
-            System.Collections.Generic.Dictionary<long, double> linkOffsets)
-        {
-            double distance;
-            System.Collections.Generic.List<VISSIMSignalHead> heads = GetSignalHeads(linkId, fromPos, toPos);
-            bool isNew, isCloser;
-            foreach (VISSIMSignalHead head in heads)
-            {
-                distance = DiagnosticReporter.eso(pathDistances, linkOffsets, head.Distance, linkId);
-                isNew = !signalGroups.ContainsKey(head.SignalGroup);
-                if (isNew)
-                {
-                    signalGroups.Add(head.SignalGroup, distance);
-                }
-                else
-                {
-                    isCloser = distance < signalGroups[head.SignalGroup];
-                    if (isCloser)
-                    {
-                        signalGroups[head.SignalGroup] = distance;
-                    }
-                }
-            }
-        }
         private void ApplyDrivingBehaviorSettings()
         {
             VISSIMDrivingBehavior entry;
@@ -179,16 +153,16 @@ namespace VHelper
                 entry.safDistFactLnChg_Description = entry.safDistFactLnChg_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.safDistFactLnChg, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.safDistFactLnChg_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.safDistFactLnChg_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelper.bus((object)behavior.safDistFactLnChg_RangeMax, 2);
             }
         }
-        private System.Collections.Generic.List<NodeEvalResult> CollectNodeEvalResults(System.Collections.Generic.List<long> nodeIds, int startTime)
+        private System.Collections.Generic.List<QueueCounterRecord> CollectNodeEvalResults(System.Collections.Generic.List<long> nodeIds, int startTime)
         {
-            System.Collections.Generic.List<NodeEvalResult> results = new System.Collections.Generic.List<NodeEvalResult>();
+            System.Collections.Generic.List<QueueCounterRecord> results = new System.Collections.Generic.List<QueueCounterRecord>();
             bool isSelected, matches;
             foreach (NodeTurnData node in Nodes.Values)
             {
                 isSelected = nodeIds.Contains(node.NodeId);
                 if (isSelected)
                 {
-                    foreach (NodeEvalResult result in node.GetEvalResults().Values)
+                    foreach (QueueCounterRecord result in node.GetEvalResults().Values)
                     {
                         matches = result.StartTime == startTime;
                         if (matches)
@@ -199,7 +173,7 @@ namespace VHelper
                 }
             }
             {
-                System.Collections.Generic.List<NodeEvalResult> collected = results;
+                System.Collections.Generic.List<QueueCounterRecord> collected = results;
                 return collected;
             }
         }
@@ -214,62 +188,6 @@ namespace VHelper
             }
         }
 
-        public System.Collections.Generic.Dictionary<string, double> GetSignalGroupsLocAlongPath(string path)
-        {
-            int index;
-            string[] elements;
-            long elementId;
-            System.Collections.Generic.Dictionary<string, double> result = new System.Collections.Generic.Dictionary<string, double>();
-            LinkConnector linkConnector;
-            System.ValueTuple<System.Collections.Generic.Dictionary<long, double>, System.Collections.Generic.Dictionary<long, double>, double> offsets;
-            double startPos, endPos;
-            RoadSegment inConnector, outConnector;
-            bool hasPath = !string.IsNullOrEmpty(path);
-            System.Collections.Generic.Dictionary<long, double> pathDistances, linkOffsets;
-            bool isKnown, isLinkElement, hasPrevious, hasNext;
-            if (hasPath)
-            {
-                linkConnector = null;
-                elements = path.Split(new string[]{StringTable.Lookup(114327192)}, System.StringSplitOptions.RemoveEmptyEntries);
-                offsets = PathUtilities.BuildPathOffsets(this, elements);
-                pathDistances = offsets.Item1;
-                linkOffsets = offsets.Item2;
-                // For each link on the path
-                for (index = 0; index < elements.Length; index++)
-                {
-                    elementId = System.Convert.ToInt64(elements[index]);
-                    isKnown = LinkConnectorsDict.ContainsKey(elementId);
-                    if (isKnown)
-                    {
-                        linkConnector = LinkConnectorsDict[elementId];
-                        startPos = 0d;
-                        endPos = linkConnector.Length;
-                        isLinkElement = IsLink(elementId);
-                        if (isLinkElement)
-                        {
-                            // link: use connector start (if existing) and end (if existing) for distance
-                            inConnector = null;
-                            outConnector = null;
-                            hasPrevious = index > 0;
-                            if (hasPrevious)
-                            {
-                                inConnector = Connectors[System.Convert.ToInt64(elements[index - 1])];
-                                startPos = inConnector.GetSpeed();
-                            }
-                            hasNext = index < elements.Length - 1;
-                            if (hasNext)
-                            {
-                                outConnector = Connectors[System.Convert.ToInt64(elements[index + 1])];
-                                endPos = outConnector.GetPosition();
-                            }
-                        }
-                        this.AccumulateSignalGroupDistances(result, elementId, startPos, endPos, pathDistances, linkOffsets);
-                    }
-                }
-            }
-            System.Collections.Generic.Dictionary<string, double> signalGroups = result;
-            return signalGroups;
-        }
         private void AddVehicleRecordDistance(System.Collections.Generic.Dictionary<long, System.Collections.Generic.Dictionary<float, double>> records,
             System.Collections.Generic.Dictionary<long, double> pathDistances,
             System.Collections.Generic.Dictionary<long, double> linkOffsets,
@@ -286,282 +204,6 @@ namespace VHelper
                 }
                 records[vehicleId][time] = pathDistances[linkId] + position - linkOffsets[linkId];
             }
-        }
-        public void ReadVehicleRecordFile(string sVehRecordFileName, string path1, string path2, int startTime, int endTime)
-        {
-            try
-            {
-                VehicleRecordsPath1 = new System.Collections.Generic.Dictionary<long, System.Collections.Generic.Dictionary<float, double>>();
-                VehicleRecordsPath2 = new System.Collections.Generic.Dictionary<long, System.Collections.Generic.Dictionary<float, double>>();
-                VehiclRecordIsStart_to_EndPath1 = new System.Collections.Generic.Dictionary<long, bool>();
-                VehicleRecordIsStart_to_EndPath2 = new System.Collections.Generic.Dictionary<long, bool>();
-                int column;
-                string[] header;
-                string line;
-                long vehicleId, linkId;
-                string[] pathElements1, pathElements2;
-                System.IO.StreamReader reader;
-                string[] fields;
-                double position;
-                System.ValueTuple<System.Collections.Generic.Dictionary<long, double>, System.Collections.Generic.Dictionary<long, double>, double> offsets1, offsets2;
-                System.Collections.Generic.Dictionary<long, bool> passedStart1 = new System.Collections.Generic.Dictionary<long, bool>();
-                System.Collections.Generic.Dictionary<long, bool> passedEnd1 = new System.Collections.Generic.Dictionary<long, bool>();
-                System.Collections.Generic.Dictionary<long, bool> passedStart2 = new System.Collections.Generic.Dictionary<long, bool>();
-                System.Collections.Generic.Dictionary<long, bool> passedEnd2 = new System.Collections.Generic.Dictionary<long, bool>();
-                System.Collections.Generic.Dictionary<long, double> pathDistances1, linkOffsets1, pathDistances2, linkOffsets2;
-                long startLink1, endLink1, startLink2, endLink2;
-                int timeColumn, vehicleColumn, linkColumn, positionColumn;
-                bool headerRead;
-                float time;
-                bool logging = VHelper.Properties.Settings.Default.Logging;
-                if (logging)
-                {
-                    DiagnosticReporter.AppLog.Info(StringTable.Lookup(114523345) + sVehRecordFileName);
-                }
-                pathDistances1 = null;
-                linkOffsets1 = null;
-                pathDistances2 = null;
-                linkOffsets2 = null;
-                startLink1 = 0L;
-                endLink1 = 0L;
-                startLink2 = 0L;
-                endLink2 = 0L;
-                bool hasPath1 = !string.IsNullOrEmpty(path1);
-                bool hasElements1;
-                if (hasPath1)
-                {
-                    pathElements1 = path1.Split(new string[]{StringTable.Lookup(114327192)}, System.StringSplitOptions.RemoveEmptyEntries);
-                    offsets1 = PathUtilities.BuildPathOffsets(this, pathElements1);
-                    pathDistances1 = offsets1.Item1;
-                    linkOffsets1 = offsets1.Item2;
-                    VehicleRecordPath1Distance = offsets1.Item3;
-                    hasElements1 = pathElements1.Length != 0;
-                    if (hasElements1)
-                    {
-                        startLink1 = System.Convert.ToInt64(pathElements1[0]);
-                        endLink1 = System.Convert.ToInt64(pathElements1[pathElements1.Length - 1]);
-                    }
-                }
-                bool hasPath2 = !string.IsNullOrEmpty(path2);
-                bool hasElements2;
-                if (hasPath2)
-                {
-                    pathElements2 = path2.Split(new string[]{StringTable.Lookup(114327192)}, System.StringSplitOptions.RemoveEmptyEntries);
-                    offsets2 = PathUtilities.BuildPathOffsets(this, pathElements2);
-                    pathDistances2 = offsets2.Item1;
-                    linkOffsets2 = offsets2.Item2;
-                    VehicleRecordPath2Distance = offsets2.Item3;
-                    hasElements2 = pathElements2.Length != 0;
-                    if (hasElements2)
-                    {
-                        startLink2 = System.Convert.ToInt64(pathElements2[0]);
-                        endLink2 = System.Convert.ToInt64(pathElements2[pathElements2.Length - 1]);
-                    }
-                }
-                reader = System.IO.File.OpenText(sVehRecordFileName);
-                bool hasText, isHeader, isTime, isLink, isVehicle, isPosition, canParse, convertUnits, atStart1, atEnd1, atStart2, atEnd2;
-                try
-                {
-                    line = reader.ReadLine();
-                    header = new string[0];
-                    timeColumn = 0;
-                    vehicleColumn = 0;
-                    linkColumn = 0;
-                    positionColumn = 0;
-                    headerRead = false;
-                    while (line != null)
-                    {
-                        hasText = !string.IsNullOrEmpty(line);
-                        if (hasText)
-                        {
-                            isHeader = line.Trim().StartsWith(StringTable.Lookup(114481404));
-                            if (isHeader)
-                            {
-                                header = line.Trim().Split(new string[]{StringTable.Lookup(114317474)}, System.StringSplitOptions.None);
-                                for (column = 0; column < header.Length; column++)
-                                {
-                                    isTime = header[column] == StringTable.Lookup(114523184);
-                                    if (isTime)
-                                    {
-                                        timeColumn = column;
-                                    }
-                                    else
-                                    {
-                                        isLink = header[column] == StringTable.Lookup(114481191) || header[column] == StringTable.Lookup(114481204);
-                                        if (isLink)
-                                        {
-                                            linkColumn = column;
-                                        }
-                                        else
-                                        {
-                                            isVehicle = header[column] == StringTable.Lookup(114481360);
-                                            if (isVehicle)
-                                            {
-                                                vehicleColumn = column;
-                                            }
-                                            else
-                                            {
-                                                isPosition = header[column] == StringTable.Lookup(114523146);
-                                                if (isPosition)
-                                                {
-                                                    positionColumn = column;
-                                                }
-                                            }
-                                        }
-                                    }
-                                }
-                                headerRead = true;
-                            }
-                            else
-                            {
-                                canParse = headerRead;
-                                if (canParse)
-                                {
-                                    fields = line.Trim().Split(new string[]{StringTable.Lookup(114317474)}, System.StringSplitOptions.None);
-                                    vehicleId = System.Convert.ToInt64(fields[vehicleColumn].Trim());
-                                    linkId = System.Convert.ToInt64(fields[linkColumn].Trim());
-                                    position = System.Convert.ToDouble(fields[positionColumn].Trim());
-                                    convertUnits = ShortDistanceUnit == 1;
-                                    if (convertUnits)
-                                    {
-                                        position = System.Math.Round(UnitConverter.gmm(position));
-                                    }
-                                    time = System.Convert.ToSingle(fields[timeColumn].Trim());
-                                    atStart1 = startLink1 == linkId;
-                                    if (atStart1)
-                                    {
-                                        passedStart1[vehicleId] = true;
-                                    }
-                                    atEnd1 = endLink1 == linkId;
-                                    if (atEnd1)
-                                    {
-                                        passedEnd1[vehicleId] = true;
-                                    }
-                                    atStart2 = startLink2 == linkId;
-                                    if (atStart2)
-                                    {
-                                        passedStart2[vehicleId] = true;
-                                    }
-                                    atEnd2 = endLink2 == linkId;
-                                    if (atEnd2)
-                                    {
-                                        passedEnd2[vehicleId] = true;
-                                    }
-                                    this.AddVehicleRecordDistance(VehicleRecordsPath1, pathDistances1, linkOffsets1, linkId, time, vehicleId, position, startTime, endTime);
-                                    this.AddVehicleRecordDistance(VehicleRecordsPath2, pathDistances2, linkOffsets2, linkId, time, vehicleId, position, startTime, endTime);
-                                }
-                            }
-                        }
-                        line = reader.ReadLine();
-                    }
-                }
-                finally
-                {
-                    if (reader != null) {
-                        reader.Dispose();
-                    }
-                }
-                bool complete1, complete2;
-                foreach (System.Collections.Generic.KeyValuePair<long, System.Collections.Generic.Dictionary<float, double>> record in VehicleRecordsPath1)
-                {
-                    complete1 = passedStart1.ContainsKey(record.Key) && passedEnd1.ContainsKey(record.Key);
-                    if (complete1)
-                    {
-                        VehiclRecordIsStart_to_EndPath1[record.Key] = true;
-                    }
-                }
-                foreach (System.Collections.Generic.KeyValuePair<long, System.Collections.Generic.Dictionary<float, double>> record in VehicleRecordsPath2)
-                {
-                    complete2 = passedStart2.ContainsKey(record.Key) && passedEnd2.ContainsKey(record.Key);
-                    if (complete2)
-                    {
-                        VehicleRecordIsStart_to_EndPath2[record.Key] = true;
-                    }
-                }
-            }
-            catch (System.Exception ex)
-            {
-                System.Windows.MessageBox.Show(ex.Message, VHelper.Properties.Settings.Default.Title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
-            }
-        }
-        public void ReadSignalChangeRecordFile(string sSignalChangeRecordFileName, int startTime, int endTime)
-        {
-            try
-            {
-                SignalGroupsRecordPath1 = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.SortedList<float, string>>();
-                SignalGroupsRecordPath2 = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.SortedList<float, string>>();
-                string signalGroup;
-                float time;
-                string line;
-                System.IO.StreamReader reader;
-                string[] fields;
-                int lineNo;
-                string state;
-                bool logging = VHelper.Properties.Settings.Default.Logging;
-                if (logging)
-                {
-                    DiagnosticReporter.AppLog.Info(StringTable.Lookup(114523152) + sSignalChangeRecordFileName);
-                }
-                reader = System.IO.File.OpenText(sSignalChangeRecordFileName);
-                try
-                {
-                    line = reader.ReadLine();
-                    lineNo = 0;
-                    while (line != null)
-                    {
-                        bool isData = !string.IsNullOrEmpty(line) && lineNo > 8 && !line.StartsWith(StringTable.Lookup(114523257));
-                        bool onPath1, isNew1, onPath2, isNew2;
-                        if (isData)
-                        {
-                            fields = line.Trim().Split(new string[]{StringTable.Lookup(114317474)}, System.StringSplitOptions.RemoveEmptyEntries);
-                            time = System.Convert.ToSingle(fields[0].Trim());
-                            signalGroup = fields[2].Trim() + StringTable.Lookup(114327192) + fields[3].Trim();
-                            state = fields[4].Trim();
-                            onPath1 = SignalGroupsLocationPath1.ContainsKey(signalGroup) && time >= startTime && time <= endTime;
-                            if (onPath1)
-                            {
-                                isNew1 = !SignalGroupsRecordPath1.ContainsKey(signalGroup);
-                                if (isNew1)
-                                {
-                                    SignalGroupsRecordPath1.Add(signalGroup, new System.Collections.Generic.SortedList<float, string>());
-                                }
-                                SignalGroupsRecordPath1[signalGroup].Add(time, state);
-                            }
-                            onPath2 = SignalGroupsLocationPath2.ContainsKey(signalGroup) && time >= startTime && time <= endTime;
-                            if (onPath2)
-                            {
-                                isNew2 = !SignalGroupsRecordPath2.ContainsKey(signalGroup);
-                                if (isNew2)
-                                {
-                                    SignalGroupsRecordPath2.Add(signalGroup, new System.Collections.Generic.SortedList<float, string>());
-                                }
-                                SignalGroupsRecordPath2[signalGroup].Add(time, state);
-                            }
-                        }
-                        line = reader.ReadLine();
-                        lineNo++;
-                    }
-                }
-                finally
-                {
-                    if (reader != null) {
-                        reader.Dispose();
-                    }
-                }
-            }
-            catch (System.Exception ex)
-            {
-                System.Windows.MessageBox.Show(ex.Message, VHelper.Properties.Settings.Default.Title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
-            }
-        }
-        public void InsertLinkConnectorCoordinates(LinkConnector link, System.Collections.Generic.List<System.Windows.Point> pts)
-        {
-            foreach (System.Windows.Point point in pts)
-            {
-                SurveyPoint surveyPoint = new SurveyPoint(point.X, point.Y, 0d);
-                link.uoh().Add(surveyPoint);
-            }
-            link.gvt(this);
         }
         /// <summary>Coordinate transformation. Returns position in VISSIM net system coordinates (short distance unit).</summary>
         /// <param name="lat">latitude</param>
