@@ -26,7 +26,7 @@ public sealed class ZoneMatrixLoader {
             throw new ArgumentNullException(StringTable.Lookup(114478611));
         }
         PatternItem result = new PatternItem { Source = viewModel };
-        result.SetMappingSettings(settings.Clone());
+        result.SetFilter(settings.Clone());
         LoadZoneMapping(viewModel, settings, result);
         LoadTrips(viewModel, settings, result);
         return result;
@@ -51,7 +51,7 @@ public sealed class ZoneMatrixLoader {
                 string zone = GetCellText(range.Cell(row, zoneColumn));
                 long linkId;
                 if (long.TryParse(linkText, NumberStyles.Integer, CultureInfo.InvariantCulture, out linkId) && !string.IsNullOrWhiteSpace(zone)) {
-                    item.GetZoneByLink()[linkId] = zone;
+                    item.GetNameLookup()[linkId] = zone;
                 }
             }
         }

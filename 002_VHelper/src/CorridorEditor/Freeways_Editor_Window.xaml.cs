@@ -164,10 +164,10 @@ private static HashSet<long> CollectPathLinkIds(VHelper.VISSIMNetwork network, C
 
             foreach (PatternItem record in data.Items())
             {
-                if (record?.ZoneNames() == null)
+                if (record?.GetNameLookup() == null)
                     continue;
 
-                foreach (KeyValuePair<long, string> pair in record.ZoneNames())
+                foreach (KeyValuePair<long, string> pair in record.GetNameLookup())
                 {
                     if (string.IsNullOrWhiteSpace(pair.Value) || names.ContainsKey(pair.Key))
                         continue;
