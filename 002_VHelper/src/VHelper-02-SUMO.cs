@@ -90,7 +90,7 @@ public sealed class ZoneMatrixLoader {
                 reportRow.SetCategory(day);
                 reportRow.SetNotes(period);
                 reportRow.SetAmount(trips);
-                item.GetRows().Add(reportRow);
+                item.GetItems().Add(reportRow);
             }
         }
     }
