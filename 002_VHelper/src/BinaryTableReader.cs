@@ -1125,28 +1125,28 @@ internal sealed class BinaryTableReader : IDisposable
 			for (int i = 0; i < 8; i++)
 			{
 				_stream.Position = GetBlockOffset(1) - _blockBase + 101 + 2 * i;
-				plan.GetLaneIndices()[i] = _reader.ReadInt16();
+				plan.SignalIndices()[i] = _reader.ReadInt16();
 				_stream.Position = GetBlockOffset(52 + i / 4) + 52 * (i % 4) + 22;
-				plan.GetStartTimes()[i] = (double)_reader.ReadByte() / 10.0;
+				plan.StartTimes()[i] = (double)_reader.ReadByte() / 10.0;
 				_stream.Position = GetBlockOffset(52 + i / 4) + 52 * (i % 4) + 23;
-				plan.GetEndTimes()[i] = (double)_reader.ReadByte() / 10.0;
+				plan.EndTimes()[i] = (double)_reader.ReadByte() / 10.0;
 				_stream.Position = GetBlockOffset(52 + i / 4) + 52 * (i % 4) + 24;
-				plan.GetDurations()[i] = (double)_reader.ReadByte() / 10.0;
+				plan.Durations()[i] = (double)_reader.ReadByte() / 10.0;
 				_stream.Position = GetBlockOffset(52 + i / 4) + 52 * (i % 4) + 38;
-				plan.GetStartIndices()[i] = _reader.ReadByte();
+				plan.MinGreens()[i] = _reader.ReadByte();
 				_stream.Position = GetBlockOffset(52 + i / 4) + 52 * (i % 4) + 27;
-				plan.GetEndIndices()[i] = _reader.ReadByte();
+				plan.MaxGreens()[i] = _reader.ReadByte();
 				_stream.Position = GetBlockOffset(52 + i / 4) + 52 * (i % 4) + 25;
-				plan.GetSignalStates()[i] = _reader.ReadByte();
+				plan.PhaseCounts()[i] = _reader.ReadByte();
 				_stream.Position = GetBlockOffset(121) + 36 * i + 19;
-				plan.GetPhaseIds()[i] = _reader.ReadByte();
-				plan.GetGreenLanes().Add(ReadFlagsAt(GetBlockOffset(52 + i / 4) + 52 * (i % 4) + 14));
-				plan.GetBlockedLanes().Add(ReadFlagsAt(GetBlockOffset(52 + i / 4) + 52 * (i % 4)));
-				plan.GetYellowLanes().Add(ReadFlagsAt(GetBlockOffset(52 + i / 4) + 52 * (i % 4) + 6));
+				plan.QueueLimits()[i] = _reader.ReadByte();
+				plan.ConflictMasks().Add(ReadFlagsAt(GetBlockOffset(52 + i / 4) + 52 * (i % 4) + 14));
+				plan.BlockedMasks().Add(ReadFlagsAt(GetBlockOffset(52 + i / 4) + 52 * (i % 4)));
+				plan.PermittedMasks().Add(ReadFlagsAt(GetBlockOffset(52 + i / 4) + 52 * (i % 4) + 6));
 				_stream.Position = GetBlockOffset(52 + i / 4) + 52 * (i % 4) + 18;
-				plan.GetGroupIds()[i] = DecodeUInt16(ReadExact(2, _reader));
+				plan.DetectorIds()[i] = DecodeUInt16(ReadExact(2, _reader));
 				_stream.Position = GetBlockOffset(121) + 36 * i + 26;
-				plan.GetControllerIds()[i] = DecodeUInt16(ReadExact(2, _reader));
+				plan.Extensions()[i] = DecodeUInt16(ReadExact(2, _reader));
 			}
 		}
 		catch (EndOfStreamException)

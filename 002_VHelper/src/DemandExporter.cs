@@ -238,7 +238,7 @@ internal static partial class DemandExporter
     private static PassByComboVolume CreateVolume(VISSIMNetwork network, IEnumerable<KeyValuePair<int, double>> values)
     {
         PassByComboVolume volume = new PassByComboVolume();
-        volume.gmv(network.VehicleTypes);
+        volume.ResetToVehicleTypes(network.VehicleTypes);
         if (values != null)
         {
             foreach (KeyValuePair<int, double> pair in values)

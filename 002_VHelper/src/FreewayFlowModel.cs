@@ -897,7 +897,7 @@ double zeroAbove)
                         Math.Max
                         (
                             0.0,
-                            usage.GetTotalVolume()
+                            usage.GetSlot()
                             -
                             downstreamRampArrivals
                             +
@@ -1032,7 +1032,7 @@ double zeroAbove)
         }
 
         return
-            usage.GetRampVolumes().TryGetValue
+            usage.GetLinkVolumes().TryGetValue
             (
                 rampId,
                 out var value
@@ -1381,7 +1381,7 @@ double outputLimit)
         int selectedSourceEnd)
     {
         var usage =
-            sourceAllocation.GetOfferedUsages().FirstOrDefault
+            sourceAllocation.GetLanes().FirstOrDefault
             (
                 offeredUsage =>
                     offeredUsage.StartTime
@@ -1506,7 +1506,7 @@ double outputLimit)
 
         var usages =
             allocations[0]
-                .GetOfferedUsages()
+                .GetLanes()
                 .OrderBy(
                     offeredUsage =>
                         offeredUsage.StartTime)

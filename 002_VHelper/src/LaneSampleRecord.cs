@@ -11,6 +11,7 @@ public sealed class LaneSampleRecord
     public int SegStartDistance { get; set; }
     public double SegLength { get; set; }
     public int StartTime { get; set; }
+    public int EndTime { get; set; }
     public double Density { get; set; }
     public double Volume { get; set; }
     public double? Speed { get; set; }

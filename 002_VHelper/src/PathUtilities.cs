@@ -656,7 +656,7 @@ public static class PathUtilities
         for (int i = 0; i < snaps.Count; i++)
         {
             var newSnap = new LaneSegment2(adjustedSegments[i]);
-            newSnap.GetLaneItems().AddRange(snaps[i].GetLaneItems());
+            newSnap.GetLanes().AddRange(snaps[i].GetLanes());
             newSnaps.Add(newSnap);
         }
         return newSnaps;

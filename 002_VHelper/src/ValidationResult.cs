@@ -37,6 +37,22 @@ public sealed partial class ValidationResult
         return _payload;
     }
 
+    public bool IsSuccess() => IsValid();
+
+    public bool Succeeded() => IsValid();
+
+    public bool kqr() => IsValid();
+
+    public object GetItem() => GetPayload();
+
+    public object GetResult() => GetPayload();
+
+    public object GetValue() => GetPayload();
+
+    public object aedj() => GetPayload();
+
+    public string aedi() => GetMessage();
+
     internal static ValidationResult Valid(string message, object payload)
     {
         return new ValidationResult(true, message, payload, false);

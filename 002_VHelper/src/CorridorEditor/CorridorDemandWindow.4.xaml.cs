@@ -736,7 +736,7 @@ namespace CorridorEditor
         private Dictionary<string, CorridorZone> GetZoneDictionary(bool useOrigin)
         {
             var zones = new Dictionary<string, CorridorZone>(StringComparer.OrdinalIgnoreCase);
-            var candidates = CorridorODZones.Where(zone => zone != null && zone.Active && (useOrigin ? zone.IsSource : zone.IsSink)).OrderBy(zone => zone.ZoneId);
+            var candidates = CorridorODZones.Where(zone => zone != null && zone.IsActive() && (useOrigin ? zone.IsOrigin() : zone.IsDestination())).OrderBy(zone => zone.ZoneId);
             foreach (var zone in candidates)
             {
                 var key = zone.ZoneId.ToString();

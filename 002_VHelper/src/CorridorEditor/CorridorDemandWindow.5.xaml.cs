@@ -688,14 +688,14 @@ namespace CorridorEditor
                     LaneSegment2 rampSegment = new(freeway);
                     LaneItem rampFlowSeries = new() { StartTime = startTimeInSeconds, EndTime = endTimeInSeconds };
                     bool hasRampsForSegment;
-                    rampFlowSeries.SetVolume(GetLinkVolume<Link3>(network.Links, freeway.LinkID, startTimeInSeconds, out hasRampsForSegment));
+                    rampFlowSeries.SetSlot(GetLinkVolume<Link3>(network.Links, freeway.LinkID, startTimeInSeconds, out hasRampsForSegment));
                     if (hasRampsForSegment)
                     {
                         hasAnyRampData = true;
                     }
 
                     FillRampTimes(network, freeway, startTimeInSeconds, rampFlowSeries, ref hasAnyRampData);
-                    rampSegment.GetFlows().Add(rampFlowSeries);
+                    rampSegment.GetLanes().Add(rampFlowSeries);
                     output.Add(rampSegment);
                 }
             }
@@ -730,7 +730,7 @@ namespace CorridorEditor
                 }
 
                 hasAnyRampData = true;
-                flowSeries.GetRampVolumes()[rampId] = rate;
+                flowSeries.GetLinkVolumes()[rampId] = rate;
             }
         }
 

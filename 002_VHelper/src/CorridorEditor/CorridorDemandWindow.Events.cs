@@ -76,7 +76,7 @@ namespace CorridorEditor
         {
             string joined = zones == null
                 ? string.Empty
-                : string.Join(StringTable.Lookup(114315561), zones.OrderBy(zone => zone.Id).Select(zone => zone.Id.ToString()));
+                : string.Join(StringTable.Lookup(114315561), zones.OrderBy(zone => zone.ZoneId).Select(zone => zone.ZoneId.ToString()));
             return joined;
         }
 
