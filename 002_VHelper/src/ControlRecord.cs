@@ -76,12 +76,12 @@ internal sealed class ControlRecord
     internal void FlowTwo(int value) { this.flowTwo = value; }
 
     /// <summary>
-    /// Both ratios take GreenTime as the second argument of FreewayRouting.Ratio and differ only in
+    /// Both ratios take GreenTime as the second argument of FreewayRouting.ComputeRatio and differ only in
     /// which flow they pass.
     /// </summary>
-    internal double FlowOneRatio() => FreewayRouting.Ratio(this.FlowOne(), this.GreenTime());
+    internal double FlowOneRatio() => FreewayRouting.ComputeRatio(this.FlowOne(), this.GreenTime());
 
-    internal double FlowTwoRatio() => FreewayRouting.Ratio(this.FlowTwo(), this.GreenTime());
+    internal double FlowTwoRatio() => FreewayRouting.ComputeRatio(this.FlowTwo(), this.GreenTime());
 
     internal ControlKind ControlType() { return this.controlType; }
 

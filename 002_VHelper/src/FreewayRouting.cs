@@ -1,6 +1,6 @@
 /*
- * Declares private helper types for freeway routing: a holder for shared delegates and an
- * immutable sample of one segment.
+ * Declares the ratio helper and private helper types for freeway routing: a holder for shared
+ * delegates and an immutable sample of one segment.
  */
 using System;
 using Clipper2Lib;
@@ -10,6 +10,10 @@ using System.Diagnostics;
 using NLog;
 
         internal static partial class FreewayRouting {
+            /// <summary>
+            /// The first value over the second, as the volume and flow labels show it.
+            /// </summary>
+            internal static double ComputeRatio(double value, double baseValue) { return value / baseValue; }
             /// <summary>
             /// Static slots for a segment filter, a time-window selector, and length and speed
             /// selectors over samples; each stays null until assigned, and Instance is one shared
@@ -22,4 +26,8 @@ using NLog;
             /// at construction.
             /// </summary>
             private sealed class SegmentSample { [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)] private readonly FreewayRouting.Lane lane; [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)] private readonly double length; [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)] private readonly System.Nullable<int> parentId; [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)] private readonly int speed; private SegmentSample(FreewayRouting.Lane lane, double length, System.Nullable<int> parentId, int speed) { this.lane = lane; this.length = length; this.parentId = parentId; this.speed = speed; } }
+            /// <summary>
+            /// The lane a sample keeps; nothing reads more of it than the reference.
+            /// </summary>
+            private sealed class Lane { }
         }

@@ -323,7 +323,7 @@ internal sealed class CountComparison2 : System.ComponentModel.INotifyPropertyCh
     /// <summary>
     /// Scores Served against Observed once Served is set, and Assigned otherwise.
     /// </summary>
-    public double GehScore => FreewayRouting.ComputeGeh(Served ?? Assigned, Observed);
+    public double GehScore => TrafficStatistics.SymmetricDivergence(Served ?? Assigned, Observed);
 
     public double Difference
     {
