@@ -256,12 +256,12 @@ namespace VHelper
         /// RoadGraphView holds the bidirectional view; null means it must be rebuilt from the
         /// current forward graph.
         /// </summary>
-        private IBidirectionalIncidenceGraph<NavigationVertex, TaggedEdge<NavigationVertex, NavigationEdgeTag>> GetReverseNavigationGraph()
+        private IBidirectionalIncidenceGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>> GetReverseNavigationGraph()
         {
             return RoadGraphView;
         }
 
-        private void SetReverseNavigationGraph(IBidirectionalIncidenceGraph<NavigationVertex, TaggedEdge<NavigationVertex, NavigationEdgeTag>> graph)
+        private void SetReverseNavigationGraph(IBidirectionalIncidenceGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>> graph)
         {
             RoadGraphView = graph;
         }
@@ -312,7 +312,7 @@ namespace VHelper
         /// <summary>
         /// 找出最接近路段／连接器边界的封装点
         /// </summary>
-        public NavigationVertex GetNodeBoundaryNavigationVertex(long pathElementID, List<System.Windows.Point> points, bool useUpstreamBoundary = true)
+        public LocationDistance GetNodeBoundaryNavigationVertex(long pathElementID, List<System.Windows.Point> points, bool useUpstreamBoundary = true)
         {
             // For a connector, the candidates are its crossing vertices in ConflictsByNodeId, and
             // null is returned when there are none. The upstream case targets the smallest point
@@ -351,7 +351,7 @@ namespace VHelper
             return null;
         }
 
-        internal IEnumerable<TaggedEdge<NavigationVertex, NavigationEdgeTag>> GetNavigationEdges()
+        internal IEnumerable<TaggedEdge<LocationDistance, LinkSegment>> GetNavigationEdges()
         {
             // Building first means callers always receive edges for the current setting.
             EnsureNavigationGraphBuilt();
@@ -377,7 +377,7 @@ namespace VHelper
             EnsureNavigationVertices();
             // The constructor argument allows parallel edges, so two edges between the same pair
             // of vertices are both kept.
-            navigationGraph = new AdjacencyGraph<NavigationVertex, TaggedEdge<NavigationVertex, NavigationEdgeTag>>(true);
+            navigationGraph = new AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>>(true);
             // 先根据当前集合建立导航节点
             foreach (var link in Links)
             {
@@ -391,8 +391,8 @@ namespace VHelper
                     // end distances.
                     if (indexNew > 0)
                     {
-                        navigationGraph.AddEdge(new TaggedEdge<NavigationVertex, NavigationEdgeTag>(link.Value.GetSections().Values[indexNew-1], 
-                            navVertex.Value, new NavigationEdgeTag(link.Value, navVertex.Value.Distance - link.Value.GetSections().Values[indexNew-1].Distance, navVertex.Value.Distance - link.Value.GetSections().Values[indexNew-1].Distance, link.Value.GetSections().Values[indexNew-1].Distance, navVertex.Value.Distance)));
+                        navigationGraph.AddEdge(new TaggedEdge<LocationDistance, LinkSegment>(link.Value.GetSections().Values[indexNew-1], 
+                            navVertex.Value, new LinkSegment(link.Value, navVertex.Value.Distance - link.Value.GetSections().Values[indexNew-1].Distance, navVertex.Value.Distance - link.Value.GetSections().Values[indexNew-1].Distance, link.Value.GetSections().Values[indexNew-1].Distance, navVertex.Value.Distance)));
                     }
                     indexNew++;
                 }
@@ -417,10 +417,10 @@ namespace VHelper
                     // weight comes from ComputeConnectorCost instead of the raw length.
                     double edgeLen = Math.Max(0, cur.Distance - prev.Distance);
                     double weight = ComputeConnectorCost(connector.Value, edgeLen);
-                    navigationGraph.AddEdge(new TaggedEdge<NavigationVertex, NavigationEdgeTag>(
+                    navigationGraph.AddEdge(new TaggedEdge<LocationDistance, LinkSegment>(
                         prev.GetLinkNode(),
                         cur.GetLinkNode(),
-                        new NavigationEdgeTag(connector.Value, weight, edgeLen, prev.Distance, cur.Distance)));
+                        new LinkSegment(connector.Value, weight, edgeLen, prev.Distance, cur.Distance)));
                 }
             }
         }
@@ -432,7 +432,7 @@ namespace VHelper
                 return;
             // The adapter supplies InEdges over the forward graph, which BuildReachableSegments
             // uses to step upstream.
-            SetReverseNavigationGraph(new BidirectionAdapterGraph<NavigationVertex, TaggedEdge<NavigationVertex, NavigationEdgeTag>>(navigationGraph));
+            SetReverseNavigationGraph(new BidirectionAdapterGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>>(navigationGraph));
         }
 
         /// <summary>
@@ -465,7 +465,7 @@ namespace VHelper
             {
                 return finalRes;
             }
-            List<PathSegment> vec = new();
+            List<Segment> vec = new();
             // The stretch between that vertex and the start is covered first. With the start at
             // 120 and the vertex at 100, up to 20 is taken, giving a segment from 100 to 120 with
             // clip range 0 to 20, measured from the start.
@@ -474,7 +474,7 @@ namespace VHelper
             if (distToAdd > 1E-06)
             {
                 // 第一个局部需要先处理接入的这一节
-                var firstSegment = new PathSegment();
+                var firstSegment = new Segment();
                 firstSegment.SetItem(startRoadObj);
                 firstSegment.SetStart(startDistance - distToAdd);
                 firstSegment.SetEnd(startDistance);
@@ -500,12 +500,12 @@ namespace VHelper
             // of 50, the start state needs 30 more from an offset of 20.
             Queue<RouteState> queue = new();
             var start = new RouteState();
-            start.Node2(vertex);
-            start.Cost2(laneChangeLength - distInCurrentRoad);
-            start.Heuristic2(distInCurrentRoad);
-            start.Rank2(0);
-            start.Segments2(vec);
-            start.Tags2(new HashSet<string>());
+            start.Node2 = vertex;
+            start.Cost2 = laneChangeLength - distInCurrentRoad;
+            start.Heuristic2 = distInCurrentRoad;
+            start.Rank2 = 0;
+            start.Segments2 = vec;
+            start.Tags2 = new HashSet<string>();
             queue.Enqueue(start);
             
             int countDetail = 0;
@@ -516,22 +516,22 @@ namespace VHelper
                 ++countDetail;
                 // At most 4096 states are dequeued, and no branch goes 256 edges deep; a state
                 // beyond either limit is recorded as LimitReached instead of being expanded.
-                if (countDetail > 4096 || element.Rank2() >= 256)
+                if (countDetail > 4096 || element.Rank2 >= 256)
                 {
-                    AddPathStep(finalRes, element.Segments2(), PathStepKind.LimitReached);
+                    AddPathStep(finalRes, element.Segments2, PathStepKind.LimitReached);
                     continue;
                 }
 
                 // Sorting by link ID and then start distance keeps the order of the resulting
                 // steps the same from run to run.
-                var inEdges = GetReverseNavigationGraph().InEdges(element.Node2())
+                var inEdges = GetReverseNavigationGraph().InEdges(element.Node2)
                     .Where(edgeTagFilter.IsRoutable)
                     .OrderBy(e => e.Tag.GetLink().ID)
                     .ThenBy(e => e.Tag.StartDistance)
                     .ToList();
                 if (inEdges.Count == 0)
                 {
-                    AddPathStep(finalRes, element.Segments2(), PathStepKind.DeadEnd);
+                    AddPathStep(finalRes, element.Segments2, PathStepKind.DeadEnd);
                     continue;
                 }
                 
@@ -549,49 +549,49 @@ namespace VHelper
                     // used, so the branch ends as a Cycle step. The check is per branch, so other
                     // branches may still use that edge.
                     var hashStr = DescribeNavigationEdge(edge.Tag);
-                    if (element.Tags2().Contains(hashStr))
+                    if (element.Tags2.Contains(hashStr))
                     {
                         // 这个情况认为是图中存在一个环路，引发了这种情况
                         // 大概是 A -> B -> C -> A 这样的循环，需要跳过链接。
-                        AddPathStep(finalRes, element.Segments2(), PathStepKind.Cycle);
+                        AddPathStep(finalRes, element.Segments2, PathStepKind.Cycle);
                         continue;
                     }
                     // The list and the set are copied so that sibling branches expanded from the
                     // same state never share them.
-                    var path = new List<PathSegment>(element.Segments2());
-                    var newHashSet = new HashSet<string>(element.Tags2());
+                    var path = new List<Segment>(element.Segments2);
+                    var newHashSet = new HashSet<string>(element.Tags2);
                     newHashSet.Add(hashStr);
                     double nextRoadDelt = Math.Max(0, edge.Tag.GetLength());
                     // Only the length still needed is taken, from the downstream end of the edge.
                     // In the example, an edge of 60 with 30 left gives a segment from end−30 to
                     // end with clip range 20 to 50.
-                    double nextRoadSE = Math.Min(element.Cost2(), nextRoadDelt);
+                    double nextRoadSE = Math.Min(element.Cost2, nextRoadDelt);
                     if (nextRoadSE > 1E-06)
                     {
-                        var segment = new PathSegment();
+                        var segment = new Segment();
                         segment.SetItem(edge.Tag.GetLink());
                         segment.SetStart(edge.Tag.GetEndDistance() - nextRoadSE);
                         segment.SetEnd(edge.Tag.GetEndDistance());
-                        segment.SetClipStart(element.Heuristic2());
-                        segment.SetClipEnd(element.Heuristic2() + nextRoadSE);
+                        segment.SetClipStart(element.Heuristic2);
+                        segment.SetClipEnd(element.Heuristic2 + nextRoadSE);
                         path.Add(segment);
                     }
                     // If the edge covers what was left, the branch is Complete. Otherwise the next
                     // state starts at the edge's source, with the edge length subtracted from what
                     // is left and added to what is covered.
-                    if (element.Cost2() <= nextRoadDelt + 1E-06)
+                    if (element.Cost2 <= nextRoadDelt + 1E-06)
                     {
                         // 这样说明从这个图就搜索完了，没必要再往前拓展了
                         AddPathStep(finalRes, path, PathStepKind.Complete);
                         continue;
                     }
                     var nestedEle = new RouteState();
-                    nestedEle.Node2(edge.Source);
-                    nestedEle.Cost2(element.Cost2() - nextRoadDelt);
-                    nestedEle.Heuristic2(element.Heuristic2() + nextRoadDelt);
-                    nestedEle.Rank2(element.Rank2() + 1);
-                    nestedEle.Segments2(path);
-                    nestedEle.Tags2(newHashSet);
+                    nestedEle.Node2 = edge.Source;
+                    nestedEle.Cost2 = element.Cost2 - nextRoadDelt;
+                    nestedEle.Heuristic2 = element.Heuristic2 + nextRoadDelt;
+                    nestedEle.Rank2 = element.Rank2 + 1;
+                    nestedEle.Segments2 = path;
+                    nestedEle.Tags2 = newHashSet;
                     queue.Enqueue(nestedEle);
                 }
             }
@@ -600,7 +600,7 @@ namespace VHelper
             return finalRes;
         }
 
-        private bool TryFindNearestBoundaryVertex(RoadElement road, double distance, out NavigationVertex vertex, out double vertexDistance)
+        private bool TryFindNearestBoundaryVertex(RoadElement road, double distance, out LocationDistance vertex, out double vertexDistance)
         {
             // For a link, the candidates are the section entries accepted by the threshold filter,
             // and the entry with the greatest distance key wins. When none passes, the default
@@ -640,17 +640,17 @@ namespace VHelper
             return true;
         }
 
-        private static void AddPathStep(PathPlan finalRes, IEnumerable<PathSegment> path, PathStepKind type)
+        private static void AddPathStep(PathPlan finalRes, IEnumerable<Segment> path, PathStepKind type)
         {
             var newItem = new PathStep();
             // The segment list is copied, so the stored step does not change with the list the
             // caller keeps using.
-            newItem.SetItems(new List<PathSegment>(path));
+            newItem.SetItems(new List<Segment>(path));
             newItem.SetMode(type);
             finalRes.GetEntries().Add(newItem);
         }
 
-        private static string DescribeNavigationEdge(NavigationEdgeTag edgeTag)
+        private static string DescribeNavigationEdge(LinkSegment edgeTag)
         {
             // The key is formatted with the invariant culture, so equal edges give equal strings
             // whatever the current locale. It combines link ID, start distance and end distance,
@@ -694,7 +694,7 @@ namespace VHelper
             return null;
         }
 
-        private TryFunc<NavigationVertex, IEnumerable<TaggedEdge<NavigationVertex, NavigationEdgeTag>>> CreateShortestPathFinder(NavigationVertex start, PathCostMode costMode)
+        private TryFunc<LocationDistance, IEnumerable<TaggedEdge<LocationDistance, LinkSegment>>> CreateShortestPathFinder(LocationDistance start, PathCostMode costMode)
         {
             var edgeFilter = new EdgeFilter();
             edgeFilter.Network = this;
@@ -707,7 +707,7 @@ namespace VHelper
             EnsureNavigationGraphBuilt();
 
             // 建立只含可通行边的临时图
-            var routeAllowedGraph = new FilteredVertexAndEdgeListGraph<NavigationVertex, TaggedEdge<NavigationVertex, NavigationEdgeTag>, AdjacencyGraph<NavigationVertex, TaggedEdge<NavigationVertex, NavigationEdgeTag>>>(navigationGraph,
+            var routeAllowedGraph = new FilteredVertexAndEdgeListGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>, AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>>>(navigationGraph,
                 vertex => true, edgeFilter.IsEdgeAllowed);
             // The filtered view keeps every vertex but only the edges IsEdgeAllowed accepts for
             // the given mode, and Dijkstra runs once from start. The returned function yields the
@@ -715,14 +715,14 @@ namespace VHelper
             return routeAllowedGraph.ShortestPathsDijkstra(CreateEdgeCostFunction(edgeFilter.Mode), start);
         }
 
-        private Func<TaggedEdge<NavigationVertex, NavigationEdgeTag>, double> CreateEdgeCostFunction(PathCostMode costMode)
+        private Func<TaggedEdge<LocationDistance, LinkSegment>, double> CreateEdgeCostFunction(PathCostMode costMode)
         {
             // Edge costs come from EdgeCostCalculator bound to this network and the given mode, so
             // the same mode drives both edge filtering and weighting.
             var costCalculator = new EdgeCostCalculator();
             costCalculator.Network = this;
             costCalculator.vehicleClassInfo = costMode;
-            Func<TaggedEdge<NavigationVertex, NavigationEdgeTag>, double> res = costCalculator.GetEdgeCost;
+            Func<TaggedEdge<LocationDistance, LinkSegment>, double> res = costCalculator.GetEdgeCost;
             return res;
         }
     }

@@ -101,63 +101,14 @@ namespace VHelper
             MainVisual.Children.Add(DV);
         }
 
-        public void BuildNode_QueueDVInMap()
-        {
-
-            int nodeEvalStartTime = helperFile.NodeEvalStartTime;
-
-            foreach (NodeTurnData node in Network.Nodes.Values)
-            {
-                node.ResetTurnDisplay(nodeEvalStartTime);
-                node.RebuildLabels(nodeEvalStartTime);
-                node.ApplyNodeFilters(nodeEvalStartTime, helperFile.NodeOverrideTurns, helperFile, null);
-
-                var tmpNodeEvaList = node.GetTurnsForNode(nodeEvalStartTime);
-                var nonBicycleMovements = tmpNodeEvaList.Where(e => e.VeType != 0).ToList();
-                var nodeEvaList = VISSIMVisualBuilder.FilterQueueResults(nonBicycleMovements, GetQueueLengthForStatistic, Settings.Default.DrawNodeQueueZonesByMovement);
-
-                foreach (var nitem in nodeEvaList)
-                {
-                    var lc = Network.GetLinkConnector(nitem.FromLink);
-                    double queueLength = GetQueueLengthForStatistic(nitem);
-                    double fromPosition = nitem.FromPosition;
-                    queueLength = UnitConverter.GetDistanceForCodeList(queueLength, Network.ShortDistanceUnit);
-                    bool shouldDraw = lc != null && queueLength > 0;
-                    if (shouldDraw)
-                    {
-                        var vehicleForQC = nonBicycleMovements.Count(e => e.FromLink == nitem.FromLink
-                            && e.FromLane == nitem.FromLane
-                            && e.ToLink == nitem.ToLink
-                            && e.ToLane == nitem.ToLane);
-                        string qcContent;
-                        if (Settings.Default.DrawNodeQueueZonesByMovement)
-                        {
-                            qcContent = string.Format(StringTable.Lookup(114552052), new object[] { nitem.NodeID, Settings.Default.QueueLengthStatistic, nitem.FromLink, nitem.ToLink, UnitConverter.FormatDistance(queueLength, Network.ShortDistanceUnit) });
-                        }
-                        else
-                        {
-                            qcContent = string.Format(StringTable.Lookup(114551845), nitem.NodeID, Settings.Default.QueueLengthStatistic, UnitConverter.FormatDistance(queueLength, Network.ShortDistanceUnit));
-                            if (vehicleForQC > 1)
-                            {
-                                qcContent += string.Format(StringTable.Lookup(114551822), vehicleForQC);
-                            }
-                        }
-                        BuildQueueLengthDV(lc, queueLength, fromPosition, qcContent);
-                    }
-                }
-
-
-
-            }
-        }
 
         /// <summary>
         /// 为可视化映射方便做过滤
         /// </summary>
-        internal static IEnumerable<NodeEvalResult> FilterQueueResults(IEnumerable<NodeEvalResult> lst, Func<NodeEvalResult, double> selector, bool showAllTurns)
+        internal static IEnumerable<QueueCounterRecord> FilterQueueResults(IEnumerable<QueueCounterRecord> lst, Func<QueueCounterRecord, double> selector, bool showAllTurns)
         {
             if (lst == null || selector == null)
-                return Enumerable.Empty<NodeEvalResult>();
+                return Enumerable.Empty<QueueCounterRecord>();
 
             return showAllTurns ? lst : GroupQueueResultsByMovement(lst, selector);
         }
@@ -166,17 +117,17 @@ namespace VHelper
         /// <summary>
         /// 该方法主要用于统计节点处的队列长度
         /// </summary>
-        internal static IEnumerable<NodeEvalResult> GroupQueueResultsByMovement(
-             IEnumerable<NodeEvalResult> lst, Func<NodeEvalResult, double> selector)
+        internal static IEnumerable<QueueCounterRecord> GroupQueueResultsByMovement(
+             IEnumerable<QueueCounterRecord> lst, Func<QueueCounterRecord, double> selector)
         {
             if (lst == null || selector == null)
-                return Enumerable.Empty<NodeEvalResult>();
+                return Enumerable.Empty<QueueCounterRecord>();
 
             return lst.GroupBy(node => new LinkTimeKey<long, long, int>(node.NodeID, node.ToLink, node.ToLane))
                 .Select(g => g.OrderByDescending(selector).First());
         }
 
-        private double GetQueueLengthForStatistic(NodeEvalResult item)
+        private double GetQueueLengthForStatistic(QueueCounterRecord item)
         {
             double queueLength = 0;
             if (Settings.Default.QueueLengthStatistic == StringTable.Lookup(114298181))
@@ -196,29 +147,6 @@ namespace VHelper
         }
 
 
-        public void BuildNodesTurnVisualsInMap(DrawingVisual mainVisual)
-        {
-
-            var curTime = helperFile.NodeEvalStartTime;
-            foreach (NodeTurnData node in Network.Nodes.Values)
-            {
-                if (NodeDiagramRenderer.ResolveNodeLabel() == StringTable.Lookup(114319175))
-                {
-                    AddNodeLabelVisual(mainVisual, node);
-                    continue;
-                }
-                node.ResetTurnDisplay(curTime);
-                node.RebuildLabels(curTime);
-                node.ApplyNodeFilters(
-                    curTime, helperFile.NodeOverrideTurns, helperFile, NodeDiagramRenderer.ResolveNodeLabel());
-
-                var evaList = node.GetTurnsForNode(curTime);
-                if (evaList.Count() > 0)
-                {
-                    BuildEvaluatedNodeTurnMovementsVisualsMap(mainVisual, node, evaList);
-                }
-            }
-        }
 
         /// <summary>
         /// 为单个节点构建转向路径标签。
@@ -245,7 +173,7 @@ namespace VHelper
         public void BuildEvaluatedNodeTurnMovementsVisualsMap(
         DrawingVisual mainVisual,
         NodeTurnData node,
-        IEnumerable<NodeEvalResult> nodeResults)
+        IEnumerable<QueueCounterRecord> nodeResults)
         {
             NodeDiagramOptions options = CreateNodeDiagramOptions();
 
