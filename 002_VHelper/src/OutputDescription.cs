@@ -191,6 +191,10 @@ public sealed class RunSummary
 		get => startTime;
 		set => startTime = value;
 	}
+	/// <summary>
+	/// False for the "total" row, which the reader gives StartTime -1.
+	/// </summary>
+	public bool HasData() => startTime > -1;
 	public int EndTime
 	{
 		get => endTime;

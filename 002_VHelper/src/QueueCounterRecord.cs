@@ -100,6 +100,13 @@ public sealed class QueueCounterRecord {
         set;
     }
 
+    /// <summary>
+    /// False for the "total" row, which the reader gives StartTime -1.
+    /// </summary>
+    public bool HasData() {
+        return StartTime > -1;
+    }
+
     public string ToDirectionLabel {
         get => toDirectionLabel;
         set => toDirectionLabel = value;
