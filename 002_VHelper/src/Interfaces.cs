@@ -71,6 +71,8 @@ internal interface ILaneReference : ILinkPosition
 public interface NetworkTable
 {
     int Count { get; }
+    System.Collections.IList GetRows();
+    void ResetRows();
 }
 
 internal interface IAsyncState
