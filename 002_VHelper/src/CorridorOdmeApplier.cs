@@ -1044,6 +1044,11 @@ internal sealed class CorridorOdmeApplier
     }
 
     /// <summary>
+    /// The calibration export: the window's run context exports its record's link compositions.
+    /// </summary>
+    internal ImportStatus Export(CorridorODMEResultRecord record, IList<LinkRecord3> links) => ApplyLinkCompositions(record, links);
+
+    /// <summary>
     /// Works in two passes so that nothing is written while any link lacks a speed distribution.
     /// The first pass resolves the vehicle types, finds the existing composition by name and builds
     /// each link's type-to-distribution map. Any needed type left unmapped is listed, logged as one

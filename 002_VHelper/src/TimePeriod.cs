@@ -3,7 +3,7 @@
  * the input end (cdc), the routing start (cdd), the partial-routing start (cde) and the
  * parking-routing start (cdf). Each is set and read through its paired methods.
  */
-internal sealed class TimePeriod
+public sealed class TimePeriod
 {
     private int workingStart;
     private int inputEnd;
