@@ -794,7 +794,7 @@ internal static partial class LinkEvalIterators
         /// </summary>
         internal VISSIMNetwork ParseNetwork(string text)
         {
-            ChartData section = this.ScanBounds(text);
+            ParserSection section = this.ScanBounds(text);
             foreach (string line in NetworkParser.EnumerateLines(text))
             {
                 string[] tokens = LinkEvalIterators.NetworkParser.SplitRecord(line);
@@ -803,7 +803,7 @@ internal static partial class LinkEvalIterators
                 bool isNetworkLine = line.StartsWith(RuntimeGuard.Lookup(1924166849));
                 if (isNetworkLine)
                 {
-                    section = ChartData.Section20;
+                    section = ParserSection.Section20;
                     this.Network.VissimVersion = tokens[2];
                 }
 
@@ -845,9 +845,9 @@ internal static partial class LinkEvalIterators
         /// Tracks sections the same way ParseNetwork does, but only to collect point coordinates
         /// into the running minimum and maximum.
         /// </summary>
-        private ChartData ScanBounds(string text)
+        private ParserSection ScanBounds(string text)
         {
-            ChartData section = default(ChartData);
+            ParserSection section = default(ParserSection);
             LinkEvalIterators.NetworkParser.Bounds bounds;
             // The bounds start at positive and negative infinity, so the first point sets them. If
             // no point line appears, the extent keeps these infinite values.
@@ -857,21 +857,21 @@ internal static partial class LinkEvalIterators
             bounds.MaxY = double.NegativeInfinity;
             foreach (string line in NetworkParser.EnumerateLines(text))
             {
-                if (line.StartsWith(RuntimeGuard.Lookup(1924166849))) {section = ChartData.Section20;}
+                if (line.StartsWith(RuntimeGuard.Lookup(1924166849))) {section = ParserSection.Section20;}
                 else if (line.StartsWith(RuntimeGuard.Lookup(1924166705))) {section = LinkEvalIterators.SaveNetwork(section, line);}
 
                 if (line.StartsWith(RuntimeGuard.Lookup(1924544803))) {continue;}
                 string[] tokens = LinkEvalIterators.NetworkParser.SplitRecord(line);
                 // In Section22, a line whose first token is one of the two keywords holds a single
                 // point in tokens 1 and 2.
-                bool isNodePoint = section == ChartData.Section22 && (tokens[0] == RuntimeGuard.Lookup(1924166715) || tokens[0] == RuntimeGuard.Lookup(1924166700));
+                bool isNodePoint = section == ParserSection.Section22 && (tokens[0] == RuntimeGuard.Lookup(1924166715) || tokens[0] == RuntimeGuard.Lookup(1924166700));
                 if (isNodePoint) {this.ExtendBounds(tokens[1], tokens[2], ref bounds);}
                 else
                 {
                     // A point-list line in Section22 or Section6 holds one point every four
                     // tokens, starting at index 1. Example: tokens [K, x1, y1, a, b, x2, y2, c, d]
                     // add (x1, y1) and (x2, y2).
-                    bool isPointList = (section == ChartData.Section22 || section == ChartData.Section6) && tokens[0] == RuntimeGuard.Lookup(1924166679);
+                    bool isPointList = (section == ParserSection.Section22 || section == ParserSection.Section6) && tokens[0] == RuntimeGuard.Lookup(1924166679);
                     if (isPointList)
                     {
                         for (int i = 1; i < tokens.Length; i += 4) {this.ExtendBounds(tokens[i], tokens[i + 1], ref bounds);}
@@ -895,103 +895,103 @@ internal static partial class LinkEvalIterators
         /// Only the sections listed with a parser are stored. A section not named in the switch
         /// falls through and does nothing.
         /// </summary>
-        private void ParseKeyword(ChartData section, string line, string[] tokens)
+        private void ParseKeyword(ParserSection section, string line, string[] tokens)
         {
             switch (section)
             {
-            case ChartData.Section20:
+            case ParserSection.Section20:
                 this.ParseSection20(line, tokens);
                 break;
-            case ChartData.Section24:
+            case ParserSection.Section24:
                 this.ParseSection24(line, tokens);
                 break;
-            case ChartData.Section49:
+            case ParserSection.Section49:
                 this.ParseSection49(line, tokens);
                 break;
-            case ChartData.Section46:
+            case ParserSection.Section46:
                 this.ParseSection46(line, tokens);
                 break;
-            case ChartData.Section23:
+            case ParserSection.Section23:
                 this.ParseSection23(line, tokens);
                 break;
-            case ChartData.Section12:
+            case ParserSection.Section12:
                 this.ParseSection12(line, tokens);
                 break;
-            case ChartData.Section2:
+            case ParserSection.Section2:
                 this.ParseSection2(line, tokens);
                 break;
-            case ChartData.Section22:
+            case ParserSection.Section22:
                 this.ParseSection22(line, tokens);
                 break;
-            case ChartData.Section6:
+            case ParserSection.Section6:
                 this.ParseSection6(line, tokens);
                 break;
-            case ChartData.Section33:
+            case ParserSection.Section33:
                 this.ParseSection33(line, tokens);
                 break;
-            case ChartData.Section32:
+            case ParserSection.Section32:
                 this.ParseSection32(line, tokens);
                 break;
-            case ChartData.Section45:
+            case ParserSection.Section45:
                 this.ParseSection45(line, tokens);
                 break;
-            case ChartData.Section10:
+            case ParserSection.Section10:
                 this.ParseSection10(line, tokens);
                 break;
-            case ChartData.Section47:
+            case ParserSection.Section47:
                 this.ParseSection47(line, tokens);
                 break;
-            case ChartData.Section40:
+            case ParserSection.Section40:
                 this.ParseSection40(line, tokens);
                 break;
-            case ChartData.Section31:
+            case ParserSection.Section31:
                 this.ParseSection31(line, tokens);
                 break;
-            case ChartData.Section7:
+            case ParserSection.Section7:
                 this.ParseSection7(line, tokens);
                 break;
-            case ChartData.Section8:
+            case ParserSection.Section8:
                 this.ParseSection8(line, tokens);
                 break;
-            case ChartData.Section34:
+            case ParserSection.Section34:
                 this.ParseSection34(line, tokens);
                 break;
-            case ChartData.Section13:
+            case ParserSection.Section13:
                 this.ParseSection13(line, tokens);
                 break;
-            case ChartData.Section25:
+            case ParserSection.Section25:
                 this.ParseSection25(line, tokens);
                 break;
-            case ChartData.Section26:
+            case ParserSection.Section26:
                 this.ParseSection26(line, tokens);
                 break;
-            case ChartData.Section11:
+            case ParserSection.Section11:
                 this.ParseSection11(line, tokens);
                 break;
-            case ChartData.Section30:
+            case ParserSection.Section30:
                 this.ParseSection30(line, tokens);
                 break;
             // Lines in these sections are read but not stored.
-            case ChartData.Section3:
-            case ChartData.Section4:
-            case ChartData.Section5:
-            case ChartData.Section9:
-            case ChartData.Section14:
-            case ChartData.Section15:
-            case ChartData.Section16:
-            case ChartData.Section17:
-            case ChartData.Section18:
-            case ChartData.Section19:
-            case ChartData.Section21:
-            case ChartData.Section27:
-            case ChartData.Section28:
-            case ChartData.Section29:
-            case ChartData.Section35:
-            case ChartData.Section36:
-            case ChartData.Section37:
-            case ChartData.Section38:
-            case ChartData.Section39:
-            case ChartData.Section48:
+            case ParserSection.Section3:
+            case ParserSection.Section4:
+            case ParserSection.Section5:
+            case ParserSection.Section9:
+            case ParserSection.Section14:
+            case ParserSection.Section15:
+            case ParserSection.Section16:
+            case ParserSection.Section17:
+            case ParserSection.Section18:
+            case ParserSection.Section19:
+            case ParserSection.Section21:
+            case ParserSection.Section27:
+            case ParserSection.Section28:
+            case ParserSection.Section29:
+            case ParserSection.Section35:
+            case ParserSection.Section36:
+            case ParserSection.Section37:
+            case ParserSection.Section38:
+            case ParserSection.Section39:
+            case ParserSection.Section48:
                 break;
             }
         }
