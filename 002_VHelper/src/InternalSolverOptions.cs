@@ -88,7 +88,7 @@ public sealed class ProjectModel
     private readonly SlotTable _nodeList = new SlotTable();
     private readonly SampleBuffers _modeTable = new SampleBuffers();
     private readonly SlotGrid _configuration = new SlotGrid();
-    private readonly ChartData _chartData = new ChartData();
+    private readonly ConflictMatrixHolder _chartData = new ConflictMatrixHolder();
     private readonly WorkspaceBuffers _reportOptions = new WorkspaceBuffers();
     private readonly ConflictMatrix _demandTable = new ConflictMatrix();
     private readonly ChartMetrics _scheduleData = new ChartMetrics();
@@ -220,7 +220,7 @@ public sealed class ProjectModel
         return _configuration;
     }
 
-    public ChartData GetChartData()
+    public ConflictMatrixHolder GetChartData()
     {
         return _chartData;
     }

@@ -483,11 +483,11 @@ internal sealed class SaveDataReader : System.IDisposable {
             throw new System.IO.InvalidDataException(StringTable.Lookup(114378072), ex);
         }
     }
-    public void ReadNameRecord(ChartData chart) {
+    public void ReadNameRecord(ConflictMatrixHolder chart) {
         try {
             this.stream.Position = (long)(this.ComputeSectionOffset(20) + 100);
             byte[] bytes = SaveDataReader.ReadExact(32, this.reader);
-            chart.SetFlagMatrix(this.ToBoolMatrix(bytes, 16, 2));
+            chart.SetConflictMatrix(this.ToBoolMatrix(bytes, 16, 2));
         } catch (System.IO.EndOfStreamException) {
             throw;
         } catch (System.Exception ex) {

@@ -499,7 +499,7 @@ namespace CorridorEditor
 					TextBlock cell = new TextBlock();
 					Grid.SetRow(cell, k + 1);
 					Grid.SetColumn(cell, l + 1);
-					cell.Text = project.GetChartData().GetCompatibility()[k + 1, l].ToString();
+					cell.Text = project.GetChartData().GetConflictMatrix()[k + 1, l].ToString();
 					cell.HorizontalAlignment = HorizontalAlignment.Center;
 					MatrixGrid.Children.Add(cell);
 				}
