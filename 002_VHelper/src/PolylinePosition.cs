@@ -133,4 +133,14 @@ internal struct PolylinePosition
 
         return points.Values[points.Count - 1];
     }
+
+    // The names the map view's callers use for the members above.
+    public LinkModel GetLink() => GetPolyline();
+    public bool IsEmpty() => IsNull();
+    public double GetLateralOffset() => GetOffset();
+    public static PolylinePosition FromPoint(LinkModel link, Point point) => Project(link, point);
+    public static PolylinePosition rce(LinkModel link, Point point) => Project(link, point);
+    public static Point GetPoint(LinkModel link, double distance, out Vector direction) => PointAtDistance(link, distance, out direction);
+    public static Point rce(LinkModel link, double distance) => PointAtDistance(link, distance);
+    public static Point rce(LinkModel link, double distance, out Vector direction) => PointAtDistance(link, distance, out direction);
 }
