@@ -108,7 +108,7 @@ public static class NetworkReport
 				hoverInfo = $"<b>{(isConnector ? "<u>Connector</u>" : "<u>Link</u>")}: {laneConnector.ID}</b>";
 				if (!string.IsNullOrWhiteSpace(laneConnector.Name)) hoverInfo += $": {laneConnector.Name}";
 				hoverInfo += $"<br>Lane {laneAssignment.Index + 1}";
-				if (laneAssignment.Phase == ConnectorSide.Upstream)
+				if (laneAssignment.Phase() == ConnectorSide.Upstream)
 				{
 					if (laneConnector.GetTimeSlicedVehTypeVolumes().ContainsKey(laneAssignment.Index))
 					{
