@@ -165,7 +165,7 @@ public interface ProfileReaderBase
 
 public interface NameCodeReaderBase
 {
-    IReadOnlyList<NameCodeMap> ReadMaps(string path, WorksheetRange range);
+    IReadOnlyList<NameCodeMap> Read(string path, WorksheetRange range);
 }
 
 /// <summary>
