@@ -27,3 +27,4 @@ global using LaneChangeDecision = global::DataCollectionMeasurement;
 global using VISSIMDataCollectionMeasurement = global::DataCollectionMeasurement;
 global using DcmEntry = global::DataCollectionMeasurement;
 global using DecisionPoint = global::VHelper.VISSIMDataCollectionPoint;
+global using GeometryHelper = global::RoadGeometry; // the geometry helpers' older name: GetMidpoint, OffsetPointByMode … stand in RoadGeometry
