@@ -71,6 +71,8 @@ internal interface ILaneReference : ILinkPosition
 public interface NetworkTable
 {
     int Count { get; }
+    System.Collections.IList GetRows();
+    void ResetRows();
 }
 
 internal interface IAsyncState
@@ -163,7 +165,7 @@ public interface ProfileReaderBase
 
 public interface NameCodeReaderBase
 {
-    IReadOnlyList<NameCodeMap> ReadMaps(string path, WorksheetRange range);
+    IReadOnlyList<NameCodeMap> Read(string path, WorksheetRange range);
 }
 
 /// <summary>
