@@ -117,7 +117,7 @@ public sealed partial class ExcelRangeReader : mb
 	/// <summary>
 	/// Reads the turning-movement count table from the configured worksheet range.
 	/// </summary>
-	public System.Collections.Generic.IReadOnlyList<NameCodeMap> ReadMaps(string a, WorksheetRange b)
+	public System.Collections.Generic.IReadOnlyList<NameCodeMap> Read(string a, WorksheetRange b)
 	{
 		ExcelRangeReader.ValidateArguments(a, b);
 		// Parsing runs inside the using block, so the workbook is still open while the range is
