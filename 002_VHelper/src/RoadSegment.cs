@@ -1,72 +1,59 @@
+// The connector's second set of accessors, from another version: they read and write the same
+// values as StartDistance, StartTick, EndDistance, EndTick and Counts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-public sealed class RoadSegment : LinkConnector
+public sealed partial class SegmentProfile
 {
-    private double _Position;
-
-    private long _LinkId;
-
-    private double _Speed;
-
-    private long _SourceId;
-
-    private Dictionary<int, int> _LaneSpeeds;
-
-    public RoadSegment()
-    {
-        this._LaneSpeeds= new Dictionary<int, int>();
-    }
-
     public double GetPosition()
     {
-        return this._Position;
+        return this._start_distance;
     }
 
     public void SetPosition(double value)
     {
-        this._Position= value;
+        this._start_distance = value;
     }
 
     public long GetLinkId()
     {
-        return this._LinkId;
+        return this._start_tick;
     }
 
     public void SetLinkId(long value)
     {
-        this._LinkId= value;
+        this._start_tick = value;
     }
 
     public double GetSpeed()
     {
-        return this._Speed;
+        return this._end_distance;
     }
 
     public void SetSpeed(double value)
     {
-        this._Speed= value;
+        this._end_distance = value;
     }
 
     public long GetSourceId()
     {
-        return this._SourceId;
+        return this._end_tick;
     }
 
     public void SetSourceId(long value)
     {
-        this._SourceId= value;
+        this._end_tick = value;
     }
 
     public Dictionary<int, int> GetLaneSpeeds()
     {
-        return this._LaneSpeeds;
+        return this._counts;
     }
 
     public void SetLaneSpeeds(Dictionary<int, int> value)
     {
-        this._LaneSpeeds= value;
+        this._counts = value;
     }
 
     public void UpdateLanes(int laneNumber, ConnectorEnd end)
@@ -105,7 +92,7 @@ public sealed class RoadSegment : LinkConnector
         GetNodes()[laneId] = new SurveyPoint(GetVertices()[laneId].X, GetVertices()[laneId].Y, GetNodes()[laneId].GetZ());
     }
 
-    public override void ComputeSpeedLimit()
+    public void ComputeSpeedLimit()
     {
         var approach = GetApproach();
         var speed = 0.0;
@@ -144,7 +131,7 @@ public sealed class RoadSegment : LinkConnector
         UpdateSpeedMPS(speed);
     }
 
-    public override void FindNearestNode()
+    public void FindNearestNode()
     {
         ApproachDistance nearest = null;
 
@@ -193,17 +180,5 @@ public sealed class RoadSegment : LinkConnector
         }
 
         UpdateIntervalPath(nearest);
-    }
-
-    public override double Length
-    {
-        get
-        {
-            return GetPolyline().Last().Key;
-        }
-
-        set
-        {
-        }
     }
 }

@@ -5,7 +5,7 @@
  */
 using System.Collections.Generic;
 
-public sealed class SegmentProfile : LinkModel
+public sealed partial class SegmentProfile : LinkModel
 {
     private double _start_distance;
 

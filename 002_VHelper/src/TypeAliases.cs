@@ -4,6 +4,7 @@
 global using VISSIMLink = global::LinkGeometry;
 global using Link3 = global::LinkGeometry;
 global using VISSIMConnector = global::SegmentProfile;
+global using RoadSegment = global::SegmentProfile;
 global using VISSIMLinkConnector = global::LinkModel;
 global using RoadElement = global::LinkModel;
 global using RoutingDecision = global::VehicleInput2;

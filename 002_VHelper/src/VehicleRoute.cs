@@ -10,7 +10,7 @@ using System.Globalization;
 public sealed class VehicleRoute : INumberedItem
 {
     /// <summary>
-    /// Implemented explicitly, so Number and GetName are reachable only through an INumberedItem
+    /// Implemented explicitly, so Number and Name are reachable only through an INumberedItem
     /// reference.
     /// </summary>
     long INumberedItem.Number
@@ -18,9 +18,9 @@ public sealed class VehicleRoute : INumberedItem
         get { return ID; }
     }
 
-    string INumberedItem.GetName()
+    string INumberedItem.Name
     {
-        return Name;
+        get { return Name; }
     }
 
     public long ID { get; set; }

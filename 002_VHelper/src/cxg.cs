@@ -75,6 +75,36 @@ internal sealed partial class BreadthFirstSearch<TVertex, TEdge> : AlgorithmBase
             }
         }
     }
+    /// <summary>
+    /// Visits each vertex once all its incoming edges that pass the filter are visited, starting
+    /// from the vertices with none; the distance map counts the incoming edges not yet visited.
+    /// </summary>
+    protected override void InternalCompute()
+    {
+        foreach (TVertex vertex in VisitedGraph.Vertices)
+            this.vertexDistances[vertex] = 0;
+        foreach (TEdge edge in VisitedGraph.Edges)
+        {
+            if (this.edgeFilter(edge))
+                this.vertexDistances[edge.Target]++;
+        }
+        foreach (TVertex vertex in VisitedGraph.Vertices)
+        {
+            if (this.vertexDistances[vertex] == 0)
+                this.queue.Enqueue(vertex);
+        }
+        while (this.queue.Count > 0)
+        {
+            TVertex vertex = this.queue.Dequeue();
+            this.visited.Add(vertex);
+            OnVertexVisited(vertex);
+            foreach (TEdge edge in VisitedGraph.OutEdges(vertex))
+            {
+                if (this.edgeFilter(edge) && --this.vertexDistances[edge.Target] == 0)
+                    this.queue.Enqueue(edge.Target);
+            }
+        }
+    }
     private void OnVertexVisited(TVertex vertex)
     {
         // The field is read once into a local, so a removal on another thread between the null
