@@ -183,7 +183,7 @@ public static class NetworkReport
 				{
 					SpeedProfile aSpeedDist = vNetwork.SpeedDistributions[KVP.Value];
 					segmentInfo += Environment.NewLine + string.Format(StringTable.Lookup(114470947), KVP.Key, KVP.Value) +
-					               string.Format(StringTable.Lookup(114470934), aSpeedDist.MinSpeed, aSpeedDist.AverageSpeed, aSpeedDist.MaxSpeed);
+					               string.Format(StringTable.Lookup(114470934), aSpeedDist.MinSpeed(), aSpeedDist.AverageSpeed(), aSpeedDist.MaxSpeed());
 				}
 				hoverInfo = segmentInfo;
 				break;
@@ -361,7 +361,7 @@ public static class NetworkReport
 			{
 				if (vNetwork.SpeedDistributions.TryGetValue(distributionId, out SpeedProfile speedProfile) && speedProfile.GetSpeedMap().Count > 0)
 				{
-					lines.Add(string.Format(StringTable.Lookup(114469345), distributionId, speedProfile.MinSpeed, speedProfile.MaxSpeed));
+					lines.Add(string.Format(StringTable.Lookup(114469345), distributionId, speedProfile.MinSpeed(), speedProfile.MaxSpeed()));
 				}
 				else
 				{

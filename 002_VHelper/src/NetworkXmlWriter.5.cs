@@ -682,7 +682,7 @@ internal static partial class NetworkXmlWriter
                 }
             }
 
-            var newLaneClosures = senderRoad.LaneClosuresClass.GetLaneClosures(i + 1) ?? new List<int>();
+            var newLaneClosures = senderRoad.LaneClosuresClass.GetClosures(i + 1) ?? new List<int>();
             var curLCNode = xmlLane[RuntimeGuard.Lookup(1924549121)];
             var curLCValues = curLCNode == null
                 ? new List<int>()

@@ -162,7 +162,7 @@ namespace CorridorEditor
                     rowSums[i] += demand;
                     columnSums[j] += demand;
                     var toZoneId = network.Zones[j].ID;
-                    var cell = new MatrixCell2(i, j, fromZoneLabel, toZoneId.ToString(CultureInfo.CurrentCulture), demand, maxValue, false);
+                    var cell = new VHelper.DTAMatrixBrowserCell(i, j, fromZoneLabel, toZoneId.ToString(CultureInfo.CurrentCulture), demand, maxValue, false);
                     row.GetItems().Add(cell);
                 }
 
@@ -177,7 +177,7 @@ namespace CorridorEditor
             sumRow.SetRatio(grandTotal); // Add formated row total sum
             for (int j = 0; j < zoneCount; j++)
             {
-                sumRow.GetItems().Add(new MatrixCell2(-1, j, string.Empty, network.Zones[j].ID.ToString(CultureInfo.CurrentCulture), columnSums[j], maxValue, true));
+                sumRow.GetItems().Add(new VHelper.DTAMatrixBrowserCell(-1, j, string.Empty, network.Zones[j].ID.ToString(CultureInfo.CurrentCulture), columnSums[j], maxValue, true));
             }
 
             matrixRows.Add(sumRow);

@@ -987,7 +987,7 @@ namespace CorridorEditor
             }
             else
             {
-                this.displayTypeRows = this.network.DisplayTypes.OrderBy<KeyValuePair<int, DisplayStyle>, int>(pair => pair.Key).Select<KeyValuePair<int, DisplayStyle>, DisplayTypeRow>((pair, index) => DisplayTypeRow.Create(index + 1, pair.Value)).ToList<DisplayTypeRow>();
+                this.displayTypeRows = this.network.DisplayTypes.OrderBy<KeyValuePair<int, DisplayStyle>, int>(pair => pair.Key).Select<KeyValuePair<int, DisplayStyle>, DisplayTypeRow>((pair, index) => DisplayTypeRow.FromDisplayType(index + 1, pair.Value)).ToList<DisplayTypeRow>();
                 this.behaviorGrid.ItemsSource = (IEnumerable)this.displayTypeRows;
                 this.summaryText.Text = string.Format(StringTable.Lookup(114312225), (object)this.displayTypeRows.Count);
             }

@@ -190,7 +190,7 @@ namespace CorridorEditor
                 ? string.Format(CultureInfo.CurrentCulture, "{0:N0} enabled, {1:N0} disabled", enabledCorridorCount, disabledCorridorCount)
                 : "0";
 
-            int generatedAssignmentDefinitionCount = VHelperFile?.GeneratedZoneAssignments?.Count(item => item.Enabled) ?? 0;
+            int generatedAssignmentDefinitionCount = VHelperFile?.GeneratedZoneAssignments?.Count(item => !item.IsRetired) ?? 0;
             int odmeResultCount = VHelperFile?.CorridorODMEResults?.Count(item => item.Enabled) ?? 0;
 
             ProjectODMESummary = string.Format(

@@ -45,7 +45,7 @@ namespace VHelper
             LegendItem legendItem = VisualStyles.LinkIdLabel;
             // The lane index is passed as num + 1, so DrawLaneLabel receives a 1-based lane
             // number.
-            DrawLaneLabel(drawingVisual, linkSettings.ID.ToString(CultureInfo.InvariantCulture), legendItem.Key, legendItem.GetColor(), GetCurrentContext().GetLegendStyle(legendItem).LabelColor, link.GetLanePoint(num2, num), link, num2, num + 1, false);
+            DrawLaneLabel(drawingVisual, linkSettings.ID.ToString(CultureInfo.InvariantCulture), legendItem.Key, legendItem.GetColor(), GetCurrentContext().GetLegendEntry(legendItem).LabelColor, link.GetLanePoint(num2, num), link, num2, num + 1, false);
             MainVisual.Children.Add(drawingVisual);
         }
         /// <summary>

@@ -107,7 +107,7 @@ namespace VHelper
             object selectedLCIDs, double scale, Brush highlightBrush, bool use_multicolor)
         {
             var l = selectedLCIDs as LaneAssignment;
-            var lc = selectedLCIDs as LinkConnector ?? l?.Connector;
+            var lc = selectedLCIDs as LinkConnector ?? l?.Connector();
             if (lc?.ShapePoints is null || lc.ShapePoints.Count < 2)
                 return null;
 
@@ -116,18 +116,18 @@ namespace VHelper
             var points = lc.ShapePoints;
             if (l != null)
             {
-                var paths = l.Phase == ConnectorSide.Divider
+                var paths = l.Phase() == ConnectorSide.Divider
                     ? lc.VissimDetailedDividingShapePoints_by_Lane
                     : lc.VissimDetailedShapePoints_by_Lane;
-                if (l.Phase == ConnectorSide.Divider && l.LaneID > 0 && l.LaneID <= lc.DividerSegmentPoints.Count)
+                if (l.Phase() == ConnectorSide.Divider && l.LaneID > 0 && l.LaneID <= lc.DividerSegmentPoints.Count)
                 {
                     var segments = lc.DividerSegmentPoints[l.LaneID - 1];
-                    if (l.Index >= 0 && l.Index < segments.Count)
-                        points = segments[l.Index];
+                    if (l.Index() >= 0 && l.Index() < segments.Count)
+                        points = segments[l.Index()];
                 }
-                else if (l.Index >= 0 && l.Index < paths.Count)
+                else if (l.Index() >= 0 && l.Index() < paths.Count)
                 {
-                    points = paths[l.Index].Values.ToList();
+                    points = paths[l.Index()].Values.ToList();
                 }
             }
 
@@ -145,7 +145,7 @@ namespace VHelper
             List<Point> allPoints = null;
             List<Point> leftDividingLine = null;
             var applyClip = !use_multicolor && l != null
-                && l.Phase == ConnectorSide.Lane
+                && l.Phase() == ConnectorSide.Lane
                 && Properties.Settings.Default.CalcVolumeBySegment
                 && (Properties.Settings.Default.LinkDisplayMode == StringTable.Lookup(114319348)
                     || Properties.Settings.Default.LinkDisplayMode == StringTable.Lookup(114319303))

@@ -144,7 +144,7 @@ namespace VHelper
                     new TravelTimeRenderer(renderContext).Build();
                     break;
 				case DiagramType.TimeSpaceDiagram:
-					new VisualBuildAction(renderContext).Build();
+					new VisualBuildAction(renderContext).Reset();
 					break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(vType), vType, "VISSIMVisualBuilder.CreateMainVisual: unsupported NetworkVisualType.");

@@ -204,9 +204,9 @@ namespace Views
         /// </summary>
         private double[,] feasibilityMatrix;
 
-        private global::CalibrationResult lastCalibration;
+        private CalibrationResult lastCalibration;
 
-        private global::CalibrationResult previousCalibration;
+        private CalibrationResult previousCalibration;
 
         private string calibrationMessage;
 

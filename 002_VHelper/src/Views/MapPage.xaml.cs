@@ -282,7 +282,7 @@ namespace Views
             }
             ClearResult();
             selection.Ids = (ids ?? Enumerable.Empty<long>()).ToList();
-            EditedItemsProvider.OverlayStyle overlay = selection.Engine.aemv(selection.Ids);
+            NetworkEditor.ValidationReport overlay = selection.Engine.aemv(selection.Ids);
             Func<ActionResult> select = selection.Select;
             if (CurrentNetwork().IsNewXMLFormat && overlay.olv.Count != 0 && !overlay.omi())
             {
@@ -318,7 +318,7 @@ namespace Views
             }
         }
 
-        private void ShowResultPanel(EditedItemsProvider.OverlayStyle overlay, Func<ActionResult> action)
+        private void ShowResultPanel(NetworkEditor.ValidationReport overlay, Func<ActionResult> action)
         {
             activeOverlay = overlay;
             currentResultProvider = action;
@@ -404,7 +404,7 @@ namespace Views
             ClearResult();
         }
 
-        private void PositionTooltip(EditedItemsProvider.OverlayStyle overlay)
+        private void PositionTooltip(NetworkEditor.ValidationReport overlay)
         {
             TooltipBorder.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
             Size desiredSize = TooltipBorder.DesiredSize;
@@ -618,12 +618,12 @@ namespace Views
             }
         }
 
-        internal Func<EditedItemsProvider.RouteRequest, Action<IList<float>>, EditedItemsProvider.RouteRequest> GetRouteSolver()
+        internal Func<NetworkEditor.RoadSegmentData, Action<IList<float>>, NetworkEditor.RoadSegmentData> GetRouteSolver()
         {
             return routeSolver;
         }
 
-        internal void SetRouteSolver(Func<EditedItemsProvider.RouteRequest, Action<IList<float>>, EditedItemsProvider.RouteRequest> solver)
+        internal void SetRouteSolver(Func<NetworkEditor.RoadSegmentData, Action<IList<float>>, NetworkEditor.RoadSegmentData> solver)
         {
             routeSolver = solver;
         }
@@ -646,7 +646,7 @@ namespace Views
             computation.Key = (CurrentNetwork().IsLink(fai) ? fai : 0);
             if (GetRouteSolver() == null)
             {
-                ApplyActionResult(computation.Model.mqh(computation.Points, computation.Key, (EditedItemsProvider.RouteRequest)null));
+                ApplyActionResult(computation.Model.mqh(computation.Points, computation.Key, (NetworkEditor.RoadSegmentData)null));
                 return;
             }
             computation.Request = computation.Model.mqh(computation.Points, computation.Key);

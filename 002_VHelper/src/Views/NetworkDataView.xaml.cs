@@ -351,12 +351,12 @@ public sealed partial class NetworkDataView : UserControl
 
     /// <summary>
     /// Each pair must match the row type its Show method binds. distributionGrid holds distance,
-    /// speed and time rows, all cast here to DistributionRowBase, so those three row types must
-    /// share that base.
+    /// speed and time rows, each read here by its own type, so that grid must hold only those three
+    /// row types.
     /// </summary>
     private void LinkDetailGrids()
     {
-        LinkDetailGrid(distributionGrid, distributionDetailGrid, (object e) => ((DistributionRowBase)e).Distrib);
+        LinkDetailGrid(distributionGrid, distributionDetailGrid, (object e) => e switch { DistanceDistributionRow d => d.DataPoints, SpeedDistributionRow s => s.DataPoints, _ => ((TimeDistributionRow)e).DataPoints });
         LinkDetailGrid(colorDistributionGrid, colorDistributionDetailGrid, (object e) => ((Item)e).Distrib);
         LinkDetailGrid(model2D3DGrid, model2D3DDetailGrid, (object e) => ((DataUsageRecord)e).GetItems());
         LinkDetailGrid(modelsGrid, modelsDetailGrid, (object e) => ((NetworkLink)e).Distrib);
@@ -566,7 +566,7 @@ public sealed partial class NetworkDataView : UserControl
             // columns show them on first display.
             ApplyUsage(rows, AttributeCategory.DistanceDistribution);
         }
-        ShowRows(distributionGrid, distributionDetailGrid, rows, LocalizedStrings.GetString(1924561545), (DistanceDistributionRow r) => r.Distrib);
+        ShowRows(distributionGrid, distributionDetailGrid, rows, LocalizedStrings.GetString(1924561545), (DistanceDistributionRow r) => r.DataPoints);
     }
 
     private void ShowSpeedDistributions()
@@ -586,7 +586,7 @@ public sealed partial class NetworkDataView : UserControl
             list = network.SpeedDistributions.OrderBy((KeyValuePair<int, SpeedProfile> a) => a.Key).Select((KeyValuePair<int, SpeedProfile> a, int i) => SpeedDistributionRow.FromDistribution(i + 1, a.Value, network.SpeedUnit)).ToList();
             ApplyUsage(list, AttributeCategory.SpeedDistribution);
         }
-        ShowRows(distributionGrid, distributionDetailGrid, list, LocalizedStrings.GetString(1924561445), (SpeedDistributionRow r) => r.Distrib);
+        ShowRows(distributionGrid, distributionDetailGrid, list, LocalizedStrings.GetString(1924561445), (SpeedDistributionRow r) => r.DataPoints);
     }
 
     private void ShowTimeDistributions()
@@ -599,7 +599,7 @@ public sealed partial class NetworkDataView : UserControl
         {
             ApplyUsage(rows, AttributeCategory.TimeDistribution);
         }
-        ShowRows(distributionGrid, distributionDetailGrid, rows, LocalizedStrings.GetString(1924561412), (TimeDistributionRow r) => r.Distrib);
+        ShowRows(distributionGrid, distributionDetailGrid, rows, LocalizedStrings.GetString(1924561412), (TimeDistributionRow r) => r.DataPoints);
     }
 
     /// <summary>
@@ -1279,7 +1279,7 @@ public sealed partial class NetworkDataView : UserControl
         }
         // Same pattern as vehicle types: columns first, then numbered rows with usage counts, then
         // the count in the status text.
-        List<DisplayTypeRow> rows = network.DisplayTypes.OrderBy((KeyValuePair<int, LegendStyle> a) => a.Key).Select((KeyValuePair<int, LegendStyle> a, int i) => DisplayTypeRow.FromKeyValue(i + 1, a.Value)).ToList();
+        List<DisplayTypeRow> rows = network.DisplayTypes.OrderBy((KeyValuePair<int, LegendStyle> a) => a.Key).Select((KeyValuePair<int, LegendStyle> a, int i) => DisplayTypeRow.FromDisplayType(i + 1, a.Value)).ToList();
         ApplyUsage(rows, AttributeCategory.DisplayType);
         mainGrid.ItemsSource = rows;
         statusText.Text = string.Format(LocalizedStrings.GetString(1924548065), rows.Count);

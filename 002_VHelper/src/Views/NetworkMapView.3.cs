@@ -187,92 +187,92 @@ namespace Views
 			}
 		}
 
-		internal Func<EditedItemsProvider.StopSignRecord, VHelper.VISSIMStopSign, EditedItemsProvider.StopSignRecord> GetStopSignMapper()
+		internal Func<NetworkEditor.TimeIntervalData, VHelper.VISSIMStopSign, NetworkEditor.TimeIntervalData> GetStopSignMapper()
 		{
 			return stopSignResolver;
 		}
 
-		internal void SetStopSignMapper(Func<EditedItemsProvider.StopSignRecord, VHelper.VISSIMStopSign, EditedItemsProvider.StopSignRecord> mapper)
+		internal void SetStopSignMapper(Func<NetworkEditor.TimeIntervalData, VHelper.VISSIMStopSign, NetworkEditor.TimeIntervalData> mapper)
 		{
 			stopSignResolver = mapper;
 		}
 
-		internal Func<EditedItemsProvider.SignalHeadRecord, VHelper.VISSIMSignalHead, EditedItemsProvider.SignalHeadRecord> GetSignalHeadMapper()
+		internal Func<NetworkEditor.SignalHeadSettings, VHelper.VISSIMSignalHead, NetworkEditor.SignalHeadSettings> GetSignalHeadMapper()
 		{
 			return signalHeadResolver;
 		}
 
-		internal void SetSignalHeadMapper(Func<EditedItemsProvider.SignalHeadRecord, VHelper.VISSIMSignalHead, EditedItemsProvider.SignalHeadRecord> mapper)
+		internal void SetSignalHeadMapper(Func<NetworkEditor.SignalHeadSettings, VHelper.VISSIMSignalHead, NetworkEditor.SignalHeadSettings> mapper)
 		{
 			signalHeadResolver = mapper;
 		}
 
-		internal Func<EditedItemsProvider.ReducedSpeedAreaRecord, ReducedSpeedArea2, EditedItemsProvider.ReducedSpeedAreaRecord> GetRsaMapper()
+		internal Func<NetworkEditor.TravelTimeSample, ReducedSpeedArea2, NetworkEditor.TravelTimeSample> GetRsaMapper()
 		{
 			return rsaResolver;
 		}
 
-		internal void SetRsaMapper(Func<EditedItemsProvider.ReducedSpeedAreaRecord, ReducedSpeedArea2, EditedItemsProvider.ReducedSpeedAreaRecord> mapper)
+		internal void SetRsaMapper(Func<NetworkEditor.TravelTimeSample, ReducedSpeedArea2, NetworkEditor.TravelTimeSample> mapper)
 		{
 			rsaResolver = mapper;
 		}
 
-		internal Func<EditedItemsProvider.DetectorUpdate, DesiredSpeedDecision, EditedItemsProvider.DetectorUpdate> GetDesiredSpeedMapper()
+		internal Func<NetworkEditor.ConnectorData, DesiredSpeedDecision, NetworkEditor.ConnectorData> GetDesiredSpeedMapper()
 		{
 			return desiredSpeedResolver;
 		}
 
-		internal void SetDesiredSpeedMapper(Func<EditedItemsProvider.DetectorUpdate, DesiredSpeedDecision, EditedItemsProvider.DetectorUpdate> mapper)
+		internal void SetDesiredSpeedMapper(Func<NetworkEditor.ConnectorData, DesiredSpeedDecision, NetworkEditor.ConnectorData> mapper)
 		{
 			desiredSpeedResolver = mapper;
 		}
 
-		internal Func<EditedItemsProvider.VehicleAttributeRecord, VHelper.VISSIMVehicleAttributeDecision, EditedItemsProvider.VehicleAttributeRecord> GetVehicleAttributeMapper()
+		internal Func<NetworkEditor.VehicleAttributeData, VHelper.VISSIMVehicleAttributeDecision, NetworkEditor.VehicleAttributeData> GetVehicleAttributeMapper()
 		{
 			return vehicleAttributeResolver;
 		}
 
-		internal void SetVehicleAttributeMapper(Func<EditedItemsProvider.VehicleAttributeRecord, VHelper.VISSIMVehicleAttributeDecision, EditedItemsProvider.VehicleAttributeRecord> mapper)
+		internal void SetVehicleAttributeMapper(Func<NetworkEditor.VehicleAttributeData, VHelper.VISSIMVehicleAttributeDecision, NetworkEditor.VehicleAttributeData> mapper)
 		{
 			vehicleAttributeResolver = mapper;
 		}
 
-		internal Func<EditedItemsProvider.PavementRecord, PavementMarking, EditedItemsProvider.PavementRecord> GetPavementMarkingMapper()
+		internal Func<NetworkEditor.SignalHeadData, PavementMarking, NetworkEditor.SignalHeadData> GetPavementMarkingMapper()
 		{
 			return pavementMarkingResolver;
 		}
 
-		internal void SetPavementMarkingMapper(Func<EditedItemsProvider.PavementRecord, PavementMarking, EditedItemsProvider.PavementRecord> mapper)
+		internal void SetPavementMarkingMapper(Func<NetworkEditor.SignalHeadData, PavementMarking, NetworkEditor.SignalHeadData> mapper)
 		{
 			pavementMarkingResolver = mapper;
 		}
 
-		internal Func<EditedItemsProvider.BusStopRecord, BusStop, EditedItemsProvider.BusStopRecord> GetBusStopMapper()
+		internal Func<NetworkEditor.LinkData, BusStop, NetworkEditor.LinkData> GetBusStopMapper()
 		{
 			return busStopResolver;
 		}
 
-		internal void SetBusStopMapper(Func<EditedItemsProvider.BusStopRecord, BusStop, EditedItemsProvider.BusStopRecord> mapper)
+		internal void SetBusStopMapper(Func<NetworkEditor.LinkData, BusStop, NetworkEditor.LinkData> mapper)
 		{
 			busStopResolver = mapper;
 		}
 
-		internal Func<EditedItemsProvider.ParkingLotRecord, VHelper.VISSIMParkingLot, EditedItemsProvider.ParkingLotRecord> GetParkingLotMapper()
+		internal Func<NetworkEditor.ParkingLotData, VHelper.VISSIMParkingLot, NetworkEditor.ParkingLotData> GetParkingLotMapper()
 		{
 			return parkingLotResolver;
 		}
 
-		internal void SetParkingLotMapper(Func<EditedItemsProvider.ParkingLotRecord, VHelper.VISSIMParkingLot, EditedItemsProvider.ParkingLotRecord> mapper)
+		internal void SetParkingLotMapper(Func<NetworkEditor.ParkingLotData, VHelper.VISSIMParkingLot, NetworkEditor.ParkingLotData> mapper)
 		{
 			parkingLotResolver = mapper;
 		}
 
-		internal Func<EditedItemsProvider.DecisionRecord, DetectorItem, EditedItemsProvider.DecisionRecord> GetDetectorMapper()
+		internal Func<NetworkEditor.DetectorData, DetectorItem, NetworkEditor.DetectorData> GetDetectorMapper()
 		{
 			return detectorResolver;
 		}
 
-		internal void SetDetectorMapper(Func<EditedItemsProvider.DecisionRecord, DetectorItem, EditedItemsProvider.DecisionRecord> mapper)
+		internal void SetDetectorMapper(Func<NetworkEditor.DetectorData, DetectorItem, NetworkEditor.DetectorData> mapper)
 		{
 			detectorResolver = mapper;
 		}

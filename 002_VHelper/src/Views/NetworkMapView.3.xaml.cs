@@ -31,35 +31,35 @@ namespace Views
 
 			public static Func<VISSIMStopSign, ConnectionInfo> StopSignSelector;
 
-			public static Func<EditedItemsProvider.StopSignRecord, long> StopSignKey;
+			public static Func<NetworkEditor.TimeIntervalData, long> StopSignKey;
 
 			public static Func<VISSIMSignalHead, ConnectionInfo> SignalHeadSelector;
 
-			public static Func<EditedItemsProvider.SignalHeadRecord, long> SignalHeadKey;
+			public static Func<NetworkEditor.SignalHeadSettings, long> SignalHeadKey;
 
 			public static Func<DesiredSpeedDecision, ConnectionInfo> SpeedDecisionSelector;
 
-			public static Func<EditedItemsProvider.DetectorUpdate, long> SpeedDecisionKey;
+			public static Func<NetworkEditor.ConnectorData, long> SpeedDecisionKey;
 
 			public static Func<ReducedSpeedArea2, ConnectionInfo> ReducedSpeedAreaSelector;
 
-			public static Func<EditedItemsProvider.ReducedSpeedAreaRecord, long> ReducedSpeedAreaKey;
+			public static Func<NetworkEditor.TravelTimeSample, long> ReducedSpeedAreaKey;
 
 			public static Func<VISSIMVehicleAttributeDecision, ConnectionInfo> VehicleAttributeSelector;
 
-			public static Func<EditedItemsProvider.VehicleAttributeRecord, long> VehicleAttributeKey;
+			public static Func<NetworkEditor.VehicleAttributeData, long> VehicleAttributeKey;
 
 			public static Func<PavementMarking, ConnectionInfo> PavementSelector;
 
-			public static Func<EditedItemsProvider.PavementRecord, long> PavementKey;
+			public static Func<NetworkEditor.SignalHeadData, long> PavementKey;
 
 			public static Func<BusStop, ConnectionInfo> BusStopSelector;
 
-			public static Func<EditedItemsProvider.BusStopRecord, long> BusStopKey;
+			public static Func<NetworkEditor.LinkData, long> BusStopKey;
 
 			public static Func<VISSIMParkingLot, ConnectionInfo> ParkingLotSelector;
 
-			public static Func<EditedItemsProvider.ParkingLotRecord, long> ParkingLotKey;
+			public static Func<NetworkEditor.ParkingLotData, long> ParkingLotKey;
 
 			public static Func<ConnectorElement, ConnectionInfo> LaneSelector;
 
@@ -71,7 +71,7 @@ namespace Views
 
 			public static Func<Detector, ConnectionInfo> ParkingRecordSelector;
 
-			public static Func<EditedItemsProvider.DecisionRecord, long> DecisionKey;
+			public static Func<NetworkEditor.DetectorData, long> DecisionKey;
 
 			public static Func<EdgeInfo, Tuple<long, List<Point>, string>> LinkPointsSelector;
 
@@ -133,12 +133,12 @@ namespace Views
 
 			public DescriptorContext Context;
 
-			internal EditedItemsProvider.ReducedSpeedAreaRecord TransformArea(EditedItemsProvider.ReducedSpeedAreaRecord record)
+			internal NetworkEditor.TravelTimeSample TransformArea(NetworkEditor.TravelTimeSample record)
 			{
 				return Context.Owner.GetRsaMapper()(record, Area);
 			}
 
-			internal ActionResult ToRoutePoint(EditedItemsProvider.ReducedSpeedAreaRecord record)
+			internal ActionResult ToRoutePoint(NetworkEditor.TravelTimeSample record)
 			{
 				return Context.Engine.Apply(AreaId, record);
 			}
@@ -199,7 +199,7 @@ namespace Views
 		{
 			public NetworkMapView Owner;
 
-			public EditedItemsProvider.RouteRequest Request;
+			public NetworkEditor.RoadSegmentData Request;
 
 			public EditedItemsProvider Model;
 
@@ -211,7 +211,7 @@ namespace Views
 
 			internal void Run()
 			{
-				EditedItemsProvider.RouteRequest route;
+				NetworkEditor.RoadSegmentData route;
 				try
 				{
 					route = Owner.GetRouteSolver()(Request, OnProgress ?? (OnProgress = Run));
@@ -455,23 +455,23 @@ namespace Views
 
 			public NetworkMapView Owner;
 
-			public Func<EditedItemsProvider.StopSignRecord, object, EditedItemsProvider.StopSignRecord> StopSignFilter;
+			public Func<NetworkEditor.TimeIntervalData, object, NetworkEditor.TimeIntervalData> StopSignFilter;
 
-			public Func<EditedItemsProvider.SignalHeadRecord, object, EditedItemsProvider.SignalHeadRecord> SignalHeadFilter;
+			public Func<NetworkEditor.SignalHeadSettings, object, NetworkEditor.SignalHeadSettings> SignalHeadFilter;
 
-			public Func<EditedItemsProvider.DetectorUpdate, object, EditedItemsProvider.DetectorUpdate> SpeedDecisionFilter;
+			public Func<NetworkEditor.ConnectorData, object, NetworkEditor.ConnectorData> SpeedDecisionFilter;
 
-			public Func<EditedItemsProvider.ReducedSpeedAreaRecord, object, EditedItemsProvider.ReducedSpeedAreaRecord> ReducedSpeedAreaFilter;
+			public Func<NetworkEditor.TravelTimeSample, object, NetworkEditor.TravelTimeSample> ReducedSpeedAreaFilter;
 
-			public Func<EditedItemsProvider.VehicleAttributeRecord, object, EditedItemsProvider.VehicleAttributeRecord> VehicleAttributeFilter;
+			public Func<NetworkEditor.VehicleAttributeData, object, NetworkEditor.VehicleAttributeData> VehicleAttributeFilter;
 
-			public Func<EditedItemsProvider.PavementRecord, object, EditedItemsProvider.PavementRecord> PavementFilter;
+			public Func<NetworkEditor.SignalHeadData, object, NetworkEditor.SignalHeadData> PavementFilter;
 
-			public Func<EditedItemsProvider.BusStopRecord, object, EditedItemsProvider.BusStopRecord> BusStopFilter;
+			public Func<NetworkEditor.LinkData, object, NetworkEditor.LinkData> BusStopFilter;
 
-			public Func<EditedItemsProvider.ParkingLotRecord, object, EditedItemsProvider.ParkingLotRecord> ParkingLotFilter;
+			public Func<NetworkEditor.ParkingLotData, object, NetworkEditor.ParkingLotData> ParkingLotFilter;
 
-			public Func<EditedItemsProvider.DecisionRecord, object, EditedItemsProvider.DecisionRecord> DecisionFilter;
+			public Func<NetworkEditor.DetectorData, object, NetworkEditor.DetectorData> DecisionFilter;
 
 			internal IEnumerable<ConnectionInfo> StopSignItems()
 			{
@@ -487,13 +487,13 @@ namespace Views
 			{
 				double arg = position;
 				double arg2 = 0.0;
-				EditedItemsProvider.StopSignRecord record = this.Engine.CreateStopSign(connector.ID, lane, position);
-				Func<EditedItemsProvider.StopSignRecord, ActionResult> arg3 = this.Engine.Apply;
-				Func<EditedItemsProvider.StopSignRecord, object, EditedItemsProvider.StopSignRecord> arg4 = (Owner.GetStopSignMapper() != null) ? (this.StopSignFilter ?? (this.StopSignFilter = ApplyStopSignFilter)) : null;
+				NetworkEditor.TimeIntervalData record = this.Engine.CreateStopSign(connector.ID, lane, position);
+				Func<NetworkEditor.TimeIntervalData, ActionResult> arg3 = this.Engine.Apply;
+				Func<NetworkEditor.TimeIntervalData, object, NetworkEditor.TimeIntervalData> arg4 = (Owner.GetStopSignMapper() != null) ? (this.StopSignFilter ?? (this.StopSignFilter = ApplyStopSignFilter)) : null;
 				return NetworkMapView.CreateMarkerInfo(arg, arg2, record, arg3, arg4);
 			}
 
-			internal EditedItemsProvider.StopSignRecord ApplyStopSignFilter(EditedItemsProvider.StopSignRecord record, object state)
+			internal NetworkEditor.TimeIntervalData ApplyStopSignFilter(NetworkEditor.TimeIntervalData record, object state)
 			{
 				return Owner.GetStopSignMapper().Invoke(record, null);
 			}
@@ -524,13 +524,13 @@ namespace Views
 			{
 				double arg = position;
 				double arg2 = 0.0;
-				EditedItemsProvider.SignalHeadRecord record = this.Engine.CreateSignalHead(connector.ID, lane, position);
-				Func<EditedItemsProvider.SignalHeadRecord, ActionResult> arg3 = this.Engine.Apply;
-				Func<EditedItemsProvider.SignalHeadRecord, object, EditedItemsProvider.SignalHeadRecord> arg4 = (Owner.GetSignalHeadMapper() != null) ? (this.SignalHeadFilter ?? (this.SignalHeadFilter = ApplySignalHeadFilter)) : null;
+				NetworkEditor.SignalHeadSettings record = this.Engine.CreateSignalHead(connector.ID, lane, position);
+				Func<NetworkEditor.SignalHeadSettings, ActionResult> arg3 = this.Engine.Apply;
+				Func<NetworkEditor.SignalHeadSettings, object, NetworkEditor.SignalHeadSettings> arg4 = (Owner.GetSignalHeadMapper() != null) ? (this.SignalHeadFilter ?? (this.SignalHeadFilter = ApplySignalHeadFilter)) : null;
 				return NetworkMapView.CreateMarkerInfo(arg, arg2, record, arg3, arg4);
 			}
 
-			internal EditedItemsProvider.SignalHeadRecord ApplySignalHeadFilter(EditedItemsProvider.SignalHeadRecord record, object state)
+			internal NetworkEditor.SignalHeadSettings ApplySignalHeadFilter(NetworkEditor.SignalHeadSettings record, object state)
 			{
 				return Owner.GetSignalHeadMapper().Invoke(record, null);
 			}
@@ -567,13 +567,13 @@ namespace Views
 			{
 				double arg = position;
 				double arg2 = 0.0;
-				EditedItemsProvider.DetectorUpdate record = this.Engine.CreateSpeedDecision(connector.ID, lane, position);
-				Func<EditedItemsProvider.DetectorUpdate, ActionResult> arg3 = this.Engine.ApplySpeedDecision;
-				Func<EditedItemsProvider.DetectorUpdate, object, EditedItemsProvider.DetectorUpdate> arg4 = (Owner.GetDesiredSpeedMapper() != null) ? (this.SpeedDecisionFilter ?? (this.SpeedDecisionFilter = ApplySpeedDecisionFilter)) : null;
+				NetworkEditor.ConnectorData record = this.Engine.CreateSpeedDecision(connector.ID, lane, position);
+				Func<NetworkEditor.ConnectorData, ActionResult> arg3 = this.Engine.ApplySpeedDecision;
+				Func<NetworkEditor.ConnectorData, object, NetworkEditor.ConnectorData> arg4 = (Owner.GetDesiredSpeedMapper() != null) ? (this.SpeedDecisionFilter ?? (this.SpeedDecisionFilter = ApplySpeedDecisionFilter)) : null;
 				return NetworkMapView.CreateMarkerInfo(arg, arg2, record, arg3, arg4);
 			}
 
-			internal EditedItemsProvider.DetectorUpdate ApplySpeedDecisionFilter(EditedItemsProvider.DetectorUpdate record, object state)
+			internal NetworkEditor.ConnectorData ApplySpeedDecisionFilter(NetworkEditor.ConnectorData record, object state)
 			{
 				return Owner.GetDesiredSpeedMapper().Invoke(record, null);
 			}
@@ -602,16 +602,16 @@ namespace Views
 
 			internal ConnectorBundle BuildReducedSpeedAreaConnector(VISSIMLinkConnector connector, int lane, double position, double length)
 			{
-				EditedItemsProvider.ReducedSpeedAreaRecord record = this.Engine.CreateReducedSpeedArea(connector.ID, lane, position, length);
+				NetworkEditor.TravelTimeSample record = this.Engine.CreateReducedSpeedArea(connector.ID, lane, position, length);
 				double arg = record.Position;
 				double arg2 = record.Length;
-				EditedItemsProvider.ReducedSpeedAreaRecord arg3 = record;
-				Func<EditedItemsProvider.ReducedSpeedAreaRecord, ActionResult> arg4 = this.Engine.Apply;
-				Func<EditedItemsProvider.ReducedSpeedAreaRecord, object, EditedItemsProvider.ReducedSpeedAreaRecord> arg5 = (Owner.GetRsaMapper() != null) ? (this.ReducedSpeedAreaFilter ?? (this.ReducedSpeedAreaFilter = ApplyReducedSpeedAreaFilter)) : null;
+				NetworkEditor.TravelTimeSample arg3 = record;
+				Func<NetworkEditor.TravelTimeSample, ActionResult> arg4 = this.Engine.Apply;
+				Func<NetworkEditor.TravelTimeSample, object, NetworkEditor.TravelTimeSample> arg5 = (Owner.GetRsaMapper() != null) ? (this.ReducedSpeedAreaFilter ?? (this.ReducedSpeedAreaFilter = ApplyReducedSpeedAreaFilter)) : null;
 				return NetworkMapView.CreateMarkerInfo(arg, arg2, arg3, arg4, arg5);
 			}
 
-			internal EditedItemsProvider.ReducedSpeedAreaRecord ApplyReducedSpeedAreaFilter(EditedItemsProvider.ReducedSpeedAreaRecord record, object state)
+			internal NetworkEditor.TravelTimeSample ApplyReducedSpeedAreaFilter(NetworkEditor.TravelTimeSample record, object state)
 			{
 				return Owner.GetRsaMapper().Invoke(record, null);
 			}
@@ -642,13 +642,13 @@ namespace Views
 			{
 				double arg = position;
 				double arg2 = 0.0;
-				EditedItemsProvider.VehicleAttributeRecord record = this.Engine.CreateVehicleAttribute(connector.ID, lane, position);
-				Func<EditedItemsProvider.VehicleAttributeRecord, ActionResult> arg3 = this.Engine.Apply;
-				Func<EditedItemsProvider.VehicleAttributeRecord, object, EditedItemsProvider.VehicleAttributeRecord> arg4 = (Owner.GetVehicleAttributeMapper() != null) ? (this.VehicleAttributeFilter ?? (this.VehicleAttributeFilter = ApplyVehicleAttributeFilter)) : null;
+				NetworkEditor.VehicleAttributeData record = this.Engine.CreateVehicleAttribute(connector.ID, lane, position);
+				Func<NetworkEditor.VehicleAttributeData, ActionResult> arg3 = this.Engine.Apply;
+				Func<NetworkEditor.VehicleAttributeData, object, NetworkEditor.VehicleAttributeData> arg4 = (Owner.GetVehicleAttributeMapper() != null) ? (this.VehicleAttributeFilter ?? (this.VehicleAttributeFilter = ApplyVehicleAttributeFilter)) : null;
 				return NetworkMapView.CreateMarkerInfo(arg, arg2, record, arg3, arg4);
 			}
 
-			internal EditedItemsProvider.VehicleAttributeRecord ApplyVehicleAttributeFilter(EditedItemsProvider.VehicleAttributeRecord record, object state)
+			internal NetworkEditor.VehicleAttributeData ApplyVehicleAttributeFilter(NetworkEditor.VehicleAttributeData record, object state)
 			{
 				return Owner.GetVehicleAttributeMapper().Invoke(record, null);
 			}
@@ -677,16 +677,16 @@ namespace Views
 
 			internal ConnectorBundle BuildPavementConnector(VISSIMLinkConnector connector, int lane, double position, double length)
 			{
-				EditedItemsProvider.PavementRecord record = this.Engine.CreatePavementMarking(connector.ID, lane, position);
+				NetworkEditor.SignalHeadData record = this.Engine.CreatePavementMarking(connector.ID, lane, position);
 				double arg = record.Position;
 				double arg2 = record.Length;
-				EditedItemsProvider.PavementRecord arg3 = record;
-				Func<EditedItemsProvider.PavementRecord, ActionResult> arg4 = this.Engine.Apply;
-				Func<EditedItemsProvider.PavementRecord, object, EditedItemsProvider.PavementRecord> arg5 = (Owner.GetPavementMarkingMapper() != null) ? (this.PavementFilter ?? (this.PavementFilter = ApplyPavementFilter)) : null;
+				NetworkEditor.SignalHeadData arg3 = record;
+				Func<NetworkEditor.SignalHeadData, ActionResult> arg4 = this.Engine.Apply;
+				Func<NetworkEditor.SignalHeadData, object, NetworkEditor.SignalHeadData> arg5 = (Owner.GetPavementMarkingMapper() != null) ? (this.PavementFilter ?? (this.PavementFilter = ApplyPavementFilter)) : null;
 				return NetworkMapView.CreateMarkerInfo(arg, arg2, arg3, arg4, arg5);
 			}
 
-			internal EditedItemsProvider.PavementRecord ApplyPavementFilter(EditedItemsProvider.PavementRecord record, object state)
+			internal NetworkEditor.SignalHeadData ApplyPavementFilter(NetworkEditor.SignalHeadData record, object state)
 			{
 				return Owner.GetPavementMarkingMapper().Invoke(record, null);
 			}
@@ -715,16 +715,16 @@ namespace Views
 
 			internal ConnectorBundle BuildBusStopConnector(VISSIMLinkConnector connector, int lane, double position, double length)
 			{
-				EditedItemsProvider.BusStopRecord record = this.Engine.CreateBusStop(connector.ID, lane, position, length);
+				NetworkEditor.LinkData record = this.Engine.CreateBusStop(connector.ID, lane, position, length);
 				double arg = record.Position;
 				double arg2 = record.Length;
-				EditedItemsProvider.BusStopRecord arg3 = record;
-				Func<EditedItemsProvider.BusStopRecord, ActionResult> arg4 = this.Engine.Apply;
-				Func<EditedItemsProvider.BusStopRecord, object, EditedItemsProvider.BusStopRecord> arg5 = (Owner.GetBusStopMapper() != null) ? (this.BusStopFilter ?? (this.BusStopFilter = ApplyBusStopFilter)) : null;
+				NetworkEditor.LinkData arg3 = record;
+				Func<NetworkEditor.LinkData, ActionResult> arg4 = this.Engine.Apply;
+				Func<NetworkEditor.LinkData, object, NetworkEditor.LinkData> arg5 = (Owner.GetBusStopMapper() != null) ? (this.BusStopFilter ?? (this.BusStopFilter = ApplyBusStopFilter)) : null;
 				return NetworkMapView.CreateMarkerInfo(arg, arg2, arg3, arg4, arg5);
 			}
 
-			internal EditedItemsProvider.BusStopRecord ApplyBusStopFilter(EditedItemsProvider.BusStopRecord record, object state)
+			internal NetworkEditor.LinkData ApplyBusStopFilter(NetworkEditor.LinkData record, object state)
 			{
 				return Owner.GetBusStopMapper().Invoke(record, null);
 			}

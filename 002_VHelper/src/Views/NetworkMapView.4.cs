@@ -110,12 +110,12 @@ namespace Views
 
         #region 委托 - Delegates
 
-        internal Func<EditedItemsProvider.RouteModel, PresetItem, EditedItemsProvider.RouteModel> GetRouteResolver()
+        internal Func<NetworkEditor.TravelTimeData, PresetItem, NetworkEditor.TravelTimeData> GetRouteResolver()
         {
             return routeResolver;
         }
 
-        internal void ApplyResultAction(Func<EditedItemsProvider.RouteModel, PresetItem, EditedItemsProvider.RouteModel> a)
+        internal void ApplyResultAction(Func<NetworkEditor.TravelTimeData, PresetItem, NetworkEditor.TravelTimeData> a)
         {
             routeResolver = a;
         }
@@ -470,14 +470,14 @@ namespace Views
         /// </summary>
         private void RefreshRouteResult()
         {
-            EditedItemsProvider.RouteModel a;
+            NetworkEditor.TravelTimeData a;
             EditedItemsProvider xds = GetRouteNetwork();
 
             a = default;
 
             if (HasLoadedMap())
             {
-                a = new EditedItemsProvider.RouteModel()
+                a = new NetworkEditor.TravelTimeData()
                 {
                     StartLinkId = dataStore.GetConnector().ID,
                     StartDistance = dataStore.Distance,
@@ -689,12 +689,12 @@ namespace Views
 
         #region 委托 - Delegates
 
-        internal Func<EditedItemsProvider.ApplyRequest, ApplyItem, EditedItemsProvider.ApplyRequest> GetBusRouteResolver()
+        internal Func<NetworkEditor.TravelRouteData, ApplyItem, NetworkEditor.TravelRouteData> GetBusRouteResolver()
         {
             return busRouteResolver;
         }
 
-        internal void ApplyResultAction(Func<EditedItemsProvider.ApplyRequest, ApplyItem, EditedItemsProvider.ApplyRequest> a)
+        internal void ApplyResultAction(Func<NetworkEditor.TravelRouteData, ApplyItem, NetworkEditor.TravelRouteData> a)
         {
             busRouteResolver = a;
         }

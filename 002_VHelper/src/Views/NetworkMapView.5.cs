@@ -462,12 +462,12 @@ namespace Views
             while (current != original);
         }
 
-        internal System.Func<EditedItemsProvider.PendingLinkRef, VHelper.VISSIMPriorityRule, EditedItemsProvider.PendingLinkRef> GetRuleFactory()
+        internal System.Func<NetworkEditor.PriorityRuleData, VHelper.VISSIMPriorityRule, NetworkEditor.PriorityRuleData> GetRuleFactory()
         {
             return this.ruleFactory;
         }
 
-        internal void ApplyResultAction(System.Func<EditedItemsProvider.PendingLinkRef, VHelper.VISSIMPriorityRule, EditedItemsProvider.PendingLinkRef> factory)
+        internal void ApplyResultAction(System.Func<NetworkEditor.PriorityRuleData, VHelper.VISSIMPriorityRule, NetworkEditor.PriorityRuleData> factory)
         {
             this.ruleFactory = factory;
         }

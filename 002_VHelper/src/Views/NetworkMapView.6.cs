@@ -243,7 +243,7 @@ namespace Views
             if (ib != null)
             {
                 list.Remove(ib);
-                this.PublishMessage(ResourceStrings.hpl(752051237) + this.DescribeConnectorId(this.CurrentNetwork().GetLinkConnector(ib.ejl()), ib.ejl()) + ResourceStrings.hpl(752237291));
+                this.PublishMessage(ResourceStrings.hpl(752051237) + this.DescribeConnectorId(this.CurrentNetwork().GetLinkConnector(ib.GetSegmentId()), ib.GetSegmentId()) + ResourceStrings.hpl(752237291));
             }
             else
             {
@@ -281,7 +281,7 @@ namespace Views
                 return list;
             foreach (ConnectorItem route in this.GetSortedConnectors(a, b))
             {
-                VISSIMLinkConnector linkConnector = this.CurrentNetwork().GetLinkConnector(route.ejl());
+                VISSIMLinkConnector linkConnector = this.CurrentNetwork().GetLinkConnector(route.GetSegmentId());
                 if (linkConnector != null)
                     list.Add(new LinkLocation(linkConnector, route.Distance, 0.0));
             }

@@ -171,12 +171,12 @@ namespace Views
 
             public DescriptorContext Context;
 
-            internal SimulationService.VehicleAttributeRecord MapRecord(SimulationService.VehicleAttributeRecord record)
+            internal NetworkEditor.VehicleAttributeData MapRecord(NetworkEditor.VehicleAttributeData record)
             {
                 return Context.Owner.GetVehicleAttributeMapper().Invoke(record, Decision);
             }
 
-            internal LayerData Commit(SimulationService.VehicleAttributeRecord record)
+            internal LayerData Commit(NetworkEditor.VehicleAttributeData record)
             {
                 return Context.Engine.mqh(LinkId, record);
             }
@@ -273,12 +273,12 @@ namespace Views
 
             public DescriptorContext Context;
 
-            internal SimulationService.StopSignRecord MapRecord(SimulationService.StopSignRecord record)
+            internal NetworkEditor.TimeIntervalData MapRecord(NetworkEditor.TimeIntervalData record)
             {
                 return Context.Owner.GetStopSignMapper().Invoke(record, StopSign);
             }
 
-            internal LayerData Commit(SimulationService.StopSignRecord record)
+            internal LayerData Commit(NetworkEditor.TimeIntervalData record)
             {
                 return Context.Engine.mqh(LinkId, record);
             }
@@ -292,12 +292,12 @@ namespace Views
 
             public DescriptorContext Context;
 
-            internal SimulationService.PavementRecord MapRecord(SimulationService.PavementRecord record)
+            internal NetworkEditor.SignalHeadData MapRecord(NetworkEditor.SignalHeadData record)
             {
                 return Context.Owner.GetPavementMarkingMapper().Invoke(record, Control);
             }
 
-            internal LayerData Commit(SimulationService.PavementRecord record)
+            internal LayerData Commit(NetworkEditor.SignalHeadData record)
             {
                 return Context.Engine.mqh(Id, record);
             }
@@ -319,7 +319,7 @@ namespace Views
         {
             public NetworkMapView Owner;
 
-            public SimulationService.NodeShape Shape;
+            public NetworkEditor.RouteOptions Shape;
 
             public DecisionItem Item;
 
@@ -329,7 +329,7 @@ namespace Views
 
             internal void UpdateSelection()
             {
-                SimulationService.NodeShape shape = Owner.GetNodeFactory().Invoke(Shape, Item);
+                NetworkEditor.RouteOptions shape = Owner.GetNodeFactory().Invoke(Shape, Item);
                 LayerData result;
                 if (shape == null) return;
                 result = Service.mqh(Id, shape);
@@ -349,13 +349,13 @@ namespace Views
         {
             public NetworkMapView Owner;
 
-            public SimulationService.PendingLinkRef PendingLink;
+            public NetworkEditor.PriorityRuleData PendingLink;
 
             public SimulationService Service;
 
             internal void LoadPriorityRule()
             {
-                SimulationService.PendingLinkRef rule;
+                NetworkEditor.PriorityRuleData rule;
                 try
                 {
                     rule = Owner.GetRuleFactory().Invoke(PendingLink, null);
@@ -387,7 +387,7 @@ namespace Views
 
             internal bool IsNearConnector(ConnectorItem item)
             {
-                VHelper.VISSIMLinkConnector connector = Owner.CurrentNetwork().GetLinkConnector(item.ejl());
+                VHelper.VISSIMLinkConnector connector = Owner.CurrentNetwork().GetLinkConnector(item.GetSegmentId());
                 Vector offset;
                 return connector != null && (offset = LinkLocation.rce(connector, item.Distance) - Point).Length <= Tolerance;
             }
@@ -525,7 +525,7 @@ namespace Views
         {
             public NetworkMapView Owner;
 
-            public SimulationService.ConflictRule Rule;
+            public NetworkEditor.SignalData Rule;
 
             public IList<Point> Points;
 
@@ -533,7 +533,7 @@ namespace Views
 
             internal void RunSearch()
             {
-                SimulationService.ConflictRule rule;
+                NetworkEditor.SignalData rule;
                 try
                 {
                     rule = Owner.GetGeometryFactory().Invoke(Rule, null, Points);
@@ -559,7 +559,7 @@ namespace Views
         {
             public NetworkMapView Owner;
 
-            public SimulationService.RouteModel Route;
+            public NetworkEditor.TravelTimeData Route;
 
             public VehicleItem Vehicle;
 
@@ -569,7 +569,7 @@ namespace Views
 
             internal void UpdateSelectionFromRoute()
             {
-                SimulationService.RouteModel route = Owner.GetRouteResolver().Invoke(Route, Vehicle);
+                NetworkEditor.TravelTimeData route = Owner.GetRouteResolver().Invoke(Route, Vehicle);
                 LayerData result;
                 if (route == null) return;
                 result = Service.mqh(Id, route);

@@ -415,12 +415,12 @@ namespace Views
 			}
 			foreach (object item in OverlayLayer.CollectItemsAt(point, 8.0))
 			{
-				if (item is VHelper.VISSIMRouteEndMarker marker && marker.RoutingType == VHelper.VISSIMRoutingType.Static)
+				if (item is VHelper.VISSIMRouteEndMarker marker && marker.RoutingType == VISSIMRoutingType.Static)
 				{
 					return marker;
 				}
 				RoutingDecision decision = item as RoutingDecision;
-				if (decision != null && decision.RoutingType == VHelper.VISSIMRoutingType.Static && (CurrentNetwork()?.StaticRoutingDecisions.ContainsKey(decision.ID) ?? false))
+				if (decision != null && decision.RoutingType == VISSIMRoutingType.Static && (CurrentNetwork()?.StaticRoutingDecisions.ContainsKey(decision.ID) ?? false))
 				{
 					return decision;
 				}

@@ -1269,23 +1269,23 @@ namespace Views
 
         /// <summary>
         /// Runs on the UI thread, because the Progress&lt;PathDescriptor&gt; that calls it is
-        /// created on that thread in ImportPathFilesAsync and posts reports back to it. GetLength
+        /// created on that thread in ImportPathFilesAsync and posts reports back to it. Percent
         /// feeds both the bar, whose range in the XAML is 0 to 100, and the percent text. The
-        /// status line joins the path type, segment count, first and last index, file name and
-        /// offset.
+        /// status line joins the path type, file index and count, file name, record index
+        /// and record count.
         /// </summary>
         private void UpdateProgress(PathDescriptor progress)
         {
             ImportProgressBar.IsIndeterminate = false;
-            ImportProgressBar.Value = progress.GetLength();
-            ProgressPercentText.Text = string.Format(LocalizedStrings.GetString(1924543908), progress.GetLength());
+            ImportProgressBar.Value = progress.Percent;
+            ProgressPercentText.Text = string.Format(LocalizedStrings.GetString(1924543908), progress.Percent);
             ProgressText.Text = progress.PathType
                 + LocalizedStrings.GetString(1924543913)
-                + string.Format(LocalizedStrings.GetString(1924543882), progress.GetSegmentCount(), progress.GetFirstIndex())
+                + string.Format(LocalizedStrings.GetString(1924543882), progress.FileIndex, progress.FileCount)
                 + progress.FileName
                 + LocalizedStrings.GetString(1924543975)
-                + string.Format(LocalizedStrings.GetString(1924543964), progress.GetLastIndex())
-                + string.Format(LocalizedStrings.GetString(1924543938), progress.GetOffset());
+                + string.Format(LocalizedStrings.GetString(1924543964), progress.RecordIndex)
+                + string.Format(LocalizedStrings.GetString(1924543938), progress.RecordCount);
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Views
     {
         private ChartBuilder layout;
         private GridCellIndex dataSource;
-        private VHelper.VisualSource visualSource;
+        private VisualSource visualSource;
         private int index;
         /// <summary>
         /// ActualWidth at the last build; a new width within 0.5 of it does not schedule a redraw.
@@ -74,7 +74,7 @@ namespace Views
             return c;
         }
         
-        public bool ShowVisualSource(VHelper.VisualSource a, int b)
+        public bool ShowVisualSource(VisualSource a, int b)
         {
             dataSource = null;
             visualSource = a;
