@@ -400,7 +400,7 @@ internal sealed partial class LaneTargetResolver
         /// One entry per key, all starting at -1.
         /// </summary>
         public int[] Parents;
-        public List<IndexCostPair<int, double>>[] Buckets;
+        public List<ValuePair<int, double>>[] Buckets;
         public HashSet<int> Visited;
         /// <summary>
         /// Lowest-cost entry of Solutions after the search.
