@@ -3,8 +3,9 @@ namespace VHelper
     /// <summary>
     /// 车道区段数据
     /// </summary>
-    public sealed class LaneSegment
+    public sealed class LaneSegment : INumberedItem
     {
+        long INumberedItem.Number => ID;
         public LaneSegment()
         {
         }

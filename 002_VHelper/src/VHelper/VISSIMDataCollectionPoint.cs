@@ -6,8 +6,9 @@ using System;
 
 namespace VHelper
 {
-    public class VISSIMDataCollectionPoint : IComparable<VISSIMDataCollectionPoint>
+    public class VISSIMDataCollectionPoint : IComparable<VISSIMDataCollectionPoint>, INumberedItem
     {
+        long INumberedItem.Number => ID;
         public long ID { get; set; }
         public string Name { get; set; } = string.Empty;
         public long LinkID { get; set; }
