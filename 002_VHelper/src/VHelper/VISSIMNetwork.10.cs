@@ -20,7 +20,7 @@ namespace VHelper
         /// Yields every route of the static decisions first, then the partial ones, then the
         /// parking ones, in each dictionary's own enumeration order.
         /// </summary>
-        public IEnumerable<Route> CombinedRoutingDecisions
+        public IEnumerable<RouteChoice> CombinedRoutingDecisions
         {
             get
             {

@@ -165,10 +165,10 @@ namespace VHelper
                     if (isCritical)
                     {
                         DelayAccumulator accumulator = this.ComputeLaneChangeDistanceRange(keyValuePair.Value);
-                        bool tooShort = accumulator.Sum() < keyValuePair.Value.StartDistance();
+                        bool tooShort = accumulator.Sum < keyValuePair.Value.StartDistance();
                         if (tooShort)
                         {
-                            string message = accumulator.HasBuckets() ? "stays on corridor for " + UnitConverter.FormatDistanceFor(accumulator.Sum(), this.ShortDistanceUnit) + ", " + string.Format("lanes {0} of connector {1}", string.Join(", ", accumulator.Buckets()), link.ID) : string.Format("Lane change on link {0} used in critical connector", link.ID);
+                            string message = accumulator.HasBuckets ? "stays on corridor for " + UnitConverter.FormatDistanceFor(accumulator.Sum, this.ShortDistanceUnit) + ", " + string.Format("lanes {0} of connector {1}", string.Join(", ", accumulator.Buckets), link.ID) : string.Format("Lane change on link {0} used in critical connector", link.ID);
                             AppUtilities.AddIssueRecord(this, string.Format("Connector {0} used in critical lane change",keyValuePair.Value.ID), message, " ", keyValuePair.Value.GetMidpoint(), null,null,null,null,null,false, issues);
                         }
                     }

@@ -30,7 +30,7 @@ namespace VHelper
                     distributionExists = TimeDistributions.ContainsKey(distributionNo);
                     if (distributionExists)
                     {
-                        behavior.w99cc1 = TimeDistributions[distributionNo].ghq();
+                        behavior.w99cc1 = TimeDistributions[distributionNo].GetCentralValue();
                     }
                 }
                 behavior.w99cc0_RangeMin = VHelper.Properties.Settings.Default.CC0RangeMin;
@@ -66,103 +66,103 @@ namespace VHelper
                 convertUnits = ShortDistanceUnit == 1;
                 if (convertUnits)
                 {
-                    behavior.w99cc0 = UnitConverter.gml(behavior.w99cc0);
-                    behavior.w99cc0_Min = UnitConverter.gml(behavior.w99cc0_Min);
-                    behavior.w99cc0_Max = UnitConverter.gml(behavior.w99cc0_Max);
-                    behavior.w99cc0_Default = UnitConverter.gml(behavior.w99cc0_Default);
-                    behavior.w99cc0_RangeMin = UnitConverter.gml(behavior.w99cc0_RangeMin);
-                    behavior.w99cc0_RangeMax = UnitConverter.gml(behavior.w99cc0_RangeMax);
+                    behavior.w99cc0 = UnitConverter.MetersToFeet(behavior.w99cc0);
+                    behavior.w99cc0_Min = UnitConverter.MetersToFeet(behavior.w99cc0_Min);
+                    behavior.w99cc0_Max = UnitConverter.MetersToFeet(behavior.w99cc0_Max);
+                    behavior.w99cc0_Default = UnitConverter.MetersToFeet(behavior.w99cc0_Default);
+                    behavior.w99cc0_RangeMin = UnitConverter.MetersToFeet(behavior.w99cc0_RangeMin);
+                    behavior.w99cc0_RangeMax = UnitConverter.MetersToFeet(behavior.w99cc0_RangeMax);
                     entry = behavior;
-                    entry.w99cc0_Description = entry.w99cc0_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.w99cc0, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.w99cc0_Default, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.w99cc0_RangeMin, 2) + StringTable.Lookup(114523367) + FormatHelper.bus((object)behavior.w99cc0_RangeMax, 2) + StringTable.Lookup(114445623);
-                    behavior.w99cc2 = UnitConverter.gml(behavior.w99cc2);
-                    behavior.w99cc2_Min = UnitConverter.gml(behavior.w99cc2_Min);
-                    behavior.w99cc2_Max = UnitConverter.gml(behavior.w99cc2_Max);
-                    behavior.w99cc2_Default = UnitConverter.gml(behavior.w99cc2_Default);
-                    behavior.w99cc2_RangeMin = UnitConverter.gml(behavior.w99cc2_RangeMin);
-                    behavior.w99cc2_RangeMax = UnitConverter.gml(behavior.w99cc2_RangeMax);
+                    entry.w99cc0_Description = entry.w99cc0_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelpers.FormatPlaceholders((object)behavior.w99cc0, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelpers.FormatPlaceholders((object)behavior.w99cc0_Default, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelpers.FormatPlaceholders((object)behavior.w99cc0_RangeMin, 2) + StringTable.Lookup(114523367) + FormatHelpers.FormatPlaceholders((object)behavior.w99cc0_RangeMax, 2) + StringTable.Lookup(114445623);
+                    behavior.w99cc2 = UnitConverter.MetersToFeet(behavior.w99cc2);
+                    behavior.w99cc2_Min = UnitConverter.MetersToFeet(behavior.w99cc2_Min);
+                    behavior.w99cc2_Max = UnitConverter.MetersToFeet(behavior.w99cc2_Max);
+                    behavior.w99cc2_Default = UnitConverter.MetersToFeet(behavior.w99cc2_Default);
+                    behavior.w99cc2_RangeMin = UnitConverter.MetersToFeet(behavior.w99cc2_RangeMin);
+                    behavior.w99cc2_RangeMax = UnitConverter.MetersToFeet(behavior.w99cc2_RangeMax);
                     entry = behavior;
-                    entry.w99cc2_Description = entry.w99cc2_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.w99cc2, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.w99cc2_Default, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.w99cc2_RangeMin, 2) + StringTable.Lookup(114523367) + FormatHelper.bus((object)behavior.w99cc2_RangeMax, 2) + StringTable.Lookup(114445623);
-                    behavior.w74ax = UnitConverter.gml(behavior.w74ax);
-                    behavior.w74ax_Min = UnitConverter.gml(behavior.w74ax_Min);
-                    behavior.w74ax_Max = UnitConverter.gml(behavior.w74ax_Max);
-                    behavior.w74ax_Default = UnitConverter.gml(behavior.w74ax_Default);
-                    behavior.w74ax_RangeMin = UnitConverter.gml(behavior.w74ax_RangeMin);
-                    behavior.w74ax_RangeMax = UnitConverter.gml(behavior.w74ax_RangeMax);
+                    entry.w99cc2_Description = entry.w99cc2_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelpers.FormatPlaceholders((object)behavior.w99cc2, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelpers.FormatPlaceholders((object)behavior.w99cc2_Default, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelpers.FormatPlaceholders((object)behavior.w99cc2_RangeMin, 2) + StringTable.Lookup(114523367) + FormatHelpers.FormatPlaceholders((object)behavior.w99cc2_RangeMax, 2) + StringTable.Lookup(114445623);
+                    behavior.w74ax = UnitConverter.MetersToFeet(behavior.w74ax);
+                    behavior.w74ax_Min = UnitConverter.MetersToFeet(behavior.w74ax_Min);
+                    behavior.w74ax_Max = UnitConverter.MetersToFeet(behavior.w74ax_Max);
+                    behavior.w74ax_Default = UnitConverter.MetersToFeet(behavior.w74ax_Default);
+                    behavior.w74ax_RangeMin = UnitConverter.MetersToFeet(behavior.w74ax_RangeMin);
+                    behavior.w74ax_RangeMax = UnitConverter.MetersToFeet(behavior.w74ax_RangeMax);
                     entry = behavior;
-                    entry.w74ax_Description = entry.w74ax_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.w74ax, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.w74ax_Default, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.w74ax_RangeMin, 2) + StringTable.Lookup(114523367) + FormatHelper.bus((object)behavior.w74ax_RangeMax, 2) + StringTable.Lookup(114445623);
-                    behavior.maxDecelOwn = UnitConverter.gml(behavior.maxDecelOwn);
-                    behavior.maxDecelOwn_Min = UnitConverter.gml(behavior.maxDecelOwn_Min);
-                    behavior.maxDecelOwn_Max = UnitConverter.gml(behavior.maxDecelOwn_Max);
-                    behavior.maxDecelOwn_Default = UnitConverter.gml(behavior.maxDecelOwn_Default);
-                    behavior.maxDecelOwn_RangeMin = UnitConverter.gml(behavior.maxDecelOwn_RangeMin);
-                    behavior.maxDecelOwn_RangeMax = UnitConverter.gml(behavior.maxDecelOwn_RangeMax);
+                    entry.w74ax_Description = entry.w74ax_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelpers.FormatPlaceholders((object)behavior.w74ax, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelpers.FormatPlaceholders((object)behavior.w74ax_Default, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelpers.FormatPlaceholders((object)behavior.w74ax_RangeMin, 2) + StringTable.Lookup(114523367) + FormatHelpers.FormatPlaceholders((object)behavior.w74ax_RangeMax, 2) + StringTable.Lookup(114445623);
+                    behavior.maxDecelOwn = UnitConverter.MetersToFeet(behavior.maxDecelOwn);
+                    behavior.maxDecelOwn_Min = UnitConverter.MetersToFeet(behavior.maxDecelOwn_Min);
+                    behavior.maxDecelOwn_Max = UnitConverter.MetersToFeet(behavior.maxDecelOwn_Max);
+                    behavior.maxDecelOwn_Default = UnitConverter.MetersToFeet(behavior.maxDecelOwn_Default);
+                    behavior.maxDecelOwn_RangeMin = UnitConverter.MetersToFeet(behavior.maxDecelOwn_RangeMin);
+                    behavior.maxDecelOwn_RangeMax = UnitConverter.MetersToFeet(behavior.maxDecelOwn_RangeMax);
                     entry = behavior;
-                    entry.maxDecelOwn_Description = entry.maxDecelOwn_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.maxDecelOwn, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.maxDecelOwn_Default, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.maxDecelOwn_RangeMin, 2) + StringTable.Lookup(114523389) + FormatHelper.bus((object)behavior.maxDecelOwn_RangeMax, 2) + StringTable.Lookup(114523370);
-                    behavior.maxDecelTrail = UnitConverter.gml(behavior.maxDecelTrail);
-                    behavior.maxDecelTrail_Min = UnitConverter.gml(behavior.maxDecelTrail_Min);
-                    behavior.maxDecelTrail_Max = UnitConverter.gml(behavior.maxDecelTrail_Max);
-                    behavior.maxDecelTrail_Default = UnitConverter.gml(behavior.maxDecelTrail_Default);
-                    behavior.maxDecelTrail_RangeMin = UnitConverter.gml(behavior.maxDecelTrail_RangeMin);
-                    behavior.maxDecelTrail_RangeMax = UnitConverter.gml(behavior.maxDecelTrail_RangeMax);
+                    entry.maxDecelOwn_Description = entry.maxDecelOwn_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelpers.FormatPlaceholders((object)behavior.maxDecelOwn, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelpers.FormatPlaceholders((object)behavior.maxDecelOwn_Default, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelpers.FormatPlaceholders((object)behavior.maxDecelOwn_RangeMin, 2) + StringTable.Lookup(114523389) + FormatHelpers.FormatPlaceholders((object)behavior.maxDecelOwn_RangeMax, 2) + StringTable.Lookup(114523370);
+                    behavior.maxDecelTrail = UnitConverter.MetersToFeet(behavior.maxDecelTrail);
+                    behavior.maxDecelTrail_Min = UnitConverter.MetersToFeet(behavior.maxDecelTrail_Min);
+                    behavior.maxDecelTrail_Max = UnitConverter.MetersToFeet(behavior.maxDecelTrail_Max);
+                    behavior.maxDecelTrail_Default = UnitConverter.MetersToFeet(behavior.maxDecelTrail_Default);
+                    behavior.maxDecelTrail_RangeMin = UnitConverter.MetersToFeet(behavior.maxDecelTrail_RangeMin);
+                    behavior.maxDecelTrail_RangeMax = UnitConverter.MetersToFeet(behavior.maxDecelTrail_RangeMax);
                     entry = behavior;
-                    entry.maxDecelTrail_Description = entry.maxDecelTrail_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.maxDecelTrail, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.maxDecelTrail_Default, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.maxDecelTrail_RangeMin, 2) + StringTable.Lookup(114523389) + FormatHelper.bus((object)behavior.maxDecelTrail_RangeMax, 2) + StringTable.Lookup(114523370);
-                    behavior.accDecelOwn = UnitConverter.gml(behavior.accDecelOwn);
-                    behavior.accDecelOwn_Min = UnitConverter.gml(behavior.accDecelOwn_Min);
-                    behavior.accDecelOwn_Max = UnitConverter.gml(behavior.accDecelOwn_Max);
-                    behavior.accDecelOwn_Default = UnitConverter.gml(behavior.accDecelOwn_Default);
-                    behavior.accDecelOwn_RangeMin = UnitConverter.gml(behavior.accDecelOwn_RangeMin);
-                    behavior.accDecelOwn_RangeMax = UnitConverter.gml(behavior.accDecelOwn_RangeMax);
+                    entry.maxDecelTrail_Description = entry.maxDecelTrail_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelpers.FormatPlaceholders((object)behavior.maxDecelTrail, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelpers.FormatPlaceholders((object)behavior.maxDecelTrail_Default, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelpers.FormatPlaceholders((object)behavior.maxDecelTrail_RangeMin, 2) + StringTable.Lookup(114523389) + FormatHelpers.FormatPlaceholders((object)behavior.maxDecelTrail_RangeMax, 2) + StringTable.Lookup(114523370);
+                    behavior.accDecelOwn = UnitConverter.MetersToFeet(behavior.accDecelOwn);
+                    behavior.accDecelOwn_Min = UnitConverter.MetersToFeet(behavior.accDecelOwn_Min);
+                    behavior.accDecelOwn_Max = UnitConverter.MetersToFeet(behavior.accDecelOwn_Max);
+                    behavior.accDecelOwn_Default = UnitConverter.MetersToFeet(behavior.accDecelOwn_Default);
+                    behavior.accDecelOwn_RangeMin = UnitConverter.MetersToFeet(behavior.accDecelOwn_RangeMin);
+                    behavior.accDecelOwn_RangeMax = UnitConverter.MetersToFeet(behavior.accDecelOwn_RangeMax);
                     entry = behavior;
-                    entry.accDecelOwn_Description = entry.accDecelOwn_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.accDecelOwn, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.accDecelOwn_Default, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.accDecelOwn_RangeMin, 2) + StringTable.Lookup(114523389) + FormatHelper.bus((object)behavior.accDecelOwn_RangeMax, 2) + StringTable.Lookup(114523370);
-                    behavior.accDecelTrail = UnitConverter.gml(behavior.accDecelTrail);
-                    behavior.accDecelTrail_Min = UnitConverter.gml(behavior.accDecelTrail_Min);
-                    behavior.accDecelTrail_Max = UnitConverter.gml(behavior.accDecelTrail_Max);
-                    behavior.accDecelTrail_Default = UnitConverter.gml(behavior.accDecelTrail_Default);
-                    behavior.accDecelTrail_RangeMin = UnitConverter.gml(behavior.accDecelTrail_RangeMin);
-                    behavior.accDecelTrail_RangeMax = UnitConverter.gml(behavior.accDecelTrail_RangeMax);
+                    entry.accDecelOwn_Description = entry.accDecelOwn_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelpers.FormatPlaceholders((object)behavior.accDecelOwn, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelpers.FormatPlaceholders((object)behavior.accDecelOwn_Default, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelpers.FormatPlaceholders((object)behavior.accDecelOwn_RangeMin, 2) + StringTable.Lookup(114523389) + FormatHelpers.FormatPlaceholders((object)behavior.accDecelOwn_RangeMax, 2) + StringTable.Lookup(114523370);
+                    behavior.accDecelTrail = UnitConverter.MetersToFeet(behavior.accDecelTrail);
+                    behavior.accDecelTrail_Min = UnitConverter.MetersToFeet(behavior.accDecelTrail_Min);
+                    behavior.accDecelTrail_Max = UnitConverter.MetersToFeet(behavior.accDecelTrail_Max);
+                    behavior.accDecelTrail_Default = UnitConverter.MetersToFeet(behavior.accDecelTrail_Default);
+                    behavior.accDecelTrail_RangeMin = UnitConverter.MetersToFeet(behavior.accDecelTrail_RangeMin);
+                    behavior.accDecelTrail_RangeMax = UnitConverter.MetersToFeet(behavior.accDecelTrail_RangeMax);
                     entry = behavior;
-                    entry.accDecelTrail_Description = entry.accDecelTrail_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.accDecelTrail, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.accDecelTrail_Default, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.accDecelTrail_RangeMin, 2) + StringTable.Lookup(114523389) + FormatHelper.bus((object)behavior.accDecelTrail_RangeMax, 2) + StringTable.Lookup(114523370);
-                    behavior.minHdwy = UnitConverter.gml(behavior.minHdwy);
-                    behavior.minHdwy_Min = UnitConverter.gml(behavior.minHdwy_Min);
-                    behavior.minHdwy_Max = UnitConverter.gml(behavior.minHdwy_Max);
-                    behavior.minHdwy_Default = UnitConverter.gml(behavior.minHdwy_Default);
-                    behavior.minHdwy_RangeMin = UnitConverter.gml(behavior.minHdwy_RangeMin);
-                    behavior.minHdwy_RangeMax = UnitConverter.gml(behavior.minHdwy_RangeMax);
+                    entry.accDecelTrail_Description = entry.accDecelTrail_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelpers.FormatPlaceholders((object)behavior.accDecelTrail, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelpers.FormatPlaceholders((object)behavior.accDecelTrail_Default, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelpers.FormatPlaceholders((object)behavior.accDecelTrail_RangeMin, 2) + StringTable.Lookup(114523389) + FormatHelpers.FormatPlaceholders((object)behavior.accDecelTrail_RangeMax, 2) + StringTable.Lookup(114523370);
+                    behavior.minHdwy = UnitConverter.MetersToFeet(behavior.minHdwy);
+                    behavior.minHdwy_Min = UnitConverter.MetersToFeet(behavior.minHdwy_Min);
+                    behavior.minHdwy_Max = UnitConverter.MetersToFeet(behavior.minHdwy_Max);
+                    behavior.minHdwy_Default = UnitConverter.MetersToFeet(behavior.minHdwy_Default);
+                    behavior.minHdwy_RangeMin = UnitConverter.MetersToFeet(behavior.minHdwy_RangeMin);
+                    behavior.minHdwy_RangeMax = UnitConverter.MetersToFeet(behavior.minHdwy_RangeMax);
                     entry = behavior;
-                    entry.minHdwy_Description = entry.minHdwy_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.minHdwy, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.minHdwy_Default, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.minHdwy_RangeMin, 2) + StringTable.Lookup(114523367) + FormatHelper.bus((object)behavior.minHdwy_RangeMax, 2) + StringTable.Lookup(114445623);
-                    behavior.coopDecel = UnitConverter.gml(behavior.coopDecel);
-                    behavior.coopDecel_Min = UnitConverter.gml(behavior.coopDecel_Min);
-                    behavior.coopDecel_Max = UnitConverter.gml(behavior.coopDecel_Max);
-                    behavior.coopDecel_Default = UnitConverter.gml(behavior.coopDecel_Default);
-                    behavior.coopDecel_RangeMin = UnitConverter.gml(behavior.coopDecel_RangeMin);
-                    behavior.coopDecel_RangeMax = UnitConverter.gml(behavior.coopDecel_RangeMax);
+                    entry.minHdwy_Description = entry.minHdwy_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelpers.FormatPlaceholders((object)behavior.minHdwy, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelpers.FormatPlaceholders((object)behavior.minHdwy_Default, 2) + StringTable.Lookup(114445623) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelpers.FormatPlaceholders((object)behavior.minHdwy_RangeMin, 2) + StringTable.Lookup(114523367) + FormatHelpers.FormatPlaceholders((object)behavior.minHdwy_RangeMax, 2) + StringTable.Lookup(114445623);
+                    behavior.coopDecel = UnitConverter.MetersToFeet(behavior.coopDecel);
+                    behavior.coopDecel_Min = UnitConverter.MetersToFeet(behavior.coopDecel_Min);
+                    behavior.coopDecel_Max = UnitConverter.MetersToFeet(behavior.coopDecel_Max);
+                    behavior.coopDecel_Default = UnitConverter.MetersToFeet(behavior.coopDecel_Default);
+                    behavior.coopDecel_RangeMin = UnitConverter.MetersToFeet(behavior.coopDecel_RangeMin);
+                    behavior.coopDecel_RangeMax = UnitConverter.MetersToFeet(behavior.coopDecel_RangeMax);
                     entry = behavior;
-                    entry.coopDecel_Description = entry.coopDecel_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.coopDecel, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.coopDecel_Default, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.coopDecel_RangeMin, 2) + StringTable.Lookup(114523389) + FormatHelper.bus((object)behavior.coopDecel_RangeMax, 2) + StringTable.Lookup(114523370);
+                    entry.coopDecel_Description = entry.coopDecel_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelpers.FormatPlaceholders((object)behavior.coopDecel, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelpers.FormatPlaceholders((object)behavior.coopDecel_Default, 2) + StringTable.Lookup(114523370) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelpers.FormatPlaceholders((object)behavior.coopDecel_RangeMin, 2) + StringTable.Lookup(114523389) + FormatHelpers.FormatPlaceholders((object)behavior.coopDecel_RangeMax, 2) + StringTable.Lookup(114523370);
                 }
                 entry = behavior;
-                entry.w99cc1_Description = entry.w99cc1_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.w99cc1, 2) + StringTable.Lookup(114295839) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.w99cc1_Default, 2) + StringTable.Lookup(114295839) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.w99cc1_RangeMin, 2) + StringTable.Lookup(114523341) + FormatHelper.bus((object)behavior.w99cc1_RangeMax, 2) + StringTable.Lookup(114295839);
+                entry.w99cc1_Description = entry.w99cc1_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelpers.FormatPlaceholders((object)behavior.w99cc1, 2) + StringTable.Lookup(114295839) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelpers.FormatPlaceholders((object)behavior.w99cc1_Default, 2) + StringTable.Lookup(114295839) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelpers.FormatPlaceholders((object)behavior.w99cc1_RangeMin, 2) + StringTable.Lookup(114523341) + FormatHelpers.FormatPlaceholders((object)behavior.w99cc1_RangeMax, 2) + StringTable.Lookup(114295839);
                 entry = behavior;
-                entry.w74bxAdd_Description = entry.w74bxAdd_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.w74bxAdd, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.w74bxAdd_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.w74bxAdd_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelper.bus((object)behavior.w74bxAdd_RangeMax, 2);
+                entry.w74bxAdd_Description = entry.w74bxAdd_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelpers.FormatPlaceholders((object)behavior.w74bxAdd, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelpers.FormatPlaceholders((object)behavior.w74bxAdd_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelpers.FormatPlaceholders((object)behavior.w74bxAdd_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelpers.FormatPlaceholders((object)behavior.w74bxAdd_RangeMax, 2);
                 entry = behavior;
-                entry.w74bxMult_Description = entry.w74bxMult_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.w74bxMult, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.w74bxMult_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.w74bxMult_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelper.bus((object)behavior.w74bxMult_RangeMax, 2);
+                entry.w74bxMult_Description = entry.w74bxMult_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelpers.FormatPlaceholders((object)behavior.w74bxMult, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelpers.FormatPlaceholders((object)behavior.w74bxMult_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelpers.FormatPlaceholders((object)behavior.w74bxMult_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelpers.FormatPlaceholders((object)behavior.w74bxMult_RangeMax, 2);
                 entry = behavior;
-                entry.decelRedDistOwn_Description = entry.decelRedDistOwn_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.decelRedDistOwn, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.decelRedDistOwn_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.decelRedDistOwn_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelper.bus((object)behavior.decelRedDistOwn_RangeMax, 2);
+                entry.decelRedDistOwn_Description = entry.decelRedDistOwn_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelpers.FormatPlaceholders((object)behavior.decelRedDistOwn, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelpers.FormatPlaceholders((object)behavior.decelRedDistOwn_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelpers.FormatPlaceholders((object)behavior.decelRedDistOwn_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelpers.FormatPlaceholders((object)behavior.decelRedDistOwn_RangeMax, 2);
                 entry = behavior;
-                entry.decelRedDistTrail_Description = entry.decelRedDistTrail_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.decelRedDistTrail, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.decelRedDistTrail_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.decelRedDistTrail_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelper.bus((object)behavior.decelRedDistTrail_RangeMax, 2);
+                entry.decelRedDistTrail_Description = entry.decelRedDistTrail_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelpers.FormatPlaceholders((object)behavior.decelRedDistTrail, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelpers.FormatPlaceholders((object)behavior.decelRedDistTrail_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelpers.FormatPlaceholders((object)behavior.decelRedDistTrail_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelpers.FormatPlaceholders((object)behavior.decelRedDistTrail_RangeMax, 2);
                 entry = behavior;
-                entry.safDistFactLnChg_Description = entry.safDistFactLnChg_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelper.bus((object)behavior.safDistFactLnChg, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelper.bus((object)behavior.safDistFactLnChg_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelper.bus((object)behavior.safDistFactLnChg_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelper.bus((object)behavior.safDistFactLnChg_RangeMax, 2);
+                entry.safDistFactLnChg_Description = entry.safDistFactLnChg_Description + System.Environment.NewLine + StringTable.Lookup(114320356) + FormatHelpers.FormatPlaceholders((object)behavior.safDistFactLnChg, 2) + System.Environment.NewLine + StringTable.Lookup(114296234) + FormatHelpers.FormatPlaceholders((object)behavior.safDistFactLnChg_Default, 2) + System.Environment.NewLine + StringTable.Lookup(114357296) + FormatHelpers.FormatPlaceholders((object)behavior.safDistFactLnChg_RangeMin, 2) + StringTable.Lookup(114315807) + FormatHelpers.FormatPlaceholders((object)behavior.safDistFactLnChg_RangeMax, 2);
             }
         }
         private System.Collections.Generic.List<QueueCounterRecord> CollectNodeEvalResults(System.Collections.Generic.List<long> nodeIds, int startTime)
         {
             System.Collections.Generic.List<QueueCounterRecord> results = new System.Collections.Generic.List<QueueCounterRecord>();
             bool isSelected, matches;
-            foreach (NodeTurnData node in Nodes.Values)
+            foreach (Intersection node in Nodes.Values)
             {
-                isSelected = nodeIds.Contains(node.NodeId);
+                isSelected = nodeIds.Contains(node.ID);
                 if (isSelected)
                 {
-                    foreach (QueueCounterRecord result in node.GetEvalResults().Values)
+                    foreach (QueueCounterRecord result in node.GetLinks().Values)
                     {
                         matches = result.StartTime == startTime;
                         if (matches)
@@ -177,17 +177,6 @@ namespace VHelper
                 return collected;
             }
         }
-        public System.Collections.Generic.IEnumerable<RouteSegment> Routes
-        {
-            get
-            {
-                VISSIMNetwork.RouteEnumerator enumerator = new VISSIMNetwork.RouteEnumerator(-2);
-                enumerator.thu = this;
-                System.Collections.Generic.IEnumerable<RouteSegment> routes = enumerator;
-                return routes;
-            }
-        }
-
         private void AddVehicleRecordDistance(System.Collections.Generic.Dictionary<long, System.Collections.Generic.Dictionary<float, double>> records,
             System.Collections.Generic.Dictionary<long, double> pathDistances,
             System.Collections.Generic.Dictionary<long, double> linkOffsets,
@@ -213,7 +202,7 @@ namespace VHelper
         public static System.Windows.Point LatLongToXY(double lat, double lng, System.Windows.Point refPointMap, System.Windows.Point refPointNet)
         {
             double mapX;
-            double scaling = GetLocalScaling(refPointMap);
+            double scaling = MercatorViewport.GetScale(refPointMap);
             mapX = lng * 6.378137e+06 * 0.017453292519943295 / 1.001120232;
             double mapY = System.Math.Log(System.Math.Tan((lat * 3.141592653589793 / 180d + 1.5707963267948966) / 2d)) * 6.378137e+06 / 1.001120232;
             mapX = RoundToScale(mapX, refPointMap.X);

@@ -4,7 +4,7 @@
  * collections. ImportNetwork only builds and returns a AnalysisState. ApplyImportResult is a
  * separate call that copies that result's issues, findings, direct-link connectors and source
  * interface onto this instance. The coding checks and LoadSynchroNetwork write into issue lists
- * through IssueReporter. Every reference-point property reads through Frame, which is cached in
+ * through AppUtilities.AddIssueRecord. Every reference-point property reads through Frame, which is cached in
  * LinkGeometry and replaced by CreateRefPoints, PlaceProvisionally or SetReferenceFrame.
  */
 using System;
@@ -94,7 +94,7 @@ namespace VHelper
       }
       catch (Exception ex)
       {
-        IssueReporter.AddIssueRecord(this, ResourceStrings.Lookup(1924395356),
+        AppUtilities.AddIssueRecord(this, ResourceStrings.Lookup(1924395356),
           ResourceStrings.Lookup(1924503564) + symfileShort + ResourceStrings.Lookup(1924143802) + ex.Message,
           ResourceStrings.Lookup(1924143865), default(Point), null, null, null, null, null, false,
           errMsgs.Issues, IssueSeverity.Error, null);
@@ -102,7 +102,7 @@ namespace VHelper
       }
       // Synchronization reports its own problems into errMsgs.Issues and tags them with the short
       // file name.
-      NetworkImporter.SynchronizeNetwork(this, synoNet, folder, pf.WorkingPeriodStartTime, errMsgs.Issues, symfileShort);
+      SynchroSignalImporter.SynchronizeNetwork(this, synoNet, folder, pf.WorkingPeriodStartTime, errMsgs.Issues, symfileShort);
     }
 
     /// <summary>
@@ -125,9 +125,9 @@ namespace VHelper
       }
       GradeSeparatedFindings.Clear();
       GradeSeparatedFindings.AddRange(errMsgs.Findings);
-      DirectLinkConnectors.Clear();
+      PolylinesById.Clear();
       foreach (var dl in errMsgs.PointsByKey)
-        DirectLinkConnectors.Add(dl.Key, dl.Value);
+        PolylinesById.Add(dl.Key, dl.Value);
       if (errMsgs.Source != null)
         SourceInterface = errMsgs.Source;
     }
@@ -149,10 +149,10 @@ namespace VHelper
     {
       if (this.VISSIMEval == null) return;
       if (HasQueueMaxLengthLimit())
-        IssueReporter.AddIssueRecord(this, ResourceStrings.Lookup(1924143708), ResourceStrings.Lookup(1924140714), ResourceStrings.Lookup(1924144053),
+        AppUtilities.AddIssueRecord(this, ResourceStrings.Lookup(1924143708), ResourceStrings.Lookup(1924140714), ResourceStrings.Lookup(1924144053),
           default(Point), null, null, null, null, null, false, issues, IssueSeverity.Information, null);
       if (this.HasNodeDelaySegmentStart())
-        IssueReporter.AddIssueRecord(this, ResourceStrings.Lookup(1924144090), ResourceStrings.Lookup(1924140627), ResourceStrings.Lookup(1924143933),
+        AppUtilities.AddIssueRecord(this, ResourceStrings.Lookup(1924144090), ResourceStrings.Lookup(1924140627), ResourceStrings.Lookup(1924143933),
           default(Point), null, null, null, null, null, false, issues, IssueSeverity.Information, null);
     }
 
@@ -163,10 +163,10 @@ namespace VHelper
     /// </summary>
     private void CheckSharpCurves(VISSIMDiagnosticIssues issues, CheckSettingsSnapshot options)
     {
-      var decisions = new HashSet<long>(RSAs.Values.Select(r => r.ID));
+      var decisions = new HashSet<long>(RSAs.Values.Select(r => (long)r.ID));
       foreach (var road in LinkConnectorsDict.Values)
       {
-        var isConnector = road is Connector2;
+        var isConnector = road is SegmentProfile;
         var pointCount = road.GetPolyline().Count;
         // In the older format a connector's first and last points are left out. For 5 points this
         // gives indices 1 and 3, so the vectors are p2-p1 and p3-p2. A new-format road uses 0 and
@@ -186,7 +186,7 @@ namespace VHelper
         // direction.
         if (Math.Abs(Vector.AngleBetween(startVector, endVector)) >= options.CheckRsaAngle)
         {
-          IssueReporter.AddIssueRecord(this, ResourceStrings.Lookup(1924143940),
+          AppUtilities.AddIssueRecord(this, ResourceStrings.Lookup(1924143940),
             string.Format(ResourceStrings.Lookup(1924144313),
               isConnector ? ResourceStrings.Lookup(1924603628) : ResourceStrings.Lookup(1924540278),
               road.ID),
@@ -227,7 +227,7 @@ namespace VHelper
     {
       return vissim_obj switch
       {
-        Route tPt => BuildRouteGeometry(tPt),
+        RouteChoice tPt => BuildRouteGeometry(tPt),
         RoadElement link => link.GetExtent(),
         _ => null,
       };
@@ -240,7 +240,7 @@ namespace VHelper
     /// LinkConnectorsDict are skipped. For example, if the start segment index is 1, the start link
     /// adds its distance point and then vertices from index 2 onward.
     /// </summary>
-    private FitMetrics BuildRouteGeometry(Route tPt)
+    private FitMetrics BuildRouteGeometry(RouteChoice tPt)
     {
       try
       {
@@ -276,13 +276,13 @@ namespace VHelper
           }
           points.Add(endRoad.GetPointAtDistance(tPt.EndDistance));
         }
-        return GeometryBuilder.ComputeBounds(points);
+        return RoadGeometry.ComputeBounds(points);
       }
       catch (Exception ex)
       {
         // Any failure is logged as a warning with the route's IDs, and null is returned, so
         // callers get no bounds rather than an exception.
-        IssueReporter.Log.Warn(ex, string.Format(ResourceStrings.Lookup(1924144284), tPt?.RouteDecisionID, tPt?.ID));
+        AppUtilities.Log.Warn(ex, string.Format(ResourceStrings.Lookup(1924144284), tPt?.RouteDecisionID, tPt?.ID));
         return null;
       }
     }
@@ -292,7 +292,7 @@ namespace VHelper
       // Keeps the current network-side point and replaces only the map-side point with the
       // projected coordinates. The change is recorded so the reference point counts as edited.
       LinkGeometry = Frame.WithView(MercatorViewport.ProjectLatLon(latitude, longitude), Frame.GetViewEnd(), false);
-      GetEditTracker().MarkChanged(NetworkChangeKind.ReferencePoint);
+      GetEditTracker().AddItem(NetworkFeature.StartPointSet);
     }
     public bool NeedsRefPoints
     {
@@ -346,9 +346,9 @@ namespace VHelper
     /// not positive. For example, 900 to 4500 seconds gives 3600/3600 = 1, and 0 to 900 gives 4.
     /// </summary>
     public double DemandHourlyFactor => !HasValidDemandVolume || this.DemandVolumeEndTime.Value <= this.DemandVolumeStartTime.Value ? double.NaN : (3600d / (this.DemandVolumeEndTime.Value - this.DemandVolumeStartTime.Value));
-    public bool RoutingsChanged => GetEditTracker().HasChanged(NetworkChangeKind.Routings);
-    public bool InputsChanged => GetEditTracker().HasChanged(NetworkChangeKind.Inputs);
-    public bool CompositionsChanged => GetEditTracker().HasChanged(NetworkChangeKind.Compositions);
+    public bool RoutingsChanged => GetEditTracker().ContainsItem(NetworkFeature.StaticRouting);
+    public bool InputsChanged => GetEditTracker().ContainsItem(NetworkFeature.VehicleInputs);
+    public bool CompositionsChanged => GetEditTracker().ContainsItem(NetworkFeature.VehicleCompositions);
     public double CopiedAlongLinkPositionScale { get; set; } = 1d;
 
     public Func<Point, Point>? CopiedPointTransform { get; set; }
@@ -380,7 +380,7 @@ namespace VHelper
     /// Lazily chains the heads under every signal group of every controller, followed by the
     /// ungrouped heads. It is re-evaluated on each enumeration.
     /// </summary>
-    public IEnumerable<VISSIMSignalHead> AllSignalHeads => SignalControllers.Values.SelectMany(c => c.SignalGroups).SelectMany(g => g.SignalHeads).Concat(UngroupedSignalHeads);
+    public IEnumerable<VISSIMSignalHead> AllSignalHeads => SignalControllers.Values.SelectMany(c => c.SignalGroups.Values).SelectMany(g => g.SignalHeads).Concat(UngroupedSignalHeads);
 
     public Dictionary<long, LaneSegment>? RSAs { get; set; }
     public Dictionary<int, DisplayStyle>? DisplayTypes { get; set; }
@@ -389,7 +389,7 @@ namespace VHelper
     /// <summary>
     /// Read from the current run results on every access; nothing is cached here.
     /// </summary>
-    public RunErrorList RunErrorMessages => Results.GetRunResults().GetErrors();
+    public BodCollection RunErrorMessages => Results.GetDiagnostics().GetEntries();
     public List<FreewaySegment>? FreewaySegments { get; set; } = null;
     public Dictionary<long, TravelTimeMeasurement>? TravelTimeMeasurements { get; set; }
     public HashSet<long> DelayMeasurementTravelTimeIDs { get; } = [];

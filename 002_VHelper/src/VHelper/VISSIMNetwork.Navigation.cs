@@ -55,7 +55,7 @@ namespace VHelper
             // The frame is rebuilt in two cases. One is when the current bounds are not finite.
             // The other is a forced call where every object of every kind is flagged and there is
             // no background image.
-            bool removeBitmap = !GeometryBuilder.IsBoundsFinite(Bounds)
+            bool removeBitmap = !RoadGeometry.IsBoundsFinite(Bounds)
                                 || (force && elementsWithModifiedGeometry.Count == allElements.Count
                                           && nodesWithModifiedGeometry.Count == Nodes.Count
                                           && sectionsWithModifiedGeometry.Count == Sections.Count
@@ -233,7 +233,7 @@ namespace VHelper
             {
                 foreach (var item in rule.GetItems(this))
                 {
-                    foreach (var binding in rule.BuildRoute(item))
+                    foreach (var binding in rule.GetLinks(item))
                     {
                         if (binding.id == query.EndLinkId && binding.valueGetter != null)
                         {
@@ -365,7 +365,7 @@ namespace VHelper
             // The graph is rebuilt when none exists or when the setting differs; for example,
             // switching it from false to true forces one rebuild, and later calls reuse that
             // graph.
-            bool useInternalConnectorsNow = ProjectSettings.BuildPathAllowInternalConnectors;
+            bool useInternalConnectorsNow = VHelper.Properties.Settings.Default.BuildPathAllowInternalConnectors;
             if (navigationGraph is not null && IsGraphDirty == useInternalConnectorsNow)
                 return;
 
@@ -610,7 +610,7 @@ namespace VHelper
             vertex = null;
             vertexDistance = 0;
 
-            if (road is Link2 link)
+            if (road is LinkGeometry link)
             {
                 var nearest = link.GetSections()
                     .Where(thresholdFilter.IsWithinThresholdEntry)
@@ -624,7 +624,7 @@ namespace VHelper
             // Any other element must be a connector with crossing vertices in ConflictsByNodeId;
             // of the crossings accepted by the filter, the one with the greatest distance is
             // chosen.
-            var connector = road as Connector2;
+            var connector = road as SegmentProfile;
             if (connector == null || !ConflictsByNodeId.TryGetValue(connector.ID, out var crossings))
                 return false;
 
@@ -678,7 +678,7 @@ namespace VHelper
 
             foreach (long id in new long[] { aID, bID })
             {
-                if (!Connectors.TryGetValue(id, out Connector2 parentConnector))
+                if (!Connectors.TryGetValue(id, out SegmentProfile parentConnector))
                     continue;
 
                 // The start link is checked before the end link, and 0 stands for both being

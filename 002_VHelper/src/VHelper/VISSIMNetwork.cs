@@ -70,8 +70,17 @@ public partial class VISSIMNetwork
 	/// </summary>
 	private IBidirectionalIncidenceGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>> RoadGraphView;
 	private bool IsGraphDirty;
+	/// <summary>
+	/// Set once EnsureNodeBoundaryPointsBuilt has grouped every node's boundary points, and once
+	/// EnsureNodePathElementEntryIndexBuilt has filled its index; InvalidateNodeCaches clears both.
+	/// </summary>
+	private bool aono;
+	private bool aonp;
 	private VHelperFile ProjectFile = new VHelperFile();
-	private double CoordinateScale = 1.0;
+	/// <summary>
+	/// One full turn of the map's x axis in projected units; RoundToScale moves an x by whole turns.
+	/// </summary>
+	private static readonly double CoordinateScale = 40030173.60414157;
 	private readonly List<string> LogMessages = new List<string>();
 	private VISSIMEval EvaluationCache = new VISSIMEval();
 	private VISSIMSimulationSetting SimulationSettingCache = new VISSIMSimulationSetting();
@@ -134,7 +143,7 @@ public partial class VISSIMNetwork
 	/// </summary>
 	public VISSIMNetwork()
 	{
-		NetworkBuilderInstance = new NetworkBuilder(this, true);
+		NetworkBuilderInstance = new NetworkData(this, true);
 	}
 
 	/// <summary>
@@ -315,7 +324,6 @@ public partial class VISSIMNetwork
 				EvaluationKind.NodeEvaluation => vISSIMEval.NodeEvalEnabled, 
 				_ => default(bool?), 
 			}, 
-			_ => default(bool?), 
 		};
 	}
 
@@ -344,13 +352,13 @@ public partial class VISSIMNetwork
 
 	/// <summary>
 	/// False when no settings are loaded or the value is unset. Otherwise it asks
-	/// NumberComparer.IsNearInclusive whether the value lies near 500.0, with a tolerance argument
+	/// FloatingPointExtensions.IsNearInclusive whether the value lies near 500.0, with a tolerance argument
 	/// of 0.001.
 	/// </summary>
 	internal bool HasQueueMaxLengthLimit()
 	{
 		double? num = VISSIMEval?.QueueMaxLengthMeters;
-		return num.HasValue && NumberComparer.IsNearInclusive(num.Value, 500.0, 0.001, false);
+		return num.HasValue && FloatingPointExtensions.IsNearInclusive(num.Value, 500.0, 0.001, false);
 	}
 
 	/// <summary>
@@ -359,7 +367,7 @@ public partial class VISSIMNetwork
 	internal bool HasNodeDelaySegmentStart()
 	{
 		double? num = VISSIMEval?.NodeDelaySegmentStartMeters;
-		return num.HasValue && NumberComparer.IsNearInclusive(num.Value, 100.0, 0.001, false);
+		return num.HasValue && FloatingPointExtensions.IsNearInclusive(num.Value, 100.0, 0.001, false);
 	}
 
 	/// <summary>
