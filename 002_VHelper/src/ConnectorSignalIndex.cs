@@ -77,4 +77,9 @@ internal sealed partial class ConnectorSignalIndex
             .GroupBy(connector => connector.FromLinkID)
             .ToDictionary(grouping => grouping.Key, grouping => grouping.ToList());
     }
+
+    /// <summary>
+    /// The map source the resolver loaded while checking, when it was not stored on the network.
+    /// </summary>
+    internal OsmFileSource GetPendingIndex() => resolver.GetPendingIndex();
 }

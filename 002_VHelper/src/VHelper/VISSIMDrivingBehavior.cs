@@ -234,6 +234,10 @@ namespace VHelper
         public bool useImplicStoch { get; set; } = true;
 
         public string carFollowModType { get; set; } = StringTable.Lookup(114314610);
+        /// <summary>
+        /// A cycle-track behavior: it gets its own defaults and is never matched to a car-following preset.
+        /// </summary>
+        public bool IsCycleTrackKind { get; set; }
 
         public double w74ax { get; set; } = 2.0;
 

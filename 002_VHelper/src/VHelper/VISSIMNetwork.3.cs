@@ -36,7 +36,7 @@ namespace VHelper
       context.Loader = context.Loader ?? CheckSettingsSnapshot.FromHelperFile(ProjectSettings);
       // The log-capture scope is disposed on return or on an exception from any step, so capture
       // covers exactly the steps run here.
-      using (ProgressScope.BeginLogCapture(context.Log))
+      using (RbcControllerMapper.BeginLogCapture(context.Log))
       {
         var steps = new ImportSteps();
         steps.Controller = context;
@@ -137,8 +137,8 @@ namespace VHelper
 
     public void CheckCoding_DetectorPorts(string projectDirectory = null, VISSIMDiagnosticIssues issues = null)
     {
-      // All validation happens in DetectorPortChecker; null arguments are passed on unchanged.
-      new DetectorPortChecker(this, projectDirectory, issues).Validate();
+      // All validation happens in SignalPortValidator; null arguments are passed on unchanged.
+      new SignalPortValidator(this, projectDirectory, issues).Validate();
     }
 
     /// <summary>
