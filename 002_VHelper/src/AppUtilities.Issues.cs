@@ -8,7 +8,7 @@ using Views;
 
 internal static partial class AppUtilities
 {
-    public static void AddIssueRecord(VISSIMNetwork network, string oldobject, string newobject, string type, Point coord, ZoneType? zonetype, long? linkid, long? lanenumber, long? linkindex, ReviewRecord record, bool copiedobject, VISSIMDiagnosticIssues errordiagnoses, IssueSeverity severity, IEnumerable<long> relatedids)
+    public static void AddIssueRecord(VISSIMNetwork network, string oldobject, string newobject, string type, Point coord = default(Point), ZoneType? zonetype = null, long? linkid = null, long? lanenumber = null, long? linkindex = null, ReviewRecord record = null, bool copiedobject = false, VISSIMDiagnosticIssues errordiagnoses = null, IssueSeverity severity = default(IssueSeverity), IEnumerable<long> relatedids = null)
     {
         ReviewIssue issue = new ReviewIssue(oldobject, newobject, type, coord, zonetype, linkid, lanenumber, linkindex, record, copiedobject);
         issue.SetCategory(severity);
@@ -19,7 +19,7 @@ internal static partial class AppUtilities
         errordiagnoses = errordiagnoses ?? network.ErrorMessages;
         lock (errordiagnoses)
         {
-            if (!errordiagnoses.Exists(e => e.Match(issue)))
+            if (!errordiagnoses.Exists(e => e.Item == issue.Item && e.Description == issue.Description && e.ActionOrOutcome == issue.ActionOrOutcome))
             {
                 errordiagnoses.Add(issue);
             }

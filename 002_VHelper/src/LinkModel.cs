@@ -1160,19 +1160,19 @@ public partial class LinkModel : ISpatialData
     {
         // Samples are keyed by the same formatted string that GetMetricValue builds from interval
         // start, segment index and lane. Without a network, the shared empty map is returned.
-        return GetNetwork()?.Results.Links.aawb(ID) ?? _EMPTY_RESULT;
+        return GetNetwork()?.Results.Links.GetLanes(ID) ?? _EMPTY_RESULT;
     }
 
     private TrafficState LinkEvalQuadAnalysisCache()
     {
         // Without a network, the undefined state is returned.
-        return GetNetwork()?.Results.Links.atnx(ID) ?? TrafficState.Undefined;
+        return GetNetwork()?.Results.Links.GetSegmentResult(ID) ?? TrafficState.Undefined;
     }
 
     private void SetLinkEvalQuadAnalysisCache(double density, double volume, double speed)
     {
         // Needs a network, and always writes a complete state.
-        GetNetwork().Results.Links.aawb(ID, new TrafficState(density, volume, speed));
+        GetNetwork().Results.Links.SetSegmentResult(ID, new TrafficState(density, volume, speed));
     }
 
     /// <summary>
@@ -1464,7 +1464,7 @@ public partial class LinkModel : ISpatialData
 
                     // Speed is the summed volume over the summed density when density is positive.
                     // Failing that, it is the volume-weighted mean of the known speeds, then
-                    // LinkEvalIterators.SaveNetwork over the raw speeds, and NaN with no samples.
+                    // the mean of the raw speeds, and NaN with no samples.
                     // Example: volumes 900 and 700 over densities 12 and 8 give 1600 / 20 = 80.
                     if (densitySum > 0d)
                     {
@@ -1478,7 +1478,7 @@ public partial class LinkModel : ISpatialData
 
                     if (samples != null && samples.Count() > 0)
                     {
-                        return LinkEvalIterators.SaveNetwork(samples.Select(x => x.Speed)).GetValueOrDefault(double.NaN);
+                        return samples.Select(x => x.Speed).Average().GetValueOrDefault(double.NaN);
                     }
 
                     return double.NaN;
@@ -1502,7 +1502,7 @@ public partial class LinkModel : ISpatialData
 
     public void SetLinkResult(int index, IAnalysisCommand command)
     {
-        GetNetwork()?.Results.Links.aawb(this, index, command);
+        GetNetwork()?.Results.Links.ComputeConnector(this, index, command);
     }
 
     /// <summary>
@@ -1540,10 +1540,10 @@ public partial class LinkModel : ISpatialData
             var totalVolume = volumes.Sum();
             var weightedSpeed = speeds.Select((value, index) => value * volumes[index]).Sum();
             // Speed across lanes is weighted by lane volume. When no lane carries volume, the
-            // lanes' non-NaN speeds go through LinkEvalIterators.SaveNetwork instead.
+            // lanes' non-NaN speeds are averaged instead.
             var averageSpeed = totalVolume > 0d
                 ? weightedSpeed / totalVolume
-                : LinkEvalIterators.SaveNetwork(speeds.Select(value => double.IsNaN(value) ? (double?)null : value)).GetValueOrDefault(double.NaN);
+                : speeds.Select(value => double.IsNaN(value) ? (double?)null : value).Average().GetValueOrDefault(double.NaN);
 
             // Speed is total volume over total density when density is positive. Example: lanes
             // with densities 12 and 8 and volumes 900 and 700 give density 20, volume 1600 and
@@ -1741,7 +1741,7 @@ public partial class LinkModel : ISpatialData
             // prefix and the input ID.
             foreach (var input in GetNetwork().GetVehicleInputs(this, timings))
             {
-                GetDemandEntries().Add(new VolumeSource(RuntimeGuard.Lookup(1924140137) + input.ID.ToString(), input.GetDemand().TotalVolume));
+                GetDemandEntries().Add(new VolumeSource(RuntimeGuard.Lookup(1924140137) + input.ID.ToString(), input.Volume));
             }
 
             foreach (var marker in GetRouteEndMarkers())

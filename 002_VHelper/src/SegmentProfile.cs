@@ -17,6 +17,12 @@ public sealed partial class SegmentProfile : LinkModel
 
     private Dictionary<int, int> _counts = new Dictionary<int, int>();
 
+    private List<int> _from_lanes = new List<int>();
+
+    private List<int> _to_lanes = new List<int>();
+
+    private List<int> _lane_weights = new List<int>();
+
     public SegmentProfile()
     {
     }
@@ -66,6 +72,35 @@ public sealed partial class SegmentProfile : LinkModel
         _counts = value;
     }
 
+    /// <summary>
+    /// The lane of the from-link for each connector lane, in order; 0 leaves it unmapped.
+    /// </summary>
+    public List<int> GetFromLanes()
+    {
+        return _from_lanes;
+    }
+
+    /// <summary>
+    /// The lane of the to-link for each connector lane, in order; 0 leaves it unmapped.
+    /// </summary>
+    public List<int> GetToLanes()
+    {
+        return _to_lanes;
+    }
+
+    /// <summary>
+    /// The lane widths at the connector's end; those at its start are GetLanewidths.
+    /// </summary>
+    public List<float> GetToLaneWidths()
+    {
+        return GetLanewidthsBL();
+    }
+
+    public List<int> GetLaneWeights()
+    {
+        return _lane_weights;
+    }
+
     public bool IsPointInterval()
     {
         // True when both ticks match and the distances do not run backwards, e.g. ticks 5 and 5
@@ -76,13 +111,13 @@ public sealed partial class SegmentProfile : LinkModel
     internal System.ValueTuple<int, int> FirstNonZeroPair()
     {
         // Prefers the first index where both lists are positive. Otherwise each list's first
-        // positive value is taken on its own, or 1 if it has none: aqte [0,3] and aqtk [2,0] give
+        // positive value is taken on its own, or 1 if it has none: from lanes [0,3] and to lanes [2,0] give
         // (3,2).
-        for (int i = 0; i < aqte().Count && i < aqtk().Count; i++)
+        for (int i = 0; i < GetFromLanes().Count && i < GetToLanes().Count; i++)
         {
-            if (aqte()[i] > 0 && aqtk()[i] > 0)
+            if (GetFromLanes()[i] > 0 && GetToLanes()[i] > 0)
             {
-                return (aqte()[i], aqtk()[i]);
+                return (GetFromLanes()[i], GetToLanes()[i]);
             }
         }
 
@@ -90,12 +125,12 @@ public sealed partial class SegmentProfile : LinkModel
             System.Linq.Enumerable.First(
                 System.Linq.Enumerable.DefaultIfEmpty(
                     System.Linq.Enumerable.Where(
-                        aqte(),
+                        GetFromLanes(),
                         (System.Func<int, bool>)((int value) => value > 0)), 1)),
             System.Linq.Enumerable.First(
                 System.Linq.Enumerable.DefaultIfEmpty(
                     System.Linq.Enumerable.Where(
-                        aqtk(),
+                        GetToLanes(),
                         (System.Func<int, bool>)((int value) => value > 0)), 1)));
     }
 

@@ -80,7 +80,7 @@ namespace VHelper
             {
                 // Each foreach iteration has its own type variable, so every lambda looks items up
                 // with its own rule type.
-                this.nodeCaches[type] = new ChangeTrackingCache(this, id => type.GetItem(network, id));
+                this.nodeCaches[type] = new ChangeTrackingCache(this, id => type.FindItem(network, id));
             }
             this.roadCache = new ChangeTrackingCache(this, id => network.GetRoad(id));
         }
@@ -402,6 +402,11 @@ namespace VHelper
             public NetworkStateTracker owner;
 
             public NetworkFeature item;
+
+            internal void Apply()
+            {
+                this.owner.items.Remove(this.item);
+            }
         }
 
         private sealed partial class RangeAddScope
@@ -412,6 +417,11 @@ namespace VHelper
             public NetworkStateTracker owner;
 
             public IEnumerable<long> ids;
+
+            internal void Apply()
+            {
+                this.owner.pendingIds.UnionWith(this.ids);
+            }
         }
 
         private sealed partial class RangeRemoveScope
@@ -422,6 +432,11 @@ namespace VHelper
             public NetworkStateTracker owner;
 
             public IEnumerable<long> ids;
+
+            internal void Apply()
+            {
+                this.owner.invalidatedIds.UnionWith(this.ids);
+            }
         }
 
         private sealed partial class RowAddScope
@@ -432,6 +447,12 @@ namespace VHelper
             public NetworkStateTracker owner;
 
             public LinkModel row;
+
+            internal void Apply()
+            {
+                // Stores the row's 2D points, boxed as objects, keyed by row ID.
+                this.owner.rowSlots[this.row.ID] = this.row.GetPolyline().Select(point => (object)point).ToList();
+            }
         }
 
         private sealed class ThreadScope : IDisposable
@@ -464,6 +485,11 @@ namespace VHelper
             public NetworkStateTracker owner;
 
             public long id;
+
+            internal void Apply()
+            {
+                this.owner.dirtyIds.Add(this.id);
+            }
         }
 
         private sealed partial class RequestScope
@@ -474,6 +500,11 @@ namespace VHelper
             public NetworkStateTracker owner;
 
             public NetworkFeature item;
+
+            internal void Apply()
+            {
+                this.owner.items.Add(this.item);
+            }
         }
     }
 }

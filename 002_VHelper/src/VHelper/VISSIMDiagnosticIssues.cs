@@ -5,7 +5,7 @@ namespace VHelper
     /// <summary>
     /// A class to return a VISSIM network diagnostic results
     /// </summary>
-    public class VISSIMDiagnosticIssues : List<ConflictIssue>
+    public class VISSIMDiagnosticIssues : List<ReviewIssue>
     {
 
     }

@@ -208,10 +208,11 @@ namespace VHelper
         public IEnumerable<VehicleInput> GetVehicleInputs(LinkModel linkConnector, SignalTimings period)
         {
             // The query is deferred, so it reads VehicleInputs each time it is enumerated. Inputs
-            // with a negative composition number are left out.
+            // whose interval overlaps the period (its start and end are MinGreen and MaxGreen) are
+            // kept; those with a negative composition number are left out.
             return from input in VehicleInputs.Values
-                   where input.LinkID == linkConnector.ID && input.PeriodNumber == period.Number && input.VehicleCompositionNumber >= 0
-                   orderby input.VehicleCompositionNumber ascending
+                   where input.LinkID == linkConnector.ID && input.StartTime < period.GetMaxGreen() && input.EndTime > period.GetMinGreen() && input.Composition >= 0
+                   orderby input.Composition ascending
                    select input;
         }
 
@@ -743,7 +744,7 @@ namespace VHelper
 
         private long GetNextIDFrom(long minID)
         {
-            return RoutingIdHelper.FindNextId(LinkOrConnectorExists, GetEditTracker().GetIdState(), minID, null);
+            return RoutingIdHelper.FindNextId(LinkOrConnectorExists, GetEditTracker().GetRoadCache(), minID, null);
         }
 
         public LinkModel GetLinkConnectorContainPoint(Point pt, string limitToLCIDs="")
@@ -896,7 +897,7 @@ namespace VHelper
             {
                 // Same range as the method above, but the connector must also include laneID among
                 // its lane numbers.
-                if (this.IsConnector(connId) && this.Connectors[connId].StartDistance() >= distance1 && this.Connectors[connId].StartDistance() < distance2 && Connectors[connId].GetLaneNumbers().Contains(laneID))
+                if (this.IsConnector(connId) && this.Connectors[connId].StartDistance() >= distance1 && this.Connectors[connId].StartDistance() < distance2 && Connectors[connId].GetFromLanes().Contains(laneID))
                 {
                     lcs.Add(this.Connectors[connId]);
                 }
@@ -923,7 +924,7 @@ namespace VHelper
                 }
             }
 
-            return lcs.OrderByDescending(x => x.ConnectorLanes.Count).ToList();
+            return lcs.OrderByDescending(x => x.GetFromLanes().Count).ToList();
         }
         #endregion
     }

@@ -616,8 +616,8 @@ namespace VHelper
             {
                 con.GetFromLanes().Add(fromLane + offset);
                 con.GetToLanes().Add(toLane + offset);
-                con.GetLaneWidths().Add(fromLink.GetLaneWidths()[fromLane + offset - 1]);
-                con.GetToLaneWidths().Add(toLink.GetLaneWidths()[toLane + offset - 1]);
+                con.GetLanewidths().Add(fromLink.GetLanewidths()[fromLane + offset - 1]);
+                con.GetToLaneWidths().Add(toLink.GetLanewidths()[toLane + offset - 1]);
                 con.GetLaneWeights().Add(1);
             }
 
@@ -675,11 +675,11 @@ namespace VHelper
         private static Point ComputeLanePoint(LinkGeometry link, double distance, int firstLane, int laneCount)
         {
             // Total width of lanes firstLane through firstLane + laneCount - 1.
-            double bandWidth = link.GetLaneWidths().Skip(firstLane - 1).Take(laneCount).Sum(width => (double)width);
+            double bandWidth = link.GetLanewidths().Skip(firstLane - 1).Take(laneCount).Sum(width => (double)width);
             // Lateral offset from the link's centreline to the band centre. Example: three 3.5 m
             // lanes (width 10.5), lane 2 alone gives 5.25 - 3.5 - 1.75 = 0, so the band sits on
             // the centreline.
-            double offset = (link.GetWidth() / 2.0f) - link.GetLaneWidths().Take(firstLane - 1).Sum(width => (double)width) - (bandWidth / 2);
+            double offset = (link.GetTotalLaneWidth() / 2.0f) - link.GetLanewidths().Take(firstLane - 1).Sum(width => (double)width) - (bandWidth / 2);
             var direction = link.GetVectorAtDistance(distance);
             direction.Normalize();
 
@@ -716,7 +716,7 @@ namespace VHelper
         {
             // IDs held by the tracker's road cache and its invalidated IDs are merged into the
             // touched set before Invalidate is called, after the IDs have been read.
-            GetTouchedLinkIds().UnionWith(GetEditTracker().GetRoadCache().GetIds().Concat(GetEditTracker().GetInvalidatedIds()));
+            GetTouchedLinkIds().UnionWith(GetEditTracker().GetRoadCache().GetSortedKeys().Concat(GetEditTracker().GetInvalidatedIds()));
             foreach (VehicleInput2 decision in StaticRoutingDecisions.Values)
             {
                 // Every static routing decision is marked, not only those on touched links.
@@ -757,9 +757,9 @@ namespace VHelper
         /// </summary>
         public void RefreshBrokenRouteIssues()
         {
-            // Existing issues of kind License are removed first; broken-route issues are then
+            // Existing broken-route issues are removed first; broken-route issues are then
             // added in decision order and then route order.
-            ErrorMessages.RemoveAll((ReviewIssue lc) => lc.Kind == IssueKind.License);
+            ErrorMessages.RemoveAll((ReviewIssue lc) => lc.GetCategory() == IssueSeverity.BrokenRoute);
 
             foreach (RouteKey key in BrokenRoutes.OrderBy(route => route.Decision).ThenBy(route => route.Route))
             {

@@ -817,8 +817,8 @@ namespace VHelper
                 else
                 {
                     var segmentVector = Point.Subtract(current_lc.GetPointByIndex(polyIndex + 1), current_lc.GetPointByIndex(polyIndex));
-                    leftPoint = RoadGeometry.OffsetPointLeft(current_lc.GetPointAtDistance(startDistance), segmentVector, current_lc.GetWidth() / 2f);
-                    rightPoint = RoadGeometry.OffsetPointRight(current_lc.GetPointAtDistance(startDistance), segmentVector, current_lc.GetWidth() / 2f);
+                    leftPoint = RoadGeometry.OffsetPointLeft(current_lc.GetPointAtDistance(startDistance), segmentVector, current_lc.GetTotalLaneWidth() / 2f);
+                    rightPoint = RoadGeometry.OffsetPointRight(current_lc.GetPointAtDistance(startDistance), segmentVector, current_lc.GetTotalLaneWidth() / 2f);
                 }
             }
             else if (current_lc is LinkGeometry && IsConnector(previousID))
@@ -830,8 +830,8 @@ namespace VHelper
                 else
                 {
                     var segmentVector = Point.Subtract(current_lc.GetPointByIndex(polyIndex + 1), current_lc.GetPointByIndex(polyIndex));
-                    leftPoint = RoadGeometry.OffsetPointLeft(current_lc.GetPointAtDistance(previousConnector.EndDistance()), segmentVector, current_lc.GetWidth() / 2f);
-                    rightPoint = RoadGeometry.OffsetPointRight(current_lc.GetPointAtDistance(previousConnector.EndDistance()), segmentVector, current_lc.GetWidth() / 2f);
+                    leftPoint = RoadGeometry.OffsetPointLeft(current_lc.GetPointAtDistance(previousConnector.EndDistance()), segmentVector, current_lc.GetTotalLaneWidth() / 2f);
+                    rightPoint = RoadGeometry.OffsetPointRight(current_lc.GetPointAtDistance(previousConnector.EndDistance()), segmentVector, current_lc.GetTotalLaneWidth() / 2f);
                 }
             }
             else if (centerLine)

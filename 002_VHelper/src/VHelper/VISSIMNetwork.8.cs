@@ -47,8 +47,8 @@ namespace VHelper
                     // direction the edge points are offset across, so n needs a following vertex.
                     var vec = Point.Subtract(current_lc.GetPointByIndex(n + 1), current_lc.GetPointByIndex(n)); //得到截断线段的偏移量
 
-                    basePt = RoadGeometry.OffsetPointLeft(current_lc.GetPointAtDistance(endDistance), vec, current_lc.GetWidth() / 2f);
-                    leftPt = RoadGeometry.OffsetPointRight(current_lc.GetPointAtDistance(endDistance), vec, current_lc.GetWidth() / 2f);
+                    basePt = RoadGeometry.OffsetPointLeft(current_lc.GetPointAtDistance(endDistance), vec, current_lc.GetTotalLaneWidth() / 2f);
+                    leftPt = RoadGeometry.OffsetPointRight(current_lc.GetPointAtDistance(endDistance), vec, current_lc.GetTotalLaneWidth() / 2f);
 
                 }
             }
@@ -71,8 +71,8 @@ namespace VHelper
                         {
                             var vec = Point.Subtract(current_lc.GetPointByIndex(n + 1), current_lc.GetPointByIndex(n));  
                             //得到截断路段的偏移矢量
-                            basePt = RoadGeometry.OffsetPointLeft(current_lc.GetPointAtDistance(connector.StartDistance()), vec, current_lc.GetWidth() / 2f);
-                            leftPt = RoadGeometry.OffsetPointRight(current_lc.GetPointAtDistance(connector.StartDistance()), vec, current_lc.GetWidth() / 2f);
+                            basePt = RoadGeometry.OffsetPointLeft(current_lc.GetPointAtDistance(connector.StartDistance()), vec, current_lc.GetTotalLaneWidth() / 2f);
+                            leftPt = RoadGeometry.OffsetPointRight(current_lc.GetPointAtDistance(connector.StartDistance()), vec, current_lc.GetTotalLaneWidth() / 2f);
                         }
                     }
                     else
@@ -85,8 +85,8 @@ namespace VHelper
                         else
                         {
                             var vec = Point.Subtract(current_lc.GetPointByIndex(n + 1), current_lc.GetPointByIndex(n));  //得到截断线段的偏移量
-                            basePt = RoadGeometry.OffsetPointLeft(current_lc.GetPointAtDistance(endDistance), vec, current_lc.GetWidth() / 2f);
-                            leftPt = RoadGeometry.OffsetPointRight(current_lc.GetPointAtDistance(endDistance), vec, current_lc.GetWidth() / 2f);
+                            basePt = RoadGeometry.OffsetPointLeft(current_lc.GetPointAtDistance(endDistance), vec, current_lc.GetTotalLaneWidth() / 2f);
+                            leftPt = RoadGeometry.OffsetPointRight(current_lc.GetPointAtDistance(endDistance), vec, current_lc.GetTotalLaneWidth() / 2f);
                         }
                        
                     }
