@@ -338,7 +338,7 @@ internal sealed partial class LaneChangeAnalyzer
     /// Clears the records from the previous run first, because CheckConnectors only adds to them
     /// across all slices.
     /// </summary>
-    private VISSIMDiagnosticIssues BuildIssues(int start, int end)
+    internal VISSIMDiagnosticIssues BuildIssues(int start, int end)
     {
         infeasibleRecords.Clear();
         VISSIMDiagnosticIssues issues = new VISSIMDiagnosticIssues();

@@ -67,9 +67,9 @@ sealed class FlowAssignment
         var traceSettings = new CountingOptions();
         traceSettings.SetUseBestRoute(settings.ConsiderPartialRoute);
         traceSettings.SetSplit(settings.CalculateParkingDemand);
-        // A true DiscardUndecidedVolumes selects the rule-based policy, and false selects
-        // random-by-link.
-        traceSettings.SetUnroutedChoice(settings.DiscardUndecidedVolumes ? UnroutedChoicePolicy.RuleBased : UnroutedChoicePolicy.RandomByLink);
+        // A true DiscardUndecidedVolumes discards volumes at ambiguous exits, and false follows the
+        // first connector.
+        traceSettings.SetUnroutedChoice(settings.DiscardUndecidedVolumes ? UnroutedChoicePolicy.DiscardAmbiguous : UnroutedChoicePolicy.FirstConnector);
         traceSettings.SetWarnings(true);
         traceSettings.SetWholeLinkCounting(WholeLinkCountingMode.UniqueVehiclePaths);
         traceSettings.SetAllowOneWay(false);

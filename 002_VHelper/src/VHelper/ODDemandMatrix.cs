@@ -307,17 +307,17 @@ namespace VHelper
         /// <returns>The initialized <see cref="ODDemandMatrix"/> instance.</returns>
         public static ODDemandMatrix CreateFromZeroBasedGrid(CalibrationResult matrixData)
         {
-            // Both kpz() and kqa() must return true before any data is read; otherwise an
+            // Both HasLowerBounds() and HasUpperBounds() must return true before any data is read; otherwise an
             // ArgumentException is thrown.
             if (matrixData == null)
                 throw new ArgumentNullException("matrixData");
-            if (!matrixData.kpz() || !matrixData.kqa())
+            if (!matrixData.HasLowerBounds() || !matrixData.HasUpperBounds())
                 throw new ArgumentException("Zero-based matrix data are not available.", "matrixData");
 
             // The four values are passed by position as cell values, row targets, column targets
             // and locked-cell flags to the array overload, which performs all the dimension
             // checks.
-            ODDemandMatrix matrix = CreateFromZeroBasedGrid(matrixData.aqjr(), matrixData.aqjt(), matrixData.aqjv(), matrixData.aqjs());
+            ODDemandMatrix matrix = CreateFromZeroBasedGrid(matrixData.CloneDistances(), matrixData.ToLowerBoundArray(), matrixData.ToUpperBoundArray(), matrixData.CloneAdjacency());
             return matrix;
         }
 
@@ -426,11 +426,11 @@ namespace VHelper
 
             // The targets are cloned into the result before any scaling, so the caller still sees
             // the original values.
-            result.RowTargets = (double[])rowTargets.Clone();
-            result.ColumnTargets = (double[])columnTargets.Clone();
+            result.RowTargets((double[])rowTargets.Clone());
+            result.ColumnTargets((double[])columnTargets.Clone());
             // ScaleFactors first gets the unscaled column targets and is replaced after any
             // scaling below.
-            result.ScaleFactors = (double[])columnTargets.Clone();
+            result.ScaleFactors((double[])columnTargets.Clone());
 
             // Every seed cell is checked before masking, including forbidden ones, so a negative
             // or non-finite value in a forbidden cell still fails the run.
@@ -440,27 +440,27 @@ namespace VHelper
 
             // result.Tolerance receives the row-target total and result.Damping the column-target
             // total; the steps below read them under these names.
-            result.Tolerance = rowTargets.Sum();
-            result.Damping = columnTargets.Sum();
+            result.Tolerance(rowTargets.Sum());
+            result.Damping(columnTargets.Sum());
 
             // The allowed gap is taken from the larger of the two totals. Example: step size 0.01,
             // tolerance 1e-4 and totals 1000 and 999.5 give an allowed error of max(0.01, 0.1) =
             // 0.1, so the 0.5 gap enters this branch.
-            double allowedGlobalTotalError = GetAllowedError(Math.Max(result.Tolerance, result.Damping), options);
-            if (Math.Abs(result.Tolerance - result.Damping) > allowedGlobalTotalError)
+            double allowedGlobalTotalError = GetAllowedError(Math.Max(result.Tolerance(), result.Damping()), options);
+            if (Math.Abs(result.Tolerance() - result.Damping()) > allowedGlobalTotalError)
             {
                 // With GetVerbose() false, a mismatch in the totals is fatal; with it true, the
                 // column targets are rescaled instead.
                 if (!options.GetVerbose())
                 {
-                    result.Errors.Add(string.Format("Row and column targets differ ({0:0.####} vs {1:0.####}, difference {2:0.####}).", result.Tolerance, result.Damping, result.Tolerance - result.Damping));
+                    result.Errors().Add(string.Format("Row and column targets differ ({0:0.####} vs {1:0.####}, difference {2:0.####}).", result.Tolerance(), result.Damping(), result.Tolerance() - result.Damping()));
                     return result;
                 }
 
                 // Guards the division below against a zero column total.
-                if (result.Damping <= 0.0)
+                if (result.Damping() <= 0.0)
                 {
-                    result.Errors.Add("Cannot scale column targets because their sum is zero.");
+                    result.Errors().Add("Cannot scale column targets because their sum is zero.");
                     return result;
                 }
 
@@ -468,18 +468,18 @@ namespace VHelper
                 // columns 80 give Scale 1.25, so a column target of 40 becomes 50 and the columns
                 // now sum to 100. The scaling is done in place, so convergence is later judged
                 // against the scaled column targets.
-                result.Scale = result.Tolerance / result.Damping;
+                result.Scale(result.Tolerance() / result.Damping());
                 for (int column = 0; column < numZones; column++)
-                    columnTargets[column] *= result.Scale;
+                    columnTargets[column] *= result.Scale();
 
-                result.ScaleApplied = true;
+                result.ScaleApplied(true);
                 result.Warnings.Add("Column targets were proportionally scaled to match row totals because ColumnTargetScale=True.");
             }
 
             // ScaleFactors and Threshold record the column targets, and their total, as they are
             // actually used from here on.
-            result.ScaleFactors = (double[])columnTargets.Clone();
-            result.Threshold = columnTargets.Sum();
+            result.ScaleFactors((double[])columnTargets.Clone());
+            result.Threshold(columnTargets.Sum());
             // Masking comes after the total check, so removed demand affects neither target total.
             // It comes before the mutable targets are derived, so forbidden cells count as fixed
             // at zero.
@@ -505,15 +505,15 @@ namespace VHelper
             // Seeding runs only after feasibility is proven and only on cells the support check
             // counted, turning zeros into values that multiplicative scaling can grow.
             SeedFeasibleZeroCells(values, fixedCells, feasibleCells, mutableRowTargets, mutableColumnTargets, options, result);
-            if (result.SkippedZones > 0)
-                result.Warnings.Add(result.SkippedZones.ToString() + " structural zero cells were seeded with the diagonal policy value.");
+            if (result.SkippedZones() > 0)
+                result.Warnings.Add(result.SkippedZones().ToString() + " structural zero cells were seeded with the diagonal policy value.");
 
             // Checked once before iterating, so an already balanced seed returns without any
             // scaling and without a progress report.
             bool converged = CalculateMarginErrors(values, rowTargets, columnTargets, options, result);
             if (converged)
             {
-                result.Converged = true;
+                result.Converged(true);
                 return result;
             }
 
@@ -527,25 +527,25 @@ namespace VHelper
                 // after the last pass.
                 if (cancellationToken.IsCancellationRequested)
                 {
-                    result.Truncated = true;
-                    result.Iterations = iteration - 1;
+                    result.Truncated(true);
+                    result.Iterations(iteration - 1);
                     return result;
                 }
 
                 ScaleMutableRows(values, fixedCells, feasibleCells, mutableRowTargets);
                 ScaleMutableColumns(values, fixedCells, feasibleCells, mutableColumnTargets);
 
-                result.Iterations = iteration;
+                result.Iterations(iteration);
                 converged = CalculateMarginErrors(values, rowTargets, columnTargets, options, result);
                 // Progress is reported on the first pass, every GetRetryCount()-th pass and the
                 // pass that converges. Example: a retry count of 10 reports passes 1, 10, 20, …
                 // plus the converging pass.
                 if (progress != null && (converged || iteration == 1 || iteration % options.GetRetryCount() == 0))
-                    progress.Report(new Dimensions(iteration, options.GetMaxIterations(), result.MaxRowDifference, result.MaxColumnDifference));
+                    progress.Report(new Dimensions(iteration, options.GetMaxIterations(), result.MaxRowDifference(), result.MaxColumnDifference()));
 
                 if (converged)
                 {
-                    result.Converged = true;
+                    result.Converged(true);
                     return result;
                 }
             }
@@ -608,13 +608,13 @@ namespace VHelper
             for (int row = 0; row < rowTargets.Length; row++)
             {
                 if (!IsFiniteNonNegative(rowTargets[row]))
-                    result.Errors.Add("Row target " + (row + 1).ToString() + " must be a finite non-negative value.");
+                    result.Errors().Add("Row target " + (row + 1).ToString() + " must be a finite non-negative value.");
             }
 
             for (int column = 0; column < columnTargets.Length; column++)
             {
                 if (!IsFiniteNonNegative(columnTargets[column]))
-                    result.Errors.Add("Column target " + (column + 1).ToString() + " must be a finite non-negative value.");
+                    result.Errors().Add("Column target " + (column + 1).ToString() + " must be a finite non-negative value.");
             }
 
             for (int row = 0; row < values.GetLength(0); row++)
@@ -622,7 +622,7 @@ namespace VHelper
                 for (int column = 0; column < values.GetLength(1); column++)
                 {
                     if (!IsFiniteNonNegative(values[row, column]))
-                        result.Errors.Add("Cell (" + (row + 1).ToString() + ", " + (column + 1).ToString() + ") must be a finite non-negative value.");
+                        result.Errors().Add("Cell (" + (row + 1).ToString() + ", " + (column + 1).ToString() + ") must be a finite non-negative value.");
                 }
             }
         }
@@ -659,7 +659,7 @@ namespace VHelper
                     if (feasibleCells[row, column])
                         continue;
 
-                    result.Penalty = result.Penalty + values[row, column];
+                    result.Penalty(result.Penalty() + values[row, column]);
                     values[row, column] = 0.0;
                     fixedCells[row, column] = true;
                 }
@@ -667,7 +667,7 @@ namespace VHelper
 
             // Warns only when positive demand was removed; forbidden cells that were already zero
             // leave Penalty at 0 and add no warning.
-            if (result.Penalty > 0.0)
+            if (result.Penalty() > 0.0)
                 result.Warnings.Add("Forbidden cells contained values; those values were masked to zero.");
         }
 
@@ -699,7 +699,7 @@ namespace VHelper
 
                 mutableRowTargets[row] = rowTargets[row] - fixedRowTotal;
                 if (mutableRowTargets[row] < -GetAllowedError(rowTargets[row], options))
-                    result.Errors.Add("Fixed values in row " + (row + 1).ToString() + " exceed the target.");
+                    result.Errors().Add("Fixed values in row " + (row + 1).ToString() + " exceed the target.");
                 else if (mutableRowTargets[row] < 0.0)
                     mutableRowTargets[row] = 0.0;
             }
@@ -717,7 +717,7 @@ namespace VHelper
 
                 mutableColumnTargets[column] = columnTargets[column] - fixedColumnTotal;
                 if (mutableColumnTargets[column] < -GetAllowedError(columnTargets[column], options))
-                    result.Errors.Add("Fixed values in column " + (column + 1).ToString() + " exceed the target.");
+                    result.Errors().Add("Fixed values in column " + (column + 1).ToString() + " exceed the target.");
                 else if (mutableColumnTargets[column] < 0.0)
                     mutableColumnTargets[column] = 0.0;
             }
@@ -789,7 +789,7 @@ namespace VHelper
                 }
 
                 if (!hasSupport)
-                    result.Errors.Add("Row target " + (row + 1).ToString() + " has no feasible non-fixed destination cells.");
+                    result.Errors().Add("Row target " + (row + 1).ToString() + " has no feasible non-fixed destination cells.");
             }
 
             for (int column = 0; column < numZones; column++)
@@ -808,7 +808,7 @@ namespace VHelper
                 }
 
                 if (!hasSupport)
-                    result.Errors.Add("Column target " + (column + 1).ToString() + " has no feasible non-fixed origin cells.");
+                    result.Errors().Add("Column target " + (column + 1).ToString() + " has no feasible non-fixed origin cells.");
             }
 
             // The flow check runs only when the per-line checks left the result valid, since a
@@ -826,7 +826,7 @@ namespace VHelper
             // floating-point gaps in the flow are tolerated.
             if (mutableRowTotal - maximumSupportedFlow > GetAllowedError(mutableRowTotal, options))
             {
-                result.Errors.Add("Feasible support can supply only " + maximumSupportedFlow.ToString("0.########") + " of " + mutableRowTotal.ToString("0.########") + " mutable demand.");
+                result.Errors().Add("Feasible support can supply only " + maximumSupportedFlow.ToString("0.########") + " of " + mutableRowTotal.ToString("0.########") + " mutable demand.");
             }
         }
 
@@ -973,7 +973,7 @@ namespace VHelper
                         continue;
 
                     values[row, column] = options.GetDamping();
-                    result.SkippedZones = result.SkippedZones + 1;
+                    result.SkippedZones(result.SkippedZones() + 1);
                 }
             }
         }
@@ -1126,9 +1126,9 @@ namespace VHelper
                     converged = false;
             }
 
-            result.MaxRowDifference = maxAbsoluteRowError;
-            result.MaxColumnDifference = maxAbsoluteColumnError;
-            result.MaxRelativeDifference = maxRelativeError;
+            result.MaxRowDifference(maxAbsoluteRowError);
+            result.MaxColumnDifference(maxAbsoluteColumnError);
+            result.MaxRelativeDifference(maxRelativeError);
             return converged;
         }
 

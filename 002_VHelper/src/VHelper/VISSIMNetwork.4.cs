@@ -34,7 +34,7 @@ namespace VHelper {
             get {
                 if (FreewaySegments.Count == 0)
                     return 0;
-                return FreewaySegments.Max(segment => segment.SegmentNumLanes);
+                return FreewaySegments.Max(segment => segment.NumLanes);
             }
         }
         /// <summary>
@@ -46,8 +46,8 @@ namespace VHelper {
             set => ZoneCount = value;
         }
         public int SpeedUnit {
-            get => speedUnitCode;
-            set => speedUnitCode = value;
+            get => LinkCount;
+            set => LinkCount = value;
         }
         public int LongDistanceUnit {
             get => ConnectorCount;
@@ -67,6 +67,7 @@ namespace VHelper {
             get => ScenarioTimesById;
             set => ScenarioTimesById = value;
         }
+        private Dictionary<int, DistributionStatistics> timeDistributionMap = new Dictionary<int, DistributionStatistics>();
         public Dictionary<int, DistributionStatistics> TimeDistributions {
             get => timeDistributionMap;
             set => timeDistributionMap = value;
@@ -101,8 +102,8 @@ namespace VHelper {
             set => RemovedLinkIds = value;
         }
         public List<int> PartialRoutingStartTimes {
-            get => partialRoutingStartList;
-            set => partialRoutingStartList = value;
+            get => RemovedNodeIds;
+            set => RemovedNodeIds = value;
         }
         public List<int> ParkingRoutingStartTimes {
             get => RemovedZoneIds;
@@ -116,9 +117,10 @@ namespace VHelper {
             set => TravelTimeBuffer = value;
         }
         public InrixSpeedHeatmapData InrixSpeedHeatmap {
-            get => inrixHeatmapData;
-            set => inrixHeatmapData = value;
+            get => SpeedHeatmap;
+            set => SpeedHeatmap = value;
         }
+        private Dictionary<long, Route> dtaPathMap = new Dictionary<long, Route>();
         public Dictionary<long, Route> DTAPathDict {
             get => dtaPathMap;
             set => dtaPathMap = value;
@@ -172,11 +174,11 @@ namespace VHelper {
             }
 
             DelayAccumulator range = new DelayAccumulator();
-            range.Sum(searchLengths.Min());
-            range.SumSquares(searchLengths.Max());
+            range.Sum = searchLengths.Min();
+            range.SumSquares = searchLengths.Max();
             // Ids are sorted ascending so the bucket list does not depend on HashSet enumeration
             // order.
-            range.Buckets(ffssDistributionIDs.OrderBy(distributionID => distributionID).ToList());
+            range.Buckets = ffssDistributionIDs.OrderBy(distributionID => distributionID).ToList();
             return range;
         }
 
@@ -188,25 +190,25 @@ namespace VHelper {
             get => NetworkBuilderInstance;
         }
         public List<DetectorSummary> DCMResultsList {
-            get => Results.GetZones().Rows;
+            get => (List<DetectorSummary>)Results.GetZones().GetRows();
         }
         public List<LaneSampleRecord> LinkEvalResultsList {
-            get => Results.Links.Rows;
+            get => (List<LaneSampleRecord>)Results.Links.GetRows();
         }
         public List<QueueCounterRecord> NodeResultsList {
-            get => Results.GetNodes().Rows;
+            get => (List<QueueCounterRecord>)Results.GetNodes().GetRows();
         }
         public List<RunSummary> QueueCounterResultsList {
-            get => Results.GetConnectors().Rows;
+            get => (List<RunSummary>)Results.GetConnectors().GetRows();
         }
         public List<SimulationRecord> TravelTimeResultsList {
-            get => Results.GetRunRows().Rows;
+            get => (List<SimulationRecord>)Results.GetRunRows().GetRows();
         }
         public List<SimulationSummary> VehicleNetPerformanceResultsList {
-            get => Results.GetResultRows().Rows;
+            get => (List<SimulationSummary>)Results.GetResultRows().GetRows();
         }
         public List<FileHeader> SimulationEvalResultsList {
-            get => Results.GetDataRows().Rows;
+            get => (List<FileHeader>)Results.GetDataRows().GetRows();
         }
 
         public SimulationRecord GetAverageTravelTimeResult(long id, int startTime) {
@@ -230,48 +232,48 @@ namespace VHelper {
         }
 
         /// <summary>
-        /// All path data lives in Results.GetSettings(). Each setter calls the SetPath1 or SetPath2
-        /// overload that matches the value's type.
+        /// All path data lives in Results.GetSettings(). Each setter calls the SetFlagTable (path 1) or
+        /// SetAltFlagTable (path 2) overload that matches the value's type.
         /// </summary>
         public double VehicleRecordPath1Distance {
-            get => Results.GetSettings().GetPath1Distance();
-            set => Results.GetSettings().SetPath1(value);
+            get => Results.GetSettings().GetBaseValue();
+            set => Results.GetSettings().SetBaseValue(value);
         }
         public double VehicleRecordPath2Distance {
-            get => Results.GetSettings().GetPath2Distance();
-            set => Results.GetSettings().SetPath2(value);
+            get => Results.GetSettings().GetScaleValue();
+            set => Results.GetSettings().SetScaleValue(value);
         }
         public Dictionary<long, Dictionary<float, double>> VehicleRecordsPath1 {
-            get => Results.GetSettings().GetVehicleRecordsPath1();
-            set => Results.GetSettings().SetPath1(value);
+            get => Results.GetSettings().GetValueTable();
+            set => Results.GetSettings().SetFlagTable(value);
         }
         public Dictionary<long, Dictionary<float, double>> VehicleRecordsPath2 {
-            get => Results.GetSettings().GetVehicleRecordsPath2();
-            set => Results.GetSettings().SetPath2(value);
+            get => Results.GetSettings().GetAltValueTable();
+            set => Results.GetSettings().SetAltFlagTable(value);
         }
         public Dictionary<long, bool> VehiclRecordIsStart_to_EndPath1 {
-            get => Results.GetSettings().GetIsStartToEndPath1();
-            set => Results.GetSettings().SetPath1(value);
+            get => Results.GetSettings().GetFlagTable();
+            set => Results.GetSettings().SetFlagTable(value);
         }
         public Dictionary<long, bool> VehicleRecordIsStart_to_EndPath2 {
-            get => Results.GetSettings().GetIsStartToEndPath2();
-            set => Results.GetSettings().SetPath2(value);
+            get => Results.GetSettings().GetAltFlagTable();
+            set => Results.GetSettings().SetAltFlagTable(value);
         }
         public Dictionary<string, double> SignalGroupsLocationPath1 {
-            get => Results.GetSettings().GetSignalGroupsLocationPath1();
-            set => Results.GetSettings().SetPath1(value);
+            get => Results.GetSettings().GetWeights();
+            set => Results.GetSettings().SetFlagTable(value);
         }
         public Dictionary<string, double> SignalGroupsLocationPath2 {
-            get => Results.GetSettings().GetSignalGroupsLocationPath2();
-            set => Results.GetSettings().SetPath2(value);
+            get => Results.GetSettings().GetAltWeights();
+            set => Results.GetSettings().SetAltFlagTable(value);
         }
         public Dictionary<string, SortedList<float, string>> SignalGroupsRecordPath1 {
-            get => Results.GetSettings().GetSignalGroupsRecordPath1();
-            set => Results.GetSettings().SetPath1(value);
+            get => Results.GetSettings().GetLabels();
+            set => Results.GetSettings().SetFlagTable(value);
         }
         public Dictionary<string, SortedList<float, string>> SignalGroupsRecordPath2 {
-            get => Results.GetSettings().GetSignalGroupsRecordPath2();
-            set => Results.GetSettings().SetPath2(value);
+            get => Results.GetSettings().GetAltLabels();
+            set => Results.GetSettings().SetAltFlagTable(value);
         }
 
         /// <summary>
@@ -283,7 +285,7 @@ namespace VHelper {
             List<QueueCounterRecord> nodeResults = new List<QueueCounterRecord>();
             foreach (Intersection node in Nodes.Values) {
                 if (nodeIds.Contains(node.ID)) {
-                    foreach (QueueCounterRecord result in Results.GetNodes().GetNodeRecords(node.ID).Values) {
+                    foreach (QueueCounterRecord result in Results.GetNodes().GetTurnsForNode(node.ID).Values) {
                         if (result.StartTime == startTime) {
                             nodeResults.Add(result);
                         }
@@ -443,11 +445,11 @@ namespace VHelper {
             // Resets the per-vehicle-type maps on every link and connector from the current
             // VehicleTypes list.
             foreach (LinkGeometry link in Links.Values) {
-                link.SetLaneDistanceMaps(VehicleTypes);
+                link.ResetOwnVolumeVehicleTypes(VehicleTypes);
             }
 
             foreach (SegmentProfile conn in Connectors.Values) {
-                conn.SetLaneDistanceMaps(VehicleTypes);
+                conn.ResetOwnVolumeVehicleTypes(VehicleTypes);
             }
         }
 
@@ -468,16 +470,16 @@ namespace VHelper {
 
                 // The steps follow a fixed order. The polyline is filled from the 3D points, then
                 // lane geometries, distance maps and lane distance maps are built in turn. Each
-                // build follows a reset of its container through the SetLaneDistanceMaps or
-                // SetDistancePoints overload that matches the argument type. The bounding box is
+                // build follows a reset of its container (SetPolyline, SetLaneShapes, SetDistancePoints,
+                // SetLaneDistanceMaps). The bounding box is
                 // updated last.
-                link.SetLaneDistanceMaps(new List<System.Windows.Point>());
+                link.SetPolyline(new List<System.Windows.Point>());
                 foreach (Coordinate pt in link.GetPoints3D()) {
                     link.GetPolyline().Add(pt.ToPoint());
 
                 }
 
-                link.SetLaneDistanceMaps(new List<List<System.Windows.Point>>());
+                link.SetLaneShapes(new List<List<System.Windows.Point>>());
                 // Links always build lane geometries with both flags false.
                 link.BuildLaneGeometries(false, false);
                 link.SetDistancePoints(new SortedList<double, System.Windows.Point>());
@@ -493,12 +495,12 @@ namespace VHelper {
             InvalidateRoutingAndSpatialCaches();
 
             foreach (SegmentProfile conn in Connectors.Values) {
-                conn.SetLaneDistanceMaps(new List<System.Windows.Point>());
+                conn.SetPolyline(new List<System.Windows.Point>());
                 foreach (Coordinate pt in conn.GetPoints3D()) {
                     conn.GetPolyline().Add(pt.ToPoint());
                 }
 
-                conn.SetLaneDistanceMaps(new List<List<System.Windows.Point>>());
+                conn.SetLaneShapes(new List<List<System.Windows.Point>>());
 
                 // Connectors differ from links only here. The first flag is true when the file is
                 // not in the new XML format, and the second is always true.
@@ -693,7 +695,7 @@ namespace VHelper {
 
 
                     if (VehicleClasses.ContainsKey(class_number)) {
-                        List<int> veh = VehicleClasses[class_number].GetVehicles();
+                        List<int> veh = VehicleClasses[class_number].AllowedIds;
 
                         vehicles = vehicles.Union(veh).Distinct().ToList();
                     } else {
@@ -763,7 +765,7 @@ namespace VHelper {
         /// call recomputes.
         /// </summary>
         internal void ClearSpeedDisplayCache() {
-            speedDisplayStartTime = null;
+            SpeedDisplayStartTime = null;
         }
 
         /// <summary>
@@ -774,17 +776,17 @@ namespace VHelper {
         public void UpdateSpeedDisplay(int displayStartTime, int displayEndTime, bool force = false) {
             string volumeVehicleTypes = ProjectSettings.VolumeVehicleTypes;
             if (!force &&
-                speedDisplayStartTime == displayStartTime &&
-                speedDisplayEndTime == displayEndTime &&
-                speedDisplayVehicleTypes == volumeVehicleTypes) {
+                SpeedDisplayStartTime == displayStartTime &&
+                SpeedDisplayEndTime == displayEndTime &&
+                SpeedDisplayVehicleTypes == volumeVehicleTypes) {
                 return;
             }
 
             // The analyzer is created with no settings snapshot here.
-            new LaneChangeAnalyzer(this, null).CalculateSpeed(displayStartTime, displayEndTime);
-            speedDisplayStartTime = displayStartTime;
-            speedDisplayEndTime = displayEndTime;
-            speedDisplayVehicleTypes = volumeVehicleTypes;
+            new LaneChangeAnalyzer(this, null).RunLaneSpeedAnalysis(displayStartTime, displayEndTime);
+            SpeedDisplayStartTime = displayStartTime;
+            SpeedDisplayEndTime = displayEndTime;
+            SpeedDisplayVehicleTypes = volumeVehicleTypes;
         }
 
         /// <summary>
@@ -812,7 +814,7 @@ namespace VHelper {
                 projectSettings ?? CheckSettingsSnapshot.FromHelperFile(ProjectSettings);
             VISSIMDiagnosticIssues diagnostics =
                 new LaneChangeAnalyzer(this, effectiveProjectSettings)
-                    .CalculateSpeedDiagnostics(
+                    .BuildIssues(
                         displayStartTime,
                         displayEndTime
                     );
