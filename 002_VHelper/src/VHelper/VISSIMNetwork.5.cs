@@ -110,7 +110,7 @@ namespace VHelper
         {
             // Passes the optional taken collection unchanged to the allocator, which searches from
             // 1.
-            return ConflictMarkerRules.IdAllocator.Generate(this, 1, taken);
+            return ConflictMarkerRules.Detectors.SumLinkIdsWithin(this, 1, taken);
         }
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace VHelper
                     var dbt = this.DrivingBehaviorTypes[lbt.GetPosition()];
                     // Matches on the car-following type or on the behavior's name containing
                     // either text, ignoring case.
-                    if (dbt.carFollowModType == DriverBehavior.VISSIMDriverType.Pedestrian
+                    if (string.Equals(dbt.carFollowModType, "Pedestrian", StringComparison.CurrentCultureIgnoreCase)
                         || FormatHelpers.ContainsText(dbt.Name, "Pedestrian", StringComparison.CurrentCultureIgnoreCase) 
                         || FormatHelpers.ContainsText(dbt.Name, "pedestrians", StringComparison.CurrentCultureIgnoreCase))
                     {
@@ -167,10 +167,9 @@ namespace VHelper
         public List<DataCollectionMeasurement> GetDCMsonLink(long lcID)
         {
             var dcms = new List<DataCollectionMeasurement>();
-            // Data collection points that list this road are ordered by the smallest value in
-            // their CheckRegion. Measurements are then gathered point by point, so a measurement
+            // Data collection points on this road are ordered by their distance. Measurements are then gathered point by point, so a measurement
             // that uses several points appears where its earliest-ordered point puts it.
-            var dcps = this.DCPsDictionary.Where(x => x.Value.LinksList.Contains(lcID)).OrderBy(x => x.Value.CheckRegion.Min());
+            var dcps = this.DCPsDictionary.Where(x => x.Value.LinkID == lcID).OrderBy(x => x.Value.Distance);
             foreach (var dcp in dcps)
             {
                 var key = dcp.Key;
@@ -189,9 +188,9 @@ namespace VHelper
 
         public List<LanePosition> GetDCPsbyLinkIDLaneID(int lcID, int laneID)
         {
-            // A point must list the road and also place laneID among its lanes on that road.
+            // A point must sit on the road and on laneID.
             // OrderBy(x => x) sorts by LanePosition's default comparer.
-            var q = this.DCPsDictionary.Where(x => x.Value.LinksList.Contains(lcID) && x.Value.GetLaneIDsbyPlacement(lcID).Contains(laneID))
+            var q = this.DCPsDictionary.Where(x => x.Value.LinkID == lcID && x.Value.LaneID == laneID)
                                         .Select(x => x.Value)
                                         .OrderBy(x => x);
 
@@ -238,9 +237,8 @@ namespace VHelper
 
         public string GetDetectorName(int signalID, int portNumber)
         {
-            // Takes the first detector whose controller matches and whose SignalGroupNumber equals
-            // the port. The port is compared with the group number, not a detector port field.
-            Detector detector = this.Detectors.Values.Where(x => x.SignalControllerID == signalID && x.SignalGroupNumber == portNumber).FirstOrDefault();
+            // Takes the first detector whose controller and port number match.
+            Detector detector = this.Detectors.Values.Where(x => x.SCID == signalID && x.PortNumber == portNumber).FirstOrDefault();
             if (detector != null)
             {
                 return detector.Name;
@@ -727,7 +725,7 @@ namespace VHelper
         {
             // Obstacle IDs come from a separate allocator starting at startID, with no set of
             // taken IDs.
-            return ConflictMarkerRules.ObstacleIdAllocator.Generate(this, startID, null);
+            return ConflictMarkerRules.VehicleCompositions.SumLinkIdsWithin(this, startID, null);
         }
 
         public long GetNextLinkID()
@@ -814,11 +812,13 @@ namespace VHelper
                     continue;
                 }
 
-                // The spatial tree returns candidate roads inside the node's bounding box.
+                // The spatial tree returns candidate roads inside the node's bounding box (ComputeBounds
+                // keeps minX, minY, maxX and maxY in Bias, MeanAbsoluteError, RootMeanSquaredError
+                // and Correlation).
                 // UpdateLinkDelays then fills the node's LinkDelays, whose keys register the node
                 // under each road.
                 IEnumerable<LinkModel> found = this.RTree.Search(
-                    new RBush.Envelope(node.ComputeBounds().GetMinX(), node.ComputeBounds().GetMinY(), node.ComputeBounds().GetMaxX(), node.ComputeBounds().GetMaxY()));
+                    new RBush.Envelope(node.ComputeBounds().GetBias(), node.ComputeBounds().GetMeanAbsoluteError(), node.ComputeBounds().GetRootMeanSquaredError(), node.ComputeBounds().GetCorrelation()));
 
                 node.UpdateLinkDelays(found);
 
