@@ -243,6 +243,24 @@ public sealed partial class RouteChoice
         }
     }
 
+    /// <summary>
+    /// Without fractions the whole flow (1) applies. Otherwise the fraction of the given start
+    /// time, or else of the latest start time before it (the first one when none is earlier).
+    /// </summary>
+    public double GetFraction(int startTime)
+    {
+        if (Fractions.Count == 0)
+        {
+            return 1d;
+        }
+        if (Fractions.TryGetValue(startTime, out double fraction))
+        {
+            return fraction;
+        }
+        int key = (from x in Fractions.Keys where x <= startTime select x).DefaultIfEmpty(Fractions.Keys.Min()).Max();
+        return Fractions[key];
+    }
+
     public double TotalFractions
     {
         get

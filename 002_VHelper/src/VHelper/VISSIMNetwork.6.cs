@@ -383,9 +383,9 @@ namespace VHelper
                     continue;
                 }
 
-                // When IgnoreTTMBegintoEnd is set, a measurement spanning exactly from the path's
+                // When the IgnoreTTMBegintoEnd setting is on, a measurement spanning exactly from the path's
                 // first element to its last is skipped.
-                bool ignoreBeginToEnd = projectSettingsPath != null && projectSettingsPath.IgnoreTTMBegintoEnd && ttm.StartLinkID == path[0] && ttm.EndLinkID == path[path.Count - 1];
+                bool ignoreBeginToEnd = VHelper.Properties.Settings.Default.IgnoreTTMBegintoEnd && ttm.StartLinkID == path[0] && ttm.EndLinkID == path[path.Count - 1];
                 if (ignoreBeginToEnd)
                 {
                     continue;
@@ -543,7 +543,7 @@ namespace VHelper
             // types of the network.
             foreach (LinkModel lc in LinkConnectorsDict.Values)
             {
-                lc.GetOwnVolume().ResetUserDefined(VehicleTypes);
+                lc.ResetOwnVolumeVehicleTypes(VehicleTypes);
             }
         }
 
@@ -562,7 +562,7 @@ namespace VHelper
         /// <summary>
         ///     Gets the sorted set of Run IDs with errors.
         /// </summary>
-        public SortedSet<string> RunErrorRuns => Results.GetDiagnostics().GetRunsWithErrors();
+        public SortedSet<string> RunErrorRuns => Results.GetDiagnostics().GetSortedKeys();
 
         #endregion
 
@@ -856,14 +856,14 @@ namespace VHelper
             // Connectors and links build lane geometry with different flags, so the type is taken
             // before any derived state is cleared.
             bool isConnector = road is SegmentProfile;
-            road.SetLaneDistanceMaps(road.GetPoints3D().Select(coordinate => coordinate.Point).ToList());
+            road.SetPolyline(road.GetPoints3D().Select(coordinate => coordinate.ToPoint()).ToList());
 
             road.GetOutlinePoints().Clear();
             road.GetRightEdgePoints().Clear();
             road.GetInnerOutline().Clear();
             // All derived outline, lane and lane-change collections are emptied, so the build
             // calls below start from nothing instead of appending to stale shapes.
-            road.SetLaneDistanceMaps(new List<List<Point>>());
+            road.SetLaneShapes(new List<List<Point>>());
             road.SetLaneChangeShapes(new List<List<Point>>());
 
             if (isConnector)
@@ -889,12 +889,12 @@ namespace VHelper
             road.GetEndPoints().Clear();
             road.GetEndVectors().Clear();
 
-            // Display lane shapes are rebuilt only for roads that have link samples, using the
-            // results' display lane count.
+            // Display lane shapes are rebuilt only for roads that have link samples, for the
+            // results' current version.
             if (road.GetLinkSamples().Count > 0)
             {
                 road.ClearGeometry();
-                road.BuildLaneShapes(Results.Links.GetDisplayLaneCount());
+                road.BuildLaneShapes(Results.Links.GetVersion());
                 road.ResetStartEndMaps();
             }
         }

@@ -88,7 +88,7 @@ namespace VHelper
             if (ProjectSettings.RoutingGenerationSettings.IsLinkClosed(searchSettings.GetLinkId(), roadID))
                 return false;
 
-            return !ProjectSettings.ConsiderLaneClosures || string.IsNullOrEmpty(searchSettings.VehicleClass) || !road.IsValidLaneSpec(searchSettings.VehicleClass);
+            return !VHelper.Properties.Settings.Default.ConsiderLaneClosures || string.IsNullOrEmpty(searchSettings.VehicleClass) || !road.IsValidLaneSpec(searchSettings.VehicleClass);
         }
 
         public RoutePlan FindShortestPathBetweenElements(long originElementID, List<int> preferredTypeIDs, List<int> discouragedTypeIDs, long destinationElementID, bool useUpstreamBoundary = true, string vehicleClass = "", ISet<long> additionalClosedElementIds = null)
@@ -603,7 +603,7 @@ namespace VHelper
 
         private double ComputeConnectorCost(SegmentProfile connector, double graphImputedDistance)
         {
-            return ComputeEffectiveCost(connector, graphImputedDistance, ProjectSettings.BuildPathAllowInternalConnectors);
+            return ComputeEffectiveCost(connector, graphImputedDistance, VHelper.Properties.Settings.Default.BuildPathAllowInternalConnectors);
         }
 
         /// <summary>
@@ -748,8 +748,8 @@ namespace VHelper
 
             var sourceHasFromLabel = sourceNode.GetLinks().Values.Any(labelFilter.MatchesFromDirectionLabel);
             var sourceHasApohLabel = sourceNode.GetLinks().Values.Any(labelFilter.MatchesApohLabel);
-            var targetHasFromLabel = targetNode.GetLinks().Values.Any(labelFilter.IsFromDirectionLabelEnabled);
-            var targetHasApohLabel = targetNode.GetLinks().Values.Any(labelFilter.IsApohLabelEnabled);
+            var targetHasFromLabel = targetNode.GetLinks().Values.Any(labelFilter.MatchesFromDirectionLabel);
+            var targetHasApohLabel = targetNode.GetLinks().Values.Any(labelFilter.MatchesApohLabel);
             if (!sourceHasApohLabel)
                 return null;
 
@@ -758,16 +758,16 @@ namespace VHelper
             // A matching from label gives the record's FromLink. Otherwise the apoh label's ToLink
             // is used.
             if (sourceHasFromLabel)
-                startLinkID = sourceNode.GetLinks().Values.First(labelFilter.IsFromLabelActive).FromLink;
+                startLinkID = sourceNode.GetLinks().Values.First(labelFilter.MatchesFromDirectionLabel).FromLink;
             else
-                startLinkID = sourceNode.GetLinks().Values.First(labelFilter.IsApohLabelActive).ToLink;
+                startLinkID = sourceNode.GetLinks().Values.First(labelFilter.MatchesApohLabel).ToLink;
 
             // At the target, the apoh label has priority and gives ToLink, and the from label
             // gives FromLink. With neither, endLinkID stays 0 and the method returns null.
             if (targetHasApohLabel)
-                endLinkID = targetNode.GetLinks().Values.First(labelFilter.IsApohLabelCurrent).ToLink;
+                endLinkID = targetNode.GetLinks().Values.First(labelFilter.MatchesApohLabel).ToLink;
             else if (targetHasFromLabel)
-                endLinkID = targetNode.GetLinks().Values.First(labelFilter.IsFromLabelCurrent).FromLink;
+                endLinkID = targetNode.GetLinks().Values.First(labelFilter.MatchesFromDirectionLabel).FromLink;
 
             if (startLinkID <= 0 || endLinkID <= 0)
                 return null;
@@ -854,6 +854,41 @@ namespace VHelper
         public List<Point> GetLC_Path_EndPoints(bool lastInPath, LinkModel current_lc, double endDistance, ref int n, long nextID = 0)
         {
             return GetLC_Path_EndPoints(lastInPath, current_lc, endDistance, ref n, nextID, VHelper.Properties.Settings.Default.LinkDisplayMode == RuntimeGuard.Lookup(1924535748));
+        }
+
+
+        /// <summary>
+        /// Tests a connector crossing for the exact distance of a node boundary point.
+        /// </summary>
+        private sealed class DistanceMatcher
+        {
+            public double TargetDistance;
+
+            internal bool MatchesDistance(ConnectorCrossing crossing)
+            {
+                return crossing.Distance == TargetDistance;
+            }
+        }
+
+        /// <summary>
+        /// Tests a node turn record of the node evaluation start time for the direction label on
+        /// its from side or on its to (apoh) side.
+        /// </summary>
+        private sealed class DirectionLabelFilter
+        {
+            public string direction;
+
+            public int nodeEvalStartTime;
+
+            internal bool MatchesFromDirectionLabel(QueueCounterRecord record)
+            {
+                return record.StartTime == nodeEvalStartTime && record.FromDirectionLabel == direction;
+            }
+
+            internal bool MatchesApohLabel(QueueCounterRecord record)
+            {
+                return record.StartTime == nodeEvalStartTime && record.ToDirectionLabel == direction;
+            }
         }
 
         #endregion

@@ -1108,5 +1108,37 @@ namespace VHelper
                 path.Add(elementID);
             }
         }
+
+        /// <summary>
+        /// The origin road of a node-to-node route and the distance of a boundary point along it.
+        /// </summary>
+        private sealed class OriginRoadContext
+        {
+            public LinkModel Shape;
+
+            internal double DistanceToPoint(Point point)
+            {
+                return Shape.GetDistanceToPoint(point);
+            }
+        }
+
+        /// <summary>
+        /// The destination road of a node-to-node route and the distance of a boundary point along
+        /// it (DistanceTo where the node ends routing, DistanceToB elsewhere).
+        /// </summary>
+        private sealed class DestinationRoadContext
+        {
+            public LinkModel Road;
+
+            internal double DistanceTo(Point point)
+            {
+                return Road.GetDistanceToPoint(point);
+            }
+
+            internal double DistanceToB(Point point)
+            {
+                return Road.GetDistanceToPoint(point);
+            }
+        }
     }
 }

@@ -212,7 +212,7 @@ namespace VHelper
         /// </summary>
         public void RefreshPartialDecisionIDs(VehicleInput2 decision)
         {
-            if (decision == null || decision.RoutingType != RoutingType.StaticRouting)
+            if (decision == null || decision.RoutingType != RoutingEnums.ZoneType.Static)
                 return;
             foreach (RouteChoice route in decision.Routes.Values)
             {
@@ -258,7 +258,7 @@ namespace VHelper
                 foreach (RouteChoice route in decision.Routes.Values)
                 {
                     if (route.Fractions.Count > 0 && !route.Fractions.ContainsKey(startTime))
-                        route.Fractions[startTime] = route.RouteFraction(startTime);
+                        route.Fractions[startTime] = route.GetFraction(startTime);
                 }
             }
             StaticRoutingStartTimes.Add(startTime);
@@ -344,8 +344,8 @@ namespace VHelper
             foreach (int startTime in upstreamRoute.Fractions.Keys.Concat(downstreamRoute.Fractions.Keys)
                                                    .Concat(startTimes ?? Array.Empty<int>()).Distinct())
             {
-                double sum = downstreamRoutesList.Sum(route => route.RouteFraction(startTime));
-                ret[startTime] = sum > 0 ? (upstreamRoute.RouteFraction(startTime) * downstreamRoute.RouteFraction(startTime)) / sum : 0;
+                double sum = downstreamRoutesList.Sum(route => route.GetFraction(startTime));
+                ret[startTime] = sum > 0 ? (upstreamRoute.GetFraction(startTime) * downstreamRoute.GetFraction(startTime)) / sum : 0;
             }
             return ret;
         }
@@ -356,7 +356,7 @@ namespace VHelper
         {
             // Only the diagnostics in Results are cleared; RunErrorMessages and RunErrorRuns are
             // left unchanged.
-            Results.GetDiagnostics().Clear();
+            Results.GetDiagnostics().ClearAll();
         }
 
         public void AddVISSIMRunErrorRun(string run)
@@ -365,7 +365,7 @@ namespace VHelper
         }
 
         /// <summary>
-        /// Entries flagged as above a connector use positive infinity as their distance, which
+        /// Segment-range entries (which carry no distance) use positive infinity as their distance, which
         /// PointOnLink turns into the link's last polyline point. Entries without a link ID pass
         /// null, leaving the location lookup to AddVISSIMRunError.
         /// </summary>
@@ -374,7 +374,7 @@ namespace VHelper
             AddVISSIMRunErrorRun(run);
             foreach (ReportParser.ReportEntry e in entries)
                 AddVISSIMRunError(e.ErrorType, run, e.Location, e.Number,
-                                  e.LinkID.HasValue ? PointOnLink(e.LinkID.Value, e.IsAboveConnector() ? double.PositiveInfinity : e.Distance) : (Point?)null);
+                                  e.LinkID.HasValue ? PointOnLink(e.LinkID.Value, e.IsSegmentRange ? double.PositiveInfinity : e.Distance) : (Point?)null);
         }
 
         /// <summary>
@@ -395,7 +395,7 @@ namespace VHelper
                 // no input matches, location stays default and no point is recorded.
                 if (long.TryParse(strLocation.Replace("from connection ", string.Empty).Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out vehID))
                 {
-                    var input = VehicleInputs.Where(i => i.Value.Number == vehID).OrderBy(i => i.Key).Select(i => i.Value).FirstOrDefault();
+                    var input = VehicleInputs.Where(i => i.Value.ID == vehID).OrderBy(i => i.Key).Select(i => i.Value).FirstOrDefault();
                     if (input != null)
                         location = PointOnLink(input.LinkID, 0).GetValueOrDefault();
                 }

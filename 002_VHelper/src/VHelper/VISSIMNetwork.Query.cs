@@ -31,7 +31,7 @@ namespace VHelper
             // Heads with a controller ID of 0 or less are left out, so they can never be matched
             // to a stop sign; grouping by LinkID gives one lookup per link instead of a scan per
             // stop sign.
-            var sigHeadsAtLoc = AllSignalHeads.Where(h => h.SignalControllerID > 0).GroupBy(h => h.LinkID).ToDictionary(c => c.Key, c => c.ToList());
+            var sigHeadsAtLoc = AllSignalHeads.Where(h => h.ControllerID > 0).GroupBy(h => h.LinkConnectorID).ToDictionary(c => c.Key, c => c.ToList());
             foreach (var stopSign in StopSigns.Values.OrderBy(c => c.ID))
             {
                 var issueID = string.Format(ResourceStrings.Lookup(1924386659), stopSign.ID);
@@ -47,7 +47,7 @@ namespace VHelper
                 {
                     // Only a positive controller ID reaches this branch; a stop sign with
                     // controller 0 skips it and goes to the head search.
-                    IssueReporter.AddIssueRecord(this, issueID, $"{sLocFormatted}, Signal Controller={stopSign.SignalControllerID}, Signal Group={stopSign.SignalGroupID}", ResourceStrings.Lookup(1924164632), sLoc, issues: issues);
+                    AppUtilities.AddIssueRecord(this, issueID, $"{sLocFormatted}, Signal Controller={stopSign.SignalControllerID}, Signal Group={stopSign.SignalGroupID}", ResourceStrings.Lookup(1924164632), sLoc, errordiagnoses: issues);
                 }
                 else
                 {
@@ -55,7 +55,7 @@ namespace VHelper
                     var sigHeads = GetSignalHeadsForStopSign(stopSign, sigHeadsAtLoc, out var linkID);
                     // Distinct, sorted head numbers; heads numbered 12, 5, 12 give [5, 12] and the
                     // text "Signal Heads 5, 12".
-                    var sigHeadLocIDs = sigHeads.Select(h => h.Number).Distinct().OrderBy(id => id).ToList();
+                    var sigHeadLocIDs = sigHeads.Select(h => h.ID).Distinct().OrderBy(id => id).ToList();
                     if (sigHeadLocIDs.Count == 0)
                     {
                         // With no nearby head there is nothing to compare against, so a stop sign
@@ -70,14 +70,14 @@ namespace VHelper
                         var sigGroups = sigHeads.Select(h => h.SignalGroup).Distinct().Where(s => !string.IsNullOrEmpty(s)).ToList();
                         // linkID may be the connector's StartTick link rather than the stop sign's
                         // own link, depending on where the heads were found.
-                        IssueReporter.AddIssueRecord(this, issueID, $"{sLocFormatted}, ? {sigHeadLocs} along {(Connectors.ContainsKey(linkID) ? "Connector" : "Link")} {linkID}", "Assume this check is correct:\nPotential Signal Controller ID bsed on signal heads = " + string.Join(",", sigGroups) + ResourceStrings.Lookup(1924165295), sLoc, issues: issues);
+                        AppUtilities.AddIssueRecord(this, issueID, $"{sLocFormatted}, ? {sigHeadLocs} along {(Connectors.ContainsKey(linkID) ? "Connector" : "Link")} {linkID}", "Assume this check is correct:\nPotential Signal Controller ID bsed on signal heads = " + string.Join(",", sigGroups) + ResourceStrings.Lookup(1924165295), sLoc, errordiagnoses: issues);
                     }
                     else if (!sigHeadLocIDs.Contains(stopSign.SignalControllerID))
                     {
                         // Reached only when the controller and group exist but no nearby head
                         // Number equals the controller ID.
                         var sigHeadsFound = sigHeadLocIDs.Count == 1 ? string.Format(ResourceStrings.Lookup(1924395520), sigHeadLocIDs[0]) : ResourceStrings.Lookup(1924165144) + string.Join(", ", sigHeadLocIDs);
-                        IssueReporter.AddIssueRecord(this, issueID, $"{sLocFormatted}, Signal Controller={stopSign.SignalControllerID}, Signal Group={stopSign.SignalGroupID} ? {sigHeadsFound}", ResourceStrings.Lookup(1924165245), sLoc, issues: issues);
+                        AppUtilities.AddIssueRecord(this, issueID, $"{sLocFormatted}, Signal Controller={stopSign.SignalControllerID}, Signal Group={stopSign.SignalGroupID} ? {sigHeadsFound}", ResourceStrings.Lookup(1924165245), sLoc, errordiagnoses: issues);
                     }
                 }
             }
@@ -95,12 +95,12 @@ namespace VHelper
             res.AddRange(GetHeadsForLink(ss.LinkID).Where(IsNearStopSign));
             if (Connectors.TryGetValue(ss.LinkID, out var conn))
             {
-                var sigHeadsNearConn = GetHeadsForLink(conn.StartTick).Where(IsNearStopSign).ToList();
+                var sigHeadsNearConn = GetHeadsForLink(conn.StartTick()).Where(IsNearStopSign).ToList();
                 // linkID switches to StartTick only when the connector itself had no nearby heads,
                 // so a mixed result is reported against the stop sign's own connector.
                 if (sigHeadsNearConn.Count > 0 && res.Count == 0)
                 {
-                    linkID = conn.StartTick;
+                    linkID = conn.StartTick();
                 }
                 res.AddRange(sigHeadsNearConn);
             }
@@ -128,7 +128,7 @@ namespace VHelper
             var sigHeadsAtLoc = GetSignalHeads(linkID, fromDistance, endDistance);
             foreach (var s in sigHeadsAtLoc)
             {
-                var cumLen = IssueReporter.ComputeDelta(startOffsets, linkLengths, s.Distance, linkID);
+                var cumLen = AppUtilities.ComputeDelta(startOffsets, linkLengths, s.Distance, linkID);
                 if (!signalGroupsLocation.ContainsKey(s.SignalGroup))
                 {
                     signalGroupsLocation.Add(s.SignalGroup, cumLen);
@@ -175,11 +175,11 @@ namespace VHelper
                 // Convert.ToInt64 would reject.
                 var pp1 = path1.Split(new[] { ResourceStrings.Lookup(1924540373) }, StringSplitOptions.RemoveEmptyEntries);
                 var profile1 = PathProfile.Create(this, pp1.AsEnumerable());
-                cumLenA1 = profile1.StartOffsetsById;
-                cumConnLenA1 = profile1.LinkLengthsById;
+                cumLenA1 = profile1.StartOffsetsById();
+                cumConnLenA1 = profile1.LinkLengthsById();
                 // The total length of path 1 becomes the base value and that of path 2 the scale
                 // value.
-                into2.SetBaseValue(profile1.TotalLength);
+                into2.SetBaseValue(profile1.TotalLength());
                 if (pp1.Length > 0)
                 {
                     // Convert.ToInt64 throws FormatException if an end of the path is not numeric.
@@ -191,9 +191,9 @@ namespace VHelper
             {
                 var pp2 = path2.Split(new[] { ResourceStrings.Lookup(1924540373) }, StringSplitOptions.RemoveEmptyEntries);
                 var profile2 = PathProfile.Create(this, pp2.AsEnumerable());
-                cumLenA2 = profile2.StartOffsetsById;
-                cumConnLenA2 = profile2.LinkLengthsById;
-                into2.SetScaleValue(profile2.TotalLength);
+                cumLenA2 = profile2.StartOffsetsById();
+                cumConnLenA2 = profile2.LinkLengthsById();
+                into2.SetScaleValue(profile2.TotalLength());
                 if (pp2.Length > 0)
                 {
                     vehRecTimeB0 = Convert.ToInt64(pp2[0]);
@@ -243,7 +243,7 @@ namespace VHelper
                             // meters before they are added to the path offsets.
                             if (ShortDistanceUnit == 1)
                             {
-                                Position = Units.FeetToMeters(Position);
+                                Position = UnitConverter.FeetToMeters(Position);
                             }
                             float SimTime = Convert.ToSingle(itemValues[i_From_Time].Trim());
                             // Presence is marked for every record on the end links, whatever its
@@ -437,8 +437,8 @@ namespace VHelper
                 RoadElement rd = null;
                 var linkIdArray = path.Split(new[] { ResourceStrings.Lookup(1924540373) }, StringSplitOptions.RemoveEmptyEntries);
                 var profile = PathProfile.Create(this, linkIdArray.AsEnumerable());
-                var cumLen = profile.StartOffsetsById;
-                var connCumLen = profile.LinkLengthsById;
+                var cumLen = profile.StartOffsetsById();
+                var connCumLen = profile.LinkLengthsById();
                 for (int i = 0; i < linkIdArray.Length; i++)
                 {
                     var linkConnID = Convert.ToInt64(linkIdArray[i]);
@@ -457,12 +457,12 @@ namespace VHelper
                                 // indexer, which throws KeyNotFoundException unless the path
                                 // alternates links and connectors.
                                 var connTo = Connectors[Convert.ToInt64(linkIdArray[i - 1])];
-                                fromDistance = connTo.EndDistance;
+                                fromDistance = connTo.EndDistance();
                             }
                             if (i < linkIdArray.Length - 1)
                             {
                                 var connFrom = Connectors[Convert.ToInt64(linkIdArray[i + 1])];
-                                endDistance = connFrom.StartDistance;
+                                endDistance = connFrom.StartDistance();
                             }
                         }
                         AccumulateSignalGroupDistances(res, linkConnID, fromDistance, endDistance, cumLen, connCumLen);
@@ -474,7 +474,7 @@ namespace VHelper
         private string FormatDistanceOrEmpty(double? val)
         {
             // A missing value prints as dashes instead of a distance.
-            return val.HasValue ? Units.FormatDistanceFor(val.Value, ShortDistanceUnit) : "------";
+            return val.HasValue ? UnitConverter.FormatDistanceFor(val.Value, ShortDistanceUnit) : "------";
         }
         internal static string FormatPluralCount(int distance, string unit)
         {
@@ -486,7 +486,7 @@ namespace VHelper
         private FitMetrics GetAllConnectorPoints()
         {
             // Bounds cover every point of every link and connector in LinkConnectorsDict.
-            return GeometryBuilder.ComputeBounds(LinkConnectorsDict.Values.SelectMany(r => r.Points));
+            return RoadGeometry.ComputeBounds(LinkConnectorsDict.Values.SelectMany(r => r.GetPolyline()));
         }
 
         private bool IsVehicleCompositionKnown(VehicleInput composition)

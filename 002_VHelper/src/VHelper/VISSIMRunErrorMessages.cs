@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace VHelper
 {
-    public class VISSIMRunErrorMessages : List<RunErrorMessage>
+    public class VISSIMRunErrorMessages : List<RunRecord>
     {
 
     }
