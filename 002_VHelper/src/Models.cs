@@ -223,11 +223,12 @@ sealed class SimulationState
     }
 
     /// <summary>
-    /// Returns the first entry with a matching Index, or the default value when none matches.
+    /// Returns the first entry whose Count (its interval index) matches, or the default value when
+    /// none matches.
     /// </summary>
     internal SignalState FindByIndex(int index)
     {
-        return GetItems().FirstOrDefault(state => state.Index == index);
+        return GetItems().FirstOrDefault(state => state.Count == index);
     }
 }
 

@@ -308,7 +308,7 @@ namespace VHelper
                 {
                     // Captured before the loop writes anything, so fallback values come from the
                     // fractions as they were before this pass.
-                    Dictionary<int, double> zeroRouteFlows = sortedStartTimes.ToDictionary(time => time, route.RouteFraction);
+                    Dictionary<int, double> zeroRouteFlows = sortedStartTimes.ToDictionary(time => time, route.GetFraction);
                     // A route excluded by any import counts as new for all imports.
                     bool isNewRoute = imports.Any(import => import.GetExcludedRoutes().Contains(route));
                     foreach (int startTime in sortedStartTimes)
