@@ -327,6 +327,91 @@ sealed class VehicleInputEditor : ValidatedDialogBase<NetworkEditor.TravelRouteD
         RuntimeGuard.Lookup(1924351156)
     };
 
+    /// <summary>
+    /// The public transport line's fields are shown as they are held: vehicle type, desired speed
+    /// distribution (priority), occupancy distribution (occupancy), slack time fraction (factor),
+    /// time offset (weight), colour (mode), departures (scaleSettings: time and occupancy) and
+    /// stops. The stop rows come from the caller, one per stop along the line's route.
+    /// </summary>
+    internal VehicleInputEditor(VISSIMNetwork network, NetworkEditor.TravelRouteData route, IEnumerable<StopRow> stopRows, Func<NetworkEditor.TravelRouteData, string> validate)
+        : base("Public Transport Line", 720.0, 680.0, 600.0, 520.0, network, validate)
+    {
+        original = route ?? throw new ArgumentNullException(nameof(route));
+        numberBox = CreateRightAlignedTextBox(route.id.ToString(CultureInfo.CurrentCulture));
+        nameBox = CreateTextBox(route.name);
+        vehicleTypeBox = CreateComboBoxByValue(CreateNumberOptions((network?.VehicleTypes ?? new List<VISSIMVehicleType>()).Select(type => new KeyValuePair<int, string>(type.ID, type.Name))), route.vehicleTypeId);
+        speedProfileBox = CreateComboBoxByValue(CreateNumberOptions((network?.SpeedDistributions?.Values ?? Enumerable.Empty<SpeedProfile>()).Select(profile => new KeyValuePair<int, string>(profile.ID, profile.Name))), route.priority);
+        distributionBox = CreateComboBoxByValue(CreateNumberOptions((network?.OccupancyDistributions?.Values ?? Enumerable.Empty<IdNamePair>()).Select(distribution => new KeyValuePair<int, string>(distribution.ID, distribution.Name))), route.occupancy);
+        slackTimeBox = CreateRightAlignedTextBox(route.factor.ToString(CultureInfo.CurrentCulture));
+        timeOffsetBox = CreateRightAlignedTextBox(route.weight.ToString(CultureInfo.CurrentCulture));
+        colorBox = CreateTextBox(route.mode);
+        colorBox.ToolTip = string.Join(", ", columnHeaders);
+        previewBorder = new Border { Width = 22.0, Height = 22.0, BorderBrush = Brushes.Gray, BorderThickness = new Thickness(1.0), Margin = new Thickness(6.0, 0.0, 0.0, 0.0) };
+        colorBox.TextChanged += delegate { UpdateColorPreview(); };
+        UpdateColorPreview();
+        StackPanel colorRow = new StackPanel { Orientation = Orientation.Horizontal };
+        colorBox.MinWidth = 120.0;
+        colorRow.Children.Add(colorBox);
+        colorRow.Children.Add(previewBorder);
+
+        departures = new ObservableCollection<DepartureRow>(route.scaleSettings.Select(setting => new DepartureRow { Time = setting.GetScale(), Occupancy = setting.GetSteps() }).OrderBy(row => row.Time));
+        departuresGrid = new DataGrid { ItemsSource = departures, AutoGenerateColumns = true, CanUserAddRows = true, Height = 150.0 };
+        startBox = CreateRightAlignedTextBox(string.Empty);
+        intervalBox = CreateRightAlignedTextBox(string.Empty);
+        endBox = CreateRightAlignedTextBox(string.Empty);
+        occupancyBox = CreateRightAlignedTextBox("0");
+        Button generateButton = new Button { Content = "Generate", MinWidth = 75.0, Margin = new Thickness(0.0, 4.0, 0.0, 0.0) };
+        generateButton.Click += delegate { GenerateDepartures(); };
+
+        stops = new ObservableCollection<StopRow>(stopRows ?? Enumerable.Empty<StopRow>());
+        stopsGrid = new DataGrid { ItemsSource = stops, AutoGenerateColumns = true, CanUserAddRows = false, Height = 150.0 };
+
+        StackPanel content = new StackPanel();
+        content.Children.Add(CreateSection("Line", new FrameworkElement[]
+        {
+            CreateLabeledRow("Number", numberBox),
+            CreateLabeledRow("Name", nameBox),
+            CreateLabeledRow("Vehicle type", vehicleTypeBox),
+            CreateLabeledRow("Desired speed", speedProfileBox),
+            CreateLabeledRow("Occupancy", distributionBox),
+            CreateLabeledRow("Slack time fraction", slackTimeBox),
+            CreateLabeledRow("Time offset", timeOffsetBox),
+            CreateLabeledRow("Colour", colorRow)
+        }));
+        content.Children.Add(CreateSection("Departures", new FrameworkElement[]
+        {
+            departuresGrid,
+            CreateLabeledRow("From", startBox),
+            CreateLabeledRow("Every", intervalBox),
+            CreateLabeledRow("Until", endBox),
+            CreateLabeledRow("Occupancy", occupancyBox),
+            generateButton
+        }));
+        content.Children.Add(CreateSection("Stops", new FrameworkElement[] { stopsGrid }));
+        BuildDialogContent(new ScrollViewer { Content = content, VerticalScrollBarVisibility = ScrollBarVisibility.Auto }, null, null, 8.0);
+        AttachFocusOnLoad(() => numberBox);
+    }
+
+    private static List<ComboOption> CreateNumberOptions(IEnumerable<KeyValuePair<int, string>> entries)
+    {
+        // An entry with a blank name shows its number instead.
+        return entries.OrderBy(entry => entry.Key).Select(entry => new ComboOption(entry.Key, string.IsNullOrWhiteSpace(entry.Value) ? entry.Key.ToString(CultureInfo.CurrentCulture) : entry.Value)).ToList();
+    }
+
+    private void UpdateColorPreview()
+    {
+        // The text is read as hex ARGB (or RGB); anything else leaves the preview empty.
+        string text = (colorBox.Text ?? string.Empty).Trim().TrimStart('#');
+        try
+        {
+            previewBorder.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#" + text));
+        }
+        catch (FormatException)
+        {
+            previewBorder.Background = null;
+        }
+    }
+
     private static string FormatLinkLabel(LinkModel link, long number)
     {
         // The prefix depends on whether the link is a SegmentProfile. A null link takes the second
@@ -434,23 +519,23 @@ sealed class VehicleInputEditor : ValidatedDialogBase<NetworkEditor.TravelRouteD
         }
 
         var result = original.CloneTravelRoute();
-        result.Number = number;
-        result.Name = nameBox.Text.Trim();
+        result.id = number;
+        result.name = nameBox.Text.Trim();
         int? selected = GetSelectedNumber(vehicleTypeBox);
         // With no selection, vehicle type and speed profile keep the original's values, while
         // distribution falls back to 0.
-        result.VehicleType = selected.HasValue ? selected.GetValueOrDefault() : original.VehicleType;
+        result.vehicleTypeId = selected.HasValue ? selected.GetValueOrDefault() : original.vehicleTypeId;
         selected = GetSelectedNumber(speedProfileBox);
-        result.SpeedProfile = selected.HasValue ? selected.GetValueOrDefault() : original.SpeedProfile;
+        result.priority = selected.HasValue ? selected.GetValueOrDefault() : original.priority;
         selected = GetSelectedNumber(distributionBox);
-        result.Distribution = selected.GetValueOrDefault();
-        result.SlackTimeFraction = slackTime;
-        result.TimeOffset = timeOffset;
-        result.Color = color;
+        result.occupancy = selected.GetValueOrDefault();
+        result.factor = slackTime;
+        result.weight = timeOffset;
+        result.mode = color;
         // Departures are sorted again here because times edited in the grid can leave the rows out
-        // of order.
-        result.Departures = departures.OrderBy(row => row.Time).Select(row => new ScaleSetting { Time = row.Time, Occupancy = row.Occupancy }).ToList();
-        result.Stops = stopParameters;
+        // of order. Each becomes a setting with the time as scale and the occupancy as steps.
+        result.scaleSettings = departures.OrderBy(row => row.Time).Select(row => { var setting = new ScaleSetting(); setting.SetScale(row.Time); setting.SetSteps(row.Occupancy); return setting; }).ToList();
+        result.stopEntries = stopParameters;
         return result;
     }
 
