@@ -93,7 +93,7 @@ public static class DiagramDrawing
                 {
                     incomingAxis = firstTurn.GetFromVector();
                 }
-                // GetOffset acts as the weight. For turns with GetOffset 100 and 300 and Color 10
+                // GetOffset acts as the weight. For turns with GetOffset 100 and 300 and Delay 10
                 // and 30, the result is (1000 + 9000) / 400 = 25.
                 double totalVolume;
                 totalVolume = turnList.Sum(t => t.GetOffset());
@@ -105,7 +105,7 @@ public static class DiagramDrawing
                 if (sign3)
                 {
                     double weightedColor;
-                    weightedColor = turnList.Sum(t => t.Color * t.GetOffset());
+                    weightedColor = turnList.Sum(t => t.Delay.GetValueOrDefault() * t.GetOffset());
                     volumeWeightedColor = weightedColor / totalVolume;
                 }
                 DrawLabelText(visual, origin, volumeWeightedColor, firstTurn.FromDirectionLabel, incomingAxis, laneWidth, typeface, mapConfig);
@@ -911,7 +911,7 @@ public static class DiagramDrawing
 
     /// <summary>
     /// Returns one group for every DirectionNames entry, even when the group is empty, keyed
-    /// case-insensitively. Turns whose EndingAngle matches none of the names appear in no group.
+    /// case-insensitively. Turns whose FromDirectionLabel matches none of the names appear in no group.
     /// </summary>
     public static System.Collections.Generic.Dictionary<string, ItemGroup> BuildScenarioMap(System.Collections.Generic.IEnumerable<QueueCounterRecord> turns, bool setCommunality)
     {
@@ -925,7 +925,7 @@ public static class DiagramDrawing
             var endingAngle = directions[i];
             // The match is exact and case-sensitive, even though the dictionary keys ignore case.
             // Each pass declares its own variable, so every filter captures its own name.
-            var matches = turnList.Where(t => t.EndingAngle == endingAngle);
+            var matches = turnList.Where(t => t.FromDirectionLabel == endingAngle);
             bool sort;
             sort = setCommunality;
             if (sort)

@@ -598,7 +598,7 @@ internal sealed partial class DisplaySettings
 	}
 
 	/// <summary>
-	/// The dictionary holds exactly the items of VisualStyles.abbb, so an item outside that
+	/// The dictionary holds exactly the items of VisualStyles.All, so an item outside that
 	/// sequence throws KeyNotFoundException.
 	/// </summary>
 	public abo GetLegendEntry(LegendItem item)
@@ -773,7 +773,7 @@ internal sealed partial class DisplaySettings
 		result.VehicleRecordTimeScale = settings.VehicleRecordTimeScale;
 		result.TimeSpacePath1Color = settings.TimeSpacePath1Color;
 		result.SetTimeSpacePath2Color(settings.TimeSpacePath2Color);
-		result.TSLabelTimeFontSize = settings.TSLabelTimeFontSize;
+		result.TSLabelTimeFontSize = (int)settings.TSLabelTimeFontSize;
 		result.PlotVehicleRecordDown = settings.PlotVehicleRecordDown;
 		result.PlotVehicleRecordTraversedBegin2End = settings.PlotVehicleRecordTraversedBegin2End;
 		result.SetHelperFile(file);
@@ -793,9 +793,9 @@ internal sealed partial class DisplaySettings
 			settings = settings,
 			result = result
 		};
-		// One entry per item of VisualStyles.abbb. A repeated item would make ToDictionary throw,
+		// One entry per item of VisualStyles.All. A repeated item would make ToDictionary throw,
 		// and Create would then fail.
-		result.legendEntries = VisualStyles.abbb.ToDictionary((LegendItem item) => item, new Func<LegendItem, abo>(context.xha));
+		result.legendEntries = VisualStyles.All.ToDictionary((LegendItem item) => item, new Func<LegendItem, abo>(context.xha));
 		return result;
 	}
 
@@ -917,13 +917,50 @@ internal sealed partial class DisplaySettings
 	}
 
 	/// <summary>
-	/// "Arrow" and "Hollow arrow head" match exactly. Any other value, including null or an empty
-	/// string, falls back to SolidArrowHead.
+	/// "Arrow" and "Hollow arrow head" match exactly and give Triangle and Circle. Any other value,
+	/// including null, an empty string or the default "square", falls back to Rectangle.
 	/// </summary>
 	public static MarkerShape ToConflictShape(string value)
 	{
-		return (value == "Arrow") ? MarkerShape.Arrow : ((value == "Hollow arrow head") ? MarkerShape.HollowArrowHead : MarkerShape.SolidArrowHead);
+		return (value == "Arrow") ? MarkerShape.Triangle : ((value == "Hollow arrow head") ? MarkerShape.Circle : MarkerShape.Rectangle);
 	}
+
+	/// <summary>
+	/// Reads the link display setting by name; an unknown name gives LaneCategory.Other.
+	/// </summary>
+	private static LaneCategory asvp(string value)
+	{
+		return GetValueOrDefault(laneCategoryByName, value, LaneCategory.Other);
+	}
+
+	/// <summary>
+	/// Reads a link colour mode by name; a name that is no measure (the default "Class") colours
+	/// by dataset item.
+	/// </summary>
+	private static ConnectorDisplayMode asvq(string value)
+	{
+		return GetValueOrDefault(connectorDisplayModeByName, value, ConnectorDisplayMode.DatasetItem);
+	}
+
+	private static MetricKind asvr(string value)
+	{
+		return GetValueOrDefault(metricKindByName, value, MetricKind.Other);
+	}
+
+	/// <summary>
+	/// The six level-of-service colours are the six named brushes of RenderStyles.
+	/// </summary>
+	public Color GetPrimaryColor() => LevelOfServiceAColor;
+
+	public Color GetSecondaryColor() => LevelOfServiceBColor;
+
+	public Color GetTertiaryColor() => LevelOfServiceCColor;
+
+	public Color GetQuaternaryColor() => LevelOfServiceDColor;
+
+	public Color GetQuinaryColor() => LevelOfServiceEColor;
+
+	public Color GetSenaryColor() => LevelOfServiceFColor;
 
 	/// <summary>
 	/// Guards all the static cache fields below, in both GetSettingsInstance and
@@ -1127,5 +1164,20 @@ internal sealed partial class DisplaySettings
 		/// runs.
 		/// </summary>
 		public DisplaySettings result;
+
+		/// <summary>
+		/// Builds the legend entry of one item: its colours go through the instance's overrides,
+		/// keyed by the item's key, and its pen is drawn at the base line width. The item's third
+		/// text names the setting that shows its labels; an item with no such setting keeps the
+		/// visibility it was built with.
+		/// </summary>
+		public abo xha(LegendItem item)
+		{
+			Color objectColor = result.GetObjectColor(item.Key, item.GetLineColor());
+			Color labelColor = result.GetObjectLabelColor(item.Key, item.LabelColor);
+			string visibilityName = item.GetYAxisLabel();
+			bool isVisible = (visibilityName != null && settings.Properties[visibilityName] != null ? settings[visibilityName] as bool? : null) ?? item.IsShownAsCurrent();
+			return new abo(isVisible, false, objectColor, labelColor, NetworkPalette.GetCachedPen(objectColor, result.BaseDrawingLineWidth));
+		}
 	}
 }

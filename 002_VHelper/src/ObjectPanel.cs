@@ -73,9 +73,9 @@ public sealed class ObjectPanel : System.ComponentModel.INotifyPropertyChanged
 
     public System.Windows.Visibility LabelControlsVisibility => _getShowLabels != null ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
-    public System.Windows.Visibility StandardDisplayControlsVisibility => Type == NetworkObjectKind.LinkConnector ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+    public System.Windows.Visibility StandardDisplayControlsVisibility => Type == NetworkObjectKind.LinkConnectors ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
 
-    public System.Windows.Visibility LinkConnectorDisplayControlsVisibility => Type == NetworkObjectKind.LinkConnector ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+    public System.Windows.Visibility LinkConnectorDisplayControlsVisibility => Type == NetworkObjectKind.LinkConnectors ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
     /// <summary>
     /// Visible if any of the three getter groups was supplied; with none wired in, the whole

@@ -108,7 +108,7 @@ internal sealed partial class RenderStyles
         yellowPen = createPen(Colors.Yellow);
         silverPen = createPen(Colors.Silver);
         whitePen = createPen(Colors.White);
-        extraColorPenA = createPen(NetworkPalette.ExtraColorA);
+        extraColorPenA = createPen(NetworkPalette.Crimson);
         extraColorPenB = createPen(NetworkPalette.ForestGreen);
         // WPF reads dash and offset values as multiples of the pen thickness, so with a base width
         // of 2 the pattern {2, 3} draws 4-unit dashes and 6-unit gaps, shifted by 6.
@@ -130,7 +130,7 @@ internal sealed partial class RenderStyles
         // width.
         staticRoutePen = NetworkPalette.GetCachedPen(key.StaticRoutePathColor, 2);
         shortestPathPen = NetworkPalette.GetCachedPen(key.ShortestPathColor, 3);
-        highlightPen = NetworkPalette.GetCachedPen(NetworkPalette.HighlightColor, emphasisWidth + 2);
+        highlightPen = NetworkPalette.GetCachedPen(NetworkPalette.Gold, emphasisWidth + 2);
         travelTimePathPen = NetworkPalette.GetCachedPen(key.TravelTimePathColor, emphasisWidth);
         transitLinePathPen = NetworkPalette.GetCachedPen(key.TransitLinePathColor, emphasisWidth);
         dtaPathPen = NetworkPalette.GetCachedPen(key.DtaPathColor, emphasisWidth);
@@ -144,10 +144,10 @@ internal sealed partial class RenderStyles
         senaryBrush = CreateFrozenBrush(key.SenaryColor);
         septenaryBrush = CreateFrozenBrush(key.LinkLabelColor);
         octonaryBrush = CreateFrozenBrush(key.ConnectorLabelColor);
-        // The label color comes from VisualStyles.Current, not from the key, so it plays no part
+        // The label color comes from VisualStyles.StreetStyle, not from the key, so it plays no part
         // in cache matching. A reused instance keeps the label color that was read when it was
         // built.
-        labelBrush = CreateFrozenBrush(VisualStyles.Current.LabelColor);
+        labelBrush = CreateFrozenBrush(VisualStyles.StreetStyle.LabelColor);
         // Order matters here: bandwidthBrush reads VolumeBandwidthColor and haloPen reads
         // GetBandwidthFillColor. Both fields must be assigned before those lines, or they would
         // see the default Color.
@@ -158,7 +158,7 @@ internal sealed partial class RenderStyles
         bandwidthBrush = NetworkPalette.GetCachedBrush(NetworkPalette.WithAlpha(VolumeBandwidthColor, 120), 0.5);
         haloPen = NetworkPalette.GetCachedPen(NetworkPalette.WithAlpha(GetBandwidthFillColor(), 230), 0.8);
         extraColorPenC = createPen(NetworkPalette.Violet);
-        extraColorPenD = createPen(NetworkPalette.ExtraColorD);
+        extraColorPenD = createPen(NetworkPalette.Orchid);
         extraColorPenE = createPen(NetworkPalette.Emerald);
         darkRedPen = createPen(Color.FromRgb(191, 0, 0));
         darkGreenPen = createPen(Color.FromRgb(0, 191, 0));
@@ -562,6 +562,11 @@ internal sealed partial class RenderStyles
         /// also reads it directly for the two dashed pens.
         /// </summary>
         public double LineWidth;
+
+        public Pen CreatePen(Color color)
+        {
+            return NetworkPalette.GetCachedPen(color, LineWidth);
+        }
     }
 
     /// <summary>

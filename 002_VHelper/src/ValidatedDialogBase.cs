@@ -302,10 +302,10 @@ internal abstract class ValidatedDialogBase<T> : Window where T : class
     {
         ListBox list = new ListBox { Height = height };
         IEnumerable<SignalSettings> classes = network?.VehicleClasses.Values ?? Enumerable.Empty<SignalSettings>();
-        foreach (SignalSettings vehicleClass in classes.OrderBy(item => item.Number))
+        foreach (SignalSettings vehicleClass in classes.OrderBy(item => item.ID))
         {
-            string name = string.IsNullOrWhiteSpace(vehicleClass.Name) ? vehicleClass.Number.ToString(CultureInfo.CurrentCulture) : vehicleClass.Number.ToString(CultureInfo.CurrentCulture) + " " + vehicleClass.Name;
-            list.Items.Add(new CheckBox { Content = name, Tag = vehicleClass.Number, IsChecked = selected != null && selected.Contains(vehicleClass.Number) });
+            string name = string.IsNullOrWhiteSpace(vehicleClass.Name) ? vehicleClass.ID.ToString(CultureInfo.CurrentCulture) : vehicleClass.ID.ToString(CultureInfo.CurrentCulture) + " " + vehicleClass.Name;
+            list.Items.Add(new CheckBox { Content = name, Tag = vehicleClass.ID, IsChecked = selected != null && selected.Contains(vehicleClass.ID) });
         }
 
         return list;

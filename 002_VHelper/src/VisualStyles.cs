@@ -56,31 +56,31 @@ internal static partial class VisualStyles
         // The streets, lanes and vehicle-composition items carry no render options, so they add no
         // entries to stylesByData and FindStyle never returns them.
         LegendItem streets = new LegendItem(RuntimeGuard.Lookup(1924543303), RuntimeGuard.Lookup(1924314994), RuntimeGuard.Lookup(1924314979), Array.Empty<ChartRenderOptions>());
-        streets.SetColor(NetworkPalette.Gray);
+        streets.SetLineColor(NetworkPalette.Gray);
         streets.LabelColor = Color.FromRgb(69, 90, 100);
         streets.Kind = ConflictMarkerRules.Streets;
-        // Only these first three items call SetVisible(true); the other items keep whatever
+        // Only these first three items call SetShownAsCurrent(true); the other items keep whatever
         // visibility a new LegendItem starts with.
-        streets.SetVisible(true);
-        streets.SetBuildAction(BuilderHolder.Instance.BuildStreets);
+        streets.SetShownAsCurrent(true);
+        streets.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildStreets);
         StreetStyle = streets;
 
         // Lanes get no swatch colour or label colour. They set the same looked-up key as both the
         // resource key and the alternate resource key.
         LegendItem lanes = new LegendItem(RuntimeGuard.Lookup(1924466535), RuntimeGuard.Lookup(1924314974), RuntimeGuard.Lookup(1924314952), Array.Empty<ChartRenderOptions>());
-        lanes.SetResourceKey(RuntimeGuard.Lookup(1924315296));
-        lanes.SetAlternateResourceKey(RuntimeGuard.Lookup(1924315296));
+        lanes.SetLinkPattern(RuntimeGuard.Lookup(1924315296));
+        lanes.SetAuxiliaryText(RuntimeGuard.Lookup(1924315296));
         lanes.Kind = ConflictMarkerRules.Lanes;
-        lanes.SetVisible(true);
-        lanes.SetBuildAction(BuilderHolder.Instance.BuildLanes);
+        lanes.SetShownAsCurrent(true);
+        lanes.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildLanes);
         LaneStyle = lanes;
 
         LegendItem compositions = new LegendItem(RuntimeGuard.Lookup(1924466516), RuntimeGuard.Lookup(1924315293), RuntimeGuard.Lookup(1924315278), Array.Empty<ChartRenderOptions>());
-        compositions.SetColor(NetworkPalette.Gray);
+        compositions.SetLineColor(NetworkPalette.Gray);
         compositions.LabelColor = Color.FromRgb(69, 90, 100);
         compositions.Kind = ConflictMarkerRules.VehicleCompositions;
-        compositions.SetVisible(true);
-        compositions.SetBuildAction(BuilderHolder.Instance.BuildVehicleCompositions);
+        compositions.SetShownAsCurrent(true);
+        compositions.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildVehicleCompositions);
         VehicleCompositionStyle = compositions;
 
         // Input flows are drawn with two options, the flow itself and its path. Only the flow
@@ -101,9 +101,9 @@ internal static partial class VisualStyles
                 isVisible = true
             }
         });
-        inputFlows.SetColor(NetworkPalette.Violet);
+        inputFlows.SetLineColor(NetworkPalette.Violet);
         inputFlows.LabelColor = Color.FromRgb(123, 31, 162);
-        inputFlows.SetBuildAction(BuilderHolder.Instance.BuildInputFlows);
+        inputFlows.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildInputFlows);
         InputFlowStyle = inputFlows;
 
         // Links get one visible option whose label text comes from BuilderHolder.LinkText, drawn
@@ -118,10 +118,10 @@ internal static partial class VisualStyles
                 style = CreateLabelStyle<LinkConnector>(BuilderHolder.Instance.LinkText, false)
             }
         });
-        links.SetColor(NetworkPalette.Purple);
+        links.SetLineColor(NetworkPalette.Purple);
         links.LabelColor = Color.FromRgb(106, 61, 154);
         links.Kind = ConflictMarkerRules.Links;
-        links.SetBuildAction(BuilderHolder.Instance.BuildLinks);
+        links.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildLinks);
         LinkStyle = links;
 
         // Vehicle types, zones, signal heads and sections use BuilderHolder's own label drawers
@@ -135,10 +135,10 @@ internal static partial class VisualStyles
                 style = BuilderHolder.Instance.DrawVehicleTypeLabel
             }
         });
-        vehicleTypes.SetColor(NetworkPalette.MidnightBlue);
+        vehicleTypes.SetLineColor(NetworkPalette.MidnightBlue);
         vehicleTypes.LabelColor = Color.FromRgb(25, 25, 112);
         vehicleTypes.Kind = ConflictMarkerRules.VehicleTypes;
-        vehicleTypes.SetBuildAction(BuilderHolder.Instance.BuildVehicleTypes);
+        vehicleTypes.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildVehicleTypes);
         VehicleTypeStyle = vehicleTypes;
 
         // Zones are drawn as outlines, not filled shapes.
@@ -152,10 +152,10 @@ internal static partial class VisualStyles
                 style = BuilderHolder.Instance.DrawZoneLabel
             }
         });
-        zones.SetColor(NetworkPalette.RoyalBlue);
+        zones.SetLineColor(NetworkPalette.RoyalBlue);
         zones.LabelColor = Color.FromRgb(65, 105, 225);
         zones.Kind = ConflictMarkerRules.Zones;
-        zones.SetBuildAction(BuilderHolder.Instance.BuildZones);
+        zones.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildZones);
         ZoneStyle = zones;
 
         LegendItem signalHeads = new LegendItem(RuntimeGuard.Lookup(1924314761), RuntimeGuard.Lookup(1924315521), RuntimeGuard.Lookup(1924315644), new[]
@@ -167,10 +167,10 @@ internal static partial class VisualStyles
                 style = BuilderHolder.Instance.DrawSignalHeadLabel
             }
         });
-        signalHeads.SetColor(NetworkPalette.Maroon);
+        signalHeads.SetLineColor(NetworkPalette.Maroon);
         signalHeads.LabelColor = Color.FromRgb(128, 0, 0);
         signalHeads.Kind = ConflictMarkerRules.SignalHeads;
-        signalHeads.SetBuildAction(BuilderHolder.Instance.BuildSignalHeads);
+        signalHeads.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildSignalHeads);
         SignalHeadStyle = signalHeads;
 
         // This item draws ChartData.StopSign elements with the phase pen and labels each one with
@@ -184,9 +184,9 @@ internal static partial class VisualStyles
                 style = DrawNumberedLaneLabel
             }
         });
-        phases.SetColor(NetworkPalette.Crimson);
+        phases.SetLineColor(NetworkPalette.Crimson);
         phases.Kind = ConflictMarkerRules.StopSigns;
-        phases.SetBuildAction(BuilderHolder.Instance.BuildPhases);
+        phases.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildPhases);
         PhaseStyle = phases;
 
         // The conflict option has no style, so priority-rule conflicts get a pen but never a
@@ -205,9 +205,9 @@ internal static partial class VisualStyles
                 colorSelector = BuilderHolder.Instance.PriorityRuleConflictPen
             }
         });
-        priorityRules.SetColor(NetworkPalette.BrightRed);
+        priorityRules.SetLineColor(NetworkPalette.BrightRed);
         priorityRules.Kind = ConflictMarkerRules.PriorityRules;
-        priorityRules.SetBuildAction(BuilderHolder.Instance.BuildPriorityRules);
+        priorityRules.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildPriorityRules);
         PriorityRuleStyle = priorityRules;
 
         LegendItem attributeDecisions = new LegendItem(RuntimeGuard.Lookup(1924314823), RuntimeGuard.Lookup(1924315507), RuntimeGuard.Lookup(1924315487), new[]
@@ -219,9 +219,9 @@ internal static partial class VisualStyles
                 style = DrawNumberedLaneLabel
             }
         });
-        attributeDecisions.SetColor(NetworkPalette.Orange);
+        attributeDecisions.SetLineColor(NetworkPalette.DarkOrange);
         attributeDecisions.Kind = ConflictMarkerRules.VehicleAttributeDecisions;
-        attributeDecisions.SetBuildAction(BuilderHolder.Instance.BuildVehicleAttributeDecisions);
+        attributeDecisions.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildVehicleAttributeDecisions);
         VehicleAttributeDecisionStyle = attributeDecisions;
 
         LegendItem sections = new LegendItem(RuntimeGuard.Lookup(1924314586), RuntimeGuard.Lookup(1924315814), RuntimeGuard.Lookup(1924315783), new[]
@@ -233,10 +233,10 @@ internal static partial class VisualStyles
                 style = BuilderHolder.Instance.DrawSectionLabel
             }
         });
-        sections.SetColor(NetworkPalette.Brown);
+        sections.SetLineColor(NetworkPalette.Brown);
         sections.LabelColor = Color.FromRgb(127, 89, 63);
         sections.Kind = ConflictMarkerRules.Sections;
-        sections.SetBuildAction(BuilderHolder.Instance.BuildSections);
+        sections.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildSections);
         SectionStyle = sections;
 
         // The connector item renders ChartData.Conflict as filled shapes, with the pen chosen per
@@ -251,9 +251,9 @@ internal static partial class VisualStyles
                 settings = ChartSettings.Fill
             }
         });
-        connectors.SetColor(Color.FromRgb(191, 0, 0));
+        connectors.SetLineColor(Color.FromRgb(191, 0, 0));
         connectors.Kind = ConflictMarkerRules.Connectors;
-        connectors.SetBuildAction(BuilderHolder.Instance.BuildConnectors);
+        connectors.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildConnectors);
         ConnectorStyle = connectors;
 
         // Vehicle inputs use a bold label and, like input flows, are given no Kind.
@@ -267,9 +267,9 @@ internal static partial class VisualStyles
                 style = CreateLabelStyle<VehicleInput>(BuilderHolder.Instance.VehicleInputText, true)
             }
         });
-        vehicleInputs.SetColor(NetworkPalette.Black);
+        vehicleInputs.SetLineColor(NetworkPalette.Black);
         vehicleInputs.LabelColor = Color.FromRgb(0, 0, 0);
-        vehicleInputs.SetBuildAction(BuilderHolder.Instance.BuildVehicleInputs);
+        vehicleInputs.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildVehicleInputs);
         VehicleInputStyle = vehicleInputs;
 
         // Parking lots are the only option here with an explicit line width (0.5); the others
@@ -285,10 +285,10 @@ internal static partial class VisualStyles
                 style = BuilderHolder.Instance.DrawParkingLotLabel
             }
         });
-        parkingLots.SetColor(NetworkPalette.Navy);
+        parkingLots.SetLineColor(NetworkPalette.Navy);
         parkingLots.LabelColor = Color.FromRgb(0, 0, 128);
         parkingLots.Kind = ConflictMarkerRules.ParkingLots;
-        parkingLots.SetBuildAction(BuilderHolder.Instance.BuildParkingLots);
+        parkingLots.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildParkingLots);
         ParkingLotStyle = parkingLots;
 
         LegendItem detectors = new LegendItem(RuntimeGuard.Lookup(1924466640), RuntimeGuard.Lookup(1924315738), RuntimeGuard.Lookup(1924316087), new[]
@@ -301,10 +301,10 @@ internal static partial class VisualStyles
                 style = BuilderHolder.Instance.DrawDetectorLabel
             }
         });
-        detectors.SetColor(NetworkPalette.DarkBlue);
+        detectors.SetLineColor(NetworkPalette.SecondaryNavy);
         detectors.LabelColor = Color.FromRgb(0, 0, 128);
         detectors.Kind = ConflictMarkerRules.Detectors;
-        detectors.SetBuildAction(BuilderHolder.Instance.BuildDetectors);
+        detectors.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildDetectors);
         DetectorStyle = detectors;
 
         // Nodes are filled at 0.7 opacity and have no label style.
@@ -318,9 +318,9 @@ internal static partial class VisualStyles
                 opacity = 0.7
             }
         });
-        nodes.SetColor(NetworkPalette.Teal);
+        nodes.SetLineColor(NetworkPalette.Teal);
         nodes.Kind = ConflictMarkerRules.Nodes;
-        nodes.SetBuildAction(BuilderHolder.Instance.BuildNodes);
+        nodes.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildNodes);
         NodeStyle = nodes;
 
         // Both route options use DrawNamedObjectLabel, the decision drawn as an outline and the
@@ -342,10 +342,10 @@ internal static partial class VisualStyles
                 style = DrawNamedObjectLabel
             }
         });
-        routes.SetColor(NetworkPalette.DarkRed);
+        routes.SetLineColor(NetworkPalette.SecondaryMaroon);
         routes.LabelColor = Color.FromRgb(128, 0, 0);
         routes.Kind = ConflictMarkerRules.Routes;
-        routes.SetBuildAction(BuilderHolder.Instance.BuildRoutes);
+        routes.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildRoutes);
         RouteStyle = routes;
 
         // The swatch is light pink but the label colour is dark blue, so travel-time labels do not
@@ -366,10 +366,10 @@ internal static partial class VisualStyles
                 isVisible = true
             }
         });
-        travelTimes.SetColor(NetworkPalette.LightPink);
+        travelTimes.SetLineColor(NetworkPalette.LightPink);
         travelTimes.LabelColor = Color.FromRgb(0, 51, 102);
         travelTimes.Kind = ConflictMarkerRules.TravelTimeMeasurements;
-        travelTimes.SetBuildAction(BuilderHolder.Instance.BuildTravelTimes);
+        travelTimes.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildTravelTimes);
         TravelTimeStyle = travelTimes;
 
         // The order of this array is the order of the legend entries. A new style field must also
@@ -414,7 +414,7 @@ internal static partial class VisualStyles
             {
                 // The label uses the item's key and swatch colour, the context's label colour, and
                 // the sample's position, link and distance.
-                builder.DrawConflictLabel(visual, textSelector(target), item.Key, item.GetColor(), builder.GetCurrentContext().GetLegendEntry(item).LabelColor, sample.Position, sample.Link, sample.Distance, isBold);
+                builder.DrawConflictLabel(visual, textSelector(target), item.Key, item.GetLineColor(), builder.GetCurrentContext().GetLegendEntry(item).LabelColor, sample.Position, sample.Link, sample.Distance, isBold);
             }
         };
     }
@@ -439,7 +439,7 @@ internal static partial class VisualStyles
             // change with the user's locale. The distance comes from the element itself instead of
             // from sample.Distance. The explicit cast throws InvalidCastException if a lane
             // reference does not also implement ILinkPosition.
-            builder.DrawLaneLabel(visual, numbered.Number.ToString(CultureInfo.InvariantCulture), item.Key, item.GetColor(), builder.GetCurrentContext().GetLegendEntry(item).LabelColor, sample.Position, sample.Link, ((ILinkPosition)lane).GetDistance(), lane.GetLaneNumber(), false);
+            builder.DrawLaneLabel(visual, numbered.Number.ToString(CultureInfo.InvariantCulture), item.Key, item.GetLineColor(), builder.GetCurrentContext().GetLegendEntry(item).LabelColor, sample.Position, sample.Link, ((ILinkPosition)lane).GetDistance(), lane.GetLaneNumber(), false);
         }
     }
 
@@ -453,18 +453,19 @@ internal static partial class VisualStyles
     }
 
     /// <summary>
-    /// Rear-end, lane-change and crossing conflicts get dedicated pens from the legend builder.
+    /// Rear-end, lane-change and crossing conflicts get the legend builder's dark red, dark green
+    /// and dark yellow pens.
     /// </summary>
     private static Pen GetConflictPen(DisplaySettings settings, ConflictDisplayType type)
     {
         switch (type)
         {
             case ConflictDisplayType.RearEnd:
-                return settings.GetLegendBuilder().GetRearEndPen();
+                return settings.GetLegendBuilder().GetDarkRedPen();
             case ConflictDisplayType.LaneChange:
-                return settings.GetLegendBuilder().GetLaneChangePen();
+                return settings.GetLegendBuilder().GetDarkGreenPen();
             case ConflictDisplayType.Crossing:
-                return settings.GetLegendBuilder().GetCrossingPen();
+                return settings.GetLegendBuilder().GetDarkYellowPen();
             // Any other conflict type borrows the pen from the detector style's legend state, so
             // changing the detector pen also changes these conflicts.
             default:

@@ -56,7 +56,9 @@ LightPink = Color.FromRgb(255, 192, 192),
 DeepRed = Color.FromRgb(178, 24, 43),
 Gold = Color.FromRgb(214, 181, 0),
 Olive = Color.FromRgb(102, 166, 30),
-Amber = Color.FromRgb(230, 126, 34);
+Amber = Color.FromRgb(230, 126, 34),
+MidnightBlue = Color.FromRgb(25, 25, 112),
+RoyalBlue = Color.FromRgb(65, 105, 225);
 
 public static Brush
 TransparentBrush;
@@ -213,22 +215,22 @@ public static Pen GetArrowPen()
 /// </summary>
 static Pen GetLegendPen(
 LegendItem z)
-{return DisplaySettings.GetSettingsInstance(null).GetStyle(z).GetPen();}
+{return DisplaySettings.GetSettingsInstance(null).GetLegendEntry(z).GetPen();}
 
 public static Pen GetStopLinePen()
-{return GetLegendPen(VisualStyles.StopLineStyle);}
+{return GetLegendPen(VisualStyles.PriorityRuleStyle);}
 
 public static Pen GetSignalPen()
-{return GetLegendPen(VisualStyles.SignalStyle);}
+{return GetLegendPen(VisualStyles.SignalHeadStyle);}
 
 public static Pen GetCrossingPen()
-{return GetLegendPen(VisualStyles.CrossingStyle);}
+{return GetLegendPen(VisualStyles.ConnectorStyle);}
 
 public static Pen GetDetectorPen()
 {return GetLegendPen(VisualStyles.DetectorStyle);}
 
 public static Pen GetIslandPen()
-{return GetLegendPen(VisualStyles.IslandStyle);}
+{return GetLegendPen(VisualStyles.NodeStyle);}
 
 public static Pen GetMedianPen()
 {return RenderStyles.Current.GetExtraColorPenC();}
@@ -240,7 +242,7 @@ public static Pen GetHeadwayPen()
 {return GetLegendPen(VisualStyles.PhaseStyle);}
 
 public static Pen GetQueuePen()
-{return GetLegendPen(VisualStyles.QueueStyle);}
+{return GetLegendPen(VisualStyles.RouteStyle);}
 
 public static Pen GetTurnPen()
 {return RenderStyles.Current.GetExtraColorPenE();}
@@ -249,22 +251,22 @@ public static Pen GetZonePen()
 {return GetLegendPen(VisualStyles.ZoneStyle);}
 
 public static Pen GetPlatformPen()
-{return GetLegendPen(VisualStyles.PlatformStyle);}
+{return GetLegendPen(VisualStyles.ParkingLotStyle);}
 
 public static Pen GetRampPen()
-{return GetLegendPen(VisualStyles.RampStyle);}
+{return GetLegendPen(VisualStyles.LinkStyle);}
 
 public static Pen GetWalkwayPen()
-{return GetLegendPen(VisualStyles.WalkwayStyle);}
+{return GetLegendPen(VisualStyles.SectionStyle);}
 
 public static Pen GetLoopPen()
-{return GetLegendPen(VisualStyles.LoopStyle);}
+{return GetLegendPen(VisualStyles.TravelTimeStyle);}
 
 public static Pen GetBusPen()
-{return GetLegendPen(VisualStyles.BusStyle);}
+{return GetLegendPen(VisualStyles.VehicleInputStyle);}
 
 public static Pen GetTramPen()
-{return GetLegendPen(VisualStyles.TramStyle);}
+{return GetLegendPen(VisualStyles.VehicleTypeStyle);}
 
 public static Pen GetBorderPen()
 {return RenderStyles.Current.GetExtraColorPenF();}
@@ -300,9 +302,9 @@ GetPensForNetwork(VISSIMNetwork m)
 }
 
 /// <summary>
-/// Builds one frozen pen per lane-marking type, keyed by that type's key. The label supplies the
-/// hex colour after a leading '#', the third value supplies the thickness, and a positive second
-/// value turns on dashing.
+/// Builds one frozen pen per lane-marking type, keyed by that type's key. The note supplies the
+/// hex colour after a leading '#', the width supplies the thickness, and a positive depth (the gap)
+/// turns on dashing, with the height as the dash length.
 /// </summary>
 static Dictionary<int, Pen>
 CreateNetworkPens(VISSIMNetwork m)
@@ -317,7 +319,7 @@ CreateNetworkPens(VISSIMNetwork m)
 	{
 		// A label the converter rejects raises FormatException, and that marking type is then left
 		// out of the dictionary instead of failing the whole network.
-		p = new Pen(new SolidColorBrush((Color)ColorConverter.ConvertFromString(@"#" + f.Value.GetLabel())), f.Value.GetThirdValue());
+		p = new Pen(new SolidColorBrush((Color)ColorConverter.ConvertFromString(@"#" + f.Value.GetNote())), f.Value.GetWidth());
 	}
 	catch (FormatException)
 	{
@@ -326,8 +328,8 @@ CreateNetworkPens(VISSIMNetwork m)
 
 	// WPF measures dashes in multiples of the pen thickness, so the raw lengths are divided by it.
 	// A dash of 3 and a gap of 2 at thickness 0.5 becomes {6, 4}, which still draws 3 and 2 units.
-	if (f.Value.GetSecondValue() > 0)
-	{p.DashStyle = new DashStyle(new[] {f.Value.GetFirstValue()/f.Value.GetThirdValue(), f.Value.GetSecondValue()/f.Value.GetThirdValue()}, 0);}
+	if (f.Value.GetDepth() > 0)
+	{p.DashStyle = new DashStyle(new[] {f.Value.GetHeight()/f.Value.GetWidth(), f.Value.GetDepth()/f.Value.GetWidth()}, 0);}
 
 	p.Freeze();
 
