@@ -930,13 +930,13 @@ public static class DiagramDrawing
             sort = setCommunality;
             if (sort)
             {
-                // Sorts by ascending Communality when that flag is set, and otherwise by
-                // descending Color.
-                matches = matches.OrderBy(t => t.Communality);
+                // Sorts by ascending delay when that flag is set, and otherwise by descending
+                // delay.
+                matches = matches.OrderBy(t => t.Delay.GetValueOrDefault());
             }
             else
             {
-                matches = matches.OrderByDescending(t => t.Color);
+                matches = matches.OrderByDescending(t => t.Delay.GetValueOrDefault());
             }
             var group = new ItemGroup();
             group.SetName(endingAngle);

@@ -691,5 +691,10 @@ internal static partial class DrawingHelper
 		/// </summary>
 		public static Func<KeyNameEntry, bool> ExistsPredicate;
 		public static readonly PredicateCache Instance = new PredicateCache();
+
+		/// <summary>
+		/// An entry at the 12000 cap is the capped entry.
+		/// </summary>
+		internal bool MatchesEntry(KeyNameEntry entry) => entry.GetCode() == 12000;
 	}
 }

@@ -434,6 +434,50 @@ internal sealed partial class AppSettings
     }
 
     /// <summary>
+    /// Reads the four values stored at path, one a line in field order, the user encrypted. With
+    /// no file there the factory builds the settings.
+    /// </summary>
+    private static AppSettings Load(string path, Func<AppSettings> factory)
+    {
+        if (!File.Exists(path))
+        {
+            return factory();
+        }
+        string[] lines = File.ReadAllLines(path);
+        AppSettings settings = new AppSettings();
+        settings.linkUrl = lines.Length > 0 ? lines[0] : string.Empty;
+        settings.linkKey = lines.Length > 1 ? lines[1] : string.Empty;
+        settings.licenseUser = lines.Length > 2 && lines[2].Length > 0 ? Cipher.DecryptString(lines[2]) : string.Empty;
+        settings.accessToken = lines.Length > 3 ? lines[3] : string.Empty;
+        return settings;
+    }
+
+    /// <summary>
+    /// Loads the settings, lets configure change them and writes them back to path; with isLocked
+    /// the whole round runs under the shared mutex. A failure to read or write gives false.
+    /// </summary>
+    private static bool Load(string path, Func<AppSettings> factory, Action<AppSettings> configure, bool isLocked)
+    {
+        Func<bool> save = () =>
+        {
+            AppSettings settings = Load(path, factory);
+            configure(settings);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllLines(path, new[] { settings.linkUrl, settings.linkKey, settings.licenseUser.Length > 0 ? Cipher.EncryptString(settings.licenseUser) : string.Empty, settings.accessToken });
+            return true;
+        };
+        try
+        {
+            return isLocked ? RunLocked(save) : save();
+        }
+        catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+        {
+            AppUtilities.Log.Warn(ex, ex.Message);
+            return false;
+        }
+    }
+
+    /// <summary>
     /// Creates settings from the persisted application settings, treating
     /// missing values as empty strings and decrypting the user when present.
     /// </summary>

@@ -439,7 +439,7 @@ internal static partial class VisualStyles
             // change with the user's locale. The distance comes from the element itself instead of
             // from sample.Distance. The explicit cast throws InvalidCastException if a lane
             // reference does not also implement ILinkPosition.
-            builder.DrawLaneLabel(visual, numbered.Number.ToString(CultureInfo.InvariantCulture), item.Key, item.GetLineColor(), builder.GetCurrentContext().GetLegendEntry(item).LabelColor, sample.Position, sample.Link, ((ILinkPosition)lane).GetDistance(), lane.GetLaneNumber(), false);
+            builder.DrawLaneLabel(visual, numbered.Number.ToString(CultureInfo.InvariantCulture), item.Key, item.GetLineColor(), builder.GetCurrentContext().GetLegendEntry(item).LabelColor, sample.Position, sample.Link, ((ILinkPosition)lane).Position, lane.LaneID, false);
         }
     }
 
@@ -482,5 +482,62 @@ internal static partial class VisualStyles
         /// accessed, which happens the first time the static constructor reads Instance.
         /// </summary>
         public static readonly BuilderHolder Instance = new BuilderHolder();
+
+        // Each pen is the one its item's legend entry holds in the given settings.
+        internal Pen InputFlowPen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(InputFlowStyle).GetPen();
+        internal Pen InputFlowPathPen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(InputFlowStyle).GetPen();
+        internal Pen LinkPen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(LinkStyle).GetPen();
+        internal Pen VehicleTypePen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(VehicleTypeStyle).GetPen();
+        internal Pen ZonePen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(ZoneStyle).GetPen();
+        internal Pen SignalHeadPen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(SignalHeadStyle).GetPen();
+        internal Pen PhasePen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(PhaseStyle).GetPen();
+        internal Pen PriorityRulePen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(PriorityRuleStyle).GetPen();
+        internal Pen PriorityRuleConflictPen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(PriorityRuleStyle).GetPen();
+        internal Pen VehicleAttributeDecisionPen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(VehicleAttributeDecisionStyle).GetPen();
+        internal Pen SectionPen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(SectionStyle).GetPen();
+        internal Pen VehicleInputPen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(VehicleInputStyle).GetPen();
+        internal Pen ParkingLotPen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(ParkingLotStyle).GetPen();
+        internal Pen DetectorPen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(DetectorStyle).GetPen();
+        internal Pen NodePen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(NodeStyle).GetPen();
+        internal Pen RouteDecisionPen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(RouteStyle).GetPen();
+        internal Pen RouteSegmentPen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(RouteStyle).GetPen();
+        internal Pen TravelTimePen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(TravelTimeStyle).GetPen();
+        internal Pen TravelTimeSectionPen(DisplaySettings settings, ConflictDisplayType type) => settings.GetLegendEntry(TravelTimeStyle).GetPen();
+
+        // Labels show the element's number, in the invariant culture.
+        internal string InputFlowText(VehicleInput2 input) => input.ID.ToString(CultureInfo.InvariantCulture);
+        internal string LinkText(LinkConnector link) => link.Number.ToString(CultureInfo.InvariantCulture);
+        internal string VehicleInputText(VehicleInput input) => input.ID.ToString(CultureInfo.InvariantCulture);
+        internal string TravelTimeText(TravelTimeMeasurement measurement) => measurement.Number.ToString(CultureInfo.InvariantCulture);
+
+        internal void DrawSignalHeadLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample)
+        {
+            VISSIMSignalHead signalHead = drawable as VISSIMSignalHead;
+            if (signalHead != null)
+            {
+                builder.BuildSignalHeadLabel(item, visual, signalHead, sample.Position, sample.Link);
+            }
+        }
+
+        internal void DrawParkingLotLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.AddParkingLotLabel(item, visual, drawable as VISSIMParkingLot, sample);
+
+        internal void DrawDetectorLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.AddSignalLabel(item, visual, drawable as Detector, sample);
+
+        internal void BuildSignalHeads(VISSIMVisualBuilder builder) => builder.BuildSignalHeadDV();
+        internal void BuildPhases(VISSIMVisualBuilder builder) => builder.BuildStopSignDV();
+        internal void BuildPriorityRules(VISSIMVisualBuilder builder) => builder.BuildPriorityRuleDV();
+        internal void BuildVehicleAttributeDecisions(VISSIMVisualBuilder builder) => builder.BuildVehicleAttributeDecisionDV();
+        internal void BuildSections(VISSIMVisualBuilder builder) => builder.BuildSectionPolygonDV();
+        internal void BuildConnectors(VISSIMVisualBuilder builder) => builder.BuildConflictAreaDV();
+        internal void BuildVehicleInputs(VISSIMVisualBuilder builder) => builder.BuildInputDV();
+        internal void BuildParkingLots(VISSIMVisualBuilder builder) => builder.BuildParkingLotDV();
+        internal void BuildDetectors(VISSIMVisualBuilder builder) => builder.BuildDetectorDV();
+        internal void BuildNodes(VISSIMVisualBuilder builder) => builder.BuildNodePolygonDV();
+        internal void BuildRoutes(VISSIMVisualBuilder builder) => builder.BuildRoutingMarkerDV();
+        internal void BuildLanes(VISSIMVisualBuilder builder) => builder.BuildPavementMarkingDV();
+
+        internal IEnumerable<ChartRenderOptions> GetOptions(LegendItem item) => item.GetModels();
+
+        internal ChartData GetChartData(ChartRenderOptions options) => options.chartData;
     }
 }

@@ -25,6 +25,68 @@ internal sealed partial class VehicleDecisionEditor : ValidatedDialogBase<Networ
     private readonly RadioButton seedRadio;
     private readonly TextBlock previewText;
     private readonly List<VHelper.ComboOption> attributeOptions;
+
+    /// <summary>
+    /// Fills the boxes from source; the attribute choices are the target attributes the network's
+    /// decisions already use, and the attribute box also takes a typed name.
+    /// </summary>
+    internal VehicleDecisionEditor(VISSIMNetwork network, NetworkEditor.VehicleAttributeData source, Func<NetworkEditor.VehicleAttributeData, string> validate) : base("Vehicle Attribute Decision", 520.0, 560.0, 460.0, 480.0, network, validate)
+    {
+        original = source ?? throw new ArgumentNullException(nameof(source));
+        SetLabelColumnWidth(120.0);
+        SetSectionSpacing(12.0);
+        numberBox = CreateRightAlignedTextBox(source.id.ToString(System.Globalization.CultureInfo.CurrentCulture));
+        nameBox = CreateTextBox(source.name);
+        valueMinBox = CreateRightAlignedTextBox(source.length.ToString(System.Globalization.CultureInfo.CurrentCulture));
+        valueMaxBox = CreateRightAlignedTextBox(source.maxValue.ToString(System.Globalization.CultureInfo.CurrentCulture));
+        noteBox = CreateTextBox(source.value);
+        distributionBox = CreateTextBox(source.note);
+        seedBox = CreateRightAlignedTextBox(source.referenceId.ToString(System.Globalization.CultureInfo.CurrentCulture));
+        attributeOptions = (network?.VehicleAttributeDecisions?.Values ?? Enumerable.Empty<VISSIMVehicleAttributeDecision>())
+            .Select(decision => decision.TargetAttribute).Where(name => !string.IsNullOrEmpty(name)).Distinct(StringComparer.OrdinalIgnoreCase)
+            .Select(name => CreateOption(name, null)).ToList();
+        usageCombo = new ComboBox { ItemsSource = attributeOptions, IsEditable = true, Text = source.attribute };
+        activeCheck = new CheckBox { Content = "All vehicle types", IsChecked = source.allVehicleTypes };
+        laneList = CreateLaneListBox(network, source.vehicleClasses, 120.0);
+        distributionRadio = new RadioButton { Content = "Distribution", IsChecked = !source.isActive };
+        seedRadio = new RadioButton { Content = "Seed", IsChecked = source.isActive };
+        previewText = new TextBlock { TextWrapping = System.Windows.TextWrapping.Wrap };
+        usageCombo.SelectionChanged += (sender, e) => RefreshPreview();
+        usageCombo.AddHandler(System.Windows.Controls.Primitives.TextBoxBase.TextChangedEvent, new TextChangedEventHandler((sender, e) => RefreshPreview()));
+        distributionRadio.Checked += (sender, e) => SyncModeInputs();
+        seedRadio.Checked += (sender, e) => SyncModeInputs();
+        StackPanel panel = new StackPanel();
+        panel.Children.Add(CreateSection("Decision", new System.Windows.FrameworkElement[]
+        {
+            CreateLabeledRow("No.", numberBox),
+            CreateLabeledRow("Name", nameBox),
+            CreateLabeledRow("From", valueMinBox),
+            CreateLabeledRow("To", valueMaxBox)
+        }));
+        panel.Children.Add(CreateSection("Attribute", new System.Windows.FrameworkElement[]
+        {
+            CreateLabeledRow("Attribute", usageCombo),
+            previewText,
+            CreateLabeledRow("Value", noteBox),
+            CreateLabeledRow(string.Empty, distributionRadio),
+            CreateLabeledRow("Distribution", distributionBox),
+            CreateLabeledRow(string.Empty, seedRadio),
+            CreateLabeledRow("Seed", seedBox)
+        }));
+        panel.Children.Add(CreateSection("Vehicle classes", new System.Windows.FrameworkElement[] { activeCheck, laneList }));
+        SyncModeInputs();
+        RefreshPreview();
+        BuildDialogContent(panel, null, null, 8.0);
+        AttachFocusOnLoad(() => numberBox);
+    }
+
+    /// <summary>
+    /// The attribute name as shown in the box, trimmed; empty when nothing is chosen or typed.
+    /// </summary>
+    private string atwf()
+    {
+        return (usageCombo.SelectedItem is VHelper.ComboOption option ? OptionValue(option) : usageCombo.Text ?? string.Empty).Trim();
+    }
     private static VHelper.ComboOption CreateOption(string value, string label)
     {
         // Display is the value alone when label is null or empty; otherwise it is value, a
@@ -95,18 +157,18 @@ internal sealed partial class VehicleDecisionEditor : ValidatedDialogBase<Networ
         // Fields are written onto CloneVehicleAttributes' result rather than onto original, so
         // fields not set here keep whatever that result holds.
         NetworkEditor.VehicleAttributeData result = original.CloneVehicleAttributes();
-        result.ipy = number;
-        result.ipz = nameBox.Text.Trim();
-        result.iqd = valueMin;
-        result.iqe = valueMax;
-        result.iqf = activeCheck.IsChecked == true;
+        result.id = number;
+        result.name = nameBox.Text.Trim();
+        result.length = valueMin;
+        result.maxValue = valueMax;
+        result.allVehicleTypes = activeCheck.IsChecked == true;
         // Only the lanes checked in laneList are stored.
-        result.iqg = ValidatedDialogBase<NetworkEditor.VehicleAttributeData>.GetCheckedLanes(laneList);
-        result.iqh = atwf();
-        result.iqi = noteBox.Text.Trim();
-        result.iqj = useSeed;
-        result.iqk = seed;
-        result.iql = distributionBox.Text.Trim();
+        result.vehicleClasses = ValidatedDialogBase<NetworkEditor.VehicleAttributeData>.GetCheckedLanes(laneList);
+        result.attribute = atwf();
+        result.value = noteBox.Text.Trim();
+        result.isActive = useSeed;
+        result.referenceId = seed;
+        result.note = distributionBox.Text.Trim();
         return result;
     }
 }
@@ -296,5 +358,13 @@ public sealed partial class DataUsageRecord : UsageRowBase
     private sealed partial class BuildContext
     {
         public IDictionary<int, DetectorGroup> detectors;
+
+        /// <summary>
+        /// Numbers the entries from 1 in their order and labels each by its detector group.
+        /// </summary>
+        public VehicleShare adam(ShareItem item, int index)
+        {
+            return VehicleShare.CreateShare(index + 1, item, detectors);
+        }
     }
 }

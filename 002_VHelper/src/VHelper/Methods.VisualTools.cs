@@ -219,8 +219,8 @@ namespace VHelper
         private sealed class CommandHolder
         {
             public LegendItem Source;
-            internal bool Evaluate(VISSIMVisualBuilder a) => a.GetCurrentContext().xgg(Source).aqkx();
-            internal void Execute(VISSIMVisualBuilder a) => Source.aryq().Invoke(a);
+            internal bool Evaluate(VISSIMVisualBuilder a) => a.GetCurrentContext().GetLegendEntry(Source).IsVisible();
+            internal void Execute(VISSIMVisualBuilder a) => Source.GetSeriesFeatureBuilder().Invoke(a);
         }
 
         /// <summary>
@@ -373,6 +373,18 @@ namespace VHelper
             public static Func<IGrouping<long,RunSummary>,long> SimRunGroupKeySelector;
             public static Func<IGrouping<long,RunSummary>,List<RunSummary>> SimRunGroupToList;
             public static Func<RunSummary,string> SimRunNameSelector;
+
+            /// <summary>
+            /// Within one node, link and time group the entry with the lowest to-link comes first.
+            /// </summary>
+            internal long avod(QueueCounterRecord a) => a.ToLink;
+
+            /// <summary>
+            /// The interval of an entry is its simulation run; its value is the maximum queue length.
+            /// </summary>
+            internal string avog(QueueCounterRecord a) => a.SimRun;
+
+            internal double avoh(QueueCounterRecord a) => a.QueueLengthMax;
             public static Func<RunSummary,double> SimRunValueSelector;
             public static Func<ItemFilterState,bool> IsLaneContainerValid;
             public static Func<Segment,string> LaneNameSelector;
