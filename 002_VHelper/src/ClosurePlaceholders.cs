@@ -8,5 +8,4 @@ public class TimedEntry { }
 public class PathItem { }
 public class Model2D3DDistribution { }
 internal class BuildContext { }
-internal class VisualSource { }
 internal class FilterState { }
