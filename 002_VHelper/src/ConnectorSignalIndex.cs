@@ -8,6 +8,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows;
 
@@ -59,7 +60,7 @@ internal sealed partial class ConnectorSignalIndex
         // Findings added through this list also show up in the network's own list when no list was
         // passed.
         this.findings = findings ?? network.GradeSeparatedFindings;
-        this.linkPoints = linkPoints ?? network.LinkPointsById;
+        this.linkPoints = linkPoints ?? network.PolylinesById;
         // Passes this.linkPoints after the fallback, so the resolver and this index read the same
         // map.
         resolver = new ConflictCrossingResolver(network, file, context, this.linkPoints, resolverOption);
@@ -69,12 +70,30 @@ internal sealed partial class ConnectorSignalIndex
         // keys are unique, so ToDictionary cannot throw on duplicates.
         headsByLink = network.SignalControllers.Values
             .SelectMany(controller => controller.SignalGroups.Values)
-            .SelectMany(group => group.SignalHeads.Values)
-            .GroupBy(head => head.LinkID)
+            .SelectMany(group => group.SignalHeads)
+            .GroupBy(head => head.LinkConnectorID)
             .ToDictionary(grouping => grouping.Key, grouping => grouping.ToList());
-        // Keyed by FromLinkID only, so one link's entry lists every connector that leaves it.
+        // Keyed by the source link (StartTick) only, so one link's entry lists every connector that leaves it.
         connectorsByLink = network.Connectors.Values
-            .GroupBy(connector => connector.FromLinkID)
+            .GroupBy(connector => connector.StartTick())
             .ToDictionary(grouping => grouping.Key, grouping => grouping.ToList());
+    }
+
+    /// <summary>
+    /// The default phase-map factory: reads the first of the controller's supply files that exists
+    /// (a relative path is taken from the directory given as context) as a controller configuration
+    /// in JSON. A missing file or bad content throws.
+    /// </summary>
+    private OverlapPhaseMap CreateOverlapPhaseMap(VISSIMSignalController controller)
+    {
+        string path = new[] { controller.SupplyFile1, controller.SupplyFile2 }
+            .Where(file => !string.IsNullOrEmpty(file))
+            .Select(file => Path.IsPathRooted(file) || string.IsNullOrEmpty(context) ? file : Path.Combine(context, file))
+            .FirstOrDefault(File.Exists);
+        if (path == null)
+        {
+            throw new FileNotFoundException(controller.SupplyFile1);
+        }
+        return OverlapPhaseMap.FromJson(File.ReadAllText(path));
     }
 }

@@ -32,7 +32,7 @@ public sealed class Intersection : INumberedItem
     public bool IsSignalIntersection { get; set; }
 
     /// <summary>
-    /// Filters the records by LaneNumber through GetLinksFrom and counts the distinct FromLink
+    /// Filters the records by StartTime through GetLinksFrom and counts the distinct FromLink
     /// values among them, so two records sharing a FromLink count once; a lane with no records
     /// gives 0.
     /// </summary>
@@ -61,7 +61,7 @@ public sealed class Intersection : INumberedItem
     public double GetDelayForApproach(int a)
     {
         foreach (QueueCounterRecord record in (from item in this.GetLinks().Values
-                                               where item.LaneNumber == a
+                                               where item.StartTime == a
                                                select item))
         {
             bool flag = record.FromLink == 0L;
@@ -183,7 +183,7 @@ public sealed class Intersection : INumberedItem
     {
         IReadOnlyDictionary<string, QueueCounterRecord> result;
         IReadOnlyDictionary<string, QueueCounterRecord> nwn;
-        if ((nwn = this.GetNetwork()?.GetNodes().nwn(this.ID)) != null)
+        if ((nwn = this.GetNetwork()?.GetNodes().GetTurnsForNode(this.ID)) != null)
             result = nwn;
         else
             result = Intersection.EmptyLinks;
@@ -323,25 +323,25 @@ public sealed class Intersection : INumberedItem
     }
 
     /// <summary>
-    /// Lazily filters the current GetLinks values by LaneNumber; the query runs again on each
+    /// Lazily filters the current GetLinks values by StartTime; the query runs again on each
     /// enumeration, so it reflects whatever network is attached at that time.
     /// </summary>
     public IEnumerable<QueueCounterRecord> GetLinksFrom(int a)
     {
         IEnumerable<QueueCounterRecord> result = from item in this.GetLinks().Values
-                                                 where item.LaneNumber == a
+                                                 where item.StartTime == a
                                                  select item;
         return result;
     }
 
     /// <summary>
-    /// Filters on the same LaneNumber condition as GetLinksFrom, so both return the same records
+    /// Filters on the same StartTime condition as GetLinksFrom, so both return the same records
     /// for the same argument.
     /// </summary>
     public IEnumerable<QueueCounterRecord> GetLinksTo(int a)
     {
         IEnumerable<QueueCounterRecord> result = from item in this.GetLinks().Values
-                                                 where item.LaneNumber == a
+                                                 where item.StartTime == a
                                                  select item;
         return result;
     }
@@ -690,7 +690,7 @@ public sealed class Intersection : INumberedItem
             }
         }
         // OrderBy is stable, so records with equal Value keep the order of the input links.
-        IOrderedEnumerable<LinkRecord4> source = list.OrderBy((LinkRecord4 entry) => entry.Value);
+        IOrderedEnumerable<LinkRecord4> source = list.OrderBy((LinkRecord4 entry) => entry.GetOffset());
         LinkRecord4 result = source.FirstOrDefault<LinkRecord4>();
         return result;
     }

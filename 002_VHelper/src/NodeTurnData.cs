@@ -139,12 +139,12 @@ public sealed class NodeTurnData
     public double FindNodeDelay(int timeInterval)
     {
         var results = GetEvalResults().Values
-            .Where(x => x.Node == NodeId && x.TimeInterval == timeInterval);
+            .Where(x => x.NodeID == NodeId && x.StartTime == timeInterval);
 
         foreach (var result in results)
         {
             if (result.FromLink == 0)
-                return result.Delay;
+                return result.Delay.GetValueOrDefault();
         }
 
         return 0d;
@@ -254,7 +254,8 @@ public sealed class NodeTurnData
 
     public Bounds ComputeBounds()
     {
-        Bounds bounds = GetPoints().hwd();
+        FitMetrics extent = RoadGeometry.ComputeBounds(GetPoints());
+        Bounds bounds = new Bounds { MinX = extent.GetBias(), MinY = extent.GetMeanAbsoluteError(), MaxX = extent.GetRootMeanSquaredError(), MaxY = extent.GetCorrelation() };
         return bounds;
     }
 
@@ -263,9 +264,9 @@ public sealed class NodeTurnData
         envelope = new Envelope(ComputeBounds().MinX, ComputeBounds().MinY, ComputeBounds().MaxX, ComputeBounds().MaxY);
     }
 
-    public List<Point> GetLinkPoints(LinkConnector link)
+    public List<Point> GetLinkPoints(LinkModel link)
     {
-        var list = GetPoints().hwd(link.uoi(), true);
+        var list = RoadGeometry.ComputeMiteredOffsetPoints(GetPoints(), link.GetPolyline(), true);
 
         return list;
     }
@@ -280,10 +281,10 @@ public sealed class NodeTurnData
         pointsByLink = value;
     }
 
-    public bool EndsAtNode(LinkConnector link)
+    public bool EndsAtNode(LinkModel link)
     {
-        var point = link.uoi().Last();
-        var endsIn = point.hwd(GetPoints());
+        var point = link.GetPolyline().Last();
+        var endsIn = RoadGeometry.IsPointInPolygon(point, GetPoints());
 
         if (endsIn)
             return true;
@@ -291,10 +292,10 @@ public sealed class NodeTurnData
         return false;
     }
 
-    public bool StartsAtNode(LinkConnector link)
+    public bool StartsAtNode(LinkModel link)
     {
-        var point = link.uoi()[0];
-        var endsIn = point.hwd(GetPoints());
+        var point = link.GetPolyline()[0];
+        var endsIn = RoadGeometry.IsPointInPolygon(point, GetPoints());
 
         if (endsIn)
             return true;
@@ -354,7 +355,7 @@ public sealed class NodeTurnData
 
                     GetDirectionLabels().Add(toDirection);
 
-                    GetVectors().Add(r.ToVector);
+                    GetVectors().Add(r.GetToOffset());
                 }
             }
         }
@@ -367,7 +368,7 @@ public sealed class NodeTurnData
     public IEnumerable<QueueCounterRecord> GetTurnsForNode(int timeInterval)
     {
         var result = GetEvalResults().Values
-            .Where(x => x.Node == NodeId && x.TimeInterval == timeInterval);
+            .Where(x => x.NodeID == NodeId && x.StartTime == timeInterval);
 
 
         return result;
@@ -376,7 +377,7 @@ public sealed class NodeTurnData
     public IEnumerable<QueueCounterRecord> GetTurnsTo(int timeInterval)
     {
         var result = GetEvalResults().Values
-            .Where(x => x.Node == NodeId && x.FromLink == 0 && x.TimeInterval == timeInterval);
+            .Where(x => x.NodeID == NodeId && x.FromLink == 0 && x.StartTime == timeInterval);
 
 
         return result;
@@ -391,7 +392,7 @@ public sealed class NodeTurnData
             return new Vector(1, 1);
         }
 
-        return result.ToVector;
+        return result.GetToOffset();
     }
 
     public Dictionary<int, NodeTiming> GetNodesById()
@@ -719,10 +720,10 @@ public sealed class NodeTurnData
     {
         var results = GetTurnsForNode(timeInterval);
 
-        var arms_added = results.Where(x => x.ToDirectionLabel == $"{Direction.Add.GetStringValue()}").OrderByDescending(x => x.Volume);
-        var arms_through = results.Where(x => x.ToDirectionLabel == $"{Direction.Through.GetStringValue()}").OrderByDescending(x => x.Volume);
-        var arms_left = results.Where(x => x.ToDirectionLabel == $"{Direction.Left.GetStringValue()}").OrderByDescending(x => x.Volume);
-        var arms_right = results.Where(x => x.ToDirectionLabel == $"{Direction.Right.GetStringValue()}").OrderByDescending(x => x.Volume);
+        var arms_added = results.Where(x => x.FromDirectionLabel == $"{Direction.Add.GetStringValue()}").OrderByDescending(x => x.Volume);
+        var arms_through = results.Where(x => x.FromDirectionLabel == $"{Direction.Through.GetStringValue()}").OrderByDescending(x => x.Volume);
+        var arms_left = results.Where(x => x.FromDirectionLabel == $"{Direction.Left.GetStringValue()}").OrderByDescending(x => x.Volume);
+        var arms_right = results.Where(x => x.FromDirectionLabel == $"{Direction.Right.GetStringValue()}").OrderByDescending(x => x.Volume);
 
         SetSideVolumeOne(0);
 
@@ -1166,7 +1167,7 @@ public sealed class NodeTurnData
                                 if (!list.Contains(StringTable.Lookup(114315396)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315396);
-                                    result.ToVectorOrtho = new Vector(-1, 0);
+                                    result.SetToVector(new Vector(-1, 0));
                                 }
                             }
                             else
@@ -1175,13 +1176,13 @@ public sealed class NodeTurnData
                                 if (!list.Contains(StringTable.Lookup(114315396)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315396);
-                                    result.ToVectorOrtho = new Vector(-1, 0);
+                                    result.SetToVector(new Vector(-1, 0));
                                 }
                                 else
                                 if (!list.Contains(StringTable.Lookup(114315410)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315410);
-                                    result.ToVectorOrtho = new Vector(0, 1);
+                                    result.SetToVector(new Vector(0, 1));
                                 }
                             }
                             else
@@ -1190,12 +1191,12 @@ public sealed class NodeTurnData
                                 if (!list.Contains(StringTable.Lookup(114315410)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315410);
-                                    result.ToVectorOrtho = new Vector(0, 1);
+                                    result.SetToVector(new Vector(0, 1));
                                 }
                                 else if (!list.Contains(StringTable.Lookup(114319184)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114319184);
-                                    result.ToVectorOrtho = new Vector(1, 0);
+                                    result.SetToVector(new Vector(1, 0));
                                 }
                             }
 
@@ -1205,7 +1206,7 @@ public sealed class NodeTurnData
                                 if (!list.Contains(StringTable.Lookup(114319184)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114319184);
-                                    result.ToVectorOrtho = new Vector(1, 0);
+                                    result.SetToVector(new Vector(1, 0));
                                 }
                             }
                         }
@@ -1217,7 +1218,7 @@ public sealed class NodeTurnData
                                 if (!list.Contains(StringTable.Lookup(114315403)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315403);
-                                    result.ToVectorOrtho = new Vector(0, -1);
+                                    result.SetToVector(new Vector(0, -1));
                                 }
                             }
                             else
@@ -1226,13 +1227,13 @@ public sealed class NodeTurnData
                                 if (!list.Contains(StringTable.Lookup(114315403)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315403);
-                                    result.ToVectorOrtho = new Vector(0, -1);
+                                    result.SetToVector(new Vector(0, -1));
                                 }
                                 else
                                 if (!list.Contains(StringTable.Lookup(114315396)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315396);
-                                    result.ToVectorOrtho = new Vector(-1, 0);
+                                    result.SetToVector(new Vector(-1, 0));
                                 }
                             }
                             else
@@ -1241,13 +1242,13 @@ public sealed class NodeTurnData
                                 if (!list.Contains(StringTable.Lookup(114315396)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315396);
-                                    result.ToVectorOrtho = new Vector(-1, 0);
+                                    result.SetToVector(new Vector(-1, 0));
                                 }
                                 else
                                 if (!list.Contains(StringTable.Lookup(114315410)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315410);
-                                    result.ToVectorOrtho = new Vector(0, 1);
+                                    result.SetToVector(new Vector(0, 1));
                                 }
                             }
                             else
@@ -1256,7 +1257,7 @@ public sealed class NodeTurnData
                                 if (!list.Contains(StringTable.Lookup(114315410)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315410);
-                                    result.ToVectorOrtho = new Vector(0, 1);
+                                    result.SetToVector(new Vector(0, 1));
                                 }
                             }
                         }
@@ -1269,7 +1270,7 @@ public sealed class NodeTurnData
                                 if (!list.Contains(StringTable.Lookup(114319184)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114319184);
-                                    result.ToVectorOrtho = new Vector(1, 0);
+                                    result.SetToVector(new Vector(1, 0));
                                 }
                             }
                             else
@@ -1278,13 +1279,13 @@ public sealed class NodeTurnData
                                 if (!list.Contains(StringTable.Lookup(114319184)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114319184);
-                                    result.ToVectorOrtho = new Vector(1, 0);
+                                    result.SetToVector(new Vector(1, 0));
                                 }
                                 else
                                 if (!list.Contains(StringTable.Lookup(114315403)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315403);
-                                    result.ToVectorOrtho = new Vector(0, -1);
+                                    result.SetToVector(new Vector(0, -1));
                                 }
                             }
                             else
@@ -1293,12 +1294,12 @@ public sealed class NodeTurnData
                                 if (!list.Contains(StringTable.Lookup(114315403)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315403);
-                                    result.ToVectorOrtho = new Vector(0, -1);
+                                    result.SetToVector(new Vector(0, -1));
                                 }
                                 else if (!list.Contains(StringTable.Lookup(114315396)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315396);
-                                    result.ToVectorOrtho = new Vector(-1, 0);
+                                    result.SetToVector(new Vector(-1, 0));
                                 }
                             }
                             else
@@ -1307,7 +1308,7 @@ public sealed class NodeTurnData
                                 if (!list.Contains(StringTable.Lookup(114315396)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315396);
-                                    result.ToVectorOrtho = new Vector(-1, 0);
+                                    result.SetToVector(new Vector(-1, 0));
                                 }
                             }
                         }
@@ -1320,7 +1321,7 @@ public sealed class NodeTurnData
                                 if (!list.Contains(StringTable.Lookup(114315410)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315410);
-                                    result.ToVectorOrtho = new Vector(0, 1);
+                                    result.SetToVector(new Vector(0, 1));
                                 }
                             }
 
@@ -1330,13 +1331,13 @@ public sealed class NodeTurnData
                                 if (!list.Contains(StringTable.Lookup(114315410)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315410);
-                                    result.ToVectorOrtho = new Vector(0, 1);
+                                    result.SetToVector(new Vector(0, 1));
                                 }
                                 else
                                 if (!list.Contains(StringTable.Lookup(114319184)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114319184);
-                                    result.ToVectorOrtho = new Vector(1, 0);
+                                    result.SetToVector(new Vector(1, 0));
                                 }
                             }
                             else
@@ -1345,13 +1346,13 @@ public sealed class NodeTurnData
                                 if (!list.Contains(StringTable.Lookup(114319184)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114319184);
-                                    result.ToVectorOrtho = new Vector(1, 0);
+                                    result.SetToVector(new Vector(1, 0));
                                 }
                                 else
                                 if (!list.Contains(StringTable.Lookup(114315403)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315403);
-                                    result.ToVectorOrtho = new Vector(0, -1);
+                                    result.SetToVector(new Vector(0, -1));
                                 }
                             }
                             else
@@ -1360,7 +1361,7 @@ public sealed class NodeTurnData
                                 if (!list.Contains(StringTable.Lookup(114315403)))
                                 {
                                     result.ToDirectionLabel = StringTable.Lookup(114315403);
-                                    result.ToVectorOrtho = new Vector(0, -1);
+                                    result.SetToVector(new Vector(0, -1));
                                 }
                             }
                         }
@@ -1406,11 +1407,11 @@ public sealed class NodeTurnData
                                     var v = vehicleTypes.Substring(0, vehicleTypes.Length - 1);
 
                                     result.FromDirectionLabel = v;
-                                    result.FromVectorOrtho = v.uxo();
+                                    result.SetFromVector(v.GetDirectionVector());
 
-                                    result.ToVectorOrtho = vehicleTypes.hwf();
-                                    result.ToDirectionLabel = vehicleTypes.uxq();
-                                    result.TurnAngle = vehicleTypes.uxp();
+                                    result.SetToVector(vehicleTypes.GetNormalizedTurnCode().GetDirectionVector());
+                                    result.ToDirectionLabel = vehicleTypes.GetNormalizedTurnCode();
+                                    result.SetOffset(Vector.AngleBetween(result.GetFromVector(), result.GetToVector()));
                                 }
                             }
                         }
@@ -1593,11 +1594,11 @@ public sealed class NodeTurnData
         {
             r.IsDisabled = false;
 
-            r.FromVectorOrtho = r.FromVector.hwd(false);
-            r.FromDirectionLabel = r.FromVector.uxf(false);
+            r.SetFromVector(r.GetFromOffset().SnapDirection(false));
+            r.FromDirectionLabel = r.GetFromOffset().GetDirectionCode(false);
 
-            r.ToDirectionLabel = r.ToVector.uxf(false);
-            r.ToVectorOrtho = r.ToVector.hwd(false);
+            r.ToDirectionLabel = r.GetToOffset().GetDirectionCode(false);
+            r.SetToVector(r.GetToOffset().SnapDirection(false));
         }
     }
 
@@ -1605,12 +1606,12 @@ public sealed class NodeTurnData
     {
         var results = GetTurnsForNode(timeInterval);
 
-        var wn = oldLabel.hwd();
+        var wn = oldLabel.GetOppositeDirectionCode();
         string wn2 = string.Empty;
 
         if (!string.IsNullOrEmpty(newLabel))
         {
-            wn2 = newLabel.hwd();
+            wn2 = newLabel.GetOppositeDirectionCode();
         }
 
         foreach (var r in results)
@@ -1620,14 +1621,14 @@ public sealed class NodeTurnData
                 if (!string.IsNullOrEmpty(newLabel))
                 {
                     r.FromDirectionLabel = newLabel;
-                    r.FromVectorOrtho = newLabel.uxo();
+                    r.SetFromVector(newLabel.GetDirectionVector());
                 }
                 else
                 {
-                    r.FromVectorOrtho = r.FromVector.hwd(true);
-                    r.FromDirectionLabel = r.FromVectorOrtho.uxf(false);
+                    r.SetFromVector(r.GetFromOffset().SnapDirection(true));
+                    r.FromDirectionLabel = r.GetFromVector().GetDirectionCode(false);
 
-                    wn2 = r.FromDirectionLabel.hwd();
+                    wn2 = r.FromDirectionLabel.GetOppositeDirectionCode();
                 }
             }
         }
@@ -1639,7 +1640,7 @@ public sealed class NodeTurnData
                 if (!string.IsNullOrEmpty(wn2) && !GetLabelLinks().ContainsKey(wn2))
                 {
                     r.FromDirectionLabel = wn2;
-                    r.FromVectorOrtho = wn2.uxo();
+                    r.SetFromVector(wn2.GetDirectionVector());
                 }
             }
         }
@@ -1649,12 +1650,12 @@ public sealed class NodeTurnData
     {
         var results = GetTurnsForNode(timeInterval);
 
-        var wn = oldLabel.hwd();
+        var wn = oldLabel.GetOppositeDirectionCode();
         str wn2 = string.Empty;
 
         if (!string.IsNullOrEmpty(newLabel))
         {
-            wn2 = newLabel.hwd();
+            wn2 = newLabel.GetOppositeDirectionCode();
         }
 
         foreach (var r in results)
@@ -1664,14 +1665,14 @@ public sealed class NodeTurnData
                 if (!string.IsNullOrEmpty(newLabel))
                 {
                     r.ToDirectionLabel = newLabel;
-                    r.ToVectorOrtho = newLabel.uxo();
+                    r.SetToVector(newLabel.GetDirectionVector());
                 }
                 else
                 {
-                    r.ToVectorOrtho = r.ToVector.hwd(true);
-                    r.ToDirectionLabel = r.ToVectorOrtho.uxf(false);
+                    r.SetToVector(r.GetToOffset().SnapDirection(true));
+                    r.ToDirectionLabel = r.GetToVector().GetDirectionCode(false);
 
-                    wn2 = r.ToDirectionLabel.hwd();
+                    wn2 = r.ToDirectionLabel.GetOppositeDirectionCode();
                 }
             }
         }
@@ -1683,22 +1684,22 @@ public sealed class NodeTurnData
                 if (!string.IsNullOrEmpty(wn2) && !GetDirectionLabels().Contains(wn2))
                 {
                     r.ToDirectionLabel = wn2;
-                    r.ToVectorOrtho = wn2.uxo();
+                    r.SetToVector(wn2.GetDirectionVector());
                 }
             }
         }
     }
-    public Tuple<bool, double> FindIntersectionDistance(LinkConnector link)
+    public Tuple<bool, double> FindIntersectionDistance(LinkModel link)
     {
         List<double> list = new List<double>();
 
-        for (int i = 0; i < link.uoi().Count; i++)
+        for (int i = 0; i < link.GetPolyline().Count; i++)
         {
-            var pa2 = link.uoi()[i];
+            var pa2 = link.GetPolyline()[i];
 
-            if (pa2.hwd(GetPoints()))
+            if (RoadGeometry.IsPointInPolygon(pa2, GetPoints()))
             {
-                list.Add(link.usc(i));
+                list.Add(link.GetDistanceToSegment(i));
 
                 break;
             }
@@ -1706,14 +1707,14 @@ public sealed class NodeTurnData
 
         for (int i = 0; i < GetPoints().Count - 1; i++)
         {
-            for (int j = 0; j < link.uoi().Count - 1; j++)
+            for (int j = 0; j < link.GetPolyline().Count - 1; j++)
             {
-                var pa3 = GetPoints()[i].hwd(GetPoints()[i + 1], link.uoi()[j],
-                    link.uoi()[j + 1]);
+                var pa3 = RoadGeometry.IntersectSegments(GetPoints()[i], GetPoints()[i + 1], link.GetPolyline()[j],
+                    link.GetPolyline()[j + 1]);
 
                 if (pa3.HasValue)
                 {
-                    list.Add(link.gvt(j, pa3.Value));
+                    list.Add(link.GetDistanceAlong(j, pa3.Value));
 
                     break;
                 }
@@ -1730,11 +1731,11 @@ public sealed class NodeTurnData
         }
     }
 
-    public void CacheMinDistances(IEnumerable<LinkConnector> links)
+    public void CacheMinDistances(IEnumerable<LinkModel> links)
     {
         LinkCosts = new Dictionary<long, double>();
 
-        foreach (LinkConnector x in links)
+        foreach (LinkModel x in links)
         {
             Tuple<bool, double> tuple = FindIntersectionDistance(x);
             bool found = tuple.Item1;
@@ -1748,26 +1749,26 @@ public sealed class NodeTurnData
 
     public Dictionary<long, double> LinkCosts = new Dictionary<long, double>();
 
-    public PathNode FindNearestLink(IEnumerable<LinkConnector> links)
+    public PathNode FindNearestLink(IEnumerable<LinkModel> links)
     {
-        var pa = GetPoints().uxi();
+        var pa = RoadGeometry.GetCentroid(GetPoints());
 
         List<PathNode> list = new List<PathNode>();
 
-        foreach (LinkConnector x in links)
+        foreach (LinkModel x in links)
         {
             if (LinkCosts.ContainsKey(x.ID))
             {
-                var lk = x.urd(pa);
+                var lk = x.FindClosestSegment(pa);
                 var node = new PathNode() { LinkID = x.ID };
-                node.crr(lk.Item1);
-                node.crr(lk.Item2);
-                node.crr(lk.Item3);
+                node.SetLanes(lk.Item1);
+                node.SetPoint(lk.Item2);
+                node.SetLoS(lk.Item3);
                 list.Add(node);
             }
         }
 
-        var result = list.OrderBy(x => x.Distance).FirstOrDefault();
+        var result = list.OrderBy(x => x.GetLoS()).FirstOrDefault();
         return result;
     }
 }

@@ -3,8 +3,7 @@
  * AddCorridorRecords fills the shared record list and the per-corridor notes from a built corridor
  * plan. The upstream and downstream lookups, row builders and summaries only read that list, so
  * records must be added before anything queries them. Fixed text pieces all come from
- * RuntimeGuard.Lookup. MovementGroup separately holds a movement name with lists of phase and
- * detector numbers.
+ * RuntimeGuard.Lookup.
  */
 using System;
 using System.Collections.Generic;
@@ -135,24 +134,4 @@ internal sealed class CorridorBuilder3
     /// FormatCount(3, noun) adds it. Digits follow the current culture.
     /// </summary>
     private static string FormatCount(int a, string b) { return a.ToString(CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924540373) + b + (a == 1 ? string.Empty : RuntimeGuard.Lookup(1924535211)); }
-}
-
-/// <summary>
-/// The three lists are exposed by reference, so callers fill them directly.
-/// </summary>
-internal sealed class MovementGroup
-{
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private readonly string movement;
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private readonly List<int> protectedPhases = new List<int>();
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private readonly List<int> permittedPhases = new List<int>();
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private readonly List<int> detectors = new List<int>();
-    public MovementGroup(string a) { movement = a; }
-    public string Movement { get { return movement; } }
-    public List<int> Protected { get { return protectedPhases; } }
-    public List<int> Permitted { get { return permittedPhases; } }
-    public List<int> Detector { get { return detectors; } }
 }

@@ -170,14 +170,14 @@ namespace VHelper
                 Nodes.Remove(node.ID);
 
                 //We need to remove all its in-links and out-links also.
-                var deleted_out_areacode = GetInLinks(node.ID).Select(l => l.GetLinkID()).ToList();
+                var deleted_out_areacode = GetInLinks(node.ID).Select(l => l.SourceNodeID + "_" + l.TargetNodeID).ToList();
 
                 foreach (var key in deleted_out_areacode)
                 {
                     Links.Remove(key);
                 }
 
-                var deleted_in_areacode = GetOutLinks(node.ID).Select(l => l.GetLinkID()).ToList();
+                var deleted_in_areacode = GetOutLinks(node.ID).Select(l => l.SourceNodeID + "_" + l.TargetNodeID).ToList();
 
                 foreach (var key in deleted_in_areacode)
                 {
@@ -235,7 +235,7 @@ namespace VHelper
                 {
                     foreach (var key in node.TurnVolume)
                     {
-                        string[] tokens = key.Key.Split(["_"], StringSplitOptions.None);
+                        string[] tokens = key.Key.Split(["-"], StringSplitOptions.None);
 
                         int from = Convert.ToInt32(tokens[0]);
                         long mid = node.ID;
@@ -291,7 +291,7 @@ namespace VHelper
                             if (currnode.NodeType == (int)NodeTypeEnum.Split)
                             {
                                 //Handling routing for external links (entering into or exiting from ramps)
-                                var inlink = GetInLink(currnode.ID, link.TargetNodeID);
+                                var inlink = GetLink(link.TargetNodeID, currnode.ID);
                                 if (inlink != null && link.UFlow == 0)
                                 {
                                     link.UFlow = inlink.DFlow;
@@ -323,7 +323,7 @@ namespace VHelper
                             if (currnode.NodeType == (int)NodeTypeEnum.Split)
                             {
                                 //Handling routing for external links (entering into or exiting from ramps)
-                                var outLink = GetOutLink(currnode.ID, link.SourceNodeID);
+                                var outLink = GetLink(currnode.ID, link.SourceNodeID);
                                 if (outLink != null && link.DFlow == 0)
                                 {
                                     link.DFlow = outLink.UFlow;

@@ -335,7 +335,7 @@ namespace VHelper
                                                             // start 7, node 12 and end 8 give "7-12-8". Columns
                                                             // that produce the same key overwrite each other's
                                                             // values.
-                                                            string label = string.Format("{0}-{2}-{1}", periodStart, cur, periodEnd);
+                                                            string label = string.Format("{0}-{1}-{2}", periodStart, cur, periodEnd);
                                                             cn.TurnLabel[label] = tPhase3[i];
                                                             // Lane count comes from the angle row and shared
                                                             // lane from the clear-time row. A missing cell

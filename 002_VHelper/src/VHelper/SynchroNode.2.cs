@@ -88,6 +88,7 @@ namespace VHelper
 
 
         public Dictionary<int, SignalPhase> Phases { get; set;  } = new Dictionary<int, SignalPhase>();
+        public Dictionary<string, MovementGroup> MovementPhases { get; } = new Dictionary<string, MovementGroup>();
 
         public Point Point { get; set; }
 
@@ -212,6 +213,15 @@ namespace VHelper
             }
             SignalPhase phase = Phases[phaseNumber];
             return phase;
+        }
+
+        public MovementGroup GetBuildMovementPhases(string movement)
+        {
+            if (!MovementPhases.TryGetValue(movement, out var existing))
+            {
+                MovementPhases[movement] = existing = new MovementGroup(movement);
+            }
+            return existing;
         }
 
         // get phase in Phase dictionary
