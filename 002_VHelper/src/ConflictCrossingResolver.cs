@@ -48,7 +48,7 @@ internal sealed class ConflictCrossingResolver
         this.network = network;
         this.file = file ?? new VHelperFile();
         this.baseDirectory = baseDirectory;
-        this.crossingPoints = crossingPoints ?? network.aool;
+        this.crossingPoints = crossingPoints ?? network.PolylinesById;
         this.loadOption = loadOption;
     }
 
@@ -88,7 +88,7 @@ internal sealed class ConflictCrossingResolver
         }
 
         List<VHelper.ConflictCrossingOverride> overrides = this.file.GradeSeparatedCrossings;
-        if ((overrides != null) ? overrides.Any(u => u.ConflictCrossingID == conflict.ID) : false)
+        if ((overrides != null) ? overrides.Any(u => u.ConflictAreaID == conflict.ID) : false)
         {
             result = "87ba915e-12b9-4005-8a7a-b66ab78f3053";
             return true;
@@ -284,8 +284,8 @@ internal sealed class ConflictCrossingResolver
     /// <summary>
     /// Returns null when either link is missing or has fewer than two points. Otherwise returns a
     /// Base64 SHA-256 of text listing, per link, its ID, level, lane count, level height, planar
-    /// points, heights, aqsk and aqtc values. For a SegmentProfile it also lists ticks, distances,
-    /// aqte and aqtk, so any change to these gives a different hash.
+    /// points, heights and both lane-width lists. For a SegmentProfile it also lists ticks, distances,
+    /// the from and to lanes, so any change to these gives a different hash.
     /// </summary>
     internal static string ComputeConflictHash(VHelper.VISSIMNetwork network, LinkSettings settings)
     {
@@ -322,13 +322,13 @@ internal sealed class ConflictCrossingResolver
             {
                 builder.Append('|').Append(coordinate.GetZ().ToString("R", CultureInfo.InvariantCulture));
             }
-            foreach (float value in road.aqsk())
+            foreach (float value in road.GetLanewidths())
             {
                 builder.Append('|').Append(value.ToString("R", CultureInfo.InvariantCulture));
             }
 
             builder.Append("-1cc59474-034b-41e0-b8eb-53e51259de4f");
-            foreach (float value in road.aqtc())
+            foreach (float value in road.GetLanewidthsBL())
             {
                 builder.Append('|').Append(value.ToString("R", CultureInfo.InvariantCulture));
             }
@@ -336,7 +336,7 @@ internal sealed class ConflictCrossingResolver
             bool isProfile = profile != null;
             if (isProfile)
             {
-                builder.Append('|').Append(profile.StartTick()).Append('|').Append(profile.EndTick()).Append('|').Append(profile.StartDistance().ToString("R", CultureInfo.InvariantCulture)).Append('|').Append(profile.EndDistance().ToString("R", CultureInfo.InvariantCulture)).Append('|').Append(string.Join("1601b855-4903-4da5-96c8-6fbee9470b2c", profile.aqte())).Append('|').Append(string.Join("1601b855-4903-4da5-96c8-6fbee9470b2c", profile.aqtk()));
+                builder.Append('|').Append(profile.StartTick()).Append('|').Append(profile.EndTick()).Append('|').Append(profile.StartDistance().ToString("R", CultureInfo.InvariantCulture)).Append('|').Append(profile.EndDistance().ToString("R", CultureInfo.InvariantCulture)).Append('|').Append(string.Join("1601b855-4903-4da5-96c8-6fbee9470b2c", profile.GetFromLanes())).Append('|').Append(string.Join("1601b855-4903-4da5-96c8-6fbee9470b2c", profile.GetToLanes()));
             }
             index++;
         }

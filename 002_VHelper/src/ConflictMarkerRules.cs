@@ -46,16 +46,16 @@ internal static class ConflictMarkerRules
             (command, network, item) => command.RemoveEntry(source(network), item.Number));
         provider.SetExistenceTest((network, id) => source(network).ContainsKey(id));
         // Returns null rather than throwing for an unknown number.
-        provider.SetLookup((network, id) => source(network).TryGetValue(id, out var value) ? value : null);
+        provider.SetItemFinder((network, id) => source(network).TryGetValue(id, out var value) ? value : null);
         return provider;
     }
 
     /// <summary>
-    /// Returns the first rule whose Contains accepts the object, or null when none does.
+    /// Returns the first rule that accepts the object, or null when none does.
     /// </summary>
     public static RuleBase FindByIdentity(INumberedItem networkObject)
     {
-        return SignalControls.FirstOrDefault(type => type.Contains(networkObject));
+        return SignalControls.FirstOrDefault(type => type.Accepts(networkObject));
     }
 
     /// <summary>
@@ -65,7 +65,7 @@ internal static class ConflictMarkerRules
     private static IList<VISSIMSignalHead> FindSignalHeadGroup(VISSIMNetwork network, VISSIMSignalHead signalHead)
     {
         return network.SignalControllers.Values
-            .SelectMany(controller => controller.SignalGroups)
+            .SelectMany(controller => controller.SignalGroups.Values)
             .Select(group => group.SignalHeads)
             .FirstOrDefault(heads => heads.Contains(signalHead)) ?? network.UngroupedSignalHeads;
     }

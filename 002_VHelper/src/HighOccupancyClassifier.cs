@@ -63,7 +63,7 @@ public static partial class HighOccupancyClassifier
 	private static List<VISSIMVehicleType> GetVehicleTypes(VISSIMNetwork n, SignalSettings v)
 	{
 		HighOccupancyClassifier.TypeIdFilter filter = new HighOccupancyClassifier.TypeIdFilter();
-		bool flag = ((n != null) ? n.VehicleTypes : null) == null || ((v != null) ? v.AllowedIds() : null) == null;
+		bool flag = ((n != null) ? n.VehicleTypes : null) == null || ((v != null) ? v.AllowedIds : null) == null;
 		List<VISSIMVehicleType> result;
 		if (flag)
 		{
@@ -73,7 +73,7 @@ public static partial class HighOccupancyClassifier
 		{
 			// AllowedTypeIds is filled before the Where query is enumerated, and the HashSet drops
 			// duplicate IDs.
-			filter.AllowedTypeIds = new HashSet<int>(v.AllowedIds());
+			filter.AllowedTypeIds = new HashSet<int>(v.AllowedIds);
 			// GroupBy keys each type with atiw and the Select keeps one element per group through
 			// zwp, so types that share a key appear only once in the list.
 			result = n.VehicleTypes
@@ -101,10 +101,19 @@ public static partial class HighOccupancyClassifier
 		public static Func<IGrouping<int, VISSIMVehicleType>, VISSIMVehicleType> GroupSelector;
 
 		public static readonly HighOccupancyClassifier.ClassifierCache Instance = new HighOccupancyClassifier.ClassifierCache();
+
+		// A type counts when it carries an occupancy distribution.
+		internal bool zwp(VISSIMVehicleType vt) => vt.OccupancyDistributionID.HasValue;
+
+		internal int atiw(VISSIMVehicleType vt) => vt.ID;
+
+		internal VISSIMVehicleType zwp(IGrouping<int, VISSIMVehicleType> group) => group.First();
 	}
 
 	private sealed partial class TypeIdFilter
 	{
 		public HashSet<int> AllowedTypeIds;
+
+		internal bool zwr(VISSIMVehicleType vt) => AllowedTypeIds.Contains(vt.ID);
 	}
 }

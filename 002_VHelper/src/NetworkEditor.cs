@@ -83,6 +83,11 @@ internal sealed partial class NetworkEditor
         this.GetEventLog().AddChangedHandler(new EventHandler(this.OnNetworkChanged));
     }
 
+    internal VISSIMNetwork GetNetwork()
+    {
+        return this.network;
+    }
+
     /// <summary>
     /// Three rows, each holding two looked-up strings, and code that reads this table can index a
     /// row and then its first or second column.

@@ -179,12 +179,12 @@ internal sealed class NetworkElementProvider<T> : RuleBase where T : class, INum
         {
             name = name,
             state = state,
-            id = position.GetId(),
-            valueGetter = () => position.GetScalar(),
-            valueSetter = value => position.SetScalar(value),
-            targetGetter = alternate == null ? null : new Func<double>(() => alternate.GetAlternateScalar()),
-            targetSetter = alternate == null ? null : new Action<double>(value => alternate.SetAlternateScalar(value)),
-            idSetter = linkId => position.SetId(linkId)
+            id = position.LinkID,
+            valueGetter = () => position.Position,
+            valueSetter = value => position.Position = value,
+            targetGetter = alternate == null ? null : new Func<double>(() => alternate.Length),
+            targetSetter = alternate == null ? null : new Action<double>(value => alternate.Length = value),
+            idSetter = linkId => position.LinkID = linkId
         };
     }
 
@@ -196,10 +196,10 @@ internal sealed class NetworkElementProvider<T> : RuleBase where T : class, INum
     {
         return new CallbackHolder2
         {
-            Key = ((ILinkPosition)lane).GetId(),
-            Weight = ((ILinkPosition)lane).GetScalar(),
-            Getter = () => lane.GetPhase(),
-            Setter = value => lane.SetPhase(value)
+            Key = ((ILinkPosition)lane).LinkID,
+            Weight = ((ILinkPosition)lane).Position,
+            Getter = () => lane.LaneID,
+            Setter = value => lane.LaneID = value
         };
     }
 }

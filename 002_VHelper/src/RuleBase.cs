@@ -66,7 +66,7 @@ internal abstract class RuleBase
     public long SumLinkIds(VISSIMNetwork network)
     {
         var ids = GetLinkIds(network);
-        var tracker = network.GetEditTracker().zpo(this);
+        var tracker = network.GetEditTracker().GetNodeCache(this);
 
         var result = RoutingIdHelper.NextIdAfterMax(ids, tracker);
         return result;
@@ -76,7 +76,7 @@ internal abstract class RuleBase
                                  long fromLink,
                                  ICollection<long> visited)
     {
-        var tracker = network.GetEditTracker().zpo(this);
+        var tracker = network.GetEditTracker().GetNodeCache(this);
 
         // The predicate rebuilds the id list for every candidate it checks, so each test sees the
         // items as they are at that moment.
@@ -91,8 +91,8 @@ internal abstract class RuleBase
                                    long id)
     {
         // Answers from the tracker that zpo returns for this rule, without consulting GetItems.
-        var tracker = network.GetEditTracker().zpo(this);
-        var result = tracker.vnk(id);
+        var tracker = network.GetEditTracker().GetNodeCache(this);
+        var result = tracker.Contains(id);
         return result;
     }
 

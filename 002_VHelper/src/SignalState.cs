@@ -122,4 +122,9 @@ internal sealed partial class SignalState
 
         return text;
     }
+
+    private static string FormatDefault(int value)
+    {
+        return value.ToString(CultureInfo.CurrentCulture);
+    }
 }

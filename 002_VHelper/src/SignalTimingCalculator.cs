@@ -78,7 +78,7 @@ public sealed class SignalTimingCalculator : ResettableBase
         }
 
         ScaleFactor = 0;
-        Pattern = new PatternSettings();
+        Pattern = new VHelper.LegacyRbc.PatternSettings();
     }
 
     #endregion Constructors
@@ -165,7 +165,7 @@ public sealed class SignalTimingCalculator : ResettableBase
     /// <summary>
     /// The pattern settings.
     /// </summary>
-    public PatternSettings Pattern { get; internal set; }
+    public VHelper.LegacyRbc.PatternSettings Pattern { get; internal set; }
 
     /// <summary>
     /// The pattern number.
@@ -307,7 +307,7 @@ public sealed class SignalTimingCalculator : ResettableBase
         // Starts from Closes plus Volumes of phase p and raises it to any larger value from the
         // other rings. Example: 20 + 4 = 24 with ring values [30, 18]; skipping ring 0 gives 24,
         // and skipping ring 1 gives 30.
-        double MaxEndVal                              = timingModel.Closes[p] + timingModel.Volumes[p];
+        double MaxEndVal                              = timingModel.Closes()[p] + timingModel.Volumes()[p];
         for (int i = 0; i < MaxYellowEndPhase.Count; i++)
         {
             if (i != ring)
@@ -460,9 +460,9 @@ public sealed class SignalTimingCalculator : ResettableBase
             for (int j = start; j <= barrier; j++)
             {
                 // Only positive cells are phase numbers; zero and negative cells are skipped.
-                if (signalPlan.Cells[row, j] > 0)
+                if (signalPlan.GetCells()[row, j] > 0)
                 {
-                    group.Add(signalPlan.Cells[row, j]);
+                    group.Add(signalPlan.GetCells()[row, j]);
                 }
             }
             groups.Add(group);
