@@ -102,8 +102,9 @@ public static partial class HighOccupancyClassifier
 
 		public static readonly HighOccupancyClassifier.ClassifierCache Instance = new HighOccupancyClassifier.ClassifierCache();
 
-		// A type counts when it carries an occupancy distribution.
-		internal bool zwp(VISSIMVehicleType vt) => vt.OccupancyDistributionID.HasValue;
+		// A type counts when its category is the truck (HGV) category, compared as CorridorOdmeApplier
+		// finds the truck type.
+		internal bool zwp(VISSIMVehicleType vt) => string.Equals(vt?.Category?.Trim(), RuntimeGuard.Lookup(1924639874), StringComparison.OrdinalIgnoreCase);
 
 		internal int atiw(VISSIMVehicleType vt) => vt.ID;
 
