@@ -433,9 +433,9 @@ namespace VHelper
 
         /// <summary>
         /// Each cell of tokens from index 2 is paired with the label in the same column of
-        /// directionLine, which is split on ','. The method returns without changes when the row
-        /// has fewer than two cells, no label row exists, cell 1 is not an integer, or the node is
-        /// not in the network.
+        /// directionLine, which is split on the same separator as the rows. The method returns
+        /// without changes when the row has fewer than two cells, no label row exists, cell 1 is not
+        /// an integer, or the node is not in the network.
         /// </summary>
         internal static void ReadMovementPhases(SynchroNetwork network, string[] tokens, string directionLine)
         {
@@ -444,7 +444,7 @@ namespace VHelper
                 return;
             }
 
-            string[] labels = directionLine.Split(',');
+            string[] labels = directionLine.Split(new[] { VissimLikeSUMO_utils.NNO_SEPARATOR }, StringSplitOptions.None);
             SynchroNode node = network.Nodes[nodeId];
             // Stops at the end of the shorter of the two rows.
             for (int index = 2; index < tokens.Length && index < labels.Length; index++)
