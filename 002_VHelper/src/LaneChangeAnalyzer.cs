@@ -136,7 +136,7 @@ internal sealed partial class LaneChangeAnalyzer
     {
         this.network = network;
         criticalDistance = (settings ?? CheckSettingsSnapshot.FromHelperFile(network.ProjectSettings)).SpeedConCriticalDistance;
-        busLineLinks = new HashSet<long>(network.BusLineDictionary.Values.Select((VehicleRoute route) => route.LinkID));
+        busLineLinks = new HashSet<long>(network.BusLineDictionary.Values.Select((VehicleRoute route) => route.StartLinkID));
         connectorsByToLink = network.Connectors.Values.GroupBy((SegmentProfile connector) => connector.EndTick()).ToDictionary((IGrouping<long, SegmentProfile> group) => group.Key, (IGrouping<long, SegmentProfile> group) => group.ToList());
         connectorsByFromLink = network.Connectors.Values.GroupBy((SegmentProfile connector) => connector.StartTick()).ToDictionary((IGrouping<long, SegmentProfile> group) => group.Key, (IGrouping<long, SegmentProfile> group) => group.ToList());
         distributionsByDecision = new Dictionary<long, Dictionary<int, int>>();
@@ -150,7 +150,7 @@ internal sealed partial class LaneChangeAnalyzer
             {
                 if (network.VehicleClasses.TryGetValue(item.Key, out var vehicleClass))
                 {
-                    foreach (int typeId in vehicleClass.AllowedIds())
+                    foreach (int typeId in vehicleClass.AllowedIds)
                     {
                         distributions[typeId] = item.Value;
                     }
@@ -335,6 +335,14 @@ internal sealed partial class LaneChangeAnalyzer
     }
 
     /// <summary>
+    /// The issues BuildIssues creates, known by their item text.
+    /// </summary>
+    private static bool IsAnalyzerIssue(ReviewIssue issue)
+    {
+        return issue.Item == "Simulation Duration" || issue.Item == "Infeasible Speed Decisions" || issue.Item == "Input Vehicle Compositions";
+    }
+
+    /// <summary>
     /// Clears the records from the previous run first, because CheckConnectors only adds to them
     /// across all slices.
     /// </summary>
@@ -387,7 +395,7 @@ internal sealed partial class LaneChangeAnalyzer
     /// </summary>
     private void CheckCompositionSplits(int start, int end, VISSIMDiagnosticIssues issues)
     {
-        foreach (IGrouping<LinkInputPair<long, long>, VehicleInput> group in network.VehicleInputs.Values.GroupBy((VehicleInput input) => new LinkInputPair<long, long>(input.InputID, input.LinkID)))
+        foreach (var group in network.VehicleInputs.Values.GroupBy((VehicleInput input) => new { InputID = input.ID, input.LinkID }))
         {
             VehicleInput[] inputs = group.OrderBy((VehicleInput input) => input.StartTime).ToArray();
             for (int i = 1; i < inputs.Length; i++)
@@ -459,7 +467,7 @@ internal sealed partial class LaneChangeAnalyzer
     public void RunLaneSpeedAnalysis(int start, int end)
     {
         // The computation runs through ThreadRunner.RunOnSta, which takes the work as a delegate.
-        ThreadRunner.RunOnSta(() => ComputeLaneSpeeds(start, end));
+        ThreadRunner.RunOnSta<object>(() => { ComputeLaneSpeeds(start, end); return null; });
     }
 
     /// <summary>
@@ -760,7 +768,7 @@ internal sealed partial class LaneChangeAnalyzer
         {
             return false;
         }
-        return classIds.Any((int classId) => network.VehicleClasses.TryGetValue(classId, out var vehicleClass) && vehicleClass.AllowedIds().Contains(vehicleType));
+        return classIds.Any((int classId) => network.VehicleClasses.TryGetValue(classId, out var vehicleClass) && vehicleClass.AllowedIds.Contains(vehicleType));
     }
 
     /// <summary>
@@ -999,7 +1007,7 @@ internal sealed partial class LaneChangeAnalyzer
             return double.NaN;
         }
         int key = distributions.First();
-        return network.SpeedDistributions.ContainsKey(key) ? network.SpeedDistributions[key].GetMeanSpeed() : double.NaN;
+        return network.SpeedDistributions.ContainsKey(key) ? network.SpeedDistributions[key].AverageSpeed() : double.NaN;
     }
 
     /// <summary>

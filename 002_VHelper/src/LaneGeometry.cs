@@ -47,8 +47,8 @@ internal sealed class LaneGeometry
 
         // Repeated vertices add zero distance, so the total can be 0; TryCreate rejects that case.
         this._length = this._cumulativeDistance[this._cumulativeDistance.Length - 1];
-        this._laneCenterOffsets = LaneGeometry.CreateOffsetArrayAroundCenterline(link.GetLaneWidths());
-        this._reverseLaneOffsets = LaneGeometry.CreateOffsetArrayAroundCenterline(link.GetEndLaneWidths());
+        this._laneCenterOffsets = LaneGeometry.CreateOffsetArrayAroundCenterline(link.GetLanewidths());
+        this._reverseLaneOffsets = LaneGeometry.CreateOffsetArrayAroundCenterline(link.GetLanewidthsBL());
         this._forwardStopPoint = forwardStopPoint;
         this._reverseStopPoint = reverseStopPoint;
         this._forwardExteriorVector = forwardExteriorVector;
@@ -87,10 +87,10 @@ internal sealed class LaneGeometry
             || ln.GetPolyline().Count < 2
             || ln.GetFromLanes().Count != ln.NumofLanes
             || ln.GetToLanes().Count != ln.NumofLanes
-            || ln.GetLaneWidths().Count != ln.NumofLanes
-            || ln.GetEndLaneWidths().Count != ln.NumofLanes
-            || !nf.Links.TryGetValue(ln.StartTick, out LinkGeometry pl)
-            || !nf.Links.TryGetValue(ln.EndTick, out LinkGeometry nl)
+            || ln.GetLanewidths().Count != ln.NumofLanes
+            || ln.GetLanewidthsBL().Count != ln.NumofLanes
+            || !nf.Links.TryGetValue(ln.StartTick(), out LinkGeometry pl)
+            || !nf.Links.TryGetValue(ln.EndTick(), out LinkGeometry nl)
         )
         {
             return false;
@@ -108,8 +108,8 @@ internal sealed class LaneGeometry
 
         if
         (
-            !TryGetStopPointForLink(pl, ln.GetFromLanes(), ln.StartDistance, ln.TotalWidth(), out Point StartPoint, out Vector PStartVec)
-            || !TryGetStopPointForLink(nl, ln.GetToLanes(), ln.EndDistance, ln.EndTotalWidth(), out Point EndPoint, out Vector PEndVec)
+            !TryGetStopPointForLink(pl, ln.GetFromLanes(), ln.StartDistance(), ln.GetTotalLaneWidth(), out Point StartPoint, out Vector PStartVec)
+            || !TryGetStopPointForLink(nl, ln.GetToLanes(), ln.EndDistance(), ln.GetTotalLaneWidthBL(), out Point EndPoint, out Vector PEndVec)
         )
         {
             return false;
@@ -141,7 +141,7 @@ internal sealed class LaneGeometry
         if  (
             link.GetPolyline() == null
             || link.GetPolyline().Count < 2
-            || link.GetLaneWidths().Count != link.NumofLanes
+            || link.GetLanewidths().Count != link.NumofLanes
             || widthCorrection <= 0
             || visbleLanes.Length == 0
             || TabLanes.Any(p => p < 0 || p > link.NumofLanes)
@@ -161,7 +161,7 @@ internal sealed class LaneGeometry
         // The shift from the link centerline is minus half the link width, plus the widths of the
         // lanes before the first connected lane, plus half of widthCorrection. Example: lanes [3,
         // 3, 3], first connected lane 2 and widthCorrection 6 give -4.5 + 3 + 3 = 1.5.
-        double offset = -link.TotalWidth() / 2f + link.GetLaneWidths().Take(visbleLanes[0] - 1).Sum(c => (double)c) + widthCorrection / 2;
+        double offset = -link.GetTotalLaneWidth() / 2f + link.GetLanewidths().Take(visbleLanes[0] - 1).Sum(c => (double)c) + widthCorrection / 2;
         Stoppunt = RoadGeometry.OffsetPointByMode(link.GetPointAtDistance(distance), PathExtensionVector, offset, OffsetSide.Left);
         return true;
     }

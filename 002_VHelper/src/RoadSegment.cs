@@ -69,9 +69,9 @@ public sealed partial class SegmentProfile
             NumofLanes = System.Math.Min(NumofLanes, laneNumber - GetToLanes()[0] + 1);
         }
 
-        if (GetLanes().Count > NumofLanes)
+        if (GetLanewidths().Count > NumofLanes)
         {
-            GetLanes().RemoveAt(GetLanes().Count - 1);
+            GetLanewidths().RemoveAt(GetLanewidths().Count - 1);
         }
 
         var startId = GetFromLanes()[0];
@@ -88,8 +88,8 @@ public sealed partial class SegmentProfile
 
     public void MoveVertex(int laneId, System.Windows.Vector arrowVector, double angle, OffsetSide side)
     {
-        GetVertices()[laneId] = RoadGeometry.OffsetPointByMode(GetVertices()[laneId], arrowVector, angle, side);
-        GetNodes()[laneId] = new SurveyPoint(GetVertices()[laneId].X, GetVertices()[laneId].Y, GetNodes()[laneId].GetZ());
+        GetPolyline()[laneId] = RoadGeometry.OffsetPointByMode(GetPolyline()[laneId], arrowVector, angle, side);
+        GetPoints3D()[laneId] = new Coordinate(GetPolyline()[laneId].X, GetPolyline()[laneId].Y, GetPoints3D()[laneId].GetZ());
     }
 
     public void ComputeSpeedLimit()
