@@ -38,7 +38,7 @@ internal static class CorridorLinkCollector
         // The express-lane set is extended in place, so the returned set holds both kinds of IDs,
         // and the set collapses duplicates.
         var expressLaneIds = CorridorLinkCollector.CollectExpressLaneLinks(corridor);
-        foreach (var connection in CorridorLinkSet.EnumerateConnections(corridor, true))
+        foreach (var connection in CorridorLinkSet.GetConnections(corridor, true))
         {
             CorridorLinkCollector.AddLinksFromSequence(expressLaneIds, connection.LinkConnectorSequence);
         }
@@ -77,7 +77,7 @@ internal static class CorridorLinkCollector
         if (startContext.GetDirection().HasValue)
         {
             var inboundConnection = corridor?.PathConnections?
-                .FirstOrDefault(connection => startContext.Matches(connection));
+                .FirstOrDefault(connection => connection != null && connection.Id == startContext.GetDirection().Value);
             if (inboundConnection != null)
             {
                 CorridorLinkCollector.AddLinksFromSequence(model.GetSelectedIds(), inboundConnection.LinkConnectorSequence);

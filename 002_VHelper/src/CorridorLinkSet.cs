@@ -95,7 +95,7 @@ internal sealed partial class CorridorLinkSet
 
         FreewayCorridorDefinition corridor = pathSet.Corridor;
 
-        foreach (FreewayPathConnectionDefinition connection in EnumerateConnections(corridor, false))
+        foreach (FreewayPathConnectionDefinition connection in GetConnections(corridor, false))
         {
             // Connections whose sequence cannot be parsed are skipped without error.
             if (!IdParser.TryParseIdList(connection.LinkConnectorSequence, out List<long> linkIds))

@@ -53,8 +53,8 @@ public sealed class CorridorPathSet {
         }
     }
     public FreewayPathRecord FindFirstPath() {
-        // Returns null when no path has this Kind.
-        FreewayPathRecord first = System.Linq.Enumerable.FirstOrDefault<FreewayPathRecord>(this.Paths, candidate => candidate.Kind == gr.div.Connector);
+        // Returns null when no path is a general-purpose path.
+        FreewayPathRecord first = System.Linq.Enumerable.FirstOrDefault<FreewayPathRecord>(this.Paths, candidate => candidate.IsGeneralPurpose());
         return first;
     }
     public int GetLargestMatchingValue() {

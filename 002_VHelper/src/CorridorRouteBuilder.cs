@@ -3,7 +3,7 @@
  * every fixed route choice of the network against those sets. BuildCorridors first expands all
  * corridors into CorridorPath scopes through BuildPaths and BuildPath. Those two share one
  * corridor-wide set of connectors that may never count as an entry or an exit. It then walks the
- * routing decisions and their routes in wfUid order and asks MatchRoute about each route, keeping
+ * routing decisions and their routes in ID order and asks MatchRoute about each route, keeping
  * at most one BuildContext per route. Nothing is kept between calls, so each call rebuilds the
  * scopes from the network it is given.
  */
@@ -33,9 +33,9 @@ internal static class CorridorRouteBuilder {
             return output;
         }
 
-        // Sorting by wfUid keeps the output order stable whatever order the dictionaries hold.
-        foreach (var decision in n.StaticRoutingDecisions.Values.OrderBy(r => r.wfUid)) {
-            foreach (var route in decision.Routes.Values.OrderBy(r => r.wfUid)) {
+        // Sorting by ID keeps the output order stable whatever order the dictionaries hold.
+        foreach (var decision in n.StaticRoutingDecisions.Values.OrderBy(r => r.ID)) {
+            foreach (var route in decision.Routes.Values.OrderBy(r => r.ID)) {
                 var linked = MatchRoute(decision, route, scopes);
                 if (linked != null) {
                     output.Add(linked);

@@ -19,7 +19,7 @@ public sealed class CorridorRouter
     private readonly AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>> graph;
     private readonly List<EndpointPair> connectors;
     /// <summary>
-    /// Maps each zone (the connector's fms value) to the first connector seen for it; later
+    /// Maps each zone (the zone of the connector's origin element) to the first connector seen for it; later
     /// connectors with the same zone are ignored.
     /// </summary>
     private readonly Dictionary<int, EndpointPair> connectorsByZone;
@@ -58,7 +58,7 @@ public sealed class CorridorRouter
         // Reads connectors through GetConnectors, so this must stay after the assignment above.
         // GroupBy keeps input order, so First picks the earliest connector for each zone. The
         // dictionary is built once, so later edits to the returned list do not reach it.
-        this.connectorsByZone = this.GetConnectors().GroupBy<EndpointPair, int>(k => k.fms).ToDictionary<IGrouping<int, EndpointPair>, int, EndpointPair>(k => k.Key, k => k.First<EndpointPair>());
+        this.connectorsByZone = this.GetConnectors().GroupBy<EndpointPair, int>(k => k.GetOrigin().ZoneId).ToDictionary<IGrouping<int, EndpointPair>, int, EndpointPair>(k => k.Key, k => k.First<EndpointPair>());
         // Skips edges with a null tag or a link that is not a SegmentProfile, so RouteBetweenIds
         // only resolves profile IDs.
         this.endpointsByLinkId = this.graph.Edges.Where<TaggedEdge<LocationDistance, LinkSegment>>(k => k.Tag?.GetLink() is SegmentProfile).GroupBy<TaggedEdge<LocationDistance, LinkSegment>, long>(k => k.Tag.GetLink().ID).ToDictionary<IGrouping<long, TaggedEdge<LocationDistance, LinkSegment>>, long, Tuple<LocationDistance, LocationDistance>>(k => k.Key, k => Tuple.Create<LocationDistance, LocationDistance>(k.First<TaggedEdge<LocationDistance, LinkSegment>>().Source, k.First<TaggedEdge<LocationDistance, LinkSegment>>().Target));
@@ -192,21 +192,21 @@ public sealed class CorridorRouter
     {
         if (source == null || goal == null)
             return EmptyRoute();
-        // The heuristic is VoU to the goal, scaled by the same 0.7 factor the cost function gives
+        // The heuristic is the straight-line distance to the goal, scaled by the same 0.7 factor the cost function gives
         // blocked edges when preferHighway is set.
         double weightScale = preferHighway ? 0.7 : 1.0;
-        TryFunc<LocationDistance, IEnumerable<TaggedEdge<LocationDistance, LinkSegment>>> pathFunc = this.GetFilteredGraph(edgeFilter).ShortestPathsAStar<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>>(k => this.GetEdgeCost(k, preferHighway), k => k.VoU(goal) * weightScale, source);
+        TryFunc<LocationDistance, IEnumerable<TaggedEdge<LocationDistance, LinkSegment>>> pathFunc = this.GetFilteredGraph(edgeFilter).ShortestPathsAStar<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>>(k => this.GetEdgeCost(k, preferHighway), k => (k.Location - goal.Location).Length * weightScale, source);
         return this.BuildRoute(pathFunc, goal, preferHighway);
     }
 
     private IVertexAndEdgeListGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>> GetFilteredGraph(
       Func<TaggedEdge<LocationDistance, LinkSegment>, bool> edgeFilter)
     {
-        // A null filter means no view at all. Otherwise the view keeps vertices that pass VoV, and
-        // edges that pass the filter and whose tag's apoi() has a Length greater than zero.
+        // A null filter means no view at all. Otherwise the view keeps every vertex, and edges that
+        // pass the filter and whose tag's link has a Length greater than zero.
         if (edgeFilter == null)
             return this.graph;
-        return new FilteredVertexAndEdgeListGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>, AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>>>(this.graph, k => k.VoV(), k => edgeFilter(k) && k.Tag.apoi().Length > 0.0);
+        return new FilteredVertexAndEdgeListGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>, AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>>>(this.graph, k => k != null, k => edgeFilter(k) && k.Tag.GetLink().Length > 0.0);
     }
 
     private Tuple<List<long>, double> BuildRoute(

@@ -45,18 +45,18 @@ internal sealed partial class LaneSettingsDialog : ValidatedDialogBase<NetworkEd
         _initialValue = initialValue ?? throw new ArgumentNullException(nameof(initialValue));
         var unit = FormatShortDistance();
         var grid = CreateFormGrid(10d, 4, new[] { 110d, 150d, 130d });
-        _linkNumber = CreateRightAlignedTextBox(initialValue.Number.ToString(CultureInfo.CurrentCulture));
-        _linkName = CreateTextBox(initialValue.Name);
+        _linkNumber = CreateRightAlignedTextBox(initialValue.segmentId.ToString(CultureInfo.CurrentCulture));
+        _linkName = CreateTextBox(initialValue.name);
         // The spinner never starts below 1, even when the segment has no lane widths.
-        _laneCount = new Xceed.Wpf.Toolkit.IntegerUpDown { Minimum = 1, Maximum = 20, Value = Math.Max(1, initialValue.LaneWidths.Count) };
+        _laneCount = new Xceed.Wpf.Toolkit.IntegerUpDown { Minimum = 1, Maximum = 20, Value = Math.Max(1, initialValue.laneWidths.Count) };
         // With no network the options are null, and CreateIdComboBox then starts from an empty
         // dictionary.
-        _behaviorType = CreateIdComboBox(network?.LinkBehaviorTypes.ToDictionary(kv => kv.Key, kv => kv.Value.Name), initialValue.BehaviorType);
-        _displayType = CreateIdComboBox(network?.DisplayTypes.ToDictionary(kv => kv.Key, kv => kv.Value.Name), initialValue.DisplayType);
+        _behaviorType = CreateIdComboBox(network?.LinkBehaviorTypes.ToDictionary(kv => kv.Key, kv => kv.Value.Name), initialValue.behaviorTypeId);
+        _displayType = CreateIdComboBox(network?.DisplayTypes.ToDictionary(kv => kv.Key, kv => kv.Value.Name), initialValue.displayTypeId);
         IEnumerable<MapLayerItem2> levels = network?.Levels.Values;
         // Levels are ordered by name with ordinal comparison, and each option uses the level name
         // as both value and text.
-        _level = CreateComboBoxByValue((levels ?? Enumerable.Empty<MapLayerItem2>()).OrderBy(l => l.Name, StringComparer.Ordinal).Select(l => new ComboOption(l.Name, l.Name)).ToList(), initialValue.Level);
+        _level = CreateComboBoxByValue((levels ?? Enumerable.Empty<MapLayerItem2>()).OrderBy(l => l.Name, StringComparer.Ordinal).Select(l => new ComboOption(l.Name, l.Name)).ToList(), initialValue.level);
         AddFormRow(grid, 0, 0, "Number", _linkNumber);
         AddFormRow(grid, 0, 2, "Name", _linkName);
         AddFormRow(grid, 1, 0, "Lane Count", _laneCount);
@@ -65,12 +65,12 @@ internal sealed partial class LaneSettingsDialog : ValidatedDialogBase<NetworkEd
         // parsed back.
         AddFormRow(grid, 2, 0, "Width", new TextBlock
         {
-            Text = $"{FormatDistanceValue(initialValue.Width, "m")} {unit}",
+            Text = $"{FormatDistanceValue(initialValue.width, "m")} {unit}",
             VerticalAlignment = VerticalAlignment.Center,
         });
         AddFormRow(grid, 2, 2, "Display", _displayType);
         AddFormRow(grid, 3, 2, "Level", _level);
-        foreach (var width in initialValue.LaneWidths)
+        foreach (var width in initialValue.laneWidths)
         {
             // Index is taken from the count before the add, so rows are numbered from 1.
             _lanes.Add(new LaneRow
@@ -148,13 +148,13 @@ internal sealed partial class LaneSettingsDialog : ValidatedDialogBase<NetworkEd
         if (laneWidths == null) return FailWithMessage("Each lane width must be a valid number.");
         return new NetworkEditor.RoadSegmentData
         {
-            Number = parsedNumber,
-            Name = _linkName.Text.Trim(),
-            LaneWidths = laneWidths,
-            BehaviorType = _behaviorType.SelectedValue as int? ?? _initialValue.BehaviorType,
-            DisplayType = _displayType.SelectedValue as int? ?? _initialValue.DisplayType,
-            Level = _level.SelectedValue as string ?? _initialValue.Level,
-            Width = _initialValue.Width,
+            segmentId = parsedNumber,
+            name = _linkName.Text.Trim(),
+            laneWidths = laneWidths,
+            behaviorTypeId = _behaviorType.SelectedValue as int? ?? _initialValue.behaviorTypeId,
+            displayTypeId = _displayType.SelectedValue as int? ?? _initialValue.displayTypeId,
+            level = _level.SelectedValue as string ?? _initialValue.level,
+            width = _initialValue.width,
         };
     }
     /// <summary>
@@ -166,6 +166,23 @@ internal sealed partial class LaneSettingsDialog : ValidatedDialogBase<NetworkEd
     /// An empty spinner counts as one lane.
     /// </summary>
     private void OnLaneCountChanged(object sender, RoutedPropertyChangedEventArgs<object> e) => SetLaneCount(_laneCount.Value.GetValueOrDefault(1));
+    /// <summary>
+    /// Drops rows from the end or adds rows with the last row's width (a new first row gets 3.5 m),
+    /// then reports the widths as a cell edit does.
+    /// </summary>
+    private void SetLaneCount(int count)
+    {
+        while (_lanes.Count > count) _lanes.RemoveAt(_lanes.Count - 1);
+        while (_lanes.Count < count)
+        {
+            _lanes.Add(new LaneRow
+            {
+                Index = _lanes.Count + 1,
+                Width = _lanes.Count > 0 ? _lanes[_lanes.Count - 1].Width : FormatDistanceValue(3.5, "m"),
+            });
+        }
+        NotifyLaneWidthsChanged();
+    }
     private IInputElement GetInitialFocus()
     {
         return _laneCount;
@@ -271,7 +288,7 @@ internal static class CorridorBuilder
                 var sourceSlot = FindSourceSlot(sourcePath, i, linkSegment.LinkID);
                 var isExpressLane = rawPath.GetEntryPath().PathType == FreewayPathType.ExpressLanes;
                 int length;
-                if (DemandFlowHelper.TryResolveNetworkValue(network, linkSegment.LinkID, coordinateCode, isExpressLane ? VehicleClass.Express : VehicleClass.General, isExpressLane, out length))
+                if (DemandFlowHelper.TryResolveNetworkValue(network, linkSegment.LinkID, coordinateCode, isExpressLane ? VehicleClass.Express : VehicleClass.GeneralPurpose, isExpressLane, out length))
                 {
                     // When the re-snapped path is shorter than i, the id is null and ResolveOffset
                     // falls back to the slot itself.
@@ -291,7 +308,7 @@ internal static class CorridorBuilder
                     // Express when the path is express, the ramp link is excluded, or its
                     // connector link is excluded; && binds tighter than ||.
                     var isExpress = isExpressLane || excludedConnectorCarriers.Contains(linkId) || hasConnectorLink && excludedConnectorCarriers.Contains(connectorLinkId);
-                    var vehicleClass = isExpress ? VehicleClass.Express : VehicleClass.General;
+                    var vehicleClass = isExpress ? VehicleClass.Express : VehicleClass.GeneralPurpose;
                     // This runs after the express test, so an already-included connector can still
                     // mark the ramp express but is never tried for a value.
                     if (hasConnectorLink && alreadyIncludedLinks.Contains(connectorLinkId)) hasConnectorLink = false;

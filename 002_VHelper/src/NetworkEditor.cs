@@ -151,6 +151,10 @@ internal sealed partial class NetworkEditor
         public int displayTypeId;
         public string level;
         public double laneChangeDistance;
+        /// <summary>
+        /// Width of the segment in metres, shown read-only by the lane settings dialog.
+        /// </summary>
+        public double width;
     }
 
     /// <summary>
