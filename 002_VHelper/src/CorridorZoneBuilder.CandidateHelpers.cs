@@ -80,6 +80,25 @@ internal static partial class CorridorZoneBuilder
     }
 
     /// <summary>
+    /// True when the connector joins the link at the given end: at its start it ends on the link
+    /// in the first half, at its end it starts on the link in the second half.
+    /// </summary>
+    private static bool ShouldLinksConnect(long linkId, double length, bool fromEnd, SegmentProfile other)
+    {
+        return fromEnd
+            ? other.EndTick() == linkId && other.EndDistance() <= length / 2d
+            : other.StartTick() == linkId && other.StartDistance() >= length / 2d;
+    }
+
+    /// <summary>
+    /// A candidate on the same link with the same kind whose end type is the same or both.
+    /// </summary>
+    private static bool IsMatchingCandidate(NetworkElement candidate, long linkId, long fromLinkId, ConnectionEnd type, TransferScope kind, CorridorODZoneConnectorEndpoint endpoint)
+    {
+        return candidate.LinkId == linkId && candidate.Kind == kind && (candidate.Type == type || candidate.Type == ConnectionEnd.Both);
+    }
+
+    /// <summary>
     /// Returns the candidate that now represents this link, or null when linkId is not positive. An
     /// existing match absorbs the new end type and kind, records fromLinkId as an extra member, and
     /// takes the new endpoint and, when given, the path connection id.
@@ -229,6 +248,11 @@ internal static partial class CorridorZoneBuilder
         }
 
         return text;
+    }
+
+    private static string GetConnectorName(NetworkElement candidate)
+    {
+        return string.IsNullOrWhiteSpace(candidate.Description) ? RuntimeGuard.Lookup(1924558442) + candidate.LinkId.ToString() : candidate.Description;
     }
 
     internal static long GetConnectorLinkId(NetworkElement candidate)

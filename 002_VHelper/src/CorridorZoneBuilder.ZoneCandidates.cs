@@ -161,10 +161,10 @@ internal static partial class CorridorZoneBuilder
                 continue;
             }
 
-            // Paths are found by a Name that matches the connection's path ids without regard to
-            // case. No match leaves null, which is passed on as the path.
-            var fromPath = (path.Paths ?? Enumerable.Empty<FreewayPathRecord>()).FirstOrDefault(p => p != null && string.Equals(p.Name, pathConnection.FromPathId, StringComparison.OrdinalIgnoreCase));
-            var toPath = (path.Paths ?? Enumerable.Empty<FreewayPathRecord>()).FirstOrDefault(p => p != null && string.Equals(p.Name, pathConnection.ToPathId, StringComparison.OrdinalIgnoreCase));
+            // Paths are found by the id of their entry path, which the connection's path ids name.
+            // No match leaves null, which is passed on as the path.
+            var fromPath = (path.Paths ?? Enumerable.Empty<FreewayPathRecord>()).FirstOrDefault(p => p?.GetEntryPath() != null && p.GetEntryPath().Id == pathConnection.FromPathId);
+            var toPath = (path.Paths ?? Enumerable.Empty<FreewayPathRecord>()).FirstOrDefault(p => p?.GetEntryPath() != null && p.GetEntryPath().Id == pathConnection.ToPathId);
             if (!IdParser.TryParseIdList(pathConnection.LinkConnectorSequence, out var ids))
             {
                 continue;
@@ -251,6 +251,45 @@ internal static partial class CorridorZoneBuilder
         {
             candidates.Remove(zoneId);
         }
+    }
+
+    /// <summary>
+    /// A link of the connection's sequence that the corridor link set holds.
+    /// </summary>
+    private static bool IsCorridorConnectionLink(VISSIMNetwork network, CorridorLinkSet linkSet, long id)
+    {
+        return network.IsLink(id) && linkSet.GetCorridorLinks().Contains(id);
+    }
+
+    private static bool IsOriginConnectionLink(VISSIMNetwork network, HashSet<long> originLinks, long id)
+    {
+        return network.IsLink(id) && originLinks.Contains(id);
+    }
+
+    private static bool IsDestinationConnectionLink(VISSIMNetwork network, HashSet<long> destinationLinks, long id)
+    {
+        return network.IsLink(id) && destinationLinks.Contains(id);
+    }
+
+    /// <summary>
+    /// A link already used by a path: an entry-path or segment link.
+    /// </summary>
+    private static bool IsUsedConnectionLink(VISSIMNetwork network, CorridorLinkSet linkSet, long id)
+    {
+        return network.IsLink(id) && linkSet.GetPathLinks().Contains(id);
+    }
+
+    private static bool IsConnectedCandidate(KeyValuePair<int, NetworkElement> candidate, HashSet<long> linkIds)
+    {
+        return candidate.Value != null && linkIds.Contains(candidate.Value.LinkId);
+    }
+
+    /// <summary>
+    /// An internal transfer that is not yet split into its from and to ends.
+    /// </summary>
+    private static bool IsSplittableConnector(NetworkElement candidate)
+    {
+        return candidate != null && candidate.IsInternalTransfer() && candidate.GetEndpoint() == CorridorODZoneConnectorEndpoint.None;
     }
 
     private static void CopyInternalTransferOdme(NetworkElement a, NetworkElement b)

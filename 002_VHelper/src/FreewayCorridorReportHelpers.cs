@@ -712,8 +712,8 @@ internal static class CorridorLinkResolver
             return false;
         }
         var byLink = new System.Collections.Generic.Dictionary<long, LinkRecord3>();
-        // Only zones passing prl are considered; a null zone sequence yields no iterations.
-        foreach (var zone in (zones ?? System.Linq.Enumerable.Empty<NetworkElement>()).Where(item => item.prl()))
+        // Only enabled zones are considered; a null zone sequence yields no iterations.
+        foreach (var zone in (zones ?? System.Linq.Enumerable.Empty<NetworkElement>()).Where(item => item.IsEnabled))
         {
             // A skip takes priority over any error. IsSkippedZone never returns true together with
             // an error, so checking the error second is enough.
@@ -1002,7 +1002,7 @@ internal sealed class TileLoaderAdapter : MapControl.ITileImageLoader
 }
 
 /// <summary>
-/// List of volume entries with a total of weighted percentage differences.
+/// List of volume entries with a total of volume-weighted zone distances.
 /// </summary>
 public sealed class ItemCollection2
 {
@@ -1022,9 +1022,9 @@ public sealed class ItemCollection2
 
     public double ComputeTotal()
     {
-        // Each entry adds Gap × |Percentage − StraightLinePercentage| / 2, for example Gap 10 with
-        // 60 against 40 adds 100. An empty list totals 0.
-        var total = GetItems().Sum(entry => entry.Gap * Math.Abs(entry.Percentage - entry.StraightLinePercentage) / 2.0);
+        // Each entry adds its volume times the straight-line distance between the anchors of its
+        // two zones, for example 120 over 50 adds 6000. An empty list totals 0.
+        var total = GetItems().Sum(entry => entry.Volume * (entry.GetUpper().GetAnchor() - entry.GetLower().GetAnchor()).Length);
         return total;
     }
 }

@@ -184,21 +184,21 @@ public sealed class Snapshot
     }
 
     /// <summary>
-    /// Flattens the Nodes of every entry in order. Nothing is cached, so each call reflects the
+    /// Flattens the rows of every entry in order. Nothing is cached, so each call reflects the
     /// current entries.
     /// </summary>
-    public IEnumerable<ReportRow> GetLanes() => GetEntries().SelectMany((DataSourceHolder trimmedRaw) => trimmedRaw.Nodes);
+    public IEnumerable<ReportRow> GetLanes() => GetEntries().SelectMany((DataSourceHolder trimmedRaw) => trimmedRaw.GetItems());
 
     /// <summary>
     /// An empty snapshot gives 0. Enumerable.Sum over int is checked, so a total past int.MaxValue
     /// throws OverflowException.
     /// </summary>
-    public int GetTotal() => GetEntries().Sum((DataSourceHolder trimmedRaw) => trimmedRaw.TrimmedCount);
+    public int GetTotal() => GetEntries().Sum((DataSourceHolder trimmedRaw) => trimmedRaw.GetItems().Count);
 
     /// <summary>
-    /// The same OsmWayId appearing on several links or entries is counted once.
+    /// The same name lookup key appearing in several entries is counted once.
     /// </summary>
-    public int CountDistinctIds() => GetEntries().SelectMany((DataSourceHolder trimmedRaw) => trimmedRaw.Links.Select(link => link.OsmWayId)).Distinct().Count();
+    public int CountDistinctIds() => GetEntries().SelectMany((DataSourceHolder trimmedRaw) => trimmedRaw.GetNameLookup().Keys).Distinct().Count();
 
     public static Snapshot Create(IEnumerable<DataSourceHolder> sources)
     {

@@ -68,15 +68,15 @@ internal sealed class LinkGeometryUpdater : ChangeTracker
 
     public bool IsGeometryApplied(VISSIMNetwork network)
     {
-        // Returns true only when every link's current BesselCoord matches updatedCoordinates point
+        // Returns true only when every link's current 3D points match updatedCoordinates point
         // by point. With an empty update list, both this method and IsGeometryReverted return
         // true.
-        return linkUpdates.All(update => CoordinatesEqual(new List<Coordinate>(update.link.BesselCoord), update.updatedCoordinates));
+        return linkUpdates.All(update => CoordinatesEqual(new List<Coordinate>(update.link.GetPoints3D()), update.updatedCoordinates));
     }
 
     public bool IsGeometryReverted(VISSIMNetwork network)
     {
-        return linkUpdates.All(update => CoordinatesEqual(new List<Coordinate>(update.link.BesselCoord), update.originalCoordinates));
+        return linkUpdates.All(update => CoordinatesEqual(new List<Coordinate>(update.link.GetPoints3D()), update.originalCoordinates));
     }
 
     /// <summary>
@@ -89,7 +89,7 @@ internal sealed class LinkGeometryUpdater : ChangeTracker
         {
             // A new list is passed, so the link never holds the stored before/after list object
             // itself.
-            update.link.SetLaneDistanceMaps(new List<Coordinate>(apply ? update.updatedCoordinates : update.originalCoordinates));
+            update.link.SetPoints3D(new List<Coordinate>(apply ? update.updatedCoordinates : update.originalCoordinates));
         }
 
         foreach (var option in timingUpdates)
@@ -107,7 +107,7 @@ internal sealed class LinkGeometryUpdater : ChangeTracker
             // untouched.
             foreach (var endMarker in update.link.GetRouteEndMarkers())
             {
-                if (endMarker.RoutingType != RoutingEnums.ZoneType.StaticRoute)
+                if (endMarker.RoutingType != RoutingEnums.ZoneType.Static)
                 {
                     continue;
                 }

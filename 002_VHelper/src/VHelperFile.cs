@@ -37,7 +37,7 @@ namespace VHelper
         private bool useCustomNodeDiagramLayout;
         private int odArcMinimumFlow;
         private int odmeCountDifferenceThresholdPercent;
-        private Snapshot streetLightODData;
+        private global::Snapshot streetLightODData;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -92,7 +92,7 @@ namespace VHelper
         // Counts and calibration.
         public List<CountStation> CountStations { get; set; } = new List<CountStation>();
         public CountStationImportSettings CountStationImport { get; set; }
-        public Snapshot StreetLightODData { get => streetLightODData; set => SetField(ref streetLightODData, value); }
+        public global::Snapshot StreetLightODData { get => streetLightODData; set => SetField(ref streetLightODData, value); }
         public CalibrationReport CalibrationReport { get; set; }
 
         // Freeway corridors, their analysis period and their ODME results.
