@@ -226,7 +226,7 @@ internal sealed partial class CorridorSection
         // Routed slots come first; entry-segment slots are added with null lanes only when no
         // routed slot has the same start.
         var slots = new List<KeyValuePair<int, List<SegmentLaneSet>>>(routed);
-        foreach (int slot in EnumerateTimeSlots(entrySegments))
+        foreach (int slot in GetTimeSlots(entrySegments))
         {
             if (!routed.Any(p => p.Key == slot))
             {
@@ -833,6 +833,111 @@ internal sealed partial class CorridorSection
             : string.Join(RuntimeGuard.Lookup(1924542309), states.Select(s => DescribeSegment(s)));
     }
 
+    private static IEnumerable<ControlRecord> SelectMeasures(LinkState state)
+    {
+        return state.GetVehicles();
+    }
+
+    /// <summary>
+    /// A measure passes when its current level is back within 5 of the baseline (Unchanged or
+    /// Recovered), fails when it stays away without a significant change (Persisting); a Changed
+    /// measure is neither.
+    /// </summary>
+    private static bool IsPassing(ControlRecord measure)
+    {
+        return measure.ControlType() == ControlKind.Unchanged || measure.ControlType() == ControlKind.Recovered;
+    }
+
+    private static bool IsFailing(ControlRecord measure)
+    {
+        return measure.ControlType() == ControlKind.Persisting;
+    }
+
+    /// <summary>
+    /// A measure whose level is away from the baseline and still changing significantly.
+    /// </summary>
+    private static bool IsFlagged(ControlRecord measure)
+    {
+        return measure.ControlType() == ControlKind.Changed;
+    }
+
+    private static bool HasFlow(LinkState state)
+    {
+        return state.GetFlows() != null && state.GetFlows().Any(flow => flow > 0d);
+    }
+
+    /// <summary>
+    /// An hour whose queue reaches a length above zero.
+    /// </summary>
+    private static bool IsFlaggedSegment(LinkState state)
+    {
+        return state.GetLengthMiles() > 0d;
+    }
+
+    /// <summary>
+    /// The link ids of the failing measures.
+    /// </summary>
+    private static IEnumerable<long> SelectSegmentIds(LinkState state)
+    {
+        return state.GetVehicles().Where(IsFailing).Select(measure => measure.StartTime());
+    }
+
+    private static string FormatId(long segmentId)
+    {
+        return segmentId.ToString(CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
+    /// An hour that a bottleneck reach limits.
+    /// </summary>
+    private static bool IsNamedSegment(LinkState state)
+    {
+        return state.GetLimit().HasValue;
+    }
+
+    private static bool HasEntries(LinkState state)
+    {
+        return state.GetEntries() != null && state.GetEntries().Count > 0;
+    }
+
+    private static int MaxLaneIndex(List<CorridorSegmentInfo> group)
+    {
+        return group.Max(info => info.LaneCount());
+    }
+
+    private static bool IsConnector(LinkModel link)
+    {
+        return link is SegmentProfile;
+    }
+
+    /// <summary>
+    /// The start times under which the connector holds volumes.
+    /// </summary>
+    private static IEnumerable<int> SelectConnectorIds(LinkModel link)
+    {
+        return link.GetVolumeByKey().Keys;
+    }
+
+    private static bool AreConsecutive(LinkState first, LinkState second)
+    {
+        return first.GetEndTime() == second.GetStartTime();
+    }
+
+    private static string DescribeSegment(LinkState state)
+    {
+        return FormatTimeRange(state.GetStartTime());
+    }
+
+    private static IEnumerable<CorridorBottleneckReach> SelectReaches(CorridorBottleneck bottleneck)
+    {
+        return bottleneck.InrixReach ?? new List<CorridorBottleneckReach>();
+    }
+
+    private static double SelectReachValue(CorridorBottleneckReach reach)
+    {
+        return reach.Miles;
+    }
+
     /// <summary>
     /// Prefers the entry path's name, then a prefix followed by the entry path's id, and otherwise
     /// a fixed text when there is no entry path.
@@ -857,6 +962,16 @@ internal sealed partial class CorridorSection
         public int? routeId;
 
         public int startTime;
+
+        public bool MatchesBottleneck(CorridorBottleneck bottleneck)
+        {
+            return bottleneck != null && routeId.HasValue && bottleneck.PathId == routeId.Value;
+        }
+
+        public bool MatchesReach(CorridorBottleneckReach reach)
+        {
+            return reach != null && reach.StartTime == startTime;
+        }
     }
 
     private sealed partial class RampIndexState
@@ -865,11 +980,21 @@ internal sealed partial class CorridorSection
         /// Loop index shared with the predicate in MergeVehicleLists.
         /// </summary>
         public int index;
+
+        public bool HasIndex(LinkState state)
+        {
+            return index < state.GetEntries().Count && state.GetEntries()[index].GetLanes().Count > 0;
+        }
     }
 
     private sealed partial class SegmentLookup
     {
         public int segmentId;
+
+        public bool Matches(LinkState state)
+        {
+            return state.GetStartTime() == segmentId;
+        }
     }
 
     private sealed partial class FormatState
@@ -878,10 +1003,26 @@ internal sealed partial class CorridorSection
         /// Culture set only after named states are found, then used by Describe.
         /// </summary>
         public CultureInfo culture;
+
+        /// <summary>
+        /// The hour range followed by the limiting reach in miles.
+        /// </summary>
+        public string Describe(LinkState state)
+        {
+            return FormatTimeRange(state.GetStartTime()) + " " + state.GetLimit().GetValueOrDefault().ToString("0.##", culture);
+        }
     }
 
     private sealed partial class CultureHolder
     {
         public CultureInfo culture;
+
+        /// <summary>
+        /// The measure's name and hour range, then its current level against the baseline.
+        /// </summary>
+        public string Describe(ControlRecord measure)
+        {
+            return string.Format(culture, "{0} {1}: {2} / {3}", measure.ControlName(), FormatTimeRange(measure.CycleSeconds()), measure.FlowTwo(), measure.GreenTime());
+        }
     }
 }

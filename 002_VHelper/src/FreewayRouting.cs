@@ -15,6 +15,14 @@ using NLog;
             /// </summary>
             internal static double ComputeRatio(double value, double baseValue) { return value / baseValue; }
             /// <summary>
+            /// How far the value lies from the base, in percent of the base: 105 against 100 gives 5.
+            /// </summary>
+            internal static double PercentDifference(double value, double baseValue) { return 100d * Math.Abs(value - baseValue) / baseValue; }
+            /// <summary>
+            /// The slot's offset for the link, or null when the slot has none for it.
+            /// </summary>
+            internal static int? FindOffset(TimeWindowSettings slot, long linkId) { return slot.GetOffsets().TryGetValue(linkId, out int offset) ? offset : (int?)null; }
+            /// <summary>
             /// Static slots for a segment filter, a time-window selector, and length and speed
             /// selectors over samples; each stays null until assigned, and Instance is one shared
             /// object created when the type loads.

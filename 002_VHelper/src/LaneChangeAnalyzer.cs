@@ -1007,7 +1007,7 @@ internal sealed partial class LaneChangeAnalyzer
             return double.NaN;
         }
         int key = distributions.First();
-        return network.SpeedDistributions.ContainsKey(key) ? network.SpeedDistributions[key].AverageSpeed() : double.NaN;
+        return network.SpeedDistributions.ContainsKey(key) ? network.SpeedDistributions[key].GetAverageSpeed() : double.NaN;
     }
 
     /// <summary>

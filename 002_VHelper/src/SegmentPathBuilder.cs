@@ -226,4 +226,23 @@ internal static partial class SegmentPathBuilder
         // 3.5 becomes 4.
         return (int)Math.Round(Math.Max(0, value));
     }
+
+    /// <summary>
+    /// Keeps, for each lane set, the lanes whose window starts at the given time; a null list gives
+    /// null.
+    /// </summary>
+    internal static List<SegmentLaneSet> SelectLanes(IList<SegmentLaneSet> laneSets, int startTime)
+    {
+        if (laneSets == null)
+        {
+            return null;
+        }
+
+        return laneSets.Select(laneSet =>
+        {
+            var selected = new SegmentLaneSet(laneSet.GetSegment());
+            selected.GetLanes().AddRange(laneSet.GetLanes().Where(lane => lane.StartTime == startTime));
+            return selected;
+        }).ToList();
+    }
 }
