@@ -262,6 +262,49 @@ internal sealed partial class LaneTargetResolver
     }
 
     /// <summary>
+    /// Two crossings closer than 1E-06 along the link are the same crossing.
+    /// </summary>
+    private static bool IsNearBreakpoint(double breakpoint, double crossingDistance)
+    {
+        return Math.Abs(breakpoint - crossingDistance) < 1e-6;
+    }
+
+    /// <summary>
+    /// The prefix turned by the key's suffix, as ResolveDirection looks it up; empty when the
+    /// prefix is unknown.
+    /// </summary>
+    private static string GetDirectionalKey(string decisionPoint)
+    {
+        return DiagramDrawing.CombinePaths(DiagramDrawing.MatchPrefix(decisionPoint), DiagramDrawing.ExtractSuffix(decisionPoint));
+    }
+
+    private static bool IsDirectionalKey(string key)
+    {
+        return !string.IsNullOrEmpty(key);
+    }
+
+    /// <summary>
+    /// Crossings of closed links are tried after those of open ones.
+    /// </summary>
+    private static bool IsBlocked(LaneTarget target)
+    {
+        return target.Link.IsClosed;
+    }
+
+    private static double GetPriorityKey(LaneTarget target)
+    {
+        return target.Priority;
+    }
+
+    /// <summary>
+    /// Crossings of the same link are one target.
+    /// </summary>
+    private static bool IsSameTarget(LaneTarget kept, LaneTarget candidate)
+    {
+        return ReferenceEquals(kept.Link, candidate.Link);
+    }
+
+    /// <summary>
     /// Candidates are visited with non-blocked ones first (false orders before true), then by
     /// descending priority key, so the first of each group of matching targets is kept. Each later
     /// match can raise the kept priority to twice its anchor distance plus its own priority. For
@@ -406,6 +449,56 @@ internal sealed partial class LaneTargetResolver
         /// Lowest-cost entry of Solutions after the search.
         /// </summary>
         public Tuple<double, int[]> Best;
+
+        /// <summary>
+        /// The targets whose direction lies within 90 degrees of the key's direction, each with
+        /// that angle as its cost.
+        /// </summary>
+        public List<ValuePair<int, double>> CreateBuckets(string key)
+        {
+            Vector keyDirection = DiagramDrawing.ParseDirection(key);
+            List<ValuePair<int, double>> bucket = new List<ValuePair<int, double>>();
+            for (int i = 0; i < Targets.Count; i++)
+            {
+                double angle = Math.Abs(Vector.AngleBetween(keyDirection, Targets[i].Direction));
+                if (angle < 90d)
+                    bucket.Add(new ValuePair<int, double>(i, angle));
+            }
+            return bucket;
+        }
+
+        /// <summary>
+        /// Tries every target of the key's bucket not taken by an earlier key, and no target at a
+        /// cost of 180, then goes on with the next key; each complete assignment is recorded.
+        /// </summary>
+        public void Search(int keyIndex, double cost)
+        {
+            if (keyIndex == Keys.Length)
+            {
+                Solutions.Add(Tuple.Create(cost, (int[])Parents.Clone()));
+                return;
+            }
+
+            foreach (ValuePair<int, double> candidate in Buckets[keyIndex])
+            {
+                if (!Visited.Add(candidate.GetLeft()))
+                    continue;
+                Parents[keyIndex] = candidate.GetLeft();
+                Search(keyIndex + 1, cost + candidate.GetRight());
+                Visited.Remove(candidate.GetLeft());
+            }
+
+            Parents[keyIndex] = -1;
+            Search(keyIndex + 1, cost + 180d);
+        }
+
+        /// <summary>
+        /// A solution as cheap as the best that gives the key at this position another target.
+        /// </summary>
+        public bool ConflictsWith(Tuple<double, int[]> solution, int index)
+        {
+            return Math.Abs(solution.Item1 - Best.Item1) < 1e-9 && solution.Item2[index] != Best.Item2[index];
+        }
     }
 
     internal sealed class LaneTarget
@@ -471,8 +564,8 @@ internal sealed partial class LinkChainResolver
             RegisterLink(outgoingLinksDictionary, Link.EndTick(), Link.ID);
         }
 
-        // Vehicle input IDs, consulted only by GetStatusLabel.
-        _flaggedInputIDs = new HashSet<long>(VISSIMNetwork.VehicleInputs.Values.Select(V => V.UniID));
+        // Links that carry a vehicle input, consulted only by GetStatusLabel.
+        _flaggedInputIDs = new HashSet<long>(VISSIMNetwork.VehicleInputs.Values.Select(V => V.LinkID));
     }
 
     /// <summary>
@@ -810,6 +903,29 @@ internal sealed partial class LinkChainResolver
         public HashSet<string> Names;
         public long StartLink;
         public long EndLink;
+
+        /// <summary>
+        /// A chain link with a name that is not an input link.
+        /// </summary>
+        public bool IsNamedLink(long linkId)
+        {
+            return !string.IsNullOrEmpty(Owner.typenName(linkId)) && Owner.isNotInputLink(linkId);
+        }
+
+        public bool HasSharedName(long linkId)
+        {
+            return Names.Contains(Owner.typenName(linkId));
+        }
+
+        public bool IsUpstreamSibling(long linkId)
+        {
+            return linkId != StartLink;
+        }
+
+        public bool IsDownstreamSibling(long linkId)
+        {
+            return linkId != EndLink;
+        }
     }
 }
 
