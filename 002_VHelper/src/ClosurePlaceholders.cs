@@ -2,7 +2,6 @@
 // Each one is replaced by its real class; this file never lands on main.
 using System.Collections.Generic;
 internal static class Utils { }
-internal class CorridorMatrices { }
 public class ControllerItem { }
 public class TimedEntry { }
 namespace VHelper { public class Statistics { } }
