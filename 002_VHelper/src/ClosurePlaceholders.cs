@@ -2,10 +2,8 @@
 // Each one is replaced by its real class; this file never lands on main.
 using System.Collections.Generic;
 internal static class Utils { }
-internal class CorridorMatrices { }
 public class ControllerItem { }
 public class TimedEntry { }
 public class PathItem { }
 public class Model2D3DDistribution { }
-internal class BuildContext { }
 internal class FilterState { }
