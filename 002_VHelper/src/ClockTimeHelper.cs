@@ -537,6 +537,36 @@ internal static partial class ClockTimeHelper
         public static Func<int, int> IntSortKeySelector;
         public static Func<KeyValuePair<long, string>, long> DictionaryEntryIdSelectorAlt;
         public static readonly CachedDelegates Instance = new CachedDelegates();
+
+        internal int OrderKey(int value)
+        {
+            return value;
+        }
+
+        internal int OrderKey(DayOfWeek day)
+        {
+            return (int)day;
+        }
+
+        internal long OrderKey(KeyValuePair<long, string> entry)
+        {
+            return entry.Key;
+        }
+
+        internal string DayName(DayOfWeek day)
+        {
+            return day.ToString();
+        }
+
+        internal int SortKey(int value)
+        {
+            return value;
+        }
+
+        internal long SortKey(KeyValuePair<long, string> entry)
+        {
+            return entry.Key;
+        }
     }
 
     /// <summary>

@@ -146,6 +146,14 @@ public sealed partial class LinkSpeedStore : FilteredRowList<DetectorSummary>
         public static Func<DetectorSummary, string> CachedKeySelector;
 
         public static readonly KeySelectorCache Instance = new KeySelectorCache();
+
+        /// <summary>
+        /// One row per run, measurement and interval start, so the table keeps every interval.
+        /// </summary>
+        internal string GetRowKey(DetectorSummary row)
+        {
+            return row.SimRun + "|" + row.ID.ToString() + "|" + row.StartTime.ToString();
+        }
     }
 }
 
@@ -218,5 +226,15 @@ public sealed partial class RbcPreemptTable : GridBase<RBCPreempt>
         public static Func<RBCPreempt, object> CachedColumnTwo;
 
         public static readonly ColumnValueCache Instance = new ColumnValueCache();
+
+        internal object GetColumnOne(RBCPreempt row)
+        {
+            return row.Number;
+        }
+
+        internal object GetColumnTwo(RBCPreempt row)
+        {
+            return row.Enabled;
+        }
     }
 }

@@ -27,7 +27,7 @@ public sealed class DetectorCache : FilteredRowList<RunSummary>
     /// </summary>
     internal DetectorCache(NetworkData owner) : base(owner, x => KeyFromInt(x.QCID), LinkEvalIterators.SaveNetwork) { }
 
-    internal static string KeyFromInt(int id) => id.ToString();
+    internal static string KeyFromInt(long id) => id.ToString();
 
     /// <summary>
     /// <para type="Wichtig">Ruft die Einträge eines einzelnen Queue-Counters nach ihrem Startzeitpunkt ab.</para>

@@ -30,6 +30,11 @@ public class FilteredRowList<T> : NetworkTable, IEnumerable<T>
         return owner.GetNetwork();
     }
 
+    internal NetworkData GetOwner()
+    {
+        return owner;
+    }
+
     public IReadOnlyList<T> Rows => rows;
 
     public int Count => rows.Count;

@@ -43,23 +43,23 @@ sealed class JobCollection
 
     internal bool ContainsState(TaskKind ct)
     {
-        return jobs.Any((CancellableOperation x) => x.Kind == ct);
+        return jobs.Any((CancellableOperation x) => x.GetRequest() == ct);
     }
 
     internal bool HasPendingJob()
     {
         // Pending means a job whose Kind is Cancel; FindLastPendingJob applies the same test.
-        return jobs.Any((CancellableOperation x) => x.Kind == TaskKind.Cancel);
+        return jobs.Any((CancellableOperation x) => x.GetRequest() == TaskKind.Cancel);
     }
 
     internal CancellableOperation FindLastJob(TaskKind ct)
     {
-        return jobs.LastOrDefault((CancellableOperation x) => x.Kind == ct);
+        return jobs.LastOrDefault((CancellableOperation x) => x.GetRequest() == ct);
     }
 
     internal CancellableOperation FindLastPendingJob()
     {
-        return jobs.LastOrDefault((CancellableOperation x) => x.Kind == TaskKind.Cancel);
+        return jobs.LastOrDefault((CancellableOperation x) => x.GetRequest() == TaskKind.Cancel);
     }
 
     internal void RunJob(TaskKind visVersion, string strStatus, Action<CancellableOperation> act, bool be_QEControl)

@@ -121,7 +121,7 @@ public sealed class SpeedProfile
     public double GetMinSpeed()
     {
         double minimum = Enumerable.Min(this.GetSamples().Keys);
-        double converted = UnitConverter.ConvertMetersToUnit(minimum, this.GetNetwork().SpeedUnit);
+        double converted = UnitConverter.ToMilesIfRequested(minimum, this.GetNetwork().SpeedUnit);
 
         return converted;
     }
@@ -129,7 +129,7 @@ public sealed class SpeedProfile
     public double GetMaxSpeed()
     {
         double maximum = Enumerable.Max(this.GetSamples().Keys);
-        double converted = UnitConverter.ConvertMetersToUnit(maximum, this.GetNetwork().SpeedUnit);
+        double converted = UnitConverter.ToMilesIfRequested(maximum, this.GetNetwork().SpeedUnit);
 
         return converted;
     }
@@ -140,7 +140,7 @@ public sealed class SpeedProfile
     /// </summary>
     public double GetAverageSpeed()
     {
-        double converted = UnitConverter.ConvertMetersToUnit(TimingProfile.ComputeWeightedMean(this.GetSamples()), this.GetNetwork().SpeedUnit);
+        double converted = UnitConverter.ToMilesIfRequested(TimingProfile.ComputeWeightedMean(this.GetSamples()), this.GetNetwork().SpeedUnit);
 
         return converted;
     }

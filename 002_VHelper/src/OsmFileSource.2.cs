@@ -1,5 +1,5 @@
 /*
- * Streams map elements lazily, either from a file path or from the stream that asgo returns. It
+ * Streams map elements lazily, either from a file path or from a loaded package's payload. It
  * picks a PBF or an XML reader, and the stream is disposed once enumeration finishes or is
  * abandoned.
  */
@@ -27,7 +27,7 @@ sealed partial class OsmFileSource
     /// </summary>
     private IEnumerable<OsmGeo> FileOsmGeoEnumerator(string path) { using (var stream = File.OpenRead(path)) { var source = Path.GetExtension(path).Equals(RuntimeGuard.Lookup(1924329642), StringComparison.OrdinalIgnoreCase) ? (OsmStreamSource)new PBFOsmStreamSource(stream) : new XmlOsmStreamSource(stream); foreach (var geo in source) yield return geo; } }
     /// <summary>
-    /// Here twf alone picks the reader, and any non-matching value means XML.
+    /// Here the package's content type alone picks the reader, and any non-matching value means XML.
     /// </summary>
-    private IEnumerable<OsmGeo> StreamOsmGeoEnumerator() { using (var stream = this.asgo()) { var source = this.twf == RuntimeGuard.Lookup(1924322243) ? (OsmStreamSource)new PBFOsmStreamSource(stream) : new XmlOsmStreamSource(stream); foreach (var geo in source) yield return geo; } }
+    private static IEnumerable<OsmGeo> ReadSource(CompressedPackage package) { using (var stream = package.OpenPayloadStream()) { var source = package.ContentType == RuntimeGuard.Lookup(1924322243) ? (OsmStreamSource)new PBFOsmStreamSource(stream) : new XmlOsmStreamSource(stream); foreach (var geo in source) yield return geo; } }
 }

@@ -93,7 +93,7 @@ namespace VHelper
         public List<CountStation> CountStations { get; set; } = new List<CountStation>();
         public CountStationImportSettings CountStationImport { get; set; }
         public Snapshot StreetLightODData { get => streetLightODData; set => SetField(ref streetLightODData, value); }
-        public CalibrationReport CalibrationReport { get; set; }
+        public CalibrationReportSettings CalibrationReport { get; set; }
 
         // Freeway corridors, their analysis period and their ODME results.
         public List<FreewayCorridorDefinition> FreewayCorridors { get; set; } = new List<FreewayCorridorDefinition>();

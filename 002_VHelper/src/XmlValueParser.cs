@@ -41,13 +41,25 @@ internal static partial class XmlValueParser
             : @default;
     }
 
+    private static bool TryGetXmlValueAs<T>(XmlNode node, string nodeName, out T value)
+    {
+        // A missing node or attribute, or an empty value, fails like an unparsable one.
+        string? rawValue = node?.Attributes?[nodeName]?.Value;
+        if (string.IsNullOrEmpty(rawValue))
+        {
+            value = default!;
+            return false;
+        }
+        return TryParseValue<T>(rawValue, out value);
+    }
+
     private static T GetRequiredXmlValueAs<T>(XmlNode? node, string nodeName, string rawValue)
     {
         // Only rawValue is parsed; node and nodeName serve just to build the error message.
         if (!TryParseValue<T>(rawValue, out T value))
         {
             throw new InvalidDataException(
-                GetNodeDisplayName(node) + App.StringResourceManager.VB_TEXT_INVALID_XML_VALUE + nodeName + App.StringResourceManager.VB_MSG_AT_LINE + rawValue + App.StringResourceManager.VB_TEXT_INVALID_XML_VALUE_AS + TypeToSerializationString(typeof(T)) + App.StringResourceManager.VB_TEXT_INVALID_XML_VALUE_END);
+                GetNodeDisplayName(node) + LanguageManager.GetString("VB_TEXT_INVALID_XML_VALUE") + nodeName + LanguageManager.GetString("VB_MSG_AT_LINE") + rawValue + LanguageManager.GetString("VB_TEXT_INVALID_XML_VALUE_AS") + TypeToSerializationString(typeof(T)) + LanguageManager.GetString("VB_TEXT_INVALID_XML_VALUE_END"));
         }
         return value;
     }
@@ -55,7 +67,7 @@ internal static partial class XmlValueParser
     private static string GetNodeDisplayName(XmlNode? node)
     {
         if (node is null)
-            return App.StringResourceManager.VB_NODE_DEFAULT;
+            return LanguageManager.GetString("VB_NODE_DEFAULT");
 
         // Attributes is null for non-element nodes, which also leaves id null, so only the node
         // name is shown.
@@ -63,7 +75,7 @@ internal static partial class XmlValueParser
 
         return id is null
             ? node.Name
-            : node.Name + App.StringResourceManager.VB_NODE_ID_LEFT + id + App.StringResourceManager.VB_NODE_ID_RIGHT;
+            : node.Name + LanguageManager.GetString("VB_NODE_ID_LEFT") + id + LanguageManager.GetString("VB_NODE_ID_RIGHT");
     }
 
     private static string TypeToSerializationString(Type type)
@@ -73,20 +85,20 @@ internal static partial class XmlValueParser
         type = Nullable.GetUnderlyingType(type) ?? type;
         if (type == typeof(int) || type == typeof(long))
         {
-            return App.StringResourceManager.VB_TYPE_INTEGER;
+            return LanguageManager.GetString("VB_TYPE_INTEGER");
         }
         if (type == typeof(bool))
         {
-            return App.StringResourceManager.VB_TYPE_BOOLEAN;
+            return LanguageManager.GetString("VB_TYPE_BOOLEAN");
         }
-        return App.StringResourceManager.VB_TYPE_CHARACTER;
+        return LanguageManager.GetString("VB_TYPE_CHARACTER");
     }
 
     public static T ParseOrThrow<T>(string value)
     {
         if (!TryParseValue<T>(value, out T returnValue))
         {
-            throw new FormatException(App.StringResourceManager.VB_NODE_ID_RIGHT + value + App.StringResourceManager.VB_TEXT_INVALID_XML_VALUE_AS + TypeToSerializationString(typeof(T)) + App.StringResourceManager.VB_TEXT_INVALID_XML_VALUE_END);
+            throw new FormatException(LanguageManager.GetString("VB_NODE_ID_RIGHT") + value + LanguageManager.GetString("VB_TEXT_INVALID_XML_VALUE_AS") + TypeToSerializationString(typeof(T)) + LanguageManager.GetString("VB_TEXT_INVALID_XML_VALUE_END"));
         }
         return returnValue;
     }
@@ -131,7 +143,7 @@ internal static partial class XmlValueParser
         }
         else
         {
-            throw new NotSupportedException(App.StringResourceManager.VB_TEXT_UNSUPPORTED_TYPE + type.Name + App.StringResourceManager.VB_TEXT_INVALID_XML_VALUE_END);
+            throw new NotSupportedException(LanguageManager.GetString("VB_TEXT_UNSUPPORTED_TYPE") + type.Name + LanguageManager.GetString("VB_TEXT_INVALID_XML_VALUE_END"));
         }
 
         // On failure returnValue is default(T), e.g. 0 for int or null for int?. Unboxing the
@@ -172,7 +184,7 @@ internal static partial class XmlValueParser
         string? trimmed = value?.Trim();
         // Only an exact match of the trimmed text with an infinity token gives a nonzero value;
         // anything else, including null, gives 0.
-        returnValue = trimmed == App.StringResourceManager.VB_CHAR_Infinity_Positive ? double.PositiveInfinity : trimmed == App.StringResourceManager.VB_CHAR_Infinity_Negative ? double.NegativeInfinity : 0;
+        returnValue = trimmed == LanguageManager.GetString("VB_CHAR_Infinity_Positive") ? double.PositiveInfinity : trimmed == LanguageManager.GetString("VB_CHAR_Infinity_Negative") ? double.NegativeInfinity : 0;
         bool pass = returnValue != 0;
         return pass;
     }
@@ -228,10 +240,10 @@ internal static partial class XmlValueParser
         string? trimmed = value?.Trim(); // Remove any leading or trailing whitespace.
 
         // Evaluate the string in a case-insensitive manner to determine its boolean equivalent.
-        returnValue = string.Equals(trimmed, App.StringResourceManager.VB_CHAR_True, StringComparison.OrdinalIgnoreCase) || trimmed == App.StringResourceManager.VB_CHAR_Lower_True;
+        returnValue = string.Equals(trimmed, LanguageManager.GetString("VB_CHAR_True"), StringComparison.OrdinalIgnoreCase) || trimmed == LanguageManager.GetString("VB_CHAR_Lower_True");
         // True for either token set (case-insensitive or exact lower-case); any other text,
         // including null, returns false with returnValue false.
-        bool converted = returnValue || string.Equals(trimmed, App.StringResourceManager.VB_CHAR_False, StringComparison.OrdinalIgnoreCase) || trimmed == App.StringResourceManager.VB_CHAR_Lower_False;
+        bool converted = returnValue || string.Equals(trimmed, LanguageManager.GetString("VB_CHAR_False"), StringComparison.OrdinalIgnoreCase) || trimmed == LanguageManager.GetString("VB_CHAR_Lower_False");
         return converted;
     }
 
@@ -246,12 +258,12 @@ internal static partial class XmlValueParser
         // the small-value test below and takes the format-string path.
         if (double.IsPositiveInfinity(num))
         {
-            return App.StringResourceManager.VB_CHAR_Infinity_Positive;
+            return LanguageManager.GetString("VB_CHAR_Infinity_Positive");
         }
 
         if (double.IsNegativeInfinity(num))
         {
-            return App.StringResourceManager.VB_CHAR_Infinity_Negative;
+            return LanguageManager.GetString("VB_CHAR_Infinity_Negative");
         }
 
         // Very small values are written in fixed-point notation through decimal.
@@ -264,7 +276,7 @@ internal static partial class XmlValueParser
         }
         else
         {
-            return num.ToString(App.StringResourceManager.VB_CHAR_GROUP_R, CultureInfo.InvariantCulture);
+            return num.ToString(LanguageManager.GetString("VB_CHAR_GROUP_R"), CultureInfo.InvariantCulture);
         }
     }
 
@@ -293,13 +305,13 @@ internal static partial class XmlValueParser
 
     public static string FormatFloat(float num)
     {
-        return num.ToString(App.StringResourceManager.VB_CHAR_GROUP_R, CultureInfo.InvariantCulture);
+        return num.ToString(LanguageManager.GetString("VB_CHAR_GROUP_R"), CultureInfo.InvariantCulture);
     }
 
     public static string FormatBool(bool value)
     {
         // These are the same tokens that the bool TryConvertValueAs accepts.
-        return value ? App.StringResourceManager.VB_CHAR_True : App.StringResourceManager.VB_CHAR_False;
+        return value ? LanguageManager.GetString("VB_CHAR_True") : LanguageManager.GetString("VB_CHAR_False");
     }
 
     /// <summary>

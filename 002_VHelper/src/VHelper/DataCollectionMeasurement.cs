@@ -24,7 +24,15 @@ public sealed class DataCollectionMeasurement
 
     public double Position { get; set; }
 
-    public int SimRun { get; set; }
+    public string SimRun { get; set; }
+
+    /// <summary>The result data whose rows were last loaded for this measurement.</summary>
+    private NetworkData results;
+
+    internal void Attach(NetworkData owner)
+    {
+        results = owner;
+    }
 
     /// <summary>Mean speed by interval start.</summary>
     public Dictionary<int, float> GetSpeed() => speed;

@@ -139,7 +139,7 @@ namespace VHelper
         /// When there is no DemandNetwork or it has no Demand, a new empty VehicleVolumes is
         /// returned, so a binding never receives null.
         /// </summary>
-        public VehicleVolumes DemandVolumeByVehicleType => DemandNetwork?.Demand?.GetVolumes(this) ?? new VehicleVolumes();
+        public VehicleVolumes DemandVolumeByVehicleType => DemandNetwork?.Demand?.GetParkingLotVolume(this) ?? new VehicleVolumes();
 
         internal VISSIMNetwork DemandNetwork { get; set; }
 
@@ -216,7 +216,7 @@ namespace VHelper
         /// Falls back to a new empty VehicleVolumes in the same way as the parking lot's demand
         /// volumes.
         /// </summary>
-        public VehicleVolumes AvailableVolumebyVT => DemandNetwork?.Demand?.GetVolumes(this) ?? new VehicleVolumes();
+        public VehicleVolumes AvailableVolumebyVT => DemandNetwork?.Demand?.GetRouteEndVolume(this) ?? new VehicleVolumes();
         internal VISSIMNetwork DemandNetwork { get; set; }
     }
 
