@@ -222,10 +222,10 @@ internal static class CountDataImporter
             NetworkCache dataImporter = (t ?? cache);
             // Node stage: the number of distinct start times goes to SetFetched, and the number of
             // distinct matched node ids goes to SetSkipped.
-            if (a.sob().Count > 0)
+            if (a.GetFirstGroup().Count > 0)
             {
                 j(RuntimeGuard.Lookup(1924651581));
-                CountDataImporter.ImportNodeSheets(b, a.sob(), dataImporter, out var num, out var num2);
+                CountDataImporter.ImportNodeSheets(b, a.GetFirstGroup(), dataImporter, out var num, out var num2);
                 statistics.SetFetched(num);
                 statistics.SetSkipped(num2);
             }
@@ -240,20 +240,20 @@ internal static class CountDataImporter
             }
             n.ThrowIfCancellationRequested();
             // Profile stage: distinct keys go to SetRedirects and distinct link ids to SetRetries.
-            if (a.soc().Count > 0)
+            if (a.GetThirdGroup().Count > 0)
             {
                 j(RuntimeGuard.Lookup(1924651595));
-                CountDataImporter.ImportProfileSheets(b, a.soc(), dataImporter, out var num3, out var num4);
+                CountDataImporter.ImportProfileSheets(b, a.GetThirdGroup(), dataImporter, out var num3, out var num4);
                 statistics.SetRedirects(num3);
                 statistics.SetRetries(num4);
             }
             n.ThrowIfCancellationRequested();
-            if (a.sod().Count > 0)
+            if (a.GetStreetLightCounts().Count > 0)
             {
                 j(RuntimeGuard.Lookup(1924652016));
                 // Trip stage: the combined snapshot becomes the source, total items go to SetBytes
                 // and distinct name keys to SetDepth.
-                statistics.SetSource(CountDataImporter.BuildTripSnapshot(a.sod(), i, dataImporter, out var c2, out var c3));
+                statistics.SetSource(CountDataImporter.BuildTripSnapshot(a.GetStreetLightCounts(), i, dataImporter, out var c2, out var c3));
                 statistics.SetBytes(c2);
                 statistics.SetDepth(c3);
             }
@@ -262,22 +262,22 @@ internal static class CountDataImporter
         j(RuntimeGuard.Lookup(1924651825));
         // The cache scope has already ended here; the snapshot and the four flags from a are
         // passed to the store together.
-        NetworkStore.hse(e, b, statistics.GetSource(), a.aryy(), a.aryx(), a.aryz(), a.soe());
+        NetworkStore.hse(e, b, statistics.GetSource(), a.HasStreetLightCounts(), a.HasLinks(), a.HasThirdGroup(), a.HasFirstGroup());
         // One warning is added per set flag, after saving, so the same flags shape both the saved
         // data and the report.
-        if (a.aryx())
+        if (a.HasLinks())
         {
             statistics.GetWarnings().Add(RuntimeGuard.Lookup(1924651900));
         }
-        if (a.aryy())
+        if (a.HasStreetLightCounts())
         {
             statistics.GetWarnings().Add(RuntimeGuard.Lookup(1924575613));
         }
-        if (a.soe())
+        if (a.HasFirstGroup())
         {
             statistics.GetWarnings().Add(RuntimeGuard.Lookup(1924641813));
         }
-        if (a.aryz())
+        if (a.HasThirdGroup())
         {
             statistics.GetWarnings().Add(RuntimeGuard.Lookup(1924651858));
         }
@@ -367,7 +367,7 @@ internal static class CountDataImporter
             hashSet.Add(item.StartTime);
             // Ids not in the network are left out of the count because ApplyNodeRecord reports
             // them as missing.
-            hashSet2.UnionWith(from nodeKey in readOnlyList.Select((NameCodeMap x) => x.Version())
+            hashSet2.UnionWith(from nodeKey in readOnlyList.Select((NameCodeMap x) => x.Version)
                                where a.Nodes.ContainsKey(nodeKey)
                                select nodeKey);
         }
@@ -387,14 +387,14 @@ internal static class CountDataImporter
         List<long> list2 = new List<long>();
         foreach (NameCodeMap item in d)
         {
-            if (!a.Nodes.TryGetValue(item.Version(), out var value))
+            if (!a.Nodes.TryGetValue(item.Version, out var value))
             {
-                list.Add(item.Version());
+                list.Add(item.Version);
                 continue;
             }
             if (value.GetDetectors().ContainsKey(b.StartTime))
             {
-                list2.Add(item.Version());
+                list2.Add(item.Version);
             }
             Segment2 segment = new Segment2();
             segment.Label(b.HourLabel);
@@ -402,8 +402,8 @@ internal static class CountDataImporter
             segment.EndTime = b.EndTime;
             // The code tables are copied into new case-insensitive dictionaries, so the segment
             // does not share the record's dictionaries and its lookups ignore key case.
-            segment.SetLookup(new Dictionary<string, int>(item.Codes(), StringComparer.OrdinalIgnoreCase));
-            segment.SetIgnoreCaseLookup(new Dictionary<string, int>(item.IgnoreCaseCodes(), StringComparer.OrdinalIgnoreCase));
+            segment.SetLookup(new Dictionary<string, int>(item.Codes, StringComparer.OrdinalIgnoreCase));
+            segment.SetIgnoreCaseLookup(new Dictionary<string, int>(item.IgnoreCaseCodes, StringComparer.OrdinalIgnoreCase));
             Segment2 countSegment = segment;
             value.GetDetectors()[b.StartTime] = countSegment;
             num++;
@@ -635,7 +635,7 @@ internal static class CountDataImporter
                 list.Add(item.LinkId);
                 continue;
             }
-            foreach (KeyValuePair<int, double> item2 in item.Flows())
+            foreach (KeyValuePair<int, double> item2 in item.Flows)
             {
                 value.GetValuesByKey()[item2.Key] = item2.Value;
                 e.Add(item2.Key);

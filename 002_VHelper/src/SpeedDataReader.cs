@@ -76,19 +76,19 @@ public static partial class SpeedDataReader
 
         long skippedRows;
         CsvColumnMap columns = ReadRecords(filePath, context.AddRecord, cancellationToken, out skippedRows);
-        context.Summary.SetSkippedRowCount(skippedRows);
+        context.Summary.SetPeriodEnd(skippedRows);
         // Speed counts as present if either the direct speed column or the fallback column exists,
         // since ReadRecords derives speed from the fallback when the direct value is missing.
-        context.Summary.SetHasSpeed(columns.SpeedColumn >= 0 || columns.SpeedFallbackColumn >= 0);
-        context.Summary.SetHasTravelTime(columns.TravelTimeColumn >= 0);
-        context.Summary.SetHasVolume(columns.VolumeColumn >= 0);
-        context.Summary.SetHasHistoricalAverageSpeed(columns.HistoricalAverageColumn >= 0);
-        context.Summary.SetHasReferenceSpeed(columns.ReferenceSpeedColumn >= 0);
+        context.Summary.SetParsed(columns.SpeedColumn >= 0 || columns.SpeedFallbackColumn >= 0);
+        context.Summary.SetHasNodes(columns.TravelTimeColumn >= 0);
+        context.Summary.SetHasLinks(columns.VolumeColumn >= 0);
+        context.Summary.SetHasDataCollections(columns.HistoricalAverageColumn >= 0);
+        context.Summary.SetHasTravelTimes(columns.ReferenceSpeedColumn >= 0);
 
         // Item1 is the running sum and Item2 the row count, so a sum of 300 over 6 rows gives an
         // average of 50.
         foreach (KeyValuePair<string, (double, long)> entry in context.SumsByKey) {
-            context.Summary.GetSegmentsByKey()[entry.Key].SetAverage(entry.Value.Item1 / entry.Value.Item2);
+            context.Summary.GetMeasurements()[entry.Key].SetAverage(entry.Value.Item1 / entry.Value.Item2);
         }
 
         if (context.CountsByKey.Count > 0) {
@@ -99,25 +99,25 @@ public static partial class SpeedDataReader
                 .ThenBy(pair => SecondaryOrderKey(pair))
                 .First().Key;
             // The key is divided by 60 to give minutes, so a key of 900 yields 15.
-            context.Summary.SetTypicalIntervalMinutes(dominantKey / 60d);
+            context.Summary.SetResolution(dominantKey / 60d);
         }
 
         if (context.ValidRowCount > 0L) {
             // Guarded by ValidRowCount so that a file without valid rows never divides by zero;
             // 1200 total rows over 1000 valid gives 1.2.
-            context.Summary.SetAverageRowsPerValidRow((double)context.TotalRowCount / context.ValidRowCount);
+            context.Summary.SetScale((double)context.TotalRowCount / context.ValidRowCount);
         }
 
         // Days are visited in date order, so the daily profiles list comes out chronological.
         foreach (HeatmapDay day in context.DaysByDate.Values.OrderBy(day => DayDate(day))) {
             // The 96 slots are the quarter hours of a day (24 × 4).
             for (int interval = 0; interval < 96; interval++) {
-                day.Grid.Intervals()[interval] = day.ComputeIntervalValue(interval, context.Summary.GetSegmentsByKey());
+                day.Grid.Intervals[interval] = day.ComputeIntervalValue(interval, context.Summary.GetMeasurements());
             }
             // Index 96 lies past the quarter-hour slots and gives the single day-level value
             // passed to Level.
-            day.Grid.Level(day.ComputeIntervalValue(96, context.Summary.GetSegmentsByKey()));
-            context.Summary.GetDailyProfiles().Add(day.Grid);
+            day.Grid.Level = day.ComputeIntervalValue(96, context.Summary.GetMeasurements());
+            context.Summary.GetQuarterHourProfiles().Add(day.Grid);
         }
 
         return context.Summary;
@@ -517,7 +517,7 @@ public static partial class SpeedDataReader
         /// </summary>
         internal HeatmapDay(DateTime date) {
             QuarterHourProfile profile = new QuarterHourProfile();
-            profile.Timestamp(date);
+            profile.Timestamp = date;
             Grid = profile;
         }
     }

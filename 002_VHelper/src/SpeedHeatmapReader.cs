@@ -116,7 +116,18 @@ public static class SpeedHeatmapReader
 
             if (sums is not null)
             {
-                result.GetSegmentSpeeds().Add(entry.Key, sums.Select(static x => new SpeedSample(x.Sum, x.Count)).ToArray());
+                result.GetSegmentSpeeds().Add(entry.Key, sums.Select(static x =>
+                {
+                    // Count over the reciprocal sum is the harmonic mean; a cell with no readings
+                    // keeps the NaN speed.
+                    var sample = new SpeedSample();
+                    if (x.Count > 0)
+                    {
+                        sample.Speed = x.Count / x.Sum;
+                    }
+                    sample.SetSampleCount(x.Count);
+                    return sample;
+                }).ToArray());
             }
         }
 
@@ -145,7 +156,7 @@ public static class SpeedHeatmapReader
 
         var timeline = new ModelSettings();
         // The period is the smallest gap found between header times across all header rows.
-        timeline.SetPeriodMinutes((double)parsed.GetIntervalMinutes());
+        timeline.SetResolution((double)parsed.GetIntervalMinutes());
         timeline.Intervals.AddRange(parsed.Ranges);
 
         // There are 96 slots of 15 minutes, so slot n starts at minute n × 15 and the last one
@@ -181,7 +192,7 @@ public static class SpeedHeatmapReader
                 }
             }
 
-            timeline.SetTotal(timeline.GetTotal() + total);
+            timeline.SetPeriodStart(timeline.GetPeriodStart() + total);
             var day = new Measurement { Id = entry.Key };
             day.SetLongValue(total);
             // The measurement is keyed by segment, so a repeated key would overwrite, but
@@ -190,12 +201,12 @@ public static class SpeedHeatmapReader
             // Only requested segments with at least one valid reading appear in the lookup list.
             if (include && total > 0)
             {
-                timeline.GetLookups().Add(entry.Key);
+                timeline.GetAttributeNames().Add(entry.Key);
             }
         }
 
         // A slot with no readings yields 0 instead of dividing by a zero sum.
-        timeline.SetValues(slots.Select(static x => x.Count == 0 ? 0d : x.Count / x.Sum).ToArray());
+        timeline.SetWeights(slots.Select(static x => x.Count == 0 ? 0d : x.Count / x.Sum).ToArray());
         return timeline;
     }
 

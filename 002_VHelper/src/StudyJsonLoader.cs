@@ -131,8 +131,8 @@ public static partial class StudyJsonLoader
 		// The creation timestamp is mandatory: ToDateTime throws when it is missing, not a string
 		// or unparseable.
 		record.SetCreated(ToDateTime(root[RuntimeGuard.Lookup(1924421427)], RuntimeGuard.Lookup(1924421427)));
-		// The sequence number stays null when absent rather than defaulting.
-		record.SetSequence(GetInt(root, RuntimeGuard.Lookup(1924421409)));
+		// The UTC offset in minutes stays null when absent rather than defaulting.
+		record.SetUtcOffsetMinutes(GetInt(root, RuntimeGuard.Lookup(1924421409)));
 
 		// Every kind requires a data object, even if all its arrays turn out empty.
 		JObject data = root[RuntimeGuard.Lookup(1924421394)] as JObject;
@@ -154,22 +154,22 @@ public static partial class StudyJsonLoader
 			foreach (JToken pointToken in GetArray(data, RuntimeGuard.Lookup(1924421476)))
 			{
 				TrackPoint point = new TrackPoint();
-				point.Timestamp(ToDateTime(pointToken[RuntimeGuard.Lookup(1924613605)], RuntimeGuard.Lookup(1924421482)));
+				point.Timestamp = ToDateTime(pointToken[RuntimeGuard.Lookup(1924613605)], RuntimeGuard.Lookup(1924421482));
 				double? x = GetDouble(pointToken, RuntimeGuard.Lookup(1924421466));
 				if (!x.HasValue)
 				{
 					throw new InvalidDataException(RuntimeGuard.Lookup(1924421452));
 				}
-				point.PositionX(x.Value);
+				point.PositionX = x.Value;
 				double? y = GetDouble(pointToken, RuntimeGuard.Lookup(1924421800));
 				if (!y.HasValue)
 				{
 					throw new InvalidDataException(RuntimeGuard.Lookup(1924421778));
 				}
-				point.PositionY(y.Value);
-				point.Elevation(GetDouble(pointToken, RuntimeGuard.Lookup(1924421881)));
+				point.PositionY = y.Value;
+				point.Elevation = GetDouble(pointToken, RuntimeGuard.Lookup(1924421881));
 				point.Speed = GetDouble(pointToken, RuntimeGuard.Lookup(1924421859));
-				point.Acceleration(GetDouble(pointToken, RuntimeGuard.Lookup(1924421845)));
+				point.Acceleration = GetDouble(pointToken, RuntimeGuard.Lookup(1924421845));
 				point.Heading = GetDouble(pointToken, RuntimeGuard.Lookup(1924421855));
 				record.GetSteps().Add(point);
 			}
@@ -187,7 +187,7 @@ public static partial class StudyJsonLoader
 			// Direction, run number and distance belong to the whole trace and may all be absent.
 			record.Direction = GetString(data, RuntimeGuard.Lookup(1924421651));
 			record.Run = GetInt(data, RuntimeGuard.Lookup(1924640525));
-			record.SetDistance(GetDouble(data, RuntimeGuard.Lookup(1924421635)));
+			record.SetScale(GetDouble(data, RuntimeGuard.Lookup(1924421635)));
 			break;
 		case RoutingEnums.StudyType.Queue:
 			// The default speed falls back to 25 only when the field is missing; an explicit value
@@ -237,16 +237,16 @@ public static partial class StudyJsonLoader
 			metrics.SetSpeedMph(GetDouble(data, RuntimeGuard.Lookup(1924421907)).GetValueOrDefault(35d));
 			record.Delay = metrics;
 			// The start time is optional for delay studies; an absent or null value leaves
-			// SetStartTime uncalled.
+			// SetStart uncalled.
 			if (data[RuntimeGuard.Lookup(1924421901)] != null && data[RuntimeGuard.Lookup(1924421901)].Type != JTokenType.Null)
 			{
-				record.SetStartTime(ToDateTime(data[RuntimeGuard.Lookup(1924421901)], RuntimeGuard.Lookup(1924421901)));
+				record.SetStart(ToDateTime(data[RuntimeGuard.Lookup(1924421901)], RuntimeGuard.Lookup(1924421901)));
 			}
 			break;
 		}
 		case RoutingEnums.StudyType.Signal:
 			record.GetIds().AddRange(GetArray(data, RuntimeGuard.Lookup(1924422001)).Select(JTokenSelectors.Instance.SelectId));
-			record.SetCycle(GetInt(data, RuntimeGuard.Lookup(1924421988)));
+			record.SetLane(GetInt(data, RuntimeGuard.Lookup(1924421988)));
 			// Each signal event needs an integer index, an aspect that ParseSignalAspect
 			// recognises, and a timestamp, so one unknown aspect rejects the whole file.
 			foreach (JToken eventToken in GetArray(data, RuntimeGuard.Lookup(1924421971)))
@@ -262,10 +262,10 @@ public static partial class StudyJsonLoader
 		case RoutingEnums.StudyType.Classification:
 			// For these kinds the start time is mandatory and throws when missing, unlike the
 			// delay study; the end time is read only when present.
-			record.SetStartTime(ToDateTime(data[RuntimeGuard.Lookup(1924421901)], RuntimeGuard.Lookup(1924421901)));
+			record.SetStart(ToDateTime(data[RuntimeGuard.Lookup(1924421901)], RuntimeGuard.Lookup(1924421901)));
 			if (data[RuntimeGuard.Lookup(1924422335)] != null && data[RuntimeGuard.Lookup(1924422335)].Type != JTokenType.Null)
 			{
-				record.SetEndTime(ToDateTime(data[RuntimeGuard.Lookup(1924422335)], RuntimeGuard.Lookup(1924422335)));
+				record.SetEnd(ToDateTime(data[RuntimeGuard.Lookup(1924422335)], RuntimeGuard.Lookup(1924422335)));
 			}
 			record.SetCode(GetString(data, RuntimeGuard.Lookup(1924422305)));
 			record.SetReference(GetString(data, RuntimeGuard.Lookup(1924422294)));
@@ -455,5 +455,24 @@ public static partial class StudyJsonLoader
 		/// calls above.
 		/// </summary>
 		public static readonly JTokenSelectors Instance = new JTokenSelectors();
+
+		internal string SelectString(JToken token)
+		{
+			return token.ToString();
+		}
+
+		/// <summary>
+		/// Each count, like each signal id, must be a whole number; the array's name labels the
+		/// error.
+		/// </summary>
+		internal int SelectCount(JToken token)
+		{
+			return ToInt32(token, RuntimeGuard.Lookup(1924422080));
+		}
+
+		internal int SelectId(JToken token)
+		{
+			return ToInt32(token, RuntimeGuard.Lookup(1924422001));
+		}
 	}
 }

@@ -238,27 +238,28 @@ public static partial class TravelTimeReports
 
 	/// <summary>
 	/// Makes one row per controller entry and pairs it with the model phase whose Number equals the
-	/// entry's Index. ModelMaxSplit adds Max1, yellow and red clearance; for example 30 + 4 + 2
+	/// entry's key. ModelMaxSplit adds Max1, yellow and red clearance; for example 30 + 4 + 2
 	/// gives 36. ModelSplit is set only when the flag is on and the pattern split is positive.
 	/// </summary>
 	public static List<FieldSignalPhaseRow> BuildSignalPhaseRows(SampleSet controller, IList<VHelper.RBCPhase> geometry, bool useObservedPattern0Splits)
 	{
 		List<FieldSignalPhaseRow> list = new List<FieldSignalPhaseRow>();
-		foreach (SampleSet2 phase in controller.GetEntries().Values)
+		foreach (KeyValuePair<int, SampleSet2> entry in controller.GetEntries())
 		{
-			VHelper.RBCPhase modelPhase = geometry?.FirstOrDefault((VHelper.RBCPhase p) => p.Number == phase.Index);
+			SampleSet2 phase = entry.Value;
+			VHelper.RBCPhase modelPhase = geometry?.FirstOrDefault((VHelper.RBCPhase p) => p.Number == entry.Key);
 			FieldSignalPhaseRow fieldSignalPhaseRow = new FieldSignalPhaseRow
 			{
-				Phase = phase.Total(),
-				Cycles = phase.Items().Count,
-				GreenMean = StatisticOrNull(phase.AggregateFirst(), (SampleStatistics s) => s.Mean),
-				GreenMin = StatisticOrNull(phase.AggregateFirst(), (SampleStatistics s) => s.Min),
-				GreenMax = StatisticOrNull(phase.AggregateFirst(), (SampleStatistics s) => s.Max),
-				YellowMean = StatisticOrNull(phase.AggregateSecond(), (SampleStatistics s) => s.Mean),
-				AllRedMean = StatisticOrNull(phase.AggregateThird(), (SampleStatistics s) => s.Mean),
-				SplitMean = StatisticOrNull(phase.AggregateFourth(), (SampleStatistics s) => s.Mean),
-				SplitMin = StatisticOrNull(phase.AggregateFourth(), (SampleStatistics s) => s.Min),
-				SplitMax = StatisticOrNull(phase.AggregateFourth(), (SampleStatistics s) => s.Max)
+				Phase = phase.Total,
+				Cycles = phase.Items.Count,
+				GreenMean = StatisticOrNull(phase.AggregateFirst, (SampleStatistics s) => s.Mean),
+				GreenMin = StatisticOrNull(phase.AggregateFirst, (SampleStatistics s) => s.GetMin()),
+				GreenMax = StatisticOrNull(phase.AggregateFirst, (SampleStatistics s) => s.Max),
+				YellowMean = StatisticOrNull(phase.AggregateSecond, (SampleStatistics s) => s.Mean),
+				AllRedMean = StatisticOrNull(phase.AggregateThird, (SampleStatistics s) => s.Mean),
+				SplitMean = StatisticOrNull(phase.AggregateFourth, (SampleStatistics s) => s.Mean),
+				SplitMin = StatisticOrNull(phase.AggregateFourth, (SampleStatistics s) => s.GetMin()),
+				SplitMax = StatisticOrNull(phase.AggregateFourth, (SampleStatistics s) => s.Max)
 			};
 			if (modelPhase != null)
 			{

@@ -308,6 +308,40 @@ internal static partial class VissimXmlUpgrader
 		return VissimXmlUpgrader.Versions.Where((VissimXmlUpgrader.VersionEntry r) => VissimXmlUpgrader.IsVersionMatch(r, n));
 	}
 
+	/// <summary>
+	/// A target matches when its release is older than the network's, so only conversions down
+	/// are offered.
+	/// </summary>
+	private static bool IsVersionMatch(VissimXmlUpgrader.VersionEntry r, int n)
+	{
+		return VissimXmlUpgrader.VissimCode(r) < VissimXmlUpgrader.Bucket(n);
+	}
+
+	/// <summary>
+	/// One line per target: its name and the release text.
+	/// </summary>
+	private static string DescribeEntry(VissimXmlUpgrader.VersionEntry r)
+	{
+		return r.Name + " " + r.GetText() + "\r\n";
+	}
+
+	/// <summary>
+	/// Matches the children named by the tuple's second value.
+	/// </summary>
+	private static bool IsAxisChild(XmlElement n, ValueTuple<string, string, string> axisElement)
+	{
+		return n.Name == axisElement.Item2;
+	}
+
+	/// <summary>
+	/// An element is obsolete for the target when AttrIntroducedAt dates its name after it.
+	/// </summary>
+	private static bool IsObsoleteElement(XmlElement n, int targetVersion)
+	{
+		int introducedAt;
+		return VissimXmlUpgrader.AttrIntroducedAt.TryGetValue(n.Name, out introducedAt) && introducedAt > targetVersion;
+	}
+
 	private static int VissimCode(VissimXmlUpgrader.VersionEntry r)
 	{
 		return VissimXmlUpgrader.Bucket(r.GetVersion());
