@@ -87,7 +87,7 @@ public sealed class ExcelProfileReader : ProfileReaderBase
                     throw new InvalidOperationException(RuntimeGuard.Lookup(1924422750) + cell.GetFormattedString() + RuntimeGuard.Lookup(1924423090) + string.Format(RuntimeGuard.Lookup(1924423073), linkId, column.Value));
                 }
                 // Values are keyed by the header's seconds, not by column position.
-                flow.Flows()[column.Value] = value;
+                flow.Flows[column.Value] = value;
             }
             ValidateHourlyTotals(flow, intervalsPerHour, intervalSeconds);
             flows.Add(flow);
@@ -160,7 +160,7 @@ public sealed class ExcelProfileReader : ProfileReaderBase
 
     private static void ValidateHourlyTotals(LinkFlow flow, int intervalsPerHour, int intervalSeconds)
     {
-        List<KeyValuePair<int, double>> ordered = flow.Flows().OrderBy(entry => entry.Key).ToList();
+        List<KeyValuePair<int, double>> ordered = flow.Flows.OrderBy(entry => entry.Key).ToList();
         // Each hour's values must sum to intervalsPerHour within 0.001, an average of 1.0. With
         // 900 s steps, 0.9, 1.1, 1.0 and 1.0 sum to 4 and pass, while a sum of 3.9 throws. Blocks
         // follow the sorted seconds keys, starting at the first header.

@@ -161,7 +161,7 @@ public sealed partial class ExcelRangeReader : mb
 			}
 
 			NameCodeMap fit = new NameCodeMap();
-			fit.Version(pt);
+			fit.Version = pt;
 			d = fit;
 			System.Collections.Generic.Dictionary<string, int> y = new System.Collections.Generic.Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 			foreach (System.Collections.Generic.KeyValuePair<int, string> @add in id)
@@ -171,11 +171,11 @@ public sealed partial class ExcelRangeReader : mb
 				// The context text is built from the sheet name, cell address, row number and
 				// label.
 				@in = !ExcelRangeReader.TryParseCount(ExcelRangeReader.CellText(j), string.Format(RuntimeGuard.Lookup(1924643909), b.WorksheetName, j.Address) +
-					 string.Format(RuntimeGuard.Lookup(1924644277), d.Version(), @add.Value), out end);
+					 string.Format(RuntimeGuard.Lookup(1924644277), d.Version, @add.Value), out end);
 				if (@in)
 				{
 					// The cell is reported and skipped, but the row is still kept.
-					ExcelRangeReader.ReportUnrecognizedCell(b, j, d.Version(), @add.Value);
+					ExcelRangeReader.ReportUnrecognizedCell(b, j, d.Version, @add.Value);
 				}
 				else
 				{
@@ -197,7 +197,7 @@ public sealed partial class ExcelRangeReader : mb
 					}
 					else
 					{
-						d.Codes().Add(@add.Value, end.Value);
+						d.Codes.Add(@add.Value, end.Value);
 					}
 				}
 			}
@@ -207,9 +207,9 @@ public sealed partial class ExcelRangeReader : mb
 				int day;
 				// A missing plain entry counts as 0. Example: a plain 120 and a held-back 30 leave
 				// Codes at 150 and IgnoreCaseCodes at 30.
-				d.Codes().TryGetValue(cbd.Key, out day);
-				d.Codes()[cbd.Key] = day + cbd.Value;
-				d.IgnoreCaseCodes()[cbd.Key] = cbd.Value;
+				d.Codes.TryGetValue(cbd.Key, out day);
+				d.Codes[cbd.Key] = day + cbd.Value;
+				d.IgnoreCaseCodes[cbd.Key] = cbd.Value;
 			}
 
 			n.Add(d);

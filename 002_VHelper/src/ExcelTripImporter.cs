@@ -144,14 +144,13 @@ public sealed class ExcelTripImporter
                 }
                 // The ReportRow fields receive origin, destination, day type, time period and trip
                 // count, in that order.
-                holder.GetItems().Add(new ReportRow
-                {
-                    Code = origin,
-                    Category = destination,
-                    Unit = dayType,
-                    Description = dayPart,
-                    Amount = trips
-                });
+                ReportRow item = new ReportRow();
+                item.Code(origin);
+                item.Category(destination);
+                item.Unit(dayType);
+                item.Description(dayPart);
+                item.Amount(trips);
+                holder.GetItems().Add(item);
             }
             row++;
         }

@@ -46,6 +46,20 @@ public static class SpeedHeatmapReader
                || string.Equals(extension, ".xlsm", StringComparison.OrdinalIgnoreCase);
     }
 
+    /// <summary>Builds the heatmap from the first worksheet of the workbook that holds a matrix.</summary>
+    internal static InrixHeatmapState BuildHeatmap(string filePath, InrixSpeedHeatmapSettings settings, ICollection<string>? lookupValues, CancellationToken cancellationToken)
+    {
+        return ParseFirstQuarterWorkbook(filePath, (cells, sheetName) => BuildHeatmap(cells, settings, lookupValues), cancellationToken);
+    }
+
+    /// <summary>Reads the daily profile and the per-segment counts of the workbook's matrix.</summary>
+    internal static ModelSettings ReadStatistics(string filePath, ICollection<string>? lookupValues, CancellationToken cancellationToken)
+    {
+        ModelSettings statistics = ParseFirstQuarterWorkbook(filePath, (cells, sheetName) => BuildDailyProfile(cells, lookupValues), cancellationToken);
+        statistics.FilePath = filePath;
+        return statistics;
+    }
+
     /// <summary>Builds heatmap rows for the configured time window and intervals.</summary>
     internal static InrixHeatmapState BuildHeatmap(
         IEnumerable<(int Row, int Column, string Value)> cells,

@@ -380,7 +380,7 @@ public static class TransitMetrics {
     public static System.Collections.Generic.List<ParameterSet> BuildRouteStats(ServiceRecord record) {
         System.Collections.Generic.List<ParameterSet> list = new System.Collections.Generic.List<ParameterSet>();
         foreach (string tag in record.GetTags()) {
-            System.Collections.Generic.List<int> values = (from lane in record.GetLanes().Where(lane => lane.Key == tag && lane.Value > 0)
+            System.Collections.Generic.List<int> values = (from lane in record.GetLanes().SelectMany(snapshot => snapshot.Vehicles).Where(lane => lane.Key == tag && lane.Value > 0)
                                                            select lane.Value).ToList();
             System.Collections.Generic.List<ParameterSet> list3 = list;
             ParameterSet stats;
@@ -409,9 +409,9 @@ public static class TransitMetrics {
     /// </summary>
     public static SampleSet BuildSignalPlan(
         System.Collections.Generic.IEnumerable<TimedState> states, int? preferredGroup) {
-        List<TimedState> ordered = states.OrderBy((TimedState state) => state.Timestamp).ToList();
+        List<TimedState> ordered = states.OrderBy((TimedState state) => state.Timestamp()).ToList();
         SampleSet plan = new SampleSet();
-        foreach (System.Linq.IGrouping<int, TimedState> group in ordered.GroupBy((TimedState state) => state.Key)) {
+        foreach (System.Linq.IGrouping<int, TimedState> group in ordered.GroupBy((TimedState state) => state.Index())) {
             List<TimedState> list = group.ToList();
             SampleSet2 entry = new SampleSet2();
             entry.Total = group.Key;
@@ -419,26 +419,26 @@ public static class TransitMetrics {
                 if (list[i].State != RoutingEnums.SignalAspect.Green)
                     continue;
 
-                System.DateTime greenStart = list[i].Timestamp;
+                System.DateTime greenStart = list[i].Timestamp();
                 System.DateTime? yellowStart = default;
                 System.DateTime? redStart = default;
                 // The scan stops at the next Green, so only the first Yellow and first Red before
                 // it count for this row.
                 for (int j = i + 1; j < list.Count && list[j].State != RoutingEnums.SignalAspect.Green; j++) {
                     if (list[j].State == RoutingEnums.SignalAspect.Yellow && !yellowStart.HasValue)
-                        yellowStart = list[j].Timestamp;
+                        yellowStart = list[j].Timestamp();
 
                     if (list[j].State == RoutingEnums.SignalAspect.Red && !redStart.HasValue)
-                        redStart = list[j].Timestamp;
+                        redStart = list[j].Timestamp();
                 }
                 double? redSeconds = null;
                 if (redStart.HasValue) {
                     // The whole time-ordered list is filtered by key, which gives the first Green
                     // of this key strictly after the red start; a Green at the same instant is
                     // skipped.
-                    TimedState nextGreen = ordered.FirstOrDefault((TimedState state) => state.Key == group.Key && state.State == RoutingEnums.SignalAspect.Green && state.Timestamp > redStart.Value);
+                    TimedState nextGreen = ordered.FirstOrDefault((TimedState state) => state.Index() == group.Key && state.State == RoutingEnums.SignalAspect.Green && state.Timestamp() > redStart.Value);
                     if (nextGreen != null) {
-                        double seconds = SecondsBetween(redStart.Value, nextGreen.Timestamp);
+                        double seconds = SecondsBetween(redStart.Value, nextGreen.Timestamp());
                         if (seconds <= 8)
                             redSeconds = seconds;
                     }
@@ -475,7 +475,7 @@ public static class TransitMetrics {
     /// Keys come in the order they first appear among the time-sorted states, and each has an entry
     /// in the plan.
     /// </summary>
-    static System.Collections.Generic.IEnumerable<SampleSet2> CandidateEntries(System.Collections.Generic.List<TimedState> states, SampleSet plan) => (from key in states.Select(state => state.Key).Distinct()
+    static System.Collections.Generic.IEnumerable<SampleSet2> CandidateEntries(System.Collections.Generic.List<TimedState> states, SampleSet plan) => (from key in states.Select(state => state.Index()).Distinct()
                                                                                                                                                  select plan.GetEntries()[key]);
 
     /// <summary>

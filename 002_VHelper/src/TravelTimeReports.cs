@@ -56,14 +56,14 @@ public static partial class TravelTimeReports
 	public static List<FieldTravelTimeRow> BuildTravelTimeRows(IEnumerable<ServiceRecord> runs, int distanceUnit, int speedUnit)
 	{
 		List<FieldTravelTimeRow> list = new List<FieldTravelTimeRow>();
-		// Records missing From or To are dropped. Sites sort case-insensitively under the current
+		// Records missing a site or a direction are dropped. Sites sort case-insensitively under the current
 		// culture, and directions within a site sort ordinally.
 		foreach (IGrouping<Tuple<string, string>, ServiceRecord> item in (from r in runs
-			where r.From != null && r.To != null
-			group r by new Tuple<string, string>(r.From.Name, r.To.Name)).OrderBy((IGrouping<Tuple<string, string>, ServiceRecord> g) => g.Key.Item1, StringComparer.CurrentCultureIgnoreCase).ThenBy((IGrouping<Tuple<string, string>, ServiceRecord> g) => g.Key.Item2, StringComparer.Ordinal))
+			where r.GetSummary() != null && r.Direction != null
+			group r by new Tuple<string, string>(r.GetSummary(), r.Direction)).OrderBy((IGrouping<Tuple<string, string>, ServiceRecord> g) => g.Key.Item1, StringComparer.CurrentCultureIgnoreCase).ThenBy((IGrouping<Tuple<string, string>, ServiceRecord> g) => g.Key.Item2, StringComparer.Ordinal))
 		{
 			// Only non-empty run lists count, so a group without any produces no rows.
-			List<List<TripRecord>> list2 = (from x in item.Select((ServiceRecord r) => r.Runs)
+			List<List<TripRecord>> list2 = (from x in item.Select((ServiceRecord r) => TransitMetrics.BuildSegments(r.GetSteps(), r.GetSegments()))
 				where x != null && x.Count > 0
 				select x).ToList();
 			if (list2.Count == 0)
@@ -234,6 +234,25 @@ public static partial class TravelTimeReports
 			item.SetSimulated(null, null);
 		}
 		return list;
+	}
+
+	/// <summary>
+	/// One row per lane of the study: vehicle figures as counted, lengths as those figures times
+	/// the headway, the space one queued vehicle takes.
+	/// </summary>
+	private static FieldQueueRow CreateQueueRow(ParameterSet stats, ServiceRecord entry, int headway)
+	{
+		return new FieldQueueRow
+		{
+			Lane = stats.GetLabel(),
+			Cycles = stats.GetCount(),
+			AverageVehicles = stats.GetScale(),
+			MaxVehicles = stats.Max,
+			P95Vehicles = stats.GetThreshold(),
+			AverageLength = stats.GetScale() * headway,
+			MaxLength = stats.Max * headway,
+			P95Length = stats.GetThreshold() * headway
+		};
 	}
 
 	/// <summary>

@@ -382,8 +382,8 @@ internal static partial class VissimXmlUpgrader
 			while (enumerator.MoveNext())
 			{
 				SegmentProfile conn = enumerator.Current;
-				int maxFrom = conn.getFromLanes().Where((int l) => l >= 0).Distinct<int>().Count<int>();
-				int maxTo = conn.getToLanes().Where((int l) => l >= 0).Distinct<int>().Count<int>();
+				int maxFrom = conn.GetFromLanes().Where((int l) => l >= 0).Distinct<int>().Count<int>();
+				int maxTo = conn.GetToLanes().Where((int l) => l >= 0).Distinct<int>().Count<int>();
 				// Also flags a connector when any lane row has a positive value in grid column
 				// NumofLanes, the column just past the last lane index.
 				bool hasOutside = Enumerable.Range(0, conn.NumofLanes).Any((int i) => conn.matrix.grid[i, conn.NumofLanes] > 0.0);
