@@ -125,7 +125,7 @@ internal static partial class ResultProcessor
         var messages = new List<OptionEntry>();
         var settings = VHelperFileLoader.LoadProject(path, progress, messages);
         var overview = new ResultsOverview { NetworkPath = path, Units = BuildUnitLabels(settings.network) };
-        overview.Warnings.AddRange(messages.Select(entry => entry.vvf()));
+        overview.Warnings.AddRange(messages.Select(entry => entry.name));
         overview.ResultsFolder = ResolveOutputDirectory(settings, out var hasFiles);
         overview.Found = hasFiles;
         if (!hasFiles)
@@ -168,7 +168,7 @@ internal static partial class ResultProcessor
         var messages = new List<OptionEntry>();
         var settings = VHelperFileLoader.LoadProject(path, progress, messages);
         var table = new ResultsTable { NetworkPath = path, Type = stage.Name, Run = string.IsNullOrWhiteSpace(request.Run) ? RuntimeGuard.Lookup(1924545232) : request.Run.Trim(), Offset = request.Offset, Units = BuildUnitLabels(settings.network) };
-        table.Warnings.AddRange(messages.Select(entry => entry.vvf()));
+        table.Warnings.AddRange(messages.Select(entry => entry.name));
         var folder = ResolveOutputDirectory(settings, out var hasFiles);
         if (!hasFiles)
         {
@@ -415,6 +415,19 @@ internal static partial class ResultProcessor
         public string runKey;
 
         public ProcessingStage stage;
+
+        internal bool MatchesRun(ResultRow row)
+        {
+            return row.Run == runKey;
+        }
+
+        /// <summary>
+        /// Rows of the same object and interval, as the stage's key tells them, form one group.
+        /// </summary>
+        internal string GroupKey(ResultRow row)
+        {
+            return stage.ExtractKey(row);
+        }
     }
 
     private sealed partial class ProcessingStage
@@ -438,12 +451,58 @@ internal static partial class ResultProcessor
         internal sealed partial class StageDelegates
         {
             public static readonly StageDelegates Instance = new StageDelegates();
+
+            internal string KeySelector(ResultRow row)
+            {
+                return row.ObjectId + "|" + row.StartTime.ToString(CultureInfo.InvariantCulture) + "|" + (row.EndTime.HasValue ? row.EndTime.Value.ToString(CultureInfo.InvariantCulture) : string.Empty);
+            }
         }
     }
 
     private sealed partial class DelegateCache
     {
         public static readonly DelegateCache Instance = new DelegateCache();
+
+        internal string StageNameSelector(ProcessingStage stage)
+        {
+            return stage.Name;
+        }
+
+        /// <summary>
+        /// Rows the simulator already averaged carry its average label as their run.
+        /// </summary>
+        internal bool RowPredicate(ResultRow row)
+        {
+            return row.Run == RuntimeGuard.Lookup(1924544825);
+        }
+
+        /// <summary>
+        /// Rows of a single simulation run carry the run's number.
+        /// </summary>
+        internal bool RowPredicateAlt(ResultRow row)
+        {
+            return int.TryParse(row.Run, NumberStyles.Integer, CultureInfo.InvariantCulture, out _);
+        }
+
+        internal string RowStringKeySelector(ResultRow row)
+        {
+            return row.Run;
+        }
+
+        internal ResultRow GroupToRow(IGrouping<string, ResultRow> group)
+        {
+            return AverageRows(group.ToList());
+        }
+
+        internal bool ObjectPredicate(object value)
+        {
+            return value is double || value is float || value is int || value is long || value is decimal;
+        }
+
+        internal double ObjectToDouble(object value)
+        {
+            return Convert.ToDouble(value, CultureInfo.InvariantCulture);
+        }
     }
 
     private sealed partial class ColumnContext
@@ -453,6 +512,14 @@ internal static partial class ResultProcessor
         /// sees its own name.
         /// </summary>
         public string columnName;
+
+        /// <summary>
+        /// A row without the column gives null, which ObjectPredicate then filters out.
+        /// </summary>
+        internal object ValueOf(ResultRow row)
+        {
+            return row.Values.TryGetValue(columnName, out var value) ? value : null;
+        }
     }
 }
 

@@ -416,8 +416,116 @@ public static partial class SpeedDataReader
         return double.TryParse(fields[index], NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : double.NaN;
     }
 
+    /// <summary>
+    /// Segment identifiers are made of letters and digits.
+    /// </summary>
+    private static bool IsTokenCharacter(char character) {
+        return char.IsLetterOrDigit(character);
+    }
+
+    /// <summary>
+    /// The interval seen most often ranks first.
+    /// </summary>
+    private static long PrimaryOrderKey(KeyValuePair<long, long> entry) {
+        return entry.Value;
+    }
+
+    /// <summary>
+    /// Among intervals seen equally often, the shorter one wins.
+    /// </summary>
+    private static long SecondaryOrderKey(KeyValuePair<long, long> entry) {
+        return entry.Key;
+    }
+
+    private static DateTime DayDate(HeatmapDay day) {
+        return day.Grid.Timestamp;
+    }
+
+    /// <summary>
+    /// A cell holds the sum of reciprocal speeds and the reading count, so count over sum is the
+    /// harmonic mean; a cell without readings gives NaN.
+    /// </summary>
+    private static double SeriesValue((double, int) cell) {
+        return cell.Item2 > 0 ? cell.Item2 / cell.Item1 : double.NaN;
+    }
+
+    private static bool IsPositive(double value) {
+        return value > 0d;
+    }
+
+    private static bool IsFinite(double value) {
+        return double.IsFinite(value);
+    }
+
+    private static double SortKey(double value) {
+        return value;
+    }
+
+    /// <summary>
+    /// A date passes when it is among the only-dates (if any are given), is not excluded and falls
+    /// on a selected weekday.
+    /// </summary>
+    private static bool IsSelectedDate(DateTime date, HashSet<DateTime> onlyDates, HashSet<DateTime> excludedDates, HashSet<DayOfWeek> weekdays) {
+        return (onlyDates.Count == 0 || onlyDates.Contains(date)) && !excludedDates.Contains(date) && weekdays.Contains(date.DayOfWeek);
+    }
+
+    /// <summary>
+    /// Minutes after midnight of the reading's clock time.
+    /// </summary>
+    private static int MinuteOfDay(DateTime timestamp) {
+        return timestamp.Hour * 60 + timestamp.Minute;
+    }
+
     private sealed partial class HeatmapBuildState
     {
+        /// <summary>
+        /// Adds the reading's speed, chosen by the settings' speed field, to every interval of the
+        /// window that holds its clock time. Readings of other segments, of unselected dates, and
+        /// without a positive speed are left out.
+        /// </summary>
+        internal void AddRecord(SpeedRecord record) {
+            if (FilterIds != null && !FilterIds.Contains(record.Key)) {
+                return;
+            }
+            DateTime date = record.Timestamp.Date;
+            if (!IsSelectedDate(date, OnlyDates, ExcludedDates, WeekdayFilter)) {
+                return;
+            }
+            double speed = record.SpeedFor(Settings.SpeedField);
+            if (!IsPositive(speed)) {
+                return;
+            }
+            int minute = MinuteOfDay(record.Timestamp);
+            for (int interval = 0; interval < IntervalCount; interval++) {
+                (int start, int end) = Heatmap.Intervals[interval];
+                if (minute < start || minute >= end) {
+                    continue;
+                }
+                SpeedSampleAccumulator[] cells;
+                if (!SpeedsByKey.TryGetValue(record.Key, out cells)) {
+                    cells = new SpeedSampleAccumulator[IntervalCount];
+                    for (int index = 0; index < IntervalCount; index++) {
+                        cells[index] = new SpeedSampleAccumulator(UsesMedian);
+                    }
+                    SpeedsByKey.Add(record.Key, cells);
+                }
+                cells[interval].Add(speed);
+                Heatmap.GetDates().Add(date);
+            }
+        }
+
+        /// <summary>
+        /// The cell's speed is the settings' statistic over its readings; a cell without readings
+        /// keeps the NaN speed.
+        /// </summary>
+        internal SpeedSample ToSample(SpeedSampleAccumulator accumulator) {
+            SpeedSample sample = new SpeedSample();
+            sample.SetSampleCount(accumulator.Count);
+            if (accumulator.Count > 0) {
+                sample.Speed = accumulator.Statistic(Settings.Statistic, Settings.Percentile);
+            }
+            return sample;
+        }
         public HashSet<string> FilterIds;
         public HashSet<DateTime> OnlyDates;
         public HashSet<DayOfWeek> WeekdayFilter;
@@ -443,6 +551,41 @@ public static partial class SpeedDataReader
         public Dictionary<string, Dictionary<DateTime, (double, int)[]>> ProfilesByKey;
         public int IntervalCount;
         public ObservationCache Profile;
+
+        /// <summary>
+        /// Adds the reciprocal of the reading's speed to its segment's cell for the reading's date
+        /// and every interval that holds its clock time. Only the requested segments count.
+        /// </summary>
+        internal void AddRecord(SpeedRecord record) {
+            if (!FilterIds.Contains(record.Key)) {
+                return;
+            }
+            DateTime date = record.Timestamp.Date;
+            if (!IsSelectedDate(date, OnlyDates, ExcludedDates, WeekdayFilter)) {
+                return;
+            }
+            double speed = record.SpeedFor(Settings.SpeedField);
+            if (!IsPositive(speed)) {
+                return;
+            }
+            int minute = MinuteOfDay(record.Timestamp);
+            for (int interval = 0; interval < IntervalCount; interval++) {
+                (int start, int end) = Profile.Ranges[interval];
+                if (minute < start || minute >= end) {
+                    continue;
+                }
+                Dictionary<DateTime, (double, int)[]> days;
+                if (!ProfilesByKey.TryGetValue(record.Key, out days)) {
+                    ProfilesByKey.Add(record.Key, days = new Dictionary<DateTime, (double, int)[]>());
+                }
+                (double, int)[] cells;
+                if (!days.TryGetValue(date, out cells)) {
+                    days.Add(date, cells = new (double, int)[IntervalCount]);
+                }
+                cells[interval] = (cells[interval].Item1 + 1d / speed, cells[interval].Item2 + 1);
+                Profile.Timestamps().Add(date);
+            }
+        }
     }
 
     private sealed partial class SpeedSampleAccumulator
@@ -460,6 +603,32 @@ public static partial class SpeedDataReader
         /// </summary>
         internal SpeedSampleAccumulator(bool keepValues) {
             values = keepValues ? new List<double>() : null;
+        }
+
+        internal int Count => count;
+
+        internal void Add(double speed) {
+            count++;
+            sum += speed;
+            secondarySum += 1d / speed;
+            values?.Add(speed);
+        }
+
+        /// <summary>
+        /// Median and Percentile need the kept values, which the heatmap builder keeps for exactly
+        /// those two statistics.
+        /// </summary>
+        internal double Statistic(InrixSpeedStatistic statistic, double percentile) {
+            switch (statistic) {
+            case InrixSpeedStatistic.ArithmeticMean:
+                return sum / count;
+            case InrixSpeedStatistic.Median:
+                return SpeedDataReader.Percentile(values, 50d);
+            case InrixSpeedStatistic.Percentile:
+                return SpeedDataReader.Percentile(values, percentile);
+            default:
+                return count / secondarySum;
+            }
         }
     }
 
@@ -520,6 +689,40 @@ public static partial class SpeedDataReader
             profile.Timestamp = date;
             Grid = profile;
         }
+
+        /// <summary>
+        /// Slots 0 to 95 are the quarter hours of the day; slot 96 gathers the whole day.
+        /// </summary>
+        internal void Add(string key, int slot, double speed) {
+            (double[], int[]) values;
+            if (!valuesByKey.TryGetValue(key, out values)) {
+                valuesByKey.Add(key, values = (new double[97], new int[97]));
+            }
+            values.Item1[slot] += speed;
+            values.Item2[slot]++;
+            values.Item1[96] += speed;
+            values.Item2[96]++;
+        }
+
+        /// <summary>
+        /// Each segment's mean speed in the slot is taken relative to the segment's average over
+        /// the whole file, and the slot's value is the mean of those ratios, so segments of
+        /// different speed weigh alike. Example: 45 against an average of 50 and 30 against 60 give
+        /// (0.9 + 0.5) / 2 = 0.7. A slot without readings gives NaN.
+        /// </summary>
+        internal double ComputeIntervalValue(int slot, Dictionary<string, Measurement> segmentsByKey) {
+            double total = 0d;
+            int segments = 0;
+            foreach (KeyValuePair<string, (double[], int[])> entry in valuesByKey) {
+                Measurement segment;
+                if (entry.Value.Item2[slot] == 0 || !segmentsByKey.TryGetValue(entry.Key, out segment) || !IsPositive(segment.GetAverage())) {
+                    continue;
+                }
+                total += entry.Value.Item1[slot] / entry.Value.Item2[slot] / segment.GetAverage();
+                segments++;
+            }
+            return segments > 0 ? total / segments : double.NaN;
+        }
     }
 
     private sealed partial class ReadContext
@@ -535,5 +738,45 @@ public static partial class SpeedDataReader
         public long TotalRowCount;
         public Dictionary<DateTime, HeatmapDay> DaysByDate;
         public HashSet<string> FilterIds;
+
+        /// <summary>
+        /// Counts the rows of the requested segments, the gap to each segment's previous reading,
+        /// and, for rows with a positive speed, the segment's running sum and its quarter-hour slot
+        /// of the day.
+        /// </summary>
+        internal void AddRecord(SpeedRecord record) {
+            if (FilterIds != null && !FilterIds.Contains(record.Key)) {
+                return;
+            }
+            TotalRowCount++;
+            DateTime lastSeen;
+            if (LastSeenByKey.TryGetValue(record.Key, out lastSeen)) {
+                long gap = (long)Math.Round((record.Timestamp - lastSeen).TotalSeconds);
+                if (gap > 0L) {
+                    long seen;
+                    CountsByKey.TryGetValue(gap, out seen);
+                    CountsByKey[gap] = seen + 1L;
+                }
+            }
+            LastSeenByKey[record.Key] = record.Timestamp;
+            if (!IsPositive(record.Speed)) {
+                return;
+            }
+            ValidRowCount++;
+            (double, long) running;
+            SumsByKey.TryGetValue(record.Key, out running);
+            SumsByKey[record.Key] = (running.Item1 + record.Speed, running.Item2 + 1L);
+            Measurement segment;
+            if (!Summary.GetMeasurements().TryGetValue(record.Key, out segment)) {
+                Summary.GetMeasurements().Add(record.Key, segment = new Measurement { Id = record.Key });
+            }
+            segment.SetLongValue(segment.GetLongValue() + 1L);
+            DateTime date = record.Timestamp.Date;
+            HeatmapDay day;
+            if (!DaysByDate.TryGetValue(date, out day)) {
+                DaysByDate.Add(date, day = new HeatmapDay(date));
+            }
+            day.Add(record.Key, MinuteOfDay(record.Timestamp) / 15, record.Speed);
+        }
     }
 }
