@@ -36,6 +36,12 @@ internal static partial class VHelperFileLoader
         return new NetworkImportSettings() { network = network, vhelperFile = vhelperFile, fileName = inpxFilePath, overwrite = vhelperFileFound };
     }
 
+    /// <summary>
+    /// Stands in for a missing log callback, so the parser can always call one.
+    /// </summary>
+    private static void IgnoreLogMessage(string message) {
+    }
+
     internal static VHelper.VISSIMNetwork ParseNetworkFile(string inpxFilePath, Action<string> log, IAnalysisCommand command) {
         return LinkEvalIterators.ReadNetwork(inpxFilePath, log, command);
     }

@@ -36,6 +36,7 @@ public partial class VISSIMNetwork
 	private bool IsLoading;
 	internal OsmFileSource SourceInterface;
 	internal OsmFileSource TargetInterface;
+	internal List<CompressedPackage> StoredPackages;
 	private BaseDataFileReferences BaseDataReferences;
 	private int ImportedFileCount;
 	private string ProjectPath;
