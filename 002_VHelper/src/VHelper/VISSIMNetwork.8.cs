@@ -47,8 +47,8 @@ namespace VHelper
                     // direction the edge points are offset across, so n needs a following vertex.
                     var vec = Point.Subtract(current_lc.GetPointByIndex(n + 1), current_lc.GetPointByIndex(n)); //得到截断线段的偏移量
 
-                    basePt = RoadGeometry.OffsetPointLeft(current_lc.GetPointAtDistance(endDistance), vec, current_lc.GetWidth() / 2f);
-                    leftPt = RoadGeometry.OffsetPointRight(current_lc.GetPointAtDistance(endDistance), vec, current_lc.GetWidth() / 2f);
+                    basePt = RoadGeometry.OffsetPointLeft(current_lc.GetPointAtDistance(endDistance), vec, current_lc.GetTotalLaneWidth() / 2f);
+                    leftPt = RoadGeometry.OffsetPointRight(current_lc.GetPointAtDistance(endDistance), vec, current_lc.GetTotalLaneWidth() / 2f);
 
                 }
             }
@@ -71,8 +71,8 @@ namespace VHelper
                         {
                             var vec = Point.Subtract(current_lc.GetPointByIndex(n + 1), current_lc.GetPointByIndex(n));  
                             //得到截断路段的偏移矢量
-                            basePt = RoadGeometry.OffsetPointLeft(current_lc.GetPointAtDistance(connector.StartDistance()), vec, current_lc.GetWidth() / 2f);
-                            leftPt = RoadGeometry.OffsetPointRight(current_lc.GetPointAtDistance(connector.StartDistance()), vec, current_lc.GetWidth() / 2f);
+                            basePt = RoadGeometry.OffsetPointLeft(current_lc.GetPointAtDistance(connector.StartDistance()), vec, current_lc.GetTotalLaneWidth() / 2f);
+                            leftPt = RoadGeometry.OffsetPointRight(current_lc.GetPointAtDistance(connector.StartDistance()), vec, current_lc.GetTotalLaneWidth() / 2f);
                         }
                     }
                     else
@@ -85,8 +85,8 @@ namespace VHelper
                         else
                         {
                             var vec = Point.Subtract(current_lc.GetPointByIndex(n + 1), current_lc.GetPointByIndex(n));  //得到截断线段的偏移量
-                            basePt = RoadGeometry.OffsetPointLeft(current_lc.GetPointAtDistance(endDistance), vec, current_lc.GetWidth() / 2f);
-                            leftPt = RoadGeometry.OffsetPointRight(current_lc.GetPointAtDistance(endDistance), vec, current_lc.GetWidth() / 2f);
+                            basePt = RoadGeometry.OffsetPointLeft(current_lc.GetPointAtDistance(endDistance), vec, current_lc.GetTotalLaneWidth() / 2f);
+                            leftPt = RoadGeometry.OffsetPointRight(current_lc.GetPointAtDistance(endDistance), vec, current_lc.GetTotalLaneWidth() / 2f);
                         }
                        
                     }
@@ -1106,6 +1106,38 @@ namespace VHelper
             if (path.Count == 0 || path[path.Count - 1] != elementID)
             {
                 path.Add(elementID);
+            }
+        }
+
+        /// <summary>
+        /// The origin road of a node-to-node route and the distance of a boundary point along it.
+        /// </summary>
+        private sealed class OriginRoadContext
+        {
+            public LinkModel Shape;
+
+            internal double DistanceToPoint(Point point)
+            {
+                return Shape.GetDistanceToPoint(point);
+            }
+        }
+
+        /// <summary>
+        /// The destination road of a node-to-node route and the distance of a boundary point along
+        /// it (DistanceTo where the node ends routing, DistanceToB elsewhere).
+        /// </summary>
+        private sealed class DestinationRoadContext
+        {
+            public LinkModel Road;
+
+            internal double DistanceTo(Point point)
+            {
+                return Road.GetDistanceToPoint(point);
+            }
+
+            internal double DistanceToB(Point point)
+            {
+                return Road.GetDistanceToPoint(point);
             }
         }
     }
