@@ -263,6 +263,52 @@ internal sealed partial class OutputMeasure
         return value > 0d;
     }
 
+    private static ColorScale SelectScale7(DisplaySettings settings)
+    {
+        return settings.GetSpeedColorScale();
+    }
+
+    private static ColorScale SelectScale11(DisplaySettings settings)
+    {
+        return settings.GetSpeedColorScale();
+    }
+
+    private static ColorScale SelectScale12(DisplaySettings settings)
+    {
+        return settings.GetDensityColorScale();
+    }
+
+    private static ColorScale SelectScale13(DisplaySettings settings)
+    {
+        return settings.GetThroughputColorScale();
+    }
+
+    private static ColorScale SelectScale14(DisplaySettings settings)
+    {
+        return settings.GetDemandCapacityColorScale();
+    }
+
+    /// <summary>
+    /// The volume from the simulation results of the slot's segment and lane, or the link's own
+    /// evaluated volume.
+    /// </summary>
+    private static double SelectValue10(NetworkEvaluationContext context, LinkModel link, SignalSlot slot)
+    {
+        return slot.UsesSimulationResults()
+            ? context.GetLinkValue(link, slot.GetIntervalIndex(), slot.GetClassKey(), EvalMetric.Volume)
+            : link.LinkEvalVolume0;
+    }
+
+    /// <summary>
+    /// The speed, read the same way as the volume.
+    /// </summary>
+    private static double SelectValue11(NetworkEvaluationContext context, LinkModel link, SignalSlot slot)
+    {
+        return slot.UsesSimulationResults()
+            ? context.GetLinkValue(link, slot.GetIntervalIndex(), slot.GetClassKey(), EvalMetric.Speed)
+            : link.LinkEvalSpeed0;
+    }
+
     private static double GetKeyedValue(NetworkEvaluationContext context, LinkModel link, SignalSlot slot)
     {
         double keyedValue;

@@ -52,4 +52,29 @@ internal struct SignalSlot
     {
         return new SignalSlot(group, -1, offset);
     }
+
+    /// <summary>
+    /// A place in a link's evaluation: the start of the evaluated segment (-1 when the link's own
+    /// values are meant) and the lane (0 for the whole link). The segment goes in the group, so
+    /// HasGroup tells whether simulation results are read, and the lane in the offset.
+    /// </summary>
+    public static SignalSlot FromPosition(int segmentStart, int laneId)
+    {
+        return new SignalSlot(segmentStart, -1, laneId);
+    }
+
+    public int GetIntervalIndex()
+    {
+        return GetGroup();
+    }
+
+    public int GetClassKey()
+    {
+        return GetOffset();
+    }
+
+    public bool UsesSimulationResults()
+    {
+        return HasGroup();
+    }
 }
