@@ -62,13 +62,13 @@ internal static class AssignmentRunner
         calculationRequest.SetSplit(snapshot.CalculateParkingDemand);
         // With discarding enabled, undecided pairs are skipped; otherwise the solver is asked to
         // treat them as errors.
-        calculationRequest.SetUnroutedChoice(snapshot.DiscardUndecidedVolumes ? UnroutedChoicePolicy.SkipPair : UnroutedChoicePolicy.Error);
+        calculationRequest.SetUnroutedChoice(snapshot.DiscardUndecidedVolumes ? UnroutedChoicePolicy.DiscardAmbiguous : UnroutedChoicePolicy.RequireUnambiguous);
         // The export flag switches several settings in opposite directions. With export on, labels
         // and one-way links are on and whole-link counting uses internal flows. With export off,
         // warnings, link validation and temporary data are on and raw inputs are counted.
         calculationRequest.SetWarnings(!isExport);
         calculationRequest.SetShowLabels(isExport);
-        calculationRequest.SetWholeLinkCounting(isExport ? WholeLinkCountingMode.InternalFlowsOnly : WholeLinkCountingMode.RawInputsOnly);
+        calculationRequest.SetWholeLinkCounting(isExport ? WholeLinkCountingMode.UniqueVehiclePaths : WholeLinkCountingMode.RouteContributions);
         calculationRequest.SetValidateLinks(!isExport);
         calculationRequest.SetKeepTemp(!isExport);
         calculationRequest.SetAllowOneWay(isExport);
@@ -196,7 +196,7 @@ internal static class AssignmentRunner
                     AddVehicleVolumes(network, arrivalStaticRouteInput, decision, solved.GetPeriodVolumesB().TryGetValue(decision.ID, out IReadOnlyDictionary<int, double> arrivalVolumes) ? arrivalVolumes : null);
                 }
 
-                foreach (VISSIMRouteEndMarker marker in network.LinkConnectorsDict.Values.SelectMany(link => link.RouteEndMarkers))
+                foreach (VISSIMRouteEndMarker marker in network.LinkConnectorsDict.Values.SelectMany(link => link.GetRouteEndMarkers()))
                 {
                     // Only static markers look up volumes; other markers, and static ones with no
                     // route volume, get an entry from null volumes.
@@ -221,11 +221,11 @@ internal static class AssignmentRunner
                     cachedTrajectoryLayout = solved.GetOdmeResult();
                 }
 
-                AddVolumes(dynamicNetworkSegments, solved.GetOdmeResult().GetLinkVolumes());
-                AddVolumes(dynamicConnectorSegments, solved.GetOdmeResult().GetConnectorVolumes());
-                AddVolumes(dynamicInternalSegments, solved.GetOdmeResult().GetInternalVolumes());
+                AddVolumes(dynamicNetworkSegments, solved.GetOdmeResult().GetVolumesByDecision());
+                AddVolumes(dynamicConnectorSegments, solved.GetOdmeResult().GetUnassignedVolumesByDecision());
+                AddVolumes(dynamicInternalSegments, solved.GetOdmeResult().GetVolumesByLot());
 
-                foreach (KeyValuePair<long, string> segmentName in solved.GetOdmeResult().GetSegmentNames())
+                foreach (KeyValuePair<long, string> segmentName in solved.GetOdmeResult().GetDescriptionsByDecision())
                 {
                     if (!dynamicSegmentNames.ContainsKey(segmentName.Key))
                     {
@@ -266,10 +266,10 @@ internal static class AssignmentRunner
         // Cleared when splitting is off, so no layout from an earlier state is stored.
         netProvider.SetGlobalSettings(calculationRequest.GetSplit() ? cachedTrajectoryLayout : null);
         progress?.Report(95);
-        // A cancellation here leaves the network's source unchanged, since SetNetworkSource has
-        // not run yet.
+        // A cancellation here leaves the network's demand unchanged, since ApplyDemand has not run
+        // yet.
         token.ThrowIfCancellationRequested();
-        network.SetNetworkSource(netProvider.CreateVariant(interval, isExport, calculationRequest.GetSplit(), balanceFailureMessage, referencedSegmentIds.ToList()));
+        network.ApplyDemand(netProvider.CreateVariant(interval, isExport, calculationRequest.GetSplit(), balanceFailureMessage, referencedSegmentIds.ToList()));
     }
 
     /// <summary>

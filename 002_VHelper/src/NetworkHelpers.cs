@@ -47,7 +47,7 @@ public static class NetworkHelpers
         {
             FreewaySegment segment = vissimNetwork.FreewaySegments[s];
             var distances = from ramp in segment.Ramps
-                            select ramp.Distance;
+                            select ramp.Name;
             foreach (string distance in distances)
             {
                 // A distance is measured only when it is non-empty and holds at least one '/';
@@ -171,7 +171,7 @@ public static class NetworkHelpers
                     // Only connector numbers go into the result. The links themselves and
                     // connectors already named in the input never appear, so the output lists only
                     // branches off the listed links, in link order.
-                    intList.AddRange(connectors.Select<SegmentProfile, long>((c) => { return c.ConnectorNo; }));
+                    intList.AddRange(connectors.Select<SegmentProfile, long>((c) => { return c.ID; }));
                 }
                 else if (!network.IsConnector(number))
                 {
@@ -496,14 +496,14 @@ public static class NetworkHelpers
     {
         string s = string.Empty;
         int referenceCount = 0;
-        // Counts the routes whose ContainsLinkSequence accepts the trimmed string; null routes
-        // count as not containing it.
+        // Counts the routes whose links contain the trimmed string's space-separated ids in one
+        // run; null routes count as not containing it.
         if (!string.IsNullOrEmpty(numbers))
         {
             var vissimRoutes = vissimNetwork.Routes;
             foreach (var item in vissimRoutes)
             {
-                var contained = item?.ContainsLinkSequence(numbers.Trim()) ?? false;
+                var contained = item?.ContainsComponentSequence(numbers.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)) ?? false;
                 if (contained)
                     referenceCount++;
             }

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using QuickGraph;
 using QuickGraph.Algorithms;
+using QuickGraph.Predicates;
 using VHelper;
 
 public sealed class RouteFinder

@@ -276,7 +276,7 @@ public sealed class RouteSegment
     #region methods
     internal double GetFractionFor(TimePeriod reader)
     {
-        double fraction = GetFractionByType(reader.TSysSetITSstaticVol(), reader.TSysSetITSpartialVol(), reader.TSysSetITSparkingVol());
+        double fraction = GetFractionByType(reader.cdd(), reader.cde(), reader.cdf());
 
         return fraction;
     }
@@ -410,13 +410,13 @@ public sealed class RouteSegment
 
     internal bool ContainsComponentSequence(string[] decComponentLinks)
     {
-        bool contains = TextFormat.ContainsList(this.FullComponentList, decComponentLinks);
+        bool contains = TokenMatcher.ContainsSequence(this.FullComponentList, decComponentLinks);
         return contains;
     }
 
     internal bool MatchesComponentSequence(string[] decComponentLinks)
     {
-        bool contains = TextFormat.ListOrderedEqual(this.FullComponentList, decComponentLinks);
+        bool contains = this.FullComponentList.SequenceEqual(decComponentLinks);
         return contains;
     }
 
@@ -508,7 +508,7 @@ public sealed class RouteSegment
 
     public bool ContainsComponent(string ID)
     {
-        bool contains = TextFormat.ContainsList(new List<string>(this.FullComponentList), ID);
+        bool contains = TokenMatcher.ContainsAllPhrases(new List<string>(this.FullComponentList), ID);
         return contains;
     }
 

@@ -139,7 +139,7 @@ internal sealed class RoutingContext
             {
                 continue;
             }
-            result.Add(Network().GetLinks()[index].FindByIndex(parameters.GetPhaseCount())?.arkr() ?? DemandKind.Unknown);
+            result.Add(Network().GetLinks()[index].FindByIndex(parameters.GetPhaseCount())?.State ?? DemandKind.Unknown);
         }
         for (int index = 0; Routes() != null && parameters.GetTargetValues() != null && index < Routes().Count && index < parameters.GetTargetValues().Length; index++)
         {
@@ -152,7 +152,7 @@ internal sealed class RoutingContext
             {
                 continue;
             }
-            result.Add((link?.FindByIndex(parameters.GetPhaseCount())?.arkr()).GetValueOrDefault());
+            result.Add((link?.FindByIndex(parameters.GetPhaseCount())?.State).GetValueOrDefault());
         }
         return result;
     }

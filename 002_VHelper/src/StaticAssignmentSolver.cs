@@ -886,7 +886,7 @@ public static partial class StaticAssignmentSolver
                         {
                             throw new ArgumentException(RuntimeGuard.Lookup(1924369337) + decision.ID.ToString());
                         }
-                        spec.AllowedVehicleTypes.UnionWith(settings.AllowedIds());
+                        spec.AllowedVehicleTypes.UnionWith(settings.AllowedIds);
                     }
                 }
                 // HasVehicleClassFilter is true when the classes cover fewer types than the
@@ -2238,6 +2238,15 @@ public static partial class StaticAssignmentSolver
         }
 
         /// <summary>
+        /// The decision's route with the largest share; the first of equal shares wins. Null when no
+        /// route has a positive share.
+        /// </summary>
+        private static RouteOption SelectReferenceRoute(RoutingDecisionSpec decision)
+        {
+            return decision.RouteOptions.Where(o => o.Share > 0d).OrderByDescending(o => o.Share).FirstOrDefault();
+        }
+
+        /// <summary>
         /// In ValidateLinks mode, records on the first route cursor whether a partial decision with
         /// a class filter allows the state's type. The text enters ShortLabel, so link counts are
         /// kept apart per outcome. Decisions that AdvanceRouted wouldn't split are skipped: those
@@ -2552,7 +2561,7 @@ public static partial class StaticAssignmentSolver
                         {
                             throw new ArgumentException(RuntimeGuard.Lookup(1924371655) + decision.ID.ToString());
                         }
-                        parking.AllowedVehicleTypes.UnionWith(settings.AllowedIds());
+                        parking.AllowedVehicleTypes.UnionWith(settings.AllowedIds);
                     }
                 }
 

@@ -31,9 +31,19 @@ public sealed class TimePeriod
         inputEnd = value;
     }
 
+    internal int cdd()
+    {
+        return routingStart;
+    }
+
     internal void cdd(int value)
     {
         routingStart = value;
+    }
+
+    internal int cde()
+    {
+        return partialRoutingStart;
     }
 
     internal void cde(int value)

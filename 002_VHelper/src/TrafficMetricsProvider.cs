@@ -77,9 +77,8 @@ internal sealed class TrafficMetricsProvider
                 // speeds is used instead.
                 if (weighted > 0 && withSpeed.Count > 0)
                     return withSpeed.Sum(sample => sample.Speed.Value * sample.Volume) / weighted;
-                // Last fallback: the value from LinkEvalIterators.SaveNetwork over the speeds, or
-                // NaN when it gives none.
-                return LinkEvalIterators.SaveNetwork(samples.Select(sample => sample.Speed)).GetValueOrDefault(double.NaN);
+                // Last fallback: the plain mean of the speeds that are set, or NaN when none is.
+                return samples.Select(sample => sample.Speed).Average().GetValueOrDefault(double.NaN);
         }
         return 0d;
     }

@@ -102,8 +102,8 @@ internal static partial class DemandBuilder2
         var rows = new List<DemandEntry>();
         // A lookup returns an empty sequence for a link ID with no connectors, so every item gets
         // from and to lists even when it is unconnected.
-        var fromConnectorsLookup = aNetwork.Connectors.Values.ToLookup(aConnector => aConnector.FromLinkId);
-        var toConnectorsLookup = aNetwork.Connectors.Values.ToLookup(aConnector => aConnector.ToLinkId);
+        var fromConnectorsLookup = aNetwork.Connectors.Values.ToLookup(aConnector => aConnector.StartTick());
+        var toConnectorsLookup = aNetwork.Connectors.Values.ToLookup(aConnector => aConnector.EndTick());
 
         // Ordering by ID gives the rows, and so the report lines, a stable order.
         foreach (LinkModel item in aItems.OrderBy(aLink => aLink.ID)) {
@@ -115,17 +115,18 @@ internal static partial class DemandBuilder2
     }
 
     /// <summary>
-    /// Lists, sorted ascending, the IDs of the first set whose input does not match the interval
-    /// and the IDs of the second set whose output does not match it. For example, mismatched IDs 7
+    /// Lists, sorted ascending, the IDs of the first set whose start distance (where the connector
+    /// leaves its from link) is not the given distance and the IDs of the second set whose end
+    /// distance (where it joins its to link) is not it. For example, mismatched IDs 7
     /// and 3 on the first side and 12 on the second give "From: 3,7 / To: 12"; with no mismatches
     /// the result is "NA".
     /// </summary>
     internal static string DescribeConnectorMismatch(IEnumerable<SegmentProfile> aFromOrToConnectors, IEnumerable<SegmentProfile> aToConnectors,
         double aCalculationInterval)
     {
-        long[] fromConnectorIds = aFromOrToConnectors.Where(aConnector => !aConnector.IsInputEquals(aCalculationInterval))
+        long[] fromConnectorIds = aFromOrToConnectors.Where(aConnector => aConnector.StartDistance() != aCalculationInterval)
             .Select(aConnector => aConnector.ID).OrderBy(aId => aId).ToArray();
-        long[] toConnectorIds = aToConnectors.Where(aConnector => !aConnector.IsOutputEquals(aCalculationInterval))
+        long[] toConnectorIds = aToConnectors.Where(aConnector => aConnector.EndDistance() != aCalculationInterval)
             .Select(aConnector => aConnector.ID).OrderBy(aId => aId).ToArray();
 
         var values = new List<string>(2);
@@ -144,9 +145,9 @@ internal static partial class DemandBuilder2
     {
         // Throws when validation fails, so nothing below runs on an invalid network.
         IReadOnlyList<DemandEntry> rows = BuildConnectorDemandRows(aNetwork, calculateBySegment, isDemandDisabled);
-        // Sorting by VehType keeps the header's vehicle columns in the same order as each row's
+        // Sorting by ID keeps the header's vehicle columns in the same order as each row's
         // volume cells.
-        VISSIMVehicleType[] vehicleTypes = aNetwork.VehicleTypes.OrderBy(aVehicleType => aVehicleType.VehType).ToArray();
+        VISSIMVehicleType[] vehicleTypes = aNetwork.VehicleTypes.OrderBy(aVehicleType => aVehicleType.ID).ToArray();
         string distanceUnit = UnitConverter.ShortDistanceLabel(aNetwork.ShortDistanceUnit);
 
         var aStringBuilder = new StringBuilder();
@@ -211,7 +212,7 @@ internal static partial class DemandBuilder2
             row.GetFlowDistributionValue(),
             row.GetConnectorsValue()
         }.Concat(vehicleTypes.Select(aVehicleType =>
-            row.VolumebyVehicleType.TryGetValue(aVehicleType.VehType, out double volume) ? (object)volume : null)));
+            row.VolumebyVehicleType.TryGetValue(aVehicleType.ID, out double volume) ? (object)volume : null)));
     }
 
     private static void AppendJoinedLine(StringBuilder stringBuilder, IEnumerable<object> values)
@@ -286,6 +287,10 @@ internal static partial class DemandBuilder2
         private readonly string note;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly IReadOnlyDictionary<int, double> volumeByVehicleType;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly int laneCount;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly double speed;
 
         /// <summary>
         /// Holds one report row. The volumes are copied into a new dictionary and wrapped
@@ -304,12 +309,60 @@ internal static partial class DemandBuilder2
             description = aDescription;
             note = aNote;
             volumeByVehicleType = new ReadOnlyDictionary<int, double>(new Dictionary<int, double>(aVolumes.VolumebyVehicleType));
+            laneCount = aLink.NumofLanes;
+            speed = aLink.LinkEvalSpeed0;
         }
 
         public long ID => id;
         public string Name => name;
         public double? Start => start;
         public double? End => end;
+
+        /// <summary>
+        /// The segment index; null for a row that holds a whole link. Equal totals are ordered by it.
+        /// </summary>
+        public int? VehicleClass => rank;
+
+        public IReadOnlyDictionary<int, double> VolumebyVehicleType => volumeByVehicleType;
+
+        public double DemandVolumeTotal => volumeByVehicleType.Values.Sum();
+
+        /// <summary>
+        /// True for a row that holds a whole link rather than one of its segments.
+        /// </summary>
+        public bool IsAggregateRow => !rank.HasValue;
+
+        public string GetKindLabel() => kind;
+
+        public string GetLaneConfigurationLabel() => rank.HasValue ? rank.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) : "";
+
+        public int GetLaneCountValue() => laneCount;
+
+        public string GetFlowDistributionValue() => note;
+
+        public string GetConnectorsValue() => description;
+
+        public double GetSpeedValue() => speed;
+
+        /// <summary>
+        /// One entry per report column, under the report's column names, with the volumes keyed by
+        /// vehicle type ID.
+        /// </summary>
+        public Dictionary<string, object> ToJsonDictionary()
+        {
+            return new Dictionary<string, object> {
+                ["Object Type"] = kind,
+                ["Link ID"] = id,
+                ["Link Name"] = name,
+                ["Segment"] = GetLaneConfigurationLabel(),
+                ["Start"] = start,
+                ["End"] = end,
+                ["# Lanes"] = laneCount,
+                ["Distribution Type"] = note,
+                ["Connectors"] = description,
+                ["Volumes"] = volumeByVehicleType
+            };
+        }
     }
 }
 

@@ -243,6 +243,23 @@ public sealed partial class RouteChoice
         }
     }
 
+    /// <summary>
+    /// No fractions give 1. Otherwise the fraction of the key itself, else of the largest key below
+    /// it, else of the smallest key.
+    /// </summary>
+    public double GetFraction(int key)
+    {
+        if (Fractions.Count == 0)
+        {
+            return 1d;
+        }
+        if (Fractions.TryGetValue(key, out double fraction))
+        {
+            return fraction;
+        }
+        return Fractions[Fractions.Keys.Where(k => k <= key).DefaultIfEmpty(Fractions.Keys.Min()).Max()];
+    }
+
     public double TotalFractions
     {
         get
@@ -539,6 +556,16 @@ public sealed partial class RouteChoice
                 }
             }
             Add(endLinkId.ToString());
+        }
+
+        /// <summary>
+        /// True while the route keeps the same start and end, the same connector list instance and
+        /// that list's length.
+        /// </summary>
+        internal bool IsUpToDate(RouteChoice route)
+        {
+            return route.StartLinkID == startLinkId && route.EndLinkID == endLinkId
+                && ReferenceEquals(route.ComponentLinkConnector, connectors) && (connectors?.Count ?? 0) == connectorCount;
         }
     }
 }

@@ -137,7 +137,7 @@ internal sealed class PathProfile
 
     internal static PathProfile Create(VISSIMNetwork network, IEnumerable<string> ids)
     {
-        var pathPositions = Create(network, IdParser.JoinIds(ids));
+        var pathPositions = Create(network, IdParser.ParseIds(ids));
         return pathPositions;
     }
 
