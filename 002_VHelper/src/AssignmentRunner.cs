@@ -413,11 +413,11 @@ internal static class AssignmentRunner
     /// <summary>
     /// 把源键根据类型的流量加总进目标字典。
     /// </summary>
-    private static void AddVolumes(Dictionary<long, Dictionary<int, double>> target, IReadOnlyDictionary<long, IReadOnlyDictionary<int, double>> source)
+    private static void AddVolumes(Dictionary<long, Dictionary<int, double>> target, Dictionary<long, Dictionary<int, double>> source)
     {
         // Sums per key and type, e.g. target {7:{1:10}} plus source {7:{1:5,2:3}} gives
         // {7:{1:15,2:3}}.
-        foreach (KeyValuePair<long, IReadOnlyDictionary<int, double>> keyValuePair in source)
+        foreach (KeyValuePair<long, Dictionary<int, double>> keyValuePair in source)
         {
             if (!target.TryGetValue(keyValuePair.Key, out Dictionary<int, double> value))
             {

@@ -14,6 +14,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using VHelper;
 
 /// <summary>
 /// Holds one directed link's parameters and flow state. None of the setters validate their input,
@@ -628,6 +629,51 @@ internal sealed class Link2
     internal sealed class PolygonMeasureControl : ValidatedDialogBase<NetworkEditor.SignalData>
     {
         /// <summary>
+        /// Lays out the record's boxes above the read-only summary of the drawn polygon. Each combo
+        /// offers the record's own value, so it is shown and kept.
+        /// </summary>
+        internal PolygonMeasureControl(VISSIMNetwork network, NetworkEditor.SignalData data, IList<Point> points, Func<NetworkEditor.SignalData, string> validate)
+            : base("Obstacle", 420.0, 520.0, 380.0, 460.0, network, validate)
+        {
+            this.source = data ?? throw new ArgumentNullException(nameof(data));
+            string unit = FormatShortDistance();
+            this.idTextBox = CreateRightAlignedTextBox(data.id.ToString(System.Globalization.CultureInfo.CurrentCulture));
+            this.nameTextBox = CreateTextBox(data.name);
+            this.firstOptionCombo = CreateComboBoxByValue(new List<ComboOption> { new ComboOption(data.laneNumber, data.laneNumber.ToString(System.Globalization.CultureInfo.CurrentCulture)) }, data.laneNumber);
+            this.secondOptionCombo = CreateComboBoxByValue(new List<ComboOption> { new ComboOption(data.typeCode, data.typeCode.ToString(System.Globalization.CultureInfo.CurrentCulture)) }, data.typeCode);
+            this.firstValueTextBox = CreateRightAlignedTextBox(FormatDistanceValue(data.position, RuntimeGuard.Lookup(1924565114)));
+            this.secondValueTextBox = CreateRightAlignedTextBox(FormatDistanceValue(data.length, RuntimeGuard.Lookup(1924565114)));
+            this.optionalValueTextBox = CreateRightAlignedTextBox(data.height.HasValue ? FormatDistanceValue(data.height.Value, RuntimeGuard.Lookup(1924565114)) : string.Empty);
+            StackPanel stackPanel = new StackPanel();
+            stackPanel.Children.Add(CreateSection(string.Empty, new FrameworkElement[]
+            {
+                CreateLabeledRow(RuntimeGuard.Lookup(1924547804), this.idTextBox),
+                CreateLabeledRow(RuntimeGuard.Lookup(1924535721), this.nameTextBox),
+                CreateLabeledRow(RuntimeGuard.Lookup(1924416607), this.firstOptionCombo),
+                CreateLabeledRow("Type", this.secondOptionCombo),
+                CreateLabeledRow(RuntimeGuard.Lookup(1924344230), CreateRightLabeledRow(this.firstValueTextBox, unit)),
+                CreateLabeledRow(RuntimeGuard.Lookup(1924298319), CreateRightLabeledRow(this.secondValueTextBox, unit)),
+                CreateLabeledRow("Height", CreateRightLabeledRow(this.optionalValueTextBox, unit))
+            }));
+            stackPanel.Children.Add(BuildMeasurementPanel(points, unit));
+            BuildDialogContent(stackPanel, null, null, 8.0);
+            AttachFocusOnLoad(() => this.idTextBox);
+        }
+
+        /// <summary>
+        /// One measurement row: the label docked left and the value filling the rest.
+        /// </summary>
+        private static DockPanel abmg(string label, string value)
+        {
+            DockPanel panel = new DockPanel();
+            TextBlock text = new TextBlock { Text = label, Margin = new Thickness(0.0, 0.0, 8.0, 0.0) };
+            DockPanel.SetDock(text, Dock.Left);
+            panel.Children.Add(text);
+            panel.Children.Add(new TextBlock { Text = value, TextAlignment = TextAlignment.Right });
+            return panel;
+        }
+
+        /// <summary>
         /// Validates in order: the id first, then the first value, the second value and, only if it
         /// is filled in, the optional value. The || chain stops at the first box that fails.
         /// </summary>
@@ -647,8 +693,8 @@ internal sealed class Link2
                 // A blank optional box is skipped during validation and later stored as null
                 // instead of 0.0.
                 bool flag2 = string.IsNullOrWhiteSpace(this.optionalValueTextBox.Text);
-                // When source.irh is null, NaN is passed as its reference value.
-                bool flag3 = !TryUpdateValue(this.firstValueTextBox, this.source.irf, out var n, RuntimeGuard.Lookup(1924565114)) || !TryUpdateValue(this.secondValueTextBox, this.source.irg, out var value2, RuntimeGuard.Lookup(1924565114)) || (!flag2 && !TryUpdateValue(this.optionalValueTextBox, this.source.irh ?? double.NaN, out value, RuntimeGuard.Lookup(1924565114)));
+                // When source.height is null, NaN is passed as its reference value.
+                bool flag3 = !TryUpdateValue(this.firstValueTextBox, this.source.position, out var n, RuntimeGuard.Lookup(1924565114)) || !TryUpdateValue(this.secondValueTextBox, this.source.length, out var value2, RuntimeGuard.Lookup(1924565114)) || (!flag2 && !TryUpdateValue(this.optionalValueTextBox, this.source.height ?? double.NaN, out value, RuntimeGuard.Lookup(1924565114)));
                 if (flag3)
                 {
                     result = FailWithMessage(RuntimeGuard.Lookup(1924330919));
@@ -656,16 +702,16 @@ internal sealed class Link2
                 else
                 {
                     // Every field is assigned only after all boxes have passed, so a failure
-                    // leaves the object from iri untouched by this method.
-                    NetworkEditor.SignalData data = this.source.iri();
-                    data.irb = orig;
-                    data.irc = this.nameTextBox.Text.Trim();
+                    // leaves the object from Clone untouched by this method.
+                    NetworkEditor.SignalData data = this.source.Clone();
+                    data.id = orig;
+                    data.name = this.nameTextBox.Text.Trim();
                     // Both combo selections are cast to int, so the option values must be numeric.
-                    data.ird = (int)GetSelectedOption(this.firstOptionCombo).Value;
-                    data.ire = (int)GetSelectedOption(this.secondOptionCombo).Value;
-                    data.irf = n;
-                    data.irg = value2;
-                    data.irh = (flag2 ? null : new double?(value));
+                    data.laneNumber = (int)GetSelectedOption(this.firstOptionCombo).Value;
+                    data.typeCode = (int)GetSelectedOption(this.secondOptionCombo).Value;
+                    data.position = n;
+                    data.length = value2;
+                    data.height = (flag2 ? null : new double?(value));
                     result = data;
                 }
             }
@@ -794,7 +840,7 @@ internal sealed class Link2
         }
 
         /// <summary>
-        /// This is the starting data. Its irf, irg and irh feed the value checks, and its iri call
+        /// This is the starting data. Its position, length and height feed the value checks, and its Clone call
         /// supplies the object that CollectResult fills and returns.
         /// </summary>
         private readonly NetworkEditor.SignalData source;

@@ -25,8 +25,8 @@ internal static partial class SegmentPathBuilder
         var corridors = new List<SegmentLaneSet>();
         foreach (var runs in grouped)
         {
-            var corridor = new SegmentLaneSet(runs[0].Segment);
-            for (var i = 0; i < runs[0].Links.Count; i++)
+            var corridor = new SegmentLaneSet(runs[0].Segment());
+            for (var i = 0; i < runs[0].Links().Count; i++)
             {
                 corridor.GetLanes().Add(BuildRun(runs, new[] { i }, primaryDirectionOnly));
             }
@@ -49,7 +49,7 @@ internal static partial class SegmentPathBuilder
             ? null
             : GroupByLevel(segments).Select(runs =>
             {
-                var corridor = new SegmentLaneSet(runs[0].Segment);
+                var corridor = new SegmentLaneSet(runs[0].Segment());
                 corridor.GetLanes().Add(BuildRun(runs, indexes, primaryDirectionOnly));
                 return corridor;
             }).ToList();
@@ -80,6 +80,31 @@ internal static partial class SegmentPathBuilder
         return new FreewayAnalyzer(1e9, offset, null, cloned, null).AnalyzeFacility(laneSets, 0);
     }
 
+    /// <summary>
+    /// The slots of the first usable entry that tile exactly the hour from start, in time order,
+    /// or null when they do not.
+    /// </summary>
+    private static List<int> FindWindowIndexes(IList<CorridorSegmentInfo> segments, int start)
+    {
+        var first = segments?.FirstOrDefault(segment => segment?.Segment() != null && segment.Links() != null);
+        if (first == null)
+        {
+            return null;
+        }
+
+        return FindContiguousRange(Enumerable.Range(0, first.Links().Count), start,
+            index => first.Links()[index].StartTime, index => first.Links()[index].EndTime);
+    }
+
+    /// <summary>
+    /// A detector counts in the primary direction unless it sits at one of the segment's off-ramps.
+    /// </summary>
+    private static bool IsPrimaryDirectionDetector(FreewaySegment segment, long linkId)
+    {
+        var ramp = segment?.FindRamp(linkId);
+        return ramp == null || !SignalStateChecks.IsOff(ramp.Type);
+    }
+
     internal static bool HasRampAt(FreewaySegment segment, long linkId)
     {
         // A null segment or a missing ramp yields false. Otherwise the result depends only on
@@ -95,14 +120,14 @@ internal static partial class SegmentPathBuilder
         var groups = new SortedDictionary<int, List<CorridorSegmentInfo>>();
         foreach (var segment in segments ?? Enumerable.Empty<CorridorSegmentInfo>())
         {
-            if (segment?.Segment == null || segment.Links == null)
+            if (segment?.Segment() == null || segment.Links() == null)
             {
                 continue;
             }
 
-            if (!groups.TryGetValue(segment.LaneCount, out var runs))
+            if (!groups.TryGetValue(segment.LaneCount(), out var runs))
             {
-                groups.Add(segment.LaneCount, runs = new List<CorridorSegmentInfo>());
+                groups.Add(segment.LaneCount(), runs = new List<CorridorSegmentInfo>());
             }
 
             runs.Add(segment);
@@ -118,7 +143,7 @@ internal static partial class SegmentPathBuilder
     {
         // Ramp checks and the primary-direction test always use the first entry's segment, even
         // while later entries are being summed.
-        var firstSegment = runs[0].Segment;
+        var firstSegment = runs[0].Segment();
         double sectionDistance = 0.0;
         var detectorDistance = new Dictionary<long, double>();
         var lengths = new double[runs.Count];
@@ -130,7 +155,7 @@ internal static partial class SegmentPathBuilder
         {
             foreach (var segmentIndex in segmentIndexes)
             {
-                var subsegment = runs[runIndex].Links[segmentIndex];
+                var subsegment = runs[runIndex].Links()[segmentIndex];
                 lengths[runIndex] += subsegment.GetDelay();
                 // Only the first entry feeds sectionDistance, while lengths tracks every entry
                 // separately.
@@ -168,8 +193,8 @@ internal static partial class SegmentPathBuilder
         // indexes are expected in time order.
         var run = new TimeWindowSettings
         {
-            StartTime = runs[0].Links[segmentIndexes[0]].StartTime,
-            EndTime = runs[0].Links[segmentIndexes[segmentIndexes.Count - 1]].EndTime
+            StartTime = runs[0].Links()[segmentIndexes[0]].StartTime,
+            EndTime = runs[0].Links()[segmentIndexes[segmentIndexes.Count - 1]].EndTime
         };
         run.SetSlot(Round(maxDistance));
         if (primaryDirection)
