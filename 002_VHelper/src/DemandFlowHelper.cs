@@ -507,7 +507,7 @@ internal static partial class DemandFlowHelper
                 iteration.Path != null &&
                 (iteration.Path.IsInternalTransfer() || iteration.Path.PathType == FreewayPathType.ExpressLanes))
             {
-                iteration.Path.SetOrder(null);
+                iteration.Path.SetOrder((double?)null);
                 iteration.Path.SetComment(RuntimeGuard.Lookup(1924647509));
                 continue;
             }
@@ -715,7 +715,7 @@ internal static partial class DemandFlowHelper
             return;
         }
 
-        path.SetOrder(null);
+        path.SetOrder((double?)null);
         if (!path.AcceptsOrigin() && !path.AcceptsDestination())
         {
             path.SetComment(RuntimeGuard.Lookup(1924647710));
@@ -937,7 +937,7 @@ internal static partial class DemandFlowHelper
                 continue;
             }
 
-            path.SetOrder(null);
+            path.SetOrder((double?)null);
             path.SetComment(!path.IsInternalTransfer() && path.PathType != FreewayPathType.ExpressLanes
                 ? RuntimeGuard.Lookup(1924648379)
                 : AppendSignalList(path, RuntimeGuard.Lookup(1924648030)));
@@ -967,7 +967,7 @@ internal static partial class DemandFlowHelper
                 continue;
             }
 
-            path.SetOrder(null);
+            path.SetOrder((double?)null);
             // The comparison is false when either value is null, so a missing total or express
             // value selects the signal-list comment.
             path.SetComment(path.MaxSpeed > path.GetSpeed()
@@ -1125,6 +1125,15 @@ internal static partial class DemandFlowHelper
         /// </summary>
         public NetworkElement Path;
         public CorridorSetupState Setup;
+
+        /// <summary>
+        /// Keeps a signal group for which a fresh recompute would give the path a value for the
+        /// run's class.
+        /// </summary>
+        public bool FilterSignal(int signalGroup)
+        {
+            return HasClassValue(Setup.Network, Path, signalGroup, Setup.ExcludedLinks, Setup.DemandClass, Setup.UseExpressRules, Setup.CorridorLinkIds);
+        }
     }
 
     private sealed partial class ConnectorContext
@@ -1135,6 +1144,20 @@ internal static partial class DemandFlowHelper
         /// </summary>
         public long TargetLinkId;
         public NetworkElement Path;
+
+        public bool MatchesTarget(VehicleInput input)
+        {
+            return input != null && input.LinkID == TargetLinkId;
+        }
+
+        /// <summary>
+        /// On the origin side a connector adjoins the target link when it leaves it, on the
+        /// destination side when it arrives on it.
+        /// </summary>
+        public bool MatchesTarget(SegmentProfile connector)
+        {
+            return connector != null && (Path.AcceptsOrigin() ? connector.StartTick() : connector.EndTick()) == TargetLinkId;
+        }
     }
 
     private sealed partial class SignalFilter
@@ -1143,11 +1166,36 @@ internal static partial class DemandFlowHelper
         /// The group that GetLinkConnectorIds keeps signals for.
         /// </summary>
         public int SignalGroup;
+
+        /// <summary>
+        /// Keeps the other groups, the ones a path may fall back to.
+        /// </summary>
+        public bool Matches(int signalGroup)
+        {
+            return signalGroup != SignalGroup;
+        }
     }
 
     private sealed partial class CorridorCallbackState
     {
         public FreewayCorridorDefinition Corridor;
+
+        /// <summary>
+        /// The corridor's typed target total for the path's zone key and this start time, or null
+        /// when the corridor has none.
+        /// </summary>
+        public double? ResolveDemand(NetworkElement path, int startTime)
+        {
+            if (path == null || Corridor?.TypedZoneTargets == null)
+            {
+                return null;
+            }
+
+            string zoneKey = CorridorRuleLookup.ZoneKeyOf(path);
+            return Corridor.TypedZoneTargets
+                .FirstOrDefault(target => target != null && target.StartTime == startTime && string.Equals(target.ZoneKey, zoneKey, StringComparison.Ordinal))
+                ?.Total;
+        }
     }
 
     private sealed partial class CachedDelegates
@@ -1157,12 +1205,52 @@ internal static partial class DemandFlowHelper
         /// class.
         /// </summary>
         public static readonly CachedDelegates Instance = new CachedDelegates();
+
+        public bool FilterCorridor(FreewayCorridorDefinition corridor) => corridor != null;
+
+        /// <summary>
+        /// The summary names the paths still waiting for a value.
+        /// </summary>
+        public bool FilterPath(NetworkElement path) => IsPlaceholderPath(path);
+
+        public int GetPathPriority(NetworkElement path) => path.ZoneId;
+
+        public string GetPathName(NetworkElement path) => CorridorRuleLookup.ZoneKeyOf(path);
+
+        /// <summary>
+        /// Every link or connector with a class map takes part; its map keys are its signal groups.
+        /// </summary>
+        public bool FilterLinkConnector(LinkModel link) => link?.GetMapItems() != null;
+
+        public IEnumerable<int> GetLinkConnectorSignals(LinkModel link) => link.GetMapItems().Keys;
+
+        public int GetSignalOrder(int signalGroup) => signalGroup;
+
+        /// <summary>
+        /// Active paths are those SetFilteredSignals left a signal list on.
+        /// </summary>
+        public bool FilterActivePath(NetworkElement path) => path?.GetViaIds() != null;
+
+        public IEnumerable<int> GetPathSignals(NetworkElement path) => path.GetViaIds();
+
+        public int GetSignalSortKey(int signalGroup) => signalGroup;
+
+        public int? GetPathOrder(NetworkElement path) => path.GetOrder();
     }
 
     private sealed partial class CorridorSelectionState
     {
         public bool IncludeInactive;
         public bool IsCorridorDemand;
+
+        /// <summary>
+        /// Disabled paths count only with IncludeInactive, and express-lane paths only for a
+        /// high-occupancy class.
+        /// </summary>
+        public bool IsSelected(NetworkElement path)
+        {
+            return path != null && (IncludeInactive || path.IsEnabled) && (IsCorridorDemand || path.PathType != FreewayPathType.ExpressLanes);
+        }
     }
 
     /// <summary>

@@ -1,7 +1,7 @@
 /*
  * Builds one WPF DrawingVisual for a traffic assignment network: blocked links are left out, the
  * other links are drawn first, the nodes next, and an optional highlighted link from a selection
- * string last. Each link and node becomes a child visual whose Tag holds its Link2 or RouteNode,
+ * string last. Each link and node becomes a child visual whose Tag holds its Link2 or NetworkNode,
  * so code that finds a child can get the object behind it. Shared pens, made and frozen once in
  * the static constructor, give each kind of element its colour and width. Display settings decide
  * whether arrows and link labels are added. Initialize replaces the whole visual, so after
@@ -129,7 +129,7 @@ internal sealed class NetworkVisual
 
     public void DrawNodes()
     {
-        foreach (RouteNode node in GetNetwork().GetNetwork().Vertices)
+        foreach (NetworkNode node in GetNetwork().GetNetwork().Vertices)
         {
             DrawingVisual nodeVisual;
             // A flagged node is drawn a little larger, 10 instead of 9, and filled with the brush
@@ -151,7 +151,7 @@ internal sealed class NetworkVisual
             DrawingVisual label = DrawingHelper.CreateFormattedText(node.ID.ToString(), node.Location, style);
 
             nodeVisual.Children.Add(label);
-            // The Tag lets a hit-tested visual be mapped back to its RouteNode.
+            // The Tag lets a hit-tested visual be mapped back to its NetworkNode.
             nodeVisual.SetValue(FrameworkElement.TagProperty, node);
             GetVisual().Children.Add(nodeVisual);
         }
@@ -159,7 +159,7 @@ internal sealed class NetworkVisual
 
     public void DrawLinks()
     {
-        foreach (TaggedEdge<RouteNode, Link2> edge in GetNetwork().GetNetwork().Edges)
+        foreach (TaggedEdge<NetworkNode, Link2> edge in GetNetwork().GetNetwork().Edges)
         {
             // A blocked link gets no line, no arrow and no label.
             if (!edge.Tag.GetIsBlocked())
@@ -172,7 +172,7 @@ internal sealed class NetworkVisual
     /// <summary>
     /// Draws a link between two nodes; without a link it draws the selection highlight.
     /// </summary>
-    public void DrawLink(RouteNode from, RouteNode to, Link2 link)
+    public void DrawLink(NetworkNode from, NetworkNode to, Link2 link)
     {
         if (link != null)
         {

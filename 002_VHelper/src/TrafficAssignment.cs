@@ -1,5 +1,5 @@
 /*
- * Holds a road network graph of RouteNode vertices and Link2-tagged edges, a zone-to-zone demand
+ * Holds a road network graph of NetworkNode vertices and Link2-tagged edges, a zone-to-zone demand
  * matrix and a lookup from node id to node, and runs passes over every edge that reset or
  * recompute per-link flows, costs and metrics. EvaluateStrategy first recomputes each edge's Cost
  * as travel time. It then compares the flow-weighted total cost with the demand-weighted sum of
@@ -13,6 +13,8 @@ using System.Collections.Generic;
 using System.Linq;
 using QuickGraph;
 using QuickGraph.Algorithms.Observers;
+using QuickGraph.Algorithms.ShortestPath;
+using QuickGraph.Predicates;
 using VHelper;
 
 internal sealed class TrafficAssignment
@@ -31,13 +33,13 @@ internal sealed class TrafficAssignment
 
     private double _CapacityLimit;
 
-    private RouteNode _RootNode;
+    private NetworkNode _RootNode;
 
-    private BidirectionalGraph<RouteNode, TaggedEdge<RouteNode, Link2>> _Network;
+    private BidirectionalGraph<NetworkNode, TaggedEdge<NetworkNode, Link2>> _Network;
 
     private ODDemandMatrix _Demand;
 
-    private Dictionary<long, RouteNode> _NodeById;
+    private Dictionary<long, NetworkNode> _NodeById;
 
     /// <summary>
     /// Value of about 1e10, passed as the first three numeric arguments of every virtual link that
@@ -121,22 +123,22 @@ internal sealed class TrafficAssignment
         _CapacityLimit = value;
     }
 
-    public RouteNode GetRootNode()
+    public NetworkNode GetRootNode()
     {
         return _RootNode;
     }
 
-    private void SetRootNode(RouteNode value)
+    private void SetRootNode(NetworkNode value)
     {
         _RootNode = value;
     }
 
-    public BidirectionalGraph<RouteNode, TaggedEdge<RouteNode, Link2>> GetNetwork()
+    public BidirectionalGraph<NetworkNode, TaggedEdge<NetworkNode, Link2>> GetNetwork()
     {
         return _Network;
     }
 
-    public void SetNetwork(BidirectionalGraph<RouteNode, TaggedEdge<RouteNode, Link2>> value)
+    public void SetNetwork(BidirectionalGraph<NetworkNode, TaggedEdge<NetworkNode, Link2>> value)
     {
         _Network = value;
     }
@@ -151,12 +153,12 @@ internal sealed class TrafficAssignment
         _Demand = value;
     }
 
-    public Dictionary<long, RouteNode> GetNodeById()
+    public Dictionary<long, NetworkNode> GetNodeById()
     {
         return _NodeById;
     }
 
-    public void SetNodeById(Dictionary<long, RouteNode> value)
+    public void SetNodeById(Dictionary<long, NetworkNode> value)
     {
         _NodeById = value;
     }
@@ -168,7 +170,7 @@ internal sealed class TrafficAssignment
     public double TotalDelay()
     {
         double num = 0.0;
-        foreach (TaggedEdge<RouteNode, Link2> edge in GetNetwork().Edges)
+        foreach (TaggedEdge<NetworkNode, Link2> edge in GetNetwork().Edges)
         {
             num += edge.Tag.ComputeTravelTime(CostMode.Delay, false);
         }
@@ -178,7 +180,7 @@ internal sealed class TrafficAssignment
 
     public void ResetFlows()
     {
-        foreach (TaggedEdge<RouteNode, Link2> edge in GetNetwork().Edges)
+        foreach (TaggedEdge<NetworkNode, Link2> edge in GetNetwork().Edges)
         {
             edge.Tag.Flow = 0.0;
         }
@@ -193,9 +195,9 @@ internal sealed class TrafficAssignment
 
     public void ResetMetrics()
     {
-        foreach (TaggedEdge<RouteNode, Link2> edge in GetNetwork().Edges)
+        foreach (TaggedEdge<NetworkNode, Link2> edge in GetNetwork().Edges)
         {
-            edge.Tag.SetMinFlowByNode(new Dictionary<string, double>());
+            edge.Tag.SetMinFlowByNode(new Dictionary<long, double>());
         }
     }
 
@@ -205,7 +207,7 @@ internal sealed class TrafficAssignment
     /// </summary>
     public void InitializeLinkCosts()
     {
-        foreach (TaggedEdge<RouteNode, Link2> edge in GetNetwork().Edges)
+        foreach (TaggedEdge<NetworkNode, Link2> edge in GetNetwork().Edges)
         {
             edge.Tag.SetWeightB(0.0);
             edge.Tag.SetWeightA(0.0);
@@ -222,7 +224,7 @@ internal sealed class TrafficAssignment
     /// </summary>
     public void ResetToFreeFlow()
     {
-        foreach (TaggedEdge<RouteNode, Link2> edge in GetNetwork().Edges)
+        foreach (TaggedEdge<NetworkNode, Link2> edge in GetNetwork().Edges)
         {
             edge.Tag.Cost = edge.Tag.FreeFlowTime;
         }
@@ -230,7 +232,7 @@ internal sealed class TrafficAssignment
 
     public void ZeroMetrics()
     {
-        foreach (TaggedEdge<RouteNode, Link2> edge in GetNetwork().Edges)
+        foreach (TaggedEdge<NetworkNode, Link2> edge in GetNetwork().Edges)
         {
             edge.Tag.SetDelayOffset(0.0);
         }
@@ -242,7 +244,7 @@ internal sealed class TrafficAssignment
     /// </summary>
     public void CopyFlowToMetric()
     {
-        foreach (TaggedEdge<RouteNode, Link2> edge in GetNetwork().Edges)
+        foreach (TaggedEdge<NetworkNode, Link2> edge in GetNetwork().Edges)
         {
             edge.Tag.SetDelayScale(edge.Tag.Flow);
         }
@@ -253,7 +255,7 @@ internal sealed class TrafficAssignment
     /// </summary>
     public void SetAllMetrics(long relevantOD)
     {
-        foreach (TaggedEdge<RouteNode, Link2> edge in GetNetwork().Edges)
+        foreach (TaggedEdge<NetworkNode, Link2> edge in GetNetwork().Edges)
         {
             edge.Tag.MarkVisited(relevantOD);
             edge.Tag.ResetMinFlow(relevantOD);
@@ -262,7 +264,7 @@ internal sealed class TrafficAssignment
 
     public void SetMetric(long relevantOD, double relevantValue)
     {
-        foreach (TaggedEdge<RouteNode, Link2> edge in GetNetwork().Edges)
+        foreach (TaggedEdge<NetworkNode, Link2> edge in GetNetwork().Edges)
         {
             edge.Tag.ClearFlowBelow(relevantOD, relevantValue);
         }
@@ -274,7 +276,7 @@ internal sealed class TrafficAssignment
     /// </summary>
     public void ComputeCosts(CostMode mode)
     {
-        foreach (TaggedEdge<RouteNode, Link2> edge in GetNetwork().Edges)
+        foreach (TaggedEdge<NetworkNode, Link2> edge in GetNetwork().Edges)
         {
             edge.Tag.Cost = edge.Tag.ComputeTravelTime(mode, false);
         }
@@ -286,7 +288,7 @@ internal sealed class TrafficAssignment
     /// </summary>
     public void StoreCosts(CostMode mode)
     {
-        foreach (TaggedEdge<RouteNode, Link2> edge in GetNetwork().Edges)
+        foreach (TaggedEdge<NetworkNode, Link2> edge in GetNetwork().Edges)
         {
             edge.Tag.SetDelayBias(edge.Tag.ComputeTravelTime(mode, false));
         }
@@ -294,7 +296,7 @@ internal sealed class TrafficAssignment
 
     public void SetSecondaryCosts()
     {
-        foreach (TaggedEdge<RouteNode, Link2> edge in GetNetwork().Edges)
+        foreach (TaggedEdge<NetworkNode, Link2> edge in GetNetwork().Edges)
         {
             edge.Tag.SetWeightA(edge.Tag.ComputeTravelTime(CostMode.FreeFlow, true));
             edge.Tag.SetWeightC(edge.Tag.ComputeTravelTime(CostMode.Marginal, true));
@@ -307,7 +309,7 @@ internal sealed class TrafficAssignment
     public double TotalWeightedCost()
     {
         double num = 0.0;
-        foreach (TaggedEdge<RouteNode, Link2> edge in GetNetwork().Edges)
+        foreach (TaggedEdge<NetworkNode, Link2> edge in GetNetwork().Edges)
         {
             num += edge.Tag.Flow * edge.Tag.ComputeTravelTime(CostMode.TravelTime, false);
         }
@@ -323,16 +325,16 @@ internal sealed class TrafficAssignment
     public double ComputeDistanceSum()
     {
         double num = 0.0;
-        Func<TaggedEdge<RouteNode, Link2>, double> distance = (TaggedEdge<RouteNode, Link2> tE) => tE.Tag.Cost;
+        Func<TaggedEdge<NetworkNode, Link2>, double> distance = (TaggedEdge<NetworkNode, Link2> tE) => tE.Tag.Cost;
         for (int i = 1; i <= GetZoneCount(); i++)
         {
             long key = zoneIds[i];
             // An edge may be used if it leaves the current origin or its source node's flag is
             // false, so paths leave a flagged node only at the origin and never pass through
             // another one.
-            Func<TaggedEdge<RouteNode, Link2>, bool> filter = (TaggedEdge<RouteNode, Link2> tE) => tE.Source == GetNodeById()[key] || !tE.Source.GetFlag();
-            ShortestPathSearch<RouteNode, TaggedEdge<RouteNode, Link2>> ksp = new ShortestPathSearch<RouteNode, TaggedEdge<RouteNode, Link2>>(GetNetwork(), distance, filter);
-            VertexDistanceRecorderObserver<RouteNode, TaggedEdge<RouteNode, Link2>> vobserver = new VertexDistanceRecorderObserver<RouteNode, TaggedEdge<RouteNode, Link2>>(distance);
+            Func<TaggedEdge<NetworkNode, Link2>, bool> filter = (TaggedEdge<NetworkNode, Link2> tE) => tE.Source == GetNodeById()[key] || !tE.Source.GetFlag();
+            DijkstraShortestPathAlgorithm<NetworkNode, TaggedEdge<NetworkNode, Link2>> ksp = new DijkstraShortestPathAlgorithm<NetworkNode, TaggedEdge<NetworkNode, Link2>>(new FilteredBidirectionalGraph<NetworkNode, TaggedEdge<NetworkNode, Link2>, BidirectionalGraph<NetworkNode, TaggedEdge<NetworkNode, Link2>>>(GetNetwork(), vertex => true, edge => filter(edge)), distance);
+            VertexDistanceRecorderObserver<NetworkNode, TaggedEdge<NetworkNode, Link2>> vobserver = new VertexDistanceRecorderObserver<NetworkNode, TaggedEdge<NetworkNode, Link2>>(distance);
             // Disposing detaches the observer; the finally block does this even when Compute
             // throws.
             IDisposable v = vobserver.Attach(ksp);
@@ -342,7 +344,7 @@ internal sealed class TrafficAssignment
                 for (int j = 1; j <= GetZoneCount(); j++)
                 {
                     long num2 = zoneIds[j];
-                    RouteNode routeNode = GetNodeById()[num2];
+                    NetworkNode routeNode = GetNodeById()[num2];
                     if (vobserver.Distances.ContainsKey(routeNode))
                     {
                         // Demand is indexed by zone position i and j, not by node id.
@@ -400,23 +402,23 @@ internal sealed class TrafficAssignment
         // dictionary maps each node to the node it was reached from in the forward search, and
         // dictionary2 maps it to the node it leads to in the backward search; null means not
         // reached.
-        Dictionary<RouteNode, RouteNode> dictionary = new Dictionary<RouteNode, RouteNode>();
-        Dictionary<RouteNode, RouteNode> dictionary2 = new Dictionary<RouteNode, RouteNode>();
+        Dictionary<NetworkNode, NetworkNode> dictionary = new Dictionary<NetworkNode, NetworkNode>();
+        Dictionary<NetworkNode, NetworkNode> dictionary2 = new Dictionary<NetworkNode, NetworkNode>();
         // initial
-        foreach (RouteNode vertex in GetNetwork().Vertices)
+        foreach (NetworkNode vertex in GetNetwork().Vertices)
         {
             dictionary[vertex] = null;
             dictionary2[vertex] = null;
         }
         // BFS
-        Queue<RouteNode> queue = new Queue<RouteNode>();
+        Queue<NetworkNode> queue = new Queue<NetworkNode>();
         // Forward breadth-first search over out-edges from the root. A flagged target is recorded
         // as reached but not enqueued, so the search does not continue through it.
         queue.Enqueue(GetRootNode());
         while (queue.Count > 0)
         {
-            RouteNode routeNode = queue.Dequeue(); // 队头出队
-            foreach (TaggedEdge<RouteNode, Link2> item in GetNetwork().OutEdges(routeNode))
+            NetworkNode routeNode = queue.Dequeue(); // 队头出队
+            foreach (TaggedEdge<NetworkNode, Link2> item in GetNetwork().OutEdges(routeNode))
             {
                 // The root is skipped so it never gets a predecessor and never counts as
                 // unreached.
@@ -436,8 +438,8 @@ internal sealed class TrafficAssignment
         // When UseCapacity is true, flagged sources are expanded as well.
         while (queue.Count > 0)
         {
-            RouteNode key = queue.Dequeue();
-            foreach (TaggedEdge<RouteNode, Link2> item2 in GetNetwork().InEdges(key))
+            NetworkNode key = queue.Dequeue();
+            foreach (TaggedEdge<NetworkNode, Link2> item2 in GetNetwork().InEdges(key))
             {
                 if (dictionary2[item2.Source] == null && item2.Source.ID != GetRootNode().ID)
                 {
@@ -453,7 +455,7 @@ internal sealed class TrafficAssignment
         // Counts unreached nodes in both directions; a node unreached both ways counts twice,
         // which does not matter because only zero is tested.
         int num = 0;
-        foreach (KeyValuePair<RouteNode, RouteNode> item3 in dictionary)
+        foreach (KeyValuePair<NetworkNode, NetworkNode> item3 in dictionary)
         {
             if (item3.Value == null && item3.Key.ID != GetRootNode().ID)
             {
@@ -461,7 +463,7 @@ internal sealed class TrafficAssignment
             }
         }
 
-        foreach (KeyValuePair<RouteNode, RouteNode> item4 in dictionary2)
+        foreach (KeyValuePair<NetworkNode, NetworkNode> item4 in dictionary2)
         {
             if (item4.Value == null && item4.Key.ID != GetRootNode().ID)
             {
@@ -476,25 +478,25 @@ internal sealed class TrafficAssignment
 
         // Each node the root cannot reach gets a blocked link from the root carrying the _Infinity
         // values.
-        foreach (KeyValuePair<RouteNode, RouteNode> item5 in dictionary)
+        foreach (KeyValuePair<NetworkNode, NetworkNode> item5 in dictionary)
         {
             if (item5.Value == null && item5.Key.ID != GetRootNode().ID)
             {
                 Link2 value = new Link2(GetRootNode().ID, item5.Key.ID, _Infinity, _Infinity, _Infinity, 0.0, 1.0, 0.0, 0.0, 1);
                 value.SetIsBlocked(true);
-                GetNetwork().AddEdge(new TaggedEdge<RouteNode, Link2>(GetRootNode(), item5.Key, value));
+                GetNetwork().AddEdge(new TaggedEdge<NetworkNode, Link2>(GetRootNode(), item5.Key, value));
             }
         }
 
         // Each node that cannot reach the root gets a blocked link to the root with the same
         // values.
-        foreach (KeyValuePair<RouteNode, RouteNode> item6 in dictionary2)
+        foreach (KeyValuePair<NetworkNode, NetworkNode> item6 in dictionary2)
         {
             if (item6.Value == null && item6.Key.ID != GetRootNode().ID)
             {
                 Link2 value2 = new Link2(item6.Key.ID, GetRootNode().ID, _Infinity, _Infinity, _Infinity, 0.0, 1.0, 0.0, 0.0, 1);
                 value2.SetIsBlocked(true);
-                GetNetwork().AddEdge(new TaggedEdge<RouteNode, Link2>(item6.Key, GetRootNode(), value2));
+                GetNetwork().AddEdge(new TaggedEdge<NetworkNode, Link2>(item6.Key, GetRootNode(), value2));
             }
         }
     }

@@ -850,15 +850,15 @@ namespace VHelper
             n.SetZoneCount(Zones.Count);
             n.zoneIds = new List<long> { 0 };
             n.SetDemand(new ODDemandMatrix(Zones.Count, 500));
-            n.SetNodeById(new Dictionary<long, RouteNode>());
-            n.SetNetwork(new BidirectionalGraph<RouteNode, TaggedEdge<RouteNode, Link2>>());
+            n.SetNodeById(new Dictionary<long, NetworkNode>());
+            n.SetNetwork(new BidirectionalGraph<NetworkNode, TaggedEdge<NetworkNode, Link2>>());
             n.zoneIds.AddRange(Zones);
             foreach(var id in Zones)
             {
                 // Vissim places each zone at the graph vertex of its first boundary target and
                 // Synchro at the node's point. First throws if a zone has no origin or destination
                 // target.
-                var node = new RouteNode(id) { Location = IsVissim ?
+                var node = new NetworkNode(id) { Location = IsVissim ?
                     Points[Targets.First(t => t.NodeId == id && (t.Kind == NetworkODMETargetKind.Origin || t.Kind == NetworkODMETargetKind.Destination)).GraphVertex] :
                     Original.Nodes[id].Point };
                 node.SetFlag(true);
