@@ -5,8 +5,6 @@ internal class CorridorMatrices { }
 public class ControllerItem { }
 public class TimedEntry { }
 namespace VHelper { public class Statistics { } }
-public class PathItem { }
-public class Model2D3DDistribution { }
 internal class BuildContext { }
 internal class VisualSource { }
 internal class FilterState { }

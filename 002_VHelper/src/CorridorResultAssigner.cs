@@ -190,9 +190,9 @@ internal sealed class CorridorResultAssigner
 		int num2 = zoneIndices[toIndex].Value;
 		if (!upstream)
 		{
-			return calibration.GetFlow(num2, num);
+			return calibration.GetDistance(num2, num);
 		}
-		return calibration.GetFlow(num, num2);
+		return calibration.GetDistance(num, num2);
 	}
 
 	/// <summary>

@@ -65,11 +65,22 @@ internal static partial class CorridorRuleLookup
     private sealed partial class DemandClassClosure
     {
         public CorridorDemandClass demandClass;
+
+        internal bool Matches(CorridorODPairRule rule)
+        {
+            return rule != null && rule.DemandClass == demandClass;
+        }
     }
 
     private sealed partial class OdPairClosure
     {
         public string originKey;
         public string destinationKey;
+
+        internal bool Matches(CorridorODPairRule rule)
+        {
+            return string.Equals(rule.OriginZoneKey, originKey, System.StringComparison.Ordinal)
+                && string.Equals(rule.DestinationZoneKey, destinationKey, System.StringComparison.Ordinal);
+        }
     }
 }

@@ -193,7 +193,7 @@ public sealed partial class FreewayAnalyzer
         // Through the FlowWindow members, the factor receives total demand (MinSpeed), on-ramp
         // demand (MaxSpeed) and off-ramp demand (AverageSpeed) as filled in by
         // BuildSegmentDemands. The lane-drop flag is always false here.
-        double factor = ComputeCapacityFactor(candidate.GetSegment().SegmentType, candidate.GetSegmentLaneCount(), ComputeEffectiveWeight(candidate), demand.MinSpeed(), demand.MaxSpeed(), demand.AverageSpeed(), rampFlowPerLane, false, 1);
+        double factor = ComputeCapacityFactor(candidate.GetSegment().SegmentType, candidate.GetSegmentLaneCount(), ComputeEffectiveWeight(candidate), demand.MinSpeed, demand.MaxSpeed, demand.AverageSpeed, rampFlowPerLane, false, 1);
         double queueCapacity = GetSaturationFlowRate(candidate.GetSegment()) * factor * rate;
         return CapacityCalculator.ComputeHourlyVolume(candidate.GetSegmentLaneCount(), seconds, queueCapacity);
     }
@@ -220,10 +220,10 @@ public sealed partial class FreewayAnalyzer
     private static double ComputePeakRampFlowPerLane(LaneCandidate candidate, FlowWindow demand)
     {
         int duration = demand.EndTime - demand.StartTime;
-        if (duration <= 0 || demand.SpeedByLink().Count == 0)
+        if (duration <= 0 || demand.SpeedByLink.Count == 0)
             return 0;
         double peak = 0;
-        foreach (KeyValuePair<long, double> kvp in demand.SpeedByLink())
+        foreach (KeyValuePair<long, double> kvp in demand.SpeedByLink)
         {
             TrackEntry ramp = candidate.GetSegment().FindRamp(kvp.Key);
             int lanes = ramp == null ? 1 : Math.Max(1, ramp.Index());
@@ -248,29 +248,29 @@ public sealed partial class FreewayAnalyzer
                 continue;
             double scale = setting.GetPrimaryScale();
             FlowWindow demand = demands[i];
-            demand.MaxSpeed(demand.MaxSpeed() * scale);
-            demand.AverageSpeed(demand.AverageSpeed() * scale);
+            demand.MaxSpeed = demand.MaxSpeed * scale;
+            demand.AverageSpeed = demand.AverageSpeed * scale;
             // The first case scales every total. Later cases scale only their ramp totals, then
             // rebuild total demand from their Volume plus the scaled on-ramp total, and rebuild
             // through flow as that total minus the off-ramps.
             if (i == 0)
             {
-                demand.MinSpeed(demand.MinSpeed() * scale);
-                demand.Volume(demand.Volume() * scale);
-                demand.Density(demand.Density() * scale);
+                demand.MinSpeed = demand.MinSpeed * scale;
+                demand.Volume = demand.Volume * scale;
+                demand.Density = demand.Density * scale;
             }
             else
             {
-                demand.MinSpeed(demand.Volume() + demand.MaxSpeed());
-                demand.Density(Math.Max(0, demand.MinSpeed() - demand.AverageSpeed()));
+                demand.MinSpeed = demand.Volume + demand.MaxSpeed;
+                demand.Density = Math.Max(0, demand.MinSpeed - demand.AverageSpeed);
             }
 
             // ToList snapshots the keys, because assigning through the indexer while enumerating
             // the live key collection would throw.
-            foreach (long key in demand.VolumeByLink().Keys.ToList())
-                demand.VolumeByLink()[key] *= scale;
-            foreach (long key in demand.SpeedByLink().Keys.ToList())
-                demand.SpeedByLink()[key] *= scale;
+            foreach (long key in demand.VolumeByLink.Keys.ToList())
+                demand.VolumeByLink[key] *= scale;
+            foreach (long key in demand.SpeedByLink.Keys.ToList())
+                demand.SpeedByLink[key] *= scale;
         }
     }
 
@@ -469,7 +469,7 @@ public sealed partial class FreewayAnalyzer
             {
                 FlowWindow single = FreewaySegmentMapper.CreateSegmentDemand(segment, period);
                 demands[segmentCases[0].GetLaneNumber()] = single;
-                carried = single.Density();
+                carried = single.Density;
                 continue;
             }
 
@@ -493,7 +493,7 @@ public sealed partial class FreewayAnalyzer
             else
             {
                 FlowWindow single = FreewaySegmentMapper.CreateSegmentDemand(segment, period);
-                incomingQueue = single.Volume();
+                incomingQueue = single.Volume;
             }
 
             foreach (LaneCandidate candidate in segmentCases)
@@ -501,24 +501,24 @@ public sealed partial class FreewayAnalyzer
                 // MinSpeed is set to incoming plus on-ramp volume, AverageSpeed holds the off-ramp
                 // total, and Density holds what continues. For example, incoming 3000, on 400 and
                 // off 600 give 3400 total and 2800 through.
-                FlowWindow window = new FlowWindow { StartTime = start, EndTime = end }; window.Volume(incomingQueue);
+                FlowWindow window = new FlowWindow { StartTime = start, EndTime = end }; window.Volume = incomingQueue;
                 foreach (long rampId in candidate.GetStartTicks())
                 {
-                    double volume = GetRampVolume(period, rampId); window.VolumeByLink()[rampId] = volume;
-                    window.MaxSpeed(window.MaxSpeed() + volume);
+                    double volume = GetRampVolume(period, rampId); window.VolumeByLink[rampId] = volume;
+                    window.MaxSpeed = window.MaxSpeed + volume;
                 }
 
-                window.MinSpeed(incomingQueue + window.MaxSpeed());
+                window.MinSpeed = incomingQueue + window.MaxSpeed;
                 foreach (long rampId in candidate.GetEndTicks())
                 {
                     double volume = GetRampVolume(period, rampId);
-                    window.SpeedByLink()[rampId] = volume;
-                    window.AverageSpeed(window.AverageSpeed() + volume);
+                    window.SpeedByLink[rampId] = volume;
+                    window.AverageSpeed = window.AverageSpeed + volume;
                 }
 
-                window.Density(Math.Max(0, window.MinSpeed() - window.AverageSpeed()));
+                window.Density = Math.Max(0, window.MinSpeed - window.AverageSpeed);
                 demands[candidate.GetLaneNumber()] = window;
-                incomingQueue = window.Density();
+                incomingQueue = window.Density;
             }
 
             carried = incomingQueue;
@@ -642,6 +642,47 @@ public sealed partial class FreewayAnalyzer
     }
 
     /// <summary>
+    /// Cuts the segment at each off-ramp that HasInteriorOffRamp counts (strictly inside and at
+    /// least 50 units before the end), giving one case per piece in downstream order. An off-ramp
+    /// ends the piece it closes, and an on-ramp at a cut starts the next piece; ramps outside the
+    /// segment go to the first or last piece.
+    /// </summary>
+    private static void AddSplitCases(FreewaySegment segment, int index, IList<LaneCandidate> cases)
+    {
+        if (segment == null)
+            throw new ArgumentNullException("segment");
+        List<double> cuts = segment.Ramps
+            .Where(ramp => SignalStateChecks.IsOff(ramp.Type) && ramp.Position > segment.StartPosition && ramp.Position < segment.EndPosition
+                && segment.EndPosition - ramp.Position >= 50)
+            .Select(ramp => ramp.Position).Distinct().OrderBy(position => position).ToList();
+        List<double> bounds = new List<double> { segment.StartPosition };
+        bounds.AddRange(cuts);
+        bounds.Add(segment.EndPosition);
+        List<LaneCandidate> pieces = new List<LaneCandidate>();
+        for (int i = 0; i < bounds.Count - 1; i++)
+        {
+            LaneCandidate candidate = new LaneCandidate();
+            candidate.SetSignalIndex(index);
+            candidate.SetSegment(segment);
+            candidate.SetStartDistance(bounds[i]);
+            candidate.SetEndDistance(bounds[i + 1]);
+            candidate.SetWeight(CapacityCalculator.ComputeRange(bounds[i], bounds[i + 1]));
+            pieces.Add(candidate);
+        }
+
+        foreach (TrackEntry ramp in segment.Ramps)
+        {
+            if (SignalStateChecks.IsOn(ramp.Type))
+                pieces[cuts.Count(cut => cut <= ramp.Position)].GetStartTicks().Add(ramp.ID);
+            else if (SignalStateChecks.IsOff(ramp.Type))
+                pieces[cuts.Count(cut => cut < ramp.Position)].GetEndTicks().Add(ramp.ID);
+        }
+
+        foreach (LaneCandidate piece in pieces)
+            cases.Add(piece);
+    }
+
+    /// <summary>
     /// Starts with an empty queue, no held mainline demand and no previous departures. The storage
     /// value comes from ComputeRatio over the case weight, lane count and the segment's default
     /// spacing.
@@ -651,10 +692,10 @@ public sealed partial class FreewayAnalyzer
         if (candidate == null)
             throw new ArgumentNullException("caseSegment");
         CalibrationSettings state = new CalibrationSettings();
-        state.FirstFactor(0);
-        state.ThirdFactor(0);
-        state.FourthFactor(0);
-        state.SecondFactor(CapacityCalculator.ComputeRatio(candidate.GetWeight(), candidate.GetSegmentLaneCount(), GetVehicleSpacing(candidate.GetSignalIndex())));
+        state.FirstFactor = 0;
+        state.ThirdFactor = 0;
+        state.FourthFactor = 0;
+        state.SecondFactor = CapacityCalculator.ComputeRatio(candidate.GetWeight(), candidate.GetSegmentLaneCount(), GetVehicleSpacing(candidate.GetSignalIndex()));
         return state;
     }
 
@@ -701,7 +742,7 @@ public sealed partial class FreewayAnalyzer
 
     private static void UpdateQueue(CalibrationSettings state, double inflow, double outflow)
     {
-        state.FirstFactor(Math.Max(0, state.FirstFactor() + inflow - outflow));
+        state.FirstFactor = Math.Max(0, state.FirstFactor + inflow - outflow);
     }
 
     /// <summary>
@@ -781,7 +822,7 @@ public sealed partial class FreewayAnalyzer
             // Storage is recomputed with the spacing for this period's start, while the queue and
             // the waiting values carry over from the previous period.
             for (int ci = 0; ci < cases.Count; ci++)
-                states[ci].SecondFactor(CapacityCalculator.ComputeRatio(cases[ci].GetWeight(), cases[ci].GetSegmentLaneCount(), GetVehicleSpacing(cases[ci].GetSignalIndex(), period.StartTime)));
+                states[ci].SecondFactor = CapacityCalculator.ComputeRatio(cases[ci].GetWeight(), cases[ci].GetSegmentLaneCount(), GetVehicleSpacing(cases[ci].GetSignalIndex(), period.StartTime));
 
             IList<LinkStatistics> intervalResults = SimulateInterval(segments, cases, states, period.StartTime, period.EndTime, stepSeconds);
             for (int ci = 0; ci < results.Count; ci++)
@@ -836,9 +877,9 @@ public sealed partial class FreewayAnalyzer
         // so each row can report both start and end values.
         for (int t = 0; t < count; t++)
         {
-            initialQueues[t] = states[t].ThirdFactor();
-            initialOnRamp[t] = new Dictionary<long, double>(states[t].PrimaryValues());
-            initialOffRamp[t] = new Dictionary<long, double>(states[t].SecondaryValues());
+            initialQueues[t] = states[t].ThirdFactor;
+            initialOnRamp[t] = new Dictionary<long, double>(states[t].PrimaryValues);
+            initialOffRamp[t] = new Dictionary<long, double>(states[t].SecondaryValues);
         }
 
         SegmentAccumulator[] accumulators = new SegmentAccumulator[count];
@@ -860,18 +901,18 @@ public sealed partial class FreewayAnalyzer
             // Unlike the per-step capacities, this is the capacity over the whole interval.
             double capacity = ComputeQueueDischargeCapacity(candidate, demands[t], total);
             LinkStatistics stats = new LinkStatistics { StartTime = start, EndTime = end };
-            stats.SetTravelTime(demands[t].MinSpeed());
+            stats.SetTravelTime(demands[t].MinSpeed);
             stats.SetDelay(accumulators[t].GetLinkWeight());
             stats.SetStops(accumulators[t].GetSpillWeight());
             stats.SetThroughput(initialQueues[t]);
-            stats.SetOccupancy(states[t].ThirdFactor());
-            stats.SetDensity(states[t].FirstFactor());
+            stats.SetOccupancy(states[t].ThirdFactor);
+            stats.SetDensity(states[t].FirstFactor);
             // Converts the queue into a length from the case weight, lane count and period
             // spacing.
-            stats.QueueLength = CapacityCalculator.ComputeLimitedRate(candidate.GetWeight(), candidate.GetSegmentLaneCount(), states[t].FirstFactor(), GetVehicleSpacing(candidate.GetSignalIndex(), start));
-            stats.SetEmissions(states[t].SecondFactor());
+            stats.QueueLength = CapacityCalculator.ComputeLimitedRate(candidate.GetWeight(), candidate.GetSegmentLaneCount(), states[t].FirstFactor, GetVehicleSpacing(candidate.GetSignalIndex(), start));
+            stats.SetEmissions(states[t].SecondFactor);
             stats.SetMaxQueue(capacity);
-            foreach (KeyValuePair<long, double> kv in demands[t].VolumeByLink())
+            foreach (KeyValuePair<long, double> kv in demands[t].VolumeByLink)
             {
                 long rampId = kv.Key;
                 LinkMetrics row = new LinkMetrics();
@@ -879,13 +920,13 @@ public sealed partial class FreewayAnalyzer
                 row.SetRate(kv.Value);
                 row.SetWeight(ValueOrZero(accumulators[t].GetRampWeights(), rampId));
                 row.SetOffset(ValueOrZero(initialOnRamp[t], rampId));
-                row.SetScale(ValueOrZero(states[t].PrimaryValues(), rampId));
+                row.SetScale(ValueOrZero(states[t].PrimaryValues, rampId));
                 stats.GetVehicleMap()[rampId] = row;
             }
 
             // Off-ramp rows are written after on-ramp rows, so a ramp ID present in both keeps its
             // off-ramp row. Both kinds read the same shared ramp-weight totals.
-            foreach (KeyValuePair<long, double> kv in demands[t].SpeedByLink())
+            foreach (KeyValuePair<long, double> kv in demands[t].SpeedByLink)
             {
                 long rampId = kv.Key;
                 LinkMetrics row = new LinkMetrics();
@@ -893,7 +934,7 @@ public sealed partial class FreewayAnalyzer
                 row.SetRate(kv.Value);
                 row.SetWeight(ValueOrZero(accumulators[t].GetRampWeights(), rampId));
                 row.SetOffset(ValueOrZero(initialOffRamp[t], rampId));
-                row.SetScale(ValueOrZero(states[t].SecondaryValues(), rampId));
+                row.SetScale(ValueOrZero(states[t].SecondaryValues, rampId));
                 stats.GetVehicleMap()[rampId] = row;
             }
 
@@ -924,21 +965,21 @@ public sealed partial class FreewayAnalyzer
         for (int t = 0; t < count; t++)
             capacity[t] = ComputeQueueDischargeCapacity(cases[t], demands[t], stepSeconds);
         for (int t = 0; t < count; t++)
-            available[t] = LimitByStorage(states[t].FirstFactor(), states[t].SecondFactor(), states[t].FourthFactor(), capacity[t]);
+            available[t] = LimitByStorage(states[t].FirstFactor, states[t].SecondFactor, states[t].FourthFactor, capacity[t]);
 
         for (int t = 0; t < count; t++)
         {
-            double upstreamStep = VolumeForStep(demands[t].Volume(), stepSeconds, totalSeconds);
+            double upstreamStep = VolumeForStep(demands[t].Volume, stepSeconds, totalSeconds);
             double mainlineDemand;
             // The first case is fed by its held demand plus this step's share of upstream volume.
             // Later cases are fed by the flow the previous case sends onward.
             if (t == 0)
-                mainlineDemand = states[t].ThirdFactor() + upstreamStep;
+                mainlineDemand = states[t].ThirdFactor + upstreamStep;
             else
                 mainlineDemand = downstreamDemand[t - 1];
             Dictionary<long, double> onRampDemand = BuildOnRampDemand(demands[t], states[t], stepSeconds, totalSeconds);
             double onRampTotal = onRampDemand.Values.Sum();
-            double onRampStep = VolumeForStep(demands[t].MaxSpeed(), stepSeconds, totalSeconds);
+            double onRampStep = VolumeForStep(demands[t].MaxSpeed, stepSeconds, totalSeconds);
             double? mainlineShare = null;
             // In proportional mode the mainline gets its lane share. For example, 3 mainline lanes
             // and one ramp whose Index() is 1 give 3/(3+1) = 0.75.
@@ -961,19 +1002,19 @@ public sealed partial class FreewayAnalyzer
             if (t > 0 && OutflowRatio(demands[t - 1]) > 1e-6)
                 ResolveOffRamps(t - 1, mainlineServed, served[t - 1], demands[t - 1], states[t - 1], accumulators[t - 1], throughFlow, exitFlow, departed, stepSeconds, totalSeconds);
             if (t == 0)
-                states[t].ThirdFactor(Math.Max(0, mainlineDemand - mainlineServed));
+                states[t].ThirdFactor = Math.Max(0, mainlineDemand - mainlineServed);
             else
             {
                 // Held demand for later cases grows by their own upstream share and falls by what
                 // was served.
-                double queuedDemand = states[t].ThirdFactor() + upstreamStep;
-                states[t].ThirdFactor(Math.Max(0, queuedDemand - mainlineServed));
+                double queuedDemand = states[t].ThirdFactor + upstreamStep;
+                states[t].ThirdFactor = Math.Max(0, queuedDemand - mainlineServed);
             }
 
             DistributeOnRampFlow(onRampDemand, rampServed, states[t], accumulators[t]);
             // The case's queue is added to this step's arrivals, and the sum is capped by the
             // per-step capacity.
-            double outflow = states[t].FirstFactor() + mainlineServed + rampServed;
+            double outflow = states[t].FirstFactor + mainlineServed + rampServed;
             served[t] = LimitOutflow(outflow, capacity[t]);
             double ratio = OutflowRatio(demands[t]);
             downstreamDemand[t] = served[t] * ratio;
@@ -1000,7 +1041,7 @@ public sealed partial class FreewayAnalyzer
         // Departures are stored last, because LimitByStorage in the next step adds them back as
         // freed room.
         for (int t = 0; t < count; t++)
-            states[t].FourthFactor(departed[t]);
+            states[t].FourthFactor = departed[t];
     }
 
     /// <summary>
@@ -1010,15 +1051,15 @@ public sealed partial class FreewayAnalyzer
     private static Dictionary<long, double> BuildOnRampDemand(FlowWindow demand, CalibrationSettings state, int stepSeconds, int totalSeconds)
     {
         Dictionary<long, double> rampDemand = new Dictionary<long, double>();
-        foreach (KeyValuePair<long, double> kvp in demand.VolumeByLink())
+        foreach (KeyValuePair<long, double> kvp in demand.VolumeByLink)
         {
             long rampId = kvp.Key;
             double arriving = VolumeForStep(kvp.Value, stepSeconds, totalSeconds);
-            double waiting = ValueOrZero(state.PrimaryValues(), rampId);
+            double waiting = ValueOrZero(state.PrimaryValues, rampId);
             rampDemand[rampId] = arriving + waiting;
         }
 
-        foreach (KeyValuePair<long, double> kv in state.PrimaryValues())
+        foreach (KeyValuePair<long, double> kv in state.PrimaryValues)
         {
             if (!rampDemand.ContainsKey(kv.Key) && kv.Value > 0)
                 rampDemand[kv.Key] = kv.Value;
@@ -1100,7 +1141,7 @@ public sealed partial class FreewayAnalyzer
             double demand = kvp.Value;
             double share = total > 0 ? served * demand / total : 0;
             share = Math.Min(demand, share);
-            state.PrimaryValues()[rampId] = Math.Max(0, demand - share);
+            state.PrimaryValues[rampId] = Math.Max(0, demand - share);
             AddValue(accumulator.GetRampWeights(), rampId, share);
         }
     }
@@ -1113,9 +1154,9 @@ public sealed partial class FreewayAnalyzer
     {
         if (demand == null)
             throw new ArgumentNullException("demand");
-        if (demand.MinSpeed() <= 0)
+        if (demand.MinSpeed <= 0)
             return 1;
-        double ratio = demand.Density() / demand.MinSpeed();
+        double ratio = demand.Density / demand.MinSpeed;
         return Math.Max(0, Math.Min(1, ratio));
     }
 
@@ -1125,14 +1166,14 @@ public sealed partial class FreewayAnalyzer
     /// </summary>
     private static void DistributeOffRampFlow(FlowWindow demand, CalibrationSettings state, SegmentAccumulator accumulator, double exitFlow, int stepSeconds, int totalSeconds)
     {
-        if (demand.SpeedByLink().Count == 0)
+        if (demand.SpeedByLink.Count == 0)
             return;
-        double total = demand.SpeedByLink().Values.Sum();
-        foreach (KeyValuePair<long, double> kvp in demand.SpeedByLink())
+        double total = demand.SpeedByLink.Values.Sum();
+        foreach (KeyValuePair<long, double> kvp in demand.SpeedByLink)
         {
             long rampId = kvp.Key;
             double arriving = VolumeForStep(kvp.Value, stepSeconds, totalSeconds);
-            double waiting = ValueOrZero(state.SecondaryValues(), rampId);
+            double waiting = ValueOrZero(state.SecondaryValues, rampId);
             double pending = waiting + arriving;
             double released = 0;
             if (total > 0)
@@ -1141,7 +1182,7 @@ public sealed partial class FreewayAnalyzer
                 released = exitFlow * share;
             }
 
-            state.SecondaryValues()[rampId] = Math.Max(0, pending - released);
+            state.SecondaryValues[rampId] = Math.Max(0, pending - released);
             AddValue(accumulator.GetRampWeights(), rampId, released);
         }
     }

@@ -27,7 +27,7 @@ public static class FreewaySegmentMapper
             StartTime = settings.StartTime,
             EndTime = settings.EndTime
         };
-        initial.MinSpeed(settings.GetSlot());
+        initial.MinSpeed = settings.GetSlot();
         result = initial;
         foreach (KeyValuePair<long, int> offset in settings.GetOffsets())
         {
@@ -44,23 +44,23 @@ public static class FreewaySegmentMapper
             RoutingEnums.TurnDirection type = trackEntry.Type;
             if (SignalStateChecks.IsOn(type))
             {
-                result.VolumeByLink()[key] = value;
-                result.MaxSpeed(result.MaxSpeed() + value);
+                result.VolumeByLink[key] = value;
+                result.MaxSpeed = result.MaxSpeed + value;
             }
             else
             {
                 // Ramp types that are neither on nor off are ignored.
                 if (SignalStateChecks.IsOff(type))
                 {
-                    result.SpeedByLink()[key] = value;
-                    result.AverageSpeed(result.AverageSpeed() + value);
+                    result.SpeedByLink[key] = value;
+                    result.AverageSpeed = result.AverageSpeed + value;
                 }
             }
         }
         // Both results are floored at zero. MinSpeed 1000 with on-ramp totals of 300 gives Volume
         // 700, while off-ramp totals of 1200 give Density 0 rather than -200.
-        result.Volume(Math.Max(0.0, result.MinSpeed() - result.MaxSpeed()));
-        result.Density(Math.Max(0.0, result.MinSpeed() - result.AverageSpeed()));
+        result.Volume = Math.Max(0.0, result.MinSpeed - result.MaxSpeed);
+        result.Density = Math.Max(0.0, result.MinSpeed - result.AverageSpeed);
 
         return result;
     }

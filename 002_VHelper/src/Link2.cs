@@ -690,11 +690,12 @@ internal sealed class Link2
             else
             {
                 double value = 0.0;
+                double value2 = 0.0;
                 // A blank optional box is skipped during validation and later stored as null
                 // instead of 0.0.
                 bool flag2 = string.IsNullOrWhiteSpace(this.optionalValueTextBox.Text);
                 // When source.height is null, NaN is passed as its reference value.
-                bool flag3 = !TryUpdateValue(this.firstValueTextBox, this.source.position, out var n, RuntimeGuard.Lookup(1924565114)) || !TryUpdateValue(this.secondValueTextBox, this.source.length, out var value2, RuntimeGuard.Lookup(1924565114)) || (!flag2 && !TryUpdateValue(this.optionalValueTextBox, this.source.height ?? double.NaN, out value, RuntimeGuard.Lookup(1924565114)));
+                bool flag3 = !TryUpdateValue(this.firstValueTextBox, this.source.position, out var n, RuntimeGuard.Lookup(1924565114)) || !TryUpdateValue(this.secondValueTextBox, this.source.length, out value2, RuntimeGuard.Lookup(1924565114)) || (!flag2 && !TryUpdateValue(this.optionalValueTextBox, this.source.height ?? double.NaN, out value, RuntimeGuard.Lookup(1924565114)));
                 if (flag3)
                 {
                     result = FailWithMessage(RuntimeGuard.Lookup(1924330919));

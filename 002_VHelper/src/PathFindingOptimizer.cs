@@ -32,7 +32,7 @@ public sealed partial class CorridorGraphBuilder
         AddConnectorsBetweenIncludedLinks(includedLinkIds, includedConnectorIds, linkPathTypes, connectorPathTypes);
         AddConnectorsForIncludedLinks(definition, includedConnectorIds, connectorPathTypes);
 
-        var graph = new AdjacencyGraph<LocatedDistance, TaggedEdge<LocatedDistance, SpanSection>>(true);
+        var graph = new AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, SpanSection>>(true);
         foreach (var linkId in includedLinkIds)
             AddLinkShapeGraph(graph, linkId);
         foreach (var connectorId in includedConnectorIds)
@@ -50,13 +50,13 @@ public sealed partial class CorridorGraphBuilder
             UsedLinks(connectorPathTypes, FreewayPathType.CD));
     }
 
-    public RouteFinder BuildFromSegments(IEnumerable<RouteNode> connectors, ISet<long> includedLinkIds, ISet<long> includedConnectorIds)
+    public RouteFinder BuildFromSegments(IEnumerable<NetworkElement> connectors, ISet<long> includedLinkIds, ISet<long> includedConnectorIds)
     {
         _network.EnsureNavigationVertices();
 
         var connectorList = connectors.Where(c => c != null).ToList();
         var requiredEndpointLinkIds = new HashSet<long>(connectorList.Select(c => c.LinkId));
-        foreach (var spanId in connectorList.Where(c => c.Group() != LinkDirection.None).Select(c => c.Span()))
+        foreach (var spanId in connectorList.Where(c => c.GetEndpoint() != CorridorODZoneConnectorEndpoint.None).Select(c => c.GetLinkNumber()))
             requiredEndpointLinkIds.Add(spanId);
 
         if (includedConnectorIds != null)
@@ -68,7 +68,7 @@ public sealed partial class CorridorGraphBuilder
             .Where(c => c != null && (optionalLinkIds.Contains(c.GetLinkId()) || optionalLinkIds.Contains(c.GetSourceId())))
             .Select(c => c.ID));
 
-        var graph = new AdjacencyGraph<LocatedDistance, TaggedEdge<LocatedDistance, SpanSection>>(true);
+        var graph = new AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, SpanSection>>(true);
         foreach (var linkId in optionalLinkIds)
             AddLinkShapeGraph(graph, linkId);
 
@@ -93,31 +93,31 @@ public sealed partial class CorridorGraphBuilder
                 continue;
 
             if (fromOutside)
-                fromCoordinate = new LocatedDistance(fromCoordinate.Distance, fromCoordinate.Location);
+                fromCoordinate = new LocationDistance(fromCoordinate.Distance, fromCoordinate.Location);
             if (toOutside)
-                toCoordinate = new LocatedDistance(toCoordinate.Distance, toCoordinate.Location);
+                toCoordinate = new LocationDistance(toCoordinate.Distance, toCoordinate.Location);
 
             graph.AddVertex(fromCoordinate);
             graph.AddVertex(toCoordinate);
-            graph.AddEdge(new TaggedEdge<LocatedDistance, SpanSection>(
+            graph.AddEdge(new TaggedEdge<LocationDistance, SpanSection>(
                 fromCoordinate,
                 toCoordinate,
                 new SpanSection(connector, BuildPathCost(connector), null, 0d, null)));
 
             usedOptionalConnectorIds.Add(connectorId);
 
-            foreach (var node in connectorList.Where(c => c.Span() == connectorId))
+            foreach (var node in connectorList.Where(c => c.GetLinkNumber() == connectorId))
             {
                 connectorEdges.Add(new SegmentEntry(
                     node,
-                    fromOutside && node.IsOrigin() ? fromCoordinate : null,
-                    toOutside && node.IsDestination() ? toCoordinate : null));
+                    fromOutside && node.AcceptsOrigin() ? fromCoordinate : null,
+                    toOutside && node.AcceptsDestination() ? toCoordinate : null));
             }
         }
 
         connectorEdges.AddRange(BuildCorridorEndpointCoordinates(
             graph,
-            connectorList.Where(c => !usedOptionalConnectorIds.Contains(c.Span()))));
+            connectorList.Where(c => !usedOptionalConnectorIds.Contains(c.GetLinkNumber()))));
 
         return new RouteFinder(
             graph,
@@ -137,16 +137,16 @@ public sealed partial class CorridorGraphBuilder
 
         if (!network.Links.TryGetValue(connector.GetLinkId(), out var fromLink) ||
             !network.Links.TryGetValue(connector.GetSourceId(), out var toLink) ||
-            fromLink.GetLinkPoints2D() == null ||
-            toLink.GetLinkPoints2D() == null ||
-            fromLink.GetLinkPoints2D().Count < 2 ||
-            toLink.GetLinkPoints2D().Count < 2)
+            fromLink.GetPolyline() == null ||
+            toLink.GetPolyline() == null ||
+            fromLink.GetPolyline().Count < 2 ||
+            toLink.GetPolyline().Count < 2)
         {
             return false;
         }
 
-        var fromDirection = fromLink.GetDirectionAt(connector.GetPosition());
-        var toDirection = toLink.GetDirectionAt(connector.GetSpeed());
+        var fromDirection = fromLink.GetVectorAtDistance(connector.GetPosition());
+        var toDirection = toLink.GetVectorAtDistance(connector.GetSpeed());
         if (fromDirection.LengthSquared <= 1e-12 || toDirection.LengthSquared <= 1e-12)
             return false;
 
@@ -161,21 +161,21 @@ public sealed partial class CorridorGraphBuilder
         Dictionary<long, HashSet<FreewayPathType>> linkPathTypes,
         Dictionary<long, HashSet<FreewayPathType>> connectorPathTypes)
     {
-        foreach (var path in definition.Paths ?? Enumerable.Empty<CorridorPath>())
+        foreach (var path in definition.Paths ?? Enumerable.Empty<FreewayPathRecord>())
         {
             if (path == null)
                 continue;
 
-            var pathType = path.GetPathKind() != null
-                ? (FreewayPathType)path.GetPathKind().PathType
+            var pathType = path.GetEntryPath() != null
+                ? path.GetEntryPath().PathType
                 : default(FreewayPathType);
 
             AddConnectorSequenceComponents(path.Path, new[] { pathType }, includedLinkIds, includedConnectorIds, linkPathTypes, connectorPathTypes);
 
-            if (path.GetPathSegments() == null)
+            if (path.GetSegments() == null)
                 continue;
 
-            foreach (var segment in path.GetPathSegments())
+            foreach (var segment in path.GetSegments())
             {
                 if (segment != null && _network.IsLink(segment.LinkID))
                 {
@@ -193,7 +193,7 @@ public sealed partial class CorridorGraphBuilder
         Dictionary<long, HashSet<FreewayPathType>> linkPathTypes,
         Dictionary<long, HashSet<FreewayPathType>> connectorPathTypes)
     {
-        var corridorDefinition = definition.GetDefinition();
+        var corridorDefinition = definition.Corridor;
         if (corridorDefinition?.PathConnections == null)
             return;
 
@@ -243,6 +243,15 @@ public sealed partial class CorridorGraphBuilder
         }
     }
 
+    /// <summary>
+    /// The ids of a space-separated link and connector sequence; a sequence that does not parse
+    /// gives none.
+    /// </summary>
+    private static List<long> ParseConnectorSequence(string linkConnectorSequence)
+    {
+        return IdParser.TryParseIdList(linkConnectorSequence, out List<long> ids) ? ids : new List<long>();
+    }
+
     private void AddConnectorsBetweenIncludedLinks(
         HashSet<long> includedLinkIds,
         HashSet<long> includedConnectorIds,
@@ -272,21 +281,21 @@ public sealed partial class CorridorGraphBuilder
         HashSet<long> includedConnectorIds,
         Dictionary<long, HashSet<FreewayPathType>> connectorPathTypes)
     {
-        foreach (var path in definition.Paths ?? Enumerable.Empty<CorridorPath>())
+        foreach (var path in definition.Paths ?? Enumerable.Empty<FreewayPathRecord>())
         {
             if (path?.GetPathSegments() == null)
                 continue;
 
-            var pathType = path.GetPathKind() != null
-                ? (FreewayPathType)path.GetPathKind().PathType
+            var pathType = path.GetEntryPath() != null
+                ? path.GetEntryPath().PathType
                 : default(FreewayPathType);
 
-            foreach (var segment in path.GetPathSegments())
+            foreach (var segment in path.GetSegments())
             {
-                if (segment?.RampIDs == null)
+                if (segment?.Ramps == null)
                     continue;
 
-                foreach (var rampId in segment.RampIDs)
+                foreach (var rampId in segment.Ramps.Select(ramp => ramp.ID))
                 {
                     if (_network.IsConnector(rampId))
                     {
@@ -324,28 +333,28 @@ public sealed partial class CorridorGraphBuilder
         return result;
     }
 
-    private void AddLinkShapeGraph(AdjacencyGraph<LocatedDistance, TaggedEdge<LocatedDistance, SpanSection>> graph, long linkId)
+    private void AddLinkShapeGraph(AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, SpanSection>> graph, long linkId)
     {
-        if (!_network.Links.TryGetValue(linkId, out var link) || link?.GetVertices() == null)
+        if (!_network.Links.TryGetValue(linkId, out var link) || link?.GetSections() == null)
             return;
 
-        for (int i = 0; i < link.GetVertices().Count; i++)
+        for (int i = 0; i < link.GetSections().Count; i++)
         {
-            var current = link.GetVertices().Values[i];
+            var current = link.GetSections().Values[i];
             graph.AddVertex(current);
 
             if (i == 0)
                 continue;
 
-            var previous = link.GetVertices().Values[i - 1];
-            graph.AddEdge(new TaggedEdge<LocatedDistance, SpanSection>(
+            var previous = link.GetSections().Values[i - 1];
+            graph.AddEdge(new TaggedEdge<LocationDistance, SpanSection>(
                 previous,
                 current,
                 new SpanSection(link, current.Distance - previous.Distance, null, 0d, null)));
         }
     }
 
-    private void AddConnectorEdgeGraph(AdjacencyGraph<LocatedDistance, TaggedEdge<LocatedDistance, SpanSection>> graph, long connectorId)
+    private void AddConnectorEdgeGraph(AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, SpanSection>> graph, long connectorId)
     {
         if (!_network.Connectors.TryGetValue(connectorId, out var connector) || connector == null)
             return;
@@ -355,13 +364,13 @@ public sealed partial class CorridorGraphBuilder
 
         graph.AddVertex(fromCoordinate);
         graph.AddVertex(toCoordinate);
-        graph.AddEdge(new TaggedEdge<LocatedDistance, SpanSection>(
+        graph.AddEdge(new TaggedEdge<LocationDistance, SpanSection>(
             fromCoordinate,
             toCoordinate,
             new SpanSection(connector, BuildPathCost(connector), null, 0d, null)));
     }
 
-    private bool TryResolveConnectorEndpoint(RoadSegment connector, out LocatedDistance from, out LocatedDistance to)
+    private bool TryResolveConnectorEndpoint(RoadSegment connector, out LocationDistance from, out LocationDistance to)
     {
         from = null;
         to = null;
@@ -370,8 +379,8 @@ public sealed partial class CorridorGraphBuilder
             !_network.Links.TryGetValue(connector.GetSourceId(), out var toLink))
             return false;
 
-        return fromLink.GetVertices().TryGetValue(connector.GetPosition(), out from) &&
-               toLink.GetVertices().TryGetValue(connector.GetSpeed(), out to);
+        return fromLink.GetSections().TryGetValue(connector.GetPosition(), out from) &&
+               toLink.GetSections().TryGetValue(connector.GetSpeed(), out to);
     }
 
     private double BuildPathCost(RoadSegment connector)
@@ -387,18 +396,18 @@ public sealed partial class CorridorGraphBuilder
     }
 
     private List<SegmentEntry> BuildCorridorEndpointCoordinates(
-        AdjacencyGraph<LocatedDistance, TaggedEdge<LocatedDistance, SpanSection>> graph,
-        IEnumerable<RouteNode> sequence)
+        AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, SpanSection>> graph,
+        IEnumerable<NetworkElement> sequence)
     {
         var endpoints = new List<SegmentEntry>();
 
-        foreach (var item in sequence ?? Enumerable.Empty<RouteNode>())
+        foreach (var item in sequence ?? Enumerable.Empty<NetworkElement>())
         {
             if (item == null)
                 continue;
 
-            var origin = item.IsOrigin() ? ResolveOriginCoordinate(item) : null;
-            var destination = item.IsDestination() ? ResolveDestinationCoordinate(item) : null;
+            var origin = item.AcceptsOrigin() ? ResolveOriginCoordinate(item) : null;
+            var destination = item.AcceptsDestination() ? ResolveDestinationCoordinate(item) : null;
             if (origin == null && destination == null)
                 continue;
 
@@ -413,58 +422,58 @@ public sealed partial class CorridorGraphBuilder
         return endpoints;
     }
 
-    private LocatedDistance ResolveOriginCoordinate(RouteNode node)
+    private LocationDistance ResolveOriginCoordinate(NetworkElement node)
     {
         var direct = ResolveConnectorEndpointCoordinate(node);
         if (direct != null)
             return direct;
 
-        if (_network.Connectors.TryGetValue(node.Span(), out var connector) && connector != null &&
+        if (_network.Connectors.TryGetValue(node.GetLinkNumber(), out var connector) && connector != null &&
             _network.Links.TryGetValue(connector.GetLinkId(), out var fromLink) &&
-            fromLink.GetVertices().TryGetValue(connector.GetPosition(), out var fromPoint))
+            fromLink.GetSections().TryGetValue(connector.GetPosition(), out var fromPoint))
         {
             return fromPoint;
         }
 
         return _network.Links.TryGetValue(node.LinkId, out var link)
-            ? link.GetVertices()[0d]
+            ? link.GetSections()[0d]
             : null;
     }
 
-    private LocatedDistance ResolveDestinationCoordinate(RouteNode node)
+    private LocationDistance ResolveDestinationCoordinate(NetworkElement node)
     {
         var direct = ResolveConnectorEndpointCoordinate(node);
         if (direct != null)
             return direct;
 
-        if (_network.Connectors.TryGetValue(node.Span(), out var connector) && connector != null &&
+        if (_network.Connectors.TryGetValue(node.GetLinkNumber(), out var connector) && connector != null &&
             _network.Links.TryGetValue(connector.GetSourceId(), out var toLink) &&
-            toLink.GetVertices().TryGetValue(connector.GetSpeed(), out var toPoint))
+            toLink.GetSections().TryGetValue(connector.GetSpeed(), out var toPoint))
         {
             return toPoint;
         }
 
         return _network.Links.TryGetValue(node.LinkId, out var link)
-            ? link.GetVertices()[link.Length]
+            ? link.GetSections()[link.Length]
             : null;
     }
 
-    private LocatedDistance ResolveConnectorEndpointCoordinate(RouteNode node)
+    private LocationDistance ResolveConnectorEndpointCoordinate(NetworkElement node)
     {
-        if (node == null || node.Group() == LinkDirection.None)
+        if (node == null || node.GetEndpoint() == CorridorODZoneConnectorEndpoint.None)
             return null;
 
-        if (!_network.Connectors.TryGetValue(node.Span(), out var connector) || connector == null)
+        if (!_network.Connectors.TryGetValue(node.GetLinkNumber(), out var connector) || connector == null)
             return null;
 
-        bool atFromLink = node.Group() == LinkDirection.FromLink;
+        bool atFromLink = node.GetEndpoint() == CorridorODZoneConnectorEndpoint.FromLink;
         long refLinkId = atFromLink ? connector.GetLinkId() : connector.GetSourceId();
         double position = atFromLink ? connector.GetPosition() : connector.GetSpeed();
 
-        if (!_network.Links.TryGetValue(refLinkId, out var refLink) || refLink?.GetVertices() == null)
+        if (!_network.Links.TryGetValue(refLinkId, out var refLink) || refLink?.GetSections() == null)
             return null;
 
-        return refLink.GetVertices().TryGetValue(position, out var vertex) ? vertex : null;
+        return refLink.GetSections().TryGetValue(position, out var vertex) ? vertex : null;
     }
 }
 
@@ -601,7 +610,7 @@ public sealed class PathSummary
         System.Collections.Generic.IDictionary<int, NamedGroup> groups)
     {
         var items = System.Linq.Enumerable.ToList(
-            System.Linq.Enumerable.Select(path.GetShareRecords(), (record, position) => new PathItem(record, position, groups)));
+            System.Linq.Enumerable.Select(path.GetEntries(), (record, position) => new PathItem(record, position, groups)));
 
         var summary = new PathSummary
         {

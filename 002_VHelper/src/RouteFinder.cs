@@ -15,7 +15,7 @@ using VHelper;
 
 public sealed class RouteFinder
 {
-    private readonly AdjacencyGraph<LocatedDistance, TaggedEdge<LocatedDistance, SpanSection>> graph;
+    private readonly AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, SpanSection>> graph;
     private readonly List<SegmentEntry> endpoints;
     private readonly HashSet<long> linkIds;
     private readonly HashSet<long> connectorIds;
@@ -23,7 +23,7 @@ public sealed class RouteFinder
     private readonly HashSet<long> cdIds;
 
     internal RouteFinder(
-        AdjacencyGraph<LocatedDistance, TaggedEdge<LocatedDistance, SpanSection>> graph,
+        AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, SpanSection>> graph,
         IEnumerable<SegmentEntry> endpoints,
         IEnumerable<long> linkIds,
         IEnumerable<long> connectorIds,
@@ -71,12 +71,12 @@ public sealed class RouteFinder
     /// </summary>
     public Tuple<List<long>, double> FindRoute(long fromLinkId, long toLinkId, CorridorDemandClass demandClass)
     {
-        LocatedDistance source = graph.Edges.Where(edge => edge.Tag?.GetRoad()?.ID == fromLinkId && !graph.Edges.Any(other => other.Target == edge.Source && other.Tag?.GetRoad()?.ID == fromLinkId)).Select(edge => edge.Source).FirstOrDefault();
-        LocatedDistance target = graph.Edges.Where(edge => edge.Tag?.GetRoad()?.ID == toLinkId && !graph.Edges.Any(other => other.Source == edge.Target && other.Tag?.GetRoad()?.ID == toLinkId)).Select(edge => edge.Target).FirstOrDefault();
+        LocationDistance source = graph.Edges.Where(edge => edge.Tag?.GetRoad()?.ID == fromLinkId && !graph.Edges.Any(other => other.Target == edge.Source && other.Tag?.GetRoad()?.ID == fromLinkId)).Select(edge => edge.Source).FirstOrDefault();
+        LocationDistance target = graph.Edges.Where(edge => edge.Tag?.GetRoad()?.ID == toLinkId && !graph.Edges.Any(other => other.Source == edge.Target && other.Tag?.GetRoad()?.ID == toLinkId)).Select(edge => edge.Target).FirstOrDefault();
         return Route(source, target, ClassFilter(demandClass));
     }
 
-    public Tuple<List<long>, double> FindRoute(RouteNode origin, RouteNode destination, CorridorDemandClass demandClass)
+    public Tuple<List<long>, double> FindRoute(NetworkElement origin, NetworkElement destination, CorridorDemandClass demandClass)
     {
         return Route(OriginOf(origin), DestinationOf(destination), ClassFilter(demandClass));
     }
@@ -84,22 +84,22 @@ public sealed class RouteFinder
     /// <summary>
     /// Route between two zones that uses none of the given link and connector IDs.
     /// </summary>
-    public Tuple<List<long>, double> FindRoute(RouteNode origin, RouteNode destination, HashSet<long> blockedIds)
+    public Tuple<List<long>, double> FindRoute(NetworkElement origin, NetworkElement destination, HashSet<long> blockedIds)
     {
         return Route(OriginOf(origin), DestinationOf(destination), id => blockedIds == null || !blockedIds.Contains(id));
     }
 
-    public Tuple<List<long>, double> FindPath(RouteNode origin, RouteNode destination, CorridorDemandClass demandClass)
+    public Tuple<List<long>, double> FindPath(NetworkElement origin, NetworkElement destination, CorridorDemandClass demandClass)
     {
         return FindRoute(origin, destination, demandClass);
     }
 
-    public Tuple<List<long>, double> GetOriginDestinationShortestPath(RouteNode origin, RouteNode destination, CorridorDemandClass demandClass)
+    public Tuple<List<long>, double> GetOriginDestinationShortestPath(NetworkElement origin, NetworkElement destination, CorridorDemandClass demandClass)
     {
         return FindRoute(origin, destination, demandClass);
     }
 
-    public Tuple<List<long>, double> tyv(RouteNode origin, RouteNode destination, CorridorDemandClass demandClass)
+    public Tuple<List<long>, double> tyv(NetworkElement origin, NetworkElement destination, CorridorDemandClass demandClass)
     {
         return FindRoute(origin, destination, demandClass);
     }
@@ -107,12 +107,12 @@ public sealed class RouteFinder
     /// <summary>
     /// Route between two zones that uses only the given link and connector IDs.
     /// </summary>
-    public Tuple<List<long>, double> dfi(RouteNode origin, RouteNode destination, ISet<long> allowedIds)
+    public Tuple<List<long>, double> dfi(NetworkElement origin, NetworkElement destination, ISet<long> allowedIds)
     {
         return Route(OriginOf(origin), DestinationOf(destination), id => allowedIds != null && allowedIds.Contains(id));
     }
 
-    public bool CanConnect(RouteNode origin, RouteNode destination, CorridorDemandClass demandClass)
+    public bool CanConnect(NetworkElement origin, NetworkElement destination, CorridorDemandClass demandClass)
     {
         return FindRoute(origin, destination, demandClass).Item1.Count > 0;
     }
@@ -126,17 +126,17 @@ public sealed class RouteFinder
         return id => true;
     }
 
-    private LocatedDistance OriginOf(RouteNode node)
+    private LocationDistance OriginOf(NetworkElement node)
     {
         return node == null ? null : endpoints.FirstOrDefault(entry => entry.GetOrigin() != null && Equals(entry.GetNode(), node))?.GetOrigin();
     }
 
-    private LocatedDistance DestinationOf(RouteNode node)
+    private LocationDistance DestinationOf(NetworkElement node)
     {
         return node == null ? null : endpoints.FirstOrDefault(entry => entry.GetDestination() != null && Equals(entry.GetNode(), node))?.GetDestination();
     }
 
-    private Tuple<List<long>, double> Route(LocatedDistance source, LocatedDistance target, Func<long, bool> usable)
+    private Tuple<List<long>, double> Route(LocationDistance source, LocationDistance target, Func<long, bool> usable)
     {
         List<long> ids = new List<long>();
         if (source == null || target == null || !graph.ContainsVertex(source) || !graph.ContainsVertex(target))
@@ -147,17 +147,17 @@ public sealed class RouteFinder
         {
             return Tuple.Create(ids, 0d);
         }
-        var usableGraph = new FilteredVertexAndEdgeListGraph<LocatedDistance, TaggedEdge<LocatedDistance, SpanSection>, AdjacencyGraph<LocatedDistance, TaggedEdge<LocatedDistance, SpanSection>>>(
+        var usableGraph = new FilteredVertexAndEdgeListGraph<LocationDistance, TaggedEdge<LocationDistance, SpanSection>, AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, SpanSection>>>(
             graph,
             vertex => true,
             edge => edge.Tag?.GetRoad() != null && usable(edge.Tag.GetRoad().ID));
-        TryFunc<LocatedDistance, IEnumerable<TaggedEdge<LocatedDistance, SpanSection>>> paths = usableGraph.ShortestPathsDijkstra(edge => edge.Tag.GetPosition(), source);
-        if (!paths(target, out IEnumerable<TaggedEdge<LocatedDistance, SpanSection>> path) || path == null)
+        TryFunc<LocationDistance, IEnumerable<TaggedEdge<LocationDistance, SpanSection>>> paths = usableGraph.ShortestPathsDijkstra(edge => edge.Tag.GetPosition(), source);
+        if (!paths(target, out IEnumerable<TaggedEdge<LocationDistance, SpanSection>> path) || path == null)
         {
             return Tuple.Create(ids, double.PositiveInfinity);
         }
         double cost = 0d;
-        foreach (TaggedEdge<LocatedDistance, SpanSection> edge in path)
+        foreach (TaggedEdge<LocationDistance, SpanSection> edge in path)
         {
             cost += edge.Tag.GetPosition();
             long id = edge.Tag.GetRoad().ID;

@@ -4,20 +4,20 @@
  */
 internal sealed class SegmentEntry
 {
-    private readonly RouteNode node;
-    private readonly LocatedDistance origin;
-    private readonly LocatedDistance destination;
+    private readonly NetworkElement node;
+    private readonly LocationDistance origin;
+    private readonly LocationDistance destination;
 
-    internal SegmentEntry(RouteNode node, LocatedDistance origin, LocatedDistance destination)
+    internal SegmentEntry(NetworkElement node, LocationDistance origin, LocationDistance destination)
     {
         this.node = node;
         this.origin = origin;
         this.destination = destination;
     }
 
-    internal RouteNode GetNode() => node;
+    internal NetworkElement GetNode() => node;
 
-    internal LocatedDistance GetOrigin() => origin;
+    internal LocationDistance GetOrigin() => origin;
 
-    internal LocatedDistance GetDestination() => destination;
+    internal LocationDistance GetDestination() => destination;
 }

@@ -66,6 +66,17 @@ public sealed partial class SegmentProfile : LinkModel
         _counts = value;
     }
 
+    private bool _internal;
+
+    /// <summary>
+    /// Marks a connector that leads from a link back onto the same link, which path building
+    /// prices as an internal connector.
+    /// </summary>
+    public void SetInternal(bool value)
+    {
+        _internal = value;
+    }
+
     public bool IsPointInterval()
     {
         // True when both ticks match and the distances do not run backwards, e.g. ticks 5 and 5

@@ -1,6 +1,6 @@
 internal sealed class SpanSection
 {
-    private LinkConnector _road;
+    private LinkModel _road;
     private double _position;
     private double _length;
     private double _endDistance;
@@ -9,7 +9,7 @@ internal sealed class SpanSection
     {
     }
 
-    public SpanSection(LinkConnector road, double position, double? length = null, double startDistance = 0, double? endDistance = null)
+    public SpanSection(LinkModel road, double position, double? length = null, double startDistance = 0, double? endDistance = null)
     {
         SetRoad(road);
         SetPosition(position);
@@ -18,8 +18,8 @@ internal sealed class SpanSection
         SetEndDistance(endDistance ?? startDistance + GetLength());
     }
 
-    public LinkConnector GetRoad() => _road;
-    public void SetRoad(LinkConnector value) => _road = value;
+    public LinkModel GetRoad() => _road;
+    public void SetRoad(LinkModel value) => _road = value;
 
     public double GetPosition() => _position;
     public void SetPosition(double value) => _position = value;
