@@ -283,7 +283,7 @@ public sealed partial class CorridorGraphBuilder
     {
         foreach (var path in definition.Paths ?? Enumerable.Empty<FreewayPathRecord>())
         {
-            if (path?.GetPathSegments() == null)
+            if (path?.GetSegments() == null)
                 continue;
 
             var pathType = path.GetEntryPath() != null

@@ -13,9 +13,9 @@ internal static class TrafficStatistics
 
     internal static bool HasAnyLinkConnector(VHelper.VISSIMNetwork network)
     {
-        // True when at least one entry in LinkConnectorsDict has aqri() equal to 1. An empty
-        // dictionary gives false.
-        return network.LinkConnectorsDict.Values.Any((LinkModel link) => link.aqri() == 1);
+        // True when at least one entry in LinkConnectorsDict holds count data (the hourly map
+        // HourlyValues reads). An empty dictionary gives false.
+        return network.LinkConnectorsDict.Values.Any((LinkModel link) => link.GetMapItems().Count > 0);
     }
 
     internal static bool IsWholeHours(int start, int end)
