@@ -4,7 +4,5 @@ using System.Collections.Generic;
 internal class CorridorMatrices { }
 public class ControllerItem { }
 public class TimedEntry { }
-namespace VHelper { public class Statistics { } }
 internal class BuildContext { }
-internal class VisualSource { }
 internal class FilterState { }

@@ -244,20 +244,21 @@ public sealed partial class RouteChoice
     }
 
     /// <summary>
-    /// No fractions give 1. Otherwise the fraction of the key itself, else of the largest key below
-    /// it, else of the smallest key.
+    /// Without fractions the whole flow (1) applies. Otherwise the fraction of the given start
+    /// time, or else of the latest start time before it (the first one when none is earlier).
     /// </summary>
-    public double GetFraction(int key)
+    public double GetFraction(int startTime)
     {
         if (Fractions.Count == 0)
         {
             return 1d;
         }
-        if (Fractions.TryGetValue(key, out double fraction))
+        if (Fractions.TryGetValue(startTime, out double fraction))
         {
             return fraction;
         }
-        return Fractions[Fractions.Keys.Where(k => k <= key).DefaultIfEmpty(Fractions.Keys.Min()).Max()];
+        int key = (from x in Fractions.Keys where x <= startTime select x).DefaultIfEmpty(Fractions.Keys.Min()).Max();
+        return Fractions[key];
     }
 
     public double TotalFractions
