@@ -3,11 +3,8 @@
 using System.Collections.Generic;
 internal static class Utils { }
 internal class CorridorMatrices { }
-public class ControllerItem { }
-public class TimedEntry { }
 namespace VHelper { public class Statistics { } }
 public class PathItem { }
 public class Model2D3DDistribution { }
 internal class BuildContext { }
 internal class VisualSource { }
-internal class FilterState { }

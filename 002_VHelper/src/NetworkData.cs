@@ -58,9 +58,9 @@ public sealed class NetworkData
 		nodes = new NodeTurnStore(this);
 		connectors = new DetectorCache(this);
 		zones = new LinkSpeedStore(this);
-		runRows = new FilteredRowList<SimulationRecord>(this, (SimulationRecord x) => x.Key, LinkEvalIterators.SaveNetwork);
-		resultRows = new FilteredRowList<SimulationSummary>(this, (SimulationSummary x) => x.Key, LinkEvalIterators.SaveNetwork);
-		dataRows = new FilteredRowList<FileHeader>(this, (FileHeader x) => x.Key, null);
+		runRows = new FilteredRowList<SimulationRecord>(this, (SimulationRecord x) => x.SimRun, LinkEvalIterators.SaveNetwork);
+		resultRows = new FilteredRowList<SimulationSummary>(this, (SimulationSummary x) => x.SimRun, LinkEvalIterators.SaveNetwork);
+		dataRows = new FilteredRowList<FileHeader>(this, (FileHeader x) => x.SimRun, null);
 		diagnostics = new NamedItemStore();
 		settings = new ResultSet();
 	}

@@ -304,11 +304,67 @@ public sealed partial class NetworkData2
 		public static Func<DetectorItem, bool> DetectorUnavailablePredicate;
 		public static Func<DetectorItem, bool> DetectorStatePredicate;
 		public static readonly PredicateCache Instance = new PredicateCache();
+
+		internal long ktr(LinkPlacement link)
+		{
+			return link.LinkID;
+		}
+
+		/// <summary>
+		/// Flagged links are the ones where vehicles enter the network.
+		/// </summary>
+		internal bool vhw(LinkPlacement link)
+		{
+			return link.GetVehicle() == BoundaryDirection.Entering;
+		}
+
+		/// <summary>
+		/// Selected links are the ones where vehicles leave the network.
+		/// </summary>
+		internal bool kts(LinkPlacement link)
+		{
+			return link.GetVehicle() == BoundaryDirection.Exiting;
+		}
+
+		internal long vhx(LinkPlacement link)
+		{
+			return link.LinkID;
+		}
+
+		internal string ktr(DetectorItem detector)
+		{
+			return detector.Name;
+		}
+
+		internal bool vhy(DetectorItem detector)
+		{
+			return detector.IsEnabled;
+		}
+
+		internal bool kts(DetectorItem detector)
+		{
+			return detector.IsPresenceDetector;
+		}
+
+		internal bool ktt(DetectorItem detector)
+		{
+			return !detector.IsOccupancyDetector;
+		}
+
+		internal bool ktu(DetectorItem detector)
+		{
+			return detector.DetectorType == VHelper.DetectorType.PULS;
+		}
 	}
 
 	private sealed partial class ClosureScope
 	{
 		public HashSet<long> LinkIds;
+
+		internal bool ktw(DetectorItem detector)
+		{
+			return LinkIds.Contains(detector.LinkID);
+		}
 	}
 }
 
@@ -365,7 +421,7 @@ internal sealed class VolumeInputDialog : Window
 			1, 100, options.GetIterations());
 		this.percentUpDown = AddSpinnerRow(grid, StringTable.Lookup(114309211),
 			0, 100, options.GetPercent());
-		this.intervalUpDown = AddSpinnerRow(grid, StringTable.Lookup(114309564) + UnitConverter.gmn(units) + StringTable.Lookup(114318631), 
+		this.intervalUpDown = AddSpinnerRow(grid, StringTable.Lookup(114309564) + UnitConverter.ShortDistanceLabel(units) + StringTable.Lookup(114318631), 
 		    30, 200, options.GetInterval());
 		stackPanel.Children.Add(grid);
 		var stackPanel2 = new StackPanel

@@ -83,6 +83,54 @@ internal sealed partial class NetworkEditor
         this.GetEventLog().AddChangedHandler(new EventHandler(this.OnNetworkChanged));
     }
 
+    internal UndoHistory GetEventLog()
+    {
+        return this.eventLog;
+    }
+
+    /// <summary>
+    /// Hands the history's newest position to the network's edit tracker, so the tracker can tell
+    /// whether the network now differs from its saved state.
+    /// </summary>
+    private void OnNetworkChanged(object sender, EventArgs e)
+    {
+        this.network.GetEditTracker().SetVersion(this.GetEventLog().Position);
+    }
+
+    /// <summary>
+    /// The count followed by the singular text when it is 1 and the plural text otherwise.
+    /// </summary>
+    internal static string FormatCount(int count, string singular, string plural)
+    {
+        return count.ToString(CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924540373) + (count == 1 ? singular : plural);
+    }
+
+    internal static string JoinList(List<string> items)
+    {
+        return string.Join(RuntimeGuard.Lookup(1924542309), items);
+    }
+
+    internal static ScaleSetting CloneScaleSetting(ScaleSetting setting)
+    {
+        ScaleSetting copy = new ScaleSetting();
+        copy.SetScale(setting.GetScale());
+        copy.SetSteps(setting.GetSteps());
+        return copy;
+    }
+
+    internal static RunParameters CloneRunParameters(RunParameters entry)
+    {
+        RunParameters copy = new RunParameters();
+        copy.SetTicks(entry.GetTicks());
+        copy.SetEnabled(entry.GetEnabled());
+        copy.SetMarked(entry.GetMarked());
+        copy.SetWeight(entry.GetWeight());
+        copy.SetActive(entry.GetActive());
+        copy.SetCount(entry.GetCount());
+        copy.SetScale(entry.GetScale());
+        return copy;
+    }
+
     /// <summary>
     /// Three rows, each holding two looked-up strings, and code that reads this table can index a
     /// row and then its first or second column.
@@ -713,6 +761,62 @@ internal sealed partial class NetworkEditor
                         ? RuntimeGuard.Lookup(1924518341) + ids[0].ToString() + RuntimeGuard.Lookup(1924518177)
                         : RuntimeGuard.Lookup(1924518294) + NetworkEditor.JoinList(ids.Select(id => FormatWarningId(id)).ToList()) + RuntimeGuard.Lookup(1924518397));
             }
+        }
+
+        private static int GetRouteCount(VehicleInput2 decision)
+        {
+            return decision.Routes.Count;
+        }
+
+        private static string GetIssueGroupKey(RouteMarker issue)
+        {
+            return issue.issueKind;
+        }
+
+        private static long GetIssueId(RouteMarker issue)
+        {
+            return issue.relatedId;
+        }
+
+        /// <summary>
+        /// Issues that belong to no object carry id 0 and are left out of the id list.
+        /// </summary>
+        private static bool IsListedId(long id)
+        {
+            return id > 0L;
+        }
+
+        private static long GetOrderKey(long id)
+        {
+            return id;
+        }
+
+        /// <summary>
+        /// A warning is an issue that recorded a value.
+        /// </summary>
+        private static bool IsWarningIssue(RouteMarker issue)
+        {
+            return !double.IsNaN(issue.issueValue);
+        }
+
+        private static long GetWarningLinkId(RouteMarker issue)
+        {
+            return issue.issueLinkId;
+        }
+
+        private static long GetWarningOrderKey(long id)
+        {
+            return id;
+        }
+
+        private static string GetIssueLabel(RouteMarker issue)
+        {
+            return issue.issueName;
+        }
+
+        private static string FormatWarningId(long id)
+        {
+            return id.ToString(CultureInfo.CurrentCulture);
         }
 
         /// <summary>

@@ -383,6 +383,14 @@ internal static partial class RecentFilesStore
         }
     }
 
+    /// <summary>
+    /// The last-opened time kept for a path, stored as local ticks; a path without one has none.
+    /// </summary>
+    private static DateTime? GetLastOpened(Dictionary<string, long> usageCounts, string path)
+    {
+        return usageCounts.TryGetValue(path, out long ticks) ? new DateTime(ticks) : (DateTime?)null;
+    }
+
     private sealed partial class PathRemovalContext
     {
         public string Path;
@@ -390,11 +398,31 @@ internal static partial class RecentFilesStore
         public Predicate<string> MatchPredicate;
 
         public Predicate<string> SecondaryMatch;
+
+        /// <summary>
+        /// Takes the path out of both lists; its usage count goes with the pruning that follows.
+        /// </summary>
+        internal void RemoveFromLists()
+        {
+            MatchPredicate = item => PathEquals(item, Path);
+            SecondaryMatch = item => PathEquals(item, Path);
+            List<string> pinned = ReadList(RuntimeGuard.Lookup(1924357880));
+            pinned.RemoveAll(MatchPredicate);
+            WriteList(RuntimeGuard.Lookup(1924357880), pinned);
+            List<string> recent = ReadList(RuntimeGuard.Lookup(1924357806));
+            recent.RemoveAll(SecondaryMatch);
+            WriteList(RuntimeGuard.Lookup(1924357806), recent);
+        }
     }
 
     private sealed partial class ValueMatchContext
     {
         public string Value;
+
+        internal bool Matches(string item)
+        {
+            return PathEquals(item, Value);
+        }
     }
 
     private sealed partial class PathCheckContext
@@ -402,6 +430,35 @@ internal static partial class RecentFilesStore
         public string Path;
 
         public CacheEntry Entry;
+
+        /// <summary>
+        /// Runs in the background: asks the disk, stores the answer with its time and clears the
+        /// pending mark, and tells listeners when the answer changed.
+        /// </summary>
+        internal void RefreshAvailability()
+        {
+            bool exists;
+            try
+            {
+                exists = File.Exists(Path);
+            }
+            catch (Exception)
+            {
+                exists = false;
+            }
+            bool changed;
+            lock (availability)
+            {
+                changed = Entry.Exists != exists;
+                Entry.Exists = exists;
+                Entry.CheckedAt = DateTime.UtcNow;
+                Entry.CheckQueued = false;
+            }
+            if (changed)
+            {
+                Changed?.Invoke(null, EventArgs.Empty);
+            }
+        }
     }
 
     private sealed partial class PathAddContext
@@ -409,6 +466,22 @@ internal static partial class RecentFilesStore
         public string Path;
 
         public Predicate<string> Filter;
+
+        /// <summary>
+        /// Moves the path to the front of the recent list and records now as its last-opened time.
+        /// </summary>
+        internal void AddToRecent()
+        {
+            Filter = item => PathEquals(item, Path);
+            List<string> recent = ReadList(RuntimeGuard.Lookup(1924357806));
+            recent.RemoveAll(Filter);
+            recent.Insert(0, Path);
+            WriteList(RuntimeGuard.Lookup(1924357806), recent);
+            using (RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(RuntimeGuard.Lookup(1924357684)))
+            {
+                registryKey.SetValue(Path, DateTime.Now.Ticks, RegistryValueKind.QWord);
+            }
+        }
     }
 
     private sealed partial class ActionCache
@@ -416,6 +489,14 @@ internal static partial class RecentFilesStore
         public static Action ClearAction;
 
         public static readonly ActionCache Instance = new ActionCache();
+
+        /// <summary>
+        /// Empties the recent list; pinned paths stay.
+        /// </summary>
+        internal void ClearAll()
+        {
+            WriteList(RuntimeGuard.Lookup(1924357806), new List<string>());
+        }
     }
 
     /// <summary>
@@ -436,6 +517,24 @@ internal static partial class RecentFilesStore
         public Dictionary<string, long> UsageCounts;
 
         public List<string> RecentPaths;
+
+        /// <summary>
+        /// Entries of the first list are the pinned ones.
+        /// </summary>
+        internal SourceFile CreateEntry(string path)
+        {
+            return new SourceFile(path, true, GetLastOpened(UsageCounts, path));
+        }
+
+        internal bool IsNotRecent(string path)
+        {
+            return !ContainsPath(RecentPaths, path);
+        }
+
+        internal SourceFile CreateSecondaryEntry(string path)
+        {
+            return new SourceFile(path, false, GetLastOpened(UsageCounts, path));
+        }
     }
 
     private sealed partial class NotifyContext
@@ -445,6 +544,21 @@ internal static partial class RecentFilesStore
         public bool Flag;
 
         public Predicate<string> Matcher;
+
+        /// <summary>
+        /// Pins the path (adds it to the end of the pinned list once) or unpins it.
+        /// </summary>
+        internal void ApplyFlag()
+        {
+            Matcher = item => PathEquals(item, Path);
+            List<string> pinned = ReadList(RuntimeGuard.Lookup(1924357880));
+            pinned.RemoveAll(Matcher);
+            if (Flag)
+            {
+                pinned.Add(Path);
+            }
+            WriteList(RuntimeGuard.Lookup(1924357880), pinned);
+        }
     }
 }
 /// <summary>
@@ -715,6 +829,14 @@ public sealed partial class LaneRecordCache : FilteredRowList<LaneSampleRecord>
         public static Func<LaneSampleRecord, string> keySelector;
 
         public static readonly KeySelectorCache Instance = new KeySelectorCache();
+
+        /// <summary>
+        /// A lane sample is known by its link, start time, lane and segment start.
+        /// </summary>
+        internal string GetKey(LaneSampleRecord record)
+        {
+            return record.LinkID.ToString(CultureInfo.InvariantCulture) + "-" + BuildKey(record.StartTime, record.LaneID, record.SegStartDistance);
+        }
     }
 }
 /// <summary>

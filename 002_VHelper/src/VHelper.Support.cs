@@ -76,7 +76,7 @@ internal sealed partial class NetworkSession
 
     /// <summary>
     /// Returns null while no network is loaded. The first call after a network is set builds the
-    /// editor and passes OnEditorNotification to its ifw, so the editor's notifications come back
+    /// editor and subscribes OnEditorNotification to its changeHandler, so the editor's notifications come back
     /// out as itemChanged with SourceItem.Editor.
     /// </summary>
     internal NetworkEditor GetNetworkWrapper()
@@ -85,7 +85,7 @@ internal sealed partial class NetworkSession
         if (needsEditor)
         {
             this.networkEditor = new NetworkEditor(this.GetNetwork());
-            this.networkEditor.ifw(new EventHandler<NotificationArgs>(this.OnEditorNotification));
+            this.networkEditor.changeHandler += new EventHandler<NotificationArgs>(this.OnEditorNotification);
         }
         NetworkEditor result = this.networkEditor;
         return result;
@@ -102,11 +102,21 @@ internal sealed partial class NetworkSession
 
     /// <summary>
     /// With no network the &amp;&amp; stops before the edit tracker is touched and the result is
-    /// false; otherwise readiness is whatever zpo() on the tracker returns.
+    /// false; otherwise readiness is whatever IsSettled() on the tracker returns.
     /// </summary>
     internal bool IsNetworkReady()
     {
-        return this.GetNetwork() != null && this.GetNetwork().GetEditTracker().zpo();
+        return this.GetNetwork() != null && this.GetNetwork().GetEditTracker().IsSettled();
+    }
+
+    /// <summary>
+    /// Two paths name the same file when their full forms match, ignoring letter case as the
+    /// file system does; a null or empty path matches nothing.
+    /// </summary>
+    internal static bool IsSamePath(string first, string second)
+    {
+        return !string.IsNullOrEmpty(first) && !string.IsNullOrEmpty(second)
+            && string.Equals(System.IO.Path.GetFullPath(first), System.IO.Path.GetFullPath(second), StringComparison.OrdinalIgnoreCase);
     }
 
     internal FilterState GetCache()
@@ -367,7 +377,7 @@ internal sealed partial class NetworkSession
     /// Order matters: the old editor and tracker get their handlers handed back before the field is
     /// replaced, because after SetNetwork the old network is no longer reachable here, and
     /// readiness is sampled before and after the swap. Example: switching from no network to one
-    /// whose tracker's zpo() returns true gives wasReady false and then true, so
+    /// whose tracker's IsSettled() returns true gives wasReady false and then true, so
     /// availabilityChanged fires after itemChanged.
     /// </summary>
     internal void ChangeNetwork(VISSIMNetwork value)
@@ -378,7 +388,7 @@ internal sealed partial class NetworkSession
             bool hasEditor = this.networkEditor != null;
             if (hasEditor)
             {
-                this.networkEditor.ifx(new EventHandler<NotificationArgs>(this.OnEditorNotification));
+                this.networkEditor.changeHandler -= new EventHandler<NotificationArgs>(this.OnEditorNotification);
             }
             // Cleared so the next GetNetworkWrapper builds an editor around the new network
             // instead of reusing one bound to the old network.
@@ -387,17 +397,16 @@ internal sealed partial class NetworkSession
             bool hadNetwork = this.network != null;
             if (hadNetwork)
             {
-                // OnEditTrackerChanged is passed to the outgoing tracker's zpp while that tracker
+                // OnEditTrackerChanged is removed from the outgoing tracker while that tracker
                 // can still be reached.
-                this.network.GetEditTracker().zpp(new EventHandler(this.OnEditTrackerChanged));
+                this.network.GetEditTracker().RemoveChangedHandler(new EventHandler(this.OnEditTrackerChanged));
             }
             this.SetNetwork(value);
             bool hasNetwork = this.network != null;
             if (hasNetwork)
             {
-                // The incoming tracker receives the same handler through the zpo overload that
-                // takes an EventHandler.
-                this.network.GetEditTracker().zpo(new EventHandler(this.OnEditTrackerChanged));
+                // The incoming tracker receives the same handler.
+                this.network.GetEditTracker().AddChangedHandler(new EventHandler(this.OnEditTrackerChanged));
             }
             EventHandler<ItemEventArgs> eventHandler = this.itemChanged;
             if (eventHandler != null)
@@ -463,8 +472,8 @@ internal sealed partial class NetworkSession
     }
 
     /// <summary>
-    /// With a value, that feature goes to the tracker's athh; with null, athh gets
-    /// NetworkFeature.All only when zpo() reports false, so a ready tracker is left as it is.
+    /// With a value, that feature goes to the tracker's AddItem; with null, AddItem gets
+    /// NetworkFeature.All only when IsSettled() reports false, so a ready tracker is left as it is.
     /// itemChanged with SourceItem.State is raised in every case, even when no network is loaded
     /// and the tracker was not touched.
     /// </summary>
@@ -476,14 +485,14 @@ internal sealed partial class NetworkSession
             bool hasValue = state.HasValue;
             if (hasValue)
             {
-                this.GetNetwork().GetEditTracker().athh(state.Value);
+                this.GetNetwork().GetEditTracker().AddItem(state.Value);
             }
             else
             {
-                bool notReady = !this.GetNetwork().GetEditTracker().zpo();
+                bool notReady = !this.GetNetwork().GetEditTracker().IsSettled();
                 if (notReady)
                 {
-                    this.GetNetwork().GetEditTracker().athh(NetworkFeature.All);
+                    this.GetNetwork().GetEditTracker().AddItem(NetworkFeature.All);
                 }
             }
         }

@@ -63,7 +63,7 @@ namespace VHelper
         /// one decimal, so 3600 gives "3600" and 12.34 gives "12.3".
         /// </summary>
         public string ToTimeDisplay =>
-            LaneSegment.IsInfiniteTime(ToTime) ? "Unlimited" : ToTime.ToString("0.#", CultureInfo.CurrentCulture);
+            global::LaneSegment.IsInfiniteTime(ToTime) ? "Unlimited" : ToTime.ToString("0.#", CultureInfo.CurrentCulture);
 
         /// <summary>
         /// Keeps the first character and lowercases the rest, so "FIXED" becomes "Fixed". A null or
