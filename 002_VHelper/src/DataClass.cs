@@ -74,7 +74,7 @@ public sealed class RunErrorMessage
 
 	public override string ToString()
 	{
-		string s = ErrorType + "\t" + File + "\t" + Location + "\t" + FormatHelper.Rounding(Number, 1);
+		string s = ErrorType + "\t" + File + "\t" + Location + "\t" + Math.Round(Number, 1);
 
 		return s;
 	}

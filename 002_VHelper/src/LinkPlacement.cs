@@ -54,5 +54,5 @@ public sealed class LinkPlacement
     public string LinkName => GetLink() == null ? string.Empty : GetLink().Name;
     public string VehicleDescription => GetVehicle().ToString();
     public string LocationText => string.Format(CultureInfo.CurrentCulture, "X = {0}, Y = {1}", GetLocation().X, GetLocation().Y);
-    public string SignalControlLabel => GetSignalControl() == null ? string.Empty : GetSignalControl().ShortComment();
+    public string SignalControlLabel => GetSignalControl() == null ? string.Empty : GetSignalControl().Display;
 }

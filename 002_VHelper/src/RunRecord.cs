@@ -87,6 +87,14 @@ public sealed partial class RunRecord
         get { return string.Join(RuntimeGuard.Lookup(1924540292), GetMetrics().Select(FormatMetric)); }
     }
 
+    /// <summary>
+    /// One metric as its name and its number.
+    /// </summary>
+    private static string FormatMetric(KeyValuePair<string, double> metric)
+    {
+        return metric.Key + "=" + FormatNumber(metric.Value);
+    }
+
     internal static string FormatNumber(double value)
     {
         // Uses the current culture, so the output follows the user's number format.

@@ -130,6 +130,14 @@ internal sealed partial class ItemClassifier
         _streetLightCounts = all.Where(CountDataImporter.IsStreetLightCount).ToList();
     }
 
+    /// <summary>Turning-movement counts (node sheets).</summary>
+    private static bool MatchesFirstGroup(ImportSettingsModel setting) { return setting != null && setting.CountType == VHelper.CountImportType.TurningMovement; }
+
+    private static bool MatchesLink(ImportSettingsModel setting) { return setting != null && setting.CountType == VHelper.CountImportType.Link; }
+
+    /// <summary>Fifteen-minute distributions (profile sheets).</summary>
+    private static bool MatchesThirdGroup(ImportSettingsModel setting) { return setting != null && setting.CountType == VHelper.CountImportType.FifteenMinuteDistribution; }
+
     public IReadOnlyList<ImportSettingsModel> GetFirstGroup() { return _firstGroup; }
     public IReadOnlyList<ImportSettingsModel> Link { get { return _links; } }
     public IReadOnlyList<ImportSettingsModel> GetThirdGroup() { return _thirdGroup; }

@@ -319,6 +319,18 @@ internal sealed partial class LinkState
         return GetVehicles().Count(IsCounted);
     }
 
+    /// <summary>A vehicle is present when its demand state is known.</summary>
+    private static bool IsPresent(ControlRecord vehicle)
+    {
+        return vehicle.DemandState().HasValue;
+    }
+
+    /// <summary>A vehicle counts when its demand state gives it a flow ratio.</summary>
+    private static bool IsCounted(ControlRecord vehicle)
+    {
+        return vehicle.NullableRatio().HasValue;
+    }
+
     internal double GetDensity()
     {
         return density;

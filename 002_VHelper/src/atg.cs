@@ -115,7 +115,7 @@ internal sealed class CorridorResult
         var demandEntry = section != null ? section.GetSegments().FirstOrDefault(x => x.Id == optionalId) : null;
         // A profile is used only when it has exactly one entry per freeway segment. A mismatched
         // profile adds neither per-segment speeds nor profile rows.
-        if (profile != null && profile.SegmentCount() != freewaySegments.Count)
+        if (profile != null && profile.SegmentCount != freewaySegments.Count)
             profile = null;
         var mergedSpeeds = profile?.GetMergedSpeeds(startSec);
         // Positions are taken relative to the first segment's start, so the corridor always begins

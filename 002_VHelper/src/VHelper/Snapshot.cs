@@ -35,19 +35,19 @@ namespace VHelper
         public IEnumerable<ReportRow> Outcomes()
         {
             return from dv in this.Items()
-                   from vcm in dv.uii()
+                   from vcm in dv.GetItems()
                    select vcm;
         }
 
         public int SumValues()
         {
-            return this.Items().Sum((PatternItem dv) => dv.uij());
+            return this.Items().Sum((PatternItem dv) => dv.GetItems().Count);
         }
 
         public int DistinctIds()
         {
             return (from dv in this.Items()
-                    from vcm in dv.uii()
+                    from vcm in dv.GetItems()
                     select ((VehicleClasses)vcm.VehicleMassID).flr()).Distinct<long>().Count<long>();
         }
 

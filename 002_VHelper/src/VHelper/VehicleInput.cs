@@ -29,6 +29,12 @@ public sealed class VehicleInput
 
     public int EndTime { get; set; }
 
+    /// <summary>Whether the volume continues from the previous time interval.</summary>
+    public bool Cont { get; set; }
+
+    /// <summary>The volume type written with the input (exact or stochastic).</summary>
+    public string VolType { get; set; }
+
     public VHelper.VISSIMNetwork GetNetwork() => network;
 
     public void SetNetwork(VHelper.VISSIMNetwork value) => network = value;

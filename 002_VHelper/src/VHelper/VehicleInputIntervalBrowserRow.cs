@@ -25,7 +25,7 @@ namespace VHelper
 
         public bool Cont => Input.Cont;
 
-        public float Volume => Input.Volume;
+        public double Volume => Input.Volume;
 
         public string VolType => Input.VolType;
 
