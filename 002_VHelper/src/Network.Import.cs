@@ -116,8 +116,8 @@ internal static partial class NetworkXmlWriter
         public VISSIMNetwork Network;
         internal Point ToPoint(Coordinate a)
         {
-            // Passes the coordinate's X and GetY() to Frame.knc and returns its Point.
-            return Network.Frame.knc(a.X, a.GetY());
+            // Passes the coordinate's X and GetY() to Frame.ToRelative and returns its Point.
+            return Network.Frame.ToRelative(a.X, a.GetY());
         }
     }
 

@@ -67,7 +67,14 @@ public sealed class NetworkShape
     /// </summary>
     public VHelper.Bounds GetBounds()
     {
-        return GeometryHelper.hwd(GetVertices());
+        System.Collections.Generic.List<System.Windows.Point> points = GetVertices();
+        return new VHelper.Bounds
+        {
+            MinX = System.Linq.Enumerable.Min(points, p => p.X),
+            MinY = System.Linq.Enumerable.Min(points, p => p.Y),
+            MaxX = System.Linq.Enumerable.Max(points, p => p.X),
+            MaxY = System.Linq.Enumerable.Max(points, p => p.Y)
+        };
     }
 
     /// <summary>

@@ -283,7 +283,7 @@ internal sealed class SpeedProfile2
         var total = 0.0;
         for (var index = 0; index < segments.Count; index++)
         {
-            if (!values[index].HasValue || values[index].Value >= model.SlowSpeedMph)
+            if (!values[index].HasValue || values[index].Value >= model.SlowSpeedMph())
             {
                 continue;
             }

@@ -105,7 +105,7 @@ public static partial class RoadGeometry2
     /// </summary>
     public static List<Point> ToCanvasPoints(VISSIMNetwork network, IList<FlowMetrics> profile)
     {
-        return profile.Select(item => network.ToRoadNetworkCanvasPoint(item.x, item.y)).ToList();
+        return profile.Select(item => network.Frame.ToRelative(item.GetLowerLimit(), item.GetUpperLimit())).ToList();
     }
 
     /// <summary>
@@ -414,7 +414,7 @@ public static partial class RoadGeometry2
         {
             Link = link;
             // Drops Z, so all distances and lengths here are horizontal.
-            Points = link.GetPoints3D().Select(p => new Point(p.X, p.Y)).ToList();
+            Points = link.GetPoints3D().Select(p => new Point(p.X, p.GetY())).ToList();
             CumulativeLengths = new double[Points.Count];
             // CumulativeLengths[0] stays 0, and each entry adds the straight-line length of the
             // step before it.

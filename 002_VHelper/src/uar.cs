@@ -33,8 +33,8 @@ internal static class RouteGeometry
             double from = 0, to = r.Length;
             if (net.IsLink(id))
             {
-                if (i > 0 && net.IsConnector(ids[i - 1])) from = net.Connectors[ids[i - 1]].GetToPosition();
-                if (i < ids.Count - 1 && net.IsConnector(ids[i + 1])) to = net.Connectors[ids[i + 1]].GetFromPosition();
+                if (i > 0 && net.IsConnector(ids[i - 1])) from = net.Connectors[ids[i - 1]].EndDistance();
+                if (i < ids.Count - 1 && net.IsConnector(ids[i + 1])) to = net.Connectors[ids[i + 1]].StartDistance();
             }
             AppendLinkSection(pts, r, from, to);
         }
@@ -178,20 +178,20 @@ internal sealed class RouteLink
     internal System.Collections.Generic.List<RunOptions> PrimaryItems() => primaryItems;
     internal System.Collections.Generic.List<RunOptions> SecondaryItems() => secondaryItems;
 
-    internal RunOptions FindSecondary(int number) => SecondaryItems().FirstOrDefault(i => i.GetIndex() == number);
+    internal RunOptions FindSecondary(int number) => SecondaryItems().FirstOrDefault(i => i.GetSegmentIndex() == number);
     /// <summary>
     /// MinNumber and MaxNumber return 0 for an empty primary list. TotalNumber sums to 0 in that
     /// case.
     /// </summary>
     internal int MinNumber() => PrimaryItems().Count == 0 ? 0 : PrimaryItems().Min(i => i.GetFromNumber());
     internal int MaxNumber() => PrimaryItems().Count == 0 ? 0 : PrimaryItems().Max(i => i.GetToNumber());
-    internal int TotalNumber() => PrimaryItems().Sum(i => i.GetCount());
+    internal int TotalNumber() => PrimaryItems().Sum(i => i.GetLaneCount());
     internal double MaxStartPosition() => PrimaryItems().Count == 0 ? 0 : PrimaryItems().Max(i => OffsetFromStart(i));
     /// <summary>
     /// With no primary items this returns StartPosition itself.
     /// </summary>
     internal double MinPosition() => PrimaryItems().Count == 0 ? StartPosition() : PrimaryItems().Min(i => StartPosition() - i.GetThreshold());
-    internal bool AnyPrimary() => PrimaryItems().Any(i => i.GetIndex() != (int)startName[0] - 65);
+    internal bool AnyPrimary() => PrimaryItems().Any(i => i.GetSegmentIndex() != (int)startName[0] - 65);
     /// <summary>
     /// Only null counts as missing, so an empty name does not.
     /// </summary>
@@ -200,7 +200,7 @@ internal sealed class RouteLink
     /// Falls back to an index taken from startName's first character only when no exact match
     /// exists. It returns null if neither lookup matches.
     /// </summary>
-    internal RunOptions FindPrimary(int number) => PrimaryItems().FirstOrDefault(i => i.GetIndex() == number) ?? PrimaryItems().FirstOrDefault(i => i.GetIndex() == (int)startName[0] - 64);
+    internal RunOptions FindPrimary(int number) => PrimaryItems().FirstOrDefault(i => i.GetSegmentIndex() == number) ?? PrimaryItems().FirstOrDefault(i => i.GetSegmentIndex() == (int)startName[0] - 64);
 
     private double OffsetFromStart(RunOptions option) => StartPosition() - option.GetThreshold();
 }

@@ -128,7 +128,7 @@ namespace VHelper
                             }
                             else
                             {
-                                Point point = network.Frame.LocalToGlobal(Convert.ToDouble(fields[2].Trim()), Convert.ToDouble(fields[3].Trim()));
+                                Point point = network.Frame.ToMapPoint(Convert.ToDouble(fields[2].Trim()), Convert.ToDouble(fields[3].Trim()));
                                 // Features are separated by a comma written before every feature
                                 // except the first data line, so the JSON array has no trailing
                                 // comma.
