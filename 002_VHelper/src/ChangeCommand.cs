@@ -191,6 +191,19 @@ internal sealed partial class ChangeCommand : ChangeTracker
         public VISSIMNetwork network;
         public long roadId;
         public LinkModel road;
+
+        internal void Apply()
+        {
+            network.RemoveRoad(roadId);
+        }
+
+        /// <summary>
+        /// Puts the removed road back under its id, wired to its links again.
+        /// </summary>
+        internal void Revert()
+        {
+            network.ReplaceRoad(roadId, road);
+        }
     }
 
     private sealed partial class RoadAssignmentContext
@@ -199,5 +212,18 @@ internal sealed partial class ChangeCommand : ChangeTracker
         public long roadId;
         public LinkModel road;
         public LinkModel previousRoad;
+
+        internal void Apply()
+        {
+            network.ReplaceRoad(roadId, road);
+        }
+
+        /// <summary>
+        /// Restores the road held before; when there was none, the id is removed again.
+        /// </summary>
+        internal void Revert()
+        {
+            network.ReplaceRoad(roadId, previousRoad);
+        }
     }
 }

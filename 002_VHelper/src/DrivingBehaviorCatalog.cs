@@ -22,7 +22,7 @@ using VHelper.Properties;
 internal static partial class DrivingBehaviorCatalog
 {
     /// <summary>
-    /// Sorted by RelativeFlowTitle, ordinal and case-insensitive, so the order callers see does not
+    /// Sorted by Name, ordinal and case-insensitive, so the order callers see does not
     /// follow the order written here. This field must be initialised before DefaultParameters,
     /// because BuildParameters searches it. Initialisers in the same file run in textual order, so
     /// it is declared first.
@@ -37,7 +37,7 @@ internal static partial class DrivingBehaviorCatalog
         new DrivingBehaviorAgency(RuntimeGuard.Lookup(1924407156), RuntimeGuard.Lookup(1924425806), RuntimeGuard.Lookup(1924426149), RuntimeGuard.Lookup(1924426081)),
         new DrivingBehaviorAgency(RuntimeGuard.Lookup(1924407161), RuntimeGuard.Lookup(1924426448), RuntimeGuard.Lookup(1924426433), RuntimeGuard.Lookup(1924426271)),
         new DrivingBehaviorAgency(RuntimeGuard.Lookup(1924426729), RuntimeGuard.Lookup(1924426718), RuntimeGuard.Lookup(1924426699), RuntimeGuard.Lookup(1924426939)),
-    }.OrderBy(item => item.RelativeFlowTitle, StringComparer.OrdinalIgnoreCase).ToArray());
+    }.OrderBy(item => item.Name, StringComparer.OrdinalIgnoreCase).ToArray());
 
     /// <summary>
     /// Uses the key of the first agency written above, without alternate defaults. Rows whose
@@ -53,9 +53,9 @@ internal static partial class DrivingBehaviorCatalog
     /// </summary>
     public static IReadOnlyList<BehaviorParameter> BuildParameters(string preferencePrefix, bool alternateDefaults)
     {
-        // Only exact, ordinal matches against an agency's PreferencePrefix pass. An unknown key,
+        // Only exact, ordinal matches against an agency's Id pass. An unknown key,
         // or one that differs only in case, throws before any row is built.
-        if (!DrivingBehaviorAgencies.Any(agency => agency.PreferencePrefix == preferencePrefix))
+        if (!DrivingBehaviorAgencies.Any(agency => agency.Id == preferencePrefix))
         {
             throw new ArgumentException(RuntimeGuard.Lookup(1924426790), RuntimeGuard.Lookup(1924426781));
         }

@@ -159,7 +159,7 @@ internal static class TemplateFiles
     }
 
     /// <summary>
-    /// Reads only the root element and passes the version both as invariant text and as an int. Any
+    /// Reads only the root element and passes the version as an int. Any
     /// exception, including an unreadable file, yields null, so one bad file doesn't stop the
     /// listing.
     /// </summary>
@@ -184,7 +184,7 @@ internal static class TemplateFiles
                     return null;
                 }
 
-                return new VissimNetworkTemplate(version.ToString(System.Globalization.CultureInfo.InvariantCulture), filePath, version);
+                return new VissimNetworkTemplate(version, filePath);
             }
         }
         catch (Exception)
@@ -287,6 +287,16 @@ public static partial class FolderPicker
         void BindToHandler();
         void GetParent();
         void GetDisplayName(uint sigdnName, out IntPtr name);
+    }
+
+    /// <summary>
+    /// The shell's common item dialog object. Its open variant is the one that accepts the
+    /// pick-folders option set below.
+    /// </summary>
+    [System.Runtime.InteropServices.ComImport]
+    [System.Runtime.InteropServices.Guid("DC1C5A9C-E88A-4dde-A5A1-60F82A20AEF7")]
+    private class FileSaveDialogComObject
+    {
     }
 
     /// <summary>

@@ -87,9 +87,9 @@ public sealed class LinkConnector : INumberedItem, ILinkPosition
 
     public IReadOnlyDictionary<string, RunSummary> Queues()
     {
-        // A null LinkSet short-circuits the whole chain, and a null result from hni also falls
+        // A null LinkSet short-circuits the whole chain, and a null result from EntriesFor also falls
         // back to the shared empty dictionary.
-        return LinkSet()?.GetConnectors().hni(ID) ?? emptyQueues;
+        return LinkSet()?.GetConnectors().EntriesFor(ID) ?? emptyQueues;
     }
 
     internal NetworkData LinkSet()

@@ -109,13 +109,13 @@ internal sealed class SpeedProfile2
             var endMiles = run.LinkExitDistance;
             var hasData = false;
             foreach (var intervalGroup in resultRecords.Values
-                         .Where(row => !row.IsAggregate && row.TimeInterval >= 0)
-                         .GroupBy(row => row.TimeInterval))
+                         .Where(row => !IsAggregate(row) && row.StartTime >= 0)
+                         .GroupBy(row => row.StartTime))
             {
                 // If any row carries a run number of 0 or more, only those rows are used.
                 // Otherwise all rows of the interval are taken.
-                var intervalRows = intervalGroup.Any(row => row.SimulationRun >= 0)
-                    ? intervalGroup.Where(row => row.SimulationRun >= 0).ToList()
+                var intervalRows = intervalGroup.Any(row => SimulationRun(row) >= 0)
+                    ? intervalGroup.Where(row => SimulationRun(row) >= 0).ToList()
                     : intervalGroup.ToList();
                 double weightedDistance = 0;
                 double densitySum = 0;
@@ -126,13 +126,13 @@ internal sealed class SpeedProfile2
                 double speedSum = 0;
                 int speedCount = 0;
 
-                foreach (var rowGroup in intervalRows.GroupBy(row => row.Position))
+                foreach (var rowGroup in intervalRows.GroupBy(row => row.SegStartDistance))
                 {
                     // When ShortDistanceUnit is 1, position and length are scaled by 0.3048 before
                     // being compared with the entry and exit distances. The longest Length among
                     // rows at a position stands for that stretch.
                     var position = rowGroup.Key * (shortDistanceIsFeet ? 0.3048 : 1.0);
-                    var length = rowGroup.Max(row => row.Length) * (shortDistanceIsFeet ? 0.3048 : 1.0);
+                    var length = rowGroup.Max(row => row.SegLength) * (shortDistanceIsFeet ? 0.3048 : 1.0);
                     // Overlap is the shared length of the row stretch and the segment. Stretches
                     // that miss the segment or only touch it are skipped.
                     var overlap = Math.Min(endMiles, position + length) - Math.Max(startMiles, position);
@@ -142,7 +142,7 @@ internal sealed class SpeedProfile2
                     }
 
                     weightedDistance += overlap;
-                    densitySum += overlap * rowGroup.Sum(row => row.Measure);
+                    densitySum += overlap * rowGroup.Sum(row => row.Density);
                     foreach (var row in rowGroup.Where(row => row.Speed.HasValue))
                     {
                         // When SpeedUnit is not 1, speeds are divided by 1.609344 so that they are
@@ -194,6 +194,23 @@ internal sealed class SpeedProfile2
 
         profile.SetSelectedIds(profile.speeds.Keys.OrderBy(key => key).ToList());
         return profile;
+    }
+
+    /// <summary>
+    /// Rows whose run is not a run number (the average, deviation, minimum or maximum over the
+    /// runs) are aggregates.
+    /// </summary>
+    private static bool IsAggregate(LaneSampleRecord row)
+    {
+        return SimulationRun(row) < 0;
+    }
+
+    /// <summary>
+    /// The run number of the row, or -1 when its run is not a number.
+    /// </summary>
+    private static int SimulationRun(LaneSampleRecord row)
+    {
+        return int.TryParse(row.SimRun, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out int run) ? run : -1;
     }
 
     internal static SpeedProfile2 FromDictionaries(

@@ -186,14 +186,14 @@ internal sealed class TimeDistributionLabelConverter : IValueConverter
                 + StringTable.Lookup(114545687) + distribution.StdDev.ToString(format, culture)
                 + StringTable.Lookup(114295839);
         }
-        else if (distribution.gho().Count <= 0)
+        else if (distribution.GetValues().Count <= 0)
         {
             summary = StringTable.Lookup(114545704);
         }
         else
         {
-            summary = distribution.umh().ToString(format, culture) + StringTable.Lookup(114295818)
-                + distribution.ghp().ToString(format, culture) + StringTable.Lookup(114295839);
+            summary = distribution.GetMinKey().ToString(format, culture) + StringTable.Lookup(114295818)
+                + distribution.GetMaxKey().ToString(format, culture) + StringTable.Lookup(114295839);
         }
 
         return id.ToString() + StringTable.Lookup(114327192) + distribution.Name + StringTable.Lookup(114315431) + summary + StringTable.Lookup(114318631);

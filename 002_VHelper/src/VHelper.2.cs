@@ -280,6 +280,16 @@ public sealed partial class RoutingSnapshot
 		public global::System.Collections.Generic.HashSet<int> allowedSet;
 
 		public global::System.Func<global::System.Collections.Generic.KeyValuePair<int, double>, bool> predicate;
+
+		/// <summary>
+		/// The largest volume of the profile over the allowed intervals (all intervals when no set
+		/// was given), or 0.0 when none is left.
+		/// </summary>
+		internal double MaxVolumeOf(global::DistanceProfile profile)
+		{
+			predicate = predicate ?? (pair => allowedSet == null || allowedSet.Contains(pair.Key));
+			return global::System.Linq.Enumerable.Max(global::System.Linq.Enumerable.DefaultIfEmpty<double>(global::System.Linq.Enumerable.Select(global::System.Linq.Enumerable.Where(profile.GetIntWeights(), predicate), pair => pair.Value), 0.0));
+		}
 	}
 
 	[global::System.Serializable]
@@ -290,6 +300,11 @@ public sealed partial class RoutingSnapshot
 		/// RoutingSnapshot. AllVolumesPositive fills it the first time it runs.
 		/// </summary>
 		public static global::System.Func<double, bool> positiveCheck;
+
+		internal bool IsPositive(double volume)
+		{
+			return volume > 0.0;
+		}
 
 		public static global::System.Func<global::System.Collections.Generic.KeyValuePair<long, global::System.Collections.Generic.Dictionary<int, double>>, long> longKeyOfEntry;
 

@@ -79,8 +79,8 @@ public sealed class VehicleInput2 : IComparable
     {
         VHelper.VISSIMNetwork network = this.GetNetwork();
         // Each null-conditional step falls through to an empty VehicleVolumes, so a missing
-        // network, a null Demand or a null result from tok never yields null.
-        return ((null != network) ? network.Demand : null)?.tok(this) ?? new VehicleVolumes();
+        // network, a null Demand or a null result from GetEndpointVolume never yields null.
+        return ((null != network) ? network.Demand : null)?.GetEndpointVolume(this) ?? new VehicleVolumes();
     }
 
     internal VHelper.VISSIMNetwork GetNetwork()
@@ -348,8 +348,8 @@ public sealed class VehicleInput2 : IComparable
     public VehicleVolumes GetDemandTotals()
     {
         VHelper.VISSIMNetwork network = this.GetNetwork();
-        // Uses the same fallback chain as GetDemandSummary, but goes through tol.
-        return ((null != network) ? network.Demand : null)?.tol(this) ?? new VehicleVolumes();
+        // Uses the same fallback chain as GetDemandSummary, but goes through GetSecondaryEndpointVolume.
+        return ((null != network) ? network.Demand : null)?.GetSecondaryEndpointVolume(this) ?? new VehicleVolumes();
     }
 
     public System.Collections.Generic.List<string> VehicleClass
@@ -427,23 +427,23 @@ public sealed class VehicleInput2 : IComparable
 
     public bool AnyRouteMatches()
     {
-        // True when at least one route's oax() holds a value whose CompareTo against 0.0 is not
+        // True when at least one route's Fractions values holds a value whose CompareTo against 0.0 is not
         // zero. Negative zero counts as zero, NaN counts as nonzero, and no routes gives false.
-        bool result = this.Routes.Values.Any((RouteChoice route) => route.oax().Any((double value) => value.CompareTo(0.0) != 0));
+        bool result = this.Routes.Values.Any((RouteChoice route) => route.Fractions.Values.Any((double value) => value.CompareTo(0.0) != 0));
         return result;
     }
 
     public System.Collections.Generic.List<int> GetZeroFlowLinkIds()
     {
-        // Collects every id that any route's asyg() yields, once each, in ascending order.
-        System.Linq.IOrderedEnumerable<int> orderedEnumerable = this.Routes.Values.SelectMany((RouteChoice route) => route.asyg()).Distinct().OrderBy((int linkId) => linkId);
+        // Collects every id that any route's Fractions keys yields, once each, in ascending order.
+        System.Linq.IOrderedEnumerable<int> orderedEnumerable = this.Routes.Values.SelectMany((RouteChoice route) => route.Fractions.Keys).Distinct().OrderBy((int linkId) => linkId);
         System.Collections.Generic.List<int> list = new System.Collections.Generic.List<int>();
         foreach (int i in orderedEnumerable)
         {
-            // Adds the whole oax() sum of each route whose asyg() holds the id. For example, route
-            // A with ids {3,5} and oax {0.4} and route B with ids {5,7} and oax {0} give ids 3 and
+            // Adds the whole Fractions sum of each route whose Fractions keys hold the id. For example, route
+            // A with ids {3,5} and fractions {0.4} and route B with ids {5,7} and fractions {0} give ids 3 and
             // 5 a total of 0.4 and id 7 a total of 0, so only 7 is returned.
-            double num = this.Routes.Values.Sum((RouteChoice route) => route.asyg().Contains(i) ? route.oax().Sum() : 0.0);
+            double num = this.Routes.Values.Sum((RouteChoice route) => route.Fractions.Keys.Contains(i) ? route.Fractions.Values.Sum() : 0.0);
             // Using <= keeps ids whose total is negative as well as zero.
             bool flag = num <= 0.0;
             if (flag)

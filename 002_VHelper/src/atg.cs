@@ -94,10 +94,10 @@ internal sealed class CorridorResult
     {
         // The exception names context when any link of the schedule chain is null, and names
         // parameters otherwise.
-        if (context?.Schedule()?.GetFreewaySegments() == null || parameters == null)
-            throw new ArgumentNullException(context?.Schedule()?.GetFreewaySegments() == null ? nameof(context) : nameof(parameters));
+        if (context?.Schedule()?.GetSegments() == null || parameters == null)
+            throw new ArgumentNullException(context?.Schedule()?.GetSegments() == null ? nameof(context) : nameof(parameters));
 
-        var freewaySegments = context.Schedule().GetFreewaySegments();
+        var freewaySegments = context.Schedule().GetSegments();
         var startSec = parameters.GetPhaseCount();
         // The phase count is treated as a start in seconds and the window spans one hour. A start
         // of 25200 gives 28800, and formatTime turns these into clock labels for minutes 420 and
