@@ -104,7 +104,7 @@ internal static partial class ProjectSaver
 
     internal static void SaveProjectFiles(NetworkImportSettings settings, string oldpath, string newpath, List<OptionEntry> messages)
     {
-        VHelperFile vhelperFile = settings.helperFile;
+        VHelperFile vhelperFile = settings.vhelperFile;
         string oldfile = oldpath + RuntimeGuard.Lookup(1924531213);
         // There are three outcomes. Without overwrite or a loaded project, the old project file is
         // copied if present. A project this version cannot save is copied the same way with a
@@ -133,6 +133,24 @@ internal static partial class ProjectSaver
                 UpdateBehaviorCapacities(vhelperFile, settings.network);
                 WriteProjectFile(vhelperFile, newpath);
             }
+        }
+    }
+
+    /// <summary>
+    /// Writes the project next to the network (network path plus the project suffix); a project
+    /// file already there is kept as the backup that loading falls back to.
+    /// </summary>
+    private static void WriteProjectFile(VHelperFile vhelperFile, string path)
+    {
+        string projectPath = path + RuntimeGuard.Lookup(1924531213);
+        if (File.Exists(projectPath))
+        {
+            File.Copy(projectPath, projectPath + RuntimeGuard.Lookup(1924531272), true);
+        }
+        XmlSerializer serializer = new XmlSerializer(typeof(VHelperFile));
+        using (StreamWriter writer = new StreamWriter(projectPath))
+        {
+            serializer.Serialize(writer, vhelperFile);
         }
     }
 
@@ -359,7 +377,8 @@ public sealed class TrackPoint
 /// <summary>
 /// Each method appends a closure and returns the same queue for chaining. The two sets only record
 /// what was queued, so that ContainsVehicleType and ContainsObject can answer. A repeated vehicle
-/// type or object is stored once in its set, but its action is queued again each time.
+/// type or object is stored once in its set, but its action is queued again each time. Apply hands
+/// each queued change to the network's edit tracker.
 /// </summary>
 internal sealed class NetworkActionQueue
 {
@@ -381,44 +400,40 @@ internal sealed class NetworkActionQueue
     public NetworkActionQueue AddVehicleTypeFilter(RuleBase vehicleType, IEnumerable<long> ids)
     {
         _vehicleTypes.Add(vehicleType);
-        // vehicleType and ids are captured, not read now. The predictive paths and selected group
-        // are taken at Apply time, and changes made to the ids collection before then are seen.
-        return AddAction(network =>
-            network.TryAddPredictivePaths(vehicleType.VissimNetPredictivePaths, ids, vehicleType.SelectedGroup));
+        // vehicleType and ids are captured, not read now, so changes made to the ids collection
+        // before Apply are seen.
+        return AddAction(network => network.GetEditTracker().AddNodeIds(vehicleType, ids));
     }
 
     public NetworkActionQueue SelectIds(IEnumerable<long> ids)
     {
-        return AddAction(network => network.TryNetworkConnectedByNewLinks(ids));
+        return AddAction(network => network.GetEditTracker().AddRoadIds(ids));
     }
 
     public NetworkActionQueue ExcludeIds(IEnumerable<long> excludedIds)
     {
-        return AddAction(network => network.TryAcknowledgeNewRoutes(excludedIds));
+        return AddAction(network => network.GetEditTracker().RemoveIds(excludedIds));
     }
 
     public NetworkActionQueue IncludeIds(IEnumerable<long> includedIds)
     {
-        return AddAction(network => network.IncludeIds(includedIds));
+        return AddAction(network => network.GetEditTracker().InvalidateIds(includedIds));
     }
 
     public NetworkActionQueue SelectIds(IEnumerable<LinkModel> items)
     {
-        return AddAction(network => network.TryAcknowledgeNewVehicleClasses(items));
+        return AddAction(network => { foreach (LinkModel item in items) network.GetEditTracker().AddRow(item); });
     }
 
     public NetworkActionQueue ExcludeIds(IEnumerable<LinkModel> excludedItems)
     {
-        return AddAction(network => network.TryUnmodifyVehicleClasses(excludedItems));
+        return AddAction(network => { foreach (LinkModel item in excludedItems) network.GetEditTracker().AddExtraRow(item); });
     }
 
     public NetworkActionQueue AddObject(NetworkFeature target)
     {
         _objects.Add(target);
-        // BezBlocksToUpdate and EdgeIDsToUpdate are read when Apply runs, not when the object is
-        // added.
-        return AddAction(network =>
-            network.TryReplaceBezBlocks(target.BezBlocksToUpdate, target.EdgeIDsToUpdate));
+        return AddAction(network => network.GetEditTracker().AddItem(target));
     }
 
     public NetworkActionQueue AddAction(Action<VISSIMNetwork> additionalWork)
