@@ -190,8 +190,9 @@ public sealed partial class RoutingSnapshot
 
 	public global::System.Collections.Generic.IReadOnlyDictionary<long, global::System.Collections.Generic.IReadOnlyDictionary<int, double>> GetOdmeLinkVolumes()
 	{
-		// Goes through GetOdmeResult rather than the field, so both paths see the same object.
-		return GetOdmeResult().GetLinkVolumes();
+		// Goes through GetOdmeResult rather than the field, so both paths see the same object. The
+		// volumes are those each parking lot receives, keyed by lot.
+		return global::System.Linq.Enumerable.ToDictionary(GetOdmeResult().GetVolumesByLot(), pair => pair.Key, pair => ToReadOnlyVolumes(pair.Value));
 	}
 
 	public global::System.Collections.Generic.IReadOnlyList<global::TemplateReference> GetCorridorRecords()

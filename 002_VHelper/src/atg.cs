@@ -112,7 +112,7 @@ internal sealed class CorridorResult
         result.SetSummary($"{formatTime(startSec)} - {formatTime(endSec)}{(parameters.GetIsActive() ? " R" : string.Empty)}");
 
         double?[] bounds = parameters.GetEffectiveBounds();
-        var demandEntry = section != null ? section.GetSegments().FirstOrDefault(x => x.Id == optionalId) : null;
+        var demandEntry = section != null ? section.GetSegments().FirstOrDefault(x => x.GetStartTime() == optionalId) : null;
         // A profile is used only when it has exactly one entry per freeway segment. A mismatched
         // profile adds neither per-segment speeds nor profile rows.
         if (profile != null && profile.SegmentCount != freewaySegments.Count)
@@ -130,7 +130,7 @@ internal sealed class CorridorResult
             measurement.Occupancy((seg.EndPosition - baseMile) * MetersToMiles);
             measurement.Lanes(seg.NumLanes);
             measurement.AverageSpeed(bounds == null || i >= bounds.Length ? (double?)null : bounds[i]);
-            measurement.AverageSpeed(context.Network() == null || i >= context.Network().GetLinks().Count || parameters.GetIsActive() ? (DemandKind?)null : context.Network().GetLinks()[i].GetDemandAt(startSec)?.GetKind());
+            measurement.AverageSpeed(context.Network() == null || i >= context.Network().GetLinks().Count || parameters.GetIsActive() ? (DemandKind?)null : context.Network().GetLinks()[i].FindByIndex(startSec)?.State);
             measurement.Density(parameters.GetUpperBounds() == null || i >= parameters.GetUpperBounds().Length ? (double?)null : parameters.GetUpperBounds()[i]);
             // Weights and offsets shorter than the segment list give 0 for the missing segments,
             // while the nullable fields get null.
@@ -173,7 +173,7 @@ internal sealed class CorridorResult
             result.GetRows().Add(row);
         }
 
-        int controlId = context.Schedule().GetActiveControl()?.Id ?? 0;
+        int controlId = context.Schedule().GetEntryPath()?.Id ?? 0;
         var settings = definition?.Bottleneck;
         // At most one note is kept per segment. Bottlenecks are processed first, so an adjustment
         // on a segment that already has a bottleneck note is skipped.
@@ -183,7 +183,7 @@ internal sealed class CorridorResult
         {
             // Bottlenecks whose link is not among the freeway segments are ignored, as are repeats
             // on the same segment.
-            int index = freewaySegments.FindIndex(s => s.LinkID == bottleneck.LinkID);
+            int index = freewaySegments.FindIndex(s => s.LinkID == bottleneck.LinkId);
             if (index < 0 || !usedIndices.Add(index))
                 continue;
             var line = new ValueTag();
@@ -374,9 +374,50 @@ public static partial class CorridorFileLoader
             }
 
             var result = Parse(data);
-            result.Title(fullPath);
+            result.Title = fullPath;
             return result;
         }
+    }
+
+    /// <summary>
+    /// Reads a whole controller database: the header first (it sets the revision flags the other
+    /// reads depend on), then every table into the data set of its kind, then the eight timing
+    /// patterns.
+    /// </summary>
+    internal static GridCellIndex Parse(byte[] data)
+    {
+        var index = new GridCellIndex();
+        using (var reader = new BinaryTableReader(data))
+        {
+            reader.ReadHeader(index);
+            reader.ReadWordTable(index.Demand);
+            reader.ReadTimingTable(index.Demand);
+            reader.ReadChannelTable(index.Discharge);
+            reader.ReadSdTable(index.Storage);
+            reader.ReadAtkTable(index.Corridors);
+            reader.ReadIdentifier(index.Crossings);
+            reader.ReadMatrix(index.Signals);
+            reader.ReadKmTable(index.Forecasts);
+            reader.ReadNvhTable(index.Tolerances);
+            reader.ReadAdfTable(index.Traffic);
+            reader.ReadXiTable(index.Incidents);
+            reader.ReadQlTable(index.Vehicles);
+            reader.ReadWdTable(index.Speeds);
+            reader.ReadQeTable(index.Routes);
+            reader.ReadAbnTable(index.Weather);
+            reader.ReadKzTable(index.Lanes);
+            reader.ReadYegTable(index.Costs);
+            reader.ReadZwTable(index.Reports);
+            reader.ReadUhtTable(index.Sensors);
+            reader.ReadGqTable(index.Signs);
+            reader.ReadSwTable(index.Events);
+            reader.ReadHyTable(index.Timing);
+            for (int pattern = 1; pattern <= 8; pattern++)
+            {
+                reader.ReadPatternSet(index.GetPattern(pattern));
+            }
+        }
+        return index;
     }
 
     /// <summary>
