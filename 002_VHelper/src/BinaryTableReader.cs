@@ -151,11 +151,11 @@ internal sealed class BinaryTableReader : IDisposable
 			string text2 = ReadString(3);
 			if (text2.Equals(RuntimeGuard.Lookup(1924493547)))
 			{
-				target.Author(text);
+				target.Author = text;
 			}
 			else
 			{
-				target.Author(text + text2 + ReadString(32));
+				target.Author = text + text2 + ReadString(32);
 			}
 			// The version is six bytes at header offsets 134 to 139, taken in pairs. Each pair's
 			// decimal texts are concatenated and a separator is placed between pairs. For example,
@@ -180,10 +180,10 @@ internal sealed class BinaryTableReader : IDisposable
 			value = _reader.ReadByte();
 			array[6] = value.ToString();
 			array[7] = _reader.ReadByte().ToString();
-			versionTarget.Version(string.Concat(array));
+			versionTarget.Version = string.Concat(array);
 			// ParseVersion reads the stored value back through target.Version(), so it sees the
 			// string exactly as the model holds it.
-			ParseVersion(target.Version());
+			ParseVersion(target.Version);
 			// The location uses the same six-byte paired layout at header offsets 128 to 133, just
 			// before the version bytes.
 			_stream.Position = GetBlockOffset(0) - _blockBase + 128;
@@ -206,24 +206,24 @@ internal sealed class BinaryTableReader : IDisposable
 			value = _reader.ReadByte();
 			array2[6] = value.ToString();
 			array2[7] = _reader.ReadByte().ToString();
-			locationTarget.Location(string.Concat(array2));
+			locationTarget.Location = string.Concat(array2);
 			// Starts at 0. Each of bytes 253, 254 and 255 that equals 1 overwrites it, so the last
 			// match wins. For example, 1 at 253 and at 255 gives priority 3.
-			target.Priority(0);
+			target.Priority = 0;
 			_stream.Position = GetBlockOffset(0) - _blockBase + 253;
 			if (_reader.ReadByte() == 1)
 			{
-				target.Priority(1);
+				target.Priority = 1;
 			}
 			_stream.Position = GetBlockOffset(0) - _blockBase + 254;
 			if (_reader.ReadByte() == 1)
 			{
-				target.Priority(2);
+				target.Priority = 2;
 			}
 			_stream.Position = GetBlockOffset(0) - _blockBase + 255;
 			if (_reader.ReadByte() == 1)
 			{
-				target.Priority(3);
+				target.Priority = 3;
 			}
 			// The description is 77 characters at offset 140, extended with the same marker test
 			// to 112 characters when the marker is absent.
@@ -232,24 +232,24 @@ internal sealed class BinaryTableReader : IDisposable
 			string text4 = ReadString(3);
 			if (text4.Equals(RuntimeGuard.Lookup(1924493547)))
 			{
-				target.Description(text3);
+				target.Description = text3;
 			}
 			else
 			{
-				target.Description(text3 + text4 + ReadString(32));
+				target.Description = text3 + text4 + ReadString(32);
 			}
 			// These two settings use absolute block-39 addresses (GetBlockOffset(39) = 12289), not
 			// the base-relative form used above.
 			_stream.Position = GetBlockOffset(39) + 4;
-			target.GlobalSettings().TransitionMode = (TransitionKind)_reader.ReadByte();
+			target.GlobalSettings.TransitionMode = (TransitionKind)_reader.ReadByte();
 			_stream.Position = GetBlockOffset(39) + 6;
-			target.GlobalSettings().OffsetReference = (LagType)_reader.ReadByte();
+			target.GlobalSettings.OffsetReference = (LagType)_reader.ReadByte();
 			// Order matters here. The description is trimmed before the lock test, but the author
 			// is trimmed only afterwards. The author test therefore sees the untrimmed 93- or
 			// 128-character length, and only the short author form can pass.
-			target.Description(target.Description().Trim('\0'));
-			target.IsLocked(target.Author().Length < 94 && target.Description().Length < 78);
-			target.Author(target.Author().TrimEnd('\0'));
+			target.Description = target.Description.Trim('\0');
+			target.IsLocked = target.Author.Length < 94 && target.Description.Length < 78;
+			target.Author = target.Author.TrimEnd('\0');
 		}
 		catch (Exception ex)
 		{
@@ -347,14 +347,14 @@ internal sealed class BinaryTableReader : IDisposable
 			}
 			// Each flag set is a 16-bit word at an absolute or base-relative address, decoded by
 			// ReadFlagsAt into 16 booleans.
-			series.SetCountFlags(ReadFlagsAt(GetBlockOffset(19)));
+			series.SetActive(ReadFlagsAt(GetBlockOffset(19)));
 			int blockOffset = GetBlockOffset(2);
-			series.SetHighFlags(ReadFlagsAt(blockOffset));
-			series.SetLowFlags(ReadFlagsAt(blockOffset + 2));
-			series.SetCloseFlags(ReadFlagsAt(blockOffset + 4));
-			series.SetVolumeFlags(ReadFlagsAt(blockOffset + 10));
-			series.SetSpreadFlags(ReadFlagsAt(blockOffset + 14));
-			series.SetRangeFlags(ReadFlagsAt(GetBlockOffset(5) - _blockBase + 128));
+			series.SetEnabled(ReadFlagsAt(blockOffset));
+			series.SetVisible(ReadFlagsAt(blockOffset + 2));
+			series.SetLocked(ReadFlagsAt(blockOffset + 4));
+			series.SetHidden(ReadFlagsAt(blockOffset + 10));
+			series.SetPinned(ReadFlagsAt(blockOffset + 14));
+			series.SetMarked(ReadFlagsAt(GetBlockOffset(5) - _blockBase + 128));
 		}
 		catch (EndOfStreamException)
 		{
@@ -537,101 +537,101 @@ internal sealed class BinaryTableReader : IDisposable
 		try
 		{
 			_stream.Position = GetBlockOffset(5) - _blockBase + 234 + (timing.PatternNumber - 1);
-			timing.ScaleFactor(_reader.ReadByte());
+			timing.ScaleFactor = _reader.ReadByte();
 			// Flag words sit two bytes apart. The +2 skips the word at base-relative offset 128,
 			// which ReadChannelTable reads as range flags, so pattern 1 uses 130.
-			timing.PassageFlags(ReadFlagsAt(GetBlockOffset(5) - _blockBase + 128 + (timing.PatternNumber - 1) * 2 + 2));
-			timing.AuxiliaryFlags(ReadFlagsAt(GetBlockOffset(5) - _blockBase + 146 + (timing.PatternNumber - 1) * 2 + 2));
-			timing.ProtectedFlags(ReadFlagsAt(GetBlockOffset(5) - _blockBase + 164 + (timing.PatternNumber - 1) * 2 + 2));
+			timing.ExtensionFlags = ReadFlagsAt(GetBlockOffset(5) - _blockBase + 128 + (timing.PatternNumber - 1) * 2 + 2);
+			timing.YellowFlags = ReadFlagsAt(GetBlockOffset(5) - _blockBase + 146 + (timing.PatternNumber - 1) * 2 + 2);
+			timing.ProtectedFlags = ReadFlagsAt(GetBlockOffset(5) - _blockBase + 164 + (timing.PatternNumber - 1) * 2 + 2);
 			_stream.Position = GetBlockOffset(5) - _blockBase + 180 + (timing.PatternNumber - 1);
-			timing.Pattern().ExplicitForceOffs = (ForceOffKind)_reader.ReadByte();
+			timing.Pattern.ExplicitForceOffs = (ForceOffKind)_reader.ReadByte();
 			_stream.Position = GetBlockOffset(5) - _blockBase + 188 + (timing.PatternNumber - 1);
-			timing.Pattern().ExplicitPermissives = (ForceOffKind)_reader.ReadByte();
+			timing.Pattern.ExplicitPermissives = (ForceOffKind)_reader.ReadByte();
 			// For example, pattern 3 (p = 2) gives block 4 at offset 0, and pattern 4 gives block
 			// 4 at offset 108.
 			int patternOffset = GetBlockOffset(3 + (timing.PatternNumber - 1) / 2) + (timing.PatternNumber - 1) % 2 * 108;
 			_stream.Position = patternOffset;
-			timing.Pattern().cyLen = _reader.ReadByte();
-			timing.ForceOffFlags(ReadFlagsAt(patternOffset + 100));
-			timing.CallFlags(ReadFlagsAt(patternOffset + 98));
+			timing.Pattern.cyLen = _reader.ReadByte();
+			timing.ForceOffFlags = ReadFlagsAt(patternOffset + 100);
+			timing.CallFlags = ReadFlagsAt(patternOffset + 98);
 			_stream.Position = patternOffset + 1;
-			timing.Pattern().off = _reader.ReadByte();
+			timing.Pattern.off = _reader.ReadByte();
 			_stream.Position = patternOffset + 89;
-			timing.Pattern().PermissiveMode = (PermissiveKind)_reader.ReadByte();
+			timing.Pattern.PermissiveMode = (PermissiveKind)_reader.ReadByte();
 			_stream.Position = patternOffset + 104;
 			// These two modes are big-endian 16-bit words. A MaxGreenMode outside 0 to 3 is
 			// replaced with Max1, so the model never holds an unknown max-green value.
-			timing.Pattern().WalkRestMode = (WalkRestKind)DecodeUInt16(ReadExact(2, _reader));
+			timing.Pattern.WalkRestMode = (WalkRestKind)DecodeUInt16(ReadExact(2, _reader));
 			_stream.Position = patternOffset + 94;
-			timing.Pattern().MaxGreenMode = (MaxGreenKind)DecodeUInt16(ReadExact(2, _reader));
-			if ((int)timing.Pattern().MaxGreenMode > 3 || (int)timing.Pattern().MaxGreenMode < 0)
+			timing.Pattern.MaxGreenMode = (MaxGreenKind)DecodeUInt16(ReadExact(2, _reader));
+			if ((int)timing.Pattern.MaxGreenMode > 3 || (int)timing.Pattern.MaxGreenMode < 0)
 			{
-				timing.Pattern().MaxGreenMode = MaxGreenKind.Max1;
+				timing.Pattern.MaxGreenMode = MaxGreenKind.Max1;
 			}
 			// For example, pattern 3 uses ring block 83 at offset 0. Bytes 16 to 31 of this record
 			// become CycleIndices in the loop below.
 			int ringOffset = GetBlockOffset(82 + (timing.PatternNumber - 1) / 2) + (timing.PatternNumber - 1) % 2 * 94;
 			_stream.Position = ringOffset + 64;
-			timing.Pattern().PedPermMode = (PedPermKind)_reader.ReadByte();
-			timing.ActiveLanes(ReadFlagsAt(ringOffset + 78));
-			timing.ConflictFlags(ReadFlagsAt(ringOffset + 88));
-			timing.OverlapFlags(ReadFlagsAt(ringOffset + 84));
+			timing.Pattern.PedPermMode = (PedPermKind)_reader.ReadByte();
+			timing.ActiveLanes = ReadFlagsAt(ringOffset + 78);
+			timing.ConflictFlags = ReadFlagsAt(ringOffset + 88);
+			timing.OverlapFlags = ReadFlagsAt(ringOffset + 84);
 			// For example, pattern 3 uses split block 26 at offset 80, and pattern 7 starts block
 			// 27 at offset 0.
 			int splitOffset = GetBlockOffset(26 + (timing.PatternNumber - 1) / 6) + (timing.PatternNumber - 1) % 6 * 40;
-			timing.BlockedLanes(ReadFlagsAt(splitOffset + 14));
-			timing.PhaseGreen(ReadFlagsAt(splitOffset + 16));
-			timing.TurnAllowed(ReadFlagsAt(splitOffset + 22));
-			timing.LeftTurnFlags(ReadFlagsAt(splitOffset + 24));
-			timing.RecallFlags(ReadFlagsAt(splitOffset + 12));
-			timing.GapOutFlags(ReadFlagsAt(splitOffset + 8));
-			timing.MaxOutFlags(ReadFlagsAt(splitOffset + 10));
+			timing.BlockedLanes = ReadFlagsAt(splitOffset + 14);
+			timing.PhaseGreen = ReadFlagsAt(splitOffset + 16);
+			timing.TurnAllowed = ReadFlagsAt(splitOffset + 22);
+			timing.LeftTurnFlags = ReadFlagsAt(splitOffset + 24);
+			timing.RecallFlags = ReadFlagsAt(splitOffset + 12);
+			timing.GapOutFlags = ReadFlagsAt(splitOffset + 8);
+			timing.MaxOutFlags = ReadFlagsAt(splitOffset + 10);
 			for (int i = 0; i < 16; i++)
 			{
 				int phaseOffset = GetBlockOffset(3 + (timing.PatternNumber - 1) / 2) + (timing.PatternNumber - 1) % 2 * 108;
 				_stream.Position = GetBlockOffset(5) - _blockBase + 16 * (timing.PatternNumber - 1) + i;
-				timing.StopLineDistances()[i] = _reader.ReadByte();
+				timing.StopLineDistances[i] = _reader.ReadByte();
 				_stream.Position = GetBlockOffset(4) - _blockBase + 16 * (timing.PatternNumber - 1) + i;
-				timing.ClearanceTimes()[i] = _reader.ReadByte();
+				timing.ClearanceTimes[i] = _reader.ReadByte();
 				_stream.Position = GetBlockOffset(4) - _blockBase + 128 + 16 * (timing.PatternNumber - 1) + i;
-				timing.RedTimes()[i] = _reader.ReadByte();
+				timing.RedTimes[i] = _reader.ReadByte();
 				_stream.Position = phaseOffset + 5 + i;
 				// The stream already sits at pattern offset 5 + i. When ExplicitForceOffs is zero,
 				// that byte becomes the arrival time and the block-7 byte the departure time.
 				// Otherwise the two sources swap.
-				if (timing.Pattern().ExplicitForceOffs == default(ForceOffKind))
+				if (timing.Pattern.ExplicitForceOffs == default(ForceOffKind))
 				{
-					timing.ArrivalTimes()[i] = _reader.ReadByte();
+					timing.ArrivalTimes[i] = _reader.ReadByte();
 					_stream.Position = GetBlockOffset(7) - _blockBase + 16 * (timing.PatternNumber - 1) + i;
-					timing.DepartureTimes()[i] = _reader.ReadByte();
+					timing.DepartureTimes[i] = _reader.ReadByte();
 				}
 				else
 				{
-					timing.DepartureTimes()[i] = _reader.ReadByte();
+					timing.DepartureTimes[i] = _reader.ReadByte();
 					_stream.Position = GetBlockOffset(7) - _blockBase + 16 * (timing.PatternNumber - 1) + i;
-					timing.ArrivalTimes()[i] = _reader.ReadByte();
+					timing.ArrivalTimes[i] = _reader.ReadByte();
 				}
 				_stream.Position = phaseOffset + 21 + i;
-				timing.LaneOffsets()[i] = _reader.ReadByte();
+				timing.LaneOffsets[i] = _reader.ReadByte();
 				_stream.Position = phaseOffset + 69 + i;
-				timing.SpeedLimits()[i] = _reader.ReadByte();
+				timing.SpeedLimits[i] = _reader.ReadByte();
 				_stream.Position = phaseOffset + 37 + i;
-				timing.MinGreens()[i] = _reader.ReadByte();
+				timing.MinGreens[i] = _reader.ReadByte();
 				_stream.Position = phaseOffset + 53 + i;
-				timing.MaxGreens()[i] = _reader.ReadByte();
+				timing.MaxGreens[i] = _reader.ReadByte();
 				_stream.Position = GetBlockOffset(82 + (timing.PatternNumber - 1) / 2) + (timing.PatternNumber - 1) % 2 * 94 + 16 + i;
-				timing.CycleIndices()[i] = _reader.ReadByte();
+				timing.CycleIndices[i] = _reader.ReadByte();
 				// Detector records are 12 bytes, 21 per block from block 54, indexed by p*16 + i.
 				// Shifted slots use index - 1. For example, p = 1 and i = 5 gives index 21, so
 				// block 55 at offset 0. With shifting it gives index 20, so block 54 at offset
 				// 240. Index -1 truncates to block 54 at offset -12.
 				int detectorOffset = ((!_hasShiftedSlots) ? (GetBlockOffset(54 + ((timing.PatternNumber - 1) * 16 + i) / 21) + 12 * (((timing.PatternNumber - 1) * 16 + i) % 21)) : (GetBlockOffset(54 + ((timing.PatternNumber - 1) * 16 + (i - 1)) / 21) + 12 * (((timing.PatternNumber - 1) * 16 + (i - 1)) % 21)));
 				_stream.Position = detectorOffset + 4;
-				timing.GreenTimes()[i] = _reader.ReadByte();
+				timing.GreenTimes[i] = _reader.ReadByte();
 				_stream.Position = detectorOffset + 6;
-				timing.PassageTimes()[i] = (double)_reader.ReadByte() / 10.0;
+				timing.ExtensionTimes[i] = (double)_reader.ReadByte() / 10.0;
 				_stream.Position = detectorOffset + 5;
-				timing.QueueLengths()[i] = _reader.ReadByte();
+				timing.QueueLengths[i] = _reader.ReadByte();
 			}
 			// Three independent bit cursors read 16 seven-bit values each, 14 bytes per pattern.
 			// Each cursor keeps its own byte, position and bit state, so interleaving them in one
@@ -649,17 +649,17 @@ internal sealed class BinaryTableReader : IDisposable
 			int cyclePosition = GetBlockOffset(7) - _blockBase + 128 + (timing.PatternNumber - 1) * 14;
 			for (int i = 0; i < 16; i++)
 			{
-				timing.SplitTimes()[i] = ReadScaledBits(ref splitByte, ref splitPosition, ref splitBit);
-				timing.AuxiliaryTimes()[i] = ReadScaledBits(ref auxiliaryByte, ref auxiliaryPosition, ref auxiliaryBit);
-				timing.CycleTimes()[i] = ReadScaledBits(ref cycleByte, ref cyclePosition, ref cycleBit);
+				timing.SplitTimes[i] = ReadScaledBits(ref splitByte, ref splitPosition, ref splitBit);
+				timing.YellowTimes[i] = ReadScaledBits(ref auxiliaryByte, ref auxiliaryPosition, ref auxiliaryBit);
+				timing.CycleTimes[i] = ReadScaledBits(ref cycleByte, ref cyclePosition, ref cycleBit);
 			}
 			// Block 141 holds one byte per pattern for the first alternate and a second table 32
 			// bytes later for the second.
 			int altPatternOffset = GetBlockOffset(141);
 			_stream.Position = altPatternOffset + (timing.PatternNumber - 1);
-			timing.Pattern().AltPattern1 = (AltPatternDefinition)_reader.ReadByte();
+			timing.Pattern.AltPattern1 = (AltPatternDefinition)_reader.ReadByte();
 			_stream.Position = altPatternOffset + (timing.PatternNumber - 1) + 32;
-			timing.Pattern().AltPattern2 = (AltPatternDefinition)_reader.ReadByte();
+			timing.Pattern.AltPattern2 = (AltPatternDefinition)_reader.ReadByte();
 		}
 		catch (EndOfStreamException)
 		{

@@ -60,7 +60,7 @@ public sealed partial class GridCellIndex
         tags.Add(tag);
     }
 
-    public GlobalSettings GlobalSettings { get; } = new GlobalSettings();
+    public VHelper.LegacyRbc.GlobalSettings GlobalSettings { get; } = new VHelper.LegacyRbc.GlobalSettings();
 
     public PriceSeries Discharge { get; } = new PriceSeries();
 

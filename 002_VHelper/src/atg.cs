@@ -130,7 +130,7 @@ internal sealed class CorridorResult
             measurement.Occupancy((seg.EndPosition - baseMile) * MetersToMiles);
             measurement.Lanes(seg.NumLanes);
             measurement.AverageSpeed(bounds == null || i >= bounds.Length ? (double?)null : bounds[i]);
-            measurement.AverageSpeed(context.Network() == null || i >= context.Network().GetLinks().Count || parameters.GetIsActive() ? (DemandKind?)null : context.Network().GetLinks()[i].FindByIndex(startSec)?.State);
+            measurement.Quality(context.Network() == null || i >= context.Network().GetLinks().Count || parameters.GetIsActive() ? (DemandKind?)null : context.Network().GetLinks()[i].FindByIndex(startSec)?.State);
             measurement.Density(parameters.GetUpperBounds() == null || i >= parameters.GetUpperBounds().Length ? (double?)null : parameters.GetUpperBounds()[i]);
             // Weights and offsets shorter than the segment list give 0 for the missing segments,
             // while the nullable fields get null.
