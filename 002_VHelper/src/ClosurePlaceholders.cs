@@ -2,9 +2,5 @@
 // Each one is replaced by its real class; this file never lands on main.
 using System.Collections.Generic;
 internal static class Utils { }
-internal class CorridorMatrices { }
-namespace VHelper { public class Statistics { } }
 public class PathItem { }
 public class Model2D3DDistribution { }
-internal class BuildContext { }
-internal class VisualSource { }

@@ -131,6 +131,11 @@ internal sealed partial class NetworkEditor
         return copy;
     }
 
+    internal VISSIMNetwork GetNetwork()
+    {
+        return this.network;
+    }
+
     /// <summary>
     /// Three rows, each holding two looked-up strings, and code that reads this table can index a
     /// row and then its first or second column.
@@ -199,6 +204,10 @@ internal sealed partial class NetworkEditor
         public int displayTypeId;
         public string level;
         public double laneChangeDistance;
+        /// <summary>
+        /// Width of the segment in metres, shown read-only by the lane settings dialog.
+        /// </summary>
+        public double width;
     }
 
     /// <summary>
