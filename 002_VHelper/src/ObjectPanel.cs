@@ -119,9 +119,9 @@ public sealed class ObjectPanel : System.ComponentModel.INotifyPropertyChanged
 
     public System.Windows.Media.Brush ObjectColorBrush => ObjectColor.HasValue ? NetworkPalette.GetCachedBrush(ObjectColor.Value, 0.5) : System.Windows.Media.Brushes.Transparent;
 
-    public DrawStyle SwatchShape => NetworkBrowserControl.GetEditor(Type).SwatchShape;
+    public DrawStyle SwatchShape => NetworkBrowserControl.GetEditor(Type).Fill;
 
-    public System.Windows.Media.Brush EndMarkerBrush => NetworkBrowserControl.GetEditor(Type).GetEndMarkerBrush?.Invoke() ?? System.Windows.Media.Brushes.Transparent;
+    public System.Windows.Media.Brush EndMarkerBrush => NetworkBrowserControl.GetEditor(Type).BrushFactory?.Invoke() ?? System.Windows.Media.Brushes.Transparent;
 
     public bool ShowLabels
     {

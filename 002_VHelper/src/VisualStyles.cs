@@ -506,9 +506,9 @@ internal static partial class VisualStyles
 
         // Labels show the element's number, in the invariant culture.
         internal string InputFlowText(VehicleInput2 input) => input.ID.ToString(CultureInfo.InvariantCulture);
-        internal string LinkText(LinkConnector link) => link.Number.ToString(CultureInfo.InvariantCulture);
+        internal string LinkText(LinkConnector link) => link.ID.ToString(CultureInfo.InvariantCulture);
         internal string VehicleInputText(VehicleInput input) => input.ID.ToString(CultureInfo.InvariantCulture);
-        internal string TravelTimeText(TravelTimeMeasurement measurement) => measurement.Number.ToString(CultureInfo.InvariantCulture);
+        internal string TravelTimeText(TravelTimeMeasurement measurement) => measurement.ID.ToString(CultureInfo.InvariantCulture);
 
         internal void DrawSignalHeadLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample)
         {
@@ -518,6 +518,17 @@ internal static partial class VisualStyles
                 builder.BuildSignalHeadLabel(item, visual, signalHead, sample.Position, sample.Link);
             }
         }
+
+        internal void DrawVehicleTypeLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample)
+        {
+            LaneSpeedRecord record = drawable as LaneSpeedRecord;
+            if (record != null)
+            {
+                builder.BuildSpeedDistributionLabel(item, visual, record, sample.Position, sample.Link);
+            }
+        }
+
+        internal void DrawZoneLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.AddLaneListLabel(item, visual, drawable as LaneSegment, sample);
 
         internal void DrawParkingLotLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.AddParkingLotLabel(item, visual, drawable as VISSIMParkingLot, sample);
 
@@ -533,7 +544,10 @@ internal static partial class VisualStyles
         internal void BuildParkingLots(VISSIMVisualBuilder builder) => builder.BuildParkingLotDV();
         internal void BuildDetectors(VISSIMVisualBuilder builder) => builder.BuildDetectorDV();
         internal void BuildNodes(VISSIMVisualBuilder builder) => builder.BuildNodePolygonDV();
-        internal void BuildRoutes(VISSIMVisualBuilder builder) => builder.BuildRoutingMarkerDV();
+        internal void BuildInputFlows(VISSIMVisualBuilder builder) => builder.BuildRoutingMarkerDV();
+        internal void BuildRoutes(VISSIMVisualBuilder builder) => builder.BuildBusStopDV();
+        internal void BuildVehicleTypes(VISSIMVisualBuilder builder) => builder.BuildDSDDV();
+        internal void BuildZones(VISSIMVisualBuilder builder) => builder.BuildRSADV();
         internal void BuildLanes(VISSIMVisualBuilder builder) => builder.BuildPavementMarkingDV();
 
         internal IEnumerable<ChartRenderOptions> GetOptions(LegendItem item) => item.GetModels();
