@@ -383,9 +383,9 @@ namespace VHelper
                     continue;
                 }
 
-                // When IgnoreTTMBegintoEnd is set, a measurement spanning exactly from the path's
+                // When the IgnoreTTMBegintoEnd setting is on, a measurement spanning exactly from the path's
                 // first element to its last is skipped.
-                bool ignoreBeginToEnd = projectSettingsPath != null && projectSettingsPath.IgnoreTTMBegintoEnd && ttm.StartLinkID == path[0] && ttm.EndLinkID == path[path.Count - 1];
+                bool ignoreBeginToEnd = VHelper.Properties.Settings.Default.IgnoreTTMBegintoEnd && ttm.StartLinkID == path[0] && ttm.EndLinkID == path[path.Count - 1];
                 if (ignoreBeginToEnd)
                 {
                     continue;
@@ -543,7 +543,7 @@ namespace VHelper
             // types of the network.
             foreach (LinkModel lc in LinkConnectorsDict.Values)
             {
-                lc.GetOwnVolume().ResetUserDefined(VehicleTypes);
+                lc.ResetOwnVolumeVehicleTypes(VehicleTypes);
             }
         }
 
@@ -562,7 +562,7 @@ namespace VHelper
         /// <summary>
         ///     Gets the sorted set of Run IDs with errors.
         /// </summary>
-        public SortedSet<string> RunErrorRuns => Results.GetDiagnostics().GetRunsWithErrors();
+        public SortedSet<string> RunErrorRuns => Results.GetDiagnostics().GetSortedKeys();
 
         #endregion
 
@@ -616,8 +616,8 @@ namespace VHelper
             {
                 con.GetFromLanes().Add(fromLane + offset);
                 con.GetToLanes().Add(toLane + offset);
-                con.GetLaneWidths().Add(fromLink.GetLaneWidths()[fromLane + offset - 1]);
-                con.GetToLaneWidths().Add(toLink.GetLaneWidths()[toLane + offset - 1]);
+                con.GetLanewidths().Add(fromLink.GetLanewidths()[fromLane + offset - 1]);
+                con.GetToLaneWidths().Add(toLink.GetLanewidths()[toLane + offset - 1]);
                 con.GetLaneWeights().Add(1);
             }
 
@@ -675,11 +675,11 @@ namespace VHelper
         private static Point ComputeLanePoint(LinkGeometry link, double distance, int firstLane, int laneCount)
         {
             // Total width of lanes firstLane through firstLane + laneCount - 1.
-            double bandWidth = link.GetLaneWidths().Skip(firstLane - 1).Take(laneCount).Sum(width => (double)width);
+            double bandWidth = link.GetLanewidths().Skip(firstLane - 1).Take(laneCount).Sum(width => (double)width);
             // Lateral offset from the link's centreline to the band centre. Example: three 3.5 m
             // lanes (width 10.5), lane 2 alone gives 5.25 - 3.5 - 1.75 = 0, so the band sits on
             // the centreline.
-            double offset = (link.GetWidth() / 2.0f) - link.GetLaneWidths().Take(firstLane - 1).Sum(width => (double)width) - (bandWidth / 2);
+            double offset = (link.GetTotalLaneWidth() / 2.0f) - link.GetLanewidths().Take(firstLane - 1).Sum(width => (double)width) - (bandWidth / 2);
             var direction = link.GetVectorAtDistance(distance);
             direction.Normalize();
 
@@ -716,7 +716,7 @@ namespace VHelper
         {
             // IDs held by the tracker's road cache and its invalidated IDs are merged into the
             // touched set before Invalidate is called, after the IDs have been read.
-            GetTouchedLinkIds().UnionWith(GetEditTracker().GetRoadCache().GetIds().Concat(GetEditTracker().GetInvalidatedIds()));
+            GetTouchedLinkIds().UnionWith(GetEditTracker().GetRoadCache().GetSortedKeys().Concat(GetEditTracker().GetInvalidatedIds()));
             foreach (VehicleInput2 decision in StaticRoutingDecisions.Values)
             {
                 // Every static routing decision is marked, not only those on touched links.
@@ -757,9 +757,9 @@ namespace VHelper
         /// </summary>
         public void RefreshBrokenRouteIssues()
         {
-            // Existing issues of kind License are removed first; broken-route issues are then
+            // Existing broken-route issues are removed first; broken-route issues are then
             // added in decision order and then route order.
-            ErrorMessages.RemoveAll((ReviewIssue lc) => lc.Kind == IssueKind.License);
+            ErrorMessages.RemoveAll((ReviewIssue lc) => lc.GetCategory() == IssueSeverity.BrokenRoute);
 
             foreach (RouteKey key in BrokenRoutes.OrderBy(route => route.Decision).ThenBy(route => route.Route))
             {
@@ -856,14 +856,14 @@ namespace VHelper
             // Connectors and links build lane geometry with different flags, so the type is taken
             // before any derived state is cleared.
             bool isConnector = road is SegmentProfile;
-            road.SetLaneDistanceMaps(road.GetPoints3D().Select(coordinate => coordinate.Point).ToList());
+            road.SetPolyline(road.GetPoints3D().Select(coordinate => coordinate.ToPoint()).ToList());
 
             road.GetOutlinePoints().Clear();
             road.GetRightEdgePoints().Clear();
             road.GetInnerOutline().Clear();
             // All derived outline, lane and lane-change collections are emptied, so the build
             // calls below start from nothing instead of appending to stale shapes.
-            road.SetLaneDistanceMaps(new List<List<Point>>());
+            road.SetLaneShapes(new List<List<Point>>());
             road.SetLaneChangeShapes(new List<List<Point>>());
 
             if (isConnector)
@@ -889,12 +889,12 @@ namespace VHelper
             road.GetEndPoints().Clear();
             road.GetEndVectors().Clear();
 
-            // Display lane shapes are rebuilt only for roads that have link samples, using the
-            // results' display lane count.
+            // Display lane shapes are rebuilt only for roads that have link samples, for the
+            // results' current version.
             if (road.GetLinkSamples().Count > 0)
             {
                 road.ClearGeometry();
-                road.BuildLaneShapes(Results.Links.GetDisplayLaneCount());
+                road.BuildLaneShapes(Results.Links.GetVersion());
                 road.ResetStartEndMaps();
             }
         }
