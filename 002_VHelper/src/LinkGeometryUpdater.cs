@@ -386,6 +386,9 @@ public sealed class ReviewIssue
 
     public void SetCategory(IssueSeverity value) => category = value;
 
+    /// <summary>Import for issues taken over from an import result.</summary>
+    public IssueOrigin Origin { get; set; }
+
     internal string GetInternalNote() => internalNote;
 
     internal void SetInternalNote(string value) => internalNote = value;

@@ -120,6 +120,7 @@ namespace VHelper
         if (!hashset.Add(Tuple.Create(e.Item, e.Description, e.ActionOrOutcome))) continue;
         // Imported Information issues are stored as Notice.
         if (e.GetCategory() == IssueSeverity.Information) e.SetCategory(IssueSeverity.Notice);
+        e.Origin = IssueOrigin.Import;
 
         ErrorMessages.Add(e);
       }
