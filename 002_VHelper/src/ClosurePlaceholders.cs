@@ -1,9 +1,3 @@
 // TEMPORARY (closure branch only): empty declarations so the model closure reaches the body stage.
 // Each one is replaced by its real class; this file never lands on main.
 using System.Collections.Generic;
-internal static class Utils { }
-public class ControllerItem { }
-public class TimedEntry { }
-public class PathItem { }
-public class Model2D3DDistribution { }
-internal class FilterState { }

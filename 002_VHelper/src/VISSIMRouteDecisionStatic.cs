@@ -558,5 +558,15 @@ public sealed partial class RouteChoice
             }
             Add(endLinkId.ToString());
         }
+
+        /// <summary>
+        /// True while the route keeps the same start and end, the same connector list instance and
+        /// that list's length.
+        /// </summary>
+        internal bool IsUpToDate(RouteChoice route)
+        {
+            return route.StartLinkID == startLinkId && route.EndLinkID == endLinkId
+                && ReferenceEquals(route.ComponentLinkConnector, connectors) && (connectors?.Count ?? 0) == connectorCount;
+        }
     }
 }
