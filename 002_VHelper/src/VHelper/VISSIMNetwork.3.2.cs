@@ -177,6 +177,9 @@ namespace VHelper
                 return collected;
             }
         }
+        /// <summary>Every route of every routing decision (CombinedRoutingDecisions).</summary>
+        public System.Collections.Generic.IEnumerable<RouteChoice> Routes => CombinedRoutingDecisions;
+
         private void AddVehicleRecordDistance(System.Collections.Generic.Dictionary<long, System.Collections.Generic.Dictionary<float, double>> records,
             System.Collections.Generic.Dictionary<long, double> pathDistances,
             System.Collections.Generic.Dictionary<long, double> linkOffsets,
