@@ -59,7 +59,7 @@ internal static class CodingCheckMapper
                 DsdCheckDistance = settings.SpeedConCriticalDistance
             }
         };
-        foreach (ConflictIssue issue in issues)
+        foreach (ReviewIssue issue in issues)
             result.Issues.Add(MapIssue(issue));
         foreach (var group in result.Issues.GroupBy(issue => issue.Category))
             result.Summary[group.Key] = group.Count();
@@ -67,23 +67,23 @@ internal static class CodingCheckMapper
         return result;
     }
 
-    private static CodingIssue MapIssue(ConflictIssue issue)
+    private static CodingIssue MapIssue(ReviewIssue issue)
     {
         var location = issue.GetLocation();
         bool located = location.X != 0 || location.Y != 0;
         var mapped = new CodingIssue
         {
-            Category = issue.GetFixDetail().ToString().ToLowerInvariant(),
-            Heuristic = issue.GetFixDetail() == IssueSeverity.Speed,
+            Category = issue.GetCategory().ToString().ToLowerInvariant(),
+            Heuristic = issue.GetCategory() == IssueSeverity.Speed,
             Item = issue.Item,
             Description = issue.Description,
             Action = issue.ActionOrOutcome,
             X = located ? Math.Round(location.X, 3) : (double?)null,
             Y = located ? Math.Round(location.Y, 3) : (double?)null,
             RoutingType = issue.RoutingType?.ToString(),
-            RoutingDecisionId = issue.GetStartId(),
+            RoutingDecisionId = issue.GetRouteDecisionId(),
             RouteId = issue.RouteID,
-            RelatedLinkIds = issue.GetConflictingIds()?.ToList() ?? new List<long>(),
+            RelatedLinkIds = issue.GetLinkIds()?.ToList() ?? new List<long>(),
             ConflictAreaId = issue.GetConflictAreaId()
         };
         if (issue.ProposedFix != null)
@@ -91,7 +91,7 @@ internal static class CodingCheckMapper
             {
                 Kind = issue.ProposedFix.Kind.ToString(),
                 Summary = issue.ProposedFix.Summary,
-                TargetId = issue.ProposedFix.GetDecisionId(),
+                TargetId = issue.ProposedFix.GetId(),
                 LinkId = issue.ProposedFix.LinkID,
                 Lane = issue.ProposedFix.LaneID,
                 Position = issue.ProposedFix.GetDistance()
