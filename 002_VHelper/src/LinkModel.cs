@@ -1147,6 +1147,16 @@ public partial class LinkModel : ISpatialData
     }
 
     /// <summary>
+    /// Approach sections along the link, keyed by their distance from its start.
+    /// </summary>
+    private readonly SortedList<double, ApproachDistance> _Approaches = new SortedList<double, ApproachDistance>();
+
+    public SortedList<double, ApproachDistance> GetApproaches()
+    {
+        return _Approaches;
+    }
+
+    /// <summary>
     /// Gets or sets the lane distance of the link.
     /// </summary>
     public virtual double Length { get; set; }

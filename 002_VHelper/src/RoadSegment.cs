@@ -6,6 +6,38 @@ using System.Linq;
 
 public sealed partial class SegmentProfile
 {
+    private ApproachDistance _interval_path;
+
+    private int? _interval_link_type;
+
+    private double _speed_mps;
+
+    /// <summary>
+    /// The approach that governs the connector's speed; FindNearestNode chooses it.
+    /// </summary>
+    public ApproachDistance GetApproach()
+    {
+        return this._interval_path;
+    }
+
+    public void UpdateIntervalPath(ApproachDistance value)
+    {
+        this._interval_path = value;
+    }
+
+    /// <summary>
+    /// The vehicle class whose speed the connector takes; null takes the slowest of all classes.
+    /// </summary>
+    public int? GetIntervalLinkType()
+    {
+        return this._interval_link_type;
+    }
+
+    public void UpdateSpeedMPS(double value)
+    {
+        this._speed_mps = value;
+    }
+
     public double GetPosition()
     {
         return this._start_distance;
@@ -110,9 +142,9 @@ public sealed partial class SegmentProfile
                 {
                     foreach (var item in counts.GetCounts())
                     {
-                        if (GetModel().SpeedDistributions.ContainsKey(item.Value) && initialSpeed > GetModel().SpeedDistributions[item.Value].GetFreeFlowSpeed())
+                        if (GetNetwork().SpeedDistributions.ContainsKey(item.Value) && initialSpeed > GetNetwork().SpeedDistributions[item.Value].GetAverageSpeed())
                         {
-                            initialSpeed = GetModel().SpeedDistributions[item.Value].GetFreeFlowSpeed();
+                            initialSpeed = GetNetwork().SpeedDistributions[item.Value].GetAverageSpeed();
                         }
                     }
                 }
@@ -121,9 +153,9 @@ public sealed partial class SegmentProfile
             else if (counts != null)
             {
                 pathLinkId = counts[Convert.ToInt32(displayType)];
-                if (GetModel().SpeedDistributions.ContainsKey(pathLinkId))
+                if (GetNetwork().SpeedDistributions.ContainsKey(pathLinkId))
                 {
-                    speed = GetModel().SpeedDistributions[pathLinkId].GetFreeFlowSpeed();
+                    speed = GetNetwork().SpeedDistributions[pathLinkId].GetAverageSpeed();
                 }
             }
         }
@@ -172,7 +204,7 @@ public sealed partial class SegmentProfile
         }
         else
         {
-            Link3 link = GetModel().Links[GetLinkId()];
+            Link3 link = GetNetwork().Links[GetLinkId()];
             if (link.GetApproaches().ContainsKey(GetPosition()))
             {
                 nearest = link.GetApproaches()[GetPosition()];
