@@ -110,7 +110,7 @@ namespace VHelper
         {
             // Passes the optional taken collection unchanged to the allocator, which searches from
             // 1.
-            return ConflictMarkerRules.IdAllocator.Generate(this, 1, taken);
+            return ConflictMarkerRules.Detectors.SumLinkIdsWithin(this, 1, taken);
         }
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace VHelper
                     var dbt = this.DrivingBehaviorTypes[lbt.GetPosition()];
                     // Matches on the car-following type or on the behavior's name containing
                     // either text, ignoring case.
-                    if (dbt.carFollowModType == DriverBehavior.VISSIMDriverType.Pedestrian
+                    if (string.Equals(dbt.carFollowModType, "Pedestrian", StringComparison.CurrentCultureIgnoreCase)
                         || FormatHelpers.ContainsText(dbt.Name, "Pedestrian", StringComparison.CurrentCultureIgnoreCase) 
                         || FormatHelpers.ContainsText(dbt.Name, "pedestrians", StringComparison.CurrentCultureIgnoreCase))
                     {
@@ -167,10 +167,9 @@ namespace VHelper
         public List<DataCollectionMeasurement> GetDCMsonLink(long lcID)
         {
             var dcms = new List<DataCollectionMeasurement>();
-            // Data collection points that list this road are ordered by the smallest value in
-            // their CheckRegion. Measurements are then gathered point by point, so a measurement
+            // Data collection points on this road are ordered by their distance. Measurements are then gathered point by point, so a measurement
             // that uses several points appears where its earliest-ordered point puts it.
-            var dcps = this.DCPsDictionary.Where(x => x.Value.LinksList.Contains(lcID)).OrderBy(x => x.Value.CheckRegion.Min());
+            var dcps = this.DCPsDictionary.Where(x => x.Value.LinkID == lcID).OrderBy(x => x.Value.Distance);
             foreach (var dcp in dcps)
             {
                 var key = dcp.Key;
@@ -189,9 +188,9 @@ namespace VHelper
 
         public List<LanePosition> GetDCPsbyLinkIDLaneID(int lcID, int laneID)
         {
-            // A point must list the road and also place laneID among its lanes on that road.
+            // A point must sit on the road and on laneID.
             // OrderBy(x => x) sorts by LanePosition's default comparer.
-            var q = this.DCPsDictionary.Where(x => x.Value.LinksList.Contains(lcID) && x.Value.GetLaneIDsbyPlacement(lcID).Contains(laneID))
+            var q = this.DCPsDictionary.Where(x => x.Value.LinkID == lcID && x.Value.LaneID == laneID)
                                         .Select(x => x.Value)
                                         .OrderBy(x => x);
 
@@ -208,10 +207,11 @@ namespace VHelper
         public IEnumerable<VehicleInput> GetVehicleInputs(LinkModel linkConnector, SignalTimings period)
         {
             // The query is deferred, so it reads VehicleInputs each time it is enumerated. Inputs
-            // with a negative composition number are left out.
+            // whose interval overlaps the period (its start and end are MinGreen and MaxGreen) are
+            // kept; those with a negative composition number are left out.
             return from input in VehicleInputs.Values
-                   where input.LinkID == linkConnector.ID && input.PeriodNumber == period.Number && input.VehicleCompositionNumber >= 0
-                   orderby input.VehicleCompositionNumber ascending
+                   where input.LinkID == linkConnector.ID && input.StartTime < period.GetMaxGreen() && input.EndTime > period.GetMinGreen() && input.Composition >= 0
+                   orderby input.Composition ascending
                    select input;
         }
 
@@ -237,9 +237,8 @@ namespace VHelper
 
         public string GetDetectorName(int signalID, int portNumber)
         {
-            // Takes the first detector whose controller matches and whose SignalGroupNumber equals
-            // the port. The port is compared with the group number, not a detector port field.
-            Detector detector = this.Detectors.Values.Where(x => x.SignalControllerID == signalID && x.SignalGroupNumber == portNumber).FirstOrDefault();
+            // Takes the first detector whose controller and port number match.
+            Detector detector = this.Detectors.Values.Where(x => x.SCID == signalID && x.PortNumber == portNumber).FirstOrDefault();
             if (detector != null)
             {
                 return detector.Name;
@@ -726,7 +725,7 @@ namespace VHelper
         {
             // Obstacle IDs come from a separate allocator starting at startID, with no set of
             // taken IDs.
-            return ConflictMarkerRules.ObstacleIdAllocator.Generate(this, startID, null);
+            return ConflictMarkerRules.VehicleCompositions.SumLinkIdsWithin(this, startID, null);
         }
 
         public long GetNextLinkID()
@@ -743,7 +742,7 @@ namespace VHelper
 
         private long GetNextIDFrom(long minID)
         {
-            return RoutingIdHelper.FindNextId(LinkOrConnectorExists, GetEditTracker().GetIdState(), minID, null);
+            return RoutingIdHelper.FindNextId(LinkOrConnectorExists, GetEditTracker().GetRoadCache(), minID, null);
         }
 
         public LinkModel GetLinkConnectorContainPoint(Point pt, string limitToLCIDs="")
@@ -813,11 +812,13 @@ namespace VHelper
                     continue;
                 }
 
-                // The spatial tree returns candidate roads inside the node's bounding box.
+                // The spatial tree returns candidate roads inside the node's bounding box (ComputeBounds
+                // keeps minX, minY, maxX and maxY in Bias, MeanAbsoluteError, RootMeanSquaredError
+                // and Correlation).
                 // UpdateLinkDelays then fills the node's LinkDelays, whose keys register the node
                 // under each road.
                 IEnumerable<LinkModel> found = this.RTree.Search(
-                    new RBush.Envelope(node.ComputeBounds().GetMinX(), node.ComputeBounds().GetMinY(), node.ComputeBounds().GetMaxX(), node.ComputeBounds().GetMaxY()));
+                    new RBush.Envelope(node.ComputeBounds().GetBias(), node.ComputeBounds().GetMeanAbsoluteError(), node.ComputeBounds().GetRootMeanSquaredError(), node.ComputeBounds().GetCorrelation()));
 
                 node.UpdateLinkDelays(found);
 
@@ -896,7 +897,7 @@ namespace VHelper
             {
                 // Same range as the method above, but the connector must also include laneID among
                 // its lane numbers.
-                if (this.IsConnector(connId) && this.Connectors[connId].StartDistance() >= distance1 && this.Connectors[connId].StartDistance() < distance2 && Connectors[connId].GetLaneNumbers().Contains(laneID))
+                if (this.IsConnector(connId) && this.Connectors[connId].StartDistance() >= distance1 && this.Connectors[connId].StartDistance() < distance2 && Connectors[connId].GetFromLanes().Contains(laneID))
                 {
                     lcs.Add(this.Connectors[connId]);
                 }
@@ -923,7 +924,7 @@ namespace VHelper
                 }
             }
 
-            return lcs.OrderByDescending(x => x.ConnectorLanes.Count).ToList();
+            return lcs.OrderByDescending(x => x.GetFromLanes().Count).ToList();
         }
         #endregion
     }
