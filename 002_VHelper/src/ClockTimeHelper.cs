@@ -543,9 +543,12 @@ internal static partial class ClockTimeHelper
             return value;
         }
 
+        /// <summary>
+        /// Monday first, as the heatmap settings write their weekdays.
+        /// </summary>
         internal int OrderKey(DayOfWeek day)
         {
-            return (int)day;
+            return ((int)day + 6) % 7;
         }
 
         internal long OrderKey(KeyValuePair<long, string> entry)
