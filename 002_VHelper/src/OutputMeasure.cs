@@ -241,6 +241,11 @@ internal sealed partial class OutputMeasure
         return name != null && measuresByName.TryGetValue(name, out measure) ? measure : null;
     }
 
+    private static string FormatDefault(double value)
+    {
+        return value.ToString(CultureInfo.CurrentCulture);
+    }
+
     private static string FormatWithPattern(double value)
     {
         return string.Format(RuntimeGuard.Lookup(1924482133), value);
@@ -261,6 +266,15 @@ internal sealed partial class OutputMeasure
     internal static bool IsPositive(double value)
     {
         return value > 0d;
+    }
+
+    /// <summary>
+    /// The demand volume of the slot's segment, or of the whole link without one; the link's own
+    /// volume instead while labels use user-defined volumes.
+    /// </summary>
+    private static double SelectValue8(NetworkEvaluationContext context, LinkModel link, SignalSlot slot)
+    {
+        return GetVolume(link, slot.GetIntervalIndex(), Settings.Default.UseUserDefinedVolumeForLabels);
     }
 
     private static ColorScale SelectScale7(DisplaySettings settings)
