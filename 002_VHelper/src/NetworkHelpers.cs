@@ -496,14 +496,14 @@ public static class NetworkHelpers
     {
         string s = string.Empty;
         int referenceCount = 0;
-        // Counts the routes whose links contain the trimmed string's space-separated ids in one
-        // run; null routes count as not containing it.
+        // Counts the routes whose ContainsLinkSequence accepts the trimmed string; null routes
+        // count as not containing it.
         if (!string.IsNullOrEmpty(numbers))
         {
-            var vissimRoutes = vissimNetwork.Routes;
+            var vissimRoutes = vissimNetwork.CombinedRoutingDecisions;
             foreach (var item in vissimRoutes)
             {
-                var contained = item?.ContainsComponentSequence(numbers.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)) ?? false;
+                var contained = item?.ContainsLinkSequence(numbers.Trim()) ?? false;
                 if (contained)
                     referenceCount++;
             }
