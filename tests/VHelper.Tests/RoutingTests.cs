@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using Xunit;
+
+namespace VHelper.Tests;
+
+public class RoutingTests
+{
+    [Fact]
+    public void ARouteTakesItsFractionAtTheStartOfItsRoutingKind()
+    {
+        var period = new TimePeriod();
+        period.cdd(0);
+        period.cde(3700);
+        period.cdf(7200);
+        var route = new RouteSegment { Fractions = new SortedDictionary<int, double> { [0] = 0.2, [3600] = 0.5, [7200] = 0.9 } };
+
+        Assert.Equal(0.2, route.GetFractionFor(period));
+        route.RoutingType = CorridorEditor.ParkingKind.Partial;
+        Assert.Equal(0.5, route.GetFractionFor(period));
+        route.RoutingType = CorridorEditor.ParkingKind.Parking;
+        Assert.Equal(0.9, route.GetFractionFor(period));
+        Assert.Equal(1.0, new RouteSegment().GetFractionFor(period));
+    }
+}
