@@ -555,7 +555,7 @@ internal sealed class BinaryTableReader : IDisposable
 			timing.ForceOffFlags = ReadFlagsAt(patternOffset + 100);
 			timing.CallFlags = ReadFlagsAt(patternOffset + 98);
 			_stream.Position = patternOffset + 1;
-			timing.Pattern.off = _reader.ReadByte();
+			timing.Pattern.OffsetValue = _reader.ReadByte();
 			_stream.Position = patternOffset + 89;
 			timing.Pattern.PermissiveMode = (PermissiveKind)_reader.ReadByte();
 			_stream.Position = patternOffset + 104;
