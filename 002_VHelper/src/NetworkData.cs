@@ -58,8 +58,8 @@ public sealed class NetworkData
 		nodes = new NodeTurnStore(this);
 		connectors = new DetectorCache(this);
 		zones = new LinkSpeedStore(this);
-		runRows = new FilteredRowList<SimulationRecord>(this, (SimulationRecord x) => x.SimRun, LinkEvalIterators.SaveNetwork);
-		resultRows = new FilteredRowList<SimulationSummary>(this, (SimulationSummary x) => x.SimRun, LinkEvalIterators.SaveNetwork);
+		runRows = new FilteredRowList<SimulationRecord>(this, (SimulationRecord x) => x.SimRun + "#" + x.ID + "#" + x.StartTime, LinkEvalIterators.SaveNetwork);
+		resultRows = new FilteredRowList<SimulationSummary>(this, (SimulationSummary x) => x.SimRun + "#" + x.StartTime, LinkEvalIterators.SaveNetwork);
 		dataRows = new FilteredRowList<FileHeader>(this, (FileHeader x) => x.SimRun, null);
 		diagnostics = new NamedItemStore();
 		settings = new ResultSet();

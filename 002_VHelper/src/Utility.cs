@@ -831,11 +831,11 @@ public sealed partial class LaneRecordCache : FilteredRowList<LaneSampleRecord>
         public static readonly KeySelectorCache Instance = new KeySelectorCache();
 
         /// <summary>
-        /// A lane sample is known by its link, start time, lane and segment start.
+        /// A lane sample is known by its run, link, start time, lane and segment start.
         /// </summary>
         internal string GetKey(LaneSampleRecord record)
         {
-            return record.LinkID.ToString(CultureInfo.InvariantCulture) + "-" + BuildKey(record.StartTime, record.LaneID, record.SegStartDistance);
+            return record.SimRun + "#" + record.LinkID.ToString(CultureInfo.InvariantCulture) + "#" + BuildKey(record.StartTime, record.LaneID, record.SegStartDistance);
         }
     }
 }
