@@ -13,5 +13,5 @@ public sealed partial class GridCellIndex
     /// Values outside 1 to 16 are skipped, and column counts the flagged indexes before i, so
     /// unflagged indexes share a column.
     /// </summary>
-    private IEnumerable<RingBand> GridCellEnumerator { get { for (int w = 0; w < 4; ++w) { int column = 0; for (int i = 0; i < 16; ++i) { var value = this.Signals.GetCells()[w, i]; if (value > 0 && value <= 16) yield return new RingBand(w, column, value); if (this.Signals.GetFlags()[i]) ++column; } } } }
+    internal IEnumerable<RingBand> EnumerateItems() { for (int w = 0; w < 4; ++w) { int column = 0; for (int i = 0; i < 16; ++i) { var value = this.Signals.GetCells()[w, i]; if (value > 0 && value <= 16) yield return new RingBand(w, column, value); if (this.Signals.GetFlags()[i]) ++column; } } }
 }
