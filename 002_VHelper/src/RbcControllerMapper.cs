@@ -21,14 +21,6 @@ using static LabelExtensions;
 public static partial class RbcControllerMapper
 {
     /// <summary>
-    /// One sink per thread, so a capture started by BeginLogCapture only redirects the progress
-    /// messages written on that same thread. It is null until a capture begins, and the loader then
-    /// skips its progress message.
-    /// </summary>
-    [ThreadStatic]
-    private static Action<string> logSink;
-
-    /// <summary>
     /// Keyed by controller reference. The weak table lets a controller and its cached parse be
     /// collected together, and GetValue creates the entry on first use.
     /// </summary>
@@ -1082,22 +1074,6 @@ public static partial class RbcControllerMapper
     }
 
     /// <summary>
-    /// Routes this thread's loader progress messages through a new scope that holds stateSink and
-    /// the sink it replaces. Disposing the returned object runs the scope's Restore. Captures
-    /// should be disposed in reverse order of creation, because each scope remembers only the sink
-    /// that was active when it began.
-    /// </summary>
-    internal static IDisposable BeginLogCapture(Action<string> stateSink)
-    {
-        LogRedirectScope scope = new LogRedirectScope();
-        scope.LogAction = stateSink;
-        scope.PreviousLogSink = logSink;
-        scope.Depth = 0;
-        logSink = new Action<string>(scope.Forward);
-        return new ActionDisposable(new Action(scope.Restore));
-    }
-
-    /// <summary>
     /// Resolves the controller file to an absolute path and returns the cached parse when the path
     /// and signal type are unchanged. Otherwise it reads and parses the file and applies pattern
     /// timing to the controller. The whole check-and-load runs under the controller's cache-entry
@@ -1210,42 +1186,6 @@ public static partial class RbcControllerMapper
     {
         controllerCache.Remove(controller);
         controller.HasLoadedTiming = false;
-    }
-
-    private sealed partial class LogRedirectScope
-    {
-        /// <summary>
-        /// The sink that was passed to BeginLogCapture.
-        /// </summary>
-        public Action<string> LogAction;
-
-        /// <summary>
-        /// Starts at 0 when a capture begins.
-        /// </summary>
-        public int Depth;
-
-        /// <summary>
-        /// The sink that was active before this capture, kept so it can be put back.
-        /// </summary>
-        public Action<string> PreviousLogSink;
-    }
-
-    /// <summary>
-    /// Runs the given action once for each Dispose call, with no guard against running it twice.
-    /// </summary>
-    private sealed class ActionDisposable : IDisposable
-    {
-        private readonly Action disposeAction;
-
-        internal ActionDisposable(Action action)
-        {
-            disposeAction = action;
-        }
-
-        public void Dispose()
-        {
-            disposeAction();
-        }
     }
 
     /// <summary>
