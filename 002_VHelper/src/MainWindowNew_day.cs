@@ -109,7 +109,7 @@ internal sealed class DetectorEditor : ValidatedDialogBase<NetworkEditor.Detecto
         }
 
         // Position and length are parsed with the row's current values passed in; because of ||, the
-        // minimum is not read at all once the first field fails.
+        // length is not read at all once the position fails.
         isInvalid =
             !TryUpdateValue(txtSystemTime, row.position, out systemTime, RuntimeGuard.Lookup(1924565114)) ||
             !TryUpdateValue(txtCycleLengthMinimum, row.length, out minimumTime, RuntimeGuard.Lookup(1924565114));
