@@ -1,7 +1,7 @@
 /*
- * The turn a connector makes, from the angle between it and its from-link (ConnectorConflictChecker only).
+ * The turn a connector makes, from the angle between it and its from-link (ConnectorSignalIndex only).
  */
-internal sealed partial class ConnectorConflictChecker
+internal sealed partial class ConnectorSignalIndex
 {
     private enum TurnDirection
     {

@@ -1,102 +1,57 @@
+/*
+ * The conflict-area check of ConnectorSignalIndex (this file holds it under the class's older name's
+ * file): Run checks every conflict area against the turns, lanes and signal groups of its two links.
+ */
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using VHelper;
 
-internal sealed partial class ConnectorConflictChecker
+internal sealed partial class ConnectorSignalIndex
 {
-    private readonly VISSIMNetwork mutableNetwork;
-
-    private readonly bool invertPriority;
-
-    private readonly ConnectionAnalyzer xn;
-
-    private readonly List<ConflictAreaSource> newConflictAreas;
-
-    private readonly Dictionary<long, List<Point>> xosSuggestedShapes;
-
-    private readonly string scsName;
-
-    private readonly VISSIMDiagnosticIssues issues;
-
-    private readonly Func<VISSIMSignalController, SignalPlan> loader;
-
-    private readonly Dictionary<long, SignalPlan> ctlCache = new Dictionary<long, SignalPlan>();
-
-    private readonly Dictionary<long, string> ctlErrors = new Dictionary<long, string>();
-
-    private readonly HashSet<long> parallelConflictConnectors = new HashSet<long>();
-
-    private readonly Dictionary<long, List<VISSIMSignalHead>> headsByLink;
-
-    private readonly Dictionary<long, List<RoadSegment>> connsByToLink;
-
-    internal ConnectorConflictChecker(VISSIMNetwork network, string xodrFile, Func<VISSIMSignalController, SignalPlan> loader = null, bool invertPriority = false, VHelperFile vHelperFile = null, List<ConflictAreaSource> newConflictAreas = null, Dictionary<long, List<Point>> XOsSuggestedShapes = null, bool merge = true, VISSIMDiagnosticIssues issues = null)
+    internal void Run()
     {
-        mutableNetwork = network;
-        scsName = xodrFile;
-        this.issues = issues ?? network.ErrorMessages;
-        this.invertPriority = invertPriority;
-        this.newConflictAreas = newConflictAreas ?? network.ConflictAreas2;
-        this.xosSuggestedShapes = XOsSuggestedShapes ?? network.NewXOsShape;
-        xn = new ConnectionAnalyzer(network, vHelperFile, xodrFile, this.xosSuggestedShapes, merge);
-        this.loader = loader ?? new Func<VISSIMSignalController, SignalPlan>(LoadSIGFile);
-        headsByLink = (from h in network.SignalControllers.Values.SelectMany((VISSIMSignalController c) => c.SignalGroups.Values).SelectMany((VISSIMSignalGroup g) => g.SignalHeads.Values)
-                       group h by h.LinkID into g
-                       select g).ToDictionary((IGrouping<long, VISSIMSignalHead> g) => g.Key, (IGrouping<long, VISSIMSignalHead> g) => g.ToList());
-        connsByToLink = (from c in network.Connectors.Values
-                         group c by c.GetSourceId() into g
-                         select g).ToDictionary((IGrouping<long, RoadSegment> g) => g.Key, (IGrouping<long, RoadSegment> g) => g.ToList());
-    }
-
-    internal RoadNetworkBuilder CreateDefaultPlan()
-    {
-        return xn.CreateBuilder();
-    }
-
-    internal void MakeConflicts()
-    {
-        newConflictAreas.Clear();
-        xosSuggestedShapes.Clear();
-        foreach (ConflictArea value in mutableNetwork.ConflictAreas.Values)
+        findings.Clear();
+        linkPoints.Clear();
+        foreach (ConflictArea value in network.ConflictAreas.Values)
         {
             GenerateConflictArea(value);
         }
-        if (xn.GetIgnoredLinks() != null)
+        if (resolver.GetLastError() != null)
         {
-            VISSIMNetwork vISSIMNetwork = mutableNetwork;
+            VISSIMNetwork vISSIMNetwork = network;
             string name = StringTable.Lookup(114308781);
-            string id = xn.GetIgnoredLinks();
+            string id = resolver.GetLastError();
             string key = StringTable.Lookup(114308741);
             VISSIMDiagnosticIssues issues = this.issues;
-            DiagnosticReporter.AddIssue(vISSIMNetwork, name, id, key, default(Point), null, null, null, null, null, false, issues, IssueSeverity.Error, null);
+            AppUtilities.AddIssueRecord(vISSIMNetwork, name, id, key, default(Point), null, null, null, null, null, false, issues, IssueSeverity.Error, null);
         }
         foreach (KeyValuePair<long, string> ctlError in ctlErrors)
         {
-            VISSIMNetwork vISSIMNetwork2 = mutableNetwork;
+            VISSIMNetwork vISSIMNetwork2 = network;
             string name2 = string.Format(StringTable.Lookup(114308822), ctlError.Key);
             string pointer = StringTable.Lookup(114308650) + ctlError.Value;
             string name3 = StringTable.Lookup(114308632);
             VISSIMDiagnosticIssues issues = this.issues;
-            DiagnosticReporter.AddIssue(vISSIMNetwork2, name2, pointer, name3, default(Point), null, null, null, null, null, false, issues, IssueSeverity.Error, null);
+            AppUtilities.AddIssueRecord(vISSIMNetwork2, name2, pointer, name3, default(Point), null, null, null, null, null, false, issues, IssueSeverity.Error, null);
         }
         if (parallelConflictConnectors.Count > 0)
         {
-            VISSIMNetwork vISSIMNetwork3 = mutableNetwork;
+            VISSIMNetwork vISSIMNetwork3 = network;
             string name4 = StringTable.Lookup(114308701);
             string pointer2 = string.Format(StringTable.Lookup(114309050), parallelConflictConnectors.Count) + string.Join(StringTable.Lookup(114315561), parallelConflictConnectors.OrderBy((long x) => x).Take(12)) + ((parallelConflictConnectors.Count > 12) ? StringTable.Lookup(114309117) : string.Empty);
             string name5 = StringTable.Lookup(114309056);
             VISSIMDiagnosticIssues issues = this.issues;
-            DiagnosticReporter.AddIssue(vISSIMNetwork3, name4, pointer2, name5, default(Point), null, null, null, null, null, false, issues, IssueSeverity.Error, null);
+            AppUtilities.AddIssueRecord(vISSIMNetwork3, name4, pointer2, name5, default(Point), null, null, null, null, null, false, issues, IssueSeverity.Error, null);
         }
     }
 
     private void GenerateConflictArea(ConflictArea conf)
     {
         string suggestedShape;
-        LinkConnector link = mutableNetwork.GetLinkConnector(conf.GetFirstLinkKey());
-        LinkConnector link2 = mutableNetwork.GetLinkConnector(conf.GetSecondLinkKey());
+        LinkModel link = network.GetRoad(conf.Link1);
+        LinkModel link2 = network.GetRoad(conf.Link2);
         if (!HasLaneGeometry(link) || !HasLaneGeometry(link2))
         {
             return;
@@ -106,7 +61,7 @@ internal sealed partial class ConnectorConflictChecker
             parallelConflictConnectors.Add(conf.ID);
             return;
         }
-        if ((!conf.IsAutomatic() && conf.GetPriorityRule() == StringTable.Lookup(114308876)) || IsDirectlyConnected(link, link2))
+        if ((!conf.ConflTypDetmAuto && conf.ConflTypMan == StringTable.Lookup(114308876)) || IsDirectlyConnected(link, link2))
         {
             return;
         }
@@ -137,20 +92,15 @@ internal sealed partial class ConnectorConflictChecker
             return;
         }
         double angle = GetAngle(link, link2);
-        bool crossing = conf.IsAutomatic() ? (angle > 30.0 && angle < 150.0) : conf.GetPriorityRule() == StringTable.Lookup(114308974);
+        bool crossing = conf.ConflTypDetmAuto ? (angle > 30.0 && angle < 150.0) : conf.ConflTypMan == StringTable.Lookup(114308974);
         if (!firstYields && !secondYields && (!signalled || !crossing))
         {
             return;
         }
-        Tuple<List<double>, List<double>, List<double>, List<double>> ranges = GeometryHelper.GetOverlapRanges(link, link2);
-        if (!shareLanes && xn.TrySuggestShape(conf, link, link2, ranges, out suggestedShape))
+        Tuple<List<double>, List<double>, List<double>, List<double>> ranges = RoadGeometry.GetLaneSpanBounds(link, link2);
+        if (!shareLanes && resolver.TryResolveConflict(conf, link, link2, ranges, out suggestedShape))
         {
-            List<ConflictAreaSource> conflictAreas = newConflictAreas;
-            ConflictAreaSource source = new ConflictAreaSource();
-            source.SetId(conf.ID);
-            source.SetName(string.Format(StringTable.Lookup(114308991), link.ID, link2.ID));
-            source.SetShape(suggestedShape);
-            conflictAreas.Add(source);
+            findings.Add(new GradeSeparatedConflictFinding { ConflictAreaID = conf.ID, Links = string.Format(StringTable.Lookup(114308991), link.ID, link2.ID), Evidence = suggestedShape });
             return;
         }
         List<SignalSelection> signals = CollectSignals(link, ranges.Item1, ranges.Item2, link2, shareLanes && !lanesCross);
@@ -174,30 +124,30 @@ internal sealed partial class ConnectorConflictChecker
             long otherId = firstYields ? link2.ID : link.ID;
             string turn = ((firstYields ? direction : direction2) == TurnDirection.Left) ? StringTable.Lookup(114308958) : StringTable.Lookup(114308943);
             string relation = shareLanes ? StringTable.Lookup(114305153) : StringTable.Lookup(114305198);
-            VISSIMNetwork vISSIMNetwork = mutableNetwork;
+            VISSIMNetwork vISSIMNetwork = network;
             string name = string.Format(StringTable.Lookup(114305255), conf.ID);
             string pointer = string.Format(StringTable.Lookup(114305279), turn, yieldingId, relation, otherId, explanation) + (signalled ? StringTable.Lookup(114305047) : StringTable.Lookup(114305234));
             string key = StringTable.Lookup(114305139) + (firstYields ? StringTable.Lookup(114305088) : StringTable.Lookup(114305144)) + StringTable.Lookup(114305096);
             VISSIMDiagnosticIssues issues = this.issues;
-            DiagnosticReporter.AddIssue(vISSIMNetwork, name, pointer, key, link.GetStartPoint(), null, null, null, conf.ID, null, !shareLanes, issues, IssueSeverity.Error, null);
+            AppUtilities.AddIssueRecord(vISSIMNetwork, name, pointer, key, link.GetPointByIndex(0), null, null, null, conf.ID, null, !shareLanes, issues, IssueSeverity.Error, null);
         }
         else if (signalled)
         {
-            VISSIMNetwork vISSIMNetwork2 = mutableNetwork;
+            VISSIMNetwork vISSIMNetwork2 = network;
             string name2 = string.Format(StringTable.Lookup(114305255), conf.ID);
             string pointer2 = string.Format(StringTable.Lookup(114305455), link.ID, link2.ID);
             string key2 = StringTable.Lookup(114305523);
             VISSIMDiagnosticIssues issues2 = this.issues;
-            DiagnosticReporter.AddIssue(vISSIMNetwork2, name2, pointer2, key2, link.GetStartPoint(), null, null, null, conf.ID, null, true, issues2, IssueSeverity.Error, null);
+            AppUtilities.AddIssueRecord(vISSIMNetwork2, name2, pointer2, key2, link.GetPointByIndex(0), null, null, null, conf.ID, null, true, issues2, IssueSeverity.Error, null);
         }
     }
 
-    private static bool HasLaneGeometry(LinkConnector conn)
+    private static bool HasLaneGeometry(LinkModel conn)
     {
-        return conn != null && (conn.GetPoints()?.Count ?? 0) >= 2 && conn.GetLaneWidths().Count == conn.NumofLanes && conn.NumofLanes > 0;
+        return conn != null && (conn.GetPolyline()?.Count ?? 0) >= 2 && conn.GetLanewidths().Count == conn.NumofLanes && conn.NumofLanes > 0;
     }
 
-    private static bool IsDirectlyConnected(LinkConnector con, LinkConnector con2)
+    private static bool IsDirectlyConnected(LinkModel con, LinkModel con2)
     {
         if (con is RoadSegment connector && connector.GetLinkId() == con2.ID)
         {
@@ -210,21 +160,21 @@ internal sealed partial class ConnectorConflictChecker
         return con is RoadSegment first && con2 is RoadSegment second && first.GetLinkId() == second.GetLinkId() && Math.Abs(first.GetPosition() - second.GetPosition()) <= 1.0 && first.GetFromLanes().Intersect(second.GetFromLanes()).Any();
     }
 
-    private Vector GetConnectorsVector(LinkConnector conn)
+    private Vector GetConnectorsVector(LinkModel conn)
     {
-        if (conn is RoadSegment connector && mutableNetwork.Links.TryGetValue(connector.GetLinkId(), out Link3 value))
+        if (conn is RoadSegment connector && network.Links.TryGetValue(connector.GetLinkId(), out Link3 value))
         {
-            return value.GetDirection(connector.GetPosition());
+            return value.GetVectorAtDistance(connector.GetPosition());
         }
-        return conn.GetDirection(0.0);
+        return conn.GetVectorAtDistance(0.0);
     }
 
     private bool HasBothLinks(RoadSegment connector)
     {
-        return mutableNetwork.Links.TryGetValue(connector.GetLinkId(), out Link3 fromLink) && fromLink.GetPoints().Count >= 2 && mutableNetwork.Links.TryGetValue(connector.GetSourceId(), out Link3 toLink) && toLink.GetPoints().Count >= 2;
+        return network.Links.TryGetValue(connector.GetLinkId(), out Link3 fromLink) && fromLink.GetPolyline().Count >= 2 && network.Links.TryGetValue(connector.GetSourceId(), out Link3 toLink) && toLink.GetPolyline().Count >= 2;
     }
 
-    private bool IsCompleteConnector(LinkConnector conn)
+    private bool IsCompleteConnector(LinkModel conn)
     {
         RoadSegment connector = conn as RoadSegment;
         if (connector == null)
@@ -234,7 +184,7 @@ internal sealed partial class ConnectorConflictChecker
         return HasBothLinks(connector) && connector.GetFromLanes().Count == connector.NumofLanes && connector.GetToLanes().Count == connector.NumofLanes && connector.GetFromLanes().All((int lane) => IsValidFromLane(connector, lane)) && connector.GetToLanes().All((int lane) => IsValidToLane(connector, lane));
     }
 
-    private TurnDirection GetTurnDirection(LinkConnector conn)
+    private TurnDirection GetTurnDirection(LinkModel conn)
     {
         if (conn is Link3)
         {
@@ -245,7 +195,7 @@ internal sealed partial class ConnectorConflictChecker
         {
             return TurnDirection.Unknown;
         }
-        double angle = Vector.AngleBetween(GeometryHelper.Normalize(GetConnectorsVector(conn)), GeometryHelper.Normalize(mutableNetwork.Links[connector.GetSourceId()].GetDirection(connector.GetSpeed())));
+        double angle = Vector.AngleBetween(GetConnectorsVector(conn), network.Links[connector.GetSourceId()].GetVectorAtDistance(connector.GetSpeed()));
         if (Math.Abs(angle) < 30.0)
         {
             return TurnDirection.Straight;
@@ -261,7 +211,7 @@ internal sealed partial class ConnectorConflictChecker
         return TurnDirection.Unknown;
     }
 
-    private bool MustYield(TurnDirection direction, TurnDirection otherDirection, LinkConnector conn, LinkConnector other, bool shareLanes, bool lanesCross)
+    private bool MustYield(TurnDirection direction, TurnDirection otherDirection, LinkModel conn, LinkModel other, bool shareLanes, bool lanesCross)
     {
         if (otherDirection != TurnDirection.Straight || (direction != TurnDirection.Left && direction != TurnDirection.Right))
         {
@@ -279,7 +229,7 @@ internal sealed partial class ConnectorConflictChecker
         return direction == (invertPriority ? TurnDirection.Left : TurnDirection.Right);
     }
 
-    internal static bool ShareLinkLanes(LinkConnector first, LinkConnector second)
+    internal static bool ShareLinkLanes(LinkModel first, LinkModel second)
     {
         if (first == null || second == null)
         {
@@ -299,7 +249,7 @@ internal sealed partial class ConnectorConflictChecker
         return second is RoadSegment connector && connector.GetSourceId() == first.ID && connector.GetToLanes().Any((int lane) => IsLaneOf(first, lane));
     }
 
-    private MergeState GetMergeState(LinkConnector first, LinkConnector second)
+    private MergeState GetMergeState(LinkModel first, LinkModel second)
     {
         RoadSegment from = first as RoadSegment;
         Link3 link = second as Link3;
@@ -308,7 +258,7 @@ internal sealed partial class ConnectorConflictChecker
             from = second as RoadSegment;
             link = first as Link3;
         }
-        if (from == null || link == null || from.GetSourceId() != link.ID || mutableNetwork.VehicleInputs.Values.Any((VehicleInput input) => IsInputOnLink(input, from, link)) || !connsByToLink.TryGetValue(link.ID, out List<RoadSegment> connectors))
+        if (from == null || link == null || from.GetSourceId() != link.ID || network.VehicleInputs.Values.Any((VehicleInput input) => IsInputOnLink(input, from, link)) || !connectorsByLink.TryGetValue(link.ID, out List<RoadSegment> connectors))
         {
             return MergeState.None;
         }
@@ -336,7 +286,7 @@ internal sealed partial class ConnectorConflictChecker
             {
                 continue;
             }
-            if (!mutableNetwork.ConflictAreas.Values.Any((ConflictArea area) => IsConflictBetween(area, from, target)))
+            if (!network.ConflictAreas.Values.Any((ConflictArea area) => IsConflictBetween(area, from, target)))
             {
                 return MergeState.None;
             }
@@ -346,12 +296,12 @@ internal sealed partial class ConnectorConflictChecker
 
     private static bool IsShortMerge(RoadSegment connector, Link3 link)
     {
-        double tolerance = Math.Max(connector.GetWidth(), link.GetTotalWidth());
+        double tolerance = Math.Max(connector.GetTotalLaneWidth(), link.GetTotalLaneWidth());
         if (connector.GetSpeed() > tolerance)
         {
             return false;
         }
-        Tuple<List<double>, List<double>, List<double>, List<double>> ranges = GeometryHelper.GetOverlapRanges(connector, link);
+        Tuple<List<double>, List<double>, List<double>, List<double>> ranges = RoadGeometry.GetLaneSpanBounds(connector, link);
         for (int i = 0; i < ranges.Item1.Count; i++)
         {
             if (ranges.Item2[i] > ranges.Item1[i] && (connector.Length - ranges.Item1[i] > tolerance || ranges.Item2[i] < connector.Length - 0.1))
@@ -371,21 +321,21 @@ internal sealed partial class ConnectorConflictChecker
         return secondYields && (conf.Status == StringTable.Lookup(114305323) || conf.Status == StringTable.Lookup(114305286));
     }
 
-    private static bool LanesCross(LinkConnector first, LinkConnector second, HashSet<int> lanes)
+    private static bool LanesCross(LinkModel first, LinkModel second, HashSet<int> lanes)
     {
-        if (first.GetLanePoints().Count != first.NumofLanes)
+        if (first.GetLaneShapes().Count != first.NumofLanes)
         {
-            first.BuildLanePoints(first is RoadSegment);
+            first.BuildLaneGeometries(first is RoadSegment, false);
         }
-        if (second.GetLanePoints().Count != second.NumofLanes)
+        if (second.GetLaneShapes().Count != second.NumofLanes)
         {
-            second.BuildLanePoints(second is RoadSegment);
+            second.BuildLaneGeometries(second is RoadSegment, false);
         }
-        foreach (List<Point> lane in first.GetLanePoints())
+        foreach (List<Point> lane in first.GetLaneShapes())
         {
-            foreach (List<Point> other in second.GetLanePoints().Where((List<Point> points, int index) => IsSelectedLane(lanes, index)))
+            foreach (List<Point> other in second.GetLaneShapes().Where((List<Point> points, int index) => IsSelectedLane(lanes, index)))
             {
-                foreach (Point point in GeometryHelper.GetIntersections(lane, other, false))
+                foreach (Point point in RoadGeometry.ComputeMiteredOffsetPoints(lane, other, false))
                 {
                     if ((point - lane[0]).Length > 0.1 && (point - lane[lane.Count - 1]).Length > 0.1 && (point - other[0]).Length > 0.1 && (point - other[other.Count - 1]).Length > 0.1)
                     {
@@ -397,17 +347,17 @@ internal sealed partial class ConnectorConflictChecker
         return false;
     }
 
-    private double GetAngle(LinkConnector conn, LinkConnector conn2)
+    private double GetAngle(LinkModel conn, LinkModel conn2)
     {
         return Math.Abs(Vector.AngleBetween(GetConnectorsVector(conn), GetConnectorsVector(conn2)));
     }
 
-    private bool IsOpposite(LinkConnector conn, LinkConnector conn2)
+    private bool IsOpposite(LinkModel conn, LinkModel conn2)
     {
         return GetAngle(conn, conn2) >= 150.0;
     }
 
-    private List<SignalSelection> CollectSignals(LinkConnector conn, IList<double> starts, IList<double> ends, LinkConnector other, bool sharedLanesOnly)
+    private List<SignalSelection> CollectSignals(LinkModel conn, IList<double> starts, IList<double> ends, LinkModel other, bool sharedLanesOnly)
     {
         List<SignalSelection> result = new List<SignalSelection>();
         for (int lane = 0; lane < conn.NumofLanes && lane < starts.Count && lane < ends.Count; lane++)
@@ -435,7 +385,7 @@ internal sealed partial class ConnectorConflictChecker
         return result;
     }
 
-    private List<SignalSelection> FindSignals(LinkConnector conn, int lane, double position, HashSet<long> visited, int depth)
+    private List<SignalSelection> FindSignals(LinkModel conn, int lane, double position, HashSet<long> visited, int depth)
     {
         List<SignalSelection> unknown = new List<SignalSelection> { null };
         if (conn == null || depth > 16 || !visited.Add(conn.ID) || lane <= 0 || lane > conn.NumofLanes)
@@ -462,14 +412,14 @@ internal sealed partial class ConnectorConflictChecker
         RoadSegment segment = conn as RoadSegment;
         if (segment != null)
         {
-            if (!IsCompleteConnector(segment) || lane > segment.GetFromLanes().Count || !mutableNetwork.Links.TryGetValue(segment.GetLinkId(), out Link3 fromLink))
+            if (!IsCompleteConnector(segment) || lane > segment.GetFromLanes().Count || !network.Links.TryGetValue(segment.GetLinkId(), out Link3 fromLink))
             {
                 return unknown;
             }
             return FindSignals(fromLink, segment.GetFromLanes()[lane - 1], segment.GetPosition(), visited, depth + 1);
         }
         List<SignalSelection> found = new List<SignalSelection>();
-        if (!connsByToLink.TryGetValue(conn.ID, out List<RoadSegment> incoming))
+        if (!connectorsByLink.TryGetValue(conn.ID, out List<RoadSegment> incoming))
         {
             return new List<SignalSelection> { SignalSelection.Empty };
         }
@@ -576,7 +526,7 @@ internal sealed partial class ConnectorConflictChecker
         {
             return SignalConflict.Unknown;
         }
-        if (!mutableNetwork.SignalControllers.TryGetValue(controllerId, out VISSIMSignalController controller) || !mutableNetwork.SignalControllers.TryGetValue(controllerId2, out VISSIMSignalController controller2) || !controller.SignalGroups.ContainsKey(groupId) || !controller2.SignalGroups.ContainsKey(groupId2))
+        if (!network.SignalControllers.TryGetValue(controllerId, out VISSIMSignalController controller) || !network.SignalControllers.TryGetValue(controllerId2, out VISSIMSignalController controller2) || !controller.SignalGroups.ContainsKey(groupId) || !controller2.SignalGroups.ContainsKey(groupId2))
         {
             return SignalConflict.Unknown;
         }
@@ -584,17 +534,17 @@ internal sealed partial class ConnectorConflictChecker
         {
             return SignalConflict.Unknown;
         }
-        if (!ctlCache.TryGetValue(controllerId, out SignalPlan plan))
+        if (!phaseMapsByController.TryGetValue(controllerId, out OverlapPhaseMap plan))
         {
             try
             {
-                plan = loader(controller);
+                plan = phaseMapFactory(controller);
             }
             catch (Exception ex)
             {
                 ctlErrors[controllerId] = ex.Message;
             }
-            ctlCache[controllerId] = plan;
+            phaseMapsByController[controllerId] = plan;
             if (plan == null && !ctlErrors.ContainsKey(controllerId))
             {
                 ctlErrors[controllerId] = StringTable.Lookup(114305790);
@@ -604,7 +554,9 @@ internal sealed partial class ConnectorConflictChecker
         {
             return SignalConflict.Unknown;
         }
-        SignalConflict result = plan.GetConflict(groupId, groupId2);
+        // Compatible groups run together, so the two movements conflict.
+        ConflictLevel level = plan.GetConflictLevel(groupId, groupId2);
+        SignalConflict result = level == ConflictLevel.Compatible ? SignalConflict.Conflict : level == ConflictLevel.Conflicting ? SignalConflict.None : SignalConflict.Unknown;
         if (result == SignalConflict.Unknown)
         {
             ctlErrors[controllerId] = StringTable.Lookup(114305591);
@@ -620,14 +572,68 @@ internal sealed partial class ConnectorConflictChecker
         return parts.Length == 2 && long.TryParse(parts[0], out controllerId) && int.TryParse(parts[1], out groupId) && controllerId > 0 && groupId > 0;
     }
 
-    private SignalPlan LoadSIGFile(VISSIMSignalController controller)
+    private bool IsValidFromLane(RoadSegment connector, int lane)
     {
-        ImportContext importContext = PhaseBuilder.Import(controller, scsName);
-        if (importContext.PrbcData != null)
-        {
-            return SignalPlan.Create(importContext.JsonDocument, importContext.PrbcData);
-        }
-        return SignalPlan.Create(importContext.Dataset);
+        return network.Links.TryGetValue(connector.GetLinkId(), out Link3 fromLink) && IsLaneOf(fromLink, lane);
+    }
+
+    private bool IsValidToLane(RoadSegment connector, int lane)
+    {
+        return network.Links.TryGetValue(connector.GetSourceId(), out Link3 toLink) && IsLaneOf(toLink, lane);
+    }
+
+    private static bool IsLaneOf(LinkModel link, int lane)
+    {
+        return lane >= 1 && lane <= link.NumofLanes;
+    }
+
+    private static bool IsInputOnLink(VehicleInput input, RoadSegment from, Link3 link)
+    {
+        return input.LinkID == link.ID;
+    }
+
+    private static bool IsOtherConnector(RoadSegment connector, RoadSegment from, Link3 link)
+    {
+        return connector.ID != from.ID;
+    }
+
+    private bool IsUnresolvedConnector(RoadSegment connector, RoadSegment from, Link3 link)
+    {
+        return !IsCompleteConnector(connector);
+    }
+
+    /// <summary>
+    /// A head on one of the lanes the connector feeds, within the stretch IsShortMerge allows for
+    /// the merge.
+    /// </summary>
+    private static bool IsHeadInMergeArea(VISSIMSignalHead head, RoadSegment from, Link3 link)
+    {
+        return from.GetToLanes().Contains(head.LaneID) && head.Distance <= Math.Max(from.GetTotalLaneWidth(), link.GetTotalLaneWidth());
+    }
+
+    private static bool IsConflictBetween(ConflictArea area, LinkModel first, LinkModel second)
+    {
+        return (area.Link1 == first.ID && area.Link2 == second.ID) || (area.Link1 == second.ID && area.Link2 == first.ID);
+    }
+
+    private static bool IsSelectedLane(HashSet<int> lanes, int index)
+    {
+        return lanes == null || lanes.Contains(index + 1);
+    }
+
+    private static bool IsHeadBefore(VISSIMSignalHead head, LinkModel conn, int lane, double position)
+    {
+        return head.LaneID == lane && head.Distance <= position;
+    }
+
+    private static bool IsIncomingConnector(RoadSegment connector, LinkModel conn, int lane, double position)
+    {
+        return connector.GetSpeed() <= position && connector.GetToLanes().Contains(lane);
+    }
+
+    private static bool IsInvalidLane(LinkModel conn, int lane, int toLane)
+    {
+        return toLane < 1 || toLane > conn.NumofLanes;
     }
 
     private sealed class SignalSelection

@@ -3,8 +3,8 @@
  * no repeated scans. Every optional argument left null falls back to the network's own collection,
  * so by default the index shares those objects and does not copy them. The resolver gets the same
  * link-point map the index keeps. Signal heads from every controller are flattened and grouped by
- * link, and connectors are grouped by their source link. The phase-map, name and handled-ID tables
- * start empty.
+ * link, and connectors are grouped by their to-link. The phase-map, controller-error and
+ * unchecked-conflict tables start empty. Run (in ConnectorConflictChecker.cs) does the check.
  */
 using System;
 using System.Collections.Generic;
@@ -18,7 +18,7 @@ internal sealed partial class ConnectorSignalIndex
 {
     private readonly VISSIMNetwork network;
 
-    private readonly bool isDetailed;
+    private readonly bool invertPriority;
 
     private readonly ConflictCrossingResolver resolver;
 
@@ -38,15 +38,15 @@ internal sealed partial class ConnectorSignalIndex
 
     private readonly Dictionary<long, OverlapPhaseMap> phaseMapsByController = new Dictionary<long, OverlapPhaseMap>();
 
-    private readonly Dictionary<long, string> namesById = new Dictionary<long, string>();
+    private readonly Dictionary<long, string> ctlErrors = new Dictionary<long, string>();
 
-    private readonly HashSet<long> handledIds = new HashSet<long>();
+    private readonly HashSet<long> parallelConflictConnectors = new HashSet<long>();
 
     internal ConnectorSignalIndex(
         VISSIMNetwork network,
         string context,
         Func<VISSIMSignalController, OverlapPhaseMap> phaseMapFactory = null,
-        bool isDetailed = false,
+        bool invertPriority = false,
         VHelperFile file = null,
         List<GradeSeparatedConflictFinding> findings = null,
         Dictionary<long, List<Point>> linkPoints = null,
@@ -56,7 +56,7 @@ internal sealed partial class ConnectorSignalIndex
         this.network = network;
         this.context = context;
         this.issues = issues ?? network.ErrorMessages;
-        this.isDetailed = isDetailed;
+        this.invertPriority = invertPriority;
         // Findings added through this list also show up in the network's own list when no list was
         // passed.
         this.findings = findings ?? network.GradeSeparatedFindings;
@@ -73,9 +73,9 @@ internal sealed partial class ConnectorSignalIndex
             .SelectMany(group => group.SignalHeads)
             .GroupBy(head => head.LinkConnectorID)
             .ToDictionary(grouping => grouping.Key, grouping => grouping.ToList());
-        // Keyed by the source link (StartTick) only, so one link's entry lists every connector that leaves it.
+        // Keyed by the to-link only, so one link's entry lists every connector that enters it.
         connectorsByLink = network.Connectors.Values
-            .GroupBy(connector => connector.StartTick())
+            .GroupBy(connector => connector.GetSourceId())
             .ToDictionary(grouping => grouping.Key, grouping => grouping.ToList());
     }
 
