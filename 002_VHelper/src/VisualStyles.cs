@@ -89,14 +89,14 @@ internal static partial class VisualStyles
         {
             new ChartRenderOptions
             {
-                chartData = ChartData.VehicleInputFlow,
+                chartData = ChartData.RoutingDecision,
                 colorSelector = BuilderHolder.Instance.InputFlowPen,
                 isVisible = true,
                 style = CreateLabelStyle<VehicleInput2>(BuilderHolder.Instance.InputFlowText, false)
             },
             new ChartRenderOptions
             {
-                chartData = ChartData.VehicleInputFlowPath,
+                chartData = ChartData.RouteEndMarker,
                 colorSelector = BuilderHolder.Instance.InputFlowPathPen,
                 isVisible = true
             }
@@ -112,7 +112,7 @@ internal static partial class VisualStyles
         {
             new ChartRenderOptions
             {
-                chartData = ChartData.Link,
+                chartData = ChartData.QueueCounter,
                 colorSelector = BuilderHolder.Instance.LinkPen,
                 isVisible = true,
                 style = CreateLabelStyle<LinkConnector>(BuilderHolder.Instance.LinkText, false)
@@ -130,7 +130,7 @@ internal static partial class VisualStyles
         {
             new ChartRenderOptions
             {
-                chartData = ChartData.VehicleType,
+                chartData = ChartData.DesiredSpeedDecisions,
                 colorSelector = BuilderHolder.Instance.VehicleTypePen,
                 style = BuilderHolder.Instance.DrawVehicleTypeLabel
             }
@@ -146,7 +146,7 @@ internal static partial class VisualStyles
         {
             new ChartRenderOptions
             {
-                chartData = ChartData.Zone,
+                chartData = ChartData.ReducedSpeedArea,
                 colorSelector = BuilderHolder.Instance.ZonePen,
                 settings = ChartSettings.Outline,
                 style = BuilderHolder.Instance.DrawZoneLabel
@@ -201,7 +201,7 @@ internal static partial class VisualStyles
             },
             new ChartRenderOptions
             {
-                chartData = ChartData.PriorityRuleConflict,
+                chartData = ChartData.ConflictMarker,
                 colorSelector = BuilderHolder.Instance.PriorityRuleConflictPen
             }
         });
@@ -214,7 +214,7 @@ internal static partial class VisualStyles
         {
             new ChartRenderOptions
             {
-                chartData = ChartData.VehicleAttributeDecision,
+                chartData = ChartData.VehicleAttributeDecisions,
                 colorSelector = BuilderHolder.Instance.VehicleAttributeDecisionPen,
                 style = DrawNumberedLaneLabel
             }
@@ -228,7 +228,7 @@ internal static partial class VisualStyles
         {
             new ChartRenderOptions
             {
-                chartData = ChartData.Section,
+                chartData = ChartData.DataCollectionPoint,
                 colorSelector = BuilderHolder.Instance.SectionPen,
                 style = BuilderHolder.Instance.DrawSectionLabel
             }
@@ -239,14 +239,14 @@ internal static partial class VisualStyles
         sections.SetSeriesFeatureBuilder(BuilderHolder.Instance.BuildSections);
         SectionStyle = sections;
 
-        // The connector item renders ChartData.Conflict as filled shapes, with the pen chosen per
+        // The connector item renders ChartData.ConflictArea as filled shapes, with the pen chosen per
         // conflict type by GetConflictPen. Its swatch colour is given as a literal RGB value
         // instead of a palette entry.
         LegendItem connectors = new LegendItem(RuntimeGuard.Lookup(1924314431), RuntimeGuard.Lookup(1924315875), RuntimeGuard.Lookup(1924315864), new[]
         {
             new ChartRenderOptions
             {
-                chartData = ChartData.Conflict,
+                chartData = ChartData.ConflictArea,
                 colorSelector = GetConflictPen,
                 settings = ChartSettings.Fill
             }
@@ -329,14 +329,14 @@ internal static partial class VisualStyles
         {
             new ChartRenderOptions
             {
-                chartData = ChartData.RouteDecision,
+                chartData = ChartData.BusStop,
                 colorSelector = BuilderHolder.Instance.RouteDecisionPen,
                 settings = ChartSettings.Outline,
                 style = DrawNamedObjectLabel
             },
             new ChartRenderOptions
             {
-                chartData = ChartData.RouteSegment,
+                chartData = ChartData.ActiveBusStop,
                 colorSelector = BuilderHolder.Instance.RouteSegmentPen,
                 settings = ChartSettings.Fill,
                 style = DrawNamedObjectLabel
@@ -354,14 +354,14 @@ internal static partial class VisualStyles
         {
             new ChartRenderOptions
             {
-                chartData = ChartData.TravelTimeMeasurement,
+                chartData = ChartData.TravelTimeStart,
                 colorSelector = BuilderHolder.Instance.TravelTimePen,
                 isVisible = true,
                 style = CreateLabelStyle<TravelTimeMeasurement>(BuilderHolder.Instance.TravelTimeText, true)
             },
             new ChartRenderOptions
             {
-                chartData = ChartData.TravelTimeSection,
+                chartData = ChartData.TravelTimeEnd,
                 colorSelector = BuilderHolder.Instance.TravelTimeSectionPen,
                 isVisible = true
             }
@@ -382,7 +382,7 @@ internal static partial class VisualStyles
         };
         // SelectMany flattens every item's render options, and ToDictionary keys them by
         // ChartData. If two options share a ChartData, ToDictionary throws ArgumentException,
-        // which breaks the static constructor. For example, RouteDecision and RouteSegment are
+        // which breaks the static constructor. For example, BusStop and ActiveBusStop are
         // separate keys, so they can coexist.
         stylesByData = All
             .SelectMany<LegendItem, ChartRenderOptions>(BuilderHolder.Instance.GetOptions)
@@ -510,25 +510,20 @@ internal static partial class VisualStyles
         internal string VehicleInputText(VehicleInput input) => input.ID.ToString(CultureInfo.InvariantCulture);
         internal string TravelTimeText(TravelTimeMeasurement measurement) => measurement.ID.ToString(CultureInfo.InvariantCulture);
 
-        internal void DrawSignalHeadLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample)
+        internal void DrawSignalHeadLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.BuildSignalHeadLabel(item, visual, drawable as VISSIMSignalHead, sample.Position, sample.Link);
+
+        internal void DrawVehicleTypeLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.BuildSpeedDistributionLabel(item, visual, drawable as LaneSpeedRecord, sample.Position, sample.Link);
+
+        internal void DrawSectionLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample)
         {
-            VISSIMSignalHead signalHead = drawable as VISSIMSignalHead;
-            if (signalHead != null)
+            LanePosition point = drawable as LanePosition;
+            if (point != null)
             {
-                builder.BuildSignalHeadLabel(item, visual, signalHead, sample.Position, sample.Link);
+                builder.BuildDcpLabel(item, visual, point, sample.Position, sample.Link);
             }
         }
 
-        internal void DrawVehicleTypeLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample)
-        {
-            LaneSpeedRecord record = drawable as LaneSpeedRecord;
-            if (record != null)
-            {
-                builder.BuildSpeedDistributionLabel(item, visual, record, sample.Position, sample.Link);
-            }
-        }
-
-        internal void DrawZoneLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.AddLaneListLabel(item, visual, drawable as LaneSegment, sample);
+        internal void DrawZoneLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.AddLaneListLabel(item, visual, drawable as VHelper.LaneSegment, sample);
 
         internal void DrawParkingLotLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.AddParkingLotLabel(item, visual, drawable as VISSIMParkingLot, sample);
 
@@ -538,7 +533,7 @@ internal static partial class VisualStyles
         internal void BuildPhases(VISSIMVisualBuilder builder) => builder.BuildStopSignDV();
         internal void BuildPriorityRules(VISSIMVisualBuilder builder) => builder.BuildPriorityRuleDV();
         internal void BuildVehicleAttributeDecisions(VISSIMVisualBuilder builder) => builder.BuildVehicleAttributeDecisionDV();
-        internal void BuildSections(VISSIMVisualBuilder builder) => builder.BuildSectionPolygonDV();
+        internal void BuildSections(VISSIMVisualBuilder builder) => builder.BuildDCPDV();
         internal void BuildConnectors(VISSIMVisualBuilder builder) => builder.BuildConflictAreaDV();
         internal void BuildVehicleInputs(VISSIMVisualBuilder builder) => builder.BuildInputDV();
         internal void BuildParkingLots(VISSIMVisualBuilder builder) => builder.BuildParkingLotDV();
@@ -548,7 +543,11 @@ internal static partial class VisualStyles
         internal void BuildRoutes(VISSIMVisualBuilder builder) => builder.BuildBusStopDV();
         internal void BuildVehicleTypes(VISSIMVisualBuilder builder) => builder.BuildDSDDV();
         internal void BuildZones(VISSIMVisualBuilder builder) => builder.BuildRSADV();
+        internal void BuildStreets(VISSIMVisualBuilder builder) => builder.BuildObstaclePolygonDV();
         internal void BuildLanes(VISSIMVisualBuilder builder) => builder.BuildPavementMarkingDV();
+        internal void BuildVehicleCompositions(VISSIMVisualBuilder builder) => builder.BuildSectionPolygonDV();
+        internal void BuildLinks(VISSIMVisualBuilder builder) => builder.BuildQueueCounter_DV();
+        internal void BuildTravelTimes(VISSIMVisualBuilder builder) => builder.BuildTTM_MarkerDV();
 
         internal IEnumerable<ChartRenderOptions> GetOptions(LegendItem item) => item.GetModels();
 

@@ -514,7 +514,7 @@ namespace VHelper
             }
 
             /// <summary>
-            /// Writes the saved settings back into apby and then drops the builder reference, so a
+            /// Writes the saved settings back into _displaySettings and then drops the builder reference, so a
             /// second Dispose does nothing. Inside a using block, the restore runs even when the
             /// enclosed code throws.
             /// </summary>
@@ -522,7 +522,7 @@ namespace VHelper
             {
                 if (Builder != null)
                 {
-                    Builder.apby = savedSettings;
+                    Builder._displaySettings = savedSettings;
                 }
                 Builder = null;
             }
@@ -574,7 +574,7 @@ namespace VHelper
 
         private sealed class QueueValueContext
         {
-            public QueueMetric Metric;
+            public DrawSettings Metric;
             public Dictionary<Tuple<long,long,long>, List<QueueCounterRecord>> ResultsByLink;
 
             /// <summary>
