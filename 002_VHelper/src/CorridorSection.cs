@@ -206,7 +206,7 @@ internal sealed partial class CorridorSection
                 // Skips a slot that has no lane indices in the entry segments, or that starts less
                 // than 3600 after the last routed slot. The connector ids arrive in ascending
                 // order, so 0, 1800 and 3600 keep 0 and 3600.
-                bool skip = SegmentPathBuilder.GetLaneIndices(entrySegments, slot) == null
+                bool skip = SegmentPathBuilder.FindWindowIndexes(entrySegments, slot) == null
                     || routed.Count > 0 && slot < routed[routed.Count - 1].Key + 3600;
                 if (skip)
                 {
@@ -215,7 +215,7 @@ internal sealed partial class CorridorSection
 
                 // A slot whose routing does not resolve is dropped here, but it can still come
                 // back below as an unrouted slot.
-                List<SegmentLaneSet> lanes = FreewayRouting.ResolveLanes(network, new[] { route }, linkIds, slot, out bool resolved, allLinks);
+                List<SegmentLaneSet> lanes = FreewayRouting.BuildODVolumesFromCalculatedVolumes(network, new[] { route }, linkIds, slot, out bool resolved, allLinks);
                 if (resolved)
                 {
                     routed.Add(new KeyValuePair<int, List<SegmentLaneSet>>(slot, lanes));
@@ -240,7 +240,7 @@ internal sealed partial class CorridorSection
 
         foreach (KeyValuePair<int, List<SegmentLaneSet>> slot in slots)
         {
-            List<int> laneIndices = SegmentPathBuilder.GetLaneIndices(entrySegments, slot.Key);
+            List<int> laneIndices = SegmentPathBuilder.FindWindowIndexes(entrySegments, slot.Key);
             var state = new LinkState();
             state.SetMode(mode ?? QueueModel.Default);
             state.SetStartTime(slot.Key);

@@ -84,7 +84,7 @@ internal static partial class SegmentPathBuilder
     /// The slots of the first usable entry that tile exactly the hour from start, in time order,
     /// or null when they do not.
     /// </summary>
-    private static List<int> FindWindowIndexes(IList<CorridorSegmentInfo> segments, int start)
+    internal static List<int> FindWindowIndexes(IList<CorridorSegmentInfo> segments, int start)
     {
         var first = segments?.FirstOrDefault(segment => segment?.Segment() != null && segment.Links() != null);
         if (first == null)
