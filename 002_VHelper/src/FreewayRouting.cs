@@ -23,6 +23,30 @@ using NLog;
             /// </summary>
             internal static int? FindOffset(TimeWindowSettings slot, long linkId) { return slot.GetOffsets().TryGetValue(linkId, out int offset) ? offset : (int?)null; }
             /// <summary>
+            /// Gives the first lane of each lane set the routed values of the routed lane set on the
+            /// same link: the routed mainline volume becomes its minimum and the routed ramp volumes
+            /// its link volumes. Lane sets without a routed match keep their values.
+            /// </summary>
+            internal static void ApplyLanes(System.Collections.Generic.List<SegmentLaneSet> laneSets, System.Collections.Generic.List<SegmentLaneSet> routed)
+            {
+                foreach (SegmentLaneSet laneSet in laneSets)
+                {
+                    SegmentLaneSet match = System.Linq.Enumerable.FirstOrDefault(routed, r => r?.GetSegment() != null && laneSet.GetSegment() != null && r.GetSegment().LinkID == laneSet.GetSegment().LinkID && r.GetLanes().Count > 0);
+                    if (match == null || laneSet.GetLanes().Count == 0)
+                    {
+                        continue;
+                    }
+
+                    TimeWindowSettings lane = laneSet.GetLanes()[0];
+                    TimeWindowSettings source = match.GetLanes()[0];
+                    lane.SetOptionalMin(source.GetSlot());
+                    foreach (System.Collections.Generic.KeyValuePair<long, int> ramp in source.GetOffsets())
+                    {
+                        lane.GetLinkVolumes()[ramp.Key] = ramp.Value;
+                    }
+                }
+            }
+            /// <summary>
             /// Static slots for a segment filter, a time-window selector, and length and speed
             /// selectors over samples; each stays null until assigned, and Instance is one shared
             /// object created when the type loads.
