@@ -1,6 +1,6 @@
 /*
- * The conflict-area check of ConnectorSignalIndex (this file holds it under the class's older name's
- * file): Run checks every conflict area against the turns, lanes and signal groups of its two links.
+ * The conflict-area check of ConnectorSignalIndex (the file keeps the class's older name): Run
+ * checks every conflict area against the turns, lanes and signal groups of its two links.
  */
 using System;
 using System.Collections.Generic;

@@ -138,8 +138,8 @@ namespace VHelper
 
     public void CheckCoding_DetectorPorts(string projectDirectory = null, VISSIMDiagnosticIssues issues = null)
     {
-      // All validation happens in SignalPortValidator; null arguments are passed on unchanged.
-      new SignalPortValidator(this, projectDirectory, issues).Validate();
+      // All validation happens in SignalControllerValidator; null arguments are passed on unchanged.
+      new SignalControllerValidator(this, projectDirectory, issues).Validate();
     }
 
     /// <summary>
