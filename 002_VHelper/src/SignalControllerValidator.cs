@@ -68,11 +68,11 @@ internal sealed partial class SignalControllerValidator
                 prbcPath = ResolvePrbcPath(controller);
                 controllerContext = RbcControllerMapper.LoadControllerCached(controller, networkFolder, null);
                 // The RINGBARRIERCONTROLLER type reads ports from the loaded configuration, while
-                // RBC and LEGACYRINGBARRIERCONTROLLER both read them from the PRBC-style
-                // controller data.
+                // RBC and LEGACYRINGBARRIERCONTROLLER both read them from the legacy controller
+                // data.
                 validDetectorPorts = controller.SignalType == VISSIMSignalControllerType.RINGBARRIERCONTROLLER
-                    ? GetRbcCompatiblePorts(controllerContext.ControllerConfig)
-                    : GetPrbcCompatiblePorts(controllerContext.ControllerData);
+                    ? GetPrbcCompatiblePorts(controllerContext.ControllerConfig)
+                    : GetRbcCompatiblePorts(controllerContext.ControllerData);
             }
             catch (Exception ex)
             {
@@ -220,12 +220,12 @@ internal sealed partial class SignalControllerValidator
         HashSet<int> ports = new HashSet<int>();
 
         AddPorts(ports, controller.VehicleDetectors?
-            .Where(detector => detector.Port > 0)
-            .Select(detector => detector.Port));
+            .Where(detector => detector.VehDetPort > 0)
+            .Select(detector => detector.VehDetPort));
 
         AddPorts(ports, controller.PedestrianDetectors?
-            .Where(detector => detector.Port > 0)
-            .Select(detector => detector.Port));
+            .Where(detector => detector.PedDetPort > 0)
+            .Select(detector => detector.PedDetPort));
 
         foreach (PRBCDetectorInput input in (controller.PreemptInputs ?? new List<PRBCDetectorInput>())
                  .Concat(controller.TransitInputs ?? new List<PRBCDetectorInput>())

@@ -28,13 +28,13 @@ static partial class SynchroSignalImporter
     /// LocateIssues compares capture group 1 of this pattern, as text, with signal group IDs to
     /// find which heads an issue belongs to.
     /// </summary>
-    static readonly Regex ItemPattern = new Regex(bka.sxr(1924395315), RegexOptions.Compiled);
-    static readonly Regex ItemWithBrpPattern = new Regex(bka.sxr(1924395311), RegexOptions.Compiled);
+    static readonly Regex ItemPattern = new Regex(ResourceStrings.Lookup(1924395315), RegexOptions.Compiled);
+    static readonly Regex ItemWithBrpPattern = new Regex(ResourceStrings.Lookup(1924395311), RegexOptions.Compiled);
     /// <summary>
     /// ParseSignalCode reads group 1 as the approach and uses only the first character of group 2
     /// to pick the segment.
     /// </summary>
-    static readonly Regex SignalCodePattern = new Regex(bka.sxr(1924395381), RegexOptions.Compiled);
+    static readonly Regex SignalCodePattern = new Regex(ResourceStrings.Lookup(1924395381), RegexOptions.Compiled);
 
     /// <summary>
     /// If errorMessages is null, the network's own issue list is used and its earlier signal-review
@@ -73,9 +73,9 @@ static partial class SynchroSignalImporter
             // layer text is added only when it is non-empty, and the horizon text only when the
             // horizon is non-zero.
             if (nControllers > 0)
-                AddIssue(n, bka.sxr(1924395356), string.Format(bka.sxr(1924395336), nFlaws, nControllers) +
-                    (string.IsNullOrEmpty(lyr) ? string.Empty : bka.sxr(1924576896) + lyr) +
-                    (evaluationHorizon == 0 ? string.Empty : string.Format(bka.sxr(1924395759), evaluationHorizon)) + bka.sxr(1924545334), string.Empty);
+                AddIssue(n, ResourceStrings.Lookup(1924395356), string.Format(ResourceStrings.Lookup(1924395336), nFlaws, nControllers) +
+                    (string.IsNullOrEmpty(lyr) ? string.Empty : ResourceStrings.Lookup(1924576896) + lyr) +
+                    (evaluationHorizon == 0 ? string.Empty : string.Format(ResourceStrings.Lookup(1924395759), evaluationHorizon)) + ResourceStrings.Lookup(1924545334), string.Empty);
             for (int i = cnt0; i < issues.Count; ++i)
                 issues[i].SetCategory(IssueSeverity.SignalTiming);
         }
@@ -90,7 +90,7 @@ static partial class SynchroSignalImporter
     /// </summary>
     static bool EvaluateController(VISSIMNetwork n, SynchroNetwork s, string mode, VISSIMSignalController signalController, int evaluationHorizon)
     {
-        var issueOwner = string.Format(bka.sxr(1924395520), signalController.ID);
+        var issueOwner = string.Format(ResourceStrings.Lookup(1924395520), signalController.ID);
         SignalTimingPlan timing;
         try
         {
@@ -101,19 +101,19 @@ static partial class SynchroSignalImporter
         }
         catch (Exception exc)
         {
-            AddIssue(n, issueOwner, bka.sxr(1924395623) + exc.Message, bka.sxr(1924395960));
+            AddIssue(n, issueOwner, ResourceStrings.Lookup(1924395623) + exc.Message, ResourceStrings.Lookup(1924395960));
             return false;
         }
         SynchroNode snode;
         // Controllers and nodes are paired only by having the same numeric ID.
         if (!s.Nodes.TryGetValue(signalController.ID, out snode))
         {
-            AddIssue(n, issueOwner, string.Format(bka.sxr(1924395906), signalController.ID), bka.sxr(1924395999));
+            AddIssue(n, issueOwner, string.Format(ResourceStrings.Lookup(1924395906), signalController.ID), ResourceStrings.Lookup(1924395999));
             return false;
         }
         if (snode.NodeType != SynchroNode.NodeTypes.Signal)
         {
-            AddIssue(n, issueOwner, string.Format(bka.sxr(1924395896), signalController.ID, snode.NodeTypeDescription.ToLowerInvariant()), bka.sxr(1924396204));
+            AddIssue(n, issueOwner, string.Format(ResourceStrings.Lookup(1924395896), signalController.ID, snode.NodeTypeDescription.ToLowerInvariant()), ResourceStrings.Lookup(1924396204));
             return false;
         }
         CompareController(n, signalController, timing, snode);
@@ -165,6 +165,18 @@ static partial class SynchroSignalImporter
             }
         }
     }
+    /// <summary>
+    /// Every issue of a run is tagged with the signal-timing category, so that category marks the
+    /// issues of an earlier review.
+    /// </summary>
+    static bool IsSignalReviewIssue(ReviewIssue issue)
+    {
+        return issue.GetCategory() == IssueSeverity.SignalTiming;
+    }
+    static bool IsControllerDetector(VISSIMSignalController c, Detector d)
+    {
+        return d.SCID == c.ID;
+    }
     static bool IsRbcController(VISSIMSignalController c)
     {
         return c.SignalType == VISSIMSignalControllerType.RBC ||
@@ -177,7 +189,7 @@ static partial class SynchroSignalImporter
     /// </summary>
     static void AddIssue(VISSIMNetwork n, string elem, string msg, string hint)
     {
-        AppUtilities.AddIssueRecord(n, elem, msg, string.IsNullOrEmpty(hint) ? bka.sxr(1924540373) : hint, default(Point), null,
+        AppUtilities.AddIssueRecord(n, elem, msg, string.IsNullOrEmpty(hint) ? ResourceStrings.Lookup(1924540373) : hint, default(Point), null,
             default(long?), default(long?), default(long?), null, false, currentIssues, IssueSeverity.Default, null);
     }
     /// <summary>
@@ -188,7 +200,7 @@ static partial class SynchroSignalImporter
     /// </summary>
     static void CompareController(VISSIMNetwork n, VISSIMSignalController signalController, SignalTimingPlan timing, SynchroNode snode)
     {
-        var issueOwner = string.Format(bka.sxr(1924395520), signalController.ID);
+        var issueOwner = string.Format(ResourceStrings.Lookup(1924395520), signalController.ID);
         bool vissimDynamic = timing.IsActiveWithMinGreen();
         bool synchroCoordinated = IsCoordinatedMode(snode.ControlType);
         double cycleLength = snode.CycleLength;
@@ -196,16 +208,16 @@ static partial class SynchroSignalImporter
         // The cycle and offset checks below run only when the plan has a non-zero active phase and
         // a positive GetMinGreen value.
         bool hasOffset = timing.GetActivePhase() != 0 && timing.GetMinGreen() > 0;
-        string activeText = timing.IsPhaseActive() ? string.Format(bka.sxr(1924396266), timing.GetActivePhase()) : string.Format(bka.sxr(1924396171), timing.GetActivePhase());
+        string activeText = timing.IsPhaseActive() ? string.Format(ResourceStrings.Lookup(1924396266), timing.GetActivePhase()) : string.Format(ResourceStrings.Lookup(1924396171), timing.GetActivePhase());
         if (vissimDynamic != synchroCoordinated)
         {
-            var vissimText = vissimDynamic ? string.Format(bka.sxr(1924396157), timing.GetActivePhase(), FormatSeconds(timing.GetMinGreen())) :
-                             hasOffset ? string.Format(bka.sxr(1924396084), timing.GetActivePhase(), FormatSeconds(timing.GetMinGreen())) :
-                                         bka.sxr(1924396228);
+            var vissimText = vissimDynamic ? string.Format(ResourceStrings.Lookup(1924396157), timing.GetActivePhase(), FormatSeconds(timing.GetMinGreen())) :
+                             hasOffset ? string.Format(ResourceStrings.Lookup(1924396084), timing.GetActivePhase(), FormatSeconds(timing.GetMinGreen())) :
+                                         ResourceStrings.Lookup(1924396228);
             var synchroText = GetControlTypeName(snode.ControlType) +
-                (synchroCoordinated ? bka.sxr(1924396102) + FormatSeconds(cycleLength) + bka.sxr(1924396471) + FormatSeconds(synchroOffset) + bka.sxr(1924536465) : string.Empty);
-            AddIssue(n, issueOwner, bka.sxr(1924396455) + vissimText + bka.sxr(1924396443) + synchroText + bka.sxr(1924545334),
-                vissimDynamic ? bka.sxr(1924396335) : bka.sxr(1924396426));
+                (synchroCoordinated ? ResourceStrings.Lookup(1924396102) + FormatSeconds(cycleLength) + ResourceStrings.Lookup(1924396471) + FormatSeconds(synchroOffset) + ResourceStrings.Lookup(1924536465) : string.Empty);
+            AddIssue(n, issueOwner, ResourceStrings.Lookup(1924396455) + vissimText + ResourceStrings.Lookup(1924396443) + synchroText + ResourceStrings.Lookup(1924545334),
+                vissimDynamic ? ResourceStrings.Lookup(1924396335) : ResourceStrings.Lookup(1924396426));
         }
         bool offsetReferenceMatches = true;
         if (hasOffset && cycleLength > 0)
@@ -214,21 +226,21 @@ static partial class SynchroSignalImporter
             offsetReferenceMatches = MatchesRecallMode(timing.GetCoordinationType(), snode.OffsetReferenceTo);
             if (!offsetReferenceMatches)
                 AddIssue(n, issueOwner,
-                    string.Format(bka.sxr(1924396374), SignalTimingPlan.GetCoordinationTypeName(timing.GetCoordinationType(), timing.GetOffsetReference()), GetOffsetReferenceName(snode.OffsetReferenceTo), snode.OffsetReferenceTo),
-                    bka.sxr(1924396740));
-            var offVis = !vissimDynamic && !synchroCoordinated ? bka.sxr(1924396669) : bka.sxr(1924396550);
+                    string.Format(ResourceStrings.Lookup(1924396374), SignalTimingPlan.GetCoordinationTypeName(timing.GetCoordinationType(), timing.GetOffsetReference()), GetOffsetReferenceName(snode.OffsetReferenceTo), snode.OffsetReferenceTo),
+                    ResourceStrings.Lookup(1924396740));
+            var offVis = !vissimDynamic && !synchroCoordinated ? ResourceStrings.Lookup(1924396669) : ResourceStrings.Lookup(1924396550);
             // GetMinGreen is compared with the node's cycle length, using the 0.05 s tolerance of
             // IsDifferentTiming.
             if (IsDifferentTiming(timing.GetMinGreen(), cycleLength))
-                AddIssue(n, issueOwner, offVis + bka.sxr(1924588443) + FormatSeconds(timing.GetMinGreen()) + bka.sxr(1924536494) + activeText + bka.sxr(1924396976) + FormatSeconds(cycleLength) + bka.sxr(1924545334),
-                    bka.sxr(1924396962));
+                AddIssue(n, issueOwner, offVis + ResourceStrings.Lookup(1924588443) + FormatSeconds(timing.GetMinGreen()) + ResourceStrings.Lookup(1924536494) + activeText + ResourceStrings.Lookup(1924396976) + FormatSeconds(cycleLength) + ResourceStrings.Lookup(1924545334),
+                    ResourceStrings.Lookup(1924396962));
             // Both values are reduced modulo the cycle, so offsets that only differ by wrapping
             // count as equal. With cycle 100, -10 becomes ((-10 % 100) + 100) % 100 = 90, which
             // matches an offset of 90.
             if (IsDifferentTiming(Modulo(timing.GetVehExtension(), cycleLength), Modulo(synchroOffset, cycleLength)))
-                AddIssue(n, issueOwner, (!vissimDynamic && !synchroCoordinated ? bka.sxr(1924397019) : bka.sxr(1924397034)) + bka.sxr(1924588443) +
-                    FormatSeconds(timing.GetVehExtension()) + bka.sxr(1924536494) + activeText + bka.sxr(1924396976) + FormatSeconds(synchroOffset) +
-                    (offsetReferenceMatches ? bka.sxr(1924545334) : bka.sxr(1924396816)), bka.sxr(1924396901));
+                AddIssue(n, issueOwner, (!vissimDynamic && !synchroCoordinated ? ResourceStrings.Lookup(1924397019) : ResourceStrings.Lookup(1924397034)) + ResourceStrings.Lookup(1924588443) +
+                    FormatSeconds(timing.GetVehExtension()) + ResourceStrings.Lookup(1924536494) + activeText + ResourceStrings.Lookup(1924396976) + FormatSeconds(synchroOffset) +
+                    (offsetReferenceMatches ? ResourceStrings.Lookup(1924545334) : ResourceStrings.Lookup(1924396816)), ResourceStrings.Lookup(1924396901));
         }
         // Only active node phases are compared. Model phases with the same number collapse to the
         // first one.
@@ -243,20 +255,20 @@ static partial class SynchroSignalImporter
             var offsetReferencePhases = SplitPhasePair(snode.OffsetReferencePhase);
             var vPhases = rbcPhases.Values.Where(IsConstrainedPhase).Select(x => x.Number).OrderBy(x => x).ToList();
             if (offsetReferencePhases.Count > 0 && !offsetReferencePhases.OrderBy(x => x).SequenceEqual(vPhases))
-                AddIssue(n, issueOwner, bka.sxr(1924397223) + JoinNumbers(vPhases) + bka.sxr(1924396443) + JoinNumbers(offsetReferencePhases) + bka.sxr(1924545334),
-                    bka.sxr(1924397185));
+                AddIssue(n, issueOwner, ResourceStrings.Lookup(1924397223) + JoinNumbers(vPhases) + ResourceStrings.Lookup(1924396443) + JoinNumbers(offsetReferencePhases) + ResourceStrings.Lookup(1924545334),
+                    ResourceStrings.Lookup(1924397185));
         }
         foreach (int phid in synchroPhases.Keys.Except(rbcPhases.Keys).OrderBy(x => x))
         {
-            AddIssue(n, issueOwner, string.Format(bka.sxr(1924397089), phid, FormatMovements(movementsByPhase, phid)), bka.sxr(1924397155));
+            AddIssue(n, issueOwner, string.Format(ResourceStrings.Lookup(1924397089), phid, FormatMovements(movementsByPhase, phid)), ResourceStrings.Lookup(1924397155));
         }
         foreach (int phid in rbcPhases.Keys.Except(synchroPhases.Keys).OrderBy(x => x))
         {
-            AddIssue(n, GetPhaseOwner(signalController, rbcPhases[phid]), string.Format(bka.sxr(1924397474), phid), bka.sxr(1924397538));
+            AddIssue(n, GetPhaseOwner(signalController, rbcPhases[phid]), string.Format(ResourceStrings.Lookup(1924397474), phid), ResourceStrings.Lookup(1924397538));
         }
         CompareRings(n, issueOwner, timing, synchroPhases);
         // Only detectors that belong to this controller can satisfy the detector-call check below.
-        var detectorIds = new HashSet<int>(n.Detectors.Values.Where(d => IsControllerDetector(signalController, d)).Select(d => d.ID));
+        var detectorIds = new HashSet<long>(n.Detectors.Values.Where(d => IsControllerDetector(signalController, d)).Select(d => d.ID));
         foreach (var phase in rbcPhases.Values.OrderBy(x => x.Number))
         {
             if (!synchroPhases.TryGetValue(phase.Number, out var synchroPhase))
@@ -269,7 +281,7 @@ static partial class SynchroSignalImporter
             // A phase that protects movements must be called by at least one of this controller's
             // detectors; otherwise one issue lists those movements.
             if (movements.Count > 0 && !timing.GetDetectorCalls().Any(kv => IsPhaseCalledBy(kv, phase.Number, detectorIds)))
-                AddIssue(n, GetPhaseOwner(signalController, phase), bka.sxr(1924397352) + string.Join(bka.sxr(1924542309), movements) + bka.sxr(1924545334), bka.sxr(1924397381));
+                AddIssue(n, GetPhaseOwner(signalController, phase), ResourceStrings.Lookup(1924397352) + string.Join(ResourceStrings.Lookup(1924542309), movements) + ResourceStrings.Lookup(1924545334), ResourceStrings.Lookup(1924397381));
         }
         CompareMovementGroups(n, signalController, snode, rbcPhases);
         // Runs after all comparisons and receives the same detector filter that was used above.
@@ -282,27 +294,27 @@ static partial class SynchroSignalImporter
         // The name check runs only when SGName parses as a signal code and the phase protects at
         // least one movement. An issue is raised when none of those movements matches the code.
         if (signalCode.HasValue && movementsByPhase.TryGetValue(p.Number, out var protectedBy) && protectedBy.Count > 0 && !protectedBy.Any(m => MatchesSignalCode(m, signalCode.Value)))
-            AddIssue(n, phIssueOwner, string.Format(bka.sxr(1924397813),
-                p.SGName.Trim(), string.Join(bka.sxr(1924542309), protectedBy),
-                p.Number), bka.sxr(1924397663));
+            AddIssue(n, phIssueOwner, string.Format(ResourceStrings.Lookup(1924397813),
+                p.SGName.Trim(), string.Join(ResourceStrings.Lookup(1924542309), protectedBy),
+                p.Number), ResourceStrings.Lookup(1924397663));
         // When the phase has no override, TryGetValue leaves patternValues at the default tuple.
         // Item1 is then used with min green and Item2 with extension.
         timing.Overrides.TryGetValue(p.Number, out var patternValues);
-        CheckTiming(n, phIssueOwner, timing, bka.sxr(1924397983), p.MinGreen, patternValues.Item1, synchroPhase.MinGreen, bka.sxr(1924397967));
-        CheckTiming(n, phIssueOwner, timing, bka.sxr(1924352821), p.Yellow, synchroPhase.Yellow, bka.sxr(1924398025));
-        CheckTiming(n, phIssueOwner, timing, bka.sxr(1924397838), p.RedClearance, synchroPhase.RedClearance, bka.sxr(1924397946));
-        CheckTiming(n, phIssueOwner, timing, bka.sxr(1924398240), p.VehExtension, patternValues.Item2, synchroPhase.VehExtension, bka.sxr(1924398232));
+        CheckTiming(n, phIssueOwner, timing, ResourceStrings.Lookup(1924397983), p.MinGreen, patternValues.Item1, synchroPhase.MinGreen, ResourceStrings.Lookup(1924397967));
+        CheckTiming(n, phIssueOwner, timing, ResourceStrings.Lookup(1924352821), p.Yellow, synchroPhase.Yellow, ResourceStrings.Lookup(1924398025));
+        CheckTiming(n, phIssueOwner, timing, ResourceStrings.Lookup(1924397838), p.RedClearance, synchroPhase.RedClearance, ResourceStrings.Lookup(1924397946));
+        CheckTiming(n, phIssueOwner, timing, ResourceStrings.Lookup(1924398240), p.VehExtension, patternValues.Item2, synchroPhase.VehExtension, ResourceStrings.Lookup(1924398232));
         // In dynamic mode the model's split is compared with the node's max green plus yellow plus
         // red clearance, for example 30 + 4 + 2 = 36. Otherwise Max1 is compared with max green
         // alone.
         if (vissimDynamic)
         {
-            CheckTiming(n, phIssueOwner, timing, string.Format(bka.sxr(1924398274), timing.GetActivePhase()),
-                p.PatternTime0Splits, synchroPhase.MaxGreen + synchroPhase.Yellow + synchroPhase.RedClearance, bka.sxr(1924398116));
+            CheckTiming(n, phIssueOwner, timing, string.Format(ResourceStrings.Lookup(1924398274), timing.GetActivePhase()),
+                p.PatternTime0Splits, synchroPhase.MaxGreen + synchroPhase.Yellow + synchroPhase.RedClearance, ResourceStrings.Lookup(1924398116));
         }
         else
         {
-            CheckTiming(n, phIssueOwner, timing, bka.sxr(1924398183), p.Max1, synchroPhase.MaxGreen, bka.sxr(1924398167));
+            CheckTiming(n, phIssueOwner, timing, ResourceStrings.Lookup(1924398183), p.Max1, synchroPhase.MaxGreen, ResourceStrings.Lookup(1924398167));
         }
         bool isPed;
         isPed = p.PedSGNumber > 0;
@@ -310,52 +322,52 @@ static partial class SynchroSignalImporter
         // and FDW are compared only when both sides have one.
         if (isPed != synchroPhase.HasPedPhase)
             AddIssue(n, phIssueOwner, isPed ?
-                bka.sxr(1924398541) + FormatSeconds(p.Walk) + bka.sxr(1924398355) + FormatSeconds(p.FDW) + bka.sxr(1924398454) :
-                bka.sxr(1924398481) + FormatSeconds(synchroPhase.Walk) + bka.sxr(1924398545) + FormatSeconds(synchroPhase.FDW) + bka.sxr(1924556868),
-                bka.sxr(1924398443));
+                ResourceStrings.Lookup(1924398541) + FormatSeconds(p.Walk) + ResourceStrings.Lookup(1924398355) + FormatSeconds(p.FDW) + ResourceStrings.Lookup(1924398454) :
+                ResourceStrings.Lookup(1924398481) + FormatSeconds(synchroPhase.Walk) + ResourceStrings.Lookup(1924398545) + FormatSeconds(synchroPhase.FDW) + ResourceStrings.Lookup(1924556868),
+                ResourceStrings.Lookup(1924398443));
         else if (isPed)
         {
-            CheckTiming(n, phIssueOwner, timing, bka.sxr(1924352768), p.Walk, synchroPhase.Walk, bka.sxr(1924398755));
-            CheckTiming(n, phIssueOwner, timing, bka.sxr(1924398822), p.FDW, synchroPhase.FDW, bka.sxr(1924398808));
+            CheckTiming(n, phIssueOwner, timing, ResourceStrings.Lookup(1924352768), p.Walk, synchroPhase.Walk, ResourceStrings.Lookup(1924398755));
+            CheckTiming(n, phIssueOwner, timing, ResourceStrings.Lookup(1924398822), p.FDW, synchroPhase.FDW, ResourceStrings.Lookup(1924398808));
         }
         CompareRecall(n, phIssueOwner, p, synchroPhase, isOffsetReference);
         // Dual entry is compared only when the node supplies a value for it.
         if (synchroPhase.DualEntry.HasValue && synchroPhase.DualEntry.Value != p.IsDualEntry)
-            AddIssue(n, phIssueOwner, bka.sxr(1924398604) + FormatBool(p.IsDualEntry) +
-                bka.sxr(1924395488) + FormatBool(synchroPhase.DualEntry.Value) + bka.sxr(1924545334),
-                bka.sxr(1924398694));
+            AddIssue(n, phIssueOwner, ResourceStrings.Lookup(1924398604) + FormatBool(p.IsDualEntry) +
+                ResourceStrings.Lookup(1924395488) + FormatBool(synchroPhase.DualEntry.Value) + ResourceStrings.Lookup(1924545334),
+                ResourceStrings.Lookup(1924398694));
     }
     static void CompareRecall(VISSIMNetwork n, string phIssueOwner, RBCPhase p, SignalPhase synchroPhase, bool offsetReferenceState)
     {
         // Max recall takes precedence over min recall. Either one can come from the phase flags or
         // from the pattern-time-0 flags.
-        string recallV = p.IsMaxRecalls || p.PatternTime0MaxRecall ? bka.sxr(1924399017) : p.IsMinRecalls || p.PatternTime0MinRecall ? bka.sxr(1924399015) : bka.sxr(1924544722);
+        string recallV = p.IsMaxRecalls || p.PatternTime0MaxRecall ? ResourceStrings.Lookup(1924399017) : p.IsMinRecalls || p.PatternTime0MinRecall ? ResourceStrings.Lookup(1924399015) : ResourceStrings.Lookup(1924544722);
         bool pedRecall = p.IsPedRecalls || p.PatternTime0PedRecall;
         string recallP;
         // Node recall code 4 raises an issue only when the model has neither a vehicle recall nor
         // a pedestrian recall.
         if (synchroPhase.Recall == 4)
         {
-            bool recallSYN = (recallV == bka.sxr(1924544722)) && !pedRecall;
+            bool recallSYN = (recallV == ResourceStrings.Lookup(1924544722)) && !pedRecall;
             if (recallSYN)
-                AddIssue(n, phIssueOwner, bka.sxr(1924398995), bka.sxr(1924399065));
+                AddIssue(n, phIssueOwner, ResourceStrings.Lookup(1924398995), ResourceStrings.Lookup(1924399065));
         }
         else
         {
             // Codes 3 and 1 map to the same two texts used for the model side. Every other code,
             // including 2, maps to the "none" text.
-            recallP = synchroPhase.Recall == 3 ? bka.sxr(1924399017) :
-                      synchroPhase.Recall == 1 ? bka.sxr(1924399015) : bka.sxr(1924544722);
-            bool dirIsNone = recallV == bka.sxr(1924544722);
+            recallP = synchroPhase.Recall == 3 ? ResourceStrings.Lookup(1924399017) :
+                      synchroPhase.Recall == 1 ? ResourceStrings.Lookup(1924399015) : ResourceStrings.Lookup(1924544722);
+            bool dirIsNone = recallV == ResourceStrings.Lookup(1924544722);
             // On an offset reference phase, a model recall of "none" is not reported. For example,
             // model none against node code 3 raises no issue there.
             if (recallP != recallV && (!offsetReferenceState || (!dirIsNone)))
-                AddIssue(n, phIssueOwner, bka.sxr(1924398878) + recallV + bka.sxr(1924395488) +
-                    recallP + bka.sxr(1924545334), bka.sxr(1924399065));
+                AddIssue(n, phIssueOwner, ResourceStrings.Lookup(1924398878) + recallV + ResourceStrings.Lookup(1924395488) +
+                    recallP + ResourceStrings.Lookup(1924545334), ResourceStrings.Lookup(1924399065));
             // Pedestrian recall on the node side means exactly code 2.
             if (pedRecall != (synchroPhase.Recall == 2))
-                AddIssue(n, phIssueOwner, bka.sxr(1924398972) + FormatBool(pedRecall) + bka.sxr(1924395488) +
-                      FormatBool(synchroPhase.Recall == 2) + bka.sxr(1924545334), bka.sxr(1924398943));
+                AddIssue(n, phIssueOwner, ResourceStrings.Lookup(1924398972) + FormatBool(pedRecall) + ResourceStrings.Lookup(1924395488) +
+                      FormatBool(synchroPhase.Recall == 2) + ResourceStrings.Lookup(1924545334), ResourceStrings.Lookup(1924398943));
         }
     }
     /// <summary>
@@ -389,7 +401,7 @@ static partial class SynchroSignalImporter
         // The sorted forms decide whether the rings differ, while the message shows the unsorted
         // forms of both sides.
         if (FormatRingsSorted(timing.GetBarrierRings()) != FormatRingsSorted(cand))
-            AddIssue(n, phIssueOwner, bka.sxr(1924382849) + front + bka.sxr(1924395488) + rear + bka.sxr(1924545334), bka.sxr(1924382956));
+            AddIssue(n, phIssueOwner, ResourceStrings.Lookup(1924382849) + front + ResourceStrings.Lookup(1924395488) + rear + ResourceStrings.Lookup(1924545334), ResourceStrings.Lookup(1924382956));
     }
     /// <summary>
     /// Both formatters filter the same way and differ only in the group formatter, so their strings
@@ -397,12 +409,12 @@ static partial class SynchroSignalImporter
     /// </summary>
     static string FormatRings(List<List<List<int>>> rows)
     {
-        string v = string.Join(bka.sxr(1924635478), rows.Where(HasRingEntries).Select(FormatRingGroup));
+        string v = string.Join(ResourceStrings.Lookup(1924635478), rows.Where(HasRingEntries).Select(FormatRingGroup));
         return v;
     }
     static string FormatRingsSorted(List<List<List<int>>> rows)
     {
-        string v = string.Join(bka.sxr(1924635478), rows.Where(HasRingEntries).Select(FormatRingGroupSorted));
+        string v = string.Join(ResourceStrings.Lookup(1924635478), rows.Where(HasRingEntries).Select(FormatRingGroupSorted));
         return v;
     }
     /// <summary>
@@ -429,17 +441,17 @@ static partial class SynchroSignalImporter
             var testSH = shGroup2[0];
             // The head type and the secondary-group suffix come only from the first matching head.
             // The suffix can include the last number of OrSignalGroup.
-            string mTxt = GetHeadTypeAbbreviation(testSH.Type) + (string.IsNullOrEmpty(testSH.OrSignalGroup) ? bka.sxr(1924383149) : testSH.SecondaryGroupType == bka.sxr(1924272939) ? string.Format(bka.sxr(1924382805), ParseTrailingNumber(testSH.OrSignalGroup)) : bka.sxr(1924382722));
-            var shIDlist = string.Join(bka.sxr(1924542309), shGroup2.Select(x => GetSignalHeadNumber(x)));
+            string mTxt = GetHeadTypeAbbreviation(testSH.Type) + (string.IsNullOrEmpty(testSH.OrSignalGroup) ? ResourceStrings.Lookup(1924383149) : testSH.SecondaryGroupType == ResourceStrings.Lookup(1924272939) ? string.Format(ResourceStrings.Lookup(1924382805), ParseTrailingNumber(testSH.OrSignalGroup)) : ResourceStrings.Lookup(1924382722));
+            var shIDlist = string.Join(ResourceStrings.Lookup(1924542309), shGroup2.Select(x => GetSignalHeadNumber(x)));
             // There are three wordings: every head matches and there is just one head, every head
             // matches and there are several, or only some of the heads match, in which case the
             // text shows both counts.
-            var msgInclTotal = shGroup2.Count == shGroup.Count ? shGroup.Count == 1 ? bka.sxr(1924383012) + shIDlist + bka.sxr(1924567705) :
-                               string.Format(bka.sxr(1924383193), shGroup.Count, shIDlist) :
-                               string.Format(bka.sxr(1924383221), shGroup2.Count, shGroup.Count, shIDlist, shGroup2.Count == 1 ? bka.sxr(1924282791) : bka.sxr(1924282813));
-            AddIssue(n, GetPhaseOwner(signalController, vPh), string.Format(bka.sxr(1924383005),
-                string.Join(bka.sxr(1924542309), tuple.Select(x => x.Movement)), targetPhase,
-                msgInclTotal, mTxt), string.Format(bka.sxr(1924383382), targetPhase));
+            var msgInclTotal = shGroup2.Count == shGroup.Count ? shGroup.Count == 1 ? ResourceStrings.Lookup(1924383012) + shIDlist + ResourceStrings.Lookup(1924567705) :
+                               string.Format(ResourceStrings.Lookup(1924383193), shGroup.Count, shIDlist) :
+                               string.Format(ResourceStrings.Lookup(1924383221), shGroup2.Count, shGroup.Count, shIDlist, shGroup2.Count == 1 ? ResourceStrings.Lookup(1924282791) : ResourceStrings.Lookup(1924282813));
+            AddIssue(n, GetPhaseOwner(signalController, vPh), string.Format(ResourceStrings.Lookup(1924383005),
+                string.Join(ResourceStrings.Lookup(1924542309), tuple.Select(x => x.Movement)), targetPhase,
+                msgInclTotal, mTxt), string.Format(ResourceStrings.Lookup(1924383382), targetPhase));
         }
     }
     /// <summary>
@@ -478,13 +490,13 @@ static partial class SynchroSignalImporter
     }
     static string FormatMovements(Dictionary<int, List<string>> movementsByPhase, int key)
     {
-        string v = movementsByPhase.TryGetValue(key, out var protectedBy) && protectedBy.Count > 0 ? bka.sxr(1924536494) + string.Join(bka.sxr(1924542309), protectedBy) + bka.sxr(1924536465) : string.Empty;
+        string v = movementsByPhase.TryGetValue(key, out var protectedBy) && protectedBy.Count > 0 ? ResourceStrings.Lookup(1924536494) + string.Join(ResourceStrings.Lookup(1924542309), protectedBy) + ResourceStrings.Lookup(1924536465) : string.Empty;
         return v;
     }
     static string GetPhaseOwner(VISSIMSignalController sc, RBCPhase p)
     {
         var name = (p.SGName ?? string.Empty).Trim();
-        var v = string.Format(bka.sxr(1924383274), sc.ID, p.Number) + (name.Length > 0 ? bka.sxr(1924536494) + name + bka.sxr(1924536465) : string.Empty);
+        var v = string.Format(ResourceStrings.Lookup(1924383274), sc.ID, p.Number) + (name.Length > 0 ? ResourceStrings.Lookup(1924536494) + name + ResourceStrings.Lookup(1924536465) : string.Empty);
         return v;
     }
     /// <summary>
@@ -500,11 +512,11 @@ static partial class SynchroSignalImporter
     static string GetHeadTypeAbbreviation(string type)
     {
         var upper = (type ?? string.Empty).ToUpperInvariant();
-        if (upper == bka.sxr(1924395392))
-            return bka.sxr(1924383341);
-        if (upper == bka.sxr(1924383346))
-            return bka.sxr(1924383327);
-        return bka.sxr(1924383304);
+        if (upper == ResourceStrings.Lookup(1924395392))
+            return ResourceStrings.Lookup(1924383341);
+        if (upper == ResourceStrings.Lookup(1924383346))
+            return ResourceStrings.Lookup(1924383327);
+        return ResourceStrings.Lookup(1924383304);
     }
     /// <summary>
     /// Control types 0 and 3 count as coordinated. GetControlTypeName names 0 to 3 and formats any
@@ -518,11 +530,11 @@ static partial class SynchroSignalImporter
     {
         switch (typ)
         {
-            case 0: return bka.sxr(1924383673);
-            case 1: return bka.sxr(1924383662);
-            case 2: return bka.sxr(1924383629);
-            case 3: return bka.sxr(1924383727);
-            default: return string.Format(bka.sxr(1924383680), typ);
+            case 0: return ResourceStrings.Lookup(1924383673);
+            case 1: return ResourceStrings.Lookup(1924383662);
+            case 2: return ResourceStrings.Lookup(1924383629);
+            case 3: return ResourceStrings.Lookup(1924383727);
+            default: return string.Format(ResourceStrings.Lookup(1924383680), typ);
         }
     }
     /// <summary>
@@ -543,12 +555,12 @@ static partial class SynchroSignalImporter
     {
         switch (narg)
         {
-            case 0: return bka.sxr(1924383545);
-            case 1: return bka.sxr(1924383513);
-            case 2: return bka.sxr(1924383607);
-            case 3: return bka.sxr(1924383584);
-            case 4: return bka.sxr(1924383555);
-            default: return string.Format(bka.sxr(1924383912), narg);
+            case 0: return ResourceStrings.Lookup(1924383545);
+            case 1: return ResourceStrings.Lookup(1924383513);
+            case 2: return ResourceStrings.Lookup(1924383607);
+            case 3: return ResourceStrings.Lookup(1924383584);
+            case 4: return ResourceStrings.Lookup(1924383555);
+            default: return string.Format(ResourceStrings.Lookup(1924383912), narg);
         }
     }
     /// <summary>
@@ -564,19 +576,19 @@ static partial class SynchroSignalImporter
     /// </summary>
     static string FormatSeconds(double v)
     {
-        return v.ToString(bka.sxr(1924589779), CultureInfo.CurrentCulture) + bka.sxr(1924544811);
+        return v.ToString(ResourceStrings.Lookup(1924589779), CultureInfo.CurrentCulture) + ResourceStrings.Lookup(1924544811);
     }
     static string FormatBool(bool a)
     {
-        return a ? bka.sxr(1924407026) : bka.sxr(1924648238);
+        return a ? ResourceStrings.Lookup(1924407026) : ResourceStrings.Lookup(1924648238);
     }
     /// <summary>
     /// An empty sequence gives the "none" text instead of an empty string.
     /// </summary>
     static string JoinNumbers(IEnumerable<int> xi)
     {
-        string ident = string.Join(bka.sxr(1924542309), xi);
-        string v = ident.Length > 0 ? ident : bka.sxr(1924544722);
+        string ident = string.Join(ResourceStrings.Lookup(1924542309), xi);
+        string v = ident.Length > 0 ? ident : ResourceStrings.Lookup(1924544722);
         return v;
     }
     /// <summary>
