@@ -230,7 +230,7 @@ public static Pen GetDetectorPen()
 {return GetLegendPen(VisualStyles.DetectorStyle);}
 
 public static Pen GetIslandPen()
-{return GetLegendPen(VisualStyles.NodeStyle);}
+{return GetLegendPen(VisualStyles.StreetStyle);}
 
 public static Pen GetMedianPen()
 {return RenderStyles.Current.GetExtraColorPenC();}
@@ -242,7 +242,7 @@ public static Pen GetHeadwayPen()
 {return GetLegendPen(VisualStyles.PhaseStyle);}
 
 public static Pen GetQueuePen()
-{return GetLegendPen(VisualStyles.RouteStyle);}
+{return GetLegendPen(VisualStyles.LinkStyle);}
 
 public static Pen GetTurnPen()
 {return RenderStyles.Current.GetExtraColorPenE();}
@@ -251,16 +251,16 @@ public static Pen GetZonePen()
 {return GetLegendPen(VisualStyles.ZoneStyle);}
 
 public static Pen GetPlatformPen()
-{return GetLegendPen(VisualStyles.ParkingLotStyle);}
+{return GetLegendPen(VisualStyles.RouteStyle);}
 
 public static Pen GetRampPen()
-{return GetLegendPen(VisualStyles.LinkStyle);}
+{return GetLegendPen(VisualStyles.InputFlowStyle);}
 
 public static Pen GetWalkwayPen()
-{return GetLegendPen(VisualStyles.SectionStyle);}
+{return GetLegendPen(VisualStyles.VehicleCompositionStyle);}
 
 public static Pen GetLoopPen()
-{return GetLegendPen(VisualStyles.TravelTimeStyle);}
+{return GetLegendPen(VisualStyles.SectionStyle);}
 
 public static Pen GetBusPen()
 {return GetLegendPen(VisualStyles.VehicleInputStyle);}
