@@ -434,27 +434,19 @@ internal sealed partial class AppSettings
     }
 
     /// <summary>
-    /// Reads the four values stored at path, one a line in field order, the user encrypted. With
-    /// no file there the factory builds the settings.
+    /// The values live in the application settings, whose user file lies at path; they are read
+    /// again from there before the factory builds the object.
     /// </summary>
     private static AppSettings Load(string path, Func<AppSettings> factory)
     {
-        if (!File.Exists(path))
-        {
-            return factory();
-        }
-        string[] lines = File.ReadAllLines(path);
-        AppSettings settings = new AppSettings();
-        settings.linkUrl = lines.Length > 0 ? lines[0] : string.Empty;
-        settings.linkKey = lines.Length > 1 ? lines[1] : string.Empty;
-        settings.licenseUser = lines.Length > 2 && lines[2].Length > 0 ? Cipher.DecryptString(lines[2]) : string.Empty;
-        settings.accessToken = lines.Length > 3 ? lines[3] : string.Empty;
-        return settings;
+        VHelper.Properties.Settings.Default.Reload();
+        return factory();
     }
 
     /// <summary>
-    /// Loads the settings, lets configure change them and writes them back to path; with isLocked
-    /// the whole round runs under the shared mutex. A failure to read or write gives false.
+    /// Loads the settings, lets configure change them and writes the link values and the
+    /// encrypted user back to the application settings; with isLocked the whole round runs under
+    /// the shared mutex. A failure to write gives false.
     /// </summary>
     private static bool Load(string path, Func<AppSettings> factory, Action<AppSettings> configure, bool isLocked)
     {
@@ -462,15 +454,17 @@ internal sealed partial class AppSettings
         {
             AppSettings settings = Load(path, factory);
             configure(settings);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllLines(path, new[] { settings.linkUrl, settings.linkKey, settings.licenseUser.Length > 0 ? Cipher.EncryptString(settings.licenseUser) : string.Empty, settings.accessToken });
+            VHelper.Properties.Settings.Default.LinkU = settings.linkUrl;
+            VHelper.Properties.Settings.Default.LinkK = settings.linkKey;
+            VHelper.Properties.Settings.Default.LU = string.IsNullOrEmpty(settings.licenseUser) ? string.Empty : Cipher.EncryptString(settings.licenseUser);
+            VHelper.Properties.Settings.Default.Save();
             return true;
         };
         try
         {
             return isLocked ? RunLocked(save) : save();
         }
-        catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+        catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is System.Configuration.ConfigurationException)
         {
             AppUtilities.Log.Warn(ex, ex.Message);
             return false;
