@@ -120,7 +120,7 @@ internal sealed partial class OverlapPhaseMap
         var result = new OverlapPhaseMap();
         foreach(RingBand band in data.EnumerateItems())
         {
-            var s = data.Discharge().GetSignalGroup(band.End());
+            var s = data.Discharge.GetSignalGroup(band.End());
             if(s > 0)
                 result.signalRingGroups.Add(s, Tuple.Create(band.Ring, band.Start()));
         }
@@ -129,14 +129,14 @@ internal sealed partial class OverlapPhaseMap
             // Band ends 1 to 32 share sixteen pedestrian slots: ends 1 and 17 both give (end - 1)
             // % 16 = 0. The length check covers pedestrian arrays shorter than 16.
             var n = (band.End() - 1) % 16;
-            if(band.End() > 0 && band.End() <= 32 && data.Discharge().GetPedestrianGroups() != null && n < data.Discharge().GetPedestrianGroups().Length)
-                result.PutPrimitive(data.Discharge().GetPedestrianGroups()[n], data.Discharge().GetSignalGroup(band.End()));
+            if(band.End() > 0 && band.End() <= 32 && data.Discharge.GetPedestrianGroups() != null && n < data.Discharge.GetPedestrianGroups().Length)
+                result.PutPrimitive(data.Discharge.GetPedestrianGroups()[n], data.Discharge.GetSignalGroup(band.End()));
         }
         // Builds only the overlap slots with a positive flag. ApplyLegacyOverlap fills the phase
         // from slot j, and its Number becomes the key.
-        for(var j = 0 ; j < data.Corridors().GetOverlapFlags().Length ; j++)
+        for(var j = 0 ; j < data.Corridors.GetOverlapFlags().Length ; j++)
         {
-            if(data.Corridors().GetOverlapFlags()[j] <= 0) continue;
+            if(data.Corridors.GetOverlapFlags()[j] <= 0) continue;
             var m = new RBCOverlapPhase();
             RbcControllerMapper.ApplyLegacyOverlap(m, data, j);
             result.phasesById.Add(m.Number, m);

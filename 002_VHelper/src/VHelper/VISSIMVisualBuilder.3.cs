@@ -138,7 +138,7 @@ public partial class VISSIMVisualBuilder
     /// </summary>
     private void DrawClippedOutline(DrawingContext drawingContext, Geometry geometry, LegendStyle style)
     {
-        if (GetCurrentContext().GetDisplayMode() != ConnectorDisplayMode.DatasetItem || !style.GetVisible() || !string.Equals(style.GetLabel(), RuntimeGuard.Lookup(1924404567), StringComparison.OrdinalIgnoreCase))
+        if (GetCurrentContext().GetLinkColorMode() != ConnectorDisplayMode.DatasetItem || !style.GetVisible() || !string.Equals(style.GetLabel(), RuntimeGuard.Lookup(1924404567), StringComparison.OrdinalIgnoreCase))
         {
             return;
         }
@@ -255,7 +255,7 @@ public partial class VISSIMVisualBuilder
         // Freezing the geometry, and later the Drawing after the context is closed, makes them
         // read-only and cheaper to render.
         streamGeometry.Freeze();
-        var pen = GetRenderPens().GetConnectorPen();
+        var pen = GetRenderPens().GetNamedPenB();
         drawingContext.DrawGeometry(pen.Brush, pen, streamGeometry);
         drawingContext.Close();
         drawingVisual.Drawing.Freeze();
@@ -276,7 +276,7 @@ public partial class VISSIMVisualBuilder
         var displayTypeId = link.DisplayTypeID;
         // In DatasetItem mode a positive lane id may override the link's display type through the
         // lane-type map.
-        if (laneId > 0 && GetCurrentContext().GetDisplayMode() == ConnectorDisplayMode.DatasetItem && link.GetTypeIdMap().TryGetValue(laneId, out var value))
+        if (laneId > 0 && GetCurrentContext().GetLinkColorMode() == ConnectorDisplayMode.DatasetItem && link.GetTypeIdMap().TryGetValue(laneId, out var value))
         {
             displayTypeId = value;
         }
@@ -300,13 +300,13 @@ public partial class VISSIMVisualBuilder
         {
             return GetRenderPens().GetHiddenPen();
         }
-        var outputMeasure = GetCurrentContext().GetOutputMeasure();
+        var outputMeasure = GetCurrentContext().GetLinkColorMeasure();
         return (outputMeasure == null) ? initPen : outputMeasure.EvaluatePen(GetEvalCache(), lc, SignalSlot.FromPosition(linkEvalSegStartDistance, laneID), initPen);
     }
 
     public void BuildNodePolygonDV()
     {
-        var key = VisualStyles.Nodes;
+        var key = VisualStyles.NodeStyle;
         foreach (Intersection value in Network.Nodes.Values)
         {
             // BuildPolygonDV reads Points[0], so nodes with no points must be skipped here.
@@ -320,7 +320,7 @@ public partial class VISSIMVisualBuilder
 
     public void BuildObstaclePolygonDV()
     {
-        var key = VisualStyles.Obstacles;
+        var key = VisualStyles.StreetStyle;
         foreach (KeyValuePair<long, ElevatedObstacle> obstacle in Network.Obstacles)
         {
             // Obstacles without a display type entry are not drawn at all.
@@ -340,12 +340,12 @@ public partial class VISSIMVisualBuilder
 
     public void BuildSectionPolygonDV()
     {
-        var key = VisualStyles.Sections;
+        var key = VisualStyles.VehicleCompositionStyle;
         // All sections share one pen with a fixed width of 2.0.
         var pen = Views.NetworkPalette.GetCachedPen(GetCurrentContext().GetStyleSettings(key).ObjectColor, 2.0);
         // The label brush is the custom label colour when one is set; otherwise it is a cached
         // brush of the object colour built with a factor of 0.5.
-        var brush = GetCurrentContext().HasCustomLabelColor(key.Key) ? GetCurrentContext().GetLabelBrush(key.Key, GetCurrentContext().GetStyleSettings(key).ObjectColor, GetCurrentContext().GetStyleSettings(key).LabelColor) : ((SolidColorBrush)Views.NetworkPalette.GetCachedBrush(GetCurrentContext().GetStyleSettings(key).ObjectColor, 0.5));
+        var brush = GetCurrentContext().IsCustomLabelColorType(key.Key) ? GetCurrentContext().GetLabelBrush(key.Key, GetCurrentContext().GetStyleSettings(key).ObjectColor, GetCurrentContext().GetStyleSettings(key).LabelColor) : ((SolidColorBrush)Views.NetworkPalette.GetCachedBrush(GetCurrentContext().GetStyleSettings(key).ObjectColor, 0.5));
         foreach (MapElement value in Network.Sections.Values)
         {
             if (value.Points.Count == 0)
@@ -425,7 +425,7 @@ public partial class VISSIMVisualBuilder
         var drawingContext = drawingVisual.RenderOpen();
         try
         {
-            LaneMarkingRenderer.DrawLane(drawingContext, LaneMarkingRenderer.LaneMarkingSpec.Create(pavementMarking, laneWidth, Network.SourceFolder), pointAt, 1d, GetCurrentContext().GetStyleSettings(VisualStyles.PavementMarkings).GetPen().Brush);
+            LaneMarkingRenderer.DrawLane(drawingContext, LaneMarkingRenderer.LaneMarkingSpec.Create(pavementMarking, laneWidth, Network.SourceFolder), pointAt, 1d, GetCurrentContext().GetStyleSettings(VisualStyles.LaneStyle).GetPen().Brush);
         }
         finally
         {
@@ -439,7 +439,7 @@ public partial class VISSIMVisualBuilder
         // Drawing may be null when nothing was rendered, hence the null-conditional Freeze.
         drawingVisual.Drawing?.Freeze();
         drawingVisual.SetValue(FrameworkElement.TagProperty, pavementMarking);
-        var key = VisualStyles.PavementMarkings;
+        var key = VisualStyles.LaneStyle;
         if (GetCurrentContext().GetStyleSettings(key).IsLabelVisible())
         {
             var markingLength = pavementMarking.Length > 0 ? pavementMarking.Length : laneWidth;
@@ -447,7 +447,7 @@ public partial class VISSIMVisualBuilder
             // position 40 and length 6 give 43, and a marking without a positive length uses the
             // lane width instead.
             var labelDistance = Math.Max(0.0, Math.Min(laneSearch.Position + markingLength / 2.0, laneSearch.Link.Length));
-            DrawLaneLabel(drawingVisual, pavementMarking.ID.ToString(CultureInfo.InvariantCulture), key.Key, key.GetDefaultColor(), GetCurrentContext().GetStyleSettings(key).LabelColor, laneSearch.Link.GetLanePoint(labelDistance, laneSearch.Lane - 1), laneSearch.Link, labelDistance, laneSearch.Lane, false);
+            DrawLaneLabel(drawingVisual, pavementMarking.ID.ToString(CultureInfo.InvariantCulture), key.Key, key.GetLineColor(), GetCurrentContext().GetStyleSettings(key).LabelColor, laneSearch.Link.GetLanePoint(labelDistance, laneSearch.Lane - 1), laneSearch.Link, labelDistance, laneSearch.Lane, false);
         }
         MainVisual.Children.Add(drawingVisual);
     }
@@ -705,7 +705,7 @@ public partial class VISSIMVisualBuilder
 
     private void AddKeyedLabel(DrawingVisual visual, string text, LegendItem style, TrafficSample sample, bool withBackground)
     {
-        AddFittedLabel(visual, text, style.Key, style.GetDefaultColor(), GetCurrentContext().GetStyleSettings(style).LabelColor, sample.Position, sample.Link, sample.Distance, sample.Speed, sample.Density, withBackground);
+        AddFittedLabel(visual, text, style.Key, style.GetLineColor(), GetCurrentContext().GetStyleSettings(style).LabelColor, sample.Position, sample.Link, sample.Distance, sample.Speed, sample.Density, withBackground);
     }
 
     /// <summary>
@@ -750,7 +750,7 @@ public partial class VISSIMVisualBuilder
         // The object colour is resolved first, because the label brush is derived from it.
         var color = GetCurrentContext().GetObjectColor(styleKey, objectColor);
         var solidColorBrush = GetCurrentContext().GetLabelBrush(styleKey, color, labelColor);
-        if (withBackground && !GetCurrentContext().HasCustomLabelColor(styleKey))
+        if (withBackground && !GetCurrentContext().IsCustomLabelColorType(styleKey))
         {
             solidColorBrush = Brushes.White;
         }

@@ -85,7 +85,7 @@ namespace VHelper
                 return;
             }
 
-            this.DrawLaneLabel(parent, text, legend.Key, legend.GetColor(), GetCurrentContext().GetLegendSettings(legend).LabelColor, position, link, dcp.PositionDistance, dcp.LaneID, false);
+            this.DrawLaneLabel(parent, text, legend.Key, legend.GetLineColor(), GetCurrentContext().GetLegendSettings(legend).LabelColor, position, link, dcp.PositionDistance, dcp.LaneID, false);
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace VHelper
             {
                 // Speed labels are the only lane labels here that get a rounded background (last
                 // argument true).
-                this.DrawLaneLabel(parent, text, legend.Key, legend.GetColor(), GetCurrentContext().GetLegendSettings(legend).LabelColor, position, link, record.Distance, record.LaneID, true);
+                this.DrawLaneLabel(parent, text, legend.Key, legend.GetLineColor(), GetCurrentContext().GetLegendSettings(legend).LabelColor, position, link, record.Distance, record.LaneID, true);
             }
         }
 
@@ -152,7 +152,7 @@ namespace VHelper
                 text = signalHead.ID.ToString();
             }
 
-            this.DrawLaneLabel(parent, text, legend.Key, legend.GetColor(), GetCurrentContext().GetLegendSettings(legend).LabelColor, position, link, signalHead.Distance, signalHead.LaneID, false);
+            this.DrawLaneLabel(parent, text, legend.Key, legend.GetLineColor(), GetCurrentContext().GetLegendSettings(legend).LabelColor, position, link, signalHead.Distance, signalHead.LaneID, false);
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace VHelper
         /// </summary>
         private string GetDcpLabelText(LanePosition dcp)
         {
-            if (dcp == null || !GetCurrentContext().ShowsDataCollectionPointLabels() && !GetCurrentContext().ShowDataCollectionResultLabelsOnMap)
+            if (dcp == null || !GetCurrentContext().GetShowDataCollectionPointLabels() && !GetCurrentContext().ShowDataCollectionResultLabelsOnMap)
             {
                 return string.Empty;
             }
@@ -248,12 +248,12 @@ namespace VHelper
             {
                 // With result labels on but no matching measurement, the bare ID still shows, but
                 // only if ID labels are also enabled.
-                return GetCurrentContext().ShowsDataCollectionPointLabels() ? label : string.Empty;
+                return GetCurrentContext().GetShowDataCollectionPointLabels() ? label : string.Empty;
             }
 
             // Only the value for the interval keyed by apbu.DataCollectionStartTime is shown.
             int startTime = apbu.DataCollectionStartTime;
-            if (GetCurrentContext().GetTimeAggregation() == TimeAggregation.Average)
+            if (GetCurrentContext().GetDataCollectionResultAggregation() == TimeAggregation.Average)
             {
                 // When that key is missing or its average is NaN, the label ends after the
                 // appended lookup text, with no number.
@@ -736,7 +736,7 @@ namespace VHelper
 
                 // Whether the label shows depends on link1's visibility alone, even when link2 is
                 // visible.
-                var visible = GetCurrentContext().GetLegendSettings(VisualStyles.ConflictAreaLegend).IsLabelVisible() && Network.LCLevelVisible(link1.ID, link1.Level);
+                var visible = GetCurrentContext().GetLegendSettings(VisualStyles.ConnectorStyle).IsLabelVisible() && Network.LCLevelVisible(link1.ID, link1.Level);
                 if (visible)
                 {
                     this.AddLabelVisual(conflictArea, link1, tuple.Item1, tuple.Item2);

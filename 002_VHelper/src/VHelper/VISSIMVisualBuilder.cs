@@ -90,7 +90,7 @@ namespace VHelper
         /// each adds children to the root visual, the order decides what draws over what. The list
         /// is built once, when the type is initialized.
         /// </summary>
-        internal static readonly IReadOnlyList<NamedRule> VisualBuildStages = VisualStyles.LegendItems
+        internal static readonly IReadOnlyList<NamedRule> VisualBuildStages = VisualStyles.All
             .Where(DelegateCache.Callbacks.GetRect)
             .Select(VISSIMVisualBuilder.CreateVisualBuilderStep)
             .Concat(new[]
@@ -105,7 +105,7 @@ namespace VHelper
                 new NamedRule(RuntimeGuard.Lookup(1924173309), DelegateCache.Callbacks.Check8, DelegateCache.Callbacks.Run8),
                 new NamedRule(RuntimeGuard.Lookup(1924173269), DelegateCache.Callbacks.Check9, DelegateCache.Callbacks.Run9)
             })
-            .Concat(VisualStyles.LegendItems
+            .Concat(VisualStyles.All
                 .Where(DelegateCache.Callbacks.Check2)
                 .Select(VISSIMVisualBuilder.CreateVisualBuilderStep))
             .Concat(new[]
@@ -421,7 +421,7 @@ namespace VHelper
             this.dipScale = VisualTreeHelper.GetDpi(this.MainVisual).PixelsPerDip;
             // The current settings are reused only when they belong to this exact file object
             // (reference identity); otherwise new settings are made from the application defaults.
-            var settings = this._displaySettings != null && ReferenceEquals(this._displaySettings.GetFile(), this._vHelperFile)
+            var settings = this._displaySettings != null && ReferenceEquals(this._displaySettings.GetHelperFile(), this._vHelperFile)
                 ? this._displaySettings
                 : DisplaySettings.Create(VHelper.Properties.Settings.Default, this._vHelperFile);
             using (this.UseContext(settings))
@@ -792,7 +792,7 @@ namespace VHelper
             }
             // Lane types in the map are keyed from 1, so lane j is looked up as j + 1. Lanes
             // without an entry keep the link's fill.
-            if (this.GetCurrentContext().GetConnectorDisplayMode() == ConnectorDisplayMode.New)
+            if (this.GetCurrentContext().GetLinkColorMode() == ConnectorDisplayMode.New)
             {
                 for (int j = 0; j < alink.NumofLanes; ++j)
                 {
@@ -935,7 +935,7 @@ namespace VHelper
                 {
                     // In New connector mode each lane takes its own type stroke if its 1-based
                     // number is in the type map, and the link's type stroke otherwise.
-                    if (this.GetCurrentContext().GetConnectorDisplayMode() == ConnectorDisplayMode.New)
+                    if (this.GetCurrentContext().GetLinkColorMode() == ConnectorDisplayMode.New)
                     {
                         if (road.GetTypeIdMap().ContainsKey(i + 1))
                         {
