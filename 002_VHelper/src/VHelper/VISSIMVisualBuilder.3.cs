@@ -410,14 +410,14 @@ public partial class VISSIMVisualBuilder
     {
         var laneSearch = new LaneSearchState();
         laneSearch.Link = linkConnector;
-        laneSearch.Lane = pavementMarking.LaneID;
-        if (laneSearch.Lane < 1 || laneSearch.Lane > laneSearch.Link.NumofLanes || laneSearch.Link.GetPolyline() == null || laneSearch.Link.GetPolyline().Count < 2)
+        laneSearch.LaneIndex = pavementMarking.LaneID;
+        if (laneSearch.LaneIndex < 1 || laneSearch.LaneIndex > laneSearch.Link.NumofLanes || laneSearch.Link.GetPolyline() == null || laneSearch.Link.GetPolyline().Count < 2)
         {
             return;
         }
-        laneSearch.Position = pavementMarking.Position;
+        laneSearch.Distance = pavementMarking.Position;
         // When the lane-width list is too short, the width falls back to 3.5.
-        var laneWidth = (laneSearch.Lane <= laneSearch.Link.GetLaneWidths().Count) ? laneSearch.Link.GetLaneWidths()[laneSearch.Lane - 1] : 3.5;
+        var laneWidth = (laneSearch.LaneIndex <= laneSearch.Link.GetLaneWidths().Count) ? laneSearch.Link.GetLaneWidths()[laneSearch.LaneIndex - 1] : 3.5;
         // The renderer gets positions through this delegate, which uses the lane and position
         // stored in laneSearch.
         Func<double, double, Point> pointAt = laneSearch.GetPoint;
@@ -446,8 +446,8 @@ public partial class VISSIMVisualBuilder
             // The label sits at the middle of the marking, clamped to the link. For example,
             // position 40 and length 6 give 43, and a marking without a positive length uses the
             // lane width instead.
-            var labelDistance = Math.Max(0.0, Math.Min(laneSearch.Position + markingLength / 2.0, laneSearch.Link.Length));
-            DrawLaneLabel(drawingVisual, pavementMarking.ID.ToString(CultureInfo.InvariantCulture), key.Key, key.GetLineColor(), GetCurrentContext().GetStyleSettings(key).LabelColor, laneSearch.Link.GetLanePoint(labelDistance, laneSearch.Lane - 1), laneSearch.Link, labelDistance, laneSearch.Lane, false);
+            var labelDistance = Math.Max(0.0, Math.Min(laneSearch.Distance + markingLength / 2.0, laneSearch.Link.Length));
+            DrawLaneLabel(drawingVisual, pavementMarking.ID.ToString(CultureInfo.InvariantCulture), key.Key, key.GetLineColor(), GetCurrentContext().GetStyleSettings(key).LabelColor, laneSearch.Link.GetLanePoint(labelDistance, laneSearch.LaneIndex - 1), laneSearch.Link, labelDistance, laneSearch.LaneIndex, false);
         }
         MainVisual.Children.Add(drawingVisual);
     }
