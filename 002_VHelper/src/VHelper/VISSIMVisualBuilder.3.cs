@@ -280,13 +280,13 @@ public partial class VISSIMVisualBuilder
         {
             displayTypeId = value;
         }
-        if (!Network.DisplayTypes.TryGetValue(displayTypeId, out var value2) || !value2.GetVisible() || value2.GetStroke() == null)
+        if (!Network.DisplayTypes.TryGetValue(displayTypeId, out var value2) || !value2.IsVisible || value2.GetOutlinePen() == null)
         {
             return null;
         }
         // The colour comes from the pen chosen by SelectLinkConnectorPen. Only a SolidColorBrush
         // gives a colour; any other brush gives null.
-        return (SelectLinkConnectorPen(value2.GetStroke(), link).Brush as SolidColorBrush)?.Color;
+        return (SelectLinkConnectorPen(value2.GetOutlinePen(), link).Brush as SolidColorBrush)?.Color;
     }
     /// <summary>
     /// Picks the pen in a fixed order: links with ShowVehicle off get the hidden pen, then the
@@ -328,7 +328,7 @@ public partial class VISSIMVisualBuilder
             {
                 // The stroke is cloned because the display type's pen may be shared or frozen. The
                 // copy gets the base line width and is frozen again.
-                var pen = value.GetStroke().Clone();
+                var pen = value.GetOutlinePen().Clone();
                 pen.Thickness = GetCurrentContext().BaseDrawingLineWidth;
                 pen.Freeze();
                 // The label colour is taken from the pen brush, which is cast to SolidColorBrush.
@@ -417,7 +417,7 @@ public partial class VISSIMVisualBuilder
         }
         laneSearch.Distance = pavementMarking.Position;
         // When the lane-width list is too short, the width falls back to 3.5.
-        var laneWidth = (laneSearch.LaneIndex <= laneSearch.Link.GetLaneWidths().Count) ? laneSearch.Link.GetLaneWidths()[laneSearch.LaneIndex - 1] : 3.5;
+        var laneWidth = (laneSearch.LaneIndex <= laneSearch.Link.GetLanewidths().Count) ? laneSearch.Link.GetLanewidths()[laneSearch.LaneIndex - 1] : 3.5;
         // The renderer gets positions through this delegate, which uses the lane and position
         // stored in laneSearch.
         Func<double, double, Point> pointAt = laneSearch.GetPoint;
@@ -466,13 +466,13 @@ public partial class VISSIMVisualBuilder
     {
         var renderOptions = VisualStyles.FindStyle(elementType);
         var outline = new List<Point>();
-        var halfWidth = link.GetTotalWidth() / 2.0;
+        var halfWidth = link.GetTotalLaneWidth() / 2.0;
         var centerPoint = link.GetPointAtDistance(endPosition);
         if (lane > 0)
         {
             // On a lane the half width is half the lane width times the style opacity, or 0.5 when
             // there is none. For example, a 3.5 lane gives 1.75 × 0.5 = 0.875.
-            halfWidth = link.GetLaneWidths()[lane - 1] / 2.0 * (renderOptions?.opacity ?? 0.5);
+            halfWidth = link.GetLanewidths()[lane - 1] / 2.0 * (renderOptions?.opacity ?? 0.5);
             centerPoint = link.GetLanePoint(endPosition, lane - 1);
         }
         var direction = link.GetVectorAtDistance(endPosition);

@@ -170,9 +170,9 @@ namespace VHelper
             // average lane width, or to the whole width when the link reports no lanes; for
             // example, a link 7.0 wide with 2 lanes and lane 5 gives 3.5.
             int laneIndex = lane - 1;
-            double laneWidth = laneIndex >= 0 && laneIndex < link.GetLaneWidths().Count
-                ? link.GetLaneWidths()[laneIndex]
-                : link.NumofLanes > 0 ? link.GetWidth() / link.NumofLanes : link.GetWidth();
+            double laneWidth = laneIndex >= 0 && laneIndex < link.GetLanewidths().Count
+                ? link.GetLanewidths()[laneIndex]
+                : link.NumofLanes > 0 ? link.GetTotalLaneWidth() / link.NumofLanes : link.GetTotalLaneWidth();
             if (laneWidth <= 0)
             {
                 return;
@@ -507,13 +507,13 @@ namespace VHelper
 
                 if (lane > 0)
                 {
-                    leftPoint = RoadGeometry.OffsetPointLeft(connectPositionMM, lineVector, linkConnector.GetLaneWidths()[lane - 1] / 2f * scale);
-                    rightPoint = RoadGeometry.OffsetPointRight(connectPositionMM, lineVector, linkConnector.GetLaneWidths()[lane - 1] / 2f * scale);
+                    leftPoint = RoadGeometry.OffsetPointLeft(connectPositionMM, lineVector, linkConnector.GetLanewidths()[lane - 1] / 2f * scale);
+                    rightPoint = RoadGeometry.OffsetPointRight(connectPositionMM, lineVector, linkConnector.GetLanewidths()[lane - 1] / 2f * scale);
                 }
                 else
                 {
-                    leftPoint = RoadGeometry.OffsetPointLeft(connectPositionMM, lineVector, linkConnector.GetWidth() / 2f);
-                    rightPoint = RoadGeometry.OffsetPointRight(connectPositionMM, lineVector, linkConnector.GetWidth() / 2f);
+                    leftPoint = RoadGeometry.OffsetPointLeft(connectPositionMM, lineVector, linkConnector.GetTotalLaneWidth() / 2f);
+                    rightPoint = RoadGeometry.OffsetPointRight(connectPositionMM, lineVector, linkConnector.GetTotalLaneWidth() / 2f);
                 }
             }
             else
@@ -522,13 +522,13 @@ namespace VHelper
                 // offset half a width toward and away from it.
                 if (lane > 0)
                 {
-                    leftPoint = RoadGeometry.OffsetPointToward(connectPositionMM, pointAfterConnect, linkConnector.GetLaneWidths()[lane - 1] / 2f * scale);
-                    rightPoint = RoadGeometry.OffsetPointAway(connectPositionMM, pointAfterConnect, linkConnector.GetLaneWidths()[lane - 1] / 2f * scale);
+                    leftPoint = RoadGeometry.OffsetPointToward(connectPositionMM, pointAfterConnect, linkConnector.GetLanewidths()[lane - 1] / 2f * scale);
+                    rightPoint = RoadGeometry.OffsetPointAway(connectPositionMM, pointAfterConnect, linkConnector.GetLanewidths()[lane - 1] / 2f * scale);
                 }
                 else
                 {
-                    leftPoint = RoadGeometry.OffsetPointToward(connectPositionMM, pointAfterConnect, linkConnector.GetWidth() / 2f);
-                    rightPoint = RoadGeometry.OffsetPointAway(connectPositionMM, pointAfterConnect, linkConnector.GetWidth() / 2f);
+                    leftPoint = RoadGeometry.OffsetPointToward(connectPositionMM, pointAfterConnect, linkConnector.GetTotalLaneWidth() / 2f);
+                    rightPoint = RoadGeometry.OffsetPointAway(connectPositionMM, pointAfterConnect, linkConnector.GetTotalLaneWidth() / 2f);
                 }
             }
 
@@ -876,7 +876,7 @@ namespace VHelper
                 return 0;
             }
 
-            return link.NumofLanes > 0 ? link.GetWidth() / link.NumofLanes : link.GetWidth();
+            return link.NumofLanes > 0 ? link.GetTotalLaneWidth() / link.NumofLanes : link.GetTotalLaneWidth();
         }
 
         /// <summary>

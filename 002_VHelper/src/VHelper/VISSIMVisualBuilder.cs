@@ -767,10 +767,10 @@ namespace VHelper
             roadGeometry.Freeze();
 
             var lt = this.Network.DisplayTypes[alink.DisplayTypeID];
-            var pen = this.SelectLinkConnectorPen(lt.GetStroke(), alink, -1, 0);
+            var pen = this.SelectLinkConnectorPen(lt.GetOutlinePen(), alink, -1, 0);
             // A display type marked invisible is shown only as a dashed black outline with a
             // transparent fill, and speed zones and the clipped outline are left out.
-            if (!lt.GetVisible())
+            if (!lt.IsVisible)
             {
                 dc.DrawGeometry(System.Windows.Media.Brushes.Transparent, this.GetRenderPens().GetBlackDashedPen(), roadGeometry);
             }
@@ -800,7 +800,7 @@ namespace VHelper
                     {
                         var typeID = alink.GetTypeIdMap()[j + 1];
                         LegendStyle lt2 = this.Network.DisplayTypes[typeID];
-                        this.DrawLaneArea(dc, alink, j, lt2.GetStroke(), lt2);
+                        this.DrawLaneArea(dc, alink, j, lt2.GetOutlinePen(), lt2);
                     }
                 }
 
@@ -930,7 +930,7 @@ namespace VHelper
             pen = this.GetRoadLinePen(road);
             if (drawAllLanes)
             {
-                pen = this.Network.DisplayTypes[road.DisplayTypeID].GetStroke();
+                pen = this.Network.DisplayTypes[road.DisplayTypeID].GetOutlinePen();
                 for (i = 0; i < road.NumofLanes; ++i)
                 {
                     // In New connector mode each lane takes its own type stroke if its 1-based
@@ -940,11 +940,11 @@ namespace VHelper
                         if (road.GetTypeIdMap().ContainsKey(i + 1))
                         {
                             int typeID = road.GetTypeIdMap()[i + 1];
-                            pen = this.Network.DisplayTypes[typeID].GetStroke();
+                            pen = this.Network.DisplayTypes[typeID].GetOutlinePen();
                         }
                         else
                         {
-                            pen = this.Network.DisplayTypes[road.DisplayTypeID].GetStroke();
+                            pen = this.Network.DisplayTypes[road.DisplayTypeID].GetOutlinePen();
                         }
                     }
 
