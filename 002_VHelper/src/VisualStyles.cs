@@ -523,7 +523,7 @@ internal static partial class VisualStyles
             }
         }
 
-        internal void DrawZoneLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.AddLaneListLabel(item, visual, drawable as VHelper.LaneSegment, sample);
+        internal void DrawZoneLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.AddLaneListLabel(item, visual, drawable as LaneSegment, sample);
 
         internal void DrawParkingLotLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.AddParkingLotLabel(item, visual, drawable as VISSIMParkingLot, sample);
 

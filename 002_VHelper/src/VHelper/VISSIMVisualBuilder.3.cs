@@ -682,7 +682,7 @@ public partial class VISSIMVisualBuilder
         AddKeyedLabel(visual, text, style, sample, false);
     }
 
-    internal void AddLaneListLabel(LegendItem style, DrawingVisual visual, LaneSegment laneSegment, TrafficSample sample)
+    internal void AddLaneListLabel(LegendItem style, DrawingVisual visual, global::LaneSegment laneSegment, TrafficSample sample)
     {
         if (!GetCurrentContext().GetStyleSettings(style).IsLabelVisible() || laneSegment == null)
         {

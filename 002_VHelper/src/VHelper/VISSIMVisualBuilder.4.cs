@@ -6,7 +6,7 @@
  * current context's legend settings, size the font to fit across a lane, and turn the label to the
  * link's direction through AttachVisual. Conflict areas are split into per-lane spans by
  * RoadGeometry.GetLaneSpanBounds and coloured by a status parsed from the area's Status string,
- * while the DCP lookup apcd is filled on first use and then reused.
+ * while the DCP lookup _measurements is filled on first use and then reused.
  */
 using System;
 using System.Collections.Generic;
@@ -227,23 +227,23 @@ namespace VHelper
                 return label;
             }
 
-            // apcd maps the first DCP ID of each measurement to that measurement, and measurements
+            // _measurements maps the first DCP ID of each measurement to that measurement, and measurements
             // with an empty ID list are skipped. When two measurements share a first ID, the first
             // one enumerated wins. This method builds the map only when it is null and never
             // rebuilds it.
-            if (apcd == null)
+            if (_measurements == null)
             {
-                apcd = new Dictionary<long, DataCollectionMeasurement>();
+                _measurements = new Dictionary<long, DataCollectionMeasurement>();
                 foreach (DataCollectionMeasurement measurement in Network.DCMsDictionary.Values)
                 {
-                    if (CollectionHelpers.HasItems(measurement.DCPIDsList) && !apcd.ContainsKey(measurement.DCPIDsList[0]))
+                    if (CollectionHelpers.HasItems(measurement.DCPIDsList) && !_measurements.ContainsKey(measurement.DCPIDsList[0]))
                     {
-                        apcd.Add(measurement.DCPIDsList[0], measurement);
+                        _measurements.Add(measurement.DCPIDsList[0], measurement);
                     }
                 }
             }
 
-            apcd.TryGetValue(dcp.ID, out DataCollectionMeasurement match);
+            _measurements.TryGetValue(dcp.ID, out DataCollectionMeasurement match);
             if (match == null)
             {
                 // With result labels on but no matching measurement, the bare ID still shows, but
@@ -251,8 +251,8 @@ namespace VHelper
                 return GetCurrentContext().GetShowDataCollectionPointLabels() ? label : string.Empty;
             }
 
-            // Only the value for the interval keyed by apbu.DataCollectionStartTime is shown.
-            int startTime = apbu.DataCollectionStartTime;
+            // Only the value for the interval keyed by _vHelperFile.DataCollectionStartTime is shown.
+            int startTime = _vHelperFile.DataCollectionStartTime;
             if (GetCurrentContext().GetDataCollectionResultAggregation() == TimeAggregation.Average)
             {
                 // When that key is missing or its average is NaN, the label ends after the
@@ -545,7 +545,7 @@ namespace VHelper
             // draw arrow in start point position
             if (helper?.isVisible == true)
             {
-                this.DrawDirectionArrow(context, leftPoint, rightPoint, linkConnector, position);
+                DrawDirectionArrow(context, leftPoint, rightPoint, linkConnector, position);
             }
 
             // Only styled objects with a solid pen get forecolor, which is whatever
@@ -859,9 +859,9 @@ namespace VHelper
             markers.Add(new ConflictSegment
             {
                 Position2 = link.GetPointAtDistance(position),
-                Direction = link.GetVectorAtDistance(position),
-                Kind = status,
-                Text2 = directionLabel
+                Offset = link.GetVectorAtDistance(position),
+                Connector = status,
+                Text = directionLabel
             });
         }
 

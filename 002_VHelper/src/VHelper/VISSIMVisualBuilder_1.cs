@@ -132,12 +132,12 @@ namespace VHelper
         public void BuildNode_QueueDVInMap()
         {
             EntryFilter entryFilter = new EntryFilter();
-            entryFilter.EvalStartTime = apbu.NodeEvalStartTime;
-            Func<QueueCounterRecord, double> getValue = VISSIMVisualBuilder.CreateQueueValueSelector(Network.NodeResultsList, GetCurrentContext().asuk());
+            entryFilter.EvalStartTime = _vHelperFile.NodeEvalStartTime;
+            Func<QueueCounterRecord, double> getValue = VISSIMVisualBuilder.CreateQueueValueSelector(Network.NodeResultsList, GetCurrentContext().GetQueueLengthStatisticKind());
             foreach (Intersection node in this.Network.Nodes.Values)
             {
                 // TurnTables.nlz runs before the node's results for this start time are read.
-                TurnTables.nlz(node, entryFilter.EvalStartTime, false, apbu.NodeOverrideTurns, apbu, Network, GetCurrentContext().asum(), false);
+                TurnTables.nlz(node, entryFilter.EvalStartTime, false, _vHelperFile.NodeOverrideTurns, _vHelperFile, Network, GetCurrentContext().asum(), false);
                 // Materialized because the list is enumerated again below for the per-movement
                 // count.
                 List<QueueCounterRecord> source = node.GetLinksFrom(entryFilter.EvalStartTime).Where((QueueCounterRecord r) => entryFilter.IsValidResult(r)).ToList();
@@ -280,11 +280,11 @@ namespace VHelper
                     // Keeps only records with the same evaluation interval, node, from link and to
                     // link as first. A null source counts as empty.
                     List<QueueCounterRecord> source2 = (from nqld in source ?? Enumerable.Empty<QueueCounterRecord>()
-                                                        where string.Equals(nqld.NodeEvalInterval, first.NodeEvalInterval) && nqld.NodeID == first.NodeID && nqld.FromLink == first.FromLink && nqld.ToLink == first.ToLink
+                                                        where string.Equals(nqld.SimRun, first.SimRun) && nqld.NodeID == first.NodeID && nqld.FromLink == first.FromLink && nqld.ToLink == first.ToLink
                                                         select nqld).ToList<QueueCounterRecord>();
                     // In Average mode the values taken from the matching records are their
                     // QueueLengthMax.
-                    result = VISSIMVisualBuilder.FindValueOrAverage(source2, (QueueCounterRecord x) => x.NodeEvalInterval, (QueueCounterRecord nq) => nq.QueueLengthMax);
+                    result = VISSIMVisualBuilder.FindValueOrAverage(source2, (QueueCounterRecord x) => x.SimRun, (QueueCounterRecord nq) => nq.QueueLengthMax);
                 }
                 else
                 {
@@ -325,7 +325,7 @@ namespace VHelper
         /// </summary>
         public void BuildNodesTurnVisualsInMap(DrawingVisual mainVisual)
         {
-            int nodeEvalInterval_Sec = this.apbu.NodeEvalStartTime;
+            int nodeEvalInterval_Sec = this._vHelperFile.NodeEvalStartTime;
             foreach (Intersection node in this.Network.Nodes.Values)
             {
                 // The string test is made once per node, but its outcome is the same for every
@@ -337,7 +337,7 @@ namespace VHelper
                 }
                 else
                 {
-                    TurnTables.nlz(node, nodeEvalInterval_Sec, false, this.apbu.NodeOverrideTurns, this.apbu, this.Network, GetCurrentContext().asuw(), false);
+                    TurnTables.nlz(node, nodeEvalInterval_Sec, false, this._vHelperFile.NodeOverrideTurns, this._vHelperFile, this.Network, GetCurrentContext().asuw(), false);
                     IEnumerable<QueueCounterRecord> enumerable = node.GetLinksFrom(nodeEvalInterval_Sec);
                     // Nodes with no results for the start time get no turn visuals.
                     bool flag2 = enumerable.Count<QueueCounterRecord>() > 0;
@@ -360,7 +360,7 @@ namespace VHelper
                 return;
             }
             Point centroid = RoadGeometry.GetCentroid(node.Points);
-            List<ApproachGeometry> approaches = DirectionLabelPainter.BuildLabelItems(node, apbu.WorkingPeriodStartTime, centroid);
+            List<ApproachGeometry> approaches = DirectionLabelPainter.BuildLabelItems(node, _vHelperFile.WorkingPeriodStartTime, centroid);
             if (approaches.Count == 0)
             {
                 return;
