@@ -6,7 +6,7 @@
  * current context's legend settings, size the font to fit across a lane, and turn the label to the
  * link's direction through AttachVisual. Conflict areas are split into per-lane spans by
  * RoadGeometry.GetLaneSpanBounds and coloured by a status parsed from the area's Status string,
- * while the DCP lookup apcd is filled on first use and then reused.
+ * while the DCP lookup _measurements is filled on first use and then reused.
  */
 using System;
 using System.Collections.Generic;
@@ -85,7 +85,7 @@ namespace VHelper
                 return;
             }
 
-            this.DrawLaneLabel(parent, text, legend.Key, legend.GetColor(), GetCurrentContext().GetLegendSettings(legend).LabelColor, position, link, dcp.PositionDistance, dcp.LaneID, false);
+            this.DrawLaneLabel(parent, text, legend.Key, legend.GetLineColor(), GetCurrentContext().GetLegendSettings(legend).LabelColor, position, link, dcp.PositionDistance, dcp.LaneID, false);
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace VHelper
             {
                 // Speed labels are the only lane labels here that get a rounded background (last
                 // argument true).
-                this.DrawLaneLabel(parent, text, legend.Key, legend.GetColor(), GetCurrentContext().GetLegendSettings(legend).LabelColor, position, link, record.Distance, record.LaneID, true);
+                this.DrawLaneLabel(parent, text, legend.Key, legend.GetLineColor(), GetCurrentContext().GetLegendSettings(legend).LabelColor, position, link, record.Distance, record.LaneID, true);
             }
         }
 
@@ -152,7 +152,7 @@ namespace VHelper
                 text = signalHead.ID.ToString();
             }
 
-            this.DrawLaneLabel(parent, text, legend.Key, legend.GetColor(), GetCurrentContext().GetLegendSettings(legend).LabelColor, position, link, signalHead.Distance, signalHead.LaneID, false);
+            this.DrawLaneLabel(parent, text, legend.Key, legend.GetLineColor(), GetCurrentContext().GetLegendSettings(legend).LabelColor, position, link, signalHead.Distance, signalHead.LaneID, false);
         }
 
         /// <summary>
@@ -170,9 +170,9 @@ namespace VHelper
             // average lane width, or to the whole width when the link reports no lanes; for
             // example, a link 7.0 wide with 2 lanes and lane 5 gives 3.5.
             int laneIndex = lane - 1;
-            double laneWidth = laneIndex >= 0 && laneIndex < link.GetLaneWidths().Count
-                ? link.GetLaneWidths()[laneIndex]
-                : link.NumofLanes > 0 ? link.GetWidth() / link.NumofLanes : link.GetWidth();
+            double laneWidth = laneIndex >= 0 && laneIndex < link.GetLanewidths().Count
+                ? link.GetLanewidths()[laneIndex]
+                : link.NumofLanes > 0 ? link.GetTotalLaneWidth() / link.NumofLanes : link.GetTotalLaneWidth();
             if (laneWidth <= 0)
             {
                 return;
@@ -216,7 +216,7 @@ namespace VHelper
         /// </summary>
         private string GetDcpLabelText(LanePosition dcp)
         {
-            if (dcp == null || !GetCurrentContext().ShowsDataCollectionPointLabels() && !GetCurrentContext().ShowDataCollectionResultLabelsOnMap)
+            if (dcp == null || !GetCurrentContext().GetShowDataCollectionPointLabels() && !GetCurrentContext().ShowDataCollectionResultLabelsOnMap)
             {
                 return string.Empty;
             }
@@ -227,33 +227,33 @@ namespace VHelper
                 return label;
             }
 
-            // apcd maps the first DCP ID of each measurement to that measurement, and measurements
+            // _measurements maps the first DCP ID of each measurement to that measurement, and measurements
             // with an empty ID list are skipped. When two measurements share a first ID, the first
             // one enumerated wins. This method builds the map only when it is null and never
             // rebuilds it.
-            if (apcd == null)
+            if (_measurements == null)
             {
-                apcd = new Dictionary<long, DataCollectionMeasurement>();
+                _measurements = new Dictionary<long, DataCollectionMeasurement>();
                 foreach (DataCollectionMeasurement measurement in Network.DCMsDictionary.Values)
                 {
-                    if (CollectionHelpers.HasItems(measurement.DCPIDsList) && !apcd.ContainsKey(measurement.DCPIDsList[0]))
+                    if (CollectionHelpers.HasItems(measurement.DCPIDsList) && !_measurements.ContainsKey(measurement.DCPIDsList[0]))
                     {
-                        apcd.Add(measurement.DCPIDsList[0], measurement);
+                        _measurements.Add(measurement.DCPIDsList[0], measurement);
                     }
                 }
             }
 
-            apcd.TryGetValue(dcp.ID, out DataCollectionMeasurement match);
+            _measurements.TryGetValue(dcp.ID, out DataCollectionMeasurement match);
             if (match == null)
             {
                 // With result labels on but no matching measurement, the bare ID still shows, but
                 // only if ID labels are also enabled.
-                return GetCurrentContext().ShowsDataCollectionPointLabels() ? label : string.Empty;
+                return GetCurrentContext().GetShowDataCollectionPointLabels() ? label : string.Empty;
             }
 
-            // Only the value for the interval keyed by apbu.DataCollectionStartTime is shown.
-            int startTime = apbu.DataCollectionStartTime;
-            if (GetCurrentContext().GetTimeAggregation() == TimeAggregation.Average)
+            // Only the value for the interval keyed by _vHelperFile.DataCollectionStartTime is shown.
+            int startTime = _vHelperFile.DataCollectionStartTime;
+            if (GetCurrentContext().GetDataCollectionResultAggregation() == TimeAggregation.Average)
             {
                 // When that key is missing or its average is NaN, the label ends after the
                 // appended lookup text, with no number.
@@ -507,13 +507,13 @@ namespace VHelper
 
                 if (lane > 0)
                 {
-                    leftPoint = RoadGeometry.OffsetPointLeft(connectPositionMM, lineVector, linkConnector.GetLaneWidths()[lane - 1] / 2f * scale);
-                    rightPoint = RoadGeometry.OffsetPointRight(connectPositionMM, lineVector, linkConnector.GetLaneWidths()[lane - 1] / 2f * scale);
+                    leftPoint = RoadGeometry.OffsetPointLeft(connectPositionMM, lineVector, linkConnector.GetLanewidths()[lane - 1] / 2f * scale);
+                    rightPoint = RoadGeometry.OffsetPointRight(connectPositionMM, lineVector, linkConnector.GetLanewidths()[lane - 1] / 2f * scale);
                 }
                 else
                 {
-                    leftPoint = RoadGeometry.OffsetPointLeft(connectPositionMM, lineVector, linkConnector.GetWidth() / 2f);
-                    rightPoint = RoadGeometry.OffsetPointRight(connectPositionMM, lineVector, linkConnector.GetWidth() / 2f);
+                    leftPoint = RoadGeometry.OffsetPointLeft(connectPositionMM, lineVector, linkConnector.GetTotalLaneWidth() / 2f);
+                    rightPoint = RoadGeometry.OffsetPointRight(connectPositionMM, lineVector, linkConnector.GetTotalLaneWidth() / 2f);
                 }
             }
             else
@@ -522,13 +522,13 @@ namespace VHelper
                 // offset half a width toward and away from it.
                 if (lane > 0)
                 {
-                    leftPoint = RoadGeometry.OffsetPointToward(connectPositionMM, pointAfterConnect, linkConnector.GetLaneWidths()[lane - 1] / 2f * scale);
-                    rightPoint = RoadGeometry.OffsetPointAway(connectPositionMM, pointAfterConnect, linkConnector.GetLaneWidths()[lane - 1] / 2f * scale);
+                    leftPoint = RoadGeometry.OffsetPointToward(connectPositionMM, pointAfterConnect, linkConnector.GetLanewidths()[lane - 1] / 2f * scale);
+                    rightPoint = RoadGeometry.OffsetPointAway(connectPositionMM, pointAfterConnect, linkConnector.GetLanewidths()[lane - 1] / 2f * scale);
                 }
                 else
                 {
-                    leftPoint = RoadGeometry.OffsetPointToward(connectPositionMM, pointAfterConnect, linkConnector.GetWidth() / 2f);
-                    rightPoint = RoadGeometry.OffsetPointAway(connectPositionMM, pointAfterConnect, linkConnector.GetWidth() / 2f);
+                    leftPoint = RoadGeometry.OffsetPointToward(connectPositionMM, pointAfterConnect, linkConnector.GetTotalLaneWidth() / 2f);
+                    rightPoint = RoadGeometry.OffsetPointAway(connectPositionMM, pointAfterConnect, linkConnector.GetTotalLaneWidth() / 2f);
                 }
             }
 
@@ -545,7 +545,7 @@ namespace VHelper
             // draw arrow in start point position
             if (helper?.isVisible == true)
             {
-                this.DrawDirectionArrow(context, leftPoint, rightPoint, linkConnector, position);
+                DrawDirectionArrow(context, leftPoint, rightPoint, linkConnector, position);
             }
 
             // Only styled objects with a solid pen get forecolor, which is whatever
@@ -736,7 +736,7 @@ namespace VHelper
 
                 // Whether the label shows depends on link1's visibility alone, even when link2 is
                 // visible.
-                var visible = GetCurrentContext().GetLegendSettings(VisualStyles.ConflictAreaLegend).IsLabelVisible() && Network.LCLevelVisible(link1.ID, link1.Level);
+                var visible = GetCurrentContext().GetLegendSettings(VisualStyles.ConnectorStyle).IsLabelVisible() && Network.LCLevelVisible(link1.ID, link1.Level);
                 if (visible)
                 {
                     this.AddLabelVisual(conflictArea, link1, tuple.Item1, tuple.Item2);
@@ -859,9 +859,9 @@ namespace VHelper
             markers.Add(new ConflictSegment
             {
                 Position2 = link.GetPointAtDistance(position),
-                Direction = link.GetVectorAtDistance(position),
-                Kind = status,
-                Text2 = directionLabel
+                Offset = link.GetVectorAtDistance(position),
+                Connector = status,
+                Text = directionLabel
             });
         }
 
@@ -876,7 +876,7 @@ namespace VHelper
                 return 0;
             }
 
-            return link.NumofLanes > 0 ? link.GetWidth() / link.NumofLanes : link.GetWidth();
+            return link.NumofLanes > 0 ? link.GetTotalLaneWidth() / link.NumofLanes : link.GetTotalLaneWidth();
         }
 
         /// <summary>
