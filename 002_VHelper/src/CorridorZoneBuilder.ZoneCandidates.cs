@@ -272,11 +272,11 @@ internal static partial class CorridorZoneBuilder
     }
 
     /// <summary>
-    /// A link already used by a path: an entry-path or segment link.
+    /// A corridor link already in use as a network entry: a vehicle input feeds it.
     /// </summary>
     private static bool IsUsedConnectionLink(VISSIMNetwork network, CorridorLinkSet linkSet, long id)
     {
-        return network.IsLink(id) && linkSet.GetPathLinks().Contains(id);
+        return linkSet.GetCorridorLinks().Contains(id) && network.VehicleInputs.Values.Any(input => input.LinkID == id);
     }
 
     private static bool IsConnectedCandidate(KeyValuePair<int, NetworkElement> candidate, HashSet<long> linkIds)
