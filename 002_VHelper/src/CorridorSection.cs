@@ -911,11 +911,11 @@ internal sealed partial class CorridorSection
     }
 
     /// <summary>
-    /// The start times under which the connector holds volumes.
+    /// The interval start times of the connector's simulation results.
     /// </summary>
     private static IEnumerable<int> SelectConnectorIds(LinkModel link)
     {
-        return link.GetVolumeByKey().Keys;
+        return link.GetLinkSamples().Values.Select(sample => sample.StartTime);
     }
 
     private static bool AreConsecutive(LinkState first, LinkState second)
