@@ -152,7 +152,7 @@ public sealed partial class LinkSpeedStore : FilteredRowList<DetectorSummary>
         /// </summary>
         internal string GetRowKey(DetectorSummary row)
         {
-            return row.SimRun + "|" + row.ID.ToString() + "|" + row.StartTime.ToString();
+            return row.SimRun + "#" + row.ID.ToString() + "#" + row.StartTime.ToString();
         }
     }
 }

@@ -1,6 +1,6 @@
 /*
- * Caches queue-counter result rows and indexes them twice. The base list keys each row by its
- * counter ID as text. A nested dictionary groups rows per counter by start time. OnRowsLoaded
+ * Caches queue-counter result rows and indexes them twice. The base list keys each row by its run,
+ * counter ID and start time. A nested dictionary groups rows per counter by start time. OnRowsLoaded
  * builds the nested index and OnRowsReset discards it, so EntriesFor reflects only the last load.
  */
 using System.Collections.Generic;
@@ -22,10 +22,10 @@ public sealed class DetectorCache : FilteredRowList<RunSummary>
     private Dictionary<long, Dictionary<string, RunSummary>> entriesByCounter = new Dictionary<long, Dictionary<string, RunSummary>>();
 
     /// <summary>
-    /// The key selector passes QCID through KeyFromInt, so base-list keys are decimal strings such
-    /// as "17".
+    /// A row is known by its run, counter and start time, so every interval of every counter stays
+    /// in the table for OnRowsLoaded to index.
     /// </summary>
-    internal DetectorCache(NetworkData owner) : base(owner, x => KeyFromInt(x.QCID), LinkEvalIterators.SaveNetwork) { }
+    internal DetectorCache(NetworkData owner) : base(owner, x => x.SimRun + "#" + KeyFromInt(x.QCID) + "#" + KeyFromInt(x.StartTime), LinkEvalIterators.SaveNetwork) { }
 
     internal static string KeyFromInt(long id) => id.ToString();
 
