@@ -58,6 +58,11 @@ internal static partial class NetworkXmlWriter
         internal sealed partial class ContextElement
         {
             public XmlElement Element;
+
+            internal bool HandlesElement((string, Func<VISSIMNetwork, XmlElement, ISet<string>, bool>) a)
+            {
+                return a.Item1 == Element.Name;
+            }
         }
     }
 
@@ -200,11 +205,30 @@ internal static partial class NetworkXmlWriter
             public static readonly KeyProjections Instance = new KeyProjections();
             public static Func<KeyValuePair<long, XmlElement>, long> EntryKeySelector;
             public static Func<long, long> IdSelector;
+
+            internal long SelectId(KeyValuePair<long, XmlElement> a)
+            {
+                return a.Key;
+            }
+
+            internal long SelectId(long a)
+            {
+                return a;
+            }
         }
 
         internal sealed partial class FilterElement
         {
             public XmlElement Element;
+
+            /// <summary>
+            /// Keeps the entries whose element is a child of Element, the container the index
+            /// orders.
+            /// </summary>
+            internal bool Includes(KeyValuePair<long, XmlElement> a)
+            {
+                return a.Value.ParentNode == Element;
+            }
         }
     }
 

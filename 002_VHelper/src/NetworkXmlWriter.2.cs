@@ -109,14 +109,14 @@ internal static partial class NetworkXmlWriter
     {
         VHelper.VISSIMNetwork network = index.GetNetwork();
         bool changed = false;
-        foreach (long roadId in network.GetEditTracker().GetChangedRoadIds())
+        foreach (long roadId in network.GetEditTracker().GetInvalidatedIds())
         {
             LinkModel road;
             XmlElement element;
             if (!network.TryGetRoad(roadId, out road) || !index.GetElementsById().TryGetValue(roadId, out element) || index.GetElementSet().Contains(element))
                 continue;
             List<object> originalKeys;
-            network.GetEditTracker().GetOriginalPointKeys().TryGetValue(roadId, out originalKeys);
+            network.GetEditTracker().GetExtraRowSlots().TryGetValue(roadId, out originalKeys);
             ConflictResult result = UpdateLinkPoints(element, index.GetElementPrefix(), roadId, originalKeys, (IList<Coordinate>)road.GetPoints3D(), GetRoadPoints(network, road), network.GetExtraState(), ref changed);
             // Only links whose points moved are stored, so an empty objects map later makes
             // RemoveOrphanElements do nothing.
@@ -135,12 +135,12 @@ internal static partial class NetworkXmlWriter
     {
         VHelper.VISSIMNetwork network = index.GetNetwork();
         bool changed = false;
-        if (network.GetEditTracker().HasChanges(NetworkFeature.Links))
+        if (network.GetEditTracker().ContainsItem(NetworkFeature.Links))
         {
             foreach (KeyValuePair<long, XmlElement> entry in index.GetElementsById())
             {
                 LinkModel road;
-                if (!index.GetElementSet().Contains(entry.Value) && !network.GetEditTracker().GetChangedRoadIds().Contains(entry.Key) && network.TryGetRoad(entry.Key, out road))
+                if (!index.GetElementSet().Contains(entry.Value) && !network.GetEditTracker().GetInvalidatedIds().Contains(entry.Key) && network.TryGetRoad(entry.Key, out road))
                     UpdateLinkPoints(entry.Value, index.GetElementPrefix(), entry.Key, null, (IList<Coordinate>)road.GetPoints3D(), GetRoadPoints(network, road), null, ref changed);
             }
         }

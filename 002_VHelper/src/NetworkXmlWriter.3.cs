@@ -19,11 +19,11 @@ internal static partial class NetworkXmlWriter
 {
     /// <summary>
     /// Combines the start-time group result with the input-section result, and returns false before
-    /// reading the document when the tracker's zpo check for vehicle inputs fails.
+    /// reading the document when the tracker holds no vehicle-input change.
     /// </summary>
     private static bool SyncVehicleVolumes(VISSIMNetwork network, XmlDocument document)
     {
-        if (!(network.GetEditTracker().zpo(NetworkFeature.VehicleInputs)))
+        if (!(network.GetEditTracker().ContainsItem(NetworkFeature.VehicleInputs)))
         {
             return false;
         }
@@ -192,7 +192,7 @@ internal static partial class NetworkXmlWriter
         ElementCursor cursor = new ElementCursor(document, RuntimeGuard.Lookup(1924467056), RuntimeGuard.Lookup(1924468206));
         // Composition keys are widened to long so they can be merged by the cursor with the ids
         // found in the file.
-        foreach (long number in cursor.CollectIds(Enumerable.Empty<long>(), network.GetEditTracker().zpo(NetworkFeature.VehicleCompositions), network.VehicleCompositions.Keys.Select<int, long>(DelegateCache.IntToLink ??= new Func<int, long>(DelegateCache.Shared.wsj))))
+        foreach (long number in cursor.CollectIds(Enumerable.Empty<long>(), network.GetEditTracker().ContainsItem(NetworkFeature.VehicleCompositions), network.VehicleCompositions.Keys.Select<int, long>(DelegateCache.IntToLink ??= new Func<int, long>(DelegateCache.Shared.wsj))))
         {
             ItemInfo composition = null;
             // A number above int.MaxValue cannot be a composition key, so the cast is skipped and
@@ -271,7 +271,7 @@ internal static partial class NetworkXmlWriter
     /// </summary>
     private static void CacheLinkAttributes(VISSIMNetwork network, long linkNumber, XmlElement element)
     {
-        if (network.GetEditTracker().atgx().asow(linkNumber) is LinkModel link)
+        if (network.GetEditTracker().GetRoadCache().GetStoredValue(linkNumber) is LinkModel link)
         {
             // The old entry is removed first, so Add never meets an existing key for this link.
             ExtraAttributes.Remove(link);

@@ -218,7 +218,7 @@ internal static partial class NetworkXmlWriter {
         // The ids come from three sources: an empty sequence, every id in the Sections change
         // cache, and every key in DCMsDictionary. The cursor combines them into one walk.
         foreach (var id in cursor.CollectIds(
-                    Enumerable.Empty<long>(), network.GetEditTracker().GetChangeCache(ConflictMarkerRules.Sections).All, network.DCMsDictionary.Keys)) {
+                    Enumerable.Empty<long>(), network.GetEditTracker().GetNodeCache(ConflictMarkerRules.Sections).All, network.DCMsDictionary.Keys)) {
             var exists = network.DCMsDictionary.TryGetValue(id, out DataCollectionMeasurement measurement);
             // The exists flag tells the cursor whether the network still holds this measurement.
             // The two rows give the columns for a newly created element, and changed is updated by
@@ -400,7 +400,7 @@ internal static partial class NetworkXmlWriter {
         // The id set starts from the ids already in the file, and the SortedSet keeps them in
         // ascending order without duplicates.
         var ids = new SortedSet<long>(cursor.EnumerateIds());
-        var routeCache = network.GetEditTracker().GetChangeCache(ConflictMarkerRules.Routes);
+        var routeCache = network.GetEditTracker().GetNodeCache(ConflictMarkerRules.Routes);
         // Only route keys marked as added or changed in the Routes change cache become allowed
         // ids.
         context.AllowedIds = new HashSet<long>(routeCache.GetSortedKeys().Where(routeCache.IsAddedOrChanged));

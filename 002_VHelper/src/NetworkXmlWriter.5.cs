@@ -192,8 +192,8 @@ internal static partial class NetworkXmlWriter
         // The candidates start as the individually changed links. When the whole link feature is
         // marked changed, every id in the model and every id in the XML is added, so links that
         // exist on only one side are caught as well.
-        var candidateIds = new HashSet<long>(context.Network.GetEditTracker().GetChangedLinks().GetIds());
-        if (context.Network.GetEditTracker().HasChanged(NetworkFeature.Links))
+        var candidateIds = new HashSet<long>(context.Network.GetEditTracker().GetRoadCache().GetSortedKeys());
+        if (context.Network.GetEditTracker().ContainsItem(NetworkFeature.Links))
         {
             candidateIds.UnionWith(context.Network.LinkConnectorsDict.Keys);
             candidateIds.UnionWith(context.ElementsById.Keys);
@@ -214,7 +214,7 @@ internal static partial class NetworkXmlWriter
         foreach (var pair in context.ElementsById)
         {
             LinkModel road;
-            if (!context.Network.GetEditTracker().GetChangedLinks().Contains(pair.Key) &&
+            if (!context.Network.GetEditTracker().GetRoadCache().Contains(pair.Key) &&
                 context.Network.TryGetRoad(pair.Key, out road))
             {
                 existingElements[road] = pair.Value;
@@ -400,7 +400,7 @@ internal static partial class NetworkXmlWriter
         var updated = false;
         var remapPerLink = new Dictionary<long, int[]>();
 
-        foreach (var senderRoadAndPatterns in senderNetwork.GetEditTracker().GetLaneDispositions())
+        foreach (var senderRoadAndPatterns in senderNetwork.GetEditTracker().GetRowSlots())
         {
             var state = new LaneSyncState();
             LinkModel senderRoad;
@@ -453,7 +453,7 @@ internal static partial class NetworkXmlWriter
         var laneCounts = new Dictionary<long, int>();
         // Reordered links are added to the modified ones so that their attributes and closures are
         // written too.
-        var allLinkIds = senderNetwork.GetEditTracker().GetModifiedLinkIds().Concat(remapPerLink.Keys).Distinct();
+        var allLinkIds = senderNetwork.GetEditTracker().GetPendingIds().Concat(remapPerLink.Keys).Distinct();
 
         foreach (var linkId in allLinkIds)
         {

@@ -147,7 +147,7 @@ internal static partial class NetworkXmlWriter
     static bool SyncRoutingDecisions(VHelper.VISSIMNetwork network, XmlDocument document) // 保存路径
     {
         bool dirty = false;
-        if (!network.GetEditTracker().IsChanged(NetworkFeature.StaticRouting))
+        if (!network.GetEditTracker().ContainsItem(NetworkFeature.StaticRouting))
             return false;
 
         dirty = SyncStartTimeGroup(document, "StaticRoutingStartTimes", network.StaticRoutingStartTimes);
@@ -521,7 +521,7 @@ internal static partial class NetworkXmlWriter
     {
         VHelper.VISSIMSimulationSetting simuSetting = network.VISSIMSimuSetting;
         var node = document.SelectSingleNode("//SimulationSettings") as XmlElement;
-        if (!network.GetEditTracker().IsChanged(NetworkFeature.SimulationParameters) || simuSetting == null || node == null)
+        if (!network.GetEditTracker().ContainsItem(NetworkFeature.SimulationParameters) || simuSetting == null || node == null)
             return false;
 
         int oldAttributeCount = node.Attributes.Count;
@@ -563,7 +563,7 @@ internal static partial class NetworkXmlWriter
     {
         VHelper.VISSIMEval obj = network.VISSIMEval;
         var node = document.SelectSingleNode("//EvaluationConfiguration") as XmlElement;
-        if (!network.GetEditTracker().IsChanged(NetworkFeature.EvaluationConfiguration) || obj == null || node == null)
+        if (!network.GetEditTracker().ContainsItem(NetworkFeature.EvaluationConfiguration) || obj == null || node == null)
         {
             return false;
         }

@@ -20,6 +20,7 @@ using System.Windows;
 
 
 using System.Globalization;
+using VHelper;
 
 internal static partial class NetworkXmlWriter
 {
@@ -41,16 +42,16 @@ internal static partial class NetworkXmlWriter
 		// when a sequence changes, so a second split that touches the same element starts from the
 		// updated sequence, not the original one.
 		var linkIdsByElement = new System.Collections.Generic.Dictionary<System.Xml.XmlElement, System.Collections.Generic.List<long>>();
-		foreach (var split in network.GetEditTracker().atha())
+		foreach (var split in network.GetEditTracker().GetAddedItems())
 		{
 			// visited and filter are the same ElementSet instance; filter.IsNotVisited is used
 			// only after Visited is filled further down.
 			var visited = new NetworkXmlWriter.ElementSet();
 			NetworkXmlWriter.ElementSet filter = visited;
 			// A split is skipped when its source link element is absent, when an element with the
-			// new id already exists (so a repeated run does not clone twice), or when atgx().vnm
-			// reports the source id.
-			if (!linkElements.TryGetValue(split.abfo, out sourceLink) || linkElements.ContainsKey(split.successCount) || network.GetEditTracker().atgx().vnm(split.abfo))
+			// new id already exists (so a repeated run does not clone twice), or when the road cache
+			// reports the source link removed.
+			if (!linkElements.TryGetValue(split.abfo, out sourceLink) || linkElements.ContainsKey(split.successCount) || network.GetEditTracker().GetRoadCache().IsRemoved(split.abfo))
 			{
 				continue;
 			}

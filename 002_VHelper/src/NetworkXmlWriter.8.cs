@@ -309,7 +309,7 @@ internal static partial class NetworkXmlWriter
             this.vissimNetwork = vissimNetwork;
         }
 
-        public ChangeTrackingCache GetSelection () => vissimNetwork.GetEditTracker ().GetCache (selection);
+        public ChangeTrackingCache GetSelection () => vissimNetwork.GetEditTracker ().GetNodeCache (selection);
 
         public XmlElement FindElement (long id)
         {

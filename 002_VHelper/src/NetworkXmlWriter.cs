@@ -19,23 +19,37 @@ internal static partial class NetworkXmlWriter
     //~~~~~~~Link和Connector相关
 
     private static readonly (string Id, Func<NetworkElementIndex, bool> Checker)[] AttributeRules = {
-        (RuntimeGuard.Lookup(1924466311), FieldValueEqual), (RuntimeGuard.Lookup(1924466417), SpeedDecisionEqual),
-        (RuntimeGuard.Lookup(1924466391), SwitchPositionEqual), (RuntimeGuard.Lookup(1924466231), UpdateRoadLinks), (RuntimeGuard.Lookup(1924466210), ApplyUnmatchedRoads),
-        (RuntimeGuard.Lookup(1924466288), DisplayClassEqual), (RuntimeGuard.Lookup(1924466258), RemoveOrphanElements), (RuntimeGuard.Lookup(1924466620), OverwriteChangesEqual),
-        (RuntimeGuard.Lookup(1924466607), SlopeEqual), (RuntimeGuard.Lookup(1924466584), SpeedDistributionEqual), (RuntimeGuard.Lookup(1924466674), ZSCoordinateEqual),
-        (RuntimeGuard.Lookup(1924466640), ZSCurveEqual), (RuntimeGuard.Lookup(1924543303), BehaviorTypeEqual), (RuntimeGuard.Lookup(1924610595), a =>
-            a.wmq.wyq.wyu.wzn.wzt == 0),
-        (RuntimeGuard.Lookup(1924610799), a => a.wmq.wyq.wyu.wzr.wzv == a.wmq.wyq.wyu.wzx), (RuntimeGuard.Lookup(1924610764), a => a.wmq.wyq.wyu.wzp.ygl()),
-        (RuntimeGuard.Lookup(1924466624), LinkGeometryEqual), (RuntimeGuard.Lookup(1924466477), DesignedSpeedEqual), (RuntimeGuard.Lookup(1924466462), ColourEqual),
-        (RuntimeGuard.Lookup(1924552413), LinkEqual), (RuntimeGuard.Lookup(1924466447), VisibilityEqual),
-        (RuntimeGuard.Lookup(1924466535), LaneLayoutEqual),
-        (RuntimeGuard.Lookup(1924466516), LaneCountEqual),
-        (RuntimeGuard.Lookup(1924466500), a => a.wmq.wyq.wyu.wzu.wzw ||
-                                  a.wmq.wyq.wyu.wzp.ygl() || a.wmq.wyq.wyu.wzr.wzv != a.wmq.wyq.wyu.wzx),
-        (RuntimeGuard.Lookup(1924466867), a => a.wmr == a.wmq), (RuntimeGuard.Lookup(1924466845), a => a.wms == a.wmq.wyq.wyu.wzr.wzq),
-        (RuntimeGuard.Lookup(1924466824), a => a.wmt == a.wmq.wyq.wyu.wzr.wzs),
-        (RuntimeGuard.Lookup(1924466919), LevelEqual), (RuntimeGuard.Lookup(1924610707), a => a.wmv == a.wmq.wyq.wyu.wzr.wzy),
-        (RuntimeGuard.Lookup(1924466904), a => a.wmw == a.wmq.wyq.wyu.wzr.wzz), (RuntimeGuard.Lookup(1924466748), a => a.wmx == a.wmq)
+        (RuntimeGuard.Lookup(1924466311), a => ProcessLinks(a.GetNetwork(), a.GetDocument(), a.GetElementsById(), a.GetElementPrefix())),
+        (RuntimeGuard.Lookup(1924466417), a => SyncLinks(a.GetNetwork(), a.GetDocument(), a.GetElementsById(), a.GetElementSet())),
+        (RuntimeGuard.Lookup(1924466391), a => SyncLaneAttributes(a.GetNetwork(), a.GetDocument(), a.GetElementsById(), a.GetElementSet())),
+        (RuntimeGuard.Lookup(1924466231), UpdateRoadLinks),
+        (RuntimeGuard.Lookup(1924466210), ApplyUnmatchedRoads),
+        (RuntimeGuard.Lookup(1924466288), a => CollectCopiedPoints(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466258), RemoveOrphanElements),
+        (RuntimeGuard.Lookup(1924466620), a => SyncVehicleVolumes(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466607), a => SyncVehicleCompositions(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466584), a => SyncStopSigns(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466674), a => SyncSignalHeads(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466640), a => SyncPriorityRules(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924543303), a => SyncConflictAreas(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924610595), a => WriteNetworkHeaderRecords(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924610799), a => WriteSignalRecords(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924610764), a => WriteConnectorRecords(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466624), a => WriteTravelTimeRecords(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466477), a => WriteMeasurementLinks(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466462), a => WriteDetectorRecords(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924552413), a => WriteParkingLotRecords(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466447), a => WriteSignalControllerRecords(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466535), a => WriteBusLineRecords(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466516), a => WriteDataCollectionRecords(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466500), a => WriteConflictAreaRecords(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466867), a => WriteNodeRecords(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466845), a => WriteVehicleTypeRecords(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466824), a => WriteVehicleAttributeRecords(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466919), a => WritePriorityRuleRecords(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924610707), a => SyncRoutingDecisions(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466904), a => SyncSimulationSettings(a.GetNetwork(), a.GetDocument())),
+        (RuntimeGuard.Lookup(1924466748), a => SyncEvalSettings(a.GetNetwork(), a.GetDocument()))
     };
 
     /// <summary>
@@ -44,8 +58,11 @@ internal static partial class NetworkXmlWriter
     /// </summary>
     private static readonly (string Id,
         Func<VISSIMNetwork, XmlElement, ISet<string>, bool> CheckerAndSetter)[] ElementHandlers ={
-        (RuntimeGuard.Lookup(1924466709), FromLinkEqual), (RuntimeGuard.Lookup(1924466703), FromLanesEqual), (RuntimeGuard.Lookup(1924466792), ToLanesEqual),
-        (RuntimeGuard.Lookup(1924480247), Connector1To1RelationsEqual), (RuntimeGuard.Lookup(1924466779), ToLinkEqual)
+        (RuntimeGuard.Lookup(1924466709), (a, b, c) => RemoveMatchingNodes(b, RuntimeGuard.Lookup(1924480361), c)),
+        (RuntimeGuard.Lookup(1924466703), (a, b, c) => UpdateDetectorLinks(a, b, c, new HashSet<string>())),
+        (RuntimeGuard.Lookup(1924466792), UpdateParkingLotRefs),
+        (RuntimeGuard.Lookup(1924480247), (a, b, c) => HasReferenceTo(b, c) | UpdateDetectorLinks(a, b, new HashSet<string>(), c)),
+        (RuntimeGuard.Lookup(1924466779), (a, b, c) => RemoveMatchingNodes(b, RuntimeGuard.Lookup(1924467614), c))
     };
 
     //~~~~~~~Lane相关
@@ -205,8 +222,7 @@ internal static partial class NetworkXmlWriter
         }
         else
         {
-            var f = XmlValueParser.TryParseValue(a, out c) && XmlValueParser.TryParseValue(b, out d);
-            if (f)
+            if (XmlValueParser.TryParseValue(a, out c) && XmlValueParser.TryParseValue(b, out d))
             {
                 result = c == d || Math.Abs(c - d) < 1e-09;
             }
@@ -265,7 +281,7 @@ internal static partial class NetworkXmlWriter
         var writer = new MatchingElementWriter<T> { Cache = t, Source = d, Network = a, Document = b };
         // When no id list is given and the selection's vnj() check holds, the method returns false
         // without touching the document.
-        var flag = n == null && t.GetSelection().vnj();
+        var flag = n == null && t.GetSelection().IsEmpty();
         bool result;
         if (flag)
         {
@@ -274,7 +290,7 @@ internal static partial class NetworkXmlWriter
         else
         {
             var item = false;
-            var dictionary = t.GetSelection().asot();
+            var dictionary = t.GetSelection().GetRelocatedKeys();
             var hashSet = new HashSet<long>(dictionary.Values);
             // The mapping is inverted to value-to-key and keeps only the pairs the writer reports
             // with HasMappedKey. The kept values must be distinct, or ToDictionary throws.
@@ -285,7 +301,7 @@ internal static partial class NetworkXmlWriter
                 // For restricted providers, reference rewrites are collected against the old
                 // numbering before RemapElements renumbers the elements. They run only afterwards,
                 // so each one still finds its target.
-                var collection = d.IsRestricted() ? RemapReferences(b.DocumentElement, d.GetCode(), dictionary2) : new List<Action>();
+                var collection = d.IsRestricted() ? BuildRenumberActions(b.DocumentElement, d.GetCode(), dictionary2) : new List<Action>();
                 t.RemapElements(dictionary2, writer.WriteMatchingElements);
                 foreach (var action in collection)
                 {
@@ -300,12 +316,12 @@ internal static partial class NetworkXmlWriter
             foreach (var num in n ?? t.EnumerateIds())
             {
                 // The optional lookup j replaces the provider's aash lookup for each id.
-                var obj = j != null ? j(num) : d.aash(a, num);
+                var obj = j != null ? j(num) : d.FindTypedItem(a, num);
                 var flag3 = obj != null;
                 // On restricted providers, an id is collected when its item is missing or the
                 // selection's vnm accepts it. Ids that appear as a key or a value in the remap are
                 // excluded, because renumbering has already dealt with them.
-                var flag4 = d.IsRestricted() && (!flag3 || t.GetSelection().vnm(num)) && !dictionary.ContainsKey(num) && !hashSet.Contains(num);
+                var flag4 = d.IsRestricted() && (!flag3 || t.GetSelection().IsRemoved(num)) && !dictionary.ContainsKey(num) && !hashSet.Contains(num);
                 if (flag4)
                 {
                     // Invariant culture gives plain digits, such as "1234", so the handler set
