@@ -20,6 +20,44 @@ internal sealed class ConflictResult
     /// The distance from the first point to each point in turn: 0 for the first, the full length for
     /// the last. For (0,0), (3,4), (3,10) this gives 0, 5, 11.
     /// </summary>
+    /// <summary>True when no point moved.</summary>
+    public bool IsUnchanged()
+    {
+        if (oldPoints.Count != newPoints.Count)
+            return false;
+        for (int i = 0; i < oldPoints.Count; i++)
+        {
+            if (oldPoints[i] != newPoints[i])
+                return false;
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Carries a distance along the old points onto the new ones: the same share of the same
+    /// segment. Distances past either end keep their offset from that end.
+    /// </summary>
+    public double MapPosition(double position)
+    {
+        List<double> before = GetCumulativeLengths(oldPoints);
+        List<double> after = GetCumulativeLengths(newPoints);
+        int count = System.Math.Min(before.Count, after.Count);
+        if (count < 2)
+            return position;
+        if (position <= 0)
+            return position;
+        for (int i = 1; i < count; i++)
+        {
+            if (position <= before[i])
+            {
+                double length = before[i] - before[i - 1];
+                double share = length > 0 ? (position - before[i - 1]) / length : 0;
+                return after[i - 1] + share * (after[i] - after[i - 1]);
+            }
+        }
+        return after[count - 1] + (position - before[count - 1]);
+    }
+
     public static List<double> GetCumulativeLengths(IList<Point> points)
     {
         var lengths = new List<double>(points.Count);

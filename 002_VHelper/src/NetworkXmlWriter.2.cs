@@ -392,7 +392,7 @@ internal static partial class NetworkXmlWriter
             long detectorId;
             if (network != null && XmlValueParser.TryParseValue<long>(detector.GetAttribute(RuntimeGuard.Lookup(1924553212)), out detectorId))
                 network.Detectors.TryGetValue(detectorId, out detectorModel);
-            List<int> vehicleTypes = detectorModel?.ExcludedVehicleTypes();
+            List<int> vehicleTypes = detectorModel?.ExcludedVehicleTypes;
             for (int i = 0; i < items.Count; i++)
             {
                 if (!filter.names.Contains(items[i].GetAttribute(RuntimeGuard.Lookup(1924551991))))
@@ -459,6 +459,29 @@ internal static partial class NetworkXmlWriter
         if (!element.HasAttribute(RuntimeGuard.Lookup(1924465756)) && Math.Abs(value) < 1E-09)
             return false;
         return SetDoubleAttribute(element, RuntimeGuard.Lookup(1924465756), value);
+    }
+
+    private static Point ReadPoint(XmlElement element)
+    {
+        double x;
+        double y;
+        XmlValueParser.TryParseValue<double>(element.GetAttribute(RuntimeGuard.Lookup(1924465412)), out x);
+        XmlValueParser.TryParseValue<double>(element.GetAttribute(RuntimeGuard.Lookup(1924465420)), out y);
+        return new Point(x, y);
+    }
+
+    /// <summary>
+    /// Moves the position of an element on a link whose points moved, through that link's
+    /// ConflictResult. Elements on other links, or without a readable position, stay as they are.
+    /// </summary>
+    private static bool UpdatePositionReferences(XmlElement element, Dictionary<long, ConflictResult> results)
+    {
+        ConflictResult result;
+        double position;
+        long linkId = ReadLinkId(element);
+        if (!results.TryGetValue(linkId, out result) || !XmlValueParser.TryParseValue<double>(element.GetAttribute(RuntimeGuard.Lookup(1924479941)), out position))
+            return false;
+        return SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479941), result.MapPosition(position));
     }
 
     private static List<Point> GetElementPoints(IEnumerable<XmlElement> elements)

@@ -33,7 +33,7 @@ internal static partial class NetworkXmlWriter
         // Inputs sharing one number become one list, which is later written as a single element
         // holding several volume entries. Each delegate is cached in a static field through ??=,
         // so it is built only once.
-        Dictionary<long, List<VehicleInput>> inputsByNumber = network.VehicleInputs.Values.GroupBy<VehicleInput, long>(DelegateCache.AfuKey ??= new Func<VehicleInput, long>(DelegateCache.Shared.wsj)).Where<IGrouping<long, VehicleInput>>(DelegateCache.GroupHasItems ??= new Func<IGrouping<long, VehicleInput>, bool>(DelegateCache.Shared.wsj)).ToDictionary<IGrouping<long, VehicleInput>, long, List<VehicleInput>>(DelegateCache.GroupKey ??= new Func<IGrouping<long, VehicleInput>, long>(DelegateCache.Shared.asst), DelegateCache.GroupItems ??= new Func<IGrouping<long, VehicleInput>, List<VehicleInput>>(DelegateCache.Shared.assu));
+        Dictionary<long, List<VehicleInput>> inputsByNumber = network.VehicleInputs.Values.GroupBy<VehicleInput, long>(DelegateCache.AfuKey ??= new Func<VehicleInput, long>(DelegateCache.Shared.GetInputNumber)).Where<IGrouping<long, VehicleInput>>(DelegateCache.GroupHasItems ??= new Func<IGrouping<long, VehicleInput>, bool>(DelegateCache.Shared.HasInputs)).ToDictionary<IGrouping<long, VehicleInput>, long, List<VehicleInput>>(DelegateCache.GroupKey ??= new Func<IGrouping<long, VehicleInput>, long>(DelegateCache.Shared.GetInputGroupKey), DelegateCache.GroupItems ??= new Func<IGrouping<long, VehicleInput>, List<VehicleInput>>(DelegateCache.Shared.ToInputList));
         XmlElement inputsElement = document.DocumentElement[RuntimeGuard.Lookup(1924467913)];
         // With no section in the file and nothing to write, the document is left untouched instead
         // of gaining an empty section.
@@ -52,7 +52,7 @@ internal static partial class NetworkXmlWriter
         Dictionary<long, XmlElement> existing = new Dictionary<long, XmlElement>();
         // The ToList snapshot is needed because RemoveNodeWithWhitespace changes ChildNodes while
         // the loop runs.
-        foreach (XmlElement child in inputsElement.ChildNodes.OfType<XmlElement>().Where<XmlElement>(DelegateCache.ElementMatches ??= new Func<XmlElement, bool>(DelegateCache.Shared.assn)).ToList<XmlElement>())
+        foreach (XmlElement child in inputsElement.ChildNodes.OfType<XmlElement>().Where<XmlElement>(DelegateCache.ElementMatches ??= new Func<XmlElement, bool>(DelegateCache.Shared.IsInputElement)).ToList<XmlElement>())
         {
             // An element is dropped if its id does not parse, has no input group, or was already
             // claimed. For example, with children 3, 3, 7 and inputs only for 3, the first 3 is
@@ -70,7 +70,7 @@ internal static partial class NetworkXmlWriter
         // The interval prefix comes from the first token of a document-level element's attribute.
         // A looked-up default is used when that element is missing or its attribute has no space.
         string timeInterval = ReadFirstToken(document.DocumentElement.SelectSingleNode(RuntimeGuard.Lookup(1924467749)) as XmlElement) ?? RuntimeGuard.Lookup(1924610369);
-        foreach (KeyValuePair<long, List<VehicleInput>> entry in inputsByNumber.OrderBy<KeyValuePair<long, List<VehicleInput>>, long>(DelegateCache.GroupListKey ??= new Func<KeyValuePair<long, List<VehicleInput>>, long>(DelegateCache.Shared.wsj)))
+        foreach (KeyValuePair<long, List<VehicleInput>> entry in inputsByNumber.OrderBy<KeyValuePair<long, List<VehicleInput>>, long>(DelegateCache.GroupListKey ??= new Func<KeyValuePair<long, List<VehicleInput>>, long>(DelegateCache.Shared.GetInputListKey)))
         {
             if (!(existing.TryGetValue(entry.Key, out XmlElement inputElement)))
             {
@@ -126,8 +126,8 @@ internal static partial class NetworkXmlWriter
         // copy the prefix already used in this element.
         timeInterval = ReadFirstToken(existing.Values.FirstOrDefault<XmlElement>()) ?? timeInterval;
         List<XmlElement> volumeElements = new List<XmlElement>();
-        // Only inputs that pass the assr filter are written, in ascending order of the asss value.
-        foreach (VehicleInput input in inputs.Where<VehicleInput>(DelegateCache.AfuMatches ??= new Func<VehicleInput, bool>(DelegateCache.Shared.assr)).OrderBy<VehicleInput, float>(DelegateCache.AfuValue ??= new Func<VehicleInput, float>(DelegateCache.Shared.asss)))
+        // Only inputs whose composition the network knows are written, in ascending start time.
+        foreach (VehicleInput input in inputs.Where<VehicleInput>(DelegateCache.AfuMatches ??= new Func<VehicleInput, bool>(DelegateCache.Shared.HasKnownComposition)).OrderBy<VehicleInput, float>(DelegateCache.AfuValue ??= new Func<VehicleInput, float>(DelegateCache.Shared.GetInputStart)))
         {
             // Start time is scaled by 1000 and rounded, so 1.5 becomes 1500 and 0.0004 becomes 0.
             // This is the same unit TryGetTimeStamp reads back from stored entries.
@@ -141,7 +141,7 @@ internal static partial class NetworkXmlWriter
                 volumeElement.SetAttribute(RuntimeGuard.Lookup(1924468117), timeInterval + RuntimeGuard.Lookup(1924540373) + timeStamp.ToString(CultureInfo.InvariantCulture));
                 volumeElement.SetAttribute(RuntimeGuard.Lookup(1924468123), input.Composition.ToString(CultureInfo.InvariantCulture));
                 volumeElement.SetAttribute(RuntimeGuard.Lookup(1924468105), input.VolType ?? RuntimeGuard.Lookup(1924468223));
-                volumeElement.SetAttribute(RuntimeGuard.Lookup(1924533173), XmlValueParser.FormatFloat(input.Volume));
+                volumeElement.SetAttribute(RuntimeGuard.Lookup(1924533173), XmlValueParser.FormatFloat((float)input.Volume));
                 changed = true;
             }
             else
@@ -154,7 +154,7 @@ internal static partial class NetworkXmlWriter
                 changed |= SetStringAttribute(volumeElement, RuntimeGuard.Lookup(1924468105), input.VolType ?? RuntimeGuard.Lookup(1924468223));
                 // A stored value that parses to the same float is left as it is, even if its text
                 // differs.
-                changed |= WriteFloatAttribute(volumeElement, RuntimeGuard.Lookup(1924533173), input.Volume);
+                changed |= WriteFloatAttribute(volumeElement, RuntimeGuard.Lookup(1924533173), (float)input.Volume);
             }
             volumeElements.Add(volumeElement);
         }
@@ -192,7 +192,7 @@ internal static partial class NetworkXmlWriter
         ElementCursor cursor = new ElementCursor(document, RuntimeGuard.Lookup(1924467056), RuntimeGuard.Lookup(1924468206));
         // Composition keys are widened to long so they can be merged by the cursor with the ids
         // found in the file.
-        foreach (long number in cursor.CollectIds(Enumerable.Empty<long>(), network.GetEditTracker().ContainsItem(NetworkFeature.VehicleCompositions), network.VehicleCompositions.Keys.Select<int, long>(DelegateCache.IntToLink ??= new Func<int, long>(DelegateCache.Shared.wsj))))
+        foreach (long number in cursor.CollectIds(Enumerable.Empty<long>(), network.GetEditTracker().ContainsItem(NetworkFeature.VehicleCompositions), network.VehicleCompositions.Keys.Select<int, long>(DelegateCache.IntToLink ??= new Func<int, long>(DelegateCache.Shared.ToLong))))
         {
             ItemInfo composition = null;
             // A number above int.MaxValue cannot be a composition key, so the cast is skipped and
@@ -282,7 +282,7 @@ internal static partial class NetworkXmlWriter
     /// Copies the attribute names and values into a new list, so later edits to the element do not
     /// change the copy.
     /// </summary>
-    private static List<KeyValuePair<string, string>> ToAttributePairs(XmlElement element) => element.Attributes.OfType<XmlAttribute>().Select<XmlAttribute, KeyValuePair<string, string>>(DelegateCache.AttributePair ??= new Func<XmlAttribute, KeyValuePair<string, string>>(DelegateCache.Shared.assj)).ToList<KeyValuePair<string, string>>();
+    private static List<KeyValuePair<string, string>> ToAttributePairs(XmlElement element) => element.Attributes.OfType<XmlAttribute>().Select<XmlAttribute, KeyValuePair<string, string>>(DelegateCache.AttributePair ??= new Func<XmlAttribute, KeyValuePair<string, string>>(DelegateCache.Shared.ToAttributePair)).ToList<KeyValuePair<string, string>>();
     /// <summary>
     /// Attributes come from the nearest cached or mapped link in the parent chain, or from the
     /// version defaults when none is found. LaneXmlWriter then writes the link's content into the
@@ -369,16 +369,16 @@ internal static partial class NetworkXmlWriter
         new string[] { RuntimeGuard.Lookup(1924553860), string.Empty },
         new string[] { RuntimeGuard.Lookup(1924553212), string.Empty },
         new string[] { RuntimeGuard.Lookup(1924479941), RuntimeGuard.Lookup(1924554142) }
-    }, DelegateCache.StopSignMatches ??= new Func<VISSIMStopSign, XmlElement, bool>(DelegateCache.Shared.wsj), null, null, null);
+    }, DelegateCache.StopSignMatches ??= new Func<VISSIMStopSign, XmlElement, bool>(DelegateCache.Shared.WriteStopSign), null, null, null);
     /// <summary>
-    /// Signal heads are indexed by the wsj key and only the first head of each group is kept, so
+    /// Signal heads are indexed by their id and only the first head of each group is kept, so
     /// heads sharing a key collapse into one. The index's methods act as SyncItems' writer and
     /// lookup.
     /// </summary>
     private static bool SyncSignalHeads(VISSIMNetwork network, XmlDocument document)
     {
         SignalHeadIndex index = new SignalHeadIndex();
-        index.HeadsById = network.AllSignalHeads.GroupBy<VISSIMSignalHead, long>(DelegateCache.SignalHeadLink ??= new Func<VISSIMSignalHead, long>(DelegateCache.Shared.wsj)).ToDictionary<IGrouping<long, VISSIMSignalHead>, long, VISSIMSignalHead>(DelegateCache.SignalHeadGroupKey ??= new Func<IGrouping<long, VISSIMSignalHead>, long>(DelegateCache.Shared.wsj), DelegateCache.SignalHeadGroupFirst ??= new Func<IGrouping<long, VISSIMSignalHead>, VISSIMSignalHead>(DelegateCache.Shared.assy));
+        index.HeadsById = network.AllSignalHeads.GroupBy<VISSIMSignalHead, long>(DelegateCache.SignalHeadLink ??= new Func<VISSIMSignalHead, long>(DelegateCache.Shared.GetSignalHeadId)).ToDictionary<IGrouping<long, VISSIMSignalHead>, long, VISSIMSignalHead>(DelegateCache.SignalHeadGroupKey ??= new Func<IGrouping<long, VISSIMSignalHead>, long>(DelegateCache.Shared.GetSignalHeadGroupKey), DelegateCache.SignalHeadGroupFirst ??= new Func<IGrouping<long, VISSIMSignalHead>, VISSIMSignalHead>(DelegateCache.Shared.GetFirstSignalHead));
         // Documents whose version number is 1400 or more switch the index to secondary groups.
         index.UseSecondaryGroups = ReadVersionNumber(document) >= 1400;
         return SyncItems<VISSIMSignalHead>(network, document, ConflictMarkerRules.SignalHeads, new string[][]
@@ -404,9 +404,9 @@ internal static partial class NetworkXmlWriter
     /// </summary>
     private static bool SyncIdList(XmlElement element, IList<int> ids)
     {
-        List<int> wanted = (ids ?? new List<int>()).Distinct<int>().OrderBy<int, int>(DelegateCache.IntIdentity ??= new Func<int, int>(DelegateCache.Shared.assv)).ToList<int>();
+        List<int> wanted = (ids ?? new List<int>()).Distinct<int>().OrderBy<int, int>(DelegateCache.IntIdentity ??= new Func<int, int>(DelegateCache.Shared.SameInt)).ToList<int>();
         XmlElement listElement = element[RuntimeGuard.Lookup(1924549157)];
-        List<int> current = listElement == null ? new List<int>() : listElement.SelectNodes(RuntimeGuard.Lookup(1924552146)).OfType<XmlElement>().Select<XmlElement, int>(DelegateCache.ElementInt ??= new Func<XmlElement, int>(DelegateCache.Shared.asso)).OrderBy<int, int>(DelegateCache.IntSame ??= new Func<int, int>(DelegateCache.Shared.wsk)).ToList<int>();
+        List<int> current = listElement == null ? new List<int>() : listElement.SelectNodes(RuntimeGuard.Lookup(1924552146)).OfType<XmlElement>().Select<XmlElement, int>(DelegateCache.ElementInt ??= new Func<XmlElement, int>(DelegateCache.Shared.ReadIdValue)).OrderBy<int, int>(DelegateCache.IntSame ??= new Func<int, int>(DelegateCache.Shared.SameInt)).ToList<int>();
         bool unchanged = current.SequenceEqual<int>(wanted);
         if (unchanged)
         {
@@ -419,7 +419,7 @@ internal static partial class NetworkXmlWriter
         }
         // Indentation is copied from the element when it can be read, with a looked-up default
         // otherwise, so the new list matches the surrounding layout.
-        SetChildList(element, RuntimeGuard.Lookup(1924549157), CreateElements(element.OwnerDocument, wanted.Select<int, string>(DelegateCache.IntText ??= new Func<int, string>(DelegateCache.Shared.assw)), RuntimeGuard.Lookup(1924552146)), GetIndentOrDefault(element, RuntimeGuard.Lookup(1924480778)));
+        SetChildList(element, RuntimeGuard.Lookup(1924549157), CreateElements(element.OwnerDocument, wanted.Select<int, string>(DelegateCache.IntText ??= new Func<int, string>(DelegateCache.Shared.FormatInt)), RuntimeGuard.Lookup(1924552146)), GetIndentOrDefault(element, RuntimeGuard.Lookup(1924480778)));
         return true;
     }
     /// <summary>
@@ -435,7 +435,7 @@ internal static partial class NetworkXmlWriter
         new string[] { RuntimeGuard.Lookup(1924479941), RuntimeGuard.Lookup(1924554142) },
         new string[] { RuntimeGuard.Lookup(1924479798), RuntimeGuard.Lookup(1924554142) },
         new string[] { RuntimeGuard.Lookup(1924479783), RuntimeGuard.Lookup(1924554142) }
-    }, DelegateCache.AbfMatches ??= new Func<LaneSegment, XmlElement, bool>(DelegateCache.Shared.wsj), null, null, null);
+    }, DelegateCache.AbfMatches ??= new Func<LaneSegment, XmlElement, bool>(DelegateCache.Shared.WritePrioritySegment), null, null, null);
     /// <summary>
     /// Rebuilds the rule list from the segment's vehicle-class counts unless the existing rows
     /// already match.
@@ -448,12 +448,12 @@ internal static partial class NetworkXmlWriter
         IEnumerable<XmlElement> ruleElements = rulesElement?.SelectNodes(RuntimeGuard.Lookup(1924480915)).OfType<XmlElement>();
         // ToDictionary needs distinct keys, so two existing rule elements with the same key throw
         // here.
-        context.ElementsByKey = (ruleElements ?? Enumerable.Empty<XmlElement>()).ToDictionary<XmlElement, string, XmlElement>(DelegateCache.ElementName ??= new Func<XmlElement, string>(DelegateCache.Shared.wsk), DelegateCache.ElementSelf ??= new Func<XmlElement, XmlElement>(DelegateCache.Shared.assp));
+        context.ElementsByKey = (ruleElements ?? Enumerable.Empty<XmlElement>()).ToDictionary<XmlElement, string, XmlElement>(DelegateCache.ElementName ??= new Func<XmlElement, string>(DelegateCache.Shared.GetRowKey), DelegateCache.ElementSelf ??= new Func<XmlElement, XmlElement>(DelegateCache.Shared.SameElement));
         // Builds one row per vehicle-class count pair, ordered by the pair's key.
-        List<string[]> rows = context.Priority.GetVehicleClassCounts().OrderBy<KeyValuePair<int, int>, int>(DelegateCache.PairKeyInt ??= new Func<KeyValuePair<int, int>, int>(DelegateCache.Shared.wsj)).Select<KeyValuePair<int, int>, string[]>(new Func<KeyValuePair<int, int>, string[]>(context.BuildSignalRow)).ToList<string[]>();
+        List<string[]> rows = context.Priority.GetVehicleClassCounts().OrderBy<KeyValuePair<int, int>, int>(DelegateCache.PairKeyInt ??= new Func<KeyValuePair<int, int>, int>(DelegateCache.Shared.GetPairKey)).Select<KeyValuePair<int, int>, string[]>(new Func<KeyValuePair<int, int>, string[]>(context.BuildSignalRow)).ToList<string[]>();
         // The method reports no change only when the counts match and every row passes the
-        // context's wtv check.
-        if (context.ElementsByKey.Count == rows.Count && rows.All<string[]>(new Func<string[], bool>(context.wtv)))
+        // context's MatchesExistingRow check.
+        if (context.ElementsByKey.Count == rows.Count && rows.All<string[]>(new Func<string[], bool>(context.MatchesExistingRow)))
         {
             return false;
         }
@@ -478,5 +478,5 @@ internal static partial class NetworkXmlWriter
         new string[] { RuntimeGuard.Lookup(1924479941), RuntimeGuard.Lookup(1924554142) },
         new string[] { RuntimeGuard.Lookup(1924479798), RuntimeGuard.Lookup(1924554142) },
         new string[] { RuntimeGuard.Lookup(1924479783), RuntimeGuard.Lookup(1924554142) }
-    }, DelegateCache.CsaMatches ??= new Func<LaneSpeedRecord, XmlElement, bool>(DelegateCache.Shared.wsj), null, null, null);
+    }, DelegateCache.CsaMatches ??= new Func<LaneSpeedRecord, XmlElement, bool>(DelegateCache.Shared.WriteSpeedRecord), null, null, null);
 }

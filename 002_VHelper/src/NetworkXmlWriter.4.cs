@@ -190,7 +190,7 @@ internal static partial class NetworkXmlWriter {
 
                 // Each DCP id becomes a one-cell row in invariant-culture digits. For example, ids
                 // 3 and 12 become [["3"]] and [["12"]].
-                SyncStringMatrix(element, RuntimeGuard.Lookup(1924468819),
+                SyncStringListChild(element, RuntimeGuard.Lookup(1924468819),
                     RuntimeGuard.Lookup(1924552146), filter.dcpNetwork.DCPIDsList.Select(dcpId => new[] { new[] { dcpId.ToString(CultureInfo.InvariantCulture) } }).ToList());
 
                 // Here changed is set whenever an element reaches this point, independent of what
@@ -239,7 +239,7 @@ internal static partial class NetworkXmlWriter {
             // element looked before its list was rewritten.
             var hadChildren = element.ChildNodes.OfType<XmlElement>().Any();
 
-            var listChanged = SyncStringMatrix(element, RuntimeGuard.Lookup(1924468819),
+            var listChanged = SyncStringListChild(element, RuntimeGuard.Lookup(1924468819),
             RuntimeGuard.Lookup(1924552146), measurement.DCPIDsList.Select(dcpId => new[] { new[] { dcpId.ToString(CultureInfo.InvariantCulture) } }).ToList());
 
             // Child nodes are cleared only when the id list actually changed, which leaves

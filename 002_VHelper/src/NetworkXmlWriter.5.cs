@@ -96,6 +96,16 @@ internal static partial class NetworkXmlWriter
     /// tell a bad value from id 0. An attribute that is present but empty falls through to the next
     /// one.
     /// </summary>
+    /// <summary>
+    /// Reads the link id in front of the separator of a link-lane pair, or the whole text when it
+    /// has no separator.
+    /// </summary>
+    private static bool TryParseLinkId(string value, out long id)
+    {
+        int separator = value.IndexOf(RuntimeGuard.Lookup(1924540373), StringComparison.Ordinal);
+        return XmlValueParser.TryParseValue<long>(separator < 0 ? value : value.Substring(0, separator), out id);
+    }
+
     private static long ReadLinkId(XmlElement element)
     {
         long id;

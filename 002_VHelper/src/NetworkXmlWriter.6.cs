@@ -508,7 +508,7 @@ internal static partial class NetworkXmlWriter
         }
         // SyncStringMatrix is placed on the left of ||, so it always runs, even when dirty is
         // already true from creating the element.
-        return SyncStringMatrix(node, "StartTime", "StartTime", sequence.Select(i => (new[] { new string[] { "time", XmlValueParser.FormatDouble(i) } })).ToList()) || dirty;
+        return SyncStringListChild(node, "StartTime", "StartTime", sequence.Select(i => (new[] { new string[] { "time", XmlValueParser.FormatDouble(i) } })).ToList()) || dirty;
     }
 
     /// <summary>

@@ -58,9 +58,10 @@ internal static partial class NetworkXmlWriter
 			// The first UpdateLinkPoints call edits the source link with abfu, abft and the extra
 			// state, and its ConflictResult is checked before any cloning.
 			var conflict = NetworkXmlWriter.UpdateLinkPoints(sourceLink, linkPath, split.abfo, split.abfu, (System.Collections.Generic.IList<Coordinate>)split.abft, NetworkXmlWriter.GetConnectorPoints(network, (System.Collections.Generic.IEnumerable<Coordinate>)split.abft), network.GetExtraState(), ref changed);
-			// When artg() is false, every element with the looked-up tag name goes to wik together
-			// with a one-entry map from the source id to this conflict.
-			if (!conflict.artg())
+			// When points moved, every element with the looked-up tag name goes to
+			// UpdatePositionReferences together with a one-entry map from the source id to this
+			// conflict.
+			if (!conflict.IsUnchanged())
 			{
 				var conflicts = new System.Collections.Generic.Dictionary<long, ConflictResult>
 				{
@@ -68,7 +69,7 @@ internal static partial class NetworkXmlWriter
 				};
 				foreach (var element in document.GetElementsByTagName(RuntimeGuard.Lookup(1924541870)).OfType<System.Xml.XmlElement>().ToList())
 				{
-					NetworkXmlWriter.wik(element, conflicts);
+					NetworkXmlWriter.UpdatePositionReferences(element, conflicts);
 				}
 			}
 			// The deep clone copies every child of the source link; only the id attribute is

@@ -420,6 +420,146 @@ static partial class NetworkXmlWriter
         public static System.Func<long, bool> LongMatches;
 
         public static System.Func<System.Xml.XmlElement, bool> ElementEnabled;
+
+        /// <summary>Sort key of a child element: its name attribute, compared ordinally by the caller.</summary>
+        internal string GetKey(System.Xml.XmlElement element) => element.GetAttribute(RuntimeGuard.Lookup(1924551991));
+
+        internal string GetKey(System.ValueTuple<string, System.Func<VHelper.VISSIMNetwork, System.Xml.XmlElement, System.Collections.Generic.ISet<string>, bool>> handler) => handler.Item1;
+
+        internal string GetKey(System.Collections.Generic.KeyValuePair<long, long> pair) => pair.Key.ToString(System.Globalization.CultureInfo.InvariantCulture);
+
+        internal string GetValue(System.Collections.Generic.KeyValuePair<long, long> pair) => pair.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+
+        /// <summary>The position elements inside a link element.</summary>
+        internal System.Collections.Generic.IEnumerable<System.Xml.XmlElement> GetChildElements(System.Xml.XmlElement element) => System.Linq.Enumerable.OfType<System.Xml.XmlElement>(element.GetElementsByTagName(RuntimeGuard.Lookup(1924541870)));
+
+        internal long GetInputNumber(VehicleInput input) => input.ID;
+
+        internal bool HasInputs(System.Linq.IGrouping<long, VehicleInput> group) => System.Linq.Enumerable.Any(group);
+
+        internal long GetInputGroupKey(System.Linq.IGrouping<long, VehicleInput> group) => group.Key;
+
+        internal System.Collections.Generic.List<VehicleInput> ToInputList(System.Linq.IGrouping<long, VehicleInput> group) => System.Linq.Enumerable.ToList(group);
+
+        /// <summary>Input elements are the section's children with the input tag.</summary>
+        internal bool IsInputElement(System.Xml.XmlElement element) => element.Name == RuntimeGuard.Lookup(1924479976);
+
+        internal long GetInputListKey(System.Collections.Generic.KeyValuePair<long, System.Collections.Generic.List<VehicleInput>> entry) => entry.Key;
+
+        /// <summary>An input is written only when its network knows the composition it draws from.</summary>
+        internal bool HasKnownComposition(VehicleInput input) => input.GetNetwork() == null || input.GetNetwork().VehicleCompositions.ContainsKey(input.Composition);
+
+        internal float GetInputStart(VehicleInput input) => input.StartTime;
+
+        internal long ToLong(int value) => value;
+
+        internal System.Collections.Generic.KeyValuePair<string, string> ToAttributePair(System.Xml.XmlAttribute attribute) => new System.Collections.Generic.KeyValuePair<string, string>(attribute.Name, attribute.Value);
+
+        /// <summary>Writes a stop sign's lane, name and position; true when any attribute changed.</summary>
+        internal bool WriteStopSign(VHelper.VISSIMStopSign sign, System.Xml.XmlElement element)
+        {
+            bool changed = NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924531688), NetworkXmlWriter.FormatLaneKey(sign.LinkID, sign.LaneID), false);
+            changed |= NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924553860), sign.Name ?? string.Empty, false);
+            changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479941), sign.Distance);
+            return changed;
+        }
+
+        internal long GetSignalHeadId(VHelper.VISSIMSignalHead head) => head.ID;
+
+        internal long GetSignalHeadGroupKey(System.Linq.IGrouping<long, VHelper.VISSIMSignalHead> group) => group.Key;
+
+        internal VHelper.VISSIMSignalHead GetFirstSignalHead(System.Linq.IGrouping<long, VHelper.VISSIMSignalHead> group) => System.Linq.Enumerable.First(group);
+
+        internal int SameInt(int value) => value;
+
+        /// <summary>Reads the number an id-list item holds in its name attribute; 0 when it does not parse.</summary>
+        internal int ReadIdValue(System.Xml.XmlElement element)
+        {
+            int value;
+            return XmlValueParser.TryParseValue<int>(element.GetAttribute(RuntimeGuard.Lookup(1924551991)), out value) ? value : 0;
+        }
+
+        internal string FormatInt(int value) => value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+
+        /// <summary>Writes a priority segment's lane, length, name, position and time range, then its rule rows.</summary>
+        internal bool WritePrioritySegment(LaneSegment segment, System.Xml.XmlElement element)
+        {
+            bool changed = NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924531688), NetworkXmlWriter.FormatLaneKey(segment.LinkID, segment.LaneID), false);
+            changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924531885), segment.Length);
+            changed |= NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924553860), segment.Name ?? string.Empty, false);
+            changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479941), segment.Position);
+            changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479798), segment.StartTime);
+            changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479783), segment.EndTime);
+            changed |= NetworkXmlWriter.SyncRuleSet(element, segment);
+            return changed;
+        }
+
+        /// <summary>The key a rule row is stored under (its third attribute, see CreateRowElement).</summary>
+        internal string GetRowKey(System.Xml.XmlElement element) => element.GetAttribute(RuntimeGuard.Lookup(1924549307));
+
+        internal System.Xml.XmlElement SameElement(System.Xml.XmlElement element) => element;
+
+        internal int GetPairKey(System.Collections.Generic.KeyValuePair<int, int> pair) => pair.Key;
+
+        /// <summary>Writes a speed record's lane, name, position and time range.</summary>
+        internal bool WriteSpeedRecord(LaneSpeedRecord record, System.Xml.XmlElement element)
+        {
+            bool changed = NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924531688), NetworkXmlWriter.FormatLaneKey(record.LinkID, record.LaneID), false);
+            changed |= NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924553860), record.Name ?? string.Empty, false);
+            changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479941), record.Distance);
+            changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479798), record.StartTime);
+            changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479783), record.EndTime);
+            return changed;
+        }
+
+        /// <summary>Position elements that name a link are the ones checked for references.</summary>
+        internal bool FilterReference(System.Xml.XmlElement element) => element.HasAttribute(RuntimeGuard.Lookup(1924531688));
+
+        internal bool IsAttributeElement(System.Xml.XmlElement element) => element.Name == RuntimeGuard.Lookup(1924480462);
+
+        internal string GetAttributeKey(System.Xml.XmlElement element) => element.GetAttribute(RuntimeGuard.Lookup(1924551991));
+
+        internal string GetAttributeValue(System.Xml.XmlElement element) => element.GetAttribute(RuntimeGuard.Lookup(1924531897));
+
+        internal bool IsLaneChild(System.Xml.XmlElement element) => element.Name == RuntimeGuard.Lookup(1924531688);
+
+        internal bool IsLaneElement(System.Xml.XmlElement element) => element.Name == RuntimeGuard.Lookup(1924531688);
+
+        internal int ParseClosureValue(System.Xml.XmlElement element) => ReadIdValue(element);
+
+        /// <summary>
+        /// The value in force at a time: the entry at or before it, else the first entry; 0 for an
+        /// empty map.
+        /// </summary>
+        internal double ValueAt(System.Collections.Generic.IDictionary<int, double> values, int time)
+        {
+            double result = 0;
+            bool found = false;
+            foreach (System.Collections.Generic.KeyValuePair<int, double> entry in System.Linq.Enumerable.OrderBy(values, e => e.Key))
+            {
+                if (!found || entry.Key <= time)
+                {
+                    result = entry.Value;
+                    found = true;
+                }
+                if (entry.Key > time)
+                    break;
+            }
+            return result;
+        }
+
+        internal string[] ToAttributeRow(System.Xml.XmlAttribute attribute) => new string[] { attribute.Name, attribute.Value };
+
+        /// <summary>Rows the builder appends itself (scale and step) are dropped from the copied ones.</summary>
+        internal bool IsEmptyRow(string[] row) => row[0] == RuntimeGuard.Lookup(1924465269) || string.IsNullOrEmpty(row[1]);
+
+        internal string GetElementKey(System.Xml.XmlElement element) => element.GetAttribute(RuntimeGuard.Lookup(1924551991));
+
+        internal string GetGroupKeyText(System.Linq.IGrouping<string, System.Xml.XmlElement> group) => group.Key;
+
+        internal System.Xml.XmlElement GetGroupFirst(System.Linq.IGrouping<string, System.Xml.XmlElement> group) => System.Linq.Enumerable.First(group);
+
+        internal string[][] ToLinkRows(long id) => new string[][] { new string[] { RuntimeGuard.Lookup(1924551991), id.ToString(System.Globalization.CultureInfo.InvariantCulture) } };
     }
 
     /// <summary>
@@ -546,6 +686,15 @@ static partial class NetworkXmlWriter
         /// Creates one element with three attributes taken from row[0], row[1] and row[2], so the
         /// row must hold at least three entries.
         /// </summary>
+        /// <summary>
+        /// A row matches when the element stored under its key holds the same value and count.
+        /// </summary>
+        internal bool MatchesExistingRow(string[] row)
+        {
+            System.Xml.XmlElement existing;
+            return ElementsByKey.TryGetValue(row[2], out existing) && existing.GetAttribute(RuntimeGuard.Lookup(1924480943)) == row[0] && existing.GetAttribute(RuntimeGuard.Lookup(1924548714)) == row[1];
+        }
+
         internal System.Xml.XmlElement CreateRowElement(string[] row)
         {
             System.Xml.XmlElement element = Document.CreateElement(RuntimeGuard.Lookup(1924480915));
@@ -624,6 +773,12 @@ static partial class NetworkXmlWriter
 
         public AttributeHolder()
         {
+        }
+
+        internal bool MatchesExisting(System.Collections.Generic.KeyValuePair<string, string> attribute)
+        {
+            string value;
+            return Attributes.TryGetValue(attribute.Key, out value) && value == attribute.Value;
         }
     }
 
@@ -912,7 +1067,7 @@ static partial class NetworkXmlWriter
             rowBuilder.Elements = departuresElement != null ? System.Linq.Enumerable.ToList<System.Xml.XmlElement>(System.Linq.Enumerable.OfType<System.Xml.XmlElement>(departuresElement.ChildNodes)) : new System.Collections.Generic.List<System.Xml.XmlElement>();
             // ToList runs BuildRows for every departure, with its index, before SyncStringMatrix
             // changes the document, so every departure reads the original elements.
-            changed |= NetworkXmlWriter.SyncStringMatrix(element, RuntimeGuard.Lookup(1924465113), RuntimeGuard.Lookup(1924465102), System.Linq.Enumerable.ToList<string[][]>(System.Linq.Enumerable.Select<ScaleSetting, string[][]>(route.Departures, new System.Func<ScaleSetting, int, string[][]>(rowBuilder.BuildRows))));
+            changed |= NetworkXmlWriter.SyncStringListChild(element, RuntimeGuard.Lookup(1924465113), RuntimeGuard.Lookup(1924465102), System.Linq.Enumerable.ToList<string[][]>(System.Linq.Enumerable.Select<ScaleSetting, string[][]>(route.Departures, new System.Func<ScaleSetting, int, string[][]>(rowBuilder.BuildRows))));
 
             // Existing stop elements are indexed by key. Grouping first keeps ToDictionary from
             // throwing on duplicate keys, and the first element in document order wins.
@@ -983,7 +1138,7 @@ static partial class NetworkXmlWriter
             changed |= NetworkXmlWriter.SyncElementList(element, RuntimeGuard.Lookup(1924465157), stopElements);
             // Each component link connector id becomes a row set through the cached LinkRows
             // delegate.
-            changed |= NetworkXmlWriter.SyncStringMatrix(element, RuntimeGuard.Lookup(1924552087), RuntimeGuard.Lookup(1924552146), System.Linq.Enumerable.ToList<string[][]>(System.Linq.Enumerable.Select<long, string[][]>(route.ComponentLinkConnector, NetworkXmlWriter.DelegateCache.LinkRows ?? (NetworkXmlWriter.DelegateCache.LinkRows = new System.Func<long, string[][]>(NetworkXmlWriter.DelegateCache.Shared.ToLinkRows)))));
+            changed |= NetworkXmlWriter.SyncStringListChild(element, RuntimeGuard.Lookup(1924552087), RuntimeGuard.Lookup(1924552146), System.Linq.Enumerable.ToList<string[][]>(System.Linq.Enumerable.Select<long, string[][]>(route.ComponentLinkConnector, NetworkXmlWriter.DelegateCache.LinkRows ?? (NetworkXmlWriter.DelegateCache.LinkRows = new System.Func<long, string[][]>(NetworkXmlWriter.DelegateCache.Shared.ToLinkRows)))));
             // Sorting runs last, so children inserted by the syncs above end up in their ordered
             // positions.
             changed |= NetworkXmlWriter.SortChildElements(element);
