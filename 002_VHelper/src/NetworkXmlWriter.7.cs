@@ -20,6 +20,7 @@ using System.Windows;
 
 
 using System.Globalization;
+using VHelper;
 
 internal static partial class NetworkXmlWriter
 {
@@ -41,25 +42,26 @@ internal static partial class NetworkXmlWriter
 		// when a sequence changes, so a second split that touches the same element starts from the
 		// updated sequence, not the original one.
 		var linkIdsByElement = new System.Collections.Generic.Dictionary<System.Xml.XmlElement, System.Collections.Generic.List<long>>();
-		foreach (var split in network.GetEditTracker().atha())
+		foreach (var split in network.GetEditTracker().GetAddedItems())
 		{
 			// visited and filter are the same ElementSet instance; filter.IsNotVisited is used
 			// only after Visited is filled further down.
 			var visited = new NetworkXmlWriter.ElementSet();
 			NetworkXmlWriter.ElementSet filter = visited;
 			// A split is skipped when its source link element is absent, when an element with the
-			// new id already exists (so a repeated run does not clone twice), or when atgx().vnm
-			// reports the source id.
-			if (!linkElements.TryGetValue(split.abfo, out sourceLink) || linkElements.ContainsKey(split.successCount) || network.GetEditTracker().atgx().vnm(split.abfo))
+			// new id already exists (so a repeated run does not clone twice), or when the road cache
+			// reports the source link removed.
+			if (!linkElements.TryGetValue(split.abfo, out sourceLink) || linkElements.ContainsKey(split.successCount) || network.GetEditTracker().GetRoadCache().IsRemoved(split.abfo))
 			{
 				continue;
 			}
 			// The first UpdateLinkPoints call edits the source link with abfu, abft and the extra
 			// state, and its ConflictResult is checked before any cloning.
 			var conflict = NetworkXmlWriter.UpdateLinkPoints(sourceLink, linkPath, split.abfo, split.abfu, (System.Collections.Generic.IList<Coordinate>)split.abft, NetworkXmlWriter.GetConnectorPoints(network, (System.Collections.Generic.IEnumerable<Coordinate>)split.abft), network.GetExtraState(), ref changed);
-			// When artg() is false, every element with the looked-up tag name goes to wik together
-			// with a one-entry map from the source id to this conflict.
-			if (!conflict.artg())
+			// When points moved, every element with the looked-up tag name goes to
+			// UpdatePositionReferences together with a one-entry map from the source id to this
+			// conflict.
+			if (!conflict.IsUnchanged())
 			{
 				var conflicts = new System.Collections.Generic.Dictionary<long, ConflictResult>
 				{
@@ -67,7 +69,7 @@ internal static partial class NetworkXmlWriter
 				};
 				foreach (var element in document.GetElementsByTagName(RuntimeGuard.Lookup(1924541870)).OfType<System.Xml.XmlElement>().ToList())
 				{
-					NetworkXmlWriter.wik(element, conflicts);
+					NetworkXmlWriter.UpdatePositionReferences(element, conflicts);
 				}
 			}
 			// The deep clone copies every child of the source link; only the id attribute is
