@@ -345,7 +345,6 @@ sealed class VehicleInputEditor : ValidatedDialogBase<NetworkEditor.TravelRouteD
         slackTimeBox = CreateRightAlignedTextBox(route.factor.ToString(CultureInfo.CurrentCulture));
         timeOffsetBox = CreateRightAlignedTextBox(route.weight.ToString(CultureInfo.CurrentCulture));
         colorBox = CreateTextBox(route.mode);
-        colorBox.ToolTip = string.Join(", ", columnHeaders);
         previewBorder = new Border { Width = 22.0, Height = 22.0, BorderBrush = Brushes.Gray, BorderThickness = new Thickness(1.0), Margin = new Thickness(6.0, 0.0, 0.0, 0.0) };
         colorBox.TextChanged += delegate { UpdateColorPreview(); };
         UpdateColorPreview();
