@@ -409,7 +409,7 @@ internal static partial class NetworkXmlWriter {
         // HasAllowedLane. For example, a line with No 7 whose lanes include a changed route adds 7
         // to the set.
         if (hasChangedRoutes) {
-            ids.UnionWith(network.BusLineDictionary.Values.Where(context.HasAllowedLane).Select(route => route.No));
+            ids.UnionWith(network.BusLineDictionary.Values.Where(context.HasAllowedLane).Select(route => route.ID));
         }
 
         // The explicit id set goes in as the sixth argument, alongside the cursor.

@@ -504,6 +504,22 @@ internal static partial class NetworkXmlWriter
     /// attribute, and a named element under one of the two start/end parents, whose key attribute
     /// holds the pair.
     /// </summary>
+    /// <summary>
+    /// Puts the lane elements in the road's new lane order. A lane kept from before brings its
+    /// element along, a new lane gets an empty lane element and a removed lane's element is dropped.
+    /// </summary>
+    private static void ReorderLaneElements(XmlElement lanes, List<XmlElement> laneElements, List<object> oldLanes, List<object> newLanes)
+    {
+        var ordered = new List<XmlElement>();
+        foreach (var lane in newLanes)
+        {
+            var oldIndex = oldLanes.IndexOf(lane);
+            ordered.Add(oldIndex >= 0 ? laneElements[oldIndex] : lanes.OwnerDocument.CreateElement(RuntimeGuard.Lookup(1924531688)));
+        }
+
+        ReplaceChildren(lanes, ordered, GetIndentOrDefault(lanes, RuntimeGuard.Lookup(1924552366)));
+    }
+
     internal static ValueTuple<int, int> RenumberLaneReferences(XmlDocument doc, Dictionary<long, int[]> linkToLaneMapping, ISet<XmlElement> geometryUpdatedInputLinks)
     {
         var updated = 0;
@@ -681,13 +697,13 @@ internal static partial class NetworkXmlWriter
 
             // Widths are written only for roads that aren't segment profiles. A difference under
             // 0.0001 counts as equal, and new values are rounded to six decimals.
-            if (profile == null && i < senderRoad.GetLaneWidths().Count)
+            if (profile == null && i < senderRoad.GetLanewidths().Count)
             {
                 double laneWidth;
                 if (!XmlValueParser.TryParseValue<double>(xmlLane.GetAttribute(RuntimeGuard.Lookup(1924480204)), out laneWidth) ||
-                    Math.Abs(laneWidth - senderRoad.GetLaneWidths()[i]) >= 0.0001)
+                    Math.Abs(laneWidth - senderRoad.GetLanewidths()[i]) >= 0.0001)
                 {
-                    xmlLane.SetAttribute(RuntimeGuard.Lookup(1924480204), XmlValueParser.FormatDouble(Math.Round((double)senderRoad.GetLaneWidths()[i], 6)));
+                    xmlLane.SetAttribute(RuntimeGuard.Lookup(1924480204), XmlValueParser.FormatDouble(Math.Round((double)senderRoad.GetLanewidths()[i], 6)));
                     updated = true;
                 }
             }
@@ -732,8 +748,8 @@ internal static partial class NetworkXmlWriter
             if (writesLaneTicks)
             {
                 // A lane beyond the profile's start or end lane list is written with 0.
-                updated |= SyncKeyedChild(xmlLane, RuntimeGuard.Lookup(1924465968), profile.StartTick(), i < profile.GetStartLanes().Count ? profile.GetStartLanes()[i] : 0);
-                updated |= SyncKeyedChild(xmlLane, RuntimeGuard.Lookup(1924466036), profile.EndTick(), i < profile.GetEndLanes().Count ? profile.GetEndLanes()[i] : 0);
+                updated |= SyncKeyedChild(xmlLane, RuntimeGuard.Lookup(1924465968), profile.StartTick(), i < profile.GetFromLanes().Count ? profile.GetFromLanes()[i] : 0);
+                updated |= SyncKeyedChild(xmlLane, RuntimeGuard.Lookup(1924466036), profile.EndTick(), i < profile.GetToLanes().Count ? profile.GetToLanes()[i] : 0);
             }
         }
 

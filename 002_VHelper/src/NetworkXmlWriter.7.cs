@@ -92,7 +92,7 @@ internal static partial class NetworkXmlWriter
 			NetworkXmlWriter.UpdateLinkPoints(copiedLink, linkPath, split.successCount, points, (System.Collections.Generic.IList<Coordinate>)split.history, NetworkXmlWriter.GetConnectorPoints(network, (System.Collections.Generic.IEnumerable<Coordinate>)split.history), null, ref changed);
 			// Every ancestor of either link element goes into Visited, so no candidate that is
 			// such an ancestor lands in pending.
-			visited.Visited = new System.Collections.Generic.HashSet<System.Xml.XmlElement>(new System.Xml.XmlElement[] { sourceLink, copiedLink }.SelectMany((System.Xml.XmlElement link) => link.Ancestors()));
+			visited.Visited = new System.Collections.Generic.HashSet<System.Xml.XmlElement>(new System.Xml.XmlElement[] { sourceLink, copiedLink }.SelectMany((System.Xml.XmlElement link) => GetAncestors(link)));
 			var startLinks = new System.Collections.Generic.HashSet<long>();
 			var endLinks = new System.Collections.Generic.HashSet<long>();
 			// The first split collects all matching elements in the document. Later splits add
@@ -178,6 +178,14 @@ internal static partial class NetworkXmlWriter
 	/// template, so the whitespace, inserted second, ends up between template and clone. The indent
 	/// copies the whitespace before the template when present, otherwise a looked-up default.
 	/// </summary>
+	private static System.Collections.Generic.IEnumerable<System.Xml.XmlElement> GetAncestors(System.Xml.XmlElement element)
+	{
+		for (var parent = element.ParentNode as System.Xml.XmlElement; parent != null; parent = parent.ParentNode as System.Xml.XmlElement)
+		{
+			yield return parent;
+		}
+	}
+
 	private static System.Xml.XmlElement CloneAtPosition(System.Xml.XmlElement template, long linkId, double firstValue, double secondValue)
 	{
 		var clone = (System.Xml.XmlElement)template.CloneNode(false);
@@ -315,6 +323,25 @@ internal static partial class NetworkXmlWriter
 		public VHelper.VISSIMNetwork Network;
 		public System.Collections.Generic.Dictionary<long, System.Xml.XmlElement> ElementsById;
 		public System.Collections.Generic.HashSet<long> ProcessedIds;
+
+		/// <summary>
+		/// A file link goes when the model no longer has it, or when the tracker reports it added
+		/// or changed, so that it is rebuilt from the model.
+		/// </summary>
+		internal bool ShouldRemove(long id)
+		{
+			LinkModel road;
+			return ElementsById.ContainsKey(id) && (!Network.TryGetRoad(id, out road) || Network.GetEditTracker().GetRoadCache().IsAddedOrChanged(id));
+		}
+
+		/// <summary>
+		/// A model link is built when the file lacks it or its element is being removed.
+		/// </summary>
+		internal bool ShouldCreate(long id)
+		{
+			LinkModel road;
+			return Network.TryGetRoad(id, out road) && (!ElementsById.ContainsKey(id) || ProcessedIds.Contains(id));
+		}
 	}
 
 	private sealed class AreaWriter
@@ -461,7 +488,7 @@ internal static partial class NetworkXmlWriter
 			SetOptionalAttribute(context.element, RuntimeGuard.Lookup(1924465703), FormatDistance((double)Link.Surcharge1), new float?(Link.Surcharge1), false);
 			SetOptionalAttribute(context.element, RuntimeGuard.Lookup(1924465706), FormatDistance((double)Link.Surcharge2), new float?(Link.Surcharge2), false);
 			SetOptionalAttribute(context.element, RuntimeGuard.Lookup(1924465689), FormatDistance(Link.Thickness), null, false);
-			foreach (var write in Version >= 201 ? new System.Action[] { context.wkw, context.wkx, context.wky, context.wkz, context.wla, context.wlb, context.wlc, context.wld } : new System.Action[] { context.wle, context.wlf, context.wlg, context.wlh, context.wli, context.wlj })
+			foreach (var write in Version >= 201 ? new System.Action[] { context.WriteUserDefinedAttributes, context.WriteStartUsage, context.WritePoints, context.WriteLabel, context.WriteLanes, context.WriteVehicleTypes, context.WriteLaneRanges, context.WriteEndUsage } : new System.Action[] { context.WriteStartUsage, context.WritePoints, context.WriteLabel, context.WriteLanes, context.WriteVehicleTypes, context.WriteEndUsage })
 			{
 				write();
 			}
@@ -472,7 +499,7 @@ internal static partial class NetworkXmlWriter
 		/// A null value removes the attribute. An existing one is compared as exact text when
 		/// exactMatch is set, as a parsed float when numericValue is given, and by ValuesEqual
 		/// otherwise; an equal value is not rewritten. A new attribute goes before the first
-		/// existing one chosen by wkm, or is appended when none is.
+		/// existing one chosen by IsAfterLabel, or is appended when none is.
 		/// </summary>
 		private static void SetOptionalAttribute(System.Xml.XmlElement element, string name, string value, float? numericValue, bool exactMatch)
 		{
@@ -496,7 +523,7 @@ internal static partial class NetworkXmlWriter
 			{
 				var created = element.OwnerDocument.CreateAttribute(attributeName.label);
 				created.Value = value;
-				var next = element.Attributes.OfType<System.Xml.XmlAttribute>().FirstOrDefault(attributeName.wkm);
+				var next = element.Attributes.OfType<System.Xml.XmlAttribute>().FirstOrDefault(attributeName.IsAfterLabel);
 				if (next == null)
 				{
 					element.Attributes.Append(created);
@@ -582,22 +609,22 @@ internal static partial class NetworkXmlWriter
 				return;
 			}
 			var isStart = name == RuntimeGuard.Lookup(1924465528);
-			var tick = isStart ? LaneLink.StartTick : LaneLink.EndTick;
-			var distance = FormatDistance(isStart ? LaneLink.StartDistance : LaneLink.EndDistance);
+			var tick = isStart ? LaneLink.StartTick() : LaneLink.EndTick();
+			var distance = FormatDistance(isStart ? LaneLink.StartDistance() : LaneLink.EndDistance());
 			if (Version >= 1300)
 			{
 				AppendElement(element, name, 3, (RuntimeGuard.Lookup(1924545839), tick.ToString(CultureInfo.InvariantCulture)), (RuntimeGuard.Lookup(1924479941), distance));
 			}
 			else
 			{
-				var (first, second) = LaneLink.FirstNonZeroPair;
+				var (first, second) = LaneLink.FirstNonZeroPair();
 				AppendElement(element, name, 3, (RuntimeGuard.Lookup(1924531688), tick.ToString(CultureInfo.InvariantCulture) + RuntimeGuard.Lookup(1924540373) + (isStart ? first : second).ToString(CultureInfo.InvariantCulture)), (RuntimeGuard.Lookup(1924479941), distance));
 			}
 		}
 
 		/// <summary>
 		/// Nests geometry at depth 3, the point list at 4 and points at 5, with element names that
-		/// switch at version 600. X and Y pass through Network.Frame.knb with IsFlagged before
+		/// switch at version 600. X and Y pass through Network.Frame.ResolvePoint with IsFlagged before
 		/// formatting, while Z is written as stored.
 		/// </summary>
 		private void WritePoints(System.Xml.XmlElement element)
@@ -606,7 +633,7 @@ internal static partial class NetworkXmlWriter
 			var pointList = AppendElement(geometry, Version >= 600 ? RuntimeGuard.Lookup(1924552184) : RuntimeGuard.Lookup(1924552069), 4);
 			foreach (var point in Link.GetPoints3D())
 			{
-				var position = Network.Frame.knb(new System.Windows.Point(point.X, point.GetY()), Link.IsFlagged());
+				var position = Network.Frame.ResolvePoint(point.X, point.GetY(), Link.IsFlagged());
 				var attributes = new System.Collections.Generic.List<(string, string)>();
 				// The heading is written only from version 1000 on and only when positive, so a
 				// zero heading leaves the attribute out.
@@ -649,12 +676,12 @@ internal static partial class NetworkXmlWriter
 		/// </summary>
 		private void WriteLaneRanges(System.Xml.XmlElement element)
 		{
-			if (LaneLink == null || LaneLink.Counts.Count == 0)
+			if (LaneLink == null || LaneLink.Counts().Count == 0)
 			{
 				return;
 			}
 			var ranges = AppendElement(element, RuntimeGuard.Lookup(1924466060), 3);
-			foreach (var entry in LaneLink.Counts)
+			foreach (var entry in LaneLink.Counts())
 			{
 				AppendElement(ranges, RuntimeGuard.Lookup(1924466170), 4, (RuntimeGuard.Lookup(1924548884), entry.Value.ToString(CultureInfo.InvariantCulture)), (RuntimeGuard.Lookup(1924549307), entry.Key.ToString(CultureInfo.InvariantCulture)));
 			}

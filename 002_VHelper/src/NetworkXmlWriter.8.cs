@@ -38,7 +38,7 @@ internal static partial class NetworkXmlWriter
                 // For documents older than 1300 with a lane link, a lane whose start or end entry
                 // is 0 gets no lane element at all, so the number of lanes written can be smaller
                 // than NumofLanes.
-                if (LaneLink != null && Version < 1300 && (LaneLink.GetStartLanes ()[index] == 0 || LaneLink.GetEndLanes ()[index] == 0))
+                if (LaneLink != null && Version < 1300 && (LaneLink.GetFromLanes ()[index] == 0 || LaneLink.GetToLanes ()[index] == 0))
                 {
                     continue;
                 }
@@ -75,8 +75,8 @@ internal static partial class NetworkXmlWriter
                     // with 4 decimal places is written with 2 digits, and a width with 1 decimal
                     // place keeps 1 digit.
                     int digits = Version >= 301 && Version < 600 ? 2 : 6;
-                    digits = Math.Min (digits, AppUtilities.GetDecimalPlaces (Link.GetLaneWidths ()[index]));
-                    attributes.Add ((RuntimeGuard.Lookup (1924480204), XmlValueParser.FormatFloatWithDigits (Link.GetLaneWidths ()[index], digits, false)));
+                    digits = Math.Min (digits, AppUtilities.GetDecimalPlaces (Link.GetLanewidths ()[index]));
+                    attributes.Add ((RuntimeGuard.Lookup (1924480204), XmlValueParser.FormatFloatWithDigits (Link.GetLanewidths ()[index], digits, false)));
                 }
 
                 // The numeric argument is the nesting level. The closing AppendIndent calls below
@@ -94,16 +94,16 @@ internal static partial class NetworkXmlWriter
 
                 // A start transition is written only for lanes whose start entry is positive, as a
                 // single key built from the lane link's start id and that entry.
-                if (writeTransitions && LaneLink.GetStartLanes ()[index] > 0)
+                if (writeTransitions && LaneLink.GetFromLanes ()[index] > 0)
                 {
-                    this.AppendElementList (laneElement, RuntimeGuard.Lookup (1924465968), RuntimeGuard.Lookup (1924465952), 5, new string[] { FormatLaneKey (LaneLink.StartTick (), LaneLink.GetStartLanes ()[index]) });
+                    this.AppendElementList (laneElement, RuntimeGuard.Lookup (1924465968), RuntimeGuard.Lookup (1924465952), 5, new string[] { FormatLaneKey (LaneLink.StartTick (), LaneLink.GetFromLanes ()[index]) });
                 }
 
                 this.WriteLaneClosures (laneElement, RuntimeGuard.Lookup (1924465936), Link.IsNoLeftLaneChange (laneNumber), Link.NoLeftLaneChangeVehicleClassbyLane, laneNumber);
                 this.WriteLaneClosures (laneElement, RuntimeGuard.Lookup (1924465926), Link.IsNoRightLaneChange (laneNumber), Link.NoRightLaneChangeVehicleClassbyLane, laneNumber);
-                if (writeTransitions && LaneLink.GetEndLanes ()[index] > 0)
+                if (writeTransitions && LaneLink.GetToLanes ()[index] > 0)
                 {
-                    this.AppendElementList (laneElement, RuntimeGuard.Lookup (1924466036), RuntimeGuard.Lookup (1924465952), 5, new string[] { FormatLaneKey (LaneLink.EndTick (), LaneLink.GetEndLanes ()[index]) });
+                    this.AppendElementList (laneElement, RuntimeGuard.Lookup (1924466036), RuntimeGuard.Lookup (1924465952), 5, new string[] { FormatLaneKey (LaneLink.EndTick (), LaneLink.GetToLanes ()[index]) });
                 }
 
                 // Writes the indentation before the lane's closing tag, after all of its children
@@ -119,7 +119,7 @@ internal static partial class NetworkXmlWriter
         /// output does not depend on locale. Link 42 with lane 3 gives "42", the separator, then
         /// "3".
         /// </summary>
-        private static string FormatLaneKey (long linkId, int lane) => linkId.ToString (CultureInfo.InvariantCulture) + RuntimeGuard.Lookup (1924540373) + lane.ToString (CultureInfo.InvariantCulture);
+        internal static string FormatLaneKey (long linkId, int lane) => linkId.ToString (CultureInfo.InvariantCulture) + RuntimeGuard.Lookup (1924540373) + lane.ToString (CultureInfo.InvariantCulture);
 
         /// <summary>
         /// Writes one lane-change ban element for laneNumber, holding a bool attribute for
@@ -148,6 +148,9 @@ internal static partial class NetworkXmlWriter
         internal sealed class AttributeName
         {
             public string label;
+
+            /// <summary>Attributes are kept in ordinal name order; this finds the first one after label.</summary>
+            internal bool IsAfterLabel (XmlAttribute attribute) => string.CompareOrdinal (attribute.Name, label) > 0;
         }
 
         [Serializable]
@@ -164,12 +167,36 @@ internal static partial class NetworkXmlWriter
             public static Func<int, string> vehicleClassSelector;
             public static Func<int, string> laneIdSelector;
             public static Func<int, string> closureIdSelector;
+
+            internal string FormatLaneId (int id) => id.ToString (CultureInfo.InvariantCulture);
+
+            internal string FormatClosureId (int id) => id.ToString (CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// Binds the link element to the writer's child writers, so WriteLink can run them as one
+        /// list of actions per file version.
+        /// </summary>
         internal sealed class LaneWriteContext
         {
             public LaneXmlWriter writer;
             public XmlElement element;
+
+            internal void WriteUserDefinedAttributes () => writer.WriteUserDefinedAttributes (element);
+
+            internal void WriteStartUsage () => writer.WriteLaneUsage (element, RuntimeGuard.Lookup (1924465528));
+
+            internal void WritePoints () => writer.WritePoints (element);
+
+            internal void WriteLabel () => writer.WriteLabel (element);
+
+            internal void WriteLanes () => writer.WriteLanes (element);
+
+            internal void WriteVehicleTypes () => writer.WriteLaneNumbers (element);
+
+            internal void WriteLaneRanges () => writer.WriteLaneRanges (element);
+
+            internal void WriteEndUsage () => writer.WriteLaneUsage (element, RuntimeGuard.Lookup (1924465492));
         }
     }
 
@@ -179,6 +206,9 @@ internal static partial class NetworkXmlWriter
     private sealed class LaneSyncState
     {
         public List<object> items;
+
+        /// <summary>The lane's new number (from 1), or 0 when the lane is gone.</summary>
+        internal int GetLaneIndex (object lane) => items.IndexOf (lane) + 1;
     }
 
     private sealed class NodeContext
@@ -582,11 +612,22 @@ internal static partial class NetworkXmlWriter
             public static readonly SelectionDelegates Instance = new SelectionDelegates ();
             public static Func<KeyValuePair<long, XmlElement>, long> keySelector;
             public static Func<KeyValuePair<long, XmlElement>, long> orderSelector;
+
+            internal long SelectKey (KeyValuePair<long, XmlElement> entry) => entry.Key;
+
+            internal long SelectOrder (KeyValuePair<long, XmlElement> entry) => entry.Key;
         }
 
         internal sealed partial class IdHolder
         {
             public long id;
+
+            /// <summary>The first child whose id is above the held one is the insertion neighbour.</summary>
+            internal bool MatchesId (XmlElement element)
+            {
+                long childId;
+                return XmlValueParser.TryParseValue<long> (element.GetAttribute (RuntimeGuard.Lookup (1924553212)), out childId) && childId > id;
+            }
         }
     }
 
@@ -817,6 +858,12 @@ internal static partial class NetworkXmlWriter
         public SortedDictionary<int, double> sortedValues;
         public RouteChoice source;
         public string name;
+
+        /// <summary>The file and the route give the same fraction at this time (within 1e-9).</summary>
+        internal bool IsUnchanged (int time) => Math.Abs (interpolator (sortedValues, time) - interpolator (source.Fractions, time)) < 1E-09;
+
+        /// <summary>One "name time:fraction" entry, the time in milliseconds as the file keeps it.</summary>
+        internal string FormatEntry (KeyValuePair<int, double> entry) => name + " " + (entry.Key * 1000L).ToString (CultureInfo.InvariantCulture) + ":" + XmlValueParser.FormatDouble (entry.Value);
     }
 
     private sealed class PointXmlWriter
@@ -830,7 +877,12 @@ internal static partial class NetworkXmlWriter
         /// Maps a point through the network frame, and flipY tells the frame whether to invert the
         /// vertical axis.
         /// </summary>
-        internal System.Windows.Point TransformPoint (System.Windows.Point point) => network.Frame.Transform (point, flipY);
+        internal System.Windows.Point TransformPoint (System.Windows.Point point) => network.Frame.ResolvePoint (point.X, point.Y, flipY);
+
+        /// <summary>
+        /// A file point matches when it lies within 1e-6 of the wanted point at the same index.
+        /// </summary>
+        internal bool PointMatches (XmlElement element, int index) => (NetworkXmlWriter.ReadPoint (element) - points[index]).Length < 1E-06;
 
         /// <summary>
         /// Builds a point element with X and Y attributes formatted by XmlValueParser. The element

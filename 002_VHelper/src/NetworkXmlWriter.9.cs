@@ -433,6 +433,9 @@ static partial class NetworkXmlWriter
         /// <summary>The position elements inside a link element.</summary>
         internal System.Collections.Generic.IEnumerable<System.Xml.XmlElement> GetChildElements(System.Xml.XmlElement element) => System.Linq.Enumerable.OfType<System.Xml.XmlElement>(element.GetElementsByTagName(RuntimeGuard.Lookup(1924541870)));
 
+        /// <summary>A point's key is the point object itself, as the tracker stores it.</summary>
+        internal object GetKey(Coordinate point) => point;
+
         internal long GetInputNumber(VehicleInput input) => input.ID;
 
         internal bool HasInputs(System.Linq.IGrouping<long, VehicleInput> group) => System.Linq.Enumerable.Any(group);
@@ -458,7 +461,7 @@ static partial class NetworkXmlWriter
         /// <summary>Writes a stop sign's lane, name and position; true when any attribute changed.</summary>
         internal bool WriteStopSign(VHelper.VISSIMStopSign sign, System.Xml.XmlElement element)
         {
-            bool changed = NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924531688), NetworkXmlWriter.FormatLaneKey(sign.LinkID, sign.LaneID), false);
+            bool changed = NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924531688), NetworkXmlWriter.LaneXmlWriter.FormatLaneKey(sign.LinkID, sign.LaneID), false);
             changed |= NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924553860), sign.Name ?? string.Empty, false);
             changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479941), sign.Distance);
             return changed;
@@ -484,7 +487,7 @@ static partial class NetworkXmlWriter
         /// <summary>Writes a priority segment's lane, length, name, position and time range, then its rule rows.</summary>
         internal bool WritePrioritySegment(LaneSegment segment, System.Xml.XmlElement element)
         {
-            bool changed = NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924531688), NetworkXmlWriter.FormatLaneKey(segment.LinkID, segment.LaneID), false);
+            bool changed = NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924531688), NetworkXmlWriter.LaneXmlWriter.FormatLaneKey(segment.LinkID, segment.LaneID), false);
             changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924531885), segment.Length);
             changed |= NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924553860), segment.Name ?? string.Empty, false);
             changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479941), segment.Position);
@@ -504,7 +507,7 @@ static partial class NetworkXmlWriter
         /// <summary>Writes a speed record's lane, name, position and time range.</summary>
         internal bool WriteSpeedRecord(LaneSpeedRecord record, System.Xml.XmlElement element)
         {
-            bool changed = NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924531688), NetworkXmlWriter.FormatLaneKey(record.LinkID, record.LaneID), false);
+            bool changed = NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924531688), NetworkXmlWriter.LaneXmlWriter.FormatLaneKey(record.LinkID, record.LaneID), false);
             changed |= NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924553860), record.Name ?? string.Empty, false);
             changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479941), record.Distance);
             changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479798), record.StartTime);
@@ -624,7 +627,7 @@ static partial class NetworkXmlWriter
         /// </summary>
         internal System.Windows.Point ToFramePoint(Coordinate coordinate)
         {
-            return Network.Frame.Transform(new System.Windows.Point(coordinate.X, coordinate.GetY()), Projection.IsFlagged());
+            return Network.Frame.ResolvePoint(coordinate.X, coordinate.GetY(), Projection.IsFlagged());
         }
     }
 
