@@ -109,9 +109,9 @@ internal static partial class NetworkXmlWriter
 			var pending = candidates.Where(filter.IsNotVisited).ToList();
 			foreach (var candidate in pending)
 			{
-				// wik(candidate, split) decides whether a candidate is affected; unaffected
+				// MoveToSplitPart decides whether a candidate is affected; unaffected
 				// candidates and ones detached from the tree are skipped.
-				if (!NetworkXmlWriter.wik(candidate, split) || candidate.ParentNode == null)
+				if (!NetworkXmlWriter.MoveToSplitPart(candidate, split) || candidate.ParentNode == null)
 				{
 					continue;
 				}
@@ -155,18 +155,17 @@ internal static partial class NetworkXmlWriter
 				// the start/end membership tests; its out value is discarded.
 				System.Collections.Generic.List<long> path = GeometryMath.BuildPath(startId, (System.Collections.Generic.IList<long>)linkIds, endId, split.abfo, split.successCount, split.failureCount, startLinks.Contains, endLinks.Contains, out _);
 				var differs = GeometryMath.SequenceDiffers((System.Collections.Generic.IList<long>)linkIds, (System.Collections.Generic.IList<long>)path);
-				// Only a changed sequence is written back. InsertElementByNames targets the first
-				// child that itself has a child named like the id tag, and the cache is replaced
-				// so later splits compare against this path.
+				// Only a changed sequence is written back, into the list GetChildLinkIds reads, and
+				// the cache is replaced so later splits compare against this path.
 				if (differs)
 				{
-					NetworkXmlWriter.InsertElementByNames(candidate, candidate.ChildNodes.OfType<System.Xml.XmlElement>().FirstOrDefault((System.Xml.XmlElement child) => child.ChildNodes.OfType<System.Xml.XmlElement>().Any((System.Xml.XmlElement grandChild) => grandChild.Name == RuntimeGuard.Lookup(1924553212))), path);
+					NetworkXmlWriter.WriteChildLinkIds(candidate, path);
 					linkIdsByElement[candidate] = path;
 				}
 			}
 			// changed is set even when no sequence differed, because a new link element was
 			// inserted for this split.
-			NetworkXmlWriter.wik(document, split);
+			NetworkXmlWriter.SplitLinkRanges(document, split);
 			changed = true;
 		}
 		return changed;
@@ -183,6 +182,77 @@ internal static partial class NetworkXmlWriter
 		for (var parent = element.ParentNode as System.Xml.XmlElement; parent != null; parent = parent.ParentNode as System.Xml.XmlElement)
 		{
 			yield return parent;
+		}
+	}
+
+	/// <summary>
+	/// The length of the source link's first part, which is where the split falls.
+	/// </summary>
+	private static double GetSplitLength(Statistics split)
+	{
+		var lengths = ConflictResult.GetCumulativeLengths(split.groups.Select((Coordinate point) => new System.Windows.Point(point.X, point.GetY())).ToList());
+		return lengths.Count > 0 ? lengths[lengths.Count - 1] : 0;
+	}
+
+	/// <summary>
+	/// An element placed on the source link beyond the split point moves onto the new link, its
+	/// position counted from the new link's start. Returns true when it moved.
+	/// </summary>
+	private static bool MoveToSplitPart(System.Xml.XmlElement element, Statistics split)
+	{
+		double position;
+		if (NetworkXmlWriter.ReadLinkId(element) != split.abfo || !XmlValueParser.TryParseValue<double>(element.GetAttribute(RuntimeGuard.Lookup(1924479941)), out position))
+		{
+			return false;
+		}
+		var splitLength = GetSplitLength(split);
+		if (position <= splitLength)
+		{
+			return false;
+		}
+		var newId = split.successCount.ToString(CultureInfo.InvariantCulture);
+		var laneValue = element.GetAttribute(RuntimeGuard.Lookup(1924531688));
+		if (!string.IsNullOrEmpty(laneValue))
+		{
+			var separator = laneValue.IndexOf(RuntimeGuard.Lookup(1924540373), System.StringComparison.Ordinal);
+			element.SetAttribute(RuntimeGuard.Lookup(1924531688), separator < 0 ? newId : newId + laneValue.Substring(separator));
+		}
+		else
+		{
+			element.SetAttribute(RuntimeGuard.Lookup(1924545839), newId);
+		}
+		element.SetAttribute(RuntimeGuard.Lookup(1924479941), XmlValueParser.FormatDouble(position - splitLength));
+		return true;
+	}
+
+	/// <summary>
+	/// Ranges on the source link are cut at the split point: a range past it moves onto the new
+	/// link, and a range across it keeps its first part and gets a clone on the new link for the
+	/// rest.
+	/// </summary>
+	private static void SplitLinkRanges(System.Xml.XmlDocument document, Statistics split)
+	{
+		var splitLength = GetSplitLength(split);
+		var linkText = split.abfo.ToString(CultureInfo.InvariantCulture);
+		foreach (var element in document.GetElementsByTagName(RuntimeGuard.Lookup(1924541870)).OfType<System.Xml.XmlElement>().ToList())
+		{
+			double from;
+			double to;
+			if (element.GetAttribute(RuntimeGuard.Lookup(1924545839)) != linkText || !XmlValueParser.TryParseValue<double>(element.GetAttribute(RuntimeGuard.Lookup(1924467953)), out from) || !XmlValueParser.TryParseValue<double>(element.GetAttribute(RuntimeGuard.Lookup(1924467943)), out to) || to <= splitLength)
+			{
+				continue;
+			}
+			if (from >= splitLength)
+			{
+				element.SetAttribute(RuntimeGuard.Lookup(1924545839), split.successCount.ToString(CultureInfo.InvariantCulture));
+				element.SetAttribute(RuntimeGuard.Lookup(1924467953), XmlValueParser.FormatDouble(from - splitLength));
+				element.SetAttribute(RuntimeGuard.Lookup(1924467943), XmlValueParser.FormatDouble(to - splitLength));
+			}
+			else
+			{
+				element.SetAttribute(RuntimeGuard.Lookup(1924467943), XmlValueParser.FormatDouble(splitLength));
+				CloneAtPosition(element, split.successCount, 0, to - splitLength);
+			}
 		}
 	}
 
@@ -245,6 +315,28 @@ internal static partial class NetworkXmlWriter
 		var idsElement = element.ChildNodes.OfType<System.Xml.XmlElement>().FirstOrDefault((System.Xml.XmlElement child) => child.Name == RuntimeGuard.Lookup(1924553212));
 		var ids = idsElement == null ? new System.Collections.Generic.List<long>() : idsElement.ChildNodes.OfType<System.Xml.XmlElement>().Select((System.Xml.XmlElement child) => XmlValueParser.TryParseValue<long>(child.GetAttribute(RuntimeGuard.Lookup(1924553212)), out var id) ? id : 0L).Where((long id) => id != 0L).ToList();
 		return ids;
+	}
+
+	/// <summary>
+	/// Rewrites the link id list that GetChildLinkIds reads, one item per id, in the element's
+	/// indentation; items take the name of the list's first item.
+	/// </summary>
+	private static void WriteChildLinkIds(System.Xml.XmlElement element, System.Collections.Generic.List<long> ids)
+	{
+		var idsElement = element.ChildNodes.OfType<System.Xml.XmlElement>().FirstOrDefault((System.Xml.XmlElement child) => child.Name == RuntimeGuard.Lookup(1924553212));
+		if (idsElement == null)
+		{
+			idsElement = element.OwnerDocument.CreateElement(RuntimeGuard.Lookup(1924553212));
+			NetworkXmlWriter.InsertChildBefore(element, idsElement, null, null);
+		}
+		var itemName = idsElement.ChildNodes.OfType<System.Xml.XmlElement>().FirstOrDefault()?.Name ?? RuntimeGuard.Lookup(1924552146);
+		var items = ids.Select((long id) =>
+		{
+			var item = element.OwnerDocument.CreateElement(itemName);
+			item.SetAttribute(RuntimeGuard.Lookup(1924553212), id.ToString(CultureInfo.InvariantCulture));
+			return item;
+		}).ToList();
+		NetworkXmlWriter.ReplaceChildren(idsElement, items, NetworkXmlWriter.GetIndentOrDefault(idsElement, RuntimeGuard.Lookup(1924552366)));
 	}
 
 	/// <summary>
