@@ -22,7 +22,7 @@ internal static partial class NetworkLoader
 
 			for (int i = 0; i < link.NumofLanes; i++)
 			{
-				link.upf().Add(Convert.ToSingle(fields[5 + i]));
+				link.GetLanewidths().Add(Convert.ToSingle(fields[5 + i]));
 			}
 
 			int index = 5;
@@ -34,18 +34,18 @@ internal static partial class NetworkLoader
 
 			if (fields[index - 2] == StringTable.Lookup(114514094))
 			{
-				link.gwd(Convert.ToDouble(fields[index - 1]));
+				link.Thickness = Convert.ToDouble(fields[index - 1]);
 			}
 
 			link.Gradient = fields[index + 1];
 
-			link.gvt(Convert.ToSingle(fields[index + 3]));
+			link.CostPerKm = Convert.ToSingle(fields[index + 3]);
 
-			link.gvw(Convert.ToSingle(fields[index + 5]));
+			link.Surcharge1 = Convert.ToSingle(fields[index + 5]);
 
-			link.gvx(Convert.ToSingle(fields[index + 7]));
+			link.Surcharge2 = Convert.ToSingle(fields[index + 7]);
 
-			link.gvw((Convert.ToDouble(fields[index + 10])));
+			link.EvalSegmentLength = Convert.ToDouble(fields[index + 10]);
 
 			if (fields.Length > index + 11 && string.Equals(fields[index + 11], StringTable.Lookup(114514063), StringComparison.CurrentCultureIgnoreCase))
 			{
@@ -58,11 +58,11 @@ internal static partial class NetworkLoader
 
 			if (string.Equals(fields[fields.Length - 1], StringTable.Lookup(114514803), StringComparison.CurrentCultureIgnoreCase))
 			{
-				link.gwf(false);
+				link.ShowVehicle = false;
 			}
 			else
 			{
-				link.gwf(true);
+				link.ShowVehicle = true;
 			}
 		}
 		private static ObjectType ParseLinkType(ObjectType current, string keyword)
@@ -178,7 +178,7 @@ internal static partial class NetworkLoader
 			behavior.recovAcc = ReadDoubleAttribute(node, StringTable.Lookup(114503937), behavior.recovAcc);
 			behavior.recovSafDist = ReadDoubleAttribute(node, StringTable.Lookup(114503954), behavior.recovSafDist);
 			behavior.recovDist = ReadDoubleAttribute(node, StringTable.Lookup(114504047), behavior.recovDist);
-			behavior.jerkLimit = ReadDoubleAttribute(node, StringTable.Lookup(114504063), behavior.jerkLimit);
+			behavior.jerkLimit = ReadBoolAttribute(node, StringTable.Lookup(114504063), behavior.jerkLimit);
 			behavior.incrsAccel = ReadDoubleAttribute(node, StringTable.Lookup(114504015), behavior.incrsAccel);
 			behavior.rearCorr = ReadBoolAttribute(node, StringTable.Lookup(114504030), behavior.rearCorr);
 			behavior.rearCorrMaxSpeed = ReadDoubleAttribute(node, StringTable.Lookup(114504367), behavior.rearCorrMaxSpeed);

@@ -108,7 +108,8 @@ internal static partial class NetworkLoader
         network.CombineLinkConnectors();
         network.SetupCenterLinePoints();
         network.ClearVolumeByVehicleType();
-        network.SetupLinkIn_OutEdges();
+        network.InheritLinkTypeIDs();
+        network.RebuildAllLinkConnections();
         network.SetupPartialRoutes();
         network.SetLinkConnectors_Label_Point_Vector();
         if (createBrushes)

@@ -43,7 +43,7 @@ internal static partial class VHelperFileLoader
     }
 
     internal static VHelper.VISSIMNetwork ParseNetworkFile(string inpxFilePath, Action<string> log, IAnalysisCommand command) {
-        return LinkEvalIterators.ReadNetwork(inpxFilePath, log, command);
+        return NetworkLoader.LoadNetwork(inpxFilePath, log);
     }
 
     /// <summary>

@@ -827,6 +827,31 @@ namespace VHelper
         }
 
         /// <summary>
+        /// Puts every connector, then every link, that the combined map lacks into it, so a reader
+        /// that filled Links and Connectors directly ends with all of them in LinkConnectorsDict.
+        /// </summary>
+        public void CombineLinkConnectors()
+        {
+            foreach (var connector in Connectors.Values)
+            {
+                if (!LinkConnectorsDict.ContainsKey(connector.ID))
+                {
+                    LinkConnectorsDict.AddEntry(connector);
+                }
+            }
+
+            foreach (var link in Links.Values)
+            {
+                if (!LinkConnectorsDict.ContainsKey(link.ID))
+                {
+                    LinkConnectorsDict.AddEntry(link);
+                }
+            }
+
+            InvalidateRoutingAndSpatialCaches();
+        }
+
+        /// <summary>
         /// Gives each connector the display type and behaviour type of the link it starts from
         /// wherever its own value is 0. Nonzero values are kept, and a connector whose start link
         /// is missing is left unchanged.
