@@ -101,9 +101,11 @@ namespace VHelper
         return;
       }
       // Synchronization reports its own problems into errMsgs.Issues and tags them with the short
-      // file name.
-      SynchroSignalImporter.SynchronizeNetwork(this, synoNet, folder, pf.WorkingPeriodStartTime, errMsgs.Issues, symfileShort);
+      // file name. It stands in VISSIMNetwork.SignalChecks.cs, built once SynchroSignalImporter is.
+      SynchronizeSignals(synoNet, folder, pf.WorkingPeriodStartTime, errMsgs.Issues, symfileShort);
     }
+
+    partial void SynchronizeSignals(SynchroNetwork synoNet, string folder, int workingPeriodStart, VISSIMDiagnosticIssues issues, string symfileShort);
 
     /// <summary>
     /// Replaces all earlier import-origin messages with this result's issues. Entries whose Item,
@@ -138,9 +140,12 @@ namespace VHelper
 
     public void CheckCoding_DetectorPorts(string projectDirectory = null, VISSIMDiagnosticIssues issues = null)
     {
-      // All validation happens in SignalControllerValidator; null arguments are passed on unchanged.
-      new SignalControllerValidator(this, projectDirectory, issues).Validate();
+      // All validation happens in SignalControllerValidator (VISSIMNetwork.SignalChecks.cs, built once
+      // that validator is); null arguments are passed on unchanged.
+      ValidateDetectorPorts(projectDirectory, issues);
     }
+
+    partial void ValidateDetectorPorts(string projectDirectory, VISSIMDiagnosticIssues issues);
 
     /// <summary>
     /// Does nothing without evaluation settings. Each of the two conditions independently adds one
