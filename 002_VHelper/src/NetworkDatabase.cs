@@ -47,6 +47,19 @@ internal static partial class NetworkDatabase
         return Path.GetFullPath(path + StringTable.Lookup(114444037));
     }
 
+    /// <summary>
+    /// Carries the database beside a network saved under a new path: with copyDatabase set, an
+    /// existing database of the old network is copied over any at the new path.
+    /// </summary>
+    internal static void CopyDatabase(string oldpath, string newpath, bool copyDatabase)
+    {
+        string source = ResolveDatabasePath(oldpath);
+        if (copyDatabase && File.Exists(source))
+        {
+            File.Copy(source, ResolveDatabasePath(newpath), true);
+        }
+    }
+
     public static void ClearNetworkResults(
         VISSIMNetwork network,
         VHelperFile data)
@@ -220,9 +233,9 @@ internal static partial class NetworkDatabase
 
     #region 專案記錄
 
-    internal static List<CompressedPayload> LoadProjectRecords(string path)
+    internal static List<CompressedPackage> LoadProjectRecords(string path)
     {
-        var records = new List<CompressedPayload>();
+        var records = new List<CompressedPackage>();
         var resolvedPath = ResolveDatabasePath(path);
 
         if (!File.Exists(resolvedPath))
@@ -244,15 +257,15 @@ internal static partial class NetworkDatabase
             {
                 while (reader.Read())
                 {
-                    var record = new CompressedPayload
+                    var record = new CompressedPackage
                     {
-                        archiveName = reader.GetString(0),
-                        archiveVersion = reader.GetString(1),
-                        createdUtc = DateTime.Parse(reader.GetString(2), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind),
-                        contentType = reader.GetString(3),
-                        zoneOffsets = reader.GetString(4),
-                        checksum = reader.GetString(5),
-                        payload = (byte[])reader.GetValue(6)
+                        Name = reader.GetString(0),
+                        Category = reader.GetString(1),
+                        CreatedUtc = DateTime.Parse(reader.GetString(2), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind),
+                        ContentType = reader.GetString(3),
+                        Offsets = reader.GetString(4),
+                        Checksum = reader.GetString(5),
+                        Payload = (byte[])reader.GetValue(6)
                     };
                     record.Validate();
                     records.Add(record);
@@ -263,7 +276,7 @@ internal static partial class NetworkDatabase
         return records;
     }
 
-    internal static void SaveProjectRecord(string path, CompressedPayload record)
+    internal static void SaveProjectRecord(string path, CompressedPackage record)
     {
         record.Validate();
 
@@ -282,13 +295,13 @@ internal static partial class NetworkDatabase
                 command.ExecuteNonQuery();
             }
 
-            if (record.isFlagged)
+            if (record.IsEnabled)
             {
                 ExecuteNonQuery(connection, transaction, StringTable.Lookup(114430582));
             }
             else
             {
-                var excludedNames = new HashSet<string>(record.GetZoneOffsetEntries());
+                var excludedNames = new HashSet<string>(record.GetOffsetEntries());
                 var staleNames = new List<string>();
 
                 using (var command = CreateCommand(connection, transaction, StringTable.Lookup(114430559)))
@@ -315,15 +328,15 @@ internal static partial class NetworkDatabase
 
             using (var command = CreateCommand(connection, transaction, StringTable.Lookup(114430928)))
             {
-                command.Parameters.AddWithValue(StringTable.Lookup(114430923), record.archiveName);
-                command.Parameters.AddWithValue(StringTable.Lookup(114431108), record.archiveVersion);
+                command.Parameters.AddWithValue(StringTable.Lookup(114430923), record.Name);
+                command.Parameters.AddWithValue(StringTable.Lookup(114431108), record.Category);
                 command.Parameters.AddWithValue(
                     StringTable.Lookup(114431126),
-                    record.createdUtc.ToUniversalTime().ToString(StringTable.Lookup(114303252), CultureInfo.InvariantCulture));
-                command.Parameters.AddWithValue(StringTable.Lookup(114431129), record.contentType);
-                command.Parameters.AddWithValue(StringTable.Lookup(114431211), record.zoneOffsets);
-                command.Parameters.AddWithValue(StringTable.Lookup(114431227), record.checksum);
-                command.Parameters.Add(StringTable.Lookup(114431179), DbType.Binary).Value = record.payload;
+                    record.CreatedUtc.ToUniversalTime().ToString(StringTable.Lookup(114303252), CultureInfo.InvariantCulture));
+                command.Parameters.AddWithValue(StringTable.Lookup(114431129), record.ContentType);
+                command.Parameters.AddWithValue(StringTable.Lookup(114431211), record.Offsets);
+                command.Parameters.AddWithValue(StringTable.Lookup(114431227), record.Checksum);
+                command.Parameters.Add(StringTable.Lookup(114431179), DbType.Binary).Value = record.Payload;
                 command.ExecuteNonQuery();
             }
 
@@ -374,7 +387,7 @@ internal static partial class NetworkDatabase
                 }
 
                 var summary = new TableSummary();
-                summary.Label = item.Key;
+                summary.Label(item.Key);
                 summary.Name = item.Value;
                 summary.Rows = Convert.ToInt64(ExecuteScalar(connection, null, StringTable.Lookup(114431094) + QuoteIdentifier(item.Key)));
                 tables.Add(summary);

@@ -78,7 +78,9 @@ internal static partial class NetworkXmlWriter
                 // A new element takes its attributes from the group's first input. WriteVolumeNode
                 // then rewrites the same attributes, so new and reused elements end up alike.
                 VehicleInput first = entry.Value[0];
-                inputElement.SetAttribute(RuntimeGuard.Lookup(1924467811), XmlValueParser.FormatBool(first.IsEnabled()));
+                // The model keeps no value for this flag, so a new element gets its default, as
+                // elements built by XmlDescendantWalker do.
+                inputElement.SetAttribute(RuntimeGuard.Lookup(1924467811), RuntimeGuard.Lookup(1924480774));
                 inputElement.SetAttribute(RuntimeGuard.Lookup(1924545839), first.LinkID.ToString(CultureInfo.InvariantCulture));
                 inputElement.SetAttribute(RuntimeGuard.Lookup(1924553860), first.Name ?? string.Empty);
                 inputElement.SetAttribute(RuntimeGuard.Lookup(1924553212), entry.Key.ToString(CultureInfo.InvariantCulture));
@@ -105,9 +107,10 @@ internal static partial class NetworkXmlWriter
     {
         VehicleInput first = inputs[0];
         bool hadChildren = inputElement.ChildNodes.OfType<XmlElement>().Any<XmlElement>();
-        // The enabled flag goes through SetAttributeIfMissing, unlike the link, name and number
-        // attributes, which are rewritten with SetStringAttribute each time.
-        bool changed = SetAttributeIfMissing(inputElement, RuntimeGuard.Lookup(1924467811), XmlValueParser.FormatBool(first.IsEnabled()), RuntimeGuard.Lookup(1924480774));
+        // The flag goes through SetAttributeIfMissing, unlike the link, name and number
+        // attributes, which are rewritten with SetStringAttribute each time. The model keeps no
+        // value for it, so the file's own value stands and a missing one stays at its default.
+        bool changed = SetAttributeIfMissing(inputElement, RuntimeGuard.Lookup(1924467811), inputElement.HasAttribute(RuntimeGuard.Lookup(1924467811)) ? inputElement.GetAttribute(RuntimeGuard.Lookup(1924467811)) : RuntimeGuard.Lookup(1924480774), RuntimeGuard.Lookup(1924480774));
         changed |= SetStringAttribute(inputElement, RuntimeGuard.Lookup(1924545839), first.LinkID.ToString(CultureInfo.InvariantCulture));
         changed |= SetStringAttribute(inputElement, RuntimeGuard.Lookup(1924553860), first.Name ?? string.Empty);
         changed |= SetStringAttribute(inputElement, RuntimeGuard.Lookup(1924553212), number.ToString(CultureInfo.InvariantCulture));

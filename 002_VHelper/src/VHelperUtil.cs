@@ -84,7 +84,7 @@ internal static partial class ProjectSaver
     {
         // The XML copy runs before the database copy; copyDatabase is passed through unchanged.
         CopyNetworkXml(network, oldpath, newpath);
-        NetworkStore.CopyDatabase(oldpath, newpath, copyDatabase);
+        NetworkDatabase.CopyDatabase(oldpath, newpath, copyDatabase);
     }
 
     internal static void CopyNetworkXml(VISSIMNetwork network, string oldpath, string newpath)
