@@ -184,6 +184,7 @@ public partial class LinkModel : ISpatialData
     /// useBackwardWidths is set and the two totals differ.
     /// </summary>
     [DebuggerBrowsable(DebuggerBrowsableState.Never)] private List<float> lanewidthsBL = new List<float>();
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)] private List<int> _LaneAttributeIds = new List<int>();
     [DebuggerBrowsable(DebuggerBrowsableState.Never)] private List<int> _ClosedLaneIDs = new List<int>();
     [DebuggerBrowsable(DebuggerBrowsableState.Never)] private List<int> noLeftLaneChangeLaneIDs = new List<int>();
     [DebuggerBrowsable(DebuggerBrowsableState.Never)] private List<int> noRightLaneChangeLaneIDs = new List<int>();
@@ -1044,6 +1045,16 @@ public partial class LinkModel : ISpatialData
     public void SetLanewidths(List<float> value)
     {
         _Lanewidths = value;
+    }
+
+    /// <summary>
+    /// Per-lane attribute ids, by lane index, that the network writer puts on lanes of files from
+    /// version 1000; an id of 0 or a missing entry writes none. The file loader does not read them
+    /// yet, so the list starts empty.
+    /// </summary>
+    public List<int> GetLaneAttributeIds()
+    {
+        return _LaneAttributeIds;
     }
 
     /// <summary>
