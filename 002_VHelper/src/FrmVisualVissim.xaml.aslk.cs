@@ -43,14 +43,13 @@ internal sealed partial class OverlapPhaseMap
     internal static OverlapPhaseMap FromJsonWithData(JObject raw, VisualSource h)
     {
         var result = FromController(h);
-        // A missing section yields no entries. Every object with a property accepted by
-        // IsInactiveMarker has its id added to the inactive set, which makes Analysis fail for
-        // that phase.
-        foreach(var overlap in raw[RuntimeGuard.Lookup(1924633267)]?[RuntimeGuard.Lookup(1924633250)]?.OfType<JObject>() ?? Enumerable.Empty<JObject>())
-            if(overlap.Properties().Any(IsInactiveMarker))
-                result.inactivePhaseOverlaps.Add((int)overlap[RuntimeGuard.Lookup(1924535370)]);
+        // The overlaps marked inactive in the raw JSON go to the inactive set, which makes Analysis
+        // fail for that phase (FrmVisualVissim.xaml.aslk.Legacy.cs; its marker test is not known).
+        MarkInactiveOverlaps(raw, result);
         return result;
     }
+
+    static partial void MarkInactiveOverlaps(JObject raw, OverlapPhaseMap result);
 
     /// <summary>从已反序列化的配置中解析出 OverlapPhaseMap 实例。</summary>
     /// <param name="h">已反序列化的配置。</param>
@@ -110,38 +109,6 @@ internal sealed partial class OverlapPhaseMap
             Number = phase,
             ParentPhase = parent.ToString(CultureInfo.InvariantCulture)
         });
-    }
-
-    /// <summary>从控制器数据中解析出 OverlapPhaseMap 实例。</summary>
-    /// <param name="data">控制器数据。</param>
-    /// <returns>解析出的 OverlapPhaseMap 实例。</returns>
-    internal static OverlapPhaseMap FromControllerData(GridCellIndex data)
-    {
-        var result = new OverlapPhaseMap();
-        foreach(RingBand band in data.EnumerateItems())
-        {
-            var s = data.Discharge.GetSignalGroup(band.End());
-            if(s > 0)
-                result.signalRingGroups.Add(s, Tuple.Create(band.Ring, band.Start()));
-        }
-        foreach(RingBand band in data.EnumerateItems())
-        {
-            // Band ends 1 to 32 share sixteen pedestrian slots: ends 1 and 17 both give (end - 1)
-            // % 16 = 0. The length check covers pedestrian arrays shorter than 16.
-            var n = (band.End() - 1) % 16;
-            if(band.End() > 0 && band.End() <= 32 && data.Discharge.GetPedestrianGroups() != null && n < data.Discharge.GetPedestrianGroups().Length)
-                result.PutPrimitive(data.Discharge.GetPedestrianGroups()[n], data.Discharge.GetSignalGroup(band.End()));
-        }
-        // Builds only the overlap slots with a positive flag. ApplyLegacyOverlap fills the phase
-        // from slot j, and its Number becomes the key.
-        for(var j = 0 ; j < data.Corridors.GetOverlapFlags().Length ; j++)
-        {
-            if(data.Corridors.GetOverlapFlags()[j] <= 0) continue;
-            var m = new RBCOverlapPhase();
-            RbcControllerMapper.ApplyLegacyOverlap(m, data, j);
-            result.phasesById.Add(m.Number, m);
-        }
-        return result;
     }
 
     /// <summary>把两个阶段各自归结到基础信号组后，判断它们能否同时放行。</summary>
