@@ -665,6 +665,24 @@ internal static partial class VissimXmlUpgrader
 		return (dictionary.Count > 0) ? string.Join("\n", dictionary.OrderBy((KeyValuePair<string, int> kv) => kv.Key).Select((KeyValuePair<string, int> kv) => kv.Key + " \u00d7" + kv.Value)) : "";
 	}
 
+	/// <summary>
+	/// The lanes container holds one lane element per lane, as the network writer lays it out.
+	/// </summary>
+	private static bool IsEntryElement(XmlElement e)
+	{
+		return e.Name == RuntimeGuard.Lookup(1924531688);
+	}
+
+	private static bool IsValueContainer(XmlElement e)
+	{
+		return e.Name == RuntimeGuard.Lookup(1924532508);
+	}
+
+	private static bool IsValueEntry(XmlElement e)
+	{
+		return e.Name == RuntimeGuard.Lookup(1924531688);
+	}
+
 	private static string PrimaryLaneID(XmlElement conn, string part)
 	{
 		// Reads entries from the first container child. Preferred entries are tried first, and the
