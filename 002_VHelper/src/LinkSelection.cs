@@ -55,7 +55,7 @@ internal sealed class LinkSelection
 	/// </summary>
 	internal SimulationState FindLink(NetworkElement element)
 	{
-		return ((element != null) ? (candidates.FirstOrDefault<SimulationState>((SimulationState up) => string.Equals(up.LaneId, element.ema, StringComparison.OrdinalIgnoreCase)) ?? candidates.FirstOrDefault((SimulationState up) => string.Equals(up.UpName, element.Name, StringComparison.OrdinalIgnoreCase)) ?? ((!element.AcceptsOrigin() || GetPrimaryLink() == null || element.LinkId != GetPrimaryLink().GetKey()) ? ((element.AcceptsOrigin() || GetSecondaryLink() == null || element.LinkId != GetSecondaryLink().GetKey()) ? null : GetSecondaryLink()) : GetPrimaryLink())) : null);
+		return ((element != null) ? (candidates.FirstOrDefault<SimulationState>((SimulationState up) => string.Equals(up.LaneId, element.ema, StringComparison.OrdinalIgnoreCase)) ?? candidates.FirstOrDefault((SimulationState up) => string.Equals(up.UpName, element.GetName(), StringComparison.OrdinalIgnoreCase)) ?? ((!element.AcceptsOrigin() || GetPrimaryLink() == null || element.LinkId != GetPrimaryLink().GetKey()) ? ((element.AcceptsOrigin() || GetSecondaryLink() == null || element.LinkId != GetSecondaryLink().GetKey()) ? null : GetSecondaryLink()) : GetPrimaryLink())) : null);
 	}
 
 	internal static string DescribeStatuses(IEnumerable<DemandKind> kinds)

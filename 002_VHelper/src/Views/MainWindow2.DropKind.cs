@@ -5,7 +5,7 @@
  */
 namespace Views
 {
-    public sealed partial class MainWindow2
+    public sealed partial class MainWindow2 : System.Windows.Window
     {
         internal enum DropKind
         {
