@@ -40,23 +40,3 @@ public sealed class VehicleTypeMix
         shares = value;
     }
 }
-
-
-public sealed class RbcTransitSgMap : GridBase<RBCTransitSG>
-{
-    public RbcTransitSgMap(string fileName) : base(fileName)
-    {
-
-    }
-    /// <summary>
-    /// Binds each column name to one RBCTransitSG member: route setting, start hour, volume and
-    /// duration.
-    /// </summary>
-    protected override void PopulateCellValueProviderMap()
-    {
-        Map(RuntimeGuard.Lookup(1924355608), crec => crec.RouteSetting);
-        Map(RuntimeGuard.Lookup(1924355697), crec => crec.StartHour);
-        Map(RuntimeGuard.Lookup(1924355682), crec => crec.Volume);
-        Map(RuntimeGuard.Lookup(1924355678), crec => crec.Duration);
-    }
-}
