@@ -22,14 +22,14 @@ internal static partial class NetworkLoader
             ObjectType section = default(ObjectType);
             VISSIMNetwork network = new VISSIMNetwork();
             VISSIMVehicleType vehicleType = new VISSIMVehicleType();
-            VehicleType vehicleClass = new VehicleType();
+            SignalSettings vehicleClass = new SignalSettings();
             LinkBehaviorType linkBehavior = new LinkBehaviorType();
             Link3 link = new Link3();
             RoadSegment connector = new RoadSegment();
             RoutingDecision routingDecision = new RoutingDecision();
-            RouteSegment route = new RouteSegment();
+            RouteChoice route = new RouteChoice();
             VehicleInput vehicleInput = new VehicleInput();
-            SignalPlanEntry composition = new SignalPlanEntry();
+            ItemInfo composition = new ItemInfo();
             VISSIMSignalController controller = new VISSIMSignalController();
             VISSIMSignalGroup signalGroup = new VISSIMSignalGroup();
             Detector detector = new Detector();
@@ -37,9 +37,9 @@ internal static partial class NetworkLoader
             BusLine busLine = new BusLine();
             DataCollectionPoint collectionPoint = new DataCollectionPoint();
             LaneSpeedRecord speedDecision = new LaneSpeedRecord();
-            NodeTurnData node = new NodeTurnData();
+            Intersection node = new Intersection();
             SegmentRecord speedArea = new SegmentRecord();
-            RouteSegment2 travelTime = new RouteSegment2();
+            VHelper.TravelTimeMeasurement travelTime = new VHelper.TravelTimeMeasurement();
             VISSIMParkingLot parkingLot = new VISSIMParkingLot();
             double fromZ = 0d;
             double toZ = 0d;
@@ -115,7 +115,12 @@ internal static partial class NetworkLoader
                     }
                 }
 
-                network.Bounds = new Bounds { MinX = minX, MaxX = maxX, MinY = minY, MaxY = maxY };
+                FitMetrics extent = new FitMetrics();
+                extent.SetBias(minX);
+                extent.SetRootMeanSquaredError(maxX);
+                extent.SetMeanAbsoluteError(minY);
+                extent.SetCorrelation(maxY);
+                network.SetReferenceFrame(new MercatorViewport(default(Point), default(Point), extent, false));
             }
 
             using (StreamReader reader = new StreamReader(path))
@@ -246,7 +251,7 @@ internal static partial class NetworkLoader
                             key = tokens[0];
                             if (key == StringTable.Lookup(114517544))
                             {
-                                vehicleClass = new VehicleType();
+                                vehicleClass = new SignalSettings();
                                 vehicleClass.ID = Convert.ToInt32(tokens[1]);
                                 network.VehicleClasses.Add(vehicleClass.ID, vehicleClass);
                             }
@@ -331,10 +336,10 @@ internal static partial class NetworkLoader
                                 {
                                     link.Name = name;
                                 }
-                                link.SetShowLabel(tokens[tokens.Length - 3] != StringTable.Lookup(114517773));
+                                link.IsShowLabel = (tokens[tokens.Length - 3] != StringTable.Lookup(114517773));
                                 link.SetLabelX(Convert.ToDouble(tokens[tokens.Length - 2]));
                                 link.SetLabelY(Convert.ToDouble(tokens[tokens.Length - 1]));
-                                network.Links.Add(link.ID, link);
+                                network.Links.AddEntry(link);
                             }
                             else if (key == StringTable.Lookup(114517803))
                             {
@@ -343,7 +348,7 @@ internal static partial class NetworkLoader
                                 link.NumofLanes = Convert.ToInt32(tokens[5]);
                                 for (int lane = 0; lane < link.NumofLanes; lane++)
                                 {
-                                    link.GetLaneWidths().Add(Convert.ToSingle(tokens[7 + lane]));
+                                    link.GetLanewidths().Add(Convert.ToSingle(tokens[7 + lane]));
                                 }
 
                                 int index = 5;
@@ -352,7 +357,7 @@ internal static partial class NetworkLoader
                                     index++;
                                 }
                                 while (tokens[index] != StringTable.Lookup(114481632));
-                                link.SetSegmentLength(Convert.ToDouble(tokens[index + 1]));
+                                link.EvalSegmentLength = (Convert.ToDouble(tokens[index + 1]));
                             }
                             else if (key == StringTable.Lookup(114517959))
                             {
@@ -382,18 +387,18 @@ internal static partial class NetworkLoader
                                     fromZ = 0d;
                                     toZ = 0d;
                                 }
-                                link.GetPoints().Add(new SurveyPoint(Convert.ToDouble(tokens[1]), GeometryHelper.FlipY(Convert.ToDouble(tokens[2]), network.Bounds), fromZ));
+                                link.GetPoints3D().Add(new Coordinate(Convert.ToDouble(tokens[1]), network.Frame.ToScreenY(Convert.ToDouble(tokens[2])), fromZ));
                             }
                             else if (key == StringTable.Lookup(114517305))
                             {
                                 for (int k = 1; k < tokens.Length; k += 4)
                                 {
-                                    link.GetPoints().Add(new SurveyPoint(Convert.ToDouble(tokens[k]), GeometryHelper.FlipY(Convert.ToDouble(tokens[k + 1]), network.Bounds), Convert.ToDouble(tokens[k + 2])));
+                                    link.GetPoints3D().Add(new Coordinate(Convert.ToDouble(tokens[k]), network.Frame.ToScreenY(Convert.ToDouble(tokens[k + 1])), Convert.ToDouble(tokens[k + 2])));
                                 }
                             }
                             else if (key == StringTable.Lookup(114517298))
                             {
-                                link.GetPoints().Add(new SurveyPoint(Convert.ToDouble(tokens[1]), GeometryHelper.FlipY(Convert.ToDouble(tokens[2]), network.Bounds), toZ));
+                                link.GetPoints3D().Add(new Coordinate(Convert.ToDouble(tokens[1]), network.Frame.ToScreenY(Convert.ToDouble(tokens[2])), toZ));
                             }
                             else if (key == StringTable.Lookup(114481171))
                             {
@@ -402,7 +407,7 @@ internal static partial class NetworkLoader
                                 {
                                     closedLanes.Add(Convert.ToInt32(tokens[k]));
                                 }
-                                link.LaneClosuresClass.AddClosure(Convert.ToInt32(tokens[1]), closedLanes);
+                                link.LaneClosuresClass.AddLaneClosures(Convert.ToInt32(tokens[1]), closedLanes);
                             }
                             else if (key == StringTable.Lookup(114517808))
                             {
@@ -421,10 +426,10 @@ internal static partial class NetworkLoader
                                 {
                                     connector.Name = name;
                                 }
-                                connector.SetShowLabel(tokens[tokens.Length - 3] != StringTable.Lookup(114517773));
+                                connector.IsShowLabel = (tokens[tokens.Length - 3] != StringTable.Lookup(114517773));
                                 connector.SetLabelX((double)Convert.ToSingle(tokens[tokens.Length - 2]));
                                 connector.SetLabelY((double)Convert.ToSingle(tokens[tokens.Length - 1]));
-                                network.Connectors.Add(connector.ID, connector);
+                                network.Connectors.AddEntry(connector);
                             }
                             else if (key == StringTable.Lookup(114517293))
                             {
@@ -433,7 +438,7 @@ internal static partial class NetworkLoader
                                 do
                                 {
                                     connector.GetFromLanes().Add(Convert.ToInt32(tokens[index]));
-                                    connector.GetLaneWidths().Add(network.Links[connector.GetLinkId()].GetLaneWidths()[Convert.ToInt32(tokens[index]) - 1]);
+                                    connector.GetLanewidths().Add(network.Links[connector.GetLinkId()].GetLanewidths()[Convert.ToInt32(tokens[index]) - 1]);
                                     index++;
                                 }
                                 while (tokens[index] != StringTable.Lookup(114514087));
@@ -444,7 +449,7 @@ internal static partial class NetworkLoader
                             {
                                 for (int k = 1; k < tokens.Length; k += 4)
                                 {
-                                    connector.GetPoints().Add(new SurveyPoint(Convert.ToDouble(tokens[k]), GeometryHelper.FlipY(Convert.ToDouble(tokens[k + 1]), network.Bounds), Convert.ToDouble(tokens[k + 2])));
+                                    connector.GetPoints3D().Add(new Coordinate(Convert.ToDouble(tokens[k]), network.Frame.ToScreenY(Convert.ToDouble(tokens[k + 1])), Convert.ToDouble(tokens[k + 2])));
                                 }
                             }
                             else if (key == StringTable.Lookup(114517298))
@@ -454,7 +459,7 @@ internal static partial class NetworkLoader
                                 do
                                 {
                                     connector.GetToLanes().Add(Convert.ToInt32(tokens[index]));
-                                    connector.GetToLaneWidths().Add(network.Links[connector.GetSourceId()].GetLaneWidths()[Convert.ToInt32(tokens[index]) - 1]);
+                                    connector.GetToLaneWidths().Add(network.Links[connector.GetSourceId()].GetLanewidths()[Convert.ToInt32(tokens[index]) - 1]);
                                     index++;
                                 }
                                 while (tokens[index] != StringTable.Lookup(114514087));
@@ -470,12 +475,12 @@ internal static partial class NetworkLoader
                                 }
                                 if (tokens[tokens.Length - 2] == StringTable.Lookup(114514094))
                                 {
-                                    connector.SetTrailingValue(Convert.ToDouble(tokens[tokens.Length - 1]));
+                                    connector.Thickness = (Convert.ToDouble(tokens[tokens.Length - 1]));
                                 }
                             }
                             else if (key == StringTable.Lookup(114517864))
                             {
-                                connector.SetEmergencyStopDistance((double)Convert.ToSingle(tokens[1]));
+                                connector.EmergencyStopDistance = ((double)Convert.ToSingle(tokens[1]));
                                 if (string.Equals(tokens[3], StringTable.Lookup(114514110), StringComparison.CurrentCultureIgnoreCase))
                                 {
                                     connector.IsLaneChangeDistancePerLane = true;
@@ -490,15 +495,15 @@ internal static partial class NetworkLoader
                             else if (key == StringTable.Lookup(114517828))
                             {
                                 connector.Gradient = tokens[1];
-                                connector.SetCost(Convert.ToSingle(tokens[3]));
-                                connector.SetSurcharge1(Convert.ToSingle(tokens[5]));
-                                connector.SetSurcharge2(Convert.ToSingle(tokens[7]));
+                                connector.CostPerKm = (Convert.ToSingle(tokens[3]));
+                                connector.Surcharge1 = (Convert.ToSingle(tokens[5]));
+                                connector.Surcharge2 = (Convert.ToSingle(tokens[7]));
                             }
                             else if (key == StringTable.Lookup(114517845))
                             {
-                                connector.SetSegmentLength(Convert.ToDouble(tokens[2]));
+                                connector.EvalSegmentLength = (Convert.ToDouble(tokens[2]));
                                 connector.IsEvaluated = tokens.Length > 3 && string.Equals(tokens[3], StringTable.Lookup(114514063), StringComparison.CurrentCultureIgnoreCase);
-                                connector.SetIsVisible(!(tokens.Length > 3 && string.Equals(tokens[tokens.Length - 2], StringTable.Lookup(114517773), StringComparison.CurrentCultureIgnoreCase)));
+                                connector.ShowVehicle = (!(tokens.Length > 3 && string.Equals(tokens[tokens.Length - 2], StringTable.Lookup(114517773), StringComparison.CurrentCultureIgnoreCase)));
                             }
                             else if (key == StringTable.Lookup(114481171))
                             {
@@ -507,7 +512,7 @@ internal static partial class NetworkLoader
                                 {
                                     closedLanes.Add(Convert.ToInt32(tokens[k]));
                                 }
-                                connector.LaneClosuresClass.AddClosure(Convert.ToInt32(tokens[1]), closedLanes);
+                                connector.LaneClosuresClass.AddLaneClosures(Convert.ToInt32(tokens[1]), closedLanes);
                             }
                             else if (key == StringTable.Lookup(114517808))
                             {
@@ -537,9 +542,9 @@ internal static partial class NetworkLoader
                                 for (int k = 2; k < tokens.Length; k += 2)
                                 {
                                     int startTime = (int)Convert.ToSingle(tokens[k]);
-                                    if (!routingDecision.GetStartTimes().Contains(startTime))
+                                    if (!routingDecision.GetRouteIds().Contains(startTime))
                                     {
-                                        routingDecision.GetStartTimes().Add(startTime);
+                                        routingDecision.GetRouteIds().Add(startTime);
                                     }
                                     if (!network.StaticRoutingStartTimes.Contains(startTime))
                                     {
@@ -552,9 +557,9 @@ internal static partial class NetworkLoader
                                 for (int k = 1; k < tokens.Length; k += 2)
                                 {
                                     int startTime = (int)Convert.ToSingle(tokens[k]);
-                                    if (!routingDecision.GetStartTimes().Contains(startTime))
+                                    if (!routingDecision.GetRouteIds().Contains(startTime))
                                     {
-                                        routingDecision.GetStartTimes().Add(startTime);
+                                        routingDecision.GetRouteIds().Add(startTime);
                                     }
                                 }
                             }
@@ -567,14 +572,14 @@ internal static partial class NetworkLoader
                             }
                             else if (key == StringTable.Lookup(114514134))
                             {
-                                routingDecision.RoutingType = ParkingKind.Partial;
+                                routingDecision.RoutingType = Views.ZoneType.Partial;
                             }
                             else if (key == StringTable.Lookup(114513955) || key == StringTable.Lookup(114513968) || key == StringTable.Lookup(114513946))
                             {
                             }
                             else if (key == StringTable.Lookup(114513925))
                             {
-                                route = new RouteSegment();
+                                route = new RouteChoice();
                                 route.ID = Convert.ToInt32(tokens[1]);
                                 route.RoutingType = routingDecision.RoutingType;
                                 route.RouteDecisionID = routingDecision.ID;
@@ -582,10 +587,10 @@ internal static partial class NetworkLoader
                                 route.StartDistance = routingDecision.StartDistance;
                                 route.EndLinkID = Convert.ToInt32(tokens[4]);
                                 route.EndDistance = Convert.ToSingle(tokens[6]);
-                                route.VehicleClass = routingDecision.VehicleClassFilter;
+                                route.VehicleClass = routingDecision.VehicleClassString;
                                 routingDecision.Routes.Add(route.ID, route);
 
-                                RouteEndMarker routeEnd = new RouteEndMarker();
+                                VISSIMRouteEndMarker routeEnd = new VISSIMRouteEndMarker();
                                 routeEnd.RouteDecisionID = route.RouteDecisionID;
                                 routeEnd.RouteID = route.ID;
                                 routeEnd.LinkID = route.EndLinkID;
@@ -605,7 +610,7 @@ internal static partial class NetworkLoader
                                 int timeIndex = 0;
                                 for (int k = 1; k < tokens.Length; k += 2)
                                 {
-                                    route.Fractions.Add(routingDecision.GetStartTimes()[timeIndex], (double)Convert.ToSingle(tokens[k]));
+                                    route.Fractions.Add(routingDecision.GetRouteIds()[timeIndex], (double)Convert.ToSingle(tokens[k]));
                                     timeIndex++;
                                 }
                             }
@@ -666,7 +671,7 @@ internal static partial class NetworkLoader
                             {
                                 if (tokens[1] != StringTable.Lookup(114514342))
                                 {
-                                    travelTime = new RouteSegment2();
+                                    travelTime = new VHelper.TravelTimeMeasurement();
                                     travelTime.ID = Convert.ToInt64(tokens[1]);
                                     if (TryReadQuotedText(line, out string name))
                                     {
@@ -710,7 +715,7 @@ internal static partial class NetworkLoader
                             }
                             else if (key == StringTable.Lookup(114517544))
                             {
-                                speedDecision.GetClassDistributions().Add(Convert.ToInt32(tokens[1]), Convert.ToInt32(tokens[3]));
+                                speedDecision.SpeedDistributionDict.Add(Convert.ToInt32(tokens[1]), Convert.ToInt32(tokens[3]));
                             }
                             else if (key == StringTable.Lookup(114514167))
                             {
@@ -724,8 +729,7 @@ internal static partial class NetworkLoader
                             if (key == StringTable.Lookup(114514334))
                             {
                                 vehicleInput = new VehicleInput();
-                                vehicleInput.ID = tokens[1];
-                                network.VehicleInputs.Add(vehicleInput.ID, vehicleInput);
+                                vehicleInput.Key = Position2.Closed(Convert.ToInt64(tokens[1]));
                             }
                             else if (key == StringTable.Lookup(114517714))
                             {
@@ -740,18 +744,22 @@ internal static partial class NetworkLoader
                                 if (tokens[3] == StringTable.Lookup(114319519))
                                 {
                                     vehicleInput.Volume = Convert.ToSingle(tokens[4]);
-                                    vehicleInput.SetCompositionId(Convert.ToInt32(tokens[6]));
+                                    vehicleInput.Composition = Convert.ToInt32(tokens[6]);
                                 }
                                 else
                                 {
                                     vehicleInput.Volume = Convert.ToSingle(tokens[3]);
-                                    vehicleInput.SetCompositionId(Convert.ToInt32(tokens[5]));
+                                    vehicleInput.Composition = Convert.ToInt32(tokens[5]);
                                 }
                             }
                             else if (key == StringTable.Lookup(114514167))
                             {
                                 vehicleInput.StartTime = Convert.ToInt32(Convert.ToSingle(tokens[2]));
                                 vehicleInput.EndTime = Convert.ToInt32(Convert.ToSingle(tokens[4]));
+                                // The network keys inputs by number and start time, so the input is
+                                // added once its time line is read.
+                                vehicleInput.Key = new Position2(vehicleInput.ID, vehicleInput.StartTime);
+                                network.VehicleInputs.Add(vehicleInput.Key, vehicleInput);
                             }
                             break;
 
@@ -759,7 +767,7 @@ internal static partial class NetworkLoader
                             key = tokens[0];
                             if (key == StringTable.Lookup(114514402))
                             {
-                                composition = new SignalPlanEntry();
+                                composition = new ItemInfo();
                                 composition.ID = Convert.ToInt32(tokens[1]);
                                 if (TryReadQuotedText(line, out string name))
                                 {
@@ -769,17 +777,17 @@ internal static partial class NetworkLoader
                             }
                             else if (key == StringTable.Lookup(114517701))
                             {
-                                composition.FloatValues.Add(Convert.ToInt32(tokens[1]), Convert.ToSingle(tokens[3]));
-                                composition.IntValues.Add(Convert.ToInt32(tokens[1]), Convert.ToInt32(tokens[5]));
+                                composition.GetWeights().Add(Convert.ToInt32(tokens[1]), Convert.ToSingle(tokens[3]));
+                                composition.GetCounts().Add(Convert.ToInt32(tokens[1]), Convert.ToInt32(tokens[5]));
                             }
                             break;
 
                         case ObjectType.QueueCounters:
                             if (tokens[0] == StringTable.Lookup(114514416))
                             {
-                                QueueSummary queueCounter = new QueueSummary();
+                                LinkConnector queueCounter = new LinkConnector();
                                 queueCounter.ID = Convert.ToInt64(tokens[1]);
-                                queueCounter.SetLinkCode(Convert.ToInt64(tokens[3]));
+                                queueCounter.LinkConnectorID = Convert.ToInt64(tokens[3]);
                                 queueCounter.Distance = Convert.ToDouble(tokens[5]);
                                 network.QueueCounters.Add(queueCounter.ID, queueCounter);
                             }
@@ -940,9 +948,9 @@ internal static partial class NetworkLoader
                                     {
                                         break;
                                     }
-                                    if (!speedProfile.GetSpeedMap().ContainsKey(speed))
+                                    if (!speedProfile.GetSamples().ContainsKey(speed))
                                     {
-                                        speedProfile.GetSpeedMap().Add(speed, share);
+                                        speedProfile.GetSamples().Add(speed, share);
                                     }
                                 }
                                 network.SpeedDistributions.Add(speedProfile.ID, speedProfile);
@@ -980,13 +988,13 @@ internal static partial class NetworkLoader
                             key = tokens[0];
                             if (key == StringTable.Lookup(114513968))
                             {
-                                node = new NodeTurnData();
-                                node.NodeId = Convert.ToInt64(tokens[1]);
+                                node = new Intersection();
+                                node.ID = Convert.ToInt64(tokens[1]);
                                 if (TryReadQuotedText(line, out string name))
                                 {
                                     node.Name = name;
                                 }
-                                network.Nodes.Add(node.NodeId, node);
+                                network.Nodes.Add(node.ID, node);
                             }
                             else if (key == StringTable.Lookup(114514063))
                             {
@@ -996,7 +1004,7 @@ internal static partial class NetworkLoader
                             {
                                 for (int k = 2; k < tokens.Length; k += 2)
                                 {
-                                    node.GetPoints().Add(new Point(Convert.ToDouble(tokens[k]), GeometryHelper.FlipY(Convert.ToDouble(tokens[k + 1]), network.Bounds)));
+                                    node.Points.Add(new Point(Convert.ToDouble(tokens[k]), network.Frame.ToScreenY(Convert.ToDouble(tokens[k + 1]))));
                                 }
                             }
                             break;
