@@ -1705,6 +1705,25 @@ public partial class LinkModel : ISpatialData
 
     public double Thickness { get => _Thickness; set => _Thickness = value; }
 
+    // Values of the legacy text network file that the text reader keeps as read: the label
+    // position, the whole record line, the option text after a connector's behaviour type and the
+    // closing flag of a link's behaviour line.
+    private double _LabelX;
+    private double _LabelY;
+    private string _RawLine;
+    private string _OptionText;
+    private bool _TrailingFlag;
+
+    public void SetLabelX(double value) => _LabelX = value;
+
+    public void SetLabelY(double value) => _LabelY = value;
+
+    public void SetRawLine(string value) => _RawLine = value;
+
+    public void SetOptionText(string value) => _OptionText = value;
+
+    public void SetTrailingFlag(bool value) => _TrailingFlag = value;
+
     /// <summary>
     /// Clears the shared entry collection, then adds each source of this key with its volume and
     /// route name. A missing or null key leaves the collection empty. Every call returns the same

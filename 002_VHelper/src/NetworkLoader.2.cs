@@ -1152,7 +1152,7 @@ internal static partial class NetworkLoader
                             else if (key == StringTable.Lookup(114514895))
                             {
                                 busLine.EndLinkID = Convert.ToInt64(tokens[2]);
-                                busLine.SetEndPosition(Convert.ToDouble(tokens[4]));
+                                busLine.EndDistance = Convert.ToDouble(tokens[4]);
                             }
                             else if (key == StringTable.Lookup(114514909))
                             {
@@ -1237,7 +1237,7 @@ internal static partial class NetworkLoader
         }
         catch
         {
-            DiagnosticReporter.ReportIssue(network, issueTitle, issueMessagePrefix + colorName + StringTable.Lookup(114517580), StringTable.Lookup(114517926), default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
+            AppUtilities.AddIssueRecord(network, issueTitle, issueMessagePrefix + colorName + StringTable.Lookup(114517580), StringTable.Lookup(114517926), default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
             return Brushes.LightGray;
         }
     }
