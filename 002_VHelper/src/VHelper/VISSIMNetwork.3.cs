@@ -383,7 +383,7 @@ namespace VHelper
     /// </summary>
     public IEnumerable<VISSIMSignalHead> AllSignalHeads => SignalControllers.Values.SelectMany(c => c.SignalGroups.Values).SelectMany(g => g.SignalHeads).Concat(UngroupedSignalHeads);
 
-    public Dictionary<long, LaneSegment>? RSAs { get; set; }
+    public Dictionary<long, global::LaneSegment>? RSAs { get; set; }
     public Dictionary<int, DisplayStyle>? DisplayTypes { get; set; }
 
     public VISSIMDiagnosticIssues? ErrorMessages { get; set; }
