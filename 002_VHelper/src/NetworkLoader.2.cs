@@ -336,7 +336,7 @@ internal static partial class NetworkLoader
                                 {
                                     link.Name = name;
                                 }
-                                link.IsShowLabel = (tokens[tokens.Length - 3] != StringTable.Lookup(114517773));
+                                link.IsShowLabel = tokens[tokens.Length - 3] != StringTable.Lookup(114517773);
                                 link.SetLabelX(Convert.ToDouble(tokens[tokens.Length - 2]));
                                 link.SetLabelY(Convert.ToDouble(tokens[tokens.Length - 1]));
                                 network.Links.AddEntry(link);
@@ -357,7 +357,7 @@ internal static partial class NetworkLoader
                                     index++;
                                 }
                                 while (tokens[index] != StringTable.Lookup(114481632));
-                                link.EvalSegmentLength = (Convert.ToDouble(tokens[index + 1]));
+                                link.EvalSegmentLength = Convert.ToDouble(tokens[index + 1]);
                             }
                             else if (key == StringTable.Lookup(114517959))
                             {
@@ -426,7 +426,7 @@ internal static partial class NetworkLoader
                                 {
                                     connector.Name = name;
                                 }
-                                connector.IsShowLabel = (tokens[tokens.Length - 3] != StringTable.Lookup(114517773));
+                                connector.IsShowLabel = tokens[tokens.Length - 3] != StringTable.Lookup(114517773);
                                 connector.SetLabelX((double)Convert.ToSingle(tokens[tokens.Length - 2]));
                                 connector.SetLabelY((double)Convert.ToSingle(tokens[tokens.Length - 1]));
                                 network.Connectors.AddEntry(connector);
@@ -475,12 +475,12 @@ internal static partial class NetworkLoader
                                 }
                                 if (tokens[tokens.Length - 2] == StringTable.Lookup(114514094))
                                 {
-                                    connector.Thickness = (Convert.ToDouble(tokens[tokens.Length - 1]));
+                                    connector.Thickness = Convert.ToDouble(tokens[tokens.Length - 1]);
                                 }
                             }
                             else if (key == StringTable.Lookup(114517864))
                             {
-                                connector.EmergencyStopDistance = ((double)Convert.ToSingle(tokens[1]));
+                                connector.EmergencyStopDistance = (double)Convert.ToSingle(tokens[1]);
                                 if (string.Equals(tokens[3], StringTable.Lookup(114514110), StringComparison.CurrentCultureIgnoreCase))
                                 {
                                     connector.IsLaneChangeDistancePerLane = true;
@@ -495,15 +495,15 @@ internal static partial class NetworkLoader
                             else if (key == StringTable.Lookup(114517828))
                             {
                                 connector.Gradient = tokens[1];
-                                connector.CostPerKm = (Convert.ToSingle(tokens[3]));
-                                connector.Surcharge1 = (Convert.ToSingle(tokens[5]));
-                                connector.Surcharge2 = (Convert.ToSingle(tokens[7]));
+                                connector.CostPerKm = Convert.ToSingle(tokens[3]);
+                                connector.Surcharge1 = Convert.ToSingle(tokens[5]);
+                                connector.Surcharge2 = Convert.ToSingle(tokens[7]);
                             }
                             else if (key == StringTable.Lookup(114517845))
                             {
-                                connector.EvalSegmentLength = (Convert.ToDouble(tokens[2]));
+                                connector.EvalSegmentLength = Convert.ToDouble(tokens[2]);
                                 connector.IsEvaluated = tokens.Length > 3 && string.Equals(tokens[3], StringTable.Lookup(114514063), StringComparison.CurrentCultureIgnoreCase);
-                                connector.ShowVehicle = (!(tokens.Length > 3 && string.Equals(tokens[tokens.Length - 2], StringTable.Lookup(114517773), StringComparison.CurrentCultureIgnoreCase)));
+                                connector.ShowVehicle = !(tokens.Length > 3 && string.Equals(tokens[tokens.Length - 2], StringTable.Lookup(114517773), StringComparison.CurrentCultureIgnoreCase));
                             }
                             else if (key == StringTable.Lookup(114481171))
                             {
