@@ -184,6 +184,7 @@ public partial class LinkModel : ISpatialData
     /// useBackwardWidths is set and the two totals differ.
     /// </summary>
     [DebuggerBrowsable(DebuggerBrowsableState.Never)] private List<float> lanewidthsBL = new List<float>();
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)] private List<int> _LaneAttributeIds = new List<int>();
     [DebuggerBrowsable(DebuggerBrowsableState.Never)] private List<int> _ClosedLaneIDs = new List<int>();
     [DebuggerBrowsable(DebuggerBrowsableState.Never)] private List<int> noLeftLaneChangeLaneIDs = new List<int>();
     [DebuggerBrowsable(DebuggerBrowsableState.Never)] private List<int> noRightLaneChangeLaneIDs = new List<int>();
@@ -1047,6 +1048,16 @@ public partial class LinkModel : ISpatialData
     }
 
     /// <summary>
+    /// Per-lane attribute ids, by lane index, that the network writer puts on lanes of files from
+    /// version 1000; an id of 0 or a missing entry writes none. The file loader does not read them
+    /// yet, so the list starts empty.
+    /// </summary>
+    public List<int> GetLaneAttributeIds()
+    {
+        return _LaneAttributeIds;
+    }
+
+    /// <summary>
     /// Gets the total link width in meters from lane width.
     /// </summary>
     public float GetTotalLaneWidth()
@@ -1144,6 +1155,16 @@ public partial class LinkModel : ISpatialData
     public void SetRightEdgePoints(List<Point> value)
     {
         _RightEdgePoints = value;
+    }
+
+    /// <summary>
+    /// Approach sections along the link, keyed by their distance from its start.
+    /// </summary>
+    private readonly SortedList<double, ApproachDistance> _Approaches = new SortedList<double, ApproachDistance>();
+
+    public SortedList<double, ApproachDistance> GetApproaches()
+    {
+        return _Approaches;
     }
 
     /// <summary>
@@ -1694,6 +1715,25 @@ public partial class LinkModel : ISpatialData
     public float Surcharge2 { get => _Surcharge2; set => _Surcharge2 = value; }
 
     public double Thickness { get => _Thickness; set => _Thickness = value; }
+
+    // Values of the legacy text network file that the text reader keeps as read: the label
+    // position, the whole record line, the option text after a connector's behaviour type and the
+    // closing flag of a link's behaviour line.
+    private double _LabelX;
+    private double _LabelY;
+    private string _RawLine;
+    private string _OptionText;
+    private bool _TrailingFlag;
+
+    public void SetLabelX(double value) => _LabelX = value;
+
+    public void SetLabelY(double value) => _LabelY = value;
+
+    public void SetRawLine(string value) => _RawLine = value;
+
+    public void SetOptionText(string value) => _OptionText = value;
+
+    public void SetTrailingFlag(bool value) => _TrailingFlag = value;
 
     /// <summary>
     /// Clears the shared entry collection, then adds each source of this key with its volume and

@@ -190,7 +190,7 @@ internal static partial class NetworkXmlWriter {
 
                 // Each DCP id becomes a one-cell row in invariant-culture digits. For example, ids
                 // 3 and 12 become [["3"]] and [["12"]].
-                SyncStringMatrix(element, RuntimeGuard.Lookup(1924468819),
+                SyncStringListChild(element, RuntimeGuard.Lookup(1924468819),
                     RuntimeGuard.Lookup(1924552146), filter.dcpNetwork.DCPIDsList.Select(dcpId => new[] { new[] { dcpId.ToString(CultureInfo.InvariantCulture) } }).ToList());
 
                 // Here changed is set whenever an element reaches this point, independent of what
@@ -218,7 +218,7 @@ internal static partial class NetworkXmlWriter {
         // The ids come from three sources: an empty sequence, every id in the Sections change
         // cache, and every key in DCMsDictionary. The cursor combines them into one walk.
         foreach (var id in cursor.CollectIds(
-                    Enumerable.Empty<long>(), network.GetEditTracker().GetChangeCache(ConflictMarkerRules.Sections).All, network.DCMsDictionary.Keys)) {
+                    Enumerable.Empty<long>(), network.GetEditTracker().GetNodeCache(ConflictMarkerRules.Sections).All, network.DCMsDictionary.Keys)) {
             var exists = network.DCMsDictionary.TryGetValue(id, out DataCollectionMeasurement measurement);
             // The exists flag tells the cursor whether the network still holds this measurement.
             // The two rows give the columns for a newly created element, and changed is updated by
@@ -239,7 +239,7 @@ internal static partial class NetworkXmlWriter {
             // element looked before its list was rewritten.
             var hadChildren = element.ChildNodes.OfType<XmlElement>().Any();
 
-            var listChanged = SyncStringMatrix(element, RuntimeGuard.Lookup(1924468819),
+            var listChanged = SyncStringListChild(element, RuntimeGuard.Lookup(1924468819),
             RuntimeGuard.Lookup(1924552146), measurement.DCPIDsList.Select(dcpId => new[] { new[] { dcpId.ToString(CultureInfo.InvariantCulture) } }).ToList());
 
             // Child nodes are cleared only when the id list actually changed, which leaves
@@ -400,7 +400,7 @@ internal static partial class NetworkXmlWriter {
         // The id set starts from the ids already in the file, and the SortedSet keeps them in
         // ascending order without duplicates.
         var ids = new SortedSet<long>(cursor.EnumerateIds());
-        var routeCache = network.GetEditTracker().GetChangeCache(ConflictMarkerRules.Routes);
+        var routeCache = network.GetEditTracker().GetNodeCache(ConflictMarkerRules.Routes);
         // Only route keys marked as added or changed in the Routes change cache become allowed
         // ids.
         context.AllowedIds = new HashSet<long>(routeCache.GetSortedKeys().Where(routeCache.IsAddedOrChanged));
@@ -409,7 +409,7 @@ internal static partial class NetworkXmlWriter {
         // HasAllowedLane. For example, a line with No 7 whose lanes include a changed route adds 7
         // to the set.
         if (hasChangedRoutes) {
-            ids.UnionWith(network.BusLineDictionary.Values.Where(context.HasAllowedLane).Select(route => route.No));
+            ids.UnionWith(network.BusLineDictionary.Values.Where(context.HasAllowedLane).Select(route => route.ID));
         }
 
         // The explicit id set goes in as the sixth argument, alongside the cursor.

@@ -96,6 +96,16 @@ internal static partial class NetworkXmlWriter
     /// tell a bad value from id 0. An attribute that is present but empty falls through to the next
     /// one.
     /// </summary>
+    /// <summary>
+    /// Reads the link id in front of the separator of a link-lane pair, or the whole text when it
+    /// has no separator.
+    /// </summary>
+    private static bool TryParseLinkId(string value, out long id)
+    {
+        int separator = value.IndexOf(RuntimeGuard.Lookup(1924540373), StringComparison.Ordinal);
+        return XmlValueParser.TryParseValue<long>(separator < 0 ? value : value.Substring(0, separator), out id);
+    }
+
     private static long ReadLinkId(XmlElement element)
     {
         long id;
@@ -192,8 +202,8 @@ internal static partial class NetworkXmlWriter
         // The candidates start as the individually changed links. When the whole link feature is
         // marked changed, every id in the model and every id in the XML is added, so links that
         // exist on only one side are caught as well.
-        var candidateIds = new HashSet<long>(context.Network.GetEditTracker().GetChangedLinks().GetIds());
-        if (context.Network.GetEditTracker().HasChanged(NetworkFeature.Links))
+        var candidateIds = new HashSet<long>(context.Network.GetEditTracker().GetRoadCache().GetSortedKeys());
+        if (context.Network.GetEditTracker().ContainsItem(NetworkFeature.Links))
         {
             candidateIds.UnionWith(context.Network.LinkConnectorsDict.Keys);
             candidateIds.UnionWith(context.ElementsById.Keys);
@@ -214,7 +224,7 @@ internal static partial class NetworkXmlWriter
         foreach (var pair in context.ElementsById)
         {
             LinkModel road;
-            if (!context.Network.GetEditTracker().GetChangedLinks().Contains(pair.Key) &&
+            if (!context.Network.GetEditTracker().GetRoadCache().Contains(pair.Key) &&
                 context.Network.TryGetRoad(pair.Key, out road))
             {
                 existingElements[road] = pair.Value;
@@ -400,7 +410,7 @@ internal static partial class NetworkXmlWriter
         var updated = false;
         var remapPerLink = new Dictionary<long, int[]>();
 
-        foreach (var senderRoadAndPatterns in senderNetwork.GetEditTracker().GetLaneDispositions())
+        foreach (var senderRoadAndPatterns in senderNetwork.GetEditTracker().GetRowSlots())
         {
             var state = new LaneSyncState();
             LinkModel senderRoad;
@@ -453,7 +463,7 @@ internal static partial class NetworkXmlWriter
         var laneCounts = new Dictionary<long, int>();
         // Reordered links are added to the modified ones so that their attributes and closures are
         // written too.
-        var allLinkIds = senderNetwork.GetEditTracker().GetModifiedLinkIds().Concat(remapPerLink.Keys).Distinct();
+        var allLinkIds = senderNetwork.GetEditTracker().GetPendingIds().Concat(remapPerLink.Keys).Distinct();
 
         foreach (var linkId in allLinkIds)
         {
@@ -494,6 +504,22 @@ internal static partial class NetworkXmlWriter
     /// attribute, and a named element under one of the two start/end parents, whose key attribute
     /// holds the pair.
     /// </summary>
+    /// <summary>
+    /// Puts the lane elements in the road's new lane order. A lane kept from before brings its
+    /// element along, a new lane gets an empty lane element and a removed lane's element is dropped.
+    /// </summary>
+    private static void ReorderLaneElements(XmlElement lanes, List<XmlElement> laneElements, List<object> oldLanes, List<object> newLanes)
+    {
+        var ordered = new List<XmlElement>();
+        foreach (var lane in newLanes)
+        {
+            var oldIndex = oldLanes.IndexOf(lane);
+            ordered.Add(oldIndex >= 0 ? laneElements[oldIndex] : lanes.OwnerDocument.CreateElement(RuntimeGuard.Lookup(1924531688)));
+        }
+
+        ReplaceChildren(lanes, ordered, GetIndentOrDefault(lanes, RuntimeGuard.Lookup(1924552366)));
+    }
+
     internal static ValueTuple<int, int> RenumberLaneReferences(XmlDocument doc, Dictionary<long, int[]> linkToLaneMapping, ISet<XmlElement> geometryUpdatedInputLinks)
     {
         var updated = 0;
@@ -671,13 +697,13 @@ internal static partial class NetworkXmlWriter
 
             // Widths are written only for roads that aren't segment profiles. A difference under
             // 0.0001 counts as equal, and new values are rounded to six decimals.
-            if (profile == null && i < senderRoad.GetLaneWidths().Count)
+            if (profile == null && i < senderRoad.GetLanewidths().Count)
             {
                 double laneWidth;
                 if (!XmlValueParser.TryParseValue<double>(xmlLane.GetAttribute(RuntimeGuard.Lookup(1924480204)), out laneWidth) ||
-                    Math.Abs(laneWidth - senderRoad.GetLaneWidths()[i]) >= 0.0001)
+                    Math.Abs(laneWidth - senderRoad.GetLanewidths()[i]) >= 0.0001)
                 {
-                    xmlLane.SetAttribute(RuntimeGuard.Lookup(1924480204), XmlValueParser.FormatDouble(Math.Round((double)senderRoad.GetLaneWidths()[i], 6)));
+                    xmlLane.SetAttribute(RuntimeGuard.Lookup(1924480204), XmlValueParser.FormatDouble(Math.Round((double)senderRoad.GetLanewidths()[i], 6)));
                     updated = true;
                 }
             }
@@ -722,8 +748,8 @@ internal static partial class NetworkXmlWriter
             if (writesLaneTicks)
             {
                 // A lane beyond the profile's start or end lane list is written with 0.
-                updated |= SyncKeyedChild(xmlLane, RuntimeGuard.Lookup(1924465968), profile.StartTick(), i < profile.GetStartLanes().Count ? profile.GetStartLanes()[i] : 0);
-                updated |= SyncKeyedChild(xmlLane, RuntimeGuard.Lookup(1924466036), profile.EndTick(), i < profile.GetEndLanes().Count ? profile.GetEndLanes()[i] : 0);
+                updated |= SyncKeyedChild(xmlLane, RuntimeGuard.Lookup(1924465968), profile.StartTick(), i < profile.GetFromLanes().Count ? profile.GetFromLanes()[i] : 0);
+                updated |= SyncKeyedChild(xmlLane, RuntimeGuard.Lookup(1924466036), profile.EndTick(), i < profile.GetToLanes().Count ? profile.GetToLanes()[i] : 0);
             }
         }
 

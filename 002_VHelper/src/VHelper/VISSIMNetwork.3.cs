@@ -101,9 +101,11 @@ namespace VHelper
         return;
       }
       // Synchronization reports its own problems into errMsgs.Issues and tags them with the short
-      // file name.
-      SynchroSignalImporter.SynchronizeNetwork(this, synoNet, folder, pf.WorkingPeriodStartTime, errMsgs.Issues, symfileShort);
+      // file name. It stands in VISSIMNetwork.SignalChecks.cs, built once SynchroSignalImporter is.
+      SynchronizeSignals(synoNet, folder, pf.WorkingPeriodStartTime, errMsgs.Issues, symfileShort);
     }
+
+    partial void SynchronizeSignals(SynchroNetwork synoNet, string folder, int workingPeriodStart, VISSIMDiagnosticIssues issues, string symfileShort);
 
     /// <summary>
     /// Replaces all earlier import-origin messages with this result's issues. Entries whose Item,
@@ -120,6 +122,7 @@ namespace VHelper
         if (!hashset.Add(Tuple.Create(e.Item, e.Description, e.ActionOrOutcome))) continue;
         // Imported Information issues are stored as Notice.
         if (e.GetCategory() == IssueSeverity.Information) e.SetCategory(IssueSeverity.Notice);
+        e.Origin = IssueOrigin.Import;
 
         ErrorMessages.Add(e);
       }
@@ -137,9 +140,12 @@ namespace VHelper
 
     public void CheckCoding_DetectorPorts(string projectDirectory = null, VISSIMDiagnosticIssues issues = null)
     {
-      // All validation happens in SignalPortValidator; null arguments are passed on unchanged.
-      new SignalPortValidator(this, projectDirectory, issues).Validate();
+      // All validation happens in SignalControllerValidator (VISSIMNetwork.SignalChecks.cs, built once
+      // that validator is); null arguments are passed on unchanged.
+      ValidateDetectorPorts(projectDirectory, issues);
     }
+
+    partial void ValidateDetectorPorts(string projectDirectory, VISSIMDiagnosticIssues issues);
 
     /// <summary>
     /// Does nothing without evaluation settings. Each of the two conditions independently adds one
@@ -382,7 +388,7 @@ namespace VHelper
     /// </summary>
     public IEnumerable<VISSIMSignalHead> AllSignalHeads => SignalControllers.Values.SelectMany(c => c.SignalGroups.Values).SelectMany(g => g.SignalHeads).Concat(UngroupedSignalHeads);
 
-    public Dictionary<long, LaneSegment>? RSAs { get; set; }
+    public Dictionary<long, global::LaneSegment>? RSAs { get; set; }
     public Dictionary<int, DisplayStyle>? DisplayTypes { get; set; }
 
     public VISSIMDiagnosticIssues? ErrorMessages { get; set; }
