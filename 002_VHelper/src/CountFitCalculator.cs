@@ -34,7 +34,7 @@ internal static class CountFitCalculator
             StartTime = request.StartTime ?? file.WorkingPeriodStartTime,
             EndTime = request.EndTime ?? file.InputEndTime
         };
-        result.Warnings.AddRange(messages.Select(entry => entry.vvf()));
+        result.Warnings.AddRange(messages.Select(entry => entry.name));
         var data = ResultProcessor.ReadLinkResults(settings, result.Warnings, out var found);
         result.Found = found;
         if (!found)

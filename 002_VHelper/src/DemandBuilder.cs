@@ -59,7 +59,7 @@ internal static class DemandBuilder
             network.RunSegmentVolumeCalculation(period, routings, null, cancellation, options);
         else
             network.RunVolumeCalculation(period, routings, null, cancellation, options);
-        var warnings = messages.Select(entry => entry.vvf()).ToList();
+        var warnings = messages.Select(entry => entry.name).ToList();
         return BuildDemandResult(app, period, options, warnings);
     }
 

@@ -43,7 +43,7 @@ internal static partial class NetworkEditHelpers
         List<OptionEntry> messages = new List<OptionEntry>();
         NetworkImportSettings settings = VHelperFileLoader.LoadProject(paths.Item1, progress, messages);
         EditNetworkResult result = new EditNetworkResult { NetworkPath = paths.Item1 };
-        result.Warnings.AddRange(messages.Select<OptionEntry, string>((OptionEntry entry) => entry.vvf()));
+        result.Warnings.AddRange(messages.Select<OptionEntry, string>((OptionEntry entry) => entry.name));
         NetworkEditor editor = new NetworkEditor(settings.network);
         for (int index = 0; index < request.Edits.Count; index++)
         {
@@ -83,7 +83,7 @@ internal static partial class NetworkEditHelpers
             }
             List<OptionEntry> entries = new List<OptionEntry>();
             ProjectSaver.SaveProjectFiles(settings, networkPath, outputPath, entries);
-            result.Warnings.AddRange(entries.Select<OptionEntry, string>((OptionEntry entry) => entry.vvf()));
+            result.Warnings.AddRange(entries.Select<OptionEntry, string>((OptionEntry entry) => entry.name));
             if (existingFiles.Count > 0)
             {
                 result.Warnings.Add(string.Concat(new string[] { RuntimeGuard.Lookup(1924531645), string.Join<string>(RuntimeGuard.Lookup(1924542309), existingFiles), RuntimeGuard.Lookup(1924545334) }));

@@ -94,7 +94,7 @@ internal static partial class NetworkFilterCatalog
         };
         foreach (var counter in Counters)
             summary.Counts[counter.Label] = counter.Count(network);
-        summary.Warnings.AddRange(messages.Select(entry => entry.vvf()));
+        summary.Warnings.AddRange(messages.Select(entry => entry.name));
         return summary;
     }
 

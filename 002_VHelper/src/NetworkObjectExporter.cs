@@ -50,7 +50,7 @@ internal static partial class NetworkObjectExporter
 
 	internal static IEnumerable<NetworkObject> ExportLinks(VISSIMNetwork network)
 	{
-		foreach (LinkSegment2 link in network.Links.Values.OrderBy((LinkSegment2 l) => l.ID))
+		foreach (VISSIMLink link in network.Links.Values.OrderBy((VISSIMLink l) => l.ID))
 		{
 			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752231763), FormatValue(link.ID), link.Name, link.LabelPoint);
 			obj.Attributes[ResourceStrings.GetString(752226580)] = link.LaneWidth.Count;
@@ -65,7 +65,7 @@ internal static partial class NetworkObjectExporter
 
 	internal static IEnumerable<NetworkObject> ExportReducedSpeedAreas(VISSIMNetwork network)
 	{
-		foreach (ReducedSpeedArea2 area in network.RSAs.Values.OrderBy((ReducedSpeedArea2 r) => r.ID))
+		foreach (VISSIMReducedSpeedArea area in network.RSAs.Values.OrderBy((VISSIMReducedSpeedArea r) => r.ID))
 		{
 			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752226631), FormatValue(area.ID), area.Name, GetPointOnLink(network, area.LinkID, area.Position));
 			obj.Attributes[ResourceStrings.GetString(752231751)] = area.LinkID;
@@ -127,7 +127,7 @@ internal static partial class NetworkObjectExporter
 
 	internal static IEnumerable<NetworkObject> ExportConnectors(VISSIMNetwork network)
 	{
-		foreach (Connector connector in network.Connectors.Values.OrderBy((Connector c) => c.ID))
+		foreach (VISSIMConnector connector in network.Connectors.Values.OrderBy((VISSIMConnector c) => c.ID))
 		{
 			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752224953), FormatValue(connector.ID), connector.Name, connector.LabelPoint);
 			obj.Attributes[ResourceStrings.GetString(752226510)] = connector.GetFromLinkID();
@@ -165,7 +165,7 @@ internal static partial class NetworkObjectExporter
 
 	internal static IEnumerable<NetworkObject> ExportDesiredSpeedDecisions(VISSIMNetwork network)
 	{
-		foreach (DesiredSpeedDecision decision in network.DesiredSpeedDecisions.Values.OrderBy((DesiredSpeedDecision d) => d.ID))
+		foreach (VISSIMDesiredSpeedDecision decision in network.DesiredSpeedDecisions.Values.OrderBy((VISSIMDesiredSpeedDecision d) => d.ID))
 		{
 			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752226726), FormatValue(decision.ID), decision.Name, GetPointOnLink(network, decision.LinkID, (double)decision.Distance));
 			obj.Attributes[ResourceStrings.GetString(752231751)] = decision.LinkID;

@@ -63,7 +63,7 @@ internal static class CodingCheckMapper
             result.Issues.Add(MapIssue(issue));
         foreach (var group in result.Issues.GroupBy(issue => issue.Category))
             result.Summary[group.Key] = group.Count();
-        result.Warnings.AddRange(messages.Select(entry => entry.vvf()));
+        result.Warnings.AddRange(messages.Select(entry => entry.name));
         return result;
     }
 
