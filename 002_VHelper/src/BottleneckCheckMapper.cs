@@ -68,26 +68,26 @@ internal static partial class BottleneckCheckMapper
     {
         BottleneckCheckItem item = new BottleneckCheckItem
         {
-            Link = record.Ticks,
+            Link = record.Ticks(),
             Name = record.Name,
-            Lanes = record.Segments,
-            FieldRatePerLane = Round(record.Offset),
-            FieldRateSource = DescribeDischargeSource(record.Discharge),
-            FieldRateFrom = record.Label,
-            FieldRateConfidence = record.Profile.ToString().ToLowerInvariant(),
-            SimulatedRatePerLane = Round(record.DensityPerLane),
-            Roads = record.Stamps.ToList(),
-            Behavior = record.Title,
-            Cc1Seconds = Round(record.Minimum),
-            ProposedCc1Seconds = record.Maximum,
-            Within = record.CountPrimaryConflicts,
-            Outside = record.CountSecondaryConflicts,
-            Notes = record.Tags.ToList()
+            Lanes = record.Segments(),
+            FieldRatePerLane = Round(record.Offset()),
+            FieldRateSource = DescribeDischargeSource(record.Discharge()),
+            FieldRateFrom = record.Label(),
+            FieldRateConfidence = record.Profile().ToString().ToLowerInvariant(),
+            SimulatedRatePerLane = Round(record.DensityPerLane()),
+            Roads = record.Stamps().ToList(),
+            Behavior = record.Title(),
+            Cc1Seconds = Round(record.Minimum()),
+            ProposedCc1Seconds = record.Maximum(),
+            Within = record.CountPrimaryConflicts(),
+            Outside = record.CountSecondaryConflicts(),
+            Notes = record.Tags().ToList()
         };
 
         // Skips null keys and keeps the first value seen for a repeated key, so Dictionary.Add
         // never throws on duplicates here.
-        foreach (KeyValuePair<string, double> estimate in record.Weights)
+        foreach (KeyValuePair<string, double> estimate in record.Weights())
         {
             if (estimate.Key != null && !item.FieldEstimates.ContainsKey(estimate.Key))
             {
@@ -95,9 +95,76 @@ internal static partial class BottleneckCheckMapper
             }
         }
 
-        item.Criteria.AddRange(record.Conflicts.Select(measure => MeasureMap(measure)));
-        item.Intervals.AddRange(record.Records.Select(row => IntervalMap(row)));
+        item.Criteria.AddRange(record.Conflicts().Select(measure => MeasureMap(measure)));
+        item.Intervals.AddRange(record.Records().Select(row => IntervalMap(row)));
         return item;
+    }
+
+    /// <summary>
+    /// One measure row: field, simulated, difference and tolerance texts as the analysis wrote them.
+    /// </summary>
+    private static BottleneckCheckMeasure MeasureMap(ObjectMetadata measure)
+    {
+        return new BottleneckCheckMeasure
+        {
+            Name = measure.Name,
+            Status = DescribeMode(measure.Owner),
+            Field = measure.Description ?? string.Empty,
+            Simulated = measure.Category ?? string.Empty,
+            Difference = measure.Kind ?? string.Empty,
+            Tolerance = measure.Source ?? string.Empty,
+            Note = measure.Notes ?? string.Empty
+        };
+    }
+
+    /// <summary>
+    /// One interval row: its minutes as clock times, the field queue (set only where a field queue
+    /// overlaps the interval) and the simulated queue, stored vehicles, reach and speed.
+    /// </summary>
+    private static BottleneckCheckIntervalRow IntervalMap(ConnectorRecord row)
+    {
+        return new BottleneckCheckIntervalRow
+        {
+            Start = ClockTimeHelper.FormatMinutesAsClock(row.GetRowIndex()),
+            End = ClockTimeHelper.FormatMinutesAsClock(row.GetColumnIndex()),
+            FieldQueued = row.GetIsEnabled(),
+            FieldStored = Round(row.GetMinSpeed()),
+            FieldReachMiles = Round(row.GetMinDistance()),
+            SimulatedQueued = row.GetIsHidden(),
+            SimulatedStored = Round(row.GetMaxSpeed()),
+            SimulatedReachMiles = Round(row.GetMaxDistance()),
+            SimulatedFlow = Round(row.GetSpacingRatio())
+        };
+    }
+
+    /// <summary>
+    /// A queue away from every known bottleneck: its head link, minutes queued, first and last
+    /// minute and longest reach.
+    /// </summary>
+    private static BottleneckCheckExtraQueue ExtraQueueMap(Measurements queue)
+    {
+        return new BottleneckCheckExtraQueue
+        {
+            HeadLink = queue.GetVolume(),
+            Name = queue.Name,
+            Minutes = queue.GetLanes(),
+            First = ClockTimeHelper.FormatMinutesAsClock(queue.GetPhases()),
+            Last = ClockTimeHelper.FormatMinutesAsClock(queue.GetCycles()),
+            LongestReachMiles = Round(queue.GetWeight())
+        };
+    }
+
+    /// <summary>
+    /// The measures of a bottleneck that neither passed nor failed.
+    /// </summary>
+    private static int BottleneckCount(LinkRecord record)
+    {
+        return record.Conflicts().Count(measure => measure.Owner != PassFailState.Pass && measure.Owner != PassFailState.Fail);
+    }
+
+    private static int ExtraQueueCount(RecordBatch batch)
+    {
+        return batch.Items.Count;
     }
 
     /// <summary>

@@ -65,18 +65,18 @@ internal static class CountFitCalculator
         // One particular run label is swapped for another before matching; every other label is
         // matched as given.
         string run = result.Run == RuntimeGuard.Lookup(1924545232) ? RuntimeGuard.Lookup(1924544825) : result.Run;
-        var evaluations = data.Links.Rows.Where(row => row.Period.Simrun == run).ToList();
+        var evaluations = data.Links.Rows.Where(row => row.SimRun == run).ToList();
         if (evaluations.Count == 0)
         {
             // The warning lists the non-blank run names that do exist, and uses a different
             // message when there are none.
-            var runs = data.Links.Rows.Select(row => row.Period.Simrun).Distinct().Where(value => !string.IsNullOrWhiteSpace(value)).ToList();
+            var runs = data.Links.Rows.Select(row => row.SimRun).Distinct().Where(value => !string.IsNullOrWhiteSpace(value)).ToList();
             result.Warnings.Add(runs.Count == 0 ? RuntimeGuard.Lookup(1924545342) : RuntimeGuard.Lookup(1924545507) + result.Run + RuntimeGuard.Lookup(1924545496) + string.Join(RuntimeGuard.Lookup(1924542309), runs) + RuntimeGuard.Lookup(1924545334));
             return;
         }
 
         // Every interval is treated as one hour long, so a start of 3600 maps to an end of 7200.
-        var hours = evaluations.Select(row => row.Interval.Start).Distinct().OrderBy(start => start).ToDictionary(start => start, start => start + 3600);
+        var hours = evaluations.Select(row => row.StartTime).Distinct().OrderBy(start => start).ToDictionary(start => start, start => start + 3600);
         var hourGroups = new List<List<int>>();
         for (int start = result.StartTime; start < result.EndTime; start += 3600)
         {
@@ -93,10 +93,9 @@ internal static class CountFitCalculator
             hourGroups.Add(boundaries);
         }
 
-        // The keys are element ID, then interval start. Equivalent volume is used and falls back
-        // to total volume when it is null. ToDictionary throws on a repeated interval start for
-        // the same element.
-        var weighted = evaluations.GroupBy(row => row.Id.Connector).ToDictionary(group => group.Key, group => group.ToDictionary(row => row.Interval.Start, row => row.Attributes.TotalEquivalentVolume ?? row.Attributes.TotalVolume));
+        // The keys are element ID, then interval start, and the value is the simulated volume.
+        // ToDictionary throws on a repeated interval start for the same element.
+        var weighted = evaluations.GroupBy(row => row.LinkID).ToDictionary(group => group.Key, group => group.ToDictionary(row => row.StartTime, row => row.Volume));
 
         int fittedHours = hourGroups.Count;
         var hourSummaries = Enumerable.Range(0, fittedHours).Select(index => new HourFitSummary { StartTime = result.StartTime + index * 3600 }).ToList();
@@ -201,7 +200,7 @@ internal static class CountFitCalculator
     /// Groups records by interval start, divides each group's volume sum by 3600 and adds the
     /// results.
     /// </summary>
-    internal static double SumGroupedCounts(IEnumerable<LaneSampleRecord> values) => values.GroupBy(value => (int)value.Interval.Start).Sum(group => group.Sum(value => value.Attributes.TotalEquivalentVolume ?? value.Attributes.TotalVolume) / 3600.0);
+    internal static double SumGroupedCounts(IEnumerable<LaneSampleRecord> values) => values.GroupBy(value => value.StartTime).Sum(group => group.Sum(value => value.Volume) / 3600.0);
 
     /// <summary>
     /// Math.Round uses banker's rounding by default, so 0.125 becomes 0.12.

@@ -111,7 +111,9 @@ internal static class DemandBuilder
                 DiscardUndecidedVolumes = options.DiscardUndecidedVolumes
             },
             Complete = network.DemandVolumeWarning == null,
-            InputVehicles = Round(network.VehicleInputs.Values.Sum(input => input.AverageSum)),
+            // An input's volume is per hour; the vehicles it lets in are those of its interval's part
+            // inside the period.
+            InputVehicles = Round(network.VehicleInputs.Values.Sum(input => input.Volume * Math.Max(0, Math.Min(input.EndTime, period.GetMaxGreen()) - Math.Max(input.StartTime, period.GetMinGreen())) / 3600.0)),
             Warnings = warnings
         };
         // Vehicle type IDs become invariant-culture strings, so the keys do not depend on the
@@ -127,7 +129,7 @@ internal static class DemandBuilder
             result.Links.Add(new LinkDemand
             {
                 Id = link.ID,
-                Kind = link is SegmentProfile ? "link" : "connector",
+                Kind = link is SegmentProfile ? "connector" : "link",
                 Name = link.Name ?? string.Empty,
                 Volume = Round(volume.TotalVolume),
                 VolumePerHour = Round(volume.TotalVolume / hours),
@@ -142,7 +144,7 @@ internal static class DemandBuilder
         // Partial routes are dropped, and the rest are sorted by ordinal string comparison so the
         // output order is stable across cultures.
         result.StaticRoutes = network.PassByComboVolumeDict
-            .Where(route => !route.Key.IsPartial)
+            .Where(route => route.Key.Type != RoutingEnums.ZoneType.Partial)
             .OrderBy(route => route.Key.ToString(), StringComparer.Ordinal)
             .Select(route => new RouteDemand
             {

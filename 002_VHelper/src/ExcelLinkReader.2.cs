@@ -38,7 +38,7 @@ public sealed partial class ExcelLinkReader : IPathSource
             throw new ArgumentException(StringTable.Lookup(114309494), StringTable.Lookup(114358112));
         }
 
-        using (WorkbookSession session = WorkbookSession.Open(path))
+        using (WorkbookReader session = WorkbookReader.Open(path))
         {
             XLWorkbook workbook = session.GetWorkbook();
             IXLWorksheet worksheet;

@@ -86,5 +86,11 @@ internal sealed partial class NetworkDataSet
         public static readonly NetworkDelegateCache Instance = new NetworkDelegateCache();
 
         public NetworkDelegateCache() { }
+
+        internal IEnumerable<LinkRecord> abeq(RecordBatch batch) => batch.Records;
+
+        internal int abeq(LinkRecord record) => record.CountPrimaryConflicts();
+
+        internal int aber(LinkRecord record) => record.CountSecondaryConflicts();
     }
 }

@@ -128,7 +128,7 @@ internal static partial class NetworkFilterCatalog
             Offset = request.Offset,
             Objects = all.Skip(request.Offset).Take(request.Limit).ToList()
         };
-        result.Warnings.AddRange(messages.Select(item => item.vvf()));
+        result.Warnings.AddRange(messages.Select(item => item.name));
         return result;
     }
 
@@ -151,6 +151,51 @@ internal static partial class NetworkFilterCatalog
     private static Func<VISSIMNetwork, int> CreateCounter(RuleBase rule)
     {
         return network => CountRuleItems(rule, network);
+    }
+
+    private static int CountRuleItems(RuleBase rule, VISSIMNetwork network)
+    {
+        return rule.GetItems(network).Count();
+    }
+
+    // The groups without a rule: links, connectors and signal controllers, as the catalog's first
+    // three entries list them.
+    private static int CountGroupA(VISSIMNetwork network) => network.Links.Count;
+
+    private static int CountGroupB(VISSIMNetwork network) => network.Connectors.Count;
+
+    private static int CountGroupC(VISSIMNetwork network) => network.SignalControllers.Count;
+
+    // The type-specific attributes of the typed entries, under the exporter's keys; link, lane and
+    // position are written before these by CreateTypedEntry.
+    private static void AddSignalHeadAttributes(VISSIMSignalHead head, Dictionary<string, object> attributes)
+    {
+        attributes[ResourceStrings.GetString(752228275)] = head.SignalGroup ?? string.Empty;
+        attributes[ResourceStrings.GetString(752228270)] = head.OrSignalGroup ?? string.Empty;
+        attributes[ResourceStrings.GetString(752227860)] = head.Type ?? string.Empty;
+    }
+
+    private static void AddDetectorAttributes(Detector detector, Dictionary<string, object> attributes)
+    {
+        attributes[ResourceStrings.GetString(752225596)] = RoundPosition(detector.Length);
+        attributes[ResourceStrings.GetString(752226781)] = detector.SCID;
+        attributes[ResourceStrings.GetString(752226613)] = detector.PortNumber;
+        attributes[ResourceStrings.GetString(752226616)] = detector.DetectorType.ToString();
+    }
+
+    private static void AddLaneSpeedAttributes(LaneSpeedRecord decision, Dictionary<string, object> attributes)
+    {
+        attributes[ResourceStrings.GetString(752226969)] = decision.StartTime;
+        attributes[ResourceStrings.GetString(752226692)] = decision.EndTime;
+        attributes[ResourceStrings.GetString(752226699)] = ToStringKeys(decision.SpeedDistributionDict);
+    }
+
+    private static void AddLaneSegmentAttributes(LaneSegment area, Dictionary<string, object> attributes)
+    {
+        attributes[ResourceStrings.GetString(752225596)] = RoundPosition(area.Length);
+        attributes[ResourceStrings.GetString(752226969)] = area.StartTime;
+        attributes[ResourceStrings.GetString(752226692)] = area.EndTime;
+        attributes[ResourceStrings.GetString(752226699)] = ToStringKeys(area.GetVehicleClassCounts());
     }
 
     /// <summary>
@@ -238,7 +283,7 @@ internal static partial class NetworkFilterCatalog
     {
         foreach (T item in provider.GetItems(network).OrderBy(item => item.Number))
         {
-            NetworkObject networkObject = CreateObject(network, typeName, FormatId(item.Number), item.GetName(), resolvePoint(item));
+            NetworkObject networkObject = CreateObject(network, typeName, FormatId(item.Number), item.Name, resolvePoint(item));
             addAttributes(item, networkObject.Attributes);
             yield return networkObject;
         }
@@ -263,16 +308,16 @@ internal static partial class NetworkFilterCatalog
                 network,
                 name,
                 provider,
-                item => GetPoint(network, ((ILinkPosition)item).GetLinkNumber(), ((ILinkPosition)item).GetPosition()),
+                item => GetPoint(network, ((ILinkPosition)item).LinkID, ((ILinkPosition)item).Position),
                 (item, attributes) =>
                 {
                     // The shared keys are written before addAttributes runs, so a type-specific
                     // callback that uses the same key overwrites them.
-                    attributes[RuntimeGuard.Lookup(1924545839)] = ((ILinkPosition)item).GetLinkNumber();
-                    attributes[RuntimeGuard.Lookup(1924531688)] = item.GetLane();
+                    attributes[RuntimeGuard.Lookup(1924545839)] = ((ILinkPosition)item).LinkID;
+                    attributes[RuntimeGuard.Lookup(1924531688)] = item.LaneID;
                     // The stored position is rounded, while GetPoint above uses the unrounded
                     // position.
-                    attributes[RuntimeGuard.Lookup(1924531677)] = RoundPosition(((ILinkPosition)item).GetPosition());
+                    attributes[RuntimeGuard.Lookup(1924531677)] = RoundPosition(((ILinkPosition)item).Position);
                     addAttributes(item, attributes);
                 })
         };

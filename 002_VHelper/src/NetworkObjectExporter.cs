@@ -37,7 +37,7 @@ internal static partial class NetworkObjectExporter
 	{
 		foreach (VehicleInput input in network.VehicleInputs.Values.OrderBy((VehicleInput v) => v.LinkID).ThenBy((VehicleInput v) => v.StartTime))
 		{
-			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752228228), input.ID, input.Name, default(Point));
+			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752228228), FormatValue(input.ID), input.Name, default(Point));
 			obj.Attributes[ResourceStrings.GetString(752231751)] = input.LinkID;
 			obj.Attributes[ResourceStrings.GetString(752226969)] = input.StartTime;
 			obj.Attributes[ResourceStrings.GetString(752226692)] = input.EndTime;
@@ -52,13 +52,13 @@ internal static partial class NetworkObjectExporter
 	{
 		foreach (VISSIMLink link in network.Links.Values.OrderBy((VISSIMLink l) => l.ID))
 		{
-			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752231763), FormatValue(link.ID), link.Name, link.LabelPoint);
-			obj.Attributes[ResourceStrings.GetString(752226580)] = link.LaneWidth.Count;
+			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752231763), FormatValue(link.ID), link.Name, link.GetMidpoint());
+			obj.Attributes[ResourceStrings.GetString(752226580)] = link.GetLanewidths().Count;
 			obj.Attributes[ResourceStrings.GetString(752225596)] = FormatValue(link.Length);
 			obj.Attributes[ResourceStrings.GetString(752226381)] = link.LinkBehaviorTypeID;
 			obj.Attributes[ResourceStrings.GetString(752226584)] = link.DisplayTypeID;
-			obj.Attributes[ResourceStrings.GetString(752226571)] = link.GetIncomingIds().ToList<long>();
-			obj.Attributes[ResourceStrings.GetString(752226669)] = link.GetOutgoingIds().ToList<long>();
+			obj.Attributes[ResourceStrings.GetString(752226571)] = link.GetStartConnectorIds().ToList<long>();
+			obj.Attributes[ResourceStrings.GetString(752226669)] = link.GetEndConnectorIds().ToList<long>();
 			yield return obj;
 		}
 	}
@@ -74,7 +74,7 @@ internal static partial class NetworkObjectExporter
 			obj.Attributes[ResourceStrings.GetString(752225596)] = FormatValue(area.Length);
 			obj.Attributes[ResourceStrings.GetString(752226969)] = area.StartTime;
 			obj.Attributes[ResourceStrings.GetString(752226692)] = area.EndTime;
-			obj.Attributes[ResourceStrings.GetString(752226699)] = area.GetSpeedDistributions().ToDictionary((KeyValuePair<int, int> kv) => kv.Key.ToString(), (KeyValuePair<int, int> kv) => kv.Value);
+			obj.Attributes[ResourceStrings.GetString(752226699)] = area.GetVehicleClassCounts().ToDictionary((KeyValuePair<int, int> kv) => kv.Key.ToString(), (KeyValuePair<int, int> kv) => kv.Value);
 			yield return obj;
 		}
 	}
@@ -129,20 +129,20 @@ internal static partial class NetworkObjectExporter
 	{
 		foreach (VISSIMConnector connector in network.Connectors.Values.OrderBy((VISSIMConnector c) => c.ID))
 		{
-			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752224953), FormatValue(connector.ID), connector.Name, connector.LabelPoint);
-			obj.Attributes[ResourceStrings.GetString(752226510)] = connector.GetFromLinkID();
-			obj.Attributes[ResourceStrings.GetString(752226366)] = connector.FromLinkLanes.ToList<int>();
-			obj.Attributes[ResourceStrings.GetString(752226351)] = FormatValue(connector.GetFromPosition());
-			obj.Attributes[ResourceStrings.GetString(752226331)] = connector.GetToLinkID();
-			obj.Attributes[ResourceStrings.GetString(752226313)] = connector.ToLinkLanes.ToList<int>();
-			obj.Attributes[ResourceStrings.GetString(752226424)] = FormatValue(connector.GetToPosition());
+			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752224953), FormatValue(connector.ID), connector.Name, connector.GetMidpoint());
+			obj.Attributes[ResourceStrings.GetString(752226510)] = connector.StartTick();
+			obj.Attributes[ResourceStrings.GetString(752226366)] = connector.GetFromLanes().ToList<int>();
+			obj.Attributes[ResourceStrings.GetString(752226351)] = FormatValue(connector.StartDistance());
+			obj.Attributes[ResourceStrings.GetString(752226331)] = connector.EndTick();
+			obj.Attributes[ResourceStrings.GetString(752226313)] = connector.GetToLanes().ToList<int>();
+			obj.Attributes[ResourceStrings.GetString(752226424)] = FormatValue(connector.EndDistance());
 			obj.Attributes[ResourceStrings.GetString(752225596)] = FormatValue(connector.Length);
 			obj.Attributes[ResourceStrings.GetString(752226410)] = FormatValue(connector.LaneChangeDistance);
 			obj.Attributes[ResourceStrings.GetString(752226381)] = connector.LinkBehaviorTypeID;
 			obj.Attributes[ResourceStrings.GetString(752231763)] = new List<long>
 			{
-				connector.GetFromLinkID(),
-				connector.GetToLinkID()
+				connector.StartTick(),
+				connector.EndTick()
 			};
 			yield return obj;
 		}
