@@ -239,7 +239,7 @@ internal static partial class NetworkEditHelpers
                 ?? RequireValue<double>(scope.Edit.Position, RuntimeGuard.Lookup(1924531677));
             if (result == null)
             {
-                result = editor.ifx(scope.Edit.Id.Value, scope.Edit.Link.Value, scope.Edit.Lane.Value, scope.Edit.Position.Value);
+                result = editor.MoveDesiredSpeedDecision(scope.Edit.Id.Value, scope.Edit.Link.Value, scope.Edit.Lane.Value, scope.Edit.Position.Value);
             }
         }
         else if (op == RuntimeGuard.Lookup(1924530862))
@@ -259,7 +259,7 @@ internal static partial class NetworkEditHelpers
                 result = RequireValue<long>(scope.Edit.Id, RuntimeGuard.Lookup(1924531681));
                 if (result == null)
                 {
-                    result = editor.ifw(new long[] { scope.Edit.Id.Value }, RuntimeGuard.Lookup(1924531572), new Func<Detector, NetworkEditor.DetectorData, bool>(scope.MatchesDetector));
+                    result = editor.ChangeDetectors(new long[] { scope.Edit.Id.Value }, RuntimeGuard.Lookup(1924531572), new Func<Detector, NetworkEditor.DetectorData, bool>(scope.MatchesDetector));
                 }
             }
         }
@@ -289,7 +289,7 @@ internal static partial class NetworkEditHelpers
                 result = RequireValue<double>(scope.Edit.Value, RuntimeGuard.Lookup(1924531897));
                 if (result == null)
                 {
-                    result = editor.ifw(ids, scope.Edit.Value.Value);
+                    result = editor.SetLaneChangeDistance(ids, scope.Edit.Value.Value);
                 }
             }
         }
@@ -301,7 +301,7 @@ internal static partial class NetworkEditHelpers
                 ?? RequireValue<double>(scope.Edit.Position, RuntimeGuard.Lookup(1924531677));
             if (result == null)
             {
-                result = editor.ige(scope.Edit.Id.Value, scope.Edit.Link.Value, scope.Edit.Lane.Value, scope.Edit.Position.Value);
+                result = editor.MoveSignalHead(scope.Edit.Id.Value, scope.Edit.Link.Value, scope.Edit.Lane.Value, scope.Edit.Position.Value);
             }
         }
         else if (op == RuntimeGuard.Lookup(1924530898))
@@ -320,20 +320,20 @@ internal static partial class NetworkEditHelpers
                 {
                     // The section spans Position to Position + Length on the lane, so position 120
                     // and length 50 give 120 to 170.
-                    NetworkEditor.TravelTimeSample sample = editor.aqas(scope.Edit.Link.Value, scope.Edit.Lane.Value, scope.Edit.Position.Value, scope.Edit.Position.Value + scope.Edit.Length.Value);
-                    sample.itt = scope.Edit.Lane.Value;
-                    sample.itu = scope.Edit.Position.Value;
-                    sample.itv = scope.Edit.Length.Value;
+                    NetworkEditor.TravelTimeSample sample = editor.CreateReducedSpeedArea(scope.Edit.Link.Value, scope.Edit.Lane.Value, scope.Edit.Position.Value, scope.Edit.Position.Value + scope.Edit.Length.Value);
+                    sample.lane = scope.Edit.Lane.Value;
+                    sample.position = scope.Edit.Position.Value;
+                    sample.length = scope.Edit.Length.Value;
                     // With no explicit reductions and no reduction area in the network the list is
                     // empty and the edit is rejected.
-                    sample.ity = BuildLaneSettings(network, scope.Edit.Reductions);
-                    if (sample.ity.Count == 0)
+                    sample.laneSettings = BuildLaneSettings(network, scope.Edit.Reductions);
+                    if (sample.laneSettings.Count == 0)
                     {
                         result = ValidationResult.Invalid(RuntimeGuard.Lookup(1924531936));
                     }
                     else
                     {
-                        result = editor.aqah(sample);
+                        result = editor.AddReducedSpeedArea(sample);
                     }
                 }
             }
@@ -351,7 +351,7 @@ internal static partial class NetworkEditHelpers
             {
                 DecisionRecord[] records = new DecisionRecord[1];
                 records[0] = new DecisionRecord(scope.Edit.Decision.Value, scope.Edit.Route.Value, scope.Edit.StartTime.Value, scope.Edit.Value.Value);
-                result = editor.ifw(records);
+                result = editor.SetRouteRelativeFlows(records);
             }
         }
         else if (op == RuntimeGuard.Lookup(1924530711))
@@ -364,7 +364,7 @@ internal static partial class NetworkEditHelpers
             }
             else
             {
-                result = editor.ifw(scope.Edit.QueueMaxLength, scope.Edit.NodeDelaySegmentStart);
+                result = editor.SetQueueEvaluation(scope.Edit.QueueMaxLength, scope.Edit.NodeDelaySegmentStart);
             }
         }
         else
@@ -407,7 +407,7 @@ internal static partial class NetworkEditHelpers
         {
             settings = (
                 from item in reductions
-                select new NetworkEditor.LaneSetting(item.Start, item.End, item.Value)).ToList<NetworkEditor.LaneSetting>();
+                select ToLaneSetting(item)).ToList<NetworkEditor.LaneSetting>();
         }
         else
         {
@@ -429,9 +429,37 @@ internal static partial class NetworkEditHelpers
         return settings;
     }
 
+    /// <summary>
+    /// One vehicle class's setting: the class as lane, the speed distribution as value and the
+    /// deceleration as width, which keeps the setting's default when the edit gives none.
+    /// </summary>
+    private static NetworkEditor.LaneSetting ToLaneSetting(SpeedReductionEdit item)
+    {
+        NetworkEditor.LaneSetting setting = new NetworkEditor.LaneSetting { lane = item.VehicleClass, value = item.SpeedDistribution };
+        if (item.Deceleration.HasValue)
+        {
+            setting.width = item.Deceleration.Value;
+        }
+        return setting;
+    }
+
     private sealed partial class EditScope
     {
         public NetworkEdit Edit;
+
+        /// <summary>
+        /// Writes the edit's length, port, lane and position into the detector's data, keeping the
+        /// detector's own value for each one the edit leaves out; true when any of them changes.
+        /// </summary>
+        public bool MatchesDetector(Detector detector, NetworkEditor.DetectorData data)
+        {
+            data.length = Edit.Length ?? data.length;
+            data.portNumber = Edit.Port ?? data.portNumber;
+            data.laneNumber = Edit.Lane ?? data.laneNumber;
+            data.position = Edit.Position ?? data.position;
+            return data.length != detector.Length || data.portNumber != detector.PortNumber
+                || data.laneNumber != detector.LaneID || data.position != detector.Position;
+        }
     }
 
     private sealed partial class SpeedReductionScope
@@ -440,6 +468,21 @@ internal static partial class NetworkEditHelpers
         /// Left null when the network has no areas, in which case no settings are built.
         /// </summary>
         public LaneSegment ReductionArea;
+
+        /// <summary>
+        /// Copies one vehicle class of the area: its speed distribution and, where the area has
+        /// one, its deceleration.
+        /// </summary>
+        public NetworkEditor.LaneSetting ToLaneSetting(KeyValuePair<int, int> pair)
+        {
+            NetworkEditor.LaneSetting setting = new NetworkEditor.LaneSetting { lane = pair.Key, value = pair.Value };
+            double deceleration;
+            if (ReductionArea.GetClassValues().TryGetValue(pair.Key, out deceleration))
+            {
+                setting.width = deceleration;
+            }
+            return setting;
+        }
     }
 
     [Serializable]
@@ -449,5 +492,10 @@ internal static partial class NetworkEditHelpers
         /// One shared instance supplies the reduction-key selector used in BuildLaneSettings.
         /// </summary>
         public static readonly DelegateCache Instance = new DelegateCache();
+
+        /// <summary>
+        /// The area's number, so the highest-numbered area is taken.
+        /// </summary>
+        public long GetReductionKey(LaneSegment area) => area.ID;
     }
 }
