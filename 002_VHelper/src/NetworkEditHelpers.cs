@@ -55,6 +55,13 @@ internal static partial class NetworkEditHelpers
         if (result.Edits.All((EditOutcome outcome) => outcome.Succeeded))
         {
             SaveEditedNetwork(settings, paths.Item1, paths.Item2, result);
+            // The driving behaviour edits are made in the saved file: its roads get copies of
+            // their behaviour types with the new values.
+            List<MeasurementRecord> behaviors = request.Edits
+                .Where((NetworkEdit edit) => edit.Op?.Trim().ToLowerInvariant() == RuntimeGuard.Lookup(1924530223))
+                .Select(BuildEditSpec)
+                .ToList();
+            VissimXmlEditor.UpdateNetworkFile(result.OutputPath, behaviors);
         }
         return result;
     }
@@ -366,6 +373,12 @@ internal static partial class NetworkEditHelpers
             {
                 result = editor.SetQueueEvaluation(scope.Edit.QueueMaxLength, scope.Edit.NodeDelaySegmentStart);
             }
+        }
+        else if (op == RuntimeGuard.Lookup(1924530223))
+        {
+            // Only checked here: Edit makes the behaviour copies in the saved file.
+            string error = VissimXmlEditor.FindBehaviorError(network, BuildEditSpec(scope.Edit));
+            result = error == null ? null : ValidationResult.Invalid(error);
         }
         else
         {

@@ -508,5 +508,14 @@ internal static partial class VissimXmlEditor
         internal double? FirstOffset;
         internal double? SecondOffset;
         internal double? ThirdOffset;
+
+        /// <summary>
+        /// The three offsets as invariant text, an absent one as empty, so equal offsets give
+        /// equal keys.
+        /// </summary>
+        internal string GetKey()
+        {
+            return string.Join("|", new[] { FirstOffset, SecondOffset, ThirdOffset }.Select(offset => offset?.ToString("R", CultureInfo.InvariantCulture) ?? string.Empty));
+        }
     }
 }
