@@ -93,9 +93,10 @@ internal static class CountFitCalculator
             hourGroups.Add(boundaries);
         }
 
-        // The keys are element ID, then interval start, and the value is the simulated volume.
-        // ToDictionary throws on a repeated interval start for the same element.
-        var weighted = evaluations.GroupBy(row => row.LinkID).ToDictionary(group => group.Key, group => group.ToDictionary(row => row.StartTime, row => row.Volume));
+        // The keys are element ID, then interval start. The link results come per lane and
+        // segment, so the value is the volume summed over the lanes of the element's first
+        // segment.
+        var weighted = evaluations.GroupBy(row => row.LinkID).ToDictionary(group => group.Key, group => group.GroupBy(row => row.StartTime).ToDictionary(rows => rows.Key, rows => rows.Where(row => row.SegStartDistance == rows.Min(first => first.SegStartDistance)).Sum(row => row.Volume)));
 
         int fittedHours = hourGroups.Count;
         var hourSummaries = Enumerable.Range(0, fittedHours).Select(index => new HourFitSummary { StartTime = result.StartTime + index * 3600 }).ToList();
