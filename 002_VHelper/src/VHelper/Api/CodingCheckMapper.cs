@@ -45,7 +45,7 @@ internal static class CodingCheckMapper
         int start = file.WorkingPeriodStartTime;
         issues.AddRange(network.ComputeSpeedIssues(start, start + 3600, settings));
         cancellation.ThrowIfCancellationRequested();
-        new ConnectorConflictChecker(network, projectDirectory, null, file.IsUKLeftHand, file, null, null, false, issues).CheckConflictAreaStatus();
+        new ConnectorSignalIndex(network, projectDirectory, null, file.IsUKLeftHand, file, null, null, false, issues).Run();
 
         var result = new CodingCheckResult
         {
