@@ -3,8 +3,8 @@
  * ValidateRequest runs first and returns the full input and output paths. ApplyEdit then handles
  * one edit at a time by its op: it checks the required fields in a fixed order and passes the
  * values to NetworkEditor, and a null ValidationResult means nothing is wrong. SaveEditedNetwork
- * runs last. It either writes over the input file or saves under a new path together with the
- * project's side files.
+ * runs next. It either writes over the input file or saves under a new path together with the
+ * project's side files. The driving behaviour edits are then made in the saved file.
  */
 using System;
 using System.Collections.Generic;
