@@ -138,7 +138,7 @@ public partial class VISSIMVisualBuilder
     /// </summary>
     private void DrawClippedOutline(DrawingContext drawingContext, Geometry geometry, LegendStyle style)
     {
-        if (GetCurrentContext().GetDisplayMode() != ConnectorDisplayMode.DatasetItem || !style.GetVisible() || !string.Equals(style.GetLabel(), RuntimeGuard.Lookup(1924404567), StringComparison.OrdinalIgnoreCase))
+        if (GetCurrentContext().GetLinkColorMode() != ConnectorDisplayMode.DatasetItem || !style.GetVisible() || !string.Equals(style.GetLabel(), RuntimeGuard.Lookup(1924404567), StringComparison.OrdinalIgnoreCase))
         {
             return;
         }
@@ -255,7 +255,7 @@ public partial class VISSIMVisualBuilder
         // Freezing the geometry, and later the Drawing after the context is closed, makes them
         // read-only and cheaper to render.
         streamGeometry.Freeze();
-        var pen = GetRenderPens().GetConnectorPen();
+        var pen = GetRenderPens().GetNamedPenB();
         drawingContext.DrawGeometry(pen.Brush, pen, streamGeometry);
         drawingContext.Close();
         drawingVisual.Drawing.Freeze();
@@ -276,17 +276,17 @@ public partial class VISSIMVisualBuilder
         var displayTypeId = link.DisplayTypeID;
         // In DatasetItem mode a positive lane id may override the link's display type through the
         // lane-type map.
-        if (laneId > 0 && GetCurrentContext().GetDisplayMode() == ConnectorDisplayMode.DatasetItem && link.GetTypeIdMap().TryGetValue(laneId, out var value))
+        if (laneId > 0 && GetCurrentContext().GetLinkColorMode() == ConnectorDisplayMode.DatasetItem && link.GetTypeIdMap().TryGetValue(laneId, out var value))
         {
             displayTypeId = value;
         }
-        if (!Network.DisplayTypes.TryGetValue(displayTypeId, out var value2) || !value2.GetVisible() || value2.GetStroke() == null)
+        if (!Network.DisplayTypes.TryGetValue(displayTypeId, out var value2) || !value2.IsVisible || value2.GetOutlinePen() == null)
         {
             return null;
         }
         // The colour comes from the pen chosen by SelectLinkConnectorPen. Only a SolidColorBrush
         // gives a colour; any other brush gives null.
-        return (SelectLinkConnectorPen(value2.GetStroke(), link).Brush as SolidColorBrush)?.Color;
+        return (SelectLinkConnectorPen(value2.GetOutlinePen(), link).Brush as SolidColorBrush)?.Color;
     }
     /// <summary>
     /// Picks the pen in a fixed order: links with ShowVehicle off get the hidden pen, then the
@@ -300,13 +300,13 @@ public partial class VISSIMVisualBuilder
         {
             return GetRenderPens().GetHiddenPen();
         }
-        var outputMeasure = GetCurrentContext().GetOutputMeasure();
+        var outputMeasure = GetCurrentContext().GetLinkColorMeasure();
         return (outputMeasure == null) ? initPen : outputMeasure.EvaluatePen(GetEvalCache(), lc, SignalSlot.FromPosition(linkEvalSegStartDistance, laneID), initPen);
     }
 
     public void BuildNodePolygonDV()
     {
-        var key = VisualStyles.Nodes;
+        var key = VisualStyles.NodeStyle;
         foreach (Intersection value in Network.Nodes.Values)
         {
             // BuildPolygonDV reads Points[0], so nodes with no points must be skipped here.
@@ -320,7 +320,7 @@ public partial class VISSIMVisualBuilder
 
     public void BuildObstaclePolygonDV()
     {
-        var key = VisualStyles.Obstacles;
+        var key = VisualStyles.StreetStyle;
         foreach (KeyValuePair<long, ElevatedObstacle> obstacle in Network.Obstacles)
         {
             // Obstacles without a display type entry are not drawn at all.
@@ -328,7 +328,7 @@ public partial class VISSIMVisualBuilder
             {
                 // The stroke is cloned because the display type's pen may be shared or frozen. The
                 // copy gets the base line width and is frozen again.
-                var pen = value.GetStroke().Clone();
+                var pen = value.GetOutlinePen().Clone();
                 pen.Thickness = GetCurrentContext().BaseDrawingLineWidth;
                 pen.Freeze();
                 // The label colour is taken from the pen brush, which is cast to SolidColorBrush.
@@ -340,12 +340,12 @@ public partial class VISSIMVisualBuilder
 
     public void BuildSectionPolygonDV()
     {
-        var key = VisualStyles.Sections;
+        var key = VisualStyles.VehicleCompositionStyle;
         // All sections share one pen with a fixed width of 2.0.
         var pen = Views.NetworkPalette.GetCachedPen(GetCurrentContext().GetStyleSettings(key).ObjectColor, 2.0);
         // The label brush is the custom label colour when one is set; otherwise it is a cached
         // brush of the object colour built with a factor of 0.5.
-        var brush = GetCurrentContext().HasCustomLabelColor(key.Key) ? GetCurrentContext().GetLabelBrush(key.Key, GetCurrentContext().GetStyleSettings(key).ObjectColor, GetCurrentContext().GetStyleSettings(key).LabelColor) : ((SolidColorBrush)Views.NetworkPalette.GetCachedBrush(GetCurrentContext().GetStyleSettings(key).ObjectColor, 0.5));
+        var brush = GetCurrentContext().IsCustomLabelColorType(key.Key) ? GetCurrentContext().GetLabelBrush(key.Key, GetCurrentContext().GetStyleSettings(key).ObjectColor, GetCurrentContext().GetStyleSettings(key).LabelColor) : ((SolidColorBrush)Views.NetworkPalette.GetCachedBrush(GetCurrentContext().GetStyleSettings(key).ObjectColor, 0.5));
         foreach (MapElement value in Network.Sections.Values)
         {
             if (value.Points.Count == 0)
@@ -410,14 +410,14 @@ public partial class VISSIMVisualBuilder
     {
         var laneSearch = new LaneSearchState();
         laneSearch.Link = linkConnector;
-        laneSearch.Lane = pavementMarking.LaneID;
-        if (laneSearch.Lane < 1 || laneSearch.Lane > laneSearch.Link.NumofLanes || laneSearch.Link.GetPolyline() == null || laneSearch.Link.GetPolyline().Count < 2)
+        laneSearch.LaneIndex = pavementMarking.LaneID;
+        if (laneSearch.LaneIndex < 1 || laneSearch.LaneIndex > laneSearch.Link.NumofLanes || laneSearch.Link.GetPolyline() == null || laneSearch.Link.GetPolyline().Count < 2)
         {
             return;
         }
-        laneSearch.Position = pavementMarking.Position;
+        laneSearch.Distance = pavementMarking.Position;
         // When the lane-width list is too short, the width falls back to 3.5.
-        var laneWidth = (laneSearch.Lane <= laneSearch.Link.GetLaneWidths().Count) ? laneSearch.Link.GetLaneWidths()[laneSearch.Lane - 1] : 3.5;
+        var laneWidth = (laneSearch.LaneIndex <= laneSearch.Link.GetLanewidths().Count) ? laneSearch.Link.GetLanewidths()[laneSearch.LaneIndex - 1] : 3.5;
         // The renderer gets positions through this delegate, which uses the lane and position
         // stored in laneSearch.
         Func<double, double, Point> pointAt = laneSearch.GetPoint;
@@ -425,7 +425,7 @@ public partial class VISSIMVisualBuilder
         var drawingContext = drawingVisual.RenderOpen();
         try
         {
-            LaneMarkingRenderer.DrawLane(drawingContext, LaneMarkingRenderer.LaneMarkingSpec.Create(pavementMarking, laneWidth, Network.SourceFolder), pointAt, 1d, GetCurrentContext().GetStyleSettings(VisualStyles.PavementMarkings).GetPen().Brush);
+            LaneMarkingRenderer.DrawLane(drawingContext, LaneMarkingRenderer.LaneMarkingSpec.Create(pavementMarking, laneWidth, Network.SourceFolder), pointAt, 1d, GetCurrentContext().GetStyleSettings(VisualStyles.LaneStyle).GetPen().Brush);
         }
         finally
         {
@@ -439,15 +439,15 @@ public partial class VISSIMVisualBuilder
         // Drawing may be null when nothing was rendered, hence the null-conditional Freeze.
         drawingVisual.Drawing?.Freeze();
         drawingVisual.SetValue(FrameworkElement.TagProperty, pavementMarking);
-        var key = VisualStyles.PavementMarkings;
+        var key = VisualStyles.LaneStyle;
         if (GetCurrentContext().GetStyleSettings(key).IsLabelVisible())
         {
             var markingLength = pavementMarking.Length > 0 ? pavementMarking.Length : laneWidth;
             // The label sits at the middle of the marking, clamped to the link. For example,
             // position 40 and length 6 give 43, and a marking without a positive length uses the
             // lane width instead.
-            var labelDistance = Math.Max(0.0, Math.Min(laneSearch.Position + markingLength / 2.0, laneSearch.Link.Length));
-            DrawLaneLabel(drawingVisual, pavementMarking.ID.ToString(CultureInfo.InvariantCulture), key.Key, key.GetDefaultColor(), GetCurrentContext().GetStyleSettings(key).LabelColor, laneSearch.Link.GetLanePoint(labelDistance, laneSearch.Lane - 1), laneSearch.Link, labelDistance, laneSearch.Lane, false);
+            var labelDistance = Math.Max(0.0, Math.Min(laneSearch.Distance + markingLength / 2.0, laneSearch.Link.Length));
+            DrawLaneLabel(drawingVisual, pavementMarking.ID.ToString(CultureInfo.InvariantCulture), key.Key, key.GetLineColor(), GetCurrentContext().GetStyleSettings(key).LabelColor, laneSearch.Link.GetLanePoint(labelDistance, laneSearch.LaneIndex - 1), laneSearch.Link, labelDistance, laneSearch.LaneIndex, false);
         }
         MainVisual.Children.Add(drawingVisual);
     }
@@ -466,13 +466,13 @@ public partial class VISSIMVisualBuilder
     {
         var renderOptions = VisualStyles.FindStyle(elementType);
         var outline = new List<Point>();
-        var halfWidth = link.GetTotalWidth() / 2.0;
+        var halfWidth = link.GetTotalLaneWidth() / 2.0;
         var centerPoint = link.GetPointAtDistance(endPosition);
         if (lane > 0)
         {
             // On a lane the half width is half the lane width times the style opacity, or 0.5 when
             // there is none. For example, a 3.5 lane gives 1.75 × 0.5 = 0.875.
-            halfWidth = link.GetLaneWidths()[lane - 1] / 2.0 * (renderOptions?.opacity ?? 0.5);
+            halfWidth = link.GetLanewidths()[lane - 1] / 2.0 * (renderOptions?.opacity ?? 0.5);
             centerPoint = link.GetLanePoint(endPosition, lane - 1);
         }
         var direction = link.GetVectorAtDistance(endPosition);
@@ -682,7 +682,7 @@ public partial class VISSIMVisualBuilder
         AddKeyedLabel(visual, text, style, sample, false);
     }
 
-    internal void AddLaneListLabel(LegendItem style, DrawingVisual visual, LaneSegment laneSegment, TrafficSample sample)
+    internal void AddLaneListLabel(LegendItem style, DrawingVisual visual, global::LaneSegment laneSegment, TrafficSample sample)
     {
         if (!GetCurrentContext().GetStyleSettings(style).IsLabelVisible() || laneSegment == null)
         {
@@ -705,7 +705,7 @@ public partial class VISSIMVisualBuilder
 
     private void AddKeyedLabel(DrawingVisual visual, string text, LegendItem style, TrafficSample sample, bool withBackground)
     {
-        AddFittedLabel(visual, text, style.Key, style.GetDefaultColor(), GetCurrentContext().GetStyleSettings(style).LabelColor, sample.Position, sample.Link, sample.Distance, sample.Speed, sample.Density, withBackground);
+        AddFittedLabel(visual, text, style.Key, style.GetLineColor(), GetCurrentContext().GetStyleSettings(style).LabelColor, sample.Position, sample.Link, sample.Distance, sample.Speed, sample.Density, withBackground);
     }
 
     /// <summary>
@@ -750,7 +750,7 @@ public partial class VISSIMVisualBuilder
         // The object colour is resolved first, because the label brush is derived from it.
         var color = GetCurrentContext().GetObjectColor(styleKey, objectColor);
         var solidColorBrush = GetCurrentContext().GetLabelBrush(styleKey, color, labelColor);
-        if (withBackground && !GetCurrentContext().HasCustomLabelColor(styleKey))
+        if (withBackground && !GetCurrentContext().IsCustomLabelColorType(styleKey))
         {
             solidColorBrush = Brushes.White;
         }
