@@ -37,7 +37,7 @@ internal static partial class NetworkObjectExporter
 	{
 		foreach (VehicleInput input in network.VehicleInputs.Values.OrderBy((VehicleInput v) => v.LinkID).ThenBy((VehicleInput v) => v.StartTime))
 		{
-			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752228228), input.ID, input.Name, default(Point));
+			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752228228), FormatValue(input.ID), input.Name, default(Point));
 			obj.Attributes[ResourceStrings.GetString(752231751)] = input.LinkID;
 			obj.Attributes[ResourceStrings.GetString(752226969)] = input.StartTime;
 			obj.Attributes[ResourceStrings.GetString(752226692)] = input.EndTime;
@@ -50,22 +50,22 @@ internal static partial class NetworkObjectExporter
 
 	internal static IEnumerable<NetworkObject> ExportLinks(VISSIMNetwork network)
 	{
-		foreach (LinkSegment2 link in network.Links.Values.OrderBy((LinkSegment2 l) => l.ID))
+		foreach (VISSIMLink link in network.Links.Values.OrderBy((VISSIMLink l) => l.ID))
 		{
-			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752231763), FormatValue(link.ID), link.Name, link.LabelPoint);
-			obj.Attributes[ResourceStrings.GetString(752226580)] = link.LaneWidth.Count;
+			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752231763), FormatValue(link.ID), link.Name, link.GetMidpoint());
+			obj.Attributes[ResourceStrings.GetString(752226580)] = link.GetLanewidths().Count;
 			obj.Attributes[ResourceStrings.GetString(752225596)] = FormatValue(link.Length);
 			obj.Attributes[ResourceStrings.GetString(752226381)] = link.LinkBehaviorTypeID;
 			obj.Attributes[ResourceStrings.GetString(752226584)] = link.DisplayTypeID;
-			obj.Attributes[ResourceStrings.GetString(752226571)] = link.GetIncomingIds().ToList<long>();
-			obj.Attributes[ResourceStrings.GetString(752226669)] = link.GetOutgoingIds().ToList<long>();
+			obj.Attributes[ResourceStrings.GetString(752226571)] = link.GetStartConnectorIds().ToList<long>();
+			obj.Attributes[ResourceStrings.GetString(752226669)] = link.GetEndConnectorIds().ToList<long>();
 			yield return obj;
 		}
 	}
 
 	internal static IEnumerable<NetworkObject> ExportReducedSpeedAreas(VISSIMNetwork network)
 	{
-		foreach (ReducedSpeedArea2 area in network.RSAs.Values.OrderBy((ReducedSpeedArea2 r) => r.ID))
+		foreach (VISSIMReducedSpeedArea area in network.RSAs.Values.OrderBy((VISSIMReducedSpeedArea r) => r.ID))
 		{
 			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752226631), FormatValue(area.ID), area.Name, GetPointOnLink(network, area.LinkID, area.Position));
 			obj.Attributes[ResourceStrings.GetString(752231751)] = area.LinkID;
@@ -74,7 +74,7 @@ internal static partial class NetworkObjectExporter
 			obj.Attributes[ResourceStrings.GetString(752225596)] = FormatValue(area.Length);
 			obj.Attributes[ResourceStrings.GetString(752226969)] = area.StartTime;
 			obj.Attributes[ResourceStrings.GetString(752226692)] = area.EndTime;
-			obj.Attributes[ResourceStrings.GetString(752226699)] = area.GetSpeedDistributions().ToDictionary((KeyValuePair<int, int> kv) => kv.Key.ToString(), (KeyValuePair<int, int> kv) => kv.Value);
+			obj.Attributes[ResourceStrings.GetString(752226699)] = area.GetVehicleClassCounts().ToDictionary((KeyValuePair<int, int> kv) => kv.Key.ToString(), (KeyValuePair<int, int> kv) => kv.Value);
 			yield return obj;
 		}
 	}
@@ -127,22 +127,22 @@ internal static partial class NetworkObjectExporter
 
 	internal static IEnumerable<NetworkObject> ExportConnectors(VISSIMNetwork network)
 	{
-		foreach (Connector connector in network.Connectors.Values.OrderBy((Connector c) => c.ID))
+		foreach (VISSIMConnector connector in network.Connectors.Values.OrderBy((VISSIMConnector c) => c.ID))
 		{
-			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752224953), FormatValue(connector.ID), connector.Name, connector.LabelPoint);
-			obj.Attributes[ResourceStrings.GetString(752226510)] = connector.GetFromLinkID();
-			obj.Attributes[ResourceStrings.GetString(752226366)] = connector.FromLinkLanes.ToList<int>();
-			obj.Attributes[ResourceStrings.GetString(752226351)] = FormatValue(connector.GetFromPosition());
-			obj.Attributes[ResourceStrings.GetString(752226331)] = connector.GetToLinkID();
-			obj.Attributes[ResourceStrings.GetString(752226313)] = connector.ToLinkLanes.ToList<int>();
-			obj.Attributes[ResourceStrings.GetString(752226424)] = FormatValue(connector.GetToPosition());
+			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752224953), FormatValue(connector.ID), connector.Name, connector.GetMidpoint());
+			obj.Attributes[ResourceStrings.GetString(752226510)] = connector.StartTick();
+			obj.Attributes[ResourceStrings.GetString(752226366)] = connector.GetFromLanes().ToList<int>();
+			obj.Attributes[ResourceStrings.GetString(752226351)] = FormatValue(connector.StartDistance());
+			obj.Attributes[ResourceStrings.GetString(752226331)] = connector.EndTick();
+			obj.Attributes[ResourceStrings.GetString(752226313)] = connector.GetToLanes().ToList<int>();
+			obj.Attributes[ResourceStrings.GetString(752226424)] = FormatValue(connector.EndDistance());
 			obj.Attributes[ResourceStrings.GetString(752225596)] = FormatValue(connector.Length);
 			obj.Attributes[ResourceStrings.GetString(752226410)] = FormatValue(connector.LaneChangeDistance);
 			obj.Attributes[ResourceStrings.GetString(752226381)] = connector.LinkBehaviorTypeID;
 			obj.Attributes[ResourceStrings.GetString(752231763)] = new List<long>
 			{
-				connector.GetFromLinkID(),
-				connector.GetToLinkID()
+				connector.StartTick(),
+				connector.EndTick()
 			};
 			yield return obj;
 		}
@@ -165,7 +165,7 @@ internal static partial class NetworkObjectExporter
 
 	internal static IEnumerable<NetworkObject> ExportDesiredSpeedDecisions(VISSIMNetwork network)
 	{
-		foreach (DesiredSpeedDecision decision in network.DesiredSpeedDecisions.Values.OrderBy((DesiredSpeedDecision d) => d.ID))
+		foreach (VISSIMDesiredSpeedDecision decision in network.DesiredSpeedDecisions.Values.OrderBy((VISSIMDesiredSpeedDecision d) => d.ID))
 		{
 			NetworkObject obj = CreateNetworkObject(network, ResourceStrings.GetString(752226726), FormatValue(decision.ID), decision.Name, GetPointOnLink(network, decision.LinkID, (double)decision.Distance));
 			obj.Attributes[ResourceStrings.GetString(752231751)] = decision.LinkID;

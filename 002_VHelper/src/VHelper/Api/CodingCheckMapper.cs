@@ -45,7 +45,7 @@ internal static class CodingCheckMapper
         int start = file.WorkingPeriodStartTime;
         issues.AddRange(network.ComputeSpeedIssues(start, start + 3600, settings));
         cancellation.ThrowIfCancellationRequested();
-        new ConnectorConflictChecker(network, projectDirectory, null, file.IsUKLeftHand, file, null, null, false, issues).CheckConflictAreaStatus();
+        new ConnectorSignalIndex(network, projectDirectory, null, file.IsUKLeftHand, file, null, null, false, issues).Run();
 
         var result = new CodingCheckResult
         {
@@ -63,7 +63,7 @@ internal static class CodingCheckMapper
             result.Issues.Add(MapIssue(issue));
         foreach (var group in result.Issues.GroupBy(issue => issue.Category))
             result.Summary[group.Key] = group.Count();
-        result.Warnings.AddRange(messages.Select(entry => entry.vvf()));
+        result.Warnings.AddRange(messages.Select(entry => entry.name));
         return result;
     }
 
