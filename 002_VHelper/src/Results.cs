@@ -5,8 +5,8 @@
  * them to one run, or merges runs group by group. AverageRows reduces rows to one row whose
  * numeric columns hold rounded means. Small context objects carry the run key or column name into
  * LINQ queries through their own members. Separate helpers find the output folder, build unit
- * labels and metric/imperial conversions from the network's 0/1 settings, and hold solver
- * parameters with defaults.
+ * labels from the network's 0/1 settings (the metric/imperial conversions stand in
+ * UnitConverter.cs), and hold solver parameters with defaults.
  */
 using System;
 using System.Collections.Generic;
