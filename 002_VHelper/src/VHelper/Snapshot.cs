@@ -47,8 +47,8 @@ namespace VHelper
         public int DistinctIds()
         {
             return (from dv in this.Items()
-                    from vcm in dv.GetItems()
-                    select ((VehicleClasses)vcm.VehicleMassID).flr()).Distinct<long>().Count<long>();
+                    from key in dv.GetNameLookup().Keys
+                    select key).Distinct<long>().Count<long>();
         }
 
         public static Snapshot Create(IEnumerable<PatternItem> dvs)
