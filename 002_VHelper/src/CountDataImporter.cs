@@ -262,7 +262,7 @@ internal static class CountDataImporter
         j(RuntimeGuard.Lookup(1924651825));
         // The cache scope has already ended here; the snapshot and the four flags from a are
         // passed to the store together.
-        NetworkStore.hse(e, b, statistics.GetSource(), a.HasStreetLightCounts(), a.HasLinks(), a.HasThirdGroup(), a.HasFirstGroup());
+        NetworkDatabase.SaveImportedCounts(e, b, statistics.GetSource(), a.HasStreetLightCounts(), a.HasLinks(), a.HasThirdGroup(), a.HasFirstGroup());
         // One warning is added per set flag, after saving, so the same flags shape both the saved
         // data and the report.
         if (a.HasLinks())

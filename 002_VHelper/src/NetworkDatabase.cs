@@ -68,13 +68,14 @@ internal static partial class NetworkDatabase
         {
             foreach (var link in network.LinkConnectorsDict.Values)
             {
-                link.StreetLightSplitRatios.Clear();
-                link.StreetLightVolumeOverrides.Clear();
+                link.GetMapItems().Clear();
+                link.GetTypeIdsByKey().Clear();
+                link.GetValuesByKey().Clear();
             }
 
             foreach (var node in network.Nodes.Values)
             {
-                node.GetNodesById().Clear();
+                node.GetDetectors().Clear();
             }
         }
 
@@ -584,6 +585,23 @@ internal static partial class NetworkDatabase
     private static string QuoteCsv(string value)
     {
         return "\"" + (value ?? string.Empty).Replace("\"", "\"\"") + "\"";
+    }
+
+    /// <summary>
+    /// One column's condition in the filter clause: the column's value as text holds the filter
+    /// text, ignoring case; a NULL value never matches. The filter text is the query's parameter.
+    /// </summary>
+    private static string BuildColumnFilter(DataColumn column)
+    {
+        return "instr(lower(CAST(" + QuoteIdentifier(column.ColumnName) + " AS TEXT)), lower(" + StringTable.Lookup(114431321) + ")) > 0";
+    }
+
+    /// <summary>
+    /// A header cell of the CSV export: the column's name, quoted like the values below it.
+    /// </summary>
+    private static string FormatCsvHeader(DataColumn column)
+    {
+        return QuoteCsv(column.ColumnName);
     }
 
     #endregion

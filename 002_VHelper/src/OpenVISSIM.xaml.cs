@@ -118,13 +118,13 @@ internal static partial class VHelperFileLoader
     /// </summary>
     internal static bool SaveNetworkWithRollback(string inpxFilePath, VHelper.VISSIMNetwork network, VHelper.VHelperFile vhelperFile, List<OptionEntry> messages) {
         try {
-            bool succeeded = NetworkStore.LoadNetworkData(inpxFilePath, network, vhelperFile);
+            bool succeeded = NetworkDatabase.LoadNetworkData(inpxFilePath, network, vhelperFile);
             if (!succeeded) {
-                NetworkStore.ClearNetworkState(network, vhelperFile);
+                NetworkDatabase.ClearNetworkResults(network, vhelperFile);
             }
             return succeeded;
         } catch (HelperException ex) {
-            NetworkStore.ClearNetworkState(network, vhelperFile);
+            NetworkDatabase.ClearNetworkResults(network, vhelperFile);
             AppUtilities.Log.Error(ex, RuntimeGuard.GetString(1924361116) + inpxFilePath);
             messages.Add(new OptionEntry(ex.Message, true));
             return false;
@@ -132,12 +132,12 @@ internal static partial class VHelperFileLoader
     }
 
     internal static void LoadSupplementalData(string inpxFilePath, VHelper.VISSIMNetwork network, List<OptionEntry> messages) {
-        // The defaults are set before the try, so a failure in LoadNetworks leaves an empty list
+        // The defaults are set before the try, so a failure in LoadProjectRecords leaves an empty list
         // and a null interface. A failure in LoadFromSources keeps the packages already assigned.
         network.StoredPackages = new List<CompressedPackage>();
         network.TargetInterface = null;
         try {
-            List<CompressedPackage> packages = NetworkStore.LoadNetworks(inpxFilePath);
+            List<CompressedPackage> packages = NetworkDatabase.LoadProjectRecords(inpxFilePath);
             network.StoredPackages = packages;
             network.TargetInterface = OsmFileSource.LoadFromSources(network, packages, false);
         } catch (Exception ex) {

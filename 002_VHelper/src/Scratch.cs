@@ -63,36 +63,6 @@ internal sealed partial class VisualHitTester
     }
 }
 
-internal sealed class TableSummary
-{
-    private string minimumText;
-    private long progress;
-
-    public TableSummary()
-    {
-
-    }
-
-    internal string Label()
-    {
-        return this.minimumText;
-    }
-
-    internal void Label(string value)
-    {
-        this.minimumText = value;
-    }
-
-    public string Name { get; set; }
-
-    public long Rows { get => this.progress; set => this.progress = value; }
-
-    public override string ToString()
-    {
-        return $"{this.Name} ({this.Rows.ToString("N0")})";
-    }
-}
-
 public sealed class LookupTable
 {
     private Dictionary<double, double> latitudeLongitude = new Dictionary<double, double>();
