@@ -151,7 +151,8 @@ internal static partial class NetworkDatabase
 
     private static readonly JsonSerializerSettings StoredJsonSettings = new JsonSerializerSettings
     {
-        ReferenceLoopHandling = ReferenceLoopHandling.Ignore
+        ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+        ObjectCreationHandling = ObjectCreationHandling.Replace
     };
 
     private static bool HasNetworkDataTable(SQLiteConnection connection)
@@ -252,6 +253,8 @@ internal static partial class NetworkDatabase
             {
                 Source = holder.Source,
                 Filter = holder.GetFilter(),
+                SelectedDayTypes = holder.GetFilter() == null ? null : new List<string>(holder.GetFilter().SelectedDayTypes),
+                SelectedDayParts = holder.GetFilter() == null ? null : new List<string>(holder.GetFilter().SelectedDayParts),
                 Names = new Dictionary<long, string>(holder.GetNameLookup()),
                 Rows = new List<StoredRow>()
             };
@@ -281,6 +284,13 @@ internal static partial class NetworkDatabase
             DataSourceHolder holder = new DataSourceHolder();
             holder.Source = entry.Source;
             holder.SetFilter(entry.Filter);
+            // The filter's day selections are read-only properties, so they are kept beside it and
+            // set back through its setters.
+            if (entry.Filter != null)
+            {
+                entry.Filter.SetSelectedDayTypes(entry.SelectedDayTypes ?? new List<string>());
+                entry.Filter.SetSelectedDayParts(entry.SelectedDayParts ?? new List<string>());
+            }
             foreach (KeyValuePair<long, string> name in entry.Names ?? new Dictionary<long, string>())
             {
                 holder.GetNameLookup()[name.Key] = name.Value;
@@ -313,6 +323,8 @@ internal static partial class NetworkDatabase
     {
         public ImportSettingsModel Source;
         public MappingSettings Filter;
+        public List<string> SelectedDayTypes;
+        public List<string> SelectedDayParts;
         public Dictionary<long, string> Names;
         public List<StoredRow> Rows;
     }
