@@ -372,16 +372,17 @@ internal sealed class LinkRecord {
         m_UserForwardPropagationDelay = value;
     }
     /// <summary>
-    /// Counts entries of the live Conflicts list whose Title is false. An empty list gives 0.
+    /// Counts the measures of the live Conflicts list that passed, the bottleneck check's
+    /// "within" count. An empty list gives 0.
     /// </summary>
     internal int CountPrimaryConflicts() {
-        return Conflicts().Count(a => !a.Title);
+        return Conflicts().Count(a => a.Owner == PassFailState.Pass);
     }
     /// <summary>
-    /// Adds DispatchDuration &gt; 0 to the primary test. Every counted entry is also a primary one,
-    /// so this result never exceeds CountPrimaryConflicts.
+    /// Counts the measures that failed, the "outside" count. A measure that neither passed nor
+    /// failed is in neither count (BottleneckCheckMapper counts those as not checked).
     /// </summary>
     internal int CountSecondaryConflicts() {
-        return Conflicts().Count(a => !a.Title && a.DispatchDuration > 0);
+        return Conflicts().Count(a => a.Owner == PassFailState.Fail);
     }
 }
