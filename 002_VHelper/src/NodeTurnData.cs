@@ -1428,15 +1428,15 @@ public sealed class NodeTurnData
             if (hidePedestrianLinkTurns || hideZeroValueNodeTurns || !string.IsNullOrEmpty(linkBehaviorFilter) || !string.IsNullOrEmpty(linkDisplayFilter) || !string.IsNullOrEmpty(linkIdFilter))
             {
                 {
-                    var owner = Application.Current.MainWindow as Views.MainWindow2;
+                    var owner = Application.Current.MainWindow as MainWindow2;
 
-                    if (owner.NetworkHost.GetNetwork2() != null)
+                    if (owner.networkProvider.vyk() != null)
                     {
                         foreach (var result in results)
                         {
                             if (hidePedestrianLinkTurns)
                             {
-                                if (owner.NetworkHost.GetNetwork2().IsPedLink(result.FromLink) || owner.NetworkHost.GetNetwork2().IsPedLink(result.ToLink))
+                                if (owner.networkProvider.vyk().IsPedLink(result.FromLink) || owner.networkProvider.vyk().IsPedLink(result.ToLink))
                                 {
                                     result.IsDisabled = true;
 
@@ -1493,9 +1493,9 @@ public sealed class NodeTurnData
                             {
                                 var nodeIgnoreLinkBehaiors = linkBehaviorFilter.Split(new string[] { ";|\r\n", "," }, StringSplitOptions.RemoveEmptyEntries);
 
-                                if (owner.NetworkHost.GetNetwork2().LinkConnectorsDict.ContainsKey(result.FromLink))
+                                if (owner.networkProvider.vyk().LinkConnectorsDict.ContainsKey(result.FromLink))
                                 {
-                                    var roadSegment = owner.NetworkHost.GetNetwork2().LinkConnectorsDict[result.FromLink];
+                                    var roadSegment = owner.networkProvider.vyk().LinkConnectorsDict[result.FromLink];
 
                                     if (nodeIgnoreLinkBehaiors.Contains($"{roadSegment.LinkBehaviorTypeID}"))
                                     {
@@ -1505,9 +1505,9 @@ public sealed class NodeTurnData
                                     }
                                 }
 
-                                if (owner.NetworkHost.GetNetwork2().LinkConnectorsDict.ContainsKey(result.ToLink))
+                                if (owner.networkProvider.vyk().LinkConnectorsDict.ContainsKey(result.ToLink))
                                 {
-                                    var roadSegment = owner.NetworkHost.GetNetwork2().LinkConnectorsDict[result.ToLink];
+                                    var roadSegment = owner.networkProvider.vyk().LinkConnectorsDict[result.ToLink];
 
                                     if (nodeIgnoreLinkBehaiors.Contains($"{roadSegment.LinkBehaviorTypeID}"))
                                     {
@@ -1522,9 +1522,9 @@ public sealed class NodeTurnData
                             {
                                 var nodeIgnoreLinkDisplays = linkDisplayFilter.Split(new string[] { ";|\r\n", "," }, StringSplitOptions.RemoveEmptyEntries);
 
-                                if (owner.NetworkHost.GetNetwork2().LinkConnectorsDict.ContainsKey(result.FromLink))
+                                if (owner.networkProvider.vyk().LinkConnectorsDict.ContainsKey(result.FromLink))
                                 {
-                                    var roadSegment = owner.NetworkHost.GetNetwork2().LinkConnectorsDict[result.FromLink];
+                                    var roadSegment = owner.networkProvider.vyk().LinkConnectorsDict[result.FromLink];
 
                                     if (nodeIgnoreLinkDisplays.Contains($"{roadSegment.DisplayTypeID}"))
                                     {
@@ -1534,9 +1534,9 @@ public sealed class NodeTurnData
                                     }
                                 }
 
-                                if (owner.NetworkHost.GetNetwork2().LinkConnectorsDict.ContainsKey(result.ToLink))
+                                if (owner.networkProvider.vyk().LinkConnectorsDict.ContainsKey(result.ToLink))
                                 {
-                                    var roadSegment = owner.NetworkHost.GetNetwork2().LinkConnectorsDict[result.ToLink];
+                                    var roadSegment = owner.networkProvider.vyk().LinkConnectorsDict[result.ToLink];
 
                                     if (nodeIgnoreLinkDisplays.Contains($"{roadSegment.DisplayTypeID}"))
                                     {
@@ -1551,9 +1551,9 @@ public sealed class NodeTurnData
                             {
                                 var nodeIgnoreLinks = linkIdFilter.Split(new string[] { ";|\r\n", "," }, StringSplitOptions.RemoveEmptyEntries);
 
-                                if (owner.NetworkHost.GetNetwork2().LinkConnectorsDict.ContainsKey(result.FromLink))
+                                if (owner.networkProvider.vyk().LinkConnectorsDict.ContainsKey(result.FromLink))
                                 {
-                                    var roadSegment = owner.NetworkHost.GetNetwork2().LinkConnectorsDict[result.FromLink];
+                                    var roadSegment = owner.networkProvider.vyk().LinkConnectorsDict[result.FromLink];
 
                                     if (nodeIgnoreLinks.Contains($"{roadSegment.ID}"))
                                     {
@@ -1563,9 +1563,9 @@ public sealed class NodeTurnData
                                     }
                                 }
 
-                                if (owner.NetworkHost.GetNetwork2().LinkConnectorsDict.ContainsKey(result.ToLink))
+                                if (owner.networkProvider.vyk().LinkConnectorsDict.ContainsKey(result.ToLink))
                                 {
-                                    var roadSegment = owner.NetworkHost.GetNetwork2().LinkConnectorsDict[result.ToLink];
+                                    var roadSegment = owner.networkProvider.vyk().LinkConnectorsDict[result.ToLink];
 
                                     if (nodeIgnoreLinks.Contains($"{roadSegment.ID}"))
                                     {
