@@ -683,6 +683,25 @@ internal static partial class VissimXmlUpgrader
 		return e.Name == RuntimeGuard.Lookup(1924531688);
 	}
 
+	/// <summary>
+	/// A lane carries values when it holds a start or an end transition item, the two children the
+	/// network writer gives a connector lane. Lanes of a plain link hold neither, so their node adds
+	/// nothing to the renumbering.
+	/// </summary>
+	private static bool HasEntryValues(XmlElement e)
+	{
+		return e[RuntimeGuard.Lookup(1924465968)]?[RuntimeGuard.Lookup(1924465952)] != null || e[RuntimeGuard.Lookup(1924466036)]?[RuntimeGuard.Lookup(1924465952)] != null;
+	}
+
+	/// <summary>
+	/// A lane with both its start and its end transition, the lanes the renumbering keeps; their
+	/// reference is the one tried first.
+	/// </summary>
+	private static bool IsPreferredEntry(XmlElement e)
+	{
+		return e[RuntimeGuard.Lookup(1924465968)]?[RuntimeGuard.Lookup(1924465952)] != null && e[RuntimeGuard.Lookup(1924466036)]?[RuntimeGuard.Lookup(1924465952)] != null;
+	}
+
 	private static string PrimaryLaneID(XmlElement conn, string part)
 	{
 		// Reads entries from the first container child. Preferred entries are tried first, and the
