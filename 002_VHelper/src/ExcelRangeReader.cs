@@ -429,5 +429,19 @@ public sealed partial class ExcelRangeReader : mb
 		public LookupCache()
 		{
 		}
+
+		/// <summary>
+		/// The second-set label of a movement name: the name with one mark character after it, so
+		/// that ToKey, which drops the last character, leads back to the name ("NBR" gives "NBR*").
+		/// </summary>
+		internal string MarkAlias(string a)
+		{
+			return a + AliasMark;
+		}
+
+		/// <summary>
+		/// This reader's own mark for a second-set label.
+		/// </summary>
+		private const string AliasMark = "*";
 	}
 }

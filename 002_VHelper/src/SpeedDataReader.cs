@@ -647,6 +647,40 @@ public static partial class SpeedDataReader
         internal int SpeedFallbackColumn;
         internal int TravelTimeColumn;
         internal int VolumeColumn;
+
+        /// <summary>
+        /// Finds each column by its header name, trimmed and compared ignoring case, with spaces
+        /// and hyphens read as underscores; the first column carrying one of a field's names wins
+        /// and a field without one stays -1. The segment id and timestamp columns are required,
+        /// since every row is read through them: a header without either is rejected, naming the
+        /// file.
+        /// </summary>
+        internal static CsvColumnMap FromHeader(string[] fields, string filePath) {
+            CsvColumnMap map = new CsvColumnMap();
+            map.SpeedColumnIndex = FindColumn(fields, "segment_id", "xd_id", "tmc_code", "tmc", "xd");
+            map.TimestampColumnIndex = FindColumn(fields, "measurement_tstamp", "timestamp", "date_time", "datetime");
+            map.SampleCountColumn = FindColumn(fields, "sample_count", "samples");
+            map.HistoricalAverageColumn = FindColumn(fields, "historical_average_speed", "average_speed");
+            map.ReferenceSpeedColumn = FindColumn(fields, "reference_speed");
+            map.SpeedColumn = FindColumn(fields, "speed");
+            map.SpeedFallbackColumn = FindColumn(fields, "speed_per_minute");
+            map.TravelTimeColumn = FindColumn(fields, "travel_time_seconds", "travel_time");
+            map.VolumeColumn = FindColumn(fields, "volume");
+            if (map.SpeedColumnIndex < 0 || map.TimestampColumnIndex < 0) {
+                throw new InvalidDataException(Path.GetFileName(filePath) + ": the header names no segment id or no timestamp column.");
+            }
+            return map;
+        }
+
+        private static int FindColumn(string[] fields, params string[] names) {
+            for (int index = 0; index < fields.Length; index++) {
+                string name = fields[index].Trim().Replace(' ', '_').Replace('-', '_');
+                if (names.Any(candidate => string.Equals(candidate, name, StringComparison.OrdinalIgnoreCase))) {
+                    return index;
+                }
+            }
+            return -1;
+        }
     }
 
     private struct SpeedRecord
