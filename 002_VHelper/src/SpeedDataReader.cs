@@ -659,7 +659,9 @@ public static partial class SpeedDataReader
             CsvColumnMap map = new CsvColumnMap();
             map.SpeedColumnIndex = FindColumn(fields, "segment_id", "xd_id", "tmc_code", "tmc", "xd");
             map.TimestampColumnIndex = FindColumn(fields, "measurement_tstamp", "timestamp", "date_time", "datetime");
-            map.SampleCountColumn = FindColumn(fields, "sample_count", "samples");
+            // SpeedFor hands this column's value out as the reading's speed for the Speed field,
+            // so it is the speed column too.
+            map.SampleCountColumn = FindColumn(fields, "speed");
             map.HistoricalAverageColumn = FindColumn(fields, "historical_average_speed", "average_speed");
             map.ReferenceSpeedColumn = FindColumn(fields, "reference_speed");
             map.SpeedColumn = FindColumn(fields, "speed");
