@@ -1,7 +1,8 @@
 /*
- * NetworkXmlWriter's parking-lot group, moved aside unchanged from NetworkXmlWriter.4.cs: nothing
- * calls it, and the two version rules it asks of NetworkEditor (IsMajorFlowVersion,
- * GetFlowVersionValue) exist nowhere. Left out of the build (see README).
+ * NetworkXmlWriter's parking-lot group, moved aside unchanged from NetworkXmlWriter.4.cs: the two
+ * version rules it asks of NetworkEditor (IsMajorFlowVersion, GetFlowVersionValue) exist nowhere.
+ * Left out of the build (see README); when it comes in, the stand-in WriteParkingLotRecords in
+ * NetworkXmlWriter.4.cs goes.
  */
 using System;
 using System.Collections.Generic;
@@ -10,6 +11,10 @@ using System.Xml;
 using VHelper;
 
 internal static partial class NetworkXmlWriter {
+    static partial void SyncParkingLots(VISSIMNetwork network, XmlDocument document, ref bool changed) {
+        changed = WriteParkingLotRecords(network, document);
+    }
+
     /// <summary>
     /// Columns come from the first existing parking-lot element when there is one. Otherwise they
     /// come from a default table shaped by three version checks.

@@ -253,6 +253,18 @@ internal static partial class NetworkXmlWriter {
     }
 
     /// <summary>
+    /// The parking-lot group (NetworkXmlWriter.4.ParkingLots.cs) is out of the build: the version rules
+    /// it asks of NetworkEditor exist nowhere. Until it builds, parking lots stay as the file has them.
+    /// </summary>
+    private static bool WriteParkingLotRecords(VISSIMNetwork network, XmlDocument document) {
+        var changed = false;
+        SyncParkingLots(network, document, ref changed);
+        return changed;
+    }
+
+    static partial void SyncParkingLots(VISSIMNetwork network, XmlDocument document, ref bool changed);
+
+    /// <summary>
     /// Uses the Routes rule with a fixed six-row table and a callback that always returns true.
     /// </summary>
     private static bool WriteSignalControllerRecords(VISSIMNetwork network, XmlDocument document) {

@@ -1371,7 +1371,7 @@ public sealed class NodeTurnData
         }
     }
 
-    public void ApplyNodeFilters(int timeInterval, str ignoreLinks, VHelperFile export, string diagramLabel)
+    public void ApplyNodeFilters(int timeInterval, str ignoreLinks, VHelperFile export, string diagramLabel, VISSIMNetwork network)
     {
         try
         {
@@ -1428,15 +1428,13 @@ public sealed class NodeTurnData
             if (hidePedestrianLinkTurns || hideZeroValueNodeTurns || !string.IsNullOrEmpty(linkBehaviorFilter) || !string.IsNullOrEmpty(linkDisplayFilter) || !string.IsNullOrEmpty(linkIdFilter))
             {
                 {
-                    var owner = Application.Current.MainWindow as MainWindow2;
-
-                    if (owner.networkProvider.vyk() != null)
+                    if (network != null)
                     {
                         foreach (var result in results)
                         {
                             if (hidePedestrianLinkTurns)
                             {
-                                if (owner.networkProvider.vyk().IsPedLink(result.FromLink) || owner.networkProvider.vyk().IsPedLink(result.ToLink))
+                                if (network.IsPedLink(result.FromLink) || network.IsPedLink(result.ToLink))
                                 {
                                     result.IsDisabled = true;
 
@@ -1493,9 +1491,9 @@ public sealed class NodeTurnData
                             {
                                 var nodeIgnoreLinkBehaiors = linkBehaviorFilter.Split(new string[] { ";|\r\n", "," }, StringSplitOptions.RemoveEmptyEntries);
 
-                                if (owner.networkProvider.vyk().LinkConnectorsDict.ContainsKey(result.FromLink))
+                                if (network.LinkConnectorsDict.ContainsKey(result.FromLink))
                                 {
-                                    var roadSegment = owner.networkProvider.vyk().LinkConnectorsDict[result.FromLink];
+                                    var roadSegment = network.LinkConnectorsDict[result.FromLink];
 
                                     if (nodeIgnoreLinkBehaiors.Contains($"{roadSegment.LinkBehaviorTypeID}"))
                                     {
@@ -1505,9 +1503,9 @@ public sealed class NodeTurnData
                                     }
                                 }
 
-                                if (owner.networkProvider.vyk().LinkConnectorsDict.ContainsKey(result.ToLink))
+                                if (network.LinkConnectorsDict.ContainsKey(result.ToLink))
                                 {
-                                    var roadSegment = owner.networkProvider.vyk().LinkConnectorsDict[result.ToLink];
+                                    var roadSegment = network.LinkConnectorsDict[result.ToLink];
 
                                     if (nodeIgnoreLinkBehaiors.Contains($"{roadSegment.LinkBehaviorTypeID}"))
                                     {
@@ -1522,9 +1520,9 @@ public sealed class NodeTurnData
                             {
                                 var nodeIgnoreLinkDisplays = linkDisplayFilter.Split(new string[] { ";|\r\n", "," }, StringSplitOptions.RemoveEmptyEntries);
 
-                                if (owner.networkProvider.vyk().LinkConnectorsDict.ContainsKey(result.FromLink))
+                                if (network.LinkConnectorsDict.ContainsKey(result.FromLink))
                                 {
-                                    var roadSegment = owner.networkProvider.vyk().LinkConnectorsDict[result.FromLink];
+                                    var roadSegment = network.LinkConnectorsDict[result.FromLink];
 
                                     if (nodeIgnoreLinkDisplays.Contains($"{roadSegment.DisplayTypeID}"))
                                     {
@@ -1534,9 +1532,9 @@ public sealed class NodeTurnData
                                     }
                                 }
 
-                                if (owner.networkProvider.vyk().LinkConnectorsDict.ContainsKey(result.ToLink))
+                                if (network.LinkConnectorsDict.ContainsKey(result.ToLink))
                                 {
-                                    var roadSegment = owner.networkProvider.vyk().LinkConnectorsDict[result.ToLink];
+                                    var roadSegment = network.LinkConnectorsDict[result.ToLink];
 
                                     if (nodeIgnoreLinkDisplays.Contains($"{roadSegment.DisplayTypeID}"))
                                     {
@@ -1551,9 +1549,9 @@ public sealed class NodeTurnData
                             {
                                 var nodeIgnoreLinks = linkIdFilter.Split(new string[] { ";|\r\n", "," }, StringSplitOptions.RemoveEmptyEntries);
 
-                                if (owner.networkProvider.vyk().LinkConnectorsDict.ContainsKey(result.FromLink))
+                                if (network.LinkConnectorsDict.ContainsKey(result.FromLink))
                                 {
-                                    var roadSegment = owner.networkProvider.vyk().LinkConnectorsDict[result.FromLink];
+                                    var roadSegment = network.LinkConnectorsDict[result.FromLink];
 
                                     if (nodeIgnoreLinks.Contains($"{roadSegment.ID}"))
                                     {
@@ -1563,9 +1561,9 @@ public sealed class NodeTurnData
                                     }
                                 }
 
-                                if (owner.networkProvider.vyk().LinkConnectorsDict.ContainsKey(result.ToLink))
+                                if (network.LinkConnectorsDict.ContainsKey(result.ToLink))
                                 {
-                                    var roadSegment = owner.networkProvider.vyk().LinkConnectorsDict[result.ToLink];
+                                    var roadSegment = network.LinkConnectorsDict[result.ToLink];
 
                                     if (nodeIgnoreLinks.Contains($"{roadSegment.ID}"))
                                     {

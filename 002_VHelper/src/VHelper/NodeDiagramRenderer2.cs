@@ -358,7 +358,7 @@ namespace VHelper
             {
                 node.NormalizeAllLabels(EvalStartTime());
             }
-            node.ApplyNodeFilters(EvalStartTime(), renderContext.VHelperFile.NodeOverrideTurns, CurrentFile(), null);
+            node.ApplyNodeFilters(EvalStartTime(), renderContext.VHelperFile.NodeOverrideTurns, CurrentFile(), null, Network());
 
             if (results.Count<QueueCounterRecord>() > 0)
             {
@@ -566,7 +566,7 @@ namespace VHelper
                         {
                             node.NormalizeAllLabels(EvalStartTime());
                         }
-                        node.ApplyNodeFilters(EvalStartTime(), renderContext.VHelperFile.NodeOverrideTurns, CurrentFile(), null);
+                        node.ApplyNodeFilters(EvalStartTime(), renderContext.VHelperFile.NodeOverrideTurns, CurrentFile(), null, Network());
                         if (useSankey)
                         {
                             node.ComputeTurnTotals(EvalStartTime());
