@@ -10,7 +10,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 
-internal sealed class LinkSelection
+internal sealed partial class LinkSelection
 {
 	/// <summary>
 	/// Returns the field itself rather than a copy, so changes a caller makes to the list are seen
@@ -55,8 +55,14 @@ internal sealed class LinkSelection
 	/// </summary>
 	internal SimulationState FindLink(NetworkElement element)
 	{
-		return ((element != null) ? (candidates.FirstOrDefault<SimulationState>((SimulationState up) => string.Equals(up.LaneId, element.ema, StringComparison.OrdinalIgnoreCase)) ?? candidates.FirstOrDefault((SimulationState up) => string.Equals(up.UpName, element.GetName(), StringComparison.OrdinalIgnoreCase)) ?? ((!element.AcceptsOrigin() || GetPrimaryLink() == null || element.LinkId != GetPrimaryLink().GetKey()) ? ((element.AcceptsOrigin() || GetSecondaryLink() == null || element.LinkId != GetSecondaryLink().GetKey()) ? null : GetSecondaryLink()) : GetPrimaryLink())) : null);
+		// The candidate match (by LaneId, then by UpName) waits in LinkSelection.Candidates.cs: the
+		// members it reads exist nowhere. Until it builds, only the primary and secondary links match.
+		SimulationState candidate = null;
+		FindCandidate(element, ref candidate);
+		return ((element != null) ? (candidate ?? ((!element.AcceptsOrigin() || GetPrimaryLink() == null || element.LinkId != GetPrimaryLink().GetKey()) ? ((element.AcceptsOrigin() || GetSecondaryLink() == null || element.LinkId != GetSecondaryLink().GetKey()) ? null : GetSecondaryLink()) : GetPrimaryLink())) : null);
 	}
+
+	partial void FindCandidate(NetworkElement element, ref SimulationState candidate);
 
 	internal static string DescribeStatuses(IEnumerable<DemandKind> kinds)
 	{

@@ -8,7 +8,7 @@
  */
 using Views;
 
-public sealed class ObjectPanel : System.ComponentModel.INotifyPropertyChanged
+public sealed partial class ObjectPanel : System.ComponentModel.INotifyPropertyChanged
 {
     private System.Func<bool> _getShowObjects;
     private System.Action<bool> _setShowObjects;
@@ -31,11 +31,14 @@ public sealed class ObjectPanel : System.ComponentModel.INotifyPropertyChanged
         Type = type;
         DisplayName = displayName;
         Count = count;
-        // Looks up the icon in application resources using the editor's ResourceKey. IconSource is
-        // null when there is no current Application, no such resource, or the resource is not an
-        // ImageSource.
-        IconSource = System.Windows.Application.Current?.TryFindResource(NetworkBrowserControl.GetEditor(type).ResourceKey) as System.Windows.Media.ImageSource;
+        // The icon is looked up through the network browser's editor table (ObjectPanel.Editor.cs,
+        // out of the build with that control); until it builds, IconSource stays null.
+        System.Windows.Media.ImageSource icon = null;
+        FindEditorIcon(type, ref icon);
+        IconSource = icon;
     }
+
+    partial void FindEditorIcon(NetworkObjectKind type, ref System.Windows.Media.ImageSource icon);
 
     public NetworkObjectKind Type { get; }
 
@@ -118,10 +121,6 @@ public sealed class ObjectPanel : System.ComponentModel.INotifyPropertyChanged
     }
 
     public System.Windows.Media.Brush ObjectColorBrush => ObjectColor.HasValue ? NetworkPalette.GetCachedBrush(ObjectColor.Value, 0.5) : System.Windows.Media.Brushes.Transparent;
-
-    public DrawStyle SwatchShape => NetworkBrowserControl.GetEditor(Type).Fill;
-
-    public System.Windows.Media.Brush EndMarkerBrush => NetworkBrowserControl.GetEditor(Type).BrushFactory?.Invoke() ?? System.Windows.Media.Brushes.Transparent;
 
     public bool ShowLabels
     {
