@@ -277,6 +277,28 @@ internal sealed partial class OutputMeasure
         return GetVolume(link, slot.GetIntervalIndex(), Settings.Default.UseUserDefinedVolumeForLabels);
     }
 
+    private static string SelectLabel0(NetworkEvaluationContext context, LinkModel link, SignalSlot slot)
+    {
+        return link.ID.ToString(CultureInfo.CurrentCulture);
+    }
+
+    private static string SelectLabel1(NetworkEvaluationContext context, LinkModel link, SignalSlot slot)
+    {
+        return link.Name ?? string.Empty;
+    }
+
+    /// <summary>
+    /// The link's count for the hour that starts at the evaluated period's start; NaN when the
+    /// link has no count for that hour.
+    /// </summary>
+    private static double SelectValue9(NetworkEvaluationContext context, LinkModel link, SignalSlot slot)
+    {
+        CapacityByVehicleType count;
+        return link.GetMapItems().TryGetValue(context.GetTimeStep(), out count) && count != null && count.GetDefaultCapacity().HasValue
+            ? count.GetDefaultCapacity().Value
+            : double.NaN;
+    }
+
     private static ColorScale SelectScale7(DisplaySettings settings)
     {
         return settings.GetSpeedColorScale();

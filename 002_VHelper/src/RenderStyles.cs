@@ -427,6 +427,15 @@ internal sealed partial class RenderStyles
     }
 
     /// <summary>
+    /// The pen for something that has no value to colour it by: gray, the same colour
+    /// GetNamedBrush gives a name that matches no band.
+    /// </summary>
+    public Pen GetDefaultPen()
+    {
+        return GetGrayPen();
+    }
+
+    /// <summary>
     /// Maps a name to one of the six configurable brushes by ordinal string equality against
     /// strings from RuntimeGuard.Lookup. Any other name, including null, gets the shared, frozen
     /// Brushes.Gray.
