@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace VHelper.Tests;
+
+// The link stage reads link segment rows from the results databases in the network's results
+// folder: a table whose columns carry the lane record's keys is found by its columns, whatever its
+// name, and a table of another kind in the same database is left alone.
+public class ResultStageTests
+{
+    [Fact]
+    public void LinkResultsAreReadFromTheTableThatCarriesTheLaneKeys()
+    {
+        string root = Path.Combine(Path.GetTempPath(), "vhelper-results-" + System.Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(root);
+        try
+        {
+            var settings = new NetworkImportSettings { fileName = Path.Combine(root, "net.inpx"), network = new VISSIMNetwork() };
+            string folder = SqliteHelper.BuildOutputPath(settings.fileName, null);
+            Directory.CreateDirectory(folder);
+            string database = Path.Combine(folder, RuntimeGuard.Lookup(1924534946));
+            using (var connection = new SQLiteConnection("Data Source=" + database))
+            {
+                connection.Open();
+                using var command = connection.CreateCommand();
+                command.CommandText =
+                    "CREATE TABLE segments (SimRun TEXT, LinkID INTEGER, LaneID INTEGER, SegStartDistance INTEGER, SegLength REAL, StartTime INTEGER, EndTime INTEGER, Volume REAL, Speed REAL, Density REAL);" +
+                    "INSERT INTO segments VALUES ('1', 7, 1, 0, 50.0, 0, 900, 1200.0, 48.5, 24.7);" +
+                    "INSERT INTO segments VALUES ('2', 7, 1, 0, 50.0, 0, 900, 1000.0, NULL, 20.0);" +
+                    "CREATE TABLE counters (SimRun TEXT, QCID INTEGER, StartTime INTEGER);" +
+                    "INSERT INTO counters VALUES ('1', 3, 0);";
+                command.ExecuteNonQuery();
+            }
+
+            var messages = new List<string>();
+            NetworkData data = ResultProcessor.ReadLinkResults(settings, messages, out bool found);
+
+            Assert.True(found);
+            Assert.Empty(messages);
+            Assert.Equal(new[] { "1", "2" }, data.Links.Rows.Select(row => row.SimRun).ToArray());
+            LaneSampleRecord first = data.Links.Rows[0];
+            Assert.Equal(7, first.LinkID);
+            Assert.Equal(900, first.EndTime);
+            Assert.Equal(1200.0, first.Volume);
+            Assert.Equal(48.5, first.Speed);
+            Assert.Null(data.Links.Rows[1].Speed);
+        }
+        finally
+        {
+            SQLiteConnection.ClearAllPools();
+            Directory.Delete(root, true);
+        }
+    }
+}
