@@ -21,6 +21,7 @@ internal static partial class NetworkLoader
 
             ObjectType section = default(ObjectType);
             VISSIMNetwork network = new VISSIMNetwork();
+            InitializeNetworkCollections(network);
             VISSIMVehicleType vehicleType = new VISSIMVehicleType();
             SignalSettings vehicleClass = new SignalSettings();
             LinkBehaviorType linkBehavior = new LinkBehaviorType();
