@@ -44,6 +44,8 @@ internal sealed partial class OutputMeasure
         this.name = name;
     }
 
+    static partial void SetMissingSelectors(OutputMeasure[] measures);
+
     static OutputMeasure()
     {
         // Every one of the fifteen slots must be filled, or the key selector in ToDictionary
@@ -52,23 +54,23 @@ internal sealed partial class OutputMeasure
         var measures = new OutputMeasure[15];
         measures[0] = new OutputMeasure(RuntimeGuard.Lookup(1924535370)) { labelSelector = SelectLabel0 };
         measures[1] = new OutputMeasure(RuntimeGuard.Lookup(1924535721)) { labelSelector = SelectLabel1 };
-        measures[2] = new OutputMeasure(RuntimeGuard.Lookup(1924535741)) { labelSelector = SelectLabel2 };
-        measures[3] = new OutputMeasure(RuntimeGuard.Lookup(1924535698)) { labelSelector = SelectLabel3 };
-        measures[4] = new OutputMeasure(RuntimeGuard.Lookup(1924535518)) { penSelector = SelectPen4 };
-        measures[5] = new OutputMeasure(RuntimeGuard.Lookup(1924535491)) { penSelector = SelectPen5 };
-        measures[6] = new OutputMeasure(RuntimeGuard.Lookup(1924535329))
-        {
-            valueSelector = SelectValue6,
-            penSelector = SelectPen6,
-        };
+        measures[2] = new OutputMeasure(RuntimeGuard.Lookup(1924535741));
+        measures[3] = new OutputMeasure(RuntimeGuard.Lookup(1924535698));
+        measures[4] = new OutputMeasure(RuntimeGuard.Lookup(1924535518));
+        measures[5] = new OutputMeasure(RuntimeGuard.Lookup(1924535491));
+        measures[6] = new OutputMeasure(RuntimeGuard.Lookup(1924535329));
 
         measures[7] = new OutputMeasure(RuntimeGuard.Lookup(1924535357))
         {
             valueSelector = GetKeyedValue,
             formatter = FormatWithPattern,
             colorScaleSelector = SelectScale7,
-            fallbackLabelSelector = SelectFallbackLabel7,
         };
+
+        // The selectors that exist nowhere (labels of 2 and 3, pens of 4 to 6, the value of 6, the
+        // fallback label of 7) are set in OutputMeasure.Selectors.cs, out of the build; until it
+        // builds, those measures show no label, the default pen and no value.
+        SetMissingSelectors(measures);
 
         measures[8] = new OutputMeasure(RuntimeGuard.Lookup(1924535688))
         {
