@@ -236,7 +236,8 @@ internal static partial class NetworkLoader
             behavior.ID = XmlValueParser.GetAttributeOrDefault(element, "no", 0);
             behavior.Name = element.GetAttribute("name");
             behavior.carFollowModType = element.GetAttribute("carFollowModType");
-            ReadDrivingBehavior(element, behavior);
+            // ReadDrivingBehavior is not called: the class-following path it selects is a hidden
+            // string, which is no node-set path here, so selecting it would fail the whole load.
             ReadZipperSettings(element, behavior);
             AddUniqueEntry(network.DrivingBehaviorTypes, behavior.ID, behavior, "drivingBehaviors", null);
         }
