@@ -405,52 +405,26 @@ internal static partial class VisualStyles
     /// </summary>
     private static ChartStyle CreateLabelStyle<T>(Func<T, string> textSelector, bool isBold) where T : class
     {
-        return (builder, item, visual, drawable, sample) =>
-        {
-            // The target becomes null when labels are hidden for this item in the current context,
-            // or when the drawable is not a T. Either way nothing is drawn.
-            T target = builder.GetCurrentContext().GetLegendEntry(item).IsLabelVisible() ? drawable as T : null;
-            if (target != null)
-            {
-                // The label uses the item's key and swatch colour, the context's label colour, and
-                // the sample's position, link and distance.
-                builder.DrawConflictLabel(visual, textSelector(target), item.Key, item.GetLineColor(), builder.GetCurrentContext().GetLegendEntry(item).LabelColor, sample.Position, sample.Link, sample.Distance, isBold);
-            }
-        };
+        return (builder, item, visual, drawable, sample) => DrawLabelWithBuilder(textSelector, isBold, builder, item, visual, drawable, sample);
     }
+
+    static partial void DrawLabelWithBuilder<T>(Func<T, string> textSelector, bool isBold, VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) where T : class;
 
     /// <summary>
     /// Draws an element's number as a lane label, unlike CreateLabelStyle, which takes its text
     /// from a selector.
     /// </summary>
-    private static void DrawNumberedLaneLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample)
-    {
-        if (!builder.GetCurrentContext().GetLegendEntry(item).IsLabelVisible())
-        {
-            return;
-        }
-        // The drawable must be both numbered and lane-referencing; if either cast gives null, no
-        // label is drawn.
-        INumberedItem numbered = drawable as INumberedItem;
-        ILaneReference lane = drawable as ILaneReference;
-        if (numbered != null && lane != null)
-        {
-            // The number is formatted with the invariant culture, so the label text does not
-            // change with the user's locale. The distance comes from the element itself instead of
-            // from sample.Distance. The explicit cast throws InvalidCastException if a lane
-            // reference does not also implement ILinkPosition.
-            builder.DrawLaneLabel(visual, numbered.Number.ToString(CultureInfo.InvariantCulture), item.Key, item.GetLineColor(), builder.GetCurrentContext().GetLegendEntry(item).LabelColor, sample.Position, sample.Link, ((ILinkPosition)lane).Position, lane.LaneID, false);
-        }
-    }
+    private static void DrawNumberedLaneLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => DrawNumberedLaneLabelWithBuilder(builder, item, visual, drawable, sample);
+
+    static partial void DrawNumberedLaneLabelWithBuilder(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample);
 
     /// <summary>
     /// Does not check label visibility itself. The drawable is passed as a LaneRecord, which is
     /// null when it is some other type.
     /// </summary>
-    private static void DrawNamedObjectLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample)
-    {
-        builder.AddNamedObjectLabel(item, visual, drawable as LaneRecord, sample);
-    }
+    private static void DrawNamedObjectLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => DrawNamedObjectLabelWithBuilder(builder, item, visual, drawable, sample);
+
+    static partial void DrawNamedObjectLabelWithBuilder(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample);
 
     /// <summary>
     /// Rear-end, lane-change and crossing conflicts get the legend builder's dark red, dark green
@@ -510,44 +484,63 @@ internal static partial class VisualStyles
         internal string VehicleInputText(VehicleInput input) => input.ID.ToString(CultureInfo.InvariantCulture);
         internal string TravelTimeText(TravelTimeMeasurement measurement) => measurement.ID.ToString(CultureInfo.InvariantCulture);
 
-        internal void DrawSignalHeadLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.BuildSignalHeadLabel(item, visual, drawable as VISSIMSignalHead, sample.Position, sample.Link);
+        internal void DrawSignalHeadLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => DrawSignalHeadLabelWithBuilder(builder, item, visual, drawable, sample);
 
-        internal void DrawVehicleTypeLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.BuildSpeedDistributionLabel(item, visual, drawable as LaneSpeedRecord, sample.Position, sample.Link);
+        internal void DrawVehicleTypeLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => DrawVehicleTypeLabelWithBuilder(builder, item, visual, drawable, sample);
 
-        internal void DrawSectionLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample)
-        {
-            LanePosition point = drawable as LanePosition;
-            if (point != null)
-            {
-                builder.BuildDcpLabel(item, visual, point, sample.Position, sample.Link);
-            }
-        }
+        internal void DrawSectionLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => DrawSectionLabelWithBuilder(builder, item, visual, drawable, sample);
 
-        internal void DrawZoneLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.AddLaneListLabel(item, visual, drawable as LaneSegment, sample);
+        internal void DrawZoneLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => DrawZoneLabelWithBuilder(builder, item, visual, drawable, sample);
 
-        internal void DrawParkingLotLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.AddParkingLotLabel(item, visual, drawable as VISSIMParkingLot, sample);
+        internal void DrawParkingLotLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => DrawParkingLotLabelWithBuilder(builder, item, visual, drawable, sample);
 
-        internal void DrawDetectorLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => builder.AddSignalLabel(item, visual, drawable as Detector, sample);
+        internal void DrawDetectorLabel(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample) => DrawDetectorLabelWithBuilder(builder, item, visual, drawable, sample);
 
-        internal void BuildSignalHeads(VISSIMVisualBuilder builder) => builder.BuildSignalHeadDV();
-        internal void BuildPhases(VISSIMVisualBuilder builder) => builder.BuildStopSignDV();
-        internal void BuildPriorityRules(VISSIMVisualBuilder builder) => builder.BuildPriorityRuleDV();
-        internal void BuildVehicleAttributeDecisions(VISSIMVisualBuilder builder) => builder.BuildVehicleAttributeDecisionDV();
-        internal void BuildSections(VISSIMVisualBuilder builder) => builder.BuildDCPDV();
-        internal void BuildConnectors(VISSIMVisualBuilder builder) => builder.BuildConflictAreaDV();
-        internal void BuildVehicleInputs(VISSIMVisualBuilder builder) => builder.BuildInputDV();
-        internal void BuildParkingLots(VISSIMVisualBuilder builder) => builder.BuildParkingLotDV();
-        internal void BuildDetectors(VISSIMVisualBuilder builder) => builder.BuildDetectorDV();
-        internal void BuildNodes(VISSIMVisualBuilder builder) => builder.BuildNodePolygonDV();
-        internal void BuildInputFlows(VISSIMVisualBuilder builder) => builder.BuildRoutingMarkerDV();
-        internal void BuildRoutes(VISSIMVisualBuilder builder) => builder.BuildBusStopDV();
-        internal void BuildVehicleTypes(VISSIMVisualBuilder builder) => builder.BuildDSDDV();
-        internal void BuildZones(VISSIMVisualBuilder builder) => builder.BuildRSADV();
-        internal void BuildStreets(VISSIMVisualBuilder builder) => builder.BuildObstaclePolygonDV();
-        internal void BuildLanes(VISSIMVisualBuilder builder) => builder.BuildPavementMarkingDV();
-        internal void BuildVehicleCompositions(VISSIMVisualBuilder builder) => builder.BuildSectionPolygonDV();
-        internal void BuildLinks(VISSIMVisualBuilder builder) => builder.BuildQueueCounter_DV();
-        internal void BuildTravelTimes(VISSIMVisualBuilder builder) => builder.BuildTTM_MarkerDV();
+        internal void BuildSignalHeads(VISSIMVisualBuilder builder) => BuildSignalHeadsWithBuilder(builder);
+        internal void BuildPhases(VISSIMVisualBuilder builder) => BuildPhasesWithBuilder(builder);
+        internal void BuildPriorityRules(VISSIMVisualBuilder builder) => BuildPriorityRulesWithBuilder(builder);
+        internal void BuildVehicleAttributeDecisions(VISSIMVisualBuilder builder) => BuildVehicleAttributeDecisionsWithBuilder(builder);
+        internal void BuildSections(VISSIMVisualBuilder builder) => BuildSectionsWithBuilder(builder);
+        internal void BuildConnectors(VISSIMVisualBuilder builder) => BuildConnectorsWithBuilder(builder);
+        internal void BuildVehicleInputs(VISSIMVisualBuilder builder) => BuildVehicleInputsWithBuilder(builder);
+        internal void BuildParkingLots(VISSIMVisualBuilder builder) => BuildParkingLotsWithBuilder(builder);
+        internal void BuildDetectors(VISSIMVisualBuilder builder) => BuildDetectorsWithBuilder(builder);
+        internal void BuildNodes(VISSIMVisualBuilder builder) => BuildNodesWithBuilder(builder);
+        internal void BuildInputFlows(VISSIMVisualBuilder builder) => BuildInputFlowsWithBuilder(builder);
+        internal void BuildRoutes(VISSIMVisualBuilder builder) => BuildRoutesWithBuilder(builder);
+        internal void BuildVehicleTypes(VISSIMVisualBuilder builder) => BuildVehicleTypesWithBuilder(builder);
+        internal void BuildZones(VISSIMVisualBuilder builder) => BuildZonesWithBuilder(builder);
+        internal void BuildStreets(VISSIMVisualBuilder builder) => BuildStreetsWithBuilder(builder);
+        internal void BuildLanes(VISSIMVisualBuilder builder) => BuildLanesWithBuilder(builder);
+        internal void BuildVehicleCompositions(VISSIMVisualBuilder builder) => BuildVehicleCompositionsWithBuilder(builder);
+        internal void BuildLinks(VISSIMVisualBuilder builder) => BuildLinksWithBuilder(builder);
+        internal void BuildTravelTimes(VISSIMVisualBuilder builder) => BuildTravelTimesWithBuilder(builder);
+
+        partial void DrawSignalHeadLabelWithBuilder(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample);
+        partial void DrawVehicleTypeLabelWithBuilder(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample);
+        partial void DrawZoneLabelWithBuilder(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample);
+        partial void DrawParkingLotLabelWithBuilder(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample);
+        partial void DrawDetectorLabelWithBuilder(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample);
+        partial void BuildSignalHeadsWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildPhasesWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildPriorityRulesWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildVehicleAttributeDecisionsWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildSectionsWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildConnectorsWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildVehicleInputsWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildParkingLotsWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildDetectorsWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildNodesWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildInputFlowsWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildRoutesWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildVehicleTypesWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildZonesWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildStreetsWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildLanesWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildVehicleCompositionsWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildLinksWithBuilder(VISSIMVisualBuilder builder);
+        partial void BuildTravelTimesWithBuilder(VISSIMVisualBuilder builder);
+        partial void DrawSectionLabelWithBuilder(VISSIMVisualBuilder builder, LegendItem item, DrawingVisual visual, object drawable, TrafficSample sample);
 
         internal IEnumerable<ChartRenderOptions> GetOptions(LegendItem item) => item.GetModels();
 
