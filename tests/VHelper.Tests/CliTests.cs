@@ -51,6 +51,7 @@ public class CliTests : IDisposable
     [InlineData("summary", "model.inpx", "--bogus")]
     [InlineData("list-objects", "model.inpx", "links", "--limit", "-1")]
     [InlineData("frobnicate")]
+    [InlineData("edit", "model.inpx", "--output", "out.inpx")]
     public void BadArgumentsExit2(params string[] args)
     {
         var run = Run(args);
@@ -61,7 +62,6 @@ public class CliTests : IDisposable
     [InlineData("check-coding")]
     [InlineData("summary")]
     [InlineData("list-objects", "links")]
-    [InlineData("edit", "--output", "OUT", "--edits", "[{\"op\":\"set_queue_evaluation\",\"queue_max_length\":2000}]")]
     [InlineData("demand")]
     [InlineData("results")]
     [InlineData("read-results", "links")]
@@ -72,7 +72,7 @@ public class CliTests : IDisposable
         string network = Network();
         var args = new System.Collections.Generic.List<string> { command, network };
         foreach (string arg in rest)
-            args.Add(arg == "OUT" ? Path.Combine(folder, "out.inpx") : arg);
+            args.Add(arg);
         args.Add("--json");
         var run = Run(args.ToArray());
         Assert.Equal(3, run.Exit);

@@ -1,6 +1,6 @@
 /*
- * Runs a coding check by passing the request, progress callback and cancellation token straight to
- * CodingCheckMapper.CheckCoding and returning its result.
+ * Runs a coding check: the network path and the licence are checked first, as DemandApi does, before
+ * CodingCheckMapper.CheckCoding, whose body needs the network model's types, runs and returns its result.
  */
 using System;
 using System.Threading;
@@ -11,6 +11,8 @@ namespace VHelper.Api
     {
         public static CodingCheckResult Run(CodingCheckRequest request, Action<string> progress = null, CancellationToken cancellation = default)
         {
+            InputHelpers.ValidateFilePath(request?.NetworkPath);
+            AppInfo2.Verify(0.1);
             return CodingCheckMapper.CheckCoding(request, progress, cancellation);
         }
     }
