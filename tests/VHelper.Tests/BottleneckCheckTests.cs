@@ -12,7 +12,7 @@ public class BottleneckCheckTests
         return new LaneSampleRecord { SimRun = "AVG", LinkID = link, LaneID = lane, SegStartDistance = 0, SegLength = 2640, StartTime = start, EndTime = start + 900, Speed = speed, Volume = volume, Density = 0 };
     }
 
-    [Fact]
+    [WindowsFact]
     public void ARunThatQueuesBehindTheBottleneckButDischargesTooLittleFailsTheDischargeAndMatchesTheTiming()
     {
         var corridor = new FreewayCorridorDefinition { Id = 4, Name = "Northbound" };

@@ -6,7 +6,7 @@ namespace VHelper.Tests;
 
 public class NetworkStoreTests
 {
-    [Fact]
+    [WindowsFact]
     public void ANetworkWithoutADatabaseLoadsNoStoredCountsAndKeepsItsProjectData()
     {
         string networkPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".inpx");

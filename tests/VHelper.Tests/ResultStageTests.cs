@@ -11,7 +11,7 @@ namespace VHelper.Tests;
 // name, and a table of another kind in the same database is left alone.
 public class ResultStageTests
 {
-    [Fact]
+    [WindowsFact]
     public void LinkResultsAreReadFromTheTableThatCarriesTheLaneKeys()
     {
         string root = Path.Combine(Path.GetTempPath(), "vhelper-results-" + System.Guid.NewGuid().ToString("N"));
