@@ -7,7 +7,6 @@ namespace CorridorEditor
 {
     public sealed partial class CorridorDemandWindow : System.Windows.Window, INotifyPropertyChanged
     {
-        private MatrixRowViewModel demandTotalRow;
 
         private bool ValidateAnalysisPeriod(out string error)
         {

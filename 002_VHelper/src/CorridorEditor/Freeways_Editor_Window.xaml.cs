@@ -40,11 +40,6 @@ namespace CorridorEditor
 {
     public sealed partial class CorridorDemandWindow
     {
-        public CorridorDemandClass SelectedCorridorDemandClass { get; set; }
-        public string SelectedStreetLightODDayType { get; set; }
-        public string SelectedStreetLightODDayPart { get; set; }
-private bool isRefreshing;
-private RouteFinder routeFinder;
 private static HashSet<long> CollectPathLinkIds(VHelper.VISSIMNetwork network, CorridorPath path)
         {
             var linkIds = new HashSet<long>();

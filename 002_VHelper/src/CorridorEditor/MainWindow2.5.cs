@@ -224,7 +224,7 @@ namespace CorridorEditor
 
 		private void BrowseSourceFolder(object a, RoutedEventArgs b)
 		{
-			string text = FolderPicker.ShowFolderDialog(this, StringTable.Lookup(114423601), this.noteWatermarkBox.Text.Trim());
+			string text = FolderPicker.ShowFolderPicker(this, StringTable.Lookup(114423601), this.noteWatermarkBox.Text.Trim());
 			bool flag = text != null;
 			if (flag)
 			{

@@ -891,7 +891,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		}
 	}
 
-	private sealed class LinkEditMode : ComponentBinder
+	private sealed partial class LinkEditMode : ComponentBinder
 	{
 		internal override bool AllowsSelection()
 		{
