@@ -591,20 +591,7 @@ internal static partial class NetworkLoader
                                 route.VehicleClass = routingDecision.VehicleClassString;
                                 routingDecision.Routes.Add(route.ID, route);
 
-                                VISSIMRouteEndMarker routeEnd = new VISSIMRouteEndMarker();
-                                routeEnd.RouteDecisionID = route.RouteDecisionID;
-                                routeEnd.RouteID = route.ID;
-                                routeEnd.LinkID = route.EndLinkID;
-                                routeEnd.RoutingType = route.RoutingType;
-                                routeEnd.Distance = route.EndDistance;
-                                if (network.IsLink(routeEnd.LinkID))
-                                {
-                                    network.Links[routeEnd.LinkID].GetRouteEndMarkers().Add(routeEnd);
-                                }
-                                else if (network.IsConnector(routeEnd.LinkID))
-                                {
-                                    network.Connectors[routeEnd.LinkID].GetRouteEndMarkers().Add(routeEnd);
-                                }
+                                AddRouteEndMarker(network, route);
                             }
                             else if (key == StringTable.Lookup(114513929))
                             {

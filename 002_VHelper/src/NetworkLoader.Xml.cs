@@ -522,20 +522,7 @@ internal static partial class NetworkLoader
                 }
                 AddUniqueEntry(routingDecision.Routes, route.ID, route, "vehRoutSta", null);
 
-                VISSIMRouteEndMarker routeEnd = new VISSIMRouteEndMarker();
-                routeEnd.RouteDecisionID = route.RouteDecisionID;
-                routeEnd.RouteID = route.ID;
-                routeEnd.LinkID = route.EndLinkID;
-                routeEnd.RoutingType = route.RoutingType;
-                routeEnd.Distance = route.EndDistance;
-                if (network.IsLink(routeEnd.LinkID))
-                {
-                    network.Links[routeEnd.LinkID].GetRouteEndMarkers().Add(routeEnd);
-                }
-                else if (network.IsConnector(routeEnd.LinkID))
-                {
-                    network.Connectors[routeEnd.LinkID].GetRouteEndMarkers().Add(routeEnd);
-                }
+                AddRouteEndMarker(network, route);
             }
             routingDecision.GetRouteIds().Sort();
         }
@@ -727,6 +714,27 @@ internal static partial class NetworkLoader
                 speedDecision.SpeedDistributionDict[XmlValueParser.GetAttributeOrDefault(speed, "vehClass", 0)] = XmlValueParser.GetAttributeOrDefault(speed, "desSpeedDistr", 0);
             }
             AddUniqueEntry(network.DesiredSpeedDecisions, speedDecision.ID, speedDecision, "desiredSpeedDecisions", null);
+        }
+    }
+
+    /// <summary>
+    /// A static route ends at its route-end marker, kept on the link or connector it stands on.
+    /// </summary>
+    private static void AddRouteEndMarker(VISSIMNetwork network, RouteChoice route)
+    {
+        VISSIMRouteEndMarker routeEnd = new VISSIMRouteEndMarker();
+        routeEnd.RouteDecisionID = route.RouteDecisionID;
+        routeEnd.RouteID = route.ID;
+        routeEnd.LinkID = route.EndLinkID;
+        routeEnd.RoutingType = route.RoutingType;
+        routeEnd.Distance = route.EndDistance;
+        if (network.IsLink(routeEnd.LinkID))
+        {
+            network.Links[routeEnd.LinkID].GetRouteEndMarkers().Add(routeEnd);
+        }
+        else if (network.IsConnector(routeEnd.LinkID))
+        {
+            network.Connectors[routeEnd.LinkID].GetRouteEndMarkers().Add(routeEnd);
         }
     }
 }
