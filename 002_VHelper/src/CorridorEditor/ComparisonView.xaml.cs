@@ -94,7 +94,7 @@ namespace CorridorEditor
                 {
                     return;
                 }
-                this.allRows = comparison.hac();
+                this.allRows = comparison.GetRows();
                 this.MeasureWidestValue();
                 this.ApplyFilter();
                 CounterSet summary = comparison.Summary;
