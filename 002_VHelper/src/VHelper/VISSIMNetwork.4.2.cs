@@ -75,23 +75,6 @@ namespace VHelper
 			return pt2;
 		}
 
-		public Bounds Bounds
-		{
-			get
-			{
-				if (boundsCache == null)
-				{
-					IEnumerable<Point> allpts = LinkConnectorsDict.Values.SelectMany((LinkConnector o) => o.GetCenterLinePoints());
-					boundsCache = GeometryHelper.ComputeBounds(allpts);
-				}
-				return boundsCache;
-			}
-			set
-			{
-				boundsCache = value;
-			}
-		}
-
 		public MapControl.BoundingBox GetBoundingBox(Bounds bounds = null)
 		{
 			if (bounds == null)
@@ -105,19 +88,6 @@ namespace VHelper
 				return new MapControl.BoundingBox(pt1.Y, pt1.X, pt2.Y, pt2.X);
 			}
 			return null;
-		}
-
-		public Bounds GetBounds(object vissim_obj)
-		{
-			switch (vissim_obj)
-			{
-			case RouteSegment route:
-				return GetRoutePathBounds(route);
-			case LinkConnector conn:
-				return conn.GetBounds();
-			default:
-				return null;
-			}
 		}
 
 		private Bounds GetRoutePathBounds(RouteSegment route)
@@ -164,147 +134,6 @@ namespace VHelper
 			}
 		}
 
-		public void PopulateAvailableTimePeriods(VHelperFile projectSettings)
-		{
-			if (projectSettings == null)
-			{
-				throw new ArgumentNullException("projectSettings");
-			}
-			projectSettings.RoutingStartTimes.Clear();
-			projectSettings.PartialRoutingStartTimes.Clear();
-			projectSettings.ParkingRoutingStartTimes.Clear();
-			projectSettings.QueueCounterStartTimes.Clear();
-			projectSettings.DataCollectionStartTimes.Clear();
-			projectSettings.LinkEvalStartTimes.Clear();
-			projectSettings.NodeEvalStartTimes.Clear();
-			projectSettings.TravelTimeStartTimes.Clear();
-			foreach (int staticRoutingStartTime in StaticRoutingStartTimes)
-			{
-				if (!projectSettings.RoutingStartTimes.Contains(staticRoutingStartTime))
-				{
-					projectSettings.RoutingStartTimes.Add(staticRoutingStartTime);
-				}
-			}
-			foreach (int partialRoutingStartTime in PartialRoutingStartTimes)
-			{
-				if (!projectSettings.PartialRoutingStartTimes.Contains(partialRoutingStartTime))
-				{
-					projectSettings.PartialRoutingStartTimes.Add(partialRoutingStartTime);
-				}
-			}
-			foreach (int parkingRoutingStartTime in ParkingRoutingStartTimes)
-			{
-				if (!projectSettings.ParkingRoutingStartTimes.Contains(parkingRoutingStartTime))
-				{
-					projectSettings.ParkingRoutingStartTimes.Add(parkingRoutingStartTime);
-				}
-			}
-			if (VISSIMEval.DataCollectionInterval <= 0)
-			{
-				VISSIMEval.DataCollectionInterval = 3600;
-			}
-			int endTime = Math.Min(VISSIMEval.DataCollectionEndTime, VISSIMSimuSetting.SimPeriod);
-			for (int dctime = VISSIMEval.DataCollectionStartTime; dctime < endTime; dctime += VISSIMEval.DataCollectionInterval)
-			{
-				if (!projectSettings.DataCollectionStartTimes.Contains(dctime))
-				{
-					projectSettings.DataCollectionStartTimes.Add(dctime);
-				}
-			}
-			if (projectSettings.DataCollectionStartTimes.Count > 0 && !projectSettings.DataCollectionStartTimes.Contains(projectSettings.DataCollectionStartTime))
-			{
-				projectSettings.DataCollectionStartTime = projectSettings.DataCollectionStartTimes[0];
-			}
-			if (VISSIMEval.QueueInterval <= 0)
-			{
-				VISSIMEval.QueueInterval = 3600;
-			}
-			endTime = Math.Min(VISSIMEval.QueueEndTime, VISSIMSimuSetting.SimPeriod);
-			for (int qctime = VISSIMEval.QueueStartTime; qctime < endTime; qctime += VISSIMEval.QueueInterval)
-			{
-				if (!projectSettings.QueueCounterStartTimes.Contains(qctime))
-				{
-					projectSettings.QueueCounterStartTimes.Add(qctime);
-				}
-			}
-			if (projectSettings.QueueCounterStartTimes.Count > 0 && !projectSettings.QueueCounterStartTimes.Contains(projectSettings.QueueCounterEvalStartTime))
-			{
-				projectSettings.QueueCounterEvalStartTime = projectSettings.QueueCounterStartTimes[0];
-			}
-			if (VISSIMEval.LinkEvalInterval <= 0)
-			{
-				VISSIMEval.LinkEvalInterval = 3600;
-			}
-			endTime = Math.Min(VISSIMEval.LinkEvalEndTime, VISSIMSimuSetting.SimPeriod);
-			for (int lktime = VISSIMEval.LinkEvalStartTime; lktime < endTime; lktime += VISSIMEval.LinkEvalInterval)
-			{
-				if (!projectSettings.LinkEvalStartTimes.Contains(lktime))
-				{
-					projectSettings.LinkEvalStartTimes.Add(lktime);
-				}
-			}
-			if (projectSettings.LinkEvalStartTimes.Count > 0 && !projectSettings.LinkEvalStartTimes.Contains(projectSettings.LinkEvalStartTime))
-			{
-				projectSettings.LinkEvalStartTime = projectSettings.LinkEvalStartTimes[0];
-			}
-			if (VISSIMEval.NodeEvalInterval <= 0)
-			{
-				VISSIMEval.NodeEvalInterval = 3600;
-			}
-			endTime = Math.Min(VISSIMEval.NodeEvalEndTime, VISSIMSimuSetting.SimPeriod);
-			for (int ndtime = VISSIMEval.NodeEvalStartTime; ndtime < endTime; ndtime += VISSIMEval.NodeEvalInterval)
-			{
-				if (!projectSettings.NodeEvalStartTimes.Contains(ndtime))
-				{
-					projectSettings.NodeEvalStartTimes.Add(ndtime);
-				}
-			}
-			if (projectSettings.NodeEvalStartTimes.Count > 0 && !projectSettings.NodeEvalStartTimes.Contains(projectSettings.NodeEvalStartTime))
-			{
-				projectSettings.NodeEvalStartTime = projectSettings.NodeEvalStartTimes[0];
-			}
-			if (VISSIMEval.TravelTimeInterval <= 0)
-			{
-				VISSIMEval.TravelTimeInterval = 3600;
-			}
-			endTime = Math.Min(VISSIMEval.TravelTimeEndTime, VISSIMSimuSetting.SimPeriod);
-			for (int tttime = VISSIMEval.TravelTimeStartTime; tttime < endTime; tttime += VISSIMEval.TravelTimeInterval)
-			{
-				if (!projectSettings.TravelTimeStartTimes.Contains(tttime))
-				{
-					projectSettings.TravelTimeStartTimes.Add(tttime);
-				}
-			}
-			if (projectSettings.TravelTimeStartTimes.Count > 0 && !projectSettings.TravelTimeStartTimes.Contains(projectSettings.TTStartTime))
-			{
-				projectSettings.TTStartTime = projectSettings.TravelTimeStartTimes[0];
-			}
-		}
-
-		public void ReadFromVHelperFile(VHelperFile vHelperFile)
-		{
-			SetProjectSettings(vHelperFile);
-			foreach (KeyValuePair<int, VISSIMDrivingBehavior> item in DrivingBehaviorTypes)
-			{
-				if (!string.Equals(item.Value.carFollowModType, "WIEDEMANN99", StringComparison.CurrentCultureIgnoreCase) && vHelperFile.BehaviorCap.ContainsKey(item.Key))
-				{
-					item.Value.Capacity = vHelperFile.BehaviorCap[item.Key];
-				}
-			}
-		}
-
-		public void ClearVolumeByVehicleType()
-		{
-			foreach (Link3 value in Links.Values)
-			{
-				value.ClearVolumeByVehicleType(VehicleTypes);
-			}
-			foreach (RoadSegment value2 in Connectors.Values)
-			{
-				value2.ClearVolumeByVehicleType(VehicleTypes);
-			}
-		}
-
 		public void SetupLinkIn_OutEdges()
 		{
 			foreach (RoadSegment value in Connectors.Values)
@@ -325,61 +154,6 @@ namespace VHelper
 				{
 					Links[value.GetSourceId()].GetInConnectorIds().Add(value.ID);
 				}
-			}
-		}
-
-		public void SetupCenterLinePoints()
-		{
-			SetupLinksCenterLinePoints();
-			SetupConnectorsCenterLinePoints();
-		}
-
-		public void SetupLinksCenterLinePoints()
-		{
-			InvalidateRoutingAndSpatialCaches();
-			foreach (Link3 value in Links.Values)
-			{
-				value.SetCenterLinePoints(new List<Point>());
-				foreach (SurveyPoint current in value.GetGeometryPoints())
-				{
-					value.GetCenterLinePoints().Add(current.ToPoint2D());
-				}
-				value.SetLanePoints(new List<List<Point>>());
-				value.BuildLanePoints(isCenterLineLeftOrCenterLane: false, trimSegmentOne: false);
-				value.SetCenterLineStations(new SortedList<double, Point>());
-				value.ComputeCenterLineDistances();
-				value.SetLaneStations(new List<SortedList<double, Point>>());
-				value.ComputeLaneDistances();
-				value.RefreshBounds();
-			}
-		}
-
-		public void SetupConnectorsCenterLinePoints()
-		{
-			InvalidateRoutingAndSpatialCaches();
-			foreach (RoadSegment value in Connectors.Values)
-			{
-				value.SetCenterLinePoints(new List<Point>());
-				foreach (SurveyPoint current in value.GetGeometryPoints())
-				{
-					value.GetCenterLinePoints().Add(current.ToPoint2D());
-				}
-				value.SetLanePoints(new List<List<Point>>());
-				value.BuildLanePoints(!IsNewXMLFormat, isCenterLineLeftOrCenterLane: true);
-				value.SetCenterLineStations(new SortedList<double, Point>());
-				value.ComputeCenterLineDistances();
-				value.SetLaneStations(new List<SortedList<double, Point>>());
-				value.ComputeLaneDistances();
-				value.RefreshBounds();
-			}
-		}
-
-		public void EnsureSpatialIndexBuilt()
-		{
-			if (RTree == null)
-			{
-				RTree = new RBush.RBush<LinkConnector>();
-				RTree.BulkLoad(LinkConnectorsDict.Values);
 			}
 		}
 
@@ -418,64 +192,6 @@ namespace VHelper
 							}
 						}
 					}
-				}
-			}
-		}
-
-		public void CombineLinkConnectors()
-		{
-			this.SetLinkConnectors(new SortedDictionary<long, LinkConnector>());
-			foreach (KeyValuePair<long, RoadSegment> item in Connectors)
-			{
-				if (!LinkConnectorsDict.ContainsKey(item.Key))
-				{
-					LinkConnectorsDict.Add(item.Key, item.Value);
-				}
-			}
-			foreach (KeyValuePair<long, Link3> item2 in Links)
-			{
-				if (!LinkConnectorsDict.ContainsKey(item2.Key))
-				{
-					LinkConnectorsDict.Add(item2.Key, item2.Value);
-				}
-			}
-			InvalidateRoutingAndSpatialCaches();
-		}
-
-		public void SetLinkConnectors_Label_Point_Vector()
-		{
-			foreach (LinkConnector value in LinkConnectorsDict.Values)
-			{
-				value.UpdateLabelPointAndVector();
-			}
-		}
-
-		public void MovePartialRoutings_InpFormat()
-		{
-			foreach (KeyValuePair<long, RoutingDecision> item3 in StaticRoutingDecisions)
-			{
-				if (item3.Value.RoutingType == CorridorEditor.ParkingKind.Partial && !PartialRoutingDecisions.ContainsKey(item3.Key))
-				{
-					RoutingDecision item = item3.Value;
-					foreach (int item2 in item.GetStaticStartTimes())
-					{
-						if (!item.GetPartialStartTimes().Contains(item2))
-						{
-							item.GetPartialStartTimes().Add(item2);
-						}
-						if (!PartialRoutingStartTimes.Contains(item2))
-						{
-							PartialRoutingStartTimes.Add(item2);
-						}
-					}
-					PartialRoutingDecisions.Add(item3.Key, item3.Value);
-				}
-			}
-			foreach (KeyValuePair<long, RoutingDecision> item4 in PartialRoutingDecisions)
-			{
-				if (StaticRoutingDecisions.ContainsKey(item4.Key) && StaticRoutingDecisions[item4.Key].RoutingType == CorridorEditor.ParkingKind.Partial)
-				{
-					StaticRoutingDecisions.Remove(item4.Key);
 				}
 			}
 		}

@@ -20,143 +20,6 @@ namespace VHelper
                 .Where(e => linkConnector.ID == e.LinkConnectorID && period.Intersect(e.Period))
                 .OrderBy(e => linkConnector.Length - e.Distance);
         }
-
-        /// <summary>
-        /// Find all signal heads that reside on 'portion of link'
-        /// </summary>
-        /// <param name="linkID"></param>
-        /// <param name="minLocalDistance">Distance from (exit)Links start to SignalHeads position. links min position</param>
-        /// <param name="maxLocalDistance"></param>
-        /// <returns></returns>
-        public List<VISSIMSignalHead> GetSignalHeads(long linkID, double minLocalDistance, double maxLocalDistance)
-        {
-            var results = new List<VISSIMSignalHead>();
-
-            foreach (var controller in SignalControllers)
-                foreach (var group in controller.Value.SignalGroups)
-                    foreach (var head in group.Value.SignalHeads)
-                    {
-                        var matched = head.LinkConnectorID == linkID && head.Distance >= minLocalDistance && head.Distance <= maxLocalDistance;
-                        if (matched)
-                            results.Add(head);
-                    }
-
-            return results;
-        }
-
-        /// <summary>
-        /// Get VISSIM display name for detector
-        /// </summary>
-        /// <param name="signalID"></param>
-        /// <param name="portNumber"></param>
-        /// <returns></returns>
-        public string GetDetectorName(int signalID, int portNumber)
-        {
-            var det = Detectors.Values.Where(e => e.SignalID == signalID && e.SignalPortNumber == portNumber).FirstOrDefault();
-            if (det != null)
-                return det.Name;
-
-            return portNumber.ToString();
-        }
-
-        /// <summary>
-        /// Determine if a link connector is visible given the currently active level
-        /// In networks prior to VISSIM 10, this will always be true because levels are not supported
-        /// </summary>
-        /// <param name="lcID"></param>
-        /// <param name="levelID"></param>
-        /// <returns></returns>
-        public bool LCLevelVisible(long lcID, string levelID)
-        {
-            if (IsLink(lcID))
-            {
-                return IsLevelVisible(levelID);
-            }
-            else
-            {
-                var con = Connectors[lcID];
-                if (Links.ContainsKey(con.GetLinkId()) && Links.ContainsKey(con.GetSourceId()))
-                {
-                    var fromLvl = Links[con.GetLinkId()].GetLevel();
-                    var toLvl = Links[con.GetSourceId()].GetLevel();
-                    if (fromLvl == toLvl)
-                        return IsLevelVisible(fromLvl);
-                    return IsLevelVisible(fromLvl) && IsLevelVisible(toLvl);
-                }
-                return false;
-            }
-        }
-
-        public bool IsLevelVisible(string levelID)
-        {
-            // in versions prior to 10, we don't have levels
-            if (NetworkVersion == 0)
-                return true;
-            if (!String.IsNullOrEmpty(levelID) && Levels.ContainsKey(levelID))
-                return Levels[levelID].Visible;
-
-            return false;
-        }
-
-        /// <summary>
-        /// Since links and connectors can branch off, this obtains an ordered list of node ids, given an ordered list of path element IDs.
-        /// In other words, ordered nodes along a network component list
-        /// 
-        /// The order is determined by the order of the elements in the path element IDs.
-        /// </summary>
-        /// <returns></returns>
-        public List<long> GetOrderedNodeIDsAlongPath(List<String> pathElementIDs)
-        {
-            if (pathElementIDs == null)
-            {
-                return new List<long>();
-            }
-
-            return GetOrderedNodeIDsAlongPath(pathElementIDs.Select(e => Convert.ToInt64(e)));
-        }
-
-        public List<long> GetOrderedNodeIDsAlongPath(IEnumerable<long> pathElementIDs)
-        {
-            List<long> nodeIdsInOrder = new List<long>();
-
-            if (pathElementIDs == null)
-            {
-                return nodeIdsInOrder;
-            }
-
-            EnsureNodePathElementEntryIndexBuilt();
-
-            HashSet<long> visitedNodeIDs = new HashSet<long>();
-
-            foreach (long id in pathElementIDs)
-            {
-                if (linkSuccessorIds.TryGetValue(id, out List<long> nodeIDs) == false)
-                    continue;
-
-                foreach (long nodeID in nodeIDs)
-                {
-                    // Ordered by node-specific link/connector indexes and deduplicated here.
-                    if (visitedNodeIDs.Add(nodeID))
-                    {
-                        nodeIdsInOrder.Add(nodeID);
-                    }
-                }
-            }
-
-            return nodeIdsInOrder;
-        }
-
-        public int GetVehicleTypeIDfromName(String vTypeName)
-        {
-            foreach (VISSIMVehicleType vType in VehicleTypes)
-            {
-                if (string.Equals(vType.Name, vTypeName, StringComparison.CurrentCultureIgnoreCase))
-                {
-                    return vType.ID;
-                }
-            }
-            return -1;
-        }
         /// <summary>
         /// create a tuple of DecisionID, RouteID, and RouteType from routeCoordString that appended at the end of decision_route pair
         /// </summary>
@@ -295,60 +158,6 @@ namespace VHelper
             return routePathList;
         }
 
-        public bool TryGetStaticRouteEndDistance(long startLinkID, double startDistance, IList<long> components, long endLinkID, double preferredDistance, out double endDistance)
-        {
-            endDistance = 0;
-
-            if (LinkConnectorsDict.TryGetValue(endLinkID, out LinkConnectorInfo endLC) == false)
-                return false;
-
-            double endLength = endLC.Length;
-
-            // Compute the route end distance
-            double startElementEndDistance = 0;
-            int select = components == null ? -1 : components.Count - 1;
-            if (select >= 0 && components[select] == endLinkID)
-                select--;
-
-            if (select >= 0 && IsConnector(components[select]) && IsLink(endLinkID))
-            {
-                Connector2 startConnector = Connectors[components[select]];
-                if (startConnector.GetSourceId() != endLinkID)
-                    return false;
-                startElementEndDistance = startConnector.GetSpeed();
-            }
-            else
-            {
-                if (select < 0 && startLinkID == endLinkID)
-                {
-                    startElementEndDistance = startDistance;
-                }
-                else if (IsLink(endLinkID))
-                {
-                    return false;
-                }
-            }
-
-            if (double.IsNaN(endLength) || double.IsInfinity(endLength) ||
-                double.IsNaN(startElementEndDistance) || double.IsInfinity(startElementEndDistance) ||
-                startElementEndDistance < 0 || endLength <= startElementEndDistance)
-                return false;
-
-            double minimumEndDistance = startElementEndDistance + 0.1;
-            if (minimumEndDistance > endLength)
-                minimumEndDistance = startElementEndDistance + (endLength - startElementEndDistance) / 2d;
-
-            if (minimumEndDistance <= startElementEndDistance)
-                minimumEndDistance = endLength;
-
-            double requestedDistance = double.IsNaN(preferredDistance) || double.IsInfinity(preferredDistance)
-                ? minimumEndDistance
-                : Math.Max(0, Math.Min(endLength, preferredDistance));
-
-            endDistance = Math.Max(requestedDistance, minimumEndDistance);
-            return true;
-        }
-
         internal bool TryRebuildPathRoute(Route currentRoute, string[] rebuilt, string[] fullLegacy, VHelperFile VFile, out LinkEndState pending)
         {
             pending = null;
@@ -455,14 +264,6 @@ namespace VHelper
             route.FullComponentList = new List<string>();
         }
 
-        public long GetNextObstacleID(long startID = 1)
-        {
-            var nextID = startID;
-            while (Obstacles.ContainsKey(nextID))
-                nextID++;
-            return nextID;
-        }
-
         public long GetNextLinkConnectorID(long startID = 1)
         {
             var nextID = startID;
@@ -486,162 +287,11 @@ namespace VHelper
             return null;
         }
 
-        /// <summary>
-        /// get any point that overlaps with link or connector
-        /// </summary>
-        /// <param name="pt"></param>
-        /// <returns></returns>
-        public LinkConnectorInfo GetLinkConnectorContainPoint(System.Windows.Point pt, string limitToLCIDs = "")
+        public List<SegmentProfile> Get_OutConnectors_onLink_AfterDistance_Greenmarker(LinkGeometry link, string decisionID, string routeID, double distance)
         {
-            var lookupLinkConnectorIDs = new List<long>();
-            if (!String.IsNullOrEmpty(limitToLCIDs))
-            {
-                // connectors are checked before links
-                var idIndex = limitToLCIDs.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
-
-                List<long> linkSelection = new List<long>();
-                List<long> connectorSelection = new List<long>();
-
-                foreach (string idString in idIndex)
-                {
-                    long idLong = Convert.ToInt64(idString);
-                    if (Links.ContainsKey(idLong))
-                        linkSelection.Add(idLong);
-                    if (Connectors.ContainsKey(idLong))
-                        connectorSelection.Add(idLong);
-                }
-                lookupLinkConnectorIDs.AddRange(connectorSelection);
-                lookupLinkConnectorIDs.AddRange(linkSelection);
-            }
-            else
-            {
-                lookupLinkConnectorIDs = new List<long>(Connectors.Keys);
-
-                foreach (KeyValuePair<long, Link2> entry in Links)
-                    lookupLinkConnectorIDs.Add(entry.Key);
-            }
-
-            foreach (var id in lookupLinkConnectorIDs)
-            {
-                if (LinkConnectorsDict[id].ContainsPoint(pt))
-                {
-                    return LinkConnectorsDict[id];
-                }
-            }
-
-            return null;
-        }
-
-        /// <summary>
-        /// cache nodes: e.g. {1:[1,3,6]} where 1 is the element id, and [1,3,6] are node ids
-        /// </summary>
-        public void EnsureNodePathElementEntryIndexBuilt()
-        {
-            if (pathElementIndexBuilt)
-                return;
-
-            EnsureSpatialIndexBuilt();
-
-            linkSuccessorIds = new Dictionary<long, List<long>>();
-
-            foreach (var nodeEntry in Nodes.Values)
-            {
-                IEnumerable<LinkConnectorInfo> elementsNearNode = RTree.Search(new Envelope(nodeEntry.ComputeBounds().MinX, nodeEntry.ComputeBounds().MinY, nodeEntry.ComputeBounds().MaxX, nodeEntry.ComputeBounds().MaxY));
-                nodeEntry.CacheMinDistances(elementsNearNode);
-
-                // for each link connector touching this node
-                foreach (long lcID in nodeEntry.LinkCosts.Keys)
-                {
-                    if (linkSuccessorIds.TryGetValue(lcID, out List<long> nodeIDs) == false)
-                    {
-                        // if the list was non-existent, create a new one, and put it into the cache so it can be referenced later
-                        nodeIDs = new List<long>();
-                        linkSuccessorIds.Add(lcID, nodeIDs);
-                    }
-                    //and if it did exist, add this node ID to the lc's entry
-                    nodeIDs.Add(nodeEntry.NodeId);
-                }
-            }
-
-            foreach (var item in linkSuccessorIds)
-            {
-                item.Value.Sort(delegate (long nodeIdA, long nodeIdB)
-                {
-                    var NodeA = Nodes[nodeIdA];
-                    var NodeB = Nodes[nodeIdB];
-                    var LCA = GetLinkConnector(item.Key);
-
-                    double distA;
-                    double distB;
-                    double distA2;
-                    double distB2;
-
-
-                    NodeA.LinkCosts.TryGetValue(LCA.ID, out var a1);
-                    NodeB.LinkCosts.TryGetValue(LCA.ID, out var b1);
-
-                    distA = a1.Entry;
-                    distB = b1.Entry;
-
-                    distA2 = double.MaxValue;
-                    distB2 = double.MaxValue;
-
-                    // If this is a connector, there will also be some others to check
-                    if (a1.Exit != -1)
-                        distA2 = a1.Exit;
-                    if (b1.Exit != -1)
-                        distB2 = b1.Exit;
-
-                    if (distA == distB)
-                    {
-                        if (distA2.CompareTo(distB2) == 0)
-                            return 0;
-                        else
-                        {
-                            return distA2.CompareTo(distB2);
-                        }
-                    }
-                    else
-                        return distA.CompareTo(distB);
-                });
-            }
-
-            pathElementIndexBuilt = true;
-        }
-
-        /// <summary>
-        /// Get outbound connectors alongside a link at a particular offset
-        /// </summary>
-        /// <param name="link"></param>
-        /// <param name="distance"></param>
-        /// <returns></returns>
-        public List<Connector2> Get_OutConnectors_onLink_AfterDistance(Link2 link, Double distance, bool skipInternalConnector = false)
-        {
-            List<Connector2> connectors = new List<Connector2>();
-            foreach (long toID in link.GetOutLaneConnectorIDs())
-            {
-                if (IsConnector(toID) && Connectors[toID].GetPosition() >= distance)
-                {
-                    if (skipInternalConnector && Connectors[toID].GetSourceId() == link.ID)
-                    {
-                        continue;
-                    }
-                    connectors.Add(Connectors[toID]);
-                }
-            }
-
-            connectors.Sort(delegate (Connector2 C1, Connector2 C2)
-            {
-                return C1.GetPosition().CompareTo(C2.GetPosition());
-            });
-            return connectors;
-        }
-
-        public List<Connector2> Get_OutConnectors_onLink_AfterDistance_Greenmarker(Link2 link, string decisionID, string routeID, double distance)
-        {
-            List<Connector2> connectors = new List<Connector2>();
+            List<SegmentProfile> connectors = new List<SegmentProfile>();
             Route currentRoute = GetVISSIMRouteby_DecisionID_RouteID_EndLinkID(Convert.ToInt64(decisionID), Convert.ToInt64(routeID), Convert.ToInt64(link.ID));
-            foreach (long toID in link.GetOutLaneConnectorIDs())
+            foreach (long toID in link.GetStartConnectorIds())
             {
                 // get connectors after distance that also lie beyond the route end, if there is a route
                 if (IsConnector(toID) && Connectors[toID].GetPosition() >= distance)
@@ -654,7 +304,7 @@ namespace VHelper
             }
 
 
-            connectors.Sort(delegate (Connector2 C1, Connector2 C2)
+            connectors.Sort(delegate (SegmentProfile C1, SegmentProfile C2)
             {
                 return C1.GetPosition().CompareTo(C2.GetPosition());
             });
@@ -662,41 +312,10 @@ namespace VHelper
         }
 
 
-
-        // Get outbound connectors alongside a link between two distances
-        public List<Connector2> Get_OutConnectors_onLink_BetweenDistance(Link2 link, Double distance1, Double distance2)
+        public List<SegmentProfile> Get_InConnectors_onLink_BeforeDistance_Exclusive(LinkGeometry link, double exitDistance, double threshold, bool descending = true)
         {
-            List<Connector2> connectors = new List<Connector2>();
-            foreach (long toID in link.GetOutLaneConnectorIDs())
-            {
-                if (IsConnector(toID) && Connectors[toID].GetPosition() >= distance1 && Connectors[toID].GetPosition() < distance2)
-
-                {
-                    connectors.Add(Connectors[toID]);
-                }
-            }
-            return connectors;
-        }
-
-        public List<Connector2> Get_OutConnectors_onLinkLane_BetweenDistance(Link2 link, Double distance1, Double distance2, int laneID)
-        {
-            List<Connector2> connectors = new List<Connector2>();
-            foreach (long toID in link.GetOutLaneConnectorIDs())
-            {
-                if (IsConnector(toID) && Connectors[toID].GetPosition() >= distance1 && Connectors[toID].GetPosition() < distance2 &&
-                    Connectors[toID].GetFromLinkLanes().Contains(laneID))
-                {
-                    connectors.Add(Connectors[toID]);
-                }
-            }
-            return connectors;
-        }
-
-
-        public List<Connector2> Get_InConnectors_onLink_BeforeDistance_Exclusive(Link2 link, double exitDistance, double threshold, bool descending = true)
-        {
-            List<Connector2> connectors = new List<Connector2>();
-            foreach (long toID in link.GetInLaneConnectorIDs())
+            List<SegmentProfile> connectors = new List<SegmentProfile>();
+            foreach (long toID in link.GetEndConnectorIds())
             {
                 if (IsConnector(toID) && Connectors[toID].GetSpeed() < exitDistance && exitDistance - Connectors[toID].GetSpeed() < threshold)
                 {
@@ -708,24 +327,11 @@ namespace VHelper
             else
                 return connectors.OrderBy(e => e.Length).ToList();
         }
-
-        public List<Connector2> Get_InConnectors_onLink_BeforeDistance_SortbyNumLanes(Link2 link, double distance)
-        {
-            List<Connector2> connectors = new List<Connector2>();
-            foreach (long toID in link.GetInLaneConnectorIDs())
-            {
-                if (IsConnector(toID) && Connectors[toID].GetSpeed() <= distance)
-                {
-                    connectors.Add(Connectors[toID]);
-                }
-            }
-            return connectors.OrderByDescending(e => e.GetFromLinkLanes().Count).ToList();
-        }
         // Get inbound connectors alongside a link before a particular distance
-        public List<Connector2> Get_InConnectors_onLink_BeforeDistance(Link2 link, double distance)
+        public List<SegmentProfile> Get_InConnectors_onLink_BeforeDistance(LinkGeometry link, double distance)
         {
-            List<Connector2> connectors = new List<Connector2>();
-            foreach (long toID in link.GetInLaneConnectorIDs())
+            List<SegmentProfile> connectors = new List<SegmentProfile>();
+            foreach (long toID in link.GetEndConnectorIds())
             {
                 if (IsConnector(toID) && Connectors[toID].GetSpeed() <= distance)
                 {
@@ -739,16 +345,16 @@ namespace VHelper
 
         // Collects tuples of link or connector id and lane change marker distance into results,
         // following inbound connectors upstream until the range is covered.
-        public void GetConnectorUpstreamLaneChangeDistance(List<Tuple<long, double>> results, Connector2 connector, double range)
+        public void GetConnectorUpstreamLaneChangeDistance(List<Tuple<long, double>> results, SegmentProfile connector, double range)
         {
             double connectorDistance = connector.GetPosition();
-            Link2 fromLink = Links[connector.GetLinkId()];
+            LinkGeometry fromLink = Links[connector.GetLinkId()];
 
             if (connectorDistance >= range || VehicleInputs.Any(e => e.Value.LinkConnectorID.Equals(fromLink.ID)) || Get_InConnectors_onLink_BeforeDistance(fromLink, 15).Count == 0)
                 results.Add(Tuple.Create(connector.GetLinkId(), Math.Max(connectorDistance - range, 0)));
 
-            List<Connector2> fromConnectors = Get_InConnectors_onLink_BeforeDistance_Exclusive(fromLink, connectorDistance, range, true);
-            foreach (Connector2 c2 in fromConnectors)
+            List<SegmentProfile> fromConnectors = Get_InConnectors_onLink_BeforeDistance_Exclusive(fromLink, connectorDistance, range, true);
+            foreach (SegmentProfile c2 in fromConnectors)
             {
                 double spanLength = connectorDistance - c2.GetSpeed();
                 if (c2.Length >= range - spanLength)
@@ -757,82 +363,6 @@ namespace VHelper
                     GetConnectorUpstreamLaneChangeDistance(results, c2, range - spanLength - c2.Length);
 
             }
-        }
-
-
-
-
-        /// <summary>
-        /// this will cache each nodes boundary points
-        /// </summary>
-        public void EnsureNodeBoundaryPointsBuilt()
-        {
-            if (boundaryPointsBuilt)
-                return;
-
-            EnsureSpatialIndexBuilt();
-
-            List<System.Windows.Point> q;
-            foreach (var node in Nodes.Values)
-            {
-                node.GetPointsByLink().Clear();
-                if (node.GetPoints().Count < 3)
-                {
-                    continue;
-                }
-                IReadOnlyList<LinkConnectorInfo> pathElements = RTree.Search(new Envelope(node.ComputeBounds().MinX, node.ComputeBounds().MinY, node.ComputeBounds().MaxX, node.ComputeBounds().MaxY));
-                foreach (var pathElement in pathElements)
-                {
-                    q = node.GetLinkPoints(pathElement);
-                    if (q.Count > 0)
-                    {
-                        if (!node.GetPointsByLink().ContainsKey(pathElement.ID))
-                        {
-                            node.GetPointsByLink().Add(pathElement.ID, q);
-                        }
-                        else
-                        {
-                            node.GetPointsByLink()[pathElement.ID].AddRange(q);
-                        }
-                    }
-                }
-            }
-            boundaryPointsBuilt = true;
-        }
-
-
-        public LocatedDistance GetNodeBoundaryNavigationVertex(long pathElementID, List<System.Windows.Point> points, bool useUpstreamBoundary = true)
-        {
-            if (IsConnector(pathElementID))
-            {
-                Connector2 connector = Connectors[pathElementID];
-                if (connectorEntries.TryGetValue(pathElementID, out List<LinkPosition> positions) == false || positions.Count == 0)
-                    return null;
-
-                double nearest = useUpstreamBoundary ? points.Min(p => connector.GetDistanceAlong(p)) : points.Max(p => connector.GetDistanceAlong(p));
-                return positions.OrderBy(p => Math.Abs(p.Distance - nearest)).First().GetNode();
-            }
-            else if (IsLink(pathElementID))
-            {
-                Link2 link = Links[pathElementID];
-                double nearest = 0;
-                if (useUpstreamBoundary)
-                    nearest = points.Min(p => link.GetDistanceAlong(p));
-                else
-                    nearest = points.Max(p => link.GetDistanceAlong(p));
-
-                return link.GetNavigationVertex(nearest, useUpstreamBoundary);
-            }
-            else
-            {
-                return null;
-            }
-        }
-
-        internal IEnumerable<QuickGraph.TaggedEdge<LocatedDistance, SpanSection>> GetNavigationEdges()
-        {
-            EnsureNavigationGraphBuilt();
-            return navigationGraph.Edges;
         }
     }
 }

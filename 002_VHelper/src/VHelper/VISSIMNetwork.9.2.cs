@@ -12,67 +12,6 @@ namespace VHelper
     public partial class VISSIMNetwork
     {
         #region verified_coding_checks
-        public void CheckCoding_SignalHeads(VISSIMDiagnosticIssues issues = null) {
-            Dictionary<long, bool> linkHasSignalProblem = new Dictionary<long, bool>();
-            foreach (VISSIMSignalController signalController in SignalControllers.Values) {
-                foreach (VISSIMSignalGroup sg in signalController.SignalGroups.Values) {
-                    foreach (VISSIMSignalHead sh in sg.SignalHeads) {
-                        if (IsLink(sh.LinkConnectorID)) {
-                            Link3 link = Links[sh.LinkConnectorID];
-                            var connectors = Get_OutConnectors_onLink_BetweenDistance(link, sh.Distance - 6, sh.Distance);
-                            foreach (RoadSegment connector in connectors) {
-                                if (connector != null && connector.FromLanes().Contains(sh.LaneID)) {
-                                    double degrees = connector.GetTurnAngle();
-                                    if (degrees >= 45 && connector.FromLanes().Contains(1)) {
-                                        continue;
-                                    }
-                                    double distance = sh.Distance - connector.GetPosition();
-                                    DiagnosticReporter.AddVISSIMDiagnosticIssue(this, string.Format("Signal head {0}", sh.ID), string.Format("Lane {0}-{1} is indirectly related to a lane end {2:0.00} m upstream of connector {3}", link.ID, sh.LaneID, distance, connector.ID) + System.Environment.NewLine + String.Format("The signal head at {0:0.00} m lies behind the connector start at {1:0.00} m.", sh.Distance, connector.GetPosition()), "A signal head will apply at the end of the first lane, if it starts BEFORE the end of that lane.", link.GetPointAt(sh.Distance), null, null, null, null, null, false, issues, IssueSeverity.Base);
-                                }
-                            }
-                            if (!linkHasSignalProblem.ContainsKey(link.ID)) {
-                                Dictionary<int, bool> activatedLanes = new Dictionary<int, bool>();
-                                List<VISSIMSignalHead> headsBefore = GetSignalHeads(link.ID, sh.Distance - 10, sh.Distance + 10);
-                                foreach (VISSIMSignalHead shBefore in headsBefore) {
-                                    activatedLanes[shBefore.LaneID] = true;
-                                }
-                                List<RoadSegment> connectorsBefore = Get_OutConnectors_onLink_BetweenDistance(link, sh.Distance - 10, sh.Distance + 10);
-                                bool hasItsControlOnConnectors = false;
-                                foreach (RoadSegment connector in connectorsBefore) {
-                                    if (GetSignalHeads(connector.ID, 0, connector.Length + 100).Count > 0) {
-                                        hasItsControlOnConnectors = true;
-                                        break;
-                                    }
-                                }
-                                for (int i = 1; i <= link.NumofLanes; i++) {
-                                    List<int> lanesWithSHOnConnectors = connectorsBefore.SelectMany(connector => connector.FromLanes()).ToList();
-                                    if (!activatedLanes.ContainsKey(i) && (lanesWithSHOnConnectors.Count == 0 || lanesWithSHOnConnectors.Contains(i)) && !hasItsControlOnConnectors) {
-                                        bool canShareRight = false;
-                                        if (i == 1) {
-                                            List<RoadSegment> rightConnectors = Get_OutConnectors_onLinkLane_BetweenDistance(link, sh.Distance - 6, sh.Distance + 6, 1);
-                                            if (rightConnectors.Count > 0) {
-                                                canShareRight = true;
-                                            }
-                                        }
-                                        if (!canShareRight) {
-                                            DiagnosticReporter.AddVISSIMDiagnosticIssue(
-                                                this,
-                                                "Missing signal head",
-                                                $"Lane {link.ID}-{i} does not have any signal head.",
-                                                " ",
-                                                link.GetPointAt(sh.Distance),
-                                                issues: issues);
-                                            linkHasSignalProblem[link.ID] = true;
-                                            break;
-                                        }
-                                    }
-                                }
-                            }
-                        }
-                    }
-                }
-            }
-        }
         public void CheckCoding_ConflictAreas() {
 
             var mainWindow = System.Windows.Application.Current?.MainWindow as CorridorEditor.MainWindow2;
@@ -152,26 +91,6 @@ namespace VHelper
                 ConnectorGraph = scanResult.MaxPCEProbabilityFound;
             }
         }
-        public void CheckCoding_DetectorPorts(string projectDirectory = null, VISSIMDiagnosticIssues issues = null) {
-            if (projectDirectory == null && System.Windows.Application.Current?.Dispatcher.CheckAccess() == true) {
-                var mainWindow = System.Windows.Application.Current?.MainWindow as CorridorEditor.MainWindow2;
-                if (!string.IsNullOrEmpty(mainWindow?.CurrentFilePath)) {
-                    projectDirectory = System.IO.Path.GetDirectoryName(mainWindow.CurrentFilePath);
-                }
-            }
-            new SignalPortValidator(this, projectDirectory, issues).Validate();
-        }
-        public void CheckCoding_QueueDefinitions(VISSIMDiagnosticIssues issues = null) {
-            if (VISSIMEval == null) {
-                return;
-            }
-            if (VISSIMEval.QueueMaxLengthMeters.HasValue && NumericExtensions.IsWithinTolerance(VISSIMEval.QueueMaxLengthMeters.Value, 500, 0.001, false)) {
-                DiagnosticReporter.AddVISSIMDiagnosticIssue(this, "Just a warning", "Queue counters and QLearn", "the max. queue length is set to 500 m. Please make sure that this is reasonable", default(Point), issues: issues);
-            }
-            if (VISSIMEval.NodeDelaySegmentStartMeters.HasValue && NumericExtensions.IsWithinTolerance(VISSIMEval.NodeDelaySegmentStartMeters.Value, 100, 0.001, false)) {
-                DiagnosticReporter.AddVISSIMDiagnosticIssue(this, "Just a warning", "Queue counters and QLearn need QGT2", "the node delay segment is set to 100 m. Please make sure that this is reasonable", default(Point), issues: issues);
-            }
-        }
         /// <param name="issues">Collection that receives the found issues.</param>
         private void CheckConnectorAngles(VISSIMDiagnosticIssues issues) {
             HashSet<long> connectorsInRoutingDecisions = new System.Collections.Generic.HashSet<long>(RSAs.Values.Select(rsa => rsa.LinkConnectorID));
@@ -195,83 +114,6 @@ namespace VHelper
                 }
             }
         }
-        public string Statistics {
-            get {
-                double totalLinkLength = Links.Values.Sum(link => link.Length);
-                double totalConnectorLength = Connectors.Values.Sum(connector => connector.ActualLength);
-                long numStaticRoutingDecisions = StaticRoutingDecisions.Values.Sum(decision => decision.WeightSum);
-                long numPartialRoutingDecisions = PartialRoutingDecisions.Values.Sum(decision => decision.WeightSum);
-                long numParkingRoutingDecisions = ParkingRoutingDecisions.Values.Sum(decision => decision.WeightSum);
-
-                StringBuilder sb = new StringBuilder();
-                sb.AppendLine(string.Format("File version {0}, NVER {1}", VissimVersion, NetworkVersion));
-                sb.AppendLine();
-                sb.AppendLine("Simulation:");
-                sb.AppendLine(string.Format("Time for one run: {0} s", VISSIMSimuSetting.SimPeriod));
-                sb.AppendLine(string.Format("Number of runs: {0}", VISSIMSimuSetting.NumRuns));
-                sb.AppendLine(string.Format("Random seed: {0}", VISSIMSimuSetting.RandSeed));
-                sb.AppendLine(string.Format("Random seed increment: {0}", VISSIMSimuSetting.RandSeedIncr));
-                sb.AppendLine(string.Format("Simulation periods per second: {0}", VISSIMSimuSetting.SimRes));
-                sb.AppendLine();
-                // more table of content statistics
-                sb.AppendLine("Road network object in VHelper:");
-                sb.AppendLine(string.Format("{0:N0} Link(s) ,Length of {1:N2}", Links.Count, UnitConverter.FormatLongDistance(totalLinkLength, LongDistanceUnit)));
-                sb.AppendLine(string.Format("{0:N0} Connector(s) ,Length of {1:N2}", Connectors.Count, UnitConverter.FormatLongDistance(totalConnectorLength, LongDistanceUnit)));
-                sb.AppendLine(string.Format("{0:N0} Vehicle input", GetVehicleInputCount()));
-                sb.AppendLine(string.Format("{0:N0} Composition(s)", VehicleCompositions.Count));
-                sb.AppendLine(string.Format("{0:N0} Dynamic Reduced Speed Area(s)", DesiredSpeedDecisions.Count));
-                sb.AppendLine(string.Format("{0:N0} RSA(s)", RSAs.Count));
-                sb.AppendLine();
-                sb.AppendLine("Routing Decision:");
-                sb.AppendLine(string.Format("{0:N0} Static, {1:N0} destination", StaticRoutingDecisions.Count, numStaticRoutingDecisions));
-                sb.AppendLine(string.Format("{0:N0} Partial, {1:N0} guiding connector(s)", PartialRoutingDecisions.Count, numPartialRoutingDecisions));
-                sb.AppendLine(string.Format("{0:N0} Parking, {1:N0} relation(s)", ParkingRoutingDecisions.Count, numParkingRoutingDecisions));
-                sb.AppendLine();
-                // effective static routing statistics
-                sb.AppendLine("Effective static routings:");
-                sb.AppendLine("Vehicle inputs: " + string.Join(",", VehicleInputTimeIntervals));
-                sb.AppendLine("Static routings: " + string.Join(",", StaticRoutingStartTimes));
-                sb.AppendLine("Partial routings: " + string.Join(",", PartialRoutingStartTimes));
-                sb.AppendLine("Parking routings: " + string.Join(",", ParkingRoutingStartTimes));
-                sb.AppendLine();
-                // VISSIMEval statistics
-                sb.Append(Eval_Statistics);
-                return sb.ToString();
-            }
-        }
-        /// <summary>
-        /// All evaluation statistics
-        /// </summary>
-        public string Eval_Statistics {
-            get {
-                StringBuilder sb = new StringBuilder("Evaluation");
-
-                sb.AppendLine();
-                sb.AppendLine(string.Format("{0} Vehicle Record(s) ,{1} Travel Time Section(s)", DCPsDictionary.Count, DCMsDictionary.Count));
-                sb.AppendLine(string.Format("{0} Evaluation Node(s)", Nodes.Count));
-                sb.AppendLine(string.Format("{0} Travel Time Evaluation(s)", TravelTimeMeasurements.Count));
-                sb.AppendLine(string.Format("{0} Queue Counter(s)", QueueCounters.Count));
-                sb.AppendLine();
-                sb.AppendLine("Output Res:");
-                AppendEvalSection(sb, "Link", VISSIMEval.LinkEvalEnabled, VISSIMEval.LinkEvalStartTime, VISSIMEval.LinkEvalEndTime, VISSIMEval.LinkEvalInterval, VISSIMEval.LinkEvalResultsIsPerLane ? "with per lane results" : null);
-                AppendEvalSection(sb, "Data Collection", VISSIMEval.DataCollectionEnabled, VISSIMEval.DataCollectionStartTime, VISSIMEval.DataCollectionEndTime, VISSIMEval.DataCollectionInterval, null);
-                AppendEvalSection(sb, "Node Evaluation", VISSIMEval.NodeEvalEnabled, VISSIMEval.NodeEvalStartTime, VISSIMEval.NodeEvalEndTime, VISSIMEval.NodeEvalInterval, null);
-                AppendEvalSection(sb, "Travel Time", VISSIMEval.TravelTimeEnabled, VISSIMEval.TravelTimeStartTime, VISSIMEval.TravelTimeEndTime, VISSIMEval.TravelTimeInterval, null);
-                AppendEvalSection(sb, "Queue", VISSIMEval.QueueEnabled, VISSIMEval.QueueStartTime, VISSIMEval.QueueEndTime, VISSIMEval.QueueInterval, null);
-                sb.AppendLine();
-                sb.AppendLine("Queue counter configuration");
-                sb.AppendLine("Begin speed: " + FormatSpeed(VISSIMEval.QueueBeginSpeedKmh));
-                sb.AppendLine("End speed: " + FormatSpeed(VISSIMEval.QueueEndSpeedKmh));
-                sb.AppendLine("Cleared distance: " + (VISSIMEval.QueueMaxClearanceMeters.HasValue ? UnitConverter.FormatShortDistance(VISSIMEval.QueueMaxClearanceMeters.Value, ShortDistanceUnit) : "--"));
-                sb.AppendLine("Max. length: " + (VISSIMEval.QueueMaxLengthMeters.HasValue ? UnitConverter.FormatShortDistance(VISSIMEval.QueueMaxLengthMeters.Value, ShortDistanceUnit) : "--"));
-                sb.AppendLine("Consider adjacent lanes: " + (VISSIMEval.QueueConsiderAdjacentLanes.HasValue ? (VISSIMEval.QueueConsiderAdjacentLanes.Value ? "True" : "False") : "--"));
-                sb.AppendLine("Node delay segment start: " + (VISSIMEval.NodeDelaySegmentStartMeters.HasValue ? UnitConverter.FormatShortDistance(VISSIMEval.NodeDelaySegmentStartMeters.Value, ShortDistanceUnit) : "--"));
-                return sb.ToString().TrimEnd('\r', '\n');
-            }
-        }
-        private string FormatSpeed(double? speedMs) {
-            return speedMs.HasValue ? UnitConverter.ConvertSpeed(speedMs.Value, SpeedUnit).ToString("0.0") + " " + UnitConverter.GetSpeedUnitName(SpeedUnit) : "--";
-        }
         private static void AppendEvalSection(StringBuilder sb, string heading, bool enabled, int startTime, int endTime, int interval, string extraInfo) {
             sb.Append("  - " + heading + ": " + (enabled ? "Enabled" : "Disabled"));
             if (enabled) {
@@ -291,11 +133,6 @@ namespace VHelper
                 return names.Substring(0, names.Length - 1);
             }
         }
-        public void ClearUserDefinedVolume() {
-            foreach (LinkConnector linkOrConnector in LinkConnectorsDict.Values) {
-                linkOrConnector.GetUserVolumes().Clear(VehicleTypes);
-            }
-        }
 
         public double GetMaxLinkEvalThroughputVolume()
         {
@@ -306,10 +143,6 @@ namespace VHelper
                     max = kv.Value.LinkEvalVolume0;
             }
             return max;
-        }
-
-        public bool IsOldFormat(int numPoints) {
-            return !IsNewXMLFormat && numPoints > 2;
         }
 
         public void AddVISSIMRunError(string strErrorType, string strFile, string strLocation, double number)
@@ -436,15 +269,6 @@ namespace VHelper
         }
         #endregion
         #region CreateRefPoints
-
-        /// <param name="latitude"></param>
-        /// <param name="longitude"></param>
-        public void CreateRefPoints(double latitude, double longitude) {
-            RefPointMap = LatLongToMercator(latitude, longitude);
-            RefPointNet = new Point(0, 0);
-            OriginalVISSIMRefPointNet = new Point(0, 0);
-            RefPointsChanged = true;
-        }
         #endregion
     }
 }

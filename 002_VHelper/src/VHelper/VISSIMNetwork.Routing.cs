@@ -14,74 +14,6 @@ namespace VHelper
         #region ----------------------------------   Network Routing functions
         #region Routing
 
-        public void EnsureNavigationGraphBuilt()
-        {
-            if (navigationGraph != null)
-                return;
-
-            EnsureNavigationVertices();
-            navigationGraph = new AdjacencyGraph<LocatedDistance, TaggedEdge<LocatedDistance, SpanSection>>(true);
-
-            foreach (var link in this.Links)
-            {
-                int index = 0;
-                foreach (var vertex in link.Value.GetVertices())
-                {
-                    navigationGraph.AddVertex(vertex.Value);
-                    if (index > 0)
-                    {
-                        navigationGraph.AddEdge(new TaggedEdge<LocatedDistance, SpanSection>(
-                            link.Value.GetVertices().Values[index - 1],
-                            vertex.Value,
-                            new SpanSection(link.Value, vertex.Value.Distance - link.Value.GetVertices().Values[index - 1].Distance,
-                            vertex.Value.Distance - link.Value.GetVertices().Values[index - 1].Distance,
-                            link.Value.GetVertices().Values[index - 1].Distance,
-                            vertex.Value.Distance)));
-                    }
-                    index++;
-                }
-            }
-
-            foreach (var connectorEntry in this.Connectors)
-            {
-                if (!connectorEntries.TryGetValue(connectorEntry.Key, out var candidates) ||
-                    candidates.Count < 2)
-                    continue;
-
-                double fromPosition = connectorEntry.Value.GetPosition();
-                Link3 fromLink = this.Links[connectorEntry.Value.GetLinkId()];
-                int fromIndex = fromLink.GetRoadSegmentOfDistance(fromPosition, false);
-                Vector fromVector = fromLink.VerticeVector(fromIndex + 1) - fromLink.VerticeVector(fromIndex);
-                double toPosition = connectorEntry.Value.GetSpeed();
-                Link3 toLink = this.Links[connectorEntry.Value.GetSourceId()];
-                int toIndex = toLink.GetRoadSegmentOfDistance(toPosition, false);
-                Vector toVector = toLink.VerticeVector(toIndex + 1) - toLink.VerticeVector(toIndex);
-                double angleBetweenLinkAndConnector = Math.Abs(Vector.AngleBetween(fromVector, toVector));
-
-                if (angleBetweenLinkAndConnector > 165)
-                {
-                    connectorEntry.Value.SetIsRoundabout(true);
-                }
-
-                foreach (var candidate in candidates)
-                {
-                    navigationGraph.AddVertex(candidate.GetNode());
-                }
-
-                for (int candidateIndex = 1; candidateIndex < candidates.Count; candidateIndex++)
-                {
-                    LinkPosition previous = candidates[candidateIndex - 1];
-                    LinkPosition current = candidates[candidateIndex];
-                    double edgeLength = Math.Max(0, current.Distance - previous.Distance);
-                    double cost = GetNavigationTraversalCost(connectorEntry.Value, edgeLength);
-                    navigationGraph.AddEdge(new TaggedEdge<LocatedDistance, SpanSection>(
-                        previous.GetNode(),
-                        current.GetNode(),
-                        new SpanSection(connectorEntry.Value, cost, edgeLength, previous.Distance, current.Distance)));
-                }
-            }
-        }
-
         private void EnsureBidirectionalGraph()
         {
             if (GetNetworkGraph() != null)
@@ -357,11 +289,6 @@ namespace VHelper
                 return false;
 
             return !Properties.Settings.Default.ConsiderLaneClosures || string.IsNullOrEmpty(vehicleClass) || !element.IsLaneClosedForClass(vehicleClass);
-        }
-
-        public LanePath FindShortestPathBetweenElements(long originElementID, List<int> preferredTypeIDs, List<int> discouragedTypeIDs, long destinationElementID, bool useUpstreamBoundary = true, string vehicleClass = "", ISet<long> additionalClosedElementIds = null)
-        {
-            return FindPathBetweenElements(originElementID, preferredTypeIDs, discouragedTypeIDs, destinationElementID, useUpstreamBoundary, vehicleClass, originElementID, additionalClosedElementIds);
         }
 
         private LanePath FindPathBetweenElements(long originElementID, List<int> preferredTypeIDs, List<int> discouragedTypeIDs, long destinationElementID, bool useUpstreamBoundary, string vehicleClass, long closureExceptionElementID, ISet<long> additionalClosedElementIds)

@@ -162,28 +162,10 @@ namespace VHelper
                 item.Item == "Undefined vehicle class that is used in traffic composition. This vehicle class is initialized to zero demand in the traffic composition.";
         }
 
-        public void UpdateSpeedDisplay(int displayStartTime, int displayEndTime, bool force = false)
-        {
-            string currentsetting = ProjectSettings?.VolumeVehicleTypes ?? string.Empty;  //fallback
-            
-            if (!force && demandVolumeCalculationStart == displayStartTime && demandVolumeCalculationEnd == displayEndTime && lastVolumeVehicleTypes == currentsetting) //already done visually no need to redo
-                return;
-            new SpeedDecisionDiagnostics(this).UpdateSpeedProfiles(displayStartTime, displayEndTime);
-
-            demandVolumeCalculationStart = displayStartTime;
-            demandVolumeCalculationEnd = displayEndTime;
-            lastVolumeVehicleTypes = currentsetting;
-        }
-
         public void CalculateSpeed()
         {
             int settingsDefault = ProjectSettings?.WorkingPeriodStartTime ?? 0;
             CalculateSpeed(settingsDefault, settingsDefault + 3600);
-        }
-        public void CalculateSpeed(int displayStartTime, int displayEndTime)
-        {
-            UpdateSpeedDisplay(displayStartTime, displayEndTime, true);  //force calculation of user settings
-            ReplaceDiagnosticIssues(BuildSpeedDiagnostics(displayStartTime, displayEndTime));
         }
 
         public void _CalculateSpeed()
@@ -204,20 +186,6 @@ namespace VHelper
             ErrorMessages.RemoveAll(IsIgnoredDiagnostic);
             foreach (var item in newErrorsList)
                 ErrorMessages.Add(item);
-        }
-
-        public void DeleteAllStaticRoutings()
-        {
-            StaticRoutingDecisions = new Dictionary<long, VISSIMRoutingDecision>();
-            foreach (var link_or_cnntrKeyValPair in LinkConnectorsDict)
-            {
-                for (int i = link_or_cnntrKeyValPair.Value.RouteEndMarkers().Count - 1; i >= 0; i--)
-                {
-                    var item = link_or_cnntrKeyValPair.Value.RouteEndMarkers()[i];
-                    if (item.RoutingType == IssueCategory.Static)
-                        link_or_cnntrKeyValPair.Value.RouteEndMarkers().Remove(item);
-                }
-            }
         }
 
         public void DeleteRoute(Route route)
@@ -246,14 +214,6 @@ namespace VHelper
                         linkOrConnector.RouteEndMarkers().Remove(item);
                 }
             }
-        }
-        public void DeleteAllVehicleCompositions()
-        {
-            VehicleCompositions = new Dictionary<int, VISSIMVehicleComposition>();
-        }
-        public void DeleteAllVehicleInputs()
-        {
-            VehicleInputs = new Dictionary<string, VISSIMVehicleInput>();
         }
 
         public Route GetVISSIMRouteby_DecisionID_RouteID_EndLinkID(long decisionID, long routeID, long endLinkID)
@@ -415,15 +375,6 @@ namespace VHelper
             else
                 return null;
         }
-
-        public long GetNextDecisionID()
-        {
-            long ID = Math.Max(ProjectSettings?.BuildRoutingStartID ?? 1, 1);
-
-            while (StaticRoutingDecisions.ContainsKey(ID))
-                ID += 1;
-            return ID;
-        }
         public bool ExistAnyStaticDecision_OnLinkConnector(long linkID, double enteringDistance, TimePeriod period)
         {
             foreach (var item in StaticRoutingDecisions.Values)
@@ -484,28 +435,6 @@ namespace VHelper
                 ID += 1;
             return ID;
         }
-
-        public bool IsLink(long lCID) { return this.Links.ContainsKey(lCID); }
-        public bool IsPedLink(long lcID)
-        {
-            if (!LinkConnectorsDict.ContainsKey(lcID))
-                return false;
-
-            var lc = LinkConnectorsDict[lcID];
-            if (LinkBehaviorTypes.ContainsKey(lc.LinkBehaviorTypeID))
-            {
-                var t = LinkBehaviorTypes[lc.LinkBehaviorTypeID];
-                if (DrivingBehaviorTypes.ContainsKey(t.DrivingBehaviorTypeID()))
-                {
-                    VISSIMDrivingBehavior drive = DrivingBehaviorTypes[t.DrivingBehaviorTypeID()];
-
-                    if (drive.carFollowModType == "LATERAL" || drive.Name.Contains("Ped", StringComparison.CurrentCultureIgnoreCase) || drive.Name.Contains("Passenger", StringComparison.CurrentCultureIgnoreCase))
-                        return true;
-                }
-            }
-            return false;
-        }
-        public bool IsConnector(long lCID) { return this.Connectors.ContainsKey(lCID); }
         public bool IsLeftConnector(long lCID)
         {
             if (!Connectors.ContainsKey(lCID))
@@ -554,28 +483,7 @@ namespace VHelper
             return VehicleInputs.Values.FirstOrDefault(item => item.LinkID == linkID) != null;
         }
 
-        public List<VISSIMDataCollectionMeasurement> GetDCMsonLink(long lcID)
-        {
-            List<VISSIMDataCollectionMeasurement> returnedList = new List<VISSIMDataCollectionMeasurement>();
-
-            foreach (KeyValuePair<long, VISSIMDataCollectionPoint> dcpKV in DCPsDictionary.Where(dcp => dcp.Value.LinkID == lcID).OrderBy(dcp => dcp.Value.Distance))
-            {
-                long dcpID = dcpKV.Key;
-                foreach (var dcmKV in DCMsDictionary)
-                {
-                    VISSIMDataCollectionMeasurement dcm = dcmKV.Value;
-                    if (dcm.DCPIDsList.Contains(dcpID) && !returnedList.Any(i => (i.ID == dcm.ID)))
-                        returnedList.Add(dcm);
-                }
-            }
-            return returnedList;
-        }
-        public List<VISSIMDataCollectionPoint> GetDCPsbyLinkIDLaneID(int lcID, int laneID)
-        {
-            return DCPsDictionary.Where(item => item.Value.LinkID == lcID && item.Value.LaneID == laneID).Select(item => item.Value).OrderBy(dcp => dcp).ToList();
-        }
-
-        public IEnumerable<VISSIMVehicleInput> GetVehicleInputs_onSameLink(VISSIMRoutingDecision decision, TimePeriod period)
+        public IEnumerable<VehicleInput> GetVehicleInputs_onSameLink(VISSIMRoutingDecision decision, TimePeriod period)
         {
             foreach (var item in VehicleInputs.Values)
             {
