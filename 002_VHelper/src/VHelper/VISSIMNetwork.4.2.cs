@@ -196,19 +196,6 @@ namespace VHelper
 			}
 		}
 
-		public void CalculateVolume(TimePeriod period, IProgress<int> progress, CancellationToken cancellationToken)
-		{
-			ResetDefaults();
-			cancellationToken.ThrowIfCancellationRequested();
-			if (Properties.Settings.Default.Logging)
-			{
-				DiagnosticReporter.AppLog.Info(string.Format("Calculate volume for period from {0} to {1}.", period.GetStartTime(), period.GetEndTime()));
-			}
-			progress?.Report(2);
-			CheckCoding_Routings(null);
-			DemandExporter.ExportDemandVolumes(this, period, false, progress, cancellationToken);
-		}
-
 		internal void CalculateVolumeWithProgress(TimePeriod period, IProgress<int> progress, CancellationToken cancellationToken)
 		{
 			ResetDefaults();
@@ -251,20 +238,6 @@ namespace VHelper
 				value2.StoreVolumeForPeriod(period);
 			}
 			this.ApplyPeriodSettings(period, false, Properties.Settings.Default.CalculateParkingDemand, null, null);
-		}
-
-		public void CalculateVolumeEachSegment(TimePeriod period, IProgress<int> progress, CancellationToken cancellationToken)
-		{
-			ResetDefaults();
-			cancellationToken.ThrowIfCancellationRequested();
-			if (Properties.Settings.Default.Logging)
-			{
-				DiagnosticReporter.AppLog.Info(string.Format("Calculate volume (each segment) for period from {0} to {1}.", period.GetStartTime(), period.GetEndTime()));
-			}
-			progress?.Report(2);
-			CheckCoding_Routings(null);
-			EnsureNavigationGraphBuilt();
-			DemandExporter.ExportDemandVolumes(this, period, true, progress, cancellationToken);
 		}
 
 		internal void ResetDefaults()

@@ -9,18 +9,6 @@ namespace VHelper
     public partial class VISSIMNetwork
     {
         /// <summary>
-        /// Get vehicle input that resides along specified connector
-        /// </summary>
-        /// <param name="linkConnector"></param>
-        /// <param name="period"></param>
-        /// <returns></returns>
-        public IEnumerable<VehicleInput> GetVehicleInputs(LinkConnectorInfo linkConnector, TimePeriod period)
-        {
-            return VehicleInputs.Values
-                .Where(e => linkConnector.ID == e.LinkConnectorID && period.Intersect(e.Period))
-                .OrderBy(e => linkConnector.Length - e.Distance);
-        }
-        /// <summary>
         /// create a tuple of DecisionID, RouteID, and RouteType from routeCoordString that appended at the end of decision_route pair
         /// </summary>
         /// <param name="decisionID_routeID_Type"></param>
@@ -113,49 +101,6 @@ namespace VHelper
             {
                 return string.Empty;
             }
-        }
-
-
-
-        /// <summary>
-        /// Returns a list of long :)
-        /// </summary>
-        /// <returns></returns>
-        public List<long> GetRoutePath(Route currentRoute)
-        {
-            List<long> routePathList = new List<long>();
-
-            // adding in component list
-            routePathList.Add(currentRoute.StartLinkID);
-            for (int jj = 0; (jj < currentRoute.ComponentLinkConnector.Count); jj = (jj + 1))
-            {
-                long pathElement = currentRoute.ComponentLinkConnector[jj];
-                long precPathElement = jj > 0 ? currentRoute.ComponentLinkConnector[jj - 1] : 0;
-
-                // in the static route, there is no way to break ties of multiple connector connecting to the next link
-                // when the link's intersect, we have not choice to specift link connect back to the same link and as a result, it create a dupliated full path
-                // e.g. 1,2,7,8,4,6,1,6 which is wrong
-                if ((!routePathList.Contains(pathElement) || (IsConnector(precPathElement) && Connectors[precPathElement].GetLinkId() == Connectors[precPathElement].GetSourceId())))
-                    routePathList.Add(pathElement);
-            }
-
-            if (currentRoute.RoutingType == CorridorEditor.DecisionKind.Parking)
-            {
-                if (ParkingLots.ContainsKey(currentRoute.EndParkingLot))
-                {
-                    var lotLinkID = ParkingLots[currentRoute.EndParkingLot].LinkID;
-                    if (!routePathList.Contains(lotLinkID))
-                    {
-                        routePathList.Add(lotLinkID);
-                    }
-                }
-            }
-            else
-            {
-                if (!routePathList.Contains(currentRoute.EndLinkID))
-                    routePathList.Add(currentRoute.EndLinkID);
-            }
-            return routePathList;
         }
 
         internal bool TryRebuildPathRoute(Route currentRoute, string[] rebuilt, string[] fullLegacy, VHelperFile VFile, out LinkEndState pending)

@@ -144,50 +144,6 @@ namespace VHelper
             }
             return max;
         }
-
-        public void AddVISSIMRunError(string strErrorType, string strFile, string strLocation, double number)
-        {
-            Point coord = new Point();
-            if (strErrorType.StartsWith("Toll calculation"))
-            {
-                string strLinkID = strLocation.Replace("Toll - Link ", "").Trim();
-                coord = LinkConnectorsDict[Convert.ToInt64(strLinkID)].GetPointAt(0.0);
-            }
-            else if (strErrorType.StartsWith("Distance based routing"))
-            {
-                string tempLocation = strLocation.Replace("DBR Link ", "");
-                string[] data = tempLocation.Split(new string[] { " Pos " }, StringSplitOptions.RemoveEmptyEntries);
-                string strLinkID = data[0].Trim();
-                string pos = data[1].Trim();
-                coord = LinkConnectorsDict[Convert.ToInt64(strLinkID)].GetPointAt(Convert.ToDouble(pos));
-            }
-            else if (strErrorType.StartsWith("VehicleInput"))
-            {
-                string vehInputID = strLocation.Replace("Vehicle input ", "").Trim();
-                VehicleInput vi = VehicleInputs[vehInputID + "_11"];
-                LinkConnector linkOrConnector = LinkConnectorsDict[vi.LinkID];
-                coord = linkOrConnector.GetPointAt(0.0);
-            }
-            else if (strErrorType.StartsWith("Vehicle should not exist"))
-            {
-                string tempLocation = strLocation.Replace("DBR Link ", "");
-                string[] data = tempLocation.Split(new string[] { " Pos " }, StringSplitOptions.RemoveEmptyEntries);
-                string strLinkID = data[0].Trim();
-                string pos = data[1].Trim();
-                coord = LinkConnectorsDict[Convert.ToInt64(strLinkID)].GetPointAt(Convert.ToDouble(pos));
-            }
-
-            RunErrorMessage item = new RunErrorMessage(strErrorType, strFile, strLocation, number, coord);
-            var found = RunErrorMessages.Find(msg => msg.Matches(item));
-            if (found != null)
-            {
-                found.Number += number;
-            }
-            else
-            {
-                RunErrorMessages.Add(item);
-            }
-        }
         #endregion
 
         #region VISSIM Connector

@@ -391,32 +391,6 @@ namespace VHelper
             }
             return false;
         }
-        public RouteEndMarker GetRouteEndMarkerbyDecisionRoute(long linkConnectorID, long decisionID , long routeID, IssueCategory routingType = IssueCategory.Static)
-        {
-            if (IsLink(linkConnectorID))
-                return Links[linkConnectorID].RouteEndMarkers().Find(vrem => vrem.RouteDecisionID == decisionID && vrem.RouteID == routeID && vrem.RoutingType == routingType);
-            else if (IsConnector(linkConnectorID))
-                return Connectors[linkConnectorID].RouteEndMarkers().Find(vrem => vrem.RouteDecisionID == decisionID && vrem.RouteID == routeID);
-            else
-                return null;
-        }
-
-        public List<RouteEndMarker> GetRouteEndMarkersbetweenDistance(long linkConnectorID, double startDist, double endDist, IssueCategory routingType = IssueCategory.Static)
-        {
-            List<RouteEndMarker> markerCandidates_OnLink = new List<RouteEndMarker>();
-            List<RouteEndMarker> flominaTriunfante = new List<RouteEndMarker>();
-
-            if (IsLink(linkConnectorID))
-                markerCandidates_OnLink = Links[linkConnectorID].RouteEndMarkers();
-            else if (IsConnector(linkConnectorID))
-                markerCandidates_OnLink = Connectors[linkConnectorID].RouteEndMarkers();
-
-            foreach (var enden in markerCandidates_OnLink)
-                if (enden.Distance > startDist && enden.Distance <= endDist && enden.RoutingType == routingType)
-                    flominaTriunfante.Add(enden);
-
-            return flominaTriunfante;
-        }
 
         public long GetNextDetectorID()
         {
