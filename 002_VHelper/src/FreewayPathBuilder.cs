@@ -155,10 +155,10 @@ public sealed partial class FreewayPathBuilder
                         // connector uses, with 1 when it uses none. Example: a 3-lane from-link
                         // with lowest from-lane 1 gives lcA 2, and a 4-lane current link with
                         // lowest to-lane 1 gives lcB 3, so the offset is 1.
-                        int lcA = _network.Links[previousConnector.StartTick].NumofLanes -
-                            previousConnector.GetFromLaneIndices().Where(lane => lane > 0).DefaultIfEmpty(1).Min();
+                        int lcA = _network.Links[previousConnector.StartTick()].NumofLanes -
+                            previousConnector.GetFromLanes().Where(lane => lane > 0).DefaultIfEmpty(1).Min();
                         int lcB = currentLink.NumofLanes -
-                            previousConnector.GetToLaneIndices().Where(lane => lane > 0).DefaultIfEmpty(1).Min();
+                            previousConnector.GetToLanes().Where(lane => lane > 0).DefaultIfEmpty(1).Min();
                         segment.AlignmentOffsetLanes = lcB - lcA;
                     }
 
@@ -252,11 +252,11 @@ public sealed partial class FreewayPathBuilder
         bool result;
         if (link.GetStartConnectorIds().Contains(connector.ID))
         {
-            result = connector.StartDistance >= startX - 0.01;
+            result = connector.StartDistance() >= startX - 0.01;
         }
         else
         {
-            result = connector.EndDistance <= endX + 0.01;
+            result = connector.EndDistance() <= endX + 0.01;
         }
         return result;
     }
@@ -418,14 +418,14 @@ public sealed partial class FreewayPathBuilder
     {
         // Where the previous connector lands on this link. The result is 0 for the first element
         // or when the previous element is not a connector.
-        return prevID > 0 && _network.IsConnector(prevID) ? _network.Connectors[prevID].EndDistance : 0;
+        return prevID > 0 && _network.IsConnector(prevID) ? _network.Connectors[prevID].EndDistance() : 0;
     }
 
     private static double GetLinkExitDistance(LinkGeometry link, SegmentProfile nextConnector)
     {
         // Where the path leaves the link. It is the full link length when no next connector
         // exists.
-        return nextConnector?.StartDistance ?? link.Length;
+        return nextConnector?.StartDistance() ?? link.Length;
     }
 
     /// <summary>
@@ -484,37 +484,37 @@ public sealed partial class FreewayPathBuilder
     {
         var ramp = new TrackEntry { ID = connector.ID };
         // Index holds the connector's lane count.
-        ramp.Index = connector.NumofLanes;
+        ramp.Index(connector.NumofLanes);
         Vector connectorStartDirection = connector.GetPointByIndex(1) - connector.GetPointByIndex(0);
 
         string connectorName;
         // Connectors in the start-connector list become off-ramps, and all others become on-ramps.
         if (currentLink.GetStartConnectorIds().Contains(connector.ID))
         {
-            int linkEndIndex = currentLink.GetSegmentIndexAt(connector.StartDistance, false);
+            int linkEndIndex = currentLink.GetSegmentIndexAt(connector.StartDistance(), false);
             // Compares the link's heading at the connector's start point with the connector's
             // first leg.
-            Vector theoreticalEndDirection = currentLink.GetPointAtDistance(connector.StartDistance) - currentLink.GetPointByIndex(linkEndIndex);
+            Vector theoreticalEndDirection = currentLink.GetPointAtDistance(connector.StartDistance()) - currentLink.GetPointByIndex(linkEndIndex);
             connectorName = (connector.Name ?? string.Empty).Trim();
             // An unnamed connector takes the name of the link at its EndTick.
             if (string.IsNullOrEmpty(connectorName))
-                connectorName = (_network.Links[connector.EndTick].Name ?? string.Empty).Trim();
-            ramp.Position = segmentStartPosition + connector.StartDistance - fromStartX;
+                connectorName = (_network.Links[connector.EndTick()].Name ?? string.Empty).Trim();
+            ramp.Position = segmentStartPosition + connector.StartDistance() - fromStartX;
             // On a one-lane link the side comes from the geometric turn test. Otherwise the ramp
             // is Right_Off when the connector uses from-lane 1.
-            ramp.Type = (currentLink.NumofLanes == 1 ? RoadGeometry.IsLeftTurn(theoreticalEndDirection, connectorStartDirection) : connector.GetFromLaneIndices().Contains(1)) ?
+            ramp.Type = (currentLink.NumofLanes == 1 ? RoadGeometry.IsLeftTurn(theoreticalEndDirection, connectorStartDirection) : connector.GetFromLanes().Contains(1)) ?
                 TurnDirection.Right_Off : TurnDirection.Left_Off;
         }
         else
         {
-            int linkStartIndex = currentLink.GetSegmentIndexAt(connector.EndDistance, false);
-            Vector theoreticalStartDirection = currentLink.GetPointAtDistance(connector.EndDistance) - currentLink.GetPointByIndex(linkStartIndex);
+            int linkStartIndex = currentLink.GetSegmentIndexAt(connector.EndDistance(), false);
+            Vector theoreticalStartDirection = currentLink.GetPointAtDistance(connector.EndDistance()) - currentLink.GetPointByIndex(linkStartIndex);
             connectorName = (connector.Name ?? string.Empty).Trim();
             if (string.IsNullOrEmpty(connectorName))
-                connectorName = (_network.Links[connector.StartTick].Name ?? string.Empty).Trim();
-            ramp.Position = segmentStartPosition + connector.EndDistance - fromStartX;
+                connectorName = (_network.Links[connector.StartTick()].Name ?? string.Empty).Trim();
+            ramp.Position = segmentStartPosition + connector.EndDistance() - fromStartX;
             // On multi-lane links, an on-ramp is Right_On when the connector feeds to-lane 1.
-            ramp.Type = (currentLink.NumofLanes == 1 ? RoadGeometry.IsLeftTurn(connectorStartDirection, theoreticalStartDirection) : connector.GetToLaneIndices().Contains(1)) ?
+            ramp.Type = (currentLink.NumofLanes == 1 ? RoadGeometry.IsLeftTurn(connectorStartDirection, theoreticalStartDirection) : connector.GetToLanes().Contains(1)) ?
                 TurnDirection.Right_On : TurnDirection.Left_On;
         }
         ramp.Position = Math.Max(segmentStartPosition, Math.Min(toEndX, ramp.Position));
@@ -540,5 +540,13 @@ public sealed partial class FreewayPathBuilder
         /// IDs.
         /// </summary>
         public List<KeyValuePair<long, long>> Windows { get; } = new List<KeyValuePair<long, long>>();
+
+        /// <summary>
+        /// True when the ID lies inside one of the windows, both ends included.
+        /// </summary>
+        public bool IsExcluded(long id)
+        {
+            return Windows.Any(window => id >= window.Key && id <= window.Value);
+        }
     }
 }
