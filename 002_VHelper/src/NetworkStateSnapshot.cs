@@ -175,7 +175,7 @@ internal sealed class NetworkStateSnapshot
             return null;
         }
         var copy = new Segment2();
-        copy.Label = source.Label;
+        copy.Label(source.Label());
         copy.StartTime = source.StartTime;
         copy.EndTime = source.EndTime;
         // Both lookups are rebuilt with a case-insensitive comparer whatever comparer the source
