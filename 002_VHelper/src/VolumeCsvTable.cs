@@ -102,7 +102,7 @@ internal sealed class VolumeCsvTable
 
             var vehicleTypeId = network.GetVehicleTypeIDfromName(columnName);
             if (vehicleTypeId < 0 && int.TryParse(columnName.Split(new[] { RuntimeGuard.Lookup(1924558216) }, StringSplitOptions.None)[0], out var parsedVehicleTypeId) &&
-                network.VehicleTypes.Any(vehicleType => vehicleType.VehicleTypeNumber == parsedVehicleTypeId))
+                network.VehicleTypes.Any(vehicleType => vehicleType.ID == parsedVehicleTypeId))
             {
                 vehicleTypeId = parsedVehicleTypeId;
             }
@@ -234,7 +234,7 @@ internal sealed class VolumeCsvTable
         {
             foreach (var volume in entry.Value.VolumebyVehicleType)
             {
-                network.GetRoad(entry.Key).GetHourlyVolumeByVehicleType()[volume.Key] = volume.Value;
+                network.GetRoad(entry.Key).GetOwnVolume()[volume.Key] = volume.Value;
             }
         }
     }
