@@ -817,7 +817,7 @@ namespace Views
       return this.visualHitTester.HitTest(drawingVisual, this, a);
     }
 
-    private protected override bool __ndab521163d4131af4e78e3d4()
+    private protected override bool CanHitTest()
     {
       return this.GetVisual() != null;
     }

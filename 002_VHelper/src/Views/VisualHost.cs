@@ -663,7 +663,7 @@ namespace Views
         #endregion
 
         #region Переопределения базового класса
-        private protected override bool __ndab521163d4131af4e78e3d4()
+        private protected override bool CanHitTest()
         {
             return GetContentVisual() != null;
         }
@@ -733,11 +733,11 @@ namespace Views
             Reset();
         }
 
-        internal override void __ndab521163d4131af4e78e3d4(DrawingVisual visual = null)
+        internal override void ResetSelection(DrawingVisual visual = null)
         {
             ClearSelection();
             // The selection layer is removed before the base method runs.
-            base.__ndab521163d4131af4e78e3d4(visual);
+            base.ResetSelection(visual);
         }
         #endregion
     }
