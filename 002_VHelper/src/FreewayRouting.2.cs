@@ -56,15 +56,7 @@ internal static partial class FreewayRouting
                         window.SetOptionalId(FreewayVolumeCalculator.CalculateAuxiliaryVolume(network, segment, link, useConnectorVolumes));
                     }
 
-                    foreach (TrackEntry ramp in segment.Ramps)
-                    {
-                        // Ramps without a connector are left out of the offsets.
-                        SegmentProfile connector;
-                        if (network.Connectors.TryGetValue(ramp.ID, out connector) && connector != null)
-                        {
-                            window.GetOffsets()[ramp.ID] = FreewayVolumeCalculator.GetConnectorVolume(connector, useConnectorVolumes);
-                        }
-                    }
+                    FreewayVolumeCalculator.AddRampVolumes(network, segment, window, useConnectorVolumes);
 
                     SegmentLaneSet laneSet = new SegmentLaneSet(segment);
                     laneSet.GetLanes().Add(window);

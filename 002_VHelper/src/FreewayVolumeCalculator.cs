@@ -265,7 +265,7 @@ public static class FreewayVolumeCalculator
         }
     }
 
-    private static void AddRampVolumes(VISSIMNetwork network, FreewaySegment segment, TimeWindowSettings window, bool useConnectorVolumes)
+    internal static void AddRampVolumes(VISSIMNetwork network, FreewaySegment segment, TimeWindowSettings window, bool useConnectorVolumes)
     {
         foreach (TrackEntry ramp in segment.Ramps)
         {

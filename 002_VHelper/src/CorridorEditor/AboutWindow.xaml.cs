@@ -375,7 +375,7 @@ namespace CorridorEditor
         /// <summary>
         /// Gets a directory that exists on disk from the given path - falls back to the file's parent directory if the given path doesn't exist
         /// </summary>
-        private static string FindResolvableDirectory(string path)
+        internal static string FindResolvableDirectory(string path)
         {
             try
             {

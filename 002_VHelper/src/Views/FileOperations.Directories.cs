@@ -1,10 +1,7 @@
 /*
- * The folder a file dialog starts in, taken from a path the user typed or chose before (the same
- * rule as the corridor editor's runs window uses for its own browse buttons).
+ * The folder a file dialog starts in, taken from a path the user typed or chose before: the rule the
+ * corridor editor's runs window (CorridorEditor.MainWindow3) uses for its own browse buttons.
  */
-using System;
-using System.IO;
-
 internal static partial class FileOperations
 {
     /// <summary>
@@ -13,22 +10,6 @@ internal static partial class FileOperations
     /// </summary>
     internal static string GetExistingDirectory(string path)
     {
-        try
-        {
-            string candidate = Directory.Exists(path) ? path : Path.GetDirectoryName(path);
-            return Directory.Exists(candidate) ? candidate : string.Empty;
-        }
-        catch (ArgumentException)
-        {
-            return string.Empty;
-        }
-        catch (NotSupportedException)
-        {
-            return string.Empty;
-        }
-        catch (PathTooLongException)
-        {
-            return string.Empty;
-        }
+        return CorridorEditor.MainWindow3.FindResolvableDirectory(path);
     }
 }
