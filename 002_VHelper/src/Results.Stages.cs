@@ -5,7 +5,7 @@
  * and each row handler turns that table into ResultRows with the object number as the object id.
  * A results database table belongs to a stage when its columns carry the key properties of the
  * stage's record type; its columns are matched to the record's properties by name, ignoring case,
- * the same way SqliteHelper maps query rows onto objects.
+ * through SqliteHelper's property map and value conversion.
  */
 using System;
 using System.Collections.Generic;
@@ -109,11 +109,10 @@ internal static partial class ResultProcessor
                     return records;
                 }
 
-                var properties = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(property => property.CanWrite).ToDictionary(property => property.Name, StringComparer.OrdinalIgnoreCase);
                 var map = new List<KeyValuePair<int, PropertyInfo>>();
                 for (int i = 0; i < names.Count; i++)
                 {
-                    if (properties.TryGetValue(names[i], out var property))
+                    if (SqliteHelper.PropertyCache<T>.WritableProperties.TryGetValue(names[i], out var property))
                     {
                         map.Add(new KeyValuePair<int, PropertyInfo>(i, property));
                     }
@@ -129,9 +128,7 @@ internal static partial class ResultProcessor
                             continue;
                         }
 
-                        Type type = Nullable.GetUnderlyingType(pair.Value.PropertyType) ?? pair.Value.PropertyType;
-                        object value = reader.GetValue(pair.Key);
-                        pair.Value.SetValue(record, type.IsInstanceOfType(value) ? value : Convert.ChangeType(value, type, CultureInfo.InvariantCulture));
+                        pair.Value.SetValue(record, SqliteHelper.ConvertValue(reader.GetValue(pair.Key), pair.Value.PropertyType));
                     }
 
                     records.Add(record);

@@ -176,7 +176,7 @@ internal static class SqliteHelper
     /// Convert.ChangeType gives 5, while a value beyond int's range throws OverflowException.
     /// Nullable targets are converted to their underlying type.
     /// </summary>
-    private static object? ConvertValue(
+    internal static object? ConvertValue(
         object value,
         Type targetType)
     {
@@ -224,7 +224,7 @@ internal static class SqliteHelper
     /// One dictionary exists per T, built on first use and reused by later queries; property names
     /// differing only in case would make ToDictionary throw.
     /// </summary>
-    private static class PropertyCache<T>
+    internal static class PropertyCache<T>
     {
         public static readonly Dictionary<string, PropertyInfo>
             WritableProperties =
