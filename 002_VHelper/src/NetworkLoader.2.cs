@@ -116,12 +116,7 @@ internal static partial class NetworkLoader
                     }
                 }
 
-                FitMetrics extent = new FitMetrics();
-                extent.SetBias(minX);
-                extent.SetRootMeanSquaredError(maxX);
-                extent.SetMeanAbsoluteError(minY);
-                extent.SetCorrelation(maxY);
-                network.SetReferenceFrame(new MercatorViewport(default(Point), default(Point), extent, false));
+                SetFrameFromExtent(network, minX, minY, maxX, maxY);
             }
 
             using (StreamReader reader = new StreamReader(path))

@@ -344,12 +344,7 @@ internal static partial class NetworkLoader
             minX = minY = maxX = maxY = 0d;
         }
 
-        FitMetrics extent = new FitMetrics();
-        extent.SetBias(minX);
-        extent.SetRootMeanSquaredError(maxX);
-        extent.SetMeanAbsoluteError(minY);
-        extent.SetCorrelation(maxY);
-        network.SetReferenceFrame(new MercatorViewport(default(Point), default(Point), extent, false));
+        SetFrameFromExtent(network, minX, minY, maxX, maxY);
 
         foreach (XmlElement element in elements.Where(item => item["fromLinkEndPt"] == null))
         {
@@ -736,5 +731,18 @@ internal static partial class NetworkLoader
         {
             network.Connectors[routeEnd.LinkID].GetRouteEndMarkers().Add(routeEnd);
         }
+    }
+
+    /// <summary>
+    /// The network's frame spans the extent of its points, so that y can be flipped within it.
+    /// </summary>
+    private static void SetFrameFromExtent(VISSIMNetwork network, double minX, double minY, double maxX, double maxY)
+    {
+        FitMetrics extent = new FitMetrics();
+        extent.SetBias(minX);
+        extent.SetRootMeanSquaredError(maxX);
+        extent.SetMeanAbsoluteError(minY);
+        extent.SetCorrelation(maxY);
+        network.SetReferenceFrame(new MercatorViewport(default(Point), default(Point), extent, false));
     }
 }
