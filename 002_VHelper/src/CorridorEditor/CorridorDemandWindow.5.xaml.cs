@@ -764,7 +764,7 @@ namespace CorridorEditor
             return false;
         }
 
-        private static int GetLinkVolume<TLink>(IDictionary<long, TLink> collection, long id, int startTimeInSeconds, out bool exists) where TLink : LinkConnector
+        private static int GetLinkVolume<TLink>(IDictionary<long, TLink> collection, long id, int startTimeInSeconds, out bool exists) where TLink : VISSIMLinkConnector
         {
             return GetVolumeForPeriod(collection, id, startTimeInSeconds, VehicleClass.Total, false, out exists);
         }
@@ -776,7 +776,7 @@ namespace CorridorEditor
             VehicleClass vehicleClass,
             bool useExpressRateForGeneralPurpose,
             out bool exists)
-            where TLink : LinkConnector
+            where TLink : VISSIMLinkConnector
         {
             ConnectorFlow? timing = null;
             exists = false;

@@ -470,9 +470,9 @@ namespace CorridorEditor
         public void RemoveCompletedHandler(EventHandler<CellChangedEventArgs> handler) { EventHandler<CellChangedEventArgs> current = cellValueChanged, expected, updated; do { expected = current; updated = (EventHandler<CellChangedEventArgs>)System.Delegate.Remove(expected, handler); current = System.Threading.Interlocked.CompareExchange(ref cellValueChanged, updated, expected); } while ((object)current != (object)expected); }
 
 
-        public void AddCompletedHandler(EventHandler<MessageEventArgs> handler) { EventHandler<MessageEventArgs> current = statusEventHandler, expected, updated; do { expected = current; updated = (EventHandler<MessageEventArgs>)System.Delegate.Combine(expected, handler); current = System.Threading.Interlocked.CompareExchange(ref statusEventHandler, updated, expected); } while ((object)current != (object)expected); }
+        internal void AddCompletedHandler(EventHandler<MessageEventArgs> handler) { EventHandler<MessageEventArgs> current = statusEventHandler, expected, updated; do { expected = current; updated = (EventHandler<MessageEventArgs>)System.Delegate.Combine(expected, handler); current = System.Threading.Interlocked.CompareExchange(ref statusEventHandler, updated, expected); } while ((object)current != (object)expected); }
 
-        public void RemoveCompletedHandler(EventHandler<MessageEventArgs> handler) { EventHandler<MessageEventArgs> current = statusEventHandler, expected, updated; do { expected = current; updated = (EventHandler<MessageEventArgs>)System.Delegate.Remove(expected, handler); current = System.Threading.Interlocked.CompareExchange(ref statusEventHandler, updated, expected); } while ((object)current != (object)expected); }
+        internal void RemoveCompletedHandler(EventHandler<MessageEventArgs> handler) { EventHandler<MessageEventArgs> current = statusEventHandler, expected, updated; do { expected = current; updated = (EventHandler<MessageEventArgs>)System.Delegate.Remove(expected, handler); current = System.Threading.Interlocked.CompareExchange(ref statusEventHandler, updated, expected); } while ((object)current != (object)expected); }
 
 
 

@@ -6,10 +6,8 @@ using OsmSharp;
 using OsmSharp.Complete;
 using OsmSharp.Streams;
 using VHelper;
-using VHelper.Multilingual;
 using QuickGraph.Algorithms;
 using QuickGraph.Algorithms.ShortestPath;
-using SQLiteCache;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -26,7 +24,6 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
-using VISSIM_Shared;
 using Clipper2Lib;
 using Microsoft.Extensions.Caching.Memory;
 
@@ -187,7 +184,7 @@ namespace CorridorEditor
         }
 
 
-        public event EventHandler<ItemEventArgs> ObjectSelected
+        internal event EventHandler<ItemEventArgs> ObjectSelected
         {
             add { this.objectSelected += value; }
             remove { this.objectSelected -= value; }

@@ -46,7 +46,7 @@ namespace CorridorEditor
         /// <summary>
         /// Initialises the dialog against the shared editor state.
         /// </summary>
-        public NetworkImportWindow(IImportContext importContext, Action repaint, MainWindow2 owner = null)
+        internal NetworkImportWindow(IImportContext importContext, Action repaint, MainWindow2 owner = null)
         {
             context = importContext ?? throw new ArgumentNullException(nameof(importContext));
             refreshMap = repaint ?? throw new ArgumentNullException(nameof(repaint));

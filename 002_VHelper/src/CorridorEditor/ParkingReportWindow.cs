@@ -21,7 +21,7 @@ namespace CorridorEditor
 
         internal void ShowParkingDemand(VISSIMNetwork network, bool isOutdated)
         {
-            CountDataSet demand = !isOutdated && network?.HasValidDemandVolume == true ? network.ParkingDemand : null;
+            GlobalSettings2 demand = !isOutdated && network?.HasValidDemandVolume == true ? network.ParkingDemand : null;
             DecisionGrid.ItemsSource = null;
             LotGrid.ItemsSource = null;
 
@@ -34,29 +34,29 @@ namespace CorridorEditor
             DecisionGrid.ItemsSource = BuildDecisionTable(network, demand).DefaultView;
             LotGrid.ItemsSource = BuildLotTable(network, demand).DefaultView;
 
-            double firstTotal = demand.GetFirstTable().Values.Sum(volumes => volumes.Values.Sum());
-            double secondTotal = demand.GetSecondTable().Values.Sum(volumes => volumes.Values.Sum());
+            double firstTotal = demand.GetVolumesByDecision().Values.Sum(volumes => volumes.Values.Sum());
+            double secondTotal = demand.GetUnassignedVolumesByDecision().Values.Sum(volumes => volumes.Values.Sum());
 
-            SummaryText.Text = string.Format(StringTable.Lookup(114442616), DemandReportBuilder.BoolText(network.DemandVolumeCalculatedBySegment), demand.GetCountA(), demand.GetCountB())
-                + string.Format(StringTable.Lookup(114442887), demand.GetCountC())
+            SummaryText.Text = string.Format(StringTable.Lookup(114442616), DemandReportBuilder.BoolText(network.DemandVolumeCalculatedBySegment), demand.GetTimings().GetMinGreen(), demand.GetTimings().GetMaxGreen())
+                + string.Format(StringTable.Lookup(114442887), demand.GetTimings().GetRedClearance())
                 + string.Format(StringTable.Lookup(114442998), firstTotal, secondTotal);
         }
 
-        internal static DataTable BuildDecisionTable(VISSIMNetwork network, CountDataSet demand)
+        internal static DataTable BuildDecisionTable(VISSIMNetwork network, GlobalSettings2 demand)
         {
             DataTable table = new DataTable();
             table.Columns.Add(StringTable.Lookup(114442784), typeof(long));
             table.Columns.Add(StringTable.Lookup(114315841), typeof(string));
             table.Columns.Add(StringTable.Lookup(114409246), typeof(long));
 
-            string distanceColumn = StringTable.Lookup(114442801) + UnitConverter.GetUnitLabel(network.ShortDistanceUnit) + StringTable.Lookup(114318631);
+            string distanceColumn = StringTable.Lookup(114442801) + UnitConverter.ShortDistanceLabel(network.ShortDistanceUnit) + StringTable.Lookup(114318631);
             table.Columns.Add(distanceColumn, typeof(double));
             table.Columns.Add(StringTable.Lookup(114442752), typeof(double));
             table.Columns.Add(StringTable.Lookup(114442776), typeof(double));
             AddVehicleTypeColumns(table, network);
             table.Columns.Add(StringTable.Lookup(114442877), typeof(string));
 
-            foreach (KeyValuePair<long, IReadOnlyDictionary<int, double>> entry in demand.GetFirstTable().OrderBy(pair => pair.Key))
+            foreach (KeyValuePair<long, Dictionary<int, double>> entry in demand.GetVolumesByDecision().OrderBy(pair => pair.Key))
             {
                 RoutingDecision decision;
                 if (!network.ParkingRoutingDecisions.TryGetValue(entry.Key, out decision))
@@ -68,10 +68,10 @@ namespace CorridorEditor
                 row[StringTable.Lookup(114442784)] = entry.Key;
                 row[StringTable.Lookup(114315841)] = decision.Name ?? string.Empty;
                 row[StringTable.Lookup(114409246)] = decision.StartLinkID;
-                row[distanceColumn] = UnitConverter.ConvertDistance(decision.StartDistance, network.ShortDistanceUnit);
+                row[distanceColumn] = UnitConverter.FromMetersIfImperial(decision.StartDistance, network.ShortDistanceUnit);
                 row[StringTable.Lookup(114442752)] = entry.Value.Values.Sum();
-                row[StringTable.Lookup(114442776)] = demand.GetSecondTable()[entry.Key].Values.Sum();
-                row[StringTable.Lookup(114442877)] = demand.GetNamesByKey()[entry.Key];
+                row[StringTable.Lookup(114442776)] = demand.GetUnassignedVolumesByDecision()[entry.Key].Values.Sum();
+                row[StringTable.Lookup(114442877)] = demand.GetDescriptionsByDecision()[entry.Key];
                 FillVehicleTypeValues(row, network, entry.Value);
                 table.Rows.Add(row);
             }
@@ -79,7 +79,7 @@ namespace CorridorEditor
             return table;
         }
 
-        internal static DataTable BuildLotTable(VISSIMNetwork network, CountDataSet demand)
+        internal static DataTable BuildLotTable(VISSIMNetwork network, GlobalSettings2 demand)
         {
             DataTable table = new DataTable();
             table.Columns.Add(StringTable.Lookup(114442824), typeof(long));
@@ -87,7 +87,7 @@ namespace CorridorEditor
             table.Columns.Add(StringTable.Lookup(114442846), typeof(double));
             AddVehicleTypeColumns(table, network);
 
-            foreach (KeyValuePair<long, IReadOnlyDictionary<int, double>> entry in demand.GetThirdTable().OrderBy(pair => pair.Key))
+            foreach (KeyValuePair<long, Dictionary<int, double>> entry in demand.GetVolumesByLot().OrderBy(pair => pair.Key))
             {
                 VISSIMParkingLot lot;
                 if (!network.ParkingLots.TryGetValue(entry.Key, out lot))
