@@ -145,7 +145,7 @@ namespace CorridorEditor
             , bool isBySegment , bool isBlankSegmentResult )
         {
             var table = new DataTable();
-            var unitD = UnitConverter.umt( network.ShortDistanceUnit );
+            var unitD = UnitConverter.ShortDistanceLabel( network.ShortDistanceUnit );
 
             table.Columns.Add(StringTable.Lookup( 114319286 ), typeof( long ));
             table.Columns.Add(StringTable.Lookup( 114315841 ), typeof( string ));
