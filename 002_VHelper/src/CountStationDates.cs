@@ -164,6 +164,43 @@ internal static partial class CountStationDates
         /// Shared instance whose methods serve as the station and day selectors above.
         /// </summary>
         public static readonly DateSelectorCache Instance = new DateSelectorCache();
+
+        internal bool HasDays(CountStation station)
+        {
+            return station?.Days != null && station.Days.Count > 0;
+        }
+
+        internal IEnumerable<CountStationDay> GetStationDays(CountStation station)
+        {
+            return station.Days;
+        }
+
+        internal DateTime? GetDayDate(CountStationDay day)
+        {
+            return day?.Day;
+        }
+
+        /// <summary>
+        /// A station counts once it is placed on a link (CountStation.IsVisibleCountStation) and
+        /// holds a day list.
+        /// </summary>
+        internal bool IsActiveStation(CountStation station)
+        {
+            return CountStation.IsVisibleCountStation(station) && station.Days != null;
+        }
+
+        internal DateTime? GetCountDayDate(CountStationDay day)
+        {
+            return day?.Day;
+        }
+
+        /// <summary>
+        /// Station days carry no time of day, so a chosen date is compared by its date part.
+        /// </summary>
+        internal DateTime SelectAvailableDate(DateTime date)
+        {
+            return date.Date;
+        }
     }
 
     private sealed partial class DateListFormatter
@@ -174,5 +211,18 @@ internal static partial class CountStationDates
         /// Per-date counts from the caller; the nested calls in DescribeDates pass null here.
         /// </summary>
         public IDictionary<DateTime, int> DateCounts;
+
+        /// <summary>
+        /// The short date in Culture, followed by the number of stations counted on it when
+        /// DateCounts holds the date.
+        /// </summary>
+        internal string FormatDate(DateTime date, int index)
+        {
+            int count;
+            string text = date.ToString("d", Culture);
+            return DateCounts != null && DateCounts.TryGetValue(date, out count)
+                ? text + " (" + count.ToString(Culture) + ")"
+                : text;
+        }
     }
 }

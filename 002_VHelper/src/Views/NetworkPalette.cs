@@ -30,6 +30,7 @@ PenCache
 public static readonly Color
 Crimson = Color.FromRgb(190, 30, 45),
 ForestGreen = Color.FromRgb(34, 139, 34),
+Firebrick = Colors.Firebrick,
 Slate = Color.FromRgb(69, 90, 100),
 DarkSlate = Color.FromRgb(38, 50, 56),
 Cyan = Color.FromRgb(0, 188, 212),
