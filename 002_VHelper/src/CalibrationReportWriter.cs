@@ -20,32 +20,32 @@ internal static class CalibrationReportWriter {
         bool hasMultipleCorridors = data.GetLinks().Count > 1;
         foreach (RecordBatch corridor in data.GetLinks()) {
             // A corridor without a tag is named from looked-up text plus its index.
-            string corridorName = corridor.Tag() ?? RuntimeGuard.Lookup(1924554371) + corridor.Index();
-            report.BottleneckNotes.AddRange(corridor.Messages().Select(x => hasMultipleCorridors ? corridorName + RuntimeGuard.Lookup(1924562068) + x : x));
-            foreach (LinkRecord bottleneck in corridor.Records()) {
+            string corridorName = corridor.Tag ?? RuntimeGuard.Lookup(1924554371) + corridor.Index;
+            report.BottleneckNotes.AddRange(corridor.Messages.Select(x => hasMultipleCorridors ? corridorName + RuntimeGuard.Lookup(1924562068) + x : x));
+            foreach (LinkRecord bottleneck in corridor.Records) {
                 string label = bottleneck.Name + RuntimeGuard.Lookup(1924536494) + bottleneck.Segments() + RuntimeGuard.Lookup(1924589927);
                 foreach (string tag in bottleneck.Tags()) {
                     report.BottleneckNotes.Add(label + RuntimeGuard.Lookup(1924562068) + tag);
                 }
-                List<string> notes = bottleneck.Conflicts().Select(x => x.Notes()).Distinct().ToList();
+                List<string> notes = bottleneck.Conflicts().Select(x => x.Notes).Distinct().ToList();
                 // The measures collapse into one row only when there is at least one measure, none
                 // has passed or failed, and all share exactly one non-empty note. For example,
                 // three undecided measures with the same note give one row, while a single passed
                 // measure sends every measure to its own row below.
-                if (bottleneck.Conflicts().Count > 0 && bottleneck.Conflicts().All(x => x.Owner() != PassFailState.Pass && x.Owner() != PassFailState.Fail) && notes.Count == 1 && !string.IsNullOrEmpty(notes[0])) {
+                if (bottleneck.Conflicts().Count > 0 && bottleneck.Conflicts().All(x => x.Owner != PassFailState.Pass && x.Owner != PassFailState.Fail) && notes.Count == 1 && !string.IsNullOrEmpty(notes[0])) {
                     // Reading FourthIndex().Value requires FourthIndex to have a value whenever
                     // ThirdIndex does.
                     report.Bottlenecks.Add(ApplyBehavior(bottleneck, new CalibrationBottleneckRow { Corridor = corridorName, Bottleneck = label, Link = bottleneck.Ticks(), Measure = RuntimeGuard.Lookup(1924582216), Field = bottleneck.ThirdIndex() == null ? RuntimeGuard.Lookup(1924588731) : RuntimeGuard.Lookup(1924582586) + ClockTimeHelper.FormatMinutesAsClock(bottleneck.ThirdIndex().Value) + RuntimeGuard.Lookup(1924554000) + ClockTimeHelper.FormatMinutesAsClock(bottleneck.FourthIndex().Value), Vissim = bottleneck.Quota() == null ? RuntimeGuard.Lookup(1924588731) : RuntimeGuard.Lookup(1924582569) + ClockTimeHelper.FormatMinutesAsClock(bottleneck.Quota().Value), Note = notes[0], MapLinks = { bottleneck.Ticks() } }));
                 } else {
                     foreach (ObjectMetadata measure in bottleneck.Conflicts()) {
                         // Met maps Pass to true, Fail to false and any other state to null.
-                        report.Bottlenecks.Add(ApplyBehavior(bottleneck, new CalibrationBottleneckRow { Corridor = corridorName, Bottleneck = label, Link = bottleneck.Ticks(), Measure = measure.Name, Field = measure.Description() ?? string.Empty, Vissim = measure.Category() ?? string.Empty, Difference = measure.Kind() ?? string.Empty, Tolerance = measure.Source() ?? string.Empty, Met = measure.Owner() == PassFailState.Pass ? true : measure.Owner() == PassFailState.Fail ? false : (bool?)null, Note = measure.Notes() ?? string.Empty, MapLinks = { bottleneck.Ticks() } }));
+                        report.Bottlenecks.Add(ApplyBehavior(bottleneck, new CalibrationBottleneckRow { Corridor = corridorName, Bottleneck = label, Link = bottleneck.Ticks(), Measure = measure.Name, Field = measure.Description ?? string.Empty, Vissim = measure.Category ?? string.Empty, Difference = measure.Kind ?? string.Empty, Tolerance = measure.Source ?? string.Empty, Met = measure.Owner == PassFailState.Pass ? true : measure.Owner == PassFailState.Fail ? false : (bool?)null, Note = measure.Notes ?? string.Empty, MapLinks = { bottleneck.Ticks() } }));
                     }
                 }
             }
             // Item rows skip ApplyBehavior, so their Roads and headway fields stay at the row's
             // defaults.
-            foreach (Measurements uniform in corridor.Items()) {
+            foreach (Measurements uniform in corridor.Items) {
                 report.Bottlenecks.Add(new CalibrationBottleneckRow { Corridor = corridorName, Bottleneck = uniform.Name, Link = uniform.GetVolume(), Measure = RuntimeGuard.Lookup(1924582555), Field = RuntimeGuard.Lookup(1924588731), Vissim = uniform.GetLanes() + RuntimeGuard.Lookup(1924582648) + ClockTimeHelper.FormatMinutesAsClock(uniform.GetPhases()) + RuntimeGuard.Lookup(1924582635) + uniform.GetWeight().ToString(RuntimeGuard.Lookup(1924566194), CultureInfo.InvariantCulture) + RuntimeGuard.Lookup(1924580229), Note = RuntimeGuard.Lookup(1924582616), MapLinks = { uniform.GetVolume() } });
             }
         }

@@ -136,6 +136,11 @@ internal static partial class CorridorZoneUtils
         /// </summary>
         public bool useZoneKeys;
         public ZoneLookupState() { }
+
+        /// <summary>
+        /// The grouping key: the element's zone key or its zone id, as FormatZoneName shows it.
+        /// </summary>
+        internal string abcg(NetworkElement element) => FormatZoneName(element, useZoneKeys);
     }
 
     [Serializable]
@@ -153,6 +158,22 @@ internal static partial class CorridorZoneUtils
         public static readonly DelegateCache Instance = new DelegateCache();
 
         public DelegateCache() { }
+
+        /// <summary>
+        /// A zone key is usable when it holds more than white space.
+        /// </summary>
+        internal bool abcn(string key) => !string.IsNullOrWhiteSpace(key);
+
+        internal string abcn(IGrouping<string, NetworkElement> group) => group.Key;
+
+        /// <summary>
+        /// The first element of a group stands for all elements that share its key.
+        /// </summary>
+        internal NetworkElement atoh(IGrouping<string, NetworkElement> group) => group.First();
+
+        internal bool abco(string key) => !string.IsNullOrWhiteSpace(key);
+
+        internal string atog(string key) => key.Trim();
     }
 
     private sealed partial class ZoneBuildState
@@ -163,5 +184,15 @@ internal static partial class CorridorZoneUtils
         /// </summary>
         public Dictionary<string, NetworkElement> zoneLookup;
         public ZoneBuildState() { }
+
+        /// <summary>
+        /// The dictionary key: the element's zone key or its zone id, as FormatZoneName shows it.
+        /// </summary>
+        internal string abcr(NetworkElement element) => FormatZoneName(element, useZoneKeys);
+
+        /// <summary>
+        /// A key with no element in the lookup throws KeyNotFoundException.
+        /// </summary>
+        internal NetworkElement abcr(string key) => zoneLookup[key];
     }
 }

@@ -19,10 +19,10 @@ public static class CriteriaCatalog
     /// </summary>
     public static IReadOnlyList<CalibrationCriteria> GetAllCriteria() { return new[] { CalibrationCriteria.Vdot(), CreateBaseCriteria(), CreateTravelTimeCriteria(), CreateLongRouteCriteria(), CreateVolumeBandCriteria(), CreateLocationCriteria(), CreateFreewaySpeedCriteria(), CreateArterialSpeedCriteria() }; }
     /// <summary>
-    /// Builds the whole list and returns the first entry whose Id equals id by ordinal,
+    /// Builds the whole list and returns the first entry whose Name equals id by ordinal,
     /// case-sensitive string comparison. It returns null when nothing matches.
     /// </summary>
-    public static CalibrationCriteria FindCriteria(string id) { return GetAllCriteria().FirstOrDefault(criterion => criterion.Id == id); }
+    public static CalibrationCriteria FindCriteria(string id) { return GetAllCriteria().FirstOrDefault(criterion => criterion.Name == id); }
 
     /// <summary>
     /// Three bands in rising UpperBound order. The first and last set IsAbsolute and the middle one
