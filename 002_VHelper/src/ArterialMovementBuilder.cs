@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using VHelper.Services.TexasArterial;
 using Point = System.Windows.Point;
 using Vector = System.Windows.Vector;
 
@@ -758,12 +757,12 @@ internal static class ArterialMovementBuilder
 
             records.Add(new SequenceMatcher
             {
-                acik = key,
-                acil = group.First().SecondNodeId(),
-                acim = count,
-                acin = RuntimeGuard.Lookup(1924560359),
-                acio = group.Select(c => c.nodeIds).ToList(),
-                acip = GetConnectorsBeforeNode(network, group.Key.Item1, group)
+                Name = key,
+                LinkId = group.First().SecondNodeId(),
+                Value = count,
+                Label = RuntimeGuard.Lookup(1924560359),
+                Sequences = group.Select(c => c.nodeIds).ToList(),
+                ExcludedSuccessors = GetConnectorsBeforeNode(network, group.Key.Item1, group)
             });
         }
 

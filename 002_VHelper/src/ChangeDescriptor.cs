@@ -28,7 +28,7 @@ public sealed class ChangeDescriptor
         // For Changed, the detail is the names of the filtered items joined together, which is
         // empty when nothing matched; Added and Removed get fixed texts.
         detailText = change.Kind == ChangeKind.Changed
-            ? string.Join(RuntimeGuard.Lookup(1924560001), items.Select(item => item.Name))
+            ? string.Join(RuntimeGuard.Lookup(1924560001), items.Select(item => item.Path))
             : change.Kind == ChangeKind.Added
                 ? RuntimeGuard.Lookup(1924151542)
                 : RuntimeGuard.Lookup(1924151451);

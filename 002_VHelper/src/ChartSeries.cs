@@ -50,4 +50,13 @@ public sealed partial class ChartSeries
         series.SetDataPoints(points);
         return series;
     }
+
+    /// <summary>
+    /// One point per distribution entry, numbered from one in key order, as DistanceDistributionRow
+    /// builds its points; the distance unit does not change the stored values.
+    /// </summary>
+    private static PointRecord ToPointRecord(KeyValuePair<double, double> pair, int index, int rank)
+    {
+        return new PointRecord { Number = index + 1, X = pair.Key, Y = pair.Value };
+    }
 }

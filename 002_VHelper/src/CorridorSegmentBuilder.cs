@@ -30,9 +30,9 @@ internal sealed class CorridorSegmentBuilder {
     private void ValidatePaths(VHelper.FreewayCorridorDefinition corridor) {
         foreach (VHelper.FreewayPathDefinition path in corridor.Paths) {
             System.Collections.Generic.List<long> ids;
-            // A null path, a sequence IdParser cannot parse, or an id list that NetworkHelpers.qig
+            // A null path, a sequence IdParser cannot parse, or an id list that NetworkHelpers.CheckLinkAndConnectorExist
             // rejects stops the whole build with an exception before any path set is built.
-            bool invalid = path == null || !IdParser.TryParseIdList(path.LinkConnectorSequence, out ids) || !NetworkHelpers.qig(network, (System.Collections.Generic.IList<long>)ids);
+            bool invalid = path == null || !IdParser.TryParseIdList(path.LinkConnectorSequence, out ids) || !NetworkHelpers.CheckLinkAndConnectorExist(network, (System.Collections.Generic.IList<long>)ids);
             if (invalid) {
                 throw new System.InvalidOperationException("Each freeway path must be an exact consecutive [Node] [Link or Connector] [Node]* Link? [Node] sequence.");
             }
@@ -41,7 +41,7 @@ internal sealed class CorridorSegmentBuilder {
     private System.Collections.Generic.List<NetworkElement> BuildArterialSegments(VHelper.FreewayCorridorDefinition corridor) {
         // All freeway corridors of the file are passed in with GetCorridorLinks as the loader, and
         // the result is sorted by ascending element Id.
-        System.Collections.Generic.List<NetworkElement> segments = System.Linq.Enumerable.ToList<NetworkElement>(System.Linq.Enumerable.OrderBy<NetworkElement, int>(CorridorBuilder2.BuildCorridorPlan(network, file, corridor, (System.Collections.Generic.IEnumerable<VHelper.FreewayCorridorDefinition>)file.FreewayCorridors, new System.Func<VHelper.FreewayCorridorDefinition, System.Collections.Generic.List<NetworkElement>>(GetCorridorLinks)).snu(), element => element.Id));
+        System.Collections.Generic.List<NetworkElement> segments = System.Linq.Enumerable.ToList<NetworkElement>(System.Linq.Enumerable.OrderBy<NetworkElement, int>(CorridorBuilder2.BuildCorridorPlan(network, file, corridor, (System.Collections.Generic.IEnumerable<VHelper.FreewayCorridorDefinition>)file.FreewayCorridors, new System.Func<VHelper.FreewayCorridorDefinition, System.Collections.Generic.List<NetworkElement>>(GetCorridorLinks)).GetElements(), element => element.ZoneId));
         return segments;
     }
     private System.Collections.Generic.List<NetworkElement> GetCorridorLinks(VHelper.FreewayCorridorDefinition corridor) {
