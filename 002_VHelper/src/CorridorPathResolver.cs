@@ -76,4 +76,31 @@ internal static partial class CorridorPathResolver
         // The set drops the order that CollectPathNodes produced.
         return new HashSet<long>(CollectPathNodes(network, corridor).Where(nodeId => IsNodeInCorridor(network, corridor, nodeId)));
     }
+
+    /// <summary>
+    /// A detector entry counts when it is present, as the other version's HasDisplayOverrides
+    /// counts a node entry.
+    /// </summary>
+    private static bool IsActiveSegment(Segment2 segment)
+    {
+        return segment != null;
+    }
+
+    /// <summary>
+    /// An override matches by its access-point key, ignoring case, as the other version's
+    /// IsOverrideDisplayed compares its intersection key.
+    /// </summary>
+    private static bool MatchesOverrideKey(ArterialIntersectionDisplayOverride item, string key)
+    {
+        return string.Equals(item.AccessPointKey, key, System.StringComparison.OrdinalIgnoreCase);
+    }
+
+    /// <summary>
+    /// Keeps a node only when the network's node table holds it, as the other version's
+    /// GetCorridorNodeSet checks the network's node map.
+    /// </summary>
+    private static bool IsNodeInCorridor(VISSIMNetwork network, FreewayCorridorDefinition corridor, long nodeId)
+    {
+        return network.Nodes != null && network.Nodes.ContainsKey(nodeId);
+    }
 }
