@@ -172,6 +172,12 @@ internal static partial class RouteLinkLocator
         public SegmentProfile segment;
 
         public LinkGeometry link;
+
+        /// <summary>
+        /// A connector that arrives on the segment's start link, as
+        /// VissimCorridorDemandSupport.TryGetLinkPosition picks the connectors ending on a link.
+        /// </summary>
+        internal bool IsSegmentConnector(SegmentProfile connector) => connector != null && connector.EndTick() == link.ID;
     }
 
     [Serializable]
@@ -184,6 +190,11 @@ internal static partial class RouteLinkLocator
         public static Func<SegmentProfile, double?> connectorLengthSelector;
 
         public static readonly ConnectorLengthCache Instance = new ConnectorLengthCache();
+
+        /// <summary>
+        /// Where the connector arrives on its end link, so the longest one is the farthest arrival.
+        /// </summary>
+        internal double? GetConnectorLength(SegmentProfile connector) => connector.EndDistance();
     }
 
     private sealed partial class RouteTrimState
@@ -191,6 +202,19 @@ internal static partial class RouteLinkLocator
         public long linkId;
 
         public SegmentProfile segment;
+
+        /// <summary>
+        /// The route entry that is the segment's end link, the link asked for.
+        /// </summary>
+        internal bool IsEndLink(long id) => id == linkId;
+
+        /// <summary>
+        /// The entry just before the end link in a link and connector sequence: the connector
+        /// itself, after which the end link is appended.
+        /// </summary>
+        internal bool IsBeforeEndLink(long id) => id == segment.ID;
+
+        internal bool IsRouteLink(long id) => id == linkId;
     }
 }
 
@@ -233,10 +257,10 @@ internal sealed class RouteOptionsDialog : ValidatedDialogBase<NetworkEditor.Rou
         // accept that formatting; the right margin of 12 separates the box from the keyword label.
         codeBox = new TextBox
         {
-            Text = options.ima.ToString(System.Globalization.CultureInfo.CurrentCulture),
+            Text = options.id.ToString(System.Globalization.CultureInfo.CurrentCulture),
             Margin = new Thickness(0, 3, 12, 3)
         };
-        keywordBox = CreateTextBox(options.imb);
+        keywordBox = CreateTextBox(options.name);
         keywordBox.Margin = new Thickness(0, 3, 0, 3);
 
         // Label, code box, label and keyword box go into grid columns 0 to 3 in that order.
@@ -253,9 +277,9 @@ internal sealed class RouteOptionsDialog : ValidatedDialogBase<NetworkEditor.Rou
         }, 2);
         PlaceInColumn(grid, keywordBox, 3);
 
-        blockLightsBox = CreateCheckBox("够摸高车辆仍需禁止亮灯", options.imc);
-        exportCsvBox = CreateCheckBox("启用 VISSIMGUI 导出 CSV", options.imd);
-        hideGuidedBox = CreateCheckBox("自动隐藏已诱导车辆", options.ime);
+        blockLightsBox = CreateCheckBox("够摸高车辆仍需禁止亮灯", options.option1);
+        exportCsvBox = CreateCheckBox("启用 VISSIMGUI 导出 CSV", options.option2);
+        hideGuidedBox = CreateCheckBox("自动隐藏已诱导车辆", options.option3);
 
         StackPanel panel = new StackPanel();
         panel.Children.Add(grid);
@@ -270,8 +294,8 @@ internal sealed class RouteOptionsDialog : ValidatedDialogBase<NetworkEditor.Rou
             FontWeight = FontWeights.SemiBold,
             Margin = new Thickness(0, 14, 0, 4)
         });
-        detectSectionsBox = CreateCheckBox("从 VISSIM 规划预计路网文件中识别悬挂节，并赋予监督属性٫ % 缩放", options.imf);
-        readSectionConfigBox = CreateCheckBox("从悬挂节车配置文件中识别各悬挂节。ULST或MULTI暂时不支持", options.img);
+        detectSectionsBox = CreateCheckBox("从 VISSIM 规划预计路网文件中识别悬挂节，并赋予监督属性٫ % 缩放", options.option4);
+        readSectionConfigBox = CreateCheckBox("从悬挂节车配置文件中识别各悬挂节。ULST或MULTI暂时不支持", options.option5);
         panel.Children.Add(detectSectionsBox);
         panel.Children.Add(readSectionConfigBox);
 
@@ -308,13 +332,13 @@ internal sealed class RouteOptionsDialog : ValidatedDialogBase<NetworkEditor.Rou
         // false. The keyword is trimmed, so leading or trailing spaces are never stored.
         return new NetworkEditor.RouteOptions
         {
-            ima = code,
-            imb = keywordBox.Text.Trim(),
-            imc = blockLightsBox.IsChecked == true,
-            imd = exportCsvBox.IsChecked == true,
-            ime = hideGuidedBox.IsChecked == true,
-            imf = detectSectionsBox.IsChecked == true,
-            img = readSectionConfigBox.IsChecked == true
+            id = code,
+            name = keywordBox.Text.Trim(),
+            option1 = blockLightsBox.IsChecked == true,
+            option2 = exportCsvBox.IsChecked == true,
+            option3 = hideGuidedBox.IsChecked == true,
+            option4 = detectSectionsBox.IsChecked == true,
+            option5 = readSectionConfigBox.IsChecked == true
         };
     }
 
