@@ -127,7 +127,7 @@ internal sealed class CorridorOdmeApplier
             // The notification, change mark and demand reset run only once every record has been
             // applied without an exception.
             NotifyChanged();
-            network.GetEditTracker().MarkChanged(NetworkFeature.StaticRouting);
+            network.GetEditTracker().AddItem(NetworkFeature.StaticRouting);
             network.ResetDemand();
 
             var status = new ImportStatus();
@@ -333,14 +333,14 @@ internal sealed class CorridorOdmeApplier
                 // DetectorId the end link, Speed the route end distance, SensorIds the
                 // intermediate links, and Flow the matrix value.
                 var segment = new LinkSegment2();
-                segment.StartNode = origin;
-                segment.EndNode = destination;
-                segment.LinkId = startLink;
+                segment.StartNode(origin);
+                segment.EndNode(destination);
+                segment.LinkId(startLink);
                 segment.StartDistance = startDistance;
-                segment.DetectorId = endLink;
-                segment.Speed = routeEndDistance;
+                segment.DetectorId(endLink);
+                segment.Speed(routeEndDistance);
                 segment.Flow = flow;
-                segment.SensorIds = intermediateLinks;
+                segment.SensorIds(intermediateLinks);
                 routes.Add(segment);
             }
         }
@@ -390,7 +390,7 @@ internal sealed class CorridorOdmeApplier
         }
 
         SegmentProfile connector;
-        return network != null && network.Connectors.TryGetValue(firstLink, out connector) && connector != null && connector.StartTick == zoneLink ? zoneLink : firstLink;
+        return network != null && network.Connectors.TryGetValue(firstLink, out connector) && connector != null && connector.StartTick() == zoneLink ? zoneLink : firstLink;
     }
 
     /// <summary>
@@ -722,8 +722,8 @@ internal sealed class CorridorOdmeApplier
         }
 
         bool fromLink = zone.GetEndpoint() == CorridorODZoneConnectorEndpoint.FromLink;
-        linkId = fromLink ? connector.StartTick : connector.EndTick;
-        distance = fromLink ? connector.StartDistance : connector.EndDistance;
+        linkId = fromLink ? connector.StartTick() : connector.EndTick();
+        distance = fromLink ? connector.StartDistance() : connector.EndDistance();
         return true;
     }
 
@@ -828,14 +828,14 @@ internal sealed class CorridorOdmeApplier
             ? FilterStartTimes(network.StaticRoutingStartTimes, record, results)
             : Enumerable.Empty<int>());
 
-        foreach (IGrouping<long, LinkSegment2> linkGroup in holder.GetVehicles().GroupBy(v => v.LinkId))
+        foreach (IGrouping<long, LinkSegment2> linkGroup in holder.GetVehicles().GroupBy(v => v.LinkId()))
         {
             LinkSegment2 firstRecord = linkGroup.First();
-            string decisionName = GetDecisionName(network, demandClassLabel, firstRecord.LinkId);
+            string decisionName = GetDecisionName(network, demandClassLabel, firstRecord.LinkId());
             // Any decision on the same start link that IsOwnedDecision accepts is reused, whatever
             // demand class label its prefixed name carries.
             VehicleInput2 decision = network.StaticRoutingDecisions.Values.FirstOrDefault(d =>
-                d != null && d.StartLinkID == firstRecord.LinkId && IsOwnedDecision(d, network, demandClassLabel, firstRecord.LinkId));
+                d != null && d.StartLinkID == firstRecord.LinkId() && IsOwnedDecision(d, network, demandClassLabel, firstRecord.LinkId()));
             bool isNewDecision = decision == null;
             if (isNewDecision)
             {
@@ -843,7 +843,7 @@ internal sealed class CorridorOdmeApplier
                 {
                     ID = network.GetNextDecisionID(),
                     Name = decisionName,
-                    StartLinkID = firstRecord.LinkId,
+                    StartLinkID = firstRecord.LinkId(),
                     StartDistance = firstRecord.StartDistance
                 };
                 decision.SetIsFixed(true);
@@ -854,7 +854,7 @@ internal sealed class CorridorOdmeApplier
             else
             {
                 decision.Name = decisionName;
-                decision.StartLinkID = firstRecord.LinkId;
+                decision.StartLinkID = firstRecord.LinkId();
                 decision.StartDistance = firstRecord.StartDistance;
                 // The decision keeps only this record's vehicle class key; any earlier class is
                 // dropped.
@@ -879,19 +879,19 @@ internal sealed class CorridorOdmeApplier
             var createdRoutes = new HashSet<RouteChoice>();
             // Paths are keyed by end link plus the ordered intermediate links, for example
             // "31:20,25". Zone pairs sharing the same physical path therefore share one route.
-            foreach (IGrouping<string, LinkSegment2> routeGroup in linkGroup.GroupBy(v => v.DetectorId.ToString(CultureInfo.InvariantCulture) + ":" + string.Join(",", v.SensorIds)))
+            foreach (IGrouping<string, LinkSegment2> routeGroup in linkGroup.GroupBy(v => v.DetectorId().ToString(CultureInfo.InvariantCulture) + ":" + string.Join(",", v.SensorIds())))
             {
                 LinkSegment2 routeRecord = routeGroup.First();
                 // Flows are added, not normalized. Pairs of 120 and 80 on one path give a fraction
                 // of 200, and the network compares fractions relative to each other.
                 float fraction = Convert.ToSingle(routeGroup.Sum(v => v.Flow));
-                string routeName = GetRouteName(network, demandClassLabel, routeRecord.LinkId, routeRecord.DetectorId);
+                string routeName = GetRouteName(network, demandClassLabel, routeRecord.LinkId(), routeRecord.DetectorId());
                 // Reuses an untouched route with the same end link, preferring one whose
                 // intermediate links match exactly. Excluding touched routes stops two paths with
                 // the same end link from landing on one route.
                 RouteChoice route = decision.Routes.Values
-                    .Where(r => r != null && r.EndLinkID == routeRecord.DetectorId && !touchedRoutes.Contains(r))
-                    .OrderBy(r => r.ComponentLinkConnector != null && r.ComponentLinkConnector.SequenceEqual(routeRecord.SensorIds) ? 0 : 1)
+                    .Where(r => r != null && r.EndLinkID == routeRecord.DetectorId() && !touchedRoutes.Contains(r))
+                    .OrderBy(r => r.ComponentLinkConnector != null && r.ComponentLinkConnector.SequenceEqual(routeRecord.SensorIds()) ? 0 : 1)
                     .FirstOrDefault();
                 if (route == null)
                 {
@@ -902,10 +902,10 @@ internal sealed class CorridorOdmeApplier
                         RouteDecisionID = decision.ID,
                         StartLinkID = decision.StartLinkID,
                         StartDistance = decision.StartDistance,
-                        EndLinkID = routeRecord.DetectorId,
-                        EndDistance = routeRecord.Speed,
+                        EndLinkID = routeRecord.DetectorId(),
+                        EndDistance = routeRecord.Speed(),
                         VehicleClass = decision.VehicleClassString,
-                        ComponentLinkConnector = routeRecord.SensorIds.ToList()
+                        ComponentLinkConnector = routeRecord.SensorIds().ToList()
                     };
                     decision.Routes.Add(route.ID, route);
                     createdRoutes.Add(route);
@@ -917,10 +917,10 @@ internal sealed class CorridorOdmeApplier
                     route.RouteDecisionID = decision.ID;
                     route.StartLinkID = decision.StartLinkID;
                     route.StartDistance = decision.StartDistance;
-                    route.EndLinkID = routeRecord.DetectorId;
-                    route.EndDistance = routeRecord.Speed;
+                    route.EndLinkID = routeRecord.DetectorId();
+                    route.EndDistance = routeRecord.Speed();
                     route.VehicleClass = decision.VehicleClassString;
-                    route.ComponentLinkConnector = routeRecord.SensorIds.ToList();
+                    route.ComponentLinkConnector = routeRecord.SensorIds().ToList();
                     routesUpdated = routesUpdated + 1;
                 }
 
@@ -1166,7 +1166,7 @@ internal sealed class CorridorOdmeApplier
             }
 
             NotifyChanged();
-            net.GetEditTracker().MarkChanged(NetworkFeature.VehicleCompositions);
+            net.GetEditTracker().AddItem(NetworkFeature.VehicleCompositions);
 
             var status = new ImportStatus();
             status.SetActive(true);
@@ -1326,7 +1326,7 @@ internal sealed class CorridorOdmeApplier
             }
 
             NotifyChanged();
-            net.GetEditTracker().MarkChanged(NetworkFeature.VehicleInputs);
+            net.GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
             net.ResetDemand();
 
             var status = new ImportStatus();
@@ -1600,14 +1600,14 @@ internal sealed class CorridorOdmeApplier
             if (!network.Connectors.TryGetValue(current, out connector))
             {
                 nextLinks = network.Connectors.Values
-                    .Where(c => c != null && c.StartTick == current && c.StartDistance >= minDistance)
-                    .Select(c => Tuple.Create(c.ID, baseDistance + c.StartDistance - minDistance, 0d));
+                    .Where(c => c != null && c.StartTick() == current && c.StartDistance() >= minDistance)
+                    .Select(c => Tuple.Create(c.ID, baseDistance + c.StartDistance() - minDistance, 0d));
             }
             else
             {
                 nextLinks = new[]
                 {
-                    Tuple.Create(connector.EndTick, baseDistance + (connector.GetPolyline() != null && connector.GetPolyline().Count >= 2 ? connector.Length : 0d), connector.EndDistance)
+                    Tuple.Create(connector.EndTick(), baseDistance + (connector.GetPolyline() != null && connector.GetPolyline().Count >= 2 ? connector.Length : 0d), connector.EndDistance())
                 };
             }
 
@@ -1717,7 +1717,7 @@ internal sealed class CorridorOdmeApplier
 
         foreach (LaneSegment area in network.RSAs.Values
             .Where(a => a != null && a.LinkID == linkId && a.GetVehicleClassCounts() != null && a.GetVehicleClassCounts().Count > 0)
-            .OrderBy(a => a.Distance)
+            .OrderBy(a => a.Position)
             .ThenBy(a => a.ID))
         {
             List<KeyValuePair<int?, int>> entries = area.GetVehicleClassCounts()
