@@ -60,9 +60,9 @@ internal static class BottleneckHelper {
                 // an offset of 1609.344 gives 1.0.
                 info.SetSpeed((segments[segmentIndex].StartPosition - zeroMile) * 3.28084 / 5280d);
                 // Falls back to DemandKind.Unknown for an index beyond the selection's links or a
-                // null from ateu. WriteStatus gives such a reading a null validity.
+                // null from FindByIndex. WriteStatus gives such a reading a null validity.
                 info.SetSource(segmentIndex < selection.GetLinks().Count
-                    ? selection.GetLinks()[segmentIndex].ateu(sample.GetPhaseCount())?.State() ?? DemandKind.Unknown
+                    ? selection.GetLinks()[segmentIndex].FindByIndex(sample.GetPhaseCount())?.State ?? DemandKind.Unknown
                     : DemandKind.Unknown);
                 info.SetDemand(segmentStartsMeters[segmentIndex].Value);
                 info.SetCapacity(segmentEndsMeters[segmentIndex].Value);
