@@ -4,7 +4,7 @@
  */
 using System;
 
-internal static class AppInfo
+internal static partial class AppInfo
 {
 	internal static Version Version { get; set; } = AppInfo2.assemblyVersion;
 

@@ -179,5 +179,23 @@ internal static partial class DataGridExporter
         public MenuItem CopyMenuItem;
 
         public MenuItem ClearMenuItem;
+
+        // The first item copies the selected rows, the second every row (as the grids' own
+        // "copy" and "copy all" handlers do).
+        public void OnCopyClick(object sender, RoutedEventArgs e)
+        {
+            CopyAction?.Invoke(Grid, true);
+        }
+
+        public void OnClearClick(object sender, RoutedEventArgs e)
+        {
+            CopyAction?.Invoke(Grid, false);
+        }
+
+        public void OnMenuOpened(object sender, RoutedEventArgs e)
+        {
+            CopyMenuItem.IsEnabled = Grid.SelectedItems.Count > 0;
+            ClearMenuItem.IsEnabled = Grid.Items.Count > 0;
+        }
     }
 }

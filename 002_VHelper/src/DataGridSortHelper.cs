@@ -69,4 +69,19 @@ internal static partial class DataGridSortHelper
         {
         }
     }
+
+    private static bool IsSortedColumn(DataGridColumn column)
+    {
+        return column.SortDirection.HasValue && !string.IsNullOrEmpty(column.SortMemberPath);
+    }
+
+    private static KeyValuePair<string, ListSortDirection> ToSortEntry(DataGridColumn column)
+    {
+        return new KeyValuePair<string, ListSortDirection>(column.SortMemberPath, column.SortDirection.Value);
+    }
+
+    private static bool IsColumnMissing(Dictionary<string, DataGridColumn> columnsByPath, KeyValuePair<string, ListSortDirection> entry)
+    {
+        return !columnsByPath.ContainsKey(entry.Key);
+    }
 }

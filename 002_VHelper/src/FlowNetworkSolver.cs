@@ -15,7 +15,7 @@ using System.Linq;
 using System.Threading;
 using QuickGraph;
 using QuickGraph.Algorithms.Observers;
-using NetworkEdge = QuickGraph.TaggedEdge<RouteNode, Link2>;
+using NetworkEdge = QuickGraph.TaggedEdge<NetworkNode, Link2>;
 
 /// <summary>
 /// Solves the user equilibrium problem origin by origin: each origin keeps a sub-network
@@ -33,34 +33,34 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
     /// set. It is null for the origin and for unreached nodes, and is rebuilt by ComputeMinTree or
     /// InitializeOrigin.
     /// </summary>
-    private Dictionary<RouteNode, NetworkEdge> minPredecessors;
+    private Dictionary<NetworkNode, NetworkEdge> minPredecessors;
     /// <summary>
     /// Last link of the longest path. It is filled by ComputeMaxTree over all marked links, or by
     /// ComputeMaxUsedTree over links that carry flow, depending on the caller.
     /// </summary>
-    private Dictionary<RouteNode, NetworkEdge> maxPredecessors;
+    private Dictionary<NetworkNode, NetworkEdge> maxPredecessors;
     /// <summary>
     /// Cheapest cost from the current origin; positive infinity marks nodes not reached.
     /// </summary>
-    private Dictionary<RouteNode, double> forwardDistances;
+    private Dictionary<NetworkNode, double> forwardDistances;
     /// <summary>
     /// Longest cost from the current origin. It starts at negative infinity; ComputeMaxTree
     /// replaces unreached entries with positive infinity.
     /// </summary>
-    private Dictionary<RouteNode, double> maxDistances;
+    private Dictionary<NetworkNode, double> maxDistances;
     /// <summary>
     /// Keyed by origin id: nodes in breadth-first order over that origin's marked links. Every tree
     /// pass relaxes links in a single sweep over this order.
     /// </summary>
-    private Dictionary<long, List<RouteNode>> bushOrders;
+    private Dictionary<long, List<NetworkNode>> bushOrders;
     /// <summary>
     /// The secondary dictionaries mirror the primary ones, but they measure paths by weight A
     /// instead of Cost, for the sensitivity pass.
     /// </summary>
-    private Dictionary<RouteNode, NetworkEdge> secondaryMinPredecessors;
-    private Dictionary<RouteNode, NetworkEdge> secondaryMaxPredecessors;
-    private Dictionary<RouteNode, double> secondaryMinDistances;
-    private Dictionary<RouteNode, double> secondaryMaxDistances;
+    private Dictionary<NetworkNode, NetworkEdge> secondaryMinPredecessors;
+    private Dictionary<NetworkNode, NetworkEdge> secondaryMaxPredecessors;
+    private Dictionary<NetworkNode, double> secondaryMinDistances;
+    private Dictionary<NetworkNode, double> secondaryMaxDistances;
 
     /// <summary>
     /// Cap on outer iterations. The default of int.MaxValue leaves only the time limit and the gap
@@ -232,8 +232,8 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
     /// </summary>
     private void InitMinDistances()
     {
-        forwardDistances = new Dictionary<RouteNode, double>(GetAssignment().GetOrigin());
-        foreach (RouteNode node in GetAssignment().GetNetwork().Vertices)
+        forwardDistances = new Dictionary<NetworkNode, double>(GetAssignment().GetOrigin());
+        foreach (NetworkNode node in GetAssignment().GetNetwork().Vertices)
         {
             forwardDistances.Add(node, double.PositiveInfinity);
         }
@@ -245,8 +245,8 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
     /// </summary>
     private void InitMaxDistances()
     {
-        maxDistances = new Dictionary<RouteNode, double>(GetAssignment().GetOrigin());
-        foreach (RouteNode node in GetAssignment().GetNetwork().Vertices)
+        maxDistances = new Dictionary<NetworkNode, double>(GetAssignment().GetOrigin());
+        foreach (NetworkNode node in GetAssignment().GetNetwork().Vertices)
         {
             maxDistances.Add(node, double.NegativeInfinity);
         }
@@ -257,8 +257,8 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
     /// </summary>
     private void InitMinPredecessors()
     {
-        minPredecessors = new Dictionary<RouteNode, NetworkEdge>(GetAssignment().GetOrigin());
-        foreach (RouteNode node in GetAssignment().GetNetwork().Vertices)
+        minPredecessors = new Dictionary<NetworkNode, NetworkEdge>(GetAssignment().GetOrigin());
+        foreach (NetworkNode node in GetAssignment().GetNetwork().Vertices)
         {
             minPredecessors.Add(node, null);
         }
@@ -266,8 +266,8 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
 
     private void InitMaxPredecessors()
     {
-        maxPredecessors = new Dictionary<RouteNode, NetworkEdge>(GetAssignment().GetOrigin());
-        foreach (RouteNode node in GetAssignment().GetNetwork().Vertices)
+        maxPredecessors = new Dictionary<NetworkNode, NetworkEdge>(GetAssignment().GetOrigin());
+        foreach (NetworkNode node in GetAssignment().GetNetwork().Vertices)
         {
             maxPredecessors.Add(node, null);
         }
@@ -278,13 +278,13 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
     /// </summary>
     private void InitBushOrders()
     {
-        bushOrders = new Dictionary<long, List<RouteNode>>(GetAssignment().GetZoneCount());
+        bushOrders = new Dictionary<long, List<NetworkNode>>(GetAssignment().GetZoneCount());
     }
 
     private void InitSecondaryMinDistances()
     {
-        secondaryMinDistances = new Dictionary<RouteNode, double>(GetAssignment().GetOrigin());
-        foreach (RouteNode node in GetAssignment().GetNetwork().Vertices)
+        secondaryMinDistances = new Dictionary<NetworkNode, double>(GetAssignment().GetOrigin());
+        foreach (NetworkNode node in GetAssignment().GetNetwork().Vertices)
         {
             secondaryMinDistances.Add(node, double.PositiveInfinity);
         }
@@ -292,8 +292,8 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
 
     private void InitSecondaryMinPredecessors()
     {
-        secondaryMinPredecessors = new Dictionary<RouteNode, NetworkEdge>(GetAssignment().GetOrigin());
-        foreach (RouteNode node in GetAssignment().GetNetwork().Vertices)
+        secondaryMinPredecessors = new Dictionary<NetworkNode, NetworkEdge>(GetAssignment().GetOrigin());
+        foreach (NetworkNode node in GetAssignment().GetNetwork().Vertices)
         {
             secondaryMinPredecessors.Add(node, null);
         }
@@ -301,8 +301,8 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
 
     private void InitSecondaryMaxDistances()
     {
-        secondaryMaxDistances = new Dictionary<RouteNode, double>(GetAssignment().GetOrigin());
-        foreach (RouteNode node in GetAssignment().GetNetwork().Vertices)
+        secondaryMaxDistances = new Dictionary<NetworkNode, double>(GetAssignment().GetOrigin());
+        foreach (NetworkNode node in GetAssignment().GetNetwork().Vertices)
         {
             secondaryMaxDistances.Add(node, double.NegativeInfinity);
         }
@@ -310,8 +310,8 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
 
     private void InitSecondaryMaxPredecessors()
     {
-        secondaryMaxPredecessors = new Dictionary<RouteNode, NetworkEdge>(GetAssignment().GetOrigin());
-        foreach (RouteNode node in GetAssignment().GetNetwork().Vertices)
+        secondaryMaxPredecessors = new Dictionary<NetworkNode, NetworkEdge>(GetAssignment().GetOrigin());
+        foreach (NetworkNode node in GetAssignment().GetNetwork().Vertices)
         {
             secondaryMaxPredecessors.Add(node, null);
         }
@@ -482,13 +482,13 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
         ArcFilter filter = new ArcFilter();
         filter.Root = origin;
         Func<NetworkEdge, bool> edgeFilter = new Func<NetworkEdge, bool>(filter.Accepts);
-        BreadthFirstSearch<RouteNode, NetworkEdge> search = new BreadthFirstSearch<RouteNode, NetworkEdge>(GetAssignment().GetNetwork(), edgeFilter);
+        BreadthFirstSearch<NetworkNode, NetworkEdge> search = new BreadthFirstSearch<NetworkNode, NetworkEdge>(GetAssignment().GetNetwork(), edgeFilter);
         search.Compute();
-        bushOrders[filter.Root] = new List<RouteNode>();
+        bushOrders[filter.Root] = new List<NetworkNode>();
         bushOrders[filter.Root].AddRange(search.GetVisited());
         // Rebalancing visits nodes in reverse order, farthest first. Each node's outgoing sums
         // then already include the rescaling done further downstream.
-        RebalanceFlows(filter.Root, Enumerable.Reverse<RouteNode>(search.GetVisited()));
+        RebalanceFlows(filter.Root, Enumerable.Reverse<NetworkNode>(search.GetVisited()));
     }
 
     /// <summary>
@@ -501,7 +501,7 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
         InitMinPredecessors();
         // Only the origin's node starts at zero; GetNodeById maps the zone id to its node.
         forwardDistances[GetAssignment().GetNodeById()[origin]] = 0d;
-        foreach (RouteNode node in bushOrders[origin])
+        foreach (NetworkNode node in bushOrders[origin])
         {
             foreach (NetworkEdge edge in GetAssignment().GetNetwork().OutEdges(node))
             {
@@ -522,7 +522,7 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
         InitMaxDistances();
         InitMaxPredecessors();
         maxDistances[GetAssignment().GetNodeById()[origin]] = 0d;
-        foreach (RouteNode node in bushOrders[origin])
+        foreach (NetworkNode node in bushOrders[origin])
         {
             foreach (NetworkEdge edge in GetAssignment().GetNetwork().OutEdges(node))
             {
@@ -537,7 +537,7 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
         // Nodes other than the origin with no longest predecessor get positive infinity. In
         // UpdateBush, links into them then pass the longest-distance test, while links out of them
         // fail it.
-        foreach (RouteNode node in GetAssignment().GetNetwork().Vertices)
+        foreach (NetworkNode node in GetAssignment().GetNetwork().Vertices)
         {
             if (maxPredecessors[node] == null && node.ID != origin)
             {
@@ -555,7 +555,7 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
         InitMaxDistances();
         InitMaxPredecessors();
         maxDistances[GetAssignment().GetNodeById()[origin]] = 0d;
-        foreach (RouteNode node in bushOrders[origin])
+        foreach (NetworkNode node in bushOrders[origin])
         {
             // Skipping unreached nodes keeps negative infinity from spreading through their
             // outgoing links.
@@ -584,9 +584,9 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
     private void ShiftFlows(long origin)
     {
         NetworkEdge edge;
-        RouteNode minNode, maxNode;
-        RouteNode meetNode = null;
-        Dictionary<RouteNode, RouteNode> marks = new Dictionary<RouteNode, RouteNode>();
+        NetworkNode minNode, maxNode;
+        NetworkNode meetNode = null;
+        Dictionary<NetworkNode, NetworkNode> marks = new Dictionary<NetworkNode, NetworkNode>();
         ComputeMinTree(origin);
         ComputeMaxUsedTree(origin);
         List<NetworkEdge> longPath = new List<NetworkEdge>();
@@ -601,12 +601,12 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
 
         // marks records which target node's trace last touched each node. Using the target as the
         // stamp means the map never needs clearing between targets.
-        foreach (RouteNode node in GetAssignment().GetNetwork().Vertices)
+        foreach (NetworkNode node in GetAssignment().GetNetwork().Vertices)
         {
             marks[node] = null;
         }
 
-        foreach (RouteNode node in bushOrders[origin])
+        foreach (NetworkNode node in bushOrders[origin])
         {
             if (minPredecessors[node] == null || maxPredecessors[node] == null)
             {
@@ -773,19 +773,19 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
         // call reuses it.
         Func<NetworkEdge, double> weights = CostFunctionCache.CostSelector ?? (CostFunctionCache.CostSelector = new Func<NetworkEdge, double>(CostFunctionCache.Instance.SelectCost));
         Func<NetworkEdge, bool> edgeFilter = new Func<NetworkEdge, bool>(context.Accepts);
-        ShortestPathSearch<RouteNode, NetworkEdge> search = new ShortestPathSearch<RouteNode, NetworkEdge>(GetAssignment().GetNetwork(), weights, edgeFilter);
-        VertexPredecessorRecorderObserver<RouteNode, NetworkEdge> recorder = new VertexPredecessorRecorderObserver<RouteNode, NetworkEdge>();
+        QuickGraph.Algorithms.ShortestPath.DijkstraShortestPathAlgorithm<NetworkNode, NetworkEdge> search = new QuickGraph.Algorithms.ShortestPath.DijkstraShortestPathAlgorithm<NetworkNode, NetworkEdge>(new QuickGraph.Predicates.FilteredBidirectionalGraph<NetworkNode, NetworkEdge, BidirectionalGraph<NetworkNode, NetworkEdge>>(GetAssignment().GetNetwork(), vertex => true, edge => edgeFilter(edge)), weights);
+        VertexPredecessorRecorderObserver<NetworkNode, NetworkEdge> recorder = new VertexPredecessorRecorderObserver<NetworkNode, NetworkEdge>();
 
         using (recorder.Attach(search))
         {
-            RouteNode root = GetAssignment().GetNodeById()[context.Commodity];
+            NetworkNode root = GetAssignment().GetNodeById()[context.Commodity];
             // The root has no predecessor, which ends backward traces at the origin.
             minPredecessors[root] = null;
             search.Compute(root);
-            IDictionary<RouteNode, NetworkEdge> predecessors = recorder.VertexPredecessors;
+            IDictionary<NetworkNode, NetworkEdge> predecessors = recorder.VertexPredecessors;
             // Every tree link is marked for this origin and recorded as its target's cheapest
             // predecessor.
-            foreach (KeyValuePair<RouteNode, NetworkEdge> pair in predecessors)
+            foreach (KeyValuePair<NetworkNode, NetworkEdge> pair in predecessors)
             {
                 NetworkEdge edge = pair.Value;
                 edge.Tag.GetVisited()[context.Commodity] = true;
@@ -804,11 +804,11 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
     /// incoming links is then scaled to match. Example: outflow 45 with incoming 10 and 20 gives a
     /// factor of 1.5, so 15 and 30.
     /// </summary>
-    private void RebalanceFlows(long origin, IEnumerable<RouteNode> nodes)
+    private void RebalanceFlows(long origin, IEnumerable<NetworkNode> nodes)
     {
         GetAssignment().SetMetric(origin, GetFlowTolerance());
         double outFlow, inFlow;
-        foreach (RouteNode node in nodes)
+        foreach (NetworkNode node in nodes)
         {
             double rest;
             if (node.ID == origin)
@@ -960,7 +960,7 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
         InitSecondaryMinDistances();
         InitSecondaryMinPredecessors();
         secondaryMinDistances[GetAssignment().GetNodeById()[origin]] = 0d;
-        foreach (RouteNode node in bushOrders[origin])
+        foreach (NetworkNode node in bushOrders[origin])
         {
             foreach (NetworkEdge edge in GetAssignment().GetNetwork().OutEdges(node))
             {
@@ -982,7 +982,7 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
         InitSecondaryMaxDistances();
         InitSecondaryMaxPredecessors();
         secondaryMaxDistances[GetAssignment().GetNodeById()[origin]] = 0d;
-        foreach (RouteNode node in bushOrders[origin])
+        foreach (NetworkNode node in bushOrders[origin])
         {
             foreach (NetworkEdge edge in GetAssignment().GetNetwork().OutEdges(node))
             {
@@ -994,7 +994,7 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
             }
         }
 
-        foreach (RouteNode node in GetAssignment().GetNetwork().Vertices)
+        foreach (NetworkNode node in GetAssignment().GetNetwork().Vertices)
         {
             if (secondaryMaxPredecessors[node] == null && node.ID != origin)
             {
@@ -1010,10 +1010,10 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
     /// </summary>
     private void ShiftSecondaryFlows(long origin)
     {
-        RouteNode minNode, maxNode;
+        NetworkNode minNode, maxNode;
         NetworkEdge edge;
-        RouteNode meetNode = null;
-        Dictionary<RouteNode, RouteNode> marks = new Dictionary<RouteNode, RouteNode>();
+        NetworkNode meetNode = null;
+        Dictionary<NetworkNode, NetworkNode> marks = new Dictionary<NetworkNode, NetworkNode>();
         ComputeSecondaryMinTree(origin);
         ComputeSecondaryMaxTree(origin);
         List<NetworkEdge> longPath = new List<NetworkEdge>();
@@ -1026,12 +1026,12 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
             link.Tag.SetGapValue(link.Tag.GetWeightB() - link.Tag.GetNodeCosts()[origin]);
         }
 
-        foreach (RouteNode node in GetAssignment().GetNetwork().Vertices)
+        foreach (NetworkNode node in GetAssignment().GetNetwork().Vertices)
         {
             marks[node] = null;
         }
 
-        foreach (RouteNode node in bushOrders[origin])
+        foreach (NetworkNode node in bushOrders[origin])
         {
             if (secondaryMinPredecessors[node] == null || secondaryMaxPredecessors[node] == null)
             {
@@ -1153,6 +1153,14 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
         /// </summary>
         public FlowNetworkSolver Owner;
         public long Commodity;
+
+        /// <summary>
+        /// A path may leave a flagged (zone) node only at the origin and never pass through another.
+        /// </summary>
+        internal bool Accepts(NetworkEdge edge)
+        {
+            return edge.Source == Owner.GetAssignment().GetNodeById()[Commodity] || !edge.Source.GetFlag();
+        }
     }
 
     [Serializable]
@@ -1163,6 +1171,11 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
         /// </summary>
         public static Func<NetworkEdge, double> CostSelector;
         public static readonly CostFunctionCache Instance = new CostFunctionCache();
+
+        internal double SelectCost(NetworkEdge edge)
+        {
+            return edge.Tag.Cost;
+        }
     }
 
     private sealed partial class ArcFilter
@@ -1172,5 +1185,13 @@ internal sealed partial class FlowNetworkSolver : FlowSolverBase
         /// order.
         /// </summary>
         public long Root;
+
+        /// <summary>
+        /// Only the links marked as part of the origin's link set.
+        /// </summary>
+        internal bool Accepts(NetworkEdge edge)
+        {
+            return edge.Tag.GetVisited()[Root];
+        }
     }
 }

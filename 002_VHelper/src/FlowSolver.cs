@@ -96,12 +96,12 @@ internal sealed partial class FlowSolver : FlowSolverBase
     /// </summary>
     public void AssignPaths(long origin, bool auxiliary)
     {
-        Func<TaggedEdge<RouteNode, Link2>, double> edgeCosts = EdgeCost;
-        Func<TaggedEdge<RouteNode, Link2>, bool> edgeFilter = edge => AcceptsEdge(edge, origin);
+        Func<TaggedEdge<NetworkNode, Link2>, double> edgeCosts = EdgeCost;
+        Func<TaggedEdge<NetworkNode, Link2>, bool> edgeFilter = edge => AcceptsEdge(edge, origin);
 
-        var search = new ShortestPathSearch<RouteNode, TaggedEdge<RouteNode, Link2>>(GetAssignment().GetNetwork(), edgeCosts, edgeFilter);
-        var distances = new VertexDistanceRecorderObserver<RouteNode, TaggedEdge<RouteNode, Link2>>(edgeCosts);
-        var predecessors = new VertexPredecessorRecorderObserver<RouteNode, TaggedEdge<RouteNode, Link2>>();
+        var search = new DijkstraShortestPathAlgorithm<NetworkNode, TaggedEdge<NetworkNode, Link2>>(new QuickGraph.Predicates.FilteredBidirectionalGraph<NetworkNode, TaggedEdge<NetworkNode, Link2>, BidirectionalGraph<NetworkNode, TaggedEdge<NetworkNode, Link2>>>(GetAssignment().GetNetwork(), vertex => true, edge => edgeFilter(edge)), edgeCosts);
+        var distances = new VertexDistanceRecorderObserver<NetworkNode, TaggedEdge<NetworkNode, Link2>>(edgeCosts);
+        var predecessors = new VertexPredecessorRecorderObserver<NetworkNode, TaggedEdge<NetworkNode, Link2>>();
 
         using (distances.Attach(search))
         using (predecessors.Attach(search))
@@ -111,14 +111,14 @@ internal sealed partial class FlowSolver : FlowSolverBase
             // Demand is indexed by the zone's position in zoneIds, which is read from 1 upward, so
             // the origin's own cell is skipped by that index.
             int originIndex = GetAssignment().zoneIds.IndexOf(origin);
-            IDictionary<RouteNode, TaggedEdge<RouteNode, Link2>> tree = predecessors.VertexPredecessors;
+            IDictionary<NetworkNode, TaggedEdge<NetworkNode, Link2>> tree = predecessors.VertexPredecessors;
 
             for (int d = 1; d <= GetAssignment().GetZoneCount(); d++)
             {
                 if (d == originIndex) continue;
 
                 long destination = GetAssignment().zoneIds[d];
-                IEnumerable<TaggedEdge<RouteNode, Link2>> path;
+                IEnumerable<TaggedEdge<NetworkNode, Link2>> path;
                 // Unreachable destinations are skipped, and their demand is dropped.
                 if (!tree.TryGetPath(GetAssignment().GetNodeById()[destination], out path)) continue;
 
@@ -136,6 +136,22 @@ internal sealed partial class FlowSolver : FlowSolverBase
                 }
             }
         }
+    }
+
+    /// <summary>
+    /// Link cost as ComputeCosts last stored it.
+    /// </summary>
+    private static double EdgeCost(TaggedEdge<NetworkNode, Link2> edge)
+    {
+        return edge.Tag.Cost;
+    }
+
+    /// <summary>
+    /// A path may leave a flagged node only at the origin and never pass through another one.
+    /// </summary>
+    private bool AcceptsEdge(TaggedEdge<NetworkNode, Link2> edge, long origin)
+    {
+        return edge.Source == GetAssignment().GetNodeById()[origin] || !edge.Source.GetFlag();
     }
 
     /// <summary>

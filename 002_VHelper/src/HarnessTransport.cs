@@ -335,14 +335,14 @@ internal static class FreewayCorridorHelper
             return true;
         }
 
-        var displayOverride = Corridor?.ArterialIntersectionDisplayOverrides?.LastOrDefault(OverrideItem => string.Equals(OverrideItem.IntersectionKey, IntersectionKey, StringComparison.OrdinalIgnoreCase));
+        var displayOverride = Corridor?.ArterialIntersectionDisplayOverrides?.LastOrDefault(OverrideItem => string.Equals(OverrideItem.AccessPointKey, IntersectionKey, StringComparison.OrdinalIgnoreCase));
         var nullIsTrueResult = displayOverride == null || displayOverride.IsDisplayed;
         return nullIsTrueResult;
     }
 
     public static HashSet<long> GetCorridorNodeSet(VISSIMNetwork Network, FreewayCorridorDefinition Corridor)
     {
-        HashSet<long> nodeIDs = new HashSet<long>(GetCorridorNodeIds(Network, Corridor).Where(nodeID => Network.ExternalReferenceToNodeMap.ContainsKey(nodeID)));
+        HashSet<long> nodeIDs = new HashSet<long>(GetCorridorNodeIds(Network, Corridor).Where(nodeID => Network.Nodes.ContainsKey(nodeID)));
         return nodeIDs;
     }
 }

@@ -40,7 +40,7 @@ public sealed class Item : UsageRowBase
         // Select's index is zero-based, so adding one numbers the entries from 1. ToList copies
         // them once, and the stored children do not follow later changes to the group.
         result.SetChildren(pl.GetItems()
-                                .Select((phase, index) => ColorEntry.FromRBCPhase(index + 1, phase))
+                                .Select((phase, index) => ColorEntry.Create(index + 1, phase))
                                 .ToList());
 
         return result;

@@ -2,6 +2,12 @@ using System.Collections.Generic;
 
 public sealed partial class LinkChain
 {
+    public long StartLinkID { get; set; }
+
+    public List<long> ComponentLinkConnector { get; set; } = new List<long>();
+
+    public long EndLinkID { get; set; }
+
     /// <summary>
     /// Enumerates the link ids of a chain: the start link, the connecting links and the end link.
     /// </summary>

@@ -50,10 +50,21 @@ public sealed partial class LinkExport
     private sealed partial class OrderFilters
     {
         public static readonly OrderFilters Instance = new OrderFilters();
+
+        internal int GetOrderKey(KeyValuePair<int, int> pair)
+        {
+            return pair.Key;
+        }
     }
 
     private sealed partial class NetworkContext
     {
         public VHelper.VISSIMNetwork Network;
+
+        // A share maps a vehicle class to its driving behaviour; rows are numbered from 1.
+        internal VehicleRecord CreateRecord(KeyValuePair<int, int> pair, int index)
+        {
+            return VehicleRecord.Create(index + 1, pair.Key, pair.Value, Network);
+        }
     }
 }

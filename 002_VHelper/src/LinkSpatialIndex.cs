@@ -58,7 +58,7 @@ internal sealed partial class LinkSpatialIndex
 			}
 			// A link with no positive width is treated as 3.5 wide, which gives a half-width of
 			// 1.75.
-			double halfWidth = ((link.GetWidth() > 0f) ? link.GetWidth() : 3.5) / 2.0;
+			double halfWidth = ((link.GetTotalLaneWidth() > 0f) ? link.GetTotalLaneWidth() : 3.5) / 2.0;
 			for (int i = 1; i < link.GetPolyline().Count; i++)
 			{
 				// Only the segment's bounding box is tested, so a diagonal segment can be kept
@@ -171,6 +171,25 @@ internal sealed partial class LinkSpatialIndex
 		// Builds a square of side 2×Scale+2 centred on the end point; Scale 4 at (10,10) gives
 		// (5,5,10,10).
 		return new Rect(node.EndPoint.X - node.Scale - 1.0, node.EndPoint.Y - node.Scale - 1.0, node.Scale * 2.0 + 2.0, node.Scale * 2.0 + 2.0);
+	}
+
+	/// <summary>
+	/// Keys of the 64-unit grid cells a rectangle touches: the x cell in the high 32 bits, the y
+	/// cell in the low 32 bits.
+	/// </summary>
+	private static IEnumerable<long> EnumerateCells(Rect rect)
+	{
+		int minX = (int)Math.Floor(rect.Left / 64.0);
+		int maxX = (int)Math.Floor(rect.Right / 64.0);
+		int minY = (int)Math.Floor(rect.Top / 64.0);
+		int maxY = (int)Math.Floor(rect.Bottom / 64.0);
+		for (int x = minX; x <= maxX; x++)
+		{
+			for (int y = minY; y <= maxY; y++)
+			{
+				yield return (long)x << 32 | (uint)y;
+			}
+		}
 	}
 
 	private static Rect MakeRect(Point start, Point end)
