@@ -32,4 +32,27 @@ public sealed partial class OverlapPhaseSheet : GridBase<RBCOverlapPhase>
         AddCellValueProvider(RuntimeGuard.Lookup(1924353916), GetCellValue10);
         AddCellValueProvider(RuntimeGuard.Lookup(1924353877), GetCellValue11);
     }
+
+    // One column per RBCOverlapPhase setting, in the order the class declares them.
+    private static object GetCellValue1(RBCOverlapPhase phase) => phase.Number;
+
+    private static object GetCellValue2(RBCOverlapPhase phase) => phase.ParentPhase;
+
+    private static object GetCellValue3(RBCOverlapPhase phase) => phase.DelayGreen;
+
+    private static object GetCellValue4(RBCOverlapPhase phase) => phase.TrailGreen;
+
+    private static object GetCellValue5(RBCOverlapPhase phase) => phase.YellowClr;
+
+    private static object GetCellValue6(RBCOverlapPhase phase) => phase.RedClr;
+
+    private static object GetCellValue7(RBCOverlapPhase phase) => phase.NegativeGreen;
+
+    private static object GetCellValue8(RBCOverlapPhase phase) => phase.NegativeVehicle;
+
+    private static object GetCellValue9(RBCOverlapPhase phase) => phase.NegativeOverlap;
+
+    private static object GetCellValue10(RBCOverlapPhase phase) => phase.DelayEnable;
+
+    private static object GetCellValue11(RBCOverlapPhase phase) => phase.TrailEnable;
 }

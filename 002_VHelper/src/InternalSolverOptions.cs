@@ -110,7 +110,7 @@ public sealed class ProjectModel
 
     public ProjectModel()
     {
-        GetConfiguration().Owner(GetNodeList());
+        GetConfiguration().Owner = GetNodeList();
         for (int i = 0; i < _patterns.Length; i++)
         {
             var layout = new PatternLayout { PatternNumber = i + 1 };
