@@ -265,14 +265,14 @@ public static class DirectionLabelPainter
 	}
 
 	/// <summary>
-	/// Matches ToDirectionLabel exactly against the trimmed, lower-cased direction, so labels
+	/// Matches FromDirectionLabel (the approach) exactly against the trimmed, lower-cased direction, so labels
 	/// stored in another case never match. The LINQ sort is stable, so items with equal keys keep
 	/// their input order.
 	/// </summary>
 	internal static List<ApproachGeometry> FilterAndSortItems(IEnumerable<ApproachGeometry> items, string direction, bool ascending)
 	{
-		IEnumerable<ApproachGeometry> matching = System.Linq.Enumerable.Where(items, (ApproachGeometry candidate) => object.Equals(candidate.ToDirectionLabel, direction.Trim().ToLowerInvariant()));
-		Func<ApproachGeometry, double> sortKey = (ApproachGeometry candidate) => candidate.rmg();
+		IEnumerable<ApproachGeometry> matching = System.Linq.Enumerable.Where(items, (ApproachGeometry candidate) => object.Equals(candidate.FromDirectionLabel, direction.Trim().ToLowerInvariant()));
+		Func<ApproachGeometry, double> sortKey = (ApproachGeometry candidate) => candidate.GetLaneWidth();
 		List<ApproachGeometry> result = System.Linq.Enumerable.ToList((ascending ? System.Linq.Enumerable.OrderBy<ApproachGeometry, double>(matching, sortKey) : System.Linq.Enumerable.OrderByDescending<ApproachGeometry, double>(matching, sortKey)));
 		return result;
 	}
