@@ -325,6 +325,59 @@ internal static partial class LaneMarkingRenderer
         return bitmap == null || bitmap.PixelWidth == 0 ? 0d : (double)bitmap.PixelHeight / bitmap.PixelWidth;
     }
 
+    private static bool IsNonZero(int side)
+    {
+        return side != 0;
+    }
+
+    private static string ToPathKey(string file)
+    {
+        return Path.GetFileName(file);
+    }
+
+    /// <summary>
+    /// The form a marking stores: the special prefix plus the path below the data directory, which
+    /// ResolveImagePath turns back into the full path.
+    /// </summary>
+    private static string ToFileKey(string file)
+    {
+        return RuntimeGuard.Lookup(1924345465) + file.Substring(GetDataDirectory().TrimEnd('\\').Length + 1);
+    }
+
+    /// <summary>
+    /// The resolved image, loaded once per full path and frozen; null when the path does not
+    /// resolve or the file is not a readable image.
+    /// </summary>
+    private static ImageSource LoadImage(string path, string baseDirectory)
+    {
+        string fullPath = ResolveImagePath(path, baseDirectory);
+        if (fullPath == null)
+        {
+            return null;
+        }
+        if (imageCache.TryGetValue(fullPath, out ImageSource cached))
+        {
+            return cached;
+        }
+        ImageSource image;
+        try
+        {
+            BitmapImage bitmap = new BitmapImage();
+            bitmap.BeginInit();
+            bitmap.CacheOption = BitmapCacheOption.OnLoad;
+            bitmap.UriSource = new Uri(fullPath, UriKind.Absolute);
+            bitmap.EndInit();
+            bitmap.Freeze();
+            image = bitmap;
+        }
+        catch (Exception e) when (e is IOException || e is NotSupportedException || e is UriFormatException)
+        {
+            image = null;
+        }
+        imageCache[fullPath] = image;
+        return image;
+    }
+
     private sealed partial class GeometryWriter
     {
         /// <summary>
@@ -338,6 +391,37 @@ internal static partial class LaneMarkingRenderer
         {
             this.context = context;
             this.toPoint = toPoint;
+        }
+
+        /// <summary>
+        /// One figure through the lane-local points; a closed figure is also filled.
+        /// </summary>
+        internal void AddPolyline(bool closed, IEnumerable<Point> points)
+        {
+            List<Point> mapped = points.Select(point => toPoint(point.X, point.Y)).ToList();
+            if (mapped.Count < 2)
+            {
+                return;
+            }
+            context.BeginFigure(mapped[0], closed, closed);
+            context.PolyLineTo(mapped.Skip(1).ToList(), true, false);
+        }
+
+        internal void AddPolygon(IEnumerable<Point> points)
+        {
+            AddPolyline(true, points);
+        }
+
+        /// <summary>
+        /// A filled triangle with its point at tip, its base length back along direction and
+        /// reaching halfWidth to each side.
+        /// </summary>
+        internal void AddArrowHead(Point tip, Vector direction, double length, double halfWidth)
+        {
+            direction.Normalize();
+            Vector normal = new Vector(-direction.Y, direction.X);
+            Point basePoint = tip - direction * length;
+            AddPolyline(true, new[] { tip, basePoint + normal * halfWidth, basePoint - normal * halfWidth });
         }
     }
 

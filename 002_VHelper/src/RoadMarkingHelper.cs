@@ -5,7 +5,7 @@
  */
 using System;
 
-internal static class RoadMarkingHelper
+internal static partial class RoadMarkingHelper
 {
     /// <summary>
     /// Default extent along the lane. Arrows, turns and roundabout symbols are symbols a few
