@@ -361,6 +361,94 @@ internal static partial class FreewayCountFitting
 		/// </summary>
 		public Dictionary<int, double> HardTargets;
 		public Dictionary<int, double> SoftTargets;
+
+		/// <summary>
+		/// The seed of variable k is the matrix value of its open cell.
+		/// </summary>
+		internal double GetCellWeight(Tuple<int, int> cell)
+		{
+			return Matrix[cell.Item1, cell.Item2];
+		}
+
+		/// <summary>
+		/// Fits the open cells to the row and column controls plus one control per given station.
+		/// </summary>
+		internal CountFitResult Solve(IEnumerable<FitStation> stations)
+		{
+			List<CountFitControl> controls = Controls.Concat(stations.Select(ControlSelector)).ToList();
+			return CountFitSolver.Fit(CellWeights, controls, null, System.Threading.CancellationToken.None, null);
+		}
+
+		/// <summary>
+		/// Drops the station from the fit and reports it with the reason.
+		/// </summary>
+		internal void Reject(FitStation station, string message)
+		{
+			Stations.Remove(station);
+			Result.GetNamedIssues().Add(new KeyValuePair<TargetCounter, string>(station.Station, message));
+		}
+
+		/// <summary>
+		/// A row control's cells all lie in one row; its key is that row index.
+		/// </summary>
+		internal int GetRowKey(CountFitControl control)
+		{
+			return OpenCells[control.VariableIndices[0]].Item1;
+		}
+
+		internal int GetColumnKey(CountFitControl control)
+		{
+			return OpenCells[control.VariableIndices[0]].Item2;
+		}
+
+		internal double GetHardTarget(int row)
+		{
+			return HardTargets[row];
+		}
+
+		internal double GetSoftTarget(int column)
+		{
+			return SoftTargets[column];
+		}
+
+		/// <summary>
+		/// How far the fitted flow through the station misses its target.
+		/// </summary>
+		internal double GetResidual(CountFitResult result, FitStation station)
+		{
+			return Math.Abs(station.PathIndices.Sum(k => result.Values[k]) + station.SharedFlow - station.Station.Target);
+		}
+	}
+
+	/// <summary>
+	/// A soft control asking the station's variables for its target net of the shared flow.
+	/// </summary>
+	private static CountFitControl CreateStationControl(FitStation station)
+	{
+		return new CountFitControl
+		{
+			Name = station.Station.Name,
+			Target = station.Station.Target - station.SharedFlow,
+			IsHard = false,
+			VariableIndices = station.PathIndices.ToList()
+		};
+	}
+
+	/// <summary>
+	/// Express-lane paths carry no stations, as BuildDetectorFlowMap leaves their cells out of the
+	/// link flows the stations are compared with.
+	/// </summary>
+	private static bool IsCountPath(FreewayPathDefinition path)
+	{
+		return path != null && path.PathType != FreewayPathType.ExpressLanes;
+	}
+
+	/// <summary>
+	/// A station already stands on the connector when its sequence is the connector's id.
+	/// </summary>
+	private static bool MatchesConnector(TargetCounter station, IdEntryPair<long?, bool> connector)
+	{
+		return connector.Id.HasValue && station.GetSequence() == connector.Id.Value;
 	}
 
 	/// <summary>
