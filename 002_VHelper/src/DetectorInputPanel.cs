@@ -123,47 +123,47 @@ internal sealed class DetectorInputPanel : ValidatedDialogBase<NetworkEditor.Sig
                         isChecked = exclusionCheck.IsChecked;
                         exclusionPair = isChecked.GetValueOrDefault() ? GetSelectedOption(exclusionSignalCombo)?.Value as System.Tuple<long, long> : null;
                         settings = new NetworkEditor.SignalHeadSettings();
-                        settings.iza = mapId;
-                        settings.izb = nameBox.Text.Trim();
-                        settings.izc = original.izc;
+                        settings.id = mapId;
+                        settings.name = nameBox.Text.Trim();
+                        settings.linkId = original.linkId;
                         object selectedKind = kindCombo.SelectedValue;
                         int kind;
                         if (selectedKind is int) {
                             kind = (int)selectedKind;
                         } else {
-                            kind = original.izd;
+                            kind = original.laneNumber;
                         }
-                        settings.izd = kind;
+                        settings.laneNumber = kind;
                         // If the box still shows exactly what FormatDistanceValue produces for the
                         // original, the stored value is reused. Otherwise the typed number goes
                         // through ToMetersIfImperial with the current short-distance unit.
-                        settings.ize = distanceBox.Text.Trim() == FormatDistanceValue(original.ize, "auto") ? original.ize : UnitConverter.ToMetersIfImperial(distance, GetShortDistanceUnit());
-                        settings.izf = signalPair?.Item1 ?? 0L;
-                        settings.izg = signalPair?.Item2 ?? 0L;
-                        settings.izh = categoryCombo.SelectedValue as string ?? original.izh;
-                        settings.izi = exclusionPair?.Item1 ?? 0L;
-                        settings.izj = exclusionPair?.Item2 ?? 0L;
+                        settings.position = distanceBox.Text.Trim() == FormatDistanceValue(original.position, "auto") ? original.position : UnitConverter.ToMetersIfImperial(distance, GetShortDistanceUnit());
+                        settings.signalControllerId = signalPair?.Item1 ?? 0L;
+                        settings.signalGroupId = signalPair?.Item2 ?? 0L;
+                        settings.type = categoryCombo.SelectedValue as string ?? original.type;
+                        settings.secondSignalControllerId = exclusionPair?.Item1 ?? 0L;
+                        settings.secondSignalGroupId = exclusionPair?.Item2 ?? 0L;
                         isChecked = instantSpeedRadio.IsChecked;
-                        settings.izk = isChecked.GetValueOrDefault() ? "SPEED" : "SPEED_AVG";
+                        settings.logicMode = isChecked.GetValueOrDefault() ? "SPEED" : "SPEED_AVG";
                         // The box holds the value times 100. Example: an original of 0.853 is
                         // compared against 85.3. A box reading within 0.005 of that keeps 0.853,
                         // while a box reading 90 stores 0.9.
-                        settings.izl = System.Math.Abs(speed - original.izl * 100d) < 0.005 ? original.izl : speed / 100d;
+                        settings.factor = System.Math.Abs(speed - original.factor * 100d) < 0.005 ? original.factor : speed / 100d;
                         isChecked = optionCheck.IsChecked;
-                        settings.izm = isChecked.GetValueOrDefault();
+                        settings.option1 = isChecked.GetValueOrDefault();
                         isChecked = manualCheck.IsChecked;
-                        settings.izn = isChecked.GetValueOrDefault();
+                        settings.option2 = isChecked.GetValueOrDefault();
                         // The box is compared against the original as converted by
                         // ToMilesIfRequested for the current speed unit. A changed value is
                         // converted with MilesToKilometers only when GetSpeedUnit returns 1.
-                        settings.izo = System.Math.Abs(quality - UnitConverter.ToMilesIfRequested(original.izo, GetSpeedUnit())) < 0.005 ? original.izo : GetSpeedUnit() == 1 ? UnitConverter.MilesToKilometers(quality) : quality;
+                        settings.distance = System.Math.Abs(quality - UnitConverter.ToMilesIfRequested(original.distance, GetSpeedUnit())) < 0.005 ? original.distance : GetSpeedUnit() == 1 ? UnitConverter.MilesToKilometers(quality) : quality;
                         isChecked = allLanesCheck.IsChecked;
-                        settings.izp = isChecked.GetValueOrDefault();
-                        settings.izq = GetCheckedLanes(laneList);
+                        settings.allVehicleTypes = isChecked.GetValueOrDefault();
+                        settings.vehicleClasses = GetCheckedLanes(laneList);
                         isChecked = exclusionCheck.IsChecked;
-                        // A ticked exclusion with a nonzero izf but no exclusion pair is rejected,
+                        // A ticked exclusion with a nonzero signalControllerId but no exclusion pair is rejected,
                         // even when the exclusion checkbox is currently disabled.
-                        bool missingPair = isChecked.GetValueOrDefault() && settings.izf != 0L && exclusionPair == null;
+                        bool missingPair = isChecked.GetValueOrDefault() && settings.signalControllerId != 0L && exclusionPair == null;
                         if (missingPair) {
                             result = FailWithMessage("Stop-line exclusion requires a TSP/signal pair.");
                         } else {
