@@ -32,7 +32,7 @@ public sealed class ExcelLinkReader2 : IRouteSource
         }
 
         var result = new List<RouteDescriptor>();
-        using (var source = ExcelWorkbookFile.Open(path))
+        using (var source = WorkbookReader.Open(path))
         {
             XLWorkbook workbook = source.GetWorkbook();
             if (!workbook.TryGetWorksheet(binding.WorksheetName, out IXLWorksheet worksheet))
