@@ -20,7 +20,7 @@ internal sealed class DecimalFormatConverter : IValueConverter
             return StringTable.Lookup(114311449);
         }
 
-        return UnitConverter.Convert(number, _unit).ToString(StringTable.Lookup(114312955), culture);
+        return UnitConverter.ToMilesIfRequested(number, _unit).ToString(StringTable.Lookup(114312955), culture);
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
