@@ -33,20 +33,25 @@ internal interface IStateMachine
 /// </summary>
 public delegate object TooltipProvider(object item);
 
+// The main window's host interface (IAppHost in the window's other parts is this one, see
+// TypeAliases.w13.MainWindow2.cs). Its members carry the names MainWindow2 implements; the earlier
+// Open overloads were these under one name: Open(network, path) = IsCurrentNetwork, Open(network) =
+// ResetNetwork, Open(force) = ToggleAnalysisAsync, Open(issue) = HighlightIssue, the Task<bool>
+// Open(network, path, name) = ImportAndReplaceAsync; RefreshView/ClearView were two of the three
+// no-argument members below.
 internal interface IMainView
 {
-    bool Open(VHelper.VISSIMNetwork network, string path);
-    void RefreshView();
-    Task<bool> Open(VHelper.VISSIMNetwork network, string path, string name);
-    void Open(VHelper.VISSIMNetwork network);
-    void ClearView();
-    Task Open(bool force);
-    void Open(ReviewIssue issue);
-}
-
-internal interface IFreewayCommands
-{
-    void Execute();
+    string GetCurrentFilePath();
+    bool IsBusy();
+    void BeginBusy();
+    void EndBusy();
+    VHelper.VISSIMNetwork GetNetwork();
+    bool IsCurrentNetwork(VHelper.VISSIMNetwork network, string filePath);
+    void ResetNetwork(VHelper.VISSIMNetwork network);
+    void ValidateConflictAreas();
+    Task ToggleAnalysisAsync(bool force);
+    void HighlightIssue(ReviewIssue issue);
+    Task<bool> ImportAndReplaceAsync(VHelper.VISSIMNetwork network, string filePath, string currentFilePath);
 }
 
 internal interface ILinkPosition
@@ -86,37 +91,50 @@ internal interface INumberedItem
     string Name { get; }
 }
 
+// The main window as host of its tool windows and panels (IViewHost in the window's other parts
+// and in the tool windows is this one, see TypeAliases.w13.MainWindow2.cs). Its members carry the
+// names MainWindow2 implements (MainWindow.3.xaml.cs); the earlier Apply overloads were these
+// under one name, in the same order. The last members are the ones IViewHost's callers use that
+// have no counterpart here. GetResultsView (NetworkViewControl) joins once that control builds.
 internal interface AnalysisContext
 {
-    void Apply(EventHandler handler);
-    void Remove(EventHandler handler);
-    void Begin();
-    void Apply(FitMetrics metrics);
-    void Apply(string name, int value);
+    void ShowNetwork();
+    void ShowResults();
+    bool IsNetworkVisible();
+    bool IsResultsVisible();
+    void AddStateChangedHandler(EventHandler handler);
+    void RemoveStateChangedHandler(EventHandler handler);
+    void RefreshView();
+    void ShowArea(FitMetrics metrics);
+    void ShowStatus(string message, int seconds);
     /// <summary>
-    /// Several single-parameter overloads take reference types alongside this nullable one, so a
-    /// bare Apply(null) is ambiguous and will not compile. Cast the null to the intended parameter
-    /// type.
+    /// A null value switches the progress bar to indeterminate.
     /// </summary>
-    void Apply(int? value);
-    void Apply(IEnumerable<long> numbers);
-    void Apply(NetworkSource source);
-    void Apply(NetworkSelection selection);
-    void Refresh();
-    void Clear();
-    void Cancel();
-    void Commit();
-    void Reset();
-    void Apply(IEnumerable<long> first, IEnumerable<long> second);
-    void Invalidate();
-    ValidationResult Apply(Window owner, Func<NetworkEditor, ValidationResult> action);
-    void Apply(Views.NetworkObjectKind kind);
-    void Close();
-    void Save();
-    void Apply(VHelper.VISSIMNetwork network, ImportMode mode);
-    void Apply(TrafficAssignment assignment);
-    void Apply(string value);
-    void Reload();
+    void SetProgress(int? value);
+    void HighlightLinks(IEnumerable<long> linkIds);
+    void ShowSelection(NetworkSelection selection);
+    void ShowSource(NetworkSource source);
+    void SaveProject();
+    void ClearIssues();
+    void RefreshIssues();
+    void SaveNetwork();
+    void ShowTrafficCompositions();
+    NetworkEditor GetEditor();
+    void HighlightLinkPairs(IEnumerable<long> first, IEnumerable<long> second);
+    void ReplaceRoutes();
+    ValidationResult RunOperation(Window owner, Func<NetworkEditor, ValidationResult> operation);
+    void ShowCategory(Views.NetworkObjectKind kind);
+    void RefreshProject();
+    void ResetBrowser();
+    void ShowImportedNetwork(VHelper.VISSIMNetwork network, ImportMode mode);
+    void ShowAssignment(TrafficAssignment assignment);
+    void OpenNetwork(string path);
+    void ShowVehicleInputs();
+    void BeginUpdate();
+    void EndUpdate();
+    void BeginEvaluationImport();
+    void EvalButton1Status();
+    void EvalButton2Status();
 }
 
 public interface IAnalysisCommand

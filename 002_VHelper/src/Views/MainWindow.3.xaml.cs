@@ -828,7 +828,7 @@ namespace Views
             this.OpenNetworkFile(path);
         }
 
-        void IFreewayCommands.ClearStatus()
+        void IPresenter.ClearScale()
         {
             NetworkHost.ClearStatusText();
             afic.ClearScaleLabel();
@@ -837,6 +837,35 @@ namespace Views
         void AnalysisContext.ShowVehicleInputs()
         {
             this.ApplyCategoryChange(NetworkObjectKind.VehicleInputs);
+        }
+
+        // The IViewHost members the tool windows call that this window held under no other name:
+        // a batch of edits is one busy period (as IMainView.BeginBusy/EndBusy), an evaluation import
+        // is shown in the results view (as ShowImportedNetwork), and the two button states are the
+        // select and connector buttons that InitializeLayout also sets.
+        void AnalysisContext.BeginUpdate()
+        {
+            ((IMainView)this).BeginBusy();
+        }
+
+        void AnalysisContext.EndUpdate()
+        {
+            ((IMainView)this).EndBusy();
+        }
+
+        void AnalysisContext.BeginEvaluationImport()
+        {
+            this.ShowResultsView();
+        }
+
+        void AnalysisContext.EvalButton1Status()
+        {
+            this.UpdateSelectButton();
+        }
+
+        void AnalysisContext.EvalButton2Status()
+        {
+            this.UpdateConnectorButton();
         }
 
         /// <summary>

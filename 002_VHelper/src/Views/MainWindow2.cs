@@ -86,6 +86,11 @@ namespace Views
 			HighlightDecisionIssue(issue);
 		}
 
+		Task<bool> IMainView.ImportAndReplaceAsync(VHelper.VISSIMNetwork network, string filePath, string currentFilePath)
+		{
+			return this.ImportAndReplaceAsync(network, filePath, currentFilePath);
+		}
+
 		#region Element Comamnds
 		/// <summary>
 		/// One CommandHandlers instance serves every CanExecute and Executed delegate below. It is
