@@ -160,18 +160,6 @@ namespace Views
             }
         }
 
-        /// <summary>
-        /// Saves only the settings file. When NetworkHost is null, SaveProjectSettings receives a
-        /// null network.
-        /// </summary>
-        internal void SaveCurrentProject()
-        {
-            bool flag = string.IsNullOrWhiteSpace(CurrentFilePath) || VHelperFile == null;
-            if (!flag)
-            {
-                SaveProjectSettings(CurrentFilePath, NetworkHost != null ? NetworkHost.GetNetwork2() : null);
-            }
-        }
 
         private void OnProjectSaving()
         {

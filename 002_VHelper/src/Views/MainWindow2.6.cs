@@ -711,8 +711,8 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 
 	/// <summary>
 	/// hadChanges is captured before the save so the status message can report what was written. If
-	/// the tracker still reports changes after audl, the method returns false with no message. An
-	/// exception from audl shows an error dialog and also returns false.
+	/// the tracker still reports changes after SaveProjectSettings, the method returns false with no message. An
+	/// exception from SaveProjectSettings shows an error dialog and also returns false.
 	/// </summary>
 	private bool SaveCurrentProject()
 	{
@@ -720,7 +720,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		bool hadChanges = changeTracker.IsNetworkReady();
 		try
 		{
-			audl(NetworkHost.GetNetwork2(), CurrentFilePath);
+			SaveProjectSettings(CurrentFilePath, NetworkHost.GetNetwork2());
 		}
 		catch (Exception ex)
 		{
