@@ -21,6 +21,19 @@ namespace Views
 {
 	public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresenter, INotifyPropertyChanged, IComponentConnector, IStyleConnector
 	{
+		// The other parts name some XAML elements by their obfuscated field names; each maps to the
+		// element its type, wiring and connection id make certain: afic the results view (the one
+		// NetworkViewControl, id 80), afid the splitter shown with splitterRow (81), afie the panel
+		// tabs whose SelectionChanged handler checks it as the source (82), afim the evaluation view
+		// (the one EvaluationView, 90).
+		private NetworkViewControl afic => NetworkView;
+
+		private GridSplitter afid => mainSplitter;
+
+		private TabControl afie => PanelTabs;
+
+		private EvaluationView afim => evaluationView;
+
 		/// <summary>
 		/// Click handler that ignores its arguments and runs RefreshAll.
 		/// </summary>
