@@ -25,8 +25,17 @@ namespace Views
 		// element its type, wiring and connection id make certain: afic the results view (the one
 		// NetworkViewControl, id 80), afid the splitter shown with splitterRow (81), afie the panel
 		// tabs whose SelectionChanged handler checks it as the source (82), afim the evaluation view
-		// (the one EvaluationView, 90).
+		// (the one EvaluationView, 90), afii the traffic data view (the one NetworkDataView, whose
+		// SetNetwork it calls, 86), afig the network browser (switched to the network-objects scope
+		// right after SelectPanelTab(NetworkObjects), as NetworkBrowser is, 84) and afik the other
+		// NetworkBrowserControl (88).
 		private NetworkViewControl afic => NetworkView;
+
+		private NetworkDataView afii => TrafficHost;
+
+		private NetworkBrowserControl afig => NetworkBrowser;
+
+		private NetworkBrowserControl afik => SignalBrowser;
 
 		private GridSplitter afid => mainSplitter;
 
