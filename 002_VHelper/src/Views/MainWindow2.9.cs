@@ -37,6 +37,10 @@ namespace Views
 
 		private NetworkBrowserControl afik => SignalBrowser;
 
+		// affg is the issue panel the window creates (InitializeIssueHandlers): the one ResultsPanel
+		// field, resultsPanel.
+		private ResultsPanel affg { get => resultsPanel; set => resultsPanel = value; }
+
 		private GridSplitter afid => mainSplitter;
 
 		private TabControl afie => PanelTabs;
