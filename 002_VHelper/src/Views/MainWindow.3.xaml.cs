@@ -47,14 +47,14 @@ namespace Views
                     // A non-null version marks a version conversion, so it needs a distinct
                     // target. The check runs before the in-place branch so a conversion never
                     // falls through to SaveNetworkInPlace.
-                    if (version != null && IsSamePath(sourcePath, targetPath))
+                    if (version != null && NetworkSession.IsSamePath(sourcePath, targetPath))
                     {
                         MessageDialogs.ShowInfo(this, RuntimeGuard.Lookup(1924500967));
                         return false;
                     }
                     else
                     {
-                        bool flag3 = IsSamePath(sourcePath, targetPath);
+                        bool flag3 = NetworkSession.IsSamePath(sourcePath, targetPath);
                         if (flag3)
                         {
                             SaveNetworkInPlace(network, sourcePath);
@@ -707,7 +707,7 @@ namespace Views
             }
             else
             {
-                this.ApplyOverlayLinks(linkIds);
+                this.AddDroppedFiles(linkIds);
             }
         }
 

@@ -133,7 +133,7 @@ namespace Views
             VISSIMNetwork network = NetworkHost.GetNetwork();
             string filePath = CurrentFilePath;
             BeginProgress();
-            StatusPanel.SetBusy(true);
+            affg.SetBusy(true);
             try
             {
                 await LoadNetworkAsync(network, filePath);
@@ -160,7 +160,7 @@ namespace Views
                 // Also runs on the early return after a project change, so progress and the busy
                 // state are always cleared and the issue summary refreshed.
                 EndProgress();
-                StatusPanel.SetBusy(false);
+                affg.SetBusy(false);
                 UpdateIssueSummary();
             }
         }
@@ -284,9 +284,9 @@ namespace Views
 
             internal bool MatchesCurrentFile(RunSettings settings)
             {
-                // Compares the run's file with the open file through PathsEqual rather than plain
+                // Compares the run's file with the open file through IsSamePath rather than plain
                 // string equality.
-                return PathsEqual(settings.VISSIMFile, Owner.CurrentFilePath);
+                return NetworkSession.IsSamePath(settings.VISSIMFile, Owner.CurrentFilePath);
             }
 
             internal List<ErrorReport> CreateVissimConnections(Action<string> report)

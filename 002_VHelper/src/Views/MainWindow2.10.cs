@@ -736,8 +736,8 @@ namespace Views
 			internal bool HasOutputDirectory(ErrorReport a)
 			{
 				// A report qualifies only with a non-null message and a path equal to
-				// CurrentFilePath by PathsEqual.
-				return a.GetMessage() != null && MainWindow2.PathsEqual(a.GetPath(), this.Owner.CurrentFilePath);
+				// CurrentFilePath by IsSamePath.
+				return a.GetMessage() != null && NetworkSession.IsSamePath(a.GetPath(), this.Owner.CurrentFilePath);
 			}
 
 			public List<ErrorReport> Reports;

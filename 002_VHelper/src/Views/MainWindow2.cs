@@ -78,7 +78,7 @@ namespace Views
 
 		Task IMainView.ToggleAnalysisAsync(bool force)
 		{
-			return this.ToggleAnalysisAsync(force);
+			return this.RefreshProjectAsync(force);
 		}
 
 		void IMainView.HighlightIssue(ReviewIssue issue)
