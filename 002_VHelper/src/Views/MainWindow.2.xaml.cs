@@ -31,8 +31,8 @@ namespace Views
             // The context carries the network into the GetTravelTimes delegate used by SelectMany
             // below.
             NetworkContext context = new NetworkContext();
-            context.agif = NetworkHost.GetNetwork2();
-            if (context.agif == null)
+            context.Network = NetworkHost.GetNetwork2();
+            if (context.Network == null)
             {
                 return;
             }
@@ -389,9 +389,9 @@ namespace Views
         internal void OpenNetworkFile(string path)
         {
             DialogContext context = new DialogContext();
-            context.afus = this;
-            context.afut = path;
-            context.afuy = null;
+            context.Owner = this;
+            context.FilePath = path;
+            context.Error = null;
             context.IsLoading = false;
             context.IsLoaded = false;
             context.Loaded = false;
@@ -402,7 +402,7 @@ namespace Views
             string fileName = relativePath != null ? Path.GetFileName(relativePath) : null;
             // The scope from acdv is disposed after the load attempt on every path, including
             // failures.
-            using (this.changeTracker.GetLookupTable().acdv(OperationFlag.None, LocalizedStrings.GetString(1924511755) + Path.GetFileName(context.afut), false))
+            using (this.changeTracker.GetLookupTable().acdv(OperationFlag.None, LocalizedStrings.GetString(1924511755) + Path.GetFileName(context.FilePath), false))
             {
                 try
                 {
@@ -415,17 +415,17 @@ namespace Views
                     Window window = Application.Current.Windows.OfType<Window>().FirstOrDefault(new Func<Window, bool>(context.IsTargetWindow)) ?? this;
                     // A false result leaves no exception. Only a status message is shown, and it
                     // names the previous project when one was open.
-                    if (!ProgressDialog.RunWithTaskProgress<VHelper.VISSIMNetwork>(window, LocalizedStrings.GetString(1924511864), Path.GetFileName(context.afut), LocalizedStrings.GetString(1924511839), new Func<Action<string>, VHelper.VISSIMNetwork>(context.LoadNetwork), new Func<VHelper.VISSIMNetwork, Action<string>, Task>(context.LoadNetworkAsync)))
+                    if (!ProgressDialog.RunWithTaskProgress<VHelper.VISSIMNetwork>(window, LocalizedStrings.GetString(1924511864), Path.GetFileName(context.FilePath), LocalizedStrings.GetString(1924511839), new Func<Action<string>, VHelper.VISSIMNetwork>(context.LoadNetwork), new Func<VHelper.VISSIMNetwork, Action<string>, Task>(context.LoadNetworkAsync)))
                     {
-                        this.ShowStatusMessage(LocalizedStrings.GetString(1924512144) + Path.GetFileName(context.afut) + (fileName != null ? LocalizedStrings.GetString(1924560001) + fileName + LocalizedStrings.GetString(1924512137) : LocalizedStrings.GetString(1924545334)), 4);
+                        this.ShowStatusMessage(LocalizedStrings.GetString(1924512144) + Path.GetFileName(context.FilePath) + (fileName != null ? LocalizedStrings.GetString(1924560001) + fileName + LocalizedStrings.GetString(1924512137) : LocalizedStrings.GetString(1924545334)), 4);
                     }
                 }
                 catch (Exception ex)
                 {
                     // The exception is kept so the error dialog can be shown after the scope
                     // closes. The flags set during loading decide which recovery steps run.
-                    context.afuy = ex;
-                    DiagnosticLog.Error(ex, LocalizedStrings.GetString(1924512231) + context.afut);
+                    context.Error = ex;
+                    DiagnosticLog.Error(ex, LocalizedStrings.GetString(1924512231) + context.FilePath);
                     // The tracker is refreshed when loading had started but not finished and a
                     // project had been open before.
                     if (context.IsLoading && !context.IsLoaded && fileName != null)
@@ -436,7 +436,7 @@ namespace Views
                         }
                         catch (Exception ex2)
                         {
-                            DiagnosticLog.Error(ex2, LocalizedStrings.GetString(1924512216) + context.afut);
+                            DiagnosticLog.Error(ex2, LocalizedStrings.GetString(1924512216) + context.FilePath);
                         }
                     }
 
@@ -460,7 +460,7 @@ namespace Views
                         {
                             // Each recovery step has its own try, so a failure there is logged and
                             // does not hide the original exception.
-                            DiagnosticLog.Error(ex3, LocalizedStrings.GetString(1924512011) + context.afut);
+                            DiagnosticLog.Error(ex3, LocalizedStrings.GetString(1924512011) + context.FilePath);
                         }
                     }
                 }
@@ -474,13 +474,13 @@ namespace Views
                 }
             }
 
-            if (context.afuy != null)
+            if (context.Error != null)
             {
                 ErrorContext errorContext = new ErrorContext();
-                errorContext.agin = context;
+                errorContext.Dialog = context;
                 // The message names the previous project only when loading had not reached the
                 // loaded state and a project had been open.
-                errorContext.agim = LocalizedStrings.GetString(1924631375) + Path.GetFileName(errorContext.agin.afut) + LocalizedStrings.GetString(1924545334) + (!errorContext.agin.IsLoaded && fileName != null ? LocalizedStrings.GetString(1924540373) + fileName + LocalizedStrings.GetString(1924512137) : string.Empty);
+                errorContext.Message = LocalizedStrings.GetString(1924631375) + Path.GetFileName(errorContext.Dialog.FilePath) + LocalizedStrings.GetString(1924545334) + (!errorContext.Dialog.IsLoaded && fileName != null ? LocalizedStrings.GetString(1924540373) + fileName + LocalizedStrings.GetString(1924512137) : string.Empty);
                 // The dialog is deferred to ApplicationIdle, so it appears after the cleanup above
                 // has been processed.
                 this.Dispatcher.BeginInvoke(new Action(errorContext.ShowFileDialog), DispatcherPriority.ApplicationIdle);
@@ -796,13 +796,13 @@ namespace Views
             this.DropOverlay.Visibility = Visibility.Collapsed;
             // The drop is classified again, so the decision matches the preview shown during
             // drag-over.
-            context.afxe = this.ClassifyDrop(e, out context.Files, out string _, out string _);
-            if (context.afxe == DropKind.None)
+            context.Kind = this.ClassifyDrop(e, out context.Files, out string _, out string _);
+            if (context.Kind == DropKind.None)
                 return;
             e.Handled = true;
             // Rejected drops are still marked handled but do nothing, because the overlay has
             // already shown why they were refused.
-            if (context.afxe == DropKind.Unsupported || this.changeTracker.GetLookupTable().atto() != null || this.IsWindowDisabled())
+            if (context.Kind == DropKind.Unsupported || this.changeTracker.GetLookupTable().atto() != null || this.IsWindowDisabled())
                 return;
             // Handling is queued at Background priority, so it runs after the drop event has
             // returned.

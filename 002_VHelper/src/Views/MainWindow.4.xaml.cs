@@ -92,16 +92,16 @@ namespace Views
             ImportContext context = new ImportContext();
             context.FilePath = filePath;
             context.Network = network;
-            context.CurrentPath = currentFilePath;
+            context.TargetPath = currentFilePath;
             // Returns false as soon as the project changes after any background step; true only
             // when import, write, reload and validation all ran for the same network and path.
             context.Package = await Task.Run(() => context.ImportFile());
-            if (!IsCurrentNetwork(context.Network, context.CurrentPath))
+            if (!IsCurrentNetwork(context.Network, context.TargetPath))
             {
                 return false;
             }
             await Task.Run(() => context.WriteModel());
-            if (!IsCurrentNetwork(context.Network, context.CurrentPath))
+            if (!IsCurrentNetwork(context.Network, context.TargetPath))
             {
                 return false;
             }
@@ -112,8 +112,8 @@ namespace Views
             MarkNetworkChanged();
             // LoadNetworkAsync applies nothing when the project changed but returns no result,
             // hence the check repeated after it.
-            await LoadNetworkAsync(context.Network, context.CurrentPath);
-            if (!IsCurrentNetwork(context.Network, context.CurrentPath))
+            await LoadNetworkAsync(context.Network, context.TargetPath);
+            if (!IsCurrentNetwork(context.Network, context.TargetPath))
             {
                 return false;
             }

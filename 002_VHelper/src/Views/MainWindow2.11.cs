@@ -65,12 +65,12 @@ public sealed partial class MainWindow2 : System.Windows.Window
    private sealed partial class ContextHolder
    {
       /// <summary>
-      /// Reads the nullable value for aggg through ValueGetter and writes it back through
+      /// Reads the nullable value for Owner through ValueGetter and writes it back through
       /// ValueSetter; a null reading is written as 0 by GetValueOrDefault.
       /// </summary>
       public void ApplyValue()
       {
-         this.Accessors.ValueSetter(this.aggg, this.Accessors.ValueGetter(this.aggg).GetValueOrDefault());
+         this.Accessors.ValueSetter(this.Owner, this.Accessors.ValueGetter(this.Owner).GetValueOrDefault());
       }
    }
    /// <summary>
@@ -625,9 +625,9 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public MainWindow2.DialogContext Dialog;
       public void ShowFileDialog()
       {
-         // Shows the message through ErrorDialog, using afus and afuy from the shared dialog
+         // Shows the message through ErrorDialog, using Owner and Error from the shared dialog
          // context.
-         ErrorDialog.ShowError(this.Dialog.afus, this.Message, this.Dialog.afuy);
+         ErrorDialog.ShowError(this.Dialog.Owner, this.Message, this.Dialog.Error);
       }
    }
    private sealed class ActionEntry
