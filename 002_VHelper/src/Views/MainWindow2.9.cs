@@ -37,6 +37,21 @@ namespace Views
 
 		private NetworkBrowserControl afik => SignalBrowser;
 
+		// afif and afil are the two panel tabs not named beside them (new[] { afif, signalTab, afil,
+		// simulationTab }): afil is shown with the evaluation view, afif is the default tab. afio is
+		// the navigation pane not named beside queueNavigationPane and primaryPane; afip the one
+		// CheckComboBox (vehicle types); afir the one Slider (its ValueChanged is the volume
+		// slider's handler).
+		private TabItem afif => browserTab;
+
+		private TabItem afil => evaluationTab;
+
+		private ActiproSoftware.Windows.Controls.Navigation.NavigationPane afio => navigationPane;
+
+		private Xceed.Wpf.Toolkit.CheckComboBox afip => VehicleTypeSelector;
+
+		private Slider afir => VolumeSlider;
+
 		// affg is the issue panel the window creates (InitializeIssueHandlers): the one ResultsPanel
 		// field, resultsPanel.
 		private ResultsPanel affg { get => resultsPanel; set => resultsPanel = value; }
