@@ -52,6 +52,15 @@ namespace Views
 
 		private Slider afir => VolumeSlider;
 
+		// Fields the other parts name obfuscated and MainWindow.xaml.cs declares under a name, the one
+		// field of each type: affm the map overlay selection, affy the print queue kept between print
+		// dialogs, afds the object kind captured when the map menu opens.
+		private NetworkSelection2 affm => networkSelection;
+
+		private System.Printing.PrintQueue affy { get => printQueue; set => printQueue = value; }
+
+		private SignalTargetKind afds { get => signalTargetKind; set => signalTargetKind = value; }
+
 		// affg is the issue panel the window creates (InitializeIssueHandlers): the one ResultsPanel
 		// field, resultsPanel.
 		private ResultsPanel affg { get => resultsPanel; set => resultsPanel = value; }
