@@ -355,8 +355,8 @@ namespace Views
 			/// </summary>
 			internal void FocusSearchBox()
 			{
-				this.Window.ObjectPanel.SearchTextBox.Focus();
-				this.Window.ObjectPanel.SearchTextBox.SelectAll();
+				this.Window.NetworkBrowser.SearchTextBox.Focus();
+				this.Window.NetworkBrowser.SearchTextBox.SelectAll();
 			}
 
 			public MainWindow2 Window;
@@ -471,7 +471,7 @@ namespace Views
 				// An empty DrawingVisual clears whatever the map overlay drew for the previous
 				// network.
 				this.Owner.MapOverlay.Layer.SetVisual(new DrawingVisual());
-				this.Owner.ObjectPanel.GetSelection().Clear();
+				this.Owner.NetworkBrowser.GetSelection().Clear();
 				b(LocalizedStrings.GetString(1924486659));
 				await System.Windows.Threading.Dispatcher.Yield(DispatcherPriority.Background);
 				this.Owner.LoadProjectView(context.Network);
@@ -489,7 +489,7 @@ namespace Views
 				}
 				// Networks with NetworkVersion below 1000, for example 900, put the object panel
 				// into legacy mode.
-				this.Owner.ObjectPanel.SetLegacyMode(context.Network.NetworkVersion < 1000);
+				this.Owner.NetworkBrowser.SetLegacyMode(context.Network.NetworkVersion < 1000);
 				DiagnosticLog.Info(LocalizedStrings.GetString(1924486744) + this.FilePath);
 				// The saved centre and zoom are restored only when ZoomLevel exceeds 1; at 1 or
 				// below the map keeps its current view.
@@ -630,7 +630,7 @@ namespace Views
 			internal void RefreshAfterChange()
 			{
 				this.Owner.SelectPanelTab(MainWindow2.DataLoadMode.Default);
-				this.Owner.ObjectPanel.SelectItem(this.Item);
+				this.Owner.NetworkBrowser.SelectItem(this.Item);
 				this.Owner.HighlightSelectedItem(this.Item);
 			}
 
