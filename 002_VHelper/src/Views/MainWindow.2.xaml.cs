@@ -400,9 +400,9 @@ namespace Views
             // restored or named if the load fails.
             string relativePath = this.HasOpenProject ? this.CurrentFilePath : null;
             string fileName = relativePath != null ? Path.GetFileName(relativePath) : null;
-            // The scope from acdv is disposed after the load attempt on every path, including
+            // The scope from AddJob is disposed after the load attempt on every path, including
             // failures.
-            using (this.changeTracker.GetLookupTable().acdv(OperationFlag.None, LocalizedStrings.GetString(1924511755) + Path.GetFileName(context.FilePath), false))
+            using (this.changeTracker.GetLookupTable().AddJob(OperationFlag.None, LocalizedStrings.GetString(1924511755) + Path.GetFileName(context.FilePath), false))
             {
                 try
                 {

@@ -425,11 +425,11 @@ public sealed partial class MainWindow2 : System.Windows.Window
                   this.Context.Sources = RoutingBuilder.BuildRoutings(this.Owner.NetworkHost.augq(), this.Context.Source, FileOptions2.FromFile(this.Owner.VHelperFile));
                   this.ErrorCount = this.Owner.NetworkHost.augq().ErrorMessages.Count;
                   this.Owner.BusyProgressBar.Value = 0.0;
-                  // afdi comes from changeTracker.aqqh().acdv for the volume task, and its asnu()
+                  // afdi comes from changeTracker.GetLookupTable().AddJob for the volume task, and its GetCancellationToken()
                   // supplies the cancellation token. The finally block disposes it and sets it to
                   // null.
-                  this.Owner.afdi = this.Owner.changeTracker.aqqh().acdv(TaskKind.VolumeCalculation, RuntimeGuard.Lookup(1924487398), true);
-                  this.Context.Token = this.Owner.afdi.asnu();
+                  this.Owner.afdi = this.Owner.changeTracker.GetLookupTable().AddJob(TaskKind.VolumeCalculation, RuntimeGuard.Lookup(1924487398), true);
+                  this.Context.Token = this.Owner.afdi.GetCancellationToken();
                   this.Owner.ClearIssuePanel();
                   // The Progress<int> is created on the UI thread, so the worker's reports reach
                   // ReportValue through the captured synchronization context.

@@ -219,7 +219,7 @@ namespace Views
         {
             // Cancels the running long task if there is one. Because of ?. the click does nothing
             // when no task is running.
-            changeTracker.GetLookupTable().GetRunning(TaskKind.LongRunning)?.Cancel2();
+            changeTracker.GetLookupTable().FindLastJob(TaskKind.LongRunning)?.Cancel2();
         }
 
         /// <summary>
@@ -229,7 +229,7 @@ namespace Views
         /// </summary>
         private void OnBusyStateChanged(object sender, EventArgs e)
         {
-            bool isBusy = changeTracker.GetLookupTable().IsRunning(TaskKind.LongRunning);
+            bool isBusy = changeTracker.GetLookupTable().ContainsState(TaskKind.LongRunning);
             if (isBusy != lastBusyState)
             {
                 lastBusyState = isBusy;
@@ -312,7 +312,7 @@ namespace Views
             runner.StartTime = VHelperFile?.WorkingPeriodStartTime ?? 0;
             // The Diagnostics task entry is opened here and disposed in finally, so it closes even
             // if the dialog throws.
-            var operation = changeTracker.GetLookupTable().Begin(TaskKind.Diagnostics, LocalizedStrings.GetString(1924506734), false);
+            var operation = changeTracker.GetLookupTable().AddJob(TaskKind.Diagnostics, LocalizedStrings.GetString(1924506734), false);
             // The panel is unbound before the run. The finally block rebinds it from ErrorMessages
             // whether or not the run succeeded.
             ClearIssuePanel();

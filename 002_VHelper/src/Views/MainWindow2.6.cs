@@ -457,7 +457,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		}
 		// Saving is refused while the lookup table reports the import task or while any progress
 		// is active. No dialog is opened in that case.
-		if (changeTracker.GetLookupTable().acdv(TaskKind.ImportedSRIOptimizationInputRunning) || HasActiveProgress())
+		if (changeTracker.GetLookupTable().ContainsState(TaskKind.ImportedSRIOptimizationInputRunning) || HasActiveProgress())
 		{
 			MessageBox.Show(this, "Wait until import or analysis finishes before saving simulation traffic volumes...", "Busy", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 			return;

@@ -391,7 +391,7 @@ namespace Views
             job.Results = null;
             // The using block ends the export task when the dialog returns or throws, so the busy
             // state cannot outlive the job.
-            using (changeTracker.GetLookupTable().BeginTask(TaskKind.Export, title, false))
+            using (changeTracker.GetLookupTable().AddJob(TaskKind.Export, title, false))
             {
                 try
                 {

@@ -134,9 +134,9 @@ namespace Views
         /// The three busy checks return false while changeTracker is null, so they are usable
         /// before the document model exists.
         /// </summary>
-        public bool _IsCalcVolumeBusy => this.changeTracker?.GetLookupTable().IsRunning(OperationFlag.CalcVolume) ?? false;
-        private bool IsImportBusy() => this.changeTracker?.GetLookupTable().IsRunning(OperationFlag.Import) ?? false;
-        private bool IsExportBusy() => this.changeTracker?.GetLookupTable().IsRunning(OperationFlag.Export) ?? false;
+        public bool _IsCalcVolumeBusy => this.changeTracker?.GetLookupTable().ContainsState(OperationFlag.CalcVolume) ?? false;
+        private bool IsImportBusy() => this.changeTracker?.GetLookupTable().ContainsState(OperationFlag.Import) ?? false;
+        private bool IsExportBusy() => this.changeTracker?.GetLookupTable().ContainsState(OperationFlag.Export) ?? false;
         internal DocumentModel GetDocumentModel()
         {
             return changeTracker;
@@ -248,7 +248,7 @@ namespace Views
             changeTracker.AddFileChangedHandler(OnHelperFileChanged);
             changeTracker.AddAvailabilityChangedHandler(OnRefreshRequested2);
             changeTracker.AddItemChangedHandler(this.OnDocumentItemChanged);
-            changeTracker.GetLookupTable().AddRunningChangedHandler(OnBusyStateChanged);
+            changeTracker.GetLookupTable().AddChangedHandler(OnBusyStateChanged);
             // Command states are refreshed once here, because the busy handler only reacts to
             // later changes.
             this.RefreshCommandStates();

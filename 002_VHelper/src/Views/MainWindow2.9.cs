@@ -61,6 +61,10 @@ namespace Views
 
 		private SignalTargetKind afds { get => signalTargetKind; set => signalTargetKind = value; }
 
+		// afdi, the volume calculation's operation, is the one CancellableOperation field not used
+		// under its name (progressScope is BeginProgress's).
+		private CancellableOperation afdi { get => busyOperation; set => busyOperation = value; }
+
 		// affg is the issue panel the window creates (InitializeIssueHandlers): the one ResultsPanel
 		// field, resultsPanel.
 		private ResultsPanel affg { get => resultsPanel; set => resultsPanel = value; }

@@ -250,7 +250,7 @@ namespace Views
 		{
 			if (progressScope == null)
 			{
-				progressScope = changeTracker.GetLookupTable().BeginTask(TaskKind.Progress, RuntimeGuard.Lookup(1924487216), false);
+				progressScope = changeTracker.GetLookupTable().AddJob(TaskKind.Progress, RuntimeGuard.Lookup(1924487216), false);
 			}
 		}
 
@@ -317,7 +317,7 @@ namespace Views
 			{
 				return;
 			}
-			bool loading = changeTracker?.GetLookupTable().IsTaskRunning(TaskKind.Loading) ?? false;
+			bool loading = changeTracker?.GetLookupTable().ContainsState(TaskKind.Loading) ?? false;
 			if (loading)
 			{
 				return;
