@@ -248,7 +248,7 @@ namespace Views
 			internal void CanRunAnalysis(object a, CanExecuteRoutedEventArgs b)
 			{
 				// Analysis also needs at least one change recorded by the change tracker.
-				b.CanExecute = (!string.IsNullOrEmpty(this.Window.CurrentFilePath) && this.Window.changeTracker.HasTrackedChanges());
+				b.CanExecute = (!string.IsNullOrEmpty(this.Window.CurrentFilePath) && this.Window.changeTracker.IsNetworkReady());
 			}
 
 			internal void ExecuteUndo(object a, ExecutedRoutedEventArgs b)
@@ -420,7 +420,7 @@ namespace Views
 				Mouse.OverrideCursor = Cursors.Wait;
 				// The tracker is reset to the new path before the current project is closed and
 				// the session flushed.
-				this.Owner.changeTracker.Reset(CalcState.OK, this.FilePath);
+				this.Owner.changeTracker.RaiseItemChanged(CalcState.OK, this.FilePath);
 				if (this.Owner.HasOpenProject)
 				{
 					this.Owner.CloseProject();
@@ -465,7 +465,7 @@ namespace Views
 				this.Owner.ReloadOutputSettings();
 				this.Owner.ResetProjectView();
 				this.Owner.ShowNetworkView();
-				this.Owner.changeTracker.Track(context.Network);
+				this.Owner.changeTracker.ChangeNetwork(context.Network);
 				this.Loaded = true;
 				this.Owner.NetworkHost.ShowNetwork(context.Network, ImportMode.Default, this.Owner.VHelperFile, true, true);
 				// An empty DrawingVisual clears whatever the map overlay drew for the previous
