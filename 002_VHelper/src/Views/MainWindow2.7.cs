@@ -773,12 +773,12 @@ namespace Views
                 severity = MessageSeverity.Success;
             }
 
-            currentStatusEntry = new MenuEntry { Timestamp = DateTime.Now, Name = message, Owner = severity, Callback = action };
+            activeMenuEntry = new MenuEntry { Timestamp = DateTime.Now, Name = message, Owner = severity, Callback = action };
             // Newest entries go first; past 20, the oldest is dropped.
-            statusHistory.Insert(0, currentStatusEntry);
-            if (statusHistory.Count > 20)
+            menuEntries.Insert(0, activeMenuEntry);
+            if (menuEntries.Count > 20)
             {
-                statusHistory.RemoveAt(statusHistory.Count - 1);
+                menuEntries.RemoveAt(menuEntries.Count - 1);
             }
 
             // The duration is kept so a mouse leave can restart a shorter fade.

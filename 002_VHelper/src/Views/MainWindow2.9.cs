@@ -65,6 +65,9 @@ namespace Views
 		// under its name (progressScope is BeginProgress's).
 		private CancellableOperation afdi { get => busyOperation; set => busyOperation = value; }
 
+		// affr is refreshTimer: OnRefreshTimerTick, its Tick handler, stops it first.
+		private System.Windows.Threading.DispatcherTimer affr => refreshTimer;
+
 		// affg is the issue panel the window creates (InitializeIssueHandlers): the one ResultsPanel
 		// field, resultsPanel.
 		private ResultsPanel affg { get => resultsPanel; set => resultsPanel = value; }
