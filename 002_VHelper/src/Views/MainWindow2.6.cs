@@ -333,11 +333,11 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		get
 		{
-			return afed;
+			return projectHeaderText;
 		}
 		private set
 		{
-			afed = value;
+			projectHeaderText = value;
 		}
 	}
 
@@ -345,11 +345,11 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		get
 		{
-			return afee;
+			return projectFileText;
 		}
 		private set
 		{
-			afee = value;
+			projectFileText = value;
 		}
 	}
 
@@ -357,11 +357,11 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		get
 		{
-			return afef;
+			return projectNetworkText;
 		}
 		private set
 		{
-			afef = value;
+			projectNetworkText = value;
 		}
 	}
 
@@ -369,11 +369,11 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		get
 		{
-			return afeg;
+			return projectDemandText;
 		}
 		private set
 		{
-			afeg = value;
+			projectDemandText = value;
 		}
 	}
 
@@ -429,11 +429,11 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		get
 		{
-			return afel;
+			return projectResultsText;
 		}
 		private set
 		{
-			afel = value;
+			projectResultsText = value;
 		}
 	}
 
@@ -441,11 +441,11 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		get
 		{
-			return afem;
+			return projectNotesText;
 		}
 		private set
 		{
-			afem = value;
+			projectNotesText = value;
 		}
 	}
 

@@ -68,6 +68,11 @@ namespace Views
 		// affr is refreshTimer: OnRefreshTimerTick, its Tick handler, stops it first.
 		private System.Windows.Threading.DispatcherTimer affr => refreshTimer;
 
+		// afer and afes are the status history: the one List<MenuEntry> and MenuEntry fields.
+		private List<MenuEntry> afer => menuEntries;
+
+		private MenuEntry afes { get => activeMenuEntry; set => activeMenuEntry = value; }
+
 		// affg is the issue panel the window creates (InitializeIssueHandlers): the one ResultsPanel
 		// field, resultsPanel.
 		private ResultsPanel affg { get => resultsPanel; set => resultsPanel = value; }
