@@ -388,8 +388,8 @@ namespace Views
 
         private void OnVehicleTypeSelectionChanged(object sender, Xceed.Wpf.Toolkit.Primitives.ItemSelectionChangedEventArgs e)
         {
-            // Returns at once while afew is true, leaving the stored selection untouched.
-            if (afew)
+            // Returns at once while isRefreshingFilter is true, leaving the stored selection untouched.
+            if (isRefreshingFilter)
             {
                 return;
             }

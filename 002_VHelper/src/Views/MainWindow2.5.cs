@@ -318,9 +318,9 @@ namespace Views
             }
 
             closure.Request = e.GetRequest();
-            // The indexer requires the request's Origin to be a key of afea; a missing key throws
+            // The indexer requires the request's Origin to be a key of actionTable; a missing key throws
             // KeyNotFoundException.
-            ActionEntry entry = afea[closure.Request.Origin()];
+            ActionEntry entry = actionTable[closure.Request.Origin()];
             // The request is applied under its gate first, and only then does the entry's handler
             // or setter sync the selection.
             this.RunGatedAction(entry.Gate, new Action(closure.Apply));
@@ -362,7 +362,7 @@ namespace Views
             holder.Owner = this;
             // TryGetValue writes holder.Accessors even when it returns false. The update runs only
             // when not busy, the mode has an entry gated by loadRun, and a network is loaded.
-            bool skip = isLinkBusy || !afea.TryGetValue(afig.GetMode(), out holder.Accessors) || holder.Accessors.Gate != ActionGate.loadRun || NetworkHost.GetNetwork2() == null;
+            bool skip = isLinkBusy || !actionTable.TryGetValue(afig.GetMode(), out holder.Accessors) || holder.Accessors.Gate != ActionGate.loadRun || NetworkHost.GetNetwork2() == null;
             if (!skip)
             {
                 RunGuarded(ref isLinkBusy, new Action(holder.ApplyValue));

@@ -102,16 +102,16 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		afig.IncrementDataVersion();
 		RefreshSummaries();
 		RefreshNodePane();
-		// afew is held true only while the vehicle-type filter is rebuilt. The finally block
+		// isRefreshingFilter is held true only while the vehicle-type filter is rebuilt. The finally block
 		// resets it even if RefreshVehicleTypeFilter throws.
-		afew = true;
+		isRefreshingFilter = true;
 		try
 		{
 			RefreshVehicleTypeFilter();
 		}
 		finally
 		{
-			afew = false;
+			isRefreshingFilter = false;
 		}
 		FlushSession();
 		afic.zoomableCanvas.akdu(new DrawingVisual());

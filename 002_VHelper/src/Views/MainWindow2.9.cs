@@ -68,6 +68,10 @@ namespace Views
 		// affr is refreshTimer: OnRefreshTimerTick, its Tick handler, stops it first.
 		private System.Windows.Threading.DispatcherTimer affr => refreshTimer;
 
+		// Held true while RefreshVehicleTypeFilter rebuilds the vehicle-type list (afew in the other
+		// parts), so OnVehicleTypeSelectionChanged leaves the stored selection alone.
+		private bool isRefreshingFilter;
+
 		// afer and afes are the status history: the one List<MenuEntry> and MenuEntry fields.
 		private List<MenuEntry> afer => menuEntries;
 
