@@ -72,6 +72,19 @@ namespace Views
 		// parts), so OnVehicleTypeSelectionChanged leaves the stored selection alone.
 		private bool isRefreshingFilter;
 
+		// The map menu items the other parts name obfuscated, each the item whose Click handler does
+		// its job: afge the per-link label toggle (OnToggleLabelClicked), afgg the routing-decision
+		// item (OnRemoveConnectorClicked acts on the decision), afgr and afgs the select and delete
+		// items of the hovered object (OnConnectorToggleClicked has no sections branch, as afgr is
+		// hidden for sections; OnConnectorCycleClicked deletes for any kind).
+		private MenuItem afge => toggleLabelItem;
+
+		private MenuItem afgg => removeConnectorItem;
+
+		private MenuItem afgr => connectorToggleItem;
+
+		private MenuItem afgs => connectorCycleItem;
+
 		// afer and afes are the status history: the one List<MenuEntry> and MenuEntry fields.
 		private List<MenuEntry> afer => menuEntries;
 
