@@ -85,6 +85,18 @@ namespace Views
 
 		private MenuItem afgs => connectorCycleItem;
 
+		// More fields the other parts name obfuscated, each the one field of its type in
+		// MainWindow.xaml.cs: affa the corridor analysis window (SelectCorridorById, RefreshAll),
+		// affi the demand volume window (Populate), affs the shown signal controller id (long?),
+		// affo the remembered bottom-pane size (double).
+		private CorridorAnalysisWindow affa => corridorAnalysisWindow;
+
+		private DemandVolumeWindow affi => demandVolumeWindow;
+
+		private long? affs { get => pendingObjectId; set => pendingObjectId = value; }
+
+		private double affo { get => paneWidth; set => paneWidth = value; }
+
 		// afer and afes are the status history: the one List<MenuEntry> and MenuEntry fields.
 		private List<MenuEntry> afer => menuEntries;
 
