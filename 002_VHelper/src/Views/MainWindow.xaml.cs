@@ -620,6 +620,20 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         RefreshNodePane();
     }
 
+    /// <summary>
+    /// Opens the corridor analysis window, or brings the open one forward, through ShowToolWindow
+    /// and runs configure on it; OnCorridorWindowClosed resets the field when it closes.
+    /// </summary>
+    private void ShowCorridorAnalysisWindow(Action<CorridorAnalysisWindow> configure)
+    {
+        ShowToolWindow(ref corridorAnalysisWindow, CreateCorridorAnalysisWindow, OnCorridorWindowClosed, configure);
+    }
+
+    private CorridorAnalysisWindow CreateCorridorAnalysisWindow()
+    {
+        return new CorridorAnalysisWindow(changeTracker, this);
+    }
+
     private void OnCorridorWindowClosed(object a, EventArgs b)
     {
         UpdateProjectState();

@@ -590,12 +590,12 @@ namespace Views
 
         private void ShowWhatsNew(object sender, RoutedEventArgs e)
         {
-            ShowHelpTab(HelpTab.WhatsNew);
+            ShowHelp(HelpTab.WhatsNew);
         }
 
         private void ShowGettingStarted(object sender, RoutedEventArgs e)
         {
-            ShowHelpTab(HelpTab.GettingStarted);
+            ShowHelp(HelpTab.GettingStarted);
         }
 
         private void UpdateVersionText()
