@@ -383,7 +383,7 @@ namespace Views
                 Owner.SelectPanelTab(default(DataLoadMode));
                 Owner.NetworkBrowser.ActiveScope = ScopeKind.NetworkObjects;
                 Owner.NetworkBrowser.SetExpanded(false);
-                Owner.NetworkBrowser.SelectTargetByMode(Request.Origin());
+                Owner.NetworkBrowser.SelectTargetByMode(Request.Origin);
             }
         }
 

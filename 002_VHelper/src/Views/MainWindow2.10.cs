@@ -429,16 +429,16 @@ namespace Views
 				this.Owner.ResetEngineState();
 				List<OptionEntry> warnings = new List<OptionEntry>();
 				VHelperFile workingFile = VHelperFileLoader.LoadVHelperFile(this.FilePath, warnings);
-				// Warnings collected while reading the helper file are passed to AddDroppedFiles,
+				// Warnings collected while reading the helper file are passed to ShowLoadMessages,
 				// as are the crossing warnings below.
-				MainWindow2.AddDroppedFiles(warnings);
+				MainWindow2.ShowLoadMessages(warnings);
 				// Each progress message is followed by a Background-priority yield, so the UI can
 				// render the text before the next synchronous stage.
 				b(LocalizedStrings.GetString(1924486814));
 				await System.Windows.Threading.Dispatcher.Yield(DispatcherPriority.Background);
 				List<OptionEntry> crossingWarnings = new List<OptionEntry>();
 				VHelperFileLoader.ApplyNetworkToFile(this.FilePath, context.Network, workingFile, ParameterTable.FromSettings(Settings.Default), crossingWarnings);
-				MainWindow2.AddDroppedFiles(crossingWarnings);
+				MainWindow2.ShowLoadMessages(crossingWarnings);
 				// Diagnostics run only when the link colour setting equals this localized value.
 				if (Settings.Default.LinkColorMode == LocalizedStrings.GetString(1924535357))
 				{

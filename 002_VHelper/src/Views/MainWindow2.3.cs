@@ -522,9 +522,9 @@ namespace Views
         private void OnTravelTimeSelected(object sender, ItemEventArgs2 e)
         {
             VISSIMNetwork network = NetworkHost.GetNetwork2();
-            if (network == null || e == null || e.Item() == null)
+            if (network == null || e == null || e.Item == null)
                 return;
-            if (!network.TravelTimeMeasurements.TryGetValue(e.Item().ID, out TravelTimeMeasurement measurement)
+            if (!network.TravelTimeMeasurements.TryGetValue(e.Item.ID, out TravelTimeMeasurement measurement)
                 || !network.TryGetRoad(measurement.StartLinkID, out LinkModel link))
                 return;
             ShowNetworkView();

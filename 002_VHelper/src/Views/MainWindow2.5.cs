@@ -183,7 +183,7 @@ namespace Views
             ImportRequest layer = LayerCatalog.FindLayerByType(afig.GetMode());
             // If a visible layer exists for the current mode, that layer is selected. Otherwise
             // the host switches its editor to the mode's display style.
-            if (layer != null && layer.IsVisible())
+            if (layer != null && layer.IsVisible)
             {
                 NetworkHost.SelectElement(layer);
             }
@@ -273,8 +273,8 @@ namespace Views
                 // A new closure per layer captures that layer's Target, so each setter writes to
                 // its own target and not to the last one in the loop.
                 IntervalSetterClosure setter = new IntervalSetterClosure();
-                setter.Target = item.Target();
-                dictionary[item.Origin()] = new ActionEntry
+                setter.Target = item.Target;
+                dictionary[item.Origin] = new ActionEntry
                 {
                     ValueGetter = new Func<MainWindow2, long?>(builder.GetIdOrNull),
                     ValueSetter = new Action<MainWindow2, long>(setter.SetInterval)
@@ -320,7 +320,7 @@ namespace Views
             closure.Request = e.GetRequest();
             // The indexer requires the request's Origin to be a key of actionTable; a missing key throws
             // KeyNotFoundException.
-            ActionEntry entry = actionTable[closure.Request.Origin()];
+            ActionEntry entry = actionTable[closure.Request.Origin];
             // The request is applied under its gate first, and only then does the entry's handler
             // or setter sync the selection.
             this.RunGatedAction(entry.Gate, new Action(closure.Apply));
@@ -342,12 +342,12 @@ namespace Views
             // A request with no Condition never counts as failed. When the Condition returns
             // false, the Callback runs, the map is redrawn and the request's Hint is shown as
             // status.
-            bool failed = closure.Request.Condition() != null && !closure.Request.Condition()();
+            bool failed = closure.Request.Condition != null && !closure.Request.Condition();
             if (failed)
             {
-                closure.Request.Callback()();
+                closure.Request.Callback();
                 RefreshNetworkView();
-                this.ShowStatusMessage(closure.Request.Hint(), 4);
+                this.ShowStatusMessage(closure.Request.Hint, 4);
             }
         }
 

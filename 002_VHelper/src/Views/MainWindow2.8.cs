@@ -378,7 +378,7 @@ namespace Views
             context.Owner = this;
             this.UpdateStartScreenVisibility();
             this.UpdateJumpList();
-            context.FilePath = this.GetCommandLineFile();
+            context.FilePath = GetCommandLineFile();
             if (context.FilePath != null)
             {
                 // The command-line file is opened at ApplicationIdle priority, so it runs after
