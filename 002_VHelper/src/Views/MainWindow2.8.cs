@@ -322,7 +322,7 @@ namespace Views
             {
                 // A failure here is logged as a warning and the window keeps its default
                 // placement.
-                Logger2.Log.Warn(x, LocalizedStrings.GetString(1924522798));
+                AppUtilities.Log.Warn(x, LocalizedStrings.GetString(1924522798));
             }
         }
 
@@ -331,7 +331,7 @@ namespace Views
             if (IsExportBusy())
             {
                 b.Cancel = true;
-                Dialogs.ShowInfo(this, LocalizedStrings.GetString(1924522849));
+                MessageDialogs.ShowInfo(this, LocalizedStrings.GetString(1924522849));
                 return;
             }
 
