@@ -118,7 +118,7 @@ namespace Views
 			internal string ResolveName(NetworkEditor.LinkData a)
 			{
 				long nSelectedID = this.Labels.Writer?.ID ?? 0L;
-				return this.Catalog.FormatLabel(a, nSelectedID);
+				return this.Catalog.Resolve(a, nSelectedID);
 			}
 
 			public NetworkEditor Catalog;
@@ -131,7 +131,7 @@ namespace Views
 			internal string ResolveName(NetworkEditor.RouteOptions a)
 			{
 				long nSelectedID = this.Selection.Settings?.ID ?? 0L;
-				return this.Catalog.FormatLabel(a, nSelectedID);
+				return this.Catalog.Resolve(a, nSelectedID);
 			}
 
 			public NetworkEditor Catalog;
@@ -752,7 +752,7 @@ namespace Views
 			internal string ResolveSectionName(NetworkEditor.TravelTimeSample a)
 			{
 				// A null Owner on the parent factory formats the label against ID 0.
-				return this.Catalog.FormatLabel(a, this.Parent.Owner?.ID ?? 0L);
+				return this.Catalog.Resolve(a, this.Parent.Owner?.ID ?? 0L);
 			}
 
 			public NetworkEditor Catalog;
@@ -765,7 +765,7 @@ namespace Views
 			internal string ResolveCrossingName(NetworkEditor.TravelRouteData a)
 			{
 				long nSelectedID = this.Parent.Selection?.ID ?? 0L;
-				return this.Catalog.FormatLabel(a, nSelectedID);
+				return this.Catalog.Resolve(a, nSelectedID);
 			}
 
 			public NetworkEditor Catalog;

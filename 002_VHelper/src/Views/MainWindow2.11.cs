@@ -535,8 +535,8 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public string GetLabel(NetworkEditor.ParkingLotData a)
       {
          // Passes the lot together with Context.Lot's ID, or 0 when Lot is null, to the editor's
-         // OnNetworkChanged.
-         return this.Editor.OnNetworkChanged(a, this.Context.Lot?.ID ?? 0L);
+         // Resolve.
+         return this.Editor.Resolve(a, this.Context.Lot?.ID ?? 0L);
       }
    }
    private sealed class TravelTimeViewClosure
@@ -569,9 +569,9 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public MainWindow2.ConnectorBuilderClosure Builder;
       public string GetSegmentLabel(NetworkEditor.TravelTimeSample a)
       {
-         // The static OnNetworkChanged first converts the sample. The instance overload then
+         // The static Resolve first converts the sample. The instance overload then
          // resolves it with Builder.Network's ID, or 0 when Network is null.
-         return this.Network.OnNetworkChanged(NetworkEditor.OnNetworkChanged(a), this.Builder.Network?.ID ?? 0L);
+         return this.Network.Resolve(NetworkEditor.Resolve(a), this.Builder.Network?.ID ?? 0L);
       }
    }
    private sealed class LinkLabelClosure
@@ -580,7 +580,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public MainWindow2.LinkContext Context;
       public string GetLinkLabel(NetworkEditor.VehicleAttributeData a)
       {
-         return this.Editor.OnNetworkChanged(a, this.Context.Decision?.ID ?? 0L);
+         return this.Editor.Resolve(a, this.Context.Decision?.ID ?? 0L);
       }
    }
    private sealed class NetworkContext
@@ -730,7 +730,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public string GetZoneLabel(NetworkEditor.SignalHeadSettings a)
       {
          // Resolves the label using Context.agga's ID, or 0 when agga is null.
-         return this.Network.OnNetworkChanged(a, this.Context.agga?.ID ?? 0L);
+         return this.Network.Resolve(a, this.Context.agga?.ID ?? 0L);
       }
    }
    private sealed class NodeLabelClosure2
@@ -740,7 +740,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public string GetNodeLabel(NetworkEditor.PriorityRuleData a)
       {
          // Resolves the label using Context.agbe's ID, or 0 when agbe is null.
-         return this.Editor.OnNetworkChanged(a, this.Context.agbe?.ID ?? 0L);
+         return this.Editor.Resolve(a, this.Context.agbe?.ID ?? 0L);
       }
    }
    private sealed class IdResetClosure
