@@ -129,7 +129,7 @@ namespace Views
         private void OnRunSimulationClick(object sender, RoutedEventArgs e)
         {
             NetworkCheckClosure context = new NetworkCheckClosure();
-            context.aggo = this;
+            context.Owner = this;
             context.Network = NetworkHost.GetNetwork2();
             var mapElement = afig.aupy();
             // Building needs both the network and afig's element. When either is missing, an info
@@ -336,7 +336,7 @@ namespace Views
         {
             BusyContext context = new BusyContext();
             context.Owner = this;
-            context.agke = onCompleted;
+            context.Callback = onCompleted;
             // CanStartOperation returns true when another operation is already running, and it has
             // shown its own message by then.
             if (CanStartOperation(operation))
@@ -576,7 +576,7 @@ namespace Views
         private MenuItem CreateRecentFileMenuItem(SourceFile entry, int index)
         {
             OpenPageClosure closure = new OpenPageClosure();
-            closure.aggi = this;
+            closure.Owner = this;
             closure.PagePath = entry.Path;
             bool isFolderExisted = RecentFilesStore.IsEntryAvailable(entry);
             // Zero-based indices 0 to 8 get the localized prefix before numbers 1 to 9. From index

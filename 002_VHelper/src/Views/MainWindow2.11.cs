@@ -406,7 +406,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
             if (num != 0)
             {
                this.Context = new MainWindow2.CalcContext();
-               this.Context.afwe = this.Owner;
+               this.Context.Owner = this.Owner;
                if (this.Owner._IsCalcVolumeBusy || this.Owner.IsImportBusy() || AppInfo2.zzi(0.1) || this.Owner.NetworkHost.augq() == null)
                {
                   run = false;
@@ -829,7 +829,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
                      if (num != 0)
                      {
                         this.Fetcher = new MainWindow2.FetchContext();
-                        this.Fetcher.afup = this.Options;
+                        this.Fetcher.Options = this.Options;
                         // The settings value is copied onto the fetcher before the worker starts,
                         // so the worker never reads settings itself.
                         this.Fetcher.UseLegacyFormat = VHelper.Properties.Settings.Default.FireBaseServer;

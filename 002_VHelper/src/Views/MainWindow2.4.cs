@@ -729,7 +729,7 @@ namespace Views {
 
         private void RefreshRouting() {
             var closure = new NetworkObjectClosure();
-            closure.agiz = this;
+            closure.Owner = this;
             // The flag is cleared before the refresh works, so changes made during it can queue
             // another pass.
             refreshQueued = false;

@@ -217,12 +217,12 @@ namespace Views
             dictionary[NetworkObjectKind.LinkConnectors] = new ActionEntry
             {
                 Gate = ActionGate.None,
-                Handler = new Action<MainWindow2>(DelegateCache.Instance.HandleLinkConnectors)
+                Reset = new Action<MainWindow2>(DelegateCache.Instance.HandleLinkConnectors)
             };
             dictionary[NetworkObjectKind.RoutingDecisions] = new ActionEntry
             {
                 Gate = ActionGate.routingRun,
-                Handler = new Action<MainWindow2>(DelegateCache.Instance.IsAnySelected)
+                Reset = new Action<MainWindow2>(DelegateCache.Instance.IsAnySelected)
             };
             dictionary[NetworkObjectKind.VehicleInputs] = new ActionEntry
             {
@@ -324,10 +324,10 @@ namespace Views
             // The request is applied under its gate first, and only then does the entry's handler
             // or setter sync the selection.
             this.RunGatedAction(entry.Gate, new Action(closure.Apply));
-            bool hasHandler = entry.Handler != null;
+            bool hasHandler = entry.Reset != null;
             if (hasHandler)
             {
-                entry.Handler(this);
+                entry.Reset(this);
             }
             else
             {

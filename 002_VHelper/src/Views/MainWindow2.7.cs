@@ -386,9 +386,9 @@ namespace Views
         {
             ExportJob job = new ExportJob();
             job.Owner = this;
-            // Results starts as null here; the summary below reads what ExportOutput received from
+            // Reports starts as null here; the summary below reads what ExportOutput received from
             // the work.
-            job.Results = null;
+            job.Reports = null;
             // The using block ends the export task when the dialog returns or throws, so the busy
             // state cannot outlive the job.
             using (changeTracker.GetLookupTable().AddJob(TaskKind.Export, title, false))
@@ -407,7 +407,7 @@ namespace Views
 
             // Failures are the reports accepted by ReturnArgument; each is logged with its path so
             // the details survive the summary dialog.
-            List<ErrorReport> failures = job.Results.Where(DelegateCache.Instance.ReturnArgument).ToList();
+            List<ErrorReport> failures = job.Reports.Where(DelegateCache.Instance.ReturnArgument).ToList();
             foreach (ErrorReport failure in failures)
             {
                 DiagnosticLog.Error(failure.GetError(), "处理失败：" + failure.GetPath());
@@ -415,7 +415,7 @@ namespace Views
 
             // For example, 10 results with 2 failures give "已完成 8/10 个任务。" followed by the failure
             // lines.
-            string summary = string.Format("已完成 {0}/{1} 个任务。", job.Results.Count - failures.Count, job.Results.Count);
+            string summary = string.Format("已完成 {0}/{1} 个任务。", job.Reports.Count - failures.Count, job.Reports.Count);
             if (failures.Count > 0)
             {
                 // At most 5 failures are described; with 7 failures, 5 lines are shown followed by
@@ -427,7 +427,7 @@ namespace Views
                 summary = summary + Environment.NewLine + "全部成功。";
             }
 
-            List<string> messages = job.Results.Select(DelegateCache.Instance.IsAnySelected).Where(DelegateCache.Instance.IsAnySelected).ToList();
+            List<string> messages = job.Reports.Select(DelegateCache.Instance.IsAnySelected).Where(DelegateCache.Instance.IsAnySelected).ToList();
             if (messages.Count > 0)
             {
                 summary = summary + Environment.NewLine + Environment.NewLine + string.Join(Environment.NewLine, messages.Take(5));
@@ -773,7 +773,7 @@ namespace Views
                 severity = MessageSeverity.Success;
             }
 
-            activeMenuEntry = new MenuEntry { Timestamp = DateTime.Now, Name = message, Owner = severity, Callback = action };
+            activeMenuEntry = new MenuEntry { Time = DateTime.Now, Name = message, Owner = severity, Callback = action };
             // Newest entries go first; past 20, the oldest is dropped.
             menuEntries.Insert(0, activeMenuEntry);
             if (menuEntries.Count > 20)

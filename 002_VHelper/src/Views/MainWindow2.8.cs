@@ -94,7 +94,7 @@ namespace Views
                 var g = new ActionEventForwarder();
                 var h = new MenuItem
                 {
-                    Header = $"{e.Timestamp.ToString(LocalizedStrings.GetString(1924611048), CultureInfo.CurrentCulture)}{LocalizedStrings.GetString(1924588305)}{e.Name}",
+                    Header = $"{e.Time.ToString(LocalizedStrings.GetString(1924611048), CultureInfo.CurrentCulture)}{LocalizedStrings.GetString(1924588305)}{e.Name}",
                     Icon = new Image
                     {
                         Source = GetStatusIcon(e.Owner),
@@ -378,8 +378,8 @@ namespace Views
             context.Owner = this;
             this.UpdateStartScreenVisibility();
             this.UpdateJumpList();
-            context.FilePath = GetCommandLineFile();
-            if (context.FilePath != null)
+            context.PagePath = GetCommandLineFile();
+            if (context.PagePath != null)
             {
                 // The command-line file is opened at ApplicationIdle priority, so it runs after
                 // the remaining loading work.
