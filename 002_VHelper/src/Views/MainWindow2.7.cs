@@ -553,23 +553,23 @@ namespace Views
             {
                 ConversionJob job = new ConversionJob();
                 job.Owner = this;
-                job.Version = NetworkHost.GetNetwork2().VissimVersion;
+                job.TargetPath = NetworkHost.GetNetwork2().VissimVersion;
                 // A non-null message means the conversion is not available for this version; it is
                 // shown and nothing is converted.
-                string str = VissimNetworkTools.GetSpeedValidationMessage(job.Version);
+                string str = VissimNetworkTools.GetSpeedValidationMessage(job.TargetPath);
                 if (str != null)
                 {
                     ShowMessage(str, false, MessageBoxImage.Asterisk);
                     return;
                 }
 
-                job.FilePath = CurrentFilePath;
+                job.SourcePath = CurrentFilePath;
                 job.Network = NetworkHost.GetNetwork2();
-                job.DrivingBehaviorIds = VissimNetworkTools.GetDrivingBehaviorIds(job.Network);
-                job.SpeedUnit = speedUnitSetting;
+                job.Ids = VissimNetworkTools.GetDrivingBehaviorIds(job.Network);
+                job.Settings = speedUnitSetting;
                 // ComputeCapacities runs under the progress dialog, and ApplyCapacities receives
                 // its int-to-int dictionary.
-                ProgressDialog.ShowTaskProgress<Dictionary<int, int>>(this, "路段速度限制单位转换", Path.GetFileName(job.FilePath), "正在转换…", job.ComputeCapacities, job.ApplyCapacities);
+                ProgressDialog.ShowTaskProgress<Dictionary<int, int>>(this, "路段速度限制单位转换", Path.GetFileName(job.SourcePath), "正在转换…", job.ComputeCapacities, job.ApplyCapacities);
             }
             catch (Exception ex)
             {
