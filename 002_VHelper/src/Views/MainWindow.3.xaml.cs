@@ -47,14 +47,14 @@ namespace Views
                     // A non-null version marks a version conversion, so it needs a distinct
                     // target. The check runs before the in-place branch so a conversion never
                     // falls through to SaveNetworkInPlace.
-                    if (version != null && IsSamePath(sourcePath, targetPath))
+                    if (version != null && NetworkSession.IsSamePath(sourcePath, targetPath))
                     {
                         MessageDialogs.ShowInfo(this, RuntimeGuard.Lookup(1924500967));
                         return false;
                     }
                     else
                     {
-                        bool flag3 = IsSamePath(sourcePath, targetPath);
+                        bool flag3 = NetworkSession.IsSamePath(sourcePath, targetPath);
                         if (flag3)
                         {
                             SaveNetworkInPlace(network, sourcePath);
@@ -160,18 +160,6 @@ namespace Views
             }
         }
 
-        /// <summary>
-        /// Saves only the settings file. When NetworkHost is null, SaveProjectSettings receives a
-        /// null network.
-        /// </summary>
-        internal void SaveCurrentProject()
-        {
-            bool flag = string.IsNullOrWhiteSpace(CurrentFilePath) || VHelperFile == null;
-            if (!flag)
-            {
-                SaveProjectSettings(CurrentFilePath, NetworkHost != null ? NetworkHost.GetNetwork2() : null);
-            }
-        }
 
         private void OnProjectSaving()
         {
@@ -719,7 +707,7 @@ namespace Views
             }
             else
             {
-                this.ApplyOverlayLinks(linkIds);
+                this.AddDroppedFiles(linkIds);
             }
         }
 
@@ -828,7 +816,7 @@ namespace Views
             this.OpenNetworkFile(path);
         }
 
-        void IFreewayCommands.ClearStatus()
+        void IPresenter.ClearScale()
         {
             NetworkHost.ClearStatusText();
             afic.ClearScaleLabel();
@@ -837,6 +825,35 @@ namespace Views
         void AnalysisContext.ShowVehicleInputs()
         {
             this.ApplyCategoryChange(NetworkObjectKind.VehicleInputs);
+        }
+
+        // The IViewHost members the tool windows call that this window held under no other name:
+        // a batch of edits is one busy period (as IMainView.BeginBusy/EndBusy), an evaluation import
+        // is shown in the results view (as ShowImportedNetwork), and the two button states are the
+        // select and connector buttons that InitializeLayout also sets.
+        void AnalysisContext.BeginUpdate()
+        {
+            ((IMainView)this).BeginBusy();
+        }
+
+        void AnalysisContext.EndUpdate()
+        {
+            ((IMainView)this).EndBusy();
+        }
+
+        void AnalysisContext.BeginEvaluationImport()
+        {
+            this.ShowResultsView();
+        }
+
+        void AnalysisContext.EvalButton1Status()
+        {
+            this.UpdateSelectButton();
+        }
+
+        void AnalysisContext.EvalButton2Status()
+        {
+            this.UpdateConnectorButton();
         }
 
         /// <summary>

@@ -92,16 +92,16 @@ namespace Views
             ImportContext context = new ImportContext();
             context.FilePath = filePath;
             context.Network = network;
-            context.CurrentPath = currentFilePath;
+            context.TargetPath = currentFilePath;
             // Returns false as soon as the project changes after any background step; true only
             // when import, write, reload and validation all ran for the same network and path.
             context.Package = await Task.Run(() => context.ImportFile());
-            if (!IsCurrentNetwork(context.Network, context.CurrentPath))
+            if (!IsCurrentNetwork(context.Network, context.TargetPath))
             {
                 return false;
             }
             await Task.Run(() => context.WriteModel());
-            if (!IsCurrentNetwork(context.Network, context.CurrentPath))
+            if (!IsCurrentNetwork(context.Network, context.TargetPath))
             {
                 return false;
             }
@@ -112,8 +112,8 @@ namespace Views
             MarkNetworkChanged();
             // LoadNetworkAsync applies nothing when the project changed but returns no result,
             // hence the check repeated after it.
-            await LoadNetworkAsync(context.Network, context.CurrentPath);
-            if (!IsCurrentNetwork(context.Network, context.CurrentPath))
+            await LoadNetworkAsync(context.Network, context.TargetPath);
+            if (!IsCurrentNetwork(context.Network, context.TargetPath))
             {
                 return false;
             }
@@ -133,7 +133,7 @@ namespace Views
             VISSIMNetwork network = NetworkHost.GetNetwork();
             string filePath = CurrentFilePath;
             BeginProgress();
-            StatusPanel.SetBusy(true);
+            affg.SetBusy(true);
             try
             {
                 await LoadNetworkAsync(network, filePath);
@@ -160,7 +160,7 @@ namespace Views
                 // Also runs on the early return after a project change, so progress and the busy
                 // state are always cleared and the issue summary refreshed.
                 EndProgress();
-                StatusPanel.SetBusy(false);
+                affg.SetBusy(false);
                 UpdateIssueSummary();
             }
         }
@@ -284,9 +284,9 @@ namespace Views
 
             internal bool MatchesCurrentFile(RunSettings settings)
             {
-                // Compares the run's file with the open file through PathsEqual rather than plain
+                // Compares the run's file with the open file through IsSamePath rather than plain
                 // string equality.
-                return PathsEqual(settings.VISSIMFile, Owner.CurrentFilePath);
+                return NetworkSession.IsSamePath(settings.VISSIMFile, Owner.CurrentFilePath);
             }
 
             internal List<ErrorReport> CreateVissimConnections(Action<string> report)
@@ -383,7 +383,7 @@ namespace Views
                 Owner.SelectPanelTab(default(DataLoadMode));
                 Owner.NetworkBrowser.ActiveScope = ScopeKind.NetworkObjects;
                 Owner.NetworkBrowser.SetExpanded(false);
-                Owner.NetworkBrowser.SelectTargetByMode(Request.Origin());
+                Owner.NetworkBrowser.SelectTargetByMode(Request.Origin);
             }
         }
 

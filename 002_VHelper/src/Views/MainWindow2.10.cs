@@ -118,7 +118,7 @@ namespace Views
 			internal string ResolveName(NetworkEditor.LinkData a)
 			{
 				long nSelectedID = this.Labels.Writer?.ID ?? 0L;
-				return this.Catalog.FormatLabel(a, nSelectedID);
+				return this.Catalog.Resolve(a, nSelectedID);
 			}
 
 			public NetworkEditor Catalog;
@@ -131,7 +131,7 @@ namespace Views
 			internal string ResolveName(NetworkEditor.RouteOptions a)
 			{
 				long nSelectedID = this.Selection.Settings?.ID ?? 0L;
-				return this.Catalog.FormatLabel(a, nSelectedID);
+				return this.Catalog.Resolve(a, nSelectedID);
 			}
 
 			public NetworkEditor Catalog;
@@ -248,7 +248,7 @@ namespace Views
 			internal void CanRunAnalysis(object a, CanExecuteRoutedEventArgs b)
 			{
 				// Analysis also needs at least one change recorded by the change tracker.
-				b.CanExecute = (!string.IsNullOrEmpty(this.Window.CurrentFilePath) && this.Window.changeTracker.HasTrackedChanges());
+				b.CanExecute = (!string.IsNullOrEmpty(this.Window.CurrentFilePath) && this.Window.changeTracker.IsNetworkReady());
 			}
 
 			internal void ExecuteUndo(object a, ExecutedRoutedEventArgs b)
@@ -355,8 +355,8 @@ namespace Views
 			/// </summary>
 			internal void FocusSearchBox()
 			{
-				this.Window.ObjectPanel.SearchTextBox.Focus();
-				this.Window.ObjectPanel.SearchTextBox.SelectAll();
+				this.Window.NetworkBrowser.SearchTextBox.Focus();
+				this.Window.NetworkBrowser.SearchTextBox.SelectAll();
 			}
 
 			public MainWindow2 Window;
@@ -420,7 +420,7 @@ namespace Views
 				Mouse.OverrideCursor = Cursors.Wait;
 				// The tracker is reset to the new path before the current project is closed and
 				// the session flushed.
-				this.Owner.changeTracker.Reset(CalcState.OK, this.FilePath);
+				this.Owner.changeTracker.RaiseItemChanged(CalcState.OK, this.FilePath);
 				if (this.Owner.HasOpenProject)
 				{
 					this.Owner.CloseProject();
@@ -429,16 +429,16 @@ namespace Views
 				this.Owner.ResetEngineState();
 				List<OptionEntry> warnings = new List<OptionEntry>();
 				VHelperFile workingFile = VHelperFileLoader.LoadVHelperFile(this.FilePath, warnings);
-				// Warnings collected while reading the helper file are passed to AddDroppedFiles,
+				// Warnings collected while reading the helper file are passed to ShowLoadMessages,
 				// as are the crossing warnings below.
-				MainWindow2.AddDroppedFiles(warnings);
+				MainWindow2.ShowLoadMessages(warnings);
 				// Each progress message is followed by a Background-priority yield, so the UI can
 				// render the text before the next synchronous stage.
 				b(LocalizedStrings.GetString(1924486814));
 				await System.Windows.Threading.Dispatcher.Yield(DispatcherPriority.Background);
 				List<OptionEntry> crossingWarnings = new List<OptionEntry>();
 				VHelperFileLoader.ApplyNetworkToFile(this.FilePath, context.Network, workingFile, ParameterTable.FromSettings(Settings.Default), crossingWarnings);
-				MainWindow2.AddDroppedFiles(crossingWarnings);
+				MainWindow2.ShowLoadMessages(crossingWarnings);
 				// Diagnostics run only when the link colour setting equals this localized value.
 				if (Settings.Default.LinkColorMode == LocalizedStrings.GetString(1924535357))
 				{
@@ -465,13 +465,13 @@ namespace Views
 				this.Owner.ReloadOutputSettings();
 				this.Owner.ResetProjectView();
 				this.Owner.ShowNetworkView();
-				this.Owner.changeTracker.Track(context.Network);
+				this.Owner.changeTracker.ChangeNetwork(context.Network);
 				this.Loaded = true;
 				this.Owner.NetworkHost.ShowNetwork(context.Network, ImportMode.Default, this.Owner.VHelperFile, true, true);
 				// An empty DrawingVisual clears whatever the map overlay drew for the previous
 				// network.
 				this.Owner.MapOverlay.Layer.SetVisual(new DrawingVisual());
-				this.Owner.ObjectPanel.GetSelection().Clear();
+				this.Owner.NetworkBrowser.GetSelection().Clear();
 				b(LocalizedStrings.GetString(1924486659));
 				await System.Windows.Threading.Dispatcher.Yield(DispatcherPriority.Background);
 				this.Owner.LoadProjectView(context.Network);
@@ -489,7 +489,7 @@ namespace Views
 				}
 				// Networks with NetworkVersion below 1000, for example 900, put the object panel
 				// into legacy mode.
-				this.Owner.ObjectPanel.SetLegacyMode(context.Network.NetworkVersion < 1000);
+				this.Owner.NetworkBrowser.SetLegacyMode(context.Network.NetworkVersion < 1000);
 				DiagnosticLog.Info(LocalizedStrings.GetString(1924486744) + this.FilePath);
 				// The saved centre and zoom are restored only when ZoomLevel exceeds 1; at 1 or
 				// below the map keeps its current view.
@@ -630,7 +630,7 @@ namespace Views
 			internal void RefreshAfterChange()
 			{
 				this.Owner.SelectPanelTab(MainWindow2.DataLoadMode.Default);
-				this.Owner.ObjectPanel.SelectItem(this.Item);
+				this.Owner.NetworkBrowser.SelectItem(this.Item);
 				this.Owner.HighlightSelectedItem(this.Item);
 			}
 
@@ -736,8 +736,8 @@ namespace Views
 			internal bool HasOutputDirectory(ErrorReport a)
 			{
 				// A report qualifies only with a non-null message and a path equal to
-				// CurrentFilePath by PathsEqual.
-				return a.GetMessage() != null && MainWindow2.PathsEqual(a.GetPath(), this.Owner.CurrentFilePath);
+				// CurrentFilePath by IsSamePath.
+				return a.GetMessage() != null && NetworkSession.IsSamePath(a.GetPath(), this.Owner.CurrentFilePath);
 			}
 
 			public List<ErrorReport> Reports;
@@ -752,7 +752,7 @@ namespace Views
 			internal string ResolveSectionName(NetworkEditor.TravelTimeSample a)
 			{
 				// A null Owner on the parent factory formats the label against ID 0.
-				return this.Catalog.FormatLabel(a, this.Parent.Owner?.ID ?? 0L);
+				return this.Catalog.Resolve(a, this.Parent.Owner?.ID ?? 0L);
 			}
 
 			public NetworkEditor Catalog;
@@ -765,7 +765,7 @@ namespace Views
 			internal string ResolveCrossingName(NetworkEditor.TravelRouteData a)
 			{
 				long nSelectedID = this.Parent.Selection?.ID ?? 0L;
-				return this.Catalog.FormatLabel(a, nSelectedID);
+				return this.Catalog.Resolve(a, nSelectedID);
 			}
 
 			public NetworkEditor Catalog;

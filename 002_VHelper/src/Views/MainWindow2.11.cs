@@ -65,12 +65,12 @@ public sealed partial class MainWindow2 : System.Windows.Window
    private sealed partial class ContextHolder
    {
       /// <summary>
-      /// Reads the nullable value for aggg through ValueGetter and writes it back through
+      /// Reads the nullable value for Owner through ValueGetter and writes it back through
       /// ValueSetter; a null reading is written as 0 by GetValueOrDefault.
       /// </summary>
       public void ApplyValue()
       {
-         this.Accessors.ValueSetter(this.aggg, this.Accessors.ValueGetter(this.aggg).GetValueOrDefault());
+         this.Accessors.ValueSetter(this.Owner, this.Accessors.ValueGetter(this.Owner).GetValueOrDefault());
       }
    }
    /// <summary>
@@ -406,7 +406,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
             if (num != 0)
             {
                this.Context = new MainWindow2.CalcContext();
-               this.Context.afwe = this.Owner;
+               this.Context.Owner = this.Owner;
                if (this.Owner._IsCalcVolumeBusy || this.Owner.IsImportBusy() || AppInfo2.zzi(0.1) || this.Owner.NetworkHost.augq() == null)
                {
                   run = false;
@@ -425,11 +425,11 @@ public sealed partial class MainWindow2 : System.Windows.Window
                   this.Context.Sources = RoutingBuilder.BuildRoutings(this.Owner.NetworkHost.augq(), this.Context.Source, FileOptions2.FromFile(this.Owner.VHelperFile));
                   this.ErrorCount = this.Owner.NetworkHost.augq().ErrorMessages.Count;
                   this.Owner.BusyProgressBar.Value = 0.0;
-                  // afdi comes from changeTracker.aqqh().acdv for the volume task, and its asnu()
+                  // afdi comes from changeTracker.GetLookupTable().AddJob for the volume task, and its GetCancellationToken()
                   // supplies the cancellation token. The finally block disposes it and sets it to
                   // null.
-                  this.Owner.afdi = this.Owner.changeTracker.aqqh().acdv(TaskKind.VolumeCalculation, RuntimeGuard.Lookup(1924487398), true);
-                  this.Context.Token = this.Owner.afdi.asnu();
+                  this.Owner.afdi = this.Owner.changeTracker.GetLookupTable().AddJob(TaskKind.VolumeCalculation, RuntimeGuard.Lookup(1924487398), true);
+                  this.Context.Token = this.Owner.afdi.GetCancellationToken();
                   this.Owner.ClearIssuePanel();
                   // The Progress<int> is created on the UI thread, so the worker's reports reach
                   // ReportValue through the captured synchronization context.
@@ -535,8 +535,8 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public string GetLabel(NetworkEditor.ParkingLotData a)
       {
          // Passes the lot together with Context.Lot's ID, or 0 when Lot is null, to the editor's
-         // OnNetworkChanged.
-         return this.Editor.OnNetworkChanged(a, this.Context.Lot?.ID ?? 0L);
+         // Resolve.
+         return this.Editor.Resolve(a, this.Context.Lot?.ID ?? 0L);
       }
    }
    private sealed class TravelTimeViewClosure
@@ -569,9 +569,9 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public MainWindow2.ConnectorBuilderClosure Builder;
       public string GetSegmentLabel(NetworkEditor.TravelTimeSample a)
       {
-         // The static OnNetworkChanged first converts the sample. The instance overload then
+         // The static Resolve first converts the sample. The instance overload then
          // resolves it with Builder.Network's ID, or 0 when Network is null.
-         return this.Network.OnNetworkChanged(NetworkEditor.OnNetworkChanged(a), this.Builder.Network?.ID ?? 0L);
+         return this.Network.Resolve(NetworkEditor.Resolve(a), this.Builder.Network?.ID ?? 0L);
       }
    }
    private sealed class LinkLabelClosure
@@ -580,7 +580,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public MainWindow2.LinkContext Context;
       public string GetLinkLabel(NetworkEditor.VehicleAttributeData a)
       {
-         return this.Editor.OnNetworkChanged(a, this.Context.Decision?.ID ?? 0L);
+         return this.Editor.Resolve(a, this.Context.Decision?.ID ?? 0L);
       }
    }
    private sealed class NetworkContext
@@ -625,9 +625,9 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public MainWindow2.DialogContext Dialog;
       public void ShowFileDialog()
       {
-         // Shows the message through ErrorDialog, using afus and afuy from the shared dialog
+         // Shows the message through ErrorDialog, using Owner and Error from the shared dialog
          // context.
-         ErrorDialog.ShowError(this.Dialog.afus, this.Message, this.Dialog.afuy);
+         ErrorDialog.ShowError(this.Dialog.Owner, this.Message, this.Dialog.Error);
       }
    }
    private sealed class ActionEntry
@@ -730,7 +730,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public string GetZoneLabel(NetworkEditor.SignalHeadSettings a)
       {
          // Resolves the label using Context.agga's ID, or 0 when agga is null.
-         return this.Network.OnNetworkChanged(a, this.Context.agga?.ID ?? 0L);
+         return this.Network.Resolve(a, this.Context.agga?.ID ?? 0L);
       }
    }
    private sealed class NodeLabelClosure2
@@ -740,7 +740,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public string GetNodeLabel(NetworkEditor.PriorityRuleData a)
       {
          // Resolves the label using Context.agbe's ID, or 0 when agbe is null.
-         return this.Editor.OnNetworkChanged(a, this.Context.agbe?.ID ?? 0L);
+         return this.Editor.Resolve(a, this.Context.agbe?.ID ?? 0L);
       }
    }
    private sealed class IdResetClosure
@@ -829,7 +829,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
                      if (num != 0)
                      {
                         this.Fetcher = new MainWindow2.FetchContext();
-                        this.Fetcher.afup = this.Options;
+                        this.Fetcher.Options = this.Options;
                         // The settings value is copied onto the fetcher before the worker starts,
                         // so the worker never reads settings itself.
                         this.Fetcher.UseLegacyFormat = VHelper.Properties.Settings.Default.FireBaseServer;

@@ -102,16 +102,16 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		afig.IncrementDataVersion();
 		RefreshSummaries();
 		RefreshNodePane();
-		// afew is held true only while the vehicle-type filter is rebuilt. The finally block
+		// isRefreshingFilter is held true only while the vehicle-type filter is rebuilt. The finally block
 		// resets it even if RefreshVehicleTypeFilter throws.
-		afew = true;
+		isRefreshingFilter = true;
 		try
 		{
 			RefreshVehicleTypeFilter();
 		}
 		finally
 		{
-			afew = false;
+			isRefreshingFilter = false;
 		}
 		FlushSession();
 		afic.zoomableCanvas.akdu(new DrawingVisual());
@@ -333,11 +333,11 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		get
 		{
-			return afed;
+			return projectHeaderText;
 		}
 		private set
 		{
-			afed = value;
+			projectHeaderText = value;
 		}
 	}
 
@@ -345,11 +345,11 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		get
 		{
-			return afee;
+			return projectFileText;
 		}
 		private set
 		{
-			afee = value;
+			projectFileText = value;
 		}
 	}
 
@@ -357,11 +357,11 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		get
 		{
-			return afef;
+			return projectNetworkText;
 		}
 		private set
 		{
-			afef = value;
+			projectNetworkText = value;
 		}
 	}
 
@@ -369,11 +369,11 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		get
 		{
-			return afeg;
+			return projectDemandText;
 		}
 		private set
 		{
-			afeg = value;
+			projectDemandText = value;
 		}
 	}
 
@@ -429,11 +429,11 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		get
 		{
-			return afel;
+			return projectResultsText;
 		}
 		private set
 		{
-			afel = value;
+			projectResultsText = value;
 		}
 	}
 
@@ -441,11 +441,11 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		get
 		{
-			return afem;
+			return projectNotesText;
 		}
 		private set
 		{
-			afem = value;
+			projectNotesText = value;
 		}
 	}
 
@@ -457,7 +457,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		}
 		// Saving is refused while the lookup table reports the import task or while any progress
 		// is active. No dialog is opened in that case.
-		if (changeTracker.GetLookupTable().acdv(TaskKind.ImportedSRIOptimizationInputRunning) || HasActiveProgress())
+		if (changeTracker.GetLookupTable().ContainsState(TaskKind.ImportedSRIOptimizationInputRunning) || HasActiveProgress())
 		{
 			MessageBox.Show(this, "Wait until import or analysis finishes before saving simulation traffic volumes...", "Busy", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 			return;
@@ -711,8 +711,8 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 
 	/// <summary>
 	/// hadChanges is captured before the save so the status message can report what was written. If
-	/// the tracker still reports changes after audl, the method returns false with no message. An
-	/// exception from audl shows an error dialog and also returns false.
+	/// the tracker still reports changes after SaveProjectSettings, the method returns false with no message. An
+	/// exception from SaveProjectSettings shows an error dialog and also returns false.
 	/// </summary>
 	private bool SaveCurrentProject()
 	{
@@ -720,7 +720,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		bool hadChanges = changeTracker.IsNetworkReady();
 		try
 		{
-			audl(NetworkHost.GetNetwork2(), CurrentFilePath);
+			SaveProjectSettings(CurrentFilePath, NetworkHost.GetNetwork2());
 		}
 		catch (Exception ex)
 		{

@@ -386,12 +386,12 @@ namespace Views
         {
             ExportJob job = new ExportJob();
             job.Owner = this;
-            // Results starts as null here; the summary below reads what ExportOutput received from
+            // Reports starts as null here; the summary below reads what ExportOutput received from
             // the work.
-            job.Results = null;
+            job.Reports = null;
             // The using block ends the export task when the dialog returns or throws, so the busy
             // state cannot outlive the job.
-            using (changeTracker.GetLookupTable().BeginTask(TaskKind.Export, title, false))
+            using (changeTracker.GetLookupTable().AddJob(TaskKind.Export, title, false))
             {
                 try
                 {
@@ -407,7 +407,7 @@ namespace Views
 
             // Failures are the reports accepted by ReturnArgument; each is logged with its path so
             // the details survive the summary dialog.
-            List<ErrorReport> failures = job.Results.Where(DelegateCache.Instance.ReturnArgument).ToList();
+            List<ErrorReport> failures = job.Reports.Where(DelegateCache.Instance.ReturnArgument).ToList();
             foreach (ErrorReport failure in failures)
             {
                 DiagnosticLog.Error(failure.GetError(), "处理失败：" + failure.GetPath());
@@ -415,7 +415,7 @@ namespace Views
 
             // For example, 10 results with 2 failures give "已完成 8/10 个任务。" followed by the failure
             // lines.
-            string summary = string.Format("已完成 {0}/{1} 个任务。", job.Results.Count - failures.Count, job.Results.Count);
+            string summary = string.Format("已完成 {0}/{1} 个任务。", job.Reports.Count - failures.Count, job.Reports.Count);
             if (failures.Count > 0)
             {
                 // At most 5 failures are described; with 7 failures, 5 lines are shown followed by
@@ -427,7 +427,7 @@ namespace Views
                 summary = summary + Environment.NewLine + "全部成功。";
             }
 
-            List<string> messages = job.Results.Select(DelegateCache.Instance.IsAnySelected).Where(DelegateCache.Instance.IsAnySelected).ToList();
+            List<string> messages = job.Reports.Select(DelegateCache.Instance.IsAnySelected).Where(DelegateCache.Instance.IsAnySelected).ToList();
             if (messages.Count > 0)
             {
                 summary = summary + Environment.NewLine + Environment.NewLine + string.Join(Environment.NewLine, messages.Take(5));
@@ -553,23 +553,23 @@ namespace Views
             {
                 ConversionJob job = new ConversionJob();
                 job.Owner = this;
-                job.Version = NetworkHost.GetNetwork2().VissimVersion;
+                job.TargetPath = NetworkHost.GetNetwork2().VissimVersion;
                 // A non-null message means the conversion is not available for this version; it is
                 // shown and nothing is converted.
-                string str = VissimNetworkTools.GetSpeedValidationMessage(job.Version);
+                string str = VissimNetworkTools.GetSpeedValidationMessage(job.TargetPath);
                 if (str != null)
                 {
                     ShowMessage(str, false, MessageBoxImage.Asterisk);
                     return;
                 }
 
-                job.FilePath = CurrentFilePath;
+                job.SourcePath = CurrentFilePath;
                 job.Network = NetworkHost.GetNetwork2();
-                job.DrivingBehaviorIds = VissimNetworkTools.GetDrivingBehaviorIds(job.Network);
-                job.SpeedUnit = speedUnitSetting;
+                job.Ids = VissimNetworkTools.GetDrivingBehaviorIds(job.Network);
+                job.Settings = speedUnitSetting;
                 // ComputeCapacities runs under the progress dialog, and ApplyCapacities receives
                 // its int-to-int dictionary.
-                ProgressDialog.ShowTaskProgress<Dictionary<int, int>>(this, "路段速度限制单位转换", Path.GetFileName(job.FilePath), "正在转换…", job.ComputeCapacities, job.ApplyCapacities);
+                ProgressDialog.ShowTaskProgress<Dictionary<int, int>>(this, "路段速度限制单位转换", Path.GetFileName(job.SourcePath), "正在转换…", job.ComputeCapacities, job.ApplyCapacities);
             }
             catch (Exception ex)
             {
@@ -590,12 +590,12 @@ namespace Views
 
         private void ShowWhatsNew(object sender, RoutedEventArgs e)
         {
-            ShowHelpTab(HelpTab.WhatsNew);
+            ShowHelp(HelpTab.WhatsNew);
         }
 
         private void ShowGettingStarted(object sender, RoutedEventArgs e)
         {
-            ShowHelpTab(HelpTab.GettingStarted);
+            ShowHelp(HelpTab.GettingStarted);
         }
 
         private void UpdateVersionText()
@@ -773,12 +773,12 @@ namespace Views
                 severity = MessageSeverity.Success;
             }
 
-            currentStatusEntry = new MenuEntry { Timestamp = DateTime.Now, Name = message, Owner = severity, Callback = action };
+            activeMenuEntry = new MenuEntry { Time = DateTime.Now, Name = message, Owner = severity, Callback = action };
             // Newest entries go first; past 20, the oldest is dropped.
-            statusHistory.Insert(0, currentStatusEntry);
-            if (statusHistory.Count > 20)
+            menuEntries.Insert(0, activeMenuEntry);
+            if (menuEntries.Count > 20)
             {
-                statusHistory.RemoveAt(statusHistory.Count - 1);
+                menuEntries.RemoveAt(menuEntries.Count - 1);
             }
 
             // The duration is kept so a mouse leave can restart a shorter fade.

@@ -94,7 +94,7 @@ namespace Views
                 var g = new ActionEventForwarder();
                 var h = new MenuItem
                 {
-                    Header = $"{e.Timestamp.ToString(LocalizedStrings.GetString(1924611048), CultureInfo.CurrentCulture)}{LocalizedStrings.GetString(1924588305)}{e.Name}",
+                    Header = $"{e.Time.ToString(LocalizedStrings.GetString(1924611048), CultureInfo.CurrentCulture)}{LocalizedStrings.GetString(1924588305)}{e.Name}",
                     Icon = new Image
                     {
                         Source = GetStatusIcon(e.Owner),
@@ -134,9 +134,9 @@ namespace Views
         /// The three busy checks return false while changeTracker is null, so they are usable
         /// before the document model exists.
         /// </summary>
-        public bool _IsCalcVolumeBusy => this.changeTracker?.GetLookupTable().IsRunning(OperationFlag.CalcVolume) ?? false;
-        private bool IsImportBusy() => this.changeTracker?.GetLookupTable().IsRunning(OperationFlag.Import) ?? false;
-        private bool IsExportBusy() => this.changeTracker?.GetLookupTable().IsRunning(OperationFlag.Export) ?? false;
+        public bool _IsCalcVolumeBusy => this.changeTracker?.GetLookupTable().ContainsState(OperationFlag.CalcVolume) ?? false;
+        private bool IsImportBusy() => this.changeTracker?.GetLookupTable().ContainsState(OperationFlag.Import) ?? false;
+        private bool IsExportBusy() => this.changeTracker?.GetLookupTable().ContainsState(OperationFlag.Export) ?? false;
         internal DocumentModel GetDocumentModel()
         {
             return changeTracker;
@@ -248,7 +248,7 @@ namespace Views
             changeTracker.AddFileChangedHandler(OnHelperFileChanged);
             changeTracker.AddAvailabilityChangedHandler(OnRefreshRequested2);
             changeTracker.AddItemChangedHandler(this.OnDocumentItemChanged);
-            changeTracker.GetLookupTable().AddRunningChangedHandler(OnBusyStateChanged);
+            changeTracker.GetLookupTable().AddChangedHandler(OnBusyStateChanged);
             // Command states are refreshed once here, because the busy handler only reacts to
             // later changes.
             this.RefreshCommandStates();
@@ -322,7 +322,7 @@ namespace Views
             {
                 // A failure here is logged as a warning and the window keeps its default
                 // placement.
-                Logger2.Log.Warn(x, LocalizedStrings.GetString(1924522798));
+                AppUtilities.Log.Warn(x, LocalizedStrings.GetString(1924522798));
             }
         }
 
@@ -331,7 +331,7 @@ namespace Views
             if (IsExportBusy())
             {
                 b.Cancel = true;
-                Dialogs.ShowInfo(this, LocalizedStrings.GetString(1924522849));
+                MessageDialogs.ShowInfo(this, LocalizedStrings.GetString(1924522849));
                 return;
             }
 
@@ -378,8 +378,8 @@ namespace Views
             context.Owner = this;
             this.UpdateStartScreenVisibility();
             this.UpdateJumpList();
-            context.FilePath = this.GetCommandLineFile();
-            if (context.FilePath != null)
+            context.PagePath = GetCommandLineFile();
+            if (context.PagePath != null)
             {
                 // The command-line file is opened at ApplicationIdle priority, so it runs after
                 // the remaining loading work.

@@ -78,12 +78,17 @@ namespace Views
 
 		Task IMainView.ToggleAnalysisAsync(bool force)
 		{
-			return this.ToggleAnalysisAsync(force);
+			return this.RefreshProjectAsync(force);
 		}
 
 		void IMainView.HighlightIssue(ReviewIssue issue)
 		{
 			HighlightDecisionIssue(issue);
+		}
+
+		Task<bool> IMainView.ImportAndReplaceAsync(VHelper.VISSIMNetwork network, string filePath, string currentFilePath)
+		{
+			return this.ImportAndReplaceAsync(network, filePath, currentFilePath);
 		}
 
 		#region Element Comamnds
@@ -245,7 +250,7 @@ namespace Views
 		{
 			if (progressScope == null)
 			{
-				progressScope = changeTracker.GetLookupTable().BeginTask(TaskKind.Progress, RuntimeGuard.Lookup(1924487216), false);
+				progressScope = changeTracker.GetLookupTable().AddJob(TaskKind.Progress, RuntimeGuard.Lookup(1924487216), false);
 			}
 		}
 
@@ -312,7 +317,7 @@ namespace Views
 			{
 				return;
 			}
-			bool loading = changeTracker?.GetLookupTable().IsTaskRunning(TaskKind.Loading) ?? false;
+			bool loading = changeTracker?.GetLookupTable().ContainsState(TaskKind.Loading) ?? false;
 			if (loading)
 			{
 				return;
