@@ -58,7 +58,7 @@ namespace VHelper
             foreach (var hour in hours)
             {
                 var state = states?.FindByIndex(hour.GetPhaseCount());
-                States.Add(state?.ModeLabel() ?? CorsimReport.Placeholder);
+                States.Add(state?.ModeLabel ?? CorsimReport.Placeholder);
                 StateTips.Add(state?.Describe(clockText));
             }
             // Only origin-destination rows keep the zone object itself; every other demand class

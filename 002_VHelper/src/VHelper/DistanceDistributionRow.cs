@@ -13,6 +13,12 @@ namespace VHelper
         public int Number { get; set; }
         public double X { get; set; }
         public double FX { get; set; }
+
+        // One speed-distribution point: the speed key in the network's speed unit, its share as is.
+        public static DistributionDataPointRow From(KeyValuePair<double, double> point, int speedUnit)
+        {
+            return new DistributionDataPointRow { X = UnitConverter.ToMilesIfRequested(point.Key, speedUnit), FX = point.Value };
+        }
     }
 
     public sealed class DistanceDistributionRow : UsageRowBase
@@ -27,11 +33,11 @@ namespace VHelper
         public int DataPointCount { get; set; }
         public IReadOnlyList<DistributionDataPointRow> DataPoints { get; set; }
 
-        public static DistanceDistributionRow FromDistribution(int number, SurveyPoint distribution, int shortDistanceUnit)
+        public static DistanceDistributionRow FromDistribution(int number, TimingProfile distribution, int shortDistanceUnit)
         {
             // Sorting by key makes the bounds the smallest and largest X. Points at 0, 5 and 2
             // give bounds 0 and 5 and are numbered 1 to 3 in that order.
-            var points = distribution.DataPoints()
+            var points = distribution.GetValues()
                 .OrderBy(item => item.Key)
                 .Select((item, index) => new DistributionDataPointRow { Number = index + 1, X = item.Key, FX = item.Value })
                 .ToList();

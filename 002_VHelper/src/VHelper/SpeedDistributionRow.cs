@@ -28,7 +28,7 @@ namespace VHelper
             // Because of the key ordering, the first and last converted points give the bounds;
             // for example, keys 40, 20 and 60 put the point for 20 first and the point for 60
             // last.
-            var dataPoints = distribution.GetSpeedMap()
+            var dataPoints = distribution.GetSamples()
                 .OrderBy(point => point.Key)
                 .Select(point => DistributionDataPointRow.From(point, speedUnit))
                 .ToList();

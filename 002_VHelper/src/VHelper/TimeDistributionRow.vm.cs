@@ -32,11 +32,11 @@ namespace VHelper
 
         public static TimeDistributionRow FromDistribution(int number, DistributionStatistics distribution)
         {
-            // Points are sorted by key before numbering, so Value is the 1-based rank of X, not
-            // the original order; keys 30, 10, 20 become Values 1, 2, 3 with X 10, 20, 30.
+            // Points are sorted by key before numbering, so Number is the 1-based rank of X, not
+            // the original order; keys 30, 10, 20 become Numbers 1, 2, 3 with X 10, 20, 30.
             var points = distribution.GetValues()
                 .OrderBy(kv => kv.Key)
-                .Select((kv, idx) => new DistributionDataPointRow { Value = idx + 1, X = kv.Key, Y = kv.Value })
+                .Select((kv, idx) => new DistributionDataPointRow { Number = idx + 1, X = kv.Key, FX = kv.Value })
                 .ToList();
             // The bounds are the smallest and largest X of the sorted points, both equal with one
             // point and both null when the distribution has no values.
