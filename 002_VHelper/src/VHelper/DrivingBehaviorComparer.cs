@@ -54,7 +54,7 @@ internal sealed class DrivingBehaviorComparer
 	public DrivingBehaviorInfo CreateBehaviorRecord(VISSIMDrivingBehavior behavior, LinkTypeSummary summary)
 	{
 		DrivingBehaviorInfo info = new DrivingBehaviorInfo();
-		info.gnt(behavior);
+		info.Behavior = behavior;
 		info.Links = summary.GetSummaryCode();
 		info.Usage = summary.Description;
 		info.Model = MapModelAbbreviation(behavior.carFollowModType);
@@ -631,10 +631,10 @@ internal sealed class DrivingBehaviorComparer
 	{
 		VehicleRecord record = new VehicleRecord();
 		record.VehClass = FormatVehicleClass(following.VehClass);
-		record.Attribute1 = FormatDistance(following.SafetyDistanceAddPart, 2);
+		record.Attribute1 = FormatDistance(following.AccelerationFactor, 2);
 		record.Attribute2 = FormatNumber(following.w74bxAdd);
 		record.Attribute3 = FormatNumber(following.w74bxMult);
-		record.Attribute4 = FormatDistance(following.Wiedemann99StandstillDistance, 2);
+		record.Attribute4 = FormatDistance(following.StandstillDistance, 2);
 		record.Attribute5 = FormatTimeDistribution(following.w99cc1Distr, null);
 		record.Attribute6 = FormatPercent(following.incrsAccel);
 		return record;

@@ -13,6 +13,8 @@ using Views;
 
 namespace VHelper
 {
+    using VolumeSource = Views.VolumeSource;
+
     internal sealed class ODMatrixCellViewModel : ObservableObject
     {
         private double? _value;
