@@ -1191,7 +1191,7 @@ namespace Views
                         bool flag5 = flag4;
                         if (flag5)
                         {
-                            this.GetHost()?.RefreshMap();
+                            this.GetHost()?.RefreshView();
                         }
 
                         status.IsRunning = false;
@@ -1987,7 +1987,7 @@ namespace Views
             bool flag = section.Kind == SimulationAsset.centicsEvaluation属性 && LabelVisibility.IsLinkLabelShown(MapDisplayOptions.FromSettings(Settings.Default));
             if (flag)
             {
-                this.GetHost()?.RefreshMap();
+                this.GetHost()?.RefreshView();
             }
         }
 
@@ -2507,7 +2507,7 @@ namespace Views
 
         private void RefreshHostMap()
         {
-            this.GetHost()?.RefreshMap();
+            this.GetHost()?.RefreshView();
         }
 
         /// <summary>
@@ -3016,7 +3016,8 @@ namespace Views
                     if (!flag)
                     {
                         int num = part.IndexOf('-', 1);
-                        bool flag2 = num > 0 && double.TryParse(part.Substring(0, num), NumberStyles.Float, CultureInfo.CurrentCulture, out double item) && double.TryParse(part.Substring(num + 1), NumberStyles.Float, CultureInfo.CurrentCulture, out double item2);
+                        double item = 0.0, item2 = 0.0;
+                        bool flag2 = num > 0 && double.TryParse(part.Substring(0, num), NumberStyles.Float, CultureInfo.CurrentCulture, out item) && double.TryParse(part.Substring(num + 1), NumberStyles.Float, CultureInfo.CurrentCulture, out item2);
                         if (flag2)
                         {
                             filter.ranges.Add(Tuple.Create(Math.Min(item, item2), Math.Max(item, item2)));
@@ -3100,6 +3101,117 @@ namespace Views
             internal void RunDeferred()
             {
                 this.Owner.LoadSectionResults(this.Section, this.Network, this.FilePath, this.Version);
+            }
+        }
+    }
+}
+
+// Members of the closure and delegate-cache classes above that the view calls, each written from
+// its call site.
+namespace Views
+{
+    public sealed partial class EvaluationView
+    {
+        private sealed partial class KindMatcher
+        {
+            internal bool Matches(ViewSection section)
+            {
+                return section.Kind == this.Kind;
+            }
+        }
+
+        private sealed partial class ColumnCache
+        {
+            internal bool IsOwnerEntry(KeyValuePair<DataGrid, GridState> entry)
+            {
+                return entry.Value == this.State;
+            }
+        }
+
+        private sealed partial class DialogRequest
+        {
+            /// <summary>
+            /// The dialog's work: runs the operation and keeps its result for RunWithProgress.
+            /// </summary>
+            internal object Execute(Action<string> report)
+            {
+                this.Result = this.Operation();
+                return this.Result;
+            }
+        }
+
+        internal sealed partial class ValueFilter
+        {
+            internal sealed partial class ValueCandidate
+            {
+                /// <summary>
+                /// Bounds included: 7 is inside 3-7.
+                /// </summary>
+                internal bool IsInRange(Tuple<double, double> range)
+                {
+                    return this.NumericValue >= range.Item1 && this.NumericValue <= range.Item2;
+                }
+            }
+        }
+
+        private sealed partial class DelegateCache
+        {
+            internal bool HasGridState(ViewSection section)
+            {
+                return section.GridState != null;
+            }
+
+            internal bool HasGrid(ViewSection section)
+            {
+                return section.Grid != null;
+            }
+
+            internal DataGrid GetGrid(ViewSection section)
+            {
+                return section.Grid;
+            }
+
+            internal string GetGroupKey(LabeledPair<string, double> pair)
+            {
+                return pair.Label;
+            }
+
+            internal LabeledPair<string, double> GetFirst(IGrouping<string, LabeledPair<string, double>> group)
+            {
+                return group.First();
+            }
+
+            internal double GetOrderValue(LabeledPair<string, double> pair)
+            {
+                return pair.Start;
+            }
+
+            internal string GetOrderText(LabeledPair<string, double> pair)
+            {
+                return pair.Label;
+            }
+
+            internal string GetDisplayText(LabeledPair<string, double> pair)
+            {
+                return pair.Label;
+            }
+
+            internal long GetFileLength(string path)
+            {
+                return new FileInfo(path).Length;
+            }
+
+            internal string GetFileName(string path)
+            {
+                return Path.GetFileName(path);
+            }
+
+            /// <summary>
+            /// Copy is always available on the result grids.
+            /// </summary>
+            internal void CanExecuteAlways(object sender, CanExecuteRoutedEventArgs e)
+            {
+                e.CanExecute = true;
             }
         }
     }
