@@ -711,7 +711,7 @@ public sealed partial class NetworkDataView : UserControl
         VHelper.Properties.Settings.Default.DrivingBehaviorDetailView = IsCompareMode();
         // The selection is taken before RefreshView rebuilds the grids and loses it: first from
         // the main grid, otherwise from the first selected row of the compare list.
-        VISSIMDrivingBehavior? selected = (mainGrid.SelectedItem as VISSIMDrivingBehavior) ?? (behaviorSelectionGrid.SelectedItem as DrivingBehaviorInfo)?.Behavior();
+        VISSIMDrivingBehavior? selected = (mainGrid.SelectedItem as VISSIMDrivingBehavior) ?? (behaviorSelectionGrid.SelectedItem as DrivingBehaviorInfo)?.Behavior;
         RefreshView();
         if (selected != null)
         {
@@ -773,7 +773,7 @@ public sealed partial class NetworkDataView : UserControl
     /// </summary>
     private List<VISSIMDrivingBehavior> GetSelectedBehaviors()
     {
-        return (from a in behaviorSelectionGrid.SelectedItems.OfType<DrivingBehaviorInfo>().Select((DrivingBehaviorInfo a) => a.Behavior())
+        return (from a in behaviorSelectionGrid.SelectedItems.OfType<DrivingBehaviorInfo>().Select((DrivingBehaviorInfo a) => a.Behavior)
             orderby a.ID
             select a).ToList();
     }
