@@ -289,11 +289,11 @@ namespace Views
         private static void RefreshCommandWindows()
         {
             // ToList takes a snapshot of the open windows, and only windows implementing
-            // IFreewayCommands are notified.
-            List<IFreewayCommands> windows = Application.Current.Windows.OfType<IFreewayCommands>().ToList();
-            foreach (IFreewayCommands window in windows)
+            // IPresenter (IFreewayCommands) are notified: its one member clears the restricted-mode labels.
+            List<IPresenter> windows = Application.Current.Windows.OfType<IPresenter>().ToList();
+            foreach (IPresenter window in windows)
             {
-                window.RefreshLicenseState();
+                window.ClearScale();
             }
         }
         /// <summary>
