@@ -33,7 +33,7 @@ namespace Views
             // The template name is matched ignoring case. If no template matches, the first
             // template is used, and with an empty list the selection stays null, which
             // GetStatusMessage reports as a missing template.
-            templateComboBox.SelectedItem = templates.FirstOrDefault((VissimNetworkTemplate template) => string.Equals(template.Name, match.TargetName, StringComparison.OrdinalIgnoreCase)) ?? templates.FirstOrDefault<VissimNetworkTemplate>();
+            templateComboBox.SelectedItem = templates.FirstOrDefault((VissimNetworkTemplate template) => string.Equals(template.DisplayName, match.TargetName, StringComparison.OrdinalIgnoreCase)) ?? templates.FirstOrDefault<VissimNetworkTemplate>();
             string folder = RegistryStore.ReadValue("NetworkSaveDirectory");
             // The folder is chosen from a fallback chain: the saved folder if it still exists,
             // then defaultFolder if it exists, otherwise the user's Documents folder.
@@ -76,9 +76,9 @@ namespace Views
             // Returns null when any input is unusable, so callers only have to check for null.
             // Null text boxes are treated as empty.
             string fileName = (fileNameBox.Text ?? string.Empty).Trim();
-            // A name typed with a trailing .vpd in any case is shortened here, so that the
+            // A name typed with a trailing .inpx in any case is shortened here, so that the
             // extension added below is not doubled.
-            bool hasExtension = fileName.EndsWith(".vpd", StringComparison.OrdinalIgnoreCase);
+            bool hasExtension = fileName.EndsWith(".inpx", StringComparison.OrdinalIgnoreCase);
             if (hasExtension)
             {
                 fileName = fileName.Substring(0, fileName.Length - 5).TrimEnd();
@@ -96,8 +96,8 @@ namespace Views
             else
             {
                 // For example, the name Net with a rooted folder gives that folder joined with
-                // Net.vpd.
-                result = Path.Combine(folder, fileName + ".vpd");
+                // Net.inpx.
+                result = Path.Combine(folder, fileName + ".inpx");
             }
             return result;
         }
@@ -155,6 +155,34 @@ namespace Views
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// Copies the chosen template to the target path (TemplateFiles.ExportTemplate checks the
+        /// template and refuses an existing file), remembers the template and folder for the next
+        /// time and keeps the path for GetResultPath. On failure the message says why.
+        /// </summary>
+        private bool TryAccept(out string message)
+        {
+            message = GetStatusMessage();
+            if (message != null)
+            {
+                return false;
+            }
+            string targetPath = BuildTargetPath();
+            try
+            {
+                TemplateFiles.ExportTemplate(SelectedTemplate(), targetPath);
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                message = ex.Message;
+                return false;
+            }
+            RegistryStore.WriteValue("NetworkTemplateName", SelectedTemplate().DisplayName);
+            RegistryStore.WriteValue("NetworkSaveDirectory", Path.GetDirectoryName(targetPath));
+            SetResultPath(targetPath);
+            return true;
         }
 
         private void OnOkClick(object sender, RoutedEventArgs e)
@@ -217,9 +245,9 @@ namespace Views
             string text = baseName;
             int number = 2;
             // Numbering starts at 2 and counts up until no file with that name exists. For
-            // example, if Network.vpd and Network 2.vpd exist, the result is Network 3. If the
+            // example, if Network.inpx and Network 2.inpx exist, the result is Network 3. If the
             // folder does not exist, the base name is returned unchanged.
-            while (Directory.Exists(folder) && File.Exists(Path.Combine(folder, text + ".vpd")))
+            while (Directory.Exists(folder) && File.Exists(Path.Combine(folder, text + ".inpx")))
             {
                 text = baseName + " " + number.ToString(CultureInfo.InvariantCulture);
                 number++;
