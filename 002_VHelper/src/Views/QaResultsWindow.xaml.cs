@@ -466,6 +466,43 @@ public sealed partial class ResultsPanel {
         _captionTarget = null;
     }
 
+    /// <summary>
+    /// Copy is offered while the grid holds rows.
+    /// </summary>
+    private void CanCopyGrid(object sender, CanExecuteRoutedEventArgs e) {
+        e.CanExecute = sender is DataGrid grid && grid.Items.Count > 0;
+        e.Handled = true;
+    }
+
+    /// <summary>
+    /// Writes the grid's rows under BuildReportText's header block to a text file the user picks,
+    /// then names the file in the grid's caption.
+    /// </summary>
+    private void ExportGrid(DataGrid grid, string title, string timeLabel, DateTime? fileTime) {
+        List<object> rows = grid.Items.Cast<object>().Where(row => row != CollectionView.NewItemPlaceholder).ToList();
+        Microsoft.Win32.SaveFileDialog dialog = new Microsoft.Win32.SaveFileDialog {
+            Title = title,
+            Filter = "Text files (*.txt)|*.txt|All files (*.*)|*.*",
+            DefaultExt = ".txt",
+        };
+        if (dialog.ShowDialog(Window.GetWindow(this)) != true) {
+            return;
+        }
+        try {
+            System.IO.File.WriteAllText(dialog.FileName, BuildReportText(grid, rows, title, timeLabel, fileTime, DateTime.Now));
+        } catch (Exception ex) when (ex is System.IO.IOException || ex is UnauthorizedAccessException) {
+            MessageDialogs.ShowInfo(Window.GetWindow(this), ex.Message);
+            return;
+        }
+        _SetCaption(grid, "Exported to " + System.IO.Path.GetFileName(dialog.FileName));
+    }
+
+    /// <summary>
+    /// A drop carries files (the run-error files the panel's handlers import); folders and paths
+    /// that no longer exist are refused.
+    /// </summary>
+    private static bool IsDroppableFile(string path) => !string.IsNullOrEmpty(path) && System.IO.File.Exists(path);
+
     private sealed partial class GridState {
         /// <summary>
         /// One instance per grid: SetPrimaryData or SetSecondaryData passes it each new data set
@@ -474,5 +511,21 @@ public sealed partial class ResultsPanel {
         private int _count;
         private DateTime? _timestamp;
         private int _signature = -1;
+
+        /// <summary>
+        /// The time is taken when a different data set (another object or another row count)
+        /// arrives; setting the same data again keeps the time it was first shown.
+        /// </summary>
+        internal void Track(object data) {
+            int signature = data == null ? 0 : System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(data);
+            int count = CountItems(data);
+            if (signature != _signature || count != _count) {
+                _signature = signature;
+                _count = count;
+                _timestamp = data == null ? null : DateTime.Now;
+            }
+        }
+
+        internal DateTime? GetTimestamp() => _timestamp;
     }
 }
