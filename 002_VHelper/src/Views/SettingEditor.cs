@@ -143,13 +143,13 @@ public sealed class SettingEditor : Grid
 	private void BuildLayout()
 	{
 		StackPanel stackPanel = new StackPanel();
-		for (int i = 0; i < GetDescriptor().Levels.Length; i++)
+		for (int i = 0; i < GetDescriptor().Levels().Length; i++)
 		{
 			Label label = new Label
 			{
-				Content = GetDescriptor().Levels[i]
+				Content = GetDescriptor().Levels()[i]
 			};
-			if (GetDescriptor().Kind == EditorMode.Absolute && i == 1)
+			if (GetDescriptor().Kind() == EditorMode.Absolute && i == 1)
 			{
 				label.FontStyle = FontStyles.Italic;
 			}
@@ -157,7 +157,7 @@ public sealed class SettingEditor : Grid
 		}
 		// No column is set here, so the level list takes the default column 0.
 		base.Children.Add(stackPanel);
-		StackPanel element = (GetDescriptor().Kind switch
+		StackPanel element = (GetDescriptor().Kind() switch
 		{
 			EditorMode.Absolute => new StackPanel
 			{
@@ -166,7 +166,7 @@ public sealed class SettingEditor : Grid
 			_ => new StackPanel(), 
 		});
 		SetColumn(element, 1);
-		if (GetDescriptor().Kind == EditorMode.Absolute)
+		if (GetDescriptor().Kind() == EditorMode.Absolute)
 		{
 			element.Children.Add(CreateToggleRow());
 		}
@@ -177,7 +177,7 @@ public sealed class SettingEditor : Grid
 		// The bar is built before the table so that scaleLabels exists before any input raises a
 		// change event.
 		element.Children.Add(CreateScaleBar());
-		element.Children.Add(GetDescriptor().Kind switch
+		element.Children.Add(GetDescriptor().Kind() switch
 		{
 			EditorMode.Absolute => CreateLevelTable(), 
 			EditorMode.Relative => CreateRatioTable(), 
@@ -231,7 +231,7 @@ public sealed class SettingEditor : Grid
 		// Unchecked is handled only on Off, because checking On unchecks Off, and that alone is
 		// enough to trigger a refresh.
 		GetOffButton().Unchecked += OnInputChanged;
-		GetOffButton().SetBinding(ToggleButton.IsCheckedProperty, new Binding(GetDescriptor().Unit)
+		GetOffButton().SetBinding(ToggleButton.IsCheckedProperty, new Binding(GetDescriptor().Unit())
 		{
 			Mode = BindingMode.TwoWay
 		});
@@ -251,7 +251,7 @@ public sealed class SettingEditor : Grid
 			BorderBrush = SeparatorBrush,
 			BorderThickness = new Thickness(1.0),
 			CornerRadius = new CornerRadius(3.0),
-			ToolTip = GetDescriptor().Description,
+			ToolTip = GetDescriptor().Description(),
 			Child = stackPanel
 		};
 		SetColumn(element, 1);
@@ -281,7 +281,7 @@ public sealed class SettingEditor : Grid
 	{
 		// In Absolute mode the bar is spaced below the toggle row and shows the description as a
 		// tooltip.
-		bool num = GetDescriptor().Kind == EditorMode.Absolute;
+		bool num = GetDescriptor().Kind() == EditorMode.Absolute;
 		StackPanel stackPanel = new StackPanel
 		{
 			Margin = (num ? new Thickness(5.0, 8.0, 0.0, 4.0) : new Thickness(5.0, 0.0, 0.0, 6.0)),
@@ -297,20 +297,20 @@ public sealed class SettingEditor : Grid
 		});
 		if (num)
 		{
-			GetValueBorder().ToolTip = GetDescriptor().Description;
+			GetValueBorder().ToolTip = GetDescriptor().Description();
 		}
 		stackPanel.Children.Add(GetValueBorder());
 		// Categorical mode replaces the numeric scale with one equal-width column of text per
 		// category, and it adds no scale labels.
-		if (GetDescriptor().Kind == EditorMode.Categorical)
+		if (GetDescriptor().Kind() == EditorMode.Categorical)
 		{
 			UniformGrid uniformGrid = new UniformGrid
 			{
 				Width = 360.0,
 				Height = 22.0,
-				Columns = GetDescriptor().Categories.Length
+				Columns = GetDescriptor().Categories().Length
 			};
-			string[] array = GetDescriptor().Categories;
+			string[] array = GetDescriptor().Categories();
 			foreach (string text in array)
 			{
 				uniformGrid.Children.Add(new TextBlock
@@ -332,7 +332,7 @@ public sealed class SettingEditor : Grid
 		// This creates Labels.Length+1 blocks in Absolute mode (a leading zero plus one per
 		// threshold) and one more in other modes for the closing 1. For example, with 4 labels
 		// Absolute gets 5 blocks and Relative gets 6.
-		for (int j = 0; j <= GetDescriptor().Labels.Length + (num ? 0 : 1); j++)
+		for (int j = 0; j <= GetDescriptor().Labels().Length + (num ? 0 : 1); j++)
 		{
 			TextBlock textBlock = new TextBlock
 			{
@@ -357,7 +357,7 @@ public sealed class SettingEditor : Grid
 		{
 			Height = GridLength.Auto
 		});
-		for (int i = 0; i <= GetDescriptor().Labels.Length; i++)
+		for (int i = 0; i <= GetDescriptor().Labels().Length; i++)
 		{
 			grid.RowDefinitions.Add(new RowDefinition
 			{
@@ -391,7 +391,7 @@ public sealed class SettingEditor : Grid
 				Text = array[j]
 			}, 0, j);
 		}
-		for (int k = 0; k <= GetDescriptor().Labels.Length; k++)
+		for (int k = 0; k <= GetDescriptor().Labels().Length; k++)
 		{
 			int column = k + 1;
 			TextBlock element = new TextBlock
@@ -414,19 +414,19 @@ public sealed class SettingEditor : Grid
 				});
 			}
 			AddToGrid(grid, element, column, 0);
-			if (k < GetDescriptor().Labels.Length)
+			if (k < GetDescriptor().Labels().Length)
 			{
 				// Each input is limited to 0 through the descriptor's MaxValue, and its tooltip is
 				// the matching entry of Values.
 				IntegerUpDown integerUpDown = new IntegerUpDown
 				{
 					Minimum = 0,
-					Maximum = GetDescriptor().MaxValue,
+					Maximum = GetDescriptor().MaxValue(),
 					MinWidth = 60.0,
-					ToolTip = GetDescriptor().Values[k]
+					ToolTip = GetDescriptor().Values()[k]
 				};
 				integerUpDown.ValueChanged += OnInputChanged;
-				integerUpDown.SetBinding(UpDownBase<int?>.ValueProperty, new Binding(GetDescriptor().Labels[k])
+				integerUpDown.SetBinding(UpDownBase<int?>.ValueProperty, new Binding(GetDescriptor().Labels()[k])
 				{
 					Mode = BindingMode.TwoWay
 				});
@@ -439,7 +439,7 @@ public sealed class SettingEditor : Grid
 				{
 					Margin = new Thickness(5.0, 0.0, 5.0, 0.0),
 					VerticalAlignment = VerticalAlignment.Center,
-					Text = GetDescriptor().Footnote
+					Text = GetDescriptor().Footnote()
 				}, column, 1);
 			}
 			AddToGrid(grid, CreateColorPicker(k), column, 2);
@@ -469,7 +469,7 @@ public sealed class SettingEditor : Grid
 			});
 		}
 		grid.ColumnDefinitions.Add(new ColumnDefinition());
-		for (int k = 0; k <= GetDescriptor().Labels.Length; k++)
+		for (int k = 0; k <= GetDescriptor().Labels().Length; k++)
 		{
 			if (k == 0)
 			{
@@ -495,7 +495,7 @@ public sealed class SettingEditor : Grid
 			{
 				Content = LocalizedStrings.GetString(1924628481)
 			}, k, 1);
-			if (k < GetDescriptor().Labels.Length)
+			if (k < GetDescriptor().Labels().Length)
 			{
 				// Ratios range from 0 to 1 in steps of 0.01, matching the bar's 0-to-1 offsets
 				// that RefreshPreview uses in Relative mode.
@@ -505,10 +505,10 @@ public sealed class SettingEditor : Grid
 					Maximum = 1.0,
 					MinWidth = 20.0,
 					Increment = 0.01,
-					ToolTip = GetDescriptor().Values[k]
+					ToolTip = GetDescriptor().Values()[k]
 				};
 				doubleUpDown.ValueChanged += OnInputChanged;
-				doubleUpDown.SetBinding(UpDownBase<double?>.ValueProperty, new Binding(GetDescriptor().Labels[k])
+				doubleUpDown.SetBinding(UpDownBase<double?>.ValueProperty, new Binding(GetDescriptor().Labels()[k])
 				{
 					Mode = BindingMode.TwoWay
 				});
@@ -519,7 +519,7 @@ public sealed class SettingEditor : Grid
 			{
 				AddToGrid(grid, new Label
 				{
-					Content = GetDescriptor().Footnote
+					Content = GetDescriptor().Footnote()
 				}, k, 2);
 			}
 			ColorPicker colorPicker = CreateColorPicker(k);
@@ -553,13 +553,13 @@ public sealed class SettingEditor : Grid
 			Width = new GridLength(1.0, GridUnitType.Star)
 		});
 		grid.ColumnDefinitions.Add(new ColumnDefinition());
-		for (int j = 0; j < GetDescriptor().Categories.Length; j++)
+		for (int j = 0; j < GetDescriptor().Categories().Length; j++)
 		{
 			Label label = new Label
 			{
 				Height = 23.0,
 				VerticalAlignment = VerticalAlignment.Top,
-				Content = GetDescriptor().Categories[j]
+				Content = GetDescriptor().Categories()[j]
 			};
 			if (j == 0)
 			{
@@ -586,7 +586,7 @@ public sealed class SettingEditor : Grid
 		// may already call RefreshPreview, which returns early while the lists are incomplete.
 		ColorPicker colorPicker = new ColorPicker();
 		colorPicker.SelectedColorChanged += OnInputChanged;
-		colorPicker.SetBinding(ColorPicker.SelectedColorProperty, new Binding(GetDescriptor().Thresholds[index])
+		colorPicker.SetBinding(ColorPicker.SelectedColorProperty, new Binding(GetDescriptor().Thresholds()[index])
 		{
 			Mode = BindingMode.TwoWay
 		});
@@ -612,7 +612,7 @@ public sealed class SettingEditor : Grid
 		// Checked or Unchecked, and the explicit refresh afterwards also covers the other modes.
 		if (GetOffButton() is { } offButton && this.DataContext is VHelper.Properties.Settings settings)
 		{
-			offButton.IsChecked = (bool)settings[GetDescriptor().Unit];
+			offButton.IsChecked = (bool)settings[GetDescriptor().Unit()];
 		}
 		RefreshPreview();
 	}
@@ -623,16 +623,16 @@ public sealed class SettingEditor : Grid
 		// This returns early when there is no settings DataContext, or while construction is still
 		// raising events and fewer controls exist than the descriptor needs, so the index-based
 		// reads below never run past the lists.
-		if (settings == null || GetValueBorder() == null || colorPickers.Count < GetDescriptor().Thresholds.Length || inputControls.Count < GetDescriptor().Labels.Length)
+		if (settings == null || GetValueBorder() == null || colorPickers.Count < GetDescriptor().Thresholds().Length || inputControls.Count < GetDescriptor().Labels().Length)
 		{
 			return;
 		}
 		// Colours and values are read from the settings, not from the controls; the lists supply
 		// only the count and index. The invariant culture lets integer and double settings both
 		// become doubles.
-		Color[] array = colorPickers.Select((ColorPicker picker, int index) => (Color)settings[GetDescriptor().Thresholds[index]]).ToArray();
-		double[] array2 = inputControls.Select((Control control, int index) => Convert.ToDouble(settings[GetDescriptor().Labels[index]], CultureInfo.InvariantCulture)).ToArray();
-		switch (GetDescriptor().Kind)
+		Color[] array = colorPickers.Select((ColorPicker picker, int index) => (Color)settings[GetDescriptor().Thresholds()[index]]).ToArray();
+		double[] array2 = inputControls.Select((Control control, int index) => Convert.ToDouble(settings[GetDescriptor().Labels()[index]], CultureInfo.InvariantCulture)).ToArray();
+		switch (GetDescriptor().Kind())
 		{
 		default:
 			// Categorical mode uses only the colours, with no labels to place.
@@ -647,7 +647,7 @@ public sealed class SettingEditor : Grid
 			int num = scaleLabels.Count - 1;
 			for (int j = 0; j <= num; j++)
 			{
-				PlaceLabel(scaleLabels[j], (j == 0) ? 0.0 : ((j == num) ? 1.0 : array2[j - 1]), (double)j / (double)num, (j == num && GetDescriptor().IsReversed) ? LocalizedStrings.GetString(1924561271) : string.Empty);
+				PlaceLabel(scaleLabels[j], (j == 0) ? 0.0 : ((j == num) ? 1.0 : array2[j - 1]), (double)j / (double)num, (j == num && GetDescriptor().IsReversed()) ? LocalizedStrings.GetString(1924561271) : string.Empty);
 			}
 			GetValueBorder().Background = NetworkPalette.CreateGradientBrush(array);
 			break;
@@ -656,7 +656,7 @@ public sealed class SettingEditor : Grid
 		{
 			// The toggle is read from the Off button when it exists and from the stored setting
 			// otherwise.
-			bool num = GetOffButton()?.IsChecked ?? ((bool)settings[GetDescriptor().Unit]);
+			bool num = GetOffButton()?.IsChecked ?? ((bool)settings[GetDescriptor().Unit()]);
 			ColorScale scale = ((kind != LosMetric.Speed) ? ColorScale.CreateDensityScale(array2, array, num, 0.0) : ColorScale.CreateSpeedScale(array2, array, num, 0.0));
 			GetValueBorder().Background = scale.CreateBrush(false);
 			// Here labels are placed at the scale's own stop offsets instead of even spacing:
@@ -664,7 +664,7 @@ public sealed class SettingEditor : Grid
 			IReadOnlyList<double> readOnlyList = scale.GetStopOffsets();
 			for (int i = 0; i < scaleLabels.Count; i++)
 			{
-				PlaceLabel(scaleLabels[i], (i == 0) ? 0.0 : array2[i - 1], readOnlyList[i], (i == scaleLabels.Count - 1 && GetDescriptor().IsReversed) ? LocalizedStrings.GetString(1924561271) : string.Empty);
+				PlaceLabel(scaleLabels[i], (i == 0) ? 0.0 : array2[i - 1], readOnlyList[i], (i == scaleLabels.Count - 1 && GetDescriptor().IsReversed()) ? LocalizedStrings.GetString(1924561271) : string.Empty);
 			}
 			break;
 		}
