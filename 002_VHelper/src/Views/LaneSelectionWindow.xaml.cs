@@ -4,7 +4,7 @@
  * choice changes, and stores the choice in the registry when OK is pressed. DcpGenerationWindow
  * reads a route of link ids through TryGetInput, then generates, renames or deletes data
  * collection points and measurements on those links, applying every change through
- * analysisContext.ApplyEdit. A PathSelectionController fills the link id box from the two combo
+ * analysisContext.RunOperation. A PathSelectionController fills the link id box from the two combo
  * boxes and is refreshed whenever the window is activated or the session's file changes.
  */
 using System;
@@ -318,7 +318,7 @@ namespace Views
                 // The change notification and the summary message only follow an edit that IsValid
                 // accepts.
                 bool flag6 = !analysisContext
-                    .ApplyEdit(
+                    .RunOperation(
                         this,
                         editor => editor.AddDataCollectionPoints(list, list2))
                     .IsValid();
@@ -326,7 +326,7 @@ namespace Views
                 if (!flag7)
                 {
                     analysisContext
-                        .NotifyChanged(NetworkObjectKind.DataCollectionPoints);
+                        .ShowCategory(NetworkObjectKind.DataCollectionPoints);
                     MessageDialogs.ShowInfo(
                         this,
                         string.Format(
@@ -501,7 +501,7 @@ namespace Views
                 {
                     Dictionary<long, string> dictionary = BuildLaneNameMap(network, linkIds);
                     int num = dictionary.Count;
-                    bool flag3 = num > 0 && !analysisContext.ApplyEdit(
+                    bool flag3 = num > 0 && !analysisContext.RunOperation(
                         this,
                         editor => editor.RenameDataCollectionPoints(dictionary)).IsValid();
                     bool flag4 = flag3;
@@ -604,13 +604,13 @@ namespace Views
                     bool flag4 = flag3;
                     if (!flag4)
                     {
-                        bool isCommitted = analysisContext.ApplyEdit(
+                        bool isCommitted = analysisContext.RunOperation(
                             this,
                             editor => editor.DeleteDataCollectionPoints(selectedDcpIds)).IsValid();
                         bool flag5 = isCommitted;
                         if (flag5)
                         {
-                            analysisContext.NotifyChanged(NetworkObjectKind.DataCollectionPoints);
+                            analysisContext.ShowCategory(NetworkObjectKind.DataCollectionPoints);
                         }
                     }
                 }
