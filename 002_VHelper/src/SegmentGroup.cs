@@ -36,17 +36,11 @@ public sealed class SegmentGroup
             Name = mix.Name,
             BehaviorDescription = description,
         };
-        // Shares are sorted by key, and each entry's ID is its zero-based position after sorting.
-        // Shares {50: 0.3, 30: 0.7} give entry 0 with FromSpeed 30 and DesiredSpeed 0.7, then
-        // entry 1 with FromSpeed 50 and DesiredSpeed 0.3.
+        // Shares map a vehicle class number to a driving behavior number; they are sorted by class,
+        // and each entry is numbered from 1 in that order.
         group.SetRouteLinks(mix.GetShares()
                                .OrderBy(pair => pair.Key)
-                               .Select((pair, id) => new VehicleEntry()
-                               {
-                                   ID = id,
-                                   FromSpeed = pair.Key,
-                                   DesiredSpeed = pair.Value
-                               })
+                               .Select((pair, id) => VehicleEntry.Create(id + 1, pair.Key, pair.Value, network))
                                .ToList());
         return group;
     }

@@ -279,7 +279,7 @@ internal static partial class FileLineReader
                 orderby m.Key
                 select new LinkClosureRule
                 {
-                    RoutePointLinkId = m.Key,
+                    OriginLinkId = m.Key,
                     ClosedLinkIds = m.Value.OrderBy((long linkId) => linkId).ToList<long>()
                 }).ToList<LinkClosureRule>();
     }

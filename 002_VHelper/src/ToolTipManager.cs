@@ -164,4 +164,20 @@ public static partial class ToolTipManager
         if (content is UIElement element) return element;
         return new TextBlock { Text = content.ToString(), TextWrapping = TextWrapping.Wrap };
     }
+
+    /// <summary>
+    /// The pointer came onto the open popup: a pending hide is cancelled.
+    /// </summary>
+    private static void OnBorderMouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+    {
+        hideTimer.Stop();
+    }
+
+    /// <summary>
+    /// The pointer left the popup: the hide delay starts unless it is back on the target.
+    /// </summary>
+    private static void OnBorderMouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
+    {
+        ScheduleHide();
+    }
 }

@@ -94,4 +94,10 @@ internal sealed class Triple4<T0, T1, T2> {
 
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private readonly T2 m_item3;
+
+    // Stands in for the obfuscated format accessor (as in QueueCounterRecord): it decodes nothing
+    // and returns its argument.
+    private static string CDS16D8C7Q8(string text) {
+        return text;
+    }
 }

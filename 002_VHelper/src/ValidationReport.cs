@@ -62,4 +62,14 @@ internal sealed partial class ValidationReport
             return builder.ToString();
         }
     }
+
+    /// <summary>
+    /// One note as a list item: a dash before its first line, later lines of a multi-line note
+    /// indented under it.
+    /// </summary>
+    private static string FormatNote(string note)
+    {
+        string[] lines = (note ?? string.Empty).Replace("\r\n", "\n").Split('\n');
+        return "- " + string.Join(Environment.NewLine + "  ", lines);
+    }
 }
