@@ -41,9 +41,9 @@ internal sealed class VehicleInputReader
     {
         VehicleInputReader needMoreLine = new VehicleInputReader();
 
-        // Holds the LinkID values of the network's existing input keys, so ids handed out for new
+        // Holds the input numbers of the network's existing input keys, so ids handed out for new
         // rows never collide with them.
-        var usedIds = net.VehicleInputs.Keys.Select(k => k.LinkID).ToHashSet();
+        var usedIds = net.VehicleInputs.Keys.Select(k => k.Number).ToHashSet();
         string[] parts = null;
         int maxId = 0;
         int piid = 0;
@@ -135,7 +135,7 @@ internal sealed class VehicleInputReader
                     }
 
                     // Every merged interval gets the same volume. EndTime is the next interval
-                    // start, or float.MaxValue for the last interval.
+                    // start, or int.MaxValue for the last interval.
                     foreach (var timeIndex_Item in merge_times)
                     {
                         //该时段的流量设置
@@ -148,7 +148,7 @@ internal sealed class VehicleInputReader
                         vih.Cont = false;
                         vih.VolType = avgReassignSolver ? "ReassignVolType" : "DefaultVolType";
                         vih.StartTime = timeIndex_Item;
-                        vih.EndTime = timeIndex_Item_1 < vps.Count ? vps[timeIndex_Item_1] : float.MaxValue;
+                        vih.EndTime = timeIndex_Item_1 < vps.Count ? vps[timeIndex_Item_1] : int.MaxValue;
                         vih.Volume = vh;
                         vih.Composition = vcid;
                         // Keys already present in the network are skipped without failing the
