@@ -142,20 +142,20 @@ public sealed class VehicleTypeItem : UsageRowBase
     public static VehicleTypeItem CreateFromComposition(int a, SignalSettings b, VISSIMNetwork d)
     {
         List<VehicleTypeRow> list = (
-            from typeId in b.AllowedIds()
+            from typeId in b.AllowedIds
             select d.VehicleTypes[typeId] into type
             where type.Category.Contains("LV")
             select type into type
-            select new VehicleTypeRow(d.VehicleTypes.IndexOf(type), type)).ToList<VehicleTypeRow>();
+            select VehicleTypeRow.FromVehicleType(d.VehicleTypes.IndexOf(type), type, d)).ToList<VehicleTypeRow>();
 
-        System.Windows.Media.Color color = b.Color();
+        System.Windows.Media.Color color = b.Color;
         VehicleTypeItem resultRow = new VehicleTypeItem();
         resultRow.Number = a;
         resultRow.ID = b.ID;
         resultRow.Name = b.Name;
         // Lists every allowed ID, including those dropped from the rows, so [100, 200] becomes
         // "100;200".
-        resultRow.VehicleTypeIds = string.Join(";", b.AllowedIds());
+        resultRow.VehicleTypeIds = string.Join(";", b.AllowedIds);
         resultRow.UseVehicleTypeColor = b.UseVehicleTypeColor;
         resultRow.ColorBrush = new SolidColorBrush(color);
         // The channels are in A, R, G, B order, so opaque red gives "255, 255, 0, 0".
