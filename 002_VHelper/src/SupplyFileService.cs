@@ -165,8 +165,8 @@ internal static class SupplyFileService
             .Where(path => !uniqueSupplyNames.Contains(path))
             .Select(path => new TextPair
             {
-                header = path,
-                value = Path.Combine(Path.GetDirectoryName(path),
+                sourcePath = path,
+                targetPath = Path.Combine(Path.GetDirectoryName(path),
                     RbcControllerMapper.ReplaceFileStem(Path.GetFileName(path), targetName)),
             })
             .ToList();
@@ -174,7 +174,7 @@ internal static class SupplyFileService
         // Counts only pairs whose target differs from the source; a file that already carries the
         // target name maps to itself. With three pairs and one self-mapped, the count is 2.
         discoveryResult.batchId = discoveryResult.items
-            .Count(copyPair => !string.Equals(copyPair.header, copyPair.value, StringComparison.OrdinalIgnoreCase));
+            .Count(copyPair => !string.Equals(copyPair.sourcePath, copyPair.targetPath, StringComparison.OrdinalIgnoreCase));
 
         return discoveryResult;
     }
@@ -198,8 +198,8 @@ internal static class SupplyFileService
             {
                 // Comparing full paths catches sources that already sit at their backup name;
                 // these are counted and never copied onto themselves.
-                bool isSourceEqualsTarget = string.Equals(Path.GetFullPath(copyPair.header),
-                    Path.GetFullPath(copyPair.value), StringComparison.OrdinalIgnoreCase);
+                bool isSourceEqualsTarget = string.Equals(Path.GetFullPath(copyPair.sourcePath),
+                    Path.GetFullPath(copyPair.targetPath), StringComparison.OrdinalIgnoreCase);
 
                 if (isSourceEqualsTarget)
                 {
@@ -209,14 +209,14 @@ internal static class SupplyFileService
 
                 // When overwrite is off, an existing target is left untouched, and checking first
                 // turns what File.Copy would throw into a counted skip.
-                bool isTargetPresentAndNoOverwrite = File.Exists(copyPair.value) && !isOverwrite;
+                bool isTargetPresentAndNoOverwrite = File.Exists(copyPair.targetPath) && !isOverwrite;
                 if (isTargetPresentAndNoOverwrite)
                 {
                     skippedNoOverwriteCount++;
                     continue;
                 }
 
-                File.Copy(copyPair.header, copyPair.value, isOverwrite);
+                File.Copy(copyPair.sourcePath, copyPair.targetPath, isOverwrite);
                 copiedCount++;
             }
             catch (Exception copyException)
@@ -224,7 +224,7 @@ internal static class SupplyFileService
                 // A failing copy does not stop the loop; the error is kept as the file name plus
                 // the exception message.
                 failedCopies.Add(
-                    Path.GetFileName(copyPair.header) + ": " + copyException.Message);
+                    Path.GetFileName(copyPair.sourcePath) + ": " + copyException.Message);
             }
         }
 
