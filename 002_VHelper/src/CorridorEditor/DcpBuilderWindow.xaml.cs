@@ -16,22 +16,22 @@ namespace CorridorEditor
         private void InitializeSelector()
         {
             this.selector = new PathSelector(this.sourceComboBox, this.targetComboBox, this.applyButton, this.linkIdsTextBox);
-            this.selector.lct(this.mainWindow.VHelperFile);
+            this.selector.OnCorridorChanged(this.mainWindow.VHelperFile);
         }
 
         private void SourceComboBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            this.selector?.lct();
+            this.selector?.OnCorridorChanged();
         }
 
         private void TargetComboBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            this.selector?.lcu();
+            this.selector?.OnPathChanged();
         }
 
         private void ApplyButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            this.selector?.lcv();
+            this.selector?.ShowLinkConnectorSequence();
         }
 
         private void BuildButton_Click(object sender, System.Windows.RoutedEventArgs e)

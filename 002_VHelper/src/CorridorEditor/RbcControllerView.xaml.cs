@@ -137,7 +137,7 @@ namespace CorridorEditor
 							foreach (Pattern pattern in ringBarrier.Controller.Patterns)
 							{
 								RBCPattern rbcPattern = new RBCPattern();
-								rbcPattern.ID = pattern.ID;
+								rbcPattern.ID = pattern.PatternNumber;
 								rbcPattern.MaxGreenMode = pattern.MaxGreenMode;
 								rbcPattern.CycleLength = (double)pattern.CycleLength / 10.0;
 								rbcPattern.Offset = (double)pattern.Offset / 10.0;
@@ -149,7 +149,7 @@ namespace CorridorEditor
 									if (vehicleIndex >= 0)
 									{
 										RBCPhase vehiclePhase = phases[vehicleIndex];
-										PhaseBuilder.Populate(vehiclePhase, vehiclesInPatern, pattern.ID);
+										PhaseBuilder.Populate(vehiclePhase, vehiclesInPatern, pattern.PatternNumber);
 									}
 								}
 								foreach (PedestrianSignalGroupsInPattern pedestriansInPatern in pattern.PedestrianSignalGroupsInPattern)
@@ -158,7 +158,7 @@ namespace CorridorEditor
 									if (pedIndex < 0)
 										continue;
 									RBCPhase recallPhase = phases[pedIndex];
-									switch (pattern.ID)
+									switch (pattern.PatternNumber)
 									{
 										case 1:
 											recallPhase.Pattern1PedRecall = pedestriansInPatern.PedRecall;

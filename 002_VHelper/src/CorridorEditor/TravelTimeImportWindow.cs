@@ -50,7 +50,7 @@ namespace CorridorEditor
         private void InitializeSelection()
         {
             linkSelection = new LinkSelectionHelper(startComboBox, endComboBox, refreshButton, nodeListBox);
-            linkSelection.lct(mainWindow.VHelperFile);
+            linkSelection.OnCorridorChanged(mainWindow.VHelperFile);
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace CorridorEditor
         /// </summary>
         private void StartComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            linkSelection?.lct();
+            linkSelection?.OnCorridorChanged();
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace CorridorEditor
         /// </summary>
         private void EndComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            linkSelection?.lcu();
+            linkSelection?.OnPathChanged();
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace CorridorEditor
         /// </summary>
         private void RefreshButton_Click(object sender, RoutedEventArgs e)
         {
-            linkSelection?.lcv();
+            linkSelection?.ShowLinkConnectorSequence();
         }
 
         /// <summary>
