@@ -70,7 +70,7 @@ namespace CorridorEditor
 
         private bool TryLoadOdmeData(CorridorDemandClass demandClass, out VISSIMNetwork network, out CorridorODMEResultRecord result, out List<RouteNode> odZones, out double[,] demand, out VehicleType vehicleClass, out string errMsg)
         {
-            network = networkHost?.networkProvider?.vyk();
+            network = networkHost?.networkProvider?.CurrentNetwork();
             result = null;
             odZones = new List<RouteNode>();
             demand = null;
@@ -322,7 +322,7 @@ namespace CorridorEditor
 
         private bool TryPrepareOdmeRun(ISet<int> corridorIDs, ISet<string> sourceIDs, out VISSIMNetwork network, out CorridorODMEResultRecord generalPurposeResult, out List<CorridorInputLink> pairs, out string errMsg)
         {
-            network = networkHost?.networkProvider?.vyk();
+            network = networkHost?.networkProvider?.CurrentNetwork();
             generalPurposeResult = null; pairs = new List<CorridorInputLink>(); errMsg = string.Empty;
             if (IsODMERunning) { errMsg = StringTable.Lookup(114387929); return false; }
             if (SelectedCorridor == null || VHelperFile == null) { errMsg = StringTable.Lookup(114387722); return false; }

@@ -25,7 +25,7 @@ namespace CorridorEditor
         {
             string id = ComputeNetworkHash();
             StringBuilder e = new StringBuilder(id);
-            VISSIMNetwork msi = networkHost?.networkProvider?.GetNetwork();
+            VISSIMNetwork msi = networkHost?.networkProvider?.CurrentNetwork();
             var i = (Corridors ?? new ObservableCollection<FreewayCorridorDefinition>()).Where(p => p.Paths.Any()).ToDictionary(p => p, p => GetCorridorZones(msi, p));
             Dictionary<int, double> n = new Dictionary<int, double>();
             if (CanRefresh())
@@ -141,7 +141,7 @@ namespace CorridorEditor
             List<OdPair> gz = new List<OdPair>();
             foreach (IGrouping<long, ArterialApproachDefinition> pu in GetArterialApproaches().GroupBy(p => p.EntryElementId))
             {
-                if (!networkHost.networkProvider.GetNetwork().Nodes[pu.Key].GetIntervalTimings().TryGetValue(VHelperFile.WorkingPeriodStartTime, out var nd) || nd.EndTime != GetAnalysisEndTime())
+                if (!networkHost.networkProvider.CurrentNetwork().Nodes[pu.Key].GetIntervalTimings().TryGetValue(VHelperFile.WorkingPeriodStartTime, out var nd) || nd.EndTime != GetAnalysisEndTime())
                     throw new InvalidOperationException("MSA Feedback 矩阵无法估计当前工作时段的主干道 Entry Connector " + pu.Key);
 
                 foreach (KeyValuePair<string, int> element in nd.GetCounts())
@@ -224,7 +224,7 @@ namespace CorridorEditor
             }
 
             LinkConnector iVISSIMModeledElement = null;
-            var msi = networkHost?.networkProvider?.GetNetwork();
+            var msi = networkHost?.networkProvider?.CurrentNetwork();
             if (msi != null)
             {
                 if (a.ElementType == VHelper.ArterialObservedElementType.Link)

@@ -42,7 +42,7 @@ namespace CorridorEditor
 
         private void LoadVehicleClasses()
         {
-            VISSIMNetwork network = networkHost?.networkProvider?.GetNetwork();
+            VISSIMNetwork network = networkHost?.networkProvider?.CurrentNetwork();
             VehicleClasses.Clear();
             if (network?.VehicleClasses != null)
             {

@@ -466,7 +466,7 @@ namespace CorridorEditor
             }
             else
             {
-                var network = networkHost?.networkProvider?.GetNetwork();
+                var network = networkHost?.networkProvider?.CurrentNetwork();
                 foreach (var nodeNumber in corridorConnectorIds.OrderBy(nodeNumber => nodeNumber))
                 {
                     NetworkNode disabledNode;

@@ -13,7 +13,7 @@ namespace CorridorEditor
     {
         private void OnDeleteVehicleInputsClick(object sender, RoutedEventArgs e)
         {
-            VISSIMNetwork vissim = this.networkHost?.networkProvider?.GetActiveNetwork();
+            VISSIMNetwork vissim = this.networkHost?.networkProvider?.CurrentNetwork();
             var existingVehicleInputCount = vissim?.GetVehicleInputCount() ?? 0;
             if (existingVehicleInputCount == 0)
             {
@@ -37,7 +37,7 @@ namespace CorridorEditor
 
         private void OnDeleteStaticRoutingsClick(object sender, RoutedEventArgs e)
         {
-            VISSIMNetwork vissim = this.networkHost?.networkProvider?.GetActiveNetwork();
+            VISSIMNetwork vissim = this.networkHost?.networkProvider?.CurrentNetwork();
             var existingStaticRoutingDecisionCount = vissim?.StaticRoutingDecisions.Count ?? 0;
             if (existingStaticRoutingDecisionCount == 0)
             {
@@ -149,7 +149,7 @@ namespace CorridorEditor
             }
 
             zones = this.GetZonesForSelectedClass(true);
-            VISSIMNetwork vissim = this.networkHost?.networkProvider?.GetActiveNetwork();
+            VISSIMNetwork vissim = this.networkHost?.networkProvider?.CurrentNetwork();
 
             if (zones.Count == 0 || vissim == null || this.routeFinder == null)
             {

@@ -146,7 +146,7 @@ namespace CorridorEditor
 
         private void HighlightCountLocations(ElementDifference row)
         {
-            VISSIMNetwork net = networkHost?.networkProvider?.GetNetwork();
+            VISSIMNetwork net = networkHost?.networkProvider?.CurrentNetwork();
             if (row == null || net == null)
             {
                 return;
@@ -204,7 +204,7 @@ namespace CorridorEditor
                 }
                 else
                 {
-                    VISSIMNetwork net = networkHost?.networkProvider?.GetNetwork();
+                    VISSIMNetwork net = networkHost?.networkProvider?.CurrentNetwork();
                     if (net == null)
                     {
                         return;
@@ -401,7 +401,7 @@ namespace CorridorEditor
                     hasPendingRefresh = true;
                 }
 
-                if (SelectedCorridor == null || networkHost.networkProvider?.GetNetwork() == null)
+                if (SelectedCorridor == null || networkHost.networkProvider?.CurrentNetwork() == null)
                 {
                     RenderStatusVisual();
                     return;
@@ -716,7 +716,7 @@ namespace CorridorEditor
 
         private bool CanFilterByVehicleClass()
         {
-            VISSIMNetwork net = networkHost?.networkProvider?.GetNetwork();
+            VISSIMNetwork net = networkHost?.networkProvider?.CurrentNetwork();
             bool result = (IsSelectedClassRecognized() || VehicleClassRules2.ContainsVehicleClass(net, SelectedVehicleClass)) && CanUseHotDemand();
             return result;
         }

@@ -521,7 +521,7 @@ namespace CorridorEditor
             {
                 return;
             }
-            var network = networkHost?.networkProvider?.GetNetwork();
+            var network = networkHost?.networkProvider?.CurrentNetwork();
             if (network == null)
             {
                 MessageBox.Show(this, StringTable.Lookup(114353844), Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);

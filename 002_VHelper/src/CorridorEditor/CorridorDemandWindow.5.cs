@@ -306,7 +306,7 @@ namespace CorridorEditor
 
             OdmeResultStore = null;
             FeasibilityMatrixStore = null;
-            VHelper.VISSIMNetwork network = networkHost?.networkProvider?.GetNetwork();
+            VHelper.VISSIMNetwork network = networkHost?.networkProvider?.CurrentNetwork();
             VehicleClass targetType = SelectedCountTargetType;
             HashSet<long> expressLinkIds = GetExcludedLinkIds();
             bool includesExpressLanes = VehicleClassRules2.IncludesExpressLanes(SelectedCorridorDemandClass);

@@ -292,7 +292,7 @@ namespace CorridorEditor
 
         private void OnShowSelectionReport(object sender, RoutedEventArgs e)
         {
-            VISSIMNetwork? network = networkHost?.networkProvider?.GetNetwork();
+            VISSIMNetwork? network = networkHost?.networkProvider?.CurrentNetwork();
             if (network == null)
             {
                 MessageBox.Show(this, StringTable.Lookup(114353844), Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -315,7 +315,7 @@ namespace CorridorEditor
                 return;
             }
 
-            VISSIMNetwork? network = networkHost.networkProvider.GetNetwork();
+            VISSIMNetwork? network = networkHost.networkProvider.CurrentNetwork();
             if (network == null)
             {
                 MessageBox.Show(StringTable.Lookup(114353579), Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Error);
@@ -357,7 +357,7 @@ namespace CorridorEditor
 
         private bool ApplyOdZones(bool showOdZones, bool fitDiagram, bool reportErrors)
         {
-            VISSIMNetwork? network = networkHost != null && networkHost.networkProvider != null ? networkHost.networkProvider.GetNetwork() : null;
+            VISSIMNetwork? network = networkHost != null && networkHost.networkProvider != null ? networkHost.networkProvider.CurrentNetwork() : null;
             if (network == null)
             {
                 if (reportErrors)
@@ -618,7 +618,7 @@ namespace CorridorEditor
 
         private void OnBuildMultiplePathsClick(object sender, RoutedEventArgs e)
         {
-            VISSIMNetwork? network = networkHost.networkProvider.GetNetwork();
+            VISSIMNetwork? network = networkHost.networkProvider.CurrentNetwork();
             if (network == null)
             {
                 MessageBox.Show(StringTable.Lookup(114353579), Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Error);

@@ -127,7 +127,7 @@ namespace CorridorEditor
                 return;
             }
 
-            var network = networkHost?.networkProvider?.GetVisNetwork();
+            var network = networkHost?.networkProvider?.CurrentNetwork();
             if (network == null)
             {
                 MessageBox.Show(this, StringTable.Lookup(114353844), Settings.Default.Title,
@@ -242,7 +242,7 @@ namespace CorridorEditor
                 SelectedCorridor.PathConnections == null)
                 return;
 
-            var network = networkHost?.networkProvider?.GetVisNetwork();
+            var network = networkHost?.networkProvider?.CurrentNetwork();
             if (network == null)
             {
                 MessageBox.Show(this, StringTable.Lookup(114353844), Settings.Default.Title,
@@ -502,7 +502,7 @@ namespace CorridorEditor
             if (CorridorCountText == null || PathCountLabel == null || ConnectionCountLabel == null)
                 return;
 
-            var network = networkHost?.networkProvider?.GetVisNetwork();
+            var network = networkHost?.networkProvider?.CurrentNetwork();
             if (network == null)
             {
                 CorridorCountText.Text = StringTable.Lookup(114327104);
@@ -564,7 +564,7 @@ namespace CorridorEditor
                 ArterialIntersectionRows.Clear();
 
                 var corridor = SelectedCorridor;
-                var network = networkHost?.networkProvider?.GetVisNetwork();
+                var network = networkHost?.networkProvider?.CurrentNetwork();
                 var displayPath = corridor?.GetDisplayPath();
                 if (corridor?.CorridorType != CorridorType.Arterial ||
                     network == null ||

@@ -202,7 +202,7 @@ namespace CorridorEditor
         private void AdjustCorridorDemand()
         {
             List<RouteNode> zones = GetZonesForSelectedClass(false);
-            VISSIMNetwork network = networkHost?.networkProvider?.GetNetwork();
+            VISSIMNetwork network = networkHost?.networkProvider?.CurrentNetwork();
             HashSet<long> excludedLinkIds = GetExcludedLinkIds();
             int startTime = VHelperFile != null ? VHelperFile.WorkingPeriodStartTime : 0;
             Dictionary<int, double?> previousWeights = zones.ToDictionary(zone => zone.ZoneId, zone => zone.Weight);
@@ -385,7 +385,7 @@ namespace CorridorEditor
         private string BuildCorridorSummary(IList<RouteNode> zones, LabeledMatrix matrix, int?[] zoneIndices, double[] originVolumes, double[] destinationVolumes, VehicleClass vehicleClass, bool updateZones)
         {
             string summary;
-            VISSIMNetwork network = networkHost?.networkProvider?.GetNetwork();
+            VISSIMNetwork network = networkHost?.networkProvider?.CurrentNetwork();
             bool invalid = network == null || zones == null || originVolumes == null || destinationVolumes == null;
             if (invalid)
             {

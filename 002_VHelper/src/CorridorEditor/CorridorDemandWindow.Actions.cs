@@ -62,7 +62,7 @@ namespace CorridorEditor
         private Dictionary<int, double> BuildLinkDemandMap(IList<int> requestedTargets, IList<RouteNode> destinationTemplates, int finalVolumesOffset, HashSet<long> expressLaneConnectorIds)
         {
             var weights = new Dictionary<int, double>();
-            var network = networkHost?.networkProvider?.vyk();
+            var network = networkHost?.networkProvider?.CurrentNetwork();
 
             foreach (var target in requestedTargets)
             {

@@ -555,7 +555,7 @@ namespace CorridorEditor
                 return;
             }
 
-            VISSIMNetwork network = this.networkHost?.networkProvider?.GetVISSIMNetwork();
+            VISSIMNetwork network = this.networkHost?.networkProvider?.CurrentNetwork();
             long elementId = RuntimeState.GetCurrentTime();
             if (network == null || elementId <= 0L)
             {
@@ -670,7 +670,7 @@ namespace CorridorEditor
             }
 
             this.SelectedArterialObservedFlow = flow;
-            VISSIMNetwork network = this.networkHost?.networkProvider?.GetVISSIMNetwork();
+            VISSIMNetwork network = this.networkHost?.networkProvider?.CurrentNetwork();
             LinkConnector element = null;
             if (network != null)
             {
@@ -786,7 +786,7 @@ namespace CorridorEditor
                 return;
             }
 
-            VISSIMNetwork network = this.networkHost?.networkProvider?.GetVISSIMNetwork();
+            VISSIMNetwork network = this.networkHost?.networkProvider?.CurrentNetwork();
             if (network == null)
             {
                 this.ResetNetworkView();
@@ -844,7 +844,7 @@ namespace CorridorEditor
             out List<long> elements)
         {
             elements = null;
-            VISSIMNetwork network = this.networkHost?.networkProvider?.GetVISSIMNetwork();
+            VISSIMNetwork network = this.networkHost?.networkProvider?.CurrentNetwork();
             if (network == null)
             {
                 return false;

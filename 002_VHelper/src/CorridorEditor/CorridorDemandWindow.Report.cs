@@ -15,7 +15,7 @@ namespace CorridorEditor
         private string BuildVehicleReport()
         {
             StringBuilder report;
-            VISSIMNetwork network = networkHost?.networkProvider?.GetNetwork();
+            VISSIMNetwork network = networkHost?.networkProvider?.CurrentNetwork();
             if (network == null)
             {
                 return StringTable.Lookup(114353844);

@@ -350,7 +350,7 @@ namespace CorridorEditor
 		}
 		private string ComputeNetworkHash()
 		{
-			VISSIMNetwork currentNetwork = networkHost?.networkProvider?.GetNetwork();
+			VISSIMNetwork currentNetwork = networkHost?.networkProvider?.CurrentNetwork();
 			if (currentNetwork == null)
 			{
 				return string.Empty;

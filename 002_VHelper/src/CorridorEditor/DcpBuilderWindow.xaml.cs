@@ -318,7 +318,7 @@ namespace CorridorEditor
 
         private bool TryGetNetworkAndLinkIds(out VHelper.VISSIMNetwork network, out string[] linkIds)
         {
-            network = this.mainWindow.networkProvider.vyk();
+            network = this.mainWindow.networkProvider.CurrentNetwork();
             linkIds = new string[0];
 
             if (network == null)

@@ -14,7 +14,7 @@ namespace CorridorEditor
         private bool TryLoadCorridorFromText(string linkText, string label, string displayName)
         {
             CorridorSearchContext context = new CorridorSearchContext();
-            context.network = networkHost?.networkProvider?.GetNetwork();
+            context.network = networkHost?.networkProvider?.CurrentNetwork();
             if (context.network == null)
             {
                 System.Windows.MessageBox.Show(this, StringTable.Lookup(114353844), VHelper.Properties.Settings.Default.Title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
@@ -170,7 +170,7 @@ namespace CorridorEditor
 
         private bool SelectZoneConnector(ZoneRecord zone)
         {
-            VHelper.VISSIMNetwork network = networkHost?.networkProvider?.GetNetwork();
+            VHelper.VISSIMNetwork network = networkHost?.networkProvider?.CurrentNetwork();
             if (network == null)
             {
                 System.Windows.MessageBox.Show(this, StringTable.Lookup(114353844), VHelper.Properties.Settings.Default.Title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
@@ -312,7 +312,7 @@ namespace CorridorEditor
             VHelper.FreewayCorridorDefinition corridor = FindPathCorridor(path);
             if (path == null || corridor == null || corridor.CorridorType == VHelper.CorridorType.Arterial || path.PathType == FreewayPathType.GeneralPurpose) return false;
 
-            VHelper.VISSIMNetwork network = networkHost?.networkProvider?.GetNetwork();
+            VHelper.VISSIMNetwork network = networkHost?.networkProvider?.CurrentNetwork();
             if (network == null) return false;
             if (!this.ResolveParentPath(path) && !WouldCreateParentCycle(corridor, path, path.ParentPathId)) return false;
 
@@ -509,7 +509,7 @@ namespace CorridorEditor
 
         private void OnDeleteCompositionsClick(object sender, System.Windows.RoutedEventArgs e)
         {
-            VHelper.VISSIMNetwork network = networkHost?.networkProvider?.GetNetwork();
+            VHelper.VISSIMNetwork network = networkHost?.networkProvider?.CurrentNetwork();
             int count = network?.VehicleCompositions.Count ?? 0;
             if (count == 0)
             {

@@ -25,7 +25,7 @@ namespace CorridorEditor
 	{
 		private void OnRouteSelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			if (this.volumeGrid.SelectedItems != null && this.networkProvider.GetNetwork() != null && VHelper.Properties.Settings.Default.HighlightRoute)
+			if (this.volumeGrid.SelectedItems != null && this.networkProvider.CurrentNetwork() != null && VHelper.Properties.Settings.Default.HighlightRoute)
 			{
 				this.ClearRouteHighlights();
 				foreach (object obj in this.volumeGrid.SelectedItems)
@@ -33,11 +33,11 @@ namespace CorridorEditor
 					RouteItem routeItem = obj as RouteItem;
 					if (routeItem != null && !routeItem.Source.StartsWith(StringTable.Lookup(114303293U)))
 					{
-						if (!this.networkProvider.GetNetwork().HighlightRouteIDs.Contains(routeItem.Source))
+						if (!this.networkProvider.CurrentNetwork().HighlightRouteIDs.Contains(routeItem.Source))
 						{
-							this.networkProvider.GetNetwork().HighlightRouteIDs.Add(routeItem.Source);
+							this.networkProvider.CurrentNetwork().HighlightRouteIDs.Add(routeItem.Source);
 						}
-						this.ApplyRouteTuple(this.networkProvider.GetNetwork().CreateRouteTuple(routeItem.Source));
+						this.ApplyRouteTuple(this.networkProvider.CurrentNetwork().CreateRouteTuple(routeItem.Source));
 					}
 				}
 			}
@@ -64,7 +64,7 @@ namespace CorridorEditor
 		private void OnExportClick(object sender, RoutedEventArgs e)
 		{
 			bool bySegment = VHelper.Properties.Settings.Default.CalcVolumeBySegment;
-			string text = DemandReportBuilder.DemandVolumeIssue(this.networkProvider.GetNetwork(), bySegment, this.IsBusy);
+			string text = DemandReportBuilder.DemandVolumeIssue(this.networkProvider.CurrentNetwork(), bySegment, this.IsBusy);
 			if (text != null)
 			{
 				MessageBox.Show(this, text, VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -83,7 +83,7 @@ namespace CorridorEditor
 				saveFileDialog.DefaultExt = StringTable.Lookup(114318617U);
 				if (saveFileDialog.ShowDialog().GetValueOrDefault())
 				{
-					string contents = DemandReportBuilder.BuildReportText(this.networkProvider.GetNetwork(), bySegment, this.IsBusy);
+					string contents = DemandReportBuilder.BuildReportText(this.networkProvider.CurrentNetwork(), bySegment, this.IsBusy);
 					File.WriteAllText(saveFileDialog.FileName, contents, new UTF8Encoding(true));
 				}
 			}
@@ -95,14 +95,14 @@ namespace CorridorEditor
 
 		private void OnShowLinkInspectorClick(object sender, RoutedEventArgs e)
 		{
-			if (this.networkProvider.GetNetwork() == null)
+			if (this.networkProvider.CurrentNetwork() == null)
 			{
 				MessageBox.Show(StringTable.Lookup(114353579U), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
 				return;
 			}
 			if (this.analysisResults == null)
 			{
-				this.analysisResults = new VolumeDetailsWindow(this.networkProvider.GetNetwork(), new Action<long>(this.SelectLinkById), this.IsBusy)
+				this.analysisResults = new VolumeDetailsWindow(this.networkProvider.CurrentNetwork(), new Action<long>(this.SelectLinkById), this.IsBusy)
 				{
 					Owner = this
 				};
@@ -137,11 +137,11 @@ namespace CorridorEditor
 			}
 			if (this.analysisResults != null)
 			{
-				this.analysisResults.LoadNetwork(this.networkProvider.GetNetwork(), VHelper.Properties.Settings.Default.CalcVolumeBySegment, this.IsBusy);
+				this.analysisResults.LoadNetwork(this.networkProvider.CurrentNetwork(), VHelper.Properties.Settings.Default.CalcVolumeBySegment, this.IsBusy);
 			}
 			if (this.detailWindow != null)
 			{
-				this.detailWindow.LoadNetwork(this.networkProvider.GetNetwork(), this.IsBusy);
+				this.detailWindow.LoadNetwork(this.networkProvider.CurrentNetwork(), this.IsBusy);
 			}
 		}
 
@@ -155,7 +155,7 @@ namespace CorridorEditor
 				};
 				this.detailWindow.Closed += this.OnDetailWindowClosed;
 			}
-			this.detailWindow.LoadNetwork(this.networkProvider.GetNetwork(), this.IsBusy);
+			this.detailWindow.LoadNetwork(this.networkProvider.CurrentNetwork(), this.IsBusy);
 			if (!this.detailWindow.IsVisible)
 			{
 				this.detailWindow.Show();
@@ -170,7 +170,7 @@ namespace CorridorEditor
 		private void SelectLinkById(long linkId)
 		{
 			Link3 link;
-			if (!this.networkProvider.GetNetwork().Links.TryGetValue(linkId, out link))
+			if (!this.networkProvider.CurrentNetwork().Links.TryGetValue(linkId, out link))
 			{
 				return;
 			}
@@ -191,7 +191,7 @@ namespace CorridorEditor
 			{
 				return;
 			}
-			if (this.networkProvider.GetNetwork() != null)
+			if (this.networkProvider.CurrentNetwork() != null)
 			{
 				OpenFileDialog openFileDialog = new OpenFileDialog();
 				openFileDialog.RestoreDirectory = true;
@@ -204,9 +204,9 @@ namespace CorridorEditor
 						NetworkImporter importer;
 						using (StreamReader streamReader = new StreamReader(openFileDialog.FileName))
 						{
-							importer = NetworkImporter.Read(streamReader, this.networkProvider.GetNetwork());
+							importer = NetworkImporter.Read(streamReader, this.networkProvider.CurrentNetwork());
 						}
-						importer.Apply(this.networkProvider.GetNetwork());
+						importer.Apply(this.networkProvider.CurrentNetwork());
 						this.RedrawNetwork();
 						if (importer.HasWarnings())
 						{
@@ -223,7 +223,7 @@ namespace CorridorEditor
 
 		private long GetSelectedLinkOrConnector()
 		{
-			VISSIMNetwork vissimnetwork = this.networkProvider?.GetNetwork();
+			VISSIMNetwork vissimnetwork = this.networkProvider?.CurrentNetwork();
 			if (vissimnetwork == null)
 			{
 				return 0L;
@@ -264,7 +264,7 @@ namespace CorridorEditor
 
 		private void UpdateVolumeDisplay(object sender, RoutedEventArgs e)
 		{
-			VISSIMNetwork vissimnetwork = this.networkProvider.GetNetwork();
+			VISSIMNetwork vissimnetwork = this.networkProvider.CurrentNetwork();
 			long num = this.GetSelectedLinkOrConnector();
 			if (num == 0L)
 			{
@@ -284,14 +284,14 @@ namespace CorridorEditor
 						StringTable.Lookup(114420900U),
 						(num2 + 1).ToString(),
 						StringTable.Lookup(114420915U),
-						Math.Round(this.networkProvider.GetNetwork().Links[num].GetIntervalVolumes()[num2].TotalVolume).ToString()
+						Math.Round(this.networkProvider.CurrentNetwork().Links[num].GetIntervalVolumes()[num2].TotalVolume).ToString()
 					});
 					this.volumeGrid.DataContext = vissimnetwork.Links[num].GetVolumeRows(num2);
 					return;
 				}
 				if (vissimnetwork.IsConnector(num))
 				{
-					this.coordinatesTextBlock.Text = StringTable.Lookup(114420868U) + num.ToString() + StringTable.Lookup(114420915U) + Math.Round(this.networkProvider.GetNetwork().Connectors[num].GetIntervalVolumes()[0].TotalVolume).ToString();
+					this.coordinatesTextBlock.Text = StringTable.Lookup(114420868U) + num.ToString() + StringTable.Lookup(114420915U) + Math.Round(this.networkProvider.CurrentNetwork().Connectors[num].GetIntervalVolumes()[0].TotalVolume).ToString();
 					this.volumeGrid.DataContext = vissimnetwork.Connectors[num].GetVolumeRows(num2);
 					return;
 				}
@@ -310,7 +310,7 @@ namespace CorridorEditor
 				this.volumeGrid.DataContext = null;
 				if (vissimnetwork.IsLink(num))
 				{
-					Link3 link = this.networkProvider.GetNetwork().Links[num];
+					Link3 link = this.networkProvider.CurrentNetwork().Links[num];
 					this.coordinatesTextBlock.Text = StringTable.Lookup(114420561U) + num.ToString() + StringTable.Lookup(114420915U) + Math.Round(link.DemandVolumeByVehicleType.TotalVolume).ToString();
 					link.CalculateDemand(period2);
 					this.volumeGrid.DataContext = link.GetDemandRows();
@@ -318,7 +318,7 @@ namespace CorridorEditor
 				}
 				if (vissimnetwork.IsConnector(num))
 				{
-					RoadSegment connector = this.networkProvider.GetNetwork().Connectors[num];
+					RoadSegment connector = this.networkProvider.CurrentNetwork().Connectors[num];
 					this.coordinatesTextBlock.Text = StringTable.Lookup(114420868U) + num.ToString() + StringTable.Lookup(114420915U) + Math.Round(connector.DemandVolumeByVehicleType.TotalVolume).ToString();
 					connector.CalculateDemand(period2);
 					this.volumeGrid.DataContext = connector.GetDemandRows();
@@ -335,14 +335,14 @@ namespace CorridorEditor
 			{
 				return;
 			}
-			if (this.networkProvider.GetNetwork() == null)
+			if (this.networkProvider.CurrentNetwork() == null)
 			{
 				MessageBox.Show(StringTable.Lookup(114420882U), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
 				return;
 			}
 			LinkConnector connector = this.SelectionManager.GetSingleLinkConnector();
 			long num = (connector == null) ? 0L : connector.ID;
-			if (num <= 0L || !this.networkProvider.GetNetwork().IsConnector(num))
+			if (num <= 0L || !this.networkProvider.CurrentNetwork().IsConnector(num))
 			{
 				MessageBox.Show(StringTable.Lookup(114420988U), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
 				return;
@@ -569,7 +569,7 @@ namespace CorridorEditor
 		{
 			MainWindow2.IdMatcher matcher = new MainWindow2.IdMatcher();
 			NumTextBox.NumTextBox nudOriginNode = ((sender == this.maxVolumeBox) ? this.maxVolumeBox : this.firstTypeBox);
-			VISSIMNetwork vissimnetwork = this.networkProvider.GetNetwork();
+			VISSIMNetwork vissimnetwork = this.networkProvider.CurrentNetwork();
 			if (vissimnetwork == null)
 			{
 				return;
@@ -595,12 +595,12 @@ namespace CorridorEditor
 		private NodeTurnData FindSelectedNode()
 		{
 			MainWindow2.NodeExistenceChecker checker = new MainWindow2.NodeExistenceChecker();
-			checker.Network = this.networkProvider.GetNetwork();
+			checker.Network = this.networkProvider.CurrentNetwork();
 			if (checker.Network == null)
 			{
 				return null;
 			}
-			List<DrawingVisual> visuals = (this.mainTabs.SelectedIndex == 1) ? this.Paths.SelectionLayer.GetSelectedVisuals() : this.networkProvider.SelectionLayer.GetSelectedVisuals();
+			List<DrawingVisual> visuals = (this.mainTabs.SelectedIndex == 1) ? this.Paths.SelectionLayer.GetSelectedVisuals() : this.networkProvider.OverlayLayer.GetSelectedVisuals();
 			return visuals.Select<DrawingVisual, object>(new Func<DrawingVisual, object>(MainWindow2.CachedDelegates.Instance.GetVisualData)).OfType<NodeTurnData>().LastOrDefault(new Func<NodeTurnData, bool>(checker.HasNode));
 		}
 
@@ -641,7 +641,7 @@ namespace CorridorEditor
 
 		private void OnRefreshClick2(object sender, RoutedEventArgs e)
 		{
-			if (this.networkProvider.GetNetwork() == null)
+			if (this.networkProvider.CurrentNetwork() == null)
 			{
 				return;
 			}
@@ -692,7 +692,7 @@ namespace CorridorEditor
 		private void ApplyIssueFix(ConflictIssue issue)
 		{
 			PlacementIssue proposedFix = issue?.ProposedFix;
-			VISSIMNetwork vissimnetwork = this.networkProvider.GetNetwork();
+			VISSIMNetwork vissimnetwork = this.networkProvider.CurrentNetwork();
 			if (proposedFix == null || vissimnetwork == null)
 			{
 				return;

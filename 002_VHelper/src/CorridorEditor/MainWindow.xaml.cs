@@ -20,7 +20,7 @@ namespace CorridorEditor
             connectionRecords = new List<ConnectionRecord>();
             excludedLinks = new List<ExcludedLink>();
             corridorConnectorIds = new HashSet<long>();
-            context.network = networkHost?.networkProvider?.GetNetwork();
+            context.network = networkHost?.networkProvider?.CurrentNetwork();
             List<IList<long>> pathLinkIds = new List<IList<long>>();
 
             for (int index = 0; index < SelectedCorridor.Paths.Count; index++)
@@ -181,7 +181,7 @@ namespace CorridorEditor
 
         private void RefreshZoneDemands()
         {
-            VISSIMNetwork network = networkHost?.networkProvider?.GetNetwork();
+            VISSIMNetwork network = networkHost?.networkProvider?.CurrentNetwork();
             var notes = new Dictionary<RouteNode, string>();
 
             // 计算OD流量
@@ -380,7 +380,7 @@ namespace CorridorEditor
             context.approach = approach;
 
             NodeTiming timing;
-            bool missing = !networkHost.networkProvider.GetNetwork().Nodes[context.approach.NodeId].GetNodesById().TryGetValue(VHelperFile.WorkingPeriodStartTime, out timing)
+            bool missing = !networkHost.networkProvider.CurrentNetwork().Nodes[context.approach.NodeId].GetNodesById().TryGetValue(VHelperFile.WorkingPeriodStartTime, out timing)
                 || !(timing.EndTime == GetAnalysisEndTime());
             if (missing)
             {

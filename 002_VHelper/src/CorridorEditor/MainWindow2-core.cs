@@ -132,16 +132,16 @@ namespace CorridorEditor {
                 return;
             }
 
-            if (this.networkProvider.vyk() != null) {
-                MessageDisplay.rus(this.CurrentFilePath + Environment.NewLine + this.networkProvider.vyk().Statistics,
+            if (this.networkProvider.CurrentNetwork() != null) {
+                MessageDisplay.rus(this.CurrentFilePath + Environment.NewLine + this.networkProvider.CurrentNetwork().Statistics,
                                    StringTable.Lookup(114363774));
             }
         }
 
         private void OnApplyColorClick(object a, RoutedEventArgs b) {
             var id = RuntimeState.GetCurrentTime();
-            if (this.networkProvider.vyk() != null) {
-                if (this.networkProvider.vyk().IsLink(id) || this.networkProvider.vyk().IsConnector(id)) {
+            if (this.networkProvider.CurrentNetwork() != null) {
+                if (this.networkProvider.CurrentNetwork().IsLink(id) || this.networkProvider.CurrentNetwork().IsConnector(id)) {
                     VHelperFile.ProjectColors[id] = this.colorPicker.SelectedColor.Value;
                     this.nja();
                 }
@@ -325,7 +325,7 @@ namespace CorridorEditor {
         }
 
         private void OnBatchRunClick(object a, RoutedEventArgs b) {
-            if (string.IsNullOrEmpty(this.CurrentFilePath) || this.networkProvider.vyk() == null) {
+            if (string.IsNullOrEmpty(this.CurrentFilePath) || this.networkProvider.CurrentNetwork() == null) {
                 return;
             }
 
@@ -346,13 +346,13 @@ namespace CorridorEditor {
 
             try {
                 if (messageBoxWithCancel.jqj() == MessageBoxResult.Yes) {
-                    this.vsp(this.networkProvider.vyk(), this.CurrentFilePath);
+                    this.vsp(this.networkProvider.CurrentNetwork(), this.CurrentFilePath);
                 }
                 else if (messageBoxWithCancel.jqj() == MessageBoxResult.No) {
                     this.vsr(this.CurrentFilePath);
                 }
 
-                return this.networkProvider.vyk() != null && !VHelperFile.HasUnsavedVISSIMChanges;
+                return this.networkProvider.CurrentNetwork() != null && !VHelperFile.HasUnsavedVISSIMChanges;
             }
             catch (Exception ex) {
                 this.ShowMessage(StringTable.Lookup(114360524) + ex.Message, false, MessageBoxImage.Hand);
@@ -362,7 +362,7 @@ namespace CorridorEditor {
 
         private void OnRunBatchClick(object a, RoutedEventArgs b) {
             var job = new BatchRunJob();
-            if (this.isBusy || string.IsNullOrEmpty(this.CurrentFilePath) || this.networkProvider.vyk() == null) {
+            if (this.isBusy || string.IsNullOrEmpty(this.CurrentFilePath) || this.networkProvider.CurrentNetwork() == null) {
                 return;
             }
 
@@ -370,8 +370,8 @@ namespace CorridorEditor {
                 return;
             }
 
-            var value = this.networkProvider.vyk().VISSIMSimuSetting;
-            job.Source = new BatchJob(this.CurrentFilePath, this.networkProvider.vyk().VissimVersion, value.NumRuns,
+            var value = this.networkProvider.CurrentNetwork().VISSIMSimuSetting;
+            job.Source = new BatchJob(this.CurrentFilePath, this.networkProvider.CurrentNetwork().VissimVersion, value.NumRuns,
                                       value.RandSeed, this.optionCheckBox.IsChecked == true, this.filePathBox.Text);
 
             this.RunBatch(StringTable.Lookup(114360378), Path.GetFileName(job.Source.lbr()), job.CreateConnectors);
@@ -467,7 +467,7 @@ namespace CorridorEditor {
         }
 
         private void OnImportBehaviorClick(object a, RoutedEventArgs b) {
-            if (this.networkProvider.vyk() == null) {
+            if (this.networkProvider.CurrentNetwork() == null) {
                 return;
             }
 
@@ -489,8 +489,8 @@ namespace CorridorEditor {
                                                            StringSplitOptions.RemoveEmptyEntries);
                                     var id = Convert.ToInt32(parts[0].Trim());
                                     var capacity = Convert.ToInt32(parts[1].Trim());
-                                    if (this.networkProvider.vyk().DrivingBehaviorTypes.ContainsKey(id)) {
-                                        this.networkProvider.vyk().DrivingBehaviorTypes[id].Capacity = capacity;
+                                    if (this.networkProvider.CurrentNetwork().DrivingBehaviorTypes.ContainsKey(id)) {
+                                        this.networkProvider.CurrentNetwork().DrivingBehaviorTypes[id].Capacity = capacity;
                                         hashSet.Add(id);
                                     }
                                 }
@@ -508,7 +508,7 @@ namespace CorridorEditor {
         }
 
         private void OnExportBehaviorClick(object a, RoutedEventArgs b) {
-            if (this.networkProvider.vyk() == null) {
+            if (this.networkProvider.CurrentNetwork() == null) {
                 return;
             }
 
@@ -521,7 +521,7 @@ namespace CorridorEditor {
             if (saveFileDialog.ShowDialog() == true) {
                 var textWriter = new StreamWriter(saveFileDialog.FileName, false, Encoding.Default);
                 try {
-                    foreach (var keyValuePair in this.networkProvider.vyk().DrivingBehaviorTypes) {
+                    foreach (var keyValuePair in this.networkProvider.CurrentNetwork().DrivingBehaviorTypes) {
                         if (!string.Equals(keyValuePair.Value.carFollowModType, StringTable.Lookup(114317230),
                                            StringComparison.CurrentCultureIgnoreCase)) {
                             textWriter.WriteLine(keyValuePair.Value.ID + StringTable.Lookup(114321879) +
@@ -642,11 +642,11 @@ namespace CorridorEditor {
         }
 
         private void OnApplyDrivingBehaviorsClick(object a, RoutedEventArgs b) {
-            if (this.networkProvider.vyk() == null) {
+            if (this.networkProvider.CurrentNetwork() == null) {
                 return;
             }
 
-            var dialog = new VolumeInputDialog(this.networkProvider.vyk().SpeedUnit, this.retryPolicy) { Owner = this };
+            var dialog = new VolumeInputDialog(this.networkProvider.CurrentNetwork().SpeedUnit, this.retryPolicy) { Owner = this };
             if (dialog.ShowDialog() != true) {
                 return;
             }
@@ -655,7 +655,7 @@ namespace CorridorEditor {
             try {
                 var job = new ConvertJob();
                 job.window = this;
-                job.outputName = this.networkProvider.vyk().VissimVersion;
+                job.outputName = this.networkProvider.CurrentNetwork().VissimVersion;
                 if (string.IsNullOrEmpty(job.outputName)) {
                     this.ShowMessage(StringTable.Lookup(114364282), false, MessageBoxImage.Asterisk);
 
@@ -671,7 +671,7 @@ namespace CorridorEditor {
                 }
 
                 job.sourcePath = this.CurrentFilePath;
-                job.network = this.networkProvider.vyk();
+                job.network = this.networkProvider.CurrentNetwork();
                 job.indices = job.network.DrivingBehaviorTypes
                                  .Where(CachedDelegates.Instance.nqb)
                                  .Select(CachedDelegates.Instance.vte)

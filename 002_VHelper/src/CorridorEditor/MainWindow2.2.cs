@@ -65,13 +65,13 @@ namespace CorridorEditor
             }
             if (!settingsWindow.ShowDialog().Value) return;
 
-            DrivingBehaviorPresets.ApplyToNetwork(networkProvider?.GetNetwork());
+            DrivingBehaviorPresets.ApplyToNetwork(networkProvider?.CurrentNetwork());
             Results.RefreshIfState12Active();
 
             //set to common value
-            if (previousStartTime != VHelperFile.LinkEvalStartTime && networkProvider?.GetNetwork() != null)
+            if (previousStartTime != VHelperFile.LinkEvalStartTime && networkProvider?.CurrentNetwork() != null)
             {
-                foreach (var connector in networkProvider.GetNetwork().LinkConnectorsDict.Values)
+                foreach (var connector in networkProvider.CurrentNetwork().LinkConnectorsDict.Values)
                 {
                     connector.SetEvaluationStartTime(VHelperFile.LinkEvalStartTime);
                 }
@@ -98,9 +98,9 @@ namespace CorridorEditor
             {
                 eventLogger.RefreshGroup(MapDisplayGroupKind.LinkResults);
             }
-            else if (!wasListView && networkProvider?.GetNetwork() != null) // network result
+            else if (!wasListView && networkProvider?.CurrentNetwork() != null) // network result
             {
-                eventLogger.RefreshNetwork(networkProvider.GetNetwork());
+                eventLogger.RefreshNetwork(networkProvider.CurrentNetwork());
             }
 
             RefreshDialogWindowSource();
@@ -112,9 +112,9 @@ namespace CorridorEditor
         // Reset Pen Settings
         private void ApplyDisplayLineWidths()
         {
-            if (networkProvider.GetNetwork() != null)
+            if (networkProvider.CurrentNetwork() != null)
             {
-                foreach (var displayStyle in networkProvider.GetNetwork().DisplayTypes.Values)
+                foreach (var displayStyle in networkProvider.CurrentNetwork().DisplayTypes.Values)
                 {
                     var pen = displayStyle.GetOutlinePen();
                     if (pen.Thickness != VHelper.Properties.Settings.Default.BaseDrawingLineWidth)

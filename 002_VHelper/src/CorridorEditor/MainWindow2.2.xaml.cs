@@ -26,7 +26,7 @@ namespace CorridorEditor
 
                 if (issue != null)
                 {
-                    if (networkProvider.GetNetwork() != null)
+                    if (networkProvider.CurrentNetwork() != null)
                     {
                         if (this.TrySelectRouteDecision(issue) || this.TrySelectRoute(issue)
                             || this.TrySelectLinks(issue))
@@ -134,7 +134,7 @@ namespace CorridorEditor
             }
             else
             {
-                var network = networkProvider.GetNetwork();
+                var network = networkProvider.CurrentNetwork();
 
                 var connectors = issue.GetConflictingIds().Distinct().Where(id => network.Links.ContainsKey(id)).Select(id => network.Links[id])
                     .ToList();
@@ -169,7 +169,7 @@ namespace CorridorEditor
 
         private bool TrySelectRouteDecision(ConflictIssue issue)
         {
-            ConflictArea area = issue.FindConflictArea(networkProvider.GetNetwork());
+            ConflictArea area = issue.FindConflictArea(networkProvider.CurrentNetwork());
 
             if (area == null)
             {
@@ -194,7 +194,7 @@ namespace CorridorEditor
             }
 
             RoutingDecision decision = null;
-            var network = networkProvider.GetNetwork();
+            var network = networkProvider.CurrentNetwork();
 
             if (issue.RoutingType.Value == ParkingKind.Static)
             {
@@ -223,7 +223,7 @@ namespace CorridorEditor
                 issue.RoutingType.Value, true);
 
             viewTabs.SelectedIndex = 0;
-            this.SetMapBounds(networkProvider.GetNetwork().GetBounds(route));
+            this.SetMapBounds(networkProvider.CurrentNetwork().GetBounds(route));
             return true;
         }
 
@@ -266,13 +266,13 @@ namespace CorridorEditor
 
         private void OnClearErrorsClick(object sender, RoutedEventArgs e)
         {
-            if (networkProvider.GetNetwork() == null)
+            if (networkProvider.CurrentNetwork() == null)
             {
                 return;
             }
 
             ClearErrorMessages();
-            networkProvider.GetNetwork().ErrorMessages.Clear();
+            networkProvider.CurrentNetwork().ErrorMessages.Clear();
             RefreshErrorMessages();
         }
 
@@ -293,7 +293,7 @@ namespace CorridorEditor
 
         private void OnImportRunFilesClick(object sender, RoutedEventArgs e)
         {
-            if (networkProvider.GetNetwork() == null)
+            if (networkProvider.CurrentNetwork() == null)
             {
                 MessageBox.Show(StringTable.Lookup(114418857), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
@@ -313,7 +313,7 @@ namespace CorridorEditor
 
             if (dialog.ShowDialog() == true)
             {
-                networkProvider.GetNetwork().RunErrorMessages.Clear();
+                networkProvider.CurrentNetwork().RunErrorMessages.Clear();
 
                 foreach (var fileName in dialog.FileNames)
                 {
@@ -407,7 +407,7 @@ namespace CorridorEditor
                             {
                                 var second = errorMatch.Groups[3].Value.Trim();
 
-                                networkProvider.GetNetwork().AddVISSIMRunError("Error", runName,
+                                networkProvider.CurrentNetwork().AddVISSIMRunError("Error", runName,
                                     "Sim. second " + second, 1.0);
                             }
 
@@ -418,7 +418,7 @@ namespace CorridorEditor
                                 var runNumber = runMatch.Groups[2].Value.Trim();
                                 var runCount = runMatch.Groups[3].Value.Trim();
 
-                                networkProvider.GetNetwork().AddVISSIMRunError("Run Command", runName,
+                                networkProvider.CurrentNetwork().AddVISSIMRunError("Run Command", runName,
                                     "Error encountered in run # " + runNumber + " of " + runCount, 1.0);
                             }
 
@@ -429,7 +429,7 @@ namespace CorridorEditor
                                 var linkName = StripTrailingTag(linkMatch.Groups[1].Value.Trim());
                                 var linkNumber = linkMatch.Groups[2].Value.Trim();
 
-                                networkProvider.GetNetwork().AddVISSIMRunError("Invalid Link", runName,
+                                networkProvider.CurrentNetwork().AddVISSIMRunError("Invalid Link", runName,
                                     "Link no. " + linkName, Convert.ToInt64(linkNumber));
                             }
 
@@ -441,7 +441,7 @@ namespace CorridorEditor
                                 var location = fileMatch.Groups[2].Value.Trim();
                                 var column = fileMatch.Groups[3].Value.Trim();
 
-                                networkProvider.GetNetwork().AddVISSIMRunError(@"File " + sourceFile + StringTable.Lookup(114419451), runName,
+                                networkProvider.CurrentNetwork().AddVISSIMRunError(@"File " + sourceFile + StringTable.Lookup(114419451), runName,
                                     "Error encountered in run # " + location + " of " + column, 1.0);
                             }
                         }
@@ -459,7 +459,7 @@ namespace CorridorEditor
 
         private void AggregateRunErrors()
         {
-            var network = networkProvider.GetNetwork();
+            var network = networkProvider.CurrentNetwork();
 
             if (network != null && network.RunErrorMessages.Count > 0)
             {
@@ -492,7 +492,7 @@ namespace CorridorEditor
 
                 if (runError != null)
                 {
-                    if (networkProvider.GetNetwork() != null)
+                    if (networkProvider.CurrentNetwork() != null)
                     {
                         Point location = runError.GetLocation();
 
@@ -512,12 +512,12 @@ namespace CorridorEditor
 
         private void OnResetErrorsClick(object sender, RoutedEventArgs e)
         {
-            if (networkProvider.GetNetwork() == null)
+            if (networkProvider.CurrentNetwork() == null)
             {
                 return;
             }
 
-            networkProvider.GetNetwork().RunErrorMessages.Clear();
+            networkProvider.CurrentNetwork().RunErrorMessages.Clear();
             RefreshRunErrorMessages();
         }
 
@@ -525,7 +525,7 @@ namespace CorridorEditor
         {
             CommandCatalog.IsActive = true;
 
-            if (networkProvider.GetNetwork() != null && networkProvider.GetNetwork().RunErrorMessages.Count > 0)
+            if (networkProvider.CurrentNetwork() != null && networkProvider.CurrentNetwork().RunErrorMessages.Count > 0)
             {
                 RedrawNetwork();
             }
@@ -537,7 +537,7 @@ namespace CorridorEditor
         {
             CommandCatalog.IsActive = false;
 
-            if (networkProvider.GetNetwork() != null && networkProvider.GetNetwork().RunErrorMessages.Count > 0)
+            if (networkProvider.CurrentNetwork() != null && networkProvider.CurrentNetwork().RunErrorMessages.Count > 0)
             {
                 RedrawNetwork();
             }
@@ -564,7 +564,7 @@ namespace CorridorEditor
                 return;
             }
 
-            if (networkProvider.GetNetwork() == null)
+            if (networkProvider.CurrentNetwork() == null)
             {
                 MessageBox.Show("No open file to save.", VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
@@ -591,12 +591,12 @@ namespace CorridorEditor
                 return;
             }
 
-            NetworkLoader.SaveNetwork(networkProvider.GetNetwork(), dialog.FileName);
+            NetworkLoader.SaveNetwork(networkProvider.CurrentNetwork(), dialog.FileName);
         }
 
         private void OnExportViewExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            if (networkProvider.GetNetwork() == null)
+            if (networkProvider.CurrentNetwork() == null)
             {
                 MessageBox.Show("No open file to save.", VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
@@ -753,7 +753,7 @@ namespace CorridorEditor
             }
 
             viewTabs.SelectedIndex = 0;
-            resultsWindow.OnNetworkChanged(networkProvider.GetNetwork());
+            resultsWindow.OnNetworkChanged(networkProvider.CurrentNetwork());
 
             if (!resultsWindow.IsVisible)
             {
@@ -779,18 +779,18 @@ namespace CorridorEditor
         {
             if (!string.IsNullOrEmpty(CurrentFilePath))
             {
-                this.ApplyNetworkFile(networkProvider.GetNetwork(), CurrentFilePath);
+                this.ApplyNetworkFile(networkProvider.CurrentNetwork(), CurrentFilePath);
                 this.UpdateRecentFiles(CurrentFilePath);
             }
         }
 
         private void OnSetNetworkVersionClick(object sender, RoutedEventArgs e)
         {
-            if (networkProvider.GetNetwork() != null)
+            if (networkProvider.CurrentNetwork() != null)
             {
-                networkProvider.GetNetwork().NetworkVersion = 900;
+                networkProvider.CurrentNetwork().NetworkVersion = 900;
                 VHelperFile.HasUnsavedVISSIMChanges = true;
-                networkProvider.GetNetwork().LinksChanged = true;
+                networkProvider.CurrentNetwork().LinksChanged = true;
                 this.RefreshRunErrorMessages(true);
             }
         }
@@ -807,7 +807,7 @@ namespace CorridorEditor
 
         private void OpenNetworkFile(bool replace)
         {
-            if (string.IsNullOrWhiteSpace(CurrentFilePath) || networkProvider.GetNetwork() == null)
+            if (string.IsNullOrWhiteSpace(CurrentFilePath) || networkProvider.CurrentNetwork() == null)
             {
                 MessageBox.Show("Open a VISSIM network before using network text import.", VHelper.Properties.Settings.Default.Title,
                     MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -916,7 +916,7 @@ namespace CorridorEditor
                 return;
             }
 
-            var network = networkProvider.GetNetwork();
+            var network = networkProvider.CurrentNetwork();
             NetworkObjectKind target = NetworkObjectKind.ImportedLinkCounts;
 
             if (!network.LinkConnectorsDict.Values.Any(x => x.ReferenceLinks.ID == 0))

@@ -221,7 +221,7 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
         try
         {
             // 1. Get VISSIM version
-            string ver = networkProvider.GetNetwork().VissimVersion;
+            string ver = networkProvider.CurrentNetwork().VissimVersion;
 
             if (string.IsNullOrEmpty(ver))
             {
@@ -473,11 +473,11 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
 
     private void OnProcessFilesClick(object sender, RoutedEventArgs e)
     {
-        if (networkProvider.GetNetwork() != null)
+        if (networkProvider.CurrentNetwork() != null)
         {
             try
             {
-                string ver = networkProvider.GetNetwork().VissimVersion;
+                string ver = networkProvider.CurrentNetwork().VissimVersion;
                 if (string.IsNullOrEmpty(ver))
                 {
                     ShowMessage(StringTable.Lookup(114364282), false, MessageBoxImage.Asterisk);
@@ -550,7 +550,7 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
             dataSaver.AddConflictSelected(new EventHandler(OnDataSaved));
             dataSaver.AddConflictDoubleClicked(new EventHandler<LinkEventArgs>(OnLinkSelected));
         }
-        dataSaver.ChangeNetwork(networkProvider.GetNetwork());
+        dataSaver.ChangeNetwork(networkProvider.CurrentNetwork());
         if (!dataSaver.IsVisible)
         {
             dataSaver.Show();
@@ -617,13 +617,13 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
         var item = (ComboBoxItem)ActionComboBox.SelectedItem;
         var attType = item?.Content.ToString();
 
-        if (networkProvider.GetNetwork() != null && !string.IsNullOrEmpty(attType))
+        if (networkProvider.CurrentNetwork() != null && !string.IsNullOrEmpty(attType))
         {
             // Selected links or links and connectors (can't select connectors)
             var selectedLinks = GetSelectedLinkIds();
             foreach (var linkNo in selectedLinks)
             {
-                var link = networkProvider.GetNetwork().LinkConnectorsDict[linkNo];
+                var link = networkProvider.CurrentNetwork().LinkConnectorsDict[linkNo];
                 switch (attType)
                 {
                     case "Link behavior type": // Link behavior type
@@ -636,7 +636,7 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
                         link.SetDesiredSpeed(this.ValueTextBox.Text.Trim());
                         break;
                 }
-                VHelperFile.HasUnsavedVISSIMChanges = true; networkProvider.GetNetwork().LinksChanged = true;
+                VHelperFile.HasUnsavedVISSIMChanges = true; networkProvider.CurrentNetwork().LinksChanged = true;
             }
 
             // Reload selected links
@@ -656,19 +656,19 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
         attData.AttributeName = this.AttributeNameTextBox.Text.Trim();
 
         // Read configration data from VISSIMNetwork class
-        if (networkProvider.GetNetwork() != null && !string.IsNullOrEmpty(attData.AttributeName))
+        if (networkProvider.CurrentNetwork() != null && !string.IsNullOrEmpty(attData.AttributeName))
         {
             // Find the relevant user defined attribute
-            var dynAttr = networkProvider.GetNetwork().UserDefinedAttributes.Find(attData.MatchesShortName);
+            var dynAttr = networkProvider.CurrentNetwork().UserDefinedAttributes.Find(attData.MatchesShortName);
             if (dynAttr != null)
             {
                 var attrID = dynAttr.ID;
                 var selectedLinks = GetSelectedLinkIds();
                 foreach (var linkNo in selectedLinks)
                 {
-                    var link = networkProvider.GetNetwork().LinkConnectorsDict[linkNo];
+                    var link = networkProvider.CurrentNetwork().LinkConnectorsDict[linkNo];
                     link.Attributes[attrID] = this.AttributeValueTextBox.Text.Trim();
-                    VHelperFile.HasUnsavedVISSIMChanges = true; networkProvider.GetNetwork().LinksChanged = true;
+                    VHelperFile.HasUnsavedVISSIMChanges = true; networkProvider.CurrentNetwork().LinksChanged = true;
 
                 }
                 // Reload selected links
@@ -690,15 +690,15 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
         }
 
         // Selected links or connectors
-        if (networkProvider.GetNetwork() != null)
+        if (networkProvider.CurrentNetwork() != null)
         {
             var selectedLinks = GetSelectedLinkIds();
             foreach (var positionNo in selectedLinks)
             {
                 // Item - link/connector
-                var item = networkProvider.GetNetwork().LinkConnectorsDict[positionNo];
+                var item = networkProvider.CurrentNetwork().LinkConnectorsDict[positionNo];
 
-                var isLink = networkProvider.GetNetwork().IsLink(positionNo);
+                var isLink = networkProvider.CurrentNetwork().IsLink(positionNo);
                 if (isLink)
                 {
                     // Link is selected, update the init for connector
@@ -706,14 +706,14 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
                     item.SetGeometryChanged(false);
 
                     // Link is selected
-                    var selLink = networkProvider.GetNetwork().Links[positionNo];
+                    var selLink = networkProvider.CurrentNetwork().Links[positionNo];
 
                     // Connectors linked to "From link"
                     var fromConnectors = selLink.GetInboundConnectors();
                     foreach (var fromConnector in fromConnectors)
                     {
                         // Update the connector
-                        var conn = networkProvider.GetNetwork().Connectors[fromConnector];
+                        var conn = networkProvider.CurrentNetwork().Connectors[fromConnector];
                         conn.MoveVertex(conn.GetPoints().Count - 1, selLink.GetPointAt(conn.GetSpeed()), selLink.GetLaneWidths()[0] / 2, ConnectorSide2.Link);
                         conn.SetGeometryChanged(true);
                     }
@@ -721,7 +721,7 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
                     var toConnectors = selLink.GetOutboundConnectors();
                     foreach (var toConnector in toConnectors)
                     {
-                        var nextFromLink = networkProvider.GetNetwork().Connectors[toConnector];
+                        var nextFromLink = networkProvider.CurrentNetwork().Connectors[toConnector];
                         nextFromLink.MoveVertex(0, selLink.GetPointAt(nextFromLink.GetPosition()), selLink.GetLaneWidths()[0] / 2, ConnectorSide2.Link);
                         nextFromLink.SetGeometryChanged(true);
                     }
@@ -729,14 +729,14 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
                 else
                 {
                     // Connector is selected
-                    var selConnetor = networkProvider.GetNetwork().Connectors[positionNo];
+                    var selConnetor = networkProvider.CurrentNetwork().Connectors[positionNo];
 
                     // Get from link
-                    var fromLink = networkProvider.GetNetwork().Links[selConnetor.GetLinkId()];
+                    var fromLink = networkProvider.CurrentNetwork().Links[selConnetor.GetLinkId()];
                     var fromLinkDiff = fromLink.NumofLanes > selConnetor.GetFromLanes()[0] + selConnetor.NumofLanes - 1;
 
                     // Get to link
-                    var toLink = networkProvider.GetNetwork().Links[selConnetor.GetSourceId()];
+                    var toLink = networkProvider.CurrentNetwork().Links[selConnetor.GetSourceId()];
                     var toLinkDiff = toLink.NumofLanes > selConnetor.GetToLanes()[0] + selConnetor.NumofLanes - 1;
 
                     if (fromLinkDiff && toLinkDiff)
@@ -751,7 +751,7 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
                         item.SetGeometryChanged(true);
                     }
                 }
-                VHelperFile.HasUnsavedVISSIMChanges = true; networkProvider.GetNetwork().LinksChanged = true;
+                VHelperFile.HasUnsavedVISSIMChanges = true; networkProvider.CurrentNetwork().LinksChanged = true;
             }
             // Reload selected links
             SelectionManager.RefreshView();

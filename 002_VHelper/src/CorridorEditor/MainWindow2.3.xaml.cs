@@ -31,7 +31,7 @@ namespace CorridorEditor
 
         public bool HasOpenProject =>
             !string.IsNullOrWhiteSpace(CurrentFilePath) &&
-            networkProvider?.GetNetwork() != null;
+            networkProvider?.CurrentNetwork() != null;
 
         // ==================== 项目概览属性 ====================
         public string ProjectNameSummary { get; private set; } = null;
@@ -85,7 +85,7 @@ namespace CorridorEditor
 
         private void RefreshSummaries()
         {
-            var network = networkProvider?.GetNetwork();
+            var network = networkProvider?.CurrentNetwork();
 
             if (network == null)
             {
@@ -124,7 +124,7 @@ namespace CorridorEditor
 
         private void UpdateProjectSummaries()
         {
-            var network = networkProvider?.GetNetwork();
+            var network = networkProvider?.CurrentNetwork();
             bool hasNetwork =
                 !string.IsNullOrWhiteSpace(CurrentFilePath) &&
                 network != null;
@@ -283,7 +283,7 @@ namespace CorridorEditor
 
 
         private bool IsCurrentNetwork(VHelper.VISSIMNetwork network, string path) =>
-            ReferenceEquals(networkProvider.GetNetwork(), network) &&
+            ReferenceEquals(networkProvider.CurrentNetwork(), network) &&
             CurrentFilePath == path;
 
 
@@ -318,7 +318,7 @@ namespace CorridorEditor
 
         private void ClearAndRecheckConflicts()
         {
-            var network = networkProvider.GetNetwork();
+            var network = networkProvider.CurrentNetwork();
             if (network == null)
                 return;
 
@@ -331,7 +331,7 @@ namespace CorridorEditor
 
         private void OnApplyCrossingOverrideClicked(object sender, RoutedEventArgs e)
         {
-            var network = networkProvider.GetNetwork();
+            var network = networkProvider.CurrentNetwork();
             var area = (errorMessageList.GetItemsGrid().SelectedItem as ConflictIssue)?.FindConflictArea(network);
             if (area == null)
                 return;
@@ -372,7 +372,7 @@ namespace CorridorEditor
             if (isExpertMode || !HasOpenProject)
                 return;
 
-            context.Network = networkProvider.GetNetwork();
+            context.Network = networkProvider.CurrentNetwork();
             if (context.Network == null)
                 return;
 

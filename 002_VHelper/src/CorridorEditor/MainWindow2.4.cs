@@ -22,17 +22,17 @@ namespace CorridorEditor
             {
                 return;
             }
-            if (this.networkProvider.vyk() == null)
+            if (this.networkProvider.CurrentNetwork() == null)
             {
                 return;
             }
-            System.Collections.Generic.List<long> ids = this.GetLinkAndConnectorIds(this.networkProvider.vyk());
+            System.Collections.Generic.List<long> ids = this.GetLinkAndConnectorIds(this.networkProvider.CurrentNetwork());
             foreach (long id in ids)
             {
-                _ = this.networkProvider.vyk().LinkConnectorsDict[id];
-                if (this.networkProvider.vyk().IsLink(id))
+                _ = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
+                if (this.networkProvider.CurrentNetwork().IsLink(id))
                 {
-                    Link3 link = this.networkProvider.vyk().Links[id];
+                    Link3 link = this.networkProvider.CurrentNetwork().Links[id];
                     if (link.NumofLanes > 1)
                     {
                         link.gwo(false);
@@ -41,7 +41,7 @@ namespace CorridorEditor
                         {
                             if (!ids.Contains(downstreamId))
                             {
-                                RoadSegment connector = this.networkProvider.vyk().Connectors[downstreamId];
+                                RoadSegment connector = this.networkProvider.CurrentNetwork().Connectors[downstreamId];
                                 connector.UpdateLanes(link.NumofLanes, ConnectorEnd.From);
                                 connector.MoveVertex(connector.uoi().Count - 1, link.uqo(connector.GetSpeed()), link.upf()[0] / 2f, ConnectorSide2.Right);
                                 connector.gwm(true);
@@ -51,7 +51,7 @@ namespace CorridorEditor
                         {
                             if (!ids.Contains(upstreamId))
                             {
-                                RoadSegment upstreamConnector = this.networkProvider.vyk().Connectors[upstreamId];
+                                RoadSegment upstreamConnector = this.networkProvider.CurrentNetwork().Connectors[upstreamId];
                                 upstreamConnector.UpdateLanes(link.NumofLanes, ConnectorEnd.To);
                                 if (upstreamConnector.uqd()[0] < link.NumofLanes)
                                 {
@@ -68,9 +68,9 @@ namespace CorridorEditor
                 }
                 else
                 {
-                    RoadSegment selectedConnector = this.networkProvider.vyk().Connectors[id];
-                    Link3 firstLink = this.networkProvider.vyk().Links[selectedConnector.GetLinkId()];
-                    Link3 secondLink = this.networkProvider.vyk().Links[selectedConnector.GetSourceId()];
+                    RoadSegment selectedConnector = this.networkProvider.CurrentNetwork().Connectors[id];
+                    Link3 firstLink = this.networkProvider.CurrentNetwork().Links[selectedConnector.GetLinkId()];
+                    Link3 secondLink = this.networkProvider.CurrentNetwork().Links[selectedConnector.GetSourceId()];
                     if (selectedConnector.NumofLanes > 1)
                     {
                         selectedConnector.gwo(true);
@@ -80,7 +80,7 @@ namespace CorridorEditor
                     }
                 }
                 VHelperFile.HasUnsavedVISSIMChanges = true;
-                this.networkProvider.vyk().LinksChanged = true;
+                this.networkProvider.CurrentNetwork().LinksChanged = true;
             }
             this.SelectionManager.RefreshView();
             this.nja();
@@ -95,7 +95,7 @@ namespace CorridorEditor
             {
                 return;
             }
-            if (this.networkProvider.vyk() == null)
+            if (this.networkProvider.CurrentNetwork() == null)
             {
                 return;
             }
@@ -119,7 +119,7 @@ namespace CorridorEditor
                 int closedLane = Convert.ToInt32(closedLaneText);
                 foreach (long id in ids)
                 {
-                    LinkConnector connector = this.networkProvider.vyk().LinkConnectorsDict[id];
+                    LinkConnector connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
                     if (connector != null)
                     {
                         foreach (string laneText in laneTexts)
@@ -145,7 +145,7 @@ namespace CorridorEditor
                             }
                         }
                         VHelperFile.HasUnsavedVISSIMChanges = true;
-                        this.networkProvider.vyk().LinksChanged = true;
+                        this.networkProvider.CurrentNetwork().LinksChanged = true;
                     }
                 }
             }
@@ -162,18 +162,18 @@ namespace CorridorEditor
             {
                 return;
             }
-            if (this.networkProvider.vyk() == null)
+            if (this.networkProvider.CurrentNetwork() == null)
             {
                 return;
             }
             List<long> ids = this.GetSelectedLinkIds();
             foreach (long id in ids)
             {
-                LinkConnector connector = this.networkProvider.vyk().LinkConnectorsDict[id];
+                LinkConnector connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
                 if (connector != null)
                 {
                     connector.LaneClosuresClass.hgk();
-                    this.networkProvider.vyk().LinksChanged = true;
+                    this.networkProvider.CurrentNetwork().LinksChanged = true;
                     VHelperFile.HasUnsavedVISSIMChanges = true;
                 }
             }
@@ -190,7 +190,7 @@ namespace CorridorEditor
             {
                 return;
             }
-            if (this.networkProvider.vyk() == null)
+            if (this.networkProvider.CurrentNetwork() == null)
             {
                 return;
             }
@@ -217,7 +217,7 @@ namespace CorridorEditor
                     while (enumerator.MoveNext())
                     {
                         long connID = enumerator.Current;
-                        LinkConnector connector = this.networkProvider.vyk().LinkConnectorsDict[connID];
+                        LinkConnector connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[connID];
                         if (connector != null)
                         {
                             HashSet<int> emptiedLanes = new HashSet<int>();
@@ -249,7 +249,7 @@ namespace CorridorEditor
                                 }
                             }
                             VHelperFile.HasUnsavedVISSIMChanges = true;
-                            this.networkProvider.vyk().LinksChanged = true;
+                            this.networkProvider.CurrentNetwork().LinksChanged = true;
                         }
                     }
                 }
@@ -259,7 +259,7 @@ namespace CorridorEditor
         }
         private void OnDeleteInvalidRoutes(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (this.networkProvider.vyk() != null)
+            if (this.networkProvider.CurrentNetwork() != null)
             {
                 List<RouteSegment> routes = System.Linq.Enumerable.ToList<RouteSegment>(System.Linq.Enumerable.Where<RouteSegment>(this.SelectionManager.GetSelectedRoutes(), (RouteSegment route) => route.RoutingType == ParkingKind.Static));
 
@@ -277,17 +277,17 @@ namespace CorridorEditor
                     {
 
                         string key = route.RouteDecisionID.ToString() + StringTable.Lookup(114327293) + route.ID.ToString() + StringTable.Lookup(114425720);
-                        if (networkProvider.vyk().HighlightRouteIDs.Contains(key))
+                        if (networkProvider.CurrentNetwork().HighlightRouteIDs.Contains(key))
                         {
-                            this.networkProvider.vyk().HighlightRouteIDs.Remove(key);
+                            this.networkProvider.CurrentNetwork().HighlightRouteIDs.Remove(key);
                         }
-                        networkProvider.vyk().DeleteRoute(route);
+                        networkProvider.CurrentNetwork().DeleteRoute(route);
                         deletedCount++;
                     }
                     MessageBox.Show(string.Format(StringTable.Lookup(114425679), deletedCount), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
                     if (deletedCount > 0)
                     {
-                        networkProvider.vyk().RoutingsChanged = true;
+                        networkProvider.CurrentNetwork().RoutingsChanged = true;
                         VHelperFile.HasUnsavedVISSIMChanges = true;
                         this.RefreshRoutingView();
                         if (VHelper.Properties.Settings.Default.HighlightRoute)
@@ -300,7 +300,7 @@ namespace CorridorEditor
         }
         private void OnDeleteDisabledRoutes(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (this.networkProvider.vyk() != null)
+            if (this.networkProvider.CurrentNetwork() != null)
             {
                 List<RouteSegment> routes = System.Linq.Enumerable.ToList<RouteSegment>(System.Linq.Enumerable.Where<RouteSegment>(this.SelectionManager.GetAllRoutes(), (RouteSegment route) => route.RoutingType != ParkingKind.Static));
 
@@ -318,17 +318,17 @@ namespace CorridorEditor
                     {
 
                         string key = route.RouteDecisionID.ToString() + StringTable.Lookup(114327293) + route.ID.ToString() + StringTable.Lookup(114425720);
-                        if (networkProvider.vyk().HighlightRouteIDs.Contains(key))
+                        if (networkProvider.CurrentNetwork().HighlightRouteIDs.Contains(key))
                         {
-                            this.networkProvider.vyk().HighlightRouteIDs.Remove(key);
+                            this.networkProvider.CurrentNetwork().HighlightRouteIDs.Remove(key);
                         }
-                        networkProvider.vyk().DeleteRoute(route);
+                        networkProvider.CurrentNetwork().DeleteRoute(route);
                         deletedCount++;
                     }
                     MessageBox.Show(string.Format(StringTable.Lookup(114425679), deletedCount), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
                     if (deletedCount > 0)
                     {
-                        networkProvider.vyk().RoutingsChanged = true;
+                        networkProvider.CurrentNetwork().RoutingsChanged = true;
                         VHelperFile.HasUnsavedVISSIMChanges = true;
                         this.RefreshRoutingView();
                         if (VHelper.Properties.Settings.Default.HighlightRoute)
@@ -342,7 +342,7 @@ namespace CorridorEditor
         private void UpdateHighlightedRoutes()
         {
             bool flag = false;
-            if (this.networkProvider.vyk() != null)
+            if (this.networkProvider.CurrentNetwork() != null)
             {
                 flag = this.vrv();
                 foreach (RouteSegment route in this.SelectionManager.GetSelectedRoutes())
@@ -359,7 +359,7 @@ namespace CorridorEditor
                             colorName = StringTable.Lookup(114421995);
                         }
                     }
-                    this.networkProvider.vyk().HighlightRouteIDs.Add(route.RouteDecisionID.ToString() + StringTable.Lookup(114327293) + route.ID.ToString() + StringTable.Lookup(114327293) + colorName);
+                    this.networkProvider.CurrentNetwork().HighlightRouteIDs.Add(route.RouteDecisionID.ToString() + StringTable.Lookup(114327293) + route.ID.ToString() + StringTable.Lookup(114327293) + colorName);
                 }
             }
             if (VHelper.Properties.Settings.Default.HighlightRoute || flag)
@@ -525,7 +525,7 @@ namespace CorridorEditor
             {
                 return;
             }
-            if (this.networkProvider.vyk() == null)
+            if (this.networkProvider.CurrentNetwork() == null)
             {
                 return;
             }
@@ -535,10 +535,10 @@ namespace CorridorEditor
             }
             else
             {
-                text = text + PathUtilities.BuildRouteDescription(this.networkProvider.vyk(), filterText, StringTable.Lookup(114421772), 4) + Environment.NewLine;
+                text = text + PathUtilities.BuildRouteDescription(this.networkProvider.CurrentNetwork(), filterText, StringTable.Lookup(114421772), 4) + Environment.NewLine;
                 if (!string.IsNullOrEmpty(searchText))
                 {
-                    text = text + PathUtilities.BuildRouteDescription(this.networkProvider.vyk(), searchText, StringTable.Lookup(114421784), 4) + Environment.NewLine;
+                    text = text + PathUtilities.BuildRouteDescription(this.networkProvider.CurrentNetwork(), searchText, StringTable.Lookup(114421784), 4) + Environment.NewLine;
                 }
                 if (filterText == searchText)
                 {
@@ -557,14 +557,14 @@ namespace CorridorEditor
             {
                 return;
             }
-            if (this.networkProvider.vyk() == null)
+            if (this.networkProvider.CurrentNetwork() == null)
             {
                 return;
             }
             string text = this.SelectionManager.GetFilterText();
             if (!text.Contains(StringTable.Lookup(114321879)))
             {
-                VHelper.VISSIMNetwork vissimNetwork = this.networkProvider.vyk();
+                VHelper.VISSIMNetwork vissimNetwork = this.networkProvider.CurrentNetwork();
                 List<RouteSegment> allRoutes = System.Linq.Enumerable.ToList<RouteSegment>(this.SelectionManager.GetAllRoutes());
                 List<RouteSegment> filteredRoutes = System.Linq.Enumerable.ToList<RouteSegment>(this.SelectionManager.GetFilteredRoutes());
 
@@ -640,10 +640,10 @@ namespace CorridorEditor
         }
         private void OnApplySignalTimings(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (this.networkProvider.vyk() != null)
+            if (this.networkProvider.CurrentNetwork() != null)
             {
                 this.ResetSignalControllers();
-                foreach (VHelper.VISSIMSignalController vissimSignalController in this.networkProvider.vyk().SignalControllers.Values)
+                foreach (VHelper.VISSIMSignalController vissimSignalController in this.networkProvider.CurrentNetwork().SignalControllers.Values)
                 {
                     object controllerData = this.GetSignalControllerData(vissimSignalController);
                     if (controllerData is VHelper.PRBC)
@@ -675,7 +675,7 @@ namespace CorridorEditor
         {
             this.signalTimer.Stop();
             VHelper.VISSIMSignalController vissimSignalController = this.SelectionManager.GetSelectedController();
-            if (vissimSignalController == null || this.networkProvider.vyk() == null || !IsRingBarrierController(vissimSignalController))
+            if (vissimSignalController == null || this.networkProvider.CurrentNetwork() == null || !IsRingBarrierController(vissimSignalController))
             {
                 this.SelectionManager.GetStatusOverlay().ocs();
                 this.lastSavedTicks = null;
@@ -693,7 +693,7 @@ namespace CorridorEditor
         {
             this.signalTimer.Stop();
             VHelper.VISSIMSignalController vissimSignalController = this.SelectionManager.GetSelectedController();
-            if (!(this.SelectionManager.GetCurrentTarget() == NetworkObjectKind.SignalControllers && vissimSignalController != null && this.networkProvider.vyk() != null && IsRingBarrierController(vissimSignalController)))
+            if (!(this.SelectionManager.GetCurrentTarget() == NetworkObjectKind.SignalControllers && vissimSignalController != null && this.networkProvider.CurrentNetwork() != null && IsRingBarrierController(vissimSignalController)))
             {
                 return;
             }
@@ -745,9 +745,9 @@ namespace CorridorEditor
             {
                 dispatcherTimer.Stop();
             }
-            if (this.networkProvider.vyk() != null)
+            if (this.networkProvider.CurrentNetwork() != null)
             {
-                foreach (VHelper.VISSIMSignalController controller in this.networkProvider.vyk().SignalControllers.Values)
+                foreach (VHelper.VISSIMSignalController controller in this.networkProvider.CurrentNetwork().SignalControllers.Values)
                 {
                     PhaseBuilder.hrt(controller);
                 }

@@ -86,9 +86,9 @@ namespace CorridorEditor {
                 Job.cancellation.ThrowIfCancellationRequested();
                 bool bySegment = VHelper.Properties.Settings.Default.CalcVolumeBySegment;
                 if (bySegment) {
-                    Job.window.networkProvider.GetNetwork().CalculateVolumeEachSegment(VolumeData, Job.progress, Job.cancellation);
+                    Job.window.networkProvider.CurrentNetwork().CalculateVolumeEachSegment(VolumeData, Job.progress, Job.cancellation);
                 } else {
-                    Job.window.networkProvider.GetNetwork().CalculateVolume(VolumeData, Job.progress, Job.cancellation);
+                    Job.window.networkProvider.CurrentNetwork().CalculateVolume(VolumeData, Job.progress, Job.cancellation);
                 }
             }
         }

@@ -17,11 +17,11 @@ namespace CorridorEditor
 	{
 		private void ValidateSignalTiming(object a, RoutedEventArgs b)
 		{
-			bool flag = this.networkProvider.GetNetwork() != null && this.Paths.GetSynchroNetwork() != null;
+			bool flag = this.networkProvider.CurrentNetwork() != null && this.Paths.GetSynchroNetwork() != null;
 			if (flag)
 			{
 				this.ClearErrorMessages();
-				foreach (VHelper.VISSIMSignalController controller in this.networkProvider.GetNetwork().SignalControllers.Values)
+				foreach (VHelper.VISSIMSignalController controller in this.networkProvider.CurrentNetwork().SignalControllers.Values)
 				{
 					bool flag2 = controller.SignalType == VHelper.VISSIMSignalControllerType.RBC || controller.SignalType == VHelper.VISSIMSignalControllerType.LEGACYRINGBARRIERCONTROLLER || controller.SignalType == VHelper.VISSIMSignalControllerType.RINGBARRIERCONTROLLER;
 					if (!flag2)
@@ -184,7 +184,7 @@ namespace CorridorEditor
 
 		private void Report(string title, string message)
 		{
-			DiagnosticReporter.AddIssue(this.networkProvider.GetNetwork(), title, message, StringTable.Lookup(114327192), default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
+			DiagnosticReporter.AddIssue(this.networkProvider.CurrentNetwork(), title, message, StringTable.Lookup(114327192), default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
 		}
 
 		private string ResolveSupplyPath(string a)
@@ -243,7 +243,7 @@ namespace CorridorEditor
 			}
 			else
 			{
-				VHelper.VISSIMNetwork vhelperVISSIMNetwork = this.networkProvider.GetNetwork();
+				VHelper.VISSIMNetwork vhelperVISSIMNetwork = this.networkProvider.CurrentNetwork();
 				bool flag2 = vhelperVISSIMNetwork == null;
 				if (flag2)
 				{
@@ -455,13 +455,13 @@ namespace CorridorEditor
 			}
 			else
 			{
-				bool flag2 = this.networkProvider.GetNetwork() != null;
+				bool flag2 = this.networkProvider.CurrentNetwork() != null;
 				if (flag2)
 				{
-					controllers = this.networkProvider.GetNetwork().SignalControllers.Keys.ToArray<long>();
+					controllers = this.networkProvider.CurrentNetwork().SignalControllers.Keys.ToArray<long>();
 				}
 			}
-			bool flag3 = this.networkProvider.GetNetwork() != null;
+			bool flag3 = this.networkProvider.CurrentNetwork() != null;
 			if (flag3)
 			{
 				try
@@ -470,10 +470,10 @@ namespace CorridorEditor
 					for (int i = 0; i < array.Length; i++)
 					{
 						long num = array[i];
-						bool flag4 = this.networkProvider.GetNetwork().SignalControllers.ContainsKey(num);
+						bool flag4 = this.networkProvider.CurrentNetwork().SignalControllers.ContainsKey(num);
 						if (flag4)
 						{
-							VHelper.VISSIMSignalController vhelperVISSIMSignalController = this.networkProvider.GetNetwork().SignalControllers[num];
+							VHelper.VISSIMSignalController vhelperVISSIMSignalController = this.networkProvider.CurrentNetwork().SignalControllers[num];
 							bool flag5 = vhelperVISSIMSignalController.SignalType == VHelper.VISSIMSignalControllerType.RINGBARRIERCONTROLLER || vhelperVISSIMSignalController.SignalType == VHelper.VISSIMSignalControllerType.LEGACYRINGBARRIERCONTROLLER || vhelperVISSIMSignalController.SignalType == VHelper.VISSIMSignalControllerType.RBC;
 							if (flag5)
 							{
@@ -493,7 +493,7 @@ namespace CorridorEditor
 									this.CopyWithReplacementName(text3, b2);
 								}
 								VHelper.VHelperFile.HasUnsavedVISSIMChanges = true;
-								this.networkProvider.GetNetwork().RBCChanged = true;
+								this.networkProvider.CurrentNetwork().RBCChanged = true;
 							}
 						}
 					}
@@ -538,7 +538,7 @@ namespace CorridorEditor
 
 		private void CaptureMouseLocation(object a, RoutedEventArgs b)
 		{
-			MapControl.Map map = this.networkProvider.Map;
+			MapControl.Map map = this.networkProvider.MapView;
 			this.clickedLocation = map.ViewToLocation(Mouse.GetPosition(map));
 		}
 

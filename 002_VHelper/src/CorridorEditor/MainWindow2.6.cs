@@ -162,7 +162,7 @@ namespace CorridorEditor
 
             internal void SaveFile()
             {
-                Owner.nih(Owner.CurrentFilePath, Owner.networkProvider.vyk(), FilePath);
+                Owner.nih(Owner.CurrentFilePath, Owner.networkProvider.CurrentNetwork(), FilePath);
             }
         }
 
@@ -371,7 +371,7 @@ namespace CorridorEditor
             internal void OnRemoveOverrideClick(object sender, RoutedEventArgs e)
             {
                 var selectedCrossing = new ConflictAreaFilterContext();
-                bool unchanged = Owner.isExpertMode || Owner.networkProvider.vyk() != Network;
+                bool unchanged = Owner.isExpertMode || Owner.networkProvider.CurrentNetwork() != Network;
                 if (unchanged)
                 {
                     return;
@@ -390,7 +390,7 @@ namespace CorridorEditor
 
             internal async void RunReloadAsync(bool enable)
             {
-                if (Owner.isExpertMode || Owner.networkProvider.vyk() != Network)
+                if (Owner.isExpertMode || Owner.networkProvider.CurrentNetwork() != Network)
                 {
                     return;
                 }
@@ -463,7 +463,7 @@ namespace CorridorEditor
             {
                 return;
             }
-            if (networkProvider.vyk() == null)
+            if (networkProvider.CurrentNetwork() == null)
             {
                 return;
             }
@@ -473,9 +473,9 @@ namespace CorridorEditor
                 return;
             }
             UpdateRoutingStartTimes();
-            List<int> staticStartTimes = TimeSeriesMath.ubh(networkProvider.vyk().StaticRoutingStartTimes, VHelperFile.WorkingPeriodStartTime, VHelperFile.InputEndTime);
-            List<int> partialStartTimes = VHelper.Properties.Settings.Default.ConsiderPartialRoute ? TimeSeriesMath.ubh(networkProvider.vyk().PartialRoutingStartTimes, VHelperFile.WorkingPeriodStartTime, VHelperFile.InputEndTime) : new List<int>();
-            List<int> parkingStartTimes = VHelper.Properties.Settings.Default.CalculateParkingDemand ? TimeSeriesMath.ubh(networkProvider.vyk().ParkingRoutingStartTimes, VHelperFile.WorkingPeriodStartTime, VHelperFile.InputEndTime) : new List<int>();
+            List<int> staticStartTimes = TimeSeriesMath.ubh(networkProvider.CurrentNetwork().StaticRoutingStartTimes, VHelperFile.WorkingPeriodStartTime, VHelperFile.InputEndTime);
+            List<int> partialStartTimes = VHelper.Properties.Settings.Default.ConsiderPartialRoute ? TimeSeriesMath.ubh(networkProvider.CurrentNetwork().PartialRoutingStartTimes, VHelperFile.WorkingPeriodStartTime, VHelperFile.InputEndTime) : new List<int>();
+            List<int> parkingStartTimes = VHelper.Properties.Settings.Default.CalculateParkingDemand ? TimeSeriesMath.ubh(networkProvider.CurrentNetwork().ParkingRoutingStartTimes, VHelperFile.WorkingPeriodStartTime, VHelperFile.InputEndTime) : new List<int>();
             if (staticStartTimes.Count > 0 || partialStartTimes.Count > 0 || parkingStartTimes.Count > 0)
             {
                 var summaryLines = new List<string>();
@@ -502,7 +502,7 @@ namespace CorridorEditor
                     + StringTable.Lookup(114366853),
                     StringTable.Lookup(114366773), MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
-            int errorCountBefore = networkProvider.vyk().ErrorMessages.Count;
+            int errorCountBefore = networkProvider.CurrentNetwork().ErrorMessages.Count;
             progressBar.Value = 0d;
             SetBusyState(true);
             ClearErrorMessages();
@@ -544,7 +544,7 @@ namespace CorridorEditor
                 return;
             }
             nja();
-            string demandWarning = networkProvider.vyk()?.DemandVolumeWarning;
+            string demandWarning = networkProvider.CurrentNetwork()?.DemandVolumeWarning;
             if (demandWarning != null)
             {
                 MessageBox.Show(this, demandWarning, VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Exclamation);

@@ -74,7 +74,7 @@ namespace CorridorEditor
                 {
                     return;
                 }
-                this.network = this.window.networkProvider.vyk();
+                this.network = this.window.networkProvider.CurrentNetwork();
                 this.filePath = this.window.CurrentFilePath;
                 this.window.isExpertMode = true;
                 this.window.errorMessageList.nzl(true);
@@ -156,7 +156,7 @@ namespace CorridorEditor
                 this.window.net.SelectedIndex = 0;
                 report(StringTable.Lookup(114368826));
                 await Dispatcher.Yield(DispatcherPriority.Background);
-                this.window.networkProvider.qtj(networkContext.network, default(DiagramType), this.window.VHelperFile, true, true);
+                this.window.networkProvider.LoadNetwork(networkContext.network, default(DiagramType), this.window.VHelperFile, true, true);
                 this.window.Paths.odp.pnz(new System.Windows.Media.DrawingVisual());
                 this.window.SelectionManager.vzu().ocs();
                 report(StringTable.Lookup(114368867));
@@ -177,8 +177,8 @@ namespace CorridorEditor
                 }
                 if (this.window.VHelperFile.ZoomLevel > 1)
                 {
-                    this.window.networkProvider.qsm.TargetCenter = new MapControl.Location(this.window.VHelperFile.CenterLat, this.window.VHelperFile.CenterLng);
-                    this.window.networkProvider.qsm.TargetZoomLevel = this.window.VHelperFile.ZoomLevel;
+                    this.window.networkProvider.MapView.TargetCenter = new MapControl.Location(this.window.VHelperFile.CenterLat, this.window.VHelperFile.CenterLng);
+                    this.window.networkProvider.MapView.TargetZoomLevel = this.window.VHelperFile.ZoomLevel;
                 }
                 this.window.nji();
             }
@@ -197,10 +197,10 @@ namespace CorridorEditor
             internal Task ApplyOutputDirectory(List<CorridorItem> items, Action<string> report) {
                 this.corridors = items;
                 CorridorItem lastCorridor = items.LastOrDefault(this.corridorPredicate ?? (this.corridorPredicate = new Func<CorridorItem, bool>(this.MatchesCorridor)));
-                if (lastCorridor != null && this.window.networkProvider.vyk() != null)
+                if (lastCorridor != null && this.window.networkProvider.CurrentNetwork() != null)
                 {
                     report(StringTable.Lookup(114369212));
-                    this.window.networkProvider.vyk().VISSIMEval.OutputDirectory = lastCorridor.GetMessage();
+                    this.window.networkProvider.CurrentNetwork().VISSIMEval.OutputDirectory = lastCorridor.GetMessage();
                     this.window.exportPanel.vvw();
                     this.window.nja();
                 }
@@ -291,12 +291,12 @@ namespace CorridorEditor
                 {
                     return;
                 }
-                if (this.window.networkProvider.vyk() == null)
+                if (this.window.networkProvider.CurrentNetwork() == null)
                 {
                     _ = MessageBox.Show(StringTable.Lookup(114366829), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
                 }
-                this.context.network = this.window.networkProvider.vyk();
+                this.context.network = this.window.networkProvider.CurrentNetwork();
                 this.context.filePath = this.window.CurrentFilePath;
                 this.context.directory = (string.IsNullOrWhiteSpace(this.context.filePath) ? null : Path.GetDirectoryName(this.context.filePath));
                 this.context.vhelperFile = this.window.VHelperFile;

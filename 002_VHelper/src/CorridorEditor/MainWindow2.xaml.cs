@@ -40,7 +40,7 @@ namespace CorridorEditor
             else
                 UpdateMinimumStartTime();
             UpdateRoutingStartTimes();
-            if (VHelper.Properties.Settings.Default.LinkColorMode == StringTable.Lookup(114318960) && networkProvider?.GetNetwork() != null)
+            if (VHelper.Properties.Settings.Default.LinkColorMode == StringTable.Lookup(114318960) && networkProvider?.CurrentNetwork() != null)
             {
                 refreshTimer.Stop();
                 refreshTimer.Start();
@@ -49,7 +49,7 @@ namespace CorridorEditor
         private void OnRefreshTimerTick(object sender, EventArgs e)
         {
             refreshTimer.Stop();
-            if (VHelper.Properties.Settings.Default.LinkColorMode == StringTable.Lookup(114318960) && networkProvider?.GetNetwork() != null)
+            if (VHelper.Properties.Settings.Default.LinkColorMode == StringTable.Lookup(114318960) && networkProvider?.CurrentNetwork() != null)
                 RedrawNetwork();
         }
         private void UpdateMinimumStartTime()
@@ -101,7 +101,7 @@ namespace CorridorEditor
         {
             get
             {
-                VISSIMNetwork network = networkProvider?.GetNetwork();
+                VISSIMNetwork network = networkProvider?.CurrentNetwork();
                 if (network == null || !network.HasValidDemandVolume)
                     return StringTable.Lookup(114367536);
                 string sourceText = network.DemandVolumeCalculatedBySegment
@@ -136,7 +136,7 @@ namespace CorridorEditor
 
         public void RefreshRoutingView()
         {
-            if (networkProvider.GetNetwork() != null)
+            if (networkProvider.CurrentNetwork() != null)
             {
                 SelectionManager.RefreshRoutingDecisions();
                 UpdateRoutingOverlay();
@@ -165,7 +165,7 @@ namespace CorridorEditor
         }
         internal void MarkDataCollectionsChanged(bool redraw)
         {
-            VISSIMNetwork network = networkProvider.GetNetwork();
+            VISSIMNetwork network = networkProvider.CurrentNetwork();
             if (network == null)
                 return;
 
@@ -177,7 +177,7 @@ namespace CorridorEditor
         }
         internal void MarkDetectorsChanged(bool redraw)
         {
-            VISSIMNetwork network = networkProvider.GetNetwork();
+            VISSIMNetwork network = networkProvider.CurrentNetwork();
             if (network == null)
                 return;
 
@@ -194,18 +194,18 @@ namespace CorridorEditor
         public void RefreshErrorMessages()
         {
             errorMessageList.BindItems(null);
-            errorMessageList.BindItems(networkProvider.GetNetwork()?.ErrorMessages);
+            errorMessageList.BindItems(networkProvider.CurrentNetwork()?.ErrorMessages);
             UpdateStatusIndicators();
         }
         private void RefreshRunErrorMessages()
         {
             errorMessageList.BindDetails(null);
-            errorMessageList.BindDetails(networkProvider.GetNetwork()?.RunErrorMessages);
+            errorMessageList.BindDetails(networkProvider.CurrentNetwork()?.RunErrorMessages);
             UpdateStatusIndicators();
         }
         private void UpdateStatusIndicators()
         {
-            VISSIMNetwork network = networkProvider.GetNetwork();
+            VISSIMNetwork network = networkProvider.CurrentNetwork();
             bool hasNetwork = network != null;
             bool hasErrors = hasNetwork && network.ErrorMessages.Count > 0;
             bool hasRunErrors = hasNetwork && network.RunErrorMessages.Count > 0;
@@ -221,9 +221,9 @@ namespace CorridorEditor
                 return;
             }
 
-            VHelperFile.RoutingStartTime = TimeSeriesMath.FindStartTime(networkProvider?.GetNetwork()?.StaticRoutingStartTimes, VHelperFile.WorkingPeriodStartTime, 0);
-            VHelperFile.PartialRoutingStartTime = TimeSeriesMath.FindStartTime(networkProvider?.GetNetwork()?.PartialRoutingStartTimes, VHelperFile.WorkingPeriodStartTime, 0);
-            VHelperFile.ParkingRoutingStartTime = TimeSeriesMath.FindStartTime(networkProvider?.GetNetwork()?.ParkingRoutingStartTimes, VHelperFile.WorkingPeriodStartTime, 0);
+            VHelperFile.RoutingStartTime = TimeSeriesMath.FindStartTime(networkProvider?.CurrentNetwork()?.StaticRoutingStartTimes, VHelperFile.WorkingPeriodStartTime, 0);
+            VHelperFile.PartialRoutingStartTime = TimeSeriesMath.FindStartTime(networkProvider?.CurrentNetwork()?.PartialRoutingStartTimes, VHelperFile.WorkingPeriodStartTime, 0);
+            VHelperFile.ParkingRoutingStartTime = TimeSeriesMath.FindStartTime(networkProvider?.CurrentNetwork()?.ParkingRoutingStartTimes, VHelperFile.WorkingPeriodStartTime, 0);
         }
 
         private void CancelOperation(object sender, RoutedEventArgs e)
@@ -258,7 +258,7 @@ namespace CorridorEditor
             if (AppInfo.IsBlocked(0.1))
                 return;
 
-            VISSIMNetwork network = networkProvider.GetNetwork();
+            VISSIMNetwork network = networkProvider.CurrentNetwork();
             if (network == null) return;
             // 记录刷新前的错误数量，用于对比是否产生新错误
             int oldErrorCount = network.ErrorMessages.Count;
@@ -410,7 +410,7 @@ namespace CorridorEditor
 
         public void MoveNodeToPoint(Point point)
         {
-            double num = GeometryHelper.FlipY(point.Y, networkProvider.GetNetwork().Bounds);
+            double num = GeometryHelper.FlipY(point.Y, networkProvider.CurrentNetwork().Bounds);
             networkProvider.CenterOn(new Point(point.X, num));
         }
         public void SetMapPosition(Point point)
@@ -421,13 +421,13 @@ namespace CorridorEditor
         {
             if (bounds != null)
             {
-                double minY = GeometryHelper.FlipY(bounds.MinY, networkProvider.GetNetwork().Bounds);
-                double maxY = GeometryHelper.FlipY(bounds.MaxY, networkProvider.GetNetwork().Bounds);
+                double minY = GeometryHelper.FlipY(bounds.MinY, networkProvider.CurrentNetwork().Bounds);
+                double maxY = GeometryHelper.FlipY(bounds.MaxY, networkProvider.CurrentNetwork().Bounds);
                 bounds.MinY = maxY;
                 bounds.MaxY = minY;
-                BoundingBox boundingBox = networkProvider.GetNetwork().GetBoundingBox(bounds);
+                BoundingBox boundingBox = networkProvider.CurrentNetwork().GetBoundingBox(bounds);
                 if (boundingBox != null)
-                    networkProvider.ZoomTo(boundingBox);
+                    networkProvider.ZoomToBox(boundingBox);
             }
         }
 
@@ -480,7 +480,7 @@ namespace CorridorEditor
 
         private void OnQueueCounterSelected(object sender, QueueCounterEvalEventArgs e)
         {
-            VISSIMNetwork network = networkProvider.GetNetwork();
+            VISSIMNetwork network = networkProvider.CurrentNetwork();
             if (network == null || e == null || e.GetEvalResult() == null)
                 return;
 
@@ -493,7 +493,7 @@ namespace CorridorEditor
 
         private void OnLinkConnectorSelected(object sender, LinkEvalEventArgs e)
         {
-            VISSIMNetwork network = networkProvider.GetNetwork();
+            VISSIMNetwork network = networkProvider.CurrentNetwork();
             if (network == null || e == null || e.GetResult() == null)
                 return;
 
@@ -506,7 +506,7 @@ namespace CorridorEditor
 
         private void OnNodeSelected(object sender, NodeEvalEventArgs e)
         {
-            VISSIMNetwork network = networkProvider.GetNetwork();
+            VISSIMNetwork network = networkProvider.CurrentNetwork();
 
             if (network == null || e == null || e.Result() == null)
                 return;
@@ -539,7 +539,7 @@ namespace CorridorEditor
             if (AppInfo.IsBlocked(0.1))
                 return;
 
-            VISSIMNetwork network = networkProvider.GetNetwork();
+            VISSIMNetwork network = networkProvider.CurrentNetwork();
             if (network == null)
             {
                 System.Windows.MessageBox.Show(StringTable.Lookup(114353579), VHelper.Properties.Settings.Default.Title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
@@ -560,7 +560,7 @@ namespace CorridorEditor
         }
         private void OnTravelTimeMeasurementSelected(object sender, TravelTimeEvalEventArgs e)
         {
-            VISSIMNetwork network = networkProvider.GetNetwork();
+            VISSIMNetwork network = networkProvider.CurrentNetwork();
             if (network == null || e == null || e.GetResult() == null)
                 return;
 
@@ -573,7 +573,7 @@ namespace CorridorEditor
 
         private void HighlightTravelTimePaths(object sender, TravelTimeResultsEventArgs e)
         {
-            VISSIMNetwork network = networkProvider.GetNetwork();
+            VISSIMNetwork network = networkProvider.CurrentNetwork();
             if (network == null || e == null)
                 return;
 
@@ -686,7 +686,7 @@ namespace CorridorEditor
         {
             VISSIMNetwork oldNetwork = null;
             IList<DataCollectionPoint> selectedDataPoints = null;
-            oldNetwork = networkProvider.GetNetwork();
+            oldNetwork = networkProvider.CurrentNetwork();
             selectedDataPoints = SelectionManager.GetSelectedDataPoints();
             if (oldNetwork == null || selectedDataPoints.Count == 0)
                 return;
@@ -736,7 +736,7 @@ namespace CorridorEditor
         }
         private void DeleteSelectedTravelTimes(object sender, RoutedEventArgs e)
         {
-            VISSIMNetwork network = networkProvider.GetNetwork();
+            VISSIMNetwork network = networkProvider.CurrentNetwork();
             IList<RouteSegment2> travelTimeMeasurements = SelectionManager.GetSelectedObjects();
             if (network == null || travelTimeMeasurements.Count == 0)
                 return;

@@ -12,16 +12,16 @@ namespace CorridorEditor
     {
         private void OnDeleteVehicleInputsClick(object sender, RoutedEventArgs e)
         {
-            if (document.networkProvider.GetNetwork() != null)
+            if (document.networkProvider.CurrentNetwork() != null)
             {
                 MessageBoxResult answer = MessageBox.Show(StringTable.Lookup(114322245), VHelper.Properties.Settings.Default.Title, MessageBoxButton.YesNo, MessageBoxImage.Question);
                 if (answer == MessageBoxResult.Yes)
                 {
-                    int count = document.networkProvider.GetNetwork().GetVehicleInputCount();
-                    document.networkProvider.GetNetwork().DeleteAllVehicleInputs();
+                    int count = document.networkProvider.CurrentNetwork().GetVehicleInputCount();
+                    document.networkProvider.CurrentNetwork().DeleteAllVehicleInputs();
                     MessageBox.Show(count.ToString() + StringTable.Lookup(114322612) + (count == 1 ? StringTable.Lookup(114322583) : StringTable.Lookup(114322564)) + StringTable.Lookup(114322587), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                    document.networkProvider.GetNetwork().InputsChanged = true;
+                    document.networkProvider.CurrentNetwork().InputsChanged = true;
                 }
             }
             else
@@ -37,7 +37,7 @@ namespace CorridorEditor
                 return;
             }
 
-            if (document.networkProvider.GetNetwork() != null)
+            if (document.networkProvider.CurrentNetwork() != null)
             {
                 OpenFileDialog dialog = new OpenFileDialog();
                 dialog.Title = StringTable.Lookup(114322668);
@@ -69,7 +69,7 @@ namespace CorridorEditor
                     if (imported > 0)
                     {
                         document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                        document.networkProvider.GetNetwork().InputsChanged = true;
+                        document.networkProvider.CurrentNetwork().InputsChanged = true;
                     }
                     document.RefreshErrorMessages();
                 }
@@ -90,7 +90,7 @@ namespace CorridorEditor
                 return;
             }
 
-            if (document.networkProvider.GetNetwork() == null)
+            if (document.networkProvider.CurrentNetwork() == null)
             {
                 MessageBox.Show(StringTable.Lookup(114322012), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -128,7 +128,7 @@ namespace CorridorEditor
             if (imported > 0)
             {
                 document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                document.networkProvider.GetNetwork().InputsChanged = true;
+                document.networkProvider.CurrentNetwork().InputsChanged = true;
             }
             document.RefreshErrorMessages();
             Activate();
@@ -136,14 +136,14 @@ namespace CorridorEditor
 
         private void OnDeleteStaticRoutingsClick(object sender, RoutedEventArgs e)
         {
-            if (document.networkProvider.GetNetwork() != null)
+            if (document.networkProvider.CurrentNetwork() != null)
             {
                 MessageBoxResult answer = MessageBox.Show(StringTable.Lookup(114322536), VHelper.Properties.Settings.Default.Title, MessageBoxButton.YesNo, MessageBoxImage.Question);
                 if (answer == MessageBoxResult.Yes)
                 {
-                    int count = document.networkProvider.GetNetwork().StaticRoutingDecisions.Count;
-                    document.networkProvider.GetNetwork().DeleteAllStaticRoutings();
-                    document.networkProvider.GetNetwork().RoutingsChanged = true;
+                    int count = document.networkProvider.CurrentNetwork().StaticRoutingDecisions.Count;
+                    document.networkProvider.CurrentNetwork().DeleteAllStaticRoutings();
+                    document.networkProvider.CurrentNetwork().RoutingsChanged = true;
                     MessageBox.Show(count.ToString() + StringTable.Lookup(114322854), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     document.VHelperFile.HasUnsavedVISSIMChanges = true;
                     document.RefreshRoutingView();
@@ -199,7 +199,7 @@ namespace CorridorEditor
             batch.LastPercent = -1;
             batch.LastIndex = -1;
             batch.PathType2 = mode == 0 ? StringTable.Lookup(114327098) : StringTable.Lookup(114327093);
-            document.networkProvider.GetNetwork().EnsureNavigationGraphBuilt();
+            document.networkProvider.CurrentNetwork().EnsureNavigationGraphBuilt();
 
             FileProgressState fileProgress = new FileProgressState();
             fileProgress.Counters = batch;
@@ -425,7 +425,7 @@ namespace CorridorEditor
             {
                 return false;
             }
-            if (document.networkProvider.GetNetwork() != null)
+            if (document.networkProvider.CurrentNetwork() != null)
             {
                 return true;
             }
@@ -464,7 +464,7 @@ namespace CorridorEditor
                             else
                             {
                                 int number = lastNumber + 1;
-                                HashSet<int> usedNumbers = new HashSet<int>(document.networkProvider.GetNetwork().VehicleInputs.Keys.Select(key => ParseInputNumber(key)));
+                                HashSet<int> usedNumbers = new HashSet<int>(document.networkProvider.CurrentNetwork().VehicleInputs.Keys.Select(key => ParseInputNumber(key)));
                                 while (usedNumbers.Contains(number))
                                 {
                                     number++;
@@ -472,9 +472,9 @@ namespace CorridorEditor
                                 }
 
                                 int compositionId = Convert.ToInt32(fields[3]);
-                                if (!document.networkProvider.GetNetwork().VehicleCompositions.ContainsKey(compositionId))
+                                if (!document.networkProvider.CurrentNetwork().VehicleCompositions.ContainsKey(compositionId))
                                 {
-                                    DiagnosticReporter.Report(document.networkProvider.GetNetwork(), StringTable.Lookup(114323433) + fields[2] + StringTable.Lookup(114323396) + fields[0], string.Format(StringTable.Lookup(114323412), compositionId, lineIndex + 1), StringTable.Lookup(114323205), default(Point), default(ParkingKind?), default(long?), default(long?), default(long?), null, false, null, default(IssueSeverity), null);
+                                    DiagnosticReporter.Report(document.networkProvider.CurrentNetwork(), StringTable.Lookup(114323433) + fields[2] + StringTable.Lookup(114323396) + fields[0], string.Format(StringTable.Lookup(114323412), compositionId, lineIndex + 1), StringTable.Lookup(114323205), default(Point), default(ParkingKind?), default(long?), default(long?), default(long?), null, false, null, default(IssueSeverity), null);
                                 }
 
                                 for (int column = 4; column < header.Length; column++)
@@ -495,7 +495,7 @@ namespace CorridorEditor
 
                                     VehicleInput input = new VehicleInput();
                                     input.IsSelected = false;
-                                    if (!string.IsNullOrEmpty(fields[0]) && long.TryParse(fields[0], out linkId) && document.networkProvider.GetNetwork().LinkConnectorsDict.ContainsKey(linkId))
+                                    if (!string.IsNullOrEmpty(fields[0]) && long.TryParse(fields[0], out linkId) && document.networkProvider.CurrentNetwork().LinkConnectorsDict.ContainsKey(linkId))
                                     {
                                         input.LinkID = linkId;
                                     }
@@ -518,7 +518,7 @@ namespace CorridorEditor
                                     }
 
                                     input.StartTime = Convert.ToSingle(startText);
-                                    if (!document.networkProvider.GetNetwork().VehicleInputTimeIntervals.Contains((int)input.StartTime))
+                                    if (!document.networkProvider.CurrentNetwork().VehicleInputTimeIntervals.Contains((int)input.StartTime))
                                     {
                                         MessageBox.Show(string.Format(StringTable.Lookup(114319587), (int)input.StartTime), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
                                         return Tuple.Create(false, VHelper.VISSIMNetwork.GetVehicleInputCount(addedInputs));
@@ -548,9 +548,9 @@ namespace CorridorEditor
                                     input.Volume = volume;
                                     input.CompositionId = compositionId;
                                     input.ID = number.ToString() + StringTable.Lookup(114327293) + startText;
-                                    if (!document.networkProvider.GetNetwork().VehicleInputs.ContainsKey(input.ID))
+                                    if (!document.networkProvider.CurrentNetwork().VehicleInputs.ContainsKey(input.ID))
                                     {
-                                        document.networkProvider.GetNetwork().VehicleInputs.Add(input.ID, input);
+                                        document.networkProvider.CurrentNetwork().VehicleInputs.Add(input.ID, input);
                                         addedInputs.Add(input);
                                     }
                                 }

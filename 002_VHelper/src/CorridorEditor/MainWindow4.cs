@@ -477,15 +477,15 @@ namespace CorridorEditor
 
             string preview = string.Empty;
 
-            if (document.networkProvider.GetNetwork() != null)
+            if (document.networkProvider.CurrentNetwork() != null)
             {
                 var rowNumber = 1;
                 foreach (var item in rules)
                 {
-                    preview = preview + PathUtilities.BuildRouteDescription(document.networkProvider.GetNetwork(), item.Find, string.Format(StringTable.Lookup(114321680), rowNumber), 4) + Environment.NewLine;
+                    preview = preview + PathUtilities.BuildRouteDescription(document.networkProvider.CurrentNetwork(), item.Find, string.Format(StringTable.Lookup(114321680), rowNumber), 4) + Environment.NewLine;
                     if (!string.IsNullOrEmpty(item.ReplaceWith))
                     {
-                        preview = preview + PathUtilities.BuildRouteDescription(document.networkProvider.GetNetwork(), item.ReplaceWith, string.Format(StringTable.Lookup(114321782), rowNumber), 4) + Environment.NewLine;
+                        preview = preview + PathUtilities.BuildRouteDescription(document.networkProvider.CurrentNetwork(), item.ReplaceWith, string.Format(StringTable.Lookup(114321782), rowNumber), 4) + Environment.NewLine;
                     }
                     if (item.Find == item.ReplaceWith)
                     {
@@ -522,9 +522,9 @@ namespace CorridorEditor
                     return;
                 }
 
-                if (document.networkProvider.GetNetwork() != null)
+                if (document.networkProvider.CurrentNetwork() != null)
                 {
-                    var network = document.networkProvider.GetNetwork();
+                    var network = document.networkProvider.CurrentNetwork();
                     var replacedCount = 0;
                     var skippedCount = 0;
 
@@ -582,19 +582,19 @@ namespace CorridorEditor
 
         private void OnClearCompositionsClick(object sender, RoutedEventArgs e)
         {
-            if (document.networkProvider.GetNetwork() != null)
+            if (document.networkProvider.CurrentNetwork() != null)
             {
                 var answer = MessageBox.Show(StringTable.Lookup(114321927), Properties.Settings.Default.Title, MessageBoxButton.YesNo, MessageBoxImage.Question);
                 if (answer == MessageBoxResult.Yes)
                 {
-                    var count = document.networkProvider.GetNetwork().VehicleCompositions.Count;
+                    var count = document.networkProvider.CurrentNetwork().VehicleCompositions.Count;
 
-                    document.networkProvider.GetNetwork().DeleteAllVehicleCompositions();
+                    document.networkProvider.CurrentNetwork().DeleteAllVehicleCompositions();
 
                     MessageBox.Show(count.ToString() + StringTable.Lookup(114322032), Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
 
                     document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                    document.networkProvider.GetNetwork().CompositionsChanged = true;
+                    document.networkProvider.CurrentNetwork().CompositionsChanged = true;
                     document.ResetSecondaryPanel();
                 }
             }
@@ -610,7 +610,7 @@ namespace CorridorEditor
             {
                 return;
             }
-            if (document.networkProvider.GetNetwork() != null)
+            if (document.networkProvider.CurrentNetwork() != null)
             {
                 var dialog = new OpenFileDialog();
                 dialog.Title = StringTable.Lookup(114322309);
@@ -649,7 +649,7 @@ namespace CorridorEditor
                     if (importedCount > 0)
                     {
                         document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                        document.networkProvider.GetNetwork().CompositionsChanged = true;
+                        document.networkProvider.CurrentNetwork().CompositionsChanged = true;
                         document.ResetSecondaryPanel();
                     }
 
@@ -671,7 +671,7 @@ namespace CorridorEditor
                 return;
             }
 
-            if (document.networkProvider.GetNetwork() == null)
+            if (document.networkProvider.CurrentNetwork() == null)
             {
                 MessageBox.Show(StringTable.Lookup(114322012), Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
@@ -706,7 +706,7 @@ namespace CorridorEditor
             if (importedCount > 0)
             {
                 document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                document.networkProvider.GetNetwork().CompositionsChanged = true;
+                document.networkProvider.CurrentNetwork().CompositionsChanged = true;
                 document.ResetSecondaryPanel();
             }
 

@@ -20,7 +20,7 @@ namespace CorridorEditor
 
         private void CountChangedRoutes(object sender, RoutedEventArgs e)
         {
-            var network = document.networkProvider.vyk();
+            var network = document.networkProvider.CurrentNetwork();
             int removedCount = 0;
 
             if (network != null)
@@ -42,7 +42,7 @@ namespace CorridorEditor
                 {
                     document.VHelperFile.HasUnsavedVISSIMChanges = true;
 
-                    document.networkProvider.vyk().RoutingsChanged = true;
+                    document.networkProvider.CurrentNetwork().RoutingsChanged = true;
                     document.RefreshRoutingView();
                     System.Windows.MessageBox.Show(string.Format("{0} Routes have been removed", removedCount), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
 
@@ -135,12 +135,12 @@ namespace CorridorEditor
                 var entry = (sender as FrameworkElement)?.DataContext as EditorState;
                 if (entry != null)
                 {
-                    if (document.networkProvider.vyk() != null)
+                    if (document.networkProvider.CurrentNetwork() != null)
                     {
 
                         document.net.SelectedIndex = 0;
                         string[] split_T = entry.Find.Split(new[] { StringTable.Lookup(114327192) }, StringSplitOptions.RemoveEmptyEntries);
-                        document.SetMapBounds(GeometryHelper.hwd(document.networkProvider.vyk(), split_T.Select(long.Parse).ToList()));
+                        document.SetMapBounds(GeometryHelper.hwd(document.networkProvider.CurrentNetwork(), split_T.Select(long.Parse).ToList()));
                     }
                 }
             }
@@ -160,14 +160,14 @@ namespace CorridorEditor
         {
 
             string ODStr;
-            if (document.networkProvider.vyk() != null)
+            if (document.networkProvider.CurrentNetwork() != null)
             {
                 try
                 {
-                    document.networkProvider.vyk().ExtractedODMatrix = new Dictionary<string, PassByComboVolume>();
+                    document.networkProvider.CurrentNetwork().ExtractedODMatrix = new Dictionary<string, PassByComboVolume>();
 
 
-                    foreach (KeyValuePair<string, PassByComboVolume> item in document.networkProvider.vyk().PassByComboVolumeDict)
+                    foreach (KeyValuePair<string, PassByComboVolume> item in document.networkProvider.CurrentNetwork().PassByComboVolumeDict)
                     {
                         var key = item.Key;
 
@@ -183,7 +183,7 @@ namespace CorridorEditor
                         long Routing_ID = Convert.ToInt64(ODLinks[0]);
                         long Route_Id = Convert.ToInt64(ODLinks[1]);
 
-                        RoutingDecision routingGroup = document.networkProvider.vyk().StaticRoutingDecisions[Routing_ID];
+                        RoutingDecision routingGroup = document.networkProvider.CurrentNetwork().StaticRoutingDecisions[Routing_ID];
                         Route routeData = routingGroup.Routes[Route_Id];
 
                         long oLinkID = routingGroup.StartLinkID;
@@ -192,14 +192,14 @@ namespace CorridorEditor
 
                         ODStr = string.Format("{0}->{1}", oLinkID, dLinkID);
 
-                        if (document.networkProvider.vyk().ExtractedODMatrix.ContainsKey(ODStr))
+                        if (document.networkProvider.CurrentNetwork().ExtractedODMatrix.ContainsKey(ODStr))
                         {
-                            document.networkProvider.vyk().ExtractedODMatrix[ODStr] += item.Value;
+                            document.networkProvider.CurrentNetwork().ExtractedODMatrix[ODStr] += item.Value;
                         }
 
                         else
                         {
-                            document.networkProvider.vyk().ExtractedODMatrix.Add(ODStr, item.Value);
+                            document.networkProvider.CurrentNetwork().ExtractedODMatrix.Add(ODStr, item.Value);
                         }
 
 
@@ -226,12 +226,12 @@ namespace CorridorEditor
 
         private void OnRefreshNetwork(object sender, RoutedEventArgs e)
         {
-            var network = document.networkProvider.vyk();
+            var network = document.networkProvider.CurrentNetwork();
         }
 
         private void ExportRoutesDialog(object sender, RoutedEventArgs e)
         {
-            if (document.networkProvider.vyk() != null)
+            if (document.networkProvider.CurrentNetwork() != null)
             {
                 var DLG = new Microsoft.Win32.SaveFileDialog()
                 {
@@ -255,7 +255,7 @@ namespace CorridorEditor
         {
             try
             {
-                var ODList = document.networkProvider.vyk().ExtractedODMatrix;
+                var ODList = document.networkProvider.CurrentNetwork().ExtractedODMatrix;
 
                 var OList = new SortedSet<long>();
                 var DList = new SortedSet<long>();
@@ -272,7 +272,7 @@ namespace CorridorEditor
                 using (TextWriter TW = new StreamWriter(ExportPath, false, Encoding.Default))
                 {
 
-                    foreach (VISSIMVehicleType item in document.networkProvider.vyk().VehicleTypes)
+                    foreach (VISSIMVehicleType item in document.networkProvider.CurrentNetwork().VehicleTypes)
                     {
 
                         WriteVehicleTypeBlock(TW, OList, DList, item);
@@ -297,7 +297,7 @@ namespace CorridorEditor
 
         private void WriteVehicleTypeBlock(TextWriter TW, SortedSet<long> OList, SortedSet<long> DList, VISSIMVehicleType vehicleType)
         {
-            var ODList = document.networkProvider.vyk().ExtractedODMatrix;
+            var ODList = document.networkProvider.CurrentNetwork().ExtractedODMatrix;
 
             string writeline = StringTable.Lookup(114318713);
             if (vehicleType != null)

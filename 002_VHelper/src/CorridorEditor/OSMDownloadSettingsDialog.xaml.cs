@@ -731,7 +731,7 @@ namespace CorridorEditor
         /// </summary>
         private bool ImportIntoNetwork(string path)
         {
-            VISSIMNetwork visSIMNetwork = mainWindow.networkProvider.GetNetwork();
+            VISSIMNetwork visSIMNetwork = mainWindow.networkProvider.CurrentNetwork();
             if (visSIMNetwork == null)
             {
                 VissimNetworkTemplate vissimNetworkTemplate = templateComboBox.SelectedItem as VHelper.VissimNetworkTemplate;
@@ -739,7 +739,7 @@ namespace CorridorEditor
                 string text = NetworkTemplateLoader.ResolveTemplate(vissimNetworkTemplate, moduleRoot);
 
                 mainWindow.OpenNetworkFile(text);
-                visSIMNetwork = mainWindow.networkProvider.GetNetwork();
+                visSIMNetwork = mainWindow.networkProvider.CurrentNetwork();
                 if (visSIMNetwork == null)
                 {
                     throw new IOException("The selected VISSIM link-behaviour template could not be used.");

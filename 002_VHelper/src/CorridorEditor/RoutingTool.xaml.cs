@@ -56,7 +56,7 @@ namespace CorridorEditor
 
         private void RefreshSummary()
         {
-            VISSIMNetwork network = document?.networkProvider?.ActiveNetwork();
+            VISSIMNetwork network = document?.networkProvider?.CurrentNetwork();
             if (network == null)
             {
                 CompositionsSummary.Text = "Unavailable";
@@ -95,7 +95,7 @@ namespace CorridorEditor
                 return;
             }
 
-            VISSIMNetwork currentNetwork = document?.networkProvider?.ActiveNetwork();
+            VISSIMNetwork currentNetwork = document?.networkProvider?.CurrentNetwork();
 
             int linkClosureCount = routingSettings.LinkClosureRules.Count;
             int requiredThroughLinkCount = routingSettings.RequiredThroughLinkRules.Count;

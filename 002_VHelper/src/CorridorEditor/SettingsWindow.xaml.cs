@@ -943,7 +943,7 @@ namespace CorridorEditor
 
         private void LoadTimeWindows()
         {
-            VHelper.VISSIMNetwork network = mainWindow?.networkProvider?.vyk();
+            VHelper.VISSIMNetwork network = mainWindow?.networkProvider?.CurrentNetwork();
             VHelper.VISSIMEval eval = network?.VISSIMEval;
             int simPeriod = network?.VISSIMSimuSetting?.SimPeriod ?? 0;
 
@@ -1161,7 +1161,7 @@ namespace CorridorEditor
             if (TurnSourceRadio.IsChecked.GetValueOrDefault())
             {
                 int periodStart = WorkingPeriodStartUpDown?.Value ?? VHelperFile?.WorkingPeriodStartTime ?? 0;
-                VHelper.VISSIMNetwork network = mainWindow?.networkProvider?.vyk();
+                VHelper.VISSIMNetwork network = mainWindow?.networkProvider?.CurrentNetwork();
                 List<int> startTimes = network?.Nodes.Values
                     .Select(node => GetNodeTurnStart(node, periodStart))
                     .Where(start => IsRelevantTurnStart(start, periodStart))
@@ -1200,7 +1200,7 @@ namespace CorridorEditor
             int start = WorkingPeriodStartUpDown.Value ?? VHelperFile.WorkingPeriodStartTime;
             int end = WorkingPeriodEndUpDown.Value ?? VHelperFile.InputEndTime;
 
-            List<int> staticStartTimes = (mainWindow?.networkProvider?.vyk()?.StaticRoutingStartTimes ?? new List<int>())
+            List<int> staticStartTimes = (mainWindow?.networkProvider?.CurrentNetwork()?.StaticRoutingStartTimes ?? new List<int>())
                 .Distinct()
                 .OrderBy(time => time)
                 .ToList();
@@ -1208,12 +1208,12 @@ namespace CorridorEditor
             List<int> staticInside = TimeSeriesMath.ubh(staticStartTimes, start, end);
             StaticRoutingSummaryText.Text = FormatRoutingSummary(staticActive, staticInside);
 
-            List<int> partialStartTimes = mainWindow?.networkProvider?.vyk()?.PartialRoutingStartTimes ?? new List<int>();
+            List<int> partialStartTimes = mainWindow?.networkProvider?.CurrentNetwork()?.PartialRoutingStartTimes ?? new List<int>();
             int partialActive = TimeSeriesMath.dtv(partialStartTimes, start, 0);
             List<int> partialInside = TimeSeriesMath.ubh(partialStartTimes, start, end);
             PartialRoutingSummaryText.Text = FormatRoutingSummary(partialActive, partialInside);
 
-            List<int> parkingStartTimes = mainWindow?.networkProvider?.vyk()?.ParkingRoutingStartTimes ?? new List<int>();
+            List<int> parkingStartTimes = mainWindow?.networkProvider?.CurrentNetwork()?.ParkingRoutingStartTimes ?? new List<int>();
             int parkingActive = TimeSeriesMath.dtv(parkingStartTimes, start, 0);
             List<int> parkingInside = TimeSeriesMath.ubh(parkingStartTimes, start, end);
             ParkingRoutingSummaryText.Text = FormatRoutingSummary(parkingActive, parkingInside);

@@ -89,7 +89,7 @@ namespace CorridorEditor
 
             string path = nodeListBox.Text.Trim();
 
-            VHelper.VISSIMNetwork network = mainWindow.networkProvider.vyk();
+            VHelper.VISSIMNetwork network = mainWindow.networkProvider.CurrentNetwork();
             if (network == null)
             {
                 MessageBox.Show(StringTable.Lookup(114353844), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);

@@ -65,7 +65,7 @@ namespace CorridorEditor
     {
       if (AppInfo.bvk(0.1)) return;
 
-      var aVISSIMNetwork = _Window1.networkProvider.vyk();
+      var aVISSIMNetwork = _Window1.networkProvider.CurrentNetwork();
       if (aVISSIMNetwork != null)
       {
         ReadVehicleRecords();
@@ -113,7 +113,7 @@ namespace CorridorEditor
 
       try
       {
-        var aVISSIMNetwork = _Window1.networkProvider.vyk();
+        var aVISSIMNetwork = _Window1.networkProvider.CurrentNetwork();
         if (string.IsNullOrWhiteSpace(VHelperFile?.VehicleRecordFile))
         {
           MessageBox.Show(
@@ -179,7 +179,7 @@ namespace CorridorEditor
 
       try
       {
-        var aVISSIMNetwork = _Window1.networkProvider.vyk();
+        var aVISSIMNetwork = _Window1.networkProvider.CurrentNetwork();
         if (string.IsNullOrWhiteSpace(VHelperFile?.SignalChangeFile))
         {
           MessageBox.Show(
