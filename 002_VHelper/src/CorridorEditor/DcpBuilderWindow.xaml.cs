@@ -52,7 +52,7 @@ namespace CorridorEditor
                     return;
                 }
 
-                double interval = UnitConverter.gmm(VHelper.Properties.Settings.Default.BuildDCPDistInterval);
+                double interval = UnitConverter.FeetToMeters(VHelper.Properties.Settings.Default.BuildDCPDistInterval);
                 if (interval <= 0d)
                 {
                     this.ShowError(StringTable.Lookup(114301798));
@@ -70,7 +70,7 @@ namespace CorridorEditor
                 var newDcms = new System.Collections.Generic.List<DcmEntry>();
 
 
-                double distance = UnitConverter.gmm(System.Math.Max(VHelper.Properties.Settings.Default.BuildDCPStartDistance, 0.5));
+                double distance = UnitConverter.FeetToMeters(System.Math.Max(VHelper.Properties.Settings.Default.BuildDCPStartDistance, 0.5));
                 
                 
                 for (; distance <= cumulativeLengths[cumulativeLengths.Length - 1]; distance += interval)
@@ -85,7 +85,7 @@ namespace CorridorEditor
                     }
 
                     long linkId = System.Int64.Parse(linkIds[index], System.Globalization.CultureInfo.InvariantCulture);
-                    if (!network.LinkConnectorsDict.TryGetValue(linkId, out LinkConnector link))
+                    if (!network.LinkConnectorsDict.TryGetValue(linkId, out VISSIMLinkConnector link))
                     {
                         this.ShowError(StringTable.Lookup(114302098) + linkId.ToString() + StringTable.Lookup(114302191));
                         return;
@@ -214,7 +214,7 @@ namespace CorridorEditor
                 foreach (string linkIdText in linkIds)
                 {
                     long linkId = System.Int64.Parse(linkIdText, System.Globalization.CultureInfo.InvariantCulture);
-                    LinkConnector link = network.LinkConnectorsDict[linkId];
+                    VISSIMLinkConnector link = network.LinkConnectorsDict[linkId];
 
                     for (int lane = 1; lane <= link.NumofLanes; lane++)
                     {

@@ -127,7 +127,7 @@ namespace CorridorEditor
         private void BuildAlongPath(VHelper.VISSIMNetwork network, string linkList, string nodeNames, string linkNames, long nextID)
         {
             List<string> linkIDs = new List<string>(linkList.Split(new string[] { StringTable.Lookup(114327192) }, StringSplitOptions.RemoveEmptyEntries));
-            List<LinkConnector> connectors = new List<LinkConnector>();
+            List<VISSIMLinkConnector> connectors = new List<VISSIMLinkConnector>();
             foreach (string text in linkIDs)
             {
                 long linkID = Convert.ToInt64(text);
@@ -159,8 +159,8 @@ namespace CorridorEditor
             List<RouteSegment2> measurements = new List<RouteSegment2>();
             for (int i = 0; i < pathNodes.Count - 1; ++i)
             {
-                LinkConnector startLink = network.LinkConnectorsDict[pathNodes[i].LinkID];
-                LinkConnector endLink = network.LinkConnectorsDict[pathNodes[i + 1].LinkID];
+                VISSIMLinkConnector startLink = network.LinkConnectorsDict[pathNodes[i].LinkID];
+                VISSIMLinkConnector endLink = network.LinkConnectorsDict[pathNodes[i + 1].LinkID];
                 double startPos = startLink.gvt(pathNodes[i].crr(), pathNodes[i].twr());
                 double endPos = endLink.gvt(pathNodes[i + 1].crr(), pathNodes[i + 1].twr());
                 nextID = AddMeasurement(network, nextID, string.Format(StringTable.Lookup(114466559), nodeIDs[i], nodeIDs[i + 1]), startLink, startPos, endLink, endPos, measurements);
@@ -371,8 +371,8 @@ namespace CorridorEditor
                         System.Windows.Point startPt = network.LatLongToVHelperXY(fromLat, fromLon);
                         System.Windows.Point endPt = network.LatLongToVHelperXY(toLat, toLon);
 
-                        LinkConnector fromLink = network.GetLinkConnectorContainPoint(startPt, linkList);
-                        LinkConnector toLink = network.GetLinkConnectorContainPoint(endPt, linkList);
+                        VISSIMLinkConnector fromLink = network.GetLinkConnectorContainPoint(startPt, linkList);
+                        VISSIMLinkConnector toLink = network.GetLinkConnectorContainPoint(endPt, linkList);
 
                         if (fromLink != null && toLink != null)
                         {
@@ -444,13 +444,13 @@ namespace CorridorEditor
             return float.TryParse(latStr, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result) && !float.IsNaN(result) && !float.IsInfinity(result);
         }
 
-        private static string DescribePoint(string label, float lat, float lon, System.Windows.Point vissimPoint, System.Windows.Point point, LinkConnector link)
+        private static string DescribePoint(string label, float lat, float lon, System.Windows.Point vissimPoint, System.Windows.Point point, VISSIMLinkConnector link)
         {
             string linkText = (link == null) ? StringTable.Lookup(114392787) : string.Format(System.Globalization.CultureInfo.InvariantCulture, StringTable.Lookup(114473906), link is ConnectorRecord ? StringTable.Lookup(114480407) : StringTable.Lookup(114327379), link.ID);
             return string.Format(System.Globalization.CultureInfo.InvariantCulture, StringTable.Lookup(114463707), label, lat, lon, vissimPoint.X, vissimPoint.Y, point.X, point.Y, linkText);
         }
 
-        private long AddMeasurement(VHelper.VISSIMNetwork network, long nextID, string key, LinkConnector fromLink, double fromPos, LinkConnector toLink, double toPos, List<RouteSegment2> buildList)
+        private long AddMeasurement(VHelper.VISSIMNetwork network, long nextID, string key, VISSIMLinkConnector fromLink, double fromPos, VISSIMLinkConnector toLink, double toPos, List<RouteSegment2> buildList)
         {
             while (network.TravelTimeMeasurements.ContainsKey(nextID))
             {
@@ -471,7 +471,7 @@ namespace CorridorEditor
             return result;
         }
 
-        private long AddMeasurement(VHelper.VISSIMNetwork network, long nextID, string key, LinkConnector fromLink, System.Windows.Point fromPoint, LinkConnector toLink, System.Windows.Point toPoint, List<RouteSegment2> buildList)
+        private long AddMeasurement(VHelper.VISSIMNetwork network, long nextID, string key, VISSIMLinkConnector fromLink, System.Windows.Point fromPoint, VISSIMLinkConnector toLink, System.Windows.Point toPoint, List<RouteSegment2> buildList)
         {
             double fromPos = fromLink.urc(fromPoint);
             double toPos = toLink.urc(toPoint);
