@@ -16,22 +16,22 @@ namespace CorridorEditor
         private void InitializeSelector()
         {
             this.selector = new PathSelector(this.sourceComboBox, this.targetComboBox, this.applyButton, this.linkIdsTextBox);
-            this.selector.lct(this.mainWindow.VHelperFile);
+            this.selector.OnCorridorChanged(this.mainWindow.VHelperFile);
         }
 
         private void SourceComboBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            this.selector?.lct();
+            this.selector?.OnCorridorChanged();
         }
 
         private void TargetComboBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            this.selector?.lcu();
+            this.selector?.OnPathChanged();
         }
 
         private void ApplyButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            this.selector?.lcv();
+            this.selector?.ShowLinkConnectorSequence();
         }
 
         private void BuildButton_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -52,7 +52,7 @@ namespace CorridorEditor
                     return;
                 }
 
-                double interval = UnitConverter.gmm(VHelper.Properties.Settings.Default.BuildDCPDistInterval);
+                double interval = UnitConverter.FeetToMeters(VHelper.Properties.Settings.Default.BuildDCPDistInterval);
                 if (interval <= 0d)
                 {
                     this.ShowError(StringTable.Lookup(114301798));
@@ -70,7 +70,7 @@ namespace CorridorEditor
                 var newDcms = new System.Collections.Generic.List<DcmEntry>();
 
 
-                double distance = UnitConverter.gmm(System.Math.Max(VHelper.Properties.Settings.Default.BuildDCPStartDistance, 0.5));
+                double distance = UnitConverter.FeetToMeters(System.Math.Max(VHelper.Properties.Settings.Default.BuildDCPStartDistance, 0.5));
                 
                 
                 for (; distance <= cumulativeLengths[cumulativeLengths.Length - 1]; distance += interval)
@@ -85,7 +85,7 @@ namespace CorridorEditor
                     }
 
                     long linkId = System.Int64.Parse(linkIds[index], System.Globalization.CultureInfo.InvariantCulture);
-                    if (!network.LinkConnectorsDict.TryGetValue(linkId, out LinkConnector link))
+                    if (!network.LinkConnectorsDict.TryGetValue(linkId, out VISSIMLinkConnector link))
                     {
                         this.ShowError(StringTable.Lookup(114302098) + linkId.ToString() + StringTable.Lookup(114302191));
                         return;
@@ -214,7 +214,7 @@ namespace CorridorEditor
                 foreach (string linkIdText in linkIds)
                 {
                     long linkId = System.Int64.Parse(linkIdText, System.Globalization.CultureInfo.InvariantCulture);
-                    LinkConnector link = network.LinkConnectorsDict[linkId];
+                    VISSIMLinkConnector link = network.LinkConnectorsDict[linkId];
 
                     for (int lane = 1; lane <= link.NumofLanes; lane++)
                     {
@@ -318,7 +318,7 @@ namespace CorridorEditor
 
         private bool TryGetNetworkAndLinkIds(out VHelper.VISSIMNetwork network, out string[] linkIds)
         {
-            network = this.mainWindow.networkProvider.vyk();
+            network = this.mainWindow.networkProvider.CurrentNetwork();
             linkIds = new string[0];
 
             if (network == null)
