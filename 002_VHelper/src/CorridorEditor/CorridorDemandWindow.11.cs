@@ -140,33 +140,6 @@ namespace CorridorEditor
             }
         }
 
-        private sealed class ConnectorFilter
-        {
-            public HashSet<long> allowedOrigins;
-
-            public HashSet<long> allowedDestinations;
-
-            public aqj Network;
-
-            public ConnectorFilter()
-            {
-            }
-
-            internal bool IsOriginAllowed(long a)
-            {
-                RoadSegment b;
-                bool e = Network.mqa.mtc.Connectors.TryGetValue(a, out b) && b != null && allowedOrigins.Contains(b.GetLinkId());
-                return e;
-            }
-
-            internal bool IsDestinationAllowed(long a)
-            {
-                RoadSegment b;
-                bool e = Network.mqa.mtc.Connectors.TryGetValue(a, out b) && b != null && allowedDestinations.Contains(b.GetSourceId());
-                return e;
-            }
-        }
-
         private sealed class CorridorNameFilter
         {
             public string CorridorName;
@@ -501,70 +474,6 @@ namespace CorridorEditor
             internal double GetCellValue(IndexedPair<TimingStats, int> a)
             {
                 return weights[a.bja().iba(), a.bja().ibb()];
-            }
-        }
-
-        private sealed partial class OdmeLoadStateMachine : IAsyncStateMachine
-        {
-            public int State;
-
-            public AsyncTaskMethodBuilder<bool> Builder;
-
-            public int Phase;
-
-            public int Attempt;
-
-            public bool Cancelled;
-
-            public CorridorDemandWindow Owner;
-
-            private aph odContext;
-
-            private string corridorName;
-
-            private string demandName;
-
-            private string className;
-
-            private apy pathContext;
-
-            private LabeledMatrix demandMatrix;
-
-            private int zoneCount;
-
-            private string statusText;
-
-            private string resultText;
-
-            private FratarResult fratarResult;
-
-            private string summaryText;
-
-            private bool hasResult;
-
-            private bool accepted;
-
-            private FratarResult adjustedResult;
-
-            private string gridCaption;
-
-            private string reportText;
-
-            private Exception error;
-
-            private bool failed;
-
-            private TaskAwaiter<bool> boolAwaiter;
-
-            private TaskAwaiter<FratarResult> resultAwaiter;
-
-            public OdmeLoadStateMachine()
-            {
-            }
-
-            [DebuggerHidden]
-            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine a)
-            {
             }
         }
 

@@ -586,19 +586,5 @@ namespace CorridorEditor
                 return crossingOverride.ConflictAreaID == this.areaSource.joc();
             }
         }
-        private sealed partial class CrossingLoadStateMachine : IAsyncStateMachine
-        {
-            public int State;
-            public AsyncTaskMethodBuilder Builder;
-            public VHelper.VISSIMNetwork Network;
-            public string FilePath;
-            public bool ForceRefresh;
-            public MainWindow2 Owner;
-            private MainWindow2.CrossingContext Context;
-            private List<string> CrossingFiles;
-            private CompressedPayload Result;
-            private TaskAwaiter<CompressedPayload> ResultAwaiter;
-            private TaskAwaiter VoidAwaiter;
-        }
     }
 }
