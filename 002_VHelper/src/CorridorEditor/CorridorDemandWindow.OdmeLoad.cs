@@ -25,6 +25,121 @@ namespace CorridorEditor
 
     public sealed partial class CorridorDemandWindow : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
     {
+        private sealed partial class ApplyChangesStateMachine : IAsyncStateMachine
+        {
+            private Task<bool> pending;
+
+            void IAsyncStateMachine.MoveNext()
+            {
+                try
+                {
+                    if (pending == null)
+                    {
+                        pending = RunAsync();
+                    }
+
+                    TaskAwaiter<bool> awaiter = pending.GetAwaiter();
+                    if (!awaiter.IsCompleted)
+                    {
+                        State = 0;
+                        ApplyChangesStateMachine machine = this;
+                        Builder.AwaitUnsafeOnCompleted(ref awaiter, ref machine);
+                        return;
+                    }
+
+                    State = -2;
+                    Builder.SetResult(awaiter.GetResult());
+                }
+                catch (Exception e)
+                {
+                    State = -2;
+                    Builder.SetException(e);
+                }
+            }
+
+            private async Task<bool> RunAsync()
+            {
+                if (Owner.IsODMERunning)
+                {
+                    return false;
+                }
+
+                if (Owner.SelectedCorridor == null)
+                {
+                    if (ForceRetry)
+                    {
+                        Owner.ShowInfoMessage();
+                    }
+
+                    return false;
+                }
+
+                VehicleType generalClass;
+                VehicleType hotClass;
+                string error;
+                if (!Owner.TryMapDemandClasses(out generalClass, out hotClass, out error))
+                {
+                    Owner.OnOdmeFailed(error);
+                    if (ForceRetry)
+                    {
+                        MessageBox.Show(Owner, error, StringTable.Lookup(114352084), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    }
+
+                    return false;
+                }
+
+                bool useHot = Owner.CanUseHotDemand();
+                int stageCount = useHot ? 2 : 1;
+                Owner.IsODMERunning = true;
+                Owner.UpdateGenerateButton();
+                Owner.ODMEProgress = 0;
+                if (Owner.NotesTextBox != null)
+                {
+                    Owner.NotesTextBox.Clear();
+                }
+
+                Owner.ResetConnectionState();
+                Owner.ODMEResultMatrixStatus = StringTable.Lookup(114351916);
+                try
+                {
+                    if (useHot)
+                    {
+                        Owner.SelectDemandAndClass(CorridorDemandClass.HOT, hotClass);
+                        if (!await Owner.ComputeDemandAsync(1, stageCount, ForceRetry))
+                        {
+                            return false;
+                        }
+                    }
+
+                    Owner.SelectDemandAndClass(CorridorDemandClass.GeneralPurpose, generalClass);
+                    if (!await Owner.ComputeDemandAsync(stageCount, stageCount, ForceRetry))
+                    {
+                        return false;
+                    }
+
+                    string message = useHot ? StringTable.Lookup(114348275) : StringTable.Lookup(114351951);
+                    Owner.OnOdmeCompleted(message);
+                    Owner.UpdateDemandMappingStatus();
+                    return true;
+                }
+                catch (Exception e)
+                {
+                    Owner.OnOdmeFailed(StringTable.Lookup(114348098) + e.Message);
+                    if (ForceRetry)
+                    {
+                        MessageBox.Show(Owner, e.Message, StringTable.Lookup(114352084), MessageBoxButton.OK, MessageBoxImage.Hand);
+                    }
+
+                    return false;
+                }
+            }
+
+            [DebuggerHidden]
+            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine a)
+            {
+            }
+        }
+
         private sealed class ConnectorFilter
         {
             public HashSet<long> allowedOrigins;
