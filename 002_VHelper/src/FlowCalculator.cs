@@ -106,7 +106,7 @@ public static class FlowCalculator
             throw new ArgumentException("The end position must not be before the start position.");
         }
         double span = end - start;
-        return UnitConverter.ConvertLength(span);
+        return UnitConverter.MetersToFeet(span);
     }
 
     public static Dictionary<int, double> GetLinkCapacities(VISSIMNetwork network)

@@ -1032,7 +1032,7 @@ double zeroAbove)
         }
 
         return
-            usage.GetLinkVolumes().TryGetValue
+            usage.GetOffsets().TryGetValue
             (
                 rampId,
                 out var value
@@ -1219,6 +1219,71 @@ double zeroAbove)
         mapperData.Add(current);
     }
 
+    /// <summary>
+    /// Cuts the segment at the ramps that split it (see RequiresSplit: every ramp inside a
+    /// Multiple segment, each off-ramp of a Diverge segment lying at least 50 before its end) and
+    /// adds one piece per part, in order. An on-ramp joins the piece that starts at or after it,
+    /// an off-ramp leaves from the piece that ends at or after it.
+    /// </summary>
+    private static void AddSplitSegmentData(FreewaySegment segment, int modeSettingIndex, IList<SegmentInfo> mapperData)
+    {
+        if (segment == null)
+        {
+            throw new ArgumentNullException(nameof(segment));
+        }
+
+        var ramps = new List<RampPosition>();
+        for (var i = 0; i < segment.RampIDs.Count; i++)
+        {
+            ramps.Add(new RampPosition
+            {
+                RampId = segment.RampIDs[i],
+                Type = segment.RampTypes[i],
+                Position = segment.RampPositions[i]
+            });
+        }
+
+        var cuts = ramps
+            .Where(ramp => ramp.Position > segment.StartPosition && ramp.Position < segment.EndPosition)
+            .Where(ramp => segment.SegmentType == FreewaySegmentType.Multiple
+                || (RampClassifier.IsOffRamp(ramp.Type) && segment.EndPosition - ramp.Position >= 50))
+            .Select(ramp => ramp.Position)
+            .Distinct()
+            .OrderBy(position => position)
+            .ToList();
+
+        var pieces = new List<SegmentInfo>();
+        var start = segment.StartPosition;
+        foreach (var end in cuts.Concat(new[] { segment.EndPosition }))
+        {
+            var data = new SegmentInfo();
+            data.SetSegmentIndex(modeSettingIndex);
+            data.SetSegment(segment);
+            data.SetStartPosition(start);
+            data.SetEndPosition(end);
+            data.SetLength(FlowCalculator.CalculateSpan(start, end));
+            pieces.Add(data);
+            start = end;
+        }
+
+        foreach (var ramp in ramps.OrderBy(ramp => ramp.Position))
+        {
+            if (RampClassifier.IsOnRamp(ramp.Type))
+            {
+                pieces[cuts.Count(cut => cut <= ramp.Position)].GetOnRampIds().Add(ramp.RampId);
+            }
+            else if (RampClassifier.IsOffRamp(ramp.Type))
+            {
+                pieces[cuts.Count(cut => cut < ramp.Position)].GetOffRampIds().Add(ramp.RampId);
+            }
+        }
+
+        foreach (var piece in pieces)
+        {
+            mapperData.Add(piece);
+        }
+    }
+
     private DelayStatistics CreateDelayStatistics(
         SegmentInfo data)
     {
@@ -1229,19 +1294,17 @@ double zeroAbove)
         }
 
         var laneIndex =
-     new DelayStatistics
-     {
-         MinDelay = 0.0,
-         MeanDelay = 0.0,
-         TotalDelay = 0.0,
-         MaxDelay =
+     new DelayStatistics();
+        laneIndex.SetMinDelay(0.0);
+        laneIndex.SetMeanDelay(0.0);
+        laneIndex.SetTotalDelay(0.0);
+        laneIndex.SetMaxDelay(
              FlowCalculator.CalculateRatio
              (
                  data.GetLength(),
                  data.GetLaneCount(),
                  freeFlowSpeed
-             )
-     };
+             ));
 
         return
             laneIndex;
@@ -1340,18 +1403,18 @@ double outputLimit)
       double passingDensity)
     {
         var density =
-            laneIndex.MinDelay
+            laneIndex.MinDelay()
             +
             arrivingDensity
             -
             passingDensity;
 
-        laneIndex.MinDelay =
+        laneIndex.SetMinDelay(
             Math.Max(
                 0.0,
                 Math.Min(
                     density,
-                    laneIndex.MaxDelay));
+                    laneIndex.MaxDelay())));
     }
 
     private static double ScaleToInterval(
@@ -1665,20 +1728,20 @@ double outputLimit)
         {
             zoneResidualLanes[index] =
                 densities[index]
-                    .MeanDelay;
+                    .MeanDelay();
 
             entryDensities[index] =
                 new Dictionary<long, double>
                 (
                     densities[index]
-                        .FirstDelays
+                        .FirstDelays()
                 );
 
             exitDensities[index] =
                 new Dictionary<long, double>
                 (
                     densities[index]
-                        .SecondDelays
+                        .SecondDelays()
                 );
         }
 
@@ -1802,13 +1865,13 @@ double outputLimit)
             output.SetOccupancy
             (
                 densities[index]
-                    .MeanDelay
+                    .MeanDelay()
             );
 
             output.SetWeight
             (
                 densities[index]
-                    .MinDelay
+                    .MinDelay()
             );
 
             output.QueueLength =
@@ -1819,7 +1882,7 @@ double outputLimit)
                     data.GetLaneCount(),
 
                     densities[index]
-                        .MinDelay,
+                        .MinDelay(),
 
                     freeFlowSpeed
                 );
@@ -1840,18 +1903,10 @@ double outputLimit)
                 var rampId =
                     source.Key;
 
-                output.GetItems()[
-                        rampId
-                    ] =
-                    new Metrics
-                    {
-                        Timestamp = rampId,
-
-                        Tolerance =
-                            source.Value,
-
-                        Damping =
-                            GetValueOrZero
+                var metrics = new Metrics();
+                metrics.Timestamp(rampId);
+                metrics.Tolerance(source.Value);
+                metrics.Damping(GetValueOrZero
                             (
                                 instantaneousLoads[
                                     index
@@ -1859,27 +1914,26 @@ double outputLimit)
                                     .RampFlows,
 
                                 rampId
-                            ),
-
-                        Stiffness =
-                            GetValueOrZero
+                            ));
+                metrics.Stiffness(GetValueOrZero
                             (
                                 entryDensities[
                                     index
                                 ],
 
                                 rampId
-                            ),
-
-                        Mass =
-                            GetValueOrZero
+                            ));
+                metrics.Mass(GetValueOrZero
                             (
                                 densities[index]
-                                    .FirstDelays,
+                                    .FirstDelays(),
 
                                 rampId
-                            )
-                    };
+                            ));
+                output.GetItems()[
+                        rampId
+                    ] =
+                    metrics;
             }
 
             foreach
@@ -1893,18 +1947,10 @@ double outputLimit)
                 var rampId =
                     source.Key;
 
-                output.GetItems()[
-                        rampId
-                    ] =
-                    new Metrics
-                    {
-                        Timestamp = rampId,
-
-                        Tolerance =
-                            source.Value,
-
-                        Damping =
-                            GetValueOrZero
+                var metrics = new Metrics();
+                metrics.Timestamp(rampId);
+                metrics.Tolerance(source.Value);
+                metrics.Damping(GetValueOrZero
                             (
                                 instantaneousLoads[
                                     index
@@ -1912,27 +1958,26 @@ double outputLimit)
                                     .RampFlows,
 
                                 rampId
-                            ),
-
-                        Stiffness =
-                            GetValueOrZero
+                            ));
+                metrics.Stiffness(GetValueOrZero
                             (
                                 exitDensities[
                                     index
                                 ],
 
                                 rampId
-                            ),
-
-                        Mass =
-                            GetValueOrZero
+                            ));
+                metrics.Mass(GetValueOrZero
                             (
                                 densities[index]
-                                    .SecondDelays,
+                                    .SecondDelays(),
 
                                 rampId
-                            )
-                    };
+                            ));
+                output.GetItems()[
+                        rampId
+                    ] =
+                    metrics;
             }
 
             outputs.Add(
@@ -1987,13 +2032,13 @@ double outputLimit)
                 ComputeReleaseCapacity
                 (
                     densities[index]
-                        .MinDelay,
+                        .MinDelay(),
 
                     densities[index]
-                        .MaxDelay,
+                        .MaxDelay(),
 
                     densities[index]
-                        .TotalDelay,
+                        .TotalDelay(),
 
                     completionCaps[index]
                 );
@@ -2047,7 +2092,7 @@ double outputLimit)
             {
                 rampFlows =
                     densities[index]
-                        .MeanDelay
+                        .MeanDelay()
                     +
                     positionalEntry;
             }
@@ -2141,32 +2186,32 @@ double outputLimit)
             )
             {
                 densities[index]
-                    .MeanDelay =
+                    .SetMeanDelay(
                         Math.Max
                         (
                             0.0,
                             rampFlows
                             -
                             instantaneousAbsorption
-                        );
+                        ));
             }
             else
             {
                 var requestedEntryDensity =
                     densities[index]
-                        .MeanDelay
+                        .MeanDelay()
                     +
                     positionalEntry;
 
                 densities[index]
-                    .MeanDelay =
+                    .SetMeanDelay(
                         Math.Max
                         (
                             0.0,
                             requestedEntryDensity
                             -
                             instantaneousAbsorption
-                        );
+                        ));
             }
 
             DistributeOnRampFlow
@@ -2184,7 +2229,7 @@ double outputLimit)
 
             var residualTransfer =
                 densities[index]
-                    .MinDelay
+                    .MinDelay()
                 +
                 instantaneousAbsorption
                 +
@@ -2333,10 +2378,10 @@ double outputLimit)
         )
         {
             densities[index]
-                .TotalDelay =
+                .SetTotalDelay(
                     releasedOutflows[
                         index
-                    ];
+                    ]);
         }
     }
 
@@ -2457,7 +2502,7 @@ double outputLimit)
             var residualDensity =
                 GetValueOrZero
                 (
-                    laneIndex.FirstDelays,
+                    laneIndex.FirstDelays(),
 
                     rampId
                 );
@@ -2471,7 +2516,7 @@ double outputLimit)
         foreach
         (
             var residual
-            in laneIndex.FirstDelays
+            in laneIndex.FirstDelays()
         )
         {
             var hasCalculatedEntry =
@@ -2655,7 +2700,7 @@ double outputLimit)
                     demand,
                     share);
 
-            laneIndex.FirstDelays[
+            laneIndex.FirstDelays()[
                     rampId
                 ] =
                 Math.Max(
@@ -2744,7 +2789,7 @@ double outputLimit)
             var residualDemand =
                 GetValueOrZero
                 (
-                    laneIndex.SecondDelays,
+                    laneIndex.SecondDelays(),
 
                     rampId
                 );
@@ -2775,7 +2820,7 @@ double outputLimit)
                     availableDemand,
                     allowedThroughput);
 
-            laneIndex.SecondDelays[
+            laneIndex.SecondDelays()[
                     rampId
                 ] =
                 Math.Max(
@@ -2882,6 +2927,60 @@ double outputLimit)
 
             durationSeconds
         );
+    }
+
+    /// <summary>
+    /// The flows of a segment that stays in one piece, for the period of its volume entry. The
+    /// entry's volume is read where the segment's ramps meet the mainline: after the on-ramps
+    /// join and before the off-ramps leave (a Multiple segment's volume lies past all its ramps,
+    /// as BuildSegmentFlows reads it). Rates: first = arrival plus on-ramps, second = on-ramps,
+    /// third = off-ramps, fourth = mainline arrival, fifth = what leaves downstream.
+    /// </summary>
+    private static class SegmentFlowSolver
+    {
+        internal static IntervalSettings Solve(FreewaySegment segment, LaneItem usage)
+        {
+            if (segment == null)
+            {
+                throw new ArgumentNullException(nameof(segment));
+            }
+
+            if (usage == null)
+            {
+                throw new ArgumentNullException(nameof(usage));
+            }
+
+            var input = new IntervalSettings
+            {
+                StartTime = usage.StartTime,
+                EndTime = usage.EndTime
+            };
+
+            for (var rampIndex = 0; rampIndex < segment.RampIDs.Count; rampIndex++)
+            {
+                var rampId = segment.RampIDs[rampIndex];
+                var rampType = segment.RampTypes[rampIndex];
+                var result = GetRampVolume(usage, rampId);
+                if (RampClassifier.IsOnRamp(rampType))
+                {
+                    input.GetTimeSeriesA()[rampId] = result;
+                    input.SetSecondRate(input.GetSecondRate() + result);
+                }
+                else if (RampClassifier.IsOffRamp(rampType))
+                {
+                    input.GetTimeSeriesB()[rampId] = result;
+                    input.SetThirdRate(input.GetThirdRate() + result);
+                }
+            }
+
+            var arrival = segment.SegmentType == FreewaySegmentType.Multiple
+                ? usage.GetSlot() - input.GetSecondRate() + input.GetThirdRate()
+                : usage.GetSlot() - input.GetSecondRate();
+            input.SetFourthRate(Math.Max(0.0, arrival));
+            input.SetFirstRate(input.GetFourthRate() + input.GetSecondRate());
+            input.SetFifthRate(Math.Max(0.0, input.GetFirstRate() - input.GetThirdRate()));
+            return input;
+        }
     }
 
     private sealed class RampPosition

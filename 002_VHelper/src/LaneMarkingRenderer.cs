@@ -345,6 +345,22 @@ internal static partial class LaneMarkingRenderer
     }
 
     /// <summary>
+    /// The folder the program is installed in (where its executable lies), found once; null when
+    /// it cannot be told or does not exist.
+    /// </summary>
+    internal static string GetDataDirectory()
+    {
+        if (!dataDirectoryResolved)
+        {
+            string location = System.Reflection.Assembly.GetEntryAssembly()?.Location;
+            string folder = string.IsNullOrEmpty(location) ? AppDomain.CurrentDomain.BaseDirectory : Path.GetDirectoryName(location);
+            dataDirectory = !string.IsNullOrEmpty(folder) && Directory.Exists(folder) ? folder : null;
+            dataDirectoryResolved = true;
+        }
+        return dataDirectory;
+    }
+
+    /// <summary>
     /// The resolved image, loaded once per full path and frozen; null when the path does not
     /// resolve or the file is not a readable image.
     /// </summary>
