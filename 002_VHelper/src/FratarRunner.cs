@@ -7,6 +7,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using VHelper;
@@ -64,7 +65,71 @@ internal static partial class FratarRunner
             holder.SetSettingsName(message);
             return holder;
         }
-        return BuildResult(context, matrices, BalanceMatrix(matrices, cancellationToken, progress));
+        return EvaluateResult(context, matrices, BalanceMatrix(matrices, cancellationToken, progress));
+    }
+
+    /// <summary>
+    /// Judges a balancing run of the prepared corridor. A cancelled run is Aborted and a run whose
+    /// data fail the checks is Failed, with the errors as the message. Otherwise the balanced
+    /// matrix is fitted to the counts on the corridor paths' entry and exit connectors (stations
+    /// see the cells whose route passes their connector), the result takes the fitted matrix and
+    /// its gaps, and the description, with the fit's status as note, becomes the holder's name.
+    /// </summary>
+    internal static ContextHolder EvaluateResult(CorridorContext context, CorridorMatrices matrices, FratarResult result)
+    {
+        if (context == null)
+        {
+            throw new ArgumentNullException(nameof(context));
+        }
+        if (matrices == null)
+        {
+            throw new ArgumentNullException(nameof(matrices));
+        }
+        if (result == null)
+        {
+            throw new ArgumentNullException(nameof(result));
+        }
+
+        var holder = new ContextHolder();
+        holder.SetSettings(matrices);
+        holder.SetImportOptions(result);
+        if (result.Truncated())
+        {
+            holder.SetModeKind(ModeKind.Aborted);
+            holder.SetSettingsName(DescribeResult(result, 0, null));
+            return holder;
+        }
+        if (!result.IsValid)
+        {
+            holder.SetModeKind(ModeKind.Failed);
+            holder.SetSettingsName(string.Join(Environment.NewLine, result.Errors()));
+            holder.SetOutputName(DescribeResult(result, 0, string.Join(" ", result.Warnings)));
+            return holder;
+        }
+
+        // The zones in matrix order, as TryPrepareDemand handed them to the matrix builder.
+        var zones = (context.GetRecords() ?? new List<NetworkElement>()).Where(record => record != null).ToList();
+        CorridorRouter router = context.GetOptions();
+        Func<NetworkElement, NetworkElement, IList<long>> linksBetween = (origin, destination) => router == null ? new List<long>() : router.RouteBetweenZones(origin, destination, context.GetDemandClass()).Item1;
+        List<TargetCounter> stations = FreewayCountFitting.CollectCountStations(context.GetNetwork(), context.GetCorridorDefinition(), context.GetIndex(), FreewayCountFitting.BuildDetectorFlowMap(result.Values, zones, linksBetween));
+
+        // Cells without a route stay as balancing left them.
+        bool[,] connected = matrices.GetConnectedFlags();
+        int size = result.Values.GetLength(0);
+        var fixedCells = new bool[size, size];
+        for (int row = 0; row < size; row++)
+        {
+            for (int column = 0; column < size; column++)
+            {
+                fixedCells[row, column] = connected == null || !connected[row, column];
+            }
+        }
+
+        ValidationReport3 report = FreewayCountFitting.SolveCountFit(result.Values, fixedCells, result.RowTargets(), result.ColumnTargets(), (row, column) => linksBetween(zones[row], zones[column]), stations);
+        ComputeErrors(result, report);
+        holder.SetExportOptions(report);
+        holder.SetSettingsName(DescribeResult(result, 0, report.Status));
+        return holder;
     }
 
     internal static string DescribeCorridorClass(CorridorDemandClass demandClass)
