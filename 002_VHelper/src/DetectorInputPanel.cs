@@ -28,6 +28,100 @@ internal sealed class DetectorInputPanel : ValidatedDialogBase<NetworkEditor.Sig
     private readonly System.Windows.Controls.ListBox laneList;
     private readonly bool instantSpeedAvailable;
     /// <summary>
+    /// Lays the record's fields out in three groups (the head, its signal and exclusion, the
+    /// detection settings) and keeps the enabled states in step with the choices. The lane combo
+    /// offers the link's lanes and the type combo the record's own type, so both are shown and
+    /// kept. instantSpeedAvailable allows the instantaneous-speed choice of the exclusion.
+    /// </summary>
+    internal DetectorInputPanel(VHelper.VISSIMNetwork network, NetworkEditor.SignalHeadSettings original, System.Func<NetworkEditor.SignalHeadSettings, string> validate, bool instantSpeedAvailable)
+        : base("Signal head", 460d, 640d, 400d, 520d, network, validate) {
+        this.original = original ?? throw new System.ArgumentNullException(nameof(original));
+        this.instantSpeedAvailable = instantSpeedAvailable;
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        mapIdBox = CreateRightAlignedTextBox(original.id.ToString(culture));
+        nameBox = CreateTextBox(original.name);
+        kindCombo = CreateComboBoxByValue(CreateLaneOptionsCached(network, original.linkId, original.laneNumber), original.laneNumber);
+        kindCombo.SelectedValuePath = nameof(VHelper.ComboOption.Value);
+        distanceBox = CreateRightAlignedTextBox(FormatDistanceValue(original.position, DistanceFormat));
+        System.Collections.Generic.List<VHelper.ComboOption> signalOptions = BuildSignalOptions(network, original.signalControllerId, original.signalGroupId);
+        signalCombo = CreateComboBoxByItem(signalOptions, FindOption(signalOptions, original.signalControllerId, original.signalGroupId));
+        categoryCombo = CreateComboBoxByValue(new System.Collections.Generic.List<VHelper.ComboOption> { new VHelper.ComboOption(original.type, original.type) }, original.type);
+        categoryCombo.SelectedValuePath = nameof(VHelper.ComboOption.Value);
+        exclusionCheck = new System.Windows.Controls.CheckBox { Content = "Stop-line exclusion", IsChecked = original.secondSignalControllerId != 0L };
+        averageSpeedRadio = new System.Windows.Controls.RadioButton { Content = "Average speed", GroupName = "speedLogic", IsChecked = original.logicMode != "SPEED", Margin = new System.Windows.Thickness(0d, 0d, 12d, 0d) };
+        instantSpeedRadio = new System.Windows.Controls.RadioButton { Content = "Instantaneous speed", GroupName = "speedLogic", IsChecked = original.logicMode == "SPEED" };
+        System.Collections.Generic.List<VHelper.ComboOption> exclusionOptions = BuildSignalOptions(network, original.secondSignalControllerId, original.secondSignalGroupId);
+        exclusionSignalCombo = CreateComboBoxByItem(exclusionOptions, FindOption(exclusionOptions, original.secondSignalControllerId, original.secondSignalGroupId));
+        exclusionLabel = new System.Windows.Controls.TextBlock { Text = "Exclusion signal group", VerticalAlignment = System.Windows.VerticalAlignment.Center, Width = 150d };
+        speedBox = CreateRightAlignedTextBox((original.factor * 100d).ToString(DistanceFormat, culture));
+        optionCheck = new System.Windows.Controls.CheckBox { Content = "Option", IsChecked = original.option1 };
+        manualCheck = new System.Windows.Controls.CheckBox { Content = "Manual entry", IsChecked = original.option2 };
+        qualityBox = CreateRightAlignedTextBox(UnitConverter.ToMilesIfRequested(original.distance, GetSpeedUnit()).ToString(DistanceFormat, culture));
+        qualityLabel = new System.Windows.Controls.TextBlock { Text = UnitConverter.LongDistanceLabel(GetSpeedUnit()), VerticalAlignment = System.Windows.VerticalAlignment.Center, Margin = new System.Windows.Thickness(4d, 0d, 0d, 0d) };
+        allLanesCheck = new System.Windows.Controls.CheckBox { Content = "All vehicle classes", IsChecked = original.allVehicleTypes };
+        laneList = CreateLaneListBox(network, original.vehicleClasses, 120d);
+
+        System.Windows.Controls.StackPanel content = new System.Windows.Controls.StackPanel();
+        content.Children.Add(CreateSection("Signal head", new System.Windows.FrameworkElement[] {
+            CreateLabeledRow("Map ID", mapIdBox),
+            CreateLabeledRow("Name", nameBox),
+            CreateLabeledRow("Lane", kindCombo),
+            CreateLabeledRow("Position", CreateRightLabeledRow(distanceBox, FormatShortDistance())),
+            CreateLabeledRow("Type", categoryCombo)
+        }));
+        content.Children.Add(CreateSection("Signal", new System.Windows.FrameworkElement[] {
+            CreateLabeledRow("Signal group", signalCombo),
+            CreateRow(new System.Windows.FrameworkElement[] { exclusionCheck }),
+            CreateRow(new System.Windows.FrameworkElement[] { averageSpeedRadio, instantSpeedRadio }),
+            CreateRow(new System.Windows.FrameworkElement[] { exclusionLabel, exclusionSignalCombo })
+        }));
+        content.Children.Add(CreateSection("Detection", new System.Windows.FrameworkElement[] {
+            CreateLabeledRow("Factor", CreateRightLabeledRow(speedBox, "%")),
+            CreateRow(new System.Windows.FrameworkElement[] { optionCheck }),
+            CreateRow(new System.Windows.FrameworkElement[] { manualCheck }),
+            CreateLabeledRow("Distance", CreateRow(new System.Windows.FrameworkElement[] { qualityBox, qualityLabel })),
+            CreateRow(new System.Windows.FrameworkElement[] { allLanesCheck }),
+            laneList
+        }));
+        qualityBox.MinWidth = 80d;
+        exclusionSignalCombo.MinWidth = 160d;
+
+        manualCheck.Checked += delegate { UpdateEnabledStates(); };
+        manualCheck.Unchecked += delegate { UpdateEnabledStates(); };
+        signalCombo.SelectionChanged += delegate { UpdateEnabledStates(); };
+        exclusionCheck.Checked += delegate { UpdateEnabledStates(); };
+        exclusionCheck.Unchecked += delegate { UpdateEnabledStates(); };
+        allLanesCheck.Checked += delegate { UpdateEnabledStates(); };
+        allLanesCheck.Unchecked += delegate { UpdateEnabledStates(); };
+        UpdateEnabledStates();
+
+        BuildDialogContent(content, null, null, 8d);
+        AttachFocusOnLoad(() => mapIdBox);
+    }
+    /// <summary>
+    /// The number format of the distance, factor and quality boxes; CollectResult keeps the
+    /// original value while a box still shows it in this format.
+    /// </summary>
+    private const string DistanceFormat = "0.###";
+    /// <summary>
+    /// First the empty choice (no signal) under noneLabel, then the default corridor/path entry
+    /// (controller -1) under defaultLabel, then every signal group of the network as a
+    /// controller/group pair, ordered by controller and group ID, shown as "controller/group name".
+    /// </summary>
+    private static System.Collections.Generic.List<VHelper.ComboOption> CreateSignalGroupOptions(VHelper.VISSIMNetwork network, string noneLabel, string defaultLabel) {
+        System.Collections.Generic.List<VHelper.ComboOption> options = new System.Collections.Generic.List<VHelper.ComboOption> {
+            new VHelper.ComboOption(null, noneLabel),
+            new VHelper.ComboOption(System.Tuple.Create<long, long>(-1L, 0L), defaultLabel)
+        };
+        System.Collections.Generic.IEnumerable<VHelper.VISSIMSignalController> controllers = network?.SignalControllers.Values ?? System.Linq.Enumerable.Empty<VHelper.VISSIMSignalController>();
+        foreach (VHelper.VISSIMSignalController controller in System.Linq.Enumerable.OrderBy(controllers, item => item.ID)) {
+            foreach (VHelper.VISSIMSignalGroup group in System.Linq.Enumerable.OrderBy(controller.SignalGroups.Values, item => item.ID)) {
+                options.Add(new VHelper.ComboOption(System.Tuple.Create<long, long>(controller.ID, group.ID), string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0}/{1} {2}", controller.ID, group.ID, group.Name).TrimEnd()));
+            }
+        }
+        return options;
+    }
+    /// <summary>
     /// Appends a "[manifest value]" entry when the stored pair is not among the network's signal
     /// groups, so a pair the network lacks can still be shown and saved back unchanged. The test
     /// relies on FindOption falling back to options[0]. For example, controller 12 with group 3,
@@ -137,7 +231,7 @@ internal sealed class DetectorInputPanel : ValidatedDialogBase<NetworkEditor.Sig
                         // If the box still shows exactly what FormatDistanceValue produces for the
                         // original, the stored value is reused. Otherwise the typed number goes
                         // through ToMetersIfImperial with the current short-distance unit.
-                        settings.position = distanceBox.Text.Trim() == FormatDistanceValue(original.position, "auto") ? original.position : UnitConverter.ToMetersIfImperial(distance, GetShortDistanceUnit());
+                        settings.position = distanceBox.Text.Trim() == FormatDistanceValue(original.position, DistanceFormat) ? original.position : UnitConverter.ToMetersIfImperial(distance, GetShortDistanceUnit());
                         settings.signalControllerId = signalPair?.Item1 ?? 0L;
                         settings.signalGroupId = signalPair?.Item2 ?? 0L;
                         settings.type = categoryCombo.SelectedValue as string ?? original.type;
