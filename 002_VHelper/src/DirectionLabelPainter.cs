@@ -169,7 +169,7 @@ public static class DirectionLabelPainter
 					{
 						// With a target, the resolver supplies both the anchor and the direction,
 						// replacing the parsed direction.
-						anchor = target.kfw(distance, out direction);
+						anchor = target.GetAnchorAt(distance, out direction);
 					}
 					else
 					{

@@ -501,7 +501,7 @@ internal sealed partial class LaneTargetResolver
         }
     }
 
-    internal sealed class LaneTarget
+    internal sealed partial class LaneTarget
     {
         internal PathBounds Link;
         /// <summary>
