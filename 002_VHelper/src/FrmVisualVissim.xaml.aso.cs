@@ -36,6 +36,8 @@ public sealed class PathReference
 
     public RoutingEnums.SettingsCategory Category => _category;
 
+    public bool AtCategory(System.Collections.Generic.ISet<RoutingEnums.SettingsCategory> categories) => categories.Contains(Category);
+
     /// <summary>
     /// A null scope or label falls back to the same Lookup text. The parts are joined in the order
     /// path, scope, label with two Lookup separators, and Category is left out.

@@ -405,7 +405,7 @@ public sealed class NetworkGraphBuilder
 
                 // Ramp numbers that are links are skipped. Connector ramps are added with the
                 // path's entry type even when their end links are not referenced.
-                foreach (var rampID in segment.Ramps.Select(ramp => ramp.LinkOrConnectorNumber))
+                foreach (var rampID in segment.Ramps.Select(ramp => ramp.ID))
                 {
                     if (!Network.IsConnector(rampID))
                     {
@@ -521,7 +521,7 @@ public sealed class NetworkGraphBuilder
     {
         // The connector edge weight is the connector's Length passed through ComputeEffectiveCost
         // together with the project's BuildPathAllowInternalConnectors setting.
-        double physicalLength = VISSIMNetwork.ComputeEffectiveCost(connector, connector.Length, Network.ProjectSettings.BuildPathAllowInternalConnectors);
+        double physicalLength = VISSIMNetwork.ComputeEffectiveCost(connector, connector.Length, VHelper.Properties.Settings.Default.BuildPathAllowInternalConnectors);
         return physicalLength;
     }
 

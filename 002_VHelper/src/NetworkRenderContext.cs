@@ -48,7 +48,7 @@ public sealed class NetworkRenderContext
         this.file = file ?? throw new ArgumentNullException(RuntimeGuard.Lookup(1924200530));
         // This must stay after the file assignment. When no settings are given, defaults are built
         // from the application settings and the VHelperFile property, which reads this.file.
-        this.settings = settings ?? DisplaySettings.xgg(VHelper.Properties.Settings.Default, VHelperFile);
+        this.settings = settings ?? DisplaySettings.Create(VHelper.Properties.Settings.Default, VHelperFile);
     }
 
     public VHelper.VISSIMNetwork GetNetwork()

@@ -30,7 +30,7 @@ internal static partial class NetworkTransformer
 		string tempPath = Path.Combine(Path.GetDirectoryName(path), Path.GetFileName(path) + RuntimeGuard.Lookup(1924545334) + Guid.NewGuid().ToString(RuntimeGuard.Lookup(1924406796)) + RuntimeGuard.Lookup(1924515683));
 		try
 		{
-			VISSIMNetwork network = LinkEvalIterators.OpenNetwork(path);
+			VISSIMNetwork network = NetworkLoader.LoadNetwork(path, null);
 			if (network == null)
 			{
 				return null;
@@ -159,11 +159,11 @@ internal static partial class NetworkTransformer
 
 		// Geometry is signalled before the conflict rechecks and layout after them; the view frame
 		// is then reset to the target points.
-		network.GetEditTracker().NotifyChanged(NetworkFeature.Geometry);
-		network.GetEditTracker().Recheck(ConflictMarkerRules.Streets);
-		network.GetEditTracker().Recheck(ConflictMarkerRules.Lanes);
-		network.GetEditTracker().Recheck(ConflictMarkerRules.VehicleCompositions);
-		network.GetEditTracker().NotifyChanged(NetworkFeature.Layout);
+		network.GetEditTracker().AddItem(NetworkFeature.Geometry);
+		network.GetEditTracker().FlushNode(ConflictMarkerRules.Streets);
+		network.GetEditTracker().FlushNode(ConflictMarkerRules.Lanes);
+		network.GetEditTracker().FlushNode(ConflictMarkerRules.VehicleCompositions);
+		network.GetEditTracker().AddItem(NetworkFeature.Layout);
 		network.SetReferenceFrame(network.Frame.WithView(points.TargetStart, points.TargetEnd, false));
 	}
 
@@ -186,5 +186,10 @@ internal static partial class NetworkTransformer
 		public Point TargetStart;
 
 		public Point TargetEnd;
+
+		public Point Transform(Point point)
+		{
+			return MercatorViewport.ReprojectPoint(point, SourceStart, SourceEnd, TargetStart, TargetEnd);
+		}
 	}
 }

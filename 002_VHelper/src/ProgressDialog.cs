@@ -175,6 +175,29 @@ internal sealed partial class ProgressDialog : System.Windows.Window {
     private void OnCancelClick(object sender, System.Windows.RoutedEventArgs e) {
         this.RequestCancel();
     }
+    /// <summary>
+    /// Runs the producer off the UI thread with UpdateMessage as its report callback, then awaits
+    /// the completion task on the UI thread unless a cancel is pending. An exception is recorded
+    /// for the caller; a cancel request marks the dialog cancelled. Either way the dialog then
+    /// allows closing and closes itself.
+    /// </summary>
+    private async System.Threading.Tasks.Task RunAsync<T>(System.Func<System.Action<string>, T> producer, System.Func<T, System.Action<string>, System.Threading.Tasks.Task> completion) where T : class {
+        try {
+            T result = await System.Threading.Tasks.Task.Run(() => producer(this.UpdateMessage));
+            bool cancelPending = cancelSource?.IsCancellationRequested ?? false;
+            if (completion != null && !cancelPending) {
+                await completion(result, this.UpdateMessage);
+            }
+        } catch (System.OperationCanceledException) when (cancelSource?.IsCancellationRequested ?? false) {
+        } catch (System.Exception ex) {
+            error = ex;
+        } finally {
+            finished = true;
+            cancelled = cancelSource?.IsCancellationRequested ?? false;
+            canClose = true;
+            this.Close();
+        }
+    }
     private sealed class AsyncDialogContext<T> where T : class {
         public System.Threading.CancellationTokenSource cancelSource;
         public DialogTaskDefinition<T> taskDefinition;
@@ -195,15 +218,25 @@ internal sealed partial class ProgressDialog : System.Windows.Window {
     private sealed partial class TypedLoadedHandler<T> where T : class {
         public ProgressDialog dialog;
         public AsyncDialogContext<T> context;
+        internal async void HandleDialogLoaded(object sender, System.Windows.RoutedEventArgs e) {
+            await dialog.RunAsync<T>(context.taskDefinition.producer, context.taskDefinition.taskFactory);
+        }
     }
     private sealed partial class SyncDialogContext {
         public ProgressDialog dialog;
         public ProgressContext progressContext;
+        internal async void HandleLoaded(object sender, System.Windows.RoutedEventArgs e) {
+            progressContext.resultProducer = progressContext.InvokeProducer;
+            await dialog.RunAsync<object>(progressContext.resultProducer, null);
+        }
     }
     private sealed partial class TypedDialogRunner<T> where T : class {
         public System.Func<System.Action<string>, T> producer;
         public ProgressDialog dialog;
         public System.Func<T, System.Action<string>, System.Threading.Tasks.Task> completionFactory;
+        internal async void HandleLoadedAsync(object sender, System.Windows.RoutedEventArgs e) {
+            await dialog.RunAsync<T>(producer, completionFactory);
+        }
     }
     private sealed class DialogTaskDefinition<T> where T : class {
         public System.Func<System.Action<string>, T> producer;
