@@ -275,7 +275,7 @@ internal sealed partial class PolygonDrawer
     /// <summary>
     /// Throws ArgumentException if a polygon is still open or any finished polygon, including a
     /// null entry, fails ValidateRing; otherwise passes every point list to
-    /// AppInfo.PolygonCoordinateSetList.
+    /// NetworkGeoService.BuildMultiPolygonString.
     /// </summary>
     internal string ExportPolygons()
     {
@@ -293,7 +293,7 @@ internal sealed partial class PolygonDrawer
             }
         }
 
-        return AppInfo.PolygonCoordinateSetList(_completedPolygons.Select(p => p.Points));
+        return NetworkGeoService.BuildMultiPolygonString(_completedPolygons.Select(p => p.Points));
     }
 
     /// <summary>

@@ -35,10 +35,10 @@ internal sealed class SegmentEditDialog : ValidatedDialogBase<NetworkEditor.Trav
         this.estimateFactory = estimateFactory;
 
         string unit = FormatShortDistance();
-        // This box is read back only in CollectResult. BuildOptions copies original.ild, so
+        // This box is read back only in CollectResult. BuildOptions copies original.id, so
         // editing the link ID does not change the live estimate.
-        linkIdBox = CreateRightAlignedTextBox(options.ild.ToString(CultureInfo.CurrentCulture));
-        destinationBox = CreateTextBox(options.ile);
+        linkIdBox = CreateRightAlignedTextBox(options.id.ToString(CultureInfo.CurrentCulture));
+        destinationBox = CreateTextBox(options.name);
         Grid grid = CreateFormGrid(8d, 0, new double[] { 50d, 110d, 60d });
         AddToColumn(grid, new TextBlock { Text = "匝道 Link ID", VerticalAlignment = VerticalAlignment.Center }, 0);
         linkIdBox.Margin = new Thickness(0, 0, 12, 0);
@@ -46,14 +46,14 @@ internal sealed class SegmentEditDialog : ValidatedDialogBase<NetworkEditor.Trav
         AddToColumn(grid, new TextBlock { Text = "下游终止任务点", VerticalAlignment = VerticalAlignment.Center }, 2);
         AddToColumn(grid, destinationBox, 3);
 
-        upstreamPositionBox = CreateRightAlignedTextBox(FormatDistanceValue(options.ilg, "0.###"));
-        downstreamPositionBox = CreateRightAlignedTextBox(FormatDistanceValue(options.ili, "0.###"));
+        upstreamPositionBox = CreateRightAlignedTextBox(FormatDistanceValue(options.startPosition, "0.###"));
+        downstreamPositionBox = CreateRightAlignedTextBox(FormatDistanceValue(options.endPosition, "0.###"));
         Grid grid2 = new Grid {
             ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) } }
         };
-        // Segment IDs ilf and ilh appear as plain text; only their positions can be edited.
-        GroupBox groupBox = BuildSegmentGroup("上游基础段", options.ilf, upstreamPositionBox, unit);
-        GroupBox groupBox2 = BuildSegmentGroup("下游基础段", options.ilh, downstreamPositionBox, unit);
+        // Segment IDs startLinkId and endLinkId appear as plain text; only their positions can be edited.
+        GroupBox groupBox = BuildSegmentGroup("上游基础段", options.startLinkId, upstreamPositionBox, unit);
+        GroupBox groupBox2 = BuildSegmentGroup("下游基础段", options.endLinkId, downstreamPositionBox, unit);
         groupBox2.Margin = new Thickness(8, 0, 0, 0);
         Grid.SetColumn(groupBox2, 1);
         grid2.Children.Add(groupBox);
@@ -134,21 +134,21 @@ internal sealed class SegmentEditDialog : ValidatedDialogBase<NetworkEditor.Trav
     /// unchanged.
     /// </summary>
     private NetworkEditor.TravelTimeData BuildOptions() {
-        if (!TryUpdateValue(upstreamPositionBox, original.ilg, out double num, "0.###")) {
+        if (!TryUpdateValue(upstreamPositionBox, original.startPosition, out double num, "0.###")) {
             return null;
         }
 
-        if (!TryUpdateValue(downstreamPositionBox, original.ili, out double num2, "0.###")) {
+        if (!TryUpdateValue(downstreamPositionBox, original.endPosition, out double num2, "0.###")) {
             return null;
         }
 
         return new NetworkEditor.TravelTimeData {
-            ild = original.ild,
-            ile = destinationBox.Text.Trim(),
-            ilf = original.ilf,
-            ilg = num,
-            ilh = original.ilh,
-            ili = num2
+            id = original.id,
+            name = destinationBox.Text.Trim(),
+            startLinkId = original.startLinkId,
+            startPosition = num,
+            endLinkId = original.endLinkId,
+            endPosition = num2
         };
     }
 
@@ -162,7 +162,7 @@ internal sealed class SegmentEditDialog : ValidatedDialogBase<NetworkEditor.Trav
 
     /// <summary>
     /// The link ID is checked first, so its message takes precedence over position errors. The
-    /// parsed value then replaces the ild that BuildOptions copied.
+    /// parsed value then replaces the id that BuildOptions copied.
     /// </summary>
     protected override NetworkEditor.TravelTimeData CollectResult() {
         if (!TryParseBoxLong(this.linkIdBox, out long num)) {
@@ -174,7 +174,7 @@ internal sealed class SegmentEditDialog : ValidatedDialogBase<NetworkEditor.Trav
             return FailWithMessage("请输入合法的匝道 Link ID、外部终止任务点和两段位置。");
         }
 
-        options.ild = num;
+        options.id = num;
         return options;
     }
 

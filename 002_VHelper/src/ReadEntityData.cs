@@ -503,12 +503,31 @@ public static partial class LineDiffer
     private sealed partial class ResultFlag
     {
         public bool matched;
+
+        internal void MarkMatched()
+        {
+            this.matched = true;
+        }
     }
 
     private sealed partial class ReplaceContext
     {
         public decimal tolerance;
         public Action onMatch;
+
+        internal string ReplaceMatch(System.Text.RegularExpressions.Match match)
+        {
+            string rounded;
+            if (!LineDiffer.TryRoundNumber(match.Value, this.tolerance, out rounded))
+            {
+                return match.Value;
+            }
+            if (this.onMatch != null)
+            {
+                this.onMatch();
+            }
+            return rounded;
+        }
     }
 
     private sealed partial class NumberContext

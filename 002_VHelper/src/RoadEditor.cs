@@ -23,14 +23,14 @@ internal sealed class RoadEditor : ValidatedDialogBase<NetworkEditor.LinkData>
 		this.SetSectionSpacing(12.0);
 		this.SetValueMinWidth(24.0);
 		string unit = this.FormatShortDistance();
-		LinkModel road = ((network == null) ? null : network.GetRoad(link.ikf));
-		this.idBox = ValidatedDialogBase<NetworkEditor.LinkData>.CreateRightAlignedTextBox(link.ikd.ToString(System.Globalization.CultureInfo.CurrentCulture));
-		this.nameBox = ValidatedDialogBase<NetworkEditor.LinkData>.CreateTextBox(link.ike);
-		// Lane choices come from the network for road ikf, and the combo preselects the current
-		// ikg.
-		this.laneCombo = ValidatedDialogBase<NetworkEditor.LinkData>.CreateComboBoxByValue(ValidatedDialogBase<NetworkEditor.LinkData>.CreateLaneOptionsCached(network, link.ikf, link.ikg), link.ikg);
-		this.firstDistanceBox = ValidatedDialogBase<NetworkEditor.LinkData>.CreateRightAlignedTextBox(this.FormatDistanceValue(link.ikh, RuntimeGuard.Lookup(1924565114)));
-		this.secondDistanceBox = ValidatedDialogBase<NetworkEditor.LinkData>.CreateRightAlignedTextBox(this.FormatDistanceValue(link.iki, RuntimeGuard.Lookup(1924565114)));
+		LinkModel road = ((network == null) ? null : network.GetRoad(link.linkId));
+		this.idBox = ValidatedDialogBase<NetworkEditor.LinkData>.CreateRightAlignedTextBox(link.id.ToString(System.Globalization.CultureInfo.CurrentCulture));
+		this.nameBox = ValidatedDialogBase<NetworkEditor.LinkData>.CreateTextBox(link.name);
+		// Lane choices come from the network for road linkId, and the combo preselects the current
+		// laneNumber.
+		this.laneCombo = ValidatedDialogBase<NetworkEditor.LinkData>.CreateComboBoxByValue(ValidatedDialogBase<NetworkEditor.LinkData>.CreateLaneOptionsCached(network, link.linkId, link.laneNumber), link.laneNumber);
+		this.firstDistanceBox = ValidatedDialogBase<NetworkEditor.LinkData>.CreateRightAlignedTextBox(this.FormatDistanceValue(link.position, RuntimeGuard.Lookup(1924565114)));
+		this.secondDistanceBox = ValidatedDialogBase<NetworkEditor.LinkData>.CreateRightAlignedTextBox(this.FormatDistanceValue(link.length, RuntimeGuard.Lookup(1924565114)));
 		// The left margin equals the 120 label-column width, so the total lines up under the value
 		// boxes.
 		this.totalText = new TextBlock
@@ -47,8 +47,8 @@ internal sealed class RoadEditor : ValidatedDialogBase<NetworkEditor.LinkData>
 			this.CreateLabeledRow(RuntimeGuard.Lookup(1924535721), this.nameBox)
 		}));
 		// The heading text depends on whether the road found is a SegmentProfile; a missing
-		// network or road takes the other text. The road number ikf is appended either way.
-		stackPanel.Children.Add(this.CreateSection(((road is SegmentProfile) ? RuntimeGuard.Lookup(1924345606) : RuntimeGuard.Lookup(1924345617)) + link.ikf.ToString(CultureInfo.CurrentCulture), new FrameworkElement[]
+		// network or road takes the other text. The road number linkId is appended either way.
+		stackPanel.Children.Add(this.CreateSection(((road is SegmentProfile) ? RuntimeGuard.Lookup(1924345606) : RuntimeGuard.Lookup(1924345617)) + link.linkId.ToString(CultureInfo.CurrentCulture), new FrameworkElement[]
 		{
 			this.CreateLabeledRow(RuntimeGuard.Lookup(1924416607), this.laneCombo),
 			this.CreateLabeledRow(RuntimeGuard.Lookup(1924344230), this.CreateRightLabeledRow(this.firstDistanceBox, unit)),
@@ -97,21 +97,21 @@ internal sealed class RoadEditor : ValidatedDialogBase<NetworkEditor.LinkData>
 		else
 		{
 			double firstValue;
-			if (!this.TryUpdateValue(this.firstDistanceBox, this.original.ikh, out firstValue, RuntimeGuard.Lookup(1924565114)) || !this.TryUpdateValue(this.secondDistanceBox, this.original.iki, out secondValue, RuntimeGuard.Lookup(1924565114)))
+			if (!this.TryUpdateValue(this.firstDistanceBox, this.original.position, out firstValue, RuntimeGuard.Lookup(1924565114)) || !this.TryUpdateValue(this.secondDistanceBox, this.original.length, out secondValue, RuntimeGuard.Lookup(1924565114)))
 			{
 				result = this.FailWithMessage(RuntimeGuard.Lookup(1924351736));
 			}
 			else
 			{
 				NetworkEditor.LinkData updated = new NetworkEditor.LinkData();
-				updated.ikd = id;
-				updated.ike = this.nameBox.Text.Trim();
+				updated.id = id;
+				updated.name = this.nameBox.Text.Trim();
 				// The road number is not editable here, so it is always carried over from the
 				// original.
-				updated.ikf = this.original.ikf;
+				updated.linkId = this.original.linkId;
 				object selectedValue = this.laneCombo.SelectedValue;
 				int? selectedLane;
-				// With no int selected, for example an empty combo, the original lane ikg is kept.
+				// With no int selected, for example an empty combo, the original lane laneNumber is kept.
 				if (!(selectedValue is int))
 				{
 					selectedLane = null;
@@ -120,9 +120,9 @@ internal sealed class RoadEditor : ValidatedDialogBase<NetworkEditor.LinkData>
 				{
 					selectedLane = new int?((int)selectedValue);
 				}
-				updated.ikg = (selectedLane ?? this.original.ikg);
-				updated.ikh = firstValue;
-				updated.iki = secondValue;
+				updated.laneNumber = (selectedLane ?? this.original.laneNumber);
+				updated.position = firstValue;
+				updated.length = secondValue;
 				result = updated;
 			}
 		}
