@@ -16,6 +16,19 @@ internal sealed class RouteIdentifier
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	private RingStyle detail;
 
+	public RouteIdentifier()
+	{
+	}
+
+	/// <summary>
+	/// Takes the detail and the capacity entry; the parent group is set afterwards.
+	/// </summary>
+	public RouteIdentifier(RingStyle detail, SeriesEntry capacity)
+	{
+		this.detail = detail;
+		this.capacity = capacity;
+	}
+
 	public ZoneDefinition GetParentGroup()
 	{
 		return parentGroup;
@@ -49,9 +62,9 @@ internal sealed class RouteIdentifier
 	}
 
 	/// <summary>
-	/// For example, priority 3, spv 2 and index 5 give 325.
+	/// For example, priority 3, capacity index 2 and detail index 5 give 325.
 	/// </summary>
-	public int Number => GetParentGroup().GetPriority() * 100 + Capacity.spv() * 10 + GetDetail().GetIndex();
+	public int Number => GetParentGroup().GetPriority() * 100 + Capacity.GetIndex() * 10 + GetDetail().GetIndex();
 
 	public string Label => Capacity.Label + RuntimeGuard.Lookup(1924540373) + GetDetail().Label;
 
