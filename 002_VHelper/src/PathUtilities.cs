@@ -451,17 +451,17 @@ public static class PathUtilities
         double offset = laneCount * laneWidth;
         if (direction == StringTable.Lookup(114319184))
         {
-            return RampClassifier.IsLeftSide(rampType) ? GeometryHelper.Translate(point, 0, -offset) : GeometryHelper.Translate(point, 0, offset);
+            return RampClassifier.IsLeftSide(rampType) ? GeometryHelper.OffsetPoint(point, 0, -offset) : GeometryHelper.OffsetPoint(point, 0, offset);
         }
         if (direction == StringTable.Lookup(114315396))
         {
-            return RampClassifier.IsLeftSide(rampType) ? GeometryHelper.Translate(point, 0, offset) : GeometryHelper.Translate(point, 0, -offset);
+            return RampClassifier.IsLeftSide(rampType) ? GeometryHelper.OffsetPoint(point, 0, offset) : GeometryHelper.OffsetPoint(point, 0, -offset);
         }
         if (direction == StringTable.Lookup(114315403))
         {
-            return RampClassifier.IsLeftSide(rampType) ? GeometryHelper.Translate(point, offset, 0) : GeometryHelper.Translate(point, -offset, 0);
+            return RampClassifier.IsLeftSide(rampType) ? GeometryHelper.OffsetPoint(point, offset, 0) : GeometryHelper.OffsetPoint(point, -offset, 0);
         }
-        return RampClassifier.IsLeftSide(rampType) ? GeometryHelper.Translate(point, -offset, 0) : GeometryHelper.Translate(point, offset, 0);
+        return RampClassifier.IsLeftSide(rampType) ? GeometryHelper.OffsetPoint(point, -offset, 0) : GeometryHelper.OffsetPoint(point, offset, 0);
     }
 
     /// <summary>
@@ -471,17 +471,17 @@ public static class PathUtilities
     {
         if (direction == StringTable.Lookup(114319184))
         {
-            return RampClassifier.IsOnRamp(rampType) ? GeometryHelper.Translate(point, -distance, 0) : GeometryHelper.Translate(point, distance, 0);
+            return RampClassifier.IsOnRamp(rampType) ? GeometryHelper.OffsetPoint(point, -distance, 0) : GeometryHelper.OffsetPoint(point, distance, 0);
         }
         if (direction == StringTable.Lookup(114315396))
         {
-            return RampClassifier.IsOnRamp(rampType) ? GeometryHelper.Translate(point, distance, 0) : GeometryHelper.Translate(point, -distance, 0);
+            return RampClassifier.IsOnRamp(rampType) ? GeometryHelper.OffsetPoint(point, distance, 0) : GeometryHelper.OffsetPoint(point, -distance, 0);
         }
         if (direction == StringTable.Lookup(114315403))
         {
-            return RampClassifier.IsOnRamp(rampType) ? GeometryHelper.Translate(point, 0, -distance) : GeometryHelper.Translate(point, 0, distance);
+            return RampClassifier.IsOnRamp(rampType) ? GeometryHelper.OffsetPoint(point, 0, -distance) : GeometryHelper.OffsetPoint(point, 0, distance);
         }
-        return RampClassifier.IsOnRamp(rampType) ? GeometryHelper.Translate(point, 0, distance) : GeometryHelper.Translate(point, 0, -distance);
+        return RampClassifier.IsOnRamp(rampType) ? GeometryHelper.OffsetPoint(point, 0, distance) : GeometryHelper.OffsetPoint(point, 0, -distance);
     }
 
     /// <summary>
