@@ -568,8 +568,8 @@ namespace VHelper
         {
             public ErrorKind Kind;
             public Color FillColor;
-            public Color BorderColor;
-            public string Text;
+            public Color ChartColor;
+            public string ErrorTypeDescription;
         }
 
         private sealed class QueueValueContext

@@ -5,7 +5,7 @@
  * piece and adds it to MainVisual at once. Labels and end markers are queued in segmentVisuals and
  * connectorVisuals until FlushSegments and FlushEndMarkers add them, so their timing decides what
  * renders above what. Label text comes from a NetworkEvaluationContext that GetEvalCache holds in
- * apcc and rebuilds only when its inputs change. Label size is fitted to lane width and
+ * _evaluationContext and rebuilds only when its inputs change. Label size is fitted to lane width and
  * centre-line length before drawing.
  */
 using System;
@@ -249,12 +249,12 @@ namespace VHelper
 
         public string GetLCLabelText(LinkModel lc, bool isGraphSegment = false, int segIndex = 0)
         {
-            return ResolveLabelText(lc, isGraphSegment ? SignalSlot.ForSegment(segIndex) : SignalSlot.ForLink());
+            return ResolveLabelText(lc, isGraphSegment ? SignalSlot.ForIndex(segIndex) : SignalSlot.None());
         }
 
         public string GetLC_LinkEvalSegmentLabelText(LinkModel lc, int segIndex, int laneID)
         {
-            return ResolveLabelText(lc, SignalSlot.ForSegment(lc.GetLaneDistance(segIndex), laneID));
+            return ResolveLabelText(lc, SignalSlot.FromPosition(lc.GetLaneDistance(segIndex), laneID));
         }
 
         /// <summary>
@@ -274,12 +274,12 @@ namespace VHelper
         internal NetworkEvaluationContext GetEvalCache()
         {
             DisplaySettings project = GetCurrentContext();
-            if (apcc == null || !ReferenceEquals(apcc.GetNetwork(), Network) || !ReferenceEquals(apcc.GetHelperFile(), apbu) || apcc.GetTimeStep() != (apbu?.LinkEvalStartTime ?? 0) || !ReferenceEquals(apcc.GetResultReader(), project))
+            if (_evaluationContext == null || !ReferenceEquals(_evaluationContext.GetNetwork(), Network) || !ReferenceEquals(_evaluationContext.GetHelperFile(), _vHelperFile) || _evaluationContext.GetTimeStep() != (_vHelperFile?.LinkEvalStartTime ?? 0) || !ReferenceEquals(_evaluationContext.GetResultReader(), project))
             {
-                apcc = new NetworkEvaluationContext(Network, apbu, null, project);
+                _evaluationContext = new NetworkEvaluationContext(Network, _vHelperFile, null, project);
             }
 
-            return apcc;
+            return _evaluationContext;
         }
 
         /// <summary>
@@ -394,7 +394,7 @@ namespace VHelper
         /// </summary>
         internal void DrawLinkLabel(DrawingVisual dv_parent, LinkModel lc, bool isCL, ConnectorKind lcSegmentType, int segmentIndex, int laneID)
         {
-            VHelperFile helperFile = apbu;
+            VHelperFile helperFile = _vHelperFile;
             try
             {
                 bool flag = Network.IsConnector(lc.ID);
@@ -670,7 +670,7 @@ namespace VHelper
         private static Point OffsetLabelPoint(LinkModel lc, Point segLineCenterPoint, Vector linkDirection, int laneID)
         {
             int num = laneID - 1;
-            if (num < 0 || num >= lc.GetLaneWidths().Count)
+            if (num < 0 || num >= lc.GetLanewidths().Count)
             {
                 return segLineCenterPoint;
             }
@@ -678,10 +678,10 @@ namespace VHelper
             double num2 = (0.0 - lc.GetWidth()) / 2f;
             for (int i = 0; i < num; i++)
             {
-                num2 += lc.GetLaneWidths()[i];
+                num2 += lc.GetLanewidths()[i];
             }
 
-            num2 += lc.GetLaneWidths()[num] / 2f;
+            num2 += lc.GetLanewidths()[num] / 2f;
             return RoadGeometry.OffsetPointRight(segLineCenterPoint, linkDirection, num2);
         }
 
@@ -691,9 +691,9 @@ namespace VHelper
         /// </summary>
         private static double GetLaneWidth(LinkModel lc, int lane, bool isConnectorLink)
         {
-            if (lane > 0 && lane <= lc.GetLaneWidths().Count)
+            if (lane > 0 && lane <= lc.GetLanewidths().Count)
             {
-                return lc.GetLaneWidths()[lane - 1];
+                return lc.GetLanewidths()[lane - 1];
             }
 
             double val = lc.GetWidth();

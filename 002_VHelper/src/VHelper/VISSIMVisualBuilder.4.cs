@@ -354,6 +354,22 @@ namespace VHelper
         }
 
         /// <summary>
+        /// Runs the action for each item whose link is drawn; items on a missing or hidden link
+        /// are skipped.
+        /// </summary>
+        private void ForEachLinkObject<T>(IEnumerable<T> items, Action<LinkModel, T> action) where T : ILinkPosition
+        {
+            foreach (T item in items)
+            {
+                LinkModel road = GetVisibleRoad(item.LinkID);
+                if (road != null)
+                {
+                    action(road, item);
+                }
+            }
+        }
+
+        /// <summary>
         /// Each item gets a line at its Distance across the full link width, because no lane is
         /// passed to BuildNetworkObjectLineDV.
         /// </summary>
@@ -607,7 +623,7 @@ namespace VHelper
 
                 // Route end markers are drawn on every link that EnumerateLinks returns, without
                 // the GetVisibleRoad check used for decisions above.
-                foreach (LinkModel link in EnumerateLinks())
+                foreach (LinkModel link in AllVehicleContainers)
                 {
                     foreach (VISSIMRouteEndMarker routeEndMarker in link.GetRouteEndMarkers())
                     {

@@ -236,7 +236,7 @@ namespace VHelper
             // For example, a SumSquares of 200 with three lanes in per-lane mode gives 2 × 200 =
             // 400. A single lane in per-lane mode gives 0, so the lane change band and its markers
             // disappear.
-            var num2 = distanceRange.SumSquares() * num;
+            var num2 = distanceRange.SumSquares * num;
             var num3 = Math.Max(0.0, link.EmergencyStopDistance);
             // The reachable segments have to cover the longer of the lane change and emergency
             // stop distances. With 400 and 50, the search length is 400.
@@ -244,16 +244,16 @@ namespace VHelper
             var segmentSet = Network.BuildReachableSegments(ahd, link.StartDistance(), num4, true);
             // With buckets, the label lists them along with both Sum and SumSquares. Without
             // buckets, only SumSquares is shown.
-            var text = distanceRange.HasBuckets()
-                ? string.Format(Localization.LOCALIZED_STRING_134_0, string.Join(Localization.LOCALIZED_STRING_135, distanceRange.Buckets()), UnitConverter.FormatDistanceFor(distanceRange.Sum(), Network.ShortDistanceUnit), UnitConverter.FormatDistanceFor(distanceRange.SumSquares(), Network.ShortDistanceUnit))
-                : UnitConverter.FormatDistanceFor(distanceRange.SumSquares(), Network.ShortDistanceUnit);
+            var text = distanceRange.HasBuckets
+                ? string.Format(Localization.LOCALIZED_STRING_134_0, string.Join(Localization.LOCALIZED_STRING_135, distanceRange.Buckets), UnitConverter.FormatDistanceFor(distanceRange.Sum, Network.ShortDistanceUnit), UnitConverter.FormatDistanceFor(distanceRange.SumSquares, Network.ShortDistanceUnit))
+                : UnitConverter.FormatDistanceFor(distanceRange.SumSquares, Network.ShortDistanceUnit);
             var text2 = string.Format(Localization.LOCALIZED_STRING_135_0, link.ID, Environment.NewLine, text, UnitConverter.FormatDistanceFor(num3, Network.ShortDistanceUnit), link.IsLaneChangeDistancePerLane ? Localization.LOCALIZED_STRING_135_1 : Localization.LOCALIZED_STRING_135_2);
-            if (distanceRange.HasBuckets())
+            if (distanceRange.HasBuckets)
             {
                 text2 = text2 + Environment.NewLine + Localization.LOCALIZED_STRING_136;
             }
 
-            text2 = text2 + Environment.NewLine + (link.IsLaneChangeDistancePerLane ? Localization.LOCALIZED_STRING_137 : distanceRange.HasBuckets() ? Localization.LOCALIZED_STRING_138 : Localization.LOCALIZED_STRING_139);
+            text2 = text2 + Environment.NewLine + (link.IsLaneChangeDistancePerLane ? Localization.LOCALIZED_STRING_137 : distanceRange.HasBuckets ? Localization.LOCALIZED_STRING_138 : Localization.LOCALIZED_STRING_139);
             if (segmentSet.AnyEntryMatchesFirst())
             {
                 text2 = text2 + Environment.NewLine + Localization.LOCALIZED_STRING_132;
@@ -279,7 +279,7 @@ namespace VHelper
                 DrawLaneOutline(lane, NetworkPalette.RedPenMid, NetworkPalette.RedBrushMid, item);
             }
 
-            if (distanceRange.HasBuckets())
+            if (distanceRange.HasBuckets)
             {
                 // Dashed bucket markers sit at multiples of Sum. Only those strictly between 0 and
                 // the search length are drawn, because positions beyond the segment set cannot be
@@ -287,7 +287,7 @@ namespace VHelper
                 var b = link.IsLaneChangeDistancePerLane ? num : 1;
                 for (var j = 1; j <= b; j++)
                 {
-                    var num5 = distanceRange.Sum() * j;
+                    var num5 = distanceRange.Sum * j;
                     if (num5 > 0.0 && num5 < num4)
                     {
                         DrawQueueMarkers(segmentSet, num5, NetworkPalette.BlueDashedPen, item, null);
@@ -300,8 +300,8 @@ namespace VHelper
             var linesCount = link.IsLaneChangeDistancePerLane ? num : 1;
             for (var j = 1; j <= linesCount; j++)
             {
-                var d2 = distanceRange.SumSquares() * j;
-                var value = LaneChangeLabel(link.IsLaneChangeDistancePerLane, distanceRange.HasBuckets(), j);
+                var d2 = distanceRange.SumSquares * j;
+                var value = LaneChangeLabel(link.IsLaneChangeDistancePerLane, distanceRange.HasBuckets, j);
                 DrawQueueMarkers(segmentSet, d2, NetworkPalette.BluePenBold, item, value);
             }
         }

@@ -83,37 +83,6 @@ namespace VHelper
 
         }
 
-        /// <summary>
-        /// Ordered stage list: legend items accepted by the first filter become stages, followed by
-        /// nine fixed named stages, then legend items accepted by the second filter, then two final
-        /// fixed stages. BuildVISSIMNetworkVisuals runs the stages in exactly this order, and since
-        /// each adds children to the root visual, the order decides what draws over what. The list
-        /// is built once, when the type is initialized.
-        /// </summary>
-        internal static readonly IReadOnlyList<NamedRule> VisualBuildStages = VisualStyles.All
-            .Where(DelegateCache.Callbacks.GetRect)
-            .Select(VISSIMVisualBuilder.CreateVisualBuilderStep)
-            .Concat(new[]
-            {
-                new NamedRule(RuntimeGuard.Lookup(1924172847), DelegateCache.Callbacks.GetRect, DelegateCache.Callbacks.Run1),
-                new NamedRule(RuntimeGuard.Lookup(1924172826), DelegateCache.Callbacks.Check2, DelegateCache.Callbacks.Run2),
-                new NamedRule(RuntimeGuard.Lookup(1924172927), DelegateCache.Callbacks.Check3, DelegateCache.Callbacks.Run3),
-                new NamedRule(RuntimeGuard.Lookup(1924172871), DelegateCache.Callbacks.Check4, DelegateCache.Callbacks.Run4),
-                new NamedRule(RuntimeGuard.Lookup(1924173240), DelegateCache.Callbacks.Check5, DelegateCache.Callbacks.Run5),
-                new NamedRule(RuntimeGuard.Lookup(1924173226), DelegateCache.Callbacks.Check6, DelegateCache.Callbacks.Run6),
-                new NamedRule(RuntimeGuard.Lookup(1924173190), DelegateCache.Callbacks.Check7, DelegateCache.Callbacks.Run7),
-                new NamedRule(RuntimeGuard.Lookup(1924173309), DelegateCache.Callbacks.Check8, DelegateCache.Callbacks.Run8),
-                new NamedRule(RuntimeGuard.Lookup(1924173269), DelegateCache.Callbacks.Check9, DelegateCache.Callbacks.Run9)
-            })
-            .Concat(VisualStyles.All
-                .Where(DelegateCache.Callbacks.Check2)
-                .Select(VISSIMVisualBuilder.CreateVisualBuilderStep))
-            .Concat(new[]
-            {
-                new NamedRule(RuntimeGuard.Lookup(1924173248), DelegateCache.Callbacks.Check10, DelegateCache.Callbacks.Run10),
-                new NamedRule(RuntimeGuard.Lookup(1924173113), DelegateCache.Callbacks.Check11, DelegateCache.Callbacks.Run11)
-            })
-            .ToList();
 
         /// <summary>
         /// Weakly keyed table: an entry lives only as long as its key pen is still referenced
@@ -165,38 +134,11 @@ namespace VHelper
             }
         }
 
-        private void BuildLinkBandwidth(DrawingVisual visual, bool calculatedBySegment)
-        {
-            if (this.Network.Links.Count == 0)
-            {
-                return;
-            }
-
-            // Picks the volume that maps to full band width: the largest absolute demand
-            // difference in Difference mode, otherwise the largest segment or whole-link demand.
-            var normalizedMaximum = this.GetCurrentContext().VolumeBandwidthMode == VolumeBandwidthMode.Difference
-                ? this.Network.GetMaxAbsDifference_Demand_UserDefined()
-                : calculatedBySegment
-                    ? this.Network.GetMaxDemandVolume_Segment()
-                    : this.Network.GetMaxDemandVolume();
-            // No positive maximum means there is no demand to draw, and it also keeps the division
-            // on the next lines away from zero or negative values.
-            if (normalizedMaximum <= 0)
-            {
-                return;
-            }
-
-            // Largest per-link value returned by the callback, taken over all links.
-            var maximumBandwidth = this.Network.Links.Values.Max(new Func<LinkGeometry, float>(DelegateCache.Callbacks.GetRect));
-            // Scale factor passed to each band. For example, a maximum of 20, a normalized maximum
-            // of 4000 and a user scale of 1.5 give 20 / 4000 * 1.5 = 0.0075.
-            var normalizingDenominator = maximumBandwidth / normalizedMaximum * this.GetCurrentContext().VolumeBandwidthScale;
-            this.BuildLinkBandwidthVisuals(visual, normalizingDenominator, calculatedBySegment);
-        }
+        partial void BuildLinkBandwidth(DrawingVisual visual, bool calculatedBySegment);
 
         private void BuildLinkBandwidthVisuals(DrawingVisual visual, double normalizingDenominator, bool calculatedBySegment)
         {
-            foreach (var link in this.EnumerateLinks())
+            foreach (var link in this.AllVehicleContainers)
             {
                 // In segment mode a LinkGeometry gets one band per key of its volume map. Any
                 // other model, such as a connector, gets a single band with segment id 0, while
@@ -432,115 +374,8 @@ namespace VHelper
             }
         }
 
-        private void BuildDiagram(ImportMode vType, IList<FreewaySegment> segments, IReadOnlyList<SegmentLaneSet> segmentVolumeData, IReadOnlyList<CorridorSegmentInfo> congestionData, ItemCollection2 odArcData, LookupState diagramRequest)
-        {
-            // One shared context gives every renderer the same network, root visual, DPI scale,
-            // builder, file, settings and request.
-            var context = new NetworkRenderContext(this.Network, this.MainVisual, this.dipScale, this, this._vHelperFile, this.GetCurrentContext(), diagramRequest);
-            this._vHelperFile.GetSelectedGeneralPurposePathSequence();
-            FreewayCorridorDefinition corridor;
-            switch (vType)
-            {
-                case ImportMode.Network:
-                    new MapRefreshAction(context).RenderAll();
-                    break;
-                case ImportMode.SpeedContourDiagram:
-                    var diagram = new CorridorDiagram(context);
-                    new SpeedHeatmapRenderer(context, diagram).RenderAll();
-                    break;
-                case ImportMode.FreewayDiagram:
-                    corridor = this._vHelperFile.GetSelectedFreewayCorridor();
-                    // Arterial corridors go to CorridorRenderer. A missing or non-arterial
-                    // corridor goes to CorridorDiagram with a resolved request, which is null when
-                    // no corridor is selected.
-                    if (corridor?.CorridorType == CorridorType.Arterial)
-                    {
-                        new CorridorRenderer(context).Render(corridor, true, context.GetContextOrDefault().GetItemsOrNull());
-                    }
-                    else
-                    {
-                        new CorridorDiagram(context).Render(VISSIMVisualBuilder.ResolveCorridorRequest(this.Network, this._vHelperFile));
-                    }
-                    break;
-                case ImportMode.NodeDiagram:
-                    new NodeDiagramRenderer(context).RenderAll();
-                    break;
-                // Explicitly passed segments take priority. Without them, the selected corridor
-                // decides the renderer, as in the freeway diagram case.
-                case ImportMode.FreewayStickDiagram:
-                    if (segments == null)
-                    {
-                        corridor = this._vHelperFile.GetSelectedFreewayCorridor();
-                        if (corridor?.CorridorType == CorridorType.Arterial)
-                        {
-                            new CorridorRenderer(context).Render(corridor, true, context.GetContextOrDefault().GetItemsOrNull());
-                        }
-                        else
-                        {
-                            new CorridorDiagram(context).RenderStick(VISSIMVisualBuilder.ResolveCorridorRequest(this.Network, this._vHelperFile));
-                        }
-                    }
-                    else
-                    {
-                        new CorridorDiagram(context).Render(segments);
-                    }
-                    break;
-                case ImportMode.VolumeStickDiagram:
-                    new CorridorDiagram(context).Render(segmentVolumeData, odArcData, null);
-                    break;
-                // The congestion diagram needs both the volume data and the congestion data;
-                // either one missing throws before anything is drawn.
-                case ImportMode.CongestionDiagram:
-                    if (segmentVolumeData == null)
-                    {
-                        throw new ArgumentNullException(RuntimeGuard.Lookup(1924173081), RuntimeGuard.Lookup(1924173058));
-                    }
+        partial void BuildDiagram(ImportMode vType, IList<FreewaySegment> segments, IReadOnlyList<SegmentLaneSet> segmentVolumeData, IReadOnlyList<CorridorSegmentInfo> congestionData, ItemCollection2 odArcData, LookupState diagramRequest);
 
-                    if (congestionData == null)
-                    {
-                        throw new ArgumentNullException(RuntimeGuard.Lookup(1924173128), RuntimeGuard.Lookup(1924173501));
-                    }
-
-                    new CorridorDiagram(context).Render(segmentVolumeData, congestionData);
-                    break;
-                case ImportMode.ODArcStickDiagram:
-                    corridor = this._vHelperFile.GetSelectedFreewayCorridor();
-                    if (corridor?.CorridorType == CorridorType.Arterial)
-                    {
-                        new CorridorRenderer(context).RenderTurns(corridor, odArcData, context.GetContextOrDefault().GetItems(), null);
-                    }
-                    else
-                    {
-                        new CorridorDiagram(context).Render(VISSIMVisualBuilder.ResolveCorridorRequest(this.Network, this._vHelperFile), odArcData, null);
-                    }
-                    break;
-                case ImportMode.TravelTimeDiagram:
-                    new TravelTimeRenderer(context).RenderAll();
-                    break;
-                case ImportMode.TimeSpaceDiagram:
-                    new TimeSpaceDiagramRenderer(context).RenderAll();
-                    break;
-                // Any diagram kind not listed above throws and draws nothing.
-                default:
-                    throw new ArgumentOutOfRangeException(RuntimeGuard.Lookup(1924173560), vType, RuntimeGuard.Lookup(1924173549));
-            }
-        }
-
-        /// <summary>
-        /// Returns null when the file, the network or a selected corridor is missing. Otherwise it
-        /// builds the corridor paths through the network.
-        /// </summary>
-        private static CorridorPathSet ResolveCorridorRequest(VISSIMNetwork network, VHelperFile vHelperFile)
-        {
-            var corridor = vHelperFile?.GetSelectedFreewayCorridor();
-            if (network == null || corridor == null)
-            {
-                return null;
-            }
-
-            var builder = new CorridorPathBuilder(network);
-            return builder.BuildCorridor(corridor);
-        }
 
         /// <summary>
         /// Turns one legend item into a stage: the item key becomes the stage name, and the holder
@@ -553,47 +388,7 @@ namespace VHelper
             return new NamedRule(holder.Source.Key, holder.Evaluate, holder.Execute);
         }
 
-        /// <summary>
-        /// Runs the full network map build. Caches and per-build lists are reset first so that
-        /// nothing from a previous network leaks in.
-        /// </summary>
-        public void BuildVISSIMNetworkVisuals()
-        {
-            this.segmentVisuals.Clear();
-            this.connectorVisuals.Clear();
-            this._evaluationContext = null;
-            this._measurements = null;
-            this.textMeasureCache.Clear();
 
-            foreach (var stage in VISSIMVisualBuilder.VisualBuildStages)
-            {
-                // A stage whose predicate returns false for this builder is skipped without
-                // running.
-                if (!stage.GetPredicate()(this)) continue;
-
-                try
-                {
-                    stage.GetAction()(this);
-                }
-                catch (Exception ex)
-                {
-                    // A failing stage is logged under its name and the loop goes on. The result
-                    // can therefore be a partial map in which only the failing stage's visuals are
-                    // missing.
-                    LogBroker.PublishError(this, RuntimeGuard.Lookup(1924173506) + stage.Name + RuntimeGuard.Lookup(1924545334), ex);
-                }
-            }
-        }
-
-        private void BuildConnectorVisuals()
-        {
-            // The navigation graph is made sure to exist before any connector path is built.
-            this.Network.EnsureNavigationGraphBuilt();
-            foreach (LinkModel linkConnector in this.Network.LinkConnectorsDict.Values)
-            {
-                linkConnector.BuildAPath();
-            }
-        }
 
         /// <summary>
         /// The LinkDisplay setting chooses the drawing. CenterLine with per-segment volume builds
@@ -608,7 +403,7 @@ namespace VHelper
             {
                 if (useBatched)
                 {
-                    foreach (var alink in this.EnumerateLinks())
+                    foreach (var alink in this.AllVehicleContainers)
                     {
                         if (alink is SegmentProfile connector)
                         {
@@ -635,32 +430,6 @@ namespace VHelper
             }
         }
 
-        /// <summary>
-        /// Each highlight is independent. They are drawn in this order, so a later highlight covers
-        /// an earlier one where they overlap.
-        /// </summary>
-        private void BuildHighlightPaths()
-        {
-            if (this.GetCurrentContext().HighlightRoute)
-            {
-                this.BuildRouteHighlightPathDV();
-            }
-
-            if (this.GetCurrentContext().HighlightTTRoute)
-            {
-                this.BuildTTHighlightPathDV();
-            }
-
-            if (this.Network.HighlightBusLineIDs.Count > 0)
-            {
-                this.BuildBusLineHighlightDV();
-            }
-
-            if (this.GetCurrentContext().HighlightDTAPath)
-            {
-                this.BuildDTAHighlightPathDV();
-            }
-        }
 
         /// <summary>
         /// Non-finite bounds draw nothing.
@@ -726,7 +495,7 @@ namespace VHelper
                 item.Value.BuildLaneChangeShapes(alignConnectorToThisLink, isConnector);
             }
 
-            foreach (var alink in this.EnumerateLinks())
+            foreach (var alink in this.AllVehicleContainers)
             {
                 this.BuildLinkConnectorVisual(alink);
             }
@@ -812,7 +581,7 @@ namespace VHelper
                 {
                     // Closed lanes are also stored 1-based. Their area is drawn with a null pen
                     // and style.
-                    if (alink.LaneClosuresClass.Contains(j + 1))
+                    if (alink.LaneClosuresClass.HasLane(j + 1))
                     {
                         this.DrawLaneArea(dc, alink, j, null, null);
                     }
@@ -828,8 +597,8 @@ namespace VHelper
                 for (i = 0; i < alink.NumofLanes - 1; ++i)
                 {
                     var pen_laneSeparator = this.GetRenderPens().GetLaneMarkingPen();
-                    bool leftDefaultRule = alink.NoLeftLaneChangeVehicleClassbyLane.Contains(i + 1) || alink.IsNoLeftLaneChange(i + 1);
-                    bool rightDefaultRule = alink.NoRightLaneChangeVehicleClassbyLane.Contains(i + 2) || alink.IsNoRightLaneChange(i + 2);
+                    bool leftDefaultRule = alink.NoLeftLaneChangeVehicleClassbyLane.HasLane(i + 1) || alink.IsNoLeftLaneChange(i + 1);
+                    bool rightDefaultRule = alink.NoRightLaneChangeVehicleClassbyLane.HasLane(i + 2) || alink.IsNoRightLaneChange(i + 2);
 
                     if (alink.GetMarkingColorIds().Count > i)
                     {
@@ -888,7 +657,7 @@ namespace VHelper
             // When lane evaluation cuts exist, each lane is drawn as evaluation segments, using
             // 1-based lane numbers up to the smaller of the lane count and the number of lane
             // geometries. Otherwise plain lane lines are drawn.
-            foreach (var road in this.EnumerateLinks())
+            foreach (var road in this.AllVehicleContainers)
             {
                 if (this.ShouldUseSpecialRendering(road, true))
                 {
@@ -910,7 +679,7 @@ namespace VHelper
         /// </summary>
         public void BuildLC_CenterLineDV()
         {
-            foreach (var road in this.EnumerateLinks())
+            foreach (var road in this.AllVehicleContainers)
             {
                 this.BuildCenterLineVisual(road);
             }
@@ -1038,7 +807,7 @@ namespace VHelper
         /// </summary>
         internal void DrawLinkGeometry(DrawingContext dc, LinkModel road, List<Point> line, Pen pen, ZoneMode type, int laneIndex)
         {
-            if (type == ZoneMode.LaneMarking && this.DrawDashedLine(dc, road.GetPolyline(), line, pen))
+            if (type == ZoneMode.LaneMarking && VISSIMVisualBuilder.DrawDashedLine(dc, road.GetPolyline(), line, pen))
             {
                 return;
             }

@@ -125,99 +125,9 @@ namespace VHelper
         }
 
 
-        /// <summary>
-        /// Draws one queue bar per selected node result. The value selector is built once for all
-        /// nodes, from the network-wide result list.
-        /// </summary>
-        public void BuildNode_QueueDVInMap()
-        {
-            EntryFilter entryFilter = new EntryFilter();
-            entryFilter.EvalStartTime = _vHelperFile.NodeEvalStartTime;
-            Func<QueueCounterRecord, double> getValue = VISSIMVisualBuilder.CreateQueueValueSelector(Network.NodeResultsList, GetCurrentContext().GetQueueLengthStatisticKind());
-            foreach (Intersection node in this.Network.Nodes.Values)
-            {
-                // TurnTables.nlz runs before the node's results for this start time are read.
-                TurnTables.nlz(node, entryFilter.EvalStartTime, false, _vHelperFile.NodeOverrideTurns, _vHelperFile, Network, GetCurrentContext().asum(), false);
-                // Materialized because the list is enumerated again below for the per-movement
-                // count.
-                List<QueueCounterRecord> source = node.GetLinksFrom(entryFilter.EvalStartTime).Where((QueueCounterRecord r) => entryFilter.IsValidResult(r)).ToList();
-                foreach (QueueCounterRecord item in VISSIMVisualBuilder.SelectQueueResults(source, getValue, GetCurrentContext().DrawNodeQueueZonesByMovement))
-                {
-                    LinkModel roadByID = Network.GetRoad(item.FromLink);
-                    // The raw value depends on the metric chosen in CreateQueueValueSelector and
-                    // is converted to meters only when the network uses imperial short distances.
-                    double num = getValue(item);
-                    double fromPosition = item.FromPosition;
-                    num = UnitConverter.ToMetersIfImperial(num, Network.ShortDistanceUnit);
-                    // Results with no known from-road or with a zero or negative queue are
-                    // skipped.
-                    bool num2 = roadByID != null && num > 0.0;
-                    if (num2)
-                    {
-                        // Counts the filtered records for the same from-link/to-link pair. In
-                        // grouped mode a count above 1 adds the "(Avg N Vehicles)" suffix, so a
-                        // pair with 3 records shows "(Avg 3 Vehicles)".
-                        int num3 = source.Count((QueueCounterRecord nq) => nq.ToLink == item.ToLink && nq.FromLink == item.FromLink);
-                        string label;
-                        if (GetCurrentContext().DrawNodeQueueZonesByMovement)
-                        {
-                            label = $"Node {item.NodeID}: {GetCurrentContext().QueueLengthStatistic} = {item.FromLink} to {item.ToLink} = {UnitConverter.FormatDistanceFor(num, Network.ShortDistanceUnit)}";
-                        }
-                        else
-                        {
-                            label = $"Node {item.NodeID}: {GetCurrentContext().QueueLengthStatistic} = {UnitConverter.FormatDistanceFor(num, Network.ShortDistanceUnit)}";
-                            if (num3 > 1)
-                            {
-                                label += $" (Avg {num3} Vehicles)";
-                            }
-                        }
-                        BuildQueueLengthDV(roadByID, num, fromPosition, label);
-                    }
-                }
-            }
-        }
-
-        /// <summary>
-        /// Returns nothing when either argument is null. In per-movement mode every record passes
-        /// through; otherwise one record is kept per group.
-        /// </summary>
-        internal static IEnumerable<QueueCounterRecord> SelectQueueResults(IEnumerable<QueueCounterRecord> nodeQueues, Func<QueueCounterRecord, double> getValue, bool drawNodeQueueZonesByMovement)
-        {
-            bool flag = nodeQueues == null || getValue == null;
-            IEnumerable<QueueCounterRecord> result;
-            if (flag)
-            {
-                result = Enumerable.Empty<QueueCounterRecord>();
-            }
-            else
-            {
-                result = (drawNodeQueueZonesByMovement ? nodeQueues : VISSIMVisualBuilder.GroupLatestQueueResults(nodeQueues, getValue));
-            }
-            return result;
-        }
 
 
-        /// <summary>
-        /// Groups records by the key from DelegateCache.Callbacks.GetRect and keeps the record that
-        /// selector.PickBest chooses from each group, scored by getValue. The query is deferred, so
-        /// grouping happens when the caller enumerates.
-        /// </summary>
-        internal static IEnumerable<QueueCounterRecord> GroupLatestQueueResults(IEnumerable<QueueCounterRecord> nodeQueues, Func<QueueCounterRecord, double> getValue)
-        {
-            BestEntrySelector selector = new BestEntrySelector();
-            selector.Score = getValue;
-            bool flag = nodeQueues == null || selector.Score == null;
-            IEnumerable<QueueCounterRecord> result;
-            if (flag)
-            {
-                result = Enumerable.Empty<QueueCounterRecord>();
-            }
-            else
-            {
-                result = nodeQueues.GroupBy((QueueCounterRecord nq) => DelegateCache.Callbacks.GetRect(nq)).Select((g) => selector.PickBest(g));
-            }
-            return result;
-        }
+
 
 
         /// <summary>
@@ -319,148 +229,8 @@ namespace VHelper
             return result;
         }
 
-        /// <summary>
-        /// For each node, draws either the node shape with direction labels or the turn-movement
-        /// labels from its evaluated results.
-        /// </summary>
-        public void BuildNodesTurnVisualsInMap(DrawingVisual mainVisual)
-        {
-            int nodeEvalInterval_Sec = this._vHelperFile.NodeEvalStartTime;
-            foreach (Intersection node in this.Network.Nodes.Values)
-            {
-                // The string test is made once per node, but its outcome is the same for every
-                // node in one call.
-                bool flag = GetCurrentContext().asuw() == "WTT_Routed";
-                if (flag)
-                {
-                    this.DrawNodeShape(mainVisual, node);
-                }
-                else
-                {
-                    TurnTables.nlz(node, nodeEvalInterval_Sec, false, this._vHelperFile.NodeOverrideTurns, this._vHelperFile, this.Network, GetCurrentContext().asuw(), false);
-                    IEnumerable<QueueCounterRecord> enumerable = node.GetLinksFrom(nodeEvalInterval_Sec);
-                    // Nodes with no results for the start time get no turn visuals.
-                    bool flag2 = enumerable.Count<QueueCounterRecord>() > 0;
-                    if (flag2)
-                    {
-                        this.BuildEvaluatedNodeTurnMovementsVisualsMap(mainVisual, node, enumerable);
-                    }
-                }
-            }
-        }
 
-        /// <summary>
-        /// Draws direction labels inside a node polygon. Nodes with fewer than three points, or
-        /// with no approaches, draw nothing.
-        /// </summary>
-        private void DrawNodeShape(DrawingVisual mainVisual, Intersection node)
-        {
-            if (node.Points.Count < 3)
-            {
-                return;
-            }
-            Point centroid = RoadGeometry.GetCentroid(node.Points);
-            List<ApproachGeometry> approaches = DirectionLabelPainter.BuildLabelItems(node, _vHelperFile.WorkingPeriodStartTime, centroid);
-            if (approaches.Count == 0)
-            {
-                return;
-            }
 
-            IEnumerable<LinkModel> nearbyLinks;
-            // Without a spatial index every link and connector is a candidate. With one, only
-            // those whose bounds hit the node's bounds are used.
-            if (Network.RTree == null)
-            {
-                nearbyLinks = Network.LinkConnectorsDict.Values.AsEnumerable<LinkModel>();
-            }
-            else
-            {
-                Envelope envelope = new Envelope(node.ComputeBounds().xrj(), node.ComputeBounds().xrk(), node.ComputeBounds().xrl(), node.ComputeBounds().xrm());
-                nearbyLinks = Network.RTree.Search(envelope);
-            }
-            IEnumerable<PathBounds> segments = nearbyLinks.Select((LinkModel link) => DelegateCache.Callbacks.GetRect(link));
-            // The resolver is built from the node polygon, the nearby link rectangles and the
-            // approach rectangles. It is then passed to the label drawing.
-            LaneTargetResolver resolver = LaneTargetResolver.Build(node.Points, segments, approaches.Select((ApproachGeometry approach) => DelegateCache.Callbacks.GetRect(approach)));
-            DrawingVisual labelVisual = DirectionLabelPainter.DrawLabels(node.Points, centroid, approaches, resolver, dipScale, TextFormatting.PrimaryTypeface, GetVehicleDataSource(), GetRenderPens().abxl(), null, 0.0);
-            // DrawLabels may return null, and then nothing is added.
-            if (labelVisual != null)
-            {
-                labelVisual.SetValue(FrameworkElement.TagProperty, node);
-                mainVisual.Children.Add(labelVisual);
-            }
-        }
-
-        /// <summary>
-        /// Builds the turn-movement result labels of a node, shifting each label series outwards until it no longer overlaps a previously placed one.
-        /// </summary>
-        public void BuildEvaluatedNodeTurnMovementsVisualsMap(DrawingVisual mainVisual, Intersection node, IEnumerable<QueueCounterRecord> nodeResults)
-        {
-            NodeDisplaySettings o = GetVehicleDataSource();
-
-            // The map is indexed by each name in DiagramDrawing.DirectionNames. The Dictionary
-            // indexer throws if one is missing.
-            Dictionary<string, ItemGroup> resultsGroupsByTurn = DiagramDrawing.BuildScenarioMap(nodeResults, o.GetShowLabels());
-            double baseOffset = DiagramDrawing.GetLabelOffset(o, 0.0);
-
-            // Bounds of label series already placed for this node only. Directions earlier in
-            // DirectionNames claim their spots first.
-            List<Rect> drawnRects = new List<Rect>();
-            // The sign picks which side of the flow the labels go on. It multiplies the whole
-            // lateral offset.
-            int side = DiagramDrawing.Sign(o.GetShowLabels());
-
-            foreach (string key in DiagramDrawing.DirectionNames)
-            {
-                ItemGroup group = resultsGroupsByTurn[key];
-                if (!group.HasItems())
-                {
-                    continue;
-                }
-                // The last record of the group sets the anchor point and flow direction for the
-                // whole series.
-                QueueCounterRecord res = group.GetLastItem();
-                Vector normUnitVector = DiagramDrawing.GetFlowDirection(res, o);
-                double seriesSpacing = DiagramDrawing.MeasureExtent(group.GetItems(), o, dipScale, TextFormatting.PrimaryTypeface);
-                LinkModel fromLink;
-                // A known from-link is treated as at least 3.5 per lane wide, so 2 lanes give at
-                // least 7.0. An unknown link counts as 0 width.
-                double linkWidth = Network.TryGetRoad(res.FromLink, out fromLink) ? Math.Max((double)fromLink.aqsl(), fromLink.NumofLanes * 3.5) : 0.0;
-
-                DrawingVisual dv = null;
-                // Up to five tries, each built in a fresh visual so rejected tries leave nothing
-                // behind. Each try moves the series one series length further along the flow.
-                for (int k = 0; k < 5; k++)
-                {
-                    dv = new DrawingVisual();
-                    // Try k sits at baseOffset + k × seriesSpacing along the flow. The lateral
-                    // offset clears half the link width plus half the clamped label size plus the
-                    // large label size.
-                    Point labelPoint = DiagramDrawing.OffsetPoint(res.GetFromPoint(), normUnitVector, baseOffset + k * seriesSpacing, (linkWidth / 2.0 + o.GetClampedLabelSize() / 2.0 + o.GetLargeLabelSize()) * side);
-                    DiagramDrawing.DrawLabelSeries(dv, labelPoint, group.GetItems(), seriesSpacing, side, GetRenderPens().abxl(), dipScale, TextFormatting.PrimaryTypeface, o);
-
-                    Rect bounds = dv.DescendantBounds;
-                    if (!bounds.IsEmpty)
-                    {
-                        // Padding by the small label size keeps a gap between series.
-                        bounds.Inflate(o.GetSmallLabelSize(), o.GetSmallLabelSize());
-                    }
-                    // A try is kept when it is empty or collides with nothing. The fifth try is
-                    // kept even if it still overlaps.
-                    if (bounds.IsEmpty || !drawnRects.Any((Rect r) => r.IntersectsWith(bounds)) || k == 4)
-                    {
-                        // Empty bounds are accepted but not recorded, since they cannot block
-                        // anything.
-                        if (!bounds.IsEmpty)
-                        {
-                            drawnRects.Add(bounds);
-                        }
-                        break;
-                    }
-                }
-                mainVisual.Children.Add(dv);
-            }
-        }
 
 
         /// <summary>
@@ -578,74 +348,6 @@ namespace VHelper
         }
 
 
-        /// <summary>
-        /// Draws a whole path into one DrawingContext, reading display mode and pen thickness from
-        /// the global settings. In CenterLine mode each piece is stroked twice: first the optional
-        /// drawingPen as an underlay, then a round-capped pen in centerlineColor. Otherwise the
-        /// pieces are merged and filled.
-        /// </summary>
-        internal static void DrawPathGeometry(DrawingContext dc, VISSIMNetwork network, IList<long> lcIDs, double startDistance, double endDistance, Brush centerlineColor, Pen drawingPen)
-        {
-            DisplaySettings ccq = DisplaySettings.GetSettingsInstance((VHelperFile)null);
-            bool primaryLineDrawing = ccq.LinkDisplay == LaneCategory.CenterLine;
-            Pen primaryPen = null;
-            Pen overlayPen = null;
-            bool flag = primaryLineDrawing;
-            if (flag)
-            {
-                primaryPen = new Pen(centerlineColor, ccq.GetLegendBuilder().abyk().Thickness)
-                { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round, LineJoin = PenLineJoin.Round };
-                primaryPen.Freeze();
-            }
-            else
-            {
-                bool flag2 = drawingPen != null;
-                if (flag2)
-                {
-                    // The outline stroke is derived from drawingPen. With no drawingPen the merged
-                    // outline is filled without a stroke.
-                    overlayPen = VISSIMVisualBuilder.CreateThinPen(drawingPen);
-                }
-            }
-            Geometry combinedGeometry = null;
-            foreach (HighlightParameters linkConnectorPathInfo in VISSIMVisualBuilder.GetPathHighlightItems(network, lcIDs, startDistance, endDistance, ccq))
-            {
-                StreamGeometry streamGeometry = VISSIMVisualBuilder.CreatePathGeometry(linkConnectorPathInfo, primaryLineDrawing);
-                bool flag3 = primaryLineDrawing;
-                bool flag4 = flag3;
-                if (flag4)
-                {
-                    bool flag5 = drawingPen != null;
-                    if (flag5)
-                    {
-                        dc.DrawGeometry(null, drawingPen, streamGeometry);
-                    }
-                    dc.DrawGeometry(null, primaryPen, streamGeometry);
-                }
-                else
-                {
-                    Geometry geometry = combinedGeometry;
-                    Geometry geometry2;
-                    if (geometry != null)
-                    {
-                        // Pieces are unioned into one geometry, so overlaps at link-connector
-                        // joints are filled once as a single shape.
-                        geometry2 = Geometry.Combine(geometry, streamGeometry, GeometryCombineMode.Union, null);
-                    }
-                    else
-                    {
-                        geometry2 = streamGeometry;
-                    }
-                    geometry = geometry2;
-                    combinedGeometry = geometry;
-                }
-            }
-            bool flag6 = combinedGeometry != null;
-            if (flag6)
-            {
-                dc.DrawGeometry(centerlineColor, overlayPen, combinedGeometry);
-            }
-        }
 
 
         /// <summary>
@@ -695,38 +397,6 @@ namespace VHelper
         }
 
 
-        /// <summary>
-        /// Highlights each selected travel-time measurement along the shortest path from its start
-        /// link to its end link, between its start and end positions.
-        /// </summary>
-        public void BuildTTHighlightPathDV()
-        {
-            try
-            {
-                foreach (string text in Network.HighlightTravelTimePathIDs)
-                {
-                    // The try block wraps the whole loop. An ID that fails to convert therefore
-                    // ends the loop, logs the error, and leaves the remaining IDs undrawn.
-                    long num = Convert.ToInt64(text);
-                    TravelTimeMeasurement travelTimeMeasurement = null;
-                    bool flag = Network.TravelTimeMeasurements.ContainsKey(num);
-                    if (flag)
-                    {
-                        travelTimeMeasurement = Network.TravelTimeMeasurements[num];
-                    }
-                    bool flag2 = travelTimeMeasurement != null;
-                    if (flag2)
-                    {
-                        List<long> shortestPath = Network.FindShortestPathBetweenElements(travelTimeMeasurement.StartLinkID, new List<int>(), new List<int>(), travelTimeMeasurement.EndLinkID, true, string.Empty, null).Path;
-                        BuildPathDV(shortestPath, travelTimeMeasurement.StartLinkPos, travelTimeMeasurement.EndLinkPos, GetRenderPens().abyn(), 0.7, GetRenderPens().abym());
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                LogBroker.PublishError(this, "BuildTTHighlightPathDV", ex);
-            }
-        }
 
         // Keeps only the links and connectors known to the network and returns the length of the last one
         private List<long> FilterPathLinks(List<long> theShortestPathLinkInfo, out double endPoint)
@@ -760,42 +430,8 @@ namespace VHelper
         }
 
 
-        /// <summary>
-        /// Draws the filtered path from position 0 to the end of its last element, with a wide
-        /// underlay pen from NetworkPalette.
-        /// </summary>
-        public void BuildShortestPathDV(List<long> shortestPath)
-        {
-            double num;
-            shortestPath = this.FilterPathLinks(shortestPath, out num);
-            bool flag = shortestPath != null;
-            if (flag)
-            {
-                this.BuildPathDV(shortestPath, 0.0, num, GetRenderPens().abyl(), 0.8, NetworkPalette.SlatePenWide);
-            }
-        }
 
 
-        /// <summary>
-        /// The two paths are filtered and drawn independently, each with its own pen. Either may be
-        /// missing without affecting the other, and the length variable is reused.
-        /// </summary>
-        public void BuildReplacePathDV(List<long> replacedPath, List<long> replacementPath)
-        {
-            double num;
-            replacedPath = this.FilterPathLinks(replacedPath, out num);
-            bool flag = replacedPath != null;
-            if (flag)
-            {
-                this.BuildPathDV(replacedPath, 0.0, num, GetRenderPens().abye(), 0.8, null);
-            }
-            replacementPath = this.FilterPathLinks(replacementPath, out num);
-            bool flag2 = replacementPath != null;
-            if (flag2)
-            {
-                this.BuildPathDV(replacementPath, 0.0, num, GetRenderPens().abyf(), 0.8, null);
-            }
-        }
 
 
         /// <summary>
@@ -829,87 +465,7 @@ namespace VHelper
         }
 
 
-        /// <summary>
-        /// Highlights each selected assignment path. The try sits inside the loop, so a bad path
-        /// only logs a warning and the others are still drawn.
-        /// </summary>
-        public void BuildDTAHighlightPathDV()
-        {
-            foreach (long num in Network.HighlightDTAPathIDs)
-            {
-                bool flag = Network.DTAPathDict.ContainsKey(num);
-                if (flag)
-                {
-                    Route bne = Network.DTAPathDict[num];
-                    bool flag2 = bne != null;
-                    if (flag2)
-                    {
-                        try
-                        {
-                            // Link sequence IDs are stored as strings. A non-numeric one throws
-                            // and is caught below.
-                            List<long> path_LCIDs = bne.LinkSequenceID.ConvertAll((string x) => Convert.ToInt64(x));
-                            double num2 = 0.0;
-                            double endDistance = 0.1;
-                            // The path starts at the origin parking lot's position when that lot
-                            // is known, else at 0. It ends at the destination lot's position, else
-                            // at 0.1.
-                            bool flag3 = Network.ParkingLots.ContainsKey(bne.FromPNR);
-                            if (flag3)
-                            {
-                                num2 = Network.ParkingLots[bne.FromPNR].Position;
-                            }
-                            bool flag4 = Network.ParkingLots.ContainsKey(bne.ToPNR);
-                            if (flag4)
-                            {
-                                endDistance = Network.ParkingLots[bne.ToPNR].Position;
-                            }
-                            this.BuildPathDV(path_LCIDs, num2, endDistance, GetRenderPens().abyp(), 0.8, GetRenderPens().abym());
-                        }
-                        catch (Exception ex)
-                        {
-                            AppUtilities.Log.Warn(ex, "Error while building DTA path dv. Path ID: " + num.ToString());
-                        }
-                    }
-                }
-            }
-        }
 
 
-        /// <summary>
-        /// Highlights each selected transit line and its active stops.
-        /// </summary>
-        public void BuildBusLineHighlightDV()
-        {
-            foreach (long num in Network.HighlightBusLineIDs)
-            {
-                bool flag = Network.BusLineDictionary.ContainsKey(num);
-                if (flag)
-                {
-                    VehicleRoute avo = Network.BusLineDictionary[num];
-                    bool flag2 = avo != null;
-                    if (flag2)
-                    {
-                        // The full path is the start link, then the component links and
-                        // connectors, then the end link. It is drawn from 0 to the line's
-                        // EndDistance on the last element.
-                        List<long> list = new List<long>(avo.ComponentLinkConnector);
-                        list.Insert(0, avo.StartLinkID);
-                        list.Add(avo.EndLinkID);
-                        this.BuildPathDV(list, 0.0, avo.EndDistance, GetRenderPens().abyo(), 0.8, GetRenderPens().abym());
-                        // Stops missing from the bus stop dictionary are skipped.
-                        foreach (long num2 in avo.ActiveStops)
-                        {
-                            bool flag3 = Network.BusStopDictionary.ContainsKey(num2);
-                            if (flag3)
-                            {
-                                LaneRecord busStop = Network.BusStopDictionary[num2];
-                                this.BuildActiveBusStopDV(busStop);
-                            }
-                        }
-                    }
-                }
-            }
-        }
     }
 }
