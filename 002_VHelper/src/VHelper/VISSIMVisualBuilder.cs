@@ -568,7 +568,7 @@ namespace VHelper
                     if (alink.GetTypeIdMap().ContainsKey(j + 1))
                     {
                         var typeID = alink.GetTypeIdMap()[j + 1];
-                        LegendStyle lt2 = this.Network.DisplayTypes[typeID];
+                        DisplayStyle lt2 = this.Network.DisplayTypes[typeID];
                         this.DrawLaneArea(dc, alink, j, lt2.GetOutlinePen(), lt2);
                     }
                 }
