@@ -535,7 +535,7 @@ namespace VHelper
                 {
                     pen = GetRoadLinePen(lc);
                 }
-                else if (GetCurrentContext().LinkDisplay == LaneCategory.AllLanes && GetCurrentContext().GetConnectorDisplayMode() == ConnectorDisplayMode.DisplayType && laneID > 0 && lc.GetTypeIdMap().ContainsKey(laneID))
+                else if (GetCurrentContext().LinkDisplay == LaneCategory.AllLanes && GetCurrentContext().GetLinkColorMode() == ConnectorDisplayMode.DisplayType && laneID > 0 && lc.GetTypeIdMap().ContainsKey(laneID))
                 {
                     pen = Network.DisplayTypes[lc.GetTypeIdMap()[laneID]].GetPen();
                 }
@@ -750,7 +750,7 @@ namespace VHelper
         /// </summary>
         private void DrawSpeedZones(DrawingContext dc, LinkModel lc)
         {
-            if (GetCurrentContext().GetConnectorDisplayMode() != ConnectorDisplayMode.Speed || !lc.ShowVehicle || !lc.GetNeedsRecalc() || lc.GetPolyline().Count < 2)
+            if (GetCurrentContext().GetLinkColorMode() != ConnectorDisplayMode.Speed || !lc.ShowVehicle || !lc.GetNeedsRecalc() || lc.GetPolyline().Count < 2)
             {
                 return;
             }
@@ -825,7 +825,7 @@ namespace VHelper
         /// </summary>
         private void DrawVehicleZones(DrawingContext dc, LinkModel lc, List<Point> dashedLinePointsList, int lane, ZoneMode apsType)
         {
-            if (apsType == ZoneMode.None || GetCurrentContext().GetConnectorDisplayMode() != ConnectorDisplayMode.Speed || !lc.ShowVehicle || !lc.GetNeedsRecalc() || dashedLinePointsList.Count < 2)
+            if (apsType == ZoneMode.None || GetCurrentContext().GetLinkColorMode() != ConnectorDisplayMode.Speed || !lc.ShowVehicle || !lc.GetNeedsRecalc() || dashedLinePointsList.Count < 2)
             {
                 return;
             }

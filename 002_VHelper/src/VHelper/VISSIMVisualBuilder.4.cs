@@ -257,7 +257,7 @@ namespace VHelper
             {
                 // When that key is missing or its average is NaN, the label ends after the
                 // appended lookup text, with no number.
-                var values = match.GetAverageValues();
+                var values = match.GetSpeed();
                 label = label + RuntimeGuard.Lookup(1924173432)
                     + (values.ContainsKey(startTime) && !float.IsNaN(values[startTime]) ? values[startTime].ToString(RuntimeGuard.Lookup(1924566194)) : string.Empty);
             }
@@ -265,7 +265,7 @@ namespace VHelper
             {
                 // Count mode appends the count for the same interval; when that interval has no
                 // entry, nothing follows the appended text.
-                var counts = match.GetCounts();
+                var counts = match.GetVehicle();
                 label = label + RuntimeGuard.Lookup(1924173417)
                     + (counts.ContainsKey(startTime) ? counts[startTime].ToString(RuntimeGuard.Lookup(1924554142)) : string.Empty);
             }

@@ -630,7 +630,7 @@ namespace VHelper
         /// </summary>
         public void BuildQC_QueueDVInMap()
         {
-            foreach (QueueCounterReading item in GetQueueCounterReadings(Network, _vHelperFile.QueueCounterEvalStartTime, GetCurrentContext().GetQueueStatisticName()))
+            foreach (QueueCounterReading item in GetQueueCounterReadings(Network, _vHelperFile.QueueCounterEvalStartTime, GetCurrentContext().QueueLengthStatistic))
             {
                 // Lengths are converted to meters when the network's short distance unit is
                 // imperial. The label converts them back for display.
