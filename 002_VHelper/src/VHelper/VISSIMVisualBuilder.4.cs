@@ -257,7 +257,7 @@ namespace VHelper
             {
                 // When that key is missing or its average is NaN, the label ends after the
                 // appended lookup text, with no number.
-                var values = match.GetAverageValues();
+                var values = match.GetSpeed();
                 label = label + RuntimeGuard.Lookup(1924173432)
                     + (values.ContainsKey(startTime) && !float.IsNaN(values[startTime]) ? values[startTime].ToString(RuntimeGuard.Lookup(1924566194)) : string.Empty);
             }
@@ -265,7 +265,7 @@ namespace VHelper
             {
                 // Count mode appends the count for the same interval; when that interval has no
                 // entry, nothing follows the appended text.
-                var counts = match.GetCounts();
+                var counts = match.GetVehicle();
                 label = label + RuntimeGuard.Lookup(1924173417)
                     + (counts.ContainsKey(startTime) ? counts[startTime].ToString(RuntimeGuard.Lookup(1924554142)) : string.Empty);
             }
@@ -351,6 +351,22 @@ namespace VHelper
             LinkModel road = Network.GetRoad(linkId);
             LinkModel visible = road != null && Network.LCLevelVisible(road.ID, road.Level) ? road : null;
             return visible;
+        }
+
+        /// <summary>
+        /// Runs the action for each item whose link is drawn; items on a missing or hidden link
+        /// are skipped.
+        /// </summary>
+        private void ForEachLinkObject<T>(IEnumerable<T> items, Action<LinkModel, T> action) where T : ILinkPosition
+        {
+            foreach (T item in items)
+            {
+                LinkModel road = GetVisibleRoad(item.LinkID);
+                if (road != null)
+                {
+                    action(road, item);
+                }
+            }
         }
 
         /// <summary>
@@ -607,7 +623,7 @@ namespace VHelper
 
                 // Route end markers are drawn on every link that EnumerateLinks returns, without
                 // the GetVisibleRoad check used for decisions above.
-                foreach (LinkModel link in EnumerateLinks())
+                foreach (LinkModel link in AllVehicleContainers)
                 {
                     foreach (VISSIMRouteEndMarker routeEndMarker in link.GetRouteEndMarkers())
                     {
