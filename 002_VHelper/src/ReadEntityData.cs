@@ -291,8 +291,8 @@ public static partial class LineDiffer
             }
             else
             {
-                string leftKey = LineDiffer.NormalizeLine(leftLine, tolerance);
-                string rightKey = LineDiffer.NormalizeLine(rightLine, tolerance);
+                string leftKey = LineDiffer.NumericKey(leftLine, tolerance);
+                string rightKey = LineDiffer.NumericKey(rightLine, tolerance);
                 bool sameKey = StringComparer.Ordinal.Equals(leftKey, rightKey);
                 if (sameKey)
                 {
@@ -307,13 +307,17 @@ public static partial class LineDiffer
         return result;
     }
 
-    private static string NormalizeLine(string line, decimal tolerance)
+    // The numeric-format key of a line waits in ReadEntityData.NormalizeLine.cs (its number
+    // evaluator NumberContext.NormalizeMatch exists nowhere); until it builds, the key is the line
+    // itself, so lines that differ only in number format count as different.
+    private static string NumericKey(string line, decimal tolerance)
     {
-        LineDiffer.NumberContext context = new LineDiffer.NumberContext();
-        context.precision = tolerance;
-        context.hasFormat = (line.IndexOf(StringTable.Lookup(114545529), StringComparison.Ordinal) >= 0 || line.IndexOf(StringTable.Lookup(114545503), StringComparison.Ordinal) >= 0);
-        return LineDiffer.LineValueRegex.Replace(line, new System.Text.RegularExpressions.MatchEvaluator(context.NormalizeMatch));
+        string key = line;
+        LineDiffer.NormalizeNumericKey(line, tolerance, ref key);
+        return key;
     }
+
+    static partial void NormalizeNumericKey(string line, decimal tolerance, ref string key);
 
     private static bool HasFormatPrefix(string line)
     {
@@ -444,7 +448,7 @@ public static partial class LineDiffer
         for (int i = 0; i < lines.Length; i++)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            keys[i] = LineDiffer.NormalizeLine(lines[i], tolerance);
+            keys[i] = LineDiffer.NumericKey(lines[i], tolerance);
         }
         return keys;
     }
@@ -528,12 +532,6 @@ public static partial class LineDiffer
             }
             return rounded;
         }
-    }
-
-    private sealed partial class NumberContext
-    {
-        public bool hasFormat;
-        public decimal precision;
     }
 }
 
