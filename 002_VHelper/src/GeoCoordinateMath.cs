@@ -10,127 +10,6 @@ using System.Globalization;
 using System.Collections.Generic;
 using VHelper;
 
-internal sealed class RecommendationFormatter
-{
-    public RecommendationFormatter(string inputkey, string containerProperty, string vehTypeProperty, bool isSpeedBased, double? recManual, double? recAuto, bool isContainer = false, string additionalFieldName = null, string additionalInfo = null)
-    {
-        inputkey_ = inputkey;
-        containerProperty_= containerProperty;
-        vehTypeProperty_= vehTypeProperty;
-        isSpeedBased_ = isSpeedBased;
-        recManualSI_= isSpeedBased ? (recManual == null ? (double?)null : ((double)recManual * 0.3048)) : recManual;
-        recAutoSI_= isSpeedBased ? (recAuto == null ? (double?)null : ((double)recAuto * 0.3048)) : recAuto;
-        isContainer_= isContainer;
-        additionalFieldName_ = additionalFieldName != null ? additionalFieldName : (isSpeedBased ? Strings.CustomPrunedEdge : (inputkey == EqualizationControl.FlowExchangeCriterion ? Strings.ModelFamilyReference : string.Empty));
-        additionalInfo_ = additionalInfo;
-    }
-
-    public string GetName()
-    {
-        return inputkey_;
-    }
-
-    public string GetGroup()
-    {
-        return containerProperty_;
-    }
-
-    public string Parameter
-    {
-        get
-        {
-            return vehTypeProperty_;
-        }
-    }
-
-    public bool IsMetric()
-    {
-        return isSpeedBased_;
-    }
-
-    public double? GetMinMeters()
-    {
-        return recManualSI_;
-    }
-
-    public double? GetMaxMeters()
-    {
-        return recAutoSI_;
-    }
-
-    public bool HasAlternate()
-    {
-        return isContainer_;
-    }
-
-    public string GetUnitSuffix()
-    {
-        return additionalFieldName_;
-    }
-
-    public string GetFallbackText()
-    {
-        return additionalInfo_;
-    }
-
-    public string Recommended
-    {
-        get
-        {
-            return GetMinMeters() == null ? (GetFallbackText() != null ? GetFallbackText() : Strings.NA) : FormatRecommended((double)GetMinMeters(), GetMaxMeters(), HasAlternate());
-        }
-    }
-
-    public string FormatFromSettings(VHelper.Properties.Settings settings)
-    {
-        if (GetName() == null)
-        {
-            return Strings.NA;
-        }
-
-        var isSpeedBasedVehType = GetName() == EqualizationControl.MinSpeedMaxDecelKey || GetName() == EqualizationControl.FlowExchangeCriterion;
-        var manual = (double)settings[GetName() + "_RecManual"];
-        var auto = isSpeedBasedVehType && (bool)settings[GetName() + "_RecAutoIsNull"] ? (double?)null : (double)settings[GetName() + "_RecAuto"];
-        return FormatRecommended(manual, auto, isSpeedBasedVehType && (bool)settings[GetName() + "_IsSpeedBased"]);
-    }
-
-    private string FormatRecommended(double recManualSI, double? recAutoSI, bool isSpeedBased)
-    {
-        var additionalFieldString = GetUnitSuffix().Length > 0 ? Environment.NewLine + GetUnitSuffix() : string.Empty;
-        var ret = FormatValueText(recManualSI, recAutoSI, isSpeedBased) + additionalFieldString;
-        if (IsMetric())
-        {
-            ret += Environment.NewLine + FormatValueText(recManualSI / 0.3048, recAutoSI / 0.3048, isSpeedBased)
-            + Environment.NewLine + GetUnitSuffix().Replace(Strings.CustomPrunedEdge, Strings.CustomPrunedEdgeRegular) + Strings.Imperial;
-        }
-        return ret;
-    }
-
-    internal static string FormatValueText(double recommendedManual, double? recommendedAuto, bool isSpeedBased)
-    {
-        var mString = FormatNumber(recommendedManual);
-        var ret = recommendedAuto != null ? (isSpeedBased ? "v = " : string.Empty) + mString + " / " + FormatNumber((double)recommendedAuto)
-            : (isSpeedBased ? "v = " : "k = ") + mString + Strings.PerKm;
-
-        return ret;
-    }
-
-    internal static string FormatNumber(double decision)
-    {
-        return decision.ToString("F1", CultureInfo.CurrentCulture).Replace('-', '−');
-    }
-
-    private readonly string inputkey_;
-    private readonly string containerProperty_;
-    private readonly string vehTypeProperty_;
-    private readonly bool isSpeedBased_;
-    private readonly double? recManualSI_;
-    private readonly double? recAutoSI_;
-    private readonly bool isContainer_;
-    private readonly string additionalFieldName_;
-    private readonly string additionalInfo_;
-}
-
 internal static class NetworkGeoService
 {
     private static readonly HttpClient HttpClientInstance = CreateHttpClient();
@@ -237,7 +116,7 @@ internal static class NetworkGeoService
 
     private static Point ToLongLat(VISSIMNetwork network, Point point, bool isVissimCoordinate)
     {
-        return isVissimCoordinate ? network.VissimXYToLongLat(point.X, point.Y) : network.InternalXYToLongLat(point.X, GeometryHelper.FlipY(point.Y, network.Bounds));
+        return isVissimCoordinate ? network.Frame.ToMapPointRelative(point.X, point.Y) : network.Frame.ToScreenPoint(point);
     }
 
     internal static string GetNetworkBoundingBox(VISSIMNetwork network)
@@ -248,7 +127,7 @@ internal static class NetworkGeoService
         }
 
         var ptsInVissimKm = network.LinkConnectorsDict.Values
-            .SelectMany(link => link.Polyline.Select(p => ToLongLat(network, p, false))).ToList();
+            .SelectMany(link => link.GetPolyline().Select(p => ToLongLat(network, p, false))).ToList();
         if (ptsInVissimKm.Count() == 0)
         {
             throw new ArgumentException(Strings.NoNetworkLoaded);
