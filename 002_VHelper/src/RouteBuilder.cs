@@ -317,7 +317,7 @@ public sealed class RouteBuilder
     }
 
     /// <summary>
-    /// First copies every native vehicle input into Detectors, marked Inside or Outside. Then, per
+    /// First copies every native vehicle input into Detectors, marked Preserved (inside) or Removed (outside). Then, per
     /// entry-marker link, it proposes one boundary input per route period from summed route
     /// volumes. Finally it warns about entering links that received no proposal.
     /// </summary>
@@ -329,7 +329,7 @@ public sealed class RouteBuilder
             // An input counts as inside only when station 0 of its link lies in a clipped part.
             // This means the link must begin inside the polygon.
             bool inside = StationMatches(document, input.LinkID, 0d);
-            var record = new ReplayRecord { Disposition = inside ? RoutingEnums.BoundaryState.Inside : RoutingEnums.BoundaryState.Outside, InputID = input.ID };
+            var record = new ReplayRecord { Disposition = inside ? RoutingEnums.BoundaryState.Preserved : RoutingEnums.BoundaryState.Removed, InputID = input.ID.ToString(CultureInfo.InvariantCulture) };
             record.SetLinkId(input.Key.Number);
             record.LinkID = input.LinkID;
             record.StartTime = input.StartTime;
@@ -398,10 +398,10 @@ public sealed class RouteBuilder
     /// </summary>
     private static void SumRouteVolumes(IDictionary<int, double> totals, IEnumerable<RouteDecision> flows)
     {
-        List<RouteChoice> routes = flows.Select(x => x.Route).Where(x => x != null && x.Values != null).ToList();
-        foreach (int timePeriod in routes.SelectMany(x => x.Values.Keys).Distinct())
+        List<RouteChoice> routes = flows.Select(x => x.Route).Where(x => x != null && x.Fractions != null).ToList();
+        foreach (int timePeriod in routes.SelectMany(x => x.Fractions.Keys).Distinct())
         {
-            totals[timePeriod] = routes.Sum(route => route.Values.TryGetValue(timePeriod, out float value) ? value : 0d);
+            totals[timePeriod] = routes.Sum(route => route.Fractions.TryGetValue(timePeriod, out double value) ? value : 0d);
         }
     }
 
