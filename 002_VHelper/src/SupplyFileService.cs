@@ -17,7 +17,7 @@ using VHelper;
 /// Backs up VISSIM supply signal-controller (.sig) files referenced by the
 /// current network, then redirects the network to point at the backups.
 /// </summary>
-internal static class SupplyFileService
+internal static partial class SupplyFileService
 {
     /// <summary>
     /// A null controller counts as unsupported, and any of the three ring-barrier type values is
@@ -418,7 +418,7 @@ internal static class SupplyFileService
             redirectItem.SignalController.SupplyFile1 =
                 RbcControllerMapper.ReplaceFileStem(redirectItem.Title, redirectResult.Label);
             redirectItem.SignalController.SupplyFile2 = string.Empty;
-            liveNetwork.GetEditTracker().MarkChanged(redirectItem.SignalController.ID);
+            MarkControllerChanged(liveNetwork, redirectItem);
             redirectedCount++;
         }
 
@@ -453,4 +453,10 @@ internal static class SupplyFileService
         };
         return redirectOutcome;
     }
+
+    /// <summary>
+    /// Marks a redirected controller as changed in the network's edit tracker; the body stands in
+    /// SupplyFileService.EditTracker.cs, out of the build, until the tracker's MarkChanged is known.
+    /// </summary>
+    static partial void MarkControllerChanged(VISSIMNetwork liveNetwork, SignalControlInfo redirectItem);
 }
