@@ -15,7 +15,7 @@ using System.Linq;
 using Point = System.Windows.Point;
 using Vector = System.Windows.Vector;
 
-internal static class ArterialMovementBuilder
+internal static partial class ArterialMovementBuilder
 {
     /// <summary>
     /// Four direction labels, used when none of a node's directions passes
@@ -685,29 +685,6 @@ internal static class ArterialMovementBuilder
                     movement.secondPart = null;
                 }
             }
-        }
-    }
-
-    /// <summary>
-    /// The last code whose RoadId equals the node ID applies. An ApproachIndex ≤ 0 matches every
-    /// movement at the node; a positive one is a one-based path index that must be in
-    /// orderedIndices. A matched movement gets the code trimmed and upper-cased (a null code
-    /// becomes empty), and unmatched ones keep originalText.
-    /// </summary>
-    internal static void ApplyTurnCodes(
-        IEnumerable<RoadLink> movements,
-        IEnumerable<VHelper.ArterialTurnMovementCode> codes)
-    {
-        List<VHelper.ArterialTurnMovementCode> available = (codes ?? Enumerable.Empty<VHelper.ArterialTurnMovementCode>())
-            .Where(c => c != null)
-            .ToList();
-        foreach (RoadLink movement in movements)
-        {
-            VHelper.ArterialTurnMovementCode match = available.LastOrDefault(
-                c => c.RoadId == movement.baseId
-                    && (c.ApproachIndex <= 0 || movement.orderedIndices.Contains(c.ApproachIndex - 1)));
-            movement.isReversed = match != null;
-            movement.fallbackText = match != null ? (match.Code ?? string.Empty).Trim().ToUpperInvariant() : movement.originalText;
         }
     }
 

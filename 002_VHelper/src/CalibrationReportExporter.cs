@@ -1505,9 +1505,9 @@ internal static class CalibrationReportExporter
                         : "variable";
             }
 
-            // Counts link rows whose Checked flag is false. With none, the line ends in a plain
-            // full stop.
-            int count = report.Links.Count(link => !link.Checked);
+            // Counts link rows that no location rule checks in any hour. With none, the line ends
+            // in a plain full stop.
+            int count = report.Links.Count(link => !IsChecked(criteria, link));
             sheet.Cell(++row, 1).Value =
                 "Links not checked" + (count > 0 ? ", " + count + " links (see the VISSIM Checked attribute)" : ".");
         }
@@ -1595,5 +1595,15 @@ internal static class CalibrationReportExporter
 
         sheet.Column(1).Width = 48;
         sheet.Column(2).Width = 60;
+    }
+
+    /// <summary>
+    /// A link counts as checked when at least one location rule covers it in an hour that has a
+    /// count, the same test the rule tallies apply.
+    /// </summary>
+    private static bool IsChecked(CalibrationCriteria criteria, CalibrationCountRow link)
+    {
+        return (criteria.LocationRules ?? new List<CalibrationLocationRule>()).Any(rule =>
+            link.Hours.Any(fit => fit != null && rule.AppliesTo(link.Kind, link.LinkClass, link.EntryExit.Length > 0, fit.Count)));
     }
 }
