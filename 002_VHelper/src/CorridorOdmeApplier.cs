@@ -1306,7 +1306,7 @@ internal sealed class CorridorOdmeApplier
                     input.LinkID = link.LinkId;
                     input.StartTime = time;
                     // Each slice ends at the next boundary across all intervals; the last one gets
-                    // float.MaxValue.
+                    // int.MaxValue.
                     input.EndTime = GetNextInterval(allIntervals, time);
                     // Scales the link volume by the profile's average level in this slice relative
                     // to its average over the hour.
@@ -2207,9 +2207,9 @@ internal sealed class CorridorOdmeApplier
 
     /// <summary>
     /// Returns the first value greater than time in enumeration order, so the list must be
-    /// ascending; float.MaxValue means no later boundary.
+    /// ascending; int.MaxValue means no later boundary.
     /// </summary>
-    private static float GetNextInterval(IEnumerable<int> intervals, int time)
+    private static int GetNextInterval(IEnumerable<int> intervals, int time)
     {
         foreach (int interval in intervals)
         {
@@ -2219,7 +2219,7 @@ internal sealed class CorridorOdmeApplier
             }
         }
 
-        return float.MaxValue;
+        return int.MaxValue;
     }
 
     /// <summary>

@@ -208,8 +208,8 @@ public sealed class CorridorPathBuilder
 
     /// <summary>
     /// Connector ids from the lane's entry path take precedence, and the serialized path only fills
-    /// ends that are still missing. When mirroring, SetMinLength/SetMaxLength are called a second
-    /// time with the position overload, after the id overload.
+    /// ends that are still missing. When mirroring, the entry and exit positions also go to
+    /// SetMinSpeed/SetMaxSpeed, the record's inter-lane endpoint positions.
     /// </summary>
     private static void ApplyRampEndpoints(FreewayPathRecord lane, IDictionary<long, CorridorPathBuilder.RampConnector> lookup, bool mirrorAsInterLaneEndpoint)
     {
@@ -232,7 +232,7 @@ public sealed class CorridorPathBuilder
             lane.SetAverageSpeed(new double?(entryRamp.Position));
             if (mirrorAsInterLaneEndpoint)
             {
-                lane.SetMinLength(new double?(entryRamp.Position));
+                lane.SetMinSpeed(new double?(entryRamp.Position));
             }
         }
 
@@ -242,7 +242,7 @@ public sealed class CorridorPathBuilder
             lane.SetSpeedLimit(new double?(exitRamp.Position));
             if (mirrorAsInterLaneEndpoint)
             {
-                lane.SetMaxLength(new double?(exitRamp.Position));
+                lane.SetMaxSpeed(new double?(exitRamp.Position));
             }
         }
     }
