@@ -3,7 +3,7 @@
  * with the vehicle composition it draws from. The network keeps them under their key (the input
  * number and the interval start) and hands itself to each after loading.
  */
-public sealed class VehicleInput
+public sealed partial class VehicleInput
 {
     private VHelper.VISSIMNetwork network;
 
