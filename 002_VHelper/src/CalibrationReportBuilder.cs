@@ -135,11 +135,11 @@ internal static partial class CalibrationReportBuilder
         // MarksDefaultRun. In that case it is the first run name found in node rows, then link
         // rows, then travel-time rows. If some row does pass, or if there are no rows at all, run
         // stays null and the looked-up fallback name is used.
-        if (!batch.NodeRows.Any(MarksDefaultRun) && !batch.LinkRows.Any(MarksDefaultRun) && !batch.TravelTimeRows.Any(MarksDefaultRun))
+        if (!batch.NodeRows.Any(MarksDefaultRun) && !batch.LinkRows.Any(MarksDefaultRun) && !batch.RunRows.Any(MarksDefaultRun))
         {
             run = batch.NodeRows.Select(ReportRunOf)
                 .Concat(batch.LinkRows.Select(ReportRunOf))
-                .Concat(batch.TravelTimeRows.Select(ReportRunOf))
+                .Concat(batch.RunRows.Select(ReportRunOf))
                 .FirstOrDefault();
         }
         report.Run = run ?? RuntimeGuard.Lookup(1924544825);
@@ -175,7 +175,7 @@ internal static partial class CalibrationReportBuilder
                 foreach (CalibrationTravelTimeFit fit in row.Hours)
                     fit.Meets = null;
             }
-            report.Variation = VariationReportBuilder.BuildVariationReport(network, report, travelTimes, trafficData, batch.TravelTimeRows, variationFolder);
+            report.Variation = VariationReportBuilder.BuildVariationReport(network, report, travelTimes, trafficData, batch.RunRows, variationFolder);
         }
 
         // Each pass adds one entry to each summary list, keeping them index-aligned with Hours.
@@ -228,10 +228,10 @@ internal static partial class CalibrationReportBuilder
         Dictionary<string, int> seeds = batch.SignalRows.Where(IsSeedRow)
             .GroupBy(SeedRunOf)
             .ToDictionary(group => group.Key, SeedOf);
-        return batch.SummaryRows.Select(RunOf)
+        return batch.ResultRows.Select(RunOf)
             .Concat(batch.NodeRows.Select(RunOf))
             .Concat(batch.LinkRows.Select(RunOf))
-            .Concat(batch.TravelTimeRows.Select(RunOf))
+            .Concat(batch.RunRows.Select(RunOf))
             .Concat(seeds.Keys)
             .Where(IsRunName)
             .Distinct()
@@ -1376,7 +1376,7 @@ internal static partial class CalibrationReportBuilder
         var consistency = new CalibrationConsistency();
         int windowStart = report.Hours.First();
         int windowEnd = report.Hours.Last() + 3600;
-        List<SimulationSummary> summaries = batch.SummaryRows.Where(IsRunSummary).ToList();
+        List<SimulationSummary> summaries = batch.ResultRows.Where(IsRunSummary).ToList();
         if (summaries.Count == 0)
         {
             report.Warnings.Add(RuntimeGuard.Lookup(1924622436));

@@ -4,7 +4,7 @@
  */
 using System.Collections.Generic;
 
-public static class KeyLookup
+public static partial class KeyLookup
 {
     public static readonly IReadOnlyList<string> CandidateKeys = new string[]
     {
