@@ -2173,3 +2173,168 @@ internal static partial class CalibrationReportBuilder
         }
     }
 }
+
+// Selectors and tests that the queue-counter, link-sample and travel-time indexes and the run
+// listing hand to LINQ, written from how each is used.
+internal static partial class CalibrationReportBuilder
+{
+    /// <summary>
+    /// A row marks the default run when its run is the fallback run name the report uses.
+    /// </summary>
+    private static bool MarksDefaultRun(QueueCounterRecord row) => row.SimRun == RuntimeGuard.Lookup(1924544825);
+
+    private static bool MarksDefaultRun(LaneSampleRecord row) => row.SimRun == RuntimeGuard.Lookup(1924544825);
+
+    private static bool MarksDefaultRun(SimulationRecord row) => row.SimRun == RuntimeGuard.Lookup(1924544825);
+
+    private static string ReportRunOf(QueueCounterRecord row) => row.SimRun;
+
+    private static string ReportRunOf(LaneSampleRecord row) => row.SimRun;
+
+    private static string ReportRunOf(SimulationRecord row) => row.SimRun;
+
+    private static string RunOf(SimulationSummary row) => row.SimRun;
+
+    private static string RunOf(QueueCounterRecord row) => row.SimRun;
+
+    private static string RunOf(LaneSampleRecord row) => row.SimRun;
+
+    private static string RunOf(SimulationRecord row) => row.SimRun;
+
+    /// <summary>A run name is any non-blank name.</summary>
+    private static bool IsRunName(string run) => !string.IsNullOrWhiteSpace(run);
+
+    /// <summary>A usable node label is any non-blank label.</summary>
+    private static bool IsNodeLabel(string label) => !string.IsNullOrWhiteSpace(label);
+
+    /// <summary>A seed row names the run it seeds.</summary>
+    private static bool IsSeedRow(FileHeader row) => row != null && !string.IsNullOrWhiteSpace(row.SimRun);
+
+    private static string SeedRunOf(FileHeader row) => row.SimRun;
+
+    /// <summary>The seed of a run: that of its first seed row.</summary>
+    private static int SeedOf(IGrouping<string, FileHeader> rows) => rows.First().RandomSeed;
+
+    /// <summary>(start, end) of a queue-counter record's interval.</summary>
+    private static Tuple<int, int> IntervalOf(QueueCounterRecord record) => Tuple.Create(record.StartTime, record.EndTime);
+
+    /// <summary>(start, end) of a travel-time record's interval.</summary>
+    private static Tuple<int, int> IntervalOf(SimulationRecord record) => Tuple.Create(record.StartTime, record.EndTime);
+
+    /// <summary>An interval touches the hour when it overlaps [hour, hour + 3600).</summary>
+    private static bool IsInHour(Tuple<int, int> interval, int hour) => interval.Item1 < hour + 3600 && interval.Item2 > hour;
+
+    /// <summary>An interval lies within the hour when it starts and ends inside it.</summary>
+    private static bool IsWithinHour(Tuple<int, int> interval, int hour) => interval.Item1 >= hour && interval.Item2 <= hour + 3600;
+
+    private static int IntervalLength(Tuple<int, int> interval) => interval.Item2 - interval.Item1;
+
+    private static int IntervalStart(Tuple<int, int> interval) => interval.Item1;
+
+    /// <summary>An interval touches the window when it overlaps [start, end).</summary>
+    private static bool IsInWindow(Tuple<int, int> interval, int start, int end) => interval.Item1 < end && interval.Item2 > start;
+
+    /// <summary>An interval crosses the window when it begins before it or ends after it.</summary>
+    private static bool CrossesWindow(Tuple<int, int> interval, int start, int end) => interval.Item1 < start || interval.Item2 > end;
+
+    internal sealed partial class ReportBuilder
+    {
+        /// <summary>
+        /// Keeps data rows (the total row has no interval) that are not disabled and span a
+        /// positive time.
+        /// </summary>
+        private static bool IsUsableRecord(QueueCounterRecord record) =>
+            record != null && !record.IsDisabled && record.HasData() && record.EndTime > record.StartTime;
+
+        private static bool IsRecordOfRun(QueueCounterRecord record, string run) => record.SimRun == run;
+
+        private static long NodeOf(QueueCounterRecord record) => record.NodeID;
+
+        private static Tuple<long, long> MovementOf(QueueCounterRecord record) => Tuple.Create(record.FromLink, record.ToLink);
+
+        private static QueueCounterRecord FirstRecordOf(IGrouping<Tuple<long, long>, QueueCounterRecord> group) => group.First();
+
+        /// <summary>
+        /// A movement record of the node in the run; the node-wide row (no from or to link) is no
+        /// movement.
+        /// </summary>
+        private static bool IsNodeRecord(QueueCounterRecord record, string run, long node) =>
+            IsRecordOfRun(record, run) && record.NodeID == node && record.FromLink != 0 && record.ToLink != 0;
+
+        /// <summary>
+        /// The node's volumes by movement and interval start; records that share both are added.
+        /// </summary>
+        private static Dictionary<Tuple<long, long>, Dictionary<int, double>> VolumesByMovement(IGrouping<long, QueueCounterRecord> node) =>
+            node.GroupBy(MovementOf).ToDictionary(
+                movement => movement.Key,
+                movement => movement.GroupBy(record => record.StartTime).ToDictionary(start => start.Key, start => start.Sum(record => (double)record.Volume)));
+
+        /// <summary>True when some movement has a volume for the interval start.</summary>
+        private static bool HasInterval(Dictionary<Tuple<long, long>, Dictionary<int, double>> movements, int start) =>
+            movements.Values.Any(byStart => byStart.ContainsKey(start));
+
+        /// <summary>
+        /// The node's statistics by movement and interval start. The delay weight is the volume of
+        /// records that carry a delay, and the weighted delay is that delay times the volume;
+        /// queues take the largest record.
+        /// </summary>
+        private static Dictionary<Tuple<long, long>, Dictionary<int, VolumeStats>> StatsByMovement(IGrouping<long, QueueCounterRecord> node) =>
+            node.GroupBy(MovementOf).ToDictionary(
+                movement => movement.Key,
+                movement => movement.GroupBy(record => record.StartTime).ToDictionary(start => start.Key, start => new VolumeStats
+                {
+                    Volume = start.Sum(record => (double)record.Volume),
+                    Vehicles = start.Where(record => record.Delay.HasValue).Sum(record => (double)record.Volume),
+                    TotalDelay = start.Where(record => record.Delay.HasValue).Sum(record => record.Delay.Value * record.Volume),
+                    QueueAverage = start.Max(record => record.QueueLength),
+                    QueueMax = start.Max(record => record.QueueLengthMax)
+                }));
+
+        private static double VolumeOf(VolumeStats stats) => stats.Volume;
+
+        private static double WeightOf(VolumeStats stats) => stats.Vehicles;
+
+        private static double WeightedDelayOf(VolumeStats stats) => stats.TotalDelay;
+
+        private static double QueueAverageOf(VolumeStats stats) => stats.QueueAverage;
+
+        private static double QueueMaxOf(VolumeStats stats) => stats.QueueMax;
+    }
+
+    internal sealed partial class GroupReports
+    {
+        private static int StartOf(LaneSampleRecord sample) => sample.StartTime;
+
+        private static bool IsSampleOfRun(LaneSampleRecord sample, string run) => sample.SimRun == run;
+
+        private static long LinkOf(LaneSampleRecord sample) => sample.LinkID;
+
+        private static int StartKey(KeyValuePair<int, int> pair) => pair.Key;
+
+        /// <summary>A sampled interval (start, length) touches the hour when it overlaps it.</summary>
+        private static bool IsInHour(KeyValuePair<int, int> pair, int hour) => pair.Key < hour + 3600 && pair.Key + pair.Value > hour;
+
+        /// <summary>The interval that begins at start lies within the hour.</summary>
+        private bool IsInHour(int start, int hour) => start >= hour && start + intervalLengths[start] <= hour + 3600;
+
+        private int IntervalLengthOf(int start, int hour) => intervalLengths[start];
+
+        private static bool IsMissingStart(Dictionary<int, double> values, int start) => !values.ContainsKey(start);
+    }
+
+    internal sealed partial class ObservedTravelTimeIndex
+    {
+        private static long PathOf(SimulationRecord record) => record.ID;
+
+        /// <summary>
+        /// Per interval start, the vehicles that carry a travel time as weight and their summed
+        /// travel time as the weighted total.
+        /// </summary>
+        private static Dictionary<int, Tuple<double, double>> TimesByStart(IGrouping<long, SimulationRecord> path) =>
+            path.Where(record => record.TravelTime.HasValue && record.Vehicles > 0)
+                .GroupBy(record => record.StartTime)
+                .ToDictionary(start => start.Key, start => Tuple.Create(
+                    start.Sum(record => (double)record.Vehicles),
+                    start.Sum(record => record.Vehicles * record.TravelTime.Value)));
+    }
+}
