@@ -2215,6 +2215,32 @@ internal static partial class CalibrationReportBuilder
     /// <summary>The seed of a run: that of its first seed row.</summary>
     private static int SeedOf(IGrouping<string, FileHeader> rows) => rows.First().RandomSeed;
 
+    /// <summary>An entry carries a movement code when its code is not empty.</summary>
+    private static bool HasMovementCode(LabelEntry entry) => !string.IsNullOrEmpty(entry.Code);
+
+    private static string MovementCodeOf(LabelEntry entry) => entry.Code;
+
+    /// <summary>A coded entry is one with a movement code.</summary>
+    private static bool IsCodedEntry(LabelEntry entry) => HasMovementCode(entry);
+
+    private static long FromLinkOf(LabelEntry entry) => entry.FromLinkId;
+
+    private static string FallbackCodeOf(LabelEntry entry) => entry.FallbackCode;
+
+    /// <summary>The distinct from-links of the entries that fell back to one code.</summary>
+    private static List<long> FromLinksOf(IGrouping<string, LabelEntry> entries) => entries.Select(FromLinkOf).Distinct().ToList();
+
+    /// <summary>The (from link, to link) movement key of an entry.</summary>
+    private static Tuple<long, long> LinkPairOf(LabelEntry entry) => Tuple.Create(entry.FromLinkId, entry.ToLinkId);
+
+    /// <summary>The map links of an entry: its from link and its to link.</summary>
+    private static IEnumerable<long> EntryLinks(LabelEntry entry) => new[] { entry.FromLinkId, entry.ToLinkId };
+
+    private static string EntryNote(LabelEntry entry) => entry.Text;
+
+    /// <summary>A note worth joining is any non-blank text.</summary>
+    private static bool IsNoteText(string text) => !string.IsNullOrWhiteSpace(text);
+
     /// <summary>(start, end) of a queue-counter record's interval.</summary>
     private static Tuple<int, int> IntervalOf(QueueCounterRecord record) => Tuple.Create(record.StartTime, record.EndTime);
 
