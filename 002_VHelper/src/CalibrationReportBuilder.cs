@@ -2241,6 +2241,39 @@ internal static partial class CalibrationReportBuilder
     /// <summary>A note worth joining is any non-blank text.</summary>
     private static bool IsNoteText(string text) => !string.IsNullOrWhiteSpace(text);
 
+    /// <summary>A network summary row of a named run.</summary>
+    private static bool IsRunSummary(SimulationSummary summary) => summary != null && IsRunName(summary.SimRun);
+
+    private static string SummaryRunOf(SimulationSummary summary) => summary.SimRun;
+
+    /// <summary>Summaries of a run in time order, so the last one holds the end-of-run values.</summary>
+    private static int SummaryOrder(SimulationSummary summary) => summary.EndTime;
+
+    private static double? DelayOf(SimulationSummary summary) => summary.AverageDelay;
+
+    private static double? SpeedOf(SimulationSummary summary) => summary.AverageSpeed;
+
+    private static double? StopDelayOf(SimulationSummary summary) => summary.AverageDelayStop;
+
+    private static double TotalDelayOf(SimulationSummary summary) => summary.TotalDelay;
+
+    private static double ArrivedOf(SimulationSummary summary) => summary.VehicleArrived;
+
+    /// <summary>Sample standard deviation of the values present.</summary>
+    private static double? StandardDeviationOf(IEnumerable<double?> values) => SampleStandardDeviation(values.ToList());
+
+    /// <summary>
+    /// Standard deviation over the absolute mean of the values present; null when either is
+    /// missing or the mean is zero.
+    /// </summary>
+    private static double? CoefficientOfVariationOf(IEnumerable<double?> values)
+    {
+        List<double?> list = values.ToList();
+        double? deviation = SampleStandardDeviation(list);
+        double? mean = AverageOrNull(list);
+        return deviation.HasValue && mean.HasValue && mean.Value != 0 ? deviation / Math.Abs(mean.Value) : null;
+    }
+
     /// <summary>(start, end) of a queue-counter record's interval.</summary>
     private static Tuple<int, int> IntervalOf(QueueCounterRecord record) => Tuple.Create(record.StartTime, record.EndTime);
 
