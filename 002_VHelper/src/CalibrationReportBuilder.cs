@@ -135,11 +135,11 @@ internal static partial class CalibrationReportBuilder
         // MarksDefaultRun. In that case it is the first run name found in node rows, then link
         // rows, then travel-time rows. If some row does pass, or if there are no rows at all, run
         // stays null and the looked-up fallback name is used.
-        if (!batch.NodeRows.Any(MarksDefaultRun) && !batch.LinkRows.Any(MarksDefaultRun) && !batch.TravelTimeRows.Any(MarksDefaultRun))
+        if (!batch.NodeRows.Any(MarksDefaultRun) && !batch.LinkRows.Any(MarksDefaultRun) && !batch.RunRows.Any(MarksDefaultRun))
         {
             run = batch.NodeRows.Select(ReportRunOf)
                 .Concat(batch.LinkRows.Select(ReportRunOf))
-                .Concat(batch.TravelTimeRows.Select(ReportRunOf))
+                .Concat(batch.RunRows.Select(ReportRunOf))
                 .FirstOrDefault();
         }
         report.Run = run ?? RuntimeGuard.Lookup(1924544825);
@@ -175,7 +175,7 @@ internal static partial class CalibrationReportBuilder
                 foreach (CalibrationTravelTimeFit fit in row.Hours)
                     fit.Meets = null;
             }
-            report.Variation = VariationReportBuilder.BuildVariationReport(network, report, travelTimes, trafficData, batch.TravelTimeRows, variationFolder);
+            report.Variation = VariationReportBuilder.BuildVariationReport(network, report, travelTimes, trafficData, batch.RunRows, variationFolder);
         }
 
         // Each pass adds one entry to each summary list, keeping them index-aligned with Hours.
@@ -228,10 +228,10 @@ internal static partial class CalibrationReportBuilder
         Dictionary<string, int> seeds = batch.SignalRows.Where(IsSeedRow)
             .GroupBy(SeedRunOf)
             .ToDictionary(group => group.Key, SeedOf);
-        return batch.SummaryRows.Select(RunOf)
+        return batch.ResultRows.Select(RunOf)
             .Concat(batch.NodeRows.Select(RunOf))
             .Concat(batch.LinkRows.Select(RunOf))
-            .Concat(batch.TravelTimeRows.Select(RunOf))
+            .Concat(batch.RunRows.Select(RunOf))
             .Concat(seeds.Keys)
             .Where(IsRunName)
             .Distinct()
@@ -1376,7 +1376,7 @@ internal static partial class CalibrationReportBuilder
         var consistency = new CalibrationConsistency();
         int windowStart = report.Hours.First();
         int windowEnd = report.Hours.Last() + 3600;
-        List<SimulationSummary> summaries = batch.SummaryRows.Where(IsRunSummary).ToList();
+        List<SimulationSummary> summaries = batch.ResultRows.Where(IsRunSummary).ToList();
         if (summaries.Count == 0)
         {
             report.Warnings.Add(RuntimeGuard.Lookup(1924622436));
@@ -2171,5 +2171,229 @@ internal static partial class CalibrationReportBuilder
             List<Tuple<int, int>> inHour = intervals.Where(interval => IsInHour(interval, hour)).ToList();
             return inHour.Count > 0 && inHour.All(interval => IsWithinHour(interval, hour)) && inHour.Sum(IntervalLength) == 3600;
         }
+    }
+}
+
+// Selectors and tests that the queue-counter, link-sample and travel-time indexes and the run
+// listing hand to LINQ, written from how each is used.
+internal static partial class CalibrationReportBuilder
+{
+    /// <summary>
+    /// A row marks the default run when its run is the fallback run name the report uses.
+    /// </summary>
+    private static bool MarksDefaultRun(QueueCounterRecord row) => row.SimRun == RuntimeGuard.Lookup(1924544825);
+
+    private static bool MarksDefaultRun(LaneSampleRecord row) => row.SimRun == RuntimeGuard.Lookup(1924544825);
+
+    private static bool MarksDefaultRun(SimulationRecord row) => row.SimRun == RuntimeGuard.Lookup(1924544825);
+
+    private static string ReportRunOf(QueueCounterRecord row) => row.SimRun;
+
+    private static string ReportRunOf(LaneSampleRecord row) => row.SimRun;
+
+    private static string ReportRunOf(SimulationRecord row) => row.SimRun;
+
+    private static string RunOf(SimulationSummary row) => row.SimRun;
+
+    private static string RunOf(QueueCounterRecord row) => row.SimRun;
+
+    private static string RunOf(LaneSampleRecord row) => row.SimRun;
+
+    private static string RunOf(SimulationRecord row) => row.SimRun;
+
+    /// <summary>A run name is any non-blank name.</summary>
+    private static bool IsRunName(string run) => !string.IsNullOrWhiteSpace(run);
+
+    /// <summary>A usable node label is any non-blank label.</summary>
+    private static bool IsNodeLabel(string label) => !string.IsNullOrWhiteSpace(label);
+
+    /// <summary>A seed row names the run it seeds.</summary>
+    private static bool IsSeedRow(FileHeader row) => row != null && !string.IsNullOrWhiteSpace(row.SimRun);
+
+    private static string SeedRunOf(FileHeader row) => row.SimRun;
+
+    /// <summary>The seed of a run: that of its first seed row.</summary>
+    private static int SeedOf(IGrouping<string, FileHeader> rows) => rows.First().RandomSeed;
+
+    /// <summary>An entry carries a movement code when its code is not empty.</summary>
+    private static bool HasMovementCode(LabelEntry entry) => !string.IsNullOrEmpty(entry.Code);
+
+    private static string MovementCodeOf(LabelEntry entry) => entry.Code;
+
+    /// <summary>A coded entry is one with a movement code.</summary>
+    private static bool IsCodedEntry(LabelEntry entry) => HasMovementCode(entry);
+
+    private static long FromLinkOf(LabelEntry entry) => entry.FromLinkId;
+
+    private static string FallbackCodeOf(LabelEntry entry) => entry.FallbackCode;
+
+    /// <summary>The distinct from-links of the entries that fell back to one code.</summary>
+    private static List<long> FromLinksOf(IGrouping<string, LabelEntry> entries) => entries.Select(FromLinkOf).Distinct().ToList();
+
+    /// <summary>The (from link, to link) movement key of an entry.</summary>
+    private static Tuple<long, long> LinkPairOf(LabelEntry entry) => Tuple.Create(entry.FromLinkId, entry.ToLinkId);
+
+    /// <summary>The map links of an entry: its from link and its to link.</summary>
+    private static IEnumerable<long> EntryLinks(LabelEntry entry) => new[] { entry.FromLinkId, entry.ToLinkId };
+
+    private static string EntryNote(LabelEntry entry) => entry.Text;
+
+    /// <summary>A note worth joining is any non-blank text.</summary>
+    private static bool IsNoteText(string text) => !string.IsNullOrWhiteSpace(text);
+
+    /// <summary>A network summary row of a named run.</summary>
+    private static bool IsRunSummary(SimulationSummary summary) => summary != null && IsRunName(summary.SimRun);
+
+    private static string SummaryRunOf(SimulationSummary summary) => summary.SimRun;
+
+    /// <summary>Summaries of a run in time order, so the last one holds the end-of-run values.</summary>
+    private static int SummaryOrder(SimulationSummary summary) => summary.EndTime;
+
+    private static double? DelayOf(SimulationSummary summary) => summary.AverageDelay;
+
+    private static double? SpeedOf(SimulationSummary summary) => summary.AverageSpeed;
+
+    private static double? StopDelayOf(SimulationSummary summary) => summary.AverageDelayStop;
+
+    private static double TotalDelayOf(SimulationSummary summary) => summary.TotalDelay;
+
+    private static double ArrivedOf(SimulationSummary summary) => summary.VehicleArrived;
+
+    /// <summary>Sample standard deviation of the values present.</summary>
+    private static double? StandardDeviationOf(IEnumerable<double?> values) => SampleStandardDeviation(values.ToList());
+
+    /// <summary>
+    /// Standard deviation over the absolute mean of the values present; null when either is
+    /// missing or the mean is zero.
+    /// </summary>
+    private static double? CoefficientOfVariationOf(IEnumerable<double?> values)
+    {
+        List<double?> list = values.ToList();
+        double? deviation = SampleStandardDeviation(list);
+        double? mean = AverageOrNull(list);
+        return deviation.HasValue && mean.HasValue && mean.Value != 0 ? deviation / Math.Abs(mean.Value) : null;
+    }
+
+    /// <summary>(start, end) of a queue-counter record's interval.</summary>
+    private static Tuple<int, int> IntervalOf(QueueCounterRecord record) => Tuple.Create(record.StartTime, record.EndTime);
+
+    /// <summary>(start, end) of a travel-time record's interval.</summary>
+    private static Tuple<int, int> IntervalOf(SimulationRecord record) => Tuple.Create(record.StartTime, record.EndTime);
+
+    /// <summary>An interval touches the hour when it overlaps [hour, hour + 3600).</summary>
+    private static bool IsInHour(Tuple<int, int> interval, int hour) => interval.Item1 < hour + 3600 && interval.Item2 > hour;
+
+    /// <summary>An interval lies within the hour when it starts and ends inside it.</summary>
+    private static bool IsWithinHour(Tuple<int, int> interval, int hour) => interval.Item1 >= hour && interval.Item2 <= hour + 3600;
+
+    private static int IntervalLength(Tuple<int, int> interval) => interval.Item2 - interval.Item1;
+
+    private static int IntervalStart(Tuple<int, int> interval) => interval.Item1;
+
+    /// <summary>An interval touches the window when it overlaps [start, end).</summary>
+    private static bool IsInWindow(Tuple<int, int> interval, int start, int end) => interval.Item1 < end && interval.Item2 > start;
+
+    /// <summary>An interval crosses the window when it begins before it or ends after it.</summary>
+    private static bool CrossesWindow(Tuple<int, int> interval, int start, int end) => interval.Item1 < start || interval.Item2 > end;
+
+    internal sealed partial class ReportBuilder
+    {
+        /// <summary>
+        /// Keeps data rows (the total row has no interval) that are not disabled and span a
+        /// positive time.
+        /// </summary>
+        private static bool IsUsableRecord(QueueCounterRecord record) =>
+            record != null && !record.IsDisabled && record.HasData() && record.EndTime > record.StartTime;
+
+        private static bool IsRecordOfRun(QueueCounterRecord record, string run) => record.SimRun == run;
+
+        private static long NodeOf(QueueCounterRecord record) => record.NodeID;
+
+        private static Tuple<long, long> MovementOf(QueueCounterRecord record) => Tuple.Create(record.FromLink, record.ToLink);
+
+        private static QueueCounterRecord FirstRecordOf(IGrouping<Tuple<long, long>, QueueCounterRecord> group) => group.First();
+
+        /// <summary>
+        /// A movement record of the node in the run; the node-wide row (no from or to link) is no
+        /// movement.
+        /// </summary>
+        private static bool IsNodeRecord(QueueCounterRecord record, string run, long node) =>
+            IsRecordOfRun(record, run) && record.NodeID == node && record.FromLink != 0 && record.ToLink != 0;
+
+        /// <summary>
+        /// The node's volumes by movement and interval start; records that share both are added.
+        /// </summary>
+        private static Dictionary<Tuple<long, long>, Dictionary<int, double>> VolumesByMovement(IGrouping<long, QueueCounterRecord> node) =>
+            node.GroupBy(MovementOf).ToDictionary(
+                movement => movement.Key,
+                movement => movement.GroupBy(record => record.StartTime).ToDictionary(start => start.Key, start => start.Sum(record => (double)record.Volume)));
+
+        /// <summary>True when some movement has a volume for the interval start.</summary>
+        private static bool HasInterval(Dictionary<Tuple<long, long>, Dictionary<int, double>> movements, int start) =>
+            movements.Values.Any(byStart => byStart.ContainsKey(start));
+
+        /// <summary>
+        /// The node's statistics by movement and interval start. The delay weight is the volume of
+        /// records that carry a delay, and the weighted delay is that delay times the volume;
+        /// queues take the largest record.
+        /// </summary>
+        private static Dictionary<Tuple<long, long>, Dictionary<int, VolumeStats>> StatsByMovement(IGrouping<long, QueueCounterRecord> node) =>
+            node.GroupBy(MovementOf).ToDictionary(
+                movement => movement.Key,
+                movement => movement.GroupBy(record => record.StartTime).ToDictionary(start => start.Key, start => new VolumeStats
+                {
+                    Volume = start.Sum(record => (double)record.Volume),
+                    Vehicles = start.Where(record => record.Delay.HasValue).Sum(record => (double)record.Volume),
+                    TotalDelay = start.Where(record => record.Delay.HasValue).Sum(record => record.Delay.Value * record.Volume),
+                    QueueAverage = start.Max(record => record.QueueLength),
+                    QueueMax = start.Max(record => record.QueueLengthMax)
+                }));
+
+        private static double VolumeOf(VolumeStats stats) => stats.Volume;
+
+        private static double WeightOf(VolumeStats stats) => stats.Vehicles;
+
+        private static double WeightedDelayOf(VolumeStats stats) => stats.TotalDelay;
+
+        private static double QueueAverageOf(VolumeStats stats) => stats.QueueAverage;
+
+        private static double QueueMaxOf(VolumeStats stats) => stats.QueueMax;
+    }
+
+    internal sealed partial class GroupReports
+    {
+        private static int StartOf(LaneSampleRecord sample) => sample.StartTime;
+
+        private static bool IsSampleOfRun(LaneSampleRecord sample, string run) => sample.SimRun == run;
+
+        private static long LinkOf(LaneSampleRecord sample) => sample.LinkID;
+
+        private static int StartKey(KeyValuePair<int, int> pair) => pair.Key;
+
+        /// <summary>A sampled interval (start, length) touches the hour when it overlaps it.</summary>
+        private static bool IsInHour(KeyValuePair<int, int> pair, int hour) => pair.Key < hour + 3600 && pair.Key + pair.Value > hour;
+
+        /// <summary>The interval that begins at start lies within the hour.</summary>
+        private bool IsInHour(int start, int hour) => start >= hour && start + intervalLengths[start] <= hour + 3600;
+
+        private int IntervalLengthOf(int start, int hour) => intervalLengths[start];
+
+        private static bool IsMissingStart(Dictionary<int, double> values, int start) => !values.ContainsKey(start);
+    }
+
+    internal sealed partial class ObservedTravelTimeIndex
+    {
+        private static long PathOf(SimulationRecord record) => record.ID;
+
+        /// <summary>
+        /// Per interval start, the vehicles that carry a travel time as weight and their summed
+        /// travel time as the weighted total.
+        /// </summary>
+        private static Dictionary<int, Tuple<double, double>> TimesByStart(IGrouping<long, SimulationRecord> path) =>
+            path.Where(record => record.TravelTime.HasValue && record.Vehicles > 0)
+                .GroupBy(record => record.StartTime)
+                .ToDictionary(start => start.Key, start => Tuple.Create(
+                    start.Sum(record => (double)record.Vehicles),
+                    start.Sum(record => record.Vehicles * record.TravelTime.Value)));
     }
 }
