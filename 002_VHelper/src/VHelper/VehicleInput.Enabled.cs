@@ -6,7 +6,5 @@ public sealed partial class VehicleInput
 {
     private bool enabled = true;
 
-    internal bool IsEnabled() => enabled;
-
     internal void SetEnabled(bool value) => enabled = value;
 }
