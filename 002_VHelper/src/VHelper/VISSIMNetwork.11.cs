@@ -8,41 +8,6 @@ namespace VHelper
     public partial class VISSIMNetwork
     {
 
-        private void SetDemandVolumeStartTime(int? value)
-        {
-            DemandVolumeStartTime = value;
-        }
-
-        private void SetDemandVolumeEndTime(int? value)
-        {
-            DemandVolumeEndTime = value;
-        }
-
-        private void SetDemandVolumeCalculatedBySegment(bool value)
-        {
-            DemandVolumeCalculatedBySegment = value;
-        }
-
-        private void SetDemandVolumeIncludesParking(bool value)
-        {
-            DemandVolumeIncludesParking = value;
-        }
-
-        private void SetDemandVolumeWarning(string? value)
-        {
-            DemandVolumeWarning = value;
-        }
-
-        private void SetDemandVolumeUnderstatedLinkIds(IReadOnlyCollection<long> value)
-        {
-            DemandVolumeUnderstatedLinkIDs = value;
-        }
-
-        internal void SetParkingDemand(CountDataSet? value)
-        {
-            ParkingDemand = value;
-        }
-
         public bool LinksChanged { get; set; } = false;
         public bool DataCollectionsChanged { get; set; } = false;
         public bool DetectorsChanged { get; set; } = false;
@@ -56,8 +21,6 @@ namespace VHelper
         private IBidirectionalIncidenceGraph<LocatedDistance, TaggedEdge<LocatedDistance, SpanSection>> bidirectionalGraph;
         private List<string> highlightRouteIdList = new List<string>();
         internal readonly List<ConflictAreaSource> ConflictAreas2 = new List<ConflictAreaSource>();
-        internal ConnectorGraph2 ConnectorGraph;
-        internal ConnectorGraph2 endNodeLookup;
         internal List<CompressedPayload> sectionList = new List<CompressedPayload>();
         private List<LaneSegment2> evaluationItemList = new List<LaneSegment2>();
         private Point refPointNetValue;

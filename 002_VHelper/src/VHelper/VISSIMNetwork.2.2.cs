@@ -128,7 +128,7 @@ namespace VHelper
         public void ModifyDrivingBehaviors()
         {
             ApplyDrivingBehaviorSettings();
-            DrivingBehaviorPresets.ApplyToNetwork(this);
+            DrivingBehaviorCatalog.ApplyParameters(this, ParameterTable.FromSettings(VHelper.Properties.Settings.Default));
         }
     }
 }

@@ -1,0 +1,9 @@
+namespace VHelper
+{
+    // Moved aside unchanged from VISSIMNetwork.11.cs: builds together with src/RoadNetworkBuilder.cs (ConnectorGraph2).
+    public partial class VISSIMNetwork
+    {
+        internal ConnectorGraph2 ConnectorGraph;
+        internal ConnectorGraph2 endNodeLookup;
+    }
+}
