@@ -6,10 +6,10 @@ namespace VHelper.Tests;
 // Relocating controller supply files: each distinct source is copied once to its backup, each
 // controller then points at the backup name built from its stored file name and the template,
 // and a backup that exists already is left alone (and its controllers keep their path) without
-// overwrite.
+// overwrite. Windows only: the method takes the network model, whose fields hold WPF types.
 public class SupplyFileTests
 {
-    [Fact]
+    [WindowsFact]
     public void RelocateSuppliesCopiesEachSourceOnceAndRenamesTheControllersFile()
     {
         string root = Path.Combine(Path.GetTempPath(), "vhelper-supply-" + System.Guid.NewGuid().ToString("N"));
