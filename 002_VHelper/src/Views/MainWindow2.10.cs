@@ -844,30 +844,5 @@ namespace Views
 		{
 			public VISSIMNetwork Network;
 		}
-
-		private sealed partial class LoadConflictsStateMachine : IAsyncStateMachine
-		{
-			public int State;
-
-			public AsyncTaskMethodBuilder Builder;
-
-			public VISSIMNetwork Network;
-
-			public string FilePath;
-
-			public MainWindow2 Owner;
-
-			private MainWindow2.LoadConflictFileFunc Context;
-
-			/// <summary>
-			/// loaded and result both hold the awaited tuple of compressed packages and their OSM
-			/// file source.
-			/// </summary>
-			private Tuple<List<CompressedPackage>, OsmFileSource> loaded;
-
-			private Tuple<List<CompressedPackage>, OsmFileSource> result;
-
-			private TaskAwaiter<Tuple<List<CompressedPackage>, OsmFileSource>> Awaiter;
-		}
 	}
 }
