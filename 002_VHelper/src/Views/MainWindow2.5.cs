@@ -42,7 +42,7 @@ namespace Views
             context.Decision = afig.GetSelectedRoutingDecision();
             // Only a static routing decision continues; a null decision and any other routing type
             // both return here.
-            bool notStatic = context.Decision == null || context.Decision.RoutingType != RoutingDecisionType.Static;
+            bool notStatic = context.Decision == null || context.Decision.RoutingType != ZoneType.Static;
             if (notStatic)
             {
                 return;

@@ -280,7 +280,7 @@ namespace Views
         {
             afic.zoomableCanvas.AddToolUsedHandler(this.HandleRouteSelection);
 
-            AppEvents.AddChangedHandler(this.OnScheduleUpdate);
+            AppState.AddChangedHandler(this.OnScheduleUpdate);
             Closed += OnIdleRequested;
 
             this.UpdateSelectButton();
