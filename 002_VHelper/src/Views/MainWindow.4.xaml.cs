@@ -41,7 +41,7 @@ namespace Views
             {
                 // The configured conflict file is used only when the project store holds no
                 // packages yet; otherwise the stored packages win.
-                List<CompressedPackage> list = NetworkStore.LoadNetworks(filePath);
+                List<CompressedPackage> list = NetworkDatabase.LoadProjectRecords(filePath);
                 if (list.Count == 0 && !string.IsNullOrWhiteSpace(conflictFile))
                 {
                     // A relative name is resolved against the project's folder, e.g. file
@@ -56,9 +56,9 @@ namespace Views
                     }
                     CompressedPackage package = CompressedPackage.FromFile(text, RuntimeGuard.Lookup(1924487058), Path.GetFileName(text), string.Empty);
                     // The new package is loaded on its own with the true flag, then saved to the
-                    // store, so the next load finds it through LoadNetworks and skips this branch.
+                    // store, so the next load finds it through LoadProjectRecords and skips this branch.
                     OsmFileSource.LoadFromSources(network, new CompressedPackage[1] { package }, true);
-                    NetworkStore.SaveNetwork(filePath, package);
+                    NetworkDatabase.SaveProjectRecord(filePath, package);
                     list.Add(package);
                 }
                 // All packages, including any just imported, are loaded together with the false

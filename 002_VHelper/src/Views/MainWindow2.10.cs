@@ -98,7 +98,7 @@ namespace Views
 			/// </summary>
 			internal void WriteModel()
 			{
-				NetworkStore.SaveNetwork(this.TargetPath, this.Package);
+				NetworkDatabase.SaveProjectRecord(this.TargetPath, this.Package);
 			}
 
 			public string FilePath;

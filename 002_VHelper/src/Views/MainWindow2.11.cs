@@ -616,7 +616,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       {
          // Wraps the save in a parameterless method so it can be passed where an Action is
          // expected.
-         NetworkStore.SaveNetwork(this.FilePath, this.Package);
+         NetworkDatabase.SaveProjectRecord(this.FilePath, this.Package);
       }
    }
    private sealed class ErrorContext

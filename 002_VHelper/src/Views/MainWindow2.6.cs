@@ -631,7 +631,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	private void UpdateFileStatuses()
 	{
 		string path = ((!string.IsNullOrWhiteSpace(CurrentFilePath)) ? (CurrentFilePath + ".vhe") : null);
-		string text = (string.IsNullOrWhiteSpace(CurrentFilePath) ? null : NetworkStore.ResolveDatabasePath(CurrentFilePath));
+		string text = (string.IsNullOrWhiteSpace(CurrentFilePath) ? null : NetworkDatabase.ResolveDatabasePath(CurrentFilePath));
 		ProjectVissimFileStatus = DescribeFileStatus(CurrentFilePath);
 		ProjectSettingsFileStatus = DescribeFileStatus(path);
 		ProjectDatabaseFileStatus = DescribeFileStatus(text);
