@@ -98,7 +98,7 @@ namespace Views
 			/// </summary>
 			internal void WriteModel()
 			{
-				NetworkStore.SaveNetwork(this.TargetPath, this.Package);
+				NetworkDatabase.SaveProjectRecord(this.TargetPath, this.Package);
 			}
 
 			public string FilePath;
@@ -843,31 +843,6 @@ namespace Views
 		private sealed class NetworkHolder
 		{
 			public VISSIMNetwork Network;
-		}
-
-		private sealed partial class LoadConflictsStateMachine : IAsyncStateMachine
-		{
-			public int State;
-
-			public AsyncTaskMethodBuilder Builder;
-
-			public VISSIMNetwork Network;
-
-			public string FilePath;
-
-			public MainWindow2 Owner;
-
-			private MainWindow2.LoadConflictFileFunc Context;
-
-			/// <summary>
-			/// loaded and result both hold the awaited tuple of compressed packages and their OSM
-			/// file source.
-			/// </summary>
-			private Tuple<List<CompressedPackage>, OsmFileSource> loaded;
-
-			private Tuple<List<CompressedPackage>, OsmFileSource> result;
-
-			private TaskAwaiter<Tuple<List<CompressedPackage>, OsmFileSource>> Awaiter;
 		}
 	}
 }
