@@ -2,7 +2,7 @@ using System.Diagnostics;
 
 namespace VHelper
 {
-    public sealed class LaneAssignment
+    public sealed partial class LaneAssignment
     {
         public LaneAssignment(LinkConnector fssTN, int num, ConnectorSide vhcCat)
         {

@@ -675,7 +675,7 @@ namespace VHelper
                 return segLineCenterPoint;
             }
 
-            double num2 = (0.0 - lc.GetWidth()) / 2f;
+            double num2 = (0.0 - lc.GetTotalLaneWidth()) / 2f;
             for (int i = 0; i < num; i++)
             {
                 num2 += lc.GetLanewidths()[i];
@@ -696,7 +696,7 @@ namespace VHelper
                 return lc.GetLanewidths()[lane - 1];
             }
 
-            double val = lc.GetWidth();
+            double val = lc.GetTotalLaneWidth();
             if (isConnectorLink && lc.GetConnectorLaneWidth() > 0f)
             {
                 val = Math.Min(val, lc.GetConnectorLaneWidth());

@@ -69,7 +69,7 @@ namespace VHelper
                     List<long> list = new List<long>(bus.ComponentLinkConnector);
                     list.Insert(0, bus.StartLinkID);
                     list.Add(bus.EndLinkID);
-                    BuildPathDV(list, 0.0, bus.EndDistance, GetRenderPens().GetTransitLinePen(), 0.55, null);
+                    BuildPathDV(list, 0.0, bus.EndDistance, GetRenderPens().GetTransitLinePathPen(), 0.55, null);
                     LinkModel road = Network.GetRoad(bus.StartLinkID);
                     // A label is drawn only when path labels are enabled, the start road exists,
                     // and the road's level is visible. The null check has to come before road.ID
@@ -118,7 +118,7 @@ namespace VHelper
                             break;
                     }
                     List<long> routePath = Network.GetRoutePath(route);
-                    BuildPathDV(routePath, decision.StartDistance, route.EndDistance, GetRenderPens().GetRouteHighlightPen(), 0.8, RoutingEnums.NetworkPalette.SlatePenThick);
+                    BuildPathDV(routePath, decision.StartDistance, route.EndDistance, GetRenderPens().GetStaticRoutePen(), 0.8, RoutingEnums.NetworkPalette.SlatePenThick);
                 }
             }
         }
