@@ -263,7 +263,7 @@ namespace VHelper
         /// </summary>
         private string ResolveLabelText(LinkModel lc, SignalSlot laneChangeLabelInfo)
         {
-            return GetCurrentContext().GetLabelMeasure()?.EvaluateLabel(GetEvalCache(), lc, laneChangeLabelInfo) ?? string.Empty;
+            return GetCurrentContext().GetLinkLabelMeasure()?.EvaluateLabel(GetEvalCache(), lc, laneChangeLabelInfo) ?? string.Empty;
         }
 
         /// <summary>
@@ -537,11 +537,11 @@ namespace VHelper
                 }
                 else if (GetCurrentContext().LinkDisplay == LaneCategory.AllLanes && GetCurrentContext().GetLinkColorMode() == ConnectorDisplayMode.DisplayType && laneID > 0 && lc.GetTypeIdMap().ContainsKey(laneID))
                 {
-                    pen = Network.DisplayTypes[lc.GetTypeIdMap()[laneID]].GetPen();
+                    pen = Network.DisplayTypes[lc.GetTypeIdMap()[laneID]].GetOutlinePen();
                 }
                 else
                 {
-                    pen = Network.DisplayTypes[lc.DisplayTypeID].GetPen();
+                    pen = Network.DisplayTypes[lc.DisplayTypeID].GetOutlinePen();
                 }
 
                 pen = SelectLinkConnectorPen(pen, lc, -1, laneID);

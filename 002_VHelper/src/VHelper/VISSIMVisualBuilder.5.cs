@@ -74,7 +74,7 @@ namespace VHelper
                     // A label is drawn only when path labels are enabled, the start road exists,
                     // and the road's level is visible. The null check has to come before road.ID
                     // is read.
-                    bool num = GetCurrentContext().ShowPathLabels() && road != null && Network.LCLevelVisible(road.ID, road.Level);
+                    bool num = GetCurrentContext().GetShowTransitLineLabels() && road != null && Network.LCLevelVisible(road.ID, road.Level);
                     if (num)
                     {
                         DrawingVisual drawingVisual = new DrawingVisual();

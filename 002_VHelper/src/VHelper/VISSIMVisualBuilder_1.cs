@@ -467,5 +467,225 @@ namespace VHelper
 
 
 
+
+        /// <summary>
+        /// Highlights each selected transit line and its active stops.
+        /// </summary>
+        public void BuildBusLineHighlightDV()
+        {
+            foreach (long num in Network.HighlightBusLineIDs)
+            {
+                bool flag = Network.BusLineDictionary.ContainsKey(num);
+                if (flag)
+                {
+                    VehicleRoute avo = Network.BusLineDictionary[num];
+                    bool flag2 = avo != null;
+                    if (flag2)
+                    {
+                        // The full path is the start link, then the component links and
+                        // connectors, then the end link. It is drawn from 0 to the line's
+                        // EndDistance on the last element.
+                        List<long> list = new List<long>(avo.ComponentLinkConnector);
+                        list.Insert(0, avo.StartLinkID);
+                        list.Add(avo.EndLinkID);
+                        this.BuildPathDV(list, 0.0, avo.EndDistance, GetRenderPens().GetTransitLinePathPen(), 0.8, GetRenderPens().GetHighlightPen());
+                        // Stops missing from the bus stop dictionary are skipped.
+                        foreach (long num2 in avo.ActiveStops)
+                        {
+                            bool flag3 = Network.BusStopDictionary.ContainsKey(num2);
+                            if (flag3)
+                            {
+                                LaneRecord busStop = Network.BusStopDictionary[num2];
+                                this.BuildActiveBusStopDV(busStop);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Highlights each selected assignment path. The try sits inside the loop, so a bad path
+        /// only logs a warning and the others are still drawn.
+        /// </summary>
+        public void BuildDTAHighlightPathDV()
+        {
+            foreach (long num in Network.HighlightDTAPathIDs)
+            {
+                bool flag = Network.DTAPathDict.ContainsKey(num);
+                if (flag)
+                {
+                    Route bne = Network.DTAPathDict[num];
+                    bool flag2 = bne != null;
+                    if (flag2)
+                    {
+                        try
+                        {
+                            // Link sequence IDs are stored as strings. A non-numeric one throws
+                            // and is caught below.
+                            List<long> path_LCIDs = bne.LinkSequenceID.ConvertAll((string x) => Convert.ToInt64(x));
+                            double num2 = 0.0;
+                            double endDistance = 0.1;
+                            // The path starts at the origin parking lot's position when that lot
+                            // is known, else at 0. It ends at the destination lot's position, else
+                            // at 0.1.
+                            bool flag3 = Network.ParkingLots.ContainsKey(bne.FromPNR);
+                            if (flag3)
+                            {
+                                num2 = Network.ParkingLots[bne.FromPNR].Position;
+                            }
+                            bool flag4 = Network.ParkingLots.ContainsKey(bne.ToPNR);
+                            if (flag4)
+                            {
+                                endDistance = Network.ParkingLots[bne.ToPNR].Position;
+                            }
+                            this.BuildPathDV(path_LCIDs, num2, endDistance, GetRenderPens().GetDtaPathPen(), 0.8, GetRenderPens().GetHighlightPen());
+                        }
+                        catch (Exception ex)
+                        {
+                            AppUtilities.Log.Warn(ex, "Error while building DTA path dv. Path ID: " + num.ToString());
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The two paths are filtered and drawn independently, each with its own pen. Either may be
+        /// missing without affecting the other, and the length variable is reused.
+        /// </summary>
+        public void BuildReplacePathDV(List<long> replacedPath, List<long> replacementPath)
+        {
+            double num;
+            replacedPath = this.FilterPathLinks(replacedPath, out num);
+            bool flag = replacedPath != null;
+            if (flag)
+            {
+                this.BuildPathDV(replacedPath, 0.0, num, GetRenderPens().GetExtraColorPenA(), 0.8, null);
+            }
+            replacementPath = this.FilterPathLinks(replacementPath, out num);
+            bool flag2 = replacementPath != null;
+            if (flag2)
+            {
+                this.BuildPathDV(replacementPath, 0.0, num, GetRenderPens().GetExtraColorPenB(), 0.8, null);
+            }
+        }
+
+        /// <summary>
+        /// Draws the filtered path from position 0 to the end of its last element, with a wide
+        /// underlay pen from NetworkPalette.
+        /// </summary>
+        public void BuildShortestPathDV(List<long> shortestPath)
+        {
+            double num;
+            shortestPath = this.FilterPathLinks(shortestPath, out num);
+            bool flag = shortestPath != null;
+            if (flag)
+            {
+                this.BuildPathDV(shortestPath, 0.0, num, GetRenderPens().GetShortestPathPen(), 0.8, NetworkPalette.SlatePenWide);
+            }
+        }
+
+        /// <summary>
+        /// Highlights each selected travel-time measurement along the shortest path from its start
+        /// link to its end link, between its start and end positions.
+        /// </summary>
+        public void BuildTTHighlightPathDV()
+        {
+            try
+            {
+                foreach (string text in Network.HighlightTravelTimePathIDs)
+                {
+                    // The try block wraps the whole loop. An ID that fails to convert therefore
+                    // ends the loop, logs the error, and leaves the remaining IDs undrawn.
+                    long num = Convert.ToInt64(text);
+                    TravelTimeMeasurement travelTimeMeasurement = null;
+                    bool flag = Network.TravelTimeMeasurements.ContainsKey(num);
+                    if (flag)
+                    {
+                        travelTimeMeasurement = Network.TravelTimeMeasurements[num];
+                    }
+                    bool flag2 = travelTimeMeasurement != null;
+                    if (flag2)
+                    {
+                        List<long> shortestPath = Network.FindShortestPathBetweenElements(travelTimeMeasurement.StartLinkID, new List<int>(), new List<int>(), travelTimeMeasurement.EndLinkID, true, string.Empty, null).Path;
+                        BuildPathDV(shortestPath, travelTimeMeasurement.StartLinkPos, travelTimeMeasurement.EndLinkPos, GetRenderPens().GetTravelTimePathPen(), 0.7, GetRenderPens().GetHighlightPen());
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogBroker.PublishError(this, "BuildTTHighlightPathDV", ex);
+            }
+        }
+
+        /// <summary>
+        /// Draws a whole path into one DrawingContext, reading display mode and pen thickness from
+        /// the global settings. In CenterLine mode each piece is stroked twice: first the optional
+        /// drawingPen as an underlay, then a round-capped pen in centerlineColor. Otherwise the
+        /// pieces are merged and filled.
+        /// </summary>
+        internal static void DrawPathGeometry(DrawingContext dc, VISSIMNetwork network, IList<long> lcIDs, double startDistance, double endDistance, Brush centerlineColor, Pen drawingPen)
+        {
+            DisplaySettings ccq = DisplaySettings.GetSettingsInstance((VHelperFile)null);
+            bool primaryLineDrawing = ccq.LinkDisplay == LaneCategory.CenterLine;
+            Pen primaryPen = null;
+            Pen overlayPen = null;
+            bool flag = primaryLineDrawing;
+            if (flag)
+            {
+                primaryPen = new Pen(centerlineColor, ccq.GetLegendBuilder().GetStaticRoutePen().Thickness)
+                { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round, LineJoin = PenLineJoin.Round };
+                primaryPen.Freeze();
+            }
+            else
+            {
+                bool flag2 = drawingPen != null;
+                if (flag2)
+                {
+                    // The outline stroke is derived from drawingPen. With no drawingPen the merged
+                    // outline is filled without a stroke.
+                    overlayPen = VISSIMVisualBuilder.CreateThinPen(drawingPen);
+                }
+            }
+            Geometry combinedGeometry = null;
+            foreach (HighlightParameters linkConnectorPathInfo in VISSIMVisualBuilder.GetPathHighlightItems(network, lcIDs, startDistance, endDistance, ccq))
+            {
+                StreamGeometry streamGeometry = VISSIMVisualBuilder.CreatePathGeometry(linkConnectorPathInfo, primaryLineDrawing);
+                bool flag3 = primaryLineDrawing;
+                bool flag4 = flag3;
+                if (flag4)
+                {
+                    bool flag5 = drawingPen != null;
+                    if (flag5)
+                    {
+                        dc.DrawGeometry(null, drawingPen, streamGeometry);
+                    }
+                    dc.DrawGeometry(null, primaryPen, streamGeometry);
+                }
+                else
+                {
+                    Geometry geometry = combinedGeometry;
+                    Geometry geometry2;
+                    if (geometry != null)
+                    {
+                        // Pieces are unioned into one geometry, so overlaps at link-connector
+                        // joints are filled once as a single shape.
+                        geometry2 = Geometry.Combine(geometry, streamGeometry, GeometryCombineMode.Union, null);
+                    }
+                    else
+                    {
+                        geometry2 = streamGeometry;
+                    }
+                    geometry = geometry2;
+                    combinedGeometry = geometry;
+                }
+            }
+            bool flag6 = combinedGeometry != null;
+            if (flag6)
+            {
+                dc.DrawGeometry(centerlineColor, overlayPen, combinedGeometry);
+            }
+        }
     }
 }
