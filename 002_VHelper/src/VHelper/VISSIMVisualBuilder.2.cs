@@ -263,7 +263,7 @@ namespace VHelper
         /// </summary>
         private string ResolveLabelText(LinkModel lc, SignalSlot laneChangeLabelInfo)
         {
-            return GetCurrentContext().GetLabelMeasure()?.EvaluateLabel(GetEvalCache(), lc, laneChangeLabelInfo) ?? string.Empty;
+            return GetCurrentContext().GetLinkLabelMeasure()?.EvaluateLabel(GetEvalCache(), lc, laneChangeLabelInfo) ?? string.Empty;
         }
 
         /// <summary>
@@ -537,11 +537,11 @@ namespace VHelper
                 }
                 else if (GetCurrentContext().LinkDisplay == LaneCategory.AllLanes && GetCurrentContext().GetLinkColorMode() == ConnectorDisplayMode.DisplayType && laneID > 0 && lc.GetTypeIdMap().ContainsKey(laneID))
                 {
-                    pen = Network.DisplayTypes[lc.GetTypeIdMap()[laneID]].GetPen();
+                    pen = Network.DisplayTypes[lc.GetTypeIdMap()[laneID]].GetOutlinePen();
                 }
                 else
                 {
-                    pen = Network.DisplayTypes[lc.DisplayTypeID].GetPen();
+                    pen = Network.DisplayTypes[lc.DisplayTypeID].GetOutlinePen();
                 }
 
                 pen = SelectLinkConnectorPen(pen, lc, -1, laneID);
@@ -675,7 +675,7 @@ namespace VHelper
                 return segLineCenterPoint;
             }
 
-            double num2 = (0.0 - lc.GetWidth()) / 2f;
+            double num2 = (0.0 - lc.GetTotalLaneWidth()) / 2f;
             for (int i = 0; i < num; i++)
             {
                 num2 += lc.GetLanewidths()[i];
@@ -696,7 +696,7 @@ namespace VHelper
                 return lc.GetLanewidths()[lane - 1];
             }
 
-            double val = lc.GetWidth();
+            double val = lc.GetTotalLaneWidth();
             if (isConnectorLink && lc.GetConnectorLaneWidth() > 0f)
             {
                 val = Math.Min(val, lc.GetConnectorLaneWidth());
