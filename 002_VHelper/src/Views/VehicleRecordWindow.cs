@@ -17,33 +17,13 @@ using VHelper;
 using VHelper.Properties;
 
 namespace Views{
-public sealed partial class VehicleRecordWindow : Window, INotifyPropertyChanged, global::System.Windows.Markup.IComponentConnector
+public sealed partial class VehicleRecordWindow : Window, INotifyPropertyChanged
 {
 	public event PropertyChangedEventHandler PropertyChanged;
 
 	private readonly NetworkSession _session;
 
 	private readonly AnalysisContext _context;
-
-	internal NumTextBox.NumTextBox nameTextBox;
-
-	internal Xceed.Wpf.Toolkit.IntegerUpDown distanceScaleUpDown;
-
-	internal Xceed.Wpf.Toolkit.IntegerUpDown timeScaleUpDown;
-
-	internal Xceed.Wpf.Toolkit.IntegerUpDown fontSizeUpDown;
-
-	internal Xceed.Wpf.Toolkit.IntegerUpDown startTimeUpDown;
-
-	internal CheckBox traversedBeginToEndCheckBox;
-
-	internal Xceed.Wpf.Toolkit.ColorPicker pathColorPicker;
-
-	internal Xceed.Wpf.Toolkit.IntegerUpDown endTimeUpDown;
-
-	internal CheckBox plotDownCheckBox;
-
-	private bool _contentLoaded;
 
 	/// <summary>
 	/// Read from the session on every access rather than cached, so it always reflects the
@@ -111,6 +91,8 @@ public sealed partial class VehicleRecordWindow : Window, INotifyPropertyChanged
 		parameters.SignalChangePath = string.IsNullOrWhiteSpace(VHelperFile.SignalChangeFile) ? null : ResolvePath(VHelperFile.SignalChangeFile);
 		parameters.StartTime = VHelperFile.VehicleRecordStartTime;
 		parameters.EndTime = VHelperFile.VehicleRecordEndTime;
+		parameters.Path1 = VHelperFile.VehicleRecordPath1;
+		parameters.Path2 = VHelperFile.VehicleRecordPath2;
 		parameters.Results = new ResultSet();
 		bool completed;
 		try
@@ -130,7 +112,7 @@ public sealed partial class VehicleRecordWindow : Window, INotifyPropertyChanged
 		}
 		// The records are copied into the network before the path check, so they stay there for
 		// inspection even when the warning below is shown.
-		parameters.Network.Results.GetVehicleRecords().CopyFrom(parameters.Results);
+		parameters.Network.Results.GetSettings().CopyFrom(parameters.Results);
 		// Both path lists being empty means no imported record falls on either path; the warning
 		// quotes the configured start and end times.
 		if (parameters.Network.VehicleRecordsPath1.Count == 0 && parameters.Network.VehicleRecordsPath2.Count == 0)
@@ -141,7 +123,7 @@ public sealed partial class VehicleRecordWindow : Window, INotifyPropertyChanged
 		{
 			// Only reached when at least one path has records, so the context never receives a
 			// network whose paths have no vehicle records.
-			_context.ApplyNetwork(parameters.Network, ImportMode.VehicleRecords);
+			_context.ShowImportedNetwork(parameters.Network, ImportMode.TimeSpaceDiagram);
 		}
 	}
 
@@ -169,7 +151,7 @@ public sealed partial class VehicleRecordWindow : Window, INotifyPropertyChanged
 			// Stored in project-relative form and resolved again with ResolvePath before use;
 			// RefreshState lets the main context see the new selection.
 			VHelperFile.VehicleRecordFile = ToRelativePath(openFileDialog.FileName);
-			_context.RefreshState();
+			_context.RefreshProject();
 		}
 	}
 
@@ -195,7 +177,7 @@ public sealed partial class VehicleRecordWindow : Window, INotifyPropertyChanged
 		if (openFileDialog.ShowDialog() == true)
 		{
 			VHelperFile.SignalChangeFile = ToRelativePath(openFileDialog.FileName);
-			_context.RefreshState();
+			_context.RefreshProject();
 		}
 	}
 
@@ -228,85 +210,12 @@ public sealed partial class VehicleRecordWindow : Window, INotifyPropertyChanged
 		Settings.Default.Save();
 	}
 
-	[global::System.Diagnostics.DebuggerNonUserCode]
-	[global::System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "9.0.21.0")]
-	public void InitializeComponent()
-	{
-		if (!_contentLoaded)
-		{
-			_contentLoaded = true;
-			Uri resourceLocator = new Uri("/VHelper;component/ui_grhcd1l.xaml", UriKind.Relative);
-			Application.LoadComponent(this, resourceLocator);
-		}
-	}
-
-	[global::System.Diagnostics.DebuggerNonUserCode]
-	[global::System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "9.0.21.0")]
-	internal Delegate CreateHandler(Type delegateType, string handler)
-	{
-		return Delegate.CreateDelegate(delegateType, this, handler);
-	}
-
-	[global::System.Diagnostics.DebuggerNonUserCode]
-	[global::System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "9.0.21.0")]
-	[global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-	void global::System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-	{
-		// Each connection id binds one control field or click handler; any other id only marks the
-		// content as loaded.
-		switch (connectionId)
-		{
-		case 1:
-			nameTextBox = (NumTextBox.NumTextBox)target;
-			break;
-		case 2:
-			distanceScaleUpDown = (Xceed.Wpf.Toolkit.IntegerUpDown)target;
-			break;
-		case 3:
-			timeScaleUpDown = (Xceed.Wpf.Toolkit.IntegerUpDown)target;
-			break;
-		case 4:
-			((Button)target).Click += BrowseVehicleRecordButton_Click;
-			break;
-		case 5:
-			((Button)target).Click += BrowseSignalChangeButton_Click;
-			break;
-		case 6:
-			fontSizeUpDown = (Xceed.Wpf.Toolkit.IntegerUpDown)target;
-			break;
-		case 7:
-			startTimeUpDown = (Xceed.Wpf.Toolkit.IntegerUpDown)target;
-			break;
-		case 8:
-			traversedBeginToEndCheckBox = (CheckBox)target;
-			break;
-		case 9:
-			pathColorPicker = (Xceed.Wpf.Toolkit.ColorPicker)target;
-			break;
-		case 10:
-			endTimeUpDown = (Xceed.Wpf.Toolkit.IntegerUpDown)target;
-			break;
-		case 11:
-			plotDownCheckBox = (CheckBox)target;
-			break;
-		case 12:
-			((Button)target).Click += ResetButton_Click;
-			break;
-		case 13:
-			((Button)target).Click += RunButton_Click;
-			break;
-		default:
-			_contentLoaded = true;
-			break;
-		}
-	}
-
 	/// <summary>
 	/// Refreshes the context on close so it reflects any file choices made in this window.
 	/// </summary>
 	private void Window_Closed(object sender, EventArgs e)
 	{
-		_context.RefreshState();
+		_context.RefreshProject();
 	}
 
 	private sealed partial class ExportParameters
