@@ -231,22 +231,22 @@ public sealed partial class DemandVolumeWindow : Window
             var row = dt.NewRow();
             row["Link No."] = link.ID;
             row["Name"] = link.Name;
-            row["Link Volume"] = link.GetLinkVolume();
+            row["Link Volume"] = link.DemandVolumeTotal;
 
             foreach (var typ in orderedVehTypes)
-                row[buildVehColHeaderText(typ)] = link.GetVolumesByVehicleType().TryGetValue(typ.ID, out var val) ? val : 0;
+                row[buildVehColHeaderText(typ)] = link.VolumebyVehicleType.TryGetValue(typ.ID, out var val) ? val : 0;
             if (calcVolBySegment)
             {
-                row["NumofCuts"] = link.GetNumberOfCuts()!.Value;
+                row["NumofCuts"] = link.VehicleClass!.Value;
 
                 if (link.Start is not null)
                     row["StartPoint" + distUnits + "(m)"] = link.Start.Value;
                 if (link.End is not null)
                     row["EndPoint" + distUnits + "(m)"] = link.End.Value;
 
-                row["xSplit"] = link.GetXSplit();
+                row["xSplit"] = link.GetConnectorsValue();
 
-                row["ySplit"] = link.GetYSplit();
+                row["ySplit"] = link.GetFlowDistributionValue();
             }
             dt.Rows.Add(row);
         }
