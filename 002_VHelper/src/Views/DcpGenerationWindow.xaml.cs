@@ -539,7 +539,9 @@ namespace Views
         private void OnClosed(object sender, EventArgs e)
         {
             session.RemoveFileChangedHandler(OnFileChanged);
-            analysisContext.Release();
+            ReleaseAnalysisContext();
         }
+
+        partial void ReleaseAnalysisContext();
     }
 }

@@ -144,7 +144,7 @@ namespace Views
             List<TravelTimeMeasurement> measurements = TravelTimeBuilder.CollectPathMeasurements(network, idText, fromId, toId, startId);
             ValidationReport2 report = new ValidationReport2("Path measurements", "Link range");
             int addedCount = AddMeasurements(network, measurements, report.GetNotes(), out int skippedCount);
-            m_Context.Commit(NetworkObjectKind.TravelTimeMeasurements);
+            m_Context.ShowCategory(NetworkObjectKind.TravelTimeMeasurements);
             // AddMeasurements has already returned 0 for an empty list without committing
             // anything, so this note is the only sign of it.
             if (measurements.Count == 0)
@@ -165,7 +165,7 @@ namespace Views
             ValidationReport2 report = new ValidationReport2("Route measurements", Path.GetFileName(filePath));
             // The batch wraps both collecting and adding. The finally block always commits
             // measurements and then ends the batch, whether the import succeeded or threw.
-            m_Context.BeginBatch();
+            m_Context.BeginUpdate();
             try
             {
                 List<TravelTimeMeasurement> measurements = TravelTimeBuilder.CollectRouteMeasurements(network, idText, filePath, startId, report);
@@ -190,8 +190,8 @@ namespace Views
             }
             finally
             {
-                m_Context.Commit(NetworkObjectKind.TravelTimeMeasurements);
-                m_Context.EndBatch();
+                m_Context.ShowCategory(NetworkObjectKind.TravelTimeMeasurements);
+                m_Context.EndUpdate();
             }
         }
 
@@ -208,7 +208,7 @@ namespace Views
 
             // Commit runs state.ApplyTo for this window, and the returned result decides whether
             // the items count as added.
-            ValidationResult result = m_Context.Commit(this, state.ApplyTo);
+            ValidationResult result = m_Context.RunOperation(this, state.ApplyTo);
             if (result.IsValid())
             {
                 return state.Measurements.Count;
@@ -286,8 +286,10 @@ namespace Views
             // Pairs with the subscription made in the constructor; the context is detached once
             // the window is gone.
             m_Session.RemoveFileChangedHandler(Session_FileChanged);
-            m_Context.Detach();
+            DetachContext();
         }
+
+        partial void DetachContext();
 
         private sealed partial class ImportState
         {
