@@ -255,7 +255,7 @@ private static int CountSharedTokens(string first, string second)
     /// </summary>
     private static bool AttachToNearestLink(VHelper.VISSIMNetwork network, CountStationEntry entry, double maxDistance)
     {
-        System.Windows.Point location = network.Frame.ToLocalPoint(entry.GetRecord().GetLatitude(), entry.GetRecord().GetLongitude());
+        System.Windows.Point location = network.Frame.ToGeoPointScreen(entry.GetRecord().GetLatitude(), entry.GetRecord().GetLongitude());
         var candidates = new List<Tuple<LinkModel, double, double>>();
 
         foreach (LinkModel link in network.LinkConnectorsDict.Values)
@@ -354,7 +354,7 @@ private static int CountSharedTokens(string first, string second)
             foreach (var pair in entry.GetCounts()) entry.GetLink().GetTypeIdsByKey()[pair.Key] = pair.Value;
             linkIds.Add(entry.GetLink().ID);
             // Without a selected day, Day lists every kept day of the series after "all:".
-            stations.Add(new VHelper.CountStation { Name = entry.GetRecord().Name, Latitude = entry.GetRecord().GetLatitude(), Longitude = entry.GetRecord().GetLongitude(), LinkId = entry.GetLink().ID, DistanceMeters = Math.Round(entry.GetDistance(), 1), Direction = entry.GetSeries().GetLabel(), FileName = Path.GetFileName(entry.GetSeries().GetName() ?? string.Empty), Day = dayText ?? @"all:" + string.Join(@",", entry.GetSeries().GetSamples().Keys.Select(day => day.ToString(@"yyyy-MM-dd", CultureInfo.InvariantCulture))), Counts = entry.GetCounts().OrderBy(count => count.Key).Select(count => new VHelper.CountStationCount { Start = count.Key, Count = count.Value }).ToList(), Days = entry.GetSeries().GetSamples().Select(sample => new VHelper.CountStationDay { Day = sample.Key.ToString(@"yyyy-MM-dd", CultureInfo.InvariantCulture), Values = sample.Value }).ToList() });
+            stations.Add(new VHelper.CountStation { Name = entry.GetRecord().Name, Latitude = entry.GetRecord().GetLatitude(), Longitude = entry.GetRecord().GetLongitude(), LinkId = entry.GetLink().ID, DistanceMeters = Math.Round(entry.GetDistance(), 1), Direction = entry.GetSeries().GetLabel(), FileName = Path.GetFileName(entry.GetSeries().GetName() ?? string.Empty), Day = dayText ?? @"all:" + string.Join(@",", entry.GetSeries().GetSamples().Keys.Select(day => day.ToString(@"yyyy-MM-dd", CultureInfo.InvariantCulture))), Counts = entry.GetCounts().OrderBy(count => count.Key).Select(count => new VHelper.CountStationCount { StartTime = count.Key, Count = count.Value }).ToList(), Days = entry.GetSeries().GetSamples().Select(sample => VHelper.CountStationDay.Of(sample.Key, entry.GetSeries().GetStep(), sample.Value)).ToList() });
         }
         report.RunCount(stations.Count); report.BaseCount(linkIds.Count);
         if (options.GetShowLabels())
@@ -378,7 +378,7 @@ private static int CountSharedTokens(string first, string second)
         while (queue.Count > 0)
         {
             LinkModel current = queue.Dequeue();
-            foreach (LinkModel neighbor in GetConnectedLinks(network, current))
+            foreach (LinkModel neighbor in ConnectorRoadEnumerator(network, current))
             {
                 if (!visited.Add(neighbor.ID)) continue;
                 // Neighbors without full lane data get no counts. The walk passes through them

@@ -83,7 +83,7 @@ internal sealed class LinkEndState
     }
 }
 
-public sealed class LinkRecord2
+public sealed partial class LinkRecord2
 {
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private long id;
