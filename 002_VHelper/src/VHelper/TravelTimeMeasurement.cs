@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 
 namespace VHelper
 {
-    public class TravelTimeMeasurement : INumberedItem
+    public partial class TravelTimeMeasurement : INumberedItem
     {
         public TravelTimeMeasurement() { }
         long INumberedItem.Number => this.ID;
