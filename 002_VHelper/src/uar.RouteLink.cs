@@ -1,6 +1,6 @@
 /*
- * RouteLink, moved unchanged out of uar.cs: it reads RunOptions.GetFromNumber/GetToNumber, which
- * exist nowhere, so it stays out of the build.
+ * RouteLink, moved unchanged out of uar.cs. Its MinNumber and MaxNumber read each record's first
+ * and last number (RunOptions.GetFromNumber/GetToNumber, in RunOptions.FromTo.cs).
  */
 using System;
 using System.Collections.Generic;
