@@ -173,27 +173,27 @@ internal sealed partial class TimelineChart : FrameworkElement
         // The tick uses the invariant culture so it reads the same in every locale, while the
         // decimals follow the user's culture with at most one place, for example 12.25 shows as
         // 12.3 in en-US.
-        text.Append(segment.Tick.ToString(CultureInfo.InvariantCulture)).Append(" - ").Append(segment.Volume.ToString("0.#", culture)).Append(" - ").Append(segment.Occupancy.ToString("0.#", culture)).Append(" s");
+        text.Append(segment.Tick().ToString(CultureInfo.InvariantCulture)).Append(" - ").Append(segment.Volume().ToString("0.#", culture)).Append(" - ").Append(segment.Occupancy().ToString("0.#", culture)).Append(" s");
         // Chooses singular only for exactly 1, so 0 and 2 both read as vehicles.
-        text.Append(" - count ").Append(segment.Lanes.ToString(culture)).Append(segment.Lanes == 1 ? " vehicle" : " vehicles").AppendLine();
+        text.Append(" - count ").Append(segment.Lanes().ToString(culture)).Append(segment.Lanes() == 1 ? " vehicle" : " vehicles").AppendLine();
         // The activation line appears only when some segment in the result has a Density, so
         // readouts for one result all have the same lines; a segment without one shows "-".
-        if (result.GetSegments().Any(s => s.Density.HasValue))
+        if (result.GetSegments().Any(s => s.Density().HasValue))
         {
-            text.Append("activates ").Append(segment.Density.HasValue ? segment.Density.Value.ToString("0.#", culture) : "-").Append(" s\r\n");
+            text.Append("activates ").Append(segment.Density().HasValue ? segment.Density().Value.ToString("0.#", culture) : "-").Append(" s\r\n");
         }
 
         // The kind name in parentheses is added only when the segment has an AverageSpeed and a
         // known kind, so a kind never appears next to "-".
-        text.Append("observed demand: ").Append(segment.AverageSpeed.HasValue ? segment.AverageSpeed.Value.ToString("0.#", culture) : "-").Append(segment.AverageSpeed.HasValue && GetKindName(segment.Quality) != null ? " (" + GetKindName(segment.Quality) + ")" : string.Empty).Append("\r\nestablished at ").Append(segment.Headway.ToString("0.#", culture)).Append(" s of its last period\r\n").Append("deactivates at ").Append(segment.Gap.ToString("0.#", culture));
-        if (segment.Travel.HasValue)
+        text.Append("observed demand: ").Append(segment.AverageSpeed().HasValue ? segment.AverageSpeed().Value.ToString("0.#", culture) : "-").Append(segment.AverageSpeed().HasValue && GetKindName(segment.Quality()) != null ? " (" + GetKindName(segment.Quality()) + ")" : string.Empty).Append("\r\nestablished at ").Append(segment.Headway().ToString("0.#", culture)).Append(" s of its last period\r\n").Append("deactivates at ").Append(segment.Gap().ToString("0.#", culture));
+        if (segment.Travel().HasValue)
         {
-            text.Append("\r\nrestored at ").Append(segment.Travel.Value.ToString("0.#", culture));
+            text.Append("\r\nrestored at ").Append(segment.Travel().Value.ToString("0.#", culture));
         }
 
-        if (segment.Delay.HasValue)
+        if (segment.Delay().HasValue)
         {
-            text.Append("\r\nreleased at ").Append(segment.Delay.Value.ToString("0.#", culture));
+            text.Append("\r\nreleased at ").Append(segment.Delay().Value.ToString("0.#", culture));
         }
 
         foreach (ResultRecord row in result.GetRows())
@@ -344,8 +344,8 @@ internal sealed partial class TimelineChart : FrameworkElement
         double legendX = Math.Max(116d, 8d + title.Width + 22d);
         legendX = DrawLegendLine(dc, legendX, 9d, PrimaryLinePen, RuntimeGuard.Lookup(1924588790));
         legendX = DrawLegendLine(dc, legendX, 9d, SecondaryLinePen, RuntimeGuard.Lookup(1924588773));
-        bool hasDensity = result.GetSegments().Any(s => s.Density.HasValue);
-        if (result.GetSegments().Any(s => s.AverageSpeed.HasValue))
+        bool hasDensity = result.GetSegments().Any(s => s.Density().HasValue);
+        if (result.GetSegments().Any(s => s.AverageSpeed().HasValue))
         {
             dc.DrawEllipse(Brushes.White, DotOutlinePen, new Point(legendX + 6d, 16d), 3d, 3d);
             FormattedText speedLabel = CreateText(RuntimeGuard.Lookup(1924535807) + (hasDensity && !result.GetIsLinear() ? RuntimeGuard.Lookup(1924588752) : string.Empty), Brushes.Black, 11d, false);
@@ -353,7 +353,7 @@ internal sealed partial class TimelineChart : FrameworkElement
             legendX += 15d + speedLabel.Width + 8d;
             // The four kind swatches are shown only when at least one segment has a kind, and they
             // are nested under the speed entry.
-            if (result.GetSegments().Any(s => s.Quality != null))
+            if (result.GetSegments().Any(s => s.Quality() != null))
             {
                 foreach ((DemandKind kind, string name) in new (DemandKind, string)[] { (DemandKind.Demand, "established"), (DemandKind.InQueue, "released"), (DemandKind.Metered, "restored"), (DemandKind.Mixed, "mixed") })
                 {
@@ -376,12 +376,12 @@ internal sealed partial class TimelineChart : FrameworkElement
             legendX += 15d + densityLabel.Width + 20d;
         }
 
-        if (result.GetSegments().Any(s => s.Travel != null))
+        if (result.GetSegments().Any(s => s.Travel() != null))
         {
             legendX = DrawLegendLine(dc, legendX, 9d, RaisePen, RuntimeGuard.Lookup(1924588592));
         }
 
-        if (result.GetSegments().Any(s => s.Delay != null))
+        if (result.GetSegments().Any(s => s.Delay() != null))
         {
             DrawLegendLine(dc, legendX, 9d, DropPen, RuntimeGuard.Lookup(1924588561));
         }
@@ -403,36 +403,36 @@ internal sealed partial class TimelineChart : FrameworkElement
         foreach (TrafficMeasurement segment in result.GetSegments())
         {
             // Differences under 0.5 draw no bar, so near-equal pairs don't leave slivers.
-            if (Math.Abs(segment.Gap - segment.Headway) < 0.5)
+            if (Math.Abs(segment.Gap() - segment.Headway()) < 0.5)
             {
                 continue;
             }
 
             // The bar spans from the smaller to the larger of Gap and Headway, and its fill shows
             // which of the two is higher.
-            double barTop = toY(Math.Max(segment.Gap, segment.Headway));
-            double barBottom = toY(Math.Min(segment.Gap, segment.Headway));
+            double barTop = toY(Math.Max(segment.Gap(), segment.Headway()));
+            double barBottom = toY(Math.Min(segment.Gap(), segment.Headway()));
             // Volume and Occupancy serve as a segment's start and end on the time axis; the width
             // is clamped at 0 so a reversed pair draws nothing.
-            dc.DrawRectangle(segment.Gap > segment.Headway ? RaiseBrush : DropBrush, null, new Rect(toX(segment.Volume), barTop, Math.Max(0d, toX(segment.Occupancy) - toX(segment.Volume)), barBottom - barTop));
+            dc.DrawRectangle(segment.Gap() > segment.Headway() ? RaiseBrush : DropBrush, null, new Rect(toX(segment.Volume()), barTop, Math.Max(0d, toX(segment.Occupancy()) - toX(segment.Volume())), barBottom - barTop));
         }
 
         // Draw order sets stacking: later lines paint over earlier ones, so the Lanes series ends
         // up on top.
-        dc.DrawGeometry(null, RaisePen, CreateSeriesGeometry((IList<TrafficMeasurement>)result.GetSegments(), s => (double?)s.Density, toX, toY));
-        dc.DrawGeometry(null, DropPen, CreateSeriesGeometry((IList<TrafficMeasurement>)result.GetSegments(), s => (double?)s.AverageSpeed, toX, toY));
-        dc.DrawGeometry(null, SecondaryLinePen, CreateSeriesGeometry((IList<TrafficMeasurement>)result.GetSegments(), s => (double?)s.Headway, toX, toY));
-        dc.DrawGeometry(null, PrimaryLinePen, CreateSeriesGeometry((IList<TrafficMeasurement>)result.GetSegments(), s => (double?)s.Lanes, toX, toY));
-        foreach (TrafficMeasurement segment in result.GetSegments().Where(s => s.Quality != null))
+        dc.DrawGeometry(null, RaisePen, CreateSeriesGeometry((IList<TrafficMeasurement>)result.GetSegments(), s => (double?)s.Density(), toX, toY));
+        dc.DrawGeometry(null, DropPen, CreateSeriesGeometry((IList<TrafficMeasurement>)result.GetSegments(), s => (double?)s.AverageSpeed(), toX, toY));
+        dc.DrawGeometry(null, SecondaryLinePen, CreateSeriesGeometry((IList<TrafficMeasurement>)result.GetSegments(), s => (double?)s.Headway(), toX, toY));
+        dc.DrawGeometry(null, PrimaryLinePen, CreateSeriesGeometry((IList<TrafficMeasurement>)result.GetSegments(), s => (double?)s.Lanes(), toX, toY));
+        foreach (TrafficMeasurement segment in result.GetSegments().Where(s => s.Quality() != null))
         {
             // Relies on every segment with a Quality also having an AverageSpeed; Value would
             // throw otherwise. The dot sits at the segment's horizontal midpoint.
-            dc.DrawEllipse(GetKindBrush(segment.Quality), DotOutlinePen, new Point((toX(segment.Volume) + toX(segment.Occupancy)) / 2d, toY(segment.AverageSpeed!.Value)), 2.6, 2.6);
+            dc.DrawEllipse(GetKindBrush(segment.Quality()), DotOutlinePen, new Point((toX(segment.Volume()) + toX(segment.Occupancy())) / 2d, toY(segment.AverageSpeed()!.Value)), 2.6, 2.6);
         }
 
-        foreach (TrafficMeasurement segment in result.GetSegments().Where(s => s.Density.HasValue))
+        foreach (TrafficMeasurement segment in result.GetSegments().Where(s => s.Density().HasValue))
         {
-            dc.DrawGeometry(DiamondBrush, null, CreateDiamond(new Point((toX(segment.Volume) + toX(segment.Occupancy)) / 2d, toY(segment.Density!.Value)), 2.4));
+            dc.DrawGeometry(DiamondBrush, null, CreateDiamond(new Point((toX(segment.Volume()) + toX(segment.Occupancy())) / 2d, toY(segment.Density()!.Value)), 2.4));
         }
 
         // Ends the plot clip before the axes, lanes and marker lines, which lie partly outside it.
@@ -460,11 +460,11 @@ internal sealed partial class TimelineChart : FrameworkElement
             for (int segmentIndex = 0; segmentIndex < result.GetSegments().Count; segmentIndex++)
             {
                 double? cellValue = row.GetValues() != null && segmentIndex < row.GetValues()!.Length ? row.GetValues()![segmentIndex] : null;
-                double cellLeft = toX(result.GetSegments()[segmentIndex].Volume);
+                double cellLeft = toX(result.GetSegments()[segmentIndex].Volume());
                 // The extra 0.6px lets each cell overlap its right neighbour so no background seam
                 // shows between them, and the plot's right edge caps the width. A cell that falls
                 // entirely past that edge ends up with zero or negative width and is skipped.
-                double cellWidth = Math.Min(116d + layout.PlotAreaWidth, toX(result.GetSegments()[segmentIndex].Occupancy) + 0.6) - cellLeft;
+                double cellWidth = Math.Min(116d + layout.PlotAreaWidth, toX(result.GetSegments()[segmentIndex].Occupancy()) + 0.6) - cellLeft;
                 if (cellWidth > 0d)
                 {
                     dc.DrawRectangle(cellValue.HasValue ? GetValueBrush(cellValue.Value) : NoDataBrush, null, new Rect(cellLeft, laneY, cellWidth, cellHeight));
@@ -529,10 +529,10 @@ internal sealed partial class TimelineChart : FrameworkElement
         if (hoverIndex >= 0 && hoverIndex < result.GetSegments().Count)
         {
             TrafficMeasurement hovered = result.GetSegments()[hoverIndex];
-            double hoverLeft = Snap(toX(hovered.Volume));
+            double hoverLeft = Snap(toX(hovered.Volume()));
             // The outline is at least 1px wide, so a zero-length segment still shows a highlight.
             // It covers both the plot and the lanes.
-            double hoverRight = Snap(Math.Max(toX(hovered.Occupancy), toX(hovered.Volume) + 1d));
+            double hoverRight = Snap(Math.Max(toX(hovered.Occupancy()), toX(hovered.Volume()) + 1d));
             dc.DrawRectangle(null, HoverPen, new Rect(hoverLeft, layout.PlotTop, hoverRight - hoverLeft, (rowCount > 0 ? lanesBottom : layout.PlotBottom) - layout.PlotTop));
         }
 
@@ -602,13 +602,13 @@ internal sealed partial class TimelineChart : FrameworkElement
         FormattedText caption = CreateText(RuntimeGuard.Lookup(1924588649), Brushes.DimGray, 11d, false);
         dc.DrawText(caption, new Point(x, y));
         x += caption.Width + 10d;
-        bool continuous = colorScale.IsContinuous;
+        bool continuous = colorScale.IsContinuous();
         if (continuous)
         {
             // The gradient's right-hand value is the last entry of Thresholds2, or 0 when that
             // list is empty; the gradient swatch is a fixed 140px.
-            double maximum = colorScale.Thresholds2.Count > 0 ? colorScale.Thresholds2[colorScale.Thresholds2.Count - 1] : 0d;
-            FormattedText minimumText = CreateText(colorScale.MinimumValue.ToString(culture), Brushes.DimGray, 11d, false);
+            double maximum = colorScale.Thresholds2().Count > 0 ? colorScale.Thresholds2()[colorScale.Thresholds2().Count - 1] : 0d;
+            FormattedText minimumText = CreateText(colorScale.MinimumValue().ToString(culture), Brushes.DimGray, 11d, false);
             dc.DrawText(minimumText, new Point(x, y));
             x += minimumText.Width + 4d;
             dc.DrawRectangle(colorScale.CreateBrush(false), null, new Rect(x, y + 2d, 140d, 10d));
@@ -619,7 +619,7 @@ internal sealed partial class TimelineChart : FrameworkElement
         }
         else
         {
-            foreach (LegendEntry2 band in colorScale.ColorBands)
+            foreach (LegendEntry2 band in colorScale.ColorBands())
             {
                 bandText = CreateText(band.Text, Brushes.DimGray, 11d, false);
                 // A band that would pass the right edge ends the whole legend, so the no-data
@@ -671,7 +671,7 @@ internal sealed partial class TimelineChart : FrameworkElement
                     continue;
                 }
 
-                Point start = new Point(toX(segment.Volume), toY((double)value));
+                Point start = new Point(toX(segment.Volume()), toY((double)value));
                 // Joining from the previous run's end to this segment's start gives a vertical
                 // riser at the boundary. For example, 5 over [0,10] then 7 over [10,20] goes
                 // (0,5)→(10,5)→(10,7)→(20,7).
@@ -684,7 +684,7 @@ internal sealed partial class TimelineChart : FrameworkElement
                     context.BeginFigure(start, false, false);
                 }
 
-                context.LineTo(new Point(toX(segment.Occupancy), toY((double)value)), true, false);
+                context.LineTo(new Point(toX(segment.Occupancy()), toY((double)value)), true, false);
                 drawing = true;
             }
         }
@@ -740,6 +740,21 @@ internal sealed partial class TimelineChart : FrameworkElement
     }
 
     /// <summary>Freezes a freezable and returns it.</summary>
+    /// <summary>The lane cells' fill for a value: the color scale's color, one frozen brush per
+    /// color, kept in brushCache.</summary>
+    private Brush GetValueBrush(double value)
+    {
+        Color color = colorScale.GetColor(value);
+        Brush brush;
+        if (!brushCache.TryGetValue(color, out brush))
+        {
+            brush = Frozen(new SolidColorBrush(color));
+            brushCache.Add(color, brush);
+        }
+
+        return brush;
+    }
+
     private static T Frozen<T>(T value) where T : Freezable
     {
         value.Freeze();
@@ -765,5 +780,17 @@ internal sealed partial class TimelineChart : FrameworkElement
         public double PlotBottom;
         public double NiceMax;
         public double PlotTop;
+
+        /// <summary>A time as x: 0 at the plot's left edge (116px), RawMax at its right edge.</summary>
+        public double ToX(double time)
+        {
+            return 116d + time / RawMax * PlotAreaWidth;
+        }
+
+        /// <summary>A value as y: 0 on PlotBottom, NiceMax on PlotTop.</summary>
+        public double ToY(double value)
+        {
+            return PlotBottom - value / NiceMax * (PlotBottom - PlotTop);
+        }
     }
 }
