@@ -1,7 +1,7 @@
 /*
  * The first and last number of one record (RouteLink reads them: its MinNumber is the lowest first
  * number of its primary records, its MaxNumber the highest last number). Plain fields behind
- * get/set methods, like the record's other values.
+ * get methods, like the record's other values (nothing that builds sets them yet).
  */
 internal sealed partial class RunOptions {
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
@@ -14,15 +14,7 @@ internal sealed partial class RunOptions {
         return this.fromNumber;
     }
 
-    internal void SetFromNumber(int value) {
-        this.fromNumber = value;
-    }
-
     internal int GetToNumber() {
         return this.toNumber;
-    }
-
-    internal void SetToNumber(int value) {
-        this.toNumber = value;
     }
 }
