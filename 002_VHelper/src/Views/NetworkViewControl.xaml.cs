@@ -698,7 +698,7 @@ namespace Views
                         }
                         else
                         {
-                            result = NetworkReportFormatter.BuildSelectionReport(GetCurrentNetwork(), item, currentFile);
+                            result = NetworkReport.BuildElementReport(GetCurrentNetwork(), item, currentFile);
                         }
                     }
                 }
