@@ -632,7 +632,7 @@ public sealed partial class NetworkDataView : UserControl
             statusText.Text = LocalizedStrings.GetString(1924541662);
             return;
         }
-        List<RoutingStartRow> list = RoutingStartRow.FromStartTimes(GetStartTimes());
+        List<Span> list = Span.BuildSpans(GetStartTimes());
         routingGrid.ItemsSource = list;
         statusText.Text = string.Format(LocalizedStrings.GetString(1924561842), list.Count);
     }
@@ -664,7 +664,7 @@ public sealed partial class NetworkDataView : UserControl
     {
         // Same ordering and numbering as the other distribution views; Item rows expose the
         // Distrib list that the detail link reads.
-        List<Item>? rows = network?.ColorDistributions.OrderBy((KeyValuePair<int, NamedItemGroup> a) => a.Key).Select((KeyValuePair<int, NamedItemGroup> a, int i) => Item.FromDistribution(i + 1, a.Value)).ToList();
+        List<Item>? rows = network?.ColorDistributions.OrderBy((KeyValuePair<int, NamedItemGroup> a) => a.Key).Select((KeyValuePair<int, NamedItemGroup> a, int i) => Item.Create(i + 1, a.Value)).ToList();
         if (rows != null)
         {
             ApplyUsage(rows, AttributeCategory.ColorDistribution);
@@ -879,7 +879,7 @@ public sealed partial class NetworkDataView : UserControl
         if (compareGrid.ItemsSource is ICollectionView collectionView)
         {
             bool? isChecked = differencesOnlyCheckBox.IsChecked;
-            collectionView.Filter = (isChecked.GetValueOrDefault() ? DrivingBehaviorLaneChangeChangedRow.HasDifference : null);
+            collectionView.Filter = (isChecked.GetValueOrDefault() ? (Predicate<object>)((object row) => ((DrivingBehaviorCompareRow)row).Differs) : null);
         }
     }
 
