@@ -3,8 +3,9 @@
  * stores a value or key and exposes one method a delegate can point at. Assigners write the
  * captured value into a data record and return true, filter scopes pass captured keys to a
  * NetworkEditor method and return its ValidationResult, and predicates test single items. Row and
- * option models back grid columns and combo boxes. A diagram element measures, scales and
- * hit-tests a single DrawingVisual, and two converters serve visibility and enum-to-bool bindings.
+ * option models back grid columns and combo boxes, and two converters serve visibility and
+ * enum-to-bool bindings. The diagram element that measures, scales and hit-tests a single
+ * DrawingVisual stands in LaneDiagramView.cs.
  */
 using System;
 using System.Collections;
