@@ -381,7 +381,7 @@ namespace Views
             }
             BeginSectionEdit();
             ActionResult result = provider.mqh(points);
-            if (result.kqr() && result.aedj() is EdgeInfo edge)
+            if (result.kqr() && result.aedj() is MapElement edge)
             {
                 SetSelectedSectionId(edge.ID);
                 PublishMessage(result.aedi() + ResourceStrings.hpl(752039338));

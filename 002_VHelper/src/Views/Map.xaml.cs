@@ -53,7 +53,7 @@ namespace Views
                 HandleKeyDown2(e) ||
                 HandleLinkKeyDown(e) ||
                 HandleEditKeyDown2(e) ||
-                HandleToolKeyDown(e) ||
+                HandleConflictKeyDown(e) ||
                 HandleBusKeyDown(e) ||
                 HandleSelectionKey(e) ||
                 HandleDeleteKey(e))
@@ -712,7 +712,7 @@ namespace Views
             return this.OverlayLayer.TryTransformToAncestor(point, out var routePoint) ? new System.Windows.Point(routePoint.X, routePoint.Y) : null;
         }
 
-        private Tuple<VHelper.VISSIMLinkConnector, double, double, int> CreateLinkTuple(BusStop stop)
+        private Tuple<VISSIMLinkConnector, double, double, int> CreateLinkTuple(BusStop stop)
         {
             return Tuple.Create<VISSIMLinkConnector, double, double, int>(this.CurrentNetwork().GetLinkConnector(stop.LinkID), stop.Position, stop.Length, stop.LaneID);
         }

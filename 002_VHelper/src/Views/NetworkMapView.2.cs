@@ -51,7 +51,7 @@ namespace Views
             var lxl = DescribeConnectorId(a.rce(), 0L) + ResourceStrings.hpl(752037385);
             return lxl + (this.GetRouteNetwork()?.mqh(a.Distance) ?? a.Distance.ToString(ResourceStrings.hpl(752311845), System.Globalization.CultureInfo.CurrentCulture));
         }
-        private static string DescribeConnectorId(VHelper.VISSIMLinkConnector a, long b)
+        private static string DescribeConnectorId(VISSIMLinkConnector a, long b)
         {
             return (a is Connector ? ResourceStrings.hpl(752117425) : ResourceStrings.hpl(752116045)) + (a?.ID ?? b).ToString(System.Globalization.CultureInfo.CurrentCulture);
         }
@@ -134,7 +134,7 @@ namespace Views
             this.RefreshToolChecks();
         }
 
-        private VHelper.VISSIMLinkConnector GetSelectedConnector()
+        private VISSIMLinkConnector GetSelectedConnector()
         {
             var a = AppState.fai();
             return (a != 0L && !this.IsInfoVisible() && this.IsEditing()) ? this.CurrentNetwork()?.GetLinkConnector(a) : null;
@@ -295,12 +295,12 @@ namespace Views
             if (y.kqr()) { this.ShowLinkIdAsync(a.ID); }
             this.PublishMessage(y.aedi());
         }
-        internal void HandleConnectorClick(VHelper.VISSIMLinkConnector a, System.Windows.Point b)
+        internal void HandleConnectorClick(VISSIMLinkConnector a, System.Windows.Point b)
         {
             if (this.OverlayLayer.TryTransformToLocal(b, out var x)) { this.ReportConnectorAt(a, x); }
 
         }
-        internal void ReportConnectorAt(VHelper.VISSIMLinkConnector a, System.Windows.Point b)
+        internal void ReportConnectorAt(VISSIMLinkConnector a, System.Windows.Point b)
         {
             if (a == null || this.GetRouteNetwork() == null) { return; }
             this.ShowLinkIdAsync(a.ID);
@@ -429,7 +429,7 @@ namespace Views
             this.RefreshOverlay();
             this.selectionChanged2?.Invoke(this, System.EventArgs.Empty);
         }
-        private VHelper.VISSIMLinkConnector FindVehicleInputLink(long a, out VehicleInput b)
+        private VISSIMLinkConnector FindVehicleInputLink(long a, out VehicleInput b)
         {
             b = a == 0L || this.CurrentNetwork() == null ? null : this.CurrentNetwork().VehicleInputs.Values.FirstOrDefault(v => v.ID == a);
             return b == null ? null : this.CurrentNetwork().GetLinkConnector(b.LinkID);

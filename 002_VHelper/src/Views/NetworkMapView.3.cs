@@ -315,7 +315,7 @@ namespace Views
 			{
 				return;
 			}
-			StopDragging();
+			StopObjectDragging();
 			EndDrag2();
 			SetEditKind(EditKind.None);
 			OverlayLayer.SetEditing(false);
@@ -798,7 +798,7 @@ namespace Views
 			por position = e.GetPosition(OverlayLayer);
 			if (showObjectIds)
 			{
-				StopDragging();
+				StopObjectDragging();
 				e.Handled = true;
 				if (!isClick)
 				{
@@ -840,7 +840,7 @@ namespace Views
 			}
 		}
 
-		private void StopDragging()
+		private void StopObjectDragging()
 		{
 			if (showObjectIds)
 			{
@@ -855,7 +855,7 @@ namespace Views
 			}
 		}
 
-		private bool HandleEditKeyDown(KeyEventArgs e)
+		private bool HandleKeyDown(KeyEventArgs e)
 		{
 			if (!HasEditKind() || GetRouteNetwork() == null || InputBox.IsKeyboardFocusWithin || Keyboard.Modifiers != ModifierKeys.None)
 			{
@@ -871,7 +871,7 @@ namespace Views
 				}
 				else if (showObjectIds)
 				{
-					StopDragging();
+					StopObjectDragging();
 				}
 				else if (hasSelection)
 				{

@@ -61,7 +61,7 @@ namespace Views
 
 			public static Func<NetworkEditor.ParkingLotData, long> ParkingLotKey;
 
-			public static Func<ConnectorElement, ConnectionInfo> LaneSelector;
+			public static Func<DecisionPoint, ConnectionInfo> LaneSelector;
 
 			public static Func<long, Func<Tuple<ActionResult, long>>> DeferredRouteFactory;
 
@@ -73,7 +73,7 @@ namespace Views
 
 			public static Func<NetworkEditor.DetectorData, long> DecisionKey;
 
-			public static Func<EdgeInfo, Tuple<long, List<Point>, string>> LinkPointsSelector;
+			public static Func<MapElement, Tuple<long, List<Point>, string>> LinkPointsSelector;
 
 			public static Func<NodeInfo, Tuple<long, List<Point>, string>> PolylineSelector;
 
@@ -93,17 +93,17 @@ namespace Views
 
 			public static Func<RadioButton, bool> IsSecondOptionChecked;
 
-			public static Func<RunError, bool> IsVisualChecked;
+			public static Func<RunRecord, bool> IsVisualChecked;
 
-			public static Func<RunError, VISSIMVisualBuilder.LinkLegendItem> VisualItemSelector;
+			public static Func<RunRecord, VISSIMVisualBuilder.ColoredSymbol> VisualItemSelector;
 
-			public static Func<VISSIMVisualBuilder.LinkLegendItem, bool> IsVisualItemVisible;
+			public static Func<VISSIMVisualBuilder.ColoredSymbol, bool> IsVisualItemVisible;
 
-			public static Func<VISSIMVisualBuilder.LinkLegendItem, VISSIMVisualBuilder.LegendGroupKey> VisualGroupSelector;
+			public static Func<VISSIMVisualBuilder.ColoredSymbol, VISSIMVisualBuilder.ErrorKind> VisualGroupSelector;
 
-			public static Func<IGrouping<VISSIMVisualBuilder.LegendGroupKey, VISSIMVisualBuilder.LinkLegendItem>, VISSIMVisualBuilder.LinkLegendItem> VisualGroupFirst;
+			public static Func<IGrouping<VISSIMVisualBuilder.ErrorKind, VISSIMVisualBuilder.ColoredSymbol>, VISSIMVisualBuilder.ColoredSymbol> VisualGroupFirst;
 
-			public static Func<VISSIMVisualBuilder.LinkLegendItem, VISSIMVisualBuilder.LegendGroupKey> VisualGroupKey;
+			public static Func<VISSIMVisualBuilder.ColoredSymbol, VISSIMVisualBuilder.ErrorKind> VisualGroupKey;
 
 			public static readonly DelegateCache Instance = new DelegateCache();
 		}

@@ -262,7 +262,7 @@ namespace Views
             return 0;
         }
 
-        private static bool IsOnConflictSegment(VHelper.VISSIMLinkConnector connector, System.Collections.Generic.List<System.Tuple<int, double, double>> segments, System.Windows.Point point)
+        private static bool IsOnConflictSegment(VISSIMLinkConnector connector, System.Collections.Generic.List<System.Tuple<int, double, double>> segments, System.Windows.Point point)
         {
             var matcher = new DistanceMatcher();
             if (segments.Count == 0) return false;

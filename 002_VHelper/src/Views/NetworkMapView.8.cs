@@ -28,14 +28,14 @@ namespace Views
                 return Engine.mqq((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
             }
 
-            internal ConnectorBundle ParkingLotRoute(VHelper.VISSIMLinkConnector connector, int lane, double position, double offset)
+            internal ConnectorBundle ParkingLotRoute(VISSIMLinkConnector connector, int lane, double position, double offset)
             {
-                SimulationService.RouteResult record = Engine.aenw(connector.ID, lane, position, offset);
+                SimulationService.ParkingLotData record = Engine.aenw(connector.ID, lane, position, offset);
                 double x = record.oeb;
                 double y = record.oec;
-                SimulationService.RouteResult item = record;
-                Func<SimulationService.RouteResult, LayerData> commit = Engine.aeon;
-                Func<SimulationService.RouteResult, object, SimulationService.RouteResult> filter;
+                SimulationService.ParkingLotData item = record;
+                Func<SimulationService.ParkingLotData, LayerData> commit = Engine.aeon;
+                Func<SimulationService.ParkingLotData, object, SimulationService.ParkingLotData> filter;
                 if (Owner.GetParkingLotMapper() != null)
                 {
                     filter = ParkingLotFilter ?? (ParkingLotFilter = ApplyParkingLotFilter);
@@ -51,7 +51,7 @@ namespace Views
                 }
             }
 
-            internal SimulationService.RouteResult ApplyParkingLotFilter(SimulationService.RouteResult record, object state)
+            internal SimulationService.ParkingLotData ApplyParkingLotFilter(SimulationService.ParkingLotData record, object state)
             {
                 return Owner.GetParkingLotMapper().Invoke(record, null);
             }
@@ -61,12 +61,12 @@ namespace Views
                 ParkingLotCaptureScope scope = new ParkingLotCaptureScope();
                 scope.Context = this;
                 scope.Id = id;
-                return ((Owner.GetParkingLotMapper() == null || !Network.ParkingLots.TryGetValue(scope.Id, out scope.ParkingLot)) ? null : CreateEntrySupplier(Engine.mqh(scope.ParkingLot), new Func<SimulationService.RouteResult, SimulationService.RouteResult>(scope.MapRecord), new Func<SimulationService.RouteResult, LayerData>(scope.Commit), DelegateCache.ParkingLotKey ?? (DelegateCache.ParkingLotKey = new Func<SimulationService.RouteResult, long>(DelegateCache.Instance.xzx))));
+                return ((Owner.GetParkingLotMapper() == null || !Network.ParkingLots.TryGetValue(scope.Id, out scope.ParkingLot)) ? null : CreateEntrySupplier(Engine.mqh(scope.ParkingLot), new Func<SimulationService.ParkingLotData, SimulationService.ParkingLotData>(scope.MapRecord), new Func<SimulationService.ParkingLotData, LayerData>(scope.Commit), DelegateCache.ParkingLotKey ?? (DelegateCache.ParkingLotKey = new Func<SimulationService.ParkingLotData, long>(DelegateCache.Instance.xzx))));
             }
 
             internal IEnumerable<ConnectionInfo> BuildDcpItems()
             {
-                return Enumerable.Select(Network.DCPsDictionary.Values, DelegateCache.LaneSelector ?? (DelegateCache.LaneSelector = new Func<DcpItem, ConnectionInfo>(DelegateCache.Instance.xzx)));
+                return Enumerable.Select(Network.DCPsDictionary.Values, DelegateCache.LaneSelector ?? (DelegateCache.LaneSelector = new Func<DecisionPoint, ConnectionInfo>(DelegateCache.Instance.xzx)));
             }
 
             internal LayerData DcpLayer(long id)
@@ -74,7 +74,7 @@ namespace Views
                 return Engine.mqp((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
             }
 
-            internal ConnectorBundle DcpRoute(VHelper.VISSIMLinkConnector connector, int lane, double position, double offset)
+            internal ConnectorBundle DcpRoute(VISSIMLinkConnector connector, int lane, double position, double offset)
             {
                 LinkCountContext context = new LinkCountContext();
                 context.Context = this;
@@ -103,7 +103,7 @@ namespace Views
                 return Engine.mqi(linkId, itemId, position);
             }
 
-            internal ConnectorBundle QueueCounterRoute(VHelper.VISSIMLinkConnector connector, int lane, double position, double offset)
+            internal ConnectorBundle QueueCounterRoute(VISSIMLinkConnector connector, int lane, double position, double offset)
             {
                 LinkCaptureContext context = new LinkCaptureContext();
                 context.Context = this;
@@ -126,14 +126,14 @@ namespace Views
                 return Engine.mqm((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
             }
 
-            internal ConnectorBundle DetectorRoute(VHelper.VISSIMLinkConnector connector, int lane, double position, double offset)
+            internal ConnectorBundle DetectorRoute(VISSIMLinkConnector connector, int lane, double position, double offset)
             {
-                SimulationService.DetectorResult record = Engine.aenv(connector.ID, lane, position, offset);
+                SimulationService.DetectorData record = Engine.aenv(connector.ID, lane, position, offset);
                 double x = record.okx;
                 double y = record.oky;
-                SimulationService.DetectorResult item = record;
-                Func<SimulationService.DetectorResult, LayerData> commit = Engine.mqh;
-                Func<SimulationService.DetectorResult, object, SimulationService.DetectorResult> filter;
+                SimulationService.DetectorData item = record;
+                Func<SimulationService.DetectorData, LayerData> commit = Engine.mqh;
+                Func<SimulationService.DetectorData, object, SimulationService.DetectorData> filter;
                 if (Owner.GetDetectorMapper() != null)
                 {
                     filter = DecisionFilter ?? (DecisionFilter = ApplyDetectorFilter);
@@ -149,7 +149,7 @@ namespace Views
                 }
             }
 
-            internal SimulationService.DetectorResult ApplyDetectorFilter(SimulationService.DetectorResult record, object state)
+            internal SimulationService.DetectorData ApplyDetectorFilter(SimulationService.DetectorData record, object state)
             {
                 return Owner.GetDetectorMapper().Invoke(record, null);
             }
@@ -159,7 +159,7 @@ namespace Views
                 DetectorCaptureScope scope = new DetectorCaptureScope();
                 scope.Context = this;
                 scope.Id = id;
-                return ((Owner.GetDetectorMapper() == null || !Network.Detectors.TryGetValue(scope.Id, out scope.Detector)) ? null : CreateEntrySupplier(Engine.mqh(scope.Detector), new Func<SimulationService.DetectorResult, SimulationService.DetectorResult>(scope.MapRecord), new Func<SimulationService.DetectorResult, LayerData>(scope.Commit), DelegateCache.DecisionKey ?? (DelegateCache.DecisionKey = new Func<SimulationService.DetectorResult, long>(DelegateCache.Instance.xzx))));
+                return ((Owner.GetDetectorMapper() == null || !Network.Detectors.TryGetValue(scope.Id, out scope.Detector)) ? null : CreateEntrySupplier(Engine.mqh(scope.Detector), new Func<SimulationService.DetectorData, SimulationService.DetectorData>(scope.MapRecord), new Func<SimulationService.DetectorData, LayerData>(scope.Commit), DelegateCache.DecisionKey ?? (DelegateCache.DecisionKey = new Func<SimulationService.DetectorData, long>(DelegateCache.Instance.xzx))));
             }
         }
 
@@ -243,9 +243,9 @@ namespace Views
 
         private sealed class ConflictAreaInfo
         {
-            public VHelper.VISSIMLinkConnector FirstConnector;
+            public VISSIMLinkConnector FirstConnector;
 
-            public VHelper.VISSIMLinkConnector SecondConnector;
+            public VISSIMLinkConnector SecondConnector;
 
             public List<Tuple<int, double, double>> FirstSegments = new List<Tuple<int, double, double>>();
 
@@ -321,7 +321,7 @@ namespace Views
 
             public NetworkEditor.RouteOptions Shape;
 
-            public DecisionItem Item;
+            public NodeRecord Item;
 
             public SimulationService Service;
 
@@ -387,7 +387,7 @@ namespace Views
 
             internal bool IsNearConnector(ConnectorItem item)
             {
-                VHelper.VISSIMLinkConnector connector = Owner.CurrentNetwork().GetLinkConnector(item.GetSegmentId());
+                VISSIMLinkConnector connector = Owner.CurrentNetwork().GetLinkConnector(item.GetSegmentId());
                 Vector offset;
                 return connector != null && (offset = LinkLocation.rce(connector, item.Distance) - Point).Length <= Tolerance;
             }
@@ -491,12 +491,12 @@ namespace Views
 
             public DescriptorContext Context;
 
-            internal SimulationService.DetectorResult MapRecord(SimulationService.DetectorResult record)
+            internal SimulationService.DetectorData MapRecord(SimulationService.DetectorData record)
             {
                 return Context.Owner.GetDetectorMapper().Invoke(record, Detector);
             }
 
-            internal LayerData Commit(SimulationService.DetectorResult record)
+            internal LayerData Commit(SimulationService.DetectorData record)
             {
                 return Context.Engine.mqh(Id, record);
             }
@@ -510,12 +510,12 @@ namespace Views
 
             public DescriptorContext Context;
 
-            internal SimulationService.RouteResult MapRecord(SimulationService.RouteResult record)
+            internal SimulationService.ParkingLotData MapRecord(SimulationService.ParkingLotData record)
             {
                 return Context.Owner.GetParkingLotMapper().Invoke(record, ParkingLot);
             }
 
-            internal LayerData Commit(SimulationService.RouteResult record)
+            internal LayerData Commit(SimulationService.ParkingLotData record)
             {
                 return Context.Engine.mqh(Id, record);
             }
@@ -593,7 +593,7 @@ namespace Views
 
             internal LinkLocation Locate(long linkId, double position)
             {
-                VHelper.VISSIMLinkConnector connector = Owner.CurrentNetwork().GetLinkConnector(linkId);
+                VISSIMLinkConnector connector = Owner.CurrentNetwork().GetLinkConnector(linkId);
                 LinkLocation empty;
                 LinkLocation result;
                 if (connector != null)

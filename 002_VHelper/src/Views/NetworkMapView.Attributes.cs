@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
-using SelectableItem = System.Tuple<long, System.Collections.Generic.List<System.Windows.Point>, string>;
+using SelectableShape = System.Tuple<long, System.Collections.Generic.List<System.Windows.Point>, string>;
 
 namespace Views {
     public sealed partial class NetworkMapView : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
@@ -567,9 +567,9 @@ namespace Views {
             }
         }
 
-        private IEnumerable<SelectableItem> GetSelectableItems() {
+        private IEnumerable<SelectableShape> GetSelectableItems() {
             if (CurrentNetwork() == null) {
-                return Enumerable.Empty<SelectableItem>();
+                return Enumerable.Empty<SelectableShape>();
             }
             return GetEditMode() == EditMode.Section
                 ? CurrentNetwork().Sections.Values.Select(section => Tuple.Create<long, List<Point>, string>(section.ID, section.Points, section.Name))
@@ -578,13 +578,13 @@ namespace Views {
                     : CurrentNetwork().Nodes.Values.Select(node => Tuple.Create<long, List<Point>, string>(node.ID, node.Points, node.Name));
         }
 
-        private SelectableItem GetSelectedItem() {
+        private SelectableShape GetSelectedItem() {
             long id = GetSelectedId2();
             if (id == 0L || CurrentNetwork() == null) {
                 return null;
             }
             if (GetEditMode() == EditMode.Section) {
-                EdgeInfo section;
+                MapElement section;
                 return CurrentNetwork().Sections.TryGetValue(id, out section) ? Tuple.Create<long, List<Point>, string>(section.ID, section.Points, section.Name) : null;
             }
             if (GetEditMode() == EditMode.Obstacle) {
@@ -604,7 +604,7 @@ namespace Views {
             if (CurrentNetwork() == null || !OverlayLayer.TryTransformToLocal(point, out context.Point)) {
                 return 0L;
             }
-            SelectableItem selected = GetSelectedItem();
+            SelectableShape selected = GetSelectedItem();
             if (selected != null && selected.Item2.Count >= 3 && GeometryHelper.IsPointInPolygon(context.Point, selected.Item2)) {
                 return selected.Item1;
             }

@@ -72,7 +72,7 @@ namespace Views
         private EventHandler editKindChanged;
         private EventHandler editKindStarted;
         private Func<StopSignRecord, VISSIMStopSign, StopSignRecord> stopSignFactory;
-        private Func<SignalHeadRecord, VISSIMSignalHead, SignalHeadRecord> signalHeadFactory;
+        private Func<NetworkEditor.SignalHeadSettings, VISSIMSignalHead, NetworkEditor.SignalHeadSettings> signalHeadFactory;
         private Func<ReducedSpeedAreaRecord, ReducedSpeedArea2, ReducedSpeedAreaRecord> reducedSpeedAreaFactory;
         private Func<DetectorUpdate, DesiredSpeedDecision, DetectorUpdate> desiredSpeedFactory;
         private Func<VehicleAttributeRecord, VISSIMVehicleAttributeDecision, VehicleAttributeRecord> vehicleAttributeFactory;
