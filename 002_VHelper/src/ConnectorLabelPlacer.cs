@@ -52,7 +52,7 @@ internal sealed partial class ConnectorLabelPlacer
 
             // Anchors are keyed by their coordinates formatted with the invariant culture, so two
             // labels share a counter only when the formatted values match exactly.
-            string key = string.Format(CultureInfo.InvariantCulture, RuntimeGuard.Lookup(1924647476), geometry.StartPoint().X, geometry.StartPoint().Y);
+            string key = string.Format(CultureInfo.InvariantCulture, RuntimeGuard.Lookup(1924647476), geometry.StartPoint.X, geometry.StartPoint.Y);
             // TryGetValue yields 0 for a new key, so the first label at an anchor gets index 0 and
             // no shift, the next gets 1, and so on.
             stackCounts.TryGetValue(key, out int stackIndex);
@@ -75,16 +75,16 @@ internal sealed partial class ConnectorLabelPlacer
         // at (0,0) and (100,50) give an area from (-80,-80) to (180,130).
         Rect area = Rect.Empty;
         foreach (KeyValuePair<CorridorBinding, GeometryState> pair in placed)
-            area.Union(pair.Value.EndPoint());
+            area.Union(pair.Value.EndPoint);
         area.Inflate(80d, 80d);
 
         LinkSpatialIndex index = new LinkSpatialIndex(placed.Select(pair => pair.Value), LinkSpatialIndex.CollectLinkSegments(context.GetNetwork(), area));
         foreach (KeyValuePair<CorridorBinding, GeometryState> pair in placed)
         {
-            FormattedText text = CreateZoneText(pair.Key.GetLinkData(), pair.Value.Scale(), Brushes.Black);
+            FormattedText text = CreateZoneText(pair.Key.GetLinkData(), pair.Value.Scale, Brushes.Black);
             // The requested size uses the same 6 by 2 padding as GetTextBounds. The chosen rect is
             // stored on the geometry, so DrawMarker draws the box exactly there.
-            pair.Value.Bounds(new Rect?(index.FindBestLabelRect(pair.Value, new Size(text.Width + 6d, text.Height + 2d))));
+            pair.Value.Bounds = new Rect?(index.FindBestLabelRect(pair.Value, new Size(text.Width + 6d, text.Height + 2d)));
         }
 
         // Leaders are added to the visual collection first, and later children render on top, so
@@ -139,7 +139,7 @@ internal sealed partial class ConnectorLabelPlacer
         if (direction.LengthSquared < 1e-12) return false;
 
         direction.Normalize();
-        double laneWidth = link.GetLaneWidth() > 0f ? link.GetLaneWidth() : 3.5;
+        double laneWidth = link.GetTotalLaneWidth() > 0f ? link.GetTotalLaneWidth() : 3.5;
         // The radius is 0.45 lane widths, clamped to the range 2.75 to 7. Example: the 3.5
         // fallback gives 1.575, which is raised to 2.75; a lane 20 wide gives 9, which is cut to
         // 7.
@@ -162,10 +162,10 @@ internal sealed partial class ConnectorLabelPlacer
         }
 
         GeometryState state = new GeometryState();
-        state.StartPoint(anchor);
-        state.EndPoint(end);
-        state.Offset(offset);
-        state.Scale(radius);
+        state.StartPoint = anchor;
+        state.EndPoint = end;
+        state.Offset = offset;
+        state.Scale = radius;
         geometry = state;
         return true;
     }
@@ -224,17 +224,17 @@ internal sealed partial class ConnectorLabelPlacer
         if (direction.LengthSquared < 1e-12) return false;
 
         direction.Normalize();
-        double laneWidth = link.GetLaneWidth() > 0f ? link.GetLaneWidth() : 3.5;
+        double laneWidth = link.GetTotalLaneWidth() > 0f ? link.GetTotalLaneWidth() : 3.5;
         double radius = Math.Max(2.75, Math.Min(7d, laneWidth * 0.45));
         // The marker sits on the normal to the travel direction at that distance, for origins and
         // destinations alike.
         Vector normal = new Vector(-direction.Y, direction.X);
 
         GeometryState state = new GeometryState();
-        state.StartPoint(anchor);
-        state.EndPoint(anchor + normal * Math.Max(radius * 2d, laneWidth * 0.75));
-        state.Offset(normal);
-        state.Scale(radius);
+        state.StartPoint = anchor;
+        state.EndPoint = anchor + normal * Math.Max(radius * 2d, laneWidth * 0.75);
+        state.Offset = normal;
+        state.Scale = radius;
         geometry = state;
         return true;
     }
@@ -247,19 +247,19 @@ internal sealed partial class ConnectorLabelPlacer
     /// </summary>
     internal void ResolveOverlap(NetworkElement element, GeometryState geometry, IList<Rect> occupied)
     {
-        Point origin = geometry.EndPoint();
+        Point origin = geometry.EndPoint;
         if (CountIntersections(MeasureLabelBounds(element, geometry), occupied) == 0) return;
 
-        Vector direction = geometry.Offset();
+        Vector direction = geometry.Offset;
         // A zero offset falls back to the +X axis, so Normalize has a length to divide by.
         if (direction.LengthSquared < 1e-12)
             direction = new Vector(1d, 0d);
         direction.Normalize();
-        double step = Math.Max(8d, geometry.Scale() * 2.75);
+        double step = Math.Max(8d, geometry.Scale * 2.75);
 
         for (int attempt = 1; attempt <= 12; attempt++)
         {
-            geometry.EndPoint(origin + direction * (attempt * step));
+            geometry.EndPoint = origin + direction * (attempt * step);
             if (CountIntersections(MeasureLabelBounds(element, geometry), occupied) == 0) return;
         }
     }
@@ -271,9 +271,9 @@ internal sealed partial class ConnectorLabelPlacer
     /// </summary>
     internal Rect MeasureLabelBounds(NetworkElement element, GeometryState geometry)
     {
-        FormattedText text = CreateZoneText(element, geometry.Scale(), Brushes.Black);
+        FormattedText text = CreateZoneText(element, geometry.Scale, Brushes.Black);
         Rect bounds = GetTextBounds(text, geometry);
-        bounds.Union(new Rect(geometry.EndPoint().X - geometry.Scale(), geometry.EndPoint().Y - geometry.Scale(), geometry.Scale() * 2d, geometry.Scale() * 2d));
+        bounds.Union(new Rect(geometry.EndPoint.X - geometry.Scale, geometry.EndPoint.Y - geometry.Scale, geometry.Scale * 2d, geometry.Scale * 2d));
         bounds.Inflate(1.5, 1.5);
         return bounds;
     }
@@ -301,11 +301,11 @@ internal sealed partial class ConnectorLabelPlacer
     /// </summary>
     private static Rect GetTextBounds(FormattedText text, GeometryState geometry)
     {
-        Rect? bounds = geometry.Bounds();
+        Rect? bounds = geometry.Bounds;
         if (bounds.HasValue)
             return bounds.Value;
 
-        return new Rect(geometry.EndPoint().X + geometry.Scale() + 2d, geometry.EndPoint().Y - text.Height / 2d - 1d, text.Width + 6d, text.Height + 2d);
+        return new Rect(geometry.EndPoint.X + geometry.Scale + 2d, geometry.EndPoint.Y - text.Height / 2d - 1d, text.Width + 6d, text.Height + 2d);
     }
 
     /// <summary>
@@ -317,14 +317,14 @@ internal sealed partial class ConnectorLabelPlacer
     {
         if (stackIndex <= 0) return;
 
-        Vector direction = geometry.Offset();
+        Vector direction = geometry.Offset;
         if (direction.LengthSquared < 1e-12)
             direction = new Vector(1d, 0d);
         direction.Normalize();
         Vector normal = new Vector(-direction.Y, direction.X);
         int level = (stackIndex + 1) / 2;
         double side = stackIndex % 2 == 1 ? 1 : -1;
-        geometry.EndPoint(geometry.EndPoint() + normal * (side * level * geometry.Scale() * 2.5));
+        geometry.EndPoint = geometry.EndPoint + normal * (side * level * geometry.Scale * 2.5);
     }
 
     private void DrawLeader(CorridorBinding binding, GeometryState geometry)
@@ -332,19 +332,19 @@ internal sealed partial class ConnectorLabelPlacer
         // The brush and pen are frozen before drawing, which makes them immutable and lets WPF
         // skip change tracking.
         SolidColorBrush brush = new SolidColorBrush(ChangeStyle.GetColor(binding.GetLinkData()));
-        Pen pen = new Pen(brush, Math.Max(0.8, geometry.Scale() * 0.3));
+        Pen pen = new Pen(brush, Math.Max(0.8, geometry.Scale * 0.3));
         brush.Freeze();
         pen.Freeze();
 
         DrawingVisual visual = new DrawingVisual();
         using (DrawingContext drawing = visual.RenderOpen())
         {
-            drawing.DrawLine(pen, geometry.StartPoint(), geometry.EndPoint());
+            drawing.DrawLine(pen, geometry.StartPoint, geometry.EndPoint);
         }
 
         // The tag carries the binding's definition, link data and anchor, so code that later finds
         // this visual can tell which corridor it belongs to.
-        visual.SetValue(FrameworkElement.TagProperty, new CorridorSample(binding.GetDefinition(), binding.GetLinkData(), geometry.StartPoint()));
+        visual.SetValue(FrameworkElement.TagProperty, new CorridorSample(binding.GetDefinition(), binding.GetLinkData(), geometry.StartPoint));
         visual.Drawing.Freeze();
         context.GetVisual().Children.Add(visual);
     }
@@ -360,8 +360,8 @@ internal sealed partial class ConnectorLabelPlacer
         bool lit = !string.IsNullOrWhiteSpace(binding.GetLinkData().StreetLightZoneId);
         Brush fill = lit ? accent : background;
         Brush textBrush = lit ? background : accent;
-        Pen framePen = new Pen(accent, Math.Max(0.8, geometry.Scale() * 0.3));
-        Pen ringPen = new Pen(lit ? background : accent, Math.Max(0.8, geometry.Scale() * 0.3));
+        Pen framePen = new Pen(accent, Math.Max(0.8, geometry.Scale * 0.3));
+        Pen ringPen = new Pen(lit ? background : accent, Math.Max(0.8, geometry.Scale * 0.3));
         accent.Freeze();
         background.Freeze();
         framePen.Freeze();
@@ -370,23 +370,23 @@ internal sealed partial class ConnectorLabelPlacer
         string labelText = ChangeStyle.GetLabel(binding.GetLinkData());
         // Centre alignment makes the draw point the horizontal centre of the text, and subtracting
         // half the height centres the text vertically on the marker.
-        FormattedText label = TextFormatting.CreateFormattedText(labelText, Math.Max(3.5, geometry.Scale() * 1.15), textBrush, context.GetScale(), TextAlignment.Left, null);
+        FormattedText label = TextFormatting.CreateFormattedText(labelText, Math.Max(3.5, geometry.Scale * 1.15), textBrush, context.GetScale(), TextAlignment.Left, null);
         label.TextAlignment = TextAlignment.Center;
-        FormattedText zoneText = CreateZoneText(binding.GetLinkData(), geometry.Scale(), accent);
+        FormattedText zoneText = CreateZoneText(binding.GetLinkData(), geometry.Scale, accent);
         Rect textBounds = GetTextBounds(zoneText, geometry);
 
         DrawingVisual visual = new DrawingVisual();
         using (DrawingContext drawing = visual.RenderOpen())
         {
-            drawing.DrawEllipse(fill, ringPen, geometry.EndPoint(), geometry.Scale(), geometry.Scale());
-            drawing.DrawText(label, new Point(geometry.EndPoint().X, geometry.EndPoint().Y - label.Height / 2d));
+            drawing.DrawEllipse(fill, ringPen, geometry.EndPoint, geometry.Scale, geometry.Scale);
+            drawing.DrawText(label, new Point(geometry.EndPoint.X, geometry.EndPoint.Y - label.Height / 2d));
             // The zone box is drawn after the circle and label, so it covers them where they
             // overlap. The text offset of 3 and 1 matches the box padding.
             drawing.DrawRoundedRectangle(background, framePen, textBounds, 1.5, 1.5);
             drawing.DrawText(zoneText, new Point(textBounds.Left + 3d, textBounds.Top + 1d));
         }
 
-        visual.SetValue(FrameworkElement.TagProperty, new CorridorSample(binding.GetDefinition(), binding.GetLinkData(), geometry.StartPoint()));
+        visual.SetValue(FrameworkElement.TagProperty, new CorridorSample(binding.GetDefinition(), binding.GetLinkData(), geometry.StartPoint));
         visual.Drawing.Freeze();
         context.GetVisual().Children.Add(visual);
     }

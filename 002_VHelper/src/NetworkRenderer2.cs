@@ -141,10 +141,10 @@ internal sealed class NetworkRenderer2
             string[] array = GetHighlightedLinkId().Split(new string[] { StringTable.Lookup(114327293) }, StringSplitOptions.RemoveEmptyEntries);
             int num = Convert.ToInt32(array[0]);
             int num2 = Convert.ToInt32(array[1]);
-            bool flag2 = GetNetwork().GetNodeLookup().ContainsKey(num) && GetNetwork().GetNodeLookup().ContainsKey(num2) && num != num2;
+            bool flag2 = GetNetwork().GetNodeById().ContainsKey(num) && GetNetwork().GetNodeById().ContainsKey(num2) && num != num2;
             if (flag2)
             {
-                DrawLink(GetNetwork().GetNodeLookup()[num], GetNetwork().GetNodeLookup()[num2], null);
+                DrawLink(GetNetwork().GetNodeById()[num], GetNetwork().GetNodeById()[num2], null);
             }
         }
     }
@@ -154,10 +154,10 @@ internal sealed class NetworkRenderer2
     /// </summary>
     public void DrawNodes()
     {
-        foreach (NetworkNode node in GetNetwork().GetGraph().Vertices)
+        foreach (NetworkNode node in GetNetwork().GetNetwork().Vertices)
         {
             DrawingVisual drawingVisual;
-            bool flag = node.fxx();
+            bool flag = node.GetFlag();
             if (flag)
             {
                 drawingVisual = VisualFactory.CreateEllipseVisual(node.Location, 10.0, 10.0, ActiveNodePen, ActiveNodePen.Brush, false);
@@ -177,14 +177,14 @@ internal sealed class NetworkRenderer2
     }
     /// <summary>
     /// Renders each link of the network whose tag reports
-    /// <c>GetEnabled() == false</c> as an arrow-headed line labelled with
+    /// <c>GetIsBlocked() == false</c> as an arrow-headed line labelled with
     /// flow and count.
     /// </summary>
     public void DrawLinks()
     {
-        foreach (QuickGraph.TaggedEdge<NetworkNode, Link2> taggedEdge in GetNetwork().GetGraph().Edges)
+        foreach (QuickGraph.TaggedEdge<NetworkNode, Link2> taggedEdge in GetNetwork().GetNetwork().Edges)
         {
-            bool flag = !taggedEdge.Tag.GetEnabled();
+            bool flag = !taggedEdge.Tag.GetIsBlocked();
             if (flag)
             {
                 DrawLink(taggedEdge.Source, taggedEdge.Target, taggedEdge.Tag);
@@ -211,7 +211,7 @@ internal sealed class NetworkRenderer2
         {
             int num = 2;
             Pen pen = LinkPen;
-            bool flag2 = source.fxx() || target.fxx();
+            bool flag2 = source.GetFlag() || target.GetFlag();
             if (flag2)
             {
                 pen = HighlightPen;
@@ -247,7 +247,7 @@ internal sealed class NetworkRenderer2
                 DrawingVisual drawingVisual2 = VisualFactory.CreateTextVisual(label,
                     point4, VHelper.Properties.Settings.Default.NetworkObjectLabelFontSize,
                     LabelPen.Brush, TextAlignment.Center, false, false, 2, null, 2.5);
-                Tuple<double, double> labelSize = VisualFactory.jsk(drawingVisual2,
+                Tuple<double, double> labelSize = VisualFactory.MeasureText(drawingVisual2,
                     label, VHelper.Properties.Settings.Default.NetworkObjectLabelFontSize,
                     LabelPen.Brush, TextAlignment.Center);
                 VisualFactory.PlaceRotatedLabel(drawingVisual2, point4, vector, labelSize, true);
