@@ -30,7 +30,7 @@ namespace Views
             {
                 var x = this.GetSelectedConnector();
                 this.infoBorder.Visibility = System.Windows.Visibility.Visible;
-                this.StatusTitle.Text = x == null ? ResourceStrings.hpl(752235653) : ((x is Connector ? ResourceStrings.hpl(752285956) : ResourceStrings.hpl(752228448)) + x.ID.ToString(System.Globalization.CultureInfo.CurrentCulture));
+                this.StatusTitle.Text = x == null ? ResourceStrings.hpl(752235653) : ((x is VISSIMConnector ? ResourceStrings.hpl(752285956) : ResourceStrings.hpl(752228448)) + x.ID.ToString(System.Globalization.CultureInfo.CurrentCulture));
                 this.DetailText.Text = (this.defaultText ?? (x == null ? ResourceStrings.hpl(752036616) : ResourceStrings.hpl(752036750)));
             }
             else
@@ -53,7 +53,7 @@ namespace Views
         }
         private static string DescribeConnectorId(VISSIMLinkConnector a, long b)
         {
-            return (a is Connector ? ResourceStrings.hpl(752117425) : ResourceStrings.hpl(752116045)) + (a?.ID ?? b).ToString(System.Globalization.CultureInfo.CurrentCulture);
+            return (a is VISSIMConnector ? ResourceStrings.hpl(752117425) : ResourceStrings.hpl(752116045)) + (a?.ID ?? b).ToString(System.Globalization.CultureInfo.CurrentCulture);
         }
 
         private void PublishMessage(string a)
@@ -210,7 +210,7 @@ namespace Views
             if (!this.IsEditing() || this.GetRouteNetwork() == null || this.CurrentNetwork() == null || !this.CurrentNetwork().IsNewXMLFormat || a.ClickCount > 1) { return false; }
             var b = a.GetPosition(this.OverlayLayer);
             var x = this.FindLinkConnector(b, false);
-            if (x.afdb() || x.rce() is Connector || !this.OverlayLayer.TryTransformToLocal(b, out var @do)) { return false; }
+            if (x.afdb() || x.rce() is VISSIMConnector || !this.OverlayLayer.TryTransformToLocal(b, out var @do)) { return false; }
             this.Focus();
             if (AppState.fai() != x.rce().ID) { this.ShowLinkIdAsync(x.rce().ID); }
             this.draggedConnector = x.rce();
@@ -321,7 +321,7 @@ namespace Views
             var x = GeometryHelper2.hlq(this.routeState);
             var d = 0.0;
             for (int i = 1; i < x.Count; i++) { d += (x[i] - x[i - 1]).Length; }
-            var j = (a is Connector ? ResourceStrings.hpl(752266253) : ResourceStrings.hpl(752231461));
+            var j = (a is VISSIMConnector ? ResourceStrings.hpl(752266253) : ResourceStrings.hpl(752231461));
             var n = this.routeState.leb;
 
             if (n >= 0) { var y = a.CenterLinePoints.Count - x.Count; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037832), j, a.ID, b + 1, n + 1, y > 1 ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752116475), y) : string.Empty, this.FormatDistance(d), this.FormatDistance(a.Length)); }

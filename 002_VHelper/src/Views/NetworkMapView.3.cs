@@ -75,7 +75,7 @@ namespace Views
 				return true;
 			}
 			DetailsConflictText.Text = isPanning ? (routeState.IsHoverLink ? ResourceStrings.Get(752124282) + focusedDecisionId.ToString() : ResourceStrings.Get(752038625)) : ResourceStrings.Get(752038537);
-			typeText.Text = location.GetLink() is Connector ? ResourceStrings.Get(752036425) : ResourceStrings.Get(752036442);
+			typeText.Text = location.GetLink() is VISSIMConnector ? ResourceStrings.Get(752036425) : ResourceStrings.Get(752036442);
 			idText.Text = !string.IsNullOrWhiteSpace(location.GetLink().Name) ? location.GetLink().ID.ToString((IFormatProvider)CultureInfo.CurrentCulture) + ResourceStrings.Get(752235934) + location.GetLink().Name : location.GetLink().ID.ToString((IFormatProvider)CultureInfo.CurrentCulture);
 			DetailsLabelText.Text = ResourceStrings.Get(752269748);
 			distanceText.Text = ResourceStrings.Get(752271766);
@@ -96,7 +96,7 @@ namespace Views
 			}
 			infoBorder.Visibility = System.Windows.Visibility.Visible;
 			VehicleInput input;
-			VHelper.VISSIMLinkConnector link = FindVehicleInputLink(focusedDecisionId, out input);
+			VISSIMLinkConnector link = FindVehicleInputLink(focusedDecisionId, out input);
 			StatusTitle.Text = ((input == null) ? ResourceStrings.Get(752038430) : string.Format((IFormatProvider)CultureInfo.CurrentCulture, ResourceStrings.Get(752038450), focusedDecisionId, link?.ID ?? input.LinkID));
 			DetailText.Text = hoverText ?? ((input == null) ? ResourceStrings.Get(752038670) : ResourceStrings.Get(752038411));
 			return true;
@@ -671,7 +671,7 @@ namespace Views
 			bool hasWorldPoint = OverlayLayer.TryScreenToWorld(screenPoint, out worldPoint);
 			foreach (ConnectionInfo info in GetConnectionInfos(GetEditKind()))
 			{
-				VHelper.VISSIMLinkConnector link = CurrentNetwork().GetLinkConnector(info.Start);
+				VISSIMLinkConnector link = CurrentNetwork().GetLinkConnector(info.Start);
 				if (info.Length > 0.0)
 				{
 					if (!hasWorldPoint || link?.SortedCenterLinePoints == null || link.SortedCenterLinePoints.Count < 2)

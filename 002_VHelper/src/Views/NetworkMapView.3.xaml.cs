@@ -65,7 +65,7 @@ namespace Views
 
 			public static Func<long, Func<Tuple<ActionResult, long>>> DeferredRouteFactory;
 
-			public static Func<ReducedSpeedArea, ConnectionInfo> SignalGroupSelector;
+			public static Func<VISSIMQueueCounter, ConnectionInfo> SignalGroupSelector;
 
 			public static Func<long, Func<Tuple<ActionResult, long>>> DeferredConnectorFactory;
 

@@ -514,7 +514,7 @@ namespace Views {
             var applyToBase = network.acdg();
             bool isCongestionMode = VHelper.Properties.Settings.Default.LinkColorMode == ResourceStrings.hpl(752227811) ||
                                     VHelper.Properties.Settings.Default.LinkColorMode == ResourceStrings.hpl(752227798);
-            return VHelper.VISSIMVisualBuilder.acsh(xpp, renderResolution, isCongestionMode ? new Func<VHelper.VISSIMLinkConnector, LinkColor>(applyToBase.fsg) : null);
+            return VHelper.VISSIMVisualBuilder.acsh(xpp, renderResolution, isCongestionMode ? new Func<VISSIMLinkConnector, LinkColor>(applyToBase.fsg) : null);
         }
 
 

@@ -90,7 +90,7 @@ namespace Views
 
             internal IEnumerable<ConnectionInfo> BuildQueueCounterItems()
             {
-                return Enumerable.Select(Network.QueueCounters.Values, DelegateCache.SignalGroupSelector ?? (DelegateCache.SignalGroupSelector = new Func<QueueCounterItem, ConnectionInfo>(DelegateCache.Instance.xzx)));
+                return Enumerable.Select(Network.QueueCounters.Values, DelegateCache.SignalGroupSelector ?? (DelegateCache.SignalGroupSelector = new Func<VISSIMQueueCounter, ConnectionInfo>(DelegateCache.Instance.xzx)));
             }
 
             internal LayerData QueueCounterLayer(long id)

@@ -45,7 +45,7 @@ namespace Views {
                 ?? (result.GetItem() as DesiredSpeedDecision)?.ID
                 ?? (result.GetItem() as Detector)?.ID
                 ?? (result.GetItem() as ReducedSpeedArea)?.ID
-                ?? (result.GetItem() as ConnectorElement)?.ID
+                ?? (result.GetItem() as DecisionPoint)?.ID
                 ?? (result.GetItem() as VHelper.VISSIMParkingLot)?.ID
                 ?? (result.GetItem() as BusStop)?.ID
                 ?? (result.GetItem() as PavementMarking)?.ID
@@ -206,7 +206,7 @@ namespace Views {
 
         private void RefreshConnectorSelection() {
             ConnectionInfo? entry = activeConnectionId != 0L ? FindEntry(activeLinkId, activeConnectionId) : null;
-            VHelper.VISSIMLinkConnector connector = entry.HasValue ? CurrentNetwork().GetLinkConnector(entry.Value.Start) : null;
+            VISSIMLinkConnector connector = entry.HasValue ? CurrentNetwork().GetLinkConnector(entry.Value.Start) : null;
             routeState.SelectedPosition = connector != null ? new LanePosition(connector, entry.Value.Offset, 0d) : default(LanePosition);
             routeState.SelectedLane = entry.HasValue ? entry.GetValueOrDefault().Lane : 0;
             routeState.SelectedLength = entry.HasValue ? entry.GetValueOrDefault().Length : 0d;
@@ -232,7 +232,7 @@ namespace Views {
                     + DistanceFormatter.GetUnitLabel(CurrentNetwork()?.ShortDistanceUnit == 1 ? 1 : 0)
                     + ResourceStrings.Get(752038219);
             }
-            typeText.Text = position.GetLink() is Connector ? ResourceStrings.Get(752036425) : ResourceStrings.Get(752036442);
+            typeText.Text = position.GetLink() is VISSIMConnector ? ResourceStrings.Get(752036425) : ResourceStrings.Get(752036442);
             idText.Text = !string.IsNullOrWhiteSpace(position.GetLink().Name)
                 ? position.GetLink().ID.ToString(CultureInfo.CurrentCulture) + ResourceStrings.Get(752235934) + position.GetLink().Name
                 : position.GetLink().ID.ToString(CultureInfo.CurrentCulture);

@@ -70,7 +70,7 @@ namespace Views
 				routeState.ldw = location;
 				ConnectorSelection selection = cachedRouteSearch ?? ClassifyConnectors(decision, route, 0.0);
 				PathResult path = FindBestInsertion(decision, route, selection, new ConnectorItem(location.rce().ID, location.Distance), out List<ConnectorItem> candidates, out double endDistance);
-				VHelper.VISSIMLinkConnector endLink = CurrentNetwork().GetLinkConnector(route.EndLinkID);
+				VISSIMLinkConnector endLink = CurrentNetwork().GetLinkConnector(route.EndLinkID);
 				routeState.led = (path != null && path.adgq() && endLink != null);
 				bool found = routeState.led;
 				if (found)
@@ -393,7 +393,7 @@ namespace Views
 			LinkLocation best = default;
 			foreach (object item in OverlayLayer.CollectItemsAt(point, 8.0))
 			{
-				VHelper.VISSIMLinkConnector link = item as VHelper.VISSIMLinkConnector;
+				VISSIMLinkConnector link = item as VISSIMLinkConnector;
 				if (link == null || (linksOnly && !(link is LinkSegment2)))
 				{
 					continue;
@@ -454,7 +454,7 @@ namespace Views
 			LinkLocation best = default;
 			foreach (object item in OverlayLayer.CollectItemsAt(point, 8.0))
 			{
-				if (!(item is VHelper.VISSIMLinkConnector link) || !linkIds.Contains(link.ID))
+				if (!(item is VISSIMLinkConnector link) || !linkIds.Contains(link.ID))
 				{
 					continue;
 				}
@@ -667,7 +667,7 @@ namespace Views
 				}
 			}
 			DetailsConflictText.Text = title;
-			typeText.Text = ((location.rce() is Connector) ? "Node: " : "Mark point: ");
+			typeText.Text = ((location.rce() is VISSIMConnector) ? "Node: " : "Mark point: ");
 			idText.Text = ((!string.IsNullOrWhiteSpace(location.rce().Name)) ? (location.rce().ID.ToString(CultureInfo.CurrentCulture) + " - " + location.rce().Name) : location.rce().ID.ToString(CultureInfo.CurrentCulture));
 			DetailsLabelText.Text = "Position: ";
 			distanceText.Text = network.mqh(location.Distance);
