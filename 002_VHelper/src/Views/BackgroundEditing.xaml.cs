@@ -831,7 +831,7 @@ namespace Views
 
         internal bool HasLoadedMap()
         {
-            return !dataStore.afdb();
+            return !dataStore.IsEmpty();
         }
 
         internal void AddStateChanged(EventHandler handler)

@@ -76,7 +76,7 @@ namespace Views
                 object? target = OverlayLayer.GetOverlayVisual()?.ReadLocalValue(System.Windows.FrameworkElement.TagProperty);
                 if (target == null || target == System.Windows.DependencyProperty.UnsetValue)
                 {
-                    target = CurrentNetwork()?.GetLinkConnector(AppState.fai());
+                    target = CurrentNetwork()?.GetRoad(AppState.GetTick());
                 }
 
                 if (target != null && target != System.Windows.DependencyProperty.UnsetValue)
@@ -696,8 +696,8 @@ namespace Views
 
         private void OnLoadedSubscribe(object sender, RoutedEventArgs e)
         {
-            AppState.faj(this.OnHostReset);
-            AppState.fai(this.OnHostReset);
+            AppState.RemoveChangedHandler(this.OnHostReset);
+            AppState.AddChangedHandler(this.OnHostReset);
 
             if (IsEditing())
             {
@@ -705,7 +705,7 @@ namespace Views
             }
         }
 
-        private void OnUnloadedUnsubscribe(object sender, RoutedEventArgs e) => AppState.faj(this.OnHostReset);
+        private void OnUnloadedUnsubscribe(object sender, RoutedEventArgs e) => AppState.RemoveChangedHandler(this.OnHostReset);
 
         private System.Windows.Point? TryGetMapPoint(System.Windows.Point point)
         {
@@ -714,12 +714,12 @@ namespace Views
 
         private Tuple<VISSIMLinkConnector, double, double, int> CreateLinkTuple(BusStop stop)
         {
-            return Tuple.Create<VISSIMLinkConnector, double, double, int>(this.CurrentNetwork().GetLinkConnector(stop.LinkID), stop.Position, stop.Length, stop.LaneID);
+            return Tuple.Create<VISSIMLinkConnector, double, double, int>(this.CurrentNetwork().GetRoad(stop.LinkID), stop.Position, stop.Length, stop.LaneID);
         }
 
         private bool HasLinkConnector(long linkId)
         {
-            return this.CurrentNetwork().GetLinkConnector(linkId) != null;
+            return this.CurrentNetwork().GetRoad(linkId) != null;
         }
 
         private int GetLinkIndex(ConflictArea area) => area.ID != this.focusedConflictAreaId ? 1 : 0;

@@ -25,11 +25,11 @@ namespace Views
             if (HasFirstPosition())
             {
                 LanePosition item = FindLanePositionAt(position, out var laneIndex);
-                if (!item.afdb())
+                if (!item.IsEmpty())
                 {
                     pendingConflict = item;
                     pendingLane = laneIndex;
-                    ruleTooltip = ResourceStrings.hpl(752025943) + DescribeConnectorId(item.rce(), 0L) + ResourceStrings.hpl(752114805) + laneIndex.ToString(CultureInfo.CurrentCulture) + ResourceStrings.hpl(752027296);
+                    ruleTooltip = ResourceStrings.hpl(752025943) + DescribeConnectorId(item.GetLink(), 0L) + ResourceStrings.hpl(752114805) + laneIndex.ToString(CultureInfo.CurrentCulture) + ResourceStrings.hpl(752027296);
                     RefreshOverlay();
                     RefreshInfoPanel();
                 }
@@ -44,9 +44,9 @@ namespace Views
                 if (isDragging3)
                 {
                     dragPosition = FindLanePositionAt(position, out draggedLane);
-                    MapView.Cursor = (dragPosition.afdb() ? GetDefaultCursor() : Cursors.SizeAll);
+                    MapView.Cursor = (dragPosition.IsEmpty() ? GetDefaultCursor() : Cursors.SizeAll);
                     string text = ((conflictMarkerIndex < 0) ? ResourceStrings.hpl(752136542) : ResourceStrings.hpl(752136526));
-                    ruleTooltip = (dragPosition.afdb() ? ResourceStrings.hpl(752027293) : (ResourceStrings.hpl(752040352) + text + ResourceStrings.hpl(752257559) + DescribeConnectorId(dragPosition.rce(), 0L) + FormatLaneText(draggedLane) + ResourceStrings.hpl(752237291)));
+                    ruleTooltip = (dragPosition.IsEmpty() ? ResourceStrings.hpl(752027293) : (ResourceStrings.hpl(752040352) + text + ResourceStrings.hpl(752257559) + DescribeConnectorId(dragPosition.GetLink(), 0L) + FormatLaneText(draggedLane) + ResourceStrings.hpl(752237291)));
                     RefreshOverlay();
                 }
                 return true;
@@ -56,7 +56,7 @@ namespace Views
                 return true;
             }
             long num = FindConflictMarkerAt(position, out var markerIndex);
-            MapView.Cursor = ((num != 0) ? Cursors.Hand : (FindLinkConnector(position, false).afdb() ? Cursors.Arrow : Cursors.Cross));
+            MapView.Cursor = ((num != 0) ? Cursors.Hand : (FindLinkConnector(position, false).IsEmpty() ? Cursors.Arrow : Cursors.Cross));
             ruleTooltip = ((num != 0L) ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.hpl(752027382), (markerIndex < 0) ? ResourceStrings.hpl(752136542) : ResourceStrings.hpl(752136526), num) : null);
             RefreshInfoPanel();
             return true;
@@ -80,9 +80,9 @@ namespace Views
                 int laneIndex = draggedLane;
                 CancelMarkerDrag();
                 e.Handled = true;
-                if (!flag && !source.afdb())
+                if (!flag && !source.IsEmpty())
                 {
-                    ActionResult result = GetRouteNetwork().mqh(focusedMarkerId, conflictMarkerIndex, source.rce().ID, laneIndex, source.Distance);
+                    ActionResult result = GetRouteNetwork().mqh(focusedMarkerId, conflictMarkerIndex, source.GetLink().ID, laneIndex, source.Distance);
                     PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
                 }
             }
@@ -206,7 +206,7 @@ namespace Views
                 routeState.ler = firstLaneIndex;
                 RouteState state = routeState;
                 List<Tuple<LanePosition, int>> markers;
-                if (!pendingConflict.afdb())
+                if (!pendingConflict.IsEmpty())
                 {
                     markers = new List<Tuple<LanePosition, int>>();
                     markers.Add(Tuple.Create(pendingConflict, pendingLane));
@@ -234,7 +234,7 @@ namespace Views
                 routeState.ler = (rule.AllLanes ? 0 : rule.LaneID);
                 routeState.les = rule.ConflictMarkers.Select(new Func<VISSIMConflictMarker, Tuple<LanePosition, int>>(locator.Locate)).ToList();
                 routeState.lev = conflictMarkerIndex;
-                if (isMarkerDragging && !dragPosition.afdb())
+                if (isMarkerDragging && !dragPosition.IsEmpty())
                 {
                     if (conflictMarkerIndex < 0)
                     {
@@ -363,10 +363,10 @@ namespace Views
         private void ApplyResultAction(Func<ActionResult> action)
         {
             ActionResult result = action();
-            if (result.kqr() && AppState.fai() != 0L && CurrentNetwork().GetLinkConnector(AppState.fai()) == null)
+            if (result.kqr() && AppState.GetTick() != 0L && CurrentNetwork().GetRoad(AppState.GetTick()) == null)
             {
                 ClearHighlights((DrawingVisual)null);
-                AppState.fai(0L);
+                AppState.SetTick(0L);
             }
             PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
         }
@@ -412,7 +412,7 @@ namespace Views
             double actualHeight = OverlayCanvas2.ActualHeight;
             double num = 16.0;
             double num2 = 60.0;
-            VISSIMLinkConnector linkConnector = CurrentNetwork().GetLinkConnector(overlay.aeub());
+            VISSIMLinkConnector linkConnector = CurrentNetwork().GetRoad(overlay.aeub());
             if (linkConnector != null && OverlayLayer.TryTransformToAncestor(linkConnector.GetPointFromDistance(linkConnector.Length / 2.0), out var anchor))
             {
                 System.Windows.Point point = OverlayLayer.TranslatePoint(anchor, OverlayCanvas2);
@@ -608,9 +608,9 @@ namespace Views
                 return;
             }
             LanePosition source = ((!flag) ? default(LanePosition) : FindLinkConnector(position, false));
-            if (!source.afdb())
+            if (!source.IsEmpty())
             {
-                ReportConnectorAt(source.rce(), localPoint);
+                ReportConnectorAt(source.GetLink(), localPoint);
             }
             else
             {
@@ -636,13 +636,13 @@ namespace Views
                 Points = points
             };
             computation.Model = GetRouteNetwork();
-            if (!start.afdb() && !end.afdb())
+            if (!start.IsEmpty() && !end.IsEmpty())
             {
-                ApplyActionResult(computation.Model.mqh(start.rce().ID, start.Distance, computation.Points[0], end.rce().ID, end.Distance, endPoint, computation.Points.Skip(1).ToList()));
+                ApplyActionResult(computation.Model.mqh(start.GetLink().ID, start.Distance, computation.Points[0], end.GetLink().ID, end.Distance, endPoint, computation.Points.Skip(1).ToList()));
                 return;
             }
             computation.Points.Add(endPoint);
-            long fai = AppState.fai();
+            long fai = AppState.GetTick();
             computation.Key = (CurrentNetwork().IsLink(fai) ? fai : 0);
             if (GetRouteSolver() == null)
             {
@@ -753,17 +753,17 @@ namespace Views
         private void UpdateRoutePreview()
         {
             LanePosition item = FindLinkConnector(lastPointer, true);
-            bool connected = !routeStartConflict.afdb() && !item.afdb();
+            bool connected = !routeStartConflict.IsEmpty() && !item.IsEmpty();
             List<float> list;
             if (connected)
             {
-                int num = Math.Min(routeStartConflict.rce().NumofLanes, item.rce().NumofLanes);
-                float num2 = routeStartConflict.rce().LaneWidth.DefaultIfEmpty(3.5f).Average();
+                int num = Math.Min(routeStartConflict.GetLink().NumofLanes, item.GetLink().NumofLanes);
+                float num2 = routeStartConflict.GetLink().LaneWidth.DefaultIfEmpty(3.5f).Average();
                 list = Enumerable.Repeat(num2, Math.Max(1, num)).ToList();
             }
             else
             {
-                List<float> list2 = GetRouteNetwork()?.aemr((CurrentNetwork().IsLink(AppState.fai()) ? AppState.fai() : 0));
+                List<float> list2 = GetRouteNetwork()?.aemr((CurrentNetwork().IsLink(AppState.GetTick()) ? AppState.GetTick() : 0));
                 if (list2 == null)
                 {
                     list2 = new List<float>();
@@ -776,7 +776,7 @@ namespace Views
             routeState.lfp = connected ? routeStartConflict : default(LanePosition);
             routeState.lfq = connected ? item : default(LanePosition);
             MapView.Cursor = Cursors.Pen;
-            defaultText = ResourceStrings.hpl(752026648) + (connected ? ResourceStrings.hpl(752027112) : (routeStartConflict.afdb() ? ResourceStrings.hpl(752027051) : ResourceStrings.hpl(752026700))) + ResourceStrings.hpl(752027296);
+            defaultText = ResourceStrings.hpl(752026648) + (connected ? ResourceStrings.hpl(752027112) : (routeStartConflict.IsEmpty() ? ResourceStrings.hpl(752027051) : ResourceStrings.hpl(752026700))) + ResourceStrings.hpl(752027296);
             RefreshOverlay();
         }
 
@@ -791,8 +791,8 @@ namespace Views
                 DetailsPanel.Visibility = Visibility.Hidden;
                 return true;
             }
-            bool connected = !routeState.lfp.afdb();
-            DetailsConflictText.Text = (connected ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.hpl(752026932), routeState.lfp.rce().ID, routeState.lfq.rce().ID) : ResourceStrings.hpl(752027077));
+            bool connected = !routeState.lfp.IsEmpty();
+            DetailsConflictText.Text = (connected ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.hpl(752026932), routeState.lfp.GetLink().ID, routeState.lfq.GetLink().ID) : ResourceStrings.hpl(752027077));
             int num2 = routeState.lfo?.Count ?? 1;
             typeText.Text = ResourceStrings.hpl(752038605);
             idText.Text = num2.ToString(CultureInfo.CurrentCulture);

@@ -38,7 +38,7 @@ namespace Views
                 var z = this.IsRouteModeActive() || (a != null);
                 this.infoBorder.Visibility = z ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
                 if (!z) { return; }
-                this.StatusTitle.Text = b != null ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752035848), a.ID, b.ID, DescribeConnectorId(this.CurrentNetwork().GetLinkConnector(b.EndLinkID), b.EndLinkID)) : a != null ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752035894), a.ID, a.StartLinkID, a.Routes.Count == 1 ? ResourceStrings.hpl(752035866) : (a.Routes.Count.ToString() + ResourceStrings.hpl(752313940))) : ResourceStrings.hpl(752036050);
+                this.StatusTitle.Text = b != null ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752035848), a.ID, b.ID, DescribeConnectorId(this.CurrentNetwork().GetRoad(b.EndLinkID), b.EndLinkID)) : a != null ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752035894), a.ID, a.StartLinkID, a.Routes.Count == 1 ? ResourceStrings.hpl(752035866) : (a.Routes.Count.ToString() + ResourceStrings.hpl(752313940))) : ResourceStrings.hpl(752036050);
                 this.DetailText.Text = (this.pendingNote ?? this.DescribeLinkState(a, b));
             }
         }
@@ -48,7 +48,7 @@ namespace Views
         }
         private string DescribeNearestLink(LinkLocation a)
         {
-            var lxl = DescribeConnectorId(a.rce(), 0L) + ResourceStrings.hpl(752037385);
+            var lxl = DescribeConnectorId(a.GetLink(), 0L) + ResourceStrings.hpl(752037385);
             return lxl + (this.GetRouteNetwork()?.mqh(a.Distance) ?? a.Distance.ToString(ResourceStrings.hpl(752311845), System.Globalization.CultureInfo.CurrentCulture));
         }
         private static string DescribeConnectorId(VISSIMLinkConnector a, long b)
@@ -63,7 +63,7 @@ namespace Views
         }
         private void WireEventHandlers()
         {
-            AppState.fai(new System.EventHandler(this.OnHostReset)); this.Loaded += new System.Windows.RoutedEventHandler(this.OnLoadedSubscribe); this.Unloaded += new System.Windows.RoutedEventHandler(this.OnUnloadedUnsubscribe);
+            AppState.AddChangedHandler(new System.EventHandler(this.OnHostReset)); this.Loaded += new System.Windows.RoutedEventHandler(this.OnLoadedSubscribe); this.Unloaded += new System.Windows.RoutedEventHandler(this.OnUnloadedUnsubscribe);
         }
         private void OnHostReset(object a, System.EventArgs b)
         {
@@ -136,8 +136,8 @@ namespace Views
 
         private VISSIMLinkConnector GetSelectedConnector()
         {
-            var a = AppState.fai();
-            return (a != 0L && !this.IsInfoVisible() && this.IsEditing()) ? this.CurrentNetwork()?.GetLinkConnector(a) : null;
+            var a = AppState.GetTick();
+            return (a != 0L && !this.IsInfoVisible() && this.IsEditing()) ? this.CurrentNetwork()?.GetRoad(a) : null;
         }
         private bool HasSelectedPoint()
         {
@@ -210,10 +210,10 @@ namespace Views
             if (!this.IsEditing() || this.GetRouteNetwork() == null || this.CurrentNetwork() == null || !this.CurrentNetwork().IsNewXMLFormat || a.ClickCount > 1) { return false; }
             var b = a.GetPosition(this.OverlayLayer);
             var x = this.FindLinkConnector(b, false);
-            if (x.afdb() || x.rce() is VISSIMConnector || !this.OverlayLayer.TryTransformToLocal(b, out var @do)) { return false; }
+            if (x.IsEmpty() || x.GetLink() is VISSIMConnector || !this.OverlayLayer.TryTransformToLocal(b, out var @do)) { return false; }
             this.Focus();
-            if (AppState.fai() != x.rce().ID) { this.ShowLinkIdAsync(x.rce().ID); }
-            this.draggedConnector = x.rce();
+            if (AppState.GetTick() != x.GetLink().ID) { this.ShowLinkIdAsync(x.GetLink().ID); }
+            this.draggedConnector = x.GetLink();
             this.dragOffset = @do;
             this.dragStart = a.GetPosition(this.MapView);
             this.hasDragged = false;
@@ -280,7 +280,7 @@ namespace Views
         }
         internal void DeleteSelectedConnector()
         {
-            var a = AppState.fai(); if (a == 0L || this.GetRouteNetwork() == null) { this.PublishMessage(ResourceStrings.hpl(752037775)); return; }
+            var a = AppState.GetTick(); if (a == 0L || this.GetRouteNetwork() == null) { this.PublishMessage(ResourceStrings.hpl(752037775)); return; }
             this.ApplyLinkSelection(new[] { a });
         }
         internal void ShowLinkDialog(LinkSegment2 a, System.Windows.Point b)
@@ -308,7 +308,7 @@ namespace Views
         }
         internal void ShowLinkIdAsync(long a)
         {
-            AppState.fai(a); AppState.fai(0); this.Dispatcher.BeginInvoke(new System.Action(() =>
+            AppState.SetTick(a); AppState.SetCount(0); this.Dispatcher.BeginInvoke(new System.Action(() =>
             {
                 AppState.xiw(a);
                 this.ApplyLinkSelection(new[] { a });
@@ -432,7 +432,7 @@ namespace Views
         private VISSIMLinkConnector FindVehicleInputLink(long a, out VehicleInput b)
         {
             b = a == 0L || this.CurrentNetwork() == null ? null : this.CurrentNetwork().VehicleInputs.Values.FirstOrDefault(v => v.ID == a);
-            return b == null ? null : this.CurrentNetwork().GetLinkConnector(b.LinkID);
+            return b == null ? null : this.CurrentNetwork().GetRoad(b.LinkID);
         }
         private long FindInputAtPoint(System.Windows.Point a)
         {
@@ -441,7 +441,7 @@ namespace Views
             var d = 8.0;
             foreach (var x in this.CurrentNetwork().VehicleInputs.Values.GroupBy(v => v.ID))
             {
-                var i = this.CurrentNetwork().GetLinkConnector(x.First().LinkID);
+                var i = this.CurrentNetwork().GetRoad(x.First().LinkID);
                 if (i?.SortedCenterLinePoints == null || i.SortedCenterLinePoints.Count < 2) { continue; }
                 var j = LinkLocation.rce(i, 0.0, out var n);
                 var y = new System.Windows.Vector(-n.Y, n.X) * (i.TotalWidth / 2f);
@@ -510,8 +510,8 @@ namespace Views
             }
             if (!b) { return true; }
             var d = this.FindLinkConnector(x, false);
-            if (d.afdb()) { this.SetSelectedInputId(0L); return true; }
-            var i = d.rce() is LinkSegment2 ? this.FindFirstInputForLink(d.rce().ID) : 0L;
+            if (d.IsEmpty()) { this.SetSelectedInputId(0L); return true; }
+            var i = d.GetLink() is LinkSegment2 ? this.FindFirstInputForLink(d.GetLink().ID) : 0L;
             if (i != 0L) { this.SetSelectedInputId(i); }
             else
             {
@@ -525,16 +525,16 @@ namespace Views
         {
             var b = this.focusedDecisionId;
             var d = this.FindLinkConnector(a, false);
-            if (d.afdb())
+            if (d.IsEmpty())
             {
                 var x = this.GetRouteNetwork().mrb(new[] { b });
                 if (x.kqr()) { this.SetSelectedInputId(0L); }
                 this.PublishMessage(x.kqr() ? (x.aedi() + ResourceStrings.hpl(752337108)) : x.aedi());
                 return;
             }
-            if (!(d.rce() is LinkSegment2)) { this.PublishMessage(ResourceStrings.hpl(752124032)); return; }
-            if (this.FindVehicleInputLink(b, out _)?.ID == d.rce().ID) { return; }
-            this.PublishMessage(this.GetRouteNetwork().mqi(b, d.rce().ID).aedi());
+            if (!(d.GetLink() is LinkSegment2)) { this.PublishMessage(ResourceStrings.hpl(752124032)); return; }
+            if (this.FindVehicleInputLink(b, out _)?.ID == d.GetLink().ID) { return; }
+            this.PublishMessage(this.GetRouteNetwork().mqi(b, d.GetLink().ID).aedi());
         }
         private void EndViewPan()
         {
@@ -577,16 +577,16 @@ namespace Views
         internal void HandleViewDoubleClick(System.Windows.Point a)
         {
             var x = this.FindLinkConnector(a, true);
-            if (this.GetRouteNetwork() == null || x.afdb()) { this.PublishMessage(ResourceStrings.hpl(752036888)); return; }
+            if (this.GetRouteNetwork() == null || x.IsEmpty()) { this.PublishMessage(ResourceStrings.hpl(752036888)); return; }
             this.StartViewMode();
-            var b = this.FindFirstInputForLink(x.rce().ID);
+            var b = this.FindFirstInputForLink(x.GetLink().ID);
             if (b != 0L)
             {
                 this.SetSelectedInputId(b);
-                this.PublishMessage(string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752036946), x.rce().ID, b));
+                this.PublishMessage(string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752036946), x.GetLink().ID, b));
                 return;
             }
-            var d = this.GetRouteNetwork().mqj(x.rce().ID);
+            var d = this.GetRouteNetwork().mqj(x.GetLink().ID);
             if (d.kqr()) { this.SetSelectedInputId((long)d.aedj()); }
             this.PublishMessage(d.aedi());
         }
@@ -603,29 +603,29 @@ namespace Views
             else
             {
                 var d = this.FindLinkConnector(a, false);
-                if (d.afdb())
+                if (d.IsEmpty())
                 {
                     this.MapView.Cursor = System.Windows.Input.Cursors.Arrow;
                     this.hoverText = null;
                 }
-                else if (!(d.rce() is LinkSegment2))
+                else if (!(d.GetLink() is LinkSegment2))
                 {
                     this.MapView.Cursor = this.GetDefaultCursor();
                     this.hoverText = ResourceStrings.hpl(752124032);
                 }
                 else
                 {
-                    var i = this.FindFirstInputForLink(d.rce().ID);
+                    var i = this.FindFirstInputForLink(d.GetLink().ID);
                     if (i != 0L)
                     {
                         this.MapView.Cursor = System.Windows.Input.Cursors.Hand;
-                        this.hoverText = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037336), d.rce().ID, i);
+                        this.hoverText = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037336), d.GetLink().ID, i);
                     }
                     else
                     {
                         this.MapView.Cursor = System.Windows.Input.Cursors.Cross;
-                        this.routeState.leg = new LinkLocation(d.rce(), 0.0, 0.0);
-                        this.hoverText = DescribeConnectorId(d.rce(), 0L) + ResourceStrings.hpl(752037138);
+                        this.routeState.leg = new LinkLocation(d.GetLink(), 0.0, 0.0);
+                        this.hoverText = DescribeConnectorId(d.GetLink(), 0L) + ResourceStrings.hpl(752037138);
                     }
                 }
             }

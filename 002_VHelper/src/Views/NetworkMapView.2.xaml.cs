@@ -532,8 +532,8 @@ namespace Views
             {
                 OverlayLayer.GetOverlayVisual().Effect = null;
                 OverlayLayer.SetOverlayVisual(null);
-                AppState.SetHighlight(0L);
-                AppState.SetHighlight(0);
+                AppState.SetTick(0L);
+                AppState.SetCount(0);
             }
 
             foreach (var selected in OverlayLayer.GetSelectedVisuals())

@@ -671,7 +671,7 @@ namespace Views
 			bool hasWorldPoint = OverlayLayer.TryScreenToWorld(screenPoint, out worldPoint);
 			foreach (ConnectionInfo info in GetConnectionInfos(GetEditKind()))
 			{
-				VISSIMLinkConnector link = CurrentNetwork().GetLinkConnector(info.Start);
+				VISSIMLinkConnector link = CurrentNetwork().GetRoad(info.Start);
 				if (info.Length > 0.0)
 				{
 					if (!hasWorldPoint || link?.SortedCenterLinePoints == null || link.SortedCenterLinePoints.Count < 2)

@@ -48,7 +48,7 @@ namespace Views
             {
                 foreach (bool isStart in new bool[] { true, false })
                 {
-                    VISSIMLinkConnector ice = CurrentNetwork().GetLinkConnector(isStart ? ark.StartLinkID : ark.EndLinkID);
+                    VISSIMLinkConnector ice = CurrentNetwork().GetRoad(isStart ? ark.StartLinkID : ark.EndLinkID);
                     if (ice?.SortedCenterLinePoints == null || ice.SortedCenterLinePoints.Count < 2) continue;
 
                     Vector to;
@@ -514,7 +514,7 @@ namespace Views
 
             if (a == null || xds == null) return;
 
-            VISSIMLinkConnector startPos = CurrentNetwork().GetLinkConnector(a.StartLinkId), endPos = CurrentNetwork().GetLinkConnector(a.EndLinkId);
+            VISSIMLinkConnector startPos = CurrentNetwork().GetRoad(a.StartLinkId), endPos = CurrentNetwork().GetRoad(a.EndLinkId);
 
             if (startPos == null || endPos == null) return;
 
@@ -616,7 +616,7 @@ namespace Views
             {
                 foreach (bool isStart in new bool[] { true, false })
                 {
-                    VISSIMLinkConnector ice = CurrentNetwork().GetLinkConnector(isStart ? bs.StartLinkID : bs.EndLinkID);
+                    VISSIMLinkConnector ice = CurrentNetwork().GetRoad(isStart ? bs.StartLinkID : bs.EndLinkID);
                     if (ice?.SortedCenterLinePoints == null || ice.SortedCenterLinePoints.Count < 2) continue;
 
                     Vector to;

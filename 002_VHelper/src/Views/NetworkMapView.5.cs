@@ -56,8 +56,8 @@ namespace Views
             else
                 return;
 
-            var sc = CurrentNetwork().GetLinkConnector(link);
-            var ec = CurrentNetwork().GetLinkConnector(end_link);
+            var sc = CurrentNetwork().GetRoad(link);
+            var ec = CurrentNetwork().GetRoad(end_link);
             if (sc == null || ec == null) return;
 
             routeState.StartPosition = new LanePosition(sc, 0, 0);
@@ -226,8 +226,8 @@ namespace Views
             if (conflictAreaCache.TryGetValue(area.ID, out val))
                 return val;
             val = new ConflictAreaInfo();
-            val.FirstConnector = CurrentNetwork().GetLinkConnector(area.Link1);
-            val.SecondConnector = CurrentNetwork().GetLinkConnector(area.Link2);
+            val.FirstConnector = CurrentNetwork().GetRoad(area.Link1);
+            val.SecondConnector = CurrentNetwork().GetRoad(area.Link2);
             if (val.FirstConnector != null && val.SecondConnector != null
                 && val.FirstConnector.CenterLinePoints?.Count >= 2
                 && val.SecondConnector.CenterLinePoints?.Count >= 2)
@@ -319,7 +319,7 @@ namespace Views
             {
                 MapView.Cursor = Cursors.Hand;
                 conflictTooltip = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752026562),
-                        m, DescribeConnectorId(CurrentNetwork().GetLinkConnector(ca.Link1), 0), DescribeConnectorId(CurrentNetwork().GetLinkConnector(ca.Link2), 0), ca.StatusDisplayName.ToLowerInvariant());
+                        m, DescribeConnectorId(CurrentNetwork().GetRoad(ca.Link1), 0), DescribeConnectorId(CurrentNetwork().GetRoad(ca.Link2), 0), ca.StatusDisplayName.ToLowerInvariant());
             }
             else
             {
@@ -535,7 +535,7 @@ namespace Views
                     long linkID = j < 0 ? i.LinkID : i.ConflictMarkers[j].LinkID;
                     int lane = j < 0 ? (i.AllLanes ? 0 : i.LaneID) : (i.ConflictMarkers[j].AllLanes ? 0 : i.ConflictMarkers[j].LaneID);
                     double onLink = j < 0 ? i.Position : i.ConflictMarkers[j].Position;
-                    var conn = CurrentNetwork().GetLinkConnector(linkID);
+                    var conn = CurrentNetwork().GetRoad(linkID);
                     if (conn?.SortedCenterLinePoints == null || conn.SortedCenterLinePoints.Count < 2 || lane > conn.LaneWidth.Count)
                         continue;
                     var info = LanePosition.GetPoint(conn, onLink, out var perPt);

@@ -202,7 +202,7 @@ namespace Views
             if (!(a is NetworkMapView.ConnectorTarget))
                 return null;
             LinkLocation bjg = this.FindRouteSnapAt(b);
-            if (!bjg.afdb() && this.TryGetRouteDistance(bt, bfn, new ConnectorItem(bjg.rce().ID, bjg.Distance), out double num))
+            if (!bjg.IsEmpty() && this.TryGetRouteDistance(bt, bfn, new ConnectorItem(bjg.GetLink().ID, bjg.Distance), out double num))
                 return this.ClassifyConnectors(bt, bfn, num);
             return this.ClassifyConnectors(bt, bfn, 0.0);
         }
@@ -235,7 +235,7 @@ namespace Views
             if (!this.TryGetSelectedDecision(out bt, out bfn) || bfn == null)
                 return;
             LinkLocation bjg = this.FindRouteSnapAt(a);
-            if (bjg.afdb())
+            if (bjg.IsEmpty())
                 return;
             List<ConnectorItem> list = this.GetSortedConnectors(bt, bfn);
             ConnectorItem ib = this.FindConnectorAt(list, a);
@@ -243,11 +243,11 @@ namespace Views
             if (ib != null)
             {
                 list.Remove(ib);
-                this.PublishMessage(ResourceStrings.hpl(752051237) + this.DescribeConnectorId(this.CurrentNetwork().GetLinkConnector(ib.GetSegmentId()), ib.GetSegmentId()) + ResourceStrings.hpl(752237291));
+                this.PublishMessage(ResourceStrings.hpl(752051237) + this.DescribeConnectorId(this.CurrentNetwork().GetRoad(ib.GetSegmentId()), ib.GetSegmentId()) + ResourceStrings.hpl(752237291));
             }
             else
             {
-                list.Add(new ConnectorItem(bjg.rce().ID, bjg.Distance));
+                list.Add(new ConnectorItem(bjg.GetLink().ID, bjg.Distance));
                 this.PublishMessage(ResourceStrings.hpl(752051225) + text + ResourceStrings.hpl(752051317) + bt.ID.ToString() + ResourceStrings.hpl(752231661) + bfn.ID.ToString() + ResourceStrings.hpl(752051309));
             }
             this.reverseRouteLinks[Tuple.Create<long, long>(bt.ID, bfn.ID)] = list;
@@ -281,7 +281,7 @@ namespace Views
                 return list;
             foreach (ConnectorItem route in this.GetSortedConnectors(a, b))
             {
-                VISSIMLinkConnector linkConnector = this.CurrentNetwork().GetLinkConnector(route.GetSegmentId());
+                VISSIMLinkConnector linkConnector = this.CurrentNetwork().GetRoad(route.GetSegmentId());
                 if (linkConnector != null)
                     list.Add(new LinkLocation(linkConnector, route.Distance, 0.0));
             }

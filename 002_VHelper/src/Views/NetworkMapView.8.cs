@@ -387,7 +387,7 @@ namespace Views
 
             internal bool IsNearConnector(ConnectorItem item)
             {
-                VISSIMLinkConnector connector = Owner.CurrentNetwork().GetLinkConnector(item.GetSegmentId());
+                VISSIMLinkConnector connector = Owner.CurrentNetwork().GetRoad(item.GetSegmentId());
                 Vector offset;
                 return connector != null && (offset = LinkLocation.rce(connector, item.Distance) - Point).Length <= Tolerance;
             }
@@ -593,7 +593,7 @@ namespace Views
 
             internal LinkLocation Locate(long linkId, double position)
             {
-                VISSIMLinkConnector connector = Owner.CurrentNetwork().GetLinkConnector(linkId);
+                VISSIMLinkConnector connector = Owner.CurrentNetwork().GetRoad(linkId);
                 LinkLocation empty;
                 LinkLocation result;
                 if (connector != null)

@@ -206,7 +206,7 @@ namespace Views {
 
         private void RefreshConnectorSelection() {
             ConnectionInfo? entry = activeConnectionId != 0L ? FindEntry(activeLinkId, activeConnectionId) : null;
-            VISSIMLinkConnector connector = entry.HasValue ? CurrentNetwork().GetLinkConnector(entry.Value.Start) : null;
+            VISSIMLinkConnector connector = entry.HasValue ? CurrentNetwork().GetRoad(entry.Value.Start) : null;
             routeState.SelectedPosition = connector != null ? new LanePosition(connector, entry.Value.Offset, 0d) : default(LanePosition);
             routeState.SelectedLane = entry.HasValue ? entry.GetValueOrDefault().Lane : 0;
             routeState.SelectedLength = entry.HasValue ? entry.GetValueOrDefault().Length : 0d;

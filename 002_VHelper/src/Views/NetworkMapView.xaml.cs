@@ -25,27 +25,27 @@ namespace Views
 			LinkLocation location = FindLinkConnector(point, dragsDecision);
 			routeState.ldw = default;
 			routeState.ldr = location;
-			routeState.led = !location.afdb();
+			routeState.led = !location.IsEmpty();
 			routeState.lee = dragsDecision;
 			routeState.ldo = null;
 			routeState.lds = false;
 			routeState.ldt = false;
 			dragCandidates = null;
 			string text;
-			if (location.afdb() && dragsDecision && decision != null && HasLinkAt(point))
+			if (location.IsEmpty() && dragsDecision && decision != null && HasLinkAt(point))
 			{
 				routeState.ldr = default;
 				routeState.lds = true;
 				int routeCount = decision.Routes.Count;
 				text = "traffic stream" + decision.ID + ((routeCount == 0) ? "" : ((routeCount == 1) ? " with 1 route" : (" with " + routeCount + " routes"))) + " ";
 			}
-			else if (location.afdb() && dragItem is VHelper.VISSIMRouteEndMarker && decision != null && route != null)
+			else if (location.IsEmpty() && dragItem is VHelper.VISSIMRouteEndMarker && decision != null && route != null)
 			{
 				routeState.ldr = default;
 				routeState.ldt = true;
 				text = $"route {decision.ID} to {route.ID} ";
 			}
-			else if (location.afdb())
+			else if (location.IsEmpty())
 			{
 				text = (dragsDecision ? "traffic stream" : ((dragItem is VHelper.VISSIMRouteEndMarker) ? "route to decision" : "route"));
 			}
@@ -56,32 +56,32 @@ namespace Views
 			else if (decision != null && route != null && dragItem is VHelper.VISSIMRouteEndMarker)
 			{
 				ConnectorSelection selection = cachedRouteSearch ?? ClassifyConnectors(decision, route, double.PositiveInfinity);
-				PathResult path = network.mqh(decision.ID, route.ID, selection.First, null, selection.Candidates, location.rce().ID, location.Distance, out double viaDistance);
+				PathResult path = network.mqh(decision.ID, route.ID, selection.First, null, selection.Candidates, location.GetLink().ID, location.Distance, out double viaDistance);
 				routeState.led = path.adgq();
 				if (path.adgq())
 				{
 					SetPathState(path.Path, location, viaDistance);
 				}
-				text = (path.adgq() ? ($"route from {decision.ID} to {route.ID} via {DescribeNearestLink(new LinkLocation(location.rce(), viaDistance, 0.0))} ({network.mqi(network.mqh(decision.ID, path.Path, location.rce().ID, viaDistance))}) ") : "route (no path found) ");
+				text = (path.adgq() ? ($"route from {decision.ID} to {route.ID} via {DescribeNearestLink(new LinkLocation(location.GetLink(), viaDistance, 0.0))} ({network.mqi(network.mqh(decision.ID, path.Path, location.GetLink().ID, viaDistance))}) ") : "route (no path found) ");
 			}
 			else if (decision != null && route != null)
 			{
 				routeState.ldr = default;
 				routeState.ldw = location;
 				ConnectorSelection selection = cachedRouteSearch ?? ClassifyConnectors(decision, route, 0.0);
-				PathResult path = FindBestInsertion(decision, route, selection, new ConnectorItem(location.rce().ID, location.Distance), out List<ConnectorItem> candidates, out double endDistance);
-				VISSIMLinkConnector endLink = CurrentNetwork().GetLinkConnector(route.EndLinkID);
+				PathResult path = FindBestInsertion(decision, route, selection, new ConnectorItem(location.GetLink().ID, location.Distance), out List<ConnectorItem> candidates, out double endDistance);
+				VISSIMLinkConnector endLink = CurrentNetwork().GetRoad(route.EndLinkID);
 				routeState.led = (path != null && path.adgq() && endLink != null);
 				bool found = routeState.led;
 				if (found)
 				{
 					dragCandidates = candidates;
 					SetPathState(path.Path, new LinkLocation(endLink, endDistance, 0.0), endDistance);
-					text = $"route from {decision.ID} to {route.ID} via {DescribeRouteState(selection)} and merging at {DescribeConnectorId(location.rce(), 0L)} ({network.mqi(network.mqh(decision.ID, path.Path, route.EndLinkID, endDistance))}) ";
+					text = $"route from {decision.ID} to {route.ID} via {DescribeRouteState(selection)} and merging at {DescribeConnectorId(location.GetLink(), 0L)} ({network.mqi(network.mqh(decision.ID, path.Path, route.EndLinkID, endDistance))}) ";
 				}
 				else
 				{
-					text = ("route from " + decision.ID + " to " + route.ID + " to " + DescribeConnectorId(location.rce(), 0L) + " (no path found) ");
+					text = ("route from " + decision.ID + " to " + route.ID + " to " + DescribeConnectorId(location.GetLink(), 0L) + " (no path found) ");
 				}
 			}
 			else
@@ -110,24 +110,24 @@ namespace Views
 			if (target is RoutingDecision decision)
 			{
 				LinkLocation location = FindLinkConnector(point, true);
-				if (location.afdb() && HasLinkAt(point))
+				if (location.IsEmpty() && HasLinkAt(point))
 				{
 					SelectRoute(decision.ID, 0L);
 					DeleteSelectedDecision();
 				}
-				else if (location.afdb())
+				else if (location.IsEmpty())
 				{
 					PublishMessage("traffic stream " + decision.ID + " (no link found)");
 				}
 				else
 				{
-					PublishMessage(network.mqh(decision.ID, location.rce().ID, location.Distance).aedi());
+					PublishMessage(network.mqh(decision.ID, location.GetLink().ID, location.Distance).aedi());
 				}
 			}
 			else if (target is VHelper.VISSIMRouteEndMarker marker)
 			{
 				LinkLocation location = FindLinkConnector(point, false);
-				if (location.afdb())
+				if (location.IsEmpty())
 				{
 					SelectRoute(marker.RouteDecisionID, marker.RouteID);
 					DeleteSelectedDecision();
@@ -139,7 +139,7 @@ namespace Views
 						selection = ClassifyConnectors(selectedDecision, selectedRoute, double.PositiveInfinity);
 					}
 					List<ConnectorItem> routeCandidates = selection?.Candidates ?? GetCachedPaths(marker.RouteDecisionID, marker.RouteID);
-					var result = network.mqh(marker.RouteDecisionID, marker.RouteID, selection?.First, null, routeCandidates, location.rce().ID, location.Distance, $"route from {marker.RouteDecisionID} to {marker.RouteID} (drag to route)");
+					var result = network.mqh(marker.RouteDecisionID, marker.RouteID, selection?.First, null, routeCandidates, location.GetLink().ID, location.Distance, $"route from {marker.RouteDecisionID} to {marker.RouteID} (drag to route)");
 					PublishMessage(result.aedi());
 				}
 			}
@@ -179,7 +179,7 @@ namespace Views
 			bool inactive = !IsRouteModeActive();
 			if (inactive)
 			{
-				bool hasState = !routeState.ldw.afdb() || pendingNote != null || !routeState.ldr.afdb();
+				bool hasState = !routeState.ldw.IsEmpty() || pendingNote != null || !routeState.ldr.IsEmpty();
 				if (hasState)
 				{
 					routeState.ldw = default;
@@ -193,7 +193,7 @@ namespace Views
 			}
 			object marker = FindRouteMarkerAt(point);
 			LinkLocation snap = (marker != null) ? default(LinkLocation) : FindRouteSnapAt(point);
-			bool overMarker = marker != null || !snap.afdb();
+			bool overMarker = marker != null || !snap.IsEmpty();
 			if (overMarker)
 			{
 				MapView.Cursor = Cursors.Hand;
@@ -209,19 +209,19 @@ namespace Views
 				else
 				{
 					ConnectorSelection selection = null;
-					if (decision != null && route != null && TryGetRouteDistance(decision, route, new ConnectorItem(snap.rce().ID, snap.Distance), out double distance))
+					if (decision != null && route != null && TryGetRouteDistance(decision, route, new ConnectorItem(snap.GetLink().ID, snap.Distance), out double distance))
 					{
 						selection = ClassifyConnectors(decision, route, distance);
 					}
 					routeText = "route to " + DescribeRouteState(selection) + " (drag to route)";
 				}
-				SetStatusText((!snap.afdb()) ? routeText : ((marker is RoutingDecision) ? "mark stream location to node" : "mark stream location to decision"));
+				SetStatusText((!snap.IsEmpty()) ? routeText : ((marker is RoutingDecision) ? "mark stream location to node" : "mark stream location to decision"));
 				RefreshOverlay();
 			}
 			else
 			{
 				MapView.Cursor = (IsRouteModeActive() ? Cursors.Cross : null);
-				bool hadSnap = !routeState.ldw.afdb();
+				bool hadSnap = !routeState.ldw.IsEmpty();
 				routeState.ldw = default;
 				bool stillInactive = !IsRouteModeActive();
 				if (stillInactive)
@@ -235,7 +235,7 @@ namespace Views
 					return;
 				}
 				LinkLocation location = FindLinkConnector(point, decision == null);
-				string key = (location.afdb() ? string.Empty : (location.rce().ID + "|" + Math.Round(location.Distance).ToString(CultureInfo.InvariantCulture) + "|" + selectedDecisionId + "|" + selectedRouteId));
+				string key = (location.IsEmpty() ? string.Empty : (location.GetLink().ID + "|" + Math.Round(location.Distance).ToString(CultureInfo.InvariantCulture) + "|" + selectedDecisionId + "|" + selectedRouteId));
 				bool unchanged = key == lastInfoKey && !hadSnap;
 				if (unchanged)
 				{
@@ -247,27 +247,27 @@ namespace Views
 				{
 					lastInfoKey = key;
 					routeState.ldr = location;
-					routeState.led = !location.afdb();
+					routeState.led = !location.IsEmpty();
 					routeState.lee = (decision == null);
 					routeState.ldo = null;
 					string text = null;
-					if (!location.afdb() && decision == null)
+					if (!location.IsEmpty() && decision == null)
 					{
 						text = DescribeNearestLink(location) + " (right-click for options)";
 					}
-					else if (!location.afdb())
+					else if (!location.IsEmpty())
 					{
-						PathResult path = network.mqh(decision.ID, location.rce().ID, location.Distance, null, out double viaDistance);
+						PathResult path = network.mqh(decision.ID, location.GetLink().ID, location.Distance, null, out double viaDistance);
 						routeState.led = path.adgq();
 						bool found = path.adgq();
 						if (found)
 						{
 							SetPathState(path.Path, location, viaDistance);
-							text = $"from {DescribeNearestLink(new LinkLocation(location.rce(), viaDistance, 0.0))} via {network.mqi(network.mqh(decision.ID, path.Path, location.rce().ID, viaDistance))}";
+							text = $"from {DescribeNearestLink(new LinkLocation(location.GetLink(), viaDistance, 0.0))} via {network.mqi(network.mqh(decision.ID, path.Path, location.GetLink().ID, viaDistance))}";
 						}
 						else
 						{
-							text = ((!string.IsNullOrEmpty(path.adgr()) && !path.adgr().StartsWith("internal Direct pathfinding", StringComparison.Ordinal)) ? path.adgr() : ("traffic stream " + decision.ID + " to " + DescribeConnectorId(location.rce(), 0L) + " (no path found)"));
+							text = ((!string.IsNullOrEmpty(path.adgr()) && !path.adgr().StartsWith("internal Direct pathfinding", StringComparison.Ordinal)) ? path.adgr() : ("traffic stream " + decision.ID + " to " + DescribeConnectorId(location.GetLink(), 0L) + " (no path found)"));
 						}
 					}
 					SetStatusText(text);
@@ -399,7 +399,7 @@ namespace Views
 					continue;
 				}
 				LinkLocation candidate = LinkLocation.rce(link, local);
-				if (!candidate.afdb() && (best.afdb() || candidate.afda() < best.afda()))
+				if (!candidate.IsEmpty() && (best.IsEmpty() || candidate.GetLateralOffset() < best.GetLateralOffset()))
 				{
 					best = candidate;
 				}
@@ -430,12 +430,12 @@ namespace Views
 
 		private bool HasLinkAt(Point point)
 		{
-			return FindLinkConnector(point, false).afdb();
+			return FindLinkConnector(point, false).IsEmpty();
 		}
 
 		private bool HasRouteSnapAt(Point point)
 		{
-			return !FindRouteSnapAt(point).afdb();
+			return !FindRouteSnapAt(point).IsEmpty();
 		}
 
 		private LinkLocation FindRouteSnapAt(Point point)
@@ -463,7 +463,7 @@ namespace Views
 				{
 					continue;
 				}
-				bool closer = best.afdb() || candidate.afda() < best.afda();
+				bool closer = best.IsEmpty() || candidate.GetLateralOffset() < best.GetLateralOffset();
 				if (closer)
 				{
 					best = candidate;
@@ -535,11 +535,11 @@ namespace Views
 			{
 				SetSelectedObstacleId(0L);
 			}
-			bool linkMissing = AppState.fai() != 0L && CurrentNetwork().GetLinkConnector(AppState.fai()) == null;
+			bool linkMissing = AppState.GetTick() != 0L && CurrentNetwork().GetRoad(AppState.GetTick()) == null;
 			if (linkMissing)
 			{
 				ClearHighlights(null);
-				AppState.fai(0L);
+				AppState.SetTick(0L);
 			}
 			lastInfoKey = null;
 			routeState.ldo = null;
@@ -603,7 +603,7 @@ namespace Views
 			BuildHighlightData();
 			RebuildEditResult();
 			routeState.lfm = activeOverlay;
-			if (decision == null && routeState.ldr.afdb() && routeState.ldw.afdb() && routeState.ldo == null && routeState.ldx == null && routeState.lef == null && routeState.leg.afdb() && routeState.lfm == null && routeState.lej.afdb() && routeState.lfi.afdb() && routeState.lfe == null && routeState.lff == null && !routeState.lfd.HasValue && routeState.lem.afdb() && routeState.leq.afdb() && routeState.lfc == null && routeState.lew.afdb() && routeState.lfn == null)
+			if (decision == null && routeState.ldr.IsEmpty() && routeState.ldw.IsEmpty() && routeState.ldo == null && routeState.ldx == null && routeState.lef == null && routeState.leg.IsEmpty() && routeState.lfm == null && routeState.lej.IsEmpty() && routeState.lfi.IsEmpty() && routeState.lfe == null && routeState.lff == null && !routeState.lfd.HasValue && routeState.lem.IsEmpty() && routeState.leq.IsEmpty() && routeState.lfc == null && routeState.lew.IsEmpty() && routeState.lfn == null)
 			{
 				return null;
 			}
@@ -651,24 +651,24 @@ namespace Views
 			{
 				title = ((decision != null) ? ("stream to node " + decision.ID) : "stream");
 			}
-			bool hidden = title == null || network == null || location.afdb() || HasSelectedPoint();
+			bool hidden = title == null || network == null || location.IsEmpty() || HasSelectedPoint();
 			if (hidden)
 			{
 				DetailsPanel.Visibility = Visibility.Collapsed;
 				return;
 			}
-			bool showPath = !routeState.lee && routeState.ldo != null && !routeState.ldp.afdb() && decision != null;
+			bool showPath = !routeState.lee && routeState.ldo != null && !routeState.ldp.IsEmpty() && decision != null;
 			if (showPath)
 			{
 				bool draggingConnector = dragItem is ConnectorTarget;
 				if (!draggingConnector)
 				{
-					location = new LinkLocation(routeState.ldp.rce(), routeState.ldq, 0.0);
+					location = new LinkLocation(routeState.ldp.GetLink(), routeState.ldq, 0.0);
 				}
 			}
 			DetailsConflictText.Text = title;
-			typeText.Text = ((location.rce() is VISSIMConnector) ? "Node: " : "Mark point: ");
-			idText.Text = ((!string.IsNullOrWhiteSpace(location.rce().Name)) ? (location.rce().ID.ToString(CultureInfo.CurrentCulture) + " - " + location.rce().Name) : location.rce().ID.ToString(CultureInfo.CurrentCulture));
+			typeText.Text = ((location.GetLink() is VISSIMConnector) ? "Node: " : "Mark point: ");
+			idText.Text = ((!string.IsNullOrWhiteSpace(location.GetLink().Name)) ? (location.GetLink().ID.ToString(CultureInfo.CurrentCulture) + " - " + location.GetLink().Name) : location.GetLink().ID.ToString(CultureInfo.CurrentCulture));
 			DetailsLabelText.Text = "Position: ";
 			distanceText.Text = network.mqh(location.Distance);
 			DetailsNoteText.Text = "\n\nPath: ";
@@ -677,7 +677,7 @@ namespace Views
 			DetailsDistanceText.Visibility = pathVisibility;
 			if (showPath)
 			{
-				DetailsDistanceText.Text = network.mqi(network.mqh(decision.ID, routeState.ldo, routeState.ldp.rce().ID, routeState.ldq));
+				DetailsDistanceText.Text = network.mqi(network.mqh(decision.ID, routeState.ldo, routeState.ldp.GetLink().ID, routeState.ldq));
 			}
 			DetailsPanel.Visibility = Visibility.Visible;
 			PositionInfoPanel();
