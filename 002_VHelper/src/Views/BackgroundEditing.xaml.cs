@@ -414,7 +414,7 @@ namespace Views
 
         private void ShowResult(ActionResult result)
         {
-            if (result.kqr() && result.aedj() is NodeRecord record)
+            if (result.kqr() && result.aedj() is Intersection record)
             {
                 SetSelectedNodeId(record.ID);
                 PublishMessage(result.aedi() + ResourceStrings.hpl(752337108));

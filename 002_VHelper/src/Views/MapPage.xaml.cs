@@ -222,9 +222,9 @@ namespace Views
             routeState.leu = false;
             if (pendingLinkRef != null)
             {
-                routeState.leq = locator.LocateFunc(pendingLinkRef.oxj, pendingLinkRef.oxl);
-                routeState.ler = pendingLinkRef.oxk;
-                routeState.les = new List<Tuple<LanePosition, int>> { Tuple.Create(locator.LocateFunc(pendingLinkRef.oxt, pendingLinkRef.oxv), pendingLinkRef.oxu) };
+                routeState.leq = locator.LocateFunc(pendingLinkRef.linkId, pendingLinkRef.position);
+                routeState.ler = pendingLinkRef.laneNumber;
+                routeState.les = new List<Tuple<LanePosition, int>> { Tuple.Create(locator.LocateFunc(pendingLinkRef.toLinkId, pendingLinkRef.toPosition), pendingLinkRef.toLaneNumber) };
                 return;
             }
             VISSIMPriorityRule rule = GetSelectedRule();
@@ -758,7 +758,7 @@ namespace Views
             if (connected)
             {
                 int num = Math.Min(routeStartConflict.GetLink().NumofLanes, item.GetLink().NumofLanes);
-                float num2 = routeStartConflict.GetLink().LaneWidth.DefaultIfEmpty(3.5f).Average();
+                float num2 = routeStartConflict.GetLink().GetLanewidths().DefaultIfEmpty(3.5f).Average();
                 list = Enumerable.Repeat(num2, Math.Max(1, num)).ToList();
             }
             else

@@ -146,12 +146,12 @@ namespace Views
         private int FindNearestCenterPoint(System.Windows.Point a)
         {
             System.Windows.Point @do = default;
-            var x = this.GetSelectedConnector(); if (x?.CenterLinePoints == null) { return -1; }
+            var x = this.GetSelectedConnector(); if (x?.GetPolyline() == null) { return -1; }
             var b = -1;
             var d = 7.0;
-            for (var i = 0; i < x.CenterLinePoints.Count; i++)
+            for (var i = 0; i < x.GetPolyline().Count; i++)
             {
-                if (!GeometryHelper2.hlq(x, i) || !this.OverlayLayer.TryTransformToAncestor(x.CenterLinePoints[i], out @do)) { continue; }
+                if (!GeometryHelper2.hlq(x, i) || !this.OverlayLayer.TryTransformToAncestor(x.GetPolyline()[i], out @do)) { continue; }
                 var xlx = (@do - a).Length;
                 if (xlx <= d)
                 {
@@ -164,7 +164,7 @@ namespace Views
         {
             var x = this.FindNearestCenterPoint(a.GetPosition(this.OverlayLayer)); if (x < 0) { return this.TrySelectConnector(a); }
             this.Focus();
-            this.routeState.ldy = x; this.routeState.lea = this.GetSelectedConnector().CenterLinePoints[x];
+            this.routeState.ldy = x; this.routeState.lea = this.GetSelectedConnector().GetPolyline()[x];
             this.dragStart = a.GetPosition(this.MapView); this.hasDragged = false;
             this.MapView.CaptureMouse();
             a.Handled = true;
@@ -179,7 +179,7 @@ namespace Views
                 if (this.dragStart.HasValue && (a.GetPosition(this.MapView) - this.dragStart.Value).Length >= 5) { this.hasDragged = true; }
                 if (this.hasDragged && this.OverlayLayer.TryTransformToLocal(b, out var x))
                 {
-                    this.routeState.leb = GeometryHelper2.hlq(this.GetSelectedConnector(), this.routeState.ldy, b, 7.0, this.TryGetMapPoint); this.routeState.lea = this.routeState.leb >= 0 ? this.GetSelectedConnector().CenterLinePoints[this.routeState.leb] : x;
+                    this.routeState.leb = GeometryHelper2.hlq(this.GetSelectedConnector(), this.routeState.ldy, b, 7.0, this.TryGetMapPoint); this.routeState.lea = this.routeState.leb >= 0 ? this.GetSelectedConnector().GetPolyline()[this.routeState.leb] : x;
                     this.UpdateStatusInfo(); this.RefreshOverlay();
                 }
                 return true;
@@ -283,7 +283,7 @@ namespace Views
             var a = AppState.GetTick(); if (a == 0L || this.GetRouteNetwork() == null) { this.PublishMessage(ResourceStrings.hpl(752037775)); return; }
             this.ApplyLinkSelection(new[] { a });
         }
-        internal void ShowLinkDialog(LinkSegment2 a, System.Windows.Point b)
+        internal void ShowLinkDialog(LinkGeometry a, System.Windows.Point b)
         {
             if (a == null || this.GetRouteNetwork() == null || this.CurrentNetwork() == null) { return; }
             var d = this.OverlayLayer.TryTransformToLocal(b, out var x) ? LinkLocation.rce(a, x).Distance : (a.Length / 2.0);
@@ -324,8 +324,8 @@ namespace Views
             var j = (a is VISSIMConnector ? ResourceStrings.hpl(752266253) : ResourceStrings.hpl(752231461));
             var n = this.routeState.leb;
 
-            if (n >= 0) { var y = a.CenterLinePoints.Count - x.Count; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037832), j, a.ID, b + 1, n + 1, y > 1 ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752116475), y) : string.Empty, this.FormatDistance(d), this.FormatDistance(a.Length)); }
-            else { var z = (this.routeState.lea - a.CenterLinePoints[b]).Length; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037706), j, a.ID, b + 1, x.Count, this.FormatDistance(z), this.FormatDistance(d), this.FormatDistance(a.Length)); }
+            if (n >= 0) { var y = a.GetPolyline().Count - x.Count; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037832), j, a.ID, b + 1, n + 1, y > 1 ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752116475), y) : string.Empty, this.FormatDistance(d), this.FormatDistance(a.Length)); }
+            else { var z = (this.routeState.lea - a.GetPolyline()[b]).Length; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037706), j, a.ID, b + 1, x.Count, this.FormatDistance(z), this.FormatDistance(d), this.FormatDistance(a.Length)); }
         }
         private string FormatDistance(double a)
         {
@@ -442,9 +442,9 @@ namespace Views
             foreach (var x in this.CurrentNetwork().VehicleInputs.Values.GroupBy(v => v.ID))
             {
                 var i = this.CurrentNetwork().GetRoad(x.First().LinkID);
-                if (i?.SortedCenterLinePoints == null || i.SortedCenterLinePoints.Count < 2) { continue; }
+                if (i?.GetDistancePoints() == null || i.GetDistancePoints().Count < 2) { continue; }
                 var j = LinkLocation.rce(i, 0.0, out var n);
-                var y = new System.Windows.Vector(-n.Y, n.X) * (i.TotalWidth / 2f);
+                var y = new System.Windows.Vector(-n.Y, n.X) * (i.GetTotalLaneWidth() / 2f);
                 if (!this.OverlayLayer.TryTransformToAncestor(j - y, out var z) || !this.OverlayLayer.TryTransformToAncestor(j + y, out var w)) { continue; }
                 var k = GeometryHelper.cuo(a, z, w, out _);
                 if (k <= d)
@@ -511,7 +511,7 @@ namespace Views
             if (!b) { return true; }
             var d = this.FindLinkConnector(x, false);
             if (d.IsEmpty()) { this.SetSelectedInputId(0L); return true; }
-            var i = d.GetLink() is LinkSegment2 ? this.FindFirstInputForLink(d.GetLink().ID) : 0L;
+            var i = d.GetLink() is LinkGeometry ? this.FindFirstInputForLink(d.GetLink().ID) : 0L;
             if (i != 0L) { this.SetSelectedInputId(i); }
             else
             {
@@ -532,7 +532,7 @@ namespace Views
                 this.PublishMessage(x.kqr() ? (x.aedi() + ResourceStrings.hpl(752337108)) : x.aedi());
                 return;
             }
-            if (!(d.GetLink() is LinkSegment2)) { this.PublishMessage(ResourceStrings.hpl(752124032)); return; }
+            if (!(d.GetLink() is LinkGeometry)) { this.PublishMessage(ResourceStrings.hpl(752124032)); return; }
             if (this.FindVehicleInputLink(b, out _)?.ID == d.GetLink().ID) { return; }
             this.PublishMessage(this.GetRouteNetwork().mqi(b, d.GetLink().ID).aedi());
         }
@@ -608,7 +608,7 @@ namespace Views
                     this.MapView.Cursor = System.Windows.Input.Cursors.Arrow;
                     this.hoverText = null;
                 }
-                else if (!(d.GetLink() is LinkSegment2))
+                else if (!(d.GetLink() is LinkGeometry))
                 {
                     this.MapView.Cursor = this.GetDefaultCursor();
                     this.hoverText = ResourceStrings.hpl(752124032);

@@ -28,7 +28,7 @@ namespace Views
 		{
 			LinkLocation location = FindLinkConnector(point, false);
 			routeState.IsHoverEmpty = location.IsEmpty();
-			routeState.IsHoverLink = !location.IsEmpty() && location.GetLink() is LinkSegment2;
+			routeState.IsHoverLink = !location.IsEmpty() && location.GetLink() is LinkGeometry;
 			routeState.HoverLocation = location.IsEmpty() ? default(LinkLocation) : new LinkLocation(location.GetLink(), 0.0, 0.0);
 			if (location.IsEmpty())
 			{
@@ -674,24 +674,24 @@ namespace Views
 				VISSIMLinkConnector link = CurrentNetwork().GetRoad(info.Start);
 				if (info.Length > 0.0)
 				{
-					if (!hasWorldPoint || link?.SortedCenterLinePoints == null || link.SortedCenterLinePoints.Count < 2)
+					if (!hasWorldPoint || link?.GetDistancePoints() == null || link.GetDistancePoints().Count < 2)
 					{
 						continue;
 					}
 					LinkLocation location = LinkLocation.FromPoint(link, worldPoint);
-					if (!location.IsEmpty() && location.Distance >= info.Offset - 0.5 && location.Distance <= info.Offset + info.Length + 0.5 && location.GetLateralOffset() <= link.TotalWidth / 2f + 0.5 && SimulationService.GetLaneAt(link, location.Distance, worldPoint) == info.Lane)
+					if (!location.IsEmpty() && location.Distance >= info.Offset - 0.5 && location.Distance <= info.Offset + info.Length + 0.5 && location.GetLateralOffset() <= link.GetTotalLaneWidth() / 2f + 0.5 && SimulationService.GetLaneAt(link, location.Distance, worldPoint) == info.Lane)
 					{
 						hitId = info.Id;
 					}
 					continue;
 				}
-				if (link?.SortedCenterLinePoints == null || link.SortedCenterLinePoints.Count < 2 || info.Lane > link.LaneWidth.Count)
+				if (link?.GetDistancePoints() == null || link.GetDistancePoints().Count < 2 || info.Lane > link.GetLanewidths().Count)
 				{
 					continue;
 				}
 				por centerPoint = LinkLocation.GetPoint(link, info.Offset, out vec direction);
 				por lanePoint = (info.Lane < 1) ? centerPoint : SimulationService.GetLanePoint(link, info.Offset, new int[] { info.Lane });
-				vec offset = new vec(-direction.Y, direction.X) * ((info.Lane < 1) ? (link.TotalWidth / 2f) : (link.LaneWidth[info.Lane - 1] / 2.0));
+				vec offset = new vec(-direction.Y, direction.X) * ((info.Lane < 1) ? (link.GetTotalLaneWidth() / 2f) : (link.GetLanewidths()[info.Lane - 1] / 2.0));
 				if (!OverlayLayer.TryWorldToScreen(lanePoint - offset, out por startPoint) || !OverlayLayer.TryWorldToScreen(lanePoint + offset, out endPoint))
 				{
 					continue;

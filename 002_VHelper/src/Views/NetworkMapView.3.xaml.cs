@@ -77,7 +77,7 @@ namespace Views
 
 			public static Func<NodeInfo, Tuple<long, List<Point>, string>> PolylineSelector;
 
-			public static Func<NodeRecord, Tuple<long, List<Point>, string>> ShapeSelector;
+			public static Func<Intersection, Tuple<long, List<Point>, string>> ShapeSelector;
 
 			public static Func<Tuple<long, List<Point>, string>, long> ShapeLengthSelector;
 
@@ -603,8 +603,8 @@ namespace Views
 			internal ConnectorBundle BuildReducedSpeedAreaConnector(VISSIMLinkConnector connector, int lane, double position, double length)
 			{
 				NetworkEditor.TravelTimeSample record = this.Engine.CreateReducedSpeedArea(connector.ID, lane, position, length);
-				double arg = record.Position;
-				double arg2 = record.Length;
+				double arg = record.position;
+				double arg2 = record.length;
 				NetworkEditor.TravelTimeSample arg3 = record;
 				Func<NetworkEditor.TravelTimeSample, ActionResult> arg4 = this.Engine.Apply;
 				Func<NetworkEditor.TravelTimeSample, object, NetworkEditor.TravelTimeSample> arg5 = (Owner.GetRsaMapper() != null) ? (this.ReducedSpeedAreaFilter ?? (this.ReducedSpeedAreaFilter = ApplyReducedSpeedAreaFilter)) : null;
@@ -678,7 +678,7 @@ namespace Views
 			internal ConnectorBundle BuildPavementConnector(VISSIMLinkConnector connector, int lane, double position, double length)
 			{
 				NetworkEditor.SignalHeadData record = this.Engine.CreatePavementMarking(connector.ID, lane, position);
-				double arg = record.Position;
+				double arg = record.position;
 				double arg2 = record.Length;
 				NetworkEditor.SignalHeadData arg3 = record;
 				Func<NetworkEditor.SignalHeadData, ActionResult> arg4 = this.Engine.Apply;
@@ -716,8 +716,8 @@ namespace Views
 			internal ConnectorBundle BuildBusStopConnector(VISSIMLinkConnector connector, int lane, double position, double length)
 			{
 				NetworkEditor.LinkData record = this.Engine.CreateBusStop(connector.ID, lane, position, length);
-				double arg = record.Position;
-				double arg2 = record.Length;
+				double arg = record.position;
+				double arg2 = record.length;
 				NetworkEditor.LinkData arg3 = record;
 				Func<NetworkEditor.LinkData, ActionResult> arg4 = this.Engine.Apply;
 				Func<NetworkEditor.LinkData, object, NetworkEditor.LinkData> arg5 = (Owner.GetBusStopMapper() != null) ? (this.BusStopFilter ?? (this.BusStopFilter = ApplyBusStopFilter)) : null;

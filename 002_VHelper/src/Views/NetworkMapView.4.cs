@@ -49,11 +49,11 @@ namespace Views
                 foreach (bool isStart in new bool[] { true, false })
                 {
                     VISSIMLinkConnector ice = CurrentNetwork().GetRoad(isStart ? ark.StartLinkID : ark.EndLinkID);
-                    if (ice?.SortedCenterLinePoints == null || ice.SortedCenterLinePoints.Count < 2) continue;
+                    if (ice?.GetDistancePoints() == null || ice.GetDistancePoints().Count < 2) continue;
 
                     Vector to;
                     Point ff = LanePosition.GetPoint(ice, isStart ? ark.StartLinkPos : ark.EndLinkPos, out to);
-                    Vector vo = new Vector(-to.Y, to.X) * (ice.TotalWidth / 2f);
+                    Vector vo = new Vector(-to.Y, to.X) * (ice.GetTotalLaneWidth() / 2f);
                     if (!OverlayLayer.TryTransformToAncestor(ff - vo, out Point f) || !OverlayLayer.TryTransformToAncestor(ff + vo, out Point t)) continue;
 
                     double g = GeometryHelper.DistanceToSegment(a, f, t, out _);
@@ -479,10 +479,10 @@ namespace Views
             {
                 a = new NetworkEditor.TravelTimeData()
                 {
-                    StartLinkId = dataStore.GetConnector().ID,
-                    StartDistance = dataStore.Distance,
-                    EndLinkId = linkAnchorEnd.GetConnector().ID,
-                    EndDistance = linkAnchorEnd.Distance
+                    startLinkId = dataStore.GetConnector().ID,
+                    startPosition = dataStore.Distance,
+                    endLinkId = linkAnchorEnd.GetConnector().ID,
+                    endPosition = linkAnchorEnd.Distance
                 };
             }
             else if (pendingRoute != null)
@@ -497,13 +497,13 @@ namespace Views
                 {
                     if (dragAtStartAnchor)
                     {
-                        a.StartLinkId = dragLinkAnchor.GetConnector().ID;
-                        a.StartDistance = dragLinkAnchor.Distance;
+                        a.startLinkId = dragLinkAnchor.GetConnector().ID;
+                        a.startPosition = dragLinkAnchor.Distance;
                     }
                     else
                     {
-                        a.EndLinkId = dragLinkAnchor.GetConnector().ID;
-                        a.EndDistance = dragLinkAnchor.Distance;
+                        a.endLinkId = dragLinkAnchor.GetConnector().ID;
+                        a.endPosition = dragLinkAnchor.Distance;
                     }
                 }
             }
@@ -514,12 +514,12 @@ namespace Views
 
             if (a == null || xds == null) return;
 
-            VISSIMLinkConnector startPos = CurrentNetwork().GetRoad(a.StartLinkId), endPos = CurrentNetwork().GetRoad(a.EndLinkId);
+            VISSIMLinkConnector startPos = CurrentNetwork().GetRoad(a.startLinkId), endPos = CurrentNetwork().GetRoad(a.endLinkId);
 
             if (startPos == null || endPos == null) return;
 
-            routeState.StartPosition = new LanePosition(startPos, a.StartDistance, 0d);
-            routeState.EndPosition = new LanePosition(endPos, a.EndDistance, 0d);
+            routeState.StartPosition = new LanePosition(startPos, a.startPosition, 0d);
+            routeState.EndPosition = new LanePosition(endPos, a.endPosition, 0d);
 
             List<long> d = xds.ResolveRoutePath(a, out double length, out string _);
             routeState.PathLinks = d;
@@ -617,11 +617,11 @@ namespace Views
                 foreach (bool isStart in new bool[] { true, false })
                 {
                     VISSIMLinkConnector ice = CurrentNetwork().GetRoad(isStart ? bs.StartLinkID : bs.EndLinkID);
-                    if (ice?.SortedCenterLinePoints == null || ice.SortedCenterLinePoints.Count < 2) continue;
+                    if (ice?.GetDistancePoints() == null || ice.GetDistancePoints().Count < 2) continue;
 
                     Vector to;
                     Point ff = LanePosition.GetPoint(ice, isStart ? 0d : bs.EndDistance, out to);
-                    Vector vo = new Vector(-to.Y, to.X) * (ice.TotalWidth / 2f);
+                    Vector vo = new Vector(-to.Y, to.X) * (ice.GetTotalLaneWidth() / 2f);
                     if (!OverlayLayer.TryTransformToAncestor(ff - vo, out Point f1) || !OverlayLayer.TryTransformToAncestor(ff + vo, out Point t)) continue;
 
                     y = GeometryHelper.DistanceToSegment(a, f1, t, out _);

@@ -31,9 +31,9 @@ namespace Views
             }
             else if (pendingBusRoute != null)
             {
-                link = pendingBusRoute.StartLinkId;
-                end_link = pendingBusRoute.EndLinkId;
-                end_dist = pendingBusRoute.EndDistance;
+                link = pendingBusRoute.startLinkId;
+                end_link = pendingBusRoute.endLinkId;
+                end_dist = pendingBusRoute.endDistance;
                 offsetPropName = pendingBusRoute.ColorText;
             }
             else if (GetSelectedBusLine() != null)
@@ -229,8 +229,8 @@ namespace Views
             val.FirstConnector = CurrentNetwork().GetRoad(area.Link1);
             val.SecondConnector = CurrentNetwork().GetRoad(area.Link2);
             if (val.FirstConnector != null && val.SecondConnector != null
-                && val.FirstConnector.CenterLinePoints?.Count >= 2
-                && val.SecondConnector.CenterLinePoints?.Count >= 2)
+                && val.FirstConnector.GetPolyline()?.Count >= 2
+                && val.SecondConnector.GetPolyline()?.Count >= 2)
             {
                 var segments = GeometryHelper.ComputeConflictSegments(val.FirstConnector, val.SecondConnector);
                 for (int i = 0; i < segments.Item1.Count && i < val.FirstConnector.NumofLanes; i++)
@@ -241,7 +241,7 @@ namespace Views
                         val.SecondSegments.Add(System.Tuple.Create(i + 1, segments.Item3[i], segments.Item4[i]));
                 foreach (var s in val.FirstSegments) { val.Bounds.Union(LanePosition.GetPoint(val.FirstConnector, s.Item2)); val.Bounds.Union(LanePosition.GetPoint(val.FirstConnector, s.Item3)); }
                 foreach (var s in val.SecondSegments) { val.Bounds.Union(LanePosition.GetPoint(val.SecondConnector, s.Item2)); val.Bounds.Union(LanePosition.GetPoint(val.SecondConnector, s.Item3)); }
-                if (!val.Bounds.IsEmpty) val.Bounds.Inflate(System.Math.Max(val.FirstConnector.TotalWidth, val.SecondConnector.TotalWidth), System.Math.Max(val.FirstConnector.TotalWidth, val.SecondConnector.TotalWidth));
+                if (!val.Bounds.IsEmpty) val.Bounds.Inflate(System.Math.Max(val.FirstConnector.GetTotalLaneWidth(), val.SecondConnector.GetTotalLaneWidth()), System.Math.Max(val.FirstConnector.GetTotalLaneWidth(), val.SecondConnector.GetTotalLaneWidth()));
             }
             conflictAreaCache[area.ID] = val;
             return val;
@@ -267,7 +267,7 @@ namespace Views
             var matcher = new DistanceMatcher();
             if (segments.Count == 0) return false;
             matcher.Position = LanePosition.FromPoint(connector, point);
-            if (matcher.Position.IsEmpty() || matcher.Position.GetLateralOffset() > connector.TotalWidth / 2f + 0.3) return false; // outside link
+            if (matcher.Position.IsEmpty() || matcher.Position.GetLateralOffset() > connector.GetTotalLaneWidth() / 2f + 0.3) return false; // outside link
             matcher.Index = SimulationService.GetLaneIndex(connector, matcher.Position.Distance, point);
             return segments.Any(matcher.IsWithinRange);
         }
@@ -536,11 +536,11 @@ namespace Views
                     int lane = j < 0 ? (i.AllLanes ? 0 : i.LaneID) : (i.ConflictMarkers[j].AllLanes ? 0 : i.ConflictMarkers[j].LaneID);
                     double onLink = j < 0 ? i.Position : i.ConflictMarkers[j].Position;
                     var conn = CurrentNetwork().GetRoad(linkID);
-                    if (conn?.SortedCenterLinePoints == null || conn.SortedCenterLinePoints.Count < 2 || lane > conn.LaneWidth.Count)
+                    if (conn?.GetDistancePoints() == null || conn.GetDistancePoints().Count < 2 || lane > conn.GetLanewidths().Count)
                         continue;
                     var info = LanePosition.GetPoint(conn, onLink, out var perPt);
                     var onLane = lane < 1 ? info : SimulationService.GetLanePoint(conn, onLink, new[] { lane });
-                    var dir = new Vector(-perPt.Y, perPt.X) * (lane < 1 ? conn.TotalWidth / 2 : conn.LaneWidth[lane - 1] / 2);
+                    var dir = new Vector(-perPt.Y, perPt.X) * (lane < 1 ? conn.GetTotalLaneWidth() / 2 : conn.GetLanewidths()[lane - 1] / 2);
                     if (!OverlayLayer.TryTransformToAncestor(onLane - dir, out Point p1) || !OverlayLayer.TryTransformToAncestor(onLane + dir, out Point p2))
                         continue;
                     var d1 = GeometryHelper.DistanceToSegment(point, p1, p2, out Point p3);

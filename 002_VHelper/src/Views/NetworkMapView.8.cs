@@ -31,8 +31,8 @@ namespace Views
             internal ConnectorBundle ParkingLotRoute(VISSIMLinkConnector connector, int lane, double position, double offset)
             {
                 SimulationService.ParkingLotData record = Engine.aenw(connector.ID, lane, position, offset);
-                double x = record.oeb;
-                double y = record.oec;
+                double x = record.position;
+                double y = record.length;
                 SimulationService.ParkingLotData item = record;
                 Func<SimulationService.ParkingLotData, LayerData> commit = Engine.aeon;
                 Func<SimulationService.ParkingLotData, object, SimulationService.ParkingLotData> filter;
@@ -129,8 +129,8 @@ namespace Views
             internal ConnectorBundle DetectorRoute(VISSIMLinkConnector connector, int lane, double position, double offset)
             {
                 SimulationService.DetectorData record = Engine.aenv(connector.ID, lane, position, offset);
-                double x = record.okx;
-                double y = record.oky;
+                double x = record.position;
+                double y = record.length;
                 SimulationService.DetectorData item = record;
                 Func<SimulationService.DetectorData, LayerData> commit = Engine.mqh;
                 Func<SimulationService.DetectorData, object, SimulationService.DetectorData> filter;
@@ -321,7 +321,7 @@ namespace Views
 
             public NetworkEditor.RouteOptions Shape;
 
-            public NodeRecord Item;
+            public Intersection Item;
 
             public SimulationService Service;
 

@@ -444,11 +444,11 @@ namespace Views {
             geometryFactory = factory;
         }
 
-        internal Func<NodeShape, NodeRecord, NodeShape> GetNodeFactory() {
+        internal Func<NodeShape, Intersection, NodeShape> GetNodeFactory() {
             return nodeFactory;
         }
 
-        internal void ApplyResultAction(Func<NodeShape, NodeRecord, NodeShape> factory) {
+        internal void ApplyResultAction(Func<NodeShape, Intersection, NodeShape> factory) {
             nodeFactory = factory;
         }
 
@@ -591,7 +591,7 @@ namespace Views {
                 NodeInfo obstacle;
                 return CurrentNetwork().Obstacles.TryGetValue(id, out obstacle) ? Tuple.Create<long, List<Point>, string>(obstacle.ID, obstacle.Points, obstacle.Name) : null;
             }
-            NodeRecord node;
+            Intersection node;
             return CurrentNetwork().Nodes.TryGetValue(id, out node) ? Tuple.Create<long, List<Point>, string>(node.ID, node.Points, node.Name) : null;
         }
 

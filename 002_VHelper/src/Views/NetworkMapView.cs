@@ -107,7 +107,7 @@ namespace Views
         private EventHandler ObstacleSelectionChanged;
         private EventHandler ObstacleEditStarted;
         private Func<ConflictRule, NodeInfo, IList<Point>, ConflictRule> conflictRuleFactory;
-        private Func<NodeShape, NodeRecord, NodeShape> nodeShapeFactory;
+        private Func<NodeShape, Intersection, NodeShape> nodeShapeFactory;
         private long currentSelectionId;
         private LanePosition dataStore;
         private LanePosition linkAnchorEnd;

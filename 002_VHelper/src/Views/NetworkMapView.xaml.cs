@@ -394,7 +394,7 @@ namespace Views
 			foreach (object item in OverlayLayer.CollectItemsAt(point, 8.0))
 			{
 				VISSIMLinkConnector link = item as VISSIMLinkConnector;
-				if (link == null || (linksOnly && !(link is LinkSegment2)))
+				if (link == null || (linksOnly && !(link is LinkGeometry)))
 				{
 					continue;
 				}
