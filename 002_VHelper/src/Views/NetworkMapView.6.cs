@@ -218,7 +218,7 @@ namespace Views
                 list.Insert(num, i);
                 double actualRouteLength;
                 PathResult kh = this.GetRouteNetwork().mqh(a.ID, b.ID, d.First, d.Second, list, b.EndLinkID, b.EndDistance, out actualRouteLength);
-                if (kh.adgq() && (best == null || kh.eus() < best.eus()))
+                if (kh.GetIsValid() && (best == null || kh.eus() < best.eus()))
                 {
                     best = kh;
                     j = list;

@@ -57,12 +57,12 @@ namespace Views
 			{
 				ConnectorSelection selection = cachedRouteSearch ?? ClassifyConnectors(decision, route, double.PositiveInfinity);
 				PathResult path = network.mqh(decision.ID, route.ID, selection.First, null, selection.Candidates, location.GetLink().ID, location.Distance, out double viaDistance);
-				routeState.led = path.adgq();
-				if (path.adgq())
+				routeState.led = path.GetIsValid();
+				if (path.GetIsValid())
 				{
 					SetPathState(path.Path, location, viaDistance);
 				}
-				text = (path.adgq() ? ($"route from {decision.ID} to {route.ID} via {DescribeNearestLink(new LinkLocation(location.GetLink(), viaDistance, 0.0))} ({network.mqi(network.mqh(decision.ID, path.Path, location.GetLink().ID, viaDistance))}) ") : "route (no path found) ");
+				text = (path.GetIsValid() ? ($"route from {decision.ID} to {route.ID} via {DescribeNearestLink(new LinkLocation(location.GetLink(), viaDistance, 0.0))} ({network.mqi(network.mqh(decision.ID, path.Path, location.GetLink().ID, viaDistance))}) ") : "route (no path found) ");
 			}
 			else if (decision != null && route != null)
 			{
@@ -71,7 +71,7 @@ namespace Views
 				ConnectorSelection selection = cachedRouteSearch ?? ClassifyConnectors(decision, route, 0.0);
 				PathResult path = FindBestInsertion(decision, route, selection, new ConnectorItem(location.GetLink().ID, location.Distance), out List<ConnectorItem> candidates, out double endDistance);
 				VISSIMLinkConnector endLink = CurrentNetwork().GetRoad(route.EndLinkID);
-				routeState.led = (path != null && path.adgq() && endLink != null);
+				routeState.led = (path != null && path.GetIsValid() && endLink != null);
 				bool found = routeState.led;
 				if (found)
 				{
@@ -258,8 +258,8 @@ namespace Views
 					else if (!location.IsEmpty())
 					{
 						PathResult path = network.mqh(decision.ID, location.GetLink().ID, location.Distance, null, out double viaDistance);
-						routeState.led = path.adgq();
-						bool found = path.adgq();
+						routeState.led = path.GetIsValid();
+						bool found = path.GetIsValid();
 						if (found)
 						{
 							SetPathState(path.Path, location, viaDistance);
@@ -267,7 +267,7 @@ namespace Views
 						}
 						else
 						{
-							text = ((!string.IsNullOrEmpty(path.adgr()) && !path.adgr().StartsWith("internal Direct pathfinding", StringComparison.Ordinal)) ? path.adgr() : ("traffic stream " + decision.ID + " to " + DescribeConnectorId(location.GetLink(), 0L) + " (no path found)"));
+							text = ((!string.IsNullOrEmpty(path.GetName()) && !path.GetName().StartsWith("internal Direct pathfinding", StringComparison.Ordinal)) ? path.GetName() : ("traffic stream " + decision.ID + " to " + DescribeConnectorId(location.GetLink(), 0L) + " (no path found)"));
 						}
 					}
 					SetStatusText(text);
