@@ -413,7 +413,7 @@ namespace Views
             double num = 16.0;
             double num2 = 60.0;
             VISSIMLinkConnector linkConnector = CurrentNetwork().GetRoad(overlay.aeub());
-            if (linkConnector != null && OverlayLayer.TryTransformToAncestor(linkConnector.GetPointFromDistance(linkConnector.Length / 2.0), out var anchor))
+            if (linkConnector != null && OverlayLayer.TryTransformToAncestor(linkConnector.GetPointAtDistance(linkConnector.Length / 2.0), out var anchor))
             {
                 System.Windows.Point point = OverlayLayer.TranslatePoint(anchor, OverlayCanvas2);
                 if (point.X >= 0.0 && point.Y >= 0.0 && point.X <= actualWidth && point.Y <= actualHeight)

@@ -696,7 +696,7 @@ namespace Views
 				{
 					continue;
 				}
-				double distance = GeometryHelper.DistanceToSegment(screenPoint, startPoint, endPoint, out por _);
+				double distance = GeometryHelper.GetDistanceToSegment(screenPoint, startPoint, endPoint, out por _);
 				if (distance <= bestDistance)
 				{
 					bestDistance = distance;

@@ -56,7 +56,7 @@ namespace Views
                     Vector vo = new Vector(-to.Y, to.X) * (ice.GetTotalLaneWidth() / 2f);
                     if (!OverlayLayer.TryTransformToAncestor(ff - vo, out Point f) || !OverlayLayer.TryTransformToAncestor(ff + vo, out Point t)) continue;
 
-                    double g = GeometryHelper.DistanceToSegment(a, f, t, out _);
+                    double g = GeometryHelper.GetDistanceToSegment(a, f, t, out _);
                     if (g <= d)
                     {
                         d = g;
@@ -624,7 +624,7 @@ namespace Views
                     Vector vo = new Vector(-to.Y, to.X) * (ice.GetTotalLaneWidth() / 2f);
                     if (!OverlayLayer.TryTransformToAncestor(ff - vo, out Point f1) || !OverlayLayer.TryTransformToAncestor(ff + vo, out Point t)) continue;
 
-                    y = GeometryHelper.DistanceToSegment(a, f1, t, out _);
+                    y = GeometryHelper.GetDistanceToSegment(a, f1, t, out _);
                     if (y <= d || (y <= 8 && bs.ID == endDistance))
                     {
                         d = y;

@@ -519,7 +519,7 @@ namespace Views
             var pos = this.FindLinkConnector(point, false);
             if(pos.IsEmpty() || !OverlayLayer.TryTransformToLocal(point, out Point pos1))
                 return default(LanePosition);
-            lane = SimulationService.GetLaneIndex(pos.GetConnector(), pos.Distance, pos1);
+            lane = SimulationService.GetLaneIndex(pos.GetLink(), pos.Distance, pos1);
             return pos;
         }
 
@@ -543,7 +543,7 @@ namespace Views
                     var dir = new Vector(-perPt.Y, perPt.X) * (lane < 1 ? conn.GetTotalLaneWidth() / 2 : conn.GetLanewidths()[lane - 1] / 2);
                     if (!OverlayLayer.TryTransformToAncestor(onLane - dir, out Point p1) || !OverlayLayer.TryTransformToAncestor(onLane + dir, out Point p2))
                         continue;
-                    var d1 = GeometryHelper.DistanceToSegment(point, p1, p2, out Point p3);
+                    var d1 = GeometryHelper.GetDistanceToSegment(point, p1, p2, out Point p3);
                     if (d1 <= dist)
                     { dist = d1; rule = i.ID; markerIndex = j; }
                 }

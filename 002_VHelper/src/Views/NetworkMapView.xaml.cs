@@ -313,7 +313,7 @@ namespace Views
 			}
 			finally
 			{
-				context?.Dispose();
+				context?.Close();
 			}
 			RenderTargetBitmap bitmap = new RenderTargetBitmap(32, 32, 96.0, 96.0, PixelFormats.Pbgra32);
 			bitmap.Render(visual);
