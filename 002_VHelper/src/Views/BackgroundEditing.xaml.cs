@@ -381,7 +381,7 @@ namespace Views
             }
             BeginSectionEdit();
             ActionResult result = provider.mqh(points);
-            if (result.kqr() && result.aedj() is EdgeInfo edge)
+            if (result.kqr() && result.aedj() is MapElement edge)
             {
                 SetSelectedSectionId(edge.ID);
                 PublishMessage(result.aedi() + ResourceStrings.hpl(752039338));
@@ -414,7 +414,7 @@ namespace Views
 
         private void ShowResult(ActionResult result)
         {
-            if (result.kqr() && result.aedj() is NodeRecord record)
+            if (result.kqr() && result.aedj() is Intersection record)
             {
                 SetSelectedNodeId(record.ID);
                 PublishMessage(result.aedi() + ResourceStrings.hpl(752337108));
@@ -831,7 +831,7 @@ namespace Views
 
         internal bool HasLoadedMap()
         {
-            return !dataStore.afdb();
+            return !dataStore.IsEmpty();
         }
 
         internal void AddStateChanged(EventHandler handler)

@@ -28,7 +28,7 @@ namespace Views
 		{
 			LinkLocation location = FindLinkConnector(point, false);
 			routeState.IsHoverEmpty = location.IsEmpty();
-			routeState.IsHoverLink = !location.IsEmpty() && location.GetLink() is LinkSegment2;
+			routeState.IsHoverLink = !location.IsEmpty() && location.GetLink() is LinkGeometry;
 			routeState.HoverLocation = location.IsEmpty() ? default(LinkLocation) : new LinkLocation(location.GetLink(), 0.0, 0.0);
 			if (location.IsEmpty())
 			{
@@ -75,7 +75,7 @@ namespace Views
 				return true;
 			}
 			DetailsConflictText.Text = isPanning ? (routeState.IsHoverLink ? ResourceStrings.Get(752124282) + focusedDecisionId.ToString() : ResourceStrings.Get(752038625)) : ResourceStrings.Get(752038537);
-			typeText.Text = location.GetLink() is Connector ? ResourceStrings.Get(752036425) : ResourceStrings.Get(752036442);
+			typeText.Text = location.GetLink() is VISSIMConnector ? ResourceStrings.Get(752036425) : ResourceStrings.Get(752036442);
 			idText.Text = !string.IsNullOrWhiteSpace(location.GetLink().Name) ? location.GetLink().ID.ToString((IFormatProvider)CultureInfo.CurrentCulture) + ResourceStrings.Get(752235934) + location.GetLink().Name : location.GetLink().ID.ToString((IFormatProvider)CultureInfo.CurrentCulture);
 			DetailsLabelText.Text = ResourceStrings.Get(752269748);
 			distanceText.Text = ResourceStrings.Get(752271766);
@@ -96,7 +96,7 @@ namespace Views
 			}
 			infoBorder.Visibility = System.Windows.Visibility.Visible;
 			VehicleInput input;
-			VHelper.VISSIMLinkConnector link = FindVehicleInputLink(focusedDecisionId, out input);
+			VISSIMLinkConnector link = FindVehicleInputLink(focusedDecisionId, out input);
 			StatusTitle.Text = ((input == null) ? ResourceStrings.Get(752038430) : string.Format((IFormatProvider)CultureInfo.CurrentCulture, ResourceStrings.Get(752038450), focusedDecisionId, link?.ID ?? input.LinkID));
 			DetailText.Text = hoverText ?? ((input == null) ? ResourceStrings.Get(752038670) : ResourceStrings.Get(752038411));
 			return true;
@@ -315,7 +315,7 @@ namespace Views
 			{
 				return;
 			}
-			StopDragging();
+			StopObjectDragging();
 			EndDrag2();
 			SetEditKind(EditKind.None);
 			OverlayLayer.SetEditing(false);
@@ -671,32 +671,32 @@ namespace Views
 			bool hasWorldPoint = OverlayLayer.TryScreenToWorld(screenPoint, out worldPoint);
 			foreach (ConnectionInfo info in GetConnectionInfos(GetEditKind()))
 			{
-				VHelper.VISSIMLinkConnector link = CurrentNetwork().GetLinkConnector(info.Start);
+				VISSIMLinkConnector link = CurrentNetwork().GetRoad(info.Start);
 				if (info.Length > 0.0)
 				{
-					if (!hasWorldPoint || link?.SortedCenterLinePoints == null || link.SortedCenterLinePoints.Count < 2)
+					if (!hasWorldPoint || link?.GetDistancePoints() == null || link.GetDistancePoints().Count < 2)
 					{
 						continue;
 					}
 					LinkLocation location = LinkLocation.FromPoint(link, worldPoint);
-					if (!location.IsEmpty() && location.Distance >= info.Offset - 0.5 && location.Distance <= info.Offset + info.Length + 0.5 && location.GetLateralOffset() <= link.TotalWidth / 2f + 0.5 && SimulationService.GetLaneAt(link, location.Distance, worldPoint) == info.Lane)
+					if (!location.IsEmpty() && location.Distance >= info.Offset - 0.5 && location.Distance <= info.Offset + info.Length + 0.5 && location.GetLateralOffset() <= link.GetTotalLaneWidth() / 2f + 0.5 && SimulationService.GetLaneAt(link, location.Distance, worldPoint) == info.Lane)
 					{
 						hitId = info.Id;
 					}
 					continue;
 				}
-				if (link?.SortedCenterLinePoints == null || link.SortedCenterLinePoints.Count < 2 || info.Lane > link.LaneWidth.Count)
+				if (link?.GetDistancePoints() == null || link.GetDistancePoints().Count < 2 || info.Lane > link.GetLanewidths().Count)
 				{
 					continue;
 				}
 				por centerPoint = LinkLocation.GetPoint(link, info.Offset, out vec direction);
 				por lanePoint = (info.Lane < 1) ? centerPoint : SimulationService.GetLanePoint(link, info.Offset, new int[] { info.Lane });
-				vec offset = new vec(-direction.Y, direction.X) * ((info.Lane < 1) ? (link.TotalWidth / 2f) : (link.LaneWidth[info.Lane - 1] / 2.0));
+				vec offset = new vec(-direction.Y, direction.X) * ((info.Lane < 1) ? (link.GetTotalLaneWidth() / 2f) : (link.GetLanewidths()[info.Lane - 1] / 2.0));
 				if (!OverlayLayer.TryWorldToScreen(lanePoint - offset, out por startPoint) || !OverlayLayer.TryWorldToScreen(lanePoint + offset, out endPoint))
 				{
 					continue;
 				}
-				double distance = GeometryHelper.DistanceToSegment(screenPoint, startPoint, endPoint, out por _);
+				double distance = GeometryHelper.GetDistanceToSegment(screenPoint, startPoint, endPoint, out por _);
 				if (distance <= bestDistance)
 				{
 					bestDistance = distance;
@@ -798,7 +798,7 @@ namespace Views
 			por position = e.GetPosition(OverlayLayer);
 			if (showObjectIds)
 			{
-				StopDragging();
+				StopObjectDragging();
 				e.Handled = true;
 				if (!isClick)
 				{
@@ -840,7 +840,7 @@ namespace Views
 			}
 		}
 
-		private void StopDragging()
+		private void StopObjectDragging()
 		{
 			if (showObjectIds)
 			{
@@ -855,7 +855,7 @@ namespace Views
 			}
 		}
 
-		private bool HandleEditKeyDown(KeyEventArgs e)
+		private bool HandleKeyDown(KeyEventArgs e)
 		{
 			if (!HasEditKind() || GetRouteNetwork() == null || InputBox.IsKeyboardFocusWithin || Keyboard.Modifiers != ModifierKeys.None)
 			{
@@ -871,7 +871,7 @@ namespace Views
 				}
 				else if (showObjectIds)
 				{
-					StopDragging();
+					StopObjectDragging();
 				}
 				else if (hasSelection)
 				{

@@ -31,9 +31,9 @@ namespace Views
             }
             else if (pendingBusRoute != null)
             {
-                link = pendingBusRoute.StartLinkId;
-                end_link = pendingBusRoute.EndLinkId;
-                end_dist = pendingBusRoute.EndDistance;
+                link = pendingBusRoute.startLinkId;
+                end_link = pendingBusRoute.endLinkId;
+                end_dist = pendingBusRoute.endDistance;
                 offsetPropName = pendingBusRoute.ColorText;
             }
             else if (GetSelectedBusLine() != null)
@@ -56,8 +56,8 @@ namespace Views
             else
                 return;
 
-            var sc = CurrentNetwork().GetLinkConnector(link);
-            var ec = CurrentNetwork().GetLinkConnector(end_link);
+            var sc = CurrentNetwork().GetRoad(link);
+            var ec = CurrentNetwork().GetRoad(end_link);
             if (sc == null || ec == null) return;
 
             routeState.StartPosition = new LanePosition(sc, 0, 0);
@@ -226,11 +226,11 @@ namespace Views
             if (conflictAreaCache.TryGetValue(area.ID, out val))
                 return val;
             val = new ConflictAreaInfo();
-            val.FirstConnector = CurrentNetwork().GetLinkConnector(area.Link1);
-            val.SecondConnector = CurrentNetwork().GetLinkConnector(area.Link2);
+            val.FirstConnector = CurrentNetwork().GetRoad(area.Link1);
+            val.SecondConnector = CurrentNetwork().GetRoad(area.Link2);
             if (val.FirstConnector != null && val.SecondConnector != null
-                && val.FirstConnector.CenterLinePoints?.Count >= 2
-                && val.SecondConnector.CenterLinePoints?.Count >= 2)
+                && val.FirstConnector.GetPolyline()?.Count >= 2
+                && val.SecondConnector.GetPolyline()?.Count >= 2)
             {
                 var segments = GeometryHelper.ComputeConflictSegments(val.FirstConnector, val.SecondConnector);
                 for (int i = 0; i < segments.Item1.Count && i < val.FirstConnector.NumofLanes; i++)
@@ -241,7 +241,7 @@ namespace Views
                         val.SecondSegments.Add(System.Tuple.Create(i + 1, segments.Item3[i], segments.Item4[i]));
                 foreach (var s in val.FirstSegments) { val.Bounds.Union(LanePosition.GetPoint(val.FirstConnector, s.Item2)); val.Bounds.Union(LanePosition.GetPoint(val.FirstConnector, s.Item3)); }
                 foreach (var s in val.SecondSegments) { val.Bounds.Union(LanePosition.GetPoint(val.SecondConnector, s.Item2)); val.Bounds.Union(LanePosition.GetPoint(val.SecondConnector, s.Item3)); }
-                if (!val.Bounds.IsEmpty) val.Bounds.Inflate(System.Math.Max(val.FirstConnector.TotalWidth, val.SecondConnector.TotalWidth), System.Math.Max(val.FirstConnector.TotalWidth, val.SecondConnector.TotalWidth));
+                if (!val.Bounds.IsEmpty) val.Bounds.Inflate(System.Math.Max(val.FirstConnector.GetTotalLaneWidth(), val.SecondConnector.GetTotalLaneWidth()), System.Math.Max(val.FirstConnector.GetTotalLaneWidth(), val.SecondConnector.GetTotalLaneWidth()));
             }
             conflictAreaCache[area.ID] = val;
             return val;
@@ -262,12 +262,12 @@ namespace Views
             return 0;
         }
 
-        private static bool IsOnConflictSegment(VHelper.VISSIMLinkConnector connector, System.Collections.Generic.List<System.Tuple<int, double, double>> segments, System.Windows.Point point)
+        private static bool IsOnConflictSegment(VISSIMLinkConnector connector, System.Collections.Generic.List<System.Tuple<int, double, double>> segments, System.Windows.Point point)
         {
             var matcher = new DistanceMatcher();
             if (segments.Count == 0) return false;
             matcher.Position = LanePosition.FromPoint(connector, point);
-            if (matcher.Position.IsEmpty() || matcher.Position.GetLateralOffset() > connector.TotalWidth / 2f + 0.3) return false; // outside link
+            if (matcher.Position.IsEmpty() || matcher.Position.GetLateralOffset() > connector.GetTotalLaneWidth() / 2f + 0.3) return false; // outside link
             matcher.Index = SimulationService.GetLaneIndex(connector, matcher.Position.Distance, point);
             return segments.Any(matcher.IsWithinRange);
         }
@@ -319,7 +319,7 @@ namespace Views
             {
                 MapView.Cursor = Cursors.Hand;
                 conflictTooltip = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752026562),
-                        m, DescribeConnectorId(CurrentNetwork().GetLinkConnector(ca.Link1), 0), DescribeConnectorId(CurrentNetwork().GetLinkConnector(ca.Link2), 0), ca.StatusDisplayName.ToLowerInvariant());
+                        m, DescribeConnectorId(CurrentNetwork().GetRoad(ca.Link1), 0), DescribeConnectorId(CurrentNetwork().GetRoad(ca.Link2), 0), ca.StatusDisplayName.ToLowerInvariant());
             }
             else
             {
@@ -519,7 +519,7 @@ namespace Views
             var pos = this.FindLinkConnector(point, false);
             if(pos.IsEmpty() || !OverlayLayer.TryTransformToLocal(point, out Point pos1))
                 return default(LanePosition);
-            lane = SimulationService.GetLaneIndex(pos.GetConnector(), pos.Distance, pos1);
+            lane = SimulationService.GetLaneIndex(pos.GetLink(), pos.Distance, pos1);
             return pos;
         }
 
@@ -535,15 +535,15 @@ namespace Views
                     long linkID = j < 0 ? i.LinkID : i.ConflictMarkers[j].LinkID;
                     int lane = j < 0 ? (i.AllLanes ? 0 : i.LaneID) : (i.ConflictMarkers[j].AllLanes ? 0 : i.ConflictMarkers[j].LaneID);
                     double onLink = j < 0 ? i.Position : i.ConflictMarkers[j].Position;
-                    var conn = CurrentNetwork().GetLinkConnector(linkID);
-                    if (conn?.SortedCenterLinePoints == null || conn.SortedCenterLinePoints.Count < 2 || lane > conn.LaneWidth.Count)
+                    var conn = CurrentNetwork().GetRoad(linkID);
+                    if (conn?.GetDistancePoints() == null || conn.GetDistancePoints().Count < 2 || lane > conn.GetLanewidths().Count)
                         continue;
                     var info = LanePosition.GetPoint(conn, onLink, out var perPt);
                     var onLane = lane < 1 ? info : SimulationService.GetLanePoint(conn, onLink, new[] { lane });
-                    var dir = new Vector(-perPt.Y, perPt.X) * (lane < 1 ? conn.TotalWidth / 2 : conn.LaneWidth[lane - 1] / 2);
+                    var dir = new Vector(-perPt.Y, perPt.X) * (lane < 1 ? conn.GetTotalLaneWidth() / 2 : conn.GetLanewidths()[lane - 1] / 2);
                     if (!OverlayLayer.TryTransformToAncestor(onLane - dir, out Point p1) || !OverlayLayer.TryTransformToAncestor(onLane + dir, out Point p2))
                         continue;
-                    var d1 = GeometryHelper.DistanceToSegment(point, p1, p2, out Point p3);
+                    var d1 = GeometryHelper.GetDistanceToSegment(point, p1, p2, out Point p3);
                     if (d1 <= dist)
                     { dist = d1; rule = i.ID; markerIndex = j; }
                 }

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
-using SelectableItem = System.Tuple<long, System.Collections.Generic.List<System.Windows.Point>, string>;
+using SelectableShape = System.Tuple<long, System.Collections.Generic.List<System.Windows.Point>, string>;
 
 namespace Views {
     public sealed partial class NetworkMapView : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
@@ -45,7 +45,7 @@ namespace Views {
                 ?? (result.GetItem() as DesiredSpeedDecision)?.ID
                 ?? (result.GetItem() as Detector)?.ID
                 ?? (result.GetItem() as ReducedSpeedArea)?.ID
-                ?? (result.GetItem() as ConnectorElement)?.ID
+                ?? (result.GetItem() as DecisionPoint)?.ID
                 ?? (result.GetItem() as VHelper.VISSIMParkingLot)?.ID
                 ?? (result.GetItem() as BusStop)?.ID
                 ?? (result.GetItem() as PavementMarking)?.ID
@@ -206,7 +206,7 @@ namespace Views {
 
         private void RefreshConnectorSelection() {
             ConnectionInfo? entry = activeConnectionId != 0L ? FindEntry(activeLinkId, activeConnectionId) : null;
-            VHelper.VISSIMLinkConnector connector = entry.HasValue ? CurrentNetwork().GetLinkConnector(entry.Value.Start) : null;
+            VISSIMLinkConnector connector = entry.HasValue ? CurrentNetwork().GetRoad(entry.Value.Start) : null;
             routeState.SelectedPosition = connector != null ? new LanePosition(connector, entry.Value.Offset, 0d) : default(LanePosition);
             routeState.SelectedLane = entry.HasValue ? entry.GetValueOrDefault().Lane : 0;
             routeState.SelectedLength = entry.HasValue ? entry.GetValueOrDefault().Length : 0d;
@@ -232,7 +232,7 @@ namespace Views {
                     + DistanceFormatter.GetUnitLabel(CurrentNetwork()?.ShortDistanceUnit == 1 ? 1 : 0)
                     + ResourceStrings.Get(752038219);
             }
-            typeText.Text = position.GetLink() is Connector ? ResourceStrings.Get(752036425) : ResourceStrings.Get(752036442);
+            typeText.Text = position.GetLink() is VISSIMConnector ? ResourceStrings.Get(752036425) : ResourceStrings.Get(752036442);
             idText.Text = !string.IsNullOrWhiteSpace(position.GetLink().Name)
                 ? position.GetLink().ID.ToString(CultureInfo.CurrentCulture) + ResourceStrings.Get(752235934) + position.GetLink().Name
                 : position.GetLink().ID.ToString(CultureInfo.CurrentCulture);
@@ -444,11 +444,11 @@ namespace Views {
             geometryFactory = factory;
         }
 
-        internal Func<NodeShape, NodeRecord, NodeShape> GetNodeFactory() {
+        internal Func<NodeShape, Intersection, NodeShape> GetNodeFactory() {
             return nodeFactory;
         }
 
-        internal void ApplyResultAction(Func<NodeShape, NodeRecord, NodeShape> factory) {
+        internal void ApplyResultAction(Func<NodeShape, Intersection, NodeShape> factory) {
             nodeFactory = factory;
         }
 
@@ -567,9 +567,9 @@ namespace Views {
             }
         }
 
-        private IEnumerable<SelectableItem> GetSelectableItems() {
+        private IEnumerable<SelectableShape> GetSelectableItems() {
             if (CurrentNetwork() == null) {
-                return Enumerable.Empty<SelectableItem>();
+                return Enumerable.Empty<SelectableShape>();
             }
             return GetEditMode() == EditMode.Section
                 ? CurrentNetwork().Sections.Values.Select(section => Tuple.Create<long, List<Point>, string>(section.ID, section.Points, section.Name))
@@ -578,20 +578,20 @@ namespace Views {
                     : CurrentNetwork().Nodes.Values.Select(node => Tuple.Create<long, List<Point>, string>(node.ID, node.Points, node.Name));
         }
 
-        private SelectableItem GetSelectedItem() {
+        private SelectableShape GetSelectedItem() {
             long id = GetSelectedId2();
             if (id == 0L || CurrentNetwork() == null) {
                 return null;
             }
             if (GetEditMode() == EditMode.Section) {
-                EdgeInfo section;
+                MapElement section;
                 return CurrentNetwork().Sections.TryGetValue(id, out section) ? Tuple.Create<long, List<Point>, string>(section.ID, section.Points, section.Name) : null;
             }
             if (GetEditMode() == EditMode.Obstacle) {
                 NodeInfo obstacle;
                 return CurrentNetwork().Obstacles.TryGetValue(id, out obstacle) ? Tuple.Create<long, List<Point>, string>(obstacle.ID, obstacle.Points, obstacle.Name) : null;
             }
-            NodeRecord node;
+            Intersection node;
             return CurrentNetwork().Nodes.TryGetValue(id, out node) ? Tuple.Create<long, List<Point>, string>(node.ID, node.Points, node.Name) : null;
         }
 
@@ -604,7 +604,7 @@ namespace Views {
             if (CurrentNetwork() == null || !OverlayLayer.TryTransformToLocal(point, out context.Point)) {
                 return 0L;
             }
-            SelectableItem selected = GetSelectedItem();
+            SelectableShape selected = GetSelectedItem();
             if (selected != null && selected.Item2.Count >= 3 && GeometryHelper.IsPointInPolygon(context.Point, selected.Item2)) {
                 return selected.Item1;
             }

@@ -72,7 +72,7 @@ namespace Views
         private EventHandler editKindChanged;
         private EventHandler editKindStarted;
         private Func<StopSignRecord, VISSIMStopSign, StopSignRecord> stopSignFactory;
-        private Func<SignalHeadRecord, VISSIMSignalHead, SignalHeadRecord> signalHeadFactory;
+        private Func<NetworkEditor.SignalHeadSettings, VISSIMSignalHead, NetworkEditor.SignalHeadSettings> signalHeadFactory;
         private Func<ReducedSpeedAreaRecord, ReducedSpeedArea2, ReducedSpeedAreaRecord> reducedSpeedAreaFactory;
         private Func<DetectorUpdate, DesiredSpeedDecision, DetectorUpdate> desiredSpeedFactory;
         private Func<VehicleAttributeRecord, VISSIMVehicleAttributeDecision, VehicleAttributeRecord> vehicleAttributeFactory;
@@ -107,7 +107,7 @@ namespace Views
         private EventHandler ObstacleSelectionChanged;
         private EventHandler ObstacleEditStarted;
         private Func<ConflictRule, NodeInfo, IList<Point>, ConflictRule> conflictRuleFactory;
-        private Func<NodeShape, NodeRecord, NodeShape> nodeShapeFactory;
+        private Func<NodeShape, Intersection, NodeShape> nodeShapeFactory;
         private long currentSelectionId;
         private LanePosition dataStore;
         private LanePosition linkAnchorEnd;
