@@ -68,7 +68,7 @@ namespace Views
 				return view.TryEndVertexDrag(a);
 			}
 
-			public override bool OnSelectClick(MouseButtonEventArgs a)
+			public override bool OnClick(MouseButtonEventArgs a)
 			{
 				return view.HandleLinkSelect(a);
 			}
@@ -82,7 +82,7 @@ namespace Views
 				return view.UpdateVertexDrag(a);
 			}
 
-			public override bool HandleKey(KeyEventArgs a)
+			public override bool OnKeyDown(KeyEventArgs a)
 			{
 				return view.HandleKeyDown2(a);
 			}
@@ -240,7 +240,7 @@ namespace Views
 			/// Clearing the cache together with the id means a stale ConflictAreaState is never
 			/// reused for a later selection.
 			/// </summary>
-			public override void ResetSelection()
+			public override void Reset()
 			{
 				view.conflictAreaId = 0L;
 				view.conflictAreaCache = null;
@@ -275,7 +275,7 @@ namespace Views
 				return view.HandleConflictMouseUp(a);
 			}
 
-			public override bool OnSelectClick(MouseButtonEventArgs a)
+			public override bool OnClick(MouseButtonEventArgs a)
 			{
 				// Always returns true, so a select click in this mode counts as handled whatever
 				// OnMapMouseSelect does.
@@ -283,7 +283,7 @@ namespace Views
 				return true;
 			}
 
-			public override bool HandleKey(KeyEventArgs a)
+			public override bool OnKeyDown(KeyEventArgs a)
 			{
 				return view.HandleConflictKeyDown(a);
 			}
@@ -353,7 +353,7 @@ namespace Views
 			{
 			}
 
-			public override void ResetSelection()
+			public override void Reset()
 			{
 				view.signalId = 0L;
 			}
@@ -387,13 +387,13 @@ namespace Views
 				return view.HandleEditorMouseUp(a);
 			}
 
-			public override bool OnSelectClick(MouseButtonEventArgs a)
+			public override bool OnClick(MouseButtonEventArgs a)
 			{
 				view.HandleMouseDown3(a);
 				return true;
 			}
 
-			public override bool HandleKey(KeyEventArgs a)
+			public override bool OnKeyDown(KeyEventArgs a)
 			{
 				return view.HandleEditorKeyDown(a);
 			}
@@ -473,12 +473,12 @@ namespace Views
 			/// Returning true marks this one class as serving several kinds; Kind chooses which
 			/// selection field it touches.
 			/// </summary>
-			internal override bool IsMultiKind()
+			internal override bool IsExclusive()
 			{
 				return true;
 			}
 
-			public override void ResetSelection()
+			public override void Reset()
 			{
 				// Clears only the id for the current kind. Any kind other than Sections or
 				// Obstacles falls through to selectedItemId.
@@ -527,7 +527,7 @@ namespace Views
 				return view.OnMapMouseUp(a);
 			}
 
-			public override bool OnSelectClick(MouseButtonEventArgs a)
+			public override bool OnClick(MouseButtonEventArgs a)
 			{
 				// The return value of OnPrimaryButtonDown is ignored; the click is always reported
 				// as handled.
@@ -541,7 +541,7 @@ namespace Views
 				return view.FinishDragGesture(a);
 			}
 
-			public override bool HandleKey(KeyEventArgs a)
+			public override bool OnKeyDown(KeyEventArgs a)
 			{
 				return view.OnKeyDown(a);
 			}
@@ -874,7 +874,7 @@ namespace Views
 			{
 			}
 
-			public override void ResetSelection()
+			public override void Reset()
 			{
 				view.conflictMarkerId = 0L;
 				// -1 is paired with id 0 so that no marker index stays selected after a reset.
@@ -908,13 +908,13 @@ namespace Views
 				return view.EndDragConflict(a);
 			}
 
-			public override bool OnSelectClick(MouseButtonEventArgs a)
+			public override bool OnClick(MouseButtonEventArgs a)
 			{
 				view.OnMouseLeftSelect(a);
 				return true;
 			}
 
-			public override bool HandleKey(KeyEventArgs a)
+			public override bool OnKeyDown(KeyEventArgs a)
 			{
 				return view.OnKeyDownEdit(a);
 			}
@@ -1042,7 +1042,7 @@ namespace Views
 			{
 			}
 
-			public override void ResetSelection()
+			public override void Reset()
 			{
 				view.analysisId = 0L;
 			}
@@ -1083,7 +1083,7 @@ namespace Views
 				return view.HandleInputMouseUp(a);
 			}
 
-			public override bool OnSelectClick(MouseButtonEventArgs a)
+			public override bool OnClick(MouseButtonEventArgs a)
 			{
 				// The click position is measured relative to hitTester, so SelectAt works in that
 				// element's coordinates.
@@ -1091,7 +1091,7 @@ namespace Views
 				return true;
 			}
 
-			public override bool HandleKey(KeyEventArgs a)
+			public override bool OnKeyDown(KeyEventArgs a)
 			{
 				return view.HandleInputKeyDown(a);
 			}
@@ -1200,19 +1200,19 @@ namespace Views
 			{
 			}
 
-			public override void OnActivated()
+			public override void Activate()
 			{
 				// Activating this mode switches the editor to routing alignment; deactivating it
 				// leaves routing mode.
 				view.SetEditorMode(AlignmentMode.Routings);
 			}
 
-			public override void OnDeactivated()
+			public override void Deactivate()
 			{
 				view.ExitRoutingMode();
 			}
 
-			public override void ResetSelection()
+			public override void Reset()
 			{
 				view.decisionId = 0L;
 				view.routeId = 0L;
@@ -1221,7 +1221,7 @@ namespace Views
 				view.routeCache.Clear();
 			}
 
-			public override bool OnSelectClick(MouseButtonEventArgs a)
+			public override bool OnClick(MouseButtonEventArgs a)
 			{
 				view.UpdateRouteStatus(a.GetPosition((IInputElement)view.hitTester));
 				return true;

@@ -812,15 +812,15 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	{
 		public RouteEditorControl Owner;
 
-		public RouteBuilder.RouteRequest Request;
+		public NetworkEditor.RouteOptions Request;
 
-		public RouteBuilder Builder;
+		public NetworkEditor Builder;
 
 		public IList<Point> Points;
 
 		internal void Execute()
 		{
-			RouteBuilder.RouteRequest canProhibit;
+			NetworkEditor.RouteOptions canProhibit;
 			try
 			{
 				canProhibit = Owner.GetSectionBuilder().Invoke(Request, null);
@@ -903,7 +903,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		{
 		}
 
-		internal override bool UsesLinks()
+		internal override bool IsExclusive()
 		{
 			return true;
 		}

@@ -54,35 +54,35 @@ namespace Views
 
 			public static Func<Brush> DefaultBrushA;
 
-			public static Func<RouteBuilder.TimeIntervalData, long> YrLengthSelector;
+			public static Func<NetworkEditor.TimeIntervalData, long> YrLengthSelector;
 
 			public static Func<Brush> DefaultBrushB;
 
-			public static Func<RouteBuilder.SignalHeadSettings, long> UpLengthSelector;
+			public static Func<NetworkEditor.SignalHeadSettings, long> UpLengthSelector;
 
 			public static Func<Brush> DefaultBrushC;
 
-			public static Func<RouteBuilder.ConnectorData, long> QrLengthSelector;
+			public static Func<NetworkEditor.ConnectorData, long> QrLengthSelector;
 
 			public static Func<Brush> DefaultBrushD;
 
-			public static Func<RouteBuilder.TravelTimeSample, long> TjLengthSelector;
+			public static Func<NetworkEditor.TravelTimeSample, long> TjLengthSelector;
 
 			public static Func<Brush> DefaultBrushE;
 
-			public static Func<RouteBuilder.VehicleAttributeData, long> SkLengthSelector;
+			public static Func<NetworkEditor.VehicleAttributeData, long> SkLengthSelector;
 
 			public static Func<Brush> DefaultBrushF;
 
-			public static Func<RouteBuilder.SignalHeadData, long> TwLengthSelector;
+			public static Func<NetworkEditor.SignalHeadData, long> TwLengthSelector;
 
 			public static Func<Brush> DefaultBrushG;
 
-			public static Func<RouteBuilder.LinkData, long> QxLengthSelector;
+			public static Func<NetworkEditor.LinkData, long> QxLengthSelector;
 
 			public static Func<Brush> DefaultBrushH;
 
-			public static Func<RouteBuilder.ParkingLotData, long> WiLengthSelector;
+			public static Func<NetworkEditor.ParkingLotData, long> WiLengthSelector;
 
 			public static Func<Brush> DefaultBrushI;
 
@@ -94,7 +94,7 @@ namespace Views
 
 			public static Func<Brush> DefaultBrushK;
 
-			public static Func<RouteBuilder.DetectorData, long> RxLengthSelector;
+			public static Func<NetworkEditor.DetectorData, long> RxLengthSelector;
 
 			public static Func<RoadEntry, bool> IsAsyAccepted;
 
@@ -143,11 +143,11 @@ namespace Views
 		{
 			public RouteEditorControl owner;
 
-			public RouteBuilder.SignalData request;
+			public NetworkEditor.SignalData request;
 
 			public IList<Point> points;
 
-			public RouteBuilder selector;
+			public NetworkEditor selector;
 
 			/// <summary>
 			/// The finally block runs whether or not the builder throws. It clears the owner's
@@ -157,7 +157,7 @@ namespace Views
 			/// </summary>
 			internal void RunAndApply()
 			{
-				RouteBuilder.SignalData data;
+				NetworkEditor.SignalData data;
 				try
 				{
 					data = owner.GetNodeBuilder().Invoke(request, null, (IList<Point>)points);
@@ -195,7 +195,7 @@ namespace Views
 			/// Maps the edit data through the owner's parking-lot mapper, paired with the captured
 			/// lot.
 			/// </summary>
-			internal RouteBuilder.ParkingLotData ApplyParkingLotFilter(RouteBuilder.ParkingLotData a)
+			internal NetworkEditor.ParkingLotData ApplyParkingLotFilter(NetworkEditor.ParkingLotData a)
 			{
 				return host.Owner.GetParkingLotMapper().Invoke(a, parkingLot);
 			}
@@ -203,7 +203,7 @@ namespace Views
 			/// <summary>
 			/// Applies the data to the captured link id through the host's editor.
 			/// </summary>
-			internal RoutePlanResult ComputeParkingSnapshot(RouteBuilder.ParkingLotData a)
+			internal RoutePlanResult ComputeParkingSnapshot(NetworkEditor.ParkingLotData a)
 			{
 				return host.Editor.Apply(linkId, a);
 			}
@@ -261,14 +261,14 @@ namespace Views
 
 			public LayerFactoryContext host;
 
-			internal RouteBuilder.DetectorData ApplyStopLineFilter(RouteBuilder.DetectorData a)
+			internal NetworkEditor.DetectorData ApplyStopLineFilter(NetworkEditor.DetectorData a)
 			{
 				// Maps the detector data through the owner's pedestrian mapper, paired with the
 				// captured stop line.
 				return host.Owner.GetPedestrianMapper().Invoke(a, stopLine);
 			}
 
-			internal RoutePlanResult ComputeStopLineSnapshot(RouteBuilder.DetectorData a)
+			internal RoutePlanResult ComputeStopLineSnapshot(NetworkEditor.DetectorData a)
 			{
 				return host.Editor.Apply(linkId, a);
 			}
@@ -278,11 +278,11 @@ namespace Views
 		{
 			public RouteEditorControl view;
 
-			public RouteBuilder.PriorityRuleData request;
+			public NetworkEditor.PriorityRuleData request;
 
 			public VISSIMPriorityRule rule;
 
-			public RouteBuilder host;
+			public NetworkEditor host;
 
 			public long linkId;
 
@@ -293,7 +293,7 @@ namespace Views
 			/// </summary>
 			internal void ApplyPriorityRule()
 			{
-				RouteBuilder.PriorityRuleData data = view.GetRuleResolver().Invoke(request, rule);
+				NetworkEditor.PriorityRuleData data = view.GetRuleResolver().Invoke(request, rule);
 				bool flag = data == null;
 				if (!flag)
 				{
@@ -460,6 +460,33 @@ namespace Views
 				return false;
 			}
 
+			// RouteState lists its members in the order this class declares them: Begin() is
+			// Reset, then the mouse-down, move, up, click, right-button and key handlers.
+			void RouteState.Begin()
+			{
+				this.Reset();
+			}
+
+			bool RouteState.Handle(MouseButtonEventArgs e)
+			{
+				return this.OnMouseDown(e);
+			}
+
+			bool RouteState.Handle(MouseEventArgs e)
+			{
+				return this.OnMouseMove(e);
+			}
+
+			bool RouteState.Begin(MouseButtonEventArgs e)
+			{
+				return this.OnClick(e);
+			}
+
+			bool RouteState.Handle(KeyEventArgs e)
+			{
+				return this.OnKeyDown(e);
+			}
+
 			/// <summary>
 			/// Shows the mode's title wherever the binder is turned into text.
 			/// </summary>
@@ -496,11 +523,11 @@ namespace Views
 		{
 			public RouteEditorControl view;
 
-			public RouteBuilder.RouteRequest request;
+			public NetworkEditor.RouteOptions request;
 
 			public RouteOptions detector;
 
-			public RouteBuilder host;
+			public NetworkEditor host;
 
 			public long linkId;
 
@@ -511,7 +538,7 @@ namespace Views
 			/// </summary>
 			internal void ApplyDetector()
 			{
-				RouteBuilder.RouteRequest data = view.GetSectionBuilder().Invoke(request, detector);
+				NetworkEditor.RouteOptions data = view.GetSectionBuilder().Invoke(request, detector);
 				bool flag = data == null;
 				if (!flag)
 				{
@@ -704,14 +731,14 @@ namespace Views
 
 			public LayerFactoryContext host;
 
-			internal RouteBuilder.SignalHeadData ApplySignalFilter(RouteBuilder.SignalHeadData a)
+			internal NetworkEditor.SignalHeadData ApplySignalFilter(NetworkEditor.SignalHeadData a)
 			{
 				// Maps the signal data through the owner's connector mapper, paired with the
 				// captured lane info.
 				return host.Owner.GetConnectorMapper().Invoke(a, signal);
 			}
 
-			internal RoutePlanResult ComputeSignalSnapshot(RouteBuilder.SignalHeadData a)
+			internal RoutePlanResult ComputeSignalSnapshot(NetworkEditor.SignalHeadData a)
 			{
 				return host.Editor.Apply(linkId, a);
 			}
@@ -872,11 +899,11 @@ namespace Views
 		{
 			public RouteEditorControl host;
 
-			public RouteBuilder.SignalData request;
+			public NetworkEditor.SignalData request;
 
 			public ElevatedObstacle polyline;
 
-			public RouteBuilder selector;
+			public NetworkEditor selector;
 
 			public long linkId;
 
@@ -885,7 +912,7 @@ namespace Views
 				// Builds signal data from the obstacle and its own points. A valid result stores
 				// the new obstacle id and shows the suffixed message, a non-warning failure shows
 				// the plain message, and a null build result is ignored.
-				RouteBuilder.SignalData data = this.host.GetNodeBuilder().Invoke(this.request, this.polyline, this.polyline.Points);
+				NetworkEditor.SignalData data = this.host.GetNodeBuilder().Invoke(this.request, this.polyline, this.polyline.Points);
 				bool flag = data == null;
 				if (!flag)
 				{
@@ -1089,14 +1116,14 @@ namespace Views
 
 			public LayerFactoryContext host;
 
-			internal RouteBuilder.SignalHeadSettings ApplySignalHeadFilter(RouteBuilder.SignalHeadSettings a)
+			internal NetworkEditor.SignalHeadSettings ApplySignalHeadFilter(NetworkEditor.SignalHeadSettings a)
 			{
 				// Maps the settings through the owner's signal-head mapper, paired with the
 				// captured head.
 				return host.Owner.GetSignalHeadMapper().Invoke(a, signalHead);
 			}
 
-			internal RoutePlanResult ComputeSignalHeadSnapshot(RouteBuilder.SignalHeadSettings a)
+			internal RoutePlanResult ComputeSignalHeadSnapshot(NetworkEditor.SignalHeadSettings a)
 			{
 				return host.Editor.Apply(linkId, a);
 			}
