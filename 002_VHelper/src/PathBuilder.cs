@@ -16,7 +16,7 @@ internal static class PathBuilder {
 
         for (int i = 0; i < ids.Count; i++) {
             long id = ids[i];
-            if (!network.LinkConnectorsDict.TryGetValue(id, out LinkConnector item) || item.GetPoints() == null || item.GetPoints().Count < 2) {
+            if (!network.LinkConnectorsDict.TryGetValue(id, out LinkModel item) || item.GetPolyline() == null || item.GetPolyline().Count < 2) {
                 points.Clear();
                 return false;
             }
@@ -25,9 +25,9 @@ internal static class PathBuilder {
             double end = item.Length;
             if (network.IsLink(id)) {
                 if (i > 0 && network.IsConnector(ids[i - 1]))
-                    start = network.Connectors[ids[i - 1]].GetToPosition();
+                    start = network.Connectors[ids[i - 1]].GetSpeed();
                 if (i < ids.Count - 1 && network.IsConnector(ids[i + 1]))
-                    end = network.Connectors[ids[i + 1]].GetFromPosition();
+                    end = network.Connectors[ids[i + 1]].GetPosition();
             }
             AppendSection(points, item, start, end);
         }
@@ -37,7 +37,7 @@ internal static class PathBuilder {
     public static Point? FindIntersection(List<Point> first, List<Point> second) {
         if (first == null || first.Count < 2 || second == null || second.Count < 2)
             return null;
-        List<Point> intersections = GeometryHelper.GetIntersections(first, second, false);
+        List<Point> intersections = GeometryHelper.ComputeMiteredOffsetPoints(first, second, false);
         return intersections.Count != 0 ? intersections[0] : (Point?)null;
     }
 
@@ -78,17 +78,17 @@ internal static class PathBuilder {
         return ids.Count > 0;
     }
 
-    private static void AppendSection(ICollection<Point> points, LinkConnector item, double start, double end) {
-        double totalLength = GeometryHelper.GetPolylineLength(item.GetPoints());
+    private static void AppendSection(ICollection<Point> points, LinkModel item, double start, double end) {
+        double totalLength = GeometryHelper.GetPolylineLength(item.GetPolyline());
         double from = Math.Max(0, Math.Min(totalLength, start));
         double to = Math.Max(from, Math.Min(totalLength, end));
         AddPointIfNew(points, item.GetPointAtDistance(from));
 
         double distance = 0;
-        for (int i = 1; i < item.GetPoints().Count - 1; i++) {
-            distance += GeometryHelper.Distance(item.GetPoints()[i - 1], item.GetPoints()[i]);
+        for (int i = 1; i < item.GetPolyline().Count - 1; i++) {
+            distance += GeometryHelper.GetDistance(item.GetPolyline()[i - 1], item.GetPolyline()[i]);
             if (distance > from + 1e-06 && distance < to - 1e-06)
-                AddPointIfNew(points, item.GetPoints()[i]);
+                AddPointIfNew(points, item.GetPolyline()[i]);
         }
         AddPointIfNew(points, item.GetPointAtDistance(to));
     }

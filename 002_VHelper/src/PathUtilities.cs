@@ -133,7 +133,7 @@ public static class PathUtilities
     {
         List<RoadSegment> list = new List<RoadSegment>();
 
-        foreach (long linkID in link.SortedConnectorLinks())
+        foreach (long linkID in link.GetStartConnectorIds())
         {
             if (!network.IsConnector(linkID)) continue;
 
@@ -162,7 +162,7 @@ public static class PathUtilities
         List<RoadSegment> list = new List<RoadSegment>();
         int freewayStartSkipLength = helperFileMetadata?.FreewayPathEndRampExclusionDistance ?? 4;
         int freewayEndSkipLength = helperFileMetadata?.FreewayPathStartRampExclusionDistance ?? 4;
-        foreach (long linkID in link.SortedConnectorLinks())
+        foreach (long linkID in link.GetStartConnectorIds())
         {
             if (!network.IsConnector(linkID)) continue;
 
@@ -175,7 +175,7 @@ public static class PathUtilities
             list.Add(connector);
         }
 
-        foreach (long linkID in link.SortedConnectorsLinksInverted())
+        foreach (long linkID in link.GetEndConnectorIds())
         {
             if (!network.IsConnector(linkID)) continue;
 
@@ -188,7 +188,7 @@ public static class PathUtilities
         }
 
         List<RoadSegment> normalizedList = list
-            .OrderBy(it => link.SortedConnectorLinks().Contains(it.ID) ? it.GetPosition() : it.GetSpeed())
+            .OrderBy(it => link.GetStartConnectorIds().Contains(it.ID) ? it.GetPosition() : it.GetSpeed())
             .ToList();
         return normalizedList;
     }
@@ -368,7 +368,7 @@ public static class PathUtilities
         string result = string.Empty;
         if (!string.IsNullOrEmpty(zlist))
         {
-            foreach (RouteSegment item in network.Routes)
+            foreach (RouteChoice item in network.Routes)
             {
                 if (item?.ContainsComponentString(zlist.Trim()) ?? false) _itemcout++;
             }

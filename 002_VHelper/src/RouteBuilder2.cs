@@ -234,7 +234,7 @@ internal static partial class RouteBuilder2
 
 		// Every element built here is External with the general purpose path type; only the end
 		// type follows ingress.
-		result.Type = ingress ? RoutingEnums.ConnectionEnd.Ingress : RoutingEnums.ConnectionEnd.Egress;
+		result.Type = ingress ? RoutingEnums.ConnectionEnd.Origin : RoutingEnums.ConnectionEnd.Destination;
 		result.Kind = RoutingEnums.TransferScope.External;
 		// not __really__ important at this level; though at this level, links should be homogeneous in path directions; disjoint links should not be casted as the same link
 		result.PathType = VHelper.FreewayPathType.GeneralPurpose;
