@@ -1167,13 +1167,13 @@ namespace Views
             if (valid)
             {
                 double? last = values[values.Length - 1];
-                valid = editor.GetDescriptor().IsUpperBoundInclusive() ? (last <= 1.0) : (last < 1.0);
+                valid = editor.GetDescriptor().IsReversed() ? (last <= 1.0) : (last < 1.0);
             }
             if (valid)
             {
                 return true;
             }
-            MessageDialogs.ShowWarning(this, name + LocalizedStrings.GetString(1924321716) + (editor.GetDescriptor().IsUpperBoundInclusive() ? LocalizedStrings.GetString(1924545334) : LocalizedStrings.GetString(1924321781)));
+            MessageDialogs.ShowWarning(this, name + LocalizedStrings.GetString(1924321716) + (editor.GetDescriptor().IsReversed() ? LocalizedStrings.GetString(1924545334) : LocalizedStrings.GetString(1924321781)));
             ExpandParents(controls[0]);
             controls[0].Focus();
             return false;
@@ -1527,6 +1527,88 @@ namespace Views
             /// When false, column 3 gets no separator label.
             /// </summary>
             public bool showTrailingLabel = true;
+        }
+
+        /// <summary>
+        /// A parameter can be previewed from the editors only when its section has a lower and an
+        /// upper editor.
+        /// </summary>
+        private bool IsEditableParameter(BehaviorParameter parameter)
+        {
+            return parameter.GetSectionName() != null && doubleUpDownsByKey.ContainsKey(parameter.GetSectionName());
+        }
+
+        /// <summary>
+        /// One agency row: the parameter, the range the given settings hold, and the agency's
+        /// recommended range.
+        /// </summary>
+        private static DotRangePreviewRow CreatePreviewRow(Settings settings, BehaviorParameter parameter)
+        {
+            return new DotRangePreviewRow
+            {
+                Parameter = parameter.Parameter,
+                Current = parameter.FormatFromSettings(settings),
+                Recommended = parameter.Recommended
+            };
+        }
+
+        /// <summary>
+        /// The window from start to start + interval, cut at the evaluation end time and at the
+        /// simulation period where those are known (above 0).
+        /// </summary>
+        private static TimeWindow CreateTimeWindow(int start, int interval, int endTime, int simPeriod)
+        {
+            int end = start + interval;
+            if (endTime > 0)
+            {
+                end = Math.Min(end, endTime);
+            }
+            if (simPeriod > 0)
+            {
+                end = Math.Min(end, simPeriod);
+            }
+            return new TimeWindow(start, Math.Max(start, end));
+        }
+
+        /// <summary>
+        /// The latest start time among the node's evaluation records that is not after the period
+        /// start; -1, as the records' total row has, when the node has none.
+        /// </summary>
+        private static int GetNodeStartTime(Intersection node, int periodStart)
+        {
+            int result = -1;
+            foreach (QueueCounterRecord record in node.GetLinks().Values)
+            {
+                if (record.StartTime > -1 && record.StartTime <= periodStart && record.StartTime > result)
+                {
+                    result = record.StartTime;
+                }
+            }
+            return result;
+        }
+
+        private static bool IsRelevantStartTime(int time, int periodStart)
+        {
+            return time > -1 && time <= periodStart;
+        }
+
+        private static string DescribeLabelOption(VISSIMNetwork network, string value)
+        {
+            return UiHelpers.GetNetworkWarning(value, (network == null) ? new VISSIMNetwork[0] : new VISSIMNetwork[] { network });
+        }
+
+        private static string DescribeNodeLabelOption(VISSIMNetwork network, string value)
+        {
+            return UiHelpers.GetNetworkWarnings(value, (network == null) ? new VISSIMNetwork[0] : new VISSIMNetwork[] { network });
+        }
+
+        /// <summary>
+        /// The element and every element below it in the logical tree, so the controls of tabs
+        /// that were never shown are found too.
+        /// </summary>
+        private static IEnumerable<DependencyObject> GetVisualDescendants(DependencyObject root)
+        {
+            return MainWindow.GetAllChildControls(root);
         }
     }
 }
