@@ -118,33 +118,33 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		{
 			return;
 		}
-		Location center = mapControl.Center;
-		BoundingBox view = mapControl.ViewRectToBoundingBox(new Rect(0.0, 0.0, mapControl.ActualWidth, mapControl.ActualHeight));
+		Location center = map.Center;
+		BoundingBox view = map.ViewRectToBoundingBox(new Rect(0.0, 0.0, map.ActualWidth, map.ActualHeight));
 		double halfHeight = (view.South - view.North) / 2.0;
 		double halfWidth = (view.East - view.West) / 2.0;
 		switch (e.Key)
 		{
 		case Key.Left:
-			mapControl.TargetCenter = new Location(center.Latitude, center.Longitude - halfWidth);
+			map.TargetCenter = new Location(center.Latitude, center.Longitude - halfWidth);
 			break;
 		case Key.Right:
-			mapControl.TargetCenter = new Location(center.Latitude, center.Longitude + halfWidth);
+			map.TargetCenter = new Location(center.Latitude, center.Longitude + halfWidth);
 			break;
 		case Key.Up:
-			mapControl.TargetCenter = new Location(center.Latitude - halfHeight, center.Longitude);
+			map.TargetCenter = new Location(center.Latitude - halfHeight, center.Longitude);
 			break;
 		case Key.Down:
-			mapControl.TargetCenter = new Location(center.Latitude + halfHeight, center.Longitude);
+			map.TargetCenter = new Location(center.Latitude + halfHeight, center.Longitude);
 			break;
 		case Key.PageUp:
 		case Key.Add:
 		case Key.OemPlus:
-			mapControl.TargetZoomLevel = Math.Floor(mapControl.ZoomLevel + 1.5);
+			map.TargetZoomLevel = Math.Floor(map.ZoomLevel + 1.5);
 			break;
 		case Key.PageDown:
 		case Key.Subtract:
 		case Key.OemMinus:
-			mapControl.TargetZoomLevel = Math.Floor(mapControl.ZoomLevel - 1.5);
+			map.TargetZoomLevel = Math.Floor(map.ZoomLevel - 1.5);
 			break;
 		case Key.Home:
 			ZoomToNetwork();
@@ -196,16 +196,16 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			((RouteEditorControl)target).PreviewKeyDown += HandlePreviewKeyDown;
 			break;
 		case 6:
-			mapControl = (Map)target;
-			mapControl.PreviewMouseLeftButtonDown += OnMapMouseDown;
-			mapControl.PreviewMouseLeftButtonUp += OnPreviewMouseDown;
-			mapControl.PreviewMouseRightButtonDown += OnMouseMoved;
-			mapControl.PreviewMouseRightButtonUp += UpdateCoordinateDisplay;
-			mapControl.MouseLeftButtonDown += OnMapDoubleClick;
-			mapControl.PreviewMouseMove += UpdateCoordinateDisplay;
-			mapControl.MouseLeave += OnMouseLeave;
-			mapControl.ManipulationInertiaStarting += OnManipulationInertia;
-			mapControl.ViewportChanged += OnViewportChanged;
+			map = (Map)target;
+			map.PreviewMouseLeftButtonDown += OnMapMouseDown;
+			map.PreviewMouseLeftButtonUp += OnPreviewMouseDown;
+			map.PreviewMouseRightButtonDown += OnMouseMoved;
+			map.PreviewMouseRightButtonUp += UpdateCoordinateDisplay;
+			map.MouseLeftButtonDown += OnMapDoubleClick;
+			map.PreviewMouseMove += UpdateCoordinateDisplay;
+			map.MouseLeave += OnMouseLeave;
+			map.ManipulationInertiaStarting += OnManipulationInertia;
+			map.ViewportChanged += OnViewportChanged;
 			break;
 		case 7:
 			hitTester = (VisualHost)target;
@@ -214,14 +214,14 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			backgroundCanvas = (Canvas)target;
 			break;
 		case 9:
-			shapeCanvas = (Canvas)target;
+			networkCanvas = (Canvas)target;
 			break;
 		case 10:
-			inputCanvas = (Canvas)target;
-			inputCanvas.MouseLeftButtonDown += OnLayoutChanged;
-			inputCanvas.MouseMove += OnLayoutChanged;
-			inputCanvas.MouseLeave += OnDecisionRefreshed;
-			inputCanvas.MouseRightButtonDown += OnDecisionRefreshed;
+			drawingCanvas = (Canvas)target;
+			drawingCanvas.MouseLeftButtonDown += OnLayoutChanged;
+			drawingCanvas.MouseMove += OnLayoutChanged;
+			drawingCanvas.MouseLeave += OnDecisionRefreshed;
+			drawingCanvas.MouseRightButtonDown += OnDecisionRefreshed;
 			break;
 		case 11:
 			viewportCanvas = (Canvas)target;
@@ -240,17 +240,17 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			noneOption.Click += SelectOption;
 			break;
 		case 16:
-			linkOptionsPanel = (StackPanel)target;
+			linkGroupPanel = (StackPanel)target;
 			break;
 		case 17:
 			linkConnectorsButton = (RadioButton)target;
 			linkConnectorsButton.Click += SelectOption;
 			break;
 		case 18:
-			speedOptionsPanel = (StackPanel)target;
+			speedGroupPanel = (StackPanel)target;
 			break;
 		case 19:
-			rulesOptionsPanel = (StackPanel)target;
+			speedGroupItems = (StackPanel)target;
 			break;
 		case 20:
 			desiredSpeedButton = (RadioButton)target;
@@ -295,10 +295,10 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			nodeGroupRadio.Click += OnGroupPopupClosed;
 			break;
 		case 31:
-			nodeGroupHost = (StackPanel)target;
+			routeGroupPanel = (StackPanel)target;
 			break;
 		case 32:
-			nodeGroupPanel = (StackPanel)target;
+			routeGroupItems = (StackPanel)target;
 			break;
 		case 33:
 			vehicleInputsButton = (RadioButton)target;
@@ -339,7 +339,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			sectionGroupRadio.Click += OnGroupPopupClosed;
 			break;
 		case 43:
-			sectionGroupHost = (StackPanel)target;
+			measurementGroupPanel = (StackPanel)target;
 			break;
 		case 44:
 			obstacleGroupPanel = (StackPanel)target;
@@ -379,7 +379,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			obstacleGroupRadio.Click += OnGroupPopupClosed;
 			break;
 		case 54:
-			obstacleGroupHost = (StackPanel)target;
+			markingGroupPanel = (StackPanel)target;
 			break;
 		case 55:
 			layerGroupPanel = (StackPanel)target;
@@ -407,23 +407,23 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			layerGroupRadio.Click += OnGroupPopupClosed;
 			break;
 		case 62:
-			layerGroupHost = (StackPanel)target;
+			modePanel = (StackPanel)target;
 			break;
 		case 63:
-			linkModeToggle = (ToggleButton)target;
-			linkModeToggle.Click += OnModeToggleClick;
+			labelsToggle = (ToggleButton)target;
+			labelsToggle.Click += OnModeToggleClick;
 			break;
 		case 64:
-			routeModeToggle = (ToggleButton)target;
-			routeModeToggle.Click += OnModeToggleClick;
+			gridToggle = (ToggleButton)target;
+			gridToggle.Click += OnModeToggleClick;
 			break;
 		case 65:
 			areaModeToggle = (ToggleButton)target;
 			areaModeToggle.Click += OnModeToggleClick;
 			break;
 		case 66:
-			mapLayerToggle = (ToggleButton)target;
-			mapLayerToggle.Click += OnMapLayerChanged;
+			optionsToggle = (ToggleButton)target;
+			optionsToggle.Click += OnMapLayerChanged;
 			break;
 		case 67:
 			optionPopup = (Popup)target;
@@ -435,10 +435,10 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			optionList = (ItemsControl)target;
 			break;
 		case 70:
-			previewBorder = (Border)target;
+			detailsBorder = (Border)target;
 			break;
 		case 71:
-			previewImage = (Image)target;
+			detailsIcon = (Image)target;
 			break;
 		case 72:
 			detailsText = (TextBlock)target;
@@ -471,15 +471,15 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			resultsPanel = (StackPanel)target;
 			break;
 		case 81:
-			menuPanel = (MenuPanelView)target;
+			coordinateText = (CoordinateTextBlock)target;
 			break;
 		case 82:
 			mapToolsPanel = (StackPanel)target;
 			break;
 		case 83:
-			overlayToggle = (ToggleButton)target;
-			overlayToggle.Checked += OnLayerMenuClosed;
-			overlayToggle.Unchecked += OnLayerMenuOpened;
+			lockToggle = (ToggleButton)target;
+			lockToggle.Checked += OnLayerMenuClosed;
+			lockToggle.Unchecked += OnLayerMenuOpened;
 			break;
 		case 84:
 			mapLayersMenu = (MapLayersMenuButton)target;
@@ -578,7 +578,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			statusText = (TextBlock)target;
 			break;
 		case 115:
-			footerPanel = (StackPanel)target;
+			statusPanel = (StackPanel)target;
 			break;
 		case 116:
 			((System.Windows.Controls.Button)target).Click += OnZoomInClick;
@@ -651,11 +651,11 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 
 	internal BoundingBox GetViewBoundingBox()
 	{
-		if (mapControl.ActualWidth <= 0.0 || mapControl.ActualHeight <= 0.0)
+		if (map.ActualWidth <= 0.0 || map.ActualHeight <= 0.0)
 		{
 			return null;
 		}
-		return mapControl.ViewRectToBoundingBox(new Rect(0.0, 0.0, mapControl.ActualWidth, mapControl.ActualHeight));
+		return map.ViewRectToBoundingBox(new Rect(0.0, 0.0, map.ActualWidth, map.ActualHeight));
 	}
 
 	private void OnViewportChanged(object sender, ViewportChangedEventArgs e)
@@ -770,7 +770,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 
 	private void ReleasePendingDrag()
 	{
-		if (mapControl.IsMouseCaptured)
+		if (map.IsMouseCaptured)
 		{
 			return;
 		}

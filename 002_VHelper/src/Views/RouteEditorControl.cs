@@ -293,7 +293,7 @@ namespace Views
 		internal CoordinateTextBlock coordinateText;
 		internal StackPanel mapToolsPanel;
 		internal ToggleButton lockToggle;
-		internal MapLayersMenuButton mapLayersButton;
+		internal MapLayersMenuButton mapLayersMenu;
 		internal MapScale mapScale;
 		internal ToggleButton groupsToggle;
 		internal Popup groupsPopup;
@@ -361,7 +361,7 @@ namespace Views
 		public RouteEditorControl()
 		{
 			// Must run first, because the named elements used below (viewportCanvas,
-			// selectionRectangle, map, hitTester, mapLayersButton) are created by it and are null
+			// selectionRectangle, map, hitTester, mapLayersMenu) are created by it and are null
 			// before it runs.
 			InitializeComponent();
 			// The selector draws on viewportCanvas and passes each pointer position through
@@ -381,7 +381,7 @@ namespace Views
 			PropertyChangedEventManager.AddHandler(VHelper.Properties.Settings.Default, OnMapLayerPropertyChanged, RuntimeGuard.Lookup(1924630034));
 			hitTester.hoverOwner = new TooltipProvider(ResolveWithNetwork);
 			hitTester.SetAnnotationFactory(new Func<double, DrawingVisual>(BuildLinkVisual));
-			mapLayersButton.ToggleMapOverlay(mapScale);
+			mapLayersMenu.ToggleMapOverlay(mapScale);
 			Unloaded += OnResetClicked;
 			agwm();
 			RedrawOverlay2();
