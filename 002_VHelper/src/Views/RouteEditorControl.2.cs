@@ -678,9 +678,9 @@ namespace Views
 			else
 			{
 				this.Focus();
-				// The press point is kept in agsa's coordinates for the 5-unit drag threshold in
+				// The press point is kept in map's coordinates for the 5-unit drag threshold in
 				// HandleMouseMove.
-				this.mouseDownPoint = new Point?(a.GetPosition(this.agsa));
+				this.mouseDownPoint = new Point?(a.GetPosition(this.map));
 				this.aglr = false;
 				long num = this.HitTestItem(a.GetPosition(this.hitTester));
 				bool flag2 = num != 0L;
@@ -709,7 +709,7 @@ namespace Views
 						// A single press captures the mouse so the drag keeps receiving events
 						// outside the control.
 						this.agls = true;
-						this.agsa.CaptureMouse();
+						this.map.CaptureMouse();
 						this.UpdateSelectionHint();
 					}
 				}
@@ -743,7 +743,7 @@ namespace Views
 				{
 					// Movement of 5 units or more from the press point turns the gesture into a
 					// drag, and the flag stays set until the next press.
-					bool flag3 = this.mouseDownPoint != null && (a.GetPosition(this.agsa) - this.mouseDownPoint.Value).Length >= 5.0;
+					bool flag3 = this.mouseDownPoint != null && (a.GetPosition(this.map) - this.mouseDownPoint.Value).Length >= 5.0;
 					if (flag3)
 					{
 						this.aglr = true;
@@ -878,10 +878,10 @@ namespace Views
 			if (!flag)
 			{
 				this.agls = false;
-				bool isMouseCaptured = this.agsa.IsMouseCaptured;
+				bool isMouseCaptured = this.map.IsMouseCaptured;
 				if (isMouseCaptured)
 				{
-					this.agsa.ReleaseMouseCapture();
+					this.map.ReleaseMouseCapture();
 				}
 				this.ResetEditState();
 				this.RefreshView();
@@ -891,9 +891,9 @@ namespace Views
 
 		private bool HandleKeyDown(KeyEventArgs a)
 		{
-			// Keys are ignored while agus holds keyboard focus or any modifier is down, so typing
+			// Keys are ignored while searchBox holds keyboard focus or any modifier is down, so typing
 			// and shortcuts pass through.
-			bool flag = !this.HasSelectedObject() || this.GetNetwork() == null || this.agus.IsKeyboardFocusWithin || Keyboard.Modifiers != ModifierKeys.None;
+			bool flag = !this.HasSelectedObject() || this.GetNetwork() == null || this.searchBox.IsKeyboardFocusWithin || Keyboard.Modifiers != ModifierKeys.None;
 			bool result;
 			if (flag)
 			{

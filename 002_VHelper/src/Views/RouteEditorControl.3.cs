@@ -190,12 +190,12 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 agmn = GetSelectedKind();
                 dragStartHit = position;
                 aglw = lane;
-                // The origin is taken in agsa coordinates, while the hit uses hitTester
+                // The origin is taken in map coordinates, while the hit uses hitTester
                 // coordinates. The 5-pixel threshold in UpdateDistanceDrag is measured against
-                // this agsa point.
-                dragOrigin = e.GetPosition(agsa);
+                // this map point.
+                dragOrigin = e.GetPosition(map);
                 agly = false;
-                agsa.CaptureMouse();
+                map.CaptureMouse();
                 Focus();
                 ShowDragDistance(position.Distance);
                 return true;
@@ -208,7 +208,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             /// </summary>
             private void UpdateDistanceDrag(System.Windows.Input.MouseEventArgs e, System.Windows.Point position)
             {
-                if (!agly && (e.GetPosition(agsa) - dragOrigin.Value).Length >= 5.0)
+                if (!agly && (e.GetPosition(map) - dragOrigin.Value).Length >= 5.0)
                 {
                     agly = true;
                 }
@@ -272,7 +272,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
 
             /// <summary>
             /// Does nothing when no distance drag is active. Otherwise it clears the origin and
-            /// start hit, releases the capture only if agsa still holds it, and clears the preview
+            /// start hit, releases the capture only if map still holds it, and clears the preview
             /// fields and aglt through ResetEditState.
             /// </summary>
             private void ClearDrag()
@@ -284,9 +284,9 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
 
                 dragOrigin = null;
                 dragStartHit = default(PolylinePosition);
-                if (agsa.IsMouseCaptured)
+                if (map.IsMouseCaptured)
                 {
-                    agsa.ReleaseMouseCapture();
+                    map.ReleaseMouseCapture();
                 }
 
                 ResetEditState();
@@ -307,7 +307,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 string text = GetKindName(GetSelectedKind());
                 if (id != 0L)
                 {
-                    agsa.Cursor = global::System.Windows.Input.Cursors.Hand;
+                    map.Cursor = global::System.Windows.Input.Cursors.Hand;
                     aglt = LocalizedStrings.GetString(1924186157) + text + LocalizedStrings.GetString(1924540373) + id.ToString(global::System.Globalization.CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924186138) + (IsLinkBased() ? LocalizedStrings.GetString(1924186239) : LocalizedStrings.GetString(1924545334));
                     RefreshView();
                     return;
@@ -316,12 +316,12 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 PolylinePosition position = GetNearestPosition(point, out int lane);
                 if (position.IsNull())
                 {
-                    agsa.Cursor = global::System.Windows.Input.Cursors.Arrow;
+                    map.Cursor = global::System.Windows.Input.Cursors.Arrow;
                     aglt = null;
                 }
                 else
                 {
-                    agsa.Cursor = global::System.Windows.Input.Cursors.Cross;
+                    map.Cursor = global::System.Windows.Input.Cursors.Cross;
                     editState.markerElement = position;
                     editState.repeatCount = lane;
                     editState.threshold = 0.0;
@@ -357,12 +357,12 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 string text = GetKindName(GetSelectedKind()) + LocalizedStrings.GetString(1924540373) + aglp.ToString(global::System.Globalization.CultureInfo.CurrentCulture);
                 if (position.IsNull())
                 {
-                    agsa.Cursor = global::System.Windows.Input.Cursors.Arrow;
+                    map.Cursor = global::System.Windows.Input.Cursors.Arrow;
                     aglt = LocalizedStrings.GetString(1924186598) + text + LocalizedStrings.GetString(1924545334);
                 }
                 else
                 {
-                    agsa.Cursor = global::System.Windows.Input.Cursors.SizeAll;
+                    map.Cursor = global::System.Windows.Input.Cursors.SizeAll;
                     aglt = LocalizedStrings.GetString(1924186585) + text + LocalizedStrings.GetString(1924554000) + GetLinkLabel(position.GetPolyline(), 0L) + FormatLaneNumber(lane) + LocalizedStrings.GetString(1924545334);
                 }
 
@@ -543,7 +543,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 // which needs a non-empty label. With an item, the format gets the kind name split
                 // into an upper-cased first letter and the rest, the item's timestamp, its
                 // vehicleId, and a lane suffix only when laneIndex is 1 or more.
-                agwa.Text = ((!item.HasValue) ? (char.ToUpperInvariant(GetKindLabel(GetSelectedKind())[0]) + GetKindLabel(GetSelectedKind()).Substring(1)) : string.Format(global::System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924186379), char.ToUpperInvariant(text[0]), text.Substring(1), item.Value.timestamp, item.Value.vehicleId, (item.Value.laneIndex >= 1) ? (LocalizedStrings.GetString(1924558216) + item.Value.laneIndex.ToString(global::System.Globalization.CultureInfo.CurrentCulture)) : string.Empty));
+                tooltipTitle.Text = ((!item.HasValue) ? (char.ToUpperInvariant(GetKindLabel(GetSelectedKind())[0]) + GetKindLabel(GetSelectedKind()).Substring(1)) : string.Format(global::System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924186379), char.ToUpperInvariant(text[0]), text.Substring(1), item.Value.timestamp, item.Value.vehicleId, (item.Value.laneIndex >= 1) ? (LocalizedStrings.GetString(1924558216) + item.Value.laneIndex.ToString(global::System.Globalization.CultureInfo.CurrentCulture)) : string.Empty));
                 // A status set by hover or drag in aglt takes precedence. Otherwise the hint
                 // depends on whether an item exists, whether the mode is link-based, and whether
                 // the layer is enabled.
@@ -665,9 +665,9 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 Focus();
                 editState.selectedIndex = index;
                 editState.anchorPoint = GetSelectedLink().GetPolyline()[index];
-                agmo = e.GetPosition(agsa);
+                agmo = e.GetPosition(map);
                 agmp = false;
-                agsa.CaptureMouse();
+                map.CaptureMouse();
                 e.Handled = true;
                 BuildVertexStatus();
                 RefreshView();
@@ -690,7 +690,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
 
                 if (IsVertexSelected())
                 {
-                    if (agmo != null && (e.GetPosition(agsa) - agmo.Value).Length >= 5.0)
+                    if (agmo != null && (e.GetPosition(map) - agmo.Value).Length >= 5.0)
                     {
                         agmp = true;
                     }
@@ -729,7 +729,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                     return false;
                 }
 
-                agsa.Cursor = global::System.Windows.Input.Cursors.SizeAll;
+                map.Cursor = global::System.Windows.Input.Cursors.SizeAll;
                 return true;
             }
 
@@ -796,9 +796,9 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 // The content point where the link was grabbed; every later offset is measured
                 // from it.
                 movingLinkOffset = point;
-                agmo = e.GetPosition(agsa);
+                agmo = e.GetPosition(map);
                 agmp = false;
-                agsa.CaptureMouse();
+                map.CaptureMouse();
                 e.Handled = true;
                 return true;
             }
@@ -810,7 +810,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             /// </summary>
             private void UpdateLinkMove(System.Windows.Input.MouseEventArgs e, System.Windows.Point position)
             {
-                if (agmo != null && (e.GetPosition(agsa) - agmo.Value).Length >= 5.0)
+                if (agmo != null && (e.GetPosition(map) - agmo.Value).Length >= 5.0)
                 {
                     agmp = true;
                 }
@@ -822,7 +822,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
 
                 Vector offset = contentPoint - movingLinkOffset;
                 editState.dragOffset = offset;
-                agsa.Cursor = global::System.Windows.Input.Cursors.SizeAll;
+                map.Cursor = global::System.Windows.Input.Cursors.SizeAll;
                 agps = string.Format(global::System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924186629), movingLink.ID, FormatDistance2(offset.Length));
                 RefreshView();
                 RefreshTooltip();
@@ -849,7 +849,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
 
             /// <summary>
             /// Returns at once when no link move is active, leaving vertex-drag fields for
-            /// ClearAllDrags. Setting the cursor to null lets agsa use its inherited cursor again.
+            /// ClearAllDrags. Setting the cursor to null lets map use its inherited cursor again.
             /// </summary>
             private void ClearLinkMove()
             {
@@ -862,12 +862,12 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 editState.dragOffset = null;
                 agmo = null;
                 agmp = false;
-                if (agsa.IsMouseCaptured)
+                if (map.IsMouseCaptured)
                 {
-                    agsa.ReleaseMouseCapture();
+                    map.ReleaseMouseCapture();
                 }
 
-                agsa.Cursor = null;
+                map.Cursor = null;
                 agps = null;
                 RefreshView();
             }
@@ -888,9 +888,9 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 editState.hoverIndex = -1;
                 agmo = null;
                 agmp = false;
-                if (agsa.IsMouseCaptured)
+                if (map.IsMouseCaptured)
                 {
-                    agsa.ReleaseMouseCapture();
+                    map.ReleaseMouseCapture();
                 }
 
                 agps = null;
@@ -898,21 +898,21 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             }
 
             /// <summary>
-            /// Delete with no modifiers, in link edit mode, with focus outside agus and no drag
+            /// Delete with no modifiers, in link edit mode, with focus outside searchBox and no drag
             /// active, deletes the selected link. Escape in link edit mode first cancels an active
             /// drag, and runs the cancel command only when none is active. Returns true when the
             /// key was handled.
             /// </summary>
             private bool HandleKeyDown2(System.Windows.Input.KeyEventArgs e)
             {
-                if (e.Key == System.Windows.Input.Key.Delete && IsConnectorActive() && System.Windows.Input.Keyboard.Modifiers == System.Windows.Input.ModifierKeys.None && !agus.IsKeyboardFocusWithin && !IsVertexSelected() && movingLink == null)
+                if (e.Key == System.Windows.Input.Key.Delete && IsConnectorActive() && System.Windows.Input.Keyboard.Modifiers == System.Windows.Input.ModifierKeys.None && !searchBox.IsKeyboardFocusWithin && !IsVertexSelected() && movingLink == null)
                 {
                     DeleteSelected2();
                     e.Handled = true;
                     return true;
                 }
 
-                if (e.Key != System.Windows.Input.Key.Escape || !IsConnectorActive() || agus.IsKeyboardFocusWithin)
+                if (e.Key != System.Windows.Input.Key.Escape || !IsConnectorActive() || searchBox.IsKeyboardFocusWithin)
                 {
                     return false;
                 }
@@ -1074,7 +1074,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             {
                 LinkModel link = GetSelectedLink();
                 statusBorder.Visibility = System.Windows.Visibility.Visible;
-                agwa.Text = ((link == null) ? LocalizedStrings.GetString(1924543315) : (((link is SegmentProfile) ? LocalizedStrings.GetString(1924420325) : LocalizedStrings.GetString(1924558442)) + link.ID.ToString(global::System.Globalization.CultureInfo.CurrentCulture)));
+                tooltipTitle.Text = ((link == null) ? LocalizedStrings.GetString(1924543315) : (((link is SegmentProfile) ? LocalizedStrings.GetString(1924420325) : LocalizedStrings.GetString(1924558442)) + link.ID.ToString(global::System.Globalization.CultureInfo.CurrentCulture)));
                 NodeSubtitleText.Text = defaultHint ?? ((link == null) ? LocalizedStrings.GetString(1924187242) : LocalizedStrings.GetString(1924187368));
                 return true;
             }

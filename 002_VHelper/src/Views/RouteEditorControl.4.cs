@@ -194,7 +194,7 @@ namespace Views
 
     /// <summary>
     /// When agng already holds a second corner, the click completes the shape. Otherwise it records
-    /// the start in agne and agnf and captures the mouse on agsa, so the release is seen even
+    /// the start in agne and agnf and captures the mouse on map, so the release is seen even
     /// outside the map.
     /// </summary>
     private void BeginDrag(Point a)
@@ -209,7 +209,7 @@ namespace Views
         this.agne = new Point?(a);
         this.agnf = a;
         this.isCapturingDrag = true;
-        this.agsa.CaptureMouse();
+        this.map.CaptureMouse();
         this.agns = this.agni == DrawMode.Rectangle ? LocalizedStrings.GetString(1924188117) : LocalizedStrings.GetString(1924188056);
         this.RefreshView();
         this.Focus();
@@ -226,8 +226,8 @@ namespace Views
       if (!this.isCapturingDrag || !this.agne.HasValue)
         return false;
       this.isCapturingDrag = false;
-      if (this.agsa.IsMouseCaptured)
-        this.agsa.ReleaseMouseCapture();
+      if (this.map.IsMouseCaptured)
+        this.map.ReleaseMouseCapture();
       a.Handled = true;
       this.aglk = true;
       Point point;
@@ -309,8 +309,8 @@ namespace Views
         return;
       this.agne = new Point?();
       this.agng = new Point?();
-      if (this.isCapturingDrag && this.agsa.IsMouseCaptured)
-        this.agsa.ReleaseMouseCapture();
+      if (this.isCapturingDrag && this.map.IsMouseCaptured)
+        this.map.ReleaseMouseCapture();
       this.isCapturingDrag = false;
       this.agns = (string) null;
       this.RefreshView();
@@ -406,21 +406,21 @@ namespace Views
 
     private void UpdateModeToggles()
     {
-      // When ague is null, the toggles are left as they are.
-      if (this.ague == null)
+      // When modePanel is null, the toggles are left as they are.
+      if (this.modePanel == null)
         return;
       // The mode buttons are shown only for obstacles, since only that kind uses rectangle and
       // circle drawing in OnPrimaryButtonDown.
-      this.ague.Visibility = this.IsObstaclesKind() ? Visibility.Visible : Visibility.Collapsed;
-      this.aguf.IsChecked = new bool?(this.agni == DrawMode.Polygon);
-      this.agug.IsChecked = new bool?(this.agni == DrawMode.Rectangle);
+      this.modePanel.Visibility = this.IsObstaclesKind() ? Visibility.Visible : Visibility.Collapsed;
+      this.labelsToggle.IsChecked = new bool?(this.agni == DrawMode.Polygon);
+      this.gridToggle.IsChecked = new bool?(this.agni == DrawMode.Rectangle);
       this.areaModeToggle.IsChecked = new bool?(this.agni == DrawMode.Circle);
     }
 
     private void OnModeToggleClick(object a, RoutedEventArgs b)
     {
-      // Any sender other than agug or areaModeToggle selects Polygon.
-      this.SetActiveWorkspace(a == (object) this.agug ? DrawMode.Rectangle : (a == (object) this.areaModeToggle ? DrawMode.Circle : DrawMode.Polygon));
+      // Any sender other than gridToggle or areaModeToggle selects Polygon.
+      this.SetActiveWorkspace(a == (object) this.gridToggle ? DrawMode.Rectangle : (a == (object) this.areaModeToggle ? DrawMode.Circle : DrawMode.Polygon));
       this.Focus();
     }
 
@@ -557,9 +557,9 @@ namespace Views
       }
       else
       {
-        // The press point is stored in agsa coordinates, so OnMapMouseMove can tell a click from a
+        // The press point is stored in map coordinates, so OnMapMouseMove can tell a click from a
         // drag with its 5 pixel threshold.
-        this.mouseDownPoint2 = new Point?(a.GetPosition((IInputElement) this.agsa));
+        this.mouseDownPoint2 = new Point?(a.GetPosition((IInputElement) this.map));
         this.agnr = false;
         int index = this.FindVertexIndexAt(position);
         // A vertex hit keeps the current entry; otherwise the item under the pointer is looked up,
@@ -590,7 +590,7 @@ namespace Views
           this.agnn = index;
           this.agno = contentPoint;
           this.agnp = (List<Point>) null;
-          this.agsa.CaptureMouse();
+          this.map.CaptureMouse();
           this.UpdateSelectionHint();
         }
       }
@@ -629,7 +629,7 @@ namespace Views
       }
       else
       {
-        if (this.mouseDownPoint2.HasValue && (a.GetPosition((IInputElement) this.agsa) - this.mouseDownPoint2.Value).Length >= 5.0)
+        if (this.mouseDownPoint2.HasValue && (a.GetPosition((IInputElement) this.map) - this.mouseDownPoint2.Value).Length >= 5.0)
           this.agnr = true;
         if (this.agnm)
         {
@@ -644,7 +644,7 @@ namespace Views
               this.agnp = tuple.Item2.Select<Point, Point>(new Func<Point, int, Point>(context.AdjustPoint)).ToList<Point>();
             else
               this.agnp = tuple.Item2.Select<Point, Point>(new Func<Point, Point>(drag.Translate)).ToList<Point>();
-            this.agsa.Cursor = Cursors.SizeAll;
+            this.map.Cursor = Cursors.SizeAll;
             this.agns = this.agnn >= 0 ? LocalizedStrings.GetString(1924188207) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString() + LocalizedStrings.GetString(1924545334) : LocalizedStrings.GetString(1924186585) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString() + LocalizedStrings.GetString(1924545334);
             this.RefreshView();
           }
@@ -657,7 +657,7 @@ namespace Views
           this.agnt = new Point?();
           if (this.FindVertexIndexAt(position) >= 0)
           {
-            this.agsa.Cursor = Cursors.SizeAll;
+            this.map.Cursor = Cursors.SizeAll;
             this.agns = LocalizedStrings.GetString(1924188277) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924545334);
           }
           else
@@ -665,7 +665,7 @@ namespace Views
             Tuple<long, int, Point> tuple;
             if ((tuple = this.FindSegmentAt(position)) != null)
             {
-              this.agsa.Cursor = Cursors.Cross;
+              this.map.Cursor = Cursors.Cross;
               this.agnt = new Point?(tuple.Item3);
               this.agns = LocalizedStrings.GetString(1924188243) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString((IFormatProvider) CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924186556);
             }
@@ -674,12 +674,12 @@ namespace Views
               long node = this.FindIdAtPoint(position);
               if (node != 0L)
               {
-                this.agsa.Cursor = Cursors.Hand;
+                this.map.Cursor = Cursors.Hand;
                 this.agns = LocalizedStrings.GetString(1924186157) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + node.ToString((IFormatProvider) CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924186138) + (this.IsSectionsKind() ? LocalizedStrings.GetString(1924545334) : LocalizedStrings.GetString(1924186239));
               }
               else
               {
-                this.agsa.Cursor = Cursors.Cross;
+                this.map.Cursor = Cursors.Cross;
                 this.agns = (string) null;
               }
             }
@@ -739,9 +739,9 @@ namespace Views
       this.agnm = false;
       this.agnp = (List<Point>) null;
       this.agnn = -1;
-      if (this.agsa.IsMouseCaptured)
-        this.agsa.ReleaseMouseCapture();
-      this.agsa.Cursor = Cursors.Arrow;
+      if (this.map.IsMouseCaptured)
+        this.map.ReleaseMouseCapture();
+      this.map.Cursor = Cursors.Arrow;
       this.agns = (string) null;
       this.RefreshView();
       this.UpdateSelectionHint();
@@ -749,9 +749,9 @@ namespace Views
 
     private bool OnKeyDown(KeyEventArgs a)
     {
-      // Keys are left alone while agus has keyboard focus or any modifier is held, so typing and
+      // Keys are left alone while searchBox has keyboard focus or any modifier is held, so typing and
       // shortcuts elsewhere still work.
-      if (!this.HasKind() || this.GetNetwork() == null || this.agus.IsKeyboardFocusWithin || Keyboard.Modifiers != ModifierKeys.None)
+      if (!this.HasKind() || this.GetNetwork() == null || this.searchBox.IsKeyboardFocusWithin || Keyboard.Modifiers != ModifierKeys.None)
         return false;
       switch (a.Key)
       {
@@ -911,7 +911,7 @@ namespace Views
       this.statusBorder.Visibility = Visibility.Visible;
       Tuple<long, List<Point>, string> tuple = this.GetCurrentEntry();
       string objPath = this.GetCurrentKindLabel();
-      this.agwa.Text = this.HasPendingSelection() ? LocalizedStrings.GetString(1924188565) + this.GetCurrentKindName() : (tuple == null ? objPath + LocalizedStrings.GetString(1924535211) : (string.IsNullOrWhiteSpace(tuple.Item3) ? objPath + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString((IFormatProvider) CultureInfo.CurrentCulture) : objPath + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString((IFormatProvider) CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924562068) + tuple.Item3));
+      this.tooltipTitle.Text = this.HasPendingSelection() ? LocalizedStrings.GetString(1924188565) + this.GetCurrentKindName() : (tuple == null ? objPath + LocalizedStrings.GetString(1924535211) : (string.IsNullOrWhiteSpace(tuple.Item3) ? objPath + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString((IFormatProvider) CultureInfo.CurrentCulture) : objPath + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString((IFormatProvider) CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924562068) + tuple.Item3));
       string str = !this.IsObstaclesKind() || this.agni == DrawMode.Polygon ? LocalizedStrings.GetString(1924188416) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924188524) : (this.agni == DrawMode.Rectangle ? LocalizedStrings.GetString(1924188650) : LocalizedStrings.GetString(1924188574));
       this.NodeSubtitleText.Text = this.agns ?? (tuple == null ? str + LocalizedStrings.GetString(1924188767) : (this.IsSectionsKind() ? LocalizedStrings.GetString(1924188868) : LocalizedStrings.GetString(1924188490)));
       return true;
@@ -932,12 +932,12 @@ namespace Views
 
     /// <summary>
     /// Registers RefreshMapState with the ui scheduler, OnMapCanvasResized for size changes of
-    /// agsa, and OnExportClicked for Unloaded. Calling it twice adds each handler twice.
+    /// map, and OnExportClicked for Unloaded. Calling it twice adds each handler twice.
     /// </summary>
     private void SubscribeEvents2()
     {
       this.GetUiScheduler().AddChangedHandler(new Action(this.RefreshMapState));
-      this.agsa.SizeChanged += new SizeChangedEventHandler(this.OnMapCanvasResized);
+      this.map.SizeChanged += new SizeChangedEventHandler(this.OnMapCanvasResized);
       this.Unloaded += new RoutedEventHandler(this.OnExportClicked);
     }
   }

@@ -2,7 +2,7 @@
  * Handles three kinds of map editing for RouteEditorControl: drawing download polygons, placing
  * and moving the conflict markers of priority rules, and selecting bus lines. For polygons, a
  * press records agoa and movement of 5 px or more sets agoc. A release that stayed within 5 px
- * becomes a vertex through the scheduler from GetUiScheduler, and RedrawOverlay repaints agsc from
+ * becomes a vertex through the scheduler from GetUiScheduler, and RedrawOverlay repaints backgroundCanvas from
  * that scheduler's polygons and vertices. In rule mode, press, move and release share agoo and
  * agop to tell clicks from drags, while conflictMarkerId, agoi and selectedLane hold the selection
  * that UpdateViewState and UpdateStatusPanel turn into drawing state and text. Bus line selection
@@ -60,17 +60,17 @@ namespace Views
 					ExitRoutingMode();
 					DeactivateCurrent();
 					agoe = hitTester.IsHitTestVisible;
-					agof = agsa.Cursor;
+					agof = map.Cursor;
 					// Switching off hit testing on hitTester keeps clicks on the network content
 					// from competing with vertex placement while drawing.
 					hitTester.IsHitTestVisible = false;
-					agsa.Cursor = Cursors.Cross;
+					map.Cursor = Cursors.Cross;
 					Focus();
 				}
 				else
 				{
 					hitTester.IsHitTestVisible = agoe;
-					agsa.Cursor = agof;
+					map.Cursor = agof;
 				}
 			}
 		}
@@ -79,7 +79,7 @@ namespace Views
 		{
 			// Marks the event handled only when HandleClick consumed it, which happens only for a
 			// double-click that finishes the polygon, so single presses reach the other handlers.
-			if (this.HandleClick(a.GetPosition(agsa), a.ClickCount))
+			if (this.HandleClick(a.GetPosition(map), a.ClickCount))
 			{
 				a.Handled = true;
 			}
@@ -115,7 +115,7 @@ namespace Views
 			// vertex is added in that mode.
 			if (!OnMouseMoveEdit(b) && !(activeModeHandler?.OnMouseUpButton(b) == true) && !EndSelectionDrag(b))
 			{
-				this.AddPolygonVertex(b.GetPosition(agsa));
+				this.AddPolygonVertex(b.GetPosition(map));
 			}
 		}
 
@@ -145,7 +145,7 @@ namespace Views
 				GetUiScheduler().FinishPolygon();
 				return;
 			}
-			Location location = agsa.ViewToLocation(a);
+			Location location = map.ViewToLocation(a);
 			if (location != null)
 			{
 				// Vertices are stored with the normalized longitude as X and the latitude as Y;
@@ -169,7 +169,7 @@ namespace Views
 			{
 				agoc = true;
 			}
-			Location location = agsa.ViewToLocation(a);
+			Location location = map.ViewToLocation(a);
 			agob = ((location == null) ? ((Point?)null) : new Point(Location.NormalizeLongitude(location.Longitude), location.Latitude));
 			this.RedrawOverlay();
 		}
@@ -177,9 +177,9 @@ namespace Views
 		private bool HandlePolygonKey(KeyEventArgs a)
 		{
 			// Keys are taken only while drawing, with no modifier held, and when keyboard focus is
-			// not inside agus, so typing there is not intercepted. Enter finishes the polygon,
+			// not inside searchBox, so typing there is not intercepted. Enter finishes the polygon,
 			// Escape cancels it and Backspace removes the last vertex.
-			if (!GetUiScheduler().IsDrawing() || Keyboard.Modifiers != ModifierKeys.None || agus.IsKeyboardFocusWithin)
+			if (!GetUiScheduler().IsDrawing() || Keyboard.Modifiers != ModifierKeys.None || searchBox.IsKeyboardFocusWithin)
 			{
 				return false;
 			}
@@ -211,7 +211,7 @@ namespace Views
 		/// </summary>
 		private Point ToViewPoint(Point a)
 		{
-			Point? tmp = agsa.LocationToView(new Location(a.Y, a.X));
+			Point? tmp = map.LocationToView(new Location(a.Y, a.X));
 			if (!tmp.HasValue)
 			{
 				return new Point(double.NaN, double.NaN);
@@ -234,13 +234,13 @@ namespace Views
 		/// </summary>
 		internal void RedrawOverlay()
 		{
-			if (agsc == null || agsa == null)
+			if (backgroundCanvas == null || map == null)
 			{
 				return;
 			}
-			agsc.Children.Clear();
-			agsc.Visibility = ((IsLoading() || GetUiScheduler().IsDrawing()) ? Visibility.Visible : Visibility.Collapsed);
-			if (agsc.Visibility == Visibility.Visible && !(agsa.ActualWidth <= 0.0))
+			backgroundCanvas.Children.Clear();
+			backgroundCanvas.Visibility = ((IsLoading() || GetUiScheduler().IsDrawing()) ? Visibility.Visible : Visibility.Collapsed);
+			if (backgroundCanvas.Visibility == Visibility.Visible && !(map.ActualWidth <= 0.0))
 			{
 				foreach (OsmDownloadPolygon item in GetUiScheduler().GetPolygons())
 				{
@@ -253,7 +253,7 @@ namespace Views
 						// rather than drawn in part.
 						if (!points.Any((Point p) => !IsFinitePoint(p)))
 						{
-							agsc.Children.Add(new Polygon
+							backgroundCanvas.Children.Add(new Polygon
 							{
 								Points = points,
 								Stroke = Brushes.DodgerBlue,
@@ -276,7 +276,7 @@ namespace Views
 							// corner.
 							Canvas.SetLeft(border, points[0].X + 8.0);
 							Canvas.SetTop(border, points[0].Y + 8.0);
-							agsc.Children.Add(border);
+							backgroundCanvas.Children.Add(border);
 						}
 					}
 				}
@@ -291,7 +291,7 @@ namespace Views
 				{
 					return;
 				}
-				agsc.Children.Add(new Polyline
+				backgroundCanvas.Children.Add(new Polyline
 				{
 					Points = points2,
 					Stroke = Brushes.DarkOrange,
@@ -301,7 +301,7 @@ namespace Views
 				// the first vertex, showing how the ring would close if the user clicked there.
 				if (agob.HasValue && IsFinitePoint(this.ToViewPoint(agob.Value)))
 				{
-					agsc.Children.Add(new Polyline
+					backgroundCanvas.Children.Add(new Polyline
 					{
 						Points = new PointCollection
 						{
@@ -328,7 +328,7 @@ namespace Views
 					// vertex.
 					Canvas.SetLeft(ellipse, item2.X - 4.0);
 					Canvas.SetTop(ellipse, item2.Y - 4.0);
-					agsc.Children.Add(ellipse);
+					backgroundCanvas.Children.Add(ellipse);
 				}
 			}
 		}
@@ -649,7 +649,7 @@ namespace Views
 			{
 				return true;
 			}
-			agoo = a.GetPosition(agsa);
+			agoo = a.GetPosition(map);
 			agop = false;
 			int markerIndex;
 			long ruleId = FindConflictAt(a.GetPosition(hitTester), out markerIndex);
@@ -667,7 +667,7 @@ namespace Views
 			}
 			isDraggingConflict = true;
 			agor = default(PolylinePosition);
-			agsa.CaptureMouse();
+			map.CaptureMouse();
 			UpdateSelectionHint();
 			return true;
 		}
@@ -701,7 +701,7 @@ namespace Views
 				}
 				return true;
 			}
-			if (agoo.HasValue && (a.GetPosition(agsa) - agoo.Value).Length >= 5.0)
+			if (agoo.HasValue && (a.GetPosition(map) - agoo.Value).Length >= 5.0)
 			{
 				agop = true;
 			}
@@ -710,7 +710,7 @@ namespace Views
 				if (agop)
 				{
 					agor = this.FindLaneAt(point, out agos);
-					agsa.Cursor = agor.IsNull() ? GetDefaultCursor() : Cursors.SizeAll;
+					map.Cursor = agor.IsNull() ? GetDefaultCursor() : Cursors.SizeAll;
 					// The text depends on whether the rule's own position (agoi < 0) or one of its
 					// markers is being dragged.
 					string kind = agoi < 0 ? RuntimeGuard.Lookup(1924269606) : RuntimeGuard.Lookup(1924269590);
@@ -725,7 +725,7 @@ namespace Views
 			}
 			int markerIndex;
 			long ruleId = FindConflictAt(point, out markerIndex);
-			agsa.Cursor = ruleId != 0L ? Cursors.Hand : (FindNearestLinkPosition(point, false).IsNull() ? Cursors.Arrow : Cursors.Cross);
+			map.Cursor = ruleId != 0L ? Cursors.Hand : (FindNearestLinkPosition(point, false).IsNull() ? Cursors.Arrow : Cursors.Cross);
 			agot = ruleId != 0L ? string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924189408), markerIndex < 0 ? RuntimeGuard.Lookup(1924269606) : RuntimeGuard.Lookup(1924269590), ruleId) : null;
 			RefreshTooltip();
 			return true;
@@ -780,11 +780,11 @@ namespace Views
 			{
 				isDraggingConflict = false;
 				agor = default(PolylinePosition);
-				if (agsa.IsMouseCaptured)
+				if (map.IsMouseCaptured)
 				{
-					agsa.ReleaseMouseCapture();
+					map.ReleaseMouseCapture();
 				}
-				agsa.Cursor = Cursors.Arrow;
+				map.Cursor = Cursors.Arrow;
 				agot = null;
 				RefreshView();
 				UpdateSelectionHint();
@@ -796,7 +796,7 @@ namespace Views
 			// Escape undoes one level per press: first a lane pick, then a drag, then the rule
 			// selection, and finally rule editing itself. Delete acts only when a rule is
 			// selected; in every other case the key is left for other handlers.
-			if (!IsRuleMode() || GetNetwork() == null || agus.IsKeyboardFocusWithin || Keyboard.Modifiers != ModifierKeys.None)
+			if (!IsRuleMode() || GetNetwork() == null || searchBox.IsKeyboardFocusWithin || Keyboard.Modifiers != ModifierKeys.None)
 			{
 				return false;
 			}
@@ -948,7 +948,7 @@ namespace Views
 			}
 			statusBorder.Visibility = Visibility.Visible;
 			VHelper.VISSIMPriorityRule rule = GetSelectedRule();
-			agwa.Text = HasSelectedLane() ? RuntimeGuard.Lookup(1924189250) : (rule == null ? RuntimeGuard.Lookup(1924466845) : RuntimeGuard.Lookup(1924189186) + rule.ID.ToString(CultureInfo.CurrentCulture) + (agoi >= 0 ? RuntimeGuard.Lookup(1924189291) + (agoi + 1).ToString(CultureInfo.CurrentCulture) : RuntimeGuard.Lookup(1924189305)));
+			tooltipTitle.Text = HasSelectedLane() ? RuntimeGuard.Lookup(1924189250) : (rule == null ? RuntimeGuard.Lookup(1924466845) : RuntimeGuard.Lookup(1924189186) + rule.ID.ToString(CultureInfo.CurrentCulture) + (agoi >= 0 ? RuntimeGuard.Lookup(1924189291) + (agoi + 1).ToString(CultureInfo.CurrentCulture) : RuntimeGuard.Lookup(1924189305)));
 			NodeSubtitleText.Text = agot ?? (rule == null ? RuntimeGuard.Lookup(1924189465) : RuntimeGuard.Lookup(1924189626));
 			return true;
 		}

@@ -30,10 +30,10 @@ namespace Views
         {
             groups = new List<LayerMenuState>
             {
-                CreateGroup(RuntimeGuard.Lookup(1924187452), agsn, nodeGroupContent, agsw, nodeGroupIcon, agsy),
-                CreateGroup(RuntimeGuard.Lookup(1924187412), agta, agth, agti, sectionGroupIcon, sectionGroupRadio),
-                CreateGroup(RuntimeGuard.Lookup(1924300238), obstacleGroupPanel, agts, agtt, obstacleGroupIcon, obstacleGroupRadio),
-                CreateGroup(RuntimeGuard.Lookup(1924552872), layerGroupPanel, agua, agub, aguc, agud)
+                CreateGroup(RuntimeGuard.Lookup(1924187452), speedGroupItems, nodeGroupContent, nodeGroupToggle, nodeGroupIcon, nodeGroupRadio),
+                CreateGroup(RuntimeGuard.Lookup(1924187412), routeGroupItems, sectionGroupContent, sectionGroupToggle, sectionGroupIcon, sectionGroupRadio),
+                CreateGroup(RuntimeGuard.Lookup(1924300238), obstacleGroupPanel, obstacleGroupContent, obstacleGroupToggle, obstacleGroupIcon, obstacleGroupRadio),
+                CreateGroup(RuntimeGuard.Lookup(1924552872), layerGroupPanel, layerGroupContent, layerGroupToggle, layerGroupIcon, layerGroupRadio)
             };
             // The closing RefreshChecks syncs radios, group icons and details with the starting
             // state before the first click.
@@ -41,10 +41,10 @@ namespace Views
             groupsPopup.Closed += OnMenuHoverExpired;
             optionPopup.Closed += OnLayerHoverExpired;
             SizeChanged += OnLayoutSizeChanged;
-            aguy.SizeChanged += OnOverlaySizeChanged;
-            agur.SizeChanged += OnPanelSizeChanged;
-            agur.IsVisibleChanged += OnDependencyChanged;
-            ague.IsVisibleChanged += OnLayerPropertyChanged;
+            mapToolsPanel.SizeChanged += OnOverlaySizeChanged;
+            searchBorder.SizeChanged += OnPanelSizeChanged;
+            searchBorder.IsVisibleChanged += OnDependencyChanged;
+            modePanel.IsVisibleChanged += OnLayerPropertyChanged;
             Loaded += OnRoutedRefresh;
             RefreshChecks();
         }
@@ -71,7 +71,7 @@ namespace Views
         }
 
         /// <summary>
-        /// A null sequence counts as empty and null items are dropped. The full list fills agve.
+        /// A null sequence counts as empty and null items are dropped. The full list fills groupsList.
         /// Each group gets its own node list holding only items whose Type is handled by a mode
         /// whose radio lives in that group.
         /// </summary>
@@ -81,7 +81,7 @@ namespace Views
             optionNodes.Clear();
             List<OptionViewModel> nodes = accepted.Select((item, index) => CreateNodeWithFilter(item, index)).ToList();
             AttachItemHandlers(nodes);
-            agve.ItemsSource = nodes;
+            groupsList.ItemsSource = nodes;
 
             foreach (LayerMenuState group in groups)
             {
@@ -99,11 +99,11 @@ namespace Views
                 AttachItemHandlers(group.Nodes);
             }
 
-            // The groups toggle and agsk show only when there are items and the map layer is
+            // The groups toggle and linkGroupPanel show only when there are items and the map layer is
             // hidden. With no items, both popups close so none stays open over an empty list.
             bool showGroups = nodes.Count > 0 && !IsMapLayerVisible();
             groupsToggle.Visibility = showGroups ? Visibility.Visible : Visibility.Collapsed;
-            agsk.Visibility = showGroups ? Visibility.Visible : Visibility.Collapsed;
+            linkGroupPanel.Visibility = showGroups ? Visibility.Visible : Visibility.Collapsed;
             if (nodes.Count == 0)
             {
                 groupsPopup.IsOpen = false;
@@ -164,15 +164,15 @@ namespace Views
             agna = true;
             try
             {
-                // left is the full width of aguy including its margins. The groups must fit
+                // left is the full width of mapToolsPanel including its margins. The groups must fit
                 // between it and the right margin of detailsPanel.
-                double left = aguy.ActualWidth + aguy.Margin.Left + aguy.Margin.Right;
+                double left = mapToolsPanel.ActualWidth + mapToolsPanel.Margin.Left + mapToolsPanel.Margin.Right;
                 double right = detailsPanel.Margin.Right;
                 FitGroupsWithin(ActualWidth - left - right);
-                agsh.Margin = new Thickness(left, 8d, right, 0d);
-                // With agsi shown, the details panel sits below it: 8 above, plus the icon row
+                toolbarPanel.Margin = new Thickness(left, 8d, right, 0d);
+                // With toolbarBorder shown, the details panel sits below it: 8 above, plus the icon row
                 // height, plus a 6 gap. Otherwise it starts at 8.
-                double top = agsi.Visibility == Visibility.Visible ? 8d + MeasureIconHeight() + 6d : 8d;
+                double top = toolbarBorder.Visibility == Visibility.Visible ? 8d + MeasureIconHeight() + 6d : 8d;
                 detailsPanel.Margin = new Thickness(detailsPanel.Margin.Left, top, right, 0d);
                 ArrangeMenuWidth();
                 // A popup anchored to a group host that is now hidden would float at a stale spot,
@@ -187,7 +187,7 @@ namespace Views
         }
 
         /// <summary>
-        /// Sizes agum. besideDetails is twice the distance from the midpoint of the available span
+        /// Sizes detailsBorder. besideDetails is twice the distance from the midpoint of the available span
         /// to the details panel's left edge, less a 16 gap. Example: width 1000, left 60, right 10,
         /// details width 200 gives available 930 and besideDetails 2*(790-525)-16 = 514, which is
         /// at least 320, so MaxWidth becomes 514. Below 320 it takes the full width, capped at 720,
@@ -195,32 +195,32 @@ namespace Views
         /// </summary>
         private void ArrangeMenuWidth()
         {
-            double left = agsh.Margin.Left;
-            double right = agsh.Margin.Right;
+            double left = toolbarPanel.Margin.Left;
+            double right = toolbarPanel.Margin.Right;
             double available = Math.Max(0d, ActualWidth - left - right);
             double besideDetails = detailsPanel.IsVisible && detailsPanel.ActualWidth > 0d
                 ? 2d * (ActualWidth - right - detailsPanel.ActualWidth - (left + available / 2d)) - 16d
                 : available;
             bool fitsBeside = besideDetails >= 320d;
-            agum.MaxWidth = Math.Min(720d, fitsBeside ? besideDetails : available);
-            agum.Margin = new Thickness(0d, fitsBeside ? 6d : 6d + detailsPanel.ActualHeight + 6d, 0d, 0d);
+            detailsBorder.MaxWidth = Math.Min(720d, fitsBeside ? besideDetails : available);
+            detailsBorder.Margin = new Thickness(0d, fitsBeside ? 6d : 6d + detailsPanel.ActualHeight + 6d, 0d, 0d);
         }
 
         /// <summary>
-        /// Measuring with infinite space gives the natural size of agsi, not the size it was last
+        /// Measuring with infinite space gives the natural size of toolbarBorder, not the size it was last
         /// arranged to.
         /// </summary>
         private double MeasureIconHeight()
         {
-            agsi.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-            return agsi.DesiredSize.Height;
+            toolbarBorder.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            return toolbarBorder.DesiredSize.Height;
         }
 
         /// <summary>
-        /// Expands every group first, then collapses groups from the last backwards, measuring agsi
+        /// Expands every group first, then collapses groups from the last backwards, measuring toolbarBorder
         /// before each step, until it fits. Example: if all four expanded measure 500 against a
         /// width of 400, the fourth folds, then the third, and so on. It returns false only when
-        /// even all groups collapsed are too wide. When agsk is hidden, nothing is measured.
+        /// even all groups collapsed are too wide. When linkGroupPanel is hidden, nothing is measured.
         /// </summary>
         private bool FitGroupsWithin(double width)
         {
@@ -229,7 +229,7 @@ namespace Views
                 SetGroupState(group, false);
             }
 
-            if (agsk.Visibility != Visibility.Visible)
+            if (linkGroupPanel.Visibility != Visibility.Visible)
                 return true;
 
             foreach (LayerMenuState group in Enumerable.Reverse(groups))
@@ -243,8 +243,8 @@ namespace Views
 
         private double MeasureIconWidth()
         {
-            agsi.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-            return agsi.DesiredSize.Width;
+            toolbarBorder.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            return toolbarBorder.DesiredSize.Width;
         }
 
         /// <summary>
@@ -256,14 +256,14 @@ namespace Views
             group.LayerRoot.Visibility = collapsed ? Visibility.Collapsed : Visibility.Visible;
             group.LayerHost.Visibility = collapsed ? Visibility.Visible : Visibility.Collapsed;
 
-            // Invalidates every element from the group root up to agsi. Without this, a WPF
+            // Invalidates every element from the group root up to toolbarBorder. Without this, a WPF
             // Measure call with an unchanged constraint can return the cached DesiredSize, and
             // FitGroupsWithin would read a stale width.
             DependencyObject current = group.LayerRoot;
             while (current != null)
             {
                 (current as UIElement)?.InvalidateMeasure();
-                if (current == agsi)
+                if (current == toolbarBorder)
                     break;
                 current = VisualTreeHelper.GetParent(current);
             }
@@ -301,8 +301,8 @@ namespace Views
             // the popup.
             ResetOptions();
             activeGroup = group;
-            aguk.Text = group.LayerName;
-            agul.ItemsSource = group.Nodes;
+            optionPopupTitle.Text = group.LayerName;
+            optionList.ItemsSource = group.Nodes;
             optionPopup.PlacementTarget = group.LayerHost;
             optionPopup.IsOpen = true;
             group.LayerCheck.IsChecked = true;
@@ -329,12 +329,12 @@ namespace Views
         }
 
         /// <summary>
-        /// Makes every option in the agve list re-raise all its property notifications, so bound
+        /// Makes every option in the groupsList list re-raise all its property notifications, so bound
         /// views re-read current values.
         /// </summary>
         internal void ResetOptions()
         {
-            foreach (OptionViewModel node in agve.ItemsSource as IEnumerable<OptionViewModel> ?? Enumerable.Empty<OptionViewModel>())
+            foreach (OptionViewModel node in groupsList.ItemsSource as IEnumerable<OptionViewModel> ?? Enumerable.Empty<OptionViewModel>())
             {
                 node.Option.NotifyAllProperties();
             }
@@ -439,7 +439,7 @@ namespace Views
         }
 
         /// <summary>
-        /// While busy, any edit is cancelled, the mode ends and the option popup closes; agsk is
+        /// While busy, any edit is cancelled, the mode ends and the option popup closes; linkGroupPanel is
         /// disabled until SetBusy(false).
         /// </summary>
         internal void SetBusy(bool busy)
@@ -450,7 +450,7 @@ namespace Views
                 DeactivateCurrent();
                 optionPopup.IsOpen = false;
             }
-            agsk.IsEnabled = !busy;
+            linkGroupPanel.IsEnabled = !busy;
             RefreshChecks();
         }
 
@@ -476,12 +476,12 @@ namespace Views
 
         /// <summary>
         /// Shows the active mode's title, description and radio icon, or the playback text while
-        /// playing; with neither, agum is collapsed. The title goes in semibold, followed by the
+        /// playing; with neither, detailsBorder is collapsed. The title goes in semibold, followed by the
         /// description in a grey-blue brush.
         /// </summary>
         private void RefreshDetails()
         {
-            if (agum == null)
+            if (detailsBorder == null)
                 return;
 
             string title = null;
@@ -500,12 +500,12 @@ namespace Views
                 icon = TryFindResource(RuntimeGuard.Lookup(1924187834)) as ImageSource;
             }
 
-            agum.Visibility = title == null ? Visibility.Collapsed : Visibility.Visible;
+            detailsBorder.Visibility = title == null ? Visibility.Collapsed : Visibility.Visible;
             if (title == null)
                 return;
 
             ArrangeMenuWidth();
-            agun.Source = icon;
+            detailsIcon.Source = icon;
             detailsText.Inlines.Clear();
             detailsText.Inlines.Add(new Run(title) { FontWeight = FontWeights.SemiBold });
             detailsText.Inlines.Add(new Run(RuntimeGuard.Lookup(1924588305) + description.Replace(RuntimeGuard.Lookup(1924561271), RuntimeGuard.Lookup(1924187799)))
