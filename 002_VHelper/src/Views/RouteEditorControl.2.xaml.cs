@@ -36,7 +36,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			e.Handled = true;
 			return;
 		}
-		if (HandleGlobalKey(e) || HandleToolKey(e) || HandlePolygonKey(e) || (activeModeHandler?.HandleKeyDown(e) ?? false) || HandleEditKeyDown(e) || HandleDeleteKey(e))
+		if (HandleGlobalKey(e) || HandleToolKey(e) || HandlePolygonKey(e) || (activeModeHandler?.OnKeyDown(e) ?? false) || HandleEditKeyDown(e) || HandleDeleteKey(e))
 		{
 			return;
 		}

@@ -89,7 +89,7 @@ namespace Views
                 // items of type A or B go into that group's Nodes.
                 var allowedTypes = new HashSet<NetworkObjectKind>(options
                     .Where(mode => group.LayerOptions.Contains(mode.GetRadioButton()))
-                    .Select(mode => mode.GetDescriptor().GetKind()));
+                    .Select(mode => mode.Mode.GetKind()));
                 group.Nodes = accepted
                     .Where(item => allowedTypes.Contains(item.Type))
                     .Select(item => CreateNode(item))
@@ -122,7 +122,7 @@ namespace Views
         private OptionViewModel CreateOptionNode(ObjectPanel option, bool isNested)
         {
             var node = new OptionViewModel(option, isNested,
-                options.Any(mode => mode.GetDescriptor().GetKind() == option.Type));
+                options.Any(mode => mode.Mode.GetKind() == option.Type));
             optionNodes.Add(node);
             return node;
         }
@@ -319,7 +319,7 @@ namespace Views
             if (option == null)
                 return;
 
-            RadioButton radio = options.FirstOrDefault(mode => mode.GetDescriptor().GetKind() == option.Option.Type)?.GetRadioButton();
+            RadioButton radio = options.FirstOrDefault(mode => mode.Mode.GetKind() == option.Option.Type)?.GetRadioButton();
             if (radio == null)
                 return;
 
@@ -489,8 +489,8 @@ namespace Views
             ImageSource icon = null;
             if (activeModeHandler != null)
             {
-                title = activeModeHandler.GetDescriptor().Title;
-                description = activeModeHandler.GetDescription();
+                title = activeModeHandler.Mode.Title;
+                description = activeModeHandler.Description;
                 icon = (activeModeHandler.GetRadioButton().Content as Image)?.Source;
             }
             else if (IsPlaying())
@@ -549,7 +549,7 @@ namespace Views
             // no mode, activeKind is null and none match.
             foreach (OptionViewModel node in optionNodes)
             {
-                NetworkObjectKind? activeKind = activeModeHandler?.GetDescriptor().GetKind();
+                NetworkObjectKind? activeKind = activeModeHandler?.Mode.GetKind();
                 node.IsToolActive = activeKind == node.Option.Type;
             }
         }

@@ -752,7 +752,7 @@ namespace Views
             foreach (ComponentBinder mode in options)
             {
                 // Rebuilds every mode's toolbar tooltip from its layer's title, note and tag rows.
-                AttachTooltip(mode.GetRadioButton(), mode.GetLayer().Title, mode.GetLayer().Note, mode.GetLayer().Tags());
+                AttachTooltip(mode.GetRadioButton(), mode.Mode.Title, mode.Mode.Note, mode.Mode.Tags());
             }
         }
 
