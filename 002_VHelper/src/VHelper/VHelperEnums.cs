@@ -54,7 +54,8 @@ namespace VHelper
     public enum CorridorType
     {
         Freeway,
-        Arterial
+        Arterial,
+        Express
     }
 
     public enum CountImportType
