@@ -74,7 +74,7 @@ internal sealed class CorridorDemandBuilder
 
         // Names are taken in list order, so positions in data equal positions in zoneList.
         // BuildLockedPairs relies on this when it names rows.
-        System.Collections.Generic.List<string> names = zoneList.Select(zone => zone.Name).ToList();
+        System.Collections.Generic.List<string> names = zoneList.Select(zone => zone.GetName()).ToList();
         data = new ScenarioData(names);
         // Used below as a lookup from ZoneId to the zone's position in zoneList. ToDictionary
         // throws on a repeated ZoneId, so zone ids must be unique.
@@ -157,9 +157,9 @@ internal sealed class CorridorDemandBuilder
         System.Collections.Generic.Dictionary<string, int> indexByKey = new System.Collections.Generic.Dictionary<string, int>(System.StringComparer.OrdinalIgnoreCase);
         keyIndex = 0;
 
-        while (keyIndex < result.GetZoneCount())
+        while (keyIndex < result.NameCount())
         {
-            indexByKey[result.GetZoneKeys()[keyIndex]] = keyIndex;
+            indexByKey[result.GetNames()[keyIndex]] = keyIndex;
             keyIndex = keyIndex + 1;
         }
 
@@ -995,7 +995,7 @@ internal sealed class CorridorDemandBuilder
 
             originSlot = calibrationIndices[origin].Value;
             destinationSlot = calibrationIndices[destination].Value;
-            bool notLocked = !calibration.IsLocked(originSlot, destinationSlot);
+            bool notLocked = !calibration.IsAdjacent(originSlot, destinationSlot);
 
             if (notLocked)
             {
@@ -1003,7 +1003,7 @@ internal sealed class CorridorDemandBuilder
             }
 
             // The target is the calibrated demand clamped at 0.
-            LinkInfo lockedRow = new LinkInfo("LockedDZ-" + data.GetNames()[origin] + "-RW-DZ-" + data.GetNames()[destination], ConstraintKind.LockedODPair, System.Math.Max(0d, calibration.GetDemand(originSlot, destinationSlot)), 0L, true);
+            LinkInfo lockedRow = new LinkInfo("LockedDZ-" + data.GetNames()[origin] + "-RW-DZ-" + data.GetNames()[destination], ConstraintKind.LockedODPair, System.Math.Max(0d, calibration.GetDistance(originSlot, destinationSlot)), 0L, true);
             // Distinct keeps a state only once when two of its legs share the same pair.
             lockedRow.GetConnectorIds().AddRange(pair.Value.Distinct());
             data.GetRows().Add(lockedRow);
@@ -1013,10 +1013,10 @@ internal sealed class CorridorDemandBuilder
         // are kept. ToDictionary throws if two zones share a key.
         System.Collections.Generic.Dictionary<string, int> zoneIndexByKey = zoneList
             .Select((zone, index) => new ValuePair<NetworkElement, int>(zone, index))
-            .Where(entry => entry.First != null && entry.Second < data.GetNames().Count)
-            .ToDictionary(entry => CorridorRuleLookup.ZoneKeyOf(entry.First), entry => entry.Second);
+            .Where(entry => entry.GetLeft() != null && entry.GetRight() < data.GetNames().Count)
+            .ToDictionary(entry => CorridorRuleLookup.ZoneKeyOf(entry.GetLeft()), entry => entry.GetRight());
         int ruleOrigin;
-        int ruleDestination;
+        int ruleDestination = 0;
 
         foreach (VHelper.CorridorODPairRule rule in CorridorRuleLookup.GetPairRulesForClass(corridor, VHelper.CorridorDemandClass.HOT).Where(item => item.OriginZoneKey != null))
         {
@@ -1095,7 +1095,7 @@ internal sealed class CorridorDemandBuilder
     {
         bool unavailable = calibration == null || calibrationIndices == null || origin < 0 || destination < 0 || origin >= calibrationIndices.Length || destination >= calibrationIndices.Length || !calibrationIndices[origin].HasValue || !calibrationIndices[destination].HasValue;
 
-        double demand = unavailable ? 0d : System.Math.Max(0d, calibration.GetDemand(calibrationIndices[origin].Value, calibrationIndices[destination].Value));
+        double demand = unavailable ? 0d : System.Math.Max(0d, calibration.GetDistance(calibrationIndices[origin].Value, calibrationIndices[destination].Value));
 
         return demand;
     }
@@ -1106,7 +1106,7 @@ internal sealed class CorridorDemandBuilder
     /// </summary>
     private bool IsCalibratedPair(int origin, int destination, System.Nullable<int>[] calibrationIndices)
     {
-        bool locked = calibration != null && calibrationIndices != null && origin >= 0 && destination >= 0 && origin < calibrationIndices.Length && destination < calibrationIndices.Length && calibrationIndices[origin].HasValue && calibrationIndices[destination].HasValue && calibration.IsLocked(calibrationIndices[origin].Value, calibrationIndices[destination].Value);
+        bool locked = calibration != null && calibrationIndices != null && origin >= 0 && destination >= 0 && origin < calibrationIndices.Length && destination < calibrationIndices.Length && calibrationIndices[origin].HasValue && calibrationIndices[destination].HasValue && calibration.IsAdjacent(calibrationIndices[origin].Value, calibrationIndices[destination].Value);
         return locked;
     }
 

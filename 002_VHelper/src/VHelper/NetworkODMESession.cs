@@ -935,7 +935,7 @@ namespace VHelper
                 // A connector needs classes on both the links it joins. One that starts and ends
                 // on the same link and does not run backwards is skipped unless the project allows
                 // internal connectors.
-                if(connector != null && (withClasses[connector.StartTick()].Count == 0 || withClasses[connector.EndTick()].Count == 0 || connector.StartTick() == connector.EndTick() && connector.StartDistance() <= connector.EndDistance() && !network.ProjectSettings.BuildPathAllowInternalConnectors))
+                if(connector != null && (withClasses[connector.StartTick()].Count == 0 || withClasses[connector.EndTick()].Count == 0 || connector.StartTick() == connector.EndTick() && connector.StartDistance() <= connector.EndDistance() && !Properties.Settings.Default.BuildPathAllowInternalConnectors))
                     continue;
                 // A connector keeps only the classes shared with both joined links that also have
                 // an open lane path through it.
@@ -978,7 +978,7 @@ namespace VHelper
                     OldFormatConnector = link is SegmentProfile && network.IsOldFormat(link.GetPolyline().Count),
                     StartVertex = edges.First().From, EndVertex = edges.Last().To,
                     Count = dataInterval?.GetDefaultCapacity(), Length = link.Length,
-                    Width = Math.Max(link.GetWidth(), link.NumofLanes * 3.5) });
+                    Width = Math.Max(link.GetTotalLaneWidth(), link.NumofLanes * 3.5) });
                 // A link count target is made only when the data interval at start has a capacity
                 // value, which is used as the count.
                 if(dataInterval?.GetDefaultCapacity() == null)
@@ -1052,7 +1052,7 @@ namespace VHelper
         /// </summary>
         static bool LaneOpen(LinkModel element, int lane, int vehicleClass) =>
             lane >= 1 && lane <= element.NumofLanes &&
-            (element.LaneClosuresClass.GetClosedClasses(lane) is var classes && (classes == null || !classes.Contains(vehicleClass)));
+            (element.LaneClosuresClass.GetClosures(lane) is var classes && (classes == null || !classes.Contains(vehicleClass)));
 
         /// <summary>
         /// Adds an origin or destination centroid on a non-connector road, and throws for a
@@ -1518,7 +1518,7 @@ namespace VHelper
         public static string VissimSignature(VISSIMNetwork network, int start, string vehicleClass)
         {
             var sb = new StringBuilder();
-            sb.Append(start).Append('|').Append(vehicleClass).Append('|').Append(network.ProjectSettings.BuildPathAllowInternalConnectors);
+            sb.Append(start).Append('|').Append(vehicleClass).Append('|').Append(Properties.Settings.Default.BuildPathAllowInternalConnectors);
             foreach(var link in network.LinkConnectorsDict.Values.OrderBy(l => l.ID))
             {
                 sb.Append('|').Append(link.ID).Append(':').Append(link.Length.ToString("G17", CultureInfo.InvariantCulture))

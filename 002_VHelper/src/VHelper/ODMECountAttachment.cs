@@ -11,5 +11,8 @@ namespace VHelper
         public double Distance { get; set; }
         /// <summary>True where the connector joins the link, false where it leaves it.</summary>
         public bool IsMerge { get; set; }
+        /// <summary>Names the section cut for count-section labels ("Upstream of connector 12").</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public string Name => "connector " + ConnectorId.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 }
