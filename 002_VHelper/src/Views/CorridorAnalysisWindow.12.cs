@@ -252,7 +252,7 @@ namespace Views
                 // The holder list always has the general-purpose holder first and the HOT holder
                 // second when it is present. The run context is built from the general-purpose
                 // network.
-                return Owner.CreateRunContext(network).ocy((IList<OdmeResultHolder>)holders);
+                return Owner.CreateRunContext(network).ApplyRoutingRecords((IList<OdmeResultHolder>)holders);
             }
 
             /// <summary>

@@ -64,7 +64,7 @@ namespace Views
 
             public CorridorAnalysisWindow.ProviderContext runner;
 
-            internal OdmeMatrixModel CreateOptions()
+            internal AnalysisResult CreateOptions()
             {
                 // The second argument is true only when the runner's view mode is not a preview.
                 return CorridorAnalyzer.Run(path, !runner.ViewMode.IsPreview);
@@ -666,7 +666,7 @@ namespace Views
             /// View state taken for this run. It supplies the cancellation token and is disposed
             /// when the run ends.
             /// </summary>
-            private ViewState viewState;
+            private CancellableOperation viewState;
 
             /// <summary>
             /// stateKey and visual are captured at start for persisted runs, so the view can be
@@ -1076,7 +1076,7 @@ namespace Views
             /// success it builds a run context from the returned network and exports the record
             /// with its links.
             /// </summary>
-            internal StatusResult ResolveExport(out string message)
+            internal ImportStatus ResolveExport(out string message)
             {
                 VISSIMNetwork network;
                 CorridorODMEResultRecord record;
