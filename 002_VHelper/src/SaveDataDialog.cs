@@ -14,7 +14,7 @@ using System.Windows;
 using System.Windows.Controls;
 using VHelper;
 
-internal sealed class SaveDataDialog : Window
+internal sealed partial class SaveDataDialog : Window
 {
     /// <summary>
     /// One entry per AddOption call, in display order; the label is kept without its count so the
@@ -66,12 +66,13 @@ internal sealed class SaveDataDialog : Window
 
         // A null network or project file yields 0 through ?. and ??, and a zero count later
         // disables that option's checkbox.
-        int linkConnectorCount = vissimNetwork?.LinkConnectorsDict.Values.Count(static a => a.aojv()) ?? 0;
-        int locationRecommendationCount = vissimNetwork?.LinkConnectorsDict.Values.Count(static a => a.aojp()) ?? 0;
-        int nodeCount = vissimNetwork?.Nodes.Values.Count(static a => a.amjd()) ?? 0;
-        int streetLightCount = vHelperFile?.StreetLightODData?.aqny() ?? 0;
-        int odmeCount = vHelperFile?.CorridorODMEResults?.Count(static a => !a.TemplateFalse) ?? 0;
-        int crossingEvidenceCount = vissimNetwork?.aook.Count ?? 0;
+        int linkConnectorCount = vissimNetwork?.LinkConnectorsDict.Values.Count(static a => a.GetMapItems().Count > 0) ?? 0;
+        int locationRecommendationCount = vissimNetwork?.LinkConnectorsDict.Values.Count(static a => a.GetValuesByKey().Count > 0) ?? 0;
+        int nodeCount = vissimNetwork?.Nodes.Values.Count(static a => a.GetDetectors().Count > 0) ?? 0;
+        int streetLightCount = vHelperFile?.StreetLightODData?.CountDistinctIds() ?? 0;
+        int odmeCount = 0;
+        this.CountOdmeResults(vHelperFile, ref odmeCount);
+        int crossingEvidenceCount = vissimNetwork?.GradeSeparatedFindings.Count ?? 0;
 
         // Each option gets a label, a count text, an optional note (null adds none) and the count
         // that decides whether it can be checked.
@@ -113,6 +114,12 @@ internal sealed class SaveDataDialog : Window
 
         this.Content = stackPanel;
     }
+
+    /// <summary>
+    /// Counts the saved corridor ODME results; its body reads a record flag that exists under no
+    /// known name and waits in SaveDataDialog.OdmeCount.Aside.cs, so the count stays 0 here.
+    /// </summary>
+    partial void CountOdmeResults(VHelperFile vHelperFile, ref int odmeCount);
 
     internal SavedDataKinds CurrentKind() { return this.currentKind; }
 

@@ -83,6 +83,7 @@ namespace VHelper
         public RoutingGenerationSettings RoutingGenerationSettings { get; set; } = new RoutingGenerationSettings();
         public List<OsmDownloadPolygon> OsmDownloadPolygons { get; set; } = new List<OsmDownloadPolygon>();
         public List<AutoGenerateExcelImportSettings> AutoGenerateExcelSources { get; set; } = new List<AutoGenerateExcelImportSettings>();
+        public List<CountImportSettings> CountImportSources { get; set; } = new List<CountImportSettings>();
 
         // Crossing overrides and the OSM data they were checked against.
         public string ConflictCrossingOsmFile { get => conflictCrossingOsmFile; set => SetField(ref conflictCrossingOsmFile, value); }

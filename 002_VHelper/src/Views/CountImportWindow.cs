@@ -492,7 +492,7 @@ namespace Views
             // Captured before any change, so every failure path below can put the network and
             // helper file back as they were.
             NetworkStateSnapshot snapshot = NetworkStateSnapshot.Capture(session.GetNetwork(), session.GetHelperFile(),
-                classifier.aryy(), classifier.aryx(), classifier.aryz(), classifier.soe());
+                classifier.HasLinks(), classifier.HasFirstGroup(), classifier.HasStreetLightCounts(), classifier.HasThirdGroup());
 
             CrawlStatistics statistics = null;
 
@@ -500,7 +500,7 @@ namespace Views
             string projectPath = session.GetFilePath();
             // Paired with the call in finally, which runs on success, on failure and on the early
             // returns inside the catch blocks.
-            context.__n5194f5de8e8cde3d19d886af();
+            context.BeginUpdate();
 
             bool succeeded = false;
             try
@@ -539,7 +539,7 @@ namespace Views
             finally
             {
                 SetBusy(false, null);
-                context.__n54dff617a3c9cdcf11e49f7d();
+                context.EndUpdate();
             }
 
             // A false result from RunWithProgress also restores the snapshot, the same as an
@@ -873,8 +873,8 @@ namespace Views
             mapping.DayOfWeekColumn = settings.StreetLightDayOfWeekColumn ?? string.Empty;
             mapping.TimePeriodColumn = settings.StreetLightTimePeriodColumn ?? string.Empty;
             mapping.TripsColumn = settings.StreetLightTripsColumn ?? string.Empty;
-            mapping.SetDayTypes(settings.StreetLightSelectedDayTypes ?? Enumerable.Empty<string>());
-            mapping.SetDayParts(settings.StreetLightSelectedDayParts ?? Enumerable.Empty<string>());
+            mapping.SetSelectedDayTypes(settings.StreetLightSelectedDayTypes ?? Enumerable.Empty<string>());
+            mapping.SetSelectedDayParts(settings.StreetLightSelectedDayParts ?? Enumerable.Empty<string>());
         }
 
         private static void CopyToSettings(MappingSettings mapping, VHelper.CountImportSettings settings)
