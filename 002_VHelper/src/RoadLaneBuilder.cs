@@ -256,7 +256,7 @@ internal static partial class RoadLaneBuilder
         // For the reverse direction the node order is flipped, so everything below, including the
         // cuts, runs in travel order.
         var directionalNodes = (reversed ? w.Nodes.Reverse() : w.Nodes.AsEnumerable()).ToList();
-        var allNodes = directionalNodes.Select(x => net.Frame.ToLocalPoint(osmGeometryNodes[x].Latitude ?? 0, osmGeometryNodes[x].Longitude ?? 0)).ToList();
+        var allNodes = directionalNodes.Select(x => net.Frame.ToGeoPointScreen(osmGeometryNodes[x].Latitude ?? 0, osmGeometryNodes[x].Longitude ?? 0)).ToList();
         var count = GetLaneCount(w, reversed, isOneWay);
         var widthsPerLane = ComputeLaneWidths(w, reversed, isOneWay, count);
         var forwardBackward = reversed ? RuntimeGuard.Lookup(1924342479) : RuntimeGuard.Lookup(1924342494);
@@ -331,15 +331,15 @@ internal static partial class RoadLaneBuilder
                 geometry.Name = AppUtilities.RemoveMatches((w.Tags.ContainsKey(RuntimeGuard.Lookup(1924553860)) ? w.Tags[RuntimeGuard.Lookup(1924553860)] : string.Empty) + RuntimeGuard.Lookup(1924540373) + (w.Tags.ContainsKey(RuntimeGuard.Lookup(1924329290)) ? w.Tags[RuntimeGuard.Lookup(1924329290)] : string.Empty)) + RuntimeGuard.Lookup(1924342646) + w.Id.ToString();
                 // Records the piece's node IDs on the link; pairing and connector assignment
                 // compare the first and last source IDs against node IDs.
-                geometry.SetLaneDistanceMaps(directionalNodes.Skip(start).Take(osmNodeEndID - start + 1).ToList());
+                geometry.SetSourceIds(directionalNodes.Skip(start).Take(osmNodeEndID - start + 1).ToList());
                 geometry.SetFlagged(true);
                 // Type IDs are looked up by road class and default to 1; a map value that is not
                 // an integer makes int.Parse throw.
                 geometry.LinkBehaviorTypeID = linkBehaviorTypes.ContainsKey(highway) ? int.Parse(linkBehaviorTypes[highway]) : 1;
                 geometry.DisplayTypeID = displayTypes.ContainsKey(highway) ? int.Parse(displayTypes[highway]) : 1;
 
-                geometry.GetLaneWidths().AddRange(widthsPerLane);
-                geometry.GetLaneClasses().AddRange(Enumerable.Repeat(1, count));
+                geometry.GetLanewidths().AddRange(widthsPerLane);
+                geometry.GetLaneAttributeIds().AddRange(Enumerable.Repeat(1, count));
                 net.InsertLinkConnectorCoordinates(geometry, geometryShape);
                 net.AddRoad(geometry);
                 // Every piece keeps the lane types, but only the piece ending at the way's last
