@@ -80,6 +80,11 @@ internal sealed class CountStationEntry
         isMatched = value;
     }
 
+    internal string GetMessage()
+    {
+        return message;
+    }
+
     internal void SetMessage(string value)
     {
         message = value;

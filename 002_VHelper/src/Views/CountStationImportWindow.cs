@@ -33,7 +33,7 @@ namespace Views
             var ids=LinkConnectorQueries.GetDistinctConnectorIds(net); if(ids.Count==0)ids=LinkConnectorQueries.GetLinkConnectorIds(net); stationIdsBox.Text=string.Join(RuntimeGuard.Lookup(1924542309), ids.Select(id=>id.ToString(CultureInfo.InvariantCulture)));
             // availableDates is still empty here, so the combo holds only its first item and any
             // stored day falls back to index 0.
-            var start=FreewayAnalysis.GetAnalysisStartMinutes(net,file); dayBox.Text=start.HasValue?ClockTimeHelper.FormatMinutesAsClock(start.Value):string.Empty; FillDateCombo(settings.Day); statusText.Text=RuntimeGuard.Lookup(1924410587); }
+            var start=ClockTimeHelper.ResolveClockAtZero(net,file); dayBox.Text=start.HasValue?ClockTimeHelper.FormatMinutesAsClock(start.Value):string.Empty; FillDateCombo(settings.Day); statusText.Text=RuntimeGuard.Lookup(1924410587); }
         internal RunSummary2 GetPendingSelection() { return pendingSelection; }
         private void SetPendingSelection(RunSummary2 selection) { pendingSelection = selection; }
         internal TextBox GetLocationFileBox() { return locationFileBox; }
@@ -98,7 +98,7 @@ namespace Views
             // rebuilt with only the fixed columns and no rows.
             if(options==null||flowSeries==null){entries=new();PopulateResultsGrid(null);}
             else{
-                entries=CountDataParser.MatchCountsToLinks(network,links,flowSeries,options); PopulateResultsGrid(options); int placed=entries.Count(entry=>entry.IsPlaced);
+                entries=CountDataParser.MatchCountsToLinks(network,links,flowSeries,options); PopulateResultsGrid(options); int placed=entries.Count(entry=>entry.GetIsMatched());
                 // Singular or plural pieces are picked by whether a count equals 1. A null link
                 // list counts as 0. The last piece depends on whether any entry is unplaced.
                 statusText.Text=flowSeries.Count.ToString(CultureInfo.CurrentCulture)+(flowSeries.Count==1?RuntimeGuard.Lookup(1924411385):RuntimeGuard.Lookup(1924411266))+(links?.Count??0).ToString(CultureInfo.CurrentCulture)+RuntimeGuard.Lookup(1924411349)+placed.ToString(CultureInfo.CurrentCulture)+(placed==1?RuntimeGuard.Lookup(1924410196):RuntimeGuard.Lookup(1924410212))+RuntimeGuard.Lookup(1924411184)+(placed<entries.Count?RuntimeGuard.Lookup(1924411144):RuntimeGuard.Lookup(1924545334));
@@ -111,7 +111,7 @@ namespace Views
         private void PopulateResultsGrid(RunOptions2 options) {
             resultsGrid.Columns.Clear(); Action<string,string,double> addColumn=(header,path,width)=>resultsGrid.Columns.Add(new DataGridTextColumn{Header=header,Binding=new Binding(path),Width=double.IsNaN(width)?new DataGridLength(1,DataGridLengthUnitType.Auto):new DataGridLength(width)});
             // The two-way binding with PropertyChanged writes each click to the row object at
-            // once. Those row objects are new copies, so clicks do not change entries.
+            // once, and the row passes it on to its entry.
             resultsGrid.Columns.Add(new DataGridCheckBoxColumn{Header=RuntimeGuard.Lookup(1924411204),Binding=new Binding(RuntimeGuard.Lookup(1924411204)){Mode=BindingMode.TwoWay,UpdateSourceTrigger=UpdateSourceTrigger.PropertyChanged}});
             addColumn(RuntimeGuard.Lookup(1924411214),RuntimeGuard.Lookup(1924411214),300);addColumn(RuntimeGuard.Lookup(1924411580),RuntimeGuard.Lookup(1924411567),260);addColumn(RuntimeGuard.Lookup(1924411536),RuntimeGuard.Lookup(1924411546),double.NaN);addColumn(RuntimeGuard.Lookup(1924411530),RuntimeGuard.Lookup(1924411530),double.NaN);addColumn(RuntimeGuard.Lookup(1924411647),RuntimeGuard.Lookup(1924411629),double.NaN);
             // Each selected ID adds a column titled with the threshold plus the ID divided by 60
@@ -121,10 +121,9 @@ namespace Views
             // This last column is read-only and takes up the remaining width.
             resultsGrid.Columns.Add(new DataGridTextColumn{Header=RuntimeGuard.Lookup(1924625851),Binding=new Binding(RuntimeGuard.Lookup(1924625851)),IsReadOnly=true,Width=new DataGridLength(1,DataGridLengthUnitType.Star)});
             // Rows follow SortOrder, and missing numeric values show as empty strings.
-            resultsGrid.ItemsSource=entries.OrderBy(entry=>entry.SortOrder).Select(entry=>new VHelper.CountStationRow{IsSelected=entry.IsSelected,CountName=entry.CountName,CountNumber=entry.CountNumber.HasValue?ClockTimeHelper.FormatMinutesAsClock(entry.CountNumber.Value):string.Empty,VehicleInputNumber=entry.VehicleInputNumber?.ToString(CultureInfo.InvariantCulture)??string.Empty,RelativeFlow=entry.RelativeFlow.HasValue?entry.RelativeFlow.Value.ToString(RuntimeGuard.Lookup(1924411557),CultureInfo.CurrentCulture):string.Empty,Distance=entry.Distance.HasValue?entry.Distance.Value.ToString(RuntimeGuard.Lookup(1850563296),CultureInfo.CurrentCulture)+RuntimeGuard.Lookup(1924411110):string.Empty,VissimName=entry.VissimName}).ToList();
-            // OK reflects the selection state of entries only as it stood when the grid was
-            // filled.
-            okButton.IsEnabled=entries.Any(entry=>entry.IsSelected);
+            resultsGrid.ItemsSource=entries.OrderBy(entry=>entry.GetPreferenceRank()).Select(entry=>new VHelper.CountStationRow(entry,hours,()=>okButton.IsEnabled=entries.Any(item=>item.GetIsMatched()))).ToList();
+            // OK reflects the selection state of entries; each row's change callback sets it again.
+            okButton.IsEnabled=entries.Any(entry=>entry.GetIsMatched());
         }
         /// <summary>
         /// Setting DialogResult to true closes a window shown with ShowDialog and reports
