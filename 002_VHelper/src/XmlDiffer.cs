@@ -1249,7 +1249,7 @@ public static partial class XmlDiffer
     private static SettingsCategory PickDominantCategory(
         List<PathReference> changes
     ) => changes.Select(
-        change => change.Component)
+        change => change.Category)
         .OrderBy(
         component => component)
         .First();

@@ -151,7 +151,8 @@ namespace Views
         Geometry,
         Display,
         Evaluation,
-        Settings
+        Settings,
+        Unknown
     }
 
     public enum ScopeKind
