@@ -40,21 +40,6 @@ internal static partial class VissimNetworkTools
         }
     }
     /// <summary>
-    /// Collects the IDs of behaviour types whose AffectsLatDirection value passes rj.rll, in the
-    /// dictionary's enumeration order.
-    /// </summary>
-    internal static int[] GetDrivingBehaviorIds(VISSIMNetwork a)
-    {
-        int[] array = (
-            (
-                from kvp in a.DrivingBehaviorTypes
-                where rj.rll(kvp.Value.AffectsLatDirection)
-                select kvp.Value.ID
-            )
-        ).ToArray();
-        return array;
-    }
-    /// <summary>
     /// a is the source model and d lists the behaviour IDs to report. b is passed on to
     /// VissimComFactory.CreateVissimCom. e supplies the speed, heavy-vehicle share and run count, i
     /// is passed to LinkEvalIterators.SaveNetwork, and j receives progress text. The result maps
@@ -474,7 +459,7 @@ internal static partial class VissimNetworkTools
     /// </summary>
     private static Dictionary<int, int> RunCalibration(string a, string b, string d, int[] e, RenderSettings i, IAnalysisCommand j, Action<string> n)
     {
-        VISSIMNetwork visSSIM = LinkEvalIterators.SaveNetwork(a, null, j);
+        VISSIMNetwork visSSIM = VHelperFileLoader.ParseNetworkFile(a, null, j);
         bool flag = visSSIM == null;
         if (flag)
         {
