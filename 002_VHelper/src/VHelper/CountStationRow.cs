@@ -24,25 +24,25 @@ namespace VHelper
             _match = match;
             _changed = changed;
             var culture = CultureInfo.CurrentCulture;
-            Station = match.Station()?.Name ?? string.Empty;
-            File = Path.GetFileName(match.Count()?.GetFileName() ?? string.Empty);
-            Direction = match.Count()?.GetDirection() ?? string.Empty;
-            // The label depends on the link's runtime type: a LinkItem shows as Road, and anything
+            Station = match.GetRecord()?.Name ?? string.Empty;
+            File = Path.GetFileName(match.GetSeries()?.GetName() ?? string.Empty);
+            Direction = match.GetSeries()?.GetLabel() ?? string.Empty;
+            // The label depends on the link's runtime type: a LinkGeometry shows as Road, and anything
             // else shows as Connector.
-            Road = match.Link() == null ? string.Empty : (match.Link() is LinkItem ? "Road " : "Connector ") + match.Link().ID.ToString(CultureInfo.InvariantCulture);
-            Distance = match.Link() == null ? string.Empty : match.DistanceMeters().ToString("0.#", culture);
+            Road = match.GetLink() == null ? string.Empty : (match.GetLink() is LinkGeometry ? "Road " : "Connector ") + match.GetLink().ID.ToString(CultureInfo.InvariantCulture);
+            Distance = match.GetLink() == null ? string.Empty : match.GetDistance().ToString("0.#", culture);
             // One cell per requested hour, in the given order; an hour with no count shows empty.
-            Counts = hours.Select(hour => match.CountForHour(hour)?.ToString() ?? string.Empty).ToList();
-            Note = match.WarningText() ?? string.Empty;
+            Counts = hours.Select(hour => (match.GetCounts().TryGetValue(hour, out int count) ? count.ToString() : null) ?? string.Empty).ToList();
+            Note = match.GetMessage() ?? string.Empty;
         }
 
         internal CountStationEntry Match => _match;
         public bool Use
         {
-            get => _match.IsIncluded();
+            get => _match.GetIsMatched();
             // Setting true stores false unless the entry has a link and at least one valid hour.
             // The callback runs either way.
-            set { _match.SetIncluded(value && _match.Link() != null && _match.ValidHours().Count > 0); _changed?.Invoke(); }
+            set { _match.SetIsMatched(value && _match.GetLink() != null && _match.GetCounts().Count > 0); _changed?.Invoke(); }
         }
         public string Station { get; }
         public string File { get; }

@@ -577,7 +577,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		ProjectRoutingSummary = (hasProject ? string.Format(CultureInfo.CurrentCulture, "{0:N0} routes / {1:N0} total auto vehicles", routeCount, totalVehicles) : "No active routing data");
 		// The OD figures default to 0 when the file, its StreetLight data, or the returned value
 		// is null.
-		int? count = VHelperFile?.StreetLightODData?.aqny();
+		int? count = VHelperFile?.StreetLightODData?.CountDistinctIds();
 		int odZoneCount = count.GetValueOrDefault();
 		count = VHelperFile?.StreetLightODData?.lmf();
 		int odActivityCount = count.GetValueOrDefault();
