@@ -20,14 +20,14 @@ namespace CorridorEditor
         private bool started;
         private ViewState currentState = ViewState.SpeedDistributions;
         private List<SpeedDistributionRow> speedRows = new List<SpeedDistributionRow>();
-        private List<SampleStatistics> timeRows = new List<SampleStatistics>();
-        private List<ChartSeries> distanceRows = new List<ChartSeries>();
+        private List<TimeDistributionRow> timeRows = new List<TimeDistributionRow>();
+        private List<DistanceDistributionRow> distanceRows = new List<DistanceDistributionRow>();
         private List<ColorDistributionRow> colorRows = new List<ColorDistributionRow>();
         private List<VehicleTypeRow> vehicleTypeRows = new List<VehicleTypeRow>();
         private List<VehicleClassRow> vehicleClassRows = new List<VehicleClassRow>();
         private List<LinkExport> linkBehaviorRows = new List<LinkExport>();
         private List<DisplayTypeRow> displayTypeRows = new List<DisplayTypeRow>();
-        private List<PathSummary> modelDistributionRows = new List<PathSummary>();
+        private List<DataUsageRecord> modelDistributionRows = new List<DataUsageRecord>();
         private List<ModelRow> modelRows = new List<ModelRow>();
         private string routingType = StringTable.Lookup(114317242);
 
@@ -372,20 +372,20 @@ namespace CorridorEditor
             this.valueColumn.Header = (object)StringTable.Lookup(114313562);
             if (this.network == null)
             {
-                this.distanceRows = new List<ChartSeries>();
+                this.distanceRows = new List<DistanceDistributionRow>();
                 this.distributionGrid.ItemsSource = null;
                 this.distributionDetailGrid.ItemsSource = null;
                 this.summaryText.Text = StringTable.Lookup(114327104);
             }
             else
             {
-                this.distanceRows = this.network.DistanceDistributions.OrderBy<KeyValuePair<int, LookupTable>, int>(pair => pair.Key).Select<KeyValuePair<int, LookupTable>, ChartSeries>(this.CreateDistanceRow).ToList<ChartSeries>();
+                this.distanceRows = this.network.DistanceDistributions.OrderBy<KeyValuePair<int, TimingProfile>, int>(pair => pair.Key).Select<KeyValuePair<int, TimingProfile>, DistanceDistributionRow>(this.CreateDistanceRow).ToList<DistanceDistributionRow>();
                 this.distributionGrid.ItemsSource = (IEnumerable)this.distanceRows;
                 this.summaryText.Text = string.Format(StringTable.Lookup(114313890), (object)this.distanceRows.Count);
                 if (this.distanceRows.Count > 0)
                 {
                     this.distributionGrid.SelectedIndex = 0;
-                    this.distributionDetailGrid.ItemsSource = (IEnumerable)this.distanceRows[0].GetDataPoints();
+                    this.distributionDetailGrid.ItemsSource = (IEnumerable)this.distanceRows[0].DataPoints;
                 }
                 else
                     this.distributionDetailGrid.ItemsSource = null;
@@ -403,7 +403,7 @@ namespace CorridorEditor
             }
             else
             {
-                string speedUnit = UnitConverter.GetSpeedUnitName(this.network.SpeedUnit);
+                string speedUnit = UnitConverter.SpeedUnitLabel(this.network.SpeedUnit);
                 this.distanceColumn.Header = (object)(StringTable.Lookup(114313870) + speedUnit + StringTable.Lookup(114318631));
                 this.frequencyColumn.Header = (object)(StringTable.Lookup(114313883) + speedUnit + StringTable.Lookup(114318631));
                 this.valueColumn.Header = (object)(StringTable.Lookup(114313960) + speedUnit + StringTable.Lookup(114318631));
@@ -413,7 +413,7 @@ namespace CorridorEditor
                 if (this.speedRows.Count > 0)
                 {
                     this.distributionGrid.SelectedIndex = 0;
-                    this.distributionDetailGrid.ItemsSource = (IEnumerable)this.speedRows[0].GetPoints();
+                    this.distributionDetailGrid.ItemsSource = (IEnumerable)this.speedRows[0].DataPoints;
                 }
                 else
                     this.distributionDetailGrid.ItemsSource = null;
@@ -424,20 +424,20 @@ namespace CorridorEditor
             this.SetTimeColumnsVisible(true);
             if (this.network == null)
             {
-                this.timeRows = new List<SampleStatistics>();
+                this.timeRows = new List<TimeDistributionRow>();
                 this.distributionGrid.ItemsSource = null;
                 this.distributionDetailGrid.ItemsSource = null;
                 this.summaryText.Text = StringTable.Lookup(114327104);
             }
             else
             {
-                this.timeRows = this.network.TimeDistributions.OrderBy<KeyValuePair<int, TimeDistribution>, int>(pair => pair.Key).Select<KeyValuePair<int, TimeDistribution>, SampleStatistics>((pair, index) => SampleStatistics.Create(index + 1, pair.Value)).ToList<SampleStatistics>();
+                this.timeRows = this.network.TimeDistributions.OrderBy<KeyValuePair<int, TimeDistribution>, int>(pair => pair.Key).Select<KeyValuePair<int, TimeDistribution>, TimeDistributionRow>((pair, index) => TimeDistributionRow.FromDistribution(index + 1, pair.Value)).ToList<TimeDistributionRow>();
                 this.distributionGrid.ItemsSource = (IEnumerable)this.timeRows;
                 this.summaryText.Text = string.Format(StringTable.Lookup(114313949), (object)this.timeRows.Count);
                 if (this.timeRows.Count > 0)
                 {
                     this.distributionGrid.SelectedIndex = 0;
-                    this.distributionDetailGrid.ItemsSource = (IEnumerable)this.timeRows[0].GetPoints();
+                    this.distributionDetailGrid.ItemsSource = (IEnumerable)this.timeRows[0].DataPoints;
                 }
                 else
                     this.distributionDetailGrid.ItemsSource = null;
@@ -462,19 +462,19 @@ namespace CorridorEditor
         {
             if (this.distributionGrid.SelectedItem is SpeedDistributionRow speedRow)
             {
-                this.distributionDetailGrid.ItemsSource = (IEnumerable)speedRow.GetPoints();
+                this.distributionDetailGrid.ItemsSource = (IEnumerable)speedRow.DataPoints;
             }
             else
             {
-                SampleStatistics timeRow = this.distributionGrid.SelectedItem as SampleStatistics;
+                TimeDistributionRow timeRow = this.distributionGrid.SelectedItem as TimeDistributionRow;
                 if (timeRow != null)
                 {
-                    this.distributionDetailGrid.ItemsSource = (IEnumerable)timeRow.GetPoints();
+                    this.distributionDetailGrid.ItemsSource = (IEnumerable)timeRow.DataPoints;
                 }
                 else
                 {
-                    ChartSeries distanceRow = this.distributionGrid.SelectedItem as ChartSeries;
-                    this.distributionDetailGrid.ItemsSource = (IEnumerable)distanceRow?.GetDataPoints();
+                    DistanceDistributionRow distanceRow = this.distributionGrid.SelectedItem as DistanceDistributionRow;
+                    this.distributionDetailGrid.ItemsSource = (IEnumerable)distanceRow?.DataPoints;
                 }
             }
         }
@@ -513,13 +513,13 @@ namespace CorridorEditor
             }
             else
             {
-                this.colorRows = this.network.ColorDistributions.OrderBy<KeyValuePair<int, ColorDistribution>, int>(pair => pair.Key).Select<KeyValuePair<int, ColorDistribution>, ColorDistributionRow>((pair, index) => ColorDistributionRow.Create(index + 1, pair.Value)).ToList<ColorDistributionRow>();
+                this.colorRows = this.network.ColorDistributions.OrderBy<KeyValuePair<int, NamedItemGroup>, int>(pair => pair.Key).Select<KeyValuePair<int, NamedItemGroup>, ColorDistributionRow>((pair, index) => ColorDistributionRow.Create(index + 1, pair.Value)).ToList<ColorDistributionRow>();
                 this.colorGrid.ItemsSource = (IEnumerable)this.colorRows;
                 this.summaryText.Text = string.Format(StringTable.Lookup(114314142), (object)this.colorRows.Count);
                 if (this.colorRows.Count > 0)
                 {
                     this.colorGrid.SelectedIndex = 0;
-                    this.colorDetailGrid.ItemsSource = (IEnumerable)this.colorRows[0].GetEntries();
+                    this.colorDetailGrid.ItemsSource = (IEnumerable)this.colorRows[0].Distrib;
                 }
                 else
                     this.colorDetailGrid.ItemsSource = null;
@@ -527,20 +527,20 @@ namespace CorridorEditor
         }
         private void OnColorSelectionChanged(object sender, SelectedCellsChangedEventArgs e)
         {
-            this.colorDetailGrid.ItemsSource = (this.colorGrid.SelectedItem is ColorDistributionRow colorRow ? colorRow.GetEntries() : null);
+            this.colorDetailGrid.ItemsSource = (this.colorGrid.SelectedItem is ColorDistributionRow colorRow ? colorRow.Distrib : null);
         }
         private void ShowModelDistributions()
         {
             if (this.network == null)
             {
-                this.modelDistributionRows = new List<PathSummary>();
+                this.modelDistributionRows = new List<DataUsageRecord>();
                 this.modelDistributionGrid.ItemsSource = null;
                 this.modelDistributionDetailGrid.ItemsSource = null;
                 this.summaryText.Text = StringTable.Lookup(114327104);
             }
             else
             {
-                this.modelDistributionRows = this.network.Model2D3DDistributions.OrderBy<KeyValuePair<int, Model2D3DDistribution>, int>(pair => pair.Key).Select<KeyValuePair<int, Model2D3DDistribution>, PathSummary>(this.CreateModelDistributionRow).ToList<PathSummary>();
+                this.modelDistributionRows = this.network.Model2D3DDistributions.OrderBy<KeyValuePair<int, Model2D3DDistribution>, int>(pair => pair.Key).Select<KeyValuePair<int, Model2D3DDistribution>, DataUsageRecord>(this.CreateModelDistributionRow).ToList<DataUsageRecord>();
                 this.modelDistributionGrid.ItemsSource = (IEnumerable)this.modelDistributionRows;
                 this.summaryText.Text = string.Format(StringTable.Lookup(114314237), (object)this.modelDistributionRows.Count);
                 if (this.modelDistributionRows.Count > 0)
@@ -552,7 +552,7 @@ namespace CorridorEditor
                     this.modelDistributionDetailGrid.ItemsSource = null;
             }
         }
-        private void OnModelDistributionSelectionChanged(object sender, SelectedCellsChangedEventArgs e) => this.modelDistributionDetailGrid.ItemsSource = (this.modelDistributionGrid.SelectedItem is PathSummary summary ? summary.GetItems() : null);
+        private void OnModelDistributionSelectionChanged(object sender, SelectedCellsChangedEventArgs e) => this.modelDistributionDetailGrid.ItemsSource = (this.modelDistributionGrid.SelectedItem is DataUsageRecord summary ? summary.GetItems() : null);
         private void ShowModels()
         {
             if (this.network == null)
@@ -564,7 +564,7 @@ namespace CorridorEditor
             }
             else
             {
-                this.modelRows = this.network.Models2D3D.OrderBy<KeyValuePair<int, NamedGroup>, int>(pair => pair.Key).Select<KeyValuePair<int, NamedGroup>, ModelRow>((pair, index) => ModelRow.Create(index + 1, pair.Value)).ToList<ModelRow>();
+                this.modelRows = this.network.Models2D3D.OrderBy<KeyValuePair<int, DetectorGroup>, int>(pair => pair.Key).Select<KeyValuePair<int, DetectorGroup>, ModelRow>((pair, index) => ModelRow.Create(index + 1, pair.Value)).ToList<ModelRow>();
                 this.modelGrid.ItemsSource = (IEnumerable)this.modelRows;
                 this.summaryText.Text = string.Format(StringTable.Lookup(114314022), (object)this.modelRows.Count);
                 if (this.modelRows.Count > 0)
@@ -586,18 +586,18 @@ namespace CorridorEditor
 
             VHelper.Properties.Settings.Default.DrivingBehaviorLaneChangeView = this.viewModeCombo.SelectedIndex == 1;
             VHelper.Properties.Settings.Default.DrivingBehaviorDetailView = this.IsDetailView();
-            VISSIMDrivingBehavior selectedBehavior = this.behaviorGrid.SelectedItem as VISSIMDrivingBehavior ?? (this.behaviorSelectionGrid.SelectedItem as DrivingBehaviorEntry)?.GetBehavior();
+            VISSIMDrivingBehavior selectedBehavior = this.behaviorGrid.SelectedItem as VISSIMDrivingBehavior ?? (this.behaviorSelectionGrid.SelectedItem as DrivingBehaviorInfo)?.Behavior;
             this.Refresh();
             if (selectedBehavior == null)
                 return;
             if (this.IsDetailView())
-                this.behaviorSelectionGrid.SelectedItem = this.behaviorSelectionGrid.Items.OfType<DrivingBehaviorEntry>().FirstOrDefault(entry => entry.ID == selectedBehavior.ID);
+                this.behaviorSelectionGrid.SelectedItem = this.behaviorSelectionGrid.Items.OfType<DrivingBehaviorInfo>().FirstOrDefault(entry => entry.ID == selectedBehavior.ID);
             else
                 this.behaviorGrid.SelectedItem = (object)selectedBehavior;
         }
         private void ShowDrivingBehaviorDetails()
         {
-            List<int> selectedIds = this.behaviorSelectionGrid.SelectedItems.OfType<DrivingBehaviorEntry>().Select<DrivingBehaviorEntry, int>(entry => entry.ID).ToList<int>();
+            List<int> selectedIds = this.behaviorSelectionGrid.SelectedItems.OfType<DrivingBehaviorInfo>().Select<DrivingBehaviorInfo, int>(entry => entry.ID).ToList<int>();
             this.behaviorGrid.ItemsSource = null;
             this.behaviorGrid.Columns.Clear();
             if (this.network == null)
@@ -608,10 +608,11 @@ namespace CorridorEditor
             }
             else
             {
-                BehaviorRowFactory behaviorFactory = new BehaviorRowFactory(this.network);
-                List<DrivingBehaviorEntry> entries = this.network.DrivingBehaviorTypes.Values.OrderBy<VISSIMDrivingBehavior, int>(behavior => behavior.Nummer).Select<VISSIMDrivingBehavior, DrivingBehaviorEntry>(behaviorFactory.CreateEntry).ToList<DrivingBehaviorEntry>();
+                DrivingBehaviorComparer behaviorFactory = new DrivingBehaviorComparer(this.network);
+                Dictionary<int, LinkTypeSummary> summaries = LinkTypeSummary.BuildSummaries(this.network);
+                List<DrivingBehaviorInfo> entries = this.network.DrivingBehaviorTypes.Values.OrderBy<VISSIMDrivingBehavior, int>(behavior => behavior.ID).Select<VISSIMDrivingBehavior, DrivingBehaviorInfo>(behavior => behaviorFactory.CreateBehaviorRecord(behavior, LinkTypeSummary.GetSummaryOrEmpty(summaries, behavior.ID))).ToList<DrivingBehaviorInfo>();
                 this.behaviorSelectionGrid.ItemsSource = (IEnumerable)entries;
-                foreach (DrivingBehaviorEntry selectionItem in entries.Where<DrivingBehaviorEntry>(entry => selectedIds.Contains(entry.ID)))
+                foreach (DrivingBehaviorInfo selectionItem in entries.Where<DrivingBehaviorInfo>(entry => selectedIds.Contains(entry.ID)))
                     this.behaviorSelectionGrid.SelectedItems.Add((object)selectionItem);
                 if (this.behaviorSelectionGrid.SelectedItems.Count == 0 && entries.Count > 0)
                     this.behaviorSelectionGrid.SelectedItem = (object)entries[0];
@@ -619,7 +620,7 @@ namespace CorridorEditor
                 this.ShowBehaviorDetails(this.GetSelectedBehaviors());
             }
         }
-        private List<VISSIMDrivingBehavior> GetSelectedBehaviors() => this.behaviorSelectionGrid.SelectedItems.OfType<DrivingBehaviorEntry>().Select<DrivingBehaviorEntry, VISSIMDrivingBehavior>(entry => entry.GetBehavior()).OrderBy<VISSIMDrivingBehavior, int>(behavior => behavior.Nummer).ToList<VISSIMDrivingBehavior>();
+        private List<VISSIMDrivingBehavior> GetSelectedBehaviors() => this.behaviorSelectionGrid.SelectedItems.OfType<DrivingBehaviorInfo>().Select<DrivingBehaviorInfo, VISSIMDrivingBehavior>(entry => entry.Behavior).OrderBy<VISSIMDrivingBehavior, int>(behavior => behavior.ID).ToList<VISSIMDrivingBehavior>();
 
         private void OnBehaviorSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -635,16 +636,16 @@ namespace CorridorEditor
             this.emptyBehaviorText.Visibility = behaviors.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
             this.behaviorTabs.Visibility = behaviors.Count == 1 ? Visibility.Visible : Visibility.Collapsed;
             this.multiBehaviorPanel.Visibility = behaviors.Count > 1 ? Visibility.Visible : Visibility.Collapsed;
-            BehaviorRowFactory behaviorFactory = new BehaviorRowFactory(this.network);
+            DrivingBehaviorComparer behaviorFactory = new DrivingBehaviorComparer(this.network);
             int num = Math.Max(0, this.behaviorTabs.SelectedIndex);
             this.behaviorTabs.Items.Clear();
             if (behaviors.Count == 1)
             {
                 DataTemplate dataTemplate = (DataTemplate)this.behaviorDetailPanel.FindResource((object)StringTable.Lookup(114314013));
-                foreach (BehaviorParameter parameter in behaviorFactory.CreateParameters(behaviors[0], false))
+                foreach (ReportDocument parameter in behaviorFactory.BuildBehaviorSections(behaviors[0], false))
                     this.behaviorTabs.Items.Add((object)new TabItem()
                     {
-                        Header = (object)parameter.GetHeader(),
+                        Header = (object)parameter.GetTitle(),
                         Content = (object)new ContentControl()
                         {
                             Content = (object)parameter,
@@ -678,7 +679,7 @@ namespace CorridorEditor
                 }
                 CollectionViewSource collectionViewSource = new CollectionViewSource()
                 {
-                    Source = (object)behaviorFactory.CreateComparisonRows((IList<VISSIMDrivingBehavior>)behaviors)
+                    Source = (object)behaviorFactory.BuildCompareRows((IList<VISSIMDrivingBehavior>)behaviors)
                 };
                 collectionViewSource.GroupDescriptions.Add((GroupDescription)new PropertyGroupDescription(StringTable.Lookup(114314407)));
                 this.comparisonGrid.ItemsSource = (IEnumerable)collectionViewSource.View;
@@ -691,7 +692,7 @@ namespace CorridorEditor
             if (!(this.comparisonGrid.ItemsSource is ICollectionView itemsView))
                 return;
             bool isGrouped = this.groupCheckBox.IsChecked.GetValueOrDefault();
-            itemsView.Filter = isGrouped ? new Predicate<object>(BehaviorRowFactory.HasDifferences) : null;
+            itemsView.Filter = isGrouped ? new Predicate<object>(row => row is DrivingBehaviorCompareRow compareRow && compareRow.Differs) : null;
         }
         private void ShowDrivingBehaviorOverview()
         {
@@ -718,7 +719,7 @@ namespace CorridorEditor
         {
             this.behaviorGrid.ItemsSource = null;
             this.behaviorGrid.Columns.Clear();
-            string distanceUnit = this.network == null ? StringTable.Lookup(114314372) : UnitConverter.GetShortDistanceUnitName(this.network.ShortDistanceUnit);
+            string distanceUnit = this.network == null ? StringTable.Lookup(114314372) : UnitConverter.ShortDistanceLabel(this.network.ShortDistanceUnit);
             string distanceUnitLabel = distanceUnit + StringTable.Lookup(114314380);
             this.AddTextColumn(StringTable.Lookup(114319286), StringTable.Lookup(114319286), 70.0, DataGridLengthUnitType.Pixel);
             this.AddTextColumn(StringTable.Lookup(114315841), StringTable.Lookup(114315841), 180.0, DataGridLengthUnitType.Pixel);
@@ -808,7 +809,7 @@ namespace CorridorEditor
             this.AddCheckBoxColumn(StringTable.Lookup(114311384), StringTable.Lookup(114311226), 135.0);
             this.AddValueColumn(StringTable.Lookup(114311178), StringTable.Lookup(114311276), 130.0);
             int speedUnit = this.network?.SpeedUnit ?? 0;
-            this.AddValueColumn(StringTable.Lookup(114311238) + UnitConverter.GetSpeedUnitName(speedUnit) + StringTable.Lookup(114314079), StringTable.Lookup(114311256), 160.0, false, (IValueConverter)new DecimalFormatConverter(speedUnit));
+            this.AddValueColumn(StringTable.Lookup(114311238) + UnitConverter.SpeedUnitLabel(speedUnit) + StringTable.Lookup(114314079), StringTable.Lookup(114311256), 160.0, false, (IValueConverter)new DecimalFormatConverter(speedUnit));
             this.AddValueColumn(StringTable.Lookup(114311615), StringTable.Lookup(114311564), 95.0, true);
             this.AddValueColumn(StringTable.Lookup(114311653), StringTable.Lookup(114311664), 105.0, true);
             this.AddValueColumn(StringTable.Lookup(114311618), StringTable.Lookup(114311461), 135.0, true);
@@ -838,7 +839,7 @@ namespace CorridorEditor
             int speedUnit = this.network?.SpeedUnit ?? 0;
             this.behaviorGrid.Columns.Add((DataGridColumn)new DataGridTextColumn()
             {
-                Header = (object)(header + StringTable.Lookup(114311908) + UnitConverter.GetSpeedUnitName(speedUnit) + StringTable.Lookup(114314079)),
+                Header = (object)(header + StringTable.Lookup(114311908) + UnitConverter.SpeedUnitLabel(speedUnit) + StringTable.Lookup(114314079)),
                 Binding = (BindingBase)new Binding(path)
                 {
                     Converter = (IValueConverter)new DecimalFormatConverter(speedUnit),
@@ -847,42 +848,6 @@ namespace CorridorEditor
                 Width = new DataGridLength(160.0),
                 SortMemberPath = path
             });
-        }
-        private void ShowUserDefinedAttributes()
-        {
-            this.behaviorGrid.ItemsSource = null;
-            this.behaviorGrid.Columns.Clear();
-            this.AddTextColumn(StringTable.Lookup(114315417), StringTable.Lookup(114319286), 70.0, DataGridLengthUnitType.Pixel);
-            this.AddTextColumn(StringTable.Lookup(114311915), StringTable.Lookup(114311930), 150.0, DataGridLengthUnitType.Pixel);
-            this.AddTextColumn(StringTable.Lookup(114311882), StringTable.Lookup(114311898), 200.0, DataGridLengthUnitType.Pixel);
-            this.AddTextColumn(StringTable.Lookup(114311723), StringTable.Lookup(114311737), 180.0, DataGridLengthUnitType.Pixel);
-            this.AddTextColumn(StringTable.Lookup(114311691), StringTable.Lookup(114311707), 110.0, DataGridLengthUnitType.Pixel);
-            this.AddTextColumn(StringTable.Lookup(114311788), StringTable.Lookup(114311802), 110.0, DataGridLengthUnitType.Pixel);
-            this.AddCheckBoxColumn(StringTable.Lookup(114311752), StringTable.Lookup(114312102), 95.0);
-            Style descriptionStyle = new Style(typeof(TextBlock));
-            descriptionStyle.Setters.Add((SetterBase)new Setter(TextBlock.TextTrimmingProperty, (object)TextTrimming.CharacterEllipsis));
-            descriptionStyle.Setters.Add((SetterBase)new Setter(ToolTipProperty, (object)new Binding(StringTable.Lookup(114312117))));
-            this.behaviorGrid.Columns.Add((DataGridColumn)new DataGridTextColumn()
-            {
-                Header = (object)StringTable.Lookup(114312117),
-                Binding = (BindingBase)new Binding(StringTable.Lookup(114312117))
-                {
-                    Mode = BindingMode.OneWay
-                },
-                ElementStyle = descriptionStyle,
-                Width = new DataGridLength(350.0),
-                SortMemberPath = StringTable.Lookup(114312117)
-            });
-            if (this.network == null)
-            {
-                this.summaryText.Text = StringTable.Lookup(114327104);
-            }
-            else
-            {
-                this.behaviorGrid.ItemsSource = (IEnumerable)this.network.UserDefinedAttributes.OrderBy<VISSIMUserDefinedAttribute, long>(attribute => attribute.Key).ThenBy<VISSIMUserDefinedAttribute, string>(attribute => attribute.Value, StringComparer.Ordinal).ToList<VISSIMUserDefinedAttribute>();
-                int attributeCount = this.network.UserDefinedAttributes.Count;
-                this.summaryText.Text = string.Format(StringTable.Lookup(114312071), (object)attributeCount, attributeCount == 1 ? (object)StringTable.Lookup(114312168) : (object)StringTable.Lookup(114312089));
-            }
         }
         private void ShowLevels()
         {
@@ -910,7 +875,7 @@ namespace CorridorEditor
             }
             else
             {
-                this.vehicleTypeRows = this.network.VehicleTypes.OrderBy<VISSIMVehicleType, int>(vehicleType => vehicleType.Nummer).Select<VISSIMVehicleType, VehicleTypeRow>(this.CreateVehicleTypeRow).ToList<VehicleTypeRow>();
+                this.vehicleTypeRows = this.network.VehicleTypes.OrderBy<VISSIMVehicleType, int>(vehicleType => vehicleType.ID).Select<VISSIMVehicleType, VehicleTypeRow>(this.CreateVehicleTypeRow).ToList<VehicleTypeRow>();
                 this.behaviorGrid.ItemsSource = (IEnumerable)this.vehicleTypeRows;
                 this.summaryText.Text = string.Format(StringTable.Lookup(114311982), (object)this.vehicleTypeRows.Count);
             }
@@ -945,13 +910,13 @@ namespace CorridorEditor
                 if (this.vehicleClassRows.Count > 0)
                 {
                     this.vehicleClassGrid.SelectedIndex = 0;
-                    this.vehicleClassDetailGrid.ItemsSource = (IEnumerable)this.vehicleClassRows[0].GetEntries();
+                    this.vehicleClassDetailGrid.ItemsSource = (IEnumerable)this.vehicleClassRows[0].VehicleTypeIds;
                 }
                 else
                     this.vehicleClassDetailGrid.ItemsSource = null;
             }
         }
-        private void OnVehicleClassSelectionChanged(object sender, SelectedCellsChangedEventArgs e) => this.vehicleClassDetailGrid.ItemsSource = (this.vehicleClassGrid.SelectedItem is VehicleClassRow classRow ? classRow.GetEntries() : null);
+        private void OnVehicleClassSelectionChanged(object sender, SelectedCellsChangedEventArgs e) => this.vehicleClassDetailGrid.ItemsSource = (this.vehicleClassGrid.SelectedItem is VehicleClassRow classRow ? classRow.VehicleTypeIds : null);
         private void ShowLinkBehaviorTypes()
         {
             if (this.network == null)
@@ -976,22 +941,6 @@ namespace CorridorEditor
             }
         }
         private void OnLinkBehaviorSelectionChanged(object sender, SelectedCellsChangedEventArgs e) => this.linkBehaviorDetailGrid.ItemsSource = (this.linkBehaviorGrid.SelectedItem is LinkExport linkRow ? linkRow.GetConnections() : null);
-        private void ShowDisplayTypes()
-        {
-            this.CreateDisplayTypeColumns();
-            if (this.network == null)
-            {
-                this.displayTypeRows = new List<DisplayTypeRow>();
-                this.behaviorGrid.ItemsSource = null;
-                this.summaryText.Text = StringTable.Lookup(114327104);
-            }
-            else
-            {
-                this.displayTypeRows = this.network.DisplayTypes.OrderBy<KeyValuePair<int, DisplayStyle>, int>(pair => pair.Key).Select<KeyValuePair<int, DisplayStyle>, DisplayTypeRow>((pair, index) => DisplayTypeRow.FromDisplayType(index + 1, pair.Value)).ToList<DisplayTypeRow>();
-                this.behaviorGrid.ItemsSource = (IEnumerable)this.displayTypeRows;
-                this.summaryText.Text = string.Format(StringTable.Lookup(114312225), (object)this.displayTypeRows.Count);
-            }
-        }
         private void CreateDisplayTypeColumns()
         {
             this.behaviorGrid.ItemsSource = null;
@@ -1110,31 +1059,31 @@ namespace CorridorEditor
         }
         private void AddParameterColumn(string header, string path, bool showRange)
         {
-            FrameworkElementFactory cellFactory = new FrameworkElementFactory(typeof(ParameterCell));
+            FrameworkElementFactory cellFactory = new FrameworkElementFactory(typeof(Views.RangeSlider));
             cellFactory.SetValue(Control.ForegroundProperty, (object)Brushes.Black);
             cellFactory.SetValue(WidthProperty, (object)140.0);
             cellFactory.SetValue(HeightProperty, (object)40.0);
-            cellFactory.SetBinding(ParameterCell.CaptionProperty, (BindingBase)new Binding(path + StringTable.Lookup(114312470)));
+            cellFactory.SetBinding(Views.RangeSlider.MinProperty, (BindingBase)new Binding(path + StringTable.Lookup(114312470)));
             if (showRange)
             {
                 if (path == StringTable.Lookup(114314460) || path == StringTable.Lookup(114314559))
                 {
-                    cellFactory.SetBinding(ParameterCell.SecondaryValueProperty,
+                    cellFactory.SetBinding(Views.RangeSlider.RangeMinExclusiveProperty,
                         (BindingBase)new Binding(path + StringTable.Lookup(114312475)));
                 }
 
-                cellFactory.SetBinding(ParameterCell.LowerBoundProperty,
+                cellFactory.SetBinding(Views.RangeSlider.RangeMinProperty,
                     (BindingBase)new Binding(path + StringTable.Lookup(114312562)));
-                cellFactory.SetBinding(ParameterCell.UpperBoundProperty,
+                cellFactory.SetBinding(Views.RangeSlider.RangeMaxProperty,
                     (BindingBase)new Binding(path + StringTable.Lookup(114312514)));
             }
 
-            cellFactory.SetBinding(ParameterCell.DefaultValueProperty,
+            cellFactory.SetBinding(Views.RangeSlider.MaxProperty,
                 (BindingBase)new Binding(path + StringTable.Lookup(114312530)));
-            cellFactory.SetBinding(ParameterCell.IsModifiedProperty,
+            cellFactory.SetBinding(Views.RangeSlider.DefaultValueProperty,
                 (BindingBase)new Binding(path + StringTable.Lookup(114312871)));
             cellFactory.SetBinding(ToolTipProperty, (BindingBase)new Binding(path + StringTable.Lookup(114312872)));
-            cellFactory.SetBinding(ParameterCell.ValueProperty, (BindingBase)new Binding(path));
+            cellFactory.SetBinding(Views.RangeSlider.ValueProperty, (BindingBase)new Binding(path));
             FrameworkElementFactory borderFactory = new FrameworkElementFactory(typeof(Border));
             borderFactory.SetValue(Border.PaddingProperty, (object)new Thickness(0.0, 12.0, 0.0, 0.0));
             borderFactory.SetValue(VerticalAlignmentProperty, (object)VerticalAlignment.Center);
@@ -1151,7 +1100,7 @@ namespace CorridorEditor
         {
             MultiBinding multiBinding = new MultiBinding()
             {
-                Converter = (IMultiValueConverter)new MultiValueConverter()
+                Converter = (IMultiValueConverter)new HighlightChangeConverter()
             };
             multiBinding.Bindings.Add((BindingBase)new Binding(path));
             multiBinding.Bindings.Add((BindingBase)new Binding(path + StringTable.Lookup(114312871)));
@@ -1208,10 +1157,10 @@ namespace CorridorEditor
             this.behaviorDetailPanel.Visibility = showBehaviorDetails ? Visibility.Visible : Visibility.Collapsed;
         }
         private void OnToggleButtonClick(object sender, RoutedEventArgs e) => this.SetStarted(!this.IsStarted());
-        private ChartSeries CreateDistanceRow(KeyValuePair<int, LookupTable> pair, int index) => ChartSeries.Create(index + 1, pair.Value, this.network.ShortDistanceUnit);
-        private SpeedDistributionRow CreateSpeedRow(KeyValuePair<int, SpeedProfile> pair, int index) => SpeedDistributionRow.Create(index + 1, pair.Value, this.network.SpeedUnit);
-        private PathSummary CreateModelDistributionRow(KeyValuePair<int, Model2D3DDistribution> pair, int index) => PathSummary.Create(index + 1, pair.Value, (IDictionary<int, NamedGroup>)this.network.Models2D3D);
-        private VehicleTypeRow CreateVehicleTypeRow(VISSIMVehicleType vehicleType, int index) => VehicleTypeRow.Create(index + 1, vehicleType, this.network);
+        private DistanceDistributionRow CreateDistanceRow(KeyValuePair<int, TimingProfile> pair, int index) => DistanceDistributionRow.FromDistribution(index + 1, pair.Value, this.network.ShortDistanceUnit);
+        private SpeedDistributionRow CreateSpeedRow(KeyValuePair<int, SpeedProfile> pair, int index) => SpeedDistributionRow.FromDistribution(index + 1, pair.Value, this.network.SpeedUnit);
+        private DataUsageRecord CreateModelDistributionRow(KeyValuePair<int, Model2D3DDistribution> pair, int index) => DataUsageRecord.Build(index + 1, pair.Value, this.network.Models2D3D);
+        private VehicleTypeRow CreateVehicleTypeRow(VISSIMVehicleType vehicleType, int index) => VehicleTypeRow.FromVehicleType(index + 1, vehicleType, this.network);
         private VehicleClassRow CreateVehicleClassRow(KeyValuePair<int, VehicleClass2> pair, int index) => VehicleClassRow.CreateFromComposition(index + 1, pair.Value, this.network);
         private LinkExport CreateLinkBehaviorRow(KeyValuePair<int, LinkBehaviorType> pair, int index) => LinkExport.CreateFromDefinition(index + 1, pair.Value, this.network);
     }

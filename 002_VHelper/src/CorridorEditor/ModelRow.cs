@@ -16,14 +16,14 @@ namespace CorridorEditor
 
         public List<PartGeometry> GetEntries() => entries;
 
-        public static ModelRow Create(int number, NamedGroup model)
+        public static ModelRow Create(int number, DetectorGroup model)
         {
             return new ModelRow
             {
                 Number = number,
                 ID = model.ID,
                 Name = model.Name,
-                entries = model.GetItems()
+                entries = model.GetEntries()
             };
         }
     }
