@@ -720,15 +720,15 @@ namespace CorridorEditor
         private void InitializeAgencyPreview()
         {
             suppressAgencyPreview = true;
-            AgencyComboBox.ItemsSource = DrivingBehaviorPresets.SortedAgencies;
-            AgencyComboBox.SelectedItem = DrivingBehaviorPresets.SortedAgencies.Single(IsDefaultAgency);
+            AgencyComboBox.ItemsSource = DrivingBehaviorCatalog.DrivingBehaviorAgencies;
+            AgencyComboBox.SelectedItem = DrivingBehaviorCatalog.DrivingBehaviorAgencies.Single(IsDefaultAgency);
             AgencyModeComboBox.SelectedIndex = 0;
             suppressAgencyPreview = false;
 
-            foreach (RecommendationFormatter formatter in DrivingBehaviorPresets.PresetBehaviors)
+            foreach (BehaviorParameter formatter in DrivingBehaviorCatalog.DefaultParameters)
             {
-                GetRangeUpDown(formatter.GetName(), StringTable.Lookup(114312927)).ValueChanged += new RoutedPropertyChangedEventHandler<object>(OnAgencyPreviewChanged);
-                GetRangeUpDown(formatter.GetName(), StringTable.Lookup(114312741)).ValueChanged += new RoutedPropertyChangedEventHandler<object>(OnAgencyPreviewChanged);
+                GetRangeUpDown(formatter.GetSectionName(), StringTable.Lookup(114312927)).ValueChanged += new RoutedPropertyChangedEventHandler<object>(OnAgencyPreviewChanged);
+                GetRangeUpDown(formatter.GetSectionName(), StringTable.Lookup(114312741)).ValueChanged += new RoutedPropertyChangedEventHandler<object>(OnAgencyPreviewChanged);
             }
 
             UpdateAgencyPreview();
@@ -755,15 +755,15 @@ namespace CorridorEditor
                 return;
             }
 
-            IReadOnlyList<RecommendationFormatter> formatters = DrivingBehaviorPresets.BuildBehaviors(agency.Id, AgencyModeComboBox.SelectedIndex == 1);
+            IReadOnlyList<BehaviorParameter> formatters = DrivingBehaviorCatalog.BuildParameters(agency.Id, AgencyModeComboBox.SelectedIndex == 1);
             VHelper.Properties.Settings previewSettings = new VHelper.Properties.Settings();
 
-            foreach (RecommendationFormatter formatter in formatters.Where(IsPreviewMetric))
+            foreach (BehaviorParameter formatter in formatters.Where(IsPreviewMetric))
             {
                 foreach (string suffix in new[] { StringTable.Lookup(114312927), StringTable.Lookup(114312741) })
                 {
-                    string key = formatter.GetName() + StringTable.Lookup(114451717) + suffix;
-                    double? value = GetRangeUpDown(formatter.GetName(), suffix).Value;
+                    string key = formatter.GetSectionName() + StringTable.Lookup(114451717) + suffix;
+                    double? value = GetRangeUpDown(formatter.GetSectionName(), suffix).Value;
                     previewSettings[key] = value.HasValue ? value.Value : (double)settings[key];
                 }
             }
@@ -794,18 +794,18 @@ namespace CorridorEditor
             suppressAgencyPreview = true;
             try
             {
-                DrivingBehaviorPresets.SaveBehaviors(settings, agency.Id, useAlternative);
-                foreach (RecommendationFormatter formatter in DrivingBehaviorPresets.BuildBehaviors(agency.Id, useAlternative))
+                DrivingBehaviorCatalog.SaveParameters(settings, agency.Id, useAlternative);
+                foreach (BehaviorParameter formatter in DrivingBehaviorCatalog.BuildParameters(agency.Id, useAlternative))
                 {
-                    if (formatter.GetName() == null || !formatter.GetMinMeters().HasValue)
+                    if (formatter.GetSectionName() == null || !formatter.GetMetricFirstValue().HasValue)
                     {
                         continue;
                     }
 
-                    GetRangeUpDown(formatter.GetName(), StringTable.Lookup(114312927)).GetBindingExpression(Xceed.Wpf.Toolkit.DoubleUpDown.ValueProperty).UpdateTarget();
-                    if (formatter.GetMaxMeters().HasValue)
+                    GetRangeUpDown(formatter.GetSectionName(), StringTable.Lookup(114312927)).GetBindingExpression(Xceed.Wpf.Toolkit.DoubleUpDown.ValueProperty).UpdateTarget();
+                    if (formatter.GetMetricSecondValue().HasValue)
                     {
-                        GetRangeUpDown(formatter.GetName(), StringTable.Lookup(114312741)).GetBindingExpression(Xceed.Wpf.Toolkit.DoubleUpDown.ValueProperty).UpdateTarget();
+                        GetRangeUpDown(formatter.GetSectionName(), StringTable.Lookup(114312741)).GetBindingExpression(Xceed.Wpf.Toolkit.DoubleUpDown.ValueProperty).UpdateTarget();
                     }
                 }
             }
@@ -820,13 +820,13 @@ namespace CorridorEditor
 
         private bool ValidateAgencyRanges()
         {
-            foreach (RecommendationFormatter formatter in DrivingBehaviorPresets.PresetBehaviors)
+            foreach (BehaviorParameter formatter in DrivingBehaviorCatalog.DefaultParameters)
             {
-                double? min = GetRangeUpDown(formatter.GetName(), StringTable.Lookup(114312927)).Value;
-                double? max = GetRangeUpDown(formatter.GetName(), StringTable.Lookup(114312741)).Value;
-                bool hasFlags = formatter.GetName() == StringTable.Lookup(114296514) || formatter.GetName() == StringTable.Lookup(114314559);
-                bool minOnly = hasFlags && (bool)settings[formatter.GetName() + StringTable.Lookup(114296520)];
-                bool strict = hasFlags && (bool)settings[formatter.GetName() + StringTable.Lookup(114312814)];
+                double? min = GetRangeUpDown(formatter.GetSectionName(), StringTable.Lookup(114312927)).Value;
+                double? max = GetRangeUpDown(formatter.GetSectionName(), StringTable.Lookup(114312741)).Value;
+                bool hasFlags = formatter.GetSectionName() == StringTable.Lookup(114296514) || formatter.GetSectionName() == StringTable.Lookup(114314559);
+                bool minOnly = hasFlags && (bool)settings[formatter.GetSectionName() + StringTable.Lookup(114296520)];
+                bool strict = hasFlags && (bool)settings[formatter.GetSectionName() + StringTable.Lookup(114312814)];
 
                 bool valid;
                 if (!min.HasValue || double.IsNaN(min.Value) || double.IsInfinity(min.Value))
