@@ -97,7 +97,7 @@ public sealed class ExcelLinkReader2 : IRouteSource
                 {
                     var mainWindow = Application.Current.MainWindow as MainWindow2;
                     DiagnosticReporter.Report(
-                        mainWindow.networkProvider.GetNetwork(),
+                        mainWindow.networkProvider.CurrentNetwork(),
                         string.Format("Cell {0} in worksheet '{1}' does not contain a valid link number.", linkCell.Address, binding.WorksheetName),
                         "Excel import",
                         string.Empty,
@@ -154,14 +154,14 @@ public sealed class ExcelLinkReader2 : IRouteSource
         binding.GetCallback()?.Invoke(message);
 
         var mainWindow = Application.Current?.MainWindow as MainWindow2;
-        if (mainWindow?.networkProvider?.GetNetwork() == null)
+        if (mainWindow?.networkProvider?.CurrentNetwork() == null)
         {
             return;
         }
 
         string text = cell.GetFormattedString();
         DiagnosticReporter.Report(
-            mainWindow.networkProvider.GetNetwork(),
+            mainWindow.networkProvider.CurrentNetwork(),
             string.Format("Cell {0}!{1}", binding.WorksheetName, cell.Address),
             string.Format("Value '{0}' for link {1} is not a whole number", text, linkId) + string.Format(" (column key {0}).", columnKey),
             "Excel import",
