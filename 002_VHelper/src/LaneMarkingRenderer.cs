@@ -445,7 +445,7 @@ internal static partial class LaneMarkingRenderer
     /// Primary is read only for arrows and Secondary only for roundabouts; a FixedWidth of zero or
     /// less means the per-kind default.
     /// </summary>
-    internal sealed class LaneMarkingSpec
+    internal sealed partial class LaneMarkingSpec
     {
         public LinkType Kind;
         public string Primary;

@@ -155,7 +155,7 @@ public sealed class LegendEntry
 	}
 }
 
-public sealed class RunSummary
+public sealed partial class RunSummary
 {
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	private string simRun;

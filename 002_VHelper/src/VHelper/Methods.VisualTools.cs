@@ -544,6 +544,17 @@ namespace VHelper
             public double Distance;
             public LinkModel Link;
             public int LaneIndex;
+
+            /// <summary>
+            /// Maps a point of the marking's lane-local frame to the map: along runs down the lane
+            /// from Distance, across runs sideways from the centre of the 1-based lane LaneIndex,
+            /// positive to the left.
+            /// </summary>
+            internal Point GetPoint(double along, double across)
+            {
+                double distance = Distance + along;
+                return RoadGeometry.OffsetPointByMode(Link.GetLanePoint(distance, LaneIndex - 1), Link.GetVectorAtDistance(distance), across, OffsetSide.Left);
+            }
         }
 
         private sealed class PolylineBuilder

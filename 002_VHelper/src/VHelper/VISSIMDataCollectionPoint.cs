@@ -6,7 +6,7 @@ using System;
 
 namespace VHelper
 {
-    public class VISSIMDataCollectionPoint : IComparable<VISSIMDataCollectionPoint>, INumberedItem
+    public partial class VISSIMDataCollectionPoint : IComparable<VISSIMDataCollectionPoint>, INumberedItem
     {
         long INumberedItem.Number => ID;
         public long ID { get; set; }

@@ -343,25 +343,10 @@ namespace VHelper
         }
 
         /// <summary>
-        /// Adds a marker only for a LinkGeometry whose start or end connector IDs include the
-        /// network's current ProceedingNodeNo. The dot is queued in connectorVisuals until
-        /// FlushEndMarkers.
+        /// Stand-in: the body waits in VISSIMVisualBuilder.2.Aside.cs (the network's current
+        /// ProceedingNodeNo exists nowhere); until it builds, no segment end marker is queued.
         /// </summary>
-        private void AddSegmentEndMarker(DrawingVisual dv, LinkModel lc, int segmentIndex, double laneChageDistance, Point segmentCenterLineStartPoint)
-        {
-            LinkGeometry obj = lc as LinkGeometry;
-            if (obj != null && obj.GetEndConnectorIds().Concat(obj.GetStartConnectorIds()).Any((long abAdNbrNodeNo) => abAdNbrNodeNo == Network.CurrentVersionProceedingData.ProceedingNodeNo))
-            {
-                DrawingVisual drawingVisual = new DrawingVisual();
-                DrawingContext drawingContext = drawingVisual.RenderOpen();
-                drawingContext.DrawEllipse(GetRenderPens().GetConnectorPen().Brush, null, segmentCenterLineStartPoint, 1.0, 1.0);
-                drawingContext.Close();
-                drawingVisual.Drawing.Freeze();
-                drawingVisual.SetValue(FrameworkElement.TagProperty, new LaneAssignment(lc, segmentIndex, ConnectorKind.Segment));
-                drawingVisual.SetValue(DrawingVisualProperty, dv);
-                connectorVisuals.Add(drawingVisual);
-            }
-        }
+        partial void AddSegmentEndMarker(DrawingVisual dv, LinkModel lc, int segmentIndex, double laneChageDistance, Point segmentCenterLineStartPoint);
 
         /// <summary>
         /// Adds queued markers to MainVisual and empties the queue, so a second call adds nothing.
@@ -687,7 +672,7 @@ namespace VHelper
 
         /// <summary>
         /// Returns the 1-based lane's own width. Otherwise it returns the full link width, capped
-        /// for connectors by the connector lane width when that is positive.
+        /// for connectors by the connector's width at its to-link end when that is positive.
         /// </summary>
         private static double GetLaneWidth(LinkModel lc, int lane, bool isConnectorLink)
         {
@@ -697,9 +682,9 @@ namespace VHelper
             }
 
             double val = lc.GetTotalLaneWidth();
-            if (isConnectorLink && lc.GetConnectorLaneWidth() > 0f)
+            if (isConnectorLink && lc.GetTotalLaneWidthBL() > 0f)
             {
-                val = Math.Min(val, lc.GetConnectorLaneWidth());
+                val = Math.Min(val, lc.GetTotalLaneWidthBL());
             }
 
             return val;

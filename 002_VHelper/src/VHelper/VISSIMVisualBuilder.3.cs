@@ -136,13 +136,13 @@ public partial class VISSIMVisualBuilder
     /// Draws an outline only in DatasetItem mode, for a visible style whose label matches a
     /// looked-up string, compared without regard to case.
     /// </summary>
-    private void DrawClippedOutline(DrawingContext drawingContext, Geometry geometry, LegendStyle style)
+    private void DrawClippedOutline(DrawingContext drawingContext, Geometry geometry, DisplayStyle style)
     {
-        if (GetCurrentContext().GetLinkColorMode() != ConnectorDisplayMode.DatasetItem || !style.GetVisible() || !string.Equals(style.GetLabel(), RuntimeGuard.Lookup(1924404567), StringComparison.OrdinalIgnoreCase))
+        if (GetCurrentContext().GetLinkColorMode() != ConnectorDisplayMode.DatasetItem || !style.IsVisible || !string.Equals(style.GetFillColorName(), RuntimeGuard.Lookup(1924404567), StringComparison.OrdinalIgnoreCase))
         {
             return;
         }
-        var pen = Views.NetworkPalette.GetCachedPen(style.GetStrokeColor(), GetCurrentContext().BaseDrawingLineWidth);
+        var pen = Views.NetworkPalette.GetCachedPen(style.GetOutlineColor(), GetCurrentContext().BaseDrawingLineWidth);
         // Clipping to the geometry itself keeps only the inner half of the centred stroke, so the
         // outline never spills onto neighbouring lanes. The PushClip must be balanced by the Pop.
         drawingContext.PushClip(geometry);
@@ -157,7 +157,7 @@ public partial class VISSIMVisualBuilder
     /// last lane closes along the right edge and the rest close along the lane-change shape at
     /// laneIndex, which is the boundary shared with the next lane.
     /// </summary>
-    internal void DrawLaneArea(DrawingContext drawingContext, LinkModel link, int laneIndex, Pen pen, LegendStyle style)
+    internal void DrawLaneArea(DrawingContext drawingContext, LinkModel link, int laneIndex, Pen pen, DisplayStyle style)
     {
         var geometry = new StreamGeometry();
         var context = geometry.Open();
@@ -511,7 +511,7 @@ public partial class VISSIMVisualBuilder
         var pen = renderOptions?.colorSelector(GetCurrentContext(), displayType);
         if (pen == null)
         {
-            pen = GetCurrentContext().GetStyleSettings(VisualStyles.DefaultElement).GetPen();
+            pen = GetCurrentContext().GetStyleSettings(VisualStyles.StreetStyle).GetPen();
         }
         var outlinePen = pen;
         Brush brush;

@@ -370,25 +370,25 @@ namespace VHelper
         }
 
         /// <summary>
-        /// Each item gets a line at its Distance across the full link width, because no lane is
+        /// Each item gets a line at its Position across the full link width, because no lane is
         /// passed to BuildNetworkObjectLineDV.
         /// </summary>
         private void BuildObjectLayer<T>(IEnumerable<T> items, ChartData type) where T : ILinkPosition
         {
             this.ForEachLinkObject<T>(items, delegate (LinkModel link, T item)
             {
-                this.BuildNetworkObjectLineDV(link, item.Distance, item, type);
+                this.BuildNetworkObjectLineDV(link, item.Position, item, type);
             });
         }
 
         /// <summary>
-        /// Each item becomes a polygon from FromPos to ToPos on its LaneID.
+        /// Each item becomes a polygon from its Position to Position + Length on its LaneID.
         /// </summary>
         private void BuildMarkerLayer<T>(IEnumerable<T> items, ChartData type) where T : ILaneReference, AlternateScalarSource
         {
             this.ForEachLinkObject(items, delegate (LinkModel link, T item)
             {
-                this.BuildNetworkObjectPolygonDVLink(link, item, item.FromPos, item.ToPos, item.LaneID, type);
+                this.BuildNetworkObjectPolygonDVLink(link, item, item.Position, item.Position + item.Length, item.LaneID, type);
             });
         }
 

@@ -42,10 +42,10 @@ namespace VHelper
             // of 20.
             double num2 = (layout.Right[num] + layout.Left[num]) / 2.0;
             DrawingVisual drawingVisual = new DrawingVisual();
-            LegendItem legendItem = VisualStyles.LinkIdLabel;
+            LegendItem legendItem = VisualStyles.ConnectorStyle;
             // The lane index is passed as num + 1, so DrawLaneLabel receives a 1-based lane
             // number.
-            DrawLaneLabel(drawingVisual, linkSettings.ID.ToString(CultureInfo.InvariantCulture), legendItem.Key, legendItem.GetColor(), GetCurrentContext().GetLegendEntry(legendItem).LabelColor, link.GetLanePoint(num2, num), link, num2, num + 1, false);
+            DrawLaneLabel(drawingVisual, linkSettings.ID.ToString(CultureInfo.InvariantCulture), legendItem.Key, legendItem.GetLineColor(), GetCurrentContext().GetLegendEntry(legendItem).LabelColor, link.GetLanePoint(num2, num), link, num2, num + 1, false);
             MainVisual.Children.Add(drawingVisual);
         }
         /// <summary>
@@ -311,7 +311,7 @@ namespace VHelper
                 // List references are compared here. A selected sub-piece, or a lane count that
                 // differs from NumofLanes, is drawn as a bare polyline with arrows instead of an
                 // outline.
-                if (!edgesResolved && (list != link.GetPolyline() || link.GetLanes().Count != link.NumofLanes))
+                if (!edgesResolved && (list != link.GetPolyline() || link.GetLanewidths().Count != link.NumofLanes))
                 {
                     DrawPolyline(drawingContext, list, pen);
                     DrawDirectionArrows(drawingContext, list, scale, brush);
@@ -359,10 +359,10 @@ namespace VHelper
                     {
                         for (int lane = 0; lane < link.NumofLanes; lane++)
                         {
-                            // Arrows go only on lanes whose start and end values are both
-                            // positive. If LaneGeometry cannot be created, arrows run along both
-                            // edges instead.
-                            if (link.GetLaneStartValues()[lane] > 0 && link.GetLaneEndValues()[lane] > 0)
+                            // Arrows go only on lanes connected at both ends (from-lane and
+                            // to-lane both positive; LaneGeometry is made only for connectors). If
+                            // LaneGeometry cannot be created, arrows run along both edges instead.
+                            if (((SegmentProfile)link).GetFromLanes()[lane] > 0 && ((SegmentProfile)link).GetToLanes()[lane] > 0)
                             {
                                 DrawDirectionArrows(drawingContext, laneGeometry.GetLanePoints(lane), scale, brush);
                             }
@@ -404,7 +404,7 @@ namespace VHelper
             LinkModel link = assignment.GetLink();
             List<SortedList<double, Point>> list = link.GetSideDistanceMaps();
             bool result;
-            if (link.GetLanes().Count != link.NumofLanes || assignment.GetLinkId() < 0 || assignment.GetLinkId() >= list.Count)
+            if (link.GetLanewidths().Count != link.NumofLanes || assignment.GetLinkId() < 0 || assignment.GetLinkId() >= list.Count)
             {
                 result = false;
             }
@@ -644,11 +644,11 @@ namespace VHelper
         }
         /// <summary>
         /// The statistic name is turned into a queue length statistic before the readings are
-        /// collected.
+        /// collected: the maximum, or else the average (the default).
         /// </summary>
         internal static List<QueueCounterReading> GetQueueCounterReadings(VISSIMNetwork network, int evalStartTime, string statistic)
         {
-            return CollectQueueLengths(network, evalStartTime, DisplaySettings.ToQueueLengthStatistic(statistic));
+            return CollectQueueLengths(network, evalStartTime, DisplaySettings.ToQueueLengthStatistic(statistic) == DrawSettings.MaximumQueueLength ? QueueMetric.MaxQueueLength : QueueMetric.AverageQueueLength);
         }
     }
 }

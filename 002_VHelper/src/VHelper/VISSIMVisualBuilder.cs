@@ -324,7 +324,7 @@ namespace VHelper
         /// </summary>
         private NodeDisplaySettings GetVehicleDataSource()
         {
-            return this.GetCurrentContext().CreateNodeDiagram(this.GetCurrentContext().GetSelectedNodeKey());
+            return this.GetCurrentContext().CreateNodeDiagram(this.GetCurrentContext().GetNodeDiagramLabelText());
         }
 
         /// <summary>
@@ -600,9 +600,9 @@ namespace VHelper
                     bool leftDefaultRule = alink.NoLeftLaneChangeVehicleClassbyLane.HasLane(i + 1) || alink.IsNoLeftLaneChange(i + 1);
                     bool rightDefaultRule = alink.NoRightLaneChangeVehicleClassbyLane.HasLane(i + 2) || alink.IsNoRightLaneChange(i + 2);
 
-                    if (alink.GetMarkingColorIds().Count > i)
+                    if (alink.GetLaneAttributeIds().Count > i)
                     {
-                        int marking_colorId = alink.GetMarkingColorIds()[i];
+                        int marking_colorId = alink.GetLaneAttributeIds()[i];
                         // Colour id 0 skips this separator entirely; no marking is drawn.
                         if (marking_colorId == 0)
                         {
@@ -757,10 +757,10 @@ namespace VHelper
         /// </summary>
         private bool ShouldUseSpecialRendering(LinkModel road, bool drawAllLanes)
         {
-            return this.GetCurrentContext().IsLaneEvaluationShown()
+            return this.GetCurrentContext().AreLinkLabelsVisible()
                 && (drawAllLanes
-                    ? this.GetEvalCache().GetLinkEvaluator().HasLaneBoundaryCutsForRoad(road)
-                    : this.GetEvalCache().GetLinkEvaluator().HasCenterlineCutsForRoad(road));
+                    ? this.GetEvalCache().GetLinkEvaluator().HasLaneOne(road)
+                    : this.GetEvalCache().GetLinkEvaluator().HasTrackedLanes(road));
         }
 
         private bool ShouldDrawDirectionArrow(LinkModel road, int laneIndex)
@@ -768,10 +768,11 @@ namespace VHelper
             var showDirection = road is SegmentProfile
                 ? this.GetCurrentContext().ShowConnectorDirectionArrows
                 : this.GetCurrentContext().ShowLinkDirectionArrows;
-            // Links always pass this check. A connector lane shows an arrow only if its direction
-            // value is above 0; lane index 0 or an index past the direction list also passes. For
-            // example, lane 2 with directions [1, 0] reads 0 and gets no arrow.
-            var visibleDirection = !(road is SegmentProfile) || laneIndex <= 0 || laneIndex > road.GetLaneDirections().Count || road.GetLaneDirections()[laneIndex - 1] > 0;
+            // Links always pass this check. A connector lane shows an arrow only if it ends on a
+            // lane of the to-link (to-lane above 0; 0 marks an unconnected lane end); lane index 0
+            // or an index past the to-lane list also passes. For example, lane 2 with to-lanes
+            // [1, 0] reads 0 and gets no arrow.
+            var visibleDirection = !(road is SegmentProfile) || laneIndex <= 0 || laneIndex > ((SegmentProfile)road).GetToLanes().Count || ((SegmentProfile)road).GetToLanes()[laneIndex - 1] > 0;
             return showDirection && visibleDirection;
         }
 
