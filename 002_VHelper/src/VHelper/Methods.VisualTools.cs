@@ -385,6 +385,12 @@ namespace VHelper
             internal string avog(QueueCounterRecord a) => a.SimRun;
 
             internal double avoh(QueueCounterRecord a) => a.QueueLengthMax;
+
+            /// <summary>
+            /// The LinkWidthSelector callback: a link's width is the sum of its lane widths, and
+            /// the widest link sets the full band width.
+            /// </summary>
+            internal float GetRect(LinkGeometry a) => a.GetTotalLaneWidth();
             public static Func<RunSummary,double> SimRunValueSelector;
             public static Func<ItemFilterState,bool> IsLaneContainerValid;
             public static Func<Segment,string> LaneNameSelector;

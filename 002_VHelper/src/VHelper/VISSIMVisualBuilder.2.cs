@@ -343,7 +343,7 @@ namespace VHelper
         }
 
         /// <summary>
-        /// Stand-in: the body waits in VISSIMVisualBuilder.2.Aside.cs (the network's current
+        /// Stand-in: the body waits in VISSIMVisualBuilder.Aside.cs (the network's current
         /// ProceedingNodeNo exists nowhere); until it builds, no segment end marker is queued.
         /// </summary>
         partial void AddSegmentEndMarker(DrawingVisual dv, LinkModel lc, int segmentIndex, double laneChageDistance, Point segmentCenterLineStartPoint);

@@ -88,7 +88,7 @@ namespace VHelper
         }
 
         /// <summary>
-        /// Stand-ins: the queue and lane change overlays wait in VISSIMVisualBuilder.6.Aside.cs
+        /// Stand-ins: the queue and lane change overlays wait in VISSIMVisualBuilder.Aside.cs
         /// (they read a segment set whose entry flags, keys and widths exist nowhere); until they
         /// build, no queue length or lane change distance is drawn.
         /// </summary>

@@ -134,7 +134,34 @@ namespace VHelper
             }
         }
 
-        partial void BuildLinkBandwidth(DrawingVisual visual, bool calculatedBySegment);
+        private void BuildLinkBandwidth(DrawingVisual visual, bool calculatedBySegment)
+        {
+            if (this.Network.Links.Count == 0)
+            {
+                return;
+            }
+
+            // Picks the volume that maps to full band width: the largest absolute demand
+            // difference in Difference mode, otherwise the largest segment or whole-link demand.
+            var normalizedMaximum = this.GetCurrentContext().VolumeBandwidthMode == VolumeBandwidthMode.Difference
+                ? this.Network.GetMaxAbsDifference_Demand_UserDefined()
+                : calculatedBySegment
+                    ? this.Network.GetMaxDemandVolume_Segment()
+                    : this.Network.GetMaxDemandVolume();
+            // No positive maximum means there is no demand to draw, and it also keeps the division
+            // on the next lines away from zero or negative values.
+            if (normalizedMaximum <= 0)
+            {
+                return;
+            }
+
+            // Largest per-link value returned by the callback, taken over all links.
+            var maximumBandwidth = this.Network.Links.Values.Max(new Func<LinkGeometry, float>(DelegateCache.Callbacks.GetRect));
+            // Scale factor passed to each band. For example, a maximum of 20, a normalized maximum
+            // of 4000 and a user scale of 1.5 give 20 / 4000 * 1.5 = 0.0075.
+            var normalizingDenominator = maximumBandwidth / normalizedMaximum * this.GetCurrentContext().VolumeBandwidthScale;
+            this.BuildLinkBandwidthVisuals(visual, normalizingDenominator, calculatedBySegment);
+        }
 
         private void BuildLinkBandwidthVisuals(DrawingVisual visual, double normalizingDenominator, bool calculatedBySegment)
         {
@@ -376,7 +403,6 @@ namespace VHelper
 
         partial void BuildDiagram(ImportMode vType, IList<FreewaySegment> segments, IReadOnlyList<SegmentLaneSet> segmentVolumeData, IReadOnlyList<CorridorSegmentInfo> congestionData, ItemCollection2 odArcData, LookupState diagramRequest);
 
-
         /// <summary>
         /// Turns one legend item into a stage: the item key becomes the stage name, and the holder
         /// supplies both the predicate and the action.
@@ -386,6 +412,38 @@ namespace VHelper
             var holder = new CommandHolder();
             holder.Source = item;
             return new NamedRule(holder.Source.Key, holder.Evaluate, holder.Execute);
+        }
+
+        /// <summary>
+        /// Runs the full network map build. Caches and per-build lists are reset first so that
+        /// nothing from a previous network leaks in.
+        /// </summary>
+        public void BuildVISSIMNetworkVisuals()
+        {
+            this.segmentVisuals.Clear();
+            this.connectorVisuals.Clear();
+            this._evaluationContext = null;
+            this._measurements = null;
+            this.textMeasureCache.Clear();
+
+            foreach (var stage in VISSIMVisualBuilder.VisualBuildStages)
+            {
+                // A stage whose predicate returns false for this builder is skipped without
+                // running.
+                if (!stage.GetPredicate()(this)) continue;
+
+                try
+                {
+                    stage.GetAction()(this);
+                }
+                catch (Exception ex)
+                {
+                    // A failing stage is logged under its name and the loop goes on. The result
+                    // can therefore be a partial map in which only the failing stage's visuals are
+                    // missing.
+                    LogBroker.PublishError(this, RuntimeGuard.Lookup(1924173506) + stage.Name + RuntimeGuard.Lookup(1924545334), ex);
+                }
+            }
         }
 
 
@@ -429,6 +487,34 @@ namespace VHelper
                 this.BuildLC_AllLanesDV();
             }
         }
+
+        /// <summary>
+        /// Each highlight is independent. They are drawn in this order, so a later highlight covers
+        /// an earlier one where they overlap.
+        /// </summary>
+        private void BuildHighlightPaths()
+        {
+            if (this.GetCurrentContext().HighlightRoute)
+            {
+                this.BuildRouteHighlightPathDV();
+            }
+
+            if (this.GetCurrentContext().HighlightTTRoute)
+            {
+                this.BuildTTHighlightPathDV();
+            }
+
+            if (this.Network.HighlightBusLineIDs.Count > 0)
+            {
+                this.BuildBusLineHighlightDV();
+            }
+
+            if (this.GetCurrentContext().HighlightDTAPath)
+            {
+                this.BuildDTAHighlightPathDV();
+            }
+        }
+
 
 
         /// <summary>

@@ -11,6 +11,8 @@ namespace VHelper
     public partial class VISSIMVisualBuilder
     {
     // Moved aside unchanged: these members call what is not built or stand only under obfuscated names.
+    // (BuildNode_QueueDVInMap is the partial method BuildNodeQueueZones here, which the built
+    // BuildNode_QueueDVInMap calls.)
         /// <summary>
         /// Builds the turn-movement result labels of a node, shifting each label series outwards until it no longer overlaps a previously placed one.
         /// </summary>
@@ -199,7 +201,7 @@ namespace VHelper
         /// Draws one queue bar per selected node result. The value selector is built once for all
         /// nodes, from the network-wide result list.
         /// </summary>
-        public void BuildNode_QueueDVInMap()
+        partial void BuildNodeQueueZones()
         {
             EntryFilter entryFilter = new EntryFilter();
             entryFilter.EvalStartTime = _vHelperFile.NodeEvalStartTime;

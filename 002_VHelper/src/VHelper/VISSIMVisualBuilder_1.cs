@@ -687,5 +687,13 @@ namespace VHelper
                 dc.DrawGeometry(centerlineColor, overlayPen, combinedGeometry);
             }
         }
+
+        /// <summary>
+        /// Stand-in: the node queue zones wait in VISSIMVisualBuilder_1.Aside.cs (they read node
+        /// turn results through obfuscated members); until they build, no node queue is drawn.
+        /// </summary>
+        public void BuildNode_QueueDVInMap() => this.BuildNodeQueueZones();
+
+        partial void BuildNodeQueueZones();
     }
 }
