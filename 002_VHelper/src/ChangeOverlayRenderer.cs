@@ -25,7 +25,7 @@ internal sealed class ChangeOverlayRenderer
 
     internal static readonly System.Windows.Media.Color AddedColor = Views.NetworkPalette.ForestGreen;
 
-    internal static readonly System.Windows.Media.Color RemovedColor = Views.NetworkPalette.ahod;
+    internal static readonly System.Windows.Media.Color RemovedColor = Views.NetworkPalette.Crimson;
 
     internal static readonly System.Windows.Media.Color ChangedColor = System.Windows.Media.Color.FromRgb((byte)230, (byte)150, (byte)0);
 

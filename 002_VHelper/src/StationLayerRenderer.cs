@@ -117,7 +117,7 @@ internal sealed class StationLayerRenderer
             {
                 if (station == null) continue;
 
-                Point screenPoint = _network.Frame.Forward(station.Latitude, station.Longitude);
+                Point screenPoint = _network.Frame.ToGeoPointScreen(station.Latitude, station.Longitude);
 
                 LinkModel? attachedSection = null;
                 Point attachmentPoint = default;

@@ -24,8 +24,8 @@ internal static class VisualFactory {
         double offsetY = 0;
         if (offsetLabel) {
             if (angle >= 0 && angle < 90) {
-                offsetX = GeometryHelper.MapRange(angle, 0, 90, 0, size.Item2, false);
-                offsetY = GeometryHelper.MapRange(angle, 90, 0, 0, size.Item2, false);
+                offsetX = GeometryHelper.InterpolateClamped(angle, 0, 90, 0, size.Item2, false);
+                offsetY = GeometryHelper.InterpolateClamped(angle, 90, 0, 0, size.Item2, false);
             }
             else if (angle >= 90 && angle <= 180) {
                 offsetY = -size.Item2;
@@ -35,8 +35,8 @@ internal static class VisualFactory {
                 offsetY = -size.Item2;
             }
             else if (angle >= -85 && angle < 0) {
-                offsetX = GeometryHelper.MapRange(angle, -90, 0, -size.Item2 * 2.5, -size.Item2, false);
-                offsetY = GeometryHelper.MapRange(angle, -90, 0, 0, size.Item2, false);
+                offsetX = GeometryHelper.InterpolateClamped(angle, -90, 0, -size.Item2 * 2.5, -size.Item2, false);
+                offsetY = GeometryHelper.InterpolateClamped(angle, -90, 0, 0, size.Item2, false);
             }
         }
 
@@ -153,13 +153,13 @@ internal static class VisualFactory {
         var geometry = new StreamGeometry();
         StreamGeometryContext geometryContext = geometry.Open();
 
-        Point innerStart = GeometryHelper.PointOnCircle(startAngle, innerRadius);
+        Point innerStart = GeometryHelper.PolarToPoint(startAngle, innerRadius);
         innerStart.Offset(center.X, center.Y);
-        Point innerEnd = GeometryHelper.PointOnCircle(startAngle + sweepAngle, innerRadius);
+        Point innerEnd = GeometryHelper.PolarToPoint(startAngle + sweepAngle, innerRadius);
         innerEnd.Offset(center.X, center.Y);
-        Point outerStart = GeometryHelper.PointOnCircle(startAngle, outerRadius);
+        Point outerStart = GeometryHelper.PolarToPoint(startAngle, outerRadius);
         outerStart.Offset(center.X, center.Y);
-        Point outerEnd = GeometryHelper.PointOnCircle(startAngle + sweepAngle, outerRadius);
+        Point outerEnd = GeometryHelper.PolarToPoint(startAngle + sweepAngle, outerRadius);
         outerEnd.Offset(center.X, center.Y);
 
         bool isLargeArc = sweepAngle > 180;

@@ -284,10 +284,10 @@ namespace Views
             LaneMarkingPens.Clear();
             foreach (var markingType in network.LaneMarkingTypes)
             {
-                var pen = new Pen(new SolidColorBrush((Color)(ColorConverter.ConvertFromString(ResourceStrings.hpl(752266898) + markingType.Value.cpk()))), markingType.Value.cpm());
-                if (markingType.Value.cpl() > 0)
+                var pen = new Pen(new SolidColorBrush((Color)(ColorConverter.ConvertFromString(ResourceStrings.hpl(752266898) + markingType.Value.GetNote()))), markingType.Value.GetWidth());
+                if (markingType.Value.GetDepth() > 0)
                 {
-                    pen.DashStyle = new DashStyle(new double[] { markingType.Value.acyt() / markingType.Value.cpm(), markingType.Value.cpl() / markingType.Value.cpm() }, 0);
+                    pen.DashStyle = new DashStyle(new double[] { markingType.Value.GetHeight() / markingType.Value.GetWidth(), markingType.Value.GetDepth() / markingType.Value.GetWidth() }, 0);
                 }
                 pen.Freeze();
                 LaneMarkingPens.Add(markingType.Key, pen);

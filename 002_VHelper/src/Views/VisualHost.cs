@@ -148,7 +148,7 @@ namespace Views
             // needlessly.
             if (_sceneVisualVisible != value)
             {
-                hitTester.lbg();
+                hitTester.ClearVisuals();
                 _visualHitTester.ClearSelection();
                 // Selection and shadow are removed before the swap so that their Remove calls
                 // still address the old scene's children.
