@@ -3,7 +3,7 @@
  * children to the root visual, so the order decides what draws over what:
  *   1. the legend items that draw areas (obstacles, sections): they lie beneath the roads;
  *   2. the roads themselves, then the network extent, the highlighted paths, the transit lines,
- *      the queue zones, the SSAM conflicts and the run errors;
+ *      the queue zones, the node results, the SSAM conflicts and the run errors;
  *   3. the other legend items: the objects placed on the links (lane markings, signal heads,
  *      detectors, inputs, routes ...), each drawn while its legend entry is visible;
  *   4. the segment labels and segment end markers the road stage queued, so they sit on top.
@@ -27,6 +27,7 @@ namespace VHelper
                 new NamedRule("Transit lines", ShowsTransitLines, BuildTransitLines),
                 new NamedRule("Queue counter queues", ShowsQueueCounterQueues, BuildQueueCounterQueues),
                 new NamedRule("Node queues", ShowsNodeQueues, BuildNodeQueues),
+                new NamedRule("Node results", ShowsNodeResults, BuildNodeResults),
                 new NamedRule("SSAM conflicts", HasConflicts, BuildConflicts),
                 new NamedRule("Run errors", ShowsRunErrors, BuildRunErrors)
             })
@@ -66,6 +67,8 @@ namespace VHelper
 
         private static bool ShowsNodeQueues(VISSIMVisualBuilder builder) => builder.GetCurrentContext().UseNodeEvaluationResultsForQueueZones;
 
+        private static bool ShowsNodeResults(VISSIMVisualBuilder builder) => builder.GetCurrentContext().ShowNodeResultLabelsOnMap;
+
         private static bool HasConflicts(VISSIMVisualBuilder builder) => builder.Network.SSAMConflicts != null && builder.Network.SSAMConflicts.Count > 0;
 
         /// <summary>
@@ -84,6 +87,8 @@ namespace VHelper
         private static void BuildQueueCounterQueues(VISSIMVisualBuilder builder) => builder.BuildQC_QueueDVInMap();
 
         private static void BuildNodeQueues(VISSIMVisualBuilder builder) => builder.BuildNode_QueueDVInMap();
+
+        private static void BuildNodeResults(VISSIMVisualBuilder builder) => builder.BuildNodesTurnVisualsInMap(builder.MainVisual);
 
         private static void BuildConflicts(VISSIMVisualBuilder builder) => builder.DrawConflicts();
 

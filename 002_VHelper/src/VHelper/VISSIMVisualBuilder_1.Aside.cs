@@ -11,8 +11,8 @@ namespace VHelper
     public partial class VISSIMVisualBuilder
     {
     // Moved aside unchanged: these members call what is not built or stand only under obfuscated names.
-    // (BuildNode_QueueDVInMap is the partial method BuildNodeQueueZones here, which the built
-    // BuildNode_QueueDVInMap calls.)
+    // (BuildNode_QueueDVInMap and BuildNodesTurnVisualsInMap are the partial methods
+    // BuildNodeQueueZones and BuildNodeTurnVisuals here, which the built methods of those names call.)
         /// <summary>
         /// Builds the turn-movement result labels of a node, shifting each label series outwards until it no longer overlaps a previously placed one.
         /// </summary>
@@ -130,7 +130,7 @@ namespace VHelper
         /// For each node, draws either the node shape with direction labels or the turn-movement
         /// labels from its evaluated results.
         /// </summary>
-        public void BuildNodesTurnVisualsInMap(DrawingVisual mainVisual)
+        partial void BuildNodeTurnVisuals(DrawingVisual mainVisual)
         {
             int nodeEvalInterval_Sec = this._vHelperFile.NodeEvalStartTime;
             foreach (Intersection node in this.Network.Nodes.Values)

@@ -695,5 +695,13 @@ namespace VHelper
         public void BuildNode_QueueDVInMap() => this.BuildNodeQueueZones();
 
         partial void BuildNodeQueueZones();
+
+        /// <summary>
+        /// Stand-in: the node result labels wait in VISSIMVisualBuilder_1.Aside.cs for the same
+        /// reason; until they build, no node result is drawn on the map.
+        /// </summary>
+        public void BuildNodesTurnVisualsInMap(DrawingVisual mainVisual) => this.BuildNodeTurnVisuals(mainVisual);
+
+        partial void BuildNodeTurnVisuals(DrawingVisual mainVisual);
     }
 }
