@@ -385,6 +385,12 @@ namespace VHelper
             internal string avog(QueueCounterRecord a) => a.SimRun;
 
             internal double avoh(QueueCounterRecord a) => a.QueueLengthMax;
+
+            /// <summary>
+            /// The LinkWidthSelector callback: a link's width is the sum of its lane widths, and
+            /// the widest link sets the full band width.
+            /// </summary>
+            internal float GetRect(LinkGeometry a) => a.GetTotalLaneWidth();
             public static Func<RunSummary,double> SimRunValueSelector;
             public static Func<ItemFilterState,bool> IsLaneContainerValid;
             public static Func<Segment,string> LaneNameSelector;
@@ -544,6 +550,17 @@ namespace VHelper
             public double Distance;
             public LinkModel Link;
             public int LaneIndex;
+
+            /// <summary>
+            /// Maps a point of the marking's lane-local frame to the map: along runs down the lane
+            /// from Distance, across runs sideways from the centre of the 1-based lane LaneIndex,
+            /// positive to the left.
+            /// </summary>
+            internal Point GetPoint(double along, double across)
+            {
+                double distance = Distance + along;
+                return RoadGeometry.OffsetPointByMode(Link.GetLanePoint(distance, LaneIndex - 1), Link.GetVectorAtDistance(distance), across, OffsetSide.Left);
+            }
         }
 
         private sealed class PolylineBuilder

@@ -42,10 +42,10 @@ namespace VHelper
             // of 20.
             double num2 = (layout.Right[num] + layout.Left[num]) / 2.0;
             DrawingVisual drawingVisual = new DrawingVisual();
-            LegendItem legendItem = VisualStyles.LinkIdLabel;
+            LegendItem legendItem = VisualStyles.ConnectorStyle;
             // The lane index is passed as num + 1, so DrawLaneLabel receives a 1-based lane
             // number.
-            DrawLaneLabel(drawingVisual, linkSettings.ID.ToString(CultureInfo.InvariantCulture), legendItem.Key, legendItem.GetColor(), GetCurrentContext().GetLegendEntry(legendItem).LabelColor, link.GetLanePoint(num2, num), link, num2, num + 1, false);
+            DrawLaneLabel(drawingVisual, linkSettings.ID.ToString(CultureInfo.InvariantCulture), legendItem.Key, legendItem.GetLineColor(), GetCurrentContext().GetLegendEntry(legendItem).LabelColor, link.GetLanePoint(num2, num), link, num2, num + 1, false);
             MainVisual.Children.Add(drawingVisual);
         }
         /// <summary>
@@ -238,6 +238,102 @@ namespace VHelper
             pen.Thickness = Math.Max(pen.Thickness + 2.0 / scale, 6.0 / scale);
             return new GeometryDrawing(null, pen, geometryDrawing.Geometry);
         }
+        /// <summary>
+        /// Draws each link's outline polygon. Links with no route get a plain 3-pixel outline.
+        /// Links with a route get up to two coloured rings that are clipped so they show only
+        /// outside the polygon.
+        /// </summary>
+        internal static DrawingVisual DrawLinkPolygons(IEnumerable<LinkModel> links, double scale, Func<LinkModel, RouteIdentifier> routeSelector)
+        {
+            if (!(scale > 0.0) || double.IsInfinity(scale))
+            {
+                scale = 1.0;
+            }
+            Pen pen = new Pen(CreateFrozenSolidBrush(ReturnMainlineOriginColor), 3.0 / scale)
+            {
+                LineJoin = PenLineJoin.Round
+            };
+            pen.Freeze();
+            DrawingVisual drawingVisual = new DrawingVisual();
+            using (DrawingContext dc = drawingVisual.RenderOpen())
+            {
+                foreach (LinkModel item in links)
+                {
+                    // Links without a polyline of at least two points are skipped.
+                    if (item?.GetPolyline() == null || item.GetPolyline().Count < 2)
+                    {
+                        continue;
+                    }
+                    // BuildOutlinePoints must run before the edge point lists are read. The
+                    // old-format flag becomes false when the link has no network.
+                    item.BuildOutlinePoints(item.GetNetwork()?.IsOldFormat(item.GetPolyline().Count) ?? false, item is SegmentProfile);
+                    List<Point> list = item.GetRightEdgePoints();
+                    List<Point> list2 = item.GetInnerOutline();
+                    if (list == null || list2 == null || list.Count < 2 || list2.Count < 2)
+                    {
+                        continue;
+                    }
+                    StreamGeometry streamGeometry = new StreamGeometry();
+                    using (StreamGeometryContext streamGeometryContext = streamGeometry.Open())
+                    {
+                        // The polygon follows the inner outline forward, then the right edge
+                        // backward, and closes back to the start.
+                        streamGeometryContext.BeginFigure(list2[0], isFilled: true, isClosed: true);
+                        for (int i = 1; i < list2.Count; i++)
+                        {
+                            streamGeometryContext.LineTo(list2[i], isStroked: true, isSmoothJoin: false);
+                        }
+                        for (int num = list.Count - 1; num >= 0; num--)
+                        {
+                            streamGeometryContext.LineTo(list[num], isStroked: true, isSmoothJoin: false);
+                        }
+                    }
+                    streamGeometry.Freeze();
+                    RouteIdentifier route = routeSelector?.Invoke(item);
+                    if (route == null)
+                    {
+                        dc.DrawGeometry(null, pen, streamGeometry);
+                        continue;
+                    }
+                    Rect bounds = streamGeometry.Bounds;
+                    // The clip rectangle is enlarged by 20 pixels so it fully contains the widest
+                    // ring stroke, which reaches 6 pixels past the edge.
+                    bounds.Inflate(20.0 / scale, 20.0 / scale);
+                    // Excluding the polygon from the rectangle hides the inner half of each
+                    // centred stroke. Only 6 pixels of the capacity ring and 3 of the detail ring
+                    // stay visible outside.
+                    CombinedGeometry combinedGeometry = new CombinedGeometry(GeometryCombineMode.Exclude, new RectangleGeometry(bounds), streamGeometry);
+                    combinedGeometry.Freeze();
+                    dc.PushClip(combinedGeometry);
+                    Color? ring = route.Capacity.Ring;
+                    if (ring.HasValue)
+                    {
+                        DrawingContext drawingContext = dc;
+                        ring = route.Capacity.Ring;
+                        drawingContext.DrawGeometry(null, new Pen(CreateFrozenSolidBrush(ring.Value), 12.0 / scale)
+                        {
+                            LineJoin = PenLineJoin.Round
+                        }, streamGeometry);
+                    }
+                    // The detail ring is drawn after the capacity ring, so it lies on top of the
+                    // capacity ring's inner part.
+                    ring = route.GetDetail().Ring;
+                    if (ring.HasValue)
+                    {
+                        DrawingContext drawingContext2 = dc;
+                        ring = route.GetDetail().Ring;
+                        drawingContext2.DrawGeometry(null, new Pen(CreateFrozenSolidBrush(ring.Value), 6.0 / scale)
+                        {
+                            LineJoin = PenLineJoin.Round
+                        }, streamGeometry);
+                    }
+                    // Pops the clip pushed for this link so it does not carry over to the next
+                    // link.
+                    dc.Pop();
+                }
+            }
+            return drawingVisual;
+        }
         private static SolidColorBrush CreateFrozenSolidBrush(Color color)
         {
             SolidColorBrush solidColorBrush = new SolidColorBrush(color);
@@ -311,7 +407,7 @@ namespace VHelper
                 // List references are compared here. A selected sub-piece, or a lane count that
                 // differs from NumofLanes, is drawn as a bare polyline with arrows instead of an
                 // outline.
-                if (!edgesResolved && (list != link.GetPolyline() || link.GetLanes().Count != link.NumofLanes))
+                if (!edgesResolved && (list != link.GetPolyline() || link.GetLanewidths().Count != link.NumofLanes))
                 {
                     DrawPolyline(drawingContext, list, pen);
                     DrawDirectionArrows(drawingContext, list, scale, brush);
@@ -359,10 +455,10 @@ namespace VHelper
                     {
                         for (int lane = 0; lane < link.NumofLanes; lane++)
                         {
-                            // Arrows go only on lanes whose start and end values are both
-                            // positive. If LaneGeometry cannot be created, arrows run along both
-                            // edges instead.
-                            if (link.GetLaneStartValues()[lane] > 0 && link.GetLaneEndValues()[lane] > 0)
+                            // Arrows go only on lanes connected at both ends (from-lane and
+                            // to-lane both positive; LaneGeometry is made only for connectors). If
+                            // LaneGeometry cannot be created, arrows run along both edges instead.
+                            if (((SegmentProfile)link).GetFromLanes()[lane] > 0 && ((SegmentProfile)link).GetToLanes()[lane] > 0)
                             {
                                 DrawDirectionArrows(drawingContext, laneGeometry.GetLanePoints(lane), scale, brush);
                             }
@@ -404,7 +500,7 @@ namespace VHelper
             LinkModel link = assignment.GetLink();
             List<SortedList<double, Point>> list = link.GetSideDistanceMaps();
             bool result;
-            if (link.GetLanes().Count != link.NumofLanes || assignment.GetLinkId() < 0 || assignment.GetLinkId() >= list.Count)
+            if (link.GetLanewidths().Count != link.NumofLanes || assignment.GetLinkId() < 0 || assignment.GetLinkId() >= list.Count)
             {
                 result = false;
             }
@@ -644,11 +740,11 @@ namespace VHelper
         }
         /// <summary>
         /// The statistic name is turned into a queue length statistic before the readings are
-        /// collected.
+        /// collected: the maximum, or else the average (the default).
         /// </summary>
         internal static List<QueueCounterReading> GetQueueCounterReadings(VISSIMNetwork network, int evalStartTime, string statistic)
         {
-            return CollectQueueLengths(network, evalStartTime, DisplaySettings.ToQueueLengthStatistic(statistic));
+            return CollectQueueLengths(network, evalStartTime, DisplaySettings.ToQueueLengthStatistic(statistic) == DrawSettings.MaximumQueueLength ? QueueMetric.MaxQueueLength : QueueMetric.AverageQueueLength);
         }
     }
 }

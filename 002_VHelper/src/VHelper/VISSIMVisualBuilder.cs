@@ -134,7 +134,34 @@ namespace VHelper
             }
         }
 
-        partial void BuildLinkBandwidth(DrawingVisual visual, bool calculatedBySegment);
+        private void BuildLinkBandwidth(DrawingVisual visual, bool calculatedBySegment)
+        {
+            if (this.Network.Links.Count == 0)
+            {
+                return;
+            }
+
+            // Picks the volume that maps to full band width: the largest absolute demand
+            // difference in Difference mode, otherwise the largest segment or whole-link demand.
+            var normalizedMaximum = this.GetCurrentContext().VolumeBandwidthMode == VolumeBandwidthMode.Difference
+                ? this.Network.GetMaxAbsDifference_Demand_UserDefined()
+                : calculatedBySegment
+                    ? this.Network.GetMaxDemandVolume_Segment()
+                    : this.Network.GetMaxDemandVolume();
+            // No positive maximum means there is no demand to draw, and it also keeps the division
+            // on the next lines away from zero or negative values.
+            if (normalizedMaximum <= 0)
+            {
+                return;
+            }
+
+            // Largest per-link value returned by the callback, taken over all links.
+            var maximumBandwidth = this.Network.Links.Values.Max(new Func<LinkGeometry, float>(DelegateCache.Callbacks.GetRect));
+            // Scale factor passed to each band. For example, a maximum of 20, a normalized maximum
+            // of 4000 and a user scale of 1.5 give 20 / 4000 * 1.5 = 0.0075.
+            var normalizingDenominator = maximumBandwidth / normalizedMaximum * this.GetCurrentContext().VolumeBandwidthScale;
+            this.BuildLinkBandwidthVisuals(visual, normalizingDenominator, calculatedBySegment);
+        }
 
         private void BuildLinkBandwidthVisuals(DrawingVisual visual, double normalizingDenominator, bool calculatedBySegment)
         {
@@ -324,7 +351,7 @@ namespace VHelper
         /// </summary>
         private NodeDisplaySettings GetVehicleDataSource()
         {
-            return this.GetCurrentContext().CreateNodeDiagram(this.GetCurrentContext().GetSelectedNodeKey());
+            return this.GetCurrentContext().CreateNodeDiagram(this.GetCurrentContext().GetNodeDiagramLabelText());
         }
 
         /// <summary>
@@ -376,7 +403,6 @@ namespace VHelper
 
         partial void BuildDiagram(ImportMode vType, IList<FreewaySegment> segments, IReadOnlyList<SegmentLaneSet> segmentVolumeData, IReadOnlyList<CorridorSegmentInfo> congestionData, ItemCollection2 odArcData, LookupState diagramRequest);
 
-
         /// <summary>
         /// Turns one legend item into a stage: the item key becomes the stage name, and the holder
         /// supplies both the predicate and the action.
@@ -386,6 +412,38 @@ namespace VHelper
             var holder = new CommandHolder();
             holder.Source = item;
             return new NamedRule(holder.Source.Key, holder.Evaluate, holder.Execute);
+        }
+
+        /// <summary>
+        /// Runs the full network map build. Caches and per-build lists are reset first so that
+        /// nothing from a previous network leaks in.
+        /// </summary>
+        public void BuildVISSIMNetworkVisuals()
+        {
+            this.segmentVisuals.Clear();
+            this.connectorVisuals.Clear();
+            this._evaluationContext = null;
+            this._measurements = null;
+            this.textMeasureCache.Clear();
+
+            foreach (var stage in VISSIMVisualBuilder.VisualBuildStages)
+            {
+                // A stage whose predicate returns false for this builder is skipped without
+                // running.
+                if (!stage.GetPredicate()(this)) continue;
+
+                try
+                {
+                    stage.GetAction()(this);
+                }
+                catch (Exception ex)
+                {
+                    // A failing stage is logged under its name and the loop goes on. The result
+                    // can therefore be a partial map in which only the failing stage's visuals are
+                    // missing.
+                    LogBroker.PublishError(this, RuntimeGuard.Lookup(1924173506) + stage.Name + RuntimeGuard.Lookup(1924545334), ex);
+                }
+            }
         }
 
 
@@ -429,6 +487,34 @@ namespace VHelper
                 this.BuildLC_AllLanesDV();
             }
         }
+
+        /// <summary>
+        /// Each highlight is independent. They are drawn in this order, so a later highlight covers
+        /// an earlier one where they overlap.
+        /// </summary>
+        private void BuildHighlightPaths()
+        {
+            if (this.GetCurrentContext().HighlightRoute)
+            {
+                this.BuildRouteHighlightPathDV();
+            }
+
+            if (this.GetCurrentContext().HighlightTTRoute)
+            {
+                this.BuildTTHighlightPathDV();
+            }
+
+            if (this.Network.HighlightBusLineIDs.Count > 0)
+            {
+                this.BuildBusLineHighlightDV();
+            }
+
+            if (this.GetCurrentContext().HighlightDTAPath)
+            {
+                this.BuildDTAHighlightPathDV();
+            }
+        }
+
 
 
         /// <summary>
@@ -600,9 +686,9 @@ namespace VHelper
                     bool leftDefaultRule = alink.NoLeftLaneChangeVehicleClassbyLane.HasLane(i + 1) || alink.IsNoLeftLaneChange(i + 1);
                     bool rightDefaultRule = alink.NoRightLaneChangeVehicleClassbyLane.HasLane(i + 2) || alink.IsNoRightLaneChange(i + 2);
 
-                    if (alink.GetMarkingColorIds().Count > i)
+                    if (alink.GetLaneAttributeIds().Count > i)
                     {
-                        int marking_colorId = alink.GetMarkingColorIds()[i];
+                        int marking_colorId = alink.GetLaneAttributeIds()[i];
                         // Colour id 0 skips this separator entirely; no marking is drawn.
                         if (marking_colorId == 0)
                         {
@@ -757,10 +843,10 @@ namespace VHelper
         /// </summary>
         private bool ShouldUseSpecialRendering(LinkModel road, bool drawAllLanes)
         {
-            return this.GetCurrentContext().IsLaneEvaluationShown()
+            return this.GetCurrentContext().AreLinkLabelsVisible()
                 && (drawAllLanes
-                    ? this.GetEvalCache().GetLinkEvaluator().HasLaneBoundaryCutsForRoad(road)
-                    : this.GetEvalCache().GetLinkEvaluator().HasCenterlineCutsForRoad(road));
+                    ? this.GetEvalCache().GetLinkEvaluator().HasLaneOne(road)
+                    : this.GetEvalCache().GetLinkEvaluator().HasTrackedLanes(road));
         }
 
         private bool ShouldDrawDirectionArrow(LinkModel road, int laneIndex)
@@ -768,10 +854,11 @@ namespace VHelper
             var showDirection = road is SegmentProfile
                 ? this.GetCurrentContext().ShowConnectorDirectionArrows
                 : this.GetCurrentContext().ShowLinkDirectionArrows;
-            // Links always pass this check. A connector lane shows an arrow only if its direction
-            // value is above 0; lane index 0 or an index past the direction list also passes. For
-            // example, lane 2 with directions [1, 0] reads 0 and gets no arrow.
-            var visibleDirection = !(road is SegmentProfile) || laneIndex <= 0 || laneIndex > road.GetLaneDirections().Count || road.GetLaneDirections()[laneIndex - 1] > 0;
+            // Links always pass this check. A connector lane shows an arrow only if it ends on a
+            // lane of the to-link (to-lane above 0; 0 marks an unconnected lane end); lane index 0
+            // or an index past the to-lane list also passes. For example, lane 2 with to-lanes
+            // [1, 0] reads 0 and gets no arrow.
+            var visibleDirection = !(road is SegmentProfile) || laneIndex <= 0 || laneIndex > ((SegmentProfile)road).GetToLanes().Count || ((SegmentProfile)road).GetToLanes()[laneIndex - 1] > 0;
             return showDirection && visibleDirection;
         }
 

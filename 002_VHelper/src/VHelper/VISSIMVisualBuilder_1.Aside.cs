@@ -11,6 +11,8 @@ namespace VHelper
     public partial class VISSIMVisualBuilder
     {
     // Moved aside unchanged: these members call what is not built or stand only under obfuscated names.
+    // (BuildNode_QueueDVInMap and BuildNodesTurnVisualsInMap are the partial methods
+    // BuildNodeQueueZones and BuildNodeTurnVisuals here, which the built methods of those names call.)
         /// <summary>
         /// Builds the turn-movement result labels of a node, shifting each label series outwards until it no longer overlaps a previously placed one.
         /// </summary>
@@ -128,7 +130,7 @@ namespace VHelper
         /// For each node, draws either the node shape with direction labels or the turn-movement
         /// labels from its evaluated results.
         /// </summary>
-        public void BuildNodesTurnVisualsInMap(DrawingVisual mainVisual)
+        partial void BuildNodeTurnVisuals(DrawingVisual mainVisual)
         {
             int nodeEvalInterval_Sec = this._vHelperFile.NodeEvalStartTime;
             foreach (Intersection node in this.Network.Nodes.Values)
@@ -199,7 +201,7 @@ namespace VHelper
         /// Draws one queue bar per selected node result. The value selector is built once for all
         /// nodes, from the network-wide result list.
         /// </summary>
-        public void BuildNode_QueueDVInMap()
+        partial void BuildNodeQueueZones()
         {
             EntryFilter entryFilter = new EntryFilter();
             entryFilter.EvalStartTime = _vHelperFile.NodeEvalStartTime;

@@ -687,5 +687,21 @@ namespace VHelper
                 dc.DrawGeometry(centerlineColor, overlayPen, combinedGeometry);
             }
         }
+
+        /// <summary>
+        /// Stand-in: the node queue zones wait in VISSIMVisualBuilder_1.Aside.cs (they read node
+        /// turn results through obfuscated members); until they build, no node queue is drawn.
+        /// </summary>
+        public void BuildNode_QueueDVInMap() => this.BuildNodeQueueZones();
+
+        partial void BuildNodeQueueZones();
+
+        /// <summary>
+        /// Stand-in: the node result labels wait in VISSIMVisualBuilder_1.Aside.cs for the same
+        /// reason; until they build, no node result is drawn on the map.
+        /// </summary>
+        public void BuildNodesTurnVisualsInMap(DrawingVisual mainVisual) => this.BuildNodeTurnVisuals(mainVisual);
+
+        partial void BuildNodeTurnVisuals(DrawingVisual mainVisual);
     }
 }
