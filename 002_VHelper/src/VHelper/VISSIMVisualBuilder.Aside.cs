@@ -36,18 +36,12 @@ namespace VHelper
             return builder.BuildCorridor(corridor);
         }
 
-        partial void BuildDiagram(ImportMode vType, IList<FreewaySegment> segments, IReadOnlyList<SegmentLaneSet> segmentVolumeData, IReadOnlyList<CorridorSegmentInfo> congestionData, ItemCollection2 odArcData, LookupState diagramRequest)
+        partial void BuildCorridorDiagram(ImportMode vType, NetworkRenderContext context, IList<FreewaySegment> segments, IReadOnlyList<SegmentLaneSet> segmentVolumeData, IReadOnlyList<CorridorSegmentInfo> congestionData, ItemCollection2 odArcData)
         {
-            // One shared context gives every renderer the same network, root visual, DPI scale,
-            // builder, file, settings and request.
-            var context = new NetworkRenderContext(this.Network, this.MainVisual, this.dipScale, this, this._vHelperFile, this.GetCurrentContext(), diagramRequest);
-            this._vHelperFile.GetSelectedGeneralPurposePathSequence();
+            // The diagram kinds whose renderers are not built yet (moved aside from BuildDiagram).
             FreewayCorridorDefinition corridor;
             switch (vType)
             {
-                case ImportMode.Network:
-                    new MapRefreshAction(context).RenderAll();
-                    break;
                 case ImportMode.SpeedContourDiagram:
                     var diagram = new CorridorDiagram(context);
                     new SpeedHeatmapRenderer(context, diagram).RenderAll();
@@ -120,9 +114,6 @@ namespace VHelper
                     break;
                 case ImportMode.TravelTimeDiagram:
                     new TravelTimeRenderer(context).RenderAll();
-                    break;
-                case ImportMode.TimeSpaceDiagram:
-                    new TimeSpaceDiagramRenderer(context).RenderAll();
                     break;
                 // Any diagram kind not listed above throws and draws nothing.
                 default:

@@ -401,7 +401,28 @@ namespace VHelper
             }
         }
 
-        partial void BuildDiagram(ImportMode vType, IList<FreewaySegment> segments, IReadOnlyList<SegmentLaneSet> segmentVolumeData, IReadOnlyList<CorridorSegmentInfo> congestionData, ItemCollection2 odArcData, LookupState diagramRequest);
+        private void BuildDiagram(ImportMode vType, IList<FreewaySegment> segments, IReadOnlyList<SegmentLaneSet> segmentVolumeData, IReadOnlyList<CorridorSegmentInfo> congestionData, ItemCollection2 odArcData, LookupState diagramRequest)
+        {
+            // One shared context gives every renderer the same network, root visual, DPI scale,
+            // builder, file, settings and request.
+            var context = new NetworkRenderContext(this.Network, this.MainVisual, this.dipScale, this, this._vHelperFile, this.GetCurrentContext(), diagramRequest);
+            this._vHelperFile.GetSelectedGeneralPurposePathSequence();
+            switch (vType)
+            {
+                case ImportMode.Network:
+                    new MapRefreshAction(context).RenderAll();
+                    break;
+                case ImportMode.TimeSpaceDiagram:
+                    new TimeSpaceDiagramRenderer(context).RenderAll();
+                    break;
+                default:
+                    this.BuildCorridorDiagram(vType, context, segments, segmentVolumeData, congestionData, odArcData);
+                    break;
+            }
+        }
+
+        // The other diagram kinds, in VISSIMVisualBuilder.Aside.cs until their renderers build.
+        partial void BuildCorridorDiagram(ImportMode vType, NetworkRenderContext context, IList<FreewaySegment> segments, IReadOnlyList<SegmentLaneSet> segmentVolumeData, IReadOnlyList<CorridorSegmentInfo> congestionData, ItemCollection2 odArcData);
 
         /// <summary>
         /// Turns one legend item into a stage: the item key becomes the stage name, and the holder
