@@ -147,7 +147,7 @@ public sealed partial class ReferenceTally {
                 case AttributeCategory.VehicleTypes:
                     // Vehicle types are taken from each type's VehicleTypeID rather than from
                     // dictionary keys.
-                    result = CopyKeysAsStrings(network.VehicleTypes.Select(vehType => vehType.VehicleTypeID));
+                    result = CopyKeysAsStrings(network.VehicleTypes.Select(vehType => vehType.ID));
                     break;
                 case AttributeCategory.VehicleClasses:
                     result = CopyKeysAsStrings(network.VehicleClasses.Keys);
@@ -206,7 +206,7 @@ public sealed partial class ReferenceTally {
         // Links and connectors are handled as one list, links first, so both kinds of LinkModel go
         // through the same loops.
         List<LinkModel> linksAndConnectors = network.Links.Values.Cast<LinkModel>().Concat<LinkModel>(network.Connectors.Values).ToList();
-        Func<LinkModel, string> keyOf = x => x.Key.ToString(CultureInfo.InvariantCulture);
+        Func<LinkModel, string> keyOf = x => x.ID.ToString(CultureInfo.InvariantCulture);
         // The delegate is only invoked for the speed, time, distance, color and 2D/3D-distribution
         // categories, after each of them has added its own references.
         Action addLaneListReferences = context.AddSharedReferences;
@@ -231,10 +231,7 @@ public sealed partial class ReferenceTally {
 
                 break;
             case AttributeCategory.Levels:
-                // Only links and connectors whose CongestionPeriodLevel flag is set contribute
-                // their level.
-                foreach (LinkModel item in linksAndConnectors.Where(x => x.CongestionPeriodLevel))
-                    accumulators.Add(item.Level, keyOf(item));
+                AddFlaggedLinkLevels(linksAndConnectors, keyOf, accumulators);
 
                 foreach (MapElement section in network.Sections.Values)
                     accumulators.Add(section.Level, "Lanes used by sections");
@@ -245,7 +242,7 @@ public sealed partial class ReferenceTally {
                 break;
             case AttributeCategory.VehicleTypes:
                 foreach (SignalSettings vehicleClass in network.VehicleClasses.Values) {
-                    foreach (int vehicleType in vehicleClass.AllowedIds().Distinct())
+                    foreach (int vehicleType in vehicleClass.AllowedIds.Distinct())
                         accumulators.Add(vehicleType, "Vehicle counts by vehicle class");
                 }
 
@@ -333,7 +330,7 @@ public sealed partial class ReferenceTally {
                 }
 
                 foreach (Detector detector in network.Detectors.Values) {
-                    foreach (int vehicleClassId in detector.IncludedVehicleTypes().Distinct())
+                    foreach (int vehicleClassId in detector.IncludedVehicleTypes.Distinct())
                         accumulators.Add(vehicleClassId, "Vehicle detectors filter vehicle class");
                 }
 
@@ -358,7 +355,7 @@ public sealed partial class ReferenceTally {
                 }
 
                 foreach (VehicleRoute busLine in network.BusLineDictionary.Values)
-                    accumulators.Add(busLine.Priority(), "Vehicle counts by bus line");
+                    accumulators.Add(busLine.Priority, "Vehicle counts by bus line");
 
                 foreach (VISSIMParkingLot parkingLot in network.ParkingLots.Values)
                     accumulators.Add(parkingLot.DefaultDesiredSpeed, "Each parking lot uses a specific speed distribution as a default for its parking vehicles");
@@ -397,9 +394,9 @@ public sealed partial class ReferenceTally {
                 foreach (VehicleRoute busLine in network.BusLineDictionary.Values) {
                     // Each bus line adds the id returned by Kind, then each distinct time
                     // distribution of its stops.
-                    accumulators.Add(busLine.Kind(), "Vehicle counts by bus line");
+                    accumulators.Add(busLine.Kind, "Vehicle counts by bus line");
 
-                    foreach (int timeDistributionId in busLine.Stops().Select(x => x.TimeDistribution).Distinct())
+                    foreach (int timeDistributionId in busLine.Stops.Select(x => x.GetCount()).Distinct())
                         accumulators.Add(timeDistributionId, "Each bus stop uses a specific time distribution for its blocking time");
                 }
 
@@ -444,7 +441,7 @@ public sealed partial class ReferenceTally {
             case AttributeCategory.Models2D3D:
                 foreach (RouteGroup distribution in network.Model2D3DDistributions.Values) {
                     // Each model id counts once per distribution, however many entries use it.
-                    foreach (int modelId in distribution.GetEntries().Select(x => x.Model2D3DID).Distinct())
+                    foreach (int modelId in distribution.GetEntries().Select(x => x.GetIndex()).Distinct())
                         accumulators.Add(modelId, "2D 3D model distribution use vehicle models");
                 }
 
