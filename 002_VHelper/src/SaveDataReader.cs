@@ -117,9 +117,9 @@ internal sealed class SaveDataReader : System.IDisposable {
                 project.SetIsDirty(false);
             }
             this.stream.Position = (long)(this.ComputeSectionOffset(39) + 4);
-            project.GetOptionsBlock().Mode = (ModeKind)this.reader.ReadByte();
+            project.GetOptionsBlock().Model = (ModeKind)this.reader.ReadByte();
             this.stream.Position = (long)(this.ComputeSectionOffset(39) + 6);
-            project.GetOptionsBlock().Kind = (ClassKind)this.reader.ReadByte();
+            project.GetOptionsBlock().Units = (ClassKind)this.reader.ReadByte();
             project.SetDescriptionText(project.GetDescriptionText().Trim(new char[1]));
             project.SetIsDirty(project.GetSourceText().Length < 94 && project.GetDescriptionText().Length < 78);
             project.SetSourceText(project.GetSourceText().TrimEnd(new char[1]));
@@ -369,31 +369,31 @@ internal sealed class SaveDataReader : System.IDisposable {
                 this.stream.Position = (long)(extended + 164 + index * 2 + 2);
                 pattern.SetIsGrouped(this.ToBoolArray(SaveDataReader.ReadExact(2, this.reader)));
                 this.stream.Position = (long)(extended + 180 + index);
-                pattern.GetOptions().PrimaryLevel = (LevelKind)this.reader.ReadByte();
+                pattern.GetOptions().Start = (LevelKind)this.reader.ReadByte();
                 this.stream.Position = (long)(extended + 188 + index);
-                pattern.GetOptions().SecondaryLevel = (LevelKind)this.reader.ReadByte();
+                pattern.GetOptions().End = (LevelKind)this.reader.ReadByte();
             }
             int planBase = this.ComputeSectionOffset(3 + index / 2) + index % 2 * 108;
             this.stream.Position = (long)planBase;
-            pattern.GetOptions().SetPrimaryIndex((int)this.reader.ReadByte());
+            pattern.GetOptions().SetStartIndex((int)this.reader.ReadByte());
             this.stream.Position = (long)(planBase + 100);
             pattern.SetIsFixed(this.ToBoolArray(SaveDataReader.ReadExact(2, this.reader)));
             this.stream.Position = (long)(planBase + 98);
             pattern.SetIsActive(this.ToBoolArray(SaveDataReader.ReadExact(2, this.reader)));
             this.stream.Position = (long)(planBase + 1);
-            pattern.GetOptions().SetSecondaryIndex((int)this.reader.ReadByte());
+            pattern.GetOptions().SetEndIndex((int)this.reader.ReadByte());
             this.stream.Position = (long)(planBase + 89);
-            pattern.GetOptions().Polarity = (PolarityKind)this.reader.ReadByte();
+            pattern.GetOptions().Direction = (PolarityKind)this.reader.ReadByte();
             this.stream.Position = (long)(planBase + 104);
-            pattern.GetOptions().Output = (OutputKind)this.ReadPackedBits(SaveDataReader.ReadExact(2, this.reader));
+            pattern.GetOptions().Source = (OutputKind)this.ReadPackedBits(SaveDataReader.ReadExact(2, this.reader));
             this.stream.Position = (long)(planBase + 94);
-            pattern.GetOptions().Shape = (ShapeKind)this.ReadPackedBits(SaveDataReader.ReadExact(2, this.reader));
-            if ((int)pattern.GetOptions().Shape > 3 || (int)pattern.GetOptions().Shape < 0) {
-                pattern.GetOptions().Shape = ShapeKind.Standard;
+            pattern.GetOptions().Kind = (ShapeKind)this.ReadPackedBits(SaveDataReader.ReadExact(2, this.reader));
+            if ((int)pattern.GetOptions().Kind > 3 || (int)pattern.GetOptions().Kind < 0) {
+                pattern.GetOptions().Kind = ShapeKind.Standard;
             }
             int layoutBase = this.ComputeSectionOffset(82 + index / 2) + index % 2 * 94;
             this.stream.Position = (long)(layoutBase + 64);
-            pattern.GetOptions().Arrangement = (ArrangeKind)this.reader.ReadByte();
+            pattern.GetOptions().Strategy = (ArrangeKind)this.reader.ReadByte();
             this.stream.Position = (long)(layoutBase + 78);
             pattern.SetIsRotated(this.ToBoolArray(SaveDataReader.ReadExact(2, this.reader)));
             this.stream.Position = (long)(layoutBase + 88);
@@ -424,7 +424,7 @@ internal sealed class SaveDataReader : System.IDisposable {
                     this.stream.Position = (long)(this.ComputeSectionOffset(4) - this.headerOffset + 128 + 16 * index + i);
                     pattern.GetTolerances()[i] = this.reader.ReadByte();
                     this.stream.Position = (long)(planBase + 5 + i);
-                    if (pattern.GetOptions().PrimaryLevel == LevelKind.Primary) {
+                    if (pattern.GetOptions().Start == LevelKind.Primary) {
                         pattern.GetLengths()[i] = this.reader.ReadByte();
                         this.stream.Position = (long)(this.ComputeSectionOffset(7) - this.headerOffset + 16 * index + i);
                         pattern.GetOffsets()[i] = this.reader.ReadByte();
@@ -474,9 +474,9 @@ internal sealed class SaveDataReader : System.IDisposable {
             }
             int layerBase = this.ComputeSectionOffset(141);
             this.stream.Position = (long)(layerBase + index);
-            pattern.GetOptions().PrimaryLayer = (LayerKind)this.reader.ReadByte();
+            pattern.GetOptions().StartRule = (LayerKind)this.reader.ReadByte();
             this.stream.Position = (long)(layerBase + index + 32);
-            pattern.GetOptions().SecondaryLayer = (LayerKind)this.reader.ReadByte();
+            pattern.GetOptions().EndRule = (LayerKind)this.reader.ReadByte();
         } catch (System.IO.EndOfStreamException) {
             throw;
         } catch (System.Exception ex) {
@@ -501,12 +501,12 @@ internal sealed class SaveDataReader : System.IDisposable {
                     this.stream.Position = (long)(this.ComputeSectionOffset(20) + 4 + 16 * row + column);
                     int value = this.reader.ReadByte();
                     if (value > 0) {
-                        grid.Slots()[row, column] = value;
+                        grid.Slots[row, column] = value;
                     }
                     if (row == 0) {
                         this.stream.Position = (long)(this.ComputeSectionOffset(20) + 68 + column);
                         if (this.reader.ReadByte() == 1) {
-                            grid.Occupied()[column] = true;
+                            grid.Occupied[column] = true;
                         }
                     }
                 }
@@ -517,7 +517,7 @@ internal sealed class SaveDataReader : System.IDisposable {
             throw new System.IO.InvalidDataException(StringTable.Lookup(114378460), ex);
         }
     }
-    public void ReadTableRecords(ConflictMatrix matrix) {
+    public void ReadTableRecords(VHelper.ConflictMatrix matrix) {
         try {
             for (int i = 0; i < 8; i++) {
                 this.stream.Position = (long)(this.ComputeSectionOffset(3) - this.headerOffset + 9 * i);
