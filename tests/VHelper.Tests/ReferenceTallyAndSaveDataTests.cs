@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Threading;
+using Xunit;
+
+namespace VHelper.Tests;
+
+public class ReferenceTallyAndSaveDataTests
+{
+    [Fact]
+    public void AUsageTallyListsItsReferrersMostUsedFirstAndAnUnknownIdReadsAsUnused()
+    {
+        CultureInfo previous = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
+        try
+        {
+            var used = new ReferenceTally();
+            used.GetPrimaryCounts()["Lanes used by sections"] = 2;
+            used.GetPrimaryCounts()["12"] = 1234;
+            var tallies = new Dictionary<string, ReferenceTally> { ["5"] = used };
+
+            ReferenceTally found = ReferenceTally.LookupTally(tallies, 5);
+            Assert.Same(used, found);
+            Assert.Equal(1236, found.TotalCount());
+            Assert.Equal("AvgSim(1,234x 12, 2x Lanes used by sections)", found.Description);
+
+            ReferenceTally missing = ReferenceTally.LookupTally(tallies, 6);
+            Assert.Equal(0, missing.TotalCount());
+            Assert.Equal("Not used in any place", missing.Description);
+            Assert.Equal("Not used in any place", ReferenceTally.LookupTally(null, null).Description);
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = previous;
+        }
+    }
+
+    [Fact]
+    public void TheSaveDataReaderFillsTheSlotGridAndTheTwoRowTableFromTheirSections()
+    {
+        var data = new byte[8192];
+        int slotSection = 2048 + 1 + 256 + 20 * 256;
+        data[slotSection + 4 + 16 * 1 + 2] = 5;   // row 1, column 2
+        data[slotSection + 68 + 3] = 1;           // column 3 taken
+        int tableSection = 2048 + 1 + 256 + 3 * 256 - 2048;
+        data[tableSection + 9 * 2] = 7;           // entry 2: a byte, then an Int32
+        BitConverter.GetBytes(12345).CopyTo(data, tableSection + 9 * 2 + 1);
+
+        var grid = new SlotGrid();
+        var table = new ConflictMatrix();
+        using (var reader = new SaveDataReader(data))
+        {
+            reader.ReadMatrixRecord(grid);
+            reader.ReadTableRecords(table);
+        }
+
+        Assert.Equal(5, grid.Slots[1, 2]);
+        Assert.Equal(0, grid.Slots[0, 2]);
+        Assert.True(grid.Occupied[3]);
+        Assert.False(grid.Occupied[2]);
+        Assert.Equal(7, table.Matrix()[0, 2]);
+        Assert.Equal(12345, table.Matrix()[1, 2]);
+        Assert.Equal(0, table.Matrix()[0, 1]);
+    }
+}
