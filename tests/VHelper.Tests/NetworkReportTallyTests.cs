@@ -64,3 +64,20 @@ public class ReferenceTallyAndSaveDataTests
         Assert.Equal(0, table.Matrix()[0, 1]);
     }
 }
+
+// The network view's tooltips come from NetworkReport.BuildElementReport (its signature names the network model, which
+// holds WPF types).
+public class NetworkReportTests
+{
+    [WindowsFact]
+    public void AHoverReportNamesTheElementsLinkAndIsEmptyForAnUnknownObject()
+    {
+        var file = new VHelperFile();
+        var point = new VISSIMDataCollectionPoint { ID = 3, LinkID = 7 };
+
+        var report = Assert.IsType<string>(NetworkReport.BuildElementReport(null, point, file));
+        Assert.EndsWith(Environment.NewLine + "- Link 7", report);
+        Assert.Null(NetworkReport.BuildElementReport(null, new object(), file));
+        Assert.Throws<ArgumentNullException>(() => NetworkReport.BuildElementReport(null, point, null));
+    }
+}
