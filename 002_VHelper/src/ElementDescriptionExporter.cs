@@ -34,21 +34,4 @@ internal sealed partial class ElementDescriptionExporter
     /// The label of the group the behaviour falls in; null for an ID the comparison did not see.
     /// </summary>
     internal string GetNameById(int id) => labels.TryGetValue(id, out var label) ? label : null;
-
-    internal IEnumerable<string> GetDescriptionLines(LinkElement link)
-    {
-        foreach (var linkReference in BuildRows(link))
-        {
-            // The category part is left out when the category is null, and the name part when
-            // GetId() returns 0 or the row has no behaviour.
-            yield return DrivingBehaviorHelper.DescribeBehavior(linkReference.Behavior())
-                + RuntimeGuard.Lookup(1924536494) + linkReference.Description() + RuntimeGuard.Lookup(1924536465)
-                + (linkReference.Category() == null ? string.Empty : RuntimeGuard.Lookup(1924552494) + linkReference.Category().Label)
-                + (GetId() == 0 || linkReference.Behavior() == null ? string.Empty : RuntimeGuard.Lookup(1924552478) + GetNameById(linkReference.Behavior().ID))
-                + RuntimeGuard.Lookup(1924536365);
-
-            foreach (var connectorReference in linkReference.Parameters())
-                yield return RuntimeGuard.Lookup(1924552451) + connectorReference;
-        }
-    }
 }

@@ -188,4 +188,17 @@ internal static partial class LegendPresets
     {
         return Legends.SelectMany(GetLegendItems);
     }
+
+    /// <summary>
+    /// Each level of the legend paired with each of its rings, level-major, every identifier given
+    /// the legend as its parent group so that its Number and Name can be read.
+    /// </summary>
+    private static IEnumerable<RouteIdentifier> GetLegendItems(ZoneDefinition legend)
+    {
+        foreach (RouteIdentifier item in legend.EnumerateLinkPairs())
+        {
+            item.SetParentGroup(legend);
+            yield return item;
+        }
+    }
 }

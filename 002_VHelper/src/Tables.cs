@@ -280,7 +280,7 @@ public sealed class ModelSettings
 /// A plain holder whose numeric fields start at 0 and whose Label and Ring stay null until set;
 /// nothing here checks ranges or relations between start, end and gap.
 /// </summary>
-internal sealed class SeriesEntry
+internal sealed partial class SeriesEntry
 {
     int _index;
     double _start;
