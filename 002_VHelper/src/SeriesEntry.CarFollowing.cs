@@ -2,10 +2,10 @@
  * The car-following values a legend level holds. LegendPresets sets them under the names of the
  * preset tables (width, speed, lane width, minimum and maximum gap) and DrivingBehaviorHelper reads
  * them under the names of the behaviour parameters they are written to. The pairing follows the
- * level the presets mark as the default one (the third, whose values are the model defaults):
- * width 1.5 = standstill distance (w99cc0), speed 4 = following variation (w99cc2), lane width 2 =
- * average standstill distance (w74ax), minimum gap 2 = additive factor (w74bxAdd), maximum gap 3 =
- * multiplicative factor (w74bxMult).
+ * third level of each preset, whose values are VISSIMDrivingBehavior's stored defaults: width 1.5 =
+ * standstill distance (w99cc0_Default), speed 4 = following variation (w99cc2_Default), lane width
+ * 2 = average standstill distance (w74ax_Default), minimum gap 2 = additive factor
+ * (w74bxAdd_Default), maximum gap 3 = multiplicative factor (w74bxMult_Default).
  */
 internal sealed partial class SeriesEntry
 {

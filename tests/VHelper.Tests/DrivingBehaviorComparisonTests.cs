@@ -33,11 +33,12 @@ public class DrivingBehaviorComparisonTests
         Assert.Equal(new[] { 111, 112, 113, 121 }, items.Take(4).Select(item => item.Number));
         Assert.Equal(243, items.Last().Number);
         Assert.Same(LegendPresets.SecondaryLegend, items[12].GetParentGroup());
-        // The default level (the third) carries the behaviour defaults of each model.
-        Assert.Equal(1.5, LegendPresets.PrimaryLegend.Capacity[2].GetStandstillDistance());
-        Assert.Equal(4.0, LegendPresets.PrimaryLegend.Capacity[2].GetFollowingVariation());
-        Assert.Equal(2.0, LegendPresets.SecondaryLegend.Capacity[2].GetAverageStandstillDistance());
-        Assert.Equal(2.0, LegendPresets.SecondaryLegend.Capacity[2].GetAdditiveFactor());
-        Assert.Equal(3.0, LegendPresets.SecondaryLegend.Capacity[2].GetMultiplicativeFactor());
+        // The third level of each preset carries a behaviour's stored defaults.
+        var defaults = new VISSIMDrivingBehavior();
+        Assert.Equal(defaults.w99cc0_Default, LegendPresets.PrimaryLegend.Capacity[2].GetStandstillDistance());
+        Assert.Equal(defaults.w99cc2_Default, LegendPresets.PrimaryLegend.Capacity[2].GetFollowingVariation());
+        Assert.Equal(defaults.w74ax_Default, LegendPresets.SecondaryLegend.Capacity[2].GetAverageStandstillDistance());
+        Assert.Equal(defaults.w74bxAdd_Default, LegendPresets.SecondaryLegend.Capacity[2].GetAdditiveFactor());
+        Assert.Equal(defaults.w74bxMult_Default, LegendPresets.SecondaryLegend.Capacity[2].GetMultiplicativeFactor());
     }
 }
