@@ -42,10 +42,6 @@ namespace VHelper
             FreewayCorridorDefinition corridor;
             switch (vType)
             {
-                case ImportMode.SpeedContourDiagram:
-                    var diagram = new CorridorDiagram(context);
-                    new SpeedHeatmapRenderer(context, diagram).RenderAll();
-                    break;
                 case ImportMode.FreewayDiagram:
                     corridor = this._vHelperFile.GetSelectedFreewayCorridor();
                     // Arterial corridors go to CorridorRenderer. A missing or non-arterial
@@ -111,9 +107,6 @@ namespace VHelper
                     {
                         new CorridorDiagram(context).Render(VISSIMVisualBuilder.ResolveCorridorRequest(this.Network, this._vHelperFile), odArcData, null);
                     }
-                    break;
-                case ImportMode.TravelTimeDiagram:
-                    new TravelTimeRenderer(context).RenderAll();
                     break;
                 // Any diagram kind not listed above throws and draws nothing.
                 default:

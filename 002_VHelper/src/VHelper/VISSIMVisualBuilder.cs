@@ -415,6 +415,13 @@ namespace VHelper
                 case ImportMode.TimeSpaceDiagram:
                     new TimeSpaceDiagramRenderer(context).RenderAll();
                     break;
+                case ImportMode.SpeedContourDiagram:
+                    var diagram = new CorridorDiagram(context);
+                    new SpeedHeatmapRenderer(context, diagram).RenderAll();
+                    break;
+                case ImportMode.TravelTimeDiagram:
+                    new TravelTimeRenderer(context).RenderAll();
+                    break;
                 default:
                     this.BuildCorridorDiagram(vType, context, segments, segmentVolumeData, congestionData, odArcData);
                     break;
