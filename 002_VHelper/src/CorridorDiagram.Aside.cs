@@ -9,8 +9,7 @@ using VHelper;
 
 // Moved aside unchanged: these captured-value helpers call members of the diagram that stand
 // nowhere (GetTimeWindow, GetPathColor, GetMainlaneRange, IsExplicitSegment, GetSegmentOrder,
-// GetGatePosition, GetSettings().GetDiagramLength, LayoutCorridors, HasGateVolume) or the generated
-// iterator class ProfileSampleEnumerator.
+// GetGatePosition, GetSettings().GetDiagramLength, LayoutCorridors, HasGateVolume).
 public sealed partial class CorridorDiagram
 {
 	private sealed partial class IndexedConverter
@@ -166,14 +165,6 @@ public sealed partial class CorridorDiagram
 				}
 			}
 			return result;
-		}
-
-		internal IEnumerable<double> SampleValues()
-		{
-			return new ProfileSampleEnumerator(-2)
-			{
-				owner = this
-			};
 		}
 	}
 

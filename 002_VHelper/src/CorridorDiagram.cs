@@ -1365,6 +1365,11 @@ public sealed partial class CorridorDiagram
 			return num;
 		}
 
+		internal IEnumerable<double> SampleValues()
+		{
+			return this.ProfileSampleEnumerator;
+		}
+
 		internal struct ProfileSegment
 		{
 			internal double start;
