@@ -85,6 +85,13 @@ namespace VHelper
         public List<AutoGenerateExcelImportSettings> AutoGenerateExcelSources { get; set; } = new List<AutoGenerateExcelImportSettings>();
         public List<CountImportSettings> CountImportSources { get; set; } = new List<CountImportSettings>();
 
+        // The result files last imported on the evaluation page, one per section, kept relative to the project file.
+        public string LinkEvaluationFile { get; set; } = string.Empty;
+        public string LaneSampleFile { get; set; } = string.Empty;
+        public string VolumeFile { get; set; } = string.Empty;
+        public string RunSummaryFile { get; set; } = string.Empty;
+        public string QueueDetailFile { get; set; } = string.Empty;
+
         // Crossing overrides and the OSM data they were checked against.
         public string ConflictCrossingOsmFile { get => conflictCrossingOsmFile; set => SetField(ref conflictCrossingOsmFile, value); }
         public bool AutomaticallyDownloadCrossingOsm { get => automaticallyDownloadCrossingOsm; set => SetField(ref automaticallyDownloadCrossingOsm, value); }
@@ -351,6 +358,11 @@ namespace VHelper
             VehicleRecordFile = Rebase(VehicleRecordFile);
             SignalChangeFile = Rebase(SignalChangeFile);
             SynchroFile = Rebase(SynchroFile);
+            LinkEvaluationFile = Rebase(LinkEvaluationFile);
+            LaneSampleFile = Rebase(LaneSampleFile);
+            VolumeFile = Rebase(VolumeFile);
+            RunSummaryFile = Rebase(RunSummaryFile);
+            QueueDetailFile = Rebase(QueueDetailFile);
 
             string Rebase(string path) => string.IsNullOrWhiteSpace(path) ? path : ToProjectRelativePath(newProjectPath, ResolveProjectPath(oldProjectPath, path));
         }

@@ -3126,6 +3126,15 @@ namespace Views
             {
                 return entry.Value == this.State;
             }
+
+            /// <summary>
+            /// One column's cell text for the search: the row's value at the path, as the grid
+            /// formats it for the filter (GetPropertyText).
+            /// </summary>
+            internal string GetCellText(string path)
+            {
+                return this.Owner.GetPropertyText(this.Item, path);
+            }
         }
 
         private sealed partial class DialogRequest
@@ -3151,6 +3160,14 @@ namespace Views
                 {
                     return this.NumericValue >= range.Item1 && this.NumericValue <= range.Item2;
                 }
+            }
+        }
+
+        private sealed partial class FilterOptionsBuilder
+        {
+            internal string GetFourthValue(object item)
+            {
+                return this.Owner.GetPropertyText(item, this.State.FourthColumn);
             }
         }
 
@@ -3204,6 +3221,112 @@ namespace Views
             internal string GetFileName(string path)
             {
                 return Path.GetFileName(path);
+            }
+
+            internal bool IsNotEmpty(string value)
+            {
+                return !string.IsNullOrEmpty(value);
+            }
+
+            /// <summary>
+            /// Numbers first in numeric order; text sorts after them (ToSortNumber gives it MaxValue).
+            /// </summary>
+            internal double GetNumericKey(string value)
+            {
+                return EvaluationView.ToSortNumber(value);
+            }
+
+            internal string GetTextKey(string value)
+            {
+                return value;
+            }
+
+            /// <summary>
+            /// The property path a column shows; generated columns carry it as their sort path.
+            /// </summary>
+            internal string GetColumnPath(DataGridColumn column)
+            {
+                return column.SortMemberPath;
+            }
+
+            internal bool IsColumnPath(string path)
+            {
+                return !string.IsNullOrEmpty(path);
+            }
+
+            internal NetworkTable SelectLinkEvaluation(NetworkData data)
+            {
+                return data.GetZones();
+            }
+
+            internal NetworkTable SelectLaneSamples(NetworkData data)
+            {
+                return data.Links;
+            }
+
+            internal NetworkTable SelectVolumes(NetworkData data)
+            {
+                return data.GetNodes();
+            }
+
+            internal NetworkTable SelectRunSummaries(NetworkData data)
+            {
+                return data.GetConnectors();
+            }
+
+            internal NetworkTable SelectQueueDetails(NetworkData data)
+            {
+                return data.GetRunRows();
+            }
+
+            internal string GetLinkEvaluationFile(VHelperFile file)
+            {
+                return file.LinkEvaluationFile;
+            }
+
+            internal void SetLinkEvaluationFile(VHelperFile file, string path)
+            {
+                file.LinkEvaluationFile = path;
+            }
+
+            internal string GetLaneSampleFile(VHelperFile file)
+            {
+                return file.LaneSampleFile;
+            }
+
+            internal void SetLaneSampleFile(VHelperFile file, string path)
+            {
+                file.LaneSampleFile = path;
+            }
+
+            internal string GetVolumeFile(VHelperFile file)
+            {
+                return file.VolumeFile;
+            }
+
+            internal void SetVolumeFile(VHelperFile file, string path)
+            {
+                file.VolumeFile = path;
+            }
+
+            internal string GetRunSummaryFile(VHelperFile file)
+            {
+                return file.RunSummaryFile;
+            }
+
+            internal void SetRunSummaryFile(VHelperFile file, string path)
+            {
+                file.RunSummaryFile = path;
+            }
+
+            internal string GetQueueDetailFile(VHelperFile file)
+            {
+                return file.QueueDetailFile;
+            }
+
+            internal void SetQueueDetailFile(VHelperFile file, string path)
+            {
+                file.QueueDetailFile = path;
             }
 
             /// <summary>
