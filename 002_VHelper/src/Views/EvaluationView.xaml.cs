@@ -944,7 +944,7 @@ namespace Views
                 PendingMessage = LocalizedStrings.GetString(1924484118),
                 ReadyHint = LocalizedStrings.GetString(1924540283),
                 TableSelector = DelegateCache.ResultSelectorThree ?? (DelegateCache.ResultSelectorThree = new Func<NetworkData, NetworkTable>(DelegateCache.Instance.SelectVolumes)),
-                Evaluator = new Func<VISSIMNetwork, string, ErrorResult>(LinkEvalIterators.LoadEvaluation),
+                Evaluator = new Func<VISSIMNetwork, string, ErrorResult>(ResultProcessor.LoadNodeResults),
                 AutoRefresh = true,
                 TracksOutputPath = true,
                 ExtraButtons = new Button[] { this.ExtraActionButton },
@@ -974,7 +974,7 @@ namespace Views
                 PendingMessage = LocalizedStrings.GetString(1924484358),
                 ReadyHint = LocalizedStrings.GetString(1924484474),
                 TableSelector = DelegateCache.ResultSelectorFour ?? (DelegateCache.ResultSelectorFour = new Func<NetworkData, NetworkTable>(DelegateCache.Instance.SelectRunSummaries)),
-                Evaluator = new Func<VISSIMNetwork, string, ErrorResult>(LinkEvalIterators.LoadRunSummaries),
+                Evaluator = new Func<VISSIMNetwork, string, ErrorResult>(ResultProcessor.LoadQueueCounterResults),
                 ActionDescriptor = new ActionDescriptor
                 {
                     Button = this.SecondActionButton,
@@ -988,22 +988,7 @@ namespace Views
                     Import = DelegateCache.ImporterTwo ?? (DelegateCache.ImporterTwo = new Func<VISSIMNetwork, string, string, ErrorResult>(DelegateCache.Instance.ImportRunSummaries))
                 }
             });
-            // This section has no ActionDescriptor, so it can only be loaded from the output
-            // directory. Its filter state has no columns, so only the primary option list and the
-            // free-text search apply.
-            list.Add(new ViewSection
-            {
-                Kind = SimulationAsset.queue_counter,
-                Title = LocalizedStrings.GetString(1924484647),
-                IconKey = LocalizedStrings.GetString(1924484626),
-                Grid = this.QueueCounterGrid,
-                Elements = new FrameworkElement[] { this.QueueCounterGrid },
-                GridState = CreateGridState(true, null, null, null, null, null, null),
-                Status = new SectionStatus(),
-                PendingMessage = LocalizedStrings.GetString(1924484723),
-                TableSelector = DelegateCache.ResultSelectorFive ?? (DelegateCache.ResultSelectorFive = new Func<NetworkData, NetworkTable>(DelegateCache.Instance.SelectQueueCounters)),
-                Evaluator = new Func<VISSIMNetwork, string, ErrorResult>(LinkEvalIterators.LoadQueueCounters)
-            });
+            this.AddQueueCounterSection(list);
             // NotePanel is shown only with this section. StartImport reads the note text from it
             // for every import.
             list.Add(new ViewSection
@@ -1019,7 +1004,7 @@ namespace Views
                 PendingMessage = LocalizedStrings.GetString(1924485012),
                 ReadyHint = LocalizedStrings.GetString(1924485106),
                 TableSelector = DelegateCache.ResultSelectorSix ?? (DelegateCache.ResultSelectorSix = new Func<NetworkData, NetworkTable>(DelegateCache.Instance.SelectQueueDetails)),
-                Evaluator = new Func<VISSIMNetwork, string, ErrorResult>(LinkEvalIterators.LoadQueueDetails),
+                Evaluator = new Func<VISSIMNetwork, string, ErrorResult>(ResultProcessor.LoadTravelTimeResults),
                 ActionDescriptor = new ActionDescriptor
                 {
                     Button = this.ThirdActionButton,
@@ -1030,23 +1015,10 @@ namespace Views
                     ProgressTitle = LocalizedStrings.GetString(1924484868),
                     EmptyMessage = LocalizedStrings.GetString(1924484990),
                     ErrorTitle = LocalizedStrings.GetString(1924485302),
-                    Import = new Func<VISSIMNetwork, string, string, ErrorResult>(LinkEvalIterators.ImportQueueDetails)
+                    Import = new Func<VISSIMNetwork, string, string, ErrorResult>(this.ImportQueueDetails)
                 }
             });
-            // Loaded only from the output directory; this section has no import button.
-            list.Add(new ViewSection
-            {
-                Kind = SimulationAsset.signal_timing,
-                Title = LocalizedStrings.GetString(1924485254),
-                IconKey = LocalizedStrings.GetString(1924485352),
-                Grid = this.SignalTimingGrid,
-                Elements = new FrameworkElement[] { this.SignalTimingGrid },
-                GridState = CreateGridState(true, LocalizedStrings.GetString(1924409000), LocalizedStrings.GetString(1924408984), null, null, null, null),
-                Status = new SectionStatus(),
-                PendingMessage = LocalizedStrings.GetString(1924485336),
-                TableSelector = DelegateCache.ResultSelectorSeven ?? (DelegateCache.ResultSelectorSeven = new Func<NetworkData, NetworkTable>(DelegateCache.Instance.SelectSignalTiming)),
-                Evaluator = new Func<VISSIMNetwork, string, ErrorResult>(LinkEvalIterators.LoadSignalTiming)
-            });
+            this.AddSignalTimingSection(list);
             this.sections = list;
         }
 
@@ -1828,7 +1800,7 @@ namespace Views
             bool skip = true;
             if (count <= 0 && this.network != null && this.MessageText.Visibility == Visibility.Visible)
             {
-                bool? enabled = this.network.IsEvaluationEnabled(this.activeKind);
+                bool? enabled = (ToEvaluationKind(this.activeKind) is EvaluationKind evaluation) ? this.network.IsEvaluationEnabled(evaluation) : null;
                 if (enabled == false)
                 {
                     skip = hint == null;
@@ -2465,29 +2437,40 @@ namespace Views
         }
 
         /// <summary>
-        /// Binds the project file into the LinkEvalIterators call so the method fits the Evaluator
+        /// Binds the project file into the stage loader call so the method fits the Evaluator
         /// signature.
         /// </summary>
         private ErrorResult EvaluateLinkResults(VISSIMNetwork targetNetwork, string path)
         {
-            return LinkEvalIterators.SaveNetwork(targetNetwork, path, this.projectFile);
+            return ResultProcessor.LoadDataCollectionResults(targetNetwork, path, this.projectFile);
         }
 
         private ErrorResult ImportLinkEvaluation(VISSIMNetwork targetNetwork, string path, string note)
         {
-            return LinkEvalIterators.LoadEvaluation(targetNetwork, path, this.projectFile);
+            ErrorResult result = null;
+            this.ImportLinkEvaluationFile(targetNetwork, path, note, ref result);
+            return result;
         }
 
         private ErrorResult EvaluateLaneSamples(VISSIMNetwork targetNetwork, string path)
         {
             // Uses the project's LinkEvalStartTime, or 0 without a project file, and passes no
             // analysis command.
-            return LinkEvalIterators.LoadEvaluation(targetNetwork, path, this.projectFile?.LinkEvalStartTime ?? 0, (IAnalysisCommand)null);
+            return ResultProcessor.LoadLinkResults(targetNetwork, path, this.projectFile);
         }
 
         private ErrorResult ImportLaneSamples(VISSIMNetwork targetNetwork, string path, string note)
         {
-            return LinkEvalIterators.SaveNetwork(targetNetwork, path, this.projectFile?.LinkEvalStartTime ?? 0, (IAnalysisCommand)null);
+            ErrorResult result = null;
+            this.ImportLaneSampleFile(targetNetwork, path, note, ref result);
+            return result;
+        }
+
+        private ErrorResult ImportQueueDetails(VISSIMNetwork targetNetwork, string path, string note)
+        {
+            ErrorResult result = null;
+            this.ImportQueueDetailFile(targetNetwork, path, note, ref result);
+            return result;
         }
 
         /// <summary>
@@ -3112,6 +3095,44 @@ namespace Views
 {
     public sealed partial class EvaluationView
     {
+        /// <summary>
+        /// The network evaluation whose results a section shows: the sections read the tables the
+        /// result stages fill (lanes from the link evaluation, volumes from the node evaluation, the
+        /// queue counters, the travel times and the data collections); the other sections have none.
+        /// </summary>
+        // Stand-ins for the parts in EvaluationView.Aside.cs (out of the build): the queue counter
+        // and signal timing sections, whose tables and loaders are not settled, and the file
+        // imports, whose readers stand nowhere. Without them those two sections are not listed and
+        // an import reads nothing, which RunImport reports with the section's EmptyMessage.
+        partial void AddQueueCounterSection(List<ViewSection> list);
+
+        partial void AddSignalTimingSection(List<ViewSection> list);
+
+        partial void ImportLinkEvaluationFile(VISSIMNetwork targetNetwork, string path, string note, ref ErrorResult result);
+
+        partial void ImportLaneSampleFile(VISSIMNetwork targetNetwork, string path, string note, ref ErrorResult result);
+
+        partial void ImportQueueDetailFile(VISSIMNetwork targetNetwork, string path, string note, ref ErrorResult result);
+
+        private static EvaluationKind? ToEvaluationKind(SimulationAsset kind)
+        {
+            switch (kind)
+            {
+                case SimulationAsset.centicsEvaluation属性:
+                    return EvaluationKind.LinkEvaluation;
+                case SimulationAsset.交通量:
+                    return EvaluationKind.NodeEvaluation;
+                case SimulationAsset.link_eav:
+                    return EvaluationKind.Queue;
+                case SimulationAsset.queue_counter明细:
+                    return EvaluationKind.TravelTime;
+                case SimulationAsset.linkEvaluation属性:
+                    return EvaluationKind.DataCollection;
+                default:
+                    return null;
+            }
+        }
+
         private sealed partial class KindMatcher
         {
             internal bool Matches(ViewSection section)
@@ -3168,6 +3189,15 @@ namespace Views
             internal string GetFourthValue(object item)
             {
                 return this.Owner.GetPropertyText(item, this.State.FourthColumn);
+            }
+
+            /// <summary>
+            /// The row's secondary option: its path label, with the first path column's value as
+            /// the number the options are ordered by.
+            /// </summary>
+            internal LabeledPair<string, double> CreatePathLabel(object item)
+            {
+                return new LabeledPair<string, double>(this.Owner.GetPathLabel(this.State, item), EvaluationView.ToSortNumber(this.Owner.GetPropertyValue(item, this.State.PathColumn)));
             }
         }
 
@@ -3327,6 +3357,41 @@ namespace Views
             internal void SetQueueDetailFile(VHelperFile file, string path)
             {
                 file.QueueDetailFile = path;
+            }
+
+            /// <summary>
+            /// Measurements are listed by their number, the key of the network's DCMsDictionary.
+            /// </summary>
+            internal ErrorResult ImportVolumes(VISSIMNetwork targetNetwork, string path, string note)
+            {
+                ErrorResult result = null;
+                this.ImportVolumeFile(targetNetwork, path, note, ref result);
+                return result;
+            }
+
+            internal ErrorResult ImportRunSummaries(VISSIMNetwork targetNetwork, string path, string note)
+            {
+                ErrorResult result = null;
+                this.ImportRunSummaryFile(targetNetwork, path, note, ref result);
+                return result;
+            }
+
+            partial void ImportVolumeFile(VISSIMNetwork targetNetwork, string path, string note, ref ErrorResult result);
+
+            partial void ImportRunSummaryFile(VISSIMNetwork targetNetwork, string path, string note, ref ErrorResult result);
+
+            internal long GetMeasurementOrder(DataCollectionMeasurement measurement)
+            {
+                return measurement.ID;
+            }
+
+            /// <summary>
+            /// Nothing follows the operation in the dialog: RunWithProgress reads its result from the
+            /// request once the dialog has closed.
+            /// </summary>
+            internal Task CreateDialogTask(object result, Action<string> report)
+            {
+                return Task.CompletedTask;
             }
 
             /// <summary>
