@@ -3095,11 +3095,6 @@ namespace Views
 {
     public sealed partial class EvaluationView
     {
-        /// <summary>
-        /// The network evaluation whose results a section shows: the sections read the tables the
-        /// result stages fill (lanes from the link evaluation, volumes from the node evaluation, the
-        /// queue counters, the travel times and the data collections); the other sections have none.
-        /// </summary>
         // Stand-ins for the parts in EvaluationView.Aside.cs (out of the build): the queue counter
         // and signal timing sections, whose tables and loaders are not settled, and the file
         // imports, whose readers stand nowhere. Without them those two sections are not listed and
@@ -3114,6 +3109,11 @@ namespace Views
 
         partial void ImportQueueDetailFile(VISSIMNetwork targetNetwork, string path, string note, ref ErrorResult result);
 
+        /// <summary>
+        /// The network evaluation whose results a section shows: the sections read the tables the
+        /// result stages fill (lanes from the link evaluation, volumes from the node evaluation, the
+        /// queue counters, the travel times and the data collections); the other sections have none.
+        /// </summary>
         private static EvaluationKind? ToEvaluationKind(SimulationAsset kind)
         {
             switch (kind)
