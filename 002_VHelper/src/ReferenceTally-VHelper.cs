@@ -145,7 +145,7 @@ public sealed partial class ReferenceTally {
                     result = network.Levels.Keys;
                     break;
                 case AttributeCategory.VehicleTypes:
-                    // Vehicle types are taken from each type's VehicleTypeID rather than from
+                    // Vehicle types are taken from each type's ID rather than from
                     // dictionary keys.
                     result = CopyKeysAsStrings(network.VehicleTypes.Select(vehType => vehType.ID));
                     break;

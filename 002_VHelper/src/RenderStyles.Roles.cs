@@ -1,8 +1,8 @@
 /*
  * More pens the visual builder asks for by their drawing role. Like the ones in
- * RenderStyles.Builder.cs, each hands out a pen this instance built in its constructor: a lane area
- * is filled with the lane pen NetworkPalette.GetLanePen gives (black), a link whose vehicles are
- * hidden is drawn red, and evaluation text gets a white outline so it reads over the lanes.
+ * RenderStyles.Builder.cs, each hands out a pen for its role: a lane area
+ * is filled with the lane pen NetworkPalette.GetLanePen gives (black); a link whose vehicles are
+ * hidden gets the drawing styles' hidden pen, which draws nothing.
  */
 using System.Windows.Media;
 
@@ -15,11 +15,6 @@ internal sealed partial class RenderStyles
 
     public Pen GetHiddenPen()
     {
-        return redPen;
-    }
-
-    public Pen GetEvaluationTextBackgroundPen()
-    {
-        return whitePen;
+        return Views.DrawingStyles.HiddenPen;
     }
 }

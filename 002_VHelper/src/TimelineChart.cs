@@ -739,7 +739,6 @@ internal sealed partial class TimelineChart : FrameworkElement
         return new FormattedText(text ?? string.Empty, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, typeface, size, brush, VisualTreeHelper.GetDpi(this).PixelsPerDip);
     }
 
-    /// <summary>Freezes a freezable and returns it.</summary>
     /// <summary>The lane cells' fill for a value: the color scale's color, one frozen brush per
     /// color, kept in brushCache.</summary>
     private Brush GetValueBrush(double value)
@@ -755,6 +754,7 @@ internal sealed partial class TimelineChart : FrameworkElement
         return brush;
     }
 
+    /// <summary>Freezes a freezable and returns it.</summary>
     private static T Frozen<T>(T value) where T : Freezable
     {
         value.Freeze();

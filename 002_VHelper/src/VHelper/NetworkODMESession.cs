@@ -933,7 +933,7 @@ namespace VHelper
                     continue;
                 var connector = section as SegmentProfile;
                 // A connector needs classes on both the links it joins. One that starts and ends
-                // on the same link and does not run backwards is skipped unless the project allows
+                // on the same link and does not run backwards is skipped unless the settings allow
                 // internal connectors.
                 if(connector != null && (withClasses[connector.StartTick()].Count == 0 || withClasses[connector.EndTick()].Count == 0 || connector.StartTick() == connector.EndTick() && connector.StartDistance() <= connector.EndDistance() && !Properties.Settings.Default.BuildPathAllowInternalConnectors))
                     continue;

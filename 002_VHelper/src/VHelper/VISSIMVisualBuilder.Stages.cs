@@ -8,6 +8,8 @@
  *      detectors, inputs, routes ...), each drawn while its legend entry is visible;
  *   4. the segment labels and segment end markers the road stage queued, so they sit on top.
  * A stage's predicate is asked before it runs; a stage whose predicate is false draws nothing.
+ * The fixed stages carry the numbered names of the original list (VISSIMVisualBuilder.Aside.cs), slot
+ * for slot.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -21,23 +23,23 @@ namespace VHelper
             .Select(CreateVisualBuilderStep)
             .Concat(new[]
             {
-                new NamedRule("Links and connectors", ShowsLinks, BuildLinks),
-                new NamedRule("Network extent", Always, BuildNetworkExtent),
-                new NamedRule("Highlighted paths", ShowsPathHighlights, BuildPathHighlights),
-                new NamedRule("Transit lines", ShowsTransitLines, BuildTransitLines),
-                new NamedRule("Queue counter queues", ShowsQueueCounterQueues, BuildQueueCounterQueues),
-                new NamedRule("Node queues", ShowsNodeQueues, BuildNodeQueues),
-                new NamedRule("Node results", ShowsNodeResults, BuildNodeResults),
-                new NamedRule("SSAM conflicts", HasConflicts, BuildConflicts),
-                new NamedRule("Run errors", ShowsRunErrors, BuildRunErrors)
+                new NamedRule(RuntimeGuard.Lookup(1924172847), ShowsLinks, BuildLinks),
+                new NamedRule(RuntimeGuard.Lookup(1924172826), Always, BuildNetworkExtent),
+                new NamedRule(RuntimeGuard.Lookup(1924172927), ShowsPathHighlights, BuildPathHighlights),
+                new NamedRule(RuntimeGuard.Lookup(1924172871), ShowsTransitLines, BuildTransitLines),
+                new NamedRule(RuntimeGuard.Lookup(1924173240), ShowsQueueCounterQueues, BuildQueueCounterQueues),
+                new NamedRule(RuntimeGuard.Lookup(1924173226), ShowsNodeQueues, BuildNodeQueues),
+                new NamedRule(RuntimeGuard.Lookup(1924173190), ShowsNodeResults, BuildNodeResults),
+                new NamedRule(RuntimeGuard.Lookup(1924173309), HasConflicts, BuildConflicts),
+                new NamedRule(RuntimeGuard.Lookup(1924173269), ShowsRunErrors, BuildRunErrors)
             })
             .Concat(VisualStyles.All
                 .Where(item => !IsAreaLayer(item))
                 .Select(CreateVisualBuilderStep))
             .Concat(new[]
             {
-                new NamedRule("Segment labels", Always, FlushSegmentLabels),
-                new NamedRule("Segment end markers", Always, FlushSegmentEndMarkers)
+                new NamedRule(RuntimeGuard.Lookup(1924173248), Always, FlushSegmentLabels),
+                new NamedRule(RuntimeGuard.Lookup(1924173113), Always, FlushSegmentEndMarkers)
             })
             .ToList();
 

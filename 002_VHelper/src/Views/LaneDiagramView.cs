@@ -1,6 +1,7 @@
 /*
- * The lane diagram element, moved here unchanged from NetworkBrowserControl.8.cs so that the
- * network view control builds apart from the browser control.
+ * The lane diagram element, moved here from NetworkBrowserControl.8.cs so that the network view
+ * control builds apart from the browser control; SetHighlightedVisual was written from its caller
+ * and the hit-test result is read as a PointHitTestResult.
  */
 using System;
 using System.Collections;
