@@ -491,9 +491,9 @@ namespace Views
             }
 
             // Every section that has an element is collapsed before the new items load.
-            foreach (var i in sections.Where(DelegateCache.Instance.HasElement))
+            foreach (var i in Sections.Where(DelegateCache.Instance.HasElement))
             {
-                i.ElementSelector(this).Visibility = Visibility.Collapsed;
+                i.GridSelector(this).Visibility = Visibility.Collapsed;
             }
 
             if (currentEditorKey == NetworkObjectKind.Nodes)

@@ -25,6 +25,8 @@ using VHelper;
 
 namespace Views
 {
+	using Route = global::RouteChoice;
+	using RouteBuilder = global::NetworkEditor;
 	public sealed partial class NetworkBrowserControl : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
 	{
 		/// <summary>
@@ -519,10 +521,10 @@ namespace Views
 		/// Rebuilds the interval columns from the distinct, ordered integers that the cached
 		/// selector takes from each route.
 		/// </summary>
-		private void AddColumns(IEnumerable<Route> routes)
+		private void AddColumns(IEnumerable<RouteChoice> routes)
 		{
 			List<int> keys = routes
-				.SelectMany(DelegateCache.NodeLanes ?? (DelegateCache.NodeLanes = new Func<Route, IEnumerable<int>>(DelegateCache.Instance.InvokeNodeLanes)))
+				.SelectMany(DelegateCache.NodeLanes ?? (DelegateCache.NodeLanes = new Func<RouteChoice, IEnumerable<int>>(DelegateCache.Instance.InvokeNodeLanes)))
 				.Distinct()
 				.OrderBy(DelegateCache.IntIdentityC ?? (DelegateCache.IntIdentityC = new Func<int, int>(DelegateCache.Instance.InvokeIntIdentityC)))
 				.ToList();

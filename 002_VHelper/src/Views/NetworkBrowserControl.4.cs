@@ -23,6 +23,7 @@ using VHelper;
 
 namespace Views
 {
+	using Route = global::RouteChoice;
 	public sealed partial class NetworkBrowserControl : UserControl, IComponentConnector, IStyleConnector
 	{
 		/// <summary>

@@ -21,6 +21,8 @@ using VHelper;
 
 namespace Views
 {
+    using Route = global::RouteChoice;
+    using RouteBuilder = global::NetworkEditor;
     public sealed partial class NetworkBrowserControl : UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
 
         private sealed partial class ContextMenuHandlers {
@@ -57,14 +59,14 @@ namespace Views
             /// always consulted; the as cast hands it null for any item that is not a VehicleRoute.
             /// </summary>
             internal bool MatchesLinkFilter(object item) {
-                return (!ApplyFilter || Owner.MatchesFilterValue(item, FilterText)) && Owner.vehicleRouteFilter.PassesFilter(item as VehicleRoute);
+                return (!ApplyFilter || Owner.MatchesFilterValue(item, FilterText)) && Owner.transitLineFilter.PassesFilter(item as VehicleRoute);
             }
             /// <summary>
             /// Same two-stage check as MatchesLinkFilter, but the second stage is the route filter
             /// applied to the item as a global Route, or null for other types.
             /// </summary>
             internal bool MatchesPriorityFilter(object item) {
-                return (!ApplyFilter || Owner.MatchesFilterValue(item, FilterText)) && Owner.routeFilter.PassesFilter(item as global::Route);
+                return (!ApplyFilter || Owner.MatchesFilterValue(item, FilterText)) && Owner.dtaPathFilter.PassesFilter(item as global::Route);
             }
             /// <summary>
             /// Text-only variant that ignores ApplyFilter, so it always filters by FilterText.

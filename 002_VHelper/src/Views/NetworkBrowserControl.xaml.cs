@@ -28,6 +28,7 @@ using VHelper;
 
 namespace Views
 {
+    using Route = global::RouteChoice;
     public sealed partial class NetworkBrowserControl
     {
         /// <summary>

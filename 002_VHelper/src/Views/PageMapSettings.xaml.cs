@@ -21,6 +21,7 @@ using VHelper;
 
 namespace Views
 {
+    using Route = global::RouteChoice;
     public sealed partial class NetworkBrowserControl : UserControl, IComponentConnector, IStyleConnector
     {
         private static readonly DependencyProperty OwnerProperty;
