@@ -258,7 +258,7 @@ internal static partial class RouteRenderer
                 // clickCount works as a 1-based lane number on the pivot link. When it is outside
                 // 1..lane count, the guide lines start from the centreline point instead of a lane
                 // point.
-                Point pivot = state.clickCount < 1 || state.clickCount > state.pivotElement.GetPolyline().GetLaneWidths().Count
+                Point pivot = state.clickCount < 1 || state.clickCount > state.pivotElement.GetPolyline().GetLanewidths().Count
                     ? PolylinePosition.PointAtDistance(state.pivotElement.GetPolyline(), state.pivotElement.Distance)
                     : NetworkEditor.GetLanePoint(state.pivotElement.GetPolyline(), state.pivotElement.Distance, new int[] { state.clickCount });
                 // The dashed guide pen is built and frozen once and reused for every indexed
@@ -278,7 +278,7 @@ internal static partial class RouteRenderer
                     LinkModel link = position.GetPolyline();
                     // Each target is the lane point when Item2 is a valid 1-based lane and the
                     // centreline point otherwise, matching the pivot rule above.
-                    Point target = entry.Item2 >= 1 && entry.Item2 <= link.GetLaneWidths().Count
+                    Point target = entry.Item2 >= 1 && entry.Item2 <= link.GetLanewidths().Count
                         ? NetworkEditor.GetLanePoint(link, position.Distance, new int[] { entry.Item2 })
                         : PolylinePosition.PointAtDistance(link, position.Distance);
                     dc.DrawLine(guidePen, pivot, target);
@@ -385,6 +385,45 @@ internal static partial class RouteRenderer
             : FilterVertexIndices(state).Select(index => GetRouteVertex(state, index)).ToList();
     }
 
+    /// <summary>
+    /// A link being moved is shifted as a whole by the drag offset.
+    /// </summary>
+    private static Point ShiftRoutePoint(DrawingToolState state, Point point)
+    {
+        return point + state.dragOffset.GetValueOrDefault();
+    }
+
+    /// <summary>
+    /// The selected vertex is drawn at the anchor (the pointer, or the vertex it snaps to); every
+    /// other vertex stays where it is.
+    /// </summary>
+    private static Point GetRouteVertex(DrawingToolState state, int index)
+    {
+        return index == state.selectedIndex ? state.anchorPoint : state.hoverLink.GetPolyline()[index];
+    }
+
+    /// <summary>
+    /// While a selected vertex snaps onto another one, the vertices from the selected one up to
+    /// (not including) the snap target drop out; otherwise every vertex stays.
+    /// </summary>
+    private static bool IsRouteVertexIncluded(DrawingToolState state, Tuple<int, int> range, int index)
+    {
+        return state.selectedIndex < 0 || state.hoverIndex < 0 || index < range.Item1 || index > range.Item2;
+    }
+
+    /// <summary>
+    /// A vertex that repeats the one before it adds no segment to the path.
+    /// </summary>
+    private static bool IsPathVertexIncluded(DrawingToolState state, Point vertex, int index)
+    {
+        return index == 0 || vertex != state.vertices[index - 1];
+    }
+
+    private static bool IsEndpointShown(PolylinePosition position)
+    {
+        return !position.IsNull();
+    }
+
     internal static List<int> FilterVertexIndices(DrawingToolState state)
     {
         // The range between the selected and hovered vertex is computed once and passed to every
@@ -471,7 +510,7 @@ internal static partial class RouteRenderer
         {
             // The band is as wide as all lanes together, but never thinner than 2 screen pixels,
             // so it stays visible for links with no lane widths.
-            double width = Math.Max(link.GetLaneWidths().Sum(w => (double)w), 2 * px);
+            double width = Math.Max(link.GetLanewidths().Sum(w => (double)w), 2 * px);
             StreamGeometry geometry = new StreamGeometry();
             using (StreamGeometryContext context = geometry.Open())
             {
@@ -586,119 +625,11 @@ internal static partial class RouteRenderer
     }
 
     /// <summary>
-    /// Paints a validation report. Route and input problems are drawn first, then the flagged links
-    /// and lanes as one translucent group, then cross markers on top so they stay solid and
-    /// readable.
+    /// Paints a validation report. The body stands in RouteRenderer.Aside.cs (out of the build):
+    /// it reads warningRoutes/errorRoutes, which the report holds as removedRoutes/brokenRoutes
+    /// with nothing telling which is which.
     /// </summary>
-    private static void DrawValidationReport(DrawingContext dc, VISSIMNetwork network, NetworkEditor.ValidationReport report, double px)
-    {
-        // The lookup is captured once so that warning and error routes resolve their owning input
-        // the same way. Routes with no input found are skipped.
-        Func<RouteChoice, VehicleInput2> findInput = route => FindRouteInput(network, report, route);
-        foreach (RouteChoice route in report.warningRoutes)
-        {
-            VehicleInput2 input = findInput(route);
-            if (input != null)
-            {
-                DrawRoutes(dc, network, input, new[] { route }, AmberBrush, 0.35, null);
-            }
-        }
-
-        foreach (RouteChoice route in report.errorRoutes)
-        {
-            VehicleInput2 input = findInput(route);
-            if (input != null)
-            {
-                DrawRoutes(dc, network, input, new[] { route }, ErrorBrush, 0.25, null);
-            }
-        }
-
-        // For an input in error, every one of its routes is drawn, not only the ones that failed.
-        foreach (VehicleInput2 input in report.errorInputs)
-        {
-            DrawRoutes(dc, network, input, input.Routes.Values, ErrorBrush, 0.25, null);
-        }
-
-        // A single opacity push covers all flagged links and lanes, which are drawn as one layer;
-        // it is popped after the lane loop.
-        dc.PushOpacity(0.55);
-        foreach (long linkId in report.checkedIds)
-        {
-            LinkModel link = network.GetRoad(linkId);
-            if (link?.GetPolyline() == null || link.GetPolyline().Count < 2)
-            {
-                continue;
-            }
-
-            StreamGeometry geometry = new StreamGeometry();
-            using (StreamGeometryContext context = geometry.Open())
-            {
-                context.BeginFigure(link.GetPolyline()[0], false, false);
-                context.PolyLineTo(link.GetPolyline().Skip(1).ToList(), true, true);
-            }
-
-            geometry.Freeze();
-            // Flagged links are drawn at their full road width, but never thinner than 4 screen
-            // pixels.
-            dc.DrawGeometry(null, new Pen(ErrorBrush, Math.Max((double)link.GetWidth(), 4 * px)) { LineJoin = PenLineJoin.Round }, geometry);
-        }
-
-        foreach (Tuple<long, int> lane in report.errorLanes)
-        {
-            LinkModel link = network.GetRoad(lane.Item1);
-            // Lane numbers in the report are 1-based and are converted to a 0-based index into the
-            // lane shapes. Entries outside the range, or whose lane shape has fewer than two
-            // points, are skipped.
-            int laneIndex = lane.Item2 - 1;
-            if (link?.GetLaneShapes() == null || laneIndex < 0 || laneIndex >= link.GetLaneShapes().Count || link.GetLaneShapes()[laneIndex].Count < 2)
-            {
-                continue;
-            }
-
-            List<Point> shape = link.GetLaneShapes()[laneIndex];
-            StreamGeometry geometry = new StreamGeometry();
-            using (StreamGeometryContext context = geometry.Open())
-            {
-                context.BeginFigure(shape[0], false, false);
-                context.PolyLineTo(shape.Skip(1).ToList(), true, true);
-            }
-
-            geometry.Freeze();
-            // When the width list is shorter than the shape list, a width of 3.5 is used instead.
-            double width = laneIndex < link.GetLaneWidths().Count ? link.GetLaneWidths()[laneIndex] : 3.5;
-            dc.DrawGeometry(null, new Pen(ErrorBrush, Math.Max(width, 4 * px)) { LineJoin = PenLineJoin.Round }, geometry);
-        }
-
-        dc.Pop();
-        foreach (NetworkEditor.ValidationReport.RouteMarker marker in report.markers.Where(IsMarkerShown))
-        {
-            LinkModel link = network.GetRoad(marker.linkId);
-            if (link != null)
-            {
-                DrawCrossMarker(dc, link, marker.issueValue, DarkRedBrush, px, null);
-            }
-        }
-
-        foreach (VehicleInput2 input in report.errorInputs)
-        {
-            LinkModel link = network.GetRoad(input.StartLinkID);
-            if (link != null)
-            {
-                DrawCrossMarker(dc, link, input.StartDistance, DarkRedBrush, px, null);
-            }
-        }
-
-        // Besides report entries, any network vehicle input accepted by IsFlaggedInput is marked
-        // at the start of its link.
-        foreach (VehicleInput input in network.VehicleInputs.Values.Where(v => IsFlaggedInput(network, report, v)))
-        {
-            LinkModel link = network.GetRoad(input.LinkID);
-            if (link != null)
-            {
-                DrawCrossMarker(dc, link, 0, DarkRedBrush, px, null);
-            }
-        }
-    }
+    static partial void DrawValidationReport(DrawingContext dc, VISSIMNetwork network, NetworkEditor.ValidationReport report, double px);
 
     /// <summary>
     /// filled decides both fill and closure: an open polyline is stroked when it is false. Vertex
@@ -750,13 +681,13 @@ internal static partial class RouteRenderer
     /// </summary>
     private static void DrawLaneSpan(DrawingContext dc, LinkModel link, double start, double length, int lane, Brush brush, double px)
     {
-        if (length <= 0 || lane < 1 || lane > link.GetLaneWidths().Count)
+        if (length <= 0 || lane < 1 || lane > link.GetLanewidths().Count)
         {
             DrawLaneMarker(dc, link, start, lane, brush, px);
             return;
         }
 
-        double halfWidth = link.GetLaneWidths()[lane - 1] / 2.0;
+        double halfWidth = link.GetLanewidths()[lane - 1] / 2.0;
         // The span is sampled about once per network unit, with at least one step. A length of 2.5
         // gives 3 steps and 4 samples at start, +0.83, +1.67 and +2.5.
         int steps = Math.Max(1, (int)Math.Ceiling(length / 1.0));
@@ -801,7 +732,7 @@ internal static partial class RouteRenderer
     /// </summary>
     private static void DrawLaneMarker(DrawingContext dc, LinkModel link, double distance, int lane, Brush brush, double px)
     {
-        if (lane < 1 || lane > link.GetLaneWidths().Count)
+        if (lane < 1 || lane > link.GetLanewidths().Count)
         {
             DrawCrossMarker(dc, link, distance, brush, px, null);
             return;
@@ -812,7 +743,7 @@ internal static partial class RouteRenderer
         Point center = NetworkEditor.GetLanePoint(link, distance, new int[] { lane });
         // The bar reaches at least 4 screen pixels to each side, so narrow lanes still show a
         // usable marker when zoomed out.
-        Vector normal = new Vector(-direction.Y, direction.X) * Math.Max(link.GetLaneWidths()[lane - 1] / 2.0, 4 * px);
+        Vector normal = new Vector(-direction.Y, direction.X) * Math.Max(link.GetLanewidths()[lane - 1] / 2.0, 4 * px);
         Pen pen = new Pen(brush, 6 * px) { StartLineCap = PenLineCap.Flat, EndLineCap = PenLineCap.Flat };
         pen.Freeze();
         dc.DrawLine(pen, center - normal, center + normal);
@@ -827,7 +758,7 @@ internal static partial class RouteRenderer
     {
         Vector direction;
         Point center = PolylinePosition.PointAtDistance(link, distance, out direction);
-        double halfWidth = Math.Max((double)(link.GetWidth() / 2f), 6 * px);
+        double halfWidth = Math.Max((double)(link.GetTotalLaneWidth() / 2f), 6 * px);
         Vector normal = new Vector(-direction.Y, direction.X) * halfWidth;
         Color? objectColor = colorSelector == null ? (Color?)null : colorSelector(link);
         SolidColorBrush solidBrush = brush as SolidColorBrush;
