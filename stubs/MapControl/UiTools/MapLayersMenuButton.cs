@@ -29,6 +29,9 @@ namespace MapControl.UiTools
 
         public Collection<MapLayerItem> MapLayers { get; } = new Collection<MapLayerItem>();
 
+        /// <summary>Raised after a chosen entry has become the map's base layer.</summary>
+        public event System.EventHandler MapLayerChanged;
+
         private readonly List<UIElement> overlays = new List<UIElement>();
 
         /// <summary>Offers the overlay in the menu, where its entry shows or hides it.</summary>
@@ -48,7 +51,10 @@ namespace MapControl.UiTools
                 entry.Click += (s, e) =>
                 {
                     if (Map != null)
+                    {
                         Map.MapLayer = item.Layer;
+                        MapLayerChanged?.Invoke(this, System.EventArgs.Empty);
+                    }
                 };
                 menu.Items.Add(entry);
             }
