@@ -70,7 +70,7 @@ namespace Views
             bool flag = roadId != 0L && this.GetNetwork2().ConflictAreas.TryGetValue(roadId, out conflictArea);
             if (flag)
             {
-                ((System.Windows.FrameworkElement)this.agsa).Cursor = System.Windows.Input.Cursors.Hand;
+                ((System.Windows.FrameworkElement)this.map).Cursor = System.Windows.Input.Cursors.Hand;
                 this.hoverText = string.Format((System.IFormatProvider)System.Globalization.CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924201668), new object[4]
                 {
           roadId,
@@ -81,7 +81,7 @@ namespace Views
             }
             else
             {
-                ((System.Windows.FrameworkElement)this.agsa).Cursor = System.Windows.Input.Cursors.Arrow;
+                ((System.Windows.FrameworkElement)this.map).Cursor = System.Windows.Input.Cursors.Arrow;
                 this.hoverText = null;
             }
             this.RefreshTooltip();
@@ -102,7 +102,7 @@ namespace Views
             }
             else
             {
-                bool flag2 = this.lastClickPoint.HasValue && (e.GetPosition((System.Windows.IInputElement)this.agsa) - this.lastClickPoint.Value).Length < 5.0;
+                bool flag2 = this.lastClickPoint.HasValue && (e.GetPosition((System.Windows.IInputElement)this.map) - this.lastClickPoint.Value).Length < 5.0;
                 // lastClickPoint is cleared on every release, so each recorded press is compared
                 // at most once.
                 this.lastClickPoint = new System.Windows.Point?();
@@ -121,7 +121,7 @@ namespace Views
         private bool HandleConflictKeyDown(
           System.Windows.Input.KeyEventArgs e)
         {
-            bool flag = !this.IsSimulationRunning() || GetNetwork() == null || this.agus.IsKeyboardFocusWithin || System.Windows.Input.Keyboard.Modifiers > System.Windows.Input.ModifierKeys.None;
+            bool flag = !this.IsSimulationRunning() || GetNetwork() == null || this.searchBox.IsKeyboardFocusWithin || System.Windows.Input.Keyboard.Modifiers > System.Windows.Input.ModifierKeys.None;
             bool flag2;
             if (flag)
             {
@@ -338,7 +338,7 @@ namespace Views
         {
             // Keys are left alone when no report is pending, or when focus is in agus or inside
             // the popup itself, so the popup's own controls receive Enter and Escape normally.
-            bool flag = this.currentDetails == null || this.agus.IsKeyboardFocusWithin || this.detailsPopup.IsKeyboardFocusWithin;
+            bool flag = this.currentDetails == null || this.searchBox.IsKeyboardFocusWithin || this.detailsPopup.IsKeyboardFocusWithin;
             bool flag2;
             if (flag)
             {
@@ -412,11 +412,11 @@ namespace Views
         private bool IsMeasuring()
         {
             // The measuring flag is stored in agld.
-            return this.agld;
+            return this.hasPendingEdit;
         }
         private void SetMeasuring(bool value)
         {
-            this.agld = value;
+            this.hasPendingEdit = value;
         }
         /// <summary>
         /// Each call adds another subscription to both events, so this must run only once per
@@ -424,7 +424,7 @@ namespace Views
         /// </summary>
         private void HookMeasureEvents()
         {
-            ((System.Windows.FrameworkElement)this.agsa).SizeChanged += new System.Windows.SizeChangedEventHandler(this.OnMapSizeChanged);
+            ((System.Windows.FrameworkElement)this.map).SizeChanged += new System.Windows.SizeChangedEventHandler(this.OnMapSizeChanged);
             this.Unloaded += new System.Windows.RoutedEventHandler(this.OnCloseClicked);
         }
         private void OnMeasureToggleClick(
@@ -432,7 +432,7 @@ namespace Views
           System.Windows.RoutedEventArgs e)
         {
             // An IsChecked value of null counts as unchecked.
-            if (this.agui.IsChecked.GetValueOrDefault())
+            if (this.optionsToggle.IsChecked.GetValueOrDefault())
                 this.StartMeasuring();
             else
                 this.StopMeasuring();
@@ -449,13 +449,13 @@ namespace Views
             this.GetUiScheduler().ozj();
             this.DeactivateCurrent();
             this.agla.Clear();
-            this.aglc = 0.0;
+            this.pendingValue = 0.0;
             this.SetMeasuring(true);
-            this.agse.Visibility = System.Windows.Visibility.Visible;
-            this.agui.IsChecked = new bool?(true);
-            this.agup.Visibility = System.Windows.Visibility.Visible;
+            this.drawingCanvas.Visibility = System.Windows.Visibility.Visible;
+            this.optionsToggle.IsChecked = new bool?(true);
+            this.detailsSubtitle.Visibility = System.Windows.Visibility.Visible;
             this.UpdateMeasureText();
-            this.agse.Focus();
+            this.drawingCanvas.Focus();
             this.RefreshChecks();
         }
         /// <summary>
@@ -470,12 +470,12 @@ namespace Views
                 return;
             this.SetMeasuring(false);
             this.agla.Clear();
-            this.aglb = new System.Windows.Point?();
-            this.aglc = 0.0;
-            this.agse.Visibility = System.Windows.Visibility.Collapsed;
-            this.agui.IsChecked = new bool?(false);
-            this.agup.Visibility = System.Windows.Visibility.Collapsed;
-            this.agsd.Children.Clear();
+            this.pendingEndPoint = new System.Windows.Point?();
+            this.pendingValue = 0.0;
+            this.drawingCanvas.Visibility = System.Windows.Visibility.Collapsed;
+            this.optionsToggle.IsChecked = new bool?(false);
+            this.detailsSubtitle.Visibility = System.Windows.Visibility.Collapsed;
+            this.networkCanvas.Children.Clear();
             this.RefreshChecks();
         }
         /// <summary>
@@ -488,17 +488,17 @@ namespace Views
           object? sender,
           System.Windows.Input.MouseButtonEventArgs e)
         {
-            Location location = ((MapBase)this.agsa).ViewToLocation(e.GetPosition((System.Windows.IInputElement)this.agse));
+            Location location = ((MapBase)this.map).ViewToLocation(e.GetPosition((System.Windows.IInputElement)this.drawingCanvas));
             if (location == null)
                 return;
             var point = new System.Windows.Point(Location.NormalizeLongitude(location.Longitude), location.Latitude);
             if (this.agla.Count > 0)
-                this.aglc += RouteEditorControl.GetGreatCircleDistance(this.agla[this.agla.Count - 1], point);
+                this.pendingValue += RouteEditorControl.GetGreatCircleDistance(this.agla[this.agla.Count - 1], point);
             this.agla.Add(point);
-            this.aglb = new System.Windows.Point?();
+            this.pendingEndPoint = new System.Windows.Point?();
             this.UpdateMeasureText();
             this.DrawMeasurePath();
-            this.agse.Focus();
+            this.drawingCanvas.Focus();
             e.Handled = true;
         }
         /// <summary>
@@ -509,15 +509,15 @@ namespace Views
         {
             if (!this.IsMeasuring())
                 return;
-            Location location = ((MapBase)this.agsa).ViewToLocation(e.GetPosition((System.Windows.IInputElement)this.agse));
-            this.aglb = location == null ? new System.Windows.Point?() : new System.Windows.Point?(new System.Windows.Point(Location.NormalizeLongitude(location.Longitude), location.Latitude));
+            Location location = ((MapBase)this.map).ViewToLocation(e.GetPosition((System.Windows.IInputElement)this.drawingCanvas));
+            this.pendingEndPoint = location == null ? new System.Windows.Point?() : new System.Windows.Point?(new System.Windows.Point(Location.NormalizeLongitude(location.Longitude), location.Latitude));
             this.DrawMeasurePath();
         }
         private void OnMeasureMouseLeave(object? sender, System.Windows.Input.MouseEventArgs e)
         {
             if (!this.IsMeasuring())
                 return;
-            this.aglb = new System.Windows.Point?();
+            this.pendingEndPoint = new System.Windows.Point?();
             this.DrawMeasurePath();
         }
         /// <summary>
@@ -554,16 +554,16 @@ namespace Views
             // Thresholds are one mile (1609.344 m) and 1000 m. For example, 1500 m in imperial
             // mode shows in feet with 0 decimals, and 2500 m in metric mode shows in kilometers
             // with 2 decimals.
-            var num = flag ? (this.aglc < 1609.344 ? DistanceUnit.Feet : DistanceUnit.Miles) : (this.aglc < 1000.0 ? DistanceUnit.Meters : DistanceUnit.Kilometers);
-            var text = UnitConverter.FormatDistance(this.aglc, num, (num == DistanceUnit.Feet || num == DistanceUnit.Meters) ? 0 : 2);
-            this.agup.Inlines.Clear();
+            var num = flag ? (this.pendingValue < 1609.344 ? DistanceUnit.Feet : DistanceUnit.Miles) : (this.pendingValue < 1000.0 ? DistanceUnit.Meters : DistanceUnit.Kilometers);
+            var text = UnitConverter.FormatDistance(this.pendingValue, num, (num == DistanceUnit.Feet || num == DistanceUnit.Meters) ? 0 : 2);
+            this.detailsSubtitle.Inlines.Clear();
             // The readout has two runs: a semibold run with a fixed label and the value, then a
             // dim gray run with fixed text.
-            this.agup.Inlines.Add((System.Windows.Documents.Inline)new System.Windows.Documents.Run(RuntimeGuard.Lookup(1924387640) + text)
+            this.detailsSubtitle.Inlines.Add((System.Windows.Documents.Inline)new System.Windows.Documents.Run(RuntimeGuard.Lookup(1924387640) + text)
             {
                 FontWeight = System.Windows.FontWeights.SemiBold
             });
-            this.agup.Inlines.Add((System.Windows.Documents.Inline)new System.Windows.Documents.Run(RuntimeGuard.Lookup(1924202147))
+            this.detailsSubtitle.Inlines.Add((System.Windows.Documents.Inline)new System.Windows.Documents.Run(RuntimeGuard.Lookup(1924202147))
             {
                 Foreground = (System.Windows.Media.Brush)System.Windows.Media.Brushes.DimGray
             });
@@ -574,9 +574,9 @@ namespace Views
         /// </summary>
         private void DrawMeasurePath()
         {
-            if (this.agsd == null)
+            if (this.networkCanvas == null)
                 return;
-            this.agsd.Children.Clear();
+            this.networkCanvas.Children.Clear();
             if (!this.IsMeasuring() || this.agla.Count == 0)
                 return;
             var pointCollection = new System.Windows.Media.PointCollection((IEnumerable<System.Windows.Point>)Enumerable.Select<System.Windows.Point, System.Windows.Point>((IEnumerable<System.Windows.Point>)this.agla, new Func<System.Windows.Point, System.Windows.Point>(this.ToViewPoint)));
@@ -587,19 +587,19 @@ namespace Views
                 return;
             // A solid line needs at least two points; a single point shows only its marker.
             if (pointCollection.Count > 1)
-                this.agsd.Children.Add((System.Windows.UIElement)new System.Windows.Shapes.Polyline()
+                this.networkCanvas.Children.Add((System.Windows.UIElement)new System.Windows.Shapes.Polyline()
                 {
                     Points = pointCollection,
                     Stroke = (System.Windows.Media.Brush)System.Windows.Media.Brushes.DodgerBlue,
                     StrokeThickness = 3.0
                 });
-            if (this.aglb.HasValue)
+            if (this.pendingEndPoint.HasValue)
             {
-                var viewMousePoint = this.ToViewPoint(this.aglb.Value);
+                var viewMousePoint = this.ToViewPoint(this.pendingEndPoint.Value);
                 // The dashed segment runs from the last placed point to the cursor, and is drawn
                 // only when the cursor converts to a finite view point.
                 if (IsFinitePoint(viewMousePoint))
-                    this.agsd.Children.Add((System.Windows.UIElement)new System.Windows.Shapes.Polyline()
+                    this.networkCanvas.Children.Add((System.Windows.UIElement)new System.Windows.Shapes.Polyline()
                     {
                         Points = new System.Windows.Media.PointCollection()
                         {
@@ -624,7 +624,7 @@ namespace Views
                 };
                 System.Windows.Controls.Canvas.SetLeft((System.Windows.UIElement)ellipse, point.X - 4.5);
                 System.Windows.Controls.Canvas.SetTop((System.Windows.UIElement)ellipse, point.Y - 4.5);
-                this.agsd.Children.Add((System.Windows.UIElement)ellipse);
+                this.networkCanvas.Children.Add((System.Windows.UIElement)ellipse);
             }
         }
         /// <summary>
@@ -649,7 +649,7 @@ namespace Views
         internal bool IsDrawingLink()
         {
             // agle holds the press position for as long as a link is being drawn.
-            return this.agle.HasValue;
+            return this.pendingStartPoint.HasValue;
         }
         /// <summary>
         /// This is a lock-free subscribe. The combined delegate is written only if agll still holds
@@ -658,14 +658,14 @@ namespace Views
         /// </summary>
         internal void AddSelectionChangedHandler(System.EventHandler<long>? handler)
         {
-            var eventHandler1 = this.agll;
+            var eventHandler1 = this.idChanged;
             System.EventHandler<long>? eventHandler3;
             System.EventHandler<long>? eventHandler2;
             do
             {
                 eventHandler2 = eventHandler1;
                 var value = (System.EventHandler<long>)System.Delegate.Combine((System.Delegate?)eventHandler2, (System.Delegate?)handler)!;
-                eventHandler1 = System.Threading.Interlocked.CompareExchange<System.EventHandler<long>?>(ref this.agll, value, eventHandler2);
+                eventHandler1 = System.Threading.Interlocked.CompareExchange<System.EventHandler<long>?>(ref this.idChanged, value, eventHandler2);
                 eventHandler3 = eventHandler1;
             }
             while (eventHandler3 != eventHandler2);
@@ -676,14 +676,14 @@ namespace Views
         /// </summary>
         internal void RemoveSelectionChangedHandler(System.EventHandler<long>? handler)
         {
-            var eventHandler1 = this.agll;
+            var eventHandler1 = this.idChanged;
             System.EventHandler<long>? eventHandler3;
             System.EventHandler<long>? eventHandler2;
             do
             {
                 eventHandler2 = eventHandler1;
                 var source = (System.EventHandler<long>?)System.Delegate.Remove((System.Delegate?)eventHandler2, (System.Delegate?)handler);
-                eventHandler1 = System.Threading.Interlocked.CompareExchange<System.EventHandler<long>?>(ref this.agll, source, eventHandler2);
+                eventHandler1 = System.Threading.Interlocked.CompareExchange<System.EventHandler<long>?>(ref this.idChanged, source, eventHandler2);
                 eventHandler3 = eventHandler1;
             }
             while (eventHandler3 != eventHandler2);
@@ -694,8 +694,8 @@ namespace Views
         /// </summary>
         internal bool ConsumeClickHandled()
         {
-            var flag = this.aglk;
-            this.aglk = false;
+            var flag = this.isHintVisible;
+            this.isHintVisible = false;
             return flag;
         }
         /// <summary>
@@ -705,14 +705,14 @@ namespace Views
         /// </summary>
         internal void CreateReferencePointsAt(System.Windows.Point viewPoint)
         {
-            var location = ((MapBase)this.agsa).ViewToLocation(viewPoint);
+            var location = ((MapBase)this.map).ViewToLocation(viewPoint);
             if (location == null || GetNetwork2() == null)
                 return;
             GetNetwork2().CreateRefPoints(location.Latitude, location.Longitude);
             var boundingBox = GetNetwork2().GetBoundingBox(null);
             if (boundingBox != null)
                 MapPanel.SetBoundingBox((System.Windows.FrameworkElement)this.hitTester, boundingBox);
-            ((System.Windows.UIElement)this.agsa).UpdateLayout();
+            ((System.Windows.UIElement)this.map).UpdateLayout();
         }
         /// <summary>
         /// The point remembered in aglm is consumed even when it does not map to a location, so a
@@ -721,16 +721,16 @@ namespace Views
         /// </summary>
         private void PlacePendingReferencePoint()
         {
-            if (!this.aglm.HasValue || GetNetwork2() == null)
+            if (!this.linkDragPoint.HasValue || GetNetwork2() == null)
                 return;
-            var location = ((MapBase)this.agsa).ViewToLocation(this.aglm.Value);
-            this.aglm = new System.Windows.Point?();
+            var location = ((MapBase)this.map).ViewToLocation(this.linkDragPoint.Value);
+            this.linkDragPoint = new System.Windows.Point?();
             if (location == null)
                 return;
             GetNetwork2().PlaceProvisionally(location.Latitude, location.Longitude);
             GetNetwork2().avlu().zpp(NetworkFeature.StartPointSet);
             this.UpdateMapBounds();
-            ((System.Windows.UIElement)this.agsa).UpdateLayout();
+            ((System.Windows.UIElement)this.map).UpdateLayout();
         }
         internal void UpdateMapBounds()
         {
@@ -751,10 +751,10 @@ namespace Views
         /// </summary>
         private void OnMapLeftButtonDown(object? sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            this.aglk = false;
+            this.isHintVisible = false;
             if ((System.Windows.Input.Keyboard.Modifiers & System.Windows.Input.ModifierKeys.Control) != 0)
                 return;
-            this.aglm = new System.Windows.Point?();
+            this.linkDragPoint = new System.Windows.Point?();
             // num is 1 only when all four conditions hold. A null mode handler or network counts
             // as false, and a pending report blocks it.
             var num = !(this.activeModeHandler?.__n5666dd6d2bcaf37475cd9f47() ?? false) || !(this.GetNetwork2()?.IsRefPointProvisional ?? false) || this.GetNetwork() == null || this.HasPendingDetails() ? 0 : 1;
@@ -763,14 +763,14 @@ namespace Views
                 // Reference points are created at the press position right away, and the same
                 // position is remembered in aglm so a later release or Escape can place it through
                 // PlacePendingReferencePoint.
-                this.CreateReferencePointsAt(e.GetPosition((System.Windows.IInputElement)this.agsa));
-                this.aglm = new System.Windows.Point?(e.GetPosition((System.Windows.IInputElement)this.agsa));
+                this.CreateReferencePointsAt(e.GetPosition((System.Windows.IInputElement)this.map));
+                this.linkDragPoint = new System.Windows.Point?(e.GetPosition((System.Windows.IInputElement)this.map));
             }
             // The press goes to the mode handler only when there is a network and no pending
             // report. A true answer from the handler marks the click as handled.
             if (this.activeModeHandler == null || this.GetNetwork() == null || this.HasPendingDetails() || !this.activeModeHandler.__n92f243d519e1b80f04a44f84(e))
                 return;
-            this.aglk = true;
+            this.isHintVisible = true;
             e.Handled = true;
         }
         /// <summary>
@@ -799,13 +799,13 @@ namespace Views
                     // The press position relative to agsa is kept for the 6-unit drag threshold in
                     // UpdateLinkDrawing. agli holds the link position, if any, that the start
                     // point lies on.
-                    this.agle = new System.Windows.Point?(e.GetPosition((System.Windows.IInputElement)this.agsa));
-                    this.aglf = false;
+                    this.pendingStartPoint = new System.Windows.Point?(e.GetPosition((System.Windows.IInputElement)this.map));
+                    this.isPending = false;
                     this.aglg.Clear();
                     this.aglg.Add(viewPoint);
                     this.lastDragPoint = viewPoint;
-                    this.agli = this.FindNearestLinkPosition(position, true);
-                    ((System.Windows.UIElement)this.agsa).CaptureMouse();
+                    this.hoverPosition = this.FindNearestLinkPosition(position, true);
+                    ((System.Windows.UIElement)this.map).CaptureMouse();
                     this.Focus();
                     e.Handled = true;
                     flag = false;
@@ -829,15 +829,15 @@ namespace Views
             {
                 // A press counts as a drawn link once the drag threshold was crossed or a second
                 // vertex was clicked. Otherwise it is a plain click.
-                bool disionResults = this.aglf || this.aglg.Count > 1;
+                bool disionResults = this.isPending || this.aglg.Count > 1;
                 var position = e.GetPosition((System.Windows.IInputElement)this.hitTester);
                 // The vertices and the start hit are copied before CancelLinkDrawing clears them.
                 var points = new System.Collections.Generic.List<System.Windows.Point>((System.Collections.Generic.IEnumerable<System.Windows.Point>)this.aglg);
-                var hitSource = this.agli;
+                var hitSource = this.hoverPosition;
                 double num = this.hitTester.TryMapToContent(position, out var viewPoint) ? 1 : 0;
                 this.CancelLinkDrawing();
                 e.Handled = true;
-                this.aglk = true;
+                this.isHintVisible = true;
                 if (!disionResults || num == 0)
                 {
                     // A plain click, or a release outside the content, selects the road nearest
@@ -868,12 +868,12 @@ namespace Views
         {
             // When this builder is set, CreateLinkFromPoints shows a preview and defers the build
             // instead of creating the link at once.
-            return this.agln;
+            return this.segmentDataCombiner;
         }
         internal void SetBusLineResolver(
           System.Func<NetworkEditor.RoadSegmentData, System.Action<System.Collections.Generic.IList<float>>, NetworkEditor.RoadSegmentData>? builder)
         {
-            this.agln = builder;
+            this.segmentDataCombiner = builder;
         }
         /// <summary>
         /// When both ends lie on existing links, the link is built between those two positions.
@@ -932,7 +932,7 @@ namespace Views
             if (flag)
             {
                 this.RaiseMessage(result.GetMessage() + RuntimeGuard.Lookup(1924430770));
-                System.EventHandler<long>? eventHandler = this.agll;
+                System.EventHandler<long>? eventHandler = this.idChanged;
                 if (eventHandler == null)
                     return;
                 eventHandler((object)this, mwResult!.ID);
@@ -958,7 +958,7 @@ namespace Views
                 if (num != 0)
                 {
                     this.aglg.Add(viewPoint);
-                    this.aglf = true;
+                    this.isPending = true;
                     this.UpdateLinkPreview();
                 }
                 e.Handled = true;
@@ -1000,13 +1000,13 @@ namespace Views
             {
                 var mousePoint = e.GetPosition((System.Windows.IInputElement)this.hitTester);
                 this.lastMousePosition = mousePoint;
-                if ((e.GetPosition((System.Windows.IInputElement)this.agsa) - this.agle!.Value).Length >= 6.0)
-                    this.aglf = true;
+                if ((e.GetPosition((System.Windows.IInputElement)this.map) - this.pendingStartPoint!.Value).Length >= 6.0)
+                    this.isPending = true;
                 // lastDragPoint changes only when the cursor maps into the content, so the preview
                 // keeps the last valid end point.
                 if (this.hitTester.TryMapToContent(this.lastMousePosition, out var viewPoint))
                     this.lastDragPoint = viewPoint;
-                if (this.aglf)
+                if (this.isPending)
                     this.UpdateLinkPreview();
                 flag = true;
             }
@@ -1027,7 +1027,7 @@ namespace Views
             else
             {
                 this.CancelLinkDrawing();
-                this.aglk = true;
+                this.isHintVisible = true;
                 this.PlacePendingReferencePoint();
                 this.RaiseMessage(RuntimeGuard.Lookup(1924202000));
                 e.Handled = true;
@@ -1044,16 +1044,16 @@ namespace Views
         {
             if (!this.IsDrawingLink())
                 return;
-            this.agle = new System.Windows.Point?();
+            this.pendingStartPoint = new System.Windows.Point?();
             this.aglg.Clear();
-            this.agli = new PolylinePosition();
+            this.hoverPosition = new PolylinePosition();
             this.defaultHint = (string?)null;
             this.editState.vertices = (System.Collections.Generic.List<System.Windows.Point>?)null;
             this.editState.firstElement = new PolylinePosition();
             this.editState.secondElement = new PolylinePosition();
-            if (((System.Windows.UIElement)this.agsa).IsMouseCaptured)
-                ((System.Windows.UIElement)this.agsa).ReleaseMouseCapture();
-            ((System.Windows.FrameworkElement)this.agsa).Cursor = (System.Windows.Input.Cursor?)null;
+            if (((System.Windows.UIElement)this.map).IsMouseCaptured)
+                ((System.Windows.UIElement)this.map).ReleaseMouseCapture();
+            ((System.Windows.FrameworkElement)this.map).Cursor = (System.Windows.Input.Cursor?)null;
             this.RefreshView();
         }
         /// <summary>
@@ -1066,12 +1066,12 @@ namespace Views
         private void UpdateLinkPreview()
         {
             var num1 = this.FindNearestLinkPosition(this.lastMousePosition, true);
-            var num2 = !this.agli.IsNull() && !num1.IsNull();
+            var num2 = !this.hoverPosition.IsNull() && !num1.IsNull();
             List<float> collection;
             if (num2)
             {
-                var num3 = Math.Min(this.agli.GetPolyline().NumofLanes, num1.GetPolyline().NumofLanes);
-                var num4 = this.agli.GetPolyline().aqsk().DefaultIfEmpty<float>(3.5f).Average();
+                var num3 = Math.Min(this.hoverPosition.GetPolyline().NumofLanes, num1.GetPolyline().NumofLanes);
+                var num4 = this.hoverPosition.GetPolyline().aqsk().DefaultIfEmpty<float>(3.5f).Average();
                 collection = Enumerable.ToList<float>(Enumerable.Repeat<float>(num4, Math.Max(1, num3)));
             }
             else
@@ -1084,12 +1084,12 @@ namespace Views
             };
             this.editState.vertices = source;
             this.editState.weights = collection;
-            this.editState.firstElement = num2 ? this.agli : new PolylinePosition();
+            this.editState.firstElement = num2 ? this.hoverPosition : new PolylinePosition();
             this.editState.secondElement = num2 ? num1 : new PolylinePosition();
-            ((System.Windows.FrameworkElement)this.agsa).Cursor = System.Windows.Input.Cursors.Pen;
+            ((System.Windows.FrameworkElement)this.map).Cursor = System.Windows.Input.Cursors.Pen;
             // The hint combines fixed texts and picks its middle part from three cases: both ends
             // on links, no start link, or only a start link.
-            this.defaultHint = RuntimeGuard.Lookup(1924201995) + (num2 ? RuntimeGuard.Lookup(1924202459) : (this.agli.IsNull() ? RuntimeGuard.Lookup(1924202372) : RuntimeGuard.Lookup(1924202431))) + RuntimeGuard.Lookup(1924202294);
+            this.defaultHint = RuntimeGuard.Lookup(1924201995) + (num2 ? RuntimeGuard.Lookup(1924202459) : (this.hoverPosition.IsNull() ? RuntimeGuard.Lookup(1924202372) : RuntimeGuard.Lookup(1924202431))) + RuntimeGuard.Lookup(1924202294);
             this.RefreshView();
         }
     }

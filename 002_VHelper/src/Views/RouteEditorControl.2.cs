@@ -99,16 +99,16 @@ namespace Views
 		{
 			// An id of zero means no active object, so the stored kind is reported only while an
 			// id is held.
-			if (this.aglp != 0L)
+			if (this.currentItemId != 0L)
 			{
-				return this.aglo;
+				return this.currentKind;
 			}
 			return SignalTargetKind.None;
 		}
 
 		internal long GetActiveId()
 		{
-			return this.aglp;
+			return this.currentItemId;
 		}
 
 		/// <summary>
@@ -150,22 +150,22 @@ namespace Views
 		/// </summary>
 		internal Func<NetworkEditor.TimeIntervalData, VHelper.VISSIMStopSign, NetworkEditor.TimeIntervalData> GetStopSignMapper()
 		{
-			return this.agma;
+			return this.stopSignCombiner;
 		}
 
 		internal void SetBusLineResolver(Func<NetworkEditor.TimeIntervalData, VHelper.VISSIMStopSign, NetworkEditor.TimeIntervalData> a)
 		{
-			this.agma = a;
+			this.stopSignCombiner = a;
 		}
 
 		internal Func<NetworkEditor.SignalHeadSettings, VHelper.VISSIMSignalHead, NetworkEditor.SignalHeadSettings> GetSignalHeadMapper()
 		{
-			return this.agmb;
+			return this.signalHeadCombiner;
 		}
 
 		internal void SetBusLineResolver(Func<NetworkEditor.SignalHeadSettings, VHelper.VISSIMSignalHead, NetworkEditor.SignalHeadSettings> a)
 		{
-			this.agmb = a;
+			this.signalHeadCombiner = a;
 		}
 
 		internal Func<NetworkEditor.TravelTimeSample, LaneSegment, NetworkEditor.TravelTimeSample> GetDetectorMapper()
@@ -180,22 +180,22 @@ namespace Views
 
 		internal Func<NetworkEditor.ConnectorData, LaneSpeedRecord, NetworkEditor.ConnectorData> GetLinkMapper()
 		{
-			return this.agmd;
+			return this.laneSpeedMapper;
 		}
 
 		internal void SetBusLineResolver(Func<NetworkEditor.ConnectorData, LaneSpeedRecord, NetworkEditor.ConnectorData> a)
 		{
-			this.agmd = a;
+			this.laneSpeedMapper = a;
 		}
 
 		internal Func<NetworkEditor.VehicleAttributeData, VHelper.VISSIMVehicleAttributeDecision, NetworkEditor.VehicleAttributeData> GetVehicleAttributeMapper()
 		{
-			return this.agme;
+			return this.vehicleAttributeMapper;
 		}
 
 		internal void SetBusLineResolver(Func<NetworkEditor.VehicleAttributeData, VHelper.VISSIMVehicleAttributeDecision, NetworkEditor.VehicleAttributeData> a)
 		{
-			this.agme = a;
+			this.vehicleAttributeMapper = a;
 		}
 
 		internal Func<NetworkEditor.SignalHeadData, LaneInfo, NetworkEditor.SignalHeadData> GetConnectorMapper()
@@ -230,12 +230,12 @@ namespace Views
 
 		internal Func<NetworkEditor.DetectorData, Detector, NetworkEditor.DetectorData> GetPedestrianMapper()
 		{
-			return this.agmi;
+			return this.detectorDataMapper;
 		}
 
 		internal void SetBusLineResolver(Func<NetworkEditor.DetectorData, Detector, NetworkEditor.DetectorData> a)
 		{
-			this.agmi = a;
+			this.detectorDataMapper = a;
 		}
 
 		/// <summary>
@@ -280,15 +280,15 @@ namespace Views
 		{
 			if (b == 0L)
 			{
-				a = this.aglo;
+				a = this.currentKind;
 			}
 			// Setting the same kind and id again does nothing and raises no event.
-			if (a == this.aglo && b == this.aglp)
+			if (a == this.currentKind && b == this.currentItemId)
 			{
 				return;
 			}
-			this.aglo = a;
-			this.aglp = b;
+			this.currentKind = a;
+			this.currentItemId = b;
 			// The view is refreshed before listeners run, so they see the new state already drawn.
 			this.RefreshView();
 			// The handler list is copied to a local first, so a handler removed on another thread
@@ -347,11 +347,11 @@ namespace Views
 			// The cache is tied to one editor and one network instance; if either reference
 			// changes, all cached overlays are dropped and rebuilt on demand. For example, after a
 			// new network is loaded, the first call for StopSigns builds a fresh overlay.
-			if (this.cachedModel != editor || vissimnetwork != this.agml)
+			if (this.cachedModel != editor || vissimnetwork != this.network)
 			{
 				this.layerCache.Clear();
 				this.cachedModel = editor;
-				this.agml = vissimnetwork;
+				this.network = vissimnetwork;
 			}
 			ConflictAreaOverlay result;
 			if (!this.layerCache.TryGetValue(a, out result))
@@ -681,7 +681,7 @@ namespace Views
 				// The press point is kept in map's coordinates for the 5-unit drag threshold in
 				// HandleMouseMove.
 				this.mouseDownPoint = new Point?(a.GetPosition(this.map));
-				this.aglr = false;
+				this.isMouseDown = false;
 				long num = this.HitTestItem(a.GetPosition(this.hitTester));
 				bool flag2 = num != 0L;
 				if (flag2)
@@ -694,7 +694,7 @@ namespace Views
 					// the item under the cursor. For example, an item starting at 20 grabbed at 23
 					// gives 3; a drop at 50 moves it to 47. Items without extent, or grabbed off
 					// their own link, get 0.
-					this.aglu = ((item != null && item.Value.speed > 0.0 && !position.IsNull() && position.GetPolyline().ID == item.Value.vehicleId) ? (position.Distance - item.Value.position) : 0.0);
+					this.dragDistance = ((item != null && item.Value.speed > 0.0 && !position.IsNull() && position.GetPolyline().ID == item.Value.vehicleId) ? (position.Distance - item.Value.position) : 0.0);
 					a.Handled = true;
 					// A double-click requests selection of the item and skips capture, since
 					// mouseDownPoint is cleared.
@@ -708,7 +708,7 @@ namespace Views
 					{
 						// A single press captures the mouse so the drag keeps receiving events
 						// outside the control.
-						this.agls = true;
+						this.isDragging = true;
 						this.map.CaptureMouse();
 						this.UpdateSelectionHint();
 					}
@@ -746,14 +746,14 @@ namespace Views
 					bool flag3 = this.mouseDownPoint != null && (a.GetPosition(this.map) - this.mouseDownPoint.Value).Length >= 5.0;
 					if (flag3)
 					{
-						this.aglr = true;
+						this.isMouseDown = true;
 					}
 					// While an item is captured, the move status updates only once the gesture has
 					// become a drag.
-					bool flag4 = this.agls;
+					bool flag4 = this.isDragging;
 					if (flag4)
 					{
-						bool flag5 = this.aglr;
+						bool flag5 = this.isMouseDown;
 						if (flag5)
 						{
 							this.UpdateMoveStatus(point);
@@ -768,7 +768,7 @@ namespace Views
 						bool flag6 = a.LeftButton == MouseButtonState.Pressed || a.RightButton == MouseButtonState.Pressed;
 						if (flag6)
 						{
-							bool flag7 = this.aglr;
+							bool flag7 = this.isMouseDown;
 							if (flag7)
 							{
 								this.ResetEditState();
@@ -798,10 +798,10 @@ namespace Views
 			{
 				// True only for a press followed by a release without crossing the drag threshold,
 				// which makes it a plain click.
-				bool flag2 = this.mouseDownPoint != null && !this.aglr;
+				bool flag2 = this.mouseDownPoint != null && !this.isMouseDown;
 				this.mouseDownPoint = null;
 				Point pt = a.GetPosition(this.hitTester);
-				bool flag3 = this.agls;
+				bool flag3 = this.isDragging;
 				if (flag3)
 				{
 					// Capture is ended before the move is applied, so the view is reset whether or
@@ -850,7 +850,7 @@ namespace Views
 		private void ShowItemStatus(Point a)
 		{
 			SignalTargetKind kind = this.GetSelectedKind();
-			long num = this.aglp;
+			long num = this.currentItemId;
 			int num2;
 			PolylinePosition point = this.GetNearestPosition(a, out num2);
 			if (point.IsNull())
@@ -865,7 +865,7 @@ namespace Views
 				this.RaiseMessage(result.IsValid() ? (result.GetMessage() + RuntimeGuard.Lookup(1924430770)) : result.GetMessage());
 				return;
 			}
-			ValidationResult result2 = this.GetItemTooltipAt(kind, num, point.GetPolyline().ID, num2, point.Distance - this.aglu);
+			ValidationResult result2 = this.GetItemTooltipAt(kind, num, point.GetPolyline().ID, num2, point.Distance - this.dragDistance);
 			this.RaiseMessage(result2.IsValid() ? (result2.GetMessage() + RuntimeGuard.Lookup(1924430770)) : result2.GetMessage());
 		}
 
@@ -874,10 +874,10 @@ namespace Views
 		/// </summary>
 		private void EndCapture()
 		{
-			bool flag = !this.agls;
+			bool flag = !this.isDragging;
 			if (!flag)
 			{
-				this.agls = false;
+				this.isDragging = false;
 				bool isMouseCaptured = this.map.IsMouseCaptured;
 				if (isMouseCaptured)
 				{
@@ -903,7 +903,7 @@ namespace Views
 			{
 				// Delete and Escape act on the active object only when it belongs to the selected
 				// kind.
-				bool flag2 = this.aglp != 0L && this.aglo == this.GetSelectedKind();
+				bool flag2 = this.currentItemId != 0L && this.currentKind == this.GetSelectedKind();
 				Key key = a.Key;
 				if (key != Key.Delete)
 				{
@@ -920,7 +920,7 @@ namespace Views
 					}
 					else
 					{
-						bool flag4 = this.agls;
+						bool flag4 = this.isDragging;
 						if (flag4)
 						{
 							this.EndCapture();
@@ -961,11 +961,11 @@ namespace Views
 		/// </summary>
 		internal void DeleteSelected()
 		{
-			bool flag = this.aglp == 0L || this.GetNetwork() == null;
+			bool flag = this.currentItemId == 0L || this.GetNetwork() == null;
 			if (!flag)
 			{
-				SignalTargetKind a = this.aglo;
-				ValidationResult result = this.GetItemTooltip(a, this.aglp);
+				SignalTargetKind a = this.currentKind;
+				ValidationResult result = this.GetItemTooltip(a, this.currentItemId);
 				bool flag2 = result.IsValid();
 				if (flag2)
 				{

@@ -244,7 +244,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 
 	private void OnLayerHoverExpired(object sender, EventArgs mouseEventArgs)
 	{
-		lastGroupCloseTime = DateTime.UtcNow;
+		lastGroupTime = DateTime.UtcNow;
 		if (activeGroup != null)
 		{
 			activeGroup.LayerCheck.IsChecked = false;

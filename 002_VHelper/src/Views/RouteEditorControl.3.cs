@@ -187,14 +187,14 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 }
 
                 EndCapture();
-                agmn = GetSelectedKind();
+                lastKind = GetSelectedKind();
                 dragStartHit = position;
-                aglw = lane;
+                dragStartLane = lane;
                 // The origin is taken in map coordinates, while the hit uses hitTester
                 // coordinates. The 5-pixel threshold in UpdateDistanceDrag is measured against
                 // this map point.
                 dragOrigin = e.GetPosition(map);
-                agly = false;
+                isDragActive = false;
                 map.CaptureMouse();
                 Focus();
                 ShowDragDistance(position.Distance);
@@ -208,12 +208,12 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             /// </summary>
             private void UpdateDistanceDrag(System.Windows.Input.MouseEventArgs e, System.Windows.Point position)
             {
-                if (!agly && (e.GetPosition(map) - dragOrigin.Value).Length >= 5.0)
+                if (!isDragActive && (e.GetPosition(map) - dragOrigin.Value).Length >= 5.0)
                 {
-                    agly = true;
+                    isDragActive = true;
                 }
 
-                if (!agly || !hitTester.TryMapToContent(position, out Point contentPoint))
+                if (!isDragActive || !hitTester.TryMapToContent(position, out Point contentPoint))
                 {
                     return;
                 }
@@ -237,12 +237,12 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             {
                 double start = Math.Min(dragStartHit.Distance, distance);
                 editState.markerElement = new PolylinePosition(dragStartHit.GetPolyline(), start, 0.0);
-                editState.repeatCount = aglw;
+                editState.repeatCount = dragStartLane;
                 editState.threshold = Math.Abs(distance - dragStartHit.Distance);
-                agmm = distance;
+                cachedScale = distance;
                 // The status text names the kind, the start link and the lane captured at drag
                 // start.
-                aglt = LocalizedStrings.GetString(1924186165) + GetKindName(agmn) + LocalizedStrings.GetString(1924588622) + GetLinkLabel(dragStartHit.GetPolyline(), 0L) + LocalizedStrings.GetString(1924268632) + aglw.ToString(global::System.Globalization.CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924545334);
+                statusLabel = LocalizedStrings.GetString(1924186165) + GetKindName(lastKind) + LocalizedStrings.GetString(1924588622) + GetLinkLabel(dragStartHit.GetPolyline(), 0L) + LocalizedStrings.GetString(1924268632) + dragStartLane.ToString(global::System.Globalization.CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924545334);
                 RefreshView();
             }
 
@@ -260,13 +260,13 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 }
 
                 PolylinePosition start = dragStartHit;
-                int lane = aglw;
-                double distance = (agly ? agmm : start.Distance);
+                int lane = dragStartLane;
+                double distance = (isDragActive ? cachedScale : start.Distance);
                 ClearDrag();
                 e.Handled = true;
                 // aglk is set before the placement is applied.
-                aglk = true;
-                ApplyPlacementWithOffset(agmn, start, lane, distance);
+                isHintVisible = true;
+                ApplyPlacementWithOffset(lastKind, start, lane, distance);
                 return true;
             }
 
@@ -308,7 +308,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 if (id != 0L)
                 {
                     map.Cursor = global::System.Windows.Input.Cursors.Hand;
-                    aglt = LocalizedStrings.GetString(1924186157) + text + LocalizedStrings.GetString(1924540373) + id.ToString(global::System.Globalization.CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924186138) + (IsLinkBased() ? LocalizedStrings.GetString(1924186239) : LocalizedStrings.GetString(1924545334));
+                    statusLabel = LocalizedStrings.GetString(1924186157) + text + LocalizedStrings.GetString(1924540373) + id.ToString(global::System.Globalization.CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924186138) + (IsLinkBased() ? LocalizedStrings.GetString(1924186239) : LocalizedStrings.GetString(1924545334));
                     RefreshView();
                     return;
                 }
@@ -317,7 +317,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 if (position.IsNull())
                 {
                     map.Cursor = global::System.Windows.Input.Cursors.Arrow;
-                    aglt = null;
+                    statusLabel = null;
                 }
                 else
                 {
@@ -327,7 +327,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                     editState.threshold = 0.0;
                     // The status is the link label and lane number, followed by a text that
                     // depends on whether the selected kind's layer is enabled.
-                    aglt = GetLinkLabel(position.GetPolyline(), 0L) + FormatLaneNumber(lane) + ((!IsLayerEnabled(GetSelectedKind())) ? LocalizedStrings.GetString(1924186206) + text + LocalizedStrings.GetString(1924186556) : LocalizedStrings.GetString(1924186531) + text + LocalizedStrings.GetString(1924545334));
+                    statusLabel = GetLinkLabel(position.GetPolyline(), 0L) + FormatLaneNumber(lane) + ((!IsLayerEnabled(GetSelectedKind())) ? LocalizedStrings.GetString(1924186206) + text + LocalizedStrings.GetString(1924186556) : LocalizedStrings.GetString(1924186531) + text + LocalizedStrings.GetString(1924545334));
                 }
 
                 RefreshView();
@@ -341,7 +341,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             {
                 PolylinePosition position = GetNearestPosition(point, out int lane);
                 editState.isVisible = position.IsNull();
-                RenderedItem? item = FindItemById(GetSelectedKind(), aglp);
+                RenderedItem? item = FindItemById(GetSelectedKind(), currentItemId);
                 // The value read from speed is used as the item's extent along the link. A missing
                 // item counts as 0.
                 double itemLength = item == null ? 0.0 : item.GetValueOrDefault().speed;
@@ -349,21 +349,21 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 // the link. For example, with a link of 100, an extent of 20, a pointer at 95 and
                 // aglu 5: Min(90, 80) = 80, then Max(0, 80) = 80, giving a span of 80 to 100. With
                 // no position or a zero extent, the raw position is used.
-                editState.markerElement = ((position.IsNull() || itemLength <= 0.0) ? position : new PolylinePosition(position.GetPolyline(), Math.Max(0.0, Math.Min(position.Distance - aglu, position.GetPolyline().Length - itemLength)), 0.0));
+                editState.markerElement = ((position.IsNull() || itemLength <= 0.0) ? position : new PolylinePosition(position.GetPolyline(), Math.Max(0.0, Math.Min(position.Distance - dragDistance, position.GetPolyline().Length - itemLength)), 0.0));
                 editState.repeatCount = lane;
                 // The span length is capped at the link length, so an item longer than the link
                 // fills it exactly.
                 editState.threshold = (position.IsNull() ? 0.0 : Math.Min(itemLength, position.GetPolyline().Length));
-                string text = GetKindName(GetSelectedKind()) + LocalizedStrings.GetString(1924540373) + aglp.ToString(global::System.Globalization.CultureInfo.CurrentCulture);
+                string text = GetKindName(GetSelectedKind()) + LocalizedStrings.GetString(1924540373) + currentItemId.ToString(global::System.Globalization.CultureInfo.CurrentCulture);
                 if (position.IsNull())
                 {
                     map.Cursor = global::System.Windows.Input.Cursors.Arrow;
-                    aglt = LocalizedStrings.GetString(1924186598) + text + LocalizedStrings.GetString(1924545334);
+                    statusLabel = LocalizedStrings.GetString(1924186598) + text + LocalizedStrings.GetString(1924545334);
                 }
                 else
                 {
                     map.Cursor = global::System.Windows.Input.Cursors.SizeAll;
-                    aglt = LocalizedStrings.GetString(1924186585) + text + LocalizedStrings.GetString(1924554000) + GetLinkLabel(position.GetPolyline(), 0L) + FormatLaneNumber(lane) + LocalizedStrings.GetString(1924545334);
+                    statusLabel = LocalizedStrings.GetString(1924186585) + text + LocalizedStrings.GetString(1924554000) + GetLinkLabel(position.GetPolyline(), 0L) + FormatLaneNumber(lane) + LocalizedStrings.GetString(1924545334);
                 }
 
                 RefreshView();
@@ -393,7 +393,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 editState.repeatCount = 0;
                 editState.threshold = 0.0;
                 editState.isVisible = false;
-                aglt = null;
+                statusLabel = null;
             }
 
             /// <summary>
@@ -402,9 +402,9 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             /// </summary>
             private void RestoreSelection()
             {
-                if (aglp != 0L && FindItemById(aglo, aglp) == null)
+                if (currentItemId != 0L && FindItemById(currentKind, currentItemId) == null)
                 {
-                    SetActiveObject(aglo, 0L);
+                    SetActiveObject(currentKind, 0L);
                 }
             }
 
@@ -415,14 +415,14 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             /// </summary>
             private void ApplySelectionState()
             {
-                global::System.Nullable<RenderedItem> item = ((!(aglp == 0L)) ? FindItemById(aglo, aglp) : default(RenderedItem?));
+                global::System.Nullable<RenderedItem> item = ((!(currentItemId == 0L)) ? FindItemById(currentKind, currentItemId) : default(RenderedItem?));
                 LinkModel link = ((!item.HasValue) ? null : GetNetwork2().GetRoad(item.GetValueOrDefault().vehicleId));
                 editState.sourceElement = ((link == null) ? default(PolylinePosition) : new PolylinePosition(link, item.GetValueOrDefault().position, 0.0));
                 editState.laneIndex = (item.HasValue ? item.GetValueOrDefault().laneIndex : 0);
                 editState.length = (item.HasValue ? item.GetValueOrDefault().speed : 0.0);
                 // The highlight brush follows the selected kind when an object is selected, and
                 // kind aglo otherwise.
-                editState.highlightBrush = GetLayerBrush(HasSelectedObject() ? GetSelectedKind() : aglo);
+                editState.highlightBrush = GetLayerBrush(HasSelectedObject() ? GetSelectedKind() : currentKind);
             }
 
             /// <summary>
@@ -447,7 +447,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 string text = GetKindName(GetSelectedKind());
                 // The title depends on agls: with it set, the title includes the kind and aglp;
                 // without it, only the kind.
-                LinkTitleText.Text = (agls ? (LocalizedStrings.GetString(1924280327) + text + LocalizedStrings.GetString(1924540373) + aglp.ToString(global::System.Globalization.CultureInfo.CurrentCulture)) : (LocalizedStrings.GetString(1924509239) + text));
+                LinkTitleText.Text = (isDragging ? (LocalizedStrings.GetString(1924280327) + text + LocalizedStrings.GetString(1924540373) + currentItemId.ToString(global::System.Globalization.CultureInfo.CurrentCulture)) : (LocalizedStrings.GetString(1924509239) + text));
                 // A span longer than zero adds its length and unit label to the title.
                 if (editState.threshold > 0.0)
                 {
@@ -538,7 +538,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
 
                 statusBorder.Visibility = System.Windows.Visibility.Visible;
                 string text = GetKindName(GetSelectedKind());
-                global::System.Nullable<RenderedItem> item = ((aglo != GetSelectedKind() || aglp == 0L) ? default(RenderedItem?) : FindItemById(GetSelectedKind(), aglp));
+                global::System.Nullable<RenderedItem> item = ((currentKind != GetSelectedKind() || currentItemId == 0L) ? default(RenderedItem?) : FindItemById(GetSelectedKind(), currentItemId));
                 // Without an item, the header is the kind label with its first letter upper-cased,
                 // which needs a non-empty label. With an item, the format gets the kind name split
                 // into an upper-cased first letter and the rest, the item's timestamp, its
@@ -547,7 +547,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 // A status set by hover or drag in aglt takes precedence. Otherwise the hint
                 // depends on whether an item exists, whether the mode is link-based, and whether
                 // the layer is enabled.
-                NodeSubtitleText.Text = aglt ?? (item.HasValue ? (LocalizedStrings.GetString(1924186476) + (IsLinkBased() ? LocalizedStrings.GetString(1924186789) : LocalizedStrings.GetString(1924186433)) + LocalizedStrings.GetString(1924186779)) : ((!IsLayerEnabled(GetSelectedKind())) ? (LocalizedStrings.GetString(1924202309) + text + LocalizedStrings.GetString(1924186851)) : (LocalizedStrings.GetString(1924186354) + text + LocalizedStrings.GetString(1924186851))) + LocalizedStrings.GetString(1924186828));
+                NodeSubtitleText.Text = statusLabel ?? (item.HasValue ? (LocalizedStrings.GetString(1924186476) + (IsLinkBased() ? LocalizedStrings.GetString(1924186789) : LocalizedStrings.GetString(1924186433)) + LocalizedStrings.GetString(1924186779)) : ((!IsLayerEnabled(GetSelectedKind())) ? (LocalizedStrings.GetString(1924202309) + text + LocalizedStrings.GetString(1924186851)) : (LocalizedStrings.GetString(1924186354) + text + LocalizedStrings.GetString(1924186851))) + LocalizedStrings.GetString(1924186828));
                 return true;
             }
 
@@ -665,8 +665,8 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 Focus();
                 editState.selectedIndex = index;
                 editState.anchorPoint = GetSelectedLink().GetPolyline()[index];
-                agmo = e.GetPosition(map);
-                agmp = false;
+                lastPanPoint = e.GetPosition(map);
+                isMovingLink = false;
                 map.CaptureMouse();
                 e.Handled = true;
                 BuildVertexStatus();
@@ -690,12 +690,12 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
 
                 if (IsVertexSelected())
                 {
-                    if (agmo != null && (e.GetPosition(map) - agmo.Value).Length >= 5.0)
+                    if (lastPanPoint != null && (e.GetPosition(map) - lastPanPoint.Value).Length >= 5.0)
                     {
-                        agmp = true;
+                        isMovingLink = true;
                     }
 
-                    if (agmp && hitTester.TryMapToContent(position, out Point point))
+                    if (isMovingLink && hitTester.TryMapToContent(position, out Point point))
                     {
                         // After the threshold, the dragged vertex snaps to another vertex within 7
                         // pixels; hoverIndex is -1 when none is in range.
@@ -751,7 +751,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                     return false;
                 }
 
-                bool moved = agmp;
+                bool moved = isMovingLink;
                 LinkModel link = GetSelectedLink();
                 int selectedIndex = editState.selectedIndex;
                 int hoverIndex = editState.hoverIndex;
@@ -796,8 +796,8 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 // The content point where the link was grabbed; every later offset is measured
                 // from it.
                 movingLinkOffset = point;
-                agmo = e.GetPosition(map);
-                agmp = false;
+                lastPanPoint = e.GetPosition(map);
+                isMovingLink = false;
                 map.CaptureMouse();
                 e.Handled = true;
                 return true;
@@ -810,12 +810,12 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             /// </summary>
             private void UpdateLinkMove(System.Windows.Input.MouseEventArgs e, System.Windows.Point position)
             {
-                if (agmo != null && (e.GetPosition(map) - agmo.Value).Length >= 5.0)
+                if (lastPanPoint != null && (e.GetPosition(map) - lastPanPoint.Value).Length >= 5.0)
                 {
-                    agmp = true;
+                    isMovingLink = true;
                 }
 
-                if (!agmp || !hitTester.TryMapToContent(position, out Point contentPoint))
+                if (!isMovingLink || !hitTester.TryMapToContent(position, out Point contentPoint))
                 {
                     return;
                 }
@@ -835,7 +835,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             /// </summary>
             private void EndLinkMove(System.Windows.Input.MouseButtonEventArgs e)
             {
-                bool moved = agmp;
+                bool moved = isMovingLink;
                 LinkModel link = movingLink;
                 Vector offset = (editState.dragOffset).GetValueOrDefault();
                 ClearLinkMove();
@@ -860,8 +860,8 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
 
                 movingLink = null;
                 editState.dragOffset = null;
-                agmo = null;
-                agmp = false;
+                lastPanPoint = null;
+                isMovingLink = false;
                 if (map.IsMouseCaptured)
                 {
                     map.ReleaseMouseCapture();
@@ -886,8 +886,8 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
 
                 editState.selectedIndex = -1;
                 editState.hoverIndex = -1;
-                agmo = null;
-                agmp = false;
+                lastPanPoint = null;
+                isMovingLink = false;
                 if (map.IsMouseCaptured)
                 {
                     map.ReleaseMouseCapture();

@@ -98,7 +98,7 @@ namespace Views
       list.Insert(a.Item2 + 1, a.Item3);
       ValidationResult result = this.CreateEntry(a.Item1, (IList<Point>) list, LocalizedStrings.GetString(1924187802));
       // Clears the hover marker that OnMapMouseMove set for this edge.
-      this.agnt = new Point?();
+      this.pathHoverPoint = new Point?();
       this.RaiseMessage(result.IsValid() ? result.GetMessage() + LocalizedStrings.GetString(1924187895) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924187860) : result.GetMessage());
       this.RefreshView();
     }
@@ -132,7 +132,7 @@ namespace Views
       Point point;
       if (!this.hitTester.TryMapToContent(a.GetPosition((IInputElement) this.hitTester), out point))
         return;
-      if (this.pendingPoints.Count == 0 && !this.agne.HasValue)
+      if (this.pendingPoints.Count == 0 && !this.sectionStartPoint.HasValue)
       {
         Tuple<long, int, Point> tuple = this.FindSegmentAt(a.GetPosition((IInputElement) this.hitTester));
         if (tuple != null)
@@ -141,7 +141,7 @@ namespace Views
           return;
         }
       }
-      if (this.IsObstaclesKind() && this.agni != DrawMode.Polygon)
+      if (this.IsObstaclesKind() && this.drawMode != DrawMode.Polygon)
       {
         this.BeginDrag(point);
       }
@@ -163,7 +163,7 @@ namespace Views
             this.pendingPoints.Add(point);
           // agnk is the trailing point that RefreshOverlay joins to the polygon preview; mouse
           // moves update it.
-          this.agnk = new Point?(point);
+          this.polygonHoverPoint = new Point?(point);
           this.UpdateStatusText();
           this.RefreshView();
           this.Focus();
@@ -175,7 +175,7 @@ namespace Views
     {
       // Below three vertices the message has only the count; from three on, when the polygon can
       // be committed, it also names the current kind.
-      this.agns = this.pendingPoints.Count < 3 ? string.Format((IFormatProvider) CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924187714), (object) this.pendingPoints.Count) : string.Format((IFormatProvider) CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924187854), (object) this.pendingPoints.Count, (object) this.GetCurrentKindName());
+      this.pathHint = this.pendingPoints.Count < 3 ? string.Format((IFormatProvider) CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924187714), (object) this.pendingPoints.Count) : string.Format((IFormatProvider) CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924187854), (object) this.pendingPoints.Count, (object) this.GetCurrentKindName());
     }
 
     private void CommitVertices()
@@ -199,18 +199,18 @@ namespace Views
     /// </summary>
     private void BeginDrag(Point a)
     {
-      if (this.agng.HasValue)
+      if (this.sectionEndPoint.HasValue)
       {
         this.CompleteArcAt(a);
       }
       else
       {
         this.SetObstacleId(0L);
-        this.agne = new Point?(a);
-        this.agnf = a;
+        this.sectionStartPoint = new Point?(a);
+        this.sectionAnchor = a;
         this.isCapturingDrag = true;
         this.map.CaptureMouse();
-        this.agns = this.agni == DrawMode.Rectangle ? LocalizedStrings.GetString(1924188117) : LocalizedStrings.GetString(1924188056);
+        this.pathHint = this.drawMode == DrawMode.Rectangle ? LocalizedStrings.GetString(1924188117) : LocalizedStrings.GetString(1924188056);
         this.RefreshView();
         this.Focus();
       }
@@ -223,32 +223,32 @@ namespace Views
     /// </summary>
     private bool FinishDragGesture(MouseButtonEventArgs a)
     {
-      if (!this.isCapturingDrag || !this.agne.HasValue)
+      if (!this.isCapturingDrag || !this.sectionStartPoint.HasValue)
         return false;
       this.isCapturingDrag = false;
       if (this.map.IsMouseCaptured)
         this.map.ReleaseMouseCapture();
       a.Handled = true;
-      this.aglk = true;
+      this.isHintVisible = true;
       Point point;
       // When the release point cannot be mapped, the last point from mouse moves is kept in agnf.
       if (this.hitTester.TryMapToContent(a.GetPosition((IInputElement) this.hitTester), out point))
-        this.agnf = point;
+        this.sectionAnchor = point;
       Point p1;
       Point p2;
-      if (!this.hitTester.TryMapToContentRaw(this.agne.Value, out p1) || !this.hitTester.TryMapToContentRaw(this.agnf, out p2) || (p2 - p1).Length < 5.0)
+      if (!this.hitTester.TryMapToContentRaw(this.sectionStartPoint.Value, out p1) || !this.hitTester.TryMapToContentRaw(this.sectionAnchor, out p2) || (p2 - p1).Length < 5.0)
       {
         this.CancelDrag();
-        this.RaiseMessage(this.agni == DrawMode.Rectangle ? LocalizedStrings.GetString(1924187987) : LocalizedStrings.GetString(1924187951));
+        this.RaiseMessage(this.drawMode == DrawMode.Rectangle ? LocalizedStrings.GetString(1924187987) : LocalizedStrings.GetString(1924187951));
       }
-      else if (this.agni == DrawMode.Circle)
+      else if (this.drawMode == DrawMode.Circle)
       {
-        this.CompleteArcAt(this.agnf);
+        this.CompleteArcAt(this.sectionAnchor);
       }
       else
       {
-        this.agng = new Point?(this.agnf);
-        this.agns = LocalizedStrings.GetString(1924188312);
+        this.sectionEndPoint = new Point?(this.sectionAnchor);
+        this.pathHint = LocalizedStrings.GetString(1924188312);
         this.RefreshView();
         this.RefreshTooltip();
       }
@@ -262,27 +262,27 @@ namespace Views
     /// </summary>
     private List<Point> BuildPreviewPath(Point a)
     {
-      if (!this.agne.HasValue)
+      if (!this.sectionStartPoint.HasValue)
         return (List<Point>) null;
-      Point p1 = this.agne.Value;
-      if (this.agni == DrawMode.Circle)
+      Point p1 = this.sectionStartPoint.Value;
+      if (this.drawMode == DrawMode.Circle)
         return NetworkEditor.ifx(p1, (a - p1).Length);
-      if (!this.agng.HasValue)
+      if (!this.sectionEndPoint.HasValue)
         return new List<Point>()
         {
           p1,
           a
         };
-      Vector p2 = this.agng.Value - p1;
+      Vector p2 = this.sectionEndPoint.Value - p1;
       // A zero-length first edge has no normal; the two points are returned instead, which
       // CompleteArcAt drops because there are fewer than three.
       if (p2.Length < 1E-09)
-        return new List<Point>() { p1, this.agng.Value };
+        return new List<Point>() { p1, this.sectionEndPoint.Value };
       // Unit vector perpendicular to the first edge. With agne=(0,0) and agng=(10,0) the normal is
       // (0,1), and a=(5,4) gives a dot product, and so an offset, of 4.
       Vector normal = new Vector(-p2.Y, p2.X);
       normal.Normalize();
-      return NetworkEditor.ifw(p1, this.agng.Value, Vector.Multiply(a - p1, normal));
+      return NetworkEditor.ifw(p1, this.sectionEndPoint.Value, Vector.Multiply(a - p1, normal));
     }
 
     /// <summary>
@@ -305,14 +305,14 @@ namespace Views
     /// </summary>
     private void CancelDrag()
     {
-      if (!this.agne.HasValue)
+      if (!this.sectionStartPoint.HasValue)
         return;
-      this.agne = new Point?();
-      this.agng = new Point?();
+      this.sectionStartPoint = new Point?();
+      this.sectionEndPoint = new Point?();
       if (this.isCapturingDrag && this.map.IsMouseCaptured)
         this.map.ReleaseMouseCapture();
       this.isCapturingDrag = false;
-      this.agns = (string) null;
+      this.pathHint = (string) null;
       this.RefreshView();
     }
 
@@ -346,7 +346,7 @@ namespace Views
         }
         else
         {
-          this.agnl = operation.points.ToList<Point>();
+          this.polygonPoints = operation.points.ToList<Point>();
           this.RefreshView();
           this.Dispatcher.BeginInvoke((Delegate) new Action(operation.RunAndApply), Array.Empty<object>());
         }
@@ -393,11 +393,11 @@ namespace Views
     /// </summary>
     internal void DeleteSection()
     {
-      if (this.agnd == 0L || this.GetNetwork() == null)
+      if (this.selectedObstacleId == 0L || this.GetNetwork() == null)
         return;
       ValidationResult result = this.GetNetwork().ige((IEnumerable<long>) new long[1]
       {
-        this.agnd
+        this.selectedObstacleId
       });
       if (result.IsValid())
         this.SetObstacleId(0L);
@@ -412,9 +412,9 @@ namespace Views
       // The mode buttons are shown only for obstacles, since only that kind uses rectangle and
       // circle drawing in OnPrimaryButtonDown.
       this.modePanel.Visibility = this.IsObstaclesKind() ? Visibility.Visible : Visibility.Collapsed;
-      this.labelsToggle.IsChecked = new bool?(this.agni == DrawMode.Polygon);
-      this.gridToggle.IsChecked = new bool?(this.agni == DrawMode.Rectangle);
-      this.areaModeToggle.IsChecked = new bool?(this.agni == DrawMode.Circle);
+      this.labelsToggle.IsChecked = new bool?(this.drawMode == DrawMode.Polygon);
+      this.gridToggle.IsChecked = new bool?(this.drawMode == DrawMode.Rectangle);
+      this.areaModeToggle.IsChecked = new bool?(this.drawMode == DrawMode.Circle);
     }
 
     private void OnModeToggleClick(object a, RoutedEventArgs b)
@@ -451,7 +451,7 @@ namespace Views
         }
         else
         {
-          this.agnl = context.Points.ToList<Point>();
+          this.polygonPoints = context.Points.ToList<Point>();
           this.RefreshView();
           this.Dispatcher.BeginInvoke((Delegate) new Action(context.Execute), Array.Empty<object>());
         }
@@ -521,8 +521,8 @@ namespace Views
       if (this.pendingPoints.Count == 0)
         return;
       this.pendingPoints.Clear();
-      this.agnk = new Point?();
-      this.agns = (string) null;
+      this.polygonHoverPoint = new Point?();
+      this.pathHint = (string) null;
       this.RefreshView();
     }
 
@@ -538,7 +538,7 @@ namespace Views
         return false;
       this.Focus();
       Point position = a.GetPosition((IInputElement) this.hitTester);
-      if (this.agng.HasValue)
+      if (this.sectionEndPoint.HasValue)
       {
         Point point;
         if (this.hitTester.TryMapToContent(position, out point))
@@ -560,7 +560,7 @@ namespace Views
         // The press point is stored in map coordinates, so OnMapMouseMove can tell a click from a
         // drag with its 5 pixel threshold.
         this.mouseDownPoint2 = new Point?(a.GetPosition((IInputElement) this.map));
-        this.agnr = false;
+        this.isPathActive = false;
         int index = this.FindVertexIndexAt(position);
         // A vertex hit keeps the current entry; otherwise the item under the pointer is looked up,
         // and 0 means nothing was hit.
@@ -585,11 +585,11 @@ namespace Views
           // The result is ignored; when mapping fails, contentPoint is the default point, and drag
           // offsets are measured from it.
           this.hitTester.TryMapToContent(position, out contentPoint);
-          this.agnm = true;
+          this.isPolygonClosed = true;
           // agnn is the vertex being dragged, or -1 when the whole outline moves.
           this.agnn = index;
-          this.agno = contentPoint;
-          this.agnp = (List<Point>) null;
+          this.vertexDragStart = contentPoint;
+          this.pathPoints = (List<Point>) null;
           this.map.CaptureMouse();
           this.UpdateSelectionHint();
         }
@@ -611,11 +611,11 @@ namespace Views
       Point position = a.GetPosition((IInputElement) this.hitTester);
       this.lastMousePosition = position;
       bool flag1 = this.hitTester.TryMapToContent(position, out context.Point);
-      if (this.agne.HasValue)
+      if (this.sectionStartPoint.HasValue)
       {
         if (flag1)
         {
-          this.agnf = context.Point;
+          this.sectionAnchor = context.Point;
           this.RefreshView();
         }
       }
@@ -623,29 +623,29 @@ namespace Views
       {
         if (flag1)
         {
-          this.agnk = new Point?(context.Point);
+          this.polygonHoverPoint = new Point?(context.Point);
           this.RefreshView();
         }
       }
       else
       {
         if (this.mouseDownPoint2.HasValue && (a.GetPosition((IInputElement) this.map) - this.mouseDownPoint2.Value).Length >= 5.0)
-          this.agnr = true;
-        if (this.agnm)
+          this.isPathActive = true;
+        if (this.isPolygonClosed)
         {
           Tuple<long, List<Point>, string> tuple = this.GetCurrentEntry();
-          if (this.agnr && tuple != null && flag1)
+          if (this.isPathActive && tuple != null && flag1)
           {
             DragContext drag = new DragContext();
             // The offset is measured from the press point agno, so each move redraws from the
             // stored entry points and errors do not build up across moves.
-            drag.Offset = context.Point - this.agno;
+            drag.Offset = context.Point - this.vertexDragStart;
             if (this.agnn >= 0)
-              this.agnp = tuple.Item2.Select<Point, Point>(new Func<Point, int, Point>(context.AdjustPoint)).ToList<Point>();
+              this.pathPoints = tuple.Item2.Select<Point, Point>(new Func<Point, int, Point>(context.AdjustPoint)).ToList<Point>();
             else
-              this.agnp = tuple.Item2.Select<Point, Point>(new Func<Point, Point>(drag.Translate)).ToList<Point>();
+              this.pathPoints = tuple.Item2.Select<Point, Point>(new Func<Point, Point>(drag.Translate)).ToList<Point>();
             this.map.Cursor = Cursors.SizeAll;
-            this.agns = this.agnn >= 0 ? LocalizedStrings.GetString(1924188207) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString() + LocalizedStrings.GetString(1924545334) : LocalizedStrings.GetString(1924186585) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString() + LocalizedStrings.GetString(1924545334);
+            this.pathHint = this.agnn >= 0 ? LocalizedStrings.GetString(1924188207) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString() + LocalizedStrings.GetString(1924545334) : LocalizedStrings.GetString(1924186585) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString() + LocalizedStrings.GetString(1924545334);
             this.RefreshView();
           }
         }
@@ -653,12 +653,12 @@ namespace Views
         {
           // The previous hover point is kept so the view is redrawn only when the edge marker
           // actually changes.
-          Point? previous = this.agnt;
-          this.agnt = new Point?();
+          Point? previous = this.pathHoverPoint;
+          this.pathHoverPoint = new Point?();
           if (this.FindVertexIndexAt(position) >= 0)
           {
             this.map.Cursor = Cursors.SizeAll;
-            this.agns = LocalizedStrings.GetString(1924188277) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924545334);
+            this.pathHint = LocalizedStrings.GetString(1924188277) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924545334);
           }
           else
           {
@@ -666,8 +666,8 @@ namespace Views
             if ((tuple = this.FindSegmentAt(position)) != null)
             {
               this.map.Cursor = Cursors.Cross;
-              this.agnt = new Point?(tuple.Item3);
-              this.agns = LocalizedStrings.GetString(1924188243) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString((IFormatProvider) CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924186556);
+              this.pathHoverPoint = new Point?(tuple.Item3);
+              this.pathHint = LocalizedStrings.GetString(1924188243) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString((IFormatProvider) CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924186556);
             }
             else
             {
@@ -675,18 +675,18 @@ namespace Views
               if (node != 0L)
               {
                 this.map.Cursor = Cursors.Hand;
-                this.agns = LocalizedStrings.GetString(1924186157) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + node.ToString((IFormatProvider) CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924186138) + (this.IsSectionsKind() ? LocalizedStrings.GetString(1924545334) : LocalizedStrings.GetString(1924186239));
+                this.pathHint = LocalizedStrings.GetString(1924186157) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + node.ToString((IFormatProvider) CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924186138) + (this.IsSectionsKind() ? LocalizedStrings.GetString(1924545334) : LocalizedStrings.GetString(1924186239));
               }
               else
               {
                 this.map.Cursor = Cursors.Cross;
-                this.agns = (string) null;
+                this.pathHint = (string) null;
               }
             }
           }
           // Nullable comparison: null against a value, or two different points, counts as a
           // change.
-          if (this.agnt != previous)
+          if (this.pathHoverPoint != previous)
             this.RefreshView();
           this.RefreshTooltip();
         }
@@ -707,12 +707,12 @@ namespace Views
         return true;
       // True when the button went down here and the pointer never passed the 5 pixel drag
       // threshold.
-      bool flag = this.mouseDownPoint2.HasValue && !this.agnr;
+      bool flag = this.mouseDownPoint2.HasValue && !this.isPathActive;
       this.mouseDownPoint2 = new Point?();
-      if (this.agnm)
+      if (this.isPolygonClosed)
       {
         // agnp and agnn are copied because EndVertexEdit resets them.
-        List<Point> points = this.agnp;
+        List<Point> points = this.pathPoints;
         int index = this.agnn;
         this.EndVertexEdit();
         a.Handled = true;
@@ -734,15 +734,15 @@ namespace Views
     /// </summary>
     private void EndVertexEdit()
     {
-      if (!this.agnm)
+      if (!this.isPolygonClosed)
         return;
-      this.agnm = false;
-      this.agnp = (List<Point>) null;
+      this.isPolygonClosed = false;
+      this.pathPoints = (List<Point>) null;
       this.agnn = -1;
       if (this.map.IsMouseCaptured)
         this.map.ReleaseMouseCapture();
       this.map.Cursor = Cursors.Arrow;
-      this.agns = (string) null;
+      this.pathHint = (string) null;
       this.RefreshView();
       this.UpdateSelectionHint();
     }
@@ -764,7 +764,7 @@ namespace Views
           if (this.HasPendingSelection())
             this.UpdateStatusText();
           else
-            this.agns = (string) null;
+            this.pathHint = (string) null;
           this.RefreshView();
           break;
         case Key.Return:
@@ -787,11 +787,11 @@ namespace Views
         case Key.Escape:
           // Escape undoes one layer at a time: a drag, then a polygon in progress, then a vertex
           // drag, then the selection, and finally ApplyCurrentOption.
-          if (this.agne.HasValue)
+          if (this.sectionStartPoint.HasValue)
             this.CancelDrag();
           else if (this.HasPendingSelection())
             this.ClearVertices();
-          else if (this.agnm)
+          else if (this.isPolygonClosed)
             this.EndVertexEdit();
           else if (this.GetCurrentId() != 0L)
             this.SetCurrentId(0L);
@@ -811,11 +811,11 @@ namespace Views
     /// </summary>
     internal void DeleteNode()
     {
-      if (this.agnb == 0L || this.GetNetwork() == null)
+      if (this.selectedNodeId == 0L || this.GetNetwork() == null)
         return;
       ValidationResult result = this.GetNetwork().igd((IEnumerable<long>) new long[1]
       {
-        this.agnb
+        this.selectedNodeId
       });
       if (result.IsValid())
         this.SetNodeId(0L);
@@ -828,11 +828,11 @@ namespace Views
     /// </summary>
     internal void DeleteObstacle()
     {
-      if (this.agnc == 0L || this.GetNetwork() == null)
+      if (this.selectedSectionId == 0L || this.GetNetwork() == null)
         return;
       ValidationResult result = this.GetNetwork().igm((IEnumerable<long>) new long[1]
       {
-        this.agnc
+        this.selectedSectionId
       });
       if (result.IsValid())
         this.SetSectionId(0L);
@@ -866,35 +866,35 @@ namespace Views
     /// </summary>
     private void RefreshOverlay()
     {
-      if (!this.HasKind() || this.HasPendingSelection() || this.agnm)
+      if (!this.HasKind() || this.HasPendingSelection() || this.isPolygonClosed)
         this.editState.lastPoint = new Point?();
       else
-        this.editState.lastPoint = this.agnt;
+        this.editState.lastPoint = this.pathHoverPoint;
       Intersection node;
       // With a kind active, the selected entry's points are used; otherwise the points of node
       // agnb are looked up, and null is used when it is missing.
-      List<Point> points = this.HasKind() ? this.GetCurrentEntry()?.Item2 : (this.agnb != 0L && this.GetNetwork2() != null && this.GetNetwork2().Nodes.TryGetValue(this.agnb, out node) ? node.Points : (List<Point>) null);
+      List<Point> points = this.HasKind() ? this.GetCurrentEntry()?.Item2 : (this.selectedNodeId != 0L && this.GetNetwork2() != null && this.GetNetwork2().Nodes.TryGetValue(this.selectedNodeId, out node) ? node.Points : (List<Point>) null);
       // Points from a drag in progress replace the stored outline, so the preview follows the
       // pointer.
-      this.editState.points = this.agnp ?? points;
-      if (this.agne.HasValue)
+      this.editState.points = this.pathPoints ?? points;
+      if (this.sectionStartPoint.HasValue)
       {
-        this.editState.controlPoints = (IList<Point>) this.BuildPreviewPath(this.agnf);
-        this.editState.isClosed = this.agni == DrawMode.Circle || this.agng.HasValue;
+        this.editState.controlPoints = (IList<Point>) this.BuildPreviewPath(this.sectionAnchor);
+        this.editState.isClosed = this.drawMode == DrawMode.Circle || this.sectionEndPoint.HasValue;
       }
       else if (this.pendingPoints.Count > 0)
       {
         List<Point> others = this.pendingPoints.ToList<Point>();
         // The trailing point is added only when it differs from the last vertex by more than 0.01,
         // so no zero-length edge is drawn.
-        if (this.agnk.HasValue && (this.agnk.Value - others[others.Count - 1]).Length > 0.01)
-          others.Add(this.agnk.Value);
+        if (this.polygonHoverPoint.HasValue && (this.polygonHoverPoint.Value - others[others.Count - 1]).Length > 0.01)
+          others.Add(this.polygonHoverPoint.Value);
         this.editState.controlPoints = (IList<Point>) others;
         this.editState.isClosed = false;
       }
       else
       {
-        this.editState.controlPoints = this.agnl;
+        this.editState.controlPoints = this.polygonPoints;
         this.editState.isClosed = true;
       }
     }
@@ -912,8 +912,8 @@ namespace Views
       Tuple<long, List<Point>, string> tuple = this.GetCurrentEntry();
       string objPath = this.GetCurrentKindLabel();
       this.tooltipTitle.Text = this.HasPendingSelection() ? LocalizedStrings.GetString(1924188565) + this.GetCurrentKindName() : (tuple == null ? objPath + LocalizedStrings.GetString(1924535211) : (string.IsNullOrWhiteSpace(tuple.Item3) ? objPath + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString((IFormatProvider) CultureInfo.CurrentCulture) : objPath + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString((IFormatProvider) CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924562068) + tuple.Item3));
-      string str = !this.IsObstaclesKind() || this.agni == DrawMode.Polygon ? LocalizedStrings.GetString(1924188416) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924188524) : (this.agni == DrawMode.Rectangle ? LocalizedStrings.GetString(1924188650) : LocalizedStrings.GetString(1924188574));
-      this.NodeSubtitleText.Text = this.agns ?? (tuple == null ? str + LocalizedStrings.GetString(1924188767) : (this.IsSectionsKind() ? LocalizedStrings.GetString(1924188868) : LocalizedStrings.GetString(1924188490)));
+      string str = !this.IsObstaclesKind() || this.drawMode == DrawMode.Polygon ? LocalizedStrings.GetString(1924188416) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924188524) : (this.drawMode == DrawMode.Rectangle ? LocalizedStrings.GetString(1924188650) : LocalizedStrings.GetString(1924188574));
+      this.NodeSubtitleText.Text = this.pathHint ?? (tuple == null ? str + LocalizedStrings.GetString(1924188767) : (this.IsSectionsKind() ? LocalizedStrings.GetString(1924188868) : LocalizedStrings.GetString(1924188490)));
       return true;
     }
 

@@ -47,20 +47,20 @@ namespace Views
 		/// </summary>
 		private void ToggleEditMode()
 		{
-			if (agod != GetUiScheduler().IsDrawing())
+			if (isObstacleHover != GetUiScheduler().IsDrawing())
 			{
-				agod = GetUiScheduler().IsDrawing();
+				isObstacleHover = GetUiScheduler().IsDrawing();
 				// Clears the press and hover points on both transitions, so a stale press cannot
 				// become a vertex and a stale dashed preview line is not drawn.
-				agoa = null;
-				agob = null;
-				if (agod)
+				obstacleStartPoint = null;
+				obstacleEndPoint = null;
+				if (isObstacleHover)
 				{
 					ResetPendingInput();
 					ExitRoutingMode();
 					DeactivateCurrent();
-					agoe = hitTester.IsHitTestVisible;
-					agof = map.Cursor;
+					isObstacleActive = hitTester.IsHitTestVisible;
+					currentCursor = map.Cursor;
 					// Switching off hit testing on hitTester keeps clicks on the network content
 					// from competing with vertex placement while drawing.
 					hitTester.IsHitTestVisible = false;
@@ -69,8 +69,8 @@ namespace Views
 				}
 				else
 				{
-					hitTester.IsHitTestVisible = agoe;
-					map.Cursor = agof;
+					hitTester.IsHitTestVisible = isObstacleActive;
+					map.Cursor = currentCursor;
 				}
 			}
 		}
@@ -99,11 +99,11 @@ namespace Views
 			if (b == 2)
 			{
 				GetUiScheduler().FinishPolygon();
-				agoa = null;
+				obstacleStartPoint = null;
 				return true;
 			}
-			agoa = a;
-			agoc = false;
+			obstacleStartPoint = a;
+			isObstacleDrag = false;
 			return false;
 		}
 
@@ -126,14 +126,14 @@ namespace Views
 		/// </summary>
 		internal void AddPolygonVertex(Point a)
 		{
-			if (!GetUiScheduler().IsDrawing() || !agoa.HasValue)
+			if (!GetUiScheduler().IsDrawing() || !obstacleStartPoint.HasValue)
 			{
 				return;
 			}
-			bool num = !agoc && (a - agoa.Value).Length < 5.0;
+			bool num = !isObstacleDrag && (a - obstacleStartPoint.Value).Length < 5.0;
 			// Cleared before the remaining checks so that one press can produce at most one
 			// vertex.
-			agoa = null;
+			obstacleStartPoint = null;
 			if (!num)
 			{
 				return;
@@ -165,12 +165,12 @@ namespace Views
 			{
 				return;
 			}
-			if (agoa.HasValue && (a - agoa.Value).Length >= 5.0)
+			if (obstacleStartPoint.HasValue && (a - obstacleStartPoint.Value).Length >= 5.0)
 			{
-				agoc = true;
+				isObstacleDrag = true;
 			}
 			Location location = map.ViewToLocation(a);
-			agob = ((location == null) ? ((Point?)null) : new Point(Location.NormalizeLongitude(location.Longitude), location.Latitude));
+			obstacleEndPoint = ((location == null) ? ((Point?)null) : new Point(Location.NormalizeLongitude(location.Longitude), location.Latitude));
 			this.RedrawOverlay();
 		}
 
@@ -299,14 +299,14 @@ namespace Views
 				});
 				// The dashed line runs from the last vertex through the hover point and back to
 				// the first vertex, showing how the ring would close if the user clicked there.
-				if (agob.HasValue && IsFinitePoint(this.ToViewPoint(agob.Value)))
+				if (obstacleEndPoint.HasValue && IsFinitePoint(this.ToViewPoint(obstacleEndPoint.Value)))
 				{
 					backgroundCanvas.Children.Add(new Polyline
 					{
 						Points = new PointCollection
 						{
 							points2[points2.Count - 1],
-							this.ToViewPoint(agob.Value),
+							this.ToViewPoint(obstacleEndPoint.Value),
 							points2[0]
 						},
 						Stroke = Brushes.DarkOrange,
@@ -356,11 +356,11 @@ namespace Views
 		/// </summary>
 		internal void AddSelectionChanged(EventHandler a)
 		{
-			EventHandler eventHandler = agou;
+			EventHandler eventHandler = PriorityRulesChanged;
 			while (true)
 			{
 				EventHandler eventHandler2 = (EventHandler)Delegate.Combine(eventHandler, a);
-				EventHandler eventHandler3 = Interlocked.CompareExchange(ref agou, eventHandler2, eventHandler);
+				EventHandler eventHandler3 = Interlocked.CompareExchange(ref PriorityRulesChanged, eventHandler2, eventHandler);
 				if (eventHandler3 == eventHandler)
 				{
 					break;
@@ -375,11 +375,11 @@ namespace Views
 		/// </summary>
 		internal void RemoveSelectionChanged(EventHandler a)
 		{
-			EventHandler eventHandler = agou;
+			EventHandler eventHandler = PriorityRulesChanged;
 			while (true)
 			{
 				EventHandler eventHandler2 = (EventHandler)Delegate.Remove(eventHandler, a);
-				EventHandler eventHandler3 = Interlocked.CompareExchange(ref agou, eventHandler2, eventHandler);
+				EventHandler eventHandler3 = Interlocked.CompareExchange(ref PriorityRulesChanged, eventHandler2, eventHandler);
 				if (eventHandler3 == eventHandler)
 				{
 					break;
@@ -390,7 +390,7 @@ namespace Views
 
 		internal Func<NetworkEditor.PriorityRuleData, VHelper.VISSIMPriorityRule, NetworkEditor.PriorityRuleData> GetRuleResolver()
 		{
-			return agov;
+			return priorityRuleMapper;
 		}
 
 		/// <summary>
@@ -400,7 +400,7 @@ namespace Views
 		/// </summary>
 		internal void SetBusLineResolver(Func<NetworkEditor.PriorityRuleData, VHelper.VISSIMPriorityRule, NetworkEditor.PriorityRuleData> a)
 		{
-			agov = a;
+			priorityRuleMapper = a;
 		}
 
 		internal void BeginRuleEdit()
@@ -428,7 +428,7 @@ namespace Views
 				RefreshView();
 				if (num)
 				{
-					agou?.Invoke(this, EventArgs.Empty);
+					PriorityRulesChanged?.Invoke(this, EventArgs.Empty);
 				}
 			}
 		}
@@ -547,12 +547,12 @@ namespace Views
 					// instead.
 					SelectRule(0L, -1);
 					selectedLane = position;
-					agok = lane;
+					selectedLaneIndex = lane;
 					// agol and agom start at the picked lane; mouse moves later replace them with
 					// the hovered lane as the preview target.
-					agol = position;
-					agom = lane;
-					agot = RuntimeGuard.Lookup(1924188974) + GetLinkLabel(position.GetPolyline(), 0L) + RuntimeGuard.Lookup(1924268632) + lane.ToString(CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924188954);
+					targetLane = position;
+					targetLaneIndex = lane;
+					conflictHint = RuntimeGuard.Lookup(1924188974) + GetLinkLabel(position.GetPolyline(), 0L) + RuntimeGuard.Lookup(1924268632) + lane.ToString(CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924188954);
 					RefreshView();
 					Focus();
 				}
@@ -561,7 +561,7 @@ namespace Views
 			{
 				// Copies the pick before ClearSelection resets selectedLane and agol.
 				PolylinePosition first = selectedLane;
-				int firstLane = agok;
+				int firstLane = selectedLaneIndex;
 				ClearSelection();
 				CreateConflictRule(first, firstLane, position, lane);
 			}
@@ -595,7 +595,7 @@ namespace Views
 			}
 			else
 			{
-				agon = command.Request;
+				priorityRule = command.Request;
 				RefreshView();
 				Dispatcher.BeginInvoke(new Action(command.LoadPriorityRule));
 			}
@@ -625,8 +625,8 @@ namespace Views
 			if (HasSelectedLane())
 			{
 				selectedLane = default(PolylinePosition);
-				agol = default(PolylinePosition);
-				agot = null;
+				targetLane = default(PolylinePosition);
+				conflictHint = null;
 				RefreshView();
 			}
 		}
@@ -649,8 +649,8 @@ namespace Views
 			{
 				return true;
 			}
-			agoo = a.GetPosition(map);
-			agop = false;
+			conflictDragPoint = a.GetPosition(map);
+			isConflictHover = false;
 			int markerIndex;
 			long ruleId = FindConflictAt(a.GetPosition(hitTester), out markerIndex);
 			if (ruleId == 0L)
@@ -661,12 +661,12 @@ namespace Views
 			a.Handled = true;
 			if (a.ClickCount >= 2)
 			{
-				agoo = null;
+				conflictDragPoint = null;
 				ShowRuleDetails(ruleId, Math.Max(0, markerIndex));
 				return true;
 			}
 			isDraggingConflict = true;
-			agor = default(PolylinePosition);
+			conflictPosition = default(PolylinePosition);
 			map.CaptureMouse();
 			UpdateSelectionHint();
 			return true;
@@ -693,28 +693,28 @@ namespace Views
 				PolylinePosition position = this.FindLaneAt(point, out lane);
 				if (!position.IsNull())
 				{
-					agol = position;
-					agom = lane;
-					agot = RuntimeGuard.Lookup(1924188997) + GetLinkLabel(position.GetPolyline(), 0L) + RuntimeGuard.Lookup(1924268632) + lane.ToString(CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924202294);
+					targetLane = position;
+					targetLaneIndex = lane;
+					conflictHint = RuntimeGuard.Lookup(1924188997) + GetLinkLabel(position.GetPolyline(), 0L) + RuntimeGuard.Lookup(1924268632) + lane.ToString(CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924202294);
 					RefreshView();
 					RefreshTooltip();
 				}
 				return true;
 			}
-			if (agoo.HasValue && (a.GetPosition(map) - agoo.Value).Length >= 5.0)
+			if (conflictDragPoint.HasValue && (a.GetPosition(map) - conflictDragPoint.Value).Length >= 5.0)
 			{
-				agop = true;
+				isConflictHover = true;
 			}
 			if (isDraggingConflict)
 			{
-				if (agop)
+				if (isConflictHover)
 				{
-					agor = this.FindLaneAt(point, out agos);
-					map.Cursor = agor.IsNull() ? GetDefaultCursor() : Cursors.SizeAll;
+					conflictPosition = this.FindLaneAt(point, out conflictLaneIndex);
+					map.Cursor = conflictPosition.IsNull() ? GetDefaultCursor() : Cursors.SizeAll;
 					// The text depends on whether the rule's own position (agoi < 0) or one of its
 					// markers is being dragged.
 					string kind = agoi < 0 ? RuntimeGuard.Lookup(1924269606) : RuntimeGuard.Lookup(1924269590);
-					agot = agor.IsNull() ? RuntimeGuard.Lookup(1924189321) : RuntimeGuard.Lookup(1924189332) + kind + RuntimeGuard.Lookup(1924554000) + GetLinkLabel(agor.GetPolyline(), 0L) + FormatLaneNumber(agos) + RuntimeGuard.Lookup(1924545334);
+					conflictHint = conflictPosition.IsNull() ? RuntimeGuard.Lookup(1924189321) : RuntimeGuard.Lookup(1924189332) + kind + RuntimeGuard.Lookup(1924554000) + GetLinkLabel(conflictPosition.GetPolyline(), 0L) + FormatLaneNumber(conflictLaneIndex) + RuntimeGuard.Lookup(1924545334);
 					RefreshView();
 				}
 				return true;
@@ -726,7 +726,7 @@ namespace Views
 			int markerIndex;
 			long ruleId = FindConflictAt(point, out markerIndex);
 			map.Cursor = ruleId != 0L ? Cursors.Hand : (FindNearestLinkPosition(point, false).IsNull() ? Cursors.Arrow : Cursors.Cross);
-			agot = ruleId != 0L ? string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924189408), markerIndex < 0 ? RuntimeGuard.Lookup(1924269606) : RuntimeGuard.Lookup(1924269590), ruleId) : null;
+			conflictHint = ruleId != 0L ? string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924189408), markerIndex < 0 ? RuntimeGuard.Lookup(1924269606) : RuntimeGuard.Lookup(1924269590), ruleId) : null;
 			RefreshTooltip();
 			return true;
 		}
@@ -747,12 +747,12 @@ namespace Views
 			{
 				return true;
 			}
-			bool isClick = agoo.HasValue && !agop;
-			agoo = null;
+			bool isClick = conflictDragPoint.HasValue && !isConflictHover;
+			conflictDragPoint = null;
 			if (isDraggingConflict)
 			{
-				PolylinePosition target = agor;
-				int lane = agos;
+				PolylinePosition target = conflictPosition;
+				int lane = conflictLaneIndex;
 				// Copies the target and lane before CancelDrag2 resets agor.
 				CancelDrag2();
 				a.Handled = true;
@@ -779,13 +779,13 @@ namespace Views
 			if (isDraggingConflict)
 			{
 				isDraggingConflict = false;
-				agor = default(PolylinePosition);
+				conflictPosition = default(PolylinePosition);
 				if (map.IsMouseCaptured)
 				{
 					map.ReleaseMouseCapture();
 				}
 				map.Cursor = Cursors.Arrow;
-				agot = null;
+				conflictHint = null;
 				RefreshView();
 				UpdateSelectionHint();
 			}
@@ -893,17 +893,17 @@ namespace Views
 			if (HasSelectedLane())
 			{
 				editState.pivotElement = selectedLane;
-				editState.clickCount = agok;
-				editState.indexedElements = !agol.IsNull() ? new List<Tuple<PolylinePosition, int>> { Tuple.Create(agol, agom) } : null;
+				editState.clickCount = selectedLaneIndex;
+				editState.indexedElements = !targetLane.IsNull() ? new List<Tuple<PolylinePosition, int>> { Tuple.Create(targetLane, targetLaneIndex) } : null;
 				editState.isAppending = true;
 				return;
 			}
 			editState.isAppending = false;
-			if (agon != null)
+			if (priorityRule != null)
 			{
-				editState.pivotElement = resolver.Resolve(agon.fromLinkId, agon.fromPosition);
-				editState.clickCount = agon.laneNumber;
-				editState.indexedElements = new List<Tuple<PolylinePosition, int>> { Tuple.Create(resolver.Resolve(agon.toLinkId, agon.toPosition), agon.toLaneNumber) };
+				editState.pivotElement = resolver.Resolve(priorityRule.fromLinkId, priorityRule.fromPosition);
+				editState.clickCount = priorityRule.laneNumber;
+				editState.indexedElements = new List<Tuple<PolylinePosition, int>> { Tuple.Create(resolver.Resolve(priorityRule.toLinkId, priorityRule.toPosition), priorityRule.toLaneNumber) };
 				return;
 			}
 			VHelper.VISSIMPriorityRule rule = GetSelectedRule();
@@ -916,20 +916,20 @@ namespace Views
 			editState.clickCount = rule.AllLanes ? 0 : rule.LaneID;
 			editState.indexedElements = rule.ConflictMarkers.Select<VHelper.VISSIMConflictMarker, Tuple<PolylinePosition, int>>(resolver.ResolvePosition).ToList();
 			editState.lastRevision = agoi;
-			if (isDraggingConflict && !agor.IsNull())
+			if (isDraggingConflict && !conflictPosition.IsNull())
 			{
 				if (agoi < 0)
 				{
-					editState.pivotElement = agor;
+					editState.pivotElement = conflictPosition;
 					// For all-lanes rules the lane stays 0 while the rule position is dragged.
 					if (!rule.AllLanes)
 					{
-						editState.clickCount = agos;
+						editState.clickCount = conflictLaneIndex;
 					}
 				}
 				else if (agoi < rule.ConflictMarkers.Count)
 				{
-					editState.indexedElements[agoi] = Tuple.Create(agor, rule.ConflictMarkers[agoi].AllLanes ? 0 : agos);
+					editState.indexedElements[agoi] = Tuple.Create(conflictPosition, rule.ConflictMarkers[agoi].AllLanes ? 0 : conflictLaneIndex);
 				}
 			}
 		}
@@ -949,7 +949,7 @@ namespace Views
 			statusBorder.Visibility = Visibility.Visible;
 			VHelper.VISSIMPriorityRule rule = GetSelectedRule();
 			tooltipTitle.Text = HasSelectedLane() ? RuntimeGuard.Lookup(1924189250) : (rule == null ? RuntimeGuard.Lookup(1924466845) : RuntimeGuard.Lookup(1924189186) + rule.ID.ToString(CultureInfo.CurrentCulture) + (agoi >= 0 ? RuntimeGuard.Lookup(1924189291) + (agoi + 1).ToString(CultureInfo.CurrentCulture) : RuntimeGuard.Lookup(1924189305)));
-			NodeSubtitleText.Text = agot ?? (rule == null ? RuntimeGuard.Lookup(1924189465) : RuntimeGuard.Lookup(1924189626));
+			NodeSubtitleText.Text = conflictHint ?? (rule == null ? RuntimeGuard.Lookup(1924189465) : RuntimeGuard.Lookup(1924189626));
 			return true;
 		}
 
@@ -960,12 +960,12 @@ namespace Views
 
 		internal long GetSelectedBusLineId()
 		{
-			return agow;
+			return ruleId;
 		}
 
 		internal bool HasSelectedBusLane()
 		{
-			return !agox.IsNull();
+			return !ruleStart.IsNull();
 		}
 
 		/// <summary>
@@ -1026,9 +1026,9 @@ namespace Views
 		/// </summary>
 		internal void SelectBusLine(long a)
 		{
-			if (a != agow)
+			if (a != ruleId)
 			{
-				agow = a;
+				ruleId = a;
 				RefreshView();
 				busLineChanged?.Invoke(this, EventArgs.Empty);
 			}
@@ -1039,7 +1039,7 @@ namespace Views
 			VehicleRoute value;
 			// Returns null when no bus line is selected, when there is no network, or when the id
 			// is missing from BusLineDictionary.
-			if (!(agow != 0L) || GetNetwork2() == null || !GetNetwork2().BusLineDictionary.TryGetValue(agow, out value))
+			if (!(ruleId != 0L) || GetNetwork2() == null || !GetNetwork2().BusLineDictionary.TryGetValue(ruleId, out value))
 			{
 				return null;
 			}

@@ -60,7 +60,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 				if (hitTester.TryToScreen(center - halfWidth, out var left) && hitTester.TryToScreen(center + halfWidth, out var right))
 				{
 					double distance = RoadGeometry.GetDistanceToSegment(point, left, right, out _);
-					if (distance <= nearestDistance || (distance <= 8.0 && line.ID == selectedBusLineId))
+					if (distance <= nearestDistance || (distance <= 8.0 && line.ID == ruleId))
 					{
 						nearestDistance = distance;
 						nearestId = line.ID;
@@ -89,9 +89,9 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		else if (!HasSelectedBusLane())
 		{
 			SelectBusLine(0L);
-			busRouteStart = new PolylinePosition(position.GetPolyline(), 0.0, 0.0);
-			busRouteEnd = position;
-			statusHint = RuntimeGuard.Lookup(1924189713) + GetLinkLabel(position.GetPolyline(), 0L) + RuntimeGuard.Lookup(1924189822);
+			ruleStart = new PolylinePosition(position.GetPolyline(), 0.0, 0.0);
+			ruleEnd = position;
+			routeHint = RuntimeGuard.Lookup(1924189713) + GetLinkLabel(position.GetPolyline(), 0L) + RuntimeGuard.Lookup(1924189822);
 			RefreshView();
 			this.Focus();
 		}
@@ -99,7 +99,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		{
 			// The start is copied first because ClearRoutingSelection resets busRouteStart to
 			// default.
-			PolylinePosition start = busRouteStart;
+			PolylinePosition start = ruleStart;
 			ClearRoutingSelection();
 			ApplyRouteSelection(start.GetPolyline().ID, position);
 		}
@@ -135,7 +135,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		}
 		if (GetBusLineResolver() != null)
 		{
-			pendingBusRequest = context.Request;
+			travelRoute = context.Request;
 			RefreshView();
 			Dispatcher.BeginInvoke((Delegate)new Action(context.RunTravelTimeQuery), Array.Empty<object>());
 		}
@@ -167,9 +167,9 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	{
 		if (HasSelectedBusLane())
 		{
-			busRouteStart = default(PolylinePosition);
-			busRouteEnd = default(PolylinePosition);
-			statusHint = null;
+			ruleStart = default(PolylinePosition);
+			ruleEnd = default(PolylinePosition);
+			routeHint = null;
 			RefreshView();
 		}
 	}
@@ -192,8 +192,8 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		}
 		// The press is kept in mapElement coordinates for the move threshold, while hit tests use
 		// hitTester coordinates.
-		busDragStart = e.GetPosition(mapElement);
-		busDragMoved = false;
+		routeDragPoint = e.GetPosition(map);
+		isRouteDragging = false;
 		long lineId = FindLinkNearPoint(e.GetPosition(hitTester), out var isStart);
 		if (lineId == 0L)
 		{
@@ -205,14 +205,14 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		{
 			// Clearing the press point keeps the release of a double-click from counting as a
 			// click that deselects.
-			busDragStart = null;
+			routeDragPoint = null;
 			OpenRouteDetails(lineId);
 			return true;
 		}
-		busDragging = true;
-		busDragIsStart = isStart;
-		busDragTarget = default(PolylinePosition);
-		_ = mapElement.CaptureMouse();
+		isRouteHover = true;
+		isRouteLocked = isStart;
+		routeHoverPosition = default(PolylinePosition);
+		_ = map.CaptureMouse();
 		UpdateSelectionHint();
 		return true;
 	}
@@ -236,7 +236,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			PolylinePosition position = FindNearestLinkPosition(point, false);
 			if (!position.IsNull())
 			{
-				busRouteEnd = position;
+				ruleEnd = position;
 				RefreshView();
 				RefreshTooltip();
 			}
@@ -244,17 +244,17 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		}
 		// Movement counts once it reaches 5 units; a press at (10,10) moved to (13,14) gives
 		// length 5 and counts.
-		if (busDragStart.HasValue && (e.GetPosition(mapElement) - busDragStart.Value).Length >= 5.0)
+		if (routeDragPoint.HasValue && (e.GetPosition(map) - routeDragPoint.Value).Length >= 5.0)
 		{
-			busDragMoved = true;
+			isRouteDragging = true;
 		}
-		if (busDragging)
+		if (isRouteHover)
 		{
-			if (busDragMoved)
+			if (isRouteDragging)
 			{
-				busDragTarget = FindNearestLinkPosition(point, false);
-				mapElement.Cursor = (busDragTarget.IsNull() ? GetDefaultCursor() : Cursors.SizeAll);
-				statusHint = ((!busDragTarget.IsNull()) ? (busDragIsStart ? (RuntimeGuard.Lookup(1924190120) + GetLinkLabel(busDragTarget.GetPolyline(), 0L) + RuntimeGuard.Lookup(1924545334)) : (RuntimeGuard.Lookup(1924189774) + GetLinkLabel(busDragTarget.GetPolyline(), 0L) + RuntimeGuard.Lookup(1924545334))) : RuntimeGuard.Lookup(1924190182));
+				routeHoverPosition = FindNearestLinkPosition(point, false);
+				map.Cursor = (routeHoverPosition.IsNull() ? GetDefaultCursor() : Cursors.SizeAll);
+				routeHint = ((!routeHoverPosition.IsNull()) ? (isRouteLocked ? (RuntimeGuard.Lookup(1924190120) + GetLinkLabel(routeHoverPosition.GetPolyline(), 0L) + RuntimeGuard.Lookup(1924545334)) : (RuntimeGuard.Lookup(1924189774) + GetLinkLabel(routeHoverPosition.GetPolyline(), 0L) + RuntimeGuard.Lookup(1924545334))) : RuntimeGuard.Lookup(1924190182));
 				RefreshView();
 			}
 			return true;
@@ -265,8 +265,8 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			return true;
 		}
 		long lineId = FindLinkNearPoint(point, out var isStart);
-		mapElement.Cursor = ((lineId != 0L) ? Cursors.Hand : ((!FindNearestLinkPosition(point, false).IsNull()) ? Cursors.Cross : Cursors.Arrow));
-		statusHint = ((lineId != 0L) ? string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924190156), isStart ? RuntimeGuard.Lookup(1924297681) : RuntimeGuard.Lookup(1924475463), lineId) : null);
+		map.Cursor = ((lineId != 0L) ? Cursors.Hand : ((!FindNearestLinkPosition(point, false).IsNull()) ? Cursors.Cross : Cursors.Arrow));
+		routeHint = ((lineId != 0L) ? string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924190156), isStart ? RuntimeGuard.Lookup(1924297681) : RuntimeGuard.Lookup(1924475463), lineId) : null);
 		RefreshTooltip();
 		return true;
 	}
@@ -286,18 +286,18 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		{
 			return true;
 		}
-		bool isClick = busDragStart.HasValue && !busDragMoved;
-		busDragStart = null;
-		if (busDragging)
+		bool isClick = routeDragPoint.HasValue && !isRouteDragging;
+		routeDragPoint = null;
+		if (isRouteHover)
 		{
 			// The drag state is copied first because CancelRouteDrag clears it.
-			PolylinePosition target = busDragTarget;
-			bool isStart = busDragIsStart;
+			PolylinePosition target = routeHoverPosition;
+			bool isStart = isRouteLocked;
 			CancelRouteDrag();
 			e.Handled = true;
 			if (!isClick && !target.IsNull())
 			{
-				ValidationResult result = GetNetwork().MoveBusLineEnd(selectedBusLineId, isStart, target.GetPolyline().ID, target.Distance);
+				ValidationResult result = GetNetwork().MoveBusLineEnd(ruleId, isStart, target.GetPolyline().ID, target.Distance);
 				RaiseMessage(result.IsValid() ? (result.GetMessage() + RuntimeGuard.Lookup(1924430770)) : result.GetMessage());
 			}
 			return true;
@@ -315,16 +315,16 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	/// </summary>
 	private void CancelRouteDrag()
 	{
-		if (busDragging)
+		if (isRouteHover)
 		{
-			busDragging = false;
-			busDragTarget = default(PolylinePosition);
-			if (mapElement.IsMouseCaptured)
+			isRouteHover = false;
+			routeHoverPosition = default(PolylinePosition);
+			if (map.IsMouseCaptured)
 			{
-				mapElement.ReleaseMouseCapture();
+				map.ReleaseMouseCapture();
 			}
-			mapElement.Cursor = Cursors.Arrow;
-			statusHint = null;
+			map.Cursor = Cursors.Arrow;
+			routeHint = null;
 			RefreshView();
 			UpdateSelectionHint();
 		}
@@ -348,11 +348,11 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			{
 				ClearRoutingSelection();
 			}
-			else if (busDragging)
+			else if (isRouteHover)
 			{
 				CancelRouteDrag();
 			}
-			else if (selectedBusLineId != 0L)
+			else if (ruleId != 0L)
 			{
 				SelectBusLine(0L);
 			}
@@ -362,7 +362,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			}
 			break;
 		case Key.Delete:
-			if (selectedBusLineId == 0L)
+			if (ruleId == 0L)
 			{
 				return false;
 			}
@@ -380,11 +380,11 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	/// </summary>
 	internal void DeleteSelectedRoad()
 	{
-		if (selectedBusLineId == 0L || GetNetwork() == null)
+		if (ruleId == 0L || GetNetwork() == null)
 		{
 			return;
 		}
-		ValidationResult result = GetNetwork().DeleteBusLines(new long[] { selectedBusLineId });
+		ValidationResult result = GetNetwork().DeleteBusLines(new long[] { ruleId });
 		if (result.IsValid())
 		{
 			SelectBusLine(0L);
@@ -434,17 +434,17 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		double endDistance;
 		if (HasSelectedBusLane())
 		{
-			startLinkId = busRouteStart.GetPolyline().ID;
+			startLinkId = ruleStart.GetPolyline().ID;
 			// Before an end exists the preview runs from the start link to itself, at distance 0.
-			endLinkId = ((!busRouteEnd.IsNull()) ? busRouteEnd.GetPolyline().ID : startLinkId);
-			endDistance = (busRouteEnd.IsNull() ? 0.0 : busRouteEnd.Distance);
+			endLinkId = ((!ruleEnd.IsNull()) ? ruleEnd.GetPolyline().ID : startLinkId);
+			endDistance = (ruleEnd.IsNull() ? 0.0 : ruleEnd.Distance);
 		}
-		else if (pendingBusRequest != null)
+		else if (travelRoute != null)
 		{
-			startLinkId = pendingBusRequest.StartLinkId;
-			endLinkId = pendingBusRequest.EndLinkId;
-			endDistance = pendingBusRequest.EndDistance;
-			color = pendingBusRequest.Color;
+			startLinkId = travelRoute.StartLinkId;
+			endLinkId = travelRoute.EndLinkId;
+			endDistance = travelRoute.EndDistance;
+			color = travelRoute.Color;
 		}
 		else if (GetSelectedBusLine() != null)
 		{
@@ -453,18 +453,18 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			endLinkId = route.EndLinkID;
 			endDistance = route.EndDistance;
 			color = route.Description();
-			if (busDragging && !busDragTarget.IsNull())
+			if (isRouteHover && !routeHoverPosition.IsNull())
 			{
 				// Dragging the start replaces only the link, since starts sit at distance 0;
 				// dragging the end replaces both link and distance.
-				if (busDragIsStart)
+				if (isRouteLocked)
 				{
-					startLinkId = busDragTarget.GetPolyline().ID;
+					startLinkId = routeHoverPosition.GetPolyline().ID;
 				}
 				else
 				{
-					endLinkId = busDragTarget.GetPolyline().ID;
-					endDistance = busDragTarget.Distance;
+					endLinkId = routeHoverPosition.GetPolyline().ID;
+					endDistance = routeHoverPosition.Distance;
 				}
 			}
 		}
@@ -497,7 +497,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		// kept segments.
 		if (HasSelectedBusLane())
 		{
-			statusHint = ((list == null) ? RuntimeGuard.Lookup(1924190383) : string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924190051), FormatRouteCount(editState.Segments?.Count ?? 0)));
+			routeHint = ((list == null) ? RuntimeGuard.Lookup(1924190383) : string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924190051), FormatRouteCount(editState.Segments?.Count ?? 0)));
 		}
 	}
 
@@ -548,7 +548,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		statusBorder.Visibility = Visibility.Visible;
 		VehicleRoute route = GetSelectedBusLine();
 		tooltipTitle.Text = (HasSelectedBusLane() ? RuntimeGuard.Lookup(1924190411) : ((route == null) ? RuntimeGuard.Lookup(1924528510) : (RuntimeGuard.Lookup(1924427951) + route.ID.ToString(CultureInfo.CurrentCulture) + (string.IsNullOrWhiteSpace(route.Name) ? string.Empty : (RuntimeGuard.Lookup(1924562068) + route.Name)))));
-		NodeSubtitleText.Text = statusHint ?? ((route == null) ? RuntimeGuard.Lookup(1924190654) : RuntimeGuard.Lookup(1924190251));
+		NodeSubtitleText.Text = routeHint ?? ((route == null) ? RuntimeGuard.Lookup(1924190654) : RuntimeGuard.Lookup(1924190251));
 		return true;
 	}
 
@@ -585,26 +585,26 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	/// </summary>
 	internal void AddSelectionChangedHandler(EventHandler<NotificationArgs> handler)
 	{
-		EventHandler<NotificationArgs> eventHandler = routingChanged;
+		EventHandler<NotificationArgs> eventHandler = RouteChanged;
 		EventHandler<NotificationArgs> eventHandler2;
 		do
 		{
 			eventHandler2 = eventHandler;
 			EventHandler<NotificationArgs> value = (EventHandler<NotificationArgs>)Delegate.Combine(eventHandler2, handler);
-			eventHandler = Interlocked.CompareExchange(ref routingChanged, value, eventHandler2);
+			eventHandler = Interlocked.CompareExchange(ref RouteChanged, value, eventHandler2);
 		}
 		while (eventHandler != eventHandler2);
 	}
 
 	internal void RemoveSelectionChangedHandler(EventHandler<NotificationArgs> handler)
 	{
-		EventHandler<NotificationArgs> eventHandler = routingChanged;
+		EventHandler<NotificationArgs> eventHandler = RouteChanged;
 		EventHandler<NotificationArgs> eventHandler2;
 		do
 		{
 			eventHandler2 = eventHandler;
 			EventHandler<NotificationArgs> value = (EventHandler<NotificationArgs>)Delegate.Remove(eventHandler2, handler);
-			eventHandler = Interlocked.CompareExchange(ref routingChanged, value, eventHandler2);
+			eventHandler = Interlocked.CompareExchange(ref RouteChanged, value, eventHandler2);
 		}
 		while (eventHandler != eventHandler2);
 	}
@@ -615,26 +615,26 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	/// </summary>
 	internal void AddSelectionChangedHandler(EventHandler<string> handler)
 	{
-		EventHandler<string> eventHandler = messageRaised;
+		EventHandler<string> eventHandler = MessageRaised;
 		EventHandler<string> eventHandler2;
 		do
 		{
 			eventHandler2 = eventHandler;
 			EventHandler<string> value = (EventHandler<string>)Delegate.Combine(eventHandler2, handler);
-			eventHandler = Interlocked.CompareExchange(ref messageRaised, value, eventHandler2);
+			eventHandler = Interlocked.CompareExchange(ref MessageRaised, value, eventHandler2);
 		}
 		while (eventHandler != eventHandler2);
 	}
 
 	internal void RemoveSelectionChangedHandler(EventHandler<string> handler)
 	{
-		EventHandler<string> eventHandler = messageRaised;
+		EventHandler<string> eventHandler = MessageRaised;
 		EventHandler<string> eventHandler2;
 		do
 		{
 			eventHandler2 = eventHandler;
 			EventHandler<string> value = (EventHandler<string>)Delegate.Remove(eventHandler2, handler);
-			eventHandler = Interlocked.CompareExchange(ref messageRaised, value, eventHandler2);
+			eventHandler = Interlocked.CompareExchange(ref MessageRaised, value, eventHandler2);
 		}
 		while (eventHandler != eventHandler2);
 	}
@@ -845,7 +845,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			DeactivateCurrent();
 			activeModeHandler = routingMode;
 			hitTester.SetOverlayEnabled(true);
-			mapElement.Cursor = Cursors.Cross;
+			map.Cursor = Cursors.Cross;
 			editingChanged?.Invoke(this, EventArgs.Empty);
 			SelectionChanged?.Invoke(this, (RouteState)routingMode);
 		}
@@ -867,8 +867,8 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		ReleaseDragCapture();
 		activeModeHandler = null;
 		hitTester.SetOverlayEnabled(false);
-		mapElement.Cursor = null;
-		dragStartPoint = null;
+		map.Cursor = null;
+		routeMouseDownPoint = null;
 		ResetEditState2();
 		RefreshView();
 		editingChanged?.Invoke(this, EventArgs.Empty);
@@ -898,8 +898,8 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		{
 			return false;
 		}
-		dragStartPoint = e.GetPosition(mapElement);
-		dragMoved = false;
+		routeMouseDownPoint = e.GetPosition(map);
+		isRouteMouseDown = false;
 		Point p = e.GetPosition(hitTester);
 		if (!IsRoutingEditing())
 		{
@@ -936,7 +936,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		hoveredTarget = target;
 		pendingCandidates = null;
 		searchContext = ClassifyAtPoint(target, e.GetPosition(hitTester));
-		_ = mapElement.CaptureMouse();
+		_ = map.CaptureMouse();
 		e.Handled = true;
 		UpdateSelectionHint();
 	}
@@ -951,21 +951,21 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		if (GetNetwork() != null)
 		{
 			lastMousePosition = e.GetPosition(hitTester);
-			if (dragStartPoint.HasValue && (e.GetPosition(mapElement) - dragStartPoint.Value).Length >= 5.0)
+			if (routeMouseDownPoint.HasValue && (e.GetPosition(map) - routeMouseDownPoint.Value).Length >= 5.0)
 			{
-				dragMoved = true;
+				isRouteMouseDown = true;
 			}
 			Point point = e.GetPosition(hitTester);
 			if (hoveredTarget != null)
 			{
-				if (dragMoved)
+				if (isRouteMouseDown)
 				{
 					UpdateHoverCursor(point);
 				}
 			}
 			else if (e.LeftButton == MouseButtonState.Pressed || e.RightButton == MouseButtonState.Pressed)
 			{
-				if (dragMoved)
+				if (isRouteMouseDown)
 				{
 					ResetEditState2();
 				}
@@ -990,8 +990,8 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		{
 			return false;
 		}
-		bool isClick = dragStartPoint.HasValue && !dragMoved;
-		dragStartPoint = null;
+		bool isClick = routeMouseDownPoint.HasValue && !isRouteMouseDown;
+		routeMouseDownPoint = null;
 		Point point = e.GetPosition(hitTester);
 		if (hoveredTarget != null)
 		{
@@ -1043,9 +1043,9 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			hoveredTarget = null;
 			pendingCandidates = null;
 			searchContext = null;
-			if (mapElement.IsMouseCaptured)
+			if (map.IsMouseCaptured)
 			{
-				mapElement.ReleaseMouseCapture();
+				map.ReleaseMouseCapture();
 			}
 			ResetEditState2();
 			RefreshView();

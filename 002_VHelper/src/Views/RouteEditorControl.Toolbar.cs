@@ -158,10 +158,10 @@ namespace Views
         /// </summary>
         private void ArrangeLayout()
         {
-            if (groups == null || agna || !IsLoaded)
+            if (groups == null || isGroupOpen || !IsLoaded)
                 return;
 
-            agna = true;
+            isGroupOpen = true;
             try
             {
                 // left is the full width of mapToolsPanel including its margins. The groups must fit
@@ -182,7 +182,7 @@ namespace Views
             }
             finally
             {
-                agna = false;
+                isGroupOpen = false;
             }
         }
 
@@ -291,7 +291,7 @@ namespace Views
             if (group == null)
                 return;
 
-            if (activeGroup == group && (DateTime.UtcNow - agmy).TotalMilliseconds < 250d)
+            if (activeGroup == group && (DateTime.UtcNow - lastGroupTime).TotalMilliseconds < 250d)
             {
                 group.LayerCheck.IsChecked = false;
                 return;
@@ -585,7 +585,7 @@ namespace Views
 
         internal DrawMode GetActiveWorkspace()
         {
-            return agni;
+            return drawMode;
         }
 
         /// <summary>
@@ -594,29 +594,29 @@ namespace Views
         /// </summary>
         internal void SetActiveWorkspace(DrawMode mode)
         {
-            if (agni == mode)
+            if (drawMode == mode)
                 return;
 
             ClearVertices();
             CancelDrag();
-            agni = mode;
+            drawMode = mode;
             UpdateHint();
             RefreshTooltip();
         }
 
         internal long GetObstacleId()
         {
-            return agnd;
+            return selectedObstacleId;
         }
 
         internal long GetNodeId()
         {
-            return agnb;
+            return selectedNodeId;
         }
 
         internal long GetSectionId()
         {
-            return agnc;
+            return selectedSectionId;
         }
 
         /// <summary>
@@ -624,7 +624,7 @@ namespace Views
         /// </summary>
         internal bool HasPendingSelection()
         {
-            return pendingPoints.Count > 0 || agne.HasValue;
+            return pendingPoints.Count > 0 || sectionStartPoint.HasValue;
         }
 
         internal void AddNodesChanged(EventHandler handler)
@@ -639,12 +639,12 @@ namespace Views
 
         internal void AddSectionsChanged(EventHandler handler)
         {
-            agnv += handler;
+            SectionsChanged += handler;
         }
 
         internal void RemoveSectionsChanged(EventHandler handler)
         {
-            agnv -= handler;
+            SectionsChanged -= handler;
         }
 
         internal void AddObstaclesChanged(EventHandler handler)
@@ -673,12 +673,12 @@ namespace Views
 
         internal Func<NetworkEditor.RouteOptions, Intersection, NetworkEditor.RouteOptions> GetSectionBuilder()
         {
-            return agny;
+            return routeOptionsCombiner;
         }
 
         internal void SetBusLineResolver(Func<NetworkEditor.RouteOptions, Intersection, NetworkEditor.RouteOptions> builder)
         {
-            agny = builder;
+            routeOptionsCombiner = builder;
         }
 
         internal void SelectNodes()
@@ -721,30 +721,30 @@ namespace Views
         /// </summary>
         internal void SetNodeId(long id)
         {
-            if (id == agnb)
+            if (id == selectedNodeId)
                 return;
 
-            agnb = id;
+            selectedNodeId = id;
             RefreshView();
             NodesChanged?.Invoke(this, EventArgs.Empty);
         }
 
         internal void SetSectionId(long id)
         {
-            if (id == agnc)
+            if (id == selectedSectionId)
                 return;
 
-            agnc = id;
+            selectedSectionId = id;
             RefreshView();
-            agnv?.Invoke(this, EventArgs.Empty);
+            SectionsChanged?.Invoke(this, EventArgs.Empty);
         }
 
         internal void SetObstacleId(long id)
         {
-            if (id == agnd)
+            if (id == selectedObstacleId)
                 return;
 
-            agnd = id;
+            selectedObstacleId = id;
             RefreshView();
             ObstaclesChanged?.Invoke(this, EventArgs.Empty);
         }
@@ -773,7 +773,7 @@ namespace Views
         /// </summary>
         private long GetCurrentId()
         {
-            return GetKind() == SelectableKind.Sections ? agnc : GetKind() == SelectableKind.Obstacles ? agnd : agnb;
+            return GetKind() == SelectableKind.Sections ? selectedSectionId : GetKind() == SelectableKind.Obstacles ? selectedObstacleId : selectedNodeId;
         }
 
         private void SetCurrentId(long id)

@@ -70,7 +70,7 @@ namespace Views
                 {
                     // Storing the request as pending lets UpdateRouteSelection draw its route
                     // during the refresh, before LoadPriorityRule runs.
-                    pendingTravelTime = loader.Request;
+                    travelTimeData = loader.Request;
                     RefreshView();
                     // BeginInvoke queues LoadPriorityRule behind the current input handling and
                     // the refresh, instead of running it inside this call.
@@ -137,8 +137,8 @@ namespace Views
 
             // Recording the press point starts click-versus-drag detection; the moved flag is
             // reset so a stale drag from an earlier press cannot count.
-            travelTimeMouseDown = e.GetPosition(map);
-            travelTimeDragMoved = false;
+            measureDragPoint = e.GetPosition(map);
+            isMeasuring = false;
             var id = this.FindNearestTravelTime(e.GetPosition(hitTester), out var isStart);
             // A press away from every endpoint still returns true but leaves the event unhandled,
             // so the map can pan; the release then clears the selection.
@@ -153,16 +153,16 @@ namespace Views
             // drag, and clearing the press point keeps the release from counting as a click.
             if (e.ClickCount >= 2)
             {
-                travelTimeMouseDown = null;
+                measureDragPoint = null;
                 this.ShowTravelTime(id);
                 return true;
             }
 
             // The drag remembers which end was hit, and the drop target starts empty, so a release
             // before any real movement moves nothing.
-            travelTimeDragging = true;
-            travelTimeDragStart = isStart;
-            travelTimeDragTarget = default(PolylinePosition);
+            isMeasureHover = true;
+            isMeasureLocked = isStart;
+            measureHoverPosition = default(PolylinePosition);
             // Capturing the mouse keeps move and up events coming to the map even if the pointer
             // leaves it during the drag.
             map.CaptureMouse();
@@ -195,22 +195,22 @@ namespace Views
 
             // A drag starts once the pointer is 5 units from the press point; for example, a press
             // at (100,100) and a move to (103,104) gives a length of exactly 5, which counts.
-            if (travelTimeMouseDown.HasValue && (e.GetPosition(map) - travelTimeMouseDown.Value).Length >= 5.0)
+            if (measureDragPoint.HasValue && (e.GetPosition(map) - measureDragPoint.Value).Length >= 5.0)
             {
-                travelTimeDragMoved = true;
+                isMeasuring = true;
             }
 
-            if (travelTimeDragging)
+            if (isMeasureHover)
             {
                 // Until the threshold is passed, the endpoint does not follow the pointer, so
                 // small jitter during a click changes nothing.
-                if (travelTimeDragMoved)
+                if (isMeasuring)
                 {
-                    travelTimeDragTarget = this.FindNearestLinkPosition(point, false);
-                    map.Cursor = travelTimeDragTarget.IsNull() ? this.GetDefaultCursor() : Cursors.SizeAll;
+                    measureHoverPosition = this.FindNearestLinkPosition(point, false);
+                    map.Cursor = measureHoverPosition.IsNull() ? this.GetDefaultCursor() : Cursors.SizeAll;
                     // Off any link the status shows a no-target message; on a link it names the
                     // dragged end (start or end) and the target link's label.
-                    statusText2 = (travelTimeDragTarget.IsNull() ? LocalizedStrings.GetString(1924190182) : LocalizedStrings.GetString(1924189332) + (travelTimeDragStart ? LocalizedStrings.GetString(1924421901) : LocalizedStrings.GetString(1924475463)) + LocalizedStrings.GetString(1924554000) + this.GetLinkLabel(travelTimeDragTarget.GetPolyline(), 0L) + LocalizedStrings.GetString(1924545334));
+                    statusText2 = (measureHoverPosition.IsNull() ? LocalizedStrings.GetString(1924190182) : LocalizedStrings.GetString(1924189332) + (isMeasureLocked ? LocalizedStrings.GetString(1924421901) : LocalizedStrings.GetString(1924475463)) + LocalizedStrings.GetString(1924554000) + this.GetLinkLabel(measureHoverPosition.GetPolyline(), 0L) + LocalizedStrings.GetString(1924545334));
                     RefreshView();
                 }
 
@@ -247,14 +247,14 @@ namespace Views
 
             // Computed before the press point is cleared, because the click test needs both the
             // press point and the moved flag.
-            var isClick = travelTimeMouseDown.HasValue && !travelTimeDragMoved;
-            travelTimeMouseDown = null;
-            if (travelTimeDragging)
+            var isClick = measureDragPoint.HasValue && !isMeasuring;
+            measureDragPoint = null;
+            if (isMeasureHover)
             {
                 // Target and end are copied first, because EndEditorDrag resets the drag target
                 // and the dragging flag.
-                var target = travelTimeDragTarget;
-                var dragStart = travelTimeDragStart;
+                var target = measureHoverPosition;
+                var dragStart = isMeasureLocked;
                 EndEditorDrag();
                 e.Handled = true;
                 // A release without movement, or over no link, ends the drag without changing the
@@ -288,13 +288,13 @@ namespace Views
         /// </summary>
         private void EndEditorDrag()
         {
-            if (!travelTimeDragging)
+            if (!isMeasureHover)
             {
                 return;
             }
 
-            travelTimeDragging = false;
-            travelTimeDragTarget = default(PolylinePosition);
+            isMeasureHover = false;
+            measureHoverPosition = default(PolylinePosition);
             // Capture is released only if held, because the mouse may have been released elsewhere
             // already.
             if (this.map.IsMouseCaptured)
@@ -337,7 +337,7 @@ namespace Views
                     {
                         this.CancelEditing();
                     }
-                    else if (travelTimeDragging)
+                    else if (isMeasureHover)
                     {
                         this.EndEditorDrag();
                     }
@@ -420,26 +420,26 @@ namespace Views
                     EndDistance = anchorPosition.Distance
                 };
             }
-            else if (pendingTravelTime != null)
+            else if (travelTimeData != null)
             {
-                data = pendingTravelTime;
+                data = travelTimeData;
             }
             else if (GetSelectedMeasurement() != null && editor != null)
             {
                 data = editor.ToTravelTimeData(GetSelectedMeasurement());
                 // While an endpoint is dragged over a link, the preview uses the drag target for
                 // that end, so the route is redrawn live before the drop.
-                if (travelTimeDragging && !travelTimeDragTarget.IsNull())
+                if (isMeasureHover && !measureHoverPosition.IsNull())
                 {
-                    if (travelTimeDragStart)
+                    if (isMeasureLocked)
                     {
-                        data.StartLinkId = travelTimeDragTarget.GetPolyline().ID;
-                        data.StartDistance = travelTimeDragTarget.Distance;
+                        data.StartLinkId = measureHoverPosition.GetPolyline().ID;
+                        data.StartDistance = measureHoverPosition.Distance;
                     }
                     else
                     {
-                        data.EndLinkId = travelTimeDragTarget.GetPolyline().ID;
-                        data.EndDistance = travelTimeDragTarget.Distance;
+                        data.EndLinkId = measureHoverPosition.GetPolyline().ID;
+                        data.EndDistance = measureHoverPosition.Distance;
                     }
                 }
             }
@@ -524,7 +524,7 @@ namespace Views
 
         internal long GetSelectedMeasurementId()
         {
-            return selectedMeasurementId;
+            return measurementId;
         }
 
         /// <summary>
@@ -577,12 +577,12 @@ namespace Views
         /// </summary>
         internal void SetSelectedMeasurement(long id)
         {
-            if (id == selectedMeasurementId)
+            if (id == measurementId)
             {
                 return;
             }
 
-            selectedMeasurementId = id;
+            measurementId = id;
             this.RefreshView();
             // The event fires after the refresh, so subscribers see the updated view.
             measurementSelectionChanged?.Invoke(this, System.EventArgs.Empty);
@@ -674,15 +674,15 @@ namespace Views
 
             // Focus is taken so the key handler gets Delete and Escape afterwards.
             Focus();
-            inputMouseDown = e.GetPosition(this.map);
-            inputDragMoved = false;
+            measurementPoint = e.GetPosition(this.map);
+            isMeasurementDrag = false;
             var id = this.FindNearestInputId(e.GetPosition(this.hitTester));
             // Only a press on an input marker selects it and starts a drag; any other press is
             // still claimed but left unhandled for map panning and click handling.
             if (id != 0L)
             {
                 this.SetSelectedMeasurement(id);
-                this.inputDragging = true;
+                this.isMeasurementHover = true;
                 this.map.CaptureMouse();
                 e.Handled = true;
                 this.UpdateSelectionHint();
@@ -700,16 +700,16 @@ namespace Views
 
             var point = e.GetPosition(hitTester);
             lastMousePosition = point;
-            if (inputMouseDown.HasValue && (e.GetPosition(map) - inputMouseDown.Value).Length >= 5.0)
+            if (measurementPoint.HasValue && (e.GetPosition(map) - measurementPoint.Value).Length >= 5.0)
             {
-                inputDragMoved = true;
+                isMeasurementDrag = true;
             }
 
             // While dragging, hover feedback starts only after the 5-unit threshold, so a plain
             // click on a marker shows no move preview.
-            if (inputDragging)
+            if (isMeasurementHover)
             {
-                if (inputDragMoved)
+                if (isMeasurementDrag)
                 {
                     this.UpdateInputHover(point);
                 }
@@ -721,7 +721,7 @@ namespace Views
             // preview is cleared so it does not stay under a moved map.
             if (e.LeftButton == MouseButtonState.Pressed || e.RightButton == MouseButtonState.Pressed)
             {
-                if (inputDragMoved)
+                if (isMeasurementDrag)
                 {
                     this.ClearHoverSelection();
                 }
@@ -742,10 +742,10 @@ namespace Views
 
             // Computed before clearing the press point, since both the press point and the moved
             // flag decide whether this was a click.
-            var isClick = inputMouseDown.HasValue && !inputDragMoved;
-            inputMouseDown = null;
+            var isClick = measurementPoint.HasValue && !isMeasurementDrag;
+            measurementPoint = null;
             var point = e.GetPosition(this.hitTester);
-            if (this.inputDragging)
+            if (this.isMeasurementHover)
             {
                 // The drag ends before the move is applied, so capture is released and the hover
                 // preview is cleared even if the move reports an error.
@@ -798,7 +798,7 @@ namespace Views
         /// </summary>
         private void CompleteInputMove(System.Windows.Point point)
         {
-            long id = selectedMeasurementId;
+            long id = measurementId;
             var position = this.FindNearestLinkPosition(point, false);
             if (position.IsNull())
             {
@@ -837,12 +837,12 @@ namespace Views
         /// </summary>
         private void EndInputDrag()
         {
-            if (!inputDragging)
+            if (!isMeasurementHover)
             {
                 return;
             }
 
-            inputDragging = false;
+            isMeasurementHover = false;
             if (this.map.IsMouseCaptured)
             {
                 this.map.ReleaseMouseCapture();
@@ -865,7 +865,7 @@ namespace Views
             switch (e.Key)
             {
                 case Key.Delete:
-                    if (selectedMeasurementId == 0L)
+                    if (measurementId == 0L)
                     {
                         return false;
                     }
@@ -875,11 +875,11 @@ namespace Views
                 // Escape first aborts a drag, then clears the selection, and with neither active
                 // resets the interaction mode.
                 case Key.Escape:
-                    if (this.inputDragging)
+                    if (this.isMeasurementHover)
                     {
                         this.EndInputDrag();
                     }
-                    else if (selectedMeasurementId != 0L)
+                    else if (measurementId != 0L)
                     {
                         this.SetSelectedMeasurement(0L);
                     }
@@ -901,12 +901,12 @@ namespace Views
         {
             // The network is read once here and used for the whole call.
             var network = this.GetNetwork();
-            if (selectedMeasurementId == 0L || network == null)
+            if (measurementId == 0L || network == null)
             {
                 return;
             }
 
-            var result = network.DeleteVehicleInputs(new long[] { selectedMeasurementId });
+            var result = network.DeleteVehicleInputs(new long[] { measurementId });
             // The selection is kept on failure, so the error message refers to an input still
             // shown as selected.
             if (result.IsValid())
@@ -974,7 +974,7 @@ namespace Views
             if (id != 0)
             {
                 this.map.Cursor = Cursors.Hand;
-                this.inputStatusText = LocalizedStrings.GetString(1924210852) + id + LocalizedStrings.GetString(1924210819);
+                this.measurementHint = LocalizedStrings.GetString(1924210852) + id + LocalizedStrings.GetString(1924210819);
             }
             else
             {
@@ -982,12 +982,12 @@ namespace Views
                 if (position.IsNull())
                 {
                     this.map.Cursor = Cursors.Arrow;
-                    this.inputStatusText = null;
+                    this.measurementHint = null;
                 }
                 else if (!(position.GetPolyline() is LinkGeometry))
                 {
                     this.map.Cursor = this.GetDefaultCursor();
-                    this.inputStatusText = LocalizedStrings.GetString(1924292722);
+                    this.measurementHint = LocalizedStrings.GetString(1924292722);
                 }
                 else
                 {
@@ -995,7 +995,7 @@ namespace Views
                     if (existingId != 0)
                     {
                         this.map.Cursor = Cursors.Hand;
-                        this.inputStatusText = string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924210903), position.GetPolyline().ID, existingId);
+                        this.measurementHint = string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924210903), position.GetPolyline().ID, existingId);
                     }
                     else
                     {
@@ -1003,7 +1003,7 @@ namespace Views
                         // A preview target at distance 0 shows where a new input would be placed,
                         // and only on links that have none yet.
                         this.editState.targetElement = new PolylinePosition(position.GetPolyline(), 0.0, 0.0);
-                        this.inputStatusText = this.GetLinkLabel(position.GetPolyline(), 0L) + LocalizedStrings.GetString(1924210729);
+                        this.measurementHint = this.GetLinkLabel(position.GetPolyline(), 0L) + LocalizedStrings.GetString(1924210729);
                     }
                 }
             }
@@ -1025,17 +1025,17 @@ namespace Views
                 this.map.Cursor = Cursors.Arrow;
                 // The status text names the dragged input id and warns about the drop result off
                 // any link.
-                this.inputStatusText = LocalizedStrings.GetString(1924210784) + this.selectedMeasurementId + LocalizedStrings.GetString(1924545334);
+                this.measurementHint = LocalizedStrings.GetString(1924210784) + this.measurementId + LocalizedStrings.GetString(1924545334);
             }
             else if (!this.editState.showLabels)
             {
                 this.map.Cursor = this.GetDefaultCursor();
-                this.inputStatusText = LocalizedStrings.GetString(1924292722);
+                this.measurementHint = LocalizedStrings.GetString(1924292722);
             }
             else
             {
                 this.map.Cursor = Cursors.SizeAll;
-                this.inputStatusText = LocalizedStrings.GetString(1924210761) + this.selectedMeasurementId + LocalizedStrings.GetString(1924211092) + this.GetLinkLabel(position.GetPolyline(), 0L) +
+                this.measurementHint = LocalizedStrings.GetString(1924210761) + this.measurementId + LocalizedStrings.GetString(1924211092) + this.GetLinkLabel(position.GetPolyline(), 0L) +
                              LocalizedStrings.GetString(1924545334);
             }
 
@@ -1051,14 +1051,14 @@ namespace Views
             this.editState.targetElement = default(PolylinePosition);
             this.editState.showLabels = true;
             this.editState.isLocked = false;
-            this.inputStatusText = null;
+            this.measurementHint = null;
         }
 
         private void UpdateSelectedRoad()
         {
             // The road comes from GetRoadForVehicleInput, so an id of 0 or an unknown id gives
             // null.
-            this.editState.targetLink = this.IsAnalysisMode() || selectedMeasurementId != 0L ? this.GetRoadForVehicleInput(selectedMeasurementId, out _) : null;
+            this.editState.targetLink = this.IsAnalysisMode() || measurementId != 0L ? this.GetRoadForVehicleInput(measurementId, out _) : null;
         }
 
         /// <summary>
@@ -1081,8 +1081,8 @@ namespace Views
 
             // The title tells dragging over a link (with the dragged input id) from dragging over
             // something else, and uses a third title when not dragging.
-            this.LinkTitleText.Text = this.inputDragging
-                ? this.editState.showLabels ? LocalizedStrings.GetString(1924293332) + this.selectedMeasurementId : LocalizedStrings.GetString(1924211172)
+            this.LinkTitleText.Text = this.isMeasurementHover
+                ? this.editState.showLabels ? LocalizedStrings.GetString(1924293332) + this.measurementId : LocalizedStrings.GetString(1924211172)
                 : LocalizedStrings.GetString(1924211084);
             this.LinkTypeText.Text = ((position.GetPolyline() is SegmentProfile) ? LocalizedStrings.GetString(1924186411) : LocalizedStrings.GetString(1924186426));
             // The label is the link id alone when its name is empty or whitespace, otherwise the
@@ -1111,13 +1111,13 @@ namespace Views
             }
 
             this.statusBorder.Visibility = Visibility.Visible;
-            var road = this.GetRoadForVehicleInput(selectedMeasurementId, out var vehicleInput);
+            var road = this.GetRoadForVehicleInput(measurementId, out var vehicleInput);
             // If the input's road cannot be found, the title falls back to the input's own LinkID.
             this.tooltipTitle.Text = vehicleInput == null
                 ? LocalizedStrings.GetString(1924610707)
-                : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924211136), selectedMeasurementId, road?.ID ?? vehicleInput.LinkID);
+                : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924211136), measurementId, road?.ID ?? vehicleInput.LinkID);
             // Pending status text from hover or drag wins over the default subtitle.
-            this.NodeSubtitleText.Text = inputStatusText ?? (vehicleInput == null ? LocalizedStrings.GetString(1924211233) : LocalizedStrings.GetString(1924210988));
+            this.NodeSubtitleText.Text = measurementHint ?? (vehicleInput == null ? LocalizedStrings.GetString(1924211233) : LocalizedStrings.GetString(1924210988));
             return true;
         }
 
@@ -1213,7 +1213,7 @@ namespace Views
 
             // The background is set again whether or not a layer was chosen, so it shows when the
             // layer is null.
-            this.map.Background = mapBackground;
+            this.map.Background = backgroundBrush;
         }
 
         /// <summary>

@@ -37,12 +37,12 @@ namespace Views
         //---------------------------------------------------------------------------
         internal NetworkSession GetNetworkProvider()
         {
-            return _networkProvider;
+            return networkSession;
         }
         //---------------------------------------------------------------------------
         internal void SetNetworkProvider(NetworkSession provider)
         {
-            _networkProvider = provider;
+            networkSession = provider;
         }
         //---------------------------------------------------------------------------
         public VISSIMNetwork GetNetwork2()
@@ -56,12 +56,12 @@ namespace Views
         //---------------------------------------------------------------------------
         public VISSIMVisualBuilder GetVisualBuilder()
         {
-            return _visualBuilder;
+            return visualBuilder;
         }
         //---------------------------------------------------------------------------
         public void SetVisualBuilder(VISSIMVisualBuilder builder)
         {
-            _visualBuilder = builder;
+            visualBuilder = builder;
         }
         //---------------------------------------------------------------------------
         public void ClearStatusText()
@@ -73,7 +73,7 @@ namespace Views
         {
             // Builds the selection report from whatever network is current at call time, so the
             // result follows provider or builder changes made after setup.
-            return NetworkReportFormatter.BuildSelectionReport(GetNetwork2(), context, _helperFile);
+            return NetworkReportFormatter.BuildSelectionReport(GetNetwork2(), context, currentFile);
         }
         //---------------------------------------------------------------------------
         private DrawingVisual BuildLinkVisual(double thickness)
@@ -84,7 +84,7 @@ namespace Views
             if (network == null)
                 return null;
 
-            if (!VHelper.Properties.Settings.Default.ShowBehaviorChanges || _helperFile == null)
+            if (!VHelper.Properties.Settings.Default.ShowBehaviorChanges || currentFile == null)
             {
                 // Clearing the network source and the cached visual here makes the comparison
                 // rebuild when the feature is turned back on.
@@ -100,7 +100,7 @@ namespace Views
             if (!ReferenceEquals(visual, _cachedBehaviorChangeVisual) ||
                 network.GetNetworkSource() == null)
             {
-                var comparison = DrivingBehaviorHelper.BuildComparison(network, _helperFile.BehaviorChangeBaseline);
+                var comparison = DrivingBehaviorHelper.BuildComparison(network, currentFile.BehaviorChangeBaseline);
                 network.SetNetworkSource(comparison);
                 // Only links for which the comparison has rows are kept, so the polygons drawn
                 // below cover just the links whose behavior changed.
@@ -127,10 +127,10 @@ namespace Views
         {
             // A new brush is created and assigned only when the configured color differs, so
             // repeated calls with unchanged settings leave the map background alone.
-            if (_backgroundBrush.Color != VHelper.Properties.Settings.Default.NetworkBackgroundColor)
+            if (backgroundBrush.Color != VHelper.Properties.Settings.Default.NetworkBackgroundColor)
             {
-                _backgroundBrush = new SolidColorBrush(VHelper.Properties.Settings.Default.NetworkBackgroundColor);
-                _map.Background = _backgroundBrush;
+                backgroundBrush = new SolidColorBrush(VHelper.Properties.Settings.Default.NetworkBackgroundColor);
+                map.Background = backgroundBrush;
             }
         }
         //---------------------------------------------------------------------------
@@ -140,7 +140,7 @@ namespace Views
             // from it; a null value fails before any state changes.
             if (pHelperFile == null)
                 throw new InvalidOperationException("Cannot create network visual without a helper file.");
-            _helperFile = pHelperFile;
+            currentFile = pHelperFile;
 
             // The builder is created lazily and then reused, so later loads draw through the same
             // instance.
@@ -213,7 +213,7 @@ namespace Views
                 if (network == null)
                     return;
 
-                _helperFile = pHelperFile ?? throw new ArgumentNullException(nameof(pHelperFile));
+                currentFile = pHelperFile ?? throw new ArgumentNullException(nameof(pHelperFile));
 
                 // A new-format network with no links and no reference points has no extent of its
                 // own, so it is placed provisionally at the viewport center, and zoom-to-extent is
@@ -221,7 +221,7 @@ namespace Views
                 if (network.LinkConnectorsDict.Count == 0 && network.NeedsRefPoints && network.IsNewXMLFormat)
                 {
                     // Empty network — place it at the current viewport center
-                    Location center = _map.Center;
+                    Location center = map.Center;
                     network.PlaceProvisionally(center.Latitude, center.Longitude);
                     forceViewToExtent = false;
                 }
@@ -229,7 +229,7 @@ namespace Views
                 // The highlight region and content visual are set before the bounding box, so the
                 // hit tester holds the new drawing when the map panel lays it out.
                 hitTester.SetHighlightRegion(network.Bounds);
-                hitTester.SetContentVisual(BuildMainVisual(network, mode, _helperFile, false));
+                hitTester.SetContentVisual(BuildMainVisual(network, mode, currentFile, false));
 
                 BoundingBox boundingBox = network.GetBoundingBox(null);
                 if (boundingBox != null)
@@ -267,7 +267,7 @@ namespace Views
         //---------------------------------------------------------------------------
         public void ZoomToBounds2(BoundingBox bounds)
         {
-            _map.ZoomToBounds(bounds);
+            map.ZoomToBounds(bounds);
         }
         //---------------------------------------------------------------------------
         public void StartSimulation()
@@ -281,7 +281,7 @@ namespace Views
             // is shown, so no edit stays half-done during playback.
             CancelEditing();
             DeactivateCurrent();
-            _rectangleSelector.Show();
+            rectangleSelector.Show();
             RefreshChecks();
             PlaybackChanged?.Invoke(this, EventArgs.Empty);
         }
@@ -293,7 +293,7 @@ namespace Views
             if (!IsPlaying())
                 return;
 
-            _rectangleSelector.Hide();
+            rectangleSelector.Hide();
             RefreshChecks();
             PlaybackChanged?.Invoke(this, EventArgs.Empty);
         }
@@ -313,15 +313,15 @@ namespace Views
             // The target is rounded before stepping, so zoom buttons land on whole levels: a
             // target of 12.4 plus 1 gives 13, and the result is clamped to the map's min and max
             // zoom.
-            _map.TargetZoomLevel = Math.Max(_map.MinZoomLevel,
-                Math.Min(_map.MaxZoomLevel, Math.Round(_map.TargetZoomLevel) + delta));
+            map.TargetZoomLevel = Math.Max(map.MinZoomLevel,
+                Math.Min(map.MaxZoomLevel, Math.Round(map.TargetZoomLevel) + delta));
         }
         //---------------------------------------------------------------------------
         private void ZoomToViewRect(Rect pRect)
         {
             // The view rectangle is converted first; a rectangle that maps to no bounding box
             // still stops playback and takes focus but leaves the view unchanged.
-            var rectLL = _map.ViewRectToBoundingBox(pRect);
+            var rectLL = map.ViewRectToBoundingBox(pRect);
             StopSimulation();
             this.Focus();
             if (rectLL != null)
@@ -353,8 +353,8 @@ namespace Views
                 Point networkPoint = GetNetwork2().Frame.ScreenCoords2WorldCoords(mapPoint.X, mapPoint.Y);
                 // Zoom only increases here: with a maximum of 20, level 15 becomes 18, while level
                 // 19 stays 19.
-                _map.ZoomLevel = Math.Max(_map.ZoomLevel, _map.MaxZoomLevel - 2);
-                _map.TargetCenter = new Location(networkPoint.Y, networkPoint.X);
+                map.ZoomLevel = Math.Max(map.ZoomLevel, map.MaxZoomLevel - 2);
+                map.TargetCenter = new Location(networkPoint.Y, networkPoint.X);
             }
         }
         //---------------------------------------------------------------------------
@@ -410,8 +410,8 @@ namespace Views
         {
             // The label's left and top values are used as latitude and longitude, and its width as
             // the target zoom level; both results views are then hidden.
-            _map.TargetCenter = new Location(result.GetLeft(), result.GetTop());
-            _map.TargetZoomLevel = result.GetWidth();
+            map.TargetCenter = new Location(result.GetLeft(), result.GetTop());
+            map.TargetZoomLevel = result.GetWidth();
             resultsScroller.Visibility = Visibility.Collapsed;
             resultMessage.Visibility = Visibility.Collapsed;
         }
@@ -475,14 +475,14 @@ namespace Views
             string defaultLayerName = LocalizedStrings.GetString(1924211616);
             // The default layer loads through the adapter, and its tile source is set afterwards
             // by UpdateGeoapifyLayer, which depends on the configured key.
-            _defaultLayer = new MapTileLayer
+            this.tileLayer = new MapTileLayer
             {
                 SourceName = defaultLayerName,
                 TileImageLoader = new TileLoaderAdapter(),
                 MaxZoomLevel = 20
             };
             UpdateGeoapifyLayer();
-            mapLayersMenuButton.MapLayers.Add(new MapLayerItem { Text = defaultLayerName, Layer = _defaultLayer });
+            mapLayersMenu.MapLayers.Add(new MapLayerItem { Text = defaultLayerName, Layer = this.tileLayer });
 
             var tileLayers = new[]
             {
@@ -509,24 +509,24 @@ namespace Views
                     SourceName = tileLayer.Name,
                     Description = LocalizedStrings.GetString(1924211840)
                 };
-                mapLayersMenuButton.MapLayers.Add(new MapLayerItem { Text = tileLayer.Name, Layer = layer });
+                mapLayersMenu.MapLayers.Add(new MapLayerItem { Text = tileLayer.Name, Layer = layer });
             }
 
             // The three extra layers are taken from XAML resources and offered only when an API
             // key is set.
             if (!string.IsNullOrEmpty(BingMapsTileLayer.ApiKey))
             {
-                mapLayersMenuButton.MapLayers.Add(new MapLayerItem
+                mapLayersMenu.MapLayers.Add(new MapLayerItem
                 {
                     Text = LocalizedStrings.GetString(1924211926),
                     Layer = (UIElement)Resources[LocalizedStrings.GetString(1924211917)]
                 });
-                mapLayersMenuButton.MapLayers.Add(new MapLayerItem
+                mapLayersMenu.MapLayers.Add(new MapLayerItem
                 {
                     Text = LocalizedStrings.GetString(1924211774),
                     Layer = (UIElement)Resources[LocalizedStrings.GetString(1924211735)]
                 });
-                mapLayersMenuButton.MapLayers.Add(new MapLayerItem
+                mapLayersMenu.MapLayers.Add(new MapLayerItem
                 {
                     Text = LocalizedStrings.GetString(1924211714),
                     Layer = (UIElement)Resources[LocalizedStrings.GetString(1924211823)]
@@ -563,7 +563,7 @@ namespace Views
         //---------------------------------------------------------------------------
         private void ResetHeading(object sender, RoutedEventArgs e)
         {
-            _map.TargetHeading = 0;
+            map.TargetHeading = 0;
         }
         //---------------------------------------------------------------------------
         private void OnMapLayerPropertyChanged(object sender, PropertyChangedEventArgs args)
@@ -571,9 +571,9 @@ namespace Views
             UpdateGeoapifyLayer();
             // Once a key exists, a base layer that was hidden only because the default layer had
             // no key is switched back on, and the flag is cleared so this happens once.
-            if (HasGeoapifyKey() && _deactivatedBecauseOfNoKeyInDefaultLayer && !IsMapLayerVisible() && _map.MapLayer == _defaultLayer)
+            if (HasGeoapifyKey() && _deactivatedBecauseOfNoKeyInDefaultLayer && !IsMapLayerVisible() && map.MapLayer == this.tileLayer)
             {
-                _layeMenueButton.IsChecked = true;
+                lockToggle.IsChecked = true;
                 _deactivatedBecauseOfNoKeyInDefaultLayer = false;
             }
         }
@@ -589,8 +589,8 @@ namespace Views
             _geoapifyKeyLoaded = key;
             // Without a key, the description is prefixed with the authentication notice and the
             // tile source is set to null, so the default layer loads no tiles.
-            _defaultLayer.Description = (HasGeoapifyKey() ? string.Empty : VHelper.Properties.Resources.KeyAuthenticationDescription) + "Maps v1 API by Geoapify";
-            _defaultLayer.TileSource = !HasGeoapifyKey() ? null : new TileSource
+            this.tileLayer.Description = (HasGeoapifyKey() ? string.Empty : VHelper.Properties.Resources.KeyAuthenticationDescription) + "Maps v1 API by Geoapify";
+            this.tileLayer.TileSource = !HasGeoapifyKey() ? null : new TileSource
             {
                 UriTemplate = "https://maps.geoapify.com/v1/tile/positron/{z}/{x}/{y}.png?apiKey=" + Uri.EscapeDataString(key)
             };
@@ -606,7 +606,7 @@ namespace Views
             if (e.ClickCount == 2)
             {
                 // Center on the location that has been double-clicked.
-                _map.TargetCenter = _map.ViewToLocation(e.GetPosition(_map));
+                map.TargetCenter = map.ViewToLocation(e.GetPosition(map));
             }
         }
         //---------------------------------------------------------------------------
@@ -617,21 +617,21 @@ namespace Views
         {
             // A drag already holding the mouse capture is not restarted, and other buttons pass
             // through to the regular handlers.
-            if (e.ChangedButton != MouseButton.Middle || _map.IsMouseCaptured)
+            if (e.ChangedButton != MouseButton.Middle || map.IsMouseCaptured)
                 return;
 
-            _middleDragStart = e.GetPosition(_map);
+            middleDragStart = e.GetPosition(map);
             // Capturing the mouse keeps move events coming when the pointer leaves the map during
             // the drag.
-            _map.CaptureMouse();
-            _map.Cursor = Cursors.ScrollAll;
+            map.CaptureMouse();
+            map.Cursor = Cursors.ScrollAll;
             e.Handled = true;
         }
         //---------------------------------------------------------------------------
         private void OnMiddleButtonUp(object sender, MouseButtonEventArgs e)
         {
             // A middle release without a drag in progress is left for other handlers.
-            if (e.ChangedButton != MouseButton.Middle || !_middleDragStart.HasValue)
+            if (e.ChangedButton != MouseButton.Middle || !middleDragStart.HasValue)
                 return;
 
             EndMiddleDrag();
@@ -640,12 +640,12 @@ namespace Views
         //---------------------------------------------------------------------------
         private void EndMiddleDrag()
         {
-            _middleDragStart = null;
+            middleDragStart = null;
             // Capture is released only if still held, because it may already have been lost.
-            if (_map.IsMouseCaptured)
-                _map.ReleaseMouseCapture();
+            if (map.IsMouseCaptured)
+                map.ReleaseMouseCapture();
 
-            _map.Cursor = null;
+            map.Cursor = null;
         }
         //---------------------------------------------------------------------------
         private void OnMouseMoved(object sender, MouseEventArgs e)
@@ -672,7 +672,7 @@ namespace Views
         //---------------------------------------------------------------------------
         private bool TryTranslateDrag(MouseEventArgs args)
         {
-            if (!_middleDragStart.HasValue)
+            if (!middleDragStart.HasValue)
                 return false;
 
             // A button released outside the captured events, such as after capture was lost, ends
@@ -683,15 +683,15 @@ namespace Views
                 return false;
             }
 
-            var position = args.GetPosition(_map);
+            var position = args.GetPosition(map);
             // The delta is measured from the last position, which is then updated, so each move
             // translates the map by its increment only: moving from (100, 50) to (104, 47) shifts
             // it by (4, -3).
-            var drag = position - _middleDragStart.Value;
-            _middleDragStart = position;
+            var drag = position - middleDragStart.Value;
+            middleDragStart = position;
 
             if (drag.LengthSquared > 0)
-                _map.TranslateMap(new Point(drag.X, drag.Y));
+                map.TranslateMap(new Point(drag.X, drag.Y));
 
             args.Handled = true;
             return true;
@@ -704,7 +704,7 @@ namespace Views
             if (TryTranslateDrag(args))
                 return;
 
-            UpdateHoverPoint(args.GetPosition(_map));
+            UpdateHoverPoint(args.GetPosition(map));
             // The selection drag updates only when neither the overlay nor the active mode handler
             // consumed the move.
             bool notHandled = !HandleOverlayMove(args) && !(activeModeHandler?.HandleMouseEvent(args) ?? false);
@@ -712,7 +712,7 @@ namespace Views
                 UpdateSelectionDrag(args);
 
             // Show location coordinates of mouse pointer position
-            var geo = _map.ViewToLocation(args.GetPosition(_map));
+            var geo = map.ViewToLocation(args.GetPosition(map));
             if (geo == null)
             {
                 coordinateText.Text = string.Empty;
@@ -776,31 +776,31 @@ namespace Views
         {
             // The flag records that the default layer was chosen without a key, so
             // OnMapLayerPropertyChanged can re-enable it once a key is added.
-            _deactivatedBecauseOfNoKeyInDefaultLayer = _defaultLayer != null && _map.MapLayer == _defaultLayer && !HasGeoapifyKey();
-            if (_layeMenueButton == null || _map.MapLayer == null)
+            _deactivatedBecauseOfNoKeyInDefaultLayer = this.tileLayer != null && map.MapLayer == this.tileLayer && !HasGeoapifyKey();
+            if (lockToggle == null || map.MapLayer == null)
                 return;
 
             // The new layer's visibility follows the toggle button, and the background brush is
             // reapplied after the switch.
-            if (_layeMenueButton.IsChecked.Value)
-                _map.MapLayer.Visibility = Visibility.Visible;
+            if (lockToggle.IsChecked.Value)
+                map.MapLayer.Visibility = Visibility.Visible;
             else
-                _map.MapLayer.Visibility = Visibility.Hidden;
-            _map.Background = _backgroundBrush;
+                map.MapLayer.Visibility = Visibility.Hidden;
+            map.Background = backgroundBrush;
         }
         //---------------------------------------------------------------------------
         private void OnLayerMenuOpened(object sender, RoutedEventArgs e)
         {
             // The current layer is hidden while the layer menu is open and shown again when the
             // menu closes.
-            if (_map.MapLayer != null)
-                _map.MapLayer.Visibility = Visibility.Hidden;
+            if (map.MapLayer != null)
+                map.MapLayer.Visibility = Visibility.Hidden;
         }
         //---------------------------------------------------------------------------
         private void OnLayerMenuClosed(object sender, RoutedEventArgs e)
         {
-            if (_map.MapLayer != null)
-                _map.MapLayer.Visibility = Visibility.Visible;
+            if (map.MapLayer != null)
+                map.MapLayer.Visibility = Visibility.Visible;
         }
         //---------------------------------------------------------------------------
         public void ToggleBaseLayer()
@@ -808,7 +808,7 @@ namespace Views
             if (IsMapLayerVisible())
                 return;
 
-            _layeMenueButton.IsChecked = !_layeMenueButton.IsChecked;
+            lockToggle.IsChecked = !lockToggle.IsChecked;
         }
     }
 }
