@@ -602,7 +602,7 @@ namespace Views
 					if (!flag2)
 					{
 						PolylinePosition position = PolylinePosition.Project(road, point2);
-						if (!position.IsNull() && position.Distance >= item.position - 0.5 && position.Distance <= item.position + item.speed + 0.5 && position.GetOffset() <= (double)((float)road.GetWidth() / 2f) + 0.5 && NetworkEditor.GetLaneAt(road, position.Distance, point2) == item.laneIndex)
+						if (!position.IsNull() && position.Distance >= item.position - 0.5 && position.Distance <= item.position + item.speed + 0.5 && position.GetOffset() <= (double)((float)road.GetTotalLaneWidth() / 2f) + 0.5 && NetworkEditor.GetLaneAt(road, position.Distance, point2) == item.laneIndex)
 						{
 							result = item.timestamp;
 						}
@@ -611,7 +611,7 @@ namespace Views
 				else
 				{
 					// Skips roads without geometry and lane indexes beyond the road's lane count.
-					bool flag3 = road == null || road.GetDistancePoints() == null || road.GetDistancePoints().Count < 2 || item.laneIndex > road.GetLaneWidths().Count;
+					bool flag3 = road == null || road.GetDistancePoints() == null || road.GetDistancePoints().Count < 2 || item.laneIndex > road.GetLanewidths().Count;
 					if (!flag3)
 					{
 						Vector vector;
@@ -624,7 +624,7 @@ namespace Views
 						});
 						// The perpendicular of the link direction, scaled to half the chosen
 						// width, gives the two ends of the cross segment.
-						Vector vector2 = new Vector(-vector.Y, vector.X) * ((item.laneIndex < 1) ? ((double)road.GetWidth()) : road.GetLaneWidths()[item.laneIndex - 1]) / 2.0;
+						Vector vector2 = new Vector(-vector.Y, vector.X) * ((item.laneIndex < 1) ? ((double)road.GetTotalLaneWidth()) : road.GetLanewidths()[item.laneIndex - 1]) / 2.0;
 						Point point5;
 						// Both ends must map; if either fails, this item cannot be hit.
 						bool flag4 = this.hitTester.TryMapToContentRaw(point4 - vector2, out point5) && this.hitTester.TryMapToContentRaw(point4 + vector2, out point);

@@ -22,9 +22,9 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 {
 	private void HandlePreviewKeyDown(object sender, KeyEventArgs e)
 	{
-		if (IsFocusMode() && e.Key == Key.Escape && !searchBox.IsKeyboardFocusWithin)
+		if (IsMeasuring() && e.Key == Key.Escape && !searchBox.IsKeyboardFocusWithin)
 		{
-			LeaveFocusMode();
+			StopMeasuring();
 			Focus();
 			e.Handled = true;
 			return;
@@ -87,13 +87,13 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 
 	internal void SyncFocusMode()
 	{
-		if (IsFocusMode())
+		if (IsMeasuring())
 		{
-			LeaveFocusMode();
+			StopMeasuring();
 		}
 		else
 		{
-			EnterFocusMode();
+			StartMeasuring();
 		}
 	}
 
@@ -114,7 +114,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 
 	private void HandleMapArrowKeys(object sender, KeyEventArgs e)
 	{
-		if (IsFocusMode() || IsPlaying() || IsTextEditingFocused())
+		if (IsMeasuring() || IsPlaying() || IsTextEditingFocused())
 		{
 			return;
 		}
@@ -180,7 +180,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 
 	private void OnCloseClicked(object sender, RoutedEventArgs e)
 	{
-		LeaveFocusMode();
+		StopMeasuring();
 	}
 
 	private void OnLoaded2(object sender, RoutedEventArgs e)

@@ -487,14 +487,14 @@ namespace Views
 					LinkModel road = GetNetwork2().GetRoad(num3);
 					// Skips roads with fewer than two distance points and lane numbers greater
 					// than the road's lane count.
-					if (road?.GetDistancePoints() != null && road.GetDistancePoints().Count >= 2 && num4 <= road.GetLaneWidths().Count)
+					if (road?.GetDistancePoints() != null && road.GetDistancePoints().Count >= 2 && num4 <= road.GetLanewidths().Count)
 					{
 						Point pt = PolylinePosition.PointAtDistance(road, num5, out var direction);
 						Point val = ((num4 < 1) ? pt : NetworkEditor.OnNetworkChanged(road, num5, new int[1] { num4 }));
 						// Rotates the road direction by 90 degrees and scales it to half the lane
 						// width, or half the total width for lane 0; a 3.5-wide lane gives 1.75 on
 						// each side of the centre point.
-						Vector val2 = new Vector(0.0 - direction.Y, direction.X) * ((num4 >= 1) ? (road.GetLaneWidths()[num4 - 1] / 2.0) : ((double)road.GetTotalWidth() / 2.0));
+						Vector val2 = new Vector(0.0 - direction.Y, direction.X) * ((num4 >= 1) ? (road.GetLanewidths()[num4 - 1] / 2.0) : ((double)road.GetTotalLaneWidth() / 2.0));
 						if (hitTester.TryMapToContentRaw(val - val2, out pt) && hitTester.TryMapToContentRaw(val + val2, out to))
 						{
 							double num6 = RoadGeometry.GetDistanceToSegment(a, pt, to, out var to2);

@@ -55,7 +55,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 				// Turns the direction by 90 degrees as (-y, x) and scales it by half the width;
 				// direction (1,0) with width 4 gives (0,2), so the segment runs from center-(0,2)
 				// to center+(0,2).
-				Vector halfWidth = new Vector(0.0 - direction.Y, direction.X) * (double)(link.GetWidth() / 2f);
+				Vector halfWidth = new Vector(0.0 - direction.Y, direction.X) * (double)(link.GetTotalLaneWidth() / 2f);
 				// Both ends must map to the screen, otherwise this end of the line is skipped.
 				if (hitTester.TryToScreen(center - halfWidth, out var left) && hitTester.TryToScreen(center + halfWidth, out var right))
 				{
@@ -796,7 +796,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	private void RedrawOverlay2()
 	{
 		// Registers RenderRouteLayer as the overlay renderer on hitTester.
-		hitTester.SetOverlayRenderer(RenderRouteLayer);
+		hitTester.SetOverlayFactory(RenderRouteLayer);
 	}
 
 	/// <summary>
@@ -1159,7 +1159,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			LaneLayer layer = ClassifyRoutes(decision, route, distance);
 			result = GetNetwork().UpdateRoute(decision.ID, route.ID, layer.startLane, layer.endLane, layer.rightLanes.Where((SegmentPoint A) => A != last).ToList(), route.EndLinkID, route.EndDistance, null);
 		}
-		cachedRouteLinks[Tuple.Create(decision.ID, route.ID)] = remaining;
+		routeCache[Tuple.Create(decision.ID, route.ID)] = remaining;
 		RaiseMessage((result != null && result.IsValid()) ? result.GetMessage() : RuntimeGuard.Lookup(1924190749));
 		RefreshView();
 	}

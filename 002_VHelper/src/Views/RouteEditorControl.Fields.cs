@@ -59,6 +59,5 @@ namespace Views
 		private NetworkEditor.RouteOptions pendingRequest;
 		private readonly List<SegmentPoint> routeNodes = new List<SegmentPoint>();
 		private PolylinePosition currentRoutePosition;
-		private readonly Dictionary<Tuple<long, long>, List<SegmentPoint>> cachedRouteLinks = new Dictionary<Tuple<long, long>, List<SegmentPoint>>();
 	}
 }

@@ -968,7 +968,7 @@ namespace Views
                     // road width gives a bar across the road. Direction (1, 0) on a 4-wide road
                     // gives halfWidth (0, 2), so the bar runs from center - (0, 2) to center + (0,
                     // 2).
-                    Vector halfWidth = new Vector(-direction.Y, direction.X) * (road.GetWidth() / 2f);
+                    Vector halfWidth = new Vector(-direction.Y, direction.X) * (road.GetTotalLaneWidth() / 2f);
 
                     if (!hitTester.TryWorldToScreen(center - halfWidth, out Point from) || !hitTester.TryWorldToScreen(center + halfWidth, out Point to))
                     {

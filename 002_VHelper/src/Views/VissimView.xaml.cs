@@ -630,7 +630,7 @@ namespace Views
                 var origin = PolylinePosition.PointAtDistance(road, 0.0, out var direction);
                 // (-Y, X) is the direction turned 90 degrees, scaled to half the road width; for
                 // example, direction (1,0) and width 4 give the offset (0,2).
-                var halfWidth = new System.Windows.Vector(-direction.Y, direction.X) * (road.GetWidth() / 2f);
+                var halfWidth = new System.Windows.Vector(-direction.Y, direction.X) * (road.GetTotalLaneWidth() / 2f);
                 // If either marker end cannot be mapped into view coordinates, that input cannot
                 // be hit and is skipped.
                 if (!hitTester.TryMapToView(origin - halfWidth, out var left) ||
