@@ -22,7 +22,7 @@ using VHelper;
 
 namespace Views
 {
-    public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+    public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChanged, IComponentConnector
     {
         /// <summary>
         /// Returns true only when every pass finishes and the summary is posted. validateSelection

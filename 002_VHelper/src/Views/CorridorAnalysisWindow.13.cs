@@ -27,10 +27,40 @@ using VHelper;
 
 namespace Views;
 
-public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChanged, IComponentConnector
 {
   private sealed partial class AsyncLoadState : IAsyncStateMachine
   {
+    // The routine's state, builder and arguments, set by RunCalibrationAsync before Start.
+    public int alug;
+    public AsyncTaskMethodBuilder<bool> builder;
+    public CorridorAnalysisWindow alul;
+    public int alui;
+    public int runNumber;
+    public bool aluk;
+
+    // Values the routine keeps across its awaits.
+    private CorridorAnalysisWindow.DemandContext alum;
+    private string alun;
+    private string alup;
+    private string aluo;
+    private TaskAwaiter<bool> alve;
+    private bool aluy;
+    private bool aluz;
+    private TaskAwaiter<FratarResult> itemAwaiter;
+    private CorridorAnalysisWindow.ProgressRunner executionData;
+    private CorridorContext alur;
+    private string alus;
+    private Exception caughtException;
+    private bool alvd;
+    private FratarResult alva;
+    private FratarResult alut;
+    private ContextHolder processResult;
+    private ModeKind item;
+    private FratarResult aluv;
+    private CalibrationResult resultBuilder;
+    private string alux;
+
     /// <summary>
     /// Called once to start and again after each awaited task completes; alug tells which of the
     /// two it is.

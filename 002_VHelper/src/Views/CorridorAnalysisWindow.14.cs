@@ -26,7 +26,7 @@ using VHelper;
 
 namespace Views
 {
-    public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+    public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChanged, IComponentConnector
     {
         private sealed partial class DemandContext
         {
@@ -1268,7 +1268,7 @@ namespace Views
 
         private sealed class ProgressRunner
         {
-            public CorridorMatrices matrices;
+            public CorridorMatrices settings;
 
             public System.Progress<Dimensions> progress;
 
@@ -1278,7 +1278,7 @@ namespace Views
             /// </summary>
             internal FratarResult RunJob()
             {
-                return FratarRunner.BalanceMatrix(matrices, CancellationToken.None, progress);
+                return FratarRunner.BalanceMatrix(settings, CancellationToken.None, progress);
             }
         }
 

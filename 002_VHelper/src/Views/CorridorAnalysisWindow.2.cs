@@ -23,7 +23,7 @@ using VHelper;
 #pragma warning disable
 namespace Views
 {
-	public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+	public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChanged, IComponentConnector
 	{
 		/// <summary>
 		/// Returns true when the session is busy, and false with an empty message when there is no

@@ -19,7 +19,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using VHelper;
 namespace Views {
-    public sealed partial class CorridorAnalysisWindow : Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+    public sealed partial class CorridorAnalysisWindow : Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
         internal bool ApplyFitRawCounts(bool a) {
             if (SelectedCorridor == null)
                 return false;

@@ -26,7 +26,7 @@ using VHelper;
 
 namespace Views
 {
-    public sealed partial class CorridorAnalysisWindow : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public sealed partial class CorridorAnalysisWindow : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector
     {
         /// <summary>
         /// Lays out a square grid in which the same headers name both rows and columns. It has a

@@ -22,7 +22,7 @@ using VHelper;
 
 namespace Views
 {
-	public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+	public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChanged, IComponentConnector
 	{
 		private void OnExcludeClicked(object sender, RoutedEventArgs e)
 		{

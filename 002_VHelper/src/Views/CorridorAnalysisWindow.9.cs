@@ -13,7 +13,7 @@ namespace Views
 {
     using System.Linq;
 
-    public sealed partial class CorridorAnalysisWindow : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public sealed partial class CorridorAnalysisWindow : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector
     {
         // 摘要:
         //     Recursively searches a Visual tree for a DrawingVisual tagged with the given zone

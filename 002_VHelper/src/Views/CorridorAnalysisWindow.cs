@@ -11,7 +11,7 @@
  */
 namespace Views
 {
-    public sealed partial class CorridorAnalysisWindow : global::System.Windows.Window, global::System.ComponentModel.INotifyPropertyChanged, global::System.Windows.Markup.IComponentConnector, global::System.Windows.Markup.IStyleConnector
+    public sealed partial class CorridorAnalysisWindow : global::System.Windows.Window, global::System.ComponentModel.INotifyPropertyChanged, global::System.Windows.Markup.IComponentConnector
     {
         private string lastSelectionKey;
 
@@ -378,241 +378,227 @@ namespace Views
         [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
         private global::System.Collections.ObjectModel.ObservableCollection<global::System.Collections.Generic.KeyValuePair<global::VHelper.FreewayPathType, string>> pathTypeItems;
 
-        internal global::System.Windows.Controls.ComboBox CorridorSelector;
-
-        internal global::System.Windows.Controls.TextBlock CorridorLabel;
-
-        internal global::System.Windows.Controls.TabControl MainTabs;
-
-        internal global::System.Windows.Controls.TabItem NetworkTab;
-
-        internal global::System.Windows.Controls.DataGrid CorridorGrid;
-
-        internal global::System.Windows.Controls.TabItem DefinitionTab;
-
-        internal global::System.Windows.Controls.TextBlock PathLabel;
-
-        internal global::System.Windows.Controls.Button networkRunButton;
-
-        internal global::System.Windows.Controls.TextBlock networkInfoText;
-
-        internal global::System.Windows.Controls.ComboBox PathTypeSelector;
-
-        internal global::System.Windows.Controls.TabControl PathTabs;
-
-        internal global::System.Windows.Controls.TabItem GeneralTab;
-
-        internal global::System.Windows.Controls.DataGrid PathGrid;
-
-        internal global::System.Windows.Controls.DataGridComboBoxColumn ArterialTypeColumn;
-
-        internal global::System.Windows.Controls.DataGridComboBoxColumn PathDirectionColumn;
-
-        internal global::System.Windows.Controls.DataGridComboBoxColumn PathRoleColumn;
-
-        internal global::System.Windows.Controls.DataGridTextColumn PathNameColumn;
-
-        internal global::System.Windows.Controls.TextBlock odLabelText;
-
-        internal global::System.Windows.Controls.TextBlock odHintText;
-
-        internal global::System.Windows.Controls.TextBlock CorridorTypeLabel;
-
-        internal global::System.Windows.Controls.TabItem PathConnectionsTab;
-
-        internal global::System.Windows.Controls.DataGrid pathGrid;
-
-        internal global::System.Windows.Controls.DataGridComboBoxColumn pathConnectionColumnA;
-
-        internal global::System.Windows.Controls.DataGridComboBoxColumn pathConnectionColumnB;
-
-        internal global::System.Windows.Controls.TabItem ArterialPathsTab;
-
-        internal global::System.Windows.Controls.TabItem ArterialTab;
-
-        internal global::System.Windows.Controls.DataGrid arterialGrid;
-
-        internal global::System.Windows.Controls.TabItem diagramTab;
-
-        internal global::System.Windows.Controls.ComboBox observedTypeComboBox;
-
-        internal global::System.Windows.Controls.ComboBox observedElementComboBox;
-
-        internal global::System.Windows.Controls.Button ConnectionAddButton;
-
-        internal global::System.Windows.Controls.Button AddPathButton;
-
-        internal global::System.Windows.Controls.Button ConnectionDeleteButton;
-
-        internal global::System.Windows.Controls.TextBlock actionHintText;
-
-        internal global::System.Windows.Controls.Primitives.UniformGrid ActionPanelGrid;
-
-        internal global::System.Windows.Controls.Button ApplyButton;
-
-        internal global::System.Windows.Controls.TextBlock applyButtonText;
-
-        internal global::System.Windows.Controls.Button ResetButton;
-
-        internal global::System.Windows.Controls.TextBlock resetButtonText;
-
-        internal global::System.Windows.Controls.Button SaveButton;
-
-        internal global::System.Windows.Controls.TextBlock saveButtonText;
-
-        internal global::System.Windows.Controls.Button CloseButton;
-
-        internal global::System.Windows.Controls.RadioButton ModeRadioButton;
-
-        internal global::System.Windows.Controls.RadioButton ScopeRadioButton;
-
-        internal global::System.Windows.Controls.CheckBox EnabledCheckBox;
-
-        internal global::System.Windows.Controls.StackPanel OptionsPanel;
-
-        internal global::Xceed.Wpf.Toolkit.IntegerUpDown TurnVolumeUpDown;
-
-        internal global::System.Windows.Controls.TabControl VolumeTabs;
-
-        internal global::System.Windows.Controls.TabItem OdZonesTab;
-
-        internal global::System.Windows.Controls.TextBlock searchLabelText;
-
-        internal global::System.Windows.Controls.TextBox SearchTextBox;
-
-        internal global::System.Windows.Controls.TextBlock odZoneCountText;
-
-        internal global::System.Windows.Controls.Button clearSearchButton;
-
-        internal global::System.Windows.Controls.DataGrid OdZoneGrid;
-
-        internal global::System.Windows.Controls.DataGridTextColumn ZoneIdColumn;
-
-        internal global::System.Windows.Controls.DataGridTextColumn ZoneNameColumn;
-
-        internal global::System.Windows.Controls.DataGridTextColumn ZoneTypeColumn;
-
-        internal global::System.Windows.Controls.DataGridTextColumn ZoneOriginColumn;
-
-        internal global::System.Windows.Controls.DataGridTextColumn ZoneDestinationColumn;
-
-        internal global::System.Windows.Controls.DataGridTextColumn LinkLengthColumn;
-
-        internal global::System.Windows.Controls.DataGridTextColumn LinkSpeedColumn;
-
-        internal global::System.Windows.Controls.Border GridBorder;
-
-        internal global::System.Windows.Controls.TabItem ObservedFlowTab;
-
-        internal global::System.Windows.Controls.TextBlock observedFlowCountText;
-
-        internal global::System.Windows.Controls.TextBlock observedFlowHintText;
-
-        internal global::System.Windows.Controls.DataGrid observedFlowGrid;
-
-        internal global::System.Windows.Controls.DataGridComboBoxColumn summaryTypeColumn;
-
-        internal global::System.Windows.Controls.DataGridTextColumn summaryValueColumn;
-
-        internal global::System.Windows.Controls.TabItem DetailTab;
-
-        internal global::System.Windows.Controls.TextBlock detailTitleText;
-
-        internal global::System.Windows.Controls.CheckBox detailCheckBox;
-
-        internal global::System.Windows.Controls.TextBlock detailHintText;
-
-        internal global::System.Windows.Controls.DataGrid detailGrid;
-
-        internal global::System.Windows.Controls.TabItem ArterialIntersectionsTab;
-
-        internal global::System.Windows.Controls.DataGrid demandGrid;
-
-        internal global::System.Windows.Controls.TabItem FeasibilityTab;
-
-        internal global::System.Windows.Controls.Button feasibilityRunButton;
-
-        internal global::System.Windows.Controls.DataGrid FeasibilityMatrixGrid;
-
-        internal global::System.Windows.Controls.GridSplitter ColumnSplitter;
-
-        internal global::System.Windows.Controls.Border detailsPanel;
-
-        internal global::System.Windows.Controls.Button timeApplyButton;
-
-        internal global::System.Windows.Controls.TextBlock timeLabelText;
-
-        internal global::System.Windows.Controls.TextBlock timeHintText;
-
-        internal global::System.Windows.Controls.TextBox targetValueBox;
-
-        internal global::System.Windows.Controls.TextBlock ruleHintText;
-
-        internal global::System.Windows.Controls.ListBox ruleList;
-
-        internal global::System.Windows.Controls.TabItem ResultMatrixTab;
-
-        internal global::System.Windows.Controls.DataGrid ResultGrid;
-
-        internal global::System.Windows.Controls.TabItem RouteTab;
-
-        internal global::System.Windows.Controls.TextBox RouteTextBox;
-
-        internal global::System.Windows.Controls.TabItem MatrixTab;
-
-        internal global::System.Windows.Controls.ScrollViewer matrixScroll;
-
-        internal global::System.Windows.Controls.Button matrixButtonOne;
-
-        internal global::System.Windows.Controls.TextBlock matrixText;
-
-        internal global::System.Windows.Controls.Button matrixButtonTwo;
-
-        internal global::System.Windows.Controls.Button matrixButtonThree;
-
-        internal global::System.Windows.Controls.CheckBox matrixCheckOne;
-
-        internal global::System.Windows.Controls.CheckBox RampCheckBox;
-
-        internal global::System.Windows.Controls.Button matrixButtonFour;
-
-        internal global::System.Windows.Controls.CheckBox matrixCheckThree;
-
-        internal global::System.Windows.Controls.ComboBox matrixComboBox;
-
-        internal global::System.Windows.Controls.Button matrixButtonFive;
-
-        internal global::System.Windows.Controls.Button matrixButtonSix;
-
-        internal global::System.Windows.Controls.Button matrixButtonSeven;
-
-        internal global::System.Windows.Controls.Button matrixButtonEight;
-
-        internal global::System.Windows.Controls.Button matrixButtonNine;
-
-        internal global::System.Windows.Controls.TextBlock matrixLabelText;
-
-        internal global::System.Windows.Controls.RadioButton demandRadioButton;
-
-        internal global::System.Windows.Controls.RadioButton ModeTwoRadio;
-
-        internal global::System.Windows.Controls.RadioButton dcmRadioButton;
-
-        internal global::System.Windows.Controls.Button optionButtonOne;
-
-        internal global::System.Windows.Controls.Button optionButtonTwo;
-
-        internal global::System.Windows.Controls.Button optionButtonThree;
-
-        internal global::System.Windows.Controls.Button optionButtonFour;
-
-        internal global::System.Windows.Controls.TextBox NotesTextBox;
-
-        internal global::System.Windows.Controls.Button notesSaveButton;
-
-        internal global::System.Windows.Controls.ProgressBar ProgressIndicator;
-
         private bool ResourcesLoadedFlag;
+
+        // The fields below are the ones the other parts of this window reach under their
+        // obfuscated names. Where one field above has the same type and no other field does,
+        // the name is a second name for that field; every other name is a field of its own,
+        // typed from how the parts use it.
+
+        private global::Views.ItemListWindow alce { get => this.itemListWindow; set => this.itemListWindow = value; }
+
+        private global::CorridorBuilder3 albs { get => this.corridorBuilder; set => this.corridorBuilder = value; }
+
+        private global::System.Windows.Data.ListCollectionView albt { get => this.networkRowsView; set => this.networkRowsView = value; }
+
+        private global::System.Collections.Generic.List<global::VHelper.CorridorNetworkRow> albu { get => this.networkRows; set => this.networkRows = value; }
+
+        private global::System.Collections.Generic.List<global::ExportEntry> albi { get => this.exportEntries; set => this.exportEntries = value; }
+
+        private global::System.Collections.Generic.List<global::SearchCriteria> albj { get => this.searchCriteria; set => this.searchCriteria = value; }
+
+        private global::System.Collections.Generic.Dictionary<int, string> albg { get => this.zoneNamesById; set => this.zoneNamesById = value; }
+
+        private global::System.Windows.Threading.DispatcherTimer alfr => this.statusTimer;
+
+        private global::System.Runtime.CompilerServices.ConditionalWeakTable<global::System.Windows.Media.Visual, ExecutionOptions> alfu => CorridorAnalysisWindow.visualOptions;
+
+        private global::System.Collections.Generic.Dictionary<global::VHelper.FreewayCorridorDefinition, global::VHelper.CorridorDemandClass> alex => this.demandClassByCorridor;
+
+        private global::System.ComponentModel.PropertyChangedEventHandler algs { get => this.propertyChangedHandler; set => this.propertyChangedHandler = value; }
+
+        private global::System.Collections.ObjectModel.ObservableCollection<global::VHelper.ODMatrixRowViewModel> alda => this.odMatrixRows;
+
+        private global::System.Collections.ObjectModel.ObservableCollection<global::VHelper.ODMatrixRowViewModel> aldb => this.feasibilityRows;
+
+        private global::System.Collections.ObjectModel.ObservableCollection<global::VHelper.ODMatrixRowViewModel> aldc => this.resultMatrixRows;
+
+        private global::System.Collections.Generic.Dictionary<global::System.Windows.Controls.DataGridColumn, int> aldd => this.columnIndexes;
+
+        private global::System.Windows.Data.CollectionViewSource alen => this.corridorZonesViewSource;
+
+        // The tab control that holds GeneralTab, and the one that holds ArterialIntersectionsTab.
+        private global::System.Windows.Controls.TabControl alhe => this.PathTabs;
+
+        private global::System.Windows.Controls.TabControl alip => this.VolumeTabs;
+
+        private string albf;
+
+        private global::System.Collections.Generic.HashSet<long> albh = new global::System.Collections.Generic.HashSet<long>();
+
+        private global::System.Collections.Generic.HashSet<long> albl = new global::System.Collections.Generic.HashSet<long>();
+
+        private string albm;
+
+        private string albn;
+
+        private global::CorridorRouter albo;
+
+        private bool alby;
+
+        private bool alch;
+
+        private bool alci;
+
+        private global::System.Collections.Generic.List<string> alck = new global::System.Collections.Generic.List<string>();
+
+        private bool alcl;
+
+        private string alco;
+
+        private global::VHelper.ODMatrixRowViewModel aldk;
+
+        private global::VHelper.ODMatrixRowViewModel aldl;
+
+        private global::VHelper.ODMatrixRowViewModel aldm;
+
+        private global::VHelper.ODMatrixRowViewModel aldn;
+
+        private global::VHelper.ODMatrixRowViewModel aldo;
+
+        private global::System.Collections.Generic.List<string> aldp;
+
+        private CalibrationResult aldr;
+
+        private CalibrationResult alds;
+
+        private string aldt;
+
+        private global::ScenarioData aldu;
+
+        private global::AnalysisResult aldv;
+
+        private global::System.Collections.Generic.Dictionary<string, double> aldw;
+
+        private int? aldx;
+
+        private int? aldy;
+
+        private bool aleb;
+
+        private bool alec;
+
+        private bool aled;
+
+        private global::CorridorRouter alee;
+
+        private string alef;
+
+        private string aleo;
+
+        private global::VHelper.CorridorDemandClass ales;
+
+        private bool alew;
+
+        private int? aley;
+
+        private int? alez;
+
+        private bool alfe;
+
+        private int? alff;
+
+        private bool alfg;
+
+        private CorridorStage alfl;
+
+        private global::System.Windows.Media.Visual alfm;
+
+        private bool alfo;
+
+        private bool alft;
+
+        private string alfx;
+
+        private string alfy;
+
+        private global::AnalysisResult _analysisResult;
+
+        private CalibrationResult _calibrationResult;
+
+        private global::CorridorRouter _corridorRouter;
+
+        private global::System.Collections.Generic.List<string> _feasibilityZoneKeys;
+
+        private bool _isClosing;
+
+        private global::ScenarioData _scenarioData;
+
+        private bool _suppressODPairRuleList;
+
+        private global::VHelper.FreewayCorridorDefinition selectedCorridor;
+
+        private global::VHelper.CorridorDemandClass selectedCorridorDemandClass = global::VHelper.CorridorDemandClass.GeneralPurpose;
+
+        private global::VHelper.FreewayPathDefinition selectedPath;
+
+        private global::VHelper.FreewayPathConnectionDefinition selectedPathConnection;
+
+        private global::VHelper.ArterialObservedFlowDefinition selectedObservedFlow;
+
+        private string selectedDisplayPeriodSummary;
+
+        private string analysisPeriodSummary;
+
+        private string demandMappingStatus;
+
+        private string odMatrixStatus;
+
+        private string odmeStatus;
+
+        private string feasibilityMatrixStatus;
+
+        private string odmeResultMatrixStatus;
+
+        private string corridorZoneMappingStatus;
+
+        private string corridorZoneHourWarning;
+
+        private bool showCorridorZonesOnStickDiagram;
+
+        private bool showEligibleFeasibilityZonesOnly;
+
+        private bool isRefreshingDayOptions;
+
+        private bool isRestoringSelections;
+
+        private bool suppressResultReset;
+
+        private bool suppressVehicleClassRefresh;
+
+        private bool suppressDemandClassChange;
+
+        private bool suppressMessages;
+
+        private bool isRendering;
+
+        private bool needsRedraw;
+
+        private bool pendingMapRefresh;
+
+        private bool odZonesVisible;
+
+        private global::System.Windows.Media.DrawingVisual arrowVisual;
+
+        private global::System.Windows.Media.Visual renderedVisual;
+
+        private global::System.Windows.Media.Visual lastOdVisual;
+
+        private string lastOdSetLabel;
+
+        private string selectedCellKey;
+
+        private int? hotVehicleClassId;
+
+        private int? baseVehicleClassId;
+
+        private double processAllProgress;
+
+        private int completedSteps;
+
+        private string zoneSearchText;
+
+        private global::CancellableOperation importScope;
 
         /// <summary>
         /// Both dependencies are required. The helper file is read from the pane before the UI is
