@@ -3184,8 +3184,60 @@ namespace Views
             }
         }
 
+        /// <summary>
+        /// The property the primary filter reads. The grid state names no column for it: every
+        /// result row the filtered sections show (lane samples, queue counters, run summaries,
+        /// travel times, data collections) carries the simulation run it came from.
+        /// </summary>
+        private const string SimulationRunPath = "SimRun";
+
+        private sealed partial class FilterMatcher
+        {
+            /// <summary>
+            /// A row passes when it passes every active filter: the simulation run, the path label,
+            /// the fourth column's value (each compared with the option text as the option lists
+            /// build it), the range box's values on the range column, and the search text anywhere
+            /// in the row's column texts, without regard to case.
+            /// </summary>
+            internal bool Matches(object item)
+            {
+                GridState state = this.Request.State;
+                EvaluationView owner = this.Request.Owner;
+                string noFilter = LocalizedStrings.GetString(1924627199);
+                if (state.HasPrimaryFilter && state.PrimaryFilter != noFilter && owner.GetPropertyText(item, SimulationRunPath) != state.PrimaryFilter)
+                {
+                    return false;
+                }
+
+                if (state.PathColumn != null && state.SecondaryFilter != noFilter && owner.GetPathLabel(state, item) != state.SecondaryFilter)
+                {
+                    return false;
+                }
+
+                if (state.FourthColumn != null && state.TertiaryFilter != noFilter && owner.GetPropertyText(item, state.FourthColumn) != state.TertiaryFilter)
+                {
+                    return false;
+                }
+
+                if (this.Filter != null && state.RangeColumn != null && !this.Filter.Matches(owner.GetPropertyValue(item, state.RangeColumn)))
+                {
+                    return false;
+                }
+
+                return this.SearchText.Length == 0 || owner.GetSearchText(state, item).IndexOf(this.SearchText, StringComparison.CurrentCultureIgnoreCase) >= 0;
+            }
+        }
+
         private sealed partial class FilterOptionsBuilder
         {
+            /// <summary>
+            /// The row's primary option: the simulation run it came from.
+            /// </summary>
+            internal string GetPrimaryValue(object item)
+            {
+                return this.Owner.GetPropertyText(item, SimulationRunPath);
+            }
+
             internal string GetFourthValue(object item)
             {
                 return this.Owner.GetPropertyText(item, this.State.FourthColumn);
@@ -3269,6 +3321,26 @@ namespace Views
             internal string GetTextKey(string value)
             {
                 return value;
+            }
+
+            /// <summary>
+            /// A row value that reads as the no-filter marker (compared without case, as the
+            /// vehicle-type lists compare it) would stand beside the real marker at the top; it is
+            /// ranked after the other values instead.
+            /// </summary>
+            internal int GetPlaceholderRank(string value)
+            {
+                return string.Equals(value, LocalizedStrings.GetString(1924627199), StringComparison.OrdinalIgnoreCase) ? 1 : 0;
+            }
+
+            /// <summary>
+            /// One file's part of the directory fingerprint: its name, length and last write time,
+            /// so a file rewritten in place changes the fingerprint too.
+            /// </summary>
+            internal string FormatFileEntry(string path)
+            {
+                FileInfo info = new FileInfo(path);
+                return string.Format(CultureInfo.InvariantCulture, "{0}|{1}|{2}", info.Name, info.Length, info.LastWriteTimeUtc.Ticks);
             }
 
             /// <summary>
