@@ -852,13 +852,10 @@ namespace Views
         /// Rebuilds the display-item rows from the working settings. It is called again after the
         /// general tab is reset so the grid shows the defaults.
         /// </summary>
-        private void PopulateDataGrid()
-        {
-            if (displayItemsGrid != null)
-            {
-                displayItemsGrid.ItemsSource = new DisplayItemBuilder(editedSettings).BuildDisplayItems();
-            }
-        }
+        // Moved aside unchanged into DependencyTreeWindow.Aside.cs (out of the build): the rows come
+        // from DisplayItemBuilder, which is written against map layers, renderers and palette
+        // colours that stand nowhere. Until it builds, the display-item grid stays empty.
+        partial void PopulateDataGrid();
 
         /// <summary>
         /// For each of the five evaluation kinds, combines the file's start times with the
