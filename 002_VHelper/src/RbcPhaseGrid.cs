@@ -12,8 +12,8 @@ public sealed class RbcPhaseGrid : GridBase<RBCPhase>
 
     protected override void PopulateCellValueProviderMap()
     {
-        AddCellValueProvider("No", aPhase => aPhase.ID);
-        AddCellValueProvider("Name", aPhase => aPhase.Name);
+        AddCellValueProvider("No", aPhase => aPhase.Number);
+        AddCellValueProvider("Name", aPhase => aPhase.SGName);
         AddCellValueProvider("Duration", aPhase => aPhase.Duration);
     }
 }

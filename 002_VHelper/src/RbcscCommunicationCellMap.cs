@@ -12,7 +12,7 @@ public sealed class RbcscCommunicationCellMap : GridBase<RBCSCCommunication>
 
     protected override void PopulateCellValueProviderMap()
     {
-        zhz("ID primary", (RBCSCCommunication item) => item.ID);
+        zhz("ID primary", (RBCSCCommunication item) => item.Number);
         zhz("ID secondary", (RBCSCCommunication item) => item.SecondaryID);
         zhz("Description", (RBCSCCommunication item) => item.Comment);
         zhz("RBCSC Data", (RBCSCCommunication item) => item.Data);

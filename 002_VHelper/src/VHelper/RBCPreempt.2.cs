@@ -1,6 +1,6 @@
 namespace VHelper
 {
-    public class RBCPreempt
+    public partial class RBCPreempt
     {
         public RBCPreempt()
         {

@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 
 namespace VHelper
 {
-    public class RBCSCCommunication
+    public partial class RBCSCCommunication
     {
         public RBCSCCommunication()
         {

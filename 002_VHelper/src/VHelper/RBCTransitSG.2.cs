@@ -1,6 +1,6 @@
 namespace VHelper
 {
-    public class RBCTransitSG
+    public partial class RBCTransitSG
     {
         public int Number { get; set; }
         public bool UseAsSG { get; set; }
