@@ -19,7 +19,7 @@ using VHelper;
 /// All fields are filled during construction; SetRowHeight and SetScale only change stored values
 /// and never redraw the visual that has already been built.
 /// </summary>
-public sealed class ChartBuilder
+public sealed partial class ChartBuilder
 {
     private DrawingVisual visual;
     private double totalSpan;
@@ -180,71 +180,24 @@ public sealed class ChartBuilder
         return value > 0 && !double.IsInfinity(value) ? value : 0;
     }
 
-    private void BuildStripesFromGrid(
+    /// <summary>
+    /// The legacy ring-sequence grid's bars (moved aside in ChartBuilder.Aside.cs: the legacy
+    /// phase mapper reads controller tables that stand nowhere); without it a GridCellIndex chart
+    /// shows no bars.
+    /// </summary>
+    partial void BuildStripesFromGrid(
         GridCellIndex controller,
-        int mode)
-    {
-        // Scans four rings of sixteen sequence slots; barrierIndex restarts at 0 for every ring,
-        // so each ring counts barriers on its own.
-        for (int ringIndex = 0; ringIndex < 4; ringIndex++)
-        {
-            int barrierIndex = 0;
-
-            for (int phase16Index = 0; phase16Index < 16; phase16Index++)
-            {
-                // Sequence entries are 1-based phase numbers, so subtracting 1 gives an index into
-                // the 16-entry phase arrays; an entry of 0 becomes -1 and is skipped.
-                int raw = controller.Signals().RingSequence()[ringIndex, phase16Index] - 1;
-
-                if (raw >= 0 && raw < 16 && controller.Discharge().PhaseCount()[raw] > 0)
-                {
-                    RBCPhase role = new RBCPhase();
-                    RbcControllerMapper.ApplyLegacyPhaseBasics(role, controller, raw);
-
-                    // Mode 0 uses the phase's own Max1 plus yellow plus red clearance; any other
-                    // mode reads that pattern's split for the phase.
-                    double dll = mode == 0
-                        ? role.Max1 + role.Yellow + role.RedClearance
-                        : ReadKShiftStripeWhiteTime(controller, mode, raw);
-                    AddInterval(
-                        ringIndex,
-                        barrierIndex,
-                        role,
-                        dll);
-                }
-
-                // The barrier flag is checked for every slot, including empty or skipped ones, so
-                // later phases in the ring move to the next barrier.
-                if (controller.Signals().BarrierFlags()[phase16Index])
-                {
-                    barrierIndex++;
-                }
-            }
-        }
-    }
-
-    private static double ReadKShiftStripeWhiteTime(
-        GridCellIndex controller,
-        int mode,
-        int rawOne)
-    {
-        // Only patterns 1 to 8 are read; any other mode yields 0, and AddInterval then drops the
-        // phase.
-        return mode >= 1 && mode <= 8
-            ? controller.GetPattern(mode).Splits()[rawOne]
-            : 0;
-    }
-
+        int mode);
 
     private void BuildStripesFromSource(VisualSource source, int mode)
     {
         Controller controller = source.Controller;
 
-        // For a nonzero mode, the pattern whose SignalPlan equals the mode supplies the splits.
+        // For a nonzero mode, the pattern whose PatternNumber equals the mode supplies the splits.
         Pattern controlPlan =
             mode != 0
                 ? controller.Patterns?.FirstOrDefault(pattern =>
-                    pattern.SignalPlan == mode)
+                    pattern.PatternNumber == mode)
                 : null;
 
         // A positive mode with no matching pattern adds no intervals, leaving an empty chart.
@@ -302,7 +255,7 @@ public sealed class ChartBuilder
                     double dll =
                         mode != 0
                             ? (controlPlan.VehicleSignalGroupsInPattern?.FirstOrDefault(v =>
-                                v.ID == signalId)?.Split
+                                v.VehicleSignalGroup == signalId)?.Split
                                 ?? 0) / 10.0
                             : role.Max1 +
                               role.Yellow +
@@ -335,16 +288,16 @@ public sealed class ChartBuilder
         // yellow 3 and red 2 gives green 25, and a split of 4 gives green 0 rather than -1.
         intervals.Add(new QueueSegment
         {
-            RingIndex = ringIndex,
-            BarrierIndex = barrierIndex,
-            PhaseNumber = role.Number,
-            PedSGNumber = role.PedSGNumber,
-            GreenSeconds = LayoutNumber(dll - yellow - red),
-            YellowSeconds = yellow,
-            RedSeconds = red,
-            SplitSeconds = dll,
-            WalkSeconds = role.PedSGNumber > 0 ? LayoutNumber(role.Walk) : 0,
-            FlashDoNotWalkSeconds = role.PedSGNumber > 0 ? LayoutNumber(role.FDW) : 0
+            index = ringIndex,
+            count = barrierIndex,
+            laneCount = role.Number,
+            otherLaneCount = role.PedSGNumber,
+            firstLength = LayoutNumber(dll - yellow - red),
+            secondLength = yellow,
+            thirdLength = red,
+            limit = dll,
+            otherFirstLength = role.PedSGNumber > 0 ? LayoutNumber(role.Walk) : 0,
+            otherSecondLength = role.PedSGNumber > 0 ? LayoutNumber(role.FDW) : 0
         });
     }
 
@@ -355,7 +308,7 @@ public sealed class ChartBuilder
         int barrierCount =
             intervals.Count == 0
                 ? 0
-                : intervals.Max(interval => interval.BarrierIndex) + 1;
+                : intervals.Max(interval => interval.count) + 1;
 
         double total = 0;
 
@@ -364,8 +317,8 @@ public sealed class ChartBuilder
             double barrierLength = 0;
 
             foreach (IGrouping<int, QueueSegment> ring in
-                     intervals.Where(item => item.BarrierIndex == barrierIndex)
-                              .GroupBy(item => item.RingIndex))
+                     intervals.Where(item => item.count == barrierIndex)
+                              .GroupBy(item => item.index))
             {
                 // Every ring in a barrier starts at the same time, the end of the previous
                 // barrier, and its bars follow one after another by MaxLength.
@@ -373,8 +326,8 @@ public sealed class ChartBuilder
 
                 foreach (QueueSegment interval in ring)
                 {
-                    interval.DisplayOffsetSeconds = offset;
-                    offset += interval.MaxLength();
+                    interval.offset = offset;
+                    offset += interval.MaxLength;
                 }
 
                 // The barrier is as long as its longest ring. For example, rings of 20+30 s and 45
@@ -398,7 +351,7 @@ public sealed class ChartBuilder
         double y = 70;
 
         foreach (int ringIndex in
-                 intervals.Select(item => item.RingIndex)
+                 intervals.Select(item => item.index)
                           .Distinct()
                           .OrderBy(value => value))
         {
@@ -409,8 +362,8 @@ public sealed class ChartBuilder
             // 108 and y ends at 146.
             y += RowHeight() +
                  (intervals.Any(item =>
-                     item.RingIndex == ringIndex &&
-                     (item.WalkSeconds > 0 || item.FlashDoNotWalkSeconds > 0)) ? 24 : 0) +
+                     item.index == ringIndex &&
+                     (item.otherFirstLength > 0 || item.otherSecondLength > 0)) ? 24 : 0) +
                  10;
         }
 
@@ -482,8 +435,8 @@ public sealed class ChartBuilder
                 // The pedestrian band sits 4 px under the ring row and is 20 px high, matching the
                 // geometry DrawInterval uses for pedestrian bars.
                 if (intervals.Any(item =>
-                    item.RingIndex == row.Key &&
-                    (item.WalkSeconds > 0 || item.FlashDoNotWalkSeconds > 0)))
+                    item.index == row.Key &&
+                    (item.otherFirstLength > 0 || item.otherSecondLength > 0)))
                 {
                     DrawText(
                         dc,
@@ -511,15 +464,15 @@ public sealed class ChartBuilder
             // so each bar paints over the gray bands.
             DrawInterval(
                 interval,
-                rowY[interval.RingIndex],
+                rowY[interval.index],
                 false);
 
             // A second, pedestrian bar is drawn only when OtherLength is positive.
-            if (interval.OtherLength() > 0)
+            if (interval.OtherLength > 0)
             {
                 DrawInterval(
                     interval,
-                    rowY[interval.RingIndex] + RowHeight() + 4,
+                    rowY[interval.index] + RowHeight() + 4,
                     true);
             }
         }
@@ -582,15 +535,15 @@ public sealed class ChartBuilder
 
         double duration =
             pedestrian
-                ? interval.OtherLength()
-                : interval.SegmentLength();
+                ? interval.OtherLength
+                : interval.SegmentLength;
 
         // Zero or negative durations draw nothing, so a phase with no walk time adds no empty
         // pedestrian visual.
         if (duration <= 0) return;
 
         double x =
-            LeftMargin() + interval.DisplayOffsetSeconds * Scale();
+            LeftMargin() + interval.offset * Scale();
 
         double length =
             duration * Scale();
@@ -600,15 +553,15 @@ public sealed class ChartBuilder
         // visual can tell which phase and lane it shows.
         stripeVisual.SetValue(
             FrameworkElement.TagProperty,
-            interval.PhaseIdentity(pedestrian));
+            interval.Describe(pedestrian));
 
         using (DrawingContext stripeDc = stripeVisual.RenderOpen())
         {
             // A pedestrian bar reuses the green and yellow brushes for walk and flashing
             // don't-walk and has no red part.
-            double a = pedestrian ? interval.WalkSeconds : interval.GreenSeconds;
-            double r = pedestrian ? interval.FlashDoNotWalkSeconds : interval.YellowSeconds;
-            double red = pedestrian ? 0d : interval.RedSeconds;
+            double a = pedestrian ? interval.otherFirstLength : interval.firstLength;
+            double r = pedestrian ? interval.otherSecondLength : interval.secondLength;
+            double red = pedestrian ? 0d : interval.thirdLength;
 
             double currentX = x;
 
@@ -636,8 +589,8 @@ public sealed class ChartBuilder
 
             string roleText =
                 pedestrian
-                    ? $"行人阶段 #{interval.PedSGNumber}"
-                    : $"机动车阶段 #{interval.PhaseNumber}";
+                    ? $"行人阶段 #{interval.otherLaneCount}"
+                    : $"机动车阶段 #{interval.laneCount}";
 
             FormattedText label = Text($"{roleText} {duration}秒", 12, Brushes.Black);
 

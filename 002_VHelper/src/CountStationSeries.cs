@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using VHelper;
 
-internal sealed class CountStationSeries
+internal sealed partial class CountStationSeries
 {
     private CountStation countStation;
     private int sampleCount;

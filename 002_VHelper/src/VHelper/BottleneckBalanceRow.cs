@@ -17,9 +17,9 @@ namespace VHelper
 			Link = row.GetTimestamp();
 			Mile = row.GetSpeed();
 			Hour = hourText;
-			// InQueue reads "queue", Unconstrained reads "(none)", and any other state reads as
-			// its lowercased enum name.
-			State = row.GetSource() == ApproachState.InQueue ? "queue" : row.GetSource() == ApproachState.Unconstrained ? "(none)" : row.GetSource().ToString().ToLowerInvariant();
+			// InQueue reads "queue", Unknown reads "(none)", and any other state reads as its
+			// lowercased enum name.
+			State = row.GetSource() == DemandKind.InQueue ? "queue" : row.GetSource() == DemandKind.Unknown ? "(none)" : row.GetSource().ToString().ToLowerInvariant();
 			Raw = row.GetDemand();
 			Balanced = row.GetCapacity();
 			Gap = row.GetExcess();
