@@ -9,6 +9,8 @@ namespace VHelper
         public bool IsHard { get; set; }
         public bool IsUpperBound { get; set; }
         public List<int> VariableIndices { get; set; } = new List<int>();
+        /// <summary>Order in which CountFitSolver2 applies the controls each pass (lowest first; equal keep their order).</summary>
+        public int Priority { get; set; }
     }
 
     internal sealed class CountFitResult

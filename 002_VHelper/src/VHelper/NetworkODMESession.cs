@@ -1235,6 +1235,79 @@ namespace VHelper
         }
 
         /// <summary>
+        /// Maps each Vissim link count onto its entry edge from the count-section key that
+        /// GetVissimCountSectionChoices offers. "Edge:" takes the chosen section's edge, "Untagged"
+        /// maps no edge and leaves a mapping issue, and "Auto" (or any key that no longer fits)
+        /// takes the meeting edge: the edge at the count position, the first edge of a link with no
+        /// mid-link attachment, or the edge meeting the link's single origin (first) or destination
+        /// (last) centroid. Then every boundary still following its link count is refreshed.
+        /// </summary>
+        public void UpdateVissimMappings()
+        {
+            if(!IsVissim) return;
+            foreach(var target in Targets.Where(t => t.Kind == NetworkODMETargetKind.Link))
+            {
+                target.MappingIssue = null;
+                target.CountMapping = null;
+                var edges = EdgesOfRoad(target.NodeId.ToString(CultureInfo.InvariantCulture)).OrderBy(e => e.StartDistance).ToList();
+                if(edges.Count == 0)
+                {
+                    target.EntryEdges.Clear();
+                    target.MappingIssue = "has no edge in the assignment graph.";
+                    continue;
+                }
+                var key = target.CountSectionKey;
+                if(key != null && key.StartsWith("Edge:") && int.TryParse(key.Substring(5), NumberStyles.Integer, CultureInfo.InvariantCulture, out var chosen) && edges.Any(e => e.Id == chosen))
+                {
+                    target.EntryEdges.Clear();
+                    target.EntryEdges.Add(chosen);
+                    target.CountMapping = key;
+                    continue;
+                }
+                if(key == "Untagged")
+                {
+                    target.EntryEdges.Clear();
+                    target.MappingIssue = "is left untagged until entry coverage is known.";
+                    continue;
+                }
+                NetworkODMEEdge meeting = null;
+                string how = null;
+                if(target.CountPositionMeters.HasValue)
+                {
+                    var position = target.CountPositionMeters.Value;
+                    meeting = edges.FirstOrDefault(e => position >= e.StartDistance - .001 && position <= e.EndDistance + .001);
+                    how = "count position " + position.ToString("0.0", CultureInfo.InvariantCulture) + " m";
+                }
+                else if(!target.RequiresCountPosition)
+                {
+                    meeting = edges[0];
+                    how = "full link";
+                }
+                else
+                {
+                    var origin = Targets.Any(t => t.Kind == NetworkODMETargetKind.Origin && t.NodeId == target.NodeId);
+                    var destination = Targets.Any(t => t.Kind == NetworkODMETargetKind.Destination && t.NodeId == target.NodeId);
+                    if(origin != destination)
+                    {
+                        meeting = origin ? edges[0] : edges[edges.Count - 1];
+                        how = origin ? "origin centroid" : "destination centroid";
+                    }
+                }
+                if(meeting == null)
+                {
+                    target.EntryEdges.Clear();
+                    target.MappingIssue = "needs a count section or a count position.";
+                    continue;
+                }
+                target.EntryEdges.Clear();
+                target.EntryEdges.Add(meeting.Id);
+                target.CountMapping = "Auto: edge " + meeting.Id.ToString(CultureInfo.InvariantCulture) + " (" + how + ")";
+            }
+            foreach(var boundary in Targets.Where(t => (t.Kind == NetworkODMETargetKind.Origin || t.Kind == NetworkODMETargetKind.Destination) && t.AutoFromLinkCount != false))
+                UpdateVissimBoundary(boundary);
+        }
+
+        /// <summary>
         /// Copies the road's link count into the boundary only when all of these hold: the count
         /// has exactly one entry edge and no mapping issue; no edge of another element touches the
         /// boundary vertex; a needed position has attachments; and no attachment lies before the

@@ -10,6 +10,12 @@ namespace VHelper
     internal sealed class SynchroVissimBoundaryAssociation
     {
         /// <summary>
+        /// The two roles, spelled as the target kinds the associations are built from (Kind.ToString()).
+        /// </summary>
+        public const string RoleOrigin = "Origin";
+        public const string RoleDestination = "Destination";
+
+        /// <summary>
         /// Prefix of the logical association key before the first colon.
         /// </summary>
         public string Role { get; set; }
