@@ -1498,9 +1498,7 @@ internal static partial class CalibrationReportBuilder
         // window.
         if (consistency.Runs.Count >= 2)
         {
-            measures.Add(Tuple.Create(RuntimeGuard.Lookup(1924622960), ToDoubleList(consistency.Runs.Select(FirstRunMeasure))));
-            measures.Add(Tuple.Create(RuntimeGuard.Lookup(1924622940), ToDoubleList(consistency.Runs.Select(SecondRunMeasure))));
-            measures.Add(Tuple.Create(RuntimeGuard.Lookup(1924610445), ToDoubleList(consistency.Runs.Select(ThirdRunMeasure))));
+            AddConsistencyMeasures(measures, consistency);
         }
 
         // The peak is the hour with the largest TotalCount. OrderByDescending is stable, so a tie
@@ -2395,5 +2393,254 @@ internal static partial class CalibrationReportBuilder
                 .ToDictionary(start => start.Key, start => Tuple.Create(
                     start.Sum(record => (double)record.Vehicles),
                     start.Sum(record => record.Vehicles * record.TravelTime.Value)));
+    }
+}
+
+// The report's lost steps, tests, keys and selectors, written from their call sites, their names
+// and the members beside them.
+internal static partial class CalibrationReportBuilder
+{
+    /// <summary>Moved aside (CalibrationReportBuilder.Aside.cs): the run-consistency measures.</summary>
+    static partial void AddConsistencyMeasures(List<Tuple<string, List<double>>> measures, CalibrationConsistency consistency);
+
+    /// <summary>
+    /// One travel-time row per input measurement: the observed time of each report hour from the
+    /// input, the simulated one from the report run's travel-time records, the length from the
+    /// first record of the measurement with a distance (feet or metres to miles, as the variation
+    /// report converts). Speed note and minimum-length check as for every travel-time row.
+    /// </summary>
+    private static void ApplyTravelTimes(VISSIMNetwork network, CalibrationReport report, ExportBatch batch, IList<CalibrationTravelTimeInput> travelTimes)
+    {
+        if (travelTimes == null || travelTimes.Count == 0)
+            return;
+        var index = new ObservedTravelTimeIndex(batch.RunRows, report.Run);
+        double milesPerUnit = network.ShortDistanceUnit == 1 ? 0.0001893939393939394 : 0.0006213711922373339;
+        foreach (CalibrationTravelTimeInput input in travelTimes.Where(input => input != null && input.Measurement > 0))
+        {
+            SimulationRecord measured = batch.RunRows.FirstOrDefault(record => record.ID == input.Measurement && record.Distance > 0);
+            var row = new CalibrationTravelTimeRow
+            {
+                Kind = RuntimeGuard.Lookup(1924584641),
+                Name = input.Route ?? string.Empty,
+                Route = input.Route ?? string.Empty,
+                Facility = NormalizeFacility(input.Facility),
+                Measurement = input.Measurement,
+                FreeFlowSpeed = input.FreeFlowSpeed,
+                Miles = measured != null ? measured.Distance.Value * milesPerUnit : (double?)null
+            };
+            if (!index.HasObservedTravelTime(input.Measurement))
+                row.Note = "No simulated travel times for measurement " + input.Measurement.ToString(CultureInfo.InvariantCulture) + " in run " + report.Run + ".";
+            foreach (int hour in report.Hours)
+                row.Hours.Add(CreateTravelTimeFit(hour, input.ObservedAt(hour), index.ObservedTime(input.Measurement, hour), row.Facility, report.Criteria, row.Miles, row.FreeFlowSpeed));
+            ApplySpeedNote(row, report.Criteria);
+            CheckMinimumMiles(row, report.Criteria);
+            report.TravelTimes.Add(row);
+        }
+    }
+
+    private static bool IsUsableOverride(CalibrationCodeOverride item) => item != null;
+
+    private static long NodeOrderKey(Intersection node) => node.ID;
+
+    private static long LinkOrderKey(LinkModel link) => link.ID;
+
+    private static bool HasIgnoreCaseCounts(Segment2 detector) => detector != null && detector.GetIgnoreCaseLookup() != null && detector.GetIgnoreCaseLookup().Count > 0;
+
+    private static IEnumerable<string> IgnoreCaseCodes(Segment2 detector) => detector.GetIgnoreCaseLookup().Keys.Where(key => !string.IsNullOrWhiteSpace(key)).Select(key => key.Trim());
+
+    /// <summary>
+    /// The counted codes and the page codes once each (case ignored), in movement order and then
+    /// by name.
+    /// </summary>
+    private static IEnumerable<string> OrderedCodes(IEnumerable<string> counted, IEnumerable<string> pageCodes)
+    {
+        return counted.Concat(pageCodes).Distinct(StringComparer.OrdinalIgnoreCase)
+            .OrderBy(MovementSortKey).ThenBy(code => code, StringComparer.OrdinalIgnoreCase);
+    }
+
+    /// <summary>"from-to" link numbers; SplitMovement and ParseLinkPair read it back.</summary>
+    private static string DescribeEntry(LabelEntry entry) =>
+        entry.FromLinkId.ToString(CultureInfo.InvariantCulture) + "-" + entry.ToLinkId.ToString(CultureInfo.InvariantCulture);
+
+    private static string[] SplitMovement(string movement) => movement.Trim().Split('-');
+
+    private static Tuple<long, long> ParseLinkPair(string[] parts) =>
+        Tuple.Create(long.Parse(parts[0], CultureInfo.InvariantCulture), long.Parse(parts[1], CultureInfo.InvariantCulture));
+
+    /// <summary>Coded entries list first, then by movement order and link numbers.</summary>
+    private static bool EntryGroupFlag(LabelEntry entry) => !HasMovementCode(entry);
+
+    private static int EntryRank(LabelEntry entry) => MovementSortKey(entry.Code);
+
+    private static long EntryFromKey(LabelEntry entry) => entry.FromLinkId;
+
+    private static long EntryToKey(LabelEntry entry) => entry.ToLinkId;
+
+    /// <summary>The movements an intersection row covers: coded ones and those that pass through.</summary>
+    private static bool IsApproachEntry(LabelEntry entry) => entry.IsPrimary || HasMovementCode(entry);
+
+    private static IEnumerable<long> ApproachLinks(LabelEntry entry) => new[] { entry.FromLinkId };
+
+    /// <summary>An approach none of whose movements is priority sensitive flows freely.</summary>
+    private static bool IsFreeApproach(IntersectionApproachResolver resolver, Intersection node, IGrouping<string, LabelEntry> approach) =>
+        approach.All(entry => !resolver.IsPrioritySensitive(node, entry));
+
+    private static bool IsControlledApproach(IntersectionApproachResolver resolver, Intersection node, IGrouping<string, LabelEntry> approach) =>
+        approach.Any(entry => resolver.IsPrioritySensitive(node, entry));
+
+    /// <summary>A movement with no code that neither passes through nor fell back to a code.</summary>
+    private static bool IsUnresolvedEntry(LabelEntry entry) => !HasMovementCode(entry) && !entry.IsPrimary && entry.FallbackCode == null;
+
+    private static long UnresolvedLink(LabelEntry entry) => entry.FromLinkId;
+
+    private static bool PageHasCode(LabelPage page, string code) =>
+        page.Entries.Any(entry => HasMovementCode(entry) && string.Equals(NormalizeCode(entry.Code), NormalizeCode(code), StringComparison.OrdinalIgnoreCase));
+
+    /// <summary>
+    /// How badly a page's movements meet the counts: for every counted code of every report hour
+    /// with complete results at the node, the GEH of the page's simulated volume for the code
+    /// against the count, summed. Lower is better.
+    /// </summary>
+    private static double PageScore(LabelPage page, List<Segment2> detectors, CalibrationReport report, long nodeId, ReportBuilder builder)
+    {
+        Dictionary<string, List<LabelEntry>> byCode = page.Entries.Where(HasMovementCode)
+            .GroupBy(entry => NormalizeCode(entry.Code), StringComparer.OrdinalIgnoreCase)
+            .ToDictionary(group => group.Key, group => group.ToList(), StringComparer.OrdinalIgnoreCase);
+        double score = 0;
+        for (int index = 0; index < report.Hours.Count && index < detectors.Count; index++)
+        {
+            int hour = report.Hours[index];
+            Segment2 detector = detectors[index];
+            if (detector == null || !builder.HasCompleteHour(report.Run, nodeId, hour))
+                continue;
+            foreach (KeyValuePair<string, int> pair in detector.GetLookup())
+            {
+                if (string.IsNullOrWhiteSpace(pair.Key))
+                    continue;
+                List<LabelEntry> entries;
+                byCode.TryGetValue(NormalizeCode(pair.Key.Trim()), out entries);
+                double simulated = entries == null ? 0 : entries.Sum(entry => builder.MovementVolume(report.Run, nodeId, entry.FromLinkId, entry.ToLinkId, hour).GetValueOrDefault());
+                score += TrafficStatistics.SymmetricDivergence(simulated, pair.Value);
+            }
+        }
+        return score;
+    }
+
+    private static string RuleName(CalibrationLocationRule rule) => rule.Item();
+
+    private static bool IsLaneRule(CalibrationLocationRule rule) => rule.LaneVolumes;
+
+    private static bool HasSpeedCheck(CalibrationTravelTimeFit fit) => fit.Meets.HasValue;
+
+    private static CalibrationCriterionValue ShareValue(double? share, bool? met) =>
+        new CalibrationCriterionValue { Value = share.HasValue ? FormatPercent(share.Value) : string.Empty, Met = met };
+
+    private static CalibrationCriterionValue RuleTallyValue(CalibrationRuleTally tally) => ShareValue(tally.Share, tally.Met);
+
+    private static CalibrationCriterionValue VolumeValue(CalibrationHourSummary summary) => ShareValue(summary.Share, summary.Met);
+
+    private static CalibrationCriterionValue GehValue(CalibrationHourSummary summary) => ShareValue(summary.GehShare, summary.GehMet);
+
+    private static CalibrationCriterionValue TravelTimeValue(CalibrationTravelTimeSummary summary) => ShareValue(summary.Share, summary.Met);
+
+    private static CalibrationCriterionValue TotalsGehValue(CalibrationTotals totals) =>
+        new CalibrationCriterionValue { Value = FormatNumber(totals.Geh), Met = totals.GehMet };
+
+    private static CalibrationCriterionValue TotalsPercentValue(CalibrationTotals totals) =>
+        new CalibrationCriterionValue { Value = totals.PercentDifference.HasValue ? FormatPercent(totals.PercentDifference.Value) : string.Empty, Met = totals.PercentMet };
+
+    private static bool HasVariationCheck(CalibrationVariationPath path) => path.Check != null;
+
+    private static bool FirstCheckPasses(CalibrationVariationCheck check) => check.MeetsI;
+
+    private static bool SecondCheckPasses(CalibrationVariationCheck check) => check.MeetsII;
+
+    private static bool ThirdCheckPasses(CalibrationVariationCheck check) => check.MeetsIII.GetValueOrDefault();
+
+    private static bool FourthCheckPasses(CalibrationVariationCheck check) => check.MeetsIV.GetValueOrDefault();
+
+    internal sealed partial class IntersectionApproachResolver
+    {
+        /// <summary>A head counts once it is tied to a signal group of a controller.</summary>
+        private static bool IsActiveSignalHead(VISSIMSignalHead head) => head.ControllerID != 0 && head.SignalGroupID != 0;
+
+        private static long SignalHeadLink(VISSIMSignalHead head) => head.LinkConnectorID;
+
+        /// <summary>A stop sign that stops every vehicle, not one that acts only on red.</summary>
+        private static bool IsActiveStopSign(VISSIMStopSign sign) => !sign.OnlyOnRed;
+
+        private static long StopSignLink(VISSIMStopSign sign) => sign.LinkID;
+
+        /// <summary>A priority rule acts only through its conflict markers.</summary>
+        private static bool IsActivePriorityRule(VISSIMPriorityRule rule) => rule.ConflictMarkers != null && rule.ConflictMarkers.Count > 0;
+
+        private static long PriorityRuleLink(VISSIMPriorityRule rule) => rule.LinkID;
+
+        private static long ConnectorStartLink(SegmentProfile connector) => connector.StartTick();
+
+        private static bool IsSignalCandidate(LabelEntry entry) => IsApproachEntry(entry);
+
+        /// <summary>A head on the movement's path controls it when it stands within the node.</summary>
+        private bool HeadControls(VISSIMSignalHead head, Intersection node, LabelEntry entry, long link) =>
+            IsWithinNode(node, link, head.Distance, link == entry.FromLinkId);
+
+        /// <summary>A path link is controlled by a signal head or a stop sign standing within the node.</summary>
+        private bool IsControlledLink(Intersection node, LabelEntry entry, long link) =>
+            signalHeadsByLink[link].Any(head => HeadControls(head, node, entry, link))
+            || stopSignsByLink[link].Any(sign => IsWithinNode(node, link, sign.Distance, link == entry.FromLinkId));
+    }
+
+    internal sealed partial class ReportBuilder
+    {
+        /// <summary>Report hours whose queue-counter intervals do not tile the hour.</summary>
+        internal IEnumerable<string> TurnVolumeRecords(IEnumerable<int> hours)
+        {
+            if (records.Count == 0)
+                return Enumerable.Empty<string>();
+            return hours.Where(hour => HourIntervals(hour) == null)
+                .Select(hour => "Node results do not cover the hour starting at " + hour.ToString(CultureInfo.InvariantCulture) + " s exactly; its movement volumes are left empty.")
+                .ToList();
+        }
+    }
+
+    internal sealed partial class GroupReports
+    {
+        /// <summary>Report hours whose link samples do not tile the hour.</summary>
+        internal IEnumerable<string> MissingHourWarnings(IEnumerable<int> hours)
+        {
+            if (samples.Count == 0)
+                return Enumerable.Empty<string>();
+            return hours.Where(IsHourMissing)
+                .Select(hour => "Link results do not cover the hour starting at " + hour.ToString(CultureInfo.InvariantCulture) + " s exactly; its link volumes are left empty.")
+                .ToList();
+        }
+
+        /// <summary>The longest sample interval that begins at start.</summary>
+        private int IntervalLengthAt(VISSIMNetwork network, int start) =>
+            samples.Where(sample => sample.StartTime == start).Select(sample => sample.EndTime - sample.StartTime).DefaultIfEmpty(0).Max();
+
+        /// <summary>
+        /// Per interval start, the link's volume: the lane volumes of each segment added up, then
+        /// averaged over the segments.
+        /// </summary>
+        private static Dictionary<int, double> ValuesByStart(IGrouping<long, LaneSampleRecord> link) =>
+            link.GroupBy(StartOf).ToDictionary(start => start.Key,
+                start => start.GroupBy(sample => sample.SegStartDistance).Average(segment => segment.Sum(sample => sample.Volume)));
+
+        /// <summary>The hourly volume of the interval weighted by its length in seconds.</summary>
+        private double WeightedValue(Dictionary<int, double> values, int start) => values[start] * intervalLengths[start];
+    }
+
+    internal sealed partial class ObservedTravelTimeIndex
+    {
+        /// <summary>The index answers for one run (the variation report passes the run it reads).</summary>
+        private static bool IsFacilityRecord(SimulationRecord record, string run) => record != null && record.SimRun == run;
+
+        private static bool HasSpeed(SimulationRecord record) => record.Distance > 0 && record.TravelTime > 0;
+
+        private static long SpeedPathOf(SimulationRecord record) => record.ID;
+
+        /// <summary>The speeds (distance per second) of the path's records added up.</summary>
+        private static double SpeedTotal(IGrouping<long, SimulationRecord> path) => path.Sum(record => record.Distance.Value / record.TravelTime.Value);
     }
 }

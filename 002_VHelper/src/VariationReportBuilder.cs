@@ -41,8 +41,8 @@ internal static class VariationReportBuilder
             var end = hours.Max() + 3600;
             // Only windows that overlap the span are kept, with duplicates across runs and links
             // removed, so each time window appears once.
-            var windows = records.Where(record => record.TimeTo > start && record.TimeFrom < end).
-                Select(record => Tuple.Create(record.TimeFrom, record.TimeTo)).Distinct().ToList();
+            var windows = records.Where(record => record.EndTime > start && record.StartTime < end).
+                Select(record => Tuple.Create(record.StartTime, record.EndTime)).Distinct().ToList();
             // A window that starts before or ends after the span cannot be tiled by any candidate,
             // so the search gives up.
             var inappropriate = windows.Count == 0 ||
@@ -137,12 +137,12 @@ internal static class VariationReportBuilder
             records = records ?? new List<SimulationRecord>();
 
             // A foot is 1/5280 of a mile; any other unit uses the metre factor.
-            var milesPerUnit = network.ShortDistanceUnit == NetworkDistanceUnit.Feet ?
+            var milesPerUnit = network.ShortDistanceUnit == 1 ?
                 0.0001893939393939394 : 0.0006213711922373339;
             // Each measurement takes the length of its first record with a positive length, in
             // miles; measurements with no such record are left out of the report below.
-            var milesByLink = records.Where(record => record != null && record.Length > 0).GroupBy(record => record.Measurement).
-                ToDictionary(item => item.Key, item => item.First().Length * milesPerUnit);
+            var milesByLink = records.Where(record => record != null && record.Distance > 0).GroupBy(record => record.ID).
+                ToDictionary(item => item.Key, item => item.First().Distance.Value * milesPerUnit);
             // When a measurement appears more than once among the chosen inputs, the last one
             // wins.
             var travelTimeInputs = (chosenTravelTimes ?? new List<CalibrationTravelTimeInput>()).Where(item => item != null).
@@ -375,12 +375,12 @@ internal static class VariationReportBuilder
 
                     // Run names that parse as integers sort numerically and come first, then the
                     // rest sort by name; "10", "2", "A" become 2, 10, A.
-                    var runs = records.Select(record => record.Run).Where(run => !string.IsNullOrWhiteSpace(run)).Distinct().
+                    var runs = records.Select(record => record.SimRun).Where(run => !string.IsNullOrWhiteSpace(run)).Distinct().
                         OrderBy(run => int.TryParse(run, out var number) ? number : int.MaxValue).ThenBy(run => run).ToList();
 
                     // Records with a blank run are only used as a single unnamed run when no named
                     // runs exist.
-                    if (runs.Count == 0 && records.Any(record => string.IsNullOrWhiteSpace(record.Run)))
+                    if (runs.Count == 0 && records.Any(record => string.IsNullOrWhiteSpace(record.SimRun)))
                     {
                         runs.Add(RuntimeGuard.Lookup(1924544825));
                         report.Notes.Add(RuntimeGuard.Lookup(1924624187));
@@ -527,7 +527,7 @@ internal static class VariationReportBuilder
 
         foreach (var link in links)
         {
-            var time = index.ObservedTravelTime(link, start, start + length);
+            var time = index.ObservedTime(link, start, start + length);
 
             if (!time.HasValue)
             {

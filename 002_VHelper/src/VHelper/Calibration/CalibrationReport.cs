@@ -560,6 +560,13 @@ namespace VHelper.Calibration
         public List<CalibrationObservedTime> Observed { get; set; } = new List<CalibrationObservedTime>();
         public long Measurement { get; set; }
         public double FreeFlowSpeed { get; set; }
+        /// <summary>
+        /// The variation report's grouping: measurements marked Running that share a Path name
+        /// form one path, in Sequence order.
+        /// </summary>
+        public string Path { get; set; } = string.Empty;
+        public int Sequence { get; set; }
+        public bool Running { get; set; }
 
         /// <summary>
         /// Returns the first observation for the hour that has positive Seconds. Zero or negative
