@@ -5,7 +5,7 @@
 /// for corridors during arterial planning are cached per corridor definition and never removed, so
 /// a reused builder keeps returning lists loaded earlier.
 /// </summary>
-internal sealed class CorridorSegmentBuilder {
+internal sealed partial class CorridorSegmentBuilder {
     private readonly VHelper.VISSIMNetwork network;
     private readonly VHelper.VHelperFile file;
     private readonly System.Collections.Generic.Dictionary<VHelper.FreewayCorridorDefinition, System.Collections.Generic.List<NetworkElement>> corridorCache = new System.Collections.Generic.Dictionary<VHelper.FreewayCorridorDefinition, System.Collections.Generic.List<NetworkElement>>();
