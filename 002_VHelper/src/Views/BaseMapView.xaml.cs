@@ -166,7 +166,7 @@ namespace Views
         /// editState.weightedElements is cleared first, so every early return leaves no highlight
         /// drawn. The highlight tuples come from the cached area state, mapping LeftOffsets and
         /// RightOffsets through the builder's curve functions. Each side is read only when its
-        /// matching ahdt or ahdu field is non-null. An empty result is stored as null, so readers
+        /// matching LeftRoad or RightRoad field is non-null. An empty result is stored as null, so readers
         /// need only a null check.
         /// </summary>
         private void UpdateConflictHighlight()
@@ -177,11 +177,11 @@ namespace Views
                 return;
             highlighted.Cache = this.GetConflictAreaState(conflictArea);
             var tupleList = new System.Collections.Generic.List<System.Tuple<PolylinePosition, int, double>>();
-            if (highlighted.Cache.ahdt != null)
+            if (highlighted.Cache.LeftRoad != null)
             {
                 tupleList.AddRange(highlighted.Cache.LeftOffsets.Select(new Func<System.Tuple<int, double, double>, System.Tuple<PolylinePosition, int, double>>(highlighted.BuildLeftCurve)));
             }
-            if (highlighted.Cache.ahdu != null)
+            if (highlighted.Cache.RightRoad != null)
             {
                 tupleList.AddRange(highlighted.Cache.RightOffsets.Select(new Func<System.Tuple<int, double, double>, System.Tuple<PolylinePosition, int, double>>(highlighted.BuildRightCurve)));
             }

@@ -309,7 +309,7 @@ namespace Views
 		{
 			MarkerClosure<T> closure = new MarkerClosure<T>();
 			closure.resolver = e;
-			closure.item = d;
+			closure.value = d;
 			closure.transform = i;
 			return new ItemMarker
 			{
@@ -326,8 +326,8 @@ namespace Views
 		private static Func<Tuple<ValidationResult, long>> CreateRoadLookup<T>(T a, Func<T, T> b, Func<T, ValidationResult> d, Func<T, long> e) where T : class
 		{
 			RoadLookupClosure<T> closure = new RoadLookupClosure<T>();
-			closure.Fallback = b;
-			closure.Item = a;
+			closure.Resolve = b;
+			closure.Source = a;
 			closure.SegmentSelector = d;
 			closure.IdSelector = e;
 			return new Func<Tuple<ValidationResult, long>>(closure.Build);
@@ -395,7 +395,7 @@ namespace Views
 					brushFactory = DelegateCache.DefaultBrushA ?? (DelegateCache.DefaultBrushA = new Func<Brush>(DelegateCache.Instance.GetStopSignBrush)),
 					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetStopSignItems),
 					awhFactory = new Func<long, ValidationResult>(context.RemoveStopSign),
-					moveFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveStopSign),
+					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveStopSign),
 					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlaceStopSign),
 					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupStopSign)
 				};
@@ -405,7 +405,7 @@ namespace Views
 					brushFactory = DelegateCache.DefaultBrushB ?? (DelegateCache.DefaultBrushB = new Func<Brush>(DelegateCache.Instance.GetSignalHeadBrush)),
 					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetSignalHeadItems),
 					awhFactory = new Func<long, ValidationResult>(context.RemoveSignalHead),
-					moveFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveSignalHead),
+					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveSignalHead),
 					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlaceSignalHead),
 					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupSignalHead)
 				};
@@ -415,7 +415,7 @@ namespace Views
 					brushFactory = DelegateCache.DefaultBrushC ?? (DelegateCache.DefaultBrushC = new Func<Brush>(DelegateCache.Instance.GetDesiredSpeedBrush)),
 					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetDesiredSpeedItems),
 					awhFactory = new Func<long, ValidationResult>(context.RemoveDesiredSpeed),
-					moveFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveDesiredSpeedDecision),
+					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveDesiredSpeedDecision),
 					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlaceDesiredSpeed),
 					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupDesiredSpeed)
 				};
@@ -425,7 +425,7 @@ namespace Views
 					brushFactory = DelegateCache.DefaultBrushD ?? (DelegateCache.DefaultBrushD = new Func<Brush>(DelegateCache.Instance.GetReducedSpeedBrush)),
 					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetReducedSpeedAreaItems),
 					awhFactory = new Func<long, ValidationResult>(context.RemoveReducedSpeedArea),
-					moveFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveReducedSpeedArea),
+					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveReducedSpeedArea),
 					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlaceReducedSpeedArea),
 					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupReducedSpeedArea)
 				};
@@ -435,7 +435,7 @@ namespace Views
 					brushFactory = DelegateCache.DefaultBrushE ?? (DelegateCache.DefaultBrushE = new Func<Brush>(DelegateCache.Instance.GetVehicleAttributeBrush)),
 					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetVehicleAttributeItems),
 					awhFactory = new Func<long, ValidationResult>(context.RemoveVehicleAttribute),
-					moveFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveVehicleAttributeDecision),
+					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveVehicleAttributeDecision),
 					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlaceVehicleAttribute),
 					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupVehicleAttribute)
 				};
@@ -445,7 +445,7 @@ namespace Views
 					brushFactory = DelegateCache.DefaultBrushF ?? (DelegateCache.DefaultBrushF = new Func<Brush>(DelegateCache.Instance.GetPavementMarkingBrush)),
 					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetPavementMarkingItems),
 					awhFactory = new Func<long, ValidationResult>(context.RemovePavementMarking),
-					moveFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MovePavementMarking),
+					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MovePavementMarking),
 					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlacePavementMarking),
 					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupPavementMarking)
 				};
@@ -455,7 +455,7 @@ namespace Views
 					brushFactory = DelegateCache.DefaultBrushG ?? (DelegateCache.DefaultBrushG = new Func<Brush>(DelegateCache.Instance.GetPtStopBrush)),
 					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetPtStopItems),
 					awhFactory = new Func<long, ValidationResult>(context.RemovePtStop),
-					moveFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MovePtStop),
+					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MovePtStop),
 					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlacePtStop),
 					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupPtStop)
 				};
@@ -465,7 +465,7 @@ namespace Views
 					brushFactory = DelegateCache.DefaultBrushH ?? (DelegateCache.DefaultBrushH = new Func<Brush>(DelegateCache.Instance.GetParkingLotBrush)),
 					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetParkingLotItems),
 					awhFactory = new Func<long, ValidationResult>(context.RemoveParkingLot),
-					moveFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveParkingLot),
+					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveParkingLot),
 					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlaceParkingLot),
 					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupParkingLot)
 				};
@@ -475,7 +475,7 @@ namespace Views
 					brushFactory = DelegateCache.DefaultBrushI ?? (DelegateCache.DefaultBrushI = new Func<Brush>(DelegateCache.Instance.GetDataCollectionBrush)),
 					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetDataCollectionPointItems),
 					awhFactory = new Func<long, ValidationResult>(context.RemoveDataCollectionPoint),
-					moveFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveDataCollectionPoint),
+					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveDataCollectionPoint),
 					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlaceDataCollectionPoint),
 					awhTupleFactory = DelegateCache.LengthToTupleFactoryA ?? (DelegateCache.LengthToTupleFactoryA = new Func<long, Func<Tuple<ValidationResult, long>>>(DelegateCache.Instance.LookupDataCollectionPoint))
 				};
@@ -485,7 +485,7 @@ namespace Views
 					brushFactory = DelegateCache.DefaultBrushJ ?? (DelegateCache.DefaultBrushJ = new Func<Brush>(DelegateCache.Instance.GetQueueCounterBrush)),
 					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetQueueCounterItems),
 					awhFactory = new Func<long, ValidationResult>(context.RemoveQueueCounter),
-					moveFactory = new Func<long, long, int, double, ValidationResult>(context.MoveQueueCounter),
+					positionFactory = new Func<long, long, int, double, ValidationResult>(context.MoveQueueCounter),
 					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlaceQueueCounter),
 					awhTupleFactory = DelegateCache.LengthToTupleFactoryB ?? (DelegateCache.LengthToTupleFactoryB = new Func<long, Func<Tuple<ValidationResult, long>>>(DelegateCache.Instance.LookupQueueCounter))
 				};
@@ -495,7 +495,7 @@ namespace Views
 					brushFactory = DelegateCache.DefaultBrushK ?? (DelegateCache.DefaultBrushK = new Func<Brush>(DelegateCache.Instance.GetDetectorBrush)),
 					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetDetectorItems),
 					awhFactory = new Func<long, ValidationResult>(context.RemoveDetector),
-					moveFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveDetector),
+					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveDetector),
 					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlaceDetector),
 					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupDetector)
 				};
@@ -571,7 +571,7 @@ namespace Views
 		/// </summary>
 		private ValidationResult GetItemTooltipAt(SignalTargetKind a, long b, long d, int e, double i)
 		{
-			return this.GetLayer(a).moveFactory(b, d, e, i);
+			return this.GetLayer(a).positionFactory(b, d, e, i);
 		}
 
 		/// <summary>

@@ -432,7 +432,7 @@ namespace Views
     internal void SubmitPath(IList<Point> a)
     {
       RouteRequestContext context = new RouteRequestContext();
-      context.ahax = this;
+      context.Owner = this;
       context.Points = a;
       context.Builder = this.GetNetwork();
       if (context.Builder == null)
@@ -444,10 +444,10 @@ namespace Views
       else
       {
         this.SelectNodes();
-        context.ahay = context.Builder.apyu();
+        context.Request = context.Builder.apyu();
         if (this.GetSectionBuilder() == null)
         {
-          this.ReportSectionResult(context.Builder.ifw(context.Points, context.ahay));
+          this.ReportSectionResult(context.Builder.ifw(context.Points, context.Request));
         }
         else
         {

@@ -577,8 +577,8 @@ namespace Views
 		{
 			ConflictCommand command = new ConflictCommand();
 			command.Owner = this;
-			command.Editor = GetNetwork();
-			if (command.Editor == null || a.IsNull() || d.IsNull())
+			command.Converter = GetNetwork();
+			if (command.Converter == null || a.IsNull() || d.IsNull())
 			{
 				return;
 			}
@@ -588,10 +588,10 @@ namespace Views
 				return;
 			}
 			BeginRuleEdit();
-			command.Request = command.Editor.OnNetworkChanged(a.GetPolyline().ID, b, a.Distance, d.GetPolyline().ID, e, d.Distance);
+			command.Request = command.Converter.OnNetworkChanged(a.GetPolyline().ID, b, a.Distance, d.GetPolyline().ID, e, d.Distance);
 			if (GetRuleResolver() == null)
 			{
-				ShowResult(command.Editor.OnNetworkChanged(command.Request));
+				ShowResult(command.Converter.OnNetworkChanged(command.Request));
 			}
 			else
 			{
@@ -881,7 +881,7 @@ namespace Views
 		private void UpdateViewState()
 		{
 			RoadPointResolver resolver = new RoadPointResolver();
-			resolver.Owner = this;
+			resolver.view = this;
 			editState.pivotElement = default(PolylinePosition);
 			editState.indexedElements = null;
 			editState.lastRevision = -2;
@@ -889,7 +889,7 @@ namespace Views
 			{
 				return;
 			}
-			resolver.Resolve = new Func<long, double, PolylinePosition>(resolver.ResolvePosition);
+			resolver.positionFactory = new Func<long, double, PolylinePosition>(resolver.CreatePosition);
 			if (HasSelectedLane())
 			{
 				editState.pivotElement = selectedLane;
@@ -901,9 +901,9 @@ namespace Views
 			editState.isAppending = false;
 			if (priorityRule != null)
 			{
-				editState.pivotElement = resolver.Resolve(priorityRule.fromLinkId, priorityRule.fromPosition);
+				editState.pivotElement = resolver.positionFactory(priorityRule.fromLinkId, priorityRule.fromPosition);
 				editState.clickCount = priorityRule.laneNumber;
-				editState.indexedElements = new List<Tuple<PolylinePosition, int>> { Tuple.Create(resolver.Resolve(priorityRule.toLinkId, priorityRule.toPosition), priorityRule.toLaneNumber) };
+				editState.indexedElements = new List<Tuple<PolylinePosition, int>> { Tuple.Create(resolver.positionFactory(priorityRule.toLinkId, priorityRule.toPosition), priorityRule.toLaneNumber) };
 				return;
 			}
 			VHelper.VISSIMPriorityRule rule = GetSelectedRule();
@@ -911,10 +911,10 @@ namespace Views
 			{
 				return;
 			}
-			editState.pivotElement = resolver.Resolve(rule.LinkID, rule.Position);
+			editState.pivotElement = resolver.positionFactory(rule.LinkID, rule.Position);
 			// Lane 0 stands for all lanes.
 			editState.clickCount = rule.AllLanes ? 0 : rule.LaneID;
-			editState.indexedElements = rule.ConflictMarkers.Select<VHelper.VISSIMConflictMarker, Tuple<PolylinePosition, int>>(resolver.ResolvePosition).ToList();
+			editState.indexedElements = rule.ConflictMarkers.Select<VHelper.VISSIMConflictMarker, Tuple<PolylinePosition, int>>(resolver.ToMarkerPosition).ToList();
 			editState.lastRevision = agoi;
 			if (isDraggingConflict && !conflictPosition.IsNull())
 			{

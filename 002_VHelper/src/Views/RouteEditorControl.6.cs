@@ -401,13 +401,13 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	{
 		ConnectionCheckRunner runner = new ConnectionCheckRunner();
 		runner.Owner = this;
-		runner.BusLineId = lineId;
+		runner.Id = lineId;
 		runner.Editor = GetNetwork();
-		if (runner.Editor == null || GetBusLineResolver() == null || GetNetwork2() == null || !GetNetwork2().BusLineDictionary.TryGetValue(runner.BusLineId, out runner.BusLine))
+		if (runner.Editor == null || GetBusLineResolver() == null || GetNetwork2() == null || !GetNetwork2().BusLineDictionary.TryGetValue(runner.Id, out runner.Route))
 		{
 			return;
 		}
-		runner.Request = runner.Editor.CreateRequestFromLine(runner.BusLine);
+		runner.Request = runner.Editor.CreateRequestFromLine(runner.Route);
 		Dispatcher.BeginInvoke((Delegate)new Action(runner.CheckConnection), Array.Empty<object>());
 	}
 

@@ -403,33 +403,33 @@ namespace Views
 
 			state = new ConflictAreaState
 			{
-				ahdt = GetNetwork2().GetRoad(area.Link1),
-				ahdu = GetNetwork2().GetRoad(area.Link2)
+				LeftRoad = GetNetwork2().GetRoad(area.Link1),
+				RightRoad = GetNetwork2().GetRoad(area.Link2)
 			};
 
 			// Both roads must exist and have at least two polyline points; otherwise the state is
 			// cached with no spans and empty bounds, so FindConflictAreaAt never matches that area
 			// until the cache is cleared.
-			bool hasGeometry = state.ahdt != null && state.ahdu != null
-				&& state.ahdt.GetPolyline()?.Count >= 2
-				&& state.ahdu.GetPolyline()?.Count >= 2;
+			bool hasGeometry = state.LeftRoad != null && state.RightRoad != null
+				&& state.LeftRoad.GetPolyline()?.Count >= 2
+				&& state.RightRoad.GetPolyline()?.Count >= 2;
 
 			if (hasGeometry)
 			{
 				// Item1 and Item2 give the start and end distance per lane on the first road, and
 				// Item3 and Item4 give them on the second, as the loops below read them.
-				var spans = RoadGeometry.GetLaneSpanBounds(state.ahdt, state.ahdu);
+				var spans = RoadGeometry.GetLaneSpanBounds(state.LeftRoad, state.RightRoad);
 
 				// Lanes are stored 1-based and only when the end lies past the start. With starts
 				// [10, 20] and ends [15, 20], lane 1 becomes (1, 10, 15) and lane 2 is skipped as
 				// empty; the loop also stops at NumofLanes.
-				for (int lane = 0; lane < spans.Item1.Count && lane < state.ahdt.NumofLanes; lane++)
+				for (int lane = 0; lane < spans.Item1.Count && lane < state.LeftRoad.NumofLanes; lane++)
 				{
 					if (spans.Item2[lane] > spans.Item1[lane])
 						state.LeftOffsets.Add(Tuple.Create(lane + 1, spans.Item1[lane], spans.Item2[lane]));
 				}
 
-				for (int lane = 0; lane < spans.Item3.Count && lane < state.ahdu.NumofLanes; lane++)
+				for (int lane = 0; lane < spans.Item3.Count && lane < state.RightRoad.NumofLanes; lane++)
 				{
 					if (spans.Item4[lane] > spans.Item3[lane])
 						state.RightOffsets.Add(Tuple.Create(lane + 1, spans.Item3[lane], spans.Item4[lane]));
@@ -438,21 +438,21 @@ namespace Views
 				// Bounds grows to include the road point at each span's start and end distance.
 				foreach (Tuple<int, double, double> span in state.LeftOffsets)
 				{
-					state.Bounds.Union(PolylinePosition.PointAtDistance(state.ahdt, span.Item2));
-					state.Bounds.Union(PolylinePosition.PointAtDistance(state.ahdt, span.Item3));
+					state.Bounds.Union(PolylinePosition.PointAtDistance(state.LeftRoad, span.Item2));
+					state.Bounds.Union(PolylinePosition.PointAtDistance(state.LeftRoad, span.Item3));
 				}
 
 				foreach (Tuple<int, double, double> span in state.RightOffsets)
 				{
-					state.Bounds.Union(PolylinePosition.PointAtDistance(state.ahdu, span.Item2));
-					state.Bounds.Union(PolylinePosition.PointAtDistance(state.ahdu, span.Item3));
+					state.Bounds.Union(PolylinePosition.PointAtDistance(state.RightRoad, span.Item2));
+					state.Bounds.Union(PolylinePosition.PointAtDistance(state.RightRoad, span.Item3));
 				}
 
 				// Inflating by the larger aqsl() of the two roads keeps clicks near the lane edges
 				// inside the rectangle; empty bounds stay empty, so the area stays unmatched.
 				if (!state.Bounds.IsEmpty)
 				{
-					double margin = Math.Max(state.ahdt.aqsl(), state.ahdu.aqsl());
+					double margin = Math.Max(state.LeftRoad.aqsl(), state.RightRoad.aqsl());
 					state.Bounds.Inflate(margin, margin);
 				}
 			}
@@ -488,7 +488,7 @@ namespace Views
 				// The cheap rectangle test runs first; the lane test then accepts a point lying in
 				// a span of either road.
 				if (!state.Bounds.IsEmpty && state.Bounds.Contains(contentPoint)
-					&& (IsPointInLanes(state.ahdt, state.LeftOffsets, contentPoint) || IsPointInLanes(state.ahdu, state.RightOffsets, contentPoint)))
+					&& (IsPointInLanes(state.LeftRoad, state.LeftOffsets, contentPoint) || IsPointInLanes(state.RightRoad, state.RightOffsets, contentPoint)))
 					return area.ID;
 			}
 

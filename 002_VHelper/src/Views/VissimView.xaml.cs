@@ -388,17 +388,17 @@ namespace Views
             var runner = new TravelTimeCheckRunner();
             runner.Owner = this;
             runner.Id = id;
-            runner.Network = GetNetwork();
+            runner.Editor = GetNetwork();
             // TryGetValue writes straight into runner.Measurement; if the id is unknown, or the
             // network, combiner or second network is missing, no check is queued.
-            if (runner.Network == null || GetTimeCombiner() == null || GetNetwork2() == null || !GetNetwork2().TravelTimeMeasurements.TryGetValue(runner.Id, out runner.Measurement))
+            if (runner.Editor == null || GetTimeCombiner() == null || GetNetwork2() == null || !GetNetwork2().TravelTimeMeasurements.TryGetValue(runner.Id, out runner.Measurement))
             {
                 return;
             }
 
             // The measurement is turned into travel-time data before queuing, so the queued check
             // does not look it up again.
-            runner.Data = runner.Network.ToTravelTimeData(runner.Measurement);
+            runner.Request = runner.Editor.ToTravelTimeData(runner.Measurement);
             this.Dispatcher.BeginInvoke((Delegate)new System.Action(runner.CheckTravelTime), Array.Empty<object>());
         }
 

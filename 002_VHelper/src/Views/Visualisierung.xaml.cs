@@ -437,7 +437,7 @@ namespace Views
                 return;
             }
 
-            if (activeModeHandler?.HandleMouseEvent(e) ?? false)
+            if (activeModeHandler?.OnMouseDown(e) ?? false)
                 return;
             if (BeginSelectionDrag(e))
                 return;
@@ -707,7 +707,7 @@ namespace Views
             UpdateHoverPoint(args.GetPosition(map));
             // The selection drag updates only when neither the overlay nor the active mode handler
             // consumed the move.
-            bool notHandled = !HandleOverlayMove(args) && !(activeModeHandler?.HandleMouseEvent(args) ?? false);
+            bool notHandled = !HandleOverlayMove(args) && !(activeModeHandler?.OnMouseMove(args) ?? false);
             if (notHandled)
                 UpdateSelectionDrag(args);
 
