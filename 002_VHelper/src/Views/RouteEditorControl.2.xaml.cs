@@ -185,8 +185,8 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 
 	private void OnLoaded2(object sender, RoutedEventArgs e)
 	{
-		AppEvents.RemoveChangedHandler(OnLayoutChanged);
-		AppEvents.AddChangedHandler(OnLayoutChanged);
+		AppState.RemoveChangedHandler(OnLayoutChanged);
+		AppState.AddChangedHandler(OnLayoutChanged);
 		if (IsConnectorActive())
 		{
 			OnLayoutChanged(this, EventArgs.Empty);
@@ -195,7 +195,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 
 	private void OnUnloaded(object sender, RoutedEventArgs e)
 	{
-		AppEvents.RemoveChangedHandler(OnLayoutChanged);
+		AppState.RemoveChangedHandler(OnLayoutChanged);
 	}
 
 	internal BoundingBox GetViewBoundingBox()

@@ -1,11 +1,12 @@
 /*
  * Lost members of the route editor written from their callers: the overlay refresh, the link and
- * route hit tests under a point of hitTester, the selected routing decision and route, and the
- * cached via points of a route.
+ * route hit tests under a point of hitTester, the selected routing decision and route, the cached
+ * via points of a route, the playback event and the delayed start of the tile cache cleanup.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -182,6 +183,21 @@ namespace Views
 		private Cursor GetDefaultCursor()
 		{
 			return defaultCursor;
+		}
+
+		/// <summary>
+		/// Raised when the simulation playback starts or stops.
+		/// </summary>
+		internal event EventHandler PlaybackChanged;
+
+		/// <summary>
+		/// Runs the work after the delay without blocking the caller; the control's first load
+		/// starts the tile cache cleanup this way so the map shows first.
+		/// </summary>
+		private static async void RunWithDelayAsync(Func<Task> work, TimeSpan delay)
+		{
+			await Task.Delay(delay);
+			await work();
 		}
 	}
 }
