@@ -74,8 +74,8 @@ namespace Views
                 this.hoverText = string.Format((System.IFormatProvider)System.Globalization.CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924201668), new object[4]
                 {
           roadId,
-          (object) this.GetLinkLabel(this.GetNetwork2().GetRoad(conflictArea!.Link1), 0L),
-          (object) this.GetLinkLabel(this.GetNetwork2().GetRoad(conflictArea.Link2), 0L),
+          (object) GetLinkLabel(this.GetNetwork2().GetRoad(conflictArea!.Link1), 0L),
+          (object) GetLinkLabel(this.GetNetwork2().GetRoad(conflictArea.Link2), 0L),
           conflictArea.StatusDisplayName.ToLowerInvariant()
                 });
             }

@@ -462,7 +462,7 @@ namespace Views
 			/// <summary>
 			/// Read from the import request's profile on every access, so it is never cached.
 			/// </summary>
-			public SelectableKind Kind => Mode.Profile();
+			public SelectableKind Kind => Mode.Profile;
 
 			public SectionsOrObstaclesMode(RouteEditorControl a, ImportRequest b, RadioButton d)
 				: base(a, b, d)

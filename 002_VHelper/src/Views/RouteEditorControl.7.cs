@@ -22,6 +22,7 @@ using VHelper;
 
 namespace Views
 {
+	using Route = global::RouteChoice; // the decision's route (end link, end distance, via links), as RouteChoice holds it
 	public sealed partial class RouteEditorControl : UserControl, IComponentConnector, IStyleConnector
 	{
 		/// <summary>
@@ -249,7 +250,7 @@ namespace Views
 			internal bool MatchesOptionType(ComponentBinder a)
 			{
 				// Matches a mode whose Origin equals the type of the captured tree node's option.
-				return a.Mode.Origin() == optionSource.Option.Type;
+				return a.Mode.Origin == optionSource.Option.Type;
 			}
 		}
 
@@ -372,7 +373,7 @@ namespace Views
 			{
 				get
 				{
-					return RouteEditorControl.FormatTooltipRows(this.Mode.Tags());
+					return RouteEditorControl.FormatTooltipRows(this.Mode.Tags);
 				}
 			}
 
@@ -989,7 +990,7 @@ namespace Views
 			internal bool MatchesLinkType(ComponentBinder a)
 			{
 				// Matches a mode whose Origin equals the target entry's type.
-				return a.Mode.Origin() == this.target.Type;
+				return a.Mode.Origin == this.target.Type;
 			}
 		}
 
@@ -1002,7 +1003,7 @@ namespace Views
 			{
 				get
 				{
-					return this.Mode.Target();
+					return this.Mode.Target;
 				}
 			}
 
@@ -1063,7 +1064,7 @@ namespace Views
 				// A ready mode starts a distance drag from the click. Otherwise the click shows
 				// location info at the point relative to the map canvas. Either way the click
 				// counts as handled.
-				bool flag = this.Mode.IsReady();
+				bool flag = this.Mode.IsReady;
 				if (flag)
 				{
 					this.view.TryBeginDistanceDrag(e);

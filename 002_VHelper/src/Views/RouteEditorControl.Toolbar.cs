@@ -89,7 +89,7 @@ namespace Views
                 // items of type A or B go into that group's Nodes.
                 var allowedTypes = new HashSet<NetworkObjectKind>(options
                     .Where(mode => group.LayerOptions.Contains(mode.GetRadioButton()))
-                    .Select(mode => mode.Mode.GetKind()));
+                    .Select(mode => mode.Mode.Origin));
                 group.Nodes = accepted
                     .Where(item => allowedTypes.Contains(item.Type))
                     .Select(item => CreateNode(item))
@@ -122,7 +122,7 @@ namespace Views
         private OptionViewModel CreateOptionNode(ObjectPanel option, bool isNested)
         {
             var node = new OptionViewModel(option, isNested,
-                options.Any(mode => mode.Mode.GetKind() == option.Type));
+                options.Any(mode => mode.Mode.Origin == option.Type));
             optionNodes.Add(node);
             return node;
         }
@@ -319,7 +319,7 @@ namespace Views
             if (option == null)
                 return;
 
-            RadioButton radio = options.FirstOrDefault(mode => mode.Mode.GetKind() == option.Option.Type)?.GetRadioButton();
+            RadioButton radio = options.FirstOrDefault(mode => mode.Mode.Origin == option.Option.Type)?.GetRadioButton();
             if (radio == null)
                 return;
 
@@ -549,7 +549,7 @@ namespace Views
             // no mode, activeKind is null and none match.
             foreach (OptionViewModel node in optionNodes)
             {
-                NetworkObjectKind? activeKind = activeModeHandler?.Mode.GetKind();
+                NetworkObjectKind? activeKind = activeModeHandler?.Mode.Origin;
                 node.IsToolActive = activeKind == node.Option.Type;
             }
         }
@@ -759,12 +759,12 @@ namespace Views
 
         private string GetCurrentKindName()
         {
-            return GetCurrentKindInfo().KindName();
+            return GetCurrentKindInfo().KindName;
         }
 
         private string GetCurrentKindLabel()
         {
-            return GetCurrentKindInfo().Caption();
+            return GetCurrentKindInfo().Caption;
         }
 
         /// <summary>

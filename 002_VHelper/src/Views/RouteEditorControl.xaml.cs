@@ -22,6 +22,7 @@ using VHelper;
 
 namespace Views
 {
+    using Route = global::RouteChoice; // the decision's route (end link, end distance, via links), as RouteChoice holds it
     public sealed partial class RouteEditorControl : UserControl
     {
         /// <summary>Updates the info panel shown next to the mouse pointer.</summary>
@@ -646,24 +647,24 @@ namespace Views
 
             foreach (LayerInfo layer in LayerCatalog.Layers)
             {
-                RadioButton button = buttons[layer.Origin()];
+                RadioButton button = buttons[layer.Origin];
                 ComponentBinder mode;
 
                 // A non-zero Target makes a ConflictAreaTooltip stored in handlerCache, and a
                 // non-zero Profile makes a SectionsOrObstaclesMode stored in kindLookup. Otherwise
                 // Destination picks a mode stored in a single field, so a later layer with the
                 // same destination replaces the field's earlier mode.
-                if (layer.Target() != 0)
+                if (layer.Target != 0)
                 {
-                    mode = handlerCache[layer.Target()] = new ConflictAreaTooltip(this, layer, button);
+                    mode = handlerCache[layer.Target] = new ConflictAreaTooltip(this, layer, button);
                 }
-                else if (layer.Profile() != 0)
+                else if (layer.Profile != 0)
                 {
-                    mode = kindLookup[layer.Profile()] = new SectionsOrObstaclesMode(this, layer, button);
+                    mode = kindLookup[layer.Profile] = new SectionsOrObstaclesMode(this, layer, button);
                 }
                 else
                 {
-                    switch (layer.Destination())
+                    switch (layer.Destination)
                     {
                         case ShowMode.Links:
                             mode = rootConnector = new LinkEditMode(this, layer, button);
@@ -689,7 +690,7 @@ namespace Views
                         default:
                             // An unhandled destination aborts building with its name in the
                             // message.
-                            throw new InvalidOperationException(LocalizedStrings.GetString(1924193413) + layer.Destination().ToString());
+                            throw new InvalidOperationException(LocalizedStrings.GetString(1924193413) + layer.Destination.ToString());
                     }
                 }
 
@@ -752,7 +753,7 @@ namespace Views
             foreach (ComponentBinder mode in options)
             {
                 // Rebuilds every mode's toolbar tooltip from its layer's title, note and tag rows.
-                AttachTooltip(mode.GetRadioButton(), mode.Mode.Title, mode.Mode.Note, mode.Mode.Tags());
+                AttachTooltip(mode.GetRadioButton(), mode.Mode.Title, mode.Mode.Note, mode.Mode.Tags);
             }
         }
 

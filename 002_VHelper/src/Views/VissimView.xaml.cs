@@ -210,7 +210,7 @@ namespace Views
                     map.Cursor = measureHoverPosition.IsNull() ? this.GetDefaultCursor() : Cursors.SizeAll;
                     // Off any link the status shows a no-target message; on a link it names the
                     // dragged end (start or end) and the target link's label.
-                    statusText2 = (measureHoverPosition.IsNull() ? LocalizedStrings.GetString(1924190182) : LocalizedStrings.GetString(1924189332) + (isMeasureLocked ? LocalizedStrings.GetString(1924421901) : LocalizedStrings.GetString(1924475463)) + LocalizedStrings.GetString(1924554000) + this.GetLinkLabel(measureHoverPosition.GetPolyline(), 0L) + LocalizedStrings.GetString(1924545334));
+                    statusText2 = (measureHoverPosition.IsNull() ? LocalizedStrings.GetString(1924190182) : LocalizedStrings.GetString(1924189332) + (isMeasureLocked ? LocalizedStrings.GetString(1924421901) : LocalizedStrings.GetString(1924475463)) + LocalizedStrings.GetString(1924554000) + GetLinkLabel(measureHoverPosition.GetPolyline(), 0L) + LocalizedStrings.GetString(1924545334));
                     RefreshView();
                 }
 
@@ -1003,7 +1003,7 @@ namespace Views
                         // A preview target at distance 0 shows where a new input would be placed,
                         // and only on links that have none yet.
                         this.editState.targetElement = new PolylinePosition(position.GetPolyline(), 0.0, 0.0);
-                        this.measurementHint = this.GetLinkLabel(position.GetPolyline(), 0L) + LocalizedStrings.GetString(1924210729);
+                        this.measurementHint = GetLinkLabel(position.GetPolyline(), 0L) + LocalizedStrings.GetString(1924210729);
                     }
                 }
             }
@@ -1035,7 +1035,7 @@ namespace Views
             else
             {
                 this.map.Cursor = Cursors.SizeAll;
-                this.measurementHint = LocalizedStrings.GetString(1924210761) + this.measurementId + LocalizedStrings.GetString(1924211092) + this.GetLinkLabel(position.GetPolyline(), 0L) +
+                this.measurementHint = LocalizedStrings.GetString(1924210761) + this.measurementId + LocalizedStrings.GetString(1924211092) + GetLinkLabel(position.GetPolyline(), 0L) +
                              LocalizedStrings.GetString(1924545334);
             }
 
