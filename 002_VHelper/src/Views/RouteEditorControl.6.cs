@@ -452,7 +452,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			startLinkId = route.StartLinkID;
 			endLinkId = route.EndLinkID;
 			endDistance = route.EndDistance;
-			color = route.Description();
+			color = route.Description;
 			if (isRouteHover && !routeHoverPosition.IsNull())
 			{
 				// Dragging the start replaces only the link, since starts sit at distance 0;

@@ -574,10 +574,10 @@ namespace Views
 			/// </summary>
 			internal void ClearSelection()
 			{
-				bool flag = view.mapCanvas.GetSelectedLinkId() != linkId || view.mapCanvas.GetOverlay() == null;
+				bool flag = view.hitTester.GetTicks() != linkId || view.hitTester.GetOverlay() == null;
 				if (!flag)
 				{
-					foreach (Visual visual in view.mapCanvas.GetOverlay().Children)
+					foreach (Visual visual in view.hitTester.GetOverlay().Children)
 					{
 						DrawingVisual drawingVisual = visual as DrawingVisual;
 						// Non-DrawingVisual children give a null tag. An unset Tag reads as
@@ -619,7 +619,7 @@ namespace Views
 							// Only the first matching visual is removed, and the loop stops right
 							// after removing it.
 							view.SetOverlayVisual(null);
-							view.mapCanvas.RemoveVisual(drawingVisual);
+							view.hitTester.RemoveVisual(drawingVisual);
 							break;
 						}
 					}
@@ -1071,7 +1071,7 @@ namespace Views
 				}
 				else
 				{
-					this.view.ShowLocationInfo(e.GetPosition(this.view.mapCanvas));
+					this.view.ShowLocationInfo(e.GetPosition(this.view.hitTester));
 				}
 				return true;
 			}
@@ -1187,14 +1187,14 @@ namespace Views
 			/// </summary>
 			internal override void OnPrepare()
 			{
-				this.view.mapCanvas.SetEditing(true);
+				this.view.hitTester.SetEditing(true);
 				this.view.SetOverlayVisual(null);
 			}
 
 			internal override void OnExit()
 			{
 				// A null cursor lets the container fall back to the cursor it would inherit.
-				this.view.mapCanvas.SetEditing(false);
+				this.view.hitTester.SetEditing(false);
 				((FrameworkElement)this.view.mapContainer).Cursor = null;
 			}
 		}
