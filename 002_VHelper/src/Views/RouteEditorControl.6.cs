@@ -419,10 +419,10 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	/// </summary>
 	private void RefreshRouteHighlight()
 	{
-		editState.Start = default(PolylinePosition);
-		editState.End = default(PolylinePosition);
-		editState.LinkIds = null;
-		editState.Segments = null;
+		editState.originElement = default(PolylinePosition);
+		editState.destinationElement = default(PolylinePosition);
+		editState.destinationIds = null;
+		editState.linkOffsets = null;
 		NetworkEditor editor = GetNetwork();
 		if (editor == null || GetNetwork2() == null)
 		{
@@ -478,17 +478,17 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		{
 			return;
 		}
-		editState.Start = new PolylinePosition(road, 0.0, 0.0);
-		editState.End = new PolylinePosition(road2, endDistance, 0.0);
-		editState.Brush = ParseColorBrush(color);
+		editState.originElement = new PolylinePosition(road, 0.0, 0.0);
+		editState.destinationElement = new PolylinePosition(road2, endDistance, 0.0);
+		editState.outlineBrush = ParseColorBrush(color);
 		List<long> list = editor.FindLinkPath(startLinkId, endLinkId, endDistance, out _);
-		editState.LinkIds = list;
-		editState.HasPath = list != null;
+		editState.destinationIds = list;
+		editState.isEnabled = list != null;
 		if (list != null)
 		{
 			// Keeps only positions whose link exists and whose distance lies within 0 and the link
 			// length.
-			editState.Segments = (from a in editor.GetLanePositions(list, endDistance)
+			editState.linkOffsets = (from a in editor.GetLanePositions(list, endDistance)
 				select CreateRoadPositionTuple(a) into A
 				where A.Item1 != null && A.Item2 >= 0.0 && A.Item2 <= A.Item1.GetLength()
 				select A).ToList();
@@ -497,7 +497,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		// kept segments.
 		if (HasSelectedBusLane())
 		{
-			routeHint = ((list == null) ? RuntimeGuard.Lookup(1924190383) : string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924190051), FormatRouteCount(editState.Segments?.Count ?? 0)));
+			routeHint = ((list == null) ? RuntimeGuard.Lookup(1924190383) : string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924190051), FormatRouteCount(editState.linkOffsets?.Count ?? 0)));
 		}
 	}
 

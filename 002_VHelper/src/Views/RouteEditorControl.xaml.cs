@@ -43,7 +43,7 @@ namespace Views
             string title = null;
             // Defaults to the hover position; only the junction-marker branch switches the panel's
             // link data to the marker position.
-            LinkPosition position = editState.HoverPosition;
+            LinkPosition position = editState.hoverElement;
 
             if (hoveredTarget is RoutingDecision && decision != null)
             {
@@ -91,13 +91,13 @@ namespace Views
 
             // Detail rows need an unfinished edit that has a route, a via position and a resolved
             // decision; all four must hold.
-            bool showDetail = !editState.IsCompleted && editState.Route != null && !editState.ViaPosition.IsNull() && decision != null;
+            bool showDetail = !editState.IsCompleted && editState.selection != null && !editState.startElement.IsNull() && decision != null;
             if (showDetail && !(hoveredTarget is JunctionMarker))
             {
                 // Rebuilds the position at the via link and via distance with zero lateral offset,
                 // so the type, ID and length rows below describe the via point instead of the
                 // pointer.
-                position = new LinkPosition(editState.ViaPosition.GetPolyline(), editState.ViaDistance, 0d);
+                position = new LinkPosition(editState.startElement.GetPolyline(), editState.scale, 0d);
             }
 
             LinkTitleText.Text = title;
@@ -128,7 +128,7 @@ namespace Views
                 // The distance along the route is computed from the decision ID, the edited route,
                 // the via link's ID and the via distance, then formatted by the editor.
                 DetailValueText.Text = editor.FormatRouteDistance(
-                    editor.ComputeRouteDistance(decision.ID, editState.Route, editState.ViaPosition.GetPolyline().ID, editState.ViaDistance));
+                    editor.ComputeRouteDistance(decision.ID, editState.selection, editState.startElement.GetPolyline().ID, editState.scale));
             }
 
             InfoBorder.Visibility = Visibility.Visible;
