@@ -617,7 +617,7 @@ namespace Views
 					ValidationResult obj = Editor.Apply(Id, val);
 					if (obj.IsValid())
 					{
-						Owner.SelectBusLine(val.Number);
+						Owner.SelectBusLine(val.id);
 						Owner.RaiseMessage(string.Concat(obj.GetMessage(), RuntimeGuard.Lookup(1924430770)));
 					}
 					else if (!obj.IsWarning())
@@ -768,7 +768,7 @@ namespace Views
 					ValidationResult obj = Editor.Apply(Id, val);
 					if (obj.IsValid())
 					{
-						Owner.SetTravelTimeId(val.Number);
+						Owner.SetTravelTimeId(val.id);
 						Owner.RaiseMessage(string.Concat(obj.GetMessage(), RuntimeGuard.Lookup(1924430770)));
 					}
 					else if (!obj.IsWarning())

@@ -901,7 +901,7 @@ namespace Views
 			editState.isAppending = false;
 			if (priorityRule != null)
 			{
-				editState.pivotElement = resolver.positionFactory(priorityRule.fromLinkId, priorityRule.fromPosition);
+				editState.pivotElement = resolver.positionFactory(priorityRule.linkId, priorityRule.position);
 				editState.clickCount = priorityRule.laneNumber;
 				editState.indexedElements = new List<Tuple<PolylinePosition, int>> { Tuple.Create(resolver.positionFactory(priorityRule.toLinkId, priorityRule.toPosition), priorityRule.toLaneNumber) };
 				return;

@@ -441,9 +441,9 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		}
 		else if (travelRoute != null)
 		{
-			startLinkId = travelRoute.StartLinkId;
-			endLinkId = travelRoute.EndLinkId;
-			endDistance = travelRoute.EndDistance;
+			startLinkId = travelRoute.startLinkId;
+			endLinkId = travelRoute.endLinkId;
+			endDistance = travelRoute.endDistance;
 			color = travelRoute.Color;
 		}
 		else if (GetSelectedBusLine() != null)

@@ -547,7 +547,7 @@ namespace Views
 					bool flag2 = result.IsValid();
 					if (flag2)
 					{
-						view.SetNodeId(data.Id);
+						view.SetNodeId(data.id);
 						view.RaiseMessage(result.GetMessage() + LocalizedStrings.GetString(1924430770));
 					}
 					else
@@ -921,7 +921,7 @@ namespace Views
 					bool flag2 = result.IsValid();
 					if (flag2)
 					{
-						this.host.SetObstacleId(data.Id);
+						this.host.SetObstacleId(data.id);
 						this.host.RaiseMessage(result.GetMessage() + LocalizedStrings.GetString(1924430770));
 					}
 					else

@@ -433,13 +433,13 @@ namespace Views
                 {
                     if (isMeasureLocked)
                     {
-                        data.StartLinkId = measureHoverPosition.GetPolyline().ID;
-                        data.StartDistance = measureHoverPosition.Distance;
+                        data.startLinkId = measureHoverPosition.GetPolyline().ID;
+                        data.startPosition = measureHoverPosition.Distance;
                     }
                     else
                     {
-                        data.EndLinkId = measureHoverPosition.GetPolyline().ID;
-                        data.EndDistance = measureHoverPosition.Distance;
+                        data.endLinkId = measureHoverPosition.GetPolyline().ID;
+                        data.endPosition = measureHoverPosition.Distance;
                     }
                 }
             }
@@ -454,16 +454,16 @@ namespace Views
                 return;
             }
 
-            var road = GetNetwork2().GetRoad(data.StartLinkId);
-            var road2 = GetNetwork2().GetRoad(data.EndLinkId);
+            var road = GetNetwork2().GetRoad(data.startLinkId);
+            var road2 = GetNetwork2().GetRoad(data.endLinkId);
             // If either link id does not resolve to a road, the preview stays empty.
             if (road == null || road2 == null)
             {
                 return;
             }
 
-            this.editState.previousElement = new PolylinePosition(road, data.StartDistance, 0.0);
-            this.editState.nextElement = new PolylinePosition(road2, data.EndDistance, 0.0);
+            this.editState.previousElement = new PolylinePosition(road, data.startPosition, 0.0);
+            this.editState.nextElement = new PolylinePosition(road2, data.endPosition, 0.0);
             // FindRoute returns null when no route connects the two ends, and autoRoute then
             // becomes false.
             var route = editor.FindRoute(data, out var length, out _);
