@@ -634,7 +634,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 int index = 0;
                 while (index < link.GetPolyline().Count)
                 {
-                    if (NetworkEditor.OnNetworkChanged(link, index) && hitTester.TryMapToContentRaw(link.GetPolyline()[index], out screenPoint))
+                    if (NetworkEditor.IsVertexVisible(link, index) && hitTester.TryMapToContentRaw(link.GetPolyline()[index], out screenPoint))
                     {
                         double distance = (screenPoint - point).Length;
                         if (distance <= bestDistance)

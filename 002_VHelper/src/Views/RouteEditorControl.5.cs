@@ -458,7 +458,7 @@ namespace Views
 			{
 				return default(PolylinePosition);
 			}
-			b = NetworkEditor.OnNetworkChanged(val.GetPolyline(), val.Distance, pt);
+			b = NetworkEditor.GetLaneAt(val.GetPolyline(), val.Distance, pt);
 			return val;
 		}
 

@@ -57,7 +57,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 				// to center+(0,2).
 				Vector halfWidth = new Vector(0.0 - direction.Y, direction.X) * (double)(link.GetTotalLaneWidth() / 2f);
 				// Both ends must map to the screen, otherwise this end of the line is skipped.
-				if (hitTester.TryToScreen(center - halfWidth, out var left) && hitTester.TryToScreen(center + halfWidth, out var right))
+				if (hitTester.TryMapToContentRaw(center - halfWidth, out var left) && hitTester.TryMapToContentRaw(center + halfWidth, out var right))
 				{
 					double distance = RoadGeometry.GetDistanceToSegment(point, left, right, out _);
 					if (distance <= nearestDistance || (distance <= 8.0 && line.ID == ruleId))
@@ -1193,7 +1193,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		{
 			return false;
 		}
-		object value = hitTester.GetHoveredVisual()?.ReadLocalValue(FrameworkElement.TagProperty);
+		object value = hitTester.GetRootVisual()?.ReadLocalValue(FrameworkElement.TagProperty);
 		if (!(value is VehicleInput2 decision) || decision.RoutingType != 0)
 		{
 			VHelper.VISSIMRouteEndMarker routeEndMarker = value as VHelper.VISSIMRouteEndMarker;

@@ -507,7 +507,7 @@ namespace Views
             NearestRouteFinder finder = new NearestRouteFinder();
             finder.Owner = this;
             // If the screen point cannot be mapped to world space, no option is matched.
-            if (!hitTester.TryScreenToWorld(point, out finder.Point))
+            if (!hitTester.TryMapToContent(point, out finder.Point))
             {
                 return null;
             }
@@ -971,7 +971,7 @@ namespace Views
                     // 2).
                     Vector halfWidth = new Vector(-direction.Y, direction.X) * (road.GetTotalLaneWidth() / 2f);
 
-                    if (!hitTester.TryWorldToScreen(center - halfWidth, out Point from) || !hitTester.TryWorldToScreen(center + halfWidth, out Point to))
+                    if (!hitTester.TryMapToContentRaw(center - halfWidth, out Point from) || !hitTester.TryMapToContentRaw(center + halfWidth, out Point to))
                     {
                         continue;
                     }

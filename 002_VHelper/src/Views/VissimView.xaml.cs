@@ -633,8 +633,8 @@ namespace Views
                 var halfWidth = new System.Windows.Vector(-direction.Y, direction.X) * (road.GetTotalLaneWidth() / 2f);
                 // If either marker end cannot be mapped into view coordinates, that input cannot
                 // be hit and is skipped.
-                if (!hitTester.TryMapToView(origin - halfWidth, out var left) ||
-                    !hitTester.TryMapToView(origin + halfWidth, out var right))
+                if (!hitTester.TryMapToContentRaw(origin - halfWidth, out var left) ||
+                    !hitTester.TryMapToContentRaw(origin + halfWidth, out var right))
                 {
                     continue;
                 }

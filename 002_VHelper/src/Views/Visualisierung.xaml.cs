@@ -467,7 +467,7 @@ namespace Views
         //---------------------------------------------------------------------------
         public void SetOverlayVisual(DrawingVisual visual)
         {
-            hitTester.SetOverlay(visual);
+            hitTester.SetSelectionVisual(visual);
         }
         //---------------------------------------------------------------------------
         private void InitializeLayers()
