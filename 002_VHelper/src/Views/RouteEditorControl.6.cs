@@ -736,13 +736,13 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	internal NetworkEditor GetNetwork()
 	{
 		VHelper.VISSIMNetwork network = GetNetwork2();
-		if (planner != null && ((object)planner.GetNetwork() != network || (GetNetworkProvider() != null && planner != GetNetworkProvider().GetEditor())))
+		if (planner != null && ((object)planner.GetNetwork() != network || (GetNetworkProvider() != null && planner != GetNetworkProvider().GetNetworkWrapper())))
 		{
 			DetachNetwork();
 		}
 		if (planner == null && network != null)
 		{
-			planner = GetNetworkProvider()?.GetEditor() ?? new NetworkEditor(network);
+			planner = GetNetworkProvider()?.GetNetworkWrapper() ?? new NetworkEditor(network);
 			planner.AddChangedHandler(HandleRoutingChanged);
 			planner.GetHistory().AddChanged(OnDecisionRefreshed);
 		}
