@@ -1,11 +1,13 @@
 /*
  * Lost members of the route editor written from their callers: the overlay refresh, the link and
  * route hit tests under a point of hitTester, the selected routing decision and route, the cached
- * via points of a route, the playback event and the delayed start of the tile cache cleanup.
+ * via points of a route, the playback event, and the starts of the async handlers whose bodies
+ * stand in their state machines (delayed tile cache cleanup, search key and search button).
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -191,13 +193,46 @@ namespace Views
 		internal event EventHandler PlaybackChanged;
 
 		/// <summary>
-		/// Runs the work after the delay without blocking the caller; the control's first load
-		/// starts the tile cache cleanup this way so the map shows first.
+		/// Starts DelayedTaskStateMachine, which waits the delay and then awaits the work; the
+		/// control's first load starts the tile cache cleanup this way so the map shows first.
 		/// </summary>
-		private static async void RunWithDelayAsync(Func<Task> work, TimeSpan delay)
+		private static Task RunWithDelayAsync(Func<Task> work, TimeSpan delay)
 		{
-			await Task.Delay(delay);
-			await work();
+			DelayedTaskStateMachine stateMachine = new DelayedTaskStateMachine();
+			stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+			stateMachine.Action = work;
+			stateMachine.Delay = delay;
+			stateMachine.State = -1;
+			stateMachine.Builder.Start(ref stateMachine);
+			return stateMachine.Builder.Task;
+		}
+
+		/// <summary>
+		/// Search box key handler: starts KeyDownStateMachine, which loads the search on Return.
+		/// </summary>
+		private void OnKeyDownAsync(object sender, KeyEventArgs e)
+		{
+			KeyDownStateMachine stateMachine = new KeyDownStateMachine();
+			stateMachine.builder = AsyncVoidMethodBuilder.Create();
+			stateMachine.host = this;
+			stateMachine.sender = sender;
+			stateMachine.keyArgs = e;
+			stateMachine.state = -1;
+			stateMachine.builder.Start(ref stateMachine);
+		}
+
+		/// <summary>
+		/// Search button handler: starts AsyncSwitchHandler, which loads the search.
+		/// </summary>
+		private void HandleAsyncClick(object sender, RoutedEventArgs e)
+		{
+			AsyncSwitchHandler stateMachine = new AsyncSwitchHandler();
+			stateMachine.Builder = AsyncVoidMethodBuilder.Create();
+			stateMachine.Owner = this;
+			stateMachine.Sender = sender;
+			stateMachine.EventArgs = e;
+			stateMachine.State = -1;
+			stateMachine.Builder.Start(ref stateMachine);
 		}
 	}
 }
