@@ -57,7 +57,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 				// to center+(0,2).
 				Vector halfWidth = new Vector(0.0 - direction.Y, direction.X) * (double)(link.GetTotalLaneWidth() / 2f);
 				// Both ends must map to the screen, otherwise this end of the line is skipped.
-				if (hitTester.TryToScreen(center - halfWidth, out var left) && hitTester.TryToScreen(center + halfWidth, out var right))
+				if (hitTester.TryMapToContentRaw(center - halfWidth, out var left) && hitTester.TryMapToContentRaw(center + halfWidth, out var right))
 				{
 					double distance = RoadGeometry.GetDistanceToSegment(point, left, right, out _);
 					if (distance <= nearestDistance || (distance <= 8.0 && line.ID == ruleId))
@@ -401,13 +401,13 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	{
 		ConnectionCheckRunner runner = new ConnectionCheckRunner();
 		runner.Owner = this;
-		runner.BusLineId = lineId;
+		runner.Id = lineId;
 		runner.Editor = GetNetwork();
-		if (runner.Editor == null || GetBusLineResolver() == null || GetNetwork2() == null || !GetNetwork2().BusLineDictionary.TryGetValue(runner.BusLineId, out runner.BusLine))
+		if (runner.Editor == null || GetBusLineResolver() == null || GetNetwork2() == null || !GetNetwork2().BusLineDictionary.TryGetValue(runner.Id, out runner.Route))
 		{
 			return;
 		}
-		runner.Request = runner.Editor.CreateRequestFromLine(runner.BusLine);
+		runner.Request = runner.Editor.CreateRequestFromLine(runner.Route);
 		Dispatcher.BeginInvoke((Delegate)new Action(runner.CheckConnection), Array.Empty<object>());
 	}
 
@@ -419,10 +419,10 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	/// </summary>
 	private void RefreshRouteHighlight()
 	{
-		editState.Start = default(PolylinePosition);
-		editState.End = default(PolylinePosition);
-		editState.LinkIds = null;
-		editState.Segments = null;
+		editState.originElement = default(PolylinePosition);
+		editState.destinationElement = default(PolylinePosition);
+		editState.destinationIds = null;
+		editState.linkOffsets = null;
 		NetworkEditor editor = GetNetwork();
 		if (editor == null || GetNetwork2() == null)
 		{
@@ -441,9 +441,9 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		}
 		else if (travelRoute != null)
 		{
-			startLinkId = travelRoute.StartLinkId;
-			endLinkId = travelRoute.EndLinkId;
-			endDistance = travelRoute.EndDistance;
+			startLinkId = travelRoute.startLinkId;
+			endLinkId = travelRoute.endLinkId;
+			endDistance = travelRoute.endDistance;
 			color = travelRoute.Color;
 		}
 		else if (GetSelectedBusLine() != null)
@@ -452,7 +452,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			startLinkId = route.StartLinkID;
 			endLinkId = route.EndLinkID;
 			endDistance = route.EndDistance;
-			color = route.Description();
+			color = route.Description;
 			if (isRouteHover && !routeHoverPosition.IsNull())
 			{
 				// Dragging the start replaces only the link, since starts sit at distance 0;
@@ -478,17 +478,17 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		{
 			return;
 		}
-		editState.Start = new PolylinePosition(road, 0.0, 0.0);
-		editState.End = new PolylinePosition(road2, endDistance, 0.0);
-		editState.Brush = ParseColorBrush(color);
+		editState.originElement = new PolylinePosition(road, 0.0, 0.0);
+		editState.destinationElement = new PolylinePosition(road2, endDistance, 0.0);
+		editState.outlineBrush = ParseColorBrush(color);
 		List<long> list = editor.FindLinkPath(startLinkId, endLinkId, endDistance, out _);
-		editState.LinkIds = list;
-		editState.HasPath = list != null;
+		editState.destinationIds = list;
+		editState.isEnabled = list != null;
 		if (list != null)
 		{
 			// Keeps only positions whose link exists and whose distance lies within 0 and the link
 			// length.
-			editState.Segments = (from a in editor.GetLanePositions(list, endDistance)
+			editState.linkOffsets = (from a in editor.GetLanePositions(list, endDistance)
 				select CreateRoadPositionTuple(a) into A
 				where A.Item1 != null && A.Item2 >= 0.0 && A.Item2 <= A.Item1.GetLength()
 				select A).ToList();
@@ -497,7 +497,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		// kept segments.
 		if (HasSelectedBusLane())
 		{
-			routeHint = ((list == null) ? RuntimeGuard.Lookup(1924190383) : string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924190051), FormatRouteCount(editState.Segments?.Count ?? 0)));
+			routeHint = ((list == null) ? RuntimeGuard.Lookup(1924190383) : string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924190051), FormatRouteCount(editState.linkOffsets?.Count ?? 0)));
 		}
 	}
 
@@ -736,13 +736,13 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	internal NetworkEditor GetNetwork()
 	{
 		VHelper.VISSIMNetwork network = GetNetwork2();
-		if (planner != null && ((object)planner.GetNetwork() != network || (GetNetworkProvider() != null && planner != GetNetworkProvider().GetEditor())))
+		if (planner != null && ((object)planner.GetNetwork() != network || (GetNetworkProvider() != null && planner != GetNetworkProvider().GetNetworkWrapper())))
 		{
 			DetachNetwork();
 		}
 		if (planner == null && network != null)
 		{
-			planner = GetNetworkProvider()?.GetEditor() ?? new NetworkEditor(network);
+			planner = GetNetworkProvider()?.GetNetworkWrapper() ?? new NetworkEditor(network);
 			planner.AddChangedHandler(HandleRoutingChanged);
 			planner.GetHistory().AddChanged(OnDecisionRefreshed);
 		}
@@ -1193,7 +1193,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		{
 			return false;
 		}
-		object value = hitTester.GetHoveredVisual()?.ReadLocalValue(FrameworkElement.TagProperty);
+		object value = hitTester.GetRootVisual()?.ReadLocalValue(FrameworkElement.TagProperty);
 		if (!(value is VehicleInput2 decision) || decision.RoutingType != 0)
 		{
 			VHelper.VISSIMRouteEndMarker routeEndMarker = value as VHelper.VISSIMRouteEndMarker;

@@ -22,6 +22,7 @@ using VHelper;
 
 namespace Views
 {
+    using Route = global::RouteChoice; // the decision's route (end link, end distance, via links), as RouteChoice holds it
     public sealed partial class RouteEditorControl : UserControl
     {
         /// <summary>Updates the info panel shown next to the mouse pointer.</summary>
@@ -42,7 +43,7 @@ namespace Views
             string title = null;
             // Defaults to the hover position; only the junction-marker branch switches the panel's
             // link data to the marker position.
-            LinkPosition position = editState.HoverPosition;
+            LinkPosition position = editState.hoverElement;
 
             if (hoveredTarget is RoutingDecision && decision != null)
             {
@@ -90,13 +91,13 @@ namespace Views
 
             // Detail rows need an unfinished edit that has a route, a via position and a resolved
             // decision; all four must hold.
-            bool showDetail = !editState.IsCompleted && editState.Route != null && !editState.ViaPosition.IsNull() && decision != null;
+            bool showDetail = !editState.IsCompleted && editState.selection != null && !editState.startElement.IsNull() && decision != null;
             if (showDetail && !(hoveredTarget is JunctionMarker))
             {
                 // Rebuilds the position at the via link and via distance with zero lateral offset,
                 // so the type, ID and length rows below describe the via point instead of the
                 // pointer.
-                position = new LinkPosition(editState.ViaPosition.GetPolyline(), editState.ViaDistance, 0d);
+                position = new LinkPosition(editState.startElement.GetPolyline(), editState.scale, 0d);
             }
 
             LinkTitleText.Text = title;
@@ -127,7 +128,7 @@ namespace Views
                 // The distance along the route is computed from the decision ID, the edited route,
                 // the via link's ID and the via distance, then formatted by the editor.
                 DetailValueText.Text = editor.FormatRouteDistance(
-                    editor.ComputeRouteDistance(decision.ID, editState.Route, editState.ViaPosition.GetPolyline().ID, editState.ViaDistance));
+                    editor.ComputeRouteDistance(decision.ID, editState.selection, editState.startElement.GetPolyline().ID, editState.scale));
             }
 
             InfoBorder.Visibility = Visibility.Visible;
@@ -506,7 +507,7 @@ namespace Views
             NearestRouteFinder finder = new NearestRouteFinder();
             finder.Owner = this;
             // If the screen point cannot be mapped to world space, no option is matched.
-            if (!hitTester.TryScreenToWorld(point, out finder.Point))
+            if (!hitTester.TryMapToContent(point, out finder.Point))
             {
                 return null;
             }
@@ -646,24 +647,24 @@ namespace Views
 
             foreach (LayerInfo layer in LayerCatalog.Layers)
             {
-                RadioButton button = buttons[layer.Origin()];
+                RadioButton button = buttons[layer.Origin];
                 ComponentBinder mode;
 
                 // A non-zero Target makes a ConflictAreaTooltip stored in handlerCache, and a
                 // non-zero Profile makes a SectionsOrObstaclesMode stored in kindLookup. Otherwise
                 // Destination picks a mode stored in a single field, so a later layer with the
                 // same destination replaces the field's earlier mode.
-                if (layer.Target() != 0)
+                if (layer.Target != 0)
                 {
-                    mode = handlerCache[layer.Target()] = new ConflictAreaTooltip(this, layer, button);
+                    mode = handlerCache[layer.Target] = new ConflictAreaTooltip(this, layer, button);
                 }
-                else if (layer.Profile() != 0)
+                else if (layer.Profile != 0)
                 {
-                    mode = kindLookup[layer.Profile()] = new SectionsOrObstaclesMode(this, layer, button);
+                    mode = kindLookup[layer.Profile] = new SectionsOrObstaclesMode(this, layer, button);
                 }
                 else
                 {
-                    switch (layer.Destination())
+                    switch (layer.Destination)
                     {
                         case ShowMode.Links:
                             mode = rootConnector = new LinkEditMode(this, layer, button);
@@ -689,7 +690,7 @@ namespace Views
                         default:
                             // An unhandled destination aborts building with its name in the
                             // message.
-                            throw new InvalidOperationException(LocalizedStrings.GetString(1924193413) + layer.Destination().ToString());
+                            throw new InvalidOperationException(LocalizedStrings.GetString(1924193413) + layer.Destination.ToString());
                     }
                 }
 
@@ -752,7 +753,7 @@ namespace Views
             foreach (ComponentBinder mode in options)
             {
                 // Rebuilds every mode's toolbar tooltip from its layer's title, note and tag rows.
-                AttachTooltip(mode.GetRadioButton(), mode.Mode.Title, mode.Mode.Note, mode.Mode.Tags());
+                AttachTooltip(mode.GetRadioButton(), mode.Mode.Title, mode.Mode.Note, mode.Mode.Tags);
             }
         }
 
@@ -970,7 +971,7 @@ namespace Views
                     // 2).
                     Vector halfWidth = new Vector(-direction.Y, direction.X) * (road.GetTotalLaneWidth() / 2f);
 
-                    if (!hitTester.TryWorldToScreen(center - halfWidth, out Point from) || !hitTester.TryWorldToScreen(center + halfWidth, out Point to))
+                    if (!hitTester.TryMapToContentRaw(center - halfWidth, out Point from) || !hitTester.TryMapToContentRaw(center + halfWidth, out Point to))
                     {
                         continue;
                     }
