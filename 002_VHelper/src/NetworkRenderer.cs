@@ -687,9 +687,9 @@ internal static partial class NetworkRenderer
         foreach (DistanceMarker section in session.GetVissimCountSectionChoices(context.target).Where(DelegateCache.Instance.Evaluate))
         {
             Geometry geometry = GetRoadSegmentGeometry(road, section.StartDistance, section.GetEndDistance());
-            // The characters after the first two of the section key are parsed as an edge id. The
+            // The characters after the session's "Edge:" prefix are parsed as an edge id. The
             // section is the default entry when that id is one of the target's entry edges.
-            bool isDefaultEntry = int.TryParse(section.Key.Substring(2), out var edgeId) && context.target.EntryEdges.Contains(edgeId);
+            bool isDefaultEntry = int.TryParse(section.Key.Substring("Edge:".Length), out var edgeId) && context.target.EntryEdges.Contains(edgeId);
             DrawingVisual drawingVisual = new DrawingVisual();
             NodeLabel label = new NodeLabel();
             // Tagging with the target key as prefix lets UnionLinkBounds find these markers
@@ -1261,10 +1261,10 @@ internal static partial class NetworkRenderer
                     Point position = DiagramDrawing.OffsetPoint(groupContext.node.Point, groupContext.direction, offset + attempt * step, (display.GetClampedLabelSize() / 2.0 + display.GetLargeLabelSize() + step * index) * (request.reverse ? -1 : 1));
                     // A turn label is highlighted when its target is selected, when its node is
                     // selected, or when its edge is on the selected pair's route.
-                    bool highlighted = selectedKey == entry.Target.Key || selectedKey == KeyBuilder.FormatAltIdKey(groupContext.node.ID) || resultEdgeIds.Contains(entry.GetFirst().Id);
+                    bool highlighted = selectedKey == entry.Second().Key || selectedKey == KeyBuilder.FormatAltIdKey(groupContext.node.ID) || resultEdgeIds.Contains(entry.First().Id);
                     DrawingVisual labelVisual = new DrawingVisual();
-                    DiagramDrawing.DrawSegmentLabels(labelVisual, position, new ApproachGeometry[] { entry.GetThird() }, step, 1, new Pen(highlighted ? Brushes.Goldenrod : Brushes.Teal, highlighted ? 2.5 : 1.5), 1.0, new Typeface(RuntimeGuard.Lookup(1924404944)), false, display);
-                    SetVisualTag(labelVisual, CreateMovementLabel(request.session, entry.GetFirst(), request.flowInclusion));
+                    DiagramDrawing.DrawSegmentLabels(labelVisual, position, new ApproachGeometry[] { entry.Third() }, step, 1, new Pen(highlighted ? Brushes.Goldenrod : Brushes.Teal, highlighted ? 2.5 : 1.5), 1.0, new Typeface(RuntimeGuard.Lookup(1924404944)), false, display);
+                    SetVisualTag(labelVisual, CreateMovementLabel(request.session, entry.First(), request.flowInclusion));
                     stack.Children.Add(labelVisual);
                 }
 
@@ -1633,7 +1633,7 @@ internal static partial class NetworkRenderer
 
         internal double GetDistance(Triple2<NetworkODMEEdge, NetworkODMETarget, ApproachGeometry> entry)
         {
-            return DiagramDrawing.GetAngle(entry.GetThird(), reverse);
+            return DiagramDrawing.GetAngle(entry.Third(), reverse);
         }
     }
 
@@ -2087,5 +2087,119 @@ internal static partial class NetworkRenderer
         public double[] cumulativeLengths;
 
         public List<Point> points;
+    }
+}
+
+// The renderer's lost selectors, tests and matchers, written from their call sites and the types
+// they are handed.
+internal static partial class NetworkRenderer
+{
+    private sealed partial class DelegateCache
+    {
+        internal Point Evaluate(SynchroNode node) => node.Point;
+
+        internal string Evaluate(NetworkODMELinkVolumes volumes) => volumes.Key;
+
+        internal string Evaluate(NetworkODMETarget target) => target.Key;
+
+        /// <summary>The road an edge of a highlighted route belongs to.</summary>
+        internal string Evaluate(NetworkODMEEdge edge) => edge.OriginalLinkKey;
+
+        /// <summary>Only the edge sections of a count-section list have a stretch to draw.</summary>
+        internal bool Evaluate(DistanceMarker section) => section.Key != null && section.Key.StartsWith("Edge:", StringComparison.Ordinal);
+
+        /// <summary>One marker per attachment position.</summary>
+        internal double Evaluate(ODMECountAttachment attachment) => attachment.Distance;
+
+        internal ODMECountAttachment Evaluate(IGrouping<double, ODMECountAttachment> attachments) => attachments.First();
+
+        internal bool Evaluate(NetworkODMEFitRow row) => row != null && row.Key != null;
+
+        internal PathBounds Evaluate(ODMERoad road) => new PathBounds { Points = road.Points, Tolerance = road.Width, IsClosed = road.Connector };
+
+        internal string Evaluate(string key) => key;
+
+        /// <summary>A turn item is drawn only when both its approach and its exit direction are known.</summary>
+        internal bool Evaluate(ApproachGeometry item) => item != null && item.GetApproachVector().LengthSquared > 0 && item.GetLeftVector().LengthSquared > 0;
+
+        internal ApproachGeometry Evaluate(Triple2<NetworkODMEEdge, NetworkODMETarget, ApproachGeometry> entry) => entry.Third();
+
+        internal Tuple<string, NetworkODMETargetKind, string, long, string, double?, double?> ToSignature(NetworkODMETarget target) =>
+            Tuple.Create(target.Key, target.Kind, target.Name, target.NodeId, target.MovementKey, target.ImportedTarget, target.Target);
+
+        /// <summary>The fit layers change with the set of targets the fit includes.</summary>
+        internal bool IsSignatureTarget(NetworkODMETarget target) => target.Included;
+
+        internal string EvaluateKey(NetworkODMETarget target) => target.Key;
+
+        /// <summary>
+        /// The inbound link of a turn edge, as the original network keys its links: the first two
+        /// node ids of the movement key ("12-7-30" gives "12_7").
+        /// </summary>
+        internal string EvaluateKey(NetworkODMEEdge edge)
+        {
+            string[] parts = edge.MovementKey.Split('-');
+            return parts[0] + "_" + parts[1];
+        }
+
+        internal bool IsDrawnEdge(NetworkODMEEdge edge) => edge.IsTurn && edge.MovementKey.Split('-').Length == 3;
+
+        internal string GetRowKey(NetworkODMEFitRow row) => row.Key;
+
+        internal double GetRowValue(NetworkODMEFitRow row) => row.Assigned;
+
+        internal bool IsNodeTarget(NetworkODMETarget target) => target.Kind == NetworkODMETargetKind.Turn;
+
+        internal long GetNodeId(NetworkODMETarget target) => target.NodeId;
+
+        internal string EvaluateSortKey(NetworkODMETarget target) => target.MovementKey;
+
+        internal string EvaluateMovement(NetworkODMETarget target) => target.MovementKey;
+
+        /// <summary>The turn items carry the movement key as their note.</summary>
+        internal string EvaluateLookupKey(NetworkODMETarget target) => target.MovementKey;
+
+        internal bool IsConnectorRoad(ODMERoad road) => road.Connector;
+
+        internal long GetRoadId(ODMERoad road) => road.Id;
+    }
+
+    private sealed partial class LinkVisualContext
+    {
+        internal bool IsSelectedTarget(NetworkODMETarget target) => selectedKey != null && target.Key == selectedKey;
+    }
+
+    private sealed partial class ZonePairFilter
+    {
+        internal bool MatchesPath(NetworkODMEPath path) =>
+            context.session.Zones[path.Origin] == originZone && context.session.Zones[path.Destination] == destinationZone;
+    }
+
+    private sealed partial class LinkKeyHolder
+    {
+        internal bool MatchesEdge(NetworkODMEEdge edge) => edge.OriginalLinkKey == linkKey;
+    }
+
+    private sealed partial class CountLabelEntry
+    {
+        /// <summary>The target's single entry edge on this road.</summary>
+        internal bool Matches(NetworkODMEEdge edge) => edge.Id == target.EntryEdges[0] && edge.OriginalLinkKey == keyHolder.nodeKey;
+
+        internal bool Matches(ODMERoad road) => road.Id == countNumber && !road.Connector;
+    }
+
+    private sealed partial class CountLabelContext
+    {
+        internal bool Matches(ODMERoad road) => road.Id == target.NodeId && !road.Connector;
+
+        internal bool Matches(ODMECountAttachment attachment) => attachment.LinkId == target.NodeId;
+    }
+
+    private sealed partial class LabelOccupancy
+    {
+        internal sealed partial class RectQuery
+        {
+            internal bool Intersects(Rect other) => other.IntersectsWith(rect);
+        }
     }
 }
