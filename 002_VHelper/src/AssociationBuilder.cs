@@ -11,7 +11,7 @@ using VHelper;
 /// Helpers that relate the Synchro links of a network scenario to the Vissim links and connectors
 /// used by the Boundary O/D movements.
 /// </summary>
-internal static class AssociationBuilder
+internal static partial class AssociationBuilder
 {
     /// <summary>
     /// Builds the boundary associations for the editor: for every target, the <see cref="SynchroLink"/>s
@@ -33,7 +33,7 @@ internal static class AssociationBuilder
                 .ToDictionary(g => g.Key, g => g.Select(a => a.VissimLinkId).First());
             Dictionary<string, SynchroLink> linksByKey = source.Original.Links.Values
                 .Where(l => l != null)
-                .ToDictionary(l => NetworkScenario.djt(l), l => l);
+                .ToDictionary(l => NetworkScenario.LinkKey(l), l => l);
             List<SynchroVissimBoundaryAssociation> associations = new List<SynchroVissimBoundaryAssociation>();
             foreach (NetworkODMETarget target in source.Targets
                 .Where(x => x != null)
@@ -50,7 +50,7 @@ internal static class AssociationBuilder
 
                     SynchroVissimBoundaryAssociation association = new SynchroVissimBoundaryAssociation
                     {
-                        Role = target.Kind,
+                        Role = target.Kind.ToString(),
                         ZoneId = target.NodeId,
                         FromNodeId = link.SourceNodeID,
                         ToNodeId = link.TargetNodeID,
@@ -217,7 +217,7 @@ internal static class AssociationBuilder
         else
         {
             Dictionary<string, SynchroLink> linksByKey = source.Original.Links.Values
-                .ToDictionary(l => NetworkScenario.djt(l));
+                .ToDictionary(l => NetworkScenario.LinkKey(l));
             Dictionary<string, double> totals = new Dictionary<string, double>();
             for (int i = 0, length = Math.Min(result.Problem.Paths.Count, result.Fit.Values.Length); i < length; i++)
             {
@@ -258,46 +258,4 @@ internal static class AssociationBuilder
         return flows;
     }
 
-    public static string ComputeNetworkHash(VISSIMNetwork conversion)
-    {
-        string hash;
-        if (conversion == null)
-        {
-            hash = null;
-        }
-        else
-        {
-            StringBuilder builder = new StringBuilder();
-            foreach (LinkConnector linkConnector in conversion.LinkConnectorsDict.Values.OrderBy(x => x.ID))
-            {
-                builder.Append('|').Append(linkConnector.ID).Append(':').Append(linkConnector.Length.ToString("R", CultureInfo.InvariantCulture));
-                foreach (Point point in linkConnector.uoi())
-                {
-                    builder.Append(':').Append(point.ToString(CultureInfo.InvariantCulture));
-                }
-
-                if (linkConnector is RoadSegment segment)
-                {
-                    builder.Append(':').Append(segment.GetLinkId()).Append(':').Append(segment.GetSourceId()).Append(':')
-                        .Append(segment.GetPosition().ToString("R", CultureInfo.InvariantCulture)).Append(':')
-                        .Append(segment.GetSpeed().ToString("R", CultureInfo.InvariantCulture));
-                }
-            }
-
-            SHA256 sha = SHA256.Create();
-            try
-            {
-                hash = Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(builder.ToString())));
-            }
-            finally
-            {
-                if (sha != null)
-                {
-                    ((IDisposable)sha).Dispose();
-                }
-            }
-        }
-
-        return hash;
-    }
 }

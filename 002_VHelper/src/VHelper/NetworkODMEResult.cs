@@ -19,6 +19,9 @@ namespace VHelper
         public string Name { get; set; }
         public long FromNodeId { get; set; }
         public long ToNodeId { get; set; }
+        /// <summary>"from:to", the key the boundary mapping looks link volumes up by.</summary>
+        [JsonIgnore]
+        public string UpstreamKey => FromNodeId + ":" + ToNodeId;
         public long? UpstreamNode { get; set; }
         public long? DownstreamNode { get; set; }
         public double? UpstreamCount { get; set; }

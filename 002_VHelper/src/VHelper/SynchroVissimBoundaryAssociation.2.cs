@@ -34,6 +34,8 @@ namespace VHelper
         [JsonIgnore]
         public string Key => MakeKey(Role, ZoneId, FromNodeId, ToNodeId);
 
+        public SynchroVissimBoundaryAssociation Clone() => (SynchroVissimBoundaryAssociation)MemberwiseClone();
+
         public static string MakeKey(string role, long zone, long from, long to)
         {
             return role + ":" + zone.ToString(CultureInfo.InvariantCulture) + ":" + from.ToString(CultureInfo.InvariantCulture) + ":" + to.ToString(CultureInfo.InvariantCulture);

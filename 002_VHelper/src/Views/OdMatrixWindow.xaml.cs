@@ -1265,7 +1265,7 @@ public sealed partial class OdMatrixWindow : Window, IPresenter
 	/// </summary>
 	private void ResetBoundaryAssociations(NetworkODMESession newSession)
 	{
-		boundaryAssociations = BoundaryAssociations.BuildBoundaryAssociations(newSession, null);
+		boundaryAssociations = AssociationBuilder.BuildAssociations(newSession, null);
 		mappingSignature = null;
 		synchroTab.Visibility = (newSession.IsVissim ? Visibility.Collapsed : Visibility.Visible);
 		if (newSession.IsVissim && mainTabs.SelectedItem == synchroTab)
@@ -2406,7 +2406,7 @@ public sealed partial class OdMatrixWindow : Window, IPresenter
 	/// </summary>
 	private void HookMapEvents()
 	{
-		mapControl.zoomableCanvas.AddToolHandler(OnMapTool);
+		mapControl.zoomableCanvas.AddStateChanged(OnMapTool);
 		mapControl.zoomableCanvas.PreviewMouseLeftButtonDown += OnMapMouseDown;
 		base.Closed += OnWindowClosed;
 	}
@@ -3507,7 +3507,7 @@ public sealed partial class OdMatrixWindow : Window, IPresenter
 			try
 			{
 				LoadSession(sessionFile.Session, sessionFile.SourceFile);
-				boundaryAssociations = BoundaryAssociations.BuildBoundaryAssociations(sessionFile.Session, sessionFile.BoundaryAssociations);
+				boundaryAssociations = AssociationBuilder.BuildAssociations(sessionFile.Session, sessionFile.BoundaryAssociations);
 				mappingSignature = sessionFile.MappingVissimTopologySignature;
 				RefreshBoundaryGrid();
 				maxPathsUpDown.Value = sessionFile.MaximumPaths;
@@ -3580,7 +3580,7 @@ public sealed partial class OdMatrixWindow : Window, IPresenter
 
 	private void OnWindowClosed(object sender, EventArgs e)
 	{
-		mapControl.zoomableCanvas.RemoveToolHandler(OnMapTool);
+		mapControl.zoomableCanvas.RemoveStateChanged(OnMapTool);
 		mapControl.zoomableCanvas.PreviewMouseLeftButtonDown -= OnMapMouseDown;
 	}
 
@@ -3639,6 +3639,104 @@ public sealed partial class OdMatrixWindow : Window, IPresenter
 		{
 			hook.owner.Closing += OnOwnerClosing;
 			base.Closed += hook.OnWindowClosed;
+		}
+	}
+}
+
+// The window's lost closure members, written from their call sites.
+public sealed partial class OdMatrixWindow
+{
+	private sealed partial class TargetLookup
+	{
+		/// <summary>
+		/// A label carrying a target key as prefix names that target; a link label names the
+		/// target keyed by its formatted suffix; a plain node label the first target at the node.
+		/// </summary>
+		internal bool Matches(NetworkODMETarget target)
+		{
+			if (request.GetPrefix() != null)
+			{
+				return target.Key == request.GetPrefix();
+			}
+			if (request.GetSuffix() != null)
+			{
+				return target.Key == KeyBuilder.FormatKey(request.GetSuffix());
+			}
+			return target.NodeId == request.NodeId;
+		}
+	}
+
+	private sealed partial class BoundaryImportResult
+	{
+		/// <summary>A parsed association whose key is shown in the grid and that carries a link ID.</summary>
+		internal bool IsReady(SynchroVissimBoundaryAssociation association)
+		{
+			return association.VissimLinkId.HasValue && boundaryByKey.ContainsKey(association.Key);
+		}
+
+		internal bool IsUnmatched(SynchroVissimBoundaryAssociation association)
+		{
+			return !IsReady(association);
+		}
+
+		internal string Describe(SynchroVissimBoundaryAssociation association)
+		{
+			return association.Key;
+		}
+	}
+
+	private sealed partial class EstimatedOdContext
+	{
+		/// <summary>The estimated trips into one zone: the column of the result matrix summed.</summary>
+		internal double ColumnTotal(int column)
+		{
+			double total = 0.0;
+			for (int row = 0; row < zoneCount; row++)
+			{
+				total += result.Matrix[row, column];
+			}
+			return total;
+		}
+	}
+
+	private sealed partial class MapClickContext
+	{
+		/// <summary>
+		/// Selects what the label names; a double click then zooms to the selected target.
+		/// </summary>
+		internal void HandleClick()
+		{
+			owner.SelectNode(request);
+			if (isDoubleClick && owner.selectedTargetKey != null)
+			{
+				owner.ZoomTo(owner.selectedTargetKey);
+			}
+		}
+	}
+
+	private sealed partial class NewSessionContext
+	{
+		/// <summary>Builds the session from the open VISSIM network on the progress dialog's worker.</summary>
+		internal NetworkODMESession CreateSession(Action<string> report)
+		{
+			report?.Invoke("Building the road-link graph");
+			return NetworkODMESession.CreateVissim(network, workingStart, vehicleClass);
+		}
+
+		/// <summary>Keeps the built session for the window once the worker has finished.</summary>
+		internal Task CreateSession(NetworkODMESession built, Action<string> report)
+		{
+			session = built;
+			return Task.CompletedTask;
+		}
+	}
+
+	private sealed partial class OwnerWindowHook
+	{
+		/// <summary>Unhooks the owner's closing handler once this window has closed.</summary>
+		internal void OnWindowClosed(object sender, EventArgs e)
+		{
+			owner.Closing -= host.OnOwnerClosing;
 		}
 	}
 }
