@@ -1085,7 +1085,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             /// </summary>
             private string FormatDistance2(double distance)
             {
-                return GetNetwork()?.OnNetworkChanged(distance) ?? (distance.ToString(LocalizedStrings.GetString(1924566194), global::System.Globalization.CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924553819));
+                return GetNetwork()?.FormatDistance(distance) ?? (distance.ToString(LocalizedStrings.GetString(1924566194), global::System.Globalization.CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924553819));
             }
 
             /// <summary>

@@ -490,7 +490,7 @@ namespace Views
 					if (road?.GetDistancePoints() != null && road.GetDistancePoints().Count >= 2 && num4 <= road.GetLanewidths().Count)
 					{
 						Point pt = PolylinePosition.PointAtDistance(road, num5, out var direction);
-						Point val = ((num4 < 1) ? pt : NetworkEditor.OnNetworkChanged(road, num5, new int[1] { num4 }));
+						Point val = ((num4 < 1) ? pt : NetworkEditor.GetLanePoint(road, num5, new int[1] { num4 }));
 						// Rotates the road direction by 90 degrees and scales it to half the lane
 						// width, or half the total width for lane 0; a 3.5-wide lane gives 1.75 on
 						// each side of the centre point.

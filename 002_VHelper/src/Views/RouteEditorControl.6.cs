@@ -744,7 +744,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		{
 			planner = GetNetworkProvider()?.GetNetworkWrapper() ?? new NetworkEditor(network);
 			planner.AddChangedHandler(HandleRoutingChanged);
-			planner.GetHistory().AddChanged(OnDecisionRefreshed);
+			planner.GetEventLog().AddChangedHandler(OnDecisionRefreshed);
 		}
 		return planner;
 	}
@@ -759,7 +759,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		// Never creates an editor; an editor built for another network reports false.
 		if (planner != null && (object)planner.GetNetwork() == GetNetwork2())
 		{
-			return planner.GetHistory().CanUndo();
+			return planner.GetEventLog().HasUndo();
 		}
 		return false;
 	}
@@ -768,7 +768,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	{
 		if (planner != null && (object)planner.GetNetwork() == GetNetwork2())
 		{
-			return planner.GetHistory().CanRedo();
+			return planner.GetEventLog().HasRedo();
 		}
 		return false;
 	}
@@ -808,7 +808,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		if (planner != null)
 		{
 			planner.RemoveChangedHandler(HandleRoutingChanged);
-			planner.GetHistory().RemoveChanged(OnDecisionRefreshed);
+			planner.GetEventLog().RemoveChangedHandler(OnDecisionRefreshed);
 			planner = null;
 		}
 		foreach (ComponentBinder item in options)

@@ -511,10 +511,9 @@ namespace Views
 			if (filter.Measure.IsNull() || filter.Measure.GetOffset() > road.aqsl() / 2f + 0.3)
 				return false;
 
-			// TargetIndex comes from the editor's static OnNetworkChanged overload for the
-			// projected distance; each span is then passed to filter.IsInRange, which sees both
+			// TargetIndex is the editor's lane nearest the point at the projected distance; each span is then passed to filter.IsInRange, which sees both
 			// Measure and TargetIndex.
-			filter.TargetIndex = NetworkEditor.OnNetworkChanged(road, filter.Measure.Distance, point);
+			filter.TargetIndex = NetworkEditor.GetLaneAt(road, filter.Measure.Distance, point);
 			return spans.Any(filter.IsInRange);
 		}
 
