@@ -307,6 +307,294 @@ internal sealed partial class NetworkEditor
         changeHandler -= handler;
     }
 
+    internal ValidationResult DeleteStopSigns(IEnumerable<long> ids)
+    {
+        return DeleteEntries(network.StopSigns, ids, "stop sign");
+    }
+
+    internal ValidationResult DeleteDesiredSpeedDecisions(IEnumerable<long> ids)
+    {
+        return DeleteEntries(network.DesiredSpeedDecisions, ids, "desired speed decision");
+    }
+
+    internal ValidationResult DeleteReducedSpeedAreas(IEnumerable<long> ids)
+    {
+        return DeleteEntries(network.RSAs, ids, "reduced speed area");
+    }
+
+    internal ValidationResult DeleteVehicleAttributeDecisions(IEnumerable<long> ids)
+    {
+        return DeleteEntries(network.VehicleAttributeDecisions, ids, "vehicle attribute decision");
+    }
+
+    internal ValidationResult DeletePtStops(IEnumerable<long> ids)
+    {
+        return DeleteEntries(network.BusStopDictionary, ids, "public transport stop");
+    }
+
+    internal ValidationResult DeleteParkingLots(IEnumerable<long> ids)
+    {
+        return DeleteEntries(network.ParkingLots, ids, "parking lot");
+    }
+
+    internal ValidationResult DeleteQueueCounters(IEnumerable<long> ids)
+    {
+        return DeleteEntries(network.QueueCounters, ids, "queue counter");
+    }
+
+    internal ValidationResult DeleteDetectors(IEnumerable<long> ids)
+    {
+        return DeleteEntries(network.Detectors, ids, "detector");
+    }
+
+    /// <summary>
+    /// The network keeps pavement markings under int keys.
+    /// </summary>
+    internal ValidationResult DeletePavementMarkings(IEnumerable<long> ids)
+    {
+        List<long> wanted = ids.ToList();
+        Dictionary<int, PavementMarkingRecord> items = network.PavementMarkings;
+        foreach (long id in wanted)
+        {
+            if (items == null || id < int.MinValue || id > int.MaxValue || !items.ContainsKey((int)id))
+                return ValidationResult.Invalid("Pavement marking " + FormatId(id) + " does not exist.");
+        }
+        var command = new ChangeCommand(wanted.Count == 1 ? "Delete pavement marking " + FormatId(wanted[0]) : "Delete pavement markings");
+        foreach (long id in wanted)
+            command.RemoveEntry(items, (int)id);
+        return CommitWithResult(command, null);
+    }
+
+    /// <summary>
+    /// A signal head stands in its signal group's list, or among the ungrouped heads.
+    /// </summary>
+    internal ValidationResult DeleteSignalHeads(IEnumerable<long> ids)
+    {
+        List<long> wanted = ids.ToList();
+        var owners = new List<Tuple<List<VISSIMSignalHead>, VISSIMSignalHead>>();
+        foreach (long id in wanted)
+        {
+            List<VISSIMSignalHead> list = network.SignalControllers.Values.SelectMany(controller => controller.SignalGroups.Values).Select(group => group.SignalHeads).FirstOrDefault(heads => heads.Any(head => head.ID == id));
+            if (list == null && network.UngroupedSignalHeads != null && network.UngroupedSignalHeads.Any(head => head.ID == id))
+                list = network.UngroupedSignalHeads;
+            if (list == null)
+                return ValidationResult.Invalid("Signal head " + FormatId(id) + " does not exist.");
+            owners.Add(Tuple.Create(list, list.First(head => head.ID == id)));
+        }
+        var command = new ChangeCommand(wanted.Count == 1 ? "Delete signal head " + FormatId(wanted[0]) : "Delete signal heads");
+        foreach (Tuple<List<VISSIMSignalHead>, VISSIMSignalHead> owner in owners)
+            command.RemoveItem(owner.Item1, owner.Item2);
+        return CommitWithResult(command, null);
+    }
+
+    /// <summary>
+    /// A new stop sign under the next free number; start and end carry the signal controller and
+    /// signal group it is tied to (0: none).
+    /// </summary>
+    internal TimeIntervalData CreateStopSign(long linkId, int lane, double position)
+    {
+        return new TimeIntervalData { id = NextId(network.StopSigns), linkId = linkId, laneNumber = lane, position = position };
+    }
+
+    internal TimeIntervalData ToRecord(VISSIMStopSign item)
+    {
+        return new TimeIntervalData { id = item.ID, name = item.Name ?? string.Empty, linkId = item.LinkID, laneNumber = item.LaneID, position = item.Distance, startTime = item.SignalControllerID, endTime = item.SignalGroupID };
+    }
+
+    internal ValidationResult Apply(TimeIntervalData data)
+    {
+        Dictionary<long, VISSIMStopSign> items = network.StopSigns ??= new Dictionary<long, VISSIMStopSign>();
+        if (items.ContainsKey(data.id))
+            return ValidationResult.Invalid("Stop sign " + FormatId(data.id) + " already exists.");
+        ValidationResult failure = CheckLanePosition(data.linkId, data.laneNumber, data.position, 0d);
+        if (failure != null)
+            return failure;
+        var item = new VISSIMStopSign { ID = data.id, Name = data.name, LinkID = data.linkId, LaneID = data.laneNumber, Distance = data.position, SignalControllerID = data.startTime, SignalGroupID = data.endTime };
+        var command = new ChangeCommand("Add stop sign " + FormatId(data.id));
+        command.AddStep(() => items[item.ID] = item, () => items.Remove(item.ID));
+        return CommitWithResult(command, item);
+    }
+
+    internal ValidationResult Apply(long id, TimeIntervalData data)
+    {
+        VISSIMStopSign item;
+        if (network.StopSigns == null || !network.StopSigns.TryGetValue(id, out item))
+            return ValidationResult.Invalid("Stop sign " + FormatId(id) + " does not exist.");
+        ValidationResult failure = CheckRenumber(network.StopSigns, id, data.id, "Stop sign") ?? CheckLanePosition(data.linkId, data.laneNumber, data.position, 0d);
+        if (failure != null)
+            return failure;
+        var command = new ChangeCommand("Edit stop sign " + FormatId(id));
+        AddRenumber(command, network.StopSigns, item, id, data.id, value => item.ID = value);
+        command.AddValueChange(value => item.Name = value, item.Name, data.name);
+        command.AddValueChange(value => item.LinkID = value, item.LinkID, data.linkId);
+        command.AddValueChange(value => item.LaneID = value, item.LaneID, data.laneNumber);
+        command.AddValueChange(value => item.Distance = value, item.Distance, data.position);
+        command.AddValueChange(value => item.SignalControllerID = value, item.SignalControllerID, data.startTime);
+        command.AddValueChange(value => item.SignalGroupID = value, item.SignalGroupID, data.endTime);
+        return CommitWithResult(command, item);
+    }
+
+    internal LinkData CreatePtStop(long linkId, int lane, double position, double length)
+    {
+        return new LinkData { id = NextId(network.BusStopDictionary), linkId = linkId, laneNumber = lane, position = position, length = length };
+    }
+
+    internal LinkData ToRecord(LaneRecord item)
+    {
+        return new LinkData { id = item.ID, name = item.Name ?? string.Empty, linkId = item.LinkID, laneNumber = item.LaneID, position = item.Position, length = item.Length };
+    }
+
+    internal ValidationResult Apply(LinkData data)
+    {
+        Dictionary<long, LaneRecord> items = network.BusStopDictionary ??= new Dictionary<long, LaneRecord>();
+        if (items.ContainsKey(data.id))
+            return ValidationResult.Invalid("Public transport stop " + FormatId(data.id) + " already exists.");
+        ValidationResult failure = CheckLanePosition(data.linkId, data.laneNumber, data.position, data.length);
+        if (failure != null)
+            return failure;
+        var item = new LaneRecord { ID = data.id, Name = data.name, LinkID = data.linkId, LaneID = data.laneNumber, Position = data.position, Length = data.length };
+        var command = new ChangeCommand("Add public transport stop " + FormatId(data.id));
+        command.AddStep(() => items[item.ID] = item, () => items.Remove(item.ID));
+        return CommitWithResult(command, item);
+    }
+
+    internal ValidationResult Apply(long id, LinkData data)
+    {
+        LaneRecord item;
+        if (network.BusStopDictionary == null || !network.BusStopDictionary.TryGetValue(id, out item))
+            return ValidationResult.Invalid("Public transport stop " + FormatId(id) + " does not exist.");
+        ValidationResult failure = CheckRenumber(network.BusStopDictionary, id, data.id, "Public transport stop") ?? CheckLanePosition(data.linkId, data.laneNumber, data.position, data.length);
+        if (failure != null)
+            return failure;
+        var command = new ChangeCommand("Edit public transport stop " + FormatId(id));
+        AddRenumber(command, network.BusStopDictionary, item, id, data.id, value => item.ID = value);
+        command.AddValueChange(value => item.Name = value, item.Name, data.name);
+        command.AddValueChange(value => item.LinkID = value, item.LinkID, data.linkId);
+        command.AddValueChange(value => item.LaneID = value, item.LaneID, data.laneNumber);
+        command.AddValueChange(value => item.Position = value, item.Position, data.position);
+        command.AddValueChange(value => item.Length = value, item.Length, data.length);
+        return CommitWithResult(command, item);
+    }
+
+    /// <summary>
+    /// A new detector of the editor's current detector type under the next free number.
+    /// </summary>
+    internal DetectorData CreateDetector(long linkId, int lane, double position, double length)
+    {
+        return new DetectorData { id = NextId(network.Detectors), type = detectorType, linkId = linkId, laneNumber = lane, position = position, length = length };
+    }
+
+    internal DetectorData ToRecord(Detector item)
+    {
+        return new DetectorData { id = item.ID, name = item.Name ?? string.Empty, portNumber = item.PortNumber, controllerNumber = item.SCID, type = item.DetectorType, linkId = item.LinkID, laneNumber = item.LaneID, position = item.Position, length = item.Length };
+    }
+
+    internal ValidationResult Apply(DetectorData data)
+    {
+        Dictionary<long, Detector> items = network.Detectors ??= new Dictionary<long, Detector>();
+        if (items.ContainsKey(data.id))
+            return ValidationResult.Invalid("Detector " + FormatId(data.id) + " already exists.");
+        ValidationResult failure = CheckLanePosition(data.linkId, data.laneNumber, data.position, data.length);
+        if (failure != null)
+            return failure;
+        var item = new Detector { ID = data.id, Name = data.name, PortNumber = data.portNumber, SCID = data.controllerNumber, DetectorType = data.type, LinkID = data.linkId, LaneID = data.laneNumber, Position = data.position, Length = data.length };
+        var command = new ChangeCommand("Add detector " + FormatId(data.id));
+        command.AddStep(() => items[item.ID] = item, () => items.Remove(item.ID));
+        ValidationResult result = CommitWithResult(command, item);
+        detectorType = data.type;
+        return result;
+    }
+
+    internal ValidationResult Apply(long id, DetectorData data)
+    {
+        Detector item;
+        if (network.Detectors == null || !network.Detectors.TryGetValue(id, out item))
+            return ValidationResult.Invalid("Detector " + FormatId(id) + " does not exist.");
+        ValidationResult failure = CheckRenumber(network.Detectors, id, data.id, "Detector") ?? CheckLanePosition(data.linkId, data.laneNumber, data.position, data.length);
+        if (failure != null)
+            return failure;
+        var command = new ChangeCommand("Edit detector " + FormatId(id));
+        AddRenumber(command, network.Detectors, item, id, data.id, value => item.ID = value);
+        command.AddValueChange(value => item.Name = value, item.Name, data.name);
+        command.AddValueChange(value => item.PortNumber = value, item.PortNumber, data.portNumber);
+        command.AddValueChange(value => item.SCID = value, item.SCID, data.controllerNumber);
+        command.AddValueChange(value => item.DetectorType = value, item.DetectorType, data.type);
+        command.AddValueChange(value => item.LinkID = value, item.LinkID, data.linkId);
+        command.AddValueChange(value => item.LaneID = value, item.LaneID, data.laneNumber);
+        command.AddValueChange(value => item.Position = value, item.Position, data.position);
+        command.AddValueChange(value => item.Length = value, item.Length, data.length);
+        return CommitWithResult(command, item);
+    }
+
+    /// <summary>
+    /// A new measurement from one link position to another under the next free number.
+    /// </summary>
+    internal TravelTimeData CreateTravelTimeData(long startLinkId, double startPosition, long endLinkId, double endPosition)
+    {
+        return new TravelTimeData { id = NextId(network.TravelTimeMeasurements), startLinkId = startLinkId, startPosition = startPosition, endLinkId = endLinkId, endPosition = endPosition };
+    }
+
+    internal TravelTimeData ToTravelTimeData(TravelTimeMeasurement item)
+    {
+        return new TravelTimeData { id = item.ID, name = item.Name ?? string.Empty, startLinkId = item.StartLinkID, startPosition = item.StartLinkPos, endLinkId = item.EndLinkID, endPosition = item.EndLinkPos };
+    }
+
+    /// <summary>
+    /// Adds the measurement as one command, under the checks of AddTravelTimeMeasurements.
+    /// </summary>
+    internal ValidationResult AddTravelTime(TravelTimeData data)
+    {
+        ValidationResult failure = AddTravelTimeMeasurements(new[] { data });
+        if (failure != null)
+            return failure;
+        return ValidationResult.Valid(GetEventLog().GetUndoDescription(), network.TravelTimeMeasurements[data.id]);
+    }
+
+    internal ValidationResult Apply(long id, TravelTimeData data)
+    {
+        TravelTimeMeasurement item;
+        if (network.TravelTimeMeasurements == null || !network.TravelTimeMeasurements.TryGetValue(id, out item))
+            return ValidationResult.Invalid("Travel time measurement " + FormatId(id) + " does not exist.");
+        ValidationResult failure = CheckRenumber(network.TravelTimeMeasurements, id, data.id, "Travel time measurement") ?? CheckLanePosition(data.startLinkId, 1, data.startPosition, 0d) ?? CheckLanePosition(data.endLinkId, 1, data.endPosition, 0d);
+        if (failure != null)
+            return failure;
+        var command = new ChangeCommand("Edit travel time measurement " + FormatId(id));
+        AddRenumber(command, network.TravelTimeMeasurements, item, id, data.id, value => item.ID = value);
+        command.AddValueChange(value => item.Name = value, item.Name, data.name);
+        command.AddValueChange(value => item.StartLinkID = value, item.StartLinkID, data.startLinkId);
+        command.AddValueChange(value => item.StartLinkPos = value, item.StartLinkPos, data.startPosition);
+        command.AddValueChange(value => item.EndLinkID = value, item.EndLinkID, data.endLinkId);
+        command.AddValueChange(value => item.EndLinkPos = value, item.EndLinkPos, data.endPosition);
+        return CommitWithResult(command, item);
+    }
+
+    private static long NextId<T>(Dictionary<long, T> items)
+    {
+        return items == null || items.Count == 0 ? 1L : items.Keys.Max() + 1L;
+    }
+
+    /// <summary>
+    /// An object may take a new number only when no other object of its kind holds it.
+    /// </summary>
+    private static ValidationResult CheckRenumber<T>(Dictionary<long, T> items, long id, long newId, string kind)
+    {
+        if (newId != id && items.ContainsKey(newId))
+            return ValidationResult.Invalid(kind + " " + FormatId(newId) + " already exists.");
+        if (newId <= 0L)
+            return ValidationResult.Invalid(kind + " number " + FormatId(newId) + " is not valid.");
+        return null;
+    }
+
+    /// <summary>
+    /// Moves the object to its new key and number; nothing when the number stays.
+    /// </summary>
+    private static void AddRenumber<T>(ChangeCommand command, Dictionary<long, T> items, T item, long id, long newId, Action<long> setId)
+    {
+        if (newId == id)
+            return;
+        command.AddStep(() => { items.Remove(id); setId(newId); items[newId] = item; }, () => { items.Remove(newId); setId(id); items[id] = item; });
+    }
+
     /// <summary>
     /// Removes the entries under the ids from the dictionary as one command; an id with no entry
     /// changes nothing.
