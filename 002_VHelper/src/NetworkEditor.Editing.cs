@@ -568,6 +568,70 @@ internal sealed partial class NetworkEditor
         return CommitWithResult(command, item);
     }
 
+    /// <summary>
+    /// A new data collection point under the next free number; AddDataCollectionPoint adds it.
+    /// </summary>
+    internal VISSIMDataCollectionPoint CreateDataCollectionPoint(long linkId, int lane, double position)
+    {
+        return new VISSIMDataCollectionPoint { ID = NextId(network.DCPsDictionary), LinkID = linkId, LaneID = lane, Distance = position };
+    }
+
+    internal ValidationResult AddDataCollectionPoint(VISSIMDataCollectionPoint point)
+    {
+        ValidationResult failure = CheckLanePosition(point.LinkID, point.LaneID, point.Distance, 0d) ?? AddDataCollectionPoints(new[] { point }, new DataCollectionMeasurement[0]);
+        if (failure != null)
+            return failure;
+        return ValidationResult.Valid(GetEventLog().GetUndoDescription(), point);
+    }
+
+    /// <summary>
+    /// Deletes the points and the measurements that read them, answering valid on success.
+    /// </summary>
+    internal ValidationResult DeleteDataCollectionPoint(long id)
+    {
+        if (network.DCPsDictionary == null || !network.DCPsDictionary.ContainsKey(id))
+            return ValidationResult.Invalid("Data collection point " + FormatId(id) + " does not exist.");
+        ValidationResult failure = DeleteDataCollectionPoints(new[] { id });
+        if (failure != null)
+            return failure;
+        return ValidationResult.Valid("Delete data collection point " + FormatId(id), null);
+    }
+
+    /// <summary>
+    /// A queue counter lies across the whole link, at a distance, on no lane.
+    /// </summary>
+    internal LinkConnector CreateQueueCounter(long linkId, double position)
+    {
+        return new LinkConnector { ID = NextId(network.QueueCounters), LinkConnectorID = linkId, Distance = position };
+    }
+
+    internal ValidationResult AddQueueCounter(LinkConnector counter)
+    {
+        Dictionary<long, LinkConnector> items = network.QueueCounters ??= new Dictionary<long, LinkConnector>();
+        if (items.ContainsKey(counter.ID))
+            return ValidationResult.Invalid("Queue counter " + FormatId(counter.ID) + " already exists.");
+        ValidationResult failure = CheckLanePosition(counter.LinkConnectorID, 1, counter.Distance, 0d);
+        if (failure != null)
+            return failure;
+        var command = new ChangeCommand("Add queue counter " + FormatId(counter.ID));
+        command.AddStep(() => items[counter.ID] = counter, () => items.Remove(counter.ID));
+        return CommitWithResult(command, counter);
+    }
+
+    internal ValidationResult MoveQueueCounter(long id, long linkId, double position)
+    {
+        LinkConnector item;
+        if (network.QueueCounters == null || !network.QueueCounters.TryGetValue(id, out item))
+            return ValidationResult.Invalid("Queue counter " + FormatId(id) + " does not exist.");
+        ValidationResult failure = CheckLanePosition(linkId, 1, position, 0d);
+        if (failure != null)
+            return failure;
+        var command = new ChangeCommand("Move queue counter " + FormatId(id));
+        command.AddValueChange(value => item.LinkConnectorID = value, item.LinkConnectorID, linkId);
+        command.AddValueChange(value => item.Distance = value, item.Distance, position);
+        return CommitWithResult(command, item);
+    }
+
     private static long NextId<T>(Dictionary<long, T> items)
     {
         return items == null || items.Count == 0 ? 1L : items.Keys.Max() + 1L;

@@ -783,7 +783,7 @@ namespace Views
 		/// Shared by the planner holders, which read Owner and Editor from it. The mapper delegates
 		/// each take a data record plus an object and return a record of the same type.
 		/// </summary>
-		private sealed class LayerFactoryContext
+		private sealed partial class LayerFactoryContext
 		{
 			public RuleBase Rule;
 

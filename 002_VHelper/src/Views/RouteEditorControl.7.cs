@@ -47,7 +47,7 @@ namespace Views
 		/// calls. Every field stays null until some code assigns it.
 		/// </summary>
 		[Serializable]
-		private sealed class DelegateCache
+		private sealed partial class DelegateCache
 		{
 			public static readonly DelegateCache Instance = new DelegateCache();
 
@@ -509,7 +509,7 @@ namespace Views
 		}
 
 		/// <summary>
-		/// Holds a stop sign with its link and host, with no behaviour of its own.
+		/// Holds a stop sign with its link and host, for the stop sign's properties lookup.
 		/// </summary>
 		private sealed class StopSignContext
 		{
@@ -518,6 +518,16 @@ namespace Views
 			public long linkId;
 
 			public LayerFactoryContext host;
+
+			internal NetworkEditor.TimeIntervalData ApplyStopSignFilter(NetworkEditor.TimeIntervalData a)
+			{
+				return host.Owner.GetStopSignMapper().Invoke(a, stopSign);
+			}
+
+			internal RoutePlanResult ComputeStopSignSnapshot(NetworkEditor.TimeIntervalData a)
+			{
+				return host.Editor.Apply(linkId, a);
+			}
 		}
 
 		private sealed class DetectorApplier

@@ -3,6 +3,11 @@
  * route hit tests under a point of hitTester, the selected routing decision and route, the cached
  * via points of a route, the playback event, and the starts of the async handlers whose bodies
  * stand in their state machines (delayed tile cache cleanup, search key and search button).
+ *
+ * The object layers (one per kind of lane object, wired in BuildLayer): the items a layer draws and
+ * hit-tests (number, link, lane, position and length, 0 for objects at a point), removing an item,
+ * placing a new one on a lane, the properties lookup of an existing one, and the layer brushes
+ * (the map's object colours).
  */
 using System;
 using System.Collections.Generic;
@@ -12,6 +17,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
+using VHelper;
 
 namespace Views
 {
@@ -233,6 +239,322 @@ namespace Views
 			stateMachine.EventArgs = e;
 			stateMachine.State = -1;
 			stateMachine.Builder.Start(ref stateMachine);
+		}
+	}
+
+	public sealed partial class RouteEditorControl
+	{
+		private sealed partial class LayerFactoryContext
+		{
+			internal IEnumerable<RenderedItem> GetStopSignItems()
+			{
+				return (Network.StopSigns?.Values ?? Enumerable.Empty<VISSIMStopSign>()).Select(item => CreateItem(item.ID, item.LinkID, item.LaneID, item.Distance, 0.0));
+			}
+
+			internal IEnumerable<RenderedItem> GetSignalHeadItems()
+			{
+				return Network.AllSignalHeads.Select(item => CreateItem(item.ID, item.LinkConnectorID, item.LaneID, item.Distance, 0.0));
+			}
+
+			internal IEnumerable<RenderedItem> GetDesiredSpeedItems()
+			{
+				return (Network.DesiredSpeedDecisions?.Values ?? Enumerable.Empty<LaneSpeedRecord>()).Select(item => CreateItem(item.ID, item.LinkID, item.LaneID, item.Distance, 0.0));
+			}
+
+			internal IEnumerable<RenderedItem> GetReducedSpeedAreaItems()
+			{
+				return (Network.RSAs?.Values ?? Enumerable.Empty<LaneSegment>()).Select(item => CreateItem(item.ID, item.LinkID, item.LaneID, item.Position, item.Length));
+			}
+
+			internal IEnumerable<RenderedItem> GetVehicleAttributeItems()
+			{
+				return (Network.VehicleAttributeDecisions?.Values ?? Enumerable.Empty<VISSIMVehicleAttributeDecision>()).Select(item => CreateItem(item.ID, item.LinkID, item.LaneID, item.Position, 0.0));
+			}
+
+			internal IEnumerable<RenderedItem> GetPavementMarkingItems()
+			{
+				return (Network.PavementMarkings?.Values ?? Enumerable.Empty<PavementMarkingRecord>()).Select(item => CreateItem(item.ID, item.LinkID, item.LaneID, item.Position, item.Length));
+			}
+
+			internal IEnumerable<RenderedItem> GetPtStopItems()
+			{
+				return (Network.BusStopDictionary?.Values ?? Enumerable.Empty<LaneRecord>()).Select(item => CreateItem(item.ID, item.LinkID, item.LaneID, item.Position, item.Length));
+			}
+
+			internal IEnumerable<RenderedItem> GetParkingLotItems()
+			{
+				return (Network.ParkingLots?.Values ?? Enumerable.Empty<VISSIMParkingLot>()).Select(item => CreateItem(item.ID, item.LinkID, item.LaneID, item.Position, item.Length));
+			}
+
+			internal IEnumerable<RenderedItem> GetDataCollectionPointItems()
+			{
+				return (Network.DCPsDictionary?.Values ?? Enumerable.Empty<VISSIMDataCollectionPoint>()).Select(item => CreateItem(item.ID, item.LinkID, item.LaneID, item.Distance, 0.0));
+			}
+
+			/// <summary>
+			/// A queue counter lies across its link, on no lane (0).
+			/// </summary>
+			internal IEnumerable<RenderedItem> GetQueueCounterItems()
+			{
+				return (Network.QueueCounters?.Values ?? Enumerable.Empty<LinkConnector>()).Select(item => CreateItem(item.ID, item.LinkConnectorID, 0, item.Distance, 0.0));
+			}
+
+			internal IEnumerable<RenderedItem> GetDetectorItems()
+			{
+				return (Network.Detectors?.Values ?? Enumerable.Empty<Detector>()).Select(item => CreateItem(item.ID, item.LinkID, item.LaneID, item.Position, item.Length));
+			}
+
+			private static RenderedItem CreateItem(long id, long linkId, int lane, double position, double length)
+			{
+				return new RenderedItem
+				{
+					timestamp = id,
+					vehicleId = linkId,
+					laneIndex = lane,
+					position = position,
+					speed = length
+				};
+			}
+
+			internal RoutePlanResult RemoveStopSign(long id)
+			{
+				return Editor.DeleteStopSigns(new long[] { id });
+			}
+
+			internal RoutePlanResult RemoveSignalHead(long id)
+			{
+				return Editor.DeleteSignalHeads(new long[] { id });
+			}
+
+			internal RoutePlanResult RemoveDesiredSpeed(long id)
+			{
+				return Editor.DeleteDesiredSpeedDecisions(new long[] { id });
+			}
+
+			internal RoutePlanResult RemoveReducedSpeedArea(long id)
+			{
+				return Editor.DeleteReducedSpeedAreas(new long[] { id });
+			}
+
+			internal RoutePlanResult RemoveVehicleAttribute(long id)
+			{
+				return Editor.DeleteVehicleAttributeDecisions(new long[] { id });
+			}
+
+			internal RoutePlanResult RemovePavementMarking(long id)
+			{
+				return Editor.DeletePavementMarkings(new long[] { id });
+			}
+
+			internal RoutePlanResult RemovePtStop(long id)
+			{
+				return Editor.DeletePtStops(new long[] { id });
+			}
+
+			internal RoutePlanResult RemoveParkingLot(long id)
+			{
+				return Editor.DeleteParkingLots(new long[] { id });
+			}
+
+			internal RoutePlanResult RemoveDataCollectionPoint(long id)
+			{
+				return Editor.DeleteDataCollectionPoint(id);
+			}
+
+			internal RoutePlanResult RemoveQueueCounter(long id)
+			{
+				return Editor.DeleteQueueCounters(new long[] { id });
+			}
+
+			internal RoutePlanResult RemoveDetector(long id)
+			{
+				return Editor.DeleteDetectors(new long[] { id });
+			}
+
+			/// <summary>
+			/// A queue counter has no lane, so the lane of the drop is not used.
+			/// </summary>
+			internal RoutePlanResult MoveQueueCounter(long id, long linkId, int lane, double position)
+			{
+				return Editor.MoveQueueCounter(id, linkId, position);
+			}
+
+			/// <summary>
+			/// A stop sign lies at a point; with a stop sign dialog the new sign goes through it
+			/// first.
+			/// </summary>
+			internal ItemMarker PlaceStopSign(LinkModel link, int lane, double position, double length)
+			{
+				NetworkEditor.TimeIntervalData record = Editor.CreateStopSign(link.ID, lane, position);
+				Func<NetworkEditor.TimeIntervalData, object, NetworkEditor.TimeIntervalData> filter = (Owner.GetStopSignMapper() != null) ? (TimeIntervalMapper ?? (TimeIntervalMapper = ApplyStopSignFilter)) : null;
+				return CreateMarker(position, 0.0, record, Editor.Apply, filter);
+			}
+
+			internal NetworkEditor.TimeIntervalData ApplyStopSignFilter(NetworkEditor.TimeIntervalData record, object state)
+			{
+				return Owner.GetStopSignMapper().Invoke(record, null);
+			}
+
+			internal ItemMarker PlacePtStop(LinkModel link, int lane, double position, double length)
+			{
+				NetworkEditor.LinkData record = Editor.CreatePtStop(link.ID, lane, position, length);
+				Func<NetworkEditor.LinkData, object, NetworkEditor.LinkData> filter = (Owner.GetQueueCounterMapper() != null) ? (LinkMapper ?? (LinkMapper = ApplyPtStopFilter)) : null;
+				return CreateMarker(record.position, record.length, record, Editor.Apply, filter);
+			}
+
+			internal NetworkEditor.LinkData ApplyPtStopFilter(NetworkEditor.LinkData record, object state)
+			{
+				return Owner.GetQueueCounterMapper().Invoke(record, null);
+			}
+
+			internal ItemMarker PlaceDetector(LinkModel link, int lane, double position, double length)
+			{
+				NetworkEditor.DetectorData record = Editor.CreateDetector(link.ID, lane, position, length);
+				Func<NetworkEditor.DetectorData, object, NetworkEditor.DetectorData> filter = (Owner.GetPedestrianMapper() != null) ? (DetectorMapper ?? (DetectorMapper = ApplyDetectorFilter)) : null;
+				return CreateMarker(record.position, record.length, record, Editor.Apply, filter);
+			}
+
+			internal NetworkEditor.DetectorData ApplyDetectorFilter(NetworkEditor.DetectorData record, object state)
+			{
+				return Owner.GetPedestrianMapper().Invoke(record, null);
+			}
+
+			/// <summary>
+			/// Data collection points and queue counters have no properties dialog: they are added
+			/// as placed.
+			/// </summary>
+			internal ItemMarker PlaceDataCollectionPoint(LinkModel link, int lane, double position, double length)
+			{
+				return CreateMarker(position, 0.0, Editor.CreateDataCollectionPoint(link.ID, lane, position), Editor.AddDataCollectionPoint, null);
+			}
+
+			internal ItemMarker PlaceQueueCounter(LinkModel link, int lane, double position, double length)
+			{
+				return CreateMarker(position, 0.0, Editor.CreateQueueCounter(link.ID, position), Editor.AddQueueCounter, null);
+			}
+
+			internal Func<Tuple<RoutePlanResult, long>> LookupStopSign(long id)
+			{
+				StopSignContext context = new StopSignContext();
+				context.host = this;
+				context.linkId = id;
+				if (Owner.GetStopSignMapper() == null || Network.StopSigns == null || !Network.StopSigns.TryGetValue(context.linkId, out context.stopSign))
+				{
+					return null;
+				}
+				return CreateRoadLookup(Editor.ToRecord(context.stopSign), context.ApplyStopSignFilter, context.ComputeStopSignSnapshot, DelegateCache.YrLengthSelector ?? (DelegateCache.YrLengthSelector = DelegateCache.Instance.GetStopSignId));
+			}
+
+			internal Func<Tuple<RoutePlanResult, long>> LookupPtStop(long id)
+			{
+				NetworkRoadSetup context = new NetworkRoadSetup();
+				context.Context = this;
+				context.Id = id;
+				if (Owner.GetQueueCounterMapper() == null || Network.BusStopDictionary == null || !Network.BusStopDictionary.TryGetValue(context.Id, out context.Road))
+				{
+					return null;
+				}
+				return CreateRoadLookup(Editor.ToRecord(context.Road), context.ApplyLinkFilter, context.PlanLink, DelegateCache.QxLengthSelector ?? (DelegateCache.QxLengthSelector = DelegateCache.Instance.GetPtStopId));
+			}
+
+			internal Func<Tuple<RoutePlanResult, long>> LookupDetector(long id)
+			{
+				StopLineContext context = new StopLineContext();
+				context.host = this;
+				context.linkId = id;
+				if (Owner.GetPedestrianMapper() == null || Network.Detectors == null || !Network.Detectors.TryGetValue(context.linkId, out context.stopLine))
+				{
+					return null;
+				}
+				return CreateRoadLookup(Editor.ToRecord(context.stopLine), context.ApplyStopLineFilter, context.ComputeStopLineSnapshot, DelegateCache.RxLengthSelector ?? (DelegateCache.RxLengthSelector = DelegateCache.Instance.GetDetectorId));
+			}
+		}
+
+		private sealed partial class DelegateCache
+		{
+			internal Brush GetStopSignBrush()
+			{
+				return DrawingStyles.OrangeLinePen.Brush;
+			}
+
+			internal Brush GetSignalHeadBrush()
+			{
+				return DrawingStyles.DarkRedPen.Brush;
+			}
+
+			internal Brush GetDesiredSpeedBrush()
+			{
+				return DrawingStyles.YellowLinePen.Brush;
+			}
+
+			internal Brush GetReducedSpeedBrush()
+			{
+				return DrawingStyles.YellowNamedPen.Brush;
+			}
+
+			internal Brush GetVehicleAttributeBrush()
+			{
+				return DrawingStyles.MagentaPen.Brush;
+			}
+
+			internal Brush GetPavementMarkingBrush()
+			{
+				return DrawingStyles.WhiteNamedPen.Brush;
+			}
+
+			internal Brush GetPtStopBrush()
+			{
+				return DrawingStyles.MaroonPen.Brush;
+			}
+
+			internal Brush GetParkingLotBrush()
+			{
+				return DrawingStyles.NavyBluePen.Brush;
+			}
+
+			internal Brush GetDataCollectionBrush()
+			{
+				return DrawingStyles.BrownPen.Brush;
+			}
+
+			internal Brush GetQueueCounterBrush()
+			{
+				return DrawingStyles.PurpleLinePen.Brush;
+			}
+
+			internal Brush GetDetectorBrush()
+			{
+				return DrawingStyles.NavyPen.Brush;
+			}
+
+			/// <summary>
+			/// Data collection points and queue counters have no properties dialog, so there is
+			/// nothing to look up.
+			/// </summary>
+			internal Func<Tuple<RoutePlanResult, long>> LookupDataCollectionPoint(long id)
+			{
+				return null;
+			}
+
+			internal Func<Tuple<RoutePlanResult, long>> LookupQueueCounter(long id)
+			{
+				return null;
+			}
+
+			internal long GetStopSignId(NetworkEditor.TimeIntervalData data)
+			{
+				return data.id;
+			}
+
+			internal long GetPtStopId(NetworkEditor.LinkData data)
+			{
+				return data.id;
+			}
+
+			internal long GetDetectorId(NetworkEditor.DetectorData data)
+			{
+				return data.id;
+			}
 		}
 	}
 }
