@@ -632,6 +632,109 @@ internal sealed partial class NetworkEditor
         return CommitWithResult(command, item);
     }
 
+    /// <summary>
+    /// Adds the measurement the travel time dialog gave back.
+    /// </summary>
+    internal ValidationResult Apply(TravelTimeData data)
+    {
+        return AddTravelTime(data);
+    }
+
+    /// <summary>
+    /// Null when the measurement can be stored under its number (a measurement other than
+    /// exceptId may not hold it) with both ends on existing links; otherwise the reason.
+    /// </summary>
+    internal string ValidateTravelTime(TravelTimeData data, long exceptId)
+    {
+        if (data.id <= 0L)
+            return "Travel time measurement number " + FormatId(data.id) + " is not valid.";
+        if (data.id != exceptId && network.TravelTimeMeasurements != null && network.TravelTimeMeasurements.ContainsKey(data.id))
+            return "Travel time measurement " + FormatId(data.id) + " already exists.";
+        return CheckLanePosition(data.startLinkId, 1, data.startPosition, 0d)?.GetMessage()
+            ?? CheckLanePosition(data.endLinkId, 1, data.endPosition, 0d)?.GetMessage();
+    }
+
+    /// <summary>
+    /// The links and connectors from the start link to the end link, both included, along the
+    /// network's shortest path; null, with the reason, when the end can't be reached. On one link
+    /// the path is that link alone when the end distance lies on it.
+    /// </summary>
+    internal List<long> FindLinkPath(long startLinkId, long endLinkId, double endDistance, out string message)
+    {
+        message = null;
+        LinkModel start = network.GetRoad(startLinkId);
+        LinkModel end = network.GetRoad(endLinkId);
+        if (start == null || end == null)
+        {
+            message = "Link or connector " + FormatId(start == null ? startLinkId : endLinkId) + " does not exist.";
+            return null;
+        }
+        if (endDistance < 0d || endDistance > end.Length)
+        {
+            message = "Position " + endDistance.ToString(CultureInfo.InvariantCulture) + " is not on link or connector " + FormatId(endLinkId) + ".";
+            return null;
+        }
+        if (startLinkId == endLinkId)
+            return new List<long> { startLinkId };
+        List<long> path = network.FindShortestPathBetweenElements(startLinkId, null, null, endLinkId, true, string.Empty, null)?.Path;
+        if (path == null || path.Count == 0)
+        {
+            message = "No path leads from link " + FormatId(startLinkId) + " to link " + FormatId(endLinkId) + ".";
+            return null;
+        }
+        path = path.ToList();
+        if (path[0] != startLinkId)
+            path.Insert(0, startLinkId);
+        if (path[path.Count - 1] != endLinkId)
+            path.Add(endLinkId);
+        return path;
+    }
+
+    /// <summary>
+    /// The measurement's path from its start to its end position, with its length: the rest of
+    /// the start link, the inner links and connectors, and the end link up to the end position.
+    /// On one link the end must lie after the start.
+    /// </summary>
+    internal List<long> FindRoute(TravelTimeData data, out double length, out string message)
+    {
+        length = 0d;
+        if (data.startLinkId == data.endLinkId && data.endPosition < data.startPosition)
+        {
+            message = "The end lies before the start on link " + FormatId(data.startLinkId) + ".";
+            return null;
+        }
+        List<long> path = FindLinkPath(data.startLinkId, data.endLinkId, data.endPosition, out message);
+        if (path == null)
+            return null;
+        if (path.Count == 1)
+        {
+            length = data.endPosition - data.startPosition;
+            return path;
+        }
+        length = network.GetRoad(data.startLinkId).Length - data.startPosition + data.endPosition;
+        for (int i = 1; i < path.Count - 1; i++)
+            length += network.GetRoad(path[i])?.Length ?? 0d;
+        return path;
+    }
+
+    /// <summary>
+    /// The public transport stops that lie on the path, in path order and by position on each
+    /// link; on the last link only those before the end distance.
+    /// </summary>
+    internal IEnumerable<LaneRecord> GetLanePositions(List<long> path, double endDistance)
+    {
+        if (network.BusStopDictionary == null || path == null)
+            return Enumerable.Empty<LaneRecord>();
+        var stops = new List<LaneRecord>();
+        for (int i = 0; i < path.Count; i++)
+        {
+            bool last = i == path.Count - 1;
+            long linkId = path[i];
+            stops.AddRange(network.BusStopDictionary.Values.Where(stop => stop.LinkID == linkId && (!last || stop.Position <= endDistance)).OrderBy(stop => stop.Position));
+        }
+        return stops;
+    }
+
     private static long NextId<T>(Dictionary<long, T> items)
     {
         return items == null || items.Count == 0 ? 1L : items.Keys.Max() + 1L;

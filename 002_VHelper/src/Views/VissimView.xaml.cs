@@ -414,10 +414,10 @@ namespace Views
             {
                 data = new NetworkEditor.TravelTimeData
                 {
-                    StartLinkId = selectedPosition.GetPolyline().ID,
-                    StartDistance = selectedPosition.Distance,
-                    EndLinkId = anchorPosition.GetPolyline().ID,
-                    EndDistance = anchorPosition.Distance
+                    startLinkId = selectedPosition.GetPolyline().ID,
+                    startPosition = selectedPosition.Distance,
+                    endLinkId = anchorPosition.GetPolyline().ID,
+                    endPosition = anchorPosition.Distance
                 };
             }
             else if (travelTimeData != null)
