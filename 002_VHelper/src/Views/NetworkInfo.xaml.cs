@@ -49,10 +49,10 @@ public sealed partial class ParkingDemandWindow : global::System.Windows.Window
 
         // Each total adds every inner per-vehicle-type value across all entries; for example,
         // entries {1: 3, 2: 4} and {1: 5} give 12.
-        var depart = parkingDemand.arta().Values.Sum(values => values.Values.Sum());
-        var realLotDepart = parkingDemand.artc().Values.Sum(values => values.Values.Sum());
-        SummaryText.Text = string.Format(LocalizedStrings.GetString(1924343454), DemandBuilder2.FormatFlag(network.DemandVolumeCalculatedBySegment), parkingDemand.rfx(), parkingDemand.rfy()) +
-            string.Format(LocalizedStrings.GetString(1924343513), parkingDemand.rfz()) +
+        var depart = parkingDemand.GetVolumesByDecision().Values.Sum(values => values.Values.Sum());
+        var realLotDepart = parkingDemand.GetUnassignedVolumesByDecision().Values.Sum(values => values.Values.Sum());
+        SummaryText.Text = string.Format(LocalizedStrings.GetString(1924343454), DemandBuilder2.FormatFlag(network.DemandVolumeCalculatedBySegment), parkingDemand.GetTimings().GetMinGreen(), parkingDemand.GetTimings().GetMaxGreen()) +
+            string.Format(LocalizedStrings.GetString(1924343513), parkingDemand.GetTimings().GetRedClearance()) +
             string.Format(LocalizedStrings.GetString(1924343336), depart, realLotDepart);
     }
 
@@ -60,7 +60,7 @@ public sealed partial class ParkingDemandWindow : global::System.Windows.Window
     /// Cells are set by column name, so the names added here are reused verbatim below.
     /// Vehicle-type columns go in ID order, before the final string column. Entries are sorted by
     /// key, and those with no matching routing decision are skipped, so the table can hold fewer
-    /// rows than arta has entries.
+    /// rows than GetVolumesByDecision has entries.
     /// </summary>
     internal static DataTable BuildDecisionTable(VISSIMNetwork network, GlobalSettings2 parkingDemand)
     {
@@ -77,7 +77,7 @@ public sealed partial class ParkingDemandWindow : global::System.Windows.Window
         AddVehicleTypeColumns(table, network);
         table.Columns.Add(LocalizedStrings.GetString(1924343720), typeof(string));
 
-        foreach (var item in parkingDemand.arta().OrderBy(item => item.Key))
+        foreach (var item in parkingDemand.GetVolumesByDecision().OrderBy(item => item.Key))
         {
             if (!network.ParkingRoutingDecisions.TryGetValue(item.Key, out var decision))
             {
@@ -92,8 +92,8 @@ public sealed partial class ParkingDemandWindow : global::System.Windows.Window
             // ShortDistanceUnit, matching the unit label in the header.
             row[startDistanceColumn] = UnitConverter.FromMetersIfImperial(decision.StartDistance, network.ShortDistanceUnit);
             row[LocalizedStrings.GetString(1924343391)] = item.Value.Values.Sum();
-            row[LocalizedStrings.GetString(1924343735)] = parkingDemand.artc()[item.Key].Values.Sum();
-            row[LocalizedStrings.GetString(1924343720)] = parkingDemand.artb()[item.Key];
+            row[LocalizedStrings.GetString(1924343735)] = parkingDemand.GetUnassignedVolumesByDecision()[item.Key].Values.Sum();
+            row[LocalizedStrings.GetString(1924343720)] = parkingDemand.GetDescriptionsByDecision()[item.Key];
             FillVehicleTypeValues(row, network, item.Value);
             table.Rows.Add(row);
         }
@@ -114,7 +114,7 @@ public sealed partial class ParkingDemandWindow : global::System.Windows.Window
         table.Columns.Add(LocalizedStrings.GetString(1924343689), typeof(double));
         AddVehicleTypeColumns(table, network);
 
-        foreach (var item in parkingDemand.artd().OrderBy(item => item.Key))
+        foreach (var item in parkingDemand.GetVolumesByLot().OrderBy(item => item.Key))
         {
             if (!network.ParkingLots.TryGetValue(item.Key, out var lot))
             {
