@@ -20,7 +20,7 @@ namespace VHelper
     /// Holds one conflict record as mutable properties, with static helpers that do the file
     /// conversions and do not use any instance.
     /// </summary>
-    public class SSAMConflict
+    public partial class SSAMConflict
     {
         public float tMinTTC { get; set; }
 
