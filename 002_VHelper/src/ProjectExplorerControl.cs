@@ -3,7 +3,7 @@
  * provides lookups into it by object kind, link kind or node kind. Most entries come from two
  * CreateLayer overloads. Each fills a new ImportRequest with an object kind, an alignment, a link
  * or node kind, a rule, display strings, a tag array and a condition and callback pair. A few
- * layers are assembled by hand: they pass no link or node kind to hio and use a fixed hint. All
+ * layers are assembled by hand: they set no link or node kind and use a fixed hint. All
  * display text and tags are fetched through RuntimeGuard.Lookup by numeric key. JunctionDetails is
  * a bindable row in which only IsIncluded raises change notifications.
  */
@@ -41,19 +41,19 @@ internal static partial class LayerCatalog
 
         // Links
         var links = new ImportRequest();
-        // The links layer is assembled by hand. hio gets only an object kind and an alignment,
+        // The links layer is assembled by hand: only its object kind and alignment are set,
         // with no link or node kind, and no rule, condition, callback or hint is set.
-        links.hio(NetworkObjectKind.LinkConnectors);
-        links.hio(AlignmentMode.Links);
-        // This is the only layer in the catalog on which IsVisible(false) is called.
-        links.IsVisible(false);
+        links.Origin = NetworkObjectKind.LinkConnectors;
+        links.Destination = AlignmentMode.Links;
+        // This is the only layer in the catalog whose IsVisible is set to false.
+        links.IsVisible = false;
         // Title and Note are looked-up strings here, as for every hand-built layer; only the
         // CreateLayer overloads derive any text from a rule.
         links.Title = RuntimeGuard.Lookup(1924543315);
         links.Note  = RuntimeGuard.Lookup(1924523333);
         // Every layer gets its own tag array built at this point. Many lookup keys repeat across
         // layers, but the arrays are separate instances.
-        links.Tags(new[]
+        links.Tags = new[]
         {
             RuntimeGuard.Lookup(1924523678),
             RuntimeGuard.Lookup(1924523657),
@@ -73,7 +73,7 @@ internal static partial class LayerCatalog
             RuntimeGuard.Lookup(1924524218),
             RuntimeGuard.Lookup(1924524273),
             RuntimeGuard.Lookup(1924524283),
-        });
+        };
         // Added first, so the links layer comes before every other entry in lookup order.
         layers.Add(links);
 
@@ -122,15 +122,15 @@ internal static partial class LayerCatalog
         // Conflict Area
         var conflictAreas = new ImportRequest();
         // Same hand-built pattern as links, but a rule is assigned through Kind and a condition,
-        // callback and hint follow. No link or node kind is passed to hio.
-        conflictAreas.hio(NetworkObjectKind.ConflictAreas);
-        conflictAreas.hio(AlignmentMode.ConflictAreas);
+        // callback and hint follow. No link or node kind is set.
+        conflictAreas.Origin = NetworkObjectKind.ConflictAreas;
+        conflictAreas.Destination = AlignmentMode.ConflictAreas;
         // Kind is set directly because this layer does not go through CreateLayer, which is where
         // Kind is otherwise assigned.
         conflictAreas.Kind = ConflictMarkerRules.Connectors;
         conflictAreas.Title = RuntimeGuard.Lookup(1924466500);
         conflictAreas.Note = RuntimeGuard.Lookup(1924525007);
-        conflictAreas.Tags(new[]
+        conflictAreas.Tags = new[]
         {
             RuntimeGuard.Lookup(1924525273),
             RuntimeGuard.Lookup(1924525111),
@@ -142,26 +142,26 @@ internal static partial class LayerCatalog
             RuntimeGuard.Lookup(1924524702),
             RuntimeGuard.Lookup(1924524273),
             RuntimeGuard.Lookup(1924525125),
-        });
+        };
         // Stored as lambdas, so lsx and aqpi on the shared DelegateCache instance run only when
         // the layer invokes them, never while the catalog is being built.
-        conflictAreas.Condition(() => DelegateCache.Instance.lsx());
-        conflictAreas.Callback(() => DelegateCache.Instance.aqpi());
+        conflictAreas.Condition = () => DelegateCache.Instance.lsx();
+        conflictAreas.Callback = () => DelegateCache.Instance.aqpi();
         // The hint is a fixed looked-up string. It is not the capitalised rule category plus
         // suffix that the CreateLayer overloads produce.
-        conflictAreas.Hint(RuntimeGuard.Lookup(1924525473));
+        conflictAreas.Hint = RuntimeGuard.Lookup(1924525473);
         layers.Add(conflictAreas);
 
         // Priority Rule
         var priorityRules = new ImportRequest();
         // Priority rules follow the conflict-area pattern: object kind and alignment only, an
         // explicit rule, and deferred lsy and aqpj calls.
-        priorityRules.hio(NetworkObjectKind.PriorityRules);
-        priorityRules.hio(AlignmentMode.PriorityRules);
+        priorityRules.Origin = NetworkObjectKind.PriorityRules;
+        priorityRules.Destination = AlignmentMode.PriorityRules;
         priorityRules.Kind = ConflictMarkerRules.PriorityRules;
         priorityRules.Title = RuntimeGuard.Lookup(1924466845);
         priorityRules.Note = RuntimeGuard.Lookup(1924525539);
-        priorityRules.Tags(new[]
+        priorityRules.Tags = new[]
         {
             RuntimeGuard.Lookup(1924524438),
             RuntimeGuard.Lookup(1924525712),
@@ -181,12 +181,12 @@ internal static partial class LayerCatalog
             RuntimeGuard.Lookup(1924524702),
             RuntimeGuard.Lookup(1924524273),
             RuntimeGuard.Lookup(1924526038),
-        });
-        priorityRules.Condition(() => DelegateCache.Instance.lsy());
-        priorityRules.Callback(() => DelegateCache.Instance.aqpj());
+        };
+        priorityRules.Condition = () => DelegateCache.Instance.lsy();
+        priorityRules.Callback = () => DelegateCache.Instance.aqpj();
         // Like the other hand-built layers, the hint comes straight from a lookup key rather than
         // from the rule.
-        priorityRules.Hint(RuntimeGuard.Lookup(1924525872));
+        priorityRules.Hint = RuntimeGuard.Lookup(1924525872);
         layers.Add(priorityRules);
 
         // Stop Sign
@@ -256,11 +256,11 @@ internal static partial class LayerCatalog
         var vehicleInputs = new ImportRequest();
         // Vehicle inputs are hand-built with no Kind assignment, unlike the conflict-area,
         // priority-rule, transit-line and travel-time layers.
-        vehicleInputs.hio(NetworkObjectKind.VehicleInputs);
-        vehicleInputs.hio(AlignmentMode.Inputs);
+        vehicleInputs.Origin = NetworkObjectKind.VehicleInputs;
+        vehicleInputs.Destination = AlignmentMode.Inputs;
         vehicleInputs.Title = RuntimeGuard.Lookup(1924610707);
         vehicleInputs.Note = RuntimeGuard.Lookup(1924526986);
-        vehicleInputs.Tags(new[]
+        vehicleInputs.Tags = new[]
         {
             RuntimeGuard.Lookup(1924526875),
             RuntimeGuard.Lookup(1924526962),
@@ -274,23 +274,23 @@ internal static partial class LayerCatalog
             RuntimeGuard.Lookup(1924524702),
             RuntimeGuard.Lookup(1924524273),
             RuntimeGuard.Lookup(1924524283),
-        });
+        };
         // ltc and aqpn are wrapped in lambdas, so they are only reached when the layer's condition
         // or callback is used.
-        vehicleInputs.Condition(() => DelegateCache.Instance.ltc());
-        vehicleInputs.Callback(() => DelegateCache.Instance.aqpn());
-        vehicleInputs.Hint(RuntimeGuard.Lookup(1924527328));
+        vehicleInputs.Condition = () => DelegateCache.Instance.ltc();
+        vehicleInputs.Callback = () => DelegateCache.Instance.aqpn();
+        vehicleInputs.Hint = RuntimeGuard.Lookup(1924527328);
         layers.Add(vehicleInputs);
 
         // Routing Decision
         var routingDecisions = new ImportRequest();
-        // Routing decisions also set no Kind and pass no link or node kind to hio. They carry
+        // Routing decisions also set no Kind and set no link or node kind. They carry
         // sixteen tags, built in the array below.
-        routingDecisions.hio(NetworkObjectKind.RoutingDecisions);
-        routingDecisions.hio(AlignmentMode.Routings);
+        routingDecisions.Origin = NetworkObjectKind.RoutingDecisions;
+        routingDecisions.Destination = AlignmentMode.Routings;
         routingDecisions.Title = RuntimeGuard.Lookup(1924527153);
         routingDecisions.Note = RuntimeGuard.Lookup(1924527148);
-        routingDecisions.Tags(new[]
+        routingDecisions.Tags = new[]
         {
             RuntimeGuard.Lookup(1924526875),
             RuntimeGuard.Lookup(1924527523),
@@ -308,10 +308,10 @@ internal static partial class LayerCatalog
             RuntimeGuard.Lookup(1924524702),
             RuntimeGuard.Lookup(1924524273),
             RuntimeGuard.Lookup(1924524283),
-        });
-        routingDecisions.Condition(() => DelegateCache.Instance.ltd());
-        routingDecisions.Callback(() => DelegateCache.Instance.aqpo());
-        routingDecisions.Hint(RuntimeGuard.Lookup(1924527859));
+        };
+        routingDecisions.Condition = () => DelegateCache.Instance.ltd();
+        routingDecisions.Callback = () => DelegateCache.Instance.aqpo();
+        routingDecisions.Hint = RuntimeGuard.Lookup(1924527859);
         layers.Add(routingDecisions);
 
         // Vehicle Attribute Decision
@@ -381,12 +381,12 @@ internal static partial class LayerCatalog
         var transitLines = new ImportRequest();
         // Transit lines are built by hand with a rule assigned directly. Their sixteen tags end
         // with the same key used by the priority-rule layer.
-        transitLines.hio(NetworkObjectKind.TransitLines);
-        transitLines.hio(AlignmentMode.PtLines);
+        transitLines.Origin = NetworkObjectKind.TransitLines;
+        transitLines.Destination = AlignmentMode.PtLines;
         transitLines.Kind = ConflictMarkerRules.DrivingBehaviors;
         transitLines.Title = RuntimeGuard.Lookup(1924528510);
         transitLines.Note = RuntimeGuard.Lookup(1924528477);
-        transitLines.Tags(new[]
+        transitLines.Tags = new[]
         {
             RuntimeGuard.Lookup(1924523574),
             RuntimeGuard.Lookup(1924528856),
@@ -404,11 +404,11 @@ internal static partial class LayerCatalog
             RuntimeGuard.Lookup(1924524702),
             RuntimeGuard.Lookup(1924524273),
             RuntimeGuard.Lookup(1924526038),
-        });
+        };
         // Deferred calls to lth and aqps on the shared DelegateCache instance.
-        transitLines.Condition(() => DelegateCache.Instance.lth());
-        transitLines.Callback(() => DelegateCache.Instance.aqps());
-        transitLines.Hint(RuntimeGuard.Lookup(1924529095));
+        transitLines.Condition = () => DelegateCache.Instance.lth();
+        transitLines.Callback = () => DelegateCache.Instance.aqps();
+        transitLines.Hint = RuntimeGuard.Lookup(1924529095);
         // Appended after the PT stop layer, so FirstOrDefault reaches it later in the scan.
         layers.Add(transitLines);
 
@@ -469,12 +469,12 @@ internal static partial class LayerCatalog
         var travelTimes = new ImportRequest();
         // Travel time measurements are the last hand-built layer: explicit rule, fixed looked-up
         // hint and deferred ltk and aqpv calls.
-        travelTimes.hio(NetworkObjectKind.TravelTimeMeasurements);
-        travelTimes.hio(AlignmentMode.TravelTimes);
+        travelTimes.Origin = NetworkObjectKind.TravelTimeMeasurements;
+        travelTimes.Destination = AlignmentMode.TravelTimes;
         travelTimes.Kind = ConflictMarkerRules.TravelTimeMeasurements;
         travelTimes.Title = RuntimeGuard.Lookup(1924530067);
         travelTimes.Note = RuntimeGuard.Lookup(1924530164);
-        travelTimes.Tags(new[]
+        travelTimes.Tags = new[]
         {
             RuntimeGuard.Lookup(1924523574),
             RuntimeGuard.Lookup(1924530039),
@@ -490,12 +490,12 @@ internal static partial class LayerCatalog
             RuntimeGuard.Lookup(1924514000),
             RuntimeGuard.Lookup(1924524273),
             RuntimeGuard.Lookup(1924526038),
-        });
+        };
         // As with the other layers, the condition runs only when it is evaluated, not at catalog
         // construction.
-        travelTimes.Condition(() => DelegateCache.Instance.ltk());
-        travelTimes.Callback(() => DelegateCache.Instance.aqpv());
-        travelTimes.Hint(RuntimeGuard.Lookup(1924513854));
+        travelTimes.Condition = () => DelegateCache.Instance.ltk();
+        travelTimes.Callback = () => DelegateCache.Instance.aqpv();
+        travelTimes.Hint = RuntimeGuard.Lookup(1924513854);
         layers.Add(travelTimes);
 
         // Queue Counter
@@ -613,7 +613,7 @@ internal static partial class LayerCatalog
     /// <summary>
     /// A None kind returns null without scanning. Otherwise it returns the first layer accepted by
     /// the filter's lsr method, or null. Only layers created through the link-kind CreateLayer
-    /// overload had a SignalTargetKind passed to hio.
+    /// overload had a SignalTargetKind set (Target).
     /// </summary>
     public static ImportRequest FindLayerByLinkKind(SignalTargetKind kind)
     {
@@ -649,26 +649,26 @@ internal static partial class LayerCatalog
         // Link-kind overload. C# picks it whenever the call names a linkKind argument. The caller
         // supplies caption and title; only the hint is derived from the rule.
         var layer = new ImportRequest();
-        layer.hio(objectKind);
-        layer.hio(alignment);
-        // Passing the link kind to hio is the step that sets these layers apart from the
-        // hand-built ones, which call hio with only an object kind and an alignment.
-        layer.hio(linkKind);
+        layer.Origin = objectKind;
+        layer.Destination = alignment;
+        // Setting the link kind (Target) is the step that sets these layers apart from the
+        // hand-built ones, which set only an object kind and an alignment.
+        layer.Target = linkKind;
         // Kind is assigned before the hint is built, but the hint reads the rule parameter, not
         // Kind, so this order is not required.
         layer.Kind = rule;
-        layer.Caption(caption);
+        layer.Caption = caption;
         layer.Title = title;
         layer.Note = note;
-        layer.Tags(tags);
-        layer.Condition(condition);
+        layer.Tags = tags;
+        layer.Condition = condition;
         // The condition and callback delegates are stored, not invoked.
-        layer.Callback(callback);
+        layer.Callback = callback;
         // The hint is the rule category with its first character upper-cased under the invariant
         // culture, followed by a looked-up suffix. For a category "abc" it begins "Abc".
         // GetCategory() is called twice and must return a non-empty string, because reading index
         // 0 of an empty string throws IndexOutOfRangeException.
-        layer.Hint($"{char.ToUpper(rule.GetCategory()[0], System.Globalization.CultureInfo.InvariantCulture)}{rule.GetCategory().Substring(1)}{RuntimeGuard.Lookup(1924515826)}");
+        layer.Hint = $"{char.ToUpper(rule.GetCategory()[0], System.Globalization.CultureInfo.InvariantCulture)}{rule.GetCategory().Substring(1)}{RuntimeGuard.Lookup(1924515826)}";
         return layer;
     }
 
@@ -687,43 +687,43 @@ internal static partial class LayerCatalog
         // example "abc" becomes "Abc". It is computed once and reused for Title and Hint.
         var TsmName = $"{char.ToUpper(rule.GetCategory()[0], System.Globalization.CultureInfo.InvariantCulture)}{rule.GetCategory().Substring(1)}";
         var layer = new ImportRequest();
-        layer.hio(objectKind);
-        layer.hio(alignment);
+        layer.Origin = objectKind;
+        layer.Destination = alignment;
         // The SelectableKind takes the place that the SignalTargetKind holds in the other
         // overload.
-        layer.hio(nodeKind);
+        layer.Profile = nodeKind;
         layer.Kind = rule;
         // Caption uses rule.Name, not the category, capitalised the same way. Name must also be
         // non-empty, since its first character is read.
-        layer.Caption($"{char.ToUpper(rule.Name[0], System.Globalization.CultureInfo.InvariantCulture)}{rule.Name.Substring(1)}");
+        layer.Caption = $"{char.ToUpper(rule.Name[0], System.Globalization.CultureInfo.InvariantCulture)}{rule.Name.Substring(1)}";
         layer.Title = TsmName;
         layer.Note = note;
-        layer.Tags(tags);
-        layer.Condition(condition);
-        layer.Callback(callback);
+        layer.Tags = tags;
+        layer.Condition = condition;
+        layer.Callback = callback;
         // Same hint shape as the link overload: the capitalised category followed by the same
         // looked-up suffix.
-        layer.Hint($"{TsmName}{RuntimeGuard.Lookup(1924515826)}");
+        layer.Hint = $"{TsmName}{RuntimeGuard.Lookup(1924515826)}";
         return layer;
     }
 
     /// <summary>
-    /// Extension method that sets IsReady(true) and returns the same instance, so it can wrap a
+    /// Extension method that sets IsReady to true and returns the same instance, so it can wrap a
     /// CreateLayer call inside layers.Add. It is applied to the reduced speed area, detector,
     /// parking lot and PT stop layers.
     /// </summary>
     private static ImportRequest AsReady(this ImportRequest request)
     {
-        request.IsReady(true);
+        request.IsReady = true;
         return request;
     }
 
     /// <summary>
-    /// Same chaining pattern with IsHidden(true); applied only to the queue counter layer.
+    /// Same chaining pattern setting IsHidden to true; applied only to the queue counter layer.
     /// </summary>
     private static ImportRequest AsHidden(this ImportRequest request)
     {
-        request.IsHidden(true);
+        request.IsHidden = true;
         return request;
     }
 
@@ -851,5 +851,111 @@ public sealed class JunctionDetails : ObservableObject
         // SetProperty is given a looked-up string as the property name carried in the
         // notification.
         set => this.SetProperty(ref isIncluded, value, RuntimeGuard.Lookup(1924536556));
+    }
+}
+
+// The condition and callback bodies of the layers, and the three lookup filters, each written from
+// its call site. A layer's condition asks whether the map draws its objects (the layer's Show
+// setting); when it does not, the main window runs the callback, which turns that drawing on, then
+// redraws the map and shows the layer's hint (MainWindow2.SelectTarget). The filters test the kind
+// each lookup names against the kind the layer was built with.
+internal static partial class LayerCatalog
+{
+    private sealed partial class DelegateCache
+    {
+        internal bool lsv() => VHelper.Properties.Settings.Default.ShowDesiredSpeedDecisions;
+
+        internal void aqpg() => VHelper.Properties.Settings.Default.ShowDesiredSpeedDecisions = true;
+
+        internal bool lsw() => VHelper.Properties.Settings.Default.ShowReducedSpeedAreas;
+
+        internal void aqph() => VHelper.Properties.Settings.Default.ShowReducedSpeedAreas = true;
+
+        internal bool lsx() => VHelper.Properties.Settings.Default.ShowConflictArea;
+
+        internal void aqpi() => VHelper.Properties.Settings.Default.ShowConflictArea = true;
+
+        internal bool lsy() => VHelper.Properties.Settings.Default.ShowPriorityRules;
+
+        internal void aqpj() => VHelper.Properties.Settings.Default.ShowPriorityRules = true;
+
+        internal bool lsz() => VHelper.Properties.Settings.Default.ShowStopSigns;
+
+        internal void aqpk() => VHelper.Properties.Settings.Default.ShowStopSigns = true;
+
+        internal bool lta() => VHelper.Properties.Settings.Default.ShowSignalHead;
+
+        internal void aqpl() => VHelper.Properties.Settings.Default.ShowSignalHead = true;
+
+        internal bool ltb() => VHelper.Properties.Settings.Default.ShowDetector;
+
+        internal void aqpm() => VHelper.Properties.Settings.Default.ShowDetector = true;
+
+        internal bool ltc() => VHelper.Properties.Settings.Default.ShowVehicleInputs;
+
+        internal void aqpn() => VHelper.Properties.Settings.Default.ShowVehicleInputs = true;
+
+        internal bool ltd() => VHelper.Properties.Settings.Default.ShowRouting;
+
+        internal void aqpo() => VHelper.Properties.Settings.Default.ShowRouting = true;
+
+        internal bool lte() => VHelper.Properties.Settings.Default.ShowVehicleAttributeDecisions;
+
+        internal void aqpp() => VHelper.Properties.Settings.Default.ShowVehicleAttributeDecisions = true;
+
+        internal bool ltf() => VHelper.Properties.Settings.Default.ShowParkingLot;
+
+        internal void aqpq() => VHelper.Properties.Settings.Default.ShowParkingLot = true;
+
+        internal bool ltg() => VHelper.Properties.Settings.Default.ShowBusStop;
+
+        internal void aqpr() => VHelper.Properties.Settings.Default.ShowBusStop = true;
+
+        internal bool lth() => VHelper.Properties.Settings.Default.ShowTransitLines;
+
+        internal void aqps() => VHelper.Properties.Settings.Default.ShowTransitLines = true;
+
+        internal bool lti() => VHelper.Properties.Settings.Default.ShowNode;
+
+        internal void aqpt() => VHelper.Properties.Settings.Default.ShowNode = true;
+
+        internal bool ltj() => VHelper.Properties.Settings.Default.ShowDataCollectionPoints;
+
+        internal void aqpu() => VHelper.Properties.Settings.Default.ShowDataCollectionPoints = true;
+
+        internal bool ltk() => VHelper.Properties.Settings.Default.ShowTravelTimeMeasurements;
+
+        internal void aqpv() => VHelper.Properties.Settings.Default.ShowTravelTimeMeasurements = true;
+
+        internal bool ltl() => VHelper.Properties.Settings.Default.ShowQueueCounter;
+
+        internal void aqpw() => VHelper.Properties.Settings.Default.ShowQueueCounter = true;
+
+        internal bool ltm() => VHelper.Properties.Settings.Default.ShowSection;
+
+        internal void aqpx() => VHelper.Properties.Settings.Default.ShowSection = true;
+
+        internal bool ltn() => VHelper.Properties.Settings.Default.ShowPavementMarking;
+
+        internal void aqpy() => VHelper.Properties.Settings.Default.ShowPavementMarking = true;
+
+        internal bool lto() => VHelper.Properties.Settings.Default.ShowObstacle;
+
+        internal void aqpz() => VHelper.Properties.Settings.Default.ShowObstacle = true;
+    }
+
+    private sealed partial class LinkKindFilter
+    {
+        internal bool lsr(ImportRequest layer) => layer.Target == this.Kind;
+    }
+
+    private sealed partial class NodeKindFilter
+    {
+        internal bool lst(ImportRequest layer) => layer.Profile == this.Kind;
+    }
+
+    private sealed partial class LayerTypeFilter
+    {
+        internal bool ltq(ImportRequest layer) => layer.Origin == this.Kind;
     }
 }
