@@ -71,17 +71,16 @@ namespace Views
             yield break;
         }
 
-        /// <summary>逐个取得控件元素对应的整数值，跳过没有值的元素</summary>
-        private static IEnumerable<int> GetIntegerValues(object control)
+        // GetIntegerValues is moved aside unchanged into DataBindingWindow.Aside.cs (out of the
+        // build): the element reader (afsd) and the per-element number (afsf) it calls stand nowhere,
+        // and nothing calls it.
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>The value of the element's header property.</summary>
+        private static object vep(object item, PropertyInfo property)
         {
-            foreach (var item in DataBindingWindow.afsd(control))
-            {
-                int? value = DataBindingWindow.afsf(item);
-                if (value.HasValue)
-                {
-                    yield return value.Value;
-                }
-            }
+            return property.GetValue(item);
         }
     }
 }
