@@ -3,7 +3,7 @@
  */
 namespace VHelper
 {
-    public class PRBC
+    public partial class PRBC
     {
         public PRBC() { }
         public Controller Controller { get; set; }

@@ -190,39 +190,23 @@ namespace Views
             var listStageSG = objRbc.TransitSignalGroups;
             //all phase
             UpdateData(allPhaseMatrix, new PhaseGrid("所有相位"), listPhaseRings);
-            UpdateData(secondaryPhaseMatrix, new RbcPhaseTable2("所选环"), listPhaseRings);
-            // Every ring matrix reads the same phase list through its own provider, which is built
-            // with the ring number j.
-            for (var j = 1; j <= 8; j++)
-            {
-                //phase
-                UpdateData(arrMatrixSubViewModel[j - 1], new PhaseCellValueProvider("环" + j, j), listPhaseRings);
-            }
             UpdateData(overlapPhaseMatrix, new OverlapPhaseSheet("所有叠加相位"), objRbc.OverlapPhases);
-            //检测器设置
-            UpdateData(vehDetectorMatrix, new RbcDetectorColumns("动态检测器设置"), objRbc.VehicleDetectors);
             //行人检测器设置
             UpdateData(pedDetectorMatrix, new PedDetectorGrid("行人检测器设置"), objRbc.PedestrianDetectors);
-            //排队检测器设置
-            UpdateData(queueDetectorMatrix, new QueueDetectorColumns("排队检测器设置"), objRbc.QueueDetectors);
             //SC 通讯
             UpdateData(scCommunicationMatrix, new RbcscCommunicationCellMap("SC通讯设置"), objRbc.ScCommunications);
             //优先
             UpdateData(preemptMatrix1, new RbcPreemptCellProvider("优先"), listPreempt);
             UpdateData(preemptMatrix2, new RbcPreemptGrid("优先"), listPreempt);
             UpdateData(preemptMatrix3, new RbcPreemptSheet2("优先"), listPreempt);
-            UpdateData(preemptMatrix4, new RbcPreemptSheet("优先"), listPreempt);
             UpdateData(preemptMatrix5, new RbcPreemptTable("优先"), listPreempt);
-            UpdateData(preemptMatrix6, new RbcPreemptColumnMap("铁路优先"), listPreempt);
             //公交优先
             UpdateData(transitGlobalMatrix, new RbcTransitGlobalGrid("公交优先"), objRbc.TransitGlobals);
             //Transit SG
             UpdateData(transitSgMatrix1, new TransitSignalGroupGrid2("公交优先设置"), listStageSG);
-            UpdateData(transitSgMatrix2, new RbcTransitSgMap("公交优先设置"), listStageSG);
             UpdateData(phaseMatrix3, new RbcPhaseGrid("Transit SG Phase "), listPhaseRings);
-            UpdateData(transitSgMatrix3, new TransitSignalGroupGrid("公交优先设置"), listStageSG);
             UpdateData(phaseMatrix4, new RbcPhaseTable("Transit SG Phase "), listPhaseRings);
-            UpdateData(transitDetectorMatrix, new RBCTransitDetectorGrid("铁路优先"), objRbc.TransitDetectors);
+            UpdateOtherTables(objRbc, listPhaseRings, listPreempt, listStageSG);
             // Sequences and pattern schedules use the object overload because those ListViews bind
             // ItemsSource to the DataContext itself.
             UpdateData(globalValuesList, objRbc.Sequences);
@@ -246,55 +230,16 @@ namespace Views
         }
 
         /// <summary>
-        /// Builds a lower-triangular table. Row 0 holds sixteen headers from the discharge values,
-        /// column 0 holds headers for values 1 to 15, and each cell below the diagonal shows one
-        /// crossing matrix entry.
+        /// The legacy controller's crossing table (moved aside in SignalControllerDetailView.Aside.cs:
+        /// its headers read a phase-number list that the legacy controller model does not hold).
         /// </summary>
-        private void ShowCrossings(GridCellIndex source)
-        {
-            var corner = new TextBlock();
-            Grid.SetRow(corner, 0);
-            Grid.SetColumn(corner, 0);
-            corner.Text = "Phase";
-            valueGrid.Children.Add(corner);
+        partial void ShowCrossings(GridCellIndex source);
 
-            for (var column = 0; column < 16; column++)
-            {
-                var header = new TextBlock();
-                Grid.SetRow(header, 0);
-                Grid.SetColumn(header, column + 1);
-                // Column header c shows discharge value c in grid column c + 1, leaving column 0
-                // for the row headers.
-                header.Text = AppUtilities.PositiveNumber(source.Discharge().GetValues()[column]);
-                header.HorizontalAlignment = HorizontalAlignment.Center;
-                valueGrid.Children.Add(header);
-            }
-
-            // Row headers start at value 1 because value 0 has no entry below the diagonal.
-            for (var row = 1; row < 16; row++)
-            {
-                var header = new TextBlock();
-                Grid.SetRow(header, row);
-                Grid.SetColumn(header, 0);
-                header.Text = AppUtilities.PositiveNumber(source.Discharge().GetValues()[row]);
-                valueGrid.Children.Add(header);
-            }
-
-            // For column <= row, each cell reads matrix[row + 1, column], the entries strictly
-            // below the diagonal. For example, row 0 gives one cell at grid row 1, column 1
-            // showing matrix[1, 0], and row 14 gives fifteen cells for matrix[15, 0..14].
-            for (var row = 0; row < 15; row++)
-            {
-                for (var column = 0; column <= row; column++)
-                {
-                    var cell = new TextBlock();
-                    Grid.SetRow(cell, row + 1);
-                    Grid.SetColumn(cell, column + 1);
-                    cell.Text = source.Crossings().GetMatrix()[row + 1, column].ToString();
-                    cell.HorizontalAlignment = HorizontalAlignment.Center;
-                    valueGrid.Children.Add(cell);
-                }
-            }
-        }
+        /// <summary>
+        /// The tables whose grids stand out of the build (moved aside in
+        /// SignalControllerDetailView.Aside.cs): their column readers are lost or their grid classes
+        /// stand nowhere.
+        /// </summary>
+        partial void UpdateOtherTables(SignalPlanBuilder objRbc, List<RBCPhase> listPhaseRings, List<RBCPreempt> listPreempt, List<RBCTransitSG> listStageSG);
     }
 }
