@@ -22,6 +22,58 @@ public class SignalControllerViewTests
         Assert.Equal(new object[] { 2.0, 1.5 }, rows["VehicleExtension"]);
     }
 
+    [Fact]
+    public void ARingBarrierFileFillsThePlanWithPhasesPatternsOverlapsAndSequences()
+    {
+        var controller = new Controller
+        {
+            ExecutionFrequency = 10,
+            VehicleSignalGroups = new List<VehicleSignalGroup>
+            {
+                new VehicleSignalGroup { ID = 2, Name = "EBT", MinGreen = 50, MaxGreen1 = 300, Yellow = 35, RedClearance = 15 },
+                new VehicleSignalGroup { ID = 6, Name = "WBT", MinGreen = 50, MaxGreen1 = 250, Yellow = 40, RedClearance = 20 },
+            },
+            Patterns = new List<Pattern>
+            {
+                new Pattern
+                {
+                    PatternNumber = 3, CycleLength = 900, Offset = 120,
+                    VehicleSignalGroupsInPattern = new List<VehicleSignalGroupsInPattern>
+                    {
+                        new VehicleSignalGroupsInPattern { VehicleSignalGroup = 6, Split = 420 },
+                    },
+                },
+            },
+            VehicleOverlapSignalGroups = new List<VehicleOverlapSignalGroup>
+            {
+                new VehicleOverlapSignalGroup { ID = 9, Parents = new List<int> { 2, 6 }, DelayEnable = new List<int>(), TrailEnable = new List<object>(), Yellow = 30 },
+            },
+            Sequence = new Sequence
+            {
+                BarrierGroups = new List<BarrierGroup>
+                {
+                    new BarrierGroup { RingGroups = new List<RingGroup> { new RingGroup { VehicleSignalGroups = new List<int> { 2 } }, new RingGroup { VehicleSignalGroups = new List<int> { 6 } } } },
+                },
+            },
+        };
+        var signalController = new VISSIMSignalController { SignalType = VISSIMSignalControllerType.RINGBARRIERCONTROLLER };
+
+        var plan = SignalPlanBuilder.Create(signalController, new PRBC { Controller = controller });
+
+        Assert.Equal(new[] { 2, 6 }, plan.Phases.Select(p => p.Number));
+        Assert.Equal(3.5, plan.Phases[0].Yellow);
+        // Pattern 3's split lands in the phase's third pattern slot, in seconds.
+        Assert.Equal(42.0, plan.Phases[1].GetPattern(3).Splits);
+        var pattern = Assert.IsType<RBCPattern>(plan.signalValues[2]);
+        Assert.Equal(90.0, pattern.CycleLength);
+        Assert.Equal("2,6", Assert.Single(plan.OverlapPhases).ParentPhase);
+        Assert.Equal(4, plan.Sequences.Count);
+        Assert.Equal(new[] { 2 }, plan.Sequences[0].Phases);
+        Assert.Equal(new[] { 6 }, plan.Sequences[1].Phases);
+        Assert.Equal(10, Assert.IsType<RBCGlobal>(plan.patternSource).ExecutionFrequency);
+        Assert.Empty(plan.Preempts);
+    }
+
     // The chart draws into a DrawingVisual (WPF).
     [WindowsFact]
     public void TheTimingChartPlacesRingsSideBySideAndMakesABarrierAsLongAsItsLongestRing()
