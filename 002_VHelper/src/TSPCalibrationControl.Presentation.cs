@@ -11,7 +11,7 @@ using System.Globalization;
 using System.Linq;
 using VHelper;
 
-internal static class BottleneckAnalysis
+internal static partial class BottleneckAnalysis
 {
     /// <summary>
     /// Inclusive range from 1200 to 2600: 1200 and 2600 pass, while 1199.9 and NaN fail.
@@ -130,33 +130,7 @@ internal static class BottleneckAnalysis
                 context.SetDischargeSource(selected.GetDischargeSource());
                 context.SetSourceName(selected.GetSecondaryText());
                 context.SetProfile(ClassifyDischarge(selected.GetDischargeSource(), selected.GetSecondaryText()));
-                bool canScale = false;
-                // Scaling needs an enabled selection, a series with at least one non-null sample,
-                // and speed and occupancy averages that are present and above zero.
-                if (selected.IsEnabled() && series != null && series.GetSamples().Any((AnimationState m) => m != null))
-                {
-                    double? averageSpeed = series.GetAverageSpeed();
-                    if (averageSpeed.GetValueOrDefault() > 0.0 && averageSpeed.HasValue)
-                    {
-                        double? averageOccupancy = series.GetAverageOccupancy();
-                        canScale = averageOccupancy.GetValueOrDefault() > 0.0 && averageOccupancy.HasValue;
-                    }
-                }
-                if (canScale)
-                {
-                    double occupancy = series.GetAverageOccupancy().Value;
-                    // The factor is occupancy divided by speed. A rate of 1800 with occupancy 20
-                    // and speed 40 gives a factor of 0.5 and a limit of 900.0, rounded to one
-                    // decimal.
-                    double factor = occupancy / series.GetAverageSpeed().Value;
-                    context.SetDischargeLimit(new double?(Math.Round(selected.GetDischargeRate() * factor, 1)));
-                    context.SetSourceName(selected.GetSecondaryText() + RuntimeGuard.Lookup(1924567530));
-                    List<string> sampleNames = (from m in series.GetSamples()
-                                                where m != null
-                                                select m.ToString()).ToList<string>();
-                    context.SetLabel(RuntimeGuard.Lookup(1924615438) + string.Join(RuntimeGuard.Lookup(1924559995), sampleNames) + RuntimeGuard.Lookup(1924615496) + FormatNumber(selected.GetDischargeRate()) + RuntimeGuard.Lookup(1924552924) + FormatNumber(context.GetDischargeLimit().Value) + RuntimeGuard.Lookup(1924615839));
-                    context.GetNotes().Add(context.GetLabel());
-                }
+                ScaleByCountStation(selected, series, context);
                 result = context;
             }
         }
@@ -175,4 +149,12 @@ internal static class BottleneckAnalysis
         return value.ToString(RuntimeGuard.Lookup(1924581517), CultureInfo.InvariantCulture);
     }
 
+
+    /// <summary>
+    /// Scales the chosen rate by the count-station series (moved aside in
+    /// TSPCalibrationControl.Presentation.Aside.cs: it reads the series' average occupancy, and
+    /// nothing shows which of the days' values that average is); without it the chosen rate stays
+    /// unscaled.
+    /// </summary>
+    static partial void ScaleByCountStation(DischargeOptions selected, CountStationSeries series, DischargeContext context);
 }
