@@ -1,7 +1,8 @@
 /*
  * Builds the display rows of the bottleneck demand window from per-interval signal parameters and
- * freeway segments: an interval row formatted to text, a per-segment row of parallel per-interval
- * lists, and a per-segment speed comparison row. Each row reads all of its values in its
+ * freeway segments: an interval row formatted to text (moved aside in
+ * BottleneckDemandHourRow.Aside.cs), a per-segment row of parallel per-interval lists, and a
+ * per-segment speed comparison row. Each row reads all of its values in its
  * constructor, so it holds fixed values once built. Absent optional inputs show as "(none)" rather
  * than failing. Both segment rows walk the same hours list and index each interval's arrays by
  * segmentIndex.
