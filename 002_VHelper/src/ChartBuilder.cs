@@ -3,9 +3,10 @@
  * constructors first collect one bar per phase into intervals, either from the legacy
  * ring-sequence grid (moved aside in ChartBuilder.Aside.cs) or from the barrier and ring groups
  * of a Controller, and then call Render once. Render places bars end to end within each ring
- * and makes each barrier as long as its longest ring. A single seconds-to-pixels scale is shared by bars, ticks and barrier lines.
- * Background, title, legend, ticks and row bands go into the root drawing, while each bar and the
- * barrier lines are added afterwards as child visuals, so they paint on top.
+ * and makes each barrier as long as its longest ring. A single seconds-to-pixels scale is shared
+ * by bars, ticks and barrier lines. Background, title, legend, ticks and row bands go into the
+ * root drawing, while each bar and the barrier lines are added afterwards as child visuals, so
+ * they paint on top.
  */
 using System;
 using System.Collections.Generic;
