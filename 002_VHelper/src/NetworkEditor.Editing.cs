@@ -735,6 +735,37 @@ internal sealed partial class NetworkEditor
         return stops;
     }
 
+    /// <summary>
+    /// Takes back the newest edit of the history on the network, when the network still is as
+    /// that edit left it.
+    /// </summary>
+    internal ValidationResult Undo()
+    {
+        if (!GetEventLog().HasUndo())
+            return ValidationResult.Invalid("There is nothing to undo.");
+        ChangeCommand command = GetEventLog().PeekUndo() as ChangeCommand;
+        if (command == null || !command.CanRevert(network))
+            return ValidationResult.Invalid("The last edit can't be undone: the network has changed since.");
+        command.Revert(network);
+        GetEventLog().Undo();
+        return ValidationResult.Valid("Undo: " + command.Description, null);
+    }
+
+    /// <summary>
+    /// Applies the newest undone edit again, when the network still is as before that edit.
+    /// </summary>
+    internal ValidationResult Redo()
+    {
+        if (!GetEventLog().HasRedo())
+            return ValidationResult.Invalid("There is nothing to redo.");
+        ChangeCommand command = GetEventLog().PeekRedo() as ChangeCommand;
+        if (command == null || !command.CanApply(network))
+            return ValidationResult.Invalid("The edit can't be redone: the network has changed since.");
+        command.Apply(network);
+        GetEventLog().Redo();
+        return ValidationResult.Valid("Redo: " + command.Description, null);
+    }
+
     private static long NextId<T>(Dictionary<long, T> items)
     {
         return items == null || items.Count == 0 ? 1L : items.Keys.Max() + 1L;

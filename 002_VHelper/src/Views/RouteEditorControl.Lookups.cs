@@ -186,6 +186,43 @@ namespace Views
 		}
 
 		/// <summary>
+		/// An edit of the editor's network: the overlay is redrawn from the changed network.
+		/// </summary>
+		private void HandleRoutingChanged(object sender, NotificationArgs e)
+		{
+			RefreshView();
+		}
+
+		/// <summary>
+		/// Undo of the control (the collided name the Undo command calls): the editor takes back
+		/// its newest edit, and the result is shown.
+		/// </summary>
+		private void ShowRouteStart()
+		{
+			NetworkEditor editor = GetNetwork();
+			if (editor == null || !CanUndo())
+			{
+				return;
+			}
+			RaiseMessage(editor.Undo().GetMessage());
+			RefreshView();
+		}
+
+		/// <summary>
+		/// Redo of the control: the editor applies its newest undone edit again.
+		/// </summary>
+		private void ShowRouteEnd()
+		{
+			NetworkEditor editor = GetNetwork();
+			if (editor == null || !CanRedo())
+			{
+				return;
+			}
+			RaiseMessage(editor.Redo().GetMessage());
+			RefreshView();
+		}
+
+		/// <summary>
 		/// The cursor a mode shows when nothing can be grabbed: the map's own.
 		/// </summary>
 		private Cursor GetDefaultCursor()
