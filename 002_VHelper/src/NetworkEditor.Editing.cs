@@ -766,6 +766,45 @@ internal sealed partial class NetworkEditor
         return ValidationResult.Valid("Redo: " + command.Description, null);
     }
 
+    /// <summary>
+    /// Gives the section a new outline; description names the edit in the history.
+    /// </summary>
+    internal ValidationResult SaveSection(long id, IList<Point> points, string description)
+    {
+        MapElement item;
+        if (network.Sections == null || !network.Sections.TryGetValue(id, out item))
+            return ValidationResult.Invalid("Section " + FormatId(id) + " does not exist.");
+        return SaveOutline(points, description, item, item.Points, value => item.Points = value);
+    }
+
+    internal ValidationResult SaveObstacle(long id, IList<Point> points, string description)
+    {
+        ElevatedObstacle item;
+        if (network.Obstacles == null || !network.Obstacles.TryGetValue(id, out item))
+            return ValidationResult.Invalid("Obstacle " + FormatId(id) + " does not exist.");
+        return SaveOutline(points, description, item, item.Points, value => item.Points = value);
+    }
+
+    internal ValidationResult SaveNode(long id, IList<Point> points, string description)
+    {
+        Intersection item;
+        if (network.Nodes == null || !network.Nodes.TryGetValue(id, out item))
+            return ValidationResult.Invalid("Node " + FormatId(id) + " does not exist.");
+        return SaveOutline(points, description, item, item.Points, value => item.Points = value);
+    }
+
+    /// <summary>
+    /// An outline is a closed polygon, so it needs at least three points.
+    /// </summary>
+    private ValidationResult SaveOutline(IList<Point> points, string description, object item, List<Point> oldPoints, Action<List<Point>> setPoints)
+    {
+        if (points == null || points.Count < 3)
+            return ValidationResult.Invalid("An outline needs at least 3 points.");
+        var command = new ChangeCommand(string.IsNullOrEmpty(description) ? "Change outline" : description);
+        command.AddValueChange(setPoints, oldPoints, points.ToList());
+        return CommitWithResult(command, item);
+    }
+
     private static long NextId<T>(Dictionary<long, T> items)
     {
         return items == null || items.Count == 0 ? 1L : items.Keys.Max() + 1L;
