@@ -805,6 +805,57 @@ internal sealed partial class NetworkEditor
         return CommitWithResult(command, item);
     }
 
+    /// <summary>
+    /// Adds a route to the static routing decision, from the decision to the distance on the end
+    /// link, through the via links in order when there are any. The route takes the next free
+    /// number and the relative flow 1 in every time interval the decision's routes use (or the
+    /// network's static routing intervals, or from 0).
+    /// </summary>
+    internal ValidationResult AddRoute(long decisionId, long endLinkId, double endDistance, IList<long> viaLinkIds)
+    {
+        VehicleInput2 decision;
+        if (network.StaticRoutingDecisions == null || !network.StaticRoutingDecisions.TryGetValue(decisionId, out decision))
+            return ValidationResult.Invalid("Static routing decision " + FormatId(decisionId) + " does not exist.");
+        if (endLinkId == decision.StartLinkID && endDistance <= decision.StartDistance)
+            return ValidationResult.Invalid("The route's end lies before its decision on link " + FormatId(endLinkId) + ".");
+        var stops = new List<long>();
+        if (viaLinkIds != null)
+            stops.AddRange(viaLinkIds);
+        stops.Add(endLinkId);
+        var path = new List<long> { decision.StartLinkID };
+        foreach (long stop in stops)
+        {
+            LinkModel stopLink = network.GetRoad(stop);
+            string message;
+            List<long> leg = FindLinkPath(path[path.Count - 1], stop, stop == endLinkId ? endDistance : (stopLink?.Length ?? 0d), out message);
+            if (leg == null)
+                return ValidationResult.Invalid(message);
+            path.AddRange(leg.Skip(1));
+        }
+        SortedDictionary<long, RouteChoice> routes = decision.Routes;
+        List<int> times = routes.Values.SelectMany(route => route.Fractions.Keys).Distinct().OrderBy(time => time).ToList();
+        if (times.Count == 0)
+            times = (network.StaticRoutingStartTimes ?? new List<int>()).ToList();
+        if (times.Count == 0)
+            times.Add(0);
+        long id = routes.Count == 0 ? 1L : routes.Keys.Max() + 1L;
+        var added = new RouteChoice
+        {
+            ID = id,
+            RouteDecisionID = decision.ID,
+            StartLinkID = decision.StartLinkID,
+            StartDistance = decision.StartDistance,
+            EndLinkID = endLinkId,
+            EndDistance = endDistance,
+            ComponentLinkConnector = path.Count > 1 ? path.Skip(1).Take(path.Count - 2).ToList() : new List<long>()
+        };
+        foreach (int time in times)
+            added.Fractions[time] = 1d;
+        var command = new ChangeCommand("Add route " + FormatId(decisionId) + "-" + FormatId(id));
+        command.AddStep(() => routes[id] = added, () => routes.Remove(id));
+        return CommitWithResult(command, added);
+    }
+
     private static long NextId<T>(Dictionary<long, T> items)
     {
         return items == null || items.Count == 0 ? 1L : items.Keys.Max() + 1L;
