@@ -856,6 +856,128 @@ internal sealed partial class NetworkEditor
         return CommitWithResult(command, added);
     }
 
+    /// <summary>
+    /// A new public transport line from the start link to the distance on the end link, under the
+    /// next free number.
+    /// </summary>
+    internal TravelRouteData CreateRouteRequest(long startLinkId, long endLinkId, double endDistance)
+    {
+        return new TravelRouteData { id = NextId(network.BusLineDictionary), startLinkId = startLinkId, endLinkId = endLinkId, endDistance = endDistance };
+    }
+
+    internal TravelRouteData CreateRequestFromLine(VehicleRoute line)
+    {
+        return new TravelRouteData
+        {
+            id = line.ID,
+            name = line.Name ?? string.Empty,
+            startLinkId = line.StartLinkID,
+            endLinkId = line.EndLinkID,
+            endDistance = line.EndDistance,
+            vehicleTypeId = line.VehicleType,
+            priority = line.Priority,
+            weight = line.Weight,
+            occupancy = line.Kind,
+            factor = line.Scale,
+            mode = line.Description,
+            scaleSettings = line.Departures.Select(CloneScaleSetting).ToList(),
+            stopEntries = line.Stops?.Select(CloneRunParameters).ToList()
+        };
+    }
+
+    /// <summary>
+    /// Adds the line along the shortest path from its start link to its end.
+    /// </summary>
+    internal ValidationResult ExecuteRequest(TravelRouteData data)
+    {
+        Dictionary<long, VehicleRoute> lines = network.BusLineDictionary ??= new Dictionary<long, VehicleRoute>();
+        if (lines.ContainsKey(data.id))
+            return ValidationResult.Invalid("Public transport line " + FormatId(data.id) + " already exists.");
+        string message;
+        List<long> path = FindLinkPath(data.startLinkId, data.endLinkId, data.endDistance, out message);
+        if (path == null)
+            return ValidationResult.Invalid(message);
+        var line = new VehicleRoute { ID = data.id };
+        SetLine(line, data, path);
+        var command = new ChangeCommand("Add public transport line " + FormatId(data.id));
+        command.AddStep(() => lines[line.ID] = line, () => lines.Remove(line.ID));
+        return CommitWithResult(command, line);
+    }
+
+    /// <summary>
+    /// Adds the line the line dialog gave back.
+    /// </summary>
+    internal ValidationResult Apply(TravelRouteData data)
+    {
+        return ExecuteRequest(data);
+    }
+
+    /// <summary>
+    /// Edits the line; its path is found again from its (new) start to its (new) end.
+    /// </summary>
+    internal ValidationResult Apply(long id, TravelRouteData data)
+    {
+        VehicleRoute line;
+        if (network.BusLineDictionary == null || !network.BusLineDictionary.TryGetValue(id, out line))
+            return ValidationResult.Invalid("Public transport line " + FormatId(id) + " does not exist.");
+        ValidationResult failure = CheckRenumber(network.BusLineDictionary, id, data.id, "Public transport line");
+        if (failure != null)
+            return failure;
+        string message;
+        List<long> path = FindLinkPath(data.startLinkId, data.endLinkId, data.endDistance, out message);
+        if (path == null)
+            return ValidationResult.Invalid(message);
+        VehicleRoute before = new VehicleRoute();
+        SetLine(before, CreateRequestFromLine(line), line.Path);
+        var command = new ChangeCommand("Edit public transport line " + FormatId(id));
+        AddRenumber(command, network.BusLineDictionary, line, id, data.id, value => line.ID = value);
+        command.AddStep(() => SetLine(line, data, path), () => SetLine(line, CreateRequestFromLine(before), before.Path));
+        return CommitWithResult(command, line);
+    }
+
+    /// <summary>
+    /// Moves the start (isStart: a line starts at the beginning of its start link, so only the
+    /// link counts) or the end of the line, and finds its path again.
+    /// </summary>
+    internal ValidationResult MoveBusLineEnd(long id, bool isStart, long linkId, double distance)
+    {
+        VehicleRoute line;
+        if (network.BusLineDictionary == null || !network.BusLineDictionary.TryGetValue(id, out line))
+            return ValidationResult.Invalid("Public transport line " + FormatId(id) + " does not exist.");
+        TravelRouteData data = CreateRequestFromLine(line);
+        if (isStart)
+        {
+            data.startLinkId = linkId;
+        }
+        else
+        {
+            data.endLinkId = linkId;
+            data.endDistance = distance;
+        }
+        return Apply(id, data);
+    }
+
+    /// <summary>
+    /// Writes the data's values and the path (start link, inner links and connectors, end link)
+    /// into the line; the number stays.
+    /// </summary>
+    private static void SetLine(VehicleRoute line, TravelRouteData data, List<long> path)
+    {
+        line.Name = data.name;
+        line.StartLinkID = data.startLinkId;
+        line.EndLinkID = data.endLinkId;
+        line.EndDistance = data.endDistance;
+        line.ComponentLinkConnector = path.Count > 1 ? path.Skip(1).Take(path.Count - 2).ToList() : new List<long>();
+        line.VehicleType = data.vehicleTypeId;
+        line.Priority = data.priority;
+        line.Weight = data.weight;
+        line.Kind = data.occupancy;
+        line.Scale = data.factor;
+        line.Description = data.mode;
+        line.Departures = data.scaleSettings.Select(CloneScaleSetting).ToList();
+        line.Stops = data.stopEntries?.Select(CloneRunParameters).ToList() ?? new List<RunParameters>();
+    }
+
     private static long NextId<T>(Dictionary<long, T> items)
     {
         return items == null || items.Count == 0 ? 1L : items.Keys.Max() + 1L;
