@@ -978,6 +978,231 @@ internal sealed partial class NetworkEditor
         line.Stops = data.stopEntries?.Select(CloneRunParameters).ToList() ?? new List<RunParameters>();
     }
 
+    /// <summary>
+    /// How far the position (distance on the link) lies along the route from its routing
+    /// decision; null when the link is not on the route or the position lies before the decision.
+    /// </summary>
+    internal double? ComputeRouteDistance(long decisionId, RouteChoice route, long linkId, double distance)
+    {
+        VehicleInput2 decision;
+        if (route == null || network.StaticRoutingDecisions == null || !network.StaticRoutingDecisions.TryGetValue(decisionId, out decision))
+            return null;
+        List<long> path = VISSIMNetwork.GetStaticRouteSequence(decision.StartLinkID, route.ComponentLinkConnector, route.EndLinkID);
+        double covered = -decision.StartDistance;
+        foreach (long id in path)
+        {
+            if (id == linkId && covered + distance >= 0d)
+                return covered + distance;
+            covered += network.GetRoad(id)?.Length ?? 0d;
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// A route distance as FormatLength writes it; empty when there is none.
+    /// </summary>
+    internal string FormatRouteDistance(double? distance)
+    {
+        return distance.HasValue ? FormatLength(distance.Value) : string.Empty;
+    }
+
+    /// <summary>
+    /// Adds a conflict marker at the end of the priority rule's markers, with a new rule's gap,
+    /// clearance and speed settings.
+    /// </summary>
+    internal ValidationResult AddConflictMarker(long ruleId, long linkId, int lane, double distance)
+    {
+        VISSIMPriorityRule rule;
+        if (network.PriorityRules == null || !network.PriorityRules.TryGetValue(ruleId, out rule))
+            return ValidationResult.Invalid("Priority rule " + FormatId(ruleId) + " does not exist.");
+        ValidationResult failure = CheckLanePosition(linkId, lane, distance, 0d);
+        if (failure != null)
+            return failure;
+        var defaults = new PriorityRuleData();
+        var marker = new VISSIMConflictMarker
+        {
+            PriorityRuleID = ruleId,
+            LinkID = linkId,
+            LaneID = lane,
+            Position = distance,
+            MinGapTime = defaults.minGapTime,
+            MinClearance = defaults.minClearance,
+            MaxSpeed = defaults.maxSpeed,
+            LookBeyondRedSignal = defaults.lookBeyondRedSignal
+        };
+        List<VISSIMConflictMarker> markers = rule.ConflictMarkers;
+        var command = new ChangeCommand("Add conflict marker to priority rule " + FormatId(ruleId));
+        command.AddStep(() => markers.Add(marker), () => markers.Remove(marker));
+        return CommitWithResult(command, marker);
+    }
+
+    /// <summary>
+    /// Moves the priority rule's conflict marker at the index (0-based) to the lane position.
+    /// </summary>
+    internal ValidationResult MoveConflictMarker(long ruleId, int index, long linkId, int lane, double distance)
+    {
+        VISSIMPriorityRule rule;
+        if (network.PriorityRules == null || !network.PriorityRules.TryGetValue(ruleId, out rule))
+            return ValidationResult.Invalid("Priority rule " + FormatId(ruleId) + " does not exist.");
+        if (index < 0 || index >= rule.ConflictMarkers.Count)
+            return ValidationResult.Invalid("Priority rule " + FormatId(ruleId) + " has no conflict marker " + (index + 1).ToString(CultureInfo.InvariantCulture) + ".");
+        ValidationResult failure = CheckLanePosition(linkId, lane, distance, 0d);
+        if (failure != null)
+            return failure;
+        VISSIMConflictMarker marker = rule.ConflictMarkers[index];
+        var command = new ChangeCommand("Move conflict marker of priority rule " + FormatId(ruleId));
+        command.AddValueChange(value => marker.LinkID = value, marker.LinkID, linkId);
+        command.AddValueChange(value => marker.LaneID = value, marker.LaneID, lane);
+        command.AddValueChange(value => marker.Position = value, marker.Position, distance);
+        return CommitWithResult(command, marker);
+    }
+
+    /// <summary>
+    /// Removes the priority rule's conflict marker at the index (0-based); a rule keeps at least
+    /// one marker (DeletePriorityRules removes the rule).
+    /// </summary>
+    internal ValidationResult DeleteConflictMarker(long ruleId, int index)
+    {
+        VISSIMPriorityRule rule;
+        if (network.PriorityRules == null || !network.PriorityRules.TryGetValue(ruleId, out rule))
+            return ValidationResult.Invalid("Priority rule " + FormatId(ruleId) + " does not exist.");
+        if (index < 0 || index >= rule.ConflictMarkers.Count)
+            return ValidationResult.Invalid("Priority rule " + FormatId(ruleId) + " has no conflict marker " + (index + 1).ToString(CultureInfo.InvariantCulture) + ".");
+        if (rule.ConflictMarkers.Count == 1)
+            return ValidationResult.Invalid("The last conflict marker of priority rule " + FormatId(ruleId) + " can only go with the rule.");
+        var command = new ChangeCommand("Delete conflict marker of priority rule " + FormatId(ruleId));
+        command.RemoveItem(rule.ConflictMarkers, rule.ConflictMarkers[index]);
+        return CommitWithResult(command, rule);
+    }
+
+    /// <summary>
+    /// A new priority rule under the next free number: its stop line at the first lane position,
+    /// and one conflict marker (toMarkerIndex -1: a new one) at the second.
+    /// </summary>
+    internal PriorityRuleData CreatePriorityRule(long linkId, int lane, double position, long toLinkId, int toLane, double toPosition)
+    {
+        return new PriorityRuleData { routeLinkId = NextId(network.PriorityRules), linkId = linkId, laneNumber = lane, position = position, toLinkId = toLinkId, toLaneNumber = toLane, toPosition = toPosition };
+    }
+
+    /// <summary>
+    /// The rule with its conflict marker at the index (0-based) as the "to" part.
+    /// </summary>
+    internal PriorityRuleData ToRecord(VISSIMPriorityRule rule, int markerIndex)
+    {
+        var data = new PriorityRuleData
+        {
+            routeLinkId = rule.ID,
+            routeName = rule.Name ?? string.Empty,
+            linkId = rule.LinkID,
+            laneNumber = rule.LaneID,
+            position = rule.Position,
+            fromVehicleSelection = rule.AffectDrivingDirection,
+            fromAllVehicleTypes = rule.AllVehicleTypes,
+            fromVehicleClasses = rule.VehicleClasses.ToList(),
+            referenceId = rule.SignalControllerID,
+            secondaryId = rule.SignalGroupID,
+            column = rule.SignalState
+        };
+        if (markerIndex >= 0 && markerIndex < rule.ConflictMarkers.Count)
+        {
+            VISSIMConflictMarker marker = rule.ConflictMarkers[markerIndex];
+            data.toMarkerIndex = markerIndex;
+            data.toLinkId = marker.LinkID;
+            data.toLaneNumber = marker.LaneID;
+            data.toPosition = marker.Position;
+            data.toVehicleSelection = marker.EffectDrivingDirection;
+            data.toAllVehicleTypes = marker.AllVehicleTypes;
+            data.toVehicleClasses = marker.VehicleClasses.ToList();
+            data.minGapTime = marker.MinGapTime;
+            data.minClearance = marker.MinClearance;
+            data.maxSpeed = marker.MaxSpeed;
+            data.lookBeyondRedSignal = marker.LookBeyondRedSignal;
+        }
+        return data;
+    }
+
+    /// <summary>
+    /// Adds the priority rule with its one conflict marker.
+    /// </summary>
+    internal ValidationResult Apply(PriorityRuleData data)
+    {
+        Dictionary<long, VISSIMPriorityRule> rules = network.PriorityRules ??= new Dictionary<long, VISSIMPriorityRule>();
+        if (rules.ContainsKey(data.routeLinkId))
+            return ValidationResult.Invalid("Priority rule " + FormatId(data.routeLinkId) + " already exists.");
+        ValidationResult failure = CheckLanePosition(data.linkId, data.laneNumber, data.position, 0d) ?? CheckLanePosition(data.toLinkId, data.toLaneNumber, data.toPosition, 0d);
+        if (failure != null)
+            return failure;
+        var rule = new VISSIMPriorityRule { ID = data.routeLinkId };
+        SetRule(rule, data);
+        var marker = new VISSIMConflictMarker { PriorityRuleID = rule.ID };
+        SetMarker(marker, data);
+        rule.ConflictMarkers.Add(marker);
+        var command = new ChangeCommand("Add priority rule " + FormatId(rule.ID));
+        command.AddStep(() => rules[rule.ID] = rule, () => rules.Remove(rule.ID));
+        return CommitWithResult(command, rule);
+    }
+
+    /// <summary>
+    /// Edits the priority rule and its conflict marker at toMarkerIndex; with no such marker the
+    /// "to" part is added as a new marker.
+    /// </summary>
+    internal ValidationResult Apply(long id, PriorityRuleData data)
+    {
+        VISSIMPriorityRule rule;
+        if (network.PriorityRules == null || !network.PriorityRules.TryGetValue(id, out rule))
+            return ValidationResult.Invalid("Priority rule " + FormatId(id) + " does not exist.");
+        ValidationResult failure = CheckRenumber(network.PriorityRules, id, data.routeLinkId, "Priority rule") ?? CheckLanePosition(data.linkId, data.laneNumber, data.position, 0d) ?? CheckLanePosition(data.toLinkId, data.toLaneNumber, data.toPosition, 0d);
+        if (failure != null)
+            return failure;
+        int index = data.toMarkerIndex;
+        bool newMarker = index < 0 || index >= rule.ConflictMarkers.Count;
+        PriorityRuleData before = ToRecord(rule, newMarker ? -1 : index);
+        var command = new ChangeCommand("Edit priority rule " + FormatId(id));
+        AddRenumber(command, network.PriorityRules, rule, id, data.routeLinkId, value => rule.ID = value);
+        command.AddStep(() => SetRule(rule, data), () => SetRule(rule, before));
+        if (newMarker)
+        {
+            var marker = new VISSIMConflictMarker();
+            SetMarker(marker, data);
+            command.AddStep(() => rule.ConflictMarkers.Add(marker), () => rule.ConflictMarkers.Remove(marker));
+        }
+        else
+        {
+            VISSIMConflictMarker marker = rule.ConflictMarkers[index];
+            command.AddStep(() => SetMarker(marker, data), () => SetMarker(marker, before));
+        }
+        command.AddStep(() => rule.ConflictMarkers.ForEach(item => item.PriorityRuleID = rule.ID), () => rule.ConflictMarkers.ForEach(item => item.PriorityRuleID = rule.ID));
+        return CommitWithResult(command, rule);
+    }
+
+    private static void SetRule(VISSIMPriorityRule rule, PriorityRuleData data)
+    {
+        rule.Name = data.routeName;
+        rule.LinkID = data.linkId;
+        rule.LaneID = data.laneNumber;
+        rule.Position = data.position;
+        rule.AffectDrivingDirection = data.fromVehicleSelection;
+        rule.AllVehicleTypes = data.fromAllVehicleTypes;
+        rule.VehicleClasses = data.fromVehicleClasses.ToList();
+        rule.SignalControllerID = data.referenceId;
+        rule.SignalGroupID = data.secondaryId;
+        rule.SignalState = data.column;
+    }
+
+    private static void SetMarker(VISSIMConflictMarker marker, PriorityRuleData data)
+    {
+        marker.LinkID = data.toLinkId;
+        marker.LaneID = data.toLaneNumber;
+        marker.Position = data.toPosition;
+        marker.EffectDrivingDirection = data.toVehicleSelection;
+        marker.AllVehicleTypes = data.toAllVehicleTypes;
+        marker.VehicleClasses = data.toVehicleClasses.ToList();
+        marker.MinGapTime = data.minGapTime;
+        marker.MinClearance = data.minClearance;
+        marker.MaxSpeed = data.maxSpeed;
+        marker.LookBeyondRedSignal = data.lookBeyondRedSignal;
+    }
+
     private static long NextId<T>(Dictionary<long, T> items)
     {
         return items == null || items.Count == 0 ? 1L : items.Keys.Max() + 1L;

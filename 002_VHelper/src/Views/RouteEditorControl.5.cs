@@ -588,10 +588,10 @@ namespace Views
 				return;
 			}
 			BeginRuleEdit();
-			command.Request = command.Converter.OnNetworkChanged(a.GetPolyline().ID, b, a.Distance, d.GetPolyline().ID, e, d.Distance);
+			command.Request = command.Converter.CreatePriorityRule(a.GetPolyline().ID, b, a.Distance, d.GetPolyline().ID, e, d.Distance);
 			if (GetRuleResolver() == null)
 			{
-				ShowResult(command.Converter.OnNetworkChanged(command.Request));
+				ShowResult(command.Converter.Apply(command.Request));
 			}
 			else
 			{
@@ -758,7 +758,7 @@ namespace Views
 				a.Handled = true;
 				if (!isClick && !target.IsNull())
 				{
-					ValidationResult result = GetNetwork().OnNetworkChanged(conflictMarkerId, agoi, target.GetPolyline().ID, lane, target.Distance);
+					ValidationResult result = GetNetwork().MoveConflictMarker(conflictMarkerId, agoi, target.GetPolyline().ID, lane, target.Distance);
 					RaiseMessage(result.IsValid() ? result.GetMessage() + RuntimeGuard.Lookup(1924430770) : result.GetMessage());
 				}
 				return true;
@@ -845,7 +845,7 @@ namespace Views
 			// and the rule stays selected. Otherwise the whole rule is deleted and the selection
 			// cleared; for example, agoi = 0 with a single marker deletes the rule.
 			bool markerOnly = agoi >= 0 && rule.ConflictMarkers.Count > 1;
-			ValidationResult result = markerOnly ? GetNetwork().OnNetworkChanged(rule.ID, agoi) : GetNetwork().DeletePriorityRules(new long[] { rule.ID });
+			ValidationResult result = markerOnly ? GetNetwork().DeleteConflictMarker(rule.ID, agoi) : GetNetwork().DeletePriorityRules(new long[] { rule.ID });
 			if (result.IsValid())
 			{
 				SelectRule(markerOnly ? rule.ID : 0L, -1);
@@ -868,7 +868,7 @@ namespace Views
 			{
 				return;
 			}
-			applier.request = applier.host.OnNetworkChanged(applier.rule, Math.Min(Math.Max(0, b), Math.Max(0, applier.rule.ConflictMarkers.Count - 1)));
+			applier.request = applier.host.ToRecord(applier.rule, Math.Min(Math.Max(0, b), Math.Max(0, applier.rule.ConflictMarkers.Count - 1)));
 			Dispatcher.BeginInvoke(new Action(applier.ApplyPriorityRule));
 		}
 
