@@ -280,6 +280,35 @@ internal sealed partial class NetworkEditor
     }
 
     /// <summary>
+    /// The outline of a circle drawn from its centre: 32 points on the circle.
+    /// </summary>
+    internal static List<Point> ifx(Point center, double radius)
+    {
+        const int count = 32;
+        var points = new List<Point>(count);
+        for (int i = 0; i < count; i++)
+        {
+            double angle = 2d * Math.PI * i / count;
+            points.Add(new Point(center.X + radius * Math.Cos(angle), center.Y + radius * Math.Sin(angle)));
+        }
+        return points;
+    }
+
+    /// <summary>
+    /// The outline of a rectangle drawn from its first edge (start to end) and the signed
+    /// distance across it, along the edge's normal (-y, x).
+    /// </summary>
+    internal static List<Point> ifw(Point start, Point end, double distance)
+    {
+        Vector edge = end - start;
+        Vector offset = new Vector(-edge.Y, edge.X);
+        if (offset.Length > 0d)
+            offset.Normalize();
+        offset *= distance;
+        return new List<Point> { start, end, end + offset, start + offset };
+    }
+
+    /// <summary>
     /// A distance along a link in metres, as the status bar shows it.
     /// </summary>
     internal string FormatDistance(double distance)
