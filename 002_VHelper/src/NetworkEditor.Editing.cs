@@ -1232,6 +1232,90 @@ internal sealed partial class NetworkEditor
         marker.LookBeyondRedSignal = data.lookBeyondRedSignal;
     }
 
+    /// <summary>
+    /// A new obstacle under the next free number (display type 51, level 1), for its dialog.
+    /// </summary>
+    internal SignalData CreateObstacle()
+    {
+        return new SignalData { id = NextId(network.Obstacles) };
+    }
+
+    internal SignalData ToRecord(ElevatedObstacle item)
+    {
+        return new SignalData { id = item.ID, name = item.Name ?? string.Empty, laneNumber = item.Level, typeCode = item.DisplayTypeID, position = item.Height, length = item.ZOffsetB, height = item.ObstacleDistance };
+    }
+
+    /// <summary>
+    /// Adds the obstacle with the drawn outline.
+    /// </summary>
+    internal ValidationResult Apply(IList<Point> points, SignalData data)
+    {
+        Dictionary<long, ElevatedObstacle> items = network.Obstacles ??= new Dictionary<long, ElevatedObstacle>();
+        if (items.ContainsKey(data.id))
+            return ValidationResult.Invalid("Obstacle " + FormatId(data.id) + " already exists.");
+        if (points == null || points.Count < 3)
+            return ValidationResult.Invalid("An outline needs at least 3 points.");
+        var item = new ElevatedObstacle { ID = data.id, Points = points.ToList() };
+        SetObstacle(item, data);
+        var command = new ChangeCommand("Add obstacle " + FormatId(data.id));
+        command.AddStep(() => items[item.ID] = item, () => items.Remove(item.ID));
+        return CommitWithResult(command, item);
+    }
+
+    internal ValidationResult Apply(long id, SignalData data)
+    {
+        ElevatedObstacle item;
+        if (network.Obstacles == null || !network.Obstacles.TryGetValue(id, out item))
+            return ValidationResult.Invalid("Obstacle " + FormatId(id) + " does not exist.");
+        ValidationResult failure = CheckRenumber(network.Obstacles, id, data.id, "Obstacle");
+        if (failure != null)
+            return failure;
+        SignalData before = ToRecord(item);
+        var command = new ChangeCommand("Edit obstacle " + FormatId(id));
+        AddRenumber(command, network.Obstacles, item, id, data.id, value => item.ID = value);
+        command.AddStep(() => SetObstacle(item, data), () => SetObstacle(item, before));
+        return CommitWithResult(command, item);
+    }
+
+    private static void SetObstacle(ElevatedObstacle item, SignalData data)
+    {
+        item.Name = data.name;
+        item.Level = data.laneNumber;
+        item.DisplayTypeID = data.typeCode;
+        item.Height = data.position;
+        item.ZOffsetB = data.length;
+        item.ObstacleDistance = data.height;
+    }
+
+    /// <summary>
+    /// Adds a section with the drawn outline under the next free number.
+    /// </summary>
+    internal ValidationResult AddSection(IList<Point> points)
+    {
+        Dictionary<long, MapElement> items = network.Sections ??= new Dictionary<long, MapElement>();
+        if (points == null || points.Count < 3)
+            return ValidationResult.Invalid("An outline needs at least 3 points.");
+        var item = new MapElement { ID = NextId(items), Points = points.ToList() };
+        var command = new ChangeCommand("Add section " + FormatId(item.ID));
+        command.AddStep(() => items[item.ID] = item, () => items.Remove(item.ID));
+        return CommitWithResult(command, item);
+    }
+
+    internal ValidationResult DeleteObstacles(IEnumerable<long> ids)
+    {
+        return DeleteEntries(network.Obstacles, ids, "obstacle");
+    }
+
+    internal ValidationResult DeleteSections(IEnumerable<long> ids)
+    {
+        return DeleteEntries(network.Sections, ids, "section");
+    }
+
+    internal ValidationResult DeleteNodes(IEnumerable<long> ids)
+    {
+        return DeleteEntries(network.Nodes, ids, "node");
+    }
+
     private static long NextId<T>(Dictionary<long, T> items)
     {
         return items == null || items.Count == 0 ? 1L : items.Keys.Max() + 1L;

@@ -339,10 +339,10 @@ namespace Views
         this.SelectObstacles();
         // The request value is taken after SelectObstacles and before the work is queued, so the
         // deferred call uses the value from submit time.
-        operation.request = operation.selector.apyv();
+        operation.request = operation.selector.CreateObstacle();
         if (this.GetNodeBuilder() == null)
         {
-          this.ReportOperationResult(operation.selector.ifw(operation.points, operation.request));
+          this.ReportOperationResult(operation.selector.Apply(operation.points, operation.request));
         }
         else
         {
@@ -383,19 +383,19 @@ namespace Views
         return;
       // The request is built now from the current polyline; only applying it is deferred to the
       // Dispatcher.
-      applier.request = applier.selector.ifw(applier.polyline);
+      applier.request = applier.selector.ToRecord(applier.polyline);
       this.Dispatcher.BeginInvoke((Delegate) new Action(applier.ApplyPolyline), Array.Empty<object>());
     }
 
     /// <summary>
-    /// Passes the id in agnd to the network's ige call as a one-element list, and clears the
+    /// Passes the id in agnd to the network's DeleteObstacles call as a one-element list, and clears the
     /// selection through SetObstacleId only when the result is valid.
     /// </summary>
     internal void DeleteSection()
     {
       if (this.selectedObstacleId == 0L || this.GetNetwork() == null)
         return;
-      ValidationResult result = this.GetNetwork().ige((IEnumerable<long>) new long[1]
+      ValidationResult result = this.GetNetwork().DeleteObstacles((IEnumerable<long>) new long[1]
       {
         this.selectedObstacleId
       });
@@ -468,7 +468,7 @@ namespace Views
       if (network == null)
         return;
       this.SelectSections();
-      ValidationResult result = network.ifw(a);
+      ValidationResult result = network.AddSection(a);
       MapElement tag;
       if (result.IsValid() && (tag = result.GetPayload() as MapElement) != null)
       {
@@ -806,14 +806,14 @@ namespace Views
     }
 
     /// <summary>
-    /// Deletes the node id in agnb through the network's igd call and clears it only when the
+    /// Deletes the node id in agnb through the network's DeleteNodes call and clears it only when the
     /// result is valid.
     /// </summary>
     internal void DeleteNode()
     {
       if (this.selectedNodeId == 0L || this.GetNetwork() == null)
         return;
-      ValidationResult result = this.GetNetwork().igd((IEnumerable<long>) new long[1]
+      ValidationResult result = this.GetNetwork().DeleteNodes((IEnumerable<long>) new long[1]
       {
         this.selectedNodeId
       });
@@ -823,14 +823,14 @@ namespace Views
     }
 
     /// <summary>
-    /// Deletes the id in agnc through the network's igm call and clears it with SetSectionId only
+    /// Deletes the id in agnc through the network's DeleteSections call and clears it with SetSectionId only
     /// when the result is valid.
     /// </summary>
     internal void DeleteObstacle()
     {
       if (this.selectedSectionId == 0L || this.GetNetwork() == null)
         return;
-      ValidationResult result = this.GetNetwork().igm((IEnumerable<long>) new long[1]
+      ValidationResult result = this.GetNetwork().DeleteSections((IEnumerable<long>) new long[1]
       {
         this.selectedSectionId
       });
