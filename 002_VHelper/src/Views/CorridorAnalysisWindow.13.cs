@@ -652,6 +652,13 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
   private sealed class DemandClassFlag
   {
     public bool isHot;
+
+    /// <summary>
+    /// A HOT run estimates the HOT share on top of a general-purpose result that already stands,
+    /// so its run is the preview kind: CorridorAnalyzer.Run then keeps the zones' general-purpose
+    /// targets as they are.
+    /// </summary>
+    internal bool IsPreview => this.isHot;
   }
 
   private sealed class CorridorLabelContext
@@ -1136,5 +1143,214 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     public int simulationId;
     
     public int runNumber;
+  }
+
+  /// <summary>
+  /// Pairs a scenario with the demand-class flag of the run that built it, so that CreateSettings
+  /// can be handed to Task.Run as a parameterless function; RunContext does the same for the
+  /// retry.
+  /// </summary>
+  private sealed class ProviderContext
+  {
+    public CorridorAnalysisWindow.DemandClassFlag ViewMode;
+
+    public ScenarioData Source;
+
+    internal AnalysisResult CreateSettings() => CorridorAnalyzer.Run(this.Source, !this.ViewMode.IsPreview);
+  }
+
+  /// <summary>
+  /// Body of ProcessCorridorsAsync. Each given corridor is selected in turn with its results kept
+  /// (suppressResultReset), its count comparisons are built and stamped with its name, and a
+  /// corridor whose comparisons cannot be built adds its name and reason to alck while the run
+  /// goes on. The first selection comes back afterwards, the combined list becomes the
+  /// all-corridor ResultRecords and the result window shows it. The task's result tells whether
+  /// any corridor gave comparisons. alpg is the state, alph the builder, alpi and alpj the
+  /// arguments and alpk the window.
+  /// </summary>
+  private sealed class CorridorLoadStateMachine : IAsyncStateMachine
+  {
+    public int alpg;
+
+    public AsyncTaskMethodBuilder<bool> alph;
+
+    public VISSIMNetwork alpi;
+
+    public List<FreewayCorridorDefinition> alpj;
+
+    public CorridorAnalysisWindow alpk;
+
+    void IAsyncStateMachine.MoveNext()
+    {
+      bool result;
+      try
+      {
+        result = this.ProcessCorridors();
+      }
+      catch (Exception ex)
+      {
+        this.alpg = -2;
+        this.alpi = (VISSIMNetwork) null;
+        this.alpj = (List<FreewayCorridorDefinition>) null;
+        this.alph.SetException(ex);
+        return;
+      }
+      this.alpg = -2;
+      this.alpi = (VISSIMNetwork) null;
+      this.alpj = (List<FreewayCorridorDefinition>) null;
+      this.alph.SetResult(result);
+    }
+
+    private bool ProcessCorridors()
+    {
+      CorridorAnalysisWindow window = this.alpk;
+      FreewayCorridorDefinition firstSelection = window.SelectedCorridor;
+      List<CountComparison2> records = new List<CountComparison2>();
+      int built = 0;
+      window.suppressResultReset = true;
+      try
+      {
+        foreach (FreewayCorridorDefinition corridor in this.alpj)
+        {
+          // The network the run was prepared for must still be the loaded one.
+          if (window.GetNetwork() != this.alpi)
+            break;
+          window.SelectedCorridor = corridor;
+          try
+          {
+            CorridorAnalysisWindow.AssignCorridorName(records, corridor, (IEnumerable<CountComparison2>) window.BuildOdmeResults((FlowAssignment) null));
+            ++built;
+          }
+          catch (Exception ex)
+          {
+            AppUtilities.Log.Warn(ex, "Corridor comparison failed for " + corridor.Name);
+            window.alck.Add((string.IsNullOrWhiteSpace(corridor.Name) ? corridor.Id.ToString((IFormatProvider) CultureInfo.InvariantCulture) : corridor.Name) + ": " + ex.Message);
+          }
+        }
+      }
+      finally
+      {
+        window.SelectedCorridor = firstSelection;
+        window.suppressResultReset = false;
+      }
+      window.ResultRecords = records;
+      window.alci = true;
+      window.corridorCount = this.alpj.Count;
+      window.customStatus = (string) null;
+      window.ShowResultWindow(true);
+      window.ApplyCountDifferences();
+      return built > 0;
+    }
+
+    [DebuggerHidden]
+    void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+    {
+    }
+  }
+
+  /// <summary>
+  /// Carries the zone id and name filters into an optimisation run: BuildOdmeResult runs the
+  /// filtered estimation and writes its vehicle inputs.
+  /// </summary>
+  private sealed class OdmeResultLookup
+  {
+    public CorridorAnalysisWindow Owner;
+
+    public ISet<int> ZoneIds;
+
+    public ISet<string> ZoneNames;
+
+    /// <summary>
+    /// Returns null with message set when the filtered estimation fails; otherwise the status of
+    /// applying the record's vehicle inputs to the network it ran on.
+    /// </summary>
+    internal ImportStatus BuildOdmeResult(out string message)
+    {
+      VISSIMNetwork network;
+      CorridorODMEResultRecord record;
+      List<LinkRecord3> links;
+      return !this.Owner.TryRunOdmeWithFilters(this.ZoneIds, this.ZoneNames, out network, out record, out links, out message) ? (ImportStatus) null : this.Owner.CreateRunContext(network).ApplyVehicleInputs(record, (IList<LinkRecord3>) links);
+    }
+  }
+
+  /// <summary>
+  /// The corridor selector groups corridors by their type, the same key its sort order ranks
+  /// first.
+  /// </summary>
+  private sealed partial class CorridorGroupDescription
+  {
+    public override object GroupNameFromItem(object item, int level, CultureInfo culture)
+    {
+      return (object) (item as FreewayCorridorDefinition)?.CorridorType;
+    }
+  }
+
+  private sealed partial class CalibrationRequest
+  {
+    public CorridorAnalysisWindow Owner;
+
+    public ISet<int> IdFilter;
+
+    public ISet<string> CodeFilter;
+  }
+
+  /// <summary>
+  /// The corridor's layout values that CorridorStateKey serialises into one key.
+  /// </summary>
+  private sealed class CorridorSnapshot<TId, TType, TOrientation, TDisplayMode, TPaths, TConnections, TOverrides>
+  {
+    public CorridorSnapshot(TId id, TType corridorType, TOrientation displayOrientation, TDisplayMode arterialPathDisplayMode, TPaths paths, TConnections pathConnections, TOverrides arterialIntersectionDisplayOverrides)
+    {
+      this.Id = id;
+      this.CorridorType = corridorType;
+      this.DisplayOrientation = displayOrientation;
+      this.ArterialPathDisplayMode = arterialPathDisplayMode;
+      this.Paths = paths;
+      this.PathConnections = pathConnections;
+      this.ArterialIntersectionDisplayOverrides = arterialIntersectionDisplayOverrides;
+    }
+
+    public TId Id { get; }
+
+    public TType CorridorType { get; }
+
+    public TOrientation DisplayOrientation { get; }
+
+    public TDisplayMode ArterialPathDisplayMode { get; }
+
+    public TPaths Paths { get; }
+
+    public TConnections PathConnections { get; }
+
+    public TOverrides ArterialIntersectionDisplayOverrides { get; }
+  }
+
+  /// <summary>
+  /// Starts one estimation pass: simulationId and runNumber tag its progress (step simulationId of
+  /// runNumber) and showMessage lets its failures show a message box.
+  /// </summary>
+  [AsyncStateMachine(typeof(CorridorAnalysisWindow.AsyncLoadState))]
+  [DebuggerStepThrough]
+  private Task<bool> RunCalibrationAsync(int simulationId, int runNumber, bool showMessage)
+  {
+    CorridorAnalysisWindow.AsyncLoadState stateMachine = new CorridorAnalysisWindow.AsyncLoadState();
+    stateMachine.builder = AsyncTaskMethodBuilder<bool>.Create();
+    stateMachine.alul = this;
+    stateMachine.alui = simulationId;
+    stateMachine.runNumber = runNumber;
+    stateMachine.aluk = showMessage;
+    stateMachine.alug = -1;
+    stateMachine.builder.Start<CorridorAnalysisWindow.AsyncLoadState>(ref stateMachine);
+    return stateMachine.builder.Task;
+  }
+
+  private sealed partial class DelegateCache
+  {
+    /// <summary>
+    /// A count is known by its name: the retry leaves out every count of the first attempt.
+    /// </summary>
+    internal string GetMatcherKey(SequenceMatcher matcher) => matcher.Name;
+
+    internal int GetCorridorId(FreewayCorridorDefinition corridor) => corridor.Id;
   }
 }

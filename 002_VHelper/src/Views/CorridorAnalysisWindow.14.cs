@@ -1069,7 +1069,7 @@ namespace Views
 
             public ISet<int> intIds;
 
-            public ISet<string> names;
+            public ISet<string> stringIds;
 
             /// <summary>
             /// Returns null when TryRunOdmeWithFilters fails, with message as that call set it. On
@@ -1081,7 +1081,7 @@ namespace Views
                 VISSIMNetwork network;
                 CorridorODMEResultRecord record;
                 List<LinkRecord3> links;
-                return (!window.TryRunOdmeWithFilters(intIds, names, out network, out record, out links, out message)) ? null : window.CreateRunContext(network).Export(record, links);
+                return (!window.TryRunOdmeWithFilters(intIds, stringIds, out network, out record, out links, out message)) ? null : window.CreateRunContext(network).Export(record, links);
             }
         }
 
