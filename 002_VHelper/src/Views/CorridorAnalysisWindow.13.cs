@@ -527,12 +527,12 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
             // zoneVolumes here holds the network's link capacities, which are passed to the
             // analyzer.
             this.zoneVolumes = CapacityCalculator.GetLinkCapacities(this.network);
-            this.splitInput.segments = this.owner.GetNetworkSession().GetCache().GetItems();
-            this.splitInput.adjustments = this.owner.GetBottleneckAdjustments();
-            this.splitInput.queueModel = QueueModel.FromFileOrDefault(this.owner.VHelperFile);
+            this.splitInput.Segments = this.owner.GetNetworkSession().GetCache().GetItems();
+            this.splitInput.Factors = this.owner.GetBottleneckAdjustments();
+            this.splitInput.Queue = QueueModel.FromFileOrDefault(this.owner.VHelperFile);
             // The analyzer combines the queue model's congestion capacity per lane and discharge
             // headway with the link capacities and the bottleneck adjustments.
-            this.splitInput.analyzer = new FreewayAnalyzer(this.splitInput.queueModel.CongestionCapacityPerLane(), this.splitInput.queueModel.DischargeHeadway(), this.zoneVolumes, this.splitInput.adjustments, null);
+            this.splitInput.Analyzer = new FreewayAnalyzer(this.splitInput.Queue.CongestionCapacityPerLane(), this.splitInput.Queue.DischargeHeadway(), this.zoneVolumes, this.splitInput.Factors, null);
             pending = Task.Run<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>>(new Func<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>>(this.splitInput.SplitCorridors)).GetAwaiter();
             if (!pending.IsCompleted)
             {
@@ -564,7 +564,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
           // Item1 becomes the cache columns; Item2 is used only to build the congestion section
           // settings.
           this.owner.GetNetworkSession().GetCache().SetColumns((IList<CorridorSegmentInfo>) this.segmentList);
-          this.owner.GetNetworkSession().GetCache().SetSettings(this.owner.BuildCongestionSection(this.network, this.splitInput.segments, (IList<CorridorSegmentInfo>) this.segmentList, this.splitResult.Item2, (IReadOnlyDictionary<int, FactorSet>) this.splitInput.adjustments));
+          this.owner.GetNetworkSession().GetCache().SetSettings(this.owner.BuildCongestionSection(this.network, this.splitInput.Segments, (IList<CorridorSegmentInfo>) this.segmentList, this.splitResult.Item2, (IReadOnlyDictionary<int, FactorSet>) this.splitInput.Factors));
           this.owner.GetNetworkView().Render(this.network, ImportMode.Congestion, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, this.owner.GetNetworkSession().GetCache().GetReadOnlyItems(), (IReadOnlyList<CorridorSegmentInfo>) this.segmentList, (ItemCollection2) null, true, this.owner.CreateSelectionState().WithSettings(this.owner.GetNetworkSession().GetCache().GetSettings()));
           this.owner.ApplyViewModeWithOptions(CorridorAnalysisWindow.CorridorStage.Congestion, this.owner.SelectedCorridor?.Id, false, false);
           this.owner.GetNetworkView().Refresh();

@@ -195,14 +195,14 @@ namespace Views
                     return false;
                 }
                 // A false result stops the run; this method shows no further message of its own.
-                if (!window.TryBuildCorridorPaths(runState.network, out runState.corridorPaths, true))
+                if (!window.TryBuildCorridorPaths(runState.network, out runState.pathSet, true))
                 {
                     return false;
                 }
                 // Picks the first built path that runState.IsMatchingPath accepts and ignores
                 // later matches. When nothing matches, a dialog is shown and the run stops.
-                runState.path = runState.corridorPaths.Paths.FirstOrDefault(runState.IsMatchingPath);
-                if (runState.path == null)
+                runState.pathRecord = runState.pathSet.Paths.FirstOrDefault(runState.IsMatchingPath);
+                if (runState.pathRecord == null)
                 {
                     MessageBox.Show(LocalizedStrings.GetString(1924442838), LocalizedStrings.GetString(1924442645), MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     return false;
@@ -266,6 +266,10 @@ namespace Views
             {
                 rule = value;
             }
+
+            public NetworkElement OriginZone { get; set; }
+
+            public NetworkElement DestinationZone { get; set; }
 
             public string Summary
             {
@@ -1137,9 +1141,9 @@ namespace Views
                 // assignment through ReportAboveSplit; ProgressScaleClosure does the scaling.
                 ProgressScaleClosure scale = new ProgressScaleClosure
                 {
-                    progress = progress,
+                    Progress = progress,
 
-                    splitPercent = ((corridors.Count == 0) ? 100 : ((paths.Count == 0) ? 0 : 80)),
+                    Split = ((corridors.Count == 0) ? 100 : ((paths.Count == 0) ? 0 : 80)),
                 };
                 // With no paths nothing is analysed and an empty list is returned.
                 List<List<SegmentLaneSet>> segments = ((paths.Count != 0) ? CorridorAnalysisWindow.ComputeAllPaths(network, paths, timings, new System.Progress<int>(scale.ReportBelowSplit), cancellationToken) : new List<List<SegmentLaneSet>>());

@@ -460,7 +460,7 @@ namespace Views
 			if (!(e.PropertyName != RuntimeGuard.Lookup(1924560008)) && sender is VHelper.ArterialTurnMovementRow arterialTurnMovementRow && arterialTurnMovementRow.Movement != null && SelectedCorridor != null)
 			{
 				TurnMovementContext context = new TurnMovementContext();
-				context.amof = arterialTurnMovementRow;
+				context.Row = arterialTurnMovementRow;
 				string text = ((!(arterialTurnMovementRow.Code == RuntimeGuard.Lookup(1924556743))) ? (arterialTurnMovementRow.Code ?? string.Empty) : string.Empty);
 				// The code list is created on first use.
 				if (SelectedCorridor.TurnMovementCodes == null)
@@ -738,8 +738,8 @@ namespace Views
 		internal BottleneckEditorWindow2 CreateReportWindow(RoutingContext context, CorridorSection section, bool includeArterialDemand)
 		{
 			ReportWindowContext reportContext = new ReportWindowContext();
-			reportContext.amip = this;
-			reportContext.amiq = includeArterialDemand;
+			reportContext.window = this;
+			reportContext.useAlternate = includeArterialDemand;
 			return new BottleneckEditorWindow2(SelectedCorridor, context, section, FreewayAnalysis.ffh(GetNetwork(), VHelperFile), reportContext.GetNameFromRow, reportContext.GetLabelFromRow, reportContext.IsInRange, reportContext.LoadSelectedRow, SelectedCorridor?.Bottleneck?.FitCountHoursToEstimate ?? true, ApplyFitCountHours, reportContext.BuildSegmentSelection, ApplyFitRawCounts, reportContext.ApplyRecord);
 		}
 	}

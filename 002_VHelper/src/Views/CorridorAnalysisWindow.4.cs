@@ -391,7 +391,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 	private bool TryBuildFromDemand(out ItemCollection2 a)
 	{
 		DemandInputContext context = new DemandInputContext();
-		context.owner = this;
+		context.Owner = this;
 		context.Source = new CommandEntry("Arterial volume distance", new Action<string>(context.SetStatus), "Select an origin zone west of this freeway corridor.", true, false);
 		return TryPrepareOdSetFromRequest(context.Source, new Func<bool>(context.EnsureMatrixLoaded), new Func<Tuple<IList<string>, double[,]>>(context.GetMatrixData), out a);
 	}

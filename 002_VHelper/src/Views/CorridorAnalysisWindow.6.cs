@@ -558,8 +558,8 @@ namespace Views
         {
             CorridorAnalysisWindow.CorridorMatchFilter filter = new CorridorAnalysisWindow.CorridorMatchFilter();
             message = null;
-            filter.alxe = GetNetworkSession()?.aqqg().atpb();
-            if (filter.alxe == null || corridor == null || filter.alxe.qxi() != corridor.Id)
+            filter.section = GetNetworkSession()?.aqqg().atpb();
+            if (filter.section == null || corridor == null || filter.section.qxi() != corridor.Id)
             {
                 return null;
             }
@@ -568,19 +568,19 @@ namespace Views
             RoutePlanBundle match = plans?.FirstOrDefault(filter.IsInCorridor);
             if (match == null)
             {
-                message = LocalizedStrings.GetString(1924460814) + filter.alxe.arsc() + LocalizedStrings.GetString(1924460873);
+                message = LocalizedStrings.GetString(1924460814) + filter.section.arsc() + LocalizedStrings.GetString(1924460873);
                 return null;
             }
             System.Collections.Generic.List<SegmentLaneSet> segments;
             string error;
-            if (!filter.alxe.qxi(index, (System.Collections.Generic.IList<SegmentLaneSet>)match.GetChecks(), out segments, out error))
+            if (!filter.section.qxi(index, (System.Collections.Generic.IList<SegmentLaneSet>)match.GetChecks(), out segments, out error))
             {
                 message = LocalizedStrings.GetString(1924461207) + error + LocalizedStrings.GetString(1924461302);
                 return null;
             }
             // On success the message names the corridor and adds one of two endings chosen by
             // arsg().
-            message = LocalizedStrings.GetString(1924461267) + filter.alxe.arsc() + LocalizedStrings.GetString(1924461250) + (filter.alxe.arsg() ? LocalizedStrings.GetString(1924461071) : LocalizedStrings.GetString(1924545334));
+            message = LocalizedStrings.GetString(1924461267) + filter.section.arsc() + LocalizedStrings.GetString(1924461250) + (filter.section.arsg() ? LocalizedStrings.GetString(1924461071) : LocalizedStrings.GetString(1924545334));
             return new System.Collections.Generic.List<RoutePlanBundle>
             {
                 new RoutePlanBundle(match.GetPlan(), segments)
@@ -883,7 +883,7 @@ namespace Views
             CorridorAnalysisWindow.CorridorRunStateMachine stateMachine = new CorridorAnalysisWindow.CorridorRunStateMachine();
             stateMachine.builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<bool>.Create();
             stateMachine.window = this;
-            stateMachine.amho = -1;
+            stateMachine.state = -1;
             stateMachine.builder.Start(ref stateMachine);
             return stateMachine.builder.Task;
         }

@@ -422,6 +422,20 @@ namespace Views
 
         private global::System.Windows.Controls.TabControl alip => this.VolumeTabs;
 
+        private global::System.Collections.ObjectModel.ObservableCollection<global::VHelper.FreewayCorridorDefinition> corridors { get => this.corridorItems; set => this.corridorItems = value; }
+
+        private global::IAnalysisCommand analysisCommand { get => this.currentCommand; set => this.currentCommand = value; }
+
+        private global::System.Collections.Generic.IList<string> feasibilityZoneNames => this.zoneLabels;
+
+        private global::System.Collections.Generic.Dictionary<global::System.Windows.Controls.DataGridColumn, int> columnOrder => this.columnIndexes;
+
+        private global::CorridorMatrices odMatrix;
+
+        private global::CancellableOperation activeViewState;
+
+        private global::System.Collections.Generic.IReadOnlyDictionary<string, double> demandFactors;
+
         private string albf;
 
         private global::System.Collections.Generic.HashSet<long> albh = new global::System.Collections.Generic.HashSet<long>();
