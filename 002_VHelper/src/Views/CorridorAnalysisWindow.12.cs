@@ -330,6 +330,16 @@ namespace Views
                 public static Func<KeyValuePair<long, double>, double> ValueSelector;
                 public static Func<IGrouping<long, KeyValuePair<long, double>>, KeyValuePair<long, double>> GroupSelector;
                 public static readonly DelegateCache Instance = new DelegateCache();
+
+                /// <summary>
+                /// Groups a zone's demand entries by the zone's link key.
+                /// </summary>
+                internal long alrc(KeyValuePair<long, double> entry) => entry.Key;
+
+                /// <summary>
+                /// One pair per zone: its demand from both sides added up.
+                /// </summary>
+                internal KeyValuePair<long, double> alrc(IGrouping<long, KeyValuePair<long, double>> group) => new KeyValuePair<long, double>(group.Key, group.Sum(entry => entry.Value));
             }
         }
 

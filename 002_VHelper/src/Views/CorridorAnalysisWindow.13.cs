@@ -1353,4 +1353,48 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 
     internal int GetCorridorId(FreewayCorridorDefinition corridor) => corridor.Id;
   }
+
+  /// <summary>
+  /// Starts the background runner: triggerButton is disabled while computation runs on the thread
+  /// pool; onResult gets its result (a persisted run only while the view it started on is still
+  /// shown), onCancel runs when it is cancelled and onError gets any other failure.
+  /// </summary>
+  [AsyncStateMachine(typeof(CorridorAnalysisWindow.BackgroundTaskState<>))]
+  [DebuggerStepThrough]
+  private Task RunInBackground<TResult>(System.Windows.Controls.Button triggerButton, Func<IProgress<int>, CancellationToken, TResult> computation, Action<TResult> onResult, bool persistResult, Action onCancel, Action<Exception> onError)
+  {
+    CorridorAnalysisWindow.BackgroundTaskState<TResult> stateMachine = new CorridorAnalysisWindow.BackgroundTaskState<TResult>();
+    stateMachine.builder = AsyncTaskMethodBuilder.Create();
+    stateMachine.window = this;
+    stateMachine.triggerButton = triggerButton;
+    stateMachine.computation = computation;
+    stateMachine.onResult = onResult;
+    stateMachine.persistResult = persistResult;
+    stateMachine.onCancel = onCancel;
+    stateMachine.onError = onError;
+    stateMachine.state = -1;
+    stateMachine.builder.Start<CorridorAnalysisWindow.BackgroundTaskState<TResult>>(ref stateMachine);
+    return stateMachine.builder.Task;
+  }
+
+  /// <summary>
+  /// Picks the vehicle class remembered by id when it is among the candidates; otherwise the
+  /// candidate with the lowest rank, the first one in list order among equal ranks. No candidates
+  /// give null.
+  /// </summary>
+  private static SignalSettings SelectPreferredVehicleClass(IEnumerable<SignalSettings> candidates, int? preferredId, Func<SignalSettings, int> rank)
+  {
+    List<SignalSettings> list = candidates.Where(candidate => candidate != null).ToList();
+    if (preferredId.HasValue)
+    {
+      SignalSettings preferred = list.FirstOrDefault(candidate => candidate.ID == preferredId.Value);
+      if (preferred != null)
+        return preferred;
+    }
+    return list.Select((candidate, index) => new { candidate, index })
+               .OrderBy(entry => rank(entry.candidate))
+               .ThenBy(entry => entry.index)
+               .Select(entry => entry.candidate)
+               .FirstOrDefault();
+  }
 }

@@ -812,7 +812,7 @@ namespace Views
                 task = new BackgroundTask<TResult>
                 {
                     owner = window,
-                    computation = computation,
+                    work = computation,
                 };
                 if (window.ShowRunningMessageIfBusy(LocalizedStrings.GetString(1924444498)))
                 {

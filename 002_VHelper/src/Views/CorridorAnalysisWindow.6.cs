@@ -38,7 +38,7 @@ namespace Views
         private static double BuildMatrixGrid(CorridorAnalysisWindow.GridBinder binder, out VHelper.ODMatrixRowViewModel sumRow, out VHelper.ODMatrixRowViewModel targetRow)
         {
             CorridorAnalysisWindow.ClampedValueReader reader = new CorridorAnalysisWindow.ClampedValueReader();
-            reader.alue = binder;
+            reader.Binder = binder;
             System.Windows.Controls.DataGrid grid = binder.GetGrid();
             System.Collections.Generic.IList<string> headers = binder.GetColumnHeaders();
             int count = headers.Count;
