@@ -1397,4 +1397,13 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
                .Select(entry => entry.candidate)
                .FirstOrDefault();
   }
+
+  /// <summary>
+  /// The zone view's rows changed (the zone list or its search filter): the shown-of-total zone
+  /// count follows.
+  /// </summary>
+  private void OnCorridorZoneViewChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+  {
+    this.UpdateSummaryText();
+  }
 }

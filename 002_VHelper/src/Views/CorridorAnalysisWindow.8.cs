@@ -239,7 +239,7 @@ namespace Views
 		/// showMessages is false, failures are reported only through the log and WindowStatus,
 		/// except for a new invalid-error message.
 		/// </summary>
-		internal bool LoadCorridorZones(bool showMessages)
+		internal bool LoadCorridorZones(bool showMessageWhenFail)
 		{
 			VISSIMNetwork vissimnetwork = this.GetNetwork();
 			bool flag = vissimnetwork == null;
@@ -247,7 +247,7 @@ namespace Views
 			if (flag)
 			{
 				this.ResetCorridorZones();
-				if (showMessages)
+				if (showMessageWhenFail)
 				{
 					this.GetOrCreateCommand().__n54559afdaf35b8b71a3cd764(RuntimeGuard.Lookup(1924404506));
 				}
@@ -268,7 +268,7 @@ namespace Views
 				if (flag3)
 				{
 					this.ResetCorridorZones();
-					if (showMessages)
+					if (showMessageWhenFail)
 					{
 						this.ShowAnalysisWarning();
 					}
@@ -322,7 +322,7 @@ namespace Views
 							this.ResetCorridorZones();
 							this.alee = null;
 							this.WindowStatus = ex.Message;
-							bool flag7 = showMessages;
+							bool flag7 = showMessageWhenFail;
 							if (flag7)
 							{
 								MessageBox.Show(this, ex.Message, RuntimeGuard.Lookup(1924452242));
@@ -337,7 +337,7 @@ namespace Views
 					if (flag8)
 					{
 						this.ResetCorridorZones();
-						bool flag9 = showMessages;
+						bool flag9 = showMessageWhenFail;
 						if (flag9)
 						{
 							MessageBox.Show(this, RuntimeGuard.Lookup(1924452234), RuntimeGuard.Lookup(1924452288), MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -353,7 +353,7 @@ namespace Views
 							Exception exception = freewayODZoneRulebook.GetError();
 							AppUtilities.Log.Warn(exception, RuntimeGuard.Lookup(1924452153));
 							this.ResetCorridorZones();
-							bool flag11 = showMessages;
+							bool flag11 = showMessageWhenFail;
 							if (flag11)
 							{
 								MessageBox.Show(this, exception.Message, RuntimeGuard.Lookup(1924452217), MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -369,10 +369,10 @@ namespace Views
 								AppUtilities.Log.Warn(ex2, RuntimeGuard.Lookup(1924452184));
 								this.ResetCorridorZones();
 								this.alee = null;
-								// The invalid-error dialog appears when showMessages is set or
+								// The invalid-error dialog appears when showMessageWhenFail is set or
 								// when the message differs from the last one. Silent reloads
 								// therefore do not repeat the same dialog.
-								bool flag13 = showMessages || !string.Equals(this.lastErrorMessage, ex2.Message, StringComparison.Ordinal);
+								bool flag13 = showMessageWhenFail || !string.Equals(this.lastErrorMessage, ex2.Message, StringComparison.Ordinal);
 								if (flag13)
 								{
 									MessageBox.Show(this, ex2.Message, RuntimeGuard.Lookup(1924452536), MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -399,7 +399,7 @@ namespace Views
 								{
 									Exception exception2 = freewayODZoneRulebook.GetPendingError();
 									AppUtilities.Log.Warn(exception2, RuntimeGuard.Lookup(1924452504));
-									bool flag15 = showMessages;
+									bool flag15 = showMessageWhenFail;
 									if (flag15)
 									{
 										MessageBox.Show(this, exception2.Message, RuntimeGuard.Lookup(1924452561), MessageBoxButton.OK, MessageBoxImage.Exclamation);
