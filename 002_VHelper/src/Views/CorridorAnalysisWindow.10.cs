@@ -532,7 +532,7 @@ namespace Views
             PrepareOdCellSelection();
         }
 
-        private void NotifyPropertyChanged(string propertyName)
+        private void NotifyPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             // The null check lets this run safely before any handler has subscribed.
             algs?.Invoke(this, new PropertyChangedEventArgs(propertyName));

@@ -49,7 +49,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     private bool aluz;
     private TaskAwaiter<FratarResult> itemAwaiter;
     private CorridorAnalysisWindow.ProgressRunner executionData;
-    private CorridorContext alur;
+    private global::CorridorContext alur;
     private string alus;
     private Exception caughtException;
     private bool alvd;

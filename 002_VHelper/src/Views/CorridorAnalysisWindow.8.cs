@@ -940,7 +940,7 @@ namespace Views
 				LinkModel link;
 				// The zone must resolve to a link road. Otherwise the status names the connector
 				// link Id and the zone Id, and false is returned.
-				bool flag2 = !this.TryGetLinkRoad(vissimnetwork, zone, out link);
+				bool flag2 = !CorridorAnalysisWindow.TryGetLinkRoad(vissimnetwork, zone, out link);
 				if (flag2)
 				{
 					this.WindowStatus = string.Concat(new string[]
@@ -1043,7 +1043,7 @@ namespace Views
 				}
 				else
 				{
-					result = this.FindVisualByZoneId(drawingVisual, zone.ZoneId, out visual);
+					result = CorridorAnalysisWindow.FindVisualByZoneId(drawingVisual, zone.ZoneId, out visual);
 				}
 			}
 			return result;
