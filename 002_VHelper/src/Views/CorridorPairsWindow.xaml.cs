@@ -823,14 +823,14 @@ namespace Views
             string value = RuntimeGuard.Lookup(1924610637);
             if (_calibrationResult != null)
             {
-                ReadOnlyCollection<string> zoneNumbers = _calibrationResult.GetZoneNumbers();
+                ReadOnlyCollection<string> zoneNumbers = _calibrationResult.GetNames();
                 // Zones are matched by their id as an invariant-culture string, so zone 12 matches
                 // the entry "12". If either id is missing, the default text stays in value.
                 int origSearchedZoneIndex = zoneNumbers.IndexOf(originZone.ZoneId.ToString(CultureInfo.InvariantCulture));
-                int destSearchedZoneIndex = _calibrationResult.GetZoneNumbers().IndexOf(destinationZone.ZoneId.ToString(CultureInfo.InvariantCulture));
+                int destSearchedZoneIndex = _calibrationResult.GetNames().IndexOf(destinationZone.ZoneId.ToString(CultureInfo.InvariantCulture));
                 if (origSearchedZoneIndex >= 0 && destSearchedZoneIndex >= 0)
                 {
-                    double num = _calibrationResult.GetDemandValue(origSearchedZoneIndex, destSearchedZoneIndex);
+                    double num = _calibrationResult.GetDistance(origSearchedZoneIndex, destSearchedZoneIndex);
                     value = num.ToString(RuntimeGuard.Lookup(1924557093), CultureInfo.CurrentCulture);
                 }
             }
