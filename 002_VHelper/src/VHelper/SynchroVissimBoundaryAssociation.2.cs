@@ -10,6 +10,12 @@ namespace VHelper
     internal sealed class SynchroVissimBoundaryAssociation
     {
         /// <summary>
+        /// The two roles, spelled as the target kinds the associations are built from (Kind.ToString()).
+        /// </summary>
+        public const string RoleOrigin = "Origin";
+        public const string RoleDestination = "Destination";
+
+        /// <summary>
         /// Prefix of the logical association key before the first colon.
         /// </summary>
         public string Role { get; set; }
@@ -27,6 +33,8 @@ namespace VHelper
 
         [JsonIgnore]
         public string Key => MakeKey(Role, ZoneId, FromNodeId, ToNodeId);
+
+        public SynchroVissimBoundaryAssociation Clone() => (SynchroVissimBoundaryAssociation)MemberwiseClone();
 
         public static string MakeKey(string role, long zone, long from, long to)
         {

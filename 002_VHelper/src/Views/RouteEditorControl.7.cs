@@ -22,6 +22,7 @@ using VHelper;
 
 namespace Views
 {
+	using Route = global::RouteChoice; // the decision's route (end link, end distance, via links), as RouteChoice holds it
 	public sealed partial class RouteEditorControl : UserControl, IComponentConnector, IStyleConnector
 	{
 		/// <summary>
@@ -249,7 +250,7 @@ namespace Views
 			internal bool MatchesOptionType(ComponentBinder a)
 			{
 				// Matches a mode whose Origin equals the type of the captured tree node's option.
-				return a.Mode.Origin() == optionSource.Option.Type;
+				return a.Mode.Origin == optionSource.Option.Type;
 			}
 		}
 
@@ -372,7 +373,7 @@ namespace Views
 			{
 				get
 				{
-					return RouteEditorControl.FormatTooltipRows(this.Mode.Tags());
+					return RouteEditorControl.FormatTooltipRows(this.Mode.Tags);
 				}
 			}
 
@@ -546,7 +547,7 @@ namespace Views
 					bool flag2 = result.IsValid();
 					if (flag2)
 					{
-						view.SetNodeId(data.Id);
+						view.SetNodeId(data.id);
 						view.RaiseMessage(result.GetMessage() + LocalizedStrings.GetString(1924430770));
 					}
 					else
@@ -573,10 +574,10 @@ namespace Views
 			/// </summary>
 			internal void ClearSelection()
 			{
-				bool flag = view.mapCanvas.GetSelectedLinkId() != linkId || view.mapCanvas.GetOverlay() == null;
+				bool flag = view.hitTester.GetTicks() != linkId || view.hitTester.GetOverlay() == null;
 				if (!flag)
 				{
-					foreach (Visual visual in view.mapCanvas.GetOverlay().Children)
+					foreach (Visual visual in view.hitTester.GetOverlay().Children)
 					{
 						DrawingVisual drawingVisual = visual as DrawingVisual;
 						// Non-DrawingVisual children give a null tag. An unset Tag reads as
@@ -618,7 +619,7 @@ namespace Views
 							// Only the first matching visual is removed, and the loop stops right
 							// after removing it.
 							view.SetOverlayVisual(null);
-							view.mapCanvas.RemoveVisual(drawingVisual);
+							view.hitTester.RemoveVisual(drawingVisual);
 							break;
 						}
 					}
@@ -920,7 +921,7 @@ namespace Views
 					bool flag2 = result.IsValid();
 					if (flag2)
 					{
-						this.host.SetObstacleId(data.Id);
+						this.host.SetObstacleId(data.id);
 						this.host.RaiseMessage(result.GetMessage() + LocalizedStrings.GetString(1924430770));
 					}
 					else
@@ -989,7 +990,7 @@ namespace Views
 			internal bool MatchesLinkType(ComponentBinder a)
 			{
 				// Matches a mode whose Origin equals the target entry's type.
-				return a.Mode.Origin() == this.target.Type;
+				return a.Mode.Origin == this.target.Type;
 			}
 		}
 
@@ -1002,7 +1003,7 @@ namespace Views
 			{
 				get
 				{
-					return this.Mode.Target();
+					return this.Mode.Target;
 				}
 			}
 
@@ -1063,14 +1064,14 @@ namespace Views
 				// A ready mode starts a distance drag from the click. Otherwise the click shows
 				// location info at the point relative to the map canvas. Either way the click
 				// counts as handled.
-				bool flag = this.Mode.IsReady();
+				bool flag = this.Mode.IsReady;
 				if (flag)
 				{
 					this.view.TryBeginDistanceDrag(e);
 				}
 				else
 				{
-					this.view.ShowLocationInfo(e.GetPosition(this.view.mapCanvas));
+					this.view.ShowLocationInfo(e.GetPosition(this.view.hitTester));
 				}
 				return true;
 			}
@@ -1186,14 +1187,14 @@ namespace Views
 			/// </summary>
 			internal override void OnPrepare()
 			{
-				this.view.mapCanvas.SetEditing(true);
+				this.view.hitTester.SetEditing(true);
 				this.view.SetOverlayVisual(null);
 			}
 
 			internal override void OnExit()
 			{
 				// A null cursor lets the container fall back to the cursor it would inherit.
-				this.view.mapCanvas.SetEditing(false);
+				this.view.hitTester.SetEditing(false);
 				((FrameworkElement)this.view.mapContainer).Cursor = null;
 			}
 		}

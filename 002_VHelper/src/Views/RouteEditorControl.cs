@@ -215,114 +215,6 @@ namespace Views
 		private Point? contextMenuPoint;
 		private EventHandler<object> MapMouseDown;
 
-		internal Map map;
-		internal VisualHost hitTester;
-		internal Canvas backgroundCanvas;
-		internal Canvas networkCanvas;
-		internal Canvas drawingCanvas;
-		internal Canvas viewportCanvas;
-		internal Rectangle selectionRectangle;
-		internal StackPanel toolbarPanel;
-		internal Border toolbarBorder;
-		internal RadioButton noneOption;
-		internal StackPanel linkGroupPanel;
-		internal RadioButton linkConnectorsButton;
-		internal StackPanel speedGroupPanel;
-		internal StackPanel speedGroupItems;
-		internal RadioButton desiredSpeedButton;
-		internal RadioButton reducedSpeedButton;
-		internal RadioButton conflictAreasButton;
-		internal RadioButton priorityRulesButton;
-		internal RadioButton stopSignsButton;
-		internal RadioButton signalHeadsButton;
-		internal RadioButton detectorsButton;
-		internal StackPanel nodeGroupContent;
-		internal ToggleButton nodeGroupToggle;
-		internal Image nodeGroupIcon;
-		internal ToggleButton nodeGroupRadio;
-		internal StackPanel routeGroupPanel;
-		internal StackPanel routeGroupItems;
-		internal RadioButton vehicleInputsButton;
-		internal RadioButton routingDecisionsButton;
-		internal RadioButton vehicleAttributesButton;
-		internal RadioButton parkingLotsButton;
-		internal RadioButton busStopsButton;
-		internal RadioButton transitLinesButton;
-		internal StackPanel sectionGroupContent;
-		internal ToggleButton sectionGroupToggle;
-		internal Image sectionGroupIcon;
-		internal ToggleButton sectionGroupRadio;
-		internal StackPanel measurementGroupPanel;
-		internal StackPanel obstacleGroupPanel;
-		internal RadioButton nodesButton;
-		internal RadioButton dataCollectionButton;
-		internal RadioButton travelTimeMeasurementsButton;
-		internal RadioButton queueCountersButton;
-		internal RadioButton sectionsButton;
-		internal StackPanel obstacleGroupContent;
-		internal ToggleButton obstacleGroupToggle;
-		internal Image obstacleGroupIcon;
-		internal ToggleButton obstacleGroupRadio;
-		internal StackPanel markingGroupPanel;
-		internal StackPanel layerGroupPanel;
-		internal RadioButton pavementMarkingsButton;
-		internal RadioButton obstaclesButton;
-		internal StackPanel layerGroupContent;
-		internal ToggleButton layerGroupToggle;
-		internal Image layerGroupIcon;
-		internal ToggleButton layerGroupRadio;
-		internal StackPanel modePanel;
-		internal ToggleButton labelsToggle;
-		internal ToggleButton gridToggle;
-		internal ToggleButton areaModeToggle;
-		internal ToggleButton optionsToggle;
-		internal Popup optionPopup;
-		internal TextBlock optionPopupTitle;
-		internal ItemsControl optionList;
-		internal Border detailsBorder;
-		internal Image detailsIcon;
-		internal TextBlock detailsText;
-		internal TextBlock detailsSubtitle;
-		internal StackPanel detailsPanel;
-		internal Border searchBorder;
-		internal TextBox searchBox;
-		internal Button searchButton;
-		internal TextBlock resultMessage;
-		internal ScrollViewer resultsScroller;
-		internal StackPanel resultsPanel;
-		internal CoordinateTextBlock coordinateText;
-		internal StackPanel mapToolsPanel;
-		internal ToggleButton lockToggle;
-		internal MapLayersMenuButton mapLayersMenu;
-		internal MapScale mapScale;
-		internal ToggleButton groupsToggle;
-		internal Popup groupsPopup;
-		internal ItemsControl groupsList;
-		internal Canvas mapHost;
-		internal Border InfoBorder;
-		internal TextBlock LinkTitleText;
-		internal TextBlock LinkTypeText;
-		internal TextBlock CountText;
-		internal TextBlock LinkLabelText;
-		internal TextBlock LinkLengthText;
-		internal TextBlock DetailTitleText;
-		internal TextBlock DetailValueText;
-		internal Canvas overlayCanvas;
-		internal Border detailsPopup;
-		internal TextBlock detailsTitle;
-		internal TextBlock conflictsLabel;
-		internal ItemsControl detailsList;
-		internal TextBlock detailsNote;
-		internal Border warningBorder;
-		internal TextBlock warningText;
-		internal Button confirmButton;
-		internal Border legendBorder;
-		internal StackPanel legendPanel;
-		internal Border statusBorder;
-		internal TextBlock tooltipTitle;
-		internal TextBlock NodeSubtitleText;
-		internal TextBlock statusText;
-		internal StackPanel statusPanel;
 
 		private readonly List<Point> polygonVertices = new List<Point>();
 		private readonly List<Point> extraPoints = new List<Point>();
@@ -511,33 +403,33 @@ namespace Views
 
 			state = new ConflictAreaState
 			{
-				ahdt = GetNetwork2().GetRoad(area.Link1),
-				ahdu = GetNetwork2().GetRoad(area.Link2)
+				LeftRoad = GetNetwork2().GetRoad(area.Link1),
+				RightRoad = GetNetwork2().GetRoad(area.Link2)
 			};
 
 			// Both roads must exist and have at least two polyline points; otherwise the state is
 			// cached with no spans and empty bounds, so FindConflictAreaAt never matches that area
 			// until the cache is cleared.
-			bool hasGeometry = state.ahdt != null && state.ahdu != null
-				&& state.ahdt.GetPolyline()?.Count >= 2
-				&& state.ahdu.GetPolyline()?.Count >= 2;
+			bool hasGeometry = state.LeftRoad != null && state.RightRoad != null
+				&& state.LeftRoad.GetPolyline()?.Count >= 2
+				&& state.RightRoad.GetPolyline()?.Count >= 2;
 
 			if (hasGeometry)
 			{
 				// Item1 and Item2 give the start and end distance per lane on the first road, and
 				// Item3 and Item4 give them on the second, as the loops below read them.
-				var spans = RoadGeometry.GetLaneSpanBounds(state.ahdt, state.ahdu);
+				var spans = RoadGeometry.GetLaneSpanBounds(state.LeftRoad, state.RightRoad);
 
 				// Lanes are stored 1-based and only when the end lies past the start. With starts
 				// [10, 20] and ends [15, 20], lane 1 becomes (1, 10, 15) and lane 2 is skipped as
 				// empty; the loop also stops at NumofLanes.
-				for (int lane = 0; lane < spans.Item1.Count && lane < state.ahdt.NumofLanes; lane++)
+				for (int lane = 0; lane < spans.Item1.Count && lane < state.LeftRoad.NumofLanes; lane++)
 				{
 					if (spans.Item2[lane] > spans.Item1[lane])
 						state.LeftOffsets.Add(Tuple.Create(lane + 1, spans.Item1[lane], spans.Item2[lane]));
 				}
 
-				for (int lane = 0; lane < spans.Item3.Count && lane < state.ahdu.NumofLanes; lane++)
+				for (int lane = 0; lane < spans.Item3.Count && lane < state.RightRoad.NumofLanes; lane++)
 				{
 					if (spans.Item4[lane] > spans.Item3[lane])
 						state.RightOffsets.Add(Tuple.Create(lane + 1, spans.Item3[lane], spans.Item4[lane]));
@@ -546,21 +438,21 @@ namespace Views
 				// Bounds grows to include the road point at each span's start and end distance.
 				foreach (Tuple<int, double, double> span in state.LeftOffsets)
 				{
-					state.Bounds.Union(PolylinePosition.PointAtDistance(state.ahdt, span.Item2));
-					state.Bounds.Union(PolylinePosition.PointAtDistance(state.ahdt, span.Item3));
+					state.Bounds.Union(PolylinePosition.PointAtDistance(state.LeftRoad, span.Item2));
+					state.Bounds.Union(PolylinePosition.PointAtDistance(state.LeftRoad, span.Item3));
 				}
 
 				foreach (Tuple<int, double, double> span in state.RightOffsets)
 				{
-					state.Bounds.Union(PolylinePosition.PointAtDistance(state.ahdu, span.Item2));
-					state.Bounds.Union(PolylinePosition.PointAtDistance(state.ahdu, span.Item3));
+					state.Bounds.Union(PolylinePosition.PointAtDistance(state.RightRoad, span.Item2));
+					state.Bounds.Union(PolylinePosition.PointAtDistance(state.RightRoad, span.Item3));
 				}
 
 				// Inflating by the larger aqsl() of the two roads keeps clicks near the lane edges
 				// inside the rectangle; empty bounds stay empty, so the area stays unmatched.
 				if (!state.Bounds.IsEmpty)
 				{
-					double margin = Math.Max(state.ahdt.aqsl(), state.ahdu.aqsl());
+					double margin = Math.Max(state.LeftRoad.aqsl(), state.RightRoad.aqsl());
 					state.Bounds.Inflate(margin, margin);
 				}
 			}
@@ -596,7 +488,7 @@ namespace Views
 				// The cheap rectangle test runs first; the lane test then accepts a point lying in
 				// a span of either road.
 				if (!state.Bounds.IsEmpty && state.Bounds.Contains(contentPoint)
-					&& (IsPointInLanes(state.ahdt, state.LeftOffsets, contentPoint) || IsPointInLanes(state.ahdu, state.RightOffsets, contentPoint)))
+					&& (IsPointInLanes(state.LeftRoad, state.LeftOffsets, contentPoint) || IsPointInLanes(state.RightRoad, state.RightOffsets, contentPoint)))
 					return area.ID;
 			}
 
