@@ -262,13 +262,13 @@ namespace Views
 			albl = new HashSet<long>();
 			VISSIMNetwork network = GetNetwork();
 			ImportBuffer o = CorridorBuilder2.BuildCorridorPlan(network, VHelperFile, SelectedCorridor, Corridors, null);
-			albi = o.aryu();
-			albj = o.aryv();
-			connectorRecords = o.aryw();
+			albi = o.GetExportEntries();
+			albj = o.GetSearchCriteria();
+			connectorRecords = o.GetResultBuffers();
 			albl = o.snv();
 			albh = o.snw();
 			albf = CorridorAnalyzer.rpa(o);
-			List<NetworkElement> result = o.snu();
+			List<NetworkElement> result = o.GetElements();
 			return result;
 		}
 
