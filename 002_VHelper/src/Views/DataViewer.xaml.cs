@@ -40,27 +40,27 @@ namespace Views
             DataGridEdits.CancelEdits(CompositionGrid);
             // The filter keeps only RouteChoice items that appear in the map and pass MatchesRoute
             // with their owning decision, so routes from decisions not in the list drop out.
-            DataGridSortHelper.PreserveSortOrder(CompositionGrid, () => aiph.View.Filter = p => p is RouteChoice route && om.TryGetValue(route, out VehicleInput2 decision) && MatchesRoute(route, decision));
+            DataGridSortHelper.PreserveSortOrder(CompositionGrid, () => routesViewSource.View.Filter = p => p is RouteChoice route && om.TryGetValue(route, out VehicleInput2 decision) && MatchesRoute(route, decision));
             AddColumns(om.Keys);
             // With no decisions a fixed message is shown; with one, its RoutingType and ID (for
             // example "Layer X-4"); otherwise the count, as in "3 layers".
-            aiul.Text = a.Count == 0 ? "No matching route layers." : a.Count == 1 ? $"Layer {a[0].RoutingType}-{a[0].ID}" : string.Format(CultureInfo.CurrentCulture, "{0} layers", a.Count);
+            RoutingDecisionsHeader.Text = a.Count == 0 ? "No matching route layers." : a.Count == 1 ? $"Layer {a[0].RoutingType}-{a[0].ID}" : string.Format(CultureInfo.CurrentCulture, "{0} layers", a.Count);
             // Enumerating the view counts only the items that passed the filter just set.
-            aiun.Text = string.Format("{0} matching route(s)", aiph.View.Cast<object>().Count());
+            RoutesText.Text = string.Format("{0} matching route(s)", routesViewSource.View.Cast<object>().Count());
         }
 
         /// <summary>
-        /// Returns true when the decision's own text matches and aion has no active filter, or when
+        /// Returns true when the decision's own text matches and routeFilter has no active filter, or when
         /// at least one of its routes passes MatchesRoute; an empty search counts as a text match.
         /// </summary>
-        private bool MatchesDecision(VehicleInput2 a) { if (a == null) return false; string s = airi.Text.Trim(); bool textMatches = string.IsNullOrEmpty(s) || MatchesSearch(a, s); return textMatches && !aion.HasActiveFilter() || a.Routes.Values.Any(r => MatchesRoute(r, a)); }
+        private bool MatchesDecision(VehicleInput2 a) { if (a == null) return false; string s = FilterBox.Text.Trim(); bool textMatches = string.IsNullOrEmpty(s) || MatchesSearch(a, s); return textMatches && !routeFilter.HasActiveFilter() || a.Routes.Values.Any(r => MatchesRoute(r, a)); }
         /// <summary>
-        /// A route must first pass aion's filter, and an empty search then accepts it. If the
+        /// A route must first pass routeFilter's filter, and an empty search then accepts it. If the
         /// owning decision matches the search, the route does too. When FilterExpression.rgk
         /// returns an object for the text, the decision result alone decides. Otherwise every
         /// search term must appear in the joined route fields.
         /// </summary>
-        private bool MatchesRoute(RouteChoice a, VehicleInput2 b) { if (a == null || !aion.PassesFilter(a)) return false; string s = airi.Text.Trim(); if (string.IsNullOrEmpty(s)) return true; bool dec = b != null && MatchesSearch(b, s); if (dec || FilterExpression.rgk(s) != null) return dec; return ContainsAllTerms(string.Join(" | ", a.ID, a.Name, a.RouteDecisionID, a.RoutingType, a.VehicleClass, a.FractionsString, a.StartLinkID, a.EndLinkID, a.StartDistance, a.EndDistance, a.EndParkingLot, a.Formula, string.Join(" | ", a.FullComponentList)), s); }
+        private bool MatchesRoute(RouteChoice a, VehicleInput2 b) { if (a == null || !routeFilter.PassesFilter(a)) return false; string s = FilterBox.Text.Trim(); if (string.IsNullOrEmpty(s)) return true; bool dec = b != null && MatchesSearch(b, s); if (dec || FilterExpression.rgk(s) != null) return dec; return ContainsAllTerms(string.Join(" | ", a.ID, a.Name, a.RouteDecisionID, a.RoutingType, a.VehicleClass, a.FractionsString, a.StartLinkID, a.EndLinkID, a.StartDistance, a.EndDistance, a.EndParkingLot, a.Formula, string.Join(" | ", a.FullComponentList)), s); }
         /// <summary>
         /// When FilterExpression.rgk returns an object, only the decision ID is tested against it;
         /// otherwise every term must appear in the joined decision fields.
@@ -76,79 +76,79 @@ namespace Views
 
         private void UpdateCountLabels()
         {
-            // The decision count comes from aipg's filtered view once it exists, and from
+            // The decision count comes from decisionsViewSource's filtered view once it exists, and from
             // GetRoutingDecisionsByKind before that.
-            int decisions = aipg == null ? GetRoutingDecisionsByKind().Count : aipg.View.Cast<object>().Count(); var routes = GetAllRoutes();
+            int decisions = decisionsViewSource == null ? GetRoutingDecisionsByKind().Count : decisionsViewSource.View.Cast<object>().Count(); var routes = GetAllRoutes();
             // Passing the route list selects the RouteChoice overload, which refreshes the edit
             // buttons for all routes.
-            aitw.Text = string.Format("{0} routing decisions", decisions); airo.Text = string.Format("{0} loaded | {1} shown | {2} visible", GetRoutingTypeText(), decisions, routes.Count); OnVehicleInputsLoaded(routes);
+            RoutingTypeText.Text = string.Format("{0} routing decisions", decisions); CountText.Text = string.Format("{0} loaded | {1} shown | {2} visible", GetRoutingTypeText(), decisions, routes.Count); OnVehicleInputsLoaded(routes);
         }
 
         private void OnVehicleInputsLoaded(IList<RouteChoice> a)
         {
             // Named controls can still be null before the XAML has loaded, so the method does
             // nothing until every one it touches exists.
-            if (aion == null || DeleteDecisionButton == null || AddAllButton == null || ValueBox == null || SecondValueBox == null || MoveButton == null || aitx == null || DetailsBorder == null) return;
-            int added = aipi.Count(b => b.auzi); DeleteDecisionButton.ToolTip = added == 0 ? "No added routes" : string.Format(CultureInfo.CurrentCulture, "Delete {0} added route {1}. Original routes unchanged", added, added == 1 ? "route" : "routes", added == 1 ? "is" : "are"); DeleteDecisionButton.IsEnabled = added > 0;
+            if (routeFilter == null || DeleteDecisionButton == null || AddAllButton == null || ValueBox == null || SecondValueBox == null || MoveButton == null || DetailsToggle == null || DetailsBorder == null) return;
+            int added = selectedRoutes.Count(b => b.auzi); DeleteDecisionButton.ToolTip = added == 0 ? "No added routes" : string.Format(CultureInfo.CurrentCulture, "Delete {0} added route {1}. Original routes unchanged", added, added == 1 ? "route" : "routes", added == 1 ? "is" : "are"); DeleteDecisionButton.IsEnabled = added > 0;
             if (ApplyDecisionsButton != null) { int addedDecisions = aupw().Count(b => b.auwb()); ApplyDecisionsButton.ToolTip = addedDecisions == 0 ? "No added decisions" : string.Format(CultureInfo.CurrentCulture, "Delete {0} added routing decision {1} and its routes; original decisions unchanged", addedDecisions, addedDecisions == 1 ? "decision" : "decisions", addedDecisions == 1 ? "its" : "their", addedDecisions == 1 ? "is" : "are"); ApplyDecisionsButton.IsEnabled = addedDecisions > 0; }
             // A null list falls back to all routes; only routes with auzi set can be deleted by
             // this button.
             a = a ?? GetAllRoutes(); int selectedAdded = a.Count(b => b.auzi); AddAllButton.Content = string.Format("Delete Selected ({0} added)", selectedAdded, selectedAdded == 1 ? "route" : "routes"); AddAllButton.IsEnabled = selectedAdded > 0;
-            // n means filter text is typed, dv means aion has applied text, d means the typed text
+            // n means filter text is typed, dv means routeFilter has applied text, d means the typed text
             // equals the applied text exactly, and e means the typed text contains a semicolon.
-            string id = GetFilterText(), y = GetSearchText(); bool n = !string.IsNullOrWhiteSpace(id), dv = !string.IsNullOrWhiteSpace(aion.GetAppliedText()); bool d = dv && string.Equals(id, aion.GetAppliedText(), StringComparison.Ordinal), e = id.Contains(";");
+            string id = GetFilterText(), y = GetSearchText(); bool n = !string.IsNullOrWhiteSpace(id), dv = !string.IsNullOrWhiteSpace(routeFilter.GetAppliedText()); bool d = dv && string.Equals(id, routeFilter.GetAppliedText(), StringComparison.Ordinal), e = id.Contains(";");
             // Routes are split out only when the typed text is already applied and has no
             // semicolon; set keeps those that also satisfy aurb.
-            bool del = string.Equals(id, y, StringComparison.Ordinal); List<RouteChoice> clone = d && !e ? a.Where(r => aion.PassesFilter(r)).ToList() : new List<RouteChoice>(), set = clone.Where(aurb).ToList();
+            bool del = string.Equals(id, y, StringComparison.Ordinal); List<RouteChoice> clone = d && !e ? a.Where(r => routeFilter.PassesFilter(r)).ToList() : new List<RouteChoice>(), set = clone.Where(aurb).ToList();
             // skip counts filtered routes failing aurb and normal counts routes outside the
             // filter. For example, 10 routes with 6 filtered and 4 in set give skip 2, normal 4
             // and the label "Set Selected (4 routes)".
-            int skip = clone.Count - set.Count, normal = a.Count - clone.Count; aiud.IsEnabled = n && !d; aiue.IsEnabled = dv || n || !string.IsNullOrWhiteSpace(y); ((UIElement)SecondValueBox).IsEnabled = n && !e; MoveUpButton.IsEnabled = n && !e; MoveButton.IsEnabled = d && !e && !string.IsNullOrWhiteSpace(y) && !del && set.Count > 0; MoveButton.Content = $"Set Selected ({set.Count} {(set.Count == 1 ? "route" : "routes")})";
+            int skip = clone.Count - set.Count, normal = a.Count - clone.Count; ApplyValueFilterButton.IsEnabled = n && !d; ClearValueFilterButton.IsEnabled = dv || n || !string.IsNullOrWhiteSpace(y); ((UIElement)SecondValueBox).IsEnabled = n && !e; MoveUpButton.IsEnabled = n && !e; MoveButton.IsEnabled = d && !e && !string.IsNullOrWhiteSpace(y) && !del && set.Count > 0; MoveButton.Content = $"Set Selected ({set.Count} {(set.Count == 1 ? "route" : "routes")})";
             string tip = normal > 0 & d && !e ? string.Format("Set the preselected value on {0} selected {1}. Select routes with a different value to set their original routes", normal, normal == 1 ? "route" : "routes") : "Select routes matching the preselected value";
             // The extra tooltip line is produced by VISSIMNetwork.DescribeVehicleCount, whose flag
-            // is the negation of aiow.SavesAsInp.
-            if (skip > 0) tip += "\nSet Selected writes " + VISSIMNetwork.DescribeVehicleCount(!aiow.SavesAsInp, skip); MoveButton.ToolTip = tip;
+            // is the negation of network.SavesAsInp.
+            if (skip > 0) tip += "\nSet Selected writes " + VISSIMNetwork.DescribeVehicleCount(!network.SavesAsInp, skip); MoveButton.ToolTip = tip;
             // When applied text exists, the edit box is highlighted. Otherwise ClearValue drops
             // the local values, so the style or default look returns instead of a fixed colour.
-            if (dv) { aity.Text = string.Format("Edit Selected Route ({0} selected)", a.Count); aitx.ToolTip = string.Format("Route update: {0}", aion.GetAppliedText()); aitx.Background = new SolidColorBrush(Color.FromRgb(221, 235, 247)); aitx.BorderBrush = Brushes.SteelBlue; aitx.FontWeight = FontWeights.SemiBold; }
-            else { aity.Text = "Edit Selected Routes"; aitx.ToolTip = "Choose compatible columns from the quick menu once for successive 'Set Selected' operations"; aitx.ClearValue(Control.BackgroundProperty); aitx.ClearValue(Control.BorderBrushProperty); aitx.ClearValue(Control.FontWeightProperty); }
+            if (dv) { DecisionCountText.Text = string.Format("Edit Selected Route ({0} selected)", a.Count); DetailsToggle.ToolTip = string.Format("Route update: {0}", routeFilter.GetAppliedText()); DetailsToggle.Background = new SolidColorBrush(Color.FromRgb(221, 235, 247)); DetailsToggle.BorderBrush = Brushes.SteelBlue; DetailsToggle.FontWeight = FontWeights.SemiBold; }
+            else { DecisionCountText.Text = "Edit Selected Routes"; DetailsToggle.ToolTip = "Choose compatible columns from the quick menu once for successive 'Set Selected' operations"; DetailsToggle.ClearValue(Control.BackgroundProperty); DetailsToggle.ClearValue(Control.BorderBrushProperty); DetailsToggle.ClearValue(Control.FontWeightProperty); }
             // The hint follows a priority chain: no typed value, then a semicolon in the value,
             // then typed but not applied, then filter equal to the search, then routes outside the
             // filter, then the plain count.
-            if (!n) aiug.Text = "Type a preselected value so values from a selected route can be picked without overwriting the original route"; else if (e) aiug.Text = d ? string.Format("{0} route(s) selected. Update the route field directly, or enter one route value for Set Selected", a.Count) : "Choose routes that match the preselected route field, or change the field to update one route"; else if (!d) aiug.Text = "Set Selected writes the typed value. Select the source route when also copying another selected field"; else if (del && !string.IsNullOrWhiteSpace(y)) aiug.Text = "Copy-and-Set can change delimited IDs only. Replace the preselected route ID first"; else if (normal > 0) aiug.Text = string.Format("Set Selected updates {0} selected route(s). Select routes with '{1}' to set their original routes", a.Count, a.Count == 1 ? "route" : "routes", set.Count, normal); else aiug.Text = string.Format("Set Selected updates {0} selected route(s)", a.Count, a.Count == 1 ? "route" : "routes");
+            if (!n) RoutingDecisionsText.Text = "Type a preselected value so values from a selected route can be picked without overwriting the original route"; else if (e) RoutingDecisionsText.Text = d ? string.Format("{0} route(s) selected. Update the route field directly, or enter one route value for Set Selected", a.Count) : "Choose routes that match the preselected route field, or change the field to update one route"; else if (!d) RoutingDecisionsText.Text = "Set Selected writes the typed value. Select the source route when also copying another selected field"; else if (del && !string.IsNullOrWhiteSpace(y)) RoutingDecisionsText.Text = "Copy-and-Set can change delimited IDs only. Replace the preselected route ID first"; else if (normal > 0) RoutingDecisionsText.Text = string.Format("Set Selected updates {0} selected route(s). Select routes with '{1}' to set their original routes", a.Count, a.Count == 1 ? "route" : "routes", set.Count, normal); else RoutingDecisionsText.Text = string.Format("Set Selected updates {0} selected route(s)", a.Count, a.Count == 1 ? "route" : "routes");
         }
 
         #region Data browser helpers
         /// <summary>
-        /// The rows come from the current editor's akab delegate; an empty array is used when aiow
+        /// The rows come from the current editor's akab delegate; an empty array is used when network
         /// is null, the delegate is missing or it returns null.
         /// </summary>
-        private IEnumerable BuildItemsSource() => aiow != null ? GetCurrentEditor().akab?.Invoke(this) ?? new object[0] : new object[0];
+        private IEnumerable BuildItemsSource() => network != null ? GetCurrentEditor().akab?.Invoke(this) ?? new object[0] : new object[0];
         private IList<TrafficCompositionBrowserRow> BuildTrafficCompositionRows()
         {
-            if (aiow == null || aiow.VehicleTypes == null || aiow.VehicleCompositions == null) return new List<TrafficCompositionBrowserRow>();
-            Dictionary<int, VISSIMVehicleType> vehicleTypes = aiow.VehicleTypes.Where(p => p != null).GroupBy(p => p.ID).ToDictionary(g => g.Key, g => g.First());
+            if (network == null || network.VehicleTypes == null || network.VehicleCompositions == null) return new List<TrafficCompositionBrowserRow>();
+            Dictionary<int, VISSIMVehicleType> vehicleTypes = network.VehicleTypes.Where(p => p != null).GroupBy(p => p.ID).ToDictionary(g => g.Key, g => g.First());
             // Compositions are sorted by ID and null entries are skipped, so the grid order does
             // not depend on dictionary order.
-            return aiow.VehicleCompositions.Values.Where(p => p != null).OrderBy(p => p.ID).Select(composition => new TrafficCompositionBrowserRow { ID = composition.ID, Name = composition.Name, VehicleTypeCount = composition.aujw(), VehicleTypeFlowRelativeTotal = composition.auuf(), Route = composition.aujd() }).ToList();
+            return network.VehicleCompositions.Values.Where(p => p != null).OrderBy(p => p.ID).Select(composition => new TrafficCompositionBrowserRow { ID = composition.ID, Name = composition.Name, VehicleTypeCount = composition.aujw(), VehicleTypeFlowRelativeTotal = composition.auuf(), Route = composition.aujd() }).ToList();
         }
 
         private IList<ImportedLinkCountBrowserRow> BuildLinkCountRows()
         {
-            if (aiow == null) return new List<ImportedLinkCountBrowserRow>();
+            if (network == null) return new List<ImportedLinkCountBrowserRow>();
             List<CounterRequest> columns = BuildCountColumns();
             // Every row receives the same column list, so all link rows expose identical count
             // columns.
-            return aiow.LinkConnectorsDict.Values.Where(p => p != null).OrderBy(p => p.Number).Select(p => new ImportedLinkCountBrowserRow(p, columns)).ToList();
+            return network.LinkConnectorsDict.Values.Where(p => p != null).OrderBy(p => p.Number).Select(p => new ImportedLinkCountBrowserRow(p, columns)).ToList();
         }
 
         private List<CounterRequest> BuildCountColumns()
         {
             List<CounterRequest> a = new List<CounterRequest>();
-            if (aiow == null) return a;
+            if (network == null) return a;
             // Start times are gathered from every connector's aszk, then made distinct and sorted
             // ascending; they drive both the column order and the interval labels.
-            List<int> timeStarts = aiow.LinkConnectorsDict.Values.Where(p => p != null).SelectMany(p => p.aszk).Distinct().OrderBy(p => p).ToList();
+            List<int> timeStarts = network.LinkConnectorsDict.Values.Where(p => p != null).SelectMany(p => p.aszk).Distinct().OrderBy(p => p).ToList();
             foreach (int start in timeStarts)
             {
                 // The classes are tried in a fixed order, and a column is added only when some
@@ -165,7 +165,7 @@ namespace Views
                 }
                 // A raw column is added when any connector has an atsz entry at this start,
                 // whatever its class.
-                if (aiow.LinkConnectorsDict.Values.Any(p => p != null && p.atsz.Any(t => t.StartTime == start)))
+                if (network.LinkConnectorsDict.Values.Any(p => p != null && p.atsz.Any(t => t.StartTime == start)))
                 {
                     CounterRequest raw = new CounterRequest { Key = start.ToString(CultureInfo.InvariantCulture) + " Raw" };
                     raw.SetLabel("Raw | " + FormatTimeInterval(start, timeStarts));
@@ -177,7 +177,7 @@ namespace Views
             return a;
         }
 
-        private bool HasLinkCountsForType(int a, VehicleClass b) => aiow.LinkConnectorsDict.Values.Any(p => p != null && p.atsz.Any(t => t.StartTime == a && t.CountType == b));
+        private bool HasLinkCountsForType(int a, VehicleClass b) => network.LinkConnectorsDict.Values.Any(p => p != null && p.atsz.Any(t => t.StartTime == a && t.CountType == b));
         private static string MakeColumnKey(int a, VehicleClass b) => a.ToString(CultureInfo.InvariantCulture) + " " + b;
         private static string GetCountTypeName(VehicleClass a) => a == VehicleClass.Truck ? "Truck" : a == VehicleClass.GeneralPurpose ? "GP" : a == VehicleClass.Express ? "Express" : "Total";
 
@@ -200,11 +200,11 @@ namespace Views
 
         private IList<ImportedTurningCountBrowserRow> BuildTurningCountRows()
         {
-            if (aiow == null) return new List<ImportedTurningCountBrowserRow>();
+            if (network == null) return new List<ImportedTurningCountBrowserRow>();
             IList<string> columns = GetDistinctNodeNames();
             // Nodes are taken in ID order, and each turning becomes a row through afmt using the
             // shared node-name columns.
-            return aiow.Nodes.Values.Where(p => p != null).OrderBy(p => p.ID).SelectMany(node => node.asid.Values.Where(p => p != null).Select(turning => afmt(turning, columns))).ToList();
+            return network.Nodes.Values.Where(p => p != null).OrderBy(p => p.ID).SelectMany(node => node.asid.Values.Where(p => p != null).Select(turning => afmt(turning, columns))).ToList();
         }
 
         private IList<ImportedStreetLightODBrowserRow> BuildStreetLightRows()
@@ -218,11 +218,11 @@ namespace Views
 
         private IList<string> GetDistinctNodeNames()
         {
-            if (aiow == null) return new List<string>();
+            if (network == null) return new List<string>();
             // Names are collected from every node's asid values, through auzx and auzj, to atjm().
             // Blank names are dropped, and duplicates are removed case-insensitively. They are
             // ordered by BuildSortKey, then by the name itself.
-            return aiow.Nodes.Values.Where(p => p != null).SelectMany(p => p.asid.Values).Where(p => p != null).SelectMany(p => p.auzx.Values.Where(q => q != null).SelectMany(q => q.auzj.Values).Where(q => q != null).Select(q => q.atjm())).Where(p => !string.IsNullOrWhiteSpace(p)).Distinct(StringComparer.OrdinalIgnoreCase).OrderBy(BuildSortKey).ThenBy(p => p).ToList();
+            return network.Nodes.Values.Where(p => p != null).SelectMany(p => p.asid.Values).Where(p => p != null).SelectMany(p => p.auzx.Values.Where(q => q != null).SelectMany(q => q.auzj.Values).Where(q => q != null).Select(q => q.atjm())).Where(p => !string.IsNullOrWhiteSpace(p)).Distinct(StringComparer.OrdinalIgnoreCase).OrderBy(BuildSortKey).ThenBy(p => p).ToList();
         }
 
         private static string BuildSortKey(string a)
@@ -260,7 +260,7 @@ namespace Views
         /// bare ID otherwise.
         /// </summary>
         private static string GetVehicleTypeDisplay(int id, System.Collections.Generic.IDictionary<int, VISSIMVehicleType> dict) => dict.TryGetValue(id, out VISSIMVehicleType v) && v != null && !string.IsNullOrWhiteSpace(v.Name) ? id.ToString() + ": " + v.Name : id.ToString(CultureInfo.InvariantCulture);
-        private string GetSpeedDistributionDisplay(int id) => aiow.SpeedDistributions.TryGetValue(id, out SpeedProfile d) && d != null && !string.IsNullOrWhiteSpace(d.Name) ? id.ToString() + ": " + d.Name : id.ToString(CultureInfo.InvariantCulture);
+        private string GetSpeedDistributionDisplay(int id) => network.SpeedDistributions.TryGetValue(id, out SpeedProfile d) && d != null && !string.IsNullOrWhiteSpace(d.Name) ? id.ToString() + ": " + d.Name : id.ToString(CultureInfo.InvariantCulture);
 
         #endregion
         private void ApplyFilter()
@@ -270,25 +270,25 @@ namespace Views
             BrowserSection vmOpt = GetCurrentEditor();
             // An editor that supplies its own akac filter handles the whole step itself.
             if (vmOpt.akac != null) { vmOpt.akac(this); return; }
-            if (aipa == null || aipa.View == null) return;   // not loaded yet — bail early
+            if (itemsViewSource == null || itemsViewSource.View == null) return;   // not loaded yet — bail early
             // Edits are committed before the view filter changes, because WPF throws if a view is
             // refreshed during an edit transaction.
-            DataGridEdits.CommitEdits(aist);
-            aist.UnselectAll();
+            DataGridEdits.CommitEdits(ItemsGrid);
+            ItemsGrid.UnselectAll();
 
-            string w = airi.Text.Trim();
+            string w = FilterBox.Text.Trim();
             bool hasFilter = !string.IsNullOrEmpty(w);
 
             if (currentEditorKey == NetworkObjectKind.TransitLines)
             {
-                aipa.View.Filter = p => aujt(p, w);
+                itemsViewSource.View.Filter = p => aujt(p, w);
                 RefreshTransitLineCount();
                 ReselectFirstMatch();
                 return;
             }
             if (currentEditorKey == NetworkObjectKind.DTAPaths)
             {
-                aipa.View.Filter = p => auzy(p, w);
+                itemsViewSource.View.Filter = p => auzy(p, w);
                 RefreshDtaPathCount();
                 ReselectFirstMatch();
                 return;
@@ -296,7 +296,7 @@ namespace Views
 
             // An empty search clears the filter entirely rather than installing one that accepts
             // everything.
-            aipa.View.Filter = hasFilter ? new Predicate<object>(p => MatchesFilterValue(p, w)) : null;
+            itemsViewSource.View.Filter = hasFilter ? new Predicate<object>(p => MatchesFilterValue(p, w)) : null;
             ReselectFirstMatch();
         }
 
@@ -312,13 +312,13 @@ namespace Views
 
         private void OnReset(object a, RoutedEventArgs b)
         {
-            // aipd stays true only while airc is cleared and aird's source and selection are
+            // isSelecting stays true only while SearchBox is cleared and ResultList's source and selection are
             // reset.
-            aipd = true;
-            airc.Clear();
-            aird.ItemsSource = sourceItems;
-            aird.SelectedItem = sourceItems.FirstOrDefault(IsMatchingSelectedType);
-            aipd = false;
+            isSelecting = true;
+            SearchBox.Clear();
+            ResultList.ItemsSource = sourceItems;
+            ResultList.SelectedItem = sourceItems.FirstOrDefault(IsMatchingSelectedType);
+            isSelecting = false;
             // BeginInvoke at Input priority defers focusing the search box until work already
             // queued at higher priority has run.
             Dispatcher.BeginInvoke((Action)(FocusSearchBox), System.Windows.Threading.DispatcherPriority.Input);

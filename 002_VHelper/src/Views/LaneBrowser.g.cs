@@ -35,7 +35,7 @@ namespace Views {
         }
 
         private void OnPreviewDelete(object a, global::System.Windows.Input.KeyEventArgs b) {
-            bool d = this.IsTextBoxSource(b) || b.Key != global::System.Windows.Input.Key.Delete || global::System.Windows.Input.Keyboard.Modifiers != global::System.Windows.Input.ModifierKeys.None || this.currentEditorKey != default(global::Views.NetworkObjectKind) && !this.HasActiveSelection() || this.aist.SelectedItems.Count == 0;
+            bool d = this.IsTextBoxSource(b) || b.Key != global::System.Windows.Input.Key.Delete || global::System.Windows.Input.Keyboard.Modifiers != global::System.Windows.Input.ModifierKeys.None || this.currentEditorKey != default(global::Views.NetworkObjectKind) && !this.HasActiveSelection() || this.ItemsGrid.SelectedItems.Count == 0;
             if (!d) {
                 this.aiwm();
                 b.Handled = true;
@@ -43,73 +43,73 @@ namespace Views {
         }
 
         internal void AddConflictMarkersChanged(global::System.EventHandler<global::GroupingEventArgs> a) {
-            global::System.EventHandler<global::GroupingEventArgs> b = this.aiol;
+            global::System.EventHandler<global::GroupingEventArgs> b = this.grouped;
             global::System.EventHandler<global::GroupingEventArgs> d;
             do {
                 d = b;
                 global::System.EventHandler<global::GroupingEventArgs> e = (global::System.EventHandler<global::GroupingEventArgs>)global::System.Delegate.Combine(d, a);
-                b = global::System.Threading.Interlocked.CompareExchange(ref this.aiol, e, d);
+                b = global::System.Threading.Interlocked.CompareExchange(ref this.grouped, e, d);
             } while ((object)b != d);
         }
 
         internal void RemoveConflictMarkersChanged(global::System.EventHandler<global::GroupingEventArgs> a) {
-            global::System.EventHandler<global::GroupingEventArgs> b = this.aiol;
+            global::System.EventHandler<global::GroupingEventArgs> b = this.grouped;
             global::System.EventHandler<global::GroupingEventArgs> d;
             do {
                 d = b;
                 global::System.EventHandler<global::GroupingEventArgs> e = (global::System.EventHandler<global::GroupingEventArgs>)global::System.Delegate.Remove(d, a);
-                b = global::System.Threading.Interlocked.CompareExchange(ref this.aiol, e, d);
+                b = global::System.Threading.Interlocked.CompareExchange(ref this.grouped, e, d);
             } while ((object)b != d);
         }
 
         private void BindColumns() {
             global::Views.NetworkBrowserControl.ContextMenuHandlers a = new global::Views.NetworkBrowserControl.ContextMenuHandlers();
             a.Owner = this;
-            this.aitd.Binding = (global::System.Windows.Data.BindingBase)new global::System.Windows.Data.Binding(RuntimeGuard.Lookup(1924300579)){Mode = global::System.Windows.Data.BindingMode.TwoWay, Converter = (global::System.Windows.Data.IValueConverter)this.GetContextMenuFactory(), ConverterParameter = RuntimeGuard.Lookup(1924557093)};
-            this.aitb.SelectedValueBinding = (global::System.Windows.Data.BindingBase)new global::System.Windows.Data.Binding(RuntimeGuard.Lookup(1924289874)){Mode = global::System.Windows.Data.BindingMode.TwoWay, Converter = (global::System.Windows.Data.IValueConverter)global::Views.NetworkBrowserControl.BindingConverters.Instance};
-            this.aitb.ClipboardContentBinding = (global::System.Windows.Data.BindingBase)new global::System.Windows.Data.Binding(RuntimeGuard.Lookup(1924289874)){Mode = global::System.Windows.Data.BindingMode.OneWay};
-            this.aitc.SelectedValueBinding = (global::System.Windows.Data.BindingBase)new global::System.Windows.Data.Binding(RuntimeGuard.Lookup(1924535491)){Mode = global::System.Windows.Data.BindingMode.TwoWay, Converter = (global::System.Windows.Data.IValueConverter)global::Views.NetworkBrowserControl.BindingConverters.Instance};
-            this.aitc.ClipboardContentBinding = (global::System.Windows.Data.BindingBase)new global::System.Windows.Data.Binding(RuntimeGuard.Lookup(1924535491)){Mode = global::System.Windows.Data.BindingMode.OneWay};
-            this.aita.CellEditEnding += new global::System.EventHandler<global::System.Windows.Controls.DataGridCellEditEndingEventArgs>(this.aivw);
-            this.aita.PreviewKeyDown += new global::System.Windows.Input.KeyEventHandler(this.HandleDeleteKeyDown);
-            this.aita.SelectionChanged += new global::System.Windows.Controls.SelectionChangedEventHandler(a.OnSelectionChanged);
-            this.AttachMouseSelection(this.aita, null);
-            this.AttachMouseSelection(this.aist, a.RefreshStopGrid);
-            this.AttachMouseSelection(this.aiva, null);
+            this.PriorityValueColumn.Binding = (global::System.Windows.Data.BindingBase)new global::System.Windows.Data.Binding(RuntimeGuard.Lookup(1924300579)){Mode = global::System.Windows.Data.BindingMode.TwoWay, Converter = (global::System.Windows.Data.IValueConverter)this.GetContextMenuFactory(), ConverterParameter = RuntimeGuard.Lookup(1924557093)};
+            this.PriorityFromColumn.SelectedValueBinding = (global::System.Windows.Data.BindingBase)new global::System.Windows.Data.Binding(RuntimeGuard.Lookup(1924289874)){Mode = global::System.Windows.Data.BindingMode.TwoWay, Converter = (global::System.Windows.Data.IValueConverter)global::Views.NetworkBrowserControl.BindingConverters.Instance};
+            this.PriorityFromColumn.ClipboardContentBinding = (global::System.Windows.Data.BindingBase)new global::System.Windows.Data.Binding(RuntimeGuard.Lookup(1924289874)){Mode = global::System.Windows.Data.BindingMode.OneWay};
+            this.PriorityToColumn.SelectedValueBinding = (global::System.Windows.Data.BindingBase)new global::System.Windows.Data.Binding(RuntimeGuard.Lookup(1924535491)){Mode = global::System.Windows.Data.BindingMode.TwoWay, Converter = (global::System.Windows.Data.IValueConverter)global::Views.NetworkBrowserControl.BindingConverters.Instance};
+            this.PriorityToColumn.ClipboardContentBinding = (global::System.Windows.Data.BindingBase)new global::System.Windows.Data.Binding(RuntimeGuard.Lookup(1924535491)){Mode = global::System.Windows.Data.BindingMode.OneWay};
+            this.PriorityGrid.CellEditEnding += new global::System.EventHandler<global::System.Windows.Controls.DataGridCellEditEndingEventArgs>(this.aivw);
+            this.PriorityGrid.PreviewKeyDown += new global::System.Windows.Input.KeyEventHandler(this.HandleDeleteKeyDown);
+            this.PriorityGrid.SelectionChanged += new global::System.Windows.Controls.SelectionChangedEventHandler(a.OnSelectionChanged);
+            this.AttachMouseSelection(this.PriorityGrid, null);
+            this.AttachMouseSelection(this.ItemsGrid, a.RefreshStopGrid);
+            this.AttachMouseSelection(this.VehicleIntervalsGrid, null);
             this.AttachMouseSelection(this.CompositionGrid, a.RefreshSignalGrid);
-            this.aita.CommandBindings.Add(new global::System.Windows.Input.CommandBinding(global::System.Windows.Input.ApplicationCommands.Copy, a.OnExecuteSelectAll, a.OnCanExecuteSelectAll));
-            this.aita.ContextMenu = this.CreateGridContextMenu(this.aita);
+            this.PriorityGrid.CommandBindings.Add(new global::System.Windows.Input.CommandBinding(global::System.Windows.Input.ApplicationCommands.Copy, a.OnExecuteSelectAll, a.OnCanExecuteSelectAll));
+            this.PriorityGrid.ContextMenu = this.CreateGridContextMenu(this.PriorityGrid);
             a.menuItem = new global::System.Windows.Controls.MenuItem(){InputGestureText = RuntimeGuard.Lookup(1924288509)};
             a.menuItem.Click += new global::System.Windows.RoutedEventHandler(a.OnLoadedRefresh);
-            this.aita.ContextMenu.Items.Insert(0, a.menuItem);
-            this.aita.ContextMenu.Items.Insert(1, new global::System.Windows.Controls.Separator());
-            this.aita.ContextMenu.Opened += new global::System.Windows.RoutedEventHandler(a.UpdateSelectionHeader);
+            this.PriorityGrid.ContextMenu.Items.Insert(0, a.menuItem);
+            this.PriorityGrid.ContextMenu.Items.Insert(1, new global::System.Windows.Controls.Separator());
+            this.PriorityGrid.ContextMenu.Opened += new global::System.Windows.RoutedEventHandler(a.UpdateSelectionHeader);
             this.Loaded += a.OnModeChanged;
             this.InitializePriorityGrid();
         }
 
         private void ApplyModeVisibility() {
-            if ((object)this.aisv == null) {
+            if ((object)this.DetailPanel == null) {
                 return;
             }
 
-            bool a = this.aist.Visibility == global::System.Windows.Visibility.Visible;
+            bool a = this.ItemsGrid.Visibility == global::System.Windows.Visibility.Visible;
             bool b = this.currentEditorKey == global::Views.NetworkObjectKind.LinkConnectors & a;
             bool d = this.currentEditorKey == global::Views.NetworkObjectKind.PriorityRules & a;
             bool e = b | d;
             global::System.Windows.Visibility i = b ? global::System.Windows.Visibility.Visible : global::System.Windows.Visibility.Collapsed;
             global::System.Windows.Visibility j = d ? global::System.Windows.Visibility.Visible : global::System.Windows.Visibility.Collapsed;
-            bool n = this.aisv.Visibility == i && this.PriorityPanel.Visibility == j;
+            bool n = this.DetailPanel.Visibility == i && this.PriorityPanel.Visibility == j;
             if (n) {
                 return;
             }
 
-            this.aisv.Visibility = i;
+            this.DetailPanel.Visibility = i;
             this.PriorityPanel.Visibility = j;
-            this.aisu.Visibility = (e ? global::System.Windows.Visibility.Visible : global::System.Windows.Visibility.Collapsed);
-            this.aisq.Width = new global::System.Windows.GridLength(e ? 3 : 1, global::System.Windows.GridUnitType.Star);
-            this.aisr.Width = new global::System.Windows.GridLength(e ? 5 : 0);
-            this.aiss.Width = e ? new global::System.Windows.GridLength(2, global::System.Windows.GridUnitType.Star) : new global::System.Windows.GridLength(0);
+            this.MainSplitter.Visibility = (e ? global::System.Windows.Visibility.Visible : global::System.Windows.Visibility.Collapsed);
+            this.LeftColumn.Width = new global::System.Windows.GridLength(e ? 3 : 1, global::System.Windows.GridUnitType.Star);
+            this.SplitterColumn.Width = new global::System.Windows.GridLength(e ? 5 : 0);
+            this.RightColumn.Width = e ? new global::System.Windows.GridLength(2, global::System.Windows.GridUnitType.Star) : new global::System.Windows.GridLength(0);
             bool t = b;
             if (t) {
                 this.UpdateLaneGrid();
@@ -130,7 +130,7 @@ namespace Views {
             global::System.Action<string, string, double> b = this.AddSimpleColumn;
             a(RuntimeGuard.Lookup(1924290055), RuntimeGuard.Lookup(1924290163), 85, null);
             a(RuntimeGuard.Lookup(1924298275), RuntimeGuard.Lookup(1924298269), 95, null);
-            this.aitl.Columns.Add(new global::System.Windows.Controls.DataGridTextColumn(){Header = RuntimeGuard.Lookup(1924419983), Binding = (global::System.Windows.Data.BindingBase)new global::System.Windows.Data.Binding(RuntimeGuard.Lookup(1924419983)){Mode = global::System.Windows.Data.BindingMode.OneWay, Converter = (global::System.Windows.Data.IValueConverter)this.GetContextMenuFactory(), ConverterParameter = RuntimeGuard.Lookup(1924417675)}, Width = new global::System.Windows.Controls.DataGridLength(90)});
+            this.ConflictMarkersGrid.Columns.Add(new global::System.Windows.Controls.DataGridTextColumn(){Header = RuntimeGuard.Lookup(1924419983), Binding = (global::System.Windows.Data.BindingBase)new global::System.Windows.Data.Binding(RuntimeGuard.Lookup(1924419983)){Mode = global::System.Windows.Data.BindingMode.OneWay, Converter = (global::System.Windows.Data.IValueConverter)this.GetContextMenuFactory(), ConverterParameter = RuntimeGuard.Lookup(1924417675)}, Width = new global::System.Windows.Controls.DataGridLength(90)});
             b(RuntimeGuard.Lookup(1924289871), RuntimeGuard.Lookup(1924535610), 70);
             b(RuntimeGuard.Lookup(1924299109), RuntimeGuard.Lookup(1924299089), 90);
             a(RuntimeGuard.Lookup(1924299087), RuntimeGuard.Lookup(1924298255), 90, null);
@@ -139,52 +139,52 @@ namespace Views {
             a(RuntimeGuard.Lookup(1924290437), RuntimeGuard.Lookup(1924290557), 110, RuntimeGuard.Lookup(1924554142));
             b(RuntimeGuard.Lookup(1924290530), RuntimeGuard.Lookup(1924290496), 150);
             a(RuntimeGuard.Lookup(1924290362), RuntimeGuard.Lookup(1924290331), 150, null);
-            this.aitl.SelectionChanged += new global::System.Windows.Controls.SelectionChangedEventHandler(this.OnConflictSelectionChanged);
+            this.ConflictMarkersGrid.SelectionChanged += new global::System.Windows.Controls.SelectionChangedEventHandler(this.OnConflictSelectionChanged);
         }
 
         internal void AddConflictMarkersChanged(global::System.EventHandler<global::VHelper.VISSIMConflictMarker> a) {
-            global::System.EventHandler<global::VHelper.VISSIMConflictMarker> b = this.aiom;
+            global::System.EventHandler<global::VHelper.VISSIMConflictMarker> b = this.conflictMarkerSelected;
             global::System.EventHandler<global::VHelper.VISSIMConflictMarker> d;
             do {
                 d = b;
                 global::System.EventHandler<global::VHelper.VISSIMConflictMarker> e = (global::System.EventHandler<global::VHelper.VISSIMConflictMarker>)global::System.Delegate.Combine(d, a);
-                b = global::System.Threading.Interlocked.CompareExchange(ref this.aiom, e, d);
+                b = global::System.Threading.Interlocked.CompareExchange(ref this.conflictMarkerSelected, e, d);
             } while ((object)b != d);
         }
 
         internal void RemoveConflictMarkersChanged(global::System.EventHandler<global::VHelper.VISSIMConflictMarker> a) {
-            global::System.EventHandler<global::VHelper.VISSIMConflictMarker> b = this.aiom;
+            global::System.EventHandler<global::VHelper.VISSIMConflictMarker> b = this.conflictMarkerSelected;
             global::System.EventHandler<global::VHelper.VISSIMConflictMarker> d;
             do {
                 d = b;
                 global::System.EventHandler<global::VHelper.VISSIMConflictMarker> e = (global::System.EventHandler<global::VHelper.VISSIMConflictMarker>)global::System.Delegate.Remove(d, a);
-                b = global::System.Threading.Interlocked.CompareExchange(ref this.aiom, e, d);
+                b = global::System.Threading.Interlocked.CompareExchange(ref this.conflictMarkerSelected, e, d);
             } while ((object)b != d);
         }
 
         private void UpdatePriorityView() {
-            bool d = (object)this.aitl == null || this.PriorityPanel.Visibility != global::System.Windows.Visibility.Visible;
+            bool d = (object)this.ConflictMarkersGrid == null || this.PriorityPanel.Visibility != global::System.Windows.Visibility.Visible;
             if (d) {
                 return;
             }
 
-            var a = this.aist.SelectedItems.OfType<global::VHelper.VISSIMPriorityRule>().ToList();
-            var j = a.Count <= 0 ? this.aiow?.PriorityRules.Values.ToList() ?? new global::System.Collections.Generic.List<global::VHelper.VISSIMPriorityRule>() : a;
+            var a = this.ItemsGrid.SelectedItems.OfType<global::VHelper.VISSIMPriorityRule>().ToList();
+            var j = a.Count <= 0 ? this.network?.PriorityRules.Values.ToList() ?? new global::System.Collections.Generic.List<global::VHelper.VISSIMPriorityRule>() : a;
             var b = j.OrderBy(global::Views.NetworkBrowserControl.DelegateCache.PriorityRuleKey ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajug).SelectMany(global::Views.NetworkBrowserControl.DelegateCache.ajok ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auur).ToList();
-            this.aitl.ItemsSource = b;
-            this.aitk.Text = (a.Count == 1 ? string.Format(global::System.Globalization.CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924290375), a[0].ID, b.Count) : string.Format(global::System.Globalization.CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924290407), b.Count));
+            this.ConflictMarkersGrid.ItemsSource = b;
+            this.PriorityText.Text = (a.Count == 1 ? string.Format(global::System.Globalization.CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924290375), a[0].ID, b.Count) : string.Format(global::System.Globalization.CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924290407), b.Count));
         }
 
         private void UpdateLaneGrid() {
             global::Views.NetworkBrowserControl.LaneFilter b = new global::Views.NetworkBrowserControl.LaneFilter();
             b.Owner = this;
-            bool z = this.aita == null || this.aisv.Visibility != global::System.Windows.Visibility.Visible;
+            bool z = this.PriorityGrid == null || this.DetailPanel.Visibility != global::System.Windows.Visibility.Visible;
             if (z) {
                 return;
             }
 
-            b.LaneKeys = new global::System.Collections.Generic.HashSet<global::System.Tuple<long, int>>(this.aita.SelectedItems.OfType<global::Views.NetworkBrowserControl.LaneBrowserRow>().Select(global::Views.NetworkBrowserControl.DelegateCache.ajol ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajug));
-            global::System.Collections.Generic.List<global::LinkModel> i = this.aist.SelectedItems.OfType<global::LinkModel>().Where(b.HasConnector).OrderBy(global::Views.NetworkBrowserControl.DelegateCache.ajom ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajuj).ToList();
+            b.LaneKeys = new global::System.Collections.Generic.HashSet<global::System.Tuple<long, int>>(this.PriorityGrid.SelectedItems.OfType<global::Views.NetworkBrowserControl.LaneBrowserRow>().Select(global::Views.NetworkBrowserControl.DelegateCache.ajol ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajug));
+            global::System.Collections.Generic.List<global::LinkModel> i = this.ItemsGrid.SelectedItems.OfType<global::LinkModel>().Where(b.HasConnector).OrderBy(global::Views.NetworkBrowserControl.DelegateCache.ajom ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajuj).ToList();
             global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow> n = new global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow>();
             foreach (global::LinkModel d in i) {
                 global::SegmentProfile e = d as global::SegmentProfile;
@@ -215,22 +215,22 @@ namespace Views {
                 }
             }
 
-            this.aitd.Header = RuntimeGuard.Lookup(1924290706) + this.GetDistanceUnitLabel() + RuntimeGuard.Lookup(1924536465);
+            this.PriorityValueColumn.Header = RuntimeGuard.Lookup(1924290706) + this.GetDistanceUnitLabel() + RuntimeGuard.Lookup(1924536465);
             global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.TypeOption> t = new global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.TypeOption>() { global::Views.NetworkBrowserControl.TypeOption.Shown(0, RuntimeGuard.Lookup(1924290688)) };
             b.AllTypes = this.GetLinkBehaviorTypeOptions().ToList();
             t.AddRange(b.AllTypes.Concat(i.SelectMany(global::Views.NetworkBrowserControl.DelegateCache.ajon ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auty).Where(b.AllTypesMatch).Distinct().Select(global::Views.NetworkBrowserControl.DelegateCache.ajoo ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auum)));
-            this.aitb.ItemsSource = t;
-            this.aitb.Visibility = this.aiow != null && this.aiow.NetworkVersion >= 700 ? global::System.Windows.Visibility.Visible : global::System.Windows.Visibility.Collapsed;
+            this.PriorityFromColumn.ItemsSource = t;
+            this.PriorityFromColumn.Visibility = this.network != null && this.network.NetworkVersion >= 700 ? global::System.Windows.Visibility.Visible : global::System.Windows.Visibility.Collapsed;
             global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.TypeOption> x = new global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.TypeOption>() { global::Views.NetworkBrowserControl.TypeOption.Shown(0, RuntimeGuard.Lookup(1924290688)) };
             b.SelectedTypes = this.GetDisplayTypeOptions().ToList();
             x.AddRange(b.SelectedTypes.Concat(i.SelectMany(global::Views.NetworkBrowserControl.DelegateCache.ajop ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auuc).Where(b.AllSelectedMatch).Distinct().Select(global::Views.NetworkBrowserControl.DelegateCache.IntToTypeOptionB ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajuh)));
-            this.aitc.ItemsSource = x;
-            this.aitc.Visibility = this.aiow != null && this.aiow.NetworkVersion >= 600 ? global::System.Windows.Visibility.Visible : global::System.Windows.Visibility.Collapsed;
-            global::DataGridEdits.CancelEdits(this.aita);
-            this.aita.ItemsSource = n;
+            this.PriorityToColumn.ItemsSource = x;
+            this.PriorityToColumn.Visibility = this.network != null && this.network.NetworkVersion >= 600 ? global::System.Windows.Visibility.Visible : global::System.Windows.Visibility.Collapsed;
+            global::DataGridEdits.CancelEdits(this.PriorityGrid);
+            this.PriorityGrid.ItemsSource = n;
             b.LanePredicate ??= b.HasLaneKey;
             foreach (global::Views.NetworkBrowserControl.LaneBrowserRow row in n.Where(b.LanePredicate)) {
-                this.aita.SelectedItems.Add(row);
+                this.PriorityGrid.SelectedItems.Add(row);
             }
 
             this.SummaryText.Text = (i.Count == 0 ? RuntimeGuard.Lookup(1924290614) : (i.Count == 1 ? RuntimeGuard.Lookup(1924290758) + this.DescribeRoad(i[0]) : string.Format(global::System.Globalization.CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924290813), i.Count)));
@@ -240,17 +240,17 @@ namespace Views {
         private void UpdateButtonStates() {
             bool b = this.ApplyButton != null;
             if (b) {
-                this.ApplyButton.IsEnabled = this.aist.SelectedItems.Count > 0;
-                this.aisy.IsEnabled = this.aita.Items.Count > 0;
-                int a = this.aita.SelectedItems.Count;
-                this.aisw.IsEnabled = a > 0;
-                this.aisw.ToolTip = (a == 0 ? RuntimeGuard.Lookup(1924290962) : (a == 1 ? RuntimeGuard.Lookup(1924290651) : string.Format(global::System.Globalization.CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924290590), a)));
+                this.ApplyButton.IsEnabled = this.ItemsGrid.SelectedItems.Count > 0;
+                this.ContextMenuButton.IsEnabled = this.PriorityGrid.Items.Count > 0;
+                int a = this.PriorityGrid.SelectedItems.Count;
+                this.ConfirmButton.IsEnabled = a > 0;
+                this.ConfirmButton.ToolTip = (a == 0 ? RuntimeGuard.Lookup(1924290962) : (a == 1 ? RuntimeGuard.Lookup(1924290651) : string.Format(global::System.Globalization.CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924290590), a)));
             }
         }
 
         private void OnRequestConflicts(object a, global::System.Windows.RoutedEventArgs b) {
             global::Views.NetworkBrowserControl.ConflictSelection d = new global::Views.NetworkBrowserControl.ConflictSelection();
-            d.keys = this.aist.SelectedItems.OfType<global::LinkModel>().Select(global::Views.NetworkBrowserControl.DelegateCache.ajor ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajuk).ToList();
+            d.keys = this.ItemsGrid.SelectedItems.OfType<global::LinkModel>().Select(global::Views.NetworkBrowserControl.DelegateCache.ajor ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajuk).ToList();
             bool e = d.keys.Count > 0;
             if (e) {
                 this.RunOnDispatcher(d.BuildKeysStep);
@@ -262,7 +262,7 @@ namespace Views {
         }
 
         private void OnContextMenuOpened(object a, global::System.Windows.RoutedEventArgs b) {
-            global::System.Windows.Controls.ContextMenu i = new global::System.Windows.Controls.ContextMenu() {PlacementTarget = this.aisy, Placement = global::System.Windows.Controls.Primitives.PlacementMode.Bottom};
+            global::System.Windows.Controls.ContextMenu i = new global::System.Windows.Controls.ContextMenu() {PlacementTarget = this.ContextMenuButton, Placement = global::System.Windows.Controls.Primitives.PlacementMode.Bottom};
             global::System.Func<string, bool, int, int, string, global::System.Windows.Controls.MenuItem> n = this.CreateMenuItem;
             foreach (bool d in new bool[] { true, false }) {
                 string x = d ? RuntimeGuard.Lookup(1924280030) : RuntimeGuard.Lookup(1924280042);
@@ -291,24 +291,24 @@ namespace Views {
         internal global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow> GetLaneRowsInRange(bool a, int b, int d) {
             global::Views.NetworkBrowserControl.LaneSelector e = new global::Views.NetworkBrowserControl.LaneSelector();
             e.owner = this;
-            global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow> n = this.aita.Items.OfType<global::Views.NetworkBrowserControl.LaneBrowserRow>().ToList();
+            global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow> n = this.PriorityGrid.Items.OfType<global::Views.NetworkBrowserControl.LaneBrowserRow>().ToList();
             global::System.Collections.Generic.List<global::LinkModel> j = n.Select(global::Views.NetworkBrowserControl.DelegateCache.ajos ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auut).Distinct().OrderBy(global::Views.NetworkBrowserControl.DelegateCache.ajot ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajul).ToList();
-            bool y = j.Count == 0 || this.aiow == null;
+            bool y = j.Count == 0 || this.network == null;
             if (y) {
                 this.RaiseStatusMessage(RuntimeGuard.Lookup(1924291134));
                 return new global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow>();
             }
 
-            global::NetworkEditor.CollectionHolder t = global::NetworkEditor.OnNetworkChanged(this.aiow, j, a, b, d);
+            global::NetworkEditor.CollectionHolder t = global::NetworkEditor.OnNetworkChanged(this.network, j, a, b, d);
             e.ajfe = new global::System.Collections.Generic.HashSet<global::System.Tuple<long, int>>(t.Lanes);
             global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow> i = n.Where(e.IsInLaneSet).ToList();
-            this.aita.SelectedItems.Clear();
+            this.PriorityGrid.SelectedItems.Clear();
             foreach (global::Views.NetworkBrowserControl.LaneBrowserRow row in i) {
-                this.aita.SelectedItems.Add(row);
+                this.PriorityGrid.SelectedItems.Add(row);
             }
 
             if (i.Count > 0) {
-                this.aita.ScrollIntoView(i[0]);
+                this.PriorityGrid.ScrollIntoView(i[0]);
                 this.Dispatcher.BeginInvoke(new global::System.Action(e.FocusLaneGrid), global::System.Windows.Threading.DispatcherPriority.Input, new object[0]);
             }
 
@@ -317,7 +317,7 @@ namespace Views {
         }
 
         private void ApplyLaneSelection() {
-            var a = this.aita.SelectedItems.OfType<global::Views.NetworkBrowserControl.LaneBrowserRow>().GroupBy(global::Views.NetworkBrowserControl.DelegateCache.LaneRoadKey ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auuu).ToDictionary(global::Views.NetworkBrowserControl.DelegateCache.LaneGroupKey ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajug, global::Views.NetworkBrowserControl.DelegateCache.LaneGroupNumbers ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auuz);
+            var a = this.PriorityGrid.SelectedItems.OfType<global::Views.NetworkBrowserControl.LaneBrowserRow>().GroupBy(global::Views.NetworkBrowserControl.DelegateCache.LaneRoadKey ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auuu).ToDictionary(global::Views.NetworkBrowserControl.DelegateCache.LaneGroupKey ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajug, global::Views.NetworkBrowserControl.DelegateCache.LaneGroupNumbers ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auuz);
             bool b = a.Count > 0;
             if (b) {
                 this.ApplyVehicleTypeMap(a);

@@ -123,17 +123,17 @@ namespace Views
 		}
 
 		/// <summary>
-		/// Sections are looked up in the static aiob by kind, so every control instance shares the
+		/// Sections are looked up in the static sectionsByKind by kind, so every control instance shares the
 		/// same section objects.
 		/// </summary>
 		internal static NetworkBrowserControl.BrowserSection GetEditor(NetworkObjectKind kind)
 		{
-			return NetworkBrowserControl.aiob[kind];
+			return NetworkBrowserControl.sectionsByKind[kind];
 		}
 
 		private NetworkBrowserControl.BrowserSection GetCurrentEditor()
 		{
-			return NetworkBrowserControl.aiob[this.currentEditorKey];
+			return NetworkBrowserControl.sectionsByKind[this.currentEditorKey];
 		}
 
 		/// <summary>
@@ -308,7 +308,7 @@ namespace Views
 		}
 
 		/// <summary>
-		/// Creates the five binders stored in aioc to aiog, so it must run before any Reload method
+		/// Creates the five binders stored in signalControllerBinder to compositionFlowBinder, so it must run before any Reload method
 		/// uses them. Grid binders pull items from their own source with a filter and key selector.
 		/// The two list binders instead show the children of the parent rows handed to them through
 		/// UpdateItems.
@@ -317,7 +317,7 @@ namespace Views
 		{
 			NetworkBrowserControl control = this;
 			NetworkBrowserControl.FilteredGridBinder<VISSIMSignalController, long> signalBinder = new NetworkBrowserControl.FilteredGridBinder<VISSIMSignalController, long>();
-			signalBinder.Grid = this.aivo;
+			signalBinder.Grid = this.SectionsGrid;
 			signalBinder.CountLabel = this.signalControllerLabel;
 			signalBinder.SingularLabel = "CellEditWidthSample_IdOnly";
 			signalBinder.PluralLabel = "CellEditWidthSample_IdOnly";
@@ -334,7 +334,7 @@ namespace Views
 				signalKeySelector = (NetworkBrowserControl.DelegateCache.SignalControllerKeyB = new Func<VISSIMSignalController, long>(NetworkBrowserControl.DelegateCache.Instance.ajuh));
 			}
 			signalBinder.KeySelector = signalKeySelector;
-			control.aioc = signalBinder;
+			control.signalControllerBinder = signalBinder;
 			NetworkBrowserControl control2 = this;
 			NetworkBrowserControl.FilteredGridBinder<VehicleInputBrowserGroup, string> inputBinder = new NetworkBrowserControl.FilteredGridBinder<VehicleInputBrowserGroup, string>();
 			inputBinder.Grid = this.VehicleInputsGrid;
@@ -355,12 +355,12 @@ namespace Views
 				inputKeySelector = (NetworkBrowserControl.DelegateCache.InputGroupLabel = new Func<VehicleInputBrowserGroup, string>(NetworkBrowserControl.DelegateCache.Instance.ajug));
 			}
 			inputBinder.KeySelector = inputKeySelector;
-			control2.aiod = inputBinder;
+			control2.vehicleInputBinder = inputBinder;
 			NetworkBrowserControl control3 = this;
 			// This binder has no item source of its own; its rows come from ChildSelector applied
 			// to the groups passed in OnVehicleInputsLoaded.
 			NetworkBrowserControl.FilteredListBinder<VehicleInputBrowserGroup, VehicleInputIntervalBrowserRow> intervalBinder = new NetworkBrowserControl.FilteredListBinder<VehicleInputBrowserGroup, VehicleInputIntervalBrowserRow>();
-			intervalBinder.Grid = this.aiva;
+			intervalBinder.Grid = this.VehicleIntervalsGrid;
 			intervalBinder.ChildSelector = (NetworkBrowserControl.DelegateCache.InputGroupIntervals ?? (NetworkBrowserControl.DelegateCache.InputGroupIntervals = new Func<VehicleInputBrowserGroup, IEnumerable<VehicleInputIntervalBrowserRow>>(NetworkBrowserControl.DelegateCache.Instance.autr)));
 			intervalBinder.SortPropertyNames = new string[]
 			{
@@ -377,10 +377,10 @@ namespace Views
 			intervalBinder.VisibleCountLabel = this.vehicleIntervalCountLabel;
 			intervalBinder.SingularLabel = "CellEditLineEditBox";
 			intervalBinder.ajks = "IntervalCell-AllButton";
-			control3.aioe = intervalBinder;
+			control3.vehicleIntervalBinder = intervalBinder;
 			NetworkBrowserControl control4 = this;
 			NetworkBrowserControl.FilteredGridBinder<TrafficCompositionBrowserRow, int> compositionBinder = new NetworkBrowserControl.FilteredGridBinder<TrafficCompositionBrowserRow, int>();
-			compositionBinder.Grid = this.aivg;
+			compositionBinder.Grid = this.TrafficCompositionsGrid;
 			compositionBinder.CountLabel = this.compositionLabel;
 			compositionBinder.SingularLabel = "CellEditWidthSample_FIDAndName";
 			compositionBinder.PluralLabel = "CellEditWidthSample_FIDOnly";
@@ -396,7 +396,7 @@ namespace Views
 				compositionKeySelector = (NetworkBrowserControl.DelegateCache.CompositionRowOrder = new Func<TrafficCompositionBrowserRow, int>(NetworkBrowserControl.DelegateCache.Instance.ajug));
 			}
 			compositionBinder.KeySelector = compositionKeySelector;
-			control4.aiof = compositionBinder;
+			control4.compositionBinder = compositionBinder;
 			NetworkBrowserControl control5 = this;
 			// Mirrors the interval binder: relative-flow rows are the children of the composition
 			// rows.
@@ -412,10 +412,10 @@ namespace Views
 			flowBinder.EmptyLabel = "PerInterval-Cell";
 			flowBinder.SingleItemLabel = (NetworkBrowserControl.DelegateCache.CompositionRowLabel ?? (NetworkBrowserControl.DelegateCache.CompositionRowLabel = new Func<TrafficCompositionBrowserRow, string>(NetworkBrowserControl.DelegateCache.Instance.autv)));
 			flowBinder.CountFormat = "PerInterval-MaxOfAllStr";
-			flowBinder.VisibleCountLabel = this.aivi;
+			flowBinder.VisibleCountLabel = this.compositionFlowText;
 			flowBinder.SingularLabel = "CellEditLineEditBox";
 			flowBinder.ajks = "PerInterval-AllButton";
-			control5.aiog = flowBinder;
+			control5.compositionFlowBinder = flowBinder;
 		}
 
 		/// <summary>
@@ -427,10 +427,10 @@ namespace Views
 		{
 			using (NetworkBrowserControl.BusyScope busyScope = this.CreateBusyScope(false))
 			{
-				this.aioc.ajht(reload, this.airi.Text.Trim(), null);
+				this.signalControllerBinder.ajht(reload, this.FilterBox.Text.Trim(), null);
 			}
 			this.RefreshSignalGroups();
-			this.aioc.UpdateCountText(this.airo);
+			this.signalControllerBinder.UpdateCountText(this.CountText);
 			this.UpdateElementVisibility();
 			checked
 			{
@@ -446,25 +446,25 @@ namespace Views
 		{
 			// Pending edits in both input grids are committed before their rows are reloaded.
 			DataGridEdits.CommitEdits(this.VehicleInputsGrid);
-			DataGridEdits.CommitEdits(this.aiva);
+			DataGridEdits.CommitEdits(this.VehicleIntervalsGrid);
 			using (NetworkBrowserControl.BusyScope busyScope = this.CreateBusyScope(false))
 			{
-				this.aiod.ajht(reload, this.airi.Text.Trim(), new Action<IList<VehicleInputBrowserGroup>>(this.OnVehicleInputsLoaded));
+				this.vehicleInputBinder.ajht(reload, this.FilterBox.Text.Trim(), new Action<IList<VehicleInputBrowserGroup>>(this.OnVehicleInputsLoaded));
 			}
-			this.aiod.UpdateCountText(this.airo);
+			this.vehicleInputBinder.UpdateCountText(this.CountText);
 			this.UpdateElementVisibility();
 			this.RaiseSelectionCommitted();
 		}
 
 		/// <summary>
-		/// Runs as the reload callback: it commits interval edits, rebuilds the options for aivd,
+		/// Runs as the reload callback: it commits interval edits, rebuilds the options for compositionColumn,
 		/// then hands the new groups to the interval binder so the child list follows them.
 		/// </summary>
 		private void OnVehicleInputsLoaded(IList<VehicleInputBrowserGroup> groups)
 		{
-			DataGridEdits.CommitEdits(this.aiva);
-			this.aivd.ItemsSource = this.BuildVehicleTypeOptions();
-			this.aioe.UpdateItems(groups);
+			DataGridEdits.CommitEdits(this.VehicleIntervalsGrid);
+			this.compositionColumn.ItemsSource = this.BuildVehicleTypeOptions();
+			this.vehicleIntervalBinder.UpdateItems(groups);
 		}
 
 		/// <summary>
@@ -475,25 +475,25 @@ namespace Views
 		{
 			using (NetworkBrowserControl.BusyScope busyScope = this.CreateBusyScope(false))
 			{
-				this.aiof.ajht(reload, this.airi.Text.Trim(), new Action<IList<TrafficCompositionBrowserRow>>(this.OnVehicleInputsLoaded));
+				this.compositionBinder.ajht(reload, this.FilterBox.Text.Trim(), new Action<IList<TrafficCompositionBrowserRow>>(this.OnVehicleInputsLoaded));
 			}
-			this.aiof.UpdateCountText(this.airo);
+			this.compositionBinder.UpdateCountText(this.CountText);
 			this.UpdateElementVisibility();
 			this.RaiseSelectionCommitted();
 		}
 
 		/// <summary>
-		/// Adds the handler without a lock. The compare-exchange succeeds only if aioh still holds
+		/// Adds the handler without a lock. The compare-exchange succeeds only if linksSelected still holds
 		/// the value read, and otherwise the loop retries with the newer value, so concurrent
 		/// subscribers are not lost.
 		/// </summary>
 		internal void AddConflictMarkersChanged(EventHandler<LinkIdsEventArgs> handler)
 		{
-			EventHandler<LinkIdsEventArgs> eventHandler = this.aioh;
+			EventHandler<LinkIdsEventArgs> eventHandler = this.linksSelected;
 			for (;;)
 			{
 				EventHandler<LinkIdsEventArgs> eventHandler2 = eventHandler;
-				eventHandler = Interlocked.CompareExchange<EventHandler<LinkIdsEventArgs>>(ref this.aioh, (EventHandler<LinkIdsEventArgs>)Delegate.Combine(eventHandler2, handler), eventHandler2);
+				eventHandler = Interlocked.CompareExchange<EventHandler<LinkIdsEventArgs>>(ref this.linksSelected, (EventHandler<LinkIdsEventArgs>)Delegate.Combine(eventHandler2, handler), eventHandler2);
 				if (object.ReferenceEquals(eventHandler, eventHandler2))
 				{
 					break;
@@ -507,11 +507,11 @@ namespace Views
 		/// </summary>
 		internal void RemoveConflictMarkersChanged(EventHandler<LinkIdsEventArgs> handler)
 		{
-			EventHandler<LinkIdsEventArgs> eventHandler = this.aioh;
+			EventHandler<LinkIdsEventArgs> eventHandler = this.linksSelected;
 			for (;;)
 			{
 				EventHandler<LinkIdsEventArgs> eventHandler2 = eventHandler;
-				eventHandler = Interlocked.CompareExchange<EventHandler<LinkIdsEventArgs>>(ref this.aioh, (EventHandler<LinkIdsEventArgs>)Delegate.Remove(eventHandler2, handler), eventHandler2);
+				eventHandler = Interlocked.CompareExchange<EventHandler<LinkIdsEventArgs>>(ref this.linksSelected, (EventHandler<LinkIdsEventArgs>)Delegate.Remove(eventHandler2, handler), eventHandler2);
 				if (object.ReferenceEquals(eventHandler, eventHandler2))
 				{
 					break;
@@ -529,9 +529,9 @@ namespace Views
 		{
 			NetworkBrowserControl.GridEventWirer wirer = new NetworkBrowserControl.GridEventWirer();
 			wirer.ajig = this;
-			this.aist.BeginningEdit += new EventHandler<DataGridBeginningEditEventArgs>(this.OnBeginningEdit);
-			this.aist.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(this.OnCellEditEnding);
-			this.aist.PreviewKeyDown += new KeyEventHandler(this.OnPreviewDelete);
+			this.ItemsGrid.BeginningEdit += new EventHandler<DataGridBeginningEditEventArgs>(this.OnBeginningEdit);
+			this.ItemsGrid.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(this.OnCellEditEnding);
+			this.ItemsGrid.PreviewKeyDown += new KeyEventHandler(this.OnPreviewDelete);
 			this.vehicleGroupNameColumn.Binding = new Binding("Name")
 			{
 				Mode = BindingMode.TwoWay,
@@ -546,31 +546,31 @@ namespace Views
 					StringFormat = "F1"
 				};
 				// Format "F1" shows one decimal place, so 12.345 displays as "12.3".
-				this.aivc.Binding = binding;
-				this.aivd.SelectedValueBinding = new Binding("Link2Behavior")
+				this.intervalColumn.Binding = binding;
+				this.compositionColumn.SelectedValueBinding = new Binding("Link2Behavior")
 				{
 					Mode = BindingMode.TwoWay,
 					Converter = NetworkBrowserControl.BindingConverters.Instance
 				};
 				// Clipboard copies read Link2Behavior directly, without the display converter.
-				this.aivd.ClipboardContentBinding = new Binding("Link2Behavior");
+				this.compositionColumn.ClipboardContentBinding = new Binding("Link2Behavior");
 				this.VehicleInputsGrid.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(this.OnInputNameEdited);
 				this.VehicleInputsGrid.PreviewKeyDown += new KeyEventHandler(this.HandleLinkDeleteKey);
-				this.aiva.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(this.aivy);
+				this.VehicleIntervalsGrid.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(this.aivy);
 				// Paste on the interval grid is routed through the wirer, which decides both
 				// whether the command can run and what it does.
-				this.aiva.CommandBindings.Add(new CommandBinding(ApplicationCommands.Paste, new ExecutedRoutedEventHandler(wirer.OnCommandExecuted), new CanExecuteRoutedEventHandler(wirer.OnCommandCanExecute)));
-				ContextMenu contextMenu = this.aist.ContextMenu;
-				this.aioj = new MenuItem
+				this.VehicleIntervalsGrid.CommandBindings.Add(new CommandBinding(ApplicationCommands.Paste, new ExecutedRoutedEventHandler(wirer.OnCommandExecuted), new CanExecuteRoutedEventHandler(wirer.OnCommandCanExecute)));
+				ContextMenu contextMenu = this.ItemsGrid.ContextMenu;
+				this.routeMenuItem = new MenuItem
 				{
 					InputGestureText = "Ctrl+V"
 				};
-				this.aioj.Click += new RoutedEventHandler(wirer.OnCommandClick);
-				this.aiok = new Separator();
+				this.routeMenuItem.Click += new RoutedEventHandler(wirer.OnCommandClick);
+				this.routeMenuSeparator = new Separator();
 				// Indices 0 and 1 place the paste item and its separator ahead of the menu's
 				// existing entries.
-				contextMenu.Items.Insert(0, this.aioj);
-				contextMenu.Items.Insert(1, this.aiok);
+				contextMenu.Items.Insert(0, this.routeMenuItem);
+				contextMenu.Items.Insert(1, this.routeMenuSeparator);
 				contextMenu.Opened += new RoutedEventHandler(wirer.UpdateEditMenu);
 				ContextMenu contextMenu2 = this.VehicleInputsGrid.ContextMenu;
 				wirer.MainMenuItem = new MenuItem
@@ -734,8 +734,8 @@ namespace Views
 				double result;
 				NetworkBrowserControl.TextWidthMeasurer measurer = new NetworkBrowserControl.TextWidthMeasurer();
 				measurer.ajer = this;
-				measurer.typeface = new Typeface(this.aist.FontFamily, this.aist.FontStyle, this.aist.FontWeight, this.aist.FontStretch);
-				measurer.ajes = VisualTreeHelper.GetDpi(this.aist).PixelsPerDip;
+				measurer.typeface = new Typeface(this.ItemsGrid.FontFamily, this.ItemsGrid.FontStyle, this.ItemsGrid.FontWeight, this.ItemsGrid.FontStretch);
+				measurer.ajes = VisualTreeHelper.GetDpi(this.ItemsGrid).PixelsPerDip;
 				result = Enumerable.Max(Enumerable.DefaultIfEmpty<double>(Enumerable.Select<string, double>(Enumerable.Where<string>(texts, NetworkBrowserControl.DelegateCache.TextFilterA ?? (NetworkBrowserControl.DelegateCache.TextFilterA = new Func<string, bool>(NetworkBrowserControl.DelegateCache.Instance.ajug))), new Func<string, double>(measurer.ajet)), 0.0));
 				return result;
 			}
@@ -747,7 +747,7 @@ namespace Views
 		/// </summary>
 		private int GetDistanceUnitIndex()
 		{
-			VHelper.VISSIMNetwork network = this.aiow;
+			VHelper.VISSIMNetwork network = this.network;
 			int result;
 			if (network != null && network.ShortDistanceUnit == 1)
 			{
@@ -770,7 +770,7 @@ namespace Views
 		/// </summary>
 		private NetworkBrowserControl.ContextMenuFactory GetContextMenuFactory()
 		{
-			return this.aioi ?? (this.aioi = new NetworkBrowserControl.ContextMenuFactory(new Func<int>(this.GetPrecision)));
+			return this.contextMenuFactory ?? (this.contextMenuFactory = new NetworkBrowserControl.ContextMenuFactory(new Func<int>(this.GetPrecision)));
 		}
 
 		private IEnumerable<ColumnSpec> GetLinkRowSources()
@@ -797,7 +797,7 @@ namespace Views
 		{
 			checked
 			{
-				foreach (DataGridColumn dataGridColumn in this.aist.Columns)
+				foreach (DataGridColumn dataGridColumn in this.ItemsGrid.Columns)
 				{
 					ColumnSpec spec = this.GetSpec(dataGridColumn);
 					dataGridColumn.IsReadOnly = spec == null || !spec.HasCellEditEnding();
@@ -811,9 +811,9 @@ namespace Views
 		/// </summary>
 		private IList<NetworkBrowserControl.TypeOption> GetLinkBehaviorTypeOptions()
 		{
-			VHelper.VISSIMNetwork network = this.aiow;
+			VHelper.VISSIMNetwork network = this.network;
 			Dictionary<int, string> optionDict = (network != null) ? Enumerable.ToDictionary<KeyValuePair<int, VehicleTypeMix>, int, string>(network.LinkBehaviorTypes, ((NetworkBrowserControl.DelegateCache.ajoc != null) ? NetworkBrowserControl.DelegateCache.ajoc : (NetworkBrowserControl.DelegateCache.ajoc = new Func<KeyValuePair<int, VehicleTypeMix>, int>(NetworkBrowserControl.DelegateCache.Instance.ajug))), ((NetworkBrowserControl.DelegateCache.ajod != null) ? NetworkBrowserControl.DelegateCache.ajod : (NetworkBrowserControl.DelegateCache.ajod = new Func<KeyValuePair<int, VehicleTypeMix>, string>(NetworkBrowserControl.DelegateCache.Instance.auup)))) : null;
-			VHelper.VISSIMNetwork network2 = this.aiow;
+			VHelper.VISSIMNetwork network2 = this.network;
 			IEnumerable<int> optionTypes = (network2 != null) ? Enumerable.Select<LinkModel, int>(network2.LinkConnectorsDict.Values, ((NetworkBrowserControl.DelegateCache.LinkOrderA != null) ? NetworkBrowserControl.DelegateCache.LinkOrderA : (NetworkBrowserControl.DelegateCache.LinkOrderA = new Func<LinkModel, int>(NetworkBrowserControl.DelegateCache.Instance.autx)))) : null;
 			return this.MergeTypeOptions(optionDict, optionTypes);
 		}
@@ -823,9 +823,9 @@ namespace Views
 		/// </summary>
 		private IList<NetworkBrowserControl.TypeOption> GetDisplayTypeOptions()
 		{
-			VHelper.VISSIMNetwork network = this.aiow;
+			VHelper.VISSIMNetwork network = this.network;
 			Dictionary<int, string> optionDict = (network != null) ? Enumerable.ToDictionary<KeyValuePair<int, LegendStyle>, int, string>(network.DisplayTypes, ((NetworkBrowserControl.DelegateCache.KeyedOrderB != null) ? NetworkBrowserControl.DelegateCache.KeyedOrderB : (NetworkBrowserControl.DelegateCache.KeyedOrderB = new Func<KeyValuePair<int, LegendStyle>, int>(NetworkBrowserControl.DelegateCache.Instance.ajug))), ((NetworkBrowserControl.DelegateCache.ajog != null) ? NetworkBrowserControl.DelegateCache.ajog : (NetworkBrowserControl.DelegateCache.ajog = new Func<KeyValuePair<int, LegendStyle>, string>(NetworkBrowserControl.DelegateCache.Instance.auuq)))) : null;
-			VHelper.VISSIMNetwork network2 = this.aiow;
+			VHelper.VISSIMNetwork network2 = this.network;
 			IEnumerable<int> optionTypes = (network2 != null) ? Enumerable.Select<LinkModel, int>(network2.LinkConnectorsDict.Values, ((NetworkBrowserControl.DelegateCache.LinkOrderB != null) ? NetworkBrowserControl.DelegateCache.LinkOrderB : (NetworkBrowserControl.DelegateCache.LinkOrderB = new Func<LinkModel, int>(NetworkBrowserControl.DelegateCache.Instance.auub)))) : null;
 			return this.MergeTypeOptions(optionDict, optionTypes);
 		}

@@ -138,27 +138,27 @@ namespace Views
 
         private void ScrollStopGridToSelection()
         {
-            aist.ScrollIntoView(aist.SelectedItem);
+            ItemsGrid.ScrollIntoView(ItemsGrid.SelectedItem);
         }
 
         private void InitializeLaneView()
         {
             // The view wraps the routing decisions returned by GetRoutingDecisionsByKind. Its
             // sorts and filter are set before it becomes the grid's ItemsSource.
-            aipg = new CollectionViewSource
+            decisionsViewSource = new CollectionViewSource
             {
                 Source = GetRoutingDecisionsByKind()
             };
 
             // The first SortDescription added is the primary key. The second only orders rows
             // whose first key is equal, so swapping these two lines changes the row order.
-            aipg.SortDescriptions.Add(new SortDescription(LocalizedStrings.GetString(1924314185), ListSortDirection.Ascending));
-            aipg.SortDescriptions.Add(new SortDescription(LocalizedStrings.GetString(1924535370), ListSortDirection.Ascending));
+            decisionsViewSource.SortDescriptions.Add(new SortDescription(LocalizedStrings.GetString(1924314185), ListSortDirection.Ascending));
+            decisionsViewSource.SortDescriptions.Add(new SortDescription(LocalizedStrings.GetString(1924535370), ListSortDirection.Ascending));
             // Every item in the view is kept or hidden by FilterLaneRows. Changing the filter
             // conditions needs a view refresh before the grid shows the change.
-            aipg.View.Filter = FilterLaneRows;
+            decisionsViewSource.View.Filter = FilterLaneRows;
 
-            RoutingDecisionsGrid.ItemsSource = aipg.View;
+            RoutingDecisionsGrid.ItemsSource = decisionsViewSource.View;
         }
 
         private bool FilterLaneRows(object obj)
@@ -174,12 +174,12 @@ namespace Views
 
         private void FocusSearchBox()
         {
-            airc.Focus();
+            SearchBox.Focus();
         }
 
         private void ScrollSelectedStopIntoView()
         {
-            aist.ScrollIntoView(aist.SelectedItem);
+            ItemsGrid.ScrollIntoView(ItemsGrid.SelectedItem);
         }
 
         private bool IsDetectorOfSelectedType(ObjectPanel panel)
@@ -704,12 +704,12 @@ namespace Views
                 // Each call makes a new CollectionViewSource and replaces sectionView, so earlier
                 // sorts and filters on the old view are not carried over.
                 owner.sectionView = new CollectionViewSource { Source = items };
-                owner.aist.ItemsSource = owner.sectionView.View;
+                owner.ItemsGrid.ItemsSource = owner.sectionView.View;
 
                 // Each sort path is added ascending, in the section's order, which makes the first
                 // path the primary key.
                 foreach (string path in sortInfo.SortPaths)
-                    owner.aist.Items.SortDescriptions.Add(new SortDescription(path, ListSortDirection.Ascending));
+                    owner.ItemsGrid.Items.SortDescriptions.Add(new SortDescription(path, ListSortDirection.Ascending));
             }
         }
 
@@ -1235,7 +1235,7 @@ namespace Views
             {
                 // Reruns the scope selection handler as if the stop grid's selection had changed,
                 // with null event args.
-                Owner.OnScopeSelectionChanged(Owner.aist, null);
+                Owner.OnScopeSelectionChanged(Owner.ItemsGrid, null);
             }
 
             internal void RefreshSignalGrid()

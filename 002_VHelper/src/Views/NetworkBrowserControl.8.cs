@@ -114,19 +114,19 @@ namespace Views
     }
 
     /// <summary>
-    /// Both query methods run Source against the panel's aiow at call time. ListItems materializes
+    /// Both query methods run Source against the panel's network at call time. ListItems materializes
     /// the result into a List, so the grid receives a fixed snapshot instead of a lazy query.
     /// </summary>
     private sealed class CellValueSource<T0> where T0 : class, INumberedItem
     {
       internal int CountItems(NetworkBrowserControl a)
       {
-        return this.Source.aasi(a.aiow).Count<T0>();
+        return this.Source.aasi(a.network).Count<T0>();
       }
 
       internal IEnumerable ListItems(NetworkBrowserControl a)
       {
-        return System.Linq.Enumerable.ToList<T0>(this.Source.aasi(a.aiow));
+        return System.Linq.Enumerable.ToList<T0>(this.Source.aasi(a.network));
       }
 
       /// <summary>
@@ -374,11 +374,11 @@ namespace Views
     {
       /// <summary>
       /// Short-circuits in order: the link-sequence lookup first, then a null check on the panel's
-      /// aiow, and only then the question put to aiow.
+      /// network, and only then the question put to network.
       /// </summary>
       internal bool Matches(RouteChoice a)
       {
-        return a.TryFindLinkSequence(this.Key) && this.Panel.aiow != null && this.Panel.aiow.IsRouteWrittenToInp(a);
+        return a.TryFindLinkSequence(this.Key) && this.Panel.network != null && this.Panel.network.IsRouteWrittenToInp(a);
       }
 
       public string Key;
@@ -408,12 +408,12 @@ namespace Views
     private sealed class DeferredActionInvoker
     {
       /// <summary>
-      /// Does nothing when aioq has no subscribers. Otherwise the captured Builder is wrapped in
+      /// Does nothing when selectorChanged has no subscribers. Otherwise the captured Builder is wrapped in
       /// SelectorEventArgs with the panel as sender.
       /// </summary>
       internal void InvokeDeferred()
       {
-        this.Panel.aioq?.Invoke(this.Panel, new SelectorEventArgs(this.Builder));
+        this.Panel.selectorChanged?.Invoke(this.Panel, new SelectorEventArgs(this.Builder));
       }
 
       public NetworkBrowserControl Panel;

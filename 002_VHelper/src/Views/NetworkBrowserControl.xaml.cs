@@ -1,11 +1,11 @@
 /*
  * Turns ColumnSpec descriptions into grid columns and attaches each spec to its column through
- * ainq, so that row text and exports can later be rebuilt from the spec's binding path.
+ * SpecProperty, so that row text and exports can later be rebuilt from the spec's binding path.
  * InitializeGrids pairs four grids with export contexts that name a linked detail grid and an item
  * selector, gives every grid a Copy binding and a context menu, and then inserts extra menu items
  * at fixed positions. BuildClipboardText uses a context to flatten each parent row together with
  * its linked items into rows for DataGridExporter.FormatRows. Corridor OD zone rows are cached in
- * ainx under the key from ComputeCacheKey and are rebuilt when that key changes or
+ * corridorZoneRows under the key from ComputeCacheKey and are rebuilt when that key changes or
  * ResetBrowserRows clears it, and at most one background view reset is queued through the
  * dispatcher.
  */
@@ -37,7 +37,7 @@ namespace Views
         /// </summary>
         internal static ColumnSpec GetSpec(DataGridColumn column)
         {
-            return (ColumnSpec)column?.GetValue(ainq);
+            return (ColumnSpec)column?.GetValue(SpecProperty);
         }
 
         /// <summary>
@@ -253,7 +253,7 @@ namespace Views
             foreach (ColumnSpec spec in specs)
             {
                 DataGridColumn column = BuildColumn(spec);
-                column.SetValue(ainq, spec);
+                column.SetValue(SpecProperty, spec);
                 if (spec.IsReadOnly)
                 {
                     // This replaces any CellStyle that BuildColumn set, including the one
@@ -261,7 +261,7 @@ namespace Views
                     column.CellStyle = CreateRowStyle();
                 }
 
-                aist.Columns.Add(column);
+                ItemsGrid.Columns.Add(column);
             }
         }
 
@@ -427,7 +427,7 @@ namespace Views
         /// </summary>
         private Style GetCellStyle()
         {
-            return aist.CellStyle ?? TryFindResource(typeof(DataGridCell)) as Style;
+            return ItemsGrid.CellStyle ?? TryFindResource(typeof(DataGridCell)) as Style;
         }
 
         /// <summary>
@@ -446,7 +446,7 @@ namespace Views
                 return section.TextSelector(closure.item);
             }
 
-            return string.Join(LocalizedStrings.GetString(1924540373), aist.Columns
+            return string.Join(LocalizedStrings.GetString(1924540373), ItemsGrid.Columns
                 .Select(GetSpec)
                 .Where(DelegateCache.Instance.HasColumnSpec)
                 .Select<ColumnSpec, object>(closure.GetColumnValue)
@@ -456,7 +456,7 @@ namespace Views
         /// <summary>
         /// Follows a dotted property path by reflection. For example, "A.B" resolves A on the
         /// item's runtime type, then B on A's declared type, and the resolved chain is cached in
-        /// ainr per item type and path.
+        /// propertyPathCache per item type and path.
         /// </summary>
         private object ReadPropertyPath(object item, string bindingPath)
         {
@@ -467,7 +467,7 @@ namespace Views
 
             Tuple<Type, string> cacheKey = Tuple.Create(item.GetType(), bindingPath);
             PropertyInfo[] propertyPath;
-            if (!ainr.TryGetValue(cacheKey, out propertyPath))
+            if (!propertyPathCache.TryGetValue(cacheKey, out propertyPath))
             {
                 List<PropertyInfo> resolvedPropertyPath = new List<PropertyInfo>();
                 Type currentType = item.GetType();
@@ -490,7 +490,7 @@ namespace Views
                 }
 
                 propertyPath = resolvedPropertyPath == null ? null : resolvedPropertyPath.ToArray();
-                ainr[cacheKey] = propertyPath;
+                propertyPathCache[cacheKey] = propertyPath;
             }
 
             if (propertyPath == null)
@@ -514,12 +514,12 @@ namespace Views
         }
 
         /// <summary>
-        /// ains must be filled before the loop below, because CreateGridContextMenu reads it to
+        /// exportContexts must be filled before the loop below, because CreateGridContextMenu reads it to
         /// choose each menu hint.
         /// </summary>
         private void InitializeGrids()
         {
-            ains = new Dictionary<DataGrid, ExportContextScope>
+            exportContexts = new Dictionary<DataGrid, ExportContextScope>
             {
                 [VehicleInputsGrid] = new ExportContextScope
                 {
@@ -527,18 +527,18 @@ namespace Views
                     itemName = LocalizedStrings.GetString(1924441413),
                     copyLabel = LocalizedStrings.GetString(1924441430),
                     copyDetail = LocalizedStrings.GetString(1924288059),
-                    linkedGrid = aiva,
+                    linkedGrid = VehicleIntervalsGrid,
                     linkedColumn = componentColumn,
                     itemsSelector = DelegateCache.Instance.GetVehicleInputItems
                 },
-                [aivg] = new ExportContextScope
+                [TrafficCompositionsGrid] = new ExportContextScope
                 {
                     sourceFile = LocalizedStrings.GetString(1924288029),
                     itemName = LocalizedStrings.GetString(1924541494),
                     copyLabel = LocalizedStrings.GetString(1924541472),
                     copyDetail = LocalizedStrings.GetString(1924288015),
                     linkedGrid = compositionFlowGrid,
-                    linkedColumn = aivk,
+                    linkedColumn = flowColumn,
                     itemsSelector = DelegateCache.Instance.GetFlowItems
                 },
                 [RoutingDecisionsGrid] = new ExportContextScope
@@ -551,7 +551,7 @@ namespace Views
                     linkedColumn = pathColumn,
                     itemsSelector = GetSortedRoutes
                 },
-                [aivo] = new ExportContextScope
+                [SectionsGrid] = new ExportContextScope
                 {
                     sourceFile = LocalizedStrings.GetString(1924633267),
                     itemName = LocalizedStrings.GetString(1924288064),
@@ -562,7 +562,7 @@ namespace Views
                 }
             };
 
-            foreach (DataGrid dataGrid in new[] { aist, RoutingDecisionsGrid, CompositionGrid, VehicleInputsGrid, aiva, aivg, compositionFlowGrid, aivo, detailGrid })
+            foreach (DataGrid dataGrid in new[] { ItemsGrid, RoutingDecisionsGrid, CompositionGrid, VehicleInputsGrid, VehicleIntervalsGrid, TrafficCompositionsGrid, compositionFlowGrid, SectionsGrid, detailGrid })
             {
                 // Copy on every grid goes through ExecuteRowCommand and is enabled by
                 // DelegateCache.CanExecuteCopy, overriding the DataGrid's built-in copy.
@@ -610,26 +610,26 @@ namespace Views
         private ContextMenu CreateGridContextMenu(DataGrid dataGrid)
         {
             ExportContextScope context;
-            // Grids without an export context, such as aist and CompositionGrid, get a fixed
+            // Grids without an export context, such as ItemsGrid and CompositionGrid, get a fixed
             // localized hint. Grids with a context combine copyLabel and copyDetail.
-            string menuHint = ains.TryGetValue(dataGrid, out context)
+            string menuHint = exportContexts.TryGetValue(dataGrid, out context)
                 ? context.copyLabel + LocalizedStrings.GetString(1924540373) + context.copyDetail
                 : LocalizedStrings.GetString(1924642220);
             return DataGridExporter.CreateContextMenu(dataGrid, CopyGridToClipboard, menuHint);
         }
 
         /// <summary>
-        /// Subscriptions are forwarded to the aint delegate field.
+        /// Subscriptions are forwarded to the statusChanged delegate field.
         /// </summary>
         public event EventHandler<string> StatusChanged
         {
-            add { aint += value; }
-            remove { aint -= value; }
+            add { statusChanged += value; }
+            remove { statusChanged -= value; }
         }
 
         /// <summary>
         /// Returns null while an update is in progress. An editor section's GridSelector takes
-        /// precedence; otherwise aist is used only while it is visible.
+        /// precedence; otherwise ItemsGrid is used only while it is visible.
         /// </summary>
         private DataGrid GetActiveGrid()
         {
@@ -644,7 +644,7 @@ namespace Views
                 return section.GridSelector(this);
             }
 
-            return aist.Visibility == Visibility.Visible ? aist : null;
+            return ItemsGrid.Visibility == Visibility.Visible ? ItemsGrid : null;
         }
 
         private void UpdateMenuButtons()
@@ -652,8 +652,8 @@ namespace Views
             bool showButton = GetActiveGrid() != null;
             // Both buttons always share one visibility, taken from whether a grid is currently
             // active.
-            airn.Visibility = showButton ? Visibility.Visible : Visibility.Collapsed;
-            airm.Visibility = airn.Visibility;
+            CopyButton.Visibility = showButton ? Visibility.Visible : Visibility.Collapsed;
+            MenuButton.Visibility = CopyButton.Visibility;
         }
 
         private void OnCopyClicked(object sender, RoutedEventArgs e)
@@ -677,7 +677,7 @@ namespace Views
             // A new menu is built on each click, so it holds only the exporter's items and not
             // those added by AddGridMenuItems or AddRouteMenuItems.
             ContextMenu cellMenu = CreateGridContextMenu(targetGrid);
-            cellMenu.PlacementTarget = airm;
+            cellMenu.PlacementTarget = MenuButton;
             cellMenu.Placement = PlacementMode.Bottom;
             cellMenu.IsOpen = true;
         }
@@ -772,46 +772,46 @@ namespace Views
         }
 
         /// <summary>
-        /// Subscriptions are forwarded to the ainu delegate field.
+        /// Subscriptions are forwarded to the itemSelected delegate field.
         /// </summary>
         public event EventHandler<ItemEventArgs3> RefreshRequested
         {
-            add { ainu += value; }
-            remove { ainu -= value; }
+            add { itemSelected += value; }
+            remove { itemSelected -= value; }
         }
 
         /// <summary>
-        /// aist's menu must already hold at least two items, since inserting at index 2 throws when
-        /// fewer exist. The corridor item and its separator are kept in ainv and ainw.
+        /// ItemsGrid's menu must already hold at least two items, since inserting at index 2 throws when
+        /// fewer exist. The corridor item and its separator are kept in extraMenuItem and extraMenuSeparator.
         /// </summary>
         private void AddRouteMenuItems()
         {
-            ContextMenu contextMenu = aist.ContextMenu;
-            ainv = new MenuItem { Header = LocalizedStrings.GetString(1924288372) };
-            ainv.Click += RaiseCorridorSelected;
-            ainw = new Separator();
-            contextMenu.Items.Insert(2, ainv);
-            contextMenu.Items.Insert(3, ainw);
+            ContextMenu contextMenu = ItemsGrid.ContextMenu;
+            extraMenuItem = new MenuItem { Header = LocalizedStrings.GetString(1924288372) };
+            extraMenuItem.Click += RaiseCorridorSelected;
+            extraMenuSeparator = new Separator();
+            contextMenu.Items.Insert(2, extraMenuItem);
+            contextMenu.Items.Insert(3, extraMenuSeparator);
             // Visibility of the corridor item is recomputed each time the menu opens.
             contextMenu.Opened += UpdateCorridorVisibility;
         }
 
         /// <summary>
         /// Rows are regenerated when nothing is cached, when the key is null or when the key
-        /// differs from ainy. Because a null key always forces a rebuild, rows are not reused after
+        /// differs from corridorFilterText. Because a null key always forces a rebuild, rows are not reused after
         /// a key failure.
         /// </summary>
         private List<CorridorODZoneBrowserRow> GetBrowserRows()
         {
             string signature = ComputeCacheKey();
-            if (ainx == null || signature == null || signature != ainy)
+            if (corridorZoneRows == null || signature == null || signature != corridorFilterText)
             {
-                // This is computed before ainx is replaced, so the first build never requests a
+                // This is computed before corridorZoneRows is replaced, so the first build never requests a
                 // refresh. A rebuild requests one only when the corridor OD zones editor is
                 // current.
-                bool refreshCurrentRows = ainx != null && currentEditorKey == NetworkObjectKind.CorridorODZones;
-                ainx = GenerateRows(aiow, document);
-                ainy = signature;
+                bool refreshCurrentRows = corridorZoneRows != null && currentEditorKey == NetworkObjectKind.CorridorODZones;
+                corridorZoneRows = GenerateRows(network, document);
+                corridorFilterText = signature;
 
                 // No refresh is queued when the key is null; since a null key rebuilds on every
                 // call, each call would otherwise queue another refresh.
@@ -821,7 +821,7 @@ namespace Views
                 }
             }
 
-            return ainx;
+            return corridorZoneRows;
         }
 
         /// <summary>
@@ -830,8 +830,8 @@ namespace Views
         /// </summary>
         public void ResetBrowserRows()
         {
-            ainx = null;
-            ainy = null;
+            corridorZoneRows = null;
+            corridorFilterText = null;
 
             if (currentEditorKey == NetworkObjectKind.CorridorODZones)
             {
@@ -841,14 +841,14 @@ namespace Views
 
         private void RequestRefresh()
         {
-            // While ainz is set, further requests are dropped, so at most one reset is pending.
+            // While corridorLoaded is set, further requests are dropped, so at most one reset is pending.
             // This method only sets the flag and never clears it.
-            if (ainz)
+            if (corridorLoaded)
             {
                 return;
             }
 
-            ainz = true;
+            corridorLoaded = true;
             // Background priority lets the reset run after pending higher-priority work on the
             // dispatcher.
             Dispatcher.BeginInvoke(new Action(ResetCorridorView), DispatcherPriority.Background);
@@ -858,7 +858,7 @@ namespace Views
         {
             // With no network or document, the key is the empty string. Repeated calls then match
             // the stored key and reuse the cached rows.
-            if (aiow == null || document == null)
+            if (network == null || document == null)
             {
                 return string.Empty;
             }
@@ -876,9 +876,9 @@ namespace Views
                     // same text as an empty collection.
                     serializer.Serialize(stringWriter, document.FreewayCorridors?.ToList() ?? Enumerable.Empty<FreewayCorridorDefinition>().ToList());
                     return string.Join(LocalizedStrings.GetString(1924541734),
-                        RuntimeHelpers.GetHashCode(aiow),
+                        RuntimeHelpers.GetHashCode(network),
                         RuntimeHelpers.GetHashCode(document),
-                        aiow.GetEditTracker().GetSignature(),
+                        network.GetEditTracker().GetSignature(),
                         CountDataVersion,
                         document.WorkingPeriodStartTime,
                         string.Join(LocalizedStrings.GetString(1924536965), (document.GeneratedZoneAssignments ?? new List<GeneratedZoneAssignment>())

@@ -24,7 +24,7 @@ namespace Views
     using Route = global::RouteChoice;
     public sealed partial class NetworkBrowserControl : UserControl, IComponentConnector, IStyleConnector
     {
-        private static readonly DependencyProperty OwnerProperty;
+        private static readonly DependencyProperty SpecProperty;
 
         /// <summary>
         /// Keys are DataGrid references, so each grid instance has at most one ExportContextScope
@@ -75,9 +75,9 @@ namespace Views
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private EventHandler<VISSIMConflictMarker> conflictMarkerSelected;
 
-        private FilterState<Route> routeDecisionFilter;
-        private FilterState<VehicleRoute> vehicleRouteFilter;
-        private FilterState<global::Route> routeFilter;
+        private FilterState<Route> routeFilter;
+        private FilterState<VehicleRoute> transitLineFilter;
+        private FilterState<global::Route> dtaPathFilter;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private EventHandler<SelectorEventArgs> selectorChanged;
