@@ -5,7 +5,7 @@
  * and toolbar. A separate path builds the origin–destination matrix grid with row and column sums
  * and a totals row, and reports the current cell in a status line. Selecting a signal controller
  * fills the signal-group grid, and vehicle inputs are grouped by number into interval rows. Shared
- * fields such as currentEditorKey, needsRefresh and matrixTotal carry state between these steps,
+ * fields such as currentEditorKey, refreshPending and matrixTotal carry state between these steps,
  * so ApplyEditorMode stores the new kind before anything is rebuilt.
  */
 using System;
@@ -87,13 +87,13 @@ namespace Views
             // Routing decisions and vehicle inputs use their own views to build the label once
             // those views exist; every other kind is counted here from the panel and the grid
             // view.
-            if (currentEditorKey == NetworkObjectKind.RoutingDecisions && routingDecisionView != null)
+            if (currentEditorKey == NetworkObjectKind.RoutingDecisions && decisionsViewSource != null)
             {
                 UpdateCountLabels();
             }
             else if (currentEditorKey == NetworkObjectKind.VehicleInputs && vehicleInputBinder.ItemsView != null)
             {
-                vehicleInputBinder.UpdateCountText(countText);
+                vehicleInputBinder.UpdateCountText(CountText);
             }
             else
             {
@@ -109,7 +109,7 @@ namespace Views
                 var a4 = (a3 == null || a3.Filter == null) ? a1 : a3.Cast<object>().Count();
                 // When nothing is filtered out, the shorter format gets the count and unit.
                 // Otherwise the second format gets shown, total and plural unit, such as 12, 40.
-                countText.Text = a4 == a1 ? string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924547729), a1, a2) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924310475), a4, a1, GetCurrentEditor().PluralFormat);
+                CountText.Text = a4 == a1 ? string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924547729), a1, a2) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924310475), a4, a1, GetCurrentEditor().PluralFormat);
             }
         }
 
@@ -137,7 +137,7 @@ namespace Views
             var d = currentEditorKey != a.Type;
             currentEditorKey = a.Type;
             // The search text is cleared on every call, even when the kind stays the same.
-            searchBox.Clear();
+            SearchBox.Clear();
             ShowSelectedInput();
             FilterPopupButton.IsPopupOpen = false;
             if (d)
@@ -159,11 +159,11 @@ namespace Views
                         {
                             if (network != null && network.TryGetRoad(a1, out RoadElement result))
                             {
-                                itemsGrid.SelectedItems.Add(result);
+                                ItemsGrid.SelectedItems.Add(result);
                             }
                         }
 
-                        if (itemsGrid.SelectedItem != null)
+                        if (ItemsGrid.SelectedItem != null)
                         {
                             // Scrolling is deferred to Loaded priority so it runs after the grid
                             // has laid out rows for the new items.
@@ -188,10 +188,10 @@ namespace Views
                 }
 
                 // The selection is committed only on a kind change; the same kind with
-                // needsRefresh set is just rebuilt.
+                // refreshPending set is just rebuilt.
                 RaiseSelectionCommitted();
             }
-            else if (needsRefresh)
+            else if (refreshPending)
             {
                 RebuildGridIfNeeded();
             }
@@ -213,14 +213,14 @@ namespace Views
         {
             // Open cell edits are cancelled first so that no edit transaction is left on the old
             // items when the source is removed.
-            DataGridEdits.CancelEdits(itemsGrid);
-            itemsGrid.ItemsSource = null;
-            itemsGrid.Columns.Clear();
+            DataGridEdits.CancelEdits(ItemsGrid);
+            ItemsGrid.ItemsSource = null;
+            ItemsGrid.Columns.Clear();
             // volumeColumn is cleared so that UpdateVolumeHeader does nothing until the column
             // factory assigns a new volume column.
             volumeColumn = null;
             var a = GetCurrentEditor();
-            itemsGrid.IsReadOnly = !a.IsReadOnly();
+            ItemsGrid.IsReadOnly = !a.IsReadOnly();
             if (a.ColumnFactory != null)
             {
                 AddColumns(a.ColumnFactory(this));
@@ -318,7 +318,7 @@ namespace Views
                 return;
             }
 
-            var d = matrixList.SelectedItem as MatrixEntry;
+            var d = MatrixSelector.SelectedItem as MatrixEntry;
             // A cleared selection, or an item that is not a MatrixEntry, sets currentMatrix to
             // null, and the rebuild reports that in the status text.
             currentMatrix = d?.GetMatrix();
@@ -329,21 +329,21 @@ namespace Views
         {
             // Every rebuild starts from an empty grid, row list and column map and a zero total,
             // so each early return leaves a blank grid with only a status message.
-            matrixGrid.Columns.Clear();
-            matrixGrid.ItemsSource = null;
+            MatrixGrid.Columns.Clear();
+            MatrixGrid.ItemsSource = null;
             matrixRows = new List<DTAMatrixBrowserRow>();
             matrixColumnIndexes.Clear();
             matrixTotal = 0;
             var a = currentMatrix;
             if (a == null)
             {
-                matrixStatusText.Text = LocalizedStrings.GetString(1924310549);
+                MatrixText.Text = LocalizedStrings.GetString(1924310549);
                 return;
             }
 
             if (a.Demand == null)
             {
-                matrixStatusText.Text = LocalizedStrings.GetString(1924310640);
+                MatrixText.Text = LocalizedStrings.GetString(1924310640);
                 return;
             }
 
@@ -354,14 +354,14 @@ namespace Views
             // 5 zones with a 5×4 array report 5, 5, 4 and stop.
             if (b == 0 || d == 0 || b != d || n != b)
             {
-                matrixStatusText.Text = string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924310604), n, b, d);
+                MatrixText.Text = string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924310604), n, b, d);
                 return;
             }
 
             AddGridColumn(LocalizedStrings.GetString(1924558316), LocalizedStrings.GetString(1924460517), 85, null);
             // The first column, the label column, is frozen so it stays in view during horizontal
             // scrolling.
-            matrixGrid.FrozenColumnCount = 1;
+            MatrixGrid.FrozenColumnCount = 1;
             // The largest demand value, or 0 when there are none, is passed to every cell,
             // including the totals cells.
             var e = a.Demand.Cast<double>().Select(DelegateCache.Instance.Identity).DefaultIfEmpty(0).Max();
@@ -369,7 +369,7 @@ namespace Views
             {
                 var a2 = (int) network.Zones[a1].ID;
                 var a3 = CreateZoneColumn(a2.ToString(CultureInfo.CurrentCulture), a1);
-                matrixGrid.Columns.Add(a3);
+                MatrixGrid.Columns.Add(a3);
                 // Each zone column is mapped to its array index so OnMatrixCellChanged can find
                 // the cell under the current column; the label and sum columns are never mapped.
                 matrixColumnIndexes[a3] = a1;
@@ -413,13 +413,13 @@ namespace Views
             }
 
             matrixRows.Add(a14);
-            matrixGrid.ItemsSource = matrixRows;
-            matrixStatusText.Text = BuildMatrixSummary();
+            MatrixGrid.ItemsSource = matrixRows;
+            MatrixText.Text = BuildMatrixSummary();
         }
 
         private void AddGridColumn(string a, string b, double d, string e)
         {
-            GridColumnFactory.AddColumn(matrixGrid, a, b, d, true, e);
+            GridColumnFactory.AddColumn(MatrixGrid, a, b, d, true, e);
         }
 
         private static DataGridTemplateColumn CreateZoneColumn(string a, int b)
@@ -443,17 +443,17 @@ namespace Views
             // The status falls back to the plain summary when the current row is not a demand row,
             // when no column is current, or when the column is unmapped or its index is out of
             // range for that row.
-            if (!(matrixGrid.CurrentItem is DTAMatrixBrowserRow {IsDemandRow: true}
+            if (!(MatrixGrid.CurrentItem is DTAMatrixBrowserRow {IsDemandRow: true}
                     r) ||
-                matrixGrid.CurrentCell.Column == null ||
-                !matrixColumnIndexes.TryGetValue(matrixGrid.CurrentCell.Column, out var a1) || a1 < 0 || a1 >= r.Cells.Count)
+                MatrixGrid.CurrentCell.Column == null ||
+                !matrixColumnIndexes.TryGetValue(MatrixGrid.CurrentCell.Column, out var a1) || a1 < 0 || a1 >= r.Cells.Count)
             {
-                matrixStatusText.Text = BuildMatrixSummary();
+                MatrixText.Text = BuildMatrixSummary();
             }
             else
             {
                 var a2 = r.Cells[a1];
-                matrixStatusText.Text = string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924311193), BuildMatrixSummary(), a2.OriginZone,
+                MatrixText.Text = string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924311193), BuildMatrixSummary(), a2.OriginZone,
                     a2.DestinationZone, a2.Value);
             }
         }
@@ -463,18 +463,18 @@ namespace Views
             // The scope holds this control, the editor and the items, so ApplyItemsSource can be
             // passed as a parameterless Action to the sort helper.
             var scope = new ItemsSourceScope { owner = this };
-            DataGridEdits.CancelEdits(itemsGrid);
+            DataGridEdits.CancelEdits(ItemsGrid);
             // DTA matrices and custom-loader kinds clear the item grid and return early. They skip
             // the filter, side panel, footer and count refreshes below, but still clear
-            // needsRefresh.
+            // refreshPending.
             if (currentEditorKey == NetworkObjectKind.DTAMatrices)
             {
-                itemsGrid.ItemsSource = null;
+                ItemsGrid.ItemsSource = null;
                 itemsViewSource = null;
                 LoadMatrices();
                 ShowSelectedInput();
                 UpdateElementVisibility();
-                needsRefresh = false;
+                refreshPending = false;
                 return;
             }
 
@@ -482,11 +482,11 @@ namespace Views
             scope.sortInfo = a;
             if (a.CustomLoader != null)
             {
-                itemsGrid.ItemsSource = null;
+                ItemsGrid.ItemsSource = null;
                 itemsViewSource = null;
                 a.CustomLoader(this);
                 UpdateElementVisibility();
-                needsRefresh = false;
+                refreshPending = false;
                 return;
             }
 
@@ -509,7 +509,7 @@ namespace Views
             // applied; a newly selected kind gets its items applied directly.
             if (lastSortedKind == currentEditorKey)
             {
-                DataGridSortHelper.PreserveSortOrder(itemsGrid, d);
+                DataGridSortHelper.PreserveSortOrder(ItemsGrid, d);
             }
             else
             {
@@ -526,7 +526,7 @@ namespace Views
             RefreshFooter();
             RefreshTransitLineCount();
             RefreshDtaPathCount();
-            needsRefresh = false;
+            refreshPending = false;
         }
 
         private IList<RoutingDecision> GetAllRoutingDecisions()

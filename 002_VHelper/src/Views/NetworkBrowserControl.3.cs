@@ -52,9 +52,9 @@ namespace Views
 		private void HandleDeleteKeyDown(object sender, KeyEventArgs e)
 		{
 			// Delete typed inside a cell's TextBox is left alone so it edits text instead of
-			// removing rows. Any held modifier, or an empty LanesGrid selection, also makes the
+			// removing rows. Any held modifier, or an empty PriorityGrid selection, also makes the
 			// key do nothing here.
-			if (IsTextBoxSource(e) || e.Key != Key.Delete || Keyboard.Modifiers != ModifierKeys.None || LanesGrid.SelectedItems.Count == 0)
+			if (IsTextBoxSource(e) || e.Key != Key.Delete || Keyboard.Modifiers != ModifierKeys.None || PriorityGrid.SelectedItems.Count == 0)
 			{
 				return;
 			}
@@ -112,9 +112,9 @@ namespace Views
 			// The first lookup only sees rows that pass the current search text. The text is
 			// cleared and the filter reapplied only when the box is non-blank, so a miss on an
 			// unfiltered view returns false without touching the filter.
-			if (vehicleInputBrowserGroup == null && !string.IsNullOrWhiteSpace(VehicleInputsSearchBox.Text))
+			if (vehicleInputBrowserGroup == null && !string.IsNullOrWhiteSpace(InputsFilterBox.Text))
 			{
-				VehicleInputsSearchBox.Clear();
+				InputsFilterBox.Clear();
 				ApplyFilter();
 				vehicleInputBrowserGroup = vehicleInputsBinder.ItemsView.View.Cast<VehicleInputBrowserGroup>().FirstOrDefault(matcher.MatchesGroupNumberAgain);
 			}
@@ -230,16 +230,16 @@ namespace Views
 
 		private long GetSelectedNumber()
 		{
-			return GetItemNumber(BrowserGrid.SelectedItem);
+			return GetItemNumber(ItemsGrid.SelectedItem);
 		}
 
 		internal object GetSingleSelectedItem()
 		{
 			// Returns null for multi-row or empty selections, and whenever the current editor has
 			// no Selection.
-			if (HasActiveSelection() && BrowserGrid.SelectedItems.Count == 1)
+			if (HasActiveSelection() && ItemsGrid.SelectedItems.Count == 1)
 			{
-				return BrowserGrid.SelectedItem;
+				return ItemsGrid.SelectedItem;
 			}
 			return null;
 		}
@@ -358,10 +358,10 @@ namespace Views
 				// The button is shown only in displayMode 0, and only for link connectors, vehicle
 				// inputs or an editor that has a selection.
 				DeleteButton.Visibility = ((displayMode == 0 && (flag || flag2 || flag3)) ? Visibility.Visible : Visibility.Collapsed);
-				// Link connectors and editor selections count rows in BrowserGrid, vehicle inputs
+				// Link connectors and editor selections count rows in ItemsGrid, vehicle inputs
 				// count rows in VehicleInputsGrid, and any other kind counts 0, which disables the
 				// button.
-				int num = (flag || flag3) ? BrowserGrid.SelectedItems.Count : (flag2 ? VehicleInputsGrid.SelectedItems.Count : 0);
+				int num = (flag || flag3) ? ItemsGrid.SelectedItems.Count : (flag2 ? VehicleInputsGrid.SelectedItems.Count : 0);
 				DeleteButton.IsEnabled = num > 0;
 				string text = flag ? LocalizedStrings.GetString(1924280522) : (flag3 ? GetCurrentEditor().GetSourceDetail() : LocalizedStrings.GetString(1924541449));
 				// With nothing selected the tooltip wraps the kind text in a fixed prefix and
@@ -400,7 +400,7 @@ namespace Views
 		}
 
 		/// <summary>
-		/// Writes the shown count and the total. Shown counts the rows of activeViewSource only
+		/// Writes the shown count and the total. Shown counts the rows of itemsViewSource only
 		/// while this kind is on screen, else 0, and total is 0 without a network, so 12 visible of
 		/// 40 renders as the localized format with 12 and 40.
 		/// </summary>
@@ -412,7 +412,7 @@ namespace Views
 			}
 			filter.UpdateButtonStates();
 			// Counting walks the whole filtered view each time.
-			int num = (currentEditorKey == kind && activeViewSource != null && activeViewSource.View != null) ? activeViewSource.View.Cast<object>().Count() : 0;
+			int num = (currentEditorKey == kind && itemsViewSource != null && itemsViewSource.View != null) ? itemsViewSource.View.Cast<object>().Count() : 0;
 			countText.Text = string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924292453), num, (network == null) ? 0 : totalCount(network));
 		}
 

@@ -6,7 +6,7 @@
  * dispatcher priority and finally call RaiseSelectionCommitted. Reloads go through LoadNetwork,
  * LoadFile, SwitchMode and RefreshSelection; while IsUpdating is true they only set
  * refreshPending. The state they share is network, document, sourceItems, currentEditorKey,
- * currentBinder, selectedLinkIds and selectedRoutes.
+ * itemsViewSource, selectedLinkIds and selectedRoutes.
  */
 using System;
 using System.Collections;
@@ -121,23 +121,23 @@ namespace Views
 		{
 			get
 			{
-				return activeScope;
+				return scope;
 			}
 			set
 			{
 				// Setting the same scope again returns early, which avoids a full reload of the
 				// list and the grids.
-				bool unchanged = activeScope == value;
+				bool unchanged = scope == value;
 				if (unchanged)
 				{
 					return;
 				}
-				activeScope = value;
-				// The rebuild runs only once ObjectTypeList exists; until then only the scope is
+				scope = value;
+				// The rebuild runs only once ResultList exists; until then only the scope is
 				// stored, and a later LoadTargets uses it. The order matters: the entries and
 				// currentEditorKey are set first, then the columns, contents and visibility that
 				// depend on them.
-				if (ObjectTypeList != null)
+				if (ResultList != null)
 				{
 					LoadTargets();
 					ResetGridColumns();
@@ -246,7 +246,7 @@ namespace Views
 		/// </summary>
 		public VISSIMSignalController GetSelectedSignalController()
 		{
-			return SignalControllersGrid.SelectedItem as VISSIMSignalController;
+			return SectionsGrid.SelectedItem as VISSIMSignalController;
 		}
 
 		/// <summary>
@@ -259,7 +259,7 @@ namespace Views
 
 		private TrafficCompositionBrowserRow GetSelectedCompositionRow()
 		{
-			return CompositionRowsGrid.SelectedItem as TrafficCompositionBrowserRow;
+			return TrafficCompositionsGrid.SelectedItem as TrafficCompositionBrowserRow;
 		}
 
 		/// <summary>
@@ -267,7 +267,7 @@ namespace Views
 		/// </summary>
 		internal SignalControllerDetailView GetInfoPanel()
 		{
-			return signalControllerDetail;
+			return SignalControllerDetail;
 		}
 
 		/// <summary>
@@ -275,8 +275,8 @@ namespace Views
 		/// </summary>
 		internal void ShowMessage(string error, string warning)
 		{
-			signalControllerDetail.ClearSelection();
-			signalControllerDetail.Visibility = Visibility.Collapsed;
+			SignalControllerDetail.ClearSelection();
+			SignalControllerDetail.Visibility = Visibility.Collapsed;
 			// Chooses among three texts: a fixed localized message when error is blank, error
 			// wrapped in two localized parts when warning is null, otherwise the warning followed
 			// by the error, each preceded by a localized part.
@@ -337,7 +337,7 @@ namespace Views
 		{
 			// Items of other types in the selection are skipped by OfType, so a mixed selection
 			// gives only the matching part.
-			return ObjectsGrid.SelectedItems.OfType<T>().ToList();
+			return ItemsGrid.SelectedItems.OfType<T>().ToList();
 		}
 
 		public bool IsFirstFilterChecked()
@@ -373,7 +373,7 @@ namespace Views
 		/// </summary>
 		public RoadRef GetSelectedConflictArea()
 		{
-			return (currentEditorKey == NetworkObjectKind.ConflictAreas) ? (ObjectsGrid.SelectedItem as RoadRef) : null;
+			return (currentEditorKey == NetworkObjectKind.ConflictAreas) ? (ItemsGrid.SelectedItem as RoadRef) : null;
 		}
 
 		/// <summary>
@@ -428,13 +428,13 @@ namespace Views
 					{
 						// If the current search hides the road, the search box is cleared and the
 						// filter applied again, so the road is in the view before it is selected.
-						if (currentBinder != null && currentBinder.View != null && !currentBinder.View.Contains(context.Link))
+						if (itemsViewSource != null && itemsViewSource.View != null && !itemsViewSource.View.Contains(context.Link))
 						{
 							SearchBox.Clear();
 							ApplyFilter();
 						}
-						ObjectsGrid.SelectedItems.Clear();
-						ObjectsGrid.SelectedItem = context.Link;
+						ItemsGrid.SelectedItems.Clear();
+						ItemsGrid.SelectedItem = context.Link;
 					}
 					// Scrolling waits until Loaded priority, so the grid can lay out the rows
 					// after the filter change first.
@@ -485,10 +485,10 @@ namespace Views
 			{
 				// Every found road is added to the grid's multi-selection inside one busy scope,
 				// after the old selection has been cleared.
-				ObjectsGrid.UnselectAll();
+				ItemsGrid.UnselectAll();
 				foreach (RoadElement item in context.Roads)
 				{
-					ObjectsGrid.SelectedItems.Add(item);
+					ItemsGrid.SelectedItems.Add(item);
 				}
 			}
 			Dispatcher.BeginInvoke(new Action(context.ScrollToFirstRoad), DispatcherPriority.Loaded);
@@ -566,8 +566,8 @@ namespace Views
 			}
 			using (CreateBusyScope(false))
 			{
-				ObjectsGrid.UnselectAll();
-				ObjectsGrid.SelectedItem = context.Item;
+				ItemsGrid.UnselectAll();
+				ItemsGrid.SelectedItem = context.Item;
 			}
 			Dispatcher.BeginInvoke(new Action(context.ScrollToItem), DispatcherPriority.Loaded);
 			RaiseSelectionCommitted();
@@ -585,7 +585,7 @@ namespace Views
 			matcher.Reference = item;
 			// Without a binder or view there is nothing to search, so null is returned; otherwise
 			// the first view item that ReferenceMatcher accepts for the given object is returned.
-			return (currentBinder != null && currentBinder.View != null) ? currentBinder.View.Cast<object>().FirstOrDefault((Func<object, bool>)matcher.MatchesReference) : null;
+			return (itemsViewSource != null && itemsViewSource.View != null) ? itemsViewSource.View.Cast<object>().FirstOrDefault((Func<object, bool>)matcher.MatchesReference) : null;
 		}
 
 		/// <summary>
@@ -597,7 +597,7 @@ namespace Views
 		{
 			ConnectorLookup lookup = new ConnectorLookup();
 			lookup.Value = item;
-			BrowserSection section = sections.FirstOrDefault((Func<BrowserSection, bool>)lookup.MatchesTarget);
+			BrowserSection section = Sections.FirstOrDefault((Func<BrowserSection, bool>)lookup.MatchesTarget);
 			// When no section matches, mode is set to NetworkObjects only to fill the out
 			// parameter; the false return tells the caller to ignore it.
 			mode = ((section != null) ? section.Kind : NetworkObjectKind.NetworkObjects);
@@ -626,7 +626,7 @@ namespace Views
 		{
 			using (CreateBusyScope(true))
 			{
-				ObjectsGrid.UnselectAll();
+				ItemsGrid.UnselectAll();
 			}
 		}
 
@@ -694,9 +694,9 @@ namespace Views
 			// The flag is set around the assignment, so the selection handler of the box knows
 			// this change comes from code. First throws InvalidOperationException if no option
 			// matches the routing type.
-			suppressRoutingTypeChange = true;
-			RoutingTypeBox.SelectedItem = filterOptions.First((Func<RoutingOption, bool>)context.MatchesRoutingType);
-			suppressRoutingTypeChange = false;
+			suppressRoutingChange = true;
+			RoutingTypeSelector.SelectedItem = filterOptions.First((Func<RoutingOption, bool>)context.MatchesRoutingType);
+			suppressRoutingChange = false;
 			selectedRoutes.Clear();
 			selectedRoutes.Add(route);
 			RaiseRoutingSelectionChanged();
@@ -727,16 +727,16 @@ namespace Views
 			selectedLinkIds.Clear();
 			ApplyEditorMode(panel);
 			lastRoutingType = scope.stop.RoutingType;
-			suppressRoutingTypeChange = true;
+			suppressRoutingChange = true;
 			try
 			{
 				// Sets the routing type box to the decision's type; the finally block resets the
 				// suppression flag even if First throws because no option matches.
-				RoutingTypeBox.SelectedItem = filterOptions.First((Func<RoutingOption, bool>)scope.MatchesStopRoutingType);
+				RoutingTypeSelector.SelectedItem = filterOptions.First((Func<RoutingOption, bool>)scope.MatchesStopRoutingType);
 			}
 			finally
 			{
-				suppressRoutingTypeChange = false;
+				suppressRoutingChange = false;
 			}
 			// An active route filter is cleared when it would hide the target: when no route is
 			// given, if none of the decision's routes satisfy MatchesDecisionNode; when a route is
@@ -780,7 +780,7 @@ namespace Views
 				return;
 			}
 			// Pending cell edits are cancelled in four grids before their data is reloaded.
-			DataGridEdits.CancelEdits(ObjectsGrid);
+			DataGridEdits.CancelEdits(ItemsGrid);
 			DataGridEdits.CancelEdits(RoutingTurnsGrid);
 			DataGridEdits.CancelEdits(VehicleInputsGrid);
 			DataGridEdits.CancelEdits(VehicleIntervalsGrid);
@@ -808,11 +808,11 @@ namespace Views
 			}
 			else
 			{
-				if (currentBinder != null && currentBinder.View != null)
+				if (itemsViewSource != null && itemsViewSource.View != null)
 				{
 					// If nothing changed, the view is only refreshed, keeping the selection, and
 					// then ReselectFirstMatch runs.
-					RefreshViewKeepingSelection(currentBinder.View);
+					RefreshViewKeepingSelection(itemsViewSource.View);
 					ReselectFirstMatch();
 				}
 				if (currentEditorKey == NetworkObjectKind.LinkConnectors)
@@ -829,7 +829,7 @@ namespace Views
 		/// <param name="view">The view to refresh.</param>
 		private void RefreshViewKeepingSelection(ICollectionView view)
 		{
-			List<object> list = ObjectsGrid.SelectedItems.Cast<object>().ToList();
+			List<object> list = ItemsGrid.SelectedItems.Cast<object>().ToList();
 			// With zero or one selected item a plain refresh is used and the selection is left to
 			// the grid.
 			if (list.Count < 2)
@@ -842,21 +842,21 @@ namespace Views
 				view.Refresh();
 				// If the refresh lost items, the selection is rebuilt from the saved list, keeping
 				// only those still in the view.
-				if (ObjectsGrid.SelectedItems.Count != list.Count)
+				if (ItemsGrid.SelectedItems.Count != list.Count)
 				{
-					ObjectsGrid.SelectedItems.Clear();
+					ItemsGrid.SelectedItems.Clear();
 					foreach (object item in list.Where((object selected) => view.Contains(selected)))
 					{
-						ObjectsGrid.SelectedItems.Add(item);
+						ItemsGrid.SelectedItems.Add(item);
 					}
 				}
 			}
 			// Example: three items were selected and one is now filtered out; two are added back,
 			// 2 is not 3, so OnScopeSelectionChanged is called directly to pass on the smaller
 			// selection.
-			if (ObjectsGrid.SelectedItems.Count != list.Count)
+			if (ItemsGrid.SelectedItems.Count != list.Count)
 			{
-				OnScopeSelectionChanged(ObjectsGrid, null);
+				OnScopeSelectionChanged(ItemsGrid, null);
 			}
 		}
 
@@ -865,7 +865,7 @@ namespace Views
 		/// </summary>
 		private bool HasLinkConnectorChanges()
 		{
-			ICollection<RoadElement> collection = currentBinder?.Source as ICollection<RoadElement>;
+			ICollection<RoadElement> collection = itemsViewSource?.Source as ICollection<RoadElement>;
 			// True when the count differs from LinkConnectorsDict or any shown road's id is
 			// missing or maps to another instance; for example 10 shown against 11 in the network
 			// is true at once.
@@ -879,7 +879,7 @@ namespace Views
 		{
 			// Without a binder source or a network, no change is reported and the ordinary refresh
 			// path is used.
-			List<object> list = (currentBinder?.Source as IEnumerable)?.Cast<object>().ToList();
+			List<object> list = (itemsViewSource?.Source as IEnumerable)?.Cast<object>().ToList();
 			if (list == null || network == null)
 			{
 				return false;
@@ -896,17 +896,17 @@ namespace Views
 		private void RestoreSelection()
 		{
 			// The selected objects are saved before RefreshGridContents replaces the grid items.
-			HashSet<object> hashSet = new HashSet<object>(ObjectsGrid.SelectedItems.Cast<object>());
+			HashSet<object> hashSet = new HashSet<object>(ItemsGrid.SelectedItems.Cast<object>());
 			using (CreateBusyScope(false))
 			{
 				RefreshGridContents();
 				// Items are copied with ToList before the loop, so adding to SelectedItems doesn't
 				// change the collection being looped over.
-				foreach (object item in ObjectsGrid.Items.Cast<object>().ToList())
+				foreach (object item in ItemsGrid.Items.Cast<object>().ToList())
 				{
 					if (hashSet.Contains(item))
 					{
-						ObjectsGrid.SelectedItems.Add(item);
+						ItemsGrid.SelectedItems.Add(item);
 					}
 				}
 			}
@@ -920,15 +920,15 @@ namespace Views
 		{
 			// Selected roads are saved by id, since after a reload the grid may hold new road
 			// objects with the same ids.
-			HashSet<long> hashSet = new HashSet<long>(ObjectsGrid.SelectedItems.OfType<RoadElement>().Select((RoadElement road) => road.ID));
+			HashSet<long> hashSet = new HashSet<long>(ItemsGrid.SelectedItems.OfType<RoadElement>().Select((RoadElement road) => road.ID));
 			using (CreateBusyScope(false))
 			{
 				RefreshGridContents();
-				foreach (RoadElement item in ObjectsGrid.Items.OfType<RoadElement>())
+				foreach (RoadElement item in ItemsGrid.Items.OfType<RoadElement>())
 				{
 					if (hashSet.Contains(item.ID))
 					{
-						ObjectsGrid.SelectedItems.Add(item);
+						ItemsGrid.SelectedItems.Add(item);
 					}
 				}
 			}
@@ -1052,7 +1052,7 @@ namespace Views
 			document = file;
 			selectedLinkIds.Clear();
 			selectedRoutes.Clear();
-			currentBinder = null;
+			itemsViewSource = null;
 			currentGroupView = null;
 			currentRowView = null;
 			linkGridBinder.ItemsView = null;
@@ -1066,7 +1066,7 @@ namespace Views
 			lastMatrixValue = 0.0;
 			matrixRows.Clear();
 			matrixColumns.Clear();
-			MatrixList.ItemsSource = null;
+			MatrixSelector.ItemsSource = null;
 			MatrixGrid.Columns.Clear();
 			detailGridBinder.ItemsView = null;
 			detailListBinder.ItemsView = null;
@@ -1092,9 +1092,9 @@ namespace Views
 		/// </summary>
 		private IEnumerable<DataGrid> GetDataGrids()
 		{
-			// Returns a new array on each call; CompositionRowsGrid and the other secondary grids
+			// Returns a new array on each call; TrafficCompositionsGrid and the other secondary grids
 			// are not part of it.
-			return new DataGrid[6] { ObjectsGrid, RoutingTurnsGrid, RoutingDecisionsGrid, CompositionGrid, VehicleInputsGrid, VehicleIntervalsGrid };
+			return new DataGrid[6] { ItemsGrid, RoutingTurnsGrid, RoutingDecisionsGrid, CompositionGrid, VehicleInputsGrid, VehicleIntervalsGrid };
 		}
 
 		/// <summary>
@@ -1110,18 +1110,18 @@ namespace Views
 			}
 			using (CreateBusyScope(true))
 			{
-				ObjectsGrid.ItemsSource = null;
+				ItemsGrid.ItemsSource = null;
 				RoutingDecisionsGrid.ItemsSource = null;
 				CompositionGrid.ItemsSource = null;
 				VehicleInputsGrid.ItemsSource = null;
 				VehicleIntervalsGrid.ItemsSource = null;
-				CompositionRowsGrid.ItemsSource = null;
+				TrafficCompositionsGrid.ItemsSource = null;
 				compositionFlowGrid.ItemsSource = null;
-				SignalControllersGrid.ItemsSource = null;
+				SectionsGrid.ItemsSource = null;
 				detailGrid.ItemsSource = null;
 				// The signal controller label gets its localized default text again together with
 				// the cleared sources.
-				SignalControllerText.Text = LocalizedStrings.GetString(1924310495);
+				signalGroupCountText.Text = LocalizedStrings.GetString(1924310495);
 				MatrixGrid.ItemsSource = null;
 			}
 		}
@@ -1133,7 +1133,7 @@ namespace Views
 		{
 			// sourceItems is replaced even when the new list is empty; in that case the current
 			// kind and the list control stay as they were.
-			sourceItems = GetTargetsOfScope(activeScope);
+			sourceItems = GetTargetsOfScope(scope);
 			if (!sourceItems.Any())
 			{
 				return;
@@ -1151,7 +1151,7 @@ namespace Views
 				// NotifyInputsChanged.
 				item.AddChangedHandler(NotifyInputsChanged);
 			}
-			ObjectTypeList.ItemsSource = sourceItems;
+			ResultList.ItemsSource = sourceItems;
 			ShowSelectedInput();
 		}
 
@@ -1187,8 +1187,8 @@ namespace Views
 			matcher.TypeFilter = scope;
 			matcher.Owner = this;
 			// Each section whose kind belongs to the scope becomes an ObjectPanel; the order of
-			// sections is kept.
-			return sections.Where((Func<BrowserSection, bool>)matcher.MatchesType).Select((Func<BrowserSection, ObjectPanel>)matcher.CreateRow).ToList();
+			// Sections is kept.
+			return Sections.Where((Func<BrowserSection, bool>)matcher.MatchesType).Select((Func<BrowserSection, ObjectPanel>)matcher.CreateRow).ToList();
 		}
 
 		/// <summary>

@@ -36,16 +36,16 @@ private void OnApplyFilterClicked(object a,System.Windows.RoutedEventArgs b){App
 private void OnClearFilterClicked(object a,System.Windows.RoutedEventArgs b){FilterBox.Clear();ApplyFilter();}
 /// <summary>
 /// A call that matches the current state returns at once, so the event and the scrolling below run
-/// only on a real change. After the flag is cleared, the grid is rebuilt only if aipr is set,
+/// only on a real change. After the flag is cleared, the grid is rebuilt only if refreshPending is set,
 /// before visibility is recomputed. Once the toggle button's text and tooltip are updated, aipu is
 /// raised. The current section's selected rows are then scrolled into view; for the main list the
 /// scroll is queued at Loaded priority so it runs after the newly shown elements have been laid
 /// out.
 /// </summary>
-public void SetExpanded(bool a){System.EventHandler b;bool c=IsUpdating()==a;if(c){}else{this.SetUpdating(a);bool d=!IsUpdating()&&aipr;if(d){RebuildGridIfNeeded();}UpdateElementVisibility();ExpandButton.Content=IsUpdating()?LocalizedStrings.GetString(1924561271):LocalizedStrings.GetString(1924561164);ExpandButton.ToolTip=IsUpdating()?LocalizedStrings.GetString(1924313575):LocalizedStrings.GetString(1924313501);b=aipu;bool f=b!=null;if(f){b(this,System.EventArgs.Empty);}bool g=!IsUpdating()&&currentEditorKey==NetworkObjectKind.RoutingDecisions;if(g){bool h=RoutingDecisionsGrid.SelectedItem!=null;if(h){RoutingDecisionsGrid.ScrollIntoView(RoutingDecisionsGrid.SelectedItem);}bool i=CompositionGrid.SelectedItem!=null;if(i){CompositionGrid.ScrollIntoView(CompositionGrid.SelectedItem);}}else{bool j=!IsUpdating()&&currentEditorKey==NetworkObjectKind.VehicleInputs;if(j){bool k=VehicleInputsGrid.SelectedItem!=null;if(k){VehicleInputsGrid.ScrollIntoView(VehicleInputsGrid.SelectedItem);}}else{bool l=!IsUpdating()&&ItemsGrid.SelectedItem!=null;if(l){this.Dispatcher.BeginInvoke(new System.Action(ScrollSelectedStopIntoView),System.Windows.Threading.DispatcherPriority.Loaded,System.Array.Empty<object>());}}}}}
+public void SetExpanded(bool a){System.EventHandler b;bool c=IsUpdating()==a;if(c){}else{this.SetUpdating(a);bool d=!IsUpdating()&&refreshPending;if(d){RebuildGridIfNeeded();}UpdateElementVisibility();ExpandButton.Content=IsUpdating()?LocalizedStrings.GetString(1924561271):LocalizedStrings.GetString(1924561164);ExpandButton.ToolTip=IsUpdating()?LocalizedStrings.GetString(1924313575):LocalizedStrings.GetString(1924313501);b=aipu;bool f=b!=null;if(f){b(this,System.EventArgs.Empty);}bool g=!IsUpdating()&&currentEditorKey==NetworkObjectKind.RoutingDecisions;if(g){bool h=RoutingDecisionsGrid.SelectedItem!=null;if(h){RoutingDecisionsGrid.ScrollIntoView(RoutingDecisionsGrid.SelectedItem);}bool i=CompositionGrid.SelectedItem!=null;if(i){CompositionGrid.ScrollIntoView(CompositionGrid.SelectedItem);}}else{bool j=!IsUpdating()&&currentEditorKey==NetworkObjectKind.VehicleInputs;if(j){bool k=VehicleInputsGrid.SelectedItem!=null;if(k){VehicleInputsGrid.ScrollIntoView(VehicleInputsGrid.SelectedItem);}}else{bool l=!IsUpdating()&&ItemsGrid.SelectedItem!=null;if(l){this.Dispatcher.BeginInvoke(new System.Action(ScrollSelectedStopIntoView),System.Windows.Threading.DispatcherPriority.Loaded,System.Array.Empty<object>());}}}}}
 /// <summary>
 /// Every element of every section in Sections is visited once, and Distinct covers elements shared by
-/// several sections: an element stays visible only if the current section owns it. With no current
+/// several Sections: an element stays visible only if the current section owns it. With no current
 /// section (while IsUpdating() is true) all of them collapse, but the filter controls stay visible.
 /// ItemsGrid appears only for a section that has no akaf element. GetSectionElements joins the single
 /// akaf element with the akag elements, and treats a null factory or a null result as empty.

@@ -301,7 +301,7 @@ namespace Views
                 bool hasSelection = Owner.HasActiveSelection();
                 Owner.selectionMenuItem.Visibility = (isConnectors | hasSelection) ? Visibility.Visible : Visibility.Collapsed;
                 Owner.selectionMenuSeparator.Visibility = Owner.selectionMenuItem.Visibility;
-                int count = Owner.roadsGrid.SelectedItems.Count;
+                int count = Owner.ItemsGrid.SelectedItems.Count;
                 // Even when visible, the entry stays disabled until at least one road row is
                 // selected.
                 Owner.selectionMenuItem.IsEnabled = (isConnectors | hasSelection) && (count > 0);
@@ -316,7 +316,7 @@ namespace Views
                 {
                     // Without an active selection, one row describes the selected road (null if
                     // the item is not a RoadElement); several rows use a count-only format.
-                    Owner.selectionMenuItem.Header = ((count == 1) ? (LocalizedStrings.GetString(1924542103) + NetworkBrowserControl.DescribeRoad(Owner.roadsGrid.SelectedItem as RoadElement)) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924285651), count));
+                    Owner.selectionMenuItem.Header = ((count == 1) ? (LocalizedStrings.GetString(1924542103) + NetworkBrowserControl.DescribeRoad(Owner.ItemsGrid.SelectedItem as RoadElement)) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924285651), count));
                 }
             }
             internal void OnEditClick(object sender, RoutedEventArgs e) {
@@ -472,7 +472,7 @@ namespace Views
             public CorridorTypeMatcher() {
             }
             internal bool MatchesType(BrowserSection section) {
-                // Keeps only sections whose mode equals the captured filter.
+                // Keeps only Sections whose mode equals the captured filter.
                 return section.Mode == TypeFilter;
             }
             /// <summary>
@@ -652,7 +652,7 @@ namespace Views
 
             internal void ScrollToFirstRoad() {
                 // Roads must be non-empty; an empty list throws on the index.
-                Owner.roadsGrid.ScrollIntoView(Roads[0]);
+                Owner.ItemsGrid.ScrollIntoView(Roads[0]);
             }
         }
         /// <summary>

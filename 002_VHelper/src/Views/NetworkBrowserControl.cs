@@ -665,7 +665,7 @@ namespace Views
 			// set different Kind values. A new entry reusing an existing kind would therefore
 			// break the whole type, not just that section. This must run after Sections is
 			// assigned. A kind with no entry in the array is simply absent from the dictionary.
-			SectionsByKind = Sections.ToDictionary(DelegateCache.Instance.GetBrowserSectionKind);
+			sectionsByKind = Sections.ToDictionary(DelegateCache.Instance.GetBrowserSectionKind);
 
 			// Unlike SpecProperty, this is a normal dependency property, so it can be set only on
 			// NetworkBrowserControl instances. The default passed in PropertyMetadata must box to

@@ -583,10 +583,10 @@ namespace Views
         /// getter and callback. The items therefore reach that state through the closure's handlers
         /// and not through fields on the panel.
         /// </summary>
-        private void AddGridMenuItems(DataGrid itemsGrid, string defaultLabel, string itemLabel, Func<Button> buttonGetter, Action onInvoked)
+        private void AddGridMenuItems(DataGrid ItemsGrid, string defaultLabel, string itemLabel, Func<Button> buttonGetter, Action onInvoked)
         {
             MenuClosure closure = new MenuClosure();
-            closure.ItemsGrid = itemsGrid;
+            closure.ItemsGrid = ItemsGrid;
             closure.Owner = this;
             closure.OnInvoked = onInvoked;
             closure.DefaultLabel = defaultLabel;

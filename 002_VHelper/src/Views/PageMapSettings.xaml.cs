@@ -222,7 +222,7 @@ namespace Views
         public NetworkBrowserControl()
         {
             // Must run first because it loads the XAML and assigns named elements such as
-            // RoutingTypeCombo and SectionsGrid. These are null until then, and the lines below
+            // RoutingTypeSelector and SectionsGrid. These are null until then, and the lines below
             // would throw NullReferenceException if moved above this call.
             InitializeComponent();
             InitializeBrowsers();
@@ -239,7 +239,7 @@ namespace Views
             };
             // The combo uses this same list instance, so the option picked from filterOptions
             // below is an item the combo actually contains.
-            RoutingTypeCombo.ItemsSource = filterOptions;
+            RoutingTypeSelector.ItemsSource = filterOptions;
             InitializeGrids();
             WireBindingsAndCommands();
             ((INotifyCollectionChanged)SectionsGrid.Items).CollectionChanged += OnSectionsCollectionChanged;
@@ -252,7 +252,7 @@ namespace Views
             // First scans the options in list order and returns the first one MatchesRoutingFilter
             // accepts. If none match, it throws InvalidOperationException and construction fails.
             // lastRoutingType is already set above, before this lookup runs.
-            RoutingTypeCombo.SelectedItem = filterOptions.First(MatchesRoutingFilter);
+            RoutingTypeSelector.SelectedItem = filterOptions.First(MatchesRoutingFilter);
             suppressRoutingChange = false;
             // Casting null to IList<Route> makes the compiler pick the OnVehicleInputsLoaded
             // overload that takes that type. All four calls run after the combo has its starting
