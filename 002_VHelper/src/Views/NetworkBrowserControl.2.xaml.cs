@@ -63,23 +63,23 @@ namespace Views
             var a = sourceItems.First(IsLaneOfSelectedType);
             // The flag stays true while the selector, labels and tool tip are set from code, and
             // it is cleared only after the last update.
-            isUpdatingSelection = true;
-            titleText.Text = a.DisplayName;
-            titleIcon.Source = a.IconSource;
+            isSelecting = true;
+            FilterText.Text = a.DisplayName;
+            FilterIcon.Source = a.IconSource;
             a.NotifyAllProperties();
-            displayControls.DataContext = a;
+            OptionsPopupButton.DataContext = a;
             // While the details area is visible the display controls are always collapsed;
             // otherwise the selected panel's own visibility setting decides.
-            displayControls.Visibility = detailsVisibility == Visibility.Visible ? Visibility.Collapsed : a.DisplayControlsVisibility;
+            OptionsPopupButton.Visibility = detailsVisibility == Visibility.Visible ? Visibility.Collapsed : a.DisplayControlsVisibility;
             // The expand hint appears only when details are visible and the current kind is one of
             // expandableKinds.
             var b = detailsVisibility == Visibility.Visible && expandableKinds.Contains(currentEditorKey);
             expandHint.Visibility = b ? Visibility.Visible : Visibility.Collapsed;
             UpdateToolbarState();
-            editorSelector.SelectedItem = a;
+            ResultList.SelectedItem = a;
             UpdateCountLabel(a);
             UpdateToolTip();
-            isUpdatingSelection = false;
+            isSelecting = false;
         }
 
         private void UpdateCountLabel(ObjectPanel a)
@@ -216,9 +216,9 @@ namespace Views
             DataGridEdits.CancelEdits(ItemsGrid);
             ItemsGrid.ItemsSource = null;
             ItemsGrid.Columns.Clear();
-            // volumeColumn is cleared so that UpdateVolumeHeader does nothing until the column
+            // dynamicColumn is cleared so that UpdateVolumeHeader does nothing until the column
             // factory assigns a new volume column.
-            volumeColumn = null;
+            dynamicColumn = null;
             var a = GetCurrentEditor();
             ItemsGrid.IsReadOnly = !a.IsReadOnly();
             if (a.ColumnFactory != null)
@@ -238,7 +238,7 @@ namespace Views
             // The flag is stored before the null check, so the choice still applies to a volume
             // column created later.
             hideVolumes = a;
-            if (volumeColumn == null)
+            if (dynamicColumn == null)
             {
                 return;
             }
@@ -250,14 +250,14 @@ namespace Views
             // returned text becomes the tool tip.
             var d = DemandBuilder2.ValidateDemandVolume(network, b, a);
             var e = b ? LocalizedStrings.GetString(1924401306) : LocalizedStrings.GetString(1924310316);
-            volumeColumn.Header = new TextBlock
+            dynamicColumn.Header = new TextBlock
             {
                 Text = e + (d == null ? string.Format(LocalizedStrings.GetString(1924310385), network.DemandVolumeStartTime, network.DemandVolumeEndTime) : LocalizedStrings.GetString(1924310276)),
                 ToolTip = d ?? (b ? LocalizedStrings.GetString(1924310697) : LocalizedStrings.GetString(1924310378))
             };
             // When volumes are hidden the cells bind to a constant empty string, so the column
             // stays but shows blank cells.
-            volumeColumn.Binding = a ? new Binding() {Source = string.Empty} : new Binding(LocalizedStrings.GetString(1924310582))
+            dynamicColumn.Binding = a ? new Binding() {Source = string.Empty} : new Binding(LocalizedStrings.GetString(1924310582))
             {
                 Mode = BindingMode.OneWay,
                 StringFormat = LocalizedStrings.GetString(1924584663),
@@ -312,16 +312,16 @@ namespace Views
         private void OnMatrixSelectionChanged(object a, SelectionChangedEventArgs b)
         {
             // Selection changes are ignored while suppressMatrixSelection is set, which leaves
-            // currentMatrix and the grid untouched.
+            // matrix and the grid untouched.
             if (suppressMatrixSelection)
             {
                 return;
             }
 
             var d = MatrixSelector.SelectedItem as MatrixEntry;
-            // A cleared selection, or an item that is not a MatrixEntry, sets currentMatrix to
+            // A cleared selection, or an item that is not a MatrixEntry, sets matrix to
             // null, and the rebuild reports that in the status text.
-            currentMatrix = d?.GetMatrix();
+            matrix = d?.GetMatrix();
             RebuildMatrixGrid();
         }
 
@@ -332,9 +332,9 @@ namespace Views
             MatrixGrid.Columns.Clear();
             MatrixGrid.ItemsSource = null;
             matrixRows = new List<DTAMatrixBrowserRow>();
-            matrixColumnIndexes.Clear();
+            zoneColumns.Clear();
             matrixTotal = 0;
-            var a = currentMatrix;
+            var a = matrix;
             if (a == null)
             {
                 MatrixText.Text = LocalizedStrings.GetString(1924310549);
@@ -372,7 +372,7 @@ namespace Views
                 MatrixGrid.Columns.Add(a3);
                 // Each zone column is mapped to its array index so OnMatrixCellChanged can find
                 // the cell under the current column; the label and sum columns are never mapped.
-                matrixColumnIndexes[a3] = a1;
+                zoneColumns[a3] = a1;
             }
 
             AddGridColumn(LocalizedStrings.GetString(1924460261), LocalizedStrings.GetString(1924460503), 90, LocalizedStrings.GetString(1924566194));
@@ -434,8 +434,8 @@ namespace Views
         {
             // With no matrix it returns the same text the rebuild shows for that case; otherwise
             // it formats the matrix ID, zone count, time range and total.
-            return currentMatrix == null ? LocalizedStrings.GetString(1924310549) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924310846), currentMatrix.ID,
-                network?.Zones?.Count ?? 0, currentMatrix.FromTime, currentMatrix.ToTime, matrixTotal);
+            return matrix == null ? LocalizedStrings.GetString(1924310549) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924310846), matrix.ID,
+                network?.Zones?.Count ?? 0, matrix.FromTime, matrix.ToTime, matrixTotal);
         }
 
         private void OnMatrixCellChanged(object a, EventArgs b)
@@ -446,7 +446,7 @@ namespace Views
             if (!(MatrixGrid.CurrentItem is DTAMatrixBrowserRow {IsDemandRow: true}
                     r) ||
                 MatrixGrid.CurrentCell.Column == null ||
-                !matrixColumnIndexes.TryGetValue(MatrixGrid.CurrentCell.Column, out var a1) || a1 < 0 || a1 >= r.Cells.Count)
+                !zoneColumns.TryGetValue(MatrixGrid.CurrentCell.Column, out var a1) || a1 < 0 || a1 >= r.Cells.Count)
             {
                 MatrixText.Text = BuildMatrixSummary();
             }
@@ -507,7 +507,7 @@ namespace Views
             Action d = scope.ApplyItemsSource;
             // The sort order is preserved only when refreshing the same kind that was last
             // applied; a newly selected kind gets its items applied directly.
-            if (lastSortedKind == currentEditorKey)
+            if (pendingKind == currentEditorKey)
             {
                 DataGridSortHelper.PreserveSortOrder(ItemsGrid, d);
             }
@@ -518,7 +518,7 @@ namespace Views
 
             // The kind is recorded after the items are applied, so the next refresh of the same
             // kind keeps the user's sort.
-            lastSortedKind = currentEditorKey;
+            pendingKind = currentEditorKey;
             ApplyFilter();
             ShowSelectedInput();
             UpdateElementVisibility();

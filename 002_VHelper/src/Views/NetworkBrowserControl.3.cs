@@ -98,17 +98,17 @@ namespace Views
 			{
 				return false;
 			}
-			// The lookup below reads vehicleInputsBinder.ItemsView, so the panel is switched to
+			// The lookup below reads vehicleInputBinder.ItemsView, so the panel is switched to
 			// vehicle inputs first when another kind is shown.
 			if (currentEditorKey != NetworkObjectKind.VehicleInputs)
 			{
 				SelectTargetByMode(NetworkObjectKind.VehicleInputs);
 			}
-			if (vehicleInputsBinder.ItemsView == null)
+			if (vehicleInputBinder.ItemsView == null)
 			{
 				return false;
 			}
-			VehicleInputBrowserGroup vehicleInputBrowserGroup = vehicleInputsBinder.ItemsView.View.Cast<VehicleInputBrowserGroup>().FirstOrDefault(matcher.MatchesGroupNumber);
+			VehicleInputBrowserGroup vehicleInputBrowserGroup = vehicleInputBinder.ItemsView.View.Cast<VehicleInputBrowserGroup>().FirstOrDefault(matcher.MatchesGroupNumber);
 			// The first lookup only sees rows that pass the current search text. The text is
 			// cleared and the filter reapplied only when the box is non-blank, so a miss on an
 			// unfiltered view returns false without touching the filter.
@@ -116,7 +116,7 @@ namespace Views
 			{
 				InputsFilterBox.Clear();
 				ApplyFilter();
-				vehicleInputBrowserGroup = vehicleInputsBinder.ItemsView.View.Cast<VehicleInputBrowserGroup>().FirstOrDefault(matcher.MatchesGroupNumberAgain);
+				vehicleInputBrowserGroup = vehicleInputBinder.ItemsView.View.Cast<VehicleInputBrowserGroup>().FirstOrDefault(matcher.MatchesGroupNumberAgain);
 			}
 			if (vehicleInputBrowserGroup == null)
 			{
@@ -384,7 +384,7 @@ namespace Views
 		/// </summary>
 		private void InitializeFilters()
 		{
-			routeFilter = new FilterState<Route>(ValueBox, ValueApplyButton, ValueClearButton, DelegateCache.NodeNamePredicate ?? (DelegateCache.NodeNamePredicate = new Func<string, Predicate<Route>>(DelegateCache.Instance.InvokeNodeNamePredicate)), null, null);
+			routeFilter = new FilterState<Route>(ValueBox, ApplyValueFilterButton, ClearValueFilterButton, DelegateCache.NodeNamePredicate ?? (DelegateCache.NodeNamePredicate = new Func<string, Predicate<Route>>(DelegateCache.Instance.InvokeNodeNamePredicate)), null, null);
 			transitLineFilter = new FilterState<VehicleRoute>(TransitLineFilterBox, TransitLineApplyButton, TransitLineClearButton, DelegateCache.LanePredicate ?? (DelegateCache.LanePredicate = new Func<string, Predicate<VehicleRoute>>(DelegateCache.Instance.InvokeLanePredicate)), ApplyFilter, RefreshTransitLineCount);
 			dtaPathFilter = new FilterState<global::Route>(DtaPathFilterBox, DtaPathApplyButton, DtaPathClearButton, DelegateCache.NodePredicateB ?? (DelegateCache.NodePredicateB = new Func<string, Predicate<global::Route>>(DelegateCache.Instance.InvokeNodePredicateB)), ApplyFilter, RefreshDtaPathCount);
 		}
@@ -530,16 +530,16 @@ namespace Views
 				.ToList();
 			// An empty key set, or the same keys as before, leaves the existing columns in place,
 			// so an empty route list does not remove them.
-			if (keys.Count == 0 || keys.SequenceEqual(dynamicColumnKeys))
+			if (keys.Count == 0 || keys.SequenceEqual(zoneNumbers))
 			{
 				return;
 			}
-			foreach (DataGridColumn column in dynamicColumns)
+			foreach (DataGridColumn column in addedColumns)
 			{
 				CompositionGrid.Columns.Remove(column);
 			}
-			dynamicColumns.Clear();
-			dynamicColumnKeys.Clear();
+			addedColumns.Clear();
+			zoneNumbers.Clear();
 			// If anchorColumn is missing, IndexOf gives -1 and the columns go in at the front.
 			int insertAt = CompositionGrid.Columns.IndexOf(anchorColumn) + 1;
 			for (int index = 0; index < keys.Count; index++)
@@ -566,8 +566,8 @@ namespace Views
 					CanUserSort = false
 				};
 				CompositionGrid.Columns.Insert(insertAt + index, textColumn);
-				dynamicColumns.Add(textColumn);
-				dynamicColumnKeys.Add(key);
+				addedColumns.Add(textColumn);
+				zoneNumbers.Add(key);
 			}
 		}
 

@@ -90,14 +90,14 @@ public sealed partial class NetworkBrowserControl : UserControl, IComponentConne
 	private void UpdateCorridorVisibility(object sender, RoutedEventArgs e)
 	{
 		bool flag = currentEditorKey == NetworkObjectKind.CorridorODZones;
-		CorridorActionButton.Visibility = ((!flag) ? Visibility.Collapsed : Visibility.Visible);
-		CorridorActionSeparator.Visibility = CorridorActionButton.Visibility;
-		CorridorActionButton.IsEnabled = flag && ItemsGrid.SelectedItems.Count == 1;
+		extraMenuItem.Visibility = ((!flag) ? Visibility.Collapsed : Visibility.Visible);
+		extraMenuSeparator.Visibility = extraMenuItem.Visibility;
+		extraMenuItem.IsEnabled = flag && ItemsGrid.SelectedItems.Count == 1;
 	}
 
 	private void ResetCorridorView()
 	{
-		isCorridorLoaded = false;
+		corridorLoaded = false;
 		if (currentEditorKey == NetworkObjectKind.CorridorODZones)
 		{
 			SwitchMode(NetworkObjectKind.CorridorODZones);
@@ -132,9 +132,9 @@ public sealed partial class NetworkBrowserControl : UserControl, IComponentConne
 			Width = 175.0,
 			SortMemberPath = LocalizedStrings.GetString(1924310582)
 		};
-		nameColumn = obj;
-		UpdateVolumeHeader(useVolumeHeader);
-		return nameColumn;
+		dynamicColumn = obj;
+		UpdateVolumeHeader(hideVolumes);
+		return dynamicColumn;
 	}
 
 	private void ApplyLinkTypeEdit(RoadElement road, List<long> ids, DataGridCellEditEndingEventArgs e)

@@ -1,0 +1,49 @@
+/*
+ * The browser's state fields whose declarations were lost: the parts set and read them under
+ * these names, and nothing else in the class holds the same state.
+ */
+using System;
+using System.Windows;
+
+namespace Views
+{
+    public sealed partial class NetworkBrowserControl
+    {
+        /// <summary>A reload of the grids was skipped while updating and is still due.</summary>
+        private bool refreshPending;
+
+        /// <summary>Set while the panel is being updated in one go (SetExpanded); reloads wait.</summary>
+        private bool updating;
+
+        /// <summary>Whether the volume header of the name column is hidden.</summary>
+        private bool hideVolumes;
+
+        /// <summary>Raised while the code itself sets a selection; busy scopes show the indicator only then.</summary>
+        private bool aipe;
+
+        /// <summary>The sum of the shown matrix cells.</summary>
+        private double matrixTotal;
+
+        /// <summary>Set while the code itself selects in the matrix list.</summary>
+        private bool suppressMatrixSelection;
+
+        private string lastMatrixKey;
+
+        private double lastMatrixValue;
+
+        /// <summary>Whether the details area is shown (its display controls are collapsed then).</summary>
+        private Visibility detailsVisibility = Visibility.Collapsed;
+
+        /// <summary>0 while the panel shows its plain list; other modes hide the Delete button.</summary>
+        private int displayMode;
+
+        /// <summary>Raised when the expanded state has changed.</summary>
+        private EventHandler aipu;
+
+        /// <summary>Raised when the reset switch is toggled.</summary>
+        private EventHandler aipy;
+
+        /// <summary>Raised when the DTA paths are asked for.</summary>
+        private EventHandler aiqu;
+    }
+}
