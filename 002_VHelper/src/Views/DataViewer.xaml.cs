@@ -120,10 +120,10 @@ namespace Views
 
         #region Data browser helpers
         /// <summary>
-        /// The rows come from the current editor's akab delegate; an empty array is used when network
+        /// The rows come from the current editor's ItemsSelector delegate; an empty array is used when network
         /// is null, the delegate is missing or it returns null.
         /// </summary>
-        private IEnumerable BuildItemsSource() => network != null ? GetCurrentEditor().akab?.Invoke(this) ?? new object[0] : new object[0];
+        private IEnumerable BuildItemsSource() => network != null ? GetCurrentEditor().ItemsSelector?.Invoke(this) ?? new object[0] : new object[0];
         private IList<TrafficCompositionBrowserRow> BuildTrafficCompositionRows()
         {
             if (network == null || network.VehicleTypes == null || network.VehicleCompositions == null) return new List<TrafficCompositionBrowserRow>();
@@ -268,8 +268,8 @@ namespace Views
             // DTA matrices are not filtered here at all.
             if (currentEditorKey == NetworkObjectKind.DTAMatrices) return;
             BrowserSection vmOpt = GetCurrentEditor();
-            // An editor that supplies its own akac filter handles the whole step itself.
-            if (vmOpt.akac != null) { vmOpt.akac(this); return; }
+            // An editor that supplies its own OnActivate filter handles the whole step itself.
+            if (vmOpt.OnActivate != null) { vmOpt.OnActivate(this); return; }
             if (itemsViewSource == null || itemsViewSource.View == null) return;   // not loaded yet — bail early
             // Edits are committed before the view filter changes, because WPF throws if a view is
             // refreshed during an edit transaction.
@@ -303,10 +303,10 @@ namespace Views
         private bool MatchesFilterValue(object a, string b)
         {
             FilterExpression c = FilterExpression.rgk(b);
-            // When the text yields an expression, the number to test comes from the editor's akap
+            // When the text yields an expression, the number to test comes from the editor's IdSelector
             // delegate, or else from INumberedItem.Number; if neither exists, the code falls back
             // to term matching against DescribeRow.
-            long? t = c != null ? GetCurrentEditor().akap?.Invoke(a) ?? (a as INumberedItem)?.Number : null;
+            long? t = c != null ? GetCurrentEditor().IdSelector?.Invoke(a) ?? (a as INumberedItem)?.Number : null;
             return t.HasValue ? c.rgk(t.Value) : ContainsAllTerms(DescribeRow(a), b);
         }
 

@@ -156,22 +156,22 @@ namespace Views
 				Title = title,
 				Fill = fill,
 				BrushFactory = brushFactory,
-				akat = alignment,
+				DisplayMode = alignment,
 				OnSetFlag = onSetFlag,
-				akag = extraElements,
+				ToolbarFactory = extraElements,
 				Predicate = (predicate ?? ((NetworkBrowserControl.TypeCache<T>.Predicate != null) ? NetworkBrowserControl.TypeCache<T>.Predicate : (NetworkBrowserControl.TypeCache<T>.Predicate = new Func<object, bool>(NetworkBrowserControl.TypeCache<T>.Instance.IsT0)))),
 				CountSelector = new Func<NetworkBrowserControl, int>(valueSource.CountItems),
-				akab = (itemsSelector ?? new Func<NetworkBrowserControl, IEnumerable>(valueSource.ListItems)),
-				akal = (sortProperties ?? new string[]
+				ItemsSelector = (itemsSelector ?? new Func<NetworkBrowserControl, IEnumerable>(valueSource.ListItems)),
+				Keywords = (sortProperties ?? new string[]
 				{
 					"Name"
 				}),
-				akam = columnsSelector,
-				akan = flag,
+				ColumnsSelector = columnsSelector,
+				IsEditable = flag,
 				TextSelector = ((textSelector != null) ? NetworkBrowserControl.CreateValueFormatter<T>(textSelector) : null),
-				akas = columnHandler,
-				akar = colorRules,
-				akau = new Func<VHelper.VISSIMNetwork, object, TimedSample2>(valueSource.ConvertItem)
+				Handler = columnHandler,
+				OnSelect = colorRules,
+				SampleFactory = new Func<VHelper.VISSIMNetwork, object, TimedSample2>(valueSource.ConvertItem)
 			};
 		}
 

@@ -105,7 +105,7 @@ namespace Views
     {
       internal void HandleCellEditEnding(DataGridCellEditEndingEventArgs a)
       {
-        this.Owner.ApplyBulkEdit(a, this.Owner.GetCurrentEditor().akas.doubleStep, true, this.ColumnKey);
+        this.Owner.ApplyBulkEdit(a, this.Owner.GetCurrentEditor().Handler.doubleStep, true, this.ColumnKey);
       }
 
       public NetworkBrowserControl Owner;

@@ -66,8 +66,8 @@ namespace Views
 					IsEditable = true,
 					TextSelector = CreateValueFormatter<RoadElement>(DelegateCache.Instance.GetLinkConnectorValues),
 					IdSelector = DelegateCache.Instance.GetLinkConnectorId,
-					ColorRule = ApplyColorRules,
-					LocationSelector = DelegateCache.Instance.GetLinkConnectorLocation
+					OnSelect = ApplyColorRules,
+					SampleFactory = DelegateCache.Instance.GetLinkConnectorLocation
 				},
 				CreateSection<LaneSpeedRecord>(
 					NetworkObjectKind.DesiredSpeedDecisions,
@@ -257,9 +257,9 @@ namespace Views
 					ContentFactory = DelegateCache.Instance.CreateVehicleInputContent,
 					Reload = DelegateCache.Instance.ReloadVehicleInputs,
 					GridSelector = DelegateCache.Instance.GetVehicleInputGrid,
-					ColorRule = CreateColorRule(() => Settings.Default.ShowVehicleInputs, NetworkPalette.Black, () => Settings.Default.ShowVehicleInputLabels, DelegateCache.Instance.GetVehicleInputColor),
+					OnSelect = CreateColorRule(() => Settings.Default.ShowVehicleInputs, NetworkPalette.Black, () => Settings.Default.ShowVehicleInputLabels, DelegateCache.Instance.GetVehicleInputColor),
 					DisplayMode = ShowMode.Inputs,
-					LocationSelector = DelegateCache.Instance.GetVehicleInputLocation
+					SampleFactory = DelegateCache.Instance.GetVehicleInputLocation
 				},
 				new BrowserSection
 				{
@@ -275,9 +275,9 @@ namespace Views
 					Reload = DelegateCache.Instance.ReloadRoutingDecisions,
 					OnSetFlag = DelegateCache.Instance.SetRoutingDecisionFlag,
 					GridSelector = DelegateCache.Instance.GetRoutingDecisionGrid,
-					ColorRule = DelegateCache.Instance.ApplyRoutingDecisionColorRules,
+					OnSelect = DelegateCache.Instance.ApplyRoutingDecisionColorRules,
 					DisplayMode = ShowMode.Routings,
-					LocationSelector = GetItemLocation
+					SampleFactory = GetItemLocation
 				},
 				CreateSection<VISSIMVehicleAttributeDecision>(
 					NetworkObjectKind.VehicleAttributeDecisions,
@@ -568,9 +568,9 @@ namespace Views
 					ColumnsSelector = DelegateCache.Instance.GetDtaPathColumns,
 					TextSelector = CreateValueFormatter<Route>(DelegateCache.Instance.GetDtaPathValues),
 					IdSelector = DelegateCache.Instance.GetDtaPathId,
-					ColorRule = DelegateCache.Instance.ApplyDtaPathColorRules,
+					OnSelect = DelegateCache.Instance.ApplyDtaPathColorRules,
 					OnSetFlag = DelegateCache.Instance.SetDtaPathFlag,
-					LocationSelector = DelegateCache.Instance.GetDtaPathLocation
+					SampleFactory = DelegateCache.Instance.GetDtaPathLocation
 				},
 				new BrowserSection
 				{
@@ -613,7 +613,7 @@ namespace Views
 					KeyColumns = new string[] { LocalizedStrings.GetString(1924628391), LocalizedStrings.GetString(1924299703) },
 					ColumnsSelector = DelegateCache.Instance.GetCorridorOdZoneColumns,
 					IdSelector = DelegateCache.Instance.GetCorridorOdZoneId,
-					LocationSelector = DelegateCache.Instance.GetCorridorOdZoneLocation
+					SampleFactory = DelegateCache.Instance.GetCorridorOdZoneLocation
 				},
 				new BrowserSection
 				{
