@@ -587,7 +587,7 @@ namespace Views
             /// </summary>
             internal bool IsNotKeyColumn(DataGridColumn column)
             {
-                return column != context.keyColumn;
+                return column != context.linkedColumn;
             }
 
             internal string GetColumnHeaderText(DataGridColumn column)
@@ -947,8 +947,11 @@ namespace Views
             public string sourcePath;
             public string worksheet;
             public string title;
-            public DataGrid grid;
-            public DataGridColumn keyColumn;
+            public string itemName;
+            public string copyLabel;
+            public string copyDetail;
+            public DataGrid linkedGrid;
+            public DataGridColumn linkedColumn;
             public Func<object, IEnumerable> itemsSelector;
         }
 
@@ -1007,8 +1010,17 @@ namespace Views
         private sealed class TextWidthMeasurer
         {
             public Typeface typeface;
-            public NetworkBrowserControl owner;
-            public double fontSize;
+            public NetworkBrowserControl ajer;
+            public double ajes;
+
+            /// <summary>
+            /// The width of the text in the main grid's font: its typeface and size at the
+            /// grid's DPI scale (ajes pixels per DIP).
+            /// </summary>
+            internal double ajet(string text)
+            {
+                return new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, ajer.ItemsGrid.FontSize, Brushes.Black, ajes).Width;
+            }
         }
 
         private sealed class BulkEditState
@@ -1090,19 +1102,19 @@ namespace Views
 
         private sealed class LaneSelector
         {
-            public HashSet<Tuple<long, int>> lanes;
+            public HashSet<Tuple<long, int>> ajfe;
             public NetworkBrowserControl owner;
 
             internal bool IsInLaneSet(LaneBrowserRow row)
             {
                 // Tuple equality compares components, so a newly created (RoadID, Number) tuple
                 // finds the lane stored in the set.
-                return lanes.Contains(Tuple.Create(row.RoadID, row.Number));
+                return ajfe.Contains(Tuple.Create(row.RoadID, row.Number));
             }
 
             internal void FocusLaneGrid()
             {
-                owner.LaneGrid.Focus();
+                owner.PriorityGrid.Focus();
             }
         }
 
