@@ -198,6 +198,21 @@ namespace Views
             public Action<T, List<long>, DataGridCellEditEndingEventArgs> editAction;
             public NetworkBrowserControl owner;
             public Func<T, long> keySelector;
+
+            /// <summary>
+            /// Runs the edit for the edited row with the keys of every selected row of its type
+            /// when the edited row is selected, otherwise with its own key alone.
+            /// </summary>
+            internal void aiyo(DataGridCellEditEndingEventArgs e)
+            {
+                T item = e.Row.Item as T;
+                if (item == null)
+                {
+                    return;
+                }
+                List<T> rows = owner.ItemsGrid.SelectedItems.Contains(item) ? owner.ItemsGrid.SelectedItems.OfType<T>().ToList() : new List<T> { item };
+                editAction(item, rows.Select(keySelector).Distinct().ToList(), e);
+            }
         }
 
         private sealed class ItemListScope
@@ -646,8 +661,8 @@ namespace Views
 
             internal bool MatchesSelectedDecision(RouteChoice route)
             {
-                // With no decisionFilter set, no route matches.
-                return owner.decisionFilter != null && owner.decisionFilter.Contains(route);
+                // With no selectedRoutes set, no route matches.
+                return owner.selectedRoutes != null && owner.selectedRoutes.Contains(route);
             }
         }
 
@@ -701,10 +716,10 @@ namespace Views
 
             internal void ApplyItemsSource()
             {
-                // Each call makes a new CollectionViewSource and replaces sectionView, so earlier
+                // Each call makes a new CollectionViewSource and replaces itemsViewSource, so earlier
                 // sorts and filters on the old view are not carried over.
-                owner.sectionView = new CollectionViewSource { Source = items };
-                owner.ItemsGrid.ItemsSource = owner.sectionView.View;
+                owner.itemsViewSource = new CollectionViewSource { Source = items };
+                owner.ItemsGrid.ItemsSource = owner.itemsViewSource.View;
 
                 // Each sort path is added ascending, in the section's order, which makes the first
                 // path the primary key.
@@ -1028,8 +1043,8 @@ namespace Views
             public NetworkBrowserControl owner;
             public string columnName;
             public DataGridCellEditEndingEventArgs editArgs;
-            public bool usesPosition;
-            public Func<NetworkEditor, List<long>, double, ValidationResult> step;
+            public bool editFlag;
+            public Func<NetworkEditor, List<long>, double, ValidationResult> editAction;
 
             internal void ApplyCellEdit(List<long> ids, string text)
             {
@@ -1051,7 +1066,7 @@ namespace Views
 
                 // The current value comes from the row's link position or its scalar source. It is
                 // 0 when the row item implements neither interface.
-                if (!usesPosition)
+                if (!editFlag)
                 {
                     var source = item as AlternateScalarSource;
                     current = source != null ? source.GetValue() : 0d;
@@ -1073,7 +1088,7 @@ namespace Views
                 // it is stored for the step.
                 request.Ratio = UnitConverter.ToMetersIfImperial(number, owner.GetDistanceUnitIndex());
 
-                if (step != null)
+                if (editAction != null)
                     owner.RunOnDispatcher(request.Invoke3);
             }
         }
@@ -1257,14 +1272,14 @@ namespace Views
 
             internal void OnExecuteSelectAll(object sender, ExecutedRoutedEventArgs e)
             {
-                Owner.ApplyToSelection(Owner.LaneGrid, true);
+                Owner.ApplyToSelection(Owner.PriorityGrid, true);
                 e.Handled = true;
             }
 
             internal void OnCanExecuteSelectAll(object sender, CanExecuteRoutedEventArgs e)
             {
                 // The command is available only while at least one lane row is selected.
-                e.CanExecute = Owner.LaneGrid.SelectedItems.Count > 0;
+                e.CanExecute = Owner.PriorityGrid.SelectedItems.Count > 0;
                 e.Handled = true;
             }
 
@@ -1275,7 +1290,7 @@ namespace Views
 
             internal void UpdateSelectionHeader(object sender, RoutedEventArgs e)
             {
-                int count = Owner.LaneGrid.SelectedItems.Count;
+                int count = Owner.PriorityGrid.SelectedItems.Count;
                 // With no selected rows the item is disabled. One row uses the singular header,
                 // and any other count, zero included, is put into the plural format.
                 menuItem.IsEnabled = count > 0;

@@ -286,7 +286,7 @@ namespace Views
             internal void OnCommandCanExecute(object sender, CanExecuteRoutedEventArgs e) {
                 // Executable only while the current cell is in the editable column; this compares
                 // column references.
-                e.CanExecute = Owner.mainGrid.CurrentCell.Column == Owner.editableColumn;
+                e.CanExecute = Owner.ItemsGrid.CurrentCell.Column == Owner.editableColumn;
                 e.Handled = true;
             }
             internal void OnCommandClick(object sender, RoutedEventArgs e) {
@@ -299,24 +299,24 @@ namespace Views
             internal void UpdateEditMenu(object sender, RoutedEventArgs e) {
                 bool isConnectors = Owner.currentEditorKey == NetworkObjectKind.LinkConnectors;
                 bool hasSelection = Owner.HasActiveSelection();
-                Owner.selectionMenuItem.Visibility = (isConnectors | hasSelection) ? Visibility.Visible : Visibility.Collapsed;
-                Owner.selectionMenuSeparator.Visibility = Owner.selectionMenuItem.Visibility;
+                Owner.routeMenuItem.Visibility = (isConnectors | hasSelection) ? Visibility.Visible : Visibility.Collapsed;
+                Owner.routeMenuSeparator.Visibility = Owner.routeMenuItem.Visibility;
                 int count = Owner.ItemsGrid.SelectedItems.Count;
                 // Even when visible, the entry stays disabled until at least one road row is
                 // selected.
-                Owner.selectionMenuItem.IsEnabled = (isConnectors | hasSelection) && (count > 0);
+                Owner.routeMenuItem.IsEnabled = (isConnectors | hasSelection) && (count > 0);
                 if (hasSelection)
                 {
                     // With an active selection, one row gives prefix, selection name, separator
                     // and selected number; several rows give the count format with the editor's
                     // source detail. The count still comes from the roads grid.
-                    Owner.selectionMenuItem.Header = ((count == 1) ? string.Concat(LocalizedStrings.GetString(1924542103), Owner.GetActiveSelectionName(), LocalizedStrings.GetString(1924540373), Owner.GetSelectedNumber().ToString()) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924285264), count, Owner.GetCurrentEditor().GetSourceDetail()));
+                    Owner.routeMenuItem.Header = ((count == 1) ? string.Concat(LocalizedStrings.GetString(1924542103), Owner.GetActiveSelectionName(), LocalizedStrings.GetString(1924540373), Owner.GetSelectedNumber().ToString()) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924285264), count, Owner.GetCurrentEditor().GetSourceDetail()));
                 }
                 else
                 {
                     // Without an active selection, one row describes the selected road (null if
                     // the item is not a RoadElement); several rows use a count-only format.
-                    Owner.selectionMenuItem.Header = ((count == 1) ? (LocalizedStrings.GetString(1924542103) + NetworkBrowserControl.DescribeRoad(Owner.ItemsGrid.SelectedItem as RoadElement)) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924285651), count));
+                    Owner.routeMenuItem.Header = ((count == 1) ? (LocalizedStrings.GetString(1924542103) + NetworkBrowserControl.DescribeRoad(Owner.ItemsGrid.SelectedItem as RoadElement)) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924285651), count));
                 }
             }
             internal void OnEditClick(object sender, RoutedEventArgs e) {
@@ -647,7 +647,7 @@ namespace Views
             internal RoadElement FindRoad(long roadId) {
                 RoadElement road;
                 // Returns null when the road network has no road with that ID.
-                return Owner.roadNetwork.TryGetRoad(roadId, out road) ? road : null;
+                return Owner.network.TryGetRoad(roadId, out road) ? road : null;
             }
 
             internal void ScrollToFirstRoad() {

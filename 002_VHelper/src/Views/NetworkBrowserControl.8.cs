@@ -275,7 +275,7 @@ namespace Views
 
     /// <summary>
     /// Creates a fresh SignalEditScope for each edit, so each edit's event args are captured
-    /// separately before the scope's ApplySignalEdit is handed to Panel.aivv as the callback.
+    /// separately before the scope's ApplySignalEdit is handed to Panel.ApplyToSelectedRows as the callback.
     /// </summary>
     private sealed class CellEditCommitHandler
     {
@@ -284,7 +284,7 @@ namespace Views
         SignalEditScope scope = new SignalEditScope();
         scope.owner = this;
         scope.editArgs = a;
-        this.Panel.aivv(scope.editArgs, new Action<List<long>, string>(scope.ApplySignalEdit));
+        this.Panel.ApplyToSelectedRows(scope.editArgs, new Action<List<long>, string>(scope.ApplySignalEdit));
       }
 
       public NetworkBrowserControl Panel;

@@ -26,7 +26,7 @@ public sealed partial class NetworkBrowserControl : UserControl, IComponentConne
 
 	private void ValidateEditedCell(DataGridCellEditEndingEventArgs e)
 	{
-		ApplyTextEdit(e, TryApplyInteger);
+		ApplyToSelectedRows(e, TryApplyInteger);
 	}
 
 	private void TryApplyInteger(List<long> ids, string text)
