@@ -20,7 +20,7 @@ namespace Views {
         }
 
         private void OnBeginningEdit(object a, global::System.Windows.Controls.DataGridBeginningEditEventArgs b) {
-            global::ColumnSpec d = this.GetSpec(b.Column);
+            global::ColumnSpec d = GetSpec(b.Column);
             bool e = !this.GetCurrentEditor().IsReadOnly() || d == null || !d.HasCellEditEnding() || (d.IsReadOnly && !(b.Row.Item is global::SegmentProfile));
             if (e) {
                 b.Cancel = true;
@@ -30,12 +30,12 @@ namespace Views {
         private void OnCellEditEnding(object a, global::System.Windows.Controls.DataGridCellEditEndingEventArgs b) {
             bool d = b.EditAction == global::System.Windows.Controls.DataGridEditAction.Commit;
             if (d) {
-                this.GetSpec(b.Column)?.CellEditEnding?.Invoke(b);
+                GetSpec(b.Column)?.CellEditEnding?.Invoke(b);
             }
         }
 
         private void OnPreviewDelete(object a, global::System.Windows.Input.KeyEventArgs b) {
-            bool d = this.IsTextBoxSource(b) || b.Key != global::System.Windows.Input.Key.Delete || global::System.Windows.Input.Keyboard.Modifiers != global::System.Windows.Input.ModifierKeys.None || this.currentEditorKey != default(global::Views.NetworkObjectKind) && !this.HasActiveSelection() || this.ItemsGrid.SelectedItems.Count == 0;
+            bool d = IsTextBoxSource(b) || b.Key != global::System.Windows.Input.Key.Delete || global::System.Windows.Input.Keyboard.Modifiers != global::System.Windows.Input.ModifierKeys.None || this.currentEditorKey != default(global::Views.NetworkObjectKind) && !this.HasActiveSelection() || this.ItemsGrid.SelectedItems.Count == 0;
             if (!d) {
                 this.aiwm();
                 b.Handled = true;
@@ -122,7 +122,7 @@ namespace Views {
         }
 
         private global::System.Collections.Generic.IEnumerable<global::ColumnSpec> BuildColumnDescriptors() {
-            return new global::ColumnSpec[] { this.CreateFullSpec(RuntimeGuard.Lookup(1924298297), RuntimeGuard.Lookup(1924535370), 70, null, null), this.CreateToggleSpec(false), this.CreateFullSpec(RuntimeGuard.Lookup(1924298275), RuntimeGuard.Lookup(1924298269), 95, null, RuntimeGuard.Lookup(1924484073)), this.CreateParameterSpec(RuntimeGuard.Lookup(1924419983), RuntimeGuard.Lookup(1924419983), 105, RuntimeGuard.Lookup(1924417675)), this.CreateTextSpec(RuntimeGuard.Lookup(1924289871), RuntimeGuard.Lookup(1924535610), 70), this.CreateTextSpec(RuntimeGuard.Lookup(1924299109), RuntimeGuard.Lookup(1924299089), 90), this.CreateFullSpec(RuntimeGuard.Lookup(1924299087), RuntimeGuard.Lookup(1924298255), 100, null, null), this.CreateFullSpec(RuntimeGuard.Lookup(1924290239), RuntimeGuard.Lookup(1924290196), 120, null, null), this.CreateFullSpec(RuntimeGuard.Lookup(1924290187), RuntimeGuard.Lookup(1924290280), 150, null, null), this.CreateFullSpec(RuntimeGuard.Lookup(1924290100), RuntimeGuard.Lookup(1924290093), 110, null, null) };
+            return new global::ColumnSpec[] { CreateFullSpec(RuntimeGuard.Lookup(1924298297), RuntimeGuard.Lookup(1924535370), 70, null, null), this.CreateToggleSpec(false), CreateFullSpec(RuntimeGuard.Lookup(1924298275), RuntimeGuard.Lookup(1924298269), 95, null, RuntimeGuard.Lookup(1924484073)), CreateParameterSpec(RuntimeGuard.Lookup(1924419983), RuntimeGuard.Lookup(1924419983), 105, RuntimeGuard.Lookup(1924417675)), CreateTextSpec(RuntimeGuard.Lookup(1924289871), RuntimeGuard.Lookup(1924535610), 70), CreateTextSpec(RuntimeGuard.Lookup(1924299109), RuntimeGuard.Lookup(1924299089), 90), CreateFullSpec(RuntimeGuard.Lookup(1924299087), RuntimeGuard.Lookup(1924298255), 100, null, null), CreateFullSpec(RuntimeGuard.Lookup(1924290239), RuntimeGuard.Lookup(1924290196), 120, null, null), CreateFullSpec(RuntimeGuard.Lookup(1924290187), RuntimeGuard.Lookup(1924290280), 150, null, null), CreateFullSpec(RuntimeGuard.Lookup(1924290100), RuntimeGuard.Lookup(1924290093), 110, null, null) };
         }
 
         private void InitializePriorityGrid() {
@@ -203,13 +203,13 @@ namespace Views {
                         Road = d,
                         Number = a + 1,
                         Width = e == null && a < d.aqsk().Count ? d.aqsk()[a] : float.NaN,
-                        Blocked = this.FormatVehicleTypeList(closures),
+                        Blocked = FormatVehicleTypeList(closures),
                         BehaviorType = d.GetLaneTypeMap().TryGetValue(a + 1, out int behaviorType) ? new int?(behaviorType) : null,
                         DisplayType = d.GetTypeIdMap().TryGetValue(a + 1, out int displayType) ? new int?(displayType) : null,
                         NoLeftAll = d.IsNoLeftLaneChange(a + 1),
-                        NoLeftClasses = this.FormatVehicleTypeList(d.NoLeftLaneChangeVehicleClassbyLane.aqwh(a + 1)),
+                        NoLeftClasses = FormatVehicleTypeList(d.NoLeftLaneChangeVehicleClassbyLane.aqwh(a + 1)),
                         NoRightAll = d.IsNoRightLaneChange(a + 1),
-                        NoRightClasses = this.FormatVehicleTypeList(d.NoRightLaneChangeVehicleClassbyLane.aqwh(a + 1)),
+                        NoRightClasses = FormatVehicleTypeList(d.NoRightLaneChangeVehicleClassbyLane.aqwh(a + 1)),
                         Joins = y
                     });
                 }
@@ -233,7 +233,7 @@ namespace Views {
                 this.PriorityGrid.SelectedItems.Add(row);
             }
 
-            this.SummaryText.Text = (i.Count == 0 ? RuntimeGuard.Lookup(1924290614) : (i.Count == 1 ? RuntimeGuard.Lookup(1924290758) + this.DescribeRoad(i[0]) : string.Format(global::System.Globalization.CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924290813), i.Count)));
+            this.SummaryText.Text = (i.Count == 0 ? RuntimeGuard.Lookup(1924290614) : (i.Count == 1 ? RuntimeGuard.Lookup(1924290758) + DescribeRoad(i[0]) : string.Format(global::System.Globalization.CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924290813), i.Count)));
             this.UpdateButtonStates();
         }
 

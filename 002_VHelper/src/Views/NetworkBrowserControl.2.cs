@@ -799,7 +799,7 @@ namespace Views
 			{
 				foreach (DataGridColumn dataGridColumn in this.ItemsGrid.Columns)
 				{
-					ColumnSpec spec = this.GetSpec(dataGridColumn);
+					ColumnSpec spec = GetSpec(dataGridColumn);
 					dataGridColumn.IsReadOnly = spec == null || !spec.HasCellEditEnding();
 				}
 			}
@@ -815,7 +815,7 @@ namespace Views
 			Dictionary<int, string> optionDict = (network != null) ? Enumerable.ToDictionary<KeyValuePair<int, VehicleTypeMix>, int, string>(network.LinkBehaviorTypes, ((NetworkBrowserControl.DelegateCache.ajoc != null) ? NetworkBrowserControl.DelegateCache.ajoc : (NetworkBrowserControl.DelegateCache.ajoc = new Func<KeyValuePair<int, VehicleTypeMix>, int>(NetworkBrowserControl.DelegateCache.Instance.ajug))), ((NetworkBrowserControl.DelegateCache.ajod != null) ? NetworkBrowserControl.DelegateCache.ajod : (NetworkBrowserControl.DelegateCache.ajod = new Func<KeyValuePair<int, VehicleTypeMix>, string>(NetworkBrowserControl.DelegateCache.Instance.auup)))) : null;
 			VHelper.VISSIMNetwork network2 = this.network;
 			IEnumerable<int> optionTypes = (network2 != null) ? Enumerable.Select<LinkModel, int>(network2.LinkConnectorsDict.Values, ((NetworkBrowserControl.DelegateCache.LinkOrderA != null) ? NetworkBrowserControl.DelegateCache.LinkOrderA : (NetworkBrowserControl.DelegateCache.LinkOrderA = new Func<LinkModel, int>(NetworkBrowserControl.DelegateCache.Instance.autx)))) : null;
-			return this.MergeTypeOptions(optionDict, optionTypes);
+			return MergeTypeOptions(optionDict, optionTypes);
 		}
 
 		/// <summary>
@@ -827,7 +827,7 @@ namespace Views
 			Dictionary<int, string> optionDict = (network != null) ? Enumerable.ToDictionary<KeyValuePair<int, LegendStyle>, int, string>(network.DisplayTypes, ((NetworkBrowserControl.DelegateCache.KeyedOrderB != null) ? NetworkBrowserControl.DelegateCache.KeyedOrderB : (NetworkBrowserControl.DelegateCache.KeyedOrderB = new Func<KeyValuePair<int, LegendStyle>, int>(NetworkBrowserControl.DelegateCache.Instance.ajug))), ((NetworkBrowserControl.DelegateCache.ajog != null) ? NetworkBrowserControl.DelegateCache.ajog : (NetworkBrowserControl.DelegateCache.ajog = new Func<KeyValuePair<int, LegendStyle>, string>(NetworkBrowserControl.DelegateCache.Instance.auuq)))) : null;
 			VHelper.VISSIMNetwork network2 = this.network;
 			IEnumerable<int> optionTypes = (network2 != null) ? Enumerable.Select<LinkModel, int>(network2.LinkConnectorsDict.Values, ((NetworkBrowserControl.DelegateCache.LinkOrderB != null) ? NetworkBrowserControl.DelegateCache.LinkOrderB : (NetworkBrowserControl.DelegateCache.LinkOrderB = new Func<LinkModel, int>(NetworkBrowserControl.DelegateCache.Instance.auub)))) : null;
-			return this.MergeTypeOptions(optionDict, optionTypes);
+			return MergeTypeOptions(optionDict, optionTypes);
 		}
 	}
 }
