@@ -624,7 +624,7 @@ namespace Views
             public Func<NetworkEditor, List<long>, double, ValidationResult> doubleStep;
             public Func<NetworkEditor, List<long>, double, ValidationResult> doubleStep2;
             public Func<NetworkEditor, List<long>, int, ValidationResult> intStep;
-            public Func<NetworkEditor, List<long>, ValidationResult> keysStep;
+            public Func<NetworkEditor, List<long>, ValidationResult> actionStep;
         }
 
         private sealed class RouteItemScope

@@ -11,6 +11,7 @@ using System.Linq;
 using System.Collections;
 using System.Windows.Media;
 using VHelper.Properties;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
@@ -295,6 +296,88 @@ namespace Views
             internal Color auto() => Settings.Default.LinkLabelColor;
 
             internal void ajug(Color a) => Settings.Default.LinkLabelColor = a;
+
+            // ---- Label colours of the sections (the colour rule's second, label colour) ----
+
+            internal Color GetDesiredSpeedDecisionColor() => Settings.Default.DSDLabelColor;
+
+            internal Color GetReducedSpeedAreaColor() => Settings.Default.RSALabelColor;
+
+            internal Color GetSignalHeadColor() => Settings.Default.SignalHeadLabelColor;
+
+            internal Color GetDetectorColor() => Settings.Default.DetectorLabelColor;
+
+            internal Color GetVehicleInputColor() => Settings.Default.InputLabelColor;
+
+            internal Color GetParkingLotColor() => Settings.Default.ParkingLotLabelColor;
+
+            internal Color GetBusStopColor() => Settings.Default.BusStopLabelColor;
+
+            internal Color GetNodeColor() => Settings.Default.NodeLabelColor;
+
+            internal Color GetDataCollectionPointColor() => Settings.Default.DCPLabelColor;
+
+            internal Color GetQueueCounterColor() => Settings.Default.QueueCounterLabelColor;
+
+            // ---- Sections with their own panel: content, grid, counts ----
+
+            internal FrameworkElement CreateSignalControllerContent(NetworkBrowserControl a) => a.SignalPanel;
+
+            internal FrameworkElement CreateVehicleInputContent(NetworkBrowserControl a) => a.InputsPanel;
+
+            internal FrameworkElement CreateRoutingDecisionContent(NetworkBrowserControl a) => a.RoutingPanel;
+
+            internal FrameworkElement CreateTrafficCompositionContent(NetworkBrowserControl a) => a.CompositionPanel;
+
+            internal FrameworkElement CreateDtaMatrixContent(NetworkBrowserControl a) => a.MatrixPanel;
+
+            internal DataGrid GetSignalControllerGrid(NetworkBrowserControl a) => a.SectionsGrid;
+
+            internal DataGrid GetVehicleInputGrid(NetworkBrowserControl a) => a.VehicleInputsGrid;
+
+            internal DataGrid GetRoutingDecisionGrid(NetworkBrowserControl a) => a.RoutingDecisionsGrid;
+
+            internal DataGrid GetTrafficCompositionGrid(NetworkBrowserControl a) => a.TrafficCompositionsGrid;
+
+            internal DataGrid GetDtaMatrixGrid(NetworkBrowserControl a) => a.MatrixGrid;
+
+            internal int CountSignalControllers(NetworkBrowserControl a) => a.network?.SignalControllers?.Count ?? 0;
+
+            internal int CountVehicleInputs(NetworkBrowserControl a) => a.network?.VehicleInputs == null ? 0 : a.GetVehicleInputGroups().Count;
+
+            internal int CountRoutingDecisions(NetworkBrowserControl a) => a.network == null ? 0 : a.GetRoutingDecisionsByKind().Count;
+
+            internal int CountTrafficCompositions(NetworkBrowserControl a) => a.network?.VehicleCompositions?.Count ?? 0;
+
+            internal int CountDtaPaths(NetworkBrowserControl a) => a.network?.DTAPathDict?.Count ?? 0;
+
+            // ---- Sections listed in the main grid: count, rows, row id ----
+
+            internal int CountLinkConnectors(NetworkBrowserControl a) => a.network?.LinkConnectorsDict?.Values.Count() ?? 0;
+
+            internal IEnumerable GetLinkConnectorItems(NetworkBrowserControl a) => a.network?.LinkConnectorsDict?.Values.OrderBy(l => l.ID).ToList() ?? new List<LinkModel>();
+
+            internal long? GetLinkConnectorId(object a) => (a as LinkModel)?.ID;
+
+            internal IEnumerable GetDtaPathItems(NetworkBrowserControl a) => a.network?.DTAPathDict?.Values.OrderBy(r => r.ID).ToList() ?? new List<global::Route>();
+
+            internal long? GetDtaPathId(object a) => (a as global::Route)?.ID;
+
+            internal int CountImportedLinkCounts(NetworkBrowserControl a) => a.BuildLinkCountRows().Count;
+
+            internal IEnumerable GetImportedLinkCountItems(NetworkBrowserControl a) => a.BuildLinkCountRows();
+
+            internal long? GetImportedLinkCountId(object a) => (a as ImportedLinkCountBrowserRow)?.ID;
+
+            internal int CountImportedTurningCounts(NetworkBrowserControl a) => a.BuildTurningCountRows().Count;
+
+            internal IEnumerable GetImportedTurningCountItems(NetworkBrowserControl a) => a.BuildTurningCountRows();
+
+            internal long? GetImportedTurningCountId(object a) => (a as ImportedTurningCountBrowserRow)?.NodeID;
+
+            internal int CountImportedStreetLightOds(NetworkBrowserControl a) => a.BuildStreetLightRows().Count;
+
+            internal IEnumerable GetImportedStreetLightOdItems(NetworkBrowserControl a) => a.BuildStreetLightRows();
 
             // ---- Sections and export ----
 
