@@ -196,7 +196,7 @@ namespace Views
 			builder.firstColor = firstColor;
 			builder.secondColorFunc = secondColor;
 			builder.firstBinding = new NetworkBrowserControl.ConditionEvaluator(firstCondition);
-			builder.ajce = new NetworkBrowserControl.ConditionEvaluator(secondCondition);
+			builder.secondBinding = new NetworkBrowserControl.ConditionEvaluator(secondCondition);
 			return new Action<ObjectPanel>(builder.ApplyColors);
 		}
 
@@ -376,7 +376,7 @@ namespace Views
 			intervalBinder.CountFormat = "IntervalCell-MaxOfAllStr";
 			intervalBinder.VisibleCountLabel = this.vehicleIntervalCountLabel;
 			intervalBinder.SingularLabel = "CellEditLineEditBox";
-			intervalBinder.ajks = "IntervalCell-AllButton";
+			intervalBinder.PluralLabel = "IntervalCell-AllButton";
 			control3.vehicleIntervalBinder = intervalBinder;
 			NetworkBrowserControl control4 = this;
 			NetworkBrowserControl.FilteredGridBinder<TrafficCompositionBrowserRow, int> compositionBinder = new NetworkBrowserControl.FilteredGridBinder<TrafficCompositionBrowserRow, int>();
@@ -414,7 +414,7 @@ namespace Views
 			flowBinder.CountFormat = "PerInterval-MaxOfAllStr";
 			flowBinder.VisibleCountLabel = this.compositionFlowText;
 			flowBinder.SingularLabel = "CellEditLineEditBox";
-			flowBinder.ajks = "PerInterval-AllButton";
+			flowBinder.PluralLabel = "PerInterval-AllButton";
 			control5.compositionFlowBinder = flowBinder;
 		}
 

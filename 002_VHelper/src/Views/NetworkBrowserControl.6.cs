@@ -191,6 +191,28 @@ namespace Views
             /// Writes the count into CountLabel and into target; a count of 1 picks SingularLabel,
             /// while 0 or 2 and more pick PluralLabel.
             /// </summary>
+            /// <summary>
+            /// Binds the grid to a fresh, filtered and sorted view when reload is set or no view
+            /// exists yet, and otherwise only refilters the view it has. The rows that were
+            /// selected before stay selected, and onLoaded then gets the rows the view shows.
+            /// </summary>
+            internal void ajht(bool reload, string filterText, Action<IList<T0>> onLoaded) {
+                var setup = new BindingSetup();
+                setup.Owner = this;
+                setup.FilterText = filterText;
+                setup.SelectedKeys = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<T0>(Grid.SelectedItems), KeySelector));
+                if (reload || ItemsView == null) {
+                    setup.ApplyBinding();
+                }
+                else {
+                    ItemsView.View.Filter = string.IsNullOrEmpty(filterText) ? null : (setup.FilterPredicate ?? new Predicate<object>(setup.PassesTextFilter));
+                }
+                List<T0> shown = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OfType<T0>(ItemsView.View));
+                foreach (T0 item in System.Linq.Enumerable.Where(shown, setup.IsKeySelected)) {
+                    Grid.SelectedItems.Add(item);
+                }
+                onLoaded?.Invoke(shown);
+            }
             public void UpdateCountText(TextBlock target) {
                 int count = Count;
                 CountLabel.Text = string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924286052), count);

@@ -111,7 +111,7 @@ public sealed partial class NetworkBrowserControl : UserControl, IComponentConne
 
 	private void OnVehicleInputsLoaded(IList<VHelper.TrafficCompositionBrowserRow> rows)
 	{
-		compositionBinder.UpdateItems(rows);
+		compositionFlowBinder.UpdateItems(rows);
 	}
 
 	private void ApplyConnectorName(RoadElement road, List<long> ids, DataGridCellEditEndingEventArgs e)
