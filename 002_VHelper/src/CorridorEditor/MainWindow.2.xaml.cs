@@ -176,7 +176,7 @@ namespace CorridorEditor
 			}
 			RuntimeState.SetCurrentTime(link.ID);
 			this.SelectionManager.SelectConnector(link.ID);
-			this.mainTabs.SelectedIndex = 0;
+			this.tabControlMain.SelectedIndex = 0;
 			this.SetMapBounds(link.GetBounds());
 			this.ShowProperties(link);
 		}
@@ -600,7 +600,7 @@ namespace CorridorEditor
 			{
 				return null;
 			}
-			List<DrawingVisual> visuals = (this.mainTabs.SelectedIndex == 1) ? this.Paths.SelectionLayer.GetSelectedVisuals() : this.networkProvider.OverlayLayer.GetSelectedVisuals();
+			List<DrawingVisual> visuals = (this.tabControlMain.SelectedIndex == 1) ? this.Paths.SelectionLayer.GetSelectedVisuals() : this.networkProvider.OverlayLayer.GetSelectedVisuals();
 			return visuals.Select<DrawingVisual, object>(new Func<DrawingVisual, object>(MainWindow2.CachedDelegates.Instance.GetVisualData)).OfType<NodeTurnData>().LastOrDefault(new Func<NodeTurnData, bool>(checker.HasNode));
 		}
 
@@ -711,7 +711,7 @@ namespace CorridorEditor
 				{
 					return;
 				}
-				this.mainTabs.SelectedIndex = 0;
+				this.tabControlMain.SelectedIndex = 0;
 				this.MoveNodeToPoint(linkConnector.GetPointAtDistance((double)decision.Distance));
 				this.SelectionManager.SelectItem(decision);
 				this.ShowProperties(decision);

@@ -49,7 +49,7 @@ namespace CorridorEditor {
                     this.printQueue = dialog.PrintQueue;
                     this.printTicket = dialog.PrintTicket;
 
-                    var drawingVisualObject = this.net.SelectedIndex == 0 ? this.networkProvider.qsn.qxq() : this.Paths.odp.vwt();
+                    var drawingVisualObject = this.tabControlMain.SelectedIndex == 0 ? this.networkProvider.qsn.qxq() : this.Paths.odp.vwt();
                     if (drawingVisualObject == null || drawingVisualObject.Transform == null) {
                         MessageBox.Show(StringTable.Lookup(114363855),
                                         Properties.Settings.Default.Title, MessageBoxButton.OK,
@@ -70,7 +70,7 @@ namespace CorridorEditor {
                     var visualWidth = newPrintingSize.Width;
                     var visualHeight = newPrintingSize.Height;
 
-                    if (this.net.SelectedIndex == 0) {
+                    if (this.tabControlMain.SelectedIndex == 0) {
                         // for the posssibility that the visual size is less than the printing size
                         scale = Math.Min(newPrintingSize.Width / this.networkProvider.qsn.ActualWidth, 1.0);
                         var scaleY = Math.Min(newPrintingSize.Height / this.networkProvider.qsn.ActualHeight, 1.0);
@@ -690,7 +690,7 @@ namespace CorridorEditor {
         }
 
         private void ShowCapacityResult(int cares, bool b) {
-            this.net.SelectedIndex = 0;
+            this.tabControlMain.SelectedIndex = 0;
             this.exportTabItem.IsSelected = true;
             this.Results.ShowDrivingBehaviorNamed(string.Format(StringTable.Lookup(114424252), cares,
                                                                 cares == 1 ? StringTable.Lookup(114424297) : StringTable.Lookup(114424217),

@@ -38,7 +38,7 @@ namespace CorridorEditor
 
                         if (location != default(Point))
                         {
-                            viewTabs.SelectedIndex = 0;
+                            tabControlMain.SelectedIndex = 0;
                             this.MoveNodeToPoint(location);
                         }
 
@@ -145,7 +145,7 @@ namespace CorridorEditor
                 }
                 else
                 {
-                    viewTabs.SelectedIndex = 0;
+                    tabControlMain.SelectedIndex = 0;
 
                     if (connectors.Count == 1)
                     {
@@ -176,7 +176,7 @@ namespace CorridorEditor
                 return false;
             }
 
-            viewTabs.SelectedIndex = 0;
+            tabControlMain.SelectedIndex = 0;
             this.MoveNodeToPoint(issue.GetLocation());
             SelectionManager.SelectItem(area);
             ShowConflictArea(area);
@@ -222,7 +222,7 @@ namespace CorridorEditor
             SelectionManager.SelectRoute(decision.ID, route.ID,
                 issue.RoutingType.Value, true);
 
-            viewTabs.SelectedIndex = 0;
+            tabControlMain.SelectedIndex = 0;
             this.SetMapBounds(networkProvider.CurrentNetwork().GetBounds(route));
             return true;
         }
@@ -498,7 +498,7 @@ namespace CorridorEditor
 
                         if (location != default(Point))
                         {
-                            viewTabs.SelectedIndex = 0;
+                            tabControlMain.SelectedIndex = 0;
                             this.MoveNodeToPoint(location);
                         }
                     }
@@ -605,7 +605,7 @@ namespace CorridorEditor
             double width;
             double height;
 
-            if (viewTabs.SelectedIndex == 1 && Paths.MapView.IsEmpty())
+            if (tabControlMain.SelectedIndex == 1 && Paths.MapView.IsEmpty())
             {
                 MessageBox.Show("No map image was loaded to export.", VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
             }
@@ -629,14 +629,14 @@ namespace CorridorEditor
 
                 if (dialog.ShowDialog() == true)
                 {
-                    width = viewTabs.ActualWidth;
-                    height = viewTabs.ActualHeight;
+                    width = tabControlMain.ActualWidth;
+                    height = tabControlMain.ActualHeight;
 
-                    if (viewTabs.SelectedIndex == 0)
+                    if (tabControlMain.SelectedIndex == 0)
                     {
                         VisualFactory.ExportToImage(dialog.FileName, networkProvider.Canvas, width, height);
                     }
-                    else if (viewTabs.SelectedIndex == 1 && !Paths.MapView.IsEmpty())
+                    else if (tabControlMain.SelectedIndex == 1 && !Paths.MapView.IsEmpty())
                     {
                         VisualFactory.ExportToImage(dialog.FileName, Paths.MapView, width, height);
                     }
@@ -670,7 +670,7 @@ namespace CorridorEditor
                     {
                         this.CommitPendingEdits();
 
-                        viewTabs.SelectedIndex = 0;
+                        tabControlMain.SelectedIndex = 0;
 
                         busyIndicator.IsBusy = true;
 
@@ -752,7 +752,7 @@ namespace CorridorEditor
                 resultsWindow.Top = Math.Max(workArea.Top, Math.Min(Top + 64, workArea.Bottom - resultsWindow.Height));
             }
 
-            viewTabs.SelectedIndex = 0;
+            tabControlMain.SelectedIndex = 0;
             resultsWindow.OnNetworkChanged(networkProvider.CurrentNetwork());
 
             if (!resultsWindow.IsVisible)

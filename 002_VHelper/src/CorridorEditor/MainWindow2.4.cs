@@ -770,7 +770,7 @@ namespace CorridorEditor
             bool? flag = openFileDialog.ShowDialog();
             if (flag.GetValueOrDefault())
             {
-                this.net.SelectedIndex = 1;
+                this.tabControlMain.SelectedIndex = 1;
                 try
                 {
                     VHelper.SynchroNetwork synchroNetwork = VHelper.SynchroNetworkBuilder.BuildNetwork(openFileDialog.FileName);

@@ -153,7 +153,7 @@ namespace CorridorEditor
                 int networkVersion = networkContext.network.NetworkVersion;
                 vhelperFile.VISSIMVersion = networkContext.network.VissimVersion + StringTable.Lookup(114368819) + networkVersion.ToString();
                 this.window.VHelperFile.VHelperVersion = this.window.Title;
-                this.window.net.SelectedIndex = 0;
+                this.window.tabControlMain.SelectedIndex = 0;
                 report(StringTable.Lookup(114368826));
                 await Dispatcher.Yield(DispatcherPriority.Background);
                 this.window.networkProvider.LoadNetwork(networkContext.network, default(DiagramType), this.window.VHelperFile, true, true);

@@ -343,75 +343,17 @@ namespace CorridorEditor
 
 		internal ContextMenu contextMenu;
 
-		internal Common.RecentFileList recentFileList;
-
-		internal BusyIndicator busyIndicator;
-
-		internal ToolBar mainToolBar;
-
-		internal ColorPicker colorPicker;
-
-		internal ProgressBar progressBar;
-
-		internal Button cancelButton;
-
-		internal Button saveButton;
-
-		internal Popup mainPopup;
-
-		internal IntegerUpDown endTimeUpDown;
-
-		internal IntegerUpDown endHourUpDown;
-
 		internal TextBlock statusTextBlock;
-
-		internal RowDefinition separatorRow;
-
-		internal RowDefinition bottomRowDefinition;
-
-		internal TabControl tabControlMain;
-
-		internal NetworkCanvas networkProvider;
-
-		internal DiagramHost Paths;
-
-		internal GridSplitter contentSplitter;
-
-		internal TabControl detailTabs;
-
-		internal DataBrowserControl SelectionManager;
-
-		internal TabItem linkTabItem;
-
-		internal DataBrowserControl dataPanel;
-
-		internal TabItem detectorTabItem;
-
-		internal ExportPanel exportPanel;
-
-		internal TabItem exportTabItem;
-
-		internal NetworkStatisticsView Results;
-
-		internal NavigationBar navigationBar;
 
 		internal NavigationPane navigationPane;
 
 		internal Button runButton;
 
-		internal ActiproSoftware.Windows.Controls.PopupButton menuPopupButton;
-
 		internal Grid rootGrid;
 
 		internal Label scenarioLabel;
 
-		internal WatermarkTextBox filePathBox;
-
-		internal CheckBox optionCheckBox;
-
 		internal Button clearSelectionButton;
-
-		internal DataGrid scenarioGrid;
 
 		internal Button addScenarioButton;
 
@@ -421,33 +363,11 @@ namespace CorridorEditor
 
 		internal Button moveDownButton;
 
-		internal NavigationPane leftNavigation;
-
-		internal Button browseButton;
-
 		internal Button loadButton;
 
 		internal Button resetButton;
 
-		internal NavigationPane resultsPane;
-
-		internal Button exportButton;
-
-		internal Button copyButton;
-
 		internal Button printButton;
-
-		internal NumTextBox.NumTextBox firstSourceBox;
-
-		internal NumTextBox.NumTextBox maxSpeedBox;
-
-		internal NumTextBox.NumTextBox firstTypeBox;
-
-		internal NumTextBox.NumTextBox maxVolumeBox;
-
-		internal NumTextBox.NumTextBox intervalBox;
-
-		internal TextBox nameBox;
 
 		internal Button applyButton;
 
@@ -455,19 +375,9 @@ namespace CorridorEditor
 
 		internal Button refreshButton;
 
-		internal NumTextBox.NumTextBox firstNodeIdBox;
-
-		internal NumTextBox.NumTextBox endTimeBox;
-
 		internal Button helpButton;
 
-		internal CheckComboBox vehicleTypeBox;
-
 		internal CheckBox showLabelsCheckBox;
-
-		internal Slider opacitySlider;
-
-		internal CheckBox showGridCheckBox;
 
 		internal Button zoomInButton;
 
@@ -475,27 +385,13 @@ namespace CorridorEditor
 
 		internal Button fitButton;
 
-		internal Button copyButton2;
-
-		internal TextBlock coordinatesTextBlock;
-
-		internal DataGrid volumeGrid;
-
 		internal NavigationPane filterPane;
 
 		internal Button filterButton;
 
 		internal ListBox linkListBox;
 
-		internal ComboBox ActionComboBox;
-
-		internal NumTextBox.NumTextBox ValueTextBox;
-
 		internal Button thresholdApplyButton;
-
-		internal TextBox AttributeNameTextBox;
-
-		internal TextBox AttributeValueTextBox;
 
 		internal Button addRowButton;
 
@@ -503,15 +399,7 @@ namespace CorridorEditor
 
 		internal Button duplicateRowButton;
 
-		internal NumTextBox.NumTextBox laneTextBox;
-
-		internal NumTextBox.NumTextBox linkTextBox;
-
 		internal Button swapButton;
-
-		internal NumTextBox.NumTextBox closureLaneTextBox;
-
-		internal NumTextBox.NumTextBox bottomMarginBox;
 
 		internal Button exportCsvButton;
 
@@ -521,31 +409,7 @@ namespace CorridorEditor
 
 		internal NavigationPane legendPane;
 
-		internal TextBox filePathBox2;
-
-		internal TextBox startPointXBox;
-
-		internal TextBox startPointYBox;
-
-		internal TextBox endPointXBox;
-
-		internal TextBox endPointYBox;
-
-		internal TextBox headerTextBox;
-
-		internal TextBox midPointYBox;
-
-		internal TextBox refPointXBox;
-
-		internal TextBox refPointYBox;
-
-		internal WatermarkTextBox noteWatermarkBox;
-
 		internal Button noteClearButton;
-
-		internal WatermarkTextBox pathWatermarkBox;
-
-		internal NumTextBox.NumTextBox controllerIdBox;
 
 		internal Button scaleApplyButton;
 

@@ -486,7 +486,7 @@ namespace CorridorEditor
 
             if (network.QueueCounters.TryGetValue(e.GetEvalResult().QCID, out QueueSummary queueCounter) && network.LinkConnectorsDict.TryGetValue(queueCounter.GetLinkCode(), out LinkConnector value))
             {
-                viewTabs.SelectedIndex = 0;
+                tabControlMain.SelectedIndex = 0;
                 MoveNodeToPoint(value.GetPointAt(queueCounter.Distance));
             }
         }
@@ -499,7 +499,7 @@ namespace CorridorEditor
 
             if (network.LinkConnectorsDict.TryGetValue(e.GetResult().LinkID, out LinkConnector value))
             {
-                viewTabs.SelectedIndex = 0;
+                tabControlMain.SelectedIndex = 0;
                 MoveNodeToPoint(value.GetStartPoint());
             }
         }
@@ -513,7 +513,7 @@ namespace CorridorEditor
 
             if (network.Nodes.TryGetValue(e.Result().NodeID, out NodeTurnData value))
             {
-                viewTabs.SelectedIndex = 0;
+                tabControlMain.SelectedIndex = 0;
                 MoveNodeToPoint(GeometryHelper.GetCenter(value.GetPoints()));
             }
         }
@@ -555,7 +555,7 @@ namespace CorridorEditor
                 System.Windows.MessageBox.Show(StringTable.Lookup(114368361), VHelper.Properties.Settings.Default.Title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 return;
             }
-            viewTabs.SelectedIndex = 1;
+            tabControlMain.SelectedIndex = 1;
             Paths.ShowDiagram(network, DiagramType.IntersectionDiagram, VHelperFile, null, null, null, null, true);
         }
         private void OnTravelTimeMeasurementSelected(object sender, TravelTimeEvalEventArgs e)
@@ -566,7 +566,7 @@ namespace CorridorEditor
 
             if (network.TravelTimeMeasurements.TryGetValue(e.GetResult().ID, out RouteSegment2 value) && network.LinkConnectorsDict.TryGetValue(value.StartLinkID, out LinkConnector value2))
             {
-                viewTabs.SelectedIndex = 0;
+                tabControlMain.SelectedIndex = 0;
                 MoveNodeToPoint(value2.GetPointAt(value.StartLinkPos));
             }
         }
