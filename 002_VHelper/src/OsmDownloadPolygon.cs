@@ -15,5 +15,8 @@ namespace VHelper
         public List<Point> Points { get; set; } = new List<Point>();
 
         public string DisplayName => "Polygon " + ID.ToString(CultureInfo.InvariantCulture);
+
+        // The dialog's text for the selected polygon: its points as "x, y", one after the other.
+        public string CoordinateSummary => string.Join("; ", Points.ConvertAll(point => point.X.ToString(CultureInfo.InvariantCulture) + ", " + point.Y.ToString(CultureInfo.InvariantCulture)));
     }
 }

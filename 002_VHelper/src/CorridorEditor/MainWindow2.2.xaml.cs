@@ -805,7 +805,7 @@ namespace CorridorEditor
             this.OpenNetworkFile(true);
         }
 
-        private void OpenNetworkFile(bool replace)
+        internal void OpenNetworkFile(bool replace)
         {
             if (string.IsNullOrWhiteSpace(CurrentFilePath) || networkProvider.CurrentNetwork() == null)
             {

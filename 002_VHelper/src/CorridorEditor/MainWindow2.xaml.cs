@@ -556,7 +556,7 @@ namespace CorridorEditor
                 return;
             }
             tabControlMain.SelectedIndex = 1;
-            Paths.ShowDiagram(network, DiagramType.IntersectionDiagram, VHelperFile, null, null, null, null, true);
+            Paths.ShowDiagram(network, DiagramType.NodeDiagram, VHelperFile, null, null, null, null, true);
         }
         private void OnTravelTimeMeasurementSelected(object sender, TravelTimeEvalEventArgs e)
         {

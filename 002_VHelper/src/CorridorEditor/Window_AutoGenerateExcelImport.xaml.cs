@@ -81,10 +81,10 @@ namespace CorridorEditor
           return;
         }
 
-        _Window1.net.SelectedIndex = 1; // Display time-space diagram.
+        _Window1.tabControlMain.SelectedIndex = 1; // Display time-space diagram.
         _Window1.Paths.odt(
           aVISSIMNetwork,
-          DiagramType.Path1TS,
+          DiagramType.TimeSpaceDiagram,
           _Window1.VHelperFile, null, null, null, null, true);
       }
       else
