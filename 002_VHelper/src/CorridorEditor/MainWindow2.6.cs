@@ -301,7 +301,7 @@ namespace CorridorEditor
                 {
                     var attach = new FileAttachContext();
                     attach.openFile = context;
-                    attach.nun = await Task.Run(new Func<CompressedPayload>(attach.openFile.CreateProjectFile));
+                    attach.record = await Task.Run(new Func<CompressedPayload>(attach.openFile.CreateProjectFile));
                     if (!Owner.IsCurrentNetwork(Network, context.projectPath))
                     {
                         return;
