@@ -49,7 +49,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     private bool aluz;
     private TaskAwaiter<FratarResult> itemAwaiter;
     private CorridorAnalysisWindow.ProgressRunner executionData;
-    private CorridorContext alur;
+    private global::CorridorContext alur;
     private string alus;
     private Exception caughtException;
     private bool alvd;
@@ -527,12 +527,12 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
             // zoneVolumes here holds the network's link capacities, which are passed to the
             // analyzer.
             this.zoneVolumes = CapacityCalculator.GetLinkCapacities(this.network);
-            this.splitInput.segments = this.owner.GetNetworkSession().GetCache().GetItems();
-            this.splitInput.adjustments = this.owner.GetBottleneckAdjustments();
-            this.splitInput.queueModel = QueueModel.FromFileOrDefault(this.owner.VHelperFile);
+            this.splitInput.Segments = this.owner.GetNetworkSession().GetCache().GetItems();
+            this.splitInput.Factors = this.owner.GetBottleneckAdjustments();
+            this.splitInput.Queue = QueueModel.FromFileOrDefault(this.owner.VHelperFile);
             // The analyzer combines the queue model's congestion capacity per lane and discharge
             // headway with the link capacities and the bottleneck adjustments.
-            this.splitInput.analyzer = new FreewayAnalyzer(this.splitInput.queueModel.CongestionCapacityPerLane(), this.splitInput.queueModel.DischargeHeadway(), this.zoneVolumes, this.splitInput.adjustments, null);
+            this.splitInput.Analyzer = new FreewayAnalyzer(this.splitInput.Queue.CongestionCapacityPerLane(), this.splitInput.Queue.DischargeHeadway(), this.zoneVolumes, this.splitInput.Factors, null);
             pending = Task.Run<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>>(new Func<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>>(this.splitInput.SplitCorridors)).GetAwaiter();
             if (!pending.IsCompleted)
             {
@@ -564,7 +564,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
           // Item1 becomes the cache columns; Item2 is used only to build the congestion section
           // settings.
           this.owner.GetNetworkSession().GetCache().SetColumns((IList<CorridorSegmentInfo>) this.segmentList);
-          this.owner.GetNetworkSession().GetCache().SetSettings(this.owner.BuildCongestionSection(this.network, this.splitInput.segments, (IList<CorridorSegmentInfo>) this.segmentList, this.splitResult.Item2, (IReadOnlyDictionary<int, FactorSet>) this.splitInput.adjustments));
+          this.owner.GetNetworkSession().GetCache().SetSettings(this.owner.BuildCongestionSection(this.network, this.splitInput.Segments, (IList<CorridorSegmentInfo>) this.segmentList, this.splitResult.Item2, (IReadOnlyDictionary<int, FactorSet>) this.splitInput.Factors));
           this.owner.GetNetworkView().Render(this.network, ImportMode.Congestion, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, this.owner.GetNetworkSession().GetCache().GetReadOnlyItems(), (IReadOnlyList<CorridorSegmentInfo>) this.segmentList, (ItemCollection2) null, true, this.owner.CreateSelectionState().WithSettings(this.owner.GetNetworkSession().GetCache().GetSettings()));
           this.owner.ApplyViewModeWithOptions(CorridorAnalysisWindow.CorridorStage.Congestion, this.owner.SelectedCorridor?.Id, false, false);
           this.owner.GetNetworkView().Refresh();
@@ -652,6 +652,13 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
   private sealed class DemandClassFlag
   {
     public bool isHot;
+
+    /// <summary>
+    /// A HOT run estimates the HOT share on top of a general-purpose result that already stands,
+    /// so its run is the preview kind: CorridorAnalyzer.Run then keeps the zones' general-purpose
+    /// targets as they are.
+    /// </summary>
+    internal bool IsPreview => this.isHot;
   }
 
   private sealed class CorridorLabelContext
@@ -1136,5 +1143,267 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     public int simulationId;
     
     public int runNumber;
+  }
+
+  /// <summary>
+  /// Pairs a scenario with the demand-class flag of the run that built it, so that CreateSettings
+  /// can be handed to Task.Run as a parameterless function; RunContext does the same for the
+  /// retry.
+  /// </summary>
+  private sealed class ProviderContext
+  {
+    public CorridorAnalysisWindow.DemandClassFlag ViewMode;
+
+    public ScenarioData Source;
+
+    internal AnalysisResult CreateSettings() => CorridorAnalyzer.Run(this.Source, !this.ViewMode.IsPreview);
+  }
+
+  /// <summary>
+  /// Body of ProcessCorridorsAsync. Each given corridor is selected in turn with its results kept
+  /// (suppressResultReset), its count comparisons are built and stamped with its name, and a
+  /// corridor whose comparisons cannot be built adds its name and reason to alck while the run
+  /// goes on. The first selection comes back afterwards, the combined list becomes the
+  /// all-corridor ResultRecords and the result window shows it. The task's result tells whether
+  /// any corridor gave comparisons. alpg is the state, alph the builder, alpi and alpj the
+  /// arguments and alpk the window.
+  /// </summary>
+  private sealed class CorridorLoadStateMachine : IAsyncStateMachine
+  {
+    public int alpg;
+
+    public AsyncTaskMethodBuilder<bool> alph;
+
+    public VISSIMNetwork alpi;
+
+    public List<FreewayCorridorDefinition> alpj;
+
+    public CorridorAnalysisWindow alpk;
+
+    void IAsyncStateMachine.MoveNext()
+    {
+      bool result;
+      try
+      {
+        result = this.ProcessCorridors();
+      }
+      catch (Exception ex)
+      {
+        this.alpg = -2;
+        this.alpi = (VISSIMNetwork) null;
+        this.alpj = (List<FreewayCorridorDefinition>) null;
+        this.alph.SetException(ex);
+        return;
+      }
+      this.alpg = -2;
+      this.alpi = (VISSIMNetwork) null;
+      this.alpj = (List<FreewayCorridorDefinition>) null;
+      this.alph.SetResult(result);
+    }
+
+    private bool ProcessCorridors()
+    {
+      CorridorAnalysisWindow window = this.alpk;
+      FreewayCorridorDefinition firstSelection = window.SelectedCorridor;
+      List<CountComparison2> records = new List<CountComparison2>();
+      int built = 0;
+      window.suppressResultReset = true;
+      try
+      {
+        foreach (FreewayCorridorDefinition corridor in this.alpj)
+        {
+          // The network the run was prepared for must still be the loaded one.
+          if (window.GetNetwork() != this.alpi)
+            break;
+          window.SelectedCorridor = corridor;
+          try
+          {
+            CorridorAnalysisWindow.AssignCorridorName(records, corridor, (IEnumerable<CountComparison2>) window.BuildOdmeResults((FlowAssignment) null));
+            ++built;
+          }
+          catch (Exception ex)
+          {
+            AppUtilities.Log.Warn(ex, "Corridor comparison failed for " + corridor.Name);
+            window.alck.Add((string.IsNullOrWhiteSpace(corridor.Name) ? corridor.Id.ToString((IFormatProvider) CultureInfo.InvariantCulture) : corridor.Name) + ": " + ex.Message);
+          }
+        }
+      }
+      finally
+      {
+        window.SelectedCorridor = firstSelection;
+        window.suppressResultReset = false;
+      }
+      window.ResultRecords = records;
+      window.alci = true;
+      window.corridorCount = this.alpj.Count;
+      window.customStatus = (string) null;
+      window.ShowResultWindow(true);
+      window.ApplyCountDifferences();
+      return built > 0;
+    }
+
+    [DebuggerHidden]
+    void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+    {
+    }
+  }
+
+  /// <summary>
+  /// Carries the zone id and name filters into an optimisation run: BuildOdmeResult runs the
+  /// filtered estimation and writes its vehicle inputs.
+  /// </summary>
+  private sealed class OdmeResultLookup
+  {
+    public CorridorAnalysisWindow Owner;
+
+    public ISet<int> ZoneIds;
+
+    public ISet<string> ZoneNames;
+
+    /// <summary>
+    /// Returns null with message set when the filtered estimation fails; otherwise the status of
+    /// applying the record's vehicle inputs to the network it ran on.
+    /// </summary>
+    internal ImportStatus BuildOdmeResult(out string message)
+    {
+      VISSIMNetwork network;
+      CorridorODMEResultRecord record;
+      List<LinkRecord3> links;
+      return !this.Owner.TryRunOdmeWithFilters(this.ZoneIds, this.ZoneNames, out network, out record, out links, out message) ? (ImportStatus) null : this.Owner.CreateRunContext(network).ApplyVehicleInputs(record, (IList<LinkRecord3>) links);
+    }
+  }
+
+  /// <summary>
+  /// The corridor selector groups corridors by their type, the same key its sort order ranks
+  /// first.
+  /// </summary>
+  private sealed partial class CorridorGroupDescription
+  {
+    public override object GroupNameFromItem(object item, int level, CultureInfo culture)
+    {
+      return (object) (item as FreewayCorridorDefinition)?.CorridorType;
+    }
+  }
+
+  private sealed partial class CalibrationRequest
+  {
+    public CorridorAnalysisWindow Owner;
+
+    public ISet<int> IdFilter;
+
+    public ISet<string> CodeFilter;
+  }
+
+  /// <summary>
+  /// The corridor's layout values that CorridorStateKey serialises into one key.
+  /// </summary>
+  private sealed class CorridorSnapshot<TId, TType, TOrientation, TDisplayMode, TPaths, TConnections, TOverrides>
+  {
+    public CorridorSnapshot(TId id, TType corridorType, TOrientation displayOrientation, TDisplayMode arterialPathDisplayMode, TPaths paths, TConnections pathConnections, TOverrides arterialIntersectionDisplayOverrides)
+    {
+      this.Id = id;
+      this.CorridorType = corridorType;
+      this.DisplayOrientation = displayOrientation;
+      this.ArterialPathDisplayMode = arterialPathDisplayMode;
+      this.Paths = paths;
+      this.PathConnections = pathConnections;
+      this.ArterialIntersectionDisplayOverrides = arterialIntersectionDisplayOverrides;
+    }
+
+    public TId Id { get; }
+
+    public TType CorridorType { get; }
+
+    public TOrientation DisplayOrientation { get; }
+
+    public TDisplayMode ArterialPathDisplayMode { get; }
+
+    public TPaths Paths { get; }
+
+    public TConnections PathConnections { get; }
+
+    public TOverrides ArterialIntersectionDisplayOverrides { get; }
+  }
+
+  /// <summary>
+  /// Starts one estimation pass: simulationId and runNumber tag its progress (step simulationId of
+  /// runNumber) and showMessage lets its failures show a message box.
+  /// </summary>
+  [AsyncStateMachine(typeof(CorridorAnalysisWindow.AsyncLoadState))]
+  [DebuggerStepThrough]
+  private Task<bool> RunCalibrationAsync(int simulationId, int runNumber, bool showMessage)
+  {
+    CorridorAnalysisWindow.AsyncLoadState stateMachine = new CorridorAnalysisWindow.AsyncLoadState();
+    stateMachine.builder = AsyncTaskMethodBuilder<bool>.Create();
+    stateMachine.alul = this;
+    stateMachine.alui = simulationId;
+    stateMachine.runNumber = runNumber;
+    stateMachine.aluk = showMessage;
+    stateMachine.alug = -1;
+    stateMachine.builder.Start<CorridorAnalysisWindow.AsyncLoadState>(ref stateMachine);
+    return stateMachine.builder.Task;
+  }
+
+  private sealed partial class DelegateCache
+  {
+    /// <summary>
+    /// A count is known by its name: the retry leaves out every count of the first attempt.
+    /// </summary>
+    internal string GetMatcherKey(SequenceMatcher matcher) => matcher.Name;
+
+    internal int GetCorridorId(FreewayCorridorDefinition corridor) => corridor.Id;
+  }
+
+  /// <summary>
+  /// Starts the background runner: triggerButton is disabled while computation runs on the thread
+  /// pool; onResult gets its result (a persisted run only while the view it started on is still
+  /// shown), onCancel runs when it is cancelled and onError gets any other failure.
+  /// </summary>
+  [AsyncStateMachine(typeof(CorridorAnalysisWindow.BackgroundTaskState<>))]
+  [DebuggerStepThrough]
+  private Task RunInBackground<TResult>(System.Windows.Controls.Button triggerButton, Func<IProgress<int>, CancellationToken, TResult> computation, Action<TResult> onResult, bool persistResult, Action onCancel, Action<Exception> onError)
+  {
+    CorridorAnalysisWindow.BackgroundTaskState<TResult> stateMachine = new CorridorAnalysisWindow.BackgroundTaskState<TResult>();
+    stateMachine.builder = AsyncTaskMethodBuilder.Create();
+    stateMachine.window = this;
+    stateMachine.triggerButton = triggerButton;
+    stateMachine.computation = computation;
+    stateMachine.onResult = onResult;
+    stateMachine.persistResult = persistResult;
+    stateMachine.onCancel = onCancel;
+    stateMachine.onError = onError;
+    stateMachine.state = -1;
+    stateMachine.builder.Start<CorridorAnalysisWindow.BackgroundTaskState<TResult>>(ref stateMachine);
+    return stateMachine.builder.Task;
+  }
+
+  /// <summary>
+  /// Picks the vehicle class remembered by id when it is among the candidates; otherwise the
+  /// candidate with the lowest rank, the first one in list order among equal ranks. No candidates
+  /// give null.
+  /// </summary>
+  private static SignalSettings SelectPreferredVehicleClass(IEnumerable<SignalSettings> candidates, int? preferredId, Func<SignalSettings, int> rank)
+  {
+    List<SignalSettings> list = candidates.Where(candidate => candidate != null).ToList();
+    if (preferredId.HasValue)
+    {
+      SignalSettings preferred = list.FirstOrDefault(candidate => candidate.ID == preferredId.Value);
+      if (preferred != null)
+        return preferred;
+    }
+    return list.Select((candidate, index) => new { candidate, index })
+               .OrderBy(entry => rank(entry.candidate))
+               .ThenBy(entry => entry.index)
+               .Select(entry => entry.candidate)
+               .FirstOrDefault();
+  }
+
+  /// <summary>
+  /// The zone view's rows changed (the zone list or its search filter): the shown-of-total zone
+  /// count follows.
+  /// </summary>
+  private void OnCorridorZoneViewChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+  {
+    this.UpdateSummaryText();
   }
 }
