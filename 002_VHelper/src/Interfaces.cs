@@ -95,7 +95,7 @@ internal interface INumberedItem
 // and in the tool windows is this one, see TypeAliases.w13.MainWindow2.cs). Its members carry the
 // names MainWindow2 implements (MainWindow.3.xaml.cs); the earlier Apply overloads were these
 // under one name, in the same order. The last members are the ones IViewHost's callers use that
-// have no counterpart here. GetResultsView (NetworkViewControl) joins once that control builds.
+// have no counterpart here.
 internal interface AnalysisContext
 {
     void ShowNetwork();
@@ -135,6 +135,7 @@ internal interface AnalysisContext
     void BeginEvaluationImport();
     void EvalButton1Status();
     void EvalButton2Status();
+    Views.NetworkViewControl GetResultsView();
 }
 
 public interface IAnalysisCommand

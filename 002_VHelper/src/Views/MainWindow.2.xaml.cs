@@ -402,7 +402,7 @@ namespace Views
             string fileName = relativePath != null ? Path.GetFileName(relativePath) : null;
             // The scope from AddJob is disposed after the load attempt on every path, including
             // failures.
-            using (this.changeTracker.GetLookupTable().AddJob(OperationFlag.None, LocalizedStrings.GetString(1924511755) + Path.GetFileName(context.FilePath), false))
+            using (this.changeTracker.GetLookupTable().AddJob(TaskKind.Loading, LocalizedStrings.GetString(1924511755) + Path.GetFileName(context.FilePath), false))
             {
                 try
                 {

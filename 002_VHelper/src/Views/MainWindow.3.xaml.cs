@@ -591,7 +591,7 @@ namespace Views
                             {
                                 // count2 is the number of distinct ItemKey values among the
                                 // candidates, which the prompt reports next to the decision count.
-                                int count2 = list5.Select(new Func<RouteChoice2, ItemKey<ZoneType, long>>(DelegateCache.Instance.ReturnArgument)).Distinct().Count();
+                                int count2 = list5.Select(new Func<RouteChoice2, ValuePair<ZoneType, long>>(DelegateCache.Instance.ReturnArgument)).Distinct().Count();
                                 MessageBoxResult messageBoxResult = MessageDialogs.ShowMessage(this, string.Format(RuntimeGuard.Lookup(1924502591), new object[]
                                 {
                                     list5.Count,

@@ -134,9 +134,9 @@ namespace Views
         /// The three busy checks return false while changeTracker is null, so they are usable
         /// before the document model exists.
         /// </summary>
-        public bool _IsCalcVolumeBusy => this.changeTracker?.GetLookupTable().ContainsState(OperationFlag.CalcVolume) ?? false;
-        private bool IsImportBusy() => this.changeTracker?.GetLookupTable().ContainsState(OperationFlag.Import) ?? false;
-        private bool IsExportBusy() => this.changeTracker?.GetLookupTable().ContainsState(OperationFlag.Export) ?? false;
+        public bool _IsCalcVolumeBusy => this.changeTracker?.GetLookupTable().ContainsState(TaskKind.VolumeCalculation) ?? false;
+        private bool IsImportBusy() => this.changeTracker?.GetLookupTable().ContainsState(TaskKind.ImportedSRIOptimizationInputRunning) ?? false;
+        private bool IsExportBusy() => this.changeTracker?.GetLookupTable().ContainsState(TaskKind.Export) ?? false;
         internal DocumentModel GetDocumentModel()
         {
             return changeTracker;

@@ -23,5 +23,60 @@ namespace Views
 		{
 			changeTracker.ApplyState(null);
 		}
+
+		/// <summary>
+		/// The lambdas of the action table (BuildActionTable) that reach the window's panels: the
+		/// browser's single selected object, and the map editor's id setters for the kinds whose
+		/// modes keep one selected id (RouteEditorControl).
+		/// </summary>
+		private sealed partial class DelegateCache
+		{
+			/// <summary>
+			/// The object the browser has selected alone; null for none or several.
+			/// </summary>
+			internal object ReturnArgument(MainWindow2 window)
+			{
+				return window.afig.GetSingleSelectedItem();
+			}
+
+			/// <summary>
+			/// Travel-time measurements: the travel-time mode's selected measurement.
+			/// </summary>
+			internal void IsAnySelected(MainWindow2 window, long id)
+			{
+				window.NetworkHost.SetTravelTimeId(id);
+			}
+
+			/// <summary>
+			/// Transit lines: the bus-line mode's selected line.
+			/// </summary>
+			internal void SetTransitLineId(MainWindow2 window, long id)
+			{
+				window.NetworkHost.SelectBusLine(id);
+			}
+
+			/// <summary>
+			/// Conflict areas: the conflict mode's selected area.
+			/// </summary>
+			internal void ToIdentifier(MainWindow2 window, long id)
+			{
+				window.NetworkHost.SetSelectedId(id);
+			}
+
+			internal void SetObstacleId(MainWindow2 window, long id)
+			{
+				window.NetworkHost.SetObstacleId(id);
+			}
+
+			internal void SetSectionId(MainWindow2 window, long id)
+			{
+				window.NetworkHost.SetSectionId(id);
+			}
+
+			internal void SetNodeId(MainWindow2 window, long id)
+			{
+				window.NetworkHost.SetNodeId(id);
+			}
+		}
 	}
 }
