@@ -169,6 +169,14 @@ namespace Views
         {
             public MainWindow2 Window;
             public int Index;
+
+            /// <summary>
+            /// A baseline item's click: the item's number becomes the behaviour-change baseline.
+            /// </summary>
+            internal void HandleClick(object sender, RoutedEventArgs e)
+            {
+                Window.SetBehaviorBaseline(Index);
+            }
         }
 
         /// <summary>
@@ -307,7 +315,7 @@ namespace Views
                 // The label closure keeps a link back to this builder and uses the editor both for
                 // labels and for the samples passed to the window.
                 SegmentLabelClosure labels = new SegmentLabelClosure();
-                labels.Owner = this;
+                labels.Builder = this;
                 labels.Network = editor;
                 return new ReductionEditorWindow(network, NetworkEditor.Resolve(Source), labels.GetSegmentLabel, labels.Network.GetSamples(), true);
             }
@@ -323,7 +331,7 @@ namespace Views
                 // The label closure links back to this context and the editor; the window gets the
                 // attribute data and the link label callback.
                 LinkLabelClosure labels = new LinkLabelClosure();
-                labels.Owner = this;
+                labels.Context = this;
                 labels.Editor = editor;
                 return new VehicleDecisionEditor(network, Source, labels.GetLinkLabel);
             }

@@ -47,6 +47,15 @@ namespace Views
 		private sealed class NodeTurnOverride
 		{
 			public string Path;
+
+			/// <summary>
+			/// An entry of the override list names the same turn when it reads the same, spaces
+			/// around it aside.
+			/// </summary>
+			internal bool Matches(string entry)
+			{
+				return string.Equals(entry.Trim(), Path, StringComparison.Ordinal);
+			}
 		}
 
 		/// <summary>

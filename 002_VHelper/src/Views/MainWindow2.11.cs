@@ -550,8 +550,8 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public SegmentEditDialog CreateTravelTimeView(NetworkEditor a, VHelper.VISSIMNetwork b)
       {
          MainWindow2.TravelTimeContext context = new MainWindow2.TravelTimeContext();
-         context.agau = this;
-         context.agat = a;
+         context.View = this;
+         context.Editor = a;
          return new SegmentEditDialog(b, this.Data, new Func<NetworkEditor.TravelTimeData, string>(context.GetLabel), new Func<NetworkEditor.TravelTimeData, double>(context.GetValue));
       }
    }
@@ -691,7 +691,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public RoadEditor CreateLabelProvider(NetworkEditor a, VHelper.VISSIMNetwork b)
       {
          MainWindow2.ObjectNameContext nameContext = new MainWindow2.ObjectNameContext();
-         nameContext.afth = this;
+         nameContext.Labels = this;
          nameContext.Catalog = a;
          // Wraps this closure and the catalog in an ObjectNameContext whose ResolveName supplies
          // labels to the RoadEditor.
@@ -729,8 +729,8 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public MainWindow2.SignalHeadLabelFactory Context;
       public string GetZoneLabel(NetworkEditor.SignalHeadSettings a)
       {
-         // Resolves the label using Context.agga's ID, or 0 when agga is null.
-         return this.Network.Resolve(a, this.Context.agga?.ID ?? 0L);
+         // Resolves the label using Context.SignalHead's ID, or 0 when SignalHead is null.
+         return this.Network.Resolve(a, this.Context.SignalHead?.ID ?? 0L);
       }
    }
    private sealed class NodeLabelClosure2
@@ -739,8 +739,8 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public MainWindow2.NodeContext Context;
       public string GetNodeLabel(NetworkEditor.PriorityRuleData a)
       {
-         // Resolves the label using Context.agbe's ID, or 0 when agbe is null.
-         return this.Editor.Resolve(a, this.Context.agbe?.ID ?? 0L);
+         // Resolves the label using Context.Rule's ID, or 0 when Rule is null.
+         return this.Editor.Resolve(a, this.Context.Rule?.ID ?? 0L);
       }
    }
    private sealed class IdResetClosure
