@@ -210,7 +210,7 @@ namespace Views
                     map.Cursor = measureHoverPosition.IsNull() ? this.GetDefaultCursor() : Cursors.SizeAll;
                     // Off any link the status shows a no-target message; on a link it names the
                     // dragged end (start or end) and the target link's label.
-                    statusText2 = (measureHoverPosition.IsNull() ? LocalizedStrings.GetString(1924190182) : LocalizedStrings.GetString(1924189332) + (isMeasureLocked ? LocalizedStrings.GetString(1924421901) : LocalizedStrings.GetString(1924475463)) + LocalizedStrings.GetString(1924554000) + this.GetLinkLabel(measureHoverPosition.GetPolyline(), 0L) + LocalizedStrings.GetString(1924545334));
+                    statusText2 = (measureHoverPosition.IsNull() ? LocalizedStrings.GetString(1924190182) : LocalizedStrings.GetString(1924189332) + (isMeasureLocked ? LocalizedStrings.GetString(1924421901) : LocalizedStrings.GetString(1924475463)) + LocalizedStrings.GetString(1924554000) + GetLinkLabel(measureHoverPosition.GetPolyline(), 0L) + LocalizedStrings.GetString(1924545334));
                     RefreshView();
                 }
 
@@ -388,17 +388,17 @@ namespace Views
             var runner = new TravelTimeCheckRunner();
             runner.Owner = this;
             runner.Id = id;
-            runner.Network = GetNetwork();
+            runner.Editor = GetNetwork();
             // TryGetValue writes straight into runner.Measurement; if the id is unknown, or the
             // network, combiner or second network is missing, no check is queued.
-            if (runner.Network == null || GetTimeCombiner() == null || GetNetwork2() == null || !GetNetwork2().TravelTimeMeasurements.TryGetValue(runner.Id, out runner.Measurement))
+            if (runner.Editor == null || GetTimeCombiner() == null || GetNetwork2() == null || !GetNetwork2().TravelTimeMeasurements.TryGetValue(runner.Id, out runner.Measurement))
             {
                 return;
             }
 
             // The measurement is turned into travel-time data before queuing, so the queued check
             // does not look it up again.
-            runner.Data = runner.Network.ToTravelTimeData(runner.Measurement);
+            runner.Request = runner.Editor.ToTravelTimeData(runner.Measurement);
             this.Dispatcher.BeginInvoke((Delegate)new System.Action(runner.CheckTravelTime), Array.Empty<object>());
         }
 
@@ -433,13 +433,13 @@ namespace Views
                 {
                     if (isMeasureLocked)
                     {
-                        data.StartLinkId = measureHoverPosition.GetPolyline().ID;
-                        data.StartDistance = measureHoverPosition.Distance;
+                        data.startLinkId = measureHoverPosition.GetPolyline().ID;
+                        data.startPosition = measureHoverPosition.Distance;
                     }
                     else
                     {
-                        data.EndLinkId = measureHoverPosition.GetPolyline().ID;
-                        data.EndDistance = measureHoverPosition.Distance;
+                        data.endLinkId = measureHoverPosition.GetPolyline().ID;
+                        data.endPosition = measureHoverPosition.Distance;
                     }
                 }
             }
@@ -454,16 +454,16 @@ namespace Views
                 return;
             }
 
-            var road = GetNetwork2().GetRoad(data.StartLinkId);
-            var road2 = GetNetwork2().GetRoad(data.EndLinkId);
+            var road = GetNetwork2().GetRoad(data.startLinkId);
+            var road2 = GetNetwork2().GetRoad(data.endLinkId);
             // If either link id does not resolve to a road, the preview stays empty.
             if (road == null || road2 == null)
             {
                 return;
             }
 
-            this.editState.previousElement = new PolylinePosition(road, data.StartDistance, 0.0);
-            this.editState.nextElement = new PolylinePosition(road2, data.EndDistance, 0.0);
+            this.editState.previousElement = new PolylinePosition(road, data.startPosition, 0.0);
+            this.editState.nextElement = new PolylinePosition(road2, data.endPosition, 0.0);
             // FindRoute returns null when no route connects the two ends, and autoRoute then
             // becomes false.
             var route = editor.FindRoute(data, out var length, out _);
@@ -633,8 +633,8 @@ namespace Views
                 var halfWidth = new System.Windows.Vector(-direction.Y, direction.X) * (road.GetTotalLaneWidth() / 2f);
                 // If either marker end cannot be mapped into view coordinates, that input cannot
                 // be hit and is skipped.
-                if (!hitTester.TryMapToView(origin - halfWidth, out var left) ||
-                    !hitTester.TryMapToView(origin + halfWidth, out var right))
+                if (!hitTester.TryMapToContentRaw(origin - halfWidth, out var left) ||
+                    !hitTester.TryMapToContentRaw(origin + halfWidth, out var right))
                 {
                     continue;
                 }
@@ -1003,7 +1003,7 @@ namespace Views
                         // A preview target at distance 0 shows where a new input would be placed,
                         // and only on links that have none yet.
                         this.editState.targetElement = new PolylinePosition(position.GetPolyline(), 0.0, 0.0);
-                        this.measurementHint = this.GetLinkLabel(position.GetPolyline(), 0L) + LocalizedStrings.GetString(1924210729);
+                        this.measurementHint = GetLinkLabel(position.GetPolyline(), 0L) + LocalizedStrings.GetString(1924210729);
                     }
                 }
             }
@@ -1035,7 +1035,7 @@ namespace Views
             else
             {
                 this.map.Cursor = Cursors.SizeAll;
-                this.measurementHint = LocalizedStrings.GetString(1924210761) + this.measurementId + LocalizedStrings.GetString(1924211092) + this.GetLinkLabel(position.GetPolyline(), 0L) +
+                this.measurementHint = LocalizedStrings.GetString(1924210761) + this.measurementId + LocalizedStrings.GetString(1924211092) + GetLinkLabel(position.GetPolyline(), 0L) +
                              LocalizedStrings.GetString(1924545334);
             }
 
