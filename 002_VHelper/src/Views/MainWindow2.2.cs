@@ -907,7 +907,7 @@ namespace Views
 
             // Duplicate IDs are removed and IDs without a known road are dropped before mapping.
             // If none remain, the caller tries its fallback.
-            List<LinkModel> roads = issue.GetLinkIds().Distinct().Where(IsKnownRoad).Select(GetRoadById).ToList();
+            List<LinkModel> roads = issue.GetLinkIds().Distinct().Where(HasLinkConnector).Select(GetRoad).ToList();
             if (roads.Count == 0)
             {
                 return false;

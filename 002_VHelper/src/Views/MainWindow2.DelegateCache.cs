@@ -188,6 +188,15 @@ namespace Views
             }
 
             /// <summary>
+            /// The layers that carry a map target (only the catalog's link-kind layers set one); each
+            /// gets an id setter for that target in the action table.
+            /// </summary>
+            internal bool ReturnArgument(ImportRequest layer)
+            {
+                return layer.Target != SignalTargetKind.None;
+            }
+
+            /// <summary>
             /// A layer's object kind, for the kinds the main window hands the browser.
             /// </summary>
             internal NetworkObjectKind GetKind(ImportRequest layer)

@@ -54,6 +54,16 @@ namespace Views
 		private RouteSet affl;
 
 		/// <summary>
+		/// The folder the signal controllers' supply paths are relative to: the open file's folder,
+		/// or null without a file (SupplyFileService then resolves no relative path), as the coding
+		/// check is given its folder (ValidateConflictAreas).
+		/// </summary>
+		private string GetSupplySourcePath()
+		{
+			return string.IsNullOrEmpty(CurrentFilePath) ? null : System.IO.Path.GetDirectoryName(CurrentFilePath);
+		}
+
+		/// <summary>
 		/// Marks the loaded network changed, the way the other parts do after an edit
 		/// (changeTracker.ApplyState with no feature), so the title shows the change and the next
 		/// save writes it.
