@@ -63,6 +63,115 @@ namespace Views
 			return string.IsNullOrEmpty(CurrentFilePath) ? null : System.IO.Path.GetDirectoryName(CurrentFilePath);
 		}
 
+		// The map editor's edit requests (registered with NetworkHost.agwf in SubscribeRoutingFuncs):
+		// each afla overload puts the record and its network object into the factory closure of that
+		// kind and shows the closure's dialog through ShowDialogResult; the edited record comes
+		// back, or null when the dialog is cancelled.
+		private NetworkEditor.TimeIntervalData afla(NetworkEditor.TimeIntervalData a, VISSIMStopSign b)
+		{
+			StopSignFactory factory = new StopSignFactory();
+			factory.Source = a;
+			factory.StopSign = b;
+			return ShowDialogResult<RecordFormReader, NetworkEditor.TimeIntervalData>(factory.Create, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.SignalHeadSettings afla(NetworkEditor.SignalHeadSettings a, VISSIMSignalHead b)
+		{
+			SignalHeadLabelFactory factory = new SignalHeadLabelFactory();
+			factory.Source = a;
+			factory.SignalHead = b;
+			return ShowDialogResult<DetectorInputPanel, NetworkEditor.SignalHeadSettings>(factory.Create, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.TravelTimeSample afla(NetworkEditor.TravelTimeSample a, LaneSegment b)
+		{
+			SectionFactory factory = new SectionFactory();
+			factory.Sample = a;
+			factory.Owner = b;
+			return ShowDialogResult<ReductionEditorWindow, NetworkEditor.TravelTimeSample>(factory.CreateSection, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.PriorityRuleData afla(NetworkEditor.PriorityRuleData a, VISSIMPriorityRule b)
+		{
+			NodeContext factory = new NodeContext();
+			factory.Source = a;
+			factory.Rule = b;
+			return ShowDialogResult<RoadSectionDialog, NetworkEditor.PriorityRuleData>(factory.Create, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.TravelRouteData afla(NetworkEditor.TravelRouteData a, VehicleRoute b)
+		{
+			CrossingFactory factory = new CrossingFactory();
+			factory.Route = a;
+			factory.Selection = b;
+			return ShowDialogResult<VehicleInputEditor, NetworkEditor.TravelRouteData>(factory.CreateCrossing, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.VehicleAttributeData afla(NetworkEditor.VehicleAttributeData a, VISSIMVehicleAttributeDecision b)
+		{
+			LinkContext factory = new LinkContext();
+			factory.Source = a;
+			factory.Decision = b;
+			return ShowDialogResult<VehicleDecisionEditor, NetworkEditor.VehicleAttributeData>(factory.Create, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.SignalHeadData afla(NetworkEditor.SignalHeadData a, LaneInfo b)
+		{
+			DetectorFactory factory = new DetectorFactory();
+			factory.Source = a;
+			factory.Detector = b;
+			return ShowDialogResult<RoadMarkingEditor, NetworkEditor.SignalHeadData>(factory.Create, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.LinkData afla(NetworkEditor.LinkData a, LaneRecord b)
+		{
+			RuleLabelClosure factory = new RuleLabelClosure();
+			factory.Rule = a;
+			factory.Writer = b;
+			return ShowDialogResult<RoadEditor, NetworkEditor.LinkData>(factory.CreateLabelProvider, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.ParkingLotData afla(NetworkEditor.ParkingLotData a, VISSIMParkingLot b)
+		{
+			LabelContext factory = new LabelContext();
+			factory.Definition = a;
+			factory.Lot = b;
+			return ShowDialogResult<ParkingLotEditor, NetworkEditor.ParkingLotData>(factory.CreateParkingLot, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.DetectorData afla(NetworkEditor.DetectorData a, Detector b)
+		{
+			PhaseLabelFactory factory = new PhaseLabelFactory();
+			factory.Source = a;
+			factory.Detector = b;
+			return ShowDialogResult<DetectorEditor, NetworkEditor.DetectorData>(factory.Create, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.RouteOptions afla(NetworkEditor.RouteOptions a, Intersection b)
+		{
+			RuleViewClosure factory = new RuleViewClosure();
+			factory.Rule = a;
+			factory.Settings = b;
+			return ShowDialogResult<RouteOptionsDialog, NetworkEditor.RouteOptions>(factory.CreateRuleView, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.TravelTimeData afla(NetworkEditor.TravelTimeData a, TravelTimeMeasurement b)
+		{
+			TravelTimeViewClosure factory = new TravelTimeViewClosure();
+			factory.Data = a;
+			factory.Measurement = b;
+			return ShowDialogResult<SegmentEditDialog, NetworkEditor.TravelTimeData>(factory.CreateTravelTimeView, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.SignalData afla(NetworkEditor.SignalData a, ElevatedObstacle b, System.Collections.Generic.IList<Point> c)
+		{
+			PolygonFactory factory = new PolygonFactory();
+			factory.Definition = a;
+			factory.Layer = b;
+			factory.Points = c;
+			return ShowDialogResult<PolygonMeasureControl, NetworkEditor.SignalData>(factory.CreatePolygon, dialog => dialog.Result);
+		}
+
 		/// <summary>
 		/// Marks the loaded network changed, the way the other parts do after an edit
 		/// (changeTracker.ApplyState with no feature), so the title shows the change and the next
