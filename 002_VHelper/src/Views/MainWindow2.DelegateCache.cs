@@ -25,6 +25,15 @@ namespace Views
             public static Func<LinkModel, long> GetLongId;
 
             /// <summary>
+            /// The open command's file choice: a network (.inpx) file, as the network loader reads
+            /// it, or null when the dialog is cancelled.
+            /// </summary>
+            internal string auen()
+            {
+                return FileDialogs.PickFile("打开仿真网", "VISSIM 仿真网 (*.inpx)|*.inpx");
+            }
+
+            /// <summary>
             /// A token of the selected path sequence as a number; a token that is not one gives
             /// null, which the next filter drops.
             /// </summary>
