@@ -659,7 +659,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public void ApplyNetworkObjects()
       {
          this.Owner.SelectPanelTab(MainWindow2.DataLoadMode.NetworkObjects);
-         this.Owner.afig.liIii1i1lil1 = ScopeKind.NetworkObjects;
+         this.Owner.afig.ActiveScope = ScopeKind.NetworkObjects;
          long linkId = this.Owner.NetworkHost.auik();
          if (linkId != 0L)
          {
