@@ -68,7 +68,7 @@ internal static partial class RouteRenderer
             geometry.Freeze();
             // Flagged links are drawn at their full road width, but never thinner than 4 screen
             // pixels.
-            dc.DrawGeometry(null, new Pen(ErrorBrush, Math.Max((double)link.GetTotalLaneWidth(), 4 * px)) { LineJoin = PenLineJoin.Round }, geometry);
+            dc.DrawGeometry(null, new Pen(ErrorBrush, Math.Max((double)link.GetWidth(), 4 * px)) { LineJoin = PenLineJoin.Round }, geometry);
         }
 
         foreach (Tuple<long, int> lane in report.errorLanes)
@@ -93,7 +93,7 @@ internal static partial class RouteRenderer
 
             geometry.Freeze();
             // When the width list is shorter than the shape list, a width of 3.5 is used instead.
-            double width = laneIndex < link.GetLanewidths().Count ? link.GetLanewidths()[laneIndex] : 3.5;
+            double width = laneIndex < link.GetLaneWidths().Count ? link.GetLaneWidths()[laneIndex] : 3.5;
             dc.DrawGeometry(null, new Pen(ErrorBrush, Math.Max(width, 4 * px)) { LineJoin = PenLineJoin.Round }, geometry);
         }
 

@@ -32,6 +32,7 @@ public class ConflictImportTests
             Assert.Equal(5, conflicts[1].SecondLink);
             Assert.Equal(0, conflicts[0].IsoTTCLevel);
             Assert.Equal(2, conflicts[1].IsoTTCLevel);
+            Assert.Equal(2, conflicts[1].SSAMConflictID);
         }
         finally
         {

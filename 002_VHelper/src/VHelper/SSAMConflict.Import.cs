@@ -17,6 +17,12 @@ namespace VHelper
     public partial class SSAMConflict
     {
         /// <summary>
+        /// The conflict's number, which the conflict window sorts and shows by: the table's own when
+        /// it has an SSAMConflictID column, else the conflict's line order from 1.
+        /// </summary>
+        public int SSAMConflictID { get; set; }
+
+        /// <summary>
         /// The TTC band, as the map's TTC colours draw it (ConflictTTC0Color to ConflictTTC3Color):
         /// 0 for a TTC of 0, 1 up to 0.5, 2 up to 1, 3 above.
         /// </summary>
@@ -78,6 +84,10 @@ namespace VHelper
                         {
                             SetColumnValue(conflict, columns[i], fields[i].Trim());
                         }
+                    }
+                    if (conflict.SSAMConflictID == 0)
+                    {
+                        conflict.SSAMConflictID = conflicts.Count + 1;
                     }
                     conflicts.Add(conflict);
                 }
