@@ -1,5 +1,7 @@
 // Members of the main window that its parts use and no part declares, written from their callers.
 using System.Windows;
+using System.Windows.Controls;
+using VHelper;
 
 namespace Views
 {
@@ -14,6 +16,162 @@ namespace Views
 		/// </summary>
 		private int statusDuration;
 
+		// The elements the other parts name obfuscated, each by its place in the decompiled field
+		// list: the names run in the Connect's field order (afge toggleLabelItem, afgg
+		// removeConnectorItem, afgr/afgs the connector items, afic NetworkView, afig NetworkBrowser,
+		// afio navigationPane, afip VehicleTypeSelector and afir VolumeSlider all fall on their
+		// places), so afhe is the cancel button shown beside the busy bar, afin the navigation bar
+		// disabled with the toolbar, afis the volume display check whose Click is OnVolumeModeChanged,
+		// afiv the details button (ShowSelectedElementDetails) and afix the route grid.
+		private Button afhe => cancelBusyButton;
+
+		private ActiproSoftware.Windows.Controls.Navigation.NavigationBar afin => navigationBar;
+
+		private CheckBox afis => volumeDisplayCheck;
+
+		private Button afiv => detailsButton;
+
+		private DataGrid afix => RouteGrid;
+
+		// Fields the other parts name obfuscated, by their place in the field list of
+		// MainWindow.xaml.cs (whose order runs with the names: afdi busyOperation, afds
+		// signalTargetKind, afea actionTable, afed the first project text, affr refreshTimer, affs
+		// pendingObjectId): afdf, the update check in flight, is isPendingUpdate; afec, held while the
+		// volume slider's thumb is dragged, is the bool after lastErrorCount; afft and affu, the helper
+		// files last warned about, are the two after pendingObjectId.
+		private bool afdf { get => isPendingUpdate; set => isPendingUpdate = value; }
+
+		private bool afec { get => issuesShown; set => issuesShown = value; }
+
+		private VHelperFile afft { get => baseHelperFile; set => baseHelperFile = value; }
+
+		private VHelperFile affu { get => previousHelperFile; set => previousHelperFile = value; }
+
+		/// <summary>
+		/// The route set built for the measurements window (MeasurementsWindow.GetResults); the
+		/// window's closing clears it only while it still holds that window's set.
+		/// </summary>
+		private RouteSet affl;
+
+		/// <summary>
+		/// The folder the signal controllers' supply paths are relative to: the open file's folder,
+		/// or null without a file (SupplyFileService then resolves no relative path), as the coding
+		/// check is given its folder (ValidateConflictAreas).
+		/// </summary>
+		private string GetSupplySourcePath()
+		{
+			return string.IsNullOrEmpty(CurrentFilePath) ? null : System.IO.Path.GetDirectoryName(CurrentFilePath);
+		}
+
+		// The map editor's edit requests (registered with NetworkHost.agwf in SubscribeRoutingFuncs):
+		// each afla overload puts the record and its network object into the factory closure of that
+		// kind and shows the closure's dialog through ShowDialogResult; the edited record comes
+		// back, or null when the dialog is cancelled.
+		private NetworkEditor.TimeIntervalData afla(NetworkEditor.TimeIntervalData a, VISSIMStopSign b)
+		{
+			StopSignFactory factory = new StopSignFactory();
+			factory.Source = a;
+			factory.StopSign = b;
+			return ShowDialogResult<RecordFormReader, NetworkEditor.TimeIntervalData>(factory.Create, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.SignalHeadSettings afla(NetworkEditor.SignalHeadSettings a, VISSIMSignalHead b)
+		{
+			SignalHeadLabelFactory factory = new SignalHeadLabelFactory();
+			factory.Source = a;
+			factory.SignalHead = b;
+			return ShowDialogResult<DetectorInputPanel, NetworkEditor.SignalHeadSettings>(factory.Create, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.TravelTimeSample afla(NetworkEditor.TravelTimeSample a, LaneSegment b)
+		{
+			SectionFactory factory = new SectionFactory();
+			factory.Sample = a;
+			factory.Owner = b;
+			return ShowDialogResult<ReductionEditorWindow, NetworkEditor.TravelTimeSample>(factory.CreateSection, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.PriorityRuleData afla(NetworkEditor.PriorityRuleData a, VISSIMPriorityRule b)
+		{
+			NodeContext factory = new NodeContext();
+			factory.Source = a;
+			factory.Rule = b;
+			return ShowDialogResult<RoadSectionDialog, NetworkEditor.PriorityRuleData>(factory.Create, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.TravelRouteData afla(NetworkEditor.TravelRouteData a, VehicleRoute b)
+		{
+			CrossingFactory factory = new CrossingFactory();
+			factory.Route = a;
+			factory.Selection = b;
+			return ShowDialogResult<VehicleInputEditor, NetworkEditor.TravelRouteData>(factory.CreateCrossing, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.VehicleAttributeData afla(NetworkEditor.VehicleAttributeData a, VISSIMVehicleAttributeDecision b)
+		{
+			LinkContext factory = new LinkContext();
+			factory.Source = a;
+			factory.Decision = b;
+			return ShowDialogResult<VehicleDecisionEditor, NetworkEditor.VehicleAttributeData>(factory.Create, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.SignalHeadData afla(NetworkEditor.SignalHeadData a, LaneInfo b)
+		{
+			DetectorFactory factory = new DetectorFactory();
+			factory.Source = a;
+			factory.Detector = b;
+			return ShowDialogResult<RoadMarkingEditor, NetworkEditor.SignalHeadData>(factory.Create, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.LinkData afla(NetworkEditor.LinkData a, LaneRecord b)
+		{
+			RuleLabelClosure factory = new RuleLabelClosure();
+			factory.Rule = a;
+			factory.Writer = b;
+			return ShowDialogResult<RoadEditor, NetworkEditor.LinkData>(factory.CreateLabelProvider, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.ParkingLotData afla(NetworkEditor.ParkingLotData a, VISSIMParkingLot b)
+		{
+			LabelContext factory = new LabelContext();
+			factory.Definition = a;
+			factory.Lot = b;
+			return ShowDialogResult<ParkingLotEditor, NetworkEditor.ParkingLotData>(factory.CreateParkingLot, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.DetectorData afla(NetworkEditor.DetectorData a, Detector b)
+		{
+			PhaseLabelFactory factory = new PhaseLabelFactory();
+			factory.Source = a;
+			factory.Detector = b;
+			return ShowDialogResult<DetectorEditor, NetworkEditor.DetectorData>(factory.Create, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.RouteOptions afla(NetworkEditor.RouteOptions a, Intersection b)
+		{
+			RuleViewClosure factory = new RuleViewClosure();
+			factory.Rule = a;
+			factory.Settings = b;
+			return ShowDialogResult<RouteOptionsDialog, NetworkEditor.RouteOptions>(factory.CreateRuleView, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.TravelTimeData afla(NetworkEditor.TravelTimeData a, TravelTimeMeasurement b)
+		{
+			TravelTimeViewClosure factory = new TravelTimeViewClosure();
+			factory.Data = a;
+			factory.Measurement = b;
+			return ShowDialogResult<SegmentEditDialog, NetworkEditor.TravelTimeData>(factory.CreateTravelTimeView, dialog => dialog.Result);
+		}
+
+		private NetworkEditor.SignalData afla(NetworkEditor.SignalData a, ElevatedObstacle b, System.Collections.Generic.IList<Point> c)
+		{
+			PolygonFactory factory = new PolygonFactory();
+			factory.Definition = a;
+			factory.Layer = b;
+			factory.Points = c;
+			return ShowDialogResult<PolygonMeasureControl, NetworkEditor.SignalData>(factory.CreatePolygon, dialog => dialog.Result);
+		}
+
 		/// <summary>
 		/// Marks the loaded network changed, the way the other parts do after an edit
 		/// (changeTracker.ApplyState with no feature), so the title shows the change and the next
@@ -22,6 +180,61 @@ namespace Views
 		private void MarkNetworkChanged()
 		{
 			changeTracker.ApplyState(null);
+		}
+
+		/// <summary>
+		/// The lambdas of the action table (BuildActionTable) that reach the window's panels: the
+		/// browser's single selected object, and the map editor's id setters for the kinds whose
+		/// modes keep one selected id (RouteEditorControl).
+		/// </summary>
+		private sealed partial class DelegateCache
+		{
+			/// <summary>
+			/// The object the browser has selected alone; null for none or several.
+			/// </summary>
+			internal object ReturnArgument(MainWindow2 window)
+			{
+				return window.afig.GetSingleSelectedItem();
+			}
+
+			/// <summary>
+			/// Travel-time measurements: the travel-time mode's selected measurement.
+			/// </summary>
+			internal void IsAnySelected(MainWindow2 window, long id)
+			{
+				window.NetworkHost.SetTravelTimeId(id);
+			}
+
+			/// <summary>
+			/// Transit lines: the bus-line mode's selected line.
+			/// </summary>
+			internal void SetTransitLineId(MainWindow2 window, long id)
+			{
+				window.NetworkHost.SelectBusLine(id);
+			}
+
+			/// <summary>
+			/// Conflict areas: the conflict mode's selected area.
+			/// </summary>
+			internal void ToIdentifier(MainWindow2 window, long id)
+			{
+				window.NetworkHost.SetSelectedId(id);
+			}
+
+			internal void SetObstacleId(MainWindow2 window, long id)
+			{
+				window.NetworkHost.SetObstacleId(id);
+			}
+
+			internal void SetSectionId(MainWindow2 window, long id)
+			{
+				window.NetworkHost.SetSectionId(id);
+			}
+
+			internal void SetNodeId(MainWindow2 window, long id)
+			{
+				window.NetworkHost.SetNodeId(id);
+			}
 		}
 	}
 }

@@ -138,27 +138,27 @@ namespace Views
 
         private void ScrollStopGridToSelection()
         {
-            aist.ScrollIntoView(aist.SelectedItem);
+            ItemsGrid.ScrollIntoView(ItemsGrid.SelectedItem);
         }
 
         private void InitializeLaneView()
         {
             // The view wraps the routing decisions returned by GetRoutingDecisionsByKind. Its
             // sorts and filter are set before it becomes the grid's ItemsSource.
-            aipg = new CollectionViewSource
+            decisionsViewSource = new CollectionViewSource
             {
                 Source = GetRoutingDecisionsByKind()
             };
 
             // The first SortDescription added is the primary key. The second only orders rows
             // whose first key is equal, so swapping these two lines changes the row order.
-            aipg.SortDescriptions.Add(new SortDescription(LocalizedStrings.GetString(1924314185), ListSortDirection.Ascending));
-            aipg.SortDescriptions.Add(new SortDescription(LocalizedStrings.GetString(1924535370), ListSortDirection.Ascending));
+            decisionsViewSource.SortDescriptions.Add(new SortDescription(LocalizedStrings.GetString(1924314185), ListSortDirection.Ascending));
+            decisionsViewSource.SortDescriptions.Add(new SortDescription(LocalizedStrings.GetString(1924535370), ListSortDirection.Ascending));
             // Every item in the view is kept or hidden by FilterLaneRows. Changing the filter
             // conditions needs a view refresh before the grid shows the change.
-            aipg.View.Filter = FilterLaneRows;
+            decisionsViewSource.View.Filter = FilterLaneRows;
 
-            RoutingDecisionsGrid.ItemsSource = aipg.View;
+            RoutingDecisionsGrid.ItemsSource = decisionsViewSource.View;
         }
 
         private bool FilterLaneRows(object obj)
@@ -174,12 +174,12 @@ namespace Views
 
         private void FocusSearchBox()
         {
-            airc.Focus();
+            SearchBox.Focus();
         }
 
         private void ScrollSelectedStopIntoView()
         {
-            aist.ScrollIntoView(aist.SelectedItem);
+            ItemsGrid.ScrollIntoView(ItemsGrid.SelectedItem);
         }
 
         private bool IsDetectorOfSelectedType(ObjectPanel panel)
@@ -198,6 +198,21 @@ namespace Views
             public Action<T, List<long>, DataGridCellEditEndingEventArgs> editAction;
             public NetworkBrowserControl owner;
             public Func<T, long> keySelector;
+
+            /// <summary>
+            /// Runs the edit for the edited row with the keys of every selected row of its type
+            /// when the edited row is selected, otherwise with its own key alone.
+            /// </summary>
+            internal void aiyo(DataGridCellEditEndingEventArgs e)
+            {
+                T item = e.Row.Item as T;
+                if (item == null)
+                {
+                    return;
+                }
+                List<T> rows = owner.ItemsGrid.SelectedItems.Contains(item) ? owner.ItemsGrid.SelectedItems.OfType<T>().ToList() : new List<T> { item };
+                editAction(item, rows.Select(keySelector).Distinct().ToList(), e);
+            }
         }
 
         private sealed class ItemListScope
@@ -587,7 +602,7 @@ namespace Views
             /// </summary>
             internal bool IsNotKeyColumn(DataGridColumn column)
             {
-                return column != context.keyColumn;
+                return column != context.linkedColumn;
             }
 
             internal string GetColumnHeaderText(DataGridColumn column)
@@ -609,7 +624,7 @@ namespace Views
             public Func<NetworkEditor, List<long>, double, ValidationResult> doubleStep;
             public Func<NetworkEditor, List<long>, double, ValidationResult> doubleStep2;
             public Func<NetworkEditor, List<long>, int, ValidationResult> intStep;
-            public Func<NetworkEditor, List<long>, ValidationResult> keysStep;
+            public Func<NetworkEditor, List<long>, ValidationResult> actionStep;
         }
 
         private sealed class RouteItemScope
@@ -646,8 +661,8 @@ namespace Views
 
             internal bool MatchesSelectedDecision(RouteChoice route)
             {
-                // With no decisionFilter set, no route matches.
-                return owner.decisionFilter != null && owner.decisionFilter.Contains(route);
+                // With no selectedRoutes set, no route matches.
+                return owner.selectedRoutes != null && owner.selectedRoutes.Contains(route);
             }
         }
 
@@ -701,15 +716,15 @@ namespace Views
 
             internal void ApplyItemsSource()
             {
-                // Each call makes a new CollectionViewSource and replaces sectionView, so earlier
+                // Each call makes a new CollectionViewSource and replaces itemsViewSource, so earlier
                 // sorts and filters on the old view are not carried over.
-                owner.sectionView = new CollectionViewSource { Source = items };
-                owner.aist.ItemsSource = owner.sectionView.View;
+                owner.itemsViewSource = new CollectionViewSource { Source = items };
+                owner.ItemsGrid.ItemsSource = owner.itemsViewSource.View;
 
                 // Each sort path is added ascending, in the section's order, which makes the first
                 // path the primary key.
                 foreach (string path in sortInfo.SortPaths)
-                    owner.aist.Items.SortDescriptions.Add(new SortDescription(path, ListSortDirection.Ascending));
+                    owner.ItemsGrid.Items.SortDescriptions.Add(new SortDescription(path, ListSortDirection.Ascending));
             }
         }
 
@@ -947,8 +962,11 @@ namespace Views
             public string sourcePath;
             public string worksheet;
             public string title;
-            public DataGrid grid;
-            public DataGridColumn keyColumn;
+            public string itemName;
+            public string copyLabel;
+            public string copyDetail;
+            public DataGrid linkedGrid;
+            public DataGridColumn linkedColumn;
             public Func<object, IEnumerable> itemsSelector;
         }
 
@@ -1007,8 +1025,17 @@ namespace Views
         private sealed class TextWidthMeasurer
         {
             public Typeface typeface;
-            public NetworkBrowserControl owner;
-            public double fontSize;
+            public NetworkBrowserControl ajer;
+            public double ajes;
+
+            /// <summary>
+            /// The width of the text in the main grid's font: its typeface and size at the
+            /// grid's DPI scale (ajes pixels per DIP).
+            /// </summary>
+            internal double ajet(string text)
+            {
+                return new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, ajer.ItemsGrid.FontSize, Brushes.Black, ajes).Width;
+            }
         }
 
         private sealed class BulkEditState
@@ -1016,8 +1043,8 @@ namespace Views
             public NetworkBrowserControl owner;
             public string columnName;
             public DataGridCellEditEndingEventArgs editArgs;
-            public bool usesPosition;
-            public Func<NetworkEditor, List<long>, double, ValidationResult> step;
+            public bool editFlag;
+            public Func<NetworkEditor, List<long>, double, ValidationResult> editAction;
 
             internal void ApplyCellEdit(List<long> ids, string text)
             {
@@ -1039,7 +1066,7 @@ namespace Views
 
                 // The current value comes from the row's link position or its scalar source. It is
                 // 0 when the row item implements neither interface.
-                if (!usesPosition)
+                if (!editFlag)
                 {
                     var source = item as AlternateScalarSource;
                     current = source != null ? source.GetValue() : 0d;
@@ -1061,7 +1088,7 @@ namespace Views
                 // it is stored for the step.
                 request.Ratio = UnitConverter.ToMetersIfImperial(number, owner.GetDistanceUnitIndex());
 
-                if (step != null)
+                if (editAction != null)
                     owner.RunOnDispatcher(request.Invoke3);
             }
         }
@@ -1090,19 +1117,19 @@ namespace Views
 
         private sealed class LaneSelector
         {
-            public HashSet<Tuple<long, int>> lanes;
+            public HashSet<Tuple<long, int>> ajfe;
             public NetworkBrowserControl owner;
 
             internal bool IsInLaneSet(LaneBrowserRow row)
             {
                 // Tuple equality compares components, so a newly created (RoadID, Number) tuple
                 // finds the lane stored in the set.
-                return lanes.Contains(Tuple.Create(row.RoadID, row.Number));
+                return ajfe.Contains(Tuple.Create(row.RoadID, row.Number));
             }
 
             internal void FocusLaneGrid()
             {
-                owner.LaneGrid.Focus();
+                owner.PriorityGrid.Focus();
             }
         }
 
@@ -1235,7 +1262,7 @@ namespace Views
             {
                 // Reruns the scope selection handler as if the stop grid's selection had changed,
                 // with null event args.
-                Owner.OnScopeSelectionChanged(Owner.aist, null);
+                Owner.OnScopeSelectionChanged(Owner.ItemsGrid, null);
             }
 
             internal void RefreshSignalGrid()
@@ -1245,14 +1272,14 @@ namespace Views
 
             internal void OnExecuteSelectAll(object sender, ExecutedRoutedEventArgs e)
             {
-                Owner.ApplyToSelection(Owner.LaneGrid, true);
+                Owner.ApplyToSelection(Owner.PriorityGrid, true);
                 e.Handled = true;
             }
 
             internal void OnCanExecuteSelectAll(object sender, CanExecuteRoutedEventArgs e)
             {
                 // The command is available only while at least one lane row is selected.
-                e.CanExecute = Owner.LaneGrid.SelectedItems.Count > 0;
+                e.CanExecute = Owner.PriorityGrid.SelectedItems.Count > 0;
                 e.Handled = true;
             }
 
@@ -1263,7 +1290,7 @@ namespace Views
 
             internal void UpdateSelectionHeader(object sender, RoutedEventArgs e)
             {
-                int count = Owner.LaneGrid.SelectedItems.Count;
+                int count = Owner.PriorityGrid.SelectedItems.Count;
                 // With no selected rows the item is disabled. One row uses the singular header,
                 // and any other count, zero included, is put into the plural format.
                 menuItem.IsEnabled = count > 0;

@@ -191,6 +191,28 @@ namespace Views
             /// Writes the count into CountLabel and into target; a count of 1 picks SingularLabel,
             /// while 0 or 2 and more pick PluralLabel.
             /// </summary>
+            /// <summary>
+            /// Binds the grid to a fresh, filtered and sorted view when reload is set or no view
+            /// exists yet, and otherwise only refilters the view it has. The rows that were
+            /// selected before stay selected, and onLoaded then gets the rows the view shows.
+            /// </summary>
+            internal void ajht(bool reload, string filterText, Action<IList<T0>> onLoaded) {
+                var setup = new BindingSetup();
+                setup.Owner = this;
+                setup.FilterText = filterText;
+                setup.SelectedKeys = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<T0>(Grid.SelectedItems), KeySelector));
+                if (reload || ItemsView == null) {
+                    setup.ApplyBinding();
+                }
+                else {
+                    ItemsView.View.Filter = string.IsNullOrEmpty(filterText) ? null : (setup.FilterPredicate ?? new Predicate<object>(setup.PassesTextFilter));
+                }
+                List<T0> shown = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OfType<T0>(ItemsView.View));
+                foreach (T0 item in System.Linq.Enumerable.Where(shown, setup.IsKeySelected)) {
+                    Grid.SelectedItems.Add(item);
+                }
+                onLoaded?.Invoke(shown);
+            }
             public void UpdateCountText(TextBlock target) {
                 int count = Count;
                 CountLabel.Text = string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924286052), count);
@@ -286,7 +308,7 @@ namespace Views
             internal void OnCommandCanExecute(object sender, CanExecuteRoutedEventArgs e) {
                 // Executable only while the current cell is in the editable column; this compares
                 // column references.
-                e.CanExecute = Owner.mainGrid.CurrentCell.Column == Owner.editableColumn;
+                e.CanExecute = Owner.ItemsGrid.CurrentCell.Column == Owner.editableColumn;
                 e.Handled = true;
             }
             internal void OnCommandClick(object sender, RoutedEventArgs e) {
@@ -299,24 +321,24 @@ namespace Views
             internal void UpdateEditMenu(object sender, RoutedEventArgs e) {
                 bool isConnectors = Owner.currentEditorKey == NetworkObjectKind.LinkConnectors;
                 bool hasSelection = Owner.HasActiveSelection();
-                Owner.selectionMenuItem.Visibility = (isConnectors | hasSelection) ? Visibility.Visible : Visibility.Collapsed;
-                Owner.selectionMenuSeparator.Visibility = Owner.selectionMenuItem.Visibility;
-                int count = Owner.roadsGrid.SelectedItems.Count;
+                Owner.routeMenuItem.Visibility = (isConnectors | hasSelection) ? Visibility.Visible : Visibility.Collapsed;
+                Owner.routeMenuSeparator.Visibility = Owner.routeMenuItem.Visibility;
+                int count = Owner.ItemsGrid.SelectedItems.Count;
                 // Even when visible, the entry stays disabled until at least one road row is
                 // selected.
-                Owner.selectionMenuItem.IsEnabled = (isConnectors | hasSelection) && (count > 0);
+                Owner.routeMenuItem.IsEnabled = (isConnectors | hasSelection) && (count > 0);
                 if (hasSelection)
                 {
                     // With an active selection, one row gives prefix, selection name, separator
                     // and selected number; several rows give the count format with the editor's
                     // source detail. The count still comes from the roads grid.
-                    Owner.selectionMenuItem.Header = ((count == 1) ? string.Concat(LocalizedStrings.GetString(1924542103), Owner.GetActiveSelectionName(), LocalizedStrings.GetString(1924540373), Owner.GetSelectedNumber().ToString()) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924285264), count, Owner.GetCurrentEditor().GetSourceDetail()));
+                    Owner.routeMenuItem.Header = ((count == 1) ? string.Concat(LocalizedStrings.GetString(1924542103), Owner.GetActiveSelectionName(), LocalizedStrings.GetString(1924540373), Owner.GetSelectedNumber().ToString()) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924285264), count, Owner.GetCurrentEditor().GetSourceDetail()));
                 }
                 else
                 {
                     // Without an active selection, one row describes the selected road (null if
                     // the item is not a RoadElement); several rows use a count-only format.
-                    Owner.selectionMenuItem.Header = ((count == 1) ? (LocalizedStrings.GetString(1924542103) + NetworkBrowserControl.DescribeRoad(Owner.roadsGrid.SelectedItem as RoadElement)) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924285651), count));
+                    Owner.routeMenuItem.Header = ((count == 1) ? (LocalizedStrings.GetString(1924542103) + NetworkBrowserControl.DescribeRoad(Owner.ItemsGrid.SelectedItem as RoadElement)) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924285651), count));
                 }
             }
             internal void OnEditClick(object sender, RoutedEventArgs e) {
@@ -472,7 +494,7 @@ namespace Views
             public CorridorTypeMatcher() {
             }
             internal bool MatchesType(BrowserSection section) {
-                // Keeps only sections whose mode equals the captured filter.
+                // Keeps only Sections whose mode equals the captured filter.
                 return section.Mode == TypeFilter;
             }
             /// <summary>
@@ -647,12 +669,12 @@ namespace Views
             internal RoadElement FindRoad(long roadId) {
                 RoadElement road;
                 // Returns null when the road network has no road with that ID.
-                return Owner.roadNetwork.TryGetRoad(roadId, out road) ? road : null;
+                return Owner.network.TryGetRoad(roadId, out road) ? road : null;
             }
 
             internal void ScrollToFirstRoad() {
                 // Roads must be non-empty; an empty list throws on the index.
-                Owner.roadsGrid.ScrollIntoView(Roads[0]);
+                Owner.ItemsGrid.ScrollIntoView(Roads[0]);
             }
         }
         /// <summary>
