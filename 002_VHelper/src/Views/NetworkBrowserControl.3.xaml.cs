@@ -238,7 +238,7 @@ namespace Views
             /// </summary>
             internal bool ApplyFieldValue(TravelTimeMeasurement measurement, NetworkEditor.TravelTimeData data)
             {
-                data.Name = fieldValue;
+                data.name = fieldValue;
                 return true;
             }
         }
@@ -347,7 +347,7 @@ namespace Views
 
             internal bool ApplyLaneNumber(Detector detector, NetworkEditor.DetectorData data)
             {
-                data.LaneNumber = laneNumber;
+                data.laneNumber = laneNumber;
                 return true;
             }
         }
@@ -633,7 +633,7 @@ namespace Views
 
             internal ValidationResult BuildRouteItemsStep(NetworkEditor editor)
             {
-                return editor.Edit(decisions);
+                return editor.SetRouteRelativeFlows(decisions);
             }
         }
 
@@ -685,15 +685,15 @@ namespace Views
             /// </summary>
             internal ValidationResult BuildStopRoutingStep(NetworkEditor editor)
             {
-                return editor.Edit(keys,
+                return editor.ChangeStopSigns(keys,
                     minValue == 0L ? LocalizedStrings.GetString(1924494697) : LocalizedStrings.GetString(1924285410),
                     ApplyStopRouting);
             }
 
             internal bool ApplyStopRouting(VISSIMStopSign stopSign, NetworkEditor.TimeIntervalData data)
             {
-                data.Start = minValue;
-                data.End = maxValue;
+                data.startTime = minValue;
+                data.endTime = maxValue;
                 return true;
             }
         }

@@ -287,7 +287,7 @@ namespace Views
             /// Hands the prepared Records to RouteBuilder.ApplyChanges as one batch.
             /// </summary>
             internal RoutePlanResult BuildFlowSelection(RouteBuilder builder) {
-                return builder.ApplyChanges(Records);
+                return builder.SetRouteRelativeFlows(Records);
             }
         }
         /// <summary>
@@ -576,7 +576,7 @@ namespace Views
             }
             internal bool ApplyStopSignName(VISSIMStopSign stopSign, RouteBuilder.TimeIntervalData data) {
                 // Every stop sign gets the same name in its interval data.
-                data.Name = NameValue;
+                data.name = NameValue;
                 return true;
             }
         }
