@@ -6,6 +6,8 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using VHelper;
 
 internal sealed partial class NetworkEditor
@@ -36,6 +38,125 @@ internal sealed partial class NetworkEditor
             command.AddValueChange(value => item.SignalControllerID = value, item.SignalControllerID, data.startTime);
             command.AddValueChange(value => item.SignalGroupID = value, item.SignalGroupID, data.endTime);
         }
+        return Commit(command);
+    }
+
+    /// <summary>
+    /// Sets the vehicle classes that may not change lanes to the left (leftSide) or to the right
+    /// from each of the lanes (link or connector id, lane number); an empty list lifts the ban.
+    /// </summary>
+    internal ValidationResult Edit(List<Tuple<long, int>> lanes, bool leftSide, List<int> classes)
+    {
+        var command = new ChangeCommand(leftSide ? "Set no lane change to the left" : "Set no lane change to the right");
+        List<int> wanted = classes.Distinct().OrderBy(value => value).ToList();
+        foreach (Tuple<long, int> lane in lanes)
+        {
+            LinkModel road = network.GetRoad(lane.Item1);
+            if (road == null)
+                return ValidationResult.Invalid("Link " + FormatId(lane.Item1) + " does not exist.");
+            if (lane.Item2 < 1 || lane.Item2 > road.NumofLanes)
+                return ValidationResult.Invalid("Link " + FormatId(lane.Item1) + " has no lane " + lane.Item2.ToString(CultureInfo.InvariantCulture) + ".");
+            LaneClosureSet set = leftSide ? road.NoLeftLaneChangeVehicleClassbyLane : road.NoRightLaneChangeVehicleClassbyLane;
+            int number = lane.Item2;
+            List<int> previous = set.GetClosures(number)?.ToList();
+            command.AddStep(() => SetLaneClasses(set, number, wanted), () => SetLaneClasses(set, number, previous));
+        }
+        return Commit(command);
+    }
+
+    private static void SetLaneClasses(LaneClosureSet set, int lane, List<int> classes)
+    {
+        set.RemoveLane(lane);
+        if (classes != null && classes.Count > 0)
+            set.AddLaneClosures(lane, classes.ToList());
+    }
+
+    /// <summary>
+    /// Gives each link or connector the name, without the spaces at its ends.
+    /// </summary>
+    internal ValidationResult ApplyNamedChanges(List<long> roadIds, string name)
+    {
+        string wanted = (name ?? string.Empty).Trim();
+        var command = new ChangeCommand("Rename links");
+        foreach (long id in roadIds)
+        {
+            LinkModel road = network.GetRoad(id);
+            if (road == null)
+                return ValidationResult.Invalid("Link " + FormatId(id) + " does not exist.");
+            command.AddValueChange(value => road.Name = value, road.Name, wanted);
+        }
+        return Commit(command);
+    }
+
+    /// <summary>
+    /// Gives each link or connector the display type.
+    /// </summary>
+    internal ValidationResult ify(List<long> roadIds, int displayTypeId)
+    {
+        var command = new ChangeCommand("Set display type");
+        foreach (long id in roadIds)
+        {
+            LinkModel road = network.GetRoad(id);
+            if (road == null)
+                return ValidationResult.Invalid("Link " + FormatId(id) + " does not exist.");
+            command.AddValueChange(value => road.DisplayTypeID = value, road.DisplayTypeID, displayTypeId);
+        }
+        return Commit(command);
+    }
+
+    /// <summary>
+    /// Writes the text, as it is, into the user-defined attribute of that name of each link or
+    /// connector; undoing removes an attribute that the link did not have before.
+    /// </summary>
+    internal ValidationResult Edit(List<long> roadIds, string attributeName, string text)
+    {
+        var command = new ChangeCommand("Set " + attributeName);
+        foreach (long id in roadIds)
+        {
+            LinkModel road = network.GetRoad(id);
+            if (road == null)
+                return ValidationResult.Invalid("Link " + FormatId(id) + " does not exist.");
+            Dictionary<string, string> attributes = road.UserDefinedAttributes ??= new Dictionary<string, string>();
+            string previous;
+            bool existed = attributes.TryGetValue(attributeName, out previous);
+            command.AddStep(() => attributes[attributeName] = text, () =>
+            {
+                if (existed)
+                    attributes[attributeName] = previous;
+                else
+                    attributes.Remove(attributeName);
+            });
+        }
+        return Commit(command);
+    }
+
+    /// <summary>
+    /// Renames a static routing decision; the name is kept without the spaces at its ends.
+    /// </summary>
+    internal ValidationResult Edit(long decisionId, string name)
+    {
+        RoutingDecision decision;
+        if (network.StaticRoutingDecisions == null || !network.StaticRoutingDecisions.TryGetValue(decisionId, out decision))
+            return ValidationResult.Invalid("Static routing decision " + FormatId(decisionId) + " does not exist.");
+        var command = new ChangeCommand("Rename static routing decision " + FormatId(decisionId));
+        command.AddValueChange(value => decision.Name = value, decision.Name, (name ?? string.Empty).Trim());
+        return Commit(command);
+    }
+
+    /// <summary>
+    /// Sets the vehicle classes a static routing decision applies to: all vehicle types (the class
+    /// list then holds the entry that AllVehTypes looks for) or the given classes.
+    /// </summary>
+    internal ValidationResult ApplyChanges(long decisionId, bool allVehicleTypes, List<int> classes)
+    {
+        RoutingDecision decision;
+        if (network.StaticRoutingDecisions == null || !network.StaticRoutingDecisions.TryGetValue(decisionId, out decision))
+            return ValidationResult.Invalid("Static routing decision " + FormatId(decisionId) + " does not exist.");
+        List<string> wanted = allVehicleTypes
+            ? new List<string> { RuntimeGuard.Lookup(1924407306) }
+            : classes.Distinct().OrderBy(value => value).Select(value => value.ToString(CultureInfo.InvariantCulture)).ToList();
+        var command = new ChangeCommand("Set vehicle classes of static routing decision " + FormatId(decisionId));
+        command.AddValueChange(value => decision.VehicleClass = value, decision.VehicleClass, wanted);
         return Commit(command);
     }
 }

@@ -157,8 +157,8 @@ public sealed partial class NetworkBrowserControl : UserControl, IComponentConne
 		state.Ids = ids;
 		if ((e.EditingElement as ComboBox)?.SelectedValue is int value)
 		{
-			state.DisplayTypeId = value;
-			if (state.Ids.Count > 1 || (state.DisplayTypeId != road.DisplayTypeID))
+			state.TypeId = value;
+			if (state.Ids.Count > 1 || (state.TypeId != road.DisplayTypeID))
 			{
 				RunOnDispatcher(state.ResolveIdList);
 			}
