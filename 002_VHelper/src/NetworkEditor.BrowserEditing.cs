@@ -159,4 +159,20 @@ internal sealed partial class NetworkEditor
         command.AddValueChange(value => decision.VehicleClass = value, decision.VehicleClass, wanted);
         return Commit(command);
     }
+
+    /// <summary>
+    /// Gives each link or connector the link behaviour type.
+    /// </summary>
+    internal ValidationResult SetLinkBehaviorType(List<long> roadIds, int behaviorTypeId)
+    {
+        var command = new ChangeCommand("Set link behavior type");
+        foreach (long id in roadIds)
+        {
+            LinkModel road = network.GetRoad(id);
+            if (road == null)
+                return ValidationResult.Invalid("Link " + FormatId(id) + " does not exist.");
+            command.AddValueChange(value => road.LinkBehaviorTypeID = value, road.LinkBehaviorTypeID, behaviorTypeId);
+        }
+        return Commit(command);
+    }
 }

@@ -48,5 +48,17 @@ namespace Views
                 apply(keys, text);
             }
         }
+
+        /// <summary>The link behaviour type edit of the link table: the type chosen for the keyed links.</summary>
+        private sealed class LinkTypeEditState
+        {
+            public List<long> Keys;
+            public int Value;
+
+            internal ValidationResult BuildLongListInt(NetworkEditor editor)
+            {
+                return editor.SetLinkBehaviorType(Keys, Value);
+            }
+        }
     }
 }
