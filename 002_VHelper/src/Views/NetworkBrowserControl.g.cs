@@ -55,7 +55,7 @@ public sealed partial class NetworkBrowserControl : UserControl, IComponentConne
 
 	private void ExecuteRowCommand(object sender, ExecutedRoutedEventArgs e)
 	{
-		CopyRows((DataGrid)sender, true);
+		CopyGridToClipboard((DataGrid)sender, true);
 		e.Handled = true;
 	}
 
