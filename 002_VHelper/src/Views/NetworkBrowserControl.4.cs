@@ -451,7 +451,7 @@ namespace Views
 		/// </summary>
 		/// <param name="roadIDs">The IDs of the roads to select.</param>
 		/// <returns>True if successfully matched and selected, otherwise false.</returns>
-		public bool AddColumns(IEnumerable<long> roadIDs)
+		public bool SelectRoadIds(IEnumerable<long> roadIDs)
 		{
 			RoadIdsContext context = new RoadIdsContext();
 			context.Owner = this;
@@ -528,7 +528,7 @@ namespace Views
 			RoadElement road = (item as LaneAssignment)?.GetLink() ?? item as RoadElement;
 			if (road != null)
 			{
-				return AddColumns(new long[1] { road.ID });
+				return SelectRoadIds(new long[1] { road.ID });
 			}
 			context.Entry = item as VehicleInput;
 			if (context.Entry != null)
