@@ -191,14 +191,14 @@ namespace Views {
                 for (int a = 0; a < d.NumofLanes; a++) {
                     string y = null;
                     if (e != null) {
-                        int startLane = a < e.aqte().Count ? e.aqte()[a] : 0;
-                        int endLane = a < e.aqtk().Count ? e.aqtk()[a] : 0;
+                        int startLane = a < e.GetFromLanes().Count ? e.GetFromLanes()[a] : 0;
+                        int endLane = a < e.GetToLanes().Count ? e.GetToLanes()[a] : 0;
                         string start = startLane <= 0 ? RuntimeGuard.Lookup(1924555694) : e.StartTick().ToString() + RuntimeGuard.Lookup(1924544803) + startLane.ToString();
                         string end = endLane <= 0 ? RuntimeGuard.Lookup(1924555694) : e.EndTick().ToString() + RuntimeGuard.Lookup(1924544803) + endLane.ToString();
                         y = start + RuntimeGuard.Lookup(1924552924) + end;
                     }
 
-                    global::System.Collections.Generic.List<int> closures = d.LaneClosuresClass.aqwh(a + 1);
+                    global::System.Collections.Generic.List<int> closures = d.LaneClosuresClass.GetClosures(a + 1);
                     n.Add(new global::Views.NetworkBrowserControl.LaneBrowserRow() {
                         Road = d,
                         Number = a + 1,
@@ -207,9 +207,9 @@ namespace Views {
                         BehaviorType = d.GetLaneTypeMap().TryGetValue(a + 1, out int behaviorType) ? new int?(behaviorType) : null,
                         DisplayType = d.GetTypeIdMap().TryGetValue(a + 1, out int displayType) ? new int?(displayType) : null,
                         NoLeftAll = d.IsNoLeftLaneChange(a + 1),
-                        NoLeftClasses = FormatVehicleTypeList(d.NoLeftLaneChangeVehicleClassbyLane.aqwh(a + 1)),
+                        NoLeftClasses = FormatVehicleTypeList(d.NoLeftLaneChangeVehicleClassbyLane.GetClosures(a + 1)),
                         NoRightAll = d.IsNoRightLaneChange(a + 1),
-                        NoRightClasses = FormatVehicleTypeList(d.NoRightLaneChangeVehicleClassbyLane.aqwh(a + 1)),
+                        NoRightClasses = FormatVehicleTypeList(d.NoRightLaneChangeVehicleClassbyLane.GetClosures(a + 1)),
                         Joins = y
                     });
                 }
