@@ -589,9 +589,9 @@ namespace Views
 		private void CancelNonEditableRouteEdit(object sender, DataGridBeginningEditEventArgs e)
 		{
 			RoutingDecision decision = e.Row.Item as RoutingDecision;
-			// Only City decisions can be edited. Any other row is cancelled and the user gets a
+			// Only static decisions can be edited. Any other row is cancelled and the user gets a
 			// status message.
-			if (decision == null || decision.RoutingType != ZoneType.City)
+			if (decision == null || decision.RoutingType != ZoneType.Static)
 			{
 				e.Cancel = true;
 				RaiseStatusMessage(LocalizedStrings.GetString(1924309037));
@@ -620,8 +620,8 @@ namespace Views
 		private void CancelRouteEdit(object sender, DataGridBeginningEditEventArgs e)
 		{
 			Route route = e.Row.Item as Route;
-			// Routes follow the same City-only rule as decisions, but show their own message.
-			if (route == null || route.RoutingType != ZoneType.City)
+			// Routes follow the same static-only rule as decisions, but show their own message.
+			if (route == null || route.RoutingType != ZoneType.Static)
 			{
 				e.Cancel = true;
 				RaiseStatusMessage(LocalizedStrings.GetString(1924309214));
@@ -663,7 +663,7 @@ namespace Views
 			// Puts the checkbox back to its bound value, so the click does not show as a change
 			// until the queued step updates the source.
 			BindingOperations.GetBindingExpression(checkBox, ToggleButton.IsCheckedProperty)?.UpdateTarget();
-			if (decision.RoutingType != ZoneType.City)
+			if (decision.RoutingType != ZoneType.Static)
 			{
 				RaiseStatusMessage(LocalizedStrings.GetString(1924309037));
 				return;
@@ -688,13 +688,13 @@ namespace Views
 			RoutingDecision decision = frameworkElement.DataContext as RoutingDecision;
 			if (decision != null)
 			{
-				if (decision.RoutingType != ZoneType.City)
+				if (decision.RoutingType != ZoneType.Static)
 				{
 					RaiseStatusMessage(LocalizedStrings.GetString(1924309037));
 				}
 				else
 				{
-					// Only City decisions open the popup, which receives the decision's
+					// Only static decisions open the popup, which receives the decision's
 					// AllVehTypes value.
 					ShowPopup(frameworkElement, decision, decision.AllVehTypes);
 				}

@@ -228,14 +228,14 @@ namespace Views
             InitializeBrowsers();
             InitializeFilters();
             // Four options in fixed order: index 0 has a null ZoneType, and indexes 1 to 3 have
-            // IncludeTheoretical, Strict and TheoreticalOnly. Labels come from LocalizedStrings by
+            // Static, Partial and Parking. Labels come from LocalizedStrings by
             // numeric key.
             filterOptions = new System.Collections.Generic.List<RoutingOption>
             {
                 new RoutingOption(LocalizedStrings.GetString(1924286433), (ZoneType?)null),
-                new RoutingOption(LocalizedStrings.GetString(1924535595), ZoneType.IncludeTheoretical),
-                new RoutingOption(LocalizedStrings.GetString(1924535582), ZoneType.Strict),
-                new RoutingOption(LocalizedStrings.GetString(1924535564), ZoneType.TheoreticalOnly),
+                new RoutingOption(LocalizedStrings.GetString(1924535595), ZoneType.Static),
+                new RoutingOption(LocalizedStrings.GetString(1924535582), ZoneType.Partial),
+                new RoutingOption(LocalizedStrings.GetString(1924535564), ZoneType.Parking),
             };
             // The combo uses this same list instance, so the option picked from filterOptions
             // below is an item the combo actually contains.
@@ -244,8 +244,8 @@ namespace Views
             WireBindingsAndCommands();
             ((INotifyCollectionChanged)SectionsGrid.Items).CollectionChanged += OnSectionsCollectionChanged;
 
-            // Initial state: first item = IncludeTheoretical
-            lastRoutingType = ZoneType.IncludeTheoretical;
+            // Initial state: first item = Static
+            lastRoutingType = ZoneType.Static;
             // True only while SelectedItem is assigned, so any code that reads the flag during the
             // selection change raised by this assignment sees true. It is reset on the next line.
             suppressRoutingChange = true;
