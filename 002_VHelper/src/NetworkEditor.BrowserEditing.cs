@@ -175,4 +175,58 @@ internal sealed partial class NetworkEditor
         }
         return Commit(command);
     }
+
+    /// <summary>
+    /// update writes the wanted values into each travel time measurement's record and returns
+    /// whether the measurement takes them; measurements it leaves out get no step.
+    /// </summary>
+    internal ValidationResult ChangeTravelTimeMeasurements(IEnumerable<long> ids, string description, Func<TravelTimeMeasurement, TravelTimeData, bool> update)
+    {
+        var command = new ChangeCommand(description);
+        foreach (long id in ids)
+        {
+            TravelTimeMeasurement item;
+            if (network.TravelTimeMeasurements == null || !network.TravelTimeMeasurements.TryGetValue(id, out item))
+                return ValidationResult.Invalid("Travel time measurement " + FormatId(id) + " does not exist.");
+            TravelTimeData data = ToTravelTimeData(item);
+            if (!update(item, data))
+                continue;
+            ValidationResult failure = CheckLanePosition(data.startLinkId, 1, data.startPosition, 0d) ?? CheckLanePosition(data.endLinkId, 1, data.endPosition, 0d);
+            if (failure != null)
+                return failure;
+            command.AddValueChange(value => item.Name = value, item.Name, data.name);
+            command.AddValueChange(value => item.StartLinkID = value, item.StartLinkID, data.startLinkId);
+            command.AddValueChange(value => item.StartLinkPos = value, item.StartLinkPos, data.startPosition);
+            command.AddValueChange(value => item.EndLinkID = value, item.EndLinkID, data.endLinkId);
+            command.AddValueChange(value => item.EndLinkPos = value, item.EndLinkPos, data.endPosition);
+        }
+        return Commit(command);
+    }
+
+    /// <summary>
+    /// update writes the wanted values into each public transport stop's record and returns
+    /// whether the stop takes them; stops it leaves out get no step.
+    /// </summary>
+    internal ValidationResult ChangePtStops(IEnumerable<long> ids, string description, Func<LaneRecord, LinkData, bool> update)
+    {
+        var command = new ChangeCommand(description);
+        foreach (long id in ids)
+        {
+            LaneRecord item;
+            if (network.BusStopDictionary == null || !network.BusStopDictionary.TryGetValue(id, out item))
+                return ValidationResult.Invalid("Public transport stop " + FormatId(id) + " does not exist.");
+            LinkData data = ToRecord(item);
+            if (!update(item, data))
+                continue;
+            ValidationResult failure = CheckLanePosition(data.linkId, data.laneNumber, data.position, data.length);
+            if (failure != null)
+                return failure;
+            command.AddValueChange(value => item.Name = value, item.Name, data.name);
+            command.AddValueChange(value => item.LinkID = value, item.LinkID, data.linkId);
+            command.AddValueChange(value => item.LaneID = value, item.LaneID, data.laneNumber);
+            command.AddValueChange(value => item.Position = value, item.Position, data.position);
+            command.AddValueChange(value => item.Length = value, item.Length, data.length);
+        }
+        return Commit(command);
+    }
 }

@@ -266,7 +266,7 @@ namespace Views
       /// </summary>
       internal bool AssignString(LaneRecord a, NetworkEditor.LinkData b)
       {
-        b.ike = this.Value;
+        b.name = this.Value;
         return true;
       }
 

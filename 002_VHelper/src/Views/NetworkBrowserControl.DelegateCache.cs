@@ -421,6 +421,33 @@ namespace Views
             internal bool IsAssignmentPresent(GeneratedZoneAssignment a) => a != null && !a.IsRetired;
 
             internal string DescribeAssignment(GeneratedZoneAssignment a) => a.ZoneId.ToString(CultureInfo.InvariantCulture) + "=" + a.StreetLightZoneId;
+
+            // The name column's edits of the sections (their text steps): each keyed object gets the text as its name.
+            internal ValidationResult StopSignTextStep(NetworkEditor editor, List<long> ids, string text)
+            {
+                StopSignNameUpdater updater = new StopSignNameUpdater();
+                updater.NameValue = text;
+                return editor.ChangeStopSigns(ids, "Rename stop signs", updater.ApplyStopSignName);
+            }
+
+            internal ValidationResult TravelTimeMeasurementTextStep(NetworkEditor editor, List<long> ids, string text)
+            {
+                FieldFilterScope scope = new FieldFilterScope();
+                scope.fieldValue = text;
+                return editor.ChangeTravelTimeMeasurements(ids, "Rename travel time measurements", scope.ApplyFieldValue);
+            }
+
+            internal ValidationResult BusStopTextStep(NetworkEditor editor, List<long> ids, string text)
+            {
+                StringValueAssigner assigner = new StringValueAssigner();
+                assigner.Value = text;
+                return editor.ChangePtStops(ids, "Rename public transport stops", assigner.AssignString);
+            }
+
+            internal ValidationResult DataCollectionPointTextStep(NetworkEditor editor, List<long> ids, string text)
+            {
+                return editor.RenameDataCollectionPoints(ids.Distinct().ToDictionary(id => id, id => text));
+            }
         }
     }
 }
