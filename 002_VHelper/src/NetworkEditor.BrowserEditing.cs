@@ -229,4 +229,40 @@ internal sealed partial class NetworkEditor
         }
         return Commit(command);
     }
+
+    internal ValidationResult RenameDetectors(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.Detectors, ids, name, "Detector", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenameReducedSpeedAreas(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.RSAs, ids, name, "Reduced speed area", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenameVehicleAttributeDecisions(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.VehicleAttributeDecisions, ids, name, "Vehicle attribute decision", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenameParkingLots(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.ParkingLots, ids, name, "Parking lot", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    /// <summary>
+    /// Gives each of the keyed objects the name, as one undoable command.
+    /// </summary>
+    private ValidationResult RenameEntries<T>(Dictionary<long, T> items, IEnumerable<long> ids, string name, string kind, Func<T, string> getName, Action<T, string> setName)
+    {
+        var command = new ChangeCommand("Rename " + kind.ToLowerInvariant() + "s");
+        foreach (long id in ids.Distinct())
+        {
+            T item;
+            if (items == null || !items.TryGetValue(id, out item))
+                return ValidationResult.Invalid(kind + " " + FormatId(id) + " does not exist.");
+            command.AddValueChange(value => setName(item, value), getName(item), name ?? string.Empty);
+        }
+        return Commit(command);
+    }
 }

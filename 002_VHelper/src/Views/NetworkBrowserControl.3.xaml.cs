@@ -442,7 +442,7 @@ namespace Views
                 // without INumberedItem compares against an empty string, so clearing such a cell
                 // is also skipped.
                 if (owner.IsEditing && step.keys.Count == 1 &&
-                    step.text == ((editArgs.Row.Item as INumberedItem)?.GetDisplayText() ?? string.Empty))
+                    step.text == ((editArgs.Row.Item as INumberedItem)?.Name ?? string.Empty))
                     return;
 
                 // Editors without a text step quietly ignore the edit.

@@ -448,6 +448,14 @@ namespace Views
             {
                 return editor.RenameDataCollectionPoints(ids.Distinct().ToDictionary(id => id, id => text));
             }
+
+            internal ValidationResult DetectorTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameDetectors(ids, text);
+
+            internal ValidationResult ReducedSpeedAreaTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameReducedSpeedAreas(ids, text);
+
+            internal ValidationResult VehicleAttributeDecisionTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameVehicleAttributeDecisions(ids, text);
+
+            internal ValidationResult ParkingLotTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameParkingLots(ids, text);
         }
     }
 }
