@@ -250,6 +250,31 @@ internal sealed partial class NetworkEditor
         return RenameEntries(network.ParkingLots, ids, name, "Parking lot", item => item.Name, (item, value) => item.Name = value);
     }
 
+    internal ValidationResult RenameDesiredSpeedDecisions(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.DesiredSpeedDecisions, ids, name, "Desired speed decision", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenamePriorityRules(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.PriorityRules, ids, name, "Priority rule", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenameQueueCounters(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.QueueCounters, ids, name, "Queue counter", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenameSections(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.Sections, ids, name, "Section", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenameObstacles(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.Obstacles, ids, name, "Obstacle", item => item.Name, (item, value) => item.Name = value);
+    }
+
     /// <summary>
     /// Gives each of the keyed objects the name, as one undoable command.
     /// </summary>

@@ -456,6 +456,16 @@ namespace Views
             internal ValidationResult VehicleAttributeDecisionTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameVehicleAttributeDecisions(ids, text);
 
             internal ValidationResult ParkingLotTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameParkingLots(ids, text);
+
+            internal ValidationResult DesiredSpeedDecisionTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameDesiredSpeedDecisions(ids, text);
+
+            internal ValidationResult PriorityRuleTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenamePriorityRules(ids, text);
+
+            internal ValidationResult QueueCounterTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameQueueCounters(ids, text);
+
+            internal ValidationResult SectionTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameSections(ids, text);
+
+            internal ValidationResult ObstacleTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameObstacles(ids, text);
         }
     }
 }
