@@ -275,6 +275,19 @@ internal sealed partial class NetworkEditor
         return RenameEntries(network.Obstacles, ids, name, "Obstacle", item => item.Name, (item, value) => item.Name = value);
     }
 
+    internal ValidationResult RenameBusLines(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.BusLineDictionary, ids, name, "Public transport line", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenameSignalHeads(IEnumerable<long> ids, string name)
+    {
+        Dictionary<long, VISSIMSignalHead> heads = new Dictionary<long, VISSIMSignalHead>();
+        foreach (VISSIMSignalHead head in network.AllSignalHeads)
+            heads[head.ID] = head;
+        return RenameEntries(heads, ids, name, "Signal head", item => item.Name, (item, value) => item.Name = value);
+    }
+
     /// <summary>
     /// Gives each of the keyed objects the name, as one undoable command.
     /// </summary>

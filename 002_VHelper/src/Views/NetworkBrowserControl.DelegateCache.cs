@@ -466,6 +466,10 @@ namespace Views
             internal ValidationResult SectionTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameSections(ids, text);
 
             internal ValidationResult ObstacleTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameObstacles(ids, text);
+
+            internal ValidationResult TransitLineTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameBusLines(ids, text);
+
+            internal ValidationResult SignalHeadTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameSignalHeads(ids, text);
         }
     }
 }
