@@ -1,8 +1,8 @@
 /*
  * The edits the network browser's table applies to many objects at once. Each one checks what it
  * addresses, records its changes as one ChangeCommand in the editor's history (so it can be
- * undone) and applies it. A null result means the edit was applied; otherwise the Invalid result
- * says why nothing was changed.
+ * undone) and applies it. The result is never null: valid with the command's description, or
+ * invalid saying why nothing was changed (the main window reads it).
  */
 using System;
 using System.Collections.Generic;
@@ -38,7 +38,7 @@ internal sealed partial class NetworkEditor
             command.AddValueChange(value => item.SignalControllerID = value, item.SignalControllerID, data.startTime);
             command.AddValueChange(value => item.SignalGroupID = value, item.SignalGroupID, data.endTime);
         }
-        return Commit(command);
+        return CommitWithResult(command, null);
     }
 
     /// <summary>
@@ -61,7 +61,7 @@ internal sealed partial class NetworkEditor
             List<int> previous = set.GetClosures(number)?.ToList();
             command.AddStep(() => SetLaneClasses(set, number, wanted), () => SetLaneClasses(set, number, previous));
         }
-        return Commit(command);
+        return CommitWithResult(command, null);
     }
 
     private static void SetLaneClasses(LaneClosureSet set, int lane, List<int> classes)
@@ -85,7 +85,7 @@ internal sealed partial class NetworkEditor
                 return ValidationResult.Invalid("Link " + FormatId(id) + " does not exist.");
             command.AddValueChange(value => road.Name = value, road.Name, wanted);
         }
-        return Commit(command);
+        return CommitWithResult(command, null);
     }
 
     /// <summary>
@@ -101,7 +101,7 @@ internal sealed partial class NetworkEditor
                 return ValidationResult.Invalid("Link " + FormatId(id) + " does not exist.");
             command.AddValueChange(value => road.DisplayTypeID = value, road.DisplayTypeID, displayTypeId);
         }
-        return Commit(command);
+        return CommitWithResult(command, null);
     }
 
     /// <summary>
@@ -127,7 +127,7 @@ internal sealed partial class NetworkEditor
                     attributes.Remove(attributeName);
             });
         }
-        return Commit(command);
+        return CommitWithResult(command, null);
     }
 
     /// <summary>
@@ -140,7 +140,7 @@ internal sealed partial class NetworkEditor
             return ValidationResult.Invalid("Static routing decision " + FormatId(decisionId) + " does not exist.");
         var command = new ChangeCommand("Rename static routing decision " + FormatId(decisionId));
         command.AddValueChange(value => decision.Name = value, decision.Name, (name ?? string.Empty).Trim());
-        return Commit(command);
+        return CommitWithResult(command, null);
     }
 
     /// <summary>
@@ -157,7 +157,7 @@ internal sealed partial class NetworkEditor
             : classes.Distinct().OrderBy(value => value).Select(value => value.ToString(CultureInfo.InvariantCulture)).ToList();
         var command = new ChangeCommand("Set vehicle classes of static routing decision " + FormatId(decisionId));
         command.AddValueChange(value => decision.VehicleClass = value, decision.VehicleClass, wanted);
-        return Commit(command);
+        return CommitWithResult(command, null);
     }
 
     /// <summary>
@@ -173,7 +173,7 @@ internal sealed partial class NetworkEditor
                 return ValidationResult.Invalid("Link " + FormatId(id) + " does not exist.");
             command.AddValueChange(value => road.LinkBehaviorTypeID = value, road.LinkBehaviorTypeID, behaviorTypeId);
         }
-        return Commit(command);
+        return CommitWithResult(command, null);
     }
 
     /// <summary>
@@ -200,7 +200,7 @@ internal sealed partial class NetworkEditor
             command.AddValueChange(value => item.EndLinkID = value, item.EndLinkID, data.endLinkId);
             command.AddValueChange(value => item.EndLinkPos = value, item.EndLinkPos, data.endPosition);
         }
-        return Commit(command);
+        return CommitWithResult(command, null);
     }
 
     /// <summary>
@@ -227,7 +227,7 @@ internal sealed partial class NetworkEditor
             command.AddValueChange(value => item.Position = value, item.Position, data.position);
             command.AddValueChange(value => item.Length = value, item.Length, data.length);
         }
-        return Commit(command);
+        return CommitWithResult(command, null);
     }
 
     internal ValidationResult RenameDetectors(IEnumerable<long> ids, string name)
@@ -301,6 +301,6 @@ internal sealed partial class NetworkEditor
                 return ValidationResult.Invalid(kind + " " + FormatId(id) + " does not exist.");
             command.AddValueChange(value => setName(item, value), getName(item), name ?? string.Empty);
         }
-        return Commit(command);
+        return CommitWithResult(command, null);
     }
 }

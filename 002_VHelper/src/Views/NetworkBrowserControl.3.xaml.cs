@@ -633,7 +633,7 @@ namespace Views
 
             internal ValidationResult BuildRouteItemsStep(NetworkEditor editor)
             {
-                return editor.SetRouteRelativeFlows(decisions);
+                return editor.SetRouteRelativeFlows(decisions) ?? ValidationResult.Valid(editor.GetEventLog().GetUndoDescription(), null);
             }
         }
 

@@ -287,7 +287,7 @@ namespace Views
             /// Hands the prepared Records to RouteBuilder.ApplyChanges as one batch.
             /// </summary>
             internal RoutePlanResult BuildFlowSelection(RouteBuilder builder) {
-                return builder.SetRouteRelativeFlows(Records);
+                return builder.SetRouteRelativeFlows(Records) ?? ValidationResult.Valid(builder.GetEventLog().GetUndoDescription(), null);
             }
         }
         /// <summary>
