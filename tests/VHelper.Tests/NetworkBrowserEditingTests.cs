@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace VHelper.Tests;
+
+// The network browser's table edits go through the network editor: each is one undoable command
+// on the network (Windows only: the network model holds WPF points).
+public class NetworkBrowserEditingTests
+{
+    private const string Network = @"<?xml version='1.0' encoding='UTF-8'?>
+<network version='2024.00-01' vissimCompatVers='1300'>
+  <displayTypes><displayType no='1' name='Road' fillColor='FFBEBEBE'/></displayTypes>
+  <links>
+    <link no='1' name='West' linkBehavType='1' displayType='1'>
+      <geometry><points3D><point3D x='0' y='0' zOffset='0'/><point3D x='100' y='0' zOffset='0'/></points3D></geometry>
+      <lanes><lane width='3.5'/><lane width='3.25'/></lanes>
+    </link>
+  </links>
+</network>";
+
+    private static VISSIMNetwork Load()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "vhelper-browser-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        string path = Path.Combine(folder, "tiny.inpx");
+        File.WriteAllText(path, Network);
+        return NetworkLoader.LoadNetworkWithoutFreeze(path, _ => { });
+    }
+
+    [WindowsFact]
+    public void LinkAndLaneEditsApplyAndUndo()
+    {
+        VISSIMNetwork network = Load();
+        var editor = new NetworkEditor(network);
+        LinkModel link = network.GetRoad(1);
+
+        Assert.True(editor.ApplyNamedChanges(new List<long> { 1 }, "  North  ").IsValid());
+        Assert.Equal("North", link.Name);
+        Assert.True(editor.Undo().IsValid());
+        Assert.Equal("West", link.Name);
+
+        var lanes = new List<Tuple<long, int>> { Tuple.Create(1L, 2) };
+        Assert.True(editor.Edit(lanes, true, new List<int> { 20, 10, 20 }).IsValid());
+        Assert.Equal(new[] { 10, 20 }, link.NoLeftLaneChangeVehicleClassbyLane.GetClosures(2));
+        Assert.Null(link.NoRightLaneChangeVehicleClassbyLane.GetClosures(2));
+        Assert.True(editor.Undo().IsValid());
+        Assert.Null(link.NoLeftLaneChangeVehicleClassbyLane.GetClosures(2));
+        Assert.False(editor.Edit(new List<Tuple<long, int>> { Tuple.Create(1L, 3) }, true, new List<int> { 10 }).IsValid());
+
+        NetworkEditor.TimeIntervalData sign = editor.CreateStopSign(1, 1, 40);
+        Assert.True(editor.Apply(sign).IsValid());
+        Assert.True(editor.ChangeStopSigns(new[] { sign.id }, "Assign", (item, data) => { data.startTime = 3; data.endTime = 4; return true; }).IsValid());
+        Assert.Equal(3L, network.StopSigns[sign.id].SignalControllerID);
+        Assert.Equal(4L, network.StopSigns[sign.id].SignalGroupID);
+        Assert.False(editor.ChangeStopSigns(new[] { sign.id + 1 }, "Assign", (item, data) => true).IsValid());
+    }
+}
