@@ -490,7 +490,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			// length.
 			editState.linkOffsets = (from a in editor.GetLanePositions(list, endDistance)
 				select CreateRoadPositionTuple(a) into A
-				where A.Item1 != null && A.Item2 >= 0.0 && A.Item2 <= A.Item1.GetLength()
+				where A.Item1 != null && A.Item2 >= 0.0 && A.Item2 <= A.Item1.Length
 				select A).ToList();
 		}
 		// Only the two-click selection writes the hint; it reports either no path or the number of

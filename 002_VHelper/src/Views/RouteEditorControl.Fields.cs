@@ -38,6 +38,11 @@ namespace Views
 		private bool isSearching;
 		private readonly HashSet<NetworkObjectKind> expandableTypes = new HashSet<NetworkObjectKind>();
 		private bool _deactivatedBecauseOfNoKeyInDefaultLayer;
+
+		/// <summary>The map element; the main window reads it as Map (centre and zoom) and, under the
+		/// other version's name agsa (first element in the connect order), for hit tests.</summary>
+		internal MapControl.Map Map => map;
+		internal MapControl.Map agsa => map;
 		private string _geoapifyKeyLoaded;
 		private DrawingVisual _cachedBehaviorChangeVisual;
 		private List<LinkModel> _cachedBehaviorChangeLinks;

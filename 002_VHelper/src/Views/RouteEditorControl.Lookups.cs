@@ -509,6 +509,15 @@ namespace Views
 
 		private sealed partial class DelegateCache
 		{
+			/// <summary>
+			/// A measure point that maps to no finite view position; the measure path is not drawn
+			/// while any point is such (as the map view does).
+			/// </summary>
+			internal bool ahjf(Point p)
+			{
+				return double.IsNaN(p.X) || double.IsNaN(p.Y) || double.IsInfinity(p.X) || double.IsInfinity(p.Y);
+			}
+
 			internal Brush GetStopSignBrush()
 			{
 				return DrawingStyles.OrangeLinePen.Brush;

@@ -367,7 +367,7 @@ namespace Views
             }
 
             // Sorts the connectors returned by GetCachedRouteLinks against the two bounds: at or
-            // before below go to leftLanes, at or after above to LaterOptions, strictly between to
+            // before below go to leftLanes, at or after above to otherLanes, strictly between to
             // rightLanes. With the example bounds, a connector at 40 lands in leftLanes and one at
             // 55 in rightLanes. With no startLane, below stays negative infinity and leftLanes
             // stays empty.
@@ -383,7 +383,7 @@ namespace Views
                 }
                 else if (distance >= above)
                 {
-                    layer.LaterOptions.Add(connector);
+                    layer.otherLanes.Add(connector);
                 }
                 else
                 {
