@@ -1058,7 +1058,7 @@ namespace Views
         }
         /// <summary>
         /// When both ends lie on links, the lane count is the smaller of the two links' NumofLanes,
-        /// at least 1, and every lane gets the average of the start link's aqsk() widths, or 3.5
+        /// at least 1, and every lane gets the average of the start link's lane widths (GetLanewidths()), or 3.5
         /// when those are empty. Example: start widths [3.5, 3.5, 3.0] average to 3.333, and an end
         /// link with 2 lanes gives [3.333, 3.333]. Otherwise the widths come from apzb, falling
         /// back to [3.5].
@@ -1071,7 +1071,7 @@ namespace Views
             if (num2)
             {
                 var num3 = Math.Min(this.hoverPosition.GetPolyline().NumofLanes, num1.GetPolyline().NumofLanes);
-                var num4 = this.hoverPosition.GetPolyline().aqsk().DefaultIfEmpty<float>(3.5f).Average();
+                var num4 = this.hoverPosition.GetPolyline().GetLanewidths().DefaultIfEmpty<float>(3.5f).Average();
                 collection = Enumerable.ToList<float>(Enumerable.Repeat<float>(num4, Math.Max(1, num3)));
             }
             else

@@ -43,6 +43,8 @@ namespace Views
 		/// other version's name agsa (first element in the connect order), for hit tests.</summary>
 		internal MapControl.Map Map => map;
 		internal MapControl.Map agsa => map;
+		/// <summary>The main window's name for GetNetwork2(), the control's only network getter.</summary>
+		internal VHelper.VISSIMNetwork augq() => GetNetwork2();
 		private string _geoapifyKeyLoaded;
 		private DrawingVisual _cachedBehaviorChangeVisual;
 		private List<LinkModel> _cachedBehaviorChangeLinks;

@@ -448,11 +448,11 @@ namespace Views
 					state.Bounds.Union(PolylinePosition.PointAtDistance(state.RightRoad, span.Item3));
 				}
 
-				// Inflating by the larger aqsl() of the two roads keeps clicks near the lane edges
+				// Inflating by the larger GetTotalLaneWidth() of the two roads keeps clicks near the lane edges
 				// inside the rectangle; empty bounds stay empty, so the area stays unmatched.
 				if (!state.Bounds.IsEmpty)
 				{
-					double margin = Math.Max(state.LeftRoad.aqsl(), state.RightRoad.aqsl());
+					double margin = Math.Max(state.LeftRoad.GetTotalLaneWidth(), state.RightRoad.GetTotalLaneWidth());
 					state.Bounds.Inflate(margin, margin);
 				}
 			}
@@ -507,8 +507,8 @@ namespace Views
 
 			filter.Measure = PolylinePosition.Project(road, point);
 			// Rejects the point when the projection is null or lies farther off the road than half
-			// of aqsl() plus 0.3; with aqsl() of 7 the limit is 3.8.
-			if (filter.Measure.IsNull() || filter.Measure.GetOffset() > road.aqsl() / 2f + 0.3)
+			// of GetTotalLaneWidth() plus 0.3; with a total width of 7 the limit is 3.8.
+			if (filter.Measure.IsNull() || filter.Measure.GetOffset() > road.GetTotalLaneWidth() / 2f + 0.3)
 				return false;
 
 			// TargetIndex is the editor's lane nearest the point at the projected distance; each span is then passed to filter.IsInRange, which sees both
