@@ -251,7 +251,7 @@ namespace Views
 
 		internal void ReleaseSelection()
 		{
-			(this.activeModeHandler as ConflictAreaTooltip)?.Cancel();
+			(this.activeModeHandler as ConflictAreaTooltip)?.Deactivate();
 		}
 
 		/// <summary>

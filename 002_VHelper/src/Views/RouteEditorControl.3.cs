@@ -583,20 +583,20 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             }
 
             /// <summary>
-            /// Confirms through rootConnector, which must be a ComponentBinder or the cast throws.
+            /// Activates rootConnector's mode; rootConnector must be a ComponentBinder or the cast throws.
             /// </summary>
             internal void RunPrimaryCommand()
             {
-                ((ComponentBinder)rootConnector).Confirm();
+                ((ComponentBinder)rootConnector).Activate();
             }
 
             /// <summary>
-            /// Cancels through rootConnector, which must be a ComponentBinder. Escape reaches this
+            /// Deactivates rootConnector's mode; it must be a ComponentBinder. Escape reaches this
             /// when no drag is active.
             /// </summary>
             internal void RunSecondaryCommand()
             {
-                ((ComponentBinder)rootConnector).Cancel();
+                ((ComponentBinder)rootConnector).Deactivate();
             }
 
             /// <summary>

@@ -28,9 +28,9 @@ namespace Views
         /// <summary>Updates the info panel shown next to the mouse pointer.</summary>
         private void UpdateInfoPanel()
         {
-            // While the active mode reports busy, the panel is left exactly as it is rather than
-            // hidden, so it does not flicker during the mode's own work.
-            bool skip = InfoBorder == null || (activeModeHandler?.IsBusy() ?? false);
+            // When the active mode has filled the info panel itself (its UpdateDetails), the panel
+            // is left exactly as that mode set it.
+            bool skip = InfoBorder == null || (activeModeHandler?.UpdateDetails() ?? false);
             if (skip)
             {
                 return;
@@ -207,9 +207,9 @@ namespace Views
                 return;
             }
 
-            // When the active mode owns the status panel, its visibility and text are left
-            // untouched here.
-            if (activeModeHandler?.OwnsStatus() ?? false)
+            // When the active mode fills the status panel itself (its UpdateInfo), its visibility
+            // and text are left as that mode set them.
+            if (activeModeHandler?.UpdateInfo() ?? false)
             {
                 return;
             }
@@ -745,7 +745,7 @@ namespace Views
 
         private void DeactivateCurrent()
         {
-            activeModeHandler?.Cancel();
+            activeModeHandler?.Deactivate();
         }
 
         private void RefreshTooltips()
@@ -916,7 +916,7 @@ namespace Views
 
         internal void HideTravelTimeMode()
         {
-            travelTimeMode.Cancel();
+            travelTimeMode.Deactivate();
         }
 
         internal void SetTravelTimeId(long id)
