@@ -31,12 +31,13 @@ namespace Views
 	public sealed partial class RouteEditorControl : UserControl, IComponentConnector, IStyleConnector
 	{
 		/// <summary>
-		/// Returns false only when no drawing is active, so the caller can handle the panel some
-		/// other way. Otherwise it fills or hides the info panel and returns true.
+		/// Returns false only when the link edit mode (which draws links) is not active, so the
+		/// caller can handle the panel some other way. Otherwise it fills or hides the info panel
+		/// and returns true.
 		/// </summary>
 		private bool RefreshInfoPanel()
 		{
-			if (!this.IsDrawingActive())
+			if (!this.IsConnectorActive())
 			{
 				return false;
 			}

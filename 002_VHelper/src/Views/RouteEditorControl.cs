@@ -337,12 +337,12 @@ namespace Views
 
 		internal void StartSimulationHost()
 		{
-			conflictMode.__n4fea26e40b808112c8ede05c();
+			conflictMode.Activate();
 		}
 
 		internal void StopSimulationHost()
 		{
-			conflictMode.__n00026ff65ac2f845c57981db();
+			conflictMode.Deactivate();
 		}
 
 		internal void SetSelectedId(long id)
