@@ -50,7 +50,7 @@ namespace Views
 				// -1 leaves no item active. Setting Cursor to null makes the surface fall back to
 				// its inherited cursor in WPF.
 				view.editState.ActiveIndex = -1;
-				((FrameworkElement)view.editSurface).Cursor = null;
+				((FrameworkElement)view.map).Cursor = null;
 			}
 
 			public override bool OnMouseDown(MouseButtonEventArgs a)

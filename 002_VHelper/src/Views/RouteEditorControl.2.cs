@@ -266,7 +266,7 @@ namespace Views
 				return null;
 			}
 			RuleBase kind = (LayerCatalog.FindLayerByLinkKind(a) != null) ? LayerCatalog.FindLayerByLinkKind(a).Kind : null;
-			if (kind == null || !kind.ContainsItem(this.GetNetwork2(), b))
+			if (kind == null || !kind.ContainsId(this.GetNetwork2(), b))
 			{
 				return null;
 			}
@@ -542,12 +542,12 @@ namespace Views
 		private static string GetKindName(SignalTargetKind a)
 		{
 			// Falls back to the stop-sign name when the kind has no catalog entry.
-			return LayerCatalog.FindLayerByLinkKind(a)?.GetName() ?? ConflictMarkerRules.StopSigns.Name;
+			return LayerCatalog.FindLayerByLinkKind(a)?.KindName ?? ConflictMarkerRules.StopSigns.Name;
 		}
 
 		private static string GetKindLabel(SignalTargetKind a)
 		{
-			return LayerCatalog.FindLayerByLinkKind(a)?.GetLabel() ?? ConflictMarkerRules.StopSigns.GetCategory();
+			return LayerCatalog.FindLayerByLinkKind(a)?.KindTag ?? ConflictMarkerRules.StopSigns.GetCategory();
 		}
 
 		private Brush GetLayerBrush(SignalTargetKind a)

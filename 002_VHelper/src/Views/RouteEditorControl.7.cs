@@ -1032,7 +1032,7 @@ namespace Views
 				// Switching to another kind resets the active object to id 0 of this mode's kind.
 				// The same kind keeps the current object. The base then turns editing on and
 				// clears the overlay before the edit state is reset.
-				bool flag = this.view.activeKind != this.Kind;
+				bool flag = this.view.currentKind != this.Kind;
 				if (flag)
 				{
 					this.view.SetActiveObject(this.Kind, 0L);
@@ -1205,7 +1205,7 @@ namespace Views
 			{
 				// A null cursor lets the container fall back to the cursor it would inherit.
 				this.view.hitTester.SetEditing(false);
-				((FrameworkElement)this.view.mapContainer).Cursor = null;
+				((FrameworkElement)this.view.map).Cursor = null;
 			}
 		}
 

@@ -1258,7 +1258,7 @@ namespace Views
 
         public bool IsPlaying()
         {
-            return this.simulationHost.IsRunning();
+            return this.rectangleSelector.IsSelecting();
         }
 
         /// <summary>
