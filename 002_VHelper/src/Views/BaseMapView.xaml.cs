@@ -911,10 +911,10 @@ namespace Views
                 else
                 {
                     textViewPreviewMarker.Request = textViewPreviewMarker.Converter.ifw((System.Collections.Generic.IList<System.Windows.Point>)textViewPreviewMarker.Points, textViewPreviewMarker.LinkId);
-                    // The preview uses the request's ihb values as lane widths. LoadSection is
+                    // The preview uses the request's laneWidths as lane widths. LoadSection is
                     // queued on the dispatcher, so it runs after this input handler has returned.
                     this.editState.vertices = textViewPreviewMarker.Points;
-                    this.editState.weights = textViewPreviewMarker.Request.ihb;
+                    this.editState.weights = textViewPreviewMarker.Request.laneWidths;
                     this.RefreshView();
                     this.Dispatcher.BeginInvoke((System.Delegate)new System.Action(textViewPreviewMarker.LoadSection));
                 }

@@ -192,7 +192,7 @@ namespace Views
 
 			/// <summary>
 			/// Same pattern as the other loaders, except that it passes a progress callback and
-			/// clears editState.PendingTask rather than a field on the owner.
+			/// clears editState.vertices (the drawn points the preview shows) rather than a field on the owner.
 			/// </summary>
 			internal void LoadSection()
 			{
@@ -201,11 +201,11 @@ namespace Views
 				{
 					// The ?? assignment creates the OnProgress delegate only once and caches it,
 					// so repeated calls pass the same callback instance.
-					val = Owner.GetSectionResolver()(Request, ProgressCallback ?? (ProgressCallback = new Action<IList<float>>(OnProgress)));
+					val = Owner.GetLinkBuilder()(Request, ProgressCallback ?? (ProgressCallback = new Action<IList<float>>(OnProgress)));
 				}
 				finally
 				{
-					Owner.editState.PendingTask = null;
+					Owner.editState.vertices = null;
 					Owner.RefreshView();
 				}
 				if (val == null)
@@ -214,7 +214,7 @@ namespace Views
 				}
 				else
 				{
-					Owner.ApplySectionResult(Converter.Apply(Points, LinkId, val));
+					Owner.ReportLinkResult(Converter.ifw(Points, LinkId, val));
 				}
 			}
 
@@ -224,7 +224,7 @@ namespace Views
 			/// </summary>
 			internal void OnProgress(IList<float> a)
 			{
-				Owner.editState.Progress = a;
+				Owner.editState.weights = a;
 				Owner.RefreshView();
 			}
 		}
@@ -290,7 +290,7 @@ namespace Views
 
 			public override bool UpdateInfo()
 			{
-				return view.ShowConflictInfo();
+				return view.UpdateConflictStatus();
 			}
 		}
 
