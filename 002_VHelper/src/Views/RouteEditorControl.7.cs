@@ -536,7 +536,7 @@ namespace Views
 
 			public NetworkEditor.RouteOptions request;
 
-			public RouteOptions detector;
+			public Intersection detector;
 
 			public NetworkEditor host;
 
