@@ -31,12 +31,13 @@ namespace Views
 	public sealed partial class RouteEditorControl : UserControl, IComponentConnector, IStyleConnector
 	{
 		/// <summary>
-		/// Returns false only when no drawing is active, so the caller can handle the panel some
-		/// other way. Otherwise it fills or hides the info panel and returns true.
+		/// Returns false only when the link edit mode (which draws links) is not active, so the
+		/// caller can handle the panel some other way. Otherwise it fills or hides the info panel
+		/// and returns true.
 		/// </summary>
 		private bool RefreshInfoPanel()
 		{
-			if (!this.IsDrawingActive())
+			if (!this.IsConnectorActive())
 			{
 				return false;
 			}
@@ -251,7 +252,7 @@ namespace Views
 
 		internal void ReleaseSelection()
 		{
-			(this.activeModeHandler as ConflictAreaTooltip)?.Cancel();
+			(this.activeModeHandler as ConflictAreaTooltip)?.Deactivate();
 		}
 
 		/// <summary>
@@ -265,7 +266,7 @@ namespace Views
 				return null;
 			}
 			RuleBase kind = (LayerCatalog.FindLayerByLinkKind(a) != null) ? LayerCatalog.FindLayerByLinkKind(a).Kind : null;
-			if (kind == null || !kind.ContainsItem(this.GetNetwork2(), b))
+			if (kind == null || !kind.ContainsId(this.GetNetwork2(), b))
 			{
 				return null;
 			}
@@ -541,12 +542,12 @@ namespace Views
 		private static string GetKindName(SignalTargetKind a)
 		{
 			// Falls back to the stop-sign name when the kind has no catalog entry.
-			return LayerCatalog.FindLayerByLinkKind(a)?.GetName() ?? ConflictMarkerRules.StopSigns.Name;
+			return LayerCatalog.FindLayerByLinkKind(a)?.KindName ?? ConflictMarkerRules.StopSigns.Name;
 		}
 
 		private static string GetKindLabel(SignalTargetKind a)
 		{
-			return LayerCatalog.FindLayerByLinkKind(a)?.GetLabel() ?? ConflictMarkerRules.StopSigns.GetCategory();
+			return LayerCatalog.FindLayerByLinkKind(a)?.KindTag ?? ConflictMarkerRules.StopSigns.GetCategory();
 		}
 
 		private Brush GetLayerBrush(SignalTargetKind a)
