@@ -351,7 +351,7 @@ namespace Views {
         private void OnLinkActionClicked(object a, RoutedEventArgs b) => NetworkHost.SelectRoadAt(contextTarget as LinkModel, contextPoint);
         private void OnSignalActionClicked(object a, RoutedEventArgs b) => NetworkHost.OpenLinkEditor(contextTarget as LinkGeometry, contextPoint);
         /// <summary>
-        /// agwf gets a one-element array holding the hit link's ID. Nothing happens if the target
+        /// SetItems gets a one-element array holding the hit link's ID. Nothing happens if the target
         /// is not a LinkModel.
         /// </summary>
         private void OnSelectedLinkClicked(object a, RoutedEventArgs b) {
