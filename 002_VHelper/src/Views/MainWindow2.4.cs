@@ -351,12 +351,12 @@ namespace Views {
         private void OnLinkActionClicked(object a, RoutedEventArgs b) => NetworkHost.SelectRoadAt(contextTarget as LinkModel, contextPoint);
         private void OnSignalActionClicked(object a, RoutedEventArgs b) => NetworkHost.OpenLinkEditor(contextTarget as LinkGeometry, contextPoint);
         /// <summary>
-        /// agwf gets a one-element array holding the hit link's ID. Nothing happens if the target
+        /// SetItems gets a one-element array holding the hit link's ID. Nothing happens if the target
         /// is not a LinkModel.
         /// </summary>
         private void OnSelectedLinkClicked(object a, RoutedEventArgs b) {
             if (contextTarget is LinkModel link) {
-                NetworkHost.agwf(new long[] { link.ID });
+                NetworkHost.SetItems(new long[] { link.ID });
             }
         }
         private void OnSetStartClicked(object a, RoutedEventArgs b) => NetworkHost.SelectAt(contextPoint);
@@ -584,23 +584,23 @@ namespace Views {
         }
         private void SubscribeRoutingFuncs() {
             RouteEditorControl host = NetworkHost;
-            // Each line registers one overload of afla with agwf. The explicit Func type picks
+            // Each line registers one overload of afla with SetBusLineResolver. The explicit Func type picks
             // which afla overload binds, pairing an editor data type with its network object type.
-            host.agwf(new Func<NetworkEditor.RoadSegmentData, Action<IList<float>>, NetworkEditor.RoadSegmentData>(afla));
-            host.agwf(new Func<NetworkEditor.TimeIntervalData, VHelper.VISSIMStopSign, NetworkEditor.TimeIntervalData>(afla));
-            host.agwf(new Func<NetworkEditor.SignalHeadSettings, VHelper.VISSIMSignalHead, NetworkEditor.SignalHeadSettings>(afla));
-            host.agwf(new Func<NetworkEditor.TravelTimeSample, LaneSegment, NetworkEditor.TravelTimeSample>(afla));
-            host.agwf(new Func<NetworkEditor.ConnectorData, LaneSpeedRecord, NetworkEditor.ConnectorData>(afla));
-            host.agwf(new Func<NetworkEditor.PriorityRuleData, VHelper.VISSIMPriorityRule, NetworkEditor.PriorityRuleData>(afla));
-            host.agwf(new Func<NetworkEditor.TravelRouteData, VehicleRoute, NetworkEditor.TravelRouteData>(afla));
-            host.agwf(new Func<NetworkEditor.VehicleAttributeData, VHelper.VISSIMVehicleAttributeDecision, NetworkEditor.VehicleAttributeData>(afla));
-            host.agwf(new Func<NetworkEditor.SignalHeadData, LaneInfo, NetworkEditor.SignalHeadData>(afla));
-            host.agwf(new Func<NetworkEditor.LinkData, LaneRecord, NetworkEditor.LinkData>(afla));
-            host.agwf(new Func<NetworkEditor.ParkingLotData, VHelper.VISSIMParkingLot, NetworkEditor.ParkingLotData>(afla));
-            host.agwf(new Func<NetworkEditor.DetectorData, Detector, NetworkEditor.DetectorData>(afla));
-            host.agwf(new Func<NetworkEditor.RouteOptions, Intersection, NetworkEditor.RouteOptions>(afla));
-            host.agwf(new Func<NetworkEditor.SignalData, ElevatedObstacle, IList<Point>, NetworkEditor.SignalData>(afla));
-            host.agwf(new Func<NetworkEditor.TravelTimeData, VHelper.TravelTimeMeasurement, NetworkEditor.TravelTimeData>(afla));
+            host.SetBusLineResolver(new Func<NetworkEditor.RoadSegmentData, Action<IList<float>>, NetworkEditor.RoadSegmentData>(afla));
+            host.SetBusLineResolver(new Func<NetworkEditor.TimeIntervalData, VHelper.VISSIMStopSign, NetworkEditor.TimeIntervalData>(afla));
+            host.SetBusLineResolver(new Func<NetworkEditor.SignalHeadSettings, VHelper.VISSIMSignalHead, NetworkEditor.SignalHeadSettings>(afla));
+            host.SetBusLineResolver(new Func<NetworkEditor.TravelTimeSample, LaneSegment, NetworkEditor.TravelTimeSample>(afla));
+            host.SetBusLineResolver(new Func<NetworkEditor.ConnectorData, LaneSpeedRecord, NetworkEditor.ConnectorData>(afla));
+            host.SetBusLineResolver(new Func<NetworkEditor.PriorityRuleData, VHelper.VISSIMPriorityRule, NetworkEditor.PriorityRuleData>(afla));
+            host.SetBusLineResolver(new Func<NetworkEditor.TravelRouteData, VehicleRoute, NetworkEditor.TravelRouteData>(afla));
+            host.SetBusLineResolver(new Func<NetworkEditor.VehicleAttributeData, VHelper.VISSIMVehicleAttributeDecision, NetworkEditor.VehicleAttributeData>(afla));
+            host.SetBusLineResolver(new Func<NetworkEditor.SignalHeadData, LaneInfo, NetworkEditor.SignalHeadData>(afla));
+            host.SetBusLineResolver(new Func<NetworkEditor.LinkData, LaneRecord, NetworkEditor.LinkData>(afla));
+            host.SetBusLineResolver(new Func<NetworkEditor.ParkingLotData, VHelper.VISSIMParkingLot, NetworkEditor.ParkingLotData>(afla));
+            host.SetBusLineResolver(new Func<NetworkEditor.DetectorData, Detector, NetworkEditor.DetectorData>(afla));
+            host.SetBusLineResolver(new Func<NetworkEditor.RouteOptions, Intersection, NetworkEditor.RouteOptions>(afla));
+            host.SetBusLineResolver(new Func<NetworkEditor.SignalData, ElevatedObstacle, IList<Point>, NetworkEditor.SignalData>(afla));
+            host.SetBusLineResolver(new Func<NetworkEditor.TravelTimeData, VHelper.TravelTimeMeasurement, NetworkEditor.TravelTimeData>(afla));
         }
 
         /// <summary>
