@@ -238,7 +238,7 @@ namespace Views
             /// </summary>
             internal bool ApplyFieldValue(TravelTimeMeasurement measurement, NetworkEditor.TravelTimeData data)
             {
-                data.Name = fieldValue;
+                data.name = fieldValue;
                 return true;
             }
         }
@@ -347,7 +347,7 @@ namespace Views
 
             internal bool ApplyLaneNumber(Detector detector, NetworkEditor.DetectorData data)
             {
-                data.LaneNumber = laneNumber;
+                data.laneNumber = laneNumber;
                 return true;
             }
         }
@@ -442,7 +442,7 @@ namespace Views
                 // without INumberedItem compares against an empty string, so clearing such a cell
                 // is also skipped.
                 if (owner.IsEditing && step.keys.Count == 1 &&
-                    step.text == ((editArgs.Row.Item as INumberedItem)?.GetDisplayText() ?? string.Empty))
+                    step.text == ((editArgs.Row.Item as INumberedItem)?.Name ?? string.Empty))
                     return;
 
                 // Editors without a text step quietly ignore the edit.
@@ -633,7 +633,7 @@ namespace Views
 
             internal ValidationResult BuildRouteItemsStep(NetworkEditor editor)
             {
-                return editor.Edit(decisions);
+                return editor.SetRouteRelativeFlows(decisions) ?? ValidationResult.Valid(editor.GetEventLog().GetUndoDescription(), null);
             }
         }
 
@@ -685,15 +685,15 @@ namespace Views
             /// </summary>
             internal ValidationResult BuildStopRoutingStep(NetworkEditor editor)
             {
-                return editor.Edit(keys,
+                return editor.ChangeStopSigns(keys,
                     minValue == 0L ? LocalizedStrings.GetString(1924494697) : LocalizedStrings.GetString(1924285410),
                     ApplyStopRouting);
             }
 
             internal bool ApplyStopRouting(VISSIMStopSign stopSign, NetworkEditor.TimeIntervalData data)
             {
-                data.Start = minValue;
-                data.End = maxValue;
+                data.startTime = minValue;
+                data.endTime = maxValue;
                 return true;
             }
         }

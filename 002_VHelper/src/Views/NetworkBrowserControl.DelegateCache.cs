@@ -421,6 +421,55 @@ namespace Views
             internal bool IsAssignmentPresent(GeneratedZoneAssignment a) => a != null && !a.IsRetired;
 
             internal string DescribeAssignment(GeneratedZoneAssignment a) => a.ZoneId.ToString(CultureInfo.InvariantCulture) + "=" + a.StreetLightZoneId;
+
+            // The name column's edits of the sections (their text steps): each keyed object gets the text as its name.
+            internal ValidationResult StopSignTextStep(NetworkEditor editor, List<long> ids, string text)
+            {
+                StopSignNameUpdater updater = new StopSignNameUpdater();
+                updater.NameValue = text;
+                return editor.ChangeStopSigns(ids, "Rename stop signs", updater.ApplyStopSignName);
+            }
+
+            internal ValidationResult TravelTimeMeasurementTextStep(NetworkEditor editor, List<long> ids, string text)
+            {
+                FieldFilterScope scope = new FieldFilterScope();
+                scope.fieldValue = text;
+                return editor.ChangeTravelTimeMeasurements(ids, "Rename travel time measurements", scope.ApplyFieldValue);
+            }
+
+            internal ValidationResult BusStopTextStep(NetworkEditor editor, List<long> ids, string text)
+            {
+                StringValueAssigner assigner = new StringValueAssigner();
+                assigner.Value = text;
+                return editor.ChangePtStops(ids, "Rename public transport stops", assigner.AssignString);
+            }
+
+            internal ValidationResult DataCollectionPointTextStep(NetworkEditor editor, List<long> ids, string text)
+            {
+                return editor.RenameDataCollectionPoints(ids.Distinct().ToDictionary(id => id, id => text)) ?? ValidationResult.Valid(editor.GetEventLog().GetUndoDescription(), null);
+            }
+
+            internal ValidationResult DetectorTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameDetectors(ids, text);
+
+            internal ValidationResult ReducedSpeedAreaTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameReducedSpeedAreas(ids, text);
+
+            internal ValidationResult VehicleAttributeDecisionTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameVehicleAttributeDecisions(ids, text);
+
+            internal ValidationResult ParkingLotTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameParkingLots(ids, text);
+
+            internal ValidationResult DesiredSpeedDecisionTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameDesiredSpeedDecisions(ids, text);
+
+            internal ValidationResult PriorityRuleTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenamePriorityRules(ids, text);
+
+            internal ValidationResult QueueCounterTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameQueueCounters(ids, text);
+
+            internal ValidationResult SectionTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameSections(ids, text);
+
+            internal ValidationResult ObstacleTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameObstacles(ids, text);
+
+            internal ValidationResult TransitLineTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameBusLines(ids, text);
+
+            internal ValidationResult SignalHeadTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameSignalHeads(ids, text);
         }
     }
 }

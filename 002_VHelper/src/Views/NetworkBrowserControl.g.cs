@@ -55,7 +55,7 @@ public sealed partial class NetworkBrowserControl : UserControl, IComponentConne
 
 	private void ExecuteRowCommand(object sender, ExecutedRoutedEventArgs e)
 	{
-		CopyRows((DataGrid)sender, true);
+		CopyGridToClipboard((DataGrid)sender, true);
 		e.Handled = true;
 	}
 
@@ -157,8 +157,8 @@ public sealed partial class NetworkBrowserControl : UserControl, IComponentConne
 		state.Ids = ids;
 		if ((e.EditingElement as ComboBox)?.SelectedValue is int value)
 		{
-			state.DisplayTypeId = value;
-			if (state.Ids.Count > 1 || (state.DisplayTypeId != road.DisplayTypeID))
+			state.TypeId = value;
+			if (state.Ids.Count > 1 || (state.TypeId != road.DisplayTypeID))
 			{
 				RunOnDispatcher(state.ResolveIdList);
 			}

@@ -1,0 +1,306 @@
+/*
+ * The edits the network browser's table applies to many objects at once. Each one checks what it
+ * addresses, records its changes as one ChangeCommand in the editor's history (so it can be
+ * undone) and applies it. The result is never null: valid with the command's description, or
+ * invalid saying why nothing was changed (the main window reads it).
+ */
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using VHelper;
+
+internal sealed partial class NetworkEditor
+{
+    /// <summary>
+    /// update writes the wanted values into each stop sign's record (name, place, and startTime and
+    /// endTime: the signal controller and signal group it is tied to, 0 for none) and returns
+    /// whether the stop sign takes them; stop signs it leaves out get no step.
+    /// </summary>
+    internal ValidationResult ChangeStopSigns(IEnumerable<long> ids, string description, Func<VISSIMStopSign, TimeIntervalData, bool> update)
+    {
+        var command = new ChangeCommand(description);
+        foreach (long id in ids)
+        {
+            VISSIMStopSign item;
+            if (network.StopSigns == null || !network.StopSigns.TryGetValue(id, out item))
+                return ValidationResult.Invalid("Stop sign " + FormatId(id) + " does not exist.");
+            TimeIntervalData data = ToRecord(item);
+            if (!update(item, data))
+                continue;
+            ValidationResult failure = CheckLanePosition(data.linkId, data.laneNumber, data.position, 0d);
+            if (failure != null)
+                return failure;
+            command.AddValueChange(value => item.Name = value, item.Name, data.name);
+            command.AddValueChange(value => item.LinkID = value, item.LinkID, data.linkId);
+            command.AddValueChange(value => item.LaneID = value, item.LaneID, data.laneNumber);
+            command.AddValueChange(value => item.Distance = value, item.Distance, data.position);
+            command.AddValueChange(value => item.SignalControllerID = value, item.SignalControllerID, data.startTime);
+            command.AddValueChange(value => item.SignalGroupID = value, item.SignalGroupID, data.endTime);
+        }
+        return CommitWithResult(command, null);
+    }
+
+    /// <summary>
+    /// Sets the vehicle classes that may not change lanes to the left (leftSide) or to the right
+    /// from each of the lanes (link or connector id, lane number); an empty list lifts the ban.
+    /// </summary>
+    internal ValidationResult Edit(List<Tuple<long, int>> lanes, bool leftSide, List<int> classes)
+    {
+        var command = new ChangeCommand(leftSide ? "Set no lane change to the left" : "Set no lane change to the right");
+        List<int> wanted = classes.Distinct().OrderBy(value => value).ToList();
+        foreach (Tuple<long, int> lane in lanes)
+        {
+            LinkModel road = network.GetRoad(lane.Item1);
+            if (road == null)
+                return ValidationResult.Invalid("Link " + FormatId(lane.Item1) + " does not exist.");
+            if (lane.Item2 < 1 || lane.Item2 > road.NumofLanes)
+                return ValidationResult.Invalid("Link " + FormatId(lane.Item1) + " has no lane " + lane.Item2.ToString(CultureInfo.InvariantCulture) + ".");
+            LaneClosureSet set = leftSide ? road.NoLeftLaneChangeVehicleClassbyLane : road.NoRightLaneChangeVehicleClassbyLane;
+            int number = lane.Item2;
+            List<int> previous = set.GetClosures(number)?.ToList();
+            command.AddStep(() => SetLaneClasses(set, number, wanted), () => SetLaneClasses(set, number, previous));
+        }
+        return CommitWithResult(command, null);
+    }
+
+    private static void SetLaneClasses(LaneClosureSet set, int lane, List<int> classes)
+    {
+        set.RemoveLane(lane);
+        if (classes != null && classes.Count > 0)
+            set.AddLaneClosures(lane, classes.ToList());
+    }
+
+    /// <summary>
+    /// Gives each link or connector the name, without the spaces at its ends.
+    /// </summary>
+    internal ValidationResult ApplyNamedChanges(List<long> roadIds, string name)
+    {
+        string wanted = (name ?? string.Empty).Trim();
+        var command = new ChangeCommand("Rename links");
+        foreach (long id in roadIds)
+        {
+            LinkModel road = network.GetRoad(id);
+            if (road == null)
+                return ValidationResult.Invalid("Link " + FormatId(id) + " does not exist.");
+            command.AddValueChange(value => road.Name = value, road.Name, wanted);
+        }
+        return CommitWithResult(command, null);
+    }
+
+    /// <summary>
+    /// Gives each link or connector the display type.
+    /// </summary>
+    internal ValidationResult ify(List<long> roadIds, int displayTypeId)
+    {
+        var command = new ChangeCommand("Set display type");
+        foreach (long id in roadIds)
+        {
+            LinkModel road = network.GetRoad(id);
+            if (road == null)
+                return ValidationResult.Invalid("Link " + FormatId(id) + " does not exist.");
+            command.AddValueChange(value => road.DisplayTypeID = value, road.DisplayTypeID, displayTypeId);
+        }
+        return CommitWithResult(command, null);
+    }
+
+    /// <summary>
+    /// Writes the text, as it is, into the user-defined attribute of that name of each link or
+    /// connector; undoing removes an attribute that the link did not have before.
+    /// </summary>
+    internal ValidationResult Edit(List<long> roadIds, string attributeName, string text)
+    {
+        var command = new ChangeCommand("Set " + attributeName);
+        foreach (long id in roadIds)
+        {
+            LinkModel road = network.GetRoad(id);
+            if (road == null)
+                return ValidationResult.Invalid("Link " + FormatId(id) + " does not exist.");
+            Dictionary<string, string> attributes = road.UserDefinedAttributes ??= new Dictionary<string, string>();
+            string previous;
+            bool existed = attributes.TryGetValue(attributeName, out previous);
+            command.AddStep(() => attributes[attributeName] = text, () =>
+            {
+                if (existed)
+                    attributes[attributeName] = previous;
+                else
+                    attributes.Remove(attributeName);
+            });
+        }
+        return CommitWithResult(command, null);
+    }
+
+    /// <summary>
+    /// Renames a static routing decision; the name is kept without the spaces at its ends.
+    /// </summary>
+    internal ValidationResult Edit(long decisionId, string name)
+    {
+        RoutingDecision decision;
+        if (network.StaticRoutingDecisions == null || !network.StaticRoutingDecisions.TryGetValue(decisionId, out decision))
+            return ValidationResult.Invalid("Static routing decision " + FormatId(decisionId) + " does not exist.");
+        var command = new ChangeCommand("Rename static routing decision " + FormatId(decisionId));
+        command.AddValueChange(value => decision.Name = value, decision.Name, (name ?? string.Empty).Trim());
+        return CommitWithResult(command, null);
+    }
+
+    /// <summary>
+    /// Sets the vehicle classes a static routing decision applies to: all vehicle types (the class
+    /// list then holds the entry that AllVehTypes looks for) or the given classes.
+    /// </summary>
+    internal ValidationResult ApplyChanges(long decisionId, bool allVehicleTypes, List<int> classes)
+    {
+        RoutingDecision decision;
+        if (network.StaticRoutingDecisions == null || !network.StaticRoutingDecisions.TryGetValue(decisionId, out decision))
+            return ValidationResult.Invalid("Static routing decision " + FormatId(decisionId) + " does not exist.");
+        List<string> wanted = allVehicleTypes
+            ? new List<string> { RuntimeGuard.Lookup(1924407306) }
+            : classes.Distinct().OrderBy(value => value).Select(value => value.ToString(CultureInfo.InvariantCulture)).ToList();
+        var command = new ChangeCommand("Set vehicle classes of static routing decision " + FormatId(decisionId));
+        command.AddValueChange(value => decision.VehicleClass = value, decision.VehicleClass, wanted);
+        return CommitWithResult(command, null);
+    }
+
+    /// <summary>
+    /// Gives each link or connector the link behaviour type.
+    /// </summary>
+    internal ValidationResult SetLinkBehaviorType(List<long> roadIds, int behaviorTypeId)
+    {
+        var command = new ChangeCommand("Set link behavior type");
+        foreach (long id in roadIds)
+        {
+            LinkModel road = network.GetRoad(id);
+            if (road == null)
+                return ValidationResult.Invalid("Link " + FormatId(id) + " does not exist.");
+            command.AddValueChange(value => road.LinkBehaviorTypeID = value, road.LinkBehaviorTypeID, behaviorTypeId);
+        }
+        return CommitWithResult(command, null);
+    }
+
+    /// <summary>
+    /// update writes the wanted values into each travel time measurement's record and returns
+    /// whether the measurement takes them; measurements it leaves out get no step.
+    /// </summary>
+    internal ValidationResult ChangeTravelTimeMeasurements(IEnumerable<long> ids, string description, Func<TravelTimeMeasurement, TravelTimeData, bool> update)
+    {
+        var command = new ChangeCommand(description);
+        foreach (long id in ids)
+        {
+            TravelTimeMeasurement item;
+            if (network.TravelTimeMeasurements == null || !network.TravelTimeMeasurements.TryGetValue(id, out item))
+                return ValidationResult.Invalid("Travel time measurement " + FormatId(id) + " does not exist.");
+            TravelTimeData data = ToTravelTimeData(item);
+            if (!update(item, data))
+                continue;
+            ValidationResult failure = CheckLanePosition(data.startLinkId, 1, data.startPosition, 0d) ?? CheckLanePosition(data.endLinkId, 1, data.endPosition, 0d);
+            if (failure != null)
+                return failure;
+            command.AddValueChange(value => item.Name = value, item.Name, data.name);
+            command.AddValueChange(value => item.StartLinkID = value, item.StartLinkID, data.startLinkId);
+            command.AddValueChange(value => item.StartLinkPos = value, item.StartLinkPos, data.startPosition);
+            command.AddValueChange(value => item.EndLinkID = value, item.EndLinkID, data.endLinkId);
+            command.AddValueChange(value => item.EndLinkPos = value, item.EndLinkPos, data.endPosition);
+        }
+        return CommitWithResult(command, null);
+    }
+
+    /// <summary>
+    /// update writes the wanted values into each public transport stop's record and returns
+    /// whether the stop takes them; stops it leaves out get no step.
+    /// </summary>
+    internal ValidationResult ChangePtStops(IEnumerable<long> ids, string description, Func<LaneRecord, LinkData, bool> update)
+    {
+        var command = new ChangeCommand(description);
+        foreach (long id in ids)
+        {
+            LaneRecord item;
+            if (network.BusStopDictionary == null || !network.BusStopDictionary.TryGetValue(id, out item))
+                return ValidationResult.Invalid("Public transport stop " + FormatId(id) + " does not exist.");
+            LinkData data = ToRecord(item);
+            if (!update(item, data))
+                continue;
+            ValidationResult failure = CheckLanePosition(data.linkId, data.laneNumber, data.position, data.length);
+            if (failure != null)
+                return failure;
+            command.AddValueChange(value => item.Name = value, item.Name, data.name);
+            command.AddValueChange(value => item.LinkID = value, item.LinkID, data.linkId);
+            command.AddValueChange(value => item.LaneID = value, item.LaneID, data.laneNumber);
+            command.AddValueChange(value => item.Position = value, item.Position, data.position);
+            command.AddValueChange(value => item.Length = value, item.Length, data.length);
+        }
+        return CommitWithResult(command, null);
+    }
+
+    internal ValidationResult RenameDetectors(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.Detectors, ids, name, "Detector", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenameReducedSpeedAreas(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.RSAs, ids, name, "Reduced speed area", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenameVehicleAttributeDecisions(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.VehicleAttributeDecisions, ids, name, "Vehicle attribute decision", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenameParkingLots(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.ParkingLots, ids, name, "Parking lot", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenameDesiredSpeedDecisions(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.DesiredSpeedDecisions, ids, name, "Desired speed decision", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenamePriorityRules(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.PriorityRules, ids, name, "Priority rule", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenameQueueCounters(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.QueueCounters, ids, name, "Queue counter", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenameSections(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.Sections, ids, name, "Section", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenameObstacles(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.Obstacles, ids, name, "Obstacle", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenameBusLines(IEnumerable<long> ids, string name)
+    {
+        return RenameEntries(network.BusLineDictionary, ids, name, "Public transport line", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    internal ValidationResult RenameSignalHeads(IEnumerable<long> ids, string name)
+    {
+        Dictionary<long, VISSIMSignalHead> heads = new Dictionary<long, VISSIMSignalHead>();
+        foreach (VISSIMSignalHead head in network.AllSignalHeads)
+            heads[head.ID] = head;
+        return RenameEntries(heads, ids, name, "Signal head", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    /// <summary>
+    /// Gives each of the keyed objects the name, as one undoable command.
+    /// </summary>
+    private ValidationResult RenameEntries<T>(Dictionary<long, T> items, IEnumerable<long> ids, string name, string kind, Func<T, string> getName, Action<T, string> setName)
+    {
+        var command = new ChangeCommand("Rename " + kind.ToLowerInvariant() + "s");
+        foreach (long id in ids.Distinct())
+        {
+            T item;
+            if (items == null || !items.TryGetValue(id, out item))
+                return ValidationResult.Invalid(kind + " " + FormatId(id) + " does not exist.");
+            command.AddValueChange(value => setName(item, value), getName(item), name ?? string.Empty);
+        }
+        return CommitWithResult(command, null);
+    }
+}
