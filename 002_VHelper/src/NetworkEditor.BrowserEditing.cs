@@ -31,12 +31,7 @@ internal sealed partial class NetworkEditor
             ValidationResult failure = CheckLanePosition(data.linkId, data.laneNumber, data.position, 0d);
             if (failure != null)
                 return failure;
-            command.AddValueChange(value => item.Name = value, item.Name, data.name);
-            command.AddValueChange(value => item.LinkID = value, item.LinkID, data.linkId);
-            command.AddValueChange(value => item.LaneID = value, item.LaneID, data.laneNumber);
-            command.AddValueChange(value => item.Distance = value, item.Distance, data.position);
-            command.AddValueChange(value => item.SignalControllerID = value, item.SignalControllerID, data.startTime);
-            command.AddValueChange(value => item.SignalGroupID = value, item.SignalGroupID, data.endTime);
+            AddStopSignChanges(command, item, data);
         }
         return CommitWithResult(command, null);
     }
@@ -194,11 +189,7 @@ internal sealed partial class NetworkEditor
             ValidationResult failure = CheckLanePosition(data.startLinkId, 1, data.startPosition, 0d) ?? CheckLanePosition(data.endLinkId, 1, data.endPosition, 0d);
             if (failure != null)
                 return failure;
-            command.AddValueChange(value => item.Name = value, item.Name, data.name);
-            command.AddValueChange(value => item.StartLinkID = value, item.StartLinkID, data.startLinkId);
-            command.AddValueChange(value => item.StartLinkPos = value, item.StartLinkPos, data.startPosition);
-            command.AddValueChange(value => item.EndLinkID = value, item.EndLinkID, data.endLinkId);
-            command.AddValueChange(value => item.EndLinkPos = value, item.EndLinkPos, data.endPosition);
+            AddTravelTimeChanges(command, item, data);
         }
         return CommitWithResult(command, null);
     }
@@ -221,11 +212,7 @@ internal sealed partial class NetworkEditor
             ValidationResult failure = CheckLanePosition(data.linkId, data.laneNumber, data.position, data.length);
             if (failure != null)
                 return failure;
-            command.AddValueChange(value => item.Name = value, item.Name, data.name);
-            command.AddValueChange(value => item.LinkID = value, item.LinkID, data.linkId);
-            command.AddValueChange(value => item.LaneID = value, item.LaneID, data.laneNumber);
-            command.AddValueChange(value => item.Position = value, item.Position, data.position);
-            command.AddValueChange(value => item.Length = value, item.Length, data.length);
+            AddPtStopChanges(command, item, data);
         }
         return CommitWithResult(command, null);
     }

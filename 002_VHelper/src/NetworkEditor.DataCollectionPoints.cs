@@ -1,7 +1,8 @@
 /*
  * The data collection point edits of the DCP generation window: add the generated points with their
  * measurements, rename points, and delete points together with the measurements that refer to them.
- * Each is one ChangeCommand in the editor's history, so it can be undone as a whole.
+ * Each is one ChangeCommand in the editor's history, so it can be undone as a whole, and returns a valid
+ * result naming the edit (the window reads it through RunOperation, which calls IsValid on it).
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -26,7 +27,7 @@ internal sealed partial class NetworkEditor
                 return ValidationResult.Invalid("Data collection measurement " + FormatId(measurement.ID) + " already exists.");
             command.AddStep(() => measurementsById[measurement.ID] = measurement, () => measurementsById.Remove(measurement.ID));
         }
-        return Commit(command);
+        return CommitWithResult(command, null);
     }
 
     internal ValidationResult RenameDataCollectionPoints(IDictionary<long, string> names)
@@ -39,7 +40,7 @@ internal sealed partial class NetworkEditor
                 return ValidationResult.Invalid("Data collection point " + FormatId(name.Key) + " does not exist.");
             command.AddValueChange(value => point.Name = value, point.Name, name.Value);
         }
-        return Commit(command);
+        return CommitWithResult(command, null);
     }
 
     /// <summary>
@@ -60,6 +61,6 @@ internal sealed partial class NetworkEditor
             foreach (DataCollectionMeasurement measurement in measurementsById.Values.Where(m => m.DCPIDsList.Any(ids.Contains)).ToList())
                 command.AddStep(() => measurementsById.Remove(measurement.ID), () => measurementsById[measurement.ID] = measurement);
         }
-        return Commit(command);
+        return CommitWithResult(command, null);
     }
 }

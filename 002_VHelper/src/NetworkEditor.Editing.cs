@@ -454,12 +454,7 @@ internal sealed partial class NetworkEditor
             return failure;
         var command = new ChangeCommand("Edit stop sign " + FormatId(id));
         AddRenumber(command, network.StopSigns, item, id, data.id, value => item.ID = value);
-        command.AddValueChange(value => item.Name = value, item.Name, data.name);
-        command.AddValueChange(value => item.LinkID = value, item.LinkID, data.linkId);
-        command.AddValueChange(value => item.LaneID = value, item.LaneID, data.laneNumber);
-        command.AddValueChange(value => item.Distance = value, item.Distance, data.position);
-        command.AddValueChange(value => item.SignalControllerID = value, item.SignalControllerID, data.startTime);
-        command.AddValueChange(value => item.SignalGroupID = value, item.SignalGroupID, data.endTime);
+        AddStopSignChanges(command, item, data);
         return CommitWithResult(command, item);
     }
 
@@ -497,11 +492,7 @@ internal sealed partial class NetworkEditor
             return failure;
         var command = new ChangeCommand("Edit public transport stop " + FormatId(id));
         AddRenumber(command, network.BusStopDictionary, item, id, data.id, value => item.ID = value);
-        command.AddValueChange(value => item.Name = value, item.Name, data.name);
-        command.AddValueChange(value => item.LinkID = value, item.LinkID, data.linkId);
-        command.AddValueChange(value => item.LaneID = value, item.LaneID, data.laneNumber);
-        command.AddValueChange(value => item.Position = value, item.Position, data.position);
-        command.AddValueChange(value => item.Length = value, item.Length, data.length);
+        AddPtStopChanges(command, item, data);
         return CommitWithResult(command, item);
     }
 
@@ -589,11 +580,7 @@ internal sealed partial class NetworkEditor
             return failure;
         var command = new ChangeCommand("Edit travel time measurement " + FormatId(id));
         AddRenumber(command, network.TravelTimeMeasurements, item, id, data.id, value => item.ID = value);
-        command.AddValueChange(value => item.Name = value, item.Name, data.name);
-        command.AddValueChange(value => item.StartLinkID = value, item.StartLinkID, data.startLinkId);
-        command.AddValueChange(value => item.StartLinkPos = value, item.StartLinkPos, data.startPosition);
-        command.AddValueChange(value => item.EndLinkID = value, item.EndLinkID, data.endLinkId);
-        command.AddValueChange(value => item.EndLinkPos = value, item.EndLinkPos, data.endPosition);
+        AddTravelTimeChanges(command, item, data);
         return CommitWithResult(command, item);
     }
 
@@ -1368,5 +1355,36 @@ internal sealed partial class NetworkEditor
     {
         Commit(command);
         return ValidationResult.Valid(command.Description, payload);
+    }
+
+    /// <summary>
+    /// The field changes of a stop sign edit, shared by the single edit and the browser's batch edit.
+    /// </summary>
+    private static void AddStopSignChanges(ChangeCommand command, VISSIMStopSign item, TimeIntervalData data)
+    {
+        command.AddValueChange(value => item.Name = value, item.Name, data.name);
+        command.AddValueChange(value => item.LinkID = value, item.LinkID, data.linkId);
+        command.AddValueChange(value => item.LaneID = value, item.LaneID, data.laneNumber);
+        command.AddValueChange(value => item.Distance = value, item.Distance, data.position);
+        command.AddValueChange(value => item.SignalControllerID = value, item.SignalControllerID, data.startTime);
+        command.AddValueChange(value => item.SignalGroupID = value, item.SignalGroupID, data.endTime);
+    }
+
+    private static void AddPtStopChanges(ChangeCommand command, LaneRecord item, LinkData data)
+    {
+        command.AddValueChange(value => item.Name = value, item.Name, data.name);
+        command.AddValueChange(value => item.LinkID = value, item.LinkID, data.linkId);
+        command.AddValueChange(value => item.LaneID = value, item.LaneID, data.laneNumber);
+        command.AddValueChange(value => item.Position = value, item.Position, data.position);
+        command.AddValueChange(value => item.Length = value, item.Length, data.length);
+    }
+
+    private static void AddTravelTimeChanges(ChangeCommand command, TravelTimeMeasurement item, TravelTimeData data)
+    {
+        command.AddValueChange(value => item.Name = value, item.Name, data.name);
+        command.AddValueChange(value => item.StartLinkID = value, item.StartLinkID, data.startLinkId);
+        command.AddValueChange(value => item.StartLinkPos = value, item.StartLinkPos, data.startPosition);
+        command.AddValueChange(value => item.EndLinkID = value, item.EndLinkID, data.endLinkId);
+        command.AddValueChange(value => item.EndLinkPos = value, item.EndLinkPos, data.endPosition);
     }
 }

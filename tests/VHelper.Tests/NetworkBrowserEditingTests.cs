@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Xunit;
 
 namespace VHelper.Tests;
@@ -9,30 +8,10 @@ namespace VHelper.Tests;
 // on the network (Windows only: the network model holds WPF points).
 public class NetworkBrowserEditingTests
 {
-    private const string Network = @"<?xml version='1.0' encoding='UTF-8'?>
-<network version='2024.00-01' vissimCompatVers='1300'>
-  <displayTypes><displayType no='1' name='Road' fillColor='FFBEBEBE'/></displayTypes>
-  <links>
-    <link no='1' name='West' linkBehavType='1' displayType='1'>
-      <geometry><points3D><point3D x='0' y='0' zOffset='0'/><point3D x='100' y='0' zOffset='0'/></points3D></geometry>
-      <lanes><lane width='3.5'/><lane width='3.25'/></lanes>
-    </link>
-  </links>
-</network>";
-
-    private static VISSIMNetwork Load()
-    {
-        string folder = Path.Combine(Path.GetTempPath(), "vhelper-browser-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        string path = Path.Combine(folder, "tiny.inpx");
-        File.WriteAllText(path, Network);
-        return NetworkLoader.LoadNetworkWithoutFreeze(path, _ => { });
-    }
-
     [WindowsFact]
     public void LinkAndLaneEditsApplyAndUndo()
     {
-        VISSIMNetwork network = Load();
+        VISSIMNetwork network = NetworkEditorEditingTests.Load();
         var editor = new NetworkEditor(network);
         LinkModel link = network.GetRoad(1);
 

@@ -29,7 +29,7 @@ public class NetworkEditorEditingTests
   </links>
 </network>";
 
-    private static VISSIMNetwork Load()
+    internal static VISSIMNetwork Load()
     {
         string folder = Path.Combine(Path.GetTempPath(), "vhelper-editing-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);

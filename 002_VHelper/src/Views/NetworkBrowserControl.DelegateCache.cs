@@ -446,7 +446,7 @@ namespace Views
 
             internal ValidationResult DataCollectionPointTextStep(NetworkEditor editor, List<long> ids, string text)
             {
-                return editor.RenameDataCollectionPoints(ids.Distinct().ToDictionary(id => id, id => text)) ?? ValidationResult.Valid(editor.GetEventLog().GetUndoDescription(), null);
+                return editor.RenameDataCollectionPoints(ids.Distinct().ToDictionary(id => id, id => text));
             }
 
             internal ValidationResult DetectorTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameDetectors(ids, text);
