@@ -20,20 +20,9 @@ internal sealed partial class NetworkEditor
     internal ValidationResult ChangeStopSigns(IEnumerable<long> ids, string description, Func<VISSIMStopSign, TimeIntervalData, bool> update)
     {
         var command = new ChangeCommand(description);
-        foreach (long id in ids)
-        {
-            VISSIMStopSign item;
-            if (network.StopSigns == null || !network.StopSigns.TryGetValue(id, out item))
-                return ValidationResult.Invalid("Stop sign " + FormatId(id) + " does not exist.");
-            TimeIntervalData data = ToRecord(item);
-            if (!update(item, data))
-                continue;
-            ValidationResult failure = CheckLanePosition(data.linkId, data.laneNumber, data.position, 0d);
-            if (failure != null)
-                return failure;
-            AddStopSignChanges(command, item, data);
-        }
-        return CommitWithResult(command, null);
+        return AddBatchChanges(command, network.StopSigns, ids, "Stop sign", ToRecord, update,
+            data => CheckLanePosition(data.linkId, data.laneNumber, data.position, 0d), AddStopSignChanges)
+            ?? CommitWithResult(command, null);
     }
 
     /// <summary>
@@ -178,20 +167,9 @@ internal sealed partial class NetworkEditor
     internal ValidationResult ChangeTravelTimeMeasurements(IEnumerable<long> ids, string description, Func<TravelTimeMeasurement, TravelTimeData, bool> update)
     {
         var command = new ChangeCommand(description);
-        foreach (long id in ids)
-        {
-            TravelTimeMeasurement item;
-            if (network.TravelTimeMeasurements == null || !network.TravelTimeMeasurements.TryGetValue(id, out item))
-                return ValidationResult.Invalid("Travel time measurement " + FormatId(id) + " does not exist.");
-            TravelTimeData data = ToTravelTimeData(item);
-            if (!update(item, data))
-                continue;
-            ValidationResult failure = CheckLanePosition(data.startLinkId, 1, data.startPosition, 0d) ?? CheckLanePosition(data.endLinkId, 1, data.endPosition, 0d);
-            if (failure != null)
-                return failure;
-            AddTravelTimeChanges(command, item, data);
-        }
-        return CommitWithResult(command, null);
+        return AddBatchChanges(command, network.TravelTimeMeasurements, ids, "Travel time measurement", ToTravelTimeData, update,
+            data => CheckLanePosition(data.startLinkId, 1, data.startPosition, 0d) ?? CheckLanePosition(data.endLinkId, 1, data.endPosition, 0d), AddTravelTimeChanges)
+            ?? CommitWithResult(command, null);
     }
 
     /// <summary>
@@ -201,20 +179,9 @@ internal sealed partial class NetworkEditor
     internal ValidationResult ChangePtStops(IEnumerable<long> ids, string description, Func<LaneRecord, LinkData, bool> update)
     {
         var command = new ChangeCommand(description);
-        foreach (long id in ids)
-        {
-            LaneRecord item;
-            if (network.BusStopDictionary == null || !network.BusStopDictionary.TryGetValue(id, out item))
-                return ValidationResult.Invalid("Public transport stop " + FormatId(id) + " does not exist.");
-            LinkData data = ToRecord(item);
-            if (!update(item, data))
-                continue;
-            ValidationResult failure = CheckLanePosition(data.linkId, data.laneNumber, data.position, data.length);
-            if (failure != null)
-                return failure;
-            AddPtStopChanges(command, item, data);
-        }
-        return CommitWithResult(command, null);
+        return AddBatchChanges(command, network.BusStopDictionary, ids, "Public transport stop", ToRecord, update,
+            data => CheckLanePosition(data.linkId, data.laneNumber, data.position, data.length), AddPtStopChanges)
+            ?? CommitWithResult(command, null);
     }
 
     internal ValidationResult RenameDetectors(IEnumerable<long> ids, string name)
@@ -273,6 +240,29 @@ internal sealed partial class NetworkEditor
         foreach (VISSIMSignalHead head in network.AllSignalHeads)
             heads[head.ID] = head;
         return RenameEntries(heads, ids, name, "Signal head", item => item.Name, (item, value) => item.Name = value);
+    }
+
+    /// <summary>
+    /// The batch edit shared by the Change* methods: each item's record goes through update, and an
+    /// item update takes is checked and gets its field changes in command. Returns the first failure
+    /// (an unknown id, or a record the check rejects), else null.
+    /// </summary>
+    private ValidationResult AddBatchChanges<TItem, TData>(ChangeCommand command, Dictionary<long, TItem> items, IEnumerable<long> ids, string kind, Func<TItem, TData> toRecord, Func<TItem, TData, bool> update, Func<TData, ValidationResult> check, Action<ChangeCommand, TItem, TData> addChanges)
+    {
+        foreach (long id in ids)
+        {
+            TItem item;
+            if (items == null || !items.TryGetValue(id, out item))
+                return ValidationResult.Invalid(kind + " " + FormatId(id) + " does not exist.");
+            TData data = toRecord(item);
+            if (!update(item, data))
+                continue;
+            ValidationResult failure = check(data);
+            if (failure != null)
+                return failure;
+            addChanges(command, item, data);
+        }
+        return null;
     }
 
     /// <summary>

@@ -63,12 +63,7 @@ internal sealed partial class NetworkEditor
     internal ValidationResult ChangeDetectors(IEnumerable<long> ids, string description, Func<Detector, DetectorData, bool> update)
     {
         var command = new ChangeCommand(description);
-        foreach (long id in ids)
-        {
-            Detector detector;
-            if (network.Detectors == null || !network.Detectors.TryGetValue(id, out detector))
-                return ValidationResult.Invalid("Detector " + FormatId(id) + " does not exist.");
-            var data = new DetectorData
+        return AddBatchChanges(command, network.Detectors, ids, "Detector", detector => new DetectorData
             {
                 id = detector.ID,
                 name = detector.Name ?? string.Empty,
@@ -79,18 +74,16 @@ internal sealed partial class NetworkEditor
                 laneNumber = detector.LaneID,
                 position = detector.Position,
                 length = detector.Length
-            };
-            if (!update(detector, data))
-                continue;
-            ValidationResult failure = CheckLanePosition(data.linkId, data.laneNumber, data.position, data.length);
-            if (failure != null)
-                return failure;
-            command.AddValueChange(value => detector.PortNumber = value, detector.PortNumber, data.portNumber);
-            command.AddValueChange(value => detector.LaneID = value, detector.LaneID, data.laneNumber);
-            command.AddValueChange(value => detector.Position = value, detector.Position, data.position);
-            command.AddValueChange(value => detector.Length = value, detector.Length, data.length);
-        }
-        return Commit(command);
+            }, update,
+            data => CheckLanePosition(data.linkId, data.laneNumber, data.position, data.length),
+            (changes, detector, data) =>
+            {
+                changes.AddValueChange(value => detector.PortNumber = value, detector.PortNumber, data.portNumber);
+                changes.AddValueChange(value => detector.LaneID = value, detector.LaneID, data.laneNumber);
+                changes.AddValueChange(value => detector.Position = value, detector.Position, data.position);
+                changes.AddValueChange(value => detector.Length = value, detector.Length, data.length);
+            })
+            ?? Commit(command);
     }
 
     internal ValidationResult SetLaneChangeDistance(IEnumerable<long> ids, double distance)
