@@ -268,8 +268,8 @@ namespace Views
             // DTA matrices are not filtered here at all.
             if (currentEditorKey == NetworkObjectKind.DTAMatrices) return;
             BrowserSection vmOpt = GetCurrentEditor();
-            // An editor that supplies its own OnActivate filter handles the whole step itself.
-            if (vmOpt.OnActivate != null) { vmOpt.OnActivate(this); return; }
+            // An editor that supplies its own Reload handles the whole step itself.
+            if (vmOpt.Reload != null) { vmOpt.Reload(this); return; }
             if (itemsViewSource == null || itemsViewSource.View == null) return;   // not loaded yet — bail early
             // Edits are committed before the view filter changes, because WPF throws if a view is
             // refreshed during an edit transaction.

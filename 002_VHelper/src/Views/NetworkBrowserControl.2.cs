@@ -162,7 +162,7 @@ namespace Views
 				Predicate = (predicate ?? ((NetworkBrowserControl.TypeCache<T>.Predicate != null) ? NetworkBrowserControl.TypeCache<T>.Predicate : (NetworkBrowserControl.TypeCache<T>.Predicate = new Func<object, bool>(NetworkBrowserControl.TypeCache<T>.Instance.IsT0)))),
 				CountSelector = new Func<NetworkBrowserControl, int>(valueSource.CountItems),
 				ItemsSelector = (itemsSelector ?? new Func<NetworkBrowserControl, IEnumerable>(valueSource.ListItems)),
-				Keywords = (sortProperties ?? new string[]
+				KeyColumns = (sortProperties ?? new string[]
 				{
 					"Name"
 				}),
@@ -208,8 +208,7 @@ namespace Views
 		private static void ApplyColorRules(ObjectPanel panel)
 		{
 			panel.SetShowObjectsAccessors((NetworkBrowserControl.DelegateCache.GetBoolA != null) ? NetworkBrowserControl.DelegateCache.GetBoolA : (NetworkBrowserControl.DelegateCache.GetBoolA = new Func<bool>(NetworkBrowserControl.DelegateCache.Instance.autl)), (NetworkBrowserControl.DelegateCache.SetBoolA != null) ? NetworkBrowserControl.DelegateCache.SetBoolA : (NetworkBrowserControl.DelegateCache.SetBoolA = new Action<bool>(NetworkBrowserControl.DelegateCache.Instance.ajug)));
-			// No colour setter is passed here, only a getter and the "CornerRadius" argument.
-			panel.SetObjectColorAccessors((NetworkBrowserControl.DelegateCache.GetColorA != null) ? NetworkBrowserControl.DelegateCache.GetColorA : (NetworkBrowserControl.DelegateCache.GetColorA = new Func<Color>(NetworkBrowserControl.DelegateCache.Instance.autm)), null, "CornerRadius");
+			ApplyLinkObjectColor(panel);
 			panel.SetLabelAccessors((NetworkBrowserControl.DelegateCache.ajnd != null) ? NetworkBrowserControl.DelegateCache.ajnd : (NetworkBrowserControl.DelegateCache.ajnd = new Func<bool>(NetworkBrowserControl.DelegateCache.Instance.ajuh)), (NetworkBrowserControl.DelegateCache.SetBoolB != null) ? NetworkBrowserControl.DelegateCache.SetBoolB : (NetworkBrowserControl.DelegateCache.SetBoolB = new Action<bool>(NetworkBrowserControl.DelegateCache.Instance.ajuh)), (NetworkBrowserControl.DelegateCache.GetBoolC != null) ? NetworkBrowserControl.DelegateCache.GetBoolC : (NetworkBrowserControl.DelegateCache.GetBoolC = new Func<bool>(NetworkBrowserControl.DelegateCache.Instance.ajui)), (NetworkBrowserControl.DelegateCache.ajng != null) ? NetworkBrowserControl.DelegateCache.ajng : (NetworkBrowserControl.DelegateCache.ajng = new Action<bool>(NetworkBrowserControl.DelegateCache.Instance.ajui)), (NetworkBrowserControl.DelegateCache.GetColorB != null) ? NetworkBrowserControl.DelegateCache.GetColorB : (NetworkBrowserControl.DelegateCache.GetColorB = new Func<Color>(NetworkBrowserControl.DelegateCache.Instance.auto)), (NetworkBrowserControl.DelegateCache.SetColorA != null) ? NetworkBrowserControl.DelegateCache.SetColorA : (NetworkBrowserControl.DelegateCache.SetColorA = new Action<Color>(NetworkBrowserControl.DelegateCache.Instance.ajug)));
 		}
 
@@ -243,7 +242,7 @@ namespace Views
 				{
 					result = new TimedSample2
 					{
-						Zone = new Rect?(network.GetBounds(route))
+						Zone = network.GetBounds(route)
 					};
 				}
 				else
@@ -634,15 +633,15 @@ namespace Views
 		private void AttachMouseSelection(DataGrid grid, Action onComplete)
 		{
 			NetworkBrowserControl.GridMouseSelector selector = new NetworkBrowserControl.GridMouseSelector();
-			selector.ajag = grid;
+			selector.grid = grid;
 			selector.onComplete = onComplete;
 			selector.owner = this;
 			selector.pendingItems = null;
-			selector.ajak = null;
-			selector.ajal = null;
-			selector.ajam = new Action<List<object>>(selector.SyncSelection);
-			selector.ajag.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(selector.ajap);
-			selector.ajag.AddHandler(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(selector.FlushPendingSelection), true);
+			selector.clickedItems = null;
+			selector.cell = null;
+			selector.selectAction = new Action<List<object>>(selector.SyncSelection);
+			selector.grid.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(selector.ajap);
+			selector.grid.AddHandler(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(selector.FlushPendingSelection), true);
 		}
 
 		/// <summary>

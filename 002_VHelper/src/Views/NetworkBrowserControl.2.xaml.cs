@@ -100,16 +100,16 @@ namespace Views
                 var a1 = a.Count;
                 // The singular format is used only for a count of exactly 1; zero and larger
                 // counts take the plural format.
-                var a2 = 1 == a1 ? GetCurrentEditor().Format : GetCurrentEditor().PluralFormat;
+                var a2 = 1 == a1 ? GetCurrentEditor().Format : GetCurrentEditor().AltFormat;
                 // Kinds with a custom loader do not use itemsViewSource, so their filtered count
                 // falls back to the panel total.
-                var a3 = GetCurrentEditor().CustomLoader == null ? itemsViewSource?.View : null;
+                var a3 = GetCurrentEditor().Reload == null ? itemsViewSource?.View : null;
                 // Enumerating a filtered view counts only the rows that pass the filter. For
                 // example, 40 items with a filter that leaves 12 give a4 = 12 and a1 = 40.
                 var a4 = (a3 == null || a3.Filter == null) ? a1 : a3.Cast<object>().Count();
                 // When nothing is filtered out, the shorter format gets the count and unit.
                 // Otherwise the second format gets shown, total and plural unit, such as 12, 40.
-                CountText.Text = a4 == a1 ? string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924547729), a1, a2) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924310475), a4, a1, GetCurrentEditor().PluralFormat);
+                CountText.Text = a4 == a1 ? string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924547729), a1, a2) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924310475), a4, a1, GetCurrentEditor().AltFormat);
             }
         }
 
@@ -201,7 +201,7 @@ namespace Views
         {
             // Columns are rebuilt only for grid-based kinds that have a column factory; DTA
             // matrices and custom loaders go straight to the content refresh.
-            if (currentEditorKey != NetworkObjectKind.DTAMatrices && GetCurrentEditor().CustomLoader == null && GetCurrentEditor().ColumnFactory != null)
+            if (currentEditorKey != NetworkObjectKind.DTAMatrices && GetCurrentEditor().Reload == null && GetCurrentEditor().ColumnsSelector != null)
             {
                 ResetGridColumns();
             }
@@ -221,9 +221,9 @@ namespace Views
             dynamicColumn = null;
             var a = GetCurrentEditor();
             ItemsGrid.IsReadOnly = !a.IsReadOnly();
-            if (a.ColumnFactory != null)
+            if (a.ColumnsSelector != null)
             {
-                AddColumns(a.ColumnFactory(this));
+                AddColumns(a.ColumnsSelector(this));
             }
 
             if (a.SelectOnReset)
@@ -480,11 +480,11 @@ namespace Views
 
             var a = GetCurrentEditor();
             scope.sortInfo = a;
-            if (a.CustomLoader != null)
+            if (a.Reload != null)
             {
                 ItemsGrid.ItemsSource = null;
                 itemsViewSource = null;
-                a.CustomLoader(this);
+                a.Reload(this);
                 UpdateElementVisibility();
                 refreshPending = false;
                 return;

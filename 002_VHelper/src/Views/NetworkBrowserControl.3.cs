@@ -207,7 +207,7 @@ namespace Views
 
 		private bool HasActiveSelection()
 		{
-			return GetCurrentEditor().Selection != null;
+			return GetCurrentEditor().Source != null;
 		}
 
 		private string GetActiveSelectionName()
@@ -219,7 +219,7 @@ namespace Views
 		{
 			// The network is passed as it is, so the editor's Source sees null when no network is
 			// loaded.
-			return GetCurrentEditor().Source.Invoke(network);
+			return GetCurrentEditor().Source.GetItems(network);
 		}
 
 		internal static long GetItemNumber(object item)

@@ -591,6 +591,22 @@ namespace Views
                 if (pending != null)
                     selectAction(pending);
             }
+
+            /// <summary>
+            /// A plain press on a row that is part of a multiple selection keeps that selection:
+            /// the selected items are held as pending, and FlushPendingSelection puts back what the
+            /// grid's own handling of the press drops.
+            /// </summary>
+            internal void ajap(object sender, MouseButtonEventArgs e)
+            {
+                pendingItems = null;
+                cell = FindVisualAncestor<DataGridCell>(e.OriginalSource as DependencyObject, grid);
+                if (cell == null || Keyboard.Modifiers != ModifierKeys.None)
+                    return;
+                clickedItems = grid.SelectedItems.Cast<object>().ToList();
+                if (clickedItems.Count > 1 && clickedItems.Contains(cell.DataContext))
+                    pendingItems = clickedItems;
+            }
         }
 
         private sealed class ColumnFormatScope
@@ -723,7 +739,7 @@ namespace Views
 
                 // Each sort path is added ascending, in the section's order, which makes the first
                 // path the primary key.
-                foreach (string path in sortInfo.SortPaths)
+                foreach (string path in sortInfo.KeyColumns)
                     owner.ItemsGrid.Items.SortDescriptions.Add(new SortDescription(path, ListSortDirection.Ascending));
             }
         }

@@ -414,7 +414,7 @@ namespace Views
 				selectedLinkIds.Add(roadID);
 				// In other kinds only the id list changes; in ConflictAreas the grid selection is
 				// cleared too, so it doesn't show items that no longer fit.
-				if (currentEditorKey != NetworkObjectKind.NetworkObjects)
+				if (currentEditorKey != NetworkObjectKind.LinkConnectors)
 				{
 					if (currentEditorKey == NetworkObjectKind.ConflictAreas)
 					{
@@ -469,7 +469,7 @@ namespace Views
 			}
 			// Road selection needs the NetworkObjects entry; if the current scope doesn't offer
 			// it, nothing changes and false is returned.
-			ObjectPanel panel = sourceItems.FirstOrDefault((ObjectPanel item) => item.Type == NetworkObjectKind.NetworkObjects);
+			ObjectPanel panel = sourceItems.FirstOrDefault((ObjectPanel item) => item.Type == NetworkObjectKind.LinkConnectors);
 			bool noPanel = panel == null;
 			if (noPanel)
 			{
@@ -600,7 +600,7 @@ namespace Views
 			BrowserSection section = Sections.FirstOrDefault((Func<BrowserSection, bool>)lookup.MatchesTarget);
 			// When no section matches, mode is set to NetworkObjects only to fill the out
 			// parameter; the false return tells the caller to ignore it.
-			mode = ((section != null) ? section.Kind : NetworkObjectKind.NetworkObjects);
+			mode = ((section != null) ? section.Kind : NetworkObjectKind.LinkConnectors);
 			return section != null;
 		}
 
@@ -612,7 +612,7 @@ namespace Views
 			selectedLinkIds.Clear();
 			// The grid is cleared only where it holds the selection itself: the road and
 			// conflict-area kinds, or when another kind has an active selection.
-			if (currentEditorKey == NetworkObjectKind.NetworkObjects || currentEditorKey == NetworkObjectKind.ConflictAreas || HasActiveSelection())
+			if (currentEditorKey == NetworkObjectKind.LinkConnectors || currentEditorKey == NetworkObjectKind.ConflictAreas || HasActiveSelection())
 			{
 				ClearGridSelection();
 			}
@@ -798,7 +798,7 @@ namespace Views
 			}
 			// Roads that were replaced in the network are restored by id, because the old road
 			// objects no longer equal the new ones.
-			if (currentEditorKey == NetworkObjectKind.NetworkObjects && HasLinkConnectorChanges())
+			if (currentEditorKey == NetworkObjectKind.LinkConnectors && HasLinkConnectorChanges())
 			{
 				RestoreRoadSelection();
 			}
@@ -951,15 +951,15 @@ namespace Views
 			}
 			else if (isCurrent)
 			{
-				// The section's ReloadHandler comes first, then its RefreshHandler; without either
+				// The section's Reload comes first, then its Reset; without either
 				// the columns and contents are rebuilt.
-				if (section.ReloadHandler != null)
+				if (section.Reload != null)
 				{
-					section.ReloadHandler(this);
+					section.Reload(this);
 				}
-				else if (section.RefreshHandler != null)
+				else if (section.Reset != null)
 				{
-					section.RefreshHandler(this);
+					section.Reset(this);
 				}
 				else
 				{
@@ -1214,7 +1214,7 @@ namespace Views
 		private static void InvokeTypeHandler(ObjectPanel panel)
 		{
 			// Sections without ConfigurePanel leave the entry unchanged.
-			GetEditor(panel.Type).ConfigurePanel?.Invoke(panel);
+			GetEditor(panel.Type).OnSelect?.Invoke(panel);
 		}
 
 		/// <summary>

@@ -79,16 +79,16 @@ namespace Views
             public Func<object, bool> Predicate;
             public Func<NetworkBrowserControl, int> CountSelector;
             public Func<NetworkBrowserControl, IEnumerable> ItemsSelector;
-            public Action<NetworkBrowserControl> OnActivate;
-            public Action<NetworkBrowserControl> OnDeactivate;
+            public Action<NetworkBrowserControl> Reload;
+            public Action<NetworkBrowserControl> Reset;
             public Action<NetworkBrowserControl, bool> OnSetFlag;
             public Func<NetworkBrowserControl, FrameworkElement> ContentFactory;
             public Func<NetworkBrowserControl, FrameworkElement[]> ToolbarFactory;
             public bool Visible = true;
             public Func<NetworkBrowserControl, DataGrid> GridSelector;
             public string Format = LocalizedStrings.GetString(1924508765);
-            public string UnitText = LocalizedStrings.GetString(1924286027);
-            public string[] Keywords = new string[0];
+            public string AltFormat = LocalizedStrings.GetString(1924286027);
+            public string[] KeyColumns = new string[0];
             public Func<NetworkBrowserControl, IEnumerable<ColumnSpec>> ColumnsSelector;
             public bool IsEditable;
             public Func<object, string> TextSelector;
@@ -98,6 +98,8 @@ namespace Views
             public ColumnHandler Handler;
             public ShowMode DisplayMode = ShowMode.None;
             public Func<VISSIMNetwork, object, TimedSample2> SampleFactory;
+            /// <summary>Whether the selection is read again after the columns are rebuilt; no section asks for it.</summary>
+            public bool SelectOnReset;
 
             public bool HasSource()
             {
@@ -127,9 +129,9 @@ namespace Views
 
             public bool IsReadOnly()
             {
-                // A section with kind None, or with a column handler assigned, is treated as
-                // read-only whatever IsEditable says.
-                return Kind == NetworkObjectKind.None || Handler != null;
+                // The links and connectors section, or a section with a column handler assigned,
+                // counts here whatever IsEditable says.
+                return Kind == NetworkObjectKind.LinkConnectors || Handler != null;
             }
         }
     }

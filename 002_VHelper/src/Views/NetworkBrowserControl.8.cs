@@ -121,12 +121,12 @@ namespace Views
     {
       internal int CountItems(NetworkBrowserControl a)
       {
-        return this.Source.aasi(a.network).Count<T0>();
+        return this.Source.GetTypedItems(a.network).Count<T0>();
       }
 
       internal IEnumerable ListItems(NetworkBrowserControl a)
       {
-        return System.Linq.Enumerable.ToList<T0>(this.Source.aasi(a.network));
+        return System.Linq.Enumerable.ToList<T0>(this.Source.GetTypedItems(a.network));
       }
 
       /// <summary>

@@ -470,6 +470,436 @@ namespace Views
             internal ValidationResult TransitLineTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameBusLines(ids, text);
 
             internal ValidationResult SignalHeadTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameSignalHeads(ids, text);
+
+            internal ValidationResult NodeTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenameNodes(ids, text);
+
+            internal ValidationResult PavementMarkingTextStep(NetworkEditor editor, List<long> ids, string text) => editor.RenamePavementMarkings(ids, text);
+
+            // ---- The sections' keys ----
+
+            internal NetworkObjectKind GetBrowserSectionKind(BrowserSection a) => a.Kind;
+
+            // ---- Columns of the sections listed in the main grid ----
+            // Each section shows its number, its name (edited through its text step) and, for the
+            // objects placed on a link, the lane and the position (edited through its double
+            // step) and the length (edited through its second double step).
+
+            internal IEnumerable<ColumnSpec> GetDesiredSpeedDecisionColumns(NetworkBrowserControl a) => a.BuildPlacedColumns("LaneDisplay", "Distance", null, false, CreateFullSpec("Start", "StartTime", 70.0, null, null), CreateFullSpec("End", "EndTimeDisplay", 70.0, null, null), CreateFullSpec("Vehicle classes", "VehicleClassesDisplay", 110.0, null, null));
+
+            internal IEnumerable<ColumnSpec> GetReducedSpeedAreaColumns(NetworkBrowserControl a) => a.BuildPlacedColumns("LaneDisplay", "Position", "Length", false, CreateFullSpec("Start", "StartTime", 70.0, null, null), CreateFullSpec("End", "EndTimeDisplay", 70.0, null, null), CreateFullSpec("Vehicle classes", "VehicleClassesDisplay", 110.0, null, null));
+
+            internal IEnumerable<ColumnSpec> GetConflictAreaColumns(NetworkBrowserControl a) => new[]
+            {
+                CreateFullSpec("No.", "ID", 70.0, null, null),
+                CreateFullSpec("Link 1", "Link1", 70.0, null, null),
+                CreateFullSpec("Link 2", "Link2", 70.0, null, null),
+                CreateFullSpec("Status", "StatusDisplayName", 110.0, null, null)
+            };
+
+            internal IEnumerable<ColumnSpec> GetPriorityRuleColumns(NetworkBrowserControl a) => a.BuildPlacedColumns("LaneDisplay", null, null, false, CreateFullSpec("Vehicle classes", "VehicleClassesDisplay", 110.0, null, null), CreateFullSpec("Signal condition", "SignalConditionDisplay", 110.0, null, null), CreateFullSpec("Conflict markers", "ConflictMarkerCount", 80.0, null, null));
+
+            internal IEnumerable<ColumnSpec> GetStopSignColumns(NetworkBrowserControl a) => a.BuildInputSettings();
+
+            internal IEnumerable<ColumnSpec> GetSignalHeadColumns(NetworkBrowserControl a) => a.BuildSignalHeadRows();
+
+            internal IEnumerable<ColumnSpec> GetDetectorColumns(NetworkBrowserControl a) => a.BuildPlacedColumns("LaneDisplay", "Position", "Length", true, CreateFullSpec("Type", "TypeDisplay", 90.0, null, null), CreateFullSpec("Port", "PortNumber", 60.0, null, null));
+
+            internal IEnumerable<ColumnSpec> GetVehicleAttributeDecisionColumns(NetworkBrowserControl a) => a.BuildPlacedColumns("LaneDisplay", "Position", null, false, CreateFullSpec("Vehicle classes", "VehicleClassesDisplay", 110.0, null, null), CreateFullSpec("Attribute", "TargetAttribute", 110.0, null, null), CreateFullSpec("Assignment", "ValueAssignTypeDisplay", 100.0, null, null));
+
+            internal IEnumerable<ColumnSpec> GetParkingLotColumns(NetworkBrowserControl a) => a.BuildPlacedColumns("LaneDisplay", "Position", "Length", false, CreateFullSpec("Type", "LotTypeDisplay", 100.0, null, null), CreateFullSpec("Zone", "ZoneID", 60.0, null, null), CreateFullSpec("Capacity", "Capacity", 70.0, null, null));
+
+            internal IEnumerable<ColumnSpec> GetBusStopColumns(NetworkBrowserControl a) => a.BuildPlacedColumns("LaneDisplay", "Position", "Length", false);
+
+            internal IEnumerable<ColumnSpec> GetTransitLineColumns(NetworkBrowserControl a) => a.BuildPlacedColumns(null, null, null, false, CreateFullSpec("Vehicle type", "VehicleTypeDisplay", 110.0, null, null), CreateFullSpec("Start link", "StartLinkID", 70.0, null, null), CreateFullSpec("End link", "EndLinkID", 70.0, null, null), CreateFullSpec("Departures", "DepartureCount", 80.0, null, null));
+
+            internal IEnumerable<ColumnSpec> GetNodeColumns(NetworkBrowserControl a) => a.BuildPlacedColumns(null, null, null, false, CreateFullSpec("Signalized", "IsSignalIntersection", 80.0, null, null));
+
+            internal IEnumerable<ColumnSpec> GetDataCollectionPointColumns(NetworkBrowserControl a) => a.BuildPlacedColumns(null, "PositionDistance", null, false, CreateFullSpec("Link", "LinkID", 70.0, null, null), CreateFullSpec("Lane", "LaneID", 50.0, null, null));
+
+            internal IEnumerable<ColumnSpec> GetTravelTimeMeasurementColumns(NetworkBrowserControl a) => a.BuildPlacedColumns(null, null, null, false, CreateFullSpec("Start link", "StartLinkID", 70.0, null, null), CreateFullSpec("Start position", "StartLinkPos", 90.0, null, null), CreateFullSpec("End link", "EndLinkID", 70.0, null, null), CreateFullSpec("End position", "EndLinkPos", 90.0, null, null));
+
+            internal IEnumerable<ColumnSpec> GetQueueCounterColumns(NetworkBrowserControl a) => a.BuildPlacedColumns(null, "Distance", null, false, CreateFullSpec("Link", "LinkConnectorID", 70.0, null, null));
+
+            internal IEnumerable<ColumnSpec> GetSectionColumns(NetworkBrowserControl a) => a.BuildPlacedColumns(null, null, null, false, CreateFullSpec("Level", "Level", 60.0, null, null), CreateFullSpec("Display type", "DisplayTypeID", 80.0, null, null));
+
+            internal IEnumerable<ColumnSpec> GetPavementMarkingColumns(NetworkBrowserControl a) => a.BuildPlacedColumns("LaneDisplay", "Position", "Length", false, CreateFullSpec("Type", "TypeDisplay", 90.0, null, null), CreateFullSpec("Direction", "ArrowDirDisplay", 90.0, null, null));
+
+            internal IEnumerable<ColumnSpec> GetObstacleColumns(NetworkBrowserControl a) => a.BuildPlacedColumns(null, null, null, false, CreateFullSpec("Level", "Level", 60.0, null, null), CreateFullSpec("Height", "Height", 70.0, null, null));
+
+            internal IEnumerable<ColumnSpec> GetDtaPathColumns(NetworkBrowserControl a) => a.BuildPlacedColumns(null, null, null, false, CreateFullSpec("From", "FromPNR", 70.0, null, null), CreateFullSpec("To", "ToPNR", 70.0, null, null), CreateFullSpec("Links", "EdgeSequence", 200.0, null, null));
+
+            internal IEnumerable<ColumnSpec> GetVissimZoneColumns(NetworkBrowserControl a) => new[]
+            {
+                CreateFullSpec("No.", "ID", 70.0, null, null),
+                CreateFullSpec("Name", "Name", 160.0, null, null)
+            };
+
+            internal IEnumerable<ColumnSpec> GetCorridorOdZoneColumns(NetworkBrowserControl a) => new[]
+            {
+                CreateFullSpec("Corridor", "Corridor", 120.0, null, null),
+                CreateFullSpec("Corridor type", "CorridorType", 90.0, null, null),
+                CreateFullSpec("Zone", "ZoneID", 60.0, null, null),
+                CreateFullSpec("StreetLight zone", "StreetLightZone", 110.0, null, null),
+                CreateFullSpec("Zone type", "ZoneType", 90.0, null, null),
+                CreateFullSpec("Description", "Description", 160.0, null, null),
+                CreateFullSpec("Link", "Link", 70.0, null, null)
+            };
+
+            internal IEnumerable<ColumnSpec> GetImportedLinkCountColumns(NetworkBrowserControl a) => a.SelectColumnItems();
+
+            internal IEnumerable<ColumnSpec> GetImportedTurningCountColumns(NetworkBrowserControl a) => a.SelectStringItems();
+
+            internal IEnumerable<ColumnSpec> GetImportedStreetLightOdColumns(NetworkBrowserControl a) => new[]
+            {
+                CreateFullSpec("Origin", "OriginZone", 90.0, null, null),
+                CreateFullSpec("Destination", "DestinationZone", 90.0, null, null),
+                CreateFullSpec("Day type", "DayType", 80.0, null, null),
+                CreateFullSpec("Day part", "DayPart", 80.0, null, null),
+                CreateFullSpec("Trips", "Trips", 80.0, null, null)
+            };
+
+            // ---- Row values (the texts a row is found and copied by) ----
+
+            internal object[] GetDesiredSpeedDecisionValues(LaneSpeedRecord a) => new object[] { a.ID, a.Name, a.LaneDisplay, a.Distance, a.VehicleClassesDisplay };
+
+            internal object[] GetReducedSpeedAreaValues(LaneSegment a) => new object[] { a.ID, a.Name, a.LaneDisplay, a.Position, a.Length, a.VehicleClassesDisplay };
+
+            internal object[] GetConflictAreaValues(LinkSettings a) => new object[] { a.ID, a.Link1, a.Link2, a.StatusDisplayName };
+
+            internal object[] GetPriorityRuleValues(VISSIMPriorityRule a) => new object[] { a.ID, a.Name, a.LaneDisplay, a.Position, a.VehicleClassesDisplay, a.SignalConditionDisplay };
+
+            internal object[] GetStopSignValues(VISSIMStopSign a) => new object[] { a.ID, a.Name, a.LaneDisplay, a.Distance, a.SignalGroupDisplay };
+
+            internal object[] GetSignalHeadValues(VISSIMSignalHead a) => new object[] { a.ID, a.Name, a.LaneDisplay, a.Distance, a.SignalGroupDisplay, a.TypeDisplay };
+
+            internal object[] GetDetectorValues(Detector a) => new object[] { a.ID, a.Name, a.LaneDisplay, a.Position, a.Length, a.TypeDisplay, a.PortNumber };
+
+            internal object[] GetVehicleAttributeDecisionValues(VISSIMVehicleAttributeDecision a) => new object[] { a.ID, a.Name, a.LaneDisplay, a.Position, a.VehicleClassesDisplay, a.TargetAttribute };
+
+            internal object[] GetParkingLotValues(VISSIMParkingLot a) => new object[] { a.ID, a.Name, a.LaneDisplay, a.Position, a.Length, a.LotTypeDisplay, a.ZoneID, a.Capacity };
+
+            internal object[] GetBusStopValues(LaneRecord a) => new object[] { a.ID, a.Name, a.LaneDisplay, a.Position, a.Length };
+
+            internal object[] GetTransitLineValues(VehicleRoute a) => new object[] { a.ID, a.Name, a.VehicleTypeDisplay, a.StartLinkID, a.EndLinkID, a.DepartureCount };
+
+            internal object[] GetDataCollectionPointValues(VISSIMDataCollectionPoint a) => new object[] { a.ID, a.Name, a.LinkID, a.LaneID, a.PositionDistance };
+
+            internal object[] GetTravelTimeMeasurementValues(TravelTimeMeasurement a) => new object[] { a.ID, a.Name, a.StartLinkID, a.StartLinkPos, a.EndLinkID, a.EndLinkPos };
+
+            internal object[] GetQueueCounterValues(LinkConnector a) => new object[] { a.ID, a.Name, a.LinkConnectorID, a.Distance };
+
+            internal object[] GetSectionValues(MapElement a) => new object[] { a.ID, a.Name, a.Level, a.DisplayTypeID };
+
+            internal object[] GetPavementMarkingValues(LaneInfo a) => new object[] { a.ID, a.Name, a.LaneDisplay, a.Position, a.Length, a.TypeDisplay, a.ArrowDirDisplay };
+
+            internal object[] GetObstacleValues(ElevatedObstacle a) => new object[] { a.ID, a.Name, a.Level, a.Height };
+
+            internal object[] GetDtaPathValues(global::Route a) => new object[] { a.ID, a.FromPNR, a.ToPNR, a.EdgeSequence };
+
+            internal object[] GetLinkConnectorValues(RoadElement a) => new object[] { a.ID, a.Name };
+
+            internal object[] GetImportedLinkCountValues(ImportedLinkCountBrowserRow a) => new object[] { a.ID, a.Name };
+
+            internal object[] GetImportedTurningCountValues(ImportedTurningCountBrowserRow a) => new object[] { a.NodeID, a.Name };
+
+            internal object[] GetImportedStreetLightOdValues(ImportedStreetLightODBrowserRow a) => new object[] { a.OriginZone, a.DestinationZone, a.DayType, a.DayPart, a.Trips };
+
+            // ---- Position and length edits (the double steps) ----
+
+            internal ValidationResult DesiredSpeedDecisionDoubleStep(NetworkEditor editor, List<long> ids, double value) => editor.SetPositions(editor.GetNetwork().DesiredSpeedDecisions, ids, "desired speed decision", value);
+
+            internal ValidationResult ReducedSpeedAreaDoubleStep(NetworkEditor editor, List<long> ids, double value) => editor.SetPositions(editor.GetNetwork().RSAs, ids, "reduced speed area", value);
+
+            internal ValidationResult ReducedSpeedAreaDoubleStep2(NetworkEditor editor, List<long> ids, double value) => editor.SetLengths(editor.GetNetwork().RSAs, ids, "reduced speed area", value);
+
+            internal ValidationResult StopSignDoubleStep(NetworkEditor editor, List<long> ids, double value) => editor.SetPositions(editor.GetNetwork().StopSigns, ids, "stop sign", value);
+
+            internal ValidationResult SignalHeadDoubleStep(NetworkEditor editor, List<long> ids, double value) => editor.SetPositions(editor.GetNetwork().AllSignalHeads.ToDictionary(h => h.ID), ids, "signal head", value);
+
+            internal ValidationResult DetectorDoubleStep(NetworkEditor editor, List<long> ids, double value) => editor.SetPositions(editor.GetNetwork().Detectors, ids, "detector", value);
+
+            internal ValidationResult DetectorDoubleStep2(NetworkEditor editor, List<long> ids, double value) => editor.SetLengths(editor.GetNetwork().Detectors, ids, "detector", value);
+
+            /// <summary>The detector grid's integer column is the lane (LaneNumberScope writes it).</summary>
+            internal ValidationResult DetectorIntStep(NetworkEditor editor, List<long> ids, int value)
+            {
+                LaneNumberScope scope = new LaneNumberScope();
+                scope.laneNumber = value;
+                return editor.ChangeDetectors(ids, "Set detector lane", scope.ApplyLaneNumber);
+            }
+
+            internal ValidationResult VehicleAttributeDecisionDoubleStep(NetworkEditor editor, List<long> ids, double value) => editor.SetPositions(editor.GetNetwork().VehicleAttributeDecisions, ids, "vehicle attribute decision", value);
+
+            internal ValidationResult ParkingLotDoubleStep(NetworkEditor editor, List<long> ids, double value) => editor.SetPositions(editor.GetNetwork().ParkingLots, ids, "parking lot", value);
+
+            internal ValidationResult ParkingLotDoubleStep2(NetworkEditor editor, List<long> ids, double value) => editor.SetLengths(editor.GetNetwork().ParkingLots, ids, "parking lot", value);
+
+            internal ValidationResult BusStopDoubleStep(NetworkEditor editor, List<long> ids, double value) => editor.SetPositions(editor.GetNetwork().BusStopDictionary, ids, "public transport stop", value);
+
+            internal ValidationResult BusStopDoubleStep2(NetworkEditor editor, List<long> ids, double value) => editor.SetLengths(editor.GetNetwork().BusStopDictionary, ids, "public transport stop", value);
+
+            internal ValidationResult DataCollectionPointDoubleStep(NetworkEditor editor, List<long> ids, double value) => editor.SetPositions(editor.GetNetwork().DCPsDictionary, ids, "data collection point", value);
+
+            internal ValidationResult QueueCounterDoubleStep(NetworkEditor editor, List<long> ids, double value) => editor.SetPositions(editor.GetNetwork().QueueCounters, ids, "queue counter", value);
+
+            internal ValidationResult PavementMarkingDoubleStep(NetworkEditor editor, List<long> ids, double value) => editor.SetPositions(editor.GetNetwork().PavementMarkings?.Values.ToDictionary(m => (long)m.ID), ids, "pavement marking", value);
+
+            internal ValidationResult PavementMarkingDoubleStep2(NetworkEditor editor, List<long> ids, double value) => editor.SetLengths(editor.GetNetwork().PavementMarkings?.Values.ToDictionary(m => (long)m.ID), ids, "pavement marking", value);
+
+            // ---- Deletions (the Delete button's step) ----
+
+            internal ValidationResult DesiredSpeedDecisionStep(NetworkEditor editor, List<long> ids) => editor.DeleteDesiredSpeedDecisions(ids);
+
+            internal ValidationResult ReducedSpeedAreaStep(NetworkEditor editor, List<long> ids) => editor.DeleteReducedSpeedAreas(ids);
+
+            internal ValidationResult PriorityRuleStep(NetworkEditor editor, List<long> ids) => editor.DeletePriorityRules(ids);
+
+            internal ValidationResult StopSignStep(NetworkEditor editor, List<long> ids) => editor.DeleteStopSigns(ids);
+
+            internal ValidationResult SignalHeadStep(NetworkEditor editor, List<long> ids) => editor.DeleteSignalHeads(ids);
+
+            internal ValidationResult DetectorStep(NetworkEditor editor, List<long> ids) => editor.DeleteDetectors(ids);
+
+            internal ValidationResult VehicleAttributeDecisionStep(NetworkEditor editor, List<long> ids) => editor.DeleteVehicleAttributeDecisions(ids);
+
+            internal ValidationResult ParkingLotStep(NetworkEditor editor, List<long> ids) => editor.DeleteParkingLots(ids);
+
+            internal ValidationResult BusStopStep(NetworkEditor editor, List<long> ids) => editor.DeletePtStops(ids);
+
+            internal ValidationResult TransitLineStep(NetworkEditor editor, List<long> ids) => editor.DeleteBusLines(ids);
+
+            internal ValidationResult NodeStep(NetworkEditor editor, List<long> ids) => editor.DeleteNodes(ids);
+
+            internal ValidationResult DataCollectionPointStep(NetworkEditor editor, List<long> ids) => editor.DeleteDataCollectionPoints(ids);
+
+            internal ValidationResult TravelTimeMeasurementStep(NetworkEditor editor, List<long> ids) => editor.DeleteTravelTimeMeasurements(ids);
+
+            internal ValidationResult QueueCounterStep(NetworkEditor editor, List<long> ids) => editor.DeleteQueueCounters(ids);
+
+            internal ValidationResult SectionStep(NetworkEditor editor, List<long> ids) => editor.DeleteSections(ids);
+
+            internal ValidationResult PavementMarkingStep(NetworkEditor editor, List<long> ids) => editor.DeletePavementMarkings(ids);
+
+            internal ValidationResult ObstacleStep(NetworkEditor editor, List<long> ids) => editor.DeleteObstacles(ids);
+
+            // ---- Object and label colours ----
+
+            /// <summary>Stop signs, priority rules and vehicle attribute decisions label in their own colour.</summary>
+            internal Color GetStopSignColor() => NetworkPalette.StopSign;
+
+            internal Color GetPriorityRuleColor() => NetworkPalette.BrightRed;
+
+            internal Color GetVehicleAttributeDecisionColor() => NetworkPalette.VehicleAttributeDecision;
+
+            internal Color GetPavementMarkingColor() => NetworkPalette.PavementMarking;
+
+            /// <summary>Conflict areas: the colour of the connectors' style, whose source they are.</summary>
+            internal void ApplyConflictAreaColorRules(ObjectPanel a) => CreateColorRule(() => Settings.Default.ShowConflictArea, Color.FromRgb(191, 0, 0), () => Settings.Default.ShowConflictAreaLabels, () => Color.FromRgb(191, 0, 0))(a);
+
+            internal void ApplyTransitLineColorRules(ObjectPanel a) => CreateColorRule(() => Settings.Default.ShowTransitLines, Settings.Default.TransitLinePathColor, () => Settings.Default.ShowTransitLineLabels, () => Settings.Default.TransitLinePathColor)(a);
+
+            internal void ApplyTravelTimeMeasurementColorRules(ObjectPanel a) => CreateColorRule(() => Settings.Default.ShowTravelTimeMeasurements, NetworkPalette.LightPink, () => Settings.Default.ShowTravelTimeMeasurementLabels, () => Settings.Default.TTLabelColor)(a);
+
+            internal void ApplyRoutingDecisionColorRules(ObjectPanel a) => CreateColorRule(() => Settings.Default.ShowRouting, NetworkPalette.SecondaryMaroon, () => Settings.Default.ShowRoutingLabels, () => Settings.Default.RoutingLabelColor)(a);
+
+            /// <summary>Obstacles: the colour of the style of their source (ConflictMarkerRules.VehicleCompositions).</summary>
+            internal void ApplyObstacleColorRules(ObjectPanel a) => CreateColorRule(() => Settings.Default.ShowObstacle, NetworkPalette.Gray, () => Settings.Default.ShowObstacleLabels, () => NetworkPalette.Gray)(a);
+
+            /// <summary>Sections have no label; their colour is the section colour setting.</summary>
+            internal void ApplySectionColorRules(ObjectPanel a)
+            {
+                a.SetShowObjectsAccessors(() => Settings.Default.ShowSection, value => Settings.Default.ShowSection = value);
+                a.SetObjectColorAccessors(() => Settings.Default.SectionColor, value => Settings.Default.SectionColor = value, null);
+            }
+
+            /// <summary>DTA paths have no visibility flag, only their path colour.</summary>
+            internal void ApplyDtaPathColorRules(ObjectPanel a) => a.SetObjectColorAccessors(() => Settings.Default.DtaPathColor, value => Settings.Default.DtaPathColor = value, null);
+
+            internal Brush GetRoutingDecisionBrush() => NetworkPalette.GetCachedBrush(Settings.Default.RoutingLabelColor, 0.5);
+
+            internal Brush GetTravelTimeMeasurementBrush() => NetworkPalette.GetCachedBrush(Settings.Default.TravelTimePathColor, 0.5);
+
+            // ---- Locations on the map ----
+
+            internal TimedSample2 GetLinkConnectorLocation(VISSIMNetwork network, object a) => a is RoadElement road ? new TimedSample2 { Zone = network.GetBounds(road) } : null;
+
+            internal TimedSample2 GetVehicleInputLocation(VISSIMNetwork network, object a) => a is VehicleInputBrowserGroup group ? TimedSample2.Create(group.LinkID, 0d) : GetItemLocation(network, a);
+
+            internal TimedSample2 GetTransitLineLocation(VISSIMNetwork network, VehicleRoute a) => TimedSample2.Create(a.StartLinkID, 0d);
+
+            internal TimedSample2 GetNodeLocation(VISSIMNetwork network, Intersection a) => a.Points != null && a.Points.Count > 0 ? new TimedSample2 { Zone = RoadGeometry.ComputeBounds(a.Points) } : null;
+
+            internal TimedSample2 GetTravelTimeMeasurementLocation(VISSIMNetwork network, TravelTimeMeasurement a) => TimedSample2.Create(a.StartLinkID, a.StartLinkPos);
+
+            internal TimedSample2 GetSectionLocation(VISSIMNetwork network, MapElement a) => a.Points != null && a.Points.Count > 0 ? new TimedSample2 { Zone = RoadGeometry.ComputeBounds(a.Points) } : null;
+
+            internal TimedSample2 GetObstacleLocation(VISSIMNetwork network, ElevatedObstacle a) => a.Points != null && a.Points.Count > 0 ? new TimedSample2 { Zone = RoadGeometry.ComputeBounds(a.Points) } : null;
+
+            internal TimedSample2 GetDtaPathLocation(VISSIMNetwork network, object a) => a is global::Route path && path.LinkSequenceID.Count > 0 && long.TryParse(path.LinkSequenceID[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out long link) ? TimedSample2.Create(link, 0d) : null;
+
+            internal TimedSample2 GetCorridorOdZoneLocation(VISSIMNetwork network, object a) => a is CorridorODZoneBrowserRow row ? TimedSample2.Create(row.Link, 0d) : null;
+
+            // ---- Type tests, counts, rows and ids of the traffic sections ----
+
+            internal bool IsPriorityRuleIncluded(object a) => a is VISSIMPriorityRule;
+
+            internal bool IsDtaPathIncluded(object a) => a is global::Route;
+
+            internal bool IsVissimZoneIncluded(object a) => a is VISSIMZone;
+
+            internal IEnumerable GetConflictAreaItems(NetworkBrowserControl a) => a.network?.ConflictAreas?.Values.OrderBy(c => c.ID).ToList() ?? new List<LinkSettings>();
+
+            internal int CountDtaMatrices(NetworkBrowserControl a) => a.network?.Matrices?.Count ?? 0;
+
+            internal int CountVissimZones(NetworkBrowserControl a) => a.network?.Zones?.Count ?? 0;
+
+            internal IEnumerable GetVissimZoneItems(NetworkBrowserControl a) => a.network?.Zones?.OrderBy(z => z.ID).ToList() ?? new List<VISSIMZone>();
+
+            internal long? GetVissimZoneId(object a) => (a as VISSIMZone)?.ID;
+
+            internal int CountCorridorOdZones(NetworkBrowserControl a) => a.network == null ? 0 : a.GetBrowserRows().Count;
+
+            internal IEnumerable GetCorridorOdZoneItems(NetworkBrowserControl a) => a.network == null ? new List<CorridorODZoneBrowserRow>() : a.GetBrowserRows();
+
+            internal long? GetCorridorOdZoneId(object a) => (a as CorridorODZoneBrowserRow)?.ZoneID;
+
+            // ---- The sections with their own panel: reload and flags ----
+
+            internal void ReloadSignalControllers(NetworkBrowserControl a) => a.ReloadSignalControllers(true, false);
+
+            /// <summary>A reset reloads the controllers and tells the routing listeners.</summary>
+            internal void ResetSignalControllers(NetworkBrowserControl a) => a.ReloadSignalControllers(true, true);
+
+            internal void ReloadVehicleInputs(NetworkBrowserControl a) => a.ReloadVehicleInputs(true);
+
+            internal void ReloadRoutingDecisions(NetworkBrowserControl a) => a.ReloadRoutingDecisions(true, null, null);
+
+            internal void ReloadTrafficCompositions(NetworkBrowserControl a) => a.ReloadCompositions(true);
+
+            /// <summary>The decisions' and paths' map flags follow whether their section is the current one.</summary>
+            internal void SetRoutingDecisionFlag(NetworkBrowserControl a, bool current) => RefreshOnChange(a, current);
+
+            internal void SetTravelTimeMeasurementFlag(NetworkBrowserControl a, bool current) => RefreshOnChange(a, current);
+
+            internal void SetDtaPathFlag(NetworkBrowserControl a, bool current)
+            {
+                a.RefreshDtaPathCount();
+                RefreshOnChange(a, current);
+            }
+
+            // ---- Toolbars: the elements shown above the grid with the section ----
+
+            internal FrameworkElement[] CreateTransitLineToolbar(NetworkBrowserControl a) => new FrameworkElement[] { a.TransitLineFilterBox, a.TransitLineApplyButton, a.TransitLineClearButton, a.TransitLineCountText };
+
+            internal FrameworkElement[] CreateDtaPathToolbar(NetworkBrowserControl a) => new FrameworkElement[] { a.DtaPathFilterBox, a.DtaPathApplyButton, a.DtaPathClearButton, a.DtaPathCountText };
+
+            /// <summary>The section edit button (UpdateSectionButtons enables it for one selected section).</summary>
+            internal FrameworkElement[] CreateSectionToolbar(NetworkBrowserControl a) => new FrameworkElement[] { a.EditSectionBorder };
+
+            /// <summary>The travel time check box (it asks for the travel times).</summary>
+            internal FrameworkElement[] CreateTravelTimeMeasurementToolbar(NetworkBrowserControl a) => new FrameworkElement[] { a.TravelTimeCheckBox };
+
+            // Which of the page's tool elements these sections show is not known (nothing in the
+            // parts names them together); until it is, they show none.
+            internal FrameworkElement[] CreateConflictAreaToolbar(NetworkBrowserControl a) => new FrameworkElement[0];
+
+            internal FrameworkElement[] CreateDetectorToolbar(NetworkBrowserControl a) => new FrameworkElement[0];
+
+            internal FrameworkElement[] CreateRoutingDecisionToolbar(NetworkBrowserControl a) => new FrameworkElement[0];
+
+            internal FrameworkElement[] CreateParkingLotToolbar(NetworkBrowserControl a) => new FrameworkElement[0];
+
+            internal FrameworkElement[] CreateDataCollectionPointToolbar(NetworkBrowserControl a) => new FrameworkElement[0];
+
+            /// <summary>The links' columns: number, name, lanes, behaviour and display type.</summary>
+            internal IEnumerable<ColumnSpec> GetLinkConnectorColumns(NetworkBrowserControl a) => a.BuildLinkColumns();
         }
+
+        /// <summary>
+        /// The columns of a section whose objects are numbered and named: the number, the name
+        /// (edited through the section's text step), then, where the objects have them, the lane
+        /// text, the position (the section's double step, checked against the row's position) and
+        /// the length (its second double step), the lane number (its integer step) and the extra
+        /// read-only columns.
+        /// </summary>
+        private IEnumerable<ColumnSpec> BuildPlacedColumns(string lanePath, string positionPath, string lengthPath, bool laneEdit, params ColumnSpec[] extra)
+        {
+            List<ColumnSpec> specs = new List<ColumnSpec>
+            {
+                CreateFullSpec("No.", "ID", 70.0, null, null),
+                CreateToggleSpec(true)
+            };
+            if (lanePath != null)
+                specs.Add(CreateFullSpec("Link - lane", lanePath, 95.0, null, null));
+            if (positionPath != null)
+                specs.Add(CreateEditSpec(positionPath, "Position"));
+            if (lengthPath != null)
+                specs.Add(CreateActionSpec(lengthPath));
+            if (laneEdit)
+                specs.Add(BuildHeaderSpec());
+            specs.AddRange(extra);
+            return specs;
+        }
+
+        /// <summary>
+        /// The links and connectors: number, name (ApplyConnectorName), number of lanes
+        /// (ApplyLaneCountEdit), behaviour type and display type (chosen from the merged type
+        /// options; ApplyLinkTypeEdit, ApplyDisplayTypeEdit) and the volume column.
+        /// </summary>
+        private IEnumerable<ColumnSpec> BuildLinkColumns()
+        {
+            return new ColumnSpec[]
+            {
+                CreateFullSpec("No.", "ID", 70.0, null, null),
+                CreateEditableSpec("Name", "Name", 160.0, CreateRoadCellEditHandler(ApplyConnectorName)),
+                CreateEditableSpec("Lanes", "NumofLanes", 60.0, CreateRoadCellEditHandler(ApplyLaneCountEdit)),
+                CreateChoiceSpec("Behavior type", "LinkBehaviorTypeID", 120.0, GetLinkBehaviorTypeOptions(), CreateRoadCellEditHandler(ApplyLinkTypeEdit)),
+                CreateChoiceSpec("Display type", "DisplayTypeID", 120.0, GetDisplayTypeOptions(), CreateRoadCellEditHandler(ApplyDisplayTypeEdit)),
+                CreateCustomSpec(CreateNameColumn, null)
+            };
+        }
+
+        /// <summary>An object on a link: its link and its position along it.</summary>
+        private static TimedSample2 GetSegmentLocation(VISSIMNetwork network, ILinkPosition item)
+        {
+            return TimedSample2.Create(item.LinkID, item.Position);
+        }
+
+        /// <summary>An object covering a stretch of a link: its link and the middle of the stretch.</summary>
+        private static TimedSample2 GetPositionLocation<T>(VISSIMNetwork network, T item) where T : ILinkPosition, AlternateScalarSource
+        {
+            return TimedSample2.Create(item.LinkID, item.Position + item.Length / 2.0);
+        }
+
+        /// <summary>
+        /// Rebuilds the routing decision view (reload, or no view yet) or refreshes its filter,
+        /// selects the given decisions and routes, and updates the counts.
+        /// </summary>
+        private void ReloadRoutingDecisions(bool reload, IEnumerable<RoutingDecision> decisions, IEnumerable<RouteChoice> routes)
+        {
+            using (CreateBusyScope(false))
+            {
+                if (reload || decisionsViewSource == null)
+                    InitializeLaneView();
+                else
+                    decisionsViewSource.View.Refresh();
+                if (decisions != null)
+                {
+                    RoutingDecisionsGrid.SelectedItems.Clear();
+                    foreach (RoutingDecision decision in decisions)
+                        RoutingDecisionsGrid.SelectedItems.Add(decision);
+                }
+                if (routes != null)
+                {
+                    selectedRoutes.Clear();
+                    selectedRoutes.AddRange(routes);
+                }
+            }
+            UpdateCountLabels();
+            UpdateElementVisibility();
+            RaiseRoutingChanged();
+            RaiseSelectionCommitted();
+        }
+
     }
 }

@@ -9,6 +9,14 @@ namespace Views
 {
     public sealed partial class NetworkBrowserControl
     {
+        /// <summary>
+        /// The two int properties the static constructor registers, in the order the properties
+        /// that read them are declared (WorkingPeriodStartTime, then CountDataVersion).
+        /// </summary>
+        public static readonly DependencyProperty WorkingPeriodStartTimeProperty;
+
+        public static readonly DependencyProperty CountDataVersionProperty;
+
         /// <summary>A reload of the grids was skipped while updating and is still due.</summary>
         private bool refreshPending;
 

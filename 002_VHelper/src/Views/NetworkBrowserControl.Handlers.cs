@@ -55,5 +55,11 @@ namespace Views
         {
             return RoutingDecisionsGrid.SelectedItems.OfType<RoutingDecision>().ToList();
         }
+
+        /// <summary>
+        /// Gives the links' entry its object colour; moved aside (NetworkBrowserControl.Aside.cs)
+        /// until the links' colour is known.
+        /// </summary>
+        static partial void ApplyLinkObjectColor(ObjectPanel panel);
     }
 }

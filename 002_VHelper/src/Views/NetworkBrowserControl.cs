@@ -376,7 +376,7 @@ namespace Views
 					null,
 					null,
 					DelegateCache.Instance.CreateTransitLineToolbar),
-				CreateSection<RouteOptions>(
+				CreateSection<Intersection>(
 					NetworkObjectKind.Nodes,
 					LocalizedStrings.GetString(1924543303),
 					ConflictMarkerRules.Streets,
@@ -673,11 +673,11 @@ namespace Views
 			// as 0L or 0.0 would make WPF throw at registration and take the static constructor
 			// down with it. As with the other registrations, the name comes from a resource string
 			// and must be unique for this owner type.
-			PrimaryCountProperty = DependencyProperty.Register(LocalizedStrings.GetString(1924456401), typeof(int), typeof(NetworkBrowserControl), new PropertyMetadata(0));
+			WorkingPeriodStartTimeProperty = DependencyProperty.Register(LocalizedStrings.GetString(1924456401), typeof(int), typeof(NetworkBrowserControl), new PropertyMetadata(0));
 			// This registration follows the same pattern as the previous one: an int property with
 			// a default of 0 and a resource-supplied name. Its name must differ from every other
 			// property registered on this control, or registration throws.
-			SecondaryCountProperty = DependencyProperty.Register(LocalizedStrings.GetString(1924288226), typeof(int), typeof(NetworkBrowserControl), new PropertyMetadata(0));
+			CountDataVersionProperty = DependencyProperty.Register(LocalizedStrings.GetString(1924288226), typeof(int), typeof(NetworkBrowserControl), new PropertyMetadata(0));
 		}
 	}
 }

@@ -15,7 +15,7 @@ using VHelper;
 
 namespace Views;
 
-public static class
+public static partial class
 NetworkPalette
 {
 /// <summary>
