@@ -64,6 +64,54 @@ internal sealed partial class NetworkEditor
     }
 
     /// <summary>
+    /// Gives each connector the lane change distance distribution (0 for none).
+    /// </summary>
+    internal ValidationResult SetLaneChangeDistanceDistribution(IEnumerable<long> ids, int distributionId)
+    {
+        var command = new ChangeCommand("Set lane change distance distribution");
+        foreach (long id in ids.Distinct())
+        {
+            VISSIMConnector connector;
+            if (network.Connectors == null || !network.Connectors.TryGetValue(id, out connector))
+                return ValidationResult.Invalid("Connector " + FormatId(id) + " does not exist.");
+            command.AddValueChange(value => connector.LaneChangeDistanceDistributionID = value, connector.LaneChangeDistanceDistributionID, distributionId);
+        }
+        return CommitWithResult(command, null);
+    }
+
+    /// <summary>
+    /// Puts each link or connector on the level.
+    /// </summary>
+    internal ValidationResult SetLevels(IEnumerable<long> roadIds, string level)
+    {
+        var command = new ChangeCommand("Set level");
+        foreach (long id in roadIds.Distinct())
+        {
+            LinkModel road = network.GetRoad(id);
+            if (road == null)
+                return ValidationResult.Invalid("Link " + FormatId(id) + " does not exist.");
+            command.AddValueChange(value => road.Level = value, road.Level, level);
+        }
+        return CommitWithResult(command, null);
+    }
+
+    /// <summary>
+    /// Names every interval of the vehicle input with the number; the name is kept without the
+    /// spaces at its ends.
+    /// </summary>
+    internal ValidationResult RenameVehicleInput(long number, string name)
+    {
+        List<VehicleInput> inputs = network.VehicleInputs?.Values.Where(input => input.ID == number).ToList() ?? new List<VehicleInput>();
+        if (inputs.Count == 0)
+            return ValidationResult.Invalid("Vehicle input " + FormatId(number) + " does not exist.");
+        var command = new ChangeCommand("Rename vehicle input " + FormatId(number));
+        string wanted = (name ?? string.Empty).Trim();
+        foreach (VehicleInput input in inputs)
+            command.AddValueChange(value => input.Name = value, input.Name, wanted);
+        return CommitWithResult(command, null);
+    }
+
+    /// <summary>
     /// An object with a lane is checked against its lane, others against their link.
     /// </summary>
     private ValidationResult CheckPlacement(ILinkPosition item, double position, double length)

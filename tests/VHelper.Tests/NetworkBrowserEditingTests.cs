@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 
 namespace VHelper.Tests;
@@ -34,5 +35,37 @@ public class NetworkBrowserEditingTests
         Assert.Equal(3L, network.StopSigns[sign.id].SignalControllerID);
         Assert.Equal(4L, network.StopSigns[sign.id].SignalGroupID);
         Assert.False(editor.ChangeStopSigns(new[] { sign.id + 1 }, "Assign", (item, data) => true).IsValid());
+    }
+
+    [Fact]
+    public void NumberFilterNamesNumbersAndRanges()
+    {
+        FilterExpression filter = FilterExpression.Parse("3, 7-9 12");
+        Assert.True(filter.Matches(3));
+        Assert.True(filter.Matches(8));
+        Assert.True(filter.Matches(12));
+        Assert.False(filter.Matches(4));
+        Assert.False(filter.Matches(10));
+        Assert.Null(FilterExpression.Parse("main street"));
+        Assert.Null(FilterExpression.Parse("   "));
+    }
+
+    [WindowsFact]
+    public void PlacedObjectsMoveAndResizeOnTheirLink()
+    {
+        VISSIMNetwork network = NetworkEditorEditingTests.Load();
+        var editor = new NetworkEditor(network);
+        NetworkEditor.LinkData stop = editor.CreatePtStop(1, 1, 10, 15);
+        Assert.True(editor.Apply(stop).IsValid());
+        long id = network.BusStopDictionary.Keys.Max();
+
+        Assert.True(editor.SetPositions(network.BusStopDictionary, new[] { id }, "public transport stop", 30).IsValid());
+        Assert.Equal(30d, network.BusStopDictionary[id].Position);
+        Assert.True(editor.SetLengths(network.BusStopDictionary, new[] { id }, "public transport stop", 20).IsValid());
+        Assert.Equal(20d, network.BusStopDictionary[id].Length);
+        Assert.False(editor.SetPositions(network.BusStopDictionary, new[] { id }, "public transport stop", 1e9).IsValid());
+        Assert.False(editor.SetPositions(network.BusStopDictionary, new[] { id + 1 }, "public transport stop", 30).IsValid());
+        Assert.True(editor.Undo().IsValid());
+        Assert.Equal(15d, network.BusStopDictionary[id].Length);
     }
 }

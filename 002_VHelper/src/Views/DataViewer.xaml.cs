@@ -84,39 +84,12 @@ namespace Views
             RoutingTypeText.Text = string.Format("{0} routing decisions", decisions); CountText.Text = string.Format("{0} loaded | {1} shown | {2} visible", GetRoutingTypeText(), decisions, routes.Count); OnVehicleInputsLoaded(routes);
         }
 
-        private void OnVehicleInputsLoaded(IList<RouteChoice> a)
-        {
-            // Named controls can still be null before the XAML has loaded, so the method does
-            // nothing until every one it touches exists.
-            if (routeFilter == null || DeleteDecisionButton == null || AddAllButton == null || ValueBox == null || SecondValueBox == null || MoveButton == null || DetailsToggle == null || DetailsBorder == null) return;
-            int added = selectedRoutes.Count(b => b.auzi); DeleteDecisionButton.ToolTip = added == 0 ? "No added routes" : string.Format(CultureInfo.CurrentCulture, "Delete {0} added route {1}. Original routes unchanged", added, added == 1 ? "route" : "routes", added == 1 ? "is" : "are"); DeleteDecisionButton.IsEnabled = added > 0;
-            if (ApplyDecisionsButton != null) { int addedDecisions = aupw().Count(b => b.auwb()); ApplyDecisionsButton.ToolTip = addedDecisions == 0 ? "No added decisions" : string.Format(CultureInfo.CurrentCulture, "Delete {0} added routing decision {1} and its routes; original decisions unchanged", addedDecisions, addedDecisions == 1 ? "decision" : "decisions", addedDecisions == 1 ? "its" : "their", addedDecisions == 1 ? "is" : "are"); ApplyDecisionsButton.IsEnabled = addedDecisions > 0; }
-            // A null list falls back to all routes; only routes with auzi set can be deleted by
-            // this button.
-            a = a ?? GetAllRoutes(); int selectedAdded = a.Count(b => b.auzi); AddAllButton.Content = string.Format("Delete Selected ({0} added)", selectedAdded, selectedAdded == 1 ? "route" : "routes"); AddAllButton.IsEnabled = selectedAdded > 0;
-            // n means filter text is typed, dv means routeFilter has applied text, d means the typed text
-            // equals the applied text exactly, and e means the typed text contains a semicolon.
-            string id = GetFilterText(), y = GetSearchText(); bool n = !string.IsNullOrWhiteSpace(id), dv = !string.IsNullOrWhiteSpace(routeFilter.GetAppliedText()); bool d = dv && string.Equals(id, routeFilter.GetAppliedText(), StringComparison.Ordinal), e = id.Contains(";");
-            // Routes are split out only when the typed text is already applied and has no
-            // semicolon; set keeps those that also satisfy aurb.
-            bool del = string.Equals(id, y, StringComparison.Ordinal); List<RouteChoice> clone = d && !e ? a.Where(r => routeFilter.PassesFilter(r)).ToList() : new List<RouteChoice>(), set = clone.Where(aurb).ToList();
-            // skip counts filtered routes failing aurb and normal counts routes outside the
-            // filter. For example, 10 routes with 6 filtered and 4 in set give skip 2, normal 4
-            // and the label "Set Selected (4 routes)".
-            int skip = clone.Count - set.Count, normal = a.Count - clone.Count; ApplyValueFilterButton.IsEnabled = n && !d; ClearValueFilterButton.IsEnabled = dv || n || !string.IsNullOrWhiteSpace(y); ((UIElement)SecondValueBox).IsEnabled = n && !e; MoveUpButton.IsEnabled = n && !e; MoveButton.IsEnabled = d && !e && !string.IsNullOrWhiteSpace(y) && !del && set.Count > 0; MoveButton.Content = $"Set Selected ({set.Count} {(set.Count == 1 ? "route" : "routes")})";
-            string tip = normal > 0 & d && !e ? string.Format("Set the preselected value on {0} selected {1}. Select routes with a different value to set their original routes", normal, normal == 1 ? "route" : "routes") : "Select routes matching the preselected value";
-            // The extra tooltip line is produced by VISSIMNetwork.DescribeVehicleCount, whose flag
-            // is the negation of network.SavesAsInp.
-            if (skip > 0) tip += "\nSet Selected writes " + VISSIMNetwork.DescribeVehicleCount(!network.SavesAsInp, skip); MoveButton.ToolTip = tip;
-            // When applied text exists, the edit box is highlighted. Otherwise ClearValue drops
-            // the local values, so the style or default look returns instead of a fixed colour.
-            if (dv) { DecisionCountText.Text = string.Format("Edit Selected Route ({0} selected)", a.Count); DetailsToggle.ToolTip = string.Format("Route update: {0}", routeFilter.GetAppliedText()); DetailsToggle.Background = new SolidColorBrush(Color.FromRgb(221, 235, 247)); DetailsToggle.BorderBrush = Brushes.SteelBlue; DetailsToggle.FontWeight = FontWeights.SemiBold; }
-            else { DecisionCountText.Text = "Edit Selected Routes"; DetailsToggle.ToolTip = "Choose compatible columns from the quick menu once for successive 'Set Selected' operations"; DetailsToggle.ClearValue(Control.BackgroundProperty); DetailsToggle.ClearValue(Control.BorderBrushProperty); DetailsToggle.ClearValue(Control.FontWeightProperty); }
-            // The hint follows a priority chain: no typed value, then a semicolon in the value,
-            // then typed but not applied, then filter equal to the search, then routes outside the
-            // filter, then the plain count.
-            if (!n) RoutingDecisionsText.Text = "Type a preselected value so values from a selected route can be picked without overwriting the original route"; else if (e) RoutingDecisionsText.Text = d ? string.Format("{0} route(s) selected. Update the route field directly, or enter one route value for Set Selected", a.Count) : "Choose routes that match the preselected route field, or change the field to update one route"; else if (!d) RoutingDecisionsText.Text = "Set Selected writes the typed value. Select the source route when also copying another selected field"; else if (del && !string.IsNullOrWhiteSpace(y)) RoutingDecisionsText.Text = "Copy-and-Set can change delimited IDs only. Replace the preselected route ID first"; else if (normal > 0) RoutingDecisionsText.Text = string.Format("Set Selected updates {0} selected route(s). Select routes with '{1}' to set their original routes", a.Count, a.Count == 1 ? "route" : "routes", set.Count, normal); else RoutingDecisionsText.Text = string.Format("Set Selected updates {0} selected route(s)", a.Count, a.Count == 1 ? "route" : "routes");
-        }
+        /// <summary>
+        /// The delete buttons' state for the added routes and decisions; moved aside
+        /// (NetworkBrowserControl.Aside.cs): which routes and decisions count as added is lost.
+        /// </summary>
+        partial void OnVehicleInputsLoaded(IList<RouteChoice> a);
+
 
         #region Data browser helpers
         /// <summary>
@@ -124,60 +97,9 @@ namespace Views
         /// is null, the delegate is missing or it returns null.
         /// </summary>
         private IEnumerable BuildItemsSource() => network != null ? GetCurrentEditor().ItemsSelector?.Invoke(this) ?? new object[0] : new object[0];
-        private IList<TrafficCompositionBrowserRow> BuildTrafficCompositionRows()
-        {
-            if (network == null || network.VehicleTypes == null || network.VehicleCompositions == null) return new List<TrafficCompositionBrowserRow>();
-            Dictionary<int, VISSIMVehicleType> vehicleTypes = network.VehicleTypes.Where(p => p != null).GroupBy(p => p.ID).ToDictionary(g => g.Key, g => g.First());
-            // Compositions are sorted by ID and null entries are skipped, so the grid order does
-            // not depend on dictionary order.
-            return network.VehicleCompositions.Values.Where(p => p != null).OrderBy(p => p.ID).Select(composition => new TrafficCompositionBrowserRow { ID = composition.ID, Name = composition.Name, VehicleTypeCount = composition.aujw(), VehicleTypeFlowRelativeTotal = composition.auuf(), Route = composition.aujd() }).ToList();
-        }
 
-        private IList<ImportedLinkCountBrowserRow> BuildLinkCountRows()
-        {
-            if (network == null) return new List<ImportedLinkCountBrowserRow>();
-            List<CounterRequest> columns = BuildCountColumns();
-            // Every row receives the same column list, so all link rows expose identical count
-            // columns.
-            return network.LinkConnectorsDict.Values.Where(p => p != null).OrderBy(p => p.Number).Select(p => new ImportedLinkCountBrowserRow(p, columns)).ToList();
-        }
 
-        private List<CounterRequest> BuildCountColumns()
-        {
-            List<CounterRequest> a = new List<CounterRequest>();
-            if (network == null) return a;
-            // Start times are gathered from every connector's aszk, then made distinct and sorted
-            // ascending; they drive both the column order and the interval labels.
-            List<int> timeStarts = network.LinkConnectorsDict.Values.Where(p => p != null).SelectMany(p => p.aszk).Distinct().OrderBy(p => p).ToList();
-            foreach (int start in timeStarts)
-            {
-                // The classes are tried in a fixed order, and a column is added only when some
-                // connector has counts of that class at this start. For example, start 900 with
-                // Truck gives the key "900 Truck".
-                foreach (VehicleClass type in new[] { VehicleClass.Total, VehicleClass.Truck, VehicleClass.GeneralPurpose, VehicleClass.Express })
-                {
-                    if (!HasLinkCountsForType(start, type)) continue;
-                    CounterRequest column = new CounterRequest { Key = MakeColumnKey(start, type) };
-                    column.SetLabel(GetCountTypeName(type) + " | " + FormatTimeInterval(start, timeStarts));
-                    column.StartTime = start;
-                    column.CountType = type;
-                    a.Add(column);
-                }
-                // A raw column is added when any connector has an atsz entry at this start,
-                // whatever its class.
-                if (network.LinkConnectorsDict.Values.Any(p => p != null && p.atsz.Any(t => t.StartTime == start)))
-                {
-                    CounterRequest raw = new CounterRequest { Key = start.ToString(CultureInfo.InvariantCulture) + " Raw" };
-                    raw.SetLabel("Raw | " + FormatTimeInterval(start, timeStarts));
-                    raw.StartTime = start;
-                    raw.Raw = true;
-                    a.Add(raw);
-                }
-            }
-            return a;
-        }
 
-        private bool HasLinkCountsForType(int a, VehicleClass b) => network.LinkConnectorsDict.Values.Any(p => p != null && p.atsz.Any(t => t.StartTime == a && t.CountType == b));
         private static string MakeColumnKey(int a, VehicleClass b) => a.ToString(CultureInfo.InvariantCulture) + " " + b;
         private static string GetCountTypeName(VehicleClass a) => a == VehicleClass.Truck ? "Truck" : a == VehicleClass.GeneralPurpose ? "GP" : a == VehicleClass.Express ? "Express" : "Total";
 
@@ -198,32 +120,8 @@ namespace Views
             return a.ToString(CultureInfo.InvariantCulture) + "+";
         }
 
-        private IList<ImportedTurningCountBrowserRow> BuildTurningCountRows()
-        {
-            if (network == null) return new List<ImportedTurningCountBrowserRow>();
-            IList<string> columns = GetDistinctNodeNames();
-            // Nodes are taken in ID order, and each turning becomes a row through afmt using the
-            // shared node-name columns.
-            return network.Nodes.Values.Where(p => p != null).OrderBy(p => p.ID).SelectMany(node => node.asid.Values.Where(p => p != null).Select(turning => afmt(turning, columns))).ToList();
-        }
 
-        private IList<ImportedStreetLightODBrowserRow> BuildStreetLightRows()
-        {
-            Snapshot odData = document?.StreetLightODData;
-            if (odData?.GetEntries() == null) return new List<ImportedStreetLightODBrowserRow>();
-            // Each non-null period is flattened with its non-null OD rows into one row per
-            // origin-destination pair; zone names are looked up through the period's atco.
-            return odData.GetEntries().Where(p => p != null).SelectMany(period => period.ThZoneODData.Values.Where(p => p != null).Select(row => new ImportedStreetLightODBrowserRow { PeriodID = period.atch(), PeriodName = period.PeriodName, OriginZone = row.OZoneId, OriginZoneName = period.atco(row.OZoneId), DestinationZone = row.DZoneId, DestinationZoneName = period.atco(row.DZoneId), Total = row.TTotal, Truck = row.IsTruck, Car = row.IsCar, Transit = row.IsTransit, GeneralPurpose = row.IsGeneralPurpose, Bike = row.IsBike, Pedestrian = row.IsPedestrian, Express = row.IsExpress, Unknown = row.IsUnknown })).ToList();
-        }
 
-        private IList<string> GetDistinctNodeNames()
-        {
-            if (network == null) return new List<string>();
-            // Names are collected from every node's asid values, through auzx and auzj, to atjm().
-            // Blank names are dropped, and duplicates are removed case-insensitively. They are
-            // ordered by BuildSortKey, then by the name itself.
-            return network.Nodes.Values.Where(p => p != null).SelectMany(p => p.asid.Values).Where(p => p != null).SelectMany(p => p.auzx.Values.Where(q => q != null).SelectMany(q => q.auzj.Values).Where(q => q != null).Select(q => q.atjm())).Where(p => !string.IsNullOrWhiteSpace(p)).Distinct(StringComparer.OrdinalIgnoreCase).OrderBy(BuildSortKey).ThenBy(p => p).ToList();
-        }
 
         private static string BuildSortKey(string a)
         {

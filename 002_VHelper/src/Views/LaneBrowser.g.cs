@@ -37,7 +37,7 @@ namespace Views {
         private void OnPreviewDelete(object a, global::System.Windows.Input.KeyEventArgs b) {
             bool d = IsTextBoxSource(b) || b.Key != global::System.Windows.Input.Key.Delete || global::System.Windows.Input.Keyboard.Modifiers != global::System.Windows.Input.ModifierKeys.None || this.currentEditorKey != default(global::Views.NetworkObjectKind) && !this.HasActiveSelection() || this.ItemsGrid.SelectedItems.Count == 0;
             if (!d) {
-                this.aiwm();
+                this.DeleteSelection();
                 b.Handled = true;
             }
         }
@@ -70,7 +70,7 @@ namespace Views {
             this.PriorityFromColumn.ClipboardContentBinding = (global::System.Windows.Data.BindingBase)new global::System.Windows.Data.Binding(RuntimeGuard.Lookup(1924289874)){Mode = global::System.Windows.Data.BindingMode.OneWay};
             this.PriorityToColumn.SelectedValueBinding = (global::System.Windows.Data.BindingBase)new global::System.Windows.Data.Binding(RuntimeGuard.Lookup(1924535491)){Mode = global::System.Windows.Data.BindingMode.TwoWay, Converter = (global::System.Windows.Data.IValueConverter)global::Views.NetworkBrowserControl.BindingConverters.Instance};
             this.PriorityToColumn.ClipboardContentBinding = (global::System.Windows.Data.BindingBase)new global::System.Windows.Data.Binding(RuntimeGuard.Lookup(1924535491)){Mode = global::System.Windows.Data.BindingMode.OneWay};
-            this.PriorityGrid.CellEditEnding += new global::System.EventHandler<global::System.Windows.Controls.DataGridCellEditEndingEventArgs>(this.aivw);
+            this.WireLaneEdits();
             this.PriorityGrid.PreviewKeyDown += new global::System.Windows.Input.KeyEventHandler(this.HandleDeleteKeyDown);
             this.PriorityGrid.SelectionChanged += new global::System.Windows.Controls.SelectionChangedEventHandler(a.OnSelectionChanged);
             this.AttachMouseSelection(this.PriorityGrid, null);
@@ -202,7 +202,7 @@ namespace Views {
                     n.Add(new global::Views.NetworkBrowserControl.LaneBrowserRow() {
                         Road = d,
                         Number = a + 1,
-                        Width = e == null && a < d.aqsk().Count ? d.aqsk()[a] : float.NaN,
+                        Width = e == null && a < d.GetLanewidths().Count ? d.GetLanewidths()[a] : float.NaN,
                         Blocked = FormatVehicleTypeList(closures),
                         BehaviorType = d.GetLaneTypeMap().TryGetValue(a + 1, out int behaviorType) ? new int?(behaviorType) : null,
                         DisplayType = d.GetTypeIdMap().TryGetValue(a + 1, out int displayType) ? new int?(displayType) : null,
@@ -248,73 +248,13 @@ namespace Views {
             }
         }
 
-        private void OnRequestConflicts(object a, global::System.Windows.RoutedEventArgs b) {
-            global::Views.NetworkBrowserControl.ConflictSelection d = new global::Views.NetworkBrowserControl.ConflictSelection();
-            d.keys = this.ItemsGrid.SelectedItems.OfType<global::LinkModel>().Select(global::Views.NetworkBrowserControl.DelegateCache.ajor ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajuk).ToList();
-            bool e = d.keys.Count > 0;
-            if (e) {
-                this.RunOnDispatcher(d.BuildKeysStep);
-            }
-        }
 
         private void OnApplyClick(object a, global::System.Windows.RoutedEventArgs b) {
             this.ApplyLaneSelection();
         }
 
-        private void OnContextMenuOpened(object a, global::System.Windows.RoutedEventArgs b) {
-            global::System.Windows.Controls.ContextMenu i = new global::System.Windows.Controls.ContextMenu() {PlacementTarget = this.ContextMenuButton, Placement = global::System.Windows.Controls.Primitives.PlacementMode.Bottom};
-            global::System.Func<string, bool, int, int, string, global::System.Windows.Controls.MenuItem> n = this.CreateMenuItem;
-            foreach (bool d in new bool[] { true, false }) {
-                string x = d ? RuntimeGuard.Lookup(1924280030) : RuntimeGuard.Lookup(1924280042);
-                string y = d ? RuntimeGuard.Lookup(1924291029) : RuntimeGuard.Lookup(1924291066);
-                if (!d) {
-                    i.Items.Add(new global::System.Windows.Controls.Separator());
-                }
 
-                i.Items.Add(n(y + RuntimeGuard.Lookup(1924588338), d, 1, 1, (d ? RuntimeGuard.Lookup(1924291016) : RuntimeGuard.Lookup(1924291013)) + RuntimeGuard.Lookup(1924290851)));
-                i.Items.Add(n(y + RuntimeGuard.Lookup(1924290940), d, 1, 2, (d ? RuntimeGuard.Lookup(1924290905) : RuntimeGuard.Lookup(1924290925)) + RuntimeGuard.Lookup(1924291263)));
-                global::System.Windows.Controls.MenuItem z = new global::System.Windows.Controls.MenuItem() {Header = RuntimeGuard.Lookup(1924291210) + x};
-                for (int e = 2; e <= 5; e++) {
-                    z.Items.Add(n(global::NetworkEditor.aqal(e) + RuntimeGuard.Lookup(1924588338), d, e, e, RuntimeGuard.Lookup(1924652419) + global::NetworkEditor.aqal(e) + RuntimeGuard.Lookup(1924279862) + x + RuntimeGuard.Lookup(1924291297) + (e + 1).ToString(global::System.Globalization.CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924291264)));
-                }
 
-                i.Items.Add(z);
-            }
-
-            i.IsOpen = true;
-        }
-
-        internal global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow> GetLaneRows(bool a, int b) {
-            return this.GetLaneRowsInRange(a, 1, b);
-        }
-
-        internal global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow> GetLaneRowsInRange(bool a, int b, int d) {
-            global::Views.NetworkBrowserControl.LaneSelector e = new global::Views.NetworkBrowserControl.LaneSelector();
-            e.owner = this;
-            global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow> n = this.PriorityGrid.Items.OfType<global::Views.NetworkBrowserControl.LaneBrowserRow>().ToList();
-            global::System.Collections.Generic.List<global::LinkModel> j = n.Select(global::Views.NetworkBrowserControl.DelegateCache.ajos ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auut).Distinct().OrderBy(global::Views.NetworkBrowserControl.DelegateCache.ajot ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajul).ToList();
-            bool y = j.Count == 0 || this.network == null;
-            if (y) {
-                this.RaiseStatusMessage(RuntimeGuard.Lookup(1924291134));
-                return new global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow>();
-            }
-
-            global::NetworkEditor.CollectionHolder t = global::NetworkEditor.OnNetworkChanged(this.network, j, a, b, d);
-            e.ajfe = new global::System.Collections.Generic.HashSet<global::System.Tuple<long, int>>(t.Lanes);
-            global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow> i = n.Where(e.IsInLaneSet).ToList();
-            this.PriorityGrid.SelectedItems.Clear();
-            foreach (global::Views.NetworkBrowserControl.LaneBrowserRow row in i) {
-                this.PriorityGrid.SelectedItems.Add(row);
-            }
-
-            if (i.Count > 0) {
-                this.PriorityGrid.ScrollIntoView(i[0]);
-                this.Dispatcher.BeginInvoke(new global::System.Action(e.FocusLaneGrid), global::System.Windows.Threading.DispatcherPriority.Input, new object[0]);
-            }
-
-            this.RaiseStatusMessage(global::NetworkEditor.OnNetworkChanged(t, j));
-            return i;
-        }
 
         private void ApplyLaneSelection() {
             var a = this.PriorityGrid.SelectedItems.OfType<global::Views.NetworkBrowserControl.LaneBrowserRow>().GroupBy(global::Views.NetworkBrowserControl.DelegateCache.LaneRoadKey ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auuu).ToDictionary(global::Views.NetworkBrowserControl.DelegateCache.LaneGroupKey ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajug, global::Views.NetworkBrowserControl.DelegateCache.LaneGroupNumbers ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auuz);

@@ -284,14 +284,14 @@ namespace Views
 				{
 					// The tuple holds two parallel per-lane lists, Item1 and Item2, read below as
 					// the start and end of each lane's span.
-					scope.ajel = RoadGeometry.GetLaneSpanBounds(link, link2);
+					scope.ranges = RoadGeometry.GetLaneSpanBounds(link, link2);
 					// FirstOrDefault yields 0 when no lane index passes IsLaneInRange, so lane 0
 					// is used in that case.
-					int num = Enumerable.FirstOrDefault<int>(Enumerable.Range(0, scope.ajel.Item1.Count), new Func<int, bool>(scope.IsLaneInRange));
+					int num = Enumerable.FirstOrDefault<int>(Enumerable.Range(0, scope.ranges.Item1.Count), new Func<int, bool>(scope.IsLaneInRange));
 					// A span with end greater than start gives its midpoint on Link1: 10 to 30
 					// gives 20. An empty or reversed span, such as 30 to 30, falls back to half of
 					// Link1's length, so a length of 80 gives 40.
-					result = TimedSample2.Create(connection.Link1, (scope.ajel.Item2[num] > scope.ajel.Item1[num]) ? (scope.ajel.Item1[num] + scope.ajel.Item2[num]) / 2.0 : (link.Length / 2.0));
+					result = TimedSample2.Create(connection.Link1, (scope.ranges.Item2[num] > scope.ranges.Item1[num]) ? (scope.ranges.Item1[num] + scope.ranges.Item2[num]) / 2.0 : (link.Length / 2.0));
 				}
 				return result;
 			}
@@ -527,7 +527,7 @@ namespace Views
 		private void WireGridEvents()
 		{
 			NetworkBrowserControl.GridEventWirer wirer = new NetworkBrowserControl.GridEventWirer();
-			wirer.ajig = this;
+			wirer.Owner = this;
 			this.ItemsGrid.BeginningEdit += new EventHandler<DataGridBeginningEditEventArgs>(this.OnBeginningEdit);
 			this.ItemsGrid.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(this.OnCellEditEnding);
 			this.ItemsGrid.PreviewKeyDown += new KeyEventHandler(this.OnPreviewDelete);
@@ -555,10 +555,7 @@ namespace Views
 				this.compositionColumn.ClipboardContentBinding = new Binding("Link2Behavior");
 				this.VehicleInputsGrid.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(this.OnInputNameEdited);
 				this.VehicleInputsGrid.PreviewKeyDown += new KeyEventHandler(this.HandleLinkDeleteKey);
-				this.VehicleIntervalsGrid.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(this.aivy);
-				// Paste on the interval grid is routed through the wirer, which decides both
-				// whether the command can run and what it does.
-				this.VehicleIntervalsGrid.CommandBindings.Add(new CommandBinding(ApplicationCommands.Paste, new ExecutedRoutedEventHandler(wirer.OnCommandExecuted), new CanExecuteRoutedEventHandler(wirer.OnCommandCanExecute)));
+				this.WireIntervalEdits(wirer);
 				ContextMenu contextMenu = this.ItemsGrid.ContextMenu;
 				this.routeMenuItem = new MenuItem
 				{
@@ -580,13 +577,8 @@ namespace Views
 				contextMenu2.Items.Insert(0, wirer.MainMenuItem);
 				contextMenu2.Items.Insert(1, new Separator());
 				contextMenu2.Opened += new RoutedEventHandler(wirer.UpdateMainMenu);
-				wirer.SecondaryMenuItem = new MenuItem();
-				wirer.SecondaryMenuItem.Click += new RoutedEventHandler(wirer.ajin);
-				// Insert at index 2 requires the composition menu to already hold at least two
-				// items, or ItemCollection.Insert throws.
-				this.CompositionGrid.ContextMenu.Items.Insert(2, wirer.SecondaryMenuItem);
-				this.CompositionGrid.ContextMenu.Opened += new RoutedEventHandler(wirer.UpdateSecondaryMenu);
-				this.Loaded += new EventHandler(wirer.OnRefreshRequested);
+				WireSecondaryMenu(wirer);
+				this.Loaded += new RoutedEventHandler(wirer.OnRefreshRequested);
 				this.BindColumns();
 			}
 		}
@@ -610,20 +602,6 @@ namespace Views
 			return result;
 		}
 
-		/// <summary>
-		/// Returns a lazily enumerated sequence bound to this control; nothing is produced until it
-		/// is enumerated.
-		/// </summary>
-		private IEnumerable<ColumnSpec> GetRoadRowSources()
-		{
-			checked
-			{
-				return new NetworkBrowserControl.ReportSectionEnumerator(-2)
-				{
-					ajzl = this
-				};
-			}
-		}
 
 		/// <summary>
 		/// The preview handler sees the press first. The second handler is registered with
@@ -680,53 +658,12 @@ namespace Views
 			return this.CreateCellEditHandler<LinkModel>((NetworkBrowserControl.DelegateCache.LinkKeyA ?? (NetworkBrowserControl.DelegateCache.LinkKeyA = new Func<LinkModel, long>(NetworkBrowserControl.DelegateCache.Instance.ajug))), editAction);
 		}
 
-		/// <summary>
-		/// The text is parsed as an integer in the current culture, and an unparsable value only
-		/// shows a status message. A single-row edit equal to the current lane count is a no-op.
-		/// Otherwise the keys are resolved and filtered into links. If the count is at least 1 and
-		/// those links pass the any/all checks, a per-link map keyed by link id is applied. Every
-		/// other case, including "0", goes through RunOnDispatcher.
-		/// </summary>
-		private void ApplyLaneCountEdit(LinkModel road, List<long> ids, DataGridCellEditEndingEventArgs e)
-		{
-			checked
-			{
-				NetworkBrowserControl.CellEditHandler handler = new NetworkBrowserControl.CellEditHandler();
-				handler.owner = this;
-				handler.keys = ids;
-				string text = ((TextBox)e.EditingElement).Text.Trim();
-				bool flag = !int.TryParse(text, NumberStyles.Integer, CultureInfo.CurrentCulture, out handler.index);
-				if (flag)
-				{
-					this.RaiseStatusMessage("値が無効です");
-				}
-				else
-				{
-					bool flag2 = handler.keys.Count == 1 && handler.index == road.NumofLanes;
-					if (!flag2)
-					{
-						List<LinkModel> list = Enumerable.ToList<LinkModel>(Enumerable.Where<LinkModel>(Enumerable.Select<long, LinkModel>(handler.keys, new Func<long, LinkModel>(handler.ajbj)), NetworkBrowserControl.DelegateCache.LinkFilterA ?? (NetworkBrowserControl.DelegateCache.LinkFilterA = new Func<LinkModel, bool>(NetworkBrowserControl.DelegateCache.Instance.autw))));
-						bool flag3 = handler.index >= 1 && Enumerable.Any<LinkModel>(list, new Func<LinkModel, bool>(handler.ajbj)) && Enumerable.All<LinkModel>(list, new Func<LinkModel, bool>(handler.ajbk));
-						if (flag3)
-						{
-							// Only links passing ajbl enter the map, and each link id must be
-							// unique or ToDictionary throws.
-							this.ApplyVehicleTypeMap(Enumerable.ToDictionary<LinkModel, long, IList<int>>(Enumerable.Where<LinkModel>(list, new Func<LinkModel, bool>(handler.ajbl)), (NetworkBrowserControl.DelegateCache.LinkKeyB ?? (NetworkBrowserControl.DelegateCache.LinkKeyB = new Func<LinkModel, long>(NetworkBrowserControl.DelegateCache.Instance.ajuh))), new Func<LinkModel, IList<int>>(handler.ausu)));
-						}
-						else
-						{
-							this.RunOnDispatcher(new Func<NetworkEditor, ValidationResult>(handler.ajbj));
-						}
-					}
-				}
-			}
-		}
 
 		/// <summary>
 		/// Measures each text that passes the filter with the grid's typeface and DPI and returns
 		/// the widest. DefaultIfEmpty makes an empty input return 0.0 instead of letting Max throw.
 		/// </summary>
-		private double AddColumns(IEnumerable<string> texts)
+		private double MeasureTextWidth(IEnumerable<string> texts)
 		{
 			checked
 			{
@@ -772,16 +709,6 @@ namespace Views
 			return this.contextMenuFactory ?? (this.contextMenuFactory = new NetworkBrowserControl.ContextMenuFactory(new Func<int>(this.GetPrecision)));
 		}
 
-		private IEnumerable<ColumnSpec> GetLinkRowSources()
-		{
-			checked
-			{
-				return new NetworkBrowserControl.CompositionRowSource(-2)
-				{
-					ajdq = this
-				};
-			}
-		}
 
 		private Style CreateRowStyle()
 		{
@@ -823,7 +750,7 @@ namespace Views
 		private IList<NetworkBrowserControl.TypeOption> GetDisplayTypeOptions()
 		{
 			VHelper.VISSIMNetwork network = this.network;
-			Dictionary<int, string> optionDict = (network != null) ? Enumerable.ToDictionary<KeyValuePair<int, LegendStyle>, int, string>(network.DisplayTypes, ((NetworkBrowserControl.DelegateCache.KeyedOrderB != null) ? NetworkBrowserControl.DelegateCache.KeyedOrderB : (NetworkBrowserControl.DelegateCache.KeyedOrderB = new Func<KeyValuePair<int, LegendStyle>, int>(NetworkBrowserControl.DelegateCache.Instance.ajug))), ((NetworkBrowserControl.DelegateCache.ajog != null) ? NetworkBrowserControl.DelegateCache.ajog : (NetworkBrowserControl.DelegateCache.ajog = new Func<KeyValuePair<int, LegendStyle>, string>(NetworkBrowserControl.DelegateCache.Instance.auuq)))) : null;
+			Dictionary<int, string> optionDict = (network != null) ? Enumerable.ToDictionary<KeyValuePair<int, DisplayStyle>, int, string>(network.DisplayTypes, ((NetworkBrowserControl.DelegateCache.KeyedOrderB != null) ? NetworkBrowserControl.DelegateCache.KeyedOrderB : (NetworkBrowserControl.DelegateCache.KeyedOrderB = new Func<KeyValuePair<int, DisplayStyle>, int>(NetworkBrowserControl.DelegateCache.Instance.ajug))), ((NetworkBrowserControl.DelegateCache.ajog != null) ? NetworkBrowserControl.DelegateCache.ajog : (NetworkBrowserControl.DelegateCache.ajog = new Func<KeyValuePair<int, DisplayStyle>, string>(NetworkBrowserControl.DelegateCache.Instance.auuq)))) : null;
 			VHelper.VISSIMNetwork network2 = this.network;
 			IEnumerable<int> optionTypes = (network2 != null) ? Enumerable.Select<LinkModel, int>(network2.LinkConnectorsDict.Values, ((NetworkBrowserControl.DelegateCache.LinkOrderB != null) ? NetworkBrowserControl.DelegateCache.LinkOrderB : (NetworkBrowserControl.DelegateCache.LinkOrderB = new Func<LinkModel, int>(NetworkBrowserControl.DelegateCache.Instance.auub)))) : null;
 			return MergeTypeOptions(optionDict, optionTypes);

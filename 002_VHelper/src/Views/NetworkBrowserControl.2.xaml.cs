@@ -42,7 +42,7 @@ namespace Views
                 }
             }
 
-            InputsChanged?.Invoke(this, EventArgs.Empty);
+            inputsChanged?.Invoke(this, EventArgs.Empty);
         }
 
         #endregion
@@ -265,44 +265,7 @@ namespace Views
             };
         }
 
-        private DataGridColumn CreateValueColumn()
-        {
-            // The total combines the row item with two properties of this control through
-            // TotalValueConverter. The same MultiBinding also serves clipboard copies, so copied
-            // text matches the displayed text.
-            var a = new MultiBinding
-            {
-                Converter = new TotalValueConverter()
-            };
-            a.Bindings.Add(new Binding());
-            a.Bindings.Add(new Binding(LocalizedStrings.GetString(1924456401))
-            {
-                Source = this
-            });
-            a.Bindings.Add(new Binding(LocalizedStrings.GetString(1924288226))
-            {
-                Source = this
-            });
-            // A template column needs a DataTemplate visual tree, so the right-aligned TextBlock
-            // is built with FrameworkElementFactory.
-            var b = new FrameworkElementFactory(typeof(TextBlock));
-            b.SetValue(TextBlock.TextAlignmentProperty, TextAlignment.Right);
-            b.SetValue(MarginProperty, new Thickness(4, 0, 4, 0));
-            b.SetBinding(TextBlock.TextProperty, a);
-            var d = new DataGridTemplateColumn
-            {
-                Header = LocalizedStrings.GetString(1924572620), CellTemplate = new DataTemplate
-                    {VisualTree = b}, ClipboardContentBinding = a, Width = new DataGridLength(80)
-            };
-            return d;
-        }
 
-        private IEnumerable<ColumnSpec> SelectColumnItems()
-        {
-            // Select is deferred, so the column specs are produced only when the caller enumerates
-            // the result.
-            return BuildCountColumns().Select(DelegateCache.Instance.ToCountColumnSpec);
-        }
 
         private IEnumerable<ColumnSpec> SelectStringItems()
         {
@@ -419,7 +382,7 @@ namespace Views
 
         private void AddGridColumn(string a, string b, double d, string e)
         {
-            GridColumnFactory.AddColumn(MatrixGrid, a, b, d, true, e);
+            GridColumnFactory.AddTextColumn(MatrixGrid, a, b, d, true, e);
         }
 
         private static DataGridTemplateColumn CreateZoneColumn(string a, int b)

@@ -30,24 +30,11 @@ namespace Views
 	public sealed partial class NetworkBrowserControl : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
 	{
 		/// <summary>
-		/// Both branches defer the work, so the caller returns before the counts are applied.
-		/// Without an editSession the closure goes through RunOnDispatcher as a builder step; with
-		/// one, RaiseCounts is posted straight to the dispatcher.
+		/// Removes the lanes (road id to lane numbers); moved aside (NetworkBrowserControl.Aside.cs):
+		/// its closure and edit session are lost.
 		/// </summary>
-		private void ApplyVehicleTypeMap(Dictionary<long, IList<int>> counts)
-		{
-			LinkCountClosure closure = new LinkCountClosure();
-			closure.Counts = counts;
-			closure.Owner = this;
-			if (editSession == null)
-			{
-				RunOnDispatcher(closure.BuildCounts);
-			}
-			else
-			{
-				Dispatcher.BeginInvoke(new Action(closure.RaiseCounts), DispatcherPriority.Background);
-			}
-		}
+		partial void ApplyVehicleTypeMap(Dictionary<long, IList<int>> counts);
+
 
 		private void HandleDeleteKeyDown(object sender, KeyEventArgs e)
 		{
@@ -260,42 +247,6 @@ namespace Views
 			ApplyToSelectedRows(state.editArgs, state.ApplyCellEdit);
 		}
 
-		/// <summary>
-		/// Group options include labels already on signal heads. Type options are the static Types
-		/// list followed by the labels in use, passed through the cached filter and with duplicates
-		/// removed. Each editable column sends its edits by key to its own apply method.
-		/// </summary>
-		private IEnumerable<ColumnSpec> BuildSignalHeadRows()
-		{
-			IEnumerable<string> headLabels = network?.AllSignalHeads.Select(DelegateCache.SignalHeadLabelA ?? (DelegateCache.SignalHeadLabelA = new Func<VISSIMSignalHead, string>(DelegateCache.Instance.InvokeSignalHeadLabelA)));
-			List<TextOption> groupOptions = BuildSignalGroupOptions(headLabels);
-			string[] types = VISSIMSignalHead.Types;
-			IEnumerable<string> usedTypes = network?.AllSignalHeads.Select(DelegateCache.SignalHeadLabelB ?? (DelegateCache.SignalHeadLabelB = new Func<VISSIMSignalHead, string>(DelegateCache.Instance.InvokeSignalHeadLabelB)));
-			// Without a network usedTypes is null, and Concat would throw on it, so it is replaced
-			// by an empty sequence.
-			if (usedTypes == null)
-			{
-				usedTypes = Enumerable.Empty<string>();
-			}
-			List<TextOption> typeOptions = types.Concat(usedTypes)
-				.Where(DelegateCache.TextFilterC ?? (DelegateCache.TextFilterC = new Func<string, bool>(DelegateCache.Instance.InvokeTextFilterC)))
-				.Distinct()
-				.Select(DelegateCache.TextToOption ?? (DelegateCache.TextToOption = new Func<string, TextOption>(DelegateCache.Instance.InvokeTextToOption)))
-				.ToList();
-			return new ColumnSpec[]
-			{
-				CreateFullSpec(LocalizedStrings.GetString(1924298297), LocalizedStrings.GetString(1924535370), 70.0, null, null),
-				CreateToggleSpec(true),
-				CreateFullSpec(LocalizedStrings.GetString(1924298275), LocalizedStrings.GetString(1924298269), 95.0, null, LocalizedStrings.GetString(1924300342)),
-				CreateEditSpec(LocalizedStrings.GetString(1924411629), LocalizedStrings.GetString(1924291918)),
-				CreateChoiceSpec(LocalizedStrings.GetString(1924292229), LocalizedStrings.GetString(1924292235), 110.0, groupOptions, CreateCellEditHandler<VISSIMSignalHead>(DelegateCache.SignalHeadKeyA ?? (DelegateCache.SignalHeadKeyA = new Func<VISSIMSignalHead, long>(DelegateCache.Instance.InvokeSignalHeadKeyA)), ApplySignalHeadEdit)),
-				CreateChoiceSpec(LocalizedStrings.GetString(1924625640), LocalizedStrings.GetString(1924292141), 100.0, typeOptions, CreateCellEditHandler<VISSIMSignalHead>(DelegateCache.SignalHeadKeyB ?? (DelegateCache.SignalHeadKeyB = new Func<VISSIMSignalHead, long>(DelegateCache.Instance.InvokeSignalHeadKeyB)), ApplySignalHeadTypeEdit)),
-				CreateFullSpec(LocalizedStrings.GetString(1924292115), LocalizedStrings.GetString(1924292108), 110.0, null, null),
-				CreateFullSpec(LocalizedStrings.GetString(1924292192), LocalizedStrings.GetString(1924292179), 85.0, LocalizedStrings.GetString(1924587846), null),
-				CreateTextSpec(LocalizedStrings.GetString(1924292174), LocalizedStrings.GetString(1924292539), 85.0),
-				CreateTextSpec(LocalizedStrings.GetString(1924635929), LocalizedStrings.GetString(1924299089), 110.0)
-			};
-		}
 
 		/// <summary>
 		/// The first option has empty text so a cell can be cleared. Controller/group pairs follow,
@@ -438,13 +389,13 @@ namespace Views
 			// Lock-free subscribe: the new delegate list is swapped in only if the field still
 			// holds the list it was built from. Otherwise the loop retries with the latest value,
 			// so handlers added at the same time are not lost.
-			EventHandler<SelectorEventArgs> eventHandler = conflictMarkersChanged;
+			EventHandler<SelectorEventArgs> eventHandler = selectorChanged;
 			EventHandler<SelectorEventArgs> eventHandler2;
 			do
 			{
 				eventHandler2 = eventHandler;
 				EventHandler<SelectorEventArgs> value = (EventHandler<SelectorEventArgs>)Delegate.Combine(eventHandler2, handler);
-				eventHandler = Interlocked.CompareExchange(ref conflictMarkersChanged, value, eventHandler2);
+				eventHandler = Interlocked.CompareExchange(ref selectorChanged, value, eventHandler2);
 			}
 			while ((object)eventHandler != eventHandler2);
 		}
@@ -453,13 +404,13 @@ namespace Views
 		{
 			// Mirrors the add loop. Removing a handler that is not subscribed leaves the list
 			// unchanged and ends after one pass.
-			EventHandler<SelectorEventArgs> eventHandler = conflictMarkersChanged;
+			EventHandler<SelectorEventArgs> eventHandler = selectorChanged;
 			EventHandler<SelectorEventArgs> eventHandler2;
 			do
 			{
 				eventHandler2 = eventHandler;
 				EventHandler<SelectorEventArgs> value = (EventHandler<SelectorEventArgs>)Delegate.Remove(eventHandler2, handler);
-				eventHandler = Interlocked.CompareExchange(ref conflictMarkersChanged, value, eventHandler2);
+				eventHandler = Interlocked.CompareExchange(ref selectorChanged, value, eventHandler2);
 			}
 			while ((object)eventHandler != eventHandler2);
 		}
@@ -498,7 +449,7 @@ namespace Views
 		private void RaiseStatusMessage(string message)
 		{
 			// Does nothing when no one is subscribed.
-			statusMessageRequested?.Invoke(this, message);
+			statusChanged?.Invoke(this, message);
 		}
 
 		internal RouteBundle BuildSelectionKey()
@@ -540,8 +491,8 @@ namespace Views
 			}
 			addedColumns.Clear();
 			zoneNumbers.Clear();
-			// If anchorColumn is missing, IndexOf gives -1 and the columns go in at the front.
-			int insertAt = CompositionGrid.Columns.IndexOf(anchorColumn) + 1;
+			// If routeFlowColumn is missing, IndexOf gives -1 and the columns go in at the front.
+			int insertAt = CompositionGrid.Columns.IndexOf(routeFlowColumn) + 1;
 			for (int index = 0; index < keys.Count; index++)
 			{
 				int key = keys[index];

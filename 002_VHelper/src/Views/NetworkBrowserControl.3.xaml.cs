@@ -49,36 +49,7 @@ namespace Views
             RunOnDispatcher(scope.BuildStopRoutingStep);
         }
 
-        /// <summary>
-        /// Same flow as ApplyStopSignEdit, but the parsed range goes into the selector's StartValue
-        /// and EndValue, and BuildSignalSelection produces the step.
-        /// </summary>
-        private void ApplySignalHeadEdit(VISSIMSignalHead signalHead, List<long> ids, DataGridCellEditEndingEventArgs e)
-        {
-            var selector = new SignalHeadSelector { LinkIds = ids };
-            string value = (e.EditingElement as ComboBox)?.SelectedValue as string;
 
-            if (value == null ||
-                (selector.LinkIds.Count == 1 && value == signalHead.SignalGroupKey) ||
-                !TryParseRange(value, out selector.StartValue, out selector.EndValue))
-                return;
-
-            RunOnDispatcher(selector.BuildSignalSelection);
-        }
-
-        private void ApplySignalHeadTypeEdit(VISSIMSignalHead signalHead, List<long> ids, DataGridCellEditEndingEventArgs e)
-        {
-            // The type text is taken as it is, with no range parsing. Only a null selection or an
-            // unchanged single-row value stops the edit.
-            var filter = new UpFilterClosure { Keys = ids };
-            filter.Text = (e.EditingElement as ComboBox)?.SelectedValue as string;
-
-            if (filter.Text == null ||
-                (filter.Keys.Count == 1 && filter.Text == signalHead.Type))
-                return;
-
-            RunOnDispatcher(filter.BuildUpFilter);
-        }
 
         private void HandleExecuted(object sender, ExecutedRoutedEventArgs e)
         {
@@ -91,8 +62,8 @@ namespace Views
         private void HandleCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             // The command is enabled only while the composition grid's current cell sits in one of
-            // the columns held in aior.
-            e.CanExecute = aior.Contains(CompositionGrid.CurrentCell.Column);
+            // the columns held in addedColumns (the interval columns).
+            e.CanExecute = addedColumns.Contains(CompositionGrid.CurrentCell.Column);
             e.Handled = true;
         }
         #endregion
@@ -215,18 +186,6 @@ namespace Views
             }
         }
 
-        private sealed class ItemListScope
-        {
-            public List<KeyedValue> items;
-
-            /// <summary>
-            /// Hands the whole captured list of KeyedValue items to the editor as one edit.
-            /// </summary>
-            internal ValidationResult BuildItemsStep(NetworkEditor editor)
-            {
-                return editor.Edit(items);
-            }
-        }
 
         private sealed class FieldFilterScope
         {
@@ -255,17 +214,6 @@ namespace Views
             }
         }
 
-        private sealed class ConflictSelection
-        {
-            public List<long> keys;
-
-            internal ValidationResult BuildKeysStep(NetworkEditor editor)
-            {
-                // Passes the captured keys together with the fixed argument 1 to this Edit
-                // overload.
-                return editor.Edit(keys, 1);
-            }
-        }
 
         private sealed class CellTextScope<T> where T : class
         {
@@ -283,63 +231,6 @@ namespace Views
             }
         }
 
-        /// <summary>
-        /// Shared state for a lane ban edit. banBlocked selects the blocked-lane mode, and
-        /// otherwise leftSide chooses between the left and right vehicle-class bans. lanes holds
-        /// the (road id, lane number) pairs the edit applies to.
-        /// </summary>
-        private sealed class LaneBanScope
-        {
-            public bool banBlocked;
-            public bool leftSide;
-            public List<int> laneNumbers;
-            public NetworkBrowserControl owner;
-            public List<Tuple<long, int>> lanes;
-            public VehicleClassFilter.ChoiceOptions modeOptions;
-
-            internal bool CanBanLane(LaneBrowserRow row)
-            {
-                // In blocked mode every row qualifies. Otherwise the row's left or right
-                // capability flag decides.
-                return banBlocked || (leftSide ? row.CanBanLeftClasses : row.CanBanRightClasses);
-            }
-
-            internal string GetLaneBanText(LaneBrowserRow row)
-            {
-                return banBlocked ? row.Blocked : (leftSide ? row.NoLeftClasses : row.NoRightClasses);
-            }
-
-            internal IEnumerable<int> GetLaneNumbers(int laneNumber)
-            {
-                // Only lane number 0 returns the captured list of lane numbers. Every other number
-                // returns null, so callers must handle null.
-                return laneNumber == 0 ? laneNumbers : null;
-            }
-
-            internal void ApplyLaneBan(bool isBan, List<int> classes)
-            {
-                var keyScope = new LaneKeyScope { owner = this, classes = classes };
-
-                if (!banBlocked)
-                {
-                    // Side-specific mode: the step edits the lanes' left or right class list with
-                    // the chosen classes.
-                    owner.RunOnDispatcher(keyScope.BuildLaneKeysStep);
-                }
-                else
-                {
-                    // Blocked mode: the combo box's SelectedIndex is cast straight to
-                    // VehicleClassMode, so the item order in that combo must match the enum's
-                    // numeric values.
-                    var step = new LaneKeyStep
-                    {
-                        laneKeyScope = keyScope,
-                        mode = (NetworkEditor.VehicleClassMode)modeOptions.SelectedIndex
-                    };
-                    owner.RunOnDispatcher(step.BuildLaneKeyStep);
-                }
-            }
-        }
 
         private sealed class LaneNumberScope
         {
@@ -411,16 +302,6 @@ namespace Views
             }
         }
 
-        private sealed class TypeFilterScope
-        {
-            public string typeName;
-
-            internal bool ApplyTypeName(LaneSegment segment, NetworkEditor.TravelTimeSample sample)
-            {
-                sample.TypeName = typeName;
-                return true;
-            }
-        }
 
         private sealed class SignalEditScope
         {
@@ -465,23 +346,23 @@ namespace Views
                 {
                     NodeID = node.ID,
                     Name = node.Name,
-                    Period = string.IsNullOrWhiteSpace(segment.Label)
+                    Period = string.IsNullOrWhiteSpace(segment.Label())
                         ? string.Format(CultureInfo.InvariantCulture, LocalizedStrings.GetString(1924544414), segment.StartTime, segment.EndTime)
-                        : segment.Label,
+                        : segment.Label(),
                     StartTime = segment.StartTime,
                     EndTime = segment.EndTime
                 };
 
                 // Every known movement gets a null entry first, so each movement column can bind
                 // to a key even when the segment has no count for it.
-                foreach (string movement in projector.MovementNames)
+                foreach (string movement in projector.SelectedNames)
                     row.MovementValues[movement] = null;
 
                 if (segment.GetLookup() == null)
                     return row;
 
                 // Counts from the lookup overwrite those nulls. A movement missing from
-                // MovementNames is still added as an extra key.
+                // SelectedNames is still added as an extra key.
                 foreach (KeyValuePair<string, int> pair in segment.GetLookup())
                     row.MovementValues[pair.Key] = pair.Value;
 
@@ -489,28 +370,7 @@ namespace Views
             }
         }
 
-        private sealed class LongKeysScope
-        {
-            public List<long> keys;
 
-            internal ValidationResult BuildLongKeysStep(NetworkEditor editor)
-            {
-                // Unlike the other key scopes, this one removes the keyed objects instead of
-                // editing them.
-                return editor.Remove(keys);
-            }
-        }
-
-        private sealed class DoubleValueScope
-        {
-            public double value;
-
-            internal bool ApplyDoubleValue(LaneInfo lane, NetworkEditor.SignalHeadData data)
-            {
-                data.Value = value;
-                return true;
-            }
-        }
 
         private sealed class CellValueClosure
         {
@@ -653,16 +513,6 @@ namespace Views
             }
         }
 
-        private sealed class SignalValueScope
-        {
-            public double value;
-
-            internal bool ApplySignalValue(VISSIMSignalHead signalHead, NetworkEditor.SignalHeadSettings settings)
-            {
-                settings.Value = value;
-                return true;
-            }
-        }
 
         private sealed class DecisionFilterScope
         {
@@ -744,19 +594,6 @@ namespace Views
             }
         }
 
-        private sealed class MenuItemState
-        {
-            public bool flagA;
-            public int valueA;
-            public int valueB;
-            public NetworkBrowserControl owner;
-
-            internal void OnToggleClicked(object sender, RoutedEventArgs e)
-            {
-                // Passes the flag and the two values captured when the menu item was built.
-                owner.GetLaneRowsInRange(flagA, valueA, valueB);
-            }
-        }
 
         private sealed class ColorRuleBuilder
         {
@@ -777,27 +614,7 @@ namespace Views
             }
         }
 
-        private sealed class LaneKeyScope
-        {
-            public List<int> classes;
-            public LaneBanScope owner;
 
-            internal ValidationResult BuildLaneKeysStep(NetworkEditor editor)
-            {
-                return editor.Edit(owner.lanes, owner.leftSide, classes);
-            }
-        }
-
-        private sealed class VehicleAttributeScope
-        {
-            public string text;
-
-            internal bool ApplyAttribute(VISSIMVehicleAttributeDecision decision, NetworkEditor.VehicleAttributeData data)
-            {
-                data.Text = text;
-                return true;
-            }
-        }
 
         private sealed class RouteSelectContext
         {
@@ -876,16 +693,6 @@ namespace Views
             }
         }
 
-        private sealed class DistanceScope
-        {
-            public double distance;
-
-            internal bool ApplyDistance(LaneRecord lane, NetworkEditor.LinkData data)
-            {
-                data.Distance = distance;
-                return true;
-            }
-        }
 
         private sealed class TextStepScope
         {
@@ -900,29 +707,6 @@ namespace Views
             }
         }
 
-        private sealed class ODRowScope
-        {
-            public string sourceFile;
-            public string sourcePath;
-            public string worksheet;
-
-            internal ImportedStreetLightODBrowserRow CreateODRow(ReportRow row)
-            {
-                // Copies one report row into a browser row: Code becomes the origin zone, Category
-                // the destination zone, Unit the day type and Description the day part.
-                return new ImportedStreetLightODBrowserRow
-                {
-                    SourceFile = sourceFile,
-                    SourcePath = sourcePath,
-                    Worksheet = worksheet,
-                    OriginZone = row.Code,
-                    DestinationZone = row.Category,
-                    DayType = row.Unit,
-                    DayPart = row.Description,
-                    Trips = row.Amount
-                };
-            }
-        }
 
         private sealed class StepInvokeScope
         {
@@ -935,16 +719,6 @@ namespace Views
             }
         }
 
-        private sealed class ReferenceScope
-        {
-            public string reference;
-
-            internal bool ApplyReference(ElevatedObstacle obstacle, NetworkEditor.SignalData data)
-            {
-                data.Reference = reference;
-                return true;
-            }
-        }
 
         private sealed class DecisionMatchScope
         {
@@ -1085,12 +859,12 @@ namespace Views
                 if (!editFlag)
                 {
                     var source = item as AlternateScalarSource;
-                    current = source != null ? source.GetValue() : 0d;
+                    current = source != null ? source.Length : 0d;
                 }
                 else
                 {
                     var position = item as ILinkPosition;
-                    current = position != null ? position.GetPosition() : 0d;
+                    current = position != null ? position.Position : 0d;
                 }
 
                 // The current value is formatted the same way the cell shows it, so a single-row
@@ -1131,58 +905,9 @@ namespace Views
             }
         }
 
-        private sealed class LaneSelector
-        {
-            public HashSet<Tuple<long, int>> ajfe;
-            public NetworkBrowserControl owner;
 
-            internal bool IsInLaneSet(LaneBrowserRow row)
-            {
-                // Tuple equality compares components, so a newly created (RoadID, Number) tuple
-                // finds the lane stored in the set.
-                return ajfe.Contains(Tuple.Create(row.RoadID, row.Number));
-            }
 
-            internal void FocusLaneGrid()
-            {
-                owner.PriorityGrid.Focus();
-            }
-        }
 
-        private sealed class TextValueScope
-        {
-            public string text;
-
-            internal bool ApplyText(LaneSpeedRecord record, NetworkEditor.ConnectorData data)
-            {
-                data.Text = text;
-                return true;
-            }
-        }
-
-        private sealed class LaneKeyStep
-        {
-            public NetworkEditor.VehicleClassMode mode;
-            public LaneKeyScope laneKeyScope;
-
-            internal ValidationResult BuildLaneKeyStep(NetworkEditor editor)
-            {
-                // Blocked-mode edit: passes the lanes, the chosen classes and the VehicleClassMode
-                // cast from the combo index.
-                return editor.Edit(laneKeyScope.owner.lanes, laneKeyScope.classes, mode);
-            }
-        }
-
-        private sealed class DoubleFilterScope
-        {
-            public double value;
-
-            internal bool ApplyValue(VISSIMVehicleAttributeDecision decision, NetworkEditor.VehicleAttributeData data)
-            {
-                data.Value = value;
-                return true;
-            }
-        }
 
         private sealed class DecisionRowScope
         {
@@ -1253,16 +978,6 @@ namespace Views
             }
         }
 
-        private sealed class DoubleSetScope
-        {
-            public double value;
-
-            internal bool ApplyDoubleSet(LaneRecord lane, NetworkEditor.LinkData data)
-            {
-                data.Value = value;
-                return true;
-            }
-        }
 
         private sealed partial class ContextMenuHandlers
         {
@@ -1288,7 +1003,7 @@ namespace Views
 
             internal void OnExecuteSelectAll(object sender, ExecutedRoutedEventArgs e)
             {
-                Owner.ApplyToSelection(Owner.PriorityGrid, true);
+                Owner.CopyGridToClipboard(Owner.PriorityGrid, true);
                 e.Handled = true;
             }
 

@@ -596,7 +596,7 @@ namespace Views
 		private static bool TryGetModeOf(object item, out NetworkObjectKind mode)
 		{
 			ConnectorLookup lookup = new ConnectorLookup();
-			lookup.Value = item;
+			lookup.target = item;
 			BrowserSection section = Sections.FirstOrDefault((Func<BrowserSection, bool>)lookup.MatchesTarget);
 			// When no section matches, mode is set to NetworkObjects only to fill the out
 			// parameter; the false return tells the caller to ignore it.
@@ -745,8 +745,8 @@ namespace Views
 			{
 				routeFilter.ClearFilter();
 			}
-			ShowDecision(false, scope.stop, scope.decision);
-			// Checks afterwards that ShowDecision really selected the decision and, if given, the
+			ReloadRoutingDecisions(false, scope.stop, scope.decision);
+			// Checks afterwards that ReloadRoutingDecisions really selected the decision and, if given, the
 			// route; if not, false is returned and nothing is scrolled.
 			if (RoutingDecisionsGrid.SelectedItem != scope.stop || (scope.decision != null && !CompositionGrid.SelectedItems.Contains(scope.decision)))
 			{
@@ -761,8 +761,8 @@ namespace Views
 		/// </summary>
 		public void ResetRouteSelection()
 		{
-			// Passes null to OnVehicleInputsLoaded.
-			OnVehicleInputsLoaded((IList<Route>)null);
+			// The route grid is rebuilt for the selected decisions.
+			RefreshRouteGrid();
 		}
 
 		/// <summary>
@@ -781,7 +781,7 @@ namespace Views
 			}
 			// Pending cell edits are cancelled in four grids before their data is reloaded.
 			DataGridEdits.CancelEdits(ItemsGrid);
-			DataGridEdits.CancelEdits(RoutingTurnsGrid);
+			DataGridEdits.CancelEdits(PriorityGrid);
 			DataGridEdits.CancelEdits(VehicleInputsGrid);
 			DataGridEdits.CancelEdits(VehicleIntervalsGrid);
 			if (currentEditorKey == NetworkObjectKind.VehicleInputs)
@@ -1094,7 +1094,7 @@ namespace Views
 		{
 			// Returns a new array on each call; TrafficCompositionsGrid and the other secondary grids
 			// are not part of it.
-			return new DataGrid[6] { ItemsGrid, RoutingTurnsGrid, RoutingDecisionsGrid, CompositionGrid, VehicleInputsGrid, VehicleIntervalsGrid };
+			return new DataGrid[6] { ItemsGrid, PriorityGrid, RoutingDecisionsGrid, CompositionGrid, VehicleInputsGrid, VehicleIntervalsGrid };
 		}
 
 		/// <summary>

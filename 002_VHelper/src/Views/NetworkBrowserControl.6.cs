@@ -76,30 +76,6 @@ namespace Views
             }
         }
         /// <summary>
-        /// Holds the link IDs that BuildLinkSelection passes to RouteBuilder.SelectLinks.
-        /// </summary>
-        private sealed class LinkIdSelector {
-            public List<long> LinkIds;
-            public LinkIdSelector() {
-            }
-            internal RoutePlanResult BuildLinkSelection(RouteBuilder builder) {
-                return builder.SelectLinks(LinkIds);
-            }
-        }
-        private sealed class ExpectedFlowUpdater {
-            public double FlowValue;
-            public ExpectedFlowUpdater() {
-            }
-            /// <summary>
-            /// Bulk-edit callback: every sample gets the same FlowValue, the segment is not
-            /// consulted, and the constant true return lets every sample be accepted.
-            /// </summary>
-            internal bool ApplyFlowValue(LaneSegment segment, RouteBuilder.TravelTimeSample sample) {
-                sample.ExpectedFlow = FlowValue;
-                return true;
-            }
-        }
-        /// <summary>
         /// Shared state for the route-decision grid's context menu; the handlers read the grid at
         /// click or open time, so headers reflect the selection at that moment.
         /// </summary>
@@ -293,23 +269,11 @@ namespace Views
         /// <summary>
         /// Wires grid commands and context-menu refreshes to the owning control.
         /// </summary>
-        private sealed class GridEventWirer {
+        private sealed partial class GridEventWirer {
             public NetworkBrowserControl Owner;
             public MenuItem MainMenuItem;
             public MenuItem SecondaryMenuItem;
             public GridEventWirer() {
-            }
-            internal void OnCommandExecuted(object sender, ExecutedRoutedEventArgs e) {
-                Owner.ExecuteColumnCommand();
-                // Marking the event handled stops it from routing further once the column command
-                // has run.
-                e.Handled = true;
-            }
-            internal void OnCommandCanExecute(object sender, CanExecuteRoutedEventArgs e) {
-                // Executable only while the current cell is in the editable column; this compares
-                // column references.
-                e.CanExecute = Owner.ItemsGrid.CurrentCell.Column == Owner.editableColumn;
-                e.Handled = true;
             }
             internal void OnCommandClick(object sender, RoutedEventArgs e) {
                 Owner.ApplySelectionAction();
@@ -351,16 +315,6 @@ namespace Views
                 // null-conditional yields null and the concatenation adds nothing.
                 MainMenuItem.Header = ((count == 1) ? (LocalizedStrings.GetString(1924285553) + Owner.GetSelectedVehicleInputGroup()?.ID) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924285485), count));
             }
-            internal void UpdateSecondaryMenu(object sender, RoutedEventArgs e) {
-                // Counts only selected items that are Route and pass IsCountedRoute; other
-                // selected rows are ignored.
-                int count = System.Linq.Enumerable.Count(System.Linq.Enumerable.OfType<Route>(Owner.CompositionGrid.SelectedItems), DelegateCache.Instance.IsCountedRoute);
-                SecondaryMenuItem.IsEnabled = count > 0;
-                // Only counts above 1 use the count format; 1 uses fixed text, and 0 also uses it
-                // but disables the entry.
-                SecondaryMenuItem.Header = ((count > 1) ? string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924285831), count) : LocalizedStrings.GetString(1924285882));
-                SecondaryMenuItem.ToolTip = LocalizedStrings.GetString(1924285907);
-            }
             internal void OnRefreshRequested(object sender, System.EventArgs e) {
                 // Any refresh request reruns the toolbar state update.
                 Owner.UpdateToolbarState();
@@ -383,49 +337,10 @@ namespace Views
         /// Holds a link ID list and an index for a distribution edit; it has no behaviour of its
         /// own.
         /// </summary>
-        private sealed class DistributionEditState {
+        private sealed partial class DistributionEditState {
             public List<long> LinkIds;
             public int Index;
             public DistributionEditState() {
-            }
-        }
-        private sealed class SignalHeadSelector {
-            public List<long> LinkIds;
-            public long StartValue;
-            public long EndValue;
-            public Func<VISSIMSignalHead, RouteBuilder.SignalHeadSettings, bool> SignalPredicate;
-            public SignalHeadSelector() {
-            }
-            internal RoutePlanResult BuildSignalSelection(RouteBuilder builder) {
-                // The label depends on whether StartValue is zero; the range delegate is created
-                // on first use and cached in SignalPredicate, so later calls reuse it.
-                return builder.ApplyChanges(LinkIds, (StartValue == 0L) ? LocalizedStrings.GetString(1924494697) : LocalizedStrings.GetString(1924285410), SignalPredicate ?? (SignalPredicate = ApplySignalRange));
-            }
-
-            /// <summary>
-            /// Copies the same range to every head's settings; a zero StartValue also sets both
-            /// references to 0. The head itself is not read.
-            /// </summary>
-            internal bool ApplySignalRange(VISSIMSignalHead head, RouteBuilder.SignalHeadSettings settings) {
-                settings.FromValue = StartValue;
-                settings.ToValue = EndValue;
-                bool isCleared = StartValue == 0L;
-                if (isCleared) {
-                    settings.PrimaryReference = settings.SecondaryReference = 0L;
-                }
-                return true;
-            }
-        }
-        private sealed class SpeedUpdater {
-            public double SpeedValue;
-            public SpeedUpdater() {
-            }
-            /// <summary>
-            /// Same pattern as the flow updater: every sample gets SpeedValue and is accepted.
-            /// </summary>
-            internal bool ApplySpeedValue(LaneSegment segment, RouteBuilder.TravelTimeSample sample) {
-                sample.Speed = SpeedValue;
-                return true;
             }
         }
         private sealed class RouteDecisionMatcher {
@@ -439,35 +354,6 @@ namespace Views
                 return Owner.MatchesRoute(route, Selection);
             }
         }
-        private sealed class LaneRoadMatcher {
-            public LaneBrowserRow Reference;
-            public long RoadId;
-            public List<int> LaneNumbers;
-            public double Share;
-            public LaneRoadMatcher() {
-            }
-            internal bool IsSameRoad(LaneBrowserRow row) {
-                // Matches rows on the same road as Reference, comparing road IDs only.
-                return row.RoadID == Reference.RoadID;
-            }
-
-            internal RoutePlanResult BuildLaneSelection(RouteBuilder builder) {
-                // Uses RoadId, LaneNumbers and Share, independent of Reference.
-                return builder.ApplyChanges(RoadId, LaneNumbers, Share);
-            }
-        }
-        private sealed class NotesUpdater {
-            public string NotesValue;
-            public NotesUpdater() {
-            }
-            /// <summary>
-            /// Every detector gets the same notes text; the detector object itself is not read.
-            /// </summary>
-            internal bool ApplyNotes(Detector detector, RouteBuilder.DetectorData data) {
-                data.Notes = NotesValue;
-                return true;
-            }
-        }
         private sealed class TextOptionBuilder {
             public string ExcludedId;
             public TextOptionBuilder() {
@@ -476,16 +362,6 @@ namespace Views
                 // String inequality compares by value, so only options whose ID equals ExcludedId
                 // are dropped.
                 return option.ID != ExcludedId;
-            }
-        }
-        private sealed class ParkingCapacityUpdater {
-            public double CapacityValue;
-            public ParkingCapacityUpdater() {
-            }
-            internal bool ApplyCapacity(VISSIMParkingLot parkingLot, RouteBuilder.ParkingLotData data) {
-                // Every parking lot gets the same capacity.
-                data.Capacity = CapacityValue;
-                return true;
             }
         }
         private sealed class CorridorTypeMatcher {
@@ -514,16 +390,6 @@ namespace Views
                 return Owner.intStep(builder, LinkIds, Index);
             }
         }
-        private sealed class ImportNameUpdater {
-            public string NameValue;
-            public ImportNameUpdater() {
-            }
-            internal bool ApplyName(RouteOptions options, RouteBuilder.RouteRequest request) {
-                // Every request gets the same name.
-                request.Name = NameValue;
-                return true;
-            }
-        }
         private sealed class TypeOptionFilter {
             public int ExcludedTypeId;
             public TypeOptionFilter() {
@@ -531,33 +397,6 @@ namespace Views
             internal bool IsNotExcludedType(TypeOption option) {
                 // Drops only the option whose ID equals ExcludedTypeId.
                 return option.ID != this.ExcludedTypeId;
-            }
-        }
-        private sealed class CorridorRowFactory {
-            public FreewayCorridorDefinition Definition;
-            public CorridorRowFactory() {
-            }
-            /// <summary>
-            /// Corridor type is Arterial or else the other label. Zone type is checked in order:
-            /// internal transfer first, then Both ends, then origin-accepting, otherwise the last
-            /// label. So a transfer zone whose type is Both still shows as a transfer.
-            /// </summary>
-            internal CorridorODZoneBrowserRow CreateCorridorRow(ZoneDefinition zone) {
-                return new CorridorODZoneBrowserRow
-                {
-                    Corridor = Definition.Name,
-                    CorridorType = ((Definition.CorridorType == VHelper.CorridorType.Arterial) ? LocalizedStrings.GetString(1924552709) : LocalizedStrings.GetString(1924552899)),
-                    ZoneID = zone.ZoneId,
-                    StreetLightZone = zone.StreetLightZoneId,
-                    ZoneType = zone.IsInternalTransfer() ? LocalizedStrings.GetString(1924285666) : ((zone.Type == ConnectionEnd.Both) ? LocalizedStrings.GetString(1924285689) : (zone.AcceptsOrigin() ? LocalizedStrings.GetString(1924558316) : LocalizedStrings.GetString(1924558322))),
-                    Description = zone.Description,
-                    Link = zone.GetLinkNumber(),
-                    Ramp = zone.GetStartNodeId(),
-                    Target = zone.GetSpeed(),
-                    TargetSource = FormatLinkLabel(zone.GetComment()),
-                    Zone = zone,
-                    CorridorID = this.Definition.Id
-                };
             }
         }
         private sealed class FilterByKeywords {

@@ -34,22 +34,6 @@ namespace Views
 {
   public sealed partial class NetworkBrowserControl : UserControl, IComponentConnector, IStyleConnector
   {
-    /// <summary>
-    /// Captures a lane list and a mode so that ResolveLaneFilter matches Func&lt;NetworkEditor,
-    /// ValidationResult&gt;. Both fields must be assigned before the delegate runs, because they
-    /// are read only when it is invoked.
-    /// </summary>
-    private sealed class LaneFilterScope
-    {
-      internal ValidationResult ResolveLaneFilter(NetworkEditor a)
-      {
-        return a.ifw((IEnumerable<Position2>)this.Lanes, this.Mode);
-      }
-
-      public List<Position2> Lanes;
-
-      public int Mode;
-    }
 
     /// <summary>
     /// Writes one captured distance into every LanePosition it is invoked on, so a single edited
@@ -154,40 +138,7 @@ namespace Views
       public Func<VISSIMNetwork, T0, TimedSample2> ItemFactory;
     }
 
-    /// <summary>
-    /// The two methods differ only in the editor method they call. Settings.Value is read at
-    /// invocation, so a change made to the holder after capture is still seen.
-    /// </summary>
-    private sealed class TupleFilterScope
-    {
-      internal ValidationResult ResolveTupleFilter(NetworkEditor a)
-      {
-        return a.ifw((IEnumerable<Tuple<long, int>>)this.Keys, this.Settings.Value);
-      }
 
-      internal ValidationResult ResolveTupleFilterExact(NetworkEditor a)
-      {
-        return a.ifx((IEnumerable<Tuple<long, int>>)this.Keys, this.Settings.Value);
-      }
-
-      public List<Tuple<long, int>> Keys;
-
-      public NetworkBrowserControl.IntHolder Settings;
-    }
-
-    /// <summary>
-    /// Always returns true after storing the captured rate in the detector record.
-    /// </summary>
-    private sealed class FlowRateAssigner
-    {
-      internal bool AssignFlowRate(Detector a, NetworkEditor.DetectorData b)
-      {
-        b.ioi = this.FlowRate;
-        return true;
-      }
-
-      public double FlowRate;
-    }
 
     /// <summary>
     /// Compares by reference through object ==. Two separately boxed value types never match, even
@@ -302,7 +253,7 @@ namespace Views
       internal IEnumerable<ImportedTurningCountBrowserRow> ProjectTurningRows(Intersection a)
       {
         TurningCountScope scope = new TurningCountScope();
-        scope.aizx = this;
+        scope.projector = this;
         scope.node = a;
         return scope.node.GetDetectors().Values
           .Where(DelegateCache.OdFilter ?? (DelegateCache.OdFilter = new Func<Segment2, bool>(DelegateCache.Instance.ajug)))
@@ -327,36 +278,7 @@ namespace Views
       public string ExcludedId;
     }
 
-    private sealed class WidthAssigner
-    {
-      /// <summary>
-      /// Always returns true after storing the captured width in the signal head record.
-      /// </summary>
-      internal bool AssignWidth(LaneInfo a, NetworkEditor.SignalHeadData b)
-      {
-        b.iwf = this.Width2;
-        return true;
-      }
 
-      public double Width2;
-    }
-
-    private sealed class ObjectCallState
-    {
-      /// <summary>
-      /// Scope must be non-null when this runs, because its Key is read at call time.
-      /// </summary>
-      internal ValidationResult ResolveSelection(NetworkEditor a)
-      {
-        return a.ifw(this.Scope.Key, this.Flag, (IEnumerable<int>)this.Ids);
-      }
-
-      public bool Flag;
-
-      public List<int> Ids;
-
-      public ActionContext Scope;
-    }
 
     private sealed class DisplayTypeEditState
     {
@@ -421,16 +343,6 @@ namespace Views
       public Func<NetworkEditor, ValidationResult> Builder;
     }
 
-    private sealed class SignalHeadNameAssigner
-    {
-      internal bool AssignName(VISSIMSignalHead a, NetworkEditor.SignalHeadSettings b)
-      {
-        b.izb = this.Name;
-        return true;
-      }
-
-      public string Name;
-    }
 
     private sealed class CaseInsensitiveContainsFilter
     {

@@ -57,8 +57,8 @@ namespace Views
             public static Func<KeyValuePair<int, VehicleTypeMix>, int> ajoc;
             public static Func<KeyValuePair<int, VehicleTypeMix>, string> ajod;
             public static Func<LinkModel, int> LinkOrderA;
-            public static Func<KeyValuePair<int, LegendStyle>, int> KeyedOrderB;
-            public static Func<KeyValuePair<int, LegendStyle>, string> ajog;
+            public static Func<KeyValuePair<int, DisplayStyle>, int> KeyedOrderB;
+            public static Func<KeyValuePair<int, DisplayStyle>, string> ajog;
             public static Func<LinkModel, int> LinkOrderB;
             public static Func<int, int> IntIdentityB;
             public static Func<int, int> IntIdentityC;
@@ -152,9 +152,9 @@ namespace Views
 
             internal string auup(KeyValuePair<int, VehicleTypeMix> a) => a.Value?.Name;
 
-            internal int ajug(KeyValuePair<int, LegendStyle> a) => a.Key;
+            internal int ajug(KeyValuePair<int, DisplayStyle> a) => a.Key;
 
-            internal string auuq(KeyValuePair<int, LegendStyle> a) => a.Value?.Name;
+            internal string auuq(KeyValuePair<int, DisplayStyle> a) => a.Value?.Name;
 
             // ---- Text ----
 
@@ -184,6 +184,9 @@ namespace Views
             internal long GetGroupNumber(VISSIMSignalGroup a) => a.ID;
 
             internal string InvokeSignalHeadLabelA(VISSIMSignalHead a) => a.SignalGroup;
+
+            /// <summary>The signal head types in use (offered after the standard types).</summary>
+            internal string InvokeSignalHeadLabelB(VISSIMSignalHead a) => a.Type;
 
             internal long InvokeSignalHeadKeyA(VISSIMSignalHead a) => a.ID;
 
@@ -363,9 +366,12 @@ namespace Views
 
             internal long? GetDtaPathId(object a) => (a as global::Route)?.ID;
 
-            internal int CountImportedLinkCounts(NetworkBrowserControl a) => a.BuildLinkCountRows().Count;
+            // The imported link counts and StreetLight OD rows: their builders read members that stand
+            // nowhere and are moved aside (NetworkBrowserControl.Aside.cs); until written, these two
+            // sections list no rows.
+            internal int CountImportedLinkCounts(NetworkBrowserControl a) => 0;
 
-            internal IEnumerable GetImportedLinkCountItems(NetworkBrowserControl a) => a.BuildLinkCountRows();
+            internal IEnumerable GetImportedLinkCountItems(NetworkBrowserControl a) => new List<ImportedLinkCountBrowserRow>();
 
             internal long? GetImportedLinkCountId(object a) => (a as ImportedLinkCountBrowserRow)?.ID;
 
@@ -375,9 +381,9 @@ namespace Views
 
             internal long? GetImportedTurningCountId(object a) => (a as ImportedTurningCountBrowserRow)?.NodeID;
 
-            internal int CountImportedStreetLightOds(NetworkBrowserControl a) => a.BuildStreetLightRows().Count;
+            internal int CountImportedStreetLightOds(NetworkBrowserControl a) => 0;
 
-            internal IEnumerable GetImportedStreetLightOdItems(NetworkBrowserControl a) => a.BuildStreetLightRows();
+            internal IEnumerable GetImportedStreetLightOdItems(NetworkBrowserControl a) => new List<ImportedStreetLightODBrowserRow>();
 
             // ---- Sections and export ----
 
@@ -500,7 +506,8 @@ namespace Views
 
             internal IEnumerable<ColumnSpec> GetStopSignColumns(NetworkBrowserControl a) => a.BuildInputSettings();
 
-            internal IEnumerable<ColumnSpec> GetSignalHeadColumns(NetworkBrowserControl a) => a.BuildSignalHeadRows();
+            /// <summary>The signal heads' own table (BuildSignalHeadRows) is moved aside; they show the common columns.</summary>
+            internal IEnumerable<ColumnSpec> GetSignalHeadColumns(NetworkBrowserControl a) => a.BuildPlacedColumns("LaneDisplay", "Distance", null, false, CreateFullSpec("Signal group", "SignalGroupDisplay", 110.0, null, null), CreateFullSpec("Type", "TypeDisplay", 100.0, null, null));
 
             internal IEnumerable<ColumnSpec> GetDetectorColumns(NetworkBrowserControl a) => a.BuildPlacedColumns("LaneDisplay", "Position", "Length", true, CreateFullSpec("Type", "TypeDisplay", 90.0, null, null), CreateFullSpec("Port", "PortNumber", 60.0, null, null));
 
@@ -545,7 +552,7 @@ namespace Views
                 CreateFullSpec("Link", "Link", 70.0, null, null)
             };
 
-            internal IEnumerable<ColumnSpec> GetImportedLinkCountColumns(NetworkBrowserControl a) => a.SelectColumnItems();
+            internal IEnumerable<ColumnSpec> GetImportedLinkCountColumns(NetworkBrowserControl a) => new[] { CreateFullSpec("No.", "ID", 70.0, null, null), CreateFullSpec("Name", "Name", 160.0, null, null), CreateFullSpec("Link type", "LinkType", 90.0, null, null) };
 
             internal IEnumerable<ColumnSpec> GetImportedTurningCountColumns(NetworkBrowserControl a) => a.SelectStringItems();
 
@@ -757,9 +764,10 @@ namespace Views
 
             internal long? GetVissimZoneId(object a) => (a as VISSIMZone)?.ID;
 
-            internal int CountCorridorOdZones(NetworkBrowserControl a) => a.network == null ? 0 : a.GetBrowserRows().Count;
+            /// <summary>The corridor zone rows' cache (its builder GetBrowserRows is moved aside; until it is written the cache stays empty).</summary>
+            internal int CountCorridorOdZones(NetworkBrowserControl a) => a.corridorZoneRows?.Count ?? 0;
 
-            internal IEnumerable GetCorridorOdZoneItems(NetworkBrowserControl a) => a.network == null ? new List<CorridorODZoneBrowserRow>() : a.GetBrowserRows();
+            internal IEnumerable GetCorridorOdZoneItems(NetworkBrowserControl a) => a.corridorZoneRows ?? new List<CorridorODZoneBrowserRow>();
 
             internal long? GetCorridorOdZoneId(object a) => (a as CorridorODZoneBrowserRow)?.ZoneID;
 
@@ -852,7 +860,6 @@ namespace Views
             {
                 CreateFullSpec("No.", "ID", 70.0, null, null),
                 CreateEditableSpec("Name", "Name", 160.0, CreateRoadCellEditHandler(ApplyConnectorName)),
-                CreateEditableSpec("Lanes", "NumofLanes", 60.0, CreateRoadCellEditHandler(ApplyLaneCountEdit)),
                 CreateChoiceSpec("Behavior type", "LinkBehaviorTypeID", 120.0, GetLinkBehaviorTypeOptions(), CreateRoadCellEditHandler(ApplyLinkTypeEdit)),
                 CreateChoiceSpec("Display type", "DisplayTypeID", 120.0, GetDisplayTypeOptions(), CreateRoadCellEditHandler(ApplyDisplayTypeEdit)),
                 CreateCustomSpec(CreateNameColumn, null)
@@ -872,10 +879,11 @@ namespace Views
         }
 
         /// <summary>
-        /// Rebuilds the routing decision view (reload, or no view yet) or refreshes its filter,
-        /// selects the given decisions and routes, and updates the counts.
+        /// Rebuilds the routing decision view (reload, or no view yet) or refreshes its filter;
+        /// a given decision becomes the selected one, with the given route (or none) selected in
+        /// its route grid. The counts are updated and the routing listeners told.
         /// </summary>
-        private void ReloadRoutingDecisions(bool reload, IEnumerable<RoutingDecision> decisions, IEnumerable<RouteChoice> routes)
+        private void ReloadRoutingDecisions(bool reload, RoutingDecision decision, RouteChoice route)
         {
             using (CreateBusyScope(false))
             {
@@ -883,17 +891,14 @@ namespace Views
                     InitializeLaneView();
                 else
                     decisionsViewSource.View.Refresh();
-                if (decisions != null)
-                {
-                    RoutingDecisionsGrid.SelectedItems.Clear();
-                    foreach (RoutingDecision decision in decisions)
-                        RoutingDecisionsGrid.SelectedItems.Add(decision);
-                }
-                if (routes != null)
+                if (decision != null)
                 {
                     selectedRoutes.Clear();
-                    selectedRoutes.AddRange(routes);
+                    if (route != null)
+                        selectedRoutes.Add(route);
+                    RoutingDecisionsGrid.SelectedItem = decision;
                 }
+                RefreshRouteGrid();
             }
             UpdateCountLabels();
             UpdateElementVisibility();

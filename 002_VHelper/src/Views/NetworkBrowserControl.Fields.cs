@@ -17,6 +17,12 @@ namespace Views
 
         public static readonly DependencyProperty CountDataVersionProperty;
 
+        /// <summary>
+        /// The kinds whose details can be expanded: the sections with a panel of their own (a grid
+        /// of their own beside the main grid).
+        /// </summary>
+        private static System.Collections.Generic.IEnumerable<NetworkObjectKind> expandableKinds => System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(Sections, DelegateCache.Instance.HasElement), section => section.Kind);
+
         /// <summary>A reload of the grids was skipped while updating and is still due.</summary>
         private bool refreshPending;
 

@@ -83,7 +83,7 @@ public sealed partial class NetworkBrowserControl : UserControl, IComponentConne
 	{
 		if (((ItemsGrid.SelectedItem as VHelper.CorridorODZoneBrowserRow) is VHelper.CorridorODZoneBrowserRow rowToOpen))
 		{
-			RowActivated?.Invoke(this, new ItemEventArgs3(NetworkObjectKind.CorridorODZones, rowToOpen));
+			rowActivated?.Invoke(this, new ItemEventArgs3(NetworkObjectKind.CorridorODZones, rowToOpen));
 		}
 	}
 
@@ -205,46 +205,15 @@ public sealed partial class NetworkBrowserControl : UserControl, IComponentConne
 		}
 	}
 
-	private DataGridColumn CreateVisibilityColumn()
-	{
-		string text = LocalizedStrings.GetString(1924289825);
-		FrameworkElementFactory frameworkElementFactory = new FrameworkElementFactory(typeof(CheckBox));
-		frameworkElementFactory.SetBinding(ToggleButton.IsCheckedProperty, new Binding(text)
-		{
-			Mode = BindingMode.OneWay
-		});
-		frameworkElementFactory.SetBinding(UIElement.VisibilityProperty, new Binding(text)
-		{
-			Converter = NullToVisibilityConverter.Instance
-		});
-		frameworkElementFactory.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Center);
-		frameworkElementFactory.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
-		frameworkElementFactory.SetValue(FrameworkElement.ToolTipProperty, LocalizedStrings.GetString(1924314340));
-		frameworkElementFactory.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(OnVisibilityToggled));
-		return new DataGridTemplateColumn
-		{
-			Header = LocalizedStrings.GetString(1924314163),
-			CellTemplate = new DataTemplate
-			{
-				VisualTree = frameworkElementFactory
-			},
-			Width = 185.0,
-			SortMemberPath = text,
-			ClipboardContentBinding = new Binding(text)
-			{
-				Mode = BindingMode.OneWay
-			}
-		};
-	}
 
 	private void ApplyDistributionEdit(RoadElement road, List<long> ids, DataGridCellEditEndingEventArgs e)
 	{
 		DistributionEditState state = new DistributionEditState();
-		state.Keys = ids;
+		state.LinkIds = ids;
 		if ((e.EditingElement as ComboBox)?.SelectedValue is int value)
 		{
-			state.DistributionId = value;
-			if (state.Keys.Count > 1 || (state.DistributionId != road.LaneChangeDistanceDistributionID))
+			state.Index = value;
+			if (state.LinkIds.Count > 1 || (state.Index != road.LaneChangeDistanceDistributionID))
 			{
 				RunOnDispatcher(state.BuildDistributionUpdate);
 			}
@@ -265,26 +234,10 @@ public sealed partial class NetworkBrowserControl : UserControl, IComponentConne
 	{
 		if (((ConflictMarkersGrid.SelectedItem as VHelper.VISSIMConflictMarker) is VHelper.VISSIMConflictMarker selectedItem))
 		{
-			ConflictMarkerSelected?.Invoke(this, selectedItem);
+			conflictMarkerSelected?.Invoke(this, selectedItem);
 		}
 	}
 
-	private MenuItem CreateMenuItem(string header, bool flag, int first, int second, string toolTip)
-	{
-		MenuItemState state = new MenuItemState();
-		state.owner = this;
-		state.flagA = flag;
-		state.valueA = first;
-		state.valueB = second;
-		MenuItem obj = new MenuItem
-		{
-			Header = header,
-			ToolTip = (toolTip + LocalizedStrings.GetString(1924314143))
-		};
-		MenuItem obj2 = obj;
-		obj2.Click += state.OnToggleClicked;
-		return obj;
-	}
 
 	private void ApplyLevelEdit(RoadElement road, List<long> ids, DataGridCellEditEndingEventArgs e)
 	{

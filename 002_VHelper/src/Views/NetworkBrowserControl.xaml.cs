@@ -590,7 +590,7 @@ namespace Views
             closure.Owner = this;
             closure.OnInvoked = onInvoked;
             closure.DefaultLabel = defaultLabel;
-            closure.ButtonGetter = buttonGetter;
+            closure.ButtonProvider = buttonGetter;
             closure.ItemLabel = itemLabel;
             ContextMenu contextMenu = closure.ItemsGrid.ContextMenu;
             closure.ReRouteMenuItem = new MenuItem { Header = LocalizedStrings.GetString(1924285204) + closure.DefaultLabel };
@@ -796,33 +796,6 @@ namespace Views
             contextMenu.Opened += UpdateCorridorVisibility;
         }
 
-        /// <summary>
-        /// Rows are regenerated when nothing is cached, when the key is null or when the key
-        /// differs from corridorFilterText. Because a null key always forces a rebuild, rows are not reused after
-        /// a key failure.
-        /// </summary>
-        private List<CorridorODZoneBrowserRow> GetBrowserRows()
-        {
-            string signature = ComputeCacheKey();
-            if (corridorZoneRows == null || signature == null || signature != corridorFilterText)
-            {
-                // This is computed before corridorZoneRows is replaced, so the first build never requests a
-                // refresh. A rebuild requests one only when the corridor OD zones editor is
-                // current.
-                bool refreshCurrentRows = corridorZoneRows != null && currentEditorKey == NetworkObjectKind.CorridorODZones;
-                corridorZoneRows = GenerateRows(network, document);
-                corridorFilterText = signature;
-
-                // No refresh is queued when the key is null; since a null key rebuilds on every
-                // call, each call would otherwise queue another refresh.
-                if (refreshCurrentRows && signature != null)
-                {
-                    RequestRefresh();
-                }
-            }
-
-            return corridorZoneRows;
-        }
 
         /// <summary>
         /// Clearing both fields makes the next GetBrowserRows rebuild regardless of the key. A view
@@ -854,48 +827,5 @@ namespace Views
             Dispatcher.BeginInvoke(new Action(ResetCorridorView), DispatcherPriority.Background);
         }
 
-        private string ComputeCacheKey()
-        {
-            // With no network or document, the key is the empty string. Repeated calls then match
-            // the stored key and reuse the cached rows.
-            if (network == null || document == null)
-            {
-                return string.Empty;
-            }
-
-            // The key combines object identity hashes, so swapping an instance changes it even if
-            // the contents are equal. It also includes version and signature values, the working
-            // period start, the present zone assignments, and the XML text of the corridor list so
-            // that content edits register.
-            try
-            {
-                XmlSerializer serializer = new XmlSerializer(typeof(List<FreewayCorridorDefinition>));
-                using (StringWriter stringWriter = new StringWriter(CultureInfo.InvariantCulture))
-                {
-                    // A null corridor collection is serialized as an empty list, so it yields the
-                    // same text as an empty collection.
-                    serializer.Serialize(stringWriter, document.FreewayCorridors?.ToList() ?? Enumerable.Empty<FreewayCorridorDefinition>().ToList());
-                    return string.Join(LocalizedStrings.GetString(1924541734),
-                        RuntimeHelpers.GetHashCode(network),
-                        RuntimeHelpers.GetHashCode(document),
-                        network.GetEditTracker().GetSignature(),
-                        CountDataVersion,
-                        document.WorkingPeriodStartTime,
-                        string.Join(LocalizedStrings.GetString(1924536965), (document.GeneratedZoneAssignments ?? new List<GeneratedZoneAssignment>())
-                            .Where(DelegateCache.Instance.IsAssignmentPresent)
-                            .Select<GeneratedZoneAssignment, string>(DelegateCache.Instance.DescribeAssignment)),
-                        RuntimeHelpers.GetHashCode(document.StreetLightODData),
-                        document.StreetLightODData?.GetDataSignature() ?? 0,
-                        stringWriter.ToString());
-                }
-            }
-            catch (InvalidOperationException)
-            {
-                // XmlSerializer reports construction and serialization failures as
-                // InvalidOperationException. The null key this returns makes GetBrowserRows
-                // rebuild on every call without queuing a refresh.
-                return null;
-            }
-        }
     }
 }
