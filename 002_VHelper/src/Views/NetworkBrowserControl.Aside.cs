@@ -1,7 +1,48 @@
 /*
- * Moved aside unchanged from NetworkBrowserControl.2.cs (ApplyColorRules): the links' object
- * colour getter (DelegateCache.autm, cached in GetColorA) is lost, and no colour of the links
- * stands anywhere to write it from. Until it is known, the links' entry has no object colour.
+ * Parts of the network browser moved aside unchanged (out of the build): each needs members that
+ * stand nowhere under any name, or has several equally fitting candidates. Where the rest of the
+ * control calls a piece, a partial-method stand-in stands in NetworkBrowserControl.Handlers.cs or
+ * .3.cs / DataViewer.xaml.cs, so the call does nothing until the piece is written.
+ * - ApplyLinkObjectColor (from ApplyColorRules): the links' object colour getter autm is lost and
+ *   no colour of the links stands anywhere; the links' entry has no object colour.
+ * - WireIntervalEdits, WireSecondaryMenu (from WireGridEvents) with GridEventWirer's
+ *   OnCommandExecuted, OnCommandCanExecute and UpdateSecondaryMenu: the interval grid's edit
+ *   handler aivy, its paste (ExecuteColumnCommand, editableColumn) and the composition menu item's
+ *   click ajin and route test IsCountedRoute are lost.
+ * - WireLaneEdits (from LaneBrowser.g.cs BindColumns): the lane grid's edit handler aivw is lost.
+ * - ApplyVehicleTypeMap (lane removal: its closure LinkCountClosure and the edit session are lost;
+ *   deleting lanes in the lane grid does nothing) and ApplyLaneCountEdit (its closure's four
+ *   members ajbj/ajbk/ajbl/ausu are lost; the links' lanes column is not offered).
+ * - GetRoadRowSources, GetLinkRowSources: lost column iterators (ReportSectionEnumerator,
+ *   CompositionRowSource); nothing calls them (the links' columns are BuildLinkColumns).
+ * - OnRequestConflicts with ConflictSelection: Edit(keys, 1) has several candidates; the page
+ *   leaves its button unwired.
+ * - The lane grid's selection menu: OnContextMenuOpened, CreateMenuItem, MenuItemState,
+ *   GetLaneRows, GetLaneRowsInRange, LaneSelector (NetworkEditor.OnNetworkChanged with five
+ *   arguments, its report overload and the labels NetworkEditor.aqal stand nowhere); the page
+ *   leaves its button unwired.
+ * - The signal head table (BuildSignalHeadRows, ApplySignalHeadEdit, ApplySignalHeadTypeEdit,
+ *   SignalHeadSelector): the editor has no signal head change under any name and UpFilterClosure
+ *   stands nowhere; the signal heads show the common columns.
+ * - CreateValueColumn (TotalValueConverter stands nowhere) and CreateVisibilityColumn (its click
+ *   handler OnVisibilityToggled is lost); nothing calls either.
+ * - GetBrowserRows, ComputeCacheKey: the corridor OD zone rows' generator GenerateRows and the
+ *   signatures NetworkStateTracker.GetSignature / Snapshot.GetDataSignature stand nowhere; the
+ *   corridor OD zone section lists no rows.
+ * - From DataViewer.xaml.cs (another version's builders): OnVehicleInputsLoaded(IList<RouteChoice>)
+ *   (which routes and decisions count as added is lost), BuildTrafficCompositionRows (replaced by
+ *   this version's CompositionRowScope, in Handlers), BuildLinkCountRows, BuildCountColumns,
+ *   HasLinkCountsForType and SelectColumnItems (the links' count members stand nowhere),
+ *   BuildTurningCountRows and GetDistinctNodeNames (replaced by this version's
+ *   TurningCountRowProjector, in Handlers), BuildStreetLightRows (its period members stand
+ *   nowhere); the imported link count and StreetLight OD sections list no rows.
+ * - Closure classes nothing creates (their creating code is lost; several read data-record
+ *   members that exist nowhere): LinkIdSelector, ExpectedFlowUpdater, SpeedUpdater,
+ *   LaneRoadMatcher, NotesUpdater, ParkingCapacityUpdater, CorridorRowFactory, ImportNameUpdater,
+ *   ItemListScope, TypeFilterScope, LongKeysScope, DoubleValueScope, SignalValueScope,
+ *   VehicleAttributeScope, ODRowScope, ReferenceScope, TextValueScope, DoubleFilterScope,
+ *   DoubleSetScope, DistanceScope, LaneBanScope, LaneKeyScope, LaneKeyStep, LaneFilterScope,
+ *   TupleFilterScope, FlowRateAssigner, WidthAssigner, ObjectCallState, SignalHeadNameAssigner.
  */
 using System;
 using System.IO;

@@ -277,6 +277,9 @@ namespace Views
         /// <summary>A DTA path row passes the path filter and, when text is typed, the search.</summary>
         private bool auzy(object item, string text) => item is global::Route path && dtaPathFilter.PassesFilter(path) && (string.IsNullOrEmpty(text) || MatchesFilterValue(item, text));
 
+        /// <summary>The object kind search box (the main window focuses it, as FocusSearchBox does).</summary>
+        internal TextBox SearchTextBox => SearchBox;
+
         // Lost, their rule shows nowhere (the calls do nothing until they are written).
 
         /// <summary>The tool tip of the current object kind's entry.</summary>
