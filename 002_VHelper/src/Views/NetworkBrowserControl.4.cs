@@ -761,8 +761,8 @@ namespace Views
 		/// </summary>
 		public void ResetRouteSelection()
 		{
-			// The route grid is rebuilt for the selected decisions.
-			RefreshRouteGrid();
+			// Passes null to OnVehicleInputsLoaded.
+			OnVehicleInputsLoaded((IList<Route>)null);
 		}
 
 		/// <summary>

@@ -100,7 +100,7 @@ private void OnResetClicked(object a,System.Windows.RoutedEventArgs b){System.Ev
 /// <summary>
 /// Any edit of the route search text reloads the vehicle inputs, passing null.
 /// </summary>
-private void OnRouteSearchTextChanged(object a,System.Windows.Controls.TextChangedEventArgs b){this.RefreshRouteGrid();}
+private void OnRouteSearchTextChanged(object a,System.Windows.Controls.TextChangedEventArgs b){this.OnVehicleInputsLoaded((System.Collections.Generic.IList<RouteChoice>)null);}
 /// <summary>
 /// An indeterminate checkbox (null IsChecked) counts as unchecked. The null check covers calls made
 /// before the border exists.
@@ -136,7 +136,7 @@ private void RaiseRoutingChanged(){System.EventHandler a=routingChanged;bool b=a
 /// decisions handler rebuilds selectedRoutes from the Route items selected in CompositionGrid, then updates
 /// the routes, reloads vehicle inputs, and raises the two events in order.
 /// </summary>
-private void OnRoutingTypeChanged(object a,System.Windows.Controls.SelectionChangedEventArgs b){bool c=suppressRoutingChange;if(c){}else{RoutingOption d=RoutingTypeSelector.SelectedItem as RoutingOption;bool t;if(d!=null){ZoneType? z=d.RoutingType,zz=lastRoutingType;t=z.GetValueOrDefault()==zz.GetValueOrDefault()&z.HasValue==zz.HasValue;}else{t=true;}bool i=t;if(!i){lastRoutingType=d.RoutingType;selectedRoutes.Clear();this.ReloadRoutingDecisions(false,null,null);}}}private void OnDecisionsSelectionChanged(object a,System.Windows.Controls.SelectionChangedEventArgs b){bool c=aipe;if(c){}else{selectedRoutes.Clear();selectedRoutes.AddRange(System.Linq.Enumerable.OfType<RouteChoice>(CompositionGrid.SelectedItems));UpdateRouteSelection();this.RefreshRouteGrid();RaiseRoutingSelectionChanged();RaiseSelectionCommitted();}}private void OnRoutingDecisionsMouseDown(object a,System.Windows.Input.MouseButtonEventArgs b){this.RaiseRowActivated(RoutingDecisionsGrid,b,NetworkObjectKind.RoutingDecisions,RoutingDecisionsGrid.SelectedItem);}
+private void OnRoutingTypeChanged(object a,System.Windows.Controls.SelectionChangedEventArgs b){bool c=suppressRoutingChange;if(c){}else{RoutingOption d=RoutingTypeSelector.SelectedItem as RoutingOption;bool t;if(d!=null){ZoneType? z=d.RoutingType,zz=lastRoutingType;t=z.GetValueOrDefault()==zz.GetValueOrDefault()&z.HasValue==zz.HasValue;}else{t=true;}bool i=t;if(!i){lastRoutingType=d.RoutingType;selectedRoutes.Clear();this.ReloadRoutingDecisions(false,null,null);}}}private void OnDecisionsSelectionChanged(object a,System.Windows.Controls.SelectionChangedEventArgs b){bool c=aipe;if(c){}else{selectedRoutes.Clear();selectedRoutes.AddRange(System.Linq.Enumerable.OfType<RouteChoice>(CompositionGrid.SelectedItems));UpdateRouteSelection();this.OnVehicleInputsLoaded((System.Collections.Generic.IList<RouteChoice>)null);RaiseRoutingSelectionChanged();RaiseSelectionCommitted();}}private void OnRoutingDecisionsMouseDown(object a,System.Windows.Input.MouseButtonEventArgs b){this.RaiseRowActivated(RoutingDecisionsGrid,b,NetworkObjectKind.RoutingDecisions,RoutingDecisionsGrid.SelectedItem);}
 private void OnRoutingTurnsMouseDown(object a,System.Windows.Input.MouseButtonEventArgs b){this.RaiseRowActivated(CompositionGrid,b,NetworkObjectKind.RoutingDecisions,CompositionGrid.SelectedItem);}
 /// <summary>
 /// A group row reports its RepresentativeInput, and no selected group gives null, so nothing is
