@@ -1,7 +1,9 @@
 /*
  * Link-geometry helpers of the network editor that only the route editor and its overlay renderer
- * call: which polyline vertices can be edited, and where a set of lanes lies at a distance.
+ * call: which polyline vertices can be edited, where a set of lanes lies at a distance, the lane
+ * widths a new link drawn from a link starts with, and the square outline put around a single click.
  */
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
@@ -19,5 +21,30 @@ internal sealed partial class NetworkEditor
         }
 
         return !(link is SegmentProfile) || (index > 0 && index < link.GetPolyline().Count - 1);
+    }
+
+    /// <summary>
+    /// The lane widths of the link with this id, as a new list, so the link preview can change it
+    /// freely; null when the id is no link (0 included), and the caller then uses its default.
+    /// </summary>
+    internal List<float> apzb(long linkId)
+    {
+        LinkGeometry link;
+        if (network == null || !network.Links.TryGetValue(linkId, out link) || link == null)
+        {
+            return null;
+        }
+
+        return link.GetLanewidths().ToList();
+    }
+
+    /// <summary>
+    /// The outline put around a single clicked point: a square of the given side centred on it,
+    /// built as the rectangle drawn from its lower edge.
+    /// </summary>
+    internal static List<Point> ifw(Point center, double size)
+    {
+        double half = size / 2d;
+        return ifw(new Point(center.X - half, center.Y - half), new Point(center.X + half, center.Y - half), size);
     }
 }

@@ -145,13 +145,7 @@ namespace Views
                             return false;
                         else
                         {
-                            // The selected id is passed as a one-element array with the ModifyRoad
-                            // filter.
-                            var mwResult = this.GetNetwork().ifw(new long[1] { this.conflictAreaId }, NetworkEditor.ConflictFilter.ModifyRoad);
-                            // The message is chosen in three ways. A valid result gives its own
-                            // message with a suffix. A warning gives a text built around the
-                            // selected id. Anything else gives the result's message unchanged.
-                            this.RaiseMessage(mwResult.IsValid() ? mwResult.GetMessage() + RuntimeGuard.Lookup(1924201902) : (mwResult.IsWarning() ? (RuntimeGuard.Lookup(1924201591) + this.conflictAreaId.ToString() + RuntimeGuard.Lookup(1924201570)) : mwResult.GetMessage()));
+                            this.DeleteSelectedConflictArea();
                             break;
                         }
                     default:
@@ -229,38 +223,7 @@ namespace Views
         /// </summary>
         internal void SetItems(System.Collections.Generic.IEnumerable<long>? linkIds)
         {
-            var pathBuilder = new RoutePathBuilder { Network = GetNetwork() };
-            if (pathBuilder.Network == null)
-                return;
-            this.CloseDetails();
-            pathBuilder.LinkIds = (linkIds ?? Enumerable.Empty<long>()).ToList<long>();
-            var operation = pathBuilder.Network.apzj((IEnumerable<long>)pathBuilder.LinkIds);
-            Func<ValidationResult> applyOperation = new Func<ValidationResult>(pathBuilder.Build);
-            if (this.GetNetwork2().SavesAsInp || operation.activeLinkIds.Count == 0 || operation.jwl())
-                this.RunOperation(applyOperation);
-            else
-                this.ShowDetails(operation, applyOperation);
-        }
-        /// <summary>
-        /// The outer dictionary is copied into a new Dictionary, but the lane lists inside it are
-        /// still the caller's objects. The edit is applied at once when jme is set or the report
-        /// jmc is not valid. Only a valid report with no jme is shown for confirmation. As with
-        /// SetItems, any earlier pending report is closed first.
-        /// </summary>
-        internal void SubmitConflictLanes(
-          System.Collections.Generic.IDictionary<long, System.Collections.Generic.IList<int>>? linkLanes)
-        {
-            var conflictRequest = new ConflictRequest { Network = GetNetwork() };
-            if (conflictRequest.Network == null)
-                return;
-            this.CloseDetails();
-            conflictRequest.LinkLanes = new System.Collections.Generic.Dictionary<long, System.Collections.Generic.IList<int>>(linkLanes ?? (System.Collections.Generic.IDictionary<long, System.Collections.Generic.IList<int>>)new System.Collections.Generic.Dictionary<long, System.Collections.Generic.IList<int>>());
-            var mwResult = conflictRequest.Network.ifw((System.Collections.Generic.IDictionary<long, System.Collections.Generic.IList<int>>)conflictRequest.LinkLanes);
-            Func<ValidationResult> applyMapEdit = new Func<ValidationResult>(conflictRequest.Build);
-            if (mwResult.jme != null || !mwResult.jmc.isValid)
-                this.RunOperation(applyMapEdit);
-            else
-                this.ShowDetails(mwResult.jmc, applyMapEdit);
+            this.SetItemsAside(linkIds);
         }
         /// <summary>
         /// The report and its apply delegate are always stored together. ConfirmDetails relies on
@@ -446,7 +409,7 @@ namespace Views
         private void StartMeasuring()
         {
             this.StopSimulation();
-            this.GetUiScheduler().ozj();
+            this.StopPolygonToolForMeasuring();
             this.DeactivateCurrent();
             this.agla.Clear();
             this.pendingValue = 0.0;
@@ -728,7 +691,7 @@ namespace Views
             if (location == null)
                 return;
             GetNetwork2().PlaceProvisionally(location.Latitude, location.Longitude);
-            GetNetwork2().avlu().zpp(NetworkFeature.StartPointSet);
+            this.MarkStartPointSet();
             this.UpdateMapBounds();
             ((System.Windows.UIElement)this.map).UpdateLayout();
         }
@@ -757,7 +720,7 @@ namespace Views
             this.linkDragPoint = new System.Windows.Point?();
             // num is 1 only when all four conditions hold. A null mode handler or network counts
             // as false, and a pending report blocks it.
-            var num = !(this.activeModeHandler?.__n5666dd6d2bcaf37475cd9f47() ?? false) || !(this.GetNetwork2()?.IsRefPointProvisional ?? false) || this.GetNetwork() == null || this.HasPendingDetails() ? 0 : 1;
+            var num = !(this.activeModeHandler?.IsExclusive() ?? false) || !(this.GetNetwork2()?.IsRefPointProvisional ?? false) || this.GetNetwork() == null || this.HasPendingDetails() ? 0 : 1;
             if (num != 0)
             {
                 // Reference points are created at the press position right away, and the same
@@ -768,7 +731,7 @@ namespace Views
             }
             // The press goes to the mode handler only when there is a network and no pending
             // report. A true answer from the handler marks the click as handled.
-            if (this.activeModeHandler == null || this.GetNetwork() == null || this.HasPendingDetails() || !this.activeModeHandler.__n92f243d519e1b80f04a44f84(e))
+            if (this.activeModeHandler == null || this.GetNetwork() == null || this.HasPendingDetails() || !this.activeModeHandler.OnClick(e))
                 return;
             this.isHintVisible = true;
             e.Handled = true;
@@ -874,51 +837,6 @@ namespace Views
           System.Func<NetworkEditor.RoadSegmentData, System.Action<System.Collections.Generic.IList<float>>, NetworkEditor.RoadSegmentData>? builder)
         {
             this.segmentDataCombiner = builder;
-        }
-        /// <summary>
-        /// When both ends lie on existing links, the link is built between those two positions.
-        /// Otherwise the end point is appended and the link is built from the free vertex list.
-        /// </summary>
-        private void CreateLinkFromPoints(
-          System.Collections.Generic.List<System.Windows.Point> points,
-          PolylinePosition start,
-          PolylinePosition end,
-          System.Windows.Point endPoint)
-        {
-            var textViewPreviewMarker = new PointInsertion
-            {
-                Owner = this,
-                Points = points,
-                Converter = GetNetwork()
-            };
-            if (!start.IsNull() && !end.IsNull())
-            {
-                // Points[0] is the press point and is passed separately; Skip(1) leaves the
-                // clicked intermediate vertices, and endPoint is passed on its own.
-                this.ReportLinkResult(textViewPreviewMarker.Converter.ifw(start.GetPolyline().ID, start.Distance, textViewPreviewMarker.Points[0], end.GetPolyline().ID, end.Distance, endPoint, (System.Collections.Generic.IList<System.Windows.Point>)new System.Collections.Generic.List<System.Windows.Point>(System.Linq.Enumerable.Skip<System.Windows.Point>((System.Collections.Generic.IEnumerable<System.Windows.Point>)textViewPreviewMarker.Points, 1))));
-            }
-            else
-            {
-                textViewPreviewMarker.Points.Add(endPoint);
-                var roadId = this.hitTester.GetTicks();
-                // The id from hitTester.GetTicks() is passed on only when the network confirms it
-                // is a link; otherwise 0 is used.
-                textViewPreviewMarker.LinkId = this.GetNetwork2().IsLink(roadId) ? roadId : 0L;
-                if (this.GetLinkBuilder() == null)
-                {
-                    this.ReportLinkResult(textViewPreviewMarker.Converter.ifw((System.Collections.Generic.IList<System.Windows.Point>)textViewPreviewMarker.Points, textViewPreviewMarker.LinkId, (NetworkEditor.RoadSegmentData?)null));
-                }
-                else
-                {
-                    textViewPreviewMarker.Request = textViewPreviewMarker.Converter.ifw((System.Collections.Generic.IList<System.Windows.Point>)textViewPreviewMarker.Points, textViewPreviewMarker.LinkId);
-                    // The preview uses the request's laneWidths as lane widths. LoadSection is
-                    // queued on the dispatcher, so it runs after this input handler has returned.
-                    this.editState.vertices = textViewPreviewMarker.Points;
-                    this.editState.weights = textViewPreviewMarker.Request.laneWidths;
-                    this.RefreshView();
-                    this.Dispatcher.BeginInvoke((System.Delegate)new System.Action(textViewPreviewMarker.LoadSection));
-                }
-            }
         }
         /// <summary>
         /// Success needs both a valid result and a LinkModel payload. Only then do subscribers to

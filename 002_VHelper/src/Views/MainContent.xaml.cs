@@ -49,7 +49,7 @@ namespace Views
 			{
 				// -1 leaves no item active. Setting Cursor to null makes the surface fall back to
 				// its inherited cursor in WPF.
-				view.editState.ActiveIndex = -1;
+				this.ClearActiveIndex();
 				((FrameworkElement)view.map).Cursor = null;
 			}
 
@@ -66,11 +66,6 @@ namespace Views
 			public override bool OnMouseUpButton(MouseButtonEventArgs a)
 			{
 				return view.TryEndVertexDrag(a);
-			}
-
-			public override bool OnClick(MouseButtonEventArgs a)
-			{
-				return view.HandleLinkSelect(a);
 			}
 
 			/// <summary>
@@ -95,46 +90,6 @@ namespace Views
 			public override bool UpdateDetails()
 			{
 				return view.RefreshInfoPanel();
-			}
-		}
-
-		/// <summary>
-		/// Holds the editor and a sequence of link ids. Build only forwards that sequence to
-		/// ApplyLinkPath, so both fields must be set before it is called.
-		/// </summary>
-		private sealed class RoutePathBuilder
-		{
-			public NetworkEditor Network;
-
-			public List<long> LinkIds;
-
-			internal ValidationResult Build()
-			{
-				return Network.ApplyLinkPath((IEnumerable<long>)LinkIds);
-			}
-		}
-
-		/// <summary>
-		/// Works in two steps: ApplyRouteFilter passes connector data through the owner's link
-		/// mapper together with the stored Route, then PlanRoute applies the result to the editor
-		/// under VehicleId.
-		/// </summary>
-		private sealed class RoutePlanner
-		{
-			public LaneSpeedRecord Route;
-
-			public long VehicleId;
-
-			public LayerFactoryContext Context;
-
-			internal NetworkEditor.ConnectorData ApplyRouteFilter(NetworkEditor.ConnectorData a)
-			{
-				return Context.Owner.GetLinkMapper()(a, Route);
-			}
-
-			internal ValidationResult PlanRoute(NetworkEditor.ConnectorData a)
-			{
-				return Context.Editor.Apply(VehicleId, a);
 			}
 		}
 
@@ -173,59 +128,6 @@ namespace Views
 				{
 					Owner.ShowRoutingResult(Converter.Apply(val));
 				}
-			}
-		}
-
-		private sealed class PointInsertion
-		{
-			public RouteEditorControl Owner;
-
-			public NetworkEditor.RoadSegmentData Request;
-
-			public NetworkEditor Converter;
-
-			public List<Point> Points;
-
-			public long LinkId;
-
-			public Action<IList<float>> ProgressCallback;
-
-			/// <summary>
-			/// Same pattern as the other loaders, except that it passes a progress callback and
-			/// clears editState.vertices (the drawn points the preview shows) rather than a field on the owner.
-			/// </summary>
-			internal void LoadSection()
-			{
-				NetworkEditor.RoadSegmentData val;
-				try
-				{
-					// The ?? assignment creates the OnProgress delegate only once and caches it,
-					// so repeated calls pass the same callback instance.
-					val = Owner.GetLinkBuilder()(Request, ProgressCallback ?? (ProgressCallback = new Action<IList<float>>(OnProgress)));
-				}
-				finally
-				{
-					Owner.editState.vertices = null;
-					Owner.RefreshView();
-				}
-				if (val == null)
-				{
-					Owner.RaiseMessage(RuntimeGuard.Lookup(1924201332));
-				}
-				else
-				{
-					Owner.ReportLinkResult(Converter.ifw(Points, LinkId, val));
-				}
-			}
-
-			/// <summary>
-			/// Each progress report replaces the stored list and refreshes the view at once. The
-			/// list is stored as passed, not merged with earlier reports.
-			/// </summary>
-			internal void OnProgress(IList<float> a)
-			{
-				Owner.editState.weights = a;
-				Owner.RefreshView();
 			}
 		}
 
@@ -549,45 +451,6 @@ namespace Views
 			public override bool UpdateInfo()
 			{
 				return view.UpdateInfoPanel2();
-			}
-		}
-
-		private sealed class ConflictRequest
-		{
-			public NetworkEditor Network;
-
-			public Dictionary<long, IList<int>> LinkLanes;
-
-			/// <summary>
-			/// LinkLanes maps each link id to its list of lane indices and is passed to
-			/// ApplyLaneConflicts unchanged.
-			/// </summary>
-			internal ValidationResult Build()
-			{
-				return Network.ApplyLaneConflicts((IDictionary<long, IList<int>>)LinkLanes);
-			}
-		}
-
-		private sealed class SignalPlanner
-		{
-			public LaneSegment Signal;
-
-			public long Id;
-
-			public LayerFactoryContext Context;
-
-			/// <summary>
-			/// Same two-step shape as RoutePlanner: the owner's detector mapper reshapes the sample
-			/// using Signal, then PlanSignal applies it under Id.
-			/// </summary>
-			internal NetworkEditor.TravelTimeSample ApplySignalFilter(NetworkEditor.TravelTimeSample a)
-			{
-				return Context.Owner.GetDetectorMapper()(a, Signal);
-			}
-
-			internal ValidationResult PlanSignal(NetworkEditor.TravelTimeSample a)
-			{
-				return Context.Editor.Apply(Id, a);
 			}
 		}
 
@@ -941,27 +804,6 @@ namespace Views
 			}
 		}
 
-		private sealed class AttributeDecisionPlanner
-		{
-			public VISSIMVehicleAttributeDecision Decision;
-
-			public long Id;
-
-			public LayerFactoryContext Context;
-
-			internal NetworkEditor.VehicleAttributeData ApplyAttributeFilter(NetworkEditor.VehicleAttributeData a)
-			{
-				// Same mapper-then-apply pattern as the other planners, here for a vehicle
-				// attribute decision.
-				return Context.Owner.GetVehicleAttributeMapper()(a, Decision);
-			}
-
-			internal ValidationResult PlanDecision(NetworkEditor.VehicleAttributeData a)
-			{
-				return Context.Editor.Apply(Id, a);
-			}
-		}
-
 		private sealed class LinkMatcher
 		{
 			public SegmentPoint Target;
@@ -970,68 +812,6 @@ namespace Views
 			{
 				// True for every item except the one equal to Target.
 				return a != Target;
-			}
-		}
-
-		/// <summary>
-		/// Backs an async void handler. It awaits LoadDataAsync, and any exception goes to the
-		/// async void builder, which raises it on the captured context instead of returning it to
-		/// the caller.
-		/// </summary>
-		private sealed class AsyncSwitchHandler : IAsyncStateMachine
-		{
-			public int State;
-
-			public AsyncVoidMethodBuilder Builder;
-
-			public object Sender;
-
-			public RoutedEventArgs EventArgs;
-
-			public RouteEditorControl Owner;
-
-			private TaskAwaiter pendingAwaiter;
-
-			void IAsyncStateMachine.MoveNext()
-			{
-				int num = State;
-				try
-				{
-					TaskAwaiter awaiter;
-					if (num != 0)
-					{
-						awaiter = Owner.LoadDataAsync().GetAwaiter();
-						if (!awaiter.IsCompleted)
-						{
-							State = (num = 0);
-							pendingAwaiter = awaiter;
-							AsyncSwitchHandler stateMachine = this;
-							Builder.AwaitUnsafeOnCompleted(ref awaiter, ref stateMachine);
-							return;
-						}
-					}
-					else
-					{
-						awaiter = pendingAwaiter;
-						pendingAwaiter = default(TaskAwaiter);
-						State = (num = -1);
-					}
-					// GetResult rethrows any failure from LoadDataAsync into the catch below.
-					awaiter.GetResult();
-				}
-				catch (Exception exception)
-				{
-					State = -2;
-					Builder.SetException(exception);
-					return;
-				}
-				State = -2;
-				Builder.SetResult();
-			}
-
-			[DebuggerHidden]
-			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine a)
-			{
 			}
 		}
 
@@ -1193,7 +973,7 @@ namespace Views
 			}
 		}
 
-		private sealed class DefaultMode : ComponentBinder
+		private sealed partial class DefaultMode : ComponentBinder
 		{
 			public DefaultMode(RouteEditorControl a, ImportRequest b, RadioButton d)
 				: base(a, b, d)
@@ -1221,11 +1001,6 @@ namespace Views
 				view.routeCache.Clear();
 			}
 
-			public override bool OnClick(MouseButtonEventArgs a)
-			{
-				view.UpdateRouteStatus(a.GetPosition((IInputElement)view.hitTester));
-				return true;
-			}
 		}
 
 		private sealed class IdMatcher

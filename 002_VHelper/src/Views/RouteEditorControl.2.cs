@@ -363,18 +363,6 @@ namespace Views
 		}
 
 		/// <summary>
-		/// The projection is lazy: items are converted only as the sequence is enumered, and every
-		/// item shares the same threshold object.
-		/// </summary>
-		private static IEnumerable<RenderedItem> ProjectItems(RuleBase a, VHelper.VISSIMNetwork b, double? d)
-		{
-			DistanceThreshold threshold = new DistanceThreshold();
-			threshold.Value = d;
-			return from item in a.GetItems(b)
-			select threshold.ToItem(item);
-		}
-
-		/// <summary>
 		/// Wires one overlay per kind. Brush delegates, and the lookups for data collection points
 		/// and queue counters, are stored in static DelegateCache fields the first time they are
 		/// needed and then shared by all instances; the other delegates are bound to this call's
@@ -401,55 +389,16 @@ namespace Views
 					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupStopSign)
 				};
 			case SignalTargetKind.SignalHeads:
-				return new ConflictAreaOverlay
-				{
-					brushFactory = DelegateCache.DefaultBrushB ?? (DelegateCache.DefaultBrushB = new Func<Brush>(DelegateCache.Instance.GetSignalHeadBrush)),
-					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetSignalHeadItems),
-					awhFactory = new Func<long, ValidationResult>(context.RemoveSignalHead),
-					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveSignalHead),
-					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlaceSignalHead),
-					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupSignalHead)
-				};
 			case SignalTargetKind.DesiredSpeedDecisions:
-				return new ConflictAreaOverlay
-				{
-					brushFactory = DelegateCache.DefaultBrushC ?? (DelegateCache.DefaultBrushC = new Func<Brush>(DelegateCache.Instance.GetDesiredSpeedBrush)),
-					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetDesiredSpeedItems),
-					awhFactory = new Func<long, ValidationResult>(context.RemoveDesiredSpeed),
-					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveDesiredSpeedDecision),
-					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlaceDesiredSpeed),
-					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupDesiredSpeed)
-				};
 			case SignalTargetKind.ReducedSpeedAreas:
-				return new ConflictAreaOverlay
-				{
-					brushFactory = DelegateCache.DefaultBrushD ?? (DelegateCache.DefaultBrushD = new Func<Brush>(DelegateCache.Instance.GetReducedSpeedBrush)),
-					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetReducedSpeedAreaItems),
-					awhFactory = new Func<long, ValidationResult>(context.RemoveReducedSpeedArea),
-					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveReducedSpeedArea),
-					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlaceReducedSpeedArea),
-					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupReducedSpeedArea)
-				};
 			case SignalTargetKind.VehicleAttributeDecisions:
-				return new ConflictAreaOverlay
-				{
-					brushFactory = DelegateCache.DefaultBrushE ?? (DelegateCache.DefaultBrushE = new Func<Brush>(DelegateCache.Instance.GetVehicleAttributeBrush)),
-					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetVehicleAttributeItems),
-					awhFactory = new Func<long, ValidationResult>(context.RemoveVehicleAttribute),
-					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveVehicleAttributeDecision),
-					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlaceVehicleAttribute),
-					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupVehicleAttribute)
-				};
 			case SignalTargetKind.PavementMarkings:
-				return new ConflictAreaOverlay
-				{
-					brushFactory = DelegateCache.DefaultBrushF ?? (DelegateCache.DefaultBrushF = new Func<Brush>(DelegateCache.Instance.GetPavementMarkingBrush)),
-					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetPavementMarkingItems),
-					awhFactory = new Func<long, ValidationResult>(context.RemovePavementMarking),
-					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MovePavementMarking),
-					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlacePavementMarking),
-					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupPavementMarking)
-				};
+			case SignalTargetKind.ParkingLots:
+			{
+				ConflictAreaOverlay recordLayer = null;
+				this.BuildRecordLayer(a, context, ref recordLayer);
+				return recordLayer;
+			}
 			case SignalTargetKind.PtStops:
 				return new ConflictAreaOverlay
 				{
@@ -459,16 +408,6 @@ namespace Views
 					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MovePtStop),
 					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlacePtStop),
 					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupPtStop)
-				};
-			case SignalTargetKind.ParkingLots:
-				return new ConflictAreaOverlay
-				{
-					brushFactory = DelegateCache.DefaultBrushH ?? (DelegateCache.DefaultBrushH = new Func<Brush>(DelegateCache.Instance.GetParkingLotBrush)),
-					itemsFactory = new Func<IEnumerable<RenderedItem>>(context.GetParkingLotItems),
-					awhFactory = new Func<long, ValidationResult>(context.RemoveParkingLot),
-					positionFactory = new Func<long, long, int, double, ValidationResult>(context.Editor.MoveParkingLot),
-					zoneFactory = new Func<LinkModel, int, double, double, ItemMarker>(context.PlaceParkingLot),
-					awhTupleFactory = new Func<long, Func<Tuple<ValidationResult, long>>>(context.LookupParkingLot)
 				};
 			case SignalTargetKind.DataCollectionPoints:
 				return new ConflictAreaOverlay
@@ -512,7 +451,7 @@ namespace Views
 		/// </summary>
 		private static bool IsLayerEnabled(SignalTargetKind a)
 		{
-			return LayerCatalog.FindLayerByLinkKind(a) != null && LayerCatalog.FindLayerByLinkKind(a).IsEnabled();
+			return LayerCatalog.FindLayerByLinkKind(a) != null && LayerCatalog.FindLayerByLinkKind(a).IsReady;
 		}
 
 		private IEnumerable<RenderedItem> GetItems(SignalTargetKind a)
@@ -660,7 +599,7 @@ namespace Views
 			{
 				return default(PolylinePosition);
 			}
-			b = ((LayerCatalog.FindLayerByLinkKind(this.GetSelectedKind()) != null && LayerCatalog.FindLayerByLinkKind(this.GetSelectedKind()).IgnoresLanes()) ? 0 : NetworkEditor.GetLaneAt(position.GetPolyline(), position.Distance, a2));
+			b = ((LayerCatalog.FindLayerByLinkKind(this.GetSelectedKind()) != null && LayerCatalog.FindLayerByLinkKind(this.GetSelectedKind()).IsHidden) ? 0 : NetworkEditor.GetLaneAt(position.GetPolyline(), position.Distance, a2));
 			return position;
 		}
 

@@ -36,7 +36,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			e.Handled = true;
 			return;
 		}
-		if (HandleGlobalKey(e) || HandleToolKey(e) || HandlePolygonKey(e) || (activeModeHandler?.OnKeyDown(e) ?? false) || HandleEditKeyDown(e) || HandleDeleteKey(e))
+		if (HandleDetailsKeyDown(e) || CancelLinkDrawingOnEscape(e) || HandlePolygonKey(e) || (activeModeHandler?.OnKeyDown(e) ?? false) || HandleEditKeyDown(e) || HandleDeleteKey(e))
 		{
 			return;
 		}
@@ -294,7 +294,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 
 	private void OnExportClicked(object sender, RoutedEventArgs e)
 	{
-		GetUiScheduler().Run();
+		this.RunPolygonTool();
 	}
 
 	private TreeNodeItem CreateNodeWithFilter(RoadEntry entry, int depth)
@@ -354,39 +354,6 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 				result = tuple;
 			}
 			return result;
-		}
-	}
-
-	private sealed class RouteRequestContext
-	{
-		public RouteEditorControl Owner;
-
-		public NetworkEditor.RouteOptions Request;
-
-		public NetworkEditor Builder;
-
-		public IList<Point> Points;
-
-		internal void Execute()
-		{
-			NetworkEditor.RouteOptions canProhibit;
-			try
-			{
-				canProhibit = Owner.GetSectionBuilder().Invoke(Request, null);
-			}
-			finally
-			{
-				Owner.pendingRequest = null;
-				Owner.RefreshView();
-			}
-			if (canProhibit == null)
-			{
-				Owner.RaiseMessage(LocalizedStrings.GetString(1924201385));
-			}
-			else
-			{
-				Owner.ReportSectionResult(Builder.BuildSection(Points, canProhibit));
-			}
 		}
 	}
 

@@ -758,10 +758,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 System.Windows.Point anchor = editState.anchorPoint;
                 ClearAllDrags();
                 e.Handled = true;
-                if (moved && link != null && GetNetwork() != null)
-                {
-                    RaiseMessage(((hoverIndex >= 0) ? GetNetwork().OnNetworkChanged(link.ID, selectedIndex, hoverIndex) : GetNetwork().OnNetworkChanged(link.ID, selectedIndex, anchor)).GetMessage());
-                }
+                this.CommitVertexMove(moved, link, selectedIndex, hoverIndex, anchor);
                 return true;
             }
 
@@ -826,25 +823,6 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 agps = string.Format(global::System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924186629), movingLink.ID, FormatDistance2(offset.Length));
                 RefreshView();
                 RefreshTooltip();
-            }
-
-            /// <summary>
-            /// The offset must be read before ClearLinkMove nulls it. A missing offset becomes a
-            /// zero vector. Only a move past the threshold is committed, and a valid result appends
-            /// the same success suffix as SelectFeature.
-            /// </summary>
-            private void EndLinkMove(System.Windows.Input.MouseButtonEventArgs e)
-            {
-                bool moved = isMovingLink;
-                LinkModel link = movingLink;
-                Vector offset = (editState.dragOffset).GetValueOrDefault();
-                ClearLinkMove();
-                e.Handled = true;
-                if (moved && link != null && GetNetwork() != null)
-                {
-                    ValidationResult result = GetNetwork().OnNetworkChanged(link.ID, offset);
-                    RaiseMessage(result.IsValid() ? (result.GetMessage() + LocalizedStrings.GetString(1924430770)) : result.GetMessage());
-                }
             }
 
             /// <summary>
@@ -954,36 +932,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             /// </summary>
             internal void OpenLinkEditor(LinkGeometry link, System.Windows.Point position)
             {
-                if (link == null || GetNetwork() == null || GetNetwork2() == null)
-                {
-                    return;
-                }
-                double distance = (hitTester.TryMapToContent(position, out Point point) ? PolylinePosition.Project(link, point).Distance : (link.Length / 2.0));
-                NetworkEditor.LaneGeometryMath geometry = GetNetwork().OnNetworkChanged(link.ID, distance, out string message);
-                if (geometry == null)
-                {
-                    RaiseMessage(message);
-                    return;
-                }
-
-                // The dialog gets the unit flag and the connector dictionary's ContainsKey as a
-                // predicate for its entries.
-                VolumeEditDialog dialog = new VolumeEditDialog(geometry, (GetNetwork2().ShortDistanceUnit == 1) ? 1 : 0, GetNetwork2().LinkConnectorsDict.ContainsKey);
-                dialog.Owner = System.Windows.Window.GetWindow(this);
-                if (!dialog.ShowDialog().GetValueOrDefault())
-                {
-                    return;
-                }
-
-                // The dialog's values are applied, and the link is reselected only on success. The
-                // message is reported either way.
-                ValidationResult result = GetNetwork().OnNetworkChanged(link.ID, dialog.GetCurrentValue(), dialog.GetCount(), dialog.IsOverrideChecked());
-                if (result.IsValid())
-                {
-                    SelectFeatureById(link.ID);
-                }
-
-                RaiseMessage(result.GetMessage());
+                this.OpenLinkEditorAside(link, position);
             }
 
             /// <summary>
@@ -1004,11 +953,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             /// </summary>
             internal void SelectRoadAndApply(LinkModel link, System.Windows.Point point)
             {
-                if (link != null && GetNetwork() != null)
-                {
-                    SelectFeatureById(link.ID);
-                    RaiseMessage(GetNetwork().OnNetworkChanged(link.ID, point).GetMessage());
-                }
+                this.SelectRoadAndApplyAside(link, point);
             }
 
             /// <summary>

@@ -431,31 +431,7 @@ namespace Views
     /// </summary>
     internal void SubmitPath(IList<Point> a)
     {
-      RouteRequestContext context = new RouteRequestContext();
-      context.Owner = this;
-      context.Points = a;
-      context.Builder = this.GetNetwork();
-      if (context.Builder == null)
-        return;
-      if (this.GetNetwork2().SavesAsInp)
-      {
-        this.RaiseMessage(LocalizedStrings.GetString(1924283896));
-      }
-      else
-      {
-        this.SelectNodes();
-        context.Request = context.Builder.apyu();
-        if (this.GetSectionBuilder() == null)
-        {
-          this.ReportSectionResult(context.Builder.ifw(context.Points, context.Request));
-        }
-        else
-        {
-          this.polygonPoints = context.Points.ToList<Point>();
-          this.RefreshView();
-          this.Dispatcher.BeginInvoke((Delegate) new Action(context.Execute), Array.Empty<object>());
-        }
-      }
+        this.SubmitPathAside(a);
     }
 
     /// <summary>
@@ -846,16 +822,7 @@ namespace Views
 
     internal void RefreshNode(long a)
     {
-      DetectorApplier applier = new DetectorApplier();
-      applier.view = this;
-      applier.linkId = a;
-      applier.host = this.GetNetwork();
-      // Returns silently unless a network, a section builder and a node with id a in Nodes all
-      // exist; only applying the request is deferred.
-      if (applier.host == null || this.GetSectionBuilder() == null || this.GetNetwork2() == null || !this.GetNetwork2().Nodes.TryGetValue(applier.linkId, out applier.detector))
-        return;
-      applier.request = applier.host.ifw(applier.detector);
-      this.Dispatcher.BeginInvoke((Delegate) new Action(applier.ApplyDetector), Array.Empty<object>());
+        this.RefreshNodeAside(a);
     }
 
     /// <summary>

@@ -444,7 +444,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			startLinkId = travelRoute.startLinkId;
 			endLinkId = travelRoute.endLinkId;
 			endDistance = travelRoute.endDistance;
-			color = travelRoute.Color;
+			this.ReadTravelRouteColor(travelRoute, ref color);
 		}
 		else if (GetSelectedBusLine() != null)
 		{
@@ -556,15 +556,6 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	{
 		// Routing editing is active exactly when activeModeHandler is a DefaultMode.
 		return activeModeHandler is DefaultMode;
-	}
-
-	internal AlignmentMode GetCurrentMode()
-	{
-		if (!IsRoutingEditing())
-		{
-			return AlignmentMode.Model;
-		}
-		return AlignmentMode.Routings;
 	}
 
 	internal long GetRouteStartId()
@@ -838,13 +829,13 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		}
 		StopSimulation();
 		CloseEditors();
-		GetUiScheduler().CancelPending();
+		this.CancelPolygonToolForRouting();
 		ReleaseDragCapture();
 		if (!IsRoutingEditing())
 		{
 			DeactivateCurrent();
 			activeModeHandler = routingMode;
-			hitTester.SetOverlayEnabled(true);
+			this.EnableRoutingOverlay();
 			map.Cursor = Cursors.Cross;
 			editingChanged?.Invoke(this, EventArgs.Empty);
 			SelectionChanged?.Invoke(this, (RouteState)routingMode);
@@ -866,7 +857,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		}
 		ReleaseDragCapture();
 		activeModeHandler = null;
-		hitTester.SetOverlayEnabled(false);
+		this.DisableRoutingOverlay();
 		map.Cursor = null;
 		routeMouseDownPoint = null;
 		ResetEditState2();
@@ -1132,36 +1123,6 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			SetRouteRange(id, ((RouteChoice)result.GetPayload()).ID);
 		}
 		RaiseMessage(result.GetMessage());
-	}
-
-	/// <summary>
-	/// Drops the last cached point of the route. When that point can be placed on the route, the
-	/// route is rebuilt without it through UpdateRoute. The cache is shortened even when placing or
-	/// updating fails, and a generic message is shown then; cache [a, b, c] becomes [a, b].
-	/// </summary>
-	private void RemoveRouteSegment()
-	{
-		if (!TryResolveRoute(out var decision, out var route) || route == null)
-		{
-			return;
-		}
-		List<SegmentPoint> list = GetCachedRouteLinks(decision.ID, route.ID);
-		if (list.Count == 0)
-		{
-			RaiseMessage(RuntimeGuard.Lookup(1924190917));
-			return;
-		}
-		SegmentPoint last = list[list.Count - 1];
-		List<SegmentPoint> remaining = list.Take(list.Count - 1).ToList();
-		ValidationResult result = null;
-		if (TryLocateOnRoute2(decision, route, last, out var distance))
-		{
-			LaneLayer layer = ClassifyRoutes(decision, route, distance);
-			result = GetNetwork().UpdateRoute(decision.ID, route.ID, layer.startLane, layer.endLane, layer.rightLanes.Where((SegmentPoint A) => A != last).ToList(), route.EndLinkID, route.EndDistance, null);
-		}
-		routeCache[Tuple.Create(decision.ID, route.ID)] = remaining;
-		RaiseMessage((result != null && result.IsValid()) ? result.GetMessage() : RuntimeGuard.Lookup(1924190749));
-		RefreshView();
 	}
 
 	/// <summary>

@@ -184,32 +184,6 @@ namespace Views
 		{
 		}
 
-		private sealed class ParkingLotContext
-		{
-			public VISSIMParkingLot parkingLot;
-
-			public long linkId;
-
-			public LayerFactoryContext host;
-
-			/// <summary>
-			/// Maps the edit data through the owner's parking-lot mapper, paired with the captured
-			/// lot.
-			/// </summary>
-			internal NetworkEditor.ParkingLotData ApplyParkingLotFilter(NetworkEditor.ParkingLotData a)
-			{
-				return host.Owner.GetParkingLotMapper().Invoke(a, parkingLot);
-			}
-
-			/// <summary>
-			/// Applies the data to the captured link id through the host's editor.
-			/// </summary>
-			internal RoutePlanResult ComputeParkingSnapshot(NetworkEditor.ParkingLotData a)
-			{
-				return host.Editor.Apply(linkId, a);
-			}
-		}
-
 		private sealed class ItemState
 		{
 			public HashSet<NetworkObjectKind> allowedTypes;
@@ -530,48 +504,6 @@ namespace Views
 			}
 		}
 
-		private sealed class DetectorApplier
-		{
-			public RouteEditorControl view;
-
-			public NetworkEditor.RouteOptions request;
-
-			public Intersection detector;
-
-			public NetworkEditor host;
-
-			public long linkId;
-
-			/// <summary>
-			/// Same pattern as the priority-rule applier. A valid result stores the new id through
-			/// SetNodeId and shows the message with the localized suffix. A non-warning failure
-			/// shows only the message, and a null section result is ignored.
-			/// </summary>
-			internal void ApplyDetector()
-			{
-				NetworkEditor.RouteOptions data = view.GetSectionBuilder().Invoke(request, detector);
-				bool flag = data == null;
-				if (!flag)
-				{
-					RoutePlanResult result = host.Apply(linkId, data);
-					bool flag2 = result.IsValid();
-					if (flag2)
-					{
-						view.SetNodeId(data.id);
-						view.RaiseMessage(result.GetMessage() + LocalizedStrings.GetString(1924430770));
-					}
-					else
-					{
-						bool flag3 = !result.IsWarning();
-						if (flag3)
-						{
-							view.RaiseMessage(result.GetMessage());
-						}
-					}
-				}
-			}
-		}
-
 		private sealed class DeferredSelection
 		{
 			public RouteEditorControl view;
@@ -579,15 +511,15 @@ namespace Views
 			public long linkId;
 
 			/// <summary>
-			/// Does nothing unless the canvas still has this link selected and an overlay exists.
+			/// Does nothing unless the canvas still has this link selected and a scene exists.
 			/// This means a selection that moved to another link in the meantime is left alone.
 			/// </summary>
 			internal void ClearSelection()
 			{
-				bool flag = view.hitTester.GetTicks() != linkId || view.hitTester.GetOverlay() == null;
+				bool flag = view.hitTester.GetTicks() != linkId || view.hitTester.GetContentVisual() == null;
 				if (!flag)
 				{
-					foreach (Visual visual in view.hitTester.GetOverlay().Children)
+					foreach (Visual visual in view.hitTester.GetContentVisual().Children)
 					{
 						DrawingVisual drawingVisual = visual as DrawingVisual;
 						// Non-DrawingVisual children give a null tag. An unset Tag reads as
@@ -626,10 +558,10 @@ namespace Views
 						bool flag2 = matches;
 						if (flag2)
 						{
-							// Only the first matching visual is removed, and the loop stops right
-							// after removing it.
+							// Only the first matching visual is selected (as a click on it would),
+							// and the loop stops right after.
 							view.SetOverlayVisual(null);
-							view.hitTester.RemoveVisual(drawingVisual);
+							view.hitTester.ReleaseVisual(drawingVisual);
 							break;
 						}
 					}
@@ -648,7 +580,7 @@ namespace Views
 			}
 		}
 
-		private sealed class BusModeHandler : ModeStateBase
+		private sealed partial class BusModeHandler : ModeStateBase
 		{
 			public BusModeHandler(RouteEditorControl view, LayerInfo mode, RadioButton radioButton) : base(view, mode, radioButton)
 			{
@@ -676,7 +608,7 @@ namespace Views
 				// Base exit first (editing off, cursor reset), then the route preview is
 				// discarded.
 				base.OnExit();
-				this.view.routePreview = null;
+				this.ClearRoutePreview();
 			}
 
 			/// <summary>
@@ -734,27 +666,6 @@ namespace Views
 			}
 		}
 
-		private sealed class TrafficSignalContext
-		{
-			public LaneInfo signal;
-
-			public long linkId;
-
-			public LayerFactoryContext host;
-
-			internal NetworkEditor.SignalHeadData ApplySignalFilter(NetworkEditor.SignalHeadData a)
-			{
-				// Maps the signal data through the owner's connector mapper, paired with the
-				// captured lane info.
-				return host.Owner.GetConnectorMapper().Invoke(a, signal);
-			}
-
-			internal RoutePlanResult ComputeSignalSnapshot(NetworkEditor.SignalHeadData a)
-			{
-				return host.Editor.Apply(linkId, a);
-			}
-		}
-
 		private sealed class RenderContext
 		{
 			public VISSIMVisualBuilder builder;
@@ -777,84 +688,6 @@ namespace Views
 				// True when the point can be located on the captured lane of the captured
 				// decision. The distance found is discarded.
 				return host.TryLocateOnRoute2(connector, lane, point, out distance);
-			}
-		}
-
-		private sealed class KeyDownStateMachine : IAsyncStateMachine
-		{
-			/// <summary>
-			/// Tracks the Enter-key load. Any state other than 0 means a fresh start, 0 means it is
-			/// waiting on the load, -1 means it resumed, and -2 means it is done.
-			/// </summary>
-			public int state;
-
-			public AsyncVoidMethodBuilder builder;
-
-			public object sender;
-
-			public KeyEventArgs keyArgs;
-
-			public RouteEditorControl host;
-
-			private TaskAwaiter awaiter;
-
-			void IAsyncStateMachine.MoveNext()
-			{
-				int num = this.state;
-				try
-				{
-					bool flag = num != 0;
-					TaskAwaiter awaiter;
-					if (flag)
-					{
-						// Only Return starts a load. Any other key ends at once without marking
-						// the event handled.
-						bool flag2 = this.keyArgs.Key == Key.Return;
-						if (flag2)
-						{
-							// The key is marked handled before the await, so the flag is set while
-							// the handler is still on the stack.
-							this.keyArgs.Handled = true;
-							awaiter = this.host.LoadDataAsync().GetAwaiter();
-							bool isCompleted = awaiter.IsCompleted;
-							// If the load is still running, the awaiter is stored and state 0 is
-							// set. MoveNext is then entered again when the task completes.
-							if (!isCompleted)
-							{
-								this.state = (num = 0);
-								this.awaiter = awaiter;
-								KeyDownStateMachine stateMachine = this;
-								this.builder.AwaitUnsafeOnCompleted<TaskAwaiter, KeyDownStateMachine>(ref awaiter, ref stateMachine);
-								return;
-							}
-							awaiter.GetResult();
-						}
-					}
-					else
-					{
-						// On resumption the stored awaiter is taken and cleared. GetResult
-						// rethrows any exception from the load.
-						awaiter = this.awaiter;
-						this.awaiter = default(TaskAwaiter);
-						this.state = (num = -1);
-						awaiter.GetResult();
-					}
-				}
-				catch (System.Exception exception)
-				{
-					this.state = -2;
-					// For an async void builder, an exception set here is raised on the captured
-					// synchronization context rather than returned to a caller.
-					this.builder.SetException(exception);
-					return;
-				}
-				this.state = -2;
-				this.builder.SetResult();
-			}
-
-			[DebuggerHidden]
-			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
-			{
 			}
 		}
 
@@ -972,24 +805,6 @@ namespace Views
 				// Orders the lanes as left, then middle, then other. For example, left [a], middle
 				// [b, c] and other [d] give [a, b, c, d]. rightLanes is not part of the result.
 				return this.leftLanes.Concat(middle).Concat(this.otherLanes).ToList<RouteConnector>();
-			}
-		}
-
-		private sealed class ConnectorPositionFinder
-		{
-			public RoadElement link;
-
-			public int lane;
-
-			public double offset;
-
-			public LayerFactoryContext host;
-
-			internal RoutePlanResult FindPosition()
-			{
-				// Places a connector on the captured link at the given lane and offset. link must
-				// be non-null.
-				return this.host.Editor.PlaceConnector(this.link.ID, this.lane, this.offset);
 			}
 		}
 
@@ -1119,27 +934,6 @@ namespace Views
 			}
 		}
 
-		private sealed class SignalHeadContext
-		{
-			public VISSIMSignalHead signalHead;
-
-			public long linkId;
-
-			public LayerFactoryContext host;
-
-			internal NetworkEditor.SignalHeadSettings ApplySignalHeadFilter(NetworkEditor.SignalHeadSettings a)
-			{
-				// Maps the settings through the owner's signal-head mapper, paired with the
-				// captured head.
-				return host.Owner.GetSignalHeadMapper().Invoke(a, signalHead);
-			}
-
-			internal RoutePlanResult ComputeSignalHeadSnapshot(NetworkEditor.SignalHeadSettings a)
-			{
-				return host.Editor.Apply(linkId, a);
-			}
-		}
-
 		private sealed class RoadPointResolver
 		{
 			public RouteEditorControl view;
@@ -1185,7 +979,7 @@ namespace Views
 			}
 		}
 
-		private abstract class ModeStateBase : ComponentBinder
+		private abstract partial class ModeStateBase : ComponentBinder
 		{
 			protected ModeStateBase(RouteEditorControl view, LayerInfo mode, RadioButton radioButton) : base(view, mode, radioButton)
 			{
@@ -1197,14 +991,14 @@ namespace Views
 			/// </summary>
 			internal override void OnPrepare()
 			{
-				this.view.hitTester.SetEditing(true);
+				this.BeginHitTesterEditing();
 				this.view.SetOverlayVisual(null);
 			}
 
 			internal override void OnExit()
 			{
 				// A null cursor lets the container fall back to the cursor it would inherit.
-				this.view.hitTester.SetEditing(false);
+				this.EndHitTesterEditing();
 				((FrameworkElement)this.view.map).Cursor = null;
 			}
 		}

@@ -1,7 +1,7 @@
 /*
  * Lost members of the route editor written from their callers: the overlay refresh, the link and
  * route hit tests under a point of hitTester, the selected routing decision and route, the cached
- * via points of a route, the playback event, and the starts of the async handlers whose bodies
+ * via points of a route, deleting the decision or route a map item stands for, the playback event, and the starts of the async handlers whose bodies
  * stand in their state machines (delayed tile cache cleanup, search key and search button).
  *
  * The object layers (one per kind of lane object, wired in BuildLayer): the items a layer draws and
@@ -251,31 +251,41 @@ namespace Views
 		}
 
 		/// <summary>
-		/// Search box key handler: starts KeyDownStateMachine, which loads the search on Return.
+		/// Search box key handler: starts KeyDownStateMachine, which loads the search on Return
+		/// (moved aside with the state machine, see RouteEditorControl.Aside.cs).
 		/// </summary>
 		private void OnKeyDownAsync(object sender, KeyEventArgs e)
 		{
-			KeyDownStateMachine stateMachine = new KeyDownStateMachine();
-			stateMachine.builder = AsyncVoidMethodBuilder.Create();
-			stateMachine.host = this;
-			stateMachine.sender = sender;
-			stateMachine.keyArgs = e;
-			stateMachine.state = -1;
-			stateMachine.builder.Start(ref stateMachine);
+			this.StartSearchOnKey(sender, e);
 		}
 
 		/// <summary>
-		/// Search button handler: starts AsyncSwitchHandler, which loads the search.
+		/// Search button handler: starts AsyncSwitchHandler, which loads the search (moved aside
+		/// with the state machine, see RouteEditorControl.Aside.cs).
 		/// </summary>
 		private void HandleAsyncClick(object sender, RoutedEventArgs e)
 		{
-			AsyncSwitchHandler stateMachine = new AsyncSwitchHandler();
-			stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-			stateMachine.Owner = this;
-			stateMachine.Sender = sender;
-			stateMachine.EventArgs = e;
-			stateMachine.State = -1;
-			stateMachine.Builder.Start(ref stateMachine);
+			this.StartSearchOnClick(sender, e);
+		}
+
+		/// <summary>
+		/// Deletes the routing decision or the route a map item stands for (the Delete key on the
+		/// hovered item, the map menu's remove): the item is selected first, so DeleteRouteNode
+		/// deletes the route of an end marker and the whole decision otherwise. Other items are
+		/// left alone.
+		/// </summary>
+		internal void ApplyRoutingTarget(object item)
+		{
+			if (item is VehicleInput2 decision)
+			{
+				SetRouteRange(decision.ID, 0L);
+				DeleteRouteNode();
+			}
+			else if (item is VISSIMRouteEndMarker marker)
+			{
+				SetRouteRange(marker.RouteDecisionID, marker.RouteID);
+				DeleteRouteNode();
+			}
 		}
 	}
 

@@ -434,7 +434,7 @@ namespace Views
             ReleaseDragCapture();
             StopSimulation();
             ClearHighlights();
-            GetUiScheduler().CancelPending();
+            this.CancelPolygonToolOnReset();
             DeactivateCurrent();
         }
 
@@ -464,7 +464,7 @@ namespace Views
             if (noneOption == null)
                 return;
 
-            noneOption.IsChecked = activeModeHandler == null && !IsPlaying() && !IsReplaying();
+            noneOption.IsChecked = activeModeHandler == null && !IsPlaying() && !IsMeasuring();
             foreach (ComponentBinder mode in options)
             {
                 mode.GetRadioButton().IsChecked = activeModeHandler == mode;

@@ -359,29 +359,6 @@ namespace Views
 			selectionChanged?.Invoke(this, EventArgs.Empty);
 		}
 
-		/// <summary>
-		/// Validates the links touched by edits: ids from the edit tracker's two collections and
-		/// from GetTouchedLinkIds are merged, duplicates are removed and ids failing HasRoad are
-		/// dropped before the list goes to OnNetworkChanged.
-		/// </summary>
-		private void UpdateConflictSelection()
-		{
-			NetworkEditor editor = GetNetwork();
-			if (editor == null || GetNetwork2() == null)
-				return;
-
-			IEnumerable<long> linkIds = GetNetwork2().GetEditTracker().atgx().asos()
-				.Concat(GetNetwork2().GetEditTracker().athc())
-				.Concat(GetNetwork2().GetTouchedLinkIds())
-				.Distinct()
-				.Where(HasRoad);
-
-			// A null result means nothing is reported; a valid result gets a fixed looked-up
-			// suffix appended to its message, and an invalid one is reported as is.
-			ValidationResult result = editor.OnNetworkChanged(linkIds.ToList());
-			if (result != null)
-				RaiseMessage(result.IsValid() ? result.GetMessage() + RuntimeGuard.Lookup(1924430770) : result.GetMessage());
-		}
 
 		private void ClearConflictAreaCache()
 		{
@@ -533,8 +510,7 @@ namespace Views
 
 			SetSelectedId(areaId);
 			// GetNetwork() is not checked for null here, so this path requires a loaded network.
-			ValidationResult result = GetNetwork().OnNetworkChanged(areaId);
-			RaiseMessage(result.IsValid() ? result.GetMessage() + RuntimeGuard.Lookup(1924430770) : result.GetMessage());
+			this.ApplySelectedConflictArea(areaId);
 			auhm(e.GetPosition(hitTester));
 		}
 

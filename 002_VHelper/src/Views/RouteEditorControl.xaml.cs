@@ -25,117 +25,6 @@ namespace Views
     using Route = global::RouteChoice; // the decision's route (end link, end distance, via links), as RouteChoice holds it
     public sealed partial class RouteEditorControl : UserControl
     {
-        /// <summary>Updates the info panel shown next to the mouse pointer.</summary>
-        private void UpdateInfoPanel()
-        {
-            // When the active mode has filled the info panel itself (its UpdateDetails), the panel
-            // is left exactly as that mode set it.
-            bool skip = InfoBorder == null || (activeModeHandler?.UpdateDetails() ?? false);
-            if (skip)
-            {
-                return;
-            }
-
-            // The boolean result is ignored; decision and route may each be null, which is why
-            // every branch below tests them itself.
-            TryResolveRoute(out RoutingDecision decision, out Route route);
-            NetworkEditor editor = GetNetwork();
-            string title = null;
-            // Defaults to the hover position; only the junction-marker branch switches the panel's
-            // link data to the marker position.
-            LinkPosition position = editState.hoverElement;
-
-            if (hoveredTarget is RoutingDecision && decision != null)
-            {
-                title = LocalizedStrings.GetString(1924520026) + decision.ID;
-            }
-            else if (hoveredTarget is VISSIMRouteEndMarker && decision != null && route != null)
-            {
-                // The extra trailing string is appended only when searchContext exists and has a
-                // startLane; otherwise an empty string is concatenated.
-                title = string.Concat(
-                    LocalizedStrings.GetString(1924192496),
-                    decision.ID.ToString(),
-                    LocalizedStrings.GetString(1924544803),
-                    route.ID.ToString(),
-                    searchContext != null && searchContext.startLane != null ? LocalizedStrings.GetString(1924192479) : string.Empty);
-            }
-            else if (hoveredTarget is JunctionMarker && decision != null && route != null)
-            {
-                title = string.Concat(
-                    LocalizedStrings.GetString(1924192317),
-                    decision.ID.ToString(),
-                    LocalizedStrings.GetString(1924544803),
-                    route.ID.ToString(),
-                    DescribeChoices(searchContext));
-                // For junction markers the link type, ID and length rows describe the marker's
-                // link, not the link under the pointer.
-                position = editState.MarkerPosition;
-            }
-            else if (hoveredTarget == null && IsRoutingEditing())
-            {
-                // With nothing hovered during routing editing, the title depends only on whether a
-                // decision could be resolved.
-                title = decision != null
-                    ? LocalizedStrings.GetString(1924192285) + decision.ID
-                    : LocalizedStrings.GetString(1924192378);
-            }
-
-            // A hover case that matched no branch above leaves title null and hides the panel, as
-            // does a missing editor, a null position or a selected vertex.
-            if (title == null || editor == null || position.IsNull() || IsVertexSelected())
-            {
-                InfoBorder.Visibility = Visibility.Collapsed;
-                return;
-            }
-
-            // Detail rows need an unfinished edit that has a route, a via position and a resolved
-            // decision; all four must hold.
-            bool showDetail = !editState.IsCompleted && editState.selection != null && !editState.startElement.IsNull() && decision != null;
-            if (showDetail && !(hoveredTarget is JunctionMarker))
-            {
-                // Rebuilds the position at the via link and via distance with zero lateral offset,
-                // so the type, ID and length rows below describe the via point instead of the
-                // pointer.
-                position = new LinkPosition(editState.startElement.GetPolyline(), editState.scale, 0d);
-            }
-
-            LinkTitleText.Text = title;
-            // The type text is chosen only by whether the polyline is a SegmentProfile.
-            LinkTypeText.Text = position.GetPolyline() is SegmentProfile
-                ? LocalizedStrings.GetString(1924186411)
-                : LocalizedStrings.GetString(1924186426);
-
-            RoadElement road = position.GetPolyline();
-            // With a non-blank name the text is the ID, a separator and the name; otherwise just
-            // the ID, both in the current culture.
-            CountText.Text = !string.IsNullOrWhiteSpace(road.Name)
-                ? road.ID.ToString(CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924562068) + road.Name
-                : road.ID.ToString(CultureInfo.CurrentCulture);
-
-            LinkLabelText.Text = LocalizedStrings.GetString(1924403429);
-            LinkLengthText.Text = editor.FormatDistance(position.Distance);
-            DetailTitleText.Text = LocalizedStrings.GetString(1924192351);
-
-            // Both detail rows share one visibility, so text left over from an earlier detailed
-            // hover stays hidden when showDetail is false.
-            Visibility detailVisibility = showDetail ? Visibility.Visible : Visibility.Collapsed;
-            DetailTitleText.Visibility = detailVisibility;
-            DetailValueText.Visibility = detailVisibility;
-
-            if (showDetail)
-            {
-                // The distance along the route is computed from the decision ID, the edited route,
-                // the via link's ID and the via distance, then formatted by the editor.
-                DetailValueText.Text = editor.FormatRouteDistance(
-                    editor.ComputeRouteDistance(decision.ID, editState.selection, editState.startElement.GetPolyline().ID, editState.scale));
-            }
-
-            InfoBorder.Visibility = Visibility.Visible;
-            // Positioning runs after the text and visibility are set so the measure pass inside
-            // sees the final content size.
-            PositionInfoPanel();
-        }
 
         /// <summary>Places the info panel beside the mouse pointer, inside the map area.</summary>
         private void PositionInfoPanel()
@@ -167,13 +56,6 @@ namespace Views
 
             Canvas.SetLeft(InfoBorder, left);
             Canvas.SetTop(InfoBorder, top);
-        }
-
-        private void UpdateSelectionHint()
-        {
-            // The selection cursor shows when the active mode allows selection, something is
-            // hovered, a vertex is selected or a drag is pending.
-            hitTester.SetSelectionCursor((activeModeHandler?.AllowsSelection() ?? false) || hoveredTarget != null || IsVertexSelected() || HasPendingDrag());
         }
 
         private void SetLabel(string text)
@@ -422,37 +304,6 @@ namespace Views
                 return ClassifyRoutes(decision, route, 0d);
             }
             return ClassifyRoutes(decision, route, distance);
-        }
-
-        /// <summary>Tries every insert position of the new via point and returns the cheapest valid route.</summary>
-        private PathSearchResult BuildRouteCandidate(RoutingDecision decision, Route route, LaneLayer layer, RouteConnector connector, out List<RouteConnector> bestVias, out double distance)
-        {
-            bestVias = null;
-            distance = 0d;
-            PathSearchResult best = null;
-
-            // Tries all Count + 1 insert positions: right lanes A and B with new connector c give
-            // [c, A, B], [A, c, B] and [A, B, c].
-            for (int index = 0; index <= layer.rightLanes.Count; index++)
-            {
-                List<RouteConnector> vias = new List<RouteConnector>(layer.rightLanes);
-                vias.Insert(index, connector);
-
-                // Each search is bounded by the layer's startLane and endLane and ends at the
-                // route's end link and distance.
-                PathSearchResult result = GetNetwork().FindRoute(decision.ID, route.ID, layer.startLane, layer.endLane, vias, route.EndLinkID, route.EndDistance, out double length);
-                // Keeps the valid result with the lowest cost; the strict comparison keeps the
-                // earlier insert position on ties. If none is valid, the method returns null with
-                // bestVias null and distance 0.
-                if (result.GetIsValid() && (best == null || result.GetCost() < best.GetCost()))
-                {
-                    best = result;
-                    bestVias = vias;
-                    distance = length;
-                }
-            }
-
-            return best;
         }
 
         /// <summary>Adds a via point at the clicked position, or removes the one under the pointer.</summary>
@@ -715,7 +566,7 @@ namespace Views
             DeactivateCurrent();
             StopSimulation();
             ResetDragState();
-            GetUiScheduler().Clear();
+            this.ClearPolygonToolOnModeChange();
 
             activeModeHandler = mode;
             mode.OnPrepare();

@@ -952,13 +952,7 @@ namespace Views
             }
             else
             {
-                var vehicleInput = network.AddVehicleInput(position.GetPolyline().ID);
-                if (vehicleInput.IsValid())
-                {
-                    // On success the payload is the new input's id and is cast straight to long.
-                    this.SetSelectedMeasurement((long)vehicleInput.GetPayload());
-                }
-                this.RaiseMessage(vehicleInput.GetMessage());
+                this.AddVehicleInputAt(network, position);
             }
         }
 
@@ -1173,22 +1167,6 @@ namespace Views
                 value = (EventHandler)Delegate.Remove(comparand, handler);
                 fieldReference = Interlocked.CompareExchange(ref this.mapLayerChanged, value, comparand);
             } while (fieldReference != comparand);
-        }
-
-        /// <summary>
-        /// Returns the view to its resting state: overlay off, map layer on, all side panels
-        /// collapsed and no map layer chosen.
-        /// </summary>
-        internal void ResetToDefaultView()
-        {
-            SetOverlayVisible(false);
-            SetMapLayerVisible(true);
-            hitTester.SetOverlayEnabled(false);
-            detailsPanel.Visibility = Visibility.Collapsed;
-            layerMenuPanel.Visibility = Visibility.Collapsed;
-            legendPanel.Visibility = Visibility.Collapsed;
-            searchPanel.Visibility = Visibility.Collapsed;
-            SetMapLayer(null);
         }
 
         internal void SetMapLayer(string layerName)

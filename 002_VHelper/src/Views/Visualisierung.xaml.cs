@@ -71,56 +71,16 @@ namespace Views
         //---------------------------------------------------------------------------
         private object ResolveWithNetwork(object context)
         {
-            // Builds the selection report from whatever network is current at call time, so the
-            // result follows provider or builder changes made after setup.
-            return NetworkReportFormatter.BuildSelectionReport(GetNetwork2(), context, currentFile);
+            object result = null;
+            this.ResolveWithNetworkAside(context, ref result);
+            return result;
         }
         //---------------------------------------------------------------------------
         private DrawingVisual BuildLinkVisual(double thickness)
         {
-            // Returns null, meaning no behavior-change overlay, when there is no network or when
-            // the setting or helper file is missing.
-            var network = GetNetwork2();
-            if (network == null)
-                return null;
-
-            if (!VHelper.Properties.Settings.Default.ShowBehaviorChanges || currentFile == null)
-            {
-                // Clearing the network source and the cached visual here makes the comparison
-                // rebuild when the feature is turned back on.
-                network.SetNetworkSource(null);
-                _cachedBehaviorChangeVisual = null;
-                return null;
-            }
-
-            var visual = hitTester.GetContentVisual();
-            // The comparison is cached per content visual; reloading a network installs a new
-            // visual, so the reference check forces a rebuild, and so does a source that was
-            // cleared elsewhere.
-            if (!ReferenceEquals(visual, _cachedBehaviorChangeVisual) ||
-                network.GetNetworkSource() == null)
-            {
-                var comparison = DrivingBehaviorHelper.BuildComparison(network, currentFile.BehaviorChangeBaseline);
-                network.SetNetworkSource(comparison);
-                // Only links for which the comparison has rows are kept, so the polygons drawn
-                // below cover just the links whose behavior changed.
-                _cachedBehaviorChangeLinks = network.LinkConnectorsDict.Values
-                    .Where(comparison.HasRows)
-                    .ToList();
-                _cachedBehaviorChangeVisual = visual;
-            }
-
-            var source = network.GetNetworkSource();
-            // Behavior colors apply only in the two color modes that include behavior changes; in
-            // other modes the changed links are still drawn, but a null color function is passed.
-            bool supportsBehaviorColors =
-                VHelper.Properties.Settings.Default.LinkColorMode == LinkColorMode.WithBehaviorChanges ||
-                VHelper.Properties.Settings.Default.LinkColorMode ==
-                LinkColorMode.WithBehaviorChangesAndMeasurements;
-            return VISSIMVisualBuilder.DrawLinkPolygons(
-                _cachedBehaviorChangeLinks,
-                thickness,
-                supportsBehaviorColors ? new Func<LinkModel, RouteIdentifier>(source.GetBehaviorForLink) : null);
+            DrawingVisual result = null;
+            this.BuildLinkVisualAside(thickness, ref result);
+            return result;
         }
         //---------------------------------------------------------------------------
         public void UpdateBackground()
@@ -161,47 +121,7 @@ namespace Views
         //---------------------------------------------------------------------------
         internal void UpdateLegend(VISSIMNetwork network)
         {
-            // Only errors with status 2 are listed, and only in debug mode; entries are
-            // deduplicated by key, keeping the first per key, and sorted by key. Outside debug
-            // mode, or without a network, the list is empty.
-            var lgItems = AppState.DebugMode && network != null
-                ? network.RunErrorMessages.Where(r => r.Status == 2).Select(r => BehaviorChangeLegendVisualHelper.GetLegendItem(r)).Where(r => r != null).GroupBy(r => r.Key).Select(r => r.First()).OrderBy(r => r.Key).ToList()
-                : new List<VISSIMVisualBuilder.ColoredSymbol>();
-            legendPanel.Children.Clear();
-            foreach (var item in lgItems)
-            {
-                var drawingGroup = new DrawingGroup();
-                // Each marker is drawn into a 16 by 16 drawing centered at (8, 8) with radius 5.5,
-                // then shown scaled to a 14 by 14 image.
-                using (var dc = drawingGroup.Open())
-                {
-                    var pen = new Pen(new SolidColorBrush(item.BorderColor), 0.8);
-                    VISSIMVisualBuilder.DrawMarker(dc, item.ColorType, new Point(8, 8), 5.5, new SolidColorBrush(item.Color), pen, true);
-                }
-                var legendRow = new StackPanel
-                {
-                    Orientation = Orientation.Horizontal,
-                    Margin = new Thickness(0, 1, 0, 1)
-                };
-                legendRow.Children.Add(new System.Windows.Controls.Image
-                {
-                    Source = new DrawingImage(drawingGroup),
-                    Width = 14,
-                    Height = 14,
-                    Margin = new Thickness(0, 0, 6, 0),
-                    VerticalAlignment = VerticalAlignment.Center
-                });
-                legendRow.Children.Add(new TextBlock
-                {
-                    Text = item.Text,
-                    Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(31, 31, 31)),
-                    VerticalAlignment = VerticalAlignment.Center
-                });
-                legendPanel.Children.Add(legendRow);
-            }
-            // The legend frame is collapsed when there are no items, so an empty legend takes no
-            // space.
-            legendBorder.Visibility = lgItems.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
+            this.UpdateLegendAside(network);
         }
         //---------------------------------------------------------------------------
         public void LoadNetwork(VISSIMNetwork network, ImportMode mode, VHelperFile pHelperFile, bool forceViewToExtent, bool showErrorDialog)
@@ -346,16 +266,7 @@ namespace Views
         //---------------------------------------------------------------------------
         public void CenterAtPoint(Point mapPoint)
         {
-            if (GetNetwork2() != null)
-            {
-                // The point is in model coordinates and is turned into world coordinates, whose Y
-                // is used as latitude and X as longitude.
-                Point networkPoint = GetNetwork2().Frame.ScreenCoords2WorldCoords(mapPoint.X, mapPoint.Y);
-                // Zoom only increases here: with a maximum of 20, level 15 becomes 18, while level
-                // 19 stays 19.
-                map.ZoomLevel = Math.Max(map.ZoomLevel, map.MaxZoomLevel - 2);
-                map.TargetCenter = new Location(networkPoint.Y, networkPoint.X);
-            }
+            this.CenterAtPointAside(mapPoint);
         }
         //---------------------------------------------------------------------------
         private void OnSearchTextChanged(object sender, TextChangedEventArgs e)
@@ -427,8 +338,7 @@ namespace Views
         {
             // Handlers get first claim in a fixed order (overlay, active UI scheduler, active mode
             // handler, selection drag), and the first that takes the click ends processing.
-            if (HandleOverlayClick(e))
-                return;
+            this.HandleOverlayClickAside(e);
 
             ResetHover();
             if (GetUiScheduler().IsActive())
@@ -578,23 +488,6 @@ namespace Views
             }
         }
         //---------------------------------------------------------------------------
-        private void UpdateGeoapifyLayer()
-        {
-            // A null key counts as empty and whitespace is trimmed, so settings differing only in
-            // spaces do not rebuild the layer.
-            string key = (VHelper.Properties.Settings.Default.GeoapifyMapsKey ?? string.Empty).Trim();
-            if (_geoapifyKeyLoaded == key)
-                return;
-
-            _geoapifyKeyLoaded = key;
-            // Without a key, the description is prefixed with the authentication notice and the
-            // tile source is set to null, so the default layer loads no tiles.
-            this.tileLayer.Description = (HasGeoapifyKey() ? string.Empty : VHelper.Properties.Resources.KeyAuthenticationDescription) + "Maps v1 API by Geoapify";
-            this.tileLayer.TileSource = !HasGeoapifyKey() ? null : new TileSource
-            {
-                UriTemplate = "https://maps.geoapify.com/v1/tile/positron/{z}/{x}/{y}.png?apiKey=" + Uri.EscapeDataString(key)
-            };
-        }
         //---------------------------------------------------------------------------
         private void OnMapDoubleClick(object sender, MouseButtonEventArgs e)
         {
@@ -707,7 +600,9 @@ namespace Views
             UpdateHoverPoint(args.GetPosition(map));
             // The selection drag updates only when neither the overlay nor the active mode handler
             // consumed the move.
-            bool notHandled = !HandleOverlayMove(args) && !(activeModeHandler?.OnMouseMove(args) ?? false);
+            bool overlayHandled = false;
+            this.HandleOverlayMove(args, ref overlayHandled);
+            bool notHandled = !overlayHandled && !(activeModeHandler?.OnMouseMove(args) ?? false);
             if (notHandled)
                 UpdateSelectionDrag(args);
 
@@ -742,15 +637,7 @@ namespace Views
                 northSouth, latitude / 60000, latitude % 60000 / 1000d,
                 eastWest, longitude / 60000, longitude % 60000 / 1000d);
 
-            if (GetNetwork2() != null)
-            {
-                // The inverse projection maps the normalized pointer location to model
-                // coordinates, which are appended with two decimals.
-                Point screenPoint = GetNetwork2().Frame.WorldCoords2ScreenCoords(
-                    geo.Latitude,
-                    Location.NormalizeLongitude(geo.Longitude));
-                posAsText += string.Format(CultureInfo.InvariantCulture, "  -  VISSIM: {0:0.00}, {1:0.00}", screenPoint.X, screenPoint.Y);
-            }
+            this.AppendModelCoordinates(geo, ref posAsText);
 
             coordinateText.Text = posAsText;
         }
