@@ -1067,21 +1067,16 @@ public sealed partial class RouteEditorControl
                 GetUiScheduler().Clear();
     }
 
-    // Moved aside: VisualHost.SetOverlayEnabled and the elements layerMenuPanel/searchPanel stand nowhere; nothing calls it
-    /// <summary>
-    /// Returns the view to its resting state: overlay off, map layer on, all side panels
-    /// collapsed and no map layer chosen.
-    /// </summary>
-    internal void ResetToDefaultView()
+    // Moved aside: the element layerMenuPanel stands nowhere in the page (several panels could be it)
+    partial void CollapseLayerMenuPanel()
     {
-        SetOverlayVisible(false);
-        SetMapLayerVisible(true);
-        hitTester.SetOverlayEnabled(false);
-        detailsPanel.Visibility = Visibility.Collapsed;
         layerMenuPanel.Visibility = Visibility.Collapsed;
-        legendPanel.Visibility = Visibility.Collapsed;
+    }
+
+    // Moved aside: the element searchPanel stands nowhere in the page (searchBorder, resultsScroller ...)
+    partial void CollapseSearchPanel()
+    {
         searchPanel.Visibility = Visibility.Collapsed;
-        SetMapLayer(null);
     }
 
     // Moved aside: NetworkEditor.AddVehicleInput stands nowhere (an input needs its time intervals and volumes)

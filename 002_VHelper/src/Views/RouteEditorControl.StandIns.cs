@@ -83,6 +83,12 @@ public sealed partial class RouteEditorControl
     // VisualHost.SetOverlayEnabled: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
     partial void DisableRoutingOverlay();
 
+    // the element layerMenuPanel stands nowhere in the page (several panels could be it)
+    partial void CollapseLayerMenuPanel();
+
+    // the element searchPanel stands nowhere in the page (searchBorder, resultsScroller ...)
+    partial void CollapseSearchPanel();
+
     // ShowStatusMessage: lost: nothing shows its body, and several members of the control could stand for it
     partial void ShowStatusMessage(object target);
 

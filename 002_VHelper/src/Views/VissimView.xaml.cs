@@ -1169,6 +1169,22 @@ namespace Views
             } while (fieldReference != comparand);
         }
 
+        /// <summary>
+        /// Returns the view to its resting state: overlay off, map layer on, all side panels
+        /// collapsed and no map layer chosen.
+        /// </summary>
+        internal void ResetToDefaultView()
+        {
+            SetOverlayVisible(false);
+            SetMapLayerVisible(true);
+            this.DisableRoutingOverlay();
+            detailsPanel.Visibility = Visibility.Collapsed;
+            this.CollapseLayerMenuPanel();
+            legendPanel.Visibility = Visibility.Collapsed;
+            this.CollapseSearchPanel();
+            SetMapLayer(null);
+        }
+
         internal void SetMapLayer(string layerName)
         {
             // The named layer that depends on the maps key falls back to no layer when no key is
