@@ -31,7 +31,7 @@ internal static class SegmentGroupBuilder
         var effectiveBounds = parameters.GetEffectiveBounds();
         // Splits the connector sequence on whitespace and drops tokens that do not parse or are
         // zero. For example, "12 x 0 15" gives [12, 15].
-        var sequenceLinkIds = (context.Schedule().GetCorridor()?.LinkConnectorSequence ?? string.Empty)
+        var sequenceLinkIds = (context.Schedule().GetEntryPath()?.LinkConnectorSequence ?? string.Empty)
             .Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
             .Select(text => long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var parsedLinkId) ? parsedLinkId : 0L)
             .Where(linkId => linkId != 0L)
@@ -67,9 +67,9 @@ internal static class SegmentGroupBuilder
             }
 
             int? firstUpperBoundIndex = FindFirstIndex(parameters.GetUpperBounds(), start, end);
-            // Selects a signal controller by position: the first index with an upper bound, else
+            // Selects a selection link by position: the first index with an upper bound, else
             // the first with an effective bound, else start. The label stays null when that index
-            // is past the last controller.
+            // is past the last link.
             var sourceIndex = firstUpperBoundIndex ?? FindFirstIndex(effectiveBounds, start, end) ?? start;
 
             var group = new SeriesStatistics();
@@ -79,8 +79,8 @@ internal static class SegmentGroupBuilder
             group.SetUpperBound(FindFirstValue(effectiveBounds, start, end));
             group.SetMinimum(weights[start]);
             group.SetMaximum(offsets[start]);
-            group.SetLabel(context.Network() != null && sourceIndex < context.Network().GetSignalControllers().Count
-                ? context.Network().GetSignalControllers()[sourceIndex].GetSignalGroup(parameters.GetPhaseCount())?.GetName()
+            group.SetLabel(context.Network() != null && sourceIndex < context.Network().GetLinks().Count
+                ? context.Network().GetLinks()[sourceIndex].FindByIndex(parameters.GetPhaseCount())?.ModeLabel
                 : null);
 
             // lastIndex is the most recent segment index met in the sequence. Segment links in the
@@ -147,7 +147,7 @@ internal static class SegmentGroupBuilder
             entry.SetUpperBound(targets == null || i >= targets.Length ? (double?)null : targets[i]);
             entry.SetMinimum(demandSum);
             entry.SetMaximum(capacitySum);
-            entry.SetLabel(context.Network()?.GetSignalController(element)?.GetSignalGroup(parameters.GetPhaseCount())?.GetName());
+            entry.SetLabel(context.Network()?.FindLink(element)?.FindByIndex(parameters.GetPhaseCount())?.ModeLabel);
             entry.GetSamples().Add(element.LinkId);
             // Adds the link number as a second sample only when it is nonzero, differs from LinkId
             // and is not a segment link.

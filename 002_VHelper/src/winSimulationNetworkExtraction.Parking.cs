@@ -15,7 +15,7 @@ using VHelper;
 #region >>> Cor.3 Parking Spaces
 
 // Parking Space – detector placement per parking space
-internal static class ParkingDetectorPlanner
+internal static partial class ParkingDetectorPlanner
 {
     /// <summary>
     /// Returns false with errorMessage set at the first bad value, and options may already hold
@@ -55,7 +55,7 @@ internal static class ParkingDetectorPlanner
             return false;
         }
 
-        if (!TryParseOptionalPositiveInt(rawStartIndex, out options.StartIndex))
+        if (!TryParseOptionalPositiveInt(rawStartIndex, out options.Step))
         {
             errorMessage = "Invalid start index '" + (rawStartIndex ?? string.Empty).Trim() + "'.";
             return false;
@@ -99,67 +99,6 @@ internal static class ParkingDetectorPlanner
 
         return int.TryParse(raw, NumberStyles.Integer, CultureInfo.InvariantCulture, out value)
             && value >= 1;
-    }
-
-    internal static List<NetworkEditor.DetectorData> BuildParkingDetectors(
-        VISSIMNetwork network,
-        IEnumerable<long> parkingLots,
-        double? detectorLength,
-        int detectorServingRoute,
-        int startDetectorNumber)
-    {
-        List<NetworkEditor.DetectorData> lstDetectorRows =
-            new List<NetworkEditor.DetectorData>();
-
-        // Passed to GetNextDetectorID on every request so it can see the numbers already given to
-        // rows in this list.
-        HashSet<long> detectorIdsToReserve = new HashSet<long>();
-        // The naming counter runs across all lots and is separate from the detector number:
-        // starting at 1, three spaces in lot A give A_1 to A_3 and lot B starts at B_4.
-        int currentDetectorNumber = startDetectorNumber;
-
-        foreach (long parkingLotID in parkingLots)
-        {
-            VISSIMParkingLot item;
-
-            // Unknown lot IDs are skipped silently.
-            if (!network.ParkingLots.TryGetValue(parkingLotID, out item))
-                continue;
-
-            double length = detectorLength ?? item.LengthPerSpace / 2.0;
-
-            LinkModel road;
-            // If the link is not found, the road is treated as unbounded, so only the lot's end
-            // limits placement.
-            double roadLength = network.TryGetRoad(item.LinkID, out road)
-                ? road.Length
-                : double.PositiveInfinity;
-
-            foreach (Detector detector in PlaceSpaceDetectors(item, length, roadLength))
-            {
-                long detectorNumber = network
-                    .GetNextDetectorID(detectorIdsToReserve);
-
-                detectorIdsToReserve.Add(detectorNumber);
-
-                lstDetectorRows
-                    .Add(new NetworkEditor.DetectorData
-                {
-                    DetectorNumber = detectorNumber,
-                    DetectorName = item.Name
-                        + "_"
-                        + currentDetectorNumber.ToString(),
-                    ServingRoute = detectorServingRoute,
-                    RelativeOrder = currentDetectorNumber++,
-                    RoadNumber = detector.LinkID,
-                    LaneNumber = detector.LaneID,
-                    Position = detector.Position,
-                    Length = detector.Length
-                });
-            }
-        }
-
-        return lstDetectorRows;
     }
 
     internal static List<Detector> PlaceSpaceDetectors(
@@ -249,7 +188,7 @@ internal static class ParkingDetectorPlanner
                 d.LaneID == parkingLot.LaneID &&
                 d.Position >= parkingLot.Position &&
                 d.Position < parkingLot.Position + totalLength)
-            .Select(d => d.DetectorNumber)
+            .Select(d => d.ID)
             .ToList();
     }
 
