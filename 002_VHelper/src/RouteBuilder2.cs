@@ -62,6 +62,90 @@ internal static partial class RouteBuilder2
 	/// <summary>
 	/// Compute external unlinking points for a set of subnetworks, may differ from extraction, only for description
 	/// </summary>
+	/// <param name="candidate">Network which is being extracted from</param>
+	/// <param name="layeredLinks">List of sets of links which will be present independently in any generated output networks</param>
+	/// <param name="clampMask">Links in fence outside of box that should be treated as non valid for entrances (likely all vertical links as rotated ramps preferable then)</param>
+	/// <param name="alternativeMask">Nodes the layers pass through; the ingress and egress points take their description from them</param>
+	/// <param name="requestedRequirement">Links which are in any of the listed subnetworks being explored</param>
+	/// <param name="problem">Any problem reported as part of the extraction process</param>
+	/// <returns>Values to include into connectivity file</returns>
+	internal static List<NetworkElement> BuildRoutes(VHelper.VISSIMNetwork candidate, IEnumerable<IList<long>> layeredLinks, ISet<long> clampMask, ISet<long> alternativeMask, ISet<long> requestedRequirement, out string problem)
+	{
+		var problems = new List<string>();
+		var mask = clampMask ?? new HashSet<long>();
+		var layers = (layeredLinks ?? Enumerable.Empty<IList<long>>()).Where(layer => layer != null && layer.Count > 0).ToList();
+		var nodes = (alternativeMask ?? new HashSet<long>()).OrderBy(id => id)
+			.Select(id => candidate.Nodes != null && candidate.Nodes.TryGetValue(id, out var node) ? node : null)
+			.Where(node => node != null && node.Points != null && node.Points.Count >= 3).ToList();
+
+		// each layer enters on the link its first item starts from and leaves on the link its last item ends on
+		var ends = new List<NetworkElement>();
+		foreach (var layer in layers)
+		{
+			var ingressLink = terminalLink(candidate, layer.First(), true);
+			var egressLink = terminalLink(candidate, layer.Last(), false);
+			if (!candidate.Links.ContainsKey(ingressLink) || !candidate.Links.ContainsKey(egressLink))
+			{
+				problems.Add("Link sequence " + string.Join(" ", layer) + " does not start and end on links of the network.");
+				continue;
+			}
+			if (mask.Contains(ingressLink))
+			{
+				problems.Add("Entry link " + ingressLink + " lies in the excluded links.");
+			}
+			if (!ends.Any(found => found.LinkId == ingressLink && found.AcceptsOrigin()))
+			{
+				ends.Add(candidateNode(candidate, ingressLink, true, layerNode(candidate, nodes, layer, ingressLink, true), layer, null));
+			}
+			if (!ends.Any(found => found.LinkId == egressLink && found.AcceptsDestination()))
+			{
+				ends.Add(candidateNode(candidate, egressLink, false, layerNode(candidate, nodes, layer, egressLink, false), layer, null));
+			}
+		}
+
+		// each layer is present on its own: the others' ends are its priority points
+		var result = new List<NetworkElement>(ends);
+		foreach (var layer in layers)
+		{
+			var includedLinks = new HashSet<long>(layer.Select(id => terminalLink(candidate, id, true)).Concat(layer.Select(id => terminalLink(candidate, id, false))).Concat(layer));
+			foreach (var proposal in collectUnlinking(candidate, includedLinks, mask, ends, requestedRequirement))
+			{
+				if (!result.Any(found => found.LinkId == proposal.LinkId))
+				{
+					result.Add(proposal);
+				}
+			}
+		}
+
+		problem = problems.Count == 0 ? null : string.Join(Environment.NewLine, problems);
+		return result;
+	}
+
+	/// <summary>
+	/// Node a layer enters (ingress: the node at the end of its entry link) or leaves (egress: the
+	/// node at the start of its exit link); failing that, the first node holding a link of the
+	/// sequence, scanning forward for ingress and backward for egress.
+	/// </summary>
+	private static Intersection layerNode(VHelper.VISSIMNetwork network, IList<Intersection> nodes, IList<long> sequence, long onlink, bool ingress)
+	{
+		var road = network.Links[onlink];
+		var polyline = road.GetPolyline();
+		if (polyline != null && polyline.Count > 0)
+		{
+			var point = ingress ? polyline[polyline.Count - 1] : polyline[0];
+			var inside = nodes.FirstOrDefault(node => isWithin(point, node.Points));
+			if (inside != null)
+			{
+				return inside;
+			}
+		}
+		var itt = ingress ? sequence.AsEnumerable() : sequence.Reverse();
+		return itt.Select(link => nodes.FirstOrDefault(node => node.LinkDelays != null && node.LinkDelays.ContainsKey(link))).FirstOrDefault(node => node != null);
+	}
+
+	/// <summary>
+	/// Compute external unlinking points for a set of subnetworks, may differ from extraction, only for description
+	/// </summary>
 	/// <param name="network">Network which is being extracted from</param>
 	/// <param name="includedLinks">List of links which will be present in any generated output network</param>
 	/// <param name="clampMask">Links in fence outside of box that should be treated as non valid for entrances (likely all vertical links as rotated ramps preferable then)</param>
