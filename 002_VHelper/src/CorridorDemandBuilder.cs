@@ -13,8 +13,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 
-internal sealed class CorridorDemandBuilder
+internal sealed partial class CorridorDemandBuilder
 {
+    partial void FindDetailZones(System.Collections.Generic.IList<NetworkElement> zoneList, ref System.Collections.Generic.List<NetworkElement> detailZones);
+
     private readonly VHelper.VISSIMNetwork network;
     private readonly VHelper.FreewayCorridorDefinition corridor;
     /// <summary>
@@ -63,7 +65,8 @@ internal sealed class CorridorDemandBuilder
         error = string.Empty;
         // DemandZoneDetail entries are refused before anything is built, and the message names
         // them through CorridorZoneBuilder.JoinConnectorNames.
-        System.Collections.Generic.List<NetworkElement> detailZones = zoneList.Where(zone => zone is VHelper.DemandZoneDetail).ToList();
+        System.Collections.Generic.List<NetworkElement> detailZones = new System.Collections.Generic.List<NetworkElement>();
+        FindDetailZones(zoneList, ref detailZones);
         bool hasDetailZones = detailZones.Count > 0;
 
         if (hasDetailZones)
@@ -797,9 +800,10 @@ internal sealed class CorridorDemandBuilder
                 continue;
             }
 
-            // The row kind comes from the criterion. A negative minimum gives DummyPath; otherwise
-            // an enabled criterion gives DirectConditionalPath and a disabled one gives RampPath.
-            var row = new LinkInfo(criterion.Name, criterion.GetMinimum() < 0 ? ConstraintKind.DummyPath : (criterion.IsEnabled() ? ConstraintKind.DirectConditionalPath : ConstraintKind.RampPath), criterion.GetThreshold().Value, criterion.GetIdentifier(), false);
+            // The row kind comes from the criterion. A negative minimum (an express zone, no paired
+            // zone) gives ExpressBoundary; otherwise an enabled criterion (an entering transfer
+            // ramp) gives EntryTransfer and a disabled one (a leaving transfer ramp) ExitTransfer.
+            var row = new LinkInfo(criterion.Name, criterion.GetMinimum() < 0 ? ConstraintKind.ExpressBoundary : (criterion.IsEnabled() ? ConstraintKind.EntryTransfer : ConstraintKind.ExitTransfer), criterion.GetThreshold().Value, criterion.GetIdentifier(), false);
             stateIndex = 0;
 
             while (stateIndex < data.GetRoutes().Count)
