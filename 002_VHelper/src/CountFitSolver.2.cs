@@ -15,7 +15,7 @@ internal static partial class CountFitSolver
             return result;
         }
 
-        var links = linkPathModel.GetLinks().Select(l => l.GetDistance()).ToArray();
+        var links = linkPathModel.GetLinks().Select(l => l.Amount()).ToArray();
         var counts = linkPathModel.GetCounts().Select(c => new VHelper.CountFitControl(c)).ToList();
         var settings = new DiffOptions();
         settings.MaxLines(options.GetMaxIterations());
@@ -95,15 +95,15 @@ internal static partial class CountFitSolver
         {
             stringBuilder.AppendLine(string.Join(StringTable.Lookup(114325387), new[]
             {
-                GetZoneName(linkPathModel, link.GetOrigin()),
-                GetZoneName(linkPathModel, link.GetNext()),
-                GetZoneName(linkPathModel, link.GetPrevious()),
-                GetZoneName(linkPathModel, link.GetUTurn()),
-                GetZoneName(linkPathModel, link.GetDestination()),
-                GetZoneName(linkPathModel, link.GetSpecialTurn()),
-                link.GetDistance().ToString(StringTable.Lookup(114377316)),
+                GetZoneName(linkPathModel, link.FirstIndex()),
+                GetZoneName(linkPathModel, link.SecondIndex()),
+                GetZoneName(linkPathModel, link.ThirdIndex()),
+                GetZoneName(linkPathModel, link.FourthIndex()),
+                GetZoneName(linkPathModel, link.FifthIndex()),
+                GetZoneName(linkPathModel, link.SixthIndex()),
+                link.Amount().ToString(StringTable.Lookup(114377316)),
                 link.Value.ToString(StringTable.Lookup(114353264)),
-                string.Join(StringTable.Lookup(114327192), link.GetLinkIds())
+                string.Join(StringTable.Lookup(114327192), link.Ids())
             }));
         }
 
@@ -161,9 +161,9 @@ internal static partial class CountFitSolver
         {
             var link = linkPathModel.GetLinks()[i];
             var value = values[i];
-            AddODVolume(assignedOD, odCountLinks, link.GetOrigin(), link.GetNext(), value);
-            AddODVolume(assignedOD, odCountLinks, link.GetPrevious(), link.GetUTurn(), value);
-            AddODVolume(assignedOD, odCountLinks, link.GetDestination(), link.GetSpecialTurn(), value);
+            AddODVolume(assignedOD, odCountLinks, link.FirstIndex(), link.SecondIndex(), value);
+            AddODVolume(assignedOD, odCountLinks, link.ThirdIndex(), link.FourthIndex(), value);
+            AddODVolume(assignedOD, odCountLinks, link.FifthIndex(), link.SixthIndex(), value);
         }
 
         var originAssigned = new double[zoneCount];

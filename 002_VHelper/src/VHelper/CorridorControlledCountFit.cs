@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace VHelper
 {
-    internal sealed class CountFitControl
+    internal sealed partial class CountFitControl
     {
         public string Name { get; set; }
         public double Target { get; set; }
