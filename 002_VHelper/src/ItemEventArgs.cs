@@ -3,19 +3,19 @@ using System;
 public sealed class ItemEventArgs : EventArgs
 {
     public ItemEventArgs(
-        ConnectorEnums.NetworkObjectKind kind,
+        Views.NetworkObjectKind kind,
         object item)
     {
         SetKind(kind);
         Item = item;
     }
 
-    public ConnectorEnums.NetworkObjectKind Kind()
+    public Views.NetworkObjectKind Kind()
     {
         return kind;
     }
 
-    private void SetKind(ConnectorEnums.NetworkObjectKind value)
+    private void SetKind(Views.NetworkObjectKind value)
     {
         kind = value;
     }
@@ -26,7 +26,7 @@ public sealed class ItemEventArgs : EventArgs
         private set => item = value;
     }
 
-    private ConnectorEnums.NetworkObjectKind kind;
+    private Views.NetworkObjectKind kind;
 
     private object item;
 }

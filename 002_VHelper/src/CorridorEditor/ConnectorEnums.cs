@@ -45,36 +45,6 @@ namespace CorridorEditor
         Missing,
     }
 
-    public enum NetworkObjectKind
-    {
-        LinkConnectors,
-        RoutingDecisions,
-        TrafficCompositions,
-        DataCollectionPoints,
-        Detectors,
-        ConflictAreas,
-        Obstacles,
-        PavementMarkings,
-        BusStops,
-        ParkingLots,
-        QueueCounters,
-        TransitLines,
-        DTAPaths,
-        DTAMatrices,
-        VISSIMZones,
-        ImportedLinkCounts,
-        ImportedTurningCounts,
-        ImportedStreetLightOD,
-        VehicleInputs,
-        Nodes,
-        Sections,
-        DesiredSpeedDecisions,
-        ReducedSpeedAreas,
-        SignalControllers,
-        SignalHeads,
-        TravelTimeMeasurements,
-    }
-
     public enum ReviewCategory
     {
         ReviewDesiredSpeedDecisionPlacement,
