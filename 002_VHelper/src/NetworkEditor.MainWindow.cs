@@ -1,0 +1,79 @@
+/*
+ * The validate callbacks of the main window's editor dialogs (MainWindow2's label closures):
+ * Resolve gives null when the edited record may be stored, otherwise the reason, with the same
+ * checks the matching Apply runs. exceptId is the number of the object being edited (0 for a new
+ * one): that object may keep its number, any other holder of the number is a clash.
+ */
+using System.Collections.Generic;
+using VHelper;
+
+internal sealed partial class NetworkEditor
+{
+    internal string Resolve(TimeIntervalData data, long exceptId)
+    {
+        return CheckNumber(network.StopSigns, data.id, exceptId, "Stop sign")
+            ?? CheckLanePosition(data.linkId, data.laneNumber, data.position, 0d)?.GetMessage();
+    }
+
+    internal string Resolve(LinkData data, long exceptId)
+    {
+        return CheckNumber(network.BusStopDictionary, data.id, exceptId, "Public transport stop")
+            ?? CheckLanePosition(data.linkId, data.laneNumber, data.position, data.length)?.GetMessage();
+    }
+
+    /// <summary>
+    /// checkPlacement: whether the detector's span must lie on its lane (the main window always
+    /// asks for it); without it only the number is checked.
+    /// </summary>
+    internal string Resolve(DetectorData data, long exceptId, bool checkPlacement)
+    {
+        return CheckNumber(network.Detectors, data.id, exceptId, "Detector")
+            ?? (checkPlacement ? CheckLanePosition(data.linkId, data.laneNumber, data.position, data.length)?.GetMessage() : null);
+    }
+
+    internal string Resolve(TravelTimeData data, long exceptId)
+    {
+        return ValidateTravelTime(data, exceptId);
+    }
+
+    internal string Resolve(TravelRouteData data, long exceptId)
+    {
+        string message = CheckNumber(network.BusLineDictionary, data.id, exceptId, "Public transport line");
+        if (message == null && FindLinkPath(data.startLinkId, data.endLinkId, data.endDistance, out message) != null)
+            return null;
+        return message;
+    }
+
+    internal string Resolve(PriorityRuleData data, long exceptId)
+    {
+        return CheckNumber(network.PriorityRules, data.routeLinkId, exceptId, "Priority rule")
+            ?? CheckLanePosition(data.linkId, data.laneNumber, data.position, 0d)?.GetMessage()
+            ?? CheckLanePosition(data.toLinkId, data.toLaneNumber, data.toPosition, 0d)?.GetMessage();
+    }
+
+    internal string Resolve(SignalData data, long exceptId)
+    {
+        return CheckNumber(network.Obstacles, data.id, exceptId, "Obstacle");
+    }
+
+    /// <summary>
+    /// A reduced speed area takes the next free number when it is added, so only its span is
+    /// checked.
+    /// </summary>
+    internal string Resolve(TravelTimeSample data, long exceptId)
+    {
+        return CheckLanePosition(data.linkId, data.lane, data.position, data.length)?.GetMessage();
+    }
+
+    /// <summary>
+    /// Null when the number is valid and no object of the kind other than exceptId holds it.
+    /// </summary>
+    private static string CheckNumber<T>(Dictionary<long, T> items, long id, long exceptId, string kind)
+    {
+        if (id <= 0L)
+            return kind + " number " + FormatId(id) + " is not valid.";
+        if (id != exceptId && items != null && items.ContainsKey(id))
+            return kind + " " + FormatId(id) + " already exists.";
+        return null;
+    }
+}
