@@ -1,5 +1,7 @@
 // Members of the main window that its parts use and no part declares, written from their callers.
+using System;
 using System.Windows;
+using System.Windows.Threading;
 using System.Windows.Controls;
 using VHelper;
 
@@ -235,6 +237,107 @@ namespace Views
 			{
 				window.NetworkHost.SetNodeId(id);
 			}
+			/// <summary>
+			/// Conflict areas in the action table: the browser's selected conflict area.
+			/// </summary>
+			internal long? GetConflictAreaId(MainWindow2 window)
+			{
+				return window.afig.GetSelectedConflictArea()?.ID;
+			}
+
+			/// <summary>
+			/// Priority rules: the rule mode's selected rule, as a whole rule (no marker), the way
+			/// the route editor selects a rule it has just picked (SelectRule(rule.ID, -1)).
+			/// </summary>
+			internal void SetPriorityRuleId(MainWindow2 window, long id)
+			{
+				window.NetworkHost.SelectRule(id, -1);
+			}
+		}
+
+		/// <summary>
+		/// The timer StopTimer stops when the window closes: the 120 ms timer, which the
+		/// constructor creates beside refreshTimer and hooks StopTimer for (MainWindow.xaml.cs).
+		/// </summary>
+		private DispatcherTimer statusTimer => signalTimer;
+
+		// The error-count report after a coding check (the checks' runner and the Ctrl+K state
+		// machine pass the label and the error count from before the run): ShowRemainingErrors, the
+		// one (string, int) report of errors beyond those already counted.
+		private void ReportDiagnosticsResult(string label, int previousErrorCount)
+		{
+			ShowRemainingErrors(label, previousErrorCount);
+		}
+
+		private void aflc(string label, int previousErrorCount)
+		{
+			ShowRemainingErrors(label, previousErrorCount);
+		}
+
+		// The map editor's selection events (SubscribeViewEvents), each hooked in the order of the
+		// Requested handlers of MainWindow2.9.cs: the conflict area (selectionChanged, raised by
+		// SetSelectedId), the priority rule (PriorityRulesChanged, SelectRule), the transit line,
+		// the obstacle, the travel-time measurement (ViewChanged, raised by SetTravelTimeId), the
+		// section and the node.
+		private void afry(object sender, EventArgs e)
+		{
+			OnConflictAreaRequested(sender, e);
+		}
+
+		private void afrz(object sender, EventArgs e)
+		{
+			OnPriorityRuleRequested(sender, e);
+		}
+
+		private void afsa(object sender, EventArgs e)
+		{
+			OnBusLineRequested(sender, e);
+		}
+
+		private void afsb(object sender, EventArgs e)
+		{
+			OnObstacleRequested(sender, e);
+		}
+
+		private void afsc(object sender, EventArgs e)
+		{
+			OnTravelTimeRequested(sender, e);
+		}
+
+		private void afsd(object sender, EventArgs e)
+		{
+			OnSectionRequested(sender, e);
+		}
+
+		private void afse(object sender, EventArgs e)
+		{
+			OnNodeRequested(sender, e);
+		}
+
+		/// <summary>
+		/// Whether a network saved in another file version would land on the open network's own
+		/// path (the save-as dialog then asks for another path).
+		/// </summary>
+		private static bool auea(string currentPath, string targetPath)
+		{
+			return NetworkSession.IsSamePath(currentPath, targetPath);
+		}
+		/// <summary>
+		/// The save-as step SaveNetworkToFile runs: SaveProjectAs, the one (network, source path,
+		/// target path, version) save that answers whether it ran.
+		/// </summary>
+		private bool afla(VISSIMNetwork network, string sourcePath, string targetPath, VissimXmlUpgrader.VersionEntry version)
+		{
+			return SaveProjectAs(network, sourcePath, targetPath, version);
+		}
+
+		/// <summary>
+		/// The save prompt's Yes: the network is written to the open file's own path
+		/// (SaveNetworkInPlace).
+		/// </summary>
+		private void SaveVissimNetwork(VISSIMNetwork network, string path)
+		{
+			SaveNetworkInPlace(network, path);
 		}
 	}
 }
