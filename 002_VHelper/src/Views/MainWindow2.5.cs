@@ -1051,7 +1051,7 @@ namespace Views
             UpdateVehicleInputs();
             UpdateLinkSelection();
             // In link mode with nothing selected, AppState's tick and count are reset to zero.
-            if (afig.GetMode() == NetworkObjectKind.Links && afig.GetSelectedIdCount() == 0)
+            if (afig.GetMode() == NetworkObjectKind.LinkConnectors && afig.GetSelectedIdCount() == 0)
             {
                 AppState.SetTick(0L);
                 AppState.SetCount(0);

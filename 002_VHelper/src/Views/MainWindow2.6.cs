@@ -273,9 +273,9 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		// regular or reliable counts and at least one node has intersection counts. When neither
 		// has data, the target stays link counts.
 		NetworkObjectKind targetKind = NetworkObjectKind.ImportedLinkCounts;
-		if (!vISSIMNetwork.LinkConnectorsDict.Values.Any((LinkModel link) => link.LinkCounts.Count > 0 || link.ReliableLinkCountCount > 0))
+		if (!vISSIMNetwork.LinkConnectorsDict.Values.Any((LinkModel link) => link.GetMapItems().Count > 0 || link.ReliableLinkCountCount > 0))
 		{
-			targetKind = ((!vISSIMNetwork.Nodes.Values.Any((Intersection node) => node.IntersectionCounts.Count > 0)) ? NetworkObjectKind.ImportedLinkCounts : NetworkObjectKind.ImportedIntersectionCounts);
+			targetKind = ((!vISSIMNetwork.Nodes.Values.Any((Intersection node) => node.GetDetectors().Count > 0)) ? NetworkObjectKind.ImportedLinkCounts : NetworkObjectKind.ImportedTurningCounts);
 		}
 		// afik is reloaded with the current file before the target is selected, so the selection
 		// applies to fresh data.
@@ -565,13 +565,13 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 			// decisions. Routes are the combined count of entries in those three collections.
 			totalVehicles = vISSIMNetwork.StaticRoutingDecisions.Values.Sum((VehicleInput2 decision) => decision.RelativeFlow) + vISSIMNetwork.PartialRoutingDecisions.Values.Sum((VehicleInput2 decision) => decision.RelativeFlow) + vISSIMNetwork.ParkingRoutingDecisions.Values.Sum((VehicleInput2 decision) => decision.RelativeFlow);
 			routeCount = vISSIMNetwork.StaticRoutingDecisions.Count + vISSIMNetwork.PartialRoutingDecisions.Count + vISSIMNetwork.ParkingRoutingDecisions.Count;
-			countedLinks = vISSIMNetwork.LinkConnectorsDict.Values.Count((LinkModel link) => link.LinkCounts.Count > 0);
+			countedLinks = vISSIMNetwork.LinkConnectorsDict.Values.Count((LinkModel link) => link.GetMapItems().Count > 0);
 			// The key counts are distinct keys across all links or nodes. If two links both hold
 			// the same key, it is counted once, while countedLinks counts both links.
-			linkCountKeys = vISSIMNetwork.LinkConnectorsDict.Values.SelectMany((LinkModel link) => link.LinkCounts.Keys).Distinct()
+			linkCountKeys = vISSIMNetwork.LinkConnectorsDict.Values.SelectMany((LinkModel link) => link.GetMapItems().Keys).Distinct()
 				.Count();
-			countedNodes = vISSIMNetwork.Nodes.Values.Count((Intersection node) => node.IntersectionCounts.Count > 0);
-			nodeCountKeys = vISSIMNetwork.Nodes.Values.SelectMany((Intersection node) => node.IntersectionCounts.Keys).Distinct()
+			countedNodes = vISSIMNetwork.Nodes.Values.Count((Intersection node) => node.GetDetectors().Count > 0);
+			nodeCountKeys = vISSIMNetwork.Nodes.Values.SelectMany((Intersection node) => node.GetDetectors().Keys).Distinct()
 				.Count();
 		}
 		ProjectRoutingSummary = (hasProject ? string.Format(CultureInfo.CurrentCulture, "{0:N0} routes / {1:N0} total auto vehicles", routeCount, totalVehicles) : "No active routing data");

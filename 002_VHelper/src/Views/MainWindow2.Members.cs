@@ -339,5 +339,23 @@ namespace Views
 		{
 			SaveNetworkInPlace(network, path);
 		}
+		/// <summary>
+		/// Writes the open project's settings file (SaveProjectSettings: silent without a file or
+		/// project), as the window does when it closes, when the crossing OSM file changes and when
+		/// the crossing window has removed grade-separated crossings.
+		/// </summary>
+		private void SaveProjectState()
+		{
+			SaveProjectSettings(CurrentFilePath, NetworkHost.GetNetwork2());
+		}
+
+		/// <summary>
+		/// Runs the busy handler once for the state at hand (enabled state and command requery), so
+		/// the commands start right before the first busy change arrives.
+		/// </summary>
+		private void RefreshCommandStates()
+		{
+			OnBusyStateChanged(this, EventArgs.Empty);
+		}
 	}
 }

@@ -41,7 +41,7 @@ namespace Views
         /// Message sink built over this window. Imports, rule application and report display send
         /// their results here instead of opening their own dialogs.
         /// </summary>
-        private readonly IAnalysisCommand _messages;
+        private readonly MessageService _messages;
         /// <summary>
         /// The row item and its ConfigSignature, captured at BeginningEdit and compared at
         /// CellEditEnding to decide whether a commit really changed the rule. Both are cleared
@@ -105,15 +105,15 @@ namespace Views
                 DetailsTitle = LocalizedStrings.GetString(1924540569),
                 FriendlyMessage = LocalizedStrings.GetString(1924540554),
                 Label = window => window.ImportedLabel,
-                GetMetadata = settings => settings?.LinkClosuresSource ?? new RoutingRuleSourceInfo(),
-                RuleCount = settings => settings?.LinkClosures.Count ?? 0,
+                GetMetadata = settings => settings?.LinkClosureSource ?? new RoutingRuleSourceInfo(),
+                RuleCount = settings => settings?.LinkClosureRules.Count ?? 0,
                 HeaderText = settings => "Link Closures",
-                GetReferenceCount = (settings, network) => settings?.LinkClosures.Count(rule =>
+                GetReferenceCount = (settings, network) => settings?.LinkClosureRules.Count(rule =>
                                                          rule != null && !AutogenerateReferencesLink(network, rule.LinkId))
                                                      ?? 0,
-                GetRows = settings => settings?.LinkClosures
+                GetRows = settings => settings?.LinkClosureRules
                                             ?? Array.Empty<LinkClosureRule>() as IEnumerable,
-                RefreshMethod = settings => settings.LinkClosures.Clear()
+                RefreshMethod = settings => settings.LinkClosureRules.Clear()
             },
             new RoutingRuleDefinition
             {
@@ -122,18 +122,18 @@ namespace Views
                 DetailsTitle = LocalizedStrings.GetString(1924540470),
                 FriendlyMessage = LocalizedStrings.GetString(1924540437),
                 Label = window => window.CountLabel,
-                GetMetadata = settings => settings?.RequiredThroughLinksSource ?? new RoutingRuleSourceInfo(),
-                RuleCount = settings => settings?.RequiredThroughLinks.Count ?? 0,
+                GetMetadata = settings => settings?.RequiredThroughLinkSource ?? new RoutingRuleSourceInfo(),
+                RuleCount = settings => settings?.RequiredThroughLinkRules.Count ?? 0,
                 HeaderText = settings => "Required-through Links",
-                GetReferenceCount = (settings, network) => settings?.RequiredThroughLinks.Count(rule
+                GetReferenceCount = (settings, network) => settings?.RequiredThroughLinkRules.Count(rule
                                                          => rule != null
                                                          && (!AutogenerateReferencesLink(network, rule.LinkId)
                                                          || !AutogenerateReferencesLink(network, rule.FirstHeadingLinkId)
                                                          || !AutogenerateReferencesLink(network, rule.LastHeadingLinkId)))
                                                      ?? 0,
-                GetRows = settings => settings?.RequiredThroughLinks
+                GetRows = settings => settings?.RequiredThroughLinkRules
                                             ?? Array.Empty<RequiredThroughLinkRule>() as IEnumerable,
-                RefreshMethod = settings => settings.RequiredThroughLinks.Clear()
+                RefreshMethod = settings => settings.RequiredThroughLinkRules.Clear()
             },
             new RoutingRuleDefinition
             {
@@ -142,13 +142,13 @@ namespace Views
                 DetailsTitle = LocalizedStrings.GetString(1924540506),
                 FriendlyMessage = LocalizedStrings.GetString(1924540833),
                 Label = window => window.OverrideLabel,
-                GetMetadata = settings => settings?.RouteStartDistancesSource ?? new RoutingRuleSourceInfo(),
-                RuleCount = settings => settings?.RouteStartDistances.Count ?? 0,
+                GetMetadata = settings => settings?.RouteStartPositionSource ?? new RoutingRuleSourceInfo(),
+                RuleCount = settings => settings?.RouteStartPositionOverrides.Count ?? 0,
                 HeaderText = settings => "Start Distances",
-                GetReferenceCount = (settings, network) => settings == null ? 0 : CountReferencedEntries(settings.RouteStartDistances, network),
-                GetRows = settings => settings?.RouteStartDistances
+                GetReferenceCount = (settings, network) => settings == null ? 0 : CountReferencedEntries(settings.RouteStartPositionOverrides, network),
+                GetRows = settings => settings?.RouteStartPositionOverrides
                                             ?? Array.Empty<RoutePositionOverride>() as IEnumerable,
-                RefreshMethod = settings => settings.RouteStartDistances.Clear()
+                RefreshMethod = settings => settings.RouteStartPositionOverrides.Clear()
             },
             new RoutingRuleDefinition
             {
@@ -157,13 +157,13 @@ namespace Views
                 DetailsTitle = LocalizedStrings.GetString(1924540881),
                 FriendlyMessage = LocalizedStrings.GetString(1924540722),
                 Label = window => window.StartLabel,
-                GetMetadata = settings => settings?.RouteEndDistancesSource ?? new RoutingRuleSourceInfo(),
-                RuleCount = settings => settings?.RouteEndDistances.Count ?? 0,
+                GetMetadata = settings => settings?.RouteEndPositionSource ?? new RoutingRuleSourceInfo(),
+                RuleCount = settings => settings?.RouteEndPositionOverrides.Count ?? 0,
                 HeaderText = settings => "End Distances",
-                GetReferenceCount = (settings, network) => settings == null ? 0 : CountReferencedEntries(settings.RouteEndDistances, network),
-                GetRows = settings => settings?.RouteEndDistances
+                GetReferenceCount = (settings, network) => settings == null ? 0 : CountReferencedEntries(settings.RouteEndPositionOverrides, network),
+                GetRows = settings => settings?.RouteEndPositionOverrides
                                             ?? Array.Empty<RoutePositionOverride>() as IEnumerable,
-                RefreshMethod = settings => settings.RouteEndDistances.Clear()
+                RefreshMethod = settings => settings.RouteEndPositionOverrides.Clear()
             },
             new RoutingRuleDefinition
             {
@@ -172,17 +172,17 @@ namespace Views
                 DetailsTitle = LocalizedStrings.GetString(1924540780),
                 FriendlyMessage = LocalizedStrings.GetString(1924540742),
                 Label = window => window.EndLabel,
-                GetMetadata = settings => settings?.DestinationOverridesSource ?? new RoutingRuleSourceInfo(),
-                RuleCount = settings => settings?.DestinationOverrides.Count ?? 0,
+                GetMetadata = settings => settings?.DestinationOverrideSource ?? new RoutingRuleSourceInfo(),
+                RuleCount = settings => settings?.DestinationOverrideRules.Count ?? 0,
                 HeaderText = settings => "Destinations",
-                GetReferenceCount = (settings, network) => settings?.DestinationOverrides.Count(rule
+                GetReferenceCount = (settings, network) => settings?.DestinationOverrideRules.Count(rule
                                                          => rule != null
                                                          && (!AutogenerateReferencesLink(network, rule.LinkId)
                                                          || !AutogenerateReferencesLink(network, rule.EntrypointLinkId)))
                                                      ?? 0,
-                GetRows = settings => settings?.DestinationOverrides
+                GetRows = settings => settings?.DestinationOverrideRules
                                             ?? Array.Empty<DestinationOverrideRule>() as IEnumerable,
-                RefreshMethod = settings => settings.DestinationOverrides.Clear()
+                RefreshMethod = settings => settings.DestinationOverrideRules.Clear()
             }
         };
 
@@ -569,7 +569,7 @@ namespace Views
         /// </summary>
         private bool IsRouteCalculationRunning()
         {
-            return this.GetSession().GetLookupTable().IsActive(TaskKind.RouteCalculation);
+            return this.GetSession().GetLookupTable().ContainsState(TaskKind.RouteCalculation);
         }
 
         /// <summary>
@@ -1092,13 +1092,13 @@ namespace Views
         /// </summary>
         private void ReportStatus(SolverStatus status)
         {
-            if (status.Error != null)
+            if (status.Error() != null)
             {
-                this._messages.LogError(LocalizedStrings.GetString(1924543153), status.Error);
+                this._messages.LogError(LocalizedStrings.GetString(1924543153), status.Error());
             }
             else
             {
-                this._messages.LogError(status.Message, null);
+                this._messages.LogError(status.Message(), null);
             }
         }
 
@@ -1117,7 +1117,7 @@ namespace Views
         /// </summary>
         private bool IsSimulationRunning()
         {
-            if (!this.GetSession().GetLookupTable().IsActive(TaskKind.Simulation))
+            if (!this.GetSession().GetLookupTable().ContainsState(TaskKind.Simulation))
             {
                 return false;
             }
@@ -1212,7 +1212,7 @@ namespace Views
                 int count = this.GetCurrentNetwork().StaticRoutingDecisions.Count;
                 ValidationResult result = this.GetProjectContext().Map()
                     .DeleteStaticRoutingDecisions(this.GetCurrentNetwork().StaticRoutingDecisions.Keys.ToList());
-                if (result.IsValid)
+                if (result.IsValid())
                 {
                     MessageDialogs.ShowInfo(this, count.ToString() + LocalizedStrings.GetString(1924543264));
                 }
@@ -1322,7 +1322,7 @@ namespace Views
             // checks. Window_Activated and Window_Closing read that check. It is disposed in
             // finally even when the action throws.
             CancellableOperation operation = this.GetSession().GetLookupTable()
-                .Begin(TaskKind.RouteCalculation, LocalizedStrings.GetString(1924540268), false);
+                .AddJob(TaskKind.RouteCalculation, LocalizedStrings.GetString(1924540268), false);
             this.GetProjectContext().BeginUpdate();
             try
             {
@@ -1634,6 +1634,19 @@ namespace Views
                     this._messages.ConfirmYesNo(report.GetTitle());
                 }
             }
+        }
+
+        /// <summary>
+        /// Brings the rule buttons in step with the grid after a selection change, an edit or a
+        /// deletion: Remove needs a selected row; Clear, Save and Apply need at least one rule.
+        /// </summary>
+        private void CfgGrid_Updated()
+        {
+            bool hasRules = this._cfg.Count > 0;
+            this.RemoveRuleButton.IsEnabled = this.RulesGrid.SelectedItems.Count > 0;
+            this.ClearRulesButton.IsEnabled = hasRules;
+            this.SaveRulesButton.IsEnabled = hasRules;
+            this.ApplyRulesButton.IsEnabled = hasRules;
         }
 
         /// <summary>
