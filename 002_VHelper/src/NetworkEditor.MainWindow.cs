@@ -66,6 +66,24 @@ internal sealed partial class NetworkEditor
     }
 
     /// <summary>
+    /// The simulation settings dialog's result, applied as one undoable edit: the network takes
+    /// the edited settings object, undo puts the previous one back. Settings that fail their own
+    /// check are refused with its message.
+    /// </summary>
+    internal ValidationResult ApplySimulationSetting(VISSIMSimulationSetting setting)
+    {
+        if (setting == null)
+            return ValidationResult.Invalid("No simulation settings to apply.");
+        string message = setting.Validate();
+        if (message != null)
+            return ValidationResult.Invalid(message);
+        VISSIMSimulationSetting before = network.VISSIMSimuSetting;
+        var command = new ChangeCommand("Edit simulation settings");
+        command.AddStep(() => network.VISSIMSimuSetting = setting, () => network.VISSIMSimuSetting = before);
+        return CommitWithResult(command, setting);
+    }
+
+    /// <summary>
     /// Null when the number is valid and no object of the kind other than exceptId holds it.
     /// </summary>
     private static string CheckNumber<T>(Dictionary<long, T> items, long id, long exceptId, string kind)

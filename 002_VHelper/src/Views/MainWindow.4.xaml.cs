@@ -130,7 +130,7 @@ namespace Views
                 return;
             }
             // Captured once; every later IsCurrentNetwork check compares against these two values.
-            VISSIMNetwork network = NetworkHost.GetNetwork();
+            VISSIMNetwork network = NetworkHost.GetNetwork2();
             string filePath = CurrentFilePath;
             BeginProgress();
             affg.SetBusy(true);

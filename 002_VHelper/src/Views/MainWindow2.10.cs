@@ -665,10 +665,10 @@ namespace Views
 				this.Token.ThrowIfCancellationRequested();
 				if (this.Incremental)
 				{
-					this.Owner.NetworkHost.GetNetwork().RunSegmentVolumeCalculation(this.Source, this.Sources, this.Progress, this.Token, null);
+					this.Owner.NetworkHost.GetNetwork2().RunSegmentVolumeCalculation(this.Source, this.Sources, this.Progress, this.Token, null);
 					return;
 				}
-				this.Owner.NetworkHost.GetNetwork().RunVolumeCalculation(this.Source, this.Sources, this.Progress, this.Token, null);
+				this.Owner.NetworkHost.GetNetwork2().RunVolumeCalculation(this.Source, this.Sources, this.Progress, this.Token, null);
 			}
 
 			public MainWindow2 Owner;
@@ -732,10 +732,10 @@ namespace Views
 				// The predicate delegate is created on first use and cached in the predicate
 				// field.
 				ErrorReport report = a.LastOrDefault(this.predicate ?? (this.predicate = new Func<ErrorReport, bool>(this.HasOutputDirectory)));
-				if (report != null && this.Owner.NetworkHost.GetNetwork() != null)
+				if (report != null && this.Owner.NetworkHost.GetNetwork2() != null)
 				{
 					b(LocalizedStrings.GetString(1924487043));
-					this.Owner.NetworkHost.GetNetwork().VISSIMEval.OutputDirectory = report.GetMessage();
+					this.Owner.NetworkHost.GetNetwork2().VISSIMEval.OutputDirectory = report.GetMessage();
 					this.Owner.OutputPanel.Reload();
 					this.Owner.RefreshNetworkView();
 				}

@@ -1,5 +1,6 @@
 // Members of the main window that its parts use and no part declares, written from their callers.
 using System;
+using System.IO;
 using System.Windows;
 using System.Windows.Threading;
 using System.Windows.Controls;
@@ -356,6 +357,30 @@ namespace Views
 		private void RefreshCommandStates()
 		{
 			OnBusyStateChanged(this, EventArgs.Empty);
+		}
+		/// <summary>
+		/// A save to a new path whose settings file can't be rewritten (unreadable, or from another
+		/// build) carries it over unchanged: the unreadable file where it was found, otherwise the
+		/// one beside the source network, copied beside the target under the project file suffix
+		/// ProjectSaver writes.
+		/// </summary>
+		private void CopyProjectSettings(VISSIMNetwork network, string sourcePath, string targetPath)
+		{
+			string suffix = RuntimeGuard.Lookup(1924531213);
+			string source = string.IsNullOrEmpty(VHelperFile.UnreadableVHelperFilePath) ? sourcePath + suffix : VHelperFile.UnreadableVHelperFilePath;
+			if (File.Exists(source))
+			{
+				File.Copy(source, targetPath + suffix, true);
+			}
+		}
+
+		/// <summary>
+		/// The signal tree panel's refresh request: the panel gets the loaded network again and
+		/// rebuilds its tree.
+		/// </summary>
+		private void OnPickSignalRequested(object sender, EventArgs e)
+		{
+			treePanel?.SetNetwork(NetworkHost.GetNetwork2());
 		}
 	}
 }

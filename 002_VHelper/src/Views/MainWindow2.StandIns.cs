@@ -1,0 +1,93 @@
+/*
+ * Partial-method stand-ins of the main window: its own members whose bodies are lost, where nothing
+ * shows the body and several members of the window could stand for it. Until a body is written, a
+ * call does nothing. (The window's parts are out of the build; these declarations build alone.)
+ */
+using System.Windows;
+using VHelper;
+
+namespace Views
+{
+    public sealed partial class MainWindow2
+    {
+        // after a change to the project's data (the behaviour baseline, the settings dialog, the
+        // corridor and routing windows closing): SaveProjectState, RefreshSummaries and
+        // UpdateWindowTitle could each stand for it
+        partial void UpdateProjectState();
+
+        // after the volume vehicle types change and after a volume run: no element or member names
+        // the title it sets
+        partial void UpdateVolumeTitle();
+
+        // after the node diagram panes' layout or the node override turns change: RefreshNodePane
+        // and RefreshNetworkView could each stand for it
+        partial void RefreshNodeDiagrams();
+
+        // after the count import, study data and count station dialogs and a data save: the issue
+        // panel, the summaries and the project views each have a refresh
+        partial void afpt();
+
+        // the end of RefreshRouting, with true: the route panel's refreshes (UpdateRouteMenuVisibility,
+        // UpdateHighlightedRoutes, RefreshRouting) could each stand for it
+        partial void afll(bool a);
+
+        // the project view's two resets (MainWindow.2.xaml.cs): ResetProjectView and RefreshProjectViews
+        partial void afqc();
+
+        partial void afqf();
+
+        // the close-project command (job A7): nothing shows how the session is closed
+        partial void CloseProject();
+
+        // the refresh button (HandleRefreshRequest): RefreshAllAsync, RefreshProjectAsync and
+        // RefreshViews could each stand for it
+        partial void RefreshAll();
+
+        // the crossing fetch's busy state and the check's error display, each (true, false):
+        // SetBusyVisuals, RefreshRunErrorPanel and ShowRemainingErrors could stand for them
+        partial void ShowBusy(bool a, bool b);
+
+        partial void audf(bool a, bool b);
+
+        // after importing run error files, with (false, true): the run error panel's refreshes
+        partial void ToggleRunErrorMessageButton(bool a, bool b);
+
+        // the deferred update of the window's view state, with (true, false)
+        partial void UpdateViewState(bool a, bool b);
+
+        // after the signal import from Synchro, with (true, false)
+        partial void RefreshPanels(bool a, bool b);
+
+        // the refresh click, with (false, false): RefreshProjectAsync takes one flag
+        partial void RefreshProject(bool a, bool b);
+
+        // the route panel's updates after an edit: UpdateHighlightedRoutes, UpdateRoutingDecision and
+        // RefreshRouting could each stand for them
+        partial void UpdateRouteDisplay();
+
+        partial void UpdateFilterState(bool a);
+
+        partial void Recalculate();
+
+        partial void CommitChanges(bool a);
+
+        // the simulation settings applied through the network editor: what is done with the
+        // editor's valid result shows nowhere
+        partial void SetVissim(ValidationResult result);
+
+        // the start screen's start button
+        partial void RunStartAction();
+
+        // after exporting VISSIM files: RefreshNetworkView, RefreshViews and RefreshOverlays could
+        // each stand for it
+        partial void RefreshNetworkViews();
+
+        // clearing the conflict crossing overlay when the network is reset: the overlay's layer
+        // stands under no name the window holds
+        partial void ClearConflictCrossingOverlay();
+
+        // the toolbar's export (job A15): SaveProjectAs, ExportVissimFiles and ExportNetworkReport
+        // could each stand for it
+        partial void afld(object sender, RoutedEventArgs e);
+    }
+}
