@@ -51,7 +51,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
     /// Builds a fresh settings object on each call and forces NodeOrthogonalize to IsOrthogonal, so
     /// Sankey mode also switches label layout to orthogonal even when the user flag is off.
     /// </summary>
-    NodeDisplaySettings GetDisplaySettings() { NodeDisplaySettings result = GetSettings().CreateNodeDiagram(GetSettings().asum()); result.NodeOrthogonalize = IsOrthogonal(); return result; }
+    NodeDisplaySettings GetDisplaySettings() { NodeDisplaySettings result = GetSettings().CreateNodeDiagram(GetSettings().GetNodeDiagramLabelText()); result.NodeOrthogonalize = IsOrthogonal(); return result; }
     /// <summary>
     /// Every gauge element (needle, ticks, separators, band labels) gets its angle from here, so
     /// they all agree on half-circle mode and on the min/max range.
@@ -373,20 +373,10 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
     }
     /// <summary>
     /// Passes the node and current settings (time, orthogonal mode, override turns, file, network,
-    /// asum) to TurnTables.nlz; every drawing path calls this before reading the node's turns or
+    /// the node diagram label text) to TurnTables.nlz; every drawing path calls this before reading the node's turns or
     /// timing slots.
     /// </summary>
-    void ApplyTurnTables(Intersection node, bool isSankey) {
-        TurnTables.nlz(
-            node,
-            GetEvalStartTime(),
-            IsOrthogonal(),
-            renderContext.VHelperFile.NodeOverrideTurns,
-            GetFile(),
-            GetNetwork(),
-            GetSettings().asum(),
-            isSankey);
-    }
+    partial void ApplyTurnTables(Intersection node, bool isSankey);
     /// <summary>
     /// Draws one free-layout node in the next row slot: body (Sankey when a scale is given), then
     /// an optional gauge. Nodes without turns draw nothing and consume no slot.
@@ -468,8 +458,8 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
             squareMiddleTextStartLocation = RoadGeometry.OffsetPoint(squareMiddleTextStartLocation, squareSize2 + 5, -6);
             DrawingHelper.AddText(GetVisual(), RuntimeGuard.Lookup(1924300885), squareMiddleTextStartLocation, 10, System.Windows.Media.Brushes.Black, System.Windows.TextAlignment.Left);
         }
-        // The final entry is a short right-pointing arrow whose caption includes the asum()
-        // setting value.
+        // The final entry is a short right-pointing arrow whose caption includes the node diagram
+        // label text.
         squareTopLeft = RoadGeometry.OffsetPoint(squareTopLeft, 0, squareSize2 + 10);
         squareBottomRight = RoadGeometry.OffsetPoint(squareTopLeft, squareSize2, squareSize2);
         squareMiddleTextStartLocation = RoadGeometry.GetMidpoint(squareTopLeft, squareBottomRight);
@@ -479,7 +469,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
         DrawingHelper.AddLine(GetVisual(), arrowTail, arrowHead, GetStyles().GetBlackPen());
         DrawingHelper.AddArrow(GetVisual(), arrowHead, new System.Windows.Vector(1, 0), GetStyles().GetBlackPen(), 2.5);
         squareMiddleTextStartLocation = RoadGeometry.OffsetPoint(squareMiddleTextStartLocation, squareSize2 + 5, -6);
-        string label = RuntimeGuard.Lookup(1924300866) + GetSettings().asum() + RuntimeGuard.Lookup(1924301234);
+        string label = RuntimeGuard.Lookup(1924300866) + GetSettings().GetNodeDiagramLabelText() + RuntimeGuard.Lookup(1924301234);
         DrawingHelper.AddText(GetVisual(), label, squareMiddleTextStartLocation, 10, System.Windows.Media.Brushes.Black, System.Windows.TextAlignment.Left);
     }
     /// <summary>
@@ -1197,6 +1187,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
     /// <summary>
     /// Sankey mode always forces orthogonal drawing.
     /// </summary>
+    partial void TestSankeyFallback(IEnumerable<QueueCounterRecord> turns, ref bool fallback);
     bool IsOrthogonal() {
         return GetSettings().NodeOrthogonalize
             || IsSankeyEnabled();
@@ -1224,7 +1215,8 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
                         bool drawFrame) {
         ScaleContext context = new ScaleContext();
         context.Scale = scale;
-        bool fallback = System.Linq.Enumerable.Any(turns, DelegateCache.LinkPredicate ?? (DelegateCache.LinkPredicate = DelegateCache.Instance.aakp));
+        bool fallback = false;
+        TestSankeyFallback(turns, ref fallback);
         if (fallback) {
             if (drawFrame) {
                 DrawNodeBody(target, node, center, turns, true, true);
