@@ -174,5 +174,48 @@ internal static partial class GridCellHelper
         public static readonly GridDelegateCache Instance = new GridDelegateCache();
 
         public GridDelegateCache() { }
+
+        /// <summary>
+        /// One part of a cell key, written by GridCellKey with the invariant culture.
+        /// </summary>
+        internal int abdw(string part)
+        {
+            return int.Parse(part, NumberStyles.Integer, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The cell keys a package covers: SaveCellsToFileAsync stores its key list as the
+        /// package's offsets.
+        /// </summary>
+        internal IEnumerable<string> abdw(CompressedPackage package)
+        {
+            return package.GetOffsetEntries();
+        }
+
+        internal long abdw(GradeSeparatedConflictFinding finding)
+        {
+            return finding.ConflictAreaID;
+        }
+
+        /// <summary>
+        /// The keys are ordered by themselves (ordinally, by the caller's comparer).
+        /// </summary>
+        internal string atoo(string key)
+        {
+            return key;
+        }
+
+        internal string abdx(string key)
+        {
+            return key;
+        }
+
+        /// <summary>
+        /// The default writer: the content first, the path second.
+        /// </summary>
+        internal Task abdw(string content, string path)
+        {
+            return File.WriteAllTextAsync(path, content);
+        }
     }
 }

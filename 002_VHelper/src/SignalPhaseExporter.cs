@@ -441,6 +441,47 @@ internal static partial class SignalPhaseExporter
         public static Func<SignalPhaseExporter.MovementRecord, bool> ReversedRecordFilter;
 
         public static Func<VISSIMStopSign, long> StopSignIdSelector;
+
+        /// <summary>
+        /// The heads of one signal group, flattened into the controller's head list.
+        /// </summary>
+        internal IEnumerable<VISSIMSignalHead> yfv(VISSIMSignalGroup group)
+        {
+            return group.SignalHeads;
+        }
+
+        /// <summary>
+        /// The link or connector a head sits on; CollectConnectors tests connector IDs and their
+        /// EndTick links against these.
+        /// </summary>
+        internal long yfv(VISSIMSignalHead head)
+        {
+            return head.LinkConnectorID;
+        }
+
+        /// <summary>
+        /// The approach code of a movement key: its first two characters, as the movement loop
+        /// takes them for MovementDescriptor.approachCode.
+        /// </summary>
+        internal string yfv(string movementKey)
+        {
+            return movementKey.Substring(0, 2);
+        }
+
+        internal string yfv(cei movementGroup)
+        {
+            return movementGroup.Movement;
+        }
+
+        internal long atao(SignalPhaseExporter.MovementRecord record)
+        {
+            return record.connector.ID;
+        }
+
+        internal long yfv(VISSIMStopSign stopSign)
+        {
+            return stopSign.ID;
+        }
     }
 
     /// <summary>
@@ -478,6 +519,14 @@ internal static partial class SignalPhaseExporter
         /// Filled through TryGetValue's out parameter in ExportMovementPhases before yff is used.
         /// </summary>
         public dan Link;
+
+        /// <summary>
+        /// The point of the link at a head's distance.
+        /// </summary>
+        internal Point yff(double distance)
+        {
+            return Link.GetPointAtDistance(distance);
+        }
     }
 
     private sealed partial class PointHolder
@@ -486,6 +535,14 @@ internal static partial class SignalPhaseExporter
         /// Set to the end point of the candidate link before yfh is applied in the 15 test.
         /// </summary>
         public Point Position;
+
+        /// <summary>
+        /// The distance from a head point to the candidate link's end point.
+        /// </summary>
+        internal double yfh(Point point)
+        {
+            return (point - Position).Length;
+        }
     }
 
     private sealed class MovementRecord
@@ -519,6 +576,15 @@ internal static partial class SignalPhaseExporter
         /// The turn from ParseTurnChar: R, T or L.
         /// </summary>
         public char turnType;
+
+        /// <summary>
+        /// A record belongs to this movement when it was collected under the movement's approach
+        /// and its connector turns the movement's way.
+        /// </summary>
+        internal bool yfz(SignalPhaseExporter.MovementRecord record)
+        {
+            return record.phaseName == approachCode && record.turn == turnType;
+        }
     }
 
     private sealed partial class DetectorContext
