@@ -162,7 +162,7 @@ namespace Views
 				Predicate = (predicate ?? ((NetworkBrowserControl.TypeCache<T>.Predicate != null) ? NetworkBrowserControl.TypeCache<T>.Predicate : (NetworkBrowserControl.TypeCache<T>.Predicate = new Func<object, bool>(NetworkBrowserControl.TypeCache<T>.Instance.IsT0)))),
 				CountSelector = new Func<NetworkBrowserControl, int>(valueSource.CountItems),
 				ItemsSelector = (itemsSelector ?? new Func<NetworkBrowserControl, IEnumerable>(valueSource.ListItems)),
-				Keywords = (sortProperties ?? new string[]
+				KeyColumns = (sortProperties ?? new string[]
 				{
 					"Name"
 				}),
@@ -208,8 +208,7 @@ namespace Views
 		private static void ApplyColorRules(ObjectPanel panel)
 		{
 			panel.SetShowObjectsAccessors((NetworkBrowserControl.DelegateCache.GetBoolA != null) ? NetworkBrowserControl.DelegateCache.GetBoolA : (NetworkBrowserControl.DelegateCache.GetBoolA = new Func<bool>(NetworkBrowserControl.DelegateCache.Instance.autl)), (NetworkBrowserControl.DelegateCache.SetBoolA != null) ? NetworkBrowserControl.DelegateCache.SetBoolA : (NetworkBrowserControl.DelegateCache.SetBoolA = new Action<bool>(NetworkBrowserControl.DelegateCache.Instance.ajug)));
-			// No colour setter is passed here, only a getter and the "CornerRadius" argument.
-			panel.SetObjectColorAccessors((NetworkBrowserControl.DelegateCache.GetColorA != null) ? NetworkBrowserControl.DelegateCache.GetColorA : (NetworkBrowserControl.DelegateCache.GetColorA = new Func<Color>(NetworkBrowserControl.DelegateCache.Instance.autm)), null, "CornerRadius");
+			ApplyLinkObjectColor(panel);
 			panel.SetLabelAccessors((NetworkBrowserControl.DelegateCache.ajnd != null) ? NetworkBrowserControl.DelegateCache.ajnd : (NetworkBrowserControl.DelegateCache.ajnd = new Func<bool>(NetworkBrowserControl.DelegateCache.Instance.ajuh)), (NetworkBrowserControl.DelegateCache.SetBoolB != null) ? NetworkBrowserControl.DelegateCache.SetBoolB : (NetworkBrowserControl.DelegateCache.SetBoolB = new Action<bool>(NetworkBrowserControl.DelegateCache.Instance.ajuh)), (NetworkBrowserControl.DelegateCache.GetBoolC != null) ? NetworkBrowserControl.DelegateCache.GetBoolC : (NetworkBrowserControl.DelegateCache.GetBoolC = new Func<bool>(NetworkBrowserControl.DelegateCache.Instance.ajui)), (NetworkBrowserControl.DelegateCache.ajng != null) ? NetworkBrowserControl.DelegateCache.ajng : (NetworkBrowserControl.DelegateCache.ajng = new Action<bool>(NetworkBrowserControl.DelegateCache.Instance.ajui)), (NetworkBrowserControl.DelegateCache.GetColorB != null) ? NetworkBrowserControl.DelegateCache.GetColorB : (NetworkBrowserControl.DelegateCache.GetColorB = new Func<Color>(NetworkBrowserControl.DelegateCache.Instance.auto)), (NetworkBrowserControl.DelegateCache.SetColorA != null) ? NetworkBrowserControl.DelegateCache.SetColorA : (NetworkBrowserControl.DelegateCache.SetColorA = new Action<Color>(NetworkBrowserControl.DelegateCache.Instance.ajug)));
 		}
 
@@ -243,7 +242,7 @@ namespace Views
 				{
 					result = new TimedSample2
 					{
-						Zone = new Rect?(network.GetBounds(route))
+						Zone = network.GetBounds(route)
 					};
 				}
 				else
@@ -285,14 +284,14 @@ namespace Views
 				{
 					// The tuple holds two parallel per-lane lists, Item1 and Item2, read below as
 					// the start and end of each lane's span.
-					scope.ajel = RoadGeometry.GetLaneSpanBounds(link, link2);
+					scope.ranges = RoadGeometry.GetLaneSpanBounds(link, link2);
 					// FirstOrDefault yields 0 when no lane index passes IsLaneInRange, so lane 0
 					// is used in that case.
-					int num = Enumerable.FirstOrDefault<int>(Enumerable.Range(0, scope.ajel.Item1.Count), new Func<int, bool>(scope.IsLaneInRange));
+					int num = Enumerable.FirstOrDefault<int>(Enumerable.Range(0, scope.ranges.Item1.Count), new Func<int, bool>(scope.IsLaneInRange));
 					// A span with end greater than start gives its midpoint on Link1: 10 to 30
 					// gives 20. An empty or reversed span, such as 30 to 30, falls back to half of
 					// Link1's length, so a length of 80 gives 40.
-					result = TimedSample2.Create(connection.Link1, (scope.ajel.Item2[num] > scope.ajel.Item1[num]) ? (scope.ajel.Item1[num] + scope.ajel.Item2[num]) / 2.0 : (link.Length / 2.0));
+					result = TimedSample2.Create(connection.Link1, (scope.ranges.Item2[num] > scope.ranges.Item1[num]) ? (scope.ranges.Item1[num] + scope.ranges.Item2[num]) / 2.0 : (link.Length / 2.0));
 				}
 				return result;
 			}
@@ -528,7 +527,7 @@ namespace Views
 		private void WireGridEvents()
 		{
 			NetworkBrowserControl.GridEventWirer wirer = new NetworkBrowserControl.GridEventWirer();
-			wirer.ajig = this;
+			wirer.Owner = this;
 			this.ItemsGrid.BeginningEdit += new EventHandler<DataGridBeginningEditEventArgs>(this.OnBeginningEdit);
 			this.ItemsGrid.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(this.OnCellEditEnding);
 			this.ItemsGrid.PreviewKeyDown += new KeyEventHandler(this.OnPreviewDelete);
@@ -556,10 +555,7 @@ namespace Views
 				this.compositionColumn.ClipboardContentBinding = new Binding("Link2Behavior");
 				this.VehicleInputsGrid.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(this.OnInputNameEdited);
 				this.VehicleInputsGrid.PreviewKeyDown += new KeyEventHandler(this.HandleLinkDeleteKey);
-				this.VehicleIntervalsGrid.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(this.aivy);
-				// Paste on the interval grid is routed through the wirer, which decides both
-				// whether the command can run and what it does.
-				this.VehicleIntervalsGrid.CommandBindings.Add(new CommandBinding(ApplicationCommands.Paste, new ExecutedRoutedEventHandler(wirer.OnCommandExecuted), new CanExecuteRoutedEventHandler(wirer.OnCommandCanExecute)));
+				this.WireIntervalEdits(wirer);
 				ContextMenu contextMenu = this.ItemsGrid.ContextMenu;
 				this.routeMenuItem = new MenuItem
 				{
@@ -581,13 +577,8 @@ namespace Views
 				contextMenu2.Items.Insert(0, wirer.MainMenuItem);
 				contextMenu2.Items.Insert(1, new Separator());
 				contextMenu2.Opened += new RoutedEventHandler(wirer.UpdateMainMenu);
-				wirer.SecondaryMenuItem = new MenuItem();
-				wirer.SecondaryMenuItem.Click += new RoutedEventHandler(wirer.ajin);
-				// Insert at index 2 requires the composition menu to already hold at least two
-				// items, or ItemCollection.Insert throws.
-				this.CompositionGrid.ContextMenu.Items.Insert(2, wirer.SecondaryMenuItem);
-				this.CompositionGrid.ContextMenu.Opened += new RoutedEventHandler(wirer.UpdateSecondaryMenu);
-				this.Loaded += new EventHandler(wirer.OnRefreshRequested);
+				WireSecondaryMenu(wirer);
+				this.Loaded += new RoutedEventHandler(wirer.OnRefreshRequested);
 				this.BindColumns();
 			}
 		}
@@ -611,20 +602,6 @@ namespace Views
 			return result;
 		}
 
-		/// <summary>
-		/// Returns a lazily enumerated sequence bound to this control; nothing is produced until it
-		/// is enumerated.
-		/// </summary>
-		private IEnumerable<ColumnSpec> GetRoadRowSources()
-		{
-			checked
-			{
-				return new NetworkBrowserControl.ReportSectionEnumerator(-2)
-				{
-					ajzl = this
-				};
-			}
-		}
 
 		/// <summary>
 		/// The preview handler sees the press first. The second handler is registered with
@@ -634,15 +611,15 @@ namespace Views
 		private void AttachMouseSelection(DataGrid grid, Action onComplete)
 		{
 			NetworkBrowserControl.GridMouseSelector selector = new NetworkBrowserControl.GridMouseSelector();
-			selector.ajag = grid;
+			selector.grid = grid;
 			selector.onComplete = onComplete;
 			selector.owner = this;
 			selector.pendingItems = null;
-			selector.ajak = null;
-			selector.ajal = null;
-			selector.ajam = new Action<List<object>>(selector.SyncSelection);
-			selector.ajag.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(selector.ajap);
-			selector.ajag.AddHandler(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(selector.FlushPendingSelection), true);
+			selector.clickedItems = null;
+			selector.cell = null;
+			selector.selectAction = new Action<List<object>>(selector.SyncSelection);
+			selector.grid.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(selector.ajap);
+			selector.grid.AddHandler(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(selector.FlushPendingSelection), true);
 		}
 
 		/// <summary>
@@ -681,53 +658,12 @@ namespace Views
 			return this.CreateCellEditHandler<LinkModel>((NetworkBrowserControl.DelegateCache.LinkKeyA ?? (NetworkBrowserControl.DelegateCache.LinkKeyA = new Func<LinkModel, long>(NetworkBrowserControl.DelegateCache.Instance.ajug))), editAction);
 		}
 
-		/// <summary>
-		/// The text is parsed as an integer in the current culture, and an unparsable value only
-		/// shows a status message. A single-row edit equal to the current lane count is a no-op.
-		/// Otherwise the keys are resolved and filtered into links. If the count is at least 1 and
-		/// those links pass the any/all checks, a per-link map keyed by link id is applied. Every
-		/// other case, including "0", goes through RunOnDispatcher.
-		/// </summary>
-		private void ApplyLaneCountEdit(LinkModel road, List<long> ids, DataGridCellEditEndingEventArgs e)
-		{
-			checked
-			{
-				NetworkBrowserControl.CellEditHandler handler = new NetworkBrowserControl.CellEditHandler();
-				handler.owner = this;
-				handler.keys = ids;
-				string text = ((TextBox)e.EditingElement).Text.Trim();
-				bool flag = !int.TryParse(text, NumberStyles.Integer, CultureInfo.CurrentCulture, out handler.index);
-				if (flag)
-				{
-					this.RaiseStatusMessage("値が無効です");
-				}
-				else
-				{
-					bool flag2 = handler.keys.Count == 1 && handler.index == road.NumofLanes;
-					if (!flag2)
-					{
-						List<LinkModel> list = Enumerable.ToList<LinkModel>(Enumerable.Where<LinkModel>(Enumerable.Select<long, LinkModel>(handler.keys, new Func<long, LinkModel>(handler.ajbj)), NetworkBrowserControl.DelegateCache.LinkFilterA ?? (NetworkBrowserControl.DelegateCache.LinkFilterA = new Func<LinkModel, bool>(NetworkBrowserControl.DelegateCache.Instance.autw))));
-						bool flag3 = handler.index >= 1 && Enumerable.Any<LinkModel>(list, new Func<LinkModel, bool>(handler.ajbj)) && Enumerable.All<LinkModel>(list, new Func<LinkModel, bool>(handler.ajbk));
-						if (flag3)
-						{
-							// Only links passing ajbl enter the map, and each link id must be
-							// unique or ToDictionary throws.
-							this.ApplyVehicleTypeMap(Enumerable.ToDictionary<LinkModel, long, IList<int>>(Enumerable.Where<LinkModel>(list, new Func<LinkModel, bool>(handler.ajbl)), (NetworkBrowserControl.DelegateCache.LinkKeyB ?? (NetworkBrowserControl.DelegateCache.LinkKeyB = new Func<LinkModel, long>(NetworkBrowserControl.DelegateCache.Instance.ajuh))), new Func<LinkModel, IList<int>>(handler.ausu)));
-						}
-						else
-						{
-							this.RunOnDispatcher(new Func<NetworkEditor, ValidationResult>(handler.ajbj));
-						}
-					}
-				}
-			}
-		}
 
 		/// <summary>
 		/// Measures each text that passes the filter with the grid's typeface and DPI and returns
 		/// the widest. DefaultIfEmpty makes an empty input return 0.0 instead of letting Max throw.
 		/// </summary>
-		private double AddColumns(IEnumerable<string> texts)
+		private double MeasureTextWidth(IEnumerable<string> texts)
 		{
 			checked
 			{
@@ -773,16 +709,6 @@ namespace Views
 			return this.contextMenuFactory ?? (this.contextMenuFactory = new NetworkBrowserControl.ContextMenuFactory(new Func<int>(this.GetPrecision)));
 		}
 
-		private IEnumerable<ColumnSpec> GetLinkRowSources()
-		{
-			checked
-			{
-				return new NetworkBrowserControl.CompositionRowSource(-2)
-				{
-					ajdq = this
-				};
-			}
-		}
 
 		private Style CreateRowStyle()
 		{
@@ -824,7 +750,7 @@ namespace Views
 		private IList<NetworkBrowserControl.TypeOption> GetDisplayTypeOptions()
 		{
 			VHelper.VISSIMNetwork network = this.network;
-			Dictionary<int, string> optionDict = (network != null) ? Enumerable.ToDictionary<KeyValuePair<int, LegendStyle>, int, string>(network.DisplayTypes, ((NetworkBrowserControl.DelegateCache.KeyedOrderB != null) ? NetworkBrowserControl.DelegateCache.KeyedOrderB : (NetworkBrowserControl.DelegateCache.KeyedOrderB = new Func<KeyValuePair<int, LegendStyle>, int>(NetworkBrowserControl.DelegateCache.Instance.ajug))), ((NetworkBrowserControl.DelegateCache.ajog != null) ? NetworkBrowserControl.DelegateCache.ajog : (NetworkBrowserControl.DelegateCache.ajog = new Func<KeyValuePair<int, LegendStyle>, string>(NetworkBrowserControl.DelegateCache.Instance.auuq)))) : null;
+			Dictionary<int, string> optionDict = (network != null) ? Enumerable.ToDictionary<KeyValuePair<int, DisplayStyle>, int, string>(network.DisplayTypes, ((NetworkBrowserControl.DelegateCache.KeyedOrderB != null) ? NetworkBrowserControl.DelegateCache.KeyedOrderB : (NetworkBrowserControl.DelegateCache.KeyedOrderB = new Func<KeyValuePair<int, DisplayStyle>, int>(NetworkBrowserControl.DelegateCache.Instance.ajug))), ((NetworkBrowserControl.DelegateCache.ajog != null) ? NetworkBrowserControl.DelegateCache.ajog : (NetworkBrowserControl.DelegateCache.ajog = new Func<KeyValuePair<int, DisplayStyle>, string>(NetworkBrowserControl.DelegateCache.Instance.auuq)))) : null;
 			VHelper.VISSIMNetwork network2 = this.network;
 			IEnumerable<int> optionTypes = (network2 != null) ? Enumerable.Select<LinkModel, int>(network2.LinkConnectorsDict.Values, ((NetworkBrowserControl.DelegateCache.LinkOrderB != null) ? NetworkBrowserControl.DelegateCache.LinkOrderB : (NetworkBrowserControl.DelegateCache.LinkOrderB = new Func<LinkModel, int>(NetworkBrowserControl.DelegateCache.Instance.auub)))) : null;
 			return MergeTypeOptions(optionDict, optionTypes);

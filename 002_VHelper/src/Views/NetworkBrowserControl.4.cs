@@ -414,7 +414,7 @@ namespace Views
 				selectedLinkIds.Add(roadID);
 				// In other kinds only the id list changes; in ConflictAreas the grid selection is
 				// cleared too, so it doesn't show items that no longer fit.
-				if (currentEditorKey != NetworkObjectKind.NetworkObjects)
+				if (currentEditorKey != NetworkObjectKind.LinkConnectors)
 				{
 					if (currentEditorKey == NetworkObjectKind.ConflictAreas)
 					{
@@ -469,7 +469,7 @@ namespace Views
 			}
 			// Road selection needs the NetworkObjects entry; if the current scope doesn't offer
 			// it, nothing changes and false is returned.
-			ObjectPanel panel = sourceItems.FirstOrDefault((ObjectPanel item) => item.Type == NetworkObjectKind.NetworkObjects);
+			ObjectPanel panel = sourceItems.FirstOrDefault((ObjectPanel item) => item.Type == NetworkObjectKind.LinkConnectors);
 			bool noPanel = panel == null;
 			if (noPanel)
 			{
@@ -596,11 +596,11 @@ namespace Views
 		private static bool TryGetModeOf(object item, out NetworkObjectKind mode)
 		{
 			ConnectorLookup lookup = new ConnectorLookup();
-			lookup.Value = item;
+			lookup.target = item;
 			BrowserSection section = Sections.FirstOrDefault((Func<BrowserSection, bool>)lookup.MatchesTarget);
 			// When no section matches, mode is set to NetworkObjects only to fill the out
 			// parameter; the false return tells the caller to ignore it.
-			mode = ((section != null) ? section.Kind : NetworkObjectKind.NetworkObjects);
+			mode = ((section != null) ? section.Kind : NetworkObjectKind.LinkConnectors);
 			return section != null;
 		}
 
@@ -612,7 +612,7 @@ namespace Views
 			selectedLinkIds.Clear();
 			// The grid is cleared only where it holds the selection itself: the road and
 			// conflict-area kinds, or when another kind has an active selection.
-			if (currentEditorKey == NetworkObjectKind.NetworkObjects || currentEditorKey == NetworkObjectKind.ConflictAreas || HasActiveSelection())
+			if (currentEditorKey == NetworkObjectKind.LinkConnectors || currentEditorKey == NetworkObjectKind.ConflictAreas || HasActiveSelection())
 			{
 				ClearGridSelection();
 			}
@@ -745,8 +745,8 @@ namespace Views
 			{
 				routeFilter.ClearFilter();
 			}
-			ShowDecision(false, scope.stop, scope.decision);
-			// Checks afterwards that ShowDecision really selected the decision and, if given, the
+			ReloadRoutingDecisions(false, scope.stop, scope.decision);
+			// Checks afterwards that ReloadRoutingDecisions really selected the decision and, if given, the
 			// route; if not, false is returned and nothing is scrolled.
 			if (RoutingDecisionsGrid.SelectedItem != scope.stop || (scope.decision != null && !CompositionGrid.SelectedItems.Contains(scope.decision)))
 			{
@@ -761,8 +761,8 @@ namespace Views
 		/// </summary>
 		public void ResetRouteSelection()
 		{
-			// Passes null to OnVehicleInputsLoaded.
-			OnVehicleInputsLoaded((IList<Route>)null);
+			// The route grid is rebuilt for the selected decisions.
+			RefreshRouteGrid();
 		}
 
 		/// <summary>
@@ -781,7 +781,7 @@ namespace Views
 			}
 			// Pending cell edits are cancelled in four grids before their data is reloaded.
 			DataGridEdits.CancelEdits(ItemsGrid);
-			DataGridEdits.CancelEdits(RoutingTurnsGrid);
+			DataGridEdits.CancelEdits(PriorityGrid);
 			DataGridEdits.CancelEdits(VehicleInputsGrid);
 			DataGridEdits.CancelEdits(VehicleIntervalsGrid);
 			if (currentEditorKey == NetworkObjectKind.VehicleInputs)
@@ -798,7 +798,7 @@ namespace Views
 			}
 			// Roads that were replaced in the network are restored by id, because the old road
 			// objects no longer equal the new ones.
-			if (currentEditorKey == NetworkObjectKind.NetworkObjects && HasLinkConnectorChanges())
+			if (currentEditorKey == NetworkObjectKind.LinkConnectors && HasLinkConnectorChanges())
 			{
 				RestoreRoadSelection();
 			}
@@ -951,15 +951,15 @@ namespace Views
 			}
 			else if (isCurrent)
 			{
-				// The section's ReloadHandler comes first, then its RefreshHandler; without either
+				// The section's Reload comes first, then its Reset; without either
 				// the columns and contents are rebuilt.
-				if (section.ReloadHandler != null)
+				if (section.Reload != null)
 				{
-					section.ReloadHandler(this);
+					section.Reload(this);
 				}
-				else if (section.RefreshHandler != null)
+				else if (section.Reset != null)
 				{
-					section.RefreshHandler(this);
+					section.Reset(this);
 				}
 				else
 				{
@@ -1094,7 +1094,7 @@ namespace Views
 		{
 			// Returns a new array on each call; TrafficCompositionsGrid and the other secondary grids
 			// are not part of it.
-			return new DataGrid[6] { ItemsGrid, RoutingTurnsGrid, RoutingDecisionsGrid, CompositionGrid, VehicleInputsGrid, VehicleIntervalsGrid };
+			return new DataGrid[6] { ItemsGrid, PriorityGrid, RoutingDecisionsGrid, CompositionGrid, VehicleInputsGrid, VehicleIntervalsGrid };
 		}
 
 		/// <summary>
@@ -1214,7 +1214,7 @@ namespace Views
 		private static void InvokeTypeHandler(ObjectPanel panel)
 		{
 			// Sections without ConfigurePanel leave the entry unchanged.
-			GetEditor(panel.Type).ConfigurePanel?.Invoke(panel);
+			GetEditor(panel.Type).OnSelect?.Invoke(panel);
 		}
 
 		/// <summary>
