@@ -5,7 +5,7 @@
  */
 using System.Collections.Generic;
 
-internal sealed class FilterState
+internal sealed partial class FilterState
 {
     private List<SegmentLaneSet> items;
     private List<SegmentLaneSet> readOnlyItems;

@@ -96,7 +96,7 @@ internal interface INumberedItem
 // names MainWindow2 implements (MainWindow.3.xaml.cs); the earlier Apply overloads were these
 // under one name, in the same order. The last members are the ones IViewHost's callers use that
 // have no counterpart here.
-internal interface AnalysisContext
+internal partial interface AnalysisContext
 {
     void ShowNetwork();
     void ShowResults();
@@ -141,7 +141,7 @@ internal interface AnalysisContext
 public interface IAnalysisCommand
 {
     void LogWarning(string message);
-    void LogError(string message, Exception exception);
+    void LogError(string message, Exception exception = null);
 }
 
 internal interface RouteState

@@ -188,7 +188,7 @@ namespace Views
             UpdateZoneStatus();
             UpdateDemandMappingStatus();
             ReapplyOdmeResults();
-            System.Windows.Media.Visual visual = GetNetworkView()?.akqg?.auyn();
+            System.Windows.Media.Visual visual = GetNetworkView()?.zoomableCanvas?.GetVisual();
             RestoreVisualState(visual);
             // The visual state is saved for the stick diagram stage in any corridor, and for the
             // paths, connections or intersections stages only when the selected corridor is
@@ -227,9 +227,9 @@ namespace Views
 
         private void OnNetworkLoaded(object sender, System.EventArgs e)
         {
-            // Whatever aqqc returns is handed on; a null result is ignored by LoadVHelperFile and
+            // The session's helper file is handed on; a null result is ignored by LoadVHelperFile and
             // leaves the current state intact.
-            LoadVHelperFile(GetNetworkSession().aqqc());
+            LoadVHelperFile(GetNetworkSession().GetHelperFile());
         }
 
         private void LoadVHelperFile(VHelper.VHelperFile file)
@@ -375,14 +375,14 @@ namespace Views
             alfr.Tick -= OnRefreshTimerTick;
             if (GetAnalysisContext() != null)
             {
-                GetAnalysisContext().__nc72510b94307cb70d1f8a8ac(new EventHandler(OnRefreshRequested));
+                GetAnalysisContext().RemoveStateChangedHandler(new EventHandler(OnRefreshRequested));
             }
             if (GetNetworkSession() != null)
             {
-                // OnNetworkLoaded is passed to both lvp and lvz, matching the two session
-                // callbacks this window removes on unload.
-                GetNetworkSession().lvp(new EventHandler(OnNetworkLoaded));
-                GetNetworkSession().lvz(new EventHandler(OnNetworkLoaded));
+                // OnNetworkLoaded is removed from both session events it was added to on load
+                // (item changes and commits).
+                GetNetworkSession().RemoveItemChangedHandler(new EventHandler(OnNetworkLoaded));
+                GetNetworkSession().RemoveCommittedHandler(new EventHandler(OnNetworkLoaded));
             }
             ClearHighlight();
             if (VHelperFile != null)

@@ -30,14 +30,14 @@ namespace Views
             // The data is deleted first, so zone listeners and the dirty mark both see the emptied
             // network.
             OnCorridorZonesChanged();
-            network.GetEditTracker().MarkDirty(NetworkFeature.VehicleCompositions);
+            network.GetEditTracker().AddItem(NetworkFeature.VehicleCompositions);
             GetAnalysisContext().OnVehicleCompositionsCleared();
         }
         private void ClearVehicleInputs(VISSIMNetwork network)
         {
             network.DeleteAllVehicleInputs();
             OnCorridorZonesChanged();
-            network.GetEditTracker().MarkDirty(NetworkFeature.VehicleInputs);
+            network.GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
             // Demand is reset after input or route removal but not after composition removal.
             network.ResetDemand();
             GetAnalysisContext().OnVehicleInputsCleared();
@@ -46,7 +46,7 @@ namespace Views
         {
             network.DeleteAllStaticRoutings();
             OnCorridorZonesChanged();
-            network.GetEditTracker().MarkDirty(NetworkFeature.StaticRoutings);
+            network.GetEditTracker().AddItem(NetworkFeature.StaticRoutings);
             network.ResetDemand();
             GetAnalysisContext().OnStaticRoutingsCleared();
         }

@@ -389,7 +389,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       // together with two fixed sizes.
       List<SegmentLaneSet> segments = NetworkHelpers.LayoutFreewaySegments(this.owner.GetNetworkSession().GetCache().GetItems(), (double) this.owner.VHelperFile.SchematicSegmentTargetLength, 250.0, 150.0);
       this.owner.GetNetworkSession().GetCache().SetReadOnlyItems(segments);
-      this.owner.GetNetworkView().Render(this.network, ImportMode.FreewayPath, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, (IReadOnlyList<SegmentLaneSet>) segments, (IReadOnlyList<CorridorSegmentInfo>) null, (ItemCollection2) null, true, this.owner.CreateSelectionState());
+      this.owner.GetNetworkView().TryCreateMainVisual(this.network, ImportMode.FreewayDiagram, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, (IReadOnlyList<SegmentLaneSet>) segments, (IReadOnlyList<CorridorSegmentInfo>) null, (ItemCollection2) null, true, this.owner.CreateSelectionState());
       this.owner.ApplyViewModeWithOptions(CorridorAnalysisWindow.CorridorStage.PathSegments, this.pathSet.Corridor?.Id, false, false);
       this.owner.GetNetworkView().Refresh();
       // Connector labels are shown only when the user setting equals one fixed mode value.
@@ -485,7 +485,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       this.network = this.owner.GetNetwork();
       if (this.network == null)
       {
-        this.owner.GetOrCreateCommand().SetStatus(RuntimeGuard.Lookup(1924404506));
+        this.owner.GetOrCreateCommand().LogWarning(RuntimeGuard.Lookup(1924404506));
         return false;
       }
       if (this.owner.GetNetworkSession().GetCache().GetItems() == null || this.owner.GetNetworkSession().GetCache().GetItems().Count == 0)
@@ -503,7 +503,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       // replaced it.
       this.owner.exportScope = this.busyScope;
       this.configPath = this.owner.CorridorStateKey();
-      this.visual = this.owner.GetNetworkView().Surface.GetCurrentVisual();
+      this.visual = this.owner.GetNetworkView().zoomableCanvas.GetVisual();
       // Progress is set to null while working and reset to 0 when the run ends.
       this.owner.GetAnalysisContext().SetProgress(new int?());
       return true;
@@ -565,7 +565,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
           // settings.
           this.owner.GetNetworkSession().GetCache().SetColumns((IList<CorridorSegmentInfo>) this.segmentList);
           this.owner.GetNetworkSession().GetCache().SetSettings(this.owner.BuildCongestionSection(this.network, this.splitInput.Segments, (IList<CorridorSegmentInfo>) this.segmentList, this.splitResult.Item2, (IReadOnlyDictionary<int, FactorSet>) this.splitInput.Factors));
-          this.owner.GetNetworkView().Render(this.network, ImportMode.Congestion, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, this.owner.GetNetworkSession().GetCache().GetReadOnlyItems(), (IReadOnlyList<CorridorSegmentInfo>) this.segmentList, (ItemCollection2) null, true, this.owner.CreateSelectionState().WithSettings(this.owner.GetNetworkSession().GetCache().GetSettings()));
+          this.owner.GetNetworkView().TryCreateMainVisual(this.network, ImportMode.CongestionDiagram, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, this.owner.GetNetworkSession().GetCache().GetReadOnlyItems(), (IReadOnlyList<CorridorSegmentInfo>) this.segmentList, (ItemCollection2) null, true, this.owner.CreateSelectionState().WithSettings(this.owner.GetNetworkSession().GetCache().GetSettings()));
           this.owner.ApplyViewModeWithOptions(CorridorAnalysisWindow.CorridorStage.Congestion, this.owner.SelectedCorridor?.Id, false, false);
           this.owner.GetNetworkView().Refresh();
           this.owner.ShowCongestionStatus(this.segmentList.Count, this.owner.GetNetworkSession().GetCache().GetSettings());
@@ -1061,10 +1061,10 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       // Warnings are shown only when there is an import context with warnings and the session, if
       // present, has neither the Silent nor the Batch flag. With no session at all, the warnings
       // are shown.
-      if (this.importContext != null && this.importContext.Warnings.Count > 0 && this.owner.GetNetworkSession()?.GetLookupTable().IsSet(TaskKind.Silent) != true)
+      if (this.importContext != null && this.importContext.Warnings.Count > 0 && this.owner.GetNetworkSession()?.GetLookupTable().ContainsState(TaskKind.Silent) != true)
       {
         NetworkSession session = this.owner.GetNetworkSession();
-        showWarnings = session == null || !session.GetLookupTable().IsSet(TaskKind.Batch);
+        showWarnings = session == null || !session.GetLookupTable().ContainsState(TaskKind.Batch);
       }
       else
         showWarnings = false;

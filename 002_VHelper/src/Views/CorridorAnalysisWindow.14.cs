@@ -179,7 +179,7 @@ namespace Views
                 runState.network = window.GetNetwork();
                 if (runState.network == null)
                 {
-                    window.GetOrCreateCommand().ShowWarning(LocalizedStrings.GetString(1924404506));
+                    window.GetOrCreateCommand().LogWarning(LocalizedStrings.GetString(1924404506));
                     return false;
                 }
                 // A rejected analysis period shows errorMessage in a dialog with an information
@@ -191,7 +191,7 @@ namespace Views
                 }
                 if (window.SelectedPath == null)
                 {
-                    window.GetOrCreateCommand().ShowWarning(LocalizedStrings.GetString(1924442762));
+                    window.GetOrCreateCommand().LogWarning(LocalizedStrings.GetString(1924442762));
                     return false;
                 }
                 // A false result stops the run; this method shows no further message of its own.
@@ -363,25 +363,25 @@ namespace Views
 
             public static Func<RoutingDecision, int> decisionOrderSelector;
 
-            public static Func<ZoneDefinition, bool> zonePredicate;
+            public static Func<NetworkElement, bool> zonePredicate;
 
-            public static Func<ZoneDefinition, string> zoneKeySelector;
+            public static Func<NetworkElement, string> zoneKeySelector;
 
-            public static Func<IGrouping<string, ZoneDefinition>, string> zoneGroupKeySelector;
+            public static Func<IGrouping<string, NetworkElement>, string> zoneGroupKeySelector;
 
-            public static Func<IGrouping<string, ZoneDefinition>, List<ZoneDefinition>> zoneGroupListSelector;
+            public static Func<IGrouping<string, NetworkElement>, List<NetworkElement>> zoneGroupListSelector;
 
             public static Func<ArterialIntersectionDisplayOverride, bool> displayOverridePredicate;
 
             public static Func<ArterialIntersectionDisplayOverride, string> displayOverrideKeySelector;
 
-            public static Func<KeyValuePair<string, List<ZoneDefinition>>, bool> zoneEntryPredicate;
+            public static Func<KeyValuePair<string, List<NetworkElement>>, bool> zoneEntryPredicate;
 
-            public static Func<KeyValuePair<string, List<ZoneDefinition>>, string> pairEntryNameSelector;
+            public static Func<KeyValuePair<string, List<NetworkElement>>, string> pairEntryNameSelector;
 
-            public static Func<ZoneDefinition, int> zoneIdSelector;
+            public static Func<NetworkElement, int> zoneIdSelector;
 
-            public static Func<ZoneDefinition, string> zoneNameSelector;
+            public static Func<NetworkElement, string> zoneNameSelector;
 
             public static Func<NamedPath, bool> namedPathPredicate;
 
@@ -401,7 +401,7 @@ namespace Views
 
             public static Func<ArterialObservedFlowDefinition, int> observedFlowOrderSelector;
 
-            public static Func<ZoneDefinition, int> chdOrderSelectorAlt;
+            public static Func<NetworkElement, int> chdOrderSelectorAlt;
 
             public static Func<FreewayPathDefinition, bool> pathVisiblePredicate;
 
@@ -419,25 +419,25 @@ namespace Views
 
             public static Func<double?, bool> valuePresentPredicate;
 
-            public static Func<ZoneDefinition, bool> zoneEnabledPredicate;
+            public static Func<NetworkElement, bool> zoneEnabledPredicate;
 
-            public static Func<ZoneDefinition, long> chdLongSelector;
+            public static Func<NetworkElement, long> chdLongSelector;
 
             public static Func<FreewayPathDefinition, bool> pathCheckedPredicate;
 
-            public static Func<ZoneDefinition, string> zoneLabelSelector;
+            public static Func<NetworkElement, string> zoneLabelSelector;
 
             public static Func<string, bool> stringNonEmptyPredicate;
 
             public static Func<CorridorAnalysisWindow.CorridorOdGroup, bool> dvuPredicate;
 
-            public static Func<ZoneDefinition, int> zoneOrderSelector;
+            public static Func<NetworkElement, int> zoneOrderSelector;
 
             public static Comparison<LinkRecord3> linkRecordComparison;
 
             public static Func<string, string> textSelector;
 
-            public static Func<ZoneDefinition, string> chdDisplaySelector;
+            public static Func<NetworkElement, string> chdDisplaySelector;
 
             public static Func<ODMatrixRowViewModel, bool> odRowEnabledPredicate;
 
@@ -445,7 +445,7 @@ namespace Views
 
             public static Func<ODMatrixRowViewModel, bool> odRowValidPredicate;
 
-            public static Func<ZoneDefinition, int> zoneSortSelector;
+            public static Func<NetworkElement, int> zoneSortSelector;
 
             public static Func<CountComparison2, bool> aezEnabledPredicate;
 
@@ -485,11 +485,11 @@ namespace Views
 
             public static Func<SignalSettings, int> settingsIdSelector;
 
-            public static Func<ZoneDefinition, string> zoneGroupNameSelector;
+            public static Func<NetworkElement, string> zoneGroupNameSelector;
 
-            public static Func<IGrouping<string, ZoneDefinition>, string> groupNameSelector;
+            public static Func<IGrouping<string, NetworkElement>, string> groupNameSelector;
 
-            public static Func<IGrouping<string, ZoneDefinition>, ZoneDefinition> groupFirstSelector;
+            public static Func<IGrouping<string, NetworkElement>, NetworkElement> groupFirstSelector;
 
             public static Func<string, int, ZoneIndexKey<string, int>> wordCountPairFactory;
 
@@ -519,63 +519,63 @@ namespace Views
 
             public static Func<CorridorTypedZoneTarget, string> targetTypeSelector;
 
-            public static Func<ZoneDefinition, bool> zoneOriginPredicate;
+            public static Func<NetworkElement, bool> zoneOriginPredicate;
 
-            public static Func<ZoneDefinition, bool> zoneDestinationPredicate;
+            public static Func<NetworkElement, bool> zoneDestinationPredicate;
 
-            public static Func<IGrouping<string, ZoneDefinition>, string> zoneGroupNameKeySelector;
+            public static Func<IGrouping<string, NetworkElement>, string> zoneGroupNameKeySelector;
 
-            public static Func<IGrouping<string, ZoneDefinition>, ZoneDefinition> zoneGroupFirstSelector;
+            public static Func<IGrouping<string, NetworkElement>, NetworkElement> zoneGroupFirstSelector;
 
             public static Func<CorridorODPairRule, string> ruleOriginKeySelector;
 
             public static Func<CorridorODPairRule, string> ruleDestinationKeySelector;
 
-            public static Func<ZoneDefinition, bool> zoneInboundPredicate;
+            public static Func<NetworkElement, bool> zoneInboundPredicate;
 
-            public static Func<ZoneDefinition, bool> zoneOutboundPredicate;
+            public static Func<NetworkElement, bool> zoneOutboundPredicate;
 
-            public static Func<IGrouping<string, ZoneDefinition>, string> zoneTotalKeySelector;
+            public static Func<IGrouping<string, NetworkElement>, string> zoneTotalKeySelector;
 
-            public static Func<IGrouping<string, ZoneDefinition>, double> zoneTotalSelector;
+            public static Func<IGrouping<string, NetworkElement>, double> zoneTotalSelector;
 
-            public static Func<ZoneDefinition, bool> zoneVisiblePredicate;
+            public static Func<NetworkElement, bool> zoneVisiblePredicate;
 
-            public static Func<ZoneDefinition, bool> zoneActivePredicate;
+            public static Func<NetworkElement, bool> zoneActivePredicate;
 
-            public static Func<ZoneDefinition, bool> zoneValidPredicate;
+            public static Func<NetworkElement, bool> zoneValidPredicate;
 
-            public static Func<ZoneDefinition, int> zoneIndexSelector;
+            public static Func<NetworkElement, int> zoneIndexSelector;
 
-            public static Func<ZoneDefinition, bool> zoneSelectedPredicate;
+            public static Func<NetworkElement, bool> zoneSelectedPredicate;
 
-            public static Func<ZoneDefinition, bool> zoneHiddenPredicate;
+            public static Func<NetworkElement, bool> zoneHiddenPredicate;
 
-            public static Func<ZoneDefinition, bool> zoneFlaggedPredicate;
+            public static Func<NetworkElement, bool> zoneFlaggedPredicate;
 
-            public static Func<ZoneDefinition, double?> zoneFlowSelector;
+            public static Func<NetworkElement, double?> zoneFlowSelector;
 
-            public static Func<ZoneDefinition, bool> chdHasFlowPredicate;
+            public static Func<NetworkElement, bool> chdHasFlowPredicate;
 
-            public static Func<ZoneDefinition, double?> chdNullableSpeedSelector;
+            public static Func<NetworkElement, double?> chdNullableSpeedSelector;
 
-            public static Func<ZoneDefinition, bool> chdHasSpeedPredicate;
+            public static Func<NetworkElement, bool> chdHasSpeedPredicate;
 
-            public static Func<ZoneDefinition, double?> zoneDensitySelector;
+            public static Func<NetworkElement, double?> zoneDensitySelector;
 
-            public static Func<ZoneDefinition, bool> zoneHasDensityPredicate;
+            public static Func<NetworkElement, bool> zoneHasDensityPredicate;
 
-            public static Func<ZoneDefinition, double?> chdNullableVolumeSelector;
+            public static Func<NetworkElement, double?> chdNullableVolumeSelector;
 
-            public static Func<ZoneDefinition, bool> chdHasVolumePredicate;
+            public static Func<NetworkElement, bool> chdHasVolumePredicate;
 
-            public static Func<ZoneDefinition, bool> zoneHasCountPredicate;
+            public static Func<NetworkElement, bool> zoneHasCountPredicate;
 
-            public static Func<ZoneDefinition, double?> chdNullableCountSelector;
+            public static Func<NetworkElement, double?> chdNullableCountSelector;
 
-            public static Func<ZoneDefinition, bool> chdHasTimePredicate;
+            public static Func<NetworkElement, bool> chdHasTimePredicate;
 
-            public static Func<ZoneDefinition, double?> zoneTimeSelector;
+            public static Func<NetworkElement, double?> zoneTimeSelector;
 
             public static Func<ReportRow, bool> cqjEnabledPredicate;
 
@@ -583,7 +583,7 @@ namespace Views
 
             public static Func<ReportRow, string> reportRowLabelSelector;
 
-            public static Func<ZoneDefinition, bool> chdInCorridorPredicate;
+            public static Func<NetworkElement, bool> chdInCorridorPredicate;
 
             public static Func<FreewayPathDefinition, bool> pathInCorridorPredicate;
 
@@ -610,7 +610,7 @@ namespace Views
         /// </summary>
         private sealed class CorridorDemandState
         {
-            public ZoneDefinition chd;
+            public NetworkElement chd;
 
             internal bool MatchesCorridor(FreewayCorridorDefinition corridor)
             {
@@ -628,7 +628,7 @@ namespace Views
                 return corridor.Id == corridorId.GetValueOrDefault() && corridorId.HasValue;
             }
 
-            internal bool MatchesChd(ZoneDefinition zone)
+            internal bool MatchesChd(NetworkElement zone)
             {
                 // Ordinal, case-sensitive comparison of the zone's name with chd's end label.
                 return zone.GetName() == chd.GetEndLabel();
@@ -823,7 +823,7 @@ namespace Views
                 task.progress = new System.Progress<int>(task.ReportProgress);
                 // The button stays disabled until the finally block in MoveNext re-enables it.
                 triggerButton.IsEnabled = false;
-                window.GetAnalysisContext().Update(0);
+                window.GetAnalysisContext().SetProgress(0);
                 window.GetAnalysisContext().ResetView();
                 viewState = window.GetCorridorResultSet();
                 // The computation sees cancellation only through this token, which comes from the
@@ -843,7 +843,7 @@ namespace Views
                     // The key and visual captured now are what CheckVisualStillValid compares
                     // against when the result arrives.
                     stateKey = window.CorridorStateKey();
-                    visual = window.GetNetworkView().Host.GetVisual();
+                    visual = window.GetNetworkView().zoomableCanvas.GetVisual();
                 }
                 return true;
             }
@@ -1229,7 +1229,7 @@ namespace Views
                 return window.RunAllPeriods(context, useAlternate);
             }
 
-            internal bool IsInRange(ZoneDefinition zone, int index, double? value)
+            internal bool IsInRange(NetworkElement zone, int index, double? value)
             {
                 return window.IsZoneInRange(zone, index, value);
             }
@@ -1266,7 +1266,7 @@ namespace Views
                 {
                     selection.SetNetwork(window.GetNetwork());
                 }
-                window.GetAnalysisContext()?.Update(selection);
+                window.GetAnalysisContext()?.ShowSelection(selection);
             }
         }
 

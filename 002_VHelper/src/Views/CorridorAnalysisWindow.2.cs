@@ -37,13 +37,13 @@ namespace Views
 			{
 				return false;
 			}
-			if (GetNetworkSession().aqqh().acdv(TaskKind.Simulation))
+			if (GetNetworkSession().GetLookupTable().ContainsState(TaskKind.Simulation))
 			{
 				message = RuntimeGuard.Lookup(1924543130);
 			}
 			else
 			{
-				if (!GetNetworkSession().aqqh().acdv(TaskKind.Optimization))
+				if (!GetNetworkSession().GetLookupTable().ContainsState(TaskKind.Optimization))
 				{
 					return false;
 				}
@@ -538,7 +538,7 @@ namespace Views
 				return;
 			}
 			GetAnalysisContext().ꓸ();
-			GetAnalysisContext().ꓸ(lane.GetExtent());
+			GetAnalysisContext().ShowArea(lane.GetExtent());
 			WindowStatus = RuntimeGuard.Lookup(1924431930) + arterialTurnMovementRow.NodeId + RuntimeGuard.Lookup(1924540373) + arterialTurnMovementRow.Code + RuntimeGuard.Lookup(1924536494) + lane.ID + RuntimeGuard.Lookup(1924556868);
 		}
 

@@ -537,7 +537,7 @@ namespace Views{
                 return;
             }
             GetAnalysisContext().ClearSelection();
-            GetAnalysisContext().ZoomToExtent(element.GetExtent());
+            GetAnalysisContext().ShowArea(element.GetExtent());
             WindowStatus = LocalizedStrings.GetString(1924437046) + flow.ElementType.ToString() + LocalizedStrings.GetString(1924540373) + flow.ElementId.ToString() + LocalizedStrings.GetString(1924545334);
         }
         
@@ -670,7 +670,7 @@ namespace Views{
             VHelper.VISSIMNetwork network = GetNetwork();            
             if(network == null)
             {
-                GetOrCreateCommand().ShowWarning(LocalizedStrings.GetString(1924404506));
+                GetOrCreateCommand().LogWarning(LocalizedStrings.GetString(1924404506));
                 return false;
             }
             trimmed = sequence?.Trim() ?? string.Empty;
@@ -683,7 +683,7 @@ namespace Views{
             }
             if(!IdParser.TryParseIdList(trimmed, out List<long> parsedIds))
             {
-                GetOrCreateCommand().ShowError(LocalizedStrings.GetString(1924437025) + label + LocalizedStrings.GetString(1924437021) + displayName + LocalizedStrings.GetString(1924437080));
+                GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924437025) + label + LocalizedStrings.GetString(1924437021) + displayName + LocalizedStrings.GetString(1924437080));
                 return false;
             }
             ids = parsedIds.Where(id => network.Links.ContainsKey(id) || network.Connectors.ContainsKey(id)).ToList();
@@ -701,7 +701,7 @@ namespace Views{
                 return false;
             }
             GetAnalysisContext().ClearSelection();
-            GetAnalysisContext().ZoomToExtent(bounds);
+            GetAnalysisContext().ShowArea(bounds);
             WindowStatus = LocalizedStrings.GetString(1924437046) + label + LocalizedStrings.GetString(1924562068) + displayName;
             return true;
         }
@@ -883,7 +883,7 @@ namespace Views{
         private void ApplyViewMode(CorridorStage mode)
         {
             alfl = mode;
-            alfm = mode == default(CorridorStage) ? null : GetNetworkView()?.Canvas?.GetActiveVisual();
+            alfm = mode == default(CorridorStage) ? null : GetNetworkView()?.zoomableCanvas?.GetVisual();
             activeLabel = CorridorStateKey();
             alfo = false;
             savedStartTime = VHelperFile?.WorkingPeriodStartTime;

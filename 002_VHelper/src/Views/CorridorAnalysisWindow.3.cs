@@ -61,7 +61,7 @@ namespace Views {
             RefreshViews(false, false, false);
             return true;
         }
-        internal bool TrySetZoneTarget(ZoneDefinition a, int c, double? e) {
+        internal bool TrySetZoneTarget(NetworkElement a, int c, double? e) {
             // A zone is rejected if it is an internal transfer, has no name, or accepts neither
             // origins nor destinations. SetTypedZoneTarget is the last test in the chain, so it
             // only runs once every other check has passed, and its false result also rejects the
@@ -103,7 +103,7 @@ namespace Views {
                     try {
                         // Only HelperException is caught. i keeps the message of the latest failed
                         // export, and any other exception ends the loop.
-                        NetworkStore.SaveNetwork(GetNetworkSession().lvo(), n);
+                        NetworkStore.SaveNetwork(GetNetworkSession().GetFilePath(), n);
                     } catch (HelperException k) { Logger2.Log.Error(k, "Corridor assignment export failed"); i = k.Message; }
                 }
                 h++;
@@ -191,7 +191,7 @@ namespace Views {
                 return;
             var d = GetCorridorModel();
             bool e = SelectedCorridor.CorridorType == VHelper.CorridorType.Arterial;
-            foreach (var x in b.NewItems.OfType<ZoneDefinition>()) {
+            foreach (var x in b.NewItems.OfType<NetworkElement>()) {
                 if (e) {
                     // For an arterial, the first corridor that matches the zone's coordinates or
                     // name supplies the label; with no match, Code falls back to the zone name.

@@ -52,7 +52,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 		}
 		if (!isLoading && !isClosing && !isRendering)
 		{
-			RestoreVisualState((Visual)GetNetworkView()?.DiagramHost?.GetRootVisual());
+			RestoreVisualState((Visual)GetNetworkView()?.zoomableCanvas?.GetVisual());
 			// Clears the network selection when the corridor key differs from activeLabel, so a
 			// selection made on another corridor state is not kept.
 			if (GetNetworkSession() != null && activeLabel != CorridorStateKey())
@@ -96,15 +96,15 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 	{
 		// CommitPendingEdits must return true before anything is drawn. A null context or null
 		// host also ends the call.
-		if (isClosing || isLoading || isRendering || GetAnalysisContext()?.CommitPendingEdits() != true || GetNetworkView()?.DiagramHost == null)
+		if (isClosing || isLoading || isRendering || GetAnalysisContext()?.CommitPendingEdits() != true || GetNetworkView()?.zoomableCanvas == null)
 		{
 			return;
 		}
-		RestoreVisualState(GetNetworkView().DiagramHost.GetRootVisual());
+		RestoreVisualState(GetNetworkView().zoomableCanvas.GetVisual());
 		// When a diagram is shown, this returns early if the host's root is not the visual this
 		// window last recorded, or if nothing is flagged, the key matches and IsDiagramCurrent
 		// holds. In the shown code, renderedVisual is set only by RenderStatusMessage.
-		if (IsNetworkReady() && (renderedVisual == null || renderedVisual != GetNetworkView().DiagramHost.GetRootVisual() || (!needsRedraw && activeLabel == CorridorStateKey() && IsDiagramCurrent())))
+		if (IsNetworkReady() && (renderedVisual == null || renderedVisual != GetNetworkView().zoomableCanvas.GetVisual() || (!needsRedraw && activeLabel == CorridorStateKey() && IsDiagramCurrent())))
 		{
 			return;
 		}
@@ -208,13 +208,13 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 			// so the text scales with display DPI.
 			drawingContext.DrawText(new FormattedText(text, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface("Segoe UI"), 16.0, Brushes.DarkOrange, VisualTreeHelper.GetDpi(this).PixelsPerDip), new Point(20.0, 20.0));
 		}
-		GetNetworkView().DiagramHost.SetVisual(drawingVisual);
+		GetNetworkView().zoomableCanvas.SetVisual(drawingVisual);
 		// Recording the message visual while needsRedraw stays true makes the next
 		// EnsureDiagramRendered get past its early return and try a real render again.
 		renderedVisual = drawingVisual;
 		needsRedraw = true;
 		SaveVisualState();
-		GetNetworkView().ZoomToFit();
+		GetNetworkView().FitToWindow();
 		WindowStatus = text.Replace('\n', ' ');
 	}
 
@@ -225,7 +225,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 	/// </summary>
 	private bool CheckVisualStillValid(string a, Visual b)
 	{
-		if (isClosing || a != CorridorStateKey() || b != GetNetworkView().DiagramHost.GetRootVisual())
+		if (isClosing || a != CorridorStateKey() || b != GetNetworkView().zoomableCanvas.GetVisual())
 		{
 			WindowStatus = "Freeway corridor diagram state changed while loading. Refresh skipped.";
 			RefreshDiagram(a: false);
@@ -275,12 +275,12 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 	{
 		// Loads the OD set as a volume stick diagram. It stores the set, its label and the
 		// resulting root visual so that ODArcMinimumFlow can reapply them.
-		GetNetworkView().LoadDiagram(a, ImportMode.VolumeStickDiagram, VHelperFile, null, null, null, b, true, CreateSelectionState());
+		GetNetworkView().TryCreateMainVisual(a, ImportMode.VolumeStickDiagram, VHelperFile, null, null, null, b, true, CreateSelectionState());
 		ApplyViewModeWithOptions(CorridorStage.OdArcs, SelectedCorridor?.Id, true, ShowInternalCorridorODZonesOnStickDiagram);
-		GetNetworkView().ZoomToFit();
+		GetNetworkView().FitToWindow();
 		lastOdSet = b;
 		lastOdSetLabel = d;
-		lastOdVisual = GetNetworkView().DiagramHost.GetRootVisual();
+		lastOdVisual = GetNetworkView().zoomableCanvas.GetVisual();
 		FlowFilterContext flowFilter = new FlowFilterContext();
 		flowFilter.minimumVolume = ODArcMinimumFlow;
 		// Counts the entries that pass the minimum volume. For example, 30 of 40 entries meeting a
@@ -307,7 +307,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 				GetAnalysisContext()?.MarkFileDirty();
 				NotifyPropertyChanged("Freeway corridor OD arc minimum flow changed.");
 				VHelper.VISSIMNetwork vISSIMNetwork = GetNetwork();
-				Visual visual = GetNetworkView()?.DiagramHost?.GetRootVisual();
+				Visual visual = GetNetworkView()?.zoomableCanvas?.GetVisual();
 				// Reapplies the arcs only while the diagram ApplyOdArcs drew is still the
 				// unchanged root: same visual, OdArcs stage, not flagged, and the same corridor
 				// key.
@@ -411,8 +411,8 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 			// A failed validation returns false with no dialog from this method.
 			return false;
 		}
-		Dictionary<string, ZoneDefinition> dictionary = GetZoneLookup(a: true);
-		Dictionary<string, ZoneDefinition> dictionary2 = GetZoneLookup(a: false);
+		Dictionary<string, NetworkElement> dictionary = GetZoneLookup(a: true);
+		Dictionary<string, NetworkElement> dictionary2 = GetZoneLookup(a: false);
 		// Empty origin or destination lookups are an error only when the entry reports itself as
 		// checked.
 		if (a.GetIsChecked() && (dictionary.Count == 0 || dictionary2.Count == 0))
@@ -435,7 +435,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 		return false;
 	}
 
-	private bool BuildOdPairs(IList<string> a, double[,] b, IDictionary<string, ZoneDefinition> d, IDictionary<string, ZoneDefinition> e, CommandEntry i, out ItemCollection2 j)
+	private bool BuildOdPairs(IList<string> a, double[,] b, IDictionary<string, NetworkElement> d, IDictionary<string, NetworkElement> e, CommandEntry i, out ItemCollection2 j)
 	{
 		// The output collection is created before the null check, so callers get a non-null
 		// collection even on failure.
@@ -486,14 +486,14 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 		return true;
 	}
 
-	private Dictionary<string, ZoneDefinition> GetZoneLookup(bool a)
+	private Dictionary<string, NetworkElement> GetZoneLookup(bool a)
 	{
 		CorridorPredicate predicate = new CorridorPredicate();
 		predicate.originEndpoints = a;
 		// Keys are matched without regard to case. The flag chooses origin or destination
 		// endpoints through CorridorPredicate.
-		Dictionary<string, ZoneDefinition> dictionary = new Dictionary<string, ZoneDefinition>(StringComparer.OrdinalIgnoreCase);
-		foreach (ZoneDefinition item in CorridorODZones.Where(predicate.Matches).OrderBy<ZoneDefinition, int>(DelegateCache.PredicateHost.GetSortOrder))
+		Dictionary<string, NetworkElement> dictionary = new Dictionary<string, NetworkElement>(StringComparer.OrdinalIgnoreCase);
+		foreach (NetworkElement item in CorridorODZones.Where(predicate.Matches).OrderBy<NetworkElement, int>(DelegateCache.PredicateHost.GetSortOrder))
 		{
 			string text = item.ZoneId.ToString();
 			// Zones are visited in sort order, so the first zone per ZoneId wins and later
@@ -506,7 +506,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 		return dictionary;
 	}
 
-	private static ZoneMarker CreateZoneKey(string a, ZoneDefinition b)
+	private static ZoneMarker CreateZoneKey(string a, NetworkElement b)
 	{
 		// A blank label falls back to the zone id, then any description is appended. For example,
 		// "12" with description "Mall" shows "12 - Mall". The raw label is passed on unchanged.
@@ -615,7 +615,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 	private DrawingVisual GetDiagramRoot()
 	{
 		// Returns null when there is no view or host, or when the root is not a DrawingVisual.
-		return ((GetNetworkView() != null && GetNetworkView().DiagramHost != null) ? GetNetworkView().DiagramHost.GetRootVisual() : null) as DrawingVisual;
+		return ((GetNetworkView() != null && GetNetworkView().zoomableCanvas != null) ? GetNetworkView().zoomableCanvas.GetVisual() : null) as DrawingVisual;
 	}
 
 	private bool TryGetVisualCenter(DrawingVisual a, out Point b)
@@ -656,7 +656,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 
 	private bool IsNetworkReady()
 	{
-		return GetNetworkView()?.DiagramHost != null && !GetNetworkView().DiagramHost.IsEmpty();
+		return GetNetworkView()?.zoomableCanvas != null && !GetNetworkView().zoomableCanvas.IsContentEmpty();
 	}
 
 	private bool IsDiagramTabSelected()
@@ -743,7 +743,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 		GetAnalysisContext().CommitPendingEdits();
 		// Passes false for the sixth flag when called from EnsureDiagramRendered, where
 		// isRendering is true.
-		if (GetNetworkView().LoadDiagram(vISSIMNetwork, ImportMode.FreewayStickDiagram, VHelperFile, null, null, null, null, !isRendering, CreateSelectionState()))
+		if (GetNetworkView().TryCreateMainVisual(vISSIMNetwork, ImportMode.FreewayStickDiagram, VHelperFile, null, null, null, null, !isRendering, CreateSelectionState()))
 		{
 			ApplyViewModeWithOptions(CorridorStage.FreewayRoute, pathSet.Corridor?.Id, false, false);
 		}
@@ -794,7 +794,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 			}
 		}
 		GetAnalysisContext().CommitPendingEdits();
-		if (!GetNetworkView().LoadDiagram(vISSIMNetwork, (odLinkBoxes != null) ? ImportMode.VolumeStickDiagram : ImportMode.FreewayStickDiagram, VHelperFile, null, odLinkBoxes, null, null, d, CreateSelectionState()))
+		if (!GetNetworkView().TryCreateMainVisual(vISSIMNetwork, (odLinkBoxes != null) ? ImportMode.VolumeStickDiagram : ImportMode.FreewayStickDiagram, VHelperFile, null, odLinkBoxes, null, null, d, CreateSelectionState()))
 		{
 			return false;
 		}
@@ -802,7 +802,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 		ApplyViewModeWithOptions(a ? CorridorStage.ZoneDiagram : CorridorStage.FreewayDiagram, pathSet.Corridor?.Id, a, a && ShowInternalCorridorODZonesOnStickDiagram);
 		if (b)
 		{
-			GetNetworkView().ZoomToFit();
+			GetNetworkView().FitToWindow();
 		}
 		GetNetworkView().UpdateLayout();
 		WindowStatus = ((odLinkBoxes != null) ? "Freeway corridor OD volume arcs loaded from VISSIM arcs." : (a ? "Freeway corridor freeway/arterial connection display loaded from VISSIM demand sections." : "Freeway corridor diagram loaded with VISSIM freeway connector arrows (manual zone display ignored for temporary demand sections)."));

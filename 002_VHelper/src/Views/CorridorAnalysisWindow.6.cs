@@ -530,7 +530,7 @@ namespace Views
         /// exact-match and closed-status options stored in the filter. A label that is blank after
         /// normalization finds nothing.
         /// </summary>
-        private bool FindCorridorZone(string label, bool exactMatch, bool excludeClosed, out ZoneDefinition zone)
+        private bool FindCorridorZone(string label, bool exactMatch, bool excludeClosed, out NetworkElement zone)
         {
             CorridorAnalysisWindow.ZoneFilter filter = new CorridorAnalysisWindow.ZoneFilter();
             filter.amiy = exactMatch;
@@ -543,7 +543,7 @@ namespace Views
             }
             // OrderBy on a bool key puts zones for which PassesStatusFilter returns false ahead of
             // those returning true; ties are broken by qbd(), and the first zone wins.
-            System.Collections.Generic.IEnumerable<ZoneDefinition> candidates = CorridorODZones.Where(filter.IsMatchingZone).OrderBy(filter.PassesStatusFilter).ThenBy(cb => cb.qbd());
+            System.Collections.Generic.IEnumerable<NetworkElement> candidates = CorridorODZones.Where(filter.IsMatchingZone).OrderBy(filter.PassesStatusFilter).ThenBy(cb => cb.qbd());
             zone = candidates.FirstOrDefault();
             return zone != null;
         }
@@ -558,8 +558,8 @@ namespace Views
         {
             CorridorAnalysisWindow.CorridorMatchFilter filter = new CorridorAnalysisWindow.CorridorMatchFilter();
             message = null;
-            filter.section = GetNetworkSession()?.aqqg().atpb();
-            if (filter.section == null || corridor == null || filter.section.qxi() != corridor.Id)
+            filter.section = GetNetworkSession()?.GetCache().GetSettings();
+            if (filter.section == null || corridor == null || filter.section.GetId() != corridor.Id)
             {
                 return null;
             }
@@ -568,19 +568,19 @@ namespace Views
             RoutePlanBundle match = plans?.FirstOrDefault(filter.IsInCorridor);
             if (match == null)
             {
-                message = LocalizedStrings.GetString(1924460814) + filter.section.arsc() + LocalizedStrings.GetString(1924460873);
+                message = LocalizedStrings.GetString(1924460814) + filter.section.GetLabel() + LocalizedStrings.GetString(1924460873);
                 return null;
             }
             System.Collections.Generic.List<SegmentLaneSet> segments;
             string error;
-            if (!filter.section.qxi(index, (System.Collections.Generic.IList<SegmentLaneSet>)match.GetChecks(), out segments, out error))
+            if (!filter.section.TryGetSegmentVehicles(index, (System.Collections.Generic.IList<SegmentLaneSet>)match.GetChecks(), out segments, out error))
             {
                 message = LocalizedStrings.GetString(1924461207) + error + LocalizedStrings.GetString(1924461302);
                 return null;
             }
             // On success the message names the corridor and adds one of two endings chosen by
-            // arsg().
-            message = LocalizedStrings.GetString(1924461267) + filter.section.arsc() + LocalizedStrings.GetString(1924461250) + (filter.section.arsg() ? LocalizedStrings.GetString(1924461071) : LocalizedStrings.GetString(1924545334));
+            // whether the section is closed.
+            message = LocalizedStrings.GetString(1924461267) + filter.section.GetLabel() + LocalizedStrings.GetString(1924461250) + (filter.section.GetIsClosed() ? LocalizedStrings.GetString(1924461071) : LocalizedStrings.GetString(1924545334));
             return new System.Collections.Generic.List<RoutePlanBundle>
             {
                 new RoutePlanBundle(match.GetPlan(), segments)
@@ -783,7 +783,7 @@ namespace Views
             // The context method is called once with no arguments and then once with the bounds,
             // in that order.
             GetAnalysisContext().__n00a3b1e79256a6fb87324742();
-            GetAnalysisContext().__n00a3b1e79256a6fb87324742(bounds);
+            GetAnalysisContext().ShowArea(bounds);
             WindowStatus = LocalizedStrings.GetString(1924437046) + string.Join(LocalizedStrings.GetString(1924542309), ids) + LocalizedStrings.GetString(1924545334);
         }
 
@@ -797,7 +797,7 @@ namespace Views
             {
                 if (!autoRefresh)
                 {
-                    GetAnalysisContext()?.__n00a3b1e79256a6fb87324742((NetworkSource)null);
+                    GetAnalysisContext()?.ShowSource((NetworkSource)null);
                 }
                 return;
             }
@@ -820,11 +820,11 @@ namespace Views
                 NetworkSource source = new NetworkSource();
                 source.SetNetwork(network);
                 source.SetItems(System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(ResultRecords, cb => cb.lnd())));
-                GetAnalysisContext().__n00a3b1e79256a6fb87324742(source);
+                GetAnalysisContext().ShowSource(source);
             }
             else
             {
-                GetAnalysisContext()?.__n00a3b1e79256a6fb87324742((NetworkSource)null);
+                GetAnalysisContext()?.ShowSource((NetworkSource)null);
             }
         }
 
@@ -997,7 +997,7 @@ namespace Views
             alci = false;
             alck = new System.Collections.Generic.List<string>();
             customStatus = null;
-            GetAnalysisContext()?.__n00a3b1e79256a6fb87324742((NetworkSource)null);
+            GetAnalysisContext()?.ShowSource((NetworkSource)null);
             if (alce != null)
             {
                 alce.Close();

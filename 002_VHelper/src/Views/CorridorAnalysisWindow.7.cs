@@ -511,7 +511,7 @@ namespace Views
         /// </summary>
         private bool WarnIfNetworkLocked(string title)
         {
-            var beacon = GetNetworkSession()?.GetTaskRegistry().FindActive(TaskKind.NetworkLock);
+            var beacon = GetNetworkSession()?.GetLookupTable().FindLastJob(TaskKind.NetworkLock);
             if (beacon == null || IsODMERunning || IsOdmeTaskRunning()) return false;
             ShowMessage(LocalizedStrings.GetString(1924448741) + beacon.GetName() + LocalizedStrings.GetString(1924448724), title, MessageBoxImage.Information);
             return true;

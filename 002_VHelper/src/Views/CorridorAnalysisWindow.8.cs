@@ -249,7 +249,7 @@ namespace Views
 				this.ResetCorridorZones();
 				if (showMessageWhenFail)
 				{
-					this.GetOrCreateCommand().__n54559afdaf35b8b71a3cd764(RuntimeGuard.Lookup(1924404506));
+					this.GetOrCreateCommand().LogWarning(RuntimeGuard.Lookup(1924404506));
 				}
 				flag2 = false;
 			}
@@ -932,7 +932,7 @@ namespace Views
 			bool result;
 			if (flag)
 			{
-				this.GetOrCreateCommand().__n54559afdaf35b8b71a3cd764(RuntimeGuard.Lookup(1924404506));
+				this.GetOrCreateCommand().LogWarning(RuntimeGuard.Lookup(1924404506));
 				result = false;
 			}
 			else
@@ -956,7 +956,7 @@ namespace Views
 				else
 				{
 					this.GetAnalysisContext().__n00a3b1e79256a6fb87324742();
-					this.GetAnalysisContext().__n00a3b1e79256a6fb87324742(link.GetExtent());
+					this.GetAnalysisContext().ShowArea(link.GetExtent());
 					this.WindowStatus = RuntimeGuard.Lookup(1924453862) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453824);
 					result = true;
 				}
@@ -1027,7 +1027,7 @@ namespace Views
 			visual = null;
 			// No search is made without a zone or a network view, when akqg is missing, or when
 			// auyl() returns true.
-			bool flag = zone == null || this.GetNetworkView() == null || this.GetNetworkView().akqg == null || this.GetNetworkView().akqg.auyl();
+			bool flag = zone == null || this.GetNetworkView() == null || this.GetNetworkView().zoomableCanvas == null || this.GetNetworkView().zoomableCanvas.IsContentEmpty();
 			bool result;
 			if (flag)
 			{
@@ -1035,7 +1035,7 @@ namespace Views
 			}
 			else
 			{
-				System.Windows.Media.DrawingVisual drawingVisual = this.GetNetworkView().akqg.auyn();
+				System.Windows.Media.DrawingVisual drawingVisual = this.GetNetworkView().zoomableCanvas.GetVisual();
 				bool flag2 = drawingVisual == null;
 				if (flag2)
 				{

@@ -73,7 +73,7 @@ namespace Views
             // next match the current window size.
             view.ApplyRenderSize();
             view.UpdateLayout();
-            System.Windows.Rect viewport = view.zoomableCanvas.GetViewportBounds();
+            System.Windows.Rect viewport = view.GetViewportBounds();
             if (viewport.IsEmpty)
             {
                 return;
@@ -87,7 +87,7 @@ namespace Views
             // The enlarged box keeps the zone's centre. For a 20x30 zone at (100,200) widened to
             // 80x210, the new box starts at (70,110).
             System.Windows.Rect targetBounds = new System.Windows.Rect(bounds.Left + bounds.Width / 2 - width / 2, bounds.Top + bounds.Height / 2 - height / 2, width, height);
-            double zoom = view.zoomableCanvas.GetZoomFactor();
+            double zoom = view.zoomableCanvas.GetScale();
             System.Windows.Rect boundingBox = targetBounds;
             // The zoom limit is fifteen times the current zoom, capped at 10. At zoom 0.5 the
             // limit is 7.5; at zoom 1 it would be 15 and becomes 10.
@@ -113,7 +113,7 @@ namespace Views
                 return bounds;
             }
 
-            System.Windows.Media.DrawingVisual contentVisual = GetNetworkView().zoomableCanvas.GetContentVisual();
+            System.Windows.Media.DrawingVisual contentVisual = GetNetworkView().zoomableCanvas.GetVisual();
             // If there is no content visual, or the zone visual is the content visual itself, its
             // local bounds already stand in the right space.
             if (contentVisual == null || contentVisual == zoneVisual)
@@ -414,7 +414,7 @@ namespace Views
 
         private NetworkViewControl GetNetworkView()
         {
-            return GetAnalysisContext()?.GetViewControl();
+            return GetAnalysisContext()?.GetResultsView();
         }
 
         /// <summary>
@@ -423,7 +423,7 @@ namespace Views
         /// </summary>
         internal CancellableOperation GetCorridorResultSet()
         {
-            return GetNetworkSession().GetLookupTable().BeginTask(TaskKind.CorridorAnalysis, LocalizedStrings.GetString(1924455134), true);
+            return GetNetworkSession().GetLookupTable().AddJob(TaskKind.CorridorAnalysis, LocalizedStrings.GetString(1924455134), true);
         }
 
         /// <summary>
@@ -439,11 +439,11 @@ namespace Views
             }
 
             string message;
-            if (GetNetworkSession().GetLookupTable().IsTaskActive(TaskKind.CorridorAnalysis))
+            if (GetNetworkSession().GetLookupTable().ContainsState(TaskKind.CorridorAnalysis))
             {
                 message = LocalizedStrings.GetString(1924454968);
             }
-            else if (GetNetworkSession().GetLookupTable().IsTaskActive(TaskKind.Calibration))
+            else if (GetNetworkSession().GetLookupTable().ContainsState(TaskKind.Calibration))
             {
                 message = LocalizedStrings.GetString(1924455017);
             }
@@ -462,7 +462,7 @@ namespace Views
         /// </summary>
         private CancellableOperation StartBackgroundTask(string title)
         {
-            return GetNetworkSession()?.GetLookupTable().BeginTask(TaskKind.Odme, title, false);
+            return GetNetworkSession()?.GetLookupTable().AddJob(TaskKind.Odme, title, false);
         }
 
         /// <summary>

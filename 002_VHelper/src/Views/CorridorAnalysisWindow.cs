@@ -747,7 +747,7 @@ namespace Views
             this.Closed += new global::System.EventHandler(this.OnWindowUnloaded);
             this.refreshTimer.Tick += new global::System.EventHandler(this.OnRenderTimerElapsed);
             this.statusTimer.Tick += new global::System.EventHandler(this.OnRefreshTimerTick);
-            this.GetAnalysisContext().AddRefreshRequestedHandler(new global::System.EventHandler(this.OnRefreshRequested));
+            this.GetAnalysisContext().AddStateChangedHandler(new global::System.EventHandler(this.OnRefreshRequested));
             // Item changes and commits in the network session both go to the same OnNetworkLoaded
             // handler.
             this.GetNetworkSession().AddItemChangedHandler(new global::System.EventHandler(this.OnNetworkLoaded));

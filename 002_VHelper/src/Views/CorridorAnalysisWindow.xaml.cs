@@ -154,14 +154,14 @@ namespace Views
             bool hasNoPaths = SelectedCorridor == null || SelectedCorridor.Paths == null || SelectedCorridor.Paths.Count == 0;
             if (hasNoPaths)
             {
-                GetOrCreateCommand().SetPropertyAndShow("Add at least one corridor path before validating lane sequences.");
+                GetOrCreateCommand().LogWarning("Add at least one corridor path before validating lane sequences.");
                 return;
             }
             VISSIMNetwork vissimNetwork = GetNetwork();
             bool hasNoNetwork = vissimNetwork == null;
             if (hasNoNetwork)
             {
-                GetOrCreateCommand().SetPropertyAndShow("Open a VISSIM network before validating lane sequences.");
+                GetOrCreateCommand().LogWarning("Open a VISSIM network before validating lane sequences.");
                 return;
             }
             StringBuilder stringBuilder = new StringBuilder();
@@ -291,7 +291,7 @@ namespace Views
             bool hasNoNetwork = vissimNetwork == null;
             if (hasNoNetwork)
             {
-                GetOrCreateCommand().SetPropertyAndShow("Open a VISSIM network before validating lane sequences.");
+                GetOrCreateCommand().LogWarning("Open a VISSIM network before validating lane sequences.");
                 return;
             }
             StringBuilder stringBuilder = new StringBuilder();
@@ -510,7 +510,7 @@ namespace Views
             {
                 return;
             }
-            if (GetNetworkSession()?.GetTaskTracker().IsRunning(TaskKind.TrafficLoading) ?? false)
+            if (GetNetworkSession()?.GetLookupTable().ContainsState(TaskKind.TrafficLoading) ?? false)
             {
                 return;
             }

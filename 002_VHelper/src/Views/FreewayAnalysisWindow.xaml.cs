@@ -188,7 +188,7 @@ namespace Views {
             internalOdZonesVisible = showCorridorOdZones && this.ShowInternalCorridorODZonesOnStickDiagram;
             odZoneList = showCorridorOdZones ? CorridorODZones.ToList() : null;
 
-            bool success = GetNetworkView().ShowDiagram(
+            bool success = GetNetworkView().TryCreateMainVisual(
                 visNet,
                 ImportMode.CorridorFlow,
                 VHelperFile,
@@ -271,25 +271,25 @@ namespace Views {
         /// SetPathAdjustments, so the indices the dialog shows are the indices written back.
         /// </summary>
         private void OnAdjustBottleneckClick(object sender, RoutedEventArgs e) {
-            if (GetNetworkSession().GetSelectedFile().GetFreewaySegments() == null ||
-                GetNetworkSession().GetSelectedFile().GetFreewaySegments().Count == 0) {
+            if (GetNetworkSession().GetCache().GetItems() == null ||
+                GetNetworkSession().GetCache().GetItems().Count == 0) {
                 MessageBox.Show(LocalizedStrings.GetString(1924457432), LocalizedStrings.GetString(1924443006), MessageBoxButton.OK,
                     MessageBoxImage.Information);
                 return;
             }
 
             FreewayCorridorDefinition corridor = GetSelectedCorridor();
-            int? pathIndex = GetNetworkSession().GetSelectedFile().GetAdjustmentPathIndex();
+            int? pathIndex = GetNetworkSession().GetCache().GetPageSize();
             if (corridor == null || !pathIndex.HasValue) {
                 MessageBox.Show(LocalizedStrings.GetString(1924457219), LocalizedStrings.GetString(1924443006), MessageBoxButton.OK,
                     MessageBoxImage.Information);
                 return;
             }
 
-            List<FreewaySegment> segments = GetNetworkSession().GetSelectedFile().GetFreewaySegments()
+            List<FreewaySegment> segments = GetNetworkSession().GetCache().GetItems()
                 .Select(segment => segment.ToFreewaySegment()).ToList();
             var dialog = new SegmentInputDialog(
-                GetNetworkSession().GetSelectedFile().GetFreewaySegments(),
+                GetNetworkSession().GetCache().GetItems(),
                 corridor.Bottleneck.AdjustmentsBySegmentIndex(pathIndex.Value, segments)) {
                 Owner = this
             };
@@ -308,7 +308,7 @@ namespace Views {
             if (adjustmentsChanged) {
                 RefreshViews(true, false, true);
             }
-            GetNetworkSession().GetSelectedFile().ClearBottleneckStartTime();
+            GetNetworkSession().GetCache().ClearBottleneckStartTime();
         }
 
         /// <summary>
@@ -317,7 +317,7 @@ namespace Views {
         /// check.
         /// </summary>
         private FreewayCorridorDefinition GetSelectedCorridor() {
-            int? corridorId = GetNetworkSession().GetSelectedFile().GetAdjustmentCorridorId();
+            int? corridorId = GetNetworkSession().GetCache().GetPageIndex();
             FreewayCorridorDefinition corridor = corridorId.HasValue
                 ? Corridors.FirstOrDefault(c => c.Id == corridorId.Value)
                 : null;
@@ -336,13 +336,13 @@ namespace Views {
         /// </summary>
         private Dictionary<int, FactorSet> GetBottleneckAdjustments() {
             FreewayCorridorDefinition corridor = GetSelectedCorridor();
-            int? pathIndex = GetNetworkSession().GetSelectedFile().GetAdjustmentPathIndex();
+            int? pathIndex = GetNetworkSession().GetCache().GetPageSize();
 
-            return corridor == null || !pathIndex.HasValue || GetNetworkSession().GetSelectedFile().GetFreewaySegments() == null
+            return corridor == null || !pathIndex.HasValue || GetNetworkSession().GetCache().GetItems() == null
                 ? new Dictionary<int, FactorSet>()
                 : corridor.Bottleneck.AdjustmentsBySegmentIndex(
                     pathIndex.Value,
-                    GetNetworkSession().GetSelectedFile().GetFreewaySegments().Select(segment => segment.ToFreewaySegment()).ToList());
+                    GetNetworkSession().GetCache().GetItems().Select(segment => segment.ToFreewaySegment()).ToList());
         }
 
         /// <summary>
@@ -391,12 +391,12 @@ namespace Views {
                 return;
             }
 
-            CorridorSection section = GetNetworkSession().GetSelectedFile().GetSelectedSection();
+            CorridorSection section = GetNetworkSession().GetCache().GetSettings();
             // When both are missing, the message chosen is the one for the missing source, because
             // that condition is tested first.
-            if (section == null || GetNetworkSession().GetSelectedFile().GetSectionSource() == null) {
+            if (section == null || GetNetworkSession().GetCache().GetSectionSource() == null) {
                 MessageBox.Show(this,
-                    GetNetworkSession().GetSelectedFile().GetSectionSource() == null ?
+                    GetNetworkSession().GetCache().GetSectionSource() == null ?
                         LocalizedStrings.GetString(1924457857) :
                         LocalizedStrings.GetString(1924457477),
                     LocalizedStrings.GetString(1924457766),
@@ -410,7 +410,7 @@ namespace Views {
             List<SegmentLaneSet> vehicles = section.MergeVehicleLists() ?? section.GetVehicles();
             List<SegmentLaneSet> layout = NetworkHelpers.LayoutFreewaySegments(vehicles, VHelperFile.SchematicSegmentTargetLength, 250d, 150d);
             GetAnalysisContext().ClearOutput();
-            bool success = GetNetworkView().ShowDiagram(
+            bool success = GetNetworkView().TryCreateMainVisual(
                 visNet,
                 ImportMode.CorridorFlow,
                 VHelperFile,
@@ -426,7 +426,7 @@ namespace Views {
 
             // The corridor id comes from the selected file's adjustment corridor id, not from
             // SelectedCorridor.
-            ApplyViewModeWithOptions(CorridorStage.Schematic, GetNetworkSession().GetSelectedFile().GetAdjustmentCorridorId(), false, false);
+            ApplyViewModeWithOptions(CorridorStage.Schematic, GetNetworkSession().GetCache().GetPageIndex(), false, false);
             GetNetworkView().FinishTask();
             WindowStatus = string.Concat(LocalizedStrings.GetString(1924457752), section.GetLabel(),
                 LocalizedStrings.GetString(1924584562), section.BuildSummary());
@@ -501,7 +501,7 @@ namespace Views {
             string normalizedSequence = NetworkHelpers.NormalizeLinkPath(visNet, sequence, null);
             string[] ids = IdParser.SplitIds(normalizedSequence);
             int flaggedCount = 0;
-            GetAnalysisContext().BeginBatch();
+            GetAnalysisContext().BeginUpdate();
             try {
                 foreach (string id in ids) {
                     // Ids that don't resolve to a connector, and a network with no connector
@@ -533,7 +533,7 @@ namespace Views {
             finally {
                 // EndBatch runs in finally so the batch opened above is always closed, even if
                 // adding an issue throws.
-                GetAnalysisContext().EndBatch();
+                GetAnalysisContext().EndUpdate();
             }
 
             // All three outcomes are logged through LogError: no ids, ids but none flagged, or the
@@ -594,12 +594,12 @@ namespace Views {
                 AppState.SetProvider(DiagramDataSource.TravelTime);
                 // Travel times must be built along the sequence before the diagram can show them;
                 // a failed build stops here.
-                if (!visNet.BuildTravelTimes_AlongPath(sequence, GetNetworkSession().GetProjectSettings())) {
+                if (!visNet.BuildTravelTimes_AlongPath(sequence, GetNetworkSession().GetHelperFile())) {
                     return;
                 }
             }
 
-            var builder = new FreewayPathBuilder(visNet, GetNetworkSession().GetProjectSettings(), null);
+            var builder = new FreewayPathBuilder(visNet, GetNetworkSession().GetHelperFile(), null);
             if (builder.LoadFreewaySegments(sequence)) {
                 // For the DCM source, the DCMs are built from the sequence only after the segments
                 // have loaded.
@@ -607,10 +607,10 @@ namespace Views {
                     return;
                 }
                 GetAnalysisContext().ClearOutput();
-                GetNetworkView().ShowDiagram(
+                GetNetworkView().TryCreateMainVisual(
                     visNet,
-                    ImportMode.FreewayPath,
-                    GetNetworkSession().GetProjectSettings(),
+                    ImportMode.FreewayDiagram,
+                    GetNetworkSession().GetHelperFile(),
                     null,
                     null,
                     null,
@@ -642,7 +642,7 @@ namespace Views {
             }
 
             var heatmapWindow = new SpeedHeatmapWindow(visNet, SelectedCorridor,
-                GetNetworkSession().GetProjectSettings(), GetNetworkSession().GetDocument());
+                GetNetworkSession().GetHelperFile(), GetNetworkSession().GetDocument());
             if (!heatmapWindow.ShowAsDialog(this)) {
                 return;
             }
@@ -678,16 +678,16 @@ namespace Views {
 
             visNet.InrixSpeedHeatmap = heatmapData;
             AppState.SetProvider(DiagramDataSource.InrixHeatmap);
-            var builder = new FreewayPathBuilder(visNet, GetNetworkSession().GetProjectSettings(), null);
+            var builder = new FreewayPathBuilder(visNet, GetNetworkSession().GetHelperFile(), null);
             if (!builder.LoadFreewaySegments(sequence)) {
                 return;
             }
 
             GetAnalysisContext().ClearOutput();
-            GetNetworkView().ShowDiagram(
+            GetNetworkView().TryCreateMainVisual(
                 visNet,
-                ImportMode.FreewayPath,
-                GetNetworkSession().GetProjectSettings(),
+                ImportMode.FreewayDiagram,
+                GetNetworkSession().GetHelperFile(),
                 null,
                 null,
                 null,
@@ -717,19 +717,19 @@ namespace Views {
                 return;
             }
 
-            var builder = new FreewayPathBuilder(visNet, GetNetworkSession().GetProjectSettings(), null);
+            var builder = new FreewayPathBuilder(visNet, GetNetworkSession().GetHelperFile(), null);
             if (builder.LoadFreewaySegments(sequence)) {
-                if (!visNet.BuildTravelTimes_AlongPath(sequence, GetNetworkSession().GetProjectSettings())) {
+                if (!visNet.BuildTravelTimes_AlongPath(sequence, GetNetworkSession().GetHelperFile())) {
                     GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924458522));
-                } else if (!visNet.GetTravelTimesAlongPath(GetNetworkSession().GetProjectSettings().TTStartTime).Any(time => time.HasValue)) {
+                } else if (!visNet.GetTravelTimesAlongPath(GetNetworkSession().GetHelperFile().TTStartTime).Any(time => time.HasValue)) {
                     GetOrCreateCommand().LogError(string.Concat(LocalizedStrings.GetString(1924458591),
                         Environment.NewLine, LocalizedStrings.GetString(1924458996)));
                 } else {
                     GetAnalysisContext().ClearOutput();
-                    GetNetworkView().ShowDiagram(
+                    GetNetworkView().TryCreateMainVisual(
                         visNet,
-                        ImportMode.TravelTime,
-                        GetNetworkSession().GetProjectSettings(),
+                        ImportMode.TravelTimeDiagram,
+                        GetNetworkSession().GetHelperFile(),
                         null,
                         null,
                         null,
