@@ -525,7 +525,7 @@ namespace Views
             LoadCorridorZones(false);
             // The StreetLight OD data is reloaded when aldr is null or its aqjq call returns true;
             // otherwise the data already loaded is kept.
-            if (aldr == null || aldr.aqjq())
+            if (aldr == null || aldr.IsFrozen())
             {
                 LoadStreetLightOdData();
             }

@@ -297,7 +297,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
           // Zone names come from the calibration result of the export settings, while values and
           // targets come from the evaluated import options.
           resultBuilder = executionData.settings.GetCalibrationResult();
-          alul.LoadResultMatrix(resultBuilder.GetZoneNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets());
+          alul.LoadResultMatrix(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets());
           // The tab switch is skipped when there is no VolumeTabs control.
           if (alul.VolumeTabs != null)
             alul.VolumeTabs.SelectedItem = alul.ResultMatrixTab;
@@ -305,7 +305,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
           // The stored record keeps the convergence flag, the iteration count and the largest row,
           // column and relative differences; the settings name serves as both the stored note and
           // the status text.
-          alul.StoreOdmeResult(resultBuilder.GetZoneNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets(), aluv.Converged(), aluv.Iterations(), aluv.MaxRowDifference(), aluv.MaxColumnDifference(), aluv.MaxRelativeDifference(), alux);
+          alul.StoreOdmeResult(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets(), aluv.Converged(), aluv.Iterations(), aluv.MaxRowDifference(), aluv.MaxColumnDifference(), aluv.MaxRelativeDifference(), alux);
           alul.ODMEResultMatrixStatus = alux;
           alul.ReportStepProgress(alum.simulationId, alum.runNumber, 100, aluo + RuntimeGuard.Lookup(1924445821));
           return true;

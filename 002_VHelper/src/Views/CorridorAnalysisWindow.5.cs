@@ -553,7 +553,7 @@ namespace Views
         /// </summary>
         public bool[,] GetExcludedPairs()
         {
-            return aldr != null ? aldr.aqjs() : null;
+            return aldr != null ? aldr.CloneAdjacency() : null;
         }
 
         private void OnComputeClick(object a, RoutedEventArgs b)
@@ -675,25 +675,25 @@ namespace Views
                 return false;
             }
 
-            rowLabels = source.kpy().ToList();
-            values = source.aqjr();
-            if (source.kpz())
+            rowLabels = source.GetNames().ToList();
+            values = source.CloneDistances();
+            if (source.HasLowerBounds())
             {
-                // The array is sized by source.aqjp(), and BuildCsvText requires that length to
+                // The array is sized by source.NameCount(), and BuildCsvText requires that length to
                 // equal the label count.
-                rowExpansion = new double?[source.aqjp()];
-                for (var index = 0; index < source.aqjp(); index++)
+                rowExpansion = new double?[source.NameCount()];
+                for (var index = 0; index < source.NameCount(); index++)
                 {
-                    rowExpansion[index] = source.kpy(index);
+                    rowExpansion[index] = source.GetLowerBound(index);
                 }
             }
 
-            if (source.kqa())
+            if (source.HasUpperBounds())
             {
-                columnExpansion = new double?[source.aqjp()];
-                for (var index = 0; index < source.aqjp(); index++)
+                columnExpansion = new double?[source.NameCount()];
+                for (var index = 0; index < source.NameCount(); index++)
                 {
-                    columnExpansion[index] = source.kpz(index);
+                    columnExpansion[index] = source.GetUpperBound(index);
                 }
             }
 
@@ -920,20 +920,20 @@ namespace Views
             var next = new GridBinder();
             next.SetGrid(demandGrid);
             next.Rows = alda;
-            next.SetColumnHeaders(portion.kpy());
+            next.SetColumnHeaders(portion.GetNames());
             // The explicit delegate types choose which overload of the binder method and of the
             // matrix method group is bound. Removing a cast would make the call ambiguous or bind
             // a different overload.
-            next.SetCellEnabled(new Func<int, int, double>(portion.kpy));
-            next.SetCellEnabled(new Func<int, int, bool>(portion.aqjx));
+            next.SetCellEnabled(new Func<int, int, double>(portion.GetDistance));
+            next.SetCellEnabled(new Func<int, int, bool>(portion.IsAdjacent));
             next.SetCellEnabled(new Func<string, int, DataGridColumn>(CreateTemplateColumn));
             next.SetCellInitializer(new Action<DataGridColumn, int>(ConfigureDemandColumn));
             next.SetCellInitializer(new Action<ODMatrixCellViewModel>(OnDemandCellSelected));
             next.SetTitle(LocalizeString.Create("odspecification"));
             // Expansion getters are passed only when the matrix reports having them. Otherwise
             // null is passed, so no expansion is bound.
-            next.SetCellEnabled(portion.kpz() ? new Func<int, double?>(portion.kpy) : null);
-            next.SetColumnTotalGetter(portion.kqa() ? new Func<int, double?>(portion.kpz) : null);
+            next.SetCellEnabled(portion.HasLowerBounds() ? new Func<int, double?>(portion.GetLowerBound) : null);
+            next.SetColumnTotalGetter(portion.HasUpperBounds() ? new Func<int, double?>(portion.GetUpperBound) : null);
             // BuildMatrixGrid fills aldk and aldl. ClearOdMatrix and the start of this method null
             // them again.
             BuildMatrixGrid(next, out aldk, out aldl);
@@ -993,19 +993,19 @@ namespace Views
             var next = new GridBinder();
             next.SetGrid(ResultGrid);
             next.Rows = aldc;
-            next.SetColumnHeaders(portion.kpy());
-            next.SetCellEnabled(new Func<int, int, double>(portion.kpy));
+            next.SetColumnHeaders(portion.GetNames());
+            next.SetCellEnabled(new Func<int, int, double>(portion.GetDistance));
             next.SetCellEnabled(new Func<string, int, DataGridColumn>(FindColumnByHeader));
             next.SetTitle(LocalizeString.Create("odspecification"));
-            next.SetCellEnabled(portion.kpz() ? new Func<int, double?>(portion.kpy) : null);
-            next.SetColumnTotalGetter(portion.kqa() ? new Func<int, double?>(portion.kpz) : null);
-            next.SetCellEnabled(new Func<double>(portion.aqju));
-            next.SetColumnTotalGetter(new Func<double>(portion.aqjw));
+            next.SetCellEnabled(portion.HasLowerBounds() ? new Func<int, double?>(portion.GetLowerBound) : null);
+            next.SetColumnTotalGetter(portion.HasUpperBounds() ? new Func<int, double?>(portion.GetUpperBound) : null);
+            next.SetCellEnabled(new Func<double>(portion.SumLowerBounds));
+            next.SetColumnTotalGetter(new Func<double>(portion.SumUpperBounds));
             next.SetIsReadOnly(true);
             var total = BuildMatrixGrid(next, out aldn, out aldo);
             ODMEResultMatrixStatus = string.Format(
                 LocalizeString.Create("odmeresultmatrixstatus"),
-                portion.aqjp(),
+                portion.NameCount(),
                 total);
         }
     }

@@ -46,7 +46,7 @@ namespace Views
             // Read-only grids read values through a ClampedValueReader that wraps binder; editable
             // grids use the binder's own value getter.
             System.Func<int, int, double> valueAt = binder.GetIsReadOnly() ? new System.Func<int, int, double>(reader.GetClampedValue) : binder.GetValueGetter();
-            GridColumnFactory.ror(grid, LocalizedStrings.GetString(1924558316), LocalizedStrings.GetString(1924460517), 85d, true, (string)null);
+            GridColumnFactory.AddTextColumn(grid, LocalizedStrings.GetString(1924558316), LocalizedStrings.GetString(1924460517), 85d, true, (string)null);
             // The label column added just above is the first column, so freezing one column keeps
             // the row labels in view while scrolling horizontally.
             grid.FrozenColumnCount = 1;
@@ -58,10 +58,10 @@ namespace Views
                 grid.Columns.Add(dataColumn);
                 binder.GetColumnInitializer()?.Invoke(dataColumn, column);
             }
-            GridColumnFactory.ror(grid, LocalizedStrings.GetString(1924460261), LocalizedStrings.GetString(1924460503), 90d, true, binder.GetTitle());
+            GridColumnFactory.AddTextColumn(grid, LocalizedStrings.GetString(1924460261), LocalizedStrings.GetString(1924460503), 90d, true, binder.GetTitle());
             if (binder.GetRowTotalGetter() != null)
             {
-                GridColumnFactory.ror(grid, LocalizedStrings.GetString(1924460245), LocalizedStrings.GetString(1924625575), 90d, true, LocalizedStrings.GetString(1924566194));
+                GridColumnFactory.AddTextColumn(grid, LocalizedStrings.GetString(1924460245), LocalizedStrings.GetString(1924625575), 90d, true, LocalizedStrings.GetString(1924566194));
             }
             double maxValue = 0d;
             double total = 0d;
@@ -168,7 +168,7 @@ namespace Views
         /// </summary>
         private System.Windows.Controls.DataGridTemplateColumn CreateTemplateColumn(string header, int index)
         {
-            System.Windows.DataTemplate displayTemplate = GridColumnFactory.ror(index, LocalizedStrings.GetString(1924566194), aldr != null && aldr.aqjq() ? LocalizedStrings.GetString(1924460310) : LocalizedStrings.GetString(1924460505), (System.Windows.Data.BindingBase)null);
+            System.Windows.DataTemplate displayTemplate = GridColumnFactory.ror(index, LocalizedStrings.GetString(1924566194), aldr != null && aldr.IsFrozen() ? LocalizedStrings.GetString(1924460310) : LocalizedStrings.GetString(1924460505), (System.Windows.Data.BindingBase)null);
             System.Windows.FrameworkElementFactory panel = new System.Windows.FrameworkElementFactory(typeof(System.Windows.Controls.StackPanel));
             panel.SetValue(System.Windows.Controls.StackPanel.OrientationProperty, System.Windows.Controls.Orientation.Horizontal);
             panel.SetValue(System.Windows.FrameworkElement.HorizontalAlignmentProperty, System.Windows.HorizontalAlignment.Center);
@@ -237,13 +237,13 @@ namespace Views
                 return;
             }
             // A null Value is passed on as 0 through GetValueOrDefault.
-            aldr.kpy(cell.MatrixRow, cell.MatrixColumn, cell.Value.GetValueOrDefault(), cell.IsLocked);
+            aldr.SetEntry(cell.MatrixRow, cell.MatrixColumn, cell.Value.GetValueOrDefault(), cell.IsLocked);
             RefreshMatrixTotals();
         }
 
         /// <summary>
         /// Recomputes every row sum, column sum, the grand total and the shared maximum from
-        /// aldr.kpy, counting negative values as 0. For example, rows (5, -2) and (1, 3) give row
+        /// aldr.GetDistance, counting negative values as 0. For example, rows (5, -2) and (1, 3) give row
         /// sums 5 and 4, column sums 6 and 3, a total of 9 and a maximum of 5. The matrix size
         /// comes from aqjp().
         /// </summary>
@@ -259,7 +259,7 @@ namespace Views
             isLoading2 = true;
             try
             {
-                int size = calibration.aqjp();
+                int size = calibration.NameCount();
                 double maxValue = 0d;
                 double total = 0d;
                 for (int row = 0; row < size; row++)
@@ -267,7 +267,7 @@ namespace Views
                     double rowSum = 0d;
                     for (int column = 0; column < size; column++)
                     {
-                        double value = Math.Max(0d, calibration.kpy(row, column));
+                        double value = Math.Max(0d, calibration.GetDistance(row, column));
                         rowSum = rowSum + value;
                         maxValue = Math.Max(maxValue, value);
                     }
@@ -281,7 +281,7 @@ namespace Views
                     double columnSum = 0d;
                     for (int row = 0; row < size; row++)
                     {
-                        columnSum = columnSum + Math.Max(0d, calibration.kpy(row, column));
+                        columnSum = columnSum + Math.Max(0d, calibration.GetDistance(row, column));
                     }
                     // Column sums are written into aldk's cells by position, so aldk must hold one
                     // cell per matrix column.
@@ -294,14 +294,14 @@ namespace Views
                 {
                     aldk.Sum = (double?)total;
                     // When kpz() is false, the previous Target is kept unchanged.
-                    if (calibration.kpz())
+                    if (calibration.HasLowerBounds())
                     {
-                        aldk.Target = (double?)calibration.aqju();
+                        aldk.Target = (double?)calibration.SumLowerBounds();
                     }
                 }
                 if (aldl != null)
                 {
-                    aldl.Sum = (double?)calibration.aqjw();
+                    aldl.Sum = (double?)calibration.SumUpperBounds();
                 }
                 foreach (VHelper.ODMatrixRowViewModel demandRow in System.Linq.Enumerable.Where(alda, cb => cb.IsDemandRow))
                 {
@@ -320,13 +320,13 @@ namespace Views
         }
 
         /// <summary>
-        /// Cancels an edit when aldr.aqjq() is true, when the row is not a demand row, or when the
+        /// Cancels an edit when aldr.IsFrozen() is true, when the row is not a demand row, or when the
         /// column is not a key in aldd.
         /// </summary>
         private void OnBeginningEdit(object sender, System.Windows.Controls.DataGridBeginningEditEventArgs e)
         {
             VHelper.ODMatrixRowViewModel row = e.Row.Item as VHelper.ODMatrixRowViewModel;
-            bool cancel = aldr != null && aldr.aqjq() || row == null || !row.IsDemandRow || !aldd.ContainsKey(e.Column);
+            bool cancel = aldr != null && aldr.IsFrozen() || row == null || !row.IsDemandRow || !aldd.ContainsKey(e.Column);
             if (cancel)
             {
                 e.Cancel = true;
@@ -360,7 +360,7 @@ namespace Views
             {
                 return false;
             }
-            if (aldr.aqjq())
+            if (aldr.IsFrozen())
             {
                 ODMatrixStatus = LocalizedStrings.GetString(1924461021);
                 return true;
@@ -406,8 +406,8 @@ namespace Views
                 {
                     foreach (VHelper.ODMatrixCellViewModel cell in demandRow.Cells)
                     {
-                        cell.Value = (double?)calibration.kpy(cell.MatrixRow, cell.MatrixColumn);
-                        cell.IsLocked = calibration.aqjx(cell.MatrixRow, cell.MatrixColumn);
+                        cell.Value = (double?)calibration.GetDistance(cell.MatrixRow, cell.MatrixColumn);
+                        cell.IsLocked = calibration.IsAdjacent(cell.MatrixRow, cell.MatrixColumn);
                     }
                 }
             }

@@ -662,7 +662,7 @@ namespace Views
                     return;
                 }
 
-                VHelper.CorridorDemandClass demandClass = value == VHelper.CorridorDemandClass.HOT && HasEligibleDemandPaths() ? VHelper.CorridorDemandClass.HOT : VHelper.CorridorDemandClass.BASE;
+                VHelper.CorridorDemandClass demandClass = value == VHelper.CorridorDemandClass.HOT && HasEligibleDemandPaths() ? VHelper.CorridorDemandClass.HOT : VHelper.CorridorDemandClass.GeneralPurpose;
                 if (SelectedCorridor != null)
                 {
                     demandClassByCorridor[SelectedCorridor] = demandClass;

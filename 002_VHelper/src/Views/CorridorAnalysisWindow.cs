@@ -804,12 +804,12 @@ namespace Views
 
         internal void OnSyncCorridorsClick(object sender, global::System.Windows.RoutedEventArgs e)
         {
-            this.RunNetworkAction(global::RuntimeGuard.Lookup(1924446616), new global::System.Func<global::VHelper.VISSIMNetwork, int>(CorridorAnalysisWindow.DelegateCache.PredicateHost.OriginNodeResiduals), new global::System.Func<global::VHelper.VISSIMNetwork, int, string>(CorridorAnalysisWindow.DelegateCache.PredicateHost.OriginNodeResiduals), new global::System.Action<global::VHelper.VISSIMNetwork>(this.ClearOriginNodeAssignments), global::RuntimeGuard.Lookup(1924446716), global::RuntimeGuard.Lookup(1924446676));
+            this.RunNetworkAction(global::RuntimeGuard.Lookup(1924446616), new global::System.Func<global::VHelper.VISSIMNetwork, int>(CorridorAnalysisWindow.DelegateCache.PredicateHost.OriginNodeResiduals), new global::System.Func<global::VHelper.VISSIMNetwork, int, string>(CorridorAnalysisWindow.DelegateCache.PredicateHost.OriginNodeResiduals), new global::System.Action<global::VHelper.VISSIMNetwork>(this.ClearVehicleInputs), global::RuntimeGuard.Lookup(1924446716), global::RuntimeGuard.Lookup(1924446676));
         }
 
         internal void OnSyncSignalsClick(object sender, global::System.Windows.RoutedEventArgs e)
         {
-            this.RunNetworkAction(global::RuntimeGuard.Lookup(1924446670), new global::System.Func<global::VHelper.VISSIMNetwork, int>(CorridorAnalysisWindow.DelegateCache.PredicateHost.DestinationNodeResiduals), new global::System.Func<global::VHelper.VISSIMNetwork, int, string>(CorridorAnalysisWindow.DelegateCache.PredicateHost.DestinationNodeResiduals), new global::System.Action<global::VHelper.VISSIMNetwork>(this.ClearDestinationNodeAssignments), global::RuntimeGuard.Lookup(1924446509), global::RuntimeGuard.Lookup(1924446479));
+            this.RunNetworkAction(global::RuntimeGuard.Lookup(1924446670), new global::System.Func<global::VHelper.VISSIMNetwork, int>(CorridorAnalysisWindow.DelegateCache.PredicateHost.DestinationNodeResiduals), new global::System.Func<global::VHelper.VISSIMNetwork, int, string>(CorridorAnalysisWindow.DelegateCache.PredicateHost.DestinationNodeResiduals), new global::System.Action<global::VHelper.VISSIMNetwork>(this.ClearStaticRoutings), global::RuntimeGuard.Lookup(1924446509), global::RuntimeGuard.Lookup(1924446479));
         }
 
         /// <summary>

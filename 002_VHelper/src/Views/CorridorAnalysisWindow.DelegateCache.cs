@@ -1,0 +1,37 @@
+/*
+ * Lost bodies of the window's lambda cache, written from their call sites: the three network
+ * clean-up buttons count what they would delete (vehicle compositions, vehicle inputs, static
+ * routing decisions: the three clearers ClearCompositions, ClearVehicleInputs and
+ * ClearStaticRoutings, in the buttons' order) and name it in the confirmation prompt; a demand
+ * path is eligible for the HOT demand class when it is an express-lane path.
+ */
+using System.Linq;
+using VHelper;
+
+namespace Views
+{
+    public sealed partial class CorridorAnalysisWindow
+    {
+        private sealed partial class DelegateCache
+        {
+            internal int TargetMatrixResiduals(VISSIMNetwork network) => network.VehicleCompositions?.Count ?? 0;
+
+            internal string TargetMatrixResiduals(VISSIMNetwork network, int count) => count == 1 ? "vehicle composition" : "vehicle compositions";
+
+            internal int OriginNodeResiduals(VISSIMNetwork network) => network.VehicleInputs?.Count ?? 0;
+
+            internal string OriginNodeResiduals(VISSIMNetwork network, int count) => count == 1 ? "vehicle input" : "vehicle inputs";
+
+            internal int DestinationNodeResiduals(VISSIMNetwork network) => network.StaticRoutingDecisions?.Count ?? 0;
+
+            internal string DestinationNodeResiduals(VISSIMNetwork network, int count) => count == 1 ? "static routing decision" : "static routing decisions";
+
+            internal bool IsEligiblePath(FreewayPathDefinition path) => path != null && path.PathType == FreewayPathType.ExpressLanes;
+
+            /// <summary>
+            /// An arterial corridor's HOT demand needs an express-lane path in any corridor.
+            /// </summary>
+            internal bool IsEligibleCorridor(FreewayCorridorDefinition corridor) => corridor?.Paths != null && corridor.Paths.Any(IsEligiblePath);
+        }
+    }
+}
