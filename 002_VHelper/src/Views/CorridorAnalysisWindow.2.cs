@@ -111,9 +111,9 @@ namespace Views
 				error = ((demandClass == CorridorDemandClass.HOT) ? RuntimeGuard.Lookup(1924447405) : RuntimeGuard.Lookup(1924447100));
 				return false;
 			}
-			// onlyConverged is false here, so a non-converged record is accepted, unlike in
+			// The fingerprint is not required here, so a non-converged record is accepted, unlike in
 			// BuildOdmeResults.
-			CorridorODMEResultRecord record = FindMatchingResult(demandClass, onlyConverged: false, allowIterationBreak: false);
+			CorridorODMEResultRecord record = FindMatchingResult(demandClass, false, false);
 			if (record == null)
 			{
 				error = string.Format(CultureInfo.InvariantCulture, RuntimeGuard.Lookup(1924447464), (object)GetDemandClassName(demandClass), (object)VHelperFile.WorkingPeriodStartTime, (object)GetEndTime());
@@ -137,7 +137,7 @@ namespace Views
 			}
 			// Only the zones targeted for this demand class are matched against the record; the
 			// out list replaces the empty one created above.
-			if (!CorridorZoneUtils.TryResolveZones(record, GetZonesForDemandClass(demandClass, targetedOnly: true), out list, out error))
+			if (!CorridorZoneUtils.TryResolveZones(record, GetZonesForDemandClass(demandClass, true), out list, out error))
 			{
 				return false;
 			}
@@ -186,7 +186,7 @@ namespace Views
 				error = RuntimeGuard.Lookup(1924404506);
 				return false;
 			}
-			generalRecord = FindMatchingResult(CorridorDemandClass.GeneralPurpose, onlyConverged: false, allowIterationBreak: false);
+			generalRecord = FindMatchingResult(CorridorDemandClass.GeneralPurpose, false, false);
 			if (generalRecord == null)
 			{
 				error = string.Format(CultureInfo.InvariantCulture, RuntimeGuard.Lookup(1924447714), (object)VHelperFile.WorkingPeriodStartTime, (object)GetEndTime());
@@ -194,7 +194,7 @@ namespace Views
 			}
 			// The HOT lookup allows an iteration break only when no eligible demand paths exist,
 			// and a null HOT record is not an error.
-			CorridorODMEResultRecord record = FindMatchingResult(CorridorDemandClass.HOT, onlyConverged: false, !HasEligibleDemandPaths());
+			CorridorODMEResultRecord record = FindMatchingResult(CorridorDemandClass.HOT, false, !HasEligibleDemandPaths());
 			if (!LoadCorridorZones(showMessageWhenFail: false))
 			{
 				error = RuntimeGuard.Lookup(1924447548);
@@ -405,7 +405,7 @@ namespace Views
 			{
 				try
 				{
-					list = CreateOdmeRunner().ArterialTurnRows(GetZonesForDemandClass(CorridorDemandClass.GeneralPurpose, targetedOnly: true), alee);
+					list = CreateOdmeRunner().ArterialTurnRows(GetZonesForDemandClass(CorridorDemandClass.GeneralPurpose, true), alee);
 				}
 				catch (InvalidOperationException ex)
 				{
@@ -578,7 +578,7 @@ namespace Views
 				ResultRecords = BuildOdmeResults(null);
 				alci = false;
 				customStatus = null;
-				ShowResultWindow(initializeReporters: true);
+				ShowResultWindow(true);
 				ApplyCountDifferences();
 			}
 			catch (Exception ex)
@@ -601,7 +601,7 @@ namespace Views
 				throw new InvalidOperationException(RuntimeGuard.Lookup(1924432309));
 			}
 			List<SequenceMatcher> list = GetOdmeResultsForDisplay();
-			list.AddRange(CreateOdmeRunner().BuildArterialSeed(GetZonesForDemandClass(CorridorDemandClass.GeneralPurpose, targetedOnly: true), alee).goa);
+			list.AddRange(CreateOdmeRunner().BuildArterialSeed(GetZonesForDemandClass(CorridorDemandClass.GeneralPurpose, true), alee).goa);
 			Dictionary<CorridorDemandClass, double[]> dictionary = new Dictionary<CorridorDemandClass, double[]>();
 			Dictionary<CorridorDemandClass, MatrixResult> dictionary2 = new Dictionary<CorridorDemandClass, MatrixResult>();
 			CorridorDemandClass[] array = new CorridorDemandClass[2]
@@ -618,7 +618,7 @@ namespace Views
 					dictionary[corridorDemandClass] = new double[list.Count];
 					continue;
 				}
-				CorridorODMEResultRecord corridorODMEResultRecord = FindMatchingResult(corridorDemandClass, onlyConverged: true, allowIterationBreak: true);
+				CorridorODMEResultRecord corridorODMEResultRecord = FindMatchingResult(corridorDemandClass, true, true);
 				if (corridorODMEResultRecord == null || !corridorODMEResultRecord.Converged || !IsResultValidFor(corridorODMEResultRecord, true) || !CorridorOdmeApplier.TryReadDemandMatrix(corridorODMEResultRecord, out var values, out _))
 				{
 					throw new InvalidOperationException(RuntimeGuard.Lookup(1924432285));
@@ -653,7 +653,7 @@ namespace Views
 				{
 					if (corridorDemandClass != CorridorDemandClass.HOT || HasEligibleDemandPaths())
 					{
-						CorridorODMEResultRecord corridorODMEResultRecord = FindMatchingResult(corridorDemandClass, onlyConverged: true, allowIterationBreak: true);
+						CorridorODMEResultRecord corridorODMEResultRecord = FindMatchingResult(corridorDemandClass, true, true);
 						if (corridorODMEResultRecord == null || !corridorODMEResultRecord.Converged || !IsResultValidFor(corridorODMEResultRecord, true) || !CorridorOdmeApplier.TryReadDemandMatrix(corridorODMEResultRecord, out _, out _))
 						{
 							return false;
@@ -674,7 +674,7 @@ namespace Views
 		/// </summary>
 		private List<NetworkElement> GetDemandZoneRecords(CorridorODMEResultRecord record)
 		{
-			return CorridorZoneUtils.ResolveZonesForRecord(record, GetZonesForDemandClass(record.DemandClass, targetedOnly: true));
+			return CorridorZoneUtils.ResolveZonesForRecord(record, GetZonesForDemandClass(record.DemandClass, true));
 		}
 
 		/// <summary>
@@ -684,7 +684,7 @@ namespace Views
 		/// </summary>
 		private string BuildReportText()
 		{
-			List<NetworkElement> odZones = GetDisplayZones(showMessageWhenFail: false);
+			List<NetworkElement> odZones = GetDisplayZones(false);
 			ReapplyOdmeResults();
 			string result = CorridorReport.BuildFullReport(odZones, alee, HasEligibleDemandPaths, albg, albl, GetNetwork(), Corridors, albi, albj, connectorRecords, SelectedCorridor?.ArterialObservedFlows, ArterialTurnMovementRows);
 			return result;
@@ -697,7 +697,7 @@ namespace Views
 		/// </summary>
 		private MatrixResult BuildHotDemandSnapshot()
 		{
-			CorridorODMEResultRecord corridorODMEResultRecord = FindMatchingResult(CorridorDemandClass.HOT, onlyConverged: true, allowIterationBreak: true);
+			CorridorODMEResultRecord corridorODMEResultRecord = FindMatchingResult(CorridorDemandClass.HOT, true, true);
 			if (corridorODMEResultRecord == null || corridorODMEResultRecord.ArterialSourceSignature != albm || !IsResultValidFor(corridorODMEResultRecord, true) || !CorridorOdmeApplier.TryReadDemandMatrix(corridorODMEResultRecord, out var values, out _))
 			{
 				throw new InvalidOperationException(RuntimeGuard.Lookup(1924432173));

@@ -95,7 +95,7 @@ namespace Views
 
             // A failure here passes the applier's own message out through e and stops before any
             // group is built.
-            if (!CorridorOdmeApplier.TryBuildRowTotals(a, CorridorODZones, out var representativeZoneCoefficients, out e))
+            if (!CorridorOdmeApplier.TryBuildRowTotals(a, CorridorODZones, out var representativeZoneCoefficients, out e, false))
             {
                 return false;
             }
@@ -108,7 +108,7 @@ namespace Views
                 BuildHotDemandSnapshot() != null)
             {
                 var hot = VHelperFile.GetCorridorODMEResult(a.CorridorId, CorridorDemandClass.HOT, a.StartTime, a.EndTime);
-                if (hot != null && !CorridorOdmeApplier.TryBuildRowTotals(hot, CorridorODZones, out hotZoneCoefficients, out _))
+                if (hot != null && !CorridorOdmeApplier.TryBuildRowTotals(hot, CorridorODZones, out hotZoneCoefficients, out _, false))
                 {
                     hotZoneCoefficients = null;
                 }
@@ -146,7 +146,7 @@ namespace Views
                             generalPurposeResult,
                             corridor.Value,
                             out var gpZoneCoefficients,
-                            out e))
+                            out e, false))
                     {
                         e = string.Format(
                             CultureInfo.InvariantCulture,
@@ -921,18 +921,16 @@ namespace Views
             next.SetGrid(demandGrid);
             next.Rows = alda;
             next.SetColumnHeaders(portion.GetNames());
-            // The explicit delegate types choose which overload of the binder method and of the
-            // matrix method group is bound. Removing a cast would make the call ambiguous or bind
-            // a different overload.
-            next.SetCellEnabled(new Func<int, int, double>(portion.GetDistance));
+            // The explicit delegate types choose which overload of the matrix method group is bound.
+            next.SetValueGetter(new Func<int, int, double>(portion.GetDistance));
             next.SetCellEnabled(new Func<int, int, bool>(portion.IsAdjacent));
-            next.SetCellEnabled(new Func<string, int, DataGridColumn>(CreateTemplateColumn));
-            next.SetCellInitializer(new Action<DataGridColumn, int>(ConfigureDemandColumn));
-            next.SetCellInitializer(new Action<ODMatrixCellViewModel>(OnDemandCellSelected));
+            next.SetColumnFactory(new Func<string, int, DataGridColumn>(CreateTemplateColumn));
+            next.SetColumnInitializer(new Action<DataGridColumn, int>(SetColumnIndex));
+            next.SetCellInitializer(new Action<ODMatrixCellViewModel>(SubscribeCell));
             next.SetTitle(LocalizeString.Create("odspecification"));
             // Expansion getters are passed only when the matrix reports having them. Otherwise
             // null is passed, so no expansion is bound.
-            next.SetCellEnabled(portion.HasLowerBounds() ? new Func<int, double?>(portion.GetLowerBound) : null);
+            next.SetRowTotalGetter(portion.HasLowerBounds() ? new Func<int, double?>(portion.GetLowerBound) : null);
             next.SetColumnTotalGetter(portion.HasUpperBounds() ? new Func<int, double?>(portion.GetUpperBound) : null);
             // BuildMatrixGrid fills aldk and aldl. ClearOdMatrix and the start of this method null
             // them again.
@@ -961,8 +959,8 @@ namespace Views
             next.SetGrid(FeasibilityMatrixGrid);
             next.Rows = aldb;
             next.SetColumnHeaders(aldp);
-            next.SetCellEnabled(new Func<int, int, double>((row, column) => values[row, column]));
-            next.SetCellEnabled(new Func<string, int, DataGridColumn>(CreateTemplateColumn));
+            next.SetValueGetter(new Func<int, int, double>((row, column) => values[row, column]));
+            next.SetColumnFactory(new Func<string, int, DataGridColumn>(CreateTemplateColumn));
             next.SetTitle(LocalizeString.Create("odspecification"));
             // The feasibility grid is read-only, and no expansion or total getters are passed to
             // it.
@@ -972,7 +970,7 @@ namespace Views
 
         /// <summary>
         /// Unlike the OD grid, this grid uses FindColumnByHeader to make columns and is always
-        /// read-only. The status reports aqjp() and the total that BuildMatrixGrid returns,
+        /// read-only. The status reports NameCount() and the total that BuildMatrixGrid returns,
         /// formatted with the current culture.
         /// </summary>
         private void RefreshResultGrid()
@@ -994,13 +992,13 @@ namespace Views
             next.SetGrid(ResultGrid);
             next.Rows = aldc;
             next.SetColumnHeaders(portion.GetNames());
-            next.SetCellEnabled(new Func<int, int, double>(portion.GetDistance));
-            next.SetCellEnabled(new Func<string, int, DataGridColumn>(FindColumnByHeader));
+            next.SetValueGetter(new Func<int, int, double>(portion.GetDistance));
+            next.SetColumnFactory(new Func<string, int, DataGridColumn>(FindColumnByHeader));
             next.SetTitle(LocalizeString.Create("odspecification"));
-            next.SetCellEnabled(portion.HasLowerBounds() ? new Func<int, double?>(portion.GetLowerBound) : null);
+            next.SetRowTotalGetter(portion.HasLowerBounds() ? new Func<int, double?>(portion.GetLowerBound) : null);
             next.SetColumnTotalGetter(portion.HasUpperBounds() ? new Func<int, double?>(portion.GetUpperBound) : null);
-            next.SetCellEnabled(new Func<double>(portion.SumLowerBounds));
-            next.SetColumnTotalGetter(new Func<double>(portion.SumUpperBounds));
+            next.SetGrandTotalGetter(new Func<double>(portion.SumLowerBounds));
+            next.SetMaxValueGetter(new Func<double>(portion.SumUpperBounds));
             next.SetIsReadOnly(true);
             var total = BuildMatrixGrid(next, out aldn, out aldo);
             ODMEResultMatrixStatus = string.Format(
