@@ -87,15 +87,16 @@ internal sealed partial class CorridorAnalyzer
     }
 
     /// <summary>
-    /// The result part of the status text: the iteration count and the smallest and largest
-    /// difference the run ended with, then its first error when it has one.
+    /// The result part of the status text: the iteration count and the largest absolute and
+    /// relative count difference the run ended with (Run keeps them as the result's minimum and
+    /// maximum), then its first error when it has one.
     /// </summary>
     internal static string DescribeResult(AnalysisResult result)
     {
         if (result == null)
             return string.Empty;
         string text = " " + result.GetCount().ToString(CultureInfo.CurrentCulture) + (result.GetCount() == 1 ? " iteration" : " iterations")
-                      + ", differences " + result.GetMinimum().ToString("N2", CultureInfo.CurrentCulture) + " to " + result.GetMaximum().ToString("N2", CultureInfo.CurrentCulture) + ".";
+                      + ", largest count difference " + result.GetMinimum().ToString("N2", CultureInfo.CurrentCulture) + " (relative " + result.GetMaximum().ToString("P1", CultureInfo.CurrentCulture) + ").";
         if (!result.IsValid)
             text += " " + result.GetErrors()[0];
         return text;
