@@ -753,7 +753,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// </summary>
     internal bool IsInCorridor(RoutePlanBundle bundle)
     {
-      return bundle?.GetPlan()?.GetCorridor() != null && bundle.GetPlan().GetCorridor().Id == this.section.GetSourceId();
+      return bundle?.GetPlan()?.GetEntryPath() != null && bundle.GetPlan().GetEntryPath().Id == this.section.GetSourceId();
     }
   }
 

@@ -33,7 +33,7 @@ namespace Views {
             var f = GetNetwork();
             // The chain yields null when there is no network, no built corridor or no
             // general-purpose path; it takes the first general-purpose path only.
-            var g = f == null ? null : new CorridorPathBuilder(f).BuildCorridor(SelectedCorridor)?.Paths?.FirstOrDefault(h => h.PathType == VHelper.FreewayPathType.GeneralPurpose);
+            var g = f == null ? null : new CorridorPathBuilder(f).BuildCorridor(SelectedCorridor)?.Paths?.FirstOrDefault(h => h.IsGeneralPurpose());
             if (g != null) {
                 var i = LinkConnectorQueries.GetDistinctConnectorIds(f);
                 // Falls back to the full link connector id list when no distinct connector ids are
@@ -233,14 +233,14 @@ namespace Views {
         }
         internal void RefreshNetworkRows() {
             // The window start falls back to 0 when no project file is open.
-            int b = VHelperFile?.WorkingPeriodStartTime ?? 00; string c = GetEndTime();
+            int b = VHelperFile?.WorkingPeriodStartTime ?? 00; int c = GetEndTime();
             var d = Corridors.ToList();
             // Corridors without a stored name string map to an empty string.
             albu = GetCorridorModel().BuildNetworkRows(d, g => corridorNames.TryGetValue(g, out string h) ? h : string.Empty, e => corridorNameFilter).ToList();
             NotifyPropertyChanged("CorridorNetworkRows");
             // The counts come from the corridor types. For example, 3 freeway and 2 arterial
-            // corridors with start 420 and end "08:00" give "3 segments (2 from freeway mainline).
-            // Window 420, 08:00."
+            // corridors with start 420 and end 4020 give "3 segments (2 from freeway mainline).
+            // Window 420, 4020."
             SelectNetworkRow(); CorridorNetworkSummary = string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0} segments ({1} from freeway mainline). Window {2}, {3}.", d.Count(g => g.CorridorType == VHelper.CorridorType.Freeway), d.Count(g => g.CorridorType == VHelper.CorridorType.Arterial), b, c);
         }
         /// <summary>
@@ -254,7 +254,7 @@ namespace Views {
         /// enabled. For example, a freeway with a HOT path whose HOT run is disabled gives "GP +
         /// HOT disabled"; with no project file the label is empty.
         /// </summary>
-        private string BuildDemandLabel(VHelper.FreewayCorridorDefinition a, int b, int c) { if (VHelperFile == null) return string.Empty; Func<VHelper.CorridorDemandClass, string, string> d = (e, n) => (VHelperFile.GetOptionalODMERun(a.Id, string.Empty, b, c, e)?.Enabled ?? true) ? n : null; var f = d(VHelper.CorridorDemandClass.GeneralPurpose, "GP"); var g = d(VHelper.CorridorDemandClass.HOT, "HOT"); bool h = a.CorridorType != VHelper.CorridorType.Arterial && a.Paths.Any(p => p.PathType == VHelper.FreewayPathType.HOV || p.PathType == VHelper.FreewayPathType.HOT); var i = new System.Collections.Generic.List<string> { f ?? "GP skipped" }; if (g != null) i.Add(g); else if (h) i.Add("HOT disabled"); return string.Join(" + ", i); }
+        private string BuildDemandLabel(VHelper.FreewayCorridorDefinition a, int b, int c) { if (VHelperFile == null) return string.Empty; Func<VHelper.CorridorDemandClass, string, string> d = (e, n) => (VHelperFile.GetOptionalODMERun(a.Id, string.Empty, b, c, e)?.Enabled ?? true) ? n : null; var f = d(VHelper.CorridorDemandClass.GeneralPurpose, "GP"); var g = d(VHelper.CorridorDemandClass.HOT, "HOT"); bool h = a.CorridorType != VHelper.CorridorType.Arterial && a.Paths.Any(p => p.PathType == VHelper.FreewayPathType.ExpressLanes); var i = new System.Collections.Generic.List<string> { f ?? "GP skipped" }; if (g != null) i.Add(g); else if (h) i.Add("HOT disabled"); return string.Join(" + ", i); }
         /// <summary>
         /// When alci is set, each corridor gets the records whose avoz is null or equals that
         /// corridor, and only when there is at least one such record. Otherwise the selected

@@ -287,7 +287,7 @@ namespace Views {
             }
 
             List<FreewaySegment> segments = GetNetworkSession().GetCache().GetItems()
-                .Select(segment => segment.ToFreewaySegment()).ToList();
+                .Select(segment => segment.GetSegment()).ToList();
             var dialog = new SegmentInputDialog(
                 GetNetworkSession().GetCache().GetItems(),
                 corridor.Bottleneck.AdjustmentsBySegmentIndex(pathIndex.Value, segments)) {
@@ -342,7 +342,7 @@ namespace Views {
                 ? new Dictionary<int, FactorSet>()
                 : corridor.Bottleneck.AdjustmentsBySegmentIndex(
                     pathIndex.Value,
-                    GetNetworkSession().GetCache().GetItems().Select(segment => segment.ToFreewaySegment()).ToList());
+                    GetNetworkSession().GetCache().GetItems().Select(segment => segment.GetSegment()).ToList());
         }
 
         /// <summary>
