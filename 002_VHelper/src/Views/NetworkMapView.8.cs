@@ -184,7 +184,7 @@ namespace Views
 
         private sealed class HitTestContext
         {
-            public Point Point;
+            public Point Location;
 
             internal bool ContainsPoint(System.Tuple<long, System.Collections.Generic.List<System.Windows.Point>, string> shape)
             {
@@ -381,7 +381,7 @@ namespace Views
         {
             public NetworkMapView Owner;
 
-            public Point Point;
+            public Point Location;
 
             public double Tolerance;
 
@@ -389,7 +389,7 @@ namespace Views
             {
                 VISSIMLinkConnector connector = Owner.CurrentNetwork().GetRoad(item.GetSegmentId());
                 Vector offset;
-                return connector != null && (offset = LinkLocation.rce(connector, item.Distance) - Point).Length <= Tolerance;
+                return connector != null && (offset = LinkLocation.rce(connector, item.Distance) - Location).Length <= Tolerance;
             }
         }
 
