@@ -24,6 +24,8 @@ using Shapes = System.Windows.Shapes;
 
 namespace Views
 {
+    // The map's option list items are the option view model (the global OptionItem is another class).
+    using OptionItem = global::OptionViewModel;
     public sealed partial class NetworkMapView : UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
     {
         private void HandleKeyNavigation(object? sender, System.Windows.Input.KeyEventArgs e)
@@ -315,9 +317,9 @@ namespace Views
             RelayoutPanels();
         }
 
-        private OptionItem ResolveItemInfo(ItemDescriptor descriptor, int index) => this.CreateItem(descriptor, index > 0 && this.groupedItemTypes.Contains(descriptor.Type));
+        private OptionItem ResolveItemInfo(ItemDescriptor descriptor, int index) => this.CreateItem(descriptor, index > 0 && defaultKinds.Contains(descriptor.Type));
 
-        private ButtonInfo GetRadioSetting(RadioButton button) => this.radioButtonSettings[button];
+        private ButtonInfo GetRadioSetting(RadioButton button) => this.radioSettings[button];
 
         private OptionItem ResolveItem(ItemDescriptor descriptor) => this.CreateItem(descriptor, false);
 

@@ -268,9 +268,9 @@ namespace Views
 
         private async Task RunInitializationAsync()
         {
-            if (tbAddr == null) return;
+            if (InputBox == null) return;
 
-            string queryText = tbAddr.Text.Trim();
+            string queryText = InputBox.Text.Trim();
             if (string.IsNullOrEmpty(queryText)) return;
 
             try

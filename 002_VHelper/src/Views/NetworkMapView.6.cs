@@ -10,6 +10,8 @@ using VHelper;
 
 namespace Views
 {
+    // The map's option list items are the option view model (the global OptionItem is another class).
+    using OptionItem = global::OptionViewModel;
     public sealed partial class NetworkMapView : UserControl
     {
         private void AssignToolTips()
@@ -506,7 +508,7 @@ namespace Views
                 NetworkMapView.SubscribeItems(entry.Items);
             }
             this.itemsPanel.Visibility = ((list.Count > 0 && !this.IsInfoVisible()) ? Visibility.Visible : Visibility.Collapsed);
-            this.itemsToggle.Visibility = ((list.Count > 0 && !this.IsInfoVisible()) ? Visibility.Visible : Visibility.Collapsed);
+            this.ToolsToggle.Visibility = ((list.Count > 0 && !this.IsInfoVisible()) ? Visibility.Visible : Visibility.Collapsed);
             if (list.Count == 0)
             {
                 this.itemsPopup.IsOpen = false;
@@ -529,7 +531,7 @@ namespace Views
             subscriber.Items = a;
             foreach (OptionItem item in subscriber.Items)
             {
-                item.qvz(subscriber.Handler ?? (subscriber.Handler = new EventHandler(subscriber.CollapseItems)));
+                item.AddExpandedHandler(subscriber.Handler ?? (subscriber.Handler = new EventHandler(subscriber.CollapseItems)));
             }
         }
     }

@@ -6,49 +6,51 @@ using System.Windows.Controls;
 using System.Windows.Media;
 
 namespace Views {
+    // The map's option list items are the option view model (the global OptionItem is another class).
+    using OptionItem = global::OptionViewModel;
     public sealed partial class NetworkMapView : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
         private void RelayoutPanels() {
-            if (xot == null || xoy || !this.IsLoaded) {
+            if (layerEntries == null || xoy || !this.IsLoaded) {
                 return;
             }
 
             xoy = true;
             try {
-                double leftWidth = xsq.ActualWidth + xsq.Margin.Left + xsq.Margin.Right;
-                double rightMargin = xsi.Margin.Right;
+                double leftWidth = infoPanel.ActualWidth + infoPanel.Margin.Left + infoPanel.Margin.Right;
+                double rightMargin = legendPanel.Margin.Right;
                 FitLayersToWidth(this.ActualWidth - leftWidth - rightMargin);
-                xpz.Margin = new Thickness(leftWidth, 8, rightMargin, 0);
-                double topMargin = xqa.Visibility == System.Windows.Visibility.Visible ? 8 + MeasureToolbarHeight() + 6 : 8;
-                xsi.Margin = new Thickness(xsi.Margin.Left, topMargin, rightMargin, 0);
+                ToolbarPanel.Margin = new Thickness(leftWidth, 8, rightMargin, 0);
+                double topMargin = ToolbarBorder.Visibility == System.Windows.Visibility.Visible ? 8 + MeasureToolbarHeight() + 6 : 8;
+                legendPanel.Margin = new Thickness(legendPanel.Margin.Left, topMargin, rightMargin, 0);
                 LayoutDropdown();
-                if (xox != null && xox.Panel.Visibility != System.Windows.Visibility.Visible) {
-                    xsb.IsOpen = false;
+                if (activeLayerEntry != null && activeLayerEntry.Panel.Visibility != System.Windows.Visibility.Visible) {
+                    groupPopup.IsOpen = false;
                 }
             } finally {
                 xoy = false;
             }
         }
         private void LayoutDropdown() {
-            double centerWidth = System.Math.Max(0, ActualWidth - xpz.Margin.Left - xpz.Margin.Right);
-            double availableRightSideWidth = xsi.IsVisible && xsi.ActualWidth > 0 ? 2 * (ActualWidth - xpz.Margin.Right - xsi.ActualWidth - (xpz.Margin.Left + centerWidth / 2)) - 16 : centerWidth;
+            double centerWidth = System.Math.Max(0, ActualWidth - ToolbarPanel.Margin.Left - ToolbarPanel.Margin.Right);
+            double availableRightSideWidth = legendPanel.IsVisible && legendPanel.ActualWidth > 0 ? 2 * (ActualWidth - ToolbarPanel.Margin.Right - legendPanel.ActualWidth - (ToolbarPanel.Margin.Left + centerWidth / 2)) - 16 : centerWidth;
             bool canFitBelowTime = availableRightSideWidth >= 320;
-            xse.MaxWidth = System.Math.Min(720, canFitBelowTime ? availableRightSideWidth : centerWidth);
-            xse.Margin = new Thickness(0, canFitBelowTime ? 6 : 6 + xsi.ActualHeight + 6, 0, 0);
+            InfoCard.MaxWidth = System.Math.Min(720, canFitBelowTime ? availableRightSideWidth : centerWidth);
+            InfoCard.Margin = new Thickness(0, canFitBelowTime ? 6 : 6 + legendPanel.ActualHeight + 6, 0, 0);
         }
         private double MeasureToolbarHeight() {
-            xqa.Measure(new System.Windows.Size(double.PositiveInfinity, double.PositiveInfinity));
-            return xqa.DesiredSize.Height;
+            ToolbarBorder.Measure(new System.Windows.Size(double.PositiveInfinity, double.PositiveInfinity));
+            return ToolbarBorder.DesiredSize.Height;
         }
         private bool FitLayersToWidth(double maximumOutlookBarWidth) {
-            foreach (LayerEntry item in xot) {
+            foreach (LayerEntry item in layerEntries) {
                 SetLayerVisibility(item, false);
             }
 
-            if (xqc.Visibility != System.Windows.Visibility.Visible) {
+            if (itemsPanel.Visibility != System.Windows.Visibility.Visible) {
                 return true;
             }
 
-            foreach (LayerEntry item in System.Linq.Enumerable.Reverse(xot)) {
+            foreach (LayerEntry item in System.Linq.Enumerable.Reverse(layerEntries)) {
                 if (MeasureToolbarWidth() <= maximumOutlookBarWidth) {
                     return true;
                 }
@@ -59,42 +61,42 @@ namespace Views {
             return MeasureToolbarWidth() <= maximumOutlookBarWidth;
         }
         private double MeasureToolbarWidth() {
-            xqa.Measure(new System.Windows.Size(double.PositiveInfinity, double.PositiveInfinity));
-            return xqa.DesiredSize.Width;
+            ToolbarBorder.Measure(new System.Windows.Size(double.PositiveInfinity, double.PositiveInfinity));
+            return ToolbarBorder.DesiredSize.Width;
         }
         private void SetLayerVisibility(LayerEntry item, bool value) {
             item.Overlay.Visibility = value ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
             item.Panel.Visibility = value ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
             for (System.Windows.DependencyObject property = item.Overlay; property != null; property = System.Windows.Media.VisualTreeHelper.GetParent(property)) {
                 (property as System.Windows.UIElement)?.InvalidateMeasure();
-                if (property == xqa) {
+                if (property == ToolbarBorder) {
                     break;
                 }
             }
         }
         private void OnLayerItemClicked(object sender, System.Windows.RoutedEventArgs e) {
-            LayerEntry item = System.Linq.Enumerable.FirstOrDefault(xot, entry => ReferenceEquals(entry.FirstRadio, sender));
+            LayerEntry item = System.Linq.Enumerable.FirstOrDefault(layerEntries, entry => ReferenceEquals(entry.FirstRadio, sender));
             if (item != null) {
                 OnToolSelected(item.FirstRadio, e);
             }
         }
         private void OnLayerRadioChecked(object sender, System.Windows.RoutedEventArgs e) {
-            LayerEntry item = System.Linq.Enumerable.FirstOrDefault(xot, entry => ReferenceEquals(entry.Panel, sender));
+            LayerEntry item = System.Linq.Enumerable.FirstOrDefault(layerEntries, entry => ReferenceEquals(entry.Panel, sender));
             if (item == null) {
                 return;
             }
 
-            if (ReferenceEquals(xox, item) && (System.DateTime.UtcNow - xow).TotalMilliseconds < 250) {
+            if (ReferenceEquals(activeLayerEntry, item) && (System.DateTime.UtcNow - lastLayerToggleReset).TotalMilliseconds < 250) {
                 item.SecondToggle.IsChecked = false;
                 return;
             }
 
             ClearExpandedOptions();
-            xox = item;
-            xsc.Text = item.Filter;
-            xsd.ItemsSource = item.Items;
-            xsb.PlacementTarget = item.Panel;
-            xsb.IsOpen = true;
+            activeLayerEntry = item;
+            InfoPopupTitle.Text = item.Filter;
+            InfoPopupItems.ItemsSource = item.Items;
+            groupPopup.PlacementTarget = item.Panel;
+            groupPopup.IsOpen = true;
             item.SecondToggle.IsChecked = true;
         }
         private void OnOptionButtonClick(object sender, System.Windows.RoutedEventArgs e) {
@@ -107,31 +109,31 @@ namespace Views {
                 return;
             }
 
-            xsv.IsOpen = false;
-            xsb.IsOpen = false;
+            itemsPopup.IsOpen = false;
+            groupPopup.IsOpen = false;
             OnToolSelected(choice, e);
         }
         internal void ClearExpandedOptions() {
-            foreach (OptionItem item in (xsw.ItemsSource as IEnumerable<OptionItem>) ?? Enumerable.Empty<OptionItem>()) {
+            foreach (OptionItem item in (itemsList.ItemsSource as IEnumerable<OptionItem>) ?? Enumerable.Empty<OptionItem>()) {
                 item.Option.hdc();
             }
         }
         internal void ShowToolsMenu() {
-            if (xsu.Visibility != System.Windows.Visibility.Visible) {
+            if (ToolsToggle.Visibility != System.Windows.Visibility.Visible) {
                 return;
             }
 
-            xsv.IsOpen = true;
-            xsu.IsChecked = true;
+            itemsPopup.IsOpen = true;
+            ToolsToggle.IsChecked = true;
         }
         private void OnToolsToggleClick(object sender, System.Windows.RoutedEventArgs e) {
-            if ((System.DateTime.UtcNow - xoq).TotalMilliseconds < 250) {
-                xsu.IsChecked = false;
+            if ((System.DateTime.UtcNow - lastToolsToggleReset).TotalMilliseconds < 250) {
+                ToolsToggle.IsChecked = false;
                 return;
             }
 
-            xsv.IsOpen = !xsv.IsOpen;
-            xsu.IsChecked = xsv.IsOpen;
+            itemsPopup.IsOpen = !itemsPopup.IsOpen;
+            ToolsToggle.IsChecked = itemsPopup.IsOpen;
         }
         private void OnGroupExpanderClick(object sender, System.Windows.RoutedEventArgs e) {
             if ((sender as FrameworkElement)?.DataContext is OptionItem group) {
@@ -139,27 +141,27 @@ namespace Views {
             }
         }
         private void OnFilterPopupClosed(object sender, System.Windows.RoutedEventArgs e) {
-            xsv.IsOpen = false;
+            itemsPopup.IsOpen = false;
             xos?.Invoke(this, System.EventArgs.Empty);
         }
         private void OnMapPopupClosed(object sender, System.Windows.RoutedEventArgs e) {
-            xsv.IsOpen = false;
+            itemsPopup.IsOpen = false;
             xor?.Invoke(this, System.EventArgs.Empty);
         }
         private void OnToolSelected(object sender, System.Windows.RoutedEventArgs e) {
-            if (ReferenceEquals(sender, xqu)) {
+            if (ReferenceEquals(sender, routingDecisionsRadio)) {
                 if (IsRouteModeActive() && GetCurrentMode() == EditMode2.Element) {
                     EndEditMode();
                 } else {
                     BeginEditMode(EditMode2.Element);
                 }
-            } else if (ReferenceEquals(sender, xqd)) {
+            } else if (ReferenceEquals(sender, linkConnectorsRadio)) {
                 if (IsEditing()) {
                     StopEditing();
                 } else {
                     StartEditing();
                 }
-            } else if (ReferenceEquals(sender, xqt)) {
+            } else if (ReferenceEquals(sender, vehicleInputsRadio)) {
                 if (IsViewMode()) {
                     StopViewMode();
                 } else {
@@ -171,43 +173,43 @@ namespace Views {
                 } else {
                     BeginEditKind(mode);
                 }
-            } else if (ReferenceEquals(sender, xqy)) {
+            } else if (ReferenceEquals(sender, transitLinesRadio)) {
                 if (IsBusModeEnabled()) {
                     DeactivateBusMode();
                 } else {
                     ActivateBusMode();
                 }
-            } else if (ReferenceEquals(sender, xqi)) {
+            } else if (ReferenceEquals(sender, conflictAreasRadio)) {
                 if (IsEditing3()) {
                     StopEditing2();
                 } else {
                     StartEditing2();
                 }
-            } else if (ReferenceEquals(sender, xqj)) {
+            } else if (ReferenceEquals(sender, priorityRulesRadio)) {
                 if (IsPriorityEditing()) {
                     StopPriorityEditing();
                 } else {
                     StartPriorityEditing();
                 }
-            } else if (ReferenceEquals(sender, xrh)) {
+            } else if (ReferenceEquals(sender, travelTimeRadio)) {
                 if (HasPendingChanges()) {
                     DeactivateLinkMode();
                 } else {
                     ActivateLinkMode();
                 }
-            } else if (ReferenceEquals(sender, xrf)) {
+            } else if (ReferenceEquals(sender, nodesRadio)) {
                 if (IsNodeMode()) {
                     ExitEditMode();
                 } else {
                     BeginNodeEdit();
                 }
-            } else if (ReferenceEquals(sender, xrr)) {
+            } else if (ReferenceEquals(sender, obstaclesRadio)) {
                 if (IsObstacleMode()) {
                     ExitEditMode();
                 } else {
                     BeginObstacleEdit();
                 }
-            } else if (ReferenceEquals(sender, xrj)) {
+            } else if (ReferenceEquals(sender, sectionsRadio)) {
                 if (IsSectionMode()) {
                     ExitEditMode();
                 } else {
@@ -246,54 +248,54 @@ namespace Views {
             if (value) {
                 ClearResult();
                 ResetToolChecks();
-                xsb.IsOpen = false;
+                groupPopup.IsOpen = false;
             }
 
-            xqc.IsEnabled = !value;
+            itemsPanel.IsEnabled = !value;
             RefreshToolChecks();
         }
         private void RefreshToolChecks() {
-            if (xqb == null) {
+            if (ToolbarRadio1 == null) {
                 return;
             }
 
-            xqb.IsChecked = !(IsRouteModeActive() || IsEditing() || IsViewMode() || HasEditKind() || IsEditing2() || HasPendingChanges() || IsPriorityEditing() || IsEditing3() || IsBusModeEnabled() || IsBusy() || xtx());
-            xqu.IsChecked = IsRouteModeActive() && GetCurrentMode() == EditMode2.Element;
-            xqt.IsChecked = IsViewMode();
-            xql.IsChecked = GetEditKind() == EditKind.a;
-            xqk.IsChecked = GetEditKind() == EditKind.b;
-            xqg.IsChecked = GetEditKind() == EditKind.d;
-            xqh.IsChecked = GetEditKind() == EditKind.c;
-            xqm.IsChecked = GetEditKind() == EditKind.e;
-            xri.IsChecked = GetEditKind() == EditKind.f;
-            xrg.IsChecked = GetEditKind() == EditKind.g;
-            xqw.IsChecked = GetEditKind() == EditKind.h;
-            xqx.IsChecked = GetEditKind() == EditKind.i;
-            xqv.IsChecked = GetEditKind() == EditKind.k;
-            xrq.IsChecked = GetEditKind() == EditKind.j;
-            xrf.IsChecked = IsNodeMode();
-            xrj.IsChecked = IsSectionMode();
-            xrr.IsChecked = IsObstacleMode();
-            xrh.IsChecked = HasPendingChanges();
-            xqj.IsChecked = IsPriorityEditing();
-            xqi.IsChecked = IsEditing3();
-            xqy.IsChecked = IsBusModeEnabled();
-            xqd.IsChecked = IsEditing();
+            ToolbarRadio1.IsChecked = !(IsRouteModeActive() || IsEditing() || IsViewMode() || HasEditKind() || IsEditing2() || HasPendingChanges() || IsPriorityEditing() || IsEditing3() || IsBusModeEnabled() || IsBusy() || xtx());
+            routingDecisionsRadio.IsChecked = IsRouteModeActive() && GetCurrentMode() == EditMode2.Element;
+            vehicleInputsRadio.IsChecked = IsViewMode();
+            signalHeadsRadio.IsChecked = GetEditKind() == EditKind.a;
+            stopSignsRadio.IsChecked = GetEditKind() == EditKind.b;
+            desiredSpeedRadio.IsChecked = GetEditKind() == EditKind.d;
+            reducedSpeedRadio.IsChecked = GetEditKind() == EditKind.c;
+            detectorsRadio.IsChecked = GetEditKind() == EditKind.e;
+            queueCountersRadio.IsChecked = GetEditKind() == EditKind.f;
+            dataCollectionRadio.IsChecked = GetEditKind() == EditKind.g;
+            parkingLotsRadio.IsChecked = GetEditKind() == EditKind.h;
+            busStopsRadio.IsChecked = GetEditKind() == EditKind.i;
+            vehicleAttributesRadio.IsChecked = GetEditKind() == EditKind.k;
+            pavementMarkingsRadio.IsChecked = GetEditKind() == EditKind.j;
+            nodesRadio.IsChecked = IsNodeMode();
+            sectionsRadio.IsChecked = IsSectionMode();
+            obstaclesRadio.IsChecked = IsObstacleMode();
+            travelTimeRadio.IsChecked = HasPendingChanges();
+            priorityRulesRadio.IsChecked = IsPriorityEditing();
+            conflictAreasRadio.IsChecked = IsEditing3();
+            transitLinesRadio.IsChecked = IsBusModeEnabled();
+            linkConnectorsRadio.IsChecked = IsEditing();
             RefreshLayerItems();
             RefreshInfoPanel2();
         }
         private void RefreshInfoPanel2() {
-            if (xse == null) {
+            if (InfoCard == null) {
                 return;
             }
 
             string text = null;
             string valueHDL = null;
             System.Windows.Media.ImageSource image = null;
-            RadioButton choice = System.Linq.Enumerable.FirstOrDefault(xom.Keys.OfType<RadioButton>(), button => button.IsChecked == true);
+            RadioButton choice = System.Linq.Enumerable.FirstOrDefault(toolTipSummaries.Keys.OfType<RadioButton>(), button => button.IsChecked == true);
             if (choice != null) {
-                text = xom[choice].Key;
-                valueHDL = xom[choice].Value;
+                text = toolTipSummaries[choice].Key;
+                valueHDL = toolTipSummaries[choice].Value;
                 image = (choice.Content as Image)?.Source;
             } else if (IsBusy()) {
                 text = ResourceStrings.hpl(752051516);
@@ -301,23 +303,23 @@ namespace Views {
                 image = TryFindResource(ResourceStrings.hpl(752051561)) as System.Windows.Media.ImageSource;
             }
 
-            xse.Visibility = text == null ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+            InfoCard.Visibility = text == null ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
             if (text == null) {
                 return;
             }
 
             LayoutDropdown();
-            xsf.Source = image;
-            xsg.Inlines.Clear();
-            xsg.Inlines.Add(new System.Windows.Documents.Run(text) { FontWeight = System.Windows.FontWeights.SemiBold });
-            xsg.Inlines.Add(new System.Windows.Documents.Run(ResourceStrings.hpl(752349556) + valueHDL.Replace(ResourceStrings.hpl(752247415), ResourceStrings.hpl(752051524))) { Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(91, 107, 125)) });
+            InfoCardImage.Source = image;
+            InfoCardTitle.Inlines.Clear();
+            InfoCardTitle.Inlines.Add(new System.Windows.Documents.Run(text) { FontWeight = System.Windows.FontWeights.SemiBold });
+            InfoCardTitle.Inlines.Add(new System.Windows.Documents.Run(ResourceStrings.hpl(752349556) + valueHDL.Replace(ResourceStrings.hpl(752247415), ResourceStrings.hpl(752051524))) { Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(91, 107, 125)) });
         }
         private void RefreshLayerItems() {
-            if (xot == null) {
+            if (layerEntries == null) {
                 return;
             }
 
-            foreach (LayerEntry item in xot) {
+            foreach (LayerEntry item in layerEntries) {
                 RadioButton choice = System.Linq.Enumerable.FirstOrDefault(item.RadioButtons, radio => radio.IsChecked == true);
                 if (choice != null) {
                     item.FirstRadio = choice;
@@ -332,67 +334,67 @@ namespace Views {
                 }
             }
 
-            foreach (OptionItem item in xov) {
+            foreach (OptionItem item in optionItems) {
                 item.IsToolActive = System.Linq.Enumerable.Any(xou, option => ReferenceEquals(option.Value, item));
             }
         }
         private EditKind GetModeForButton(object sender) {
-            if (ReferenceEquals(sender, xql)) {
+            if (ReferenceEquals(sender, signalHeadsRadio)) {
                 return EditKind.a;
             }
 
-            if (ReferenceEquals(sender, xqk)) {
+            if (ReferenceEquals(sender, stopSignsRadio)) {
                 return EditKind.b;
             }
 
-            if (ReferenceEquals(sender, xqg)) {
+            if (ReferenceEquals(sender, desiredSpeedRadio)) {
                 return EditKind.d;
             }
 
-            if (ReferenceEquals(sender, xqh)) {
+            if (ReferenceEquals(sender, reducedSpeedRadio)) {
                 return EditKind.c;
             }
 
-            if (ReferenceEquals(sender, xqm)) {
+            if (ReferenceEquals(sender, detectorsRadio)) {
                 return EditKind.e;
             }
 
-            if (ReferenceEquals(sender, xri)) {
+            if (ReferenceEquals(sender, queueCountersRadio)) {
                 return EditKind.f;
             }
 
-            if (ReferenceEquals(sender, xrg)) {
+            if (ReferenceEquals(sender, dataCollectionRadio)) {
                 return EditKind.g;
             }
 
-            if (ReferenceEquals(sender, xqw)) {
+            if (ReferenceEquals(sender, parkingLotsRadio)) {
                 return EditKind.h;
             }
 
-            if (ReferenceEquals(sender, xqx)) {
+            if (ReferenceEquals(sender, busStopsRadio)) {
                 return EditKind.i;
             }
 
-            if (ReferenceEquals(sender, xqv)) {
+            if (ReferenceEquals(sender, vehicleAttributesRadio)) {
                 return EditKind.k;
             }
 
-            return ReferenceEquals(sender, xrq) ? EditKind.j : EditKind.None;
+            return ReferenceEquals(sender, pavementMarkingsRadio) ? EditKind.j : EditKind.None;
         }
         internal static bool HasGeoapifyKey() {
             return !string.IsNullOrWhiteSpace(VHelper.Properties.Settings.Default.GeoapifyMapsKey);
         }
         internal bool IsLegendVisible() {
-            return xpi;
+            return legendVisible;
         }
         private void SetLegendVisible(bool value) {
-            xpi = value;
+            legendVisible = value;
         }
         internal bool IsInfoVisible() {
-            return xpj;
+            return infoVisible;
         }
         private void SetInfoVisible(bool value) {
-            xpj = value;
+            infoVisible = value;
         }
         internal void AddRefreshRequested(System.EventHandler handler) {
             System.EventHandler handler2 = xpk;
@@ -416,10 +418,10 @@ namespace Views {
         internal void ResetViews() {
             SetLegendVisible(false);
             SetInfoVisible(true);
-            xsi.Visibility = System.Windows.Visibility.Hidden;
-            xsq.Visibility = System.Windows.Visibility.Hidden;
-            xqa.Visibility = System.Windows.Visibility.Hidden;
-            xtv.Visibility = System.Windows.Visibility.Hidden;
+            legendPanel.Visibility = System.Windows.Visibility.Hidden;
+            infoPanel.Visibility = System.Windows.Visibility.Hidden;
+            ToolbarBorder.Visibility = System.Windows.Visibility.Hidden;
+            ZoomPanel.Visibility = System.Windows.Visibility.Hidden;
             ApplyMapLayer(null);
         }
         internal void ApplyMapLayer(string mapLayer) {
@@ -433,7 +435,7 @@ namespace Views {
             MapView.Background = mapBackground;
         }
         internal void SyncMapViewFrom(NetworkMapView source) {
-            xpe = true;
+            suppressViewportChanged = true;
             try {
                 if (MapView.Center.Latitude != source.MapView.Center.Latitude || MapView.Center.Longitude != source.MapView.Center.Longitude) {
                     MapView.Center = new MapControl.Location(source.MapView.Center.Latitude, source.MapView.Center.Longitude);
@@ -447,7 +449,7 @@ namespace Views {
                     MapView.Heading = source.MapView.Heading;
                 }
             } finally {
-                xpe = false;
+                suppressViewportChanged = false;
             }
         }
         public bool IsBusy() {
@@ -480,13 +482,13 @@ namespace Views {
             return Builder()?.Network;
         }
         public VHelper.VISSIMVisualBuilder Builder() {
-            return xpn;
+            return visualBuilder;
         }
         public void SetVisualBuilder(VHelper.VISSIMVisualBuilder value) {
-            xpn = value;
+            visualBuilder = value;
         }
         public void ClearSearchText() {
-            xtu.Text = string.Empty;
+            SubDetailText.Text = string.Empty;
         }
         private object GetBehaviorValue(object attribute) {
             return BehaviorHelper.hau(CurrentNetwork(), attribute, loadedFile);
@@ -507,14 +509,14 @@ namespace Views {
             if (!ReferenceEquals(currentLinkDelta, xpo) || network.acdg() == null) {
                 var computedDelta = BehaviorBuilder.hbo(network, loadedFile.BehaviorChangeBaseline);
                 network.acdg(computedDelta);
-                xpp = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(network.LinkConnectorsDict.Values, computedDelta.adjv));
+                linkConnectors = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(network.LinkConnectorsDict.Values, computedDelta.adjv));
                 xpo = currentLinkDelta;
             }
 
             var applyToBase = network.acdg();
             bool isCongestionMode = VHelper.Properties.Settings.Default.LinkColorMode == ResourceStrings.hpl(752227811) ||
                                     VHelper.Properties.Settings.Default.LinkColorMode == ResourceStrings.hpl(752227798);
-            return VHelper.VISSIMVisualBuilder.acsh(xpp, renderResolution, isCongestionMode ? new Func<VISSIMLinkConnector, LinkColor>(applyToBase.fsg) : null);
+            return VHelper.VISSIMVisualBuilder.acsh(linkConnectors, renderResolution, isCongestionMode ? new Func<VISSIMLinkConnector, LinkColor>(applyToBase.fsg) : null);
         }
 
 
@@ -552,7 +554,7 @@ namespace Views {
                     .OrderBy(classes => classes.acui)
                     .ToList()
                 : new List<VHelper.VISSIMVisualBuilder.LinkLegendItem>();
-            xtq.Children.Clear();
+            RouteInfoPanel.Children.Clear();
             foreach (VHelper.VISSIMVisualBuilder.LinkLegendItem classes in distinctClasses) {
                 DrawingGroup glyph = new DrawingGroup();
                 using (var context = glyph.Open())
@@ -563,9 +565,9 @@ namespace Views {
                 StackPanel row = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Margin = new Thickness(0, 1, 0, 1) };
                 row.Children.Add(new Image { Source = new DrawingImage(glyph), Width = 14, Height = 14, Margin = new Thickness(0, 0, 6, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center });
                 row.Children.Add(new TextBlock { Text = classes.acun, Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(31, 31, 31)), VerticalAlignment = System.Windows.VerticalAlignment.Center });
-                xtq.Children.Add(row);
+                RouteInfoPanel.Children.Add(row);
             }
-            xtp.Visibility = distinctClasses.Count > 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            RouteInfoBorder.Visibility = distinctClasses.Count > 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
         }
     }
 }

@@ -14,6 +14,8 @@ using Xceed.Wpf.Toolkit;
 
 namespace Views
 {
+    // The map's option list items are the option view model (the global OptionItem is another class).
+    using OptionItem = global::OptionViewModel;
     public sealed partial class NetworkMapView : UserControl, IComponentConnector, IStyleConnector
     {
         private sealed partial class DescriptorContext

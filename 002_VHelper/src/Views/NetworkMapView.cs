@@ -15,6 +15,8 @@ using VHelper;
 
 namespace Views
 {
+    // The map's option list items are the option view model (the global OptionItem is another class).
+    using OptionItem = global::OptionViewModel;
     public sealed partial class NetworkMapView : UserControl
     {
         private Point? measureHoverPoint;
@@ -174,9 +176,9 @@ namespace Views
         private EventHandler layersChanged;
         private EventHandler layersReset;
         private List<LayerEntry> layerEntries;
-        private Dictionary<RadioButton, ButtonInfo> radioButtonKinds;
-        private DateTime lastLayerChange;
-        private LayerEntry selectedLayer;
+        private Dictionary<RadioButton, ButtonInfo> radioSettings;
+        private DateTime lastLayerToggleReset;
+        private LayerEntry activeLayerEntry;
         private bool layersReady;
         private VHelperFile loadedFile;
         private bool networkLoaded;
@@ -205,9 +207,9 @@ namespace Views
         private int conflictMarkerIndex = -1;
         private readonly List<Point> routePoints = new List<Point>();
         private readonly Dictionary<FrameworkElement, Func<ToolTip>> toolTipFactories = new Dictionary<FrameworkElement, Func<ToolTip>>();
-        private readonly Dictionary<FrameworkElement, KeyValuePair<string, string>> toolTipTexts = new Dictionary<FrameworkElement, KeyValuePair<string, string>>();
+        private readonly Dictionary<FrameworkElement, KeyValuePair<string, string>> toolTipSummaries = new Dictionary<FrameworkElement, KeyValuePair<string, string>>();
         private readonly Dictionary<Tuple<long, long>, List<Connector2>> reverseRouteLinks = new Dictionary<Tuple<long, long>, List<Connector2>>();
-        private readonly List<ItemInfo> optionItems = new List<ItemInfo>();
+        private readonly List<OptionItem> optionItems = new List<OptionItem>();
         private SolidColorBrush mapBackground = new SolidColorBrush(VHelper.Properties.Settings.Default.NetworkBackgroundColor);
         private bool autoRefresh = true;
 
