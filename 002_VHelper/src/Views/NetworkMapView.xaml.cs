@@ -587,34 +587,6 @@ namespace Views
 			return cachedPaths.TryGetValue(Tuple.Create(decisionId, routeId), out List<ConnectorItem> paths) ? paths : new List<ConnectorItem>();
 		}
 
-		private DrawingVisual BuildOverlayVisual(double scale)
-		{
-			if (CurrentNetwork() == null)
-			{
-				return null;
-			}
-			TryGetSelectedDecision(out RoutingDecision decision, out LinkEnd route);
-			routeState.ldx = GetSelectedConnector();
-			RefreshSelectedConnector();
-			RefreshConnectorSelection();
-			UpdateRenderState();
-			RefreshRouteResult();
-			RefreshRenderState();
-			BuildHighlightData();
-			RebuildEditResult();
-			routeState.lfm = activeOverlay;
-			if (decision == null && routeState.ldr.IsEmpty() && routeState.ldw.IsEmpty() && routeState.ldo == null && routeState.ldx == null && routeState.lef == null && routeState.leg.IsEmpty() && routeState.lfm == null && routeState.lej.IsEmpty() && routeState.lfi.IsEmpty() && routeState.lfe == null && routeState.lff == null && !routeState.lfd.HasValue && routeState.lem.IsEmpty() && routeState.leq.IsEmpty() && routeState.lfc == null && routeState.lew.IsEmpty() && routeState.lfn == null)
-			{
-				return null;
-			}
-			routeState.ldl = decision;
-			routeState.ldm = route;
-			routeState.ldn = ((decision != null && route != null) ? GetCachedPaths(decision.ID, route.ID) : null);
-			routeState.ldv = GetConnectorsOnRoute(decision, route);
-			routeState.ldu = (decision != null && route != null && VHelper.Properties.Settings.Default.HighlightRoute && CurrentNetwork().HighlightRouteIDs.Contains(decision.ID + "," + route.ID + " Direct"));
-			return GeometryHelper2.hlq(CurrentNetwork(), routeState, scale);
-		}
-
 		private void RefreshOverlay()
 		{
 			OverlayLayer.SetSelectionId(GetSelectedConnector()?.ID ?? 0L);

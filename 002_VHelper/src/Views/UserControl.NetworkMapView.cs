@@ -486,10 +486,11 @@ namespace Views
 			return false;
 		}
 
-		private void DrawRouteVisuals()
-		{
-			OverlayLayer.SetLabelFactory(BuildOverlayVisual);
-		}
+		// DrawRouteVisuals and BuildOverlayVisual stand in NetworkMapView.Overlay.Aside.cs (out of the
+		// build): the overlay's renderer (GeometryHelper2.hlq over the route state) is lost, and its
+		// emptiness test reads six route-state fields that nothing writes. Without them the overlay has
+		// no label layer.
+		partial void DrawRouteVisuals();
 
 		private void ResetRouteNetwork()
 		{

@@ -1,0 +1,50 @@
+/*
+ * Moved aside unchanged (out of the build): the map view's overlay label layer. BuildOverlayVisual
+ * (from NetworkMapView.xaml.cs) hands the route state to GeometryHelper2.hlq, the lost renderer that
+ * draws it, and its emptiness test reads route-state fields (lef, lej, lem, lew, lfc, lfi) that no
+ * code writes, so neither their types nor what they hold can be told. DrawRouteVisuals (from
+ * UserControl.NetworkMapView.cs, where a partial stand-in remains) registers it with the overlay.
+ */
+using System;
+using System.Collections.Generic;
+using System.Windows.Media;
+using VHelper;
+
+namespace Views
+{
+	public sealed partial class NetworkMapView
+	{
+		partial void DrawRouteVisuals()
+		{
+			OverlayLayer.SetLabelFactory(BuildOverlayVisual);
+		}
+
+		private DrawingVisual BuildOverlayVisual(double scale)
+		{
+			if (CurrentNetwork() == null)
+			{
+				return null;
+			}
+			TryGetSelectedDecision(out RoutingDecision decision, out LinkEnd route);
+			routeState.ldx = GetSelectedConnector();
+			RefreshSelectedConnector();
+			RefreshConnectorSelection();
+			UpdateRenderState();
+			RefreshRouteResult();
+			RefreshRenderState();
+			BuildHighlightData();
+			RebuildEditResult();
+			routeState.lfm = activeOverlay;
+			if (decision == null && routeState.ldr.IsEmpty() && routeState.ldw.IsEmpty() && routeState.ldo == null && routeState.ldx == null && routeState.lef == null && routeState.leg.IsEmpty() && routeState.lfm == null && routeState.lej.IsEmpty() && routeState.lfi.IsEmpty() && routeState.lfe == null && routeState.lff == null && !routeState.lfd.HasValue && routeState.lem.IsEmpty() && routeState.leq.IsEmpty() && routeState.lfc == null && routeState.lew.IsEmpty() && routeState.lfn == null)
+			{
+				return null;
+			}
+			routeState.ldl = decision;
+			routeState.ldm = route;
+			routeState.ldn = ((decision != null && route != null) ? GetCachedPaths(decision.ID, route.ID) : null);
+			routeState.ldv = GetConnectorsOnRoute(decision, route);
+			routeState.ldu = (decision != null && route != null && VHelper.Properties.Settings.Default.HighlightRoute && CurrentNetwork().HighlightRouteIDs.Contains(decision.ID + "," + route.ID + " Direct"));
+			return GeometryHelper2.hlq(CurrentNetwork(), routeState, scale);
+		}
+	}
+}
