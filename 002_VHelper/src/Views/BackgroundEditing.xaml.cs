@@ -265,8 +265,8 @@ namespace Views
             CommitPointsState state = new CommitPointsState();
             state.Owner = this;
             state.Points = points;
-            state.Formatter = GetRouteNetwork();
-            if (state.Formatter == null)
+            state.Service = GetRouteNetwork();
+            if (state.Service == null)
             {
                 return;
             }
@@ -276,10 +276,10 @@ namespace Views
                 return;
             }
             BeginObstacleEdit();
-            state.Rule = state.Formatter.aemf();
+            state.Rule = state.Service.CreateObstacle();
             if (GetGeometryFactory() == null)
             {
-                ApplyResult(state.Formatter.mqh(state.Points, state.Rule));
+                ApplyResult(state.Service.Apply(state.Points, state.Rule));
                 return;
             }
             committedPoints = state.Points.ToList();

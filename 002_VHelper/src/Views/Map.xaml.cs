@@ -237,7 +237,7 @@ namespace Views
 
         private void OnFlushRequested(object sender, RoutedEventArgs e)
         {
-            GetCache().gip();
+            GetListGuard().CancelDrawing();
         }
 
         private void OnLoadedSubscribe(object sender, RoutedEventArgs e)

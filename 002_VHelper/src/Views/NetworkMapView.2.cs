@@ -115,7 +115,7 @@ namespace Views
             this.DeactivateBusMode();
             this.HideSelectionOverlay();
             this.xtz();
-            this.afzf().gip();
+            this.GetListGuard().CancelDrawing();
             this.SetEditing(true);
             this.RefreshOverlay();
             this.RefreshToolChecks();
@@ -401,7 +401,7 @@ namespace Views
             this.DeactivateBusMode();
             this.HideSelectionOverlay();
             this.xtz();
-            this.afzf().gip();
+            this.GetListGuard().CancelDrawing();
             this.SetViewMode(true);
             this.OverlayLayer.SetMouseSuppressed(true);
             this.ClearHighlights(null);

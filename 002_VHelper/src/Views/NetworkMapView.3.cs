@@ -560,7 +560,7 @@ namespace Views
 						Brush = DrawingStyles.BrownPen.Brush,
 						Items = context.BuildDcpItems,
 						Lookup = context.DcpLayer,
-						Compute = context.Engine.MoveDcp,
+						Compute = context.Engine.MoveDataCollectionPoint,
 						Resolve = context.DcpRoute,
 						Source = DelegateCache.DeferredRouteFactory ?? (DelegateCache.DeferredRouteFactory = DelegateCache.Instance.CreateDcpLoader)
 					};

@@ -480,7 +480,7 @@ namespace Views
 
 			internal ActionResult StopSignRouteNode(long id)
 			{
-				return this.Engine.RemoveStopSigns(new long[1] { id });
+				return this.Engine.DeleteStopSigns(new long[1] { id });
 			}
 
 			internal ConnectorBundle BuildStopSignConnector(VISSIMLinkConnector connector, int lane, double position, double length)
@@ -490,7 +490,7 @@ namespace Views
 				NetworkEditor.TimeIntervalData record = this.Engine.CreateStopSign(connector.ID, lane, position);
 				Func<NetworkEditor.TimeIntervalData, ActionResult> arg3 = this.Engine.Apply;
 				Func<NetworkEditor.TimeIntervalData, object, NetworkEditor.TimeIntervalData> arg4 = (Owner.GetStopSignMapper() != null) ? (this.StopSignFilter ?? (this.StopSignFilter = ApplyStopSignFilter)) : null;
-				return NetworkMapView.CreateMarkerInfo(arg, arg2, record, arg3, arg4);
+				return NetworkMapView.CreateConnectorBundle(arg, arg2, record, arg3, arg4);
 			}
 
 			internal NetworkEditor.TimeIntervalData ApplyStopSignFilter(NetworkEditor.TimeIntervalData record, object state)
@@ -505,7 +505,7 @@ namespace Views
 				binder.LinkId = id;
 				if (Owner.GetStopSignMapper() != null && this.Network.StopSigns.TryGetValue(binder.LinkId, out binder.StopSign))
 				{
-					return NetworkMapView.CreateEntrySupplier(this.Engine.ToRecord(binder.StopSign), binder.Transform, binder.Resolve, DelegateCache.StopSignKey ?? (DelegateCache.StopSignKey = DelegateCache.Instance.Map));
+					return NetworkMapView.CreateProjection(this.Engine.ToRecord(binder.StopSign), binder.MapRecord, binder.Commit, DelegateCache.StopSignKey ?? (DelegateCache.StopSignKey = DelegateCache.Instance.Map));
 				}
 				return null;
 			}
@@ -517,7 +517,7 @@ namespace Views
 
 			internal ActionResult SignalHeadRouteNode(long id)
 			{
-				return this.Engine.RemoveSignalHeads(new long[1] { id });
+				return this.Engine.DeleteSignalHeads(new long[1] { id });
 			}
 
 			internal ConnectorBundle BuildSignalHeadConnector(VISSIMLinkConnector connector, int lane, double position, double length)
@@ -527,7 +527,7 @@ namespace Views
 				NetworkEditor.SignalHeadSettings record = this.Engine.CreateSignalHead(connector.ID, lane, position);
 				Func<NetworkEditor.SignalHeadSettings, ActionResult> arg3 = this.Engine.Apply;
 				Func<NetworkEditor.SignalHeadSettings, object, NetworkEditor.SignalHeadSettings> arg4 = (Owner.GetSignalHeadMapper() != null) ? (this.SignalHeadFilter ?? (this.SignalHeadFilter = ApplySignalHeadFilter)) : null;
-				return NetworkMapView.CreateMarkerInfo(arg, arg2, record, arg3, arg4);
+				return NetworkMapView.CreateConnectorBundle(arg, arg2, record, arg3, arg4);
 			}
 
 			internal NetworkEditor.SignalHeadSettings ApplySignalHeadFilter(NetworkEditor.SignalHeadSettings record, object state)
@@ -544,7 +544,7 @@ namespace Views
 				Func<Tuple<ActionResult, long>> result;
 				if (Owner.GetSignalHeadMapper() != null && closure.SignalHead != null)
 				{
-					result = NetworkMapView.CreateEntrySupplier(this.Engine.ToRecord(closure.SignalHead), closure.Apply, closure.Resolve, DelegateCache.SignalHeadKey ?? (DelegateCache.SignalHeadKey = DelegateCache.Instance.Map));
+					result = NetworkMapView.CreateProjection(this.Engine.ToRecord(closure.SignalHead), closure.Apply, closure.Resolve, DelegateCache.SignalHeadKey ?? (DelegateCache.SignalHeadKey = DelegateCache.Instance.Map));
 				}
 				else
 				{
@@ -560,7 +560,7 @@ namespace Views
 
 			internal ActionResult SpeedDecisionRouteNode(long id)
 			{
-				return this.Engine.RemoveSpeedDecisions(new long[1] { id });
+				return this.Engine.DeleteDesiredSpeedDecisions(new long[1] { id });
 			}
 
 			internal ConnectorBundle BuildSpeedDecisionConnector(VISSIMLinkConnector connector, int lane, double position, double length)
@@ -570,7 +570,7 @@ namespace Views
 				NetworkEditor.ConnectorData record = this.Engine.CreateSpeedDecision(connector.ID, lane, position);
 				Func<NetworkEditor.ConnectorData, ActionResult> arg3 = this.Engine.ApplySpeedDecision;
 				Func<NetworkEditor.ConnectorData, object, NetworkEditor.ConnectorData> arg4 = (Owner.GetDesiredSpeedMapper() != null) ? (this.SpeedDecisionFilter ?? (this.SpeedDecisionFilter = ApplySpeedDecisionFilter)) : null;
-				return NetworkMapView.CreateMarkerInfo(arg, arg2, record, arg3, arg4);
+				return NetworkMapView.CreateConnectorBundle(arg, arg2, record, arg3, arg4);
 			}
 
 			internal NetworkEditor.ConnectorData ApplySpeedDecisionFilter(NetworkEditor.ConnectorData record, object state)
@@ -585,7 +585,7 @@ namespace Views
 				context.Key = id;
 				if (Owner.GetDesiredSpeedMapper() != null && this.Network.DesiredSpeedDecisions.TryGetValue(context.Key, out context.Connector))
 				{
-					return NetworkMapView.CreateEntrySupplier(this.Engine.ToRecord(context.Connector), context.Transform, context.Resolve, DelegateCache.SpeedDecisionKey ?? (DelegateCache.SpeedDecisionKey = DelegateCache.Instance.Map));
+					return NetworkMapView.CreateProjection(this.Engine.ToRecord(context.Connector), context.Transform, context.Resolve, DelegateCache.SpeedDecisionKey ?? (DelegateCache.SpeedDecisionKey = DelegateCache.Instance.Map));
 				}
 				return null;
 			}
@@ -597,7 +597,7 @@ namespace Views
 
 			internal ActionResult ReducedSpeedAreaRouteNode(long id)
 			{
-				return this.Engine.RemoveReducedSpeedAreas(new long[1] { id });
+				return this.Engine.DeleteReducedSpeedAreas(new long[1] { id });
 			}
 
 			internal ConnectorBundle BuildReducedSpeedAreaConnector(VISSIMLinkConnector connector, int lane, double position, double length)
@@ -608,7 +608,7 @@ namespace Views
 				NetworkEditor.TravelTimeSample arg3 = record;
 				Func<NetworkEditor.TravelTimeSample, ActionResult> arg4 = this.Engine.Apply;
 				Func<NetworkEditor.TravelTimeSample, object, NetworkEditor.TravelTimeSample> arg5 = (Owner.GetRsaMapper() != null) ? (this.ReducedSpeedAreaFilter ?? (this.ReducedSpeedAreaFilter = ApplyReducedSpeedAreaFilter)) : null;
-				return NetworkMapView.CreateMarkerInfo(arg, arg2, arg3, arg4, arg5);
+				return NetworkMapView.CreateConnectorBundle(arg, arg2, arg3, arg4, arg5);
 			}
 
 			internal NetworkEditor.TravelTimeSample ApplyReducedSpeedAreaFilter(NetworkEditor.TravelTimeSample record, object state)
@@ -623,7 +623,7 @@ namespace Views
 				scope.AreaId = id;
 				if (Owner.GetRsaMapper() != null && this.Network.RSAs.TryGetValue(scope.AreaId, out scope.Area))
 				{
-					return NetworkMapView.CreateEntrySupplier(this.Engine.ToRecord(scope.Area), scope.TransformArea, scope.ToRoutePoint, DelegateCache.ReducedSpeedAreaKey ?? (DelegateCache.ReducedSpeedAreaKey = DelegateCache.Instance.Map));
+					return NetworkMapView.CreateProjection(this.Engine.ToRecord(scope.Area), scope.TransformArea, scope.ToRoutePoint, DelegateCache.ReducedSpeedAreaKey ?? (DelegateCache.ReducedSpeedAreaKey = DelegateCache.Instance.Map));
 				}
 				return null;
 			}
@@ -635,7 +635,7 @@ namespace Views
 
 			internal ActionResult VehicleAttributeRouteNode(long id)
 			{
-				return this.Engine.RemoveVehicleAttributes(new long[1] { id });
+				return this.Engine.DeleteVehicleAttributeDecisions(new long[1] { id });
 			}
 
 			internal ConnectorBundle BuildVehicleAttributeConnector(VISSIMLinkConnector connector, int lane, double position, double length)
@@ -645,7 +645,7 @@ namespace Views
 				NetworkEditor.VehicleAttributeData record = this.Engine.CreateVehicleAttribute(connector.ID, lane, position);
 				Func<NetworkEditor.VehicleAttributeData, ActionResult> arg3 = this.Engine.Apply;
 				Func<NetworkEditor.VehicleAttributeData, object, NetworkEditor.VehicleAttributeData> arg4 = (Owner.GetVehicleAttributeMapper() != null) ? (this.VehicleAttributeFilter ?? (this.VehicleAttributeFilter = ApplyVehicleAttributeFilter)) : null;
-				return NetworkMapView.CreateMarkerInfo(arg, arg2, record, arg3, arg4);
+				return NetworkMapView.CreateConnectorBundle(arg, arg2, record, arg3, arg4);
 			}
 
 			internal NetworkEditor.VehicleAttributeData ApplyVehicleAttributeFilter(NetworkEditor.VehicleAttributeData record, object state)
@@ -660,7 +660,7 @@ namespace Views
 				binder.LinkId = id;
 				if (Owner.GetVehicleAttributeMapper() != null && this.Network.VehicleAttributeDecisions.TryGetValue(binder.LinkId, out binder.Decision))
 				{
-					return NetworkMapView.CreateEntrySupplier(this.Engine.ToRecord(binder.Decision), binder.Transform, binder.Resolve, DelegateCache.VehicleAttributeKey ?? (DelegateCache.VehicleAttributeKey = DelegateCache.Instance.Map));
+					return NetworkMapView.CreateProjection(this.Engine.ToRecord(binder.Decision), binder.MapRecord, binder.Commit, DelegateCache.VehicleAttributeKey ?? (DelegateCache.VehicleAttributeKey = DelegateCache.Instance.Map));
 				}
 				return null;
 			}
@@ -672,7 +672,7 @@ namespace Views
 
 			internal ActionResult PavementRouteNode(long id)
 			{
-				return this.Engine.RemovePavementMarkings(new long[1] { id });
+				return this.Engine.DeletePavementMarkings(new long[1] { id });
 			}
 
 			internal ConnectorBundle BuildPavementConnector(VISSIMLinkConnector connector, int lane, double position, double length)
@@ -683,7 +683,7 @@ namespace Views
 				NetworkEditor.SignalHeadData arg3 = record;
 				Func<NetworkEditor.SignalHeadData, ActionResult> arg4 = this.Engine.Apply;
 				Func<NetworkEditor.SignalHeadData, object, NetworkEditor.SignalHeadData> arg5 = (Owner.GetPavementMarkingMapper() != null) ? (this.PavementFilter ?? (this.PavementFilter = ApplyPavementFilter)) : null;
-				return NetworkMapView.CreateMarkerInfo(arg, arg2, arg3, arg4, arg5);
+				return NetworkMapView.CreateConnectorBundle(arg, arg2, arg3, arg4, arg5);
 			}
 
 			internal NetworkEditor.SignalHeadData ApplyPavementFilter(NetworkEditor.SignalHeadData record, object state)
@@ -698,7 +698,7 @@ namespace Views
 				binder.Id = id;
 				if (Owner.GetPavementMarkingMapper() != null && !(binder.Id > 2147483647L) && this.Network.PavementMarkings.TryGetValue((int)binder.Id, out binder.Control))
 				{
-					return NetworkMapView.CreateEntrySupplier(this.Engine.ToRecord(binder.Control), binder.Transform, binder.Resolve, DelegateCache.PavementKey ?? (DelegateCache.PavementKey = DelegateCache.Instance.Map));
+					return NetworkMapView.CreateProjection(this.Engine.ToRecord(binder.Control), binder.MapRecord, binder.Commit, DelegateCache.PavementKey ?? (DelegateCache.PavementKey = DelegateCache.Instance.Map));
 				}
 				return null;
 			}
@@ -710,18 +710,18 @@ namespace Views
 
 			internal ActionResult BusStopRouteNode(long id)
 			{
-				return this.Engine.RemoveBusStops(new long[1] { id });
+				return this.Engine.DeletePtStops(new long[1] { id });
 			}
 
 			internal ConnectorBundle BuildBusStopConnector(VISSIMLinkConnector connector, int lane, double position, double length)
 			{
-				NetworkEditor.LinkData record = this.Engine.CreateBusStop(connector.ID, lane, position, length);
+				NetworkEditor.LinkData record = this.Engine.CreatePtStop(connector.ID, lane, position, length);
 				double arg = record.position;
 				double arg2 = record.length;
 				NetworkEditor.LinkData arg3 = record;
 				Func<NetworkEditor.LinkData, ActionResult> arg4 = this.Engine.Apply;
 				Func<NetworkEditor.LinkData, object, NetworkEditor.LinkData> arg5 = (Owner.GetBusStopMapper() != null) ? (this.BusStopFilter ?? (this.BusStopFilter = ApplyBusStopFilter)) : null;
-				return NetworkMapView.CreateMarkerInfo(arg, arg2, arg3, arg4, arg5);
+				return NetworkMapView.CreateConnectorBundle(arg, arg2, arg3, arg4, arg5);
 			}
 
 			internal NetworkEditor.LinkData ApplyBusStopFilter(NetworkEditor.LinkData record, object state)
@@ -736,7 +736,7 @@ namespace Views
 				closure.Key = id;
 				if (Owner.GetBusStopMapper() != null && this.Network.BusStopDictionary.TryGetValue(closure.Key, out closure.Source))
 				{
-					return NetworkMapView.CreateEntrySupplier(this.Engine.ToRecord(closure.Source), closure.Transform, closure.Resolve, DelegateCache.BusStopKey ?? (DelegateCache.BusStopKey = DelegateCache.Instance.Map));
+					return NetworkMapView.CreateProjection(this.Engine.ToRecord(closure.Source), closure.Transform, closure.Resolve, DelegateCache.BusStopKey ?? (DelegateCache.BusStopKey = DelegateCache.Instance.Map));
 				}
 				return null;
 			}

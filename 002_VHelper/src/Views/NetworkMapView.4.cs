@@ -278,7 +278,7 @@ namespace Views
 
             if (b.Provider == null || GetRouteResolver() == null || CurrentNetwork() == null || !CurrentNetwork().TravelTimeMeasurements.TryGetValue(b.Id, out b.Measurement)) return;
 
-            b.Route = b.Provider.GetRouteModel(b.Measurement);
+            b.Route = b.Provider.ToTravelTimeData(b.Measurement);
             Dispatcher.BeginInvoke(new Action(b.UpdateSelectionFromRoute));
         }
 
@@ -388,7 +388,7 @@ namespace Views
 
                 if (!hasDragged && !bjg.IsEmpty())
                 {
-                    c = GetRouteNetwork().MoveRouteEndpoint(currentSelectionId, isStart, bjg.GetConnector().ID, bjg.Distance);
+                    c = GetRouteNetwork().MoveTravelTimeEndpoint(currentSelectionId, isStart, bjg.GetConnector().ID, bjg.Distance);
                     PublishMessage(c.Succeeded() ? c.GetMessage() + ResourceStrings.Get(752337108) : c.GetMessage());
                 }
 
@@ -456,7 +456,7 @@ namespace Views
             EditedItemsProvider xds = GetRouteNetwork();
             if (currentSelectionId == 0 || xds == null) return;
 
-            ActionResult a = xds.DeleteRoutes(new long[] { currentSelectionId });
+            ActionResult a = xds.DeleteTravelTimeMeasurements(new long[] { currentSelectionId });
             if (a.Succeeded()) SetSelectedTravelTime(0);
             PublishMessage(a.Succeeded() ? a.GetMessage() + ResourceStrings.Get(752337108) : a.GetMessage());
         }
@@ -521,7 +521,7 @@ namespace Views
             routeState.StartPosition = new LanePosition(startPos, a.startPosition, 0d);
             routeState.EndPosition = new LanePosition(endPos, a.endPosition, 0d);
 
-            List<long> d = xds.ResolveRoutePath(a, out double length, out string _);
+            List<long> d = xds.FindRoute(a, out double length, out string _);
             routeState.PathLinks = d;
             routeState.HasPath = d != null;
 
@@ -538,8 +538,8 @@ namespace Views
         string FormatDistance2(double metre)
         {
             int um = CurrentNetwork()?.ShortDistanceUnit == 1 ? 1 : 0;
-            double v = DistanceFormatter.Convert(metre, um);
-            return v.ToString(ResourceStrings.Get(752257827), CultureInfo.CurrentCulture) + ResourceStrings.Get(752231562) + DistanceFormatter.UnitSymbol(um);
+            double v = UnitConverter.FromMetersIfImperial(metre, um);
+            return v.ToString(ResourceStrings.Get(752257827), CultureInfo.CurrentCulture) + ResourceStrings.Get(752231562) + UnitConverter.ShortDistanceLabel(um);
         }
 
         #endregion
@@ -980,7 +980,7 @@ namespace Views
 
                 if (!hasDragged && !bjg.IsEmpty())
                 {
-                    c = GetRouteNetwork().MoveBusEndpoint(endDistance, isStart, bjg.GetConnector().ID, bjg.Distance);
+                    c = GetRouteNetwork().MoveBusLineEnd(endDistance, isStart, bjg.GetConnector().ID, bjg.Distance);
                     PublishMessage(c.Succeeded() ? c.GetMessage() + ResourceStrings.Get(752337108) : c.GetMessage());
                 }
 

@@ -69,7 +69,7 @@ namespace Views
             routeState.HasRoute = points != null;
             if(points != null)
             {
-                routeState.StopTuples =  GetRouteNetwork().GetRouteStops(points, end_dist).Select(CreateLinkTuple).Where(x => x != null).ToList();
+                routeState.StopTuples =  GetRouteNetwork().GetLanePositions(points, end_dist).Select(CreateLinkTuple).Where(x => x != null).ToList();
             }
             if (IsBusAnchorSet())
                 busStatusText = points == null ? ResourceStrings.GetString(752041422) : string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752041346), FormatStopCount(routeState.StopTuples?.Count ?? 0));
@@ -268,7 +268,7 @@ namespace Views
             if (segments.Count == 0) return false;
             matcher.Position = LanePosition.FromPoint(connector, point);
             if (matcher.Position.IsEmpty() || matcher.Position.GetLateralOffset() > connector.GetTotalLaneWidth() / 2f + 0.3) return false; // outside link
-            matcher.Index = SimulationService.GetLaneIndex(connector, matcher.Position.Distance, point);
+            matcher.Index = SimulationService.GetLaneAt(connector, matcher.Position.Distance, point);
             return segments.Any(matcher.IsWithinRange);
         }
 
@@ -519,7 +519,7 @@ namespace Views
             var pos = this.FindLinkConnector(point, false);
             if(pos.IsEmpty() || !OverlayLayer.TryTransformToLocal(point, out Point pos1))
                 return default(LanePosition);
-            lane = SimulationService.GetLaneIndex(pos.GetLink(), pos.Distance, pos1);
+            lane = SimulationService.GetLaneAt(pos.GetLink(), pos.Distance, pos1);
             return pos;
         }
 
@@ -591,16 +591,16 @@ namespace Views
             else
             {
                 this.StartPriorityEditing();
-                var linkRef = vissim.CreatePriorityRuleRef(from.GetConnector().ID, fromLane, from.Distance, to.GetConnector().ID, toLane, to.Distance);
+                var linkRef = vissim.CreatePriorityRule(from.GetConnector().ID, fromLane, from.Distance, to.GetConnector().ID, toLane, to.Distance);
 
                 if(GetRuleFactory() == null)
-                    ApplyPriorityResult(vissim.ApplyPriorityRule(linkRef));
+                    ApplyPriorityResult(vissim.Apply(linkRef));
                 else
                 {
                     pendingLinkRef = linkRef;
                     this.RefreshOverlay();
-                    this.Dispatcher.BeginInvoke((System.Action)(() =>
-                    { ApplyPriorityResult(vissim.ApplyPriorityRule(linkRef, GetRuleFactory())); }));
+                    PriorityRuleCommand command = new PriorityRuleCommand { Owner = this, PendingLink = linkRef, Service = vissim };
+                    this.Dispatcher.BeginInvoke(new System.Action(command.LoadPriorityRule));
                 }
             }
         }

@@ -241,7 +241,7 @@ namespace Views {
             CancelDrag();
             HideSelectionOverlay();
             xtz();
-            afzf().gip();
+            GetListGuard().CancelDrawing();
             ResetToolChecks();
         }
         internal void SetEnabledState(bool value) {

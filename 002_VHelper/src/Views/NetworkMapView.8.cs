@@ -48,7 +48,7 @@ namespace Views
                 }
 
                 {
-                    ConnectorBundle bundle = CreateMarkerInfo(x, y, item, commit, filter);
+                    ConnectorBundle bundle = CreateConnectorBundle(x, y, item, commit, filter);
                     return bundle;
                 }
             }
@@ -63,7 +63,7 @@ namespace Views
                 ParkingLotCaptureScope scope = new ParkingLotCaptureScope();
                 scope.Context = this;
                 scope.Id = id;
-                return ((Owner.GetParkingLotMapper() == null || !Network.ParkingLots.TryGetValue(scope.Id, out scope.ParkingLot)) ? null : CreateEntrySupplier(Engine.mqh(scope.ParkingLot), new Func<SimulationService.ParkingLotData, SimulationService.ParkingLotData>(scope.MapRecord), new Func<SimulationService.ParkingLotData, LayerData>(scope.Commit), DelegateCache.ParkingLotKey ?? (DelegateCache.ParkingLotKey = new Func<SimulationService.ParkingLotData, long>(DelegateCache.Instance.xzx))));
+                return ((Owner.GetParkingLotMapper() == null || !Network.ParkingLots.TryGetValue(scope.Id, out scope.ParkingLot)) ? null : CreateProjection(Engine.mqh(scope.ParkingLot), new Func<SimulationService.ParkingLotData, SimulationService.ParkingLotData>(scope.MapRecord), new Func<SimulationService.ParkingLotData, LayerData>(scope.Commit), DelegateCache.ParkingLotKey ?? (DelegateCache.ParkingLotKey = new Func<SimulationService.ParkingLotData, long>(DelegateCache.Instance.xzx))));
             }
 
             internal IEnumerable<ConnectionInfo> BuildDcpItems()
@@ -146,7 +146,7 @@ namespace Views
                 }
 
                 {
-                    ConnectorBundle bundle = CreateMarkerInfo(x, y, item, commit, filter);
+                    ConnectorBundle bundle = CreateConnectorBundle(x, y, item, commit, filter);
                     return bundle;
                 }
             }
@@ -161,7 +161,7 @@ namespace Views
                 DetectorCaptureScope scope = new DetectorCaptureScope();
                 scope.Context = this;
                 scope.Id = id;
-                return ((Owner.GetDetectorMapper() == null || !Network.Detectors.TryGetValue(scope.Id, out scope.Detector)) ? null : CreateEntrySupplier(Engine.mqh(scope.Detector), new Func<SimulationService.DetectorData, SimulationService.DetectorData>(scope.MapRecord), new Func<SimulationService.DetectorData, LayerData>(scope.Commit), DelegateCache.DecisionKey ?? (DelegateCache.DecisionKey = new Func<SimulationService.DetectorData, long>(DelegateCache.Instance.xzx))));
+                return ((Owner.GetDetectorMapper() == null || !Network.Detectors.TryGetValue(scope.Id, out scope.Detector)) ? null : CreateProjection(Engine.ToRecord(scope.Detector), new Func<SimulationService.DetectorData, SimulationService.DetectorData>(scope.MapRecord), new Func<SimulationService.DetectorData, LayerData>(scope.Commit), DelegateCache.DecisionKey ?? (DelegateCache.DecisionKey = new Func<SimulationService.DetectorData, long>(DelegateCache.Instance.xzx))));
             }
         }
 
@@ -282,7 +282,7 @@ namespace Views
 
             internal LayerData Commit(NetworkEditor.TimeIntervalData record)
             {
-                return Context.Engine.mqh(LinkId, record);
+                return Context.Engine.Apply(LinkId, record);
             }
         }
 
@@ -374,7 +374,7 @@ namespace Views
                 }
                 else
                 {
-                    Owner.xub(Service.mqh(rule));
+                    Owner.ApplyPriorityResult(Service.Apply(rule));
                 }
             }
         }
@@ -500,7 +500,7 @@ namespace Views
 
             internal LayerData Commit(SimulationService.DetectorData record)
             {
-                return Context.Engine.mqh(Id, record);
+                return Context.Engine.Apply(Id, record);
             }
         }
 
@@ -552,7 +552,7 @@ namespace Views
                 }
                 else
                 {
-                    Owner.ApplyResult(Service.mqh(Points, rule));
+                    Owner.ApplyResult(Service.Apply(Points, rule));
                 }
             }
         }
@@ -574,7 +574,7 @@ namespace Views
                 NetworkEditor.TravelTimeData route = Owner.GetRouteResolver().Invoke(Route, Vehicle);
                 LayerData result;
                 if (route == null) return;
-                result = Service.mqh(Id, route);
+                result = Service.Apply(Id, route);
                 if (result.kqr())
                 {
                     Owner.SetSelectedTravelTime(route.nfb);

@@ -227,9 +227,9 @@ namespace Views {
             if (routeState.HoverLength > 0d) {
                 DetailsConflictText.Text = DetailsConflictText.Text
                     + ResourceStrings.Get(752226830)
-                    + DistanceFormatter.ConvertDistance(routeState.HoverLength, CurrentNetwork()?.ShortDistanceUnit == 1 ? 1 : 0).ToString(ResourceStrings.Get(752257827), CultureInfo.CurrentCulture)
+                    + UnitConverter.FromMetersIfImperial(routeState.HoverLength, CurrentNetwork()?.ShortDistanceUnit == 1 ? 1 : 0).ToString(ResourceStrings.Get(752257827), CultureInfo.CurrentCulture)
                     + ResourceStrings.Get(752231562)
-                    + DistanceFormatter.GetUnitLabel(CurrentNetwork()?.ShortDistanceUnit == 1 ? 1 : 0)
+                    + UnitConverter.ShortDistanceLabel(CurrentNetwork()?.ShortDistanceUnit == 1 ? 1 : 0)
                     + ResourceStrings.Get(752038219);
             }
             typeText.Text = position.GetLink() is VISSIMConnector ? ResourceStrings.Get(752036425) : ResourceStrings.Get(752036442);
@@ -238,7 +238,7 @@ namespace Views {
                 : position.GetLink().ID.ToString(CultureInfo.CurrentCulture);
             DetailsLabelText.Text = ResourceStrings.Get(752269748);
             int unit = CurrentNetwork()?.ShortDistanceUnit == 1 ? 1 : 0;
-            distanceText.Text = DistanceFormatter.ConvertDistance(position.Distance, unit).ToString(ResourceStrings.Get(752257827), CultureInfo.CurrentCulture) + ResourceStrings.Get(752231562) + DistanceFormatter.GetUnitLabel(unit);
+            distanceText.Text = UnitConverter.FromMetersIfImperial(position.Distance, unit).ToString(ResourceStrings.Get(752257827), CultureInfo.CurrentCulture) + ResourceStrings.Get(752231562) + UnitConverter.ShortDistanceLabel(unit);
             DetailsNoteText.Visibility = Visibility.Visible;
             DetailsDistanceText.Visibility = Visibility.Visible;
             DetailsNoteText.Text = ResourceStrings.Get(752039615);
@@ -596,7 +596,7 @@ namespace Views {
         }
 
         private ActionResult CreateModeItem(long id, IList<Point> points, string name) {
-            return GetEditMode() == EditMode.Section ? GetRouteNetwork().CreateSection(id, points, name) : GetEditMode() == EditMode.Obstacle ? GetRouteNetwork().CreateObstacle(id, points, name) : GetRouteNetwork().CreateNode(id, points, name);
+            return GetEditMode() == EditMode.Section ? GetRouteNetwork().SaveSection(id, points, name) : GetEditMode() == EditMode.Obstacle ? GetRouteNetwork().SaveObstacle(id, points, name) : GetRouteNetwork().SaveNode(id, points, name);
         }
 
         private long FindItemIdAt(Point point) {

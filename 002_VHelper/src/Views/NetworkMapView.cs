@@ -261,7 +261,7 @@ namespace Views
         private void DistanceMeasurementToolActivate()
         {
             HideSelectionOverlay();
-            GetListGuard().gip();
+            GetListGuard().CancelDrawing();
             EndEditMode();
             StopEditing();
             StopViewMode();
@@ -351,9 +351,9 @@ namespace Views
         {
             var imperial = CurrentNetwork() != null ? CurrentNetwork().ShortDistanceUnit == 1 : !RegionInfo.CurrentRegion.IsMetric;
             var displayMode = imperial
-                ? (measuredDistance < 1609.344 ? bdx.Feet : bdx.Miles)
-                : (measuredDistance < 1000d ? bdx.Meters : bdx.Kilometers);
-            var distance = DistanceFormatter.jjt(measuredDistance, displayMode, displayMode == bdx.Feet || displayMode == bdx.Meters ? 0 : 2);
+                ? (measuredDistance < 1609.344 ? DistanceUnit.Feet : DistanceUnit.Miles)
+                : (measuredDistance < 1000d ? DistanceUnit.Meters : DistanceUnit.Kilometers);
+            var distance = UnitConverter.FormatDistance(measuredDistance, displayMode, displayMode == DistanceUnit.Feet || displayMode == DistanceUnit.Meters ? 0 : 2);
 
             MeasureText.Inlines.Clear();
             MeasureText.Inlines.Add(new Run(ResourceStrings.hpl(751970538) + distance) { FontWeight = FontWeights.SemiBold });
@@ -424,14 +424,14 @@ namespace Views
 
         void AttachGuard()
         {
-            GetListGuard().gin(ResetViews2);
+            GetListGuard().AddChangedHandler(ResetViews2);
             MapView.SizeChanged += OnPanelSizeChanged;
             Unloaded += OnFlushRequested;
         }
 
         internal void SetDownloadPolygons(List<OsmDownloadPolygon> a)
         {
-            GetListGuard().gio(a);
+            GetListGuard().LoadPolygons(a);
         }
     }
 }

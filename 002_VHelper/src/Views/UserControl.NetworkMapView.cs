@@ -17,12 +17,12 @@ namespace Views
 	{
 		private void ToggleEditMode()
 		{
-			bool unchanged = editing == GetPolygonEditor().IsDrawing();
+			bool unchanged = editing == GetListGuard().IsDrawing();
 			if (unchanged)
 			{
 				return;
 			}
-			editing = GetPolygonEditor().IsDrawing();
+			editing = GetListGuard().IsDrawing();
 			pressPoint = null;
 			cursorPoint = null;
 			if (editing)
@@ -53,13 +53,13 @@ namespace Views
 
 		internal bool TryHandleDoubleClick(Point point, int clickCount)
 		{
-			if (!GetPolygonEditor().IsDrawing())
+			if (!GetListGuard().IsDrawing())
 			{
 				return false;
 			}
 			if (clickCount == 2)
 			{
-				GetPolygonEditor().Finish();
+				GetListGuard().FinishPolygon();
 				pressPoint = null;
 				return true;
 			}
@@ -118,7 +118,7 @@ namespace Views
 		{
 			bool isClick;
 			Location location;
-			if (!GetPolygonEditor().IsDrawing() || !pressPoint.HasValue)
+			if (!GetListGuard().IsDrawing() || !pressPoint.HasValue)
 			{
 				return;
 			}
@@ -128,23 +128,23 @@ namespace Views
 			{
 				return;
 			}
-			if (GetPolygonEditor().GetPoints().Count >= 3 && (point - ToScreenPoint(GetPolygonEditor().GetPoints()[0])).Length < 8.0)
+			if (GetListGuard().GetPoints().Count >= 3 && (point - ToScreenPoint(GetListGuard().GetPoints()[0])).Length < 8.0)
 			{
-				GetPolygonEditor().Finish();
+				GetListGuard().FinishPolygon();
 			}
 			else
 			{
 				location = MapView.ViewToLocation(point);
 				if (location != null)
 				{
-					GetPolygonEditor().AddPoint(new Point(global::MapControl.Location.NormalizeLongitude(location.Longitude), location.Latitude));
+					GetListGuard().AddPoint(new Point(global::MapControl.Location.NormalizeLongitude(location.Longitude), location.Latitude));
 				}
 			}
 		}
 
 		internal void UpdateCursorPoint(Point point)
 		{
-			if (!GetPolygonEditor().IsDrawing())
+			if (!GetListGuard().IsDrawing())
 			{
 				return;
 			}
@@ -159,20 +159,20 @@ namespace Views
 
 		private bool HandleEditKey(KeyEventArgs e)
 		{
-			if (!GetPolygonEditor().IsDrawing() || Keyboard.Modifiers != ModifierKeys.None || InputBox.IsKeyboardFocusWithin)
+			if (!GetListGuard().IsDrawing() || Keyboard.Modifiers != ModifierKeys.None || InputBox.IsKeyboardFocusWithin)
 			{
 				return false;
 			}
 			switch (e.Key)
 			{
 			case Key.Return:
-				GetPolygonEditor().Finish();
+				GetListGuard().FinishPolygon();
 				break;
 			case Key.Escape:
-				GetPolygonEditor().Cancel();
+				GetListGuard().CancelDrawing();
 				break;
 			case Key.Back:
-				GetPolygonEditor().RemoveLastPoint();
+				GetListGuard().RemoveLastPoint();
 				break;
 			default:
 				return false;
@@ -207,15 +207,15 @@ namespace Views
 				return;
 			}
 			OverlayCanvas.Children.Clear();
-			OverlayCanvas.Visibility = ((GetSelectedRouteId() != 0L || GetPolygonEditor().IsDrawing()) ? Visibility.Visible : Visibility.Collapsed);
+			OverlayCanvas.Visibility = ((GetSelectedRouteId() != 0L || GetListGuard().IsDrawing()) ? Visibility.Visible : Visibility.Collapsed);
 			if (OverlayCanvas.Visibility != Visibility.Visible || MapView.ActualWidth <= 0.0)
 			{
 				return;
 			}
 			PointCollection pointCollection;
-			foreach (OsmDownloadPolygon item in GetPolygonEditor().GetPolygons())
+			foreach (OsmDownloadPolygon item in GetListGuard().GetPolygons())
 			{
-				if (ListGuard.Validate(item?.Points) != null)
+				if (ListGuard.ValidateRing(item?.Points) != null)
 				{
 					continue;
 				}
@@ -247,11 +247,11 @@ namespace Views
 				Canvas.SetTop(label, points[0].Y + 8.0);
 				OverlayCanvas.Children.Add(label);
 			}
-			if (!GetPolygonEditor().IsDrawing() || GetPolygonEditor().GetPoints().Count == 0)
+			if (!GetListGuard().IsDrawing() || GetListGuard().GetPoints().Count == 0)
 			{
 				return;
 			}
-			pointCollection = new PointCollection(GetPolygonEditor().GetPoints().Select(ToScreenPoint));
+			pointCollection = new PointCollection(GetListGuard().GetPoints().Select(ToScreenPoint));
 			if (!pointCollection.Any((Point point) => !IsFinitePoint(point)))
 			{
 				OverlayCanvas.Children.Add(new Polyline
@@ -462,8 +462,8 @@ namespace Views
 			if (mapEngine == null && network != null)
 			{
 				mapEngine = new EditedItemsProvider(network);
-				mapEngine.AddNetworkChanged(OnRouteStateChanged);
-				mapEngine.GetHistory().AddChanged(OnViewChanged);
+				mapEngine.AddChangedHandler(OnRouteStateChanged);
+				mapEngine.GetEventLog().AddChangedHandler(OnViewChanged);
 			}
 			return mapEngine;
 		}
@@ -481,7 +481,7 @@ namespace Views
 		{
 			if (mapEngine != null && mapEngine.GetNetwork() == CurrentNetwork())
 			{
-				return mapEngine.GetHistory().IsUndoEnabled();
+				return mapEngine.GetEventLog().HasUndo();
 			}
 			return false;
 		}
@@ -496,8 +496,8 @@ namespace Views
 		{
 			if (mapEngine != null)
 			{
-				mapEngine.RemoveNetworkChanged(OnRouteStateChanged);
-				mapEngine.GetHistory().RemoveChanged(OnViewChanged);
+				mapEngine.RemoveChangedHandler(OnRouteStateChanged);
+				mapEngine.GetEventLog().RemoveChangedHandler(OnViewChanged);
 				mapEngine = null;
 			}
 			selectedDecisionId = 0L;
@@ -531,7 +531,7 @@ namespace Views
 			}
 			HideSelectionOverlay();
 			ExitActiveTool();
-			GetPolygonEditor().Cancel();
+			GetListGuard().CancelDrawing();
 			CancelDrag();
 			StopEditing();
 			StopViewMode();
