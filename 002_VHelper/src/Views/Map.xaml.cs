@@ -30,9 +30,9 @@ namespace Views
     {
         private void HandleKeyNavigation(object? sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (IsOverlayOpen() && e.Key == System.Windows.Input.Key.Escape)
+            if (IsMeasuring && e.Key == System.Windows.Input.Key.Escape)
             {
-                CloseOverlay();
+                DistanceMeasurementToolDeactivate();
                 this.Focus();
                 e.Handled = true;
                 return;
@@ -117,20 +117,20 @@ namespace Views
 
         internal void ToggleOverlay()
         {
-            if (IsOverlayOpen())
+            if (IsMeasuring)
             {
-                CloseOverlay();
+                DistanceMeasurementToolDeactivate();
             }
             else
             {
-                OpenOverlay();
+                DistanceMeasurementToolActivate();
             }
         }
 
         private void HandleMapKeyDown(object? sender, System.Windows.Input.KeyEventArgs e)
         {
             // Gate: don't act while an overlay is open, the view is busy or the input box has focus.
-            if (IsOverlayOpen() || IsBusy() || InputBox.IsKeyboardFocusWithin) { return; }
+            if (IsMeasuring || IsBusy() || InputBox.IsKeyboardFocusWithin) { return; }
 
             MapControl.Location center = new(MapView.Center.Latitude, MapView.Center.Longitude);
             MapControl.BoundingBox viewport = MapView.ViewRectToBoundingBox(new System.Windows.Rect(0, 0, MapView.ActualWidth, MapView.ActualHeight));
@@ -224,7 +224,7 @@ namespace Views
 
         private void OnLoadedReset(object sender, RoutedEventArgs e)
         {
-            CloseOverlay();
+            DistanceMeasurementToolDeactivate();
         }
 
         private void ResetViews2()

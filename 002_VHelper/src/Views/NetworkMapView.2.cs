@@ -114,7 +114,7 @@ namespace Views
             this.StopEditing2();
             this.DeactivateBusMode();
             this.HideSelectionOverlay();
-            this.xtz();
+            this.DistanceMeasurementToolDeactivate();
             this.GetListGuard().CancelDrawing();
             this.SetEditing(true);
             this.RefreshOverlay();
@@ -400,7 +400,7 @@ namespace Views
             this.StopEditing2();
             this.DeactivateBusMode();
             this.HideSelectionOverlay();
-            this.xtz();
+            this.DistanceMeasurementToolDeactivate();
             this.GetListGuard().CancelDrawing();
             this.SetViewMode(true);
             this.OverlayLayer.SetMouseSuppressed(true);

@@ -87,7 +87,7 @@ namespace Views
                 return;
             }
 
-            CloseActiveTool();
+            DistanceMeasurementToolDeactivate();
             EndEditMode();
             StopEditing();
             StopViewMode();
@@ -493,7 +493,7 @@ namespace Views
             }
 
             ClearResult();
-            if (GetActiveTool().IsActive())
+            if (GetListGuard().IsActive())
             {
                 OnCanvasMouseDown(e);
             }
@@ -643,7 +643,7 @@ namespace Views
         void OnMapDoubleClick(object sender, MouseButtonEventArgs e)
         {
             // Block map zoom when a tool is active
-            if (GetActiveTool().IsActive() || IsRouteModeActive()) return;
+            if (GetListGuard().IsActive() || IsRouteModeActive()) return;
             if (e.ClickCount == 2)
             {
                 MapView.TargetCenter = MapView.ViewToLocation(e.GetPosition(MapView));

@@ -293,8 +293,8 @@ namespace Views
 			StopEditing();
 			StopViewMode();
 			HideSelectionOverlay();
-			ResetTools();
-			GetRouteEditor().Reset();
+			DistanceMeasurementToolDeactivate();
+			GetListGuard().CancelDrawing();
 			SetEditKind(kind);
 			if (activeLinkId != kind)
 			{

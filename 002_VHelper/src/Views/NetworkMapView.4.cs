@@ -140,8 +140,8 @@ namespace Views
             StopEditing2();
             DeactivateBusMode();
             HideSelectionOverlay();
-            CancelPendingOperation();
-            GetSelectionHost().ClearSelection();
+            DistanceMeasurementToolDeactivate();
+            GetListGuard().CancelDrawing();
             SetPendingChanges(true);
             OverlayLayer.SetMouseSuppressed(true);
             ClearHighlights(null);
@@ -719,8 +719,8 @@ namespace Views
             StopPriorityEditing();
             StopEditing2();
             HideSelectionOverlay();
-            CancelPendingOperation();
-            GetSelectionHost().ClearSelection();
+            DistanceMeasurementToolDeactivate();
+            GetListGuard().CancelDrawing();
             SetBusModeEnabled(true);
             OverlayLayer.SetMouseSuppressed(true);
             ClearHighlights(null);

@@ -172,7 +172,7 @@ namespace Views
         {
             if (IsEditing3() || GetRouteNetwork() == null) return;
 
-            EndEditMode(); StopEditing(); StopViewMode(); CancelEditKind(); ExitEditMode(); DeactivateLinkMode(); StopPriorityEditing(); DeactivateBusMode(); HideSelectionOverlay(); ResetActiveTool(); GetSelectionManager().ClearAll();
+            EndEditMode(); StopEditing(); StopViewMode(); CancelEditKind(); ExitEditMode(); DeactivateLinkMode(); StopPriorityEditing(); DeactivateBusMode(); HideSelectionOverlay(); DistanceMeasurementToolDeactivate(); GetListGuard().CancelDrawing();
             this.SetEditing3(true);
             this.OverlayLayer.SetMouseSuppressed(true);
             this.ClearHighlights(null);
@@ -476,7 +476,7 @@ namespace Views
         {
             if (IsPriorityEditing() || GetRouteNetwork() == null) return;
 
-            EndEditMode(); StopEditing(); StopViewMode(); CancelEditKind(); ExitEditMode(); DeactivateLinkMode(); StopEditing2(); DeactivateBusMode(); HideSelectionOverlay(); ResetActiveTool(); GetSelectionManager().ClearAll();
+            EndEditMode(); StopEditing(); StopViewMode(); CancelEditKind(); ExitEditMode(); DeactivateLinkMode(); StopEditing2(); DeactivateBusMode(); HideSelectionOverlay(); DistanceMeasurementToolDeactivate(); GetListGuard().CancelDrawing();
             SetPriorityEditing(true);
             this.OverlayLayer.SetMouseSuppressed(true);
             this.ClearHighlights(null);

@@ -218,7 +218,7 @@ namespace Views {
             } else {
                 ResetToolChecks();
                 HideSelectionOverlay();
-                xtz();
+                DistanceMeasurementToolDeactivate();
             }
             RefreshToolChecks();
             Focus();
@@ -240,7 +240,7 @@ namespace Views {
             ResetSelection2();
             CancelDrag();
             HideSelectionOverlay();
-            xtz();
+            DistanceMeasurementToolDeactivate();
             GetListGuard().CancelDrawing();
             ResetToolChecks();
         }
@@ -259,7 +259,7 @@ namespace Views {
                 return;
             }
 
-            ToolbarRadio1.IsChecked = !(IsRouteModeActive() || IsEditing() || IsViewMode() || HasEditKind() || IsEditing2() || HasPendingChanges() || IsPriorityEditing() || IsEditing3() || IsBusModeEnabled() || IsBusy() || xtx());
+            ToolbarRadio1.IsChecked = !(IsRouteModeActive() || IsEditing() || IsViewMode() || HasEditKind() || IsEditing2() || HasPendingChanges() || IsPriorityEditing() || IsEditing3() || IsBusModeEnabled() || IsBusy() || IsMeasuring);
             routingDecisionsRadio.IsChecked = IsRouteModeActive() && GetCurrentMode() == EditMode2.Element;
             vehicleInputsRadio.IsChecked = IsViewMode();
             signalHeadsRadio.IsChecked = GetEditKind() == EditKind.a;

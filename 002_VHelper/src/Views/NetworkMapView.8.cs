@@ -591,28 +591,28 @@ namespace Views
         {
             public NetworkMapView Owner;
 
-            public Func<long, double, LinkLocation> LocateFunc;
+            public Func<long, double, LanePosition> LocateFunc;
 
-            internal LinkLocation Locate(long linkId, double position)
+            internal LanePosition Locate(long linkId, double position)
             {
                 VISSIMLinkConnector connector = Owner.CurrentNetwork().GetRoad(linkId);
-                LinkLocation empty;
-                LinkLocation result;
+                LanePosition empty;
+                LanePosition result;
                 if (connector != null)
                 {
-                    result = new LinkLocation(connector, position, 0.0);
+                    result = new LanePosition(connector, position, 0.0);
                 }
                 else
                 {
-                    empty = default(LinkLocation);
+                    empty = default(LanePosition);
                     result = empty;
                 }
 
-                LinkLocation location = result;
+                LanePosition location = result;
                 return location;
             }
 
-            internal Tuple<LinkLocation, int> Locate(VHelper.VISSIMConflictMarker marker)
+            internal Tuple<LanePosition, int> Locate(VHelper.VISSIMConflictMarker marker)
             {
                 return Tuple.Create(LocateFunc(marker.LinkID, marker.Position), marker.AllLanes ? 0 : marker.LaneID);
             }

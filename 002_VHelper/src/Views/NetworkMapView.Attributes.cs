@@ -170,7 +170,7 @@ namespace Views {
             int lane;
             LanePosition position = GetLinkAt(point, out lane);
             routeState.HoverMissing = position.IsEmpty();
-            ConnectionInfo? entry = FindEntry(GetEditKind(), activeConnectionId);
+            ConnectionInfo? entry = FindConnectionInfo(GetEditKind(), activeConnectionId);
             double length = entry.HasValue ? entry.GetValueOrDefault().Length : 0d;
             routeState.HoverPosition = position.IsEmpty() || length <= 0d ? position : new LanePosition(position.GetLink(), Math.Max(0d, Math.Min(position.Distance - trimLength, position.GetLink().Length - length)), 0d);
             routeState.HoverLane = lane;
@@ -199,13 +199,13 @@ namespace Views {
         }
 
         private void ClearStaleSelection() {
-            if (activeConnectionId != 0L && !FindEntry(activeLinkId, activeConnectionId).HasValue) {
+            if (activeConnectionId != 0L && !FindConnectionInfo(activeLinkId, activeConnectionId).HasValue) {
                 SetSelection(activeLinkId, 0L);
             }
         }
 
         private void RefreshConnectorSelection() {
-            ConnectionInfo? entry = activeConnectionId != 0L ? FindEntry(activeLinkId, activeConnectionId) : null;
+            ConnectionInfo? entry = activeConnectionId != 0L ? FindConnectionInfo(activeLinkId, activeConnectionId) : null;
             VISSIMLinkConnector connector = entry.HasValue ? CurrentNetwork().GetRoad(entry.Value.Start) : null;
             routeState.SelectedPosition = connector != null ? new LanePosition(connector, entry.Value.Offset, 0d) : default(LanePosition);
             routeState.SelectedLane = entry.HasValue ? entry.GetValueOrDefault().Lane : 0;
@@ -256,7 +256,7 @@ namespace Views {
             }
             infoBorder.Visibility = Visibility.Visible;
             string kindName = GetKindName(GetEditKind());
-            ConnectionInfo? entry = activeLinkId != GetEditKind() || activeConnectionId == 0L ? null : FindEntry(GetEditKind(), activeConnectionId);
+            ConnectionInfo? entry = activeLinkId != GetEditKind() || activeConnectionId == 0L ? null : FindConnectionInfo(GetEditKind(), activeConnectionId);
             if (entry.HasValue) {
                 StatusTitle.Text = string.Format(CultureInfo.CurrentCulture, ResourceStrings.Get(752039574),
                     char.ToUpperInvariant(kindName[0]),
@@ -478,8 +478,8 @@ namespace Views {
             StopEditing2();
             DeactivateBusMode();
             HideSelectionOverlay();
-            ResetTools();
-            GetToolState().Reset();
+            DistanceMeasurementToolDeactivate();
+            GetListGuard().CancelDrawing();
             SetEditMode(mode);
             OverlayLayer.SetMouseSuppressed(true);
             ClearHighlights(null);

@@ -34,6 +34,12 @@ namespace Views
 
             public bool IsEmpty() => position.IsNull();
 
+            // The map's code names the same position LinkLocation (PolylinePosition) in some parts and
+            // LanePosition in others; the two convert into each other unchanged.
+            public static implicit operator LanePosition(PolylinePosition position) => new LanePosition(position);
+
+            public static implicit operator PolylinePosition(LanePosition position) => position.position;
+
             public static LanePosition FromPoint(VISSIMLinkConnector link, Point point) => new LanePosition(PolylinePosition.Project(link, point));
 
             public static Point GetPoint(VISSIMLinkConnector link, double distance) => PolylinePosition.PointAtDistance(link, distance);

@@ -27,7 +27,7 @@ namespace Views
 			cursorPoint = null;
 			if (editing)
 			{
-				ExitActiveTool();
+				DistanceMeasurementToolDeactivate();
 				EndEditMode();
 				savedHitTest = OverlayLayer.IsHitTestVisible;
 				savedCursor = MapView.Cursor;
@@ -530,7 +530,7 @@ namespace Views
 				return;
 			}
 			HideSelectionOverlay();
-			ExitActiveTool();
+			DistanceMeasurementToolDeactivate();
 			GetListGuard().CancelDrawing();
 			CancelDrag();
 			StopEditing();
