@@ -310,7 +310,7 @@ namespace Views
             {
                 return;
             }
-            context.Rule = context.Formatter.mqh(context.Item);
+            context.Rule = context.Formatter.ToRecord(context.Item);
             Dispatcher.BeginInvoke(new Action(context.Run));
         }
 
@@ -320,7 +320,7 @@ namespace Views
             {
                 return;
             }
-            ActionResult result = GetRouteNetwork().mqv(new long[] { endRouteId });
+            ActionResult result = GetRouteNetwork().DeleteObstacles(new long[] { endRouteId });
             if (result.kqr())
             {
                 SetSelectedObstacleId(0L);

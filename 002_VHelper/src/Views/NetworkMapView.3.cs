@@ -537,7 +537,7 @@ namespace Views
 						Brush = DrawingStyles.MaroonPen.Brush,
 						Items = context.BusStopItems,
 						Lookup = context.BusStopRouteNode,
-						Compute = context.Engine.MoveBusStop,
+						Compute = context.Engine.MovePtStop,
 						Resolve = context.BuildBusStopConnector,
 						Source = context.CreateBusStopLoader
 					};

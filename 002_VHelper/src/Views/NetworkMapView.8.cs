@@ -27,7 +27,7 @@ namespace Views
 
             internal LayerData ParkingLotLayer(long id)
             {
-                return Engine.mqq((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
+                return Engine.DeleteParkingLots((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
             }
 
             internal ConnectorBundle ParkingLotRoute(VISSIMLinkConnector connector, int lane, double position, double offset)
@@ -73,7 +73,7 @@ namespace Views
 
             internal LayerData DcpLayer(long id)
             {
-                return Engine.mqp((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
+                return Engine.DeleteDataCollectionPoints(new long[1] { id });
             }
 
             internal ConnectorBundle DcpRoute(VISSIMLinkConnector connector, int lane, double position, double offset)
@@ -97,12 +97,12 @@ namespace Views
 
             internal LayerData QueueCounterLayer(long id)
             {
-                return Engine.mqo((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
+                return Engine.DeleteQueueCounters((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
             }
 
-            internal LayerData LocateOnLink(long linkId, long itemId, int lane, double position)
+            internal LayerData MoveQueueCounter(long linkId, long itemId, int lane, double position)
             {
-                return Engine.mqi(linkId, itemId, position);
+                return Engine.MoveQueueCounter(linkId, itemId, position);
             }
 
             internal ConnectorBundle QueueCounterRoute(VISSIMLinkConnector connector, int lane, double position, double offset)
@@ -125,16 +125,16 @@ namespace Views
 
             internal LayerData DetectorLayer(long id)
             {
-                return Engine.mqm((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
+                return Engine.DeleteDetectors((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
             }
 
             internal ConnectorBundle DetectorRoute(VISSIMLinkConnector connector, int lane, double position, double offset)
             {
-                SimulationService.DetectorData record = Engine.aenv(connector.ID, lane, position, offset);
+                SimulationService.DetectorData record = Engine.CreateDetector(connector.ID, lane, position, offset);
                 double x = record.position;
                 double y = record.length;
                 SimulationService.DetectorData item = record;
-                Func<SimulationService.DetectorData, LayerData> commit = Engine.mqh;
+                Func<SimulationService.DetectorData, LayerData> commit = Engine.Apply;
                 Func<SimulationService.DetectorData, object, SimulationService.DetectorData> filter;
                 if (Owner.GetDetectorMapper() != null)
                 {
