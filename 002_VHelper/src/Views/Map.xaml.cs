@@ -83,7 +83,7 @@ namespace Views
 
                 if (target != null && target != System.Windows.DependencyProperty.UnsetValue)
                 {
-                    connectorSelected?.Invoke(this, target);
+                    itemSelected?.Invoke(this, target);
                     e.Handled = true;
                 }
             }
@@ -91,26 +91,26 @@ namespace Views
 
         internal void AddConnectorSelected(EventHandler<object> handler)
         {
-            EventHandler<object> current = connectorSelected;
+            EventHandler<object> current = itemSelected;
             EventHandler<object> previous;
             do
             {
                 previous = current;
                 EventHandler<object> combined = (EventHandler<object>)Delegate.Combine(previous, handler);
-                current = Interlocked.CompareExchange(ref connectorSelected, combined, previous);
+                current = Interlocked.CompareExchange(ref itemSelected, combined, previous);
             }
             while (current != previous);
         }
 
         internal void RemoveConnectorSelected(EventHandler<object> handler)
         {
-            EventHandler<object> current = connectorSelected;
+            EventHandler<object> current = itemSelected;
             EventHandler<object> previous;
             do
             {
                 previous = current;
                 EventHandler<object> remaining = (EventHandler<object>)Delegate.Remove(previous, handler);
-                current = Interlocked.CompareExchange(ref connectorSelected, remaining, previous);
+                current = Interlocked.CompareExchange(ref itemSelected, remaining, previous);
             }
             while (current != previous);
         }

@@ -610,7 +610,7 @@ namespace Views
                 }
                 else if (!(d.GetLink() is LinkGeometry))
                 {
-                    this.MapView.Cursor = this.GetDefaultCursor();
+                    this.MapView.Cursor = GetDefaultCursor();
                     this.hoverText = ResourceStrings.hpl(752124032);
                 }
                 else

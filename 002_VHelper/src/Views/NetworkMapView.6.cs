@@ -245,7 +245,7 @@ namespace Views
             if (ib != null)
             {
                 list.Remove(ib);
-                this.PublishMessage(ResourceStrings.hpl(752051237) + this.DescribeConnectorId(this.CurrentNetwork().GetRoad(ib.GetSegmentId()), ib.GetSegmentId()) + ResourceStrings.hpl(752237291));
+                this.PublishMessage(ResourceStrings.hpl(752051237) + NetworkMapView.DescribeConnectorId(this.CurrentNetwork().GetRoad(ib.GetSegmentId()), ib.GetSegmentId()) + ResourceStrings.hpl(752237291));
             }
             else
             {

@@ -115,7 +115,7 @@ namespace Views {
         }
         internal void ClearExpandedOptions() {
             foreach (OptionItem item in (itemsList.ItemsSource as IEnumerable<OptionItem>) ?? Enumerable.Empty<OptionItem>()) {
-                item.Option.hdc();
+                item.Option.NotifyAllProperties();
             }
         }
         internal void ShowToolsMenu() {

@@ -36,7 +36,7 @@ namespace Views
             /// <summary>The selected link connector, its dragged vertex index, position and drag target.</summary>
             public VISSIMLinkConnector ldx;
             public int ldy = -1;
-            public Point? ldz;
+            public Vector? ldz;
             public Point lea;
             public int leb = -1;
             public int lec = -1;

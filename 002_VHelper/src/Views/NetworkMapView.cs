@@ -34,7 +34,7 @@ namespace Views
         private Point? mouseDownPoint;
         private bool mouseMoved;
         private object dragItem;
-        private List<Connector2> dragCandidates;
+        private List<ConnectorItem> dragCandidates;
         private string lastInfoKey;
         private string pendingNote;
         private bool routeModeActive;
@@ -199,7 +199,7 @@ namespace Views
         private readonly List<Point> measurePoints = new List<Point>();
         private readonly ListGuard listGuard = new ListGuard();
         private bool overlayEnabled = true;
-        private readonly Dictionary<Tuple<long, long>, List<Connector2>> cachedPaths = new Dictionary<Tuple<long, long>, List<Connector2>>();
+        private readonly Dictionary<Tuple<long, long>, List<ConnectorItem>> cachedPaths = new Dictionary<Tuple<long, long>, List<ConnectorItem>>();
         private readonly RouteState routeState = new RouteState();
         private EditMode2 currentMode = default(EditMode2);
         private readonly List<Point> drawnPoints = new List<Point>();
@@ -208,7 +208,7 @@ namespace Views
         private readonly List<Point> routePoints = new List<Point>();
         private readonly Dictionary<FrameworkElement, Func<ToolTip>> toolTipFactories = new Dictionary<FrameworkElement, Func<ToolTip>>();
         private readonly Dictionary<FrameworkElement, KeyValuePair<string, string>> toolTipSummaries = new Dictionary<FrameworkElement, KeyValuePair<string, string>>();
-        private readonly Dictionary<Tuple<long, long>, List<Connector2>> reverseRouteLinks = new Dictionary<Tuple<long, long>, List<Connector2>>();
+        private readonly Dictionary<Tuple<long, long>, List<ConnectorItem>> reverseRouteLinks = new Dictionary<Tuple<long, long>, List<ConnectorItem>>();
         private readonly List<OptionItem> optionItems = new List<OptionItem>();
         private SolidColorBrush mapBackground = new SolidColorBrush(VHelper.Properties.Settings.Default.NetworkBackgroundColor);
         private bool autoRefresh = true;
