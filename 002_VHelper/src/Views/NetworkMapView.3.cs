@@ -293,8 +293,8 @@ namespace Views
 			StopEditing();
 			StopViewMode();
 			HideSelectionOverlay();
-			ResetTools();
-			GetRouteEditor().Reset();
+			DistanceMeasurementToolDeactivate();
+			GetListGuard().CancelDrawing();
 			SetEditKind(kind);
 			if (activeLinkId != kind)
 			{
@@ -537,7 +537,7 @@ namespace Views
 						Brush = DrawingStyles.MaroonPen.Brush,
 						Items = context.BusStopItems,
 						Lookup = context.BusStopRouteNode,
-						Compute = context.Engine.MoveBusStop,
+						Compute = context.Engine.MovePtStop,
 						Resolve = context.BuildBusStopConnector,
 						Source = context.CreateBusStopLoader
 					};
@@ -560,7 +560,7 @@ namespace Views
 						Brush = DrawingStyles.BrownPen.Brush,
 						Items = context.BuildDcpItems,
 						Lookup = context.DcpLayer,
-						Compute = context.Engine.MoveDcp,
+						Compute = context.Engine.MoveDataCollectionPoint,
 						Resolve = context.DcpRoute,
 						Source = DelegateCache.DeferredRouteFactory ?? (DelegateCache.DeferredRouteFactory = DelegateCache.Instance.CreateDcpLoader)
 					};
