@@ -148,7 +148,7 @@ namespace CorridorEditor
             switch (currentKind)
             {
                 case NetworkObjectKind.LinkConnectors:
-                    LinkConnector connector = item as LinkConnector;
+                    LinkModel connector = item as LinkModel;
                     text = connector == null ? string.Empty : string.Join(separator, new object[]
                     {
                         connector.ID, connector.Name, connector.LinkBehaviorTypeID, connector.DisplayTypeID, connector.NumofLanes,
@@ -528,7 +528,7 @@ namespace CorridorEditor
             if (currentKind == NetworkObjectKind.LinkConnectors)
             {
                 selectedIds.Clear();
-                selectedIds.AddRange(DataGrid.SelectedItems.OfType<LinkConnector>().Select(DelegateCache.Selectors.SelectConnectorId));
+                selectedIds.AddRange(DataGrid.SelectedItems.OfType<LinkModel>().Select(DelegateCache.Selectors.SelectConnectorId));
             }
 
             UpdateTravelTimeButtons();

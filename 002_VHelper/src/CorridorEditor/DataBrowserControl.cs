@@ -159,13 +159,13 @@ namespace CorridorEditor
 
         public IList<long> GetSelectedLinkIds(){return selectedIds.ToList();}
 
-        public LinkConnector GetSingleLinkConnector()
+        public LinkModel GetSingleLinkConnector()
         {
             if (((network == null) || (selectedIds.Count != 1)))
             {
                 return null;
             }
-            LinkConnector connector;
+            LinkModel connector;
             return (network.LinkConnectorsDict.TryGetValue(selectedIds[0], out connector) ? connector : null);
         }
 
@@ -226,7 +226,7 @@ namespace CorridorEditor
 
         public bool SelectConnector(long connectorId)
         {
-            LinkConnector connector;
+            LinkModel connector;
             if (((network == null) || !network.LinkConnectorsDict.TryGetValue(connectorId, out connector)))
             {
                 return false;
@@ -270,9 +270,9 @@ namespace CorridorEditor
                 return false;
             }
 
-            IList<LinkConnector> nodes = ids.Distinct().Select(x =>
+            IList<LinkModel> nodes = ids.Distinct().Select(x =>
             {
-                LinkConnector connector;
+                LinkModel connector;
                 return (network.LinkConnectorsDict.TryGetValue(x, out connector) ? connector : null);
             }).Where(x => (x != null)).ToList();
             if ((nodes.Count == 0))
@@ -293,7 +293,7 @@ namespace CorridorEditor
             try
             {
                 DataGrid.UnselectAll();
-                foreach (LinkConnector i in nodes)
+                foreach (LinkModel i in nodes)
                 {
                     DataGrid.SelectedItems.Add(i);
                 }

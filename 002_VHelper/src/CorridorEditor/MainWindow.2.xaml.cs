@@ -340,7 +340,7 @@ namespace CorridorEditor
 				MessageBox.Show(StringTable.Lookup(114420882U), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
 				return;
 			}
-			LinkConnector connector = this.SelectionManager.GetSingleLinkConnector();
+			LinkModel connector = this.SelectionManager.GetSingleLinkConnector();
 			long num = (connector == null) ? 0L : connector.ID;
 			if (num <= 0L || !this.networkProvider.CurrentNetwork().IsConnector(num))
 			{
@@ -473,7 +473,7 @@ namespace CorridorEditor
 		{
 			double num = CoordinateConverter.ComputeScale(first, refPointMap);
 			Dictionary<long, double> dictionary = new Dictionary<long, double>();
-			foreach (LinkConnector connector in network.LinkConnectorsDict.Values)
+			foreach (LinkModel connector in network.LinkConnectorsDict.Values)
 			{
 				if (connector?.GetSurveyPoints() == null)
 				{
@@ -574,7 +574,7 @@ namespace CorridorEditor
 			{
 				return;
 			}
-			LinkConnector connector;
+			LinkModel connector;
 			if (!vissimnetwork.LinkConnectorsDict.TryGetValue(RuntimeState.GetCurrentTime(), out connector))
 			{
 				return;
@@ -706,7 +706,7 @@ namespace CorridorEditor
 					MessageBox.Show(window ?? this, StringTable.Lookup(114418354U), StringTable.Lookup(114418395U), MessageBoxButton.OK, MessageBoxImage.Asterisk);
 					return;
 				}
-				LinkConnector linkConnector = vissimnetwork.GetLinkConnector(decision.LinkID);
+				LinkModel linkConnector = vissimnetwork.GetLinkConnector(decision.LinkID);
 				if (linkConnector == null)
 				{
 					return;

@@ -235,7 +235,7 @@ namespace CorridorEditor
 
                 if (objectType == ObjectType.Link)
                 {
-                    if (tag is LinkConnector connector && connector.ID == id)
+                    if (tag is LinkModel connector && connector.ID == id)
                     {
                         networkProvider.SetSelectedVisual(null);
                         networkProvider.Canvas.SelectLinkVisual(visual as DrawingVisual);

@@ -119,7 +119,7 @@ namespace CorridorEditor
                 int closedLane = Convert.ToInt32(closedLaneText);
                 foreach (long id in ids)
                 {
-                    LinkConnector connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
+                    LinkModel connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
                     if (connector != null)
                     {
                         foreach (string laneText in laneTexts)
@@ -169,7 +169,7 @@ namespace CorridorEditor
             List<long> ids = this.GetSelectedLinkIds();
             foreach (long id in ids)
             {
-                LinkConnector connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
+                LinkModel connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
                 if (connector != null)
                 {
                     connector.LaneClosuresClass.hgk();
@@ -217,7 +217,7 @@ namespace CorridorEditor
                     while (enumerator.MoveNext())
                     {
                         long connID = enumerator.Current;
-                        LinkConnector connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[connID];
+                        LinkModel connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[connID];
                         if (connector != null)
                         {
                             HashSet<int> emptiedLanes = new HashSet<int>();

@@ -73,9 +73,9 @@ namespace CorridorEditor
 
             public static Func<DrawingVisual, object> DrawingVisualSelector;
 
-            public static Func<LinkConnector, IEnumerable<Point>> XvPointsSelector;
+            public static Func<LinkModel, IEnumerable<Point>> XvPointsSelector;
 
-            public static Func<LinkConnector, long> XvTicksSelector;
+            public static Func<LinkModel, long> XvTicksSelector;
 
             public static Func<RunErrorMessage, ErrorKey<string, string>> GlPairSelector;
 
@@ -89,7 +89,7 @@ namespace CorridorEditor
 
             public static Func<RunErrorMessage, string> GlNameSelector;
 
-            public static Func<LinkConnector, bool> XvFilter;
+            public static Func<LinkModel, bool> XvFilter;
 
             public static Func<NodeTurnData, bool> AedFilter;
 
@@ -97,9 +97,9 @@ namespace CorridorEditor
 
             public static Func<NodeTurnData, IEnumerable<int>> AedIdsSelector;
 
-            public static Func<LinkConnector, bool> XvSecondFilter;
+            public static Func<LinkModel, bool> XvSecondFilter;
 
-            public static Func<LinkConnector, IEnumerable<int>> XvIdsSelector;
+            public static Func<LinkModel, IEnumerable<int>> XvIdsSelector;
 
             public static Func<RoutingDecision, long> BuTicksSelector;
 
@@ -107,9 +107,9 @@ namespace CorridorEditor
 
             public static Func<RoutingDecision, long> BuThirdTicksSelector;
 
-            public static Func<LinkConnector, bool> XvThirdFilter;
+            public static Func<LinkModel, bool> XvThirdFilter;
 
-            public static Func<LinkConnector, IEnumerable<int>> XvThirdIdsSelector;
+            public static Func<LinkModel, IEnumerable<int>> XvThirdIdsSelector;
 
             public static Func<NodeTurnData, bool> AedThirdFilter;
 

@@ -351,7 +351,7 @@ namespace CorridorEditor
                             }
                             text += routeItem.ToString() + Environment.NewLine;
                             break;
-                        case LinkConnector linkConnector:
+                        case LinkModel linkConnector:
                             if (!hasConnectorHeader)
                             {
                                 text += linkConnector.GetCsvHeader() + Environment.NewLine;
@@ -484,10 +484,10 @@ namespace CorridorEditor
             if (network == null || e == null || e.GetEvalResult() == null)
                 return;
 
-            if (network.QueueCounters.TryGetValue(e.GetEvalResult().QCID, out QueueSummary queueCounter) && network.LinkConnectorsDict.TryGetValue(queueCounter.GetLinkCode(), out LinkConnector value))
+            if (network.QueueCounters.TryGetValue(e.GetEvalResult().QCID, out QueueSummary queueCounter) && network.LinkConnectorsDict.TryGetValue(queueCounter.GetLinkCode(), out LinkModel value))
             {
                 tabControlMain.SelectedIndex = 0;
-                MoveNodeToPoint(value.GetPointAt(queueCounter.Distance));
+                MoveNodeToPoint(value.GetPointAtDistance(queueCounter.Distance));
             }
         }
 
@@ -497,7 +497,7 @@ namespace CorridorEditor
             if (network == null || e == null || e.GetResult() == null)
                 return;
 
-            if (network.LinkConnectorsDict.TryGetValue(e.GetResult().LinkID, out LinkConnector value))
+            if (network.LinkConnectorsDict.TryGetValue(e.GetResult().LinkID, out LinkModel value))
             {
                 tabControlMain.SelectedIndex = 0;
                 MoveNodeToPoint(value.GetStartPoint());
@@ -564,10 +564,10 @@ namespace CorridorEditor
             if (network == null || e == null || e.GetResult() == null)
                 return;
 
-            if (network.TravelTimeMeasurements.TryGetValue(e.GetResult().ID, out RouteSegment2 value) && network.LinkConnectorsDict.TryGetValue(value.StartLinkID, out LinkConnector value2))
+            if (network.TravelTimeMeasurements.TryGetValue(e.GetResult().ID, out RouteSegment2 value) && network.LinkConnectorsDict.TryGetValue(value.StartLinkID, out LinkModel value2))
             {
                 tabControlMain.SelectedIndex = 0;
-                MoveNodeToPoint(value2.GetPointAt(value.StartLinkPos));
+                MoveNodeToPoint(value2.GetPointAtDistance(value.StartLinkPos));
             }
         }
 
