@@ -149,7 +149,7 @@ namespace CorridorEditor
         internal RbcControllerView GetStatusOverlay(){ return objectFilter;}
         internal void ShowMessage(string message)
         {
-            objectFilter.ResetView();
+            objectFilter.ClearSelection();
             objectFilter.Visibility = Visibility.Collapsed;
             signalHintText.Text = (string.IsNullOrWhiteSpace(message) ? "Error loading network." : ("Error loading network: " + message + "."));
             signalHintText.Visibility = Visibility.Visible;

@@ -677,7 +677,7 @@ namespace CorridorEditor
             VHelper.VISSIMSignalController vissimSignalController = this.SelectionManager.GetSelectedController();
             if (vissimSignalController == null || this.networkProvider.CurrentNetwork() == null || !IsRingBarrierController(vissimSignalController))
             {
-                this.SelectionManager.GetStatusOverlay().ocs();
+                this.SelectionManager.GetStatusOverlay().ClearSelection();
                 this.lastSavedTicks = null;
                 return;
             }
@@ -712,7 +712,7 @@ namespace CorridorEditor
             }
             else
             {
-                this.SelectionManager.GetStatusOverlay().ocr(vissimSignalController, controllerData);
+                this.SelectionManager.GetStatusOverlay().ShowController(vissimSignalController, controllerData);
             }
             this.lastSavedTicks = new long?(vissimSignalController.ID);
         }

@@ -158,7 +158,7 @@ namespace CorridorEditor
                 await Dispatcher.Yield(DispatcherPriority.Background);
                 this.window.networkProvider.LoadNetwork(networkContext.network, default(DiagramType), this.window.VHelperFile, true, true);
                 this.window.Paths.odp.pnz(new System.Windows.Media.DrawingVisual());
-                this.window.SelectionManager.vzu().ocs();
+                this.window.SelectionManager.GetStatusOverlay().ClearSelection();
                 report(StringTable.Lookup(114368867));
                 await Dispatcher.Yield(DispatcherPriority.Background);
                 this.window.nih(networkContext.network);
