@@ -50,6 +50,15 @@ namespace CorridorEditor
             remove { cancelHandler -= value; }
         }
 
+        private EventHandler refreshHandler;
+        private EventHandler closeHandler;
+        private EventHandler selectHandler;
+        private EventHandler editHandler;
+        private EventHandler applyHandler;
+        private RoutedEventHandler saveHandler;
+        private RoutedEventHandler cancelHandler;
+        private bool isLoaded;
+
         public bool IsBusy() {return isLoaded;}
         private void SetBusy(bool busy){isLoaded = busy;}
         public ExportScope CurrentFilter

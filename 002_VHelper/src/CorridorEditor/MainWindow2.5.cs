@@ -492,7 +492,7 @@ namespace CorridorEditor
 									vhelperVISSIMSignalController.SupplyFile2 = string.Empty;
 									this.CopyWithReplacementName(text3, b2);
 								}
-								VHelper.VHelperFile.HasUnsavedVISSIMChanges = true;
+								this.VHelperFile.HasUnsavedVISSIMChanges = true;
 								this.networkProvider.CurrentNetwork().RBCChanged = true;
 							}
 						}
@@ -526,10 +526,10 @@ namespace CorridorEditor
 					text = StringTable.Lookup(114306337);
 					this.vehicleTypeBox.SelectedValue = StringTable.Lookup(114306337);
 				}
-				bool flag4 = VHelper.VHelperFile.VolumeVehicleTypes != text;
+				bool flag4 = this.VHelperFile.VolumeVehicleTypes != text;
 				if (flag4)
 				{
-					VHelper.VHelperFile.VolumeVehicleTypes = text;
+					this.VHelperFile.VolumeVehicleTypes = text;
 					VHelper.Properties.Settings.Default.Save();
 					this.RefreshVolumeBandwidthOverlay();
 				}
@@ -559,10 +559,10 @@ namespace CorridorEditor
 
 		private void ToggleVolumeBandwidthOverlay(object a, RoutedEventArgs b)
 		{
-			bool flag = string.IsNullOrEmpty(VHelper.VHelperFile.VolumeVehicleTypes);
+			bool flag = string.IsNullOrEmpty(this.VHelperFile.VolumeVehicleTypes);
 			if (flag)
 			{
-				VHelper.VHelperFile.VolumeVehicleTypes = StringTable.Lookup(114306337);
+				this.VHelperFile.VolumeVehicleTypes = StringTable.Lookup(114306337);
 			}
 			this.SetVolumeBandwidthOverlayVisible(!this.IsVolumeBandwidthOverlayVisible);
 		}
