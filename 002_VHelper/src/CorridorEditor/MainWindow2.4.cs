@@ -119,7 +119,7 @@ namespace CorridorEditor
                 int closedLane = Convert.ToInt32(closedLaneText);
                 foreach (long id in ids)
                 {
-                    LinkConnector connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
+                    LinkModel connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
                     if (connector != null)
                     {
                         foreach (string laneText in laneTexts)
@@ -169,7 +169,7 @@ namespace CorridorEditor
             List<long> ids = this.GetSelectedLinkIds();
             foreach (long id in ids)
             {
-                LinkConnector connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
+                LinkModel connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
                 if (connector != null)
                 {
                     connector.LaneClosuresClass.hgk();
@@ -217,7 +217,7 @@ namespace CorridorEditor
                     while (enumerator.MoveNext())
                     {
                         long connID = enumerator.Current;
-                        LinkConnector connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[connID];
+                        LinkModel connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[connID];
                         if (connector != null)
                         {
                             HashSet<int> emptiedLanes = new HashSet<int>();
@@ -677,7 +677,7 @@ namespace CorridorEditor
             VHelper.VISSIMSignalController vissimSignalController = this.SelectionManager.GetSelectedController();
             if (vissimSignalController == null || this.networkProvider.CurrentNetwork() == null || !IsRingBarrierController(vissimSignalController))
             {
-                this.SelectionManager.GetStatusOverlay().ocs();
+                this.SelectionManager.GetStatusOverlay().ClearSelection();
                 this.lastSavedTicks = null;
                 return;
             }
@@ -712,7 +712,7 @@ namespace CorridorEditor
             }
             else
             {
-                this.SelectionManager.GetStatusOverlay().ocr(vissimSignalController, controllerData);
+                this.SelectionManager.GetStatusOverlay().ShowController(vissimSignalController, controllerData);
             }
             this.lastSavedTicks = new long?(vissimSignalController.ID);
         }
