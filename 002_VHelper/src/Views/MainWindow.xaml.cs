@@ -358,11 +358,11 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         menuItem.Items.Add(CreateBaselineMenuItem(LocalizedStrings.GetString(1924488276), LocalizedStrings.GetString(1924488624), 0, showBehaviorChanges && baseline == 0));
         if (network != null && network.DrivingBehaviorTypes.Count != 0)
         {
-            // Sorting by Num before grouping keeps each group's behaviours in Num order, because
+            // Sorting by ID (the behaviour number) before grouping keeps each group's behaviours in number order, because
             // GroupBy preserves source order within a group. The groups themselves are ordered by
             // kind name.
             IOrderedEnumerable<IGrouping<string, VISSIMDrivingBehavior>> groups = from d in network.DrivingBehaviorTypes.Values
-                                                                                  orderby d.Num
+                                                                                  orderby d.ID
                                                                                   group d by DrivingBehaviorHelper.GetBehaviorKindName(d) into grp
                                                                                   orderby grp.Key
                                                                                   select grp;

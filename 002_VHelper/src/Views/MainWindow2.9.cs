@@ -422,7 +422,7 @@ namespace Views
 
 		private object GetSelectedNode()
 		{
-			return TryGetById<RouteOptions>(NetworkHost.GetNetwork2().Nodes, NetworkHost.GetNodeId());
+			return TryGetById<Intersection>(NetworkHost.GetNetwork2().Nodes, NetworkHost.GetNodeId());
 		}
 
 		/// <summary>
