@@ -28,7 +28,7 @@ namespace Views
         {
             // Reset before anything else, so a blank path or a discarded stale load leaves an
             // empty package list and no interface rather than data from a previous project.
-            network.ConflictPackages = new List<CompressedPackage>();
+            network.StoredPackages = new List<CompressedPackage>();
             network.TargetInterface = null;
             if (string.IsNullOrWhiteSpace(filePath))
             {
@@ -70,7 +70,7 @@ namespace Views
             // is no longer current are dropped.
             if (IsCurrentNetwork(network, filePath))
             {
-                network.ConflictPackages = tuple.Item1;
+                network.StoredPackages = tuple.Item1;
                 network.TargetInterface = tuple.Item2;
                 // Any packages plus a configured file means the setting is consumed. Clearing it
                 // stops a repeat import, resetting SourceInterface and marking the network changed

@@ -574,7 +574,7 @@ namespace Views
 					this.Owner.LoadCrossingOsm(LocalizedStrings.GetString(1924487705));
 					return;
 				}
-				List<string> crossingFiles = GridCellHelper.CollectConflictCellKeys(this.Network, this.Network.OsmPackages, this.Automatic);
+				List<string> crossingFiles = GridCellHelper.CollectConflictCellKeys(this.Network, this.Network.StoredPackages, this.Automatic);
 				if (crossingFiles.Count == 0)
 				{
 					// No conflict cells means nothing to fetch; the status message is cleared with

@@ -382,5 +382,29 @@ namespace Views
 		{
 			treePanel?.SetNetwork(NetworkHost.GetNetwork2());
 		}
+		// The browser's and map editor's selection events (SubscribeSelectionEvents,
+		// SubscribeRouteEvents), each hooked through the afla overload of its argument type: the
+		// handler of MainWindow2.9.cs with that argument type, the only one each. (The
+		// EventHandler<object> one, OnNetworkObjectSelected, waits: an afla(object, object) would
+		// also take the save-as call afla(VersionEntry, path), whose overload is lost.)
+		private void afla(object sender, VISSIMConflictMarker marker)
+		{
+			OnConflictMarkerSelected(sender, marker);
+		}
+
+		private void afla(object sender, long id)
+		{
+			OnFeatureSelected(sender, id);
+		}
+
+		private void afla(object sender, GroupingEventArgs e)
+		{
+			OnGroupingChanged(sender, e);
+		}
+
+		private void afla(object sender, LinkIdsEventArgs e)
+		{
+			OnLinksSelected(sender, e);
+		}
 	}
 }
