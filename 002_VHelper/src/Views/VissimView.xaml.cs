@@ -952,13 +952,7 @@ namespace Views
             }
             else
             {
-                var vehicleInput = network.AddVehicleInput(position.GetPolyline().ID);
-                if (vehicleInput.IsValid())
-                {
-                    // On success the payload is the new input's id and is cast straight to long.
-                    this.SetSelectedMeasurement((long)vehicleInput.GetPayload());
-                }
-                this.RaiseMessage(vehicleInput.GetMessage());
+                this.AddVehicleInputAt(network, position);
             }
         }
 
@@ -1183,11 +1177,11 @@ namespace Views
         {
             SetOverlayVisible(false);
             SetMapLayerVisible(true);
-            hitTester.SetOverlayEnabled(false);
+            this.DisableRoutingOverlay();
             detailsPanel.Visibility = Visibility.Collapsed;
-            layerMenuPanel.Visibility = Visibility.Collapsed;
+            this.CollapseLayerMenuPanel();
             legendPanel.Visibility = Visibility.Collapsed;
-            searchPanel.Visibility = Visibility.Collapsed;
+            this.CollapseSearchPanel();
             SetMapLayer(null);
         }
 
