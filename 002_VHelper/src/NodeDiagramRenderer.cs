@@ -374,7 +374,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
     /// <summary>
     /// Passes the node and current settings (time, orthogonal mode, override turns, file, network,
     /// the node diagram label text) to TurnTables.nlz; every drawing path calls this before reading the node's turns or
-    /// timing slots.
+    /// timing slots. Its body is moved aside (NodeDiagramRenderer.Aside.cs): until it is written the call does nothing.
     /// </summary>
     partial void ApplyTurnTables(Intersection node, bool isSankey);
     /// <summary>
@@ -1184,10 +1184,10 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
         return GetSettings().UseNodeSankeyDiagram
             && GetSettings().NodeDiagramLabel == Views.MetricKind.Volume;
     }
+    partial void TestSankeyFallback(IEnumerable<QueueCounterRecord> turns, ref bool fallback);
     /// <summary>
     /// Sankey mode always forces orthogonal drawing.
     /// </summary>
-    partial void TestSankeyFallback(IEnumerable<QueueCounterRecord> turns, ref bool fallback);
     bool IsOrthogonal() {
         return GetSettings().NodeOrthogonalize
             || IsSankeyEnabled();
