@@ -22,7 +22,6 @@ internal static partial class CountFitBridge
 
         double[] seeds = data.GetRoutes().Select(route => route == null ? double.NaN : route.Seed).ToArray();
         result.GetErrors().AddRange(CountFitSolver.ValidateInputs(seeds, ToControls(data), settings));
-        result.SetHasErrors(!result.IsValid);
         result.SetCount(seeds.Length);
         return result;
     }
