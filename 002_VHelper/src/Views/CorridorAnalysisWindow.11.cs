@@ -54,7 +54,7 @@ namespace Views
         {
             // Example: 3 of 5 comparisons within a threshold of 10 gives "3", text, "5", text,
             // "10", text, with the text pieces taken from LocalizedStrings.
-            return comparisons.Count(comparison => comparison.IsWithinThreshold).ToString() + LocalizedStrings.GetString(1924530603) + comparisons.Count.ToString() + LocalizedStrings.GetString(1924473476) + ODMECountDifferenceThresholdPercent.ToString() + LocalizedStrings.GetString(1924581617);
+            return comparisons.Count(comparison => !comparison.IsOverThreshold).ToString() + LocalizedStrings.GetString(1924530603) + comparisons.Count.ToString() + LocalizedStrings.GetString(1924473476) + ODMECountDifferenceThresholdPercent.ToString() + LocalizedStrings.GetString(1924581617);
         }
         private bool IsChildOfSelectedPath(FreewayPathDefinition path)
         {
