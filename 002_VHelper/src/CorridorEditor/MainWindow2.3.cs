@@ -714,7 +714,7 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
                     {
                         // Update the connector
                         var conn = networkProvider.CurrentNetwork().Connectors[fromConnector];
-                        conn.MoveVertex(conn.GetPoints().Count - 1, selLink.GetPointAt(conn.GetSpeed()), selLink.GetLaneWidths()[0] / 2, ConnectorSide2.Link);
+                        conn.MoveVertex(conn.GetPoints().Count - 1, selLink.GetPointAtDistance(conn.GetSpeed()), selLink.GetLanewidths()[0] / 2, ConnectorSide2.Link);
                         conn.SetGeometryChanged(true);
                     }
 
@@ -722,7 +722,7 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
                     foreach (var toConnector in toConnectors)
                     {
                         var nextFromLink = networkProvider.CurrentNetwork().Connectors[toConnector];
-                        nextFromLink.MoveVertex(0, selLink.GetPointAt(nextFromLink.GetPosition()), selLink.GetLaneWidths()[0] / 2, ConnectorSide2.Link);
+                        nextFromLink.MoveVertex(0, selLink.GetPointAtDistance(nextFromLink.GetPosition()), selLink.GetLanewidths()[0] / 2, ConnectorSide2.Link);
                         nextFromLink.SetGeometryChanged(true);
                     }
                 }
@@ -745,8 +745,8 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
                         item.SetLaneMatching(true);
 
                         // Connector is selected, then need update the connector's start and end, and lane assignment
-                        selConnetor.MoveVertex(selConnetor.GetPoints().Count - 1, toLink.GetPointAt(selConnetor.GetSpeed()), toLink.GetLaneWidths()[0] / 2, ConnectorSide2.Connector);
-                        selConnetor.MoveVertex(0, fromLink.GetPointAt(selConnetor.GetPosition()), fromLink.GetLaneWidths()[0] / 2, ConnectorSide2.Connector);
+                        selConnetor.MoveVertex(selConnetor.GetPoints().Count - 1, toLink.GetPointAtDistance(selConnetor.GetSpeed()), toLink.GetLanewidths()[0] / 2, ConnectorSide2.Connector);
+                        selConnetor.MoveVertex(0, fromLink.GetPointAtDistance(selConnetor.GetPosition()), fromLink.GetLanewidths()[0] / 2, ConnectorSide2.Connector);
 
                         item.SetGeometryChanged(true);
                     }

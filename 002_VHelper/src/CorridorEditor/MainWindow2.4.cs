@@ -43,7 +43,7 @@ namespace CorridorEditor
                             {
                                 RoadSegment connector = this.networkProvider.CurrentNetwork().Connectors[downstreamId];
                                 connector.UpdateLanes(link.NumofLanes, ConnectorEnd.From);
-                                connector.MoveVertex(connector.uoi().Count - 1, link.uqo(connector.GetSpeed()), link.upf()[0] / 2f, ConnectorSide2.Right);
+                                connector.MoveVertex(connector.uoi().Count - 1, link.GetPointAtDistance(connector.GetSpeed()), link.GetLanewidths()[0] / 2f, ConnectorSide2.Right);
                                 connector.gwm(true);
                             }
                         }
@@ -55,11 +55,11 @@ namespace CorridorEditor
                                 upstreamConnector.UpdateLanes(link.NumofLanes, ConnectorEnd.To);
                                 if (upstreamConnector.uqd()[0] < link.NumofLanes)
                                 {
-                                    upstreamConnector.MoveVertex(0, link.uqo(upstreamConnector.GetPosition()), link.upf()[0] / 2f, ConnectorSide2.Right);
+                                    upstreamConnector.MoveVertex(0, link.GetPointAtDistance(upstreamConnector.GetPosition()), link.GetLanewidths()[0] / 2f, ConnectorSide2.Right);
                                 }
                                 else
                                 {
-                                    upstreamConnector.MoveVertex(0, link.uqo(upstreamConnector.GetPosition()), link.upf()[0] / 2f, ConnectorSide2.Left);
+                                    upstreamConnector.MoveVertex(0, link.GetPointAtDistance(upstreamConnector.GetPosition()), link.GetLanewidths()[0] / 2f, ConnectorSide2.Left);
                                 }
                                 upstreamConnector.gwm(true);
                             }
@@ -74,8 +74,8 @@ namespace CorridorEditor
                     if (selectedConnector.NumofLanes > 1)
                     {
                         selectedConnector.gwo(true);
-                        selectedConnector.MoveVertex(selectedConnector.uoi().Count - 1, secondLink.uqo(selectedConnector.GetSpeed()), secondLink.upf()[0] / 2f, ConnectorSide2.Left);
-                        selectedConnector.MoveVertex(0, firstLink.uqo(selectedConnector.GetPosition()), firstLink.upf()[0] / 2f, ConnectorSide2.Left);
+                        selectedConnector.MoveVertex(selectedConnector.uoi().Count - 1, secondLink.GetPointAtDistance(selectedConnector.GetSpeed()), secondLink.GetLanewidths()[0] / 2f, ConnectorSide2.Left);
+                        selectedConnector.MoveVertex(0, firstLink.GetPointAtDistance(selectedConnector.GetPosition()), firstLink.GetLanewidths()[0] / 2f, ConnectorSide2.Left);
                         selectedConnector.gwm(true);
                     }
                 }
