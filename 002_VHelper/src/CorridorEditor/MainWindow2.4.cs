@@ -131,13 +131,13 @@ namespace CorridorEditor
                             }
                             if (lane <= connector.NumofLanes)
                             {
-                                if (connector.LaneClosuresClass.hgk(lane))
+                                if (connector.LaneClosuresClass.HasLane(lane))
                                 {
-                                    connector.LaneClosuresClass.hgk(lane, closedLane);
+                                    connector.LaneClosuresClass.AddClosure(lane, closedLane);
                                 }
                                 else
                                 {
-                                    connector.LaneClosuresClass.hgk(lane, new List<int>
+                                    connector.LaneClosuresClass.AddLaneClosures(lane, new List<int>
 					{
 						closedLane
 					});
@@ -172,7 +172,7 @@ namespace CorridorEditor
                 LinkModel connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
                 if (connector != null)
                 {
-                    connector.LaneClosuresClass.hgk();
+                    connector.LaneClosuresClass.ClearAll();
                     this.networkProvider.CurrentNetwork().LinksChanged = true;
                     VHelperFile.HasUnsavedVISSIMChanges = true;
                 }
@@ -228,11 +228,11 @@ namespace CorridorEditor
                                 {
                                     lane += connector.NumofLanes + 1; //正负数关系转换
                                 }
-                                if (lane <= connector.NumofLanes && connector.LaneClosuresClass.hgk(lane))
+                                if (lane <= connector.NumofLanes && connector.LaneClosuresClass.HasLane(lane))
                                 {
                                     if (connector.LaneClosuresClass.LaneClosures[lane].Contains(closedLane))
                                     {
-                                        connector.LaneClosuresClass.hgl(lane, closedLane);
+                                        connector.LaneClosuresClass.RemoveClosure(lane, closedLane);
                                     }
                                     if (connector.LaneClosuresClass.hgl(lane))
                                     {
@@ -245,7 +245,7 @@ namespace CorridorEditor
                                 while (laneEnumerator.MoveNext())
                                 {
                                     int emptiedLane = laneEnumerator.Current;
-                                    connector.LaneClosuresClass.utw(emptiedLane);
+                                    connector.LaneClosuresClass.RemoveLane(emptiedLane);
                                 }
                             }
                             VHelperFile.HasUnsavedVISSIMChanges = true;

@@ -296,7 +296,7 @@ namespace CorridorEditor
                 context.projectPath = Owner.CurrentFilePath;
                 OpenFileButton.IsEnabled = ReloadButton.IsEnabled = AddOverrideButton.IsEnabled = RemoveOverrideButton.IsEnabled = EnableOptionCheckBox.IsEnabled = false;
                 Owner.isExpertMode = true;
-                Owner.errorMessageList.nzl(true);
+                Owner.errorMessageList.SetLocked(true);
                 try
                 {
                     var attach = new FileAttachContext();
@@ -329,7 +329,7 @@ namespace CorridorEditor
                 finally
                 {
                     Owner.isExpertMode = false;
-                    Owner.errorMessageList.nzl(false);
+                    Owner.errorMessageList.SetLocked(false);
                     Owner.UpdateStatusIndicators();
                     OpenFileButton.IsEnabled = ReloadButton.IsEnabled = AddOverrideButton.IsEnabled = RemoveOverrideButton.IsEnabled = EnableOptionCheckBox.IsEnabled = true;
                 }

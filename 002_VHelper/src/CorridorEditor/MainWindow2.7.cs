@@ -77,7 +77,7 @@ namespace CorridorEditor
                 this.network = this.window.networkProvider.CurrentNetwork();
                 this.filePath = this.window.CurrentFilePath;
                 this.window.isExpertMode = true;
-                this.window.errorMessageList.nzl(true);
+                this.window.errorMessageList.SetLocked(true);
                 try
                 {
                     try
@@ -103,7 +103,7 @@ namespace CorridorEditor
                 finally
                 {
                     this.window.isExpertMode = false;
-                    this.window.errorMessageList.nzl(false);
+                    this.window.errorMessageList.SetLocked(false);
                     this.window.UpdateStatusIndicators();
                 }
             }
@@ -303,7 +303,7 @@ namespace CorridorEditor
                 VHelper.VHelperFile vhelperFile = this.window.VHelperFile;
                 this.context.corridors = ((vhelperFile != null && vhelperFile.FreewayCorridors != null) ? vhelperFile.FreewayCorridors.ToList<FreewayCorridorDefinition>() : null);
                 this.window.isExpertMode = true;
-                this.window.errorMessageList.nzl(true);
+                this.window.errorMessageList.SetLocked(true);
                 this.firstError = null;
                 try
                 {
@@ -372,7 +372,7 @@ namespace CorridorEditor
                 finally
                 {
                     this.window.isExpertMode = false;
-                    this.window.errorMessageList.nzl(false);
+                    this.window.errorMessageList.SetLocked(false);
                     this.window.UpdateStatusIndicators();
                 }
             }
