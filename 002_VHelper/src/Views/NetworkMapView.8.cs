@@ -14,6 +14,8 @@ using Xceed.Wpf.Toolkit;
 
 namespace Views
 {
+    // The map's option list items are the option view model (the global OptionItem is another class).
+    using OptionItem = global::OptionViewModel;
     public sealed partial class NetworkMapView : UserControl, IComponentConnector, IStyleConnector
     {
         private sealed partial class DescriptorContext
@@ -25,7 +27,7 @@ namespace Views
 
             internal LayerData ParkingLotLayer(long id)
             {
-                return Engine.mqq((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
+                return Engine.DeleteParkingLots((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
             }
 
             internal ConnectorBundle ParkingLotRoute(VISSIMLinkConnector connector, int lane, double position, double offset)
@@ -46,7 +48,7 @@ namespace Views
                 }
 
                 {
-                    ConnectorBundle bundle = CreateMarkerInfo(x, y, item, commit, filter);
+                    ConnectorBundle bundle = CreateConnectorBundle(x, y, item, commit, filter);
                     return bundle;
                 }
             }
@@ -61,7 +63,7 @@ namespace Views
                 ParkingLotCaptureScope scope = new ParkingLotCaptureScope();
                 scope.Context = this;
                 scope.Id = id;
-                return ((Owner.GetParkingLotMapper() == null || !Network.ParkingLots.TryGetValue(scope.Id, out scope.ParkingLot)) ? null : CreateEntrySupplier(Engine.mqh(scope.ParkingLot), new Func<SimulationService.ParkingLotData, SimulationService.ParkingLotData>(scope.MapRecord), new Func<SimulationService.ParkingLotData, LayerData>(scope.Commit), DelegateCache.ParkingLotKey ?? (DelegateCache.ParkingLotKey = new Func<SimulationService.ParkingLotData, long>(DelegateCache.Instance.xzx))));
+                return ((Owner.GetParkingLotMapper() == null || !Network.ParkingLots.TryGetValue(scope.Id, out scope.ParkingLot)) ? null : CreateProjection(Engine.mqh(scope.ParkingLot), new Func<SimulationService.ParkingLotData, SimulationService.ParkingLotData>(scope.MapRecord), new Func<SimulationService.ParkingLotData, LayerData>(scope.Commit), DelegateCache.ParkingLotKey ?? (DelegateCache.ParkingLotKey = new Func<SimulationService.ParkingLotData, long>(DelegateCache.Instance.xzx))));
             }
 
             internal IEnumerable<ConnectionInfo> BuildDcpItems()
@@ -71,7 +73,7 @@ namespace Views
 
             internal LayerData DcpLayer(long id)
             {
-                return Engine.mqp((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
+                return Engine.DeleteDataCollectionPoints(new long[1] { id });
             }
 
             internal ConnectorBundle DcpRoute(VISSIMLinkConnector connector, int lane, double position, double offset)
@@ -95,12 +97,12 @@ namespace Views
 
             internal LayerData QueueCounterLayer(long id)
             {
-                return Engine.mqo((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
+                return Engine.DeleteQueueCounters((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
             }
 
-            internal LayerData LocateOnLink(long linkId, long itemId, int lane, double position)
+            internal LayerData MoveQueueCounter(long linkId, long itemId, int lane, double position)
             {
-                return Engine.mqi(linkId, itemId, position);
+                return Engine.MoveQueueCounter(linkId, itemId, position);
             }
 
             internal ConnectorBundle QueueCounterRoute(VISSIMLinkConnector connector, int lane, double position, double offset)
@@ -123,16 +125,16 @@ namespace Views
 
             internal LayerData DetectorLayer(long id)
             {
-                return Engine.mqm((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
+                return Engine.DeleteDetectors((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
             }
 
             internal ConnectorBundle DetectorRoute(VISSIMLinkConnector connector, int lane, double position, double offset)
             {
-                SimulationService.DetectorData record = Engine.aenv(connector.ID, lane, position, offset);
+                SimulationService.DetectorData record = Engine.CreateDetector(connector.ID, lane, position, offset);
                 double x = record.position;
                 double y = record.length;
                 SimulationService.DetectorData item = record;
-                Func<SimulationService.DetectorData, LayerData> commit = Engine.mqh;
+                Func<SimulationService.DetectorData, LayerData> commit = Engine.Apply;
                 Func<SimulationService.DetectorData, object, SimulationService.DetectorData> filter;
                 if (Owner.GetDetectorMapper() != null)
                 {
@@ -144,7 +146,7 @@ namespace Views
                 }
 
                 {
-                    ConnectorBundle bundle = CreateMarkerInfo(x, y, item, commit, filter);
+                    ConnectorBundle bundle = CreateConnectorBundle(x, y, item, commit, filter);
                     return bundle;
                 }
             }
@@ -159,7 +161,7 @@ namespace Views
                 DetectorCaptureScope scope = new DetectorCaptureScope();
                 scope.Context = this;
                 scope.Id = id;
-                return ((Owner.GetDetectorMapper() == null || !Network.Detectors.TryGetValue(scope.Id, out scope.Detector)) ? null : CreateEntrySupplier(Engine.mqh(scope.Detector), new Func<SimulationService.DetectorData, SimulationService.DetectorData>(scope.MapRecord), new Func<SimulationService.DetectorData, LayerData>(scope.Commit), DelegateCache.DecisionKey ?? (DelegateCache.DecisionKey = new Func<SimulationService.DetectorData, long>(DelegateCache.Instance.xzx))));
+                return ((Owner.GetDetectorMapper() == null || !Network.Detectors.TryGetValue(scope.Id, out scope.Detector)) ? null : CreateProjection(Engine.ToRecord(scope.Detector), new Func<SimulationService.DetectorData, SimulationService.DetectorData>(scope.MapRecord), new Func<SimulationService.DetectorData, LayerData>(scope.Commit), DelegateCache.DecisionKey ?? (DelegateCache.DecisionKey = new Func<SimulationService.DetectorData, long>(DelegateCache.Instance.xzx))));
             }
         }
 
@@ -184,7 +186,7 @@ namespace Views
 
         private sealed class HitTestContext
         {
-            public Point Point;
+            public Point Location;
 
             internal bool ContainsPoint(System.Tuple<long, System.Collections.Generic.List<System.Windows.Point>, string> shape)
             {
@@ -280,7 +282,7 @@ namespace Views
 
             internal LayerData Commit(NetworkEditor.TimeIntervalData record)
             {
-                return Context.Engine.mqh(LinkId, record);
+                return Context.Engine.Apply(LinkId, record);
             }
         }
 
@@ -372,7 +374,7 @@ namespace Views
                 }
                 else
                 {
-                    Owner.xub(Service.mqh(rule));
+                    Owner.ApplyPriorityResult(Service.Apply(rule));
                 }
             }
         }
@@ -381,7 +383,7 @@ namespace Views
         {
             public NetworkMapView Owner;
 
-            public Point Point;
+            public Point Location;
 
             public double Tolerance;
 
@@ -389,7 +391,7 @@ namespace Views
             {
                 VISSIMLinkConnector connector = Owner.CurrentNetwork().GetRoad(item.GetSegmentId());
                 Vector offset;
-                return connector != null && (offset = LinkLocation.rce(connector, item.Distance) - Point).Length <= Tolerance;
+                return connector != null && (offset = LinkLocation.rce(connector, item.Distance) - Location).Length <= Tolerance;
             }
         }
 
@@ -498,7 +500,7 @@ namespace Views
 
             internal LayerData Commit(SimulationService.DetectorData record)
             {
-                return Context.Engine.mqh(Id, record);
+                return Context.Engine.Apply(Id, record);
             }
         }
 
@@ -550,7 +552,7 @@ namespace Views
                 }
                 else
                 {
-                    Owner.ApplyResult(Service.mqh(Points, rule));
+                    Owner.ApplyResult(Service.Apply(Points, rule));
                 }
             }
         }
@@ -572,7 +574,7 @@ namespace Views
                 NetworkEditor.TravelTimeData route = Owner.GetRouteResolver().Invoke(Route, Vehicle);
                 LayerData result;
                 if (route == null) return;
-                result = Service.mqh(Id, route);
+                result = Service.Apply(Id, route);
                 if (result.kqr())
                 {
                     Owner.SetSelectedTravelTime(route.nfb);
@@ -589,28 +591,28 @@ namespace Views
         {
             public NetworkMapView Owner;
 
-            public Func<long, double, LinkLocation> LocateFunc;
+            public Func<long, double, LanePosition> LocateFunc;
 
-            internal LinkLocation Locate(long linkId, double position)
+            internal LanePosition Locate(long linkId, double position)
             {
                 VISSIMLinkConnector connector = Owner.CurrentNetwork().GetRoad(linkId);
-                LinkLocation empty;
-                LinkLocation result;
+                LanePosition empty;
+                LanePosition result;
                 if (connector != null)
                 {
-                    result = new LinkLocation(connector, position, 0.0);
+                    result = new LanePosition(connector, position, 0.0);
                 }
                 else
                 {
-                    empty = default(LinkLocation);
+                    empty = default(LanePosition);
                     result = empty;
                 }
 
-                LinkLocation location = result;
+                LanePosition location = result;
                 return location;
             }
 
-            internal Tuple<LinkLocation, int> Locate(VHelper.VISSIMConflictMarker marker)
+            internal Tuple<LanePosition, int> Locate(VHelper.VISSIMConflictMarker marker)
             {
                 return Tuple.Create(LocateFunc(marker.LinkID, marker.Position), marker.AllLanes ? 0 : marker.LaneID);
             }

@@ -170,7 +170,7 @@ namespace Views {
             int lane;
             LanePosition position = GetLinkAt(point, out lane);
             routeState.HoverMissing = position.IsEmpty();
-            ConnectionInfo? entry = FindEntry(GetEditKind(), activeConnectionId);
+            ConnectionInfo? entry = FindConnectionInfo(GetEditKind(), activeConnectionId);
             double length = entry.HasValue ? entry.GetValueOrDefault().Length : 0d;
             routeState.HoverPosition = position.IsEmpty() || length <= 0d ? position : new LanePosition(position.GetLink(), Math.Max(0d, Math.Min(position.Distance - trimLength, position.GetLink().Length - length)), 0d);
             routeState.HoverLane = lane;
@@ -199,13 +199,13 @@ namespace Views {
         }
 
         private void ClearStaleSelection() {
-            if (activeConnectionId != 0L && !FindEntry(activeLinkId, activeConnectionId).HasValue) {
+            if (activeConnectionId != 0L && !FindConnectionInfo(activeLinkId, activeConnectionId).HasValue) {
                 SetSelection(activeLinkId, 0L);
             }
         }
 
         private void RefreshConnectorSelection() {
-            ConnectionInfo? entry = activeConnectionId != 0L ? FindEntry(activeLinkId, activeConnectionId) : null;
+            ConnectionInfo? entry = activeConnectionId != 0L ? FindConnectionInfo(activeLinkId, activeConnectionId) : null;
             VISSIMLinkConnector connector = entry.HasValue ? CurrentNetwork().GetRoad(entry.Value.Start) : null;
             routeState.SelectedPosition = connector != null ? new LanePosition(connector, entry.Value.Offset, 0d) : default(LanePosition);
             routeState.SelectedLane = entry.HasValue ? entry.GetValueOrDefault().Lane : 0;
@@ -227,9 +227,9 @@ namespace Views {
             if (routeState.HoverLength > 0d) {
                 DetailsConflictText.Text = DetailsConflictText.Text
                     + ResourceStrings.Get(752226830)
-                    + DistanceFormatter.ConvertDistance(routeState.HoverLength, CurrentNetwork()?.ShortDistanceUnit == 1 ? 1 : 0).ToString(ResourceStrings.Get(752257827), CultureInfo.CurrentCulture)
+                    + UnitConverter.FromMetersIfImperial(routeState.HoverLength, CurrentNetwork()?.ShortDistanceUnit == 1 ? 1 : 0).ToString(ResourceStrings.Get(752257827), CultureInfo.CurrentCulture)
                     + ResourceStrings.Get(752231562)
-                    + DistanceFormatter.GetUnitLabel(CurrentNetwork()?.ShortDistanceUnit == 1 ? 1 : 0)
+                    + UnitConverter.ShortDistanceLabel(CurrentNetwork()?.ShortDistanceUnit == 1 ? 1 : 0)
                     + ResourceStrings.Get(752038219);
             }
             typeText.Text = position.GetLink() is VISSIMConnector ? ResourceStrings.Get(752036425) : ResourceStrings.Get(752036442);
@@ -238,7 +238,7 @@ namespace Views {
                 : position.GetLink().ID.ToString(CultureInfo.CurrentCulture);
             DetailsLabelText.Text = ResourceStrings.Get(752269748);
             int unit = CurrentNetwork()?.ShortDistanceUnit == 1 ? 1 : 0;
-            distanceText.Text = DistanceFormatter.ConvertDistance(position.Distance, unit).ToString(ResourceStrings.Get(752257827), CultureInfo.CurrentCulture) + ResourceStrings.Get(752231562) + DistanceFormatter.GetUnitLabel(unit);
+            distanceText.Text = UnitConverter.FromMetersIfImperial(position.Distance, unit).ToString(ResourceStrings.Get(752257827), CultureInfo.CurrentCulture) + ResourceStrings.Get(752231562) + UnitConverter.ShortDistanceLabel(unit);
             DetailsNoteText.Visibility = Visibility.Visible;
             DetailsDistanceText.Visibility = Visibility.Visible;
             DetailsNoteText.Text = ResourceStrings.Get(752039615);
@@ -256,7 +256,7 @@ namespace Views {
             }
             infoBorder.Visibility = Visibility.Visible;
             string kindName = GetKindName(GetEditKind());
-            ConnectionInfo? entry = activeLinkId != GetEditKind() || activeConnectionId == 0L ? null : FindEntry(GetEditKind(), activeConnectionId);
+            ConnectionInfo? entry = activeLinkId != GetEditKind() || activeConnectionId == 0L ? null : FindConnectionInfo(GetEditKind(), activeConnectionId);
             if (entry.HasValue) {
                 StatusTitle.Text = string.Format(CultureInfo.CurrentCulture, ResourceStrings.Get(752039574),
                     char.ToUpperInvariant(kindName[0]),
@@ -478,8 +478,8 @@ namespace Views {
             StopEditing2();
             DeactivateBusMode();
             HideSelectionOverlay();
-            ResetTools();
-            GetToolState().Reset();
+            DistanceMeasurementToolDeactivate();
+            GetListGuard().CancelDrawing();
             SetEditMode(mode);
             OverlayLayer.SetMouseSuppressed(true);
             ClearHighlights(null);
@@ -596,7 +596,7 @@ namespace Views {
         }
 
         private ActionResult CreateModeItem(long id, IList<Point> points, string name) {
-            return GetEditMode() == EditMode.Section ? GetRouteNetwork().CreateSection(id, points, name) : GetEditMode() == EditMode.Obstacle ? GetRouteNetwork().CreateObstacle(id, points, name) : GetRouteNetwork().CreateNode(id, points, name);
+            return GetEditMode() == EditMode.Section ? GetRouteNetwork().SaveSection(id, points, name) : GetEditMode() == EditMode.Obstacle ? GetRouteNetwork().SaveObstacle(id, points, name) : GetRouteNetwork().SaveNode(id, points, name);
         }
 
         private long FindItemIdAt(Point point) {

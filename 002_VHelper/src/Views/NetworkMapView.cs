@@ -15,6 +15,8 @@ using VHelper;
 
 namespace Views
 {
+    // The map's option list items are the option view model (the global OptionItem is another class).
+    using OptionItem = global::OptionViewModel;
     public sealed partial class NetworkMapView : UserControl
     {
         private Point? measureHoverPoint;
@@ -32,7 +34,7 @@ namespace Views
         private Point? mouseDownPoint;
         private bool mouseMoved;
         private object dragItem;
-        private List<Connector2> dragCandidates;
+        private List<ConnectorItem> dragCandidates;
         private string lastInfoKey;
         private string pendingNote;
         private bool routeModeActive;
@@ -174,9 +176,9 @@ namespace Views
         private EventHandler layersChanged;
         private EventHandler layersReset;
         private List<LayerEntry> layerEntries;
-        private Dictionary<RadioButton, ButtonInfo> radioButtonKinds;
-        private DateTime lastLayerChange;
-        private LayerEntry selectedLayer;
+        private Dictionary<RadioButton, ButtonInfo> radioSettings;
+        private DateTime lastLayerToggleReset;
+        private LayerEntry activeLayerEntry;
         private bool layersReady;
         private VHelperFile loadedFile;
         private bool networkLoaded;
@@ -197,7 +199,7 @@ namespace Views
         private readonly List<Point> measurePoints = new List<Point>();
         private readonly ListGuard listGuard = new ListGuard();
         private bool overlayEnabled = true;
-        private readonly Dictionary<Tuple<long, long>, List<Connector2>> cachedPaths = new Dictionary<Tuple<long, long>, List<Connector2>>();
+        private readonly Dictionary<Tuple<long, long>, List<ConnectorItem>> cachedPaths = new Dictionary<Tuple<long, long>, List<ConnectorItem>>();
         private readonly RouteState routeState = new RouteState();
         private EditMode2 currentMode = default(EditMode2);
         private readonly List<Point> drawnPoints = new List<Point>();
@@ -205,9 +207,9 @@ namespace Views
         private int conflictMarkerIndex = -1;
         private readonly List<Point> routePoints = new List<Point>();
         private readonly Dictionary<FrameworkElement, Func<ToolTip>> toolTipFactories = new Dictionary<FrameworkElement, Func<ToolTip>>();
-        private readonly Dictionary<FrameworkElement, KeyValuePair<string, string>> toolTipTexts = new Dictionary<FrameworkElement, KeyValuePair<string, string>>();
-        private readonly Dictionary<Tuple<long, long>, List<Connector2>> reverseRouteLinks = new Dictionary<Tuple<long, long>, List<Connector2>>();
-        private readonly List<ItemInfo> optionItems = new List<ItemInfo>();
+        private readonly Dictionary<FrameworkElement, KeyValuePair<string, string>> toolTipSummaries = new Dictionary<FrameworkElement, KeyValuePair<string, string>>();
+        private readonly Dictionary<Tuple<long, long>, List<ConnectorItem>> reverseRouteLinks = new Dictionary<Tuple<long, long>, List<ConnectorItem>>();
+        private readonly List<OptionItem> optionItems = new List<OptionItem>();
         private SolidColorBrush mapBackground = new SolidColorBrush(VHelper.Properties.Settings.Default.NetworkBackgroundColor);
         private bool autoRefresh = true;
 
@@ -259,7 +261,7 @@ namespace Views
         private void DistanceMeasurementToolActivate()
         {
             HideSelectionOverlay();
-            GetListGuard().gip();
+            GetListGuard().CancelDrawing();
             EndEditMode();
             StopEditing();
             StopViewMode();
@@ -349,9 +351,9 @@ namespace Views
         {
             var imperial = CurrentNetwork() != null ? CurrentNetwork().ShortDistanceUnit == 1 : !RegionInfo.CurrentRegion.IsMetric;
             var displayMode = imperial
-                ? (measuredDistance < 1609.344 ? bdx.Feet : bdx.Miles)
-                : (measuredDistance < 1000d ? bdx.Meters : bdx.Kilometers);
-            var distance = DistanceFormatter.jjt(measuredDistance, displayMode, displayMode == bdx.Feet || displayMode == bdx.Meters ? 0 : 2);
+                ? (measuredDistance < 1609.344 ? DistanceUnit.Feet : DistanceUnit.Miles)
+                : (measuredDistance < 1000d ? DistanceUnit.Meters : DistanceUnit.Kilometers);
+            var distance = UnitConverter.FormatDistance(measuredDistance, displayMode, displayMode == DistanceUnit.Feet || displayMode == DistanceUnit.Meters ? 0 : 2);
 
             MeasureText.Inlines.Clear();
             MeasureText.Inlines.Add(new Run(ResourceStrings.hpl(751970538) + distance) { FontWeight = FontWeights.SemiBold });
@@ -422,14 +424,14 @@ namespace Views
 
         void AttachGuard()
         {
-            GetListGuard().gin(ResetViews2);
+            GetListGuard().AddChangedHandler(ResetViews2);
             MapView.SizeChanged += OnPanelSizeChanged;
             Unloaded += OnFlushRequested;
         }
 
         internal void SetDownloadPolygons(List<OsmDownloadPolygon> a)
         {
-            GetListGuard().gio(a);
+            GetListGuard().LoadPolygons(a);
         }
     }
 }
