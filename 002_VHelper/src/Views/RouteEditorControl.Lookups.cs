@@ -1,7 +1,8 @@
 /*
  * Lost members of the route editor written from their callers: the overlay refresh, the link and
  * route hit tests under a point of hitTester, the selected routing decision and route, the cached
- * via points of a route, deleting the decision or route a map item stands for, the playback event, and the starts of the async handlers whose bodies
+ * via points of a route, deleting the decision or route a map item stands for, whether a link lies
+ * under a point, showing a routing decision (the main window's map menu), the playback event, and the starts of the async handlers whose bodies
  * stand in their state machines (delayed tile cache cleanup, search key and search button).
  *
  * The object layers (one per kind of lane object, wired in BuildLayer): the items a layer draws and
@@ -274,6 +275,24 @@ namespace Views
 		/// deletes the route of an end marker and the whole decision otherwise. Other items are
 		/// left alone.
 		/// </summary>
+		/// <summary>
+		/// Whether a link (connectors left out) lies under a point of hitTester: the map menu offers
+		/// its link and add-route items only then, and SelectAt takes the same link.
+		/// </summary>
+		internal bool HasLinkAtPoint(Point point)
+		{
+			return !FindNearestLinkPosition(point, true).IsNull();
+		}
+
+		/// <summary>
+		/// Switches to routing editing and selects the decision, with no route.
+		/// </summary>
+		internal void ShowRoutingDecision(long decisionId)
+		{
+			SetEditorMode(AlignmentMode.Routings);
+			SetRouteRange(decisionId, 0L);
+		}
+
 		internal void ApplyRoutingTarget(object item)
 		{
 			if (item is VehicleInput2 decision)
