@@ -285,6 +285,22 @@ namespace Views
 		}
 
 		/// <summary>
+		/// Selects what a press in routing mode grabbed, before it is dragged: a decision alone, or
+		/// an end marker's route with its decision (as the sibling map view's press does).
+		/// </summary>
+		private void ShowStatusMessage(object target)
+		{
+			if (target is VehicleInput2 decision)
+			{
+				SetRouteRange(decision.ID, 0L);
+			}
+			else if (target is VISSIMRouteEndMarker marker)
+			{
+				SetRouteRange(marker.RouteDecisionID, marker.RouteID);
+			}
+		}
+
+		/// <summary>
 		/// Switches to routing editing and selects the decision, with no route.
 		/// </summary>
 		internal void ShowRoutingDecision(long decisionId)

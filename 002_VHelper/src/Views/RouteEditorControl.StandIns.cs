@@ -89,9 +89,6 @@ public sealed partial class RouteEditorControl
     // the element searchPanel stands nowhere in the page (searchBorder, resultsScroller ...)
     partial void CollapseSearchPanel();
 
-    // ShowStatusMessage: lost: nothing shows its body, and several members of the control could stand for it
-    partial void ShowStatusMessage(object target);
-
     // UpdateHoverCursor: lost: nothing shows its body, and several members of the control could stand for it
     partial void UpdateHoverCursor(Point point);
 
