@@ -829,7 +829,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		}
 		StopSimulation();
 		CloseEditors();
-		this.CancelPolygonToolForRouting();
+		GetUiScheduler().CancelDrawing();
 		ReleaseDragCapture();
 		if (!IsRoutingEditing())
 		{

@@ -641,12 +641,6 @@ public sealed partial class RouteEditorControl
     	return AlignmentMode.Routings;
     }
 
-    // Moved aside: PolygonDrawer.CancelPending: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void CancelPolygonToolForRouting()
-    {
-    		GetUiScheduler().CancelPending();
-    }
-
     // Moved aside: VisualHost.SetOverlayEnabled: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
     partial void EnableRoutingOverlay()
     {
@@ -900,12 +894,6 @@ public sealed partial class RouteEditorControl
     	void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
     	{
     	}
-    }
-
-    // Moved aside: PolygonDrawer.CancelPending: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void CancelPolygonToolOnReset()
-    {
-                GetUiScheduler().CancelPending();
     }
 
     // Moved aside: NetworkStateTracker.atgx/athc and NetworkEditor.OnNetworkChanged(list) stand nowhere

@@ -74,9 +74,6 @@ public sealed partial class RouteEditorControl
     // CloseEditors: lost: nothing shows its body, and several members of the control could stand for it
     partial void CloseEditors();
 
-    // PolygonDrawer.CancelPending: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void CancelPolygonToolForRouting();
-
     // VisualHost.SetOverlayEnabled: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
     partial void EnableRoutingOverlay();
 
@@ -109,9 +106,6 @@ public sealed partial class RouteEditorControl
 
     // UpdateHint: lost: nothing shows its body, and several members of the control could stand for it
     partial void UpdateHint();
-
-    // PolygonDrawer.CancelPending: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void CancelPolygonToolOnReset();
 
     // agwm: lost: nothing shows its body, and several members of the control could stand for it
     partial void agwm();

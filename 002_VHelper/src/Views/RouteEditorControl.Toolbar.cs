@@ -434,7 +434,7 @@ namespace Views
             ReleaseDragCapture();
             StopSimulation();
             ClearHighlights();
-            this.CancelPolygonToolOnReset();
+            GetUiScheduler().CancelDrawing();
             DeactivateCurrent();
         }
 
