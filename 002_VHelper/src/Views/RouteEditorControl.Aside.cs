@@ -1140,13 +1140,6 @@ public sealed partial class RouteEditorControl
         }
     }
 
-    // Moved aside: HandleOverlayClick: lost: nothing shows its body, and several members of the control could stand for it
-    partial void HandleOverlayClickAside(MouseButtonEventArgs e)
-    {
-                if (HandleOverlayClick(e))
-                    return;
-    }
-
     // Moved aside: VHelper.Properties.Resources stands nowhere
     partial void UpdateGeoapifyLayer()
     {

@@ -301,6 +301,19 @@ namespace Views
 		}
 
 		/// <summary>
+		/// When the pointer leaves the map and nothing is being dragged, the hover state is reset
+		/// and the overlay redrawn (as the sibling map view's ResetIfIdle on the same leave).
+		/// </summary>
+		private void ResetWhenNoSelection()
+		{
+			if (hoveredTarget == null)
+			{
+				ResetEditState2();
+				RefreshView();
+			}
+		}
+
+		/// <summary>
 		/// Switches to routing editing and selects the decision, with no route.
 		/// </summary>
 		internal void ShowRoutingDecision(long decisionId)

@@ -15,10 +15,6 @@ namespace Views
 {
 public sealed partial class RouteEditorControl
 {
-    // HandleOverlayMove: lost: nothing shows its body, and several members of the control could stand
-    // for it; the move handler reads its answer through handled
-    partial void HandleOverlayMove(MouseEventArgs args, ref bool handled);
-
     // the six record layers (signal heads, desired speeds, reduced speed areas, vehicle attributes, pavement
     // markings, parking lots): their placing and properties lookups are lost (RouteEditorControl.Aside.cs)
     partial void BuildRecordLayer(SignalTargetKind a, LayerFactoryContext context, ref ConflictAreaOverlay result);
@@ -137,17 +133,8 @@ public sealed partial class RouteEditorControl
     // MercatorViewport.ScreenCoords2WorldCoords: a member of another version of the type, with several members that fit and nothing telling which
     partial void CenterAtPointAside(Point mapPoint);
 
-    // HandleOverlayClick: lost: nothing shows its body, and several members of the control could stand for it
-    partial void HandleOverlayClickAside(MouseButtonEventArgs e);
-
-    // ResetHover: lost: nothing shows its body, and several members of the control could stand for it
-    partial void ResetHover();
-
     // VHelper.Properties.Resources stands nowhere
     partial void UpdateGeoapifyLayer();
-
-    // ResetWhenNoSelection: lost: nothing shows its body, and several members of the control could stand for it
-    partial void ResetWhenNoSelection();
 
     // NetworkReportFormatter stands nowhere
     partial void ResolveWithNetworkAside(object context, ref object result);

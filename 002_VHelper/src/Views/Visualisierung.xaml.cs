@@ -1,7 +1,7 @@
 /*
  * Hosts the network map view: it loads a network into the hit tester as a drawing visual, fits the
  * viewport to the network's bounding box and rebuilds the debug legend of run errors on every
- * load. Mouse input flows through a fixed chain in which overlays, the UI scheduler, the active
+ * load. Mouse input flows through a fixed chain in which link drawing, the UI scheduler, the active
  * mode handler and selection drags each get first claim before the selection state is cleared.
  * Base map layers are built once, and the default layer's tile source is rebuilt only when the
  * stored tile key changes. The pointer's position is shown as degrees and minutes, plus model
@@ -336,11 +336,12 @@ namespace Views
         //---------------------------------------------------------------------------
         private void OnMapMouseDown(object sender, MouseButtonEventArgs e)
         {
-            // Handlers get first claim in a fixed order (overlay, active UI scheduler, active mode
+            // Handlers get first claim in a fixed order (link drawing, active UI scheduler, active mode
             // handler, selection drag), and the first that takes the click ends processing.
-            this.HandleOverlayClickAside(e);
+            if (AddLinkVertex(e))
+                return;
 
-            ResetHover();
+            CloseDetails();
             if (GetUiScheduler().IsActive())
             {
                 OnMapMouseDown2(e);
@@ -598,11 +599,9 @@ namespace Views
                 return;
 
             UpdateHoverPoint(args.GetPosition(map));
-            // The selection drag updates only when neither the overlay nor the active mode handler
+            // The selection drag updates only when neither the link drawing nor the active mode handler
             // consumed the move.
-            bool overlayHandled = false;
-            this.HandleOverlayMove(args, ref overlayHandled);
-            bool notHandled = !overlayHandled && !(activeModeHandler?.OnMouseMove(args) ?? false);
+            bool notHandled = !UpdateLinkDrawing(args) && !(activeModeHandler?.OnMouseMove(args) ?? false);
             if (notHandled)
                 UpdateSelectionDrag(args);
 
