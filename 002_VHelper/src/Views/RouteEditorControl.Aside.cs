@@ -1293,7 +1293,7 @@ public sealed partial class RouteEditorControl
         				view.editState.ActiveIndex = -1;
         }
 
-        // Moved aside: HandleLinkSelect: lost: nothing shows its body, and several members of the control could stand for it (e.g. the link drawing handlers TryBeginLinkDrawing, AddLinkVertex that nothing calls)
+        // Moved aside: HandleLinkSelect: lost: nothing shows its body, and several members of the control could stand for it (e.g. the link drawing handlers TryBeginLinkDrawing, TryEndLinkDrawing that nothing calls)
         public override bool OnClick(MouseButtonEventArgs a)
         {
         	return view.HandleLinkSelect(a);
