@@ -175,7 +175,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 
 	private void OnMapSizeChanged(object sender, SizeChangedEventArgs e)
 	{
-		UpdateViewportItems();
+		DrawMeasurePath();
 	}
 
 	private void OnCloseClicked(object sender, RoutedEventArgs e)
@@ -210,7 +210,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	private void OnViewportChanged(object sender, ViewportChangedEventArgs e)
 	{
 		RedrawOverlay();
-		UpdateViewportItems();
+		DrawMeasurePath();
 		BoundingBox view = GetViewBoundingBox();
 		if (IsOverlayVisible() && view != null)
 		{

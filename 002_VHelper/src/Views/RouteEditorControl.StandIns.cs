@@ -37,9 +37,6 @@ public sealed partial class RouteEditorControl
     // ResetLinkEdit: lost: nothing shows its body, and several members of the control could stand for it
     partial void ResetLinkEdit();
 
-    // UpdateViewportItems: lost: nothing shows its body, and several members of the control could stand for it (UpdateInfoPanel, PruneRouteCache, UpdateModeToggles)
-    partial void UpdateViewportItems();
-
     // PolygonDrawer.Run: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
     partial void RunPolygonTool();
 
@@ -102,9 +99,6 @@ public sealed partial class RouteEditorControl
 
     // UpdateHint: lost: nothing shows its body, and several members of the control could stand for it
     partial void UpdateHint();
-
-    // agwm: lost: nothing shows its body, and several members of the control could stand for it
-    partial void agwm();
 
     // NetworkStateTracker.atgx/athc and NetworkEditor.OnNetworkChanged(list) stand nowhere
     partial void UpdateConflictSelection();

@@ -275,7 +275,7 @@ namespace Views
 			hitTester.SetAnnotationFactory(new Func<double, DrawingVisual>(BuildLinkVisual));
 			mapLayersMenu.ToggleMapOverlay(mapScale);
 			Unloaded += OnResetClicked;
-			agwm();
+			HookMeasureEvents();
 			RedrawOverlay2();
 			SubscribeEvents();
 			// Preview events are used so the middle-button handlers run before child elements of
