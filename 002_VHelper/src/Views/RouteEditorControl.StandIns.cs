@@ -106,9 +106,6 @@ public sealed partial class RouteEditorControl
     // NetworkEditor.OnNetworkChanged(area id) stands nowhere
     partial void ApplySelectedConflictArea(long areaId);
 
-    // auhm: lost: nothing shows its body, and several members of the control could stand for it
-    partial void auhm(Point point);
-
     // VisualHost.SetSelectionCursor: a member of another version of the type, with several members that fit and nothing telling which; HasPendingDrag is lost
     partial void UpdateSelectionHint();
 

@@ -511,7 +511,7 @@ namespace Views
 			SetSelectedId(areaId);
 			// GetNetwork() is not checked for null here, so this path requires a loaded network.
 			this.ApplySelectedConflictArea(areaId);
-			auhm(e.GetPosition(hitTester));
+			UpdateConflictHover(e.GetPosition(hitTester));
 		}
 
 		/// <summary>
