@@ -1140,23 +1140,10 @@ public sealed partial class RouteEditorControl
         }
     }
 
-    // Moved aside: VHelper.Properties.Resources stands nowhere
-    partial void UpdateGeoapifyLayer()
+    // Moved aside: VHelper.Properties.Resources (its KeyAuthenticationDescription text) stands nowhere
+    partial void SetTileLayerDescription()
     {
-        // A null key counts as empty and whitespace is trimmed, so settings differing only in
-        // spaces do not rebuild the layer.
-        string key = (VHelper.Properties.Settings.Default.GeoapifyMapsKey ?? string.Empty).Trim();
-        if (_geoapifyKeyLoaded == key)
-            return;
-
-        _geoapifyKeyLoaded = key;
-        // Without a key, the description is prefixed with the authentication notice and the
-        // tile source is set to null, so the default layer loads no tiles.
         this.tileLayer.Description = (HasGeoapifyKey() ? string.Empty : VHelper.Properties.Resources.KeyAuthenticationDescription) + "Maps v1 API by Geoapify";
-        this.tileLayer.TileSource = !HasGeoapifyKey() ? null : new TileSource
-        {
-            UriTemplate = "https://maps.geoapify.com/v1/tile/positron/{z}/{x}/{y}.png?apiKey=" + Uri.EscapeDataString(key)
-        };
     }
 
     // Moved aside: NetworkReportFormatter stands nowhere (its returns now set result)

@@ -124,8 +124,8 @@ public sealed partial class RouteEditorControl
     // MercatorViewport.ScreenCoords2WorldCoords: a member of another version of the type, with several members that fit and nothing telling which
     partial void CenterAtPointAside(Point mapPoint);
 
-    // VHelper.Properties.Resources stands nowhere
-    partial void UpdateGeoapifyLayer();
+    // VHelper.Properties.Resources (its KeyAuthenticationDescription text) stands nowhere
+    partial void SetTileLayerDescription();
 
     // NetworkReportFormatter stands nowhere
     partial void ResolveWithNetworkAside(object context, ref object result);

@@ -489,6 +489,24 @@ namespace Views
             }
         }
         //---------------------------------------------------------------------------
+        private void UpdateGeoapifyLayer()
+        {
+            // A null key counts as empty and whitespace is trimmed, so settings differing only in
+            // spaces do not rebuild the layer.
+            string key = (VHelper.Properties.Settings.Default.GeoapifyMapsKey ?? string.Empty).Trim();
+            if (_geoapifyKeyLoaded == key)
+                return;
+
+            _geoapifyKeyLoaded = key;
+            // Without a key, the description is prefixed with the authentication notice and the
+            // tile source is set to null, so the default layer loads no tiles.
+            this.SetTileLayerDescription();
+            this.tileLayer.TileSource = !HasGeoapifyKey() ? null : new TileSource
+            {
+                UriTemplate = "https://maps.geoapify.com/v1/tile/positron/{z}/{x}/{y}.png?apiKey=" + Uri.EscapeDataString(key)
+            };
+        }
+        //---------------------------------------------------------------------------
         //---------------------------------------------------------------------------
         private void OnMapDoubleClick(object sender, MouseButtonEventArgs e)
         {
