@@ -826,6 +826,21 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             }
 
             /// <summary>
+            /// The offset must be read before ClearLinkMove nulls it. A missing offset becomes a
+            /// zero vector. Only a move past the threshold is committed, and a valid result appends
+            /// the same success suffix as SelectFeature.
+            /// </summary>
+            private void EndLinkMove(System.Windows.Input.MouseButtonEventArgs e)
+            {
+                bool moved = isMovingLink;
+                LinkModel link = movingLink;
+                Vector offset = (editState.dragOffset).GetValueOrDefault();
+                ClearLinkMove();
+                e.Handled = true;
+                this.CommitLinkMove(moved, link, offset);
+            }
+
+            /// <summary>
             /// Returns at once when no link move is active, leaving vertex-drag fields for
             /// ClearAllDrags. Setting the cursor to null lets map use its inherited cursor again.
             /// </summary>

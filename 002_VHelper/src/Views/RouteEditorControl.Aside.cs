@@ -516,18 +516,8 @@ public sealed partial class RouteEditorControl
     }
 
     // Moved aside: moving a link: NetworkEditor.OnNetworkChanged(link, offset) stands nowhere
-    /// <summary>
-    /// The offset must be read before ClearLinkMove nulls it. A missing offset becomes a
-    /// zero vector. Only a move past the threshold is committed, and a valid result appends
-    /// the same success suffix as SelectFeature.
-    /// </summary>
-    partial void EndLinkMove(System.Windows.Input.MouseButtonEventArgs e)
+    partial void CommitLinkMove(bool moved, LinkModel link, Vector offset)
     {
-        bool moved = isMovingLink;
-        LinkModel link = movingLink;
-        Vector offset = (editState.dragOffset).GetValueOrDefault();
-        ClearLinkMove();
-        e.Handled = true;
         if (moved && link != null && GetNetwork() != null)
         {
             ValidationResult result = GetNetwork().OnNetworkChanged(link.ID, offset);
@@ -654,34 +644,13 @@ public sealed partial class RouteEditorControl
     }
 
     // Moved aside: NetworkEditor.UpdateRoute (eight arguments) stands nowhere
-    /// <summary>
-    /// Drops the last cached point of the route. When that point can be placed on the route, the
-    /// route is rebuilt without it through UpdateRoute. The cache is shortened even when placing or
-    /// updating fails, and a generic message is shown then; cache [a, b, c] becomes [a, b].
-    /// </summary>
-    partial void RemoveRouteSegment()
+    partial void RebuildRouteWithout(VehicleInput2 decision, RouteChoice route, SegmentPoint last, ref ValidationResult result)
     {
-    	if (!TryResolveRoute(out var decision, out var route) || route == null)
-    	{
-    		return;
-    	}
-    	List<SegmentPoint> list = GetCachedRouteLinks(decision.ID, route.ID);
-    	if (list.Count == 0)
-    	{
-    		RaiseMessage(RuntimeGuard.Lookup(1924190917));
-    		return;
-    	}
-    	SegmentPoint last = list[list.Count - 1];
-    	List<SegmentPoint> remaining = list.Take(list.Count - 1).ToList();
-    	ValidationResult result = null;
-    	if (TryLocateOnRoute2(decision, route, last, out var distance))
-    	{
-    		LaneLayer layer = ClassifyRoutes(decision, route, distance);
-    		result = GetNetwork().UpdateRoute(decision.ID, route.ID, layer.startLane, layer.endLane, layer.rightLanes.Where((SegmentPoint A) => A != last).ToList(), route.EndLinkID, route.EndDistance, null);
-    	}
-    	routeCache[Tuple.Create(decision.ID, route.ID)] = remaining;
-    	RaiseMessage((result != null && result.IsValid()) ? result.GetMessage() : RuntimeGuard.Lookup(1924190749));
-    	RefreshView();
+        if (TryLocateOnRoute2(decision, route, last, out var distance))
+        {
+            LaneLayer layer = ClassifyRoutes(decision, route, distance);
+            result = GetNetwork().UpdateRoute(decision.ID, route.ID, layer.startLane, layer.endLane, layer.rightLanes.Where((SegmentPoint A) => A != last).ToList(), route.EndLinkID, route.EndDistance, null);
+        }
     }
 
     // Moved aside: closure of the parking lot layer lookup (lost): NetworkEditor.Apply(id, ParkingLotData) stands nowhere

@@ -44,7 +44,7 @@ public sealed partial class RouteEditorControl
     partial void CommitVertexMove(bool moved, LinkModel link, int selectedIndex, int hoverIndex, System.Windows.Point anchor);
 
     // moving a link: NetworkEditor.OnNetworkChanged(link, offset) stands nowhere
-    partial void EndLinkMove(System.Windows.Input.MouseButtonEventArgs e);
+    partial void CommitLinkMove(bool moved, LinkModel link, Vector offset);
 
     // the lane dialog: NetworkEditor.OnNetworkChanged(link, distance, out message) and its apply stand nowhere, and VolumeEditDialog is out of the build
     partial void OpenLinkEditorAside(LinkGeometry link, System.Windows.Point position);
@@ -89,7 +89,7 @@ public sealed partial class RouteEditorControl
     partial void ApplyRouteCandidate(object target, Point point, List<SegmentPoint> candidates, LaneLayer context);
 
     // NetworkEditor.UpdateRoute (eight arguments) stands nowhere
-    partial void RemoveRouteSegment();
+    partial void RebuildRouteWithout(VehicleInput2 decision, RouteChoice route, SegmentPoint last, ref ValidationResult result);
 
     // ClearHighlights: lost: nothing shows its body, and several members of the control could stand for it
     partial void ClearHighlights();
