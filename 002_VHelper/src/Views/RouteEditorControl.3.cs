@@ -968,7 +968,11 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             /// </summary>
             internal void SelectRoadAndApply(LinkModel link, System.Windows.Point point)
             {
-                this.SelectRoadAndApplyAside(link, point);
+                if (link != null && GetNetwork() != null)
+                {
+                    SelectFeatureById(link.ID);
+                    this.ApplyAtLinkPoint(link, point);
+                }
             }
 
             /// <summary>

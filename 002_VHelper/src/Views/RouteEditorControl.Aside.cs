@@ -561,13 +561,9 @@ public sealed partial class RouteEditorControl
     }
 
     // Moved aside: adding a vertex: NetworkEditor.OnNetworkChanged(link, point) stands nowhere
-    partial void SelectRoadAndApplyAside(LinkModel link, System.Windows.Point point)
+    partial void ApplyAtLinkPoint(LinkModel link, System.Windows.Point point)
     {
-        if (link != null && GetNetwork() != null)
-        {
-            SelectFeatureById(link.ID);
-            RaiseMessage(GetNetwork().OnNetworkChanged(link.ID, point).GetMessage());
-        }
+        RaiseMessage(GetNetwork().OnNetworkChanged(link.ID, point).GetMessage());
     }
 
     // Moved aside: a node from an outline: NetworkEditor.apyu, ifw(points, RouteOptions) and BuildSection stand nowhere, and RouteOptions fits several node fields

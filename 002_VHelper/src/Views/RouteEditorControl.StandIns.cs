@@ -50,7 +50,7 @@ public sealed partial class RouteEditorControl
     partial void OpenLinkEditorAside(LinkGeometry link, System.Windows.Point position);
 
     // adding a vertex: NetworkEditor.OnNetworkChanged(link, point) stands nowhere
-    partial void SelectRoadAndApplyAside(LinkModel link, System.Windows.Point point);
+    partial void ApplyAtLinkPoint(LinkModel link, System.Windows.Point point);
 
     // a node from an outline: NetworkEditor.apyu, ifw(points, RouteOptions) and BuildSection stand nowhere, and RouteOptions fits several node fields
     partial void SubmitPathAside(IList<Point> a);
