@@ -114,8 +114,8 @@ namespace Views
             this.StopEditing2();
             this.DeactivateBusMode();
             this.HideSelectionOverlay();
-            this.xtz();
-            this.afzf().gip();
+            this.DistanceMeasurementToolDeactivate();
+            this.GetListGuard().CancelDrawing();
             this.SetEditing(true);
             this.RefreshOverlay();
             this.RefreshToolChecks();
@@ -400,8 +400,8 @@ namespace Views
             this.StopEditing2();
             this.DeactivateBusMode();
             this.HideSelectionOverlay();
-            this.xtz();
-            this.afzf().gip();
+            this.DistanceMeasurementToolDeactivate();
+            this.GetListGuard().CancelDrawing();
             this.SetViewMode(true);
             this.OverlayLayer.SetMouseSuppressed(true);
             this.ClearHighlights(null);
@@ -610,7 +610,7 @@ namespace Views
                 }
                 else if (!(d.GetLink() is LinkGeometry))
                 {
-                    this.MapView.Cursor = this.GetDefaultCursor();
+                    this.MapView.Cursor = GetDefaultCursor();
                     this.hoverText = ResourceStrings.hpl(752124032);
                 }
                 else
