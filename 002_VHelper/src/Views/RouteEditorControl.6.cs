@@ -829,7 +829,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		}
 		StopSimulation();
 		CloseEditors();
-		this.CancelPolygonToolForRouting();
+		GetUiScheduler().CancelDrawing();
 		ReleaseDragCapture();
 		if (!IsRoutingEditing())
 		{
@@ -1123,6 +1123,32 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			SetRouteRange(id, ((RouteChoice)result.GetPayload()).ID);
 		}
 		RaiseMessage(result.GetMessage());
+	}
+
+	/// <summary>
+	/// Drops the last cached point of the route. When that point can be placed on the route, the
+	/// route is rebuilt without it through UpdateRoute. The cache is shortened even when placing or
+	/// updating fails, and a generic message is shown then; cache [a, b, c] becomes [a, b].
+	/// </summary>
+	private void RemoveRouteSegment()
+	{
+		if (!TryResolveRoute(out var decision, out var route) || route == null)
+		{
+			return;
+		}
+		List<SegmentPoint> list = GetCachedRouteLinks(decision.ID, route.ID);
+		if (list.Count == 0)
+		{
+			RaiseMessage(RuntimeGuard.Lookup(1924190917));
+			return;
+		}
+		SegmentPoint last = list[list.Count - 1];
+		List<SegmentPoint> remaining = list.Take(list.Count - 1).ToList();
+		ValidationResult result = null;
+		this.RebuildRouteWithout(decision, route, last, ref result);
+		routeCache[Tuple.Create(decision.ID, route.ID)] = remaining;
+		RaiseMessage((result != null && result.IsValid()) ? result.GetMessage() : RuntimeGuard.Lookup(1924190749));
+		RefreshView();
 	}
 
 	/// <summary>

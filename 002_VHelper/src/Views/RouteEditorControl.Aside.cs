@@ -516,18 +516,8 @@ public sealed partial class RouteEditorControl
     }
 
     // Moved aside: moving a link: NetworkEditor.OnNetworkChanged(link, offset) stands nowhere
-    /// <summary>
-    /// The offset must be read before ClearLinkMove nulls it. A missing offset becomes a
-    /// zero vector. Only a move past the threshold is committed, and a valid result appends
-    /// the same success suffix as SelectFeature.
-    /// </summary>
-    partial void EndLinkMove(System.Windows.Input.MouseButtonEventArgs e)
+    partial void CommitLinkMove(bool moved, LinkModel link, Vector offset)
     {
-        bool moved = isMovingLink;
-        LinkModel link = movingLink;
-        Vector offset = (editState.dragOffset).GetValueOrDefault();
-        ClearLinkMove();
-        e.Handled = true;
         if (moved && link != null && GetNetwork() != null)
         {
             ValidationResult result = GetNetwork().OnNetworkChanged(link.ID, offset);
@@ -571,13 +561,9 @@ public sealed partial class RouteEditorControl
     }
 
     // Moved aside: adding a vertex: NetworkEditor.OnNetworkChanged(link, point) stands nowhere
-    partial void SelectRoadAndApplyAside(LinkModel link, System.Windows.Point point)
+    partial void ApplyAtLinkPoint(LinkModel link, System.Windows.Point point)
     {
-        if (link != null && GetNetwork() != null)
-        {
-            SelectFeatureById(link.ID);
-            RaiseMessage(GetNetwork().OnNetworkChanged(link.ID, point).GetMessage());
-        }
+        RaiseMessage(GetNetwork().OnNetworkChanged(link.ID, point).GetMessage());
     }
 
     // Moved aside: a node from an outline: NetworkEditor.apyu, ifw(points, RouteOptions) and BuildSection stand nowhere, and RouteOptions fits several node fields
@@ -641,12 +627,6 @@ public sealed partial class RouteEditorControl
     	return AlignmentMode.Routings;
     }
 
-    // Moved aside: PolygonDrawer.CancelPending: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void CancelPolygonToolForRouting()
-    {
-    		GetUiScheduler().CancelPending();
-    }
-
     // Moved aside: VisualHost.SetOverlayEnabled: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
     partial void EnableRoutingOverlay()
     {
@@ -660,34 +640,13 @@ public sealed partial class RouteEditorControl
     }
 
     // Moved aside: NetworkEditor.UpdateRoute (eight arguments) stands nowhere
-    /// <summary>
-    /// Drops the last cached point of the route. When that point can be placed on the route, the
-    /// route is rebuilt without it through UpdateRoute. The cache is shortened even when placing or
-    /// updating fails, and a generic message is shown then; cache [a, b, c] becomes [a, b].
-    /// </summary>
-    partial void RemoveRouteSegment()
+    partial void RebuildRouteWithout(VehicleInput2 decision, RouteChoice route, SegmentPoint last, ref ValidationResult result)
     {
-    	if (!TryResolveRoute(out var decision, out var route) || route == null)
-    	{
-    		return;
-    	}
-    	List<SegmentPoint> list = GetCachedRouteLinks(decision.ID, route.ID);
-    	if (list.Count == 0)
-    	{
-    		RaiseMessage(RuntimeGuard.Lookup(1924190917));
-    		return;
-    	}
-    	SegmentPoint last = list[list.Count - 1];
-    	List<SegmentPoint> remaining = list.Take(list.Count - 1).ToList();
-    	ValidationResult result = null;
-    	if (TryLocateOnRoute2(decision, route, last, out var distance))
-    	{
-    		LaneLayer layer = ClassifyRoutes(decision, route, distance);
-    		result = GetNetwork().UpdateRoute(decision.ID, route.ID, layer.startLane, layer.endLane, layer.rightLanes.Where((SegmentPoint A) => A != last).ToList(), route.EndLinkID, route.EndDistance, null);
-    	}
-    	routeCache[Tuple.Create(decision.ID, route.ID)] = remaining;
-    	RaiseMessage((result != null && result.IsValid()) ? result.GetMessage() : RuntimeGuard.Lookup(1924190749));
-    	RefreshView();
+        if (TryLocateOnRoute2(decision, route, last, out var distance))
+        {
+            LaneLayer layer = ClassifyRoutes(decision, route, distance);
+            result = GetNetwork().UpdateRoute(decision.ID, route.ID, layer.startLane, layer.endLane, layer.rightLanes.Where((SegmentPoint A) => A != last).ToList(), route.EndLinkID, route.EndDistance, null);
+        }
     }
 
     // Moved aside: closure of the parking lot layer lookup (lost): NetworkEditor.Apply(id, ParkingLotData) stands nowhere
@@ -900,12 +859,6 @@ public sealed partial class RouteEditorControl
     	void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
     	{
     	}
-    }
-
-    // Moved aside: PolygonDrawer.CancelPending: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void CancelPolygonToolOnReset()
-    {
-                GetUiScheduler().CancelPending();
     }
 
     // Moved aside: NetworkStateTracker.atgx/athc and NetworkEditor.OnNetworkChanged(list) stand nowhere
@@ -1152,30 +1105,10 @@ public sealed partial class RouteEditorControl
         }
     }
 
-    // Moved aside: HandleOverlayClick: lost: nothing shows its body, and several members of the control could stand for it
-    partial void HandleOverlayClickAside(MouseButtonEventArgs e)
+    // Moved aside: VHelper.Properties.Resources (its KeyAuthenticationDescription text) stands nowhere
+    partial void SetTileLayerDescription()
     {
-                if (HandleOverlayClick(e))
-                    return;
-    }
-
-    // Moved aside: VHelper.Properties.Resources stands nowhere
-    partial void UpdateGeoapifyLayer()
-    {
-        // A null key counts as empty and whitespace is trimmed, so settings differing only in
-        // spaces do not rebuild the layer.
-        string key = (VHelper.Properties.Settings.Default.GeoapifyMapsKey ?? string.Empty).Trim();
-        if (_geoapifyKeyLoaded == key)
-            return;
-
-        _geoapifyKeyLoaded = key;
-        // Without a key, the description is prefixed with the authentication notice and the
-        // tile source is set to null, so the default layer loads no tiles.
         this.tileLayer.Description = (HasGeoapifyKey() ? string.Empty : VHelper.Properties.Resources.KeyAuthenticationDescription) + "Maps v1 API by Geoapify";
-        this.tileLayer.TileSource = !HasGeoapifyKey() ? null : new TileSource
-        {
-            UriTemplate = "https://maps.geoapify.com/v1/tile/positron/{z}/{x}/{y}.png?apiKey=" + Uri.EscapeDataString(key)
-        };
     }
 
     // Moved aside: NetworkReportFormatter stands nowhere (its returns now set result)
@@ -1312,7 +1245,7 @@ public sealed partial class RouteEditorControl
         				view.editState.ActiveIndex = -1;
         }
 
-        // Moved aside: HandleLinkSelect: lost: nothing shows its body, and several members of the control could stand for it (e.g. the link drawing handlers TryBeginLinkDrawing, AddLinkVertex that nothing calls)
+        // Moved aside: HandleLinkSelect: lost: nothing shows its body, and several members of the control could stand for it (e.g. the link drawing handlers TryBeginLinkDrawing, TryEndLinkDrawing that nothing calls)
         public override bool OnClick(MouseButtonEventArgs a)
         {
         	return view.HandleLinkSelect(a);
