@@ -43,7 +43,7 @@ namespace Views
                     {
                         continue;
                     }
-                    double distance = GeometryHelper.cuo(position, screenStart, screenEnd, out var projected);
+                    double distance = GeometryHelper.GetDistanceToSegment(position, screenStart, screenEnd, out var projected);
                     if (distance <= bestDistance && !((projected - screenStart).Length < 7d) && !((projected - screenEnd).Length < 7d))
                     {
                         double fraction = ((!((screenEnd - screenStart).Length > 0.0)) ? 0.0 : ((projected - screenStart).Length / (screenEnd - screenStart).Length));

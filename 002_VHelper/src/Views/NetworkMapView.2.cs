@@ -446,7 +446,7 @@ namespace Views
                 var j = LinkLocation.rce(i, 0.0, out var n);
                 var y = new System.Windows.Vector(-n.Y, n.X) * (i.GetTotalLaneWidth() / 2f);
                 if (!this.OverlayLayer.TryTransformToAncestor(j - y, out var z) || !this.OverlayLayer.TryTransformToAncestor(j + y, out var w)) { continue; }
-                var k = GeometryHelper.cuo(a, z, w, out _);
+                var k = GeometryHelper.GetDistanceToSegment(a, z, w, out _);
                 if (k <= d)
                 {
                     d = k; b = x.Key;

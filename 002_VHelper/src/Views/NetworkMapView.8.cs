@@ -186,11 +186,11 @@ namespace Views
 
         private sealed class HitTestContext
         {
-            public Point Location;
+            public Point Point;
 
             internal bool ContainsPoint(System.Tuple<long, System.Collections.Generic.List<System.Windows.Point>, string> shape)
             {
-                return shape.Item2.Count >= 3 && GeometryHelper.cuo(Point, shape.Item2);
+                return shape.Item2.Count >= 3 && GeometryHelper.IsPointInPolygon(Point, shape.Item2);
             }
         }
 
@@ -563,21 +563,21 @@ namespace Views
 
             public NetworkEditor.TravelTimeData Route;
 
-            public VehicleItem Vehicle;
+            public VehicleItem Measurement;
 
-            public SimulationService Service;
+            public SimulationService Provider;
 
             public long Id;
 
             internal void UpdateSelectionFromRoute()
             {
-                NetworkEditor.TravelTimeData route = Owner.GetRouteResolver().Invoke(Route, Vehicle);
+                NetworkEditor.TravelTimeData route = Owner.GetRouteResolver().Invoke(Route, Measurement);
                 LayerData result;
                 if (route == null) return;
-                result = Service.Apply(Id, route);
+                result = Provider.Apply(Id, route);
                 if (result.kqr())
                 {
-                    Owner.SetSelectedTravelTime(route.nfb);
+                    Owner.SetSelectedTravelTime(route.id);
                     Owner.PublishMessage(result.aedi() + ResourceStrings.hpl(752337108));
                 }
                 else if (result.aedi() != ResourceStrings.hpl(752343727))

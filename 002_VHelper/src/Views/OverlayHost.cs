@@ -1,9 +1,10 @@
 /*
  * The network layer of the corridor editor's map (NetworkMapView.OverlayLayer). The map panel places
  * it over the network's bounding box (MapPanel.SetBoundingBox); on each arrange it gives its content
- * visual a translate-and-scale transform so that the content bounds (the network's Bounds) fill the
- * element, the way VisualHost does for the main window's map. Its points are either element points
- * (mouse positions taken with e.GetPosition(OverlayLayer)) or network points: TryTransformToLocal and
+ * visual a translate-and-scale transform so that the content bounds (the network's Bounds, read as
+ * VisualHost.ResolveBounds reads them) fill the element, the way VisualHost does for the main
+ * window's map. Its points are either element points (mouse positions taken with
+ * e.GetPosition(OverlayLayer)) or network points: TryTransformToLocal and
  * TryScreenToWorld go from the element to the network, TryTransformToAncestor and TryWorldToScreen
  * back. A highlight layer (the selected links or the outline of the picked visual), a marker layer
  * (behaviour changes) and a label layer (the route editor's state) are children of the content visual
@@ -26,7 +27,7 @@ namespace Views
         public HoverTarget HoverTarget;
 
         private DrawingVisual contentVisual;
-        private Rect contentBounds = Rect.Empty;
+        private FitMetrics contentBounds;
         private DrawingVisual highlightVisual;
         private List<object> highlightedItems;
         private double highlightZoom;
@@ -74,8 +75,8 @@ namespace Views
             RebuildLabel();
         }
 
-        /// <summary>The network rectangle that is fitted to the element; an empty rectangle fits the content's own bounds.</summary>
-        public void SetContentBounds(Rect bounds)
+        /// <summary>The network bounds (VISSIMNetwork.Bounds) that are fitted to the element; without finite bounds the content's own are fitted.</summary>
+        public void SetContentBounds(FitMetrics bounds)
         {
             contentBounds = bounds;
             InvalidateArrange();
@@ -96,12 +97,7 @@ namespace Views
         {
             if (contentVisual != null)
             {
-                Rect bounds = contentBounds;
-                if (bounds.IsEmpty || bounds.Width <= 0.0 || bounds.Height <= 0.0)
-                {
-                    bounds = contentVisual.ContentBounds;
-                    bounds.Union(contentVisual.DescendantBounds);
-                }
+                Rect bounds = VisualHost.ResolveBounds(contentBounds, contentVisual.ContentBounds, contentVisual.DescendantBounds);
                 if (!bounds.IsEmpty && bounds.Width > 0.0 && bounds.Height > 0.0)
                 {
                     Matrix matrix = default(Matrix);
