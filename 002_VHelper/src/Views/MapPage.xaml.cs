@@ -24,7 +24,7 @@ namespace Views
             lastPointer = position;
             if (HasFirstPosition())
             {
-                LanePosition item = FindLanePositionAt(position, out var laneIndex);
+                LanePosition item = FindLanePosition(position, out var laneIndex);
                 if (!item.IsEmpty())
                 {
                     pendingConflict = item;
@@ -43,7 +43,7 @@ namespace Views
             {
                 if (isDragging3)
                 {
-                    dragPosition = FindLanePositionAt(position, out draggedLane);
+                    dragPosition = FindLanePosition(position, out draggedLane);
                     MapView.Cursor = (dragPosition.IsEmpty() ? GetDefaultCursor() : Cursors.SizeAll);
                     string text = ((conflictMarkerIndex < 0) ? ResourceStrings.hpl(752136542) : ResourceStrings.hpl(752136526));
                     ruleTooltip = (dragPosition.IsEmpty() ? ResourceStrings.hpl(752027293) : (ResourceStrings.hpl(752040352) + text + ResourceStrings.hpl(752257559) + DescribeConnectorId(dragPosition.GetLink(), 0L) + FormatLaneText(draggedLane) + ResourceStrings.hpl(752237291)));
@@ -55,7 +55,7 @@ namespace Views
             {
                 return true;
             }
-            long num = FindConflictMarkerAt(position, out var markerIndex);
+            long num = FindPriorityRuleAt(position, out var markerIndex);
             MapView.Cursor = ((num != 0) ? Cursors.Hand : (FindLinkConnector(position, false).IsEmpty() ? Cursors.Arrow : Cursors.Cross));
             ruleTooltip = ((num != 0L) ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.hpl(752027382), (markerIndex < 0) ? ResourceStrings.hpl(752136542) : ResourceStrings.hpl(752136526), num) : null);
             RefreshInfoPanel();
@@ -88,7 +88,7 @@ namespace Views
             }
             else if (flag)
             {
-                FocusPriorityRule(0L, -1);
+                SelectPriorityRule(0L, -1);
             }
             return true;
         }
@@ -132,7 +132,7 @@ namespace Views
                         }
                         else if (focusedMarkerId != 0L)
                         {
-                            FocusPriorityRule(0L, -1);
+                            SelectPriorityRule(0L, -1);
                         }
                         else
                         {
@@ -165,7 +165,7 @@ namespace Views
                 ActionResult result = ((!flag) ? GetRouteNetwork().mqw(new long[1] { rule.ID }) : GetRouteNetwork().mqh(rule.ID, conflictMarkerIndex));
                 if (result.kqr())
                 {
-                    FocusPriorityRule(flag ? rule.ID : 0L, -1);
+                    SelectPriorityRule(flag ? rule.ID : 0L, -1);
                 }
                 PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
             }

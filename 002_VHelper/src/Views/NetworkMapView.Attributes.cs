@@ -75,7 +75,7 @@ namespace Views {
 
         private bool HandleMousePressed(MouseButtonEventArgs e) {
             int lane;
-            LanePosition position = GetLinkAt(e.GetPosition(OverlayLayer), out lane);
+            LanePosition position = FindLanePosition(e.GetPosition(OverlayLayer), out lane);
             if (position.IsEmpty()) {
                 PublishMessage(ResourceStrings.Get(752037899) + GetKindName(GetEditKind()) + ResourceStrings.Get(752038122));
                 return false;
@@ -143,7 +143,7 @@ namespace Views {
         }
 
         private void UpdateHoverCursor(Point point) {
-            long id = FindNearestEntry(point);
+            long id = HitTestObject(point);
             routeState.HoverPosition = default(LanePosition);
             string kindName = GetKindName(GetEditKind());
             if (id != 0L) {
@@ -151,7 +151,7 @@ namespace Views {
                 statusText = ResourceStrings.Get(752038319) + kindName + ResourceStrings.Get(752231562) + id.ToString(CultureInfo.CurrentCulture) + ResourceStrings.Get(752038278);
             } else {
                 int lane;
-                LanePosition position = GetLinkAt(point, out lane);
+                LanePosition position = FindLanePosition(point, out lane);
                 if (position.IsEmpty()) {
                     MapView.Cursor = Cursors.Arrow;
                     statusText = null;
@@ -168,7 +168,7 @@ namespace Views {
 
         private void UpdateHandleCursor(Point point) {
             int lane;
-            LanePosition position = GetLinkAt(point, out lane);
+            LanePosition position = FindLanePosition(point, out lane);
             routeState.HoverMissing = position.IsEmpty();
             ConnectionInfo? entry = FindConnectionInfo(GetEditKind(), activeConnectionId);
             double length = entry.HasValue ? entry.GetValueOrDefault().Length : 0d;

@@ -500,7 +500,7 @@ namespace Views
 			bool conflictAreaMissing = focusedConflictAreaId != 0L && !CurrentNetwork().ConflictAreas.ContainsKey(focusedConflictAreaId);
 			if (conflictAreaMissing)
 			{
-				SetSelectedConflictArea(0L);
+				SetSelectedConflictId(0L);
 			}
 			bool busLineMissing = endDistance != 0L && !CurrentNetwork().BusLineDictionary.ContainsKey(endDistance);
 			if (busLineMissing)
@@ -510,14 +510,14 @@ namespace Views
 			bool ruleMissing = focusedMarkerId != 0L && GetSelectedRule() == null;
 			if (ruleMissing)
 			{
-				SelectConflictMarker(0L, -1);
+				SelectPriorityRule(0L, -1);
 			}
 			else
 			{
 				bool markerMissing = GetSelectedRule() != null && conflictMarkerIndex >= GetSelectedRule().ConflictMarkers.Count;
 				if (markerMissing)
 				{
-					SelectConflictMarker(focusedMarkerId, -1);
+					SelectPriorityRule(focusedMarkerId, -1);
 				}
 			}
 			bool nodeMissing = focusedNodeId != 0L && !CurrentNetwork().Nodes.ContainsKey(focusedNodeId);
