@@ -753,13 +753,13 @@ namespace Views
         {
             EditNodeState state = new EditNodeState();
             state.Owner = this;
-            state.Key = id;
-            state.Formatter = GetRouteNetwork();
-            if (state.Formatter == null || GetNodeFactory() == null || CurrentNetwork() == null || !CurrentNetwork().Nodes.TryGetValue(state.Key, out state.Item))
+            state.Id = id;
+            state.Service = GetRouteNetwork();
+            if (state.Service == null || GetNodeFactory() == null || CurrentNetwork() == null || !CurrentNetwork().Nodes.TryGetValue(state.Id, out state.Item))
             {
                 return;
             }
-            state.Rule = state.Formatter.mqh(state.Item);
+            state.Shape = state.Service.mqh(state.Item);
             Dispatcher.BeginInvoke(new Action(state.UpdateSelection));
         }
 

@@ -444,7 +444,13 @@ namespace Views
 
 		private sealed class ConnectorHolder
 		{
-			public Connector2 Connector;
+			public ConnectorItem Connector;
+
+			// The candidates of the route without the via point being removed.
+			internal bool IsCandidate(ConnectorItem item)
+			{
+				return !Equals(item, Connector);
+			}
 		}
 
 		private sealed partial class DescriptorContext

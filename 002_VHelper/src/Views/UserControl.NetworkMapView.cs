@@ -668,7 +668,7 @@ namespace Views
 			if (dragItem != null)
 			{
 				object item = dragItem;
-				List<Connector2> list = dragCandidates;
+				List<ConnectorItem> list = dragCandidates;
 				ConnectorSelection selection = cachedRouteSearch;
 				CancelDrag();
 				if (!isClick)
@@ -799,19 +799,19 @@ namespace Views
 			{
 				return;
 			}
-			List<Connector2> list = GetCachedPaths(decision.ID, end.ID);
+			List<ConnectorItem> list = GetCachedPaths(decision.ID, end.ID);
 			if (list.Count == 0)
 			{
 				PublishMessage(ResourceStrings.Get(752033989));
 				return;
 			}
 			holder.Connector = list[list.Count - 1];
-			List<Connector2> remaining = list.Take(list.Count - 1).ToList();
+			List<ConnectorItem> remaining = list.Take(list.Count - 1).ToList();
 			ActionResult actionResult = null;
 			if (TryGetRouteDistance(decision, end, holder.Connector, out double distance))
 			{
 				ConnectorSelection selection = ClassifyConnectors(decision, end, distance);
-				List<Connector2> candidates = selection.Candidates.Where(holder.IsCandidate).ToList();
+				List<ConnectorItem> candidates = selection.Candidates.Where(holder.IsCandidate).ToList();
 				actionResult = GetRouteNetwork().ReplaceRoute(decision.ID, end.ID, selection.First, selection.Second, candidates, end.EndLinkID, end.EndDistance, null);
 			}
 			cachedPaths[Tuple.Create(decision.ID, end.ID)] = remaining;
