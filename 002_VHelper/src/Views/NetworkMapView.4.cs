@@ -217,8 +217,8 @@ namespace Views
             }
 
             ActivateLinkMode();
-            d.Request = d.Formatter.CreateRouteModel(a.GetConnector().ID, a.Distance, b.GetConnector().ID, b.Distance);
-            string error = d.Formatter.ValidateRoute(d.Request, 0L);
+            d.Request = d.Formatter.CreateTravelTimeData(a.GetConnector().ID, a.Distance, b.GetConnector().ID, b.Distance);
+            string error = d.Formatter.ValidateTravelTime(d.Request, 0L);
 
             if (error != null)
             {
@@ -226,7 +226,7 @@ namespace Views
             }
             else if (GetRouteResolver() == null)
             {
-                ShowRouteResult(d.Formatter.ApplyRoute(d.Request));
+                ShowRouteResult(d.Formatter.Apply(d.Request));
             }
             else
             {
@@ -809,15 +809,15 @@ namespace Views
             }
 
             ActivateBusMode();
-            d.Request = d.Formatter.CreateBusRequest(a, b.GetConnector().ID, b.Distance);
+            d.Request = d.Formatter.CreateRouteRequest(a, b.GetConnector().ID, b.Distance);
 
-            if (d.Formatter.FindBusPath(a, b.GetConnector().ID, b.Distance, out string error) == null)
+            if (d.Formatter.FindLinkPath(a, b.GetConnector().ID, b.Distance, out string error) == null)
             {
                 PublishMessage(error);
             }
             else if (GetBusRouteResolver() == null)
             {
-                ShowBusRouteResult(d.Formatter.ApplyBusRoute(d.Request));
+                ShowBusRouteResult(d.Formatter.Apply(d.Request));
             }
             else
             {
@@ -869,7 +869,7 @@ namespace Views
 
             if (b.Formatter == null || GetBusRouteResolver() == null || CurrentNetwork() == null || !CurrentNetwork().BusLineDictionary.TryGetValue(b.Key, out b.Item)) return;
 
-            b.Rule = b.Formatter.GetBusRequest(b.Item);
+            b.Rule = b.Formatter.CreateRequestFromLine(b.Item);
             Dispatcher.BeginInvoke(new Action(b.Run));
         }
 

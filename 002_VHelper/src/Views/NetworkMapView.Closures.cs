@@ -133,5 +133,105 @@ namespace Views
                 }
             }
         }
+    
+
+        /// <summary>Runs the travel time measurement dialog on a new measurement and adds what it returns.</summary>
+        private sealed class LinkRouteContext
+        {
+            public NetworkMapView Owner;
+
+            public EditedItemsProvider Formatter;
+
+            public RouteModel Request;
+
+            internal void Apply()
+            {
+                RouteModel data;
+                try
+                {
+                    data = Owner.GetRouteResolver()(Request, null);
+                }
+                finally
+                {
+                    Owner.pendingRoute = null;
+                    Owner.RefreshOverlay();
+                }
+                if (data != null)
+                {
+                    Owner.ShowRouteResult(Formatter.Apply(data));
+                }
+            }
+        }
+
+        /// <summary>Runs the transit line dialog on a new line and adds what it returns.</summary>
+        private sealed class ApplyContext
+        {
+            public NetworkMapView Owner;
+
+            public EditedItemsProvider Formatter;
+
+            public ApplyRequest Request;
+
+            internal void Run()
+            {
+                ApplyRequest data;
+                try
+                {
+                    data = Owner.GetBusRouteResolver()(Request, null);
+                }
+                finally
+                {
+                    Owner.pendingBusRoute = null;
+                    Owner.RefreshOverlay();
+                }
+                if (data != null)
+                {
+                    Owner.ShowBusRouteResult(Formatter.Apply(data));
+                }
+            }
+        }
+
+        /// <summary>Runs the transit line dialog on an existing line and applies what it returns.</summary>
+        private sealed class BusLineRequest
+        {
+            public NetworkMapView Owner;
+
+            public long Key;
+
+            public EditedItemsProvider Formatter;
+
+            public ApplyItem Item;
+
+            public ApplyRequest Rule;
+
+            internal void Run()
+            {
+                ApplyRequest data = Owner.GetBusRouteResolver()(Rule, Item);
+                if (data != null)
+                {
+                    Owner.ShowBusRouteResult(Formatter.Apply(Key, data));
+                }
+            }
+        }
+
+        /// <summary>The PT stop dialog's record for an existing stop, and its edit applied to that stop.</summary>
+        private sealed class BusStopClosure
+        {
+            public DescriptorContext Context;
+
+            public long Key;
+
+            public BusStop Source;
+
+            internal NetworkEditor.LinkData Transform(NetworkEditor.LinkData record)
+            {
+                return Context.Owner.GetBusStopMapper().Invoke(record, Source);
+            }
+
+            internal LayerData Resolve(NetworkEditor.LinkData record)
+            {
+                return Context.Engine.Apply(Key, record);
+            }
+        }
     }
 }
