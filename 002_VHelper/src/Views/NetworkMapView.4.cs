@@ -491,7 +491,7 @@ namespace Views
             }
             else if (GetSelectedTravelTimeMeasurement() is PresetItem ark3 && xds != null)
             {
-                a = xds.GetRouteModel(ark3);
+                a = xds.ToTravelTimeData(ark3);
 
                 if (isDraggingLinkAnchor && !dragLinkAnchor.IsEmpty())
                 {

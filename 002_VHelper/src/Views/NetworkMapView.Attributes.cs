@@ -80,7 +80,7 @@ namespace Views {
                 PublishMessage(ResourceStrings.Get(752037899) + GetKindName(GetEditKind()) + ResourceStrings.Get(752038122));
                 return false;
             }
-            EndDrag();
+            EndDrag2();
             pressedLinkId = GetEditKind();
             pressedLocation = position;
             pressedLane = lane;
