@@ -50,6 +50,15 @@ namespace CorridorEditor
             remove { cancelHandler -= value; }
         }
 
+        private EventHandler refreshHandler;
+        private EventHandler closeHandler;
+        private EventHandler selectHandler;
+        private EventHandler editHandler;
+        private EventHandler applyHandler;
+        private RoutedEventHandler saveHandler;
+        private RoutedEventHandler cancelHandler;
+        private bool isLoaded;
+
         public bool IsBusy() {return isLoaded;}
         private void SetBusy(bool busy){isLoaded = busy;}
         public ExportScope CurrentFilter
@@ -149,7 +158,7 @@ namespace CorridorEditor
         internal RbcControllerView GetStatusOverlay(){ return objectFilter;}
         internal void ShowMessage(string message)
         {
-            objectFilter.ResetView();
+            objectFilter.ClearSelection();
             objectFilter.Visibility = Visibility.Collapsed;
             signalHintText.Text = (string.IsNullOrWhiteSpace(message) ? "Error loading network." : ("Error loading network: " + message + "."));
             signalHintText.Visibility = Visibility.Visible;
@@ -159,13 +168,13 @@ namespace CorridorEditor
 
         public IList<long> GetSelectedLinkIds(){return selectedIds.ToList();}
 
-        public LinkConnector GetSingleLinkConnector()
+        public LinkModel GetSingleLinkConnector()
         {
             if (((network == null) || (selectedIds.Count != 1)))
             {
                 return null;
             }
-            LinkConnector connector;
+            LinkModel connector;
             return (network.LinkConnectorsDict.TryGetValue(selectedIds[0], out connector) ? connector : null);
         }
 
@@ -226,7 +235,7 @@ namespace CorridorEditor
 
         public bool SelectConnector(long connectorId)
         {
-            LinkConnector connector;
+            LinkModel connector;
             if (((network == null) || !network.LinkConnectorsDict.TryGetValue(connectorId, out connector)))
             {
                 return false;
@@ -270,9 +279,9 @@ namespace CorridorEditor
                 return false;
             }
 
-            IList<LinkConnector> nodes = ids.Distinct().Select(x =>
+            IList<LinkModel> nodes = ids.Distinct().Select(x =>
             {
-                LinkConnector connector;
+                LinkModel connector;
                 return (network.LinkConnectorsDict.TryGetValue(x, out connector) ? connector : null);
             }).Where(x => (x != null)).ToList();
             if ((nodes.Count == 0))
@@ -293,7 +302,7 @@ namespace CorridorEditor
             try
             {
                 DataGrid.UnselectAll();
-                foreach (LinkConnector i in nodes)
+                foreach (LinkModel i in nodes)
                 {
                     DataGrid.SelectedItems.Add(i);
                 }

@@ -43,7 +43,7 @@ namespace CorridorEditor
                             {
                                 RoadSegment connector = this.networkProvider.CurrentNetwork().Connectors[downstreamId];
                                 connector.UpdateLanes(link.NumofLanes, ConnectorEnd.From);
-                                connector.MoveVertex(connector.uoi().Count - 1, link.uqo(connector.GetSpeed()), link.upf()[0] / 2f, ConnectorSide2.Right);
+                                connector.MoveVertex(connector.uoi().Count - 1, link.GetPointAtDistance(connector.GetSpeed()), link.GetLanewidths()[0] / 2f, ConnectorSide2.Right);
                                 connector.gwm(true);
                             }
                         }
@@ -55,11 +55,11 @@ namespace CorridorEditor
                                 upstreamConnector.UpdateLanes(link.NumofLanes, ConnectorEnd.To);
                                 if (upstreamConnector.uqd()[0] < link.NumofLanes)
                                 {
-                                    upstreamConnector.MoveVertex(0, link.uqo(upstreamConnector.GetPosition()), link.upf()[0] / 2f, ConnectorSide2.Right);
+                                    upstreamConnector.MoveVertex(0, link.GetPointAtDistance(upstreamConnector.GetPosition()), link.GetLanewidths()[0] / 2f, ConnectorSide2.Right);
                                 }
                                 else
                                 {
-                                    upstreamConnector.MoveVertex(0, link.uqo(upstreamConnector.GetPosition()), link.upf()[0] / 2f, ConnectorSide2.Left);
+                                    upstreamConnector.MoveVertex(0, link.GetPointAtDistance(upstreamConnector.GetPosition()), link.GetLanewidths()[0] / 2f, ConnectorSide2.Left);
                                 }
                                 upstreamConnector.gwm(true);
                             }
@@ -74,8 +74,8 @@ namespace CorridorEditor
                     if (selectedConnector.NumofLanes > 1)
                     {
                         selectedConnector.gwo(true);
-                        selectedConnector.MoveVertex(selectedConnector.uoi().Count - 1, secondLink.uqo(selectedConnector.GetSpeed()), secondLink.upf()[0] / 2f, ConnectorSide2.Left);
-                        selectedConnector.MoveVertex(0, firstLink.uqo(selectedConnector.GetPosition()), firstLink.upf()[0] / 2f, ConnectorSide2.Left);
+                        selectedConnector.MoveVertex(selectedConnector.uoi().Count - 1, secondLink.GetPointAtDistance(selectedConnector.GetSpeed()), secondLink.GetLanewidths()[0] / 2f, ConnectorSide2.Left);
+                        selectedConnector.MoveVertex(0, firstLink.GetPointAtDistance(selectedConnector.GetPosition()), firstLink.GetLanewidths()[0] / 2f, ConnectorSide2.Left);
                         selectedConnector.gwm(true);
                     }
                 }
@@ -119,7 +119,7 @@ namespace CorridorEditor
                 int closedLane = Convert.ToInt32(closedLaneText);
                 foreach (long id in ids)
                 {
-                    LinkConnector connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
+                    LinkModel connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
                     if (connector != null)
                     {
                         foreach (string laneText in laneTexts)
@@ -131,13 +131,13 @@ namespace CorridorEditor
                             }
                             if (lane <= connector.NumofLanes)
                             {
-                                if (connector.LaneClosuresClass.hgk(lane))
+                                if (connector.LaneClosuresClass.HasLane(lane))
                                 {
-                                    connector.LaneClosuresClass.hgk(lane, closedLane);
+                                    connector.LaneClosuresClass.AddClosure(lane, closedLane);
                                 }
                                 else
                                 {
-                                    connector.LaneClosuresClass.hgk(lane, new List<int>
+                                    connector.LaneClosuresClass.AddLaneClosures(lane, new List<int>
 					{
 						closedLane
 					});
@@ -169,10 +169,10 @@ namespace CorridorEditor
             List<long> ids = this.GetSelectedLinkIds();
             foreach (long id in ids)
             {
-                LinkConnector connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
+                LinkModel connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
                 if (connector != null)
                 {
-                    connector.LaneClosuresClass.hgk();
+                    connector.LaneClosuresClass.ClearAll();
                     this.networkProvider.CurrentNetwork().LinksChanged = true;
                     VHelperFile.HasUnsavedVISSIMChanges = true;
                 }
@@ -217,7 +217,7 @@ namespace CorridorEditor
                     while (enumerator.MoveNext())
                     {
                         long connID = enumerator.Current;
-                        LinkConnector connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[connID];
+                        LinkModel connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[connID];
                         if (connector != null)
                         {
                             HashSet<int> emptiedLanes = new HashSet<int>();
@@ -228,11 +228,11 @@ namespace CorridorEditor
                                 {
                                     lane += connector.NumofLanes + 1; //正负数关系转换
                                 }
-                                if (lane <= connector.NumofLanes && connector.LaneClosuresClass.hgk(lane))
+                                if (lane <= connector.NumofLanes && connector.LaneClosuresClass.HasLane(lane))
                                 {
                                     if (connector.LaneClosuresClass.LaneClosures[lane].Contains(closedLane))
                                     {
-                                        connector.LaneClosuresClass.hgl(lane, closedLane);
+                                        connector.LaneClosuresClass.RemoveClosure(lane, closedLane);
                                     }
                                     if (connector.LaneClosuresClass.hgl(lane))
                                     {
@@ -245,7 +245,7 @@ namespace CorridorEditor
                                 while (laneEnumerator.MoveNext())
                                 {
                                     int emptiedLane = laneEnumerator.Current;
-                                    connector.LaneClosuresClass.utw(emptiedLane);
+                                    connector.LaneClosuresClass.RemoveLane(emptiedLane);
                                 }
                             }
                             VHelperFile.HasUnsavedVISSIMChanges = true;
@@ -677,7 +677,7 @@ namespace CorridorEditor
             VHelper.VISSIMSignalController vissimSignalController = this.SelectionManager.GetSelectedController();
             if (vissimSignalController == null || this.networkProvider.CurrentNetwork() == null || !IsRingBarrierController(vissimSignalController))
             {
-                this.SelectionManager.GetStatusOverlay().ocs();
+                this.SelectionManager.GetStatusOverlay().ClearSelection();
                 this.lastSavedTicks = null;
                 return;
             }
@@ -712,7 +712,7 @@ namespace CorridorEditor
             }
             else
             {
-                this.SelectionManager.GetStatusOverlay().ocr(vissimSignalController, controllerData);
+                this.SelectionManager.GetStatusOverlay().ShowController(vissimSignalController, controllerData);
             }
             this.lastSavedTicks = new long?(vissimSignalController.ID);
         }

@@ -77,7 +77,7 @@ namespace CorridorEditor
                 this.network = this.window.networkProvider.CurrentNetwork();
                 this.filePath = this.window.CurrentFilePath;
                 this.window.isExpertMode = true;
-                this.window.errorMessageList.nzl(true);
+                this.window.errorMessageList.SetLocked(true);
                 try
                 {
                     try
@@ -103,7 +103,7 @@ namespace CorridorEditor
                 finally
                 {
                     this.window.isExpertMode = false;
-                    this.window.errorMessageList.nzl(false);
+                    this.window.errorMessageList.SetLocked(false);
                     this.window.UpdateStatusIndicators();
                 }
             }
@@ -158,7 +158,7 @@ namespace CorridorEditor
                 await Dispatcher.Yield(DispatcherPriority.Background);
                 this.window.networkProvider.LoadNetwork(networkContext.network, default(DiagramType), this.window.VHelperFile, true, true);
                 this.window.Paths.odp.pnz(new System.Windows.Media.DrawingVisual());
-                this.window.SelectionManager.vzu().ocs();
+                this.window.SelectionManager.GetStatusOverlay().ClearSelection();
                 report(StringTable.Lookup(114368867));
                 await Dispatcher.Yield(DispatcherPriority.Background);
                 this.window.nih(networkContext.network);
@@ -303,7 +303,7 @@ namespace CorridorEditor
                 VHelper.VHelperFile vhelperFile = this.window.VHelperFile;
                 this.context.corridors = ((vhelperFile != null && vhelperFile.FreewayCorridors != null) ? vhelperFile.FreewayCorridors.ToList<FreewayCorridorDefinition>() : null);
                 this.window.isExpertMode = true;
-                this.window.errorMessageList.nzl(true);
+                this.window.errorMessageList.SetLocked(true);
                 this.firstError = null;
                 try
                 {
@@ -372,7 +372,7 @@ namespace CorridorEditor
                 finally
                 {
                     this.window.isExpertMode = false;
-                    this.window.errorMessageList.nzl(false);
+                    this.window.errorMessageList.SetLocked(false);
                     this.window.UpdateStatusIndicators();
                 }
             }

@@ -30,14 +30,14 @@ namespace Views
             // The data is deleted first, so zone listeners and the dirty mark both see the emptied
             // network.
             OnCorridorZonesChanged();
-            network.GetEditTracker().MarkDirty(NetworkFeature.VehicleCompositions);
+            network.GetEditTracker().AddItem(NetworkFeature.VehicleCompositions);
             GetAnalysisContext().OnVehicleCompositionsCleared();
         }
         private void ClearVehicleInputs(VISSIMNetwork network)
         {
             network.DeleteAllVehicleInputs();
             OnCorridorZonesChanged();
-            network.GetEditTracker().MarkDirty(NetworkFeature.VehicleInputs);
+            network.GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
             // Demand is reset after input or route removal but not after composition removal.
             network.ResetDemand();
             GetAnalysisContext().OnVehicleInputsCleared();
@@ -46,7 +46,7 @@ namespace Views
         {
             network.DeleteAllStaticRoutings();
             OnCorridorZonesChanged();
-            network.GetEditTracker().MarkDirty(NetworkFeature.StaticRoutings);
+            network.GetEditTracker().AddItem(NetworkFeature.StaticRoutings);
             network.ResetDemand();
             GetAnalysisContext().OnStaticRoutingsCleared();
         }
@@ -54,7 +54,7 @@ namespace Views
         {
             // Example: 3 of 5 comparisons within a threshold of 10 gives "3", text, "5", text,
             // "10", text, with the text pieces taken from LocalizedStrings.
-            return comparisons.Count(comparison => comparison.IsWithinThreshold).ToString() + LocalizedStrings.GetString(1924530603) + comparisons.Count.ToString() + LocalizedStrings.GetString(1924473476) + ODMECountDifferenceThresholdPercent.ToString() + LocalizedStrings.GetString(1924581617);
+            return comparisons.Count(comparison => !comparison.IsOverThreshold).ToString() + LocalizedStrings.GetString(1924530603) + comparisons.Count.ToString() + LocalizedStrings.GetString(1924473476) + ODMECountDifferenceThresholdPercent.ToString() + LocalizedStrings.GetString(1924581617);
         }
         private bool IsChildOfSelectedPath(FreewayPathDefinition path)
         {
