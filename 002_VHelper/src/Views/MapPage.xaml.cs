@@ -82,7 +82,7 @@ namespace Views
                 e.Handled = true;
                 if (!flag && !source.IsEmpty())
                 {
-                    ActionResult result = GetRouteNetwork().mqh(focusedMarkerId, conflictMarkerIndex, source.GetLink().ID, laneIndex, source.Distance);
+                    ActionResult result = GetRouteNetwork().MoveConflictMarker(focusedMarkerId, conflictMarkerIndex, source.GetLink().ID, laneIndex, source.Distance);
                     PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
                 }
             }
@@ -162,7 +162,7 @@ namespace Views
             if (rule != null && GetRouteNetwork() != null)
             {
                 bool flag = conflictMarkerIndex >= 0 && rule.ConflictMarkers.Count > 1;
-                ActionResult result = ((!flag) ? GetRouteNetwork().mqw(new long[1] { rule.ID }) : GetRouteNetwork().mqh(rule.ID, conflictMarkerIndex));
+                ActionResult result = ((!flag) ? GetRouteNetwork().DeletePriorityRules(new long[1] { rule.ID }) : GetRouteNetwork().DeleteConflictMarker(rule.ID, conflictMarkerIndex));
                 if (result.kqr())
                 {
                     SelectPriorityRule(flag ? rule.ID : 0L, -1);
@@ -181,7 +181,7 @@ namespace Views
             };
             if (context.Formatter != null && GetRuleFactory() != null && CurrentNetwork() != null && CurrentNetwork().PriorityRules.TryGetValue(context.Key, out context.Priority))
             {
-                context.Rule = context.Formatter.mqh(context.Priority, Math.Min(Math.Max(0, markerIndex), Math.Max(0, context.Priority.ConflictMarkers.Count - 1)));
+                context.Rule = context.Formatter.ToRecord(context.Priority, Math.Min(Math.Max(0, markerIndex), Math.Max(0, context.Priority.ConflictMarkers.Count - 1)));
                 base.Dispatcher.BeginInvoke(new Action(context.Run));
             }
         }

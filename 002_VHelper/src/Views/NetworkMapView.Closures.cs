@@ -233,5 +233,29 @@ namespace Views
                 return Context.Engine.Apply(Key, record);
             }
         }
+    
+
+        /// <summary>Runs the priority rule dialog on an existing rule (at the chosen conflict marker) and applies what it returns.</summary>
+        private sealed class PriorityRuleContext
+        {
+            public NetworkMapView Owner;
+
+            public long Key;
+
+            public EditedItemsProvider Formatter;
+
+            public VISSIMPriorityRule Priority;
+
+            public NetworkEditor.PriorityRuleData Rule;
+
+            internal void Run()
+            {
+                NetworkEditor.PriorityRuleData data = Owner.GetRuleFactory()(Rule, Priority);
+                if (data != null)
+                {
+                    Owner.ApplyPriorityResult(Formatter.Apply(Key, data));
+                }
+            }
+        }
     }
 }
