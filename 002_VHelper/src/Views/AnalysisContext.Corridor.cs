@@ -1,8 +1,7 @@
 /*
  * The members of the main window's host interface that the corridor analysis window calls and that
- * have no counterpart among the members in Interfaces.cs. The window calls several of them under
- * obfuscated names that stand nowhere else; those keep the names the callers write, with the
- * overloads they call. Calls whose argument type matches exactly one member in Interfaces.cs go to
+ * have no counterpart among the members in Interfaces.cs. The window's calls to obfuscated host
+ * members that stand nowhere else are moved aside (CorridorAnalysisWindow.Aside.cs). Calls whose argument type matches exactly one member in Interfaces.cs go to
  * that member (ZoomToExtent(FitMetrics) = ShowArea, Update(NetworkSelection) = ShowSelection,
  * Update(int) = SetProgress, GetViewControl = GetResultsView, BeginBatch/EndBatch =
  * BeginUpdate/EndUpdate, AddRefreshRequestedHandler and the obfuscated remover beside it =
@@ -36,11 +35,4 @@ internal partial interface AnalysisContext
     void ResetView();
     void ShowLinkConnectorLabels();
     void ShowWarnings();
-    void __n00a3b1e79256a6fb87324742();
-    void __n1315a5926771000d2b7bd9f1();
-    void __n5340b81367db3dd06047ed82();
-    void __na306bf8805f1d273fddc2330();
-    void __nb36fc6911590081097fda7fe();
-    bool __nc72510b94307cb70d1f8a8ac();
-    void ꓸ();
 }

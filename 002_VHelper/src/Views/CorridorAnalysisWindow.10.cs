@@ -109,61 +109,7 @@ namespace Views
         }
 
         private void LoadCorridors()
-        {
-            // changed collects whether normalization or sequence application altered any corridor,
-            // so the list is written back to the file only when something actually moved.
-            bool changed = false;
-            if (VHelperFile.FreewayCorridors == null)
-            {
-                VHelperFile.FreewayCorridors = new List<VHelper.FreewayCorridorDefinition>();
-            }
-            changed = false;
-            // aleb stays true for the whole rebuild and is cleared in the finally block, so it
-            // resets even when normalization or subscription throws.
-            aleb = true;
-            try
-            {
-                // Handlers are detached from the previous corridors before the collection is
-                // cleared, so replaced corridors no longer call into this window.
-                UnsubscribeAllCorridors();
-                Corridors.Clear();
-                foreach (VHelper.FreewayCorridorDefinition corridor in VHelperFile.FreewayCorridors)
-                {
-                    // Null entries are skipped; if any corridor then reports a change, the
-                    // write-back below stores only the non-null ones.
-                    if (corridor == null) continue;
-                    if (FreewayCorridorValidator.NormalizeCorridor(corridor))
-                    {
-                        changed = true;
-                    }
-                    if (FreewayConnectorSequences.ApplyCorridorSequences(corridor))
-                    {
-                        changed = true;
-                    }
-                    Corridors.Add(corridor);
-                    SubscribeCorridor(corridor);
-                }
-                // The corridor matching IsSelectedCorridor wins, otherwise the first one; an empty
-                // list leaves SelectedCorridor null.
-                SelectedCorridor = Corridors.FirstOrDefault(IsSelectedCorridor) ?? Corridors.FirstOrDefault();
-                corridorNames.Clear();
-                ResetAndRestartTimer(false);
-            }
-            finally
-            {
-                aleb = false;
-            }
-            if (changed)
-            {
-                VHelperFile.FreewayCorridors = Corridors.ToList();
-            }
-            // The stored id is synced only when a corridor is selected and differs, so an empty
-            // list leaves the saved id untouched.
-            if (SelectedCorridor != null && VHelperFile.SelectedFreewayCorridorId != SelectedCorridor.Id)
-            {
-                VHelperFile.SelectedFreewayCorridorId = SelectedCorridor.Id;
-            }
-        }
+{ LoadCorridorsAside(); }
 
         public void RefreshAll()
         {
@@ -205,25 +151,7 @@ namespace Views
         }
 
         private void LoadVehicleClasses()
-        {
-            VHelper.VISSIMNetwork vissimNetwork = GetNetwork();
-            // The list is cleared even when no network is available, and RefreshAllCorridors still
-            // runs so corridors see the empty class list.
-            VehicleClasses.Clear();
-            if (vissimNetwork?.VehicleClasses != null)
-            {
-                // Only classes with CalculateTransitShare set are kept, ordered by
-                // freewayRoadwayBackgroundColor.
-                foreach (SignalSettings item in from vehicleClass in vissimNetwork.VehicleClasses.Values
-                                                where vehicleClass.CalculateTransitShare
-                                                orderby vehicleClass.freewayRoadwayBackgroundColor
-                                                select vehicleClass)
-                {
-                    VehicleClasses.Add(item);
-                }
-            }
-            RefreshAllCorridors();
-        }
+{ LoadVehicleClassesAside(); }
 
         private void OnNetworkLoaded(object sender, System.EventArgs e)
         {
@@ -233,56 +161,7 @@ namespace Views
         }
 
         private void LoadVHelperFile(VHelper.VHelperFile file)
-        {
-            // A null file returns before any reset, so the current file and all its derived state
-            // stay as they were.
-            if (file == null) return;
-            ClearZoneCache();
-            ResetResults();
-            // The handler is detached from the old file before the field is replaced; otherwise
-            // the old file's changes would keep driving refreshes here.
-            if (VHelperFile != null)
-            {
-                VHelperFile.PropertyChanged -= OnSettingsPropertyChanged;
-            }
-            ClearOdCellVisuals();
-            ClearHighlight();
-            UnsubscribeAllCorridors();
-            VHelperFile = file;
-            NotifyPropertyChanged(LocalizedStrings.GetString(1924399329));
-            NotifyPropertyChanged(LocalizedStrings.GetString(1924461997));
-            NotifyPropertyChanged(LocalizedStrings.GetString(1924438232));
-            alee = null;
-            alef = null;
-            aldi = null;
-            // Switching to CorridorStage.None before the matrices are cleared keeps any view from
-            // showing data from the previous file.
-            ApplyViewModeWithOptions(CorridorStage.None, null, false, false);
-            ClearOdMatrix();
-            ClearFeasibilityMatrix();
-            ClearResultMatrix();
-            FeasibilityMatrixStatus = LocalizedStrings.GetString(1924446442);
-            ODMEResultMatrixStatus = LocalizedStrings.GetString(1924446250);
-            ODMEStatus = LocalizedStrings.GetString(1924441771);
-            ODMEProgress = 0;
-            IsODMERunning = false;
-            aley = null;
-            alez = null;
-            alex.Clear();
-            lastErrorMessage = null;
-            LoadVehicleClasses();
-            LoadCorridors();
-            // The handler is attached only after LoadCorridors, so any notifications raised while
-            // LoadCorridors writes corridors or the selected id back to the file do not trigger
-            // the refresh logic below.
-            VHelperFile.PropertyChanged += OnSettingsPropertyChanged;
-            UpdateAnalysisPeriodSummary();
-            UpdateDisplayPeriodSummary();
-            LoadStreetLightOdData();
-            RefreshGeneralPurposeZones();
-            UpdateZoneStatus();
-            WindowStatus = LocalizedStrings.GetString(1924456378);
-        }
+{ LoadVHelperFileAside(file); }
 
         private void OnAddCorridorClick(object sender, System.Windows.RoutedEventArgs e)
         {
@@ -315,51 +194,7 @@ namespace Views
         }
 
         private void OnSettingsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
-        {
-            // The first name triggers the broad refresh: results, corridor names, network rows
-            // (only when that tab is showing), diagram, display period, zones, demand mapping, the
-            // StreetLight OD matrix and ODME results.
-            if (e.PropertyName == LocalizedStrings.GetString(1924456401))
-            {
-                ResetResults();
-                corridorNames.Clear();
-                if (MainTabs?.SelectedItem == NetworkTab)
-                {
-                    RefreshNetworkRows();
-                }
-                RefreshDiagram(true);
-                UpdateDisplayPeriodSummary();
-                RefreshGeneralPurposeZones();
-                // The zone grid is refreshed and the report exported only when no demand class is
-                // selected (the default value) and the zone cache is still valid.
-                if (SelectedCorridorDemandClass == default(VHelper.CorridorDemandClass) && IsZoneCacheValid())
-                {
-                    RefreshZoneGrid();
-                    ExportZoneReport();
-                }
-                UpdateZoneStatus();
-                UpdateDemandMappingStatus();
-                RebuildStreetLightOdMatrix();
-                ReapplyOdmeResults();
-                // The analysis context is told to redraw only when link labels or node result
-                // labels are shown in the mode that matches the same localized string.
-                if ((VHelper.Properties.Settings.Default.ShowLinkLabel && VHelper.Properties.Settings.Default.LinkConnectorLabelMode == LocalizedStrings.GetString(1924535807)) || (VHelper.Properties.Settings.Default.ShowNodeResultLabelsOnMap && DiagramDrawing.GetCurrentLabel() == LocalizedStrings.GetString(1924535807)))
-                {
-                    GetAnalysisContext().__n5340b81367db3dd06047ed82();
-                }
-            }
-            else if (e.PropertyName == LocalizedStrings.GetString(1924456244))
-            {
-                LoadStreetLightOdData();
-            }
-            else if (e.PropertyName != LocalizedStrings.GetString(1924456236) && e.PropertyName != LocalizedStrings.GetString(1924456205) && e.PropertyName != LocalizedStrings.GetString(1924456288))
-            {
-            }
-            else
-            {
-                UpdateAnalysisPeriodSummary();
-            }
-        }
+{ OnSettingsPropertyChangedAside(sender, e); }
 
         private void OnWindowUnloaded(object sender, System.EventArgs e)
         {

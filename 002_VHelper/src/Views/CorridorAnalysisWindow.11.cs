@@ -77,13 +77,7 @@ namespace Views
             MessageBox.Show(this, LocalizedStrings.GetString(1924447007), LocalizedStrings.GetString(1924628391), MessageBoxButton.OK, MessageBoxImage.Information);
         }
         private void RefreshAfterApply()
-        {
-            // Views are rebuilt before the context is notified; a null context is skipped, and the
-            // controller refreshes last.
-            RefreshViews(false, false, false);
-            GetAnalysisContext()?.OnResultsApplied();
-            GetNetworkSession().GetController().Refresh();
-        }
+{ RefreshAfterApplyAside(); }
         private void SetColumnIndex(DataGridColumn column, int index)
         {
             // The indexer adds or overwrites, so setting a column again replaces its earlier

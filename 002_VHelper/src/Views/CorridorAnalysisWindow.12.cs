@@ -126,93 +126,8 @@ namespace Views
         /// when nothing is busy, or the freeway analysis below. Each path returns before reaching
         /// the next one.
         /// </summary>
-        private async void OnAnalyzeClick(object sender, RoutedEventArgs e)
-        {
-            // The context is created up front but is filled and used only on the freeway path.
-            var context = new CorridorAssignmentContext();
-            context.Owner = this;
-
-            if (CompareAllCorridors)
-            {
-                await RunAnalysisAsync();
-                return;
-            }
-
-            if (IsArterialCorridor)
-            {
-                if (!ShowRunningMessageIfBusy(RuntimeGuard.Lookup(1924441982)))
-                {
-                    RunOdme();
-                }
-                return;
-            }
-
-            // When AppInfo2.zzi(0.1) returns true the handler stops without showing a message.
-            if (AppInfo2.zzi(0.1))
-            {
-                return;
-            }
-
-            if (ShowRunningMessageIfBusy(RuntimeGuard.Lookup(1924441982)))
-            {
-                return;
-            }
-
-            // The network is checked before the corridor and file selection, so a missing network
-            // is reported even when nothing is selected.
-            context.Network = GetNetwork();
-            if (context.Network == null)
-            {
-                MessageBox.Show(this, RuntimeGuard.Lookup(1924404506), RuntimeGuard.Lookup(1924441982), MessageBoxButton.OK, MessageBoxImage.Hand);
-                return;
-            }
-
-            if (SelectedCorridor == null || VHelperFile == null)
-            {
-                ShowAnalysisWarning();
-                return;
-            }
-
-            // When building the paths fails, the handler returns without showing a message of its
-            // own.
-            if (!TryBuildCorridorPaths(context.Network, out CorridorPathSet pathSet, true))
-            {
-                return;
-            }
-
-            IEnumerable<FreewayPathRecord> paths = pathSet.Paths;
-            // A null path list is treated as empty. The filter delegate is created on first use,
-            // stored in DelegateCache.amah and reused on later clicks.
-            context.Paths = (paths ?? Enumerable.Empty<FreewayPathRecord>())
-                .Where(DelegateCache.amah ?? (DelegateCache.amah = new Func<FreewayPathRecord, bool>(DelegateCache.PredicateHost.amfx)))
-                .ToList();
-            if (context.Paths.Count == 0)
-            {
-                MessageBox.Show(this, RuntimeGuard.Lookup(1924443123), RuntimeGuard.Lookup(1924441982), MessageBoxButton.OK, MessageBoxImage.Hand);
-                return;
-            }
-
-            // Results are reset only after every check has passed, so a rejected click keeps the
-            // earlier results on screen.
-            ResetResults();
-            context.Corridor = SelectedCorridor;
-            // Index and Total hold the working-period start and end, and the span between them is
-            // passed as the third argument. For example, a start of 900 and an end of 4500 give a
-            // span of 3600.
-            context.Index = VHelperFile.WorkingPeriodStartTime;
-            context.Total = GetEndTime();
-            context.Zones = FreewayVolumeCalculator.SplitTimeIntervals(context.Index, context.Total, context.Total - context.Index);
-            // The work delegate receives a progress reporter and a cancellation token. The close
-            // button, the start and failure callbacks, and the result callback that receives the
-            // finished list are all handed over with it.
-            await RunInBackground<List<RoutePlanBundle>>(
-                CloseButton,
-                new Func<IProgress<int>, CancellationToken, List<RoutePlanBundle>>(context.BuildResults),
-                new Action<List<RoutePlanBundle>>(context.ApplyResults),
-                false,
-                new Action(context.ShowStarted),
-                new Action<Exception>(context.ShowFailure));
-        }
+        private void OnAnalyzeClick(object sender, RoutedEventArgs e)
+{ OnAnalyzeClickAside(sender, e); }
 
         private sealed partial class CalibrationRequest
         {
@@ -260,13 +175,7 @@ namespace Views
             /// ShowRouting setting is on.
             /// </summary>
             internal void RefreshRouting()
-            {
-                Owner.GetAnalysisContext().__n1315a5926771000d2b7bd9f1();
-                if (VHelper.Properties.Settings.Default.ShowRouting)
-                {
-                    Owner.GetAnalysisContext().__n5340b81367db3dd06047ed82();
-                }
-            }
+{ RefreshRoutingAside(); }
         }
 
         /// <summary>

@@ -158,116 +158,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// GetResult after resuming, become a message.
     /// </summary>
     private bool ExecuteRun(int currentState, out bool result)
-    {
-      result = false;
-      try
-      {
-        TaskAwaiter<bool> awaiter;
-        AsyncLoadState machine;
-        // State 0 resumes the arterial optimization; the stored awaiter is cleared and the state
-        // is set to running before its result is read.
-        if (currentState == 0)
-        {
-          awaiter = alve;
-          alve = default(TaskAwaiter<bool>);
-          alug = -1;
-          aluy = awaiter.GetResult();
-          result = aluy;
-          return true;
-        }
-        if (currentState == 1)
-        {
-          awaiter = alve;
-          alve = default(TaskAwaiter<bool>);
-          alug = -1;
-          aluz = awaiter.GetResult();
-          result = aluz;
-          return true;
-        }
-        // State 2 resumes the Fratar job; its result is handled the same way as when the job
-        // finishes synchronously.
-        if (currentState == 2)
-        {
-          TaskAwaiter<FratarResult> pending = itemAwaiter;
-          itemAwaiter = default(TaskAwaiter<FratarResult>);
-          alug = -1;
-          result = CompleteFratar(pending);
-          return true;
-        }
-        // Only the export branch fills the runner's settings and progress; the other two branches
-        // never use it.
-        executionData = new CorridorAnalysisWindow.ProgressRunner();
-        // Arterial corridors always take the optimization path, even when HOT demand could be
-        // used.
-        if (alul.IsArterialCorridor)
-        {
-          awaiter = alul.RunOptimizationAsync(alum.simulationId, alum.runNumber).GetAwaiter();
-          if (!awaiter.IsCompleted)
-          {
-            // The state and awaiter are stored before the continuation is registered so the
-            // resumed MoveNext can find them. An already completed task is read at once instead.
-            alug = 0;
-            alve = awaiter;
-            machine = this;
-            builder.AwaitUnsafeOnCompleted(ref awaiter, ref machine);
-            return false;
-          }
-          aluy = awaiter.GetResult();
-          result = aluy;
-          return true;
-        }
-        if (alul.CanUseHotDemand())
-        {
-          awaiter = alul.CheckFeasibilityAsync(alum.simulationId, alum.runNumber, aluk).GetAwaiter();
-          if (!awaiter.IsCompleted)
-          {
-            alug = 1;
-            alve = awaiter;
-            machine = this;
-            builder.AwaitUnsafeOnCompleted(ref awaiter, ref machine);
-            return false;
-          }
-          aluz = awaiter.GetResult();
-          result = aluz;
-          return true;
-        }
-        // On success, alur and executionData.settings hold the export and its settings, and both
-        // are needed later by EvaluateResult; on failure alus holds the message shown.
-        if (!alul.TryExportDemand(out alur, out executionData.settings, out alus))
-        {
-          result = alul.FailWithMessage(alus, aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
-          return true;
-        }
-        // Progress<T> captures the current synchronization context here, so progress reported by
-        // the background job reaches alum.ReportProgress through that context.
-        executionData.progress = new Progress<Dimensions>(new Action<Dimensions>(alum.ReportProgress));
-        // RunJob runs on a thread-pool thread via Task.Run.
-        TaskAwaiter<FratarResult> fratarAwaiter = Task.Run<FratarResult>(new Func<FratarResult>(executionData.RunJob)).GetAwaiter();
-        if (!fratarAwaiter.IsCompleted)
-        {
-          alug = 2;
-          itemAwaiter = fratarAwaiter;
-          machine = this;
-          builder.AwaitUnsafeOnCompleted(ref fratarAwaiter, ref machine);
-          return false;
-        }
-        result = CompleteFratar(fratarAwaiter);
-        return true;
-      }
-      catch (Exception ex)
-      {
-        // Every failure is logged as a warning with the aluo prefix, then shown; the task result
-        // is whatever FailWithMessage returns.
-        caughtException = ex;
-        AppUtilities.Log.Warn(caughtException, aluo + RuntimeGuard.Lookup(1924445802));
-        // alvd is true only for arterial corridors whose exception message contains a fixed marker
-        // text (ordinal, case-sensitive match). It switches both the caption and the icon from
-        // error to exclamation.
-        alvd = alul.IsArterialCorridor && caughtException.Message.IndexOf(RuntimeGuard.Lookup(1924445767), StringComparison.Ordinal) >= 0;
-        result = alul.FailWithMessage(RuntimeGuard.Lookup(1924445494) + caughtException.Message, aluk, alvd ? RuntimeGuard.Lookup(1924446120) : RuntimeGuard.Lookup(1924445010), alvd ? MessageBoxImage.Exclamation : MessageBoxImage.Hand, caughtException.Message);
-        return true;
-      }
-    }
+{ result = default; bool __result = default; ExecuteRunAside(currentState, ref result, ref __result); return __result; }
 
     /// <summary>
     /// Reads the job output and evaluates it against the export and settings, then branches on the
@@ -275,42 +166,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// false, and any other kind loads, stores and reports the result matrix.
     /// </summary>
     private bool CompleteFratar(TaskAwaiter<FratarResult> awaiter)
-    {
-      alva = awaiter.GetResult();
-      alut = alva;
-      alva = null;
-      processResult = FratarRunner.EvaluateResult(alur, executionData.settings, alut);
-      item = processResult.GetModeKind();
-      switch (item)
-      {
-        // Failed passes the output name as the message detail and builds its caption around aluo.
-        case ModeKind.Failed:
-          return alul.FailWithMessage(processResult.GetSettingsName(), aluk, string.Concat(RuntimeGuard.Lookup(1924607911), aluo, RuntimeGuard.Lookup(1924445705)), MessageBoxImage.Exclamation, processResult.GetOutputName());
-        // Aborted shows no message box here and makes the task result false.
-        case ModeKind.Aborted:
-          alul.FailOdmeRun(processResult.GetSettingsName());
-          return false;
-        case ModeKind.Invalid:
-          return alul.FailWithMessage(processResult.GetSettingsName(), aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
-        default:
-          aluv = processResult.GetImportOptions();
-          // Zone names come from the calibration result of the export settings, while values and
-          // targets come from the evaluated import options.
-          resultBuilder = executionData.settings.GetCalibrationResult();
-          alul.LoadResultMatrix(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets());
-          // The tab switch is skipped when there is no VolumeTabs control.
-          if (alul.VolumeTabs != null)
-            alul.VolumeTabs.SelectedItem = alul.ResultMatrixTab;
-          alux = processResult.GetSettingsName();
-          // The stored record keeps the convergence flag, the iteration count and the largest row,
-          // column and relative differences; the settings name serves as both the stored note and
-          // the status text.
-          alul.StoreOdmeResult(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets(), aluv.Converged(), aluv.Iterations(), aluv.MaxRowDifference(), aluv.MaxColumnDifference(), aluv.MaxRelativeDifference(), alux);
-          alul.ODMEResultMatrixStatus = alux;
-          alul.ReportStepProgress(alum.simulationId, alum.runNumber, 100, aluo + RuntimeGuard.Lookup(1924445821));
-          return true;
-      }
-    }
+{ bool __result = default; CompleteFratarAside(awaiter, ref __result); return __result; }
 
     /// <summary>
     /// Left empty because the builder already works with this instance, which is a reference type.
@@ -336,7 +192,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
   /// Carries one freewaypath apply operation: ComputeSegments does the heavy part with progress and
   /// cancellation, and ApplyNetworkResults pushes its output into the cache and the view.
   /// </summary>
-  private sealed class PathApplyContext
+  private sealed partial class PathApplyContext
   {
     public CorridorAnalysisWindow owner;
     
@@ -368,43 +224,14 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// mode and refresh.
     /// </summary>
     internal void ApplyNetworkResults(List<SegmentLaneSet> results)
-    {
-      this.owner.GetNetworkSession().GetCache().SetItems(results);
-      FilterState cache = this.owner.GetNetworkSession().GetCache();
-      VHelper.FreewayCorridorDefinition corridor = this.pathSet.Corridor;
-      int? corridorId;
-      // When the path set has no corridor, the selected corridor's id is used, and it may be null
-      // when nothing is selected.
-      if (corridor == null)
-        corridorId = this.owner.SelectedCorridor?.Id;
-      else
-        corridorId = new int?(corridor.Id);
-      cache.SetPageIndex(corridorId);
-      this.owner.GetNetworkSession().GetCache().SetPageSize(new int?(this.pathRecord.GetEntryPath().Id));
-      this.owner.GetNetworkSession().GetCache().SetFilter(this.pathRecord);
-      // Columns and settings from an earlier congestion run are dropped, because they were built
-      // for the previous set of segments.
-      this.owner.GetNetworkSession().GetCache().ClearColumnsAndSettings();
-      // The layout reads back the items just stored, using the file's schematic target length
-      // together with two fixed sizes.
-      List<SegmentLaneSet> segments = NetworkHelpers.LayoutFreewaySegments(this.owner.GetNetworkSession().GetCache().GetItems(), (double) this.owner.VHelperFile.SchematicSegmentTargetLength, 250.0, 150.0);
-      this.owner.GetNetworkSession().GetCache().SetReadOnlyItems(segments);
-      this.owner.GetNetworkView().TryCreateMainVisual(this.network, ImportMode.FreewayDiagram, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, (IReadOnlyList<SegmentLaneSet>) segments, (IReadOnlyList<CorridorSegmentInfo>) null, (ItemCollection2) null, true, this.owner.CreateSelectionState());
-      this.owner.ApplyViewModeWithOptions(CorridorAnalysisWindow.CorridorStage.PathSegments, this.pathSet.Corridor?.Id, false, false);
-      this.owner.GetNetworkView().Refresh();
-      // Connector labels are shown only when the user setting equals one fixed mode value.
-      if (VHelper.Properties.Settings.Default.LinkConnectorLabelMode == RuntimeGuard.Lookup(1924535688))
-        this.owner.GetAnalysisContext().ShowLinkConnectorLabels();
-      // The status reports how many connectors were used.
-      this.owner.ShowPathDemandStatus(this.connectors.Count);
-    }
+{ ApplyNetworkResultsAside(results); }
   }
 
   /// <summary>
   /// Click handler for the congestion analysis, built on AsyncVoidMethodBuilder, so nothing awaits
   /// it and its exceptions go through the builder.
   /// </summary>
-  private sealed class ApplyStateMachine : IAsyncStateMachine
+  private sealed partial class ApplyStateMachine : IAsyncStateMachine
   {
     /// <summary>
     /// 0 means resuming after the split task; any other starting value means a fresh click.
@@ -515,95 +342,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// congestion view. Returns true only when suspended; errors are reported and not rethrown.
     /// </summary>
     private bool RunAnalysis(int currentState)
-    {
-      try
-      {
-        try
-        {
-          TaskAwaiter<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>> pending;
-          if (currentState != 0)
-          {
-            this.splitInput = new CorridorAnalysisWindow.CorridorSplitInput();
-            // zoneVolumes here holds the network's link capacities, which are passed to the
-            // analyzer.
-            this.zoneVolumes = CapacityCalculator.GetLinkCapacities(this.network);
-            this.splitInput.Segments = this.owner.GetNetworkSession().GetCache().GetItems();
-            this.splitInput.Factors = this.owner.GetBottleneckAdjustments();
-            this.splitInput.Queue = QueueModel.FromFileOrDefault(this.owner.VHelperFile);
-            // The analyzer combines the queue model's congestion capacity per lane and discharge
-            // headway with the link capacities and the bottleneck adjustments.
-            this.splitInput.Analyzer = new FreewayAnalyzer(this.splitInput.Queue.CongestionCapacityPerLane(), this.splitInput.Queue.DischargeHeadway(), this.zoneVolumes, this.splitInput.Factors, null);
-            pending = Task.Run<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>>(new Func<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>>(this.splitInput.SplitCorridors)).GetAwaiter();
-            if (!pending.IsCompleted)
-            {
-              // Setting currentState to 0 as well as the field stops the finally block from
-              // restoring the UI while the split is still running.
-              this.state = currentState = 0;
-              this.awaiter = pending;
-              ApplyStateMachine machine = this;
-              this.builder.AwaitUnsafeOnCompleted(ref pending, ref machine);
-              return true;
-            }
-          }
-          else
-          {
-            pending = this.awaiter;
-            this.awaiter = default(TaskAwaiter<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>>);
-            // currentState becomes -1 so that the finally block does its cleanup after the resumed
-            // work ends.
-            this.state = currentState = -1;
-          }
-          this.loadedSegments = pending.GetResult();
-          this.splitResult = this.loadedSegments;
-          this.loadedSegments = null;
-          this.segmentList = this.splitResult.Item1.ToList<CorridorSegmentInfo>();
-          // A changed state key or visual means the view moved on during the split; the results
-          // are dropped, but the finally block still restores the UI.
-          if (!this.owner.CheckVisualStillValid(this.configPath, this.visual))
-            return false;
-          // Item1 becomes the cache columns; Item2 is used only to build the congestion section
-          // settings.
-          this.owner.GetNetworkSession().GetCache().SetColumns((IList<CorridorSegmentInfo>) this.segmentList);
-          this.owner.GetNetworkSession().GetCache().SetSettings(this.owner.BuildCongestionSection(this.network, this.splitInput.Segments, (IList<CorridorSegmentInfo>) this.segmentList, this.splitResult.Item2, (IReadOnlyDictionary<int, FactorSet>) this.splitInput.Factors));
-          this.owner.GetNetworkView().TryCreateMainVisual(this.network, ImportMode.CongestionDiagram, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, this.owner.GetNetworkSession().GetCache().GetReadOnlyItems(), (IReadOnlyList<CorridorSegmentInfo>) this.segmentList, (ItemCollection2) null, true, this.owner.CreateSelectionState().WithSettings(this.owner.GetNetworkSession().GetCache().GetSettings()));
-          this.owner.ApplyViewModeWithOptions(CorridorAnalysisWindow.CorridorStage.Congestion, this.owner.SelectedCorridor?.Id, false, false);
-          this.owner.GetNetworkView().Refresh();
-          this.owner.ShowCongestionStatus(this.segmentList.Count, this.owner.GetNetworkSession().GetCache().GetSettings());
-          // Clears the large intermediate data once rendering is done.
-          this.splitInput = null;
-          this.zoneVolumes = null;
-          this.splitResult = null;
-          this.segmentList = null;
-        }
-        catch (Exception ex)
-        {
-          // Errors are logged, shown in the status and a message box, and then swallowed, so the
-          // handler itself still completes normally.
-          this.error = ex;
-          AppUtilities.Log.Error(this.error, RuntimeGuard.Lookup(1924443264));
-          this.owner.CongestionStatus = RuntimeGuard.Lookup(1924443373);
-          MessageBox.Show(this.error.Message, RuntimeGuard.Lookup(1924443337), MessageBoxButton.OK, MessageBoxImage.Hand);
-        }
-      }
-      finally
-      {
-        // Runs on every exit except suspension: a refused start never reaches RunAnalysis, and an
-        // await leaves currentState at 0.
-        if (currentState < 0)
-        {
-          if (this.owner.CongestionStatus == RuntimeGuard.Lookup(1924442963))
-            this.owner.CongestionStatus = this.previousStatus;
-          this.owner.GetAnalysisContext().SetProgress(new int?(0));
-          this.owner.matrixButtonEight.IsEnabled = true;
-          // Clears the owner's export scope only if it is still this run's scope, then disposes
-          // this run's scope.
-          if (this.owner.exportScope == this.busyScope)
-            this.owner.exportScope = null;
-          this.busyScope?.Dispose();
-        }
-      }
-      return false;
-    }
+{ bool __result = default; RunAnalysisAside(currentState, ref __result); return __result; }
 
     [DebuggerHidden]
     void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
@@ -816,7 +555,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
   /// Estimates corridor demand and loads the result; its task always ends with true, and failures
   /// surface only as exceptions.
   /// </summary>
-  private sealed class AssignSegmentsStateMachine : IAsyncStateMachine
+  private sealed partial class AssignSegmentsStateMachine : IAsyncStateMachine
   {
     public int state;
     public AsyncTaskMethodBuilder<bool> builder;
@@ -905,120 +644,14 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// missing-name handling, retry and exclusion.
     /// </summary>
     private void Begin()
-    {
-      this.flag = new CorridorAnalysisWindow.DemandClassFlag();
-      this.flag.isHot = this.owner.SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT;
-      if (!this.owner.LoadCorridorZones(false) || this.owner.odmeSettings == null)
-        throw new InvalidOperationException(RuntimeGuard.Lookup(1924444607));
-      this.zones = this.owner.GetDisplayZones(true);
-      CorridorAnalyzer.PrepareZones((IList<NetworkElement>) this.zones);
-      this.zoneVolumes = this.owner.ComputeZoneVolumes();
-      CorridorAnalyzer.AdjustVolumes(this.flag.isHot, (IDictionary<int, double>) this.zoneVolumes);
-      this.importContext = this.flag.isHot ? (ImportContext) null : new ImportContext();
-      this.owner.ReportStepProgress(this.simulationId, this.runNumber, 10, RuntimeGuard.Lookup(1924444646) + (this.flag.isHot ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413)) + RuntimeGuard.Lookup(1924444638));
-      // hasReported is never reset during a run, so the retry attempt below happens at most once
-      // per run.
-      this.hasReported = false;
-    }
+{ BeginAside(); }
 
     /// <summary>
     /// Loops: build a scenario, run it, then accept, retry once, or exclude one count and rebuild.
     /// Resume state 0 continues after the first job and state 1 after the retry job.
     /// </summary>
     private bool Advance(int currentState)
-    {
-      TaskAwaiter<AnalysisResult> pending;
-      AssignSegmentsStateMachine machine;
-      bool resumeFirst = currentState == 0;
-      bool resumeRetry = currentState == 1;
-      while (true)
-      {
-        if (resumeRetry)
-        {
-          resumeRetry = false;
-          pending = this.awaiter;
-          this.awaiter = default(TaskAwaiter<AnalysisResult>);
-          this.state = -1;
-          if (this.RetryFinished(pending))
-            return true;
-        }
-        else
-        {
-          if (resumeFirst)
-          {
-            resumeFirst = false;
-            pending = this.awaiter;
-            this.awaiter = default(TaskAwaiter<AnalysisResult>);
-            this.state = -1;
-          }
-          else
-          {
-            this.providerContext = new CorridorAnalysisWindow.ProviderContext();
-            this.providerContext.ViewMode = this.flag;
-            this.matchers = this.owner.GetOdmeResultsForDisplay();
-            this.scenario = this.owner.CreateOdmeRunner().BuildScenario(this.zones, this.providerContext.ViewMode.isHot, this.owner.HasEligibleDemandPaths(), (IDictionary<int, double>) this.zoneVolumes, this.matchers, this.owner.odmeSettings, new Func<MatrixResult>(this.owner.BuildHotDemandSnapshot), this.importContext);
-            // Missing names can only be found when an ImportContext exists; a HOT run always gets
-            // an empty list.
-            this.missingNames = this.importContext == null ? new List<string>() : CorridorAnalyzer.FindMissingNames(this.scenario, this.importContext.Lanes, (IList<NetworkElement>) this.zones);
-            if (this.missingNames.Count > 0)
-            {
-              // Missing names are added to SeenNames and the scenario is rebuilt without running
-              // the job; this repeats until none are found.
-              this.importContext.SeenNames.UnionWith((IEnumerable<string>) this.missingNames);
-              continue;
-            }
-            this.providerContext.Source = this.scenario;
-            // CreateSettings runs on the thread pool against the scenario just built.
-            pending = Task.Run<AnalysisResult>(new Func<AnalysisResult>(this.providerContext.CreateSettings)).GetAwaiter();
-            if (!pending.IsCompleted)
-            {
-              this.state = 0;
-              this.awaiter = pending;
-              machine = this;
-              this.builder.AwaitUnsafeOnCompleted(ref pending, ref machine);
-              return false;
-            }
-          }
-          this.firstResult = pending.GetResult();
-          this.result = this.firstResult;
-          this.firstResult = (AnalysisResult) null;
-          // Accepted as final when there is no import context, when the context has no lanes, or
-          // when the result is both IsValid and GetHasErrors.
-          if (this.importContext == null || this.importContext.Lanes.Count == 0 || this.result.IsValid && this.result.GetHasErrors())
-            return true;
-          if (!this.hasReported)
-          {
-            this.runContext = new CorridorAnalysisWindow.RunContext();
-            this.runContext.runner = this.providerContext;
-            this.hasReported = true;
-            this.retryContext = new ImportContext();
-            this.retryContext.SeenNames.UnionWith((IEnumerable<string>) this.importContext.SeenNames);
-            // The retry context excludes every name already seen plus the key of every lane from
-            // the first attempt.
-            this.retryContext.SeenNames.UnionWith(this.importContext.Lanes.Select<SequenceMatcher, string>(new Func<SequenceMatcher, string>(CorridorAnalysisWindow.DelegateCache.PredicateHost.GetMatcherKey)));
-            // The retry builds its own scenario, but this.scenario, this.matchers and this.result
-            // stay those of the first attempt, and Finish uses them.
-            this.runContext.path = this.owner.CreateOdmeRunner().BuildScenario(this.zones, this.runContext.runner.ViewMode.isHot, this.owner.HasEligibleDemandPaths(), (IDictionary<int, double>) this.zoneVolumes, this.owner.GetOdmeResultsForDisplay(), this.owner.odmeSettings, new Func<MatrixResult>(this.owner.BuildHotDemandSnapshot), this.retryContext);
-            pending = Task.Run<AnalysisResult>(new Func<AnalysisResult>(this.runContext.CreateOptions)).GetAwaiter();
-            if (!pending.IsCompleted)
-            {
-              this.state = 1;
-              this.awaiter = pending;
-              machine = this;
-              this.builder.AwaitUnsafeOnCompleted(ref pending, ref machine);
-              return false;
-            }
-            if (this.RetryFinished(pending))
-              return true;
-          }
-        }
-        // Adds the single count chosen by SelectExclusion to SeenNames, then loops back to build a
-        // new scenario.
-        this.importContext.SeenNames.Add(CorridorAnalyzer.SelectExclusion(this.scenario, this.importContext.Lanes).Name);
-        this.providerContext = (CorridorAnalysisWindow.ProviderContext) null;
-        this.missingNames = (List<string>) null;
-      }
-    }
+{ bool __result = default; AdvanceAside(currentState, ref __result); return __result; }
 
     /// <summary>
     /// Returns true, ending the loop with the first attempt's result, when the retry result is not
@@ -1043,37 +676,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// For HOT runs it also shows per-zone results and updates the zone value cache.
     /// </summary>
     private void Finish()
-    {
-      CorridorAnalyzer.ApplyResult(this.scenario, this.result, this.flag.isHot, (IList<NetworkElement>) this.zones, (IEnumerable<SequenceMatcher>) this.matchers);
-      if (this.flag.isHot)
-      {
-        this.owner.ShowOdResults((IList<NetworkElement>) this.zones, this.result);
-        this.owner.UpdateZoneValueCache((IEnumerable<NetworkElement>) this.zones);
-      }
-      this.owner.LoadResultMatrix(this.scenario.GetNames(), this.result.Values, this.result.GetWeights(), this.result.GetOffsets());
-      // The displayed result is trimmed to the zone count, while the loaded and stored matrix uses
-      // the full result.
-      this.owner.ShowOdResults(this.scenario.GetNames(), CorridorAnalyzer.TrimResult(this.result, this.zones.Count));
-      this.statusText = RuntimeGuard.Lookup(1924444478) + (this.flag.isHot ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413)) + RuntimeGuard.Lookup(1924444462) + CorridorAnalyzer.DescribeImport(this.importContext) + CorridorAnalyzer.DescribeResult(this.result);
-      this.owner.StoreOdmeResult(this.scenario.GetNames(), this.result.Values, this.result.GetWeights(), this.result.GetOffsets(), true, this.result.GetCount(), this.result.GetMinimum(), this.result.GetMinimum(), this.result.GetMaximum(), this.statusText);
-      this.owner.ODMEResultMatrixStatus = this.statusText;
-      bool showWarnings;
-      // Warnings are shown only when there is an import context with warnings and the session, if
-      // present, has neither the Silent nor the Batch flag. With no session at all, the warnings
-      // are shown.
-      if (this.importContext != null && this.importContext.Warnings.Count > 0 && this.owner.GetNetworkSession()?.GetLookupTable().ContainsState(TaskKind.Silent) != true)
-      {
-        NetworkSession session = this.owner.GetNetworkSession();
-        showWarnings = session == null || !session.GetLookupTable().ContainsState(TaskKind.Batch);
-      }
-      else
-        showWarnings = false;
-      if (showWarnings)
-        this.owner.GetAnalysisContext()?.ShowWarnings();
-      this.owner.VolumeTabs.SelectedItem = (object) this.owner.ResultMatrixTab;
-      // Progress 100 carries the same status text that was stored with the result.
-      this.owner.ReportStepProgress(this.simulationId, this.runNumber, 100, this.statusText);
-    }
+{ FinishAside(); }
 
     [DebuggerHidden]
     void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)

@@ -871,7 +871,7 @@ namespace Views
         /// Closure for building OD matrix input; request is the command that errors are reported
         /// against.
         /// </summary>
-        private sealed class MatrixInputContext
+        private sealed partial class MatrixInputContext
         {
             public CorridorAnalysisWindow window;
 
@@ -888,33 +888,14 @@ namespace Views
             /// ShowOdError returns.
             /// </summary>
             internal bool Validate()
-            {
-                // Null selections become empty strings, so a null value and a whitespace value
-                // both fail the check below.
-                string dayType = window.SelectedStreetLightODDayType ?? string.Empty;
-                string dayPart = window.SelectedStreetLightODDayPart ?? string.Empty;
-                if (string.IsNullOrWhiteSpace(dayType) || string.IsNullOrWhiteSpace(dayPart))
-                {
-                    return window.ShowOdError(request, LocalizedStrings.GetString(1924442298), true);
-                }
-                // A matrix that exists but is invalid is rebuilt as well, not only a missing one.
-                if (window.streetLightOdMatrix == null || !window.streetLightOdMatrix.IsValid())
-                {
-                    window.RebuildStreetLightOdMatrix();
-                }
-                // If the matrix is still null after the rebuild, the current ODMatrixStatus text
-                // is reported, with false as the last argument instead of true.
-                return window.streetLightOdMatrix != null || window.ShowOdError(request, window.ODMatrixStatus, false);
-            }
+{ bool __result = default; ValidateAside(ref __result); return __result; }
 
             /// <summary>
             /// Must follow a successful Validate because it dereferences the matrix. Zone names and
             /// values both come from that same matrix.
             /// </summary>
             internal Tuple<IList<string>, double[,]> BuildMatrixData()
-            {
-                return new Tuple<IList<string>, double[,]>(window.streetLightOdMatrix.GetZoneNames(), window.streetLightOdMatrix.GetValues());
-            }
+{ Tuple<IList<string>, double[,]> __result = default; BuildMatrixDataAside(ref __result); return __result; }
         }
 
         /// <summary>
@@ -923,7 +904,7 @@ namespace Views
         /// TryPrepare locks the selection, and it is unlocked only after the processing await
         /// completes or throws.
         /// </summary>
-        private sealed class CorridorRunStateMachine : IAsyncStateMachine
+        private sealed partial class CorridorRunStateMachine : IAsyncStateMachine
         {
             public int state;
 
@@ -1012,43 +993,7 @@ namespace Views
             /// window state changes.
             /// </summary>
             private bool TryPrepare()
-            {
-                if (ShutdownHelper.IsThrottled(0.1) || window.ShowRunningMessageIfBusy(LocalizedStrings.GetString(1924441982)))
-                {
-                    return false;
-                }
-                // A running OD estimation blocks corridor processing.
-                if (window.IsODMERunning)
-                {
-                    window.ShowMessage(LocalizedStrings.GetString(1924442639), LocalizedStrings.GetString(1924441982), MessageBoxImage.Asterisk);
-                    return false;
-                }
-                network = window.GetNetwork();
-                // Both the network and VHelperFile must be present.
-                if (network == null || window.VHelperFile == null)
-                {
-                    window.ShowMessage(LocalizedStrings.GetString(1924404506), LocalizedStrings.GetString(1924441982), MessageBoxImage.Hand);
-                    return false;
-                }
-                // A null Corridors collection is treated as empty. Selected corridors are ordered
-                // by id and then by a secondary key, so ids 3, 1, 1 with secondary keys 0, 2, 1
-                // come out as 1/1, 1/2, 3/0.
-                corridors = (window.Corridors ?? new ObservableCollection<FreewayCorridorDefinition>())
-                    .Where(DelegateCache.corridorSelectedPredicate ?? (DelegateCache.corridorSelectedPredicate = DelegateCache.PredicateHost.IsCorridorSelected))
-                    .OrderBy(DelegateCache.corridorIdSelector ?? (DelegateCache.corridorIdSelector = DelegateCache.PredicateHost.GetCorridorId))
-                    .ThenBy(DelegateCache.corridorSecondarySelector ?? (DelegateCache.corridorSecondarySelector = DelegateCache.PredicateHost.GetCorridorSecondaryKey))
-                    .ToList();
-                if (corridors.Count == 0)
-                {
-                    window.ShowMessage(LocalizedStrings.GetString(1924443056), LocalizedStrings.GetString(1924441982), MessageBoxImage.Asterisk);
-                    return false;
-                }
-                // Results are reset and the selection locked only after every check has passed;
-                // the lock is released in MoveNext's finally block.
-                window.ResetResults();
-                window.SetSelectionLocked(true);
-                return true;
-            }
+{ bool __result = default; TryPrepareAside(ref __result); return __result; }
 
             [DebuggerHidden]
             void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
@@ -1093,7 +1038,7 @@ namespace Views
         /// Shared state for a combined run. Paths are analysed into segment lists and corridors get
         /// a flow assignment, then segments are built for each corridor.
         /// </summary>
-        private sealed class OdmeRunContext
+        private sealed partial class OdmeRunContext
         {
             public List<FreewayCorridorDefinition> corridors;
 
@@ -1158,28 +1103,7 @@ namespace Views
             /// consumes it group by group.
             /// </summary>
             internal void ApplyAnalysis(Tuple<List<List<SegmentLaneSet>>, FlowAssignment> analysis)
-            {
-                List<List<SegmentLaneSet>> segments = analysis.Item1;
-                assignment = analysis.Item2;
-                int segmentIndex = 0;
-                int corridorIndex = 0;
-                // pathGroups must line up index for index with resultCorridors, and their combined
-                // size must match the number of segment lists. For example, groups of 2 and 1
-                // paths give corridor 0 segments[0] and [1], and corridor 1 segments[2].
-                while (corridorIndex < resultCorridors.Count)
-                {
-                    List<RoutePlanBundle> list = new List<RoutePlanBundle>();
-                    foreach (FreewayPathRecord path in pathGroups[corridorIndex])
-                    {
-                        list.Add(new RoutePlanBundle(path, segments[segmentIndex++]));
-                    }
-                    // Each corridor's route bundles are built into segments at the run interval,
-                    // then passed with results and the corridor to AssignCorridorName.
-                    CorridorAnalysisWindow.AssignCorridorName(results, resultCorridors[corridorIndex], CorridorBuilder.BuildSegments(network, resultCorridors[corridorIndex], list, interval, null));
-                    corridorIndex++;
-                }
-                completed = true;
-            }
+{ ApplyAnalysisAside(analysis); }
 
             internal void ShowRunning()
             {
@@ -1213,7 +1137,7 @@ namespace Views
         /// Forwards row and zone queries to the window with the same useAlternate flag, so every
         /// call from one context uses the same variant.
         /// </summary>
-        private sealed class ReportWindowContext
+        private sealed partial class ReportWindowContext
         {
             public CorridorAnalysisWindow window;
 
@@ -1230,9 +1154,7 @@ namespace Views
             }
 
             internal bool IsInRange(NetworkElement zone, int index, double? value)
-            {
-                return window.IsZoneInRange(zone, index, value);
-            }
+{ bool __result = default; IsInRangeAside(zone, index, value, ref __result); return __result; }
 
             /// <summary>
             /// Builds the routing context while the object returned by StartBackgroundTask is held;
@@ -1240,15 +1162,7 @@ namespace Views
             /// and the message is discarded.
             /// </summary>
             internal Tuple<RoutingContext, CorridorSection> LoadSelectedRow()
-            {
-                using (window.StartBackgroundTask(LocalizedStrings.GetString(1924442377)))
-                {
-                    CorridorSection section;
-                    string message;
-                    RoutingContext context = window.TryBuildRoutingContext(out section, out message, useAlternate);
-                    return (context != null) ? Tuple.Create(context, section) : null;
-                }
-            }
+{ Tuple<RoutingContext, CorridorSection> __result = default; LoadSelectedRowAside(ref __result); return __result; }
 
             internal SpeedProfile2 BuildSegmentSelection(RoutingContext context)
             {

@@ -156,7 +156,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
         }
     }
 
-    private sealed class CellEditContext
+    private sealed partial class CellEditContext
     {
         public CorridorAnalysisWindow Owner;
         public FreewayPathDefinition Path;
@@ -168,31 +168,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
         /// updates the selection and the views.
         /// </summary>
         internal void RemoveCorridorPaths()
-        {
-            FreewayCorridorDefinition corridor = this.Owner.FindCorridorForPath(this.Path);
-            bool isArterial = corridor?.CorridorType == CorridorType.Arterial;
-            if (this.Path != null && !isArterial)
-            {
-                this.Path.ParentEntryConnectorID = null;
-                this.Path.ParentExitConnectorID = null;
-            }
-            if (!isArterial)
-            {
-                if (this.Path?.PathType == FreewayPathType.GeneralPurpose)
-                {
-                    foreach (FreewayPathDefinition path in corridor.Paths.Where(DelegateCache.PredicateHost.FilterPath))
-                        this.Owner.ValidatePathForCorridor(path);
-                }
-                else
-                {
-                    this.Owner.ValidatePathForCorridor(this.Path);
-                }
-            }
-            // The links are reselected only when the edited path is the one currently selected.
-            if (this.Path == this.Owner.SelectedPath)
-                this.Owner.SelectPathLinks();
-            this.Owner.RefreshViews(true, false, true);
-        }
+{ RemoveCorridorPathsAside(); }
 
         internal void RemovePath()
         {
@@ -245,16 +221,12 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
         }
     }
 
-    private sealed class TurnMovementContext
+    private sealed partial class TurnMovementContext
     {
         public ArterialTurnMovementRow Row;
 
         internal bool MatchesMovement(ArterialTurnMovementCode code)
-        {
-            // A null code matches every row. Otherwise the node and both element ids must all
-            // match, because && binds tighter than ||.
-            return code == null || code.NodeId == this.Row.NodeId && code.FromElementId == this.Row.Movement.GetFromElementId() && code.ToElementId == this.Row.Movement.GetToElementId();
-        }
+{ bool __result = default; MatchesMovementAside(code, ref __result); return __result; }
     }
 
     private sealed class TimeFormatClosure

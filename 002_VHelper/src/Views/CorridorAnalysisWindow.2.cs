@@ -253,24 +253,7 @@ namespace Views
 		/// the corridor plan provides. Returns the plan's element list.
 		/// </summary>
 		private List<NetworkElement> PrepareNetworkData()
-		{
-			// These empties are overwritten below; they matter only if building the plan throws,
-			// in which case the fields end up empty rather than holding earlier values.
-			albi = new List<ExportEntry>();
-			albj = new List<SearchCriteria>();
-			connectorRecords = new List<ResultBuffer>();
-			albl = new HashSet<long>();
-			VISSIMNetwork network = GetNetwork();
-			ImportBuffer o = CorridorBuilder2.BuildCorridorPlan(network, VHelperFile, SelectedCorridor, Corridors, null);
-			albi = o.GetExportEntries();
-			albj = o.GetSearchCriteria();
-			connectorRecords = o.GetResultBuffers();
-			albl = o.snv();
-			albh = o.snw();
-			albf = CorridorAnalyzer.rpa(o);
-			List<NetworkElement> result = o.GetElements();
-			return result;
-		}
+{ List<NetworkElement> __result = default; PrepareNetworkDataAside(ref __result); return __result; }
 
 		/// <summary>
 		/// albg gets a fresh dictionary, and ComputeZoneVolumes is handed to the runner as a
@@ -278,13 +261,7 @@ namespace Views
 		/// refreshed after the runner returns.
 		/// </summary>
 		internal void RefreshZoneResults()
-		{
-			albg = new Dictionary<int, string>();
-			CreateOdmeRunner().rpa(CorridorODZones, HasEligibleDemandPaths(), albg, ComputeZoneVolumes);
-			aliv?.Items.Refresh();
-			UpdateZoneStatus();
-			UpdateSummaryText();
-		}
+{ RefreshZoneResultsAside(); }
 
 		/// <summary>
 		/// Clears albg in place rather than replacing it, so the runner keeps writing into the
@@ -292,29 +269,14 @@ namespace Views
 		/// BuildHotDemandSnapshot compares against the HOT record.
 		/// </summary>
 		private Dictionary<int, double> ComputeZoneVolumes()
-		{
-			albg.Clear();
-			Dictionary<int, double> result = CreateOdmeRunner().rpa(CorridorODZones, albg, out var signature);
-			albm = signature;
-			return result;
-		}
+{ Dictionary<int, double> __result = default; ComputeZoneVolumesAside(ref __result); return __result; }
 
 		/// <summary>
 		/// On an ArterialFlowException, the offending flow definition is selected in the window
 		/// first, then the exception is rethrown with its stack intact, so callers still fail.
 		/// </summary>
 		private List<SequenceMatcher> GetOdmeResultsForDisplay()
-		{
-			try
-			{
-				return CreateOdmeRunner().ObservedFlowRows();
-			}
-			catch (ArterialFlowException ex)
-			{
-				SelectObservedFlow(ex.GetDefinition());
-				throw;
-			}
-		}
+{ List<SequenceMatcher> __result = default; GetOdmeResultsForDisplayAside(ref __result); return __result; }
 
 		/// <summary>
 		/// A null flow is ignored. alip switches to alje only when both exist, and the grid scrolls
@@ -380,11 +342,7 @@ namespace Views
 		/// depend on them.
 		/// </summary>
 		private void ReapplyOdmeResults()
-		{
-			CreateOdmeRunner().rpa(CorridorODZones, alee);
-			UpdateObservedFlowSummary();
-			RefreshTurnMovementRows();
-		}
+{ ReapplyOdmeResultsAside(); }
 
 		public List<VHelper.ArterialTurnMovementRow> ArterialTurnMovementRows => turnMovementRows;
 
@@ -395,58 +353,7 @@ namespace Views
 		/// are then subscribed and the title and hint updated.
 		/// </summary>
 		internal void RefreshTurnMovementRows()
-		{
-			foreach (VHelper.ArterialTurnMovementRow item in turnMovementRows)
-			{
-				item.PropertyChanged -= OnTurnMovementPropertyChanged;
-			}
-			List<VHelper.ArterialTurnMovementRow> list = new List<VHelper.ArterialTurnMovementRow>();
-			if (IsArterialCorridor && SelectedCorridor != null && alee != null && GetNetwork() != null)
-			{
-				try
-				{
-					list = CreateOdmeRunner().ArterialTurnRows(GetZonesForDemandClass(CorridorDemandClass.GeneralPurpose, true), alee);
-				}
-				catch (InvalidOperationException ex)
-				{
-					DiagnosticLog.Warn(ex, RuntimeGuard.Lookup(1924447773));
-				}
-			}
-			turnMovementRows = list;
-			foreach (VHelper.ArterialTurnMovementRow item2 in list)
-			{
-				item2.PropertyChanged += OnTurnMovementPropertyChanged;
-			}
-			NotifyPropertyChanged(RuntimeGuard.Lookup(1924447843));
-			// Counts rows with observed counts, rows with effective counts, and rows missing
-			// historical data; these feed the title and the hint.
-			int num = list.Count((VHelper.ArterialTurnMovementRow row) => row.HasObservedCount);
-			int num2 = list.Count((VHelper.ArterialTurnMovementRow row) => row.HasEffectiveCount);
-			int num3 = list.Count((VHelper.ArterialTurnMovementRow row) => row.HasMissingHistoricalData);
-			if (detailTitleText != null)
-			{
-				// An empty list gives a blank title. Otherwise the observed count is followed by a
-				// singular or plural suffix; for example, 1 observed and 0 effective gives just
-				// "1" plus the singular text, with no effective segment.
-				detailTitleText.Text = ((list.Count == 0) ? string.Empty : (num.ToString() + ((num == 1) ? RuntimeGuard.Lookup(1924448179) : RuntimeGuard.Lookup(1924447808)) + ((num2 > 0) ? (RuntimeGuard.Lookup(1924542309) + num2.ToString() + RuntimeGuard.Lookup(1924448163)) : string.Empty)));
-			}
-			if (detailHintText != null)
-			{
-				// Distinct node ids are sorted ascending for the hint. Each plural suffix is
-				// dropped when its count is exactly 1.
-				List<long> list2 = list.Select((VHelper.ArterialTurnMovementRow row) => row.NodeId).Distinct().OrderBy((long nodeId) => nodeId).ToList();
-				detailHintText.Text = ((list.Count == 0) ? RuntimeGuard.Lookup(1924448052) : string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924448147), new object[7]
-				{
-					num,
-					(num == 1) ? string.Empty : RuntimeGuard.Lookup(1924535211),
-					(list2.Count == 1) ? string.Empty : RuntimeGuard.Lookup(1924535211),
-					string.Join(RuntimeGuard.Lookup(1924542309), list2),
-					num2,
-					num3,
-					(num3 == 1) ? string.Empty : RuntimeGuard.Lookup(1924535211)
-				}));
-			}
-		}
+{ RefreshTurnMovementRowsAside(); }
 
 		/// <summary>
 		/// Reacts only to one property name, and only for rows that have a Movement while a
@@ -456,32 +363,7 @@ namespace Views
 		/// stored entry, and repeated edits replace rather than accumulate.
 		/// </summary>
 		private void OnTurnMovementPropertyChanged(object sender, PropertyChangedEventArgs e)
-		{
-			if (!(e.PropertyName != RuntimeGuard.Lookup(1924560008)) && sender is VHelper.ArterialTurnMovementRow arterialTurnMovementRow && arterialTurnMovementRow.Movement != null && SelectedCorridor != null)
-			{
-				TurnMovementContext context = new TurnMovementContext();
-				context.Row = arterialTurnMovementRow;
-				string text = ((!(arterialTurnMovementRow.Code == RuntimeGuard.Lookup(1924556743))) ? (arterialTurnMovementRow.Code ?? string.Empty) : string.Empty);
-				// The code list is created on first use.
-				if (SelectedCorridor.TurnMovementCodes == null)
-				{
-					SelectedCorridor.TurnMovementCodes = new List<VHelper.ArterialTurnMovementCode>();
-				}
-				SelectedCorridor.TurnMovementCodes.RemoveAll(context.MatchesMovement);
-				if (!string.Equals(text, arterialTurnMovementRow.Movement.kwx, StringComparison.Ordinal))
-				{
-					SelectedCorridor.TurnMovementCodes.Add(new VHelper.ArterialTurnMovementCode
-					{
-						NodeId = arterialTurnMovementRow.NodeId,
-						FromElementId = arterialTurnMovementRow.Movement.kxh(),
-						ToElementId = arterialTurnMovementRow.Movement.kxi(),
-						Code = text
-					});
-				}
-				WindowStatus = RuntimeGuard.Lookup(1924536473) + arterialTurnMovementRow.NodeId + RuntimeGuard.Lookup(1924448097) + arterialTurnMovementRow.FromRoad + RuntimeGuard.Lookup(1924554000) + arterialTurnMovementRow.ToRoad + RuntimeGuard.Lookup(1924553741) + ((text.Length == 0) ? RuntimeGuard.Lookup(1924448090) : (text + RuntimeGuard.Lookup(1924545334)));
-				RefreshAfterEdit();
-			}
-		}
+{ OnTurnMovementPropertyChangedAside(sender, e); }
 
 		/// <summary>
 		/// Unless aleb is set, aldu and aldv are cleared along with the zone, feasibility and
@@ -527,20 +409,7 @@ namespace Views
 		/// extent, and the status names the road id.
 		/// </summary>
 		private void OnTurnMovementRowClick(object sender, RoutedEventArgs e)
-		{
-			if (!((sender as FrameworkElement)?.DataContext is VHelper.ArterialTurnMovementRow arterialTurnMovementRow) || GetNetwork() == null)
-			{
-				return;
-			}
-			if (arterialTurnMovementRow.ElementId == 0L || !GetNetwork().TryGetRoad(arterialTurnMovementRow.ElementId, out LinkModel lane))
-			{
-				WindowStatus = RuntimeGuard.Lookup(1924536473) + arterialTurnMovementRow.NodeId + RuntimeGuard.Lookup(1924540373) + arterialTurnMovementRow.Code + RuntimeGuard.Lookup(1924432089);
-				return;
-			}
-			GetAnalysisContext().ꓸ();
-			GetAnalysisContext().ShowArea(lane.GetExtent());
-			WindowStatus = RuntimeGuard.Lookup(1924431930) + arterialTurnMovementRow.NodeId + RuntimeGuard.Lookup(1924540373) + arterialTurnMovementRow.Code + RuntimeGuard.Lookup(1924536494) + lane.ID + RuntimeGuard.Lookup(1924556868);
-		}
+{ OnTurnMovementRowClickAside(sender, e); }
 
 		/// <summary>
 		/// Returns early only when both text targets are null. Only flows with an entered target
@@ -548,23 +417,7 @@ namespace Views
 		/// corridor yields an empty collection, so every count is zero.
 		/// </summary>
 		private void UpdateObservedFlowSummary()
-		{
-			if (aljg == null && observedFlowCountText == null)
-			{
-				return;
-			}
-			List<VHelper.ArterialObservedFlowDefinition> list = ((SelectedCorridor?.ArterialObservedFlows) ?? new ObservableCollection<VHelper.ArterialObservedFlowDefinition>()).Where((VHelper.ArterialObservedFlowDefinition flow) => flow.HasEnteredTarget).ToList();
-			int num = list.Count((VHelper.ArterialObservedFlowDefinition flow) => flow.IsTargetEstimated);
-			int num2 = list.Count((VHelper.ArterialObservedFlowDefinition flow) => flow.IsTargetMissing);
-			if (aljg != null)
-			{
-				aljg.Text = list.Count + RuntimeGuard.Lookup(1924431888) + num2 + RuntimeGuard.Lookup(1924530603) + num + RuntimeGuard.Lookup(1924431884);
-			}
-			if (observedFlowCountText != null)
-			{
-				observedFlowCountText.Text = list.Count + RuntimeGuard.Lookup(1924431995);
-			}
-		}
+{ UpdateObservedFlowSummaryAside(); }
 
 		/// <summary>
 		/// ResultRecords is assigned only if BuildOdmeResults returns, so a failure leaves it as it
@@ -595,41 +448,7 @@ namespace Views
 		/// required class must have a converged, valid and readable record, or the method throws.
 		/// </summary>
 		private List<CountComparison2> BuildOdmeResults(FlowAssignment assignment)
-		{
-			if (!LoadCorridorZones(showMessageWhenFail: false))
-			{
-				throw new InvalidOperationException(RuntimeGuard.Lookup(1924432309));
-			}
-			List<SequenceMatcher> list = GetOdmeResultsForDisplay();
-			list.AddRange(CreateOdmeRunner().BuildArterialSeed(GetZonesForDemandClass(CorridorDemandClass.GeneralPurpose, true), alee).goa);
-			Dictionary<CorridorDemandClass, double[]> dictionary = new Dictionary<CorridorDemandClass, double[]>();
-			Dictionary<CorridorDemandClass, MatrixResult> dictionary2 = new Dictionary<CorridorDemandClass, MatrixResult>();
-			CorridorDemandClass[] array = new CorridorDemandClass[2]
-			{
-				CorridorDemandClass.GeneralPurpose,
-				CorridorDemandClass.HOT
-			};
-			foreach (CorridorDemandClass corridorDemandClass in array)
-			{
-				if (corridorDemandClass == CorridorDemandClass.HOT && !HasEligibleDemandPaths())
-				{
-					// Sized to list.Count so it lines up row by row with the general-purpose
-					// values.
-					dictionary[corridorDemandClass] = new double[list.Count];
-					continue;
-				}
-				CorridorODMEResultRecord corridorODMEResultRecord = FindMatchingResult(corridorDemandClass, true, true);
-				if (corridorODMEResultRecord == null || !corridorODMEResultRecord.Converged || !IsResultValidFor(corridorODMEResultRecord, true) || !CorridorOdmeApplier.TryReadDemandMatrix(corridorODMEResultRecord, out var values, out _))
-				{
-					throw new InvalidOperationException(RuntimeGuard.Lookup(1924432285));
-				}
-				List<NetworkElement> list2 = GetDemandZoneRecords(corridorODMEResultRecord);
-				dictionary2[corridorDemandClass] = new MatrixResult(values, list2);
-				dictionary[corridorDemandClass] = CorridorAnalyzer.rpa(list, list2, values, alee);
-			}
-			List<CountComparison2> result = CorridorAnalyzer.rpa(CorridorODZones, dictionary2, list, dictionary, assignment);
-			return result;
-		}
+{ List<CountComparison2> __result = default; BuildOdmeResultsAside(assignment, ref __result); return __result; }
 
 		/// <summary>
 		/// Makes the same per-class checks as BuildOdmeResults, but returns false instead of
@@ -683,12 +502,7 @@ namespace Views
 		/// as a delegate, not as a value.
 		/// </summary>
 		private string BuildReportText()
-		{
-			List<NetworkElement> odZones = GetDisplayZones(false);
-			ReapplyOdmeResults();
-			string result = CorridorReport.BuildFullReport(odZones, alee, HasEligibleDemandPaths, albg, albl, GetNetwork(), Corridors, albi, albj, connectorRecords, SelectedCorridor?.ArterialObservedFlows, ArterialTurnMovementRows);
-			return result;
-		}
+{ string __result = default; BuildReportTextAside(ref __result); return __result; }
 
 		/// <summary>
 		/// Throws unless a converged HOT record exists whose ArterialSourceSignature equals albm,
@@ -711,36 +525,7 @@ namespace Views
 		/// modal dialog opens; a null context opens no window.
 		/// </summary>
 		internal void OnOpenReportClick(object sender, RoutedEventArgs e)
-		{
-			if (AppInfo2.zzi(0.1) || WarnIfNetworkLocked(RuntimeGuard.Lookup(1924432222)))
-			{
-				return;
-			}
-			RoutingContext context;
-			CorridorSection section;
-			using (StartBackgroundTask(RuntimeGuard.Lookup(1924442377)))
-			{
-				context = this.alli(out section, out _, true);
-			}
-			if (context != null)
-			{
-				BottleneckEditorWindow2 reportWindow = CreateReportWindow(context, section, true);
-				reportWindow.Owner = this;
-				reportWindow.ShowDialog();
-			}
-		}
+{ OnOpenReportClickAside(sender, e); }
 
-		/// <summary>
-		/// The report context holds this window and the arterial-demand flag, and its methods are
-		/// passed to the report window as callbacks. FitCountHoursToEstimate defaults to true when
-		/// there is no corridor or bottleneck.
-		/// </summary>
-		internal BottleneckEditorWindow2 CreateReportWindow(RoutingContext context, CorridorSection section, bool includeArterialDemand)
-		{
-			ReportWindowContext reportContext = new ReportWindowContext();
-			reportContext.window = this;
-			reportContext.useAlternate = includeArterialDemand;
-			return new BottleneckEditorWindow2(SelectedCorridor, context, section, FreewayAnalysis.ffh(GetNetwork(), VHelperFile), reportContext.GetNameFromRow, reportContext.GetLabelFromRow, reportContext.IsInRange, reportContext.LoadSelectedRow, SelectedCorridor?.Bottleneck?.FitCountHoursToEstimate ?? true, ApplyFitCountHours, reportContext.BuildSegmentSelection, ApplyFitRawCounts, reportContext.ApplyRecord);
-		}
 	}
 }

@@ -135,12 +135,7 @@ namespace Views{
         /// the validator's verdict unchanged.
         /// </summary>
         private bool ValidatePath(VHelper.FreewayPathDefinition path)
-        {
-            System.Collections.Generic.List<System.String> messages = new System.Collections.Generic.List<System.String>();
-            System.Boolean isValid = FreewayCorridorValidator.ReparentPathToGeneralPurpose(FindCorridorForPath(path), path, messages);
-            this.JoinZoneNames(messages);
-            return isValid;
-        }
+{ bool __result = default; ValidatePathAside(path, ref __result); return __result; }
         
         /// <summary>
         /// Each message is assigned to WindowStatus in turn, so only the last one remains visible.
@@ -197,128 +192,9 @@ namespace Views{
         /// LocalizedStrings rather than literals.
         /// </summary>
         private void OnCorridorChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
-        {
-            var corridor = sender as VHelper.FreewayCorridorDefinition;
-            bool arterialVisibilityChanged;
-            bool isNameChange;
-            bool isVisibilityChange;
-            // alfo is set only when a freeway corridor is selected and the raising corridor is an
-            // arterial, for the same property key that is later treated as the visibility change.
-            arterialVisibilityChanged = !aleb && e.PropertyName == LocalizedStrings.GetString(1924436594)
-                && SelectedCorridor?.CorridorType == VHelper.CorridorType.Freeway
-                && corridor?.CorridorType == VHelper.CorridorType.Arterial;
-            if(arterialVisibilityChanged)
-            {
-                alfo = true;
-            }
-            // For the selected corridor, this visibility key either clears the highlight or
-            // re-highlights. The selected path connection takes precedence over the selected path.
-            if(!aleb && sender == SelectedCorridor && e.PropertyName == LocalizedStrings.GetString(1924436594))
-            {
-                if(!SelectedCorridor.IsVisible)
-                {
-                    ClearHighlight();
-                }
-                else if(SelectedPathConnection != null)
-                {
-                    SelectPathConnectionLinks();
-                }
-                else
-                {
-                    SelectPathLinks();
-                }
-            }
-            if(!aleb && sender == SelectedCorridor && e.PropertyName == LocalizedStrings.GetString(1924436578))
-            {
-                if(SelectedCorridor.CorridorType == VHelper.CorridorType.Freeway)
-                {
-                    FreewayCorridorValidator.NormalizeCorridor(SelectedCorridor);
-                }
-                // alec is raised around ApplyCorridorSequences so that path changes fired during
-                // re-sequencing do not start another ApplyCorridorSequences in OnPathChanged. The
-                // finally block clears the flag even if the call throws.
-                try
-                {
-                    alec = true;
-                    FreewayConnectorSequences.ApplyCorridorSequences(SelectedCorridor);
-                }
-                finally
-                {
-                    alec = false;
-                }
-                // After re-sequencing, the connection selection is dropped and both option lists
-                // are rebuilt, because paths may have been reshaped.
-                SelectedPathConnection = null;
-                RefreshCorridorView();
-                RebuildParentPathOptions();
-                RebuildPathConnectionOptions();
-                RefreshAllCorridors();
-            }
-            isNameChange = e.PropertyName == LocalizedStrings.GetString(1924535721);
-            isVisibilityChange = e.PropertyName == LocalizedStrings.GetString(1924436594);
-            // When isNameChange holds, the timer is not restarted and the diagram is not redrawn.
-            // When isVisibilityChange holds, the diagram is redrawn without a timer restart. Any
-            // other change does both.
-            this.RefreshViews(!isNameChange && !isVisibilityChange, false, !isNameChange);
-        }
+{ OnCorridorChangedAside(sender, e); }
         private void OnPathChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
-        {
-            var path = sender as VHelper.FreewayPathDefinition;
-            VHelper.FreewayCorridorDefinition corridor;
-            bool affectsResults;
-            // Only two path properties trigger re-sequencing of the owning corridor, and this is
-            // skipped while alec is already set. That prevents this handler from re-entering
-            // itself through the changes ApplyCorridorSequences makes.
-            if(!aleb && !alec && path != null && (e.PropertyName == LocalizedStrings.GetString(1924436575) || e.PropertyName == LocalizedStrings.GetString(1924436900)))
-            {
-                corridor = FindCorridorForPath(path);
-                if(corridor != null)
-                {
-                    try
-                    {
-                        alec = true;
-                        FreewayConnectorSequences.ApplyCorridorSequences(corridor);
-                    }
-                    finally
-                    {
-                        alec = false;
-                    }
-                }
-            }
-            // RefreshViews runs before the cache clearing below. It is told this is a path change,
-            // so the analysis context is not invalidated.
-            this.RefreshViews(e.PropertyName != LocalizedStrings.GetString(1924535721) && e.PropertyName != LocalizedStrings.GetString(1924436885), true, true);
-            // Changes to these keys make the cached aldu and aldv values and the zone cache stale,
-            // so all three are cleared.
-            affectsResults = e.PropertyName == LocalizedStrings.GetString(1924558696) || e.PropertyName == LocalizedStrings.GetString(1924436900) || e.PropertyName == LocalizedStrings.GetString(1924436876) || e.PropertyName == LocalizedStrings.GetString(1924436985) || e.PropertyName == LocalizedStrings.GetString(1924436575);
-            if(!aleb && affectsResults)
-            {
-                aldu = null;
-                aldv = null;
-                ClearZoneCache();
-            }
-            // alby is set only for paths that belong to the selected arterial corridor. The path
-            // is matched by reference, so an equal but distinct instance does not count.
-            if(!aleb && SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial && SelectedCorridor.Paths.Any(candidate => candidate == sender) && (e.PropertyName == LocalizedStrings.GetString(1924558696) || e.PropertyName == LocalizedStrings.GetString(1924436985)))
-            {
-                alby = true;
-            }
-            if(!aleb && e.PropertyName == LocalizedStrings.GetString(1924436900))
-            {
-                RefreshAllCorridors();
-            }
-            if(!aleb && IsArterialCorridor && e.PropertyName == LocalizedStrings.GetString(1924436885))
-            {
-                RefreshTurnMovementRows();
-            }
-            // Name changes and changes to one other key both rebuild the two option lists, so
-            // displayed names stay in sync.
-            if(!aleb && (e.PropertyName == LocalizedStrings.GetString(1924535721) || e.PropertyName == LocalizedStrings.GetString(1924558696)))
-            {
-                RebuildParentPathOptions();
-                RebuildPathConnectionOptions();
-            }
-        }
+{ OnPathChangedAside(sender, e); }
         /// <summary>
         /// Every change to a connection runs RepairConnection against the selected corridor, unless
         /// aleb is set. Its messages reach WindowStatus.
@@ -570,12 +446,7 @@ namespace Views{
         /// returns the validator's result.
         /// </summary>
         private bool ValidatePathConnection(VHelper.FreewayPathConnectionDefinition connection)
-        {
-            System.Collections.Generic.List<System.String> messages = new System.Collections.Generic.List<System.String>();
-            System.Boolean isValid = FreewayCorridorValidator.RepairConnection(SelectedCorridor, connection, messages);
-            this.JoinZoneNames(messages);
-            return isValid;
-        }
+{ bool __result = default; ValidatePathConnectionAside(connection, ref __result); return __result; }
         /// <summary>
         /// Highlights the selected path's links and connectors, provided its owning corridor is
         /// visible. Every failure clears the highlight, so no stale selection is left. Parsed ids
@@ -718,12 +589,7 @@ namespace Views{
         /// either of which may be null, then reports the messages and returns the result.
         /// </summary>
         private bool ValidatePathForCorridor(VHelper.FreewayPathDefinition path)
-        {
-            System.Collections.Generic.List<System.String> messages = new System.Collections.Generic.List<System.String>();
-            System.Boolean isValid = FreewayCorridorValidator.RepairPathLinkSequence(GetNetwork(), FindCorridorForPath(path), path, messages);
-            this.JoinZoneNames(messages);
-            return isValid;
-        }
+{ bool __result = default; ValidatePathForCorridorAside(path, ref __result); return __result; }
         /// <summary>
         /// Finds the owning corridor by searching each corridor's Paths with Contains. A null path,
         /// or a path held by no corridor, yields null.

@@ -20,34 +20,7 @@ using System.Windows.Input;
 using VHelper;
 namespace Views {
     public sealed partial class CorridorAnalysisWindow : Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
-        internal bool ApplyFitRawCounts(bool a) {
-            if (SelectedCorridor == null)
-                return false;
-            if (SelectedCorridor.Bottleneck == null)
-                SelectedCorridor.Bottleneck = new VHelper.CorridorBottleneckSettings();
-            // Returns false when the flag already has the requested value, so an unchanged setting
-            // triggers no rebuild and no refresh.
-            if (SelectedCorridor.Bottleneck.FitRawCounts == a)
-                return false;
-            SelectedCorridor.Bottleneck.FitRawCounts = a;
-            var f = GetNetwork();
-            // The chain yields null when there is no network, no built corridor or no
-            // general-purpose path; it takes the first general-purpose path only.
-            var g = f == null ? null : new CorridorPathBuilder(f).BuildCorridor(SelectedCorridor)?.Paths?.FirstOrDefault(h => h.IsGeneralPurpose());
-            if (g != null) {
-                var i = LinkConnectorQueries.GetDistinctConnectorIds(f);
-                // Falls back to the full link connector id list when no distinct connector ids are
-                // found.
-                if (i.Count == 0)
-                    i = LinkConnectorQueries.GetLinkConnectorIds(f);
-                // albr is recomputed only when a general-purpose path was found; otherwise it
-                // keeps its earlier value while the views still refresh below.
-                albr = FreewayAnalysis.ffh(f, SelectedCorridor, g, i, CapacityCalculator.GetLinkCapacities(f), QueueModel.FromFileOrDefault(VHelperFile),
-                    VHelperFile?.CountStations, FreewayAnalysis.ffh(f, VHelperFile));
-            }
-            RefreshViews(false, false, false);
-            return true;
-        }
+        internal bool ApplyFitRawCounts(bool a) { bool __result = default; ApplyFitRawCountsAside(a, ref __result); return __result; }
         internal bool ApplyFitCountHours(bool a) {
             if (SelectedCorridor == null)
                 return false;
@@ -82,47 +55,7 @@ namespace Views {
             RestoreResultsForCorridor();
             RefreshViews(false, false, false);
         }
-        internal string ApplyOdmeResults(RoutingContext a, bool b) {
-            if (a?.Routes() == null || a.Name() != null || VHelperFile == null || SelectedCorridor == null)
-                return "Open a corridor network database first.";
-            // On failure, f holds the message that is returned to the caller.
-            if (!TryResolveVehicleClasses(out var d, out var e, out var f))
-                return f;
-            // The corridor key is computed once and stamped on every slice result. h counts the
-            // zones processed, whether or not their export succeeded.
-            var g = BuildCorridorKey(); int h = 0;
-            string i = null;
-            foreach (var j in a.AllZones()) {
-                foreach (var n in CorridorOdmeEstimator.CreateSliceResults(a, j, SelectedCorridor, d, e)) {
-                    n.NetworkDefinitionSignature = g;
-                    n.ODPairRuleSignature = DescribeTypedTargets(n.DemandClass, n.StartTime);
-                    n.ZoneSetFingerprint = ComputeZoneFingerprint(n.ZoneKeys);
-                    // The result is upserted before the export is attempted, so it stays in the
-                    // project file even if the export below throws.
-                    VHelperFile.UpsertCorridorODMEResult(n);
-                    try {
-                        // Only HelperException is caught. i keeps the message of the latest failed
-                        // export, and any other exception ends the loop.
-                        NetworkStore.SaveNetwork(GetNetworkSession().GetFilePath(), n);
-                    } catch (HelperException k) { Logger2.Log.Error(k, "Corridor assignment export failed"); i = k.Message; }
-                }
-                h++;
-            }
-            RestoreResultsForCorridor();
-            // For example, two zones in a partial context give "2 windows completed for Step 3
-            // ODME: …", plus the export warning when i is set.
-            var t = h + (h == 1 ? " window" : " windows") + " completed for " +
-                (a.IsPartial() ? "Step 3 ODME" : "Step 4 Combined ODME") + ": " +
-                string.Join(", ", a.AllZones().Select(u => u.DisplayName)) +
-                ". VISSIM results updated without saving the .inpx." +
-                (i != null ? " Result-table export warning: " + i : string.Empty);
-            WindowStatus = t;
-            // The warning dialog appears only when b requests interactive feedback and an export
-            // failed.
-            if (b && i != null)
-                MessageBox.Show(this, i, "Assignment Status", MessageBoxButton.OK, MessageBoxImage.Warning);
-            return t;
-        }
+        internal string ApplyOdmeResults(RoutingContext a, bool b) { string __result = default; ApplyOdmeResultsAside(a, b, ref __result); return __result; }
         internal string RunAllPeriods(RoutingContext a, bool b) {
             if (a?.Routes() == null || a.Name() != null || VHelperFile == null || SelectedCorridor == null)
                 return "Open a corridor network database first.";
@@ -178,47 +111,25 @@ namespace Views {
         /// This property and the handoff rows below are rebuilt from the corridor model on every
         /// read.
         /// </summary>
-        public string SelectedCorridorDescription { get { return SelectedCorridor == null ? "No selected corridor" : GetCorridorModel().DescribeLinks(SelectedCorridor, Corridors.ToList()); } }
-        public System.Collections.Generic.List<VHelper.CorridorHandoffRow> SelectedCorridorHandoffs { get { return GetCorridorModel().BuildHandoffRows(SelectedCorridor, Corridors.ToList()); } }
+        public string SelectedCorridorDescription { get { string __result = default; GetSelectedCorridorDescriptionAside(ref __result); return __result; } }
+        public System.Collections.Generic.List<VHelper.CorridorHandoffRow> SelectedCorridorHandoffs { get { System.Collections.Generic.List<VHelper.CorridorHandoffRow> __result = default; GetSelectedCorridorHandoffsAside(ref __result); return __result; } }
         /// <summary>
         /// A null selection is treated as non-arterial and shows the freeway header.
         /// </summary>
         public string SelectedCorridorHandoffsHeader { get { return SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial ? "Arterial Arrivals" : "Onramp Handoffs"; } }
         public string SelectedCorridorHandoffsHelp { get { return SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial ? "VISSIM zones whose selected direction(s) or cross-street vehicles arrive at the selected arterial, including raw origin counts outside the corridor boundary." : "VISSIM zones whose direction or cross-street vehicles arrive at the selected freeway corridor. These are separate from the selected corridor link geometry rows."; } }
-        private void OnCorridorItemsChanged(object a, System.Collections.Specialized.NotifyCollectionChangedEventArgs b) {
-            // Only added items are handled; removals and resets change nothing.
-            if (b.NewItems == null || SelectedCorridor == null)
-                return;
-            var d = GetCorridorModel();
-            bool e = SelectedCorridor.CorridorType == VHelper.CorridorType.Arterial;
-            foreach (var x in b.NewItems.OfType<NetworkElement>()) {
-                if (e) {
-                    // For an arterial, the first corridor that matches the zone's coordinates or
-                    // name supplies the label; with no match, Code falls back to the zone name.
-                    var y = d.GetCorridors().FirstOrDefault(h => h.atlf((decimal?)x.aalm, (decimal?)x.aaln) || h.atll(x.GetName()));
-                    x.Code = y != null ? (y.IsActive() ? "Potential generation adjacent to " : "Check existing data near ") + y.Downstream().Name + " (" + y.Timestamp().ToString(System.Globalization.CultureInfo.InvariantCulture) : x.GetZoneName(); }
-                else {
-                    // For a freeway, every matching corridor is collected. Code becomes their
-                    // names joined by "; ", or null when none match.
-                    var h = d.GetCorridors().Where(o => o.atls(x.GetName()) || o.atlf((decimal?)x.aalm, (decimal?)x.aaln)).ToList();
-                    x.Code = h.Count == 0 ? null : string.Join("; ", h.Select(i => i.aals().Name)); } }
-        }
-        /// <summary>
-        /// Builds the model lazily and caches it until albs is cleared. If building throws, the
-        /// error is logged and an empty CorridorBuilder3 is cached instead.
-        /// </summary>
-        private CorridorBuilder3 GetCorridorModel() { if (albs == null) { try { albs = CorridorBuilder3.xoc(GetNetwork(), VHelperFile, Corridors.ToList()); } catch (System.Exception g) { DiagnosticLog.Warn(g, "Unable to aggregate the current VISSIM network data"); albs = new CorridorBuilder3(); } } return albs; }
+        private void OnCorridorItemsChanged(object a, System.Collections.Specialized.NotifyCollectionChangedEventArgs b) { OnCorridorItemsChangedAside(a, b); }
         /// <summary>
         /// Clearing albs forces a rebuild. With a true argument the timer is restarted so several
         /// quick changes end in one tick; otherwise the views refresh at once.
         /// </summary>
-        private void ResetAndRestartTimer(bool a) { albs = null; alfr.Stop(); if (a) alfr.Start(); else RefreshViews(); }
+        private void ResetAndRestartTimer(bool a) { ResetAndRestartTimerAside(a); }
         /// <summary>
         /// The timer is stopped first so each start yields one tick, and alft suppresses the
         /// refresh. alby is a one-shot flag: it is cleared before the arterial intersections are
         /// rebuilt.
         /// </summary>
-        private void OnRefreshTimerTick(object a, System.EventArgs b) { alfr.Stop(); if (alft) return; RefreshViews(); GetAnalysisContext()?.__nb36fc6911590081097fda7fe(); if (alby) { alby = false; if (IsArterialCorridor) RebuildArterialIntersections(); } }
+        private void OnRefreshTimerTick(object a, System.EventArgs b) { OnRefreshTimerTickAside(a, b); }
         /// <summary>
         /// Network rows are rebuilt only while the network tab is showing, because building them
         /// walks every corridor.
@@ -231,18 +142,7 @@ namespace Views {
             NotifyPropertyChanged("SelectedCorridorHandoffs");
             NotifyPropertyChanged("SelectedCorridorHandoffsHeader");
         }
-        internal void RefreshNetworkRows() {
-            // The window start falls back to 0 when no project file is open.
-            int b = VHelperFile?.WorkingPeriodStartTime ?? 00; int c = GetEndTime();
-            var d = Corridors.ToList();
-            // Corridors without a stored name string map to an empty string.
-            albu = GetCorridorModel().BuildNetworkRows(d, g => corridorNames.TryGetValue(g, out string h) ? h : string.Empty, e => corridorNameFilter).ToList();
-            NotifyPropertyChanged("CorridorNetworkRows");
-            // The counts come from the corridor types. For example, 3 freeway and 2 arterial
-            // corridors with start 420 and end 4020 give "3 segments (2 from freeway mainline).
-            // Window 420, 4020."
-            SelectNetworkRow(); CorridorNetworkSummary = string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0} segments ({1} from freeway mainline). Window {2}, {3}.", d.Count(g => g.CorridorType == VHelper.CorridorType.Freeway), d.Count(g => g.CorridorType == VHelper.CorridorType.Arterial), b, c);
-        }
+        internal void RefreshNetworkRows() { RefreshNetworkRowsAside(); }
         /// <summary>
         /// The summary is stored in corridorNameFilter, the same field that RefreshNetworkRows
         /// passes to BuildNetworkRows. The next rebuild therefore receives the summary text set by
@@ -254,13 +154,13 @@ namespace Views {
         /// enabled. For example, a freeway with a HOT path whose HOT run is disabled gives "GP +
         /// HOT disabled"; with no project file the label is empty.
         /// </summary>
-        private string BuildDemandLabel(VHelper.FreewayCorridorDefinition a, int b, int c) { if (VHelperFile == null) return string.Empty; Func<VHelper.CorridorDemandClass, string, string> d = (e, n) => (VHelperFile.GetOptionalODMERun(a.Id, string.Empty, b, c, e)?.Enabled ?? true) ? n : null; var f = d(VHelper.CorridorDemandClass.GeneralPurpose, "GP"); var g = d(VHelper.CorridorDemandClass.HOT, "HOT"); bool h = a.CorridorType != VHelper.CorridorType.Arterial && a.Paths.Any(p => p.PathType == VHelper.FreewayPathType.ExpressLanes); var i = new System.Collections.Generic.List<string> { f ?? "GP skipped" }; if (g != null) i.Add(g); else if (h) i.Add("HOT disabled"); return string.Join(" + ", i); }
+        private string BuildDemandLabel(VHelper.FreewayCorridorDefinition a, int b, int c) { string __result = default; BuildDemandLabelAside(a, b, c, ref __result); return __result; }
         /// <summary>
         /// When alci is set, each corridor gets the records whose avoz is null or equals that
         /// corridor, and only when there is at least one such record. Otherwise the selected
         /// corridor gets all records.
         /// </summary>
-        private void RebuildCorridorSummaries() { if (ResultRecords == null) return; if (alci) foreach (var a in Corridors) { var b = ResultRecords.Where(c => c.avoz == null || c.avoz == a).ToList(); if (b.Count > 0) corridorNames[a] = JoinZoneNames(b); } else if (SelectedCorridor != null) corridorNames[SelectedCorridor] = JoinZoneNames(ResultRecords); if (ReferenceEquals(MainTabs?.SelectedItem, NetworkTab)) RefreshNetworkRows(); }
+        private void RebuildCorridorSummaries() { RebuildCorridorSummariesAside(); }
         /// <summary>
         /// The row with the same UnderFreeway as the last clicked row is preferred, with the
         /// corridor's first row as the fallback. isLoading stops OnNetworkRowSelected from treating
@@ -271,7 +171,7 @@ namespace Views {
         /// <summary>
         /// Clearing albs makes the row rebuild read the current VISSIM network data.
         /// </summary>
-        private void OnResetClicked(object a, System.Windows.RoutedEventArgs b) { albs = null; RefreshNetworkRows(); UpdateStatusTexts(); WindowStatus = "Corridor network results were refreshed from the loaded VISSIM network."; } private void OnAddFreewayClicked(object a, System.Windows.RoutedEventArgs b) => AddCorridor(VHelper.CorridorType.Freeway); private void OnAddArterialClicked(object a, System.Windows.RoutedEventArgs b) => AddCorridor(VHelper.CorridorType.Arterial);
+        private void OnResetClicked(object a, System.Windows.RoutedEventArgs b) { OnResetClickedAside(a, b); } private void OnAddFreewayClicked(object a, System.Windows.RoutedEventArgs b) => AddCorridor(VHelper.CorridorType.Freeway); private void OnAddArterialClicked(object a, System.Windows.RoutedEventArgs b) => AddCorridor(VHelper.CorridorType.Arterial);
         internal void AddCorridor(VHelper.CorridorType a) {
             string b = a == VHelper.CorridorType.Arterial ? "Arterial Corridor" : "Freeway Corridor"; int c = 1; string d;
             // Numbers are tried from 1 with a case-insensitive name check. For example, if

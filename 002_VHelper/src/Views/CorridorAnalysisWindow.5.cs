@@ -82,100 +82,7 @@ namespace Views
             ISet<string> c,
             out List<CorridorOdGroup> d,
             out string e)
-        {
-            d = new List<CorridorOdGroup>();
-            e = string.Empty;
-            var corridorODZones = this.FilterArterialOdZones(b);
-            if (network == null ||
-                a == null ||
-                corridorODZones.Count == 0)
-            {
-                return true;
-            }
-
-            // A failure here passes the applier's own message out through e and stops before any
-            // group is built.
-            if (!CorridorOdmeApplier.TryBuildRowTotals(a, CorridorODZones, out var representativeZoneCoefficients, out e, false))
-            {
-                return false;
-            }
-
-            // The HOT coefficients stay null unless eligible demand paths exist, a HOT snapshot
-            // can be built and a HOT result is found. A HOT result whose row totals fail resets
-            // them to null instead of failing the whole build.
-            Dictionary<int, double> hotZoneCoefficients = null;
-            if (HasEligibleDemandPaths() &&
-                BuildHotDemandSnapshot() != null)
-            {
-                var hot = VHelperFile.GetCorridorODMEResult(a.CorridorId, CorridorDemandClass.HOT, a.StartTime, a.EndTime);
-                if (hot != null && !CorridorOdmeApplier.TryBuildRowTotals(hot, CorridorODZones, out hotZoneCoefficients, out _, false))
-                {
-                    hotZoneCoefficients = null;
-                }
-            }
-
-            // General-purpose results are looked up for the working period, from its start to
-            // GetEndTime(), not for the start and end times stored on a.
-            var startTime = VHelperFile.WorkingPeriodStartTime;
-            var endTime = GetEndTime();
-            var seedLinks = this.BuildCorridorGroups(network, b);
-            foreach (var flow in GroupOdZonesByCorridor(corridorODZones, x => avbb(new Random(), CData[x.GetParentId().Value])))
-            {
-                foreach (var corridor in seedLinks)
-                {
-                    var projected = LinkConnectionResolver.FilterLinksByConnector(network, flow.CorridorId, corridor.Value);
-                    // A null c applies no zone-key filter. Otherwise, only links whose zone key is
-                    // in c are kept. A corridor left with no links is skipped before its result is
-                    // looked up, so a missing result for it is not an error.
-                    var corridorZones = projected.Where(x => c == null || c.Contains(GetZoneKey(x))).ToList();
-                    if (corridorZones.Count == 0)
-                    {
-                        continue;
-                    }
-
-                    var generalPurposeResult = VHelperFile.GetCorridorODMEResult(
-                        corridor.Key.Id,
-                        CorridorDemandClass.GeneralPurpose,
-                        startTime,
-                        endTime);
-                    // The message combines the corridor name, the flow's corridor id and the
-                    // applier's error. TrimEnd drops the trailing whitespace left when that inner
-                    // error is empty.
-                    if (generalPurposeResult == null ||
-                        !CorridorOdmeApplier.TryBuildRowTotals(
-                            generalPurposeResult,
-                            corridor.Value,
-                            out var gpZoneCoefficients,
-                            out e, false))
-                    {
-                        e = string.Format(
-                            CultureInfo.InvariantCulture,
-                            LocalizeString.Create("corridorodme.generalpurposeresultmissing"),
-                            corridor.Key.Name,
-                            flow.CorridorId,
-                            e).TrimEnd();
-                        return false;
-                    }
-
-                    // Demand adds up per link across all corridors. A missing coefficient or a
-                    // missing link entry reads as 0 through the TryGetValue default. For example,
-                    // link 12 holding 3.5 with a coefficient of 1.5 becomes 5.0. A zone with no
-                    // coefficient still creates the link's entry, at its old value or 0.
-                    foreach (var projectedZone in corridorZones)
-                    {
-                        gpZoneCoefficients.TryGetValue(projectedZone.ZoneId, out var gpCoefficient);
-                        flow.DestinationDemand.TryGetValue(projectedZone.LinkId, out var gpProjected);
-                        flow.DestinationDemand[projectedZone.LinkId] = gpProjected + gpCoefficient;
-                    }
-                }
-
-                // Each flow group is added once, after every corridor has been visited, even if no
-                // corridor added any demand to it.
-                d.Add(flow);
-            }
-
-            return true;
-        }
+{ d = default; e = default; bool __result = default; TryBuildCorridorRowsAside(network, a, b, c, ref d, ref e, ref __result); return __result; }
 
         /// <summary>
         /// First tries the ODME results. It finds the corridor by the zone's parent id and matches
@@ -233,22 +140,7 @@ namespace Views
         /// link id in ascending order.
         /// </summary>
         internal static void AccumulateLinkDemand(List<LinkRecord3> a, IEnumerable<CorridorOdGroup> b)
-        {
-            foreach (var y in b.Where(x => x.avfo()))
-            {
-                var z = a.FirstOrDefault(x => x.LinkId == y.CorridorId);
-                if (z == null)
-                {
-                    z = new LinkRecord3() { LinkId = y.CorridorId };
-                    a.Add(z);
-                }
-
-                z.SetForwardVolume(z.GetForwardVolume() + y.SumDemand());
-                z.GetNodeIds().AddRange(y.alqu.Select(x => x.ZoneId));
-            }
-
-            a.Sort((x, y) => x.LinkId.CompareTo(y.LinkId));
-        }
+{ AccumulateLinkDemandAside(a, b); }
 
         /// <summary>
         /// Builds routes for each flow from the run context's start distance and the flow's demand

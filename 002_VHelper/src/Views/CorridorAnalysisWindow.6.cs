@@ -167,56 +167,10 @@ namespace Views
         /// and blocks lock toggling.
         /// </summary>
         private System.Windows.Controls.DataGridTemplateColumn CreateTemplateColumn(string header, int index)
-        {
-            System.Windows.DataTemplate displayTemplate = GridColumnFactory.ror(index, LocalizedStrings.GetString(1924566194), aldr != null && aldr.IsFrozen() ? LocalizedStrings.GetString(1924460310) : LocalizedStrings.GetString(1924460505), (System.Windows.Data.BindingBase)null);
-            System.Windows.FrameworkElementFactory panel = new System.Windows.FrameworkElementFactory(typeof(System.Windows.Controls.StackPanel));
-            panel.SetValue(System.Windows.Controls.StackPanel.OrientationProperty, System.Windows.Controls.Orientation.Horizontal);
-            panel.SetValue(System.Windows.FrameworkElement.HorizontalAlignmentProperty, System.Windows.HorizontalAlignment.Center);
-            System.Windows.FrameworkElementFactory textBox = new System.Windows.FrameworkElementFactory(typeof(System.Windows.Controls.TextBox));
-            textBox.SetValue(System.Windows.FrameworkElement.WidthProperty, 62d);
-            textBox.SetValue(System.Windows.Controls.TextBox.TextAlignmentProperty, System.Windows.TextAlignment.Right);
-            // A TwoWay binding with LostFocus writes the typed value into the cell view model only
-            // when the box loses focus, not on every keystroke.
-            textBox.SetBinding(System.Windows.Controls.TextBox.TextProperty, new System.Windows.Data.Binding(string.Format(LocalizedStrings.GetString(1924460412), index))
-            {
-                Mode = System.Windows.Data.BindingMode.TwoWay,
-                UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.LostFocus
-            });
-            System.Windows.FrameworkElementFactory lockBox = new System.Windows.FrameworkElementFactory(typeof(System.Windows.Controls.CheckBox));
-            lockBox.SetValue(System.Windows.Controls.ContentControl.ContentProperty, LocalizedStrings.GetString(1924560101));
-            lockBox.SetValue(System.Windows.FrameworkElement.MarginProperty, new System.Windows.Thickness(4d, 0d, 0d, 0d));
-            lockBox.SetValue(System.Windows.FrameworkElement.VerticalAlignmentProperty, System.Windows.VerticalAlignment.Center);
-            lockBox.SetValue(System.Windows.FrameworkElement.ToolTipProperty, LocalizedStrings.GetString(1924460373));
-            // The lock box uses a PropertyChanged trigger, so each click is pushed to the view
-            // model at once.
-            lockBox.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, new System.Windows.Data.Binding(string.Format(LocalizedStrings.GetString(1924460675), index))
-            {
-                Mode = System.Windows.Data.BindingMode.TwoWay,
-                UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged
-            });
-            panel.AppendChild(textBox);
-            panel.AppendChild(lockBox);
-            System.Windows.DataTemplate editingTemplate = new System.Windows.DataTemplate
-            {
-                VisualTree = panel
-            };
-            System.Windows.Controls.DataGridTemplateColumn column = new System.Windows.Controls.DataGridTemplateColumn
-            {
-                Header = header,
-                Width = new System.Windows.Controls.DataGridLength(90d),
-                MinWidth = 80d,
-                CellTemplate = displayTemplate,
-                CellEditingTemplate = editingTemplate,
-                ClipboardContentBinding = GridColumnFactory.ror(index)
-            };
-            return column;
-        }
+{ System.Windows.Controls.DataGridTemplateColumn __result = default; CreateTemplateColumnAside(header, index, ref __result); return __result; }
 
         private System.Windows.Controls.DataGridTemplateColumn CreateTextColumn(string header, int index, string valuePath, string format)
-        {
-            System.Windows.Controls.DataGridTemplateColumn column = GridColumnFactory.ror(header, index, valuePath, format);
-            return column;
-        }
+{ System.Windows.Controls.DataGridTemplateColumn __result = default; CreateTextColumnAside(header, index, valuePath, format, ref __result); return __result; }
 
         /// <summary>
         /// Forwards a demand cell's edited value and lock state into aldr, then recomputes the
@@ -531,22 +485,7 @@ namespace Views
         /// normalization finds nothing.
         /// </summary>
         private bool FindCorridorZone(string label, bool exactMatch, bool excludeClosed, out NetworkElement zone)
-        {
-            CorridorAnalysisWindow.ZoneFilter filter = new CorridorAnalysisWindow.ZoneFilter();
-            filter.amiy = exactMatch;
-            filter.ExcludeClosed = excludeClosed;
-            zone = null;
-            filter.amiz = NormalizeLabel(label);
-            if (string.IsNullOrWhiteSpace(filter.amiz))
-            {
-                return false;
-            }
-            // OrderBy on a bool key puts zones for which PassesStatusFilter returns false ahead of
-            // those returning true; ties are broken by qbd(), and the first zone wins.
-            System.Collections.Generic.IEnumerable<NetworkElement> candidates = CorridorODZones.Where(filter.IsMatchingZone).OrderBy(filter.PassesStatusFilter).ThenBy(cb => cb.qbd());
-            zone = candidates.FirstOrDefault();
-            return zone != null;
-        }
+{ zone = default; bool __result = default; FindCorridorZoneAside(label, exactMatch, excludeClosed, ref zone, ref __result); return __result; }
 
         /// <summary>
         /// Returns a one-element list holding the first plan inside the session's corridor, rebuilt
@@ -649,9 +588,7 @@ namespace Views
         }
 
         internal System.Windows.Window GetResultWindow()
-        {
-            return alce;
-        }
+{ System.Windows.Window __result = default; GetResultWindowAside(ref __result); return __result; }
 
         /// <summary>
         /// Backed by autoRefresh; a real change re-runs ApplyCountDifferences so the map overlay
@@ -686,19 +623,7 @@ namespace Views
                 return Math.Max(0, VHelperFile?.ODMECountDifferenceThresholdPercent ?? 0);
             }
             set
-            {
-                int threshold = Math.Max(0, value);
-                if (VHelperFile == null || VHelperFile.ODMECountDifferenceThresholdPercent == threshold)
-                {
-                    return;
-                }
-                VHelperFile.ODMECountDifferenceThresholdPercent = threshold;
-                // The analysis context is notified only after the new threshold is stored in
-                // VHelperFile.
-                GetAnalysisContext()?.__na306bf8805f1d273fddc2330();
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924461997));
-                ApplyCountDifferences();
-            }
+{ SetODMECountDifferenceThresholdPercentAside(value); }
         }
 
         /// <summary>
@@ -707,53 +632,14 @@ namespace Views
         /// visible, restored from minimized and brought to front.
         /// </summary>
         private void ShowResultWindow(bool detailed)
-        {
-            if (alft)
-            {
-                return;
-            }
-            bool allCorridors = alci;
-            // Because of operator precedence, the detailed suffix is appended only to the
-            // single-corridor title; the all-corridors title is fixed.
-            string title = allCorridors ? LocalizedStrings.GetString(1924462031) : LocalizedStrings.GetString(1924462071) + SelectedCorridor?.Name + (detailed ? LocalizedStrings.GetString(1924462062) : string.Empty);
-            string header = BuildStatusText();
-            if (alce == null)
-            {
-                alce = new ItemListWindow(ResultRecords, detailed, title, header, allCorridors)
-                {
-                    Owner = this
-                };
-                alce.Closed += new EventHandler(OnResultWindowClosed);
-                alce.AddActivatedHandler(OnCorridorSelected);
-            }
-            else
-            {
-                alce.Populate(ResultRecords, detailed, title, header, allCorridors);
-            }
-            if (!alce.IsVisible)
-            {
-                alce.Show();
-            }
-            if (alce.WindowState == System.Windows.WindowState.Minimized)
-            {
-                alce.WindowState = System.Windows.WindowState.Normal;
-            }
-            alce.Activate();
-        }
+{ ShowResultWindowAside(detailed); }
 
         /// <summary>
         /// Detaching both handlers and clearing alce means the next ShowResultWindow call builds a
         /// fresh window.
         /// </summary>
         private void OnResultWindowClosed(object sender, System.EventArgs e)
-        {
-            if (alce != null)
-            {
-                alce.Closed -= new EventHandler(OnResultWindowClosed);
-                alce.RemoveActivatedHandler(OnCorridorSelected);
-            }
-            alce = null;
-        }
+{ OnResultWindowClosedAside(sender, e); }
 
         /// <summary>
         /// Zooms the map to the one link or connector named by the activated comparison. It stops
@@ -761,72 +647,14 @@ namespace Views
         /// finite. The status text lists the ids it used.
         /// </summary>
         private void OnCorridorSelected(CountComparison2 comparison)
-        {
-            VHelper.VISSIMNetwork network = GetNetwork();
-            if (comparison == null || network == null)
-            {
-                return;
-            }
-            if (!network.LinkConnectorsDict.ContainsKey(comparison.GetElementId()))
-            {
-                return;
-            }
-            System.Collections.Generic.List<long> ids = new System.Collections.Generic.List<long>
-            {
-                comparison.GetElementId()
-            };
-            FitMetrics bounds = RoadGeometry.GetRoadsBounds(network, ids);
-            if (bounds == null || !RoadGeometry.IsBoundsFinite(bounds))
-            {
-                return;
-            }
-            // The context method is called once with no arguments and then once with the bounds,
-            // in that order.
-            GetAnalysisContext().__n00a3b1e79256a6fb87324742();
-            GetAnalysisContext().ShowArea(bounds);
-            WindowStatus = LocalizedStrings.GetString(1924437046) + string.Join(LocalizedStrings.GetString(1924542309), ids) + LocalizedStrings.GetString(1924545334);
-        }
+{ OnCorridorSelectedAside(comparison); }
 
         /// <summary>
         /// Reapplies the current threshold to every comparison, then rebuilds the corridor
         /// summaries and the result window header. With no records, nothing is recomputed.
         /// </summary>
         private void ApplyCountDifferences()
-        {
-            if (ResultRecords == null)
-            {
-                if (!autoRefresh)
-                {
-                    GetAnalysisContext()?.ShowSource((NetworkSource)null);
-                }
-                return;
-            }
-            foreach (CountComparison2 comparison in ResultRecords)
-            {
-                comparison.RefreshThreshold(ODMECountDifferenceThresholdPercent);
-            }
-            RebuildCorridorSummaries();
-            alce?.SetHeaderText(BuildStatusText());
-            // Only comparisons for which lnd() is true go onto the map. This requires the display
-            // flag, a selected corridor, a loaded file and a network; otherwise the overlay is
-            // cleared by passing null, except when the network is missing, which simply returns.
-            if (autoRefresh && SelectedCorridor != null && VHelperFile != null)
-            {
-                VHelper.VISSIMNetwork network = GetNetwork();
-                if (network == null)
-                {
-                    return;
-                }
-                NetworkSource source = new NetworkSource();
-                source.SetNetwork(network);
-                source.SetItems(System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(ResultRecords, cb => cb.lnd())));
-                GetAnalysisContext().ShowSource(source);
-            }
-            else
-            {
-                GetAnalysisContext()?.ShowSource((NetworkSource)null);
-            }
-        }
+{ ApplyCountDifferencesAside(); }
 
         /// <summary>
         /// Builds the multi-line status text: the record count, the count for which lnd() is true,
@@ -834,42 +662,7 @@ namespace Views
         /// culture. Extra lines are added depending on whether results cover all corridors (alci).
         /// </summary>
         private string BuildStatusText()
-        {
-            int total = ResultRecords != null ? ResultRecords.Count : 0;
-            int flagged = ResultRecords != null ? System.Linq.Enumerable.Count(ResultRecords, cb => cb.lnd()) : 0;
-            string corridorText;
-            if (!alci)
-            {
-                corridorText = SelectedCorridor?.Name ?? string.Empty;
-            }
-            else
-            {
-                // When more than one corridor is involved, the count sits between two strings; a
-                // count of exactly 1 uses a single fixed string.
-                corridorText = corridorCount == 1 ? LocalizedStrings.GetString(1924461828) : LocalizedStrings.GetString(1924416722) + System.Convert.ToString(corridorCount) + LocalizedStrings.GetString(1924461845);
-            }
-            // Without a file, both times fall back to 0 and GetEndTime is not called.
-            int startTime = VHelperFile?.WorkingPeriodStartTime ?? 0;
-            int endTime = VHelperFile != null ? GetEndTime() : 0;
-            string text = string.Format(System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924461943), corridorText, startTime, endTime, total, flagged, ODMECountDifferenceThresholdPercent);
-            if (alci)
-            {
-                string selection = BuildSelectedCorridorsText();
-                if (selection.Length > 0)
-                {
-                    text = text + System.Environment.NewLine + selection;
-                }
-            }
-            if (alci && alck.Count > 0)
-            {
-                text = text + System.Environment.NewLine + LocalizedStrings.GetString(1924461891) + string.Join(LocalizedStrings.GetString(1924560001), alck);
-            }
-            if (!alci && !string.IsNullOrEmpty(customStatus))
-            {
-                text = text + System.Environment.NewLine + customStatus;
-            }
-            return text;
-        }
+{ string __result = default; BuildStatusTextAside(ref __result); return __result; }
 
         /// <summary>
         /// Sets up the state object for the asynchronous run and returns the task of its builder.
@@ -912,27 +705,7 @@ namespace Views
         /// corridor label has no leading string.
         /// </summary>
         internal string BuildSummaryText()
-        {
-            if (!alci || ResultRecords == null)
-            {
-                return string.Empty;
-            }
-            int visible = System.Linq.Enumerable.Count(ResultRecords, cb => cb.lne());
-            string corridorText = corridorCount == 1 ? LocalizedStrings.GetString(1924461828) : System.Convert.ToString(corridorCount) + LocalizedStrings.GetString(1924461845);
-            string text = string.Format(System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924462270), ResultRecords.Count, corridorText, VHelperFile?.WorkingPeriodStartTime ?? 0, GetEndTime(), visible, ODMECountDifferenceThresholdPercent);
-            string selection = BuildSelectedCorridorsText();
-            if (selection.Length > 0)
-            {
-                text = text + LocalizedStrings.GetString(1924540373) + selection;
-            }
-            if (alck.Count > 0)
-            {
-                // Trailing periods are trimmed from the joined alck entries before the closing
-                // string is added.
-                text = text + LocalizedStrings.GetString(1924462304) + string.Join(LocalizedStrings.GetString(1924560001), alck).TrimEnd('.') + LocalizedStrings.GetString(1924545334);
-            }
-            return text;
-        }
+{ string __result = default; BuildSummaryTextAside(ref __result); return __result; }
 
         /// <summary>
         /// Lists the comparisons for which lng() returns false, naming at most the first three
@@ -941,21 +714,7 @@ namespace Views
         /// marker. A null ResultRecords counts as empty.
         /// </summary>
         private string BuildSelectedCorridorsText()
-        {
-            System.Collections.Generic.List<CountComparison2> hidden = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(ResultRecords ?? new System.Collections.Generic.List<CountComparison2>(), cb => !cb.lng()));
-            string text = string.Empty;
-            if (hidden.Count > 0)
-            {
-                text = string.Format(System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924462302), hidden.Count, hidden.Count == 1 ? LocalizedStrings.GetString(1924572632) : LocalizedStrings.GetString(1924633740), string.Join(LocalizedStrings.GetString(1924560001), System.Linq.Enumerable.Select(System.Linq.Enumerable.Take(hidden, 3), cb => cb.qhn())), hidden.Count > 3 ? LocalizedStrings.GetString(1924577681) : string.Empty);
-            }
-            // When alcl is set, another string is appended and the result is trimmed, so the text
-            // can be non-empty even with zero entries.
-            if (alcl)
-            {
-                text = (text + LocalizedStrings.GetString(1924462197)).Trim();
-            }
-            return text;
-        }
+{ string __result = default; BuildSelectedCorridorsTextAside(ref __result); return __result; }
 
         /// <summary>
         /// Cuts the name at the first ordinal occurrence of the separator string; for example, a
@@ -992,17 +751,7 @@ namespace Views
         /// result window fires OnResultWindowClosed, which detaches its handlers and clears alce.
         /// </summary>
         private void ResetResults()
-        {
-            ResultRecords = null;
-            alci = false;
-            alck = new System.Collections.Generic.List<string>();
-            customStatus = null;
-            GetAnalysisContext()?.ShowSource((NetworkSource)null);
-            if (alce != null)
-            {
-                alce.Close();
-            }
-        }
+{ ResetResultsAside(); }
 
         /// <summary>
         /// Turns the map display off by writing autoRefresh directly, which skips the property
@@ -1022,10 +771,6 @@ namespace Views
         /// Runs ApplyDemandRoles, then alll(false), then RebuildRuleList, in that order.
         /// </summary>
         private void RefreshAllCorridors()
-        {
-            ApplyDemandRoles();
-            alll(false);
-            RebuildRuleList();
-        }
+{ RefreshAllCorridorsAside(); }
     }
 }

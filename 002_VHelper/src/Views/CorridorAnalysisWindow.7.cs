@@ -192,61 +192,14 @@ namespace Views
         /// </summary>
         private void StoreOdmeResult(IList<string> zoneIds, double[,] values, double[] rowTargets, double[] columnTargets,
             bool converged, int iterations, double maximumRowError, double maximumColumnError, double maximumRelativeError, string status)
-        {
-            // Missing inputs make this a silent no-op, but a corridor mismatch, a size mismatch or
-            // an unknown zone throws before anything is stored.
-            if (VHelperFile == null || SelectedCorridor == null || zoneIds == null || values == null ||
-                rowTargets == null || columnTargets == null) return;
-            // Refuses to store while a different arterial corridor is active, so a run cannot be
-            // filed under the wrong corridor.
-            if (activeArterialCorridor != null && !ReferenceEquals(activeArterialCorridor, SelectedCorridor))
-                throw new InvalidOperationException(LocalizedStrings.GetString(1924463739) + (activeArterialCorridor.Name ?? LocalizedStrings.GetString(1924464051)) + LocalizedStrings.GetString(1924464040));
-            var size = zoneIds.Count;
-            if (values.GetLength(0) != size || values.GetLength(1) != size || rowTargets.Length != size || columnTargets.Length != size)
-                throw new InvalidOperationException(LocalizedStrings.GetString(1924464103));
-            var record = new CorridorODMEResultRecord
-            {
-                CorridorId = SelectedCorridor.Id, CorridorName = SelectedCorridor.Name ?? string.Empty,
-                DemandClass = SelectedCorridorDemandClass, StartTime = VHelperFile.WorkingPeriodStartTime, EndTime = GetEndTime(),
-                VehicleClassId = SelectedVehicleClass?.ID ?? 0, VehicleClassName = SelectedVehicleClass?.Name ?? string.Empty,
-                EstimatedAtUtc = DateTime.UtcNow, NetworkDefinitionSignature = BuildCorridorKey(), ArterialSourceSignature = IsArterialCorridor ? albm : null,
-                ODPairRuleSignature = DescribeTypedTargets(SelectedCorridorDemandClass, VHelperFile.WorkingPeriodStartTime),
-                Converged = converged, Iterations = iterations,
-                MaximumRowError = maximumRowError, MaximumColumnError = maximumColumnError, MaximumRelativeError = maximumRelativeError,
-                Status = status ?? string.Empty, ZoneIds = zoneIds.ToList(), RowTargets = rowTargets.ToList(), ColumnTargets = columnTargets.ToList(),
-            };
-            // Maps zone keys to zones case-insensitively; when keys collide, the first zone wins.
-            var byKey = GetZonesForDemandClass(SelectedCorridorDemandClass, false)
-                .GroupBy(z => CorridorRuleLookup.ZoneKeyOf(z), StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
-            foreach (var id in zoneIds)
-            {
-                // Every zone ID must resolve to a named zone. One missing name aborts the save
-                // even though the record is already built.
-                if (!byKey.TryGetValue(id, out var zone) || string.IsNullOrWhiteSpace(zone.GetName())) throw new InvalidOperationException(LocalizedStrings.GetString(1924463916));
-                record.ZoneKeys.Add(zone.GetName()); record.StreetLightZoneIdsAtRun.Add(zone.StreetLightZoneId ?? string.Empty);
-            }
-            // The fingerprint is built from the zone names, sorted, so it does not depend on the
-            // order of zoneIds.
-            record.ZoneSetFingerprint = CorridorZoneUtils.JoinSortedKeys(record.ZoneKeys);
-            // The matrix is flattened row by row: for size 3, the cell [1,2] lands at index 1*3+2
-            // = 5.
-            for (var row = 0; row < size; row++) for (var column = 0; column < size; column++) record.Values.Add(values[row, column]);
-            // The in-memory upsert happens first. A database failure is logged and shown as a
-            // warning, but the in-memory record is kept.
-            VHelperFile.UpsertCorridorODMEResult(record);
-            try { NetworkStore.SaveCorridorOdmeResult(GetNetworkSession().GetDatabasePath(), record); }
-            catch (HelperException ex) { AppUtilities.Log.Error(ex, LocalizedStrings.GetString(1924463983)); System.Windows.MessageBox.Show(this, ex.Message, LocalizedStrings.GetString(1924432644), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning); }
-        }
+{ StoreOdmeResultAside(zoneIds, values, rowTargets, columnTargets, converged, iterations, maximumRowError, maximumColumnError, maximumRelativeError, status); }
 
         /// <summary>
         /// Returns false after logging and showing the error, so callers can stop before making
         /// further changes.
         /// </summary>
         private bool TryPersistStartTime(int? startTime, string title)
-        {
-            try { NetworkStore.SaveStartTime(GetNetworkSession().GetDatabasePath(), startTime); return true; }
-            catch (HelperException ex) { AppUtilities.Log.Error(ex, LocalizedStrings.GetString(1924463946)); System.Windows.MessageBox.Show(this, ex.Message, title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error); return false; }
-        }
+{ bool __result = default; TryPersistStartTimeAside(startTime, title, ref __result); return __result; }
 
         /// <summary>
         /// Shows the stored result for the current selection, or a status explaining why none is

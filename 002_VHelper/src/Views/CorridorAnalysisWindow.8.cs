@@ -60,70 +60,10 @@ namespace Views
 		/// place.
 		/// </summary>
 		private void RemoveOdPairRules(bool keepResults)
-		{
-			bool flag = this.SelectedCorridor?.ODPairRules == null || this.EnsureCorridorsEditable();
-			if (!flag)
-			{
-				int num = this.SelectedCorridor.ODPairRules.RemoveAll(new Predicate<CorridorODPairRule>(this.alli));
-				bool flag2 = num > 0;
-				if (flag2)
-				{
-					this.RefreshAfterRuleChange(keepResults);
-				}
-			}
-		}
+{ RemoveOdPairRulesAside(keepResults); }
 
 		private void ApplyOdPairRule(CorridorODPairRuleMode mode, double fixedValue, bool keepResults)
-		{
-			// EnsureCorridorsEditable returns true when edits are blocked, so true here means
-			// stop.
-			bool flag = this.SelectedCorridor == null || this.EnsureCorridorsEditable();
-			if (!flag)
-			{
-				List<NetworkElement> list = this.GetDisplayZones(false);
-				// The pair is the first origin zone and the first destination zone among the zones
-				// shown for the current demand class. Any further matches are ignored.
-				NetworkElement ozone = Enumerable.FirstOrDefault<NetworkElement>(list, new Func<NetworkElement, bool>(this.IsOriginZone));
-				NetworkElement ozone2 = Enumerable.FirstOrDefault<NetworkElement>(list, new Func<NetworkElement, bool>(this.IsDestinationZone));
-				// Both zones must exist and must accept their role, and they must have different
-				// ZoneIds. A zone paired with itself gets the same notice as a missing zone.
-				bool flag2 = ozone == null || ozone2 == null || !ozone.AcceptsOrigin() || !ozone2.AcceptsDestination() || ozone.ZoneId == ozone2.ZoneId;
-				if (flag2)
-				{
-					MessageBox.Show(this, RuntimeGuard.Lookup(1924451968), RuntimeGuard.Lookup(1924451988), MessageBoxButton.OK, MessageBoxImage.Asterisk);
-				}
-				else
-				{
-					// Reachability is checked only for fixed values. An exclusion can be placed on
-					// a pair that has no path.
-					bool flag3 = mode == CorridorODPairRuleMode.FixedValue && !this.IsZonePairReachable(ozone, ozone2);
-					if (flag3)
-					{
-						MessageBox.Show(this, RuntimeGuard.Lookup(1924452050), RuntimeGuard.Lookup(1924451988), MessageBoxButton.OK, MessageBoxImage.Exclamation);
-					}
-					else
-					{
-						bool flag4 = this.SelectedCorridor.ODPairRules == null;
-						if (flag4)
-						{
-							this.SelectedCorridor.ODPairRules = new List<CorridorODPairRule>();
-						}
-						// Any earlier rules matched by allj are removed before the new one is
-						// added, so reapplying replaces rather than stacks.
-						this.SelectedCorridor.ODPairRules.RemoveAll(new Predicate<CorridorODPairRule>(this.allj));
-						this.SelectedCorridor.ODPairRules.Add(new CorridorODPairRule
-						{
-							DemandClass = this.SelectedCorridorDemandClass,
-							OriginZoneKey = this.fileNameFilter,
-							DestinationZoneKey = this.destinationZoneKey,
-							Mode = mode,
-							FixedValue = ((mode == CorridorODPairRuleMode.FixedValue) ? fixedValue : 0.0)
-						});
-						this.RefreshAfterRuleChange(keepResults);
-					}
-				}
-			}
-		}
+{ ApplyOdPairRuleAside(mode, fixedValue, keepResults); }
 
 		/// <summary>
 		/// Shared tail for every rule change. It first clears the result matrix unless keepResults
@@ -179,35 +119,7 @@ namespace Views
 		}
 
 		private void UpdateZoneValueCache(IEnumerable<NetworkElement> zones)
-		{
-			// Missing corridor, file or zones drops the cache rather than leaving old values
-			// tagged as current.
-			bool flag = this.SelectedCorridor == null || this.VHelperFile == null || zones == null;
-			if (flag)
-			{
-				this.ClearZoneCache();
-			}
-			else
-			{
-				// Keys are built from zones where atbj() is true, grouped by GetZoneKey with
-				// ordinal comparison, so duplicate keys collapse into one entry. Each key's value
-				// is the GetStartIndex of the first internal-transfer zone in its group, with null
-				// read as 0. A group with no internal-transfer zone gets 0, because FirstOrDefault
-				// of double yields 0.
-				this.aldw = Enumerable.ToDictionary<IGrouping<string, NetworkElement>, string, double>(Enumerable.GroupBy<NetworkElement, string>(Enumerable.Where<NetworkElement>(zones, (NetworkElement zone) => zone.atbj()), new Func<NetworkElement, string>(CorridorAnalysisWindow.GetZoneKey), StringComparer.Ordinal), (IGrouping<string, NetworkElement> group) => group.Key, delegate(IGrouping<string, NetworkElement> group)
-				{
-					IEnumerable<NetworkElement> source = from zone in @group
-					where zone.IsInternalTransfer()
-					select zone;
-					return Enumerable.FirstOrDefault<double>(from zone in source
-					select zone.GetStartIndex() ?? 0.0);
-				});
-				// The corridor Id and period are recorded after the dictionary is built.
-				// IsZoneCacheValid checks these two values against the current state.
-				this.aldx = new int?(this.SelectedCorridor.Id);
-				this.aldy = new int?(this.VHelperFile.WorkingPeriodStartTime);
-			}
-		}
+{ UpdateZoneValueCacheAside(zones); }
 
 		private void RefreshZoneGrid()
 		{
@@ -240,187 +152,7 @@ namespace Views
 		/// except for a new invalid-error message.
 		/// </summary>
 		internal bool LoadCorridorZones(bool showMessageWhenFail)
-		{
-			VISSIMNetwork vissimnetwork = this.GetNetwork();
-			bool flag = vissimnetwork == null;
-			bool flag2;
-			if (flag)
-			{
-				this.ResetCorridorZones();
-				if (showMessageWhenFail)
-				{
-					this.GetOrCreateCommand().LogWarning(RuntimeGuard.Lookup(1924404506));
-				}
-				flag2 = false;
-			}
-			else
-			{
-				// The explicitly selected corridor takes precedence, and the file's selected
-				// freeway corridor is the fallback.
-				FreewayCorridorDefinition selectedCorridor = this.SelectedCorridor;
-				if (selectedCorridor == null)
-				{
-					VHelperFile vhelperFile = this.VHelperFile;
-					selectedCorridor = ((vhelperFile != null) ? vhelperFile.GetSelectedFreewayCorridor() : null);
-				}
-				FreewayCorridorDefinition freewayCorridorDefinition = selectedCorridor;
-				bool flag3 = freewayCorridorDefinition == null;
-				if (flag3)
-				{
-					this.ResetCorridorZones();
-					if (showMessageWhenFail)
-					{
-						this.ShowAnalysisWarning();
-					}
-					flag2 = false;
-				}
-				else
-				{
-					bool flag4 = freewayCorridorDefinition.CorridorType == CorridorType.Arterial;
-					if (flag4)
-					{
-						bool result;
-						try
-						{
-							List<NetworkElement> list = this.PrepareNetworkData();
-							this.CorridorODZones.Clear();
-							foreach (NetworkElement item in list)
-							{
-								this.CorridorODZones.Add(item);
-							}
-							CorridorAnalyzer networkManager = this.CreateOdmeRunner();
-							HashSet<long> hashSet = networkManager.ArterialNodeIds();
-							// The string returned by rpa serves as a key for the cached subgraph
-							// in albo. That subgraph is rebuilt only when there is none yet, when
-							// the key differs from albn, or when the network object has changed.
-							string text = networkManager.rpa(list, this.albh, hashSet);
-							bool flag5 = this.albo == null || this.albn != text || this.vissimNetwork != vissimnetwork;
-							if (flag5)
-							{
-								this.albo = new NetworkGraphBuilder(vissimnetwork).BuildSubgraph(list, this.GetCorridorRoadIds(), this.albh, hashSet);
-								this.albn = text;
-								this.vissimNetwork = vissimnetwork;
-							}
-							// Arterial corridors use the cached subgraph as the pair filter that
-							// IsOdPairAllowed passes on.
-							this.alee = this.albo;
-							this.RefreshZoneResults();
-							this.ReapplyOdmeResults();
-							// Saved results are not restored while an ODME run is active, so a
-							// running estimation is not overwritten.
-							bool flag6 = !this.IsODMERunning;
-							if (flag6)
-							{
-								this.RestoreResultsForCorridor();
-							}
-							this.UpdateRunButtonState();
-							result = list.Count > 0;
-						}
-						catch (Exception ex)
-						{
-							AppUtilities.Log.Warn(ex, RuntimeGuard.Lookup(1924451917));
-							this.ResetCorridorZones();
-							this.alee = null;
-							this.WindowStatus = ex.Message;
-							bool flag7 = showMessageWhenFail;
-							if (flag7)
-							{
-								MessageBox.Show(this, ex.Message, RuntimeGuard.Lookup(1924452242));
-							}
-							result = false;
-						}
-						return result;
-					}
-					// Freeway corridors need a general-purpose path, and without one no zones are
-					// loaded.
-					bool flag8 = freewayCorridorDefinition.GetGeneralPurposePath() == null;
-					if (flag8)
-					{
-						this.ResetCorridorZones();
-						bool flag9 = showMessageWhenFail;
-						if (flag9)
-						{
-							MessageBox.Show(this, RuntimeGuard.Lookup(1924452234), RuntimeGuard.Lookup(1924452288), MessageBoxButton.OK, MessageBoxImage.Asterisk);
-						}
-						flag2 = false;
-					}
-					else
-					{
-						ContextSnapshot freewayODZoneRulebook = FratarRunner.gtp(vissimnetwork, this.VHelperFile, freewayCorridorDefinition);
-						bool flag10 = freewayODZoneRulebook.GetError() != null;
-						if (flag10)
-						{
-							Exception exception = freewayODZoneRulebook.GetError();
-							AppUtilities.Log.Warn(exception, RuntimeGuard.Lookup(1924452153));
-							this.ResetCorridorZones();
-							bool flag11 = showMessageWhenFail;
-							if (flag11)
-							{
-								MessageBox.Show(this, exception.Message, RuntimeGuard.Lookup(1924452217), MessageBoxButton.OK, MessageBoxImage.Exclamation);
-							}
-							flag2 = false;
-						}
-						else
-						{
-							bool flag12 = freewayODZoneRulebook.GetInvalidError() != null;
-							if (flag12)
-							{
-								InvalidOperationException ex2 = freewayODZoneRulebook.GetInvalidError();
-								AppUtilities.Log.Warn(ex2, RuntimeGuard.Lookup(1924452184));
-								this.ResetCorridorZones();
-								this.alee = null;
-								// The invalid-error dialog appears when showMessageWhenFail is set or
-								// when the message differs from the last one. Silent reloads
-								// therefore do not repeat the same dialog.
-								bool flag13 = showMessageWhenFail || !string.Equals(this.lastErrorMessage, ex2.Message, StringComparison.Ordinal);
-								if (flag13)
-								{
-									MessageBox.Show(this, ex2.Message, RuntimeGuard.Lookup(1924452536), MessageBoxButton.OK, MessageBoxImage.Exclamation);
-								}
-								this.lastErrorMessage = ex2.Message;
-								flag2 = false;
-							}
-							else
-							{
-								// A successful load forgets the last invalid-error message, so the
-								// same error shows again if it recurs later.
-								this.lastErrorMessage = null;
-								List<NetworkElement> list2 = freewayODZoneRulebook.GetItems();
-								this.CorridorODZones.Clear();
-								foreach (NetworkElement item2 in list2)
-								{
-									this.CorridorODZones.Add(item2);
-								}
-								this.alee = freewayODZoneRulebook.GetFilter();
-								// A pending error only warns. The zones and filter just loaded are
-								// kept and processing continues.
-								bool flag14 = freewayODZoneRulebook.GetPendingError() != null;
-								if (flag14)
-								{
-									Exception exception2 = freewayODZoneRulebook.GetPendingError();
-									AppUtilities.Log.Warn(exception2, RuntimeGuard.Lookup(1924452504));
-									bool flag15 = showMessageWhenFail;
-									if (flag15)
-									{
-										MessageBox.Show(this, exception2.Message, RuntimeGuard.Lookup(1924452561), MessageBoxButton.OK, MessageBoxImage.Exclamation);
-									}
-								}
-								this.RefreshGeneralPurposeZones();
-								this.UpdateZoneStatus();
-								bool flag16 = !this.IsODMERunning;
-								if (flag16)
-								{
-									this.RestoreResultsForCorridor();
-								}
-								this.UpdateRunButtonState();
-								flag2 = (list2.Count > 0);
-							}
-						}
-					}
-				}
-			}
-			return flag2;
-		}
+{ bool __result = default; LoadCorridorZonesAside(showMessageWhenFail, ref __result); return __result; }
 
 		/// <summary>
 		/// Clears the zones together with everything derived from them: the pair filter, aldu/aldv
@@ -439,59 +171,7 @@ namespace Views
 		}
 
 		private void UpdateZoneStatus()
-		{
-			// With no file loaded, period 0 is passed for the signal warning.
-			this.CorridorODZoneHourWarning = DemandFlowHelper.BuildSignalWarning(this.GetDisplayZones(true), (this.VHelperFile != null) ? this.VHelperFile.WorkingPeriodStartTime : 0);
-			bool flag = this.IsArterialCorridor && this.CorridorODZones.Count > 0;
-			if (flag)
-			{
-				// Arterial corridors with zones show albf when it is set, and a default message
-				// otherwise.
-				this.CorridorODZoneMappingStatus = this.albf ?? RuntimeGuard.Lookup(1924452415);
-			}
-			else
-			{
-				bool flag2 = this.CorridorODZones.Count == 0;
-				if (flag2)
-				{
-					this.CorridorODZoneMappingStatus = RuntimeGuard.Lookup(1924452449);
-				}
-				else
-				{
-					int num = Enumerable.Count<NetworkElement>(this.CorridorODZones, (NetworkElement zone) => zone.IsInternalTransfer());
-					int num2 = Enumerable.Count<NetworkElement>(this.CorridorODZones, (NetworkElement zone) => zone.atbj());
-					List<NetworkElement> list = this.GetSortedDisplayZones();
-					string text = this.BuildZoneCountSummary();
-					// Three message shapes are possible. There is one when no zone is an internal
-					// transfer, and one when every zone is an internal transfer, because the
-					// sorted non-internal list is empty. Otherwise all counts are shown, for
-					// example 10 non-internal, 4 internal and 9 with atbj().
-					bool flag3 = num == 0;
-					if (flag3)
-					{
-						this.CorridorODZoneMappingStatus = string.Format(RuntimeGuard.Lookup(1924452797), num2, text);
-					}
-					else
-					{
-						bool flag4 = list.Count == 0;
-						if (flag4)
-						{
-							this.CorridorODZoneMappingStatus = string.Format(RuntimeGuard.Lookup(1924452806), num, num2, text);
-						}
-						else
-						{
-							this.CorridorODZoneMappingStatus = string.Format(RuntimeGuard.Lookup(1924452676), new object[]
-							{
-								list.Count,
-								num,
-								num2,
-								text
-							});
-						}
-					}
-				}
-			}
-		}
+{ UpdateZoneStatusAside(); }
 
 		/// <summary>
 		/// Non-internal-transfer zones ordered by ZoneId. Only its Count is used in this window's
@@ -758,12 +438,7 @@ namespace Views
 		/// predicate that would match everything.
 		/// </summary>
 		private void ApplySearchFilter()
-		{
-			this.OdZoneGrid.UnselectAll();
-			this.aleo = this.SearchTextBox.Text.Trim();
-			this.alen.View.Filter = (string.IsNullOrEmpty(this.aleo) ? null : new Predicate<object>(this.alli));
-			this.UpdateSummaryText();
-		}
+{ ApplySearchFilterAside(); }
 
 		private static bool MatchesSearchTerms(NetworkElement zone, string terms)
 		{
@@ -815,50 +490,7 @@ namespace Views
 		}
 
 		private void UpdateSummaryText()
-		{
-			bool flag = this.CorridorODZones == null;
-			if (!flag)
-			{
-				bool flag2 = this.alir != null;
-				if (flag2)
-				{
-					// The visible count comes from the filtered view and the total from the full
-					// list. For example, searching might show "3 of 40", while no search shows the
-					// total with a singular or plural word.
-					int num = Enumerable.Count<object>(Enumerable.Cast<object>(this.CorridorODZonesView));
-					int num2 = this.CorridorODZones.Count;
-					this.alir.Text = (string.IsNullOrEmpty(this.aleo) ? string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924547729), num2, (num2 == 1) ? RuntimeGuard.Lookup(1924653802) : RuntimeGuard.Lookup(1924453592)) : string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924453605), num, num2));
-				}
-				bool flag3 = this.alit == null;
-				if (!flag3)
-				{
-					List<NetworkElement> source = Enumerable.ToList<NetworkElement>(Enumerable.Where<NetworkElement>(this.CorridorODZones, (NetworkElement zone) => !zone.IsInternalTransfer()));
-					// Sums GetStartIndex over non-internal zones, split by whether atbj() is true.
-					// The two sums are shown side by side together with their difference.
-					double num3 = CorridorReport.SumWhere(source, (NetworkElement zone) => zone.atbj(), (NetworkElement zone) => zone.GetStartIndex());
-					double num4 = CorridorReport.SumWhere(source, (NetworkElement zone) => !zone.atbj(), (NetworkElement zone) => zone.GetStartIndex());
-					List<string> list = new List<string>
-					{
-						CorridorAnalysisWindow.FormatSummaryLine(RuntimeGuard.Lookup(1924572630), num3, num4)
-					};
-					// The general-purpose and HOT lines are added only for arterial corridors that
-					// have express-lane links.
-					bool flag4 = this.SelectedCorridor != null && this.SelectedCorridor.CorridorType == CorridorType.Arterial && this.GetCorridorNodeIds().Count > 0;
-					if (flag4)
-					{
-						List<NetworkElement> source2 = this.GetZonesForDemandClass(CorridorDemandClass.GeneralPurpose, true);
-						double num5 = CorridorReport.SumWhere(source2, (NetworkElement zone) => zone.atbj(), (NetworkElement zone) => zone.atbh());
-						double num6 = CorridorReport.SumWhere(source2, (NetworkElement zone) => !zone.atbj(), (NetworkElement zone) => zone.atbh());
-						List<NetworkElement> list2 = Enumerable.ToList<NetworkElement>(Enumerable.Where<NetworkElement>(this.GetZonesForDemandClass(CorridorDemandClass.HOT, true), (NetworkElement zone) => zone.atbj()));
-						double num7 = CorridorReport.SumWhere(list2, (NetworkElement zone) => zone.atbj(), (NetworkElement zone) => zone.atbh());
-						double num8 = CorridorReport.SumWhere(list2, (NetworkElement zone) => !zone.atbj(), (NetworkElement zone) => zone.atbh());
-						list.Add(CorridorAnalysisWindow.FormatSummaryLine(RuntimeGuard.Lookup(1924554413), num5, num6));
-						list.Add(CorridorAnalysisWindow.FormatSummaryLine(RuntimeGuard.Lookup(1924554388), num7, num8));
-					}
-					this.alit.Text = string.Join(Environment.NewLine, list);
-				}
-			}
-		}
+{ UpdateSummaryTextAside(); }
 
 		/// <summary>
 		/// The fourth value is first minus second. For example, 120 and 80 give 40, and a negative
@@ -877,25 +509,7 @@ namespace Views
 		}
 
 		private void OnZoneActionClicked(object sender, RoutedEventArgs e)
-		{
-			FrameworkElement frameworkElement = sender as FrameworkElement;
-			NetworkElement zone = frameworkElement?.DataContext as NetworkElement;
-			bool flag = zone == null;
-			if (!flag)
-			{
-				// A null analysis context counts as false, so the click falls through to
-				// AddZoneToCorridor.
-				bool flag2 = this.GetAnalysisContext()?.__nc72510b94307cb70d1f8a8ac() == true;
-				if (flag2)
-				{
-					this.HighlightZone(zone);
-				}
-				else
-				{
-					this.AddZoneToCorridor(zone);
-				}
-			}
-		}
+{ OnZoneActionClickedAside(sender, e); }
 
 		private void OnZoneIncludedChanged(object sender, RoutedEventArgs e)
 		{
@@ -926,43 +540,7 @@ namespace Views
 		}
 
 		private bool AddZoneToCorridor(NetworkElement zone)
-		{
-			VISSIMNetwork vissimnetwork = this.GetNetwork();
-			bool flag = vissimnetwork == null;
-			bool result;
-			if (flag)
-			{
-				this.GetOrCreateCommand().LogWarning(RuntimeGuard.Lookup(1924404506));
-				result = false;
-			}
-			else
-			{
-				LinkModel link;
-				// The zone must resolve to a link road. Otherwise the status names the connector
-				// link Id and the zone Id, and false is returned.
-				bool flag2 = !CorridorAnalysisWindow.TryGetLinkRoad(vissimnetwork, zone, out link);
-				if (flag2)
-				{
-					this.WindowStatus = string.Concat(new string[]
-					{
-						RuntimeGuard.Lookup(1924453796),
-						CorridorZoneBuilder.GetConnectorLinkId(zone).ToString(),
-						RuntimeGuard.Lookup(1924453763),
-						zone.ZoneId.ToString(),
-						RuntimeGuard.Lookup(1924545334)
-					});
-					result = false;
-				}
-				else
-				{
-					this.GetAnalysisContext().__n00a3b1e79256a6fb87324742();
-					this.GetAnalysisContext().ShowArea(link.GetExtent());
-					this.WindowStatus = RuntimeGuard.Lookup(1924453862) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453824);
-					result = true;
-				}
-			}
-			return result;
-		}
+{ bool __result = default; AddZoneToCorridorAside(zone, ref __result); return __result; }
 
 		/// <summary>
 		/// Looks for the zone's visual first. If it is not found, the diagram is rendered once and
@@ -970,43 +548,7 @@ namespace Views
 		/// render returns false without changing the status.
 		/// </summary>
 		private bool HighlightZone(NetworkElement zone)
-		{
-			System.Windows.Media.DrawingVisual drawingVisual;
-			bool flag = !this.FindZoneVisual(zone, out drawingVisual);
-			bool result;
-			if (flag)
-			{
-				bool flag2 = !this.ShowZoneOnStickDiagram(zone);
-				if (flag2)
-				{
-					result = false;
-				}
-				else
-				{
-					bool flag3 = !this.FindZoneVisual(zone, out drawingVisual);
-					if (flag3)
-					{
-						this.WindowStatus = RuntimeGuard.Lookup(1924453681) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453662);
-						result = false;
-					}
-					else
-					{
-						this.GetAnalysisContext().__nc72510b94307cb70d1f8a8ac();
-						this.ZoomToVisual(drawingVisual);
-						this.WindowStatus = RuntimeGuard.Lookup(1924453862) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453733);
-						result = true;
-					}
-				}
-			}
-			else
-			{
-				this.GetAnalysisContext().__nc72510b94307cb70d1f8a8ac();
-				this.ZoomToVisual(drawingVisual);
-				this.WindowStatus = RuntimeGuard.Lookup(1924453862) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453733);
-				result = true;
-			}
-			return result;
-		}
+{ bool __result = default; HighlightZoneAside(zone, ref __result); return __result; }
 
 		private bool ShowZoneOnStickDiagram(NetworkElement zone)
 		{

@@ -236,40 +236,7 @@ namespace Views
         /// matrix once. With no snapshot the lists end up empty and both selections become null.
         /// </summary>
         public void LoadStreetLightOdData()
-        {
-            Snapshot streetLightOdData = VHelperFile?.StreetLightODData;
-            System.Collections.Generic.List<ReportRow> detectors = streetLightOdData == null
-                ? new System.Collections.Generic.List<ReportRow>()
-                : streetLightOdData.GetLanes().Where(DelegateCache.PredicateHost.IsUsableRow).ToList();
-            // While this flag is set, the day setters do not rebuild the matrix. Otherwise each
-            // list change or selection change below would trigger its own rebuild. The finally
-            // block clears the flag even if filling the lists throws.
-            isRefreshingDayOptions = true;
-            try
-            {
-                ReplaceItems(this.AvailableStreetLightODDayTypes, GetDistinctValues(detectors.Select(DelegateCache.PredicateHost.SelectDayType)));
-                ReplaceItems(this.AvailableStreetLightODDayParts, GetDistinctValues(detectors.Select(DelegateCache.PredicateHost.SelectDayPart)));
-
-                // The selection check is ordinal and case-sensitive, while GetDistinctValues
-                // de-duplicates without regard to case. A saved value that differs from the kept
-                // entry only in case is therefore replaced by the first option.
-                if (string.IsNullOrWhiteSpace(SelectedStreetLightODDayType) || !ContainsOption(this.AvailableStreetLightODDayTypes, SelectedStreetLightODDayType))
-                {
-                    SelectedStreetLightODDayType = this.AvailableStreetLightODDayTypes.FirstOrDefault();
-                }
-
-                if (string.IsNullOrWhiteSpace(SelectedStreetLightODDayPart) || !ContainsOption(this.AvailableStreetLightODDayParts, SelectedStreetLightODDayPart))
-                {
-                    SelectedStreetLightODDayPart = this.AvailableStreetLightODDayParts.FirstOrDefault();
-                }
-            }
-            finally
-            {
-                isRefreshingDayOptions = false;
-            }
-
-            RebuildStreetLightOdMatrix();
-        }
+{ LoadStreetLightOdDataAside(); }
 
         /// <summary>
         /// For freeway corridors, builds the O-D matrix from the snapshot for the selected day type
@@ -277,63 +244,7 @@ namespace Views
         /// matrix, only their zones loaded and a status message.
         /// </summary>
         private void RebuildStreetLightOdMatrix()
-        {
-            if (IsArterialCorridor)
-            {
-                ClearOdMatrix();
-                ODMatrixStatus = LocalizedStrings.GetString(1924454118);
-                LoadCorridorZones(false);
-                return;
-            }
-
-            // When zone loading fails, an empty list is used, so the matrix is cleared and the
-            // empty-zones status is set.
-            bool zonesLoaded = LoadCorridorZones(false);
-            System.Collections.Generic.List<NetworkElement> zones = zonesLoaded ? GetDisplayZones(false) : new System.Collections.Generic.List<NetworkElement>();
-            if (zones.Count == 0)
-            {
-                ClearOdMatrix();
-                ODMatrixStatus = LocalizedStrings.GetString(1924453933);
-                return;
-            }
-
-            DistanceMatrix matrix = DistanceMatrix.Build(zones, VHelperFile?.StreetLightODData, SelectedStreetLightODDayType, SelectedStreetLightODDayPart);
-            // The matrix is loaded into the view before its status is inspected, so even the
-            // NoData and NoMatchingZones outcomes replace what was shown before.
-            LoadOdMatrix(matrix.GetZoneNames(), matrix.GetMatrix(), null, matrix.GetDurations(), matrix.GetDistances(), true);
-            switch (matrix.GetStatus())
-            {
-                case MatrixStatus.NoData:
-                    ODMatrixStatus = LocalizedStrings.GetString(1924454333);
-                    break;
-                case MatrixStatus.NoMatchingZones:
-                    ODMatrixStatus = LocalizedStrings.GetString(1924454193);
-                    break;
-                default:
-                    // The default status is formatted from six values: day type, day part, matrix
-                    // zone-name count, corridor-zone count, link count and the matrix total. Extra
-                    // sentences for recovered zones and for the matrix zone count are appended
-                    // only when those counts are above zero.
-                    ODMatrixStatus = string.Format(LocalizedStrings.GetString(1924454219), SelectedStreetLightODDayType, SelectedStreetLightODDayPart, matrix.GetZoneNames().Count, zones.Count(DelegateCache.PredicateHost.IsCorridorZone), matrix.GetLinkCount(), SumMatrix(matrix.GetMatrix()));
-                    System.Collections.Generic.List<NetworkElement> odmeRecoveredZones = GetSortedDisplayZones();
-                    if (odmeRecoveredZones.Count > 0)
-                    {
-                        ODMatrixStatus += string.Format(LocalizedStrings.GetString(1924454466), odmeRecoveredZones.Count);
-                    }
-
-                    if (matrix.GetZoneCount() > 0)
-                    {
-                        ODMatrixStatus += string.Format(LocalizedStrings.GetString(1924454781), matrix.GetZoneCount());
-                    }
-
-                    break;
-            }
-
-            // Demand is recalculated after every matrix outcome, including NoData and
-            // NoMatchingZones.
-            RecalculateCorridorOdZones();
-            OdZoneGrid?.Items.Refresh();
-        }
+{ RebuildStreetLightOdMatrixAside(); }
 
         // 摘要:
         //     Normalizes and de-duplicates detector identifiers, keeping their first-seen order.
@@ -605,46 +516,7 @@ namespace Views
         {
             get { return selectedVehicleClass; }
             set
-            {
-                if (selectedVehicleClass == value)
-                {
-                    return;
-                }
-
-                selectedVehicleClass = value;
-                if (value != null)
-                {
-                    if (SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT)
-                    {
-                        hotVehicleClassId = value.ID;
-                    }
-                    else
-                    {
-                        baseVehicleClassId = value.ID;
-                    }
-                }
-
-                // With suppressVehicleClassRefresh set, ODME results and the zone cache survive
-                // and outputs are not refreshed. Property notifications and the mapping status are
-                // still updated.
-                if (!suppressVehicleClassRefresh && SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT)
-                {
-                    // HOT optimization can change ODME targets when the selected HOT class changes.
-                    odmeResults = null;
-                    odmeResultZones = null;
-                    ClearZoneCache();
-                }
-
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924455367));
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924462582));
-                UpdateDemandMappingStatus();
-                if (suppressVehicleClassRefresh)
-                {
-                    return;
-                }
-
-                RefreshDemandOutputs();
-            }
+{ SetSelectedVehicleClassAside(value); }
         }
 
         /// <summary>
@@ -656,29 +528,7 @@ namespace Views
         {
             get { return selectedCorridorDemandClass; }
             set
-            {
-                if (suppressDemandClassChange)
-                {
-                    return;
-                }
-
-                VHelper.CorridorDemandClass demandClass = value == VHelper.CorridorDemandClass.HOT && HasEligibleDemandPaths() ? VHelper.CorridorDemandClass.HOT : VHelper.CorridorDemandClass.GeneralPurpose;
-                if (SelectedCorridor != null)
-                {
-                    demandClassByCorridor[SelectedCorridor] = demandClass;
-                }
-
-                if (selectedCorridorDemandClass == demandClass)
-                {
-                    return;
-                }
-
-                selectedCorridorDemandClass = demandClass;
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924462484));
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924462582));
-                RebuildRuleList();
-                RefreshDemandClassOutputs(false);
-            }
+{ SetSelectedCorridorDemandClassAside(value); }
         }
 
         /// <summary>
@@ -688,11 +538,7 @@ namespace Views
         public VehicleClass SelectedCountTargetType
         {
             get
-            {
-                return SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT
-                    ? VehicleClass.Express
-                    : (HasEligibleDemandPaths() ? VehicleClass.ToLane : VehicleClass.General);
-            }
+{ VehicleClass __result = default; GetSelectedCountTargetTypeAside(ref __result); return __result; }
         }
 
         public string ODMEDemandMappingStatus
@@ -742,21 +588,7 @@ namespace Views
         {
             get { return showEligibleFeasibilityZonesOnly; }
             set
-            {
-                if (showEligibleFeasibilityZonesOnly == value)
-                {
-                    return;
-                }
-
-                showEligibleFeasibilityZonesOnly = value;
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924455198));
-                // Feasibility is recomputed only once the window is loaded and a result already
-                // exists. Before that, the flag is simply stored for the next computation.
-                if (IsLoaded && feasibilityResult != null)
-                {
-                    ComputeFeasibility();
-                }
-            }
+{ SetShowEligibleFeasibilityZonesOnlyAside(value); }
         }
 
         public System.Collections.ObjectModel.ObservableCollection<NetworkElement> CorridorODZones
@@ -789,63 +621,7 @@ namespace Views
         {
             get { return selectedCorridor; }
             set
-            {
-                if (selectedCorridor == value)
-                {
-                    return;
-                }
-
-                if (!suppressResultReset)
-                {
-                    ResetResults();
-                }
-                if (selectedCorridor != null)
-                {
-                    // Preserve each corridor's demand class independently.
-                    demandClassByCorridor[selectedCorridor] = selectedCorridorDemandClass;
-                }
-                corridorCache = null;
-                CorridorODZones?.Clear();
-                // The assignment happens only after the zone list is cleared, so nothing tied to
-                // the old corridor's zones survives into the new one.
-                selectedCorridor = value;
-                odmeResults = null;
-                odmeResultZones = null;
-                ClearZoneCache();
-                SelectedPath = null;
-                SelectedPathConnection = null;
-                SelectedArterialObservedFlow = null;
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924455271));
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924455260));
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924462582));
-                RefreshCorridorView();
-                UpdateStatusTexts();
-                SelectNetworkRow();
-                RebuildParentPathOptions();
-                RebuildPathConnectionOptions();
-                RefreshAllCorridors();
-                fileNameFilter = null;
-                destinationZoneKey = null;
-                RebuildRuleList();
-                // The selection is written to the project file only outside restore, so restoring
-                // from the file does not write back to it. A null corridor is stored as id 0.
-                if (!isRestoringSelections && VHelperFile != null)
-                {
-                    int corridorId = selectedCorridor?.Id ?? 0;
-                    if (VHelperFile.SelectedFreewayCorridorId != corridorId)
-                    {
-                        VHelperFile.SelectedFreewayCorridorId = corridorId;
-                    }
-                }
-                RefreshDiagram(true);
-                // Corridor zones are loaded eagerly only when the diagram tab is showing.
-                // Otherwise they are left for later.
-                if (IsDiagramTabSelected())
-                {
-                    LoadCorridorZones(false);
-                    PrepareOdCellSelection();
-                }
-            }
+{ SetSelectedCorridorAside(value); }
         }
 
         public System.Collections.ObjectModel.ObservableCollection<VHelper.FreewayPathDefinition> SelectedCorridorPaths { get { return selectedCorridor == null ? null : selectedCorridor.Paths; } }

@@ -41,8 +41,6 @@ namespace Views
 
         private global::System.Collections.Generic.HashSet<long> excludedLinkIds = new global::System.Collections.Generic.HashSet<long>();
 
-        private global::CorridorBuilder3 corridorBuilder;
-
         private global::System.Windows.Data.ListCollectionView networkRowsView;
 
         private bool isLoading;
@@ -68,8 +66,6 @@ namespace Views
         private string lastExportPath;
 
         private global::System.Windows.Media.Visual selectedVisual;
-
-        private global::Views.ItemListWindow itemListWindow;
 
         private global::System.Collections.Generic.List<string> warningMessages = new global::System.Collections.Generic.List<string>();
 
@@ -384,10 +380,6 @@ namespace Views
         // obfuscated names. Where one field above has the same type and no other field does,
         // the name is a second name for that field; every other name is a field of its own,
         // typed from how the parts use it.
-
-        private global::Views.ItemListWindow alce { get => this.itemListWindow; set => this.itemListWindow = value; }
-
-        private global::CorridorBuilder3 albs { get => this.corridorBuilder; set => this.corridorBuilder = value; }
 
         private global::System.Windows.Data.ListCollectionView albt { get => this.networkRowsView; set => this.networkRowsView = value; }
 
@@ -1041,8 +1033,6 @@ namespace Views
         /// Otherwise, including when itemListWindow is null, they are owned by this window.
         /// </summary>
         private void ShowMessage(string message, string title, global::System.Windows.MessageBoxImage image)
-        {
-            global::System.Windows.MessageBox.Show(this.itemListWindow?.IsVisible != true ? this : this.itemListWindow, message, title, global::System.Windows.MessageBoxButton.OK, image);
-        }
+{ ShowMessageAside(message, title, image); }
     }
 }

@@ -40,59 +40,7 @@ namespace Views
         /// any auxiliary path, or a freeway connector names this path as its From or To end.
         /// </summary>
         private void DeleteSelectedPath(object sender, RoutedEventArgs e)
-        {
-            if (SelectedCorridor == null || SelectedPath == null)
-            {
-                return;
-            }
-            bool isArterial = SelectedCorridor.CorridorType == CorridorType.Arterial;
-            if (isArterial && SelectedCorridor.Paths.Count <= 1)
-            {
-                MessageBox.Show(this, "An arterial corridor must contain at least one driving lane.", "Freeway Manager", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                return;
-            }
-            bool isGeneralPurposePath = !isArterial && SelectedPath.PathType == FreewayPathType.GeneralPurpose;
-            if (isGeneralPurposePath)
-            {
-                MessageBox.Show(this, "The general purpose through path cannot be deleted in freeway corridor mode.", "Freeway Manager", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                return;
-            }
-            // The check looks at the whole corridor, not the selected path, so in freeway mode
-            // while any auxiliary path exists no path can be deleted, the auxiliary path included.
-            bool hasAuxiliaryPaths = !isArterial && SelectedCorridor.Paths.Any((FreewayPathDefinition path) => path.PathType == FreewayPathType.Auxiliary);
-            if (hasAuxiliaryPaths)
-            {
-                MessageBox.Show(this, "Delete auxiliary lanes after deleting General Purpose lanes so the reduced lanes can be used as the generated merge retainers.", "Freeway Manager", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                return;
-            }
-            // Connector ends are matched by path Id. Arterial corridors skip this check because
-            // connectors are only added in freeway mode.
-            bool isReferencedByConnector = !isArterial && SelectedCorridor.PathConnections != null && SelectedCorridor.PathConnections.Any((FreewayPathConnectionDefinition connection) => connection.FromPathId == SelectedPath.Id || connection.ToPathId == SelectedPath.Id);
-            if (isReferencedByConnector)
-            {
-                MessageBox.Show(this, "Remove any connectors that reference this path before deleting it.", "Freeway Manager", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                return;
-            }
-            // The index is taken before removal so the selection can fall to the item that takes
-            // its place. Deleting index 2 of four paths selects the former index 3; deleting index
-            // 2 of three selects Min(2, 1) = 1.
-            int index = SelectedCorridor.Paths.IndexOf(SelectedPath);
-            // Unsubscribing before removal means later changes to the detached path no longer
-            // reach OnPathChanged.
-            SelectedPath.PropertyChanged -= OnPathChanged;
-            SelectedCorridor.Paths.Remove(SelectedPath);
-            SelectedPath = ((SelectedCorridor.Paths.Count != 0) ? SelectedCorridor.Paths[Math.Min(index, SelectedCorridor.Paths.Count - 1)] : null);
-            RefreshViews(true, false, true);
-            RebuildParentPathOptions();
-            RebuildPathConnectionOptions();
-            // aldu and aldv are reset together with the zone cache, as in every handler here that
-            // changes the path or connector set.
-            aldu = null;
-            aldv = null;
-            ClearZoneCache();
-            RefreshAllCorridors();
-            RebuildArterialIntersections();
-        }
+{ DeleteSelectedPathAside(sender, e); }
 
         private void MoveSelectedPathUp(object sender, RoutedEventArgs e)
         {
@@ -505,42 +453,7 @@ namespace Views
         /// in that case the earlier text stays.
         /// </summary>
         private void UpdateNetworkSummary()
-        {
-            if ((object)alie == null || (object)alig == null || (object)alii == null)
-            {
-                return;
-            }
-            if (GetNetworkSession()?.GetLookupTable().ContainsState(TaskKind.TrafficLoading) ?? false)
-            {
-                return;
-            }
-            VISSIMNetwork vissimNetwork = GetNetwork();
-            // Without a network, all three texts show the same placeholder and all three buttons
-            // are disabled.
-            if (vissimNetwork == null)
-            {
-                alie.Text = "No network loaded";
-                alig.Text = "No network loaded";
-                alii.Text = "No network loaded";
-                alid.IsEnabled = false;
-                alif.IsEnabled = false;
-                alih.IsEnabled = false;
-                return;
-            }
-            int compositionCount = vissimNetwork.VehicleCompositions.Count;
-            int vehicleInputCount = vissimNetwork.GetVehicleInputCount();
-            int decisionCount = vissimNetwork.StaticRoutingDecisions.Count;
-            // Relative flows are summed over all static decisions. Two decisions holding 3 and 1
-            // flows give "2 static decisions, 4 relative flows".
-            int relativeFlowCount = vissimNetwork.StaticRoutingDecisions.Values.Sum((VehicleInput2 decision) => decision.RelativeFlows.Count);
-            alie.Text = FormatCount(compositionCount, " composition is loaded.", " compositions are loaded.");
-            alig.Text = FormatCount(vehicleInputCount, " vehicle input is loaded.", " vehicle inputs are loaded.");
-            alii.Text = decisionCount.ToString("N0", CultureInfo.CurrentCulture) + ((decisionCount == 1) ? " static decision" : " static decisions") + ", " + relativeFlowCount.ToString("N0", CultureInfo.CurrentCulture) + ((relativeFlowCount == 1) ? " relative flow" : " relative flows");
-            // Each button is enabled only when its count is above zero.
-            alid.IsEnabled = compositionCount > 0;
-            alif.IsEnabled = vehicleInputCount > 0;
-            alih.IsEnabled = decisionCount > 0;
-        }
+{ UpdateNetworkSummaryAside(); }
 
         /// <summary>
         /// Formats the count with group separators for the current culture, then a line feed, the
@@ -558,136 +471,7 @@ namespace Views
         /// corridor, no network, or a display path with no sequence leaves the list empty.
         /// </summary>
         private void RebuildArterialIntersections()
-        {
-            if (ArterialIntersectionRows == null)
-            {
-                return;
-            }
-            // aled stays true while rows are cleared and created, so OnIntersectionPropertyChanged
-            // does not write overrides during the rebuild. The finally block resets it after early
-            // returns and exceptions too.
-            aled = true;
-            try
-            {
-                // Old rows are unsubscribed before Clear so they stop reaching the handler.
-                foreach (JunctionDetails item in ArterialIntersectionRows)
-                {
-                    if (item != null)
-                    {
-                        item.PropertyChanged -= OnIntersectionPropertyChanged;
-                    }
-                }
-                ArterialIntersectionRows.Clear();
-                FreewayCorridorDefinition selectedCorridor = SelectedCorridor;
-                VISSIMNetwork vissimNetwork = GetNetwork();
-                FreewayPathDefinition displayPath = selectedCorridor?.GetDisplayPath();
-                if (selectedCorridor?.CorridorType != CorridorType.Arterial || vissimNetwork == null || displayPath == null || string.IsNullOrWhiteSpace(displayPath.LinkConnectorSequence))
-                {
-                    return;
-                }
-                List<long> nodeIDsForDriveDirection = CorridorPathResolver.CollectPathNodes(vissimNetwork, selectedCorridor);
-                List<IList<long>> linkSequences = new List<IList<long>>();
-                foreach (FreewayPathDefinition path in selectedCorridor.Paths)
-                {
-                    // Only paths whose sequence parses to at least one id add a link sequence to
-                    // the route build.
-                    if (path != null && IdParser.TryParseIdList(path.LinkConnectorSequence, out var linkIds) && linkIds.Count > 0)
-                    {
-                        linkSequences.Add(linkIds);
-                    }
-                }
-                bool hasValidZones = true;
-                List<NetworkElement> zones;
-                try
-                {
-                    // If no path parsed, no routes are built. If BuildRoutes throws
-                    // InvalidOperationException, the zone list is empty and hasValidZones is
-                    // false, so rows are still listed but with blank zone summaries.
-                    zones = ((linkSequences.Count == 0) ? new List<NetworkElement>() : RouteBuilder2.BuildRoutes(vissimNetwork, linkSequences, GetCorridorRoadIds(), null, CorridorBuilder2.CollectArterialLinkIds(VHelperFile?.FreewayCorridors, selectedCorridor), out var _));
-                }
-                catch (InvalidOperationException exception)
-                {
-                    AppUtilities.Log.Warn(exception, "Checked driving-lane alignments did not produce a continuable arterial traffic split/turn model.");
-                    zones = new List<NetworkElement>();
-                    hasValidZones = false;
-                }
-                try
-                {
-                    // Zone assignment runs even with an empty list. A failed count check here only
-                    // blanks the summaries through hasValidZones.
-                    CorridorZoneBuilder.AssignGeneratedZones(VHelperFile, selectedCorridor, zones);
-                }
-                catch (InvalidRouteException exception2)
-                {
-                    AppUtilities.Log.Warn(exception2, "Arterial turning-movement count validation failed while refreshing the corridor DTA tile.");
-                    hasValidZones = false;
-                }
-                // Only zones with a TargetLinkID are grouped, by SourceNodeAccessPointKey with
-                // ordinal matching. This guarantees that JoinZoneNames can read .Value on every
-                // zone it is given.
-                Dictionary<string, List<NetworkElement>> zonesByAccessPoint = zones.Where((NetworkElement zone) => zone.TargetLinkID.HasValue)
-                    .GroupBy((NetworkElement zone) => zone.SourceNodeAccessPointKey, StringComparer.Ordinal)
-                    .ToDictionary((IGrouping<string, NetworkElement> group) => group.Key, (IGrouping<string, NetworkElement> group) => group.ToList(), StringComparer.Ordinal);
-                // Holds the keys of all saved overrides. A hidden intersection keeps its row even
-                // after its zones and counts are gone, so the user can show it again.
-                HashSet<string> overriddenKeys = new HashSet<string>((selectedCorridor.ArterialIntersectionDisplayOverrides ?? new ObservableCollection<ArterialIntersectionDisplayOverride>()).Where((ArterialIntersectionDisplayOverride displayOverride) => displayOverride.AccessPointKey != null).Select((ArterialIntersectionDisplayOverride displayOverride) => displayOverride.AccessPointKey), StringComparer.Ordinal);
-                // Distinct gives one row per node even when several paths pass through it. Nodes
-                // missing from the network are skipped.
-                foreach (long nodeId in nodeIDsForDriveDirection.Distinct())
-                {
-                    if (!vissimNetwork.Nodes.TryGetValue(nodeId, out var node))
-                    {
-                        continue;
-                    }
-                    string accessPointKey = "SIGNALIZED_NODE_" + node.ID;
-                    bool hasCounts = CorridorPathResolver.HasDisplayOverrides(node);
-                    zonesByAccessPoint.TryGetValue(accessPointKey, out var nodeZones);
-                    // A signalized node is listed if it has imported counts, generated zones or a
-                    // saved override. A node with none of the three gets no row.
-                    bool skip = !hasCounts && (nodeZones == null || nodeZones.Count == 0) && !overriddenKeys.Contains(accessPointKey);
-                    if (!skip)
-                    {
-                        JunctionDetails row = new JunctionDetails
-                        {
-                            AccessPointKey = accessPointKey,
-                            JunctionType = "Signalized",
-                            Reference = node.ID.ToString(CultureInfo.InvariantCulture),
-                            NodeName = (string.IsNullOrWhiteSpace(node.Name) ? "Unnamed node" : node.Name.Trim()),
-                            ZoneSummary = (hasValidZones ? JoinZoneNames(nodeZones) : string.Empty),
-                            HasImportedTurningMovementCounts = hasCounts,
-                            IsIncluded = CorridorPathResolver.IsDisplayedFor(selectedCorridor, node)
-                        };
-                        row.PropertyChanged += OnIntersectionPropertyChanged;
-                        ArterialIntersectionRows.Add(row);
-                    }
-                }
-                // Unsignalized rows come only from zone keys with the "OTHER_NODE_" prefix, after
-                // all signalized rows. They are sorted by ordinal string order, so "OTHER_NODE_10"
-                // comes before "OTHER_NODE_9".
-                foreach (KeyValuePair<string, List<NetworkElement>> entry in zonesByAccessPoint
-                    .Where((KeyValuePair<string, List<NetworkElement>> pair) => pair.Key.StartsWith("OTHER_NODE_", StringComparison.Ordinal))
-                    .OrderBy((KeyValuePair<string, List<NetworkElement>> pair) => pair.Key, StringComparer.Ordinal))
-                {
-                    string reference = entry.Key.Substring(10);
-                    JunctionDetails row2 = new JunctionDetails
-                    {
-                        AccessPointKey = entry.Key,
-                        JunctionType = "Unsignalized",
-                        Reference = reference,
-                        NodeName = "Unsignalized node " + reference,
-                        ZoneSummary = (hasValidZones ? JoinZoneNames(entry.Value) : string.Empty),
-                        HasImportedTurningMovementCounts = false,
-                        IsIncluded = CorridorPathResolver.IsDisplayedFor(selectedCorridor, entry.Key)
-                    };
-                    row2.PropertyChanged += OnIntersectionPropertyChanged;
-                    ArterialIntersectionRows.Add(row2);
-                }
-            }
-            finally
-            {
-                aled = false;
-            }
-        }
+{ RebuildArterialIntersectionsAside(); }
 
         /// <summary>
         /// Writes a row's show/hide choice back to the corridor. It acts only on IsIncluded changes
@@ -746,11 +530,7 @@ namespace Views
         /// and Sequence 1 and target 42 give "42, 105". A null list gives an empty string.
         /// </summary>
         private static string JoinZoneNames(IEnumerable<NetworkElement> zones)
-        {
-            string summary = ((zones == null) ? string.Empty : string.Join(", ", from zone in zones.OrderBy((NetworkElement item) => item.Sequence)
-                                                                              select zone.TargetLinkID.Value));
-            return summary;
-        }
+{ string __result = default; JoinZoneNamesAside(zones, ref __result); return __result; }
 
         /// <summary>
         /// Rebuilds the list on request and reports in the status whether any intersection rows

@@ -59,86 +59,7 @@ namespace Views
         /// path, and then picks the HOT or the general-purpose branch.
         /// </summary>
         internal string BuildCorridorReport()
-        {
-            VISSIMNetwork network = GetNetwork();
-            if (network == null)
-            {
-                return RuntimeGuard.Lookup(1924404506);
-            }
-
-            if (!HasEligibleDemandPaths())
-            {
-                return RuntimeGuard.Lookup(1924449391);
-            }
-
-            if (CanUseHotDemand())
-            {
-                // The cached scenario and analysis are copied into locals; a freshly prepared
-                // scenario replaces only the local and is not written back to the field here.
-                ScenarioData scenario = _scenarioData;
-                AnalysisResult analysis = _analysisResult;
-                // Stays null unless TryPrepareFeasibility supplies zones, in which case the report
-                // uses those zones instead of the display order.
-                List<NetworkElement> zones = null;
-
-                if (scenario == null)
-                {
-                    string error;
-                    if (!TryPrepareFeasibility(out scenario, out zones, out error))
-                    {
-                        // When preparation fails but still yields a scenario, the error is
-                        // followed by a report built with no analysis; with no scenario only the
-                        // error is returned.
-                        return scenario != null
-                            ? error + Environment.NewLine + Environment.NewLine + CountFitBridge.BuildReport(scenario, (AnalysisResult)null)
-                            : error;
-                    }
-                }
-
-                if (zones == null)
-                {
-                    zones = GetDisplayZones(false);
-                }
-
-                return CorridorReport.BuildReport(scenario, analysis, zones);
-            }
-
-            // General-purpose branch: the zones are refreshed before the display order is read, so
-            // the report covers the current zone set.
-            RefreshGeneralPurposeZones();
-            List<NetworkElement> corridorZonesOrder = GetDisplayZones(false);
-            if (corridorZonesOrder.Count == 0)
-            {
-                return RuntimeGuard.Lookup(1924636503);
-            }
-
-            int startTime = VHelperFile != null ? VHelperFile.WorkingPeriodStartTime : 0;
-            // One nullable index per display zone, looked up in the calibration result, so
-            // zoneIndices lines up position by position with corridorZonesOrder.
-            int?[] zoneIndices = CorridorDemandBuilder.MapZoneIndices(corridorZonesOrder, _calibrationResult);
-            // The two zero-filled arrays have one slot per zone, so they match the length of
-            // corridorZonesOrder and zoneIndices.
-            DemandSummary demandSummary = CreateOdCalculator().Calculate(
-                corridorZonesOrder,
-                _calibrationResult,
-                zoneIndices,
-                new double[corridorZonesOrder.Count],
-                new double[corridorZonesOrder.Count],
-                VehicleClass.Express,
-                true);
-
-            return CorridorReport.BuildCorridorReport(
-                SelectedCorridor,
-                SelectedVehicleClass,
-                SelectedCorridorDemandClass,
-                startTime,
-                _calibrationResult,
-                corridorZonesOrder,
-                network,
-                zoneIndices,
-                demandSummary.GetPrimaryDemands(),
-                demandSummary.GetSecondaryDemands());
-        }
+{ string __result = default; BuildCorridorReportAside(ref __result); return __result; }
 
         /// <summary>
         /// Header lines come first and the report is appended after one blank line; s adds a line
@@ -360,31 +281,7 @@ namespace Views
         /// there is no router, and for restricted arterial pairs.
         /// </summary>
         private bool IsZonePairReachable(NetworkElement origin, NetworkElement destination)
-        {
-            if (origin == null || destination == null || !origin.AcceptsOrigin() || !destination.AcceptsDestination() || origin.ZoneId == destination.ZoneId || _corridorRouter == null || (IsArterialCorridor && ArterialRules.IsRestrictedPair(origin, destination)))
-            {
-                return false;
-            }
-
-            // Non-arterial corridors decide through IsOdPairAllowed and never call the router.
-            if (!IsArterialCorridor)
-            {
-                return IsOdPairAllowed(origin, destination);
-            }
-
-            // An arterial pair counts as reachable when general-purpose routing returns at least
-            // one path in Item1. A routing exception is logged and treated as unreachable.
-            try
-            {
-                var paths = _corridorRouter.RouteBetweenZones(origin, destination, CorridorDemandClass.GeneralPurpose);
-                return paths.Item1.Count > 0;
-            }
-            catch (Exception ex)
-            {
-                DiagnosticLog.Warn(ex, RuntimeGuard.Lookup(1924450787) + origin.ZoneId.ToString() + RuntimeGuard.Lookup(1924544803) + destination.ZoneId.ToString());
-                return false;
-            }
-        }
+{ bool __result = default; IsZonePairReachableAside(origin, destination, ref __result); return __result; }
 
         /// <summary>
         /// Rules are sorted by origin key and then by destination key, using ordinal comparison.
@@ -407,20 +304,7 @@ namespace Views
         /// rule summary is returned.
         /// </summary>
         private string DescribeTypedTargets(CorridorDemandClass demandClass, int startTime)
-        {
-            string summary = JoinRuleKeys(demandClass);
-            var typedTargets = IsArterialCorridor || SelectedCorridor?.TypedZoneTargets == null
-                ? new List<string>()
-                : SelectedCorridor.TypedZoneTargets
-                    .Where(target => target.StartTime == startTime)
-                    .OrderBy(target => target.OriginZoneKey, StringComparer.Ordinal)
-                    .Select(target => target.OriginZoneKey + RuntimeGuard.Lookup(1924552924) + target.DestinationZoneKey)
-                    .ToList();
-
-            return typedTargets.Count == 0
-                ? summary
-                : summary + RuntimeGuard.Lookup(1924552366) + string.Join(RuntimeGuard.Lookup(1924552366), typedTargets);
-        }
+{ string __result = default; DescribeTypedTargetsAside(demandClass, startTime, ref __result); return __result; }
 
         /// <summary>
         /// With no rules for the class, validation succeeds without loading any zones; otherwise
@@ -799,55 +683,6 @@ namespace Views
         /// texts are shown and the target box keeps its old value.
         /// </summary>
         private void UpdateZoneLabels()
-        {
-            if (ODPairRule_Pair == null)
-            {
-                return;
-            }
-            List<NetworkElement> corridorZonesOrder = CorridorODZones.Where(z => z != null).ToList();
-            NetworkElement originZone = corridorZonesOrder.FirstOrDefault(IsMatchingOdRule);
-            NetworkElement destinationZone = corridorZonesOrder.FirstOrDefault(IsMatchingOdRuleOrigin);
-            if (originZone == null || destinationZone == null)
-            {
-                ODPairRule_Pair.Text = RuntimeGuard.Lookup(1924451576);
-                timeHintText.Text = RuntimeGuard.Lookup(1924451549);
-                return;
-            }
-
-            ODPairRule_Pair.Text = RuntimeGuard.Lookup(1924558212) + originZone.ZoneId.ToString() + RuntimeGuard.Lookup(1924552924) + destinationZone.ZoneId.ToString();
-            bool arterialInvalid = IsArterialCorridor && ArterialRules.IsRestrictedPair(originZone, destinationZone);
-            // Reachability is checked only when both zones are enabled; because of
-            // short-circuiting, a disabled zone never triggers routing.
-            bool path = originZone.IsEnabled && destinationZone.IsEnabled && IsZonePairReachable(originZone, destinationZone);
-            CorridorODPairRule corridorODPairRule = FindRule(originZone, destinationZone, SelectedCorridorDemandClass);
-            string value = RuntimeGuard.Lookup(1924610637);
-            if (_calibrationResult != null)
-            {
-                ReadOnlyCollection<string> zoneNumbers = _calibrationResult.GetNames();
-                // Zones are matched by their id as an invariant-culture string, so zone 12 matches
-                // the entry "12". If either id is missing, the default text stays in value.
-                int origSearchedZoneIndex = zoneNumbers.IndexOf(originZone.ZoneId.ToString(CultureInfo.InvariantCulture));
-                int destSearchedZoneIndex = _calibrationResult.GetNames().IndexOf(destinationZone.ZoneId.ToString(CultureInfo.InvariantCulture));
-                if (origSearchedZoneIndex >= 0 && destSearchedZoneIndex >= 0)
-                {
-                    double num = _calibrationResult.GetDistance(origSearchedZoneIndex, destSearchedZoneIndex);
-                    value = num.ToString(RuntimeGuard.Lookup(1924557093), CultureInfo.CurrentCulture);
-                }
-            }
-
-            string ruleText = corridorODPairRule == null
-                ? RuntimeGuard.Lookup(1924451616)
-                : (corridorODPairRule.Mode != CorridorODPairRuleMode.Excluded
-                    ? RuntimeGuard.Lookup(1924451632) + corridorODPairRule.FixedValue.ToString(RuntimeGuard.Lookup(1924557093), CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924588557)
-                    : RuntimeGuard.Lookup(1924442406));
-
-            // An arterial restriction is reported ahead of reachability, so a restricted pair
-            // shows that text even when a path would exist.
-            timeHintText.Text = RuntimeGuard.Lookup(1924451437) + value + RuntimeGuard.Lookup(1924451417) + (arterialInvalid ? RuntimeGuard.Lookup(1924451716) : (path ? RuntimeGuard.Lookup(1924451753) : RuntimeGuard.Lookup(1924451760))) + RuntimeGuard.Lookup(1924451783) + ruleText + (IsArterialCorridor ? RuntimeGuard.Lookup(1924451606) : string.Empty);
-            // A fixed-value rule fills the box with its value in the current culture and without a
-            // format string. Otherwise the box gets the formatted demand, or another text when no
-            // demand was found.
-            targetValueBox.Text = (corridorODPairRule?.Mode == CorridorODPairRuleMode.FixedValue) ? corridorODPairRule.FixedValue.ToString(CultureInfo.CurrentCulture) : ((value == RuntimeGuard.Lookup(1924610637)) ? RuntimeGuard.Lookup(1924554142) : value);
-        }
+{ UpdateZoneLabelsAside(); }
     }
 }

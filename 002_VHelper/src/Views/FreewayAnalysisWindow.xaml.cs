@@ -103,18 +103,7 @@ namespace Views {
         /// other path is built, passed to ValidatePath and then added, whatever the validation
         /// found.
         /// </summary>
-        private static CorridorPathSet BuildCorridorResult(VISSIMNetwork visNet, FreewayCorridorDefinition corridor) {
-            var experiment = new CorridorPathSet {
-                Corridor = corridor
-            };
-            var builder = new FreewayPathBuilder(visNet, visNet.ProjectSettings, null);
-            foreach (var path in corridor.Paths.Where(path => !path.IsArterialGeneralPurposeFlow)) {
-                FreewayPathRecord analysis = builder.BuildPlan(path);
-                experiment.ValidatePath(analysis);
-                experiment.Paths.Add(analysis);
-            }
-            return experiment;
-        }
+        private static CorridorPathSet BuildCorridorResult(VISSIMNetwork visNet, FreewayCorridorDefinition corridor) { CorridorPathSet __result = default; BuildCorridorResultAside(visNet, corridor, ref __result); return __result; }
 
         /// <summary>
         /// Returns the built record whose entry path equals (==) the corridor's display path, or
@@ -134,103 +123,20 @@ namespace Views {
             VISSIMNetwork visNet,
             CorridorPathSet experiment,
             out int expectedPathCount,
-            out bool returnedAllPaths) {
-            var expectedPaths = experiment.Paths.Where(path => !path.IsArterialGeneralPurposeFlow).ToList();
-            expectedPathCount = expectedPaths.Count;
-            List<SegmentLaneSet> odVolumes = FreewayRouting.BuildODVolumesFromCalculatedVolumes(
-                visNet,
-                expectedPaths,
-                CorridorBuilder.CollectLinkIds(experiment.Corridor),
-                VHelperFile.WorkingPeriodStartTime,
-                out returnedAllPaths,
-                CorridorLinkCollector.CollectAllLinks(experiment.Corridor));
-
-            return odVolumes;
-        }
+            out bool returnedAllPaths) { expectedPathCount = default; returnedAllPaths = default; List<SegmentLaneSet> __result = default; CalculatePathSegmentsAside(visNet, experiment, ref expectedPathCount, ref returnedAllPaths, ref __result); return __result; }
 
         /// <summary>
         /// Corridor-flow run: build paths, calculate volumes, then draw the flow diagram. Any
         /// failed step stops the run before the output is cleared.
         /// </summary>
-        private void OnRunClick(object sender, RoutedEventArgs e) {
-            VISSIMNetwork visNet = GetNetwork();
-            if (visNet == null) {
-                GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924404506));
-                return;
-            }
-            if (!TryBuildCorridorPaths(visNet, out CorridorPathSet experiment, logMessages: true)) {
-                return;
-            }
-
-            List<SegmentLaneSet> observedODVolumes = CalculatePathSegments(visNet, experiment,
-                out int expectedPathCount, out bool returnedAllPaths);
-            // The zero-paths warning is shown even when suppressMessages is set, unlike the
-            // incomplete-routing message just below.
-            if (expectedPathCount == 0) {
-                MessageBox.Show(LocalizedStrings.GetString(1924446173), LocalizedStrings.GetString(1924442645),
-                    MessageBoxButton.OK, MessageBoxImage.Warning);
-                return;
-            }
-            if (returnedAllPaths == false) {
-                if (suppressMessages == false) {
-                    MessageBox.Show(this, LocalizedStrings.GetString(1924456806),
-                        LocalizedStrings.GetString(1924457128), MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                }
-                return;
-            }
-
-            // The OD zone fields are set before ShowDiagram. Because of the &&, LoadCorridorZones
-            // is only called when the option is on, and internal zones count only when corridor
-            // zones are shown.
-            GetAnalysisContext().ClearOutput();
-            bool showCorridorOdZones = this.ShowCorridorODZonesOnStickDiagram && LoadCorridorZones(false);
-            odZonesVisible = showCorridorOdZones;
-            internalOdZonesVisible = showCorridorOdZones && this.ShowInternalCorridorODZonesOnStickDiagram;
-            odZoneList = showCorridorOdZones ? CorridorODZones.ToList() : null;
-
-            bool success = GetNetworkView().TryCreateMainVisual(
-                visNet,
-                ImportMode.CorridorFlow,
-                VHelperFile,
-                null,
-                observedODVolumes,
-                null,
-                null,
-                !suppressMessages,
-                CreateSelectionState());
-            // On failure the view mode and status are left as they were.
-            if (success == false) {
-                return;
-            }
-
-            ApplyViewModeWithOptions(CorridorStage.CorridorFlow, experiment.Corridor?.Id, showCorridorOdZones, showCorridorOdZones && this.ShowInternalCorridorODZonesOnStickDiagram);
-            GetNetworkView().FinishTask();
-            // The status line reports the number of expected paths, for example 3 with the
-            // localized text on either side.
-            WindowStatus = string.Concat(LocalizedStrings.GetString(1924457095), expectedPathCount.ToString(),
-                LocalizedStrings.GetString(1924457186));
-        }
+        private void OnRunClick(object sender, RoutedEventArgs e) { OnRunClickAside(sender, e); }
 
         /// <summary>
         /// Returns early until the window has loaded, so events raised during start-up do nothing.
         /// In the demand-flow stage, and only while no run is in progress, it refreshes the view
         /// instead of just updating the status text.
         /// </summary>
-        private void UpdateStatusText(object sender, RoutedEventArgs e) {
-            if (!IsLoaded) return;
-            if (currentStage == CorridorStage.DemandFlow &&
-                !GetNetworkSession().GetRunState().IsRunning()) {
-                OnRefreshClick(sender, e);
-            } else {
-                // With flow bands off, one text is shown; with bands on, the text depends on
-                // whether the diagram style setting equals a given localized string.
-                WindowStatus = !VHelper.Properties.Settings.Default.CorridorDemandFlowBands ?
-                    LocalizedStrings.GetString(1924457395) :
-                    VHelper.Properties.Settings.Default.CorridorFlowDiagramStyle == LocalizedStrings.GetString(1924445978) ?
-                        LocalizedStrings.GetString(1924456960) :
-                        LocalizedStrings.GetString(1924457159);
-            }
-        }
+        private void UpdateStatusText(object sender, RoutedEventArgs e) { UpdateStatusTextAside(sender, e); }
 
         private void OnSelectionChanged(object sender, SelectionChangedEventArgs e) {
             UpdateStatusText(sender, e);
@@ -270,46 +176,7 @@ namespace Views {
         /// segments once and passes that list to both AdjustmentsBySegmentIndex and
         /// SetPathAdjustments, so the indices the dialog shows are the indices written back.
         /// </summary>
-        private void OnAdjustBottleneckClick(object sender, RoutedEventArgs e) {
-            if (GetNetworkSession().GetCache().GetItems() == null ||
-                GetNetworkSession().GetCache().GetItems().Count == 0) {
-                MessageBox.Show(LocalizedStrings.GetString(1924457432), LocalizedStrings.GetString(1924443006), MessageBoxButton.OK,
-                    MessageBoxImage.Information);
-                return;
-            }
-
-            FreewayCorridorDefinition corridor = GetSelectedCorridor();
-            int? pathIndex = GetNetworkSession().GetCache().GetPageSize();
-            if (corridor == null || !pathIndex.HasValue) {
-                MessageBox.Show(LocalizedStrings.GetString(1924457219), LocalizedStrings.GetString(1924443006), MessageBoxButton.OK,
-                    MessageBoxImage.Information);
-                return;
-            }
-
-            List<FreewaySegment> segments = GetNetworkSession().GetCache().GetItems()
-                .Select(segment => segment.GetSegment()).ToList();
-            var dialog = new SegmentInputDialog(
-                GetNetworkSession().GetCache().GetItems(),
-                corridor.Bottleneck.AdjustmentsBySegmentIndex(pathIndex.Value, segments)) {
-                Owner = this
-            };
-
-            // A cancelled or closed dialog changes nothing and keeps the bottleneck start time.
-            if (dialog.ShowDialog() != true) {
-                return;
-            }
-
-            bool adjustmentsChanged = corridor.Bottleneck.SetPathAdjustments(
-                pathIndex.Value,
-                segments,
-                dialog.GetFlowData());
-            // Views are refreshed only when SetPathAdjustments reports a change, but the start
-            // time is cleared on every accepted dialog.
-            if (adjustmentsChanged) {
-                RefreshViews(true, false, true);
-            }
-            GetNetworkSession().GetCache().ClearBottleneckStartTime();
-        }
+        private void OnAdjustBottleneckClick(object sender, RoutedEventArgs e) { OnAdjustBottleneckClickAside(sender, e); }
 
         /// <summary>
         /// Looks up the corridor by the selected file's adjustment corridor id. It creates an empty
@@ -349,88 +216,13 @@ namespace Views {
         /// Opens the bottleneck editor for the selected non-arterial corridor and preselects the
         /// selected path when there is one. The editor is given RefreshAfterApply as a callback.
         /// </summary>
-        internal void OnEditCorridorClick(object sender, RoutedEventArgs e) {
-            if (ShutdownHelper.IsBlocked(0.1)) {
-                return;
-            }
-
-            VISSIMNetwork visNet = GetNetwork();
-            if (visNet == null) {
-                GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924404506));
-                return;
-            }
-
-            if (SelectedCorridor == null || IsArterialCorridor) {
-                MessageBox.Show(this,
-                    LocalizedStrings.GetString(1924457726),
-                    LocalizedStrings.GetString(1924457515),
-                    MessageBoxButton.OK,
-                    MessageBoxImage.Information);
-                return;
-            }
-
-            var editor = new BottleneckEditorWindow(visNet, VHelperFile, GetNetworkSession().GetDocument(),
-                SelectedCorridor, SelectedPath?.Id, () => RefreshAfterApply()) {
-                Owner = this
-            };
-            editor.ShowDialog();
-        }
+        internal void OnEditCorridorClick(object sender, RoutedEventArgs e) { OnEditCorridorClickAside(sender, e); }
 
         /// <summary>
         /// Draws a schematic of the selected section. It needs both a selected section and a
         /// section source.
         /// </summary>
-        internal void OnSchematicClick(object sender, RoutedEventArgs e) {
-            if (ShutdownHelper.IsBlocked(0.1)) {
-                return;
-            }
-
-            VISSIMNetwork visNet = GetNetwork();
-            if (visNet == null) {
-                GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924404506));
-                return;
-            }
-
-            CorridorSection section = GetNetworkSession().GetCache().GetSettings();
-            // When both are missing, the message chosen is the one for the missing source, because
-            // that condition is tested first.
-            if (section == null || GetNetworkSession().GetCache().GetSectionSource() == null) {
-                MessageBox.Show(this,
-                    GetNetworkSession().GetCache().GetSectionSource() == null ?
-                        LocalizedStrings.GetString(1924457857) :
-                        LocalizedStrings.GetString(1924457477),
-                    LocalizedStrings.GetString(1924457766),
-                    MessageBoxButton.OK,
-                    MessageBoxImage.Information);
-                return;
-            }
-
-            // Uses the merged vehicle list when MergeVehicleLists returns one, otherwise the
-            // section's own vehicles.
-            List<SegmentLaneSet> vehicles = section.MergeVehicleLists() ?? section.GetVehicles();
-            List<SegmentLaneSet> layout = NetworkHelpers.LayoutFreewaySegments(vehicles, VHelperFile.SchematicSegmentTargetLength, 250d, 150d);
-            GetAnalysisContext().ClearOutput();
-            bool success = GetNetworkView().TryCreateMainVisual(
-                visNet,
-                ImportMode.CorridorFlow,
-                VHelperFile,
-                null,
-                layout,
-                null,
-                null,
-                true,
-                CreateSelectionState());
-            if (success == false) {
-                return;
-            }
-
-            // The corridor id comes from the selected file's adjustment corridor id, not from
-            // SelectedCorridor.
-            ApplyViewModeWithOptions(CorridorStage.Schematic, GetNetworkSession().GetCache().GetPageIndex(), false, false);
-            GetNetworkView().FinishTask();
-            WindowStatus = string.Concat(LocalizedStrings.GetString(1924457752), section.GetLabel(),
-                LocalizedStrings.GetString(1924584562), section.BuildSummary());
-        }
+        internal void OnSchematicClick(object sender, RoutedEventArgs e) { OnSchematicClickAside(sender, e); }
 
         /// <summary>
         /// Gets the general-purpose path's link/connector sequence for the selected corridor and
@@ -551,118 +343,13 @@ namespace Views {
         /// Draws the freeway diagram for the general-purpose path using the data source picked by
         /// the radio buttons. If none is checked, the provider is left unchanged.
         /// </summary>
-        private void OnApplyDiagramClick(object sender, RoutedEventArgs e) {
-            if (ShutdownHelper.IsBlocked(0.1)) {
-                return;
-            }
-
-            VISSIMNetwork visNet = GetNetwork();
-            if (visNet == null) {
-                GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924404506));
-                return;
-            }
-
-            if (!TryGetPathSequence(visNet, out string sequence)) {
-                return;
-            }
-
-            double routeLength = NetworkHelpers.GetRouteLength(visNet, sequence);
-            // The pixel length grows with route length in steps of 100. For example, 10000 gives
-            // 10000/8000*1200/100 = 15, so 1500, and 5000 gives 7.5, which Math.Round takes to 8
-            // (round half to even), so 800.
-            int diagramLength = (int)(Math.Round(routeLength / 8000d * 1200d / 100d) * 100d);
-            // The stored length only ever grows here; a shorter route keeps the larger earlier
-            // value.
-            if (VHelperFile.FreewayDiagramLengthPixels < diagramLength) {
-                VHelperFile.FreewayDiagramLengthPixels = diagramLength;
-            }
-            VHelper.Properties.Settings.Default.Save();
-
-            if (demandRadioButton.IsChecked.GetValueOrDefault()) {
-                AppState.SetProvider(DiagramDataSource.Demand);
-            } else if (dcmRadioButton.IsChecked.GetValueOrDefault()) {
-                AppState.SetProvider(DiagramDataSource.Dcm);
-                // With no DCM entries, or only null ones, drawing goes on only when LogError
-                // returns true.
-                if (!visNet.DCMsDictionary.Any() || !visNet.DCMsDictionary.Any(pair => pair.Value != null)) {
-                    if (!GetOrCreateCommand().LogError(string.Concat(LocalizedStrings.GetString(1924458309),
-                        Environment.NewLine, LocalizedStrings.GetString(1924458629)))) {
-                        return;
-                    }
-                }
-            } else if (ModeTwoRadio.IsChecked.GetValueOrDefault()) {
-                AppState.SetProvider(DiagramDataSource.TravelTime);
-                // Travel times must be built along the sequence before the diagram can show them;
-                // a failed build stops here.
-                if (!visNet.BuildTravelTimes_AlongPath(sequence, GetNetworkSession().GetHelperFile())) {
-                    return;
-                }
-            }
-
-            var builder = new FreewayPathBuilder(visNet, GetNetworkSession().GetHelperFile(), null);
-            if (builder.LoadFreewaySegments(sequence)) {
-                // For the DCM source, the DCMs are built from the sequence only after the segments
-                // have loaded.
-                if (dcmRadioButton.IsChecked.GetValueOrDefault() && !builder.TryBuildDcms(sequence)) {
-                    return;
-                }
-                GetAnalysisContext().ClearOutput();
-                GetNetworkView().TryCreateMainVisual(
-                    visNet,
-                    ImportMode.FreewayDiagram,
-                    GetNetworkSession().GetHelperFile(),
-                    null,
-                    null,
-                    null,
-                    null,
-                    true,
-                    CreateSelectionState());
-                ApplyViewModeWithOptions(CorridorStage.FreewayDiagram, SelectedCorridor?.Id, false, false);
-            }
-        }
+        private void OnApplyDiagramClick(object sender, RoutedEventArgs e) { OnApplyDiagramClickAside(sender, e); }
 
         /// <summary>
         /// Opens the speed heatmap dialog for the selected corridor. When it is accepted, the
         /// analysis context is refreshed and the heatmap is drawn along the dialog's link sequence.
         /// </summary>
-        private void OnPostProcessClick(object sender, RoutedEventArgs e) {
-            if (ShutdownHelper.IsBlocked(0.1)) {
-                return;
-            }
-
-            VISSIMNetwork visNet = GetNetwork();
-            if (visNet == null) {
-                GetOrCreateCommand().LogError(LocalizedStrings.GetString(1924404506));
-                return;
-            }
-
-            if (SelectedCorridor == null) {
-                GetOrCreateCommand().LogWarning(LocalizedStrings.GetString(1924457855));
-                return;
-            }
-
-            var heatmapWindow = new SpeedHeatmapWindow(visNet, SelectedCorridor,
-                GetNetworkSession().GetHelperFile(), GetNetworkSession().GetDocument());
-            if (!heatmapWindow.ShowAsDialog(this)) {
-                return;
-            }
-
-            // A refresh failure is logged as a warning and shown as a status message, and does not
-            // stop the heatmap from being drawn.
-            try {
-                GetAnalysisContext().Refresh();
-            }
-            catch (Exception ex) {
-                AppUtilities.Log.Warn(ex, LocalizedStrings.GetString(1924458548));
-                GetAnalysisContext().ShowStatus(string.Concat(LocalizedStrings.GetString(1924431419), ex.Message), 8);
-            }
-
-            // The dialog's sequence goes through the same validation as the general-purpose path
-            // before it is drawn.
-            if (TryValidateSequence(visNet, heatmapWindow.LinkSequence())) {
-                ApplySpeedHeatmap(visNet, heatmapWindow.LinkSequence(), heatmapWindow.Heatmap());
-            }
-        }
+        private void OnPostProcessClick(object sender, RoutedEventArgs e) { OnPostProcessClickAside(sender, e); }
 
         /// <summary>
         /// Stores the heatmap on the network, grows the diagram length by the same rule as
@@ -746,33 +433,12 @@ namespace Views {
         /// demand per link id. For example, two zones on link 7 with demand 100 and 50 give
         /// OriginDemand[7] = 150.
         /// </summary>
-        internal static List<CorridorOdGroup> GroupOdZonesByCorridor(IEnumerable<NetworkElement> zones, Func<NetworkElement, double> demandSelector) {
-            var groups = new List<CorridorOdGroup>();
-            foreach (IGrouping<long, NetworkElement> corridorZones in zones
-                .Where(zone => zone.CorridorId.HasValue)
-                .GroupBy(zone => zone.CorridorId.Value)) {
-                var group = new CorridorOdGroup { CorridorId = corridorZones.Key };
-                foreach (NetworkElement zone in corridorZones) {
-                    group.Zones.Add(zone);
-                    // On a missing key TryGetValue sets demand to 0, so the first zone on a link
-                    // just stores its own demand.
-                    group.OriginDemand.TryGetValue(zone.LinkId, out double demand);
-                    group.OriginDemand[zone.LinkId] = demand + demandSelector(zone);
-                }
-                groups.Add(group);
-            }
-            return groups;
-        }
+        internal static List<CorridorOdGroup> GroupOdZonesByCorridor(IEnumerable<NetworkElement> zones, Func<NetworkElement, double> demandSelector) { List<CorridorOdGroup> __result = default; GroupOdZonesByCorridorAside(zones, demandSelector, ref __result); return __result; }
 
         /// <summary>
         /// Returns the corridor OD zones whose id is in allowedIds. The list is empty when the set
         /// is null or the selected corridor is not arterial.
         /// </summary>
-        private List<NetworkElement> FilterArterialOdZones(ISet<int> allowedIds) {
-            if (allowedIds == null || !IsArterialCorridor) {
-                return new List<NetworkElement>();
-            }
-            return CorridorODZones.Where(zone => allowedIds.Contains(zone.Id)).ToList();
-        }
+        private List<NetworkElement> FilterArterialOdZones(ISet<int> allowedIds) { List<NetworkElement> __result = default; FilterArterialOdZonesAside(allowedIds, ref __result); return __result; }
     }
 }

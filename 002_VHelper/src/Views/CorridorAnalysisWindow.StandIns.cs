@@ -1,0 +1,254 @@
+/*
+ * Stand-ins for the pieces of the corridor analysis window moved aside into
+ * CorridorAnalysisWindow.Aside.cs (out of the build). Each is a partial method with no body here,
+ * so a call to it does nothing while the piece stays aside; a piece that yields a value passes it
+ * back through its last ref parameter, which keeps its default.
+ */
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Collections;
+using System.ComponentModel;
+using System.Data;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Media;
+using System.Printing;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading.Tasks;
+using System.Threading;
+using System.Windows.Controls.Primitives;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Documents;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Media.Effects;
+using System.Windows.Media;
+using System.Windows.Threading;
+using System.Windows;
+using System;
+using VHelper;
+
+namespace Views
+{
+partial class CorridorAnalysisWindow
+{
+        partial void DescribeSelectedCorridorAside(ref string __result);
+        partial void BuildSelectedCorridorHandoffsAside(ref System.Collections.Generic.List<VHelper.CorridorHandoffRow> __result);
+}
+// ==== CorridorAnalysisWindow.10.cs
+partial class CorridorAnalysisWindow {
+        partial void LoadCorridorsAside();
+        partial void LoadVehicleClassesAside();
+        partial void LoadVHelperFileAside(VHelper.VHelperFile file);
+        partial void OnSettingsPropertyChangedAside(object sender, System.ComponentModel.PropertyChangedEventArgs e);
+}
+// ==== CorridorAnalysisWindow.11.cs
+partial class CorridorAnalysisWindow {
+        partial void RefreshAfterApplyAside();
+}
+// ==== CorridorAnalysisWindow.12.cs
+partial class CorridorAnalysisWindow {
+        partial void OnAnalyzeClickAside(object sender, RoutedEventArgs e);
+}
+// ==== CorridorAnalysisWindow.12.cs
+partial class CorridorAnalysisWindow {
+partial class CalibrationRequest {
+        partial void RefreshRoutingAside();
+}
+}
+// ==== CorridorAnalysisWindow.13.cs
+partial class CorridorAnalysisWindow {
+partial class AssignSegmentsStateMachine {
+        partial void AdvanceAside(int currentState, ref bool __result);
+        partial void FinishAside();
+        partial void BeginAside();
+}
+}
+// ==== CorridorAnalysisWindow.13.cs
+partial class CorridorAnalysisWindow {
+partial class AsyncLoadState {
+        partial void ExecuteRunAside(int currentState, ref bool result, ref bool __result);
+        partial void CompleteFratarAside(TaskAwaiter<FratarResult> awaiter, ref bool __result);
+}
+}
+// ==== CorridorAnalysisWindow.13.cs
+partial class CorridorAnalysisWindow {
+partial class PathApplyContext {
+        partial void ApplyNetworkResultsAside(List<SegmentLaneSet> results);
+}
+}
+// ==== CorridorAnalysisWindow.13.cs
+partial class CorridorAnalysisWindow {
+partial class ApplyStateMachine {
+        partial void RunAnalysisAside(int currentState, ref bool __result);
+}
+}
+// ==== CorridorAnalysisWindow.14.cs
+partial class CorridorAnalysisWindow {
+partial class CorridorRunStateMachine {
+        partial void TryPrepareAside(ref bool __result);
+}
+}
+// ==== CorridorAnalysisWindow.14.cs
+partial class CorridorAnalysisWindow {
+partial class OdmeRunContext {
+        partial void ApplyAnalysisAside(Tuple<List<List<SegmentLaneSet>>, FlowAssignment> analysis);
+}
+}
+// ==== CorridorAnalysisWindow.14.cs
+partial class CorridorAnalysisWindow {
+partial class ReportWindowContext {
+        partial void IsInRangeAside(NetworkElement zone, int index, double? value, ref bool __result);
+        partial void LoadSelectedRowAside(ref Tuple<RoutingContext, CorridorSection> __result);
+}
+}
+// ==== CorridorAnalysisWindow.14.cs
+partial class CorridorAnalysisWindow {
+partial class MatrixInputContext {
+        partial void ValidateAside(ref bool __result);
+        partial void BuildMatrixDataAside(ref Tuple<IList<string>, double[,]> __result);
+}
+}
+// ==== CorridorAnalysisWindow.15.cs
+partial class CorridorAnalysisWindow {
+partial class CellEditContext {
+        partial void RemoveCorridorPathsAside();
+}
+}
+// ==== CorridorAnalysisWindow.15.cs
+partial class CorridorAnalysisWindow {
+partial class TurnMovementContext {
+        partial void MatchesMovementAside(ArterialTurnMovementCode code, ref bool __result);
+}
+}
+// ==== CorridorAnalysisWindow.2.cs
+partial class CorridorAnalysisWindow {
+        partial void PrepareNetworkDataAside(ref List<NetworkElement> __result);
+        partial void RefreshZoneResultsAside();
+        partial void ComputeZoneVolumesAside(ref Dictionary<int, double> __result);
+        partial void GetOdmeResultsForDisplayAside(ref List<SequenceMatcher> __result);
+        partial void ReapplyOdmeResultsAside();
+        partial void RefreshTurnMovementRowsAside();
+        partial void OnTurnMovementPropertyChangedAside(object sender, PropertyChangedEventArgs e);
+        partial void OnTurnMovementRowClickAside(object sender, RoutedEventArgs e);
+        partial void UpdateObservedFlowSummaryAside();
+        partial void BuildOdmeResultsAside(FlowAssignment assignment, ref List<CountComparison2> __result);
+        partial void BuildReportTextAside(ref string __result);
+        partial void OnOpenReportClickAside(object sender, RoutedEventArgs e);
+}
+// ==== CorridorAnalysisWindow.2.xaml.cs
+partial class CorridorAnalysisWindow {
+        partial void ValidatePathAside(VHelper.FreewayPathDefinition path, ref bool __result);
+        partial void OnCorridorChangedAside(object sender, System.ComponentModel.PropertyChangedEventArgs e);
+        partial void OnPathChangedAside(object sender, System.ComponentModel.PropertyChangedEventArgs e);
+        partial void ValidatePathConnectionAside(VHelper.FreewayPathConnectionDefinition connection, ref bool __result);
+        partial void ValidatePathForCorridorAside(VHelper.FreewayPathDefinition path, ref bool __result);
+}
+// ==== CorridorAnalysisWindow.3.cs
+partial class CorridorAnalysisWindow {
+        partial void ApplyOdmeResultsAside(RoutingContext a, bool b, ref string __result);
+        partial void GetSelectedCorridorDescriptionAside(ref string __result);
+        partial void GetSelectedCorridorHandoffsAside(ref System.Collections.Generic.List<VHelper.CorridorHandoffRow> __result);
+        partial void OnCorridorItemsChangedAside(object a, System.Collections.Specialized.NotifyCollectionChangedEventArgs b);
+        partial void ResetAndRestartTimerAside(bool a);
+        partial void OnRefreshTimerTickAside(object a, System.EventArgs b);
+        partial void RefreshNetworkRowsAside();
+        partial void BuildDemandLabelAside(VHelper.FreewayCorridorDefinition a, int b, int c, ref string __result);
+        partial void RebuildCorridorSummariesAside();
+        partial void OnResetClickedAside(object a, System.Windows.RoutedEventArgs b);
+        partial void ApplyFitRawCountsAside(bool a, ref bool __result);
+}
+// ==== CorridorAnalysisWindow.4.cs
+partial class CorridorAnalysisWindow {
+        partial void EnsureDiagramRenderedAside();
+        partial void GetZoneLookupAside(bool a, ref Dictionary<string, NetworkElement> __result);
+        partial void RefreshDiagramAside(bool a);
+}
+// ==== CorridorAnalysisWindow.5.cs
+partial class CorridorAnalysisWindow {
+        partial void TryBuildCorridorRowsAside(VHelper.VISSIMNetwork network, CorridorODMEResultRecord a, ISet<int> b, ISet<string> c, ref List<CorridorOdGroup> d, ref string e, ref bool __result);
+        static partial void AccumulateLinkDemandAside(List<LinkRecord3> a, IEnumerable<CorridorOdGroup> b);
+}
+// ==== CorridorAnalysisWindow.6.cs
+partial class CorridorAnalysisWindow {
+        partial void ResetResultsAside();
+        partial void RefreshAllCorridorsAside();
+        partial void CreateTemplateColumnAside(string header, int index, ref System.Windows.Controls.DataGridTemplateColumn __result);
+        partial void CreateTextColumnAside(string header, int index, string valuePath, string format, ref System.Windows.Controls.DataGridTemplateColumn __result);
+        partial void FindCorridorZoneAside(string label, bool exactMatch, bool excludeClosed, ref NetworkElement zone, ref bool __result);
+        partial void GetResultWindowAside(ref System.Windows.Window __result);
+        partial void SetODMECountDifferenceThresholdPercentAside(int value);
+        partial void ShowResultWindowAside(bool detailed);
+        partial void OnResultWindowClosedAside(object sender, System.EventArgs e);
+        partial void OnCorridorSelectedAside(CountComparison2 comparison);
+        partial void ApplyCountDifferencesAside();
+        partial void BuildStatusTextAside(ref string __result);
+        partial void BuildSummaryTextAside(ref string __result);
+        partial void BuildSelectedCorridorsTextAside(ref string __result);
+}
+// ==== CorridorAnalysisWindow.7.cs
+partial class CorridorAnalysisWindow {
+        partial void StoreOdmeResultAside(IList<string> zoneIds, double[,] values, double[] rowTargets, double[] columnTargets, bool converged, int iterations, double maximumRowError, double maximumColumnError, double maximumRelativeError, string status);
+        partial void TryPersistStartTimeAside(int? startTime, string title, ref bool __result);
+}
+// ==== CorridorAnalysisWindow.8.cs
+partial class CorridorAnalysisWindow {
+        partial void HighlightZoneAside(NetworkElement zone, ref bool __result);
+        partial void ApplyOdPairRuleAside(CorridorODPairRuleMode mode, double fixedValue, bool keepResults);
+        partial void UpdateZoneValueCacheAside(IEnumerable<NetworkElement> zones);
+        partial void LoadCorridorZonesAside(bool showMessageWhenFail, ref bool __result);
+        partial void UpdateZoneStatusAside();
+        partial void RemoveOdPairRulesAside(bool keepResults);
+        partial void ApplySearchFilterAside();
+        partial void UpdateSummaryTextAside();
+        partial void OnZoneActionClickedAside(object sender, RoutedEventArgs e);
+        partial void AddZoneToCorridorAside(NetworkElement zone, ref bool __result);
+}
+// ==== CorridorAnalysisWindow.9.cs
+partial class CorridorAnalysisWindow {
+        partial void LoadStreetLightOdDataAside();
+        partial void RebuildStreetLightOdMatrixAside();
+        partial void SetSelectedVehicleClassAside(SignalSettings value);
+        partial void SetSelectedCorridorDemandClassAside(VHelper.CorridorDemandClass value);
+        partial void GetSelectedCountTargetTypeAside(ref VehicleClass __result);
+        partial void SetShowEligibleFeasibilityZonesOnlyAside(bool value);
+        partial void SetSelectedCorridorAside(VHelper.FreewayCorridorDefinition value);
+}
+// ==== CorridorAnalysisWindow.cs
+partial class CorridorAnalysisWindow {
+        partial void ShowMessageAside(string message, string title, global::System.Windows.MessageBoxImage image);
+}
+// ==== CorridorAnalysisWindow.xaml.cs
+partial class CorridorAnalysisWindow {
+        partial void UpdateNetworkSummaryAside();
+        partial void DeleteSelectedPathAside(object sender, RoutedEventArgs e);
+        partial void RebuildArterialIntersectionsAside();
+        static partial void JoinZoneNamesAside(IEnumerable<NetworkElement> zones, ref string __result);
+}
+// ==== CorridorPairsWindow.xaml.cs
+partial class CorridorAnalysisWindow {
+        partial void BuildCorridorReportAside(ref string __result);
+        partial void IsZonePairReachableAside(NetworkElement origin, NetworkElement destination, ref bool __result);
+        partial void DescribeTypedTargetsAside(CorridorDemandClass demandClass, int startTime, ref string __result);
+        partial void UpdateZoneLabelsAside();
+}
+// ==== FreewayAnalysisWindow.xaml.cs
+partial class CorridorAnalysisWindow {
+        static partial void BuildCorridorResultAside(VISSIMNetwork visNet, FreewayCorridorDefinition corridor, ref CorridorPathSet __result);
+        partial void CalculatePathSegmentsAside(VISSIMNetwork visNet, CorridorPathSet experiment, ref int expectedPathCount, ref bool returnedAllPaths, ref List<SegmentLaneSet> __result);
+        partial void OnRunClickAside(object sender, RoutedEventArgs e);
+        partial void UpdateStatusTextAside(object sender, RoutedEventArgs e);
+        partial void OnAdjustBottleneckClickAside(object sender, RoutedEventArgs e);
+        partial void OnEditCorridorClickAside(object sender, RoutedEventArgs e);
+        partial void OnSchematicClickAside(object sender, RoutedEventArgs e);
+        partial void OnApplyDiagramClickAside(object sender, RoutedEventArgs e);
+        partial void OnPostProcessClickAside(object sender, RoutedEventArgs e);
+        static partial void GroupOdZonesByCorridorAside(IEnumerable<NetworkElement> zones, Func<NetworkElement, double> demandSelector, ref List<CorridorOdGroup> __result);
+        partial void FilterArterialOdZonesAside(ISet<int> allowedIds, ref List<NetworkElement> __result);
+}
+}
