@@ -161,7 +161,56 @@ namespace Views
         }
 
         private void LoadVHelperFile(VHelper.VHelperFile file)
-{ LoadVHelperFileAside(file); }
+        {
+            // A null file returns before any reset, so the current file and all its derived state
+            // stay as they were.
+            if (file == null) return;
+            ClearZoneCache();
+            ResetResults();
+            // The handler is detached from the old file before the field is replaced; otherwise
+            // the old file's changes would keep driving refreshes here.
+            if (VHelperFile != null)
+            {
+                VHelperFile.PropertyChanged -= OnSettingsPropertyChanged;
+            }
+            ClearOdCellVisuals();
+            ClearHighlight();
+            UnsubscribeAllCorridors();
+            VHelperFile = file;
+            NotifyPropertyChanged(LocalizedStrings.GetString(1924399329));
+            NotifyPropertyChanged(LocalizedStrings.GetString(1924461997));
+            NotifyPropertyChanged(LocalizedStrings.GetString(1924438232));
+            alee = null;
+            alef = null;
+            LoadVHelperFileAside1();
+            // Switching to CorridorStage.None before the matrices are cleared keeps any view from
+            // showing data from the previous file.
+            ApplyViewModeWithOptions(CorridorStage.None, null, false, false);
+            ClearOdMatrix();
+            ClearFeasibilityMatrix();
+            ClearResultMatrix();
+            FeasibilityMatrixStatus = LocalizedStrings.GetString(1924446442);
+            ODMEResultMatrixStatus = LocalizedStrings.GetString(1924446250);
+            ODMEStatus = LocalizedStrings.GetString(1924441771);
+            ODMEProgress = 0;
+            IsODMERunning = false;
+            aley = null;
+            alez = null;
+            alex.Clear();
+            lastErrorMessage = null;
+            LoadVehicleClasses();
+            LoadCorridors();
+            // The handler is attached only after LoadCorridors, so any notifications raised while
+            // LoadCorridors writes corridors or the selected id back to the file do not trigger
+            // the refresh logic below.
+            VHelperFile.PropertyChanged += OnSettingsPropertyChanged;
+            UpdateAnalysisPeriodSummary();
+            UpdateDisplayPeriodSummary();
+            LoadStreetLightOdData();
+            RefreshGeneralPurposeZones();
+            UpdateZoneStatus();
+            WindowStatus = LocalizedStrings.GetString(1924456378);
+        }
 
         private void OnAddCorridorClick(object sender, System.Windows.RoutedEventArgs e)
         {
@@ -194,7 +243,51 @@ namespace Views
         }
 
         private void OnSettingsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
-{ OnSettingsPropertyChangedAside(sender, e); }
+        {
+            // The first name triggers the broad refresh: results, corridor names, network rows
+            // (only when that tab is showing), diagram, display period, zones, demand mapping, the
+            // StreetLight OD matrix and ODME results.
+            if (e.PropertyName == LocalizedStrings.GetString(1924456401))
+            {
+                ResetResults();
+                corridorNames.Clear();
+                if (MainTabs?.SelectedItem == NetworkTab)
+                {
+                    RefreshNetworkRows();
+                }
+                RefreshDiagram(true);
+                UpdateDisplayPeriodSummary();
+                RefreshGeneralPurposeZones();
+                // The zone grid is refreshed and the report exported only when no demand class is
+                // selected (the default value) and the zone cache is still valid.
+                if (SelectedCorridorDemandClass == default(VHelper.CorridorDemandClass) && IsZoneCacheValid())
+                {
+                    RefreshZoneGrid();
+                    ExportZoneReport();
+                }
+                UpdateZoneStatus();
+                UpdateDemandMappingStatus();
+                RebuildStreetLightOdMatrix();
+                ReapplyOdmeResults();
+                // The analysis context is told to redraw only when link labels or node result
+                // labels are shown in the mode that matches the same localized string.
+                if ((VHelper.Properties.Settings.Default.ShowLinkLabel && VHelper.Properties.Settings.Default.LinkConnectorLabelMode == LocalizedStrings.GetString(1924535807)) || (VHelper.Properties.Settings.Default.ShowNodeResultLabelsOnMap && DiagramDrawing.GetCurrentLabel() == LocalizedStrings.GetString(1924535807)))
+                {
+                    OnSettingsPropertyChangedAside1();
+                }
+            }
+            else if (e.PropertyName == LocalizedStrings.GetString(1924456244))
+            {
+                LoadStreetLightOdData();
+            }
+            else if (e.PropertyName != LocalizedStrings.GetString(1924456236) && e.PropertyName != LocalizedStrings.GetString(1924456205) && e.PropertyName != LocalizedStrings.GetString(1924456288))
+            {
+            }
+            else
+            {
+                UpdateAnalysisPeriodSummary();
+            }
+        }
 
         private void OnWindowUnloaded(object sender, System.EventArgs e)
         {

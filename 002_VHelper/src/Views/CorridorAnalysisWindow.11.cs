@@ -77,7 +77,13 @@ namespace Views
             MessageBox.Show(this, LocalizedStrings.GetString(1924447007), LocalizedStrings.GetString(1924628391), MessageBoxButton.OK, MessageBoxImage.Information);
         }
         private void RefreshAfterApply()
-{ RefreshAfterApplyAside(); }
+        {
+            // Views are rebuilt before the context is notified; a null context is skipped, and the
+            // controller refreshes last.
+            RefreshViews(false, false, false);
+            GetAnalysisContext()?.OnResultsApplied();
+            RefreshAfterApplyAside1();
+        }
         private void SetColumnIndex(DataGridColumn column, int index)
         {
             // The indexer adds or overwrites, so setting a column again replaces its earlier

@@ -175,7 +175,13 @@ namespace Views
             /// ShowRouting setting is on.
             /// </summary>
             internal void RefreshRouting()
-{ RefreshRoutingAside(); }
+            {
+                RefreshRoutingAside1();
+                if (VHelper.Properties.Settings.Default.ShowRouting)
+                {
+                    RefreshRoutingAside2();
+                }
+            }
         }
 
         /// <summary>

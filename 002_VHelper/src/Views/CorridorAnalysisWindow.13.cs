@@ -166,7 +166,42 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// false, and any other kind loads, stores and reports the result matrix.
     /// </summary>
     private bool CompleteFratar(TaskAwaiter<FratarResult> awaiter)
-{ bool __result = default; CompleteFratarAside(awaiter, ref __result); return __result; }
+    {
+      alva = awaiter.GetResult();
+      alut = alva;
+      alva = null;
+      processResult = FratarRunner.EvaluateResult(alur, executionData.settings, alut);
+      item = processResult.GetModeKind();
+      switch (item)
+      {
+        // Failed passes the output name as the message detail and builds its caption around aluo.
+        case ModeKind.Failed:
+          return alul.FailWithMessage(processResult.GetSettingsName(), aluk, string.Concat(RuntimeGuard.Lookup(1924607911), aluo, RuntimeGuard.Lookup(1924445705)), MessageBoxImage.Exclamation, processResult.GetOutputName());
+        // Aborted shows no message box here and makes the task result false.
+        case ModeKind.Aborted:
+          alul.FailOdmeRun(processResult.GetSettingsName());
+          return false;
+        case ModeKind.Invalid:
+          return alul.FailWithMessage(processResult.GetSettingsName(), aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
+        default:
+          aluv = processResult.GetImportOptions();
+          // Zone names come from the calibration result of the export settings, while values and
+          // targets come from the evaluated import options.
+          CompleteFratarAside1();
+          alul.LoadResultMatrix(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets());
+          // The tab switch is skipped when there is no VolumeTabs control.
+          if (alul.VolumeTabs != null)
+            alul.VolumeTabs.SelectedItem = alul.ResultMatrixTab;
+          alux = processResult.GetSettingsName();
+          // The stored record keeps the convergence flag, the iteration count and the largest row,
+          // column and relative differences; the settings name serves as both the stored note and
+          // the status text.
+          alul.StoreOdmeResult(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets(), aluv.Converged(), aluv.Iterations(), aluv.MaxRowDifference(), aluv.MaxColumnDifference(), aluv.MaxRelativeDifference(), alux);
+          alul.ODMEResultMatrixStatus = alux;
+          alul.ReportStepProgress(alum.simulationId, alum.runNumber, 100, aluo + RuntimeGuard.Lookup(1924445821));
+          return true;
+      }
+    }
 
     /// <summary>
     /// Left empty because the builder already works with this instance, which is a reference type.
@@ -224,7 +259,36 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// mode and refresh.
     /// </summary>
     internal void ApplyNetworkResults(List<SegmentLaneSet> results)
-{ ApplyNetworkResultsAside(results); }
+    {
+      this.owner.GetNetworkSession().GetCache().SetItems(results);
+      FilterState cache = this.owner.GetNetworkSession().GetCache();
+      VHelper.FreewayCorridorDefinition corridor = this.pathSet.Corridor;
+      int? corridorId;
+      // When the path set has no corridor, the selected corridor's id is used, and it may be null
+      // when nothing is selected.
+      if (corridor == null)
+        corridorId = this.owner.SelectedCorridor?.Id;
+      else
+        corridorId = new int?(corridor.Id);
+      cache.SetPageIndex(corridorId);
+      this.owner.GetNetworkSession().GetCache().SetPageSize(new int?(this.pathRecord.GetEntryPath().Id));
+      this.owner.GetNetworkSession().GetCache().SetFilter(this.pathRecord);
+      // Columns and settings from an earlier congestion run are dropped, because they were built
+      // for the previous set of segments.
+      this.owner.GetNetworkSession().GetCache().ClearColumnsAndSettings();
+      // The layout reads back the items just stored, using the file's schematic target length
+      // together with two fixed sizes.
+      List<SegmentLaneSet> segments = NetworkHelpers.LayoutFreewaySegments(this.owner.GetNetworkSession().GetCache().GetItems(), (double) this.owner.VHelperFile.SchematicSegmentTargetLength, 250.0, 150.0);
+      this.owner.GetNetworkSession().GetCache().SetReadOnlyItems(segments);
+      this.owner.GetNetworkView().TryCreateMainVisual(this.network, ImportMode.FreewayDiagram, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, (IReadOnlyList<SegmentLaneSet>) segments, (IReadOnlyList<CorridorSegmentInfo>) null, (ItemCollection2) null, true, this.owner.CreateSelectionState());
+      this.owner.ApplyViewModeWithOptions(CorridorAnalysisWindow.CorridorStage.PathSegments, this.pathSet.Corridor?.Id, false, false);
+      ApplyNetworkResultsAside1();
+      // Connector labels are shown only when the user setting equals one fixed mode value.
+      if (VHelper.Properties.Settings.Default.LinkConnectorLabelMode == RuntimeGuard.Lookup(1924535688))
+        this.owner.GetAnalysisContext().ShowLinkConnectorLabels();
+      // The status reports how many connectors were used.
+      this.owner.ShowPathDemandStatus(this.connectors.Count);
+    }
   }
 
   /// <summary>
@@ -342,7 +406,95 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// congestion view. Returns true only when suspended; errors are reported and not rethrown.
     /// </summary>
     private bool RunAnalysis(int currentState)
-{ bool __result = default; RunAnalysisAside(currentState, ref __result); return __result; }
+    {
+      try
+      {
+        try
+        {
+          TaskAwaiter<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>> pending;
+          if (currentState != 0)
+          {
+            this.splitInput = new CorridorAnalysisWindow.CorridorSplitInput();
+            // zoneVolumes here holds the network's link capacities, which are passed to the
+            // analyzer.
+            this.zoneVolumes = CapacityCalculator.GetLinkCapacities(this.network);
+            this.splitInput.Segments = this.owner.GetNetworkSession().GetCache().GetItems();
+            this.splitInput.Factors = this.owner.GetBottleneckAdjustments();
+            this.splitInput.Queue = QueueModel.FromFileOrDefault(this.owner.VHelperFile);
+            // The analyzer combines the queue model's congestion capacity per lane and discharge
+            // headway with the link capacities and the bottleneck adjustments.
+            this.splitInput.Analyzer = new FreewayAnalyzer(this.splitInput.Queue.CongestionCapacityPerLane(), this.splitInput.Queue.DischargeHeadway(), this.zoneVolumes, this.splitInput.Factors, null);
+            pending = Task.Run<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>>(new Func<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>>(this.splitInput.SplitCorridors)).GetAwaiter();
+            if (!pending.IsCompleted)
+            {
+              // Setting currentState to 0 as well as the field stops the finally block from
+              // restoring the UI while the split is still running.
+              this.state = currentState = 0;
+              this.awaiter = pending;
+              ApplyStateMachine machine = this;
+              this.builder.AwaitUnsafeOnCompleted(ref pending, ref machine);
+              return true;
+            }
+          }
+          else
+          {
+            pending = this.awaiter;
+            this.awaiter = default(TaskAwaiter<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>>);
+            // currentState becomes -1 so that the finally block does its cleanup after the resumed
+            // work ends.
+            this.state = currentState = -1;
+          }
+          this.loadedSegments = pending.GetResult();
+          this.splitResult = this.loadedSegments;
+          this.loadedSegments = null;
+          this.segmentList = this.splitResult.Item1.ToList<CorridorSegmentInfo>();
+          // A changed state key or visual means the view moved on during the split; the results
+          // are dropped, but the finally block still restores the UI.
+          if (!this.owner.CheckVisualStillValid(this.configPath, this.visual))
+            return false;
+          // Item1 becomes the cache columns; Item2 is used only to build the congestion section
+          // settings.
+          this.owner.GetNetworkSession().GetCache().SetColumns((IList<CorridorSegmentInfo>) this.segmentList);
+          RunAnalysisAside1();
+          RunAnalysisAside2();
+          this.owner.ApplyViewModeWithOptions(CorridorAnalysisWindow.CorridorStage.Congestion, this.owner.SelectedCorridor?.Id, false, false);
+          RunAnalysisAside3();
+          this.owner.ShowCongestionStatus(this.segmentList.Count, this.owner.GetNetworkSession().GetCache().GetSettings());
+          // Clears the large intermediate data once rendering is done.
+          this.splitInput = null;
+          this.zoneVolumes = null;
+          this.splitResult = null;
+          this.segmentList = null;
+        }
+        catch (Exception ex)
+        {
+          // Errors are logged, shown in the status and a message box, and then swallowed, so the
+          // handler itself still completes normally.
+          this.error = ex;
+          AppUtilities.Log.Error(this.error, RuntimeGuard.Lookup(1924443264));
+          this.owner.CongestionStatus = RuntimeGuard.Lookup(1924443373);
+          MessageBox.Show(this.error.Message, RuntimeGuard.Lookup(1924443337), MessageBoxButton.OK, MessageBoxImage.Hand);
+        }
+      }
+      finally
+      {
+        // Runs on every exit except suspension: a refused start never reaches RunAnalysis, and an
+        // await leaves currentState at 0.
+        if (currentState < 0)
+        {
+          if (this.owner.CongestionStatus == RuntimeGuard.Lookup(1924442963))
+            this.owner.CongestionStatus = this.previousStatus;
+          this.owner.GetAnalysisContext().SetProgress(new int?(0));
+          this.owner.matrixButtonEight.IsEnabled = true;
+          // Clears the owner's export scope only if it is still this run's scope, then disposes
+          // this run's scope.
+          if (this.owner.exportScope == this.busyScope)
+            this.owner.exportScope = null;
+          this.busyScope?.Dispose();
+        }
+      }
+      return false;
+    }
 
     [DebuggerHidden]
     void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
@@ -644,14 +796,119 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// missing-name handling, retry and exclusion.
     /// </summary>
     private void Begin()
-{ BeginAside(); }
+    {
+      this.flag = new CorridorAnalysisWindow.DemandClassFlag();
+      this.flag.isHot = this.owner.SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT;
+      BeginAside1();
+      this.zones = this.owner.GetDisplayZones(true);
+      BeginAside2();
+      this.zoneVolumes = this.owner.ComputeZoneVolumes();
+      BeginAside3();
+      this.importContext = this.flag.isHot ? (ImportContext) null : new ImportContext();
+      this.owner.ReportStepProgress(this.simulationId, this.runNumber, 10, RuntimeGuard.Lookup(1924444646) + (this.flag.isHot ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413)) + RuntimeGuard.Lookup(1924444638));
+      // hasReported is never reset during a run, so the retry attempt below happens at most once
+      // per run.
+      this.hasReported = false;
+    }
 
     /// <summary>
     /// Loops: build a scenario, run it, then accept, retry once, or exclude one count and rebuild.
     /// Resume state 0 continues after the first job and state 1 after the retry job.
     /// </summary>
     private bool Advance(int currentState)
-{ bool __result = default; AdvanceAside(currentState, ref __result); return __result; }
+    {
+      TaskAwaiter<AnalysisResult> pending;
+      AssignSegmentsStateMachine machine;
+      bool resumeFirst = currentState == 0;
+      bool resumeRetry = currentState == 1;
+      while (true)
+      {
+        if (resumeRetry)
+        {
+          resumeRetry = false;
+          pending = this.awaiter;
+          this.awaiter = default(TaskAwaiter<AnalysisResult>);
+          this.state = -1;
+          if (this.RetryFinished(pending))
+            return true;
+        }
+        else
+        {
+          if (resumeFirst)
+          {
+            resumeFirst = false;
+            pending = this.awaiter;
+            this.awaiter = default(TaskAwaiter<AnalysisResult>);
+            this.state = -1;
+          }
+          else
+          {
+            this.providerContext = new CorridorAnalysisWindow.ProviderContext();
+            this.providerContext.ViewMode = this.flag;
+            this.matchers = this.owner.GetOdmeResultsForDisplay();
+            AdvanceAside1();
+            // Missing names can only be found when an ImportContext exists; a HOT run always gets
+            // an empty list.
+            AdvanceAside2();
+            if (this.missingNames.Count > 0)
+            {
+              // Missing names are added to SeenNames and the scenario is rebuilt without running
+              // the job; this repeats until none are found.
+              this.importContext.SeenNames.UnionWith((IEnumerable<string>) this.missingNames);
+              continue;
+            }
+            this.providerContext.Source = this.scenario;
+            // CreateSettings runs on the thread pool against the scenario just built.
+            pending = Task.Run<AnalysisResult>(new Func<AnalysisResult>(this.providerContext.CreateSettings)).GetAwaiter();
+            if (!pending.IsCompleted)
+            {
+              this.state = 0;
+              this.awaiter = pending;
+              machine = this;
+              this.builder.AwaitUnsafeOnCompleted(ref pending, ref machine);
+              return false;
+            }
+          }
+          this.firstResult = pending.GetResult();
+          this.result = this.firstResult;
+          this.firstResult = (AnalysisResult) null;
+          // Accepted as final when there is no import context, when the context has no lanes, or
+          // when the result is both IsValid and GetHasErrors.
+          if (this.importContext == null || this.importContext.Lanes.Count == 0 || this.result.IsValid && this.result.GetHasErrors())
+            return true;
+          if (!this.hasReported)
+          {
+            this.runContext = new CorridorAnalysisWindow.RunContext();
+            this.runContext.runner = this.providerContext;
+            this.hasReported = true;
+            this.retryContext = new ImportContext();
+            this.retryContext.SeenNames.UnionWith((IEnumerable<string>) this.importContext.SeenNames);
+            // The retry context excludes every name already seen plus the key of every lane from
+            // the first attempt.
+            this.retryContext.SeenNames.UnionWith(this.importContext.Lanes.Select<SequenceMatcher, string>(new Func<SequenceMatcher, string>(CorridorAnalysisWindow.DelegateCache.PredicateHost.GetMatcherKey)));
+            // The retry builds its own scenario, but this.scenario, this.matchers and this.result
+            // stay those of the first attempt, and Finish uses them.
+            AdvanceAside3();
+            pending = Task.Run<AnalysisResult>(new Func<AnalysisResult>(this.runContext.CreateOptions)).GetAwaiter();
+            if (!pending.IsCompleted)
+            {
+              this.state = 1;
+              this.awaiter = pending;
+              machine = this;
+              this.builder.AwaitUnsafeOnCompleted(ref pending, ref machine);
+              return false;
+            }
+            if (this.RetryFinished(pending))
+              return true;
+          }
+        }
+        // Adds the single count chosen by SelectExclusion to SeenNames, then loops back to build a
+        // new scenario.
+        AdvanceAside4();
+        this.providerContext = (CorridorAnalysisWindow.ProviderContext) null;
+        this.missingNames = (List<string>) null;
+      }
+    }
 
     /// <summary>
     /// Returns true, ending the loop with the first attempt's result, when the retry result is not
@@ -676,7 +933,37 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// For HOT runs it also shows per-zone results and updates the zone value cache.
     /// </summary>
     private void Finish()
-{ FinishAside(); }
+    {
+      FinishAside1();
+      if (this.flag.isHot)
+      {
+        this.owner.ShowOdResults((IList<NetworkElement>) this.zones, this.result);
+        this.owner.UpdateZoneValueCache((IEnumerable<NetworkElement>) this.zones);
+      }
+      this.owner.LoadResultMatrix(this.scenario.GetNames(), this.result.Values, this.result.GetWeights(), this.result.GetOffsets());
+      // The displayed result is trimmed to the zone count, while the loaded and stored matrix uses
+      // the full result.
+      FinishAside2();
+      this.statusText = RuntimeGuard.Lookup(1924444478) + (this.flag.isHot ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413)) + RuntimeGuard.Lookup(1924444462) + CorridorAnalyzer.DescribeImport(this.importContext) + CorridorAnalyzer.DescribeResult(this.result);
+      this.owner.StoreOdmeResult(this.scenario.GetNames(), this.result.Values, this.result.GetWeights(), this.result.GetOffsets(), true, this.result.GetCount(), this.result.GetMinimum(), this.result.GetMinimum(), this.result.GetMaximum(), this.statusText);
+      this.owner.ODMEResultMatrixStatus = this.statusText;
+      bool showWarnings;
+      // Warnings are shown only when there is an import context with warnings and the session, if
+      // present, has neither the Silent nor the Batch flag. With no session at all, the warnings
+      // are shown.
+      if (this.importContext != null && this.importContext.Warnings.Count > 0 && this.owner.GetNetworkSession()?.GetLookupTable().ContainsState(TaskKind.Silent) != true)
+      {
+        NetworkSession session = this.owner.GetNetworkSession();
+        showWarnings = session == null || !session.GetLookupTable().ContainsState(TaskKind.Batch);
+      }
+      else
+        showWarnings = false;
+      if (showWarnings)
+        this.owner.GetAnalysisContext()?.ShowWarnings();
+      this.owner.VolumeTabs.SelectedItem = (object) this.owner.ResultMatrixTab;
+      // Progress 100 carries the same status text that was stored with the result.
+      this.owner.ReportStepProgress(this.simulationId, this.runNumber, 100, this.statusText);
+    }
 
     [DebuggerHidden]
     void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)

@@ -993,7 +993,39 @@ namespace Views
             /// window state changes.
             /// </summary>
             private bool TryPrepare()
-{ bool __result = default; TryPrepareAside(ref __result); return __result; }
+            {
+                if (ShutdownHelper.IsThrottled(0.1) || window.ShowRunningMessageIfBusy(LocalizedStrings.GetString(1924441982)))
+                {
+                    return false;
+                }
+                // A running OD estimation blocks corridor processing.
+                if (window.IsODMERunning)
+                {
+                    window.ShowMessage(LocalizedStrings.GetString(1924442639), LocalizedStrings.GetString(1924441982), MessageBoxImage.Asterisk);
+                    return false;
+                }
+                network = window.GetNetwork();
+                // Both the network and VHelperFile must be present.
+                if (network == null || window.VHelperFile == null)
+                {
+                    window.ShowMessage(LocalizedStrings.GetString(1924404506), LocalizedStrings.GetString(1924441982), MessageBoxImage.Hand);
+                    return false;
+                }
+                // A null Corridors collection is treated as empty. Selected corridors are ordered
+                // by id and then by a secondary key, so ids 3, 1, 1 with secondary keys 0, 2, 1
+                // come out as 1/1, 1/2, 3/0.
+                TryPrepareAside1();
+                if (corridors.Count == 0)
+                {
+                    window.ShowMessage(LocalizedStrings.GetString(1924443056), LocalizedStrings.GetString(1924441982), MessageBoxImage.Asterisk);
+                    return false;
+                }
+                // Results are reset and the selection locked only after every check has passed;
+                // the lock is released in MoveNext's finally block.
+                window.ResetResults();
+                window.SetSelectionLocked(true);
+                return true;
+            }
 
             [DebuggerHidden]
             void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)

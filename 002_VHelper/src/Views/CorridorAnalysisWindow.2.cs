@@ -261,7 +261,13 @@ namespace Views
 		/// refreshed after the runner returns.
 		/// </summary>
 		internal void RefreshZoneResults()
-{ RefreshZoneResultsAside(); }
+		{
+			albg = new Dictionary<int, string>();
+			RefreshZoneResultsAside1();
+			aliv?.Items.Refresh();
+			UpdateZoneStatus();
+			UpdateSummaryText();
+		}
 
 		/// <summary>
 		/// Clears albg in place rather than replacing it, so the runner keeps writing into the
@@ -342,7 +348,11 @@ namespace Views
 		/// depend on them.
 		/// </summary>
 		private void ReapplyOdmeResults()
-{ ReapplyOdmeResultsAside(); }
+		{
+			ReapplyOdmeResultsAside1();
+			UpdateObservedFlowSummary();
+			RefreshTurnMovementRows();
+		}
 
 		public List<VHelper.ArterialTurnMovementRow> ArterialTurnMovementRows => turnMovementRows;
 
@@ -409,7 +419,20 @@ namespace Views
 		/// extent, and the status names the road id.
 		/// </summary>
 		private void OnTurnMovementRowClick(object sender, RoutedEventArgs e)
-{ OnTurnMovementRowClickAside(sender, e); }
+		{
+			if (!((sender as FrameworkElement)?.DataContext is VHelper.ArterialTurnMovementRow arterialTurnMovementRow) || GetNetwork() == null)
+			{
+				return;
+			}
+			if (arterialTurnMovementRow.ElementId == 0L || !GetNetwork().TryGetRoad(arterialTurnMovementRow.ElementId, out LinkModel lane))
+			{
+				WindowStatus = RuntimeGuard.Lookup(1924536473) + arterialTurnMovementRow.NodeId + RuntimeGuard.Lookup(1924540373) + arterialTurnMovementRow.Code + RuntimeGuard.Lookup(1924432089);
+				return;
+			}
+			OnTurnMovementRowClickAside1();
+			GetAnalysisContext().ShowArea(lane.GetExtent());
+			WindowStatus = RuntimeGuard.Lookup(1924431930) + arterialTurnMovementRow.NodeId + RuntimeGuard.Lookup(1924540373) + arterialTurnMovementRow.Code + RuntimeGuard.Lookup(1924536494) + lane.ID + RuntimeGuard.Lookup(1924556868);
+		}
 
 		/// <summary>
 		/// Returns early only when both text targets are null. Only flows with an entered target

@@ -192,7 +192,70 @@ namespace Views{
         /// LocalizedStrings rather than literals.
         /// </summary>
         private void OnCorridorChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
-{ OnCorridorChangedAside(sender, e); }
+        {
+            var corridor = sender as VHelper.FreewayCorridorDefinition;
+            bool arterialVisibilityChanged;
+            bool isNameChange;
+            bool isVisibilityChange;
+            // alfo is set only when a freeway corridor is selected and the raising corridor is an
+            // arterial, for the same property key that is later treated as the visibility change.
+            arterialVisibilityChanged = !aleb && e.PropertyName == LocalizedStrings.GetString(1924436594)
+                && SelectedCorridor?.CorridorType == VHelper.CorridorType.Freeway
+                && corridor?.CorridorType == VHelper.CorridorType.Arterial;
+            if(arterialVisibilityChanged)
+            {
+                alfo = true;
+            }
+            // For the selected corridor, this visibility key either clears the highlight or
+            // re-highlights. The selected path connection takes precedence over the selected path.
+            if(!aleb && sender == SelectedCorridor && e.PropertyName == LocalizedStrings.GetString(1924436594))
+            {
+                if(!SelectedCorridor.IsVisible)
+                {
+                    ClearHighlight();
+                }
+                else if(SelectedPathConnection != null)
+                {
+                    SelectPathConnectionLinks();
+                }
+                else
+                {
+                    SelectPathLinks();
+                }
+            }
+            if(!aleb && sender == SelectedCorridor && e.PropertyName == LocalizedStrings.GetString(1924436578))
+            {
+                if(SelectedCorridor.CorridorType == VHelper.CorridorType.Freeway)
+                {
+                    OnCorridorChangedAside1();
+                }
+                // alec is raised around ApplyCorridorSequences so that path changes fired during
+                // re-sequencing do not start another ApplyCorridorSequences in OnPathChanged. The
+                // finally block clears the flag even if the call throws.
+                try
+                {
+                    alec = true;
+                    OnCorridorChangedAside2();
+                }
+                finally
+                {
+                    alec = false;
+                }
+                // After re-sequencing, the connection selection is dropped and both option lists
+                // are rebuilt, because paths may have been reshaped.
+                SelectedPathConnection = null;
+                RefreshCorridorView();
+                RebuildParentPathOptions();
+                RebuildPathConnectionOptions();
+                RefreshAllCorridors();
+            }
+            isNameChange = e.PropertyName == LocalizedStrings.GetString(1924535721);
+            isVisibilityChange = e.PropertyName == LocalizedStrings.GetString(1924436594);
+            // When isNameChange holds, the timer is not restarted and the diagram is not redrawn.
+            // When isVisibilityChange holds, the diagram is redrawn without a timer restart. Any
+            // other change does both.
+            this.RefreshViews(!isNameChange && !isVisibilityChange, false, !isNameChange);
+        }
         private void OnPathChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 { OnPathChangedAside(sender, e); }
         /// <summary>

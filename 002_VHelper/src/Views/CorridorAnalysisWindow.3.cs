@@ -123,13 +123,13 @@ namespace Views {
         /// Clearing albs forces a rebuild. With a true argument the timer is restarted so several
         /// quick changes end in one tick; otherwise the views refresh at once.
         /// </summary>
-        private void ResetAndRestartTimer(bool a) { ResetAndRestartTimerAside(a); }
+        private void ResetAndRestartTimer(bool a) { ResetAndRestartTimerAside1(); alfr.Stop(); if (a) alfr.Start(); else RefreshViews(); }
         /// <summary>
         /// The timer is stopped first so each start yields one tick, and alft suppresses the
         /// refresh. alby is a one-shot flag: it is cleared before the arterial intersections are
         /// rebuilt.
         /// </summary>
-        private void OnRefreshTimerTick(object a, System.EventArgs b) { OnRefreshTimerTickAside(a, b); }
+        private void OnRefreshTimerTick(object a, System.EventArgs b) { alfr.Stop(); if (alft) return; RefreshViews(); OnRefreshTimerTickAside1(); if (alby) { alby = false; if (IsArterialCorridor) RebuildArterialIntersections(); } }
         /// <summary>
         /// Network rows are rebuilt only while the network tab is showing, because building them
         /// walks every corridor.
@@ -160,7 +160,7 @@ namespace Views {
         /// corridor, and only when there is at least one such record. Otherwise the selected
         /// corridor gets all records.
         /// </summary>
-        private void RebuildCorridorSummaries() { RebuildCorridorSummariesAside(); }
+        private void RebuildCorridorSummaries() { if (ResultRecords == null) return; if (alci) RebuildCorridorSummariesAside1(); else if (SelectedCorridor != null) RebuildCorridorSummariesAside2(); if (ReferenceEquals(MainTabs?.SelectedItem, NetworkTab)) RefreshNetworkRows(); }
         /// <summary>
         /// The row with the same UnderFreeway as the last clicked row is preferred, with the
         /// corridor's first row as the fallback. isLoading stops OnNetworkRowSelected from treating
@@ -171,7 +171,7 @@ namespace Views {
         /// <summary>
         /// Clearing albs makes the row rebuild read the current VISSIM network data.
         /// </summary>
-        private void OnResetClicked(object a, System.Windows.RoutedEventArgs b) { OnResetClickedAside(a, b); } private void OnAddFreewayClicked(object a, System.Windows.RoutedEventArgs b) => AddCorridor(VHelper.CorridorType.Freeway); private void OnAddArterialClicked(object a, System.Windows.RoutedEventArgs b) => AddCorridor(VHelper.CorridorType.Arterial);
+        private void OnResetClicked(object a, System.Windows.RoutedEventArgs b) { OnResetClickedAside1(); RefreshNetworkRows(); UpdateStatusTexts(); WindowStatus = "Corridor network results were refreshed from the loaded VISSIM network."; } private void OnAddFreewayClicked(object a, System.Windows.RoutedEventArgs b) => AddCorridor(VHelper.CorridorType.Freeway); private void OnAddArterialClicked(object a, System.Windows.RoutedEventArgs b) => AddCorridor(VHelper.CorridorType.Arterial);
         internal void AddCorridor(VHelper.CorridorType a) {
             string b = a == VHelper.CorridorType.Arterial ? "Arterial Corridor" : "Freeway Corridor"; int c = 1; string d;
             // Numbers are tried from 1 with a case-insensitive name check. For example, if

@@ -45,7 +45,26 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 	/// or rendering, the call records that flag and does nothing else.
 	/// </summary>
 	private void RefreshDiagram(bool a)
-{ RefreshDiagramAside(a); }
+	{
+		if (a)
+		{
+			pendingMapRefresh = true;
+		}
+		if (!isLoading && !isClosing && !isRendering)
+		{
+			RestoreVisualState((Visual)GetNetworkView()?.zoomableCanvas?.GetVisual());
+			// Clears the network selection when the corridor key differs from activeLabel, so a
+			// selection made on another corridor state is not kept.
+			if (GetNetworkSession() != null && activeLabel != CorridorStateKey())
+			{
+				RefreshDiagramAside1();
+			}
+			// Stopping before starting restarts the countdown, so a burst of calls leads to one
+			// tick after the last call.
+			refreshTimer.Stop();
+			refreshTimer.Start();
+		}
+	}
 
 	private void OnRefreshRequested(object a, EventArgs b)
 	{
@@ -74,7 +93,89 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 	}
 
 	private void EnsureDiagramRendered()
-{ EnsureDiagramRenderedAside(); }
+	{
+		// CommitPendingEdits must return true before anything is drawn. A null context or null
+		// host also ends the call.
+		if (isClosing || isLoading || isRendering || GetAnalysisContext()?.CommitPendingEdits() != true || GetNetworkView()?.zoomableCanvas == null)
+		{
+			return;
+		}
+		RestoreVisualState(GetNetworkView().zoomableCanvas.GetVisual());
+		// When a diagram is shown, this returns early if the host's root is not the visual this
+		// window last recorded, or if nothing is flagged, the key matches and IsDiagramCurrent
+		// holds. In the shown code, renderedVisual is set only by RenderStatusMessage.
+		if (IsNetworkReady() && (renderedVisual == null || renderedVisual != GetNetworkView().zoomableCanvas.GetVisual() || (!needsRedraw && activeLabel == CorridorStateKey() && IsDiagramCurrent())))
+		{
+			return;
+		}
+		// While an import, export or ODME task runs, the timer is re-armed to retry later, and
+		// isRendering is left untouched.
+		if (importScope != null || exportScope != null || IsOdmeTaskRunning())
+		{
+			refreshTimer.Start();
+			return;
+		}
+		isRendering = true;
+		try
+		{
+			// An empty host resets the stage to the plain freeway diagram and marks a redraw as
+			// needed.
+			if (!IsNetworkReady())
+			{
+				currentStage = CorridorStage.FreewayDiagram;
+				needsRedraw = true;
+			}
+			if (SelectedCorridor == null || GetNetwork() == null)
+			{
+				RenderStatusMessage();
+				return;
+			}
+			ClearOdCellVisuals();
+			if (activeLabel != CorridorStateKey())
+			{
+				EnsureDiagramRenderedAside1();
+			}
+			// Replays the action of the last shown stage. A successful diagram render returns at
+			// once, and finally still clears isRendering. Stages not listed here do nothing and
+			// reach the fallback check below.
+			switch (currentStage)
+			{
+			case CorridorStage.FreewayDiagram:
+			case CorridorStage.ZoneDiagram:
+				// Passing false for the third argument keeps this automatic refresh from logging
+				// the no-network error or showing corridor dialogs.
+				if (RenderDiagram(currentStage == CorridorStage.ZoneDiagram, b: true, d: false))
+				{
+					return;
+				}
+				break;
+			case CorridorStage.FreewayRoute:
+				OnShowFreewayRouteClick(this, new RoutedEventArgs());
+				break;
+			case CorridorStage.RunResults:
+				OnRunClick(this, new RoutedEventArgs());
+				break;
+			}
+			// After the route or run stages, or a failed diagram render, the status message
+			// replaces the diagram if it is still flagged or stale.
+			if (needsRedraw || activeLabel != CorridorStateKey() || !IsDiagramCurrent())
+			{
+				RenderStatusMessage();
+			}
+		}
+		catch (Exception ex)
+		{
+			Logger2.Log.Warn(ex, "Failed to refresh freeway corridor volume display.");
+			RenderStatusMessage();
+			// RenderStatusMessage has already set WindowStatus, so this line overrides that text
+			// with the exception message.
+			WindowStatus = "Failed to refresh volume display: " + ex.Message;
+		}
+		finally
+		{
+			isRendering = false;
+		}
+	}
 
 	private bool IsDiagramCurrent()
 	{

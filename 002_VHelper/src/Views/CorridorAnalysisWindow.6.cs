@@ -623,7 +623,19 @@ namespace Views
                 return Math.Max(0, VHelperFile?.ODMECountDifferenceThresholdPercent ?? 0);
             }
             set
-{ SetODMECountDifferenceThresholdPercentAside(value); }
+            {
+                int threshold = Math.Max(0, value);
+                if (VHelperFile == null || VHelperFile.ODMECountDifferenceThresholdPercent == threshold)
+                {
+                    return;
+                }
+                VHelperFile.ODMECountDifferenceThresholdPercent = threshold;
+                // The analysis context is notified only after the new threshold is stored in
+                // VHelperFile.
+                SetODMECountDifferenceThresholdPercentAside1();
+                NotifyPropertyChanged(LocalizedStrings.GetString(1924461997));
+                ApplyCountDifferences();
+            }
         }
 
         /// <summary>
@@ -639,7 +651,10 @@ namespace Views
         /// fresh window.
         /// </summary>
         private void OnResultWindowClosed(object sender, System.EventArgs e)
-{ OnResultWindowClosedAside(sender, e); }
+        {
+            OnResultWindowClosedAside1();
+            OnResultWindowClosedAside2();
+        }
 
         /// <summary>
         /// Zooms the map to the one link or connector named by the activated comparison. It stops
@@ -647,7 +662,31 @@ namespace Views
         /// finite. The status text lists the ids it used.
         /// </summary>
         private void OnCorridorSelected(CountComparison2 comparison)
-{ OnCorridorSelectedAside(comparison); }
+        {
+            VHelper.VISSIMNetwork network = GetNetwork();
+            if (comparison == null || network == null)
+            {
+                return;
+            }
+            if (!network.LinkConnectorsDict.ContainsKey(comparison.GetElementId()))
+            {
+                return;
+            }
+            System.Collections.Generic.List<long> ids = new System.Collections.Generic.List<long>
+            {
+                comparison.GetElementId()
+            };
+            FitMetrics bounds = RoadGeometry.GetRoadsBounds(network, ids);
+            if (bounds == null || !RoadGeometry.IsBoundsFinite(bounds))
+            {
+                return;
+            }
+            // The context method is called once with no arguments and then once with the bounds,
+            // in that order.
+            OnCorridorSelectedAside1();
+            GetAnalysisContext().ShowArea(bounds);
+            WindowStatus = LocalizedStrings.GetString(1924437046) + string.Join(LocalizedStrings.GetString(1924542309), ids) + LocalizedStrings.GetString(1924545334);
+        }
 
         /// <summary>
         /// Reapplies the current threshold to every comparison, then rebuilds the corridor
@@ -751,7 +790,14 @@ namespace Views
         /// result window fires OnResultWindowClosed, which detaches its handlers and clears alce.
         /// </summary>
         private void ResetResults()
-{ ResetResultsAside(); }
+        {
+            ResultRecords = null;
+            alci = false;
+            alck = new System.Collections.Generic.List<string>();
+            customStatus = null;
+            GetAnalysisContext()?.ShowSource((NetworkSource)null);
+            ResetResultsAside1();
+        }
 
         /// <summary>
         /// Turns the map display off by writing autoRefresh directly, which skips the property
@@ -771,6 +817,10 @@ namespace Views
         /// Runs ApplyDemandRoles, then alll(false), then RebuildRuleList, in that order.
         /// </summary>
         private void RefreshAllCorridors()
-{ RefreshAllCorridorsAside(); }
+        {
+            ApplyDemandRoles();
+            RefreshAllCorridorsAside1();
+            RebuildRuleList();
+        }
     }
 }

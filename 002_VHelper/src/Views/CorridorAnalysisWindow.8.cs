@@ -63,7 +63,56 @@ namespace Views
 { RemoveOdPairRulesAside(keepResults); }
 
 		private void ApplyOdPairRule(CorridorODPairRuleMode mode, double fixedValue, bool keepResults)
-{ ApplyOdPairRuleAside(mode, fixedValue, keepResults); }
+		{
+			// EnsureCorridorsEditable returns true when edits are blocked, so true here means
+			// stop.
+			bool flag = this.SelectedCorridor == null || this.EnsureCorridorsEditable();
+			if (!flag)
+			{
+				List<NetworkElement> list = this.GetDisplayZones(false);
+				// The pair is the first origin zone and the first destination zone among the zones
+				// shown for the current demand class. Any further matches are ignored.
+				NetworkElement ozone = Enumerable.FirstOrDefault<NetworkElement>(list, new Func<NetworkElement, bool>(this.IsOriginZone));
+				NetworkElement ozone2 = Enumerable.FirstOrDefault<NetworkElement>(list, new Func<NetworkElement, bool>(this.IsDestinationZone));
+				// Both zones must exist and must accept their role, and they must have different
+				// ZoneIds. A zone paired with itself gets the same notice as a missing zone.
+				bool flag2 = ozone == null || ozone2 == null || !ozone.AcceptsOrigin() || !ozone2.AcceptsDestination() || ozone.ZoneId == ozone2.ZoneId;
+				if (flag2)
+				{
+					MessageBox.Show(this, RuntimeGuard.Lookup(1924451968), RuntimeGuard.Lookup(1924451988), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+				}
+				else
+				{
+					// Reachability is checked only for fixed values. An exclusion can be placed on
+					// a pair that has no path.
+					bool flag3 = mode == CorridorODPairRuleMode.FixedValue && !this.IsZonePairReachable(ozone, ozone2);
+					if (flag3)
+					{
+						MessageBox.Show(this, RuntimeGuard.Lookup(1924452050), RuntimeGuard.Lookup(1924451988), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+					}
+					else
+					{
+						bool flag4 = this.SelectedCorridor.ODPairRules == null;
+						if (flag4)
+						{
+							this.SelectedCorridor.ODPairRules = new List<CorridorODPairRule>();
+						}
+						// Any earlier rules matched by allj are removed before the new one is
+						// added, so reapplying replaces rather than stacks.
+						ApplyOdPairRuleAside1();
+						this.SelectedCorridor.ODPairRules.Add(new CorridorODPairRule
+						{
+							DemandClass = this.SelectedCorridorDemandClass,
+							OriginZoneKey = this.fileNameFilter,
+							DestinationZoneKey = this.destinationZoneKey,
+							Mode = mode,
+							FixedValue = ((mode == CorridorODPairRuleMode.FixedValue) ? fixedValue : 0.0)
+						});
+						this.RefreshAfterRuleChange(keepResults);
+					}
+				}
+			}
+		}
 
 		/// <summary>
 		/// Shared tail for every rule change. It first clears the result matrix unless keepResults
@@ -438,7 +487,12 @@ namespace Views
 		/// predicate that would match everything.
 		/// </summary>
 		private void ApplySearchFilter()
-{ ApplySearchFilterAside(); }
+		{
+			this.OdZoneGrid.UnselectAll();
+			this.aleo = this.SearchTextBox.Text.Trim();
+			ApplySearchFilterAside1();
+			this.UpdateSummaryText();
+		}
 
 		private static bool MatchesSearchTerms(NetworkElement zone, string terms)
 		{
@@ -540,7 +594,43 @@ namespace Views
 		}
 
 		private bool AddZoneToCorridor(NetworkElement zone)
-{ bool __result = default; AddZoneToCorridorAside(zone, ref __result); return __result; }
+		{
+			VISSIMNetwork vissimnetwork = this.GetNetwork();
+			bool flag = vissimnetwork == null;
+			bool result;
+			if (flag)
+			{
+				this.GetOrCreateCommand().LogWarning(RuntimeGuard.Lookup(1924404506));
+				result = false;
+			}
+			else
+			{
+				LinkModel link;
+				// The zone must resolve to a link road. Otherwise the status names the connector
+				// link Id and the zone Id, and false is returned.
+				bool flag2 = !CorridorAnalysisWindow.TryGetLinkRoad(vissimnetwork, zone, out link);
+				if (flag2)
+				{
+					this.WindowStatus = string.Concat(new string[]
+					{
+						RuntimeGuard.Lookup(1924453796),
+						CorridorZoneBuilder.GetConnectorLinkId(zone).ToString(),
+						RuntimeGuard.Lookup(1924453763),
+						zone.ZoneId.ToString(),
+						RuntimeGuard.Lookup(1924545334)
+					});
+					result = false;
+				}
+				else
+				{
+					AddZoneToCorridorAside1();
+					this.GetAnalysisContext().ShowArea(link.GetExtent());
+					this.WindowStatus = RuntimeGuard.Lookup(1924453862) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453824);
+					result = true;
+				}
+			}
+			return result;
+		}
 
 		/// <summary>
 		/// Looks for the zone's visual first. If it is not found, the diagram is rendered once and
@@ -548,7 +638,43 @@ namespace Views
 		/// render returns false without changing the status.
 		/// </summary>
 		private bool HighlightZone(NetworkElement zone)
-{ bool __result = default; HighlightZoneAside(zone, ref __result); return __result; }
+		{
+			System.Windows.Media.DrawingVisual drawingVisual;
+			bool flag = !this.FindZoneVisual(zone, out drawingVisual);
+			bool result;
+			if (flag)
+			{
+				bool flag2 = !this.ShowZoneOnStickDiagram(zone);
+				if (flag2)
+				{
+					result = false;
+				}
+				else
+				{
+					bool flag3 = !this.FindZoneVisual(zone, out drawingVisual);
+					if (flag3)
+					{
+						this.WindowStatus = RuntimeGuard.Lookup(1924453681) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453662);
+						result = false;
+					}
+					else
+					{
+						HighlightZoneAside1();
+						this.ZoomToVisual(drawingVisual);
+						this.WindowStatus = RuntimeGuard.Lookup(1924453862) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453733);
+						result = true;
+					}
+				}
+			}
+			else
+			{
+				HighlightZoneAside2();
+				this.ZoomToVisual(drawingVisual);
+				this.WindowStatus = RuntimeGuard.Lookup(1924453862) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453733);
+				result = true;
+			}
+			return result;
+		}
 
 		private bool ShowZoneOnStickDiagram(NetworkElement zone)
 		{

@@ -516,7 +516,46 @@ namespace Views
         {
             get { return selectedVehicleClass; }
             set
-{ SetSelectedVehicleClassAside(value); }
+            {
+                if (selectedVehicleClass == value)
+                {
+                    return;
+                }
+
+                selectedVehicleClass = value;
+                if (value != null)
+                {
+                    if (SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT)
+                    {
+                        hotVehicleClassId = value.ID;
+                    }
+                    else
+                    {
+                        baseVehicleClassId = value.ID;
+                    }
+                }
+
+                // With suppressVehicleClassRefresh set, ODME results and the zone cache survive
+                // and outputs are not refreshed. Property notifications and the mapping status are
+                // still updated.
+                if (!suppressVehicleClassRefresh && SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT)
+                {
+                    // HOT optimization can change ODME targets when the selected HOT class changes.
+                    SetSelectedVehicleClassAside1();
+                    SetSelectedVehicleClassAside2();
+                    ClearZoneCache();
+                }
+
+                NotifyPropertyChanged(LocalizedStrings.GetString(1924455367));
+                NotifyPropertyChanged(LocalizedStrings.GetString(1924462582));
+                UpdateDemandMappingStatus();
+                if (suppressVehicleClassRefresh)
+                {
+                    return;
+                }
+
+                RefreshDemandOutputs();
+            }
         }
 
         /// <summary>
@@ -528,7 +567,29 @@ namespace Views
         {
             get { return selectedCorridorDemandClass; }
             set
-{ SetSelectedCorridorDemandClassAside(value); }
+            {
+                if (suppressDemandClassChange)
+                {
+                    return;
+                }
+
+                VHelper.CorridorDemandClass demandClass = value == VHelper.CorridorDemandClass.HOT && HasEligibleDemandPaths() ? VHelper.CorridorDemandClass.HOT : VHelper.CorridorDemandClass.GeneralPurpose;
+                if (SelectedCorridor != null)
+                {
+                    demandClassByCorridor[SelectedCorridor] = demandClass;
+                }
+
+                if (selectedCorridorDemandClass == demandClass)
+                {
+                    return;
+                }
+
+                selectedCorridorDemandClass = demandClass;
+                NotifyPropertyChanged(LocalizedStrings.GetString(1924462484));
+                NotifyPropertyChanged(LocalizedStrings.GetString(1924462582));
+                RebuildRuleList();
+                SetSelectedCorridorDemandClassAside1();
+            }
         }
 
         /// <summary>
@@ -588,7 +649,18 @@ namespace Views
         {
             get { return showEligibleFeasibilityZonesOnly; }
             set
-{ SetShowEligibleFeasibilityZonesOnlyAside(value); }
+            {
+                if (showEligibleFeasibilityZonesOnly == value)
+                {
+                    return;
+                }
+
+                showEligibleFeasibilityZonesOnly = value;
+                NotifyPropertyChanged(LocalizedStrings.GetString(1924455198));
+                // Feasibility is recomputed only once the window is loaded and a result already
+                // exists. Before that, the flag is simply stored for the next computation.
+                SetShowEligibleFeasibilityZonesOnlyAside1();
+            }
         }
 
         public System.Collections.ObjectModel.ObservableCollection<NetworkElement> CorridorODZones
@@ -621,7 +693,63 @@ namespace Views
         {
             get { return selectedCorridor; }
             set
-{ SetSelectedCorridorAside(value); }
+            {
+                if (selectedCorridor == value)
+                {
+                    return;
+                }
+
+                if (!suppressResultReset)
+                {
+                    ResetResults();
+                }
+                if (selectedCorridor != null)
+                {
+                    // Preserve each corridor's demand class independently.
+                    demandClassByCorridor[selectedCorridor] = selectedCorridorDemandClass;
+                }
+                SetSelectedCorridorAside1();
+                CorridorODZones?.Clear();
+                // The assignment happens only after the zone list is cleared, so nothing tied to
+                // the old corridor's zones survives into the new one.
+                selectedCorridor = value;
+                SetSelectedCorridorAside2();
+                SetSelectedCorridorAside3();
+                ClearZoneCache();
+                SelectedPath = null;
+                SelectedPathConnection = null;
+                SelectedArterialObservedFlow = null;
+                NotifyPropertyChanged(LocalizedStrings.GetString(1924455271));
+                NotifyPropertyChanged(LocalizedStrings.GetString(1924455260));
+                NotifyPropertyChanged(LocalizedStrings.GetString(1924462582));
+                RefreshCorridorView();
+                UpdateStatusTexts();
+                SelectNetworkRow();
+                RebuildParentPathOptions();
+                RebuildPathConnectionOptions();
+                RefreshAllCorridors();
+                fileNameFilter = null;
+                destinationZoneKey = null;
+                RebuildRuleList();
+                // The selection is written to the project file only outside restore, so restoring
+                // from the file does not write back to it. A null corridor is stored as id 0.
+                if (!isRestoringSelections && VHelperFile != null)
+                {
+                    int corridorId = selectedCorridor?.Id ?? 0;
+                    if (VHelperFile.SelectedFreewayCorridorId != corridorId)
+                    {
+                        VHelperFile.SelectedFreewayCorridorId = corridorId;
+                    }
+                }
+                RefreshDiagram(true);
+                // Corridor zones are loaded eagerly only when the diagram tab is showing.
+                // Otherwise they are left for later.
+                if (IsDiagramTabSelected())
+                {
+                    LoadCorridorZones(false);
+                    PrepareOdCellSelection();
+                }
+            }
         }
 
         public System.Collections.ObjectModel.ObservableCollection<VHelper.FreewayPathDefinition> SelectedCorridorPaths { get { return selectedCorridor == null ? null : selectedCorridor.Paths; } }

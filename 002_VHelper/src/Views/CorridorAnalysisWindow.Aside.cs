@@ -77,6 +77,20 @@ partial class CorridorAnalysisWindow
 
 // ==== CorridorAnalysisWindow.10.cs
 partial class CorridorAnalysisWindow {
+        // From CorridorAnalysisWindow.10.cs, a statement of LoadVHelperFile: moved aside unchanged because
+        //   CS0103: The name 'aldi' does not exist in the current context
+        partial void LoadVHelperFileAside1()
+        {
+            aldi = null;
+        }
+
+        // From CorridorAnalysisWindow.10.cs, a statement of OnSettingsPropertyChanged: moved aside unchanged because
+        //   CS1061: 'AnalysisContext' does not contain a definition for '__n5340b81367db3dd06047ed82'
+        partial void OnSettingsPropertyChangedAside1()
+        {
+            GetAnalysisContext().__n5340b81367db3dd06047ed82();
+        }
+
         // From CorridorAnalysisWindow.10.cs, LoadCorridors: moved aside unchanged because
         //   CS0103: The name 'FreewayCorridorValidator' does not exist in the current context
         //   CS0103: The name 'FreewayConnectorSequences' does not exist in the current context
@@ -166,132 +180,35 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.10.cs, LoadVHelperFile: moved aside unchanged because
-        //   CS0103: The name 'aldi' does not exist in the current context
-        partial void LoadVHelperFileAside(VHelper.VHelperFile file)
-        {
-            LoadVHelperFile(file);
-            void LoadVHelperFile(VHelper.VHelperFile file)          {
-            // A null file returns before any reset, so the current file and all its derived state
-            // stay as they were.
-            if (file == null) return;
-            ClearZoneCache();
-            ResetResults();
-            // The handler is detached from the old file before the field is replaced; otherwise
-            // the old file's changes would keep driving refreshes here.
-            if (VHelperFile != null)
-            {
-                VHelperFile.PropertyChanged -= OnSettingsPropertyChanged;
-            }
-            ClearOdCellVisuals();
-            ClearHighlight();
-            UnsubscribeAllCorridors();
-            VHelperFile = file;
-            NotifyPropertyChanged(LocalizedStrings.GetString(1924399329));
-            NotifyPropertyChanged(LocalizedStrings.GetString(1924461997));
-            NotifyPropertyChanged(LocalizedStrings.GetString(1924438232));
-            alee = null;
-            alef = null;
-            aldi = null;
-            // Switching to CorridorStage.None before the matrices are cleared keeps any view from
-            // showing data from the previous file.
-            ApplyViewModeWithOptions(CorridorStage.None, null, false, false);
-            ClearOdMatrix();
-            ClearFeasibilityMatrix();
-            ClearResultMatrix();
-            FeasibilityMatrixStatus = LocalizedStrings.GetString(1924446442);
-            ODMEResultMatrixStatus = LocalizedStrings.GetString(1924446250);
-            ODMEStatus = LocalizedStrings.GetString(1924441771);
-            ODMEProgress = 0;
-            IsODMERunning = false;
-            aley = null;
-            alez = null;
-            alex.Clear();
-            lastErrorMessage = null;
-            LoadVehicleClasses();
-            LoadCorridors();
-            // The handler is attached only after LoadCorridors, so any notifications raised while
-            // LoadCorridors writes corridors or the selected id back to the file do not trigger
-            // the refresh logic below.
-            VHelperFile.PropertyChanged += OnSettingsPropertyChanged;
-            UpdateAnalysisPeriodSummary();
-            UpdateDisplayPeriodSummary();
-            LoadStreetLightOdData();
-            RefreshGeneralPurposeZones();
-            UpdateZoneStatus();
-            WindowStatus = LocalizedStrings.GetString(1924456378);
-        }
-        }
-
-        // From CorridorAnalysisWindow.10.cs, OnSettingsPropertyChanged: moved aside unchanged because
-        //   CS1061: 'AnalysisContext' does not contain a definition for '__n5340b81367db3dd06047ed82'
-        partial void OnSettingsPropertyChangedAside(object sender, System.ComponentModel.PropertyChangedEventArgs e)
-        {
-            OnSettingsPropertyChanged(sender, e);
-            void OnSettingsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)          {
-            // The first name triggers the broad refresh: results, corridor names, network rows
-            // (only when that tab is showing), diagram, display period, zones, demand mapping, the
-            // StreetLight OD matrix and ODME results.
-            if (e.PropertyName == LocalizedStrings.GetString(1924456401))
-            {
-                ResetResults();
-                corridorNames.Clear();
-                if (MainTabs?.SelectedItem == NetworkTab)
-                {
-                    RefreshNetworkRows();
-                }
-                RefreshDiagram(true);
-                UpdateDisplayPeriodSummary();
-                RefreshGeneralPurposeZones();
-                // The zone grid is refreshed and the report exported only when no demand class is
-                // selected (the default value) and the zone cache is still valid.
-                if (SelectedCorridorDemandClass == default(VHelper.CorridorDemandClass) && IsZoneCacheValid())
-                {
-                    RefreshZoneGrid();
-                    ExportZoneReport();
-                }
-                UpdateZoneStatus();
-                UpdateDemandMappingStatus();
-                RebuildStreetLightOdMatrix();
-                ReapplyOdmeResults();
-                // The analysis context is told to redraw only when link labels or node result
-                // labels are shown in the mode that matches the same localized string.
-                if ((VHelper.Properties.Settings.Default.ShowLinkLabel && VHelper.Properties.Settings.Default.LinkConnectorLabelMode == LocalizedStrings.GetString(1924535807)) || (VHelper.Properties.Settings.Default.ShowNodeResultLabelsOnMap && DiagramDrawing.GetCurrentLabel() == LocalizedStrings.GetString(1924535807)))
-                {
-                    GetAnalysisContext().__n5340b81367db3dd06047ed82();
-                }
-            }
-            else if (e.PropertyName == LocalizedStrings.GetString(1924456244))
-            {
-                LoadStreetLightOdData();
-            }
-            else if (e.PropertyName != LocalizedStrings.GetString(1924456236) && e.PropertyName != LocalizedStrings.GetString(1924456205) && e.PropertyName != LocalizedStrings.GetString(1924456288))
-            {
-            }
-            else
-            {
-                UpdateAnalysisPeriodSummary();
-            }
-        }
-        }
-
 }
 // ==== CorridorAnalysisWindow.11.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.11.cs, RefreshAfterApply: moved aside unchanged because
+        // From CorridorAnalysisWindow.11.cs, a statement of RefreshAfterApply: moved aside unchanged because
         //   CS1061: 'NetworkSession' does not contain a definition for 'GetController'
-        partial void RefreshAfterApplyAside()
+        partial void RefreshAfterApplyAside1()
         {
-            RefreshAfterApply();
-            void RefreshAfterApply()          {
-            // Views are rebuilt before the context is notified; a null context is skipped, and the
-            // controller refreshes last.
-            RefreshViews(false, false, false);
-            GetAnalysisContext()?.OnResultsApplied();
             GetNetworkSession().GetController().Refresh();
         }
+
+}
+// ==== CorridorAnalysisWindow.12.cs
+partial class CorridorAnalysisWindow {
+partial class CalibrationRequest {
+        // From CorridorAnalysisWindow.12.cs, a statement of RefreshRouting: moved aside unchanged because
+        //   CS1061: 'AnalysisContext' does not contain a definition for '__n1315a5926771000d2b7bd9f1'
+        partial void RefreshRoutingAside1()
+        {
+            Owner.GetAnalysisContext().__n1315a5926771000d2b7bd9f1();
         }
 
+        // From CorridorAnalysisWindow.12.cs, a statement of RefreshRouting: moved aside unchanged because
+        //   CS1061: 'AnalysisContext' does not contain a definition for '__n5340b81367db3dd06047ed82'
+        partial void RefreshRoutingAside2()
+        {
+            Owner.GetAnalysisContext().__n5340b81367db3dd06047ed82();
+        }
+
+}
 }
 // ==== CorridorAnalysisWindow.12.cs
 partial class CorridorAnalysisWindow {
@@ -391,200 +308,16 @@ partial class CorridorAnalysisWindow {
         }
 
 }
-// ==== CorridorAnalysisWindow.12.cs
-partial class CorridorAnalysisWindow {
-partial class CalibrationRequest {
-        // From CorridorAnalysisWindow.12.cs, RefreshRouting: moved aside unchanged because
-        //   CS1061: 'AnalysisContext' does not contain a definition for '__n1315a5926771000d2b7bd9f1'
-        //   CS1061: 'AnalysisContext' does not contain a definition for '__n5340b81367db3dd06047ed82'
-        partial void RefreshRoutingAside()
-        {
-            RefreshRouting();
-            void RefreshRouting()              {
-                Owner.GetAnalysisContext().__n1315a5926771000d2b7bd9f1();
-                if (VHelper.Properties.Settings.Default.ShowRouting)
-                {
-                    Owner.GetAnalysisContext().__n5340b81367db3dd06047ed82();
-                }
-            }
-        }
-
-}
-}
-// ==== CorridorAnalysisWindow.13.cs
-partial class CorridorAnalysisWindow {
-partial class AssignSegmentsStateMachine {
-        // From CorridorAnalysisWindow.13.cs, Advance: moved aside unchanged because
-        //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'odmeSettings'
-        //   CS1061: 'CorridorAnalyzer' does not contain a definition for 'BuildScenario'
-        //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'SelectExclusion'
-        //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'FindMissingNames'
-        partial void AdvanceAside(int currentState, ref bool __result)
-        {
-            __result = Advance(currentState);
-            bool Advance(int currentState)      {
-      TaskAwaiter<AnalysisResult> pending;
-      AssignSegmentsStateMachine machine;
-      bool resumeFirst = currentState == 0;
-      bool resumeRetry = currentState == 1;
-      while (true)
-      {
-        if (resumeRetry)
-        {
-          resumeRetry = false;
-          pending = this.awaiter;
-          this.awaiter = default(TaskAwaiter<AnalysisResult>);
-          this.state = -1;
-          if (this.RetryFinished(pending))
-            return true;
-        }
-        else
-        {
-          if (resumeFirst)
-          {
-            resumeFirst = false;
-            pending = this.awaiter;
-            this.awaiter = default(TaskAwaiter<AnalysisResult>);
-            this.state = -1;
-          }
-          else
-          {
-            this.providerContext = new CorridorAnalysisWindow.ProviderContext();
-            this.providerContext.ViewMode = this.flag;
-            this.matchers = this.owner.GetOdmeResultsForDisplay();
-            this.scenario = this.owner.CreateOdmeRunner().BuildScenario(this.zones, this.providerContext.ViewMode.isHot, this.owner.HasEligibleDemandPaths(), (IDictionary<int, double>) this.zoneVolumes, this.matchers, this.owner.odmeSettings, new Func<MatrixResult>(this.owner.BuildHotDemandSnapshot), this.importContext);
-            // Missing names can only be found when an ImportContext exists; a HOT run always gets
-            // an empty list.
-            this.missingNames = this.importContext == null ? new List<string>() : CorridorAnalyzer.FindMissingNames(this.scenario, this.importContext.Lanes, (IList<NetworkElement>) this.zones);
-            if (this.missingNames.Count > 0)
-            {
-              // Missing names are added to SeenNames and the scenario is rebuilt without running
-              // the job; this repeats until none are found.
-              this.importContext.SeenNames.UnionWith((IEnumerable<string>) this.missingNames);
-              continue;
-            }
-            this.providerContext.Source = this.scenario;
-            // CreateSettings runs on the thread pool against the scenario just built.
-            pending = Task.Run<AnalysisResult>(new Func<AnalysisResult>(this.providerContext.CreateSettings)).GetAwaiter();
-            if (!pending.IsCompleted)
-            {
-              this.state = 0;
-              this.awaiter = pending;
-              machine = this;
-              this.builder.AwaitUnsafeOnCompleted(ref pending, ref machine);
-              return false;
-            }
-          }
-          this.firstResult = pending.GetResult();
-          this.result = this.firstResult;
-          this.firstResult = (AnalysisResult) null;
-          // Accepted as final when there is no import context, when the context has no lanes, or
-          // when the result is both IsValid and GetHasErrors.
-          if (this.importContext == null || this.importContext.Lanes.Count == 0 || this.result.IsValid && this.result.GetHasErrors())
-            return true;
-          if (!this.hasReported)
-          {
-            this.runContext = new CorridorAnalysisWindow.RunContext();
-            this.runContext.runner = this.providerContext;
-            this.hasReported = true;
-            this.retryContext = new ImportContext();
-            this.retryContext.SeenNames.UnionWith((IEnumerable<string>) this.importContext.SeenNames);
-            // The retry context excludes every name already seen plus the key of every lane from
-            // the first attempt.
-            this.retryContext.SeenNames.UnionWith(this.importContext.Lanes.Select<SequenceMatcher, string>(new Func<SequenceMatcher, string>(CorridorAnalysisWindow.DelegateCache.PredicateHost.GetMatcherKey)));
-            // The retry builds its own scenario, but this.scenario, this.matchers and this.result
-            // stay those of the first attempt, and Finish uses them.
-            this.runContext.path = this.owner.CreateOdmeRunner().BuildScenario(this.zones, this.runContext.runner.ViewMode.isHot, this.owner.HasEligibleDemandPaths(), (IDictionary<int, double>) this.zoneVolumes, this.owner.GetOdmeResultsForDisplay(), this.owner.odmeSettings, new Func<MatrixResult>(this.owner.BuildHotDemandSnapshot), this.retryContext);
-            pending = Task.Run<AnalysisResult>(new Func<AnalysisResult>(this.runContext.CreateOptions)).GetAwaiter();
-            if (!pending.IsCompleted)
-            {
-              this.state = 1;
-              this.awaiter = pending;
-              machine = this;
-              this.builder.AwaitUnsafeOnCompleted(ref pending, ref machine);
-              return false;
-            }
-            if (this.RetryFinished(pending))
-              return true;
-          }
-        }
-        // Adds the single count chosen by SelectExclusion to SeenNames, then loops back to build a
-        // new scenario.
-        this.importContext.SeenNames.Add(CorridorAnalyzer.SelectExclusion(this.scenario, this.importContext.Lanes).Name);
-        this.providerContext = (CorridorAnalysisWindow.ProviderContext) null;
-        this.missingNames = (List<string>) null;
-      }
-    }
-        }
-
-        // From CorridorAnalysisWindow.13.cs, Finish: moved aside unchanged because
-        //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'ApplyResult'
-        //   CS1503: Argument 1: cannot convert from 'System.Collections.Generic.List<string>' to 'System.Collections.Generic.IList<NetworkElement>'
-        partial void FinishAside()
-        {
-            Finish();
-            void Finish()      {
-      CorridorAnalyzer.ApplyResult(this.scenario, this.result, this.flag.isHot, (IList<NetworkElement>) this.zones, (IEnumerable<SequenceMatcher>) this.matchers);
-      if (this.flag.isHot)
-      {
-        this.owner.ShowOdResults((IList<NetworkElement>) this.zones, this.result);
-        this.owner.UpdateZoneValueCache((IEnumerable<NetworkElement>) this.zones);
-      }
-      this.owner.LoadResultMatrix(this.scenario.GetNames(), this.result.Values, this.result.GetWeights(), this.result.GetOffsets());
-      // The displayed result is trimmed to the zone count, while the loaded and stored matrix uses
-      // the full result.
-      this.owner.ShowOdResults(this.scenario.GetNames(), CorridorAnalyzer.TrimResult(this.result, this.zones.Count));
-      this.statusText = RuntimeGuard.Lookup(1924444478) + (this.flag.isHot ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413)) + RuntimeGuard.Lookup(1924444462) + CorridorAnalyzer.DescribeImport(this.importContext) + CorridorAnalyzer.DescribeResult(this.result);
-      this.owner.StoreOdmeResult(this.scenario.GetNames(), this.result.Values, this.result.GetWeights(), this.result.GetOffsets(), true, this.result.GetCount(), this.result.GetMinimum(), this.result.GetMinimum(), this.result.GetMaximum(), this.statusText);
-      this.owner.ODMEResultMatrixStatus = this.statusText;
-      bool showWarnings;
-      // Warnings are shown only when there is an import context with warnings and the session, if
-      // present, has neither the Silent nor the Batch flag. With no session at all, the warnings
-      // are shown.
-      if (this.importContext != null && this.importContext.Warnings.Count > 0 && this.owner.GetNetworkSession()?.GetLookupTable().ContainsState(TaskKind.Silent) != true)
-      {
-        NetworkSession session = this.owner.GetNetworkSession();
-        showWarnings = session == null || !session.GetLookupTable().ContainsState(TaskKind.Batch);
-      }
-      else
-        showWarnings = false;
-      if (showWarnings)
-        this.owner.GetAnalysisContext()?.ShowWarnings();
-      this.owner.VolumeTabs.SelectedItem = (object) this.owner.ResultMatrixTab;
-      // Progress 100 carries the same status text that was stored with the result.
-      this.owner.ReportStepProgress(this.simulationId, this.runNumber, 100, this.statusText);
-    }
-        }
-
-        // From CorridorAnalysisWindow.13.cs, Begin: moved aside unchanged because
-        //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'odmeSettings'
-        //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'PrepareZones'
-        //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'AdjustVolumes'
-        partial void BeginAside()
-        {
-            Begin();
-            void Begin()      {
-      this.flag = new CorridorAnalysisWindow.DemandClassFlag();
-      this.flag.isHot = this.owner.SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT;
-      if (!this.owner.LoadCorridorZones(false) || this.owner.odmeSettings == null)
-        throw new InvalidOperationException(RuntimeGuard.Lookup(1924444607));
-      this.zones = this.owner.GetDisplayZones(true);
-      CorridorAnalyzer.PrepareZones((IList<NetworkElement>) this.zones);
-      this.zoneVolumes = this.owner.ComputeZoneVolumes();
-      CorridorAnalyzer.AdjustVolumes(this.flag.isHot, (IDictionary<int, double>) this.zoneVolumes);
-      this.importContext = this.flag.isHot ? (ImportContext) null : new ImportContext();
-      this.owner.ReportStepProgress(this.simulationId, this.runNumber, 10, RuntimeGuard.Lookup(1924444646) + (this.flag.isHot ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413)) + RuntimeGuard.Lookup(1924444638));
-      // hasReported is never reset during a run, so the retry attempt below happens at most once
-      // per run.
-      this.hasReported = false;
-    }
-        }
-
-}
-}
 // ==== CorridorAnalysisWindow.13.cs
 partial class CorridorAnalysisWindow {
 partial class AsyncLoadState {
+        // From CorridorAnalysisWindow.13.cs, a statement of CompleteFratar: moved aside unchanged because
+        //   CS1061: 'CorridorMatrices' does not contain a definition for 'GetCalibrationResult'
+        partial void CompleteFratarAside1()
+        {
+            resultBuilder = executionData.settings.GetCalibrationResult();
+        }
+
         // From CorridorAnalysisWindow.13.cs, ExecuteRun: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'RunOptimizationAsync'
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'CheckFeasibilityAsync'
@@ -703,89 +436,16 @@ partial class AsyncLoadState {
     }
         }
 
-        // From CorridorAnalysisWindow.13.cs, CompleteFratar: moved aside unchanged because
-        //   CS1061: 'CorridorMatrices' does not contain a definition for 'GetCalibrationResult'
-        partial void CompleteFratarAside(TaskAwaiter<FratarResult> awaiter, ref bool __result)
-        {
-            __result = CompleteFratar(awaiter);
-            bool CompleteFratar(TaskAwaiter<FratarResult> awaiter)      {
-      alva = awaiter.GetResult();
-      alut = alva;
-      alva = null;
-      processResult = FratarRunner.EvaluateResult(alur, executionData.settings, alut);
-      item = processResult.GetModeKind();
-      switch (item)
-      {
-        // Failed passes the output name as the message detail and builds its caption around aluo.
-        case ModeKind.Failed:
-          return alul.FailWithMessage(processResult.GetSettingsName(), aluk, string.Concat(RuntimeGuard.Lookup(1924607911), aluo, RuntimeGuard.Lookup(1924445705)), MessageBoxImage.Exclamation, processResult.GetOutputName());
-        // Aborted shows no message box here and makes the task result false.
-        case ModeKind.Aborted:
-          alul.FailOdmeRun(processResult.GetSettingsName());
-          return false;
-        case ModeKind.Invalid:
-          return alul.FailWithMessage(processResult.GetSettingsName(), aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
-        default:
-          aluv = processResult.GetImportOptions();
-          // Zone names come from the calibration result of the export settings, while values and
-          // targets come from the evaluated import options.
-          resultBuilder = executionData.settings.GetCalibrationResult();
-          alul.LoadResultMatrix(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets());
-          // The tab switch is skipped when there is no VolumeTabs control.
-          if (alul.VolumeTabs != null)
-            alul.VolumeTabs.SelectedItem = alul.ResultMatrixTab;
-          alux = processResult.GetSettingsName();
-          // The stored record keeps the convergence flag, the iteration count and the largest row,
-          // column and relative differences; the settings name serves as both the stored note and
-          // the status text.
-          alul.StoreOdmeResult(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets(), aluv.Converged(), aluv.Iterations(), aluv.MaxRowDifference(), aluv.MaxColumnDifference(), aluv.MaxRelativeDifference(), alux);
-          alul.ODMEResultMatrixStatus = alux;
-          alul.ReportStepProgress(alum.simulationId, alum.runNumber, 100, aluo + RuntimeGuard.Lookup(1924445821));
-          return true;
-      }
-    }
-        }
-
 }
 }
 // ==== CorridorAnalysisWindow.13.cs
 partial class CorridorAnalysisWindow {
 partial class PathApplyContext {
-        // From CorridorAnalysisWindow.13.cs, ApplyNetworkResults: moved aside unchanged because
+        // From CorridorAnalysisWindow.13.cs, a statement of ApplyNetworkResults: moved aside unchanged because
         //   CS1061: 'NetworkViewControl' does not contain a definition for 'Refresh'
-        partial void ApplyNetworkResultsAside(List<SegmentLaneSet> results)
+        partial void ApplyNetworkResultsAside1()
         {
-            ApplyNetworkResults(results);
-            void ApplyNetworkResults(List<SegmentLaneSet> results)      {
-      this.owner.GetNetworkSession().GetCache().SetItems(results);
-      FilterState cache = this.owner.GetNetworkSession().GetCache();
-      VHelper.FreewayCorridorDefinition corridor = this.pathSet.Corridor;
-      int? corridorId;
-      // When the path set has no corridor, the selected corridor's id is used, and it may be null
-      // when nothing is selected.
-      if (corridor == null)
-        corridorId = this.owner.SelectedCorridor?.Id;
-      else
-        corridorId = new int?(corridor.Id);
-      cache.SetPageIndex(corridorId);
-      this.owner.GetNetworkSession().GetCache().SetPageSize(new int?(this.pathRecord.GetEntryPath().Id));
-      this.owner.GetNetworkSession().GetCache().SetFilter(this.pathRecord);
-      // Columns and settings from an earlier congestion run are dropped, because they were built
-      // for the previous set of segments.
-      this.owner.GetNetworkSession().GetCache().ClearColumnsAndSettings();
-      // The layout reads back the items just stored, using the file's schematic target length
-      // together with two fixed sizes.
-      List<SegmentLaneSet> segments = NetworkHelpers.LayoutFreewaySegments(this.owner.GetNetworkSession().GetCache().GetItems(), (double) this.owner.VHelperFile.SchematicSegmentTargetLength, 250.0, 150.0);
-      this.owner.GetNetworkSession().GetCache().SetReadOnlyItems(segments);
-      this.owner.GetNetworkView().TryCreateMainVisual(this.network, ImportMode.FreewayDiagram, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, (IReadOnlyList<SegmentLaneSet>) segments, (IReadOnlyList<CorridorSegmentInfo>) null, (ItemCollection2) null, true, this.owner.CreateSelectionState());
-      this.owner.ApplyViewModeWithOptions(CorridorAnalysisWindow.CorridorStage.PathSegments, this.pathSet.Corridor?.Id, false, false);
-      this.owner.GetNetworkView().Refresh();
-      // Connector labels are shown only when the user setting equals one fixed mode value.
-      if (VHelper.Properties.Settings.Default.LinkConnectorLabelMode == RuntimeGuard.Lookup(1924535688))
-        this.owner.GetAnalysisContext().ShowLinkConnectorLabels();
-      // The status reports how many connectors were used.
-      this.owner.ShowPathDemandStatus(this.connectors.Count);
-    }
+            this.owner.GetNetworkView().Refresh();
         }
 
 }
@@ -793,102 +453,96 @@ partial class PathApplyContext {
 // ==== CorridorAnalysisWindow.13.cs
 partial class CorridorAnalysisWindow {
 partial class ApplyStateMachine {
-        // From CorridorAnalysisWindow.13.cs, RunAnalysis: moved aside unchanged because
+        // From CorridorAnalysisWindow.13.cs, a statement of RunAnalysis: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'BuildCongestionSection'
+        partial void RunAnalysisAside1()
+        {
+            this.owner.GetNetworkSession().GetCache().SetSettings(this.owner.BuildCongestionSection(this.network, this.splitInput.Segments, (IList<CorridorSegmentInfo>) this.segmentList, this.splitResult.Item2, (IReadOnlyDictionary<int, FactorSet>) this.splitInput.Factors));
+        }
+
+        // From CorridorAnalysisWindow.13.cs, a statement of RunAnalysis: moved aside unchanged because
         //   CS1061: 'LookupState' does not contain a definition for 'WithSettings'
+        partial void RunAnalysisAside2()
+        {
+            this.owner.GetNetworkView().TryCreateMainVisual(this.network, ImportMode.CongestionDiagram, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, this.owner.GetNetworkSession().GetCache().GetReadOnlyItems(), (IReadOnlyList<CorridorSegmentInfo>) this.segmentList, (ItemCollection2) null, true, this.owner.CreateSelectionState().WithSettings(this.owner.GetNetworkSession().GetCache().GetSettings()));
+        }
+
+        // From CorridorAnalysisWindow.13.cs, a statement of RunAnalysis: moved aside unchanged because
         //   CS1061: 'NetworkViewControl' does not contain a definition for 'Refresh'
-        partial void RunAnalysisAside(int currentState, ref bool __result)
+        partial void RunAnalysisAside3()
         {
-            __result = RunAnalysis(currentState);
-            bool RunAnalysis(int currentState)      {
-      try
-      {
-        try
-        {
-          TaskAwaiter<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>> pending;
-          if (currentState != 0)
-          {
-            this.splitInput = new CorridorAnalysisWindow.CorridorSplitInput();
-            // zoneVolumes here holds the network's link capacities, which are passed to the
-            // analyzer.
-            this.zoneVolumes = CapacityCalculator.GetLinkCapacities(this.network);
-            this.splitInput.Segments = this.owner.GetNetworkSession().GetCache().GetItems();
-            this.splitInput.Factors = this.owner.GetBottleneckAdjustments();
-            this.splitInput.Queue = QueueModel.FromFileOrDefault(this.owner.VHelperFile);
-            // The analyzer combines the queue model's congestion capacity per lane and discharge
-            // headway with the link capacities and the bottleneck adjustments.
-            this.splitInput.Analyzer = new FreewayAnalyzer(this.splitInput.Queue.CongestionCapacityPerLane(), this.splitInput.Queue.DischargeHeadway(), this.zoneVolumes, this.splitInput.Factors, null);
-            pending = Task.Run<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>>(new Func<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>>(this.splitInput.SplitCorridors)).GetAwaiter();
-            if (!pending.IsCompleted)
-            {
-              // Setting currentState to 0 as well as the field stops the finally block from
-              // restoring the UI while the split is still running.
-              this.state = currentState = 0;
-              this.awaiter = pending;
-              ApplyStateMachine machine = this;
-              this.builder.AwaitUnsafeOnCompleted(ref pending, ref machine);
-              return true;
-            }
-          }
-          else
-          {
-            pending = this.awaiter;
-            this.awaiter = default(TaskAwaiter<Tuple<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>>);
-            // currentState becomes -1 so that the finally block does its cleanup after the resumed
-            // work ends.
-            this.state = currentState = -1;
-          }
-          this.loadedSegments = pending.GetResult();
-          this.splitResult = this.loadedSegments;
-          this.loadedSegments = null;
-          this.segmentList = this.splitResult.Item1.ToList<CorridorSegmentInfo>();
-          // A changed state key or visual means the view moved on during the split; the results
-          // are dropped, but the finally block still restores the UI.
-          if (!this.owner.CheckVisualStillValid(this.configPath, this.visual))
-            return false;
-          // Item1 becomes the cache columns; Item2 is used only to build the congestion section
-          // settings.
-          this.owner.GetNetworkSession().GetCache().SetColumns((IList<CorridorSegmentInfo>) this.segmentList);
-          this.owner.GetNetworkSession().GetCache().SetSettings(this.owner.BuildCongestionSection(this.network, this.splitInput.Segments, (IList<CorridorSegmentInfo>) this.segmentList, this.splitResult.Item2, (IReadOnlyDictionary<int, FactorSet>) this.splitInput.Factors));
-          this.owner.GetNetworkView().TryCreateMainVisual(this.network, ImportMode.CongestionDiagram, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, this.owner.GetNetworkSession().GetCache().GetReadOnlyItems(), (IReadOnlyList<CorridorSegmentInfo>) this.segmentList, (ItemCollection2) null, true, this.owner.CreateSelectionState().WithSettings(this.owner.GetNetworkSession().GetCache().GetSettings()));
-          this.owner.ApplyViewModeWithOptions(CorridorAnalysisWindow.CorridorStage.Congestion, this.owner.SelectedCorridor?.Id, false, false);
-          this.owner.GetNetworkView().Refresh();
-          this.owner.ShowCongestionStatus(this.segmentList.Count, this.owner.GetNetworkSession().GetCache().GetSettings());
-          // Clears the large intermediate data once rendering is done.
-          this.splitInput = null;
-          this.zoneVolumes = null;
-          this.splitResult = null;
-          this.segmentList = null;
+            this.owner.GetNetworkView().Refresh();
         }
-        catch (Exception ex)
+
+}
+}
+// ==== CorridorAnalysisWindow.13.cs
+partial class CorridorAnalysisWindow {
+partial class AssignSegmentsStateMachine {
+        // From CorridorAnalysisWindow.13.cs, a statement of Begin: moved aside unchanged because
+        //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'odmeSettings'
+        partial void BeginAside1()
         {
-          // Errors are logged, shown in the status and a message box, and then swallowed, so the
-          // handler itself still completes normally.
-          this.error = ex;
-          AppUtilities.Log.Error(this.error, RuntimeGuard.Lookup(1924443264));
-          this.owner.CongestionStatus = RuntimeGuard.Lookup(1924443373);
-          MessageBox.Show(this.error.Message, RuntimeGuard.Lookup(1924443337), MessageBoxButton.OK, MessageBoxImage.Hand);
+            if (!this.owner.LoadCorridorZones(false) || this.owner.odmeSettings == null)
+        throw new InvalidOperationException(RuntimeGuard.Lookup(1924444607));
         }
-      }
-      finally
-      {
-        // Runs on every exit except suspension: a refused start never reaches RunAnalysis, and an
-        // await leaves currentState at 0.
-        if (currentState < 0)
+
+        // From CorridorAnalysisWindow.13.cs, a statement of Begin: moved aside unchanged because
+        //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'PrepareZones'
+        partial void BeginAside2()
         {
-          if (this.owner.CongestionStatus == RuntimeGuard.Lookup(1924442963))
-            this.owner.CongestionStatus = this.previousStatus;
-          this.owner.GetAnalysisContext().SetProgress(new int?(0));
-          this.owner.matrixButtonEight.IsEnabled = true;
-          // Clears the owner's export scope only if it is still this run's scope, then disposes
-          // this run's scope.
-          if (this.owner.exportScope == this.busyScope)
-            this.owner.exportScope = null;
-          this.busyScope?.Dispose();
+            CorridorAnalyzer.PrepareZones((IList<NetworkElement>) this.zones);
         }
-      }
-      return false;
-    }
+
+        // From CorridorAnalysisWindow.13.cs, a statement of Begin: moved aside unchanged because
+        //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'AdjustVolumes'
+        partial void BeginAside3()
+        {
+            CorridorAnalyzer.AdjustVolumes(this.flag.isHot, (IDictionary<int, double>) this.zoneVolumes);
+        }
+
+        // From CorridorAnalysisWindow.13.cs, a statement of Advance: moved aside unchanged because
+        //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'odmeSettings'
+        //   CS1061: 'CorridorAnalyzer' does not contain a definition for 'BuildScenario'
+        partial void AdvanceAside1()
+        {
+            this.scenario = this.owner.CreateOdmeRunner().BuildScenario(this.zones, this.providerContext.ViewMode.isHot, this.owner.HasEligibleDemandPaths(), (IDictionary<int, double>) this.zoneVolumes, this.matchers, this.owner.odmeSettings, new Func<MatrixResult>(this.owner.BuildHotDemandSnapshot), this.importContext);
+        }
+
+        // From CorridorAnalysisWindow.13.cs, a statement of Advance: moved aside unchanged because
+        //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'FindMissingNames'
+        partial void AdvanceAside2()
+        {
+            this.missingNames = this.importContext == null ? new List<string>() : CorridorAnalyzer.FindMissingNames(this.scenario, this.importContext.Lanes, (IList<NetworkElement>) this.zones);
+        }
+
+        // From CorridorAnalysisWindow.13.cs, a statement of Advance: moved aside unchanged because
+        //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'odmeSettings'
+        //   CS1061: 'CorridorAnalyzer' does not contain a definition for 'BuildScenario'
+        partial void AdvanceAside3()
+        {
+            this.runContext.path = this.owner.CreateOdmeRunner().BuildScenario(this.zones, this.runContext.runner.ViewMode.isHot, this.owner.HasEligibleDemandPaths(), (IDictionary<int, double>) this.zoneVolumes, this.owner.GetOdmeResultsForDisplay(), this.owner.odmeSettings, new Func<MatrixResult>(this.owner.BuildHotDemandSnapshot), this.retryContext);
+        }
+
+        // From CorridorAnalysisWindow.13.cs, a statement of Advance: moved aside unchanged because
+        //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'SelectExclusion'
+        partial void AdvanceAside4()
+        {
+            this.importContext.SeenNames.Add(CorridorAnalyzer.SelectExclusion(this.scenario, this.importContext.Lanes).Name);
+        }
+
+        // From CorridorAnalysisWindow.13.cs, a statement of Finish: moved aside unchanged because
+        //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'ApplyResult'
+        partial void FinishAside1()
+        {
+            CorridorAnalyzer.ApplyResult(this.scenario, this.result, this.flag.isHot, (IList<NetworkElement>) this.zones, (IEnumerable<SequenceMatcher>) this.matchers);
+        }
+
+        // From CorridorAnalysisWindow.13.cs, a statement of Finish: moved aside unchanged because
+        //   CS1503: Argument 1: cannot convert from 'System.Collections.Generic.List<string>' to 'System.Collections.Generic.IList<NetworkElement>'
+        partial void FinishAside2()
+        {
+            this.owner.ShowOdResults(this.scenario.GetNames(), CorridorAnalyzer.TrimResult(this.result, this.zones.Count));
         }
 
 }
@@ -896,49 +550,16 @@ partial class ApplyStateMachine {
 // ==== CorridorAnalysisWindow.14.cs
 partial class CorridorAnalysisWindow {
 partial class CorridorRunStateMachine {
-        // From CorridorAnalysisWindow.14.cs, TryPrepare: moved aside unchanged because
+        // From CorridorAnalysisWindow.14.cs, a statement of TryPrepare: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow.DelegateCache' does not contain a definition for 'IsCorridorSelected'
         //   CS1061: 'CorridorAnalysisWindow.DelegateCache' does not contain a definition for 'GetCorridorSecondaryKey'
-        partial void TryPrepareAside(ref bool __result)
+        partial void TryPrepareAside1()
         {
-            __result = TryPrepare();
-            bool TryPrepare()              {
-                if (ShutdownHelper.IsThrottled(0.1) || window.ShowRunningMessageIfBusy(LocalizedStrings.GetString(1924441982)))
-                {
-                    return false;
-                }
-                // A running OD estimation blocks corridor processing.
-                if (window.IsODMERunning)
-                {
-                    window.ShowMessage(LocalizedStrings.GetString(1924442639), LocalizedStrings.GetString(1924441982), MessageBoxImage.Asterisk);
-                    return false;
-                }
-                network = window.GetNetwork();
-                // Both the network and VHelperFile must be present.
-                if (network == null || window.VHelperFile == null)
-                {
-                    window.ShowMessage(LocalizedStrings.GetString(1924404506), LocalizedStrings.GetString(1924441982), MessageBoxImage.Hand);
-                    return false;
-                }
-                // A null Corridors collection is treated as empty. Selected corridors are ordered
-                // by id and then by a secondary key, so ids 3, 1, 1 with secondary keys 0, 2, 1
-                // come out as 1/1, 1/2, 3/0.
-                corridors = (window.Corridors ?? new ObservableCollection<FreewayCorridorDefinition>())
+            corridors = (window.Corridors ?? new ObservableCollection<FreewayCorridorDefinition>())
                     .Where(DelegateCache.corridorSelectedPredicate ?? (DelegateCache.corridorSelectedPredicate = DelegateCache.PredicateHost.IsCorridorSelected))
                     .OrderBy(DelegateCache.corridorIdSelector ?? (DelegateCache.corridorIdSelector = DelegateCache.PredicateHost.GetCorridorId))
                     .ThenBy(DelegateCache.corridorSecondarySelector ?? (DelegateCache.corridorSecondarySelector = DelegateCache.PredicateHost.GetCorridorSecondaryKey))
                     .ToList();
-                if (corridors.Count == 0)
-                {
-                    window.ShowMessage(LocalizedStrings.GetString(1924443056), LocalizedStrings.GetString(1924441982), MessageBoxImage.Asterisk);
-                    return false;
-                }
-                // Results are reset and the selection locked only after every check has passed;
-                // the lock is released in MoveNext's finally block.
-                window.ResetResults();
-                window.SetSelectionLocked(true);
-                return true;
-            }
         }
 
 }
@@ -1105,6 +726,27 @@ partial class TurnMovementContext {
 }
 // ==== CorridorAnalysisWindow.2.cs
 partial class CorridorAnalysisWindow {
+        // From CorridorAnalysisWindow.2.cs, a statement of RefreshZoneResults: moved aside unchanged because
+        //   CS1501: No overload for method 'rpa' takes 4 arguments
+        partial void RefreshZoneResultsAside1()
+        {
+            CreateOdmeRunner().rpa(CorridorODZones, HasEligibleDemandPaths(), albg, ComputeZoneVolumes);
+        }
+
+        // From CorridorAnalysisWindow.2.cs, a statement of ReapplyOdmeResults: moved aside unchanged because
+        //   CS7036: There is no argument given that corresponds to the required parameter 'file' of 'CorridorAnalyzer.rpa(VISSIMNetwork, IEnumerable<FreewayCorridorDefinition>, VHelperFile)'
+        partial void ReapplyOdmeResultsAside1()
+        {
+            CreateOdmeRunner().rpa(CorridorODZones, alee);
+        }
+
+        // From CorridorAnalysisWindow.2.cs, a statement of OnTurnMovementRowClick: moved aside unchanged because
+        //   CS1061: 'AnalysisContext' does not contain a definition for 'ꓸ'
+        partial void OnTurnMovementRowClickAside1()
+        {
+            GetAnalysisContext().ꓸ();
+        }
+
         // From CorridorAnalysisWindow.2.cs, PrepareNetworkData: moved aside unchanged because
         //   CS1061: 'ImportBuffer' does not contain a definition for 'snv'
         //   CS1061: 'ImportBuffer' does not contain a definition for 'snw'
@@ -1129,20 +771,6 @@ partial class CorridorAnalysisWindow {
 			albf = CorridorAnalyzer.rpa(o);
 			List<NetworkElement> result = o.GetElements();
 			return result;
-		}
-        }
-
-        // From CorridorAnalysisWindow.2.cs, RefreshZoneResults: moved aside unchanged because
-        //   CS1501: No overload for method 'rpa' takes 4 arguments
-        partial void RefreshZoneResultsAside()
-        {
-            RefreshZoneResults();
-            void RefreshZoneResults()  		{
-			albg = new Dictionary<int, string>();
-			CreateOdmeRunner().rpa(CorridorODZones, HasEligibleDemandPaths(), albg, ComputeZoneVolumes);
-			aliv?.Items.Refresh();
-			UpdateZoneStatus();
-			UpdateSummaryText();
 		}
         }
 
@@ -1177,18 +805,6 @@ partial class CorridorAnalysisWindow {
 				SelectObservedFlow(ex.GetDefinition());
 				throw;
 			}
-		}
-        }
-
-        // From CorridorAnalysisWindow.2.cs, ReapplyOdmeResults: moved aside unchanged because
-        //   CS7036: There is no argument given that corresponds to the required parameter 'file' of 'CorridorAnalyzer.rpa(VISSIMNetwork, IEnumerable<FreewayCorridorDefinition>, VHelperFile)'
-        partial void ReapplyOdmeResultsAside()
-        {
-            ReapplyOdmeResults();
-            void ReapplyOdmeResults()  		{
-			CreateOdmeRunner().rpa(CorridorODZones, alee);
-			UpdateObservedFlowSummary();
-			RefreshTurnMovementRows();
 		}
         }
 
@@ -1286,27 +902,6 @@ partial class CorridorAnalysisWindow {
 				WindowStatus = RuntimeGuard.Lookup(1924536473) + arterialTurnMovementRow.NodeId + RuntimeGuard.Lookup(1924448097) + arterialTurnMovementRow.FromRoad + RuntimeGuard.Lookup(1924554000) + arterialTurnMovementRow.ToRoad + RuntimeGuard.Lookup(1924553741) + ((text.Length == 0) ? RuntimeGuard.Lookup(1924448090) : (text + RuntimeGuard.Lookup(1924545334)));
 				RefreshAfterEdit();
 			}
-		}
-        }
-
-        // From CorridorAnalysisWindow.2.cs, OnTurnMovementRowClick: moved aside unchanged because
-        //   CS1061: 'AnalysisContext' does not contain a definition for 'ꓸ'
-        partial void OnTurnMovementRowClickAside(object sender, RoutedEventArgs e)
-        {
-            OnTurnMovementRowClick(sender, e);
-            void OnTurnMovementRowClick(object sender, RoutedEventArgs e)  		{
-			if (!((sender as FrameworkElement)?.DataContext is VHelper.ArterialTurnMovementRow arterialTurnMovementRow) || GetNetwork() == null)
-			{
-				return;
-			}
-			if (arterialTurnMovementRow.ElementId == 0L || !GetNetwork().TryGetRoad(arterialTurnMovementRow.ElementId, out LinkModel lane))
-			{
-				WindowStatus = RuntimeGuard.Lookup(1924536473) + arterialTurnMovementRow.NodeId + RuntimeGuard.Lookup(1924540373) + arterialTurnMovementRow.Code + RuntimeGuard.Lookup(1924432089);
-				return;
-			}
-			GetAnalysisContext().ꓸ();
-			GetAnalysisContext().ShowArea(lane.GetExtent());
-			WindowStatus = RuntimeGuard.Lookup(1924431930) + arterialTurnMovementRow.NodeId + RuntimeGuard.Lookup(1924540373) + arterialTurnMovementRow.Code + RuntimeGuard.Lookup(1924536494) + lane.ID + RuntimeGuard.Lookup(1924556868);
 		}
         }
 
@@ -1423,6 +1018,20 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.2.xaml.cs
 partial class CorridorAnalysisWindow {
+        // From CorridorAnalysisWindow.2.xaml.cs, a statement of OnCorridorChanged: moved aside unchanged because
+        //   CS0103: The name 'FreewayCorridorValidator' does not exist in the current context
+        partial void OnCorridorChangedAside1()
+        {
+            FreewayCorridorValidator.NormalizeCorridor(SelectedCorridor);
+        }
+
+        // From CorridorAnalysisWindow.2.xaml.cs, a statement of OnCorridorChanged: moved aside unchanged because
+        //   CS0103: The name 'FreewayConnectorSequences' does not exist in the current context
+        partial void OnCorridorChangedAside2()
+        {
+            FreewayConnectorSequences.ApplyCorridorSequences(SelectedCorridor);
+        }
+
         // From CorridorAnalysisWindow.2.xaml.cs, ValidatePath: moved aside unchanged because
         //   CS0103: The name 'FreewayCorridorValidator' does not exist in the current context
         partial void ValidatePathAside(VHelper.FreewayPathDefinition path, ref bool __result)
@@ -1433,78 +1042,6 @@ partial class CorridorAnalysisWindow {
             System.Boolean isValid = FreewayCorridorValidator.ReparentPathToGeneralPurpose(FindCorridorForPath(path), path, messages);
             this.JoinZoneNames(messages);
             return isValid;
-        }
-        }
-
-        // From CorridorAnalysisWindow.2.xaml.cs, OnCorridorChanged: moved aside unchanged because
-        //   CS0103: The name 'FreewayCorridorValidator' does not exist in the current context
-        //   CS0103: The name 'FreewayConnectorSequences' does not exist in the current context
-        partial void OnCorridorChangedAside(object sender, System.ComponentModel.PropertyChangedEventArgs e)
-        {
-            OnCorridorChanged(sender, e);
-            void OnCorridorChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)          {
-            var corridor = sender as VHelper.FreewayCorridorDefinition;
-            bool arterialVisibilityChanged;
-            bool isNameChange;
-            bool isVisibilityChange;
-            // alfo is set only when a freeway corridor is selected and the raising corridor is an
-            // arterial, for the same property key that is later treated as the visibility change.
-            arterialVisibilityChanged = !aleb && e.PropertyName == LocalizedStrings.GetString(1924436594)
-                && SelectedCorridor?.CorridorType == VHelper.CorridorType.Freeway
-                && corridor?.CorridorType == VHelper.CorridorType.Arterial;
-            if(arterialVisibilityChanged)
-            {
-                alfo = true;
-            }
-            // For the selected corridor, this visibility key either clears the highlight or
-            // re-highlights. The selected path connection takes precedence over the selected path.
-            if(!aleb && sender == SelectedCorridor && e.PropertyName == LocalizedStrings.GetString(1924436594))
-            {
-                if(!SelectedCorridor.IsVisible)
-                {
-                    ClearHighlight();
-                }
-                else if(SelectedPathConnection != null)
-                {
-                    SelectPathConnectionLinks();
-                }
-                else
-                {
-                    SelectPathLinks();
-                }
-            }
-            if(!aleb && sender == SelectedCorridor && e.PropertyName == LocalizedStrings.GetString(1924436578))
-            {
-                if(SelectedCorridor.CorridorType == VHelper.CorridorType.Freeway)
-                {
-                    FreewayCorridorValidator.NormalizeCorridor(SelectedCorridor);
-                }
-                // alec is raised around ApplyCorridorSequences so that path changes fired during
-                // re-sequencing do not start another ApplyCorridorSequences in OnPathChanged. The
-                // finally block clears the flag even if the call throws.
-                try
-                {
-                    alec = true;
-                    FreewayConnectorSequences.ApplyCorridorSequences(SelectedCorridor);
-                }
-                finally
-                {
-                    alec = false;
-                }
-                // After re-sequencing, the connection selection is dropped and both option lists
-                // are rebuilt, because paths may have been reshaped.
-                SelectedPathConnection = null;
-                RefreshCorridorView();
-                RebuildParentPathOptions();
-                RebuildPathConnectionOptions();
-                RefreshAllCorridors();
-            }
-            isNameChange = e.PropertyName == LocalizedStrings.GetString(1924535721);
-            isVisibilityChange = e.PropertyName == LocalizedStrings.GetString(1924436594);
-            // When isNameChange holds, the timer is not restarted and the diagram is not redrawn.
-            // When isVisibilityChange holds, the diagram is redrawn without a timer restart. Any
-            // other change does both.
-            this.RefreshViews(!isNameChange && !isVisibilityChange, false, !isNameChange);
         }
         }
 
@@ -1601,6 +1138,41 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.3.cs
 partial class CorridorAnalysisWindow {
+        // From CorridorAnalysisWindow.3.cs, a statement of ResetAndRestartTimer: moved aside unchanged because
+        //   CS0103: The name 'albs' does not exist in the current context
+        partial void ResetAndRestartTimerAside1()
+        {
+            albs = null;
+        }
+
+        // From CorridorAnalysisWindow.3.cs, a statement of OnRefreshTimerTick: moved aside unchanged because
+        //   CS1061: 'AnalysisContext' does not contain a definition for '__nb36fc6911590081097fda7fe'
+        partial void OnRefreshTimerTickAside1()
+        {
+            GetAnalysisContext()?.__nb36fc6911590081097fda7fe();
+        }
+
+        // From CorridorAnalysisWindow.3.cs, a statement of RebuildCorridorSummaries: moved aside unchanged because
+        //   CS1061: 'CountComparison2' does not contain a definition for 'avoz'
+        partial void RebuildCorridorSummariesAside1()
+        {
+            foreach (var a in Corridors) { var b = ResultRecords.Where(c => c.avoz == null || c.avoz == a).ToList(); if (b.Count > 0) corridorNames[a] = JoinZoneNames(b); }
+        }
+
+        // From CorridorAnalysisWindow.3.cs, a statement of RebuildCorridorSummaries: moved aside unchanged because
+        //   CS1503: Argument 1: cannot convert from 'System.Collections.Generic.List<CountComparison2>' to 'System.Collections.Generic.IEnumerable<string>'
+        partial void RebuildCorridorSummariesAside2()
+        {
+            corridorNames[SelectedCorridor] = JoinZoneNames(ResultRecords);
+        }
+
+        // From CorridorAnalysisWindow.3.cs, a statement of OnResetClicked: moved aside unchanged because
+        //   CS0103: The name 'albs' does not exist in the current context
+        partial void OnResetClickedAside1()
+        {
+            albs = null;
+        }
+
         // From CorridorAnalysisWindow.3.cs, ApplyOdmeResults: moved aside unchanged because
         //   CS0117: 'NetworkStore' does not contain a definition for 'SaveNetwork'
         //   CS1061: 'SignalParameters' does not contain a definition for 'DisplayName'
@@ -1694,22 +1266,6 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.3.cs, ResetAndRestartTimer: moved aside unchanged because
-        //   CS0103: The name 'albs' does not exist in the current context
-        partial void ResetAndRestartTimerAside(bool a)
-        {
-            ResetAndRestartTimer(a);
-            void ResetAndRestartTimer(bool a)  { albs = null; alfr.Stop(); if (a) alfr.Start(); else RefreshViews(); }
-        }
-
-        // From CorridorAnalysisWindow.3.cs, OnRefreshTimerTick: moved aside unchanged because
-        //   CS1061: 'AnalysisContext' does not contain a definition for '__nb36fc6911590081097fda7fe'
-        partial void OnRefreshTimerTickAside(object a, System.EventArgs b)
-        {
-            OnRefreshTimerTick(a, b);
-            void OnRefreshTimerTick(object a, System.EventArgs b)  { alfr.Stop(); if (alft) return; RefreshViews(); GetAnalysisContext()?.__nb36fc6911590081097fda7fe(); if (alby) { alby = false; if (IsArterialCorridor) RebuildArterialIntersections(); } }
-        }
-
         // From CorridorAnalysisWindow.3.cs, RefreshNetworkRows: moved aside unchanged because
         //   CS0103: The name 'GetCorridorModel' does not exist in the current context
         partial void RefreshNetworkRowsAside()
@@ -1735,23 +1291,6 @@ partial class CorridorAnalysisWindow {
         {
             __result = BuildDemandLabel(a, b, c);
             string BuildDemandLabel(VHelper.FreewayCorridorDefinition a, int b, int c)  { if (VHelperFile == null) return string.Empty; Func<VHelper.CorridorDemandClass, string, string> d = (e, n) => (VHelperFile.GetOptionalODMERun(a.Id, string.Empty, b, c, e)?.Enabled ?? true) ? n : null; var f = d(VHelper.CorridorDemandClass.GeneralPurpose, "GP"); var g = d(VHelper.CorridorDemandClass.HOT, "HOT"); bool h = a.CorridorType != VHelper.CorridorType.Arterial && a.Paths.Any(p => p.PathType == VHelper.FreewayPathType.ExpressLanes); var i = new System.Collections.Generic.List<string> { f ?? "GP skipped" }; if (g != null) i.Add(g); else if (h) i.Add("HOT disabled"); return string.Join(" + ", i); }
-        }
-
-        // From CorridorAnalysisWindow.3.cs, RebuildCorridorSummaries: moved aside unchanged because
-        //   CS1061: 'CountComparison2' does not contain a definition for 'avoz'
-        //   CS1503: Argument 1: cannot convert from 'System.Collections.Generic.List<CountComparison2>' to 'System.Collections.Generic.IEnumerable<string>'
-        partial void RebuildCorridorSummariesAside()
-        {
-            RebuildCorridorSummaries();
-            void RebuildCorridorSummaries()  { if (ResultRecords == null) return; if (alci) foreach (var a in Corridors) { var b = ResultRecords.Where(c => c.avoz == null || c.avoz == a).ToList(); if (b.Count > 0) corridorNames[a] = JoinZoneNames(b); } else if (SelectedCorridor != null) corridorNames[SelectedCorridor] = JoinZoneNames(ResultRecords); if (ReferenceEquals(MainTabs?.SelectedItem, NetworkTab)) RefreshNetworkRows(); }
-        }
-
-        // From CorridorAnalysisWindow.3.cs, OnResetClicked: moved aside unchanged because
-        //   CS0103: The name 'albs' does not exist in the current context
-        partial void OnResetClickedAside(object a, System.Windows.RoutedEventArgs b)
-        {
-            OnResetClicked(a, b);
-            void OnResetClicked(object a, System.Windows.RoutedEventArgs b)  { albs = null; RefreshNetworkRows(); UpdateStatusTexts(); WindowStatus = "Corridor network results were refreshed from the loaded VISSIM network."; }
         }
 
         // From CorridorAnalysisWindow.3.cs, ApplyFitRawCounts: moved aside unchanged because
@@ -1793,94 +1332,18 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.4.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.4.cs, EnsureDiagramRendered: moved aside unchanged because
+        // From CorridorAnalysisWindow.4.cs, a statement of RefreshDiagram: moved aside unchanged because
         //   CS1061: 'NetworkSession' does not contain a definition for 'GetSelection'
-        partial void EnsureDiagramRenderedAside()
+        partial void RefreshDiagramAside1()
         {
-            EnsureDiagramRendered();
-            void EnsureDiagramRendered()  	{
-		// CommitPendingEdits must return true before anything is drawn. A null context or null
-		// host also ends the call.
-		if (isClosing || isLoading || isRendering || GetAnalysisContext()?.CommitPendingEdits() != true || GetNetworkView()?.zoomableCanvas == null)
-		{
-			return;
-		}
-		RestoreVisualState(GetNetworkView().zoomableCanvas.GetVisual());
-		// When a diagram is shown, this returns early if the host's root is not the visual this
-		// window last recorded, or if nothing is flagged, the key matches and IsDiagramCurrent
-		// holds. In the shown code, renderedVisual is set only by RenderStatusMessage.
-		if (IsNetworkReady() && (renderedVisual == null || renderedVisual != GetNetworkView().zoomableCanvas.GetVisual() || (!needsRedraw && activeLabel == CorridorStateKey() && IsDiagramCurrent())))
-		{
-			return;
-		}
-		// While an import, export or ODME task runs, the timer is re-armed to retry later, and
-		// isRendering is left untouched.
-		if (importScope != null || exportScope != null || IsOdmeTaskRunning())
-		{
-			refreshTimer.Start();
-			return;
-		}
-		isRendering = true;
-		try
-		{
-			// An empty host resets the stage to the plain freeway diagram and marks a redraw as
-			// needed.
-			if (!IsNetworkReady())
-			{
-				currentStage = CorridorStage.FreewayDiagram;
-				needsRedraw = true;
-			}
-			if (SelectedCorridor == null || GetNetwork() == null)
-			{
-				RenderStatusMessage();
-				return;
-			}
-			ClearOdCellVisuals();
-			if (activeLabel != CorridorStateKey())
-			{
-				GetNetworkSession().GetSelection().Clear();
-			}
-			// Replays the action of the last shown stage. A successful diagram render returns at
-			// once, and finally still clears isRendering. Stages not listed here do nothing and
-			// reach the fallback check below.
-			switch (currentStage)
-			{
-			case CorridorStage.FreewayDiagram:
-			case CorridorStage.ZoneDiagram:
-				// Passing false for the third argument keeps this automatic refresh from logging
-				// the no-network error or showing corridor dialogs.
-				if (RenderDiagram(currentStage == CorridorStage.ZoneDiagram, b: true, d: false))
-				{
-					return;
-				}
-				break;
-			case CorridorStage.FreewayRoute:
-				OnShowFreewayRouteClick(this, new RoutedEventArgs());
-				break;
-			case CorridorStage.RunResults:
-				OnRunClick(this, new RoutedEventArgs());
-				break;
-			}
-			// After the route or run stages, or a failed diagram render, the status message
-			// replaces the diagram if it is still flagged or stale.
-			if (needsRedraw || activeLabel != CorridorStateKey() || !IsDiagramCurrent())
-			{
-				RenderStatusMessage();
-			}
-		}
-		catch (Exception ex)
-		{
-			Logger2.Log.Warn(ex, "Failed to refresh freeway corridor volume display.");
-			RenderStatusMessage();
-			// RenderStatusMessage has already set WindowStatus, so this line overrides that text
-			// with the exception message.
-			WindowStatus = "Failed to refresh volume display: " + ex.Message;
-		}
-		finally
-		{
-			isRendering = false;
-		}
-	}
+            GetNetworkSession().GetSelection().Clear();
+        }
+
+        // From CorridorAnalysisWindow.4.cs, a statement of EnsureDiagramRendered: moved aside unchanged because
+        //   CS1061: 'NetworkSession' does not contain a definition for 'GetSelection'
+        partial void EnsureDiagramRenderedAside1()
+        {
+            GetNetworkSession().GetSelection().Clear();
         }
 
         // From CorridorAnalysisWindow.4.cs, GetZoneLookup: moved aside unchanged because
@@ -1906,33 +1369,6 @@ partial class CorridorAnalysisWindow {
 			}
 		}
 		return dictionary;
-	}
-        }
-
-        // From CorridorAnalysisWindow.4.cs, RefreshDiagram: moved aside unchanged because
-        //   CS1061: 'NetworkSession' does not contain a definition for 'GetSelection'
-        partial void RefreshDiagramAside(bool a)
-        {
-            RefreshDiagram(a);
-            void RefreshDiagram(bool a)  	{
-		if (a)
-		{
-			pendingMapRefresh = true;
-		}
-		if (!isLoading && !isClosing && !isRendering)
-		{
-			RestoreVisualState((Visual)GetNetworkView()?.zoomableCanvas?.GetVisual());
-			// Clears the network selection when the corridor key differs from activeLabel, so a
-			// selection made on another corridor state is not kept.
-			if (GetNetworkSession() != null && activeLabel != CorridorStateKey())
-			{
-				GetNetworkSession().GetSelection().Clear();
-			}
-			// Stopping before starting restarts the countdown, so a burst of calls leads to one
-			// tick after the last call.
-			refreshTimer.Stop();
-			refreshTimer.Start();
-		}
 	}
         }
 
@@ -2073,34 +1509,56 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.6.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.6.cs, ResetResults: moved aside unchanged because
-        //   CS0103: The name 'alce' does not exist in the current context
-        partial void ResetResultsAside()
+        // From CorridorAnalysisWindow.6.cs, a statement of SetODMECountDifferenceThresholdPercent: moved aside unchanged because
+        //   CS1061: 'AnalysisContext' does not contain a definition for '__na306bf8805f1d273fddc2330'
+        partial void SetODMECountDifferenceThresholdPercentAside1()
         {
-            ResetResults();
-            void ResetResults()          {
-            ResultRecords = null;
-            alci = false;
-            alck = new System.Collections.Generic.List<string>();
-            customStatus = null;
-            GetAnalysisContext()?.ShowSource((NetworkSource)null);
+            GetAnalysisContext()?.__na306bf8805f1d273fddc2330();
+        }
+
+        // From CorridorAnalysisWindow.6.cs, a statement of OnResultWindowClosed: moved aside unchanged because
+        //   CS0103: The name 'alce' does not exist in the current context
+        //   CS0103: The name 'alce' does not exist in the current context
+        //   CS0103: The name 'alce' does not exist in the current context
+        partial void OnResultWindowClosedAside1()
+        {
+            if (alce != null)
+            {
+                alce.Closed -= new EventHandler(OnResultWindowClosed);
+                alce.RemoveActivatedHandler(OnCorridorSelected);
+            }
+        }
+
+        // From CorridorAnalysisWindow.6.cs, a statement of OnResultWindowClosed: moved aside unchanged because
+        //   CS0103: The name 'alce' does not exist in the current context
+        partial void OnResultWindowClosedAside2()
+        {
+            alce = null;
+        }
+
+        // From CorridorAnalysisWindow.6.cs, a statement of OnCorridorSelected: moved aside unchanged because
+        //   CS1061: 'AnalysisContext' does not contain a definition for '__n00a3b1e79256a6fb87324742'
+        partial void OnCorridorSelectedAside1()
+        {
+            GetAnalysisContext().__n00a3b1e79256a6fb87324742();
+        }
+
+        // From CorridorAnalysisWindow.6.cs, a statement of ResetResults: moved aside unchanged because
+        //   CS0103: The name 'alce' does not exist in the current context
+        //   CS0103: The name 'alce' does not exist in the current context
+        partial void ResetResultsAside1()
+        {
             if (alce != null)
             {
                 alce.Close();
             }
         }
-        }
 
-        // From CorridorAnalysisWindow.6.cs, RefreshAllCorridors: moved aside unchanged because
+        // From CorridorAnalysisWindow.6.cs, a statement of RefreshAllCorridors: moved aside unchanged because
         //   CS0103: The name 'alll' does not exist in the current context
-        partial void RefreshAllCorridorsAside()
+        partial void RefreshAllCorridorsAside1()
         {
-            RefreshAllCorridors();
-            void RefreshAllCorridors()          {
-            ApplyDemandRoles();
             alll(false);
-            RebuildRuleList();
-        }
         }
 
         // From CorridorAnalysisWindow.6.cs, CreateTemplateColumn: moved aside unchanged because
@@ -2198,26 +1656,6 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.6.cs, set_ODMECountDifferenceThresholdPercent: moved aside unchanged because
-        //   CS1061: 'AnalysisContext' does not contain a definition for '__na306bf8805f1d273fddc2330'
-        partial void SetODMECountDifferenceThresholdPercentAside(int value)
-        {
-            set_ODMECountDifferenceThresholdPercent(value);
-            void set_ODMECountDifferenceThresholdPercent(int value)              {
-                int threshold = Math.Max(0, value);
-                if (VHelperFile == null || VHelperFile.ODMECountDifferenceThresholdPercent == threshold)
-                {
-                    return;
-                }
-                VHelperFile.ODMECountDifferenceThresholdPercent = threshold;
-                // The analysis context is notified only after the new threshold is stored in
-                // VHelperFile.
-                GetAnalysisContext()?.__na306bf8805f1d273fddc2330();
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924461997));
-                ApplyCountDifferences();
-            }
-        }
-
         // From CorridorAnalysisWindow.6.cs, ShowResultWindow: moved aside unchanged because
         //   CS0103: The name 'alce' does not exist in the current context
         //   CS0246: The type or namespace name 'ItemListWindow' could not be found
@@ -2256,53 +1694,6 @@ partial class CorridorAnalysisWindow {
                 alce.WindowState = System.Windows.WindowState.Normal;
             }
             alce.Activate();
-        }
-        }
-
-        // From CorridorAnalysisWindow.6.cs, OnResultWindowClosed: moved aside unchanged because
-        //   CS0103: The name 'alce' does not exist in the current context
-        partial void OnResultWindowClosedAside(object sender, System.EventArgs e)
-        {
-            OnResultWindowClosed(sender, e);
-            void OnResultWindowClosed(object sender, System.EventArgs e)          {
-            if (alce != null)
-            {
-                alce.Closed -= new EventHandler(OnResultWindowClosed);
-                alce.RemoveActivatedHandler(OnCorridorSelected);
-            }
-            alce = null;
-        }
-        }
-
-        // From CorridorAnalysisWindow.6.cs, OnCorridorSelected: moved aside unchanged because
-        //   CS1061: 'AnalysisContext' does not contain a definition for '__n00a3b1e79256a6fb87324742'
-        partial void OnCorridorSelectedAside(CountComparison2 comparison)
-        {
-            OnCorridorSelected(comparison);
-            void OnCorridorSelected(CountComparison2 comparison)          {
-            VHelper.VISSIMNetwork network = GetNetwork();
-            if (comparison == null || network == null)
-            {
-                return;
-            }
-            if (!network.LinkConnectorsDict.ContainsKey(comparison.GetElementId()))
-            {
-                return;
-            }
-            System.Collections.Generic.List<long> ids = new System.Collections.Generic.List<long>
-            {
-                comparison.GetElementId()
-            };
-            FitMetrics bounds = RoadGeometry.GetRoadsBounds(network, ids);
-            if (bounds == null || !RoadGeometry.IsBoundsFinite(bounds))
-            {
-                return;
-            }
-            // The context method is called once with no arguments and then once with the bounds,
-            // in that order.
-            GetAnalysisContext().__n00a3b1e79256a6fb87324742();
-            GetAnalysisContext().ShowArea(bounds);
-            WindowStatus = LocalizedStrings.GetString(1924437046) + string.Join(LocalizedStrings.GetString(1924542309), ids) + LocalizedStrings.GetString(1924545334);
         }
         }
 
@@ -2515,105 +1906,39 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.8.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.8.cs, HighlightZone: moved aside unchanged because
-        //   CS1061: 'AnalysisContext' does not contain a definition for '__nc72510b94307cb70d1f8a8ac'
-        partial void HighlightZoneAside(NetworkElement zone, ref bool __result)
+        // From CorridorAnalysisWindow.8.cs, a statement of ApplyOdPairRule: moved aside unchanged because
+        //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'allj'
+        partial void ApplyOdPairRuleAside1()
         {
-            __result = HighlightZone(zone);
-            bool HighlightZone(NetworkElement zone)  		{
-			System.Windows.Media.DrawingVisual drawingVisual;
-			bool flag = !this.FindZoneVisual(zone, out drawingVisual);
-			bool result;
-			if (flag)
-			{
-				bool flag2 = !this.ShowZoneOnStickDiagram(zone);
-				if (flag2)
-				{
-					result = false;
-				}
-				else
-				{
-					bool flag3 = !this.FindZoneVisual(zone, out drawingVisual);
-					if (flag3)
-					{
-						this.WindowStatus = RuntimeGuard.Lookup(1924453681) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453662);
-						result = false;
-					}
-					else
-					{
-						this.GetAnalysisContext().__nc72510b94307cb70d1f8a8ac();
-						this.ZoomToVisual(drawingVisual);
-						this.WindowStatus = RuntimeGuard.Lookup(1924453862) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453733);
-						result = true;
-					}
-				}
-			}
-			else
-			{
-				this.GetAnalysisContext().__nc72510b94307cb70d1f8a8ac();
-				this.ZoomToVisual(drawingVisual);
-				this.WindowStatus = RuntimeGuard.Lookup(1924453862) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453733);
-				result = true;
-			}
-			return result;
-		}
+            this.SelectedCorridor.ODPairRules.RemoveAll(new Predicate<CorridorODPairRule>(this.allj));
         }
 
-        // From CorridorAnalysisWindow.8.cs, ApplyOdPairRule: moved aside unchanged because
-        //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'allj'
-        partial void ApplyOdPairRuleAside(CorridorODPairRuleMode mode, double fixedValue, bool keepResults)
+        // From CorridorAnalysisWindow.8.cs, a statement of ApplySearchFilter: moved aside unchanged because
+        //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'alli'
+        partial void ApplySearchFilterAside1()
         {
-            ApplyOdPairRule(mode, fixedValue, keepResults);
-            void ApplyOdPairRule(CorridorODPairRuleMode mode, double fixedValue, bool keepResults)  		{
-			// EnsureCorridorsEditable returns true when edits are blocked, so true here means
-			// stop.
-			bool flag = this.SelectedCorridor == null || this.EnsureCorridorsEditable();
-			if (!flag)
-			{
-				List<NetworkElement> list = this.GetDisplayZones(false);
-				// The pair is the first origin zone and the first destination zone among the zones
-				// shown for the current demand class. Any further matches are ignored.
-				NetworkElement ozone = Enumerable.FirstOrDefault<NetworkElement>(list, new Func<NetworkElement, bool>(this.IsOriginZone));
-				NetworkElement ozone2 = Enumerable.FirstOrDefault<NetworkElement>(list, new Func<NetworkElement, bool>(this.IsDestinationZone));
-				// Both zones must exist and must accept their role, and they must have different
-				// ZoneIds. A zone paired with itself gets the same notice as a missing zone.
-				bool flag2 = ozone == null || ozone2 == null || !ozone.AcceptsOrigin() || !ozone2.AcceptsDestination() || ozone.ZoneId == ozone2.ZoneId;
-				if (flag2)
-				{
-					MessageBox.Show(this, RuntimeGuard.Lookup(1924451968), RuntimeGuard.Lookup(1924451988), MessageBoxButton.OK, MessageBoxImage.Asterisk);
-				}
-				else
-				{
-					// Reachability is checked only for fixed values. An exclusion can be placed on
-					// a pair that has no path.
-					bool flag3 = mode == CorridorODPairRuleMode.FixedValue && !this.IsZonePairReachable(ozone, ozone2);
-					if (flag3)
-					{
-						MessageBox.Show(this, RuntimeGuard.Lookup(1924452050), RuntimeGuard.Lookup(1924451988), MessageBoxButton.OK, MessageBoxImage.Exclamation);
-					}
-					else
-					{
-						bool flag4 = this.SelectedCorridor.ODPairRules == null;
-						if (flag4)
-						{
-							this.SelectedCorridor.ODPairRules = new List<CorridorODPairRule>();
-						}
-						// Any earlier rules matched by allj are removed before the new one is
-						// added, so reapplying replaces rather than stacks.
-						this.SelectedCorridor.ODPairRules.RemoveAll(new Predicate<CorridorODPairRule>(this.allj));
-						this.SelectedCorridor.ODPairRules.Add(new CorridorODPairRule
-						{
-							DemandClass = this.SelectedCorridorDemandClass,
-							OriginZoneKey = this.fileNameFilter,
-							DestinationZoneKey = this.destinationZoneKey,
-							Mode = mode,
-							FixedValue = ((mode == CorridorODPairRuleMode.FixedValue) ? fixedValue : 0.0)
-						});
-						this.RefreshAfterRuleChange(keepResults);
-					}
-				}
-			}
-		}
+            this.alen.View.Filter = (string.IsNullOrEmpty(this.aleo) ? null : new Predicate<object>(this.alli));
+        }
+
+        // From CorridorAnalysisWindow.8.cs, a statement of AddZoneToCorridor: moved aside unchanged because
+        //   CS1061: 'AnalysisContext' does not contain a definition for '__n00a3b1e79256a6fb87324742'
+        partial void AddZoneToCorridorAside1()
+        {
+            this.GetAnalysisContext().__n00a3b1e79256a6fb87324742();
+        }
+
+        // From CorridorAnalysisWindow.8.cs, a statement of HighlightZone: moved aside unchanged because
+        //   CS1061: 'AnalysisContext' does not contain a definition for '__nc72510b94307cb70d1f8a8ac'
+        partial void HighlightZoneAside1()
+        {
+            this.GetAnalysisContext().__nc72510b94307cb70d1f8a8ac();
+        }
+
+        // From CorridorAnalysisWindow.8.cs, a statement of HighlightZone: moved aside unchanged because
+        //   CS1061: 'AnalysisContext' does not contain a definition for '__nc72510b94307cb70d1f8a8ac'
+        partial void HighlightZoneAside2()
+        {
+            this.GetAnalysisContext().__nc72510b94307cb70d1f8a8ac();
         }
 
         // From CorridorAnalysisWindow.8.cs, UpdateZoneValueCache: moved aside unchanged because
@@ -2923,19 +2248,6 @@ partial class CorridorAnalysisWindow {
 		}
         }
 
-        // From CorridorAnalysisWindow.8.cs, ApplySearchFilter: moved aside unchanged because
-        //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'alli'
-        partial void ApplySearchFilterAside()
-        {
-            ApplySearchFilter();
-            void ApplySearchFilter()  		{
-			this.OdZoneGrid.UnselectAll();
-			this.aleo = this.SearchTextBox.Text.Trim();
-			this.alen.View.Filter = (string.IsNullOrEmpty(this.aleo) ? null : new Predicate<object>(this.alli));
-			this.UpdateSummaryText();
-		}
-        }
-
         // From CorridorAnalysisWindow.8.cs, UpdateSummaryText: moved aside unchanged because
         //   CS0103: The name 'CorridorReport' does not exist in the current context
         //   CS1061: 'NetworkElement' does not contain a definition for 'atbj'
@@ -3014,53 +2326,61 @@ partial class CorridorAnalysisWindow {
 		}
         }
 
-        // From CorridorAnalysisWindow.8.cs, AddZoneToCorridor: moved aside unchanged because
-        //   CS1061: 'AnalysisContext' does not contain a definition for '__n00a3b1e79256a6fb87324742'
-        partial void AddZoneToCorridorAside(NetworkElement zone, ref bool __result)
-        {
-            __result = AddZoneToCorridor(zone);
-            bool AddZoneToCorridor(NetworkElement zone)  		{
-			VISSIMNetwork vissimnetwork = this.GetNetwork();
-			bool flag = vissimnetwork == null;
-			bool result;
-			if (flag)
-			{
-				this.GetOrCreateCommand().LogWarning(RuntimeGuard.Lookup(1924404506));
-				result = false;
-			}
-			else
-			{
-				LinkModel link;
-				// The zone must resolve to a link road. Otherwise the status names the connector
-				// link Id and the zone Id, and false is returned.
-				bool flag2 = !CorridorAnalysisWindow.TryGetLinkRoad(vissimnetwork, zone, out link);
-				if (flag2)
-				{
-					this.WindowStatus = string.Concat(new string[]
-					{
-						RuntimeGuard.Lookup(1924453796),
-						CorridorZoneBuilder.GetConnectorLinkId(zone).ToString(),
-						RuntimeGuard.Lookup(1924453763),
-						zone.ZoneId.ToString(),
-						RuntimeGuard.Lookup(1924545334)
-					});
-					result = false;
-				}
-				else
-				{
-					this.GetAnalysisContext().__n00a3b1e79256a6fb87324742();
-					this.GetAnalysisContext().ShowArea(link.GetExtent());
-					this.WindowStatus = RuntimeGuard.Lookup(1924453862) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453824);
-					result = true;
-				}
-			}
-			return result;
-		}
-        }
-
 }
 // ==== CorridorAnalysisWindow.9.cs
 partial class CorridorAnalysisWindow {
+        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedVehicleClass: moved aside unchanged because
+        //   CS0103: The name 'odmeResults' does not exist in the current context
+        partial void SetSelectedVehicleClassAside1()
+        {
+            odmeResults = null;
+        }
+
+        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedVehicleClass: moved aside unchanged because
+        //   CS0103: The name 'odmeResultZones' does not exist in the current context
+        partial void SetSelectedVehicleClassAside2()
+        {
+            odmeResultZones = null;
+        }
+
+        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedCorridorDemandClass: moved aside unchanged because
+        //   CS0103: The name 'RefreshDemandClassOutputs' does not exist in the current context
+        partial void SetSelectedCorridorDemandClassAside1()
+        {
+            RefreshDemandClassOutputs(false);
+        }
+
+        // From CorridorAnalysisWindow.9.cs, a statement of SetShowEligibleFeasibilityZonesOnly: moved aside unchanged because
+        //   CS0103: The name 'feasibilityResult' does not exist in the current context
+        partial void SetShowEligibleFeasibilityZonesOnlyAside1()
+        {
+            if (IsLoaded && feasibilityResult != null)
+                {
+                    ComputeFeasibility();
+                }
+        }
+
+        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedCorridor: moved aside unchanged because
+        //   CS0103: The name 'corridorCache' does not exist in the current context
+        partial void SetSelectedCorridorAside1()
+        {
+            corridorCache = null;
+        }
+
+        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedCorridor: moved aside unchanged because
+        //   CS0103: The name 'odmeResults' does not exist in the current context
+        partial void SetSelectedCorridorAside2()
+        {
+            odmeResults = null;
+        }
+
+        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedCorridor: moved aside unchanged because
+        //   CS0103: The name 'odmeResultZones' does not exist in the current context
+        partial void SetSelectedCorridorAside3()
+        {
+            odmeResultZones = null;
+        }
+
         // From CorridorAnalysisWindow.9.cs, LoadStreetLightOdData: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow.DelegateCache' does not contain a definition for 'IsUsableRow'
         //   CS1061: 'CorridorAnalysisWindow.DelegateCache' does not contain a definition for 'SelectDayType'
@@ -3168,84 +2488,6 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.9.cs, set_SelectedVehicleClass: moved aside unchanged because
-        //   CS0103: The name 'odmeResults' does not exist in the current context
-        //   CS0103: The name 'odmeResultZones' does not exist in the current context
-        partial void SetSelectedVehicleClassAside(SignalSettings value)
-        {
-            set_SelectedVehicleClass(value);
-            void set_SelectedVehicleClass(SignalSettings value)              {
-                if (selectedVehicleClass == value)
-                {
-                    return;
-                }
-
-                selectedVehicleClass = value;
-                if (value != null)
-                {
-                    if (SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT)
-                    {
-                        hotVehicleClassId = value.ID;
-                    }
-                    else
-                    {
-                        baseVehicleClassId = value.ID;
-                    }
-                }
-
-                // With suppressVehicleClassRefresh set, ODME results and the zone cache survive
-                // and outputs are not refreshed. Property notifications and the mapping status are
-                // still updated.
-                if (!suppressVehicleClassRefresh && SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT)
-                {
-                    // HOT optimization can change ODME targets when the selected HOT class changes.
-                    odmeResults = null;
-                    odmeResultZones = null;
-                    ClearZoneCache();
-                }
-
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924455367));
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924462582));
-                UpdateDemandMappingStatus();
-                if (suppressVehicleClassRefresh)
-                {
-                    return;
-                }
-
-                RefreshDemandOutputs();
-            }
-        }
-
-        // From CorridorAnalysisWindow.9.cs, set_SelectedCorridorDemandClass: moved aside unchanged because
-        //   CS0103: The name 'RefreshDemandClassOutputs' does not exist in the current context
-        partial void SetSelectedCorridorDemandClassAside(VHelper.CorridorDemandClass value)
-        {
-            set_SelectedCorridorDemandClass(value);
-            void set_SelectedCorridorDemandClass(VHelper.CorridorDemandClass value)              {
-                if (suppressDemandClassChange)
-                {
-                    return;
-                }
-
-                VHelper.CorridorDemandClass demandClass = value == VHelper.CorridorDemandClass.HOT && HasEligibleDemandPaths() ? VHelper.CorridorDemandClass.HOT : VHelper.CorridorDemandClass.GeneralPurpose;
-                if (SelectedCorridor != null)
-                {
-                    demandClassByCorridor[SelectedCorridor] = demandClass;
-                }
-
-                if (selectedCorridorDemandClass == demandClass)
-                {
-                    return;
-                }
-
-                selectedCorridorDemandClass = demandClass;
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924462484));
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924462582));
-                RebuildRuleList();
-                RefreshDemandClassOutputs(false);
-            }
-        }
-
         // From CorridorAnalysisWindow.9.cs, get_SelectedCountTargetType: moved aside unchanged because
         //   CS0117: 'VehicleClass' does not contain a definition for 'ToLane'
         //   CS0117: 'VehicleClass' does not contain a definition for 'General'
@@ -3256,94 +2498,6 @@ partial class CorridorAnalysisWindow {
                 return SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT
                     ? VehicleClass.Express
                     : (HasEligibleDemandPaths() ? VehicleClass.ToLane : VehicleClass.General);
-            }
-        }
-
-        // From CorridorAnalysisWindow.9.cs, set_ShowEligibleFeasibilityZonesOnly: moved aside unchanged because
-        //   CS0103: The name 'feasibilityResult' does not exist in the current context
-        partial void SetShowEligibleFeasibilityZonesOnlyAside(bool value)
-        {
-            set_ShowEligibleFeasibilityZonesOnly(value);
-            void set_ShowEligibleFeasibilityZonesOnly(bool value)              {
-                if (showEligibleFeasibilityZonesOnly == value)
-                {
-                    return;
-                }
-
-                showEligibleFeasibilityZonesOnly = value;
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924455198));
-                // Feasibility is recomputed only once the window is loaded and a result already
-                // exists. Before that, the flag is simply stored for the next computation.
-                if (IsLoaded && feasibilityResult != null)
-                {
-                    ComputeFeasibility();
-                }
-            }
-        }
-
-        // From CorridorAnalysisWindow.9.cs, set_SelectedCorridor: moved aside unchanged because
-        //   CS0103: The name 'corridorCache' does not exist in the current context
-        //   CS0103: The name 'odmeResults' does not exist in the current context
-        //   CS0103: The name 'odmeResultZones' does not exist in the current context
-        partial void SetSelectedCorridorAside(VHelper.FreewayCorridorDefinition value)
-        {
-            set_SelectedCorridor(value);
-            void set_SelectedCorridor(VHelper.FreewayCorridorDefinition value)              {
-                if (selectedCorridor == value)
-                {
-                    return;
-                }
-
-                if (!suppressResultReset)
-                {
-                    ResetResults();
-                }
-                if (selectedCorridor != null)
-                {
-                    // Preserve each corridor's demand class independently.
-                    demandClassByCorridor[selectedCorridor] = selectedCorridorDemandClass;
-                }
-                corridorCache = null;
-                CorridorODZones?.Clear();
-                // The assignment happens only after the zone list is cleared, so nothing tied to
-                // the old corridor's zones survives into the new one.
-                selectedCorridor = value;
-                odmeResults = null;
-                odmeResultZones = null;
-                ClearZoneCache();
-                SelectedPath = null;
-                SelectedPathConnection = null;
-                SelectedArterialObservedFlow = null;
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924455271));
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924455260));
-                NotifyPropertyChanged(LocalizedStrings.GetString(1924462582));
-                RefreshCorridorView();
-                UpdateStatusTexts();
-                SelectNetworkRow();
-                RebuildParentPathOptions();
-                RebuildPathConnectionOptions();
-                RefreshAllCorridors();
-                fileNameFilter = null;
-                destinationZoneKey = null;
-                RebuildRuleList();
-                // The selection is written to the project file only outside restore, so restoring
-                // from the file does not write back to it. A null corridor is stored as id 0.
-                if (!isRestoringSelections && VHelperFile != null)
-                {
-                    int corridorId = selectedCorridor?.Id ?? 0;
-                    if (VHelperFile.SelectedFreewayCorridorId != corridorId)
-                    {
-                        VHelperFile.SelectedFreewayCorridorId = corridorId;
-                    }
-                }
-                RefreshDiagram(true);
-                // Corridor zones are loaded eagerly only when the diagram tab is showing.
-                // Otherwise they are left for later.
-                if (IsDiagramTabSelected())
-                {
-                    LoadCorridorZones(false);
-                    PrepareOdCellSelection();
-                }
             }
         }
 
@@ -3821,6 +2975,13 @@ partial class CorridorAnalysisWindow {
 }
 // ==== FreewayAnalysisWindow.xaml.cs
 partial class CorridorAnalysisWindow {
+        // From FreewayAnalysisWindow.xaml.cs, a statement of OnAdjustBottleneckClick: moved aside unchanged because
+        //   CS1061: 'FilterState' does not contain a definition for 'ClearBottleneckStartTime'
+        partial void OnAdjustBottleneckClickAside1()
+        {
+            GetNetworkSession().GetCache().ClearBottleneckStartTime();
+        }
+
         // From FreewayAnalysisWindow.xaml.cs, BuildCorridorResult: moved aside unchanged because
         //   CS1061: 'FreewayPathDefinition' does not contain a definition for 'IsArterialGeneralPurposeFlow'
         static partial void BuildCorridorResultAside(VISSIMNetwork visNet, FreewayCorridorDefinition corridor, ref CorridorPathSet __result)
@@ -3950,53 +3111,6 @@ partial class CorridorAnalysisWindow {
                         LocalizedStrings.GetString(1924456960) :
                         LocalizedStrings.GetString(1924457159);
             }
-        }
-        }
-
-        // From FreewayAnalysisWindow.xaml.cs, OnAdjustBottleneckClick: moved aside unchanged because
-        //   CS1061: 'FilterState' does not contain a definition for 'ClearBottleneckStartTime'
-        partial void OnAdjustBottleneckClickAside(object sender, RoutedEventArgs e)
-        {
-            OnAdjustBottleneckClick(sender, e);
-            void OnAdjustBottleneckClick(object sender, RoutedEventArgs e)  {
-            if (GetNetworkSession().GetCache().GetItems() == null ||
-                GetNetworkSession().GetCache().GetItems().Count == 0) {
-                MessageBox.Show(LocalizedStrings.GetString(1924457432), LocalizedStrings.GetString(1924443006), MessageBoxButton.OK,
-                    MessageBoxImage.Information);
-                return;
-            }
-
-            FreewayCorridorDefinition corridor = GetSelectedCorridor();
-            int? pathIndex = GetNetworkSession().GetCache().GetPageSize();
-            if (corridor == null || !pathIndex.HasValue) {
-                MessageBox.Show(LocalizedStrings.GetString(1924457219), LocalizedStrings.GetString(1924443006), MessageBoxButton.OK,
-                    MessageBoxImage.Information);
-                return;
-            }
-
-            List<FreewaySegment> segments = GetNetworkSession().GetCache().GetItems()
-                .Select(segment => segment.GetSegment()).ToList();
-            var dialog = new SegmentInputDialog(
-                GetNetworkSession().GetCache().GetItems(),
-                corridor.Bottleneck.AdjustmentsBySegmentIndex(pathIndex.Value, segments)) {
-                Owner = this
-            };
-
-            // A cancelled or closed dialog changes nothing and keeps the bottleneck start time.
-            if (dialog.ShowDialog() != true) {
-                return;
-            }
-
-            bool adjustmentsChanged = corridor.Bottleneck.SetPathAdjustments(
-                pathIndex.Value,
-                segments,
-                dialog.GetFlowData());
-            // Views are refreshed only when SetPathAdjustments reports a change, but the start
-            // time is cleared on every accepted dialog.
-            if (adjustmentsChanged) {
-                RefreshViews(true, false, true);
-            }
-            GetNetworkSession().GetCache().ClearBottleneckStartTime();
         }
         }
 

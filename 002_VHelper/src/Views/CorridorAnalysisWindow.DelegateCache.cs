@@ -2,8 +2,9 @@
  * Lost bodies of the window's lambda cache, written from their call sites: the three network
  * clean-up buttons count what they would delete (vehicle compositions, vehicle inputs, static
  * routing decisions: the three clearers ClearCompositions, ClearVehicleInputs and
- * ClearStaticRoutings, in the buttons' order) and name it in the confirmation prompt; a demand
- * path is eligible for the HOT demand class when it is an express-lane path.
+ * ClearStaticRoutings, in the buttons' order) and name it in the confirmation prompt. Vehicle
+ * inputs are counted by input number, since the network keeps one entry per input and time
+ * interval. A demand path is eligible for the HOT demand class when it is an express-lane path.
  */
 using System.Linq;
 using VHelper;
@@ -18,7 +19,7 @@ namespace Views
 
             internal string TargetMatrixResiduals(VISSIMNetwork network, int count) => count == 1 ? "vehicle composition" : "vehicle compositions";
 
-            internal int OriginNodeResiduals(VISSIMNetwork network) => network.VehicleInputs?.Count ?? 0;
+            internal int OriginNodeResiduals(VISSIMNetwork network) => network.VehicleInputs?.Keys.Select(key => key.Number).Distinct().Count() ?? 0;
 
             internal string OriginNodeResiduals(VISSIMNetwork network, int count) => count == 1 ? "vehicle input" : "vehicle inputs";
 
@@ -29,7 +30,8 @@ namespace Views
             internal bool IsEligiblePath(FreewayPathDefinition path) => path != null && path.PathType == FreewayPathType.ExpressLanes;
 
             /// <summary>
-            /// An arterial corridor's HOT demand needs an express-lane path in any corridor.
+            /// A corridor is eligible when one of its paths is an express-lane path. For an arterial
+            /// corridor the window asks this of every corridor (HasEligibleDemandPaths).
             /// </summary>
             internal bool IsEligibleCorridor(FreewayCorridorDefinition corridor) => corridor?.Paths != null && corridor.Paths.Any(IsEligiblePath);
         }

@@ -42,56 +42,65 @@ partial class CorridorAnalysisWindow
 }
 // ==== CorridorAnalysisWindow.10.cs
 partial class CorridorAnalysisWindow {
+        partial void LoadVHelperFileAside1();
+        partial void OnSettingsPropertyChangedAside1();
         partial void LoadCorridorsAside();
         partial void LoadVehicleClassesAside();
-        partial void LoadVHelperFileAside(VHelper.VHelperFile file);
-        partial void OnSettingsPropertyChangedAside(object sender, System.ComponentModel.PropertyChangedEventArgs e);
 }
 // ==== CorridorAnalysisWindow.11.cs
 partial class CorridorAnalysisWindow {
-        partial void RefreshAfterApplyAside();
+        partial void RefreshAfterApplyAside1();
+}
+// ==== CorridorAnalysisWindow.12.cs
+partial class CorridorAnalysisWindow {
+partial class CalibrationRequest {
+        partial void RefreshRoutingAside1();
+        partial void RefreshRoutingAside2();
+}
 }
 // ==== CorridorAnalysisWindow.12.cs
 partial class CorridorAnalysisWindow {
         partial void OnAnalyzeClickAside(object sender, RoutedEventArgs e);
 }
-// ==== CorridorAnalysisWindow.12.cs
-partial class CorridorAnalysisWindow {
-partial class CalibrationRequest {
-        partial void RefreshRoutingAside();
-}
-}
-// ==== CorridorAnalysisWindow.13.cs
-partial class CorridorAnalysisWindow {
-partial class AssignSegmentsStateMachine {
-        partial void AdvanceAside(int currentState, ref bool __result);
-        partial void FinishAside();
-        partial void BeginAside();
-}
-}
 // ==== CorridorAnalysisWindow.13.cs
 partial class CorridorAnalysisWindow {
 partial class AsyncLoadState {
+        partial void CompleteFratarAside1();
         partial void ExecuteRunAside(int currentState, ref bool result, ref bool __result);
-        partial void CompleteFratarAside(TaskAwaiter<FratarResult> awaiter, ref bool __result);
 }
 }
 // ==== CorridorAnalysisWindow.13.cs
 partial class CorridorAnalysisWindow {
 partial class PathApplyContext {
-        partial void ApplyNetworkResultsAside(List<SegmentLaneSet> results);
+        partial void ApplyNetworkResultsAside1();
 }
 }
 // ==== CorridorAnalysisWindow.13.cs
 partial class CorridorAnalysisWindow {
 partial class ApplyStateMachine {
-        partial void RunAnalysisAside(int currentState, ref bool __result);
+        partial void RunAnalysisAside1();
+        partial void RunAnalysisAside2();
+        partial void RunAnalysisAside3();
+}
+}
+// ==== CorridorAnalysisWindow.13.cs
+partial class CorridorAnalysisWindow {
+partial class AssignSegmentsStateMachine {
+        partial void BeginAside1();
+        partial void BeginAside2();
+        partial void BeginAside3();
+        partial void AdvanceAside1();
+        partial void AdvanceAside2();
+        partial void AdvanceAside3();
+        partial void AdvanceAside4();
+        partial void FinishAside1();
+        partial void FinishAside2();
 }
 }
 // ==== CorridorAnalysisWindow.14.cs
 partial class CorridorAnalysisWindow {
 partial class CorridorRunStateMachine {
-        partial void TryPrepareAside(ref bool __result);
+        partial void TryPrepareAside1();
 }
 }
 // ==== CorridorAnalysisWindow.14.cs
@@ -128,14 +137,14 @@ partial class TurnMovementContext {
 }
 // ==== CorridorAnalysisWindow.2.cs
 partial class CorridorAnalysisWindow {
+        partial void RefreshZoneResultsAside1();
+        partial void ReapplyOdmeResultsAside1();
+        partial void OnTurnMovementRowClickAside1();
         partial void PrepareNetworkDataAside(ref List<NetworkElement> __result);
-        partial void RefreshZoneResultsAside();
         partial void ComputeZoneVolumesAside(ref Dictionary<int, double> __result);
         partial void GetOdmeResultsForDisplayAside(ref List<SequenceMatcher> __result);
-        partial void ReapplyOdmeResultsAside();
         partial void RefreshTurnMovementRowsAside();
         partial void OnTurnMovementPropertyChangedAside(object sender, PropertyChangedEventArgs e);
-        partial void OnTurnMovementRowClickAside(object sender, RoutedEventArgs e);
         partial void UpdateObservedFlowSummaryAside();
         partial void BuildOdmeResultsAside(FlowAssignment assignment, ref List<CountComparison2> __result);
         partial void BuildReportTextAside(ref string __result);
@@ -143,31 +152,33 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.2.xaml.cs
 partial class CorridorAnalysisWindow {
+        partial void OnCorridorChangedAside1();
+        partial void OnCorridorChangedAside2();
         partial void ValidatePathAside(VHelper.FreewayPathDefinition path, ref bool __result);
-        partial void OnCorridorChangedAside(object sender, System.ComponentModel.PropertyChangedEventArgs e);
         partial void OnPathChangedAside(object sender, System.ComponentModel.PropertyChangedEventArgs e);
         partial void ValidatePathConnectionAside(VHelper.FreewayPathConnectionDefinition connection, ref bool __result);
         partial void ValidatePathForCorridorAside(VHelper.FreewayPathDefinition path, ref bool __result);
 }
 // ==== CorridorAnalysisWindow.3.cs
 partial class CorridorAnalysisWindow {
+        partial void ResetAndRestartTimerAside1();
+        partial void OnRefreshTimerTickAside1();
+        partial void RebuildCorridorSummariesAside1();
+        partial void RebuildCorridorSummariesAside2();
+        partial void OnResetClickedAside1();
         partial void ApplyOdmeResultsAside(RoutingContext a, bool b, ref string __result);
         partial void GetSelectedCorridorDescriptionAside(ref string __result);
         partial void GetSelectedCorridorHandoffsAside(ref System.Collections.Generic.List<VHelper.CorridorHandoffRow> __result);
         partial void OnCorridorItemsChangedAside(object a, System.Collections.Specialized.NotifyCollectionChangedEventArgs b);
-        partial void ResetAndRestartTimerAside(bool a);
-        partial void OnRefreshTimerTickAside(object a, System.EventArgs b);
         partial void RefreshNetworkRowsAside();
         partial void BuildDemandLabelAside(VHelper.FreewayCorridorDefinition a, int b, int c, ref string __result);
-        partial void RebuildCorridorSummariesAside();
-        partial void OnResetClickedAside(object a, System.Windows.RoutedEventArgs b);
         partial void ApplyFitRawCountsAside(bool a, ref bool __result);
 }
 // ==== CorridorAnalysisWindow.4.cs
 partial class CorridorAnalysisWindow {
-        partial void EnsureDiagramRenderedAside();
+        partial void RefreshDiagramAside1();
+        partial void EnsureDiagramRenderedAside1();
         partial void GetZoneLookupAside(bool a, ref Dictionary<string, NetworkElement> __result);
-        partial void RefreshDiagramAside(bool a);
 }
 // ==== CorridorAnalysisWindow.5.cs
 partial class CorridorAnalysisWindow {
@@ -176,16 +187,17 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.6.cs
 partial class CorridorAnalysisWindow {
-        partial void ResetResultsAside();
-        partial void RefreshAllCorridorsAside();
+        partial void SetODMECountDifferenceThresholdPercentAside1();
+        partial void OnResultWindowClosedAside1();
+        partial void OnResultWindowClosedAside2();
+        partial void OnCorridorSelectedAside1();
+        partial void ResetResultsAside1();
+        partial void RefreshAllCorridorsAside1();
         partial void CreateTemplateColumnAside(string header, int index, ref System.Windows.Controls.DataGridTemplateColumn __result);
         partial void CreateTextColumnAside(string header, int index, string valuePath, string format, ref System.Windows.Controls.DataGridTemplateColumn __result);
         partial void FindCorridorZoneAside(string label, bool exactMatch, bool excludeClosed, ref NetworkElement zone, ref bool __result);
         partial void GetResultWindowAside(ref System.Windows.Window __result);
-        partial void SetODMECountDifferenceThresholdPercentAside(int value);
         partial void ShowResultWindowAside(bool detailed);
-        partial void OnResultWindowClosedAside(object sender, System.EventArgs e);
-        partial void OnCorridorSelectedAside(CountComparison2 comparison);
         partial void ApplyCountDifferencesAside();
         partial void BuildStatusTextAside(ref string __result);
         partial void BuildSummaryTextAside(ref string __result);
@@ -198,26 +210,30 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.8.cs
 partial class CorridorAnalysisWindow {
-        partial void HighlightZoneAside(NetworkElement zone, ref bool __result);
-        partial void ApplyOdPairRuleAside(CorridorODPairRuleMode mode, double fixedValue, bool keepResults);
+        partial void ApplyOdPairRuleAside1();
+        partial void ApplySearchFilterAside1();
+        partial void AddZoneToCorridorAside1();
+        partial void HighlightZoneAside1();
+        partial void HighlightZoneAside2();
         partial void UpdateZoneValueCacheAside(IEnumerable<NetworkElement> zones);
         partial void LoadCorridorZonesAside(bool showMessageWhenFail, ref bool __result);
         partial void UpdateZoneStatusAside();
         partial void RemoveOdPairRulesAside(bool keepResults);
-        partial void ApplySearchFilterAside();
         partial void UpdateSummaryTextAside();
         partial void OnZoneActionClickedAside(object sender, RoutedEventArgs e);
-        partial void AddZoneToCorridorAside(NetworkElement zone, ref bool __result);
 }
 // ==== CorridorAnalysisWindow.9.cs
 partial class CorridorAnalysisWindow {
+        partial void SetSelectedVehicleClassAside1();
+        partial void SetSelectedVehicleClassAside2();
+        partial void SetSelectedCorridorDemandClassAside1();
+        partial void SetShowEligibleFeasibilityZonesOnlyAside1();
+        partial void SetSelectedCorridorAside1();
+        partial void SetSelectedCorridorAside2();
+        partial void SetSelectedCorridorAside3();
         partial void LoadStreetLightOdDataAside();
         partial void RebuildStreetLightOdMatrixAside();
-        partial void SetSelectedVehicleClassAside(SignalSettings value);
-        partial void SetSelectedCorridorDemandClassAside(VHelper.CorridorDemandClass value);
         partial void GetSelectedCountTargetTypeAside(ref VehicleClass __result);
-        partial void SetShowEligibleFeasibilityZonesOnlyAside(bool value);
-        partial void SetSelectedCorridorAside(VHelper.FreewayCorridorDefinition value);
 }
 // ==== CorridorAnalysisWindow.cs
 partial class CorridorAnalysisWindow {
@@ -239,11 +255,11 @@ partial class CorridorAnalysisWindow {
 }
 // ==== FreewayAnalysisWindow.xaml.cs
 partial class CorridorAnalysisWindow {
+        partial void OnAdjustBottleneckClickAside1();
         static partial void BuildCorridorResultAside(VISSIMNetwork visNet, FreewayCorridorDefinition corridor, ref CorridorPathSet __result);
         partial void CalculatePathSegmentsAside(VISSIMNetwork visNet, CorridorPathSet experiment, ref int expectedPathCount, ref bool returnedAllPaths, ref List<SegmentLaneSet> __result);
         partial void OnRunClickAside(object sender, RoutedEventArgs e);
         partial void UpdateStatusTextAside(object sender, RoutedEventArgs e);
-        partial void OnAdjustBottleneckClickAside(object sender, RoutedEventArgs e);
         partial void OnEditCorridorClickAside(object sender, RoutedEventArgs e);
         partial void OnSchematicClickAside(object sender, RoutedEventArgs e);
         partial void OnApplyDiagramClickAside(object sender, RoutedEventArgs e);

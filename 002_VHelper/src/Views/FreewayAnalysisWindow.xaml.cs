@@ -176,7 +176,46 @@ namespace Views {
         /// segments once and passes that list to both AdjustmentsBySegmentIndex and
         /// SetPathAdjustments, so the indices the dialog shows are the indices written back.
         /// </summary>
-        private void OnAdjustBottleneckClick(object sender, RoutedEventArgs e) { OnAdjustBottleneckClickAside(sender, e); }
+        private void OnAdjustBottleneckClick(object sender, RoutedEventArgs e) {
+            if (GetNetworkSession().GetCache().GetItems() == null ||
+                GetNetworkSession().GetCache().GetItems().Count == 0) {
+                MessageBox.Show(LocalizedStrings.GetString(1924457432), LocalizedStrings.GetString(1924443006), MessageBoxButton.OK,
+                    MessageBoxImage.Information);
+                return;
+            }
+
+            FreewayCorridorDefinition corridor = GetSelectedCorridor();
+            int? pathIndex = GetNetworkSession().GetCache().GetPageSize();
+            if (corridor == null || !pathIndex.HasValue) {
+                MessageBox.Show(LocalizedStrings.GetString(1924457219), LocalizedStrings.GetString(1924443006), MessageBoxButton.OK,
+                    MessageBoxImage.Information);
+                return;
+            }
+
+            List<FreewaySegment> segments = GetNetworkSession().GetCache().GetItems()
+                .Select(segment => segment.GetSegment()).ToList();
+            var dialog = new SegmentInputDialog(
+                GetNetworkSession().GetCache().GetItems(),
+                corridor.Bottleneck.AdjustmentsBySegmentIndex(pathIndex.Value, segments)) {
+                Owner = this
+            };
+
+            // A cancelled or closed dialog changes nothing and keeps the bottleneck start time.
+            if (dialog.ShowDialog() != true) {
+                return;
+            }
+
+            bool adjustmentsChanged = corridor.Bottleneck.SetPathAdjustments(
+                pathIndex.Value,
+                segments,
+                dialog.GetFlowData());
+            // Views are refreshed only when SetPathAdjustments reports a change, but the start
+            // time is cleared on every accepted dialog.
+            if (adjustmentsChanged) {
+                RefreshViews(true, false, true);
+            }
+            OnAdjustBottleneckClickAside1();
+        }
 
         /// <summary>
         /// Looks up the corridor by the selected file's adjustment corridor id. It creates an empty
