@@ -111,8 +111,8 @@ namespace Views {
         /// This property and the handoff rows below are rebuilt from the corridor model on every
         /// read.
         /// </summary>
-        public string SelectedCorridorDescription { get { string __result = default; GetSelectedCorridorDescriptionAside(ref __result); return __result; } }
-        public System.Collections.Generic.List<VHelper.CorridorHandoffRow> SelectedCorridorHandoffs { get { System.Collections.Generic.List<VHelper.CorridorHandoffRow> __result = default; GetSelectedCorridorHandoffsAside(ref __result); return __result; } }
+        public string SelectedCorridorDescription { get { string __result = SelectedCorridor == null ? "No selected corridor" : null; if (SelectedCorridor != null) DescribeSelectedCorridorAside(ref __result); return __result; } }
+        public System.Collections.Generic.List<VHelper.CorridorHandoffRow> SelectedCorridorHandoffs { get { System.Collections.Generic.List<VHelper.CorridorHandoffRow> __result = null; BuildSelectedCorridorHandoffsAside(ref __result); return __result; } }
         /// <summary>
         /// A null selection is treated as non-arterial and shows the freeway header.
         /// </summary>

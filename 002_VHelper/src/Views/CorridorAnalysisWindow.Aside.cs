@@ -1223,22 +1223,6 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.3.cs, get_SelectedCorridorDescription: moved aside unchanged because
-        //   CS0103: The name 'DescribeSelectedCorridorAside' does not exist in the current context
-        partial void GetSelectedCorridorDescriptionAside(ref string __result)
-        {
-            __result = get_SelectedCorridorDescription();
-            string get_SelectedCorridorDescription()  { string __result = SelectedCorridor == null ? "No selected corridor" : null; if (SelectedCorridor != null) DescribeSelectedCorridorAside(ref __result); return __result; }
-        }
-
-        // From CorridorAnalysisWindow.3.cs, get_SelectedCorridorHandoffs: moved aside unchanged because
-        //   CS0103: The name 'BuildSelectedCorridorHandoffsAside' does not exist in the current context
-        partial void GetSelectedCorridorHandoffsAside(ref System.Collections.Generic.List<VHelper.CorridorHandoffRow> __result)
-        {
-            __result = get_SelectedCorridorHandoffs();
-            System.Collections.Generic.List<VHelper.CorridorHandoffRow> get_SelectedCorridorHandoffs()  { System.Collections.Generic.List<VHelper.CorridorHandoffRow> __result = null; BuildSelectedCorridorHandoffsAside(ref __result); return __result; }
-        }
-
         // From CorridorAnalysisWindow.3.cs, OnCorridorItemsChanged: moved aside unchanged because
         //   CS0103: The name 'GetCorridorModel' does not exist in the current context
         //   CS1061: 'NetworkElement' does not contain a definition for 'aaln'

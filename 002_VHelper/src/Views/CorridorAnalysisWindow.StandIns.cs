@@ -167,8 +167,6 @@ partial class CorridorAnalysisWindow {
         partial void RebuildCorridorSummariesAside2();
         partial void OnResetClickedAside1();
         partial void ApplyOdmeResultsAside(RoutingContext a, bool b, ref string __result);
-        partial void GetSelectedCorridorDescriptionAside(ref string __result);
-        partial void GetSelectedCorridorHandoffsAside(ref System.Collections.Generic.List<VHelper.CorridorHandoffRow> __result);
         partial void OnCorridorItemsChangedAside(object a, System.Collections.Specialized.NotifyCollectionChangedEventArgs b);
         partial void RefreshNetworkRowsAside();
         partial void BuildDemandLabelAside(VHelper.FreewayCorridorDefinition a, int b, int c, ref string __result);
