@@ -142,7 +142,18 @@ namespace Views {
             NotifyPropertyChanged("SelectedCorridorHandoffs");
             NotifyPropertyChanged("SelectedCorridorHandoffsHeader");
         }
-        internal void RefreshNetworkRows() { RefreshNetworkRowsAside(); }
+        internal void RefreshNetworkRows() {
+            // The window start falls back to 0 when no project file is open.
+            int b = VHelperFile?.WorkingPeriodStartTime ?? 00; int c = GetEndTime();
+            var d = Corridors.ToList();
+            // Corridors without a stored name string map to an empty string.
+            RefreshNetworkRowsAside(d);
+            NotifyPropertyChanged("CorridorNetworkRows");
+            // The counts come from the corridor types. For example, 3 freeway and 2 arterial
+            // corridors with start 420 and end 4020 give "3 segments (2 from freeway mainline).
+            // Window 420, 4020."
+            SelectNetworkRow(); CorridorNetworkSummary = string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0} segments ({1} from freeway mainline). Window {2}, {3}.", d.Count(g => g.CorridorType == VHelper.CorridorType.Freeway), d.Count(g => g.CorridorType == VHelper.CorridorType.Arterial), b, c);
+        }
         /// <summary>
         /// The summary is stored in corridorNameFilter, the same field that RefreshNetworkRows
         /// passes to BuildNetworkRows. The next rebuild therefore receives the summary text set by

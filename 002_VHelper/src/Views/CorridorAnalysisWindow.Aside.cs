@@ -1250,23 +1250,12 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.3.cs, RefreshNetworkRows: moved aside unchanged because
+        // From CorridorAnalysisWindow.3.cs, a statement of RefreshNetworkRows: moved aside unchanged because
         //   CS0103: The name 'GetCorridorModel' does not exist in the current context
-        partial void RefreshNetworkRowsAside()
+        //   (the corridor model, CorridorBuilder3, is out of the build)
+        partial void RefreshNetworkRowsAside(System.Collections.Generic.List<VHelper.FreewayCorridorDefinition> d)
         {
-            RefreshNetworkRows();
-            void RefreshNetworkRows()  {
-            // The window start falls back to 0 when no project file is open.
-            int b = VHelperFile?.WorkingPeriodStartTime ?? 00; int c = GetEndTime();
-            var d = Corridors.ToList();
-            // Corridors without a stored name string map to an empty string.
             albu = GetCorridorModel().BuildNetworkRows(d, g => corridorNames.TryGetValue(g, out string h) ? h : string.Empty, e => corridorNameFilter).ToList();
-            NotifyPropertyChanged("CorridorNetworkRows");
-            // The counts come from the corridor types. For example, 3 freeway and 2 arterial
-            // corridors with start 420 and end 4020 give "3 segments (2 from freeway mainline).
-            // Window 420, 4020."
-            SelectNetworkRow(); CorridorNetworkSummary = string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0} segments ({1} from freeway mainline). Window {2}, {3}.", d.Count(g => g.CorridorType == VHelper.CorridorType.Freeway), d.Count(g => g.CorridorType == VHelper.CorridorType.Arterial), b, c);
-        }
         }
 
         // From CorridorAnalysisWindow.3.cs, BuildDemandLabel: moved aside unchanged because
@@ -2488,14 +2477,12 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.cs, ShowMessage: moved aside unchanged because
+        // From CorridorAnalysisWindow.cs, ShowMessage: the dialog owner moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'itemListWindow'
-        partial void ShowMessageAside(string message, string title, global::System.Windows.MessageBoxImage image)
+        //   (the item list window's type, ItemListWindow, is out of the build)
+        partial void SelectMessageOwnerAside(ref global::System.Windows.Window owner)
         {
-            ShowMessage(message, title, image);
-            void ShowMessage(string message, string title, global::System.Windows.MessageBoxImage image)          {
-            global::System.Windows.MessageBox.Show(this.itemListWindow?.IsVisible != true ? this : this.itemListWindow, message, title, global::System.Windows.MessageBoxButton.OK, image);
-        }
+            owner = this.itemListWindow?.IsVisible != true ? this : this.itemListWindow;
         }
 
 }

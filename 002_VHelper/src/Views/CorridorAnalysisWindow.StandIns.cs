@@ -168,7 +168,7 @@ partial class CorridorAnalysisWindow {
         partial void OnResetClickedAside1();
         partial void ApplyOdmeResultsAside(RoutingContext a, bool b, ref string __result);
         partial void OnCorridorItemsChangedAside(object a, System.Collections.Specialized.NotifyCollectionChangedEventArgs b);
-        partial void RefreshNetworkRowsAside();
+        partial void RefreshNetworkRowsAside(System.Collections.Generic.List<VHelper.FreewayCorridorDefinition> d);
         partial void BuildDemandLabelAside(VHelper.FreewayCorridorDefinition a, int b, int c, ref string __result);
         partial void ApplyFitRawCountsAside(bool a, ref bool __result);
 }
@@ -235,7 +235,7 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.cs
 partial class CorridorAnalysisWindow {
-        partial void ShowMessageAside(string message, string title, global::System.Windows.MessageBoxImage image);
+        partial void SelectMessageOwnerAside(ref global::System.Windows.Window owner);
 }
 // ==== CorridorAnalysisWindow.xaml.cs
 partial class CorridorAnalysisWindow {

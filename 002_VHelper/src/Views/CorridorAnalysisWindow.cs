@@ -1033,6 +1033,10 @@ namespace Views
         /// Otherwise, including when itemListWindow is null, they are owned by this window.
         /// </summary>
         private void ShowMessage(string message, string title, global::System.Windows.MessageBoxImage image)
-{ ShowMessageAside(message, title, image); }
+        {
+            global::System.Windows.Window owner = this;
+            this.SelectMessageOwnerAside(ref owner);
+            global::System.Windows.MessageBox.Show(owner, message, title, global::System.Windows.MessageBoxButton.OK, image);
+        }
     }
 }
