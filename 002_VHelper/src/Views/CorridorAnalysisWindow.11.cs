@@ -82,7 +82,7 @@ namespace Views
             // controller refreshes last.
             RefreshViews(false, false, false);
             GetAnalysisContext()?.OnResultsApplied();
-            GetNetworkSession().GetController().Refresh();
+            RefreshAfterApplyAside1();
         }
         private void SetColumnIndex(DataGridColumn column, int index)
         {

@@ -158,116 +158,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// GetResult after resuming, become a message.
     /// </summary>
     private bool ExecuteRun(int currentState, out bool result)
-    {
-      result = false;
-      try
-      {
-        TaskAwaiter<bool> awaiter;
-        AsyncLoadState machine;
-        // State 0 resumes the arterial optimization; the stored awaiter is cleared and the state
-        // is set to running before its result is read.
-        if (currentState == 0)
-        {
-          awaiter = alve;
-          alve = default(TaskAwaiter<bool>);
-          alug = -1;
-          aluy = awaiter.GetResult();
-          result = aluy;
-          return true;
-        }
-        if (currentState == 1)
-        {
-          awaiter = alve;
-          alve = default(TaskAwaiter<bool>);
-          alug = -1;
-          aluz = awaiter.GetResult();
-          result = aluz;
-          return true;
-        }
-        // State 2 resumes the Fratar job; its result is handled the same way as when the job
-        // finishes synchronously.
-        if (currentState == 2)
-        {
-          TaskAwaiter<FratarResult> pending = itemAwaiter;
-          itemAwaiter = default(TaskAwaiter<FratarResult>);
-          alug = -1;
-          result = CompleteFratar(pending);
-          return true;
-        }
-        // Only the export branch fills the runner's settings and progress; the other two branches
-        // never use it.
-        executionData = new CorridorAnalysisWindow.ProgressRunner();
-        // Arterial corridors always take the optimization path, even when HOT demand could be
-        // used.
-        if (alul.IsArterialCorridor)
-        {
-          awaiter = alul.RunOptimizationAsync(alum.simulationId, alum.runNumber).GetAwaiter();
-          if (!awaiter.IsCompleted)
-          {
-            // The state and awaiter are stored before the continuation is registered so the
-            // resumed MoveNext can find them. An already completed task is read at once instead.
-            alug = 0;
-            alve = awaiter;
-            machine = this;
-            builder.AwaitUnsafeOnCompleted(ref awaiter, ref machine);
-            return false;
-          }
-          aluy = awaiter.GetResult();
-          result = aluy;
-          return true;
-        }
-        if (alul.CanUseHotDemand())
-        {
-          awaiter = alul.CheckFeasibilityAsync(alum.simulationId, alum.runNumber, aluk).GetAwaiter();
-          if (!awaiter.IsCompleted)
-          {
-            alug = 1;
-            alve = awaiter;
-            machine = this;
-            builder.AwaitUnsafeOnCompleted(ref awaiter, ref machine);
-            return false;
-          }
-          aluz = awaiter.GetResult();
-          result = aluz;
-          return true;
-        }
-        // On success, alur and executionData.settings hold the export and its settings, and both
-        // are needed later by EvaluateResult; on failure alus holds the message shown.
-        if (!alul.TryExportDemand(out alur, out executionData.settings, out alus))
-        {
-          result = alul.FailWithMessage(alus, aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
-          return true;
-        }
-        // Progress<T> captures the current synchronization context here, so progress reported by
-        // the background job reaches alum.ReportProgress through that context.
-        executionData.progress = new Progress<Dimensions>(new Action<Dimensions>(alum.ReportProgress));
-        // RunJob runs on a thread-pool thread via Task.Run.
-        TaskAwaiter<FratarResult> fratarAwaiter = Task.Run<FratarResult>(new Func<FratarResult>(executionData.RunJob)).GetAwaiter();
-        if (!fratarAwaiter.IsCompleted)
-        {
-          alug = 2;
-          itemAwaiter = fratarAwaiter;
-          machine = this;
-          builder.AwaitUnsafeOnCompleted(ref fratarAwaiter, ref machine);
-          return false;
-        }
-        result = CompleteFratar(fratarAwaiter);
-        return true;
-      }
-      catch (Exception ex)
-      {
-        // Every failure is logged as a warning with the aluo prefix, then shown; the task result
-        // is whatever FailWithMessage returns.
-        caughtException = ex;
-        AppUtilities.Log.Warn(caughtException, aluo + RuntimeGuard.Lookup(1924445802));
-        // alvd is true only for arterial corridors whose exception message contains a fixed marker
-        // text (ordinal, case-sensitive match). It switches both the caption and the icon from
-        // error to exclamation.
-        alvd = alul.IsArterialCorridor && caughtException.Message.IndexOf(RuntimeGuard.Lookup(1924445767), StringComparison.Ordinal) >= 0;
-        result = alul.FailWithMessage(RuntimeGuard.Lookup(1924445494) + caughtException.Message, aluk, alvd ? RuntimeGuard.Lookup(1924446120) : RuntimeGuard.Lookup(1924445010), alvd ? MessageBoxImage.Exclamation : MessageBoxImage.Hand, caughtException.Message);
-        return true;
-      }
-    }
+{ result = default; bool __result = default; ExecuteRunAside(currentState, ref result, ref __result); return __result; }
 
     /// <summary>
     /// Reads the job output and evaluates it against the export and settings, then branches on the
@@ -296,7 +187,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
           aluv = processResult.GetImportOptions();
           // Zone names come from the calibration result of the export settings, while values and
           // targets come from the evaluated import options.
-          resultBuilder = executionData.settings.GetCalibrationResult();
+          CompleteFratarAside1();
           alul.LoadResultMatrix(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets());
           // The tab switch is skipped when there is no VolumeTabs control.
           if (alul.VolumeTabs != null)
@@ -336,7 +227,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
   /// Carries one freewaypath apply operation: ComputeSegments does the heavy part with progress and
   /// cancellation, and ApplyNetworkResults pushes its output into the cache and the view.
   /// </summary>
-  private sealed class PathApplyContext
+  private sealed partial class PathApplyContext
   {
     public CorridorAnalysisWindow owner;
     
@@ -391,7 +282,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       this.owner.GetNetworkSession().GetCache().SetReadOnlyItems(segments);
       this.owner.GetNetworkView().TryCreateMainVisual(this.network, ImportMode.FreewayDiagram, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, (IReadOnlyList<SegmentLaneSet>) segments, (IReadOnlyList<CorridorSegmentInfo>) null, (ItemCollection2) null, true, this.owner.CreateSelectionState());
       this.owner.ApplyViewModeWithOptions(CorridorAnalysisWindow.CorridorStage.PathSegments, this.pathSet.Corridor?.Id, false, false);
-      this.owner.GetNetworkView().Refresh();
+      ApplyNetworkResultsAside1();
       // Connector labels are shown only when the user setting equals one fixed mode value.
       if (VHelper.Properties.Settings.Default.LinkConnectorLabelMode == RuntimeGuard.Lookup(1924535688))
         this.owner.GetAnalysisContext().ShowLinkConnectorLabels();
@@ -404,7 +295,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
   /// Click handler for the congestion analysis, built on AsyncVoidMethodBuilder, so nothing awaits
   /// it and its exceptions go through the builder.
   /// </summary>
-  private sealed class ApplyStateMachine : IAsyncStateMachine
+  private sealed partial class ApplyStateMachine : IAsyncStateMachine
   {
     /// <summary>
     /// 0 means resuming after the split task; any other starting value means a fresh click.
@@ -564,10 +455,10 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
           // Item1 becomes the cache columns; Item2 is used only to build the congestion section
           // settings.
           this.owner.GetNetworkSession().GetCache().SetColumns((IList<CorridorSegmentInfo>) this.segmentList);
-          this.owner.GetNetworkSession().GetCache().SetSettings(this.owner.BuildCongestionSection(this.network, this.splitInput.Segments, (IList<CorridorSegmentInfo>) this.segmentList, this.splitResult.Item2, (IReadOnlyDictionary<int, FactorSet>) this.splitInput.Factors));
-          this.owner.GetNetworkView().TryCreateMainVisual(this.network, ImportMode.CongestionDiagram, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, this.owner.GetNetworkSession().GetCache().GetReadOnlyItems(), (IReadOnlyList<CorridorSegmentInfo>) this.segmentList, (ItemCollection2) null, true, this.owner.CreateSelectionState().WithSettings(this.owner.GetNetworkSession().GetCache().GetSettings()));
+          RunAnalysisAside1();
+          RunAnalysisAside2();
           this.owner.ApplyViewModeWithOptions(CorridorAnalysisWindow.CorridorStage.Congestion, this.owner.SelectedCorridor?.Id, false, false);
-          this.owner.GetNetworkView().Refresh();
+          RunAnalysisAside3();
           this.owner.ShowCongestionStatus(this.segmentList.Count, this.owner.GetNetworkSession().GetCache().GetSettings());
           // Clears the large intermediate data once rendering is done.
           this.splitInput = null;
@@ -816,7 +707,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
   /// Estimates corridor demand and loads the result; its task always ends with true, and failures
   /// surface only as exceptions.
   /// </summary>
-  private sealed class AssignSegmentsStateMachine : IAsyncStateMachine
+  private sealed partial class AssignSegmentsStateMachine : IAsyncStateMachine
   {
     public int state;
     public AsyncTaskMethodBuilder<bool> builder;
@@ -908,12 +799,11 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     {
       this.flag = new CorridorAnalysisWindow.DemandClassFlag();
       this.flag.isHot = this.owner.SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT;
-      if (!this.owner.LoadCorridorZones(false) || this.owner.odmeSettings == null)
-        throw new InvalidOperationException(RuntimeGuard.Lookup(1924444607));
+      BeginAside1();
       this.zones = this.owner.GetDisplayZones(true);
-      CorridorAnalyzer.PrepareZones((IList<NetworkElement>) this.zones);
+      BeginAside2();
       this.zoneVolumes = this.owner.ComputeZoneVolumes();
-      CorridorAnalyzer.AdjustVolumes(this.flag.isHot, (IDictionary<int, double>) this.zoneVolumes);
+      BeginAside3();
       this.importContext = this.flag.isHot ? (ImportContext) null : new ImportContext();
       this.owner.ReportStepProgress(this.simulationId, this.runNumber, 10, RuntimeGuard.Lookup(1924444646) + (this.flag.isHot ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413)) + RuntimeGuard.Lookup(1924444638));
       // hasReported is never reset during a run, so the retry attempt below happens at most once
@@ -956,10 +846,10 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
             this.providerContext = new CorridorAnalysisWindow.ProviderContext();
             this.providerContext.ViewMode = this.flag;
             this.matchers = this.owner.GetOdmeResultsForDisplay();
-            this.scenario = this.owner.CreateOdmeRunner().BuildScenario(this.zones, this.providerContext.ViewMode.isHot, this.owner.HasEligibleDemandPaths(), (IDictionary<int, double>) this.zoneVolumes, this.matchers, this.owner.odmeSettings, new Func<MatrixResult>(this.owner.BuildHotDemandSnapshot), this.importContext);
+            AdvanceAside1();
             // Missing names can only be found when an ImportContext exists; a HOT run always gets
             // an empty list.
-            this.missingNames = this.importContext == null ? new List<string>() : CorridorAnalyzer.FindMissingNames(this.scenario, this.importContext.Lanes, (IList<NetworkElement>) this.zones);
+            AdvanceAside2();
             if (this.missingNames.Count > 0)
             {
               // Missing names are added to SeenNames and the scenario is rebuilt without running
@@ -998,7 +888,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
             this.retryContext.SeenNames.UnionWith(this.importContext.Lanes.Select<SequenceMatcher, string>(new Func<SequenceMatcher, string>(CorridorAnalysisWindow.DelegateCache.PredicateHost.GetMatcherKey)));
             // The retry builds its own scenario, but this.scenario, this.matchers and this.result
             // stay those of the first attempt, and Finish uses them.
-            this.runContext.path = this.owner.CreateOdmeRunner().BuildScenario(this.zones, this.runContext.runner.ViewMode.isHot, this.owner.HasEligibleDemandPaths(), (IDictionary<int, double>) this.zoneVolumes, this.owner.GetOdmeResultsForDisplay(), this.owner.odmeSettings, new Func<MatrixResult>(this.owner.BuildHotDemandSnapshot), this.retryContext);
+            AdvanceAside3();
             pending = Task.Run<AnalysisResult>(new Func<AnalysisResult>(this.runContext.CreateOptions)).GetAwaiter();
             if (!pending.IsCompleted)
             {
@@ -1014,7 +904,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
         }
         // Adds the single count chosen by SelectExclusion to SeenNames, then loops back to build a
         // new scenario.
-        this.importContext.SeenNames.Add(CorridorAnalyzer.SelectExclusion(this.scenario, this.importContext.Lanes).Name);
+        AdvanceAside4();
         this.providerContext = (CorridorAnalysisWindow.ProviderContext) null;
         this.missingNames = (List<string>) null;
       }
@@ -1044,7 +934,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// </summary>
     private void Finish()
     {
-      CorridorAnalyzer.ApplyResult(this.scenario, this.result, this.flag.isHot, (IList<NetworkElement>) this.zones, (IEnumerable<SequenceMatcher>) this.matchers);
+      FinishAside1();
       if (this.flag.isHot)
       {
         this.owner.ShowOdResults((IList<NetworkElement>) this.zones, this.result);
@@ -1053,7 +943,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       this.owner.LoadResultMatrix(this.scenario.GetNames(), this.result.Values, this.result.GetWeights(), this.result.GetOffsets());
       // The displayed result is trimmed to the zone count, while the loaded and stored matrix uses
       // the full result.
-      this.owner.ShowOdResults(this.scenario.GetNames(), CorridorAnalyzer.TrimResult(this.result, this.zones.Count));
+      FinishAside2();
       this.statusText = RuntimeGuard.Lookup(1924444478) + (this.flag.isHot ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413)) + RuntimeGuard.Lookup(1924444462) + CorridorAnalyzer.DescribeImport(this.importContext) + CorridorAnalyzer.DescribeResult(this.result);
       this.owner.StoreOdmeResult(this.scenario.GetNames(), this.result.Values, this.result.GetWeights(), this.result.GetOffsets(), true, this.result.GetCount(), this.result.GetMinimum(), this.result.GetMinimum(), this.result.GetMaximum(), this.statusText);
       this.owner.ODMEResultMatrixStatus = this.statusText;

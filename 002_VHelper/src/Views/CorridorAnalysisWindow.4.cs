@@ -57,7 +57,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 			// selection made on another corridor state is not kept.
 			if (GetNetworkSession() != null && activeLabel != CorridorStateKey())
 			{
-				GetNetworkSession().GetSelection().Clear();
+				RefreshDiagramAside1();
 			}
 			// Stopping before starting restarts the countdown, so a burst of calls leads to one
 			// tick after the last call.
@@ -133,7 +133,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 			ClearOdCellVisuals();
 			if (activeLabel != CorridorStateKey())
 			{
-				GetNetworkSession().GetSelection().Clear();
+				EnsureDiagramRenderedAside1();
 			}
 			// Replays the action of the last shown stage. A successful diagram render returns at
 			// once, and finally still clears isRendering. Stages not listed here do nothing and
@@ -487,24 +487,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 	}
 
 	private Dictionary<string, NetworkElement> GetZoneLookup(bool a)
-	{
-		CorridorPredicate predicate = new CorridorPredicate();
-		predicate.originEndpoints = a;
-		// Keys are matched without regard to case. The flag chooses origin or destination
-		// endpoints through CorridorPredicate.
-		Dictionary<string, NetworkElement> dictionary = new Dictionary<string, NetworkElement>(StringComparer.OrdinalIgnoreCase);
-		foreach (NetworkElement item in CorridorODZones.Where(predicate.Matches).OrderBy<NetworkElement, int>(DelegateCache.PredicateHost.GetSortOrder))
-		{
-			string text = item.ZoneId.ToString();
-			// Zones are visited in sort order, so the first zone per ZoneId wins and later
-			// duplicates are ignored.
-			if (!dictionary.ContainsKey(text))
-			{
-				dictionary[text] = item;
-			}
-		}
-		return dictionary;
-	}
+{ Dictionary<string, NetworkElement> __result = default; GetZoneLookupAside(a, ref __result); return __result; }
 
 	private static ZoneMarker CreateZoneKey(string a, NetworkElement b)
 	{
