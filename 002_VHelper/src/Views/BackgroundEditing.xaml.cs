@@ -210,27 +210,9 @@ namespace Views
 
         private List<Point> BuildPreviewPoints(Point point)
         {
-            if (!dragStart2.HasValue)
-            {
-                return null;
-            }
-            Point start = dragStart2.Value;
-            if (activeNetwork == DrawMode.Circle)
-            {
-                return EditedItemsProvider.mqi(start, (point - start).Length);
-            }
-            if (!dragPivot.HasValue)
-            {
-                return new List<Point> { start, point };
-            }
-            Vector side = dragPivot.Value - start;
-            if (side.Length < 1E-09)
-            {
-                return new List<Point> { start, dragPivot.Value };
-            }
-            Vector normal = new Vector(0.0 - side.Y, side.X);
-            normal.Normalize();
-            return EditedItemsProvider.mqh(start, dragPivot.Value, Vector.Multiply(point - start, normal));
+            List<Point> result = default(List<Point>);
+            BuildPreviewPointsAside(point, ref result);
+            return result;
         }
 
         private void CommitPreview(Point point)
@@ -347,69 +329,17 @@ namespace Views
 
         internal void SubmitPoints(IList<Point> points)
         {
-            PointsContext context = new PointsContext();
-            context.Owner = this;
-            context.Points = points;
-            context.Formatter = GetRouteNetwork();
-            if (context.Formatter == null)
-            {
-                return;
-            }
-            if (!CurrentNetwork().IsNewXMLFormat)
-            {
-                PublishMessage(ResourceStrings.hpl(752113140));
-                return;
-            }
-            BeginNodeEdit();
-            context.Rule = context.Formatter.aeme();
-            if (GetNodeFactory() == null)
-            {
-                ShowResult(context.Formatter.mqh(context.Points, context.Rule));
-                return;
-            }
-            committedPoints = context.Points.ToList();
-            RefreshOverlay();
-            Dispatcher.BeginInvoke(new Action(context.Run));
+            SubmitPointsAside(points);
         }
 
         internal void CommitRoute(IList<Point> points)
         {
-            EditedItemsProvider provider = GetRouteNetwork();
-            if (provider == null)
-            {
-                return;
-            }
-            BeginSectionEdit();
-            ActionResult result = provider.mqh(points);
-            if (result.kqr() && result.aedj() is MapElement edge)
-            {
-                SetSelectedSectionId(edge.ID);
-                PublishMessage(result.aedi() + ResourceStrings.hpl(752039338));
-            }
-            else
-            {
-                PublishMessage(result.aedi());
-            }
+            CommitRouteAside(points);
         }
 
         internal void HandleCanvasClick(Point point)
         {
-            if (!OverlayLayer.TryTransformToLocal(point, out var world))
-            {
-                return;
-            }
-            if (IsSectionMode())
-            {
-                CommitRoute(EditedItemsProvider.mqh(world, 30.0));
-            }
-            else if (IsObstacleMode())
-            {
-                CommitPoints(EditedItemsProvider.mqh(world, 10.0));
-            }
-            else
-            {
-                SubmitPoints(EditedItemsProvider.mqh(world, 30.0));
-            }
+            HandleCanvasClickAside(point);
         }
 
         private void ShowResult(ActionResult result)
@@ -714,30 +644,12 @@ namespace Views
 
         internal void RemovePreviousNode()
         {
-            if (focusedNodeId == 0L || GetRouteNetwork() == null)
-            {
-                return;
-            }
-            ActionResult result = GetRouteNetwork().mqn(new long[] { focusedNodeId });
-            if (result.kqr())
-            {
-                SetSelectedNodeId(0L);
-            }
-            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
+            RemovePreviousNodeAside();
         }
 
         internal void RemoveNextNode()
         {
-            if (endDecisionId == 0L || GetRouteNetwork() == null)
-            {
-                return;
-            }
-            ActionResult result = GetRouteNetwork().mqx(new long[] { endDecisionId });
-            if (result.kqr())
-            {
-                SetSelectedSectionId(0L);
-            }
-            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
+            RemoveNextNodeAside();
         }
 
         internal long GetObstacleIdAt(Point point)
@@ -751,16 +663,7 @@ namespace Views
 
         internal void EditNodeById(long id)
         {
-            EditNodeState state = new EditNodeState();
-            state.Owner = this;
-            state.Id = id;
-            state.Service = GetRouteNetwork();
-            if (state.Service == null || GetNodeFactory() == null || CurrentNetwork() == null || !CurrentNetwork().Nodes.TryGetValue(state.Id, out state.Item))
-            {
-                return;
-            }
-            state.Shape = state.Service.mqh(state.Item);
-            Dispatcher.BeginInvoke(new Action(state.UpdateSelection));
+            EditNodeByIdAside(id);
         }
 
         private void UpdateRenderState()

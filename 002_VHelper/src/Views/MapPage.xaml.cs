@@ -272,70 +272,17 @@ namespace Views
 
         internal void ApplyLinkSelection(IEnumerable<long> ids)
         {
-            SelectionContext selection = new SelectionContext
-            {
-                Engine = GetRouteNetwork()
-            };
-            if (selection.Engine == null)
-            {
-                return;
-            }
-            ClearResult();
-            selection.Ids = (ids ?? Enumerable.Empty<long>()).ToList();
-            NetworkEditor.ValidationReport overlay = selection.Engine.aemv(selection.Ids);
-            Func<ActionResult> select = selection.Select;
-            if (CurrentNetwork().IsNewXMLFormat && overlay.olv.Count != 0 && !overlay.omi())
-            {
-                ShowResultPanel(overlay, select);
-            }
-            else
-            {
-                ApplyResultAction(select);
-            }
+            ApplyLinkSelectionAside(ids);
         }
 
         internal void ApplyMarkerSelections(IDictionary<long, IList<int>> markers)
         {
-            DictionaryContext context = new DictionaryContext
-            {
-                Engine = GetRouteNetwork()
-            };
-            if (context.Engine == null)
-            {
-                return;
-            }
-            ClearResult();
-            context.Map = new Dictionary<long, IList<int>>(markers ?? new Dictionary<long, IList<int>>());
-            EditedItemsProvider.BulkPriorityResult bulkResult = context.Engine.mqh(context.Map);
-            Func<ActionResult> compute = context.Compute;
-            if (bulkResult.oxa != null || !bulkResult.owy.omg)
-            {
-                ApplyResultAction(compute);
-            }
-            else
-            {
-                ShowResultPanel(bulkResult.owy, compute);
-            }
+            ApplyMarkerSelectionsAside(markers);
         }
 
         private void ShowResultPanel(NetworkEditor.ValidationReport overlay, Func<ActionResult> action)
         {
-            activeOverlay = overlay;
-            currentResultProvider = action;
-            TooltipTitle.Text = overlay.Title;
-            ActionButton.Content = ((overlay.ome != null && overlay.ome.StartsWith(ResourceStrings.hpl(752234195), StringComparison.Ordinal)) ? ResourceStrings.hpl(752234195) : ResourceStrings.hpl(752214226));
-            List<string> list = overlay.aeuc();
-            TooltipItems.ItemsSource = list;
-            TooltipListLabel.Visibility = (TooltipItems.Visibility = ((list.Count > 0) ? Visibility.Visible : Visibility.Collapsed));
-            TooltipDescription.Text = overlay.aeud() ?? string.Empty;
-            TooltipDescription.Visibility = ((overlay.aeud() == null) ? Visibility.Collapsed : Visibility.Visible);
-            string warning = overlay.Warning;
-            WarningText.Text = warning ?? string.Empty;
-            WarningBorder.Visibility = ((warning == null) ? Visibility.Collapsed : Visibility.Visible);
-            TooltipBorder.Visibility = Visibility.Visible;
-            PositionTooltip(overlay);
-            RefreshOverlay();
-            Focus();
+            ShowResultPanelAside(overlay, action);
         }
 
         private void ConfirmResult()
@@ -406,32 +353,7 @@ namespace Views
 
         private void PositionTooltip(NetworkEditor.ValidationReport overlay)
         {
-            TooltipBorder.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-            Size desiredSize = TooltipBorder.DesiredSize;
-            double actualWidth = OverlayCanvas2.ActualWidth;
-            double actualHeight = OverlayCanvas2.ActualHeight;
-            double num = 16.0;
-            double num2 = 60.0;
-            VISSIMLinkConnector linkConnector = CurrentNetwork().GetRoad(overlay.aeub());
-            if (linkConnector != null && OverlayLayer.TryTransformToAncestor(linkConnector.GetPointAtDistance(linkConnector.Length / 2.0), out var anchor))
-            {
-                System.Windows.Point point = OverlayLayer.TranslatePoint(anchor, OverlayCanvas2);
-                if (point.X >= 0.0 && point.Y >= 0.0 && point.X <= actualWidth && point.Y <= actualHeight)
-                {
-                    num = point.X + 24.0;
-                    num2 = point.Y + 24.0;
-                    if (num + desiredSize.Width > actualWidth)
-                    {
-                        num = point.X - 24.0 - desiredSize.Width;
-                    }
-                    if (num2 + desiredSize.Height > actualHeight)
-                    {
-                        num2 = point.Y - 24.0 - desiredSize.Height;
-                    }
-                }
-            }
-            Canvas.SetLeft(TooltipBorder, Math.Max(8.0, Math.Min(num, actualWidth - desiredSize.Width - 8.0)));
-            Canvas.SetTop(TooltipBorder, Math.Max(8.0, Math.Min(num2, actualHeight - desiredSize.Height - 8.0)));
+            PositionTooltipAside(overlay);
         }
 
         internal bool HasRouteStart()
@@ -630,30 +552,7 @@ namespace Views
 
         private void CompleteRoute(List<System.Windows.Point> points, LanePosition start, LanePosition end, System.Windows.Point endPoint)
         {
-            RouteComputation computation = new RouteComputation
-            {
-                Owner = this,
-                Points = points
-            };
-            computation.Model = GetRouteNetwork();
-            if (!start.IsEmpty() && !end.IsEmpty())
-            {
-                ApplyActionResult(computation.Model.mqh(start.GetLink().ID, start.Distance, computation.Points[0], end.GetLink().ID, end.Distance, endPoint, computation.Points.Skip(1).ToList()));
-                return;
-            }
-            computation.Points.Add(endPoint);
-            long fai = AppState.GetTick();
-            computation.Key = (CurrentNetwork().IsLink(fai) ? fai : 0);
-            if (GetRouteSolver() == null)
-            {
-                ApplyActionResult(computation.Model.mqh(computation.Points, computation.Key, (NetworkEditor.RoadSegmentData)null));
-                return;
-            }
-            computation.Request = computation.Model.mqh(computation.Points, computation.Key);
-            routeState.lfn = computation.Points;
-            routeState.lfo = computation.Request.nrx;
-            RefreshOverlay();
-            base.Dispatcher.BeginInvoke(new Action(computation.Run));
+            CompleteRouteAside(points, start, end, endPoint);
         }
 
         private void ApplyActionResult(ActionResult result)
@@ -752,59 +651,14 @@ namespace Views
 
         private void UpdateRoutePreview()
         {
-            LanePosition item = FindLinkConnector(lastPointer, true);
-            bool connected = !routeStartConflict.IsEmpty() && !item.IsEmpty();
-            List<float> list;
-            if (connected)
-            {
-                int num = Math.Min(routeStartConflict.GetLink().NumofLanes, item.GetLink().NumofLanes);
-                float num2 = routeStartConflict.GetLink().GetLanewidths().DefaultIfEmpty(3.5f).Average();
-                list = Enumerable.Repeat(num2, Math.Max(1, num)).ToList();
-            }
-            else
-            {
-                List<float> list2 = GetRouteNetwork()?.aemr((CurrentNetwork().IsLink(AppState.GetTick()) ? AppState.GetTick() : 0));
-                if (list2 == null)
-                {
-                    list2 = new List<float>();
-                    list2.Add(3.5f);
-                }
-                list = list2;
-            }
-            routeState.lfn = new List<System.Windows.Point>(routePoints) { lastRoutePoint };
-            routeState.lfo = list;
-            routeState.lfp = connected ? routeStartConflict : default(LanePosition);
-            routeState.lfq = connected ? item : default(LanePosition);
-            MapView.Cursor = Cursors.Pen;
-            defaultText = ResourceStrings.hpl(752026648) + (connected ? ResourceStrings.hpl(752027112) : (routeStartConflict.IsEmpty() ? ResourceStrings.hpl(752027051) : ResourceStrings.hpl(752026700))) + ResourceStrings.hpl(752027296);
-            RefreshOverlay();
+            UpdateRoutePreviewAside();
         }
 
         private bool UpdateDetailsPanel()
         {
-            if (!HasRouteStart())
-            {
-                return false;
-            }
-            if (routeState.lfn == null || GetRouteNetwork() == null)
-            {
-                DetailsPanel.Visibility = Visibility.Hidden;
-                return true;
-            }
-            bool connected = !routeState.lfp.IsEmpty();
-            DetailsConflictText.Text = (connected ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.hpl(752026932), routeState.lfp.GetLink().ID, routeState.lfq.GetLink().ID) : ResourceStrings.hpl(752027077));
-            int num2 = routeState.lfo?.Count ?? 1;
-            typeText.Text = ResourceStrings.hpl(752038605);
-            idText.Text = num2.ToString(CultureInfo.CurrentCulture);
-            DetailsLabelText.Text = ResourceStrings.hpl(752026906);
-            distanceText.Text = routeState.lfn.Count.ToString(CultureInfo.CurrentCulture);
-            DetailsNoteText.Text = ResourceStrings.hpl(752269437);
-            DetailsNoteText.Visibility = Visibility.Visible;
-            DetailsDistanceText.Visibility = Visibility.Visible;
-            DetailsDistanceText.Text = GetRouteNetwork().mqi(ArrayHelpers.eiu(routeState.lfn).Last());
-            DetailsPanel.Visibility = Visibility.Visible;
-            PositionInfoPanel();
-            return true;
+            bool result = default(bool);
+            UpdateDetailsPanelAside(ref result);
+            return result;
         }
     }
 }

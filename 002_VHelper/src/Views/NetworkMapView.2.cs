@@ -48,8 +48,9 @@ namespace Views
         }
         private string DescribeNearestLink(LinkLocation a)
         {
-            var lxl = DescribeConnectorId(a.GetLink(), 0L) + ResourceStrings.hpl(752037385);
-            return lxl + (this.GetRouteNetwork()?.mqh(a.Distance) ?? a.Distance.ToString(ResourceStrings.hpl(752311845), System.Globalization.CultureInfo.CurrentCulture));
+            string result = default(string);
+            DescribeNearestLinkAside(a, ref result);
+            return result;
         }
         private static string DescribeConnectorId(VISSIMLinkConnector a, long b)
         {
@@ -145,20 +146,9 @@ namespace Views
         }
         private int FindNearestCenterPoint(System.Windows.Point a)
         {
-            System.Windows.Point @do = default;
-            var x = this.GetSelectedConnector(); if (x?.GetPolyline() == null) { return -1; }
-            var b = -1;
-            var d = 7.0;
-            for (var i = 0; i < x.GetPolyline().Count; i++)
-            {
-                if (!GeometryHelper2.hlq(x, i) || !this.OverlayLayer.TryTransformToAncestor(x.GetPolyline()[i], out @do)) { continue; }
-                var xlx = (@do - a).Length;
-                if (xlx <= d)
-                {
-                    d = xlx; b = i;
-                }
-            }
-            return b;
+            int result = default(int);
+            FindNearestCenterPointAside(a, ref result);
+            return result;
         }
         private bool HandleMouseDown2(System.Windows.Input.MouseButtonEventArgs a)
         {
@@ -173,37 +163,15 @@ namespace Views
         }
         private bool HandleMouseMove(System.Windows.Input.MouseEventArgs a)
         {
-            var b = a.GetPosition(this.OverlayLayer); if (this.draggedConnector != null) { this.DragConnector(a, b); return true; }
-            if (this.HasSelectedPoint())
-            {
-                if (this.dragStart.HasValue && (a.GetPosition(this.MapView) - this.dragStart.Value).Length >= 5) { this.hasDragged = true; }
-                if (this.hasDragged && this.OverlayLayer.TryTransformToLocal(b, out var x))
-                {
-                    this.routeState.leb = GeometryHelper2.hlq(this.GetSelectedConnector(), this.routeState.ldy, b, 7.0, this.TryGetMapPoint); this.routeState.lea = this.routeState.leb >= 0 ? this.GetSelectedConnector().GetPolyline()[this.routeState.leb] : x;
-                    this.UpdateStatusInfo(); this.RefreshOverlay();
-                }
-                return true;
-            }
-            if (a.LeftButton == System.Windows.Input.MouseButtonState.Pressed || this.GetSelectedConnector() == null) { return false; }
-            var d = this.FindNearestCenterPoint(b);
-            if (d != this.routeState.lec) { this.routeState.lec = d; this.RefreshOverlay(); }
-            if (d < 0) { return false; }
-            this.MapView.Cursor = System.Windows.Input.Cursors.SizeAll;
-            return true;
+            bool result = default(bool);
+            HandleMouseMoveAside(a, ref result);
+            return result;
         }
         private bool HandleMouseUp(System.Windows.Input.MouseButtonEventArgs a)
         {
-            if (this.draggedConnector != null) { this.CompleteConnectorDrag(a); return true; }
-            if (!this.HasSelectedPoint()) { return false; }
-            var b = this.hasDragged;
-            var x = this.GetSelectedConnector();
-            var d = this.routeState.ldy;
-            var i = this.routeState.leb;
-            var j = this.routeState.lea;
-            this.ResetSelection2();
-            a.Handled = true;
-            if (b && x != null && this.GetRouteNetwork() != null) { this.PublishMessage((i >= 0 ? this.GetRouteNetwork().mqh(x.ID, d, i) : this.GetRouteNetwork().mqh(x.ID, d, j)).aedi()); }
-            return true;
+            bool result = default(bool);
+            HandleMouseUpAside(a, ref result);
+            return result;
         }
         private bool TrySelectConnector(System.Windows.Input.MouseButtonEventArgs a)
         {
@@ -234,12 +202,7 @@ namespace Views
         }
         private void CompleteConnectorDrag(System.Windows.Input.MouseButtonEventArgs a)
         {
-            var b = this.draggedConnector;
-            var x = this.hasDragged;
-            var d = this.routeState.ldz.GetValueOrDefault();
-            this.CancelConnectorDrag();
-            a.Handled = true;
-            if (x && b != null && this.GetRouteNetwork() != null) { var xlx = this.GetRouteNetwork().mqh(b.ID, d); this.PublishMessage(xlx.kqr() ? (xlx.aedi() + ResourceStrings.hpl(752337108)) : xlx.aedi()); }
+            CompleteConnectorDragAside(a);
         }
         private void CancelConnectorDrag()
         {
@@ -285,15 +248,7 @@ namespace Views
         }
         internal void ShowLinkDialog(LinkGeometry a, System.Windows.Point b)
         {
-            if (a == null || this.GetRouteNetwork() == null || this.CurrentNetwork() == null) { return; }
-            var d = this.OverlayLayer.TryTransformToLocal(b, out var x) ? LinkLocation.rce(a, x).Distance : (a.Length / 2.0);
-            var i = this.GetRouteNetwork().mqh(a.ID, d, out var j);
-            if (i == null) { this.PublishMessage(j); return; }
-            var n = new LinkEditDialog(i, this.CurrentNetwork().ShortDistanceUnit == 1 ? 1 : 0, this.CurrentNetwork().LinkConnectorsDict.ContainsKey) { Owner = System.Windows.Window.GetWindow(this) };
-            if (!n.ShowDialog().GetValueOrDefault()) { return; }
-            var y = this.GetRouteNetwork().mqh(a.ID, n.ynn(), n.agfz(), n.agga());
-            if (y.kqr()) { this.ShowLinkIdAsync(a.ID); }
-            this.PublishMessage(y.aedi());
+            ShowLinkDialogAside(a, b);
         }
         internal void HandleConnectorClick(VISSIMLinkConnector a, System.Windows.Point b)
         {
@@ -302,34 +257,21 @@ namespace Views
         }
         internal void ReportConnectorAt(VISSIMLinkConnector a, System.Windows.Point b)
         {
-            if (a == null || this.GetRouteNetwork() == null) { return; }
-            this.ShowLinkIdAsync(a.ID);
-            this.PublishMessage(this.GetRouteNetwork().mqh(a.ID, b).aedi());
+            ReportConnectorAtAside(a, b);
         }
         internal void ShowLinkIdAsync(long a)
         {
-            AppState.SetTick(a); AppState.SetCount(0); this.Dispatcher.BeginInvoke(new System.Action(() =>
-            {
-                AppState.xiw(a);
-                this.ApplyLinkSelection(new[] { a });
-            }), System.Windows.Threading.DispatcherPriority.ContextIdle);
+            ShowLinkIdAsyncAside(a);
         }
         private void UpdateStatusInfo()
         {
-            var a = this.GetSelectedConnector(); if (a == null || !this.HasSelectedPoint()) { return; }
-            var b = this.routeState.ldy;
-            var x = GeometryHelper2.hlq(this.routeState);
-            var d = 0.0;
-            for (int i = 1; i < x.Count; i++) { d += (x[i] - x[i - 1]).Length; }
-            var j = (a is VISSIMConnector ? ResourceStrings.hpl(752266253) : ResourceStrings.hpl(752231461));
-            var n = this.routeState.leb;
-
-            if (n >= 0) { var y = a.GetPolyline().Count - x.Count; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037832), j, a.ID, b + 1, n + 1, y > 1 ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752116475), y) : string.Empty, this.FormatDistance(d), this.FormatDistance(a.Length)); }
-            else { var z = (this.routeState.lea - a.GetPolyline()[b]).Length; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037706), j, a.ID, b + 1, x.Count, this.FormatDistance(z), this.FormatDistance(d), this.FormatDistance(a.Length)); }
+            UpdateStatusInfoAside();
         }
         private string FormatDistance(double a)
         {
-            return this.GetRouteNetwork()?.mqh(a) ?? (a.ToString(ResourceStrings.hpl(752311845), System.Globalization.CultureInfo.CurrentCulture) + ResourceStrings.hpl(752128433));
+            string result = default(string);
+            FormatDistanceAside(a, ref result);
+            return result;
         }
 
         internal bool IsViewMode()
@@ -523,18 +465,7 @@ namespace Views
         }
         private void ActivateInputAt(System.Windows.Point a)
         {
-            var b = this.focusedDecisionId;
-            var d = this.FindLinkConnector(a, false);
-            if (d.IsEmpty())
-            {
-                var x = this.GetRouteNetwork().mrb(new[] { b });
-                if (x.kqr()) { this.SetSelectedInputId(0L); }
-                this.PublishMessage(x.kqr() ? (x.aedi() + ResourceStrings.hpl(752337108)) : x.aedi());
-                return;
-            }
-            if (!(d.GetLink() is LinkGeometry)) { this.PublishMessage(ResourceStrings.hpl(752124032)); return; }
-            if (this.FindVehicleInputLink(b, out _)?.ID == d.GetLink().ID) { return; }
-            this.PublishMessage(this.GetRouteNetwork().mqi(b, d.GetLink().ID).aedi());
+            ActivateInputAtAside(a);
         }
         private void EndViewPan()
         {
@@ -565,10 +496,7 @@ namespace Views
         }
         internal void DeleteSelectedInput()
         {
-            if (this.focusedDecisionId == 0L || this.GetRouteNetwork() == null) { return; }
-            var a = this.GetRouteNetwork().mrb(new[] { this.focusedDecisionId });
-            if (a.kqr()) { this.SetSelectedInputId(0L); }
-            this.PublishMessage(a.kqr() ? (a.aedi() + ResourceStrings.hpl(752337108)) : a.aedi());
+            DeleteSelectedInputAside();
         }
         internal long GetInputAtPoint(System.Windows.Point a)
         {
@@ -576,19 +504,7 @@ namespace Views
         }
         internal void HandleViewDoubleClick(System.Windows.Point a)
         {
-            var x = this.FindLinkConnector(a, true);
-            if (this.GetRouteNetwork() == null || x.IsEmpty()) { this.PublishMessage(ResourceStrings.hpl(752036888)); return; }
-            this.StartViewMode();
-            var b = this.FindFirstInputForLink(x.GetLink().ID);
-            if (b != 0L)
-            {
-                this.SetSelectedInputId(b);
-                this.PublishMessage(string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752036946), x.GetLink().ID, b));
-                return;
-            }
-            var d = this.GetRouteNetwork().mqj(x.GetLink().ID);
-            if (d.kqr()) { this.SetSelectedInputId((long)d.aedj()); }
-            this.PublishMessage(d.aedi());
+            HandleViewDoubleClickAside(a);
         }
         private void UpdateViewCursor(System.Windows.Point a)
         {

@@ -55,7 +55,7 @@ namespace Views
             {
                 if (!CenterOnLoad)
                     throw;
-                ErrorReporter.ShowError(Window.GetWindow(this),
+                ErrorDialog.ShowError(Window.GetWindow(this),
                     "Das Netzwerk konnte nicht geladen werden. Auf europäischen Breiten-/Längengrad zurücksetzen...",
                     error);
             }
@@ -290,7 +290,7 @@ namespace Views
                     $"&errorformat=json" +
                     $"&key={VHelper.Properties.Settings.Default.VWorldApiKey}"; 
 
-                string json = await Task.Run(() => PlaceSearchHelper.ExecuteQuery(url));
+                string json = await Task.Run(() => QueryPlaceSearch(url));
 
                 List<SearchResult> searchText = ParseLocationList(json);
                 if (searchText != null && searchText.Count > 0)

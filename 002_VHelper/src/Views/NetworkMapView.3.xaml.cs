@@ -125,7 +125,7 @@ namespace Views
 			}
 		}
 
-		private sealed class RsaScope
+		private sealed partial class RsaScope
 		{
 			public ReducedSpeedArea2 Area;
 
@@ -140,7 +140,9 @@ namespace Views
 
 			internal ActionResult ToRoutePoint(NetworkEditor.TravelTimeSample record)
 			{
-				return Context.Engine.Apply(AreaId, record);
+				ActionResult result = default(ActionResult);
+				ToRoutePointAside(record, ref result);
+				return result;
 			}
 		}
 
@@ -195,7 +197,7 @@ namespace Views
 			}
 		}
 
-		private sealed class RouteComputation
+		private sealed partial class RouteComputation
 		{
 			public NetworkMapView Owner;
 
@@ -211,24 +213,7 @@ namespace Views
 
 			internal void Run()
 			{
-				NetworkEditor.RoadSegmentData route;
-				try
-				{
-					route = Owner.GetRouteSolver()(Request, OnProgress ?? (OnProgress = Run));
-				}
-				finally
-				{
-					Owner.routeState.ActiveRequest = null;
-					Owner.RefreshOverlay();
-				}
-				if (route == null)
-				{
-					Owner.PublishMessage(ResourceStrings.GetString(752016431));
-				}
-				else
-				{
-					Owner.ApplyActionResult(Model.Apply(Points, Key, route));
-				}
+				RunAside();
 			}
 
 			internal void Run(IList<float> progress)
@@ -528,12 +513,9 @@ namespace Views
 
 			internal ConnectorBundle BuildSignalHeadConnector(VISSIMLinkConnector connector, int lane, double position, double length)
 			{
-				double arg = position;
-				double arg2 = 0.0;
-				NetworkEditor.SignalHeadSettings record = this.Engine.CreateSignalHead(connector.ID, lane, position);
-				Func<NetworkEditor.SignalHeadSettings, ActionResult> arg3 = this.Engine.Apply;
-				Func<NetworkEditor.SignalHeadSettings, object, NetworkEditor.SignalHeadSettings> arg4 = (Owner.GetSignalHeadMapper() != null) ? (this.SignalHeadFilter ?? (this.SignalHeadFilter = ApplySignalHeadFilter)) : null;
-				return NetworkMapView.CreateConnectorBundle(arg, arg2, record, arg3, arg4);
+				ConnectorBundle result = default(ConnectorBundle);
+				BuildSignalHeadConnectorAside(connector, lane, position, length, ref result);
+				return result;
 			}
 
 			internal NetworkEditor.SignalHeadSettings ApplySignalHeadFilter(NetworkEditor.SignalHeadSettings record, object state)
@@ -543,19 +525,8 @@ namespace Views
 
 			internal Func<Tuple<ActionResult, long>> CreateSignalHeadLoader(long id)
 			{
-				SignalHeadClosure closure = new SignalHeadClosure();
-				closure.Context = this;
-				closure.Key = id;
-				closure.SignalHead = this.Engine.FindSignalHead(closure.Key);
-				Func<Tuple<ActionResult, long>> result;
-				if (Owner.GetSignalHeadMapper() != null && closure.SignalHead != null)
-				{
-					result = NetworkMapView.CreateProjection(this.Engine.ToRecord(closure.SignalHead), closure.Apply, closure.Resolve, DelegateCache.SignalHeadKey ?? (DelegateCache.SignalHeadKey = DelegateCache.Instance.Map));
-				}
-				else
-				{
-					result = null;
-				}
+				Func<Tuple<ActionResult, long>> result = default(Func<Tuple<ActionResult, long>>);
+				CreateSignalHeadLoaderAside(id, ref result);
 				return result;
 			}
 
@@ -571,12 +542,9 @@ namespace Views
 
 			internal ConnectorBundle BuildSpeedDecisionConnector(VISSIMLinkConnector connector, int lane, double position, double length)
 			{
-				double arg = position;
-				double arg2 = 0.0;
-				NetworkEditor.ConnectorData record = this.Engine.CreateSpeedDecision(connector.ID, lane, position);
-				Func<NetworkEditor.ConnectorData, ActionResult> arg3 = this.Engine.ApplySpeedDecision;
-				Func<NetworkEditor.ConnectorData, object, NetworkEditor.ConnectorData> arg4 = (Owner.GetDesiredSpeedMapper() != null) ? (this.SpeedDecisionFilter ?? (this.SpeedDecisionFilter = ApplySpeedDecisionFilter)) : null;
-				return NetworkMapView.CreateConnectorBundle(arg, arg2, record, arg3, arg4);
+				ConnectorBundle result = default(ConnectorBundle);
+				BuildSpeedDecisionConnectorAside(connector, lane, position, length, ref result);
+				return result;
 			}
 
 			internal NetworkEditor.ConnectorData ApplySpeedDecisionFilter(NetworkEditor.ConnectorData record, object state)
@@ -586,14 +554,9 @@ namespace Views
 
 			internal Func<Tuple<ActionResult, long>> CreateSpeedDecisionLoader(long id)
 			{
-				DetectorContext context = new DetectorContext();
-				context.Context = this;
-				context.Key = id;
-				if (Owner.GetDesiredSpeedMapper() != null && this.Network.DesiredSpeedDecisions.TryGetValue(context.Key, out context.Connector))
-				{
-					return NetworkMapView.CreateProjection(this.Engine.ToRecord(context.Connector), context.Transform, context.Resolve, DelegateCache.SpeedDecisionKey ?? (DelegateCache.SpeedDecisionKey = DelegateCache.Instance.Map));
-				}
-				return null;
+				Func<Tuple<ActionResult, long>> result = default(Func<Tuple<ActionResult, long>>);
+				CreateSpeedDecisionLoaderAside(id, ref result);
+				return result;
 			}
 
 			internal IEnumerable<ConnectionInfo> ReducedSpeedAreaItems()
@@ -608,13 +571,9 @@ namespace Views
 
 			internal ConnectorBundle BuildReducedSpeedAreaConnector(VISSIMLinkConnector connector, int lane, double position, double length)
 			{
-				NetworkEditor.TravelTimeSample record = this.Engine.CreateReducedSpeedArea(connector.ID, lane, position, length);
-				double arg = record.position;
-				double arg2 = record.length;
-				NetworkEditor.TravelTimeSample arg3 = record;
-				Func<NetworkEditor.TravelTimeSample, ActionResult> arg4 = this.Engine.Apply;
-				Func<NetworkEditor.TravelTimeSample, object, NetworkEditor.TravelTimeSample> arg5 = (Owner.GetRsaMapper() != null) ? (this.ReducedSpeedAreaFilter ?? (this.ReducedSpeedAreaFilter = ApplyReducedSpeedAreaFilter)) : null;
-				return NetworkMapView.CreateConnectorBundle(arg, arg2, arg3, arg4, arg5);
+				ConnectorBundle result = default(ConnectorBundle);
+				BuildReducedSpeedAreaConnectorAside(connector, lane, position, length, ref result);
+				return result;
 			}
 
 			internal NetworkEditor.TravelTimeSample ApplyReducedSpeedAreaFilter(NetworkEditor.TravelTimeSample record, object state)
@@ -624,14 +583,9 @@ namespace Views
 
 			internal Func<Tuple<ActionResult, long>> CreateReducedSpeedAreaLoader(long id)
 			{
-				RsaScope scope = new RsaScope();
-				scope.Context = this;
-				scope.AreaId = id;
-				if (Owner.GetRsaMapper() != null && this.Network.RSAs.TryGetValue(scope.AreaId, out scope.Area))
-				{
-					return NetworkMapView.CreateProjection(this.Engine.ToRecord(scope.Area), scope.TransformArea, scope.ToRoutePoint, DelegateCache.ReducedSpeedAreaKey ?? (DelegateCache.ReducedSpeedAreaKey = DelegateCache.Instance.Map));
-				}
-				return null;
+				Func<Tuple<ActionResult, long>> result = default(Func<Tuple<ActionResult, long>>);
+				CreateReducedSpeedAreaLoaderAside(id, ref result);
+				return result;
 			}
 
 			internal IEnumerable<ConnectionInfo> VehicleAttributeItems()
@@ -646,12 +600,9 @@ namespace Views
 
 			internal ConnectorBundle BuildVehicleAttributeConnector(VISSIMLinkConnector connector, int lane, double position, double length)
 			{
-				double arg = position;
-				double arg2 = 0.0;
-				NetworkEditor.VehicleAttributeData record = this.Engine.CreateVehicleAttribute(connector.ID, lane, position);
-				Func<NetworkEditor.VehicleAttributeData, ActionResult> arg3 = this.Engine.Apply;
-				Func<NetworkEditor.VehicleAttributeData, object, NetworkEditor.VehicleAttributeData> arg4 = (Owner.GetVehicleAttributeMapper() != null) ? (this.VehicleAttributeFilter ?? (this.VehicleAttributeFilter = ApplyVehicleAttributeFilter)) : null;
-				return NetworkMapView.CreateConnectorBundle(arg, arg2, record, arg3, arg4);
+				ConnectorBundle result = default(ConnectorBundle);
+				BuildVehicleAttributeConnectorAside(connector, lane, position, length, ref result);
+				return result;
 			}
 
 			internal NetworkEditor.VehicleAttributeData ApplyVehicleAttributeFilter(NetworkEditor.VehicleAttributeData record, object state)
@@ -661,14 +612,9 @@ namespace Views
 
 			internal Func<Tuple<ActionResult, long>> CreateVehicleAttributeLoader(long id)
 			{
-				VehicleAttributeBinder binder = new VehicleAttributeBinder();
-				binder.Context = this;
-				binder.LinkId = id;
-				if (Owner.GetVehicleAttributeMapper() != null && this.Network.VehicleAttributeDecisions.TryGetValue(binder.LinkId, out binder.Decision))
-				{
-					return NetworkMapView.CreateProjection(this.Engine.ToRecord(binder.Decision), binder.MapRecord, binder.Commit, DelegateCache.VehicleAttributeKey ?? (DelegateCache.VehicleAttributeKey = DelegateCache.Instance.Map));
-				}
-				return null;
+				Func<Tuple<ActionResult, long>> result = default(Func<Tuple<ActionResult, long>>);
+				CreateVehicleAttributeLoaderAside(id, ref result);
+				return result;
 			}
 
 			internal IEnumerable<ConnectionInfo> PavementItems()
@@ -683,13 +629,9 @@ namespace Views
 
 			internal ConnectorBundle BuildPavementConnector(VISSIMLinkConnector connector, int lane, double position, double length)
 			{
-				NetworkEditor.SignalHeadData record = this.Engine.CreatePavementMarking(connector.ID, lane, position);
-				double arg = record.position;
-				double arg2 = record.Length;
-				NetworkEditor.SignalHeadData arg3 = record;
-				Func<NetworkEditor.SignalHeadData, ActionResult> arg4 = this.Engine.Apply;
-				Func<NetworkEditor.SignalHeadData, object, NetworkEditor.SignalHeadData> arg5 = (Owner.GetPavementMarkingMapper() != null) ? (this.PavementFilter ?? (this.PavementFilter = ApplyPavementFilter)) : null;
-				return NetworkMapView.CreateConnectorBundle(arg, arg2, arg3, arg4, arg5);
+				ConnectorBundle result = default(ConnectorBundle);
+				BuildPavementConnectorAside(connector, lane, position, length, ref result);
+				return result;
 			}
 
 			internal NetworkEditor.SignalHeadData ApplyPavementFilter(NetworkEditor.SignalHeadData record, object state)
@@ -699,14 +641,9 @@ namespace Views
 
 			internal Func<Tuple<ActionResult, long>> CreatePavementLoader(long id)
 			{
-				ControlBinder binder = new ControlBinder();
-				binder.Context = this;
-				binder.Id = id;
-				if (Owner.GetPavementMarkingMapper() != null && !(binder.Id > 2147483647L) && this.Network.PavementMarkings.TryGetValue((int)binder.Id, out binder.Control))
-				{
-					return NetworkMapView.CreateProjection(this.Engine.ToRecord(binder.Control), binder.MapRecord, binder.Commit, DelegateCache.PavementKey ?? (DelegateCache.PavementKey = DelegateCache.Instance.Map));
-				}
-				return null;
+				Func<Tuple<ActionResult, long>> result = default(Func<Tuple<ActionResult, long>>);
+				CreatePavementLoaderAside(id, ref result);
+				return result;
 			}
 
 			internal IEnumerable<ConnectionInfo> BusStopItems()

@@ -15,64 +15,7 @@ namespace Views
     {
         private void RebuildEditResult()
         {
-            routeState.StartPosition = default(LanePosition);
-            routeState.EndPosition = default(LanePosition);
-            routeState.LinkIds = null;
-            routeState.StopTuples = null;
-            if (GetRouteNetwork() == null || CurrentNetwork() == null) return;
-            long link, end_link;
-            string offsetPropName = null;
-            double end_dist;
-            if (IsBusAnchorSet())
-            {
-                link = busAnchorStart.GetConnector().ID;
-                end_link = busAnchorEnd.IsEmpty() ? link : busAnchorEnd.GetConnector().ID;
-                end_dist = busAnchorEnd.IsEmpty() ? 0 : busAnchorEnd.Distance;
-            }
-            else if (pendingBusRoute != null)
-            {
-                link = pendingBusRoute.startLinkId;
-                end_link = pendingBusRoute.endLinkId;
-                end_dist = pendingBusRoute.endDistance;
-                offsetPropName = pendingBusRoute.ColorText;
-            }
-            else if (GetSelectedBusLine() != null)
-            {
-                var traj = GetSelectedBusLine();
-                link = traj.StartLinkID; end_link = traj.EndLinkID;
-                end_dist = traj.EndDistance;
-                offsetPropName = traj.GetColorText();
-                if (isDraggingBusAnchor && !dragBusAnchor.IsEmpty())
-                {
-                    if (dragAtStartBusAnchor)
-                        link = dragBusAnchor.GetConnector().ID;
-                    else
-                    {
-                        end_link = dragBusAnchor.GetConnector().ID;
-                        end_dist = dragBusAnchor.Distance;
-                    }
-                }
-            }
-            else
-                return;
-
-            var sc = CurrentNetwork().GetRoad(link);
-            var ec = CurrentNetwork().GetRoad(end_link);
-            if (sc == null || ec == null) return;
-
-            routeState.StartPosition = new LanePosition(sc, 0, 0);
-            routeState.EndPosition = new LanePosition(ec, end_dist, 0);
-            routeState.RouteBrush = CreateColorBrush(offsetPropName);
-
-            string msg;
-            var points = routeState.LinkIds = GetRouteNetwork().FindRoute(link, end_link, end_dist, out msg);
-            routeState.HasRoute = points != null;
-            if(points != null)
-            {
-                routeState.StopTuples =  GetRouteNetwork().GetLanePositions(points, end_dist).Select(CreateLinkTuple).Where(x => x != null).ToList();
-            }
-            if (IsBusAnchorSet())
-                busStatusText = points == null ? ResourceStrings.GetString(752041422) : string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752041346), FormatStopCount(routeState.StopTuples?.Count ?? 0));
+            RebuildEditResultAside();
         }
 
         private static string FormatStopCount(int count)
@@ -205,13 +148,7 @@ namespace Views
 
         private void ShowEditedRoads()
         {
-            var vissim = GetRouteNetwork();
-            if (vissim == null || CurrentNetwork() == null) return;
-
-            var gi = CurrentNetwork().StructureEditedRoadIDs.Concat(CurrentNetwork().GeometryEditedRoadIDs).Distinct().Concat(CurrentNetwork().GetNewRoadIDs()).Where(HasLinkConnector);
-            var errs = vissim.UpdateConflictAreas(gi.ToList());
-            if (errs != null)
-                PublishMessage(errs.IsSuccess() ? (errs.GetMessage() + ResourceStrings.GetString(752337108)) : errs.GetMessage());
+            ShowEditedRoadsAside();
         }
 
         private void ClearConflictCache()
@@ -221,30 +158,9 @@ namespace Views
 
         private ConflictAreaInfo GetConflictAreaInfo(aky area)
         {
-            if (conflictAreaCache == null) conflictAreaCache = new System.Collections.Generic.Dictionary<long, ConflictAreaInfo>();
-            ConflictAreaInfo val;
-            if (conflictAreaCache.TryGetValue(area.ID, out val))
-                return val;
-            val = new ConflictAreaInfo();
-            val.FirstConnector = CurrentNetwork().GetRoad(area.Link1);
-            val.SecondConnector = CurrentNetwork().GetRoad(area.Link2);
-            if (val.FirstConnector != null && val.SecondConnector != null
-                && val.FirstConnector.GetPolyline()?.Count >= 2
-                && val.SecondConnector.GetPolyline()?.Count >= 2)
-            {
-                var segments = GeometryHelper.ComputeConflictSegments(val.FirstConnector, val.SecondConnector);
-                for (int i = 0; i < segments.Item1.Count && i < val.FirstConnector.NumofLanes; i++)
-                    if (segments.Item2[i] > segments.Item1[i])
-                        val.FirstSegments.Add(System.Tuple.Create(i + 1, segments.Item1[i], segments.Item2[i]));
-                for (int i = 0; i < segments.Item3.Count && i < val.SecondConnector.NumofLanes; i++)
-                    if (segments.Item4[i] > segments.Item3[i])
-                        val.SecondSegments.Add(System.Tuple.Create(i + 1, segments.Item3[i], segments.Item4[i]));
-                foreach (var s in val.FirstSegments) { val.Bounds.Union(LanePosition.GetPoint(val.FirstConnector, s.Item2)); val.Bounds.Union(LanePosition.GetPoint(val.FirstConnector, s.Item3)); }
-                foreach (var s in val.SecondSegments) { val.Bounds.Union(LanePosition.GetPoint(val.SecondConnector, s.Item2)); val.Bounds.Union(LanePosition.GetPoint(val.SecondConnector, s.Item3)); }
-                if (!val.Bounds.IsEmpty) val.Bounds.Inflate(System.Math.Max(val.FirstConnector.GetTotalLaneWidth(), val.SecondConnector.GetTotalLaneWidth()), System.Math.Max(val.FirstConnector.GetTotalLaneWidth(), val.SecondConnector.GetTotalLaneWidth()));
-            }
-            conflictAreaCache[area.ID] = val;
-            return val;
+            ConflictAreaInfo result = default(ConflictAreaInfo);
+            GetConflictAreaInfoAside(area, ref result);
+            return result;
         }
 
         private long FindConflictAreaAt(System.Windows.Point point)
@@ -274,16 +190,7 @@ namespace Views
 
         private void HandleConflictClick(System.Windows.Input.MouseButtonEventArgs e)
         {
-            var caID = FindConflictAreaAt(e.GetPosition(OverlayLayer));
-            if (caID == 0)
-                PublishMessage(ResourceStrings.GetString(752026530));
-            else
-            {
-                SetSelectedConflictId(caID);
-                var errs = GetRouteNetwork().EditConflictArea(caID);
-                PublishMessage(errs.IsSuccess() ? (errs.GetMessage() + ResourceStrings.GetString(752337108)) : errs.GetMessage());
-                this.UpdateConflictHover(e.GetPosition(OverlayLayer));
-            }
+            HandleConflictClickAside(e);
         }
 
         private bool HandleConflictMouseDown(System.Windows.Input.MouseButtonEventArgs e)
@@ -343,40 +250,14 @@ namespace Views
 
         private bool HandleConflictKeyDown(System.Windows.Input.KeyEventArgs e)
         {
-            if (!this.IsEditing3() || GetRouteNetwork() == null || this.InputBox.IsKeyboardFocusWithin || Keyboard.Modifiers != ModifierKeys.None) 
-                return false;
-
-            switch (e.Key)
-            {
-                case System.Windows.Input.Key.Escape:
-                    if (this.focusedConflictAreaId != 0L) this.SetSelectedConflictId(0);
-                    else this.StopEditing2();
-                    break;
-
-                case System.Windows.Input.Key.Delete:
-                    if (this.focusedConflictAreaId == 0L) return false;
-                    var errs = GetRouteNetwork().RemoveConflictAreas(new[] { focusedConflictAreaId }, SimulationService.RemoveMode.None);
-                    PublishMessage(errs.IsSuccess() ? (errs.GetMessage() + ResourceStrings.GetString(752025748)) : errs.GetMessage() == ResourceStrings.GetString(752343727) ? (ResourceStrings.GetString(752026483) + focusedConflictAreaId.ToString() + ResourceStrings.GetString(752026472)) : errs.GetMessage());
-                    break;
-                default:
-                    return false;
-            }
-            e.Handled = true;
-            return true;
+            bool result = default(bool);
+            HandleConflictKeyDownAside(e, ref result);
+            return result;
         }
 
         private void BuildHighlightData()
         {
-            routeState.ConflictLines = null;
-            if (focusedConflictAreaId == 0 || CurrentNetwork() == null || !CurrentNetwork().ConflictAreas.TryGetValue(focusedConflictAreaId, out var area)) return;
-
-            var geo = this.GetConflictAreaInfo(area);
-            System.Collections.Generic.List<System.Tuple<LanePosition, int, double>> locs = new System.Collections.Generic.List<Tuple<LanePosition, int, double>>();
-            if (geo.FirstConnector != null)
-                locs.AddRange(geo.FirstSegments.Select(s => Tuple.Create(new LanePosition(geo.FirstConnector, s.Item2, 0), s.Item1, SimulationService.GetAngle(geo.FirstConnector, s.Item2))));
-            if (geo.SecondConnector != null)
-                locs.AddRange(geo.SecondSegments.Select(s => Tuple.Create(new LanePosition(geo.SecondConnector, s.Item2, 0), s.Item1, SimulationService.GetAngle(geo.SecondConnector, s.Item2))));
-            routeState.ConflictLines = locs.Count == 0 ? null : locs;
+            BuildHighlightDataAside();
         }
 
         private bool UpdateConflictPanel()

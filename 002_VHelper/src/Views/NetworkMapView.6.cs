@@ -211,23 +211,11 @@ namespace Views
 
         private PathResult FindBestInsertion(RoutingDecision a, LinkEnd b, NetworkMapView.ConnectorSelection d, ConnectorItem i, out List<ConnectorItem> j, out double n)
         {
-            j = null;
-            n = 0.0;
-            PathResult best = null;
-            for (int num = 0; num <= d.Candidates.Count; num++)
-            {
-                List<ConnectorItem> list = new List<ConnectorItem>(d.Candidates);
-                list.Insert(num, i);
-                double actualRouteLength;
-                PathResult kh = this.GetRouteNetwork().mqh(a.ID, b.ID, d.First, d.Second, list, b.EndLinkID, b.EndDistance, out actualRouteLength);
-                if (kh.GetIsValid() && (best == null || kh.eus() < best.eus()))
-                {
-                    best = kh;
-                    j = list;
-                    n = actualRouteLength;
-                }
-            }
-            return best;
+            j = default(List<ConnectorItem>);
+            n = default(double);
+            PathResult result = default(PathResult);
+            FindBestInsertionAside(a, b, d, i, ref j, ref n, ref result);
+            return result;
         }
 
         private void ToggleRouteConnector(Point a)
@@ -495,27 +483,7 @@ namespace Views
 
         internal void ApplyLinkSelection(IEnumerable<ItemDescriptor> a)
         {
-            List<ItemDescriptor> right = ((a != null) ? a : Enumerable.Empty<ItemDescriptor>()).Where(c => c.agds()).ToList<ItemDescriptor>();
-            this.optionItems.Clear();
-            List<OptionItem> list = right.Select(new Func<ItemDescriptor, int, OptionItem>(this.ResolveItemInfo)).ToList<OptionItem>();
-            NetworkMapView.SubscribeItems(list);
-            this.itemsList.ItemsSource = list;
-            foreach (NetworkMapView.LayerEntry entry in this.layerEntries)
-            {
-                NetworkMapView.GroupFilter filter = new NetworkMapView.GroupFilter();
-                filter.Types = new HashSet<ButtonInfo>(entry.RadioButtons.Select(new Func<RadioButton, ButtonInfo>(this.GetRadioSetting)));
-                entry.Items = right.Where(new Func<ItemDescriptor, bool>(filter.Accepts)).Select(new Func<ItemDescriptor, OptionItem>(this.ResolveItem)).ToList<OptionItem>();
-                NetworkMapView.SubscribeItems(entry.Items);
-            }
-            this.itemsPanel.Visibility = ((list.Count > 0 && !this.IsInfoVisible()) ? Visibility.Visible : Visibility.Collapsed);
-            this.ToolsToggle.Visibility = ((list.Count > 0 && !this.IsInfoVisible()) ? Visibility.Visible : Visibility.Collapsed);
-            if (list.Count == 0)
-            {
-                this.itemsPopup.IsOpen = false;
-                this.groupPopup.IsOpen = false;
-            }
-            this.RefreshToolChecks();
-            this.RelayoutPanels();
+            ApplyLinkSelectionAside(a);
         }
 
         private OptionItem CreateItem(ItemDescriptor a, bool b)

@@ -491,32 +491,14 @@ namespace Views {
             SubDetailText.Text = string.Empty;
         }
         private object GetBehaviorValue(object attribute) {
-            return BehaviorHelper.hau(CurrentNetwork(), attribute, loadedFile);
+            object result = default(object);
+            GetBehaviorValueAside(attribute, ref result);
+            return result;
         }
         private System.Windows.Media.DrawingVisual BuildBehaviorVisual(double renderResolution) {
-            var network = CurrentNetwork();
-            if (network == null) {
-                return null;
-            }
-
-            if (!VHelper.Properties.Settings.Default.ShowBehaviorChanges || loadedFile == null) {
-                network.acdg(null);
-                xpo = null;
-                return null;
-            }
-
-            var currentLinkDelta = OverlayLayer.xcs();
-            if (!ReferenceEquals(currentLinkDelta, xpo) || network.acdg() == null) {
-                var computedDelta = BehaviorBuilder.hbo(network, loadedFile.BehaviorChangeBaseline);
-                network.acdg(computedDelta);
-                linkConnectors = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(network.LinkConnectorsDict.Values, computedDelta.adjv));
-                xpo = currentLinkDelta;
-            }
-
-            var applyToBase = network.acdg();
-            bool isCongestionMode = VHelper.Properties.Settings.Default.LinkColorMode == ResourceStrings.hpl(752227811) ||
-                                    VHelper.Properties.Settings.Default.LinkColorMode == ResourceStrings.hpl(752227798);
-            return VHelper.VISSIMVisualBuilder.acsh(linkConnectors, renderResolution, isCongestionMode ? new Func<VISSIMLinkConnector, LinkColor>(applyToBase.fsg) : null);
+            System.Windows.Media.DrawingVisual result = default(System.Windows.Media.DrawingVisual);
+            BuildBehaviorVisualAside(renderResolution, ref result);
+            return result;
         }
 
 
@@ -527,47 +509,13 @@ namespace Views {
             }
         }
         public System.Windows.Media.DrawingVisual BuildMainVisual(VHelper.VISSIMNetwork network, ViewOptions options, VHelper.VHelperFile file, bool suppressSelectionPathHighlights) {
-            if (file == null) {
-                throw new System.InvalidOperationException(ResourceStrings.hpl(752052897));
-            }
-
-            if (Builder() == null) {
-                SetVisualBuilder(new VHelper.VISSIMVisualBuilder());
-            }
-
-            Builder().SuppressSelectionPathHighlights = suppressSelectionPathHighlights;
-            Builder().CreateMainVisual(network, options, file, null, null, null, null);
-            this.RebuildLegend(network);
-            return Builder().MainVisual;
+            System.Windows.Media.DrawingVisual result = default(System.Windows.Media.DrawingVisual);
+            BuildMainVisualAside(network, options, file, suppressSelectionPathHighlights, ref result);
+            return result;
         }
 
         internal void RebuildLegend(VHelper.VISSIMNetwork network) {
-            List<VHelper.VISSIMVisualBuilder.LinkLegendItem> distinctClasses = AppState.fae && network != null
-                ? network.RunErrorMessages
-                    .Where(message => message != null)
-                    .Select(message => new VHelper.VISSIMVisualBuilder.LinkLegendItem(
-                        VHelper.VISSIMVisualBuilder.abyw.TryGetValue(message.ProblemClass, out var colorKey) ? colorKey : VHelper.Properties.Resources.Quill_Other,
-                        ResourceExtensions.ToResourceString(Enum.Parse(typeof(tx), message.ProblemClass, true))))
-                    .Where(item => item != null)
-                    .GroupBy(item => item.acui)
-                    .Select(group => group.First())
-                    .OrderBy(classes => classes.acui)
-                    .ToList()
-                : new List<VHelper.VISSIMVisualBuilder.LinkLegendItem>();
-            RouteInfoPanel.Children.Clear();
-            foreach (VHelper.VISSIMVisualBuilder.LinkLegendItem classes in distinctClasses) {
-                DrawingGroup glyph = new DrawingGroup();
-                using (var context = glyph.Open())
-                {
-                    Pen pen = new Pen(new System.Windows.Media.SolidColorBrush(classes.acum), .8);
-                    VHelper.VISSIMVisualBuilder.acsh(context, classes.acuk, new System.Windows.Point(8, 8), 5.5, new System.Windows.Media.SolidColorBrush(classes.acul), pen, true);
-                }
-                StackPanel row = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Margin = new Thickness(0, 1, 0, 1) };
-                row.Children.Add(new Image { Source = new DrawingImage(glyph), Width = 14, Height = 14, Margin = new Thickness(0, 0, 6, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center });
-                row.Children.Add(new TextBlock { Text = classes.acun, Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(31, 31, 31)), VerticalAlignment = System.Windows.VerticalAlignment.Center });
-                RouteInfoPanel.Children.Add(row);
-            }
-            RouteInfoBorder.Visibility = distinctClasses.Count > 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            RebuildLegendAside(network);
         }
     }
 }

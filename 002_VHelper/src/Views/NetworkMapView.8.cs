@@ -32,25 +32,9 @@ namespace Views
 
             internal ConnectorBundle ParkingLotRoute(VISSIMLinkConnector connector, int lane, double position, double offset)
             {
-                SimulationService.ParkingLotData record = Engine.aenw(connector.ID, lane, position, offset);
-                double x = record.position;
-                double y = record.length;
-                SimulationService.ParkingLotData item = record;
-                Func<SimulationService.ParkingLotData, LayerData> commit = Engine.aeon;
-                Func<SimulationService.ParkingLotData, object, SimulationService.ParkingLotData> filter;
-                if (Owner.GetParkingLotMapper() != null)
-                {
-                    filter = ParkingLotFilter ?? (ParkingLotFilter = ApplyParkingLotFilter);
-                }
-                else
-                {
-                    filter = null;
-                }
-
-                {
-                    ConnectorBundle bundle = CreateConnectorBundle(x, y, item, commit, filter);
-                    return bundle;
-                }
+                ConnectorBundle result = default(ConnectorBundle);
+                ParkingLotRouteAside(connector, lane, position, offset, ref result);
+                return result;
             }
 
             internal SimulationService.ParkingLotData ApplyParkingLotFilter(SimulationService.ParkingLotData record, object state)
@@ -60,10 +44,9 @@ namespace Views
 
             internal Func<System.Tuple<LayerData, long>> CreateParkingLotLoader(long id)
             {
-                ParkingLotCaptureScope scope = new ParkingLotCaptureScope();
-                scope.Context = this;
-                scope.Id = id;
-                return ((Owner.GetParkingLotMapper() == null || !Network.ParkingLots.TryGetValue(scope.Id, out scope.ParkingLot)) ? null : CreateProjection(Engine.mqh(scope.ParkingLot), new Func<SimulationService.ParkingLotData, SimulationService.ParkingLotData>(scope.MapRecord), new Func<SimulationService.ParkingLotData, LayerData>(scope.Commit), DelegateCache.ParkingLotKey ?? (DelegateCache.ParkingLotKey = new Func<SimulationService.ParkingLotData, long>(DelegateCache.Instance.xzx))));
+                Func<System.Tuple<LayerData, long>> result = default(Func<System.Tuple<LayerData, long>>);
+                CreateParkingLotLoaderAside(id, ref result);
+                return result;
             }
 
             internal IEnumerable<ConnectionInfo> BuildDcpItems()
@@ -165,7 +148,7 @@ namespace Views
             }
         }
 
-        private sealed class VehicleAttributeBinder
+        private sealed partial class VehicleAttributeBinder
         {
             public VHelper.VISSIMVehicleAttributeDecision Decision;
 
@@ -180,7 +163,9 @@ namespace Views
 
             internal LayerData Commit(NetworkEditor.VehicleAttributeData record)
             {
-                return Context.Engine.mqh(LinkId, record);
+                LayerData result = default(LayerData);
+                CommitAside(record, ref result);
+                return result;
             }
         }
 
@@ -286,7 +271,7 @@ namespace Views
             }
         }
 
-        private sealed class ControlBinder
+        private sealed partial class ControlBinder
         {
             public ControlItem Control;
 
@@ -301,7 +286,9 @@ namespace Views
 
             internal LayerData Commit(NetworkEditor.SignalHeadData record)
             {
-                return Context.Engine.mqh(Id, record);
+                LayerData result = default(LayerData);
+                CommitAside(record, ref result);
+                return result;
             }
         }
 
@@ -317,7 +304,7 @@ namespace Views
             }
         }
 
-        private sealed class EditNodeState
+        private sealed partial class EditNodeState
         {
             public NetworkMapView Owner;
 
@@ -331,19 +318,7 @@ namespace Views
 
             internal void UpdateSelection()
             {
-                NetworkEditor.RouteOptions shape = Owner.GetNodeFactory().Invoke(Shape, Item);
-                LayerData result;
-                if (shape == null) return;
-                result = Service.mqh(Id, shape);
-                if (result.kqr())
-                {
-                    Owner.SetSelectedNodeId(shape.nxm);
-                    Owner.PublishMessage(result.aedi() + ResourceStrings.hpl(752337108));
-                }
-                else if (result.aedi() != ResourceStrings.hpl(752343727))
-                {
-                    Owner.PublishMessage(result.aedi());
-                }
+                UpdateSelectionAside();
             }
         }
 
@@ -504,7 +479,7 @@ namespace Views
             }
         }
 
-        private sealed class ParkingLotCaptureScope
+        private sealed partial class ParkingLotCaptureScope
         {
             public VHelper.VISSIMParkingLot ParkingLot;
 
@@ -519,7 +494,9 @@ namespace Views
 
             internal LayerData Commit(SimulationService.ParkingLotData record)
             {
-                return Context.Engine.mqh(Id, record);
+                LayerData result = default(LayerData);
+                CommitAside(record, ref result);
+                return result;
             }
         }
 

@@ -5,6 +5,16 @@
  */
 using System.Windows;
 using System.Windows.Input;
+using ActiproSoftware.Windows.Controls.Navigation;
+using MapControl;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Controls;
+using System.Windows.Media;
+using VHelper;
+using VHelper.Properties;
 
 namespace Views
 {
@@ -30,5 +40,399 @@ namespace Views
         // HandleEditModeMouseDown: lost; the right-button canvas press hands it the event in the conflict
         // area mode (IsEditing3), and nothing tells what that press does there
         partial void HandleEditModeMouseDown(MouseButtonEventArgs e);
+            // The mouse and key handler chains name handler slots whose bodies are lost, and several of the
+        // view's handlers fit each slot with nothing telling which: each slot is a stand-in that reports
+        // "not handled" (the chain goes on to the next handler) until its handler is known.
+
+        // HandleMouseDown3: lost; the left-button canvas press tries it after the view mode (HandleMouseDown2,
+        // HandleViewMouseDown, BeginLinkPress, BeginBusPress ... all fit)
+        internal bool HandleMouseDown3(MouseButtonEventArgs e)
+        {
+            bool handled = false;
+            HandleMouseDown3Lost(e, ref handled);
+            return handled;
+        }
+
+        partial void HandleMouseDown3Lost(MouseButtonEventArgs e, ref bool handled);
+
+        // BeginNodePress: lost; the press chain tries it between the link and the input press
+        private bool BeginNodePress(MouseButtonEventArgs e)
+        {
+            bool handled = false;
+            BeginNodePressLost(e, ref handled);
+            return handled;
+        }
+
+        partial void BeginNodePressLost(MouseButtonEventArgs e, ref bool handled);
+
+        // BeginInputPress: lost; the press chain tries it between the node and the bus press
+        private bool BeginInputPress(MouseButtonEventArgs e)
+        {
+            bool handled = false;
+            BeginInputPressLost(e, ref handled);
+            return handled;
+        }
+
+        partial void BeginInputPressLost(MouseButtonEventArgs e, ref bool handled);
+
+        // HandleMouseMove2: lost; the move chain tries it after the view mode's move
+        private bool HandleMouseMove2(MouseEventArgs e)
+        {
+            bool handled = false;
+            HandleMouseMove2Lost(e, ref handled);
+            return handled;
+        }
+
+        partial void HandleMouseMove2Lost(MouseEventArgs e, ref bool handled);
+
+        // UpdateNodeMouseMove: lost; the move chain tries it between the hover/drag and the bus move
+        private bool UpdateNodeMouseMove(MouseEventArgs e)
+        {
+            bool handled = false;
+            UpdateNodeMouseMoveLost(e, ref handled);
+            return handled;
+        }
+
+        partial void UpdateNodeMouseMoveLost(MouseEventArgs e, ref bool handled);
+
+        // HandleMouseUp2: lost; the button-up chain tries it after the view mode's release
+        private bool HandleMouseUp2(MouseButtonEventArgs e)
+        {
+            bool handled = false;
+            HandleMouseUp2Lost(e, ref handled);
+            return handled;
+        }
+
+        partial void HandleMouseUp2Lost(MouseButtonEventArgs e, ref bool handled);
+
+        // EndMarkerPress: lost; the button-up chain tries it after HandleMouseUp4
+        private bool EndMarkerPress(MouseButtonEventArgs e)
+        {
+            bool handled = false;
+            EndMarkerPressLost(e, ref handled);
+            return handled;
+        }
+
+        partial void EndMarkerPressLost(MouseButtonEventArgs e, ref bool handled);
+
+        // ShowConnectorDetails / ShowLinkDetails: lost; the info panels try them first, and several of the
+        // view's panel updaters fit (UpdateInfoPanel, UpdateInfoPanel2, UpdateStatusPanel ...)
+        private bool ShowConnectorDetails()
+        {
+            bool handled = false;
+            ShowConnectorDetailsLost(ref handled);
+            return handled;
+        }
+
+        partial void ShowConnectorDetailsLost(ref bool handled);
+
+        private bool ShowLinkDetails()
+        {
+            bool handled = false;
+            ShowLinkDetailsLost(ref handled);
+            return handled;
+        }
+
+        partial void ShowLinkDetailsLost(ref bool handled);
+
+        // RequiresLane: lost; which edit kinds need a lane is told nowhere (the sibling control decides it
+        // on another kind type, SignalTargetKind)
+        private static bool RequiresLane(EditKind kind)
+        {
+            bool result = false;
+            RequiresLaneLost(kind, ref result);
+            return result;
+        }
+
+        static partial void RequiresLaneLost(EditKind kind, ref bool result);
+
+        // PlaceSearchHelper.ExecuteQuery stands nowhere (NetworkMapView.Aside.cs): the place search gets no answer
+        private static string QueryPlaceSearch(string url)
+        {
+            string json = null;
+            QueryPlaceSearchAside(url, ref json);
+            return json;
+        }
+
+        static partial void QueryPlaceSearchAside(string url, ref string json);
     }
+
+    // Stand-ins of the methods moved aside into NetworkMapView.Aside.cs (out of the build): each method
+    // stays in its part and hands over to its stand-in, so its call does nothing until the piece is built.
+    public sealed partial class NetworkMapView
+    {
+        // BuildPreviewPoints: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void BuildPreviewPointsAside(Point point, ref List<Point> result);
+
+        // SubmitPoints: moved aside (NetworkMapView.Aside.cs): PointsContext stands nowhere
+        partial void SubmitPointsAside(IList<Point> points);
+
+        // CommitRoute: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CommitRouteAside(IList<Point> points);
+
+        // HandleCanvasClick: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void HandleCanvasClickAside(Point point);
+
+        // RemovePreviousNode: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqn: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void RemovePreviousNodeAside();
+
+        // RemoveNextNode: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqx: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void RemoveNextNodeAside();
+
+        // EditNodeById: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void EditNodeByIdAside(long id);
+    }
+
+    public sealed partial class NetworkMapView
+    {
+        // ApplyLinkSelection: moved aside (NetworkMapView.Aside.cs): SelectionContext stands nowhere; NetworkEditor.ValidationReport.olv: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.ValidationReport.omi: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void ApplyLinkSelectionAside(IEnumerable<long> ids);
+
+        // ApplyMarkerSelections: moved aside (NetworkMapView.Aside.cs): DictionaryContext stands nowhere; NetworkEditor.BulkPriorityResult stands nowhere
+        partial void ApplyMarkerSelectionsAside(IDictionary<long, IList<int>> markers);
+
+        // ShowResultPanel: moved aside (NetworkMapView.Aside.cs): NetworkEditor.ValidationReport.ome: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.ValidationReport.aeuc: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.ValidationReport.aeud: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void ShowResultPanelAside(NetworkEditor.ValidationReport overlay, Func<ActionResult> action);
+
+        // PositionTooltip: moved aside (NetworkMapView.Aside.cs): NetworkEditor.ValidationReport.aeub: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void PositionTooltipAside(NetworkEditor.ValidationReport overlay);
+
+        // CompleteRoute: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.RoadSegmentData.nrx: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CompleteRouteAside(List<System.Windows.Point> points, LanePosition start, LanePosition end, System.Windows.Point endPoint);
+
+        // UpdateRoutePreview: moved aside (NetworkMapView.Aside.cs): NetworkEditor.aemr: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void UpdateRoutePreviewAside();
+
+        // UpdateDetailsPanel: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which; ArrayHelpers stands nowhere
+        partial void UpdateDetailsPanelAside(ref bool result);
+
+        // FindBestInsertion: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; RoutePlan.eus: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void FindBestInsertionAside(RoutingDecision a, LinkEnd b, NetworkMapView.ConnectorSelection d, ConnectorItem i, ref List<ConnectorItem> j, ref double n, ref PathResult result);
+
+        // ApplyLinkSelection: moved aside (NetworkMapView.Aside.cs): ObjectPanel.agds: an obfuscated member of another version of the type, several members could be it and nothing tells which; Cannot implicitly convert type System.Collections.Generic.List<OptionViewModel> to System.Collections.Generic.List<ItemInfo>; Argument 1: cannot convert from System.Collections.Generic.List<ItemInfo> to System.Collections.Generic.List<OptionViewModel>
+        partial void ApplyLinkSelectionAside(IEnumerable<ItemDescriptor> a);
+    }
+
+    public sealed partial class NetworkMapView
+    {
+        // DescribeNearestLink: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void DescribeNearestLinkAside(LinkLocation a, ref string result);
+
+        // FindNearestCenterPoint: moved aside (NetworkMapView.Aside.cs): GeometryHelper2 stands nowhere
+        partial void FindNearestCenterPointAside(System.Windows.Point a, ref int result);
+
+        // HandleMouseMove: moved aside (NetworkMapView.Aside.cs): GeometryHelper2 stands nowhere
+        partial void HandleMouseMoveAside(System.Windows.Input.MouseEventArgs a, ref bool result);
+
+        // HandleMouseUp: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void HandleMouseUpAside(System.Windows.Input.MouseButtonEventArgs a, ref bool result);
+
+        // CompleteConnectorDrag: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CompleteConnectorDragAside(System.Windows.Input.MouseButtonEventArgs a);
+
+        // ShowLinkDialog: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; LinkEditDialog stands nowhere
+        partial void ShowLinkDialogAside(LinkGeometry a, System.Windows.Point b);
+
+        // ReportConnectorAt: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void ReportConnectorAtAside(VISSIMLinkConnector a, System.Windows.Point b);
+
+        // ShowLinkIdAsync: moved aside (NetworkMapView.Aside.cs): AppState.xiw: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void ShowLinkIdAsyncAside(long a);
+
+        // UpdateStatusInfo: moved aside (NetworkMapView.Aside.cs): GeometryHelper2 stands nowhere
+        partial void UpdateStatusInfoAside();
+
+        // FormatDistance: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void FormatDistanceAside(double a, ref string result);
+
+        // ActivateInputAt: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void ActivateInputAtAside(System.Windows.Point a);
+
+        // DeleteSelectedInput: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void DeleteSelectedInputAside();
+
+        // HandleViewDoubleClick: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqj: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void HandleViewDoubleClickAside(System.Windows.Point a);
+    }
+
+    public sealed partial class NetworkMapView
+    {
+         partial class RsaScope
+        {
+        // ToRoutePoint: moved aside (NetworkMapView.Aside.cs): Argument 2: cannot convert from NetworkEditor.TravelTimeSample to NetworkEditor.TimeIntervalData
+        partial void ToRoutePointAside(NetworkEditor.TravelTimeSample record, ref ActionResult result);
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+         partial class RouteComputation
+        {
+        // Run: moved aside (NetworkMapView.Aside.cs): No overload for method Apply takes 3 arguments
+        partial void RunAside();
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+         partial class DescriptorContext
+        {
+        // BuildSignalHeadConnector: moved aside (NetworkMapView.Aside.cs): NetworkEditor.CreateSignalHead stands nowhere; No overload for Apply matches delegate Func<NetworkEditor.SignalHeadSettings, ValidationResult>
+        partial void BuildSignalHeadConnectorAside(VISSIMLinkConnector connector, int lane, double position, double length, ref ConnectorBundle result);
+
+        // CreateSignalHeadLoader: moved aside (NetworkMapView.Aside.cs): SignalHeadClosure stands nowhere; NetworkEditor.FindSignalHead stands nowhere
+        partial void CreateSignalHeadLoaderAside(long id, ref Func<Tuple<ActionResult, long>> result);
+
+        // BuildSpeedDecisionConnector: moved aside (NetworkMapView.Aside.cs): NetworkEditor.CreateSpeedDecision stands nowhere; NetworkEditor.ApplySpeedDecision stands nowhere
+        partial void BuildSpeedDecisionConnectorAside(VISSIMLinkConnector connector, int lane, double position, double length, ref ConnectorBundle result);
+
+        // CreateSpeedDecisionLoader: moved aside (NetworkMapView.Aside.cs): DetectorContext stands nowhere
+        partial void CreateSpeedDecisionLoaderAside(long id, ref Func<Tuple<ActionResult, long>> result);
+
+        // BuildReducedSpeedAreaConnector: moved aside (NetworkMapView.Aside.cs): No overload for Apply matches delegate Func<NetworkEditor.TravelTimeSample, ValidationResult>
+        partial void BuildReducedSpeedAreaConnectorAside(VISSIMLinkConnector connector, int lane, double position, double length, ref ConnectorBundle result);
+
+        // CreateReducedSpeedAreaLoader: moved aside (NetworkMapView.Aside.cs): No overload for Map matches delegate Func<NetworkEditor.TravelTimeSample, long>; Argument 1: cannot convert from LaneSegment to VHelper.VISSIMStopSign
+        partial void CreateReducedSpeedAreaLoaderAside(long id, ref Func<Tuple<ActionResult, long>> result);
+
+        // BuildVehicleAttributeConnector: moved aside (NetworkMapView.Aside.cs): NetworkEditor.CreateVehicleAttribute stands nowhere; No overload for Apply matches delegate Func<NetworkEditor.VehicleAttributeData, ValidationResult>
+        partial void BuildVehicleAttributeConnectorAside(VISSIMLinkConnector connector, int lane, double position, double length, ref ConnectorBundle result);
+
+        // CreateVehicleAttributeLoader: moved aside (NetworkMapView.Aside.cs): Argument 1: cannot convert from VHelper.VISSIMVehicleAttributeDecision to VHelper.VISSIMStopSign
+        partial void CreateVehicleAttributeLoaderAside(long id, ref Func<Tuple<ActionResult, long>> result);
+
+        // BuildPavementConnector: moved aside (NetworkMapView.Aside.cs): NetworkEditor.CreatePavementMarking stands nowhere; NetworkEditor.SignalHeadData.Length stands nowhere; No overload for Apply matches delegate Func<NetworkEditor.SignalHeadData, ValidationResult>
+        partial void BuildPavementConnectorAside(VISSIMLinkConnector connector, int lane, double position, double length, ref ConnectorBundle result);
+
+        // CreatePavementLoader: moved aside (NetworkMapView.Aside.cs): Argument 1: cannot convert from LaneInfo to VHelper.VISSIMStopSign
+        partial void CreatePavementLoaderAside(long id, ref Func<Tuple<ActionResult, long>> result);
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+        // RebuildEditResult: moved aside (NetworkMapView.Aside.cs): NetworkEditor.TravelRouteData.ColorText stands nowhere; VehicleRoute.GetColorText stands nowhere; No overload for method FindRoute takes 4 arguments
+        partial void RebuildEditResultAside();
+
+        // ShowEditedRoads: moved aside (NetworkMapView.Aside.cs): VISSIMNetwork.GetNewRoadIDs stands nowhere; VISSIMNetwork.StructureEditedRoadIDs stands nowhere; VISSIMNetwork.GeometryEditedRoadIDs stands nowhere; NetworkEditor.UpdateConflictAreas stands nowhere
+        partial void ShowEditedRoadsAside();
+
+        // GetConflictAreaInfo: moved aside (NetworkMapView.Aside.cs): RoadGeometry.ComputeConflictSegments stands nowhere
+        partial void GetConflictAreaInfoAside(aky area, ref ConflictAreaInfo result);
+
+        // HandleConflictClick: moved aside (NetworkMapView.Aside.cs): NetworkEditor.EditConflictArea stands nowhere
+        partial void HandleConflictClickAside(System.Windows.Input.MouseButtonEventArgs e);
+
+        // HandleConflictKeyDown: moved aside (NetworkMapView.Aside.cs): NetworkEditor.RemoveMode stands nowhere; NetworkEditor.RemoveConflictAreas stands nowhere
+        partial void HandleConflictKeyDownAside(System.Windows.Input.KeyEventArgs e, ref bool result);
+
+        // BuildHighlightData: moved aside (NetworkMapView.Aside.cs): NetworkEditor.GetAngle stands nowhere
+        partial void BuildHighlightDataAside();
+    }
+
+    public sealed partial class NetworkMapView
+    {
+        // GetBehaviorValue: moved aside (NetworkMapView.Aside.cs): BehaviorHelper stands nowhere
+        partial void GetBehaviorValueAside(object attribute, ref object result);
+
+        // BuildBehaviorVisual: moved aside (NetworkMapView.Aside.cs): VISSIMNetwork.acdg: an obfuscated member of another version of the type, several members could be it and nothing tells which; xpo stands nowhere; OverlayHost.xcs: an obfuscated member of another version of the type, several members could be it and nothing tells which; BehaviorBuilder stands nowhere; LinkColor stands nowhere; VISSIMVisualBuilder.acsh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void BuildBehaviorVisualAside(double renderResolution, ref System.Windows.Media.DrawingVisual result);
+
+        // BuildMainVisual: moved aside (NetworkMapView.Aside.cs): Argument 2: cannot convert from DiagramType to ImportMode
+        partial void BuildMainVisualAside(VHelper.VISSIMNetwork network, ViewOptions options, VHelper.VHelperFile file, bool suppressSelectionPathHighlights, ref System.Windows.Media.DrawingVisual result);
+
+        // RebuildLegend: moved aside (NetworkMapView.Aside.cs): VISSIMVisualBuilder.LinkLegendItem stands nowhere; AppState.fae: an obfuscated member of another version of the type, several members could be it and nothing tells which; Resources stands nowhere; VISSIMVisualBuilder.abyw: an obfuscated member of another version of the type, several members could be it and nothing tells which; RunRecord.ProblemClass stands nowhere; ResourceExtensions stands nowhere; tx stands nowhere; VISSIMVisualBuilder.acsh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void RebuildLegendAside(VHelper.VISSIMNetwork network);
+
+        // ShowSectionInfoAtDistance: moved aside (NetworkMapView.Aside.cs): GetKindLabel stands nowhere
+        partial void ShowSectionInfoAtDistanceAside(EditKind kind, LanePosition position, int lane, double distance);
+
+        // ShowSelectionHeader: moved aside (NetworkMapView.Aside.cs): GetKindLabel stands nowhere
+        partial void ShowSelectionHeaderAside(ref bool result);
+    }
+
+    public sealed partial class NetworkMapView
+    {
+         partial class DescriptorContext
+        {
+        // ParkingLotRoute: moved aside (NetworkMapView.Aside.cs): NetworkEditor.aenw: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.aeon: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void ParkingLotRouteAside(VISSIMLinkConnector connector, int lane, double position, double offset, ref ConnectorBundle result);
+
+        // CreateParkingLotLoader: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CreateParkingLotLoaderAside(long id, ref Func<System.Tuple<LayerData, long>> result);
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+         partial class VehicleAttributeBinder
+        {
+        // Commit: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CommitAside(NetworkEditor.VehicleAttributeData record, ref LayerData result);
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+         partial class ControlBinder
+        {
+        // Commit: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CommitAside(NetworkEditor.SignalHeadData record, ref LayerData result);
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+         partial class EditNodeState
+        {
+        // UpdateSelection: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.RouteOptions.nxm: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void UpdateSelectionAside();
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+         partial class ParkingLotCaptureScope
+        {
+        // Commit: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CommitAside(SimulationService.ParkingLotData record, ref LayerData result);
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+        // UpdateHoverInfo: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void UpdateHoverInfoAside(Point point);
+
+        // TryCommitRoute: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void TryCommitRouteAside(object target, Point point, List<ConnectorItem> candidates, ConnectorSelection selection);
+
+        // HandleMouseMove: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void HandleMouseMoveAside(Point point);
+
+        // GetFromLabel: moved aside (NetworkMapView.Aside.cs): NetworkEditor.aelx: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void GetFromLabelAside(ref string result);
+
+        // GetToLabel: moved aside (NetworkMapView.Aside.cs): NetworkEditor.aelx: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void GetToLabelAside(ref string result);
+
+        // UpdateInfoPanel4: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void UpdateInfoPanel4Aside();
+
+        // IsSaveEnabled: moved aside (NetworkMapView.Aside.cs): NetworkEditor.GetHistory stands nowhere
+        partial void IsSaveEnabledAside(ref bool result);
+
+        // RemoveLastLink: moved aside (NetworkMapView.Aside.cs): NetworkEditor.ReplaceRoute stands nowhere
+        partial void RemoveLastLinkAside();
+
+        // AddDecisionAt: moved aside (NetworkMapView.Aside.cs): NetworkEditor.AddDecision stands nowhere
+        partial void AddDecisionAtAside(Point point);
+
+        // ShowRouteInfo: moved aside (NetworkMapView.Aside.cs): NetworkEditor.DescribeRoutes stands nowhere
+        partial void ShowRouteInfoAside();
+
+        // ShowRouteDecisionInfo: moved aside (NetworkMapView.Aside.cs): NetworkEditor.DescribeDecisions stands nowhere
+        partial void ShowRouteDecisionInfoAside();
+    }
+
 }

@@ -17,80 +17,7 @@ namespace Views
 	{
 		private void UpdateHoverInfo(Point point)
 		{
-			RoutingDecision decision;
-			LinkEnd route;
-			var network = GetRouteNetwork();
-			TryGetSelectedDecision(out decision, out route);
-			bool dragsDecision = dragItem is RoutingDecision;
-			LinkLocation location = FindLinkConnector(point, dragsDecision);
-			routeState.ldw = default;
-			routeState.ldr = location;
-			routeState.led = !location.IsEmpty();
-			routeState.lee = dragsDecision;
-			routeState.ldo = null;
-			routeState.lds = false;
-			routeState.ldt = false;
-			dragCandidates = null;
-			string text;
-			if (location.IsEmpty() && dragsDecision && decision != null && HasLinkAt(point))
-			{
-				routeState.ldr = default;
-				routeState.lds = true;
-				int routeCount = decision.Routes.Count;
-				text = "traffic stream" + decision.ID + ((routeCount == 0) ? "" : ((routeCount == 1) ? " with 1 route" : (" with " + routeCount + " routes"))) + " ";
-			}
-			else if (location.IsEmpty() && dragItem is VHelper.VISSIMRouteEndMarker && decision != null && route != null)
-			{
-				routeState.ldr = default;
-				routeState.ldt = true;
-				text = $"route {decision.ID} to {route.ID} ";
-			}
-			else if (location.IsEmpty())
-			{
-				text = (dragsDecision ? "traffic stream" : ((dragItem is VHelper.VISSIMRouteEndMarker) ? "route to decision" : "route"));
-			}
-			else if (dragsDecision)
-			{
-				text = "traffic stream " + decision?.ID + " to " + DescribeNearestLink(location) + " ";
-			}
-			else if (decision != null && route != null && dragItem is VHelper.VISSIMRouteEndMarker)
-			{
-				ConnectorSelection selection = cachedRouteSearch ?? ClassifyConnectors(decision, route, double.PositiveInfinity);
-				PathResult path = network.mqh(decision.ID, route.ID, selection.First, null, selection.Candidates, location.GetLink().ID, location.Distance, out double viaDistance);
-				routeState.led = path.GetIsValid();
-				if (path.GetIsValid())
-				{
-					SetPathState(path.Path, location, viaDistance);
-				}
-				text = (path.GetIsValid() ? ($"route from {decision.ID} to {route.ID} via {DescribeNearestLink(new LinkLocation(location.GetLink(), viaDistance, 0.0))} ({network.mqi(network.mqh(decision.ID, path.Path, location.GetLink().ID, viaDistance))}) ") : "route (no path found) ");
-			}
-			else if (decision != null && route != null)
-			{
-				routeState.ldr = default;
-				routeState.ldw = location;
-				ConnectorSelection selection = cachedRouteSearch ?? ClassifyConnectors(decision, route, 0.0);
-				PathResult path = FindBestInsertion(decision, route, selection, new ConnectorItem(location.GetLink().ID, location.Distance), out List<ConnectorItem> candidates, out double endDistance);
-				VISSIMLinkConnector endLink = CurrentNetwork().GetRoad(route.EndLinkID);
-				routeState.led = (path != null && path.GetIsValid() && endLink != null);
-				bool found = routeState.led;
-				if (found)
-				{
-					dragCandidates = candidates;
-					SetPathState(path.Path, new LinkLocation(endLink, endDistance, 0.0), endDistance);
-					text = $"route from {decision.ID} to {route.ID} via {DescribeRouteState(selection)} and merging at {DescribeConnectorId(location.GetLink(), 0L)} ({network.mqi(network.mqh(decision.ID, path.Path, route.EndLinkID, endDistance))}) ";
-				}
-				else
-				{
-					text = ("route from " + decision.ID + " to " + route.ID + " to " + DescribeConnectorId(location.GetLink(), 0L) + " (no path found) ");
-				}
-			}
-			else
-			{
-				text = null;
-			}
-			SetStatusText(text);
-			MapView.Cursor = ((routeState.led || routeState.lds || routeState.ldt) ? Cursors.Hand : GetDefaultCursor());
-			RefreshOverlay();
+			UpdateHoverInfoAside(point);
 		}
 
 		private void SetPathState(IList<long> path, LinkLocation end, double endDistance)
@@ -102,179 +29,12 @@ namespace Views
 
 		private void TryCommitRoute(object target, Point point, List<ConnectorItem> candidates, ConnectorSelection selection)
 		{
-			var network = GetRouteNetwork();
-			if (network == null)
-			{
-				return;
-			}
-			if (target is RoutingDecision decision)
-			{
-				LinkLocation location = FindLinkConnector(point, true);
-				if (location.IsEmpty() && HasLinkAt(point))
-				{
-					SelectRoute(decision.ID, 0L);
-					DeleteSelectedDecision();
-				}
-				else if (location.IsEmpty())
-				{
-					PublishMessage("traffic stream " + decision.ID + " (no link found)");
-				}
-				else
-				{
-					PublishMessage(network.mqh(decision.ID, location.GetLink().ID, location.Distance).aedi());
-				}
-			}
-			else if (target is VHelper.VISSIMRouteEndMarker marker)
-			{
-				LinkLocation location = FindLinkConnector(point, false);
-				if (location.IsEmpty())
-				{
-					SelectRoute(marker.RouteDecisionID, marker.RouteID);
-					DeleteSelectedDecision();
-				}
-				else
-				{
-					if (selection == null && TryGetSelectedDecision(out RoutingDecision selectedDecision, out LinkEnd selectedRoute) && selectedRoute != null)
-					{
-						selection = ClassifyConnectors(selectedDecision, selectedRoute, double.PositiveInfinity);
-					}
-					List<ConnectorItem> routeCandidates = selection?.Candidates ?? GetCachedPaths(marker.RouteDecisionID, marker.RouteID);
-					var result = network.mqh(marker.RouteDecisionID, marker.RouteID, selection?.First, null, routeCandidates, location.GetLink().ID, location.Distance, $"route from {marker.RouteDecisionID} to {marker.RouteID} (drag to route)");
-					PublishMessage(result.aedi());
-				}
-			}
-			else if (target is ConnectorTarget)
-			{
-				if (!TryGetSelectedDecision(out RoutingDecision selectedDecision, out LinkEnd selectedRoute) || selectedRoute == null)
-				{
-					return;
-				}
-				if (candidates == null)
-				{
-					PublishMessage("route to traffic stream (drag to route)");
-				}
-				else
-				{
-					long decisionId = selectedDecision.ID;
-					long routeId = selectedRoute.ID;
-					selection = selection ?? ClassifyConnectors(selectedDecision, selectedRoute, 0.0);
-					var result = network.mqh(decisionId, routeId, selection.First, selection.Second, candidates, selectedRoute.EndLinkID, selectedRoute.EndDistance, null);
-					if (result.kqr())
-					{
-						cachedPaths[Tuple.Create(decisionId, routeId)] = selection.Combine(candidates);
-					}
-					PublishMessage(result.aedi());
-				}
-			}
+			TryCommitRouteAside(target, point, candidates, selection);
 		}
 
 		private void HandleMouseMove(Point point)
 		{
-			var network = GetRouteNetwork();
-			if (network == null)
-			{
-				return;
-			}
-			TryGetSelectedDecision(out RoutingDecision decision, out LinkEnd route);
-			bool inactive = !IsRouteModeActive();
-			if (inactive)
-			{
-				bool hasState = !routeState.ldw.IsEmpty() || pendingNote != null || !routeState.ldr.IsEmpty();
-				if (hasState)
-				{
-					routeState.ldw = default;
-					routeState.ldr = default;
-					routeState.ldo = null;
-					pendingNote = null;
-					RefreshOverlay();
-				}
-				MapView.Cursor = null;
-				return;
-			}
-			object marker = FindRouteMarkerAt(point);
-			LinkLocation snap = (marker != null) ? default(LinkLocation) : FindRouteSnapAt(point);
-			bool overMarker = marker != null || !snap.IsEmpty();
-			if (overMarker)
-			{
-				MapView.Cursor = Cursors.Hand;
-				lastInfoKey = null;
-				routeState.ldr = default;
-				routeState.ldo = null;
-				routeState.ldw = snap;
-				string routeText;
-				if (HasConnectorAt(point))
-				{
-					routeText = "mark traffic stream location to node";
-				}
-				else
-				{
-					ConnectorSelection selection = null;
-					if (decision != null && route != null && TryGetRouteDistance(decision, route, new ConnectorItem(snap.GetLink().ID, snap.Distance), out double distance))
-					{
-						selection = ClassifyConnectors(decision, route, distance);
-					}
-					routeText = "route to " + DescribeRouteState(selection) + " (drag to route)";
-				}
-				SetStatusText((!snap.IsEmpty()) ? routeText : ((marker is RoutingDecision) ? "mark stream location to node" : "mark stream location to decision"));
-				RefreshOverlay();
-			}
-			else
-			{
-				MapView.Cursor = (IsRouteModeActive() ? Cursors.Cross : null);
-				bool hadSnap = !routeState.ldw.IsEmpty();
-				routeState.ldw = default;
-				bool stillInactive = !IsRouteModeActive();
-				if (stillInactive)
-				{
-					bool needsRefresh = hadSnap || pendingNote != null;
-					if (needsRefresh)
-					{
-						pendingNote = null;
-						RefreshOverlay();
-					}
-					return;
-				}
-				LinkLocation location = FindLinkConnector(point, decision == null);
-				string key = (location.IsEmpty() ? string.Empty : (location.GetLink().ID + "|" + Math.Round(location.Distance).ToString(CultureInfo.InvariantCulture) + "|" + selectedDecisionId + "|" + selectedRouteId));
-				bool unchanged = key == lastInfoKey && !hadSnap;
-				if (unchanged)
-				{
-					routeState.ldr = location;
-					RefreshCursor();
-					UpdateInfoPanel4();
-				}
-				else
-				{
-					lastInfoKey = key;
-					routeState.ldr = location;
-					routeState.led = !location.IsEmpty();
-					routeState.lee = (decision == null);
-					routeState.ldo = null;
-					string text = null;
-					if (!location.IsEmpty() && decision == null)
-					{
-						text = DescribeNearestLink(location) + " (right-click for options)";
-					}
-					else if (!location.IsEmpty())
-					{
-						PathResult path = network.mqh(decision.ID, location.GetLink().ID, location.Distance, null, out double viaDistance);
-						routeState.led = path.GetIsValid();
-						bool found = path.GetIsValid();
-						if (found)
-						{
-							SetPathState(path.Path, location, viaDistance);
-							text = $"from {DescribeNearestLink(new LinkLocation(location.GetLink(), viaDistance, 0.0))} via {network.mqi(network.mqh(decision.ID, path.Path, location.GetLink().ID, viaDistance))}";
-						}
-						else
-						{
-							text = ((!string.IsNullOrEmpty(path.GetName()) && !path.GetName().StartsWith("internal Direct pathfinding", StringComparison.Ordinal)) ? path.GetName() : ("traffic stream " + decision.ID + " to " + DescribeConnectorId(location.GetLink(), 0L) + " (no path found)"));
-						}
-					}
-					SetStatusText(text);
-					RefreshCursor();
-					RefreshOverlay();
-				}
-			}
+			HandleMouseMoveAside(point);
 		}
 
 		private void RefreshCursor()
@@ -555,12 +315,16 @@ namespace Views
 
 		internal string GetFromLabel()
 		{
-			return IsSaveEnabled() ? mapEngine.aelx().adqi() : null;
+			string result = default(string);
+			GetFromLabelAside(ref result);
+			return result;
 		}
 
 		internal string GetToLabel()
 		{
-			return IsUndoEnabled() ? mapEngine.aelx().adqm() : null;
+			string result = default(string);
+			GetToLabelAside(ref result);
+			return result;
 		}
 
 		private bool TryGetSelectedDecision(out RoutingDecision decision, out LinkEnd route)
@@ -598,61 +362,7 @@ namespace Views
 
 		private void UpdateInfoPanel4()
 		{
-			if (DetailsPanel == null || ShowLinkDetails() || ShowSelectionDetails() || UpdateDetailsPanel())
-			{
-				return;
-			}
-			TryGetSelectedDecision(out RoutingDecision decision, out LinkEnd route);
-			var network = GetRouteNetwork();
-			string title = null;
-			LinkLocation location = routeState.ldr;
-			if (dragItem is RoutingDecision && decision != null)
-			{
-				title = "traffic stream " + decision.ID;
-			}
-			else if (dragItem is VHelper.VISSIMRouteEndMarker && decision != null && route != null)
-			{
-				title = ("route " + decision.ID + " to " + route.ID + ((cachedRouteSearch == null || cachedRouteSearch.First == null) ? "" : " (show routing)"));
-			}
-			else if (dragItem is ConnectorTarget && decision != null && route != null)
-			{
-				title = "route " + decision.ID + " to " + route.ID + DescribeRouteState(cachedRouteSearch);
-				location = routeState.ldw;
-			}
-			else if (dragItem == null && IsRouteModeActive())
-			{
-				title = ((decision != null) ? ("stream to node " + decision.ID) : "stream");
-			}
-			bool hidden = title == null || network == null || location.IsEmpty() || HasSelectedPoint();
-			if (hidden)
-			{
-				DetailsPanel.Visibility = Visibility.Collapsed;
-				return;
-			}
-			bool showPath = !routeState.lee && routeState.ldo != null && !routeState.ldp.IsEmpty() && decision != null;
-			if (showPath)
-			{
-				bool draggingConnector = dragItem is ConnectorTarget;
-				if (!draggingConnector)
-				{
-					location = new LinkLocation(routeState.ldp.GetLink(), routeState.ldq, 0.0);
-				}
-			}
-			DetailsConflictText.Text = title;
-			typeText.Text = ((location.GetLink() is VISSIMConnector) ? "Node: " : "Mark point: ");
-			idText.Text = ((!string.IsNullOrWhiteSpace(location.GetLink().Name)) ? (location.GetLink().ID.ToString(CultureInfo.CurrentCulture) + " - " + location.GetLink().Name) : location.GetLink().ID.ToString(CultureInfo.CurrentCulture));
-			DetailsLabelText.Text = "Position: ";
-			distanceText.Text = network.mqh(location.Distance);
-			DetailsNoteText.Text = "\n\nPath: ";
-			Visibility pathVisibility = showPath ? Visibility.Visible : Visibility.Collapsed;
-			DetailsNoteText.Visibility = pathVisibility;
-			DetailsDistanceText.Visibility = pathVisibility;
-			if (showPath)
-			{
-				DetailsDistanceText.Text = network.mqi(network.mqh(decision.ID, routeState.ldo, routeState.ldp.GetLink().ID, routeState.ldq));
-			}
-			DetailsPanel.Visibility = Visibility.Visible;
-			PositionInfoPanel();
+			UpdateInfoPanel4Aside();
 		}
 
 		private void PositionInfoPanel()

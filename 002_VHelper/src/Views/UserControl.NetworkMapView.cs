@@ -470,11 +470,9 @@ namespace Views
 
 		internal bool IsSaveEnabled()
 		{
-			if (mapEngine != null && mapEngine.GetNetwork() == CurrentNetwork())
-			{
-				return mapEngine.GetHistory().IsSaveEnabled();
-			}
-			return false;
+			bool result = default(bool);
+			IsSaveEnabledAside(ref result);
+			return result;
 		}
 
 		internal bool IsUndoEnabled()
@@ -794,29 +792,7 @@ namespace Views
 
 		private void RemoveLastLink()
 		{
-			ConnectorHolder holder = new ConnectorHolder();
-			if (!TryGetSelectedDecision(out RoutingDecision decision, out LinkEnd end) || end == null)
-			{
-				return;
-			}
-			List<ConnectorItem> list = GetCachedPaths(decision.ID, end.ID);
-			if (list.Count == 0)
-			{
-				PublishMessage(ResourceStrings.Get(752033989));
-				return;
-			}
-			holder.Connector = list[list.Count - 1];
-			List<ConnectorItem> remaining = list.Take(list.Count - 1).ToList();
-			ActionResult actionResult = null;
-			if (TryGetRouteDistance(decision, end, holder.Connector, out double distance))
-			{
-				ConnectorSelection selection = ClassifyConnectors(decision, end, distance);
-				List<ConnectorItem> candidates = selection.Candidates.Where(holder.IsCandidate).ToList();
-				actionResult = GetRouteNetwork().ReplaceRoute(decision.ID, end.ID, selection.First, selection.Second, candidates, end.EndLinkID, end.EndDistance, null);
-			}
-			cachedPaths[Tuple.Create(decision.ID, end.ID)] = remaining;
-			PublishMessage((actionResult != null && actionResult.IsSuccess()) ? actionResult.GetMessage() : ResourceStrings.Get(752033821));
-			RefreshOverlay();
+			RemoveLastLinkAside();
 		}
 
 		internal void DeleteSelectedDecision()
@@ -869,24 +845,7 @@ namespace Views
 
 		internal void AddDecisionAt(Point point)
 		{
-			EditedItemsProvider network = GetRouteNetwork();
-			LanePosition result = FindLinkConnector(point, true);
-			if (network == null || result.IsEmpty())
-			{
-				PublishMessage(ResourceStrings.Get(752034194));
-				return;
-			}
-			ActionResult actionResult = network.AddDecision(result.GetLink().ID, result.Distance);
-			if (actionResult.IsSuccess())
-			{
-				BeginEditMode(EditMode2.RouteDecisions);
-				SelectRoute(((RoutingDecision)actionResult.GetValue()).ID, 0L);
-				PublishMessage(actionResult.GetMessage() + ResourceStrings.Get(752034263));
-			}
-			else
-			{
-				PublishMessage(actionResult.GetMessage());
-			}
+			AddDecisionAtAside(point);
 		}
 
 		internal void SelectDecision(long decisionId)
@@ -902,18 +861,12 @@ namespace Views
 
 		internal void ShowRouteInfo()
 		{
-			if (GetRouteNetwork() != null)
-			{
-				PublishMessage(GetRouteNetwork().DescribeRoutes().GetMessage());
-			}
+			ShowRouteInfoAside();
 		}
 
 		internal void ShowRouteDecisionInfo()
 		{
-			if (GetRouteNetwork() != null)
-			{
-				PublishMessage(GetRouteNetwork().DescribeDecisions().GetMessage());
-			}
+			ShowRouteDecisionInfoAside();
 		}
 
 		private void ShowSelectionInfo(object item)

@@ -1,0 +1,1918 @@
+/*
+ * Moved aside unchanged from the corridor editor's map view (out of the build): methods that call
+ * members which stand nowhere, or obfuscated members of another version of a type (NetworkEditor.mqh,
+ * mqi ...) where several members fit and nothing tells which. Each piece says why; the method stays in
+ * its part and hands over to a partial-method stand-in (NetworkMapView.StandIns.cs), so its call
+ * does nothing (returns the default) until the piece can be built. Each moved method keeps its body
+ * unchanged under the name <Name>Moved.
+ */
+using ActiproSoftware.Windows.Controls.Navigation;
+using MapControl;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using VHelper;
+using VHelper.Properties;
+
+namespace Views
+{
+    public sealed partial class NetworkMapView
+    {
+        // RunInitializationAsync (NetworkMapView.2.xaml.cs): the place search's query; PlaceSearchHelper stands nowhere
+        static partial void QueryPlaceSearchAside(string url, ref string json)
+        {
+            json = PlaceSearchHelper.ExecuteQuery(url);
+        }
+
+        // BuildPreviewPoints (BackgroundEditing.xaml.cs:211): NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void BuildPreviewPointsAside(Point point, ref List<Point> result)
+        {
+            result = BuildPreviewPointsMoved(point);
+        }
+
+        private List<Point> BuildPreviewPointsMoved(Point point)
+        {
+            if (!dragStart2.HasValue)
+            {
+                return null;
+            }
+            Point start = dragStart2.Value;
+            if (activeNetwork == DrawMode.Circle)
+            {
+                return EditedItemsProvider.mqi(start, (point - start).Length);
+            }
+            if (!dragPivot.HasValue)
+            {
+                return new List<Point> { start, point };
+            }
+            Vector side = dragPivot.Value - start;
+            if (side.Length < 1E-09)
+            {
+                return new List<Point> { start, dragPivot.Value };
+            }
+            Vector normal = new Vector(0.0 - side.Y, side.X);
+            normal.Normalize();
+            return EditedItemsProvider.mqh(start, dragPivot.Value, Vector.Multiply(point - start, normal));
+        }
+
+        // SubmitPoints (BackgroundEditing.xaml.cs:348): PointsContext stands nowhere
+        partial void SubmitPointsAside(IList<Point> points)
+        {
+            SubmitPointsMoved(points);
+        }
+
+        internal void SubmitPointsMoved(IList<Point> points)
+        {
+            PointsContext context = new PointsContext();
+            context.Owner = this;
+            context.Points = points;
+            context.Formatter = GetRouteNetwork();
+            if (context.Formatter == null)
+            {
+                return;
+            }
+            if (!CurrentNetwork().IsNewXMLFormat)
+            {
+                PublishMessage(ResourceStrings.hpl(752113140));
+                return;
+            }
+            BeginNodeEdit();
+            context.Rule = context.Formatter.aeme();
+            if (GetNodeFactory() == null)
+            {
+                ShowResult(context.Formatter.mqh(context.Points, context.Rule));
+                return;
+            }
+            committedPoints = context.Points.ToList();
+            RefreshOverlay();
+            Dispatcher.BeginInvoke(new Action(context.Run));
+        }
+
+        // CommitRoute (BackgroundEditing.xaml.cs:375): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CommitRouteAside(IList<Point> points)
+        {
+            CommitRouteMoved(points);
+        }
+
+        internal void CommitRouteMoved(IList<Point> points)
+        {
+            EditedItemsProvider provider = GetRouteNetwork();
+            if (provider == null)
+            {
+                return;
+            }
+            BeginSectionEdit();
+            ActionResult result = provider.mqh(points);
+            if (result.kqr() && result.aedj() is MapElement edge)
+            {
+                SetSelectedSectionId(edge.ID);
+                PublishMessage(result.aedi() + ResourceStrings.hpl(752039338));
+            }
+            else
+            {
+                PublishMessage(result.aedi());
+            }
+        }
+
+        // HandleCanvasClick (BackgroundEditing.xaml.cs:395): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void HandleCanvasClickAside(Point point)
+        {
+            HandleCanvasClickMoved(point);
+        }
+
+        internal void HandleCanvasClickMoved(Point point)
+        {
+            if (!OverlayLayer.TryTransformToLocal(point, out var world))
+            {
+                return;
+            }
+            if (IsSectionMode())
+            {
+                CommitRoute(EditedItemsProvider.mqh(world, 30.0));
+            }
+            else if (IsObstacleMode())
+            {
+                CommitPoints(EditedItemsProvider.mqh(world, 10.0));
+            }
+            else
+            {
+                SubmitPoints(EditedItemsProvider.mqh(world, 30.0));
+            }
+        }
+
+        // RemovePreviousNode (BackgroundEditing.xaml.cs:715): NetworkEditor.mqn: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void RemovePreviousNodeAside()
+        {
+            RemovePreviousNodeMoved();
+        }
+
+        internal void RemovePreviousNodeMoved()
+        {
+            if (focusedNodeId == 0L || GetRouteNetwork() == null)
+            {
+                return;
+            }
+            ActionResult result = GetRouteNetwork().mqn(new long[] { focusedNodeId });
+            if (result.kqr())
+            {
+                SetSelectedNodeId(0L);
+            }
+            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
+        }
+
+        // RemoveNextNode (BackgroundEditing.xaml.cs:729): NetworkEditor.mqx: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void RemoveNextNodeAside()
+        {
+            RemoveNextNodeMoved();
+        }
+
+        internal void RemoveNextNodeMoved()
+        {
+            if (endDecisionId == 0L || GetRouteNetwork() == null)
+            {
+                return;
+            }
+            ActionResult result = GetRouteNetwork().mqx(new long[] { endDecisionId });
+            if (result.kqr())
+            {
+                SetSelectedSectionId(0L);
+            }
+            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
+        }
+
+        // EditNodeById (BackgroundEditing.xaml.cs:752): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void EditNodeByIdAside(long id)
+        {
+            EditNodeByIdMoved(id);
+        }
+
+        internal void EditNodeByIdMoved(long id)
+        {
+            EditNodeState state = new EditNodeState();
+            state.Owner = this;
+            state.Id = id;
+            state.Service = GetRouteNetwork();
+            if (state.Service == null || GetNodeFactory() == null || CurrentNetwork() == null || !CurrentNetwork().Nodes.TryGetValue(state.Id, out state.Item))
+            {
+                return;
+            }
+            state.Shape = state.Service.mqh(state.Item);
+            Dispatcher.BeginInvoke(new Action(state.UpdateSelection));
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+        // ApplyLinkSelection (MapPage.xaml.cs:273): SelectionContext stands nowhere; NetworkEditor.ValidationReport.olv: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.ValidationReport.omi: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void ApplyLinkSelectionAside(IEnumerable<long> ids)
+        {
+            ApplyLinkSelectionMoved(ids);
+        }
+
+        internal void ApplyLinkSelectionMoved(IEnumerable<long> ids)
+        {
+            SelectionContext selection = new SelectionContext
+            {
+                Engine = GetRouteNetwork()
+            };
+            if (selection.Engine == null)
+            {
+                return;
+            }
+            ClearResult();
+            selection.Ids = (ids ?? Enumerable.Empty<long>()).ToList();
+            NetworkEditor.ValidationReport overlay = selection.Engine.aemv(selection.Ids);
+            Func<ActionResult> select = selection.Select;
+            if (CurrentNetwork().IsNewXMLFormat && overlay.olv.Count != 0 && !overlay.omi())
+            {
+                ShowResultPanel(overlay, select);
+            }
+            else
+            {
+                ApplyResultAction(select);
+            }
+        }
+
+        // ApplyMarkerSelections (MapPage.xaml.cs:297): DictionaryContext stands nowhere; NetworkEditor.BulkPriorityResult stands nowhere
+        partial void ApplyMarkerSelectionsAside(IDictionary<long, IList<int>> markers)
+        {
+            ApplyMarkerSelectionsMoved(markers);
+        }
+
+        internal void ApplyMarkerSelectionsMoved(IDictionary<long, IList<int>> markers)
+        {
+            DictionaryContext context = new DictionaryContext
+            {
+                Engine = GetRouteNetwork()
+            };
+            if (context.Engine == null)
+            {
+                return;
+            }
+            ClearResult();
+            context.Map = new Dictionary<long, IList<int>>(markers ?? new Dictionary<long, IList<int>>());
+            EditedItemsProvider.BulkPriorityResult bulkResult = context.Engine.mqh(context.Map);
+            Func<ActionResult> compute = context.Compute;
+            if (bulkResult.oxa != null || !bulkResult.owy.omg)
+            {
+                ApplyResultAction(compute);
+            }
+            else
+            {
+                ShowResultPanel(bulkResult.owy, compute);
+            }
+        }
+
+        // ShowResultPanel (MapPage.xaml.cs:321): NetworkEditor.ValidationReport.ome: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.ValidationReport.aeuc: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.ValidationReport.aeud: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void ShowResultPanelAside(NetworkEditor.ValidationReport overlay, Func<ActionResult> action)
+        {
+            ShowResultPanelMoved(overlay, action);
+        }
+
+        private void ShowResultPanelMoved(NetworkEditor.ValidationReport overlay, Func<ActionResult> action)
+        {
+            activeOverlay = overlay;
+            currentResultProvider = action;
+            TooltipTitle.Text = overlay.Title;
+            ActionButton.Content = ((overlay.ome != null && overlay.ome.StartsWith(ResourceStrings.hpl(752234195), StringComparison.Ordinal)) ? ResourceStrings.hpl(752234195) : ResourceStrings.hpl(752214226));
+            List<string> list = overlay.aeuc();
+            TooltipItems.ItemsSource = list;
+            TooltipListLabel.Visibility = (TooltipItems.Visibility = ((list.Count > 0) ? Visibility.Visible : Visibility.Collapsed));
+            TooltipDescription.Text = overlay.aeud() ?? string.Empty;
+            TooltipDescription.Visibility = ((overlay.aeud() == null) ? Visibility.Collapsed : Visibility.Visible);
+            string warning = overlay.Warning;
+            WarningText.Text = warning ?? string.Empty;
+            WarningBorder.Visibility = ((warning == null) ? Visibility.Collapsed : Visibility.Visible);
+            TooltipBorder.Visibility = Visibility.Visible;
+            PositionTooltip(overlay);
+            RefreshOverlay();
+            Focus();
+        }
+
+        // PositionTooltip (MapPage.xaml.cs:407): NetworkEditor.ValidationReport.aeub: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void PositionTooltipAside(NetworkEditor.ValidationReport overlay)
+        {
+            PositionTooltipMoved(overlay);
+        }
+
+        private void PositionTooltipMoved(NetworkEditor.ValidationReport overlay)
+        {
+            TooltipBorder.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            Size desiredSize = TooltipBorder.DesiredSize;
+            double actualWidth = OverlayCanvas2.ActualWidth;
+            double actualHeight = OverlayCanvas2.ActualHeight;
+            double num = 16.0;
+            double num2 = 60.0;
+            VISSIMLinkConnector linkConnector = CurrentNetwork().GetRoad(overlay.aeub());
+            if (linkConnector != null && OverlayLayer.TryTransformToAncestor(linkConnector.GetPointAtDistance(linkConnector.Length / 2.0), out var anchor))
+            {
+                System.Windows.Point point = OverlayLayer.TranslatePoint(anchor, OverlayCanvas2);
+                if (point.X >= 0.0 && point.Y >= 0.0 && point.X <= actualWidth && point.Y <= actualHeight)
+                {
+                    num = point.X + 24.0;
+                    num2 = point.Y + 24.0;
+                    if (num + desiredSize.Width > actualWidth)
+                    {
+                        num = point.X - 24.0 - desiredSize.Width;
+                    }
+                    if (num2 + desiredSize.Height > actualHeight)
+                    {
+                        num2 = point.Y - 24.0 - desiredSize.Height;
+                    }
+                }
+            }
+            Canvas.SetLeft(TooltipBorder, Math.Max(8.0, Math.Min(num, actualWidth - desiredSize.Width - 8.0)));
+            Canvas.SetTop(TooltipBorder, Math.Max(8.0, Math.Min(num2, actualHeight - desiredSize.Height - 8.0)));
+        }
+
+        // CompleteRoute (MapPage.xaml.cs:631): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.RoadSegmentData.nrx: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CompleteRouteAside(List<System.Windows.Point> points, LanePosition start, LanePosition end, System.Windows.Point endPoint)
+        {
+            CompleteRouteMoved(points, start, end, endPoint);
+        }
+
+        private void CompleteRouteMoved(List<System.Windows.Point> points, LanePosition start, LanePosition end, System.Windows.Point endPoint)
+        {
+            RouteComputation computation = new RouteComputation
+            {
+                Owner = this,
+                Points = points
+            };
+            computation.Model = GetRouteNetwork();
+            if (!start.IsEmpty() && !end.IsEmpty())
+            {
+                ApplyActionResult(computation.Model.mqh(start.GetLink().ID, start.Distance, computation.Points[0], end.GetLink().ID, end.Distance, endPoint, computation.Points.Skip(1).ToList()));
+                return;
+            }
+            computation.Points.Add(endPoint);
+            long fai = AppState.GetTick();
+            computation.Key = (CurrentNetwork().IsLink(fai) ? fai : 0);
+            if (GetRouteSolver() == null)
+            {
+                ApplyActionResult(computation.Model.mqh(computation.Points, computation.Key, (NetworkEditor.RoadSegmentData)null));
+                return;
+            }
+            computation.Request = computation.Model.mqh(computation.Points, computation.Key);
+            routeState.lfn = computation.Points;
+            routeState.lfo = computation.Request.nrx;
+            RefreshOverlay();
+            base.Dispatcher.BeginInvoke(new Action(computation.Run));
+        }
+
+        // UpdateRoutePreview (MapPage.xaml.cs:753): NetworkEditor.aemr: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void UpdateRoutePreviewAside()
+        {
+            UpdateRoutePreviewMoved();
+        }
+
+        private void UpdateRoutePreviewMoved()
+        {
+            LanePosition item = FindLinkConnector(lastPointer, true);
+            bool connected = !routeStartConflict.IsEmpty() && !item.IsEmpty();
+            List<float> list;
+            if (connected)
+            {
+                int num = Math.Min(routeStartConflict.GetLink().NumofLanes, item.GetLink().NumofLanes);
+                float num2 = routeStartConflict.GetLink().GetLanewidths().DefaultIfEmpty(3.5f).Average();
+                list = Enumerable.Repeat(num2, Math.Max(1, num)).ToList();
+            }
+            else
+            {
+                List<float> list2 = GetRouteNetwork()?.aemr((CurrentNetwork().IsLink(AppState.GetTick()) ? AppState.GetTick() : 0));
+                if (list2 == null)
+                {
+                    list2 = new List<float>();
+                    list2.Add(3.5f);
+                }
+                list = list2;
+            }
+            routeState.lfn = new List<System.Windows.Point>(routePoints) { lastRoutePoint };
+            routeState.lfo = list;
+            routeState.lfp = connected ? routeStartConflict : default(LanePosition);
+            routeState.lfq = connected ? item : default(LanePosition);
+            MapView.Cursor = Cursors.Pen;
+            defaultText = ResourceStrings.hpl(752026648) + (connected ? ResourceStrings.hpl(752027112) : (routeStartConflict.IsEmpty() ? ResourceStrings.hpl(752027051) : ResourceStrings.hpl(752026700))) + ResourceStrings.hpl(752027296);
+            RefreshOverlay();
+        }
+
+        // UpdateDetailsPanel (MapPage.xaml.cs:783): NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which; ArrayHelpers stands nowhere
+        partial void UpdateDetailsPanelAside(ref bool result)
+        {
+            result = UpdateDetailsPanelMoved();
+        }
+
+        private bool UpdateDetailsPanelMoved()
+        {
+            if (!HasRouteStart())
+            {
+                return false;
+            }
+            if (routeState.lfn == null || GetRouteNetwork() == null)
+            {
+                DetailsPanel.Visibility = Visibility.Hidden;
+                return true;
+            }
+            bool connected = !routeState.lfp.IsEmpty();
+            DetailsConflictText.Text = (connected ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.hpl(752026932), routeState.lfp.GetLink().ID, routeState.lfq.GetLink().ID) : ResourceStrings.hpl(752027077));
+            int num2 = routeState.lfo?.Count ?? 1;
+            typeText.Text = ResourceStrings.hpl(752038605);
+            idText.Text = num2.ToString(CultureInfo.CurrentCulture);
+            DetailsLabelText.Text = ResourceStrings.hpl(752026906);
+            distanceText.Text = routeState.lfn.Count.ToString(CultureInfo.CurrentCulture);
+            DetailsNoteText.Text = ResourceStrings.hpl(752269437);
+            DetailsNoteText.Visibility = Visibility.Visible;
+            DetailsDistanceText.Visibility = Visibility.Visible;
+            DetailsDistanceText.Text = GetRouteNetwork().mqi(ArrayHelpers.eiu(routeState.lfn).Last());
+            DetailsPanel.Visibility = Visibility.Visible;
+            PositionInfoPanel();
+            return true;
+        }
+
+        // FindBestInsertion (NetworkMapView.6.cs:212): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; RoutePlan.eus: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void FindBestInsertionAside(RoutingDecision a, LinkEnd b, NetworkMapView.ConnectorSelection d, ConnectorItem i, ref List<ConnectorItem> j, ref double n, ref PathResult result)
+        {
+            result = FindBestInsertionMoved(a, b, d, i, out j, out n);
+        }
+
+        private PathResult FindBestInsertionMoved(RoutingDecision a, LinkEnd b, NetworkMapView.ConnectorSelection d, ConnectorItem i, out List<ConnectorItem> j, out double n)
+        {
+            j = null;
+            n = 0.0;
+            PathResult best = null;
+            for (int num = 0; num <= d.Candidates.Count; num++)
+            {
+                List<ConnectorItem> list = new List<ConnectorItem>(d.Candidates);
+                list.Insert(num, i);
+                double actualRouteLength;
+                PathResult kh = this.GetRouteNetwork().mqh(a.ID, b.ID, d.First, d.Second, list, b.EndLinkID, b.EndDistance, out actualRouteLength);
+                if (kh.GetIsValid() && (best == null || kh.eus() < best.eus()))
+                {
+                    best = kh;
+                    j = list;
+                    n = actualRouteLength;
+                }
+            }
+            return best;
+        }
+
+        // ApplyLinkSelection (NetworkMapView.6.cs:496): ObjectPanel.agds: an obfuscated member of another version of the type, several members could be it and nothing tells which; Cannot implicitly convert type System.Collections.Generic.List<OptionViewModel> to System.Collections.Generic.List<ItemInfo>; Argument 1: cannot convert from System.Collections.Generic.List<ItemInfo> to System.Collections.Generic.List<OptionViewModel>
+        partial void ApplyLinkSelectionAside(IEnumerable<ItemDescriptor> a)
+        {
+            ApplyLinkSelectionMoved(a);
+        }
+
+        internal void ApplyLinkSelectionMoved(IEnumerable<ItemDescriptor> a)
+        {
+            List<ItemDescriptor> right = ((a != null) ? a : Enumerable.Empty<ItemDescriptor>()).Where(c => c.agds()).ToList<ItemDescriptor>();
+            this.optionItems.Clear();
+            List<OptionItem> list = right.Select(new Func<ItemDescriptor, int, OptionItem>(this.ResolveItemInfo)).ToList<OptionItem>();
+            NetworkMapView.SubscribeItems(list);
+            this.itemsList.ItemsSource = list;
+            foreach (NetworkMapView.LayerEntry entry in this.layerEntries)
+            {
+                NetworkMapView.GroupFilter filter = new NetworkMapView.GroupFilter();
+                filter.Types = new HashSet<ButtonInfo>(entry.RadioButtons.Select(new Func<RadioButton, ButtonInfo>(this.GetRadioSetting)));
+                entry.Items = right.Where(new Func<ItemDescriptor, bool>(filter.Accepts)).Select(new Func<ItemDescriptor, OptionItem>(this.ResolveItem)).ToList<OptionItem>();
+                NetworkMapView.SubscribeItems(entry.Items);
+            }
+            this.itemsPanel.Visibility = ((list.Count > 0 && !this.IsInfoVisible()) ? Visibility.Visible : Visibility.Collapsed);
+            this.ToolsToggle.Visibility = ((list.Count > 0 && !this.IsInfoVisible()) ? Visibility.Visible : Visibility.Collapsed);
+            if (list.Count == 0)
+            {
+                this.itemsPopup.IsOpen = false;
+                this.groupPopup.IsOpen = false;
+            }
+            this.RefreshToolChecks();
+            this.RelayoutPanels();
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+        // DescribeNearestLink (NetworkMapView.2.cs:49): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void DescribeNearestLinkAside(LinkLocation a, ref string result)
+        {
+            result = DescribeNearestLinkMoved(a);
+        }
+
+        private string DescribeNearestLinkMoved(LinkLocation a)
+        {
+            var lxl = DescribeConnectorId(a.GetLink(), 0L) + ResourceStrings.hpl(752037385);
+            return lxl + (this.GetRouteNetwork()?.mqh(a.Distance) ?? a.Distance.ToString(ResourceStrings.hpl(752311845), System.Globalization.CultureInfo.CurrentCulture));
+        }
+
+        // FindNearestCenterPoint (NetworkMapView.2.cs:146): GeometryHelper2 stands nowhere
+        partial void FindNearestCenterPointAside(System.Windows.Point a, ref int result)
+        {
+            result = FindNearestCenterPointMoved(a);
+        }
+
+        private int FindNearestCenterPointMoved(System.Windows.Point a)
+        {
+            System.Windows.Point @do = default;
+            var x = this.GetSelectedConnector(); if (x?.GetPolyline() == null) { return -1; }
+            var b = -1;
+            var d = 7.0;
+            for (var i = 0; i < x.GetPolyline().Count; i++)
+            {
+                if (!GeometryHelper2.hlq(x, i) || !this.OverlayLayer.TryTransformToAncestor(x.GetPolyline()[i], out @do)) { continue; }
+                var xlx = (@do - a).Length;
+                if (xlx <= d)
+                {
+                    d = xlx; b = i;
+                }
+            }
+            return b;
+        }
+
+        // HandleMouseMove (NetworkMapView.2.cs:174): GeometryHelper2 stands nowhere
+        partial void HandleMouseMoveAside(System.Windows.Input.MouseEventArgs a, ref bool result)
+        {
+            result = HandleMouseMoveMoved(a);
+        }
+
+        private bool HandleMouseMoveMoved(System.Windows.Input.MouseEventArgs a)
+        {
+            var b = a.GetPosition(this.OverlayLayer); if (this.draggedConnector != null) { this.DragConnector(a, b); return true; }
+            if (this.HasSelectedPoint())
+            {
+                if (this.dragStart.HasValue && (a.GetPosition(this.MapView) - this.dragStart.Value).Length >= 5) { this.hasDragged = true; }
+                if (this.hasDragged && this.OverlayLayer.TryTransformToLocal(b, out var x))
+                {
+                    this.routeState.leb = GeometryHelper2.hlq(this.GetSelectedConnector(), this.routeState.ldy, b, 7.0, this.TryGetMapPoint); this.routeState.lea = this.routeState.leb >= 0 ? this.GetSelectedConnector().GetPolyline()[this.routeState.leb] : x;
+                    this.UpdateStatusInfo(); this.RefreshOverlay();
+                }
+                return true;
+            }
+            if (a.LeftButton == System.Windows.Input.MouseButtonState.Pressed || this.GetSelectedConnector() == null) { return false; }
+            var d = this.FindNearestCenterPoint(b);
+            if (d != this.routeState.lec) { this.routeState.lec = d; this.RefreshOverlay(); }
+            if (d < 0) { return false; }
+            this.MapView.Cursor = System.Windows.Input.Cursors.SizeAll;
+            return true;
+        }
+
+        // HandleMouseUp (NetworkMapView.2.cs:194): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void HandleMouseUpAside(System.Windows.Input.MouseButtonEventArgs a, ref bool result)
+        {
+            result = HandleMouseUpMoved(a);
+        }
+
+        private bool HandleMouseUpMoved(System.Windows.Input.MouseButtonEventArgs a)
+        {
+            if (this.draggedConnector != null) { this.CompleteConnectorDrag(a); return true; }
+            if (!this.HasSelectedPoint()) { return false; }
+            var b = this.hasDragged;
+            var x = this.GetSelectedConnector();
+            var d = this.routeState.ldy;
+            var i = this.routeState.leb;
+            var j = this.routeState.lea;
+            this.ResetSelection2();
+            a.Handled = true;
+            if (b && x != null && this.GetRouteNetwork() != null) { this.PublishMessage((i >= 0 ? this.GetRouteNetwork().mqh(x.ID, d, i) : this.GetRouteNetwork().mqh(x.ID, d, j)).aedi()); }
+            return true;
+        }
+
+        // CompleteConnectorDrag (NetworkMapView.2.cs:235): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CompleteConnectorDragAside(System.Windows.Input.MouseButtonEventArgs a)
+        {
+            CompleteConnectorDragMoved(a);
+        }
+
+        private void CompleteConnectorDragMoved(System.Windows.Input.MouseButtonEventArgs a)
+        {
+            var b = this.draggedConnector;
+            var x = this.hasDragged;
+            var d = this.routeState.ldz.GetValueOrDefault();
+            this.CancelConnectorDrag();
+            a.Handled = true;
+            if (x && b != null && this.GetRouteNetwork() != null) { var xlx = this.GetRouteNetwork().mqh(b.ID, d); this.PublishMessage(xlx.kqr() ? (xlx.aedi() + ResourceStrings.hpl(752337108)) : xlx.aedi()); }
+        }
+
+        // ShowLinkDialog (NetworkMapView.2.cs:286): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; LinkEditDialog stands nowhere
+        partial void ShowLinkDialogAside(LinkGeometry a, System.Windows.Point b)
+        {
+            ShowLinkDialogMoved(a, b);
+        }
+
+        internal void ShowLinkDialogMoved(LinkGeometry a, System.Windows.Point b)
+        {
+            if (a == null || this.GetRouteNetwork() == null || this.CurrentNetwork() == null) { return; }
+            var d = this.OverlayLayer.TryTransformToLocal(b, out var x) ? LinkLocation.rce(a, x).Distance : (a.Length / 2.0);
+            var i = this.GetRouteNetwork().mqh(a.ID, d, out var j);
+            if (i == null) { this.PublishMessage(j); return; }
+            var n = new LinkEditDialog(i, this.CurrentNetwork().ShortDistanceUnit == 1 ? 1 : 0, this.CurrentNetwork().LinkConnectorsDict.ContainsKey) { Owner = System.Windows.Window.GetWindow(this) };
+            if (!n.ShowDialog().GetValueOrDefault()) { return; }
+            var y = this.GetRouteNetwork().mqh(a.ID, n.ynn(), n.agfz(), n.agga());
+            if (y.kqr()) { this.ShowLinkIdAsync(a.ID); }
+            this.PublishMessage(y.aedi());
+        }
+
+        // ReportConnectorAt (NetworkMapView.2.cs:303): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void ReportConnectorAtAside(VISSIMLinkConnector a, System.Windows.Point b)
+        {
+            ReportConnectorAtMoved(a, b);
+        }
+
+        internal void ReportConnectorAtMoved(VISSIMLinkConnector a, System.Windows.Point b)
+        {
+            if (a == null || this.GetRouteNetwork() == null) { return; }
+            this.ShowLinkIdAsync(a.ID);
+            this.PublishMessage(this.GetRouteNetwork().mqh(a.ID, b).aedi());
+        }
+
+        // ShowLinkIdAsync (NetworkMapView.2.cs:309): AppState.xiw: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void ShowLinkIdAsyncAside(long a)
+        {
+            ShowLinkIdAsyncMoved(a);
+        }
+
+        internal void ShowLinkIdAsyncMoved(long a)
+        {
+            AppState.SetTick(a); AppState.SetCount(0); this.Dispatcher.BeginInvoke(new System.Action(() =>
+            {
+                AppState.xiw(a);
+                this.ApplyLinkSelection(new[] { a });
+            }), System.Windows.Threading.DispatcherPriority.ContextIdle);
+        }
+
+        // UpdateStatusInfo (NetworkMapView.2.cs:317): GeometryHelper2 stands nowhere
+        partial void UpdateStatusInfoAside()
+        {
+            UpdateStatusInfoMoved();
+        }
+
+        private void UpdateStatusInfoMoved()
+        {
+            var a = this.GetSelectedConnector(); if (a == null || !this.HasSelectedPoint()) { return; }
+            var b = this.routeState.ldy;
+            var x = GeometryHelper2.hlq(this.routeState);
+            var d = 0.0;
+            for (int i = 1; i < x.Count; i++) { d += (x[i] - x[i - 1]).Length; }
+            var j = (a is VISSIMConnector ? ResourceStrings.hpl(752266253) : ResourceStrings.hpl(752231461));
+            var n = this.routeState.leb;
+
+            if (n >= 0) { var y = a.GetPolyline().Count - x.Count; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037832), j, a.ID, b + 1, n + 1, y > 1 ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752116475), y) : string.Empty, this.FormatDistance(d), this.FormatDistance(a.Length)); }
+            else { var z = (this.routeState.lea - a.GetPolyline()[b]).Length; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037706), j, a.ID, b + 1, x.Count, this.FormatDistance(z), this.FormatDistance(d), this.FormatDistance(a.Length)); }
+        }
+
+        // FormatDistance (NetworkMapView.2.cs:330): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void FormatDistanceAside(double a, ref string result)
+        {
+            result = FormatDistanceMoved(a);
+        }
+
+        private string FormatDistanceMoved(double a)
+        {
+            return this.GetRouteNetwork()?.mqh(a) ?? (a.ToString(ResourceStrings.hpl(752311845), System.Globalization.CultureInfo.CurrentCulture) + ResourceStrings.hpl(752128433));
+        }
+
+        // ActivateInputAt (NetworkMapView.2.cs:524): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void ActivateInputAtAside(System.Windows.Point a)
+        {
+            ActivateInputAtMoved(a);
+        }
+
+        private void ActivateInputAtMoved(System.Windows.Point a)
+        {
+            var b = this.focusedDecisionId;
+            var d = this.FindLinkConnector(a, false);
+            if (d.IsEmpty())
+            {
+                var x = this.GetRouteNetwork().mrb(new[] { b });
+                if (x.kqr()) { this.SetSelectedInputId(0L); }
+                this.PublishMessage(x.kqr() ? (x.aedi() + ResourceStrings.hpl(752337108)) : x.aedi());
+                return;
+            }
+            if (!(d.GetLink() is LinkGeometry)) { this.PublishMessage(ResourceStrings.hpl(752124032)); return; }
+            if (this.FindVehicleInputLink(b, out _)?.ID == d.GetLink().ID) { return; }
+            this.PublishMessage(this.GetRouteNetwork().mqi(b, d.GetLink().ID).aedi());
+        }
+
+        // DeleteSelectedInput (NetworkMapView.2.cs:566): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void DeleteSelectedInputAside()
+        {
+            DeleteSelectedInputMoved();
+        }
+
+        internal void DeleteSelectedInputMoved()
+        {
+            if (this.focusedDecisionId == 0L || this.GetRouteNetwork() == null) { return; }
+            var a = this.GetRouteNetwork().mrb(new[] { this.focusedDecisionId });
+            if (a.kqr()) { this.SetSelectedInputId(0L); }
+            this.PublishMessage(a.kqr() ? (a.aedi() + ResourceStrings.hpl(752337108)) : a.aedi());
+        }
+
+        // HandleViewDoubleClick (NetworkMapView.2.cs:577): NetworkEditor.mqj: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void HandleViewDoubleClickAside(System.Windows.Point a)
+        {
+            HandleViewDoubleClickMoved(a);
+        }
+
+        internal void HandleViewDoubleClickMoved(System.Windows.Point a)
+        {
+            var x = this.FindLinkConnector(a, true);
+            if (this.GetRouteNetwork() == null || x.IsEmpty()) { this.PublishMessage(ResourceStrings.hpl(752036888)); return; }
+            this.StartViewMode();
+            var b = this.FindFirstInputForLink(x.GetLink().ID);
+            if (b != 0L)
+            {
+                this.SetSelectedInputId(b);
+                this.PublishMessage(string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752036946), x.GetLink().ID, b));
+                return;
+            }
+            var d = this.GetRouteNetwork().mqj(x.GetLink().ID);
+            if (d.kqr()) { this.SetSelectedInputId((long)d.aedj()); }
+            this.PublishMessage(d.aedi());
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+         partial class RsaScope
+        {
+        // ToRoutePoint (NetworkMapView.3.xaml.cs:141): Argument 2: cannot convert from NetworkEditor.TravelTimeSample to NetworkEditor.TimeIntervalData
+        partial void ToRoutePointAside(NetworkEditor.TravelTimeSample record, ref ActionResult result)
+        {
+            result = ToRoutePointMoved(record);
+        }
+
+			internal ActionResult ToRoutePointMoved(NetworkEditor.TravelTimeSample record)
+			{
+				return Context.Engine.Apply(AreaId, record);
+			}
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+         partial class RouteComputation
+        {
+        // Run (NetworkMapView.3.xaml.cs:212): No overload for method Apply takes 3 arguments
+        partial void RunAside()
+        {
+            RunMoved();
+        }
+
+			internal void RunMoved()
+			{
+				NetworkEditor.RoadSegmentData route;
+				try
+				{
+					route = Owner.GetRouteSolver()(Request, OnProgress ?? (OnProgress = Run));
+				}
+				finally
+				{
+					Owner.routeState.ActiveRequest = null;
+					Owner.RefreshOverlay();
+				}
+				if (route == null)
+				{
+					Owner.PublishMessage(ResourceStrings.GetString(752016431));
+				}
+				else
+				{
+					Owner.ApplyActionResult(Model.Apply(Points, Key, route));
+				}
+			}
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+         partial class DescriptorContext
+        {
+        // BuildSignalHeadConnector (NetworkMapView.3.xaml.cs:529): NetworkEditor.CreateSignalHead stands nowhere; No overload for Apply matches delegate Func<NetworkEditor.SignalHeadSettings, ValidationResult>
+        partial void BuildSignalHeadConnectorAside(VISSIMLinkConnector connector, int lane, double position, double length, ref ConnectorBundle result)
+        {
+            result = BuildSignalHeadConnectorMoved(connector, lane, position, length);
+        }
+
+			internal ConnectorBundle BuildSignalHeadConnectorMoved(VISSIMLinkConnector connector, int lane, double position, double length)
+			{
+				double arg = position;
+				double arg2 = 0.0;
+				NetworkEditor.SignalHeadSettings record = this.Engine.CreateSignalHead(connector.ID, lane, position);
+				Func<NetworkEditor.SignalHeadSettings, ActionResult> arg3 = this.Engine.Apply;
+				Func<NetworkEditor.SignalHeadSettings, object, NetworkEditor.SignalHeadSettings> arg4 = (Owner.GetSignalHeadMapper() != null) ? (this.SignalHeadFilter ?? (this.SignalHeadFilter = ApplySignalHeadFilter)) : null;
+				return NetworkMapView.CreateConnectorBundle(arg, arg2, record, arg3, arg4);
+			}
+
+        // CreateSignalHeadLoader (NetworkMapView.3.xaml.cs:544): SignalHeadClosure stands nowhere; NetworkEditor.FindSignalHead stands nowhere
+        partial void CreateSignalHeadLoaderAside(long id, ref Func<Tuple<ActionResult, long>> result)
+        {
+            result = CreateSignalHeadLoaderMoved(id);
+        }
+
+			internal Func<Tuple<ActionResult, long>> CreateSignalHeadLoaderMoved(long id)
+			{
+				SignalHeadClosure closure = new SignalHeadClosure();
+				closure.Context = this;
+				closure.Key = id;
+				closure.SignalHead = this.Engine.FindSignalHead(closure.Key);
+				Func<Tuple<ActionResult, long>> result;
+				if (Owner.GetSignalHeadMapper() != null && closure.SignalHead != null)
+				{
+					result = NetworkMapView.CreateProjection(this.Engine.ToRecord(closure.SignalHead), closure.Apply, closure.Resolve, DelegateCache.SignalHeadKey ?? (DelegateCache.SignalHeadKey = DelegateCache.Instance.Map));
+				}
+				else
+				{
+					result = null;
+				}
+				return result;
+			}
+
+        // BuildSpeedDecisionConnector (NetworkMapView.3.xaml.cs:572): NetworkEditor.CreateSpeedDecision stands nowhere; NetworkEditor.ApplySpeedDecision stands nowhere
+        partial void BuildSpeedDecisionConnectorAside(VISSIMLinkConnector connector, int lane, double position, double length, ref ConnectorBundle result)
+        {
+            result = BuildSpeedDecisionConnectorMoved(connector, lane, position, length);
+        }
+
+			internal ConnectorBundle BuildSpeedDecisionConnectorMoved(VISSIMLinkConnector connector, int lane, double position, double length)
+			{
+				double arg = position;
+				double arg2 = 0.0;
+				NetworkEditor.ConnectorData record = this.Engine.CreateSpeedDecision(connector.ID, lane, position);
+				Func<NetworkEditor.ConnectorData, ActionResult> arg3 = this.Engine.ApplySpeedDecision;
+				Func<NetworkEditor.ConnectorData, object, NetworkEditor.ConnectorData> arg4 = (Owner.GetDesiredSpeedMapper() != null) ? (this.SpeedDecisionFilter ?? (this.SpeedDecisionFilter = ApplySpeedDecisionFilter)) : null;
+				return NetworkMapView.CreateConnectorBundle(arg, arg2, record, arg3, arg4);
+			}
+
+        // CreateSpeedDecisionLoader (NetworkMapView.3.xaml.cs:587): DetectorContext stands nowhere
+        partial void CreateSpeedDecisionLoaderAside(long id, ref Func<Tuple<ActionResult, long>> result)
+        {
+            result = CreateSpeedDecisionLoaderMoved(id);
+        }
+
+			internal Func<Tuple<ActionResult, long>> CreateSpeedDecisionLoaderMoved(long id)
+			{
+				DetectorContext context = new DetectorContext();
+				context.Context = this;
+				context.Key = id;
+				if (Owner.GetDesiredSpeedMapper() != null && this.Network.DesiredSpeedDecisions.TryGetValue(context.Key, out context.Connector))
+				{
+					return NetworkMapView.CreateProjection(this.Engine.ToRecord(context.Connector), context.Transform, context.Resolve, DelegateCache.SpeedDecisionKey ?? (DelegateCache.SpeedDecisionKey = DelegateCache.Instance.Map));
+				}
+				return null;
+			}
+
+        // BuildReducedSpeedAreaConnector (NetworkMapView.3.xaml.cs:609): No overload for Apply matches delegate Func<NetworkEditor.TravelTimeSample, ValidationResult>
+        partial void BuildReducedSpeedAreaConnectorAside(VISSIMLinkConnector connector, int lane, double position, double length, ref ConnectorBundle result)
+        {
+            result = BuildReducedSpeedAreaConnectorMoved(connector, lane, position, length);
+        }
+
+			internal ConnectorBundle BuildReducedSpeedAreaConnectorMoved(VISSIMLinkConnector connector, int lane, double position, double length)
+			{
+				NetworkEditor.TravelTimeSample record = this.Engine.CreateReducedSpeedArea(connector.ID, lane, position, length);
+				double arg = record.position;
+				double arg2 = record.length;
+				NetworkEditor.TravelTimeSample arg3 = record;
+				Func<NetworkEditor.TravelTimeSample, ActionResult> arg4 = this.Engine.Apply;
+				Func<NetworkEditor.TravelTimeSample, object, NetworkEditor.TravelTimeSample> arg5 = (Owner.GetRsaMapper() != null) ? (this.ReducedSpeedAreaFilter ?? (this.ReducedSpeedAreaFilter = ApplyReducedSpeedAreaFilter)) : null;
+				return NetworkMapView.CreateConnectorBundle(arg, arg2, arg3, arg4, arg5);
+			}
+
+        // CreateReducedSpeedAreaLoader (NetworkMapView.3.xaml.cs:625): No overload for Map matches delegate Func<NetworkEditor.TravelTimeSample, long>; Argument 1: cannot convert from LaneSegment to VHelper.VISSIMStopSign
+        partial void CreateReducedSpeedAreaLoaderAside(long id, ref Func<Tuple<ActionResult, long>> result)
+        {
+            result = CreateReducedSpeedAreaLoaderMoved(id);
+        }
+
+			internal Func<Tuple<ActionResult, long>> CreateReducedSpeedAreaLoaderMoved(long id)
+			{
+				RsaScope scope = new RsaScope();
+				scope.Context = this;
+				scope.AreaId = id;
+				if (Owner.GetRsaMapper() != null && this.Network.RSAs.TryGetValue(scope.AreaId, out scope.Area))
+				{
+					return NetworkMapView.CreateProjection(this.Engine.ToRecord(scope.Area), scope.TransformArea, scope.ToRoutePoint, DelegateCache.ReducedSpeedAreaKey ?? (DelegateCache.ReducedSpeedAreaKey = DelegateCache.Instance.Map));
+				}
+				return null;
+			}
+
+        // BuildVehicleAttributeConnector (NetworkMapView.3.xaml.cs:647): NetworkEditor.CreateVehicleAttribute stands nowhere; No overload for Apply matches delegate Func<NetworkEditor.VehicleAttributeData, ValidationResult>
+        partial void BuildVehicleAttributeConnectorAside(VISSIMLinkConnector connector, int lane, double position, double length, ref ConnectorBundle result)
+        {
+            result = BuildVehicleAttributeConnectorMoved(connector, lane, position, length);
+        }
+
+			internal ConnectorBundle BuildVehicleAttributeConnectorMoved(VISSIMLinkConnector connector, int lane, double position, double length)
+			{
+				double arg = position;
+				double arg2 = 0.0;
+				NetworkEditor.VehicleAttributeData record = this.Engine.CreateVehicleAttribute(connector.ID, lane, position);
+				Func<NetworkEditor.VehicleAttributeData, ActionResult> arg3 = this.Engine.Apply;
+				Func<NetworkEditor.VehicleAttributeData, object, NetworkEditor.VehicleAttributeData> arg4 = (Owner.GetVehicleAttributeMapper() != null) ? (this.VehicleAttributeFilter ?? (this.VehicleAttributeFilter = ApplyVehicleAttributeFilter)) : null;
+				return NetworkMapView.CreateConnectorBundle(arg, arg2, record, arg3, arg4);
+			}
+
+        // CreateVehicleAttributeLoader (NetworkMapView.3.xaml.cs:662): Argument 1: cannot convert from VHelper.VISSIMVehicleAttributeDecision to VHelper.VISSIMStopSign
+        partial void CreateVehicleAttributeLoaderAside(long id, ref Func<Tuple<ActionResult, long>> result)
+        {
+            result = CreateVehicleAttributeLoaderMoved(id);
+        }
+
+			internal Func<Tuple<ActionResult, long>> CreateVehicleAttributeLoaderMoved(long id)
+			{
+				VehicleAttributeBinder binder = new VehicleAttributeBinder();
+				binder.Context = this;
+				binder.LinkId = id;
+				if (Owner.GetVehicleAttributeMapper() != null && this.Network.VehicleAttributeDecisions.TryGetValue(binder.LinkId, out binder.Decision))
+				{
+					return NetworkMapView.CreateProjection(this.Engine.ToRecord(binder.Decision), binder.MapRecord, binder.Commit, DelegateCache.VehicleAttributeKey ?? (DelegateCache.VehicleAttributeKey = DelegateCache.Instance.Map));
+				}
+				return null;
+			}
+
+        // BuildPavementConnector (NetworkMapView.3.xaml.cs:684): NetworkEditor.CreatePavementMarking stands nowhere; NetworkEditor.SignalHeadData.Length stands nowhere; No overload for Apply matches delegate Func<NetworkEditor.SignalHeadData, ValidationResult>
+        partial void BuildPavementConnectorAside(VISSIMLinkConnector connector, int lane, double position, double length, ref ConnectorBundle result)
+        {
+            result = BuildPavementConnectorMoved(connector, lane, position, length);
+        }
+
+			internal ConnectorBundle BuildPavementConnectorMoved(VISSIMLinkConnector connector, int lane, double position, double length)
+			{
+				NetworkEditor.SignalHeadData record = this.Engine.CreatePavementMarking(connector.ID, lane, position);
+				double arg = record.position;
+				double arg2 = record.Length;
+				NetworkEditor.SignalHeadData arg3 = record;
+				Func<NetworkEditor.SignalHeadData, ActionResult> arg4 = this.Engine.Apply;
+				Func<NetworkEditor.SignalHeadData, object, NetworkEditor.SignalHeadData> arg5 = (Owner.GetPavementMarkingMapper() != null) ? (this.PavementFilter ?? (this.PavementFilter = ApplyPavementFilter)) : null;
+				return NetworkMapView.CreateConnectorBundle(arg, arg2, arg3, arg4, arg5);
+			}
+
+        // CreatePavementLoader (NetworkMapView.3.xaml.cs:700): Argument 1: cannot convert from LaneInfo to VHelper.VISSIMStopSign
+        partial void CreatePavementLoaderAside(long id, ref Func<Tuple<ActionResult, long>> result)
+        {
+            result = CreatePavementLoaderMoved(id);
+        }
+
+			internal Func<Tuple<ActionResult, long>> CreatePavementLoaderMoved(long id)
+			{
+				ControlBinder binder = new ControlBinder();
+				binder.Context = this;
+				binder.Id = id;
+				if (Owner.GetPavementMarkingMapper() != null && !(binder.Id > 2147483647L) && this.Network.PavementMarkings.TryGetValue((int)binder.Id, out binder.Control))
+				{
+					return NetworkMapView.CreateProjection(this.Engine.ToRecord(binder.Control), binder.MapRecord, binder.Commit, DelegateCache.PavementKey ?? (DelegateCache.PavementKey = DelegateCache.Instance.Map));
+				}
+				return null;
+			}
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+        // RebuildEditResult (NetworkMapView.5.cs:16): NetworkEditor.TravelRouteData.ColorText stands nowhere; VehicleRoute.GetColorText stands nowhere; No overload for method FindRoute takes 4 arguments
+        partial void RebuildEditResultAside()
+        {
+            RebuildEditResultMoved();
+        }
+
+        private void RebuildEditResultMoved()
+        {
+            routeState.StartPosition = default(LanePosition);
+            routeState.EndPosition = default(LanePosition);
+            routeState.LinkIds = null;
+            routeState.StopTuples = null;
+            if (GetRouteNetwork() == null || CurrentNetwork() == null) return;
+            long link, end_link;
+            string offsetPropName = null;
+            double end_dist;
+            if (IsBusAnchorSet())
+            {
+                link = busAnchorStart.GetConnector().ID;
+                end_link = busAnchorEnd.IsEmpty() ? link : busAnchorEnd.GetConnector().ID;
+                end_dist = busAnchorEnd.IsEmpty() ? 0 : busAnchorEnd.Distance;
+            }
+            else if (pendingBusRoute != null)
+            {
+                link = pendingBusRoute.startLinkId;
+                end_link = pendingBusRoute.endLinkId;
+                end_dist = pendingBusRoute.endDistance;
+                offsetPropName = pendingBusRoute.ColorText;
+            }
+            else if (GetSelectedBusLine() != null)
+            {
+                var traj = GetSelectedBusLine();
+                link = traj.StartLinkID; end_link = traj.EndLinkID;
+                end_dist = traj.EndDistance;
+                offsetPropName = traj.GetColorText();
+                if (isDraggingBusAnchor && !dragBusAnchor.IsEmpty())
+                {
+                    if (dragAtStartBusAnchor)
+                        link = dragBusAnchor.GetConnector().ID;
+                    else
+                    {
+                        end_link = dragBusAnchor.GetConnector().ID;
+                        end_dist = dragBusAnchor.Distance;
+                    }
+                }
+            }
+            else
+                return;
+
+            var sc = CurrentNetwork().GetRoad(link);
+            var ec = CurrentNetwork().GetRoad(end_link);
+            if (sc == null || ec == null) return;
+
+            routeState.StartPosition = new LanePosition(sc, 0, 0);
+            routeState.EndPosition = new LanePosition(ec, end_dist, 0);
+            routeState.RouteBrush = CreateColorBrush(offsetPropName);
+
+            string msg;
+            var points = routeState.LinkIds = GetRouteNetwork().FindRoute(link, end_link, end_dist, out msg);
+            routeState.HasRoute = points != null;
+            if(points != null)
+            {
+                routeState.StopTuples =  GetRouteNetwork().GetLanePositions(points, end_dist).Select(CreateLinkTuple).Where(x => x != null).ToList();
+            }
+            if (IsBusAnchorSet())
+                busStatusText = points == null ? ResourceStrings.GetString(752041422) : string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752041346), FormatStopCount(routeState.StopTuples?.Count ?? 0));
+        }
+
+        // ShowEditedRoads (NetworkMapView.5.cs:206): VISSIMNetwork.GetNewRoadIDs stands nowhere; VISSIMNetwork.StructureEditedRoadIDs stands nowhere; VISSIMNetwork.GeometryEditedRoadIDs stands nowhere; NetworkEditor.UpdateConflictAreas stands nowhere
+        partial void ShowEditedRoadsAside()
+        {
+            ShowEditedRoadsMoved();
+        }
+
+        private void ShowEditedRoadsMoved()
+        {
+            var vissim = GetRouteNetwork();
+            if (vissim == null || CurrentNetwork() == null) return;
+
+            var gi = CurrentNetwork().StructureEditedRoadIDs.Concat(CurrentNetwork().GeometryEditedRoadIDs).Distinct().Concat(CurrentNetwork().GetNewRoadIDs()).Where(HasLinkConnector);
+            var errs = vissim.UpdateConflictAreas(gi.ToList());
+            if (errs != null)
+                PublishMessage(errs.IsSuccess() ? (errs.GetMessage() + ResourceStrings.GetString(752337108)) : errs.GetMessage());
+        }
+
+        // GetConflictAreaInfo (NetworkMapView.5.cs:222): RoadGeometry.ComputeConflictSegments stands nowhere
+        partial void GetConflictAreaInfoAside(aky area, ref ConflictAreaInfo result)
+        {
+            result = GetConflictAreaInfoMoved(area);
+        }
+
+        private ConflictAreaInfo GetConflictAreaInfoMoved(aky area)
+        {
+            if (conflictAreaCache == null) conflictAreaCache = new System.Collections.Generic.Dictionary<long, ConflictAreaInfo>();
+            ConflictAreaInfo val;
+            if (conflictAreaCache.TryGetValue(area.ID, out val))
+                return val;
+            val = new ConflictAreaInfo();
+            val.FirstConnector = CurrentNetwork().GetRoad(area.Link1);
+            val.SecondConnector = CurrentNetwork().GetRoad(area.Link2);
+            if (val.FirstConnector != null && val.SecondConnector != null
+                && val.FirstConnector.GetPolyline()?.Count >= 2
+                && val.SecondConnector.GetPolyline()?.Count >= 2)
+            {
+                var segments = GeometryHelper.ComputeConflictSegments(val.FirstConnector, val.SecondConnector);
+                for (int i = 0; i < segments.Item1.Count && i < val.FirstConnector.NumofLanes; i++)
+                    if (segments.Item2[i] > segments.Item1[i])
+                        val.FirstSegments.Add(System.Tuple.Create(i + 1, segments.Item1[i], segments.Item2[i]));
+                for (int i = 0; i < segments.Item3.Count && i < val.SecondConnector.NumofLanes; i++)
+                    if (segments.Item4[i] > segments.Item3[i])
+                        val.SecondSegments.Add(System.Tuple.Create(i + 1, segments.Item3[i], segments.Item4[i]));
+                foreach (var s in val.FirstSegments) { val.Bounds.Union(LanePosition.GetPoint(val.FirstConnector, s.Item2)); val.Bounds.Union(LanePosition.GetPoint(val.FirstConnector, s.Item3)); }
+                foreach (var s in val.SecondSegments) { val.Bounds.Union(LanePosition.GetPoint(val.SecondConnector, s.Item2)); val.Bounds.Union(LanePosition.GetPoint(val.SecondConnector, s.Item3)); }
+                if (!val.Bounds.IsEmpty) val.Bounds.Inflate(System.Math.Max(val.FirstConnector.GetTotalLaneWidth(), val.SecondConnector.GetTotalLaneWidth()), System.Math.Max(val.FirstConnector.GetTotalLaneWidth(), val.SecondConnector.GetTotalLaneWidth()));
+            }
+            conflictAreaCache[area.ID] = val;
+            return val;
+        }
+
+        // HandleConflictClick (NetworkMapView.5.cs:275): NetworkEditor.EditConflictArea stands nowhere
+        partial void HandleConflictClickAside(System.Windows.Input.MouseButtonEventArgs e)
+        {
+            HandleConflictClickMoved(e);
+        }
+
+        private void HandleConflictClickMoved(System.Windows.Input.MouseButtonEventArgs e)
+        {
+            var caID = FindConflictAreaAt(e.GetPosition(OverlayLayer));
+            if (caID == 0)
+                PublishMessage(ResourceStrings.GetString(752026530));
+            else
+            {
+                SetSelectedConflictId(caID);
+                var errs = GetRouteNetwork().EditConflictArea(caID);
+                PublishMessage(errs.IsSuccess() ? (errs.GetMessage() + ResourceStrings.GetString(752337108)) : errs.GetMessage());
+                this.UpdateConflictHover(e.GetPosition(OverlayLayer));
+            }
+        }
+
+        // HandleConflictKeyDown (NetworkMapView.5.cs:344): NetworkEditor.RemoveMode stands nowhere; NetworkEditor.RemoveConflictAreas stands nowhere
+        partial void HandleConflictKeyDownAside(System.Windows.Input.KeyEventArgs e, ref bool result)
+        {
+            result = HandleConflictKeyDownMoved(e);
+        }
+
+        private bool HandleConflictKeyDownMoved(System.Windows.Input.KeyEventArgs e)
+        {
+            if (!this.IsEditing3() || GetRouteNetwork() == null || this.InputBox.IsKeyboardFocusWithin || Keyboard.Modifiers != ModifierKeys.None) 
+                return false;
+
+            switch (e.Key)
+            {
+                case System.Windows.Input.Key.Escape:
+                    if (this.focusedConflictAreaId != 0L) this.SetSelectedConflictId(0);
+                    else this.StopEditing2();
+                    break;
+
+                case System.Windows.Input.Key.Delete:
+                    if (this.focusedConflictAreaId == 0L) return false;
+                    var errs = GetRouteNetwork().RemoveConflictAreas(new[] { focusedConflictAreaId }, SimulationService.RemoveMode.None);
+                    PublishMessage(errs.IsSuccess() ? (errs.GetMessage() + ResourceStrings.GetString(752025748)) : errs.GetMessage() == ResourceStrings.GetString(752343727) ? (ResourceStrings.GetString(752026483) + focusedConflictAreaId.ToString() + ResourceStrings.GetString(752026472)) : errs.GetMessage());
+                    break;
+                default:
+                    return false;
+            }
+            e.Handled = true;
+            return true;
+        }
+
+        // BuildHighlightData (NetworkMapView.5.cs:368): NetworkEditor.GetAngle stands nowhere
+        partial void BuildHighlightDataAside()
+        {
+            BuildHighlightDataMoved();
+        }
+
+        private void BuildHighlightDataMoved()
+        {
+            routeState.ConflictLines = null;
+            if (focusedConflictAreaId == 0 || CurrentNetwork() == null || !CurrentNetwork().ConflictAreas.TryGetValue(focusedConflictAreaId, out var area)) return;
+
+            var geo = this.GetConflictAreaInfo(area);
+            System.Collections.Generic.List<System.Tuple<LanePosition, int, double>> locs = new System.Collections.Generic.List<Tuple<LanePosition, int, double>>();
+            if (geo.FirstConnector != null)
+                locs.AddRange(geo.FirstSegments.Select(s => Tuple.Create(new LanePosition(geo.FirstConnector, s.Item2, 0), s.Item1, SimulationService.GetAngle(geo.FirstConnector, s.Item2))));
+            if (geo.SecondConnector != null)
+                locs.AddRange(geo.SecondSegments.Select(s => Tuple.Create(new LanePosition(geo.SecondConnector, s.Item2, 0), s.Item1, SimulationService.GetAngle(geo.SecondConnector, s.Item2))));
+            routeState.ConflictLines = locs.Count == 0 ? null : locs;
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+        // GetBehaviorValue (NetworkMapView.7.cs:493): BehaviorHelper stands nowhere
+        partial void GetBehaviorValueAside(object attribute, ref object result)
+        {
+            result = GetBehaviorValueMoved(attribute);
+        }
+
+        private object GetBehaviorValueMoved(object attribute) {
+            return BehaviorHelper.hau(CurrentNetwork(), attribute, loadedFile);
+        }
+
+        // BuildBehaviorVisual (NetworkMapView.7.cs:496): VISSIMNetwork.acdg: an obfuscated member of another version of the type, several members could be it and nothing tells which; xpo stands nowhere; OverlayHost.xcs: an obfuscated member of another version of the type, several members could be it and nothing tells which; BehaviorBuilder stands nowhere; LinkColor stands nowhere; VISSIMVisualBuilder.acsh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void BuildBehaviorVisualAside(double renderResolution, ref System.Windows.Media.DrawingVisual result)
+        {
+            result = BuildBehaviorVisualMoved(renderResolution);
+        }
+
+        private System.Windows.Media.DrawingVisual BuildBehaviorVisualMoved(double renderResolution) {
+            var network = CurrentNetwork();
+            if (network == null) {
+                return null;
+            }
+
+            if (!VHelper.Properties.Settings.Default.ShowBehaviorChanges || loadedFile == null) {
+                network.acdg(null);
+                xpo = null;
+                return null;
+            }
+
+            var currentLinkDelta = OverlayLayer.xcs();
+            if (!ReferenceEquals(currentLinkDelta, xpo) || network.acdg() == null) {
+                var computedDelta = BehaviorBuilder.hbo(network, loadedFile.BehaviorChangeBaseline);
+                network.acdg(computedDelta);
+                linkConnectors = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(network.LinkConnectorsDict.Values, computedDelta.adjv));
+                xpo = currentLinkDelta;
+            }
+
+            var applyToBase = network.acdg();
+            bool isCongestionMode = VHelper.Properties.Settings.Default.LinkColorMode == ResourceStrings.hpl(752227811) ||
+                                    VHelper.Properties.Settings.Default.LinkColorMode == ResourceStrings.hpl(752227798);
+            return VHelper.VISSIMVisualBuilder.acsh(linkConnectors, renderResolution, isCongestionMode ? new Func<VISSIMLinkConnector, LinkColor>(applyToBase.fsg) : null);
+        }
+
+        // BuildMainVisual (NetworkMapView.7.cs:529): Argument 2: cannot convert from DiagramType to ImportMode
+        partial void BuildMainVisualAside(VHelper.VISSIMNetwork network, ViewOptions options, VHelper.VHelperFile file, bool suppressSelectionPathHighlights, ref System.Windows.Media.DrawingVisual result)
+        {
+            result = BuildMainVisualMoved(network, options, file, suppressSelectionPathHighlights);
+        }
+
+        public System.Windows.Media.DrawingVisual BuildMainVisualMoved(VHelper.VISSIMNetwork network, ViewOptions options, VHelper.VHelperFile file, bool suppressSelectionPathHighlights) {
+            if (file == null) {
+                throw new System.InvalidOperationException(ResourceStrings.hpl(752052897));
+            }
+
+            if (Builder() == null) {
+                SetVisualBuilder(new VHelper.VISSIMVisualBuilder());
+            }
+
+            Builder().SuppressSelectionPathHighlights = suppressSelectionPathHighlights;
+            Builder().CreateMainVisual(network, options, file, null, null, null, null);
+            this.RebuildLegend(network);
+            return Builder().MainVisual;
+        }
+
+        // RebuildLegend (NetworkMapView.7.cs:544): VISSIMVisualBuilder.LinkLegendItem stands nowhere; AppState.fae: an obfuscated member of another version of the type, several members could be it and nothing tells which; Resources stands nowhere; VISSIMVisualBuilder.abyw: an obfuscated member of another version of the type, several members could be it and nothing tells which; RunRecord.ProblemClass stands nowhere; ResourceExtensions stands nowhere; tx stands nowhere; VISSIMVisualBuilder.acsh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void RebuildLegendAside(VHelper.VISSIMNetwork network)
+        {
+            RebuildLegendMoved(network);
+        }
+
+        internal void RebuildLegendMoved(VHelper.VISSIMNetwork network) {
+            List<VHelper.VISSIMVisualBuilder.LinkLegendItem> distinctClasses = AppState.fae && network != null
+                ? network.RunErrorMessages
+                    .Where(message => message != null)
+                    .Select(message => new VHelper.VISSIMVisualBuilder.LinkLegendItem(
+                        VHelper.VISSIMVisualBuilder.abyw.TryGetValue(message.ProblemClass, out var colorKey) ? colorKey : VHelper.Properties.Resources.Quill_Other,
+                        ResourceExtensions.ToResourceString(Enum.Parse(typeof(tx), message.ProblemClass, true))))
+                    .Where(item => item != null)
+                    .GroupBy(item => item.acui)
+                    .Select(group => group.First())
+                    .OrderBy(classes => classes.acui)
+                    .ToList()
+                : new List<VHelper.VISSIMVisualBuilder.LinkLegendItem>();
+            RouteInfoPanel.Children.Clear();
+            foreach (VHelper.VISSIMVisualBuilder.LinkLegendItem classes in distinctClasses) {
+                DrawingGroup glyph = new DrawingGroup();
+                using (var context = glyph.Open())
+                {
+                    Pen pen = new Pen(new System.Windows.Media.SolidColorBrush(classes.acum), .8);
+                    VHelper.VISSIMVisualBuilder.acsh(context, classes.acuk, new System.Windows.Point(8, 8), 5.5, new System.Windows.Media.SolidColorBrush(classes.acul), pen, true);
+                }
+                StackPanel row = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Margin = new Thickness(0, 1, 0, 1) };
+                row.Children.Add(new Image { Source = new DrawingImage(glyph), Width = 14, Height = 14, Margin = new Thickness(0, 0, 6, 0), VerticalAlignment = System.Windows.VerticalAlignment.Center });
+                row.Children.Add(new TextBlock { Text = classes.acun, Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(31, 31, 31)), VerticalAlignment = System.Windows.VerticalAlignment.Center });
+                RouteInfoPanel.Children.Add(row);
+            }
+            RouteInfoBorder.Visibility = distinctClasses.Count > 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+        }
+
+        // ShowSectionInfoAtDistance (NetworkMapView.Attributes.cs:17): GetKindLabel stands nowhere
+        partial void ShowSectionInfoAtDistanceAside(EditKind kind, LanePosition position, int lane, double distance)
+        {
+            ShowSectionInfoAtDistanceMoved(kind, position, lane, distance);
+        }
+
+        internal void ShowSectionInfoAtDistanceMoved(EditKind kind, LanePosition position, int lane, double distance) {
+            LinkSelectionContext context = new LinkSelectionContext();
+            context.Owner = this;
+            context.Item = kind;
+            if (GetRouteNetwork() == null || position.IsEmpty() || context.Item == EditKind.None) {
+                return;
+            }
+            if (!CurrentNetwork().IsNewXMLFormat) {
+                PublishMessage(char.ToUpperInvariant(GetKindLabel(context.Item)[0]).ToString() + GetKindLabel(context.Item).Substring(1) + ResourceStrings.Get(752037926));
+                return;
+            }
+            BeginEditKind(context.Item);
+            context.Closure = GetKindDescriptor(context.Item).Resolve(position.GetLink(), lane, position.Distance, distance);
+            if (context.Closure.FallbackFactory == null) {
+                ShowObjectInfo(context.Item, context.Closure.ShapeFactory());
+            } else {
+                routeState.HoverPosition = new LanePosition(position.GetLink(), context.Closure.OffsetX, 0d);
+                routeState.HoverLane = lane;
+                routeState.HoverLength = context.Closure.OffsetY;
+                RefreshOverlay();
+                Dispatcher.BeginInvoke(new Action(context.Run));
+            }
+        }
+
+        // ShowSelectionHeader (NetworkMapView.Attributes.cs:253): GetKindLabel stands nowhere
+        partial void ShowSelectionHeaderAside(ref bool result)
+        {
+            result = ShowSelectionHeaderMoved();
+        }
+
+        private bool ShowSelectionHeaderMoved() {
+            if (!HasEditKind()) {
+                return false;
+            }
+            infoBorder.Visibility = Visibility.Visible;
+            string kindName = GetKindName(GetEditKind());
+            ConnectionInfo? entry = activeLinkId != GetEditKind() || activeConnectionId == 0L ? null : FindConnectionInfo(GetEditKind(), activeConnectionId);
+            if (entry.HasValue) {
+                StatusTitle.Text = string.Format(CultureInfo.CurrentCulture, ResourceStrings.Get(752039574),
+                    char.ToUpperInvariant(kindName[0]),
+                    kindName.Substring(1),
+                    entry.Value.Id,
+                    entry.Value.Start,
+                    entry.Value.Lane >= 1 ? ResourceStrings.Get(752228610) + entry.Value.Lane.ToString(CultureInfo.CurrentCulture) : string.Empty);
+            } else {
+                StatusTitle.Text = char.ToUpperInvariant(GetKindLabel(GetEditKind())[0]).ToString() + GetKindLabel(GetEditKind()).Substring(1);
+            }
+            DetailText.Text = statusText ?? (entry.HasValue
+                ? ResourceStrings.Get(752039561)
+                : (RequiresLane(GetEditKind()) ? ResourceStrings.Get(752037899) + kindName + ResourceStrings.Get(752039460) : ResourceStrings.Get(752038031) + kindName + ResourceStrings.Get(752039460)) + ResourceStrings.Get(752039431));
+            return true;
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+         partial class DescriptorContext
+        {
+        // ParkingLotRoute (NetworkMapView.8.cs:33): NetworkEditor.aenw: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.aeon: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void ParkingLotRouteAside(VISSIMLinkConnector connector, int lane, double position, double offset, ref ConnectorBundle result)
+        {
+            result = ParkingLotRouteMoved(connector, lane, position, offset);
+        }
+
+            internal ConnectorBundle ParkingLotRouteMoved(VISSIMLinkConnector connector, int lane, double position, double offset)
+            {
+                SimulationService.ParkingLotData record = Engine.aenw(connector.ID, lane, position, offset);
+                double x = record.position;
+                double y = record.length;
+                SimulationService.ParkingLotData item = record;
+                Func<SimulationService.ParkingLotData, LayerData> commit = Engine.aeon;
+                Func<SimulationService.ParkingLotData, object, SimulationService.ParkingLotData> filter;
+                if (Owner.GetParkingLotMapper() != null)
+                {
+                    filter = ParkingLotFilter ?? (ParkingLotFilter = ApplyParkingLotFilter);
+                }
+                else
+                {
+                    filter = null;
+                }
+
+                {
+                    ConnectorBundle bundle = CreateConnectorBundle(x, y, item, commit, filter);
+                    return bundle;
+                }
+            }
+
+        // CreateParkingLotLoader (NetworkMapView.8.cs:61): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CreateParkingLotLoaderAside(long id, ref Func<System.Tuple<LayerData, long>> result)
+        {
+            result = CreateParkingLotLoaderMoved(id);
+        }
+
+            internal Func<System.Tuple<LayerData, long>> CreateParkingLotLoaderMoved(long id)
+            {
+                ParkingLotCaptureScope scope = new ParkingLotCaptureScope();
+                scope.Context = this;
+                scope.Id = id;
+                return ((Owner.GetParkingLotMapper() == null || !Network.ParkingLots.TryGetValue(scope.Id, out scope.ParkingLot)) ? null : CreateProjection(Engine.mqh(scope.ParkingLot), new Func<SimulationService.ParkingLotData, SimulationService.ParkingLotData>(scope.MapRecord), new Func<SimulationService.ParkingLotData, LayerData>(scope.Commit), DelegateCache.ParkingLotKey ?? (DelegateCache.ParkingLotKey = new Func<SimulationService.ParkingLotData, long>(DelegateCache.Instance.xzx))));
+            }
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+         partial class VehicleAttributeBinder
+        {
+        // Commit (NetworkMapView.8.cs:181): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CommitAside(NetworkEditor.VehicleAttributeData record, ref LayerData result)
+        {
+            result = CommitMoved(record);
+        }
+
+            internal LayerData CommitMoved(NetworkEditor.VehicleAttributeData record)
+            {
+                return Context.Engine.mqh(LinkId, record);
+            }
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+         partial class ControlBinder
+        {
+        // Commit (NetworkMapView.8.cs:302): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CommitAside(NetworkEditor.SignalHeadData record, ref LayerData result)
+        {
+            result = CommitMoved(record);
+        }
+
+            internal LayerData CommitMoved(NetworkEditor.SignalHeadData record)
+            {
+                return Context.Engine.mqh(Id, record);
+            }
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+         partial class EditNodeState
+        {
+        // UpdateSelection (NetworkMapView.8.cs:332): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.RouteOptions.nxm: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void UpdateSelectionAside()
+        {
+            UpdateSelectionMoved();
+        }
+
+            internal void UpdateSelectionMoved()
+            {
+                NetworkEditor.RouteOptions shape = Owner.GetNodeFactory().Invoke(Shape, Item);
+                LayerData result;
+                if (shape == null) return;
+                result = Service.mqh(Id, shape);
+                if (result.kqr())
+                {
+                    Owner.SetSelectedNodeId(shape.nxm);
+                    Owner.PublishMessage(result.aedi() + ResourceStrings.hpl(752337108));
+                }
+                else if (result.aedi() != ResourceStrings.hpl(752343727))
+                {
+                    Owner.PublishMessage(result.aedi());
+                }
+            }
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+         partial class ParkingLotCaptureScope
+        {
+        // Commit (NetworkMapView.8.cs:520): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CommitAside(SimulationService.ParkingLotData record, ref LayerData result)
+        {
+            result = CommitMoved(record);
+        }
+
+            internal LayerData CommitMoved(SimulationService.ParkingLotData record)
+            {
+                return Context.Engine.mqh(Id, record);
+            }
+        }
+    }
+
+    public sealed partial class NetworkMapView
+    {
+        // UpdateHoverInfo (NetworkMapView.xaml.cs:18): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void UpdateHoverInfoAside(Point point)
+        {
+            UpdateHoverInfoMoved(point);
+        }
+
+		private void UpdateHoverInfoMoved(Point point)
+		{
+			RoutingDecision decision;
+			LinkEnd route;
+			var network = GetRouteNetwork();
+			TryGetSelectedDecision(out decision, out route);
+			bool dragsDecision = dragItem is RoutingDecision;
+			LinkLocation location = FindLinkConnector(point, dragsDecision);
+			routeState.ldw = default;
+			routeState.ldr = location;
+			routeState.led = !location.IsEmpty();
+			routeState.lee = dragsDecision;
+			routeState.ldo = null;
+			routeState.lds = false;
+			routeState.ldt = false;
+			dragCandidates = null;
+			string text;
+			if (location.IsEmpty() && dragsDecision && decision != null && HasLinkAt(point))
+			{
+				routeState.ldr = default;
+				routeState.lds = true;
+				int routeCount = decision.Routes.Count;
+				text = "traffic stream" + decision.ID + ((routeCount == 0) ? "" : ((routeCount == 1) ? " with 1 route" : (" with " + routeCount + " routes"))) + " ";
+			}
+			else if (location.IsEmpty() && dragItem is VHelper.VISSIMRouteEndMarker && decision != null && route != null)
+			{
+				routeState.ldr = default;
+				routeState.ldt = true;
+				text = $"route {decision.ID} to {route.ID} ";
+			}
+			else if (location.IsEmpty())
+			{
+				text = (dragsDecision ? "traffic stream" : ((dragItem is VHelper.VISSIMRouteEndMarker) ? "route to decision" : "route"));
+			}
+			else if (dragsDecision)
+			{
+				text = "traffic stream " + decision?.ID + " to " + DescribeNearestLink(location) + " ";
+			}
+			else if (decision != null && route != null && dragItem is VHelper.VISSIMRouteEndMarker)
+			{
+				ConnectorSelection selection = cachedRouteSearch ?? ClassifyConnectors(decision, route, double.PositiveInfinity);
+				PathResult path = network.mqh(decision.ID, route.ID, selection.First, null, selection.Candidates, location.GetLink().ID, location.Distance, out double viaDistance);
+				routeState.led = path.GetIsValid();
+				if (path.GetIsValid())
+				{
+					SetPathState(path.Path, location, viaDistance);
+				}
+				text = (path.GetIsValid() ? ($"route from {decision.ID} to {route.ID} via {DescribeNearestLink(new LinkLocation(location.GetLink(), viaDistance, 0.0))} ({network.mqi(network.mqh(decision.ID, path.Path, location.GetLink().ID, viaDistance))}) ") : "route (no path found) ");
+			}
+			else if (decision != null && route != null)
+			{
+				routeState.ldr = default;
+				routeState.ldw = location;
+				ConnectorSelection selection = cachedRouteSearch ?? ClassifyConnectors(decision, route, 0.0);
+				PathResult path = FindBestInsertion(decision, route, selection, new ConnectorItem(location.GetLink().ID, location.Distance), out List<ConnectorItem> candidates, out double endDistance);
+				VISSIMLinkConnector endLink = CurrentNetwork().GetRoad(route.EndLinkID);
+				routeState.led = (path != null && path.GetIsValid() && endLink != null);
+				bool found = routeState.led;
+				if (found)
+				{
+					dragCandidates = candidates;
+					SetPathState(path.Path, new LinkLocation(endLink, endDistance, 0.0), endDistance);
+					text = $"route from {decision.ID} to {route.ID} via {DescribeRouteState(selection)} and merging at {DescribeConnectorId(location.GetLink(), 0L)} ({network.mqi(network.mqh(decision.ID, path.Path, route.EndLinkID, endDistance))}) ";
+				}
+				else
+				{
+					text = ("route from " + decision.ID + " to " + route.ID + " to " + DescribeConnectorId(location.GetLink(), 0L) + " (no path found) ");
+				}
+			}
+			else
+			{
+				text = null;
+			}
+			SetStatusText(text);
+			MapView.Cursor = ((routeState.led || routeState.lds || routeState.ldt) ? Cursors.Hand : GetDefaultCursor());
+			RefreshOverlay();
+		}
+
+        // TryCommitRoute (NetworkMapView.xaml.cs:103): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void TryCommitRouteAside(object target, Point point, List<ConnectorItem> candidates, ConnectorSelection selection)
+        {
+            TryCommitRouteMoved(target, point, candidates, selection);
+        }
+
+		private void TryCommitRouteMoved(object target, Point point, List<ConnectorItem> candidates, ConnectorSelection selection)
+		{
+			var network = GetRouteNetwork();
+			if (network == null)
+			{
+				return;
+			}
+			if (target is RoutingDecision decision)
+			{
+				LinkLocation location = FindLinkConnector(point, true);
+				if (location.IsEmpty() && HasLinkAt(point))
+				{
+					SelectRoute(decision.ID, 0L);
+					DeleteSelectedDecision();
+				}
+				else if (location.IsEmpty())
+				{
+					PublishMessage("traffic stream " + decision.ID + " (no link found)");
+				}
+				else
+				{
+					PublishMessage(network.mqh(decision.ID, location.GetLink().ID, location.Distance).aedi());
+				}
+			}
+			else if (target is VHelper.VISSIMRouteEndMarker marker)
+			{
+				LinkLocation location = FindLinkConnector(point, false);
+				if (location.IsEmpty())
+				{
+					SelectRoute(marker.RouteDecisionID, marker.RouteID);
+					DeleteSelectedDecision();
+				}
+				else
+				{
+					if (selection == null && TryGetSelectedDecision(out RoutingDecision selectedDecision, out LinkEnd selectedRoute) && selectedRoute != null)
+					{
+						selection = ClassifyConnectors(selectedDecision, selectedRoute, double.PositiveInfinity);
+					}
+					List<ConnectorItem> routeCandidates = selection?.Candidates ?? GetCachedPaths(marker.RouteDecisionID, marker.RouteID);
+					var result = network.mqh(marker.RouteDecisionID, marker.RouteID, selection?.First, null, routeCandidates, location.GetLink().ID, location.Distance, $"route from {marker.RouteDecisionID} to {marker.RouteID} (drag to route)");
+					PublishMessage(result.aedi());
+				}
+			}
+			else if (target is ConnectorTarget)
+			{
+				if (!TryGetSelectedDecision(out RoutingDecision selectedDecision, out LinkEnd selectedRoute) || selectedRoute == null)
+				{
+					return;
+				}
+				if (candidates == null)
+				{
+					PublishMessage("route to traffic stream (drag to route)");
+				}
+				else
+				{
+					long decisionId = selectedDecision.ID;
+					long routeId = selectedRoute.ID;
+					selection = selection ?? ClassifyConnectors(selectedDecision, selectedRoute, 0.0);
+					var result = network.mqh(decisionId, routeId, selection.First, selection.Second, candidates, selectedRoute.EndLinkID, selectedRoute.EndDistance, null);
+					if (result.kqr())
+					{
+						cachedPaths[Tuple.Create(decisionId, routeId)] = selection.Combine(candidates);
+					}
+					PublishMessage(result.aedi());
+				}
+			}
+		}
+
+        // HandleMouseMove (NetworkMapView.xaml.cs:171): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void HandleMouseMoveAside(Point point)
+        {
+            HandleMouseMoveMoved(point);
+        }
+
+		private void HandleMouseMoveMoved(Point point)
+		{
+			var network = GetRouteNetwork();
+			if (network == null)
+			{
+				return;
+			}
+			TryGetSelectedDecision(out RoutingDecision decision, out LinkEnd route);
+			bool inactive = !IsRouteModeActive();
+			if (inactive)
+			{
+				bool hasState = !routeState.ldw.IsEmpty() || pendingNote != null || !routeState.ldr.IsEmpty();
+				if (hasState)
+				{
+					routeState.ldw = default;
+					routeState.ldr = default;
+					routeState.ldo = null;
+					pendingNote = null;
+					RefreshOverlay();
+				}
+				MapView.Cursor = null;
+				return;
+			}
+			object marker = FindRouteMarkerAt(point);
+			LinkLocation snap = (marker != null) ? default(LinkLocation) : FindRouteSnapAt(point);
+			bool overMarker = marker != null || !snap.IsEmpty();
+			if (overMarker)
+			{
+				MapView.Cursor = Cursors.Hand;
+				lastInfoKey = null;
+				routeState.ldr = default;
+				routeState.ldo = null;
+				routeState.ldw = snap;
+				string routeText;
+				if (HasConnectorAt(point))
+				{
+					routeText = "mark traffic stream location to node";
+				}
+				else
+				{
+					ConnectorSelection selection = null;
+					if (decision != null && route != null && TryGetRouteDistance(decision, route, new ConnectorItem(snap.GetLink().ID, snap.Distance), out double distance))
+					{
+						selection = ClassifyConnectors(decision, route, distance);
+					}
+					routeText = "route to " + DescribeRouteState(selection) + " (drag to route)";
+				}
+				SetStatusText((!snap.IsEmpty()) ? routeText : ((marker is RoutingDecision) ? "mark stream location to node" : "mark stream location to decision"));
+				RefreshOverlay();
+			}
+			else
+			{
+				MapView.Cursor = (IsRouteModeActive() ? Cursors.Cross : null);
+				bool hadSnap = !routeState.ldw.IsEmpty();
+				routeState.ldw = default;
+				bool stillInactive = !IsRouteModeActive();
+				if (stillInactive)
+				{
+					bool needsRefresh = hadSnap || pendingNote != null;
+					if (needsRefresh)
+					{
+						pendingNote = null;
+						RefreshOverlay();
+					}
+					return;
+				}
+				LinkLocation location = FindLinkConnector(point, decision == null);
+				string key = (location.IsEmpty() ? string.Empty : (location.GetLink().ID + "|" + Math.Round(location.Distance).ToString(CultureInfo.InvariantCulture) + "|" + selectedDecisionId + "|" + selectedRouteId));
+				bool unchanged = key == lastInfoKey && !hadSnap;
+				if (unchanged)
+				{
+					routeState.ldr = location;
+					RefreshCursor();
+					UpdateInfoPanel4();
+				}
+				else
+				{
+					lastInfoKey = key;
+					routeState.ldr = location;
+					routeState.led = !location.IsEmpty();
+					routeState.lee = (decision == null);
+					routeState.ldo = null;
+					string text = null;
+					if (!location.IsEmpty() && decision == null)
+					{
+						text = DescribeNearestLink(location) + " (right-click for options)";
+					}
+					else if (!location.IsEmpty())
+					{
+						PathResult path = network.mqh(decision.ID, location.GetLink().ID, location.Distance, null, out double viaDistance);
+						routeState.led = path.GetIsValid();
+						bool found = path.GetIsValid();
+						if (found)
+						{
+							SetPathState(path.Path, location, viaDistance);
+							text = $"from {DescribeNearestLink(new LinkLocation(location.GetLink(), viaDistance, 0.0))} via {network.mqi(network.mqh(decision.ID, path.Path, location.GetLink().ID, viaDistance))}";
+						}
+						else
+						{
+							text = ((!string.IsNullOrEmpty(path.GetName()) && !path.GetName().StartsWith("internal Direct pathfinding", StringComparison.Ordinal)) ? path.GetName() : ("traffic stream " + decision.ID + " to " + DescribeConnectorId(location.GetLink(), 0L) + " (no path found)"));
+						}
+					}
+					SetStatusText(text);
+					RefreshCursor();
+					RefreshOverlay();
+				}
+			}
+		}
+
+        // GetFromLabel (NetworkMapView.xaml.cs:556): NetworkEditor.aelx: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void GetFromLabelAside(ref string result)
+        {
+            result = GetFromLabelMoved();
+        }
+
+		internal string GetFromLabelMoved()
+		{
+			return IsSaveEnabled() ? mapEngine.aelx().adqi() : null;
+		}
+
+        // GetToLabel (NetworkMapView.xaml.cs:561): NetworkEditor.aelx: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void GetToLabelAside(ref string result)
+        {
+            result = GetToLabelMoved();
+        }
+
+		internal string GetToLabelMoved()
+		{
+			return IsUndoEnabled() ? mapEngine.aelx().adqm() : null;
+		}
+
+        // UpdateInfoPanel4 (NetworkMapView.xaml.cs:599): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void UpdateInfoPanel4Aside()
+        {
+            UpdateInfoPanel4Moved();
+        }
+
+		private void UpdateInfoPanel4Moved()
+		{
+			if (DetailsPanel == null || ShowLinkDetails() || ShowSelectionDetails() || UpdateDetailsPanel())
+			{
+				return;
+			}
+			TryGetSelectedDecision(out RoutingDecision decision, out LinkEnd route);
+			var network = GetRouteNetwork();
+			string title = null;
+			LinkLocation location = routeState.ldr;
+			if (dragItem is RoutingDecision && decision != null)
+			{
+				title = "traffic stream " + decision.ID;
+			}
+			else if (dragItem is VHelper.VISSIMRouteEndMarker && decision != null && route != null)
+			{
+				title = ("route " + decision.ID + " to " + route.ID + ((cachedRouteSearch == null || cachedRouteSearch.First == null) ? "" : " (show routing)"));
+			}
+			else if (dragItem is ConnectorTarget && decision != null && route != null)
+			{
+				title = "route " + decision.ID + " to " + route.ID + DescribeRouteState(cachedRouteSearch);
+				location = routeState.ldw;
+			}
+			else if (dragItem == null && IsRouteModeActive())
+			{
+				title = ((decision != null) ? ("stream to node " + decision.ID) : "stream");
+			}
+			bool hidden = title == null || network == null || location.IsEmpty() || HasSelectedPoint();
+			if (hidden)
+			{
+				DetailsPanel.Visibility = Visibility.Collapsed;
+				return;
+			}
+			bool showPath = !routeState.lee && routeState.ldo != null && !routeState.ldp.IsEmpty() && decision != null;
+			if (showPath)
+			{
+				bool draggingConnector = dragItem is ConnectorTarget;
+				if (!draggingConnector)
+				{
+					location = new LinkLocation(routeState.ldp.GetLink(), routeState.ldq, 0.0);
+				}
+			}
+			DetailsConflictText.Text = title;
+			typeText.Text = ((location.GetLink() is VISSIMConnector) ? "Node: " : "Mark point: ");
+			idText.Text = ((!string.IsNullOrWhiteSpace(location.GetLink().Name)) ? (location.GetLink().ID.ToString(CultureInfo.CurrentCulture) + " - " + location.GetLink().Name) : location.GetLink().ID.ToString(CultureInfo.CurrentCulture));
+			DetailsLabelText.Text = "Position: ";
+			distanceText.Text = network.mqh(location.Distance);
+			DetailsNoteText.Text = "\n\nPath: ";
+			Visibility pathVisibility = showPath ? Visibility.Visible : Visibility.Collapsed;
+			DetailsNoteText.Visibility = pathVisibility;
+			DetailsDistanceText.Visibility = pathVisibility;
+			if (showPath)
+			{
+				DetailsDistanceText.Text = network.mqi(network.mqh(decision.ID, routeState.ldo, routeState.ldp.GetLink().ID, routeState.ldq));
+			}
+			DetailsPanel.Visibility = Visibility.Visible;
+			PositionInfoPanel();
+		}
+
+        // IsSaveEnabled (UserControl.NetworkMapView.cs:471): NetworkEditor.GetHistory stands nowhere
+        partial void IsSaveEnabledAside(ref bool result)
+        {
+            result = IsSaveEnabledMoved();
+        }
+
+		internal bool IsSaveEnabledMoved()
+		{
+			if (mapEngine != null && mapEngine.GetNetwork() == CurrentNetwork())
+			{
+				return mapEngine.GetHistory().IsSaveEnabled();
+			}
+			return false;
+		}
+
+        // RemoveLastLink (UserControl.NetworkMapView.cs:795): NetworkEditor.ReplaceRoute stands nowhere
+        partial void RemoveLastLinkAside()
+        {
+            RemoveLastLinkMoved();
+        }
+
+		private void RemoveLastLinkMoved()
+		{
+			ConnectorHolder holder = new ConnectorHolder();
+			if (!TryGetSelectedDecision(out RoutingDecision decision, out LinkEnd end) || end == null)
+			{
+				return;
+			}
+			List<ConnectorItem> list = GetCachedPaths(decision.ID, end.ID);
+			if (list.Count == 0)
+			{
+				PublishMessage(ResourceStrings.Get(752033989));
+				return;
+			}
+			holder.Connector = list[list.Count - 1];
+			List<ConnectorItem> remaining = list.Take(list.Count - 1).ToList();
+			ActionResult actionResult = null;
+			if (TryGetRouteDistance(decision, end, holder.Connector, out double distance))
+			{
+				ConnectorSelection selection = ClassifyConnectors(decision, end, distance);
+				List<ConnectorItem> candidates = selection.Candidates.Where(holder.IsCandidate).ToList();
+				actionResult = GetRouteNetwork().ReplaceRoute(decision.ID, end.ID, selection.First, selection.Second, candidates, end.EndLinkID, end.EndDistance, null);
+			}
+			cachedPaths[Tuple.Create(decision.ID, end.ID)] = remaining;
+			PublishMessage((actionResult != null && actionResult.IsSuccess()) ? actionResult.GetMessage() : ResourceStrings.Get(752033821));
+			RefreshOverlay();
+		}
+
+        // AddDecisionAt (UserControl.NetworkMapView.cs:870): NetworkEditor.AddDecision stands nowhere
+        partial void AddDecisionAtAside(Point point)
+        {
+            AddDecisionAtMoved(point);
+        }
+
+		internal void AddDecisionAtMoved(Point point)
+		{
+			EditedItemsProvider network = GetRouteNetwork();
+			LanePosition result = FindLinkConnector(point, true);
+			if (network == null || result.IsEmpty())
+			{
+				PublishMessage(ResourceStrings.Get(752034194));
+				return;
+			}
+			ActionResult actionResult = network.AddDecision(result.GetLink().ID, result.Distance);
+			if (actionResult.IsSuccess())
+			{
+				BeginEditMode(EditMode2.RouteDecisions);
+				SelectRoute(((RoutingDecision)actionResult.GetValue()).ID, 0L);
+				PublishMessage(actionResult.GetMessage() + ResourceStrings.Get(752034263));
+			}
+			else
+			{
+				PublishMessage(actionResult.GetMessage());
+			}
+		}
+
+        // ShowRouteInfo (UserControl.NetworkMapView.cs:903): NetworkEditor.DescribeRoutes stands nowhere
+        partial void ShowRouteInfoAside()
+        {
+            ShowRouteInfoMoved();
+        }
+
+		internal void ShowRouteInfoMoved()
+		{
+			if (GetRouteNetwork() != null)
+			{
+				PublishMessage(GetRouteNetwork().DescribeRoutes().GetMessage());
+			}
+		}
+
+        // ShowRouteDecisionInfo (UserControl.NetworkMapView.cs:911): NetworkEditor.DescribeDecisions stands nowhere
+        partial void ShowRouteDecisionInfoAside()
+        {
+            ShowRouteDecisionInfoMoved();
+        }
+
+		internal void ShowRouteDecisionInfoMoved()
+		{
+			if (GetRouteNetwork() != null)
+			{
+				PublishMessage(GetRouteNetwork().DescribeDecisions().GetMessage());
+			}
+		}
+    }
+
+}
