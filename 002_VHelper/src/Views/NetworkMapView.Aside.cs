@@ -23,6 +23,25 @@ namespace Views
 {
     public sealed partial class NetworkMapView
     {
+        // HandleMouseMove(Point) (NetworkMapView.xaml.cs): the path from the selected decision to the link under the
+        // mouse; NetworkEditor.mqh (path search, path length) and mqi: obfuscated members of another version of
+        // the type, several members could be each and nothing tells which
+        partial void DescribeRoutePathAt(EditedItemsProvider network, RoutingDecision decision, LinkLocation location, ref string text)
+        {
+						PathResult path = network.mqh(decision.ID, location.GetLink().ID, location.Distance, null, out double viaDistance);
+						routeState.led = path.GetIsValid();
+						bool found = path.GetIsValid();
+						if (found)
+						{
+							SetPathState(path.Path, location, viaDistance);
+							text = $"from {DescribeNearestLink(new LinkLocation(location.GetLink(), viaDistance, 0.0))} via {network.mqi(network.mqh(decision.ID, path.Path, location.GetLink().ID, viaDistance))}";
+						}
+						else
+						{
+							text = ((!string.IsNullOrEmpty(path.GetName()) && !path.GetName().StartsWith("internal Direct pathfinding", StringComparison.Ordinal)) ? path.GetName() : ("traffic stream " + decision.ID + " to " + DescribeConnectorId(location.GetLink(), 0L) + " (no path found)"));
+						}
+        }
+
         // RunInitializationAsync (NetworkMapView.2.xaml.cs): the place search's query; PlaceSearchHelper stands nowhere
         static partial void QueryPlaceSearchAside(string url, ref string json)
         {
@@ -1604,121 +1623,6 @@ namespace Views
 						cachedPaths[Tuple.Create(decisionId, routeId)] = selection.Combine(candidates);
 					}
 					PublishMessage(result.aedi());
-				}
-			}
-		}
-
-        // HandleMouseMove (NetworkMapView.xaml.cs:171): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void HandleMouseMoveAside(Point point)
-        {
-            HandleMouseMoveMoved(point);
-        }
-
-		private void HandleMouseMoveMoved(Point point)
-		{
-			var network = GetRouteNetwork();
-			if (network == null)
-			{
-				return;
-			}
-			TryGetSelectedDecision(out RoutingDecision decision, out LinkEnd route);
-			bool inactive = !IsRouteModeActive();
-			if (inactive)
-			{
-				bool hasState = !routeState.ldw.IsEmpty() || pendingNote != null || !routeState.ldr.IsEmpty();
-				if (hasState)
-				{
-					routeState.ldw = default;
-					routeState.ldr = default;
-					routeState.ldo = null;
-					pendingNote = null;
-					RefreshOverlay();
-				}
-				MapView.Cursor = null;
-				return;
-			}
-			object marker = FindRouteMarkerAt(point);
-			LinkLocation snap = (marker != null) ? default(LinkLocation) : FindRouteSnapAt(point);
-			bool overMarker = marker != null || !snap.IsEmpty();
-			if (overMarker)
-			{
-				MapView.Cursor = Cursors.Hand;
-				lastInfoKey = null;
-				routeState.ldr = default;
-				routeState.ldo = null;
-				routeState.ldw = snap;
-				string routeText;
-				if (HasConnectorAt(point))
-				{
-					routeText = "mark traffic stream location to node";
-				}
-				else
-				{
-					ConnectorSelection selection = null;
-					if (decision != null && route != null && TryGetRouteDistance(decision, route, new ConnectorItem(snap.GetLink().ID, snap.Distance), out double distance))
-					{
-						selection = ClassifyConnectors(decision, route, distance);
-					}
-					routeText = "route to " + DescribeRouteState(selection) + " (drag to route)";
-				}
-				SetStatusText((!snap.IsEmpty()) ? routeText : ((marker is RoutingDecision) ? "mark stream location to node" : "mark stream location to decision"));
-				RefreshOverlay();
-			}
-			else
-			{
-				MapView.Cursor = (IsRouteModeActive() ? Cursors.Cross : null);
-				bool hadSnap = !routeState.ldw.IsEmpty();
-				routeState.ldw = default;
-				bool stillInactive = !IsRouteModeActive();
-				if (stillInactive)
-				{
-					bool needsRefresh = hadSnap || pendingNote != null;
-					if (needsRefresh)
-					{
-						pendingNote = null;
-						RefreshOverlay();
-					}
-					return;
-				}
-				LinkLocation location = FindLinkConnector(point, decision == null);
-				string key = (location.IsEmpty() ? string.Empty : (location.GetLink().ID + "|" + Math.Round(location.Distance).ToString(CultureInfo.InvariantCulture) + "|" + selectedDecisionId + "|" + selectedRouteId));
-				bool unchanged = key == lastInfoKey && !hadSnap;
-				if (unchanged)
-				{
-					routeState.ldr = location;
-					RefreshCursor();
-					UpdateInfoPanel4();
-				}
-				else
-				{
-					lastInfoKey = key;
-					routeState.ldr = location;
-					routeState.led = !location.IsEmpty();
-					routeState.lee = (decision == null);
-					routeState.ldo = null;
-					string text = null;
-					if (!location.IsEmpty() && decision == null)
-					{
-						text = DescribeNearestLink(location) + " (right-click for options)";
-					}
-					else if (!location.IsEmpty())
-					{
-						PathResult path = network.mqh(decision.ID, location.GetLink().ID, location.Distance, null, out double viaDistance);
-						routeState.led = path.GetIsValid();
-						bool found = path.GetIsValid();
-						if (found)
-						{
-							SetPathState(path.Path, location, viaDistance);
-							text = $"from {DescribeNearestLink(new LinkLocation(location.GetLink(), viaDistance, 0.0))} via {network.mqi(network.mqh(decision.ID, path.Path, location.GetLink().ID, viaDistance))}";
-						}
-						else
-						{
-							text = ((!string.IsNullOrEmpty(path.GetName()) && !path.GetName().StartsWith("internal Direct pathfinding", StringComparison.Ordinal)) ? path.GetName() : ("traffic stream " + decision.ID + " to " + DescribeConnectorId(location.GetLink(), 0L) + " (no path found)"));
-						}
-					}
-					SetStatusText(text);
-					RefreshCursor();
-					RefreshOverlay();
 				}
 			}
 		}

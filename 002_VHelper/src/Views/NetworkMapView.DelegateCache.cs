@@ -85,6 +85,9 @@ namespace Views
 
             internal long xzx(NetworkEditor.DetectorData record) => record.id;
 
+            // The data collection point and queue counter kinds take their properties loader from this
+            // capture-free cache, not from the layer context as the other kinds do: such a loader reaches
+            // no network, engine or mapper, so it has no record to show; ShowSectionItem then shows nothing.
             internal Func<Tuple<ActionResult, long>> CreateDcpLoader(long id) => null;
 
             internal Func<Tuple<ActionResult, long>> CreateQueueCounterLoader(long id) => null;

@@ -161,6 +161,10 @@ namespace Views
     // stays in its part and hands over to its stand-in, so its call does nothing until the piece is built.
     public sealed partial class NetworkMapView
     {
+        // HandleMouseMove(Point): the path description from the selected decision to the link under the mouse
+        // (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi, several members fit each); until built, no path text
+        partial void DescribeRoutePathAt(EditedItemsProvider network, RoutingDecision decision, LinkLocation location, ref string text);
+
         // BuildPreviewPoints: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void BuildPreviewPointsAside(Point point, ref List<Point> result);
 
@@ -406,9 +410,6 @@ namespace Views
 
         // TryCommitRoute: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void TryCommitRouteAside(object target, Point point, List<ConnectorItem> candidates, ConnectorSelection selection);
-
-        // HandleMouseMove: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void HandleMouseMoveAside(Point point);
 
         // GetFromLabel: moved aside (NetworkMapView.Aside.cs): NetworkEditor.aelx: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void GetFromLabelAside(ref string result);

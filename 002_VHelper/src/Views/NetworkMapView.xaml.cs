@@ -34,7 +34,100 @@ namespace Views
 
 		private void HandleMouseMove(Point point)
 		{
-			HandleMouseMoveAside(point);
+			var network = GetRouteNetwork();
+			if (network == null)
+			{
+				return;
+			}
+			TryGetSelectedDecision(out RoutingDecision decision, out LinkEnd route);
+			bool inactive = !IsRouteModeActive();
+			if (inactive)
+			{
+				bool hasState = !routeState.ldw.IsEmpty() || pendingNote != null || !routeState.ldr.IsEmpty();
+				if (hasState)
+				{
+					routeState.ldw = default;
+					routeState.ldr = default;
+					routeState.ldo = null;
+					pendingNote = null;
+					RefreshOverlay();
+				}
+				MapView.Cursor = null;
+				return;
+			}
+			object marker = FindRouteMarkerAt(point);
+			LinkLocation snap = (marker != null) ? default(LinkLocation) : FindRouteSnapAt(point);
+			bool overMarker = marker != null || !snap.IsEmpty();
+			if (overMarker)
+			{
+				MapView.Cursor = Cursors.Hand;
+				lastInfoKey = null;
+				routeState.ldr = default;
+				routeState.ldo = null;
+				routeState.ldw = snap;
+				string routeText;
+				if (HasConnectorAt(point))
+				{
+					routeText = "mark traffic stream location to node";
+				}
+				else
+				{
+					ConnectorSelection selection = null;
+					if (decision != null && route != null && TryGetRouteDistance(decision, route, new ConnectorItem(snap.GetLink().ID, snap.Distance), out double distance))
+					{
+						selection = ClassifyConnectors(decision, route, distance);
+					}
+					routeText = "route to " + DescribeRouteState(selection) + " (drag to route)";
+				}
+				SetStatusText((!snap.IsEmpty()) ? routeText : ((marker is RoutingDecision) ? "mark stream location to node" : "mark stream location to decision"));
+				RefreshOverlay();
+			}
+			else
+			{
+				MapView.Cursor = (IsRouteModeActive() ? Cursors.Cross : null);
+				bool hadSnap = !routeState.ldw.IsEmpty();
+				routeState.ldw = default;
+				bool stillInactive = !IsRouteModeActive();
+				if (stillInactive)
+				{
+					bool needsRefresh = hadSnap || pendingNote != null;
+					if (needsRefresh)
+					{
+						pendingNote = null;
+						RefreshOverlay();
+					}
+					return;
+				}
+				LinkLocation location = FindLinkConnector(point, decision == null);
+				string key = (location.IsEmpty() ? string.Empty : (location.GetLink().ID + "|" + Math.Round(location.Distance).ToString(CultureInfo.InvariantCulture) + "|" + selectedDecisionId + "|" + selectedRouteId));
+				bool unchanged = key == lastInfoKey && !hadSnap;
+				if (unchanged)
+				{
+					routeState.ldr = location;
+					RefreshCursor();
+					UpdateInfoPanel4();
+				}
+				else
+				{
+					lastInfoKey = key;
+					routeState.ldr = location;
+					routeState.led = !location.IsEmpty();
+					routeState.lee = (decision == null);
+					routeState.ldo = null;
+					string text = null;
+					if (!location.IsEmpty() && decision == null)
+					{
+						text = DescribeNearestLink(location) + " (right-click for options)";
+					}
+					else if (!location.IsEmpty())
+					{
+						DescribeRoutePathAt(network, decision, location, ref text);
+					}
+					SetStatusText(text);
+					RefreshCursor();
+					RefreshOverlay();
+				}
+			}
 		}
 
 		private void RefreshCursor()
