@@ -15,12 +15,12 @@
  *   members ajbj/ajbk/ajbl/ausu are lost; the links' lanes column is not offered).
  * - GetRoadRowSources, GetLinkRowSources: lost column iterators (ReportSectionEnumerator,
  *   CompositionRowSource); nothing calls them (the links' columns are BuildLinkColumns).
- * - OnRequestConflicts with ConflictSelection: Edit(keys, 1) has several candidates; the page
- *   leaves its button unwired.
+ * - OnRequestConflicts with ConflictSelection: Edit(keys, 1) has several candidates; the page's
+ *   handler (in Handlers) calls it through the stand-in OnRequestConflictsAside.
  * - The lane grid's selection menu: OnContextMenuOpened, CreateMenuItem, MenuItemState,
  *   GetLaneRows, GetLaneRowsInRange, LaneSelector (NetworkEditor.OnNetworkChanged with five
- *   arguments, its report overload and the labels NetworkEditor.aqal stand nowhere); the page
- *   leaves its button unwired.
+ *   arguments, its report overload and the labels NetworkEditor.aqal stand nowhere); the page's
+ *   handler OnContextMenuOpened (in Handlers) calls it through the stand-in OnContextMenuOpenedAside.
  * - The signal head table (BuildSignalHeadRows, ApplySignalHeadEdit, ApplySignalHeadTypeEdit,
  *   SignalHeadSelector): the editor has no signal head change under any name and UpFilterClosure
  *   stands nowhere; the signal heads show the common columns.
@@ -35,7 +35,9 @@
  *   HasLinkCountsForType and SelectColumnItems (the links' count members stand nowhere),
  *   BuildTurningCountRows and GetDistinctNodeNames (replaced by this version's
  *   TurningCountRowProjector, in Handlers), BuildStreetLightRows (its period members stand
- *   nowhere); the imported link count and StreetLight OD sections list no rows.
+ *   nowhere); BuildLinkCountRows and BuildStreetLightRows stand in Handlers and call these two
+ *   through the stand-ins BuildLinkCountRowsAside / BuildStreetLightRowsAside, so the imported
+ *   link count and StreetLight OD sections list no rows until they are written.
  * - Closure classes nothing creates (their creating code is lost; several read data-record
  *   members that exist nowhere): LinkIdSelector, ExpectedFlowUpdater, SpeedUpdater,
  *   LaneRoadMatcher, NotesUpdater, ParkingCapacityUpdater, CorridorRowFactory, ImportNameUpdater,
@@ -657,8 +659,8 @@ namespace Views
             }
         }
 
-		// From LaneBrowser.g.cs (its button is left unwired on the page)
-        private void OnRequestConflicts(object a, global::System.Windows.RoutedEventArgs b) {
+		// From LaneBrowser.g.cs (the page's handler OnRequestConflicts calls it through this stand-in)
+        partial void OnRequestConflictsAside(object a, global::System.Windows.RoutedEventArgs b) {
             global::Views.NetworkBrowserControl.ConflictSelection d = new global::Views.NetworkBrowserControl.ConflictSelection();
             d.keys = this.ItemsGrid.SelectedItems.OfType<global::LinkModel>().Select(global::Views.NetworkBrowserControl.DelegateCache.ajor ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajuk).ToList();
             bool e = d.keys.Count > 0;
@@ -941,8 +943,8 @@ namespace Views
             this.PriorityGrid.CellEditEnding += new global::System.EventHandler<global::System.Windows.Controls.DataGridCellEditEndingEventArgs>(this.aivw);
 		}
 
-		// From LaneBrowser.g.cs
-        private void OnContextMenuOpened(object a, global::System.Windows.RoutedEventArgs b) {
+		// From LaneBrowser.g.cs (the page's handler OnContextMenuOpened calls it through this stand-in)
+        partial void OnContextMenuOpenedAside(object a, global::System.Windows.RoutedEventArgs b) {
             global::System.Windows.Controls.ContextMenu i = new global::System.Windows.Controls.ContextMenu() {PlacementTarget = this.ContextMenuButton, Placement = global::System.Windows.Controls.Primitives.PlacementMode.Bottom};
             global::System.Func<string, bool, int, int, string, global::System.Windows.Controls.MenuItem> n = this.CreateMenuItem;
             foreach (bool d in new bool[] { true, false }) {
@@ -1097,13 +1099,14 @@ namespace Views
         }
 
 		// From DataViewer.xaml.cs
-        private IList<ImportedLinkCountBrowserRow> BuildLinkCountRows()
+        // (its returns now set result)
+        partial void BuildLinkCountRowsAside(ref IList<ImportedLinkCountBrowserRow> result)
         {
-            if (network == null) return new List<ImportedLinkCountBrowserRow>();
+            if (network == null) { result = new List<ImportedLinkCountBrowserRow>(); return; }
             List<CounterRequest> columns = BuildCountColumns();
             // Every row receives the same column list, so all link rows expose identical count
             // columns.
-            return network.LinkConnectorsDict.Values.Where(p => p != null).OrderBy(p => p.Number).Select(p => new ImportedLinkCountBrowserRow(p, columns)).ToList();
+            { result = network.LinkConnectorsDict.Values.Where(p => p != null).OrderBy(p => p.Number).Select(p => new ImportedLinkCountBrowserRow(p, columns)).ToList(); return; }
         }
 
 		// From DataViewer.xaml.cs
@@ -1153,13 +1156,14 @@ namespace Views
         }
 
 		// From DataViewer.xaml.cs
-        private IList<ImportedStreetLightODBrowserRow> BuildStreetLightRows()
+        // (its returns now set result)
+        partial void BuildStreetLightRowsAside(ref IList<ImportedStreetLightODBrowserRow> result)
         {
             Snapshot odData = document?.StreetLightODData;
-            if (odData?.GetEntries() == null) return new List<ImportedStreetLightODBrowserRow>();
+            if (odData?.GetEntries() == null) { result = new List<ImportedStreetLightODBrowserRow>(); return; }
             // Each non-null period is flattened with its non-null OD rows into one row per
             // origin-destination pair; zone names are looked up through the period's atco.
-            return odData.GetEntries().Where(p => p != null).SelectMany(period => period.ThZoneODData.Values.Where(p => p != null).Select(row => new ImportedStreetLightODBrowserRow { PeriodID = period.atch(), PeriodName = period.PeriodName, OriginZone = row.OZoneId, OriginZoneName = period.atco(row.OZoneId), DestinationZone = row.DZoneId, DestinationZoneName = period.atco(row.DZoneId), Total = row.TTotal, Truck = row.IsTruck, Car = row.IsCar, Transit = row.IsTransit, GeneralPurpose = row.IsGeneralPurpose, Bike = row.IsBike, Pedestrian = row.IsPedestrian, Express = row.IsExpress, Unknown = row.IsUnknown })).ToList();
+            result = odData.GetEntries().Where(p => p != null).SelectMany(period => period.ThZoneODData.Values.Where(p => p != null).Select(row => new ImportedStreetLightODBrowserRow { PeriodID = period.atch(), PeriodName = period.PeriodName, OriginZone = row.OZoneId, OriginZoneName = period.atco(row.OZoneId), DestinationZone = row.DZoneId, DestinationZoneName = period.atco(row.DZoneId), Total = row.TTotal, Truck = row.IsTruck, Car = row.IsCar, Transit = row.IsTransit, GeneralPurpose = row.IsGeneralPurpose, Bike = row.IsBike, Pedestrian = row.IsPedestrian, Express = row.IsExpress, Unknown = row.IsUnknown })).ToList();
         }
 
 		// From DataViewer.xaml.cs

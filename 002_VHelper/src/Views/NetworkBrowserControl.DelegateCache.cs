@@ -366,12 +366,9 @@ namespace Views
 
             internal long? GetDtaPathId(object a) => (a as global::Route)?.ID;
 
-            // The imported link counts and StreetLight OD rows: their builders read members that stand
-            // nowhere and are moved aside (NetworkBrowserControl.Aside.cs); until written, these two
-            // sections list no rows.
-            internal int CountImportedLinkCounts(NetworkBrowserControl a) => 0;
+            internal int CountImportedLinkCounts(NetworkBrowserControl a) => a.BuildLinkCountRows().Count;
 
-            internal IEnumerable GetImportedLinkCountItems(NetworkBrowserControl a) => new List<ImportedLinkCountBrowserRow>();
+            internal IEnumerable GetImportedLinkCountItems(NetworkBrowserControl a) => a.BuildLinkCountRows();
 
             internal long? GetImportedLinkCountId(object a) => (a as ImportedLinkCountBrowserRow)?.ID;
 
@@ -381,9 +378,9 @@ namespace Views
 
             internal long? GetImportedTurningCountId(object a) => (a as ImportedTurningCountBrowserRow)?.NodeID;
 
-            internal int CountImportedStreetLightOds(NetworkBrowserControl a) => 0;
+            internal int CountImportedStreetLightOds(NetworkBrowserControl a) => a.BuildStreetLightRows().Count;
 
-            internal IEnumerable GetImportedStreetLightOdItems(NetworkBrowserControl a) => new List<ImportedStreetLightODBrowserRow>();
+            internal IEnumerable GetImportedStreetLightOdItems(NetworkBrowserControl a) => a.BuildStreetLightRows();
 
             // ---- Sections and export ----
 

@@ -256,6 +256,34 @@ namespace Views
             return network.Nodes.Values.Where(node => node != null).OrderBy(node => node.ID).SelectMany(projector.ProjectTurningRows).ToList();
         }
 
+        /// <summary>
+        /// The imported link counts' rows; the builder reads link count members that stand nowhere
+        /// and is moved aside (NetworkBrowserControl.Aside.cs), so the section lists no rows until
+        /// it is written.
+        /// </summary>
+        private IList<ImportedLinkCountBrowserRow> BuildLinkCountRows()
+        {
+            IList<ImportedLinkCountBrowserRow> result = new List<ImportedLinkCountBrowserRow>();
+            BuildLinkCountRowsAside(ref result);
+            return result;
+        }
+
+        partial void BuildLinkCountRowsAside(ref IList<ImportedLinkCountBrowserRow> result);
+
+        /// <summary>
+        /// The imported StreetLight OD rows; the builder reads period members that stand nowhere and
+        /// is moved aside (NetworkBrowserControl.Aside.cs), so the section lists no rows until it is
+        /// written.
+        /// </summary>
+        private IList<ImportedStreetLightODBrowserRow> BuildStreetLightRows()
+        {
+            IList<ImportedStreetLightODBrowserRow> result = new List<ImportedStreetLightODBrowserRow>();
+            BuildStreetLightRowsAside(ref result);
+            return result;
+        }
+
+        partial void BuildStreetLightRowsAside(ref IList<ImportedStreetLightODBrowserRow> result);
+
         /// <summary>The movement names the nodes' counts use, blank ones left out, each once (any case).</summary>
         private IList<string> GetDistinctNodeNames()
         {
@@ -279,6 +307,47 @@ namespace Views
 
         /// <summary>The object kind search box (the main window focuses it, as FocusSearchBox does).</summary>
         internal TextBox SearchTextBox => SearchBox;
+
+        /// <summary>
+        /// The lane panel's conflicts button (ApplyButton, wired on the page as the Connect wired
+        /// it); its body is moved aside (NetworkBrowserControl.Aside.cs).
+        /// </summary>
+        private void OnRequestConflicts(object sender, RoutedEventArgs e)
+        {
+            OnRequestConflictsAside(sender, e);
+        }
+
+        partial void OnRequestConflictsAside(object a, RoutedEventArgs b);
+
+        /// <summary>
+        /// The lane panel's selection menu button (ContextMenuButton, wired on the page as the
+        /// Connect wired it); its body is moved aside (NetworkBrowserControl.Aside.cs).
+        /// </summary>
+        private void OnContextMenuOpened(object sender, RoutedEventArgs e)
+        {
+            OnContextMenuOpenedAside(sender, e);
+        }
+
+        partial void OnContextMenuOpenedAside(object a, RoutedEventArgs b);
+
+        /// <summary>
+        /// The buttons of the lane grid's five template columns, wired on the page as the Connect
+        /// wired them (the first, third and fifth to OnPriorityRowClicked, the second and fourth to
+        /// OnPriorityRowSecondaryClicked); their bodies are lost and their rule shows nowhere.
+        /// </summary>
+        private void OnPriorityRowClicked(object sender, RoutedEventArgs e)
+        {
+            PriorityRowClicked(sender, e);
+        }
+
+        private void OnPriorityRowSecondaryClicked(object sender, RoutedEventArgs e)
+        {
+            PriorityRowSecondaryClicked(sender, e);
+        }
+
+        partial void PriorityRowClicked(object sender, RoutedEventArgs e);
+
+        partial void PriorityRowSecondaryClicked(object sender, RoutedEventArgs e);
 
         // Lost, their rule shows nowhere (the calls do nothing until they are written).
 
