@@ -409,7 +409,7 @@ namespace Views
         private void StartMeasuring()
         {
             this.StopSimulation();
-            this.StopPolygonToolForMeasuring();
+            this.GetUiScheduler().CancelDrawing();
             this.DeactivateCurrent();
             this.agla.Clear();
             this.pendingValue = 0.0;

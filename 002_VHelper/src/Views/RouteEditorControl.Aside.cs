@@ -172,12 +172,6 @@ public sealed partial class RouteEditorControl
             this.ShowDetails(mwResult.jmc, applyMapEdit);
     }
 
-    // Moved aside: PolygonDrawer.ozj: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void StopPolygonToolForMeasuring()
-    {
-                this.GetUiScheduler().ozj();
-    }
-
     // Moved aside: VISSIMNetwork.avlu and its zpp stand nowhere
     partial void MarkStartPointSet()
     {
@@ -1012,12 +1006,6 @@ public sealed partial class RouteEditorControl
         // The selection cursor shows when the active mode allows selection, something is
         // hovered, a vertex is selected or a drag is pending.
         hitTester.SetSelectionCursor((activeModeHandler?.AllowsSelection() ?? false) || hoveredTarget != null || IsVertexSelected() || HasPendingDrag());
-    }
-
-    // Moved aside: PolygonDrawer.Clear: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void ClearPolygonToolOnModeChange()
-    {
-                GetUiScheduler().Clear();
     }
 
     // Moved aside: the element layerMenuPanel stands nowhere in the page (several panels could be it)

@@ -2,7 +2,7 @@
  * Lost members of the route editor written from their callers: the overlay refresh, the link and
  * route hit tests under a point of hitTester, the selected routing decision and route, the cached
  * via points of a route, deleting the decision or route a map item stands for, whether a link lies
- * under a point, showing a routing decision (the main window's map menu), the playback event, and the starts of the async handlers whose bodies
+ * under a point, showing a routing decision (the main window's map menu), clearing the highlights, the playback event, and the starts of the async handlers whose bodies
  * stand in their state machines (delayed tile cache cleanup, search key and search button).
  *
  * The object layers (one per kind of lane object, wired in BuildLayer): the items a layer draws and
@@ -334,6 +334,30 @@ namespace Views
 				SetRouteRange(marker.RouteDecisionID, marker.RouteID);
 				DeleteRouteNode();
 			}
+		}
+
+		/// <summary>
+		/// Clears every highlight on hitTester, as the sibling map view's ClearHighlights does on
+		/// its overlay host: the highlighted links and outline (ClearSelection, the sibling's
+		/// ClearLinks), then the picked visual with its effect, whose tick and count are reset, then
+		/// the effects of the selected visuals, whose list is emptied.
+		/// </summary>
+		private void ClearHighlights()
+		{
+			hitTester.ClearSelection();
+			if (hitTester.GetRootVisual() != null)
+			{
+				hitTester.GetRootVisual().Effect = null;
+				hitTester.SetRootVisual(null);
+				AppState.SetTick(0L);
+				AppState.SetCount(0);
+			}
+
+			foreach (DrawingVisual selected in hitTester.GetVisuals())
+			{
+				selected.Effect = null;
+			}
+			hitTester.GetVisuals().Clear();
 		}
 	}
 

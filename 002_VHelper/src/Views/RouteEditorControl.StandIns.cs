@@ -25,9 +25,6 @@ public sealed partial class RouteEditorControl
     // the link deletion preview (NetworkEditor.apzj, ValidationReport.jwl) and its apply (ApplyLinkPath) stand nowhere
     partial void SetItemsAside(System.Collections.Generic.IEnumerable<long>? linkIds);
 
-    // PolygonDrawer.ozj: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void StopPolygonToolForMeasuring();
-
     // VISSIMNetwork.avlu and its zpp stand nowhere
     partial void MarkStartPointSet();
 
@@ -91,9 +88,6 @@ public sealed partial class RouteEditorControl
     // NetworkEditor.UpdateRoute (eight arguments) stands nowhere
     partial void RebuildRouteWithout(VehicleInput2 decision, RouteChoice route, SegmentPoint last, ref ValidationResult result);
 
-    // ClearHighlights: lost: nothing shows its body, and several members of the control could stand for it
-    partial void ClearHighlights();
-
     // ClearSelectionMarkers: lost: nothing shows its body, and several members of the control could stand for it
     partial void ClearSelectionMarkers();
 
@@ -111,9 +105,6 @@ public sealed partial class RouteEditorControl
 
     // ResetDragState: lost: nothing shows its body, and several members of the control could stand for it
     partial void ResetDragState();
-
-    // PolygonDrawer.Clear: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void ClearPolygonToolOnModeChange();
 
     // NetworkEditor.AddVehicleInput stands nowhere (an input needs its time intervals and volumes)
     partial void AddVehicleInputAt(NetworkEditor network, PolylinePosition position);

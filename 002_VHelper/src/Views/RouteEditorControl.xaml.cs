@@ -566,7 +566,7 @@ namespace Views
             DeactivateCurrent();
             StopSimulation();
             ResetDragState();
-            this.ClearPolygonToolOnModeChange();
+            GetUiScheduler().CancelDrawing();
 
             activeModeHandler = mode;
             mode.OnPrepare();
