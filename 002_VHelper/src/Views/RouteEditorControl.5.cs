@@ -56,7 +56,7 @@ namespace Views
 				obstacleEndPoint = null;
 				if (isObstacleHover)
 				{
-					ResetPendingInput();
+					StopMeasuring();
 					ExitRoutingMode();
 					DeactivateCurrent();
 					isObstacleActive = hitTester.IsHitTestVisible;

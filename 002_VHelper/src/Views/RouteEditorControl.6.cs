@@ -811,7 +811,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 
 	/// <summary>
 	/// Accepts only Routings and needs an editor; otherwise it shows a message and stops. Before
-	/// switching it stops the simulation, closes editors, cancels pending UI work and drops any
+	/// switching it stops the simulation and measuring, cancels pending UI work and drops any
 	/// item drag. The events fire only on an actual switch, while the edit state reset and redraw
 	/// happen on every call.
 	/// </summary>
@@ -828,7 +828,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			return;
 		}
 		StopSimulation();
-		CloseEditors();
+		StopMeasuring();
 		GetUiScheduler().CancelDrawing();
 		ReleaseDragCapture();
 		if (!IsRoutingEditing())

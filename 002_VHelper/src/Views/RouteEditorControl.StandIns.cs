@@ -55,14 +55,8 @@ public sealed partial class RouteEditorControl
     // a node's options: NetworkEditor.ifw(Intersection) and Apply(id, RouteOptions) stand nowhere, and RouteOptions fits several node fields
     partial void RefreshNodeAside(long a);
 
-    // ResetPendingInput: lost: nothing shows its body, and several members of the control could stand for it
-    partial void ResetPendingInput();
-
     // NetworkEditor.TravelRouteData.Color stands nowhere
     partial void ReadTravelRouteColor(NetworkEditor.TravelRouteData travelRoute, ref string color);
-
-    // CloseEditors: lost: nothing shows its body, and several members of the control could stand for it
-    partial void CloseEditors();
 
     // VisualHost.SetOverlayEnabled: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
     partial void EnableRoutingOverlay();
@@ -102,9 +96,6 @@ public sealed partial class RouteEditorControl
 
     // VisualHost.SetSelectionCursor: a member of another version of the type, with several members that fit and nothing telling which; HasPendingDrag is lost
     partial void UpdateSelectionHint();
-
-    // ResetDragState: lost: nothing shows its body, and several members of the control could stand for it
-    partial void ResetDragState();
 
     // NetworkEditor.AddVehicleInput stands nowhere (an input needs its time intervals and volumes)
     partial void AddVehicleInputAt(NetworkEditor network, PolylinePosition position);

@@ -560,12 +560,12 @@ namespace Views
                 return;
             }
 
-            // The old mode is cancelled, the simulation stopped, the drag state reset and the UI
-            // scheduler cleared before the new mode is prepared, so pending work from the old mode
+            // The old mode is cancelled, the simulation and measuring stopped and the polygon
+            // drawing cancelled before the new mode is prepared, so pending work from the old mode
             // cannot run under the new one.
             DeactivateCurrent();
             StopSimulation();
-            ResetDragState();
+            StopMeasuring();
             GetUiScheduler().CancelDrawing();
 
             activeModeHandler = mode;
