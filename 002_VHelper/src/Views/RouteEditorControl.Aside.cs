@@ -519,7 +519,7 @@ public sealed partial class RouteEditorControl
         }
     }
 
-    // Moved aside: the lane dialog: NetworkEditor.OnNetworkChanged(link, distance, out message) and its apply stand nowhere, and VolumeEditDialog is out of the build
+    // Moved aside: the lane dialog: NetworkEditor.OnNetworkChanged(link, distance, out message) and its apply stand nowhere
     partial void OpenLinkEditorAside(LinkGeometry link, System.Windows.Point position)
     {
         if (link == null || GetNetwork() == null || GetNetwork2() == null)

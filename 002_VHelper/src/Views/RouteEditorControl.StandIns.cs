@@ -43,7 +43,7 @@ public sealed partial class RouteEditorControl
     // moving a link: NetworkEditor.OnNetworkChanged(link, offset) stands nowhere
     partial void CommitLinkMove(bool moved, LinkModel link, Vector offset);
 
-    // the lane dialog: NetworkEditor.OnNetworkChanged(link, distance, out message) and its apply stand nowhere, and VolumeEditDialog is out of the build
+    // the lane dialog: NetworkEditor.OnNetworkChanged(link, distance, out message) and its apply stand nowhere
     partial void OpenLinkEditorAside(LinkGeometry link, System.Windows.Point position);
 
     // adding a vertex: NetworkEditor.OnNetworkChanged(link, point) stands nowhere

@@ -27,12 +27,12 @@ public sealed partial class VolumeEditDialog : Window
         this.geometry = geometry;
         this.distanceUnit = distanceUnit;
         this.isCountInUse = isCountInUse;
-        Title = LocalizedStrings.GetString(1924392113) + geometry.Id.ToString(CultureInfo.CurrentCulture);
-        modelValueText.Text = string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924392099), geometry.Id, FormatWithUnit(geometry.ReferenceValue));
+        Title = LocalizedStrings.GetString(1924392113) + geometry.linkId.ToString(CultureInfo.CurrentCulture);
+        modelValueText.Text = string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924392099), geometry.linkId, FormatWithUnit(geometry.laneCount));
         unitText.Text = LocalizedStrings.GetString(1924392071) + UnitConverter.ShortDistanceLabel(distanceUnit) + LocalizedStrings.GetString(1924536465);
-        valueInput.Text = FormatValue(geometry.Value);
-        countInput.Text = geometry.Count.ToString(CultureInfo.CurrentCulture);
-        overrideCheckBox.Content = LocalizedStrings.GetString(1924392188) + geometry.AlternateCount.ToString(CultureInfo.CurrentCulture);
+        valueInput.Text = FormatValue(geometry.width);
+        countInput.Text = geometry.fromLinkId.ToString(CultureInfo.CurrentCulture);
+        overrideCheckBox.Content = LocalizedStrings.GetString(1924392188) + geometry.toLinkId.ToString(CultureInfo.CurrentCulture);
         Loaded += dialog_Loaded;
         // The first preview call validates the starting values, so OK and the error text are
         // correct as soon as the dialog opens.
@@ -54,17 +54,17 @@ public sealed partial class VolumeEditDialog : Window
         string text = (valueInput.Text ?? string.Empty).Trim();
         // Unchanged text keeps the exact stored value, so the rounding of the display format and
         // unit conversion never alters a value the user did not touch.
-        if (text == FormatValue(geometry.Value))
-            currentValue = geometry.Value;
+        if (text == FormatValue(geometry.width))
+            currentValue = geometry.width;
         else if (double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out double parsedValue))
             currentValue = UnitConverter.ToMetersIfImperial(parsedValue, distanceUnit);
         else
             return LocalizedStrings.GetString(1924392155);
 
         // The 1e-9 tolerance lets a value at a bound pass after unit conversion.
-        if (GetCurrentValue() < geometry.LowerBound() - 1e-9 || GetCurrentValue() > geometry.UpperBound() + 1e-9)
-            return LocalizedStrings.GetString(1924391975) + FormatWithUnit(geometry.LowerBound()) + LocalizedStrings.GetString(1924559995) +
-                   FormatWithUnit(geometry.UpperBound()) + LocalizedStrings.GetString(1924391954);
+        if (GetCurrentValue() < geometry.GetFirstOffset() - 1e-9 || GetCurrentValue() > geometry.GetLastOffset() + 1e-9)
+            return LocalizedStrings.GetString(1924391975) + FormatWithUnit(geometry.GetFirstOffset()) + LocalizedStrings.GetString(1924559995) +
+                   FormatWithUnit(geometry.GetLastOffset()) + LocalizedStrings.GetString(1924391954);
 
         // Text that is not an integer, and zero or negative counts, are rejected.
         if (!long.TryParse((countInput.Text ?? string.Empty).Trim(), NumberStyles.Integer, CultureInfo.CurrentCulture, out long parsedCount) || parsedCount <= 0)
@@ -91,12 +91,12 @@ public sealed partial class VolumeEditDialog : Window
         string? error = ValidateInput();
         // The preview uses the value clamped to the bounds, so with bounds 0 to 100 an entry of
         // 150 previews as 100 while OK stays disabled.
-        double clamped = Math.Max(geometry.LowerBound(), Math.Min(geometry.UpperBound(), GetCurrentValue()));
-        previewValueText.Text = string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924392012), geometry.Id, FormatWithUnit(geometry.LowerBound(clamped)));
+        double clamped = Math.Max(geometry.GetFirstOffset(), Math.Min(geometry.GetLastOffset(), GetCurrentValue()));
+        previewValueText.Text = string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924392012), geometry.linkId, FormatWithUnit(geometry.GetFirstOffset(clamped)));
         // Until a valid count has been parsed the field is 0 and a placeholder text is shown.
         previewCountText.Text = string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924392363),
             GetCount() > 0 ? GetCount().ToString(CultureInfo.CurrentCulture) : LocalizedStrings.GetString(1924541588),
-            FormatWithUnit(geometry.UpperBound(clamped)));
+            FormatWithUnit(geometry.GetLastOffset(clamped)));
         confirmButton.IsEnabled = error is null;
         errorText.Text = error ?? string.Empty;
         errorText.Visibility = error is null ? Visibility.Collapsed : Visibility.Visible;
