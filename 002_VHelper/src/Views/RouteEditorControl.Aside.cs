@@ -172,12 +172,6 @@ public sealed partial class RouteEditorControl
             this.ShowDetails(mwResult.jmc, applyMapEdit);
     }
 
-    // Moved aside: PolygonDrawer.ozj: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void StopPolygonToolForMeasuring()
-    {
-                this.GetUiScheduler().ozj();
-    }
-
     // Moved aside: VISSIMNetwork.avlu and its zpp stand nowhere
     partial void MarkStartPointSet()
     {
@@ -525,7 +519,7 @@ public sealed partial class RouteEditorControl
         }
     }
 
-    // Moved aside: the lane dialog: NetworkEditor.OnNetworkChanged(link, distance, out message) and its apply stand nowhere, and VolumeEditDialog is out of the build
+    // Moved aside: the lane dialog: NetworkEditor.OnNetworkChanged(link, distance, out message) and its apply stand nowhere
     partial void OpenLinkEditorAside(LinkGeometry link, System.Windows.Point position)
     {
         if (link == null || GetNetwork() == null || GetNetwork2() == null)
@@ -1012,12 +1006,6 @@ public sealed partial class RouteEditorControl
         // The selection cursor shows when the active mode allows selection, something is
         // hovered, a vertex is selected or a drag is pending.
         hitTester.SetSelectionCursor((activeModeHandler?.AllowsSelection() ?? false) || hoveredTarget != null || IsVertexSelected() || HasPendingDrag());
-    }
-
-    // Moved aside: PolygonDrawer.Clear: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void ClearPolygonToolOnModeChange()
-    {
-                GetUiScheduler().Clear();
     }
 
     // Moved aside: the element layerMenuPanel stands nowhere in the page (several panels could be it)

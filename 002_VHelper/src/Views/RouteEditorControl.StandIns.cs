@@ -25,9 +25,6 @@ public sealed partial class RouteEditorControl
     // the link deletion preview (NetworkEditor.apzj, ValidationReport.jwl) and its apply (ApplyLinkPath) stand nowhere
     partial void SetItemsAside(System.Collections.Generic.IEnumerable<long>? linkIds);
 
-    // PolygonDrawer.ozj: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void StopPolygonToolForMeasuring();
-
     // VISSIMNetwork.avlu and its zpp stand nowhere
     partial void MarkStartPointSet();
 
@@ -46,7 +43,7 @@ public sealed partial class RouteEditorControl
     // moving a link: NetworkEditor.OnNetworkChanged(link, offset) stands nowhere
     partial void CommitLinkMove(bool moved, LinkModel link, Vector offset);
 
-    // the lane dialog: NetworkEditor.OnNetworkChanged(link, distance, out message) and its apply stand nowhere, and VolumeEditDialog is out of the build
+    // the lane dialog: NetworkEditor.OnNetworkChanged(link, distance, out message) and its apply stand nowhere
     partial void OpenLinkEditorAside(LinkGeometry link, System.Windows.Point position);
 
     // adding a vertex: NetworkEditor.OnNetworkChanged(link, point) stands nowhere
@@ -58,14 +55,8 @@ public sealed partial class RouteEditorControl
     // a node's options: NetworkEditor.ifw(Intersection) and Apply(id, RouteOptions) stand nowhere, and RouteOptions fits several node fields
     partial void RefreshNodeAside(long a);
 
-    // ResetPendingInput: lost: nothing shows its body, and several members of the control could stand for it
-    partial void ResetPendingInput();
-
     // NetworkEditor.TravelRouteData.Color stands nowhere
     partial void ReadTravelRouteColor(NetworkEditor.TravelRouteData travelRoute, ref string color);
-
-    // CloseEditors: lost: nothing shows its body, and several members of the control could stand for it
-    partial void CloseEditors();
 
     // VisualHost.SetOverlayEnabled: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
     partial void EnableRoutingOverlay();
@@ -91,9 +82,6 @@ public sealed partial class RouteEditorControl
     // NetworkEditor.UpdateRoute (eight arguments) stands nowhere
     partial void RebuildRouteWithout(VehicleInput2 decision, RouteChoice route, SegmentPoint last, ref ValidationResult result);
 
-    // ClearHighlights: lost: nothing shows its body, and several members of the control could stand for it
-    partial void ClearHighlights();
-
     // ClearSelectionMarkers: lost: nothing shows its body, and several members of the control could stand for it
     partial void ClearSelectionMarkers();
 
@@ -108,12 +96,6 @@ public sealed partial class RouteEditorControl
 
     // VisualHost.SetSelectionCursor: a member of another version of the type, with several members that fit and nothing telling which; HasPendingDrag is lost
     partial void UpdateSelectionHint();
-
-    // ResetDragState: lost: nothing shows its body, and several members of the control could stand for it
-    partial void ResetDragState();
-
-    // PolygonDrawer.Clear: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void ClearPolygonToolOnModeChange();
 
     // NetworkEditor.AddVehicleInput stands nowhere (an input needs its time intervals and volumes)
     partial void AddVehicleInputAt(NetworkEditor network, PolylinePosition position);
