@@ -109,7 +109,55 @@ namespace Views
         }
 
         private void LoadCorridors()
-{ LoadCorridorsAside(); }
+        {
+            // changed collects whether normalization or sequence application altered any corridor,
+            // so the list is written back to the file only when something actually moved.
+            bool changed = false;
+            if (VHelperFile.FreewayCorridors == null)
+            {
+                VHelperFile.FreewayCorridors = new List<VHelper.FreewayCorridorDefinition>();
+            }
+            changed = false;
+            // aleb stays true for the whole rebuild and is cleared in the finally block, so it
+            // resets even when normalization or subscription throws.
+            aleb = true;
+            try
+            {
+                // Handlers are detached from the previous corridors before the collection is
+                // cleared, so replaced corridors no longer call into this window.
+                UnsubscribeAllCorridors();
+                Corridors.Clear();
+                foreach (VHelper.FreewayCorridorDefinition corridor in VHelperFile.FreewayCorridors)
+                {
+                    // Null entries are skipped; if any corridor then reports a change, the
+                    // write-back below stores only the non-null ones.
+                    if (corridor == null) continue;
+                    NormalizeCorridorAside(corridor, ref changed);
+                    ApplyCorridorSequencesAside(corridor, ref changed);
+                    Corridors.Add(corridor);
+                    SubscribeCorridor(corridor);
+                }
+                // The corridor matching IsSelectedCorridor wins, otherwise the first one; an empty
+                // list leaves SelectedCorridor null.
+                SelectedCorridor = Corridors.FirstOrDefault(IsSelectedCorridor) ?? Corridors.FirstOrDefault();
+                corridorNames.Clear();
+                ResetAndRestartTimer(false);
+            }
+            finally
+            {
+                aleb = false;
+            }
+            if (changed)
+            {
+                VHelperFile.FreewayCorridors = Corridors.ToList();
+            }
+            // The stored id is synced only when a corridor is selected and differs, so an empty
+            // list leaves the saved id untouched.
+            if (SelectedCorridor != null && VHelperFile.SelectedFreewayCorridorId != SelectedCorridor.Id)
+            {
+                VHelperFile.SelectedFreewayCorridorId = SelectedCorridor.Id;
+            }
+        }
 
         public void RefreshAll()
         {
@@ -151,7 +199,19 @@ namespace Views
         }
 
         private void LoadVehicleClasses()
-{ LoadVehicleClassesAside(); }
+        {
+            VHelper.VISSIMNetwork vissimNetwork = GetNetwork();
+            // The list is cleared even when no network is available, and RefreshAllCorridors still
+            // runs so corridors see the empty class list.
+            VehicleClasses.Clear();
+            if (vissimNetwork?.VehicleClasses != null)
+            {
+                // Only classes with CalculateTransitShare set are kept, ordered by
+                // freewayRoadwayBackgroundColor.
+                AddVehicleClassesAside(vissimNetwork);
+            }
+            RefreshAllCorridors();
+        }
 
         private void OnNetworkLoaded(object sender, System.EventArgs e)
         {

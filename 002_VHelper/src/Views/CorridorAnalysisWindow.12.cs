@@ -127,7 +127,7 @@ namespace Views
         /// the next one.
         /// </summary>
         private void OnAnalyzeClick(object sender, RoutedEventArgs e)
-{ OnAnalyzeClickAside(sender, e); }
+        { OnAnalyzeClickAside(sender, e); }
 
         private sealed partial class CalibrationRequest
         {

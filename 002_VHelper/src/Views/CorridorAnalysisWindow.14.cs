@@ -888,14 +888,14 @@ namespace Views
             /// ShowOdError returns.
             /// </summary>
             internal bool Validate()
-{ bool __result = default; ValidateAside(ref __result); return __result; }
+            { bool __result = default; ValidateAside(ref __result); return __result; }
 
             /// <summary>
             /// Must follow a successful Validate because it dereferences the matrix. Zone names and
             /// values both come from that same matrix.
             /// </summary>
             internal Tuple<IList<string>, double[,]> BuildMatrixData()
-{ Tuple<IList<string>, double[,]> __result = default; BuildMatrixDataAside(ref __result); return __result; }
+            { Tuple<IList<string>, double[,]> __result = default; BuildMatrixDataAside(ref __result); return __result; }
         }
 
         /// <summary>
@@ -1135,7 +1135,7 @@ namespace Views
             /// consumes it group by group.
             /// </summary>
             internal void ApplyAnalysis(Tuple<List<List<SegmentLaneSet>>, FlowAssignment> analysis)
-{ ApplyAnalysisAside(analysis); }
+            { ApplyAnalysisAside(analysis); }
 
             internal void ShowRunning()
             {
@@ -1186,7 +1186,7 @@ namespace Views
             }
 
             internal bool IsInRange(NetworkElement zone, int index, double? value)
-{ bool __result = default; IsInRangeAside(zone, index, value, ref __result); return __result; }
+            { bool __result = default; IsInRangeAside(zone, index, value, ref __result); return __result; }
 
             /// <summary>
             /// Builds the routing context while the object returned by StartBackgroundTask is held;
@@ -1194,7 +1194,7 @@ namespace Views
             /// and the message is discarded.
             /// </summary>
             internal Tuple<RoutingContext, CorridorSection> LoadSelectedRow()
-{ Tuple<RoutingContext, CorridorSection> __result = default; LoadSelectedRowAside(ref __result); return __result; }
+            { Tuple<RoutingContext, CorridorSection> __result = default; LoadSelectedRowAside(ref __result); return __result; }
 
             internal SpeedProfile2 BuildSegmentSelection(RoutingContext context)
             {

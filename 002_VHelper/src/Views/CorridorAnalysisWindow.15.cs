@@ -168,7 +168,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
         /// updates the selection and the views.
         /// </summary>
         internal void RemoveCorridorPaths()
-{ RemoveCorridorPathsAside(); }
+        { RemoveCorridorPathsAside(); }
 
         internal void RemovePath()
         {
@@ -226,7 +226,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
         public ArterialTurnMovementRow Row;
 
         internal bool MatchesMovement(ArterialTurnMovementCode code)
-{ bool __result = default; MatchesMovementAside(code, ref __result); return __result; }
+        { bool __result = default; MatchesMovementAside(code, ref __result); return __result; }
     }
 
     private sealed class TimeFormatClosure

@@ -253,7 +253,7 @@ namespace Views
 		/// the corridor plan provides. Returns the plan's element list.
 		/// </summary>
 		private List<NetworkElement> PrepareNetworkData()
-{ List<NetworkElement> __result = default; PrepareNetworkDataAside(ref __result); return __result; }
+		{ List<NetworkElement> __result = default; PrepareNetworkDataAside(ref __result); return __result; }
 
 		/// <summary>
 		/// albg gets a fresh dictionary, and ComputeZoneVolumes is handed to the runner as a
@@ -275,14 +275,14 @@ namespace Views
 		/// BuildHotDemandSnapshot compares against the HOT record.
 		/// </summary>
 		private Dictionary<int, double> ComputeZoneVolumes()
-{ Dictionary<int, double> __result = default; ComputeZoneVolumesAside(ref __result); return __result; }
+		{ Dictionary<int, double> __result = default; ComputeZoneVolumesAside(ref __result); return __result; }
 
 		/// <summary>
 		/// On an ArterialFlowException, the offending flow definition is selected in the window
 		/// first, then the exception is rethrown with its stack intact, so callers still fail.
 		/// </summary>
 		private List<SequenceMatcher> GetOdmeResultsForDisplay()
-{ List<SequenceMatcher> __result = default; GetOdmeResultsForDisplayAside(ref __result); return __result; }
+		{ List<SequenceMatcher> __result = default; GetOdmeResultsForDisplayAside(ref __result); return __result; }
 
 		/// <summary>
 		/// A null flow is ignored. alip switches to alje only when both exist, and the grid scrolls
@@ -363,7 +363,7 @@ namespace Views
 		/// are then subscribed and the title and hint updated.
 		/// </summary>
 		internal void RefreshTurnMovementRows()
-{ RefreshTurnMovementRowsAside(); }
+		{ RefreshTurnMovementRowsAside(); }
 
 		/// <summary>
 		/// Reacts only to one property name, and only for rows that have a Movement while a
@@ -373,7 +373,7 @@ namespace Views
 		/// stored entry, and repeated edits replace rather than accumulate.
 		/// </summary>
 		private void OnTurnMovementPropertyChanged(object sender, PropertyChangedEventArgs e)
-{ OnTurnMovementPropertyChangedAside(sender, e); }
+		{ OnTurnMovementPropertyChangedAside(sender, e); }
 
 		/// <summary>
 		/// Unless aleb is set, aldu and aldv are cleared along with the zone, feasibility and
@@ -440,7 +440,7 @@ namespace Views
 		/// corridor yields an empty collection, so every count is zero.
 		/// </summary>
 		private void UpdateObservedFlowSummary()
-{ UpdateObservedFlowSummaryAside(); }
+		{ UpdateObservedFlowSummaryAside(); }
 
 		/// <summary>
 		/// ResultRecords is assigned only if BuildOdmeResults returns, so a failure leaves it as it
@@ -471,7 +471,7 @@ namespace Views
 		/// required class must have a converged, valid and readable record, or the method throws.
 		/// </summary>
 		private List<CountComparison2> BuildOdmeResults(FlowAssignment assignment)
-{ List<CountComparison2> __result = default; BuildOdmeResultsAside(assignment, ref __result); return __result; }
+		{ List<CountComparison2> __result = default; BuildOdmeResultsAside(assignment, ref __result); return __result; }
 
 		/// <summary>
 		/// Makes the same per-class checks as BuildOdmeResults, but returns false instead of
@@ -525,7 +525,7 @@ namespace Views
 		/// as a delegate, not as a value.
 		/// </summary>
 		private string BuildReportText()
-{ string __result = default; BuildReportTextAside(ref __result); return __result; }
+		{ string __result = default; BuildReportTextAside(ref __result); return __result; }
 
 		/// <summary>
 		/// Throws unless a converged HOT record exists whose ArterialSourceSignature equals albm,
@@ -548,7 +548,7 @@ namespace Views
 		/// modal dialog opens; a null context opens no window.
 		/// </summary>
 		internal void OnOpenReportClick(object sender, RoutedEventArgs e)
-{ OnOpenReportClickAside(sender, e); }
+		{ OnOpenReportClickAside(sender, e); }
 
 	}
 }

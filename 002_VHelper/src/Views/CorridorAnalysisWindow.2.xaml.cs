@@ -135,7 +135,7 @@ namespace Views{
         /// the validator's verdict unchanged.
         /// </summary>
         private bool ValidatePath(VHelper.FreewayPathDefinition path)
-{ bool __result = default; ValidatePathAside(path, ref __result); return __result; }
+        { bool __result = default; ValidatePathAside(path, ref __result); return __result; }
         
         /// <summary>
         /// Each message is assigned to WindowStatus in turn, so only the last one remains visible.
@@ -257,7 +257,7 @@ namespace Views{
             this.RefreshViews(!isNameChange && !isVisibilityChange, false, !isNameChange);
         }
         private void OnPathChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
-{ OnPathChangedAside(sender, e); }
+        { OnPathChangedAside(sender, e); }
         /// <summary>
         /// Every change to a connection runs RepairConnection against the selected corridor, unless
         /// aleb is set. Its messages reach WindowStatus.
@@ -509,7 +509,7 @@ namespace Views{
         /// returns the validator's result.
         /// </summary>
         private bool ValidatePathConnection(VHelper.FreewayPathConnectionDefinition connection)
-{ bool __result = default; ValidatePathConnectionAside(connection, ref __result); return __result; }
+        { bool __result = default; ValidatePathConnectionAside(connection, ref __result); return __result; }
         /// <summary>
         /// Highlights the selected path's links and connectors, provided its owning corridor is
         /// visible. Every failure clears the highlight, so no stale selection is left. Parsed ids
@@ -652,7 +652,7 @@ namespace Views{
         /// either of which may be null, then reports the messages and returns the result.
         /// </summary>
         private bool ValidatePathForCorridor(VHelper.FreewayPathDefinition path)
-{ bool __result = default; ValidatePathForCorridorAside(path, ref __result); return __result; }
+        { bool __result = default; ValidatePathForCorridorAside(path, ref __result); return __result; }
         /// <summary>
         /// Finds the owning corridor by searching each corridor's Paths with Contains. A null path,
         /// or a path held by no corridor, yields null.

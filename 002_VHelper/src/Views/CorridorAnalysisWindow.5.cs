@@ -82,7 +82,7 @@ namespace Views
             ISet<string> c,
             out List<CorridorOdGroup> d,
             out string e)
-{ d = default; e = default; bool __result = default; TryBuildCorridorRowsAside(network, a, b, c, ref d, ref e, ref __result); return __result; }
+            { d = default; e = default; bool __result = default; TryBuildCorridorRowsAside(network, a, b, c, ref d, ref e, ref __result); return __result; }
 
         /// <summary>
         /// First tries the ODME results. It finds the corridor by the zone's parent id and matches
@@ -140,7 +140,7 @@ namespace Views
         /// link id in ascending order.
         /// </summary>
         internal static void AccumulateLinkDemand(List<LinkRecord3> a, IEnumerable<CorridorOdGroup> b)
-{ AccumulateLinkDemandAside(a, b); }
+        { AccumulateLinkDemandAside(a, b); }
 
         /// <summary>
         /// Builds routes for each flow from the run context's start distance and the flow's demand

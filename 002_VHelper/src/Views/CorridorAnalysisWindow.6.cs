@@ -167,10 +167,10 @@ namespace Views
         /// and blocks lock toggling.
         /// </summary>
         private System.Windows.Controls.DataGridTemplateColumn CreateTemplateColumn(string header, int index)
-{ System.Windows.Controls.DataGridTemplateColumn __result = default; CreateTemplateColumnAside(header, index, ref __result); return __result; }
+        { System.Windows.Controls.DataGridTemplateColumn __result = default; CreateTemplateColumnAside(header, index, ref __result); return __result; }
 
         private System.Windows.Controls.DataGridTemplateColumn CreateTextColumn(string header, int index, string valuePath, string format)
-{ System.Windows.Controls.DataGridTemplateColumn __result = default; CreateTextColumnAside(header, index, valuePath, format, ref __result); return __result; }
+        { System.Windows.Controls.DataGridTemplateColumn __result = default; CreateTextColumnAside(header, index, valuePath, format, ref __result); return __result; }
 
         /// <summary>
         /// Forwards a demand cell's edited value and lock state into aldr, then recomputes the
@@ -485,7 +485,7 @@ namespace Views
         /// normalization finds nothing.
         /// </summary>
         private bool FindCorridorZone(string label, bool exactMatch, bool excludeClosed, out NetworkElement zone)
-{ zone = default; bool __result = default; FindCorridorZoneAside(label, exactMatch, excludeClosed, ref zone, ref __result); return __result; }
+        { zone = default; bool __result = default; FindCorridorZoneAside(label, exactMatch, excludeClosed, ref zone, ref __result); return __result; }
 
         /// <summary>
         /// Returns a one-element list holding the first plan inside the session's corridor, rebuilt
@@ -588,7 +588,7 @@ namespace Views
         }
 
         internal System.Windows.Window GetResultWindow()
-{ System.Windows.Window __result = default; GetResultWindowAside(ref __result); return __result; }
+        { System.Windows.Window __result = default; GetResultWindowAside(ref __result); return __result; }
 
         /// <summary>
         /// Backed by autoRefresh; a real change re-runs ApplyCountDifferences so the map overlay
@@ -644,7 +644,7 @@ namespace Views
         /// visible, restored from minimized and brought to front.
         /// </summary>
         private void ShowResultWindow(bool detailed)
-{ ShowResultWindowAside(detailed); }
+        { ShowResultWindowAside(detailed); }
 
         /// <summary>
         /// Detaching both handlers and clearing alce means the next ShowResultWindow call builds a
@@ -693,7 +693,7 @@ namespace Views
         /// summaries and the result window header. With no records, nothing is recomputed.
         /// </summary>
         private void ApplyCountDifferences()
-{ ApplyCountDifferencesAside(); }
+        { ApplyCountDifferencesAside(); }
 
         /// <summary>
         /// Builds the multi-line status text: the record count, the count for which lnd() is true,
@@ -701,7 +701,7 @@ namespace Views
         /// culture. Extra lines are added depending on whether results cover all corridors (alci).
         /// </summary>
         private string BuildStatusText()
-{ string __result = default; BuildStatusTextAside(ref __result); return __result; }
+        { string __result = default; BuildStatusTextAside(ref __result); return __result; }
 
         /// <summary>
         /// Sets up the state object for the asynchronous run and returns the task of its builder.
@@ -744,7 +744,7 @@ namespace Views
         /// corridor label has no leading string.
         /// </summary>
         internal string BuildSummaryText()
-{ string __result = default; BuildSummaryTextAside(ref __result); return __result; }
+        { string __result = default; BuildSummaryTextAside(ref __result); return __result; }
 
         /// <summary>
         /// Lists the comparisons for which lng() returns false, naming at most the first three
@@ -753,7 +753,7 @@ namespace Views
         /// marker. A null ResultRecords counts as empty.
         /// </summary>
         private string BuildSelectedCorridorsText()
-{ string __result = default; BuildSelectedCorridorsTextAside(ref __result); return __result; }
+        { string __result = default; BuildSelectedCorridorsTextAside(ref __result); return __result; }
 
         /// <summary>
         /// Cuts the name at the first ordinal occurrence of the separator string; for example, a

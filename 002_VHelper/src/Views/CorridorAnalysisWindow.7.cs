@@ -192,14 +192,14 @@ namespace Views
         /// </summary>
         private void StoreOdmeResult(IList<string> zoneIds, double[,] values, double[] rowTargets, double[] columnTargets,
             bool converged, int iterations, double maximumRowError, double maximumColumnError, double maximumRelativeError, string status)
-{ StoreOdmeResultAside(zoneIds, values, rowTargets, columnTargets, converged, iterations, maximumRowError, maximumColumnError, maximumRelativeError, status); }
+            { StoreOdmeResultAside(zoneIds, values, rowTargets, columnTargets, converged, iterations, maximumRowError, maximumColumnError, maximumRelativeError, status); }
 
         /// <summary>
         /// Returns false after logging and showing the error, so callers can stop before making
         /// further changes.
         /// </summary>
         private bool TryPersistStartTime(int? startTime, string title)
-{ bool __result = default; TryPersistStartTimeAside(startTime, title, ref __result); return __result; }
+        { bool __result = default; TryPersistStartTimeAside(startTime, title, ref __result); return __result; }
 
         /// <summary>
         /// Shows the stored result for the current selection, or a status explaining why none is

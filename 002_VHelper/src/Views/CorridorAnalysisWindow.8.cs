@@ -60,7 +60,7 @@ namespace Views
 		/// place.
 		/// </summary>
 		private void RemoveOdPairRules(bool keepResults)
-{ RemoveOdPairRulesAside(keepResults); }
+		{ RemoveOdPairRulesAside(keepResults); }
 
 		private void ApplyOdPairRule(CorridorODPairRuleMode mode, double fixedValue, bool keepResults)
 		{
@@ -168,7 +168,7 @@ namespace Views
 		}
 
 		private void UpdateZoneValueCache(IEnumerable<NetworkElement> zones)
-{ UpdateZoneValueCacheAside(zones); }
+		{ UpdateZoneValueCacheAside(zones); }
 
 		private void RefreshZoneGrid()
 		{
@@ -201,7 +201,7 @@ namespace Views
 		/// except for a new invalid-error message.
 		/// </summary>
 		internal bool LoadCorridorZones(bool showMessageWhenFail)
-{ bool __result = default; LoadCorridorZonesAside(showMessageWhenFail, ref __result); return __result; }
+		{ bool __result = default; LoadCorridorZonesAside(showMessageWhenFail, ref __result); return __result; }
 
 		/// <summary>
 		/// Clears the zones together with everything derived from them: the pair filter, aldu/aldv
@@ -220,7 +220,7 @@ namespace Views
 		}
 
 		private void UpdateZoneStatus()
-{ UpdateZoneStatusAside(); }
+		{ UpdateZoneStatusAside(); }
 
 		/// <summary>
 		/// Non-internal-transfer zones ordered by ZoneId. Only its Count is used in this window's
@@ -544,7 +544,7 @@ namespace Views
 		}
 
 		private void UpdateSummaryText()
-{ UpdateSummaryTextAside(); }
+		{ UpdateSummaryTextAside(); }
 
 		/// <summary>
 		/// The fourth value is first minus second. For example, 120 and 80 give 40, and a negative
@@ -563,7 +563,7 @@ namespace Views
 		}
 
 		private void OnZoneActionClicked(object sender, RoutedEventArgs e)
-{ OnZoneActionClickedAside(sender, e); }
+		{ OnZoneActionClickedAside(sender, e); }
 
 		private void OnZoneIncludedChanged(object sender, RoutedEventArgs e)
 		{

@@ -236,7 +236,7 @@ namespace Views
         /// matrix once. With no snapshot the lists end up empty and both selections become null.
         /// </summary>
         public void LoadStreetLightOdData()
-{ LoadStreetLightOdDataAside(); }
+        { LoadStreetLightOdDataAside(); }
 
         /// <summary>
         /// For freeway corridors, builds the O-D matrix from the snapshot for the selected day type
@@ -244,7 +244,7 @@ namespace Views
         /// matrix, only their zones loaded and a status message.
         /// </summary>
         private void RebuildStreetLightOdMatrix()
-{ RebuildStreetLightOdMatrixAside(); }
+        { RebuildStreetLightOdMatrixAside(); }
 
         // 摘要:
         //     Normalizes and de-duplicates detector identifiers, keeping their first-seen order.
@@ -599,7 +599,7 @@ namespace Views
         public VehicleClass SelectedCountTargetType
         {
             get
-{ VehicleClass __result = default; GetSelectedCountTargetTypeAside(ref __result); return __result; }
+            { VehicleClass __result = default; GetSelectedCountTargetTypeAside(ref __result); return __result; }
         }
 
         public string ODMEDemandMappingStatus

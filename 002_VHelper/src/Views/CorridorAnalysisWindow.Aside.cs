@@ -91,94 +91,39 @@ partial class CorridorAnalysisWindow {
             GetAnalysisContext().__n5340b81367db3dd06047ed82();
         }
 
-        // From CorridorAnalysisWindow.10.cs, LoadCorridors: moved aside unchanged because
+        // From CorridorAnalysisWindow.10.cs, a statement of LoadCorridors: moved aside unchanged because
         //   CS0103: The name 'FreewayCorridorValidator' does not exist in the current context
-        //   CS0103: The name 'FreewayConnectorSequences' does not exist in the current context
-        partial void LoadCorridorsAside()
+        partial void NormalizeCorridorAside(VHelper.FreewayCorridorDefinition corridor, ref bool changed)
         {
-            LoadCorridors();
-            void LoadCorridors()          {
-            // changed collects whether normalization or sequence application altered any corridor,
-            // so the list is written back to the file only when something actually moved.
-            bool changed = false;
-            if (VHelperFile.FreewayCorridors == null)
-            {
-                VHelperFile.FreewayCorridors = new List<VHelper.FreewayCorridorDefinition>();
-            }
-            changed = false;
-            // aleb stays true for the whole rebuild and is cleared in the finally block, so it
-            // resets even when normalization or subscription throws.
-            aleb = true;
-            try
-            {
-                // Handlers are detached from the previous corridors before the collection is
-                // cleared, so replaced corridors no longer call into this window.
-                UnsubscribeAllCorridors();
-                Corridors.Clear();
-                foreach (VHelper.FreewayCorridorDefinition corridor in VHelperFile.FreewayCorridors)
-                {
-                    // Null entries are skipped; if any corridor then reports a change, the
-                    // write-back below stores only the non-null ones.
-                    if (corridor == null) continue;
-                    if (FreewayCorridorValidator.NormalizeCorridor(corridor))
+            if (FreewayCorridorValidator.NormalizeCorridor(corridor))
                     {
                         changed = true;
                     }
-                    if (FreewayConnectorSequences.ApplyCorridorSequences(corridor))
-                    {
-                        changed = true;
-                    }
-                    Corridors.Add(corridor);
-                    SubscribeCorridor(corridor);
-                }
-                // The corridor matching IsSelectedCorridor wins, otherwise the first one; an empty
-                // list leaves SelectedCorridor null.
-                SelectedCorridor = Corridors.FirstOrDefault(IsSelectedCorridor) ?? Corridors.FirstOrDefault();
-                corridorNames.Clear();
-                ResetAndRestartTimer(false);
-            }
-            finally
-            {
-                aleb = false;
-            }
-            if (changed)
-            {
-                VHelperFile.FreewayCorridors = Corridors.ToList();
-            }
-            // The stored id is synced only when a corridor is selected and differs, so an empty
-            // list leaves the saved id untouched.
-            if (SelectedCorridor != null && VHelperFile.SelectedFreewayCorridorId != SelectedCorridor.Id)
-            {
-                VHelperFile.SelectedFreewayCorridorId = SelectedCorridor.Id;
-            }
-        }
         }
 
-        // From CorridorAnalysisWindow.10.cs, LoadVehicleClasses: moved aside unchanged because
-        //   CS1061: 'SignalSettings' does not contain a definition for 'CalculateTransitShare'
-        partial void LoadVehicleClassesAside()
+        // From CorridorAnalysisWindow.10.cs, a statement of LoadCorridors: moved aside unchanged because
+        //   CS0103: The name 'FreewayConnectorSequences' does not exist in the current context
+        partial void ApplyCorridorSequencesAside(VHelper.FreewayCorridorDefinition corridor, ref bool changed)
         {
-            LoadVehicleClasses();
-            void LoadVehicleClasses()          {
-            VHelper.VISSIMNetwork vissimNetwork = GetNetwork();
-            // The list is cleared even when no network is available, and RefreshAllCorridors still
-            // runs so corridors see the empty class list.
-            VehicleClasses.Clear();
-            if (vissimNetwork?.VehicleClasses != null)
-            {
-                // Only classes with CalculateTransitShare set are kept, ordered by
-                // freewayRoadwayBackgroundColor.
-                foreach (SignalSettings item in from vehicleClass in vissimNetwork.VehicleClasses.Values
+            if (FreewayConnectorSequences.ApplyCorridorSequences(corridor))
+                    {
+                        changed = true;
+                    }
+        }
+
+        // From CorridorAnalysisWindow.10.cs, a statement of LoadVehicleClasses: moved aside unchanged because
+        //   CS1061: 'SignalSettings' does not contain a definition for 'CalculateTransitShare'
+        partial void AddVehicleClassesAside(VHelper.VISSIMNetwork vissimNetwork)
+        {
+            foreach (SignalSettings item in from vehicleClass in vissimNetwork.VehicleClasses.Values
                                                 where vehicleClass.CalculateTransitShare
                                                 orderby vehicleClass.freewayRoadwayBackgroundColor
                                                 select vehicleClass)
                 {
                     VehicleClasses.Add(item);
                 }
-            }
-            RefreshAllCorridors();
         }
-        }
+
 
 }
 // ==== CorridorAnalysisWindow.11.cs

@@ -42,10 +42,11 @@ partial class CorridorAnalysisWindow
 }
 // ==== CorridorAnalysisWindow.10.cs
 partial class CorridorAnalysisWindow {
+        partial void AddVehicleClassesAside(VHelper.VISSIMNetwork vissimNetwork);
+        partial void NormalizeCorridorAside(VHelper.FreewayCorridorDefinition corridor, ref bool changed);
+        partial void ApplyCorridorSequencesAside(VHelper.FreewayCorridorDefinition corridor, ref bool changed);
         partial void LoadVHelperFileAside1();
         partial void OnSettingsPropertyChangedAside1();
-        partial void LoadCorridorsAside();
-        partial void LoadVehicleClassesAside();
 }
 // ==== CorridorAnalysisWindow.11.cs
 partial class CorridorAnalysisWindow {

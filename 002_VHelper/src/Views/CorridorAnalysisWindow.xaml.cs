@@ -40,7 +40,7 @@ namespace Views
         /// any auxiliary path, or a freeway connector names this path as its From or To end.
         /// </summary>
         private void DeleteSelectedPath(object sender, RoutedEventArgs e)
-{ DeleteSelectedPathAside(sender, e); }
+        { DeleteSelectedPathAside(sender, e); }
 
         private void MoveSelectedPathUp(object sender, RoutedEventArgs e)
         {
@@ -453,7 +453,7 @@ namespace Views
         /// in that case the earlier text stays.
         /// </summary>
         private void UpdateNetworkSummary()
-{ UpdateNetworkSummaryAside(); }
+        { UpdateNetworkSummaryAside(); }
 
         /// <summary>
         /// Formats the count with group separators for the current culture, then a line feed, the
@@ -471,7 +471,7 @@ namespace Views
         /// corridor, no network, or a display path with no sequence leaves the list empty.
         /// </summary>
         private void RebuildArterialIntersections()
-{ RebuildArterialIntersectionsAside(); }
+        { RebuildArterialIntersectionsAside(); }
 
         /// <summary>
         /// Writes a row's show/hide choice back to the corridor. It acts only on IsIncluded changes
@@ -530,7 +530,7 @@ namespace Views
         /// and Sequence 1 and target 42 give "42, 105". A null list gives an empty string.
         /// </summary>
         private static string JoinZoneNames(IEnumerable<NetworkElement> zones)
-{ string __result = default; JoinZoneNamesAside(zones, ref __result); return __result; }
+        { string __result = default; JoinZoneNamesAside(zones, ref __result); return __result; }
 
         /// <summary>
         /// Rebuilds the list on request and reports in the status whether any intersection rows

@@ -59,7 +59,7 @@ namespace Views
         /// path, and then picks the HOT or the general-purpose branch.
         /// </summary>
         internal string BuildCorridorReport()
-{ string __result = default; BuildCorridorReportAside(ref __result); return __result; }
+        { string __result = default; BuildCorridorReportAside(ref __result); return __result; }
 
         /// <summary>
         /// Header lines come first and the report is appended after one blank line; s adds a line
@@ -281,7 +281,7 @@ namespace Views
         /// there is no router, and for restricted arterial pairs.
         /// </summary>
         private bool IsZonePairReachable(NetworkElement origin, NetworkElement destination)
-{ bool __result = default; IsZonePairReachableAside(origin, destination, ref __result); return __result; }
+        { bool __result = default; IsZonePairReachableAside(origin, destination, ref __result); return __result; }
 
         /// <summary>
         /// Rules are sorted by origin key and then by destination key, using ordinal comparison.
@@ -304,7 +304,7 @@ namespace Views
         /// rule summary is returned.
         /// </summary>
         private string DescribeTypedTargets(CorridorDemandClass demandClass, int startTime)
-{ string __result = default; DescribeTypedTargetsAside(demandClass, startTime, ref __result); return __result; }
+        { string __result = default; DescribeTypedTargetsAside(demandClass, startTime, ref __result); return __result; }
 
         /// <summary>
         /// With no rules for the class, validation succeeds without loading any zones; otherwise
@@ -683,6 +683,6 @@ namespace Views
         /// texts are shown and the target box keeps its old value.
         /// </summary>
         private void UpdateZoneLabels()
-{ UpdateZoneLabelsAside(); }
+        { UpdateZoneLabelsAside(); }
     }
 }
