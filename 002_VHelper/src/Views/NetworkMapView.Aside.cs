@@ -23,6 +23,62 @@ namespace Views
 {
     public sealed partial class NetworkMapView
     {
+        // TryCommitRoute (NetworkMapView.xaml.cs): routing a route through the dragged connectors; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CommitRouteInsertion(EditedItemsProvider network, long decisionId, long routeId, ConnectorSelection selection, List<ConnectorItem> candidates, LinkEnd selectedRoute)
+        {
+					var result = network.mqh(decisionId, routeId, selection.First, selection.Second, candidates, selectedRoute.EndLinkID, selectedRoute.EndDistance, null);
+					if (result.kqr())
+					{
+						cachedPaths[Tuple.Create(decisionId, routeId)] = selection.Combine(candidates);
+					}
+					PublishMessage(result.aedi());
+        }
+
+        // TryCommitRoute (NetworkMapView.xaml.cs): moving a route end marker; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CommitEndMarkerMove(EditedItemsProvider network, VHelper.VISSIMRouteEndMarker marker, ConnectorSelection selection, List<ConnectorItem> routeCandidates, LinkLocation location)
+        {
+					var result = network.mqh(marker.RouteDecisionID, marker.RouteID, selection?.First, null, routeCandidates, location.GetLink().ID, location.Distance, $"route from {marker.RouteDecisionID} to {marker.RouteID} (drag to route)");
+					PublishMessage(result.aedi());
+        }
+
+        // TryCommitRoute (NetworkMapView.xaml.cs): moving a routing decision to the link under the mouse; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void CommitDecisionMove(EditedItemsProvider network, RoutingDecision decision, LinkLocation location)
+        {
+					PublishMessage(network.mqh(decision.ID, location.GetLink().ID, location.Distance).aedi());
+        }
+
+        // UpdateHoverInfo (NetworkMapView.xaml.cs): the text of a route merging into a link; NetworkEditor.mqh/mqi: obfuscated members of another version of the type, several members could be each and nothing tells which
+        partial void DescribeMergePath(EditedItemsProvider network, RoutingDecision decision, LinkEnd route, ConnectorSelection selection, LinkLocation location, PathResult path, double endDistance, ref string text)
+        {
+					text = $"route from {decision.ID} to {route.ID} via {DescribeRouteState(selection)} and merging at {DescribeConnectorId(location.GetLink(), 0L)} ({network.mqi(network.mqh(decision.ID, path.Path, route.EndLinkID, endDistance))}) ";
+        }
+
+        // UpdateHoverInfo (NetworkMapView.xaml.cs): the path of a dragged route end marker; NetworkEditor.mqh/mqi: obfuscated members of another version of the type, several members could be each and nothing tells which
+        partial void DescribeEndMarkerPath(EditedItemsProvider network, RoutingDecision decision, LinkEnd route, ConnectorSelection selection, LinkLocation location, ref string text)
+        {
+				PathResult path = network.mqh(decision.ID, route.ID, selection.First, null, selection.Candidates, location.GetLink().ID, location.Distance, out double viaDistance);
+				routeState.led = path.GetIsValid();
+				if (path.GetIsValid())
+				{
+					SetPathState(path.Path, location, viaDistance);
+				}
+				text = (path.GetIsValid() ? ($"route from {decision.ID} to {route.ID} via {DescribeNearestLink(new LinkLocation(location.GetLink(), viaDistance, 0.0))} ({network.mqi(network.mqh(decision.ID, path.Path, location.GetLink().ID, viaDistance))}) ") : "route (no path found) ");
+        }
+
+        // UpdateInfoPanel4 (NetworkMapView.xaml.cs): the position text; NetworkEditor.mqh(double): an obfuscated member of
+        // another version of the type, several members could be it and nothing tells which
+        partial void ShowPositionText(EditedItemsProvider network, LinkLocation location)
+        {
+			distanceText.Text = network.mqh(location.Distance);
+        }
+
+        // UpdateInfoPanel4 (NetworkMapView.xaml.cs): the path length text; NetworkEditor.mqh/mqi: obfuscated members of
+        // another version of the type, several members could be each and nothing tells which
+        partial void ShowPathLengthText(EditedItemsProvider network, RoutingDecision decision)
+        {
+			DetailsDistanceText.Text = network.mqi(network.mqh(decision.ID, routeState.ldo, routeState.ldp.GetLink().ID, routeState.ldq));
+        }
+
         // HandleMouseMove(Point) (NetworkMapView.xaml.cs): the path from the selected decision to the link under the
         // mouse; NetworkEditor.mqh (path search, path length) and mqi: obfuscated members of another version of
         // the type, several members could be each and nothing tells which
@@ -1469,164 +1525,6 @@ namespace Views
 
     public sealed partial class NetworkMapView
     {
-        // UpdateHoverInfo (NetworkMapView.xaml.cs:18): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void UpdateHoverInfoAside(Point point)
-        {
-            UpdateHoverInfoMoved(point);
-        }
-
-		private void UpdateHoverInfoMoved(Point point)
-		{
-			RoutingDecision decision;
-			LinkEnd route;
-			var network = GetRouteNetwork();
-			TryGetSelectedDecision(out decision, out route);
-			bool dragsDecision = dragItem is RoutingDecision;
-			LinkLocation location = FindLinkConnector(point, dragsDecision);
-			routeState.ldw = default;
-			routeState.ldr = location;
-			routeState.led = !location.IsEmpty();
-			routeState.lee = dragsDecision;
-			routeState.ldo = null;
-			routeState.lds = false;
-			routeState.ldt = false;
-			dragCandidates = null;
-			string text;
-			if (location.IsEmpty() && dragsDecision && decision != null && HasLinkAt(point))
-			{
-				routeState.ldr = default;
-				routeState.lds = true;
-				int routeCount = decision.Routes.Count;
-				text = "traffic stream" + decision.ID + ((routeCount == 0) ? "" : ((routeCount == 1) ? " with 1 route" : (" with " + routeCount + " routes"))) + " ";
-			}
-			else if (location.IsEmpty() && dragItem is VHelper.VISSIMRouteEndMarker && decision != null && route != null)
-			{
-				routeState.ldr = default;
-				routeState.ldt = true;
-				text = $"route {decision.ID} to {route.ID} ";
-			}
-			else if (location.IsEmpty())
-			{
-				text = (dragsDecision ? "traffic stream" : ((dragItem is VHelper.VISSIMRouteEndMarker) ? "route to decision" : "route"));
-			}
-			else if (dragsDecision)
-			{
-				text = "traffic stream " + decision?.ID + " to " + DescribeNearestLink(location) + " ";
-			}
-			else if (decision != null && route != null && dragItem is VHelper.VISSIMRouteEndMarker)
-			{
-				ConnectorSelection selection = cachedRouteSearch ?? ClassifyConnectors(decision, route, double.PositiveInfinity);
-				PathResult path = network.mqh(decision.ID, route.ID, selection.First, null, selection.Candidates, location.GetLink().ID, location.Distance, out double viaDistance);
-				routeState.led = path.GetIsValid();
-				if (path.GetIsValid())
-				{
-					SetPathState(path.Path, location, viaDistance);
-				}
-				text = (path.GetIsValid() ? ($"route from {decision.ID} to {route.ID} via {DescribeNearestLink(new LinkLocation(location.GetLink(), viaDistance, 0.0))} ({network.mqi(network.mqh(decision.ID, path.Path, location.GetLink().ID, viaDistance))}) ") : "route (no path found) ");
-			}
-			else if (decision != null && route != null)
-			{
-				routeState.ldr = default;
-				routeState.ldw = location;
-				ConnectorSelection selection = cachedRouteSearch ?? ClassifyConnectors(decision, route, 0.0);
-				PathResult path = FindBestInsertion(decision, route, selection, new ConnectorItem(location.GetLink().ID, location.Distance), out List<ConnectorItem> candidates, out double endDistance);
-				VISSIMLinkConnector endLink = CurrentNetwork().GetRoad(route.EndLinkID);
-				routeState.led = (path != null && path.GetIsValid() && endLink != null);
-				bool found = routeState.led;
-				if (found)
-				{
-					dragCandidates = candidates;
-					SetPathState(path.Path, new LinkLocation(endLink, endDistance, 0.0), endDistance);
-					text = $"route from {decision.ID} to {route.ID} via {DescribeRouteState(selection)} and merging at {DescribeConnectorId(location.GetLink(), 0L)} ({network.mqi(network.mqh(decision.ID, path.Path, route.EndLinkID, endDistance))}) ";
-				}
-				else
-				{
-					text = ("route from " + decision.ID + " to " + route.ID + " to " + DescribeConnectorId(location.GetLink(), 0L) + " (no path found) ");
-				}
-			}
-			else
-			{
-				text = null;
-			}
-			SetStatusText(text);
-			MapView.Cursor = ((routeState.led || routeState.lds || routeState.ldt) ? Cursors.Hand : GetDefaultCursor());
-			RefreshOverlay();
-		}
-
-        // TryCommitRoute (NetworkMapView.xaml.cs:103): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void TryCommitRouteAside(object target, Point point, List<ConnectorItem> candidates, ConnectorSelection selection)
-        {
-            TryCommitRouteMoved(target, point, candidates, selection);
-        }
-
-		private void TryCommitRouteMoved(object target, Point point, List<ConnectorItem> candidates, ConnectorSelection selection)
-		{
-			var network = GetRouteNetwork();
-			if (network == null)
-			{
-				return;
-			}
-			if (target is RoutingDecision decision)
-			{
-				LinkLocation location = FindLinkConnector(point, true);
-				if (location.IsEmpty() && HasLinkAt(point))
-				{
-					SelectRoute(decision.ID, 0L);
-					DeleteSelectedDecision();
-				}
-				else if (location.IsEmpty())
-				{
-					PublishMessage("traffic stream " + decision.ID + " (no link found)");
-				}
-				else
-				{
-					PublishMessage(network.mqh(decision.ID, location.GetLink().ID, location.Distance).aedi());
-				}
-			}
-			else if (target is VHelper.VISSIMRouteEndMarker marker)
-			{
-				LinkLocation location = FindLinkConnector(point, false);
-				if (location.IsEmpty())
-				{
-					SelectRoute(marker.RouteDecisionID, marker.RouteID);
-					DeleteSelectedDecision();
-				}
-				else
-				{
-					if (selection == null && TryGetSelectedDecision(out RoutingDecision selectedDecision, out LinkEnd selectedRoute) && selectedRoute != null)
-					{
-						selection = ClassifyConnectors(selectedDecision, selectedRoute, double.PositiveInfinity);
-					}
-					List<ConnectorItem> routeCandidates = selection?.Candidates ?? GetCachedPaths(marker.RouteDecisionID, marker.RouteID);
-					var result = network.mqh(marker.RouteDecisionID, marker.RouteID, selection?.First, null, routeCandidates, location.GetLink().ID, location.Distance, $"route from {marker.RouteDecisionID} to {marker.RouteID} (drag to route)");
-					PublishMessage(result.aedi());
-				}
-			}
-			else if (target is ConnectorTarget)
-			{
-				if (!TryGetSelectedDecision(out RoutingDecision selectedDecision, out LinkEnd selectedRoute) || selectedRoute == null)
-				{
-					return;
-				}
-				if (candidates == null)
-				{
-					PublishMessage("route to traffic stream (drag to route)");
-				}
-				else
-				{
-					long decisionId = selectedDecision.ID;
-					long routeId = selectedRoute.ID;
-					selection = selection ?? ClassifyConnectors(selectedDecision, selectedRoute, 0.0);
-					var result = network.mqh(decisionId, routeId, selection.First, selection.Second, candidates, selectedRoute.EndLinkID, selectedRoute.EndDistance, null);
-					if (result.kqr())
-					{
-						cachedPaths[Tuple.Create(decisionId, routeId)] = selection.Combine(candidates);
-					}
-					PublishMessage(result.aedi());
-				}
-			}
-		}
-
         // GetFromLabel (NetworkMapView.xaml.cs:556): NetworkEditor.aelx: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void GetFromLabelAside(ref string result)
         {
@@ -1647,71 +1545,6 @@ namespace Views
 		internal string GetToLabelMoved()
 		{
 			return IsUndoEnabled() ? mapEngine.aelx().adqm() : null;
-		}
-
-        // UpdateInfoPanel4 (NetworkMapView.xaml.cs:599): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void UpdateInfoPanel4Aside()
-        {
-            UpdateInfoPanel4Moved();
-        }
-
-		private void UpdateInfoPanel4Moved()
-		{
-			if (DetailsPanel == null || ShowLinkDetails() || ShowSelectionDetails() || UpdateDetailsPanel())
-			{
-				return;
-			}
-			TryGetSelectedDecision(out RoutingDecision decision, out LinkEnd route);
-			var network = GetRouteNetwork();
-			string title = null;
-			LinkLocation location = routeState.ldr;
-			if (dragItem is RoutingDecision && decision != null)
-			{
-				title = "traffic stream " + decision.ID;
-			}
-			else if (dragItem is VHelper.VISSIMRouteEndMarker && decision != null && route != null)
-			{
-				title = ("route " + decision.ID + " to " + route.ID + ((cachedRouteSearch == null || cachedRouteSearch.First == null) ? "" : " (show routing)"));
-			}
-			else if (dragItem is ConnectorTarget && decision != null && route != null)
-			{
-				title = "route " + decision.ID + " to " + route.ID + DescribeRouteState(cachedRouteSearch);
-				location = routeState.ldw;
-			}
-			else if (dragItem == null && IsRouteModeActive())
-			{
-				title = ((decision != null) ? ("stream to node " + decision.ID) : "stream");
-			}
-			bool hidden = title == null || network == null || location.IsEmpty() || HasSelectedPoint();
-			if (hidden)
-			{
-				DetailsPanel.Visibility = Visibility.Collapsed;
-				return;
-			}
-			bool showPath = !routeState.lee && routeState.ldo != null && !routeState.ldp.IsEmpty() && decision != null;
-			if (showPath)
-			{
-				bool draggingConnector = dragItem is ConnectorTarget;
-				if (!draggingConnector)
-				{
-					location = new LinkLocation(routeState.ldp.GetLink(), routeState.ldq, 0.0);
-				}
-			}
-			DetailsConflictText.Text = title;
-			typeText.Text = ((location.GetLink() is VISSIMConnector) ? "Node: " : "Mark point: ");
-			idText.Text = ((!string.IsNullOrWhiteSpace(location.GetLink().Name)) ? (location.GetLink().ID.ToString(CultureInfo.CurrentCulture) + " - " + location.GetLink().Name) : location.GetLink().ID.ToString(CultureInfo.CurrentCulture));
-			DetailsLabelText.Text = "Position: ";
-			distanceText.Text = network.mqh(location.Distance);
-			DetailsNoteText.Text = "\n\nPath: ";
-			Visibility pathVisibility = showPath ? Visibility.Visible : Visibility.Collapsed;
-			DetailsNoteText.Visibility = pathVisibility;
-			DetailsDistanceText.Visibility = pathVisibility;
-			if (showPath)
-			{
-				DetailsDistanceText.Text = network.mqi(network.mqh(decision.ID, routeState.ldo, routeState.ldp.GetLink().ID, routeState.ldq));
-			}
-			DetailsPanel.Visibility = Visibility.Visible;
-			PositionInfoPanel();
 		}
 
         // IsSaveEnabled (UserControl.NetworkMapView.cs:471): NetworkEditor.GetHistory stands nowhere

@@ -161,6 +161,27 @@ namespace Views
     // stays in its part and hands over to its stand-in, so its call does nothing until the piece is built.
     public sealed partial class NetworkMapView
     {
+        // TryCommitRoute: routing a route through the dragged connectors (NetworkMapView.Aside.cs: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which); until built, the drop does nothing
+        partial void CommitRouteInsertion(EditedItemsProvider network, long decisionId, long routeId, ConnectorSelection selection, List<ConnectorItem> candidates, LinkEnd selectedRoute);
+
+        // TryCommitRoute: moving a route end marker (NetworkMapView.Aside.cs: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which); until built, the drop does nothing
+        partial void CommitEndMarkerMove(EditedItemsProvider network, VHelper.VISSIMRouteEndMarker marker, ConnectorSelection selection, List<ConnectorItem> routeCandidates, LinkLocation location);
+
+        // TryCommitRoute: moving a routing decision (NetworkMapView.Aside.cs: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which); until built, the drop does nothing
+        partial void CommitDecisionMove(EditedItemsProvider network, RoutingDecision decision, LinkLocation location);
+
+        // UpdateHoverInfo: the text of a route merging into a link (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi: obfuscated members of another version of the type, several members could be each and nothing tells which); until built, no text
+        partial void DescribeMergePath(EditedItemsProvider network, RoutingDecision decision, LinkEnd route, ConnectorSelection selection, LinkLocation location, PathResult path, double endDistance, ref string text);
+
+        // UpdateHoverInfo: the path of a dragged route end marker (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi: obfuscated members of another version of the type, several members could be each and nothing tells which); until built, no text
+        partial void DescribeEndMarkerPath(EditedItemsProvider network, RoutingDecision decision, LinkEnd route, ConnectorSelection selection, LinkLocation location, ref string text);
+
+        // UpdateInfoPanel4: its position and path length texts (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi, several
+        // members fit each); until built, the two texts stay as they were
+        partial void ShowPositionText(EditedItemsProvider network, LinkLocation location);
+
+        partial void ShowPathLengthText(EditedItemsProvider network, RoutingDecision decision);
+
         // HandleMouseMove(Point): the path description from the selected decision to the link under the mouse
         // (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi, several members fit each); until built, no path text
         partial void DescribeRoutePathAt(EditedItemsProvider network, RoutingDecision decision, LinkLocation location, ref string text);
@@ -405,20 +426,11 @@ namespace Views
 
     public sealed partial class NetworkMapView
     {
-        // UpdateHoverInfo: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void UpdateHoverInfoAside(Point point);
-
-        // TryCommitRoute: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void TryCommitRouteAside(object target, Point point, List<ConnectorItem> candidates, ConnectorSelection selection);
-
         // GetFromLabel: moved aside (NetworkMapView.Aside.cs): NetworkEditor.aelx: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void GetFromLabelAside(ref string result);
 
         // GetToLabel: moved aside (NetworkMapView.Aside.cs): NetworkEditor.aelx: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void GetToLabelAside(ref string result);
-
-        // UpdateInfoPanel4: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void UpdateInfoPanel4Aside();
 
         // IsSaveEnabled: moved aside (NetworkMapView.Aside.cs): NetworkEditor.GetHistory stands nowhere
         partial void IsSaveEnabledAside(ref bool result);

@@ -17,7 +17,76 @@ namespace Views
 	{
 		private void UpdateHoverInfo(Point point)
 		{
-			UpdateHoverInfoAside(point);
+			RoutingDecision decision;
+			LinkEnd route;
+			var network = GetRouteNetwork();
+			TryGetSelectedDecision(out decision, out route);
+			bool dragsDecision = dragItem is RoutingDecision;
+			LinkLocation location = FindLinkConnector(point, dragsDecision);
+			routeState.ldw = default;
+			routeState.ldr = location;
+			routeState.led = !location.IsEmpty();
+			routeState.lee = dragsDecision;
+			routeState.ldo = null;
+			routeState.lds = false;
+			routeState.ldt = false;
+			dragCandidates = null;
+			string text;
+			if (location.IsEmpty() && dragsDecision && decision != null && HasLinkAt(point))
+			{
+				routeState.ldr = default;
+				routeState.lds = true;
+				int routeCount = decision.Routes.Count;
+				text = "traffic stream" + decision.ID + ((routeCount == 0) ? "" : ((routeCount == 1) ? " with 1 route" : (" with " + routeCount + " routes"))) + " ";
+			}
+			else if (location.IsEmpty() && dragItem is VHelper.VISSIMRouteEndMarker && decision != null && route != null)
+			{
+				routeState.ldr = default;
+				routeState.ldt = true;
+				text = $"route {decision.ID} to {route.ID} ";
+			}
+			else if (location.IsEmpty())
+			{
+				text = (dragsDecision ? "traffic stream" : ((dragItem is VHelper.VISSIMRouteEndMarker) ? "route to decision" : "route"));
+			}
+			else if (dragsDecision)
+			{
+				text = "traffic stream " + decision?.ID + " to " + DescribeNearestLink(location) + " ";
+			}
+			else if (decision != null && route != null && dragItem is VHelper.VISSIMRouteEndMarker)
+			{
+				ConnectorSelection selection = cachedRouteSearch ?? ClassifyConnectors(decision, route, double.PositiveInfinity);
+				text = null;
+				DescribeEndMarkerPath(network, decision, route, selection, location, ref text);
+			}
+			else if (decision != null && route != null)
+			{
+				routeState.ldr = default;
+				routeState.ldw = location;
+				ConnectorSelection selection = cachedRouteSearch ?? ClassifyConnectors(decision, route, 0.0);
+				PathResult path = FindBestInsertion(decision, route, selection, new ConnectorItem(location.GetLink().ID, location.Distance), out List<ConnectorItem> candidates, out double endDistance);
+				VISSIMLinkConnector endLink = CurrentNetwork().GetRoad(route.EndLinkID);
+				routeState.led = (path != null && path.GetIsValid() && endLink != null);
+				bool found = routeState.led;
+				if (found)
+				{
+					dragCandidates = candidates;
+					SetPathState(path.Path, new LinkLocation(endLink, endDistance, 0.0), endDistance);
+					text = null;
+					DescribeMergePath(network, decision, route, selection, location, path, endDistance, ref text);
+				}
+				else
+				{
+					text = ("route from " + decision.ID + " to " + route.ID + " to " + DescribeConnectorId(location.GetLink(), 0L) + " (no path found) ");
+				}
+			}
+			else
+			{
+				text = null;
+			}
+			SetStatusText(text);
+			MapView.Cursor = ((routeState.led || routeState.lds || routeState.ldt) ? Cursors.Hand : GetDefaultCursor());
+			RefreshOverlay();
 		}
 
 		private void SetPathState(IList<long> path, LinkLocation end, double endDistance)
@@ -29,7 +98,64 @@ namespace Views
 
 		private void TryCommitRoute(object target, Point point, List<ConnectorItem> candidates, ConnectorSelection selection)
 		{
-			TryCommitRouteAside(target, point, candidates, selection);
+			var network = GetRouteNetwork();
+			if (network == null)
+			{
+				return;
+			}
+			if (target is RoutingDecision decision)
+			{
+				LinkLocation location = FindLinkConnector(point, true);
+				if (location.IsEmpty() && HasLinkAt(point))
+				{
+					SelectRoute(decision.ID, 0L);
+					DeleteSelectedDecision();
+				}
+				else if (location.IsEmpty())
+				{
+					PublishMessage("traffic stream " + decision.ID + " (no link found)");
+				}
+				else
+				{
+					CommitDecisionMove(network, decision, location);
+				}
+			}
+			else if (target is VHelper.VISSIMRouteEndMarker marker)
+			{
+				LinkLocation location = FindLinkConnector(point, false);
+				if (location.IsEmpty())
+				{
+					SelectRoute(marker.RouteDecisionID, marker.RouteID);
+					DeleteSelectedDecision();
+				}
+				else
+				{
+					if (selection == null && TryGetSelectedDecision(out RoutingDecision selectedDecision, out LinkEnd selectedRoute) && selectedRoute != null)
+					{
+						selection = ClassifyConnectors(selectedDecision, selectedRoute, double.PositiveInfinity);
+					}
+					List<ConnectorItem> routeCandidates = selection?.Candidates ?? GetCachedPaths(marker.RouteDecisionID, marker.RouteID);
+					CommitEndMarkerMove(network, marker, selection, routeCandidates, location);
+				}
+			}
+			else if (target is ConnectorTarget)
+			{
+				if (!TryGetSelectedDecision(out RoutingDecision selectedDecision, out LinkEnd selectedRoute) || selectedRoute == null)
+				{
+					return;
+				}
+				if (candidates == null)
+				{
+					PublishMessage("route to traffic stream (drag to route)");
+				}
+				else
+				{
+					long decisionId = selectedDecision.ID;
+					long routeId = selectedRoute.ID;
+					selection = selection ?? ClassifyConnectors(selectedDecision, selectedRoute, 0.0);
+					CommitRouteInsertion(network, decisionId, routeId, selection, candidates, selectedRoute);
+				}
+			}
 		}
 
 		private void HandleMouseMove(Point point)
@@ -455,7 +581,61 @@ namespace Views
 
 		private void UpdateInfoPanel4()
 		{
-			UpdateInfoPanel4Aside();
+			if (DetailsPanel == null || ShowLinkDetails() || ShowSelectionDetails() || UpdateDetailsPanel())
+			{
+				return;
+			}
+			TryGetSelectedDecision(out RoutingDecision decision, out LinkEnd route);
+			var network = GetRouteNetwork();
+			string title = null;
+			LinkLocation location = routeState.ldr;
+			if (dragItem is RoutingDecision && decision != null)
+			{
+				title = "traffic stream " + decision.ID;
+			}
+			else if (dragItem is VHelper.VISSIMRouteEndMarker && decision != null && route != null)
+			{
+				title = ("route " + decision.ID + " to " + route.ID + ((cachedRouteSearch == null || cachedRouteSearch.First == null) ? "" : " (show routing)"));
+			}
+			else if (dragItem is ConnectorTarget && decision != null && route != null)
+			{
+				title = "route " + decision.ID + " to " + route.ID + DescribeRouteState(cachedRouteSearch);
+				location = routeState.ldw;
+			}
+			else if (dragItem == null && IsRouteModeActive())
+			{
+				title = ((decision != null) ? ("stream to node " + decision.ID) : "stream");
+			}
+			bool hidden = title == null || network == null || location.IsEmpty() || HasSelectedPoint();
+			if (hidden)
+			{
+				DetailsPanel.Visibility = Visibility.Collapsed;
+				return;
+			}
+			bool showPath = !routeState.lee && routeState.ldo != null && !routeState.ldp.IsEmpty() && decision != null;
+			if (showPath)
+			{
+				bool draggingConnector = dragItem is ConnectorTarget;
+				if (!draggingConnector)
+				{
+					location = new LinkLocation(routeState.ldp.GetLink(), routeState.ldq, 0.0);
+				}
+			}
+			DetailsConflictText.Text = title;
+			typeText.Text = ((location.GetLink() is VISSIMConnector) ? "Node: " : "Mark point: ");
+			idText.Text = ((!string.IsNullOrWhiteSpace(location.GetLink().Name)) ? (location.GetLink().ID.ToString(CultureInfo.CurrentCulture) + " - " + location.GetLink().Name) : location.GetLink().ID.ToString(CultureInfo.CurrentCulture));
+			DetailsLabelText.Text = "Position: ";
+			ShowPositionText(network, location);
+			DetailsNoteText.Text = "\n\nPath: ";
+			Visibility pathVisibility = showPath ? Visibility.Visible : Visibility.Collapsed;
+			DetailsNoteText.Visibility = pathVisibility;
+			DetailsDistanceText.Visibility = pathVisibility;
+			if (showPath)
+			{
+				ShowPathLengthText(network, decision);
+			}
+			DetailsPanel.Visibility = Visibility.Visible;
+			PositionInfoPanel();
 		}
 
 		private void PositionInfoPanel()
