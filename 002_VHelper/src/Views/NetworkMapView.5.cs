@@ -15,7 +15,64 @@ namespace Views
     {
         private void RebuildEditResult()
         {
-            RebuildEditResultAside();
+            routeState.StartPosition = default(LanePosition);
+            routeState.EndPosition = default(LanePosition);
+            routeState.LinkIds = null;
+            routeState.StopTuples = null;
+            if (GetRouteNetwork() == null || CurrentNetwork() == null) return;
+            long link, end_link;
+            string offsetPropName = null;
+            double end_dist;
+            if (IsBusAnchorSet())
+            {
+                link = busAnchorStart.GetConnector().ID;
+                end_link = busAnchorEnd.IsEmpty() ? link : busAnchorEnd.GetConnector().ID;
+                end_dist = busAnchorEnd.IsEmpty() ? 0 : busAnchorEnd.Distance;
+            }
+            else if (pendingBusRoute != null)
+            {
+                link = pendingBusRoute.startLinkId;
+                end_link = pendingBusRoute.endLinkId;
+                end_dist = pendingBusRoute.endDistance;
+                ReadTravelRouteColor(pendingBusRoute, ref offsetPropName);
+            }
+            else if (GetSelectedBusLine() != null)
+            {
+                var traj = GetSelectedBusLine();
+                link = traj.StartLinkID; end_link = traj.EndLinkID;
+                end_dist = traj.EndDistance;
+                ReadBusLineColor(traj, ref offsetPropName);
+                if (isDraggingBusAnchor && !dragBusAnchor.IsEmpty())
+                {
+                    if (dragAtStartBusAnchor)
+                        link = dragBusAnchor.GetConnector().ID;
+                    else
+                    {
+                        end_link = dragBusAnchor.GetConnector().ID;
+                        end_dist = dragBusAnchor.Distance;
+                    }
+                }
+            }
+            else
+                return;
+
+            var sc = CurrentNetwork().GetRoad(link);
+            var ec = CurrentNetwork().GetRoad(end_link);
+            if (sc == null || ec == null) return;
+
+            routeState.StartPosition = new LanePosition(sc, 0, 0);
+            routeState.EndPosition = new LanePosition(ec, end_dist, 0);
+            routeState.RouteBrush = CreateColorBrush(offsetPropName);
+
+            List<long> points = null;
+            FindBusRoute(link, end_link, end_dist, ref points);
+            routeState.HasRoute = points != null;
+            if(points != null)
+            {
+                routeState.StopTuples =  GetRouteNetwork().GetLanePositions(points, end_dist).Select(CreateLinkTuple).Where(x => x != null).ToList();
+            }
+            if (IsBusAnchorSet())
+                busStatusText = points == null ? ResourceStrings.GetString(752041422) : string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752041346), FormatStopCount(routeState.StopTuples?.Count ?? 0));
         }
 
         private static string FormatStopCount(int count)

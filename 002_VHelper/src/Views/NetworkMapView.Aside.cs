@@ -23,6 +23,26 @@ namespace Views
 {
     public sealed partial class NetworkMapView
     {
+        // RebuildEditResult (NetworkMapView.5.cs): NetworkEditor.FindRoute(link, link, distance, out message) stands nowhere (only FindRoute(TravelTimeData, out length, out message))
+        partial void FindBusRoute(long link, long end_link, double end_dist, ref List<long> result)
+        {
+            string msg;
+            var points = routeState.LinkIds = GetRouteNetwork().FindRoute(link, end_link, end_dist, out msg);
+            result = points;
+        }
+
+        // RebuildEditResult (NetworkMapView.5.cs): VehicleRoute.GetColorText stands nowhere
+        partial void ReadBusLineColor(VehicleRoute traj, ref string offsetPropName)
+        {
+                offsetPropName = traj.GetColorText();
+        }
+
+        // RebuildEditResult (NetworkMapView.5.cs): NetworkEditor.TravelRouteData.ColorText stands nowhere
+        partial void ReadTravelRouteColor(NetworkEditor.TravelRouteData pendingBusRoute, ref string offsetPropName)
+        {
+                offsetPropName = pendingBusRoute.ColorText;
+        }
+
         // TryCommitRoute (NetworkMapView.xaml.cs): routing a route through the dragged connectors; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void CommitRouteInsertion(EditedItemsProvider network, long decisionId, long routeId, ConnectorSelection selection, List<ConnectorItem> candidates, LinkEnd selectedRoute)
         {
@@ -1044,74 +1064,6 @@ namespace Views
 
     public sealed partial class NetworkMapView
     {
-        // RebuildEditResult (NetworkMapView.5.cs:16): NetworkEditor.TravelRouteData.ColorText stands nowhere; VehicleRoute.GetColorText stands nowhere; No overload for method FindRoute takes 4 arguments
-        partial void RebuildEditResultAside()
-        {
-            RebuildEditResultMoved();
-        }
-
-        private void RebuildEditResultMoved()
-        {
-            routeState.StartPosition = default(LanePosition);
-            routeState.EndPosition = default(LanePosition);
-            routeState.LinkIds = null;
-            routeState.StopTuples = null;
-            if (GetRouteNetwork() == null || CurrentNetwork() == null) return;
-            long link, end_link;
-            string offsetPropName = null;
-            double end_dist;
-            if (IsBusAnchorSet())
-            {
-                link = busAnchorStart.GetConnector().ID;
-                end_link = busAnchorEnd.IsEmpty() ? link : busAnchorEnd.GetConnector().ID;
-                end_dist = busAnchorEnd.IsEmpty() ? 0 : busAnchorEnd.Distance;
-            }
-            else if (pendingBusRoute != null)
-            {
-                link = pendingBusRoute.startLinkId;
-                end_link = pendingBusRoute.endLinkId;
-                end_dist = pendingBusRoute.endDistance;
-                offsetPropName = pendingBusRoute.ColorText;
-            }
-            else if (GetSelectedBusLine() != null)
-            {
-                var traj = GetSelectedBusLine();
-                link = traj.StartLinkID; end_link = traj.EndLinkID;
-                end_dist = traj.EndDistance;
-                offsetPropName = traj.GetColorText();
-                if (isDraggingBusAnchor && !dragBusAnchor.IsEmpty())
-                {
-                    if (dragAtStartBusAnchor)
-                        link = dragBusAnchor.GetConnector().ID;
-                    else
-                    {
-                        end_link = dragBusAnchor.GetConnector().ID;
-                        end_dist = dragBusAnchor.Distance;
-                    }
-                }
-            }
-            else
-                return;
-
-            var sc = CurrentNetwork().GetRoad(link);
-            var ec = CurrentNetwork().GetRoad(end_link);
-            if (sc == null || ec == null) return;
-
-            routeState.StartPosition = new LanePosition(sc, 0, 0);
-            routeState.EndPosition = new LanePosition(ec, end_dist, 0);
-            routeState.RouteBrush = CreateColorBrush(offsetPropName);
-
-            string msg;
-            var points = routeState.LinkIds = GetRouteNetwork().FindRoute(link, end_link, end_dist, out msg);
-            routeState.HasRoute = points != null;
-            if(points != null)
-            {
-                routeState.StopTuples =  GetRouteNetwork().GetLanePositions(points, end_dist).Select(CreateLinkTuple).Where(x => x != null).ToList();
-            }
-            if (IsBusAnchorSet())
-                busStatusText = points == null ? ResourceStrings.GetString(752041422) : string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752041346), FormatStopCount(routeState.StopTuples?.Count ?? 0));
-        }
-
         // ShowEditedRoads (NetworkMapView.5.cs:206): VISSIMNetwork.GetNewRoadIDs stands nowhere; VISSIMNetwork.StructureEditedRoadIDs stands nowhere; VISSIMNetwork.GeometryEditedRoadIDs stands nowhere; NetworkEditor.UpdateConflictAreas stands nowhere
         partial void ShowEditedRoadsAside()
         {

@@ -161,6 +161,15 @@ namespace Views
     // stays in its part and hands over to its stand-in, so its call does nothing until the piece is built.
     public sealed partial class NetworkMapView
     {
+        // RebuildEditResult: NetworkEditor.FindRoute(link, link, distance, out message) stands nowhere (NetworkMapView.Aside.cs); until built, no route is found
+        partial void FindBusRoute(long link, long end_link, double end_dist, ref List<long> result);
+
+        // RebuildEditResult: VehicleRoute.GetColorText stands nowhere (NetworkMapView.Aside.cs); until built, no colour
+        partial void ReadBusLineColor(VehicleRoute traj, ref string offsetPropName);
+
+        // RebuildEditResult: NetworkEditor.TravelRouteData.ColorText stands nowhere (NetworkMapView.Aside.cs); until built, no colour
+        partial void ReadTravelRouteColor(NetworkEditor.TravelRouteData pendingBusRoute, ref string offsetPropName);
+
         // TryCommitRoute: routing a route through the dragged connectors (NetworkMapView.Aside.cs: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which); until built, the drop does nothing
         partial void CommitRouteInsertion(EditedItemsProvider network, long decisionId, long routeId, ConnectorSelection selection, List<ConnectorItem> candidates, LinkEnd selectedRoute);
 
@@ -336,9 +345,6 @@ namespace Views
 
     public sealed partial class NetworkMapView
     {
-        // RebuildEditResult: moved aside (NetworkMapView.Aside.cs): NetworkEditor.TravelRouteData.ColorText stands nowhere; VehicleRoute.GetColorText stands nowhere; No overload for method FindRoute takes 4 arguments
-        partial void RebuildEditResultAside();
-
         // ShowEditedRoads: moved aside (NetworkMapView.Aside.cs): VISSIMNetwork.GetNewRoadIDs stands nowhere; VISSIMNetwork.StructureEditedRoadIDs stands nowhere; VISSIMNetwork.GeometryEditedRoadIDs stands nowhere; NetworkEditor.UpdateConflictAreas stands nowhere
         partial void ShowEditedRoadsAside();
 
