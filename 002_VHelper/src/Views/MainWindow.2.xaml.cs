@@ -251,7 +251,7 @@ namespace Views
             }
             // The sending browser's editor supplies an optional delegate that maps the item to a
             // location target. A missing delegate or a null result ends the handler.
-            var locationTarget = NetworkBrowserControl.GetEditor(e.GetSender()).akau?.Invoke(v3Network, e.Item);
+            var locationTarget = NetworkBrowserControl.GetEditor(e.GetSender()).SampleFactory?.Invoke(v3Network, e.Item);
             if (locationTarget == null)
             {
                 return;
@@ -629,7 +629,7 @@ namespace Views
             this.affg.UpdateActionButtons(false, false, false, false, false);
             this.DetailsGrid.DataContext = null;
             this.RefreshNetworkSummary();
-            this.afig.GetInfoPanel().aeav();
+            this.afig.GetInfoPanel().ClearSelection();
             this.afix.DataContext = null;
             this.DetailText.Text = string.Empty;
             this.afiv.IsEnabled = false;

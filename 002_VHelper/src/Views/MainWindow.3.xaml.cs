@@ -985,7 +985,7 @@ namespace Views
             bool flag = controller == null || NetworkHost.GetNetwork2() == null || !CanLoadTiming(controller);
             if (flag)
             {
-                afig.GetInfoPanel().Clear();
+                afig.GetInfoPanel().ClearSelection();
                 this.affs = default(long?);
             }
             else
@@ -1024,7 +1024,7 @@ namespace Views
                 {
                     try
                     {
-                        afig.GetInfoPanel().Show(controller, timing);
+                        afig.GetInfoPanel().ShowController(controller, timing);
                     }
                     catch (Exception exception)
                     {

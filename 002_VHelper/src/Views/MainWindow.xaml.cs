@@ -713,7 +713,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         if (NetworkHost.GetNetwork2() != null)
         {
             changeTracker.ApplyState(null);
-            NetworkHost.ResetView();
+            NetworkHost.ResetAll();
             NetworkBrowser.RefreshSelection();
             RefreshNetworkView();
             // Asks WPF to re-query CanExecute on all commands so toolbar and menu states follow

@@ -66,7 +66,7 @@ namespace Views
 		{
 			internal void Apply()
 			{
-				this.Owner.NetworkHost.SetDecisionLink(this.Decision.ID, this.LinkId);
+				this.Owner.NetworkHost.SetRouteRange(this.Decision.ID, this.LinkId);
 			}
 
 			public MainWindow2 Owner;
@@ -194,7 +194,7 @@ namespace Views
 				string message;
 				// A null path result becomes an empty list, so BuildSegments always receives a
 				// list.
-				List<long> list = resolver.Catalog.FindLinkPath(this.Route.StartLink, this.Route.EndLink, this.Route.Options, out message) ?? new List<long>();
+				List<long> list = resolver.Catalog.FindLinkPath(this.Route.startLinkId, this.Route.endLinkId, this.Route.endDistance, out message) ?? new List<long>();
 				return new VehicleInputEditor(b, this.Route, resolver.Catalog.BuildSegments(list, this.Route.Options, this.Route.Parameters), new Func<NetworkEditor.TravelRouteData, string>(resolver.ResolveCrossingName));
 			}
 
@@ -364,8 +364,8 @@ namespace Views
 			/// </summary>
 			internal void FocusSearchBox()
 			{
-				this.Window.NetworkBrowser.SearchTextBox.Focus();
-				this.Window.NetworkBrowser.SearchTextBox.SelectAll();
+				this.Window.NetworkBrowser.SearchBox.Focus();
+				this.Window.NetworkBrowser.SearchBox.SelectAll();
 			}
 
 			public MainWindow2 Window;

@@ -972,7 +972,7 @@ namespace Views
                 NetworkHost.GetNetwork2().ParkingRoutingDecisions.TryGetValue(issue.GetRouteDecisionId().Value, out decision);
             }
 
-            Route route;
+            RouteChoice route;
             // Types other than static, partial or parking leave decision null. A route ID missing
             // from the decision also returns false.
             if (decision == null || !decision.Routes.TryGetValue(issue.RouteID.Value, out route))

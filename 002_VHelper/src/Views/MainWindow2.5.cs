@@ -48,7 +48,7 @@ namespace Views
                 return;
             }
 
-            IList<Route> routes = afig.GetSelectedRoutes();
+            IList<RouteChoice> routes = afig.GetSelectedRoutes();
             // The route ID is used only when exactly one route is selected and it belongs to this
             // decision, otherwise 0. For example, two selected routes, or one route of decision 7
             // while decision 5 is selected, both give 0.
@@ -153,7 +153,7 @@ namespace Views
         {
             // Reads the display style registered for the object kind in the browser's editor
             // table.
-            return NetworkBrowserControl.GetEditor(kind).ShowMode;
+            return NetworkBrowserControl.GetEditor(kind).DisplayMode;
         }
 
         private void ResetNetworkSelection()
@@ -1034,7 +1034,7 @@ namespace Views
 
         private void ApplyCategoryChange(NetworkObjectKind kind)
         {
-            (NetworkBrowserControl.GetEditor(kind).Scope == ScopeKind.Traffic ? afik : afig).SwitchMode(kind);
+            (NetworkBrowserControl.GetEditor(kind).Mode == ScopeKind.Traffic ? afik : afig).SwitchMode(kind);
             if (kind == NetworkObjectKind.DataCollectionPoints)
             {
                 afim.RefreshDcmGrid();

@@ -458,7 +458,7 @@ namespace Views
 		private void OnFeatureSelected(object sender, long id)
 		{
 			NetworkHost.SelectFeatureById(id);
-			NetworkBrowser.SelectByIds(new long[] { id });
+			NetworkBrowser.SelectRoadIds(new long[] { id });
 		}
 
 		private void HandleOpenCommand(object sender, EventArgs e)
