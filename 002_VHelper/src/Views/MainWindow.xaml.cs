@@ -524,7 +524,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
             // a network is loaded.
             if (linkEvalStartTime != VHelperFile.LinkEvalStartTime && NetworkHost?.GetNetwork2() != null)
             {
-                NetworkHost.GetNetwork2().Results.Links.SetEvaluationStart(VHelperFile.LinkEvalStartTime, null);
+                NetworkHost.GetNetwork2().Results.Links.UpdateAll(VHelperFile.LinkEvalStartTime, null);
             }
             UpdateProjectState();
             NetworkHost.ResetOptions();

@@ -203,10 +203,10 @@ namespace Views
         /// <param name="location"></param>
         public void CenterViewAt(Point location)
         {
-            // Only the Y coordinate goes through the network frame's InvertCoordYValue before
+            // Only the Y coordinate goes through the network frame's ToScreenY before
             // centring; X is passed on unchanged. PanViewTo below skips this conversion and
             // centres on the raw point.
-            double latitude = NetworkHost.GetNetwork2().Frame.InvertCoordYValue(location.Y);
+            double latitude = NetworkHost.GetNetwork2().Frame.ToScreenY(location.Y);
             NetworkHost.CenterAtPoint(new Point(location.X, latitude));
         }
         public void PanViewTo(Point location)
@@ -220,8 +220,8 @@ namespace Views
                 // Both stored values go through InvertCoordYValue and are written back crossed:
                 // the converted first value goes into the correlation setter and the converted
                 // second value into the error setter. The connector object is changed in place.
-                double nMin = NetworkHost.GetNetwork2().Frame.InvertCoordYValue(connector.GetMeanAbsoluteError());
-                double nMax = NetworkHost.GetNetwork2().Frame.InvertCoordYValue(connector.GetCorrelation());
+                double nMin = NetworkHost.GetNetwork2().Frame.ToScreenY(connector.GetMeanAbsoluteError());
+                double nMax = NetworkHost.GetNetwork2().Frame.ToScreenY(connector.GetCorrelation());
                 connector.SetMeanAbsoluteError(nMax);
                 connector.SetCorrelation(nMin);
                 BoundingBox _bounding_box_for_display = NetworkHost.GetNetwork2().GetBoundingBox(connector);
@@ -360,10 +360,10 @@ namespace Views
         private void CanExecuteViewCommand(object sender, CanExecuteRoutedEventArgs e)
         {
             // On the network tab the command needs a loaded network; on the results tab it needs
-            // an unlocked canvas; on any other tab it is disabled.
+            // a canvas with content; on any other tab it is disabled.
             e.CanExecute = IsNetworkViewSelected()
                 ? NetworkHost.GetNetwork2() != null
-                : IsResultsViewSelected() && !afic.zoomableCanvas.IsCanvasLocked();
+                : IsResultsViewSelected() && !afic.zoomableCanvas.IsContentEmpty();
         }
 
         /// <summary>
@@ -582,7 +582,7 @@ namespace Views
 
                     var drawingVisual = IsNetworkViewSelected()
                         ? NetworkHost.hitTester.GetContentVisual()
-                        : afic.zoomableCanvas.DrawToImageDrawingVisual();
+                        : afic.zoomableCanvas.GetVisual();
 
                     // The fit below needs the visual's transform, so a missing visual or transform
                     // ends with an error message.
@@ -669,9 +669,9 @@ namespace Views
                 return;
             }
 
-            // A locked results canvas cannot be exported, so the user is told before any dialog
+            // An empty results canvas cannot be exported, so the user is told before any dialog
             // opens.
-            if (IsResultsViewSelected() && afic.zoomableCanvas.IsCanvasLocked())
+            if (IsResultsViewSelected() && afic.zoomableCanvas.IsContentEmpty())
             {
                 MessageDialogs.ShowInfo(this, LocalizedStrings.GetString(1924508239));
                 return;
@@ -707,9 +707,9 @@ namespace Views
                 target = afic.zoomableCanvas;
             }
 
-            // The lock is checked again before rendering; here a locked canvas ends the export
+            // The content is checked again before rendering; here an empty canvas ends the export
             // without a message.
-            if (!isNetworkView && afic.zoomableCanvas.IsCanvasLocked())
+            if (!isNetworkView && afic.zoomableCanvas.IsContentEmpty())
             {
                 return;
             }

@@ -418,12 +418,12 @@ namespace Views
             RefreshNetworkView();
             // The summary is rebuilt only when the payload includes structure changes, and the
             // grid only when it includes sections.
-            if (e.GetPayload().Includes(NetworkFeature.Structure))
+            if (e.GetPayload().ContainsObject(NetworkFeature.Structure))
             {
                 RefreshNetworkSummary();
             }
 
-            if (e.GetPayload().Includes(ConflictMarkerRules.Sections))
+            if (e.GetPayload().ContainsVehicleType(ConflictMarkerRules.Sections))
             {
                 afim?.RefreshDcmGrid();
             }

@@ -95,7 +95,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		ValidateNetworkFile(NetworkHost.GetNetwork2(), CurrentFilePath);
 		ReloadOutputSettings();
 		NetworkHost.GetNetwork2().ReadFromVHelperFile(VHelperFile);
-		NetworkHost.GetNetwork2().Results.Links.aawb(VHelperFile.LinkEvalStartTime, null);
+		NetworkHost.GetNetwork2().Results.Links.UpdateAll(VHelperFile.LinkEvalStartTime, null);
 		afim.LoadProject(NetworkHost.GetNetwork2(), CurrentFilePath, VHelperFile);
 		TrafficHost.SetNetwork(NetworkHost.GetNetwork2());
 		afik.LoadFile(VHelperFile);
@@ -114,7 +114,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 			isRefreshingFilter = false;
 		}
 		FlushSession();
-		afic.zoomableCanvas.akdu(new DrawingVisual());
+		afic.zoomableCanvas.SetVisual(new DrawingVisual());
 		RefreshNetworkView();
 		changeTracker.RaiseCommitted();
 		return true;
@@ -248,8 +248,8 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 				RefreshProjectViews();
 				SetCountStationsOverlay(true);
 				// The status text falls back to "Re-evaluation complete." when there is no pending
-				// selection or when apvm returns null. It is shown with 4 as its second argument.
-				ShowStatusMessage(dialog.GetPendingSelection()?.apvm() ?? "Re-evaluation complete.", 4);
+				// selection or when Describe returns null. It is shown with 4 as its second argument.
+				ShowStatusMessage(dialog.GetPendingSelection()?.Describe() ?? "Re-evaluation complete.", 4);
 			}
 		}
 	}
@@ -579,7 +579,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		// is null.
 		int? count = VHelperFile?.StreetLightODData?.CountDistinctIds();
 		int odZoneCount = count.GetValueOrDefault();
-		count = VHelperFile?.StreetLightODData?.lmf();
+		count = VHelperFile?.StreetLightODData?.SumValues();
 		int odActivityCount = count.GetValueOrDefault();
 		// The reliability suffix is added only when the file has at least one count station. A
 		// null list counts as zero.

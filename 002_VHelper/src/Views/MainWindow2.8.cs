@@ -175,7 +175,7 @@ namespace Views
                 {
                     vHelperFile.OsmDownloadPolygons = new List<VHelper.OsmDownloadPolygon>();
                 }
-                NetworkHost.SubmitShape(vHelperFile?.OsmDownloadPolygons);
+                NetworkHost.GetUiScheduler().LoadPolygons(vHelperFile?.OsmDownloadPolygons);
             }
         }
 
@@ -267,7 +267,7 @@ namespace Views
             afic.AddViewChangedHandler(OnWindowClosed);
             // SaveProjectState is handed to NetworkHost's UI scheduler rather than called here.
             NetworkHost.GetUiScheduler().Schedule(this.SaveProjectState);
-            NetworkHost.SubmitShape(VHelperFile.OsmDownloadPolygons);
+            NetworkHost.GetUiScheduler().LoadPolygons(VHelperFile.OsmDownloadPolygons);
 
             // VHelperFile is dereferenced without a null check, so a helper file must already
             // exist when this runs.

@@ -212,6 +212,42 @@ namespace Views
             {
                 return layer.Origin;
             }
+
+            /// <summary>
+            /// One row of the start screen's recent files: name, folder, full path (the link's
+            /// target), last change as text (empty when unknown) and the entry's flag.
+            /// </summary>
+            internal FileInfoRecord<string, string, string, string, bool> ToRecentFileRow(SourceFile entry)
+            {
+                DateTime? modified = entry.GetModified();
+                return new FileInfoRecord<string, string, string, string, bool>(entry.FileName, entry.Folder, entry.Path, modified.HasValue ? modified.Value.ToString("g") : string.Empty, entry.IsLocked());
+            }
+
+            /// <summary>
+            /// A command-line argument names a file to open when that file exists.
+            /// </summary>
+            internal bool IsStringKnown(string argument)
+            {
+                return !string.IsNullOrWhiteSpace(argument) && File.Exists(argument);
+            }
+
+            /// <summary>
+            /// A dropped file's kind key: its extension in lower case, so that files of one kind
+            /// give one key.
+            /// </summary>
+            internal string auez(string path)
+            {
+                return (Path.GetExtension(path) ?? string.Empty).ToLowerInvariant();
+            }
+
+            /// <summary>
+            /// Whether a drop key is one of the two kinds the drop accepts (network and
+            /// evaluation files), as ClassifyDrop compares them.
+            /// </summary>
+            internal bool aufa(string key)
+            {
+                return Equals(key, LocalizedStrings.GetString(1924543710)) || Equals(key, LocalizedStrings.GetString(1924403501));
+            }
         }
     }
 }
