@@ -15,10 +15,6 @@ namespace Views
 {
 public sealed partial class RouteEditorControl
 {
-    // HandleOverlayMove: lost: nothing shows its body, and several members of the control could stand
-    // for it; the move handler reads its answer through handled
-    partial void HandleOverlayMove(MouseEventArgs args, ref bool handled);
-
     // the six record layers (signal heads, desired speeds, reduced speed areas, vehicle attributes, pavement
     // markings, parking lots): their placing and properties lookups are lost (RouteEditorControl.Aside.cs)
     partial void BuildRecordLayer(SignalTargetKind a, LayerFactoryContext context, ref ConflictAreaOverlay result);
@@ -41,9 +37,6 @@ public sealed partial class RouteEditorControl
     // ResetLinkEdit: lost: nothing shows its body, and several members of the control could stand for it
     partial void ResetLinkEdit();
 
-    // UpdateViewportItems: lost: nothing shows its body, and several members of the control could stand for it (UpdateInfoPanel, PruneRouteCache, UpdateModeToggles)
-    partial void UpdateViewportItems();
-
     // PolygonDrawer.Run: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
     partial void RunPolygonTool();
 
@@ -51,13 +44,13 @@ public sealed partial class RouteEditorControl
     partial void CommitVertexMove(bool moved, LinkModel link, int selectedIndex, int hoverIndex, System.Windows.Point anchor);
 
     // moving a link: NetworkEditor.OnNetworkChanged(link, offset) stands nowhere
-    partial void EndLinkMove(System.Windows.Input.MouseButtonEventArgs e);
+    partial void CommitLinkMove(bool moved, LinkModel link, Vector offset);
 
     // the lane dialog: NetworkEditor.OnNetworkChanged(link, distance, out message) and its apply stand nowhere, and VolumeEditDialog is out of the build
     partial void OpenLinkEditorAside(LinkGeometry link, System.Windows.Point position);
 
     // adding a vertex: NetworkEditor.OnNetworkChanged(link, point) stands nowhere
-    partial void SelectRoadAndApplyAside(LinkModel link, System.Windows.Point point);
+    partial void ApplyAtLinkPoint(LinkModel link, System.Windows.Point point);
 
     // a node from an outline: NetworkEditor.apyu, ifw(points, RouteOptions) and BuildSection stand nowhere, and RouteOptions fits several node fields
     partial void SubmitPathAside(IList<Point> a);
@@ -74,9 +67,6 @@ public sealed partial class RouteEditorControl
     // CloseEditors: lost: nothing shows its body, and several members of the control could stand for it
     partial void CloseEditors();
 
-    // PolygonDrawer.CancelPending: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void CancelPolygonToolForRouting();
-
     // VisualHost.SetOverlayEnabled: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
     partial void EnableRoutingOverlay();
 
@@ -89,9 +79,6 @@ public sealed partial class RouteEditorControl
     // the element searchPanel stands nowhere in the page (searchBorder, resultsScroller ...)
     partial void CollapseSearchPanel();
 
-    // ShowStatusMessage: lost: nothing shows its body, and several members of the control could stand for it
-    partial void ShowStatusMessage(object target);
-
     // UpdateHoverCursor: lost: nothing shows its body, and several members of the control could stand for it
     partial void UpdateHoverCursor(Point point);
 
@@ -102,7 +89,7 @@ public sealed partial class RouteEditorControl
     partial void ApplyRouteCandidate(object target, Point point, List<SegmentPoint> candidates, LaneLayer context);
 
     // NetworkEditor.UpdateRoute (eight arguments) stands nowhere
-    partial void RemoveRouteSegment();
+    partial void RebuildRouteWithout(VehicleInput2 decision, RouteChoice route, SegmentPoint last, ref ValidationResult result);
 
     // ClearHighlights: lost: nothing shows its body, and several members of the control could stand for it
     partial void ClearHighlights();
@@ -113,20 +100,11 @@ public sealed partial class RouteEditorControl
     // UpdateHint: lost: nothing shows its body, and several members of the control could stand for it
     partial void UpdateHint();
 
-    // PolygonDrawer.CancelPending: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void CancelPolygonToolOnReset();
-
-    // agwm: lost: nothing shows its body, and several members of the control could stand for it
-    partial void agwm();
-
     // NetworkStateTracker.atgx/athc and NetworkEditor.OnNetworkChanged(list) stand nowhere
     partial void UpdateConflictSelection();
 
     // NetworkEditor.OnNetworkChanged(area id) stands nowhere
     partial void ApplySelectedConflictArea(long areaId);
-
-    // auhm: lost: nothing shows its body, and several members of the control could stand for it
-    partial void auhm(Point point);
 
     // VisualHost.SetSelectionCursor: a member of another version of the type, with several members that fit and nothing telling which; HasPendingDrag is lost
     partial void UpdateSelectionHint();
@@ -146,17 +124,8 @@ public sealed partial class RouteEditorControl
     // MercatorViewport.ScreenCoords2WorldCoords: a member of another version of the type, with several members that fit and nothing telling which
     partial void CenterAtPointAside(Point mapPoint);
 
-    // HandleOverlayClick: lost: nothing shows its body, and several members of the control could stand for it
-    partial void HandleOverlayClickAside(MouseButtonEventArgs e);
-
-    // ResetHover: lost: nothing shows its body, and several members of the control could stand for it
-    partial void ResetHover();
-
-    // VHelper.Properties.Resources stands nowhere
-    partial void UpdateGeoapifyLayer();
-
-    // ResetWhenNoSelection: lost: nothing shows its body, and several members of the control could stand for it
-    partial void ResetWhenNoSelection();
+    // VHelper.Properties.Resources (its KeyAuthenticationDescription text) stands nowhere
+    partial void SetTileLayerDescription();
 
     // NetworkReportFormatter stands nowhere
     partial void ResolveWithNetworkAside(object context, ref object result);

@@ -275,7 +275,7 @@ namespace Views
 			hitTester.SetAnnotationFactory(new Func<double, DrawingVisual>(BuildLinkVisual));
 			mapLayersMenu.ToggleMapOverlay(mapScale);
 			Unloaded += OnResetClicked;
-			agwm();
+			HookMeasureEvents();
 			RedrawOverlay2();
 			SubscribeEvents();
 			// Preview events are used so the middle-button handlers run before child elements of
@@ -511,7 +511,7 @@ namespace Views
 			SetSelectedId(areaId);
 			// GetNetwork() is not checked for null here, so this path requires a loaded network.
 			this.ApplySelectedConflictArea(areaId);
-			auhm(e.GetPosition(hitTester));
+			UpdateConflictHover(e.GetPosition(hitTester));
 		}
 
 		/// <summary>
