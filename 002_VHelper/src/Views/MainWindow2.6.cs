@@ -579,7 +579,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		// is null.
 		int? count = VHelperFile?.StreetLightODData?.CountDistinctIds();
 		int odZoneCount = count.GetValueOrDefault();
-		count = VHelperFile?.StreetLightODData?.SumValues();
+		count = VHelperFile?.StreetLightODData?.GetTotal();
 		int odActivityCount = count.GetValueOrDefault();
 		// The reliability suffix is added only when the file has at least one count station. A
 		// null list counts as zero.
