@@ -1017,7 +1017,7 @@ namespace Views
                     // With no timing, the message receives the controller file path under the
                     // project directory, or null when no file name is known.
                     string directoryName = System.IO.Path.GetDirectoryName(CurrentFilePath);
-                    string text = RbcControllerMapper.GetControllerFileName(controller, directoryName);
+                    string text = RbcControllerMapper.GetControllerFilePath(controller, directoryName);
                     afig.ShowMessage(string.IsNullOrWhiteSpace(text) ? null : System.IO.Path.Combine(directoryName, text), null);
                 }
                 else
@@ -1030,7 +1030,7 @@ namespace Views
                     {
                         AppUtilities.Log.Error(exception, RuntimeGuard.Lookup(1924503422) + controller.ID.ToString());
                         string directoryName2 = System.IO.Path.GetDirectoryName(CurrentFilePath);
-                        string text2 = RbcControllerMapper.GetControllerFileName(controller, directoryName2);
+                        string text2 = RbcControllerMapper.GetControllerFilePath(controller, directoryName2);
                         afig.ShowMessage(string.IsNullOrWhiteSpace(text2) ? null : System.IO.Path.Combine(directoryName2, text2), RuntimeGuard.Lookup(1924503361) + exception.Message);
                     }
                 }

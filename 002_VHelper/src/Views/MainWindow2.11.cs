@@ -166,10 +166,10 @@ public sealed partial class MainWindow2 : System.Windows.Window
                   this.Context.FilePath = this.Owner.CurrentFilePath;
                   this.Context.Folder = string.IsNullOrWhiteSpace(this.Context.FilePath) ? null : Path.GetDirectoryName(this.Context.FilePath);
                   this.Context.ProjectFile = this.Owner.VHelperFile;
-                  // BeginProgress and aerb(true) are paired with EndProgress and aerb(false) in
+                  // BeginProgress and SetBusy(true) are paired with EndProgress and SetBusy(false) in
                   // the outer finally.
                   this.Owner.BeginProgress();
-                  this.Owner.affg.aerb(true);
+                  this.Owner.affg.SetBusy(true);
                   this.PendingError = null;
                }
             }
@@ -323,11 +323,11 @@ public sealed partial class MainWindow2 : System.Windows.Window
                finally
                {
                   // Runs once the method is no longer suspended, after success or failure alike.
-                  // It ends progress, resets aerb and updates the issue summary.
+                  // It ends progress, clears the panel's busy state and updates the issue summary.
                   if (num < 0)
                   {
                      this.Owner.EndProgress();
-                     this.Owner.affg.aerb(false);
+                     this.Owner.affg.SetBusy(false);
                      this.Owner.UpdateIssueSummary();
                   }
                }

@@ -734,7 +734,7 @@ namespace Views
             affg.AddPrimaryActionRequested(new RoutedEventHandler(OnRefreshCommand));
             affg.AddSecondaryActionRequested(new RoutedEventHandler(ShowNetworkDialog));
             affg.AddReloadRequested(new RoutedEventHandler(ApplyCrossingOverride));
-            affg.AddFixRequested(new Action<ReviewIssue>(ApplyProposedFix));
+            affg.AddFilesDropped(new Action<ReviewIssue>(ApplyProposedFix));
             affg.AddApplyRequested(new RoutedEventHandler(OnClearErrors));
             affg.AddRevertRequested(new RoutedEventHandler(OnAddFilesClick));
             affg.AddClearRequested(new RoutedEventHandler(OnClearRunErrorsClick));
