@@ -303,7 +303,7 @@ namespace Views
             }
             // Matching uses each visual's local Tag value compared by reference. Visuals without a
             // local Tag return UnsetValue and never match.
-            foreach (var visual in from Visual visual in NetworkHost.hitTester.atzc().Children
+            foreach (var visual in from Visual visual in NetworkHost.hitTester.GetContentVisual().Children
                      let tagValue = visual.ReadLocalValue(FrameworkElement.TagProperty)
                      where tagValue == item
                      select visual)

@@ -929,7 +929,7 @@ namespace Views
             SelectPanelTab(default(DataLoadMode));
             afig.SelectRoadIds(roads.Select(DelegateCache.GetLongId ?? (DelegateCache.GetLongId = new Func<LinkModel, long>(DelegateCache.Instance.GetLinkId))));
             NetworkHost.SetOverlayVisual(null);
-            NetworkHost.hitTester.HighlightRoads(roads);
+            NetworkHost.hitTester.SetSelectedItems(roads);
             return true;
         }
 

@@ -269,10 +269,10 @@ namespace Views
                 {
                     ClearQueueZones();
                 }
-                DisplaySettings settings = DisplaySettings.FromSettings(VHelper.Properties.Settings.Default, VHelperFile);
-                // The value returned by ApplySettings is disposed at the end of this block, so the
+                DisplaySettings settings = DisplaySettings.Create(VHelper.Properties.Settings.Default, VHelperFile);
+                // The value returned by UseContext is disposed at the end of this block, so the
                 // settings cover only the visual building inside it.
-                using (NetworkHost.GetVisualBuilder().ApplySettings(settings))
+                using (NetworkHost.GetVisualBuilder().UseContext(settings))
                 {
                     NetworkHost.hitTester.SetContentVisual(
                         NetworkHost.BuildMainVisual(

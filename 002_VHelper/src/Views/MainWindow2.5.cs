@@ -925,7 +925,7 @@ namespace Views
             // The factory may return null, in which case nothing is added.
             if (drawingVisual != null)
             {
-                NetworkHost.hitTester.GetOverlayContainer().Children.Add(drawingVisual);
+                NetworkHost.hitTester.GetContentVisual().Children.Add(drawingVisual);
             }
         }
 
@@ -1074,7 +1074,7 @@ namespace Views
             }
             else if (afig.GetSelectedIdCount() == 0)
             {
-                NetworkHost.hitTester.ClearHighlight();
+                NetworkHost.hitTester.ClearSelection();
             }
         }
 
