@@ -438,7 +438,7 @@ namespace Views
                     ClearHighlightedPaths();
                     foreach (object item in afix.SelectedItems)
                     {
-                        VolumeSource volumeSource = item as VolumeSource;
+                        global::VolumeSource volumeSource = item as global::VolumeSource;
                         RouteKey routeKey;
                         if (volumeSource != null && RouteKey.TryParseDemandSource(volumeSource.Source, out routeKey))
                         {
