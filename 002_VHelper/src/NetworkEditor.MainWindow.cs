@@ -66,6 +66,53 @@ internal sealed partial class NetworkEditor
     }
 
     /// <summary>
+    /// A parking lot on lane 0 lies on no single lane; its span is then checked on lane 1, as
+    /// MoveParkingLot does.
+    /// </summary>
+    internal string Resolve(ParkingLotData data, long exceptId)
+    {
+        return CheckNumber(network.ParkingLots, data.parkingLotId, exceptId, "Parking lot")
+            ?? CheckLanePosition(data.linkId, data.laneNumber == 0 ? 1 : data.laneNumber, data.position, data.length)?.GetMessage();
+    }
+
+    internal string Resolve(VehicleAttributeData data, long exceptId)
+    {
+        return CheckNumber(network.VehicleAttributeDecisions, data.id, exceptId, "Vehicle attribute decision")
+            ?? CheckLanePosition(data.linkId, data.laneNumber, data.position, 0d)?.GetMessage();
+    }
+
+    /// <summary>
+    /// Signal heads are held by their signal groups, so their numbers are gathered from all of
+    /// them, as RenameSignalHeads does.
+    /// </summary>
+    internal string Resolve(SignalHeadSettings data, long exceptId)
+    {
+        Dictionary<long, VISSIMSignalHead> heads = new Dictionary<long, VISSIMSignalHead>();
+        foreach (VISSIMSignalHead head in network.AllSignalHeads)
+            heads[head.ID] = head;
+        return CheckNumber(heads, data.id, exceptId, "Signal head")
+            ?? CheckLanePosition(data.linkId, data.laneNumber, data.position, 0d)?.GetMessage();
+    }
+
+    /// <summary>
+    /// A pavement marking (the marking dialog's record). The network keeps markings under int
+    /// keys, so a number beyond the int range is not valid.
+    /// </summary>
+    internal string Resolve(SignalHeadData data, long exceptId)
+    {
+        if (data.id > int.MaxValue)
+            return "Pavement marking number " + FormatId(data.id) + " is not valid.";
+        Dictionary<long, PavementMarkingRecord> markings = new Dictionary<long, PavementMarkingRecord>();
+        if (network.PavementMarkings != null)
+        {
+            foreach (KeyValuePair<int, PavementMarkingRecord> pair in network.PavementMarkings)
+                markings[pair.Key] = pair.Value;
+        }
+        return CheckNumber(markings, data.id, exceptId, "Pavement marking")
+            ?? CheckLanePosition(data.linkId, data.laneNumber, data.position, 0d)?.GetMessage();
+    }
+
+    /// <summary>
     /// The simulation settings dialog's result, applied as one undoable edit: the network takes
     /// the edited settings object, undo puts the previous one back. Settings that fail their own
     /// check are refused with its message.

@@ -34,4 +34,25 @@ public class MainWindowTests
             Directory.Delete(folder, true);
         }
     }
+
+    // The main window's parking lot and pavement marking dialogs accept a record only with a valid
+    // number and a span that lies on an existing link and lane.
+    [WindowsFact]
+    public void TheEditorDialogsRefuseABadNumberOrPlacement()
+    {
+        var editor = new NetworkEditor(NetworkEditorEditingTests.Load());
+
+        var lot = new NetworkEditor.ParkingLotData { parkingLotId = 5, linkId = 1, laneNumber = 1, position = 10, length = 5 };
+        Assert.Null(editor.Resolve(lot, 0));
+        lot.parkingLotId = 0;
+        Assert.NotNull(editor.Resolve(lot, 0));
+        lot.parkingLotId = 5;
+        lot.linkId = 99;
+        Assert.NotNull(editor.Resolve(lot, 0));
+
+        var marking = new NetworkEditor.SignalHeadData { id = 3, linkId = 2, laneNumber = 2, position = 20 };
+        Assert.NotNull(editor.Resolve(marking, 0)); // link 2 has one lane
+        marking.laneNumber = 1;
+        Assert.Null(editor.Resolve(marking, 0));
+    }
 }
