@@ -113,6 +113,14 @@ internal sealed partial class NetworkEditor
     }
 
     /// <summary>
+    /// A node (the node dialog's record): only its number is checked.
+    /// </summary>
+    internal string Resolve(RouteOptions data, long exceptId)
+    {
+        return CheckNumber(network.Nodes, data.id, exceptId, "Node");
+    }
+
+    /// <summary>
     /// The simulation settings dialog's result, applied as one undoable edit: the network takes
     /// the edited settings object, undo puts the previous one back. Settings that fail their own
     /// check are refused with its message.
