@@ -251,7 +251,7 @@ namespace Views
             }
             // The sending browser's editor supplies an optional delegate that maps the item to a
             // location target. A missing delegate or a null result ends the handler.
-            var locationTarget = NetworkBrowserControl.GetEditor(e.GetSender()).akau?.Invoke(v3Network, e.Item);
+            var locationTarget = NetworkBrowserControl.GetEditor(e.GetSender()).SampleFactory?.Invoke(v3Network, e.Item);
             if (locationTarget == null)
             {
                 return;
@@ -303,7 +303,7 @@ namespace Views
             }
             // Matching uses each visual's local Tag value compared by reference. Visuals without a
             // local Tag return UnsetValue and never match.
-            foreach (var visual in from Visual visual in NetworkHost.hitTester.atzc().Children
+            foreach (var visual in from Visual visual in NetworkHost.hitTester.GetContentVisual().Children
                      let tagValue = visual.ReadLocalValue(FrameworkElement.TagProperty)
                      where tagValue == item
                      select visual)
@@ -629,7 +629,7 @@ namespace Views
             this.affg.UpdateActionButtons(false, false, false, false, false);
             this.DetailsGrid.DataContext = null;
             this.RefreshNetworkSummary();
-            this.afig.GetInfoPanel().aeav();
+            this.afig.GetInfoPanel().ClearSelection();
             this.afix.DataContext = null;
             this.DetailText.Text = string.Empty;
             this.afiv.IsEnabled = false;

@@ -438,7 +438,7 @@ namespace Views
                     ClearHighlightedPaths();
                     foreach (object item in afix.SelectedItems)
                     {
-                        VolumeSource volumeSource = item as VolumeSource;
+                        global::VolumeSource volumeSource = item as global::VolumeSource;
                         RouteKey routeKey;
                         if (volumeSource != null && RouteKey.TryParseDemandSource(volumeSource.Source, out routeKey))
                         {
@@ -734,7 +734,7 @@ namespace Views
             affg.AddPrimaryActionRequested(new RoutedEventHandler(OnRefreshCommand));
             affg.AddSecondaryActionRequested(new RoutedEventHandler(ShowNetworkDialog));
             affg.AddReloadRequested(new RoutedEventHandler(ApplyCrossingOverride));
-            affg.AddFixRequested(new Action<ReviewIssue>(ApplyProposedFix));
+            affg.AddFilesDropped(new Action<ReviewIssue>(ApplyProposedFix));
             affg.AddApplyRequested(new RoutedEventHandler(OnClearErrors));
             affg.AddRevertRequested(new RoutedEventHandler(OnAddFilesClick));
             affg.AddClearRequested(new RoutedEventHandler(OnClearRunErrorsClick));
@@ -929,7 +929,7 @@ namespace Views
             SelectPanelTab(default(DataLoadMode));
             afig.SelectRoadIds(roads.Select(DelegateCache.GetLongId ?? (DelegateCache.GetLongId = new Func<LinkModel, long>(DelegateCache.Instance.GetLinkId))));
             NetworkHost.SetOverlayVisual(null);
-            NetworkHost.hitTester.HighlightRoads(roads);
+            NetworkHost.hitTester.SetSelectedItems(roads);
             return true;
         }
 
@@ -972,7 +972,7 @@ namespace Views
                 NetworkHost.GetNetwork2().ParkingRoutingDecisions.TryGetValue(issue.GetRouteDecisionId().Value, out decision);
             }
 
-            Route route;
+            RouteChoice route;
             // Types other than static, partial or parking leave decision null. A route ID missing
             // from the decision also returns false.
             if (decision == null || !decision.Routes.TryGetValue(issue.RouteID.Value, out route))
