@@ -476,7 +476,7 @@ namespace Views
 				this.Owner.ShowNetworkView();
 				this.Owner.changeTracker.ChangeNetwork(context.Network);
 				this.Loaded = true;
-				this.Owner.NetworkHost.ShowNetwork(context.Network, ImportMode.Network, this.Owner.VHelperFile, true, true);
+				this.Owner.NetworkHost.LoadNetwork(context.Network, ImportMode.Network, this.Owner.VHelperFile, true, true);
 				// An empty DrawingVisual clears whatever the map overlay drew for the previous
 				// network.
 				this.Owner.MapOverlay.Layer.SetVisual(new DrawingVisual());

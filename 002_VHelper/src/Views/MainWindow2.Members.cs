@@ -375,12 +375,13 @@ namespace Views
 		}
 
 		/// <summary>
-		/// The signal tree panel's refresh request: the panel gets the loaded network again and
-		/// rebuilds its tree.
+		/// The signal id box's double-click, its pick button and the tree panel's refresh request:
+		/// the tree panel is shown (made by CreateTreePanel on first use) and handed the current
+		/// network (UpdateTreePanel). A user close only hides the panel, so no Closed handler.
 		/// </summary>
 		private void OnPickSignalRequested(object sender, EventArgs e)
 		{
-			treePanel?.SetNetwork(NetworkHost.GetNetwork2());
+			ShowToolWindow(ref treePanel, CreateTreePanel, null, UpdateTreePanel);
 		}
 		// The browser's and map editor's selection events (SubscribeSelectionEvents,
 		// SubscribeRouteEvents), each hooked through the afla overload of its argument type: the
