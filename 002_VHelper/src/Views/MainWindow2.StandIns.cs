@@ -89,5 +89,42 @@ namespace Views
         // the toolbar's export (job A15): SaveProjectAs, ExportVissimFiles and ExportNetworkReport
         // could each stand for it
         partial void afld(object sender, RoutedEventArgs e);
+    
+        // The corridor analysis window's host calls (MainWindow2.AnalysisContext.cs) whose step the
+        // window holds under several fitting members or none:
+        // CommitPendingEdits: the window has no edit of its own to commit; the info panel's and the
+        // grids' edits could each be meant
+        partial void CommitHostEdits(ref bool committed);
+        // ClearOutput (before a corridor run): the issue panel, the status panel and the volume
+        // drawings each have a clear
+        partial void ClearHostOutput();
+        // ClearResults (a corridor stage's results dropped): ClearVolumeDrawings, ClearVolumeOverlay
+        // and the ClearCachedData steps could each stand for it
+        partial void ClearHostResults();
+        // ClearSelection: the info panel's, the overlay's and the hit tester's ClearSelection
+        partial void ClearHostSelection();
+        // CommitCalibration / CommitOptimization: the step after the corridor's calibration and
+        // optimization results are applied; no member names either
+        partial void CommitHostCalibration();
+        partial void CommitHostOptimization();
+        // EndRun (a corridor batch run ends): EndProgress and the job list's end each fit
+        partial void EndHostRun();
+        // Invalidate: the command requery and the map's arrange each fit
+        partial void InvalidateHost();
+        // NotifyNetworkChanged (corridor edits applied to the network): MarkNetworkChanged,
+        // RefreshProjectViews and the network session's refresh each fit
+        partial void NotifyHostNetworkChanged();
+        // OnResultsApplied, OnStaticRoutingsCleared, OnVehicleCompositionsCleared,
+        // OnVehicleInputsCleared: the browser's and the summaries' refreshes each fit
+        partial void OnHostResultsApplied();
+        partial void OnHostStaticRoutingsCleared();
+        partial void OnHostVehicleCompositionsCleared();
+        partial void OnHostVehicleInputsCleared();
+        // ResetDefaults / ResetView: no member of the window resets either
+        partial void ResetHostDefaults();
+        partial void ResetHostView();
+        // ShowWarnings (after a corridor result without a batch run): ShowRemainingErrors and the
+        // issue panel each fit
+        partial void ShowHostWarnings();
     }
 }
