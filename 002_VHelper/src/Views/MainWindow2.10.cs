@@ -402,7 +402,7 @@ namespace Views
 			/// </summary>
 			internal bool IsTargetWindow(Window a)
 			{
-				return a.IsActive && a != this.Owner.legendWindow && a != this.Owner.volumeOverlay && a != this.Owner.statusWindow;
+				return a.IsActive && a != this.Owner.legendWindow && a != this.Owner.volumeOverlay && a != this.Owner.statusPanel;
 			}
 
 			/// <summary>

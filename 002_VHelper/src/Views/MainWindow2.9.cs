@@ -312,9 +312,10 @@ namespace Views
 			ImportRunErrorFiles((IList<string>)files);
 		}
 
+		// The hosted content is the window's one ResultsPanel (affg).
 		private ContentHostWindow CreateContentHostWindow()
 		{
-			return new ContentHostWindow(hostedContent);
+			return new ContentHostWindow(affg);
 		}
 
 		/// <summary>
