@@ -408,14 +408,15 @@ namespace Views
         {
             if (NetworkHost.GetNetwork2() != null)
             {
-                foreach (LegendStyle style in NetworkHost.GetNetwork2().DisplayTypes.Values)
+                // The network's display types are DisplayStyle records: outline pen and fill brush.
+                foreach (DisplayStyle style in NetworkHost.GetNetwork2().DisplayTypes.Values)
                 {
-                    Pen stroke = style.GetStroke();
+                    Pen stroke = style.GetOutlinePen();
                     // A new pen is made only when the thickness differs from the setting. It takes
                     // the style's fill brush, not the old stroke's brush.
                     if (stroke.Thickness != VHelper.Properties.Settings.Default.BaseDrawingLineWidth)
                     {
-                        style.SetStroke(new Pen(style.GetFill(), VHelper.Properties.Settings.Default.BaseDrawingLineWidth));
+                        style.SetOutlinePen(new Pen(style.GetFillBrush(), VHelper.Properties.Settings.Default.BaseDrawingLineWidth));
                     }
                 }
             }
