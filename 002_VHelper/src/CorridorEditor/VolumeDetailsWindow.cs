@@ -163,24 +163,7 @@ namespace CorridorEditor
 
             if( DemandReportBuilder.DemandVolumeIssue( network , isBySegment , isBlankSegmentResult ) != null ) return table;
 
-            foreach( var v in DemandReportBuilder.LinkRows( network , isBySegment , false ) ) {
-                var row = table.NewRow();
-                row[StringTable.Lookup( 114319286 )] = v.ID;
-                row[StringTable.Lookup( 114315841 )] = v.Name;
-                row[StringTable.Lookup( 114299389 )] = v.tuy();
-                foreach( var t in vehTypes )
-                    row[ VehicleTypeColumnName( t ) ] = v.tux().TryGetValue( t.ID, out var val ) ? val : 0;
-
-                if( isBySegment ) {
-                    row[StringTable.Lookup( 114302550 )] = v.tuw()!.Value;
-                    if( v.Start != null ) row[StringTable.Lookup( 114299367 ) + unitD + StringTable.Lookup( 114318631 )] = v.Start.Value;
-                    if( v.End != null ) row[StringTable.Lookup( 114299369 ) + unitD + StringTable.Lookup( 114318631 )] = v.End.Value;
-                    row[StringTable.Lookup( 114302898 )] = v.cij();
-                    row[StringTable.Lookup( 114302859 )] = v.cik();
-                }
-
-                table.Rows.Add( row );
-            }
+            AddLinkRows( table , network , vehTypes , isBySegment , isBlankSegmentResult , unitD );
 
             return table;
         }
