@@ -305,20 +305,11 @@ namespace Views
             }
         }
 
-        private sealed class ConnectorBuilderClosure
+        private sealed partial class ConnectorBuilderClosure
         {
             public NetworkEditor.ConnectorData Source;
             public LaneSpeedRecord Network;
 
-            internal ReductionEditorWindow Create(NetworkEditor editor, VISSIMNetwork network)
-            {
-                // The label closure keeps a link back to this builder and uses the editor both for
-                // labels and for the samples passed to the window.
-                SegmentLabelClosure labels = new SegmentLabelClosure();
-                labels.Builder = this;
-                labels.Network = editor;
-                return new ReductionEditorWindow(network, NetworkEditor.Resolve(Source), labels.GetSegmentLabel, labels.Network.GetSamples(), true);
-            }
         }
 
         private sealed class LinkContext
@@ -470,35 +461,18 @@ namespace Views
             }
         }
 
-        private sealed class NodeContext
+        private sealed partial class NodeContext
         {
             public NetworkEditor.PriorityRuleData Source;
             public VISSIMPriorityRule Rule;
 
-            internal RoadSectionDialog Create(NetworkEditor editor, VISSIMNetwork network)
-            {
-                NodeLabelClosure2 labels = new NodeLabelClosure2();
-                labels.Context = this;
-                labels.Editor = editor;
-                // A missing rule passes a conflict-marker count of 0.
-                return new RoadSectionDialog(network, Source, labels.GetNodeLabel, Rule?.ConflictMarkers.Count ?? 0);
-            }
         }
 
-        private sealed class DetectorFactory
+        private sealed partial class DetectorFactory
         {
             public NetworkEditor.SignalHeadData Source;
             public LaneInfo Detector;
 
-            internal RoadMarkingEditor Create(NetworkEditor editor, VISSIMNetwork network)
-            {
-                LabelClosure labels = new LabelClosure();
-                labels.Factory = this;
-                labels.Editor = editor;
-                // Labels use the lane's ID or 0; the value callback reads signal values for this
-                // factory's head ID.
-                return new RoadMarkingEditor(network, Source, new Func<NetworkEditor.SignalHeadData, string>(labels.GetLabel), new Func<int, double, double?>(labels.GetValue));
-            }
         }
 
         private sealed class StartLinkFilter
@@ -585,7 +559,7 @@ namespace Views
             }
         }
 
-        private sealed class LabelClosure
+        private sealed partial class LabelClosure
         {
             public NetworkEditor Editor;
             public DetectorFactory Factory;
@@ -596,10 +570,6 @@ namespace Views
                 return Editor.Resolve(data, Factory.Detector?.ID ?? 0);
             }
 
-            internal double? GetValue(int index, double value)
-            {
-                return Editor.GetSignalValue(Factory.Source.HeadId, index, value);
-            }
         }
 
         private sealed class RxLabelClosure

@@ -191,10 +191,6 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
 
     private VehicleRecordWindow vehicleRecordWindow;
 
-    private CalibrationReportWindow calibrationReportWindow;
-
-    private RoutingSettingsWindow routingSettingsWindow;
-
     private CorridorAnalysisWindow corridorAnalysisWindow;
 
     /// <summary>
@@ -202,8 +198,6 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
     /// GetNetwork supplies the network to the conflict window and tree panel.
     /// </summary>
     private readonly NetworkSession changeTracker = new NetworkSession();
-
-    private DetectorTransferWindow detectorTransferWindow;
 
     private DcpGenerationWindow dcpGenerationWindow;
 
@@ -644,12 +638,6 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         BuildSummaries();
     }
 
-    private void OnRoutingSettingsWindowClosed(object a, EventArgs b)
-    {
-        UpdateProjectState();
-        routingSettingsWindow = null;
-    }
-
     private void SubscribeChangeTrackerEvents()
     {
         // Registers handlers for both item-change overloads and for commits, so state changes,
@@ -669,7 +657,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
             case CalcState.Unloaded:
                 demandVolumeWindow?.Close();
                 volumeOverlay?.Close();
-                calibrationReportWindow?.Close();
+                CloseCalibrationReportWindowAside();
                 conflictWindow?.ChangeNetwork(null);
                 treePanel?.SetNetwork(null);
                 break;

@@ -165,19 +165,8 @@ namespace Views
 			public TextStyleSpec Source;
 		}
 
-		private sealed class SectionFactory
+		private sealed partial class SectionFactory
 		{
-			/// <summary>
-			/// The resolver keeps a reference to this factory, so each label reads Owner's ID at
-			/// the moment it is formatted; a null Owner gives 0.
-			/// </summary>
-			internal ReductionEditorWindow CreateSection(NetworkEditor a, VISSIMNetwork b)
-			{
-				MainWindow2.SectionNameResolver resolver = new MainWindow2.SectionNameResolver();
-				resolver.Parent = this;
-				resolver.Catalog = a;
-				return new ReductionEditorWindow(b, this.Sample, new Func<NetworkEditor.TravelTimeSample, string>(resolver.ResolveSectionName), resolver.Catalog.GetAccessLevel(), false);
-			}
 
 			public NetworkEditor.TravelTimeSample Sample;
 
@@ -684,18 +673,8 @@ namespace Views
 			public IProgress<int> Progress;
 		}
 
-		private sealed class LabelContext
+		private sealed partial class LabelContext
 		{
-			internal ParkingLotEditor CreateParkingLot(NetworkEditor a, VISSIMNetwork b)
-			{
-				MainWindow2.NetworkLabelClosure labels = new MainWindow2.NetworkLabelClosure();
-				labels.Context = this;
-				labels.Editor = a;
-				// The editor is read-only for legacy network versions or when the definition
-				// already has a non-empty Description.
-				bool readOnly = NetworkEditor.IsLegacyVersion(b.NetworkVersion) || !string.IsNullOrEmpty(this.Definition.Description);
-				return new ParkingLotEditor(b, this.Definition, new Func<NetworkEditor.ParkingLotData, string>(labels.GetLabel), readOnly);
-			}
 
 			public NetworkEditor.ParkingLotData Definition;
 

@@ -88,18 +88,15 @@ namespace Views
 
 		private NetworkEditor.TravelTimeSample afla(NetworkEditor.TravelTimeSample a, LaneSegment b)
 		{
-			SectionFactory factory = new SectionFactory();
-			factory.Sample = a;
-			factory.Owner = b;
-			return ShowDialogResult<ReductionEditorWindow, NetworkEditor.TravelTimeSample>(factory.CreateSection, dialog => dialog.Result);
+			NetworkEditor.TravelTimeSample result = default(NetworkEditor.TravelTimeSample);
+			aflaAside(a, b, ref result);
+			return result;
 		}
-
 		private NetworkEditor.PriorityRuleData afla(NetworkEditor.PriorityRuleData a, VISSIMPriorityRule b)
 		{
-			NodeContext factory = new NodeContext();
-			factory.Source = a;
-			factory.Rule = b;
-			return ShowDialogResult<RoadSectionDialog, NetworkEditor.PriorityRuleData>(factory.Create, dialog => dialog.Result);
+			NetworkEditor.PriorityRuleData result = default(NetworkEditor.PriorityRuleData);
+			aflaAside(a, b, ref result);
+			return result;
 		}
 
 		private NetworkEditor.TravelRouteData afla(NetworkEditor.TravelRouteData a, VehicleRoute b)
@@ -120,10 +117,9 @@ namespace Views
 
 		private NetworkEditor.SignalHeadData afla(NetworkEditor.SignalHeadData a, LaneInfo b)
 		{
-			DetectorFactory factory = new DetectorFactory();
-			factory.Source = a;
-			factory.Detector = b;
-			return ShowDialogResult<RoadMarkingEditor, NetworkEditor.SignalHeadData>(factory.Create, dialog => dialog.Result);
+			NetworkEditor.SignalHeadData result = default(NetworkEditor.SignalHeadData);
+			aflaAside(a, b, ref result);
+			return result;
 		}
 
 		private NetworkEditor.LinkData afla(NetworkEditor.LinkData a, LaneRecord b)
@@ -136,10 +132,9 @@ namespace Views
 
 		private NetworkEditor.ParkingLotData afla(NetworkEditor.ParkingLotData a, VISSIMParkingLot b)
 		{
-			LabelContext factory = new LabelContext();
-			factory.Definition = a;
-			factory.Lot = b;
-			return ShowDialogResult<ParkingLotEditor, NetworkEditor.ParkingLotData>(factory.CreateParkingLot, dialog => dialog.Result);
+			NetworkEditor.ParkingLotData result = default(NetworkEditor.ParkingLotData);
+			aflaAside(a, b, ref result);
+			return result;
 		}
 
 		private NetworkEditor.DetectorData afla(NetworkEditor.DetectorData a, Detector b)

@@ -126,5 +126,16 @@ namespace Views
         // ShowWarnings (after a corridor result without a batch run): ShowRemainingErrors and the
         // issue panel each fit
         partial void ShowHostWarnings();
+
+		// the ReductionEditorWindow dialog (out of the build): MainWindow2.Aside.cs
+		partial void aflaAside(NetworkEditor.TravelTimeSample a, LaneSegment b, ref NetworkEditor.TravelTimeSample result);
+		// the RoadSectionDialog dialog (out of the build): MainWindow2.Aside.cs
+		partial void aflaAside(NetworkEditor.PriorityRuleData a, VISSIMPriorityRule b, ref NetworkEditor.PriorityRuleData result);
+		// the RoadMarkingEditor dialog (out of the build): MainWindow2.Aside.cs
+		partial void aflaAside(NetworkEditor.SignalHeadData a, LaneInfo b, ref NetworkEditor.SignalHeadData result);
+		// the ParkingLotEditor dialog (out of the build): MainWindow2.Aside.cs
+		partial void aflaAside(NetworkEditor.ParkingLotData a, VISSIMParkingLot b, ref NetworkEditor.ParkingLotData result);
+		// closes the calibration report window (out of the build) when the network unloads: MainWindow2.Aside.cs
+		partial void CloseCalibrationReportWindowAside();
     }
 }
