@@ -1182,7 +1182,7 @@ namespace Views
             if (flag)
             {
                 this.ClearIssuePanel();
-                SynchroSignalImporter.SynchronizeNetwork(NetworkHost.GetNetwork2(), afic.GetSynchroNetwork(), System.IO.Path.GetDirectoryName(CurrentFilePath), ((VHelperFile != null) ? VHelperFile.WorkingPeriodStartTime : 0), null, string.IsNullOrWhiteSpace(VHelperFile?.SynchroFile) ? null : System.IO.Path.GetFileName(VHelperFile.SynchroFile));
+                SynchronizeSynchroSignalsAside();
                 this.RefreshIssuePanel();
                 afig.SwitchMode(NetworkObjectKind.SignalControllers);
                 this.RefreshPanels(true, false);

@@ -227,10 +227,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		if (HasOpenProject && NetworkHost?.GetNetwork2() != null)
 		{
-			new StudyDataWindow(changeTracker, this)
-			{
-				Owner = this
-			}.ShowDialog();
+			ShowStudyDataWindowAside();
 			afpt();
 		}
 	}

@@ -2,13 +2,15 @@
  * Moved aside unchanged (out of the build): the main window's pieces that call into classes still out
  * of the build (the record dialogs of another version: ReductionEditorWindow, RoadSectionDialog,
  * RoadMarkingEditor, ParkingLotEditor; the side windows DetectorTransferWindow, CalibrationReportWindow,
- * RoutingSettingsWindow) or into members that stand nowhere. Their callers call the partial-method
+ * RoutingSettingsWindow, ConflictCrossingWindow, SynchroSignalImporter; StudyDataWindow stands nowhere)
+ * or into members that stand nowhere. Their callers call the partial-method
  * stand-ins declared in MainWindow2.StandIns.cs; until this file builds those calls do nothing.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using System.Windows.Navigation;
 using VHelper;
 
 namespace Views
@@ -211,6 +213,27 @@ namespace Views
 				bool readOnly = NetworkEditor.IsLegacyVersion(b.NetworkVersion) || !string.IsNullOrEmpty(this.Definition.Description);
 				return new ParkingLotEditor(b, this.Definition, new Func<NetworkEditor.ParkingLotData, string>(labels.GetLabel), readOnly);
 			}
+		}
+
+		// (MainWindow2.6.cs, OnShowOptionsClick): StudyDataWindow stands nowhere
+		partial void ShowStudyDataWindowAside()
+		{
+			new StudyDataWindow(changeTracker, this)
+			{
+				Owner = this
+			}.ShowDialog();
+		}
+
+		// (MainWindow2.cs, the crossing override): ConflictCrossingWindow is out of the build
+		partial void ShowConflictCrossingWindowAside(VHelper.VISSIMNetwork network, Window owner)
+		{
+			new ConflictCrossingWindow(this, network, VHelperFile, owner, Icon, new RequestNavigateEventHandler(affg.OnLinkNavigate)).ShowDialog();
+		}
+
+		// (MainWindow.3.xaml.cs, OnSyncSynchroSignals): SynchroSignalImporter (src/VeloPLUS.NET.cs) is out of the build
+		partial void SynchronizeSynchroSignalsAside()
+		{
+			SynchroSignalImporter.SynchronizeNetwork(NetworkHost.GetNetwork2(), afic.GetSynchroNetwork(), System.IO.Path.GetDirectoryName(CurrentFilePath), ((VHelperFile != null) ? VHelperFile.WorkingPeriodStartTime : 0), null, string.IsNullOrWhiteSpace(VHelperFile?.SynchroFile) ? null : System.IO.Path.GetFileName(VHelperFile.SynchroFile));
 		}
 	}
 }

@@ -137,5 +137,11 @@ namespace Views
 		partial void aflaAside(NetworkEditor.ParkingLotData a, VISSIMParkingLot b, ref NetworkEditor.ParkingLotData result);
 		// closes the calibration report window (out of the build) when the network unloads: MainWindow2.Aside.cs
 		partial void CloseCalibrationReportWindowAside();
+		// the study data window (stands nowhere): MainWindow2.Aside.cs
+		partial void ShowStudyDataWindowAside();
+		// the crossing window (out of the build): MainWindow2.Aside.cs
+		partial void ShowConflictCrossingWindowAside(VHelper.VISSIMNetwork network, Window owner);
+		// the Synchro signal import (out of the build): MainWindow2.Aside.cs
+		partial void SynchronizeSynchroSignalsAside();
     }
 }

@@ -412,7 +412,7 @@ namespace Views
 			// The dialog is modal. It gets the window, the network, the VHelperFile settings
 			// object and a link handler from affg. The owner falls back to this window when
 			// ownerWindow is null.
-			new ConflictCrossingWindow(this, network, VHelperFile, owner, Icon, new RequestNavigateEventHandler(affg.OnLinkNavigate)).ShowDialog();
+			ShowConflictCrossingWindowAside(network, owner);
 		}
 	}
 }
