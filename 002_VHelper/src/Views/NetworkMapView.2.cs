@@ -146,7 +146,7 @@ namespace Views
         }
         private int FindNearestCenterPoint(System.Windows.Point a)
         {
-            int result = default(int);
+            int result = -1;
             FindNearestCenterPointAside(a, ref result);
             return result;
         }
