@@ -158,7 +158,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// GetResult after resuming, become a message.
     /// </summary>
     private bool ExecuteRun(int currentState, out bool result)
-    { result = default; bool __result = default; ExecuteRunAside(currentState, ref result, ref __result); return __result; }
+    { result = default; bool __result = true; ExecuteRunAside(currentState, ref result, ref __result); return __result; }
 
     /// <summary>
     /// Reads the job output and evaluates it against the export and settings, then branches on the
