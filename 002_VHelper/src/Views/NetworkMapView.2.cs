@@ -163,15 +163,37 @@ namespace Views
         }
         private bool HandleMouseMove(System.Windows.Input.MouseEventArgs a)
         {
-            bool result = default(bool);
-            HandleMouseMoveAside(a, ref result);
-            return result;
+            var b = a.GetPosition(this.OverlayLayer); if (this.draggedConnector != null) { this.DragConnector(a, b); return true; }
+            if (this.HasSelectedPoint())
+            {
+                if (this.dragStart.HasValue && (a.GetPosition(this.MapView) - this.dragStart.Value).Length >= 5) { this.hasDragged = true; }
+                if (this.hasDragged && this.OverlayLayer.TryTransformToLocal(b, out var x))
+                {
+                    this.SnapDraggedPointAside(b, x);
+                    this.UpdateStatusInfo(); this.RefreshOverlay();
+                }
+                return true;
+            }
+            if (a.LeftButton == System.Windows.Input.MouseButtonState.Pressed || this.GetSelectedConnector() == null) { return false; }
+            var d = this.FindNearestCenterPoint(b);
+            if (d != this.routeState.lec) { this.routeState.lec = d; this.RefreshOverlay(); }
+            if (d < 0) { return false; }
+            this.MapView.Cursor = System.Windows.Input.Cursors.SizeAll;
+            return true;
         }
         private bool HandleMouseUp(System.Windows.Input.MouseButtonEventArgs a)
         {
-            bool result = default(bool);
-            HandleMouseUpAside(a, ref result);
-            return result;
+            if (this.draggedConnector != null) { this.CompleteConnectorDrag(a); return true; }
+            if (!this.HasSelectedPoint()) { return false; }
+            var b = this.hasDragged;
+            var x = this.GetSelectedConnector();
+            var d = this.routeState.ldy;
+            var i = this.routeState.leb;
+            var j = this.routeState.lea;
+            this.ResetSelection2();
+            a.Handled = true;
+            this.PublishPointMoveAside(b, x, d, i, j);
+            return true;
         }
         private bool TrySelectConnector(System.Windows.Input.MouseButtonEventArgs a)
         {
@@ -202,7 +224,12 @@ namespace Views
         }
         private void CompleteConnectorDrag(System.Windows.Input.MouseButtonEventArgs a)
         {
-            CompleteConnectorDragAside(a);
+            var b = this.draggedConnector;
+            var x = this.hasDragged;
+            var d = this.routeState.ldz.GetValueOrDefault();
+            this.CancelConnectorDrag();
+            a.Handled = true;
+            this.PublishConnectorMoveAside(x, b, d);
         }
         private void CancelConnectorDrag()
         {
@@ -261,7 +288,11 @@ namespace Views
         }
         internal void ShowLinkIdAsync(long a)
         {
-            ShowLinkIdAsyncAside(a);
+            AppState.SetTick(a); AppState.SetCount(0); this.Dispatcher.BeginInvoke(new System.Action(() =>
+            {
+                this.ShowLinkIdAsyncAside(a);
+                this.ApplyLinkSelection(new[] { a });
+            }), System.Windows.Threading.DispatcherPriority.ContextIdle);
         }
         private void UpdateStatusInfo()
         {

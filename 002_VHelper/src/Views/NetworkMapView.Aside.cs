@@ -625,67 +625,21 @@ namespace Views
             return b;
         }
 
-        // HandleMouseMove (NetworkMapView.2.cs:174): GeometryHelper2 stands nowhere
-        partial void HandleMouseMoveAside(System.Windows.Input.MouseEventArgs a, ref bool result)
+        // HandleMouseMove (NetworkMapView.2.cs): its snap of the dragged point: GeometryHelper2 stands nowhere
+        partial void SnapDraggedPointAside(System.Windows.Point b, System.Windows.Point x)
         {
-            result = HandleMouseMoveMoved(a);
-        }
-
-        private bool HandleMouseMoveMoved(System.Windows.Input.MouseEventArgs a)
-        {
-            var b = a.GetPosition(this.OverlayLayer); if (this.draggedConnector != null) { this.DragConnector(a, b); return true; }
-            if (this.HasSelectedPoint())
-            {
-                if (this.dragStart.HasValue && (a.GetPosition(this.MapView) - this.dragStart.Value).Length >= 5) { this.hasDragged = true; }
-                if (this.hasDragged && this.OverlayLayer.TryTransformToLocal(b, out var x))
-                {
                     this.routeState.leb = GeometryHelper2.hlq(this.GetSelectedConnector(), this.routeState.ldy, b, 7.0, this.TryGetMapPoint); this.routeState.lea = this.routeState.leb >= 0 ? this.GetSelectedConnector().GetPolyline()[this.routeState.leb] : x;
-                    this.UpdateStatusInfo(); this.RefreshOverlay();
-                }
-                return true;
-            }
-            if (a.LeftButton == System.Windows.Input.MouseButtonState.Pressed || this.GetSelectedConnector() == null) { return false; }
-            var d = this.FindNearestCenterPoint(b);
-            if (d != this.routeState.lec) { this.routeState.lec = d; this.RefreshOverlay(); }
-            if (d < 0) { return false; }
-            this.MapView.Cursor = System.Windows.Input.Cursors.SizeAll;
-            return true;
         }
 
-        // HandleMouseUp (NetworkMapView.2.cs:194): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void HandleMouseUpAside(System.Windows.Input.MouseButtonEventArgs a, ref bool result)
+        // HandleMouseUp (NetworkMapView.2.cs): its apply of the moved point: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void PublishPointMoveAside(bool b, VISSIMLinkConnector x, int d, int i, System.Windows.Point j)
         {
-            result = HandleMouseUpMoved(a);
-        }
-
-        private bool HandleMouseUpMoved(System.Windows.Input.MouseButtonEventArgs a)
-        {
-            if (this.draggedConnector != null) { this.CompleteConnectorDrag(a); return true; }
-            if (!this.HasSelectedPoint()) { return false; }
-            var b = this.hasDragged;
-            var x = this.GetSelectedConnector();
-            var d = this.routeState.ldy;
-            var i = this.routeState.leb;
-            var j = this.routeState.lea;
-            this.ResetSelection2();
-            a.Handled = true;
             if (b && x != null && this.GetRouteNetwork() != null) { this.PublishMessage((i >= 0 ? this.GetRouteNetwork().mqh(x.ID, d, i) : this.GetRouteNetwork().mqh(x.ID, d, j)).aedi()); }
-            return true;
         }
 
-        // CompleteConnectorDrag (NetworkMapView.2.cs:235): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void CompleteConnectorDragAside(System.Windows.Input.MouseButtonEventArgs a)
+        // CompleteConnectorDrag (NetworkMapView.2.cs): its apply of the move: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void PublishConnectorMoveAside(bool x, VISSIMLinkConnector b, System.Windows.Vector d)
         {
-            CompleteConnectorDragMoved(a);
-        }
-
-        private void CompleteConnectorDragMoved(System.Windows.Input.MouseButtonEventArgs a)
-        {
-            var b = this.draggedConnector;
-            var x = this.hasDragged;
-            var d = this.routeState.ldz.GetValueOrDefault();
-            this.CancelConnectorDrag();
-            a.Handled = true;
             if (x && b != null && this.GetRouteNetwork() != null) { var xlx = this.GetRouteNetwork().mqh(b.ID, d); this.PublishMessage(xlx.kqr() ? (xlx.aedi() + ResourceStrings.hpl(752337108)) : xlx.aedi()); }
         }
 
@@ -724,16 +678,7 @@ namespace Views
         // ShowLinkIdAsync (NetworkMapView.2.cs:309): AppState.xiw: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void ShowLinkIdAsyncAside(long a)
         {
-            ShowLinkIdAsyncMoved(a);
-        }
-
-        internal void ShowLinkIdAsyncMoved(long a)
-        {
-            AppState.SetTick(a); AppState.SetCount(0); this.Dispatcher.BeginInvoke(new System.Action(() =>
-            {
                 AppState.xiw(a);
-                this.ApplyLinkSelection(new[] { a });
-            }), System.Windows.Threading.DispatcherPriority.ContextIdle);
         }
 
         // UpdateStatusInfo (NetworkMapView.2.cs:317): GeometryHelper2 stands nowhere

@@ -255,14 +255,14 @@ namespace Views
         // FindNearestCenterPoint: moved aside (NetworkMapView.Aside.cs): GeometryHelper2 stands nowhere
         partial void FindNearestCenterPointAside(System.Windows.Point a, ref int result);
 
-        // HandleMouseMove: moved aside (NetworkMapView.Aside.cs): GeometryHelper2 stands nowhere
-        partial void HandleMouseMoveAside(System.Windows.Input.MouseEventArgs a, ref bool result);
+        // HandleMouseMove: its snap of the dragged point moved aside (NetworkMapView.Aside.cs): GeometryHelper2 stands nowhere; until built, the dragged point is not moved
+        partial void SnapDraggedPointAside(System.Windows.Point b, System.Windows.Point x);
 
-        // HandleMouseUp: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void HandleMouseUpAside(System.Windows.Input.MouseButtonEventArgs a, ref bool result);
+        // HandleMouseUp: its apply of the moved point moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void PublishPointMoveAside(bool b, VISSIMLinkConnector x, int d, int i, System.Windows.Point j);
 
-        // CompleteConnectorDrag: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void CompleteConnectorDragAside(System.Windows.Input.MouseButtonEventArgs a);
+        // CompleteConnectorDrag: its apply of the move moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void PublishConnectorMoveAside(bool x, VISSIMLinkConnector b, System.Windows.Vector d);
 
         // ShowLinkDialog: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; LinkEditDialog stands nowhere
         partial void ShowLinkDialogAside(LinkGeometry a, System.Windows.Point b);
@@ -270,7 +270,7 @@ namespace Views
         // ReportConnectorAt: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void ReportConnectorAtAside(VISSIMLinkConnector a, System.Windows.Point b);
 
-        // ShowLinkIdAsync: moved aside (NetworkMapView.Aside.cs): AppState.xiw: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // ShowLinkIdAsync: its AppState.xiw call moved aside (NetworkMapView.Aside.cs): an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void ShowLinkIdAsyncAside(long a);
 
         // UpdateStatusInfo: moved aside (NetworkMapView.Aside.cs): GeometryHelper2 stands nowhere
