@@ -215,7 +215,7 @@ namespace Views
 
         private ConflictAreaInfo GetConflictAreaInfo(aky area)
         {
-            ConflictAreaInfo result = default(ConflictAreaInfo);
+            ConflictAreaInfo result = new ConflictAreaInfo();
             GetConflictAreaInfoAside(area, ref result);
             return result;
         }
