@@ -487,7 +487,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 	}
 
 	private Dictionary<string, NetworkElement> GetZoneLookup(bool a)
-	{ Dictionary<string, NetworkElement> __result = default; GetZoneLookupAside(a, ref __result); return __result; }
+	{ Dictionary<string, NetworkElement> __result = new Dictionary<string, NetworkElement>(); GetZoneLookupAside(a, ref __result); return __result; }
 
 	private static ZoneMarker CreateZoneKey(string a, NetworkElement b)
 	{

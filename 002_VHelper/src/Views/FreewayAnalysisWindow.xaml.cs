@@ -478,6 +478,6 @@ namespace Views {
         /// Returns the corridor OD zones whose id is in allowedIds. The list is empty when the set
         /// is null or the selected corridor is not arterial.
         /// </summary>
-        private List<NetworkElement> FilterArterialOdZones(ISet<int> allowedIds) { List<NetworkElement> __result = default; FilterArterialOdZonesAside(allowedIds, ref __result); return __result; }
+        private List<NetworkElement> FilterArterialOdZones(ISet<int> allowedIds) { List<NetworkElement> __result = new List<NetworkElement>(); FilterArterialOdZonesAside(allowedIds, ref __result); return __result; }
     }
 }
