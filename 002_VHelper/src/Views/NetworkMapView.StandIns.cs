@@ -20,9 +20,13 @@ namespace Views
 {
     public sealed partial class NetworkMapView
     {
-        // RefreshViewportOverlays: lost; the viewport and size handlers call it after RedrawOverlay, and
-        // several members could stand for it (DrawMeasurement, RelayoutPanels, RefreshOverlay)
-        partial void RefreshViewportOverlays();
+        // RefreshViewportOverlays: the viewport and map size handlers call it after RedrawOverlay; the
+        // sibling control (RouteEditorControl) redraws its measuring path (DrawMeasurePath) at the same
+        // two places, so here it is the measuring path, whose screen points follow the viewport
+        private void RefreshViewportOverlays()
+        {
+            DrawMeasurement();
+        }
 
         // ResetSelection3: lost; the view mode calls it when it starts, stops and pans, and ResetSelection
         // and ResetSelection2 both fit
