@@ -48,9 +48,10 @@ namespace Views
         }
         private string DescribeNearestLink(LinkLocation a)
         {
+            var lxl = DescribeConnectorId(a.GetLink(), 0L) + ResourceStrings.hpl(752037385);
             string result = default(string);
             DescribeNearestLinkAside(a, ref result);
-            return result;
+            return lxl + (result ?? a.Distance.ToString(ResourceStrings.hpl(752311845), System.Globalization.CultureInfo.CurrentCulture));
         }
         private static string DescribeConnectorId(VISSIMLinkConnector a, long b)
         {
@@ -302,7 +303,7 @@ namespace Views
         {
             string result = default(string);
             FormatDistanceAside(a, ref result);
-            return result;
+            return result ?? (a.ToString(ResourceStrings.hpl(752311845), System.Globalization.CultureInfo.CurrentCulture) + ResourceStrings.hpl(752128433));
         }
 
         internal bool IsViewMode()

@@ -589,16 +589,10 @@ namespace Views
 
     public sealed partial class NetworkMapView
     {
-        // DescribeNearestLink (NetworkMapView.2.cs:49): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // DescribeNearestLink (NetworkMapView.2.cs:49): its distance text; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void DescribeNearestLinkAside(LinkLocation a, ref string result)
         {
-            result = DescribeNearestLinkMoved(a);
-        }
-
-        private string DescribeNearestLinkMoved(LinkLocation a)
-        {
-            var lxl = DescribeConnectorId(a.GetLink(), 0L) + ResourceStrings.hpl(752037385);
-            return lxl + (this.GetRouteNetwork()?.mqh(a.Distance) ?? a.Distance.ToString(ResourceStrings.hpl(752311845), System.Globalization.CultureInfo.CurrentCulture));
+            result = this.GetRouteNetwork()?.mqh(a.Distance);
         }
 
         // FindNearestCenterPoint (NetworkMapView.2.cs:146): GeometryHelper2 stands nowhere
@@ -701,15 +695,10 @@ namespace Views
             else { var z = (this.routeState.lea - a.GetPolyline()[b]).Length; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037706), j, a.ID, b + 1, x.Count, this.FormatDistance(z), this.FormatDistance(d), this.FormatDistance(a.Length)); }
         }
 
-        // FormatDistance (NetworkMapView.2.cs:330): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // FormatDistance (NetworkMapView.2.cs): its distance text; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void FormatDistanceAside(double a, ref string result)
         {
-            result = FormatDistanceMoved(a);
-        }
-
-        private string FormatDistanceMoved(double a)
-        {
-            return this.GetRouteNetwork()?.mqh(a) ?? (a.ToString(ResourceStrings.hpl(752311845), System.Globalization.CultureInfo.CurrentCulture) + ResourceStrings.hpl(752128433));
+            result = this.GetRouteNetwork()?.mqh(a);
         }
 
         // ActivateInputAt (NetworkMapView.2.cs:524): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which

@@ -253,7 +253,7 @@ namespace Views
 
     public sealed partial class NetworkMapView
     {
-        // DescribeNearestLink: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // DescribeNearestLink: its NetworkEditor.mqh distance text moved aside (NetworkMapView.Aside.cs): an obfuscated member of another version of the type, several members could be it and nothing tells which; until built, the plain distance
         partial void DescribeNearestLinkAside(LinkLocation a, ref string result);
 
         // FindNearestCenterPoint: moved aside (NetworkMapView.Aside.cs): GeometryHelper2 stands nowhere
@@ -280,7 +280,7 @@ namespace Views
         // UpdateStatusInfo: moved aside (NetworkMapView.Aside.cs): GeometryHelper2 stands nowhere
         partial void UpdateStatusInfoAside();
 
-        // FormatDistance: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // FormatDistance: its NetworkEditor.mqh distance text moved aside (NetworkMapView.Aside.cs): an obfuscated member of another version of the type, several members could be it and nothing tells which; until built, the plain distance and unit
         partial void FormatDistanceAside(double a, ref string result);
 
         // ActivateInputAt: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
