@@ -73,15 +73,15 @@ namespace Views
 					text = $"route from {decision.ID} to {route.ID} via {DescribeRouteState(selection)} and merging at {DescribeConnectorId(location.GetLink(), 0L)} ({network.mqi(network.mqh(decision.ID, path.Path, route.EndLinkID, endDistance))}) ";
         }
 
-        // UpdateHoverInfo (NetworkMapView.xaml.cs): the path of a dragged route end marker; NetworkEditor.mqh/mqi: obfuscated members of another version of the type, several members could be each and nothing tells which
-        partial void DescribeEndMarkerPath(EditedItemsProvider network, RoutingDecision decision, LinkEnd route, ConnectorSelection selection, LinkLocation location, ref string text)
+        // UpdateHoverInfo (NetworkMapView.xaml.cs): the path search of a dragged route end marker; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        partial void FindEndMarkerPath(EditedItemsProvider network, RoutingDecision decision, LinkEnd route, ConnectorSelection selection, LinkLocation location, ref PathResult path, ref double viaDistance)
         {
-				PathResult path = network.mqh(decision.ID, route.ID, selection.First, null, selection.Candidates, location.GetLink().ID, location.Distance, out double viaDistance);
-				routeState.led = path.GetIsValid();
-				if (path.GetIsValid())
-				{
-					SetPathState(path.Path, location, viaDistance);
-				}
+				path = network.mqh(decision.ID, route.ID, selection.First, null, selection.Candidates, location.GetLink().ID, location.Distance, out viaDistance);
+        }
+
+        // UpdateHoverInfo (NetworkMapView.xaml.cs): the text of a dragged route end marker's path; NetworkEditor.mqh/mqi: obfuscated members of another version of the type, several members could be each and nothing tells which
+        partial void DescribeEndMarkerPath(EditedItemsProvider network, RoutingDecision decision, LinkEnd route, LinkLocation location, PathResult path, double viaDistance, ref string text)
+        {
 				text = (path.GetIsValid() ? ($"route from {decision.ID} to {route.ID} via {DescribeNearestLink(new LinkLocation(location.GetLink(), viaDistance, 0.0))} ({network.mqi(network.mqh(decision.ID, path.Path, location.GetLink().ID, viaDistance))}) ") : "route (no path found) ");
         }
 

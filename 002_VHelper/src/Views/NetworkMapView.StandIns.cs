@@ -186,8 +186,11 @@ namespace Views
         // UpdateHoverInfo: the text of a route merging into a link (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi: obfuscated members of another version of the type, several members could be each and nothing tells which); until built, no text
         partial void DescribeMergePath(EditedItemsProvider network, RoutingDecision decision, LinkEnd route, ConnectorSelection selection, LinkLocation location, PathResult path, double endDistance, ref string text);
 
-        // UpdateHoverInfo: the path of a dragged route end marker (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi: obfuscated members of another version of the type, several members could be each and nothing tells which); until built, no text
-        partial void DescribeEndMarkerPath(EditedItemsProvider network, RoutingDecision decision, LinkEnd route, ConnectorSelection selection, LinkLocation location, ref string text);
+        // UpdateHoverInfo: the path search of a dragged route end marker (NetworkMapView.Aside.cs: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which); until built, no path (not valid)
+        partial void FindEndMarkerPath(EditedItemsProvider network, RoutingDecision decision, LinkEnd route, ConnectorSelection selection, LinkLocation location, ref PathResult path, ref double viaDistance);
+
+        // UpdateHoverInfo: the text of a dragged route end marker's path (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi: obfuscated members of another version of the type, several members could be each and nothing tells which); until built, no text
+        partial void DescribeEndMarkerPath(EditedItemsProvider network, RoutingDecision decision, LinkEnd route, LinkLocation location, PathResult path, double viaDistance, ref string text);
 
         // UpdateInfoPanel4: its position and path length texts (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi, several
         // members fit each); until built, the two texts stay as they were

@@ -56,8 +56,16 @@ namespace Views
 			else if (decision != null && route != null && dragItem is VHelper.VISSIMRouteEndMarker)
 			{
 				ConnectorSelection selection = cachedRouteSearch ?? ClassifyConnectors(decision, route, double.PositiveInfinity);
+				PathResult path = new PathResult();
+				double viaDistance = 0.0;
+				FindEndMarkerPath(network, decision, route, selection, location, ref path, ref viaDistance);
+				routeState.led = path.GetIsValid();
+				if (path.GetIsValid())
+				{
+					SetPathState(path.Path, location, viaDistance);
+				}
 				text = null;
-				DescribeEndMarkerPath(network, decision, route, selection, location, ref text);
+				DescribeEndMarkerPath(network, decision, route, location, path, viaDistance, ref text);
 			}
 			else if (decision != null && route != null)
 			{
