@@ -1014,7 +1014,11 @@ namespace Views
                 // A null Corridors collection is treated as empty. Selected corridors are ordered
                 // by id and then by a secondary key, so ids 3, 1, 1 with secondary keys 0, 2, 1
                 // come out as 1/1, 1/2, 3/0.
-                TryPrepareAside1();
+                corridors = (window.Corridors ?? new ObservableCollection<FreewayCorridorDefinition>())
+                        .Where(DelegateCache.corridorSelectedPredicate ?? (DelegateCache.corridorSelectedPredicate = DelegateCache.PredicateHost.IsCorridorSelected))
+                        .OrderBy(DelegateCache.corridorIdSelector ?? (DelegateCache.corridorIdSelector = DelegateCache.PredicateHost.GetCorridorId))
+                        .ThenBy(DelegateCache.corridorSecondarySelector ?? (DelegateCache.corridorSecondarySelector = DelegateCache.PredicateHost.GetCorridorSecondaryKey))
+                        .ToList();
                 if (corridors.Count == 0)
                 {
                     window.ShowMessage(LocalizedStrings.GetString(1924443056), LocalizedStrings.GetString(1924441982), MessageBoxImage.Asterisk);

@@ -494,23 +494,6 @@ partial class AssignSegmentsStateMachine {
 }
 // ==== CorridorAnalysisWindow.14.cs
 partial class CorridorAnalysisWindow {
-partial class CorridorRunStateMachine {
-        // From CorridorAnalysisWindow.14.cs, a statement of TryPrepare: moved aside unchanged because
-        //   CS1061: 'CorridorAnalysisWindow.DelegateCache' does not contain a definition for 'IsCorridorSelected'
-        //   CS1061: 'CorridorAnalysisWindow.DelegateCache' does not contain a definition for 'GetCorridorSecondaryKey'
-        partial void TryPrepareAside1()
-        {
-            corridors = (window.Corridors ?? new ObservableCollection<FreewayCorridorDefinition>())
-                    .Where(DelegateCache.corridorSelectedPredicate ?? (DelegateCache.corridorSelectedPredicate = DelegateCache.PredicateHost.IsCorridorSelected))
-                    .OrderBy(DelegateCache.corridorIdSelector ?? (DelegateCache.corridorIdSelector = DelegateCache.PredicateHost.GetCorridorId))
-                    .ThenBy(DelegateCache.corridorSecondarySelector ?? (DelegateCache.corridorSecondarySelector = DelegateCache.PredicateHost.GetCorridorSecondaryKey))
-                    .ToList();
-        }
-
-}
-}
-// ==== CorridorAnalysisWindow.14.cs
-partial class CorridorAnalysisWindow {
 partial class OdmeRunContext {
         // From CorridorAnalysisWindow.14.cs, ApplyAnalysis: moved aside unchanged because
         //   CS0117: 'CorridorBuilder' does not contain a definition for 'BuildSegments'

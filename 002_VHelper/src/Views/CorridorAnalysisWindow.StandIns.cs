@@ -40,6 +40,19 @@ partial class CorridorAnalysisWindow
         partial void DescribeSelectedCorridorAside(ref string __result);
         partial void BuildSelectedCorridorHandoffsAside(ref System.Collections.Generic.List<VHelper.CorridorHandoffRow> __result);
 }
+// ==== CorridorAnalysisWindow.14.cs
+partial class CorridorAnalysisWindow {
+private sealed partial class DelegateCache {
+        // The corridor run's selection predicate and secondary sort key: their bodies are lost and
+        // the corridor has several fitting flags (FitsTurningCounts, CanToggleVisibility,
+        // IsVisible) and nothing tells which one or which second key, so they stay aside. While aside, no corridor counts as
+        // selected and the run stops at its own "no corridor" message.
+        internal bool IsCorridorSelected(FreewayCorridorDefinition corridor) { bool __result = false; IsCorridorSelectedAside(corridor, ref __result); return __result; }
+        internal int GetCorridorSecondaryKey(FreewayCorridorDefinition corridor) { int __result = 0; GetCorridorSecondaryKeyAside(corridor, ref __result); return __result; }
+        partial void IsCorridorSelectedAside(FreewayCorridorDefinition corridor, ref bool __result);
+        partial void GetCorridorSecondaryKeyAside(FreewayCorridorDefinition corridor, ref int __result);
+}
+}
 // ==== CorridorAnalysisWindow.10.cs
 partial class CorridorAnalysisWindow {
         partial void AddVehicleClassesAside(VHelper.VISSIMNetwork vissimNetwork);
@@ -96,12 +109,6 @@ partial class AssignSegmentsStateMachine {
         partial void AdvanceAside4();
         partial void FinishAside1();
         partial void FinishAside2();
-}
-}
-// ==== CorridorAnalysisWindow.14.cs
-partial class CorridorAnalysisWindow {
-partial class CorridorRunStateMachine {
-        partial void TryPrepareAside1();
 }
 }
 // ==== CorridorAnalysisWindow.14.cs
