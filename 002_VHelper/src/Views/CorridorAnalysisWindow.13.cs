@@ -161,49 +161,6 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     { result = default; bool __result = true; ExecuteRunAside(currentState, ref result, ref __result); return __result; }
 
     /// <summary>
-    /// Reads the job output and evaluates it against the export and settings, then branches on the
-    /// mode kind. Failed and Invalid show a message, Aborted hands over to FailOdmeRun and returns
-    /// false, and any other kind loads, stores and reports the result matrix.
-    /// </summary>
-    private bool CompleteFratar(TaskAwaiter<FratarResult> awaiter)
-    {
-      alva = awaiter.GetResult();
-      alut = alva;
-      alva = null;
-      processResult = FratarRunner.EvaluateResult(alur, executionData.settings, alut);
-      item = processResult.GetModeKind();
-      switch (item)
-      {
-        // Failed passes the output name as the message detail and builds its caption around aluo.
-        case ModeKind.Failed:
-          return alul.FailWithMessage(processResult.GetSettingsName(), aluk, string.Concat(RuntimeGuard.Lookup(1924607911), aluo, RuntimeGuard.Lookup(1924445705)), MessageBoxImage.Exclamation, processResult.GetOutputName());
-        // Aborted shows no message box here and makes the task result false.
-        case ModeKind.Aborted:
-          alul.FailOdmeRun(processResult.GetSettingsName());
-          return false;
-        case ModeKind.Invalid:
-          return alul.FailWithMessage(processResult.GetSettingsName(), aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
-        default:
-          aluv = processResult.GetImportOptions();
-          // Zone names come from the calibration result of the export settings, while values and
-          // targets come from the evaluated import options.
-          CompleteFratarAside1();
-          alul.LoadResultMatrix(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets());
-          // The tab switch is skipped when there is no VolumeTabs control.
-          if (alul.VolumeTabs != null)
-            alul.VolumeTabs.SelectedItem = alul.ResultMatrixTab;
-          alux = processResult.GetSettingsName();
-          // The stored record keeps the convergence flag, the iteration count and the largest row,
-          // column and relative differences; the settings name serves as both the stored note and
-          // the status text.
-          alul.StoreOdmeResult(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets(), aluv.Converged(), aluv.Iterations(), aluv.MaxRowDifference(), aluv.MaxColumnDifference(), aluv.MaxRelativeDifference(), alux);
-          alul.ODMEResultMatrixStatus = alux;
-          alul.ReportStepProgress(alum.simulationId, alum.runNumber, 100, aluo + RuntimeGuard.Lookup(1924445821));
-          return true;
-      }
-    }
-
-    /// <summary>
     /// Left empty because the builder already works with this instance, which is a reference type.
     /// </summary>
     [DebuggerHidden]
@@ -793,23 +750,11 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// <summary>
     /// Throws when corridor zones cannot be loaded or odmeSettings is null. Non-HOT runs get an
     /// ImportContext that tracks seen names, lanes and warnings. HOT runs get null, which turns off
-    /// missing-name handling, retry and exclusion.
+    /// missing-name handling, retry and exclusion. While Begin stands aside the run stops here with
+    /// the guard's own exception, before Advance and Finish use what Begin sets.
     /// </summary>
     private void Begin()
-    {
-      this.flag = new CorridorAnalysisWindow.DemandClassFlag();
-      this.flag.isHot = this.owner.SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT;
-      BeginAside1();
-      this.zones = this.owner.GetDisplayZones(true);
-      BeginAside2();
-      this.zoneVolumes = this.owner.ComputeZoneVolumes();
-      BeginAside3();
-      this.importContext = this.flag.isHot ? (ImportContext) null : new ImportContext();
-      this.owner.ReportStepProgress(this.simulationId, this.runNumber, 10, RuntimeGuard.Lookup(1924444646) + (this.flag.isHot ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413)) + RuntimeGuard.Lookup(1924444638));
-      // hasReported is never reset during a run, so the retry attempt below happens at most once
-      // per run.
-      this.hasReported = false;
-    }
+    { bool __result = false; BeginAside(ref __result); if (!__result) throw new InvalidOperationException(RuntimeGuard.Lookup(1924444607)); }
 
     /// <summary>
     /// Loops: build a scenario, run it, then accept, retry once, or exclude one count and rebuild.

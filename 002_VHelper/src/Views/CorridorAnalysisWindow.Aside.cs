@@ -256,13 +256,6 @@ partial class CorridorAnalysisWindow {
 // ==== CorridorAnalysisWindow.13.cs
 partial class CorridorAnalysisWindow {
 partial class AsyncLoadState {
-        // From CorridorAnalysisWindow.13.cs, a statement of CompleteFratar: moved aside unchanged because
-        //   CS1061: 'CorridorMatrices' does not contain a definition for 'GetCalibrationResult'
-        partial void CompleteFratarAside1()
-        {
-            resultBuilder = executionData.settings.GetCalibrationResult();
-        }
-
         // From CorridorAnalysisWindow.13.cs, ExecuteRun: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'RunOptimizationAsync'
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'CheckFeasibilityAsync'
@@ -381,6 +374,53 @@ partial class AsyncLoadState {
     }
         }
 
+        // From CorridorAnalysisWindow.13.cs, CompleteFratar: moved aside unchanged because
+        //   CS1061: 'CorridorMatrices' does not contain a definition for 'GetCalibrationResult'
+        // (only ExecuteRun, aside above, calls it)
+    /// <summary>
+    /// Reads the job output and evaluates it against the export and settings, then branches on the
+    /// mode kind. Failed and Invalid show a message, Aborted hands over to FailOdmeRun and returns
+    /// false, and any other kind loads, stores and reports the result matrix.
+    /// </summary>
+    private bool CompleteFratar(TaskAwaiter<FratarResult> awaiter)
+    {
+      alva = awaiter.GetResult();
+      alut = alva;
+      alva = null;
+      processResult = FratarRunner.EvaluateResult(alur, executionData.settings, alut);
+      item = processResult.GetModeKind();
+      switch (item)
+      {
+        // Failed passes the output name as the message detail and builds its caption around aluo.
+        case ModeKind.Failed:
+          return alul.FailWithMessage(processResult.GetSettingsName(), aluk, string.Concat(RuntimeGuard.Lookup(1924607911), aluo, RuntimeGuard.Lookup(1924445705)), MessageBoxImage.Exclamation, processResult.GetOutputName());
+        // Aborted shows no message box here and makes the task result false.
+        case ModeKind.Aborted:
+          alul.FailOdmeRun(processResult.GetSettingsName());
+          return false;
+        case ModeKind.Invalid:
+          return alul.FailWithMessage(processResult.GetSettingsName(), aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
+        default:
+          aluv = processResult.GetImportOptions();
+          // Zone names come from the calibration result of the export settings, while values and
+          // targets come from the evaluated import options.
+          resultBuilder = executionData.settings.GetCalibrationResult();
+          alul.LoadResultMatrix(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets());
+          // The tab switch is skipped when there is no VolumeTabs control.
+          if (alul.VolumeTabs != null)
+            alul.VolumeTabs.SelectedItem = alul.ResultMatrixTab;
+          alux = processResult.GetSettingsName();
+          // The stored record keeps the convergence flag, the iteration count and the largest row,
+          // column and relative differences; the settings name serves as both the stored note and
+          // the status text.
+          alul.StoreOdmeResult(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets(), aluv.Converged(), aluv.Iterations(), aluv.MaxRowDifference(), aluv.MaxColumnDifference(), aluv.MaxRelativeDifference(), alux);
+          alul.ODMEResultMatrixStatus = alux;
+          alul.ReportStepProgress(alum.simulationId, alum.runNumber, 100, aluo + RuntimeGuard.Lookup(1924445821));
+          return true;
+      }
+    }
+
+
 }
 }
 // ==== CorridorAnalysisWindow.13.cs
@@ -424,26 +464,30 @@ partial class ApplyStateMachine {
 // ==== CorridorAnalysisWindow.13.cs
 partial class CorridorAnalysisWindow {
 partial class AssignSegmentsStateMachine {
-        // From CorridorAnalysisWindow.13.cs, a statement of Begin: moved aside unchanged because
+        // From CorridorAnalysisWindow.13.cs, Begin: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'odmeSettings'
-        partial void BeginAside1()
-        {
-            if (!this.owner.LoadCorridorZones(false) || this.owner.odmeSettings == null)
-        throw new InvalidOperationException(RuntimeGuard.Lookup(1924444607));
-        }
-
-        // From CorridorAnalysisWindow.13.cs, a statement of Begin: moved aside unchanged because
         //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'PrepareZones'
-        partial void BeginAside2()
-        {
-            CorridorAnalyzer.PrepareZones((IList<NetworkElement>) this.zones);
-        }
-
-        // From CorridorAnalysisWindow.13.cs, a statement of Begin: moved aside unchanged because
         //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'AdjustVolumes'
-        partial void BeginAside3()
+        partial void BeginAside(ref bool __result)
         {
-            CorridorAnalyzer.AdjustVolumes(this.flag.isHot, (IDictionary<int, double>) this.zoneVolumes);
+            Begin();
+            __result = true;
+            void Begin()
+            {
+              this.flag = new CorridorAnalysisWindow.DemandClassFlag();
+              this.flag.isHot = this.owner.SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT;
+              if (!this.owner.LoadCorridorZones(false) || this.owner.odmeSettings == null)
+                throw new InvalidOperationException(RuntimeGuard.Lookup(1924444607));
+              this.zones = this.owner.GetDisplayZones(true);
+              CorridorAnalyzer.PrepareZones((IList<NetworkElement>) this.zones);
+              this.zoneVolumes = this.owner.ComputeZoneVolumes();
+              CorridorAnalyzer.AdjustVolumes(this.flag.isHot, (IDictionary<int, double>) this.zoneVolumes);
+              this.importContext = this.flag.isHot ? (ImportContext) null : new ImportContext();
+              this.owner.ReportStepProgress(this.simulationId, this.runNumber, 10, RuntimeGuard.Lookup(1924444646) + (this.flag.isHot ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413)) + RuntimeGuard.Lookup(1924444638));
+              // hasReported is never reset during a run, so the retry attempt below happens at most once
+              // per run.
+              this.hasReported = false;
+            }
         }
 
         // From CorridorAnalysisWindow.13.cs, a statement of Advance: moved aside unchanged because

@@ -79,7 +79,6 @@ partial class CorridorAnalysisWindow {
 // ==== CorridorAnalysisWindow.13.cs
 partial class CorridorAnalysisWindow {
 partial class AsyncLoadState {
-        partial void CompleteFratarAside1();
         partial void ExecuteRunAside(int currentState, ref bool result, ref bool __result);
 }
 }
@@ -100,9 +99,7 @@ partial class ApplyStateMachine {
 // ==== CorridorAnalysisWindow.13.cs
 partial class CorridorAnalysisWindow {
 partial class AssignSegmentsStateMachine {
-        partial void BeginAside1();
-        partial void BeginAside2();
-        partial void BeginAside3();
+        partial void BeginAside(ref bool __result);
         partial void AdvanceAside1();
         partial void AdvanceAside2();
         partial void AdvanceAside3();
