@@ -94,7 +94,7 @@ internal sealed class ConflictCrossingWindow : Window
     /// With datasets present, the newest creation time is shown in local time; for example, two
     /// datasets created at 08:00 and 09:30 UTC show the 09:30 one converted to local time.
     /// </summary>
-    void Refresh(){var ds=net.BridgeTunnelDatasets;txtInfo.Text=ds.Count>0?"Automatic CrossingOSM dataset: "+ds.Max(d=>d.GetCreationDateUtc()).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")+".":"No automatic CrossingOSM dataset is loaded.";
+    void Refresh(){var ds=net.StoredPackages;txtInfo.Text=ds.Count>0?"Automatic CrossingOSM dataset: "+ds.Max(d=>d.CreatedUtc).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss")+".":"No automatic CrossingOSM dataset is loaded.";
         if(ds.Count==0&&!proj.AutomaticallyDownloadCrossingOsm)txtInfo.Text="The network has not changed since the last saved CrossingOSM check. VHelper will continue using the CrossingOSM data already in this project; add manual/imported overrides here if that data is insufficient.";
         // An override counts as still exact only when it has a geometry signature, its conflict
         // area ID is still in net.ConflictAreas, and the recomputed hash of that area equals the
@@ -105,15 +105,15 @@ internal sealed class ConflictCrossingWindow : Window
     /// Returns before showing any dialog if the main file is locked or no password has been
     /// entered, so nothing is made busy in those cases.
     /// </summary>
-    async void CheckAsync(object sender,RoutedEventArgs e){if(owner.IsMainFileLocked())return;if(string.IsNullOrWhiteSpace(owner.GetPassword())){MessageBox.Show(this,"Enter a password before checking crossings.");return;}
+    async void CheckAsync(object sender,RoutedEventArgs e){if(owner.IsBusy())return;if(string.IsNullOrWhiteSpace(owner.GetCurrentFilePath())){MessageBox.Show(this,"Enter a password before checking crossings.");return;}
         // ShowDialog returns a nullable bool, and only an explicit true continues; cancelling or
         // closing the file dialog leaves the window unchanged.
-        var dlg=new Microsoft.Win32.OpenFileDialog{Title="Select the VISSIM file to check",Filter="Supported VISSIM network (*.fzp;*.inpx)|*.fzp;*.inpx"};if(dlg.ShowDialog(this)!=true)return;var pass=owner.GetPassword();SetBusy(true);owner.ShowBusy();
+        var dlg=new Microsoft.Win32.OpenFileDialog{Title="Select the VISSIM file to check",Filter="Supported VISSIM network (*.fzp;*.inpx)|*.fzp;*.inpx"};if(dlg.ShowDialog(this)!=true)return;var pass=owner.GetCurrentFilePath();SetBusy(true);owner.BeginBusy();
         // The grids are redrawn only when the owner reports success. Errors are shown as a
         // warning, and the finally block always clears both busy states.
-        try{if(await owner.CheckCrossingsAsync(net,dlg.FileName,pass))Refresh();}
+        try{if(await owner.ImportAndReplaceAsync(net,dlg.FileName,pass))Refresh();}
         catch(Exception ex){MessageBox.Show(this,ex.Message,"Crossing check",MessageBoxButton.OK,MessageBoxImage.Warning);}
-        finally{owner.HideBusy();SetBusy(false);}
+        finally{owner.EndBusy();SetBusy(false);}
     }
     /// <summary>
     /// Requires that the file is unlocked, that this network is current for the owner's current
@@ -121,13 +121,13 @@ internal sealed class ConflictCrossingWindow : Window
     /// the window.
     /// </summary>
     void Import(object s,RoutedEventArgs e)
-    {if(owner.IsMainFileLocked()||!owner.IsCurrentNetwork(net,owner.GetCurrentProject()))return;if(MessageBox.Show(this,RuntimeGuard.Lookup(1924414558),RuntimeGuard.Lookup(1924414766),MessageBoxButton.OKCancel,MessageBoxImage.Question)!=MessageBoxResult.OK)return;try{owner.ImportCrossings(net);Refresh();}catch(Exception ex){MessageBox.Show(this,ex.Message,"Import Crossing",MessageBoxButton.OK,MessageBoxImage.Warning);}}
+    {if(owner.IsBusy()||!owner.IsCurrentNetwork(net,owner.GetCurrentFilePath()))return;if(MessageBox.Show(this,RuntimeGuard.Lookup(1924414558),RuntimeGuard.Lookup(1924414766),MessageBoxButton.OKCancel,MessageBoxImage.Question)!=MessageBoxResult.OK)return;try{owner.ResetNetwork(net);Refresh();}catch(Exception ex){MessageBox.Show(this,ex.Message,"Import Crossing",MessageBoxButton.OK,MessageBoxImage.Warning);}}
     /// <summary>
     /// With no override selected, this switches to the second tab so the user can pick one.
     /// RemoveAll drops every override sharing the selected conflict area ID, including duplicates,
     /// before the project state is saved and the grids are redrawn.
     /// </summary>
-    void Remove(object s,RoutedEventArgs e){if(owner.IsMainFileLocked()||!ReferenceEquals(owner.GetCurrentNetwork(),net))return;if(!(gridGrade.SelectedItem is GradeSeparatedConflictFinding f)){tabs.SelectedIndex=1;return;}proj.GradeSeparatedCrossings.RemoveAll(o=>o.ConflictAreaID==f.ConflictAreaID);owner.SaveProjectState();Refresh();}
+    void Remove(object s,RoutedEventArgs e){if(owner.IsBusy()||!ReferenceEquals(owner.GetNetwork(),net))return;if(!(gridGrade.SelectedItem is GradeSeparatedConflictFinding f)){tabs.SelectedIndex=1;return;}proj.GradeSeparatedCrossings.RemoveAll(o=>o.ConflictAreaID==f.ConflictAreaID);owner.ValidateConflictAreas();Refresh();}
     void Rerun(object s,RoutedEventArgs e){RunConversion(false);}
     void RerunAll(object s,RoutedEventArgs e){RunConversion(true);}
     /// <summary>
@@ -135,13 +135,13 @@ internal sealed class ConflictCrossingWindow : Window
     /// conversion. Failures are logged through NLog and shown, and the finally block always
     /// re-enables the controls.
     /// </summary>
-    async void RunConversion(bool all){if(owner.IsMainFileLocked()||!ReferenceEquals(owner.GetCurrentNetwork(),net))return;SetBusy(true);txtInfo.Text=RuntimeGuard.Lookup(1924413630);try{await owner.RunConversion3DAsync(all);Refresh();}catch(Exception ex){AppUtilities.Log.Error(ex,RuntimeGuard.Lookup(1924413649));MessageBox.Show(this,ex.Message,"3D conversion",MessageBoxButton.OK,MessageBoxImage.Warning);}finally{SetBusy(false);}}
+    async void RunConversion(bool all){if(owner.IsBusy()||!ReferenceEquals(owner.GetNetwork(),net))return;SetBusy(true);txtInfo.Text=RuntimeGuard.Lookup(1924413630);try{await owner.ToggleAnalysisAsync(all);Refresh();}catch(Exception ex){AppUtilities.Log.Error(ex,RuntimeGuard.Lookup(1924413649));MessageBox.Show(this,ex.Message,"3D conversion",MessageBoxButton.OK,MessageBoxImage.Warning);}finally{SetBusy(false);}}
     /// <summary>
     /// Any missing piece silently ends the jump: no selection, an unknown conflict area, or either
     /// road not found. The issue is placed at the first mitered offset point of the two polylines,
     /// or at road A's midpoint when that list is empty.
     /// </summary>
-    void Go(object s,MouseButtonEventArgs e){if(!(gridCross.SelectedItem is GradeSeparatedConflictFinding f)||!net.ConflictAreas.TryGetValue(f.ConflictAreaID,out var area))return;var a=net.GetRoad(area.Link1);var b=net.GetRoad(area.Link2);if(a==null||b==null)return;var s2=RoadGeometry.ComputeMiteredOffsetPoints(a.GetPolyline(),b.GetPolyline(),false);var issue=new ReviewIssue();issue.SetConflictAreaId(area.ID);issue.SetLocation(s2.Count>0?s2[0]:a.GetMidpoint());owner.ShowReviewIssue(issue);}
+    void Go(object s,MouseButtonEventArgs e){if(!(gridCross.SelectedItem is GradeSeparatedConflictFinding f)||!net.ConflictAreas.TryGetValue(f.ConflictAreaID,out var area))return;var a=net.GetRoad(area.Link1);var b=net.GetRoad(area.Link2);if(a==null||b==null)return;var s2=RoadGeometry.ComputeMiteredOffsetPoints(a.GetPolyline(),b.GetPolyline(),false);var issue=new ReviewIssue();issue.SetConflictAreaId(area.ID);issue.SetLocation(s2.Count>0?s2[0]:a.GetMidpoint());owner.HighlightIssue(issue);}
     static DataGrid MakeGrid()
     {
         // Both grids are read-only with single selection; their columns bind by property name, so

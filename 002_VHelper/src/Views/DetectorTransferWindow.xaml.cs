@@ -7,6 +7,7 @@
  * is ticked.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 
@@ -58,12 +59,8 @@ namespace Views
                 return;
             }
 
-            var added = ParkingDetectorPlanner.BuildParkingDetectors(
-                network,
-                config.Ids,
-                config.Threshold,
-                config.Multiplier,
-                config.Offset);
+            var added = new List<NetworkEditor.DetectorData>();
+            CreateActuatedDetectorsAside1(network, config, ref added);
 
             if (added.Count <= 0)
             {
@@ -72,10 +69,10 @@ namespace Views
 
             // The detector view is refreshed only when the edit result is valid, so a rejected
             // edit leaves the display as it was.
-            var updated = viewHost.EditNetwork(this, editor => editor.AddDetectors(added)).IsValid();
+            var updated = viewHost.RunOperation(this, editor => editor.AddDetectors(added)).IsValid();
             if (updated)
             {
-                viewHost.Refresh(NetworkObjectKind.Detectors);
+                viewHost.ShowCategory(NetworkObjectKind.Detectors);
             }
         }
 
@@ -98,10 +95,11 @@ namespace Views
                 return;
             }
 
-            var updated = viewHost.EditNetwork(this, editor => editor.ExtendDetectors(added)).IsValid();
+            var updated = false;
+            CreateExtendDetectorsAside1(added, ref updated);
             if (updated)
             {
-                viewHost.Refresh(NetworkObjectKind.Detectors);
+                viewHost.ShowCategory(NetworkObjectKind.Detectors);
             }
         }
 
@@ -109,7 +107,7 @@ namespace Views
         {
             // Clicks are ignored while a loading task is registered, so detectors are not added
             // while the network is still loading.
-            if (networkSession.GetLookupTable().HasTask(TaskKind.Loading))
+            if (networkSession.GetLookupTable().ContainsState(TaskKind.Loading))
             {
                 return;
             }
@@ -142,7 +140,7 @@ namespace Views
 
         private void ButtonCreateExtend_Click(object sender, RoutedEventArgs e)
         {
-            if (networkSession.GetLookupTable().HasTask(TaskKind.Loading))
+            if (networkSession.GetLookupTable().ContainsState(TaskKind.Loading))
             {
                 return;
             }
@@ -164,10 +162,9 @@ namespace Views
                 InitialDirectory = FileOperations.GetExistingDirectory(txtJson.Text.Trim()),
                 Title = Resource2.MessageSelect.select,
                 RestoreDirectory = true,
-                Filter = (Resource1.file + " (*." + ConstValue.EXTEND + ")|*." + ConstValue.EXTEND + "|" + Resource1.file + "(*." + ConstValue.ALL + ")|*." + ConstValue.ALL),
                 FilterIndex = 0,
-                DefaultExt = ConstValue.EXTEND,
             };
+            ButtonBrowseAside1(ofd);
             var result = ofd.ShowDialog();
             // A null dialog result counts as false, so the path box changes only when a file was
             // confirmed.

@@ -174,7 +174,7 @@ namespace Views
 
             // A null separator splits on any whitespace, and empty entries are dropped. Blank
             // input therefore gives no terms, and no terms match every link.
-            filterTerms = filterBox.Text.Split(null, StringSplitOptions.RemoveEmptyEntries);
+            filterTerms = filterBox.Text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
 
 
             (linkGrid.DataContext as ICollectionView)?.Refresh();
@@ -245,7 +245,7 @@ namespace Views
 
                 : assignment.GetNetwork().Edges
 
-                    .Count(a => (a.Source.NodeCategory == NodeCategory.VhKihonZaimoku) && (a.Target.NodeCategory == NodeCategory.VhKihonMidashi));
+                    .Count(IsTargetLink);
 
             // Enumerating the view applies its filter, so this is the visible count. It is 0 while
             // the grid has no view, for example during a run.
@@ -279,7 +279,7 @@ namespace Views
         {
 
             // Does nothing when no listener is attached.
-            GetListener()?.OnNetworkLoaded(a);
+            GetListener()?.ShowAssignment(a);
 
         }
 
@@ -453,7 +453,13 @@ namespace Views
                 // assignment and its displays untouched.
                 var nw = new TrafficAssignment();
 
-                nw.Load(lnkPath, csvPath, csv3Path);
+                bool loaded = false;
+
+                LoadAside(nw, lnkPath, csvPath, csv3Path, ref loaded);
+
+                if (!loaded)
+
+                    throw new InvalidOperationException("The LNK/CSV reader of this window is not built.");
 
 
                 // Old results are cleared only after the load succeeded, because the chart and
@@ -484,7 +490,7 @@ namespace Views
                 RefreshLinkList();
 
 
-                loadInfoText.Text = "ネットワーク読み込み完了: " + Path.GetFileName(lnkPath) + "  Nodes: " + nw.GetZoneCount().ToString() + "  Links: " + nw.GetOrigin().ToString() + "  (対象 LINK: " + nw.GetNetwork().Edges.Count(a => (a.Source.NodeCategory == NodeCategory.VhKihonZaimoku) && (a.Target.NodeCategory == NodeCategory.VhKihonMidashi)).ToString() + ")";
+                loadInfoText.Text = "ネットワーク読み込み完了: " + Path.GetFileName(lnkPath) + "  Nodes: " + nw.GetZoneCount().ToString() + "  Links: " + nw.GetOrigin().ToString() + "  (対象 LINK: " + nw.GetNetwork().Edges.Count(IsTargetLink).ToString() + ")";
 
                 SetStatus("ネットワーク読み込み完了", false);
 
@@ -762,7 +768,7 @@ namespace Views
 
                         // NaN and infinite values are left out of the axis range. For example,
                         // gaps of -2, 5 and NaN give a range from -2 to 5.5.
-                        var gapSeconds = gapTimes.Select(g => g.GapTimeSeconds).Where(v => !double.IsNaN(v) && !double.IsInfinity(v)).ToList();
+                        var gapSeconds = gapTimes.Select(g => g.Gap).Where(v => !double.IsNaN(v) && !double.IsInfinity(v)).ToList();
 
                         flowAxis.Minimum = gapSeconds.Count == 0 ? 0.0 : Math.Min(0.0, gapSeconds.Min());
 
@@ -771,7 +777,7 @@ namespace Views
                         flowAxis.Maximum = gapSeconds.Count == 0 || gapSeconds.Max() <= 0.0 ? 1.0 : gapSeconds.Max() * 1.1;
 
                         // The flow axis always spans at least 0 to 1.
-                        costAxis.Maximum = Math.Max(1.0, gapTimes.Max(g => g.TinputSeconds));
+                        costAxis.Maximum = Math.Max(1.0, gapTimes.Max(g => g.Time));
 
                     }
 
@@ -807,7 +813,7 @@ namespace Views
                 // Each edge's Tag holds the Link2 row the grid binds to.
                 var items = assignment.GetNetwork().Edges
 
-                    .Where(a => (a.Source.NodeCategory == NodeCategory.VhKihonZaimoku) && (a.Target.NodeCategory == NodeCategory.VhKihonMidashi))
+                    .Where(IsTargetLink)
 
                     .Select(a => a.Tag)
 
@@ -949,7 +955,7 @@ namespace Views
 
             var links = network.GetNetwork().Edges
 
-                .Where(a => (a.Source.NodeCategory == NodeCategory.VhKihonZaimoku) && (a.Target.NodeCategory == NodeCategory.VhKihonMidashi))
+                .Where(IsTargetLink)
 
                 .Select(a => a.Tag)
 
