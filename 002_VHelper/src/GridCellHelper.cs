@@ -4,8 +4,8 @@
  * the status or link checks, and maps each stored point into the network frame and then to a cell
  * key. Cells already covered by the given packages are skipped unless a full scan is asked for.
  * SaveCellsToFileAsync dedups and orders the keys, builds the geometry with BuildCellGeometry, and
- * writes it to a temporary file. It then wraps that file as a package named by a checksum of the
- * key list.
+ * hands it to the writer, which by default fetches the map data for it into a temporary file. It
+ * then wraps that file as a package named by a checksum of the key list.
  */
 using System;
 using System.Collections.Generic;
@@ -44,7 +44,7 @@ internal static partial class GridCellHelper
             // The cell is widened by 0.001 on every side and clamped to the valid ranges. Row
             // 10504 gives south 52.52, so the bounds run from 52.519 to 52.526. Arguments go in
             // the order south, west, north, east.
-            string bounds = AppInfo.lch(Math.Max(-90d, south - 0.001), Math.Max(-180d, west - 0.001), Math.Min(90d, south + 0.005 + 0.001), Math.Min(180d, west + 0.005 + 0.001));
+            string bounds = NetworkGeoService.FormatBoundingBox(Math.Max(-90d, south - 0.001), Math.Max(-180d, west - 0.001), Math.Min(90d, south + 0.005 + 0.001), Math.Min(180d, west + 0.005 + 0.001));
             cells.Add(RuntimeGuard.Lookup(1924322323) + bounds + RuntimeGuard.Lookup(1924322319));
         }
 
@@ -87,7 +87,7 @@ internal static partial class GridCellHelper
             secondLink = network.GetRoad(area.Link2);
             // An area is skipped when either of its links is missing or when the connector check
             // on the two links holds.
-            bool ignore = firstLink == null || secondLink == null || ConnectorSignalIndex.fcw(firstLink, secondLink);
+            bool ignore = firstLink == null || secondLink == null || ConnectorSignalIndex.ShareLinkLanes(firstLink, secondLink);
             if (ignore)
             {
                 continue;
@@ -97,7 +97,7 @@ internal static partial class GridCellHelper
             Point framePoint;
             bool isNew;
             List<Point> points;
-            noPoints = !network.aool.TryGetValue(conflictId, out points);
+            noPoints = !network.PolylinesById.TryGetValue(conflictId, out points);
             if (noPoints)
             {
                 continue;
@@ -107,7 +107,7 @@ internal static partial class GridCellHelper
             {
                 // The frame transform depends on the first link's flag, so both links of an area
                 // map through the first link's setting.
-                framePoint = network.Frame.knc(point, firstLink.IsFlagged());
+                framePoint = network.Frame.ToAbsolutePoint(point, firstLink.IsFlagged());
                 cellKey = GridCellKey(framePoint);
                 // New cells go into a set, so a cell reached by several points or areas is kept
                 // once.
@@ -139,7 +139,7 @@ internal static partial class GridCellHelper
             // content first and the path second. ConfigureAwait(false) lets the rest run off the
             // captured WPF context.
             await (writeFile ?? GridDelegateCache.WriteFileDelegate ?? (GridDelegateCache.WriteFileDelegate = new Func<string, string, Task>(GridDelegateCache.Instance.abdw))).Invoke(geometry, tempPath).ConfigureAwait(continueOnCapturedContext: false);
-            AppInfo.aqmw(tempPath);
+            NetworkGeoService.CheckXmlResponse(tempPath);
             // The package is created from the file before the finally block removes it. Its name
             // carries the checksum of the UTF-8 bytes of the key list.
             return CompressedPackage.FromFile(tempPath, RuntimeGuard.Lookup(1924322524) + CompressedPackage.ComputeChecksum(Encoding.UTF8.GetBytes(keyList)), RuntimeGuard.Lookup(1924322509), keyList);
@@ -198,6 +198,31 @@ internal static partial class GridCellHelper
         }
 
         /// <summary>
+        /// A full scan takes the error messages that carry a conflict-area id.
+        /// </summary>
+        internal bool abdw(ReviewIssue issue)
+        {
+            return issue.GetConflictAreaId().HasValue;
+        }
+
+        /// <summary>
+        /// The conflict-area id of a full-scan error message (the filter before it keeps only those
+        /// that have one); it is looked up in the network's conflict areas.
+        /// </summary>
+        internal long atop(ReviewIssue issue)
+        {
+            return issue.GetConflictAreaId().Value;
+        }
+
+        /// <summary>
+        /// The conflict-area id of an error message that the incremental filter keeps.
+        /// </summary>
+        internal long atoq(ReviewIssue issue)
+        {
+            return issue.GetConflictAreaId().Value;
+        }
+
+        /// <summary>
         /// The keys are ordered by themselves (ordinally, by the caller's comparer).
         /// </summary>
         internal string atoo(string key)
@@ -211,11 +236,13 @@ internal static partial class GridCellHelper
         }
 
         /// <summary>
-        /// The default writer: the content first, the path second.
+        /// The default writer: the cell query first, the path second. The query goes to the map
+        /// service and its answer is saved at the path, which is then checked as map XML before
+        /// it is packed.
         /// </summary>
         internal Task abdw(string content, string path)
         {
-            return File.WriteAllTextAsync(path, content);
+            return NetworkGeoService.PostFormAsync(content, path, null);
         }
     }
 }
