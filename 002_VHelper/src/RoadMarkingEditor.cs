@@ -71,17 +71,17 @@ internal sealed class RoadMarkingEditor : ValidatedDialogBase<NetworkEditor.Sign
         // those notes line up under the value column.
         original = data ?? throw new System.ArgumentNullException(RuntimeGuard.Lookup(1924345644)); SetLabelColumnWidth(96d); SetSectionSpacing(6d); SetValueMinWidth(24d);
 
-        this.distanceLookup = distanceLookup; sourceFolder = network?.SourceFolder; kind = data.Kind;
+        this.distanceLookup = distanceLookup; sourceFolder = network?.SourceFolder; kind = data.markingType;
         // A null or empty symbol string falls back to the same default tag string for both sets.
-        arrowTags = string.IsNullOrEmpty(data.ArrowSymbols) ? RuntimeGuard.Lookup(1924518044) : data.ArrowSymbols;
-        roundaboutTags = string.IsNullOrEmpty(data.RoundaboutSymbols) ? RuntimeGuard.Lookup(1924518044) : data.RoundaboutSymbols;
+        arrowTags = string.IsNullOrEmpty(data.direction) ? RuntimeGuard.Lookup(1924518044) : data.direction;
+        roundaboutTags = string.IsNullOrEmpty(data.secondDirection) ? RuntimeGuard.Lookup(1924518044) : data.secondDirection;
         var unit = FormatShortDistance();
-        var link = network?.GetRoad(data.LinkId);
+        var link = network?.GetRoad(data.linkId);
         // Lane numbers are one-based. Lane 2 on a link with widths [3.25, 3.6] reads index 1 and
         // gives 3.6. Lane 0, a lane beyond the list, or no link gives 3.5.
-        laneWidth = link != null && data.Lane >= 1 && data.Lane <= link.GetLaneWidths().Count ? link.GetLaneWidths()[data.Lane - 1] : 3.5;
-        numberBox = ValidatedDialogBase<NetworkEditor.SignalHeadData>.CreateRightAlignedTextBox(data.Number.ToString(System.Globalization.CultureInfo.CurrentCulture)); numberBox.Width = 80;
-        nameBox = ValidatedDialogBase<NetworkEditor.SignalHeadData>.CreateTextBox(data.Name);
+        laneWidth = link != null && data.laneNumber >= 1 && data.laneNumber <= link.GetLanewidths().Count ? link.GetLanewidths()[data.laneNumber - 1] : 3.5;
+        numberBox = ValidatedDialogBase<NetworkEditor.SignalHeadData>.CreateRightAlignedTextBox(data.id.ToString(System.Globalization.CultureInfo.CurrentCulture)); numberBox.Width = 80;
+        nameBox = ValidatedDialogBase<NetworkEditor.SignalHeadData>.CreateTextBox(data.name);
         var kindGrid = new System.Windows.Controls.Primitives.UniformGrid {
             Columns = 6,
             Margin = new Thickness(0d, 0d, 0d, 10d)
@@ -104,10 +104,10 @@ internal sealed class RoadMarkingEditor : ValidatedDialogBase<NetworkEditor.Sign
             kindButtons[option] = button;
             kindGrid.Children.Add(button);
         }
-        laneCombo = ValidatedDialogBase<NetworkEditor.SignalHeadData>.CreateComboBoxByValue(ValidatedDialogBase<NetworkEditor.SignalHeadData>.CreateLaneOptionsCached(network, data.LinkId, data.Lane), data.Lane);
-        positionBox = ValidatedDialogBase<NetworkEditor.SignalHeadData>.CreateRightAlignedTextBox(FormatDistance(data.Position)); widthBox = ValidatedDialogBase<NetworkEditor.SignalHeadData>.CreateRightAlignedTextBox(FormatDistance(data.Width));
+        laneCombo = ValidatedDialogBase<NetworkEditor.SignalHeadData>.CreateComboBoxByValue(ValidatedDialogBase<NetworkEditor.SignalHeadData>.CreateLaneOptionsCached(network, data.linkId, data.laneNumber), data.laneNumber);
+        positionBox = ValidatedDialogBase<NetworkEditor.SignalHeadData>.CreateRightAlignedTextBox(FormatDistance(data.position)); widthBox = ValidatedDialogBase<NetworkEditor.SignalHeadData>.CreateRightAlignedTextBox(FormatDistance(data.markingWidth));
         // A stored length of zero or below is shown as the kind's resolved size instead.
-        lengthBox = ValidatedDialogBase<NetworkEditor.SignalHeadData>.CreateRightAlignedTextBox(FormatDistance(data.Length > 0d ? data.Length : RoadMarkingHelper.ResolveMarkingSize(data.Kind, 0d)));
+        lengthBox = ValidatedDialogBase<NetworkEditor.SignalHeadData>.CreateRightAlignedTextBox(FormatDistance(data.markingSize > 0d ? data.markingSize : RoadMarkingHelper.ResolveMarkingSize(data.markingType, 0d)));
         var rangeRow = ValidatedDialogBase<NetworkEditor.SignalHeadData>.CreateRangeRow(numberBox, nameBox, 10d, 8d);
         widthHint = new TextBlock {
             Foreground = System.Windows.Media.Brushes.DimGray,
@@ -122,7 +122,7 @@ internal sealed class RoadMarkingEditor : ValidatedDialogBase<NetworkEditor.Sign
         };
         // The header text depends on whether the link is a SegmentProfile and is followed by the
         // link id.
-        var propertiesSection = CreateSection((link is SegmentProfile ? RuntimeGuard.Lookup(1924345606) : RuntimeGuard.Lookup(1924345617)) + data.LinkId.ToString(System.Globalization.CultureInfo.CurrentCulture), new FrameworkElement[] {
+        var propertiesSection = CreateSection((link is SegmentProfile ? RuntimeGuard.Lookup(1924345606) : RuntimeGuard.Lookup(1924345617)) + data.linkId.ToString(System.Globalization.CultureInfo.CurrentCulture), new FrameworkElement[] {
             CreateLabeledRow(RuntimeGuard.Lookup(1924416607), laneCombo),
             CreateLabeledRow(RuntimeGuard.Lookup(1924344230), CreateRightLabeledRow(positionBox, unit)),
             CreateLabeledRow(RuntimeGuard.Lookup(1924298319), CreateRightLabeledRow(widthBox, unit)),
@@ -147,9 +147,9 @@ internal sealed class RoadMarkingEditor : ValidatedDialogBase<NetworkEditor.Sign
         var images = LaneMarkingRenderer.ListImageFiles();
         // The check ignores case. A stored image that is missing from the list is inserted first,
         // so SelectedValue can still match it.
-        var missing = !string.IsNullOrEmpty(data.ImagePath) && !images.Contains(data.ImagePath, System.StringComparer.OrdinalIgnoreCase);
+        var missing = !string.IsNullOrEmpty(data.note) && !images.Contains(data.note, System.StringComparer.OrdinalIgnoreCase);
         if (missing) {
-            images.Insert(0, data.ImagePath);
+            images.Insert(0, data.note);
         }
         // Each item pairs the full path, which is the key and the stored value, with the file name
         // shown to the user.
@@ -157,7 +157,7 @@ internal sealed class RoadMarkingEditor : ValidatedDialogBase<NetworkEditor.Sign
             ItemsSource = images.Select(z => new KeyValuePair<string, string>(z, GetDisplayName(z))).ToList(),
             DisplayMemberPath = RuntimeGuard.Lookup(1924593443),
             SelectedValuePath = RuntimeGuard.Lookup(1924345714),
-            SelectedValue = data.ImagePath,
+            SelectedValue = data.note,
             IsEditable = false
         };
         imageCombo.SelectionChanged += OnImageSelectionChanged;
@@ -253,19 +253,19 @@ internal sealed class RoadMarkingEditor : ValidatedDialogBase<NetworkEditor.Sign
     /// </summary>
     private FrameworkElement CreateKindTile(LinkType option) {
         var sample = new NetworkEditor.SignalHeadData {
-            Kind = option,
-            ArrowSymbols = RuntimeGuard.Lookup(1924346272),
-            RoundaboutSymbols = RuntimeGuard.Lookup(1924518044),
-            Width = RoadMarkingHelper.GetMarkingWidth(option),
-            Length = RoadMarkingHelper.GetMarkingSize(option),
-            ImagePath = option == LinkType.USERDEFINED ? LaneMarkingRenderer.ListImageFiles().FirstOrDefault(z => !z.StartsWith(RuntimeGuard.Lookup(1924521263), System.StringComparison.OrdinalIgnoreCase)) : null
+            markingType = option,
+            direction = RuntimeGuard.Lookup(1924346272),
+            secondDirection = RuntimeGuard.Lookup(1924518044),
+            markingWidth = RoadMarkingHelper.GetMarkingWidth(option),
+            markingSize = RoadMarkingHelper.GetMarkingSize(option),
+            note = option == LinkType.USERDEFINED ? LaneMarkingRenderer.ListImageFiles().FirstOrDefault(z => !z.StartsWith(RuntimeGuard.Lookup(1924521263), System.StringComparison.OrdinalIgnoreCase)) : null
         };
 
-        var hasImage = option == LinkType.USERDEFINED && sample.ImagePath != null;
+        var hasImage = option == LinkType.USERDEFINED && sample.note != null;
         if (hasImage) {
             // With an image, the sample is 1.6 long and its width follows the aspect ratio: a
             // ratio of 0.75 gives 1.2. A ratio of zero or below gives width 2.
-            var ratio = LaneMarkingRenderer.GetImageAspectRatio(sample.ImagePath, null); sample.Length  = 1.6; sample.Width = ratio > 0d ? sample.Length * ratio : 2d;
+            var ratio = LaneMarkingRenderer.GetImageAspectRatio(sample.note, null); sample.markingSize  = 1.6; sample.markingWidth = ratio > 0d ? sample.markingSize * ratio : 2d;
         }
 
         var tile = new StackPanel();
@@ -332,7 +332,7 @@ internal sealed class RoadMarkingEditor : ValidatedDialogBase<NetworkEditor.Sign
     /// optionally with dashed lane edges, and returns a frozen image.
     /// </summary>
     private ImageSource RenderPreview(NetworkEditor.SignalHeadData data, double minWidth, double lane, bool showLaneLines) {
-        var markingWidth = data.Width > 0d ? data.Width : RoadMarkingHelper.GetMarkingWidth(data.Kind);
+        var markingWidth = data.markingWidth > 0d ? data.markingWidth : RoadMarkingHelper.GetMarkingWidth(data.markingType);
         // The strip is the marking width plus one unit on each side, but at least minWidth. A
         // marking 3 wide with minWidth 14 gives 14 and Offset 5.5; one 20 wide gives 22 and Offset
         // 1.
@@ -361,13 +361,13 @@ internal sealed class RoadMarkingEditor : ValidatedDialogBase<NetworkEditor.Sign
                 context.DrawLine(linePen, new Point(0, layout.Height - 1.44), new Point(width * 24, layout.Height - 1.44));
             }
             var spec = new LaneMarkingRenderer.LaneMarkingSpec {
-                Kind = data.Kind,
-                Primary = data.ArrowSymbols,
-                Secondary = data.RoundaboutSymbols,
-                CustomImagePath = data.ImagePath,
+                Kind = data.markingType,
+                Primary = data.direction,
+                Secondary = data.secondDirection,
+                CustomImagePath = data.note,
                 CustomImageName = sourceFolder,
                 FixedWidth = markingWidth,
-                Spacing = data.Length,
+                Spacing = data.markingSize,
                 StrokeWidth = lane
             };
             // The callback places renderer coordinates: w shifts right by Offset, and h is flipped
@@ -520,7 +520,7 @@ private void UpdateWidthFromImage() {
         var dialog = new Microsoft.Win32.OpenFileDialog {
             Title = RuntimeGuard.Lookup(1924346159),
             Filter = RuntimeGuard.Lookup(1924346114),
-            InitialDirectory = LaneMarkingRenderer.GetInstallFolder() == null ? sourceFolder : System.IO.Path.Combine(LaneMarkingRenderer.GetInstallFolder(), RuntimeGuard.Lookup(1924345360), RuntimeGuard.Lookup(1924287272))
+            InitialDirectory = LaneMarkingRenderer.GetDataDirectory() == null ? sourceFolder : System.IO.Path.Combine(LaneMarkingRenderer.GetDataDirectory(), RuntimeGuard.Lookup(1924345360), RuntimeGuard.Lookup(1924287272))
         };
         var cancelled = !dialog.ShowDialog(this).GetValueOrDefault();
         if (cancelled) {
@@ -528,7 +528,7 @@ private void UpdateWidthFromImage() {
         }
 
         var path = dialog.FileName;
-        var root = LaneMarkingRenderer.GetInstallFolder();
+        var root = LaneMarkingRenderer.GetDataDirectory();
         // A path inside the install folder is rewritten as a prefix plus the part after the root.
         // The +1 skips the single separator character that follows the trimmed root.
         var insideRoot = root != null && path.StartsWith(root.TrimEnd('\\') + RuntimeGuard.Lookup(1924440151), System.StringComparison.OrdinalIgnoreCase);
@@ -553,10 +553,10 @@ private void UpdateWidthFromImage() {
     /// Uses the lane combo's value, or the original lane when the selection is not an int.
     /// </summary>
     private void UpdateDistanceInfo() {
-        var lane = laneCombo.SelectedValue is int selected ? selected : original.Lane;
+        var lane = laneCombo.SelectedValue is int selected ? selected : original.laneNumber;
         // The lookup is called only when it exists and the position parses; otherwise distance
         // stays null.
-        var distance = distanceLookup == null || !TryUpdateValue(positionBox, original.Position, out var position, RuntimeGuard.Lookup(1924565114)) ? (double?) null : distanceLookup(lane, position);
+        var distance = distanceLookup == null || !TryUpdateValue(positionBox, original.position, out var position, RuntimeGuard.Lookup(1924565114)) ? (double?) null : distanceLookup(lane, position);
         // Without a lookup the note is empty; with a lookup but no distance, a fixed message
         // replaces the number.
         distanceInfo.Text = distanceLookup == null ? string.Empty : distance is double value ? RuntimeGuard.Lookup(1924346612) + FormatDistanceValue(value, RuntimeGuard.Lookup(1924584663)) + RuntimeGuard.Lookup(1924540373) + FormatShortDistance() : RuntimeGuard.Lookup(1924346553);
@@ -574,7 +574,7 @@ private void UpdateWidthFromImage() {
 
         // A width over 1000 clears the preview instead of drawing it. The large preview uses the
         // lane's width and dashed lane edges.
-        preview.Source = data.Width > 1000d ? null : RenderPreview(data, 14d, laneWidth, true);
+        preview.Source = data.markingWidth > 1000d ? null : RenderPreview(data, 14d, laneWidth, true);
     }
 
     /// <summary>
@@ -591,7 +591,7 @@ private void UpdateWidthFromImage() {
         }
 
         // The checks short-circuit: once one box fails, the later boxes are not read.
-        var invalidValues = !TryUpdateValue(positionBox, original.Position, out var position, RuntimeGuard.Lookup(1924565114)) || !TryUpdateValue(widthBox, original.Width, out width, RuntimeGuard.Lookup(1924565114)) || !TryUpdateValue(lengthBox, original.Length, out length, RuntimeGuard.Lookup(1924565114));
+        var invalidValues = !TryUpdateValue(positionBox, original.position, out var position, RuntimeGuard.Lookup(1924565114)) || !TryUpdateValue(widthBox, original.markingWidth, out width, RuntimeGuard.Lookup(1924565114)) || !TryUpdateValue(lengthBox, original.markingSize, out length, RuntimeGuard.Lookup(1924565114));
         if (invalidValues) {
             error = RuntimeGuard.Lookup(1924346589);
             return null;
@@ -601,17 +601,17 @@ private void UpdateWidthFromImage() {
         // kind is unchanged, and otherwise the kind's default size is used. ImagePath is empty
         // unless the kind is user-defined.
         StoreTags(); var keepLength = !RoadMarkingHelper.IsSpecialMarking(kind); return new NetworkEditor.SignalHeadData {
-            Number = number,
-            Name = nameBox.Text.Trim(),
-            LinkId = original.LinkId,
-            Lane = laneCombo.SelectedValue is int lane ? lane : original.Lane,
-            Position = position,
-            Kind = kind,
-            ArrowSymbols = arrowTags,
-            RoundaboutSymbols = roundaboutTags,
-            Width = width,
-            Length = keepLength ? kind == original.Kind ? original.Length : RoadMarkingHelper.GetMarkingSize(kind) : length,
-            ImagePath = kind == LinkType.USERDEFINED ? GetSelectedImage() : string.Empty
+            id = number,
+            name = nameBox.Text.Trim(),
+            linkId = original.linkId,
+            laneNumber = laneCombo.SelectedValue is int lane ? lane : original.laneNumber,
+            position = position,
+            markingType = kind,
+            direction = arrowTags,
+            secondDirection = roundaboutTags,
+            markingWidth = width,
+            markingSize = keepLength ? kind == original.markingType ? original.markingSize : RoadMarkingHelper.GetMarkingSize(kind) : length,
+            note = kind == LinkType.USERDEFINED ? GetSelectedImage() : string.Empty
         };
     }
 

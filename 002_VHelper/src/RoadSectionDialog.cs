@@ -34,6 +34,94 @@ internal sealed class RoadSectionDialog : ValidatedDialogBase<NetworkEditor.Prio
     private readonly CheckBox _anchorOverrideCheckBox;
 
     /// <summary>
+    /// Lays the rule out as two framed groups side by side: the stop line (source: its road,
+    /// lane, position, driving direction, vehicle classes, signal group and signal state) and the
+    /// conflict marker being edited (target: the same place fields, then gap time, clearance, speed
+    /// and whether to look beyond a red signal). The driving-direction combos are shown only when
+    /// the rule holds a direction key, as CollectResult reads them back only then.
+    /// conflictMarkerCount is the number of markers the rule has, told in the target group's hint.
+    /// </summary>
+    internal RoadSectionDialog(VISSIMNetwork network, NetworkEditor.PriorityRuleData rule, Func<NetworkEditor.PriorityRuleData, string> validate, int conflictMarkerCount)
+        : base("Priority rule", 760d, 620d, 640d, 480d, network, validate)
+    {
+        _rule = rule ?? throw new ArgumentNullException(nameof(rule));
+        var culture = CultureInfo.CurrentCulture;
+        string unit = FormatShortDistance();
+        _linkTextBox = CreateRightAlignedTextBox(rule.routeLinkId.ToString(culture));
+        _nameTextBox = CreateTextBox(rule.routeName);
+        _sourceSelection = CreateSectionControls(network, rule.linkId, rule.laneNumber, rule.position, rule.fromVehicleSelection, rule.fromAllVehicleTypes, rule.fromVehicleClasses);
+        _targetSelection = CreateSectionControls(network, rule.toLinkId, rule.toLaneNumber, rule.toPosition, rule.toVehicleSelection, rule.toAllVehicleTypes, rule.toVehicleClasses);
+
+        // The signal pair: none first, then every signal group of the network by controller and
+        // group; a stored pair the network lacks is added so it is shown and kept.
+        var signalOptions = new List<ComboOption> { new ComboOption(null, "(none)") };
+        foreach (VISSIMSignalController controller in (network?.SignalControllers.Values ?? Enumerable.Empty<VISSIMSignalController>()).OrderBy(item => item.ID))
+        {
+            foreach (VISSIMSignalGroup group in controller.SignalGroups.Values.OrderBy(item => item.ID))
+            {
+                signalOptions.Add(new ComboOption(Tuple.Create(controller.ID, group.ID), string.Format(culture, "{0}/{1} {2}", controller.ID, group.ID, group.Name).TrimEnd()));
+            }
+        }
+        var storedSignal = Tuple.Create(rule.referenceId, rule.secondaryId);
+        ComboOption signalOption = signalOptions.FirstOrDefault(o => Equals(o.Value, storedSignal));
+        if (signalOption == null && rule.referenceId != 0L)
+        {
+            signalOption = new ComboOption(storedSignal, string.Format(culture, "{0}/{1}", rule.referenceId, rule.secondaryId));
+            signalOptions.Add(signalOption);
+        }
+        _signalComboBox = CreateComboBoxByItem(signalOptions, signalOption ?? signalOptions[0]);
+
+        // The signal states the rule can wait for; a stored state outside the list is added.
+        var stateOptions = NetworkEditor.columnNames.Select(name => new ComboOption(name, name)).ToList();
+        if (stateOptions.All(o => !Equals(o.Value, rule.column)))
+        {
+            stateOptions.Add(new ComboOption(rule.column, rule.column));
+        }
+        _movementsComboBox = CreateComboBoxByValue(stateOptions, rule.column);
+
+        _gapTimeTextBox = CreateRightAlignedTextBox(rule.minGapTime.ToString(culture));
+        _headwayTextBox = CreateRightAlignedTextBox(FormatDistanceValue(rule.minClearance, "0.0"));
+        _speedTextBox = CreateRightAlignedTextBox(FormatSpeedValue(rule.maxSpeed, "0.0"));
+        _anchorOverrideCheckBox = new CheckBox { Content = "Look beyond red signal", IsChecked = rule.lookBeyondRedSignal, Margin = new Thickness(0, 6, 0, 0) };
+
+        bool showType = !string.IsNullOrEmpty(rule.fromVehicleSelection) || !string.IsNullOrEmpty(rule.toVehicleSelection);
+        FrameworkElement source = WrapInBorder("Stop line", "Where vehicles wait, and for which signal.", SourceBrush, new FrameworkElement[]
+        {
+            GetMovementWidget(network, _sourceSelection, rule.linkId, unit, showType, "Driving direction:"),
+            GetLabel("Vehicle classes", GetOutputPanel(_sourceSelection)),
+            GetLabel("Signal group", _signalComboBox),
+            GetLabel("Signal state", _movementsComboBox)
+        });
+        string targetHint = rule.toMarkerIndex < 0
+            ? "A new conflict marker of the rule."
+            : string.Format(culture, "Conflict marker {0} of {1}.", rule.toMarkerIndex + 1, Math.Max(conflictMarkerCount, rule.toMarkerIndex + 1));
+        FrameworkElement target = WrapInBorder("Conflict marker", targetHint, TargetBrush, new FrameworkElement[]
+        {
+            GetMovementWidget(network, _targetSelection, rule.toLinkId, unit, showType, "Driving direction:"),
+            GetLabel("Vehicle classes", GetOutputPanel(_targetSelection)),
+            CreateLabeledRow("Min. gap time:", CreateRightLabeledRow(_gapTimeTextBox, "s")),
+            CreateLabeledRow("Min. clearance:", CreateRightLabeledRow(_headwayTextBox, unit)),
+            CreateLabeledRow("Max. speed:", CreateRightLabeledRow(_speedTextBox, UnitConverter.SpeedUnitLabel(GetSpeedUnit()))),
+            _anchorOverrideCheckBox
+        });
+
+        var columns = new Grid();
+        columns.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        columns.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(12) });
+        columns.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        columns.Children.Add(source);
+        Grid.SetColumn(target, 2);
+        columns.Children.Add(target);
+
+        Grid header = CreateFormGrid(4, 8, new double[] { 60, 100, 50 });
+        AddFormRow(header, 0, 0, "Number:", _linkTextBox);
+        AddFormRow(header, 0, 2, "Name:", _nameTextBox);
+
+        BuildDialogContent(columns, header, null, 8);
+        AttachFocusOnLoad(() => _nameTextBox);
+    }
+
+    /// <summary>
     /// Static and frozen, so every dialog instance shares them; red marks the source section and
     /// green the target section.
     /// </summary>
@@ -197,7 +285,7 @@ internal sealed class RoadSectionDialog : ValidatedDialogBase<NetworkEditor.Prio
         }
 
         if (!TryParseBoxDouble(_gapTimeTextBox, out var gapTime) ||
-            !TryUpdateValue(_headwayTextBox, _rule.minHeadway, out var headway, "0.0") ||
+            !TryUpdateValue(_headwayTextBox, _rule.minClearance, out var headway, "0.0") ||
             !TryParseBoxDouble(_speedTextBox, out var speedInput))
         {
             return FailWithMessage("Invalid definition for gap time, headway or speed.");
@@ -216,31 +304,31 @@ internal sealed class RoadSectionDialog : ValidatedDialogBase<NetworkEditor.Prio
         // The type combos are read back only if the original rule had at least one label key.
         // Otherwise both keys keep their original values, so the default first key shown in the
         // combo is never written.
-        var hasLabelKeys = !string.IsNullOrEmpty(_rule.routeLabelKey) || !string.IsNullOrEmpty(_rule.conflictLabelKey);
+        var hasLabelKeys = !string.IsNullOrEmpty(_rule.fromVehicleSelection) || !string.IsNullOrEmpty(_rule.toVehicleSelection);
 
         var result = _rule.Clone();
         result.routeLinkId = linkId;
         result.routeName = _nameTextBox.Text.Trim();
         // Lane 0 means "(any lane)".
         result.laneNumber = (int)GetSelectedOption(_sourceSelection.fromCombo).Value;
-        result.routePosition = sourcePosition;
-        result.routeLabelKey = hasLabelKeys ? (string)GetSelectedOption(_sourceSelection.typeCombo).Value : _rule.routeLabelKey;
-        result.routeAllLanes = _sourceSelection.optionCheck.IsChecked.GetValueOrDefault();
+        result.position = sourcePosition;
+        result.fromVehicleSelection = hasLabelKeys ? (string)GetSelectedOption(_sourceSelection.typeCombo).Value : _rule.fromVehicleSelection;
+        result.fromAllVehicleTypes = _sourceSelection.optionCheck.IsChecked.GetValueOrDefault();
         // The checked lanes are saved even when "All lanes" is ticked; routeAllLanes records which
         // one applies.
-        result.routeLanes = GetCheckedLanes(_sourceSelection.itemsList);
-        result.signalControllerId = signal?.Item1 ?? 0L;
-        result.signalGroupId = signal?.Item2 ?? 0L;
-        result.movement = (string)GetSelectedOption(_movementsComboBox).Value;
-        result.conflictLaneNumber = (int)GetSelectedOption(_targetSelection.fromCombo).Value;
-        result.conflictPosition = targetPosition;
-        result.conflictLabelKey = hasLabelKeys ? (string)GetSelectedOption(_targetSelection.typeCombo).Value : _rule.conflictLabelKey;
-        result.conflictAllLanes = _targetSelection.optionCheck.IsChecked.GetValueOrDefault();
-        result.conflictLanes = GetCheckedLanes(_targetSelection.itemsList);
+        result.fromVehicleClasses = GetCheckedLanes(_sourceSelection.itemsList);
+        result.referenceId = signal?.Item1 ?? 0L;
+        result.secondaryId = signal?.Item2 ?? 0L;
+        result.column = (string)GetSelectedOption(_movementsComboBox).Value;
+        result.toLaneNumber = (int)GetSelectedOption(_targetSelection.fromCombo).Value;
+        result.toPosition = targetPosition;
+        result.toVehicleSelection = hasLabelKeys ? (string)GetSelectedOption(_targetSelection.typeCombo).Value : _rule.toVehicleSelection;
+        result.toAllVehicleTypes = _targetSelection.optionCheck.IsChecked.GetValueOrDefault();
+        result.toVehicleClasses = GetCheckedLanes(_targetSelection.itemsList);
         result.minGapTime = gapTime;
-        result.minHeadway = headway;
+        result.minClearance = headway;
         result.maxSpeed = maxSpeed;
-        result.anchorOverride = _anchorOverrideCheckBox.IsChecked.GetValueOrDefault();
+        result.lookBeyondRedSignal = _anchorOverrideCheckBox.IsChecked.GetValueOrDefault();
         return result;
     }
 
