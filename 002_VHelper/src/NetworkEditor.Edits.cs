@@ -17,7 +17,7 @@ internal sealed partial class NetworkEditor
     /// A reduced speed area to be added: where it lies and one lane setting per vehicle class
     /// (lane = vehicle class, value = speed distribution, width = deceleration).
     /// </summary>
-    internal sealed class TravelTimeSample
+    internal sealed partial class TravelTimeSample
     {
         public long linkId;
         public int lane = 1;

@@ -65,11 +65,11 @@ internal sealed partial class ReductionEditorWindow : ValidatedDialogBase<Networ
         Grid grid1 = CreateFormGrid(10, 4, new double[] { 100, 130, 90 });
         m_NumberTextBox = CreateRightAlignedTextBox(seed.Number.ToString(CultureInfo.CurrentCulture));
         m_RemarkTextBox = CreateTextBox(seed.Remark);
-        m_LaneComboBox = CreateComboBoxByValue(CreateLaneOptionsCached(network, seed.LinkNo, seed.Lane), seed.Lane);
+        m_LaneComboBox = CreateComboBoxByValue(CreateLaneOptionsCached(network, seed.linkId, seed.lane), seed.lane);
         // Positions are formatted with the same Lookup key that TryUpdateValue receives when
         // parsing them back.
-        m_FromPositionTextBox = CreateRightAlignedTextBox(FormatDistanceValue(seed.FromPosition, RuntimeGuard.Lookup(1924565114)));
-        m_ToPositionTextBox = CreateRightAlignedTextBox(FormatDistanceValue(seed.ToPosition, RuntimeGuard.Lookup(1924565114)));
+        m_FromPositionTextBox = CreateRightAlignedTextBox(FormatDistanceValue(seed.position, RuntimeGuard.Lookup(1924565114)));
+        m_ToPositionTextBox = CreateRightAlignedTextBox(FormatDistanceValue(seed.position + seed.length, RuntimeGuard.Lookup(1924565114)));
         m_StartTimeTextBox = CreateRightAlignedTextBox(seed.StartTime.ToString(RuntimeGuard.Lookup(1924608954), CultureInfo.CurrentCulture));
         // An infinite seed end time is shown as the Lookup(1924292663) text. CollectResult matches
         // that text case-insensitively, so the value stays infinite when the dialog is saved
@@ -96,23 +96,23 @@ internal sealed partial class ReductionEditorWindow : ValidatedDialogBase<Networ
         IEnumerable<SignalSettings> vehicleClasses = network?.VehicleClasses.Values;
         // A null network gives empty option lists. An entry with a blank name shows its number
         // instead, so class 20 with no name shows "20".
-        m_VehicleClassOptions = (vehicleClasses ?? Enumerable.Empty<SignalSettings>()).OrderBy(delegate (SignalSettings a) { return a.Number; }).Select(delegate (SignalSettings a) { return new ComboOption(a.Number, string.IsNullOrWhiteSpace(a.Name) ? a.Number.ToString(CultureInfo.CurrentCulture) : a.Name); }).ToList();
+        m_VehicleClassOptions = (vehicleClasses ?? Enumerable.Empty<SignalSettings>()).OrderBy(delegate (SignalSettings a) { return a.ID; }).Select(delegate (SignalSettings a) { return new ComboOption(a.ID, string.IsNullOrWhiteSpace(a.Name) ? a.ID.ToString(CultureInfo.CurrentCulture) : a.Name); }).ToList();
         IEnumerable<SpeedProfile> speedDistributions = network?.SpeedDistributions.Values;
-        m_SpeedDistributionOptions = (speedDistributions ?? Enumerable.Empty<SpeedProfile>()).OrderBy(delegate (SpeedProfile a) { return a.Number; }).Select(delegate (SpeedProfile a) { return new ComboOption(a.Number, string.IsNullOrWhiteSpace(a.Name) ? a.Number.ToString(CultureInfo.CurrentCulture) : a.Name); }).ToList();
+        m_SpeedDistributionOptions = (speedDistributions ?? Enumerable.Empty<SpeedProfile>()).OrderBy(delegate (SpeedProfile a) { return a.ID; }).Select(delegate (SpeedProfile a) { return new ComboOption(a.ID, string.IsNullOrWhiteSpace(a.Name) ? a.ID.ToString(CultureInfo.CurrentCulture) : a.Name); }).ToList();
 
         // Empty option lists make All return true, so seed values are still added. The All check
         // keeps a value from being added twice when several rows share it.
-        foreach (NetworkEditor.LaneSetting setting in seed.LaneSettings ?? new List<NetworkEditor.LaneSetting>()) {
-            if (m_VehicleClassOptions.All(delegate (ComboOption option) { return !Equals(option.Value, setting.VehicleClass); })) {
-                m_VehicleClassOptions.Add(new ComboOption(setting.VehicleClass, setting.VehicleClass.ToString(CultureInfo.CurrentCulture)));
+        foreach (NetworkEditor.LaneSetting setting in seed.laneSettings ?? new List<NetworkEditor.LaneSetting>()) {
+            if (m_VehicleClassOptions.All(delegate (ComboOption option) { return !Equals(option.Value, setting.lane); })) {
+                m_VehicleClassOptions.Add(new ComboOption(setting.lane, setting.lane.ToString(CultureInfo.CurrentCulture)));
             }
-            if (m_SpeedDistributionOptions.All(delegate (ComboOption option) { return !Equals(option.Value, setting.SpeedDistribution); })) {
-                m_SpeedDistributionOptions.Add(new ComboOption(setting.SpeedDistribution, setting.SpeedDistribution.ToString(CultureInfo.CurrentCulture)));
+            if (m_SpeedDistributionOptions.All(delegate (ComboOption option) { return !Equals(option.Value, setting.value); })) {
+                m_SpeedDistributionOptions.Add(new ComboOption(setting.value, setting.value.ToString(CultureInfo.CurrentCulture)));
             }
             m_Rows.Add(new ReductionRow {
-                VehicleClass = setting.VehicleClass,
-                SpeedDistribution = setting.SpeedDistribution,
-                Deceleration = FormatDistanceValue(setting.Deceleration, RuntimeGuard.Lookup(1924573067))
+                VehicleClass = setting.lane,
+                SpeedDistribution = setting.value,
+                Deceleration = FormatDistanceValue(setting.width, RuntimeGuard.Lookup(1924573067))
             });
         }
 
@@ -133,9 +133,9 @@ internal sealed partial class ReductionEditorWindow : ValidatedDialogBase<Networ
         m_RowGrid.Columns.Add(new DataGridComboBoxColumn {
             Header = Wording.VehicleType,
             ItemsSource = m_VehicleClassOptions,
-            DisplayMemberPath = Constants.CLRPropertyName,
-            SelectedValuePath = Constants.CLRPropertyValue,
-            SelectedValueBinding = new System.Windows.Data.Binding(Constants.DataGridViewRowVehicleClass) { Mode = System.Windows.Data.BindingMode.TwoWay },
+            DisplayMemberPath = nameof(ComboOption.Display),
+            SelectedValuePath = nameof(ComboOption.Value),
+            SelectedValueBinding = new System.Windows.Data.Binding(nameof(ReductionRow.VehicleClass)) { Mode = System.Windows.Data.BindingMode.TwoWay },
             Width = new DataGridLength(180)
         });
 
@@ -143,9 +143,9 @@ internal sealed partial class ReductionEditorWindow : ValidatedDialogBase<Networ
         m_RowGrid.Columns.Add(new DataGridComboBoxColumn {
             Header = Wording.SpeedDistribution,
             ItemsSource = m_SpeedDistributionOptions,
-            DisplayMemberPath = Constants.CLRPropertyName,
-            SelectedValuePath = Constants.CLRPropertyValue,
-            SelectedValueBinding = new System.Windows.Data.Binding(Constants.DataGridViewRowSpeedDistribution) { Mode = System.Windows.Data.BindingMode.TwoWay },
+            DisplayMemberPath = nameof(ComboOption.Display),
+            SelectedValuePath = nameof(ComboOption.Value),
+            SelectedValueBinding = new System.Windows.Data.Binding(nameof(ReductionRow.SpeedDistribution)) { Mode = System.Windows.Data.BindingMode.TwoWay },
             Width = new DataGridLength(220)
         });
 
@@ -156,7 +156,7 @@ internal sealed partial class ReductionEditorWindow : ValidatedDialogBase<Networ
             // cell commit.
             m_RowGrid.Columns.Add(new DataGridTextColumn {
                 Header = RuntimeGuard.Lookup(1924375021) + unitLabel + RuntimeGuard.Lookup(1924374995),
-                Binding = new System.Windows.Data.Binding(Constants.DataGridViewRowValue) { Mode = System.Windows.Data.BindingMode.TwoWay, UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged },
+                Binding = new System.Windows.Data.Binding(nameof(ReductionRow.Deceleration)) { Mode = System.Windows.Data.BindingMode.TwoWay, UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged },
                 Width = new DataGridLength(110)
             });
         }
@@ -221,6 +221,23 @@ internal sealed partial class ReductionEditorWindow : ValidatedDialogBase<Networ
         }
     }
 
+    /// <summary>
+    /// Adds a row for the first listed vehicle class and speed distribution with a new lane
+    /// setting's deceleration (2), and selects it so it can be edited at once. An open cell edit
+    /// is committed first, as RemoveSelectedRows does.
+    /// </summary>
+    private void AddRow() {
+        m_RowGrid.CommitEdit(DataGridEditingUnit.Row, true);
+        ReductionRow row = new ReductionRow {
+            VehicleClass = m_VehicleClassOptions.Select(delegate (ComboOption option) { return (int)option.Value; }).FirstOrDefault(),
+            SpeedDistribution = m_SpeedDistributionOptions.Select(delegate (ComboOption option) { return (int)option.Value; }).FirstOrDefault(),
+            Deceleration = FormatDistanceValue(new NetworkEditor.LaneSetting().width, RuntimeGuard.Lookup(1924573067))
+        };
+        m_Rows.Add(row);
+        m_RowGrid.SelectedItem = row;
+        m_RowGrid.ScrollIntoView(row);
+    }
+
     protected override NetworkEditor.TravelTimeSample CollectResult() {
         // Commits any open cell edit so that the rows read below hold the latest values.
         m_RowGrid.CommitEdit(DataGridEditingUnit.Row, true);
@@ -232,9 +249,9 @@ internal sealed partial class ReductionEditorWindow : ValidatedDialogBase<Networ
         // fromPosition starts as the seed value. In expected-delay mode the && short-circuits and
         // the from-position box is never parsed. In normal mode the to-position box is parsed
         // first, and the message chosen depends on the mode.
-        double fromPosition = m_Seed.FromPosition;
-        if (!TryUpdateValue(m_ToPositionTextBox, m_Seed.ToPosition, out double toPosition, RuntimeGuard.Lookup(1924565114))
-            || !m_IsExpectedDelayMode && !TryUpdateValue(m_FromPositionTextBox, m_Seed.FromPosition, out fromPosition, RuntimeGuard.Lookup(1924565114))) {
+        double fromPosition = m_Seed.position;
+        if (!TryUpdateValue(m_ToPositionTextBox, m_Seed.position + m_Seed.length, out double toPosition, RuntimeGuard.Lookup(1924565114))
+            || !m_IsExpectedDelayMode && !TryUpdateValue(m_FromPositionTextBox, m_Seed.position, out fromPosition, RuntimeGuard.Lookup(1924565114))) {
             return FailWithMessage(m_IsExpectedDelayMode ? RuntimeGuard.Lookup(1924375173) : RuntimeGuard.Lookup(1924403655));
         }
 
@@ -265,9 +282,9 @@ internal sealed partial class ReductionEditorWindow : ValidatedDialogBase<Networ
                 return FailWithMessage(RuntimeGuard.Lookup(1924375069));
             }
             settings.Add(new NetworkEditor.LaneSetting {
-                VehicleClass = row.VehicleClass,
-                SpeedDistribution = row.SpeedDistribution,
-                Deceleration = UnitConverter.ToMetersIfImperial(deceleration, GetShortDistanceUnit())
+                lane = row.VehicleClass,
+                value = row.SpeedDistribution,
+                width = UnitConverter.ToMetersIfImperial(deceleration, GetShortDistanceUnit())
             });
         }
 
@@ -276,24 +293,24 @@ internal sealed partial class ReductionEditorWindow : ValidatedDialogBase<Networ
         // restored, so saving without edits does not change a value stored with more digits than
         // the box shows.
         foreach (NetworkEditor.LaneSetting setting in settings) {
-            NetworkEditor.LaneSetting previous = (m_Seed.LaneSettings ?? new List<NetworkEditor.LaneSetting>()).FirstOrDefault(delegate (NetworkEditor.LaneSetting item) { return item.VehicleClass == setting.VehicleClass && item.SpeedDistribution == setting.SpeedDistribution; });
-            if (previous != null && FormatDistanceValue(previous.Deceleration, RuntimeGuard.Lookup(1924573067)) == FormatDistanceValue(setting.Deceleration, RuntimeGuard.Lookup(1924573067))) {
-                setting.Deceleration = previous.Deceleration;
+            NetworkEditor.LaneSetting previous = (m_Seed.laneSettings ?? new List<NetworkEditor.LaneSetting>()).FirstOrDefault(delegate (NetworkEditor.LaneSetting item) { return item.lane == setting.lane && item.value == setting.value; });
+            if (previous != null && FormatDistanceValue(previous.width, RuntimeGuard.Lookup(1924573067)) == FormatDistanceValue(setting.width, RuntimeGuard.Lookup(1924573067))) {
+                setting.width = previous.width;
             }
         }
 
-        // LinkNo always comes from the seed. The lane comes from the combo only when its
+        // linkId always comes from the seed. The lane comes from the combo only when its
         // SelectedValue is a boxed int. The remark is trimmed.
         return new NetworkEditor.TravelTimeSample {
             Number = number,
             Remark = m_RemarkTextBox.Text.Trim(),
-            LinkNo = m_Seed.LinkNo,
-            Lane = m_LaneComboBox.SelectedValue is int lane ? lane : m_Seed.Lane,
-            FromPosition = fromPosition,
-            ToPosition = toPosition,
+            linkId = m_Seed.linkId,
+            lane = m_LaneComboBox.SelectedValue is int lane ? lane : m_Seed.lane,
+            position = fromPosition,
+            length = toPosition - fromPosition,
             StartTime = startTime,
             EndTime = endTime,
-            LaneSettings = settings
+            laneSettings = settings
         };
     }
 
