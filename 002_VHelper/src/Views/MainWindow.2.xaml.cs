@@ -131,7 +131,7 @@ namespace Views
             NetworkCheckClosure context = new NetworkCheckClosure();
             context.Owner = this;
             context.Network = NetworkHost.GetNetwork2();
-            var mapElement = afig.aupy();
+            var mapElement = afig.GetApplyTarget();
             // Building needs both the network and afig's element. When either is missing, an info
             // message is shown and nothing else happens.
             if (context.Network == null || mapElement == null)
@@ -197,7 +197,7 @@ namespace Views
             ShowNetworkView();
             // The view is fitted to the report's area before the link is highlighted, so the
             // highlight shows up inside the new view.
-            ShowBoundingBoxArea(e.GetReport().atka());
+            ShowBoundingBoxArea(e.GetReport().Link.GetExtent());
             HighlightSelectedItem(e.GetReport().Link);
         }
 
@@ -238,7 +238,7 @@ namespace Views
                 return;
             }
             // affa may be null, in which case no corridor is selected.
-            afla((int?)null);
+            CorridorZoneSelectedAside();
             affa?.SelectCorridorById(corridorOdZoneBrowserRow.CorridorID, corridorOdZoneBrowserRow.ZoneID);
         }
 
@@ -298,7 +298,7 @@ namespace Views
             if (item is RoadRef roadRef)
             {
                 NetworkHost.SetOverlayVisual(null);
-                NetworkHost.hitTester.aedn(NetworkHost.GetVisualBuilder()?.apcf(roadRef));
+                HighlightRoadAside(roadRef);
                 return;
             }
             // Matching uses each visual's local Tag value compared by reference. Visuals without a
@@ -311,7 +311,7 @@ namespace Views
                 // The overlay is cleared before the highlight is applied, and the loop stops at
                 // the first match.
                 NetworkHost.SetOverlayVisual(null);
-                NetworkHost.hitTester.__nac32eacbc85db23c24d0a3f2(visual as DrawingVisual);
+                NetworkHost.hitTester.ReleaseVisual(visual as DrawingVisual);
                 break;
             }
         }
@@ -491,7 +491,7 @@ namespace Views
         {
             // A non-null result is the operation already running. Its name and the requested
             // operation are put into one message, and true tells callers to stop.
-            var runningOperation = this.changeTracker.GetLookupTable().atto();
+            var runningOperation = this.changeTracker.GetLookupTable().GetLastJob();
             if (runningOperation == null)
                 return false;
             MessageDialogs.ShowInfo(this, LocalizedStrings.GetString(1924512422) + runningOperation.GetName() + LocalizedStrings.GetString(1924512414) + operation + LocalizedStrings.GetString(1924545334));
@@ -621,7 +621,7 @@ namespace Views
         /// </summary>
         private void ResetProjectView()
         {
-            this.NetworkHost.GetUiScheduler().ozj();
+            ResetPolygonDrawerAside();
             this.afqc();
             this.afic.SetSynchroNetwork(null);
             this.affg.SetPrimaryData(null);
@@ -696,7 +696,8 @@ namespace Views
                 return DropKind.None;
             // Project files are checked first and are accepted even without an open project. In
             // that case the detail title is null.
-            string path = FileOperations.GetDroppedFile(e);
+            string path = null;
+            GetDroppedFileAside(e, ref path);
             if (path != null)
             {
                 message = LocalizedStrings.GetString(1924512897) + Path.GetFileName(path);
@@ -767,7 +768,7 @@ namespace Views
                 {
                     // A drop is accepted only when the kind is supported and no operation is
                     // running, which the overlay shows with the Copy effect and a colour.
-                    bool flag = kind != DropKind.Unsupported && this.changeTracker.GetLookupTable().atto() == null;
+                    bool flag = kind != DropKind.Unsupported && this.changeTracker.GetLookupTable().GetLastJob() == null;
                     e.Effects = flag ? DragDropEffects.Copy : DragDropEffects.None;
                     this.DropTitleText.Text = message;
                     this.DropDetailText.Text = title ?? string.Empty;
@@ -802,7 +803,7 @@ namespace Views
             e.Handled = true;
             // Rejected drops are still marked handled but do nothing, because the overlay has
             // already shown why they were refused.
-            if (context.Kind == DropKind.Unsupported || this.changeTracker.GetLookupTable().atto() != null || this.IsWindowDisabled())
+            if (context.Kind == DropKind.Unsupported || this.changeTracker.GetLookupTable().GetLastJob() != null || this.IsWindowDisabled())
                 return;
             // Handling is queued at Background priority, so it runs after the drop event has
             // returned.

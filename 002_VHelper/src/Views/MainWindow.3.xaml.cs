@@ -117,7 +117,8 @@ namespace Views
                         // If result files exist beside the path, the user must answer Yes to
                         // continue. No schedules the closure's error display and then aborts.
                         // Cancel aborts silently.
-                        bool flag4 = LinkEvalIterators.HasResultFiles(network, closure.Message);
+                        bool flag4 = false;
+                        HasResultFilesAside(network, closure.Message, ref flag4);
                         if (flag4)
                         {
                             string fileName = System.IO.Path.GetFileName(closure.Message);
@@ -260,7 +261,8 @@ namespace Views
                 {
                     // An empty list means nothing would be affected, so no prompt is shown and the
                     // save proceeds.
-                    List<string> list = VissimXmlUpgrader.ListChangedConnectors(network);
+                    List<string> list = new List<string>();
+                    ListChangedConnectorsAside(network, ref list);
                     bool flag4 = list.Count <= 0;
                     if (!flag4)
                     {
@@ -323,12 +325,7 @@ namespace Views
                 bool flag2 = editor == null;
                 if (!flag2)
                 {
-                    List<RouteChoice> list = afig.GetSelectedRoutes().Where(new Func<RouteChoice, bool>(DelegateCache.Instance.ReturnArgument)).ToList<RouteChoice>();
-                    bool flag3 = list.Count == 0;
-                    if (!flag3)
-                    {
-                        this.ShowValidationResult(editor.ApplyToRoutes(list));
-                    }
+                    SelectedRoutesAside(editor);
                 }
             }
         }
@@ -346,19 +343,7 @@ namespace Views
                 bool flag2 = editor == null;
                 if (!flag2)
                 {
-                    List<RouteChoice> list = afig.GetAllRoutes().Where(new Func<RouteChoice, bool>(DelegateCache.Instance.IsAnySelected)).ToList<RouteChoice>();
-                    bool flag3 = list.Count == 0;
-                    if (!flag3)
-                    {
-                        // The count picks the singular or plural wording, so 1 and other counts
-                        // read differently.
-                        MessageBoxResult messageBoxResult = MessageDialogs.ShowMessage(this, string.Format(RuntimeGuard.Lookup(1924502102), list.Count, (list.Count == 1 ? RuntimeGuard.Lookup(1924541512) : RuntimeGuard.Lookup(1924541509))), MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.None);
-                        bool flag4 = messageBoxResult == MessageBoxResult.Yes;
-                        if (flag4)
-                        {
-                            this.ShowValidationResult(editor.ApplyToRoutes(list));
-                        }
-                    }
+                    AllRoutesAside(editor);
                 }
             }
         }
@@ -375,15 +360,7 @@ namespace Views
                 bool flag2 = editor == null;
                 if (!flag2)
                 {
-                    List<long> list = afig.GetVehicleInputs()
-                        .Where(new Func<VehicleInput2, bool>(DelegateCache.Instance.HasIdentifier))
-                        .Select(new Func<VehicleInput2, long>(DelegateCache.Instance.ToIdentifier))
-                        .ToList<long>();
-                    bool flag3 = list.Count == 0;
-                    if (!flag3)
-                    {
-                        this.ShowValidationResult(editor.ApplyToVehicleInputs(list));
-                    }
+                    VehicleInputsAside(editor);
                 }
             }
         }
@@ -1069,7 +1046,8 @@ namespace Views
                 string text = System.IO.Path.GetDirectoryName(CurrentFilePath);
                 if (controller.SignalType != VISSIMSignalControllerType.RINGBARRIERCONTROLLER)
                 {
-                    result = RbcControllerMapper.LoadLegacyController(controller, text);
+                    result = null;
+                    LoadLegacyControllerAside(controller, text, ref result);
                 }
                 else
                 {

@@ -52,7 +52,7 @@ namespace Views
                     // through AppInfo.PrepareFile before being wrapped.
                     if (Path.GetExtension(text).Equals(RuntimeGuard.Lookup(1924487081), StringComparison.OrdinalIgnoreCase))
                     {
-                        AppInfo.PrepareFile(text);
+                        PrepareFileAside(text);
                     }
                     CompressedPackage package = CompressedPackage.FromFile(text, RuntimeGuard.Lookup(1924487058), Path.GetFileName(text), string.Empty);
                     // The new package is loaded on its own with the true flag, then saved to the
@@ -143,7 +143,9 @@ namespace Views
                 }
                 // Validation runs on the freshly attached packages before the network is reloaded.
                 ValidateConflictAreas();
-                await ReloadNetworkAsync(network, filePath, recalculate);
+                Task reload = Task.CompletedTask;
+                ReloadNetworkAsyncAside(network, filePath, recalculate, ref reload);
+                await reload;
             }
             catch (Exception ex)
             {
@@ -328,18 +330,6 @@ namespace Views
             }
         }
 
-        private sealed class TravelTimeIdSelector
-        {
-            public IList<TravelTimeMeasurement> TravelTimes;
-
-            internal ValidationResult BuildLinkIdSet(NetworkEditor editor)
-            {
-                // Select is lazy, so the ID sequence is evaluated only as ValidateMeasurements
-                // enumerates it.
-                return editor.ValidateMeasurements(TravelTimes.Select(measurement => measurement.ID));
-            }
-        }
-
         private sealed class StringProvider
         {
             public string Text;
@@ -386,20 +376,10 @@ namespace Views
             }
         }
 
-        private sealed class PhaseLabelFactory
+        private sealed partial class PhaseLabelFactory
         {
             public NetworkEditor.DetectorData Source;
             public Detector Detector;
-
-            internal DetectorEditor Create(NetworkEditor editor, VISSIMNetwork network)
-            {
-                RxLabelClosure labels = new RxLabelClosure();
-                labels.Owner = this;
-                labels.Source = editor;
-                // The int-mapping callback is passed only when no detector is set; with a detector
-                // it is null.
-                return new DetectorEditor(network, Source, labels.GetLabel, Detector == null ? new Func<int, int>(labels.Source.Resolve) : null);
-            }
         }
 
         private sealed class TravelTimeContext
@@ -416,9 +396,9 @@ namespace Views
             {
                 double value;
                 string text;
-                // Returns NaN when Resolve yields null, otherwise the out value; the out text is
-                // discarded.
-                return Editor.Resolve(data, out value, out text) == null ? double.NaN : value;
+                // Returns NaN when FindRoute finds no path, otherwise the path's length (the out
+                // value); the out message is discarded.
+                return Editor.FindRoute(data, out value, out text) == null ? double.NaN : value;
             }
         }
 
@@ -595,7 +575,7 @@ namespace Views
             }
         }
 
-        private sealed class SignalHeadLabelFactory
+        private sealed partial class SignalHeadLabelFactory
         {
             public NetworkEditor.SignalHeadSettings Source;
             public VISSIMSignalHead SignalHead;
@@ -607,7 +587,9 @@ namespace Views
                 labels.Network = editor;
                 // The panel receives the zone label callback and the editor's current head
                 // settings.
-                return new DetectorInputPanel(network, Source, labels.GetZoneLabel, labels.Network.GetHeadSettings());
+                bool headSettings = false;
+                GetHeadSettingsAside(labels.Network, ref headSettings);
+                return new DetectorInputPanel(network, Source, labels.GetZoneLabel, headSettings);
             }
         }
 

@@ -96,7 +96,9 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         // failure there still fails type initialization. Only the tile-loading setup below is
         // allowed to fail quietly.
         commandsBound = EnsureCommandsBound();
-        managedKinds = LayerCatalog.Layers.Where(DelegateCache.Instance.IsAnySelected).Select(DelegateCache.Instance.GetKind).ToArray();
+        NetworkObjectKind[] kinds = new NetworkObjectKind[0];
+        ManagedKindsAside(ref kinds);
+        managedKinds = kinds;
         actionTable = BuildActionTable();
         // Any exception from the HTTP, cache folder or SQLite setup is logged as a warning instead
         // of escaping. An exception escaping a static constructor would surface as

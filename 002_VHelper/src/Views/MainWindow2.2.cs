@@ -257,7 +257,8 @@ namespace Views
         /// </summary>
         private void UpdateEnabledState()
         {
-            bool shouldDisable = changeTracker.GetLookupTable().ShouldDisableWindow();
+            bool shouldDisable = false;
+            ShouldDisableWindowAside(ref shouldDisable);
             if (shouldDisable && !isBusyDisabled && IsEnabled)
             {
                 isBusyDisabled = true;
@@ -1004,7 +1005,7 @@ namespace Views
                     if (road != null && road.ID == id)
                     {
                         NetworkHost.SetOverlayVisual(null);
-                        NetworkHost.hitTester.SelectLinkVisual(visual as DrawingVisual);
+                        NetworkHost.hitTester.ReleaseVisual(visual as DrawingVisual);
                         break;
                     }
                 }
@@ -1014,7 +1015,7 @@ namespace Views
                     if (signalHead != null && signalHead.ID == id)
                     {
                         NetworkHost.SetOverlayVisual(null);
-                        NetworkHost.hitTester.SelectVisual(visual as DrawingVisual);
+                        NetworkHost.hitTester.ReleaseVisual(visual as DrawingVisual);
                         break;
                     }
                 }
@@ -1024,7 +1025,7 @@ namespace Views
                     if (decision != null && decision.ID == id && decision.RoutingType == routingType)
                     {
                         NetworkHost.SetOverlayVisual(null);
-                        NetworkHost.hitTester.SelectVisual(visual as DrawingVisual);
+                        NetworkHost.hitTester.ReleaseVisual(visual as DrawingVisual);
                         break;
                     }
                 }

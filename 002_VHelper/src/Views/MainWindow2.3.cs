@@ -185,7 +185,7 @@ namespace Views
         /// </summary>
         private static bool EnsureCommandsBound()
         {
-            LogBroker.AddHandler(new EventHandler<MessageEventArgs>(DelegateCache.Instance.ReturnArgument));
+            LogHandlerAside();
             return true;
         }
 
@@ -546,13 +546,7 @@ namespace Views
             bool changed = TrySetShortestPath(false);
             // Items are filtered and mapped to ids by the shared DelegateCache delegates; Distinct
             // keeps each route id only once.
-            foreach (long id in e.GetItems()
-                         .Where(DelegateCache.Instance.ReturnArgument)
-                         .Select(DelegateCache.Instance.SelectId)
-                         .Distinct())
-            {
-                network.HighlightTravelTimePathIDs.Add(id.ToString());
-            }
+            TravelTimePathIdsAside(network, e);
             // Both operands are already evaluated, so the non-short-circuit OR changes nothing.
             // The ids are stored even when no redraw follows.
             if (VHelper.Properties.Settings.Default.HighlightTTRoute | changed)
@@ -650,8 +644,7 @@ namespace Views
             {
                 try
                 {
-                    LinkEvalIterators.SaveNetwork(NetworkHost.GetNetwork2(), dialog.FileName, VHelper.Properties.Settings.Default.LinkDisplayMode);
-                    MessageDialogs.ShowInfo(this, Path.GetFileName(dialog.FileName) + Strings.VHelperUI_SaveSpaceTimeDiagramDataStatus);
+                    SaveSpaceTimeDiagramAside(dialog);
                 }
                 catch (Exception ex)
                 {

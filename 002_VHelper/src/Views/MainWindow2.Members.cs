@@ -139,10 +139,9 @@ namespace Views
 
 		private NetworkEditor.DetectorData afla(NetworkEditor.DetectorData a, Detector b)
 		{
-			PhaseLabelFactory factory = new PhaseLabelFactory();
-			factory.Source = a;
-			factory.Detector = b;
-			return ShowDialogResult<DetectorEditor, NetworkEditor.DetectorData>(factory.Create, dialog => dialog.Result);
+			NetworkEditor.DetectorData result = default(NetworkEditor.DetectorData);
+			aflaAside(a, b, ref result);
+			return result;
 		}
 
 		private NetworkEditor.RouteOptions afla(NetworkEditor.RouteOptions a, Intersection b)
@@ -401,6 +400,28 @@ namespace Views
 		private void afla(object sender, LinkIdsEventArgs e)
 		{
 			OnLinksSelected(sender, e);
+		}
+
+		/// <summary>
+		/// Centres the view on the middle of an extent (a FitMetrics box as RoadGeometry.ComputeBounds
+		/// fills it: Bias minX, RootMeanSquaredError maxX, MeanAbsoluteError minY, Correlation maxY);
+		/// the selected link's extent (OnLinkSelected).
+		/// </summary>
+		private void CenterViewAt(FitMetrics extent)
+		{
+			CenterViewAt(new Point((extent.GetBias() + extent.GetRootMeanSquaredError()) / 2.0, (extent.GetMeanAbsoluteError() + extent.GetCorrelation()) / 2.0));
+		}
+
+		private sealed partial class DelegateCache
+		{
+			/// <summary>
+			/// The conflict-area check's own messages (ValidateConflictAreas drops them before the
+			/// check runs again): the check records each with the conflict area's id.
+			/// </summary>
+			internal bool ReturnArgument(ReviewIssue issue)
+			{
+				return issue.GetConflictAreaId().HasValue;
+			}
 		}
 	}
 }

@@ -303,7 +303,7 @@ namespace Views
 			VHelperFile.ConflictCrossingOsmFile = string.Empty;
 			ClearConflictCrossingOverlay();
 			network.SourceInterface = network.TargetInterface = null;
-			network.InterfaceLinks.Clear();
+			ClearInterfaceLinksAside(network);
 			ValidateConflictAreas();
 			LoadCrossingOsm(null);
 		}
@@ -363,7 +363,7 @@ namespace Views
 			{
 				MessageBox.Show(owner, string.Format(RuntimeGuard.Lookup(1924488981), closure.Area.ID), RuntimeGuard.Lookup(1924505758), MessageBoxButton.OK, MessageBoxImage.Asterisk);
 			}
-			else if (ConnectorSignalIndex.AreConnected(network.GetRoad(closure.Area.Link1), network.GetRoad(closure.Area.Link2)))
+			else if (ConnectorSignalIndex.ShareLinkLanes(network.GetRoad(closure.Area.Link1), network.GetRoad(closure.Area.Link2)))
 			{
 				// When the area's two links are connected per ConnectorSignalIndex, only a message
 				// is shown and no override is stored.

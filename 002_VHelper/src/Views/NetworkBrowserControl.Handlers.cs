@@ -224,7 +224,7 @@ namespace Views
         /// The section the edit button (EditSectionButton) works on: the one selected section,
         /// as UpdateSectionButtons enables the button; none in other kinds.
         /// </summary>
-        private MapElement GetApplyTarget()
+        internal MapElement GetApplyTarget()
         {
             if (currentEditorKey != NetworkObjectKind.Sections)
                 return null;
