@@ -143,9 +143,7 @@ namespace Views
                 }
                 // Validation runs on the freshly attached packages before the network is reloaded.
                 ValidateConflictAreas();
-                Task reload = Task.CompletedTask;
-                ReloadNetworkAsyncAside(network, filePath, recalculate, ref reload);
-                await reload;
+                await ReloadNetworkAsync(network, filePath, recalculate);
             }
             catch (Exception ex)
             {

@@ -403,6 +403,25 @@ namespace Views
 		}
 
 		/// <summary>
+		/// Fetches the conflict crossing map cells and loads the project's packages again: the
+		/// body is the async state machine OsmCheckStateMachine (MainWindow2.10.cs), whose fields
+		/// are this method's arguments; this starts it as the compiler's stub does. The third
+		/// argument goes to its Automatic field (a check the auto-download setting does not stop).
+		/// </summary>
+		private System.Threading.Tasks.Task ReloadNetworkAsync(VISSIMNetwork network, string filePath, bool automatic)
+		{
+			MainWindow2.OsmCheckStateMachine stateMachine = new MainWindow2.OsmCheckStateMachine();
+			stateMachine.builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
+			stateMachine.Network = network;
+			stateMachine.FilePath = filePath;
+			stateMachine.Automatic = automatic;
+			stateMachine.Owner = this;
+			stateMachine.state = -1;
+			stateMachine.builder.Start(ref stateMachine);
+			return stateMachine.builder.Task;
+		}
+
+		/// <summary>
 		/// Centres the view on the middle of an extent (a FitMetrics box as RoadGeometry.ComputeBounds
 		/// fills it: Bias minX, RootMeanSquaredError maxX, MeanAbsoluteError minY, Correlation maxY);
 		/// the selected link's extent (OnLinkSelected).

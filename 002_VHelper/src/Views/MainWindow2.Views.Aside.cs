@@ -131,12 +131,6 @@ namespace Views
             AppInfo.PrepareFile(text);
         }
 
-        // MainWindow.4.xaml.cs, RefreshProjectAsync: ReloadNetworkAsync stands nowhere
-        partial void ReloadNetworkAsyncAside(VISSIMNetwork network, string filePath, bool recalculate, ref Task result)
-        {
-            result = ReloadNetworkAsync(network, filePath, recalculate);
-        }
-
         // MainWindow2.Members.cs, afla(DetectorData, Detector): DetectorEditor takes no number mapping here, NetworkEditor.Resolve(int) stands nowhere
         partial void aflaAside(NetworkEditor.DetectorData a, Detector b, ref NetworkEditor.DetectorData result)
         {

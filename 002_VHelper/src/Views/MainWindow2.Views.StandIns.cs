@@ -7,7 +7,6 @@
  * with when the piece does nothing. Until a piece is built again, its stand-in does nothing.
  */
 using System.Collections.Generic;
-using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.Win32;
 using VHelper;
@@ -71,10 +70,6 @@ namespace Views
         // the step on a configured conflict file of the one extension: AppInfo.PrepareFile stands
         // nowhere; until built, the file is read as it is
         partial void PrepareFileAside(string path);
-
-        // the reload after the refresh's package load: ReloadNetworkAsync stands nowhere (the
-        // sibling version's body calls members this version lacks); until built, a completed task
-        partial void ReloadNetworkAsyncAside(VISSIMNetwork network, string filePath, bool recalculate, ref Task result);
 
         // the detector dialog: DetectorEditor here takes three arguments (no number mapping) and
         // NetworkEditor.Resolve(int) stands nowhere; until built, no dialog (as if cancelled)
