@@ -250,7 +250,7 @@ namespace CorridorEditor
 
 		private ReportView errorMessageList;
 
-		private ToolbarModel ownerWindow;
+		private BackgroundTask ownerWindow;
 
 		private VolumeDetailsWindow analysisResults;
 
