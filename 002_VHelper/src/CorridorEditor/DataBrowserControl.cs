@@ -6,6 +6,7 @@ using System.Windows.Controls;
 
 namespace CorridorEditor
 {
+    using Route = global::RouteChoice; // the network's routes (end link, distances, fractions), as RouteChoice holds them
     public sealed partial class DataBrowserControl : UserControl
     {
         public event EventHandler ContentChanged

@@ -8,6 +8,7 @@ using VHelper;
 
 namespace CorridorEditor
 {
+    using Route = global::RouteChoice; // the network's routes (end link, distances, fractions), as RouteChoice holds them
     public sealed partial class MainWindow4 : Window
     {
         #region "fills"

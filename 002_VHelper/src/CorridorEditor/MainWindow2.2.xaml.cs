@@ -14,6 +14,7 @@ using VHelper;
 
 namespace CorridorEditor
 {
+    using Route = global::RouteChoice; // the network's routes (end link, distances, fractions), as RouteChoice holds them
     public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
     {
         #region Private methods and event handlers

@@ -12,6 +12,7 @@ using VHelper;
 
 namespace CorridorEditor
 {
+    using Route = global::RouteChoice; // the network's routes (end link, distances, fractions), as RouteChoice holds them
     public sealed partial class DataBrowserControl : UserControl
     {
         private void PopulateGroupGrid(RouteGroup group)
