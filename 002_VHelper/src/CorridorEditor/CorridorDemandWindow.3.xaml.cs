@@ -28,7 +28,7 @@ namespace CorridorEditor
 
             vissim.DeleteAllVehicleInputs();
             VHelperFile.HasUnsavedVISSIMChanges = true;
-            vissim.InputsChanged = true;
+            vissim.GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
             this.networkHost.ResetRoutingPanel();
             this.networkHost.RefreshErrorMessages();
             this.RefreshNetworkSummary();
@@ -53,7 +53,7 @@ namespace CorridorEditor
 
             vissim.DeleteAllStaticRoutings();
             VHelperFile.HasUnsavedVISSIMChanges = true;
-            vissim.RoutingsChanged = true;
+            vissim.GetEditTracker().AddItem(NetworkFeature.StaticRouting);
             this.networkHost.RefreshRoutingView();
             this.networkHost.RefreshErrorMessages();
             this.RefreshNetworkSummary();

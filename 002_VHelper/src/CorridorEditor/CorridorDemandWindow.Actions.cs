@@ -311,7 +311,7 @@ namespace CorridorEditor
 					ImportRoutingDecisions(network, demandPeriod, ref connectorsModified, ref releasedInputVolume, ref overriddenVolume);
 
                 VHelperFile.HasUnsavedVISSIMChanges = true;
-				network.RoutingsChanged = true;
+				network.GetEditTracker().AddItem(NetworkFeature.StaticRouting);
 
                 networkHost.RefreshRoutingView();
 			    if (VHelper.Properties.Settings.Default.ShowRouting)
@@ -461,7 +461,7 @@ namespace CorridorEditor
 				}
 
                 VHelperFile.HasUnsavedVISSIMChanges = true;
-				network.CompositionsChanged = true;
+				network.GetEditTracker().AddItem(NetworkFeature.VehicleCompositions);
                 networkHost.ResetSecondaryPanel();
                 networkHost.RefreshErrorMessages();
 
@@ -602,7 +602,7 @@ namespace CorridorEditor
 				}
 
                 VHelperFile.HasUnsavedVISSIMChanges = true;
-				parameters.mrg.InputsChanged = true;
+				parameters.mrg.GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
                 networkHost.ResetRoutingPanel();
                 networkHost.RefreshErrorMessages();
 

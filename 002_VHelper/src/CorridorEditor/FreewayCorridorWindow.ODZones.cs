@@ -528,7 +528,7 @@ namespace CorridorEditor
 
             network.DeleteAllVehicleCompositions();
             VHelperFile.HasUnsavedVISSIMChanges = true;
-            network.CompositionsChanged = true;
+            network.GetEditTracker().AddItem(NetworkFeature.VehicleCompositions);
             networkHost.ResetSecondaryPanel();
             networkHost.RefreshErrorMessages();
             RefreshNetworkSummary();

@@ -287,7 +287,7 @@ namespace CorridorEditor
                     MessageBox.Show(string.Format(StringTable.Lookup(114425679), deletedCount), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
                     if (deletedCount > 0)
                     {
-                        networkProvider.CurrentNetwork().RoutingsChanged = true;
+                        networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
                         VHelperFile.HasUnsavedVISSIMChanges = true;
                         this.RefreshRoutingView();
                         if (VHelper.Properties.Settings.Default.HighlightRoute)
@@ -328,7 +328,7 @@ namespace CorridorEditor
                     MessageBox.Show(string.Format(StringTable.Lookup(114425679), deletedCount), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
                     if (deletedCount > 0)
                     {
-                        networkProvider.CurrentNetwork().RoutingsChanged = true;
+                        networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
                         VHelperFile.HasUnsavedVISSIMChanges = true;
                         this.RefreshRoutingView();
                         if (VHelper.Properties.Settings.Default.HighlightRoute)
@@ -626,7 +626,7 @@ namespace CorridorEditor
                         vissimNetwork.tcb(result);
                     }
                     VHelperFile.HasUnsavedVISSIMChanges = true;
-                    vissimNetwork.RoutingsChanged = true;
+                    vissimNetwork.GetEditTracker().AddItem(NetworkFeature.StaticRouting);
                     this.SelectionManager.RefreshRoutingDecisions();
                     if (VHelper.Properties.Settings.Default.ShowRouting)
                     {

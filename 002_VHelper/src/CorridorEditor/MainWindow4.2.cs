@@ -114,7 +114,7 @@ namespace CorridorEditor
           if (!string.IsNullOrEmpty(text2))
           {
             document.VHelperFile.HasUnsavedVISSIMChanges = true;
-            document.networkProvider.CurrentNetwork().RoutingsChanged = true;
+            document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
             MessageBox.Show(
               "Deleted Routing Decisions: " + text.Trim() + "." + Environment.NewLine + "And the corresponding Routes: " + text2.Trim() + " have been deleted. You can now save the .VHelper file and/or Overwrite the VISSIM .INPX file using the icons at the top of the VISSIM Controls dockpane. If you have any open VISSIM instances linked to this network your VISSIM edits will be lost."
               , Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -646,7 +646,7 @@ namespace CorridorEditor
             ApplyRoutingDecision(array2[0], text3, text4, fullComponents);
           }
           document.VHelperFile.HasUnsavedVISSIMChanges = true;
-          document.networkProvider.CurrentNetwork().RoutingsChanged = true;
+          document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
           document.RefreshRoutingView();
         }
         catch (Exception ex)
@@ -720,7 +720,7 @@ namespace CorridorEditor
             }
           }
           document.VHelperFile.HasUnsavedVISSIMChanges = true;
-          document.networkProvider.CurrentNetwork().RoutingsChanged = true;
+          document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
           document.RefreshRoutingView();
         }
         catch (Exception ex)

@@ -22,7 +22,7 @@ namespace CorridorEditor
                     document.networkProvider.CurrentNetwork().DeleteAllVehicleInputs();
                     MessageBox.Show(count.ToString() + StringTable.Lookup(114322612) + (count == 1 ? StringTable.Lookup(114322583) : StringTable.Lookup(114322564)) + StringTable.Lookup(114322587), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                    document.networkProvider.CurrentNetwork().InputsChanged = true;
+                    document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
                 }
             }
             else
@@ -70,7 +70,7 @@ namespace CorridorEditor
                     if (imported > 0)
                     {
                         document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                        document.networkProvider.CurrentNetwork().InputsChanged = true;
+                        document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
                     }
                     document.RefreshErrorMessages();
                 }
@@ -129,7 +129,7 @@ namespace CorridorEditor
             if (imported > 0)
             {
                 document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                document.networkProvider.CurrentNetwork().InputsChanged = true;
+                document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
             }
             document.RefreshErrorMessages();
             Activate();
@@ -144,7 +144,7 @@ namespace CorridorEditor
                 {
                     int count = document.networkProvider.CurrentNetwork().StaticRoutingDecisions.Count;
                     document.networkProvider.CurrentNetwork().DeleteAllStaticRoutings();
-                    document.networkProvider.CurrentNetwork().RoutingsChanged = true;
+                    document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
                     MessageBox.Show(count.ToString() + StringTable.Lookup(114322854), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     document.VHelperFile.HasUnsavedVISSIMChanges = true;
                     document.RefreshRoutingView();

@@ -566,7 +566,7 @@ namespace CorridorEditor
                     if (replacedCount > 0)
                     {
                         document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                        network.RoutingsChanged = true;
+                        network.GetEditTracker().AddItem(NetworkFeature.StaticRouting);
                     }
 
                     MessageBox.Show(replacedCount.ToString() + StringTable.Lookup(114322166) + (skippedCount > 0 ? StringTable.Lookup(114322132) + skippedCount.ToString() + StringTable.Lookup(114322139) : string.Empty),
@@ -594,7 +594,7 @@ namespace CorridorEditor
                     MessageBox.Show(count.ToString() + StringTable.Lookup(114322032), Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
 
                     document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                    document.networkProvider.CurrentNetwork().CompositionsChanged = true;
+                    document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.VehicleCompositions);
                     document.ResetSecondaryPanel();
                 }
             }
@@ -649,7 +649,7 @@ namespace CorridorEditor
                     if (importedCount > 0)
                     {
                         document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                        document.networkProvider.CurrentNetwork().CompositionsChanged = true;
+                        document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.VehicleCompositions);
                         document.ResetSecondaryPanel();
                     }
 
@@ -706,7 +706,7 @@ namespace CorridorEditor
             if (importedCount > 0)
             {
                 document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                document.networkProvider.CurrentNetwork().CompositionsChanged = true;
+                document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.VehicleCompositions);
                 document.ResetSecondaryPanel();
             }
 

@@ -43,7 +43,7 @@ namespace CorridorEditor
                 {
                     document.VHelperFile.HasUnsavedVISSIMChanges = true;
 
-                    document.networkProvider.CurrentNetwork().RoutingsChanged = true;
+                    document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
                     document.RefreshRoutingView();
                     System.Windows.MessageBox.Show(string.Format("{0} Routes have been removed", removedCount), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
 
