@@ -175,7 +175,7 @@ namespace CorridorEditor
                 return;
             }
 
-            networkHost.ViewTabs.SelectedIndex = 0;
+            networkHost.tabControlMain.SelectedIndex = 0;
             networkHost.SetMapBounds(bounds);
             WindowStatus = "Summary detail: zoomed to link/reverse-link " + string.Join(", ", ids) + ".";
         }
@@ -353,7 +353,7 @@ namespace CorridorEditor
 
         private void OnNetworkSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            if (e.Source == (object)networkHost?.ViewTabs)
+            if (e.Source == (object)networkHost?.tabControlMain)
             {
                 RefreshCorridorOverlay();
             }
@@ -362,7 +362,7 @@ namespace CorridorEditor
         private void OnOverlayTimerTick(object sender, EventArgs e)
         {
             refreshTimer.Stop();
-            if (networkHost?.ViewTabs?.SelectedIndex == 0 && VHelper.Properties.Settings.Default.ShowCorridorODZonesInMap)
+            if (networkHost?.tabControlMain?.SelectedIndex == 0 && VHelper.Properties.Settings.Default.ShowCorridorODZonesInMap)
             {
                 networkHost.ShowCorridorOdZonesOnMap();
             }
@@ -374,7 +374,7 @@ namespace CorridorEditor
 
         private void ApplyCorridorStickDiagram()
         {
-            if (isDetached || isCalculating || isMatrixReady || networkHost?.ViewTabs?.SelectedIndex != 1 || networkHost.Paths?.DrawingHost == null)
+            if (isDetached || isCalculating || isMatrixReady || networkHost?.tabControlMain?.SelectedIndex != 1 || networkHost.Paths?.DrawingHost == null)
             {
                 return;
             }

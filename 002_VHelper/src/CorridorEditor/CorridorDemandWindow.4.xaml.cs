@@ -541,7 +541,7 @@ namespace CorridorEditor
             ViewController.ShowCorridorODZonesOnStickDiagram = true;
             ViewController.ShowInternalCorridorODZonesOnStickDiagram = ShowInternalCorridorODZonesOnStickDiagram;
             ViewController.SetCorridorODZones(CorridorODZones.ToList());
-            networkHost.MainTabs.SelectedIndex = 1;
+            networkHost.tabControlMain.SelectedIndex = 1;
             networkHost.Paths.ShowDiagram(network, DiagramType.CorridorOD, VHelperFile, null, null, null, segments, true);
             selectedCorridorId = SelectedCorridor?.Id;
             hasCorridorSelection = true;

@@ -343,7 +343,7 @@ namespace CorridorEditor
                 VHelperFile.FreewayDiagramLengthPixels = computedScale;
             }
 
-            networkHost.MainTabs.SelectedIndex = 1;
+            networkHost.tabControlMain.SelectedIndex = 1;
             bool networkLoadSuccessful = networkHost.Paths.LoadDiagram(network, DiagramType.KeyMap, VHelperFile, null, null, null, null, !isMatrixReady);
             bool flag2 = !networkLoadSuccessful;
             if (!flag2)
@@ -395,7 +395,7 @@ namespace CorridorEditor
             IViewController.ShowInternalCorridorODZonesOnStickDiagram = ShowInternalCorridorODZonesOnStickDiagram;
             IViewController.SetFilteredCorridorODZones(showOdZones ? CorridorODZones.ToList() : null);
 
-            networkHost.MainTabs.SelectedIndex = 1;
+            networkHost.tabControlMain.SelectedIndex = 1;
             bool networkLoadSuccessful = networkHost.Paths.LoadDiagram(network, DiagramType.Corridor, VHelperFile, null, null, null, null, reportErrors);
             bool flag3 = !networkLoadSuccessful;
             bool result;
@@ -653,7 +653,7 @@ namespace CorridorEditor
             }
             else
             {
-                networkHost.MainTabs.SelectedIndex = 1;
+                networkHost.tabControlMain.SelectedIndex = 1;
                 bool flag4 = ShowCorridorODZonesOnStickDiagram && ShowMinimumDiagramSegments(false);
                 IViewController.ShowCorridorODZonesOnStickDiagram = flag4;
                 IViewController.ShowInternalCorridorODZonesOnStickDiagram = flag4 && ShowInternalCorridorODZonesOnStickDiagram;

@@ -59,7 +59,7 @@ namespace CorridorEditor {
         }
 
         private void OnCreateConnectorDecisionsClick(object sender, RoutedEventArgs e) {
-            VISSIMNetwork network = networkHost.NetworkProvider.GetNetwork();
+            VISSIMNetwork network = networkHost.networkProvider.CurrentNetwork();
             if (network == null) {
                 MessageBox.Show(StringTable.Lookup(114353579), Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
@@ -159,7 +159,7 @@ namespace CorridorEditor {
             if (RandomGate.ShouldSkip(0.1)) {
                 return;
             }
-            VISSIMNetwork network = networkHost.NetworkProvider.GetNetwork();
+            VISSIMNetwork network = networkHost.networkProvider.CurrentNetwork();
             if (network == null) {
                 MessageBox.Show(StringTable.Lookup(114353579), Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
@@ -197,7 +197,7 @@ namespace CorridorEditor {
                         return;
                     }
                 }
-                networkHost.ViewTabs.SelectedIndex = 1;
+                networkHost.tabControlMain.SelectedIndex = 1;
                 networkHost.DiagramView.ShowDiagram(network, DiagramType.Corridor, networkHost.VHelperFile, null, null, null, null, true);
                 selectedCorridorId = SelectedCorridor?.Id;
                 hasCorridorSelection = false;
@@ -213,7 +213,7 @@ namespace CorridorEditor {
             if (RandomGate.ShouldSkip(0.1)) {
                 return;
             }
-            VISSIMNetwork network = networkHost.NetworkProvider.GetNetwork();
+            VISSIMNetwork network = networkHost.networkProvider.CurrentNetwork();
             if (network == null) {
                 MessageBox.Show(StringTable.Lookup(114353579), Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
@@ -225,7 +225,7 @@ namespace CorridorEditor {
             PathTravelTimeBuilder builder = new PathTravelTimeBuilder(network, networkHost.VHelperFile);
             if (builder.TryBuild(sequence)) {
                 if (network.BuildTravelTimes_AlongPath(sequence, networkHost.VHelperFile)) {
-                    networkHost.ViewTabs.SelectedIndex = 1;
+                    networkHost.tabControlMain.SelectedIndex = 1;
                     networkHost.DiagramView.ShowDiagram(network, DiagramType.TravelTime, networkHost.VHelperFile, null, null, null, null, true);
                     selectedCorridorId = SelectedCorridor?.Id;
                     hasCorridorSelection = false;

@@ -50,7 +50,7 @@ namespace CorridorEditor
                 return false;
             }
 
-            networkHost.MainTabControl.SelectedIndex = 0;
+            networkHost.tabControlMain.SelectedIndex = 0;
             networkHost.SetMapBounds(bounds);
             WindowStatus = StringTable.Lookup(114339991) + label + StringTable.Lookup(114323134) + name;
             return true;
@@ -144,7 +144,7 @@ namespace CorridorEditor
             ZoneRecord zone = element?.DataContext as ZoneRecord;
             if (zone == null) return;
 
-            bool diagramShown = networkHost != null && networkHost.MainTabControl != null && networkHost.MainTabControl.SelectedIndex == 1;
+            bool diagramShown = networkHost != null && networkHost.tabControlMain != null && networkHost.tabControlMain.SelectedIndex == 1;
             if (diagramShown) ShowZoneOnDiagram(zone);
             else SelectZoneConnector(zone);
         }
@@ -183,7 +183,7 @@ namespace CorridorEditor
                 return false;
             }
 
-            networkHost.MainTabControl.SelectedIndex = 0;
+            networkHost.tabControlMain.SelectedIndex = 0;
             networkHost.SetMapBounds(connector.GetBounds());
             WindowStatus = StringTable.Lookup(114330738) + zone.ZoneId.ToString() + StringTable.Lookup(114330704);
             return true;
@@ -201,7 +201,7 @@ namespace CorridorEditor
                 }
             }
 
-            networkHost.MainTabControl.SelectedIndex = 1;
+            networkHost.tabControlMain.SelectedIndex = 1;
             this.ZoomToVisual(visual);
             WindowStatus = StringTable.Lookup(114330738) + zone.ZoneId.ToString() + StringTable.Lookup(114331125);
             return true;
@@ -484,9 +484,9 @@ namespace CorridorEditor
             ClearCountLocations();
             refreshTimer.Stop();
             refreshTimer.Tick -= this.OnOverlayTimerTick;
-            if (networkHost?.MainTabControl != null)
+            if (networkHost?.tabControlMain != null)
             {
-                networkHost.MainTabControl.SelectionChanged -= this.OnNetworkSelectionChanged;
+                networkHost.tabControlMain.SelectionChanged -= this.OnNetworkSelectionChanged;
             }
 
             IViewController.ShowCorridorODZonesOnStickDiagram = false;

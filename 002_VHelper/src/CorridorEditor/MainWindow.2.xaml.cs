@@ -706,7 +706,7 @@ namespace CorridorEditor
 					MessageBox.Show(window ?? this, StringTable.Lookup(114418354U), StringTable.Lookup(114418395U), MessageBoxButton.OK, MessageBoxImage.Asterisk);
 					return;
 				}
-				LinkModel linkConnector = vissimnetwork.GetLinkConnector(decision.LinkID);
+				LinkModel linkConnector = vissimnetwork.GetRoad(decision.LinkID);
 				if (linkConnector == null)
 				{
 					return;

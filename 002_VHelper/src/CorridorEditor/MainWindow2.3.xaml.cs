@@ -340,7 +340,7 @@ namespace CorridorEditor
             if (signature == null)
                 return;
 
-            if (ConnectorConflictChecker.ShareLinkLanes(network.GetLinkConnector(area.LinkNo()), network.GetLinkConnector(area.RelatedLinkNo())))
+            if (ConnectorConflictChecker.ShareLinkLanes(network.GetRoad(area.LinkNo()), network.GetRoad(area.RelatedLinkNo())))
             {
                 Window infoOwner = (Window)ownerWindow ?? this;
                 MessageBox.Show(infoOwner, "The selected pair is already recognized as grade-separated.", "Already Grade-Separated", MessageBoxButton.OK, MessageBoxImage.Information);

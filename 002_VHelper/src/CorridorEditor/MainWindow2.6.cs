@@ -436,8 +436,8 @@ namespace CorridorEditor
                 {
                     return;
                 }
-                var sourceConnector = Network.GetLinkConnector(selectedConflict.uyc());
-                var destinationConnector = Network.GetLinkConnector(selectedConflict.uye());
+                var sourceConnector = Network.GetRoad(selectedConflict.uyc());
+                var destinationConnector = Network.GetRoad(selectedConflict.uye());
                 bool badLinks = sourceConnector == null || destinationConnector == null;
                 if (badLinks)
                 {
