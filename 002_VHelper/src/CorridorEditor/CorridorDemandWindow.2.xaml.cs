@@ -24,7 +24,7 @@ namespace CorridorEditor
             UpdateZoneMappingStatus();
             UpdateDemandMappingStatus();
             this.UpdateArterialStatuses();
-            Visual currentVisual = networkHost?.Paths?.MapCanvas?.GetCurrentVisual();
+            Visual currentVisual = networkHost?.Paths?.zoomableCanvas?.GetVisual();
             this.RestoreCorridorViewState(currentVisual);
 
             bool overlayMode = analysisMode == AnalysisMode.CorridorOverlay

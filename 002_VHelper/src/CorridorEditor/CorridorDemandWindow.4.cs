@@ -307,7 +307,7 @@ namespace CorridorEditor
         private void ChangeStickDiagramMode(AnalysisMode mode)
         {
             analysisMode = mode;
-            lastVisual = mode == AnalysisMode.None ? null : networkHost?.Paths?.DrawingHost?.GetVisual();
+            lastVisual = mode == AnalysisMode.None ? null : networkHost?.Paths?.zoomableCanvas?.GetVisual();
             selectedVisualName = SerializeSelectedCorridor();
             hasPendingRefresh = false;
             selectedConnectorId = VHelperFile?.WorkingPeriodStartTime;
@@ -339,7 +339,7 @@ namespace CorridorEditor
                 return;
             }
 
-            RestoreCorridorViewState(networkHost?.Paths?.DrawingHost?.GetVisual());
+            RestoreCorridorViewState(networkHost?.Paths?.zoomableCanvas?.GetVisual());
             if (networkHost != null && selectedVisualName != SerializeSelectedCorridor())
             {
                 networkHost.routes = null;
@@ -374,14 +374,14 @@ namespace CorridorEditor
 
         private void ApplyCorridorStickDiagram()
         {
-            if (isDetached || isCalculating || isMatrixReady || networkHost?.tabControlMain?.SelectedIndex != 1 || networkHost.Paths?.DrawingHost == null)
+            if (isDetached || isCalculating || isMatrixReady || networkHost?.tabControlMain?.SelectedIndex != 1 || networkHost.Paths?.zoomableCanvas == null)
             {
                 return;
             }
 
-            RestoreCorridorViewState(networkHost.Paths.DrawingHost.GetVisual());
+            RestoreCorridorViewState(networkHost.Paths.zoomableCanvas.GetVisual());
             bool hasZones = HasCorridorOdZones();
-            if (hasZones && (lastVisual == null || lastVisual != networkHost.Paths.DrawingHost.GetVisual() || !hasPendingRefresh && selectedVisualName == SerializeSelectedCorridor() && IsViewStateCurrent()))
+            if (hasZones && (lastVisual == null || lastVisual != networkHost.Paths.zoomableCanvas.GetVisual() || !hasPendingRefresh && selectedVisualName == SerializeSelectedCorridor() && IsViewStateCurrent()))
             {
                 return;
             }
@@ -491,7 +491,7 @@ namespace CorridorEditor
                 context.DrawText(new FormattedText(message, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface(StringTable.Lookup(114340191)), 16, Brushes.DarkOrange, VisualTreeHelper.GetDpi(this).PixelsPerDip), new Point(20, 20));
             }
 
-            networkHost.Paths.DrawingHost.SetVisual(visual);
+            networkHost.Paths.zoomableCanvas.SetVisual(visual);
             lastVisual = visual;
             hasPendingRefresh = true;
             SaveCorridorViewState();
@@ -501,7 +501,7 @@ namespace CorridorEditor
 
         private bool IsStatusVisualStale(string corridorState, Visual displayVisual)
         {
-            if (isDetached || corridorState != SerializeSelectedCorridor() || displayVisual != networkHost.Paths.DrawingHost.GetVisual())
+            if (isDetached || corridorState != SerializeSelectedCorridor() || displayVisual != networkHost.Paths.zoomableCanvas.GetVisual())
             {
                 WindowStatus = StringTable.Lookup(114340512);
                 RefreshCorridorOverlay();

@@ -547,7 +547,7 @@ namespace CorridorEditor
             hasCorridorSelection = true;
             isConnectorSelectionValid = ShowInternalCorridorODZonesOnStickDiagram;
             ChangeStickDiagramMode(AnalysisMode.StickDiagram);
-            networkHost.Paths.FitToView();
+            networkHost.Paths.FitToWindow();
             WindowStatus = string.Format(StringTable.Lookup(114383514), segments.GetSegments().Count, matrixLabel, segments.TotalLength());
         }
         private void OnExportMatrixClick(object sender, RoutedEventArgs e)

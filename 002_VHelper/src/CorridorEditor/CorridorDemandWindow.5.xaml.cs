@@ -39,7 +39,7 @@ namespace CorridorEditor
 
         private DrawingVisual? GetCorridorVisual()
         {
-            return networkHost?.Paths?.StickDiagram?.GetVisual();
+            return networkHost?.Paths?.zoomableCanvas?.GetVisual();
         }
 
         private bool TryGetVisualCenter(DrawingVisual visual, out Point insertionPoint)
@@ -233,7 +233,7 @@ namespace CorridorEditor
 
         private bool HasCorridorOdZones()
         {
-            return networkHost != null && networkHost.Paths != null && networkHost.Paths.StickDiagram != null && !networkHost.Paths.StickDiagram.IsEmpty();
+            return networkHost != null && networkHost.Paths != null && networkHost.Paths.zoomableCanvas != null && !networkHost.Paths.zoomableCanvas.IsContentEmpty();
         }
 
         private bool IsCorridorTabSelected()
@@ -412,7 +412,7 @@ namespace CorridorEditor
                 bool flag5 = fitDiagram;
                 if (flag5)
                 {
-                    networkHost.Paths.ZoomToFit();
+                    networkHost.Paths.FitToWindow();
                 }
 
                 networkHost.Paths.UpdateLayout();
@@ -670,7 +670,7 @@ namespace CorridorEditor
                 hasCorridorSelection = flag4;
                 isConnectorSelectionValid = flag4 && ShowInternalCorridorODZonesOnStickDiagram;
                 ChangeStickDiagramMode(AnalysisMode.RampNetwork);
-                networkHost.Paths.ZoomToFit();
+                networkHost.Paths.FitToWindow();
                 WindowStatus = StringTable.Lookup(114379144) + paths.Count.ToString() + StringTable.Lookup(114379251);
             }
         }

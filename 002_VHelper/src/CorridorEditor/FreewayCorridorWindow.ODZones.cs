@@ -216,8 +216,8 @@ namespace CorridorEditor
         private bool TryFindZoneVisual(ZoneRecord zone, out System.Windows.Media.DrawingVisual visual)
         {
             visual = null;
-            if (zone == null || networkHost == null || networkHost.Paths == null || networkHost.Paths.Diagram == null || networkHost.Paths.Diagram.IsEmpty()) return false;
-            System.Windows.Media.DrawingVisual root = networkHost.Paths.Diagram.GetRootVisual();
+            if (zone == null || networkHost == null || networkHost.Paths == null || networkHost.Paths.zoomableCanvas == null || networkHost.Paths.zoomableCanvas.IsContentEmpty()) return false;
+            System.Windows.Media.DrawingVisual root = networkHost.Paths.zoomableCanvas.GetVisual();
             return root != null && FindVisualByZoneId(root, zone.ZoneId, out visual);
         }
 
@@ -244,7 +244,7 @@ namespace CorridorEditor
 
         private void ZoomToVisual(System.Windows.Media.DrawingVisual visual)
         {
-            if (visual == null || networkHost == null || networkHost.Paths == null || networkHost.Paths.Diagram == null) return;
+            if (visual == null || networkHost == null || networkHost.Paths == null || networkHost.Paths.zoomableCanvas == null) return;
 
             System.Windows.Rect visualBounds = GetVisualBounds(visual);
             if (visualBounds.IsEmpty) return;
@@ -266,12 +266,12 @@ namespace CorridorEditor
 
         private System.Windows.Rect GetVisualBounds(System.Windows.Media.DrawingVisual visual)
         {
-            if (visual == null || networkHost == null || networkHost.Paths == null || networkHost.Paths.Diagram == null) return System.Windows.Rect.Empty;
+            if (visual == null || networkHost == null || networkHost.Paths == null || networkHost.Paths.zoomableCanvas == null) return System.Windows.Rect.Empty;
 
             System.Windows.Rect bounds = visual.ContentBounds;
             if (bounds.IsEmpty) return bounds;
 
-            System.Windows.Media.DrawingVisual root = networkHost.Paths.Diagram.GetRootVisual();
+            System.Windows.Media.DrawingVisual root = networkHost.Paths.zoomableCanvas.GetVisual();
             if (root == null || root == visual) return bounds;
 
             try

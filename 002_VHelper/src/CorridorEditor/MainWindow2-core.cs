@@ -49,7 +49,7 @@ namespace CorridorEditor {
                     this.printQueue = dialog.PrintQueue;
                     this.printTicket = dialog.PrintTicket;
 
-                    var drawingVisualObject = this.tabControlMain.SelectedIndex == 0 ? this.networkProvider.qsn.qxq() : this.Paths.odp.vwt();
+                    var drawingVisualObject = this.tabControlMain.SelectedIndex == 0 ? this.networkProvider.qsn.qxq() : this.Paths.zoomableCanvas.GetVisual();
                     if (drawingVisualObject == null || drawingVisualObject.Transform == null) {
                         MessageBox.Show(StringTable.Lookup(114363855),
                                         Properties.Settings.Default.Title, MessageBoxButton.OK,
@@ -80,11 +80,11 @@ namespace CorridorEditor {
                     }
                     else {
                         // for the posssibility that the visual size is less than the printing size
-                        scale = Math.Min(newPrintingSize.Width / this.Paths.odp.ActualWidth, 1.0);
-                        var scaleY = Math.Min(newPrintingSize.Height / this.Paths.odp.ActualHeight, 1.0);
+                        scale = Math.Min(newPrintingSize.Width / this.Paths.zoomableCanvas.ActualWidth, 1.0);
+                        var scaleY = Math.Min(newPrintingSize.Height / this.Paths.zoomableCanvas.ActualHeight, 1.0);
                         scale = Math.Min(scale, scaleY);
-                        visualWidth = scale * this.Paths.odp.ActualWidth;
-                        visualHeight = scale * this.Paths.odp.ActualHeight;
+                        visualWidth = scale * this.Paths.zoomableCanvas.ActualWidth;
+                        visualHeight = scale * this.Paths.zoomableCanvas.ActualHeight;
                     }
 
                     if (scale != 1.0) {

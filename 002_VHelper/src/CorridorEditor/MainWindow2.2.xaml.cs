@@ -606,7 +606,7 @@ namespace CorridorEditor
             double width;
             double height;
 
-            if (tabControlMain.SelectedIndex == 1 && Paths.MapView.IsEmpty())
+            if (tabControlMain.SelectedIndex == 1 && Paths.zoomableCanvas.IsContentEmpty())
             {
                 MessageBox.Show("No map image was loaded to export.", VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
             }
@@ -637,9 +637,9 @@ namespace CorridorEditor
                     {
                         VisualFactory.ExportToImage(dialog.FileName, networkProvider.Canvas, width, height);
                     }
-                    else if (tabControlMain.SelectedIndex == 1 && !Paths.MapView.IsEmpty())
+                    else if (tabControlMain.SelectedIndex == 1 && !Paths.zoomableCanvas.IsContentEmpty())
                     {
-                        VisualFactory.ExportToImage(dialog.FileName, Paths.MapView, width, height);
+                        VisualFactory.ExportToImage(dialog.FileName, Paths.zoomableCanvas, width, height);
                     }
                 }
             }

@@ -776,7 +776,7 @@ namespace CorridorEditor
                     VHelper.SynchroNetwork synchroNetwork = VHelper.SynchroNetworkBuilder.BuildNetwork(openFileDialog.FileName);
                     synchroNetwork.CalculateLinkFlowFromTurns();
                     synchroNetwork.UpdateBendExternalLinkFlows();
-                    this.Paths.odt(synchroNetwork, false);
+                    this.Paths.TrySetSynchroNetwork(synchroNetwork, false);
                     this.Paths.odx();
                 }
                 catch (Exception exception)
