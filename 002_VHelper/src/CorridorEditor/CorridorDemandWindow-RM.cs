@@ -296,7 +296,7 @@ namespace CorridorEditor
 
         private static double ClampOffset(VISSIMNetwork network, long connectorID, double distance)
         {
-            if ( network == null || !network.LinkConnectorsDict.TryGetValue(connectorID, out LinkConnector connector) || connector == null ) return Math.Max(0, distance);
+            if ( network == null || !network.LinkConnectorsDict.TryGetValue(connectorID, out LinkModel connector) || connector == null ) return Math.Max(0, distance);
             var len = connector.Length;
             if ( double.IsNaN(len) || double.IsInfinity(len) || len <= 0 ) return 0;
 

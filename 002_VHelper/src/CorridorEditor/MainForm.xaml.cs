@@ -632,7 +632,7 @@ namespace CorridorEditor
             endDistance = 0.0;
             VISSIMNetwork network = document.networkProvider.CurrentNetwork();
 
-            if (!network.LinkConnectorsDict.TryGetValue(route.EndLinkID, out LinkConnector routeEndLink))
+            if (!network.LinkConnectorsDict.TryGetValue(route.EndLinkID, out LinkModel routeEndLink))
             {
                 return false;
             }
@@ -714,5 +714,52 @@ namespace CorridorEditor
         }
 
         #endregion
+    }
+}
+
+namespace CorridorEditor
+{
+    using Route = global::RouteChoice;
+
+    // The closures of the route imports above: which of a decision's routes an imported row updates.
+    public sealed partial class MainWindow4
+    {
+        // AddRouteFraction: the decision and the name suffix of the route a row adds.
+        private sealed class LinkNameContext
+        {
+            public RoutingDecision Link;
+
+            public string Suffix;
+        }
+
+        // The route the row stands for: the one that ends on its end link under the name the row gives it
+        // (the decision's name, "_", the suffix).
+        private sealed class EndLinkMatcher
+        {
+            public LinkNameContext Parent;
+
+            public long EndLinkId;
+
+            internal bool MatchesLink(Route route)
+            {
+                return route.EndLinkID == EndLinkId && route.Name == Parent.Link.Name + "_" + Parent.Suffix;
+            }
+        }
+
+        // AddRouteForDecision: the route of this decision that ends on the target link through the same links.
+        private sealed class ComponentMatcher
+        {
+            public RoutingDecision Link;
+
+            public long EndLinkId;
+
+            public List<long> ComponentLinks;
+
+            internal bool MatchesComponents(Route route)
+            {
+                return route.RouteDecisionID == Link.ID && route.EndLinkID == EndLinkId
+                    && (route.ComponentLinkConnector ?? new List<long>()).SequenceEqual(ComponentLinks ?? new List<long>());
+            }
+        }
     }
 }

@@ -577,3 +577,76 @@ namespace CorridorEditor
         }
     }
 }
+
+namespace CorridorEditor
+{
+    // The closures of the routing window's file imports (MainWindow4.Inputs.cs): each holds what its caller
+    // sets and opens the reader the parser asks for, either a worksheet range of the chosen workbook
+    // (ReadSheetRange) or a text file.
+    public sealed partial class MainWindow4
+    {
+        // OnImportInputsClick: the window and the workbook chosen for the vehicle inputs.
+        private sealed class FileReadContext
+        {
+            public MainWindow4 window;
+
+            public string filePath;
+        }
+
+        // One worksheet range of that workbook.
+        private sealed class FileImportItem
+        {
+            public FileReadContext context;
+
+            public InputFileSource range;
+
+            internal TextReader OpenReader()
+            {
+                return context.window.ReadSheetRange(context.filePath, range);
+            }
+        }
+
+        // ImportInputsFromText: the window and the workbook whose ranges hold the routes.
+        private sealed class FileSetContext
+        {
+            public MainWindow4 Owner;
+
+            public string Path;
+        }
+
+        // One worksheet range of that workbook.
+        private sealed class FileEntryContext
+        {
+            public FileSetContext Source;
+
+            public InputFileSource Options;
+
+            internal TextReader OpenReader()
+            {
+                return Source.Owner.ReadSheetRange(Source.Path, Options);
+            }
+        }
+
+        // ReadInputFileCounts: a vehicle input text file.
+        private sealed class SingleFileContext
+        {
+            public string Path;
+
+            internal TextReader OpenReader()
+            {
+                return new StreamReader(Path);
+            }
+        }
+
+        // ParseInputFileWithoutLinks: a composition text file.
+        private sealed class SingleFileReadContext
+        {
+            public string Path;
+
+            internal TextReader OpenReader()
+            {
+                return new StreamReader(Path);
+            }
+        }
+    }
+}

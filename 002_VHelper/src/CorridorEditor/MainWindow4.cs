@@ -45,7 +45,7 @@ namespace CorridorEditor
                     throw new FileNotFoundException(StringTable.Lookup(114324746), filePath);
 
                 List<string> names;
-                using (var reader = ExcelReader.Open(filePath))
+                using (var reader = WorkbookReader.Open(filePath))
                 {
                     var workbook = reader.GetWorkbook();
                     names = workbook.Worksheets.Select(worksheet => worksheet.Name).ToList();
@@ -207,7 +207,7 @@ namespace CorridorEditor
         {
             var worksheetName = source.WorksheetName;
             var rangeAddress = source.RangeAddress;
-            using (var reader = ExcelReader.Open(filePath))
+            using (var reader = WorkbookReader.Open(filePath))
             {
                 var xLWorkbook = reader.GetWorkbook();
                 if (!xLWorkbook.Worksheets.TryGetWorksheet(worksheetName, out var xLWorksheet))
