@@ -14,6 +14,7 @@ using VHelper;
 
 namespace CorridorEditor
 {
+    using Route = global::RouteChoice; // the network's routes (end link, distances, fractions), as RouteChoice holds them
     public sealed partial class MainWindow4 : Window
     {
         #region Button Actions
@@ -42,7 +43,7 @@ namespace CorridorEditor
                 {
                     document.VHelperFile.HasUnsavedVISSIMChanges = true;
 
-                    document.networkProvider.CurrentNetwork().RoutingsChanged = true;
+                    document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
                     document.RefreshRoutingView();
                     System.Windows.MessageBox.Show(string.Format("{0} Routes have been removed", removedCount), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
 
