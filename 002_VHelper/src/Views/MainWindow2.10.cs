@@ -76,7 +76,7 @@ namespace Views
 			public long LinkId;
 		}
 
-		private sealed class ImportContext
+		private sealed partial class ImportContext
 		{
 			/// <summary>
 			/// The integrity check runs only for files whose extension matches the localized
@@ -87,7 +87,7 @@ namespace Views
 				CompressedPackage result;
 				if (Path.GetExtension(this.FilePath).Equals(LocalizedStrings.GetString(1924487081), StringComparison.OrdinalIgnoreCase))
 				{
-					AppInfo.CheckFileIntegrity(this.FilePath);
+					this.CheckFileIntegrityAside();
 				}
 				// The package is enabled before it is loaded, and it is the single element of the
 				// source array handed to the network.
@@ -173,7 +173,7 @@ namespace Views
 			public LaneSegment Owner;
 		}
 
-		private sealed class CrossingFactory
+		private sealed partial class CrossingFactory
 		{
 			internal VehicleInputEditor CreateCrossing(NetworkEditor a, VISSIMNetwork b)
 			{
@@ -184,7 +184,9 @@ namespace Views
 				// A null path result becomes an empty list, so BuildSegments always receives a
 				// list.
 				List<long> list = resolver.Catalog.FindLinkPath(this.Route.startLinkId, this.Route.endLinkId, this.Route.endDistance, out message) ?? new List<long>();
-				return new VehicleInputEditor(b, this.Route, resolver.Catalog.BuildSegments(list, this.Route.Options, this.Route.Parameters), new Func<NetworkEditor.TravelRouteData, string>(resolver.ResolveCrossingName));
+				IEnumerable<VehicleInputEditor.StopRow> stopRows = null;
+				this.BuildStopRowsAside(resolver, list, ref stopRows);
+				return new VehicleInputEditor(b, this.Route, stopRows, new Func<NetworkEditor.TravelRouteData, string>(resolver.ResolveCrossingName));
 			}
 
 			public NetworkEditor.TravelRouteData Route;
@@ -192,7 +194,7 @@ namespace Views
 			public VehicleRoute Selection;
 		}
 
-		private sealed class CommandHandlers
+		private sealed partial class CommandHandlers
 		{
 			/// <summary>
 			/// The refresh is queued on the window's dispatcher rather than run inline, and the
@@ -310,7 +312,7 @@ namespace Views
 
 			internal void ExecuteSaveFile(object a, ExecutedRoutedEventArgs b)
 			{
-				this.Window.NetworkHost.Save();
+				this.MeasureDistanceAside();
 			}
 
 			internal void HasNetwork(object a, CanExecuteRoutedEventArgs b)
@@ -383,7 +385,7 @@ namespace Views
 			public string Text2;
 		}
 
-		private sealed class DialogContext
+		private sealed partial class DialogContext
 		{
 			/// <summary>
 			/// Picks the active window while excluding the legend, volume overlay and status
@@ -468,8 +470,7 @@ namespace Views
 				this.Owner.NetworkHost.LoadNetwork(context.Network, ImportMode.Network, this.Owner.VHelperFile, true, true);
 				// An empty DrawingVisual clears whatever the map overlay drew for the previous
 				// network.
-				this.Owner.MapOverlay.Layer.SetVisual(new DrawingVisual());
-				this.Owner.NetworkBrowser.GetSelection().Clear();
+				this.ClearOverlayAndSelectionAside();
 				b(LocalizedStrings.GetString(1924486659));
 				await System.Windows.Threading.Dispatcher.Yield(DispatcherPriority.Background);
 				this.Owner.LoadProjectView(context.Network);
@@ -487,7 +488,7 @@ namespace Views
 				}
 				// Networks with NetworkVersion below 1000, for example 900, put the object panel
 				// into legacy mode.
-				this.Owner.NetworkBrowser.SetLegacyMode(context.Network.NetworkVersion < 1000);
+				this.SetLegacyModeAside(context);
 				DiagnosticLog.Info(LocalizedStrings.GetString(1924486744) + this.FilePath);
 				// The saved centre and zoom are restored only when ZoomLevel exceeds 1; at 1 or
 				// below the map keeps its current view.
@@ -497,7 +498,7 @@ namespace Views
 					this.Owner.NetworkHost.Map.TargetZoomLevel = this.Owner.VHelperFile.ZoomLevel;
 				}
 				// EndLoad is called last, after every load-time change has been made.
-				this.Owner.changeTracker.EndLoad();
+				this.EndLoadAside();
 			}
 
 			public MainWindow2 Owner;
@@ -515,7 +516,7 @@ namespace Views
 			public Exception Error;
 		}
 
-		private sealed class OsmCheckStateMachine : IAsyncStateMachine
+		private sealed partial class OsmCheckStateMachine : IAsyncStateMachine
 		{
 			/// <summary>
 			/// The state is set to -2 and the outcome of RunAsync goes to the builder: a fault
@@ -563,7 +564,8 @@ namespace Views
 					this.Owner.LoadCrossingOsm(LocalizedStrings.GetString(1924487705));
 					return;
 				}
-				List<string> crossingFiles = GridCellHelper.CollectConflictCellKeys(this.Network, this.Network.StoredPackages, this.Automatic);
+				List<string> crossingFiles = new List<string>();
+				this.CollectConflictCellKeysAside(ref crossingFiles);
 				if (crossingFiles.Count == 0)
 				{
 					// No conflict cells means nothing to fetch; the status message is cleared with
@@ -575,7 +577,9 @@ namespace Views
 				this.Owner.ShowBusy(true, false);
 				// At most 20 cells are fetched; with 35 keys, 20 are saved and the final message
 				// takes the over-20 branch.
-				request.Package = await GridCellHelper.SaveCellsToFileAsync(crossingFiles.Take(20), null);
+				Task<CompressedPackage> fetch = Task.FromResult<CompressedPackage>(null);
+				this.SaveCellsToFileAside(crossingFiles, ref fetch);
+				request.Package = await fetch;
 				request.Package.IsEnabled = this.Automatic;
 				// Each await is followed by this check, so if another file became current in the
 				// meantime the stale result is dropped without touching it.
@@ -698,7 +702,7 @@ namespace Views
 			public ElevatedObstacle Layer;
 		}
 
-		private sealed class ExportJob
+		private sealed partial class ExportJob
 		{
 			/// <summary>
 			/// Stores the reports, picks the last one whose message is set and whose path matches
@@ -715,7 +719,7 @@ namespace Views
 				{
 					b(LocalizedStrings.GetString(1924487043));
 					this.Owner.NetworkHost.GetNetwork2().VISSIMEval.OutputDirectory = report.GetMessage();
-					this.Owner.OutputPanel.Reload();
+					this.ReloadOutputPanelAside();
 					this.Owner.RefreshNetworkView();
 				}
 				return Task.CompletedTask;
@@ -761,18 +765,13 @@ namespace Views
 			public MainWindow2.CrossingFactory Parent;
 		}
 
-		private sealed class DcpFilter
+		private sealed partial class DcpFilter
 		{
 			internal bool MatchesDcp(DataCollectionMeasurement a)
 			{
 				// Returns false for a null measurement, a null DCP list or an empty list;
 				// otherwise true if any listed ID is in Dcps.
 				return a != null && a.DCPIDsList != null && a.DCPIDsList.Any(new Func<long, bool>(this.Dcps.Contains));
-			}
-
-			internal RoutePlanResult FilterByDcps(NetworkEditor a)
-			{
-				return a.FindByDcpIds(this.Dcps);
 			}
 
 			public HashSet<long> Dcps;

@@ -100,7 +100,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
          return a != null && a.CorridorId == this.Corridor.Id && a.StartTime == this.Context.Index;
       }
    }
-   private sealed class NetworkCheckClosure
+   private sealed partial class NetworkCheckClosure
    {
       public MainWindow2 Owner;
       public VHelper.VISSIMNetwork Network;
@@ -112,14 +112,16 @@ public sealed partial class MainWindow2 : System.Windows.Window
       /// </summary>
       public bool IsNetworkReady()
       {
-         return this.Owner.NetworkHost.augq() == this.Network && !this.Owner.changeTracker.lvp() && !LinkEvalIterators.apjf(this.Network, this.FilePath);
+         bool free = true;
+         this.IsSessionFreeAside(ref free);
+         return this.Owner.NetworkHost.augq() == this.Network && free;
       }
    }
    /// <summary>
    /// Resumes according to State: 0 means suspended on the network load, 1 means suspended on the
    /// reload, -1 means running and -2 means finished.
    /// </summary>
-   private sealed class ProcessFileStateMachine : System.Runtime.CompilerServices.IAsyncStateMachine
+   private sealed partial class ProcessFileStateMachine : System.Runtime.CompilerServices.IAsyncStateMachine
    {
       public int State;
       public System.Runtime.CompilerServices.AsyncVoidMethodBuilder Builder;
@@ -280,7 +282,9 @@ public sealed partial class MainWindow2 : System.Windows.Window
                            }
                            else
                            {
-                              reloadAwaiter = this.Owner.ReloadNetworkAsync(this.Context.Network, this.Context.FilePath, false).GetAwaiter();
+                              Task reload = Task.CompletedTask;
+                              this.ReloadNetworkAside(ref reload);
+                              reloadAwaiter = reload.GetAwaiter();
                               if (!reloadAwaiter.IsCompleted)
                               {
                                  // Second suspension point: state 1 sends the next MoveNext
@@ -360,7 +364,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public MainWindow2 Owner;
       public int? Count;
    }
-   private sealed class IntervalSetterClosure
+   private sealed partial class IntervalSetterClosure
    {
       public SignalTargetKind Target;
       /// <summary>
@@ -369,14 +373,14 @@ public sealed partial class MainWindow2 : System.Windows.Window
       /// </summary>
       public void SetInterval(MainWindow2 a, long b)
       {
-         a.NetworkHost.aujh(this.Target, b);
+         this.SetIntervalAside(a, b);
       }
    }
    /// <summary>
    /// States: 0 means suspended on the worker task, -1 means running and -2 means finished; any
    /// other value starts a new run.
    /// </summary>
-   private sealed class VolumeCalculationStateMachine : System.Runtime.CompilerServices.IAsyncStateMachine
+   private sealed partial class VolumeCalculationStateMachine : System.Runtime.CompilerServices.IAsyncStateMachine
    {
       public int State;
       public System.Runtime.CompilerServices.AsyncVoidMethodBuilder Builder;
@@ -418,7 +422,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
                }
                else
                {
-                  this.Owner.changeTracker.lvr();
+                  this.BeginVolumeRunAside();
                   // Builds one routing for the working period up to the input end time, then
                   // derives the routing set from it and the file's options.
                   this.Context.Source = RoutingBuilder.BuildRouting(this.Owner.NetworkHost.augq(), this.Owner.VHelperFile.WorkingPeriodStartTime, this.Owner.VHelperFile.InputEndTime);
@@ -563,17 +567,6 @@ public sealed partial class MainWindow2 : System.Windows.Window
          return a.ConflictAreaID == this.Area.ID;
       }
    }
-   private sealed class SegmentLabelClosure
-   {
-      public NetworkEditor Network;
-      public MainWindow2.ConnectorBuilderClosure Builder;
-      public string GetSegmentLabel(NetworkEditor.TravelTimeSample a)
-      {
-         // The static Resolve first converts the sample. The instance overload then
-         // resolves it with Builder.Network's ID, or 0 when Network is null.
-         return this.Network.Resolve(NetworkEditor.Resolve(a), this.Builder.Network?.ID ?? 0L);
-      }
-   }
    private sealed class LinkLabelClosure
    {
       public NetworkEditor Editor;
@@ -640,7 +633,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       /// </summary>
       public MainWindow2.ActionGate Gate = MainWindow2.ActionGate.Always;
    }
-   private sealed class FileContext2
+   private sealed partial class FileContext2
    {
       public VHelper.VISSIMNetwork Network;
       public string Folder;
@@ -648,7 +641,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public MainWindow2 Owner;
       public string FilePath;
    }
-   private sealed class NetworkObjectClosure
+   private sealed partial class NetworkObjectClosure
    {
       public MainWindow2 Owner;
       public VehicleInput2 Entity;
@@ -660,13 +653,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       {
          this.Owner.SelectPanelTab(MainWindow2.DataLoadMode.NetworkObjects);
          this.Owner.afig.ActiveScope = ScopeKind.NetworkObjects;
-         long linkId = this.Owner.NetworkHost.auik();
-         if (linkId != 0L)
-         {
-            this.Owner.afig.aivv(this.Entity.ID, linkId, ZoneType.None, true);
-            return;
-         }
-         this.Owner.afig.auqr(this.Entity);
+         this.SelectEntityAside();
       }
    }
    private sealed class NavigationPageClosure
@@ -743,14 +730,14 @@ public sealed partial class MainWindow2 : System.Windows.Window
          return this.Editor.Resolve(a, this.Context.Rule?.ID ?? 0L);
       }
    }
-   private sealed class IdResetClosure
+   private sealed partial class IdResetClosure
    {
       public MainWindow2 Owner;
       public long Id;
       public void ResetById()
       {
          // Calls afig.aivv with only the captured ID.
-         this.Owner.afig.aivv(this.Id);
+         this.ResetByIdAside();
       }
    }
    private sealed class UpdateOptions

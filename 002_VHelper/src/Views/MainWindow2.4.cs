@@ -112,7 +112,9 @@ namespace Views {
         private void OnContextMenuOpening(object a, ContextMenuEventArgs b) {
             // While NetworkHost.auib() returns true, marking the event handled stops the context
             // menu from opening at all.
-            if (NetworkHost != null && NetworkHost.auib()) {
+            bool blocked = false;
+            ContextMenuBlockedAside(ref blocked);
+            if (NetworkHost != null && blocked) {
                 b.Handled = true;
                 return;
             }
@@ -261,7 +263,8 @@ namespace Views {
             bool g = afds != 0;
             // h is the layer name for the selected kind. When no layer matches, for example with
             // the default kind, the StopSigns layer name is used so the headers always get a name.
-            string h = LayerCatalog.FindLayerByLinkKind(afds)?.apuv() ?? LayerCatalog.FindLayerByLinkKind(SignalTargetKind.StopSigns).apuv();
+            string h = null;
+            LinkKindNameAside(ref h);
             // The add item shows when a kind is selected but nothing of it lies under the cursor.
             // The ID and info items show only when hoverNodeId is non-zero, so each pair is
             // mutually exclusive.
@@ -277,7 +280,8 @@ namespace Views {
             // The connector group needs a kind and no pending selection. afgr is also hidden for
             // the sections kind, while afgs shows for any kind.
             bool l = a && NetworkHost.HasKind() && !NetworkHost.HasPendingSelection();
-            string kindName = LayerCatalog.FindLayerByNodeKind(NetworkHost.GetKind())?.apuv() ?? LayerCatalog.FindLayerByNodeKind(SelectableKind.Nodes).apuv();
+            string kindName = null;
+            NodeKindNameAside(ref kindName);
             connectorItem.Visibility = l && hoverConnectorId == 0L ? Visibility.Visible : Visibility.Collapsed;
             connectorItem.Header = RuntimeGuard.Lookup(1924509239) + kindName + RuntimeGuard.Lookup(1924509240);
             afgr.Visibility = l && hoverConnectorId != 0L && !NetworkHost.IsSectionsKind() ? Visibility.Visible : Visibility.Collapsed;
@@ -402,7 +406,7 @@ namespace Views {
                 ? Visibility.Visible
                 : Visibility.Collapsed;
         }
-        private void OnSetEndClicked(object a, RoutedEventArgs b) => NetworkHost.UpdateRouteStatus(contextPoint);
+        private void OnSetEndClicked(object a, RoutedEventArgs b) => SetRouteEndAside();
         private void OnRemoveConnectorClicked(object a, RoutedEventArgs b) {
             // IsCalcBusy shows a status message itself when it refuses, so these handlers just
             // return.
@@ -461,9 +465,7 @@ namespace Views {
             if (NetworkHost.GetNetwork2() != null) {
                 // With a network loaded, the location is also projected through the network
                 // frame's knh, and the X and Y are appended after the latitude and longitude.
-                var point = NetworkHost.GetNetwork2().Frame.knh(latitude, longitude);
-                text
-                    += string.Format(CultureInfo.InvariantCulture, RuntimeGuard.Lookup(1924509295), point.X, point.Y);
+                AppendNetworkPointAside(latitude, longitude, ref text);
             }
 
             if (!ClipboardHelper.TrySetClipboardText(text)) {
@@ -502,7 +504,7 @@ namespace Views {
             } else if (a is VehicleInput2 decision) {
                 return decision.Name;
             } else if (a is INumberedItem item) {
-                return item.__nd1a9d5542724706e503098e6();
+                return item.Name;
             }
             return null;
         }
@@ -586,11 +588,10 @@ namespace Views {
             RouteEditorControl host = NetworkHost;
             // Each line registers one overload of afla with SetBusLineResolver. The explicit Func type picks
             // which afla overload binds, pairing an editor data type with its network object type.
-            host.SetBusLineResolver(new Func<NetworkEditor.RoadSegmentData, Action<IList<float>>, NetworkEditor.RoadSegmentData>(afla));
+            SubscribeLostEditorsAside(host);
             host.SetBusLineResolver(new Func<NetworkEditor.TimeIntervalData, VHelper.VISSIMStopSign, NetworkEditor.TimeIntervalData>(afla));
             host.SetBusLineResolver(new Func<NetworkEditor.SignalHeadSettings, VHelper.VISSIMSignalHead, NetworkEditor.SignalHeadSettings>(afla));
             host.SetBusLineResolver(new Func<NetworkEditor.TravelTimeSample, LaneSegment, NetworkEditor.TravelTimeSample>(afla));
-            host.SetBusLineResolver(new Func<NetworkEditor.ConnectorData, LaneSpeedRecord, NetworkEditor.ConnectorData>(afla));
             host.SetBusLineResolver(new Func<NetworkEditor.PriorityRuleData, VHelper.VISSIMPriorityRule, NetworkEditor.PriorityRuleData>(afla));
             host.SetBusLineResolver(new Func<NetworkEditor.TravelRouteData, VehicleRoute, NetworkEditor.TravelRouteData>(afla));
             host.SetBusLineResolver(new Func<NetworkEditor.VehicleAttributeData, VHelper.VISSIMVehicleAttributeDecision, NetworkEditor.VehicleAttributeData>(afla));
@@ -663,7 +664,7 @@ namespace Views {
         private void SubscribeSelectionEvents() {
             afig.AddConflictMarkersChanged(new EventHandler<VHelper.VISSIMConflictMarker>(afla));
             NetworkHost.AddChangedHandler(new EventHandler(OnRefreshRequested));
-            NetworkHost.AddSelectionChangedHandler(new EventHandler<object>(afla));
+            SubscribeObjectSelectionAside();
             NetworkHost.AddSelectionChangedHandler(new EventHandler<long>(afla));
             NetworkHost.AddSelectionChanged3(new EventHandler(OnVehicleInputsTick));
             NetworkHost.AddModelChanged(new EventHandler(HandleOpenCommand));
@@ -778,7 +779,7 @@ namespace Views {
             // On success afig gets the captured key. On failure the list is redrawn in the same
             // way as the busy case.
             if (result.IsValid()) {
-                afig.aivv(selectionKey);
+                RestoreSelectionAside(selectionKey);
             } else if (afig.GetMode() == NetworkObjectKind.RoutingDecisions) {
                 afig.ShowRoutingDecisions();
             } else {

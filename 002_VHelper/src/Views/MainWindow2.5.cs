@@ -158,10 +158,10 @@ namespace Views
 
         private void ResetNetworkSelection()
         {
-            afig.SetItems(managedKinds);
+            SetBrowserKindsAside();
             // When no network is loaded, or afig is null, the host gets null instead of a list of
             // objects.
-            NetworkHost.SetNetworkObjects(NetworkHost.GetNetwork2() == null || afig == null ? null : afig.GetNetworkObjects());
+            NetworkHost.SetItems(NetworkHost.GetNetwork2() == null || afig == null ? null : afig.GetNetworkObjects());
         }
 
         private void OnOverlayButtonClick(object sender, RoutedEventArgs e)
@@ -195,8 +195,9 @@ namespace Views
 
         private void UpdateToolTips()
         {
-            string startLabel = NetworkHost.GetStartLabel();
-            string endLabel = NetworkHost.GetEndLabel();
+            string startLabel = null;
+            string endLabel = null;
+            ToolTipLabelsAside(ref startLabel, ref endLabel);
             // A non-null label is placed between two localized parts with its first letter
             // lowercased, so "Links" becomes "links". A null label uses a separate fixed text.
             primaryToolTipButton.ToolTip = ((startLabel == null) ? LocalizedStrings.GetString(1924509837) : (LocalizedStrings.GetString(1924509871) + char.ToLowerInvariant(startLabel[0]) + startLabel.Substring(1) + LocalizedStrings.GetString(1924509843)));
@@ -214,21 +215,26 @@ namespace Views
             ActionTableBuilder builder = new ActionTableBuilder();
             builder.ObjectSelector = new Func<MainWindow2, object>(DelegateCache.Instance.ReturnArgument);
             Dictionary<NetworkObjectKind, ActionEntry> dictionary = new Dictionary<NetworkObjectKind, ActionEntry>();
+            Action<MainWindow2> linkConnectorsReset = null;
+            Action<MainWindow2> routingDecisionsReset = null;
+            Func<MainWindow2, long?> vehicleInputGetter = null;
+            Action<MainWindow2, long> vehicleInputSetter = null;
+            LostActionEntriesAside(ref linkConnectorsReset, ref routingDecisionsReset, ref vehicleInputGetter, ref vehicleInputSetter);
             dictionary[NetworkObjectKind.LinkConnectors] = new ActionEntry
             {
                 Gate = ActionGate.None,
-                Reset = new Action<MainWindow2>(DelegateCache.Instance.HandleLinkConnectors)
+                Reset = linkConnectorsReset
             };
             dictionary[NetworkObjectKind.RoutingDecisions] = new ActionEntry
             {
                 Gate = ActionGate.routingRun,
-                Reset = new Action<MainWindow2>(DelegateCache.Instance.IsAnySelected)
+                Reset = routingDecisionsReset
             };
             dictionary[NetworkObjectKind.VehicleInputs] = new ActionEntry
             {
                 Gate = ActionGate.preloadRun,
-                ValueGetter = new Func<MainWindow2, long?>(DelegateCache.Instance.GetVehicleInputId),
-                ValueSetter = new Action<MainWindow2, long>(DelegateCache.Instance.ReturnArgument)
+                ValueGetter = vehicleInputGetter,
+                ValueSetter = vehicleInputSetter
             };
             dictionary[NetworkObjectKind.TravelTimeMeasurements] = new ActionEntry
             {
@@ -329,7 +335,7 @@ namespace Views
             {
                 entry.Reset(this);
             }
-            else
+            else if (entry.ValueGetter != null)
             {
                 long? id = entry.ValueGetter(this);
                 bool hasId = id.HasValue;
@@ -430,7 +436,8 @@ namespace Views
 
             VHelper.VISSIMNetwork network = NetworkHost.GetNetwork2();
             // A missing network counts as zero errors.
-            int errorCount = network?.ErrorMessages.Count<ReviewIssue>(DelegateCache.Instance.IsAnySelected) ?? 0;
+            int errorCount = 0;
+            ErrorCountAside(network, ref errorCount);
             // Comparing with the previous count also refreshes the issue panel when errors drop to
             // zero. For example, 3 then 0 refreshes once, and the next call with 0 and 0 skips it.
             if (errorCount > 0 || lastErrorCount > 0)

@@ -217,7 +217,9 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		afig.IncrementDataVersion();
 		afik.LoadFile(null);
 		affa?.RefreshAll();
-		if (Settings.Default.ShowLinkLabel && Settings.Default.LinkConnectorLabelMode == VHelper.Properties.Resources.strCorridorODMEAdjustedSegments || Settings.Default.ShowNodeResultLabelsOnMap && DiagramDrawing.GetCurrentLabel() == VHelper.Properties.Resources.strCorridorODMEAdjustedSegments)
+		bool odmeLabelsShown = false;
+		OdmeLabelsShownAside(ref odmeLabelsShown);
+		if (odmeLabelsShown)
 		{
 			RefreshNetworkView();
 		}
@@ -270,7 +272,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		// regular or reliable counts and at least one node has intersection counts. When neither
 		// has data, the target stays link counts.
 		NetworkObjectKind targetKind = NetworkObjectKind.ImportedLinkCounts;
-		if (!vISSIMNetwork.LinkConnectorsDict.Values.Any((LinkModel link) => link.GetMapItems().Count > 0 || link.ReliableLinkCountCount > 0))
+		if (!vISSIMNetwork.LinkConnectorsDict.Values.Any((LinkModel link) => link.GetMapItems().Count > 0 || ReliableLinkCountOf(link) > 0))
 		{
 			targetKind = ((!vISSIMNetwork.Nodes.Values.Any((Intersection node) => node.GetDetectors().Count > 0)) ? NetworkObjectKind.ImportedLinkCounts : NetworkObjectKind.ImportedTurningCounts);
 		}
@@ -286,7 +288,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		if (HasOpenProject)
 		{
-			afla(0);
+			SaveProjectAside();
 		}
 	}
 
@@ -302,7 +304,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		if (HasOpenProject)
 		{
-			afla(1);
+			SaveProjectAsAside();
 		}
 	}
 
@@ -560,7 +562,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		{
 			// Vehicles are the sum of RelativeFlow over the static, partial and parking routing
 			// decisions. Routes are the combined count of entries in those three collections.
-			totalVehicles = vISSIMNetwork.StaticRoutingDecisions.Values.Sum((VehicleInput2 decision) => decision.RelativeFlow) + vISSIMNetwork.PartialRoutingDecisions.Values.Sum((VehicleInput2 decision) => decision.RelativeFlow) + vISSIMNetwork.ParkingRoutingDecisions.Values.Sum((VehicleInput2 decision) => decision.RelativeFlow);
+			TotalRelativeFlowAside(vISSIMNetwork, ref totalVehicles);
 			routeCount = vISSIMNetwork.StaticRoutingDecisions.Count + vISSIMNetwork.PartialRoutingDecisions.Count + vISSIMNetwork.ParkingRoutingDecisions.Count;
 			countedLinks = vISSIMNetwork.LinkConnectorsDict.Values.Count((LinkModel link) => link.GetMapItems().Count > 0);
 			// The key counts are distinct keys across all links or nodes. If two links both hold
@@ -593,14 +595,16 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		// Corridors with Id 0 or below are excluded from every corridor and ODME figure. A null
 		// corridor list is treated as empty.
 		List<FreewayCorridorDefinition> list = (VHelperFile?.FreewayCorridors ?? new List<FreewayCorridorDefinition>()).Where((FreewayCorridorDefinition corridor) => corridor.Id > 0).ToList();
-		int readyCorridors = list.Count((FreewayCorridorDefinition corridor) => corridor.Reliable);
+		int readyCorridors = 0;
+		ReadyCorridorCountAside(list, ref readyCorridors);
 		int freewayCorridors = list.Count((FreewayCorridorDefinition corridor) => corridor.IsFreeway);
 		ProjectCorridorSummary = ((list.Count > 0) ? string.Format(CultureInfo.CurrentCulture, "{0:N0} corridors ready ({1:N0} freeway corridor definitions)", readyCorridors, freewayCorridors) : "No corridors");
 		int odmeResultCount = VHelperFile?.CorridorODMEResults?.Count((CorridorODMEResultRecord result) => result.CorridorId > 0) ?? 0;
 		// The working-period start defaults to 0 without a file. The displayed window ends at that
 		// value plus 3600, and each bound is padded to four digits.
 		int hour = VHelperFile?.WorkingPeriodStartTime ?? 0;
-		int odmeReadyCount = list.Count((FreewayCorridorDefinition corridor) => corridor.IsReadyForODMEAt(hour));
+		int odmeReadyCount = 0;
+		OdmeReadyCountAside(list, hour, ref odmeReadyCount);
 		ProjectODMESummary = ((list.Count > 0) ? string.Format(CultureInfo.CurrentCulture, "{0:N0}/{1:N0} corridors result-ready in or overlapping {2:0000}-{3:0000}", new object[4]
 		{
 			odmeReadyCount,
@@ -782,7 +786,9 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		// When apjk returns false, the version list is filled and the filter comes from the
 		// network's version. Otherwise only the .layx filter is offered and the version list stays
 		// empty, so every choice saves without a version entry.
-		if (!LinkEvalIterators.apjk(CurrentFilePath))
+		bool layoutOnly = false;
+		LayoutOnlyFileAside(ref layoutOnly);
+		if (!layoutOnly)
 		{
 			versionEntries = VissimXmlUpgrader.VersionsMatching(vISSIMNetwork.NetworkVersion).ToList();
 			saveFileDialog.Filter = VissimXmlUpgrader.DescribeVersion(vISSIMNetwork.NetworkVersion);
@@ -819,7 +825,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		}
 		else
 		{
-			afla(versionEntry, saveFileDialog.FileName);
+			SaveNetworkVersionAside(versionEntry, saveFileDialog.FileName);
 		}
 	}
 

@@ -247,7 +247,7 @@ namespace Views
             changeTracker.AddPathChangedHandler(OnDocumentLoaded);
             changeTracker.AddFileChangedHandler(OnHelperFileChanged);
             changeTracker.AddAvailabilityChangedHandler(OnRefreshRequested2);
-            changeTracker.AddItemChangedHandler(this.OnDocumentItemChanged);
+            SubscribeDocumentItemChangedAside();
             changeTracker.GetLookupTable().AddChangedHandler(OnBusyStateChanged);
             // Command states are refreshed once here, because the busy handler only reacts to
             // later changes.
@@ -266,7 +266,7 @@ namespace Views
             NetworkHost.AddStateChanged(HandleRefreshTick);
             afic.AddViewChangedHandler(OnWindowClosed);
             // SaveProjectState is handed to NetworkHost's UI scheduler rather than called here.
-            NetworkHost.GetUiScheduler().Schedule(this.SaveProjectState);
+            ScheduleSaveProjectStateAside();
             NetworkHost.GetUiScheduler().LoadPolygons(VHelperFile.OsmDownloadPolygons);
 
             // VHelperFile is dereferenced without a null check, so a helper file must already
@@ -278,7 +278,7 @@ namespace Views
 
         private void InitializeLayout()
         {
-            afic.zoomableCanvas.AddToolUsedHandler(this.HandleRouteSelection);
+            SubscribeToolUsedAside();
 
             AppState.AddChangedHandler(this.OnScheduleUpdate);
             Closed += OnIdleRequested;

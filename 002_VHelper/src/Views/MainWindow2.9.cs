@@ -455,7 +455,7 @@ namespace Views
 			else
 			{
 				ShowNetworkView();
-				NetworkHost.HighlightGroups(e.GetGroups());
+				HighlightGroupsAside(e);
 			}
 		}
 
@@ -467,7 +467,7 @@ namespace Views
 			if (!IsCalcBusy())
 			{
 				ShowNetworkView();
-				NetworkHost.HighlightLinks((IEnumerable<long>)e.GetLinkIds());
+				HighlightLinksAside(e);
 			}
 		}
 

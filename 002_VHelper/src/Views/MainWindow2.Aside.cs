@@ -12,6 +12,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Navigation;
 using VHelper;
+using VHelper.Properties;
 
 namespace Views
 {
@@ -234,6 +235,323 @@ namespace Views
 		partial void SynchronizeSynchroSignalsAside()
 		{
 			SynchroSignalImporter.SynchronizeNetwork(NetworkHost.GetNetwork2(), afic.GetSynchroNetwork(), System.IO.Path.GetDirectoryName(CurrentFilePath), ((VHelperFile != null) ? VHelperFile.WorkingPeriodStartTime : 0), null, string.IsNullOrWhiteSpace(VHelperFile?.SynchroFile) ? null : System.IO.Path.GetFileName(VHelperFile.SynchroFile));
+		}
+	
+
+		// (MainWindow2.4.cs, OnContextMenuOpening): RouteEditorControl.auib stands nowhere
+		partial void ContextMenuBlockedAside(ref bool blocked)
+		{
+			blocked = NetworkHost.auib();
+		}
+
+		// (MainWindow2.4.cs, the context menu's headers): ImportRequest.apuv stands nowhere
+		partial void LinkKindNameAside(ref string h)
+		{
+			h = LayerCatalog.FindLayerByLinkKind(afds)?.apuv() ?? LayerCatalog.FindLayerByLinkKind(SignalTargetKind.StopSigns).apuv();
+		}
+
+		partial void NodeKindNameAside(ref string kindName)
+		{
+			kindName = LayerCatalog.FindLayerByNodeKind(NetworkHost.GetKind())?.apuv() ?? LayerCatalog.FindLayerByNodeKind(SelectableKind.Nodes).apuv();
+		}
+
+		// (MainWindow2.4.cs, OnSetEndClicked): RouteEditorControl.UpdateRouteStatus stands nowhere
+		partial void SetRouteEndAside()
+		{
+			NetworkHost.UpdateRouteStatus(contextPoint);
+		}
+
+		// (MainWindow2.4.cs, the copy-coordinates handler): MercatorViewport.knh stands nowhere
+		partial void AppendNetworkPointAside(double latitude, double longitude, ref string text)
+		{
+			var point = NetworkHost.GetNetwork2().Frame.knh(latitude, longitude);
+			text
+				+= string.Format(System.Globalization.CultureInfo.InvariantCulture, RuntimeGuard.Lookup(1924509295), point.X, point.Y);
+		}
+
+		// (MainWindow2.4.cs, SubscribeRoutingFuncs): the two afla overloads stand nowhere
+		partial void SubscribeLostEditorsAside(RouteEditorControl host)
+		{
+			host.SetBusLineResolver(new Func<NetworkEditor.RoadSegmentData, Action<IList<float>>, NetworkEditor.RoadSegmentData>(afla));
+			host.SetBusLineResolver(new Func<NetworkEditor.ConnectorData, LaneSpeedRecord, NetworkEditor.ConnectorData>(afla));
+		}
+
+		// (MainWindow2.4.cs, SubscribeSelectionEvents): the afla(object, object) handler stands nowhere
+		partial void SubscribeObjectSelectionAside()
+		{
+			NetworkHost.AddSelectionChangedHandler(new EventHandler<object>(afla));
+		}
+
+		// (MainWindow2.4.cs, OnRouteDecisionRequested): NetworkBrowserControl.aivv stands nowhere
+		partial void RestoreSelectionAside(RouteBundle selectionKey)
+		{
+			afig.aivv(selectionKey);
+		}
+
+		// (MainWindow2.5.cs, ResetNetworkSelection): NetworkBrowserControl.SetItems stands nowhere
+		partial void SetBrowserKindsAside()
+		{
+			afig.SetItems(managedKinds);
+		}
+
+		// (MainWindow2.5.cs, UpdateToolTips): RouteEditorControl.GetStartLabel/GetEndLabel stand nowhere
+		partial void ToolTipLabelsAside(ref string startLabel, ref string endLabel)
+		{
+			startLabel = NetworkHost.GetStartLabel();
+			endLabel = NetworkHost.GetEndLabel();
+		}
+
+		// (MainWindow2.5.cs, BuildActionTable): the lost lambdas of DelegateCache
+		static partial void LostActionEntriesAside(ref Action<MainWindow2> linkConnectorsReset, ref Action<MainWindow2> routingDecisionsReset, ref Func<MainWindow2, long?> vehicleInputGetter, ref Action<MainWindow2, long> vehicleInputSetter)
+		{
+			linkConnectorsReset = new Action<MainWindow2>(DelegateCache.Instance.HandleLinkConnectors);
+			routingDecisionsReset = new Action<MainWindow2>(DelegateCache.Instance.IsAnySelected);
+			vehicleInputGetter = new Func<MainWindow2, long?>(DelegateCache.Instance.GetVehicleInputId);
+			vehicleInputSetter = new Action<MainWindow2, long>(DelegateCache.Instance.ReturnArgument);
+		}
+
+		// (MainWindow2.5.cs, the check's error count): the issue filter is a lost lambda
+		partial void ErrorCountAside(VHelper.VISSIMNetwork network, ref int errorCount)
+		{
+			errorCount = network?.ErrorMessages.Count<ReviewIssue>(DelegateCache.Instance.IsAnySelected) ?? 0;
+		}
+
+		// (MainWindow2.6.cs, RefreshProjectViews): VHelper.Properties.Resources stands nowhere
+		partial void OdmeLabelsShownAside(ref bool shown)
+		{
+			shown = Settings.Default.ShowLinkLabel && Settings.Default.LinkConnectorLabelMode == VHelper.Properties.Resources.strCorridorODMEAdjustedSegments || Settings.Default.ShowNodeResultLabelsOnMap && DiagramDrawing.GetCurrentLabel() == VHelper.Properties.Resources.strCorridorODMEAdjustedSegments;
+		}
+
+		// (MainWindow2.6.cs, the count panel's target): LinkModel.ReliableLinkCountCount stands nowhere
+		partial void ReliableLinkCountAside(LinkModel link, ref int count)
+		{
+			count = link.ReliableLinkCountCount;
+		}
+
+		// (MainWindow2.6.cs, OnSaveProjectClick/OnSaveProjectAsClick): afla(int?) stands nowhere
+		partial void SaveProjectAside()
+		{
+			afla(0);
+		}
+
+		partial void SaveProjectAsAside()
+		{
+			afla(1);
+		}
+
+		// (MainWindow2.6.cs, BuildSummaries): VehicleInput2.RelativeFlow stands nowhere
+		partial void TotalRelativeFlowAside(VHelper.VISSIMNetwork vISSIMNetwork, ref long totalVehicles)
+		{
+			totalVehicles = vISSIMNetwork.StaticRoutingDecisions.Values.Sum((VehicleInput2 decision) => decision.RelativeFlow) + vISSIMNetwork.PartialRoutingDecisions.Values.Sum((VehicleInput2 decision) => decision.RelativeFlow) + vISSIMNetwork.ParkingRoutingDecisions.Values.Sum((VehicleInput2 decision) => decision.RelativeFlow);
+		}
+
+		// (MainWindow2.6.cs, BuildSummaries): FreewayCorridorDefinition.Reliable and IsReadyForODMEAt stand nowhere
+		partial void ReadyCorridorCountAside(List<FreewayCorridorDefinition> list, ref int readyCorridors)
+		{
+			readyCorridors = list.Count((FreewayCorridorDefinition corridor) => corridor.Reliable);
+		}
+
+		partial void OdmeReadyCountAside(List<FreewayCorridorDefinition> list, int hour, ref int odmeReadyCount)
+		{
+			odmeReadyCount = list.Count((FreewayCorridorDefinition corridor) => corridor.IsReadyForODMEAt(hour));
+		}
+
+		// (MainWindow2.6.cs, SaveProjectAs): LinkEvalIterators.apjk stands nowhere
+		partial void LayoutOnlyFileAside(ref bool layoutOnly)
+		{
+			layoutOnly = LinkEvalIterators.apjk(CurrentFilePath);
+		}
+
+		// (MainWindow2.6.cs, SaveProjectAs): afla(VersionEntry, string) stands nowhere
+		partial void SaveNetworkVersionAside(VissimXmlUpgrader.VersionEntry versionEntry, string fileName)
+		{
+			afla(versionEntry, fileName);
+		}
+
+		// (MainWindow2.8.cs, the session's events): OnDocumentItemChanged stands nowhere
+		partial void SubscribeDocumentItemChangedAside()
+		{
+			changeTracker.AddItemChangedHandler(this.OnDocumentItemChanged);
+		}
+
+		// (MainWindow2.8.cs, SubscribeUiEvents): PolygonDrawer.Schedule stands nowhere
+		partial void ScheduleSaveProjectStateAside()
+		{
+			NetworkHost.GetUiScheduler().Schedule(this.SaveProjectState);
+		}
+
+		// (MainWindow2.8.cs, InitializeLayout): LaneDiagramView.AddToolUsedHandler stands nowhere
+		partial void SubscribeToolUsedAside()
+		{
+			afic.zoomableCanvas.AddToolUsedHandler(this.HandleRouteSelection);
+		}
+
+		// (MainWindow2.9.cs, OnGroupingChanged/OnLinksSelected): RouteEditorControl.HighlightGroups
+		// and HighlightLinks stand nowhere
+		partial void HighlightGroupsAside(GroupingEventArgs e)
+		{
+			NetworkHost.HighlightGroups(e.GetGroups());
+		}
+
+		partial void HighlightLinksAside(LinkIdsEventArgs e)
+		{
+			NetworkHost.HighlightLinks((IEnumerable<long>)e.GetLinkIds());
+		}
+
+		// (MainWindow2.10.cs, ImportContext.ImportFile): AppInfo.CheckFileIntegrity stands nowhere
+		private sealed partial class ImportContext
+		{
+			partial void CheckFileIntegrityAside()
+			{
+				AppInfo.CheckFileIntegrity(this.FilePath);
+			}
+		}
+
+		// (MainWindow2.10.cs, CrossingFactory.CreateCrossing): NetworkEditor.BuildSegments and
+		// TravelRouteData.Options/Parameters stand nowhere
+		private sealed partial class CrossingFactory
+		{
+			partial void BuildStopRowsAside(MainWindow2.CrossingNameResolver resolver, List<long> list, ref IEnumerable<VehicleInputEditor.StopRow> stopRows)
+			{
+				stopRows = resolver.Catalog.BuildSegments(list, this.Route.Options, this.Route.Parameters);
+			}
+		}
+
+		// (MainWindow2.10.cs, CommandHandlers.ExecuteSaveFile): RouteEditorControl.Save stands nowhere
+		private sealed partial class CommandHandlers
+		{
+			partial void MeasureDistanceAside()
+			{
+				this.Window.NetworkHost.Save();
+			}
+		}
+
+		// (MainWindow2.10.cs, DialogContext.LoadNetworkAsync): MapOverlay, NetworkBrowserControl
+		// .GetSelection/SetLegacyMode and NetworkSession.EndLoad stand nowhere
+		private sealed partial class DialogContext
+		{
+			partial void ClearOverlayAndSelectionAside()
+			{
+				this.Owner.MapOverlay.Layer.SetVisual(new System.Windows.Media.DrawingVisual());
+				this.Owner.NetworkBrowser.GetSelection().Clear();
+			}
+
+			partial void SetLegacyModeAside(MainWindow2.NetworkHolder context)
+			{
+				this.Owner.NetworkBrowser.SetLegacyMode(context.Network.NetworkVersion < 1000);
+			}
+
+			partial void EndLoadAside()
+			{
+				this.Owner.changeTracker.EndLoad();
+			}
+		}
+
+		// (MainWindow2.10.cs, OsmCheckStateMachine.RunAsync): GridCellHelper is out of the build
+		private sealed partial class OsmCheckStateMachine
+		{
+			partial void CollectConflictCellKeysAside(ref List<string> crossingFiles)
+			{
+				crossingFiles = GridCellHelper.CollectConflictCellKeys(this.Network, this.Network.StoredPackages, this.Automatic);
+			}
+
+			partial void SaveCellsToFileAside(List<string> crossingFiles, ref System.Threading.Tasks.Task<CompressedPackage> fetch)
+			{
+				fetch = GridCellHelper.SaveCellsToFileAsync(crossingFiles.Take(20), null);
+			}
+		}
+
+		// (MainWindow2.10.cs, ExportJob.ExportOutput): OutputPanel stands nowhere
+		private sealed partial class ExportJob
+		{
+			partial void ReloadOutputPanelAside()
+			{
+				this.Owner.OutputPanel.Reload();
+			}
+		}
+
+		// (MainWindow2.10.cs): NetworkEditor.FindByDcpIds stands nowhere (the closure is unused)
+		private sealed partial class DcpFilter
+		{
+			internal RoutePlanResult FilterByDcps(NetworkEditor a)
+			{
+				return a.FindByDcpIds(this.Dcps);
+			}
+		}
+
+		// (MainWindow2.11.cs, NetworkCheckClosure.IsNetworkReady): NetworkSession.lvp and
+		// LinkEvalIterators.apjf stand nowhere
+		private sealed partial class NetworkCheckClosure
+		{
+			partial void IsSessionFreeAside(ref bool free)
+			{
+				free = !this.Owner.changeTracker.lvp() && !LinkEvalIterators.apjf(this.Network, this.FilePath);
+			}
+		}
+
+		// (MainWindow2.11.cs, ProcessFileStateMachine.MoveNext): ReloadNetworkAsync stands nowhere
+		private sealed partial class ProcessFileStateMachine
+		{
+			partial void ReloadNetworkAside(ref System.Threading.Tasks.Task reload)
+			{
+				reload = this.Owner.ReloadNetworkAsync(this.Context.Network, this.Context.FilePath, false);
+			}
+		}
+
+		// (MainWindow2.11.cs, IntervalSetterClosure.SetInterval): RouteEditorControl.aujh stands nowhere
+		private sealed partial class IntervalSetterClosure
+		{
+			partial void SetIntervalAside(MainWindow2 a, long b)
+			{
+				a.NetworkHost.aujh(this.Target, b);
+			}
+		}
+
+		// (MainWindow2.11.cs, VolumeCalculationStateMachine.MoveNext): NetworkSession.lvr stands nowhere
+		private sealed partial class VolumeCalculationStateMachine
+		{
+			partial void BeginVolumeRunAside()
+			{
+				this.Owner.changeTracker.lvr();
+			}
+		}
+
+		// (MainWindow2.11.cs, NetworkObjectClosure.ApplyNetworkObjects)
+		private sealed partial class NetworkObjectClosure
+		{
+			partial void SelectEntityAside()
+			{
+				long linkId = this.Owner.NetworkHost.auik();
+				if (linkId != 0L)
+				{
+					this.Owner.afig.aivv(this.Entity.ID, linkId, ZoneType.None, true);
+					return;
+				}
+				this.Owner.afig.auqr(this.Entity);
+			}
+		}
+
+		// (MainWindow2.11.cs, IdResetClosure.ResetById): NetworkBrowserControl.aivv stands nowhere
+		private sealed partial class IdResetClosure
+		{
+			partial void ResetByIdAside()
+			{
+				this.Owner.afig.aivv(this.Id);
+			}
+		}
+
+		// (MainWindow2.11.cs): used only by ConnectorBuilderClosure.Create above; the one-argument
+		// NetworkEditor.Resolve stands nowhere
+		private sealed class SegmentLabelClosure
+		{
+			public NetworkEditor Network;
+			public MainWindow2.ConnectorBuilderClosure Builder;
+			public string GetSegmentLabel(NetworkEditor.TravelTimeSample a)
+			{
+			   // The static Resolve first converts the sample. The instance overload then
+			   // resolves it with Builder.Network's ID, or 0 when Network is null.
+			   return this.Network.Resolve(NetworkEditor.Resolve(a), this.Builder.Network?.ID ?? 0L);
+			}
 		}
 	}
 }

@@ -3,6 +3,8 @@
  * shows the body and several members of the window could stand for it. Until a body is written, a
  * call does nothing. (The window's parts are out of the build; these declarations build alone.)
  */
+using System;
+using System.Collections.Generic;
 using System.Windows;
 using VHelper;
 
@@ -143,5 +145,178 @@ namespace Views
 		partial void ShowConflictCrossingWindowAside(VHelper.VISSIMNetwork network, Window owner);
 		// the Synchro signal import (out of the build): MainWindow2.Aside.cs
 		partial void SynchronizeSynchroSignalsAside();
+    
+
+		// MainWindow2.4.cs: pieces moved aside (MainWindow2.Aside.cs) behind these stand-ins.
+		// the map's refusal of the context menu (RouteEditorControl.auib: its bool members
+		// IsLoading, IsRoutingEditing, HasSelectedObject and others each fit); until written the
+		// menu always opens
+		partial void ContextMenuBlockedAside(ref bool blocked);
+		// the layer name in the context menu headers (ImportRequest.apuv: Caption, Title, Note and
+		// Hint each fit); until written the headers have no name part
+		partial void LinkKindNameAside(ref string name);
+		partial void NodeKindNameAside(ref string name);
+		// the context menu's route end (RouteEditorControl.UpdateRouteStatus stands nowhere)
+		partial void SetRouteEndAside();
+		// the copied location's network X/Y (MercatorViewport.knh: ToGeoPoint, ToGeoPointScreen and
+		// ToGeoPointView each take latitude and longitude); until written only the latitude and
+		// longitude are copied
+		partial void AppendNetworkPointAside(double latitude, double longitude, ref string text);
+		// the map editor's road-segment and connector edit dialogs: their afla overloads stand
+		// nowhere (and RouteEditorControl takes no road-segment resolver)
+		partial void SubscribeLostEditorsAside(RouteEditorControl host);
+		// the map editor's object selection (an afla(object, object) handler stands nowhere)
+		partial void SubscribeObjectSelectionAside();
+		// the browser's selection restored from its key after a routing edit
+		// (NetworkBrowserControl.aivv(RouteBundle) stands nowhere)
+		partial void RestoreSelectionAside(RouteBundle selectionKey);
+
+		// MainWindow2.5.cs: pieces moved aside (MainWindow2.Aside.cs) behind these stand-ins.
+		// the browser's object kinds (NetworkBrowserControl takes no list of kinds: SetItems stands
+		// nowhere)
+		partial void SetBrowserKindsAside();
+		// the route buttons' tooltips (RouteEditorControl.GetStartLabel/GetEndLabel stand nowhere);
+		// until written both buttons show their fixed text for no label
+		partial void ToolTipLabelsAside(ref string startLabel, ref string endLabel);
+		// the action table's lost lambdas: the link connectors' and routing decisions' resets
+		// (several refreshes of the window fit each) and the vehicle inputs' id getter and setter
+		// (the browser's group Number or its ID; no map setter for a vehicle input); until written
+		// these three kinds sync nothing after an apply
+		static partial void LostActionEntriesAside(ref Action<MainWindow2> linkConnectorsReset, ref Action<MainWindow2> routingDecisionsReset, ref Func<MainWindow2, long?> vehicleInputGetter, ref Action<MainWindow2, long> vehicleInputSetter);
+		// the error count after a check (the issue filter: category Error or GetBlocking); until
+		// written no error is counted, so the issue panel refreshes only when errors were shown
+		partial void ErrorCountAside(VHelper.VISSIMNetwork network, ref int errorCount);
+
+		// MainWindow2.6.cs: pieces moved aside (MainWindow2.Aside.cs) behind these stand-ins.
+		// whether the map shows the ODME-adjusted-segments labels: VHelper.Properties.Resources
+		// stands nowhere (the same test elsewhere reads a hidden string); until written the map
+		// is not redrawn for them
+		partial void OdmeLabelsShownAside(ref bool shown);
+		// a link's reliable count total (LinkModel.ReliableLinkCountCount stands nowhere); until
+		// written a link counts by its counts alone
+		partial void ReliableLinkCountAside(LinkModel link, ref int count);
+		// the project panel's save and save-as buttons (afla(int?) stands nowhere; SaveCurrentProject,
+		// SaveProjectAs and the export each could be meant)
+		partial void SaveProjectAside();
+		partial void SaveProjectAsAside();
+		// the summary's vehicle total (VehicleInput2.RelativeFlow stands nowhere); until written 0
+		partial void TotalRelativeFlowAside(VHelper.VISSIMNetwork network, ref long totalVehicles);
+		// the corridor summary's ready and ODME-ready counts (FreewayCorridorDefinition.Reliable and
+		// IsReadyForODMEAt stand nowhere); until written 0
+		partial void ReadyCorridorCountAside(List<FreewayCorridorDefinition> list, ref int count);
+		partial void OdmeReadyCountAside(List<FreewayCorridorDefinition> list, int hour, ref int count);
+		// the save-as dialog's file kind test (LinkEvalIterators.apjk stands nowhere); until written
+		// the network's versions are offered
+		partial void LayoutOnlyFileAside(ref bool layoutOnly);
+		// the save in another file version (afla(VersionEntry, string) stands nowhere)
+		partial void SaveNetworkVersionAside(VissimXmlUpgrader.VersionEntry versionEntry, string fileName);
+
+		// MainWindow2.8.cs and MainWindow2.9.cs: pieces moved aside (MainWindow2.Aside.cs) behind
+		// these stand-ins.
+		// the session's item-changed subscription (OnDocumentItemChanged stands nowhere; the session
+		// has three AddItemChangedHandler overloads)
+		partial void SubscribeDocumentItemChangedAside();
+		// the project state saved through the map's polygon scheduler (PolygonDrawer.Schedule:
+		// AddChangedHandler and AddPolygonsChangedHandler each fit)
+		partial void ScheduleSaveProjectStateAside();
+		// the lane diagram's tool-used subscription (LaneDiagramView.AddToolUsedHandler stands nowhere)
+		partial void SubscribeToolUsedAside();
+		// the map's highlight of the browser's groups and links (RouteEditorControl.HighlightGroups
+		// and HighlightLinks stand nowhere)
+		partial void HighlightGroupsAside(GroupingEventArgs e);
+		partial void HighlightLinksAside(LinkIdsEventArgs e);
+
+		// MainWindow2.10.cs: pieces moved aside (MainWindow2.Aside.cs) behind these stand-ins.
+		private sealed partial class ImportContext
+		{
+			// the integrity check of the project-file kind before its package is read:
+			// AppInfo.CheckFileIntegrity stands nowhere (AppInfo has no file check)
+			partial void CheckFileIntegrityAside();
+		}
+
+		private sealed partial class CrossingFactory
+		{
+			// the transit line dialog's stop rows along the line's path: NetworkEditor.BuildSegments
+			// and TravelRouteData.Options/Parameters stand nowhere; until written the dialog opens
+			// with no stop rows (its constructor takes null as none)
+			partial void BuildStopRowsAside(MainWindow2.CrossingNameResolver resolver, List<long> list, ref IEnumerable<VehicleInputEditor.StopRow> stopRows);
+		}
+
+		private sealed partial class CommandHandlers
+		{
+			// the measure-distance command (Ctrl+M, job A76): RouteEditorControl has no Save and
+			// nothing of its own that starts a measurement from outside
+			partial void MeasureDistanceAside();
+		}
+
+		private sealed partial class DialogContext
+		{
+			// after a network load: the map overlay layer's reset (MapOverlay stands nowhere) and
+			// the browser's selection clear (NetworkBrowserControl has no GetSelection)
+			partial void ClearOverlayAndSelectionAside();
+			// the browser's legacy mode for networks below version 1000: no such flag on the browser
+			partial void SetLegacyModeAside(MainWindow2.NetworkHolder context);
+			// the session's end of loading: NetworkSession has no EndLoad
+			partial void EndLoadAside();
+		}
+
+		private sealed partial class OsmCheckStateMachine
+		{
+			// the conflict cells to fetch and their fetch: GridCellHelper (src/GridCellHelper.cs) is
+			// out of the build; until written no cell is found, so the check clears its message
+			// and stops as it does for a network without conflict cells
+			partial void CollectConflictCellKeysAside(ref List<string> crossingFiles);
+			partial void SaveCellsToFileAside(List<string> crossingFiles, ref System.Threading.Tasks.Task<CompressedPackage> fetch);
+		}
+
+		private sealed partial class ExportJob
+		{
+			// the output panel's reload after the output directory is taken from a report:
+			// OutputPanel stands nowhere on the window
+			partial void ReloadOutputPanelAside();
+		}
+
+		// MainWindow2.11.cs: pieces moved aside (MainWindow2.Aside.cs) behind these stand-ins.
+		private sealed partial class NetworkCheckClosure
+		{
+			// whether the session and the network's result files leave the network free
+			// (NetworkSession.lvp and LinkEvalIterators.apjf stand nowhere); until written it is free
+			partial void IsSessionFreeAside(ref bool free);
+		}
+
+		private sealed partial class ProcessFileStateMachine
+		{
+			// the reload after the import check (ReloadNetworkAsync stands nowhere on the window);
+			// until written nothing is reloaded
+			partial void ReloadNetworkAside(ref System.Threading.Tasks.Task reload);
+		}
+
+		private sealed partial class IntervalSetterClosure
+		{
+			// the map's selected object of a layer kind (RouteEditorControl.aujh: SetActiveObject and
+			// RequestSelection both take the kind and an id)
+			partial void SetIntervalAside(MainWindow2 a, long b);
+		}
+
+		private sealed partial class VolumeCalculationStateMachine
+		{
+			// the session's step before a volume run (NetworkSession.lvr stands nowhere)
+			partial void BeginVolumeRunAside();
+		}
+
+		private sealed partial class NetworkObjectClosure
+		{
+			// the browser's routing decision selection with the map's link (RouteEditorControl.auik,
+			// NetworkBrowserControl.aivv/auqr and ZoneType.None stand nowhere or have several
+			// candidates)
+			partial void SelectEntityAside();
+		}
+
+		private sealed partial class IdResetClosure
+		{
+			// the browser's reset to the map's measurement id (NetworkBrowserControl.aivv(long):
+			// several selections fit)
+			partial void ResetByIdAside();
+		}
     }
 }

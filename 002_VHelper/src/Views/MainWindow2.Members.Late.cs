@@ -1,0 +1,60 @@
+/*
+ * Members of the main window written in the last round for its parts MainWindow2.4 to .11: the
+ * fields of tool windows whose showing code is lost (only their close handlers and the target-window
+ * pick read them), the import check's two steps (FileContext2.agiy) and the count total the count
+ * panel's target pick reads.
+ */
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using VHelper;
+
+namespace Views
+{
+	public sealed partial class MainWindow2
+	{
+		// Tool windows whose showing code is lost: the window keeps each as a field, its Closed
+		// handler (ClearProjectFileView, ClearProjectFileEditor) sets it back to null, and the
+		// target-window pick (DialogContext.IsTargetWindow) leaves the legend window out. Nothing
+		// that still stands opens them, so they stay null.
+		private Window legendWindow;
+
+		private Window projectFileView;
+
+		private Window projectFileEditor;
+
+		/// <summary>
+		/// A link's reliable count total for the count panel's target pick; 0 until its piece
+		/// (MainWindow2.Aside.cs, ReliableLinkCountAside) builds.
+		/// </summary>
+		private int ReliableLinkCountOf(LinkModel link)
+		{
+			int count = 0;
+			ReliableLinkCountAside(link, ref count);
+			return count;
+		}
+
+		/// <summary>
+		/// The import check the file command runs under a progress dialog (ProcessFileStateMachine):
+		/// the first step runs the network's import steps for the snapshot's folder and project file
+		/// with the dialog's log, the second applies what they found to the network. These are the
+		/// network's ImportNetwork and ApplyImportResult, which nothing else calls and whose
+		/// arguments are the snapshot's fields.
+		/// </summary>
+		private sealed partial class FileContext2
+		{
+			internal AnalysisState agiy(Action<string> log)
+			{
+				// No options: ImportNetwork then takes them from the network's project settings.
+				return this.Network.ImportNetwork(this.Folder, this.ProjectFile, log, null, CancellationToken.None);
+			}
+
+			internal Task agiy(AnalysisState state, Action<string> log)
+			{
+				this.Network.ApplyImportResult(state);
+				return Task.CompletedTask;
+			}
+		}
+	}
+}
