@@ -194,7 +194,7 @@ namespace Views
 			public VehicleRoute Selection;
 		}
 
-		private sealed partial class CommandHandlers
+		private sealed class CommandHandlers
 		{
 			/// <summary>
 			/// The refresh is queued on the window's dispatcher rather than run inline, and the
@@ -312,7 +312,7 @@ namespace Views
 
 			internal void ExecuteSaveFile(object a, ExecutedRoutedEventArgs b)
 			{
-				this.MeasureDistanceAside();
+				this.Window.NetworkHost.SyncFocusMode();
 			}
 
 			internal void HasNetwork(object a, CanExecuteRoutedEventArgs b)

@@ -417,15 +417,6 @@ namespace Views
 			}
 		}
 
-		// (MainWindow2.10.cs, CommandHandlers.ExecuteSaveFile): RouteEditorControl.Save stands nowhere
-		private sealed partial class CommandHandlers
-		{
-			partial void MeasureDistanceAside()
-			{
-				this.Window.NetworkHost.Save();
-			}
-		}
-
 		// (MainWindow2.10.cs, DialogContext.LoadNetworkAsync): MapOverlay, NetworkBrowserControl
 		// .GetSelection/SetLegacyMode and NetworkSession.EndLoad stand nowhere
 		private sealed partial class DialogContext

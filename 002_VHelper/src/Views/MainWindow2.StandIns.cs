@@ -242,13 +242,6 @@ namespace Views
 			partial void BuildStopRowsAside(MainWindow2.CrossingNameResolver resolver, List<long> list, ref IEnumerable<VehicleInputEditor.StopRow> stopRows);
 		}
 
-		private sealed partial class CommandHandlers
-		{
-			// the measure-distance command (Ctrl+M, job A76): RouteEditorControl has no Save and
-			// nothing of its own that starts a measurement from outside
-			partial void MeasureDistanceAside();
-		}
-
 		private sealed partial class DialogContext
 		{
 			// after a network load: the map overlay layer's reset (MapOverlay stands nowhere) and
