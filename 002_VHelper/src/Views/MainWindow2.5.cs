@@ -217,9 +217,7 @@ namespace Views
             Dictionary<NetworkObjectKind, ActionEntry> dictionary = new Dictionary<NetworkObjectKind, ActionEntry>();
             Action<MainWindow2> linkConnectorsReset = null;
             Action<MainWindow2> routingDecisionsReset = null;
-            Func<MainWindow2, long?> vehicleInputGetter = null;
-            Action<MainWindow2, long> vehicleInputSetter = null;
-            LostActionEntriesAside(ref linkConnectorsReset, ref routingDecisionsReset, ref vehicleInputGetter, ref vehicleInputSetter);
+            LostActionEntriesAside(ref linkConnectorsReset, ref routingDecisionsReset);
             dictionary[NetworkObjectKind.LinkConnectors] = new ActionEntry
             {
                 Gate = ActionGate.None,
@@ -233,8 +231,8 @@ namespace Views
             dictionary[NetworkObjectKind.VehicleInputs] = new ActionEntry
             {
                 Gate = ActionGate.preloadRun,
-                ValueGetter = vehicleInputGetter,
-                ValueSetter = vehicleInputSetter
+                ValueGetter = new Func<MainWindow2, long?>(DelegateCache.Instance.GetVehicleInputId),
+                ValueSetter = new Action<MainWindow2, long>(DelegateCache.Instance.ReturnArgument)
             };
             dictionary[NetworkObjectKind.TravelTimeMeasurements] = new ActionEntry
             {

@@ -302,12 +302,10 @@ namespace Views
 		}
 
 		// (MainWindow2.5.cs, BuildActionTable): the lost lambdas of DelegateCache
-		static partial void LostActionEntriesAside(ref Action<MainWindow2> linkConnectorsReset, ref Action<MainWindow2> routingDecisionsReset, ref Func<MainWindow2, long?> vehicleInputGetter, ref Action<MainWindow2, long> vehicleInputSetter)
+		static partial void LostActionEntriesAside(ref Action<MainWindow2> linkConnectorsReset, ref Action<MainWindow2> routingDecisionsReset)
 		{
 			linkConnectorsReset = new Action<MainWindow2>(DelegateCache.Instance.HandleLinkConnectors);
 			routingDecisionsReset = new Action<MainWindow2>(DelegateCache.Instance.IsAnySelected);
-			vehicleInputGetter = new Func<MainWindow2, long?>(DelegateCache.Instance.GetVehicleInputId);
-			vehicleInputSetter = new Action<MainWindow2, long>(DelegateCache.Instance.ReturnArgument);
 		}
 
 		// (MainWindow2.5.cs, the check's error count): the issue filter is a lost lambda

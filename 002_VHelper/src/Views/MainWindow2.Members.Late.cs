@@ -1,8 +1,8 @@
 /*
  * Members of the main window written in the last round for its parts MainWindow2.4 to .11: the
  * fields of tool windows whose showing code is lost (only their close handlers and the target-window
- * pick read them), the import check's two steps (FileContext2.agiy) and the count total the count
- * panel's target pick reads.
+ * pick read them), the action table's vehicle-input getter and setter, the import check's two steps
+ * (FileContext2.agiy) and the count total the count panel's target pick reads.
  */
 using System;
 using System.Threading;
@@ -42,6 +42,25 @@ namespace Views
 		/// network's ImportNetwork and ApplyImportResult, which nothing else calls and whose
 		/// arguments are the snapshot's fields.
 		/// </summary>
+		/// <summary>
+		/// The action table's vehicle-input entry (BuildActionTable): after an apply, the browser's
+		/// selected vehicle input group is pushed to the map's vehicle-input selection, as the
+		/// window's own vehicle-input update does (ApplySelectionToModel: the group number, 0 for
+		/// none, into SetSelectedMeasurement).
+		/// </summary>
+		private sealed partial class DelegateCache
+		{
+			internal long? GetVehicleInputId(MainWindow2 window)
+			{
+				return window.afig.GetSelectedGroupNumber();
+			}
+
+			internal void ReturnArgument(MainWindow2 window, long id)
+			{
+				window.NetworkHost.SetSelectedMeasurement(id);
+			}
+		}
+
 		private sealed partial class FileContext2
 		{
 			internal AnalysisState agiy(Action<string> log)

@@ -179,10 +179,9 @@ namespace Views
 		// until written both buttons show their fixed text for no label
 		partial void ToolTipLabelsAside(ref string startLabel, ref string endLabel);
 		// the action table's lost lambdas: the link connectors' and routing decisions' resets
-		// (several refreshes of the window fit each) and the vehicle inputs' id getter and setter
-		// (the browser's group Number or its ID; no map setter for a vehicle input); until written
-		// these three kinds sync nothing after an apply
-		static partial void LostActionEntriesAside(ref Action<MainWindow2> linkConnectorsReset, ref Action<MainWindow2> routingDecisionsReset, ref Func<MainWindow2, long?> vehicleInputGetter, ref Action<MainWindow2, long> vehicleInputSetter);
+		// (UpdateRoutingDecision, UpdateRouteDisplay, the AppState reset and other refreshes of the
+		// window fit them); until written these two kinds sync nothing after an apply
+		static partial void LostActionEntriesAside(ref Action<MainWindow2> linkConnectorsReset, ref Action<MainWindow2> routingDecisionsReset);
 		// the error count after a check (the issue filter: category Error or GetBlocking); until
 		// written no error is counted, so the issue panel refreshes only when errors were shown
 		partial void ErrorCountAside(VHelper.VISSIMNetwork network, ref int errorCount);
