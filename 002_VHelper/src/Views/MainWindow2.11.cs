@@ -641,19 +641,27 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public MainWindow2 Owner;
       public string FilePath;
    }
-   private sealed partial class NetworkObjectClosure
+   private sealed class NetworkObjectClosure
    {
       public MainWindow2 Owner;
       public VehicleInput2 Entity;
       /// <summary>
-      /// Selects the network-objects tab and scope first. When auik() returns a non-zero link ID,
-      /// aivv is called with the entity and that link; otherwise auqr handles the entity alone.
+      /// Selects the network-objects tab and scope first. When the map has a route of the
+      /// decision (a non-zero route ID beside the decision ID it was given, SetRouteRange), the
+      /// browser selects that route of the entity, a static routing decision; otherwise it selects
+      /// the entity alone.
       /// </summary>
       public void ApplyNetworkObjects()
       {
          this.Owner.SelectPanelTab(MainWindow2.DataLoadMode.NetworkObjects);
          this.Owner.afig.ActiveScope = ScopeKind.NetworkObjects;
-         this.SelectEntityAside();
+         long linkId = this.Owner.NetworkHost.GetRouteEndId();
+         if (linkId != 0L)
+         {
+            this.Owner.afig.SelectRoute(this.Entity.ID, linkId, ZoneType.Static, true);
+            return;
+         }
+         this.Owner.afig.SelectItem(this.Entity);
       }
    }
    private sealed class NavigationPageClosure
@@ -730,14 +738,14 @@ public sealed partial class MainWindow2 : System.Windows.Window
          return this.Editor.Resolve(a, this.Context.Rule?.ID ?? 0L);
       }
    }
-   private sealed partial class IdResetClosure
+   private sealed class IdResetClosure
    {
       public MainWindow2 Owner;
       public long Id;
       public void ResetById()
       {
-         // Calls afig.aivv with only the captured ID.
-         this.ResetByIdAside();
+         // Selects the browser's vehicle input group whose number is the map's selected id.
+         this.Owner.afig.SelectGroupByNumber(this.Id);
       }
    }
    private sealed class UpdateOptions

@@ -505,30 +505,6 @@ namespace Views
 			}
 		}
 
-		// (MainWindow2.11.cs, NetworkObjectClosure.ApplyNetworkObjects)
-		private sealed partial class NetworkObjectClosure
-		{
-			partial void SelectEntityAside()
-			{
-				long linkId = this.Owner.NetworkHost.auik();
-				if (linkId != 0L)
-				{
-					this.Owner.afig.aivv(this.Entity.ID, linkId, ZoneType.None, true);
-					return;
-				}
-				this.Owner.afig.auqr(this.Entity);
-			}
-		}
-
-		// (MainWindow2.11.cs, IdResetClosure.ResetById): NetworkBrowserControl.aivv stands nowhere
-		private sealed partial class IdResetClosure
-		{
-			partial void ResetByIdAside()
-			{
-				this.Owner.afig.aivv(this.Id);
-			}
-		}
-
 		// (MainWindow2.11.cs): used only by ConnectorBuilderClosure.Create above; the one-argument
 		// NetworkEditor.Resolve stands nowhere
 		private sealed class SegmentLabelClosure

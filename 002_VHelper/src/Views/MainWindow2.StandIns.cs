@@ -295,20 +295,5 @@ namespace Views
 			// the session's step before a volume run (NetworkSession.lvr stands nowhere)
 			partial void BeginVolumeRunAside();
 		}
-
-		private sealed partial class NetworkObjectClosure
-		{
-			// the browser's routing decision selection with the map's link (RouteEditorControl.auik,
-			// NetworkBrowserControl.aivv/auqr and ZoneType.None stand nowhere or have several
-			// candidates)
-			partial void SelectEntityAside();
-		}
-
-		private sealed partial class IdResetClosure
-		{
-			// the browser's reset to the map's measurement id (NetworkBrowserControl.aivv(long):
-			// several selections fit)
-			partial void ResetByIdAside();
-		}
     }
 }
