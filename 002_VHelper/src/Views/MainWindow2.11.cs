@@ -364,16 +364,17 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public MainWindow2 Owner;
       public int? Count;
    }
-   private sealed partial class IntervalSetterClosure
+   private sealed class IntervalSetterClosure
    {
       public SignalTargetKind Target;
       /// <summary>
       /// The window is passed in rather than captured, so one instance forwards the captured target
-      /// with value b to whichever window's NetworkHost.aujh it is given.
+      /// with value b to whichever window's map it is given, as the map's active object (the kind
+      /// and id GetActiveKind/GetActiveId give back to the window's own selection sync).
       /// </summary>
       public void SetInterval(MainWindow2 a, long b)
       {
-         this.SetIntervalAside(a, b);
+         a.NetworkHost.SetActiveObject(this.Target, b);
       }
    }
    /// <summary>

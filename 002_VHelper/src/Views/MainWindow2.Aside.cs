@@ -487,15 +487,6 @@ namespace Views
 			}
 		}
 
-		// (MainWindow2.11.cs, IntervalSetterClosure.SetInterval): RouteEditorControl.aujh stands nowhere
-		private sealed partial class IntervalSetterClosure
-		{
-			partial void SetIntervalAside(MainWindow2 a, long b)
-			{
-				a.NetworkHost.aujh(this.Target, b);
-			}
-		}
-
 		// (MainWindow2.11.cs, VolumeCalculationStateMachine.MoveNext): NetworkSession.lvr stands nowhere
 		private sealed partial class VolumeCalculationStateMachine
 		{

@@ -283,13 +283,6 @@ namespace Views
 			partial void ReloadNetworkAside(ref System.Threading.Tasks.Task reload);
 		}
 
-		private sealed partial class IntervalSetterClosure
-		{
-			// the map's selected object of a layer kind (RouteEditorControl.aujh: SetActiveObject and
-			// RequestSelection both take the kind and an id)
-			partial void SetIntervalAside(MainWindow2 a, long b);
-		}
-
 		private sealed partial class VolumeCalculationStateMachine
 		{
 			// the session's step before a volume run (NetworkSession.lvr stands nowhere)
