@@ -152,8 +152,9 @@ namespace Views
 		// IsLoading, IsRoutingEditing, HasSelectedObject and others each fit); until written the
 		// menu always opens
 		partial void ContextMenuBlockedAside(ref bool blocked);
-		// the layer name in the context menu headers (ImportRequest.apuv: Caption, Title, Note and
-		// Hint each fit); until written the headers have no name part
+		// the layer name in the context menu headers (ImportRequest.apuv: Caption, Title, Note,
+		// Hint, KindName and KindTag are its strings; the map's own messages use KindName and
+		// KindTag with the same fallback); until written the headers have no name part
 		partial void LinkKindNameAside(ref string name);
 		partial void NodeKindNameAside(ref string name);
 		// the context menu's route end (RouteEditorControl.UpdateRouteStatus stands nowhere)
