@@ -516,7 +516,7 @@ namespace Views
 			public Exception Error;
 		}
 
-		private sealed partial class OsmCheckStateMachine : IAsyncStateMachine
+		private sealed class OsmCheckStateMachine : IAsyncStateMachine
 		{
 			/// <summary>
 			/// The state is set to -2 and the outcome of RunAsync goes to the builder: a fault
@@ -564,8 +564,7 @@ namespace Views
 					this.Owner.LoadCrossingOsm(LocalizedStrings.GetString(1924487705));
 					return;
 				}
-				List<string> crossingFiles = new List<string>();
-				this.CollectConflictCellKeysAside(ref crossingFiles);
+				List<string> crossingFiles = GridCellHelper.CollectConflictCellKeys(this.Network, this.Network.StoredPackages, this.Automatic);
 				if (crossingFiles.Count == 0)
 				{
 					// No conflict cells means nothing to fetch; the status message is cleared with
@@ -577,9 +576,7 @@ namespace Views
 				this.Owner.ShowBusy(true, false);
 				// At most 20 cells are fetched; with 35 keys, 20 are saved and the final message
 				// takes the over-20 branch.
-				Task<CompressedPackage> fetch = Task.FromResult<CompressedPackage>(null);
-				this.SaveCellsToFileAside(crossingFiles, ref fetch);
-				request.Package = await fetch;
+				request.Package = await GridCellHelper.SaveCellsToFileAsync(crossingFiles.Take(20), null);
 				request.Package.IsEnabled = this.Automatic;
 				// Each await is followed by this check, so if another file became current in the
 				// meantime the stale result is dropped without touching it.

@@ -225,12 +225,6 @@ namespace Views
 			}.ShowDialog();
 		}
 
-		// (MainWindow2.cs, the crossing override): ConflictCrossingWindow is out of the build
-		partial void ShowConflictCrossingWindowAside(VHelper.VISSIMNetwork network, Window owner)
-		{
-			new ConflictCrossingWindow(this, network, VHelperFile, owner, Icon, new RequestNavigateEventHandler(affg.OnLinkNavigate)).ShowDialog();
-		}
-
 		// (MainWindow.3.xaml.cs, OnSyncSynchroSignals): SynchroSignalImporter (src/VeloPLUS.NET.cs) is out of the build
 		partial void SynchronizeSynchroSignalsAside()
 		{
@@ -433,20 +427,6 @@ namespace Views
 			partial void EndLoadAside()
 			{
 				this.Owner.changeTracker.EndLoad();
-			}
-		}
-
-		// (MainWindow2.10.cs, OsmCheckStateMachine.RunAsync): GridCellHelper is out of the build
-		private sealed partial class OsmCheckStateMachine
-		{
-			partial void CollectConflictCellKeysAside(ref List<string> crossingFiles)
-			{
-				crossingFiles = GridCellHelper.CollectConflictCellKeys(this.Network, this.Network.StoredPackages, this.Automatic);
-			}
-
-			partial void SaveCellsToFileAside(List<string> crossingFiles, ref System.Threading.Tasks.Task<CompressedPackage> fetch)
-			{
-				fetch = GridCellHelper.SaveCellsToFileAsync(crossingFiles.Take(20), null);
 			}
 		}
 

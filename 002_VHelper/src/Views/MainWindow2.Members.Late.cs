@@ -8,6 +8,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Navigation;
 using VHelper;
 
 namespace Views
@@ -23,6 +24,13 @@ namespace Views
 		private Window projectFileView;
 
 		private Window projectFileEditor;
+
+		// (MainWindow2.cs, the crossing override): the crossing window builds again, so the piece
+		// that stood aside behind this stand-in is back, unchanged.
+		partial void ShowConflictCrossingWindowAside(VHelper.VISSIMNetwork network, Window owner)
+		{
+			new ConflictCrossingWindow(this, network, VHelperFile, owner, Icon, new RequestNavigateEventHandler(affg.OnLinkNavigate)).ShowDialog();
+		}
 
 		/// <summary>
 		/// A link's reliable count total for the count panel's target pick; 0 until its piece

@@ -141,7 +141,7 @@ namespace Views
 		partial void CloseCalibrationReportWindowAside();
 		// the study data window (stands nowhere): MainWindow2.Aside.cs
 		partial void ShowStudyDataWindowAside();
-		// the crossing window (out of the build): MainWindow2.Aside.cs
+		// the crossing window (MainWindow2.Members.Late.cs, back in the build with the window)
 		partial void ShowConflictCrossingWindowAside(VHelper.VISSIMNetwork network, Window owner);
 		// the Synchro signal import (out of the build): MainWindow2.Aside.cs
 		partial void SynchronizeSynchroSignalsAside();
@@ -251,15 +251,6 @@ namespace Views
 			partial void SetLegacyModeAside(MainWindow2.NetworkHolder context);
 			// the session's end of loading: NetworkSession has no EndLoad
 			partial void EndLoadAside();
-		}
-
-		private sealed partial class OsmCheckStateMachine
-		{
-			// the conflict cells to fetch and their fetch: GridCellHelper (src/GridCellHelper.cs) is
-			// out of the build; until written no cell is found, so the check clears its message
-			// and stops as it does for a network without conflict cells
-			partial void CollectConflictCellKeysAside(ref List<string> crossingFiles);
-			partial void SaveCellsToFileAside(List<string> crossingFiles, ref System.Threading.Tasks.Task<CompressedPackage> fetch);
 		}
 
 		private sealed partial class ExportJob
