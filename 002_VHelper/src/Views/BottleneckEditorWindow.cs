@@ -129,6 +129,57 @@ namespace Views
             ReloadBottlenecks(null, null);
         }
 
+        /// <summary>
+        /// Rebuilds the segment list and the bottleneck rows of the selected path: one row per
+        /// INRIX route link (joined with the saved bottleneck on the same link), then one per saved
+        /// bottleneck that no route link reached. The row holding selectSaved or selectInrix is
+        /// selected again, and the detail panes are rebuilt.
+        /// </summary>
+        private void ReloadBottlenecks(CorridorBottleneck selectSaved, RouteLink selectInrix)
+        {
+            FreewayPathRecord path = GetSelectedPath();
+            List<BottleneckRow> rows = new List<BottleneckRow>();
+            if (path == null)
+            {
+                BottleneckSelector.ItemsSource = null;
+            }
+            else
+            {
+                List<FreewaySegment> segments = path.GetSegments();
+                BottleneckSelector.ItemsSource = segments.Select((FreewaySegment s, int i) => new SegmentItem(s, i)).ToList();
+                int pathId = path.GetEntryPath().Id;
+                List<CorridorBottleneck> saved = _corridor.Bottleneck.Bottlenecks.Where((CorridorBottleneck c) => c != null && c.PathId == pathId).ToList();
+                if (_routeLinksByPath.TryGetValue(pathId, out var links))
+                {
+                    foreach (RouteLink r in links)
+                    {
+                        int index = FindSegmentIndex(path, r);
+                        if (index < 0)
+                        {
+                            continue;
+                        }
+                        CorridorBottleneck match = saved.FirstOrDefault((CorridorBottleneck c) => c.LinkId == segments[index].LinkID);
+                        if (match != null)
+                        {
+                            saved.Remove(match);
+                        }
+                        rows.Add(CreateRow(path, index, r, match));
+                    }
+                }
+                foreach (CorridorBottleneck c in saved)
+                {
+                    int index = segments.FindIndex((FreewaySegment s) => s.LinkID == c.LinkId);
+                    if (index >= 0)
+                    {
+                        rows.Add(CreateRow(path, index, null, c));
+                    }
+                }
+            }
+            BottleneckGrid.ItemsSource = rows;
+            BottleneckGrid.SelectedItem = rows.FirstOrDefault((BottleneckRow row) => (selectSaved != null && row.Saved == selectSaved) || (selectInrix != null && row.Inrix == selectInrix));
+            ShowSelectedRow();
+        }
+
         private static int FindSegmentIndex(FreewayPathRecord path, RouteLink r)
         {
             return FreewayAnalysis.FindSegmentIndex(path.GetSegments(), r);
@@ -154,8 +205,8 @@ namespace Views
                 EnteredRate = ((saved != null && saved.DischargeSource == BottleneckDischargeSource.Entered) ? saved.DischargeRatePerLane : null),
                 Where = FreewayAnalysis.DescribeSegment(segment) + "\u2009(seg " + segment.NumLanes.ToString(CultureInfo.CurrentCulture) + (segment.NumLanes == 1 ? "\u2009lane" : "\u2009lanes"),
                 Source = ((r != null && saved != null) ? "Saved + INRIX" : ((r != null) ? "INRIX observed" : "Not collected")),
-                When = ((r != null) ? (ClockTimeHelper.FormatMinutesAsClock(r.MinNumber) + RuntimeGuard.Lookup(1924588635) + ClockTimeHelper.FormatMinutesAsClock(r.MaxNumber)) : ((activeStartTimes.Count == 0) ? RuntimeGuard.Lookup(1924590227) : ((activeStartTimes.Count == 1) ? RuntimeGuard.Lookup(1924590252) : (activeStartTimes.Count.ToString(CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924568004))))),
-                ReachMiles = ((r != null) ? (r.MaxStartPosition * 0.0006213712121212121).ToString(RuntimeGuard.Lookup(1924573067), CultureInfo.CurrentCulture) : string.Empty)
+                When = ((r != null) ? (ClockTimeHelper.FormatMinutesAsClock(r.MinNumber()) + RuntimeGuard.Lookup(1924588635) + ClockTimeHelper.FormatMinutesAsClock(r.MaxNumber())) : ((activeStartTimes.Count == 0) ? RuntimeGuard.Lookup(1924590227) : ((activeStartTimes.Count == 1) ? RuntimeGuard.Lookup(1924590252) : (activeStartTimes.Count.ToString(CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924568004))))),
+                ReachMiles = ((r != null) ? (r.MaxStartPosition() * 0.0006213712121212121).ToString(RuntimeGuard.Lookup(1924573067), CultureInfo.CurrentCulture) : string.Empty)
             };
         }
 
@@ -197,81 +248,7 @@ namespace Views
                     return;
                 }
 
-                // Collects window state and row data into one settings object; Analyze turns it
-                // into the BottleneckRecord used by every pane below.
-                ModelSettings2 settings = new ModelSettings2();
-                settings.SetNetwork(_network);
-                settings.SetCorridor(_corridor);
-                settings.SetRunOptions(bottleneckRow.Path);
-                settings.SetIndex(bottleneckRow.SegmentIndex);
-                settings.SetCycleLimit(bottleneckRow.Inrix?.StartPosition);
-                settings.SetSelectedIds(_periods);
-                // Saved active start times mark which samples start checked; with no saved
-                // definition, none do.
-                settings.SetPendingIds(bottleneckRow.Saved?.ActiveStartTimes ?? new List<int>());
-                settings.SetSignalPlan(bottleneckRow.Inrix);
-                settings.SetCycleLimit(_clockStart);
-                settings.SetWeights(_weights);
-                // Passes the user's entered rate, so an override changes the computed results and
-                // the rate shown.
-                settings.SetTolerance(bottleneckRow.EnteredRate);
-                settings.SetCountStations(_file?.CountStations);
-                settings.SetReportOptions(CreateQueueModel());
-                _analysis = FreewayAnalysis.Analyze(settings);
-                FreewaySegment seg = bottleneckRow.Path.GetSegments()[bottleneckRow.SegmentIndex];
-
-                // A missing start or end time shows a dash, and the INRIX part is added only when
-                // GetDelay has a value.
-                SegmentSummary.Text = "Showing " + FreewayAnalysis.DescribeSegment(seg) + " \u00b7 segment " + (bottleneckRow.SegmentIndex + 1).ToString(CultureInfo.CurrentCulture) + '\u2009' + '\u00b7' + '\u2009' + "periods " + ((_analysis.GetStartTime().HasValue) ? ("AM\u2009" + _analysis.GetStartTime().Value.ToString(CultureInfo.InvariantCulture)) : "—") + ((_analysis.GetDelay().HasValue) ? ("INRIX\u2009" + _analysis.GetDelay().Value.ToString(CultureInfo.InvariantCulture) + "\u2009:15") : string.Empty) + " / " + ((_analysis.GetEndTime().HasValue) ? ("PM\u2009" + _analysis.GetEndTime().Value.ToString(CultureInfo.InvariantCulture)) : "—") + '\u2009' + "\u00b7 " + DescribeStationMatches(bottleneckRow.Path, _analysis);
-
-                // True when the row has no INRIX link or there is no clock start. It makes the
-                // check boxes editable (only for saved rows) and hides the INRIX-related columns.
-                bool flag = bottleneckRow.Inrix == null || !_clockStart.HasValue;
-                SourcesNote.Visibility = ((_analysis.GetSamples().Count <= 0) ? Visibility.Collapsed : Visibility.Visible);
-                SourcesNote.Text = (flag ? "Saved bottlenecks can be used without INRIX. Discharge-rate sources: INRIX take-off, INRIX terminal, previously entered user-provided count (not restored), and count-station estimate." : "For each saved period, select the discharge-rate sources to weight; unselected sources are ignored during the recalculation. Discharge-rate sources: INRIX take-off, INRIX terminal, previously entered user-provided count (not restored), and count-station estimate.");
-
-                // One check box per sample; Tag holds the sample's order offset so
-                // StartTime_Toggled can read the selection back.
-                foreach (FilterOptions item in _analysis.GetSamples())
-                {
-                    CheckBox element = new CheckBox
-                    {
-                        Content = FormatTime(item.GetOrder()),
-                        IsChecked = item.GetIsReversed(),
-                        IsEnabled = (flag && bottleneckRow.Saved != null),
-                        Margin = new Thickness(0.0, 0.0, 14.0, 0.0),
-                        Tag = item.GetOrder()
-                    };
-                    // The handlers are attached after IsChecked is set in the initializer, so
-                    // building the box raises no toggle.
-                    element.Checked += StartTime_Toggled;
-                    element.Unchecked += StartTime_Toggled;
-                    StartTimePanel.Children.Add(element);
-                }
-
-                HourGrid.ItemsSource = (from h in _analysis.GetSamples()
-                                        select CreateHourRow(h)).ToList();
-                // These six columns always share InrixColumn's visibility.
-                InrixColumn.Visibility = (flag ? Visibility.Collapsed : Visibility.Visible);
-                TerminalColumn.Visibility = InrixColumn.Visibility;
-                TakeOffColumn.Visibility = InrixColumn.Visibility;
-                ModeColumn.Visibility = InrixColumn.Visibility;
-                CountColumn.Visibility = InrixColumn.Visibility;
-                NoteColumn.Visibility = InrixColumn.Visibility;
-                DataGridTextColumn delayColumn = DelayColumn;
-                long? num = _analysis.GetDelay();
-                delayColumn.Visibility = (num.HasValue ? Visibility.Visible : Visibility.Collapsed);
-                DataGridTextColumn timeoutColumn = TimeoutColumn;
-                num = _analysis.GetTimeout();
-                // The timeout column appears only when neither a start time nor a delay is known.
-                timeoutColumn.Visibility = ((num.HasValue && !_analysis.GetStartTime().HasValue && !_analysis.GetDelay().HasValue) ? Visibility.Visible : Visibility.Collapsed);
-                NotesText.Text = string.Join(Environment.NewLine, from w in _analysis.GetNotes()
-                                                                  select ToUpperFirst(w));
-                // The "0.#" format keeps one decimal at most; 1843.27 shows as "1843.3".
-                DischargeRateBox.Text = _analysis.GetDischarged().ToString("0.#", CultureInfo.CurrentCulture);
-                DetailSummary.Text = DescribeAnalysis(_analysis);
-                DrawProfileChart();
-                ShowStationCounts();
+                ShowAnalysisAside(bottleneckRow);
             }
             finally
             {
@@ -430,14 +407,7 @@ namespace Views
                 return;
             }
 
-            FreewayPathRecord path = bottleneckRow.Path;
-            double? discharge;
-            // Returns the stored bottleneck and, through discharge, the rate it set. The message
-            // mentions the discharge only when that value is non-null.
-            CorridorBottleneck corridorBottleneck = FreewayAnalysis.SaveBottleneck(_corridor, path, bottleneckRow.SegmentIndex, bottleneckRow.Inrix, _analysis, out discharge, _periods, _clockStart, null);
-            _changed?.Invoke();
-            MessageLabel.Text = FreewayAnalysis.DescribeSegment(path.GetSegments()[bottleneckRow.SegmentIndex]) + " saved with the recalculated durations for periods " + _analysis.GetDischargeRatio().ToString("0.##", CultureInfo.CurrentCulture) + "\u2009+\u2009" + _analysis.GetDischarged().ToString("0.#", CultureInfo.CurrentCulture) + "\u2009hr" + ((discharge.HasValue) ? ("; discharge set to " + discharge.Value.ToString("0.#", CultureInfo.CurrentCulture) + " vehicles/lane/hour") : string.Empty);
-            ReloadBottlenecks(corridorBottleneck, null);
+            SaveSelectedRowAside(bottleneckRow);
         }
 
         /// <summary>
@@ -460,10 +430,7 @@ namespace Views
             {
                 SaveBottleneck_Click(sender, e);
             }
-            List<FlowInputRecord> list = FreewayAnalysis.AnalyzePath(_network, _corridor, path, value, _periods, _clockStart, _weights, CreateQueueModel(), _file?.CountStations);
-            _changed?.Invoke();
-            ReloadBottlenecks(null, null);
-            MessageLabel.Text = FreewayAnalysis.SummarizeResults(list);
+            AnalyzeWholePathAside(path, value);
         }
 
         /// <summary>
@@ -623,10 +590,7 @@ namespace Views
             // The footnote depends on whether the analysis merged windows and, if it has valid
             // samples, on whether an INRIX profile exists.
             string text = (_analysis.GetIsMerged() ? "Colored cells mark the 3-hour windows with positive combined V/C in this analysis" : "No combined V/C\u202f>\u202f1.0 window was detected in this analysis");
-            if (_analysis.HasValidSamples())
-            {
-                text += ((list.Count > 1) ? " and positive INRIX q'" : " (INRIX data was not available for a profile)");
-            }
+            AppendSamplesNoteAside(list, ref text);
 
             DrawLabel(text, 64.0, actualHeight - 20.0, Brushes.DimGray, scale.PlotWidth, TextAlignment.Left);
         }
