@@ -214,7 +214,7 @@ internal sealed partial class SpeedHeatmapWindow : Window
             ? path.LinkConnectorSequence?.Trim() ?? string.Empty
             : string.Empty;
         pathSegments = InrixSpeedHeatmapData.FindPathSegments(vissimNetwork, linkSequence, vHelperFile,
-            loadedSettings?.MatchedSegments.Keys);
+            loadedSettings?.GetMeasurements().Keys);
         if (!string.IsNullOrEmpty(CsvPathTextBox.Text))
             LoadFile(CsvPathTextBox.Text, true);
         else
@@ -325,12 +325,12 @@ internal sealed partial class SpeedHeatmapWindow : Window
         // keeps its default look.
         DateGrid.SetResourceReference(StyleProperty, "InrixSpeedHeatmapDataGridStyle");
         var cellStyle = new Style(typeof(DataGridCell));
-        // Rows whose CanEdit is false get a read-only background and a disabled cell, so their Use
+        // Rows whose WeekdayChosen is false get a read-only background and a disabled cell, so their Use
         // box can't be toggled. WhiteSmoke is the fallback when there is no application or the
         // brush resource is missing.
         var trigger = new DataTrigger
         {
-            Binding = new System.Windows.Data.Binding(nameof(InrixDateRow.CanEdit)),
+            Binding = new System.Windows.Data.Binding(nameof(InrixDateRow.WeekdayChosen)),
             Value = false
         };
         trigger.Setters.Add(new Setter(BackgroundProperty,
@@ -577,7 +577,7 @@ internal sealed partial class SpeedHeatmapWindow : Window
         {
             LoadTask = Task.FromResult(0);
             loadedSettings = cachedSettings;
-            pathSegments = InrixSpeedHeatmapData.FindPathSegments(vissimNetwork, linkSequence, vHelperFile, loadedSettings.MatchedSegments.Keys);
+            pathSegments = InrixSpeedHeatmapData.FindPathSegments(vissimNetwork, linkSequence, vHelperFile, loadedSettings.GetMeasurements().Keys);
             UpdateFilterReadiness();
             return;
         }
@@ -605,7 +605,8 @@ internal sealed partial class SpeedHeatmapWindow : Window
     {
         // True whenever InvalidReason is null, which includes the case where no settings are
         // loaded.
-        var isReady = loadedSettings?.InvalidReason is null;
+        var isReady = false;
+        IsReadyAside(ref isReady);
         filterGroup.IsEnabled=colorGroup.IsEnabled=timeOfDayGroup.IsEnabled=isReady;
         FilterStatusTextBlock.Text = (isReady ? "Ready." : "Select a valid CSV file to enable heatmap settings.") + RuntimeGuard.Lookup(1924491986);
     }
@@ -616,103 +617,7 @@ internal sealed partial class SpeedHeatmapWindow : Window
     /// </summary>
     private void UpdateFilterReadiness()
     {
-        var settings = loadedSettings;
-        UpdateGroupStates();
-        if (settings.InvalidReason is not null)
-        {
-            var pairs = string.Join("... +", settings.SegmentPairs.Select(pair => pair.ToString()));
-            CsvStatusTextBlock.Text = string.Concat(
-                RuntimeGuard.Lookup(1924489551),
-                settings.InvalidReason,
-                RuntimeGuard.Lookup(1924491814),
-                settings.MatchedSegments.Count.ToString(),
-                settings.MatchedSegments.Count == 1 ? RuntimeGuard.Lookup(1924491777) : RuntimeGuard.Lookup(1924491799),
-                settings.MatchedLength.ToString(RuntimeGuard.Lookup(1924608954), CultureInfo.CurrentCulture),
-                RuntimeGuard.Lookup(1924491888),
-                pairs.Length > 0 ? RuntimeGuard.Lookup(1924471234) + pairs : string.Empty,
-                RuntimeGuard.Lookup(1924491887));
-            OkButton.IsEnabled = true;
-            UpdateOutputPreview();
-            RenderHeatmap();
-            return;
-        }
-
-        string dateRange;
-        // The range takes the first and last entries of Dates as its ends, so their order decides
-        // what is shown. A single date shows only one end.
-        if (settings.Dates.Count != 0)
-        {
-            var dateFormat = RuntimeGuard.Lookup(1924470898);
-            dateRange = settings.Dates.Count.ToString()
-                + (settings.Dates.Count == 1 ? RuntimeGuard.Lookup(1924492247) : RuntimeGuard.Lookup(1924492256))
-                + " ("
-                + settings.Dates[0].Timestamp.ToString(dateFormat, CultureInfo.CurrentCulture)
-                + (settings.Dates.Count <= 1 ? string.Empty : RuntimeGuard.Lookup(1924588635) + settings.Dates[settings.Dates.Count - 1].Timestamp.ToString(dateFormat, CultureInfo.CurrentCulture))
-                + ")";
-        }
-        else
-            dateRange = RuntimeGuard.Lookup(1924492251);
-
-        // Rows and matched counts always appear. Length is added only when positive, confidence
-        // only when it is not NaN, and filtered records only when there are any. Parts are joined
-        // with "; ".
-        var parts = new List<string>
-        {
-            settings.Rows.ToString("N0", CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924492232),
-            settings.MatchedSegments.Count.ToString() + RuntimeGuard.Lookup(1924492089),
-            dateRange
-        };
-        if (settings.MatchedLength > 0d)
-            parts.Add(settings.MatchedLength.ToString(RuntimeGuard.Lookup(1924608954), CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924492073));
-        if (!double.IsNaN(settings.AverageConfidence))
-            parts.Add(settings.AverageConfidence.ToString(RuntimeGuard.Lookup(1924492058), CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924492045));
-        if (settings.FilteredRecords > 0L)
-            parts.Add(settings.FilteredRecords.ToString("N0", CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924492156));
-        CsvStatusTextBlock.Text = string.Join("; ", parts) + ".";
-
-        var weekdays = GetSelectedWeekdays();
-        foreach (var profile in settings.Dates)
-        {
-            var row = new InrixDateRow
-            {
-                Date = profile.Timestamp,
-                Records = profile.StartTicks,
-                CorridorSpeed = FormatSpeed(profile.Level),
-                Use = !initiallyDeselectedDates.Contains(profile.Timestamp)
-            };
-            row.WeekdayChosen = weekdays.Contains(profile.Timestamp.DayOfWeek);
-            dateRows.Add(row);
-        }
-        // Handlers are attached only after all rows are built, so setting row properties above
-        // raises nothing to them. Each RowHandler pairs one row with this window.
-        foreach (var row in dateRows)
-        {
-            var handler = new RowHandler { Host = this, Row = row };
-            row.PropertyChanged += handler.OnRowChanged;
-        }
-
-        // First throws if the item is missing, so these tags must stay in the speed field list.
-        // Fields absent from the CSV are disabled.
-        var unavailable = SpeedFieldComboBox.Items.OfType<ComboBoxItem>().First(item =>
-            Equals(item.Tag, InrixSpeedField.ReferenceSpeed));
-        unavailable.IsEnabled = settings.HasReferenceSpeed;
-        var historicalSpeedItem = SpeedFieldComboBox.Items.OfType<ComboBoxItem>().First(item =>Equals(item.Tag, InrixSpeedField.HistoricalAverageSpeed));
-        historicalSpeedItem.IsEnabled = settings.HasHistoricalAverageSpeed;
-        var selectedField = SpeedFieldComboBox.SelectedItem as ComboBoxItem;
-        // If the current field was just disabled, Speed is selected instead and a note is appended
-        // to the status.
-        if (selectedField is { IsEnabled: false })
-        {
-            var fieldName = Equals(selectedField.Tag, InrixSpeedField.HistoricalAverageSpeed) ? "Historical average" : "Reference speed";
-            SelectComboBoxItem(SpeedFieldComboBox, InrixSpeedField.Speed);
-            CsvStatusTextBlock.Text += " " + fieldName + " is not available; Speed will be used.";
-        }
-        // Quality controls are enabled only when the CSV has the matching columns.
-        MinimumConfidenceComboBox.IsEnabled = settings.HasConfidenceScore;
-        MinimumCValueTextBox.IsEnabled = settings.HasCValue;
-        OkButton.IsEnabled = true;
-        UpdateOutputPreview();
-        RenderHeatmap();
+        UpdateFilterReadinessAside();
     }
 
     private string FormatSpeed(double speed)
@@ -801,8 +706,8 @@ internal sealed partial class SpeedHeatmapWindow : Window
         // cell.
         var profiles = loadedSettings == null
             ? new List<QuarterHourProfile>()
-            : loadedSettings.Dates.Where(IsSelectedDate).ToList();
-        var slotSpeeds = loadedSettings?.SlotSpeeds;
+            : loadedSettings.GetQuarterHourProfiles().Where(IsSelectedDate).ToList();
+        var slotSpeeds = loadedSettings?.GetWeights();
         for (var slot = 0; slot < 96; slot++)
         {
             // Precomputed SlotSpeeds are used when present. Otherwise each slot takes the harmonic
@@ -876,7 +781,7 @@ internal sealed partial class SpeedHeatmapWindow : Window
     /// </summary>
     private async void OkButton_Click(object sender, RoutedEventArgs e)
     {
-        await LoadAsync();
+        OkButtonClickAside(sender, e);
     }
 
     private void CancelButton_Click(object sender, EventArgs e)
@@ -946,7 +851,7 @@ internal sealed partial class SpeedHeatmapWindow : Window
     {
         // Dereferences loadedSettings, so it relies on callers having checked it for null, as
         // UpdateOutputPreview does.
-        return !loadedSettings.MatchedSegments.ContainsKey(segment.GetLabel());
+        return !loadedSettings.GetMeasurements().ContainsKey(segment.GetLabel());
     }
 
     private bool IsSelectedDate(QuarterHourProfile profile)
