@@ -43,7 +43,7 @@ namespace Views
         /// Applies an override for a zone at a slot start, or clears it when the value is null.
         /// Returning false means nothing changed, so no rebuild runs.
         /// </summary>
-        private readonly Func<ZoneDefinition, int, double?, bool> _applyOverride;
+        private readonly Func<NetworkElement, int, double?, bool> _applyOverride;
         /// <summary>
         /// Returns the bundle and section to reload after any change. A null bundle means the
         /// reload failed and the dialog keeps its current data.
@@ -95,7 +95,7 @@ namespace Views
             int? originHour,
             Func<RoutingContext, string> secondaryAction,
             Func<RoutingContext, string> primaryAction,
-            Func<ZoneDefinition, int, double?, bool> applyOverride = null,
+            Func<NetworkElement, int, double?, bool> applyOverride = null,
             Func<Tuple<RoutingContext, CorridorSection>> saveOverrides = null,
             bool isOverrideEnabled = true,
             Func<bool, bool> setDayOverride = null,
@@ -153,7 +153,7 @@ namespace Views
         private string formatSlot(int relativeSeconds)
         {
             return _originHour.HasValue
-                ? TimeFormatter.FormatMinutesAsClock(_originHour.Value + relativeSeconds / 60)
+                ? ClockTimeHelper.FormatMinutesAsClock(_originHour.Value + relativeSeconds / 60)
                 : CorridorSection.FormatTimeRange(relativeSeconds);
         }
 
@@ -213,7 +213,7 @@ namespace Views
             state.IsComplete = bundle.IsComplete();
             state.Summary = _overrideGlobal;
             // One hour row per entry, built before the zone columns.
-            HourGrid.ItemsSource = state.Entries.Select(entry => state.CreateHourRow(entry)).ToList();
+            ShowHourRowsAside(state);
             HourTimeColumn.Visibility = state.Summary != null ? Visibility.Visible : Visibility.Collapsed;
             // Editable loads append an extra localized part to the edit-column tooltips.
             var editSuffix = LocalizedStrings.GetString(1924571507) + (isOverrideEditable() ? LocalizedStrings.GetString(1924571795) : string.Empty);
@@ -299,24 +299,15 @@ namespace Views
 
             // Row factories read zone values through this delegate, and original values through
             // OriginalValues.
-            state.ZoneValues = state.GetZoneValues;
+            SetZoneValuesAside(state);
             Func<SignalParameters, double?[]> originalExtractor = null;
-            if (isMp)
-            {
-                // Only locked bundles carry originals. Non-complete bundles use GetOriginalCounts,
-                // and complete bundles take them from the raw values. Unlocked bundles leave the
-                // extractor null.
-                originalExtractor = !state.IsComplete ? new Func<SignalParameters, double?[]>(GetOriginalCounts) : BottleneckDemandZoneRow.TakenFromRaw;
-            }
+            PickOriginalValuesAside(state, isMp, ref originalExtractor);
 
             state.OriginalValues = originalExtractor;
 
             // One row per route, with fallback-route rows appended for partial bundles.
-            var zoneRows = Enumerable.Range(0, bundle.Routes().Count).Select(z => state.CreateZoneRow(z)).ToList();
-            if (bundle.IsPartial())
-            {
-                zoneRows.AddRange(Enumerable.Range(0, bundle.FallbackRoutes().Count).Select(t => state.CreateFallbackRow(t)));
-            }
+            List<BottleneckDemandZoneRow> zoneRows = null;
+            BuildZoneRowsAside(state, bundle, ref zoneRows);
 
             // Example: an editable load with three inactive entries leaves exactly three writable
             // columns; every other column, and every column of a read-only load, is locked.
@@ -364,7 +355,7 @@ namespace Views
             }
 
             // One row per schedule link.
-            TableGlobalSegments.ItemsSource = Enumerable.Range(0, bundle.Schedule().GetLinks().Count).Select(l => state.CreateLinkRow(l)).ToList();
+            ShowLinkRowsAside(state, bundle);
             // The speed tab is hidden, and its columns are skipped, unless at least one entry has
             // speed data.
             var anySpeed = state.Entries.Any(HasSpeedData);
@@ -380,14 +371,14 @@ namespace Views
                     // origin 420 gives 3600, so 420 + 60 = 480 minutes; with no origin the label
                     // reads "3600s".
                     var prefix = state.Entries[i].GetPhaseCount() + 3600;
-                    var prefixText = @"Travel time at " + (originHour.HasValue ? TimeFormatter.FormatMinutesAsClock(originHour.Value + prefix / 60) : prefix.ToString(CultureInfo.InvariantCulture) + @"s");
+                    var prefixText = @"Travel time at " + (originHour.HasValue ? ClockTimeHelper.FormatMinutesAsClock(originHour.Value + prefix / 60) : prefix.ToString(CultureInfo.InvariantCulture) + @"s");
                     // Each entry gets two speed columns that are bolded per cell by their flag
                     // properties.
                     SpeedGrid.Columns.Add(colDouble(prefixText + Environment.NewLine + LocalizedStrings.GetString(1924573829), LocalizedStrings.GetString(1924573941), LocalizedStrings.GetString(1924573945), i, LocalizedStrings.GetString(1924573929)));
                     SpeedGrid.Columns.Add(colDouble(prefixText + Environment.NewLine + LocalizedStrings.GetString(1924574135), LocalizedStrings.GetString(1924574112), LocalizedStrings.GetString(1924574097), i, LocalizedStrings.GetString(1924574082)));
                 }
 
-                SpeedGrid.ItemsSource = Enumerable.Range(0, bundle.Schedule().GetLinks().Count).Select(l => state.CreateSpeedRow(l)).ToList();
+                SpeedGrid.ItemsSource = Enumerable.Range(0, bundle.Schedule().GetSegments().Count).Select(l => state.CreateSpeedRow(l)).ToList();
             }
 
             // The index is read before Items.Clear so that a rebuild can keep the user's hour.
@@ -406,7 +397,7 @@ namespace Views
             // A previous selection that is still in range is kept. Otherwise the default-hour
             // match is used, and FindIndex returns -1 when nothing matches, which leaves no
             // selection and an empty chart.
-            HourSelector.SelectedIndex = selectedIndex >= 0 && selectedIndex < state.Entries.Count ? selectedIndex : state.Entries.FindIndex(IsDefaultHour);
+            SelectDefaultHourAside(state, selectedIndex);
             _suppressing = false;
             TxtZoneHeader.Text = LocalizedStrings.GetString(1924574261) + (state.Summary != null ? LocalizedStrings.GetString(1924574608) : LocalizedStrings.GetString(1924574310));
             // Called explicitly because the suppressed selection change above did not redraw.
@@ -420,7 +411,7 @@ namespace Views
 
             // The balance tab appears only when the bundle has entries.
             TabBalance.Visibility = bundle.Entries().Count > 0 ? Visibility.Visible : Visibility.Collapsed;
-            BalanceGrid.ItemsSource = bundle.Entries().Select(reading => state.CreateBalanceRow(reading)).ToList();
+            ShowBalanceRowsAside(state, bundle);
             // A null corridor, bottleneck or adjustment list counts as no match, so the note is
             // added.
             var hasAdjustments = corridor?.Bottleneck?.SegmentAdjustments?.Any(adjustment => state.IsAdjustmentMatch(adjustment)) ?? false;
@@ -434,7 +425,7 @@ namespace Views
                     LocalizedStrings.GetString(1924574907),
                     state.Summary.GetValidCount().ToString(CultureInfo.CurrentCulture),
                     LocalizedStrings.GetString(1924574779),
-                    state.Summary.SegmentCount().ToString(CultureInfo.CurrentCulture),
+                    state.Summary.SegmentCount.ToString(CultureInfo.CurrentCulture),
                     LocalizedStrings.GetString(1924574737)));
             }
 
@@ -728,7 +719,7 @@ namespace Views
 
         private static string FormatClock(int minutes)
         {
-            return TimeFormatter.FormatMinutesAsClock(minutes);
+            return ClockTimeHelper.FormatMinutesAsClock(minutes);
         }
 
         /// <summary>
@@ -782,7 +773,7 @@ namespace Views
             };
 
             // The status shows whatever ExportChart returns for the chosen path.
-            if (browseForFile.ShowDialog(this) == true) { StatusText.Text = ExportChart(browseForFile.FileName); }
+            ExportChartAside(browseForFile);
         }
 
         private void ButtonRangeDataSizeChanging(object sender, RoutedEventArgs e)
