@@ -12,9 +12,18 @@ internal sealed partial class SpeedHeatmapWindow
     // groups stay disabled.
     partial void IsReadyAside(ref bool __result);
 
-    // The status text, date rows and field states after a load: while aside, a finished load shows
-    // no rows and leaves OK disabled.
-    partial void UpdateFilterReadinessAside();
+    // The unusable-file report: while aside, every loaded file counts as usable.
+    partial void ReportInvalidFileAside(ModelSettings settings, ref bool __result);
+
+    // The loaded file's summary line (rows, matched segments, dates, length, confidence): while
+    // aside, the status keeps its loading text.
+    partial void ReportFileSummaryAside(ModelSettings settings, string dateRange);
+
+    // The date rows' change handlers: while aside, toggling a row's Use changes nothing else.
+    partial void HookRowHandlersAside();
+
+    // The confidence and c-value filters' availability: while aside, both keep their state.
+    partial void EnableQualityControlsAside(ModelSettings settings);
 
     // OK's heatmap build (LoadAsync is lost): while aside, OK builds no heatmap and leaves the
     // window open.

@@ -617,7 +617,66 @@ internal sealed partial class SpeedHeatmapWindow : Window
     /// </summary>
     private void UpdateFilterReadiness()
     {
-        UpdateFilterReadinessAside();
+        var settings = loadedSettings;
+        UpdateGroupStates();
+        var invalid = false;
+        ReportInvalidFileAside(settings, ref invalid);
+        if (invalid)
+            return;
+
+        string dateRange;
+        // The range takes the first and last entries of Dates as its ends, so their order decides
+        // what is shown. A single date shows only one end.
+        if (settings.GetQuarterHourProfiles().Count != 0)
+        {
+            var dateFormat = RuntimeGuard.Lookup(1924470898);
+            dateRange = settings.GetQuarterHourProfiles().Count.ToString()
+                + (settings.GetQuarterHourProfiles().Count == 1 ? RuntimeGuard.Lookup(1924492247) : RuntimeGuard.Lookup(1924492256))
+                + " ("
+                + settings.GetQuarterHourProfiles()[0].Timestamp.ToString(dateFormat, CultureInfo.CurrentCulture)
+                + (settings.GetQuarterHourProfiles().Count <= 1 ? string.Empty : RuntimeGuard.Lookup(1924588635) + settings.GetQuarterHourProfiles()[settings.GetQuarterHourProfiles().Count - 1].Timestamp.ToString(dateFormat, CultureInfo.CurrentCulture))
+                + ")";
+        }
+        else
+            dateRange = RuntimeGuard.Lookup(1924492251);
+
+        ReportFileSummaryAside(settings, dateRange);
+
+        var weekdays = GetSelectedWeekdays();
+        foreach (var profile in settings.GetQuarterHourProfiles())
+        {
+            var row = new InrixDateRow
+            {
+                Date = profile.Timestamp,
+                Records = profile.StartTicks,
+                CorridorSpeed = FormatSpeed(profile.Level),
+                Use = !initiallyDeselectedDates.Contains(profile.Timestamp)
+            };
+            row.WeekdayChosen = weekdays.Contains(profile.Timestamp.DayOfWeek);
+            dateRows.Add(row);
+        }
+        HookRowHandlersAside();
+
+        // First throws if the item is missing, so these tags must stay in the speed field list.
+        // Fields absent from the CSV are disabled.
+        var unavailable = SpeedFieldComboBox.Items.OfType<ComboBoxItem>().First(item =>
+            Equals(item.Tag, InrixSpeedField.ReferenceSpeed));
+        unavailable.IsEnabled = settings.HasTravelTimes();
+        var historicalSpeedItem = SpeedFieldComboBox.Items.OfType<ComboBoxItem>().First(item =>Equals(item.Tag, InrixSpeedField.HistoricalAverageSpeed));
+        historicalSpeedItem.IsEnabled = settings.HasDataCollections();
+        var selectedField = SpeedFieldComboBox.SelectedItem as ComboBoxItem;
+        // If the current field was just disabled, Speed is selected instead and a note is appended
+        // to the status.
+        if (selectedField is { IsEnabled: false })
+        {
+            var fieldName = Equals(selectedField.Tag, InrixSpeedField.HistoricalAverageSpeed) ? "Historical average" : "Reference speed";
+            SelectComboBoxItem(SpeedFieldComboBox, InrixSpeedField.Speed);
+            CsvStatusTextBlock.Text += " " + fieldName + " is not available; Speed will be used.";
+        }
+        EnableQualityControlsAside(settings);
+        OkButton.IsEnabled = true;
+        UpdateOutputPreview();
+        RenderHeatmap();
     }
 
     private string FormatSpeed(double speed)
