@@ -67,29 +67,12 @@ namespace Views
             }
         }
 
-        // From OnDataFilesUpdate (FreewayPathRecord.GetLinks mended to GetSegments): moved aside because
-        //   CS1061: 'LoadState' does not contain a definition for 'CreateLinkRow'
-        // BottleneckDemandLinkRow's onRaw flag and SimulationState have no source in LoadState.
-        partial void ShowLinkRowsAside(LoadState state, RoutingContext bundle)
-        {
-            TableGlobalSegments.ItemsSource = Enumerable.Range(0, bundle.Schedule().GetSegments().Count).Select(l => state.CreateLinkRow(l)).ToList();
-        }
-
         // From OnDataFilesUpdate: moved aside unchanged because
         //   CS0103: The name 'IsDefaultHour' does not exist in the current context
         // The default hour's test on SignalParameters has several fitting flags; nothing tells which.
         partial void SelectDefaultHourAside(LoadState state, int selectedIndex)
         {
             HourSelector.SelectedIndex = selectedIndex >= 0 && selectedIndex < state.Entries.Count ? selectedIndex : state.Entries.FindIndex(IsDefaultHour);
-        }
-
-        // From OnDataFilesUpdate: moved aside unchanged because
-        //   CS1061: 'LoadState' does not contain a definition for 'CreateBalanceRow'
-        // The row's hour text comes from a DetectorReading time, and the reading has two int
-        // candidates (GetIndex, GetLane); nothing tells which.
-        partial void ShowBalanceRowsAside(LoadState state, RoutingContext bundle)
-        {
-            BalanceGrid.ItemsSource = bundle.Entries().Select(reading => state.CreateBalanceRow(reading)).ToList();
         }
 
         // From ButtonSaveToExcel: moved aside unchanged because

@@ -25,15 +25,9 @@ namespace Views
         // The zone (and fallback-route) rows: while aside, the zone grid has its columns and no rows.
         partial void BuildZoneRowsAside(LoadState state, RoutingContext bundle, ref List<BottleneckDemandZoneRow> zoneRows);
 
-        // The link rows: while aside, the links grid has its columns and no rows.
-        partial void ShowLinkRowsAside(LoadState state, RoutingContext bundle);
-
         // The hour selection after a rebuild: while aside, no hour is selected and the chart stays
         // empty until one is picked.
         partial void SelectDefaultHourAside(LoadState state, int selectedIndex);
-
-        // The balance rows: while aside, the balance grid stays empty.
-        partial void ShowBalanceRowsAside(LoadState state, RoutingContext bundle);
 
         // The chart export: while aside, Export shows no save dialog and writes nothing.
         partial void ExportChartAside(SaveFileDialog browseForFile);

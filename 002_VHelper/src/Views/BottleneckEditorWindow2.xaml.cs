@@ -355,7 +355,7 @@ namespace Views
             }
 
             // One row per schedule link.
-            ShowLinkRowsAside(state, bundle);
+            TableGlobalSegments.ItemsSource = Enumerable.Range(0, bundle.Schedule().GetSegments().Count).Select(l => state.CreateLinkRow(l)).ToList();
             // The speed tab is hidden, and its columns are skipped, unless at least one entry has
             // speed data.
             var anySpeed = state.Entries.Any(HasSpeedData);
@@ -411,7 +411,7 @@ namespace Views
 
             // The balance tab appears only when the bundle has entries.
             TabBalance.Visibility = bundle.Entries().Count > 0 ? Visibility.Visible : Visibility.Collapsed;
-            ShowBalanceRowsAside(state, bundle);
+            BalanceGrid.ItemsSource = bundle.Entries().Select(reading => state.CreateBalanceRow(reading)).ToList();
             // A null corridor, bottleneck or adjustment list counts as no match, so the note is
             // added.
             var hasAdjustments = corridor?.Bottleneck?.SegmentAdjustments?.Any(adjustment => state.IsAdjustmentMatch(adjustment)) ?? false;
