@@ -309,7 +309,7 @@ internal static partial class ReportWriter
                 List<IReadOnlyList<TableCell2>> ruleRows = ruleIndexes.Select(index =>
                 {
                     List<TableCell2> cells = new List<TableCell2> { TableCell2.Create(report.RuleSummaries[index].Criterion, null, false, false) };
-                    cells.AddRange(report.RuleSummaries[index].Hours.Select(RuleTallyCellSelector));
+                    AddRuleTallyCells(cells, report, index);
                     return (IReadOnlyList<TableCell2>)cells;
                 }).ToList();
                 // ColumnWidths(3600, n) splits the remaining width evenly over the hour columns.
@@ -335,7 +335,7 @@ internal static partial class ReportWriter
             // 0.85 gives 85 in Percent's format. Its per-hour cells come from the hour summary
             // selector.
             List<TableCell2> shareRow = new List<TableCell2> { TableCell2.Create(RuntimeGuard.Lookup(1924606157) + Percent(criteria.VolumeShare) + RuntimeGuard.Lookup(1924536465), null, true, false) };
-            shareRow.AddRange(family.Item3.Select(HourSummaryCellSelector));
+            AddHourSummaryCells(shareRow, family);
             bandRows.Add(shareRow);
             writer.AddTable(RuntimeGuard.Lookup(1924606082) + family.Item1 + RuntimeGuard.Lookup(1924605988), bandHeaders, bandRows, ColumnWidths(3600, report.Hours.Count));
         }
@@ -431,13 +431,7 @@ internal static partial class ReportWriter
             RuntimeGuard.Lookup(1924606723), (variation.IntervalSeconds / 60).ToString(),
             RuntimeGuard.Lookup(1924606840)));
         writer.AddHighlightedParagraph(RuntimeGuard.Lookup(1924607087));
-        writer.AddTable(RuntimeGuard.Lookup(1924607285) + variation.Run,
-            new[]
-            {
-                RuntimeGuard.Lookup(1924607262), RuntimeGuard.Lookup(1924607235), RuntimeGuard.Lookup(1924607330), RuntimeGuard.Lookup(1924607338), RuntimeGuard.Lookup(1924607311),
-                RuntimeGuard.Lookup(1924607670), RuntimeGuard.Lookup(1924607661), RuntimeGuard.Lookup(1924607639), RuntimeGuard.Lookup(1924607618)
-            },
-            variation.Paths.Select(VariationPathRowSelector).ToList(), new[] { 2460, 1000, 600, 1000, 600, 1300, 600, 1200, 600 });
+        WriteVariationPathTable(writer, variation);
         // The extra paragraph appears only when at least one path matches the run predicate.
         if (variation.Paths.Any(VariationPathHasRunPredicate))
         {
@@ -471,15 +465,7 @@ internal static partial class ReportWriter
         // four tables are written and the paragraph below reports the other 2.
         foreach (CalibrationVariationPath path in variation.Paths.Take(4))
         {
-            writer.AddTable(RuntimeGuard.Lookup(1924608234)
-                    + (path.Kind == RuntimeGuard.Lookup(1924584689) ? path.Name : path.Measurement.ToString() + RuntimeGuard.Lookup(1924540373) + path.Name)
-                    + RuntimeGuard.Lookup(1924608200),
-                new[]
-                {
-                    RuntimeGuard.Lookup(1924608061), RuntimeGuard.Lookup(1924608038), RuntimeGuard.Lookup(1924608025), RuntimeGuard.Lookup(1924608000),
-                    RuntimeGuard.Lookup(1924608125), RuntimeGuard.Lookup(1924606374), RuntimeGuard.Lookup(1924607235), RuntimeGuard.Lookup(1924607338)
-                },
-                path.Intervals.Select(VariationIntervalRowSelector).ToList(), new[] { 1500, 1300, 900, 1300, 1300, 1060, 1000, 1000 });
+            WriteVariationIntervalTable(writer, path);
         }
         if (variation.Paths.Count > 4)
         {
@@ -516,7 +502,7 @@ internal static partial class ReportWriter
             {
                 TableCell2.Create(group.Group.Item1 + RuntimeGuard.Lookup(1924536494) + criteria.DescribeTravelTime(group.Group.Item1) + RuntimeGuard.Lookup(1924536465), null, false, false)
             };
-            row.AddRange(group.Group.Item2.Select(TravelTimeSummaryCellSelector));
+            AddTravelTimeSummaryCells(row, group);
             summaryRows.Add(row);
         }
         // In variation mode, the summary rows built above are not written.
@@ -545,14 +531,7 @@ internal static partial class ReportWriter
             // A new context per hour carries the hour index, so BuildRow fills each row for that
             // hour alone.
             HourRowContext hourRow = new HourRowContext { HourIndex = hourIndex };
-            writer.AddTable((selected.Count > 0 ? RuntimeGuard.Lookup(1924608822) : RuntimeGuard.Lookup(1924608979)) + HourLabel(report, hourIndex),
-                new[]
-                {
-                    selected.Count > 0 ? RuntimeGuard.Lookup(1924584689) : RuntimeGuard.Lookup(1924584641),
-                    RuntimeGuard.Lookup(1924608386), RuntimeGuard.Lookup(1924608811), RuntimeGuard.Lookup(1924608773),
-                    RuntimeGuard.Lookup(1924608885), RuntimeGuard.Lookup(1924606357), RuntimeGuard.Lookup(1924605765)
-                },
-                shown.Select(hourRow.BuildRow).ToList(), new[] { 3360, 1000, 1000, 1000, 1000, 1100, 900 });
+            WriteTravelTimeHourTable(writer, report, selected, shown, hourRow, hourIndex);
         }
         // The truncation paragraph appears only in the fallback case, and only when more than 40
         // rows exist, giving shown and total counts.
@@ -575,13 +554,7 @@ internal static partial class ReportWriter
         writer.AddParagraph(RuntimeGuard.Lookup(1924609064));
         if (report.Bottlenecks.Count > 0)
         {
-            writer.AddTable(RuntimeGuard.Lookup(1924609706),
-                new[]
-                {
-                    RuntimeGuard.Lookup(1924609767), RuntimeGuard.Lookup(1924609750), RuntimeGuard.Lookup(1924589903),
-                    RuntimeGuard.Lookup(1924609732), RuntimeGuard.Lookup(1924606357), RuntimeGuard.Lookup(1924605765)
-                },
-                report.Bottlenecks.Select(BottleneckRowSelector).ToList(), new[] { 1700, 1500, 2300, 2300, 860, 700 });
+            WriteBottleneckTable(writer, report);
         }
         foreach (string note in report.BottleneckNotes)
         {
@@ -606,7 +579,7 @@ internal static partial class ReportWriter
         List<int> widths = new List<int> { 700, 7360 - hourWidth * report.Hours.Count, 1300 };
         widths.AddRange(Enumerable.Repeat(hourWidth, report.Hours.Count));
         writer.AddParagraph(RuntimeGuard.Lookup(1924609956));
-        writer.AddTable(RuntimeGuard.Lookup(1924609849), headers, report.Intersections.Select(IntersectionRowSelector).ToList(), widths.ToArray());
+        WriteIntersectionTable(writer, report, headers, widths);
     }
 
     /// <summary>
@@ -646,9 +619,7 @@ internal static partial class ReportWriter
         writer.AddParagraph(sentence);
         if (sample.Measures.Count > 0)
         {
-            writer.AddTable(RuntimeGuard.Lookup(1924610255),
-                new[] { RuntimeGuard.Lookup(1924609750), RuntimeGuard.Lookup(1924610082), RuntimeGuard.Lookup(1924610071), RuntimeGuard.Lookup(1924610062) },
-                sample.Measures.Select(SampleMeasureRowSelector).ToList(), new[] { 4560, 1600, 1600, 1600 });
+            WriteSampleMeasureTable(writer, sample);
         }
         CalibrationConsistency consistency = report.Consistency;
         // With no per-run measures the run table is skipped, even when a sample-size sentence was
@@ -665,13 +636,7 @@ internal static partial class ReportWriter
             runs.Add(Tuple.Create(consistency.StandardDeviation, false));
             runs.Add(Tuple.Create(consistency.CoefficientOfVariation, true));
         }
-        writer.AddTable(RuntimeGuard.Lookup(1924610168),
-            new[]
-            {
-                RuntimeGuard.Lookup(1924610118), RuntimeGuard.Lookup(1924610120), RuntimeGuard.Lookup(1924610493),
-                RuntimeGuard.Lookup(1924610449), RuntimeGuard.Lookup(1924610445), RuntimeGuard.Lookup(1924610554)
-            },
-            runs.Select(MeasureTupleRowSelector).ToList(), new[] { 2160, 1200, 1500, 1500, 1500, 1500 });
+        WriteRunMeasureTable(writer, runs);
     }
 
     /// <summary>
@@ -827,6 +792,121 @@ internal static partial class ReportWriter
             : useFixedFormat
                 ? value.Value.ToString(RuntimeGuard.Lookup(1924584618), CultureInfo.InvariantCulture)
                 : value.Value.ToString(format, CultureInfo.InvariantCulture);
+    }
+
+    private static GridColumn GridColumnSelector(int width)
+    {
+        return new GridColumn { Width = width.ToString(CultureInfo.InvariantCulture) };
+    }
+
+    private static long MovementIdSelector(CalibrationCountRow row)
+    {
+        return row.Id;
+    }
+
+    private static IReadOnlyList<TableCell2> VolumeTupleRowSelector(Tuple<string, double> item)
+    {
+        return new[] { TableCell2.Create(item.Item1, null, false, false), TableCell2.FromNumber(item.Item2) };
+    }
+
+    private static IReadOnlyList<TableCell2> CriterionRowSelector(CalibrationCriterionResult result)
+    {
+        return new[]
+        {
+            TableCell2.Create(result.Item, null, false, false),
+            TableCell2.Create(result.Criterion, null, false, false),
+            TableCell2.Create(result.Source, null, false, false)
+        };
+    }
+
+    private static string GroupKeySelector(Tuple<string, string> setting)
+    {
+        return setting.Item1;
+    }
+
+    private static IReadOnlyList<TableCell2> GroupRowSelector(IGrouping<string, Tuple<string, string>> group)
+    {
+        return new[]
+        {
+            TableCell2.Create(group.Key, null, false, false),
+            TableCell2.FromNumber(group.Count()),
+            TableCell2.Create(string.Join(RuntimeGuard.Lookup(1924542309), group.Select(setting => setting.Item2)), null, false, false)
+        };
+    }
+
+    private static bool VariationPathFilter(CalibrationVariationPath path)
+    {
+        return path.Check == null;
+    }
+
+    private static bool VariationPathHasRunPredicate(CalibrationVariationPath path)
+    {
+        return path.RunsNeeded.HasValue;
+    }
+
+    private static bool VariationRunFilter(CalibrationVariationRun run)
+    {
+        return run.AllMet;
+    }
+
+    private static bool TravelTimeRowFilter(CalibrationTravelTimeRow row)
+    {
+        return row.Kind == RuntimeGuard.Lookup(1924584689);
+    }
+
+    private static Tuple<CalibrationRunMeasures, bool> RunMeasureTupleSelector(CalibrationRunMeasures run)
+    {
+        return Tuple.Create(run, false);
+    }
+
+    private static bool CriterionValueAllPredicate(CalibrationCriterionValue value)
+    {
+        return value.Met != false;
+    }
+
+    private static bool CriterionValueAnyPredicate(CalibrationCriterionValue value)
+    {
+        return value.Met == true;
+    }
+
+    private sealed partial class TravelTimeGroup
+    {
+        internal bool IncludesRow(CalibrationTravelTimeRow row)
+        {
+            return row.Facility == Group.Item1;
+        }
+    }
+
+    private sealed partial class IntersectionContext
+    {
+        internal string HourLabelAt(int index)
+        {
+            return HourLabel(Report, index);
+        }
+    }
+
+    private sealed partial class CriterionContext
+    {
+        internal bool IncludesHour(int index)
+        {
+            return CriterionRow.Values[index].Met == false;
+        }
+    }
+
+    private sealed partial class SampleContext
+    {
+        internal string HourLabelAt(int index)
+        {
+            return HourLabel(Report, index);
+        }
+    }
+
+    private sealed partial class TravelTimeContext
+    {
+        internal string HourLabelAt(int index)
+        {
+            return HourLabel(Report, index);
+        }
     }
 
     private sealed partial class TravelTimeGroup

@@ -105,10 +105,9 @@ namespace Views
             var settings = _session.GetHelperFile()?.CalibrationReport ?? new VHelper.Calibration.CalibrationReportSettings();
             File(VHelper.Calibration.CalibrationCriteria.OrDefault(settings.Criteria));
             LoadFieldTimes(settings);
-            // Only entries whose `Valid` is true are kept. Duplicates keep their saved order.
-            _overrides.AddRange(System.Linq.Enumerable.Where(settings.CodeOverrides ?? new System.Collections.Generic.List<VHelper.Calibration.CalibrationCodeOverride>(), r => r.Valid));
+            LoadSavedOverrides(settings);
             _selectedVariationRun = settings.VariationRun ?? string.Empty;
-            _linkClasses.AddRange(System.Linq.Enumerable.Where(settings.LinkClasses ?? new System.Collections.Generic.List<VHelper.Calibration.CalibrationLinkClass>(), r => r.Valid));
+            LoadSavedLinkClasses(settings);
             // Selecting the saved hours here raises `OnFieldHoursChanged`. The explicit
             // `RebuildHourColumns` call that follows still runs, so the columns match the hour
             // range even when no selection change was raised, for example when no hours exist.
@@ -444,22 +443,17 @@ namespace Views
                 return;
                 }
 
-            // The start is the first listed hour found in the saved hours, and the end is the last
-            // one. Without saved hours the whole list is selected. For example, with starts 0,
-            // 3600, 7200 and 10800 and saved hours 3600 and 7200, the range is 3600 to 7200.
-            fieldStartHourBox.SelectedItem = hours.FirstOrDefault(hour => settings.Hours != null && settings.Hours.Contains(hour.hourIndex)) ?? hours.First();
-            fieldEndHourBox.SelectedItem = hours.LastOrDefault(hour => settings.Hours != null && settings.Hours.Contains(hour.hourIndex)) ?? hours.Last();
+            fieldStartHourBox.SelectedItem = hours.First();
+            fieldEndHourBox.SelectedItem = hours.Last();
+            SelectSavedHours(settings, hours);
         }
 
         private static string HourLabel(VHelper.VISSIMNetwork network, int start)
         {
             // The range runs from the start in seconds to start + 3600.
             string range = start.ToString(CultureInfo.InvariantCulture) + RuntimeGuard.Lookup(1924544803) + (start + 3600).ToString(CultureInfo.InvariantCulture) + RuntimeGuard.Lookup(1924544811);
-            // The name comes from the first node whose `PeriodLabel` for this start is not blank.
-            // When a name exists, the range follows it between two separator texts.
-            string name = network != null
-                ? network.Nodes.Values.Select(node => node.PeriodLabel(start)).FirstOrDefault(text => !string.IsNullOrWhiteSpace(text))
-                : null;
+            string name = null;
+            FindHourName(network, start, ref name);
             return name == null ? range : name.Trim() + RuntimeGuard.Lookup(1924536494) + range + RuntimeGuard.Lookup(1924536465);
         }
 
@@ -727,9 +721,8 @@ namespace Views
         private void LoadFieldTimes(VHelper.Calibration.CalibrationReportSettings settings)
         {
             VHelper.VISSIMNetwork network = _session.GetNetwork();
-            // Only valid saved inputs are used. They are grouped by measurement, and the last
-            // input for each measurement wins.
-            var field = System.Linq.Enumerable.ToDictionary(System.Linq.Enumerable.GroupBy(System.Linq.Enumerable.Where(settings.TravelTimes ?? new System.Collections.Generic.List<VHelper.Calibration.CalibrationTravelTimeInput>(), input => input.Valid), input => input.Measurement), group => group.Key, group => group.Last());
+            var field = new System.Collections.Generic.Dictionary<long, VHelper.Calibration.CalibrationTravelTimeInput>();
+            ReadSavedFieldTimes(settings, ref field);
 
             // Uses a sorted union of saved and network measurement keys. Measurements that are
             // saved but missing from the network still get a row, with fallback name and facility
@@ -833,27 +826,6 @@ namespace Views
                 fieldTimesGrid.Columns.Add(new DataGridTextColumn { Header = ShortHourLabel(network, start) + RuntimeGuard.Lookup(1924619677), Binding = new System.Windows.Data.Binding(RuntimeGuard.Lookup(1924572644) + start.ToString(System.Globalization.CultureInfo.InvariantCulture) + RuntimeGuard.Lookup(1924562061)) { Mode = System.Windows.Data.BindingMode.TwoWay, UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.LostFocus }, Width = new DataGridLength(140), ElementStyle = (Style) FindResource(RuntimeGuard.Lookup(1924547804)) });
         }
 
-        private System.Collections.Generic.List<VHelper.Calibration.CalibrationTravelTimeInput> CollectTravelTimeInputs()
-        {
-            fieldTimesGrid.CommitEdit(DataGridEditingUnit.Row, true);
-            // Only rows with a free-flow speed above zero become inputs, so times typed for a row
-            // without a speed are not collected. Observed times are ordered by start time.
-            var inputs = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(_lines, row => row.FreeFlowSpeed > 0), row => new VHelper.Calibration.CalibrationTravelTimeInput
-            {
-                Measurement = row.Measurement,
-                Name = row.Name,
-                Facility = row.Facility,
-                Route = row.Route,
-                FreeFlowSpeed = row.FreeFlowSpeed ?? 0,
-                Observed = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(System.Linq.Enumerable.OrderBy(row.Times, value => value.Key), value => new VHelper.Calibration.CalibrationObservedTime
-                {
-                    StartTime = value.Key,
-                    Seconds = value.Value
-                }))
-            }));
-            return inputs;
-        }
-
         private void OnPasteClick(object _, RoutedEventArgs __)
         {
             PasteFieldTimes();
@@ -949,11 +921,9 @@ namespace Views
 
         #region running the check
 
-        private async void OnRunClick(object _, RoutedEventArgs __)
+        private void OnRunClick(object _, RoutedEventArgs __)
         {
-            // An `async void` handler is required by the `Click` signature, and the button's work
-            // runs in `RunReportAsync`.
-            await RunReportAsync();
+            OnRunClickAside(_, __);
         }
 
         private void OnSaveClick(object _, RoutedEventArgs __)
@@ -1036,7 +1006,7 @@ namespace Views
             _report = report;
             // The lane GEH column is shown only when the report's criteria have at least one valid
             // location rule.
-            locationRuleColumn.Visibility = System.Linq.Enumerable.Any(report.Criteria.LocationRules ?? new System.Collections.Generic.List<VHelper.Calibration.CalibrationLocationRule>(), rule => rule.Valid) ? Visibility.Visible : Visibility.Collapsed;
+            locationRuleColumn.Visibility = System.Linq.Enumerable.Any(report.Criteria.LocationRules ?? new System.Collections.Generic.List<VHelper.Calibration.CalibrationLocationRule>(), rule => rule.Validate() == null) ? Visibility.Visible : Visibility.Collapsed;
             saveButton.IsEnabled = true;
             exportButton.IsEnabled = true;
             reportSummaryText.Text = RuntimeGuard.Lookup(1924619928) + (report.Criteria.TravelTimeVariation ? RuntimeGuard.Lookup(1924619897) : RuntimeGuard.Lookup(1924619830)) + RuntimeGuard.Lookup(1924620279) + report.Criteria.Name + RuntimeGuard.Lookup(1924584562) + (report.Criteria.CheckGeh ? report.Criteria.GehIsCriterion ? RuntimeGuard.Lookup(1924620149) : RuntimeGuard.Lookup(1924620270) : string.Empty) + RuntimeGuard.Lookup(1924620111);
@@ -1045,10 +1015,7 @@ namespace Views
             string runText = report.Run != RuntimeGuard.Lookup(1924544825)
                 ? RuntimeGuard.Lookup(1924624913) + report.Run
                 : RuntimeGuard.Lookup(1924585932) + report.Runs.Count + RuntimeGuard.Lookup(1924636694);
-            // The travel-time figure counts only valid travel times with at least one hour. A
-            // fallback text stands in when `ResultsSource` is empty.
-            statusText.Text = string.Format(System.Globalization.CultureInfo.InvariantCulture, RuntimeGuard.Lookup(1924636822), report.Movements.Count, report.Links.Count, System.Linq.Enumerable.Count(report.TravelTimes, time => time.Valid && time.Hours.Count > 0),
-                report.Hours.Count, runText, report.ResultsSource.Length > 0 ? report.ResultsSource : RuntimeGuard.Lookup(1924544722));
+            ShowRunStatus(report, runText);
 
             // Keeps the three XAML summary columns and removes the hour columns added for the
             // previous report.
@@ -1056,7 +1023,7 @@ namespace Views
                 summaryGrid.Columns.RemoveAt(3);
             // The number of hour slots is the longest `Mean` list over all summary rows, and zero
             // when there are no rows.
-            int hours = report.Summary.Count == 0 ? 0 : report.Summary.Max(b => b.Mean?.Count ?? 0);
+            int hours = report.Summary.Count == 0 ? 0 : report.Summary.Max(b => b.Values?.Count ?? 0);
             for (int i = 0; i < hours; i++)
                 {
                 // Each pair gets its hour label only when the slot count equals the report's hour
@@ -1260,15 +1227,15 @@ namespace Views
             // The smallest X, smallest Y, largest X and largest Y over all roads' extents are
             // passed through these four setters in that order.
             var bounds = new FitMetrics();
-            bounds.SetBias(System.Linq.Enumerable.Min(roads, road => road.Minimum.X));
-            bounds.SetMeanAbsoluteError(System.Linq.Enumerable.Min(roads, road => road.Minimum.Y));
-            bounds.SetRootMeanSquaredError(System.Linq.Enumerable.Max(roads, road => road.Maximum.X));
-            bounds.SetCorrelation(System.Linq.Enumerable.Max(roads, road => road.Maximum.Y));
+            bounds.SetBias(System.Linq.Enumerable.Min(roads, road => road.GetExtent().GetBias()));
+            bounds.SetMeanAbsoluteError(System.Linq.Enumerable.Min(roads, road => road.GetExtent().GetMeanAbsoluteError()));
+            bounds.SetRootMeanSquaredError(System.Linq.Enumerable.Max(roads, road => road.GetExtent().GetRootMeanSquaredError()));
+            bounds.SetCorrelation(System.Linq.Enumerable.Max(roads, road => road.GetExtent().GetCorrelation()));
             // Makes three calls in order: first with no arguments, then with the road ids, then
             // with the bounds.
-            _map.ShowOnMap();
-            _map.ShowOnMap(System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(roads, road => road.Id)));
-            _map.ShowOnMap(bounds);
+            ShowMapAside();
+            _map.HighlightLinks(System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(roads, road => road.ID)));
+            _map.ShowArea(bounds);
         }
 
         private void OnBottleneckSelected(object _, System.Windows.Controls.SelectionChangedEventArgs __)
@@ -1308,7 +1275,7 @@ namespace Views
         {
             // The cast picks the id-list overload, because a plain null would not resolve between
             // the overloads.
-            _map.ShowOnMap((IEnumerable<long>) null);
+            _map.HighlightLinks((IEnumerable<long>) null);
         }
 
         internal static bool TryParsePercent(TextBox box, string name, out double value)
