@@ -108,9 +108,7 @@ namespace Views
                 GetMetadata = settings => settings?.LinkClosureSource ?? new RoutingRuleSourceInfo(),
                 RuleCount = settings => settings?.LinkClosureRules.Count ?? 0,
                 HeaderText = settings => "Link Closures",
-                GetReferenceCount = (settings, network) => settings?.LinkClosureRules.Count(rule =>
-                                                         rule != null && !AutogenerateReferencesLink(network, rule.LinkId))
-                                                     ?? 0,
+                GetReferenceCount = CountMissingClosureLinks,
                 GetRows = settings => settings?.LinkClosureRules
                                             ?? Array.Empty<LinkClosureRule>() as IEnumerable,
                 RefreshMethod = settings => settings.LinkClosureRules.Clear()
@@ -127,9 +125,9 @@ namespace Views
                 HeaderText = settings => "Required-through Links",
                 GetReferenceCount = (settings, network) => settings?.RequiredThroughLinkRules.Count(rule
                                                          => rule != null
-                                                         && (!AutogenerateReferencesLink(network, rule.LinkId)
-                                                         || !AutogenerateReferencesLink(network, rule.FirstHeadingLinkId)
-                                                         || !AutogenerateReferencesLink(network, rule.LastHeadingLinkId)))
+                                                         && (!AutogenerateReferencesLink(network, rule.RequiredLinkId)
+                                                         || !AutogenerateReferencesLink(network, rule.OriginLinkId)
+                                                         || !AutogenerateReferencesLink(network, rule.DestinationLinkId)))
                                                      ?? 0,
                 GetRows = settings => settings?.RequiredThroughLinkRules
                                             ?? Array.Empty<RequiredThroughLinkRule>() as IEnumerable,
@@ -175,11 +173,7 @@ namespace Views
                 GetMetadata = settings => settings?.DestinationOverrideSource ?? new RoutingRuleSourceInfo(),
                 RuleCount = settings => settings?.DestinationOverrideRules.Count ?? 0,
                 HeaderText = settings => "Destinations",
-                GetReferenceCount = (settings, network) => settings?.DestinationOverrideRules.Count(rule
-                                                         => rule != null
-                                                         && (!AutogenerateReferencesLink(network, rule.LinkId)
-                                                         || !AutogenerateReferencesLink(network, rule.EntrypointLinkId)))
-                                                     ?? 0,
+                GetReferenceCount = CountMissingDestinationLinks,
                 GetRows = settings => settings?.DestinationOverrideRules
                                             ?? Array.Empty<DestinationOverrideRule>() as IEnumerable,
                 RefreshMethod = settings => settings.DestinationOverrideRules.Clear()
@@ -903,15 +897,7 @@ namespace Views
 
             if (MessageDialogs.EnsureNetworkLoaded(this, this.GetCurrentNetwork()))
             {
-                string result = this.CreateRouteBuilder().ApplyReplacementRules(this._cfg);
-                if (string.IsNullOrEmpty(result))
-                {
-                    MessageDialogs.ShowInfo(this, LocalizedStrings.GetString(1924542402));
-                }
-                else
-                {
-                    this._messages.ConfirmYesNo(result);
-                }
+                this.ApplyReplacementRulesAside();
             }
         }
 
@@ -936,12 +922,7 @@ namespace Views
             {
                 if (this.IsSimulationRunning()) return;
 
-                ValidationReport4 report = this.CreateRouteBuilder().ComputeRoutes(this._cfg);
-                this._messages.ConfirmYesNo(report.GetTitle());
-                if (report.IsValid() && Settings.Default.HighlightRoute)
-                {
-                    this.GetProjectContext().RefreshDisplay();
-                }
+                this.ComputeRoutesAside();
             }
         }
 
@@ -1038,12 +1019,7 @@ namespace Views
             if (this.IsNetworkFileLocked(LocalizedStrings.GetString(1924542852))) return;
 
             this.GetProjectContext().BeginUpdate();
-            SummaryReport summary = this.CreateRouteBuilder().ImportCompositions(sources, this.ReportStatus);
-            this._messages.ConfirmYesNo(summary.BuildCountSummary());
-            if (summary.SumFirstValues() + summary.SumSecondValues() > 0)
-            {
-                this.GetProjectContext().OnCompositionsChanged();
-            }
+            this.ImportCompositionsAside(sources);
             this.GetProjectContext().EndUpdate();
         }
 
@@ -1057,9 +1033,7 @@ namespace Views
             if (this.IsNetworkFileLocked(LocalizedStrings.GetString(1924541449))) return;
 
             this.GetProjectContext().BeginUpdate();
-            SummaryReport summary = this.CreateRouteBuilder().ImportVehicleInputs(
-                sources, InputThirdRadio.IsChecked.GetValueOrDefault(), this.ReportStatus);
-            this._messages.ConfirmYesNo(summary.BuildTotalSummary());
+            this.ImportVehicleInputsAside(sources);
             this.GetProjectContext().EndUpdate();
             this.GetProjectContext().OnVehicleInputsChanged();
             if (Settings.Default.ShowVehicleInputs)
@@ -1210,7 +1184,7 @@ namespace Views
             if (answer == MessageBoxResult.Yes)
             {
                 int count = this.GetCurrentNetwork().StaticRoutingDecisions.Count;
-                ValidationResult result = this.GetProjectContext().Map()
+                ValidationResult result = this.GetProjectContext().GetEditor()
                     .DeleteStaticRoutingDecisions(this.GetCurrentNetwork().StaticRoutingDecisions.Keys.ToList());
                 if (result.IsValid())
                 {
@@ -1406,8 +1380,7 @@ namespace Views
             string[] files = this.PickRouteFiles();
             if (files == null || files.Length == 0) return;
 
-            await this.RunRouteBuilderAsync(CompositionBusy,
-                builder => builder.ImportRoutingDecisions(files.Select(SpreadsheetSource.ForFile), default(System.Threading.CancellationToken)));
+            this.ImportRoutingDecisionFilesAside(files);
         }
 
         /// <summary>
@@ -1419,8 +1392,7 @@ namespace Views
             if (!this.CanStartImport()) return;
             if (!this.TryGetSources(InputsPathBox, out List<SpreadsheetSource> sources)) return;
 
-            await this.RunRouteBuilderAsync(InputsBusy,
-                builder => builder.ImportRoutingDecisions(sources, default(System.Threading.CancellationToken)));
+            this.ImportRoutingDecisionRangesAside(sources);
         }
 
         /// <summary>
@@ -1455,8 +1427,9 @@ namespace Views
             var progress = new Progress<PathDescriptor>(this.UpdateProgress);
             try
             {
-                await this.RunRouteBuilderAsync(busyIndicator,
-                    builder => builder.ImportPaths(files, kind, progress, default(System.Threading.CancellationToken)));
+                Task import = Task.CompletedTask;
+                this.ImportPathsAside(files, kind, progress, busyIndicator, ref import);
+                await import;
             }
             finally
             {
@@ -1477,15 +1450,7 @@ namespace Views
 
             if (this.GetCurrentNetwork() != null)
             {
-                ValidationReport4 report = this.CreateRouteBuilder().CalculateBetween(FromNumBox.Text, ToNumBox.Text);
-                MessageBox.Show(this, report.GetTitle(), Title, MessageBoxButton.OK, MessageBoxImage.Information);
-                if (!report.IsShown()) return;
-
-                this.GetProjectContext().RefreshRouting();
-                if (report.IsValid() && Settings.Default.ShowRouting)
-                {
-                    this.GetProjectContext().RefreshDisplay();
-                }
+                this.CalculateBetweenAside();
             }
         }
 
@@ -1546,8 +1511,7 @@ namespace Views
 
             if (MessageDialogs.EnsureNetworkLoaded(this, this.GetCurrentNetwork()))
             {
-                ValidationReport4 report = this.CreateRouteBuilder().ParseImportText(ImportTextBox.Text);
-                this.ShowReport(report);
+                this.ParseImportTextAside();
             }
         }
 
@@ -1573,8 +1537,7 @@ namespace Views
 
             if (MessageDialogs.EnsureNetworkLoaded(this, this.GetCurrentNetwork()))
             {
-                ValidationReport4 report = this.CreateRouteBuilder().ParseExportText(ExportTextBox.Text);
-                this.ShowReport(report);
+                this.ParseExportTextAside();
             }
         }
 
@@ -1627,12 +1590,7 @@ namespace Views
 
             if (MessageDialogs.EnsureNetworkLoaded(this, this.GetCurrentNetwork()))
             {
-                ValidationReport4 report = this.CreateRouteBuilder().ValidateData();
-                if (report.IsValid())
-                {
-                    this.GetProjectContext().RefreshRouting();
-                    this._messages.ConfirmYesNo(report.GetTitle());
-                }
+                this.ValidateDataAside();
             }
         }
 
@@ -1767,9 +1725,9 @@ namespace Views
                 var rule = (sender as FrameworkElement)?.DataContext as ReplacementRule;
                 if (rule != null && this.GetCurrentNetwork() != null)
                 {
-                    this.GetProjectContext().Map();
+                    this.GetProjectContext().GetEditor();
                     string[] linkIds = rule.Find.Split(new[] { LocalizedStrings.GetString(1924540373) }, StringSplitOptions.RemoveEmptyEntries);
-                    this.GetProjectContext().Map(RoadGeometry.GetRoadsBounds(
+                    this.GetProjectContext().ShowArea(RoadGeometry.GetRoadsBounds(
                         this.GetCurrentNetwork(),
                         linkIds.Select(long.Parse).ToList()));
                 }
