@@ -25,8 +25,6 @@ namespace Views
 
         partial void ShowRunStatus(VHelper.Calibration.CalibrationReport report, string runText);
 
-        partial void ShowMapAside();
-
         private void OnApplyBottleneckClick(object sender, RoutedEventArgs e)
         {
             ApplyBottleneck(sender, e);

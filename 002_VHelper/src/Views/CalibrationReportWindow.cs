@@ -1233,7 +1233,7 @@ namespace Views
             bounds.SetCorrelation(System.Linq.Enumerable.Max(roads, road => road.GetExtent().GetCorrelation()));
             // Makes three calls in order: first with no arguments, then with the road ids, then
             // with the bounds.
-            ShowMapAside();
+            _map.ShowNetwork();
             _map.HighlightLinks(System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(roads, road => road.ID)));
             _map.ShowArea(bounds);
         }
