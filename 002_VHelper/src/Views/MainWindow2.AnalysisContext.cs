@@ -76,5 +76,18 @@ namespace Views
         void AnalysisContext.ResetView() => ResetHostView();
 
         void AnalysisContext.ShowWarnings() => ShowHostWarnings();
+
+        // The routing settings window's host calls (AnalysisContext.Routing.cs): its routing and
+        // display refreshes are the window's own RefreshRouting and map redraw, its saved state the
+        // project settings; its input and composition changes go where the cleared ones go.
+        void AnalysisContext.RefreshRouting() => RefreshRouting();
+
+        void AnalysisContext.RefreshDisplay() => RefreshNetworkView();
+
+        void AnalysisContext.SaveState() => SaveProjectState();
+
+        void AnalysisContext.OnCompositionsChanged() => OnHostVehicleCompositionsCleared();
+
+        void AnalysisContext.OnVehicleInputsChanged() => OnHostVehicleInputsCleared();
     }
 }
