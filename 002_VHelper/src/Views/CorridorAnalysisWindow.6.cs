@@ -588,7 +588,9 @@ namespace Views
         }
 
         internal System.Windows.Window GetResultWindow()
-        { System.Windows.Window __result = default; GetResultWindowAside(ref __result); return __result; }
+        {
+            return alce;
+        }
 
         /// <summary>
         /// Backed by autoRefresh; a real change re-runs ApplyCountDifferences so the map overlay
@@ -644,7 +646,39 @@ namespace Views
         /// visible, restored from minimized and brought to front.
         /// </summary>
         private void ShowResultWindow(bool detailed)
-        { ShowResultWindowAside(detailed); }
+        {
+            if (alft)
+            {
+                return;
+            }
+            bool allCorridors = alci;
+            // Because of operator precedence, the detailed suffix is appended only to the
+            // single-corridor title; the all-corridors title is fixed.
+            string title = allCorridors ? LocalizedStrings.GetString(1924462031) : LocalizedStrings.GetString(1924462071) + SelectedCorridor?.Name + (detailed ? LocalizedStrings.GetString(1924462062) : string.Empty);
+            string header = BuildStatusText();
+            if (alce == null)
+            {
+                alce = new ItemListWindow(ResultRecords, detailed, title, header, allCorridors)
+                {
+                    Owner = this
+                };
+                alce.Closed += new EventHandler(OnResultWindowClosed);
+                alce.AddActivatedHandler(OnCorridorSelected);
+            }
+            else
+            {
+                alce.Populate(ResultRecords, detailed, title, header, allCorridors);
+            }
+            if (!alce.IsVisible)
+            {
+                alce.Show();
+            }
+            if (alce.WindowState == System.Windows.WindowState.Minimized)
+            {
+                alce.WindowState = System.Windows.WindowState.Normal;
+            }
+            alce.Activate();
+        }
 
         /// <summary>
         /// Detaching both handlers and clearing alce means the next ShowResultWindow call builds a
@@ -652,8 +686,12 @@ namespace Views
         /// </summary>
         private void OnResultWindowClosed(object sender, System.EventArgs e)
         {
-            OnResultWindowClosedAside1();
-            OnResultWindowClosedAside2();
+            if (alce != null)
+            {
+                alce.Closed -= new EventHandler(OnResultWindowClosed);
+                alce.RemoveActivatedHandler(OnCorridorSelected);
+            }
+            alce = null;
         }
 
         /// <summary>
@@ -796,7 +834,10 @@ namespace Views
             alck = new System.Collections.Generic.List<string>();
             customStatus = null;
             GetAnalysisContext()?.ShowSource((NetworkSource)null);
-            ResetResultsAside1();
+            if (alce != null)
+            {
+                alce.Close();
+            }
         }
 
         /// <summary>

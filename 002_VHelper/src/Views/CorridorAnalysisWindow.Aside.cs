@@ -3,7 +3,7 @@
  * here unchanged, as a local function inside the partial method that the window calls in its place
  * (the stand-ins are declared in CorridorAnalysisWindow.StandIns.cs). The comment above each piece
  * names the part it came from and the compiler's reasons: a type whose file is out of the build
- * (CorridorBuilder3, ItemListWindow, BottleneckEditorWindow(2), SpeedHeatmapWindow, CorridorReport,
+ * (CorridorBuilder3, BottleneckEditorWindow(2), SpeedHeatmapWindow, CorridorReport,
  * CorridorOdmeEstimator), a member that stands nowhere, or an obfuscated member with no single
  * candidate.
  */
@@ -40,10 +40,8 @@ namespace Views
 {
 partial class CorridorAnalysisWindow
 {
-        // Moved aside from CorridorAnalysisWindow.cs: the corridor model (CorridorBuilder3, whose file is out of the build) and the result list window (ItemListWindow, out of the build) and their second names
+        // Moved aside from CorridorAnalysisWindow.cs: the corridor model (CorridorBuilder3, whose file is out of the build) and its second name
         private global::CorridorBuilder3 corridorBuilder;
-        private global::Views.ItemListWindow itemListWindow;
-        private global::Views.ItemListWindow alce { get => this.itemListWindow; set => this.itemListWindow = value; }
         private global::CorridorBuilder3 albs { get => this.corridorBuilder; set => this.corridorBuilder = value; }
 
         // Moved aside from CorridorAnalysisWindow.2.cs: CreateReportWindow builds a BottleneckEditorWindow2 (out of the build)
@@ -1461,42 +1459,11 @@ partial class CorridorAnalysisWindow {
             GetAnalysisContext()?.__na306bf8805f1d273fddc2330();
         }
 
-        // From CorridorAnalysisWindow.6.cs, a statement of OnResultWindowClosed: moved aside unchanged because
-        //   CS0103: The name 'alce' does not exist in the current context
-        //   CS0103: The name 'alce' does not exist in the current context
-        //   CS0103: The name 'alce' does not exist in the current context
-        partial void OnResultWindowClosedAside1()
-        {
-            if (alce != null)
-            {
-                alce.Closed -= new EventHandler(OnResultWindowClosed);
-                alce.RemoveActivatedHandler(OnCorridorSelected);
-            }
-        }
-
-        // From CorridorAnalysisWindow.6.cs, a statement of OnResultWindowClosed: moved aside unchanged because
-        //   CS0103: The name 'alce' does not exist in the current context
-        partial void OnResultWindowClosedAside2()
-        {
-            alce = null;
-        }
-
         // From CorridorAnalysisWindow.6.cs, a statement of OnCorridorSelected: moved aside unchanged because
         //   CS1061: 'AnalysisContext' does not contain a definition for '__n00a3b1e79256a6fb87324742'
         partial void OnCorridorSelectedAside1()
         {
             GetAnalysisContext().__n00a3b1e79256a6fb87324742();
-        }
-
-        // From CorridorAnalysisWindow.6.cs, a statement of ResetResults: moved aside unchanged because
-        //   CS0103: The name 'alce' does not exist in the current context
-        //   CS0103: The name 'alce' does not exist in the current context
-        partial void ResetResultsAside1()
-        {
-            if (alce != null)
-            {
-                alce.Close();
-            }
         }
 
         // From CorridorAnalysisWindow.6.cs, a statement of RefreshAllCorridors: moved aside unchanged because
@@ -1591,59 +1558,8 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.6.cs, GetResultWindow: moved aside unchanged because
-        //   CS0103: The name 'alce' does not exist in the current context
-        partial void GetResultWindowAside(ref System.Windows.Window __result)
-        {
-            __result = GetResultWindow();
-            System.Windows.Window GetResultWindow()          {
-            return alce;
-        }
-        }
-
-        // From CorridorAnalysisWindow.6.cs, ShowResultWindow: moved aside unchanged because
-        //   CS0103: The name 'alce' does not exist in the current context
-        //   CS0246: The type or namespace name 'ItemListWindow' could not be found
-        partial void ShowResultWindowAside(bool detailed)
-        {
-            ShowResultWindow(detailed);
-            void ShowResultWindow(bool detailed)          {
-            if (alft)
-            {
-                return;
-            }
-            bool allCorridors = alci;
-            // Because of operator precedence, the detailed suffix is appended only to the
-            // single-corridor title; the all-corridors title is fixed.
-            string title = allCorridors ? LocalizedStrings.GetString(1924462031) : LocalizedStrings.GetString(1924462071) + SelectedCorridor?.Name + (detailed ? LocalizedStrings.GetString(1924462062) : string.Empty);
-            string header = BuildStatusText();
-            if (alce == null)
-            {
-                alce = new ItemListWindow(ResultRecords, detailed, title, header, allCorridors)
-                {
-                    Owner = this
-                };
-                alce.Closed += new EventHandler(OnResultWindowClosed);
-                alce.AddActivatedHandler(OnCorridorSelected);
-            }
-            else
-            {
-                alce.Populate(ResultRecords, detailed, title, header, allCorridors);
-            }
-            if (!alce.IsVisible)
-            {
-                alce.Show();
-            }
-            if (alce.WindowState == System.Windows.WindowState.Minimized)
-            {
-                alce.WindowState = System.Windows.WindowState.Normal;
-            }
-            alce.Activate();
-        }
-        }
-
         // From CorridorAnalysisWindow.6.cs, ApplyCountDifferences: moved aside unchanged because
-        //   CS0103: The name 'alce' does not exist in the current context
+        //   (alce: the result list window field, now in CorridorAnalysisWindow.cs)
         //   CS1061: 'CountComparison2' does not contain a definition for 'lnd'
         partial void ApplyCountDifferencesAside()
         {
@@ -2444,17 +2360,6 @@ partial class CorridorAnalysisWindow {
                     ? VehicleClass.Express
                     : (HasEligibleDemandPaths() ? VehicleClass.ToLane : VehicleClass.General);
             }
-        }
-
-}
-// ==== CorridorAnalysisWindow.cs
-partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.cs, ShowMessage: the dialog owner moved aside unchanged because
-        //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'itemListWindow'
-        //   (the item list window's type, ItemListWindow, is out of the build)
-        partial void SelectMessageOwnerAside(ref global::System.Windows.Window owner)
-        {
-            owner = this.itemListWindow?.IsVisible != true ? this : this.itemListWindow;
         }
 
 }

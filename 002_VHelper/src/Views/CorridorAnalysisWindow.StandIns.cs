@@ -191,16 +191,11 @@ partial class CorridorAnalysisWindow {
 // ==== CorridorAnalysisWindow.6.cs
 partial class CorridorAnalysisWindow {
         partial void SetODMECountDifferenceThresholdPercentAside1();
-        partial void OnResultWindowClosedAside1();
-        partial void OnResultWindowClosedAside2();
         partial void OnCorridorSelectedAside1();
-        partial void ResetResultsAside1();
         partial void RefreshAllCorridorsAside1();
         partial void CreateTemplateColumnAside(string header, int index, ref System.Windows.Controls.DataGridTemplateColumn __result);
         partial void CreateTextColumnAside(string header, int index, string valuePath, string format, ref System.Windows.Controls.DataGridTemplateColumn __result);
         partial void FindCorridorZoneAside(string label, bool exactMatch, bool excludeClosed, ref NetworkElement zone, ref bool __result);
-        partial void GetResultWindowAside(ref System.Windows.Window __result);
-        partial void ShowResultWindowAside(bool detailed);
         partial void ApplyCountDifferencesAside();
         partial void BuildStatusTextAside(ref string __result);
         partial void BuildSummaryTextAside(ref string __result);
@@ -237,10 +232,6 @@ partial class CorridorAnalysisWindow {
         partial void LoadStreetLightOdDataAside();
         partial void RebuildStreetLightOdMatrixAside();
         partial void GetSelectedCountTargetTypeAside(ref VehicleClass __result);
-}
-// ==== CorridorAnalysisWindow.cs
-partial class CorridorAnalysisWindow {
-        partial void SelectMessageOwnerAside(ref global::System.Windows.Window owner);
 }
 // ==== CorridorAnalysisWindow.xaml.cs
 partial class CorridorAnalysisWindow {

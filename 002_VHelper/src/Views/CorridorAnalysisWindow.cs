@@ -67,6 +67,8 @@ namespace Views
 
         private global::System.Windows.Media.Visual selectedVisual;
 
+        private global::Views.ItemListWindow itemListWindow;
+
         private global::System.Collections.Generic.List<string> warningMessages = new global::System.Collections.Generic.List<string>();
 
         private global::System.Collections.Generic.List<global::CountComparison2> ResultRecords;
@@ -380,6 +382,8 @@ namespace Views
         // obfuscated names. Where one field above has the same type and no other field does,
         // the name is a second name for that field; every other name is a field of its own,
         // typed from how the parts use it.
+
+        private global::Views.ItemListWindow alce { get => this.itemListWindow; set => this.itemListWindow = value; }
 
         private global::System.Windows.Data.ListCollectionView albt { get => this.networkRowsView; set => this.networkRowsView = value; }
 
@@ -1034,9 +1038,7 @@ namespace Views
         /// </summary>
         private void ShowMessage(string message, string title, global::System.Windows.MessageBoxImage image)
         {
-            global::System.Windows.Window owner = this;
-            this.SelectMessageOwnerAside(ref owner);
-            global::System.Windows.MessageBox.Show(owner, message, title, global::System.Windows.MessageBoxButton.OK, image);
+            global::System.Windows.MessageBox.Show(this.itemListWindow?.IsVisible != true ? this : this.itemListWindow, message, title, global::System.Windows.MessageBoxButton.OK, image);
         }
     }
 }
