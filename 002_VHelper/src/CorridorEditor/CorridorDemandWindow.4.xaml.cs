@@ -541,13 +541,13 @@ namespace CorridorEditor
             ViewController.ShowCorridorODZonesOnStickDiagram = true;
             ViewController.ShowInternalCorridorODZonesOnStickDiagram = ShowInternalCorridorODZonesOnStickDiagram;
             ViewController.SetCorridorODZones(CorridorODZones.ToList());
-            networkHost.MainTabs.SelectedIndex = 1;
+            networkHost.tabControlMain.SelectedIndex = 1;
             networkHost.Paths.ShowDiagram(network, DiagramType.CorridorOD, VHelperFile, null, null, null, segments, true);
             selectedCorridorId = SelectedCorridor?.Id;
             hasCorridorSelection = true;
             isConnectorSelectionValid = ShowInternalCorridorODZonesOnStickDiagram;
             ChangeStickDiagramMode(AnalysisMode.StickDiagram);
-            networkHost.Paths.FitToView();
+            networkHost.Paths.FitToWindow();
             WindowStatus = string.Format(StringTable.Lookup(114383514), segments.GetSegments().Count, matrixLabel, segments.TotalLength());
         }
         private void OnExportMatrixClick(object sender, RoutedEventArgs e)

@@ -39,7 +39,7 @@ namespace CorridorEditor
 
         private DrawingVisual? GetCorridorVisual()
         {
-            return networkHost?.Paths?.StickDiagram?.GetVisual();
+            return networkHost?.Paths?.zoomableCanvas?.GetVisual();
         }
 
         private bool TryGetVisualCenter(DrawingVisual visual, out Point insertionPoint)
@@ -233,7 +233,7 @@ namespace CorridorEditor
 
         private bool HasCorridorOdZones()
         {
-            return networkHost != null && networkHost.Paths != null && networkHost.Paths.StickDiagram != null && !networkHost.Paths.StickDiagram.IsEmpty();
+            return networkHost != null && networkHost.Paths != null && networkHost.Paths.zoomableCanvas != null && !networkHost.Paths.zoomableCanvas.IsContentEmpty();
         }
 
         private bool IsCorridorTabSelected()
@@ -343,7 +343,7 @@ namespace CorridorEditor
                 VHelperFile.FreewayDiagramLengthPixels = computedScale;
             }
 
-            networkHost.MainTabs.SelectedIndex = 1;
+            networkHost.tabControlMain.SelectedIndex = 1;
             bool networkLoadSuccessful = networkHost.Paths.LoadDiagram(network, DiagramType.KeyMap, VHelperFile, null, null, null, null, !isMatrixReady);
             bool flag2 = !networkLoadSuccessful;
             if (!flag2)
@@ -395,7 +395,7 @@ namespace CorridorEditor
             IViewController.ShowInternalCorridorODZonesOnStickDiagram = ShowInternalCorridorODZonesOnStickDiagram;
             IViewController.SetFilteredCorridorODZones(showOdZones ? CorridorODZones.ToList() : null);
 
-            networkHost.MainTabs.SelectedIndex = 1;
+            networkHost.tabControlMain.SelectedIndex = 1;
             bool networkLoadSuccessful = networkHost.Paths.LoadDiagram(network, DiagramType.Corridor, VHelperFile, null, null, null, null, reportErrors);
             bool flag3 = !networkLoadSuccessful;
             bool result;
@@ -412,7 +412,7 @@ namespace CorridorEditor
                 bool flag5 = fitDiagram;
                 if (flag5)
                 {
-                    networkHost.Paths.ZoomToFit();
+                    networkHost.Paths.FitToWindow();
                 }
 
                 networkHost.Paths.UpdateLayout();
@@ -653,7 +653,7 @@ namespace CorridorEditor
             }
             else
             {
-                networkHost.MainTabs.SelectedIndex = 1;
+                networkHost.tabControlMain.SelectedIndex = 1;
                 bool flag4 = ShowCorridorODZonesOnStickDiagram && ShowMinimumDiagramSegments(false);
                 IViewController.ShowCorridorODZonesOnStickDiagram = flag4;
                 IViewController.ShowInternalCorridorODZonesOnStickDiagram = flag4 && ShowInternalCorridorODZonesOnStickDiagram;
@@ -670,7 +670,7 @@ namespace CorridorEditor
                 hasCorridorSelection = flag4;
                 isConnectorSelectionValid = flag4 && ShowInternalCorridorODZonesOnStickDiagram;
                 ChangeStickDiagramMode(AnalysisMode.RampNetwork);
-                networkHost.Paths.ZoomToFit();
+                networkHost.Paths.FitToWindow();
                 WindowStatus = StringTable.Lookup(114379144) + paths.Count.ToString() + StringTable.Lookup(114379251);
             }
         }

@@ -50,7 +50,7 @@ namespace CorridorEditor
                 return false;
             }
 
-            networkHost.MainTabControl.SelectedIndex = 0;
+            networkHost.tabControlMain.SelectedIndex = 0;
             networkHost.SetMapBounds(bounds);
             WindowStatus = StringTable.Lookup(114339991) + label + StringTable.Lookup(114323134) + name;
             return true;
@@ -144,7 +144,7 @@ namespace CorridorEditor
             ZoneRecord zone = element?.DataContext as ZoneRecord;
             if (zone == null) return;
 
-            bool diagramShown = networkHost != null && networkHost.MainTabControl != null && networkHost.MainTabControl.SelectedIndex == 1;
+            bool diagramShown = networkHost != null && networkHost.tabControlMain != null && networkHost.tabControlMain.SelectedIndex == 1;
             if (diagramShown) ShowZoneOnDiagram(zone);
             else SelectZoneConnector(zone);
         }
@@ -183,7 +183,7 @@ namespace CorridorEditor
                 return false;
             }
 
-            networkHost.MainTabControl.SelectedIndex = 0;
+            networkHost.tabControlMain.SelectedIndex = 0;
             networkHost.SetMapBounds(connector.GetBounds());
             WindowStatus = StringTable.Lookup(114330738) + zone.ZoneId.ToString() + StringTable.Lookup(114330704);
             return true;
@@ -201,7 +201,7 @@ namespace CorridorEditor
                 }
             }
 
-            networkHost.MainTabControl.SelectedIndex = 1;
+            networkHost.tabControlMain.SelectedIndex = 1;
             this.ZoomToVisual(visual);
             WindowStatus = StringTable.Lookup(114330738) + zone.ZoneId.ToString() + StringTable.Lookup(114331125);
             return true;
@@ -216,8 +216,8 @@ namespace CorridorEditor
         private bool TryFindZoneVisual(ZoneRecord zone, out System.Windows.Media.DrawingVisual visual)
         {
             visual = null;
-            if (zone == null || networkHost == null || networkHost.Paths == null || networkHost.Paths.Diagram == null || networkHost.Paths.Diagram.IsEmpty()) return false;
-            System.Windows.Media.DrawingVisual root = networkHost.Paths.Diagram.GetRootVisual();
+            if (zone == null || networkHost == null || networkHost.Paths == null || networkHost.Paths.zoomableCanvas == null || networkHost.Paths.zoomableCanvas.IsContentEmpty()) return false;
+            System.Windows.Media.DrawingVisual root = networkHost.Paths.zoomableCanvas.GetVisual();
             return root != null && FindVisualByZoneId(root, zone.ZoneId, out visual);
         }
 
@@ -244,7 +244,7 @@ namespace CorridorEditor
 
         private void ZoomToVisual(System.Windows.Media.DrawingVisual visual)
         {
-            if (visual == null || networkHost == null || networkHost.Paths == null || networkHost.Paths.Diagram == null) return;
+            if (visual == null || networkHost == null || networkHost.Paths == null || networkHost.Paths.zoomableCanvas == null) return;
 
             System.Windows.Rect visualBounds = GetVisualBounds(visual);
             if (visualBounds.IsEmpty) return;
@@ -266,12 +266,12 @@ namespace CorridorEditor
 
         private System.Windows.Rect GetVisualBounds(System.Windows.Media.DrawingVisual visual)
         {
-            if (visual == null || networkHost == null || networkHost.Paths == null || networkHost.Paths.Diagram == null) return System.Windows.Rect.Empty;
+            if (visual == null || networkHost == null || networkHost.Paths == null || networkHost.Paths.zoomableCanvas == null) return System.Windows.Rect.Empty;
 
             System.Windows.Rect bounds = visual.ContentBounds;
             if (bounds.IsEmpty) return bounds;
 
-            System.Windows.Media.DrawingVisual root = networkHost.Paths.Diagram.GetRootVisual();
+            System.Windows.Media.DrawingVisual root = networkHost.Paths.zoomableCanvas.GetVisual();
             if (root == null || root == visual) return bounds;
 
             try
@@ -484,9 +484,9 @@ namespace CorridorEditor
             ClearCountLocations();
             refreshTimer.Stop();
             refreshTimer.Tick -= this.OnOverlayTimerTick;
-            if (networkHost?.MainTabControl != null)
+            if (networkHost?.tabControlMain != null)
             {
-                networkHost.MainTabControl.SelectionChanged -= this.OnNetworkSelectionChanged;
+                networkHost.tabControlMain.SelectionChanged -= this.OnNetworkSelectionChanged;
             }
 
             IViewController.ShowCorridorODZonesOnStickDiagram = false;
@@ -528,7 +528,7 @@ namespace CorridorEditor
 
             network.DeleteAllVehicleCompositions();
             VHelperFile.HasUnsavedVISSIMChanges = true;
-            network.CompositionsChanged = true;
+            network.GetEditTracker().AddItem(NetworkFeature.VehicleCompositions);
             networkHost.ResetSecondaryPanel();
             networkHost.RefreshErrorMessages();
             RefreshNetworkSummary();

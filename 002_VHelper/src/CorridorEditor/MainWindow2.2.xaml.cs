@@ -14,6 +14,7 @@ using VHelper;
 
 namespace CorridorEditor
 {
+    using Route = global::RouteChoice; // the network's routes (end link, distances, fractions), as RouteChoice holds them
     public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
     {
         #region Private methods and event handlers
@@ -605,7 +606,7 @@ namespace CorridorEditor
             double width;
             double height;
 
-            if (tabControlMain.SelectedIndex == 1 && Paths.MapView.IsEmpty())
+            if (tabControlMain.SelectedIndex == 1 && Paths.zoomableCanvas.IsContentEmpty())
             {
                 MessageBox.Show("No map image was loaded to export.", VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
             }
@@ -636,9 +637,9 @@ namespace CorridorEditor
                     {
                         VisualFactory.ExportToImage(dialog.FileName, networkProvider.Canvas, width, height);
                     }
-                    else if (tabControlMain.SelectedIndex == 1 && !Paths.MapView.IsEmpty())
+                    else if (tabControlMain.SelectedIndex == 1 && !Paths.zoomableCanvas.IsContentEmpty())
                     {
-                        VisualFactory.ExportToImage(dialog.FileName, Paths.MapView, width, height);
+                        VisualFactory.ExportToImage(dialog.FileName, Paths.zoomableCanvas, width, height);
                     }
                 }
             }

@@ -8,6 +8,7 @@ using Microsoft.Win32;
 
 namespace CorridorEditor
 {
+    using Route = global::RouteChoice; // the network's routes (end link, distances, fractions), as RouteChoice holds them
     public sealed partial class MainWindow4 : Window
     {
         private void OnDeleteVehicleInputsClick(object sender, RoutedEventArgs e)
@@ -21,7 +22,7 @@ namespace CorridorEditor
                     document.networkProvider.CurrentNetwork().DeleteAllVehicleInputs();
                     MessageBox.Show(count.ToString() + StringTable.Lookup(114322612) + (count == 1 ? StringTable.Lookup(114322583) : StringTable.Lookup(114322564)) + StringTable.Lookup(114322587), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                    document.networkProvider.CurrentNetwork().InputsChanged = true;
+                    document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
                 }
             }
             else
@@ -69,7 +70,7 @@ namespace CorridorEditor
                     if (imported > 0)
                     {
                         document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                        document.networkProvider.CurrentNetwork().InputsChanged = true;
+                        document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
                     }
                     document.RefreshErrorMessages();
                 }
@@ -128,7 +129,7 @@ namespace CorridorEditor
             if (imported > 0)
             {
                 document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                document.networkProvider.CurrentNetwork().InputsChanged = true;
+                document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
             }
             document.RefreshErrorMessages();
             Activate();
@@ -143,7 +144,7 @@ namespace CorridorEditor
                 {
                     int count = document.networkProvider.CurrentNetwork().StaticRoutingDecisions.Count;
                     document.networkProvider.CurrentNetwork().DeleteAllStaticRoutings();
-                    document.networkProvider.CurrentNetwork().RoutingsChanged = true;
+                    document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
                     MessageBox.Show(count.ToString() + StringTable.Lookup(114322854), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     document.VHelperFile.HasUnsavedVISSIMChanges = true;
                     document.RefreshRoutingView();
@@ -573,6 +574,79 @@ namespace CorridorEditor
             SingleFileReadContext context = new SingleFileReadContext();
             context.Path = path;
             return ReadCompositionFile(new Func<TextReader>(context.OpenReader), context.Path, null);
+        }
+    }
+}
+
+namespace CorridorEditor
+{
+    // The closures of the routing window's file imports (MainWindow4.Inputs.cs): each holds what its caller
+    // sets and opens the reader the parser asks for, either a worksheet range of the chosen workbook
+    // (ReadSheetRange) or a text file.
+    public sealed partial class MainWindow4
+    {
+        // OnImportInputsClick: the window and the workbook chosen for the vehicle inputs.
+        private sealed class FileReadContext
+        {
+            public MainWindow4 window;
+
+            public string filePath;
+        }
+
+        // One worksheet range of that workbook.
+        private sealed class FileImportItem
+        {
+            public FileReadContext context;
+
+            public InputFileSource range;
+
+            internal TextReader OpenReader()
+            {
+                return context.window.ReadSheetRange(context.filePath, range);
+            }
+        }
+
+        // ImportInputsFromText: the window and the workbook whose ranges hold the routes.
+        private sealed class FileSetContext
+        {
+            public MainWindow4 Owner;
+
+            public string Path;
+        }
+
+        // One worksheet range of that workbook.
+        private sealed class FileEntryContext
+        {
+            public FileSetContext Source;
+
+            public InputFileSource Options;
+
+            internal TextReader OpenReader()
+            {
+                return Source.Owner.ReadSheetRange(Source.Path, Options);
+            }
+        }
+
+        // ReadInputFileCounts: a vehicle input text file.
+        private sealed class SingleFileContext
+        {
+            public string Path;
+
+            internal TextReader OpenReader()
+            {
+                return new StreamReader(Path);
+            }
+        }
+
+        // ParseInputFileWithoutLinks: a composition text file.
+        private sealed class SingleFileReadContext
+        {
+            public string Path;
+
+            internal TextReader OpenReader()
+            {
+                return new StreamReader(Path);
+            }
         }
     }
 }

@@ -100,7 +100,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
          return a != null && a.CorridorId == this.Corridor.Id && a.StartTime == this.Context.Index;
       }
    }
-   private sealed class NetworkCheckClosure
+   private sealed partial class NetworkCheckClosure
    {
       public MainWindow2 Owner;
       public VHelper.VISSIMNetwork Network;
@@ -112,14 +112,16 @@ public sealed partial class MainWindow2 : System.Windows.Window
       /// </summary>
       public bool IsNetworkReady()
       {
-         return this.Owner.NetworkHost.augq() == this.Network && !this.Owner.changeTracker.lvp() && !LinkEvalIterators.apjf(this.Network, this.FilePath);
+         bool free = true;
+         this.IsSessionFreeAside(ref free);
+         return this.Owner.NetworkHost.augq() == this.Network && free;
       }
    }
    /// <summary>
    /// Resumes according to State: 0 means suspended on the network load, 1 means suspended on the
    /// reload, -1 means running and -2 means finished.
    /// </summary>
-   private sealed class ProcessFileStateMachine : System.Runtime.CompilerServices.IAsyncStateMachine
+   private sealed partial class ProcessFileStateMachine : System.Runtime.CompilerServices.IAsyncStateMachine
    {
       public int State;
       public System.Runtime.CompilerServices.AsyncVoidMethodBuilder Builder;
@@ -280,7 +282,9 @@ public sealed partial class MainWindow2 : System.Windows.Window
                            }
                            else
                            {
-                              reloadAwaiter = this.Owner.ReloadNetworkAsync(this.Context.Network, this.Context.FilePath, false).GetAwaiter();
+                              Task reload = Task.CompletedTask;
+                              this.ReloadNetworkAside(ref reload);
+                              reloadAwaiter = reload.GetAwaiter();
                               if (!reloadAwaiter.IsCompleted)
                               {
                                  // Second suspension point: state 1 sends the next MoveNext
@@ -365,18 +369,19 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public SignalTargetKind Target;
       /// <summary>
       /// The window is passed in rather than captured, so one instance forwards the captured target
-      /// with value b to whichever window's NetworkHost.aujh it is given.
+      /// with value b to whichever window's map it is given, as the map's active object (the kind
+      /// and id GetActiveKind/GetActiveId give back to the window's own selection sync).
       /// </summary>
       public void SetInterval(MainWindow2 a, long b)
       {
-         a.NetworkHost.aujh(this.Target, b);
+         a.NetworkHost.SetActiveObject(this.Target, b);
       }
    }
    /// <summary>
    /// States: 0 means suspended on the worker task, -1 means running and -2 means finished; any
    /// other value starts a new run.
    /// </summary>
-   private sealed class VolumeCalculationStateMachine : System.Runtime.CompilerServices.IAsyncStateMachine
+   private sealed partial class VolumeCalculationStateMachine : System.Runtime.CompilerServices.IAsyncStateMachine
    {
       public int State;
       public System.Runtime.CompilerServices.AsyncVoidMethodBuilder Builder;
@@ -418,7 +423,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
                }
                else
                {
-                  this.Owner.changeTracker.lvr();
+                  this.BeginVolumeRunAside();
                   // Builds one routing for the working period up to the input end time, then
                   // derives the routing set from it and the file's options.
                   this.Context.Source = RoutingBuilder.BuildRouting(this.Owner.NetworkHost.augq(), this.Owner.VHelperFile.WorkingPeriodStartTime, this.Owner.VHelperFile.InputEndTime);
@@ -563,17 +568,6 @@ public sealed partial class MainWindow2 : System.Windows.Window
          return a.ConflictAreaID == this.Area.ID;
       }
    }
-   private sealed class SegmentLabelClosure
-   {
-      public NetworkEditor Network;
-      public MainWindow2.ConnectorBuilderClosure Builder;
-      public string GetSegmentLabel(NetworkEditor.TravelTimeSample a)
-      {
-         // The static Resolve first converts the sample. The instance overload then
-         // resolves it with Builder.Network's ID, or 0 when Network is null.
-         return this.Network.Resolve(NetworkEditor.Resolve(a), this.Builder.Network?.ID ?? 0L);
-      }
-   }
    private sealed class LinkLabelClosure
    {
       public NetworkEditor Editor;
@@ -640,7 +634,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       /// </summary>
       public MainWindow2.ActionGate Gate = MainWindow2.ActionGate.Always;
    }
-   private sealed class FileContext2
+   private sealed partial class FileContext2
    {
       public VHelper.VISSIMNetwork Network;
       public string Folder;
@@ -653,20 +647,22 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public MainWindow2 Owner;
       public VehicleInput2 Entity;
       /// <summary>
-      /// Selects the network-objects tab and scope first. When auik() returns a non-zero link ID,
-      /// aivv is called with the entity and that link; otherwise auqr handles the entity alone.
+      /// Selects the network-objects tab and scope first. When the map has a route of the
+      /// decision (a non-zero route ID beside the decision ID it was given, SetRouteRange), the
+      /// browser selects that route of the entity, a static routing decision; otherwise it selects
+      /// the entity alone.
       /// </summary>
       public void ApplyNetworkObjects()
       {
          this.Owner.SelectPanelTab(MainWindow2.DataLoadMode.NetworkObjects);
          this.Owner.afig.ActiveScope = ScopeKind.NetworkObjects;
-         long linkId = this.Owner.NetworkHost.auik();
+         long linkId = this.Owner.NetworkHost.GetRouteEndId();
          if (linkId != 0L)
          {
-            this.Owner.afig.aivv(this.Entity.ID, linkId, ZoneType.None, true);
+            this.Owner.afig.SelectRoute(this.Entity.ID, linkId, ZoneType.Static, true);
             return;
          }
-         this.Owner.afig.auqr(this.Entity);
+         this.Owner.afig.SelectItem(this.Entity);
       }
    }
    private sealed class NavigationPageClosure
@@ -749,8 +745,8 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public long Id;
       public void ResetById()
       {
-         // Calls afig.aivv with only the captured ID.
-         this.Owner.afig.aivv(this.Id);
+         // Selects the browser's vehicle input group whose number is the map's selected id.
+         this.Owner.afig.SelectGroupByNumber(this.Id);
       }
    }
    private sealed class UpdateOptions
