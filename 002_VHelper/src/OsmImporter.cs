@@ -154,8 +154,8 @@ internal sealed class OsmImporter
 				// Assign lanes to the connectors
 				RoadLaneBuilder.AssignLanesToConnectors(container, ConnectorAndRoadData);
 				
-				container.GetEditTracker().MarkChanged( NetworkFeature.Roads );
-				container.GetEditTracker().ApplyRule( ConflictMarkerRules.VehicleCompositions );
+				container.GetEditTracker().AddItem( NetworkFeature.Roads );
+				container.GetEditTracker().FlushNode( ConflictMarkerRules.VehicleCompositions );
 			}
 		}
 		catch (Exception ex)
@@ -214,10 +214,10 @@ internal sealed class OsmImporter
 	}
 
 	/// <summary>
-	/// Delegates the download to AppInfo.DownloadFileAsync, passing null as its third argument.
+	/// Delegates the download to NetworkGeoService.PostFormAsync, passing null as its third argument.
 	/// </summary>
 	public static Task DownloadOsmAsync( string source, string targetFilePath )
 	{
-		return AppInfo.DownloadFileAsync( source, targetFilePath, null );
+		return NetworkGeoService.PostFormAsync( source, targetFilePath, null );
 	}
 }
