@@ -439,11 +439,19 @@ namespace Views
             }
         }
 
-        private sealed partial class NodeContext
+        private sealed class NodeContext
         {
             public NetworkEditor.PriorityRuleData Source;
             public VISSIMPriorityRule Rule;
 
+            internal RoadSectionDialog Create(NetworkEditor editor, VISSIMNetwork network)
+            {
+                NodeLabelClosure2 labels = new NodeLabelClosure2();
+                labels.Context = this;
+                labels.Editor = editor;
+                // A missing rule passes a conflict-marker count of 0.
+                return new RoadSectionDialog(network, Source, labels.GetNodeLabel, Rule?.ConflictMarkers.Count ?? 0);
+            }
         }
 
         private sealed partial class DetectorFactory

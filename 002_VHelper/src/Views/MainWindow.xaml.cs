@@ -193,6 +193,10 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
 
     private VehicleRecordWindow vehicleRecordWindow;
 
+    private CalibrationReportWindow calibrationReportWindow;
+
+    private RoutingSettingsWindow routingSettingsWindow;
+
     private CorridorAnalysisWindow corridorAnalysisWindow;
 
     /// <summary>
@@ -200,6 +204,8 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
     /// GetNetwork supplies the network to the conflict window and tree panel.
     /// </summary>
     private readonly NetworkSession changeTracker = new NetworkSession();
+
+    private DetectorTransferWindow detectorTransferWindow;
 
     private DcpGenerationWindow dcpGenerationWindow;
 
@@ -640,6 +646,12 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         BuildSummaries();
     }
 
+    private void OnRoutingSettingsWindowClosed(object a, EventArgs b)
+    {
+        UpdateProjectState();
+        routingSettingsWindow = null;
+    }
+
     private void SubscribeChangeTrackerEvents()
     {
         // Registers handlers for both item-change overloads and for commits, so state changes,
@@ -659,7 +671,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
             case CalcState.Unloaded:
                 demandVolumeWindow?.Close();
                 volumeOverlay?.Close();
-                CloseCalibrationReportWindowAside();
+                calibrationReportWindow?.Close();
                 conflictWindow?.ChangeNetwork(null);
                 treePanel?.SetNetwork(null);
                 break;

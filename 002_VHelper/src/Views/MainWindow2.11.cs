@@ -121,7 +121,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
    /// Resumes according to State: 0 means suspended on the network load, 1 means suspended on the
    /// reload, -1 means running and -2 means finished.
    /// </summary>
-   private sealed partial class ProcessFileStateMachine : System.Runtime.CompilerServices.IAsyncStateMachine
+   private sealed class ProcessFileStateMachine : System.Runtime.CompilerServices.IAsyncStateMachine
    {
       public int State;
       public System.Runtime.CompilerServices.AsyncVoidMethodBuilder Builder;
@@ -282,9 +282,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
                            }
                            else
                            {
-                              Task reload = Task.CompletedTask;
-                              this.ReloadNetworkAside(ref reload);
-                              reloadAwaiter = reload.GetAwaiter();
+                              reloadAwaiter = this.Owner.ReloadNetworkAsync(this.Context.Network, this.Context.FilePath, false).GetAwaiter();
                               if (!reloadAwaiter.IsCompleted)
                               {
                                  // Second suspension point: state 1 sends the next MoveNext

@@ -120,6 +120,22 @@ namespace Views
 			RefreshAll();
 		}
 
+		/// <summary>
+		/// The side window gets the shared changeTracker and this window as its host.
+		/// </summary>
+		private DetectorTransferWindow CreateDetectorTransferWindow()
+		{
+			return new DetectorTransferWindow(changeTracker, this);
+		}
+
+		/// <summary>
+		/// Nulls the detectorTransferWindow field, so code that tests it sees no live instance.
+		/// </summary>
+		private void ClearCachedDataA(object sender, EventArgs e)
+		{
+			detectorTransferWindow = null;
+		}
+
 		private VehicleRecordWindow CreateVehicleRecordWindow()
 		{
 			return new VehicleRecordWindow(changeTracker, this);
@@ -140,6 +156,19 @@ namespace Views
 		private void ShowTimeSpaceDiagramCommand_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
 			ShowToolWindow(ref vehicleRecordWindow, CreateVehicleRecordWindow, ClearCachedDataB, null);
+		}
+
+		private CalibrationReportWindow CreateCalibrationReportWindow()
+		{
+			return new CalibrationReportWindow(changeTracker, this);
+		}
+
+		/// <summary>
+		/// Nulls the calibrationReportWindow field, in the same way as the other Clear handlers.
+		/// </summary>
+		private void ClearCachedDataC(object sender, EventArgs e)
+		{
+			calibrationReportWindow = null;
 		}
 
 		/// <summary>
@@ -181,6 +210,11 @@ namespace Views
 		private void UpdateConflictWindow(ConflictWindow window)
 		{
 			window.ChangeNetwork(NetworkHost.GetNetwork2());
+		}
+
+		private RoutingSettingsWindow CreateRoutingSettingsWindow()
+		{
+			return new RoutingSettingsWindow(changeTracker, this);
 		}
 
 		/// <summary>

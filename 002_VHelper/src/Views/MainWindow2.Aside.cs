@@ -1,10 +1,12 @@
 /*
  * Moved aside unchanged (out of the build): the main window's pieces that call into classes still out
- * of the build (the record dialogs of another version: ReductionEditorWindow, RoadSectionDialog,
- * RoadMarkingEditor, ParkingLotEditor; the side windows DetectorTransferWindow, CalibrationReportWindow,
- * RoutingSettingsWindow, ConflictCrossingWindow, SynchroSignalImporter; StudyDataWindow stands nowhere)
- * or into members that stand nowhere. Their callers call the partial-method
+ * of the build (ParkingLotEditor, SynchroSignalImporter; StudyDataWindow stands nowhere) or into
+ * members that stand nowhere (the ReductionEditorWindow and RoadMarkingEditor dialogs build, but the
+ * editor members their factories pass stand nowhere). Their callers call the partial-method
  * stand-ins declared in MainWindow2.StandIns.cs; until this file builds those calls do nothing.
+ * Back in place (their classes build now): the priority rule dialog (afla, NodeContext.Create), the
+ * detector transfer, calibration report and routing settings windows' fields, creators and clear
+ * handlers, and the reload after the import check (ReloadNetworkAsync).
  */
 using System;
 using System.Collections.Generic;
@@ -18,7 +20,7 @@ namespace Views
 {
 	public sealed partial class MainWindow2
 	{
-		// afla (MainWindow2.Members.cs): ReductionEditorWindow is out of the build (another version of the record dialog: its constructor and Result)
+		// afla (MainWindow2.Members.cs): the ReductionEditorWindow dialog builds; its factory's NetworkEditor.GetAccessLevel stands nowhere
 		partial void aflaAside(NetworkEditor.TravelTimeSample a, LaneSegment b, ref NetworkEditor.TravelTimeSample result)
 		{
 			result = aflaMoved(a, b);
@@ -32,21 +34,7 @@ namespace Views
 			return ShowDialogResult<ReductionEditorWindow, NetworkEditor.TravelTimeSample>(factory.CreateSection, dialog => dialog.Result);
 		}
 
-		// afla (MainWindow2.Members.cs): RoadSectionDialog is out of the build (another version of the record dialog: its constructor and Result)
-		partial void aflaAside(NetworkEditor.PriorityRuleData a, VISSIMPriorityRule b, ref NetworkEditor.PriorityRuleData result)
-		{
-			result = aflaMoved(a, b);
-		}
-
-		private NetworkEditor.PriorityRuleData aflaMoved(NetworkEditor.PriorityRuleData a, VISSIMPriorityRule b)
-		{
-			NodeContext factory = new NodeContext();
-			factory.Source = a;
-			factory.Rule = b;
-			return ShowDialogResult<RoadSectionDialog, NetworkEditor.PriorityRuleData>(factory.Create, dialog => dialog.Result);
-		}
-
-		// afla (MainWindow2.Members.cs): RoadMarkingEditor is out of the build (another version of the record dialog: its constructor and Result)
+		// afla (MainWindow2.Members.cs): the RoadMarkingEditor dialog builds; its value callback's NetworkEditor.GetSignalValue and SignalHeadData.HeadId stand nowhere
 		partial void aflaAside(NetworkEditor.SignalHeadData a, LaneInfo b, ref NetworkEditor.SignalHeadData result)
 		{
 			result = aflaMoved(a, b);
@@ -74,68 +62,7 @@ namespace Views
 			return ShowDialogResult<ParkingLotEditor, NetworkEditor.ParkingLotData>(factory.CreateParkingLot, dialog => dialog.Result);
 		}
 
-		// (MainWindow2.9.cs)
-		/// <summary>
-		/// The side window gets the shared changeTracker and this window as its host.
-		/// </summary>
-		private DetectorTransferWindow CreateDetectorTransferWindow()
-		{
-			return new DetectorTransferWindow(changeTracker, this);
-		}
-
-		// (MainWindow2.9.cs)
-		/// <summary>
-		/// Nulls the detectorTransferWindow field, so code that tests it sees no live instance.
-		/// </summary>
-		private void ClearCachedDataA(object sender, EventArgs e)
-		{
-			detectorTransferWindow = null;
-		}
-
-		// (MainWindow2.9.cs)
-		private CalibrationReportWindow CreateCalibrationReportWindow()
-		{
-			return new CalibrationReportWindow(changeTracker, this);
-		}
-
-		// (MainWindow2.9.cs)
-		/// <summary>
-		/// Nulls the calibrationReportWindow field, in the same way as the other Clear handlers.
-		/// </summary>
-		private void ClearCachedDataC(object sender, EventArgs e)
-		{
-			calibrationReportWindow = null;
-		}
-
-		// (MainWindow2.9.cs)
-		private RoutingSettingsWindow CreateRoutingSettingsWindow()
-		{
-			return new RoutingSettingsWindow(changeTracker, this);
-		}
-
-		// (MainWindow.xaml.cs)
-		private CalibrationReportWindow calibrationReportWindow;
-
-		// (MainWindow.xaml.cs)
-		private RoutingSettingsWindow routingSettingsWindow;
-
-		// (MainWindow.xaml.cs)
-		private DetectorTransferWindow detectorTransferWindow;
-
-		// (MainWindow.xaml.cs)
-		private void OnRoutingSettingsWindowClosed(object a, EventArgs b)
-		{
-			UpdateProjectState();
-			routingSettingsWindow = null;
-		}
-
-		// (MainWindow.xaml.cs, OnTrackerItemChanged)
-		partial void CloseCalibrationReportWindowAside()
-		{
-			calibrationReportWindow?.Close();
-		}
-
-		// ReductionEditorWindow is out of the build; NetworkEditor.GetSamples and the one-argument Resolve stand nowhere
+		// NetworkEditor.GetSamples and the one-argument Resolve stand nowhere
 		private sealed partial class ConnectorBuilderClosure
 		{
 			internal ReductionEditorWindow Create(NetworkEditor editor, VISSIMNetwork network)
@@ -149,20 +76,7 @@ namespace Views
 			}
 		}
 
-		// RoadSectionDialog is out of the build
-		private sealed partial class NodeContext
-		{
-			internal RoadSectionDialog Create(NetworkEditor editor, VISSIMNetwork network)
-			{
-				NodeLabelClosure2 labels = new NodeLabelClosure2();
-				labels.Context = this;
-				labels.Editor = editor;
-				// A missing rule passes a conflict-marker count of 0.
-				return new RoadSectionDialog(network, Source, labels.GetNodeLabel, Rule?.ConflictMarkers.Count ?? 0);
-			}
-		}
-
-		// RoadMarkingEditor is out of the build
+		// its value callback (LabelClosure.GetValue below) stands aside
 		private sealed partial class DetectorFactory
 		{
 			internal RoadMarkingEditor Create(NetworkEditor editor, VISSIMNetwork network)
@@ -176,7 +90,7 @@ namespace Views
 			}
 		}
 
-		// the value callback of the RoadMarkingEditor (out of the build); NetworkEditor.GetSignalValue and SignalHeadData.HeadId stand nowhere
+		// the value callback of the RoadMarkingEditor; NetworkEditor.GetSignalValue and SignalHeadData.HeadId stand nowhere
 		private sealed partial class LabelClosure
 		{
 			internal double? GetValue(int index, double value)
@@ -185,7 +99,7 @@ namespace Views
 			}
 		}
 
-		// ReductionEditorWindow is out of the build; NetworkEditor.GetAccessLevel stands nowhere
+		// NetworkEditor.GetAccessLevel stands nowhere (what the dialog takes as its default end time)
 		private sealed partial class SectionFactory
 		{
 			/// <summary>
@@ -455,15 +369,6 @@ namespace Views
 			partial void IsSessionFreeAside(ref bool free)
 			{
 				free = !this.Owner.changeTracker.lvp() && !LinkEvalIterators.apjf(this.Network, this.FilePath);
-			}
-		}
-
-		// (MainWindow2.11.cs, ProcessFileStateMachine.MoveNext): ReloadNetworkAsync stands nowhere
-		private sealed partial class ProcessFileStateMachine
-		{
-			partial void ReloadNetworkAside(ref System.Threading.Tasks.Task reload)
-			{
-				reload = this.Owner.ReloadNetworkAsync(this.Context.Network, this.Context.FilePath, false);
 			}
 		}
 

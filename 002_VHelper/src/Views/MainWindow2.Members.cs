@@ -94,9 +94,10 @@ namespace Views
 		}
 		private NetworkEditor.PriorityRuleData afla(NetworkEditor.PriorityRuleData a, VISSIMPriorityRule b)
 		{
-			NetworkEditor.PriorityRuleData result = default(NetworkEditor.PriorityRuleData);
-			aflaAside(a, b, ref result);
-			return result;
+			NodeContext factory = new NodeContext();
+			factory.Source = a;
+			factory.Rule = b;
+			return ShowDialogResult<RoadSectionDialog, NetworkEditor.PriorityRuleData>(factory.Create, dialog => dialog.Result);
 		}
 
 		private NetworkEditor.TravelRouteData afla(NetworkEditor.TravelRouteData a, VehicleRoute b)

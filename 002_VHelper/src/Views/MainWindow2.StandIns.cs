@@ -129,16 +129,12 @@ namespace Views
         // issue panel each fit
         partial void ShowHostWarnings();
 
-		// the ReductionEditorWindow dialog (out of the build): MainWindow2.Aside.cs
+		// the ReductionEditorWindow dialog (NetworkEditor.GetAccessLevel stands nowhere): MainWindow2.Aside.cs
 		partial void aflaAside(NetworkEditor.TravelTimeSample a, LaneSegment b, ref NetworkEditor.TravelTimeSample result);
-		// the RoadSectionDialog dialog (out of the build): MainWindow2.Aside.cs
-		partial void aflaAside(NetworkEditor.PriorityRuleData a, VISSIMPriorityRule b, ref NetworkEditor.PriorityRuleData result);
-		// the RoadMarkingEditor dialog (out of the build): MainWindow2.Aside.cs
+		// the RoadMarkingEditor dialog (NetworkEditor.GetSignalValue, SignalHeadData.HeadId stand nowhere): MainWindow2.Aside.cs
 		partial void aflaAside(NetworkEditor.SignalHeadData a, LaneInfo b, ref NetworkEditor.SignalHeadData result);
 		// the ParkingLotEditor dialog (out of the build): MainWindow2.Aside.cs
 		partial void aflaAside(NetworkEditor.ParkingLotData a, VISSIMParkingLot b, ref NetworkEditor.ParkingLotData result);
-		// closes the calibration report window (out of the build) when the network unloads: MainWindow2.Aside.cs
-		partial void CloseCalibrationReportWindowAside();
 		// the study data window (stands nowhere): MainWindow2.Aside.cs
 		partial void ShowStudyDataWindowAside();
 		// the crossing window (MainWindow2.Members.Late.cs, back in the build with the window)
@@ -266,13 +262,6 @@ namespace Views
 			// whether the session and the network's result files leave the network free
 			// (NetworkSession.lvp and LinkEvalIterators.apjf stand nowhere); until written it is free
 			partial void IsSessionFreeAside(ref bool free);
-		}
-
-		private sealed partial class ProcessFileStateMachine
-		{
-			// the reload after the import check (ReloadNetworkAsync stands nowhere on the window);
-			// until written nothing is reloaded
-			partial void ReloadNetworkAside(ref System.Threading.Tasks.Task reload);
 		}
 
 		private sealed partial class VolumeCalculationStateMachine
