@@ -598,8 +598,8 @@ private void UpdateWidthFromImage() {
         }
 
         // For non-special kinds the length box is ignored: the original length is kept when the
-        // kind is unchanged, and otherwise the kind's default size is used. ImagePath is empty
-        // unless the kind is user-defined.
+        // kind is unchanged, and otherwise the kind's default size is used. The image path (note)
+        // is empty unless the kind is user-defined.
         StoreTags(); var keepLength = !RoadMarkingHelper.IsSpecialMarking(kind); return new NetworkEditor.SignalHeadData {
             id = number,
             name = nameBox.Text.Trim(),

@@ -314,7 +314,7 @@ internal sealed class RoadSectionDialog : ValidatedDialogBase<NetworkEditor.Prio
         result.position = sourcePosition;
         result.fromVehicleSelection = hasLabelKeys ? (string)GetSelectedOption(_sourceSelection.typeCombo).Value : _rule.fromVehicleSelection;
         result.fromAllVehicleTypes = _sourceSelection.optionCheck.IsChecked.GetValueOrDefault();
-        // The checked lanes are saved even when "All lanes" is ticked; routeAllLanes records which
+        // The checked lanes are saved even when "All lanes" is ticked; fromAllVehicleTypes records which
         // one applies.
         result.fromVehicleClasses = GetCheckedLanes(_sourceSelection.itemsList);
         result.referenceId = signal?.Item1 ?? 0L;

@@ -72,8 +72,8 @@ internal sealed partial class SpeedHeatmapWindow : Window
     private readonly TextBlock FilterStatusTextBlock;
     /// <summary>
     /// Null until a CSV has been read, and reset to null at the start of every LoadFile. It is set
-    /// either from the cache or by the load's completion step, and its InvalidReason decides
-    /// whether the setting groups are enabled.
+    /// either from the cache or by the load's completion step, and whether it is usable
+    /// (IsReadyAside) decides whether the setting groups are enabled.
     /// </summary>
     private ModelSettings loadedSettings;
     /// <summary>
@@ -603,8 +603,8 @@ internal sealed partial class SpeedHeatmapWindow : Window
 
     private void UpdateGroupStates()
     {
-        // True whenever InvalidReason is null, which includes the case where no settings are
-        // loaded.
+        // Whether the loaded file is usable stands aside with the lost InvalidReason
+        // (IsReadyAside); until it is written the groups stay disabled.
         var isReady = false;
         IsReadyAside(ref isReady);
         filterGroup.IsEnabled=colorGroup.IsEnabled=timeOfDayGroup.IsEnabled=isReady;
@@ -769,8 +769,8 @@ internal sealed partial class SpeedHeatmapWindow : Window
         var slotSpeeds = loadedSettings?.GetWeights();
         for (var slot = 0; slot < 96; slot++)
         {
-            // Precomputed SlotSpeeds are used when present. Otherwise each slot takes the harmonic
-            // mean of that slot across the selected date profiles.
+            // Precomputed slot speeds (GetWeights) are used when present. Otherwise each slot
+            // takes the harmonic mean of that slot across the selected date profiles.
             var speed = slotSpeeds != null ? slotSpeeds[slot] : SpeedDataReader.HarmonicMean(profiles.Select(profile => profile.Intervals[slot]));
             // A NaN speed is drawn light grey. Other speeds are converted to the network unit
             // before the colour scale picks a pen.

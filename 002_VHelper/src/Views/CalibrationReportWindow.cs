@@ -1021,7 +1021,7 @@ namespace Views
             // previous report.
             while (summaryGrid.Columns.Count > 3)
                 summaryGrid.Columns.RemoveAt(3);
-            // The number of hour slots is the longest `Mean` list over all summary rows, and zero
+            // The number of hour slots is the longest `Values` list over all summary rows, and zero
             // when there are no rows.
             int hours = report.Summary.Count == 0 ? 0 : report.Summary.Max(b => b.Values?.Count ?? 0);
             for (int i = 0; i < hours; i++)
