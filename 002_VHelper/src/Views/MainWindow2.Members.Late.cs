@@ -44,13 +44,6 @@ namespace Views
 		}
 
 		/// <summary>
-		/// The import check the file command runs under a progress dialog (ProcessFileStateMachine):
-		/// the first step runs the network's import steps for the snapshot's folder and project file
-		/// with the dialog's log, the second applies what they found to the network. These are the
-		/// network's ImportNetwork and ApplyImportResult, which nothing else calls and whose
-		/// arguments are the snapshot's fields.
-		/// </summary>
-		/// <summary>
 		/// The action table's vehicle-input entry (BuildActionTable): after an apply, the browser's
 		/// selected vehicle input group is pushed to the map's vehicle-input selection, as the
 		/// window's own vehicle-input update does (ApplySelectionToModel: the group number, 0 for
@@ -69,6 +62,13 @@ namespace Views
 			}
 		}
 
+		/// <summary>
+		/// The import check the file command runs under a progress dialog (ProcessFileStateMachine):
+		/// the first step runs the network's import steps for the snapshot's folder and project file
+		/// with the dialog's log, the second applies what they found to the network. These are the
+		/// network's ImportNetwork and ApplyImportResult, which nothing else calls and whose
+		/// arguments are the snapshot's fields.
+		/// </summary>
 		private sealed partial class FileContext2
 		{
 			internal AnalysisState agiy(Action<string> log)

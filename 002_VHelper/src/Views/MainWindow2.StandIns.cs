@@ -1,7 +1,8 @@
 /*
  * Partial-method stand-ins of the main window: its own members whose bodies are lost, where nothing
  * shows the body and several members of the window could stand for it. Until a body is written, a
- * call does nothing. (The window's parts are out of the build; these declarations build alone.)
+ * call does nothing. (The window builds; the pieces moved aside stand in MainWindow2.Aside.cs,
+ * out of the build, each for the reason named at its stand-in below.)
  */
 using System;
 using System.Collections.Generic;
@@ -133,13 +134,14 @@ namespace Views
 		partial void aflaAside(NetworkEditor.TravelTimeSample a, LaneSegment b, ref NetworkEditor.TravelTimeSample result);
 		// the RoadMarkingEditor dialog (NetworkEditor.GetSignalValue, SignalHeadData.HeadId stand nowhere): MainWindow2.Aside.cs
 		partial void aflaAside(NetworkEditor.SignalHeadData a, LaneInfo b, ref NetworkEditor.SignalHeadData result);
-		// the ParkingLotEditor dialog (out of the build): MainWindow2.Aside.cs
+		// the ParkingLotEditor dialog (src/ParkingLotEditor.cs is still out of the build): MainWindow2.Aside.cs
 		partial void aflaAside(NetworkEditor.ParkingLotData a, VISSIMParkingLot b, ref NetworkEditor.ParkingLotData result);
 		// the study data window (stands nowhere): MainWindow2.Aside.cs
 		partial void ShowStudyDataWindowAside();
-		// the crossing window (MainWindow2.Members.Late.cs, back in the build with the window)
+		// the crossing window: its body stands in MainWindow2.Members.Late.cs and builds with the window
 		partial void ShowConflictCrossingWindowAside(VHelper.VISSIMNetwork network, Window owner);
-		// the Synchro signal import (out of the build): MainWindow2.Aside.cs
+		// the Synchro signal import (SynchroSignalImporter, src/VeloPLUS.NET.cs, is left out of the build
+		// on purpose): MainWindow2.Aside.cs
 		partial void SynchronizeSynchroSignalsAside();
     
 
