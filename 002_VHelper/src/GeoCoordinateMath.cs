@@ -159,7 +159,7 @@ internal static class NetworkGeoService
         return simpleBBox;
     }
 
-    internal static string BuildSectionPolygon(VISSIMNetwork network, NetworkShape network_section)
+    internal static string BuildSectionPolygon(VISSIMNetwork network, MapElement network_section)
     {
         if (network == null)
         {
@@ -171,7 +171,7 @@ internal static class NetworkGeoService
             throw new ArgumentException(Strings.ToDo);
         }
 
-        var pointsInLongLat = (network_section.GetVertices() ?? new List<Point>()).Select(p =>
+        var pointsInLongLat = (network_section.Points ?? new List<Point>()).Select(p =>
         {
             return ToLongLat(network, p, false);
         });

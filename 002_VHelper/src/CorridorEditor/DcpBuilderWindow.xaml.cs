@@ -1,3 +1,4 @@
+using MainWindow2 = Views.MainWindow2;
 namespace CorridorEditor
 {
     public sealed partial class DcpBuilderWindow : System.Windows.Window
@@ -318,7 +319,7 @@ namespace CorridorEditor
 
         private bool TryGetNetworkAndLinkIds(out VHelper.VISSIMNetwork network, out string[] linkIds)
         {
-            network = this.mainWindow.networkProvider.CurrentNetwork();
+            network = this.mainWindow.NetworkHost.GetNetwork2();
             linkIds = new string[0];
 
             if (network == null)

@@ -1,3 +1,4 @@
+using MainWindow2 = Views.MainWindow2;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -134,7 +135,7 @@ namespace CorridorEditor
         /// <summary>
         /// Builds the Overpass selector for the currently chosen area mode.
         /// </summary>
-        /// <returns>A selector string accepted by <c>OsmImporter.DownloadAsync</c>.</returns>
+        /// <returns>A selector string accepted by <c>OsmImporter.DownloadOsmAsync</c>.</returns>
         internal string BuildNetworkFilter()
         {
             if (vissimNetworkRadio.IsChecked == true)
@@ -146,7 +147,7 @@ namespace CorridorEditor
             {
                 return NetworkGeoService.BuildSectionPolygon(
                     network,
-                    (sectionComboBox.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag as NetworkShape);
+                    (sectionComboBox.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag as MapElement);
             }
 
             if (customBoundsRadio.IsChecked == true)
@@ -192,7 +193,7 @@ namespace CorridorEditor
 
                 exportButton.IsEnabled = false;
                 exportButton.Content = "Saving…";
-                await OsmImporter.DownloadAsync(selector, saveFileDialog.FileName);
+                await OsmImporter.DownloadOsmAsync(selector, saveFileDialog.FileName);
                 if (!isForceClosing)
                 {
                     SetSelectedFile(saveFileDialog.FileName);
@@ -396,13 +397,13 @@ namespace CorridorEditor
                 return;
             }
 
-            NetworkShape linkBehaviorType =
-                (sectionComboBox.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag as NetworkShape;
+            MapElement linkBehaviorType =
+                (sectionComboBox.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag as MapElement;
             sectionComboBox.Items.Clear();
 
             if (network != null)
             {
-                foreach (NetworkShape linkBehaviorType2 in network.Sections.Values.OrderBy((NetworkShape behavior) =>
+                foreach (MapElement linkBehaviorType2 in network.Sections.Values.OrderBy((MapElement behavior) =>
                     behavior.ID))
                 {
                     System.Windows.Controls.ComboBoxItem comboBoxItem =
@@ -731,7 +732,7 @@ namespace CorridorEditor
         /// </summary>
         private bool ImportIntoNetwork(string path)
         {
-            VISSIMNetwork visSIMNetwork = mainWindow.networkProvider.CurrentNetwork();
+            VISSIMNetwork visSIMNetwork = mainWindow.NetworkHost.GetNetwork2();
             if (visSIMNetwork == null)
             {
                 VissimNetworkTemplate vissimNetworkTemplate = templateComboBox.SelectedItem as VHelper.VissimNetworkTemplate;
@@ -739,7 +740,7 @@ namespace CorridorEditor
                 string text = NetworkTemplateLoader.ResolveTemplate(vissimNetworkTemplate, moduleRoot);
 
                 mainWindow.OpenNetworkFile(text);
-                visSIMNetwork = mainWindow.networkProvider.CurrentNetwork();
+                visSIMNetwork = mainWindow.NetworkHost.GetNetwork2();
                 if (visSIMNetwork == null)
                 {
                     throw new IOException("The selected VISSIM link-behaviour template could not be used.");
@@ -779,7 +780,7 @@ namespace CorridorEditor
             double minimumLength = Math.Min(num, num2);
             double maximumLength = Math.Max(num, num2);
 
-            importWarnings = OsmImporter.ImportOsmIntoNetwork(visSIMNetwork, path, includedCategories,
+            importWarnings = OsmImporter.ImportOsmNetwork(visSIMNetwork, path, includedCategories,
                 transportNames, linkBehaviorFields, displayFields, useMinMax,
                 minimumLength, maximumLength);
 

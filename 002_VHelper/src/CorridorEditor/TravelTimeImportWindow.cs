@@ -1,3 +1,4 @@
+using MainWindow2 = Views.MainWindow2;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -89,7 +90,7 @@ namespace CorridorEditor
 
             string path = nodeListBox.Text.Trim();
 
-            VHelper.VISSIMNetwork network = mainWindow.networkProvider.CurrentNetwork();
+            VHelper.VISSIMNetwork network = mainWindow.NetworkHost.GetNetwork2();
             if (network == null)
             {
                 MessageBox.Show(StringTable.Lookup(114353844), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -170,12 +171,12 @@ namespace CorridorEditor
             int count = AddMeasurementsToNetwork(network, measurements, messages, out int duplicates);
             if (count > 0)
             {
-                mainWindow.nja();
+                RedrawAfterMeasurementsAdded();
                 mainWindow.VHelperFile.HasUnsavedVISSIMChanges = true;
                 network.TravelTimesChanged = true;
             }
 
-            mainWindow.ResetRoutingSelection();
+            ReloadTravelTimePanel();
 
             if (measurements.Count == 0)
             {

@@ -1,3 +1,4 @@
+using MainWindow2 = Views.MainWindow2;
 using Microsoft.Win32;
 
 using System;
@@ -65,7 +66,7 @@ namespace CorridorEditor
     {
       if (AppInfo.bvk(0.1)) return;
 
-      var aVISSIMNetwork = _Window1.networkProvider.CurrentNetwork();
+      var aVISSIMNetwork = _Window1.NetworkHost.GetNetwork2();
       if (aVISSIMNetwork != null)
       {
         ReadVehicleRecords();
@@ -81,11 +82,8 @@ namespace CorridorEditor
           return;
         }
 
-        _Window1.tabControlMain.SelectedIndex = 1; // Display time-space diagram.
-        _Window1.Paths.odt(
-          aVISSIMNetwork,
-          DiagramType.TimeSpaceDiagram,
-          _Window1.VHelperFile, null, null, null, null, true);
+        _Window1.MainTabs.SelectedIndex = 1; // Display time-space diagram.
+        ShowTimeSpaceDiagram(aVISSIMNetwork);
       }
       else
       {
@@ -113,7 +111,7 @@ namespace CorridorEditor
 
       try
       {
-        var aVISSIMNetwork = _Window1.networkProvider.CurrentNetwork();
+        var aVISSIMNetwork = _Window1.NetworkHost.GetNetwork2();
         if (string.IsNullOrWhiteSpace(VHelperFile?.VehicleRecordFile))
         {
           MessageBox.Show(
@@ -179,7 +177,7 @@ namespace CorridorEditor
 
       try
       {
-        var aVISSIMNetwork = _Window1.networkProvider.CurrentNetwork();
+        var aVISSIMNetwork = _Window1.NetworkHost.GetNetwork2();
         if (string.IsNullOrWhiteSpace(VHelperFile?.SignalChangeFile))
         {
           MessageBox.Show(
@@ -251,7 +249,7 @@ namespace CorridorEditor
       if (dlg.ShowDialog() == true)
       {
         VHelperFile.VehicleRecordFile = ToRelativePath(dlg.FileName);
-        _Window1.njr();
+        RefreshAfterRecordFileChosen();
       }
     }
 
@@ -277,7 +275,7 @@ namespace CorridorEditor
       if (dlg.ShowDialog() == true)
       {
         VHelperFile.SignalChangeFile = ToRelativePath(dlg.FileName);
-        _Window1.njr();
+        RefreshAfterRecordFileChosen();
       }
     }
 
