@@ -3,7 +3,7 @@
  */
 using System.Globalization;
 
-internal static class TimeSeriesMath
+internal static partial class TimeSeriesMath
 {
     /// <summary>
     /// The vehicle class number as invariant text, or the all-classes token when there is none.
