@@ -58,11 +58,11 @@ namespace CorridorEditor
 
                                 nVC = null;
 
-                                bool compositionExists = document.networkProvider.CurrentNetwork().VehicleCompositions.ContainsKey(vcNumber);
+                                bool compositionExists = document.NetworkHost.GetNetwork2().VehicleCompositions.ContainsKey(vcNumber);
 
                                 if (compositionExists)
                                 {
-                                    nVC = document.networkProvider.CurrentNetwork().VehicleCompositions[vcNumber];
+                                    nVC = document.NetworkHost.GetNetwork2().VehicleCompositions[vcNumber];
                                 }
                                 else
                                 {
@@ -130,7 +130,7 @@ namespace CorridorEditor
                                                 return Tuple.Create(false, rowNumber);
                                             }
 
-                                            if (!document.networkProvider.CurrentNetwork().SpeedDistributions.ContainsKey(speedDistributionId))
+                                            if (!document.NetworkHost.GetNetwork2().SpeedDistributions.ContainsKey(speedDistributionId))
                                             {
                                                 string message = string.Format("The distribution name for component {0} is not in list of speed distributions.", speedDistributionId) + "Bundle Speed Distribution bundle file into VISSim Template";
                                                 ShowImportError(sourceName, source, fileLineNo, vcno, fileLineFields[ig], message);
@@ -145,7 +145,7 @@ namespace CorridorEditor
                                     }
                                 }
 
-                                bool isNewComposition = !document.networkProvider.CurrentNetwork().VehicleCompositions.ContainsKey(vcNumber);
+                                bool isNewComposition = !document.NetworkHost.GetNetwork2().VehicleCompositions.ContainsKey(vcNumber);
 
                                 if (isNewComposition)
                                 {
@@ -158,7 +158,7 @@ namespace CorridorEditor
 
                                     if (fractionSum > 0f)
                                     {
-                                        document.networkProvider.CurrentNetwork().VehicleCompositions.Add(nVC.ID, nVC);
+                                        document.NetworkHost.GetNetwork2().VehicleCompositions.Add(nVC.ID, nVC);
                                         rowNumber++;
                                     }
                                 }
@@ -576,13 +576,13 @@ namespace CorridorEditor
 
                             if (!m.IsComplete() && !(linkNo == endLinkId))
                             {
-                                AppUtilities.AddIssueRecord(document.networkProvider.CurrentNetwork(), StringTable.Lookup(114320822), m.GetLabel(), StringTable.Lookup(114320880), default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
+                                AppUtilities.AddIssueRecord(document.NetworkHost.GetNetwork2(), StringTable.Lookup(114320822), m.GetLabel(), StringTable.Lookup(114320880), default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
                             }
                         }
 
                         if (!TryComputeRouteEndDistance(r3, out double calcRouteLength))
                         {
-                            AppUtilities.AddIssueRecord(document.networkProvider.CurrentNetwork(), StringTable.Lookup(114320822), String.Format("Route end could not be determined for route from destination link {0} with arithmetics. Please report this case to the VisVAP Developers.", endLinkId), StringTable.Lookup(114320880), default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
+                            AppUtilities.AddIssueRecord(document.NetworkHost.GetNetwork2(), StringTable.Lookup(114320822), String.Format("Route end could not be determined for route from destination link {0} with arithmetics. Please report this case to the VisVAP Developers.", endLinkId), StringTable.Lookup(114320880), default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
                             return false;
                         }
 
@@ -597,13 +597,13 @@ namespace CorridorEditor
                         r5.LinkID = r3.EndLinkID;
                         r5.Distance = r3.EndDistance;
 
-                        if (document.networkProvider.CurrentNetwork().IsLink(r5.LinkID))
+                        if (document.NetworkHost.GetNetwork2().IsLink(r5.LinkID))
                         {
-                            document.networkProvider.CurrentNetwork().Links[r5.LinkID].GetRouteEndMarkers().Add(r5);
+                            document.NetworkHost.GetNetwork2().Links[r5.LinkID].GetRouteEndMarkers().Add(r5);
                         }
-                        else if (document.networkProvider.CurrentNetwork().IsConnector(r5.LinkID))
+                        else if (document.NetworkHost.GetNetwork2().IsConnector(r5.LinkID))
                         {
-                            document.networkProvider.CurrentNetwork().Connectors[r5.LinkID].GetRouteEndMarkers().Add(r5);
+                            document.NetworkHost.GetNetwork2().Connectors[r5.LinkID].GetRouteEndMarkers().Add(r5);
                         }
 
                         return true;
@@ -617,7 +617,7 @@ namespace CorridorEditor
                     }
                     else
                     {
-                        AppUtilities.AddIssueRecord(document.networkProvider.CurrentNetwork(), string.Format(StringTable.Lookup(114321129), r3.Name, r3.RouteDecisionID, r3.ID), string.Format(StringTable.Lookup(114321088), componentIndex, r3.StartLinkID, r3.EndLinkID, r3.VehicleClass, r3.Name), string.Empty, default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
+                        AppUtilities.AddIssueRecord(document.NetworkHost.GetNetwork2(), string.Format(StringTable.Lookup(114321129), r3.Name, r3.RouteDecisionID, r3.ID), string.Format(StringTable.Lookup(114321088), componentIndex, r3.StartLinkID, r3.EndLinkID, r3.VehicleClass, r3.Name), string.Empty, default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
 
                         r3.Fractions[componentIndex] = fraction;
                     }
@@ -630,7 +630,7 @@ namespace CorridorEditor
         private bool TryComputeRouteEndDistance(Route route, out double endDistance)
         {
             endDistance = 0.0;
-            VISSIMNetwork network = document.networkProvider.CurrentNetwork();
+            VISSIMNetwork network = document.NetworkHost.GetNetwork2();
 
             if (!network.LinkConnectorsDict.TryGetValue(route.EndLinkID, out LinkModel routeEndLink))
             {
@@ -668,7 +668,7 @@ namespace CorridorEditor
 
                 if (!TryComputeRouteEndDistance(existingRoute, out double calcRouteLength))
                 {
-                    AppUtilities.AddIssueRecord(document.networkProvider.CurrentNetwork(), StringTable.Lookup(114320822), String.Format("Route end could not be determined for route from destination link {0} with arithmetics. Please report this case to the VisVAP Developers.", targetId), StringTable.Lookup(114320880), default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
+                    AppUtilities.AddIssueRecord(document.NetworkHost.GetNetwork2(), StringTable.Lookup(114320822), String.Format("Route end could not be determined for route from destination link {0} with arithmetics. Please report this case to the VisVAP Developers.", targetId), StringTable.Lookup(114320880), default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
                     return false;
                 }
 
@@ -685,13 +685,13 @@ namespace CorridorEditor
                 r5.LinkID = existingRoute.EndLinkID;
                 r5.Distance = existingRoute.EndDistance;
 
-                if (document.networkProvider.CurrentNetwork().IsLink(r5.LinkID))
+                if (document.NetworkHost.GetNetwork2().IsLink(r5.LinkID))
                 {
-                    document.networkProvider.CurrentNetwork().Links[r5.LinkID].GetRouteEndMarkers().Add(r5);
+                    document.NetworkHost.GetNetwork2().Links[r5.LinkID].GetRouteEndMarkers().Add(r5);
                 }
-                else if (document.networkProvider.CurrentNetwork().IsConnector(r5.LinkID))
+                else if (document.NetworkHost.GetNetwork2().IsConnector(r5.LinkID))
                 {
-                    document.networkProvider.CurrentNetwork().Connectors[r5.LinkID].GetRouteEndMarkers().Add(r5);
+                    document.NetworkHost.GetNetwork2().Connectors[r5.LinkID].GetRouteEndMarkers().Add(r5);
                 }
             }
             else
@@ -702,7 +702,7 @@ namespace CorridorEditor
                 }
                 else
                 {
-                    AppUtilities.AddIssueRecord(document.networkProvider.CurrentNetwork(), string.Format(StringTable.Lookup(114321129), existingRoute.Name, existingRoute.RouteDecisionID, existingRoute.ID), string.Format(StringTable.Lookup(114320966), componentIndex, existingRoute.StartLinkID, existingRoute.EndLinkID, existingRoute.VehicleClass), string.Empty, default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
+                    AppUtilities.AddIssueRecord(document.NetworkHost.GetNetwork2(), string.Format(StringTable.Lookup(114321129), existingRoute.Name, existingRoute.RouteDecisionID, existingRoute.ID), string.Format(StringTable.Lookup(114320966), componentIndex, existingRoute.StartLinkID, existingRoute.EndLinkID, existingRoute.VehicleClass), string.Empty, default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);
 
                     existingRoute.Fractions[componentIndex] = fraction;
                 }

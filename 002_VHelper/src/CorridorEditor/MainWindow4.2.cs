@@ -18,12 +18,12 @@ namespace CorridorEditor
       bool flag = RandomGate.bvk(0.1);
       if (!flag)
       {
-        bool flag2 = document.networkProvider.CurrentNetwork() == null;
+        bool flag2 = document.NetworkHost.GetNetwork2() == null;
         if (!flag2)
         {
           string text = string.Empty;
           string text2 = string.Empty;
-          VISSIMNetwork vISSIMNetwork = document.networkProvider.CurrentNetwork();
+          VISSIMNetwork vISSIMNetwork = document.NetworkHost.GetNetwork2();
           double num = UnitConverter.gmm(Convert.ToDouble(((TextBox)ParameterSecondBox).Text.Trim()));
           string[] array = ((TextBox)ParameterFirstBox).Text
             .Split(new string[1] { "," }, StringSplitOptions.RemoveEmptyEntries);
@@ -114,7 +114,7 @@ namespace CorridorEditor
           if (!string.IsNullOrEmpty(text2))
           {
             document.VHelperFile.HasUnsavedVISSIMChanges = true;
-            document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
+            document.NetworkHost.GetNetwork2().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
             MessageBox.Show(
               "Deleted Routing Decisions: " + text.Trim() + "." + Environment.NewLine + "And the corresponding Routes: " + text2.Trim() + " have been deleted. You can now save the .VHelper file and/or Overwrite the VISSIM .INPX file using the icons at the top of the VISSIM Controls dockpane. If you have any open VISSIM instances linked to this network your VISSIM edits will be lost."
               , Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -124,7 +124,7 @@ namespace CorridorEditor
           {
             MessageBox.Show("Nothing could be deleted."
               , Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
-            document.RefreshRoutingView();
+            ((AnalysisContext)document).RefreshRouting();
           }
         }
       }
@@ -230,14 +230,14 @@ namespace CorridorEditor
       for (int j2 = 0; j2 < nodeIds.Length - 1; j2++)
       {
         long num = Convert.ToInt64(nodeIds[j2]);
-        if (!document.networkProvider.CurrentNetwork().Nodes.ContainsKey(num))
+        if (!document.NetworkHost.GetNetwork2().Nodes.ContainsKey(num))
         {
           continue;
         }
         for (int k2 = j2 + 1; k2 < nodeIds.Length; k2++)
         {
           long num2 = Convert.ToInt64(nodeIds[k2]);
-          if (!document.networkProvider.CurrentNetwork().Nodes.ContainsKey(num2))
+          if (!document.NetworkHost.GetNetwork2().Nodes.ContainsKey(num2))
           {
             continue;
           }
@@ -250,18 +250,18 @@ namespace CorridorEditor
           }
           else
           {
-            list2 = document.networkProvider.CurrentNetwork().FindShortestPathBetweenNodeBoundaries(num, num2, firstFilter, secondFilter, flag, pathOption).Path;
+            list2 = document.NetworkHost.GetNetwork2().FindShortestPathBetweenNodeBoundaries(num, num2, firstFilter, secondFilter, flag, pathOption).Path;
             pathCache[text3] = new List<long>(list2);
           }
           if (list2.Count == 0)
           {
-            DiagnosticReporter.eso(document.networkProvider.CurrentNetwork(), "Shortest Path - " + label, $"Could not find a path from node {num} to {num2}. VHelper has decided to remove the transition option between {num} and {num2}.", $"Could not find a path from node {num}.");
+            DiagnosticReporter.eso(document.NetworkHost.GetNetwork2(), "Shortest Path - " + label, $"Could not find a path from node {num} to {num2}. VHelper has decided to remove the transition option between {num} and {num2}.", $"Could not find a path from node {num}.");
           }
           else
           {
             if (list.Count > 0 && !JoinRouteSegments(list, list2))
             {
-              DiagnosticReporter.eso(document.networkProvider.CurrentNetwork(), "Shortest Path - " + label, $"Could not find a path from previously determined node or connected destination to node {num2}. VHelper has decided to remove the transition option between {num} and {num2}.", $"Could not find a path from node {num}.");
+              DiagnosticReporter.eso(document.NetworkHost.GetNetwork2(), "Shortest Path - " + label, $"Could not find a path from previously determined node or connected destination to node {num2}. VHelper has decided to remove the transition option between {num} and {num2}.", $"Could not find a path from node {num}.");
             }
             list.AddRange(list2);
           }
@@ -281,7 +281,7 @@ namespace CorridorEditor
       {
         long startLinkID = head[head.Count - 1];
         long endLinkID = tail[0];
-        if (!PathUtilities.AreLinkConnectorAdjacent(document.networkProvider.CurrentNetwork(), startLinkID, endLinkID))
+        if (!PathUtilities.AreLinkConnectorAdjacent(document.NetworkHost.GetNetwork2(), startLinkID, endLinkID))
         {
           Tuple<bool, int> tuple = FindBackwardIndex(head, endLinkID);
           bool item = tuple.Item1;
@@ -305,7 +305,7 @@ namespace CorridorEditor
           {
             startLinkID = head[head.Count - 1];
             endLinkID = tail[0];
-            List<long> list = document.networkProvider.CurrentNetwork().tcb(startLinkID, endLinkID);
+            List<long> list = document.NetworkHost.GetNetwork2().tcb(startLinkID, endLinkID);
             if (list != null)
             {
               head.AddRange(list);
@@ -321,7 +321,7 @@ namespace CorridorEditor
       int num = 0;
       for (int num2 = path.Count - 1; num2 >= 0; num2--)
       {
-        List<long> found = document.networkProvider.CurrentNetwork().FindShortestPathBetweenElements(path[num2], null, null, targetId, false, string.Empty, null).Path;
+        List<long> found = document.NetworkHost.GetNetwork2().FindShortestPathBetweenElements(path[num2], null, null, targetId, false, string.Empty, null).Path;
         if (found.Count > 0 && found.Count < 12)
         {
           return Tuple.Create(item1: true, num);
@@ -336,7 +336,7 @@ namespace CorridorEditor
       int num = 0;
       for (int num2 = 0; num2 < path.Count; num2++)
       {
-        List<long> found = document.networkProvider.CurrentNetwork().FindShortestPathBetweenElements(sourceId, null, null, path[num2], false, string.Empty, null).Path;
+        List<long> found = document.NetworkHost.GetNetwork2().FindShortestPathBetweenElements(sourceId, null, null, path[num2], false, string.Empty, null).Path;
         if (found.Count > 0 && found.Count < 12)
         {
           return Tuple.Create(item1: true, num);
@@ -352,19 +352,19 @@ namespace CorridorEditor
       for (int k = 0; k < elementIds.Length - 1; k++)
       {
         long num = Convert.ToInt64(elementIds[k]);
-        if (!document.networkProvider.CurrentNetwork().LinkConnectorsDict.ContainsKey(num))
+        if (!document.NetworkHost.GetNetwork2().LinkConnectorsDict.ContainsKey(num))
         {
           continue;
         }
         for (int l = k + 1; l < elementIds.Length; l++)
         {
           long num2 = Convert.ToInt64(elementIds[l]);
-          if (!document.networkProvider.CurrentNetwork().LinkConnectorsDict.ContainsKey(num2))
+          if (!document.NetworkHost.GetNetwork2().LinkConnectorsDict.ContainsKey(num2))
           {
             continue;
           }
           string text = $"{num}-{num2}-{cacheSuffix}";
-          List<long> path = (pathCache.ContainsKey(text) ? pathCache[text] : (pathCache[text] = document.networkProvider.CurrentNetwork().FindShortestPathBetweenElements(num, firstFilter, secondFilter, num2, true, string.Empty, null).Path));
+          List<long> path = (pathCache.ContainsKey(text) ? pathCache[text] : (pathCache[text] = document.NetworkHost.GetNetwork2().FindShortestPathBetweenElements(num, firstFilter, secondFilter, num2, true, string.Empty, null).Path));
           if (list.Count > 0 && path.Count > 0 && list[list.Count - 1] == path[0])
           {
             list.RemoveAt(list.Count - 1);
@@ -378,7 +378,7 @@ namespace CorridorEditor
 
     private void OnImportStage2Click(object sender, RoutedEventArgs e)
     {
-      if (document.networkProvider.CurrentNetwork() != null)
+      if (document.NetworkHost.GetNetwork2() != null)
       {
         Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
         openFileDialog.Title = "Select CSV File including SourceID COL and DestinationID COL to Import";
@@ -403,7 +403,7 @@ namespace CorridorEditor
 
     private void OnImportStage1Click(object sender, RoutedEventArgs e)
     {
-      if (document.networkProvider.CurrentNetwork() != null)
+      if (document.NetworkHost.GetNetwork2() != null)
       {
         Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
         openFileDialog.Title = "Select CSV file with LN COL and FROM_ID COL to Import";
@@ -428,7 +428,7 @@ namespace CorridorEditor
 
     private void OnImportStage3Click(object sender, RoutedEventArgs e)
     {
-      if (document.networkProvider.CurrentNetwork() != null)
+      if (document.NetworkHost.GetNetwork2() != null)
       {
         Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
         openFileDialog.Title = "Select CSV File including LN_from COL to Import";
@@ -453,7 +453,7 @@ namespace CorridorEditor
 
     private void OnImportStage4Click(object sender, RoutedEventArgs e)
     {
-      if (document.networkProvider.CurrentNetwork() != null)
+      if (document.NetworkHost.GetNetwork2() != null)
       {
         Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
         openFileDialog.Title = "Select CSV File including LN_to COL to Import";
@@ -478,7 +478,7 @@ namespace CorridorEditor
 
     private void OnImportStage5Click(object sender, RoutedEventArgs e)
     {
-      if (document.networkProvider.CurrentNetwork() != null)
+      if (document.NetworkHost.GetNetwork2() != null)
       {
         Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
         openFileDialog.Title = "Select CSV File with LN_to COL and FROM_ID COL";
@@ -542,7 +542,7 @@ namespace CorridorEditor
       {
         return;
       }
-      VISSIMNetwork vISSIMNetwork = document.networkProvider.CurrentNetwork();
+      VISSIMNetwork vISSIMNetwork = document.NetworkHost.GetNetwork2();
       long num = Convert.ToInt64(decisionId);
       RoutingDecision decision = (vISSIMNetwork.StaticRoutingDecisions.ContainsKey(num) ? vISSIMNetwork.StaticRoutingDecisions[num] : null);
       if (decision == null)
@@ -587,7 +587,7 @@ namespace CorridorEditor
       bool flag = RandomGate.bvk(0.1);
       if (!flag)
       {
-        bool flag2 = document.networkProvider.CurrentNetwork() != null;
+        bool flag2 = document.NetworkHost.GetNetwork2() != null;
         if (!flag2)
         {
           MessageBox.Show("Open or create a .VHelper file before trying to create new routing decisions and routes.", VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -646,8 +646,8 @@ namespace CorridorEditor
             ApplyRoutingDecision(array2[0], text3, text4, fullComponents);
           }
           document.VHelperFile.HasUnsavedVISSIMChanges = true;
-          document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
-          document.RefreshRoutingView();
+          document.NetworkHost.GetNetwork2().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
+          ((AnalysisContext)document).RefreshRouting();
         }
         catch (Exception ex)
         {
@@ -675,7 +675,7 @@ namespace CorridorEditor
       bool flag = RandomGate.bvk(0.1);
       if (!flag)
       {
-        bool flag2 = document.networkProvider.CurrentNetwork() != null;
+        bool flag2 = document.NetworkHost.GetNetwork2() != null;
         if (!flag2)
         {
           MessageBox.Show("Open or create a .VHelper file before trying to create new routing decisions and routes.", VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -720,8 +720,8 @@ namespace CorridorEditor
             }
           }
           document.VHelperFile.HasUnsavedVISSIMChanges = true;
-          document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
-          document.RefreshRoutingView();
+          document.NetworkHost.GetNetwork2().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
+          ((AnalysisContext)document).RefreshRouting();
         }
         catch (Exception ex)
         {

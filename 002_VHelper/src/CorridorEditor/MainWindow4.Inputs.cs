@@ -13,16 +13,16 @@ namespace CorridorEditor
     {
         private void OnDeleteVehicleInputsClick(object sender, RoutedEventArgs e)
         {
-            if (document.networkProvider.CurrentNetwork() != null)
+            if (document.NetworkHost.GetNetwork2() != null)
             {
                 MessageBoxResult answer = MessageBox.Show(StringTable.Lookup(114322245), VHelper.Properties.Settings.Default.Title, MessageBoxButton.YesNo, MessageBoxImage.Question);
                 if (answer == MessageBoxResult.Yes)
                 {
-                    int count = document.networkProvider.CurrentNetwork().GetVehicleInputCount();
-                    document.networkProvider.CurrentNetwork().DeleteAllVehicleInputs();
+                    int count = document.NetworkHost.GetNetwork2().GetVehicleInputCount();
+                    document.NetworkHost.GetNetwork2().DeleteAllVehicleInputs();
                     MessageBox.Show(count.ToString() + StringTable.Lookup(114322612) + (count == 1 ? StringTable.Lookup(114322583) : StringTable.Lookup(114322564)) + StringTable.Lookup(114322587), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                    document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
+                    document.NetworkHost.GetNetwork2().GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
                 }
             }
             else
@@ -38,7 +38,7 @@ namespace CorridorEditor
                 return;
             }
 
-            if (document.networkProvider.CurrentNetwork() != null)
+            if (document.NetworkHost.GetNetwork2() != null)
             {
                 OpenFileDialog dialog = new OpenFileDialog();
                 dialog.Title = StringTable.Lookup(114322668);
@@ -52,7 +52,7 @@ namespace CorridorEditor
                 int total = 0;
                 if (dialog.ShowDialog().GetValueOrDefault())
                 {
-                    document.ClearErrorMessages();
+                    document.ClearIssuePanel();
                     foreach (string fileName in dialog.FileNames)
                     {
                         Tuple<bool, int> result = ReadInputFileCounts(fileName);
@@ -70,9 +70,9 @@ namespace CorridorEditor
                     if (imported > 0)
                     {
                         document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                        document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
+                        document.NetworkHost.GetNetwork2().GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
                     }
-                    document.RefreshErrorMessages();
+                    document.RefreshIssuePanel();
                 }
             }
             else
@@ -91,7 +91,7 @@ namespace CorridorEditor
                 return;
             }
 
-            if (document.networkProvider.CurrentNetwork() == null)
+            if (document.NetworkHost.GetNetwork2() == null)
             {
                 MessageBox.Show(StringTable.Lookup(114322012), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -103,7 +103,7 @@ namespace CorridorEditor
                 return;
             }
 
-            document.ClearErrorMessages();
+            document.ClearIssuePanel();
             int imported = 0;
             int failed = 0;
             int total = 0;
@@ -129,25 +129,25 @@ namespace CorridorEditor
             if (imported > 0)
             {
                 document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
+                document.NetworkHost.GetNetwork2().GetEditTracker().AddItem(NetworkFeature.VehicleInputs);
             }
-            document.RefreshErrorMessages();
+            document.RefreshIssuePanel();
             Activate();
         }
 
         private void OnDeleteStaticRoutingsClick(object sender, RoutedEventArgs e)
         {
-            if (document.networkProvider.CurrentNetwork() != null)
+            if (document.NetworkHost.GetNetwork2() != null)
             {
                 MessageBoxResult answer = MessageBox.Show(StringTable.Lookup(114322536), VHelper.Properties.Settings.Default.Title, MessageBoxButton.YesNo, MessageBoxImage.Question);
                 if (answer == MessageBoxResult.Yes)
                 {
-                    int count = document.networkProvider.CurrentNetwork().StaticRoutingDecisions.Count;
-                    document.networkProvider.CurrentNetwork().DeleteAllStaticRoutings();
-                    document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
+                    int count = document.NetworkHost.GetNetwork2().StaticRoutingDecisions.Count;
+                    document.NetworkHost.GetNetwork2().DeleteAllStaticRoutings();
+                    document.NetworkHost.GetNetwork2().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
                     MessageBox.Show(count.ToString() + StringTable.Lookup(114322854), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                    document.RefreshRoutingView();
+                    ((AnalysisContext)document).RefreshRouting();
                 }
             }
             else
@@ -200,7 +200,7 @@ namespace CorridorEditor
             batch.LastPercent = -1;
             batch.LastIndex = -1;
             batch.PathType2 = mode == 0 ? StringTable.Lookup(114327098) : StringTable.Lookup(114327093);
-            document.networkProvider.CurrentNetwork().EnsureNavigationGraphBuilt();
+            document.NetworkHost.GetNetwork2().EnsureNavigationGraphBuilt();
 
             FileProgressState fileProgress = new FileProgressState();
             fileProgress.Counters = batch;
@@ -426,7 +426,7 @@ namespace CorridorEditor
             {
                 return false;
             }
-            if (document.networkProvider.CurrentNetwork() != null)
+            if (document.NetworkHost.GetNetwork2() != null)
             {
                 return true;
             }
@@ -465,7 +465,7 @@ namespace CorridorEditor
                             else
                             {
                                 int number = lastNumber + 1;
-                                HashSet<int> usedNumbers = new HashSet<int>(document.networkProvider.CurrentNetwork().VehicleInputs.Keys.Select(key => ParseInputNumber(key)));
+                                HashSet<int> usedNumbers = new HashSet<int>(document.NetworkHost.GetNetwork2().VehicleInputs.Keys.Select(key => ParseInputNumber(key)));
                                 while (usedNumbers.Contains(number))
                                 {
                                     number++;
@@ -473,9 +473,9 @@ namespace CorridorEditor
                                 }
 
                                 int compositionId = Convert.ToInt32(fields[3]);
-                                if (!document.networkProvider.CurrentNetwork().VehicleCompositions.ContainsKey(compositionId))
+                                if (!document.NetworkHost.GetNetwork2().VehicleCompositions.ContainsKey(compositionId))
                                 {
-                                    DiagnosticReporter.Report(document.networkProvider.CurrentNetwork(), StringTable.Lookup(114323433) + fields[2] + StringTable.Lookup(114323396) + fields[0], string.Format(StringTable.Lookup(114323412), compositionId, lineIndex + 1), StringTable.Lookup(114323205), default(Point), default(ParkingKind?), default(long?), default(long?), default(long?), null, false, null, default(IssueSeverity), null);
+                                    DiagnosticReporter.Report(document.NetworkHost.GetNetwork2(), StringTable.Lookup(114323433) + fields[2] + StringTable.Lookup(114323396) + fields[0], string.Format(StringTable.Lookup(114323412), compositionId, lineIndex + 1), StringTable.Lookup(114323205), default(Point), default(ParkingKind?), default(long?), default(long?), default(long?), null, false, null, default(IssueSeverity), null);
                                 }
 
                                 for (int column = 4; column < header.Length; column++)
@@ -496,7 +496,7 @@ namespace CorridorEditor
 
                                     VehicleInput input = new VehicleInput();
                                     input.IsSelected = false;
-                                    if (!string.IsNullOrEmpty(fields[0]) && long.TryParse(fields[0], out linkId) && document.networkProvider.CurrentNetwork().LinkConnectorsDict.ContainsKey(linkId))
+                                    if (!string.IsNullOrEmpty(fields[0]) && long.TryParse(fields[0], out linkId) && document.NetworkHost.GetNetwork2().LinkConnectorsDict.ContainsKey(linkId))
                                     {
                                         input.LinkID = linkId;
                                     }
@@ -519,7 +519,7 @@ namespace CorridorEditor
                                     }
 
                                     input.StartTime = Convert.ToSingle(startText);
-                                    if (!document.networkProvider.CurrentNetwork().VehicleInputTimeIntervals.Contains((int)input.StartTime))
+                                    if (!document.NetworkHost.GetNetwork2().VehicleInputTimeIntervals.Contains((int)input.StartTime))
                                     {
                                         MessageBox.Show(string.Format(StringTable.Lookup(114319587), (int)input.StartTime), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
                                         return Tuple.Create(false, VHelper.VISSIMNetwork.GetVehicleInputCount(addedInputs));
@@ -549,9 +549,9 @@ namespace CorridorEditor
                                     input.Volume = volume;
                                     input.CompositionId = compositionId;
                                     input.ID = number.ToString() + StringTable.Lookup(114327293) + startText;
-                                    if (!document.networkProvider.CurrentNetwork().VehicleInputs.ContainsKey(input.ID))
+                                    if (!document.NetworkHost.GetNetwork2().VehicleInputs.ContainsKey(input.ID))
                                     {
-                                        document.networkProvider.CurrentNetwork().VehicleInputs.Add(input.ID, input);
+                                        document.NetworkHost.GetNetwork2().VehicleInputs.Add(input.ID, input);
                                         addedInputs.Add(input);
                                     }
                                 }

@@ -477,15 +477,15 @@ namespace CorridorEditor
 
             string preview = string.Empty;
 
-            if (document.networkProvider.CurrentNetwork() != null)
+            if (document.NetworkHost.GetNetwork2() != null)
             {
                 var rowNumber = 1;
                 foreach (var item in rules)
                 {
-                    preview = preview + PathUtilities.BuildRouteDescription(document.networkProvider.CurrentNetwork(), item.Find, string.Format(StringTable.Lookup(114321680), rowNumber), 4) + Environment.NewLine;
+                    preview = preview + PathUtilities.BuildRouteDescription(document.NetworkHost.GetNetwork2(), item.Find, string.Format(StringTable.Lookup(114321680), rowNumber), 4) + Environment.NewLine;
                     if (!string.IsNullOrEmpty(item.ReplaceWith))
                     {
-                        preview = preview + PathUtilities.BuildRouteDescription(document.networkProvider.CurrentNetwork(), item.ReplaceWith, string.Format(StringTable.Lookup(114321782), rowNumber), 4) + Environment.NewLine;
+                        preview = preview + PathUtilities.BuildRouteDescription(document.NetworkHost.GetNetwork2(), item.ReplaceWith, string.Format(StringTable.Lookup(114321782), rowNumber), 4) + Environment.NewLine;
                     }
                     if (item.Find == item.ReplaceWith)
                     {
@@ -522,9 +522,9 @@ namespace CorridorEditor
                     return;
                 }
 
-                if (document.networkProvider.CurrentNetwork() != null)
+                if (document.NetworkHost.GetNetwork2() != null)
                 {
-                    var network = document.networkProvider.CurrentNetwork();
+                    var network = document.NetworkHost.GetNetwork2();
                     var replacedCount = 0;
                     var skippedCount = 0;
 
@@ -582,19 +582,19 @@ namespace CorridorEditor
 
         private void OnClearCompositionsClick(object sender, RoutedEventArgs e)
         {
-            if (document.networkProvider.CurrentNetwork() != null)
+            if (document.NetworkHost.GetNetwork2() != null)
             {
                 var answer = MessageBox.Show(StringTable.Lookup(114321927), Properties.Settings.Default.Title, MessageBoxButton.YesNo, MessageBoxImage.Question);
                 if (answer == MessageBoxResult.Yes)
                 {
-                    var count = document.networkProvider.CurrentNetwork().VehicleCompositions.Count;
+                    var count = document.NetworkHost.GetNetwork2().VehicleCompositions.Count;
 
-                    document.networkProvider.CurrentNetwork().DeleteAllVehicleCompositions();
+                    document.NetworkHost.GetNetwork2().DeleteAllVehicleCompositions();
 
                     MessageBox.Show(count.ToString() + StringTable.Lookup(114322032), Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
 
                     document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                    document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.VehicleCompositions);
+                    document.NetworkHost.GetNetwork2().GetEditTracker().AddItem(NetworkFeature.VehicleCompositions);
                     document.ResetSecondaryPanel();
                 }
             }
@@ -610,7 +610,7 @@ namespace CorridorEditor
             {
                 return;
             }
-            if (document.networkProvider.CurrentNetwork() != null)
+            if (document.NetworkHost.GetNetwork2() != null)
             {
                 var dialog = new OpenFileDialog();
                 dialog.Title = StringTable.Lookup(114322309);
@@ -625,7 +625,7 @@ namespace CorridorEditor
                 var rowCount = 0;
                 if (dialog.ShowDialog().GetValueOrDefault())
                 {
-                    document.ClearErrorMessages();
+                    document.ClearIssuePanel();
 
                     foreach (var fileName in dialog.FileNames)
                     {
@@ -649,11 +649,11 @@ namespace CorridorEditor
                     if (importedCount > 0)
                     {
                         document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                        document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.VehicleCompositions);
+                        document.NetworkHost.GetNetwork2().GetEditTracker().AddItem(NetworkFeature.VehicleCompositions);
                         document.ResetSecondaryPanel();
                     }
 
-                    document.RefreshErrorMessages();
+                    document.RefreshIssuePanel();
                 }
             }
             else
@@ -671,7 +671,7 @@ namespace CorridorEditor
                 return;
             }
 
-            if (document.networkProvider.CurrentNetwork() == null)
+            if (document.NetworkHost.GetNetwork2() == null)
             {
                 MessageBox.Show(StringTable.Lookup(114322012), Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
@@ -680,7 +680,7 @@ namespace CorridorEditor
             if (!TryBuildImportSettings(StringTable.Lookup(114327070), out string filePath, out List<InputFileSource> sources))
                 return;
 
-            document.ClearErrorMessages();
+            document.ClearIssuePanel();
 
             var importedCount = 0;
             var failedCount = 0;
@@ -706,11 +706,11 @@ namespace CorridorEditor
             if (importedCount > 0)
             {
                 document.VHelperFile.HasUnsavedVISSIMChanges = true;
-                document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.VehicleCompositions);
+                document.NetworkHost.GetNetwork2().GetEditTracker().AddItem(NetworkFeature.VehicleCompositions);
                 document.ResetSecondaryPanel();
             }
 
-            document.RefreshErrorMessages();
+            document.RefreshIssuePanel();
             Activate();
         }
     }

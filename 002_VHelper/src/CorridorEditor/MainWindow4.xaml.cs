@@ -21,7 +21,7 @@ namespace CorridorEditor
 
         private void CountChangedRoutes(object sender, RoutedEventArgs e)
         {
-            var network = document.networkProvider.CurrentNetwork();
+            var network = document.NetworkHost.GetNetwork2();
             int removedCount = 0;
 
             if (network != null)
@@ -43,8 +43,8 @@ namespace CorridorEditor
                 {
                     document.VHelperFile.HasUnsavedVISSIMChanges = true;
 
-                    document.networkProvider.CurrentNetwork().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
-                    document.RefreshRoutingView();
+                    document.NetworkHost.GetNetwork2().GetEditTracker().AddItem(NetworkFeature.StaticRouting);
+                    ((AnalysisContext)document).RefreshRouting();
                     System.Windows.MessageBox.Show(string.Format("{0} Routes have been removed", removedCount), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Information);
 
 
@@ -136,12 +136,12 @@ namespace CorridorEditor
                 var entry = (sender as FrameworkElement)?.DataContext as EditorState;
                 if (entry != null)
                 {
-                    if (document.networkProvider.CurrentNetwork() != null)
+                    if (document.NetworkHost.GetNetwork2() != null)
                     {
 
                         document.net.SelectedIndex = 0;
                         string[] split_T = entry.Find.Split(new[] { StringTable.Lookup(114327192) }, StringSplitOptions.RemoveEmptyEntries);
-                        document.SetMapBounds(GeometryHelper.hwd(document.networkProvider.CurrentNetwork(), split_T.Select(long.Parse).ToList()));
+                        document.SetMapBounds(GeometryHelper.hwd(document.NetworkHost.GetNetwork2(), split_T.Select(long.Parse).ToList()));
                     }
                 }
             }
@@ -161,14 +161,14 @@ namespace CorridorEditor
         {
 
             string ODStr;
-            if (document.networkProvider.CurrentNetwork() != null)
+            if (document.NetworkHost.GetNetwork2() != null)
             {
                 try
                 {
-                    document.networkProvider.CurrentNetwork().ExtractedODMatrix = new Dictionary<string, PassByComboVolume>();
+                    document.NetworkHost.GetNetwork2().ExtractedODMatrix = new Dictionary<string, PassByComboVolume>();
 
 
-                    foreach (KeyValuePair<string, PassByComboVolume> item in document.networkProvider.CurrentNetwork().PassByComboVolumeDict)
+                    foreach (KeyValuePair<string, PassByComboVolume> item in document.NetworkHost.GetNetwork2().PassByComboVolumeDict)
                     {
                         var key = item.Key;
 
@@ -184,7 +184,7 @@ namespace CorridorEditor
                         long Routing_ID = Convert.ToInt64(ODLinks[0]);
                         long Route_Id = Convert.ToInt64(ODLinks[1]);
 
-                        RoutingDecision routingGroup = document.networkProvider.CurrentNetwork().StaticRoutingDecisions[Routing_ID];
+                        RoutingDecision routingGroup = document.NetworkHost.GetNetwork2().StaticRoutingDecisions[Routing_ID];
                         Route routeData = routingGroup.Routes[Route_Id];
 
                         long oLinkID = routingGroup.StartLinkID;
@@ -193,14 +193,14 @@ namespace CorridorEditor
 
                         ODStr = string.Format("{0}->{1}", oLinkID, dLinkID);
 
-                        if (document.networkProvider.CurrentNetwork().ExtractedODMatrix.ContainsKey(ODStr))
+                        if (document.NetworkHost.GetNetwork2().ExtractedODMatrix.ContainsKey(ODStr))
                         {
-                            document.networkProvider.CurrentNetwork().ExtractedODMatrix[ODStr] += item.Value;
+                            document.NetworkHost.GetNetwork2().ExtractedODMatrix[ODStr] += item.Value;
                         }
 
                         else
                         {
-                            document.networkProvider.CurrentNetwork().ExtractedODMatrix.Add(ODStr, item.Value);
+                            document.NetworkHost.GetNetwork2().ExtractedODMatrix.Add(ODStr, item.Value);
                         }
 
 
@@ -227,12 +227,12 @@ namespace CorridorEditor
 
         private void OnRefreshNetwork(object sender, RoutedEventArgs e)
         {
-            var network = document.networkProvider.CurrentNetwork();
+            var network = document.NetworkHost.GetNetwork2();
         }
 
         private void ExportRoutesDialog(object sender, RoutedEventArgs e)
         {
-            if (document.networkProvider.CurrentNetwork() != null)
+            if (document.NetworkHost.GetNetwork2() != null)
             {
                 var DLG = new Microsoft.Win32.SaveFileDialog()
                 {
@@ -256,7 +256,7 @@ namespace CorridorEditor
         {
             try
             {
-                var ODList = document.networkProvider.CurrentNetwork().ExtractedODMatrix;
+                var ODList = document.NetworkHost.GetNetwork2().ExtractedODMatrix;
 
                 var OList = new SortedSet<long>();
                 var DList = new SortedSet<long>();
@@ -273,7 +273,7 @@ namespace CorridorEditor
                 using (TextWriter TW = new StreamWriter(ExportPath, false, Encoding.Default))
                 {
 
-                    foreach (VISSIMVehicleType item in document.networkProvider.CurrentNetwork().VehicleTypes)
+                    foreach (VISSIMVehicleType item in document.NetworkHost.GetNetwork2().VehicleTypes)
                     {
 
                         WriteVehicleTypeBlock(TW, OList, DList, item);
@@ -298,7 +298,7 @@ namespace CorridorEditor
 
         private void WriteVehicleTypeBlock(TextWriter TW, SortedSet<long> OList, SortedSet<long> DList, VISSIMVehicleType vehicleType)
         {
-            var ODList = document.networkProvider.CurrentNetwork().ExtractedODMatrix;
+            var ODList = document.NetworkHost.GetNetwork2().ExtractedODMatrix;
 
             string writeline = StringTable.Lookup(114318713);
             if (vehicleType != null)

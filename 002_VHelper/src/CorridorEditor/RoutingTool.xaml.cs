@@ -1,3 +1,4 @@
+using MainWindow2 = Views.MainWindow2;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -56,7 +57,7 @@ namespace CorridorEditor
 
         private void RefreshSummary()
         {
-            VISSIMNetwork network = document?.networkProvider?.CurrentNetwork();
+            VISSIMNetwork network = document?.NetworkHost?.GetNetwork2();
             if (network == null)
             {
                 CompositionsSummary.Text = "Unavailable";
@@ -95,7 +96,7 @@ namespace CorridorEditor
                 return;
             }
 
-            VISSIMNetwork currentNetwork = document?.networkProvider?.CurrentNetwork();
+            VISSIMNetwork currentNetwork = document?.NetworkHost?.GetNetwork2();
 
             int linkClosureCount = routingSettings.LinkClosureRules.Count;
             int requiredThroughLinkCount = routingSettings.RequiredThroughLinkRules.Count;
