@@ -475,6 +475,19 @@ namespace CorridorEditor
         }
 
         /// <summary>
+        /// Lists the registered templates of the program's template folder (TemplateFiles), highest
+        /// version first, keeping the chosen one where it is still listed.
+        /// </summary>
+        private void RefreshTemplateList(VissimNetworkTemplate template)
+        {
+            VissimNetworkTemplate current = template ?? templateComboBox.SelectedItem as VissimNetworkTemplate;
+            List<VissimNetworkTemplate> templates = TemplateFiles.LoadTemplates(TemplateFiles.DefaultTemplatePath());
+            templateComboBox.ItemsSource = templates;
+            templateComboBox.SelectedItem = templates.FirstOrDefault(item => current != null && string.Equals(item.FilePath, current.FilePath, StringComparison.OrdinalIgnoreCase))
+                ?? templates.FirstOrDefault();
+        }
+
+        /// <summary>
         /// Revalidates the import when another template is selected.
         /// </summary>
         private void OnTemplateSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
