@@ -1,4 +1,3 @@
-using MainWindow2 = Views.MainWindow2;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -98,7 +97,7 @@ public sealed class ExcelLinkReader2 : IRouteSource
                 {
                     var mainWindow = Application.Current.MainWindow as MainWindow2;
                     DiagnosticReporter.Report(
-                        mainWindow.NetworkHost.GetNetwork2(),
+                        mainWindow.networkProvider.CurrentNetwork(),
                         string.Format("Cell {0} in worksheet '{1}' does not contain a valid link number.", linkCell.Address, binding.WorksheetName),
                         "Excel import",
                         string.Empty,
@@ -155,14 +154,14 @@ public sealed class ExcelLinkReader2 : IRouteSource
         binding.GetCallback()?.Invoke(message);
 
         var mainWindow = Application.Current?.MainWindow as MainWindow2;
-        if (mainWindow?.NetworkHost?.GetNetwork2() == null)
+        if (mainWindow?.networkProvider?.CurrentNetwork() == null)
         {
             return;
         }
 
         string text = cell.GetFormattedString();
         DiagnosticReporter.Report(
-            mainWindow.NetworkHost.GetNetwork2(),
+            mainWindow.networkProvider.CurrentNetwork(),
             string.Format("Cell {0}!{1}", binding.WorksheetName, cell.Address),
             string.Format("Value '{0}' for link {1} is not a whole number", text, linkId) + string.Format(" (column key {0}).", columnKey),
             "Excel import",

@@ -3,7 +3,7 @@
  */
 using System.Globalization;
 
-internal static partial class TimeSeriesMath
+internal static class TimeSeriesMath
 {
     /// <summary>
     /// The vehicle class number as invariant text, or the all-classes token when there is none.

@@ -1,4 +1,3 @@
-using MainWindow2 = Views.MainWindow2;
 namespace CorridorEditor
 {
     public sealed partial class DcpBuilderWindow : System.Windows.Window
@@ -319,7 +318,7 @@ namespace CorridorEditor
 
         private bool TryGetNetworkAndLinkIds(out VHelper.VISSIMNetwork network, out string[] linkIds)
         {
-            network = this.mainWindow.NetworkHost.GetNetwork2();
+            network = this.mainWindow.networkProvider.CurrentNetwork();
             linkIds = new string[0];
 
             if (network == null)

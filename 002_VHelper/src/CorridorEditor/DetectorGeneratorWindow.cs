@@ -1,4 +1,3 @@
-using MainWindow2 = Views.MainWindow2;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,7 +35,7 @@ namespace CorridorEditor
 			{
 				num2 = Convert.ToInt32(text3);
 			}
-			bool flag3 = this.mainWindow.NetworkHost.GetNetwork2() != null && !string.IsNullOrEmpty(text);
+			bool flag3 = this.mainWindow.networkProvider.CurrentNetwork() != null && !string.IsNullOrEmpty(text);
 			if (flag3)
 			{
 				string[] array = text.Split(new string[]
@@ -46,10 +45,10 @@ namespace CorridorEditor
 				foreach (string text4 in array)
 				{
 					long num3 = Convert.ToInt64(text4);
-					bool flag4 = this.mainWindow.NetworkHost.GetNetwork2().ParkingLots.ContainsKey(num3);
+					bool flag4 = this.mainWindow.networkProvider.CurrentNetwork().ParkingLots.ContainsKey(num3);
 					if (flag4)
 					{
-						VHelper.VISSIMParkingLot vissimParkingLot = this.mainWindow.NetworkHost.GetNetwork2().ParkingLots[num3];
+						VHelper.VISSIMParkingLot vissimParkingLot = this.mainWindow.networkProvider.CurrentNetwork().ParkingLots[num3];
 						double num4 = 3.048;
 						bool flag5 = string.IsNullOrEmpty(this.lengthTextBox.Text.Trim());
 						if (flag5)
@@ -72,14 +71,14 @@ namespace CorridorEditor
 						{
 							Detector detector = new Detector();
 							detector.Position = vissimParkingLot.Position + vissimParkingLot.LengthPerSpace * j + num6;
-							detector.ID = this.mainWindow.NetworkHost.GetNetwork2().GetNextDetectorID();
+							detector.ID = this.mainWindow.networkProvider.CurrentNetwork().GetNextDetectorID();
 							detector.SCID = num2;
 							detector.Length = num4;
 							detector.PortNumber = num++;
 							detector.Name = vissimParkingLot.Name + StringTable.Lookup(114327192) + detector.PortNumber.ToString();
 							detector.LinkID = vissimParkingLot.LinkID;
 							detector.LaneID = vissimParkingLot.LaneID;
-							this.mainWindow.NetworkHost.GetNetwork2().Detectors.Add(detector.ID, detector);
+							this.mainWindow.networkProvider.CurrentNetwork().Detectors.Add(detector.ID, detector);
 						}
 					}
 				}
@@ -106,7 +105,7 @@ namespace CorridorEditor
 			{
 				Convert.ToInt32(text2);
 			}
-			bool flag3 = this.mainWindow.NetworkHost.GetNetwork2() != null && !string.IsNullOrEmpty(text);
+			bool flag3 = this.mainWindow.networkProvider.CurrentNetwork() != null && !string.IsNullOrEmpty(text);
 			if (flag3)
 			{
 				string[] array = text.Split(new string[]
@@ -116,19 +115,19 @@ namespace CorridorEditor
 				foreach (string text3 in array)
 				{
 					long num = Convert.ToInt64(text3);
-					bool flag4 = this.mainWindow.NetworkHost.GetNetwork2().ParkingLots.ContainsKey(num);
+					bool flag4 = this.mainWindow.networkProvider.CurrentNetwork().ParkingLots.ContainsKey(num);
 					if (flag4)
 					{
-						VHelper.VISSIMParkingLot parkingLot = this.mainWindow.NetworkHost.GetNetwork2().ParkingLots[num];
-						List<long> list = (from detector in this.mainWindow.NetworkHost.GetNetwork2().Detectors.Values
+						VHelper.VISSIMParkingLot parkingLot = this.mainWindow.networkProvider.CurrentNetwork().ParkingLots[num];
+						List<long> list = (from detector in this.mainWindow.networkProvider.CurrentNetwork().Detectors.Values
 						where detector.LinkID == parkingLot.LinkID && detector.LaneID == parkingLot.LaneID && detector.PortNumber > 0 && detector.Position >= parkingLot.Position && detector.Position <= parkingLot.Position + parkingLot.Length
 						select detector.ID).ToList<long>();
 						foreach (long num2 in list)
 						{
-							bool flag5 = this.mainWindow.NetworkHost.GetNetwork2().Detectors.ContainsKey(num2);
+							bool flag5 = this.mainWindow.networkProvider.CurrentNetwork().Detectors.ContainsKey(num2);
 							if (flag5)
 							{
-								this.mainWindow.NetworkHost.GetNetwork2().Detectors.Remove(num2);
+								this.mainWindow.networkProvider.CurrentNetwork().Detectors.Remove(num2);
 								flag = true;
 							}
 						}
@@ -140,13 +139,13 @@ namespace CorridorEditor
 
 		private void GenerateButton_Click(object sender, RoutedEventArgs e)
 		{
-			bool flag = ((IMainView)this.mainWindow).IsBusy();
+			bool flag = this.mainWindow.IsBusy;
 			if (!flag)
 			{
 				bool flag2 = AppInfo.IsRestricted(0.1);
 				if (!flag2)
 				{
-					bool flag3 = this.mainWindow.NetworkHost.GetNetwork2() != null;
+					bool flag3 = this.mainWindow.networkProvider.CurrentNetwork() != null;
 					if (flag3)
 					{
 						int num = 1;
@@ -156,7 +155,7 @@ namespace CorridorEditor
 						{
 							num = Convert.ToInt32(text);
 						}
-						bool flag5 = !this.mainWindow.NetworkHost.GetNetwork2().SignalControllers.ContainsKey(num);
+						bool flag5 = !this.mainWindow.networkProvider.CurrentNetwork().SignalControllers.ContainsKey(num);
 						if (flag5)
 						{
 							MessageBoxResult messageBoxResult = MessageBox.Show(string.Format(StringTable.Lookup(114297278), num), Settings.Default.Title, MessageBoxButton.YesNo, MessageBoxImage.Question);
@@ -178,13 +177,13 @@ namespace CorridorEditor
 
 		private void RemoveButton_Click(object sender, RoutedEventArgs e)
 		{
-			bool flag = ((IMainView)this.mainWindow).IsBusy();
+			bool flag = this.mainWindow.IsBusy;
 			if (!flag)
 			{
 				bool flag2 = AppInfo.IsRestricted(0.1);
 				if (!flag2)
 				{
-					bool flag3 = this.mainWindow.NetworkHost.GetNetwork2() != null;
+					bool flag3 = this.mainWindow.networkProvider.CurrentNetwork() != null;
 					if (flag3)
 					{
 						bool flag4 = this.RemoveDetectors();
@@ -243,7 +242,7 @@ namespace CorridorEditor
 
 		private void ProcessFileButton_Click(object sender, RoutedEventArgs e)
 		{
-			bool flag = this.mainWindow.NetworkHost.GetNetwork2() == null && this.useNetworkNamesCheckBox.IsChecked.Value;
+			bool flag = this.mainWindow.networkProvider.CurrentNetwork() == null && this.useNetworkNamesCheckBox.IsChecked.Value;
 			if (flag)
 			{
 				MessageBox.Show(StringTable.Lookup(114297191), Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -320,7 +319,7 @@ namespace CorridorEditor
 							bool value2 = this.useNetworkNamesCheckBox.IsChecked.Value;
 							if (value2)
 							{
-								text4 = text4 + this.mainWindow.NetworkHost.GetNetwork2().GetDetectorName(num, Convert.ToInt32(text6.Trim())) + StringTable.Lookup(114321879);
+								text4 = text4 + this.mainWindow.networkProvider.CurrentNetwork().GetDetectorName(num, Convert.ToInt32(text6.Trim())) + StringTable.Lookup(114321879);
 							}
 							else
 							{

@@ -1,4 +1,3 @@
-using MainWindow2 = Views.MainWindow2;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
@@ -722,7 +721,7 @@ namespace CorridorEditor
         {
             suppressAgencyPreview = true;
             AgencyComboBox.ItemsSource = DrivingBehaviorCatalog.DrivingBehaviorAgencies;
-            SelectDefaultAgency();
+            AgencyComboBox.SelectedItem = DrivingBehaviorCatalog.DrivingBehaviorAgencies.Single(IsDefaultAgency);
             AgencyModeComboBox.SelectedIndex = 0;
             suppressAgencyPreview = false;
 
@@ -759,7 +758,15 @@ namespace CorridorEditor
             IReadOnlyList<BehaviorParameter> formatters = DrivingBehaviorCatalog.BuildParameters(agency.Id, AgencyModeComboBox.SelectedIndex == 1);
             VHelper.Properties.Settings previewSettings = new VHelper.Properties.Settings();
 
-            FillPreviewRanges(formatters, previewSettings);
+            foreach (BehaviorParameter formatter in formatters.Where(IsPreviewMetric))
+            {
+                foreach (string suffix in new[] { StringTable.Lookup(114312927), StringTable.Lookup(114312741) })
+                {
+                    string key = formatter.GetSectionName() + StringTable.Lookup(114451717) + suffix;
+                    double? value = GetRangeUpDown(formatter.GetSectionName(), suffix).Value;
+                    previewSettings[key] = value.HasValue ? value.Value : (double)settings[key];
+                }
+            }
 
             foreach (string metric in new[] { StringTable.Lookup(114296514), StringTable.Lookup(114314559) })
             {
@@ -770,7 +777,7 @@ namespace CorridorEditor
                 }
             }
 
-            ShowPreviewRows(formatters, previewSettings);
+            PreviewDataGrid.ItemsSource = formatters.Select(formatter => CreatePreviewRow(formatter, previewSettings)).ToList();
             AgencyNameText.Text = StringTable.Lookup(114451833) + agency.SourceNote;
             VHelper.HyperlinkText.SetInlinesSource(AgencyGuideLink, StringTable.Lookup(114452202) + agency.GuideUrl + StringTable.Lookup(114318631));
         }
@@ -869,7 +876,7 @@ namespace CorridorEditor
         {
             if (SettingsDataGrid != null)
             {
-                FillSettingsRows();
+                SettingsDataGrid.ItemsSource = new SettingsRowSource(settings).gzk();
             }
         }
 
@@ -914,11 +921,11 @@ namespace CorridorEditor
 
             bool useGradient = SpeedGradientRadio?.IsChecked ?? settings.UseContinuousSpeedColorGradient;
             SpeedLegendBorder.Background = useGradient
-                ? (Brush)Views.DrawingStyles.CreateGradientBrush(threshold1, threshold2, threshold3, threshold4, threshold5, color1, color2, color3, color4, color5, color6)
-                : Views.DrawingStyles.CreateSixStopBrush(color1, color2, color3, color4, color5, color6);
+                ? (Brush)BrushFactory.vvo(threshold1, threshold2, threshold3, threshold4, threshold5, color1, color2, color3, color4, color5, color6)
+                : BrushFactory.pcx(color1, color2, color3, color4, color5, color6);
 
             double[] positions = useGradient
-                ? new[] { 0d, Views.DrawingStyles.ClampRatio(threshold1, threshold5), Views.DrawingStyles.ClampRatio(threshold2, threshold5), Views.DrawingStyles.ClampRatio(threshold3, threshold5), Views.DrawingStyles.ClampRatio(threshold4, threshold5), 1d }
+                ? new[] { 0d, BrushFactory.pcx(threshold1, threshold5), BrushFactory.pcx(threshold2, threshold5), BrushFactory.pcx(threshold3, threshold5), BrushFactory.pcx(threshold4, threshold5), 1d }
                 : new[] { 0d, 0.16666666666666666, 0.3333333333333333, 0.5, 0.6666666666666666, 0.8333333333333334 };
 
             PlaceLegendLabel(SpeedLegendLabel1, 0d, positions[0], string.Empty);
@@ -936,7 +943,7 @@ namespace CorridorEditor
 
         private void LoadTimeWindows()
         {
-            VHelper.VISSIMNetwork network = mainWindow?.NetworkHost?.GetNetwork2();
+            VHelper.VISSIMNetwork network = mainWindow?.networkProvider?.CurrentNetwork();
             VHelper.VISSIMEval eval = network?.VISSIMEval;
             int simPeriod = network?.VISSIMSimuSetting?.SimPeriod ?? 0;
 
@@ -993,11 +1000,11 @@ namespace CorridorEditor
 
             bool useGradient = DensityGradientRadio?.IsChecked ?? settings.UseContinuousDensityColorGradient;
             DensityLegendBorder.Background = useGradient
-                ? (Brush)Views.DrawingStyles.CreateGradientBrushWithStops(threshold1, threshold2, threshold3, threshold4, threshold5, color1, color2, color3, color4, color5, color6)
-                : Views.DrawingStyles.CreateDefaultGradientBrush(color1, color2, color3, color4, color5, color6);
+                ? (Brush)BrushFactory.pcy(threshold1, threshold2, threshold3, threshold4, threshold5, color1, color2, color3, color4, color5, color6)
+                : BrushFactory.pcy(color1, color2, color3, color4, color5, color6);
 
             double[] positions = useGradient
-                ? new[] { 0d, Views.DrawingStyles.ClampRatio(threshold1, threshold5), Views.DrawingStyles.ClampRatio(threshold2, threshold5), Views.DrawingStyles.ClampRatio(threshold3, threshold5), Views.DrawingStyles.ClampRatio(threshold4, threshold5), 1d }
+                ? new[] { 0d, BrushFactory.pcx(threshold1, threshold5), BrushFactory.pcx(threshold2, threshold5), BrushFactory.pcx(threshold3, threshold5), BrushFactory.pcx(threshold4, threshold5), 1d }
                 : new[] { 0d, 0.16666666666666666, 0.3333333333333333, 0.5, 0.6666666666666666, 0.8333333333333334 };
 
             PlaceLegendLabel(DensityLegendLabel1, 0d, positions[0], string.Empty);
@@ -1052,7 +1059,7 @@ namespace CorridorEditor
                 ThroughputRatioColor4Picker.SelectedColor ?? settings.ThroughputDemandRatioColor4,
                 ThroughputRatioColor5Picker.SelectedColor ?? settings.ThroughputDemandRatioColor5
             };
-            ThroughputLegendBorder.Background = Views.DrawingStyles.CreateEvenStopGradientBrush(colors);
+            ThroughputLegendBorder.Background = BrushFactory.pcx(colors);
 
             PlaceLegendLabel(ThroughputLegendLabel1, 0d, 0d, string.Empty);
             PlaceLegendLabel(ThroughputLegendLabel2, ThroughputThreshold1UpDown.Value ?? settings.ThroughputDemandRatioThreshold1, 0.2, string.Empty);
@@ -1080,7 +1087,7 @@ namespace CorridorEditor
                 DemandRatioColor4Picker.SelectedColor ?? settings.DemandCapacityRatioColor4,
                 DemandRatioColor5Picker.SelectedColor ?? settings.DemandCapacityRatioColor5
             };
-            DemandLegendBorder.Background = Views.DrawingStyles.CreateEvenStopGradientBrush(colors);
+            DemandLegendBorder.Background = BrushFactory.pcx(colors);
 
             PlaceLegendLabel(DemandLegendLabel1, 0d, 0d, string.Empty);
             PlaceLegendLabel(DemandLegendLabel2, DemandThreshold1UpDown.Value ?? settings.DemandCapacityRatioThreshold1, 0.2, string.Empty);
@@ -1107,7 +1114,7 @@ namespace CorridorEditor
                 LevelOfServiceEPicker.SelectedColor ?? settings.LevelOfServiceEColor,
                 LevelOfServiceFPicker.SelectedColor ?? settings.LevelOfServiceFColor
             };
-            LevelOfServiceBorder.Background = Views.DrawingStyles.CreateEvenStopGradientBrush(colors);
+            LevelOfServiceBorder.Background = BrushFactory.pcx(colors);
         }
 
         private void OnWorkingPeriodChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
@@ -1154,9 +1161,12 @@ namespace CorridorEditor
             if (TurnSourceRadio.IsChecked.GetValueOrDefault())
             {
                 int periodStart = WorkingPeriodStartUpDown?.Value ?? VHelperFile?.WorkingPeriodStartTime ?? 0;
-                VHelper.VISSIMNetwork network = mainWindow?.NetworkHost?.GetNetwork2();
-                List<int> startTimes = null;
-                CollectNodeTurnStarts(network, periodStart, ref startTimes);
+                VHelper.VISSIMNetwork network = mainWindow?.networkProvider?.CurrentNetwork();
+                List<int> startTimes = network?.Nodes.Values
+                    .Select(node => GetNodeTurnStart(node, periodStart))
+                    .Where(start => IsRelevantTurnStart(start, periodStart))
+                    .Distinct()
+                    .ToList();
 
                 TurnSummaryText.Text = startTimes?.Count == 1
                     ? string.Format(StringTable.Lookup(114452341), periodStart, startTimes[0])
@@ -1190,7 +1200,7 @@ namespace CorridorEditor
             int start = WorkingPeriodStartUpDown.Value ?? VHelperFile.WorkingPeriodStartTime;
             int end = WorkingPeriodEndUpDown.Value ?? VHelperFile.InputEndTime;
 
-            List<int> staticStartTimes = (mainWindow?.NetworkHost?.GetNetwork2()?.StaticRoutingStartTimes ?? new List<int>())
+            List<int> staticStartTimes = (mainWindow?.networkProvider?.CurrentNetwork()?.StaticRoutingStartTimes ?? new List<int>())
                 .Distinct()
                 .OrderBy(time => time)
                 .ToList();
@@ -1198,12 +1208,12 @@ namespace CorridorEditor
             List<int> staticInside = TimeSeriesMath.ubh(staticStartTimes, start, end);
             StaticRoutingSummaryText.Text = FormatRoutingSummary(staticActive, staticInside);
 
-            List<int> partialStartTimes = mainWindow?.NetworkHost?.GetNetwork2()?.PartialRoutingStartTimes ?? new List<int>();
+            List<int> partialStartTimes = mainWindow?.networkProvider?.CurrentNetwork()?.PartialRoutingStartTimes ?? new List<int>();
             int partialActive = TimeSeriesMath.dtv(partialStartTimes, start, 0);
             List<int> partialInside = TimeSeriesMath.ubh(partialStartTimes, start, end);
             PartialRoutingSummaryText.Text = FormatRoutingSummary(partialActive, partialInside);
 
-            List<int> parkingStartTimes = mainWindow?.NetworkHost?.GetNetwork2()?.ParkingRoutingStartTimes ?? new List<int>();
+            List<int> parkingStartTimes = mainWindow?.networkProvider?.CurrentNetwork()?.ParkingRoutingStartTimes ?? new List<int>();
             int parkingActive = TimeSeriesMath.dtv(parkingStartTimes, start, 0);
             List<int> parkingInside = TimeSeriesMath.ubh(parkingStartTimes, start, end);
             ParkingRoutingSummaryText.Text = FormatRoutingSummary(parkingActive, parkingInside);
@@ -1355,9 +1365,7 @@ namespace CorridorEditor
 
             settings.GeoapifyMapsKey = (settings.GeoapifyMapsKey ?? string.Empty).Trim();
 
-            bool inputsValid = true;
-            ValidateInputs(ref inputsValid);
-            if (!inputsValid || !ValidateSpeedThresholds() || !ValidateDensityThresholds() || !ValidateAgencyRanges())
+            if (!WindowValidator.jnt(this) || !ValidateSpeedThresholds() || !ValidateDensityThresholds() || !ValidateAgencyRanges())
             {
                 return;
             }
@@ -1614,12 +1622,7 @@ namespace CorridorEditor
         {
             try
             {
-                string folder = null;
-                GetDefaultSettingsFolder(ref folder);
-                if (folder == null)
-                {
-                    return;
-                }
+                string folder = VHelperFileIO.GetDefaultSettingsPath();
                 if (!Directory.Exists(folder))
                 {
                     Directory.CreateDirectory(folder);

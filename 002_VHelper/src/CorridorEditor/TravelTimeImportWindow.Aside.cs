@@ -265,23 +265,3 @@ namespace CorridorEditor
         }
     }
 }
-
-namespace CorridorEditor
-{
-    // Moved aside unchanged from TravelTimeImportWindow.cs: the main window calls after adding
-    // sections. The main window in the build (Views.MainWindow2) holds no nja (it stands in no
-    // file, several redraws fit) and no ResetRoutingSelection (the other version's data panel
-    // reload, which this window's browser holds under no fitting name).
-    public sealed partial class TravelTimeImportWindow
-    {
-        partial void RedrawAfterMeasurementsAdded()
-        {
-                mainWindow.nja();
-        }
-
-        partial void ReloadTravelTimePanel()
-        {
-            mainWindow.ResetRoutingSelection();
-        }
-    }
-}

@@ -1,4 +1,3 @@
-using MainWindow2 = Views.MainWindow2;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -90,7 +89,7 @@ namespace CorridorEditor
 
             string path = nodeListBox.Text.Trim();
 
-            VHelper.VISSIMNetwork network = mainWindow.NetworkHost.GetNetwork2();
+            VHelper.VISSIMNetwork network = mainWindow.networkProvider.CurrentNetwork();
             if (network == null)
             {
                 MessageBox.Show(StringTable.Lookup(114353844), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -171,12 +170,12 @@ namespace CorridorEditor
             int count = AddMeasurementsToNetwork(network, measurements, messages, out int duplicates);
             if (count > 0)
             {
-                RedrawAfterMeasurementsAdded();
+                mainWindow.nja();
                 mainWindow.VHelperFile.HasUnsavedVISSIMChanges = true;
                 network.TravelTimesChanged = true;
             }
 
-            ReloadTravelTimePanel();
+            mainWindow.ResetRoutingSelection();
 
             if (measurements.Count == 0)
             {

@@ -1,4 +1,3 @@
-using MainWindow2 = Views.MainWindow2;
 using Microsoft.Win32;
 
 using System;
@@ -66,7 +65,7 @@ namespace CorridorEditor
     {
       if (AppInfo.bvk(0.1)) return;
 
-      var aVISSIMNetwork = _Window1.NetworkHost.GetNetwork2();
+      var aVISSIMNetwork = _Window1.networkProvider.CurrentNetwork();
       if (aVISSIMNetwork != null)
       {
         ReadVehicleRecords();
@@ -82,8 +81,11 @@ namespace CorridorEditor
           return;
         }
 
-        _Window1.MainTabs.SelectedIndex = 1; // Display time-space diagram.
-        ShowTimeSpaceDiagram(aVISSIMNetwork);
+        _Window1.tabControlMain.SelectedIndex = 1; // Display time-space diagram.
+        _Window1.Paths.odt(
+          aVISSIMNetwork,
+          DiagramType.TimeSpaceDiagram,
+          _Window1.VHelperFile, null, null, null, null, true);
       }
       else
       {
@@ -111,7 +113,7 @@ namespace CorridorEditor
 
       try
       {
-        var aVISSIMNetwork = _Window1.NetworkHost.GetNetwork2();
+        var aVISSIMNetwork = _Window1.networkProvider.CurrentNetwork();
         if (string.IsNullOrWhiteSpace(VHelperFile?.VehicleRecordFile))
         {
           MessageBox.Show(
@@ -177,7 +179,7 @@ namespace CorridorEditor
 
       try
       {
-        var aVISSIMNetwork = _Window1.NetworkHost.GetNetwork2();
+        var aVISSIMNetwork = _Window1.networkProvider.CurrentNetwork();
         if (string.IsNullOrWhiteSpace(VHelperFile?.SignalChangeFile))
         {
           MessageBox.Show(
@@ -249,7 +251,7 @@ namespace CorridorEditor
       if (dlg.ShowDialog() == true)
       {
         VHelperFile.VehicleRecordFile = ToRelativePath(dlg.FileName);
-        RefreshAfterRecordFileChosen();
+        _Window1.njr();
       }
     }
 
@@ -275,7 +277,7 @@ namespace CorridorEditor
       if (dlg.ShowDialog() == true)
       {
         VHelperFile.SignalChangeFile = ToRelativePath(dlg.FileName);
-        RefreshAfterRecordFileChosen();
+        _Window1.njr();
       }
     }
 
