@@ -46,8 +46,9 @@ namespace Views
         // RefreshViews could each stand for it
         partial void RefreshAll();
 
-        // the crossing fetch's busy state and the check's error display, each (true, false):
-        // SetBusyVisuals, RefreshRunErrorPanel and ShowRemainingErrors could stand for them
+        // the crossing fetch's busy state and the check's error display, each (true, false): the
+        // other version's ShowResultsWindow stands at both call sites; its body is joined in
+        // MainWindow2.FromEditor.cs
         partial void ShowBusy(bool a, bool b);
 
         partial void audf(bool a, bool b);
@@ -58,7 +59,8 @@ namespace Views
         // the deferred update of the window's view state, with (true, false)
         partial void UpdateViewState(bool a, bool b);
 
-        // after the signal import from Synchro, with (true, false)
+        // after the signal import from Synchro, with (true, false): the other version's
+        // ShowResultsWindow stands at the same call site; joined in MainWindow2.FromEditor.cs
         partial void RefreshPanels(bool a, bool b);
 
         // the refresh click, with (false, false): RefreshProjectAsync takes one flag
