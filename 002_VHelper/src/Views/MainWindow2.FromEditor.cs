@@ -41,5 +41,35 @@ namespace Views
         partial void audf(bool a, bool b) => ShowResultsWindow(a, b);
 
         partial void RefreshPanels(bool a, bool b) => ShowResultsWindow(a, b);
+
+        // The other version's njr (its body is lost there too) stands at the call sites of three
+        // members here: where this window calls MarkNetworkChanged (the crossing data stored and
+        // reloaded: MainWindow.4.xaml.cs ↔ the other version's MainWindow2.6.cs and MainWindow2.7.cs,
+        // statement for statement), where it calls UpdateProjectState (the corridor window and the
+        // routing window closing: OnCorridorWindowClosed/OnRoutingSettingsWindowClosed ↔
+        // OnSignalWindowClosed/OnInfoWindowClosed, MainWindow2.4.cs) and where it calls
+        // ClearConflictCrossingOverlay (ResetNetwork ↔ the crossing file reset in MainWindow2.6.cs:
+        // the file name cleared, njr, the interfaces cleared, the packages cleared, the recheck,
+        // the status cleared). One member under three names: the two stand-ins run MarkNetworkChanged.
+        partial void UpdateProjectState() => MarkNetworkChanged();
+
+        partial void ClearConflictCrossingOverlay() => MarkNetworkChanged();
+
+        // The other version's ReprocessProject (its body is lost there too) stands where this window
+        // calls SaveProjectState (the settings' property change with a project open:
+        // OnViewModelPropertyChanged ↔ OnSettingsChanged, MainWindow2.xaml.cs) and where it calls
+        // RefreshNodeDiagrams (a node override turn added: AddNodeOverrideTurns ↔
+        // AppendNodeOverrideTurn, MainWindow2.xaml.cs). One member: the stand-in runs SaveProjectState.
+        partial void RefreshNodeDiagrams() => SaveProjectState();
+
+        // ResetNetwork's interface links: at the same statement the other version clears
+        // network.sectionList, which is this version's StoredPackages (both are set from the
+        // stored crossing packages' first item and passed to the conflict cell collection:
+        // MainWindow.4.xaml.cs / MainWindow2.10.cs ↔ MainWindow2.7.cs / MainWindow2.4.xaml.cs).
+        // (The piece in MainWindow2.Views.Aside.cs, out of the build, named InterfaceLinks.)
+        partial void ClearInterfaceLinksAside(VHelper.VISSIMNetwork network)
+        {
+            network.StoredPackages.Clear();
+        }
     }
 }

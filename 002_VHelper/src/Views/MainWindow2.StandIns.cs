@@ -14,16 +14,17 @@ namespace Views
     public sealed partial class MainWindow2
     {
         // after a change to the project's data (the behaviour baseline, the settings dialog, the
-        // corridor and routing windows closing): SaveProjectState, RefreshSummaries and
-        // UpdateWindowTitle could each stand for it
+        // corridor and routing windows closing): the other version names one member here and
+        // where this window calls MarkNetworkChanged; joined in MainWindow2.FromEditor.cs
         partial void UpdateProjectState();
 
         // after the volume vehicle types change and after a volume run: no element or member names
         // the title it sets
         partial void UpdateVolumeTitle();
 
-        // after the node diagram panes' layout or the node override turns change: RefreshNodePane
-        // and RefreshNetworkView could each stand for it
+        // after the node diagram panes' layout or the node override turns change: the other
+        // version names one member here and where this window calls SaveProjectState; joined in
+        // MainWindow2.FromEditor.cs
         partial void RefreshNodeDiagrams();
 
         // after the count import, study data and count station dialogs and a data save: the issue
@@ -87,8 +88,9 @@ namespace Views
         // each stand for it
         partial void RefreshNetworkViews();
 
-        // clearing the conflict crossing overlay when the network is reset: the overlay's layer
-        // stands under no name the window holds
+        // clearing the conflict crossing overlay when the network is reset: the other version names
+        // one member here and where this window calls MarkNetworkChanged; joined in
+        // MainWindow2.FromEditor.cs
         partial void ClearConflictCrossingOverlay();
 
         // the toolbar's export (job A15): SaveProjectAs, ExportVissimFiles and ExportNetworkReport

@@ -84,8 +84,8 @@ namespace Views
         partial void SaveSpaceTimeDiagramAside(SaveFileDialog dialog);
 
         // the interface links cleared with the interfaces: VISSIMNetwork.InterfaceLinks stands
-        // nowhere (PolylinesById and GradeSeparatedFindings fit alike); until built, nothing more
-        // is cleared
+        // nowhere; the other version clears the stored crossing packages at the same statement,
+        // joined in MainWindow2.FromEditor.cs (the piece in MainWindow2.Views.Aside.cs is replaced)
         partial void ClearInterfaceLinksAside(VISSIMNetwork network);
 
         private sealed partial class SignalHeadLabelFactory
