@@ -71,5 +71,59 @@ namespace Views
         {
             network.StoredPackages.Clear();
         }
+
+        // The other version's ShowSignalWindow(int? tabIndex) (src/CorridorEditor/MainWindow2.4.cs):
+        // its corridor window (CorridorDemandWindow, this version's CorridorAnalysisWindow; its
+        // close handler runs the member this window calls UpdateProjectState, as
+        // OnCorridorWindowClosed does) is shown and, for 0 or 1, turned to its first or second
+        // part (SelectFirstTab/SelectSecondTab: ScrollToFirstPanel/ScrollToSecondPanel, as this
+        // window's OnCorridorVolumeClick/OnCorridorExportClick do after the show). The project
+        // panel's two buttons beside the third (OnRefreshClick3 and OnRefreshClicked there,
+        // OnSaveProjectClick and OnSaveProjectAsClick here, each behind HasOpenProject) pass 0
+        // and 1; a corridor zone row passes null. This window's afla(int?).
+        private void afla(int? tabIndex)
+        {
+            ShowCorridorAnalysisWindow(null);
+            if (tabIndex == 0)
+            {
+                corridorAnalysisWindow.ScrollToFirstPanel();
+            }
+            else if (tabIndex == 1)
+            {
+                corridorAnalysisWindow.ScrollToSecondPanel();
+            }
+        }
+
+        // the pieces moved aside only for want of afla(int?) (MainWindow2.Aside.cs and
+        // MainWindow2.Views.Aside.cs), unchanged
+        partial void SaveProjectAside()
+        {
+            afla(0);
+        }
+
+        partial void SaveProjectAsAside()
+        {
+            afla(1);
+        }
+
+        partial void CorridorZoneSelectedAside()
+        {
+            afla((int?)null);
+        }
+
+        // The third button between them (OnRunCheckClicked there, OnExportClick here): the other
+        // version's OnOpenInfoWindow(sender, e) (src/CorridorEditor/MainWindow2.4.cs) shows its
+        // MainWindow4, this version's RoutingSettingsWindow (its close handler runs the same member
+        // as OnRoutingSettingsWindowClosed does). IsBusy there is _IsCalcVolumeBusy here (the
+        // settings dialog: RunEvaluation ↔ ShowSettingsDialog). Its title (a hidden string of the
+        // other version's table and the file name) is not set here.
+        partial void afld(object sender, RoutedEventArgs e)
+        {
+            if (_IsCalcVolumeBusy)
+            {
+                return;
+            }
+            ShowToolWindow(ref routingSettingsWindow, CreateRoutingSettingsWindow, OnRoutingSettingsWindowClosed, null);
+        }
     }
 }

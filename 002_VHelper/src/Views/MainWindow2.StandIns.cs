@@ -93,8 +93,8 @@ namespace Views
         // MainWindow2.FromEditor.cs
         partial void ClearConflictCrossingOverlay();
 
-        // the toolbar's export (job A15): SaveProjectAs, ExportVissimFiles and ExportNetworkReport
-        // could each stand for it
+        // the toolbar's export (job A15): the other version's OnOpenInfoWindow stands at the same
+        // call site (the routing settings window); joined in MainWindow2.FromEditor.cs
         partial void afld(object sender, RoutedEventArgs e);
     
         // The corridor analysis window's host calls (MainWindow2.AnalysisContext.cs) whose step the
@@ -197,8 +197,9 @@ namespace Views
 		// a link's reliable count total (LinkModel.ReliableLinkCountCount stands nowhere); until
 		// written a link counts by its counts alone
 		partial void ReliableLinkCountAside(LinkModel link, ref int count);
-		// the project panel's save and save-as buttons (afla(int?) stands nowhere; SaveCurrentProject,
-		// SaveProjectAs and the export each could be meant)
+		// the project panel's save and save-as buttons: afla(int?) is the other version's
+		// ShowSignalWindow (the corridor window on its first or second part); the pieces are built
+		// in MainWindow2.FromEditor.cs
 		partial void SaveProjectAside();
 		partial void SaveProjectAsAside();
 		// the summary's vehicle total (VehicleInput2.RelativeFlow stands nowhere); until written 0

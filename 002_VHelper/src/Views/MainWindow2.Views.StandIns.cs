@@ -24,8 +24,8 @@ namespace Views
         // written to the log by LogBroker.PublishError)
         static partial void LogHandlerAside();
 
-        // a corridor zone row selected: afla(int?) stands nowhere (its calls pass null, 0 and 1);
-        // the corridor is still selected in the corridor analysis window
+        // a corridor zone row selected: afla(int?) is the other version's ShowSignalWindow (the
+        // corridor window shown); the piece is built in MainWindow2.FromEditor.cs
         partial void CorridorZoneSelectedAside();
 
         // a road item highlighted: VISSIMVisualBuilder.apcf and VisualHost.aedn stand nowhere; until
