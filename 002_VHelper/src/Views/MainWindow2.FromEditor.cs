@@ -42,6 +42,11 @@ namespace Views
 
         partial void RefreshPanels(bool a, bool b) => ShowResultsWindow(a, b);
 
+        // OnRefreshClick's one statement, RefreshProject(false, false), stands as the one statement
+        // of the other version's OnShowResultsClick: ShowResultsWindow(false, false), its only
+        // call of a two-flag member with (false, false) (src/CorridorEditor/MainWindow2.3.cs).
+        partial void RefreshProject(bool a, bool b) => ShowResultsWindow(a, b);
+
         // The other version's njr (its body is lost there too) stands at the call sites of three
         // members here: where this window calls MarkNetworkChanged (the crossing data stored and
         // reloaded: MainWindow.4.xaml.cs ↔ the other version's MainWindow2.6.cs and MainWindow2.7.cs,

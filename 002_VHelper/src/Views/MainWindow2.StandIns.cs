@@ -54,17 +54,21 @@ namespace Views
 
         partial void audf(bool a, bool b);
 
-        // after importing run error files, with (false, true): the run error panel's refreshes
+        // after importing run error files, with (false, true): the run error panel's refreshes; the
+        // other version's ShowResultsWindow (MainWindow2.FromEditor.cs) takes the same two flags,
+        // but its run error import ends without it, so nothing there names this call
         partial void ToggleRunErrorMessageButton(bool a, bool b);
 
-        // the deferred update of the window's view state, with (true, false)
+        // the deferred update of the window's view state, with (true, false): as above, the other
+        // version's status action for new errors (ShowNewErrors) is lost there too
         partial void UpdateViewState(bool a, bool b);
 
         // after the signal import from Synchro, with (true, false): the other version's
         // ShowResultsWindow stands at the same call site; joined in MainWindow2.FromEditor.cs
         partial void RefreshPanels(bool a, bool b);
 
-        // the refresh click, with (false, false): RefreshProjectAsync takes one flag
+        // the refresh click, with (false, false): the other version's OnShowResultsClick calls its
+        // ShowResultsWindow(false, false) the same way; joined in MainWindow2.FromEditor.cs
         partial void RefreshProject(bool a, bool b);
 
         // the route panel's updates after an edit: UpdateHighlightedRoutes, UpdateRoutingDecision and
