@@ -28,7 +28,10 @@ namespace Views
         partial void RefreshNodeDiagrams();
 
         // after the count import, study data and count station dialogs and a data save: the issue
-        // panel, the summaries and the project views each have a refresh
+        // panel, the summaries and the project views each have a refresh. The other version names
+        // SaveViewSettings here (after its project settings dialog; its body is lost there too); at
+        // its window close it stands where this window calls both SaveProjectState and
+        // SaveWindowPlacement, so it names neither certainly
         partial void afpt();
 
         // the end of RefreshRouting, with true: the route panel's refreshes (UpdateRouteMenuVisibility,
@@ -126,7 +129,11 @@ namespace Views
         // RefreshProjectViews and the network session's refresh each fit
         partial void NotifyHostNetworkChanged();
         // OnResultsApplied, OnStaticRoutingsCleared, OnVehicleCompositionsCleared,
-        // OnVehicleInputsCleared: the browser's and the summaries' refreshes each fit
+        // OnVehicleInputsCleared: the browser's and the summaries' refreshes each fit. The other
+        // version's corridor window runs, for the three clears, its browser's per-kind reload
+        // (ReloadVehicleInputs, RefreshRoutingDecisions with the routing overlay, the second
+        // browser's ReloadCompositions) and then its issue refresh; this window's browsers have no
+        // public per-kind reload (RefreshSelection and ShowRoutingDecisions each fit)
         partial void OnHostResultsApplied();
         partial void OnHostStaticRoutingsCleared();
         partial void OnHostVehicleCompositionsCleared();
