@@ -238,7 +238,7 @@ namespace Views
                 return;
             }
             // affa may be null, in which case no corridor is selected.
-            CorridorZoneSelectedAside();
+            afla((int?)null);
             affa?.SelectCorridorById(corridorOdZoneBrowserRow.CorridorID, corridorOdZoneBrowserRow.ZoneID);
         }
 

@@ -288,7 +288,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		if (HasOpenProject)
 		{
-			SaveProjectAside();
+			afla(0);
 		}
 	}
 
@@ -304,7 +304,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		if (HasOpenProject)
 		{
-			SaveProjectAsAside();
+			afla(1);
 		}
 	}
 

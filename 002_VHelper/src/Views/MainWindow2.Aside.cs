@@ -234,17 +234,6 @@ namespace Views
 			count = link.ReliableLinkCountCount;
 		}
 
-		// (MainWindow2.6.cs, OnSaveProjectClick/OnSaveProjectAsClick): afla(int?) stands nowhere
-		partial void SaveProjectAside()
-		{
-			afla(0);
-		}
-
-		partial void SaveProjectAsAside()
-		{
-			afla(1);
-		}
-
 		// (MainWindow2.6.cs, BuildSummaries): VehicleInput2.RelativeFlow stands nowhere
 		partial void TotalRelativeFlowAside(VHelper.VISSIMNetwork vISSIMNetwork, ref long totalVehicles)
 		{

@@ -14,20 +14,24 @@ namespace Views
     public sealed partial class MainWindow2
     {
         // after a change to the project's data (the behaviour baseline, the settings dialog, the
-        // corridor and routing windows closing): SaveProjectState, RefreshSummaries and
-        // UpdateWindowTitle could each stand for it
+        // corridor and routing windows closing): the other version names one member here and
+        // where this window calls MarkNetworkChanged; joined in MainWindow2.FromEditor.cs
         partial void UpdateProjectState();
 
         // after the volume vehicle types change and after a volume run: no element or member names
         // the title it sets
         partial void UpdateVolumeTitle();
 
-        // after the node diagram panes' layout or the node override turns change: RefreshNodePane
-        // and RefreshNetworkView could each stand for it
+        // after the node diagram panes' layout or the node override turns change: the other
+        // version names one member here and where this window calls SaveProjectState; joined in
+        // MainWindow2.FromEditor.cs
         partial void RefreshNodeDiagrams();
 
         // after the count import, study data and count station dialogs and a data save: the issue
-        // panel, the summaries and the project views each have a refresh
+        // panel, the summaries and the project views each have a refresh. The other version names
+        // SaveViewSettings here (after its project settings dialog; its body is lost there too); at
+        // its window close it stands where this window calls both SaveProjectState and
+        // SaveWindowPlacement, so it names neither certainly
         partial void afpt();
 
         // the end of RefreshRouting, with true: the route panel's refreshes (UpdateRouteMenuVisibility,
@@ -46,22 +50,28 @@ namespace Views
         // RefreshViews could each stand for it
         partial void RefreshAll();
 
-        // the crossing fetch's busy state and the check's error display, each (true, false):
-        // SetBusyVisuals, RefreshRunErrorPanel and ShowRemainingErrors could stand for them
+        // the crossing fetch's busy state and the check's error display, each (true, false): the
+        // other version's ShowResultsWindow stands at both call sites; its body is joined in
+        // MainWindow2.FromEditor.cs
         partial void ShowBusy(bool a, bool b);
 
         partial void audf(bool a, bool b);
 
-        // after importing run error files, with (false, true): the run error panel's refreshes
+        // after importing run error files, with (false, true): the run error panel's refreshes; the
+        // other version's ShowResultsWindow (MainWindow2.FromEditor.cs) takes the same two flags,
+        // but its run error import ends without it, so nothing there names this call
         partial void ToggleRunErrorMessageButton(bool a, bool b);
 
-        // the deferred update of the window's view state, with (true, false)
+        // the deferred update of the window's view state, with (true, false): as above, the other
+        // version's status action for new errors (ShowNewErrors) is lost there too
         partial void UpdateViewState(bool a, bool b);
 
-        // after the signal import from Synchro, with (true, false)
+        // after the signal import from Synchro, with (true, false): the other version's
+        // ShowResultsWindow stands at the same call site; joined in MainWindow2.FromEditor.cs
         partial void RefreshPanels(bool a, bool b);
 
-        // the refresh click, with (false, false): RefreshProjectAsync takes one flag
+        // the refresh click, with (false, false): the other version's OnShowResultsClick calls its
+        // ShowResultsWindow(false, false) the same way; joined in MainWindow2.FromEditor.cs
         partial void RefreshProject(bool a, bool b);
 
         // the route panel's updates after an edit: UpdateHighlightedRoutes, UpdateRoutingDecision and
@@ -85,12 +95,13 @@ namespace Views
         // each stand for it
         partial void RefreshNetworkViews();
 
-        // clearing the conflict crossing overlay when the network is reset: the overlay's layer
-        // stands under no name the window holds
+        // clearing the conflict crossing overlay when the network is reset: the other version names
+        // one member here and where this window calls MarkNetworkChanged; joined in
+        // MainWindow2.FromEditor.cs
         partial void ClearConflictCrossingOverlay();
 
-        // the toolbar's export (job A15): SaveProjectAs, ExportVissimFiles and ExportNetworkReport
-        // could each stand for it
+        // the toolbar's export (job A15): the other version's OnOpenInfoWindow stands at the same
+        // call site (the routing settings window); joined in MainWindow2.FromEditor.cs
         partial void afld(object sender, RoutedEventArgs e);
     
         // The corridor analysis window's host calls (MainWindow2.AnalysisContext.cs) whose step the
@@ -118,7 +129,11 @@ namespace Views
         // RefreshProjectViews and the network session's refresh each fit
         partial void NotifyHostNetworkChanged();
         // OnResultsApplied, OnStaticRoutingsCleared, OnVehicleCompositionsCleared,
-        // OnVehicleInputsCleared: the browser's and the summaries' refreshes each fit
+        // OnVehicleInputsCleared: the browser's and the summaries' refreshes each fit. The other
+        // version's corridor window runs, for the three clears, its browser's per-kind reload
+        // (ReloadVehicleInputs, RefreshRoutingDecisions with the routing overlay, the second
+        // browser's ReloadCompositions) and then its issue refresh; this window's browsers have no
+        // public per-kind reload (RefreshSelection and ShowRoutingDecisions each fit)
         partial void OnHostResultsApplied();
         partial void OnHostStaticRoutingsCleared();
         partial void OnHostVehicleCompositionsCleared();
@@ -193,10 +208,9 @@ namespace Views
 		// a link's reliable count total (LinkModel.ReliableLinkCountCount stands nowhere); until
 		// written a link counts by its counts alone
 		partial void ReliableLinkCountAside(LinkModel link, ref int count);
-		// the project panel's save and save-as buttons (afla(int?) stands nowhere; SaveCurrentProject,
-		// SaveProjectAs and the export each could be meant)
-		partial void SaveProjectAside();
-		partial void SaveProjectAsAside();
+		// the project panel's save and save-as buttons: afla(int?) is the other version's
+		// ShowSignalWindow (the corridor window on its first or second part); the pieces are built
+		// in MainWindow2.FromEditor.cs
 		// the summary's vehicle total (VehicleInput2.RelativeFlow stands nowhere); until written 0
 		partial void TotalRelativeFlowAside(VHelper.VISSIMNetwork network, ref long totalVehicles);
 		// the corridor summary's ready and ODME-ready counts (FreewayCorridorDefinition.Reliable and

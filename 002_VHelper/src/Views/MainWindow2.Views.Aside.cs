@@ -30,12 +30,6 @@ namespace Views
             LogBroker.AddHandler(new EventHandler<MessageEventArgs>(DelegateCache.Instance.ReturnArgument));
         }
 
-        // MainWindow.2.xaml.cs, OnCorridorZoneSelected: afla(int?) stands nowhere
-        partial void CorridorZoneSelectedAside()
-        {
-            afla((int?)null);
-        }
-
         // MainWindow.2.xaml.cs, HighlightSelectedItem: VISSIMVisualBuilder.apcf and VisualHost.aedn stand nowhere
         partial void HighlightRoadAside(RoadRef roadRef)
         {
@@ -189,12 +183,6 @@ namespace Views
         {
             LinkEvalIterators.SaveNetwork(NetworkHost.GetNetwork2(), dialog.FileName, VHelper.Properties.Settings.Default.LinkDisplayMode);
             MessageDialogs.ShowInfo(this, Path.GetFileName(dialog.FileName) + Strings.VHelperUI_SaveSpaceTimeDiagramDataStatus);
-        }
-
-        // MainWindow2.cs, ResetNetwork: VISSIMNetwork.InterfaceLinks stands nowhere
-        partial void ClearInterfaceLinksAside(VISSIMNetwork network)
-        {
-            network.InterfaceLinks.Clear();
         }
 
         // MainWindow.4.xaml.cs, SignalHeadLabelFactory.Create: NetworkEditor.GetHeadSettings stands nowhere

@@ -24,9 +24,8 @@ namespace Views
         // written to the log by LogBroker.PublishError)
         static partial void LogHandlerAside();
 
-        // a corridor zone row selected: afla(int?) stands nowhere (its calls pass null, 0 and 1);
-        // the corridor is still selected in the corridor analysis window
-        partial void CorridorZoneSelectedAside();
+        // a corridor zone row selected: afla(int?) is the other version's ShowSignalWindow (the
+        // corridor window shown); the piece is built in MainWindow2.FromEditor.cs
 
         // a road item highlighted: VISSIMVisualBuilder.apcf and VisualHost.aedn stand nowhere; until
         // built, the road is not highlighted (the overlay is still cleared)
@@ -83,10 +82,6 @@ namespace Views
         // nowhere; until built, nothing is written and no message is shown
         partial void SaveSpaceTimeDiagramAside(SaveFileDialog dialog);
 
-        // the interface links cleared with the interfaces: VISSIMNetwork.InterfaceLinks stands
-        // nowhere (PolylinesById and GradeSeparatedFindings fit alike); until built, nothing more
-        // is cleared
-        partial void ClearInterfaceLinksAside(VISSIMNetwork network);
 
         private sealed partial class SignalHeadLabelFactory
         {

@@ -303,7 +303,7 @@ namespace Views
 			VHelperFile.ConflictCrossingOsmFile = string.Empty;
 			ClearConflictCrossingOverlay();
 			network.SourceInterface = network.TargetInterface = null;
-			ClearInterfaceLinksAside(network);
+			network.StoredPackages.Clear();
 			ValidateConflictAreas();
 			LoadCrossingOsm(null);
 		}
