@@ -3,13 +3,12 @@
  * have no single counterpart among the members in Interfaces.cs (each takes no argument, and
  * several argument-less members stand there). Map() is GetEditor() (the one member that hands out
  * the NetworkEditor whose DeleteStaticRoutingDecisions the window calls) and Map(FitMetrics) is
- * ShowArea; the window calls those directly.
+ * ShowArea; RefreshDisplay, OnCompositionsChanged and OnVehicleInputsChanged are RefreshView,
+ * ShowTrafficCompositions and ShowVehicleInputs (TypeAliases.w13.MainWindow2.cs); the window calls
+ * those directly.
  */
 internal partial interface AnalysisContext
 {
-    void OnCompositionsChanged();
-    void OnVehicleInputsChanged();
-    void RefreshDisplay();
     void RefreshRouting();
     void SaveState();
 }

@@ -77,17 +77,10 @@ namespace Views
 
         void AnalysisContext.ShowWarnings() => ShowHostWarnings();
 
-        // The routing settings window's host calls (AnalysisContext.Routing.cs): its routing and
-        // display refreshes are the window's own RefreshRouting and map redraw, its saved state the
-        // project settings; its input and composition changes go where the cleared ones go.
+        // The routing settings window's host calls (AnalysisContext.Routing.cs): its routing
+        // refresh is the window's own RefreshRouting, its saved state the project settings.
         void AnalysisContext.RefreshRouting() => RefreshRouting();
 
-        void AnalysisContext.RefreshDisplay() => RefreshNetworkView();
-
         void AnalysisContext.SaveState() => SaveProjectState();
-
-        void AnalysisContext.OnCompositionsChanged() => OnHostVehicleCompositionsCleared();
-
-        void AnalysisContext.OnVehicleInputsChanged() => OnHostVehicleInputsCleared();
     }
 }

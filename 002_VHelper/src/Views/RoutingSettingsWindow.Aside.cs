@@ -69,7 +69,7 @@ namespace Views
                 this._messages.ConfirmYesNo(report.GetTitle());
                 if (report.IsValid() && Settings.Default.HighlightRoute)
                 {
-                    this.GetProjectContext().RefreshDisplay();
+                    this.GetProjectContext().RefreshView();
                 }
         }
 
@@ -81,7 +81,7 @@ namespace Views
             this._messages.ConfirmYesNo(summary.BuildCountSummary());
             if (summary.SumFirstValues() + summary.SumSecondValues() > 0)
             {
-                this.GetProjectContext().OnCompositionsChanged();
+                this.GetProjectContext().ShowTrafficCompositions();
             }
         }
 
@@ -129,7 +129,7 @@ namespace Views
                 this.GetProjectContext().RefreshRouting();
                 if (report.IsValid() && Settings.Default.ShowRouting)
                 {
-                    this.GetProjectContext().RefreshDisplay();
+                    this.GetProjectContext().RefreshView();
                 }
         }
 

@@ -963,7 +963,7 @@ namespace Views
                 this.GetCurrentNetwork().ResetDemand();
                 MessageDialogs.ShowInfo(this, count.ToString() + LocalizedStrings.GetString(1924542484));
                 this.GetSession().ApplyState(NetworkFeature.VehicleCompositions);
-                this.GetProjectContext().OnCompositionsChanged();
+                this.GetProjectContext().ShowTrafficCompositions();
             }
         }
 
@@ -1035,10 +1035,10 @@ namespace Views
             this.GetProjectContext().BeginUpdate();
             this.ImportVehicleInputsAside(sources);
             this.GetProjectContext().EndUpdate();
-            this.GetProjectContext().OnVehicleInputsChanged();
+            this.GetProjectContext().ShowVehicleInputs();
             if (Settings.Default.ShowVehicleInputs)
             {
-                this.GetProjectContext().RefreshDisplay();
+                this.GetProjectContext().RefreshView();
             }
         }
 
@@ -1121,10 +1121,10 @@ namespace Views
                     + LocalizedStrings.GetString(1924543047));
                 this.GetCurrentNetwork().ResetDemand();
                 this.GetSession().ApplyState(NetworkFeature.VehicleInputs);
-                this.GetProjectContext().OnVehicleInputsChanged();
+                this.GetProjectContext().ShowVehicleInputs();
                 if (Settings.Default.ShowVehicleInputs)
                 {
-                    this.GetProjectContext().RefreshDisplay();
+                    this.GetProjectContext().RefreshView();
                 }
             }
         }
@@ -1314,7 +1314,7 @@ namespace Views
                         this.GetProjectContext().RefreshRouting();
                         if (Settings.Default.ShowRouting)
                         {
-                            this.GetProjectContext().RefreshDisplay();
+                            this.GetProjectContext().RefreshView();
                         }
                     }
 
