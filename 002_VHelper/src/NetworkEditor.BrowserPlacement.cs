@@ -101,7 +101,7 @@ internal sealed partial class NetworkEditor
     /// </summary>
     internal ValidationResult RenameVehicleInput(long number, string name)
     {
-        List<VehicleInput> inputs = network.VehicleInputs?.Values.Where(input => input.ID == number).ToList() ?? new List<VehicleInput>();
+        List<VehicleInput> inputs = VehicleInputEntries(number);
         if (inputs.Count == 0)
             return ValidationResult.Invalid("Vehicle input " + FormatId(number) + " does not exist.");
         var command = new ChangeCommand("Rename vehicle input " + FormatId(number));

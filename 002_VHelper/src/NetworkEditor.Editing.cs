@@ -171,12 +171,21 @@ internal sealed partial class NetworkEditor
     }
 
     /// <summary>
-    /// A vehicle input stands once per time interval; every interval's entry of the input moves
-    /// to the link. Vehicle inputs feed links, not connectors.
+    /// A vehicle input stands once per time interval: its entries, one per interval (none when the
+    /// number is unknown).
+    /// </summary>
+    private List<VehicleInput> VehicleInputEntries(long number)
+    {
+        return network.VehicleInputs?.Values.Where(input => input.ID == number).ToList() ?? new List<VehicleInput>();
+    }
+
+    /// <summary>
+    /// Every interval's entry of the vehicle input moves to the link. Vehicle inputs feed links,
+    /// not connectors.
     /// </summary>
     internal ValidationResult MoveVehicleInput(long id, long linkId)
     {
-        List<VehicleInput> entries = network.VehicleInputs?.Values.Where(input => input.ID == id).ToList() ?? new List<VehicleInput>();
+        List<VehicleInput> entries = VehicleInputEntries(id);
         if (entries.Count == 0)
             return ValidationResult.Invalid("Vehicle input " + FormatId(id) + " does not exist.");
         LinkModel road = network.GetRoad(linkId);
