@@ -42,3 +42,32 @@ public class DrivingBehaviorComparisonTests
         Assert.Equal(defaults.w74bxMult_Default, LegendPresets.SecondaryLegend.Capacity[2].GetMultiplicativeFactor());
     }
 }
+
+// The link values file of the import/export buttons (job A54): one "behaviour,capacity" line per
+// behaviour; the import sets the capacity of each behaviour the network holds and skips the rest.
+public class LinkValuesFileTests
+{
+    [WindowsFact]
+    public void CapacitiesAreExportedAndImportedForKnownBehavioursOnly()
+    {
+        string path = System.IO.Path.GetTempFileName();
+        try
+        {
+            var network = new VISSIMNetwork();
+            network.DrivingBehaviorTypes[1] = new VISSIMDrivingBehavior { ID = 1, Capacity = 1800 };
+            network.DrivingBehaviorTypes[2] = new VISSIMDrivingBehavior { ID = 2, Capacity = 1500, carFollowModType = "External1" };
+            VissimNetworkTools.SaveCapacitiesToFile(path, network);
+            Assert.Equal(new[] { "1,1800" }, System.IO.File.ReadAllLines(path));
+
+            System.IO.File.WriteAllLines(path, new[] { "ID,Capacity", "1, 2000", "9,900", "", "2,1600" });
+            var changed = VissimNetworkTools.LoadCapacitiesFromFile(path, network);
+            Assert.Equal(new[] { 1, 2 }, changed.OrderBy(id => id));
+            Assert.Equal(2000, network.DrivingBehaviorTypes[1].Capacity);
+            Assert.Equal(1600, network.DrivingBehaviorTypes[2].Capacity);
+        }
+        finally
+        {
+            System.IO.File.Delete(path);
+        }
+    }
+}

@@ -736,16 +736,16 @@ namespace Views {
             refreshQueued = false;
             VHelper.VISSIMNetwork network = NetworkHost.GetNetwork2();
             // When no network is loaded or no static routing decision matches the current start
-            // ID, only afll(true) runs. Otherwise the objects are applied with
+            // ID, only UpdateHighlightedRoutes(true) runs. Otherwise the objects are applied with
             // isRoutingUpdatePending set, so OnNetworkDecisionChanged ignores the events this
             // causes.
             if (network == null || !network.StaticRoutingDecisions.TryGetValue(NetworkHost.GetRouteStartId(), out closure.Entity)) {
-                afll(true);
+                UpdateHighlightedRoutes(true);
                 return;
             }
 
             RunGuarded(ref isRoutingUpdatePending, closure.ApplyNetworkObjects);
-            afll(true);
+            UpdateHighlightedRoutes(true);
         }
 
         private void OnRouteDecisionRequested(object a, SelectorEventArgs b) {

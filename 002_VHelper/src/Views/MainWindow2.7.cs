@@ -342,10 +342,10 @@ namespace Views
             if (applyThroughEditor)
             {
                 var getResult = editor.ApplySimulationSetting(iWindow.GetResult());
-                // A valid result is applied through SetVissim; an invalid one that is not a
-                // warning is shown as a status message for 6 seconds; a warning is dropped
+                // A valid result is shown through ShowValidationResult; an invalid one that is not
+                // a warning is shown as a status message for 6 seconds; a warning is dropped
                 // silently.
-                if (getResult.IsValid()) SetVissim(getResult);
+                if (getResult.IsValid()) ShowValidationResult(getResult);
                 else if (!getResult.IsWarning()) ShowStatusMessage(getResult.GetMessage(), 6);
             }
             else

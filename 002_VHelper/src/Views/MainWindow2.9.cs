@@ -113,11 +113,11 @@ namespace Views
 		private EvaluationView afim => evaluationView;
 
 		/// <summary>
-		/// Click handler that ignores its arguments and runs RefreshAll.
+		/// Click handler that ignores its arguments and runs DisableBehaviorChanges.
 		/// </summary>
 		private void HandleRefreshRequest(object sender, RoutedEventArgs e)
 		{
-			RefreshAll();
+			DisableBehaviorChanges();
 		}
 
 		/// <summary>

@@ -34,10 +34,6 @@ namespace Views
         // SaveWindowPlacement, so it names neither certainly
         partial void afpt();
 
-        // the end of RefreshRouting, with true: the route panel's refreshes (UpdateRouteMenuVisibility,
-        // UpdateHighlightedRoutes, RefreshRouting) could each stand for it
-        partial void afll(bool a);
-
         // the project view's two resets (MainWindow.2.xaml.cs): ResetProjectView and RefreshProjectViews
         partial void afqc();
 
@@ -45,10 +41,6 @@ namespace Views
 
         // the close-project command (job A7): nothing shows how the session is closed
         partial void CloseProject();
-
-        // the refresh button (HandleRefreshRequest): RefreshAllAsync, RefreshProjectAsync and
-        // RefreshViews could each stand for it
-        partial void RefreshAll();
 
         // the crossing fetch's busy state and the check's error display, each (true, false): the
         // other version's ShowResultsWindow stands at both call sites; its body is joined in
@@ -83,10 +75,6 @@ namespace Views
         partial void Recalculate();
 
         partial void CommitChanges(bool a);
-
-        // the simulation settings applied through the network editor: what is done with the
-        // editor's valid result shows nowhere
-        partial void SetVissim(ValidationResult result);
 
         // the start screen's start button
         partial void RunStartAction();
