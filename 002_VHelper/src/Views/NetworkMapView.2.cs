@@ -22,7 +22,7 @@ namespace Views
                 this.DetailText.Text = this.pendingNote ?? string.Empty;
                 return;
             }
-            if (this.ShowConnectorDetails() || this.ShowSelectionHeader() || this.UpdateInfoPanel() || this.UpdateInfoPanel2() || this.UpdateStatusPanel() || this.UpdateConflictPanel() || this.UpdateInfoPanel3())
+            if (this.UpdateInputStatus() || this.ShowSelectionHeader() || this.UpdateInfoPanel() || this.UpdateInfoPanel2() || this.UpdateStatusPanel() || this.UpdateConflictPanel() || this.UpdateInfoPanel3())
             {
                 return;
             }
@@ -379,7 +379,7 @@ namespace Views
             this.SetViewMode(true);
             this.OverlayLayer.SetMouseSuppressed(true);
             this.ClearHighlights(null);
-            this.ResetSelection3();
+            this.ClearLinkHover();
             this.RefreshOverlay();
             this.RefreshToolChecks();
             this.modeEntered?.Invoke(this, System.EventArgs.Empty);
@@ -392,7 +392,7 @@ namespace Views
             this.SetViewMode(false);
             this.OverlayLayer.SetMouseSuppressed(false);
             this.MapView.Cursor = null;
-            this.ResetSelection3();
+            this.ClearLinkHover();
             this.RefreshOverlay();
             this.RefreshToolChecks();
         }
@@ -458,12 +458,12 @@ namespace Views
             if (this.pressPosition.HasValue && (a.GetPosition(this.MapView) - this.pressPosition.Value).Length >= 5) { this.hasMoved = true; }
             if (this.isPanning)
             {
-                if (this.hasMoved) { this.UpdateHoverState(b); }
+                if (this.hasMoved) { this.UpdateLinkHover(b); }
                 return true;
             }
             if (a.LeftButton == System.Windows.Input.MouseButtonState.Pressed || a.RightButton == System.Windows.Input.MouseButtonState.Pressed)
             {
-                if (this.hasMoved) { this.ResetSelection3(); }
+                if (this.hasMoved) { this.ClearLinkHover(); }
                 return true;
             }
             this.UpdateViewCursor(b);
@@ -504,7 +504,7 @@ namespace Views
             if (!this.isPanning) { return; }
             this.isPanning = false;
             if (this.MapView.IsMouseCaptured) { this.MapView.ReleaseMouseCapture(); }
-            this.ResetSelection3();
+            this.ClearLinkHover();
             this.RefreshOverlay();
         }
         private bool HandleViewKeyDown(System.Windows.Input.KeyEventArgs a)

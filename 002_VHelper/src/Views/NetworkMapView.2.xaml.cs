@@ -497,8 +497,8 @@ namespace Views
             {
                 OnCanvasMouseDown(e);
             }
-            else if (!HandleMouseDown2(e) && !HandleViewMouseDown(e) && !HandleMouseDown3(e) && !HandleMouseLeftButtonDown(e)
-                    && !BeginLinkPress(e) && !BeginNodePress(e) && !BeginInputPress(e) && !BeginBusPress(e) && !TryBeginDrag(e))
+            else if (!HandleMouseDown2(e) && !HandleViewMouseDown(e) && !HandleEditMouseDown(e) && !HandleMouseLeftButtonDown(e)
+                    && !BeginLinkPress(e) && !BeginNodePress(e) && !HandleConflictMouseDown(e) && !BeginBusPress(e) && !TryBeginDrag(e))
             {
                 OverlayLayer.ResetHitTester();
                 ClearHighlights(null);
@@ -724,8 +724,8 @@ namespace Views
             }
 
             UpdateCursorPoint(e.GetPosition(MapView));
-            if (!HandleRouteDrag(e) && !HandleMouseMove(e) && !HandleViewMouseMove(e) && !HandleMouseMove2(e)
-                && !HandleMouseMove3(e) && !UpdateLinkMouseMove(e) && !UpdateHoverOrDrag(e) && !UpdateNodeMouseMove(e) && !UpdateBusMouseMove(e))
+            if (!HandleRouteDrag(e) && !HandleMouseMove(e) && !HandleViewMouseMove(e) && !HandleEditMouseMove(e)
+                && !HandleMouseMove3(e) && !UpdateLinkMouseMove(e) && !UpdateHoverOrDrag(e) && !HandleConflictMouseMove(e) && !UpdateBusMouseMove(e))
             {
                 OnCanvasMouseMove(e);
             }

@@ -1219,65 +1219,6 @@ namespace Views
             }
             RouteInfoBorder.Visibility = distinctClasses.Count > 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
         }
-
-        // ShowSectionInfoAtDistance (NetworkMapView.Attributes.cs:17): GetKindLabel stands nowhere
-        partial void ShowSectionInfoAtDistanceAside(EditKind kind, LanePosition position, int lane, double distance)
-        {
-            ShowSectionInfoAtDistanceMoved(kind, position, lane, distance);
-        }
-
-        internal void ShowSectionInfoAtDistanceMoved(EditKind kind, LanePosition position, int lane, double distance) {
-            LinkSelectionContext context = new LinkSelectionContext();
-            context.Owner = this;
-            context.Item = kind;
-            if (GetRouteNetwork() == null || position.IsEmpty() || context.Item == EditKind.None) {
-                return;
-            }
-            if (!CurrentNetwork().IsNewXMLFormat) {
-                PublishMessage(char.ToUpperInvariant(GetKindLabel(context.Item)[0]).ToString() + GetKindLabel(context.Item).Substring(1) + ResourceStrings.Get(752037926));
-                return;
-            }
-            BeginEditKind(context.Item);
-            context.Closure = GetKindDescriptor(context.Item).Resolve(position.GetLink(), lane, position.Distance, distance);
-            if (context.Closure.FallbackFactory == null) {
-                ShowObjectInfo(context.Item, context.Closure.ShapeFactory());
-            } else {
-                routeState.HoverPosition = new LanePosition(position.GetLink(), context.Closure.OffsetX, 0d);
-                routeState.HoverLane = lane;
-                routeState.HoverLength = context.Closure.OffsetY;
-                RefreshOverlay();
-                Dispatcher.BeginInvoke(new Action(context.Run));
-            }
-        }
-
-        // ShowSelectionHeader (NetworkMapView.Attributes.cs:253): GetKindLabel stands nowhere
-        partial void ShowSelectionHeaderAside(ref bool result)
-        {
-            result = ShowSelectionHeaderMoved();
-        }
-
-        private bool ShowSelectionHeaderMoved() {
-            if (!HasEditKind()) {
-                return false;
-            }
-            infoBorder.Visibility = Visibility.Visible;
-            string kindName = GetKindName(GetEditKind());
-            ConnectionInfo? entry = activeLinkId != GetEditKind() || activeConnectionId == 0L ? null : FindConnectionInfo(GetEditKind(), activeConnectionId);
-            if (entry.HasValue) {
-                StatusTitle.Text = string.Format(CultureInfo.CurrentCulture, ResourceStrings.Get(752039574),
-                    char.ToUpperInvariant(kindName[0]),
-                    kindName.Substring(1),
-                    entry.Value.Id,
-                    entry.Value.Start,
-                    entry.Value.Lane >= 1 ? ResourceStrings.Get(752228610) + entry.Value.Lane.ToString(CultureInfo.CurrentCulture) : string.Empty);
-            } else {
-                StatusTitle.Text = char.ToUpperInvariant(GetKindLabel(GetEditKind())[0]).ToString() + GetKindLabel(GetEditKind()).Substring(1);
-            }
-            DetailText.Text = statusText ?? (entry.HasValue
-                ? ResourceStrings.Get(752039561)
-                : (RequiresLane(GetEditKind()) ? ResourceStrings.Get(752037899) + kindName + ResourceStrings.Get(752039460) : ResourceStrings.Get(752038031) + kindName + ResourceStrings.Get(752039460)) + ResourceStrings.Get(752039431));
-            return true;
-        }
     }
 
     public sealed partial class NetworkMapView

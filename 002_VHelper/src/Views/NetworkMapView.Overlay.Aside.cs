@@ -27,7 +27,7 @@ namespace Views
 			}
 			TryGetSelectedDecision(out RoutingDecision decision, out LinkEnd route);
 			routeState.ldx = GetSelectedConnector();
-			RefreshSelectedConnector();
+			RefreshInputConnector();
 			RefreshConnectorSelection();
 			UpdateRenderState();
 			RefreshRouteResult();

@@ -9,6 +9,7 @@ using ActiproSoftware.Windows.Controls.Navigation;
 using MapControl;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Controls;
@@ -28,38 +29,24 @@ namespace Views
             DrawMeasurement();
         }
 
-        // ResetSelection3: lost; the view mode calls it when it starts, stops and pans, and ResetSelection
-        // and ResetSelection2 both fit
-        partial void ResetSelection3();
-
-        // UpdateHoverState: lost; the view mode's pan calls it with the mouse position (on the overlay
-        // layer), and the view's hover updaters (UpdateHoverInfo, UpdateLinkHover, UpdateConflictHover,
-        // UpdateHoverCursor) all fit
-        partial void UpdateHoverState(Point point);
-
         // SetSelectedDetectorId: lost; ResetAllTools clears one more selection with it, and the priority
         // rule and conflict area selections are both left uncleared there
         partial void SetSelectedDetectorId(long id);
 
-        // HandleEditModeMouseDown: lost; the right-button canvas press hands it the event in the conflict
-        // area mode (IsEditing3), and nothing tells what that press does there
-        partial void HandleEditModeMouseDown(MouseButtonEventArgs e);
-            // The mouse and key handler chains name handler slots whose bodies are lost, and several of the
-        // view's handlers fit each slot with nothing telling which: each slot is a stand-in that reports
-        // "not handled" (the chain goes on to the next handler) until its handler is known.
-
-        // HandleMouseDown3: lost; the left-button canvas press tries it after the view mode (HandleMouseDown2,
-        // HandleViewMouseDown, BeginLinkPress, BeginBusPress ... all fit)
-        internal bool HandleMouseDown3(MouseButtonEventArgs e)
+        // HandleEditModeMouseDown: the right-button canvas press in the conflict area mode (IsEditing3) is
+        // that mode's click, as the other modes' branches there are theirs (OnBusMouseDown, OnLinkMouseDown)
+        // and as the sibling control's conflict mode clicks (OnMapMouseSelect): HandleConflictClick
+        private void HandleEditModeMouseDown(MouseButtonEventArgs e)
         {
-            bool handled = false;
-            HandleMouseDown3Lost(e, ref handled);
-            return handled;
+            HandleConflictClick(e);
         }
 
-        partial void HandleMouseDown3Lost(MouseButtonEventArgs e, ref bool handled);
+        // The left-button press chain names a handler slot whose body is lost: a stand-in that
+        // reports "not handled" (the chain goes on to the next handler) until its handler is known.
 
-        // BeginNodePress: lost; the press chain tries it between the link and the input press
+        // BeginNodePress: lost; the press chain tries it between the link and the conflict area press,
+        // where the chains' mode order puts the priority rule mode; its press (HandlePriorityMouseDown)
+        // is called by the right-button press instead
         private bool BeginNodePress(MouseButtonEventArgs e)
         {
             bool handled = false;
@@ -69,86 +56,12 @@ namespace Views
 
         partial void BeginNodePressLost(MouseButtonEventArgs e, ref bool handled);
 
-        // BeginInputPress: lost; the press chain tries it between the node and the bus press
-        private bool BeginInputPress(MouseButtonEventArgs e)
-        {
-            bool handled = false;
-            BeginInputPressLost(e, ref handled);
-            return handled;
-        }
-
-        partial void BeginInputPressLost(MouseButtonEventArgs e, ref bool handled);
-
-        // HandleMouseMove2: lost; the move chain tries it after the view mode's move
-        private bool HandleMouseMove2(MouseEventArgs e)
-        {
-            bool handled = false;
-            HandleMouseMove2Lost(e, ref handled);
-            return handled;
-        }
-
-        partial void HandleMouseMove2Lost(MouseEventArgs e, ref bool handled);
-
-        // UpdateNodeMouseMove: lost; the move chain tries it between the hover/drag and the bus move
-        private bool UpdateNodeMouseMove(MouseEventArgs e)
-        {
-            bool handled = false;
-            UpdateNodeMouseMoveLost(e, ref handled);
-            return handled;
-        }
-
-        partial void UpdateNodeMouseMoveLost(MouseEventArgs e, ref bool handled);
-
-        // HandleMouseUp2: lost; the button-up chain tries it after the view mode's release
-        private bool HandleMouseUp2(MouseButtonEventArgs e)
-        {
-            bool handled = false;
-            HandleMouseUp2Lost(e, ref handled);
-            return handled;
-        }
-
-        partial void HandleMouseUp2Lost(MouseButtonEventArgs e, ref bool handled);
-
-        // EndMarkerPress: lost; the button-up chain tries it after HandleMouseUp4
-        private bool EndMarkerPress(MouseButtonEventArgs e)
-        {
-            bool handled = false;
-            EndMarkerPressLost(e, ref handled);
-            return handled;
-        }
-
-        partial void EndMarkerPressLost(MouseButtonEventArgs e, ref bool handled);
-
-        // ShowConnectorDetails / ShowLinkDetails: lost; the info panels try them first, and several of the
-        // view's panel updaters fit (UpdateInfoPanel, UpdateInfoPanel2, UpdateStatusPanel ...)
-        private bool ShowConnectorDetails()
-        {
-            bool handled = false;
-            ShowConnectorDetailsLost(ref handled);
-            return handled;
-        }
-
-        partial void ShowConnectorDetailsLost(ref bool handled);
-
-        private bool ShowLinkDetails()
-        {
-            bool handled = false;
-            ShowLinkDetailsLost(ref handled);
-            return handled;
-        }
-
-        partial void ShowLinkDetailsLost(ref bool handled);
-
-        // RequiresLane: lost; which edit kinds need a lane is told nowhere (the sibling control decides it
-        // on another kind type, SignalTargetKind)
+        // RequiresLane: the kinds placed by dragging out a length on the right-button press (their
+        // descriptors are the Bold ones, their items have a length): IsAreaKind
         private static bool RequiresLane(EditKind kind)
         {
-            bool result = false;
-            RequiresLaneLost(kind, ref result);
-            return result;
+            return IsAreaKind(kind);
         }
-
-        static partial void RequiresLaneLost(EditKind kind, ref bool result);
 
         // PlaceSearchHelper.ExecuteQuery stands nowhere (NetworkMapView.Aside.cs): the place search gets no answer
         private static string QueryPlaceSearch(string url)
@@ -382,11 +295,65 @@ namespace Views
         // RebuildLegend: moved aside (NetworkMapView.Aside.cs): VISSIMVisualBuilder.LinkLegendItem stands nowhere; AppState.fae: an obfuscated member of another version of the type, several members could be it and nothing tells which; Resources stands nowhere; VISSIMVisualBuilder.abyw: an obfuscated member of another version of the type, several members could be it and nothing tells which; RunRecord.ProblemClass stands nowhere; ResourceExtensions stands nowhere; tx stands nowhere; VISSIMVisualBuilder.acsh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void RebuildLegendAside(VHelper.VISSIMNetwork network);
 
-        // ShowSectionInfoAtDistance: moved aside (NetworkMapView.Aside.cs): GetKindLabel stands nowhere
-        partial void ShowSectionInfoAtDistanceAside(EditKind kind, LanePosition position, int lane, double distance);
+        // ShowSectionInfoAtDistance: its kind label (GetKindLabel, standing nowhere) is GetKindTitle, the only
+        // kind text beside GetKindName, as the sibling control's GetKindLabel stands beside its GetKindName
+        private void ShowSectionInfoAtDistanceAside(EditKind kind, LanePosition position, int lane, double distance)
+        {
+            ShowSectionInfoAtDistanceMoved(kind, position, lane, distance);
+        }
 
-        // ShowSelectionHeader: moved aside (NetworkMapView.Aside.cs): GetKindLabel stands nowhere
-        partial void ShowSelectionHeaderAside(ref bool result);
+        internal void ShowSectionInfoAtDistanceMoved(EditKind kind, LanePosition position, int lane, double distance) {
+            LinkSelectionContext context = new LinkSelectionContext();
+            context.Owner = this;
+            context.Item = kind;
+            if (GetRouteNetwork() == null || position.IsEmpty() || context.Item == EditKind.None) {
+                return;
+            }
+            if (!CurrentNetwork().IsNewXMLFormat) {
+                PublishMessage(char.ToUpperInvariant(GetKindTitle(context.Item)[0]).ToString() + GetKindTitle(context.Item).Substring(1) + ResourceStrings.Get(752037926));
+                return;
+            }
+            BeginEditKind(context.Item);
+            context.Closure = GetKindDescriptor(context.Item).Resolve(position.GetLink(), lane, position.Distance, distance);
+            if (context.Closure.FallbackFactory == null) {
+                ShowObjectInfo(context.Item, context.Closure.ShapeFactory());
+            } else {
+                routeState.HoverPosition = new LanePosition(position.GetLink(), context.Closure.OffsetX, 0d);
+                routeState.HoverLane = lane;
+                routeState.HoverLength = context.Closure.OffsetY;
+                RefreshOverlay();
+                Dispatcher.BeginInvoke(new Action(context.Run));
+            }
+        }
+
+        // ShowSelectionHeader: the same kind label (GetKindTitle)
+        private void ShowSelectionHeaderAside(ref bool result)
+        {
+            result = ShowSelectionHeaderMoved();
+        }
+
+        private bool ShowSelectionHeaderMoved() {
+            if (!HasEditKind()) {
+                return false;
+            }
+            infoBorder.Visibility = Visibility.Visible;
+            string kindName = GetKindName(GetEditKind());
+            ConnectionInfo? entry = activeLinkId != GetEditKind() || activeConnectionId == 0L ? null : FindConnectionInfo(GetEditKind(), activeConnectionId);
+            if (entry.HasValue) {
+                StatusTitle.Text = string.Format(CultureInfo.CurrentCulture, ResourceStrings.Get(752039574),
+                    char.ToUpperInvariant(kindName[0]),
+                    kindName.Substring(1),
+                    entry.Value.Id,
+                    entry.Value.Start,
+                    entry.Value.Lane >= 1 ? ResourceStrings.Get(752228610) + entry.Value.Lane.ToString(CultureInfo.CurrentCulture) : string.Empty);
+            } else {
+                StatusTitle.Text = char.ToUpperInvariant(GetKindTitle(GetEditKind())[0]).ToString() + GetKindTitle(GetEditKind()).Substring(1);
+            }
+            DetailText.Text = statusText ?? (entry.HasValue
+                ? ResourceStrings.Get(752039561)
+                : (RequiresLane(GetEditKind()) ? ResourceStrings.Get(752037899) + kindName + ResourceStrings.Get(752039460) : ResourceStrings.Get(752038031) + kindName + ResourceStrings.Get(752039460)) + ResourceStrings.Get(752039431));
+            return true;
+        }
     }
 
     public sealed partial class NetworkMapView

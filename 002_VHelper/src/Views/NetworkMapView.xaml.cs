@@ -589,7 +589,7 @@ namespace Views
 
 		private void UpdateInfoPanel4()
 		{
-			if (DetailsPanel == null || ShowLinkDetails() || ShowSelectionDetails() || UpdateDetailsPanel())
+			if (DetailsPanel == null || UpdateLinkDetails() || ShowSelectionDetails() || UpdateDetailsPanel())
 			{
 				return;
 			}

@@ -83,7 +83,7 @@ namespace Views
 			{
 				return;
 			}
-			if (HandleMouseUp2(e))
+			if (HandleEditMouseUp(e))
 			{
 				return;
 			}
@@ -99,7 +99,7 @@ namespace Views
 			{
 				return;
 			}
-			if (EndMarkerPress(e))
+			if (HandleConflictMouseUp(e))
 			{
 				return;
 			}
