@@ -664,7 +664,7 @@ namespace Views {
         private void SubscribeSelectionEvents() {
             afig.AddConflictMarkersChanged(new EventHandler<VHelper.VISSIMConflictMarker>(afla));
             NetworkHost.AddChangedHandler(new EventHandler(OnRefreshRequested));
-            SubscribeObjectSelectionAside();
+            NetworkHost.AddSelectionChangedHandler(new EventHandler<object>(OnNetworkObjectSelected));
             NetworkHost.AddSelectionChangedHandler(new EventHandler<long>(afla));
             NetworkHost.AddSelectionChanged3(new EventHandler(OnVehicleInputsTick));
             NetworkHost.AddModelChanged(new EventHandler(HandleOpenCommand));

@@ -825,7 +825,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		}
 		else
 		{
-			SaveNetworkVersionAside(versionEntry, saveFileDialog.FileName);
+			CopyConfigurationFrom(versionEntry, saveFileDialog.FileName);
 		}
 	}
 

@@ -278,7 +278,7 @@ namespace Views
 
         private void InitializeLayout()
         {
-            SubscribeToolUsedAside();
+            afic.zoomableCanvas.AddStateChanged(this.HandleRouteSelection);
 
             AppState.AddChangedHandler(this.OnScheduleUpdate);
             Closed += OnIdleRequested;

@@ -184,12 +184,6 @@ namespace Views
 			host.SetBusLineResolver(new Func<NetworkEditor.ConnectorData, LaneSpeedRecord, NetworkEditor.ConnectorData>(afla));
 		}
 
-		// (MainWindow2.4.cs, SubscribeSelectionEvents): the afla(object, object) handler stands nowhere
-		partial void SubscribeObjectSelectionAside()
-		{
-			NetworkHost.AddSelectionChangedHandler(new EventHandler<object>(afla));
-		}
-
 		// (MainWindow2.4.cs, OnRouteDecisionRequested): NetworkBrowserControl.aivv stands nowhere
 		partial void RestoreSelectionAside(RouteBundle selectionKey)
 		{
@@ -257,12 +251,6 @@ namespace Views
 			layoutOnly = LinkEvalIterators.apjk(CurrentFilePath);
 		}
 
-		// (MainWindow2.6.cs, SaveProjectAs): afla(VersionEntry, string) stands nowhere
-		partial void SaveNetworkVersionAside(VissimXmlUpgrader.VersionEntry versionEntry, string fileName)
-		{
-			afla(versionEntry, fileName);
-		}
-
 		// (MainWindow2.8.cs, the session's events): OnDocumentItemChanged stands nowhere
 		partial void SubscribeDocumentItemChangedAside()
 		{
@@ -273,12 +261,6 @@ namespace Views
 		partial void ScheduleSaveProjectStateAside()
 		{
 			NetworkHost.GetUiScheduler().Schedule(this.SaveProjectState);
-		}
-
-		// (MainWindow2.8.cs, InitializeLayout): LaneDiagramView.AddToolUsedHandler stands nowhere
-		partial void SubscribeToolUsedAside()
-		{
-			afic.zoomableCanvas.AddToolUsedHandler(this.HandleRouteSelection);
 		}
 
 		// (MainWindow2.9.cs, OnGroupingChanged/OnLinksSelected): RouteEditorControl.HighlightGroups

@@ -381,8 +381,7 @@ namespace Views
 		// The browser's and map editor's selection events (SubscribeSelectionEvents,
 		// SubscribeRouteEvents), each hooked through the afla overload of its argument type: the
 		// handler of MainWindow2.9.cs with that argument type, the only one each. (The
-		// EventHandler<object> one, OnNetworkObjectSelected, waits: an afla(object, object) would
-		// also take the save-as call afla(VersionEntry, path), whose overload is lost.)
+		// EventHandler<object> one, OnNetworkObjectSelected, is hooked by its own name.)
 		private void afla(object sender, VISSIMConflictMarker marker)
 		{
 			OnConflictMarkerSelected(sender, marker);

@@ -167,8 +167,6 @@ namespace Views
 		// the map editor's road-segment and connector edit dialogs: their afla overloads stand
 		// nowhere (and RouteEditorControl takes no road-segment resolver)
 		partial void SubscribeLostEditorsAside(RouteEditorControl host);
-		// the map editor's object selection (an afla(object, object) handler stands nowhere)
-		partial void SubscribeObjectSelectionAside();
 		// the browser's selection restored from its key after a routing edit
 		// (NetworkBrowserControl.aivv(RouteBundle) stands nowhere)
 		partial void RestoreSelectionAside(RouteBundle selectionKey);
@@ -208,8 +206,6 @@ namespace Views
 		// the save-as dialog's file kind test (LinkEvalIterators.apjk stands nowhere); until written
 		// the network's versions are offered
 		partial void LayoutOnlyFileAside(ref bool layoutOnly);
-		// the save in another file version (afla(VersionEntry, string) stands nowhere)
-		partial void SaveNetworkVersionAside(VissimXmlUpgrader.VersionEntry versionEntry, string fileName);
 
 		// MainWindow2.8.cs and MainWindow2.9.cs: pieces moved aside (MainWindow2.Aside.cs) behind
 		// these stand-ins.
@@ -219,8 +215,6 @@ namespace Views
 		// the project state saved through the map's polygon scheduler (PolygonDrawer.Schedule:
 		// AddChangedHandler and AddPolygonsChangedHandler each fit)
 		partial void ScheduleSaveProjectStateAside();
-		// the lane diagram's tool-used subscription (LaneDiagramView.AddToolUsedHandler stands nowhere)
-		partial void SubscribeToolUsedAside();
 		// the map's highlight of the browser's groups and links (RouteEditorControl.HighlightGroups
 		// and HighlightLinks stand nowhere)
 		partial void HighlightGroupsAside(GroupingEventArgs e);
