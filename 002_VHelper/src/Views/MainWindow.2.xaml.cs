@@ -621,7 +621,7 @@ namespace Views
         /// </summary>
         private void ResetProjectView()
         {
-            ResetPolygonDrawerAside();
+            this.NetworkHost.GetUiScheduler().CancelDrawing();
             this.afqc();
             this.afic.SetSynchroNetwork(null);
             this.affg.SetPrimaryData(null);

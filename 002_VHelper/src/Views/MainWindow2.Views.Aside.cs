@@ -36,12 +36,6 @@ namespace Views
             NetworkHost.hitTester.aedn(NetworkHost.GetVisualBuilder()?.apcf(roadRef));
         }
 
-        // MainWindow.2.xaml.cs, ResetProjectView: PolygonDrawer.ozj (ClearPolygons or CancelDrawing)
-        partial void ResetPolygonDrawerAside()
-        {
-            this.NetworkHost.GetUiScheduler().ozj();
-        }
-
         // MainWindow.2.xaml.cs, ClassifyDrop: FileOperations.GetDroppedFile stands nowhere
         partial void GetDroppedFileAside(DragEventArgs e, ref string result)
         {

@@ -31,10 +31,6 @@ namespace Views
         // built, the road is not highlighted (the overlay is still cleared)
         partial void HighlightRoadAside(RoadRef roadRef);
 
-        // the project view's reset of the polygon drawer: ozj fits ClearPolygons and CancelDrawing
-        // alike; until built, the drawn polygons stay
-        partial void ResetPolygonDrawerAside();
-
         // the dropped project file: FileOperations.GetDroppedFile stands nowhere (the project
         // file's extension is a hidden string); until built, no drop counts as a project file
         partial void GetDroppedFileAside(DragEventArgs e, ref string result);
