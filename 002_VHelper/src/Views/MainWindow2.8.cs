@@ -265,8 +265,9 @@ namespace Views
 
             NetworkHost.AddStateChanged(HandleRefreshTick);
             afic.AddViewChangedHandler(OnWindowClosed);
-            // SaveProjectState is handed to NetworkHost's UI scheduler rather than called here.
-            ScheduleSaveProjectStateAside();
+            // SaveProjectState runs whenever the polygon drawer's finished polygons (the helper
+            // file's list, loaded below) change, rather than here.
+            NetworkHost.GetUiScheduler().AddPolygonsChangedHandler(this.SaveProjectState);
             NetworkHost.GetUiScheduler().LoadPolygons(VHelperFile.OsmDownloadPolygons);
 
             // VHelperFile is dereferenced without a null check, so a helper file must already

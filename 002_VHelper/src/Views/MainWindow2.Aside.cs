@@ -257,12 +257,6 @@ namespace Views
 			changeTracker.AddItemChangedHandler(this.OnDocumentItemChanged);
 		}
 
-		// (MainWindow2.8.cs, SubscribeUiEvents): PolygonDrawer.Schedule stands nowhere
-		partial void ScheduleSaveProjectStateAside()
-		{
-			NetworkHost.GetUiScheduler().Schedule(this.SaveProjectState);
-		}
-
 		// (MainWindow2.9.cs, OnGroupingChanged/OnLinksSelected): RouteEditorControl.HighlightGroups
 		// and HighlightLinks stand nowhere
 		partial void HighlightGroupsAside(GroupingEventArgs e)

@@ -212,9 +212,6 @@ namespace Views
 		// the session's item-changed subscription (OnDocumentItemChanged stands nowhere; the session
 		// has three AddItemChangedHandler overloads)
 		partial void SubscribeDocumentItemChangedAside();
-		// the project state saved through the map's polygon scheduler (PolygonDrawer.Schedule:
-		// AddChangedHandler and AddPolygonsChangedHandler each fit)
-		partial void ScheduleSaveProjectStateAside();
 		// the map's highlight of the browser's groups and links (RouteEditorControl.HighlightGroups
 		// and HighlightLinks stand nowhere)
 		partial void HighlightGroupsAside(GroupingEventArgs e);
