@@ -27,8 +27,10 @@ namespace Views
         // a corridor zone row selected: afla(int?) is the other version's ShowSignalWindow (the
         // corridor window shown); the piece is built in MainWindow2.FromEditor.cs
 
-        // a road item highlighted: VISSIMVisualBuilder.apcf and VisualHost.aedn stand nowhere; until
-        // built, the road is not highlighted (the overlay is still cleared)
+        // a road item highlighted: VISSIMVisualBuilder.apcf is BuildConflictAreaVisual(LinkSettings)
+        // (RoadRef's type, a standalone visual, nothing calls it), but VisualHost.aedn stands nowhere
+        // (ReleaseVisual and SetSelectionVisual take the visual alike); until built, the road is not
+        // highlighted (the overlay is still cleared)
         partial void HighlightRoadAside(RoadRef roadRef);
 
         // the dropped project file: FileOperations.GetDroppedFile stands nowhere (the project
