@@ -27,13 +27,11 @@ namespace Views
         // a corridor zone row selected: afla(int?) is the other version's ShowSignalWindow (the
         // corridor window shown); the piece is built in MainWindow2.FromEditor.cs
 
-        // a road item highlighted: VISSIMVisualBuilder.apcf and VisualHost.aedn stand nowhere; until
-        // built, the road is not highlighted (the overlay is still cleared)
+        // a road item highlighted: VISSIMVisualBuilder.apcf is BuildConflictAreaVisual(LinkSettings)
+        // (RoadRef's type, a standalone visual, nothing calls it), but VisualHost.aedn stands nowhere
+        // (ReleaseVisual and SetSelectionVisual take the visual alike); until built, the road is not
+        // highlighted (the overlay is still cleared)
         partial void HighlightRoadAside(RoadRef roadRef);
-
-        // the project view's reset of the polygon drawer: ozj fits ClearPolygons and CancelDrawing
-        // alike; until built, the drawn polygons stay
-        partial void ResetPolygonDrawerAside();
 
         // the dropped project file: FileOperations.GetDroppedFile stands nowhere (the project
         // file's extension is a hidden string); until built, no drop counts as a project file
