@@ -290,6 +290,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         // elements that InitializeComponent assigns.
         InitializeComponent();
         SubscribeDocumentEvents();
+        SubscribeChangeTrackerEvents();
         SubscribeUiEvents();
         InitializeIssueHandlers();
         SubscribeNetworkEvents();
