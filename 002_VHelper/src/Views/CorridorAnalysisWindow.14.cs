@@ -1190,7 +1190,9 @@ namespace Views
             }
 
             internal bool IsInRange(NetworkElement zone, int index, double? value)
-            { bool __result = default; IsInRangeAside(zone, index, value, ref __result); return __result; }
+            {
+                return window.TrySetZoneTarget(zone, index, value);
+            }
 
             /// <summary>
             /// Builds the routing context while the object returned by StartBackgroundTask is held;

@@ -490,7 +490,7 @@ namespace Views
 		{
 			this.OdZoneGrid.UnselectAll();
 			this.aleo = this.SearchTextBox.Text.Trim();
-			ApplySearchFilterAside1();
+			this.alen.View.Filter = (string.IsNullOrEmpty(this.aleo) ? null : new Predicate<object>(this.FilterZone));
 			this.UpdateSummaryText();
 		}
 

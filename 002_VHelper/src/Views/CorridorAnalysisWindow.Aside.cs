@@ -571,16 +571,6 @@ partial class OdmeRunContext {
 // ==== CorridorAnalysisWindow.14.cs
 partial class CorridorAnalysisWindow {
 partial class ReportWindowContext {
-        // From CorridorAnalysisWindow.14.cs, IsInRange: moved aside unchanged because
-        //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'IsZoneInRange'
-        partial void IsInRangeAside(NetworkElement zone, int index, double? value, ref bool __result)
-        {
-            __result = IsInRange(zone, index, value);
-            bool IsInRange(NetworkElement zone, int index, double? value)              {
-                return window.IsZoneInRange(zone, index, value);
-            }
-        }
-
         // From CorridorAnalysisWindow.14.cs, LoadSelectedRow: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'TryBuildRoutingContext'
         partial void LoadSelectedRowAside(ref Tuple<RoutingContext, CorridorSection> __result)
@@ -1772,13 +1762,6 @@ partial class CorridorAnalysisWindow {
         partial void ApplyOdPairRuleAside1()
         {
             this.SelectedCorridor.ODPairRules.RemoveAll(new Predicate<CorridorODPairRule>(this.allj));
-        }
-
-        // From CorridorAnalysisWindow.8.cs, a statement of ApplySearchFilter: moved aside unchanged because
-        //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'alli'
-        partial void ApplySearchFilterAside1()
-        {
-            this.alen.View.Filter = (string.IsNullOrEmpty(this.aleo) ? null : new Predicate<object>(this.alli));
         }
 
         // From CorridorAnalysisWindow.8.cs, a statement of AddZoneToCorridor: moved aside unchanged because

@@ -117,7 +117,6 @@ partial class OdmeRunContext {
 // ==== CorridorAnalysisWindow.14.cs
 partial class CorridorAnalysisWindow {
 partial class ReportWindowContext {
-        partial void IsInRangeAside(NetworkElement zone, int index, double? value, ref bool __result);
         partial void LoadSelectedRowAside(ref Tuple<RoutingContext, CorridorSection> __result);
 }
 }
@@ -209,7 +208,6 @@ partial class CorridorAnalysisWindow {
 // ==== CorridorAnalysisWindow.8.cs
 partial class CorridorAnalysisWindow {
         partial void ApplyOdPairRuleAside1();
-        partial void ApplySearchFilterAside1();
         partial void AddZoneToCorridorAside1();
         partial void HighlightZoneAside1();
         partial void HighlightZoneAside2();

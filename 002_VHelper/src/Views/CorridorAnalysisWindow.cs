@@ -494,7 +494,8 @@ namespace Views
 
         private string alef;
 
-        private string aleo;
+        // The trimmed zone search text: ApplySearchFilter writes it here and FilterZone reads it as zoneSearchText.
+        private string aleo { get => this.zoneSearchText; set => this.zoneSearchText = value; }
 
         private global::VHelper.CorridorDemandClass ales;
 
