@@ -54,13 +54,24 @@ namespace Views
 		}
 
 		/// <summary>
-		/// Removes the rules matched by alli from the selected corridor. It does nothing when the
-		/// corridor or its rule list is null, or when edits are blocked. The views are refreshed
-		/// only if at least one rule was actually removed, so a no-op click leaves results in
-		/// place.
+		/// Removes the rules matched by IsSelectedOdPairRule from the selected corridor. It does
+		/// nothing when the corridor or its rule list is null, or when edits are blocked. The views
+		/// are refreshed only if at least one rule was actually removed, so a no-op click leaves
+		/// results in place.
 		/// </summary>
 		private void RemoveOdPairRules(bool keepResults)
-		{ RemoveOdPairRulesAside(keepResults); }
+		{
+			bool flag = this.SelectedCorridor?.ODPairRules == null || this.EnsureCorridorsEditable();
+			if (!flag)
+			{
+				int num = this.SelectedCorridor.ODPairRules.RemoveAll(new Predicate<CorridorODPairRule>(this.IsSelectedOdPairRule));
+				bool flag2 = num > 0;
+				if (flag2)
+				{
+					this.RefreshAfterRuleChange(keepResults);
+				}
+			}
+		}
 
 		private void ApplyOdPairRule(CorridorODPairRuleMode mode, double fixedValue, bool keepResults)
 		{
@@ -97,9 +108,9 @@ namespace Views
 						{
 							this.SelectedCorridor.ODPairRules = new List<CorridorODPairRule>();
 						}
-						// Any earlier rules matched by allj are removed before the new one is
-						// added, so reapplying replaces rather than stacks.
-						ApplyOdPairRuleAside1();
+						// Any earlier rules matched by MatchesSelectedOdPair are removed before the
+						// new one is added, so reapplying replaces rather than stacks.
+						this.SelectedCorridor.ODPairRules.RemoveAll(new Predicate<CorridorODPairRule>(this.MatchesSelectedOdPair));
 						this.SelectedCorridor.ODPairRules.Add(new CorridorODPairRule
 						{
 							DemandClass = this.SelectedCorridorDemandClass,

@@ -1757,13 +1757,6 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.8.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.8.cs, a statement of ApplyOdPairRule: moved aside unchanged because
-        //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'allj'
-        partial void ApplyOdPairRuleAside1()
-        {
-            this.SelectedCorridor.ODPairRules.RemoveAll(new Predicate<CorridorODPairRule>(this.allj));
-        }
-
         // From CorridorAnalysisWindow.8.cs, a statement of AddZoneToCorridor: moved aside unchanged because
         //   CS1061: 'AnalysisContext' does not contain a definition for '__n00a3b1e79256a6fb87324742'
         partial void AddZoneToCorridorAside1()
@@ -2068,25 +2061,6 @@ partial class CorridorAnalysisWindow {
 							});
 						}
 					}
-				}
-			}
-		}
-        }
-
-        // From CorridorAnalysisWindow.8.cs, RemoveOdPairRules: moved aside unchanged because
-        //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'alli'
-        partial void RemoveOdPairRulesAside(bool keepResults)
-        {
-            RemoveOdPairRules(keepResults);
-            void RemoveOdPairRules(bool keepResults)  		{
-			bool flag = this.SelectedCorridor?.ODPairRules == null || this.EnsureCorridorsEditable();
-			if (!flag)
-			{
-				int num = this.SelectedCorridor.ODPairRules.RemoveAll(new Predicate<CorridorODPairRule>(this.alli));
-				bool flag2 = num > 0;
-				if (flag2)
-				{
-					this.RefreshAfterRuleChange(keepResults);
 				}
 			}
 		}

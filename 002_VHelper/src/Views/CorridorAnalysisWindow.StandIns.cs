@@ -207,14 +207,12 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.8.cs
 partial class CorridorAnalysisWindow {
-        partial void ApplyOdPairRuleAside1();
         partial void AddZoneToCorridorAside1();
         partial void HighlightZoneAside1();
         partial void HighlightZoneAside2();
         partial void UpdateZoneValueCacheAside(IEnumerable<NetworkElement> zones);
         partial void LoadCorridorZonesAside(bool showMessageWhenFail, ref bool __result);
         partial void UpdateZoneStatusAside();
-        partial void RemoveOdPairRulesAside(bool keepResults);
         partial void UpdateSummaryTextAside();
         partial void OnZoneActionClickedAside(object sender, RoutedEventArgs e);
 }
