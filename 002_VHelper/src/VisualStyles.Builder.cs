@@ -1,8 +1,7 @@
 /*
  * VisualStyles' drawing callbacks as they stood in VisualStyles.cs, moved here unchanged: they call the
- * visual builder (VISSIMVisualBuilder*.cs), which is not built yet. VisualStyles.cs forwards each
- * callback to its partial method here; until this file builds, the legend catalogue works and the
- * callbacks draw nothing. Left out of the build (see README).
+ * visual builder (VISSIMVisualBuilder*.cs). VisualStyles.cs forwards each callback to its partial
+ * method here; this file builds with the visual builder.
  */
 using System;
 using System.Collections.Generic;
