@@ -675,6 +675,12 @@ namespace Views {
             afig.AddConflictMarkersChanged(new EventHandler<SelectorEventArgs>(OnRouteDecisionRequested));
             afig.AddConflictMarkersChanged(new EventHandler<GroupingEventArgs>(afla));
             afig.AddConflictMarkersChanged(new EventHandler<LinkIdsEventArgs>(afla));
+            // A browser row activated: its object is shown on the map, a corridor OD zone row opens
+            // the corridor window on that zone.
+            foreach (NetworkBrowserControl browser in new[] { afig, afik }) {
+                browser.RowActivated += new EventHandler<ItemEventArgs3>(OnRoadItemSelected);
+                browser.RowActivated += new EventHandler<ItemEventArgs3>(OnCorridorZoneSelected);
+            }
         }
 
         /// <summary>

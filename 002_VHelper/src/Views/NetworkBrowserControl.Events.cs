@@ -4,6 +4,8 @@
  * the Expand button's label, before it scrolls the selection into view. The other version of this
  * browser (src/CorridorEditor, out of the build) raises its field at the same place with the same
  * delegate type (EventHandler) and names the event NetworkChanged.
+ * The row activation (rowActivated: a row double-clicked, an imported count row resolved to its
+ * link or node, a routing decision or corridor OD zone row opened) lost its accessors the same way.
  */
 using System;
 
@@ -16,6 +18,13 @@ namespace Views
         {
             add { this.aipu += value; }
             remove { this.aipu -= value; }
+        }
+
+        /// <summary>Raised with the activated row's kind and item.</summary>
+        public event EventHandler<ItemEventArgs3> RowActivated
+        {
+            add { this.rowActivated += value; }
+            remove { this.rowActivated -= value; }
         }
     }
 }
