@@ -85,9 +85,6 @@ public sealed partial class RouteEditorControl
     // ClearSelectionMarkers: lost: nothing shows its body, and several members of the control could stand for it
     partial void ClearSelectionMarkers();
 
-    // UpdateHint: lost: nothing shows its body, and several members of the control could stand for it
-    partial void UpdateHint();
-
     // NetworkStateTracker.atgx/athc and NetworkEditor.OnNetworkChanged(list) stand nowhere
     partial void UpdateConflictSelection();
 

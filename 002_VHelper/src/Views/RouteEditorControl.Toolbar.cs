@@ -471,7 +471,7 @@ namespace Views
             }
             RefreshToolState();
             RefreshDetails();
-            UpdateHint();
+            UpdateModeToggles();
         }
 
         /// <summary>
@@ -600,7 +600,7 @@ namespace Views
             ClearVertices();
             CancelDrag();
             drawMode = mode;
-            UpdateHint();
+            UpdateModeToggles();
             RefreshTooltip();
         }
 
