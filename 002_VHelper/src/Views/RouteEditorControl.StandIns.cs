@@ -82,9 +82,6 @@ public sealed partial class RouteEditorControl
     // NetworkEditor.UpdateRoute (eight arguments) stands nowhere
     partial void RebuildRouteWithout(VehicleInput2 decision, RouteChoice route, SegmentPoint last, ref ValidationResult result);
 
-    // ClearSelectionMarkers: lost: nothing shows its body, and several members of the control could stand for it
-    partial void ClearSelectionMarkers();
-
     // NetworkStateTracker.atgx/athc and NetworkEditor.OnNetworkChanged(list) stand nowhere
     partial void UpdateConflictSelection();
 

@@ -423,13 +423,13 @@ namespace Views
         }
 
         /// <summary>
-        /// Ends editing first, then selection markers, drags, pointer capture, simulation,
+        /// Ends editing first, then the link being drawn, drags, pointer capture, simulation,
         /// highlights and queued UI work, and leaves no mode active.
         /// </summary>
         internal void ResetAll()
         {
             CancelEditing();
-            ClearSelectionMarkers();
+            CancelLinkDrawing();
             ClearAllDrags();
             ReleaseDragCapture();
             StopSimulation();
