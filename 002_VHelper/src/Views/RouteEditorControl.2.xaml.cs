@@ -294,7 +294,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 
 	private void OnExportClicked(object sender, RoutedEventArgs e)
 	{
-		this.RunPolygonTool();
+		this.GetUiScheduler().CancelDrawing();
 	}
 
 	private TreeNodeItem CreateNodeWithFilter(RoadEntry entry, int depth)

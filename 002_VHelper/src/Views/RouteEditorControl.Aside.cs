@@ -460,12 +460,6 @@ public sealed partial class RouteEditorControl
     	select threshold.ToItem(item);
     }
 
-    // Moved aside: PolygonDrawer.Run: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void RunPolygonTool()
-    {
-    		GetUiScheduler().Run();
-    }
-
     // Moved aside: closure of SubmitPath (aside)
     private sealed class RouteRequestContext
     {

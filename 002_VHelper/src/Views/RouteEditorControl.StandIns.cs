@@ -34,9 +34,6 @@ public sealed partial class RouteEditorControl
     // ResetLinkEdit: lost: nothing shows its body, and several members of the control could stand for it
     partial void ResetLinkEdit();
 
-    // PolygonDrawer.Run: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void RunPolygonTool();
-
     // moving a link vertex: NetworkEditor.OnNetworkChanged(link, index, index) and (link, index, point) stand nowhere (the name collides with the editor's event handler)
     partial void CommitVertexMove(bool moved, LinkModel link, int selectedIndex, int hoverIndex, System.Windows.Point anchor);
 
