@@ -605,10 +605,10 @@ namespace Views
 
 			internal override void OnExit()
 			{
-				// Base exit first (editing off, cursor reset), then the route preview is
-				// discarded.
+				// Base exit first (editing off, cursor reset), then the mode's status hint is
+				// cleared.
 				base.OnExit();
-				this.ClearRoutePreview();
+				this.view.routeHint = null;
 			}
 
 			/// <summary>

@@ -1244,15 +1244,6 @@ public sealed partial class RouteEditorControl
         }
     }
 
-    private sealed partial class BusModeHandler
-    {
-        // Moved aside: routePreview stands nowhere; several fields could hold the preview
-        partial void ClearRoutePreview()
-        {
-        				this.view.routePreview = null;
-        }
-    }
-
     private abstract partial class ModeStateBase
     {
         // Moved aside: VisualHost.SetEditing: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)

@@ -121,12 +121,6 @@ public sealed partial class RouteEditorControl
         partial void ClearActiveIndex();
     }
 
-    private sealed partial class BusModeHandler
-    {
-        // routePreview stands nowhere; several fields could hold the preview
-        partial void ClearRoutePreview();
-    }
-
     private abstract partial class ModeStateBase
     {
         // VisualHost.SetEditing: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
