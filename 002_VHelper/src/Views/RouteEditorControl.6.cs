@@ -865,6 +865,16 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		editingChanged?.Invoke(this, EventArgs.Empty);
 	}
 
+	private void EnableRoutingOverlay()
+	{
+		hitTester.SetSuppressFocus(true);
+	}
+
+	private void DisableRoutingOverlay()
+	{
+		hitTester.SetSuppressFocus(false);
+	}
+
 	/// <summary>
 	/// Passing (0, 0) clears the selection; every edit that changes the selection ends up here, so
 	/// routeChanged fires after it.

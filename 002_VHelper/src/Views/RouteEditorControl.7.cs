@@ -605,8 +605,8 @@ namespace Views
 
 			internal override void OnExit()
 			{
-				// Base exit first (editing off, cursor reset), then the mode's status hint is
-				// cleared.
+				// Base exit first (clicks select again, cursor reset), then the mode's status
+				// hint is cleared.
 				base.OnExit();
 				this.view.routeHint = null;
 			}
@@ -986,19 +986,19 @@ namespace Views
 			}
 
 			/// <summary>
-			/// Every derived mode starts with editing switched on and no overlay visual. Overrides
-			/// call this base.
+			/// Every derived mode starts with the hit tester's click selection suppressed and no
+			/// overlay visual. Overrides call this base.
 			/// </summary>
 			internal override void OnPrepare()
 			{
-				this.BeginHitTesterEditing();
+				this.view.hitTester.SetSuppressFocus(true);
 				this.view.SetOverlayVisual(null);
 			}
 
 			internal override void OnExit()
 			{
 				// A null cursor lets the container fall back to the cursor it would inherit.
-				this.EndHitTesterEditing();
+				this.view.hitTester.SetSuppressFocus(false);
 				((FrameworkElement)this.view.map).Cursor = null;
 			}
 		}

@@ -615,18 +615,6 @@ public sealed partial class RouteEditorControl
     	return AlignmentMode.Routings;
     }
 
-    // Moved aside: VisualHost.SetOverlayEnabled: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
-    partial void EnableRoutingOverlay()
-    {
-    			hitTester.SetOverlayEnabled(true);
-    }
-
-    // Moved aside: VisualHost.SetOverlayEnabled: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
-    partial void DisableRoutingOverlay()
-    {
-    		hitTester.SetOverlayEnabled(false);
-    }
-
     // Moved aside: NetworkEditor.UpdateRoute (eight arguments) stands nowhere
     partial void RebuildRouteWithout(VehicleInput2 decision, RouteChoice route, SegmentPoint last, ref ValidationResult result)
     {
@@ -1241,21 +1229,6 @@ public sealed partial class RouteEditorControl
         {
         	view.UpdateRouteStatus(a.GetPosition((IInputElement)view.hitTester));
         	return true;
-        }
-    }
-
-    private abstract partial class ModeStateBase
-    {
-        // Moved aside: VisualHost.SetEditing: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
-        partial void BeginHitTesterEditing()
-        {
-        				this.view.hitTester.SetEditing(true);
-        }
-
-        // Moved aside: VisualHost.SetEditing: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
-        partial void EndHitTesterEditing()
-        {
-        				this.view.hitTester.SetEditing(false);
         }
     }
 }

@@ -55,12 +55,6 @@ public sealed partial class RouteEditorControl
     // NetworkEditor.TravelRouteData.Color stands nowhere
     partial void ReadTravelRouteColor(NetworkEditor.TravelRouteData travelRoute, ref string color);
 
-    // VisualHost.SetOverlayEnabled: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
-    partial void EnableRoutingOverlay();
-
-    // VisualHost.SetOverlayEnabled: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
-    partial void DisableRoutingOverlay();
-
     // the element layerMenuPanel stands nowhere in the page (several panels could be it)
     partial void CollapseLayerMenuPanel();
 
@@ -119,15 +113,6 @@ public sealed partial class RouteEditorControl
     {
         // DrawingToolState.ActiveIndex: a member of another version of the type, with several members that fit and nothing telling which
         partial void ClearActiveIndex();
-    }
-
-    private abstract partial class ModeStateBase
-    {
-        // VisualHost.SetEditing: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
-        partial void BeginHitTesterEditing();
-
-        // VisualHost.SetEditing: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
-        partial void EndHitTesterEditing();
     }
 }
 }
