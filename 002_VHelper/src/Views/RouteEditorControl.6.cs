@@ -1053,6 +1053,13 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		}
 	}
 
+	private void UpdateSelectionHint()
+	{
+		// Hovering stops hit-testing (and its tooltip) while the active mode allows selection,
+		// something is hovered, a vertex is selected or a link is being drawn.
+		hitTester.SetLocked((activeModeHandler?.AllowsSelection() ?? false) || hoveredTarget != null || IsVertexSelected() || IsDrawingLink());
+	}
+
 	/// <summary>
 	/// Escape undoes one level per press: the held item, then the selection, then routing mode.
 	/// Outside routing it returns false so another handler can use the key. Delete needs a selected

@@ -982,14 +982,6 @@ public sealed partial class RouteEditorControl
         PositionInfoPanel();
     }
 
-    // Moved aside: VisualHost.SetSelectionCursor: a member of another version of the type, with several members that fit and nothing telling which; HasPendingDrag is lost
-    partial void UpdateSelectionHint()
-    {
-        // The selection cursor shows when the active mode allows selection, something is
-        // hovered, a vertex is selected or a drag is pending.
-        hitTester.SetSelectionCursor((activeModeHandler?.AllowsSelection() ?? false) || hoveredTarget != null || IsVertexSelected() || HasPendingDrag());
-    }
-
     // Moved aside: the element layerMenuPanel stands nowhere in the page (several panels could be it)
     partial void CollapseLayerMenuPanel()
     {

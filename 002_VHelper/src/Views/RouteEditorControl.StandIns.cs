@@ -79,9 +79,6 @@ public sealed partial class RouteEditorControl
     // NetworkEditor.OnNetworkChanged(area id) stands nowhere
     partial void ApplySelectedConflictArea(long areaId);
 
-    // VisualHost.SetSelectionCursor: a member of another version of the type, with several members that fit and nothing telling which; HasPendingDrag is lost
-    partial void UpdateSelectionHint();
-
     // NetworkEditor.AddVehicleInput stands nowhere (an input needs its time intervals and volumes)
     partial void AddVehicleInputAt(NetworkEditor network, PolylinePosition position);
 
