@@ -423,5 +423,10 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		{
 			return true;
 		}
+
+		private void ClearActiveIndex()
+		{
+			view.editState.targetIndex = -1;
+		}
 	}
 }

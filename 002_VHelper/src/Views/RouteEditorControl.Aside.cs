@@ -1201,12 +1201,6 @@ public sealed partial class RouteEditorControl
 
     private sealed partial class LinkEditMode
     {
-        // Moved aside: DrawingToolState.ActiveIndex: a member of another version of the type, with several members that fit and nothing telling which
-        partial void ClearActiveIndex()
-        {
-        				view.editState.ActiveIndex = -1;
-        }
-
         // Moved aside: HandleLinkSelect: lost: nothing shows its body, and several members of the control could stand for it (e.g. the link drawing handlers TryBeginLinkDrawing, TryEndLinkDrawing that nothing calls)
         public override bool OnClick(MouseButtonEventArgs a)
         {

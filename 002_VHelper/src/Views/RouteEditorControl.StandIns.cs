@@ -105,11 +105,5 @@ public sealed partial class RouteEditorControl
 
     // the address search: its state machine awaits LoadDataAsync (a look-up against an outside service), which is lost
     partial void StartSearchOnClick(object sender, RoutedEventArgs e);
-
-    private sealed partial class LinkEditMode
-    {
-        // DrawingToolState.ActiveIndex: a member of another version of the type, with several members that fit and nothing telling which
-        partial void ClearActiveIndex();
-    }
 }
 }
