@@ -865,6 +865,16 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		editingChanged?.Invoke(this, EventArgs.Empty);
 	}
 
+	private void EnableRoutingOverlay()
+	{
+		hitTester.SetSuppressFocus(true);
+	}
+
+	private void DisableRoutingOverlay()
+	{
+		hitTester.SetSuppressFocus(false);
+	}
+
 	/// <summary>
 	/// Passing (0, 0) clears the selection; every edit that changes the selection ends up here, so
 	/// routeChanged fires after it.
@@ -1041,6 +1051,13 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			ResetEditState2();
 			RefreshView();
 		}
+	}
+
+	private void UpdateSelectionHint()
+	{
+		// Hovering stops hit-testing (and its tooltip) while the active mode allows selection,
+		// something is hovered, a vertex is selected or a link is being drawn.
+		hitTester.SetLocked((activeModeHandler?.AllowsSelection() ?? false) || hoveredTarget != null || IsVertexSelected() || IsDrawingLink());
 	}
 
 	/// <summary>

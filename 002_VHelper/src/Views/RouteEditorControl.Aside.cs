@@ -460,12 +460,6 @@ public sealed partial class RouteEditorControl
     	select threshold.ToItem(item);
     }
 
-    // Moved aside: PolygonDrawer.Run: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void RunPolygonTool()
-    {
-    		GetUiScheduler().Run();
-    }
-
     // Moved aside: closure of SubmitPath (aside)
     private sealed class RouteRequestContext
     {
@@ -619,18 +613,6 @@ public sealed partial class RouteEditorControl
     		return AlignmentMode.Model;
     	}
     	return AlignmentMode.Routings;
-    }
-
-    // Moved aside: VisualHost.SetOverlayEnabled: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
-    partial void EnableRoutingOverlay()
-    {
-    			hitTester.SetOverlayEnabled(true);
-    }
-
-    // Moved aside: VisualHost.SetOverlayEnabled: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
-    partial void DisableRoutingOverlay()
-    {
-    		hitTester.SetOverlayEnabled(false);
     }
 
     // Moved aside: NetworkEditor.UpdateRoute (eight arguments) stands nowhere
@@ -1000,14 +982,6 @@ public sealed partial class RouteEditorControl
         PositionInfoPanel();
     }
 
-    // Moved aside: VisualHost.SetSelectionCursor: a member of another version of the type, with several members that fit and nothing telling which; HasPendingDrag is lost
-    partial void UpdateSelectionHint()
-    {
-        // The selection cursor shows when the active mode allows selection, something is
-        // hovered, a vertex is selected or a drag is pending.
-        hitTester.SetSelectionCursor((activeModeHandler?.AllowsSelection() ?? false) || hoveredTarget != null || IsVertexSelected() || HasPendingDrag());
-    }
-
     // Moved aside: the element layerMenuPanel stands nowhere in the page (several panels could be it)
     partial void CollapseLayerMenuPanel()
     {
@@ -1227,12 +1201,6 @@ public sealed partial class RouteEditorControl
 
     private sealed partial class LinkEditMode
     {
-        // Moved aside: DrawingToolState.ActiveIndex: a member of another version of the type, with several members that fit and nothing telling which
-        partial void ClearActiveIndex()
-        {
-        				view.editState.ActiveIndex = -1;
-        }
-
         // Moved aside: HandleLinkSelect: lost: nothing shows its body, and several members of the control could stand for it (e.g. the link drawing handlers TryBeginLinkDrawing, TryEndLinkDrawing that nothing calls)
         public override bool OnClick(MouseButtonEventArgs a)
         {
@@ -1247,30 +1215,6 @@ public sealed partial class RouteEditorControl
         {
         	view.UpdateRouteStatus(a.GetPosition((IInputElement)view.hitTester));
         	return true;
-        }
-    }
-
-    private sealed partial class BusModeHandler
-    {
-        // Moved aside: routePreview stands nowhere; several fields could hold the preview
-        partial void ClearRoutePreview()
-        {
-        				this.view.routePreview = null;
-        }
-    }
-
-    private abstract partial class ModeStateBase
-    {
-        // Moved aside: VisualHost.SetEditing: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
-        partial void BeginHitTesterEditing()
-        {
-        				this.view.hitTester.SetEditing(true);
-        }
-
-        // Moved aside: VisualHost.SetEditing: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
-        partial void EndHitTesterEditing()
-        {
-        				this.view.hitTester.SetEditing(false);
         }
     }
 }

@@ -34,9 +34,6 @@ public sealed partial class RouteEditorControl
     // ResetLinkEdit: lost: nothing shows its body, and several members of the control could stand for it
     partial void ResetLinkEdit();
 
-    // PolygonDrawer.Run: a member of another version of the type, with several members that fit and nothing telling which (CancelDrawing, ClearPolygons, StartDrawing)
-    partial void RunPolygonTool();
-
     // moving a link vertex: NetworkEditor.OnNetworkChanged(link, index, index) and (link, index, point) stand nowhere (the name collides with the editor's event handler)
     partial void CommitVertexMove(bool moved, LinkModel link, int selectedIndex, int hoverIndex, System.Windows.Point anchor);
 
@@ -58,12 +55,6 @@ public sealed partial class RouteEditorControl
     // NetworkEditor.TravelRouteData.Color stands nowhere
     partial void ReadTravelRouteColor(NetworkEditor.TravelRouteData travelRoute, ref string color);
 
-    // VisualHost.SetOverlayEnabled: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
-    partial void EnableRoutingOverlay();
-
-    // VisualHost.SetOverlayEnabled: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
-    partial void DisableRoutingOverlay();
-
     // the element layerMenuPanel stands nowhere in the page (several panels could be it)
     partial void CollapseLayerMenuPanel();
 
@@ -82,20 +73,11 @@ public sealed partial class RouteEditorControl
     // NetworkEditor.UpdateRoute (eight arguments) stands nowhere
     partial void RebuildRouteWithout(VehicleInput2 decision, RouteChoice route, SegmentPoint last, ref ValidationResult result);
 
-    // ClearSelectionMarkers: lost: nothing shows its body, and several members of the control could stand for it
-    partial void ClearSelectionMarkers();
-
-    // UpdateHint: lost: nothing shows its body, and several members of the control could stand for it
-    partial void UpdateHint();
-
     // NetworkStateTracker.atgx/athc and NetworkEditor.OnNetworkChanged(list) stand nowhere
     partial void UpdateConflictSelection();
 
     // NetworkEditor.OnNetworkChanged(area id) stands nowhere
     partial void ApplySelectedConflictArea(long areaId);
-
-    // VisualHost.SetSelectionCursor: a member of another version of the type, with several members that fit and nothing telling which; HasPendingDrag is lost
-    partial void UpdateSelectionHint();
 
     // NetworkEditor.AddVehicleInput stands nowhere (an input needs its time intervals and volumes)
     partial void AddVehicleInputAt(NetworkEditor network, PolylinePosition position);
@@ -123,26 +105,5 @@ public sealed partial class RouteEditorControl
 
     // the address search: its state machine awaits LoadDataAsync (a look-up against an outside service), which is lost
     partial void StartSearchOnClick(object sender, RoutedEventArgs e);
-
-    private sealed partial class LinkEditMode
-    {
-        // DrawingToolState.ActiveIndex: a member of another version of the type, with several members that fit and nothing telling which
-        partial void ClearActiveIndex();
-    }
-
-    private sealed partial class BusModeHandler
-    {
-        // routePreview stands nowhere; several fields could hold the preview
-        partial void ClearRoutePreview();
-    }
-
-    private abstract partial class ModeStateBase
-    {
-        // VisualHost.SetEditing: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
-        partial void BeginHitTesterEditing();
-
-        // VisualHost.SetEditing: a member of another version of the type, with several members that fit and nothing telling which (SetEnabled, SetLocked, SetSuppressFocus, SetUseSharedStorage)
-        partial void EndHitTesterEditing();
-    }
 }
 }
