@@ -42,7 +42,7 @@ namespace Views
 			internal override void OnStart()
 			{
 				view.ClearAllDrags();
-				view.ResetLinkEdit();
+				view.CancelLinkDrawing();
 			}
 
 			internal override void OnExit()

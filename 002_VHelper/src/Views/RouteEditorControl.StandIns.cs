@@ -31,9 +31,6 @@ public sealed partial class RouteEditorControl
     // creating a link: NetworkEditor.ifw(link, distance, point, link, distance, point, vias), ifw(points, link, RoadSegmentData) and ifw(points, link) stand nowhere
     partial void CreateLinkFromPoints(System.Collections.Generic.List<System.Windows.Point> points, PolylinePosition start, PolylinePosition end, System.Windows.Point endPoint);
 
-    // ResetLinkEdit: lost: nothing shows its body, and several members of the control could stand for it
-    partial void ResetLinkEdit();
-
     // moving a link vertex: NetworkEditor.OnNetworkChanged(link, index, index) and (link, index, point) stand nowhere (the name collides with the editor's event handler)
     partial void CommitVertexMove(bool moved, LinkModel link, int selectedIndex, int hoverIndex, System.Windows.Point anchor);
 
