@@ -781,8 +781,16 @@ namespace Views
 
             internal void ReloadTrafficCompositions(NetworkBrowserControl a) => a.ReloadCompositions(true);
 
-            /// <summary>The decisions' and paths' map flags follow whether their section is the current one.</summary>
-            internal void SetRoutingDecisionFlag(NetworkBrowserControl a, bool current) => RefreshOnChange(a, current);
+            /// <summary>
+            /// The current section is reloaded by SwitchMode itself (the decisions' Reload); when
+            /// another section is current, the selected routes that no longer belong to a routing
+            /// decision are dropped (RemoveMissingRoutes).
+            /// </summary>
+            internal void SetRoutingDecisionFlag(NetworkBrowserControl a, bool current)
+            {
+                if (!current)
+                    a.RemoveMissingRoutes();
+            }
 
             internal void SetTravelTimeMeasurementFlag(NetworkBrowserControl a, bool current) => RefreshOnChange(a, current);
 
