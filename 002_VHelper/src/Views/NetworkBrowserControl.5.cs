@@ -98,7 +98,8 @@ private void RaiseSelectionCommitted(){System.EventHandler a=selectionCommitted;
 private void RaiseRoutingSelectionChanged(){System.EventHandler a=routingSelectionChanged;bool b=a!=null;if(b){a(this,System.EventArgs.Empty);}}
 private void OnResetClicked(object a,System.Windows.RoutedEventArgs b){System.EventHandler c=aipy;bool d=c!=null;if(d){c(this,System.EventArgs.Empty);}}
 /// <summary>
-/// Any edit of the route search text reloads the vehicle inputs, passing null.
+/// An edit of either route value box (ValueBox, SecondValueBox) refreshes the route buttons' state
+/// for all routes (the route-list overload, passing null).
 /// </summary>
 private void OnRouteSearchTextChanged(object a,System.Windows.Controls.TextChangedEventArgs b){this.OnVehicleInputsLoaded((System.Collections.Generic.IList<RouteChoice>)null);}
 /// <summary>
