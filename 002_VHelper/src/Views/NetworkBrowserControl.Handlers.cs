@@ -206,11 +206,12 @@ namespace Views
         private void LoadMatrices()
         {
             List<MatrixEntry> entries = (network?.Matrices ?? new List<VISSIMMatrix>()).Select((item, index) => new MatrixEntry(item, index)).ToList();
+            MatrixFilterScope shown = new MatrixFilterScope { matrix = matrix };
             suppressMatrixSelection = true;
             try
             {
                 MatrixSelector.ItemsSource = entries;
-                MatrixSelector.SelectedItem = entries.FirstOrDefault(entry => entry.GetMatrix() == matrix) ?? entries.FirstOrDefault();
+                MatrixSelector.SelectedItem = entries.FirstOrDefault(shown.MatchesMatrix) ?? entries.FirstOrDefault();
             }
             finally
             {
