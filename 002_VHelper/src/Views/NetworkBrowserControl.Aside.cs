@@ -45,6 +45,15 @@
  *   VehicleAttributeScope, ODRowScope, ReferenceScope, TextValueScope, DoubleFilterScope,
  *   DoubleSetScope, DistanceScope, LaneBanScope, LaneKeyScope, LaneKeyStep, LaneFilterScope,
  *   TupleFilterScope, FlowRateAssigner, WidthAssigner, ObjectCallState, SignalHeadNameAssigner.
+ * The other version (src/CorridorEditor/DataBrowserControl*, a browser without editing) was read
+ * for every piece: it has no cell edit, paste, menu item, lane grid, popup, visibility column or
+ * link count/OD row builders of this version's shape, and its links' entry gets no colour (so
+ * nothing there for autm, aivy, aivw, ajin, IsCountedRoute, ExecuteColumnCommand/editableColumn or
+ * OnVisibilityToggled); its value column takes a converter that stands nowhere here either
+ * (CellValueConverter, as TotalValueConverter). Its UpdateButtons is OnVehicleInputsLoaded's twin
+ * (called at the same places: UpdateSummary~UpdateCountLabels, ReloadRoutes~ResetRouteSelection),
+ * but it counts the selected and all routes on two buttons, not the added routes and decisions the
+ * piece reads (auzi, aupw/auwb, aurb), so it gives them no twin.
  */
 using System;
 using System.IO;

@@ -355,10 +355,19 @@ namespace Views
         /// <summary>The tool tip of the current object kind's entry.</summary>
         partial void UpdateToolTip();
 
-        /// <summary>The side panel beside the main grid for the current kind.</summary>
+        /// <summary>
+        /// The side panel beside the main grid for the current kind. The other version calls its
+        /// UpdateTravelTimeButtons here and in the selection handler where UpdateSelectionInfo
+        /// stands (the edit and delete buttons of the selected travel time measurements); no twin
+        /// of those buttons or that selection stands built here.
+        /// </summary>
         partial void RefreshSidePanel();
 
-        /// <summary>The footer under the main grid for the current kind.</summary>
+        /// <summary>
+        /// The footer under the main grid for the current kind. The other version calls its
+        /// UpdateDetectorButtons here and where UpdateSelectionCommands stands (the button of the
+        /// selected data collection points); no twin stands built here.
+        /// </summary>
         partial void RefreshFooter();
 
         /// <summary>The paste of relative flows into the route grid's interval columns.</summary>
