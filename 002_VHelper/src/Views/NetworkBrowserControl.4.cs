@@ -348,7 +348,7 @@ namespace Views
 
 		public bool IsSecondFilterChecked()
 		{
-			bool isChecked = SecondFilterCheckBox.IsChecked.GetValueOrDefault();
+			bool isChecked = TravelTimeCheckBox.IsChecked.GetValueOrDefault();
 			return isChecked;
 		}
 
