@@ -1,8 +1,8 @@
 /*
  * Moved aside unchanged from NetworkDataView.xaml.cs: the user-defined-attribute list (sorts by a
- * UDAValue that VISSIMUserDefinedAttribute lacks), the link behaviour types (SegmentGroup.FromKeyValue
- * stands nowhere) and the display types (the model holds DisplayStyle where DisplayTypeRow takes the
- * other version's LegendStyle). Out of the build; NetworkDataView.StandIns.cs declares them.
+ * UDAValue that VISSIMUserDefinedAttribute lacks) and the display types (the model holds DisplayStyle
+ * where DisplayTypeRow takes the other version's LegendStyle). Out of the build;
+ * NetworkDataView.StandIns.cs declares them.
  */
 using System;
 using System.Collections;
@@ -61,19 +61,6 @@ public sealed partial class NetworkDataView
         // The second format argument picks the singular or plural word from the count; for
         // example, a count of 1 selects the first string.
         statusText.Text = string.Format(LocalizedStrings.GetString(1924547408), count, count == 1 ? LocalizedStrings.GetString(1924547745) : LocalizedStrings.GetString(1924547766));
-    }
-
-    partial void ShowLinkBehaviorTypes()
-    {
-        List<SegmentGroup>? rows = null;
-        if (network != null)
-        {
-            // Counted once for the whole network and handed to every row. This view writes no
-            // usage counts.
-            Dictionary<int, (int, int)> startEnd = LinkTypeSummary.CountLinkTypes(network);
-            rows = network.LinkBehaviorTypes.OrderBy((KeyValuePair<int, VehicleTypeMix> a) => a.Key).Select((KeyValuePair<int, VehicleTypeMix> a, int i) => SegmentGroup.FromKeyValue(i + 1, a.Value, startEnd)).ToList();
-        }
-        ShowRows(linkBehaviorGrid, linkBehaviorDetailGrid, rows, LocalizedStrings.GetString(1924547974), (SegmentGroup r) => r.BehaviorDescription);
     }
 
     partial void ShowDisplayTypes()

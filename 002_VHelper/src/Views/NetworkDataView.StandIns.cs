@@ -1,5 +1,5 @@
 /*
- * Stand-ins for the three lists moved aside in NetworkDataView.Aside.cs. Until their bodies build,
+ * Stand-ins for the two lists moved aside in NetworkDataView.Aside.cs. Until their bodies build,
  * choosing one of them leaves the grid as it was. When NetworkDataView.Aside.cs builds, this file goes.
  */
 namespace Views;
@@ -7,8 +7,6 @@ namespace Views;
 public sealed partial class NetworkDataView
 {
     partial void ShowUserDefinedAttributes();
-
-    partial void ShowLinkBehaviorTypes();
 
     partial void ShowDisplayTypes();
 }

@@ -1214,6 +1214,16 @@ public sealed partial class NetworkDataView : UserControl
         ShowRows(vehicleClassGrid, vehicleClassDetailGrid, list, LocalizedStrings.GetString(1924548003), (VehicleTypeItem r) => r.VehicleTypeIds);
     }
 
+    private void ShowLinkBehaviorTypes()
+    {
+        List<SegmentGroup>? rows = null;
+        if (network != null)
+        {
+            rows = network.LinkBehaviorTypes.OrderBy((KeyValuePair<int, VehicleTypeMix> a) => a.Key).Select((KeyValuePair<int, VehicleTypeMix> a, int i) => SegmentGroup.Create(i + 1, a.Value, network)).ToList();
+        }
+        ShowRows(linkBehaviorGrid, linkBehaviorDetailGrid, rows, LocalizedStrings.GetString(1924547974), (SegmentGroup r) => r.BehaviorDescription);
+    }
+
     private void CreateDisplayTypeColumns()
     {
         mainGrid.ItemsSource = null;
