@@ -421,7 +421,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
                }
                else
                {
-                  this.BeginVolumeRunAside();
+                  this.Owner.changeTracker.RefreshRoutingStartTimes();
                   // Builds one routing for the working period up to the input end time, then
                   // derives the routing set from it and the file's options.
                   this.Context.Source = RoutingBuilder.BuildRouting(this.Owner.NetworkHost.augq(), this.Owner.VHelperFile.WorkingPeriodStartTime, this.Owner.VHelperFile.InputEndTime);

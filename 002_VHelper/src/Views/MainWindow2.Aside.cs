@@ -337,15 +337,6 @@ namespace Views
 			}
 		}
 
-		// (MainWindow2.11.cs, VolumeCalculationStateMachine.MoveNext): NetworkSession.lvr stands nowhere
-		private sealed partial class VolumeCalculationStateMachine
-		{
-			partial void BeginVolumeRunAside()
-			{
-				this.Owner.changeTracker.lvr();
-			}
-		}
-
 		// (MainWindow2.11.cs): used only by ConnectorBuilderClosure.Create above; the one-argument
 		// NetworkEditor.Resolve stands nowhere
 		private sealed class SegmentLabelClosure

@@ -258,11 +258,5 @@ namespace Views
 			// (NetworkSession.lvp and LinkEvalIterators.apjf stand nowhere); until written it is free
 			partial void IsSessionFreeAside(ref bool free);
 		}
-
-		private sealed partial class VolumeCalculationStateMachine
-		{
-			// the session's step before a volume run (NetworkSession.lvr stands nowhere)
-			partial void BeginVolumeRunAside();
-		}
     }
 }
