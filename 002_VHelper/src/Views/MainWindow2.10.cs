@@ -470,7 +470,8 @@ namespace Views
 				this.Owner.NetworkHost.LoadNetwork(context.Network, ImportMode.Network, this.Owner.VHelperFile, true, true);
 				// An empty DrawingVisual clears whatever the map overlay drew for the previous
 				// network.
-				this.ClearOverlayAndSelectionAside();
+				this.ClearOverlayAside();
+				this.Owner.NetworkBrowser.GetInfoPanel().ClearSelection();
 				b(LocalizedStrings.GetString(1924486659));
 				await System.Windows.Threading.Dispatcher.Yield(DispatcherPriority.Background);
 				this.Owner.LoadProjectView(context.Network);

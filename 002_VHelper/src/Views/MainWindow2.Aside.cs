@@ -289,13 +289,12 @@ namespace Views
 		}
 
 		// (MainWindow2.10.cs, DialogContext.LoadNetworkAsync): MapOverlay, NetworkBrowserControl
-		// .GetSelection/SetLegacyMode and NetworkSession.EndLoad stand nowhere
+		// .SetLegacyMode and NetworkSession.EndLoad stand nowhere
 		private sealed partial class DialogContext
 		{
-			partial void ClearOverlayAndSelectionAside()
+			partial void ClearOverlayAside()
 			{
 				this.Owner.MapOverlay.Layer.SetVisual(new System.Windows.Media.DrawingVisual());
-				this.Owner.NetworkBrowser.GetSelection().Clear();
 			}
 
 			partial void SetLegacyModeAside(MainWindow2.NetworkHolder context)

@@ -235,9 +235,9 @@ namespace Views
 
 		private sealed partial class DialogContext
 		{
-			// after a network load: the map overlay layer's reset (MapOverlay stands nowhere) and
-			// the browser's selection clear (NetworkBrowserControl has no GetSelection)
-			partial void ClearOverlayAndSelectionAside();
+			// after a network load: the map overlay layer's reset (MapOverlay stands nowhere; the
+			// other version's map view member there, Paths.odp, stands nowhere either)
+			partial void ClearOverlayAside();
 			// the browser's legacy mode for networks below version 1000: no such flag on the browser
 			partial void SetLegacyModeAside(MainWindow2.NetworkHolder context);
 			// the session's end of loading: NetworkSession has no EndLoad
