@@ -289,13 +289,12 @@ namespace Views
 		}
 
 		// (MainWindow2.10.cs, DialogContext.LoadNetworkAsync): MapOverlay, NetworkBrowserControl
-		// .GetSelection/SetLegacyMode and NetworkSession.EndLoad stand nowhere
+		// .SetLegacyMode and NetworkSession.EndLoad stand nowhere
 		private sealed partial class DialogContext
 		{
-			partial void ClearOverlayAndSelectionAside()
+			partial void ClearOverlayAside()
 			{
 				this.Owner.MapOverlay.Layer.SetVisual(new System.Windows.Media.DrawingVisual());
-				this.Owner.NetworkBrowser.GetSelection().Clear();
 			}
 
 			partial void SetLegacyModeAside(MainWindow2.NetworkHolder context)
@@ -334,15 +333,6 @@ namespace Views
 			partial void IsSessionFreeAside(ref bool free)
 			{
 				free = !this.Owner.changeTracker.lvp() && !LinkEvalIterators.apjf(this.Network, this.FilePath);
-			}
-		}
-
-		// (MainWindow2.11.cs, VolumeCalculationStateMachine.MoveNext): NetworkSession.lvr stands nowhere
-		private sealed partial class VolumeCalculationStateMachine
-		{
-			partial void BeginVolumeRunAside()
-			{
-				this.Owner.changeTracker.lvr();
 			}
 		}
 
