@@ -719,9 +719,8 @@ namespace Views
             {
                 return;
             }
-            // The context method is called once with no arguments and then once with the bounds,
-            // in that order.
-            OnCorridorSelectedAside1();
+            // The network view is shown first, then the map zooms to the bounds.
+            GetAnalysisContext().ShowNetwork();
             GetAnalysisContext().ShowArea(bounds);
             WindowStatus = LocalizedStrings.GetString(1924437046) + string.Join(LocalizedStrings.GetString(1924542309), ids) + LocalizedStrings.GetString(1924545334);
         }

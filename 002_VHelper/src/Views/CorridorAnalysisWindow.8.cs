@@ -634,7 +634,7 @@ namespace Views
 				}
 				else
 				{
-					AddZoneToCorridorAside1();
+					this.GetAnalysisContext().ShowNetwork();
 					this.GetAnalysisContext().ShowArea(link.GetExtent());
 					this.WindowStatus = RuntimeGuard.Lookup(1924453862) + zone.ZoneId.ToString() + RuntimeGuard.Lookup(1924453824);
 					result = true;

@@ -1449,13 +1449,6 @@ partial class CorridorAnalysisWindow {
             GetAnalysisContext()?.__na306bf8805f1d273fddc2330();
         }
 
-        // From CorridorAnalysisWindow.6.cs, a statement of OnCorridorSelected: moved aside unchanged because
-        //   CS1061: 'AnalysisContext' does not contain a definition for '__n00a3b1e79256a6fb87324742'
-        partial void OnCorridorSelectedAside1()
-        {
-            GetAnalysisContext().__n00a3b1e79256a6fb87324742();
-        }
-
         // From CorridorAnalysisWindow.6.cs, a statement of RefreshAllCorridors: moved aside unchanged because
         //   CS0103: The name 'alll' does not exist in the current context
         partial void RefreshAllCorridorsAside1()
@@ -1757,13 +1750,6 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.8.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.8.cs, a statement of AddZoneToCorridor: moved aside unchanged because
-        //   CS1061: 'AnalysisContext' does not contain a definition for '__n00a3b1e79256a6fb87324742'
-        partial void AddZoneToCorridorAside1()
-        {
-            this.GetAnalysisContext().__n00a3b1e79256a6fb87324742();
-        }
-
         // From CorridorAnalysisWindow.8.cs, a statement of HighlightZone: moved aside unchanged because
         //   CS1061: 'AnalysisContext' does not contain a definition for '__nc72510b94307cb70d1f8a8ac'
         partial void HighlightZoneAside1()

@@ -190,7 +190,6 @@ partial class CorridorAnalysisWindow {
 // ==== CorridorAnalysisWindow.6.cs
 partial class CorridorAnalysisWindow {
         partial void SetODMECountDifferenceThresholdPercentAside1();
-        partial void OnCorridorSelectedAside1();
         partial void RefreshAllCorridorsAside1();
         partial void CreateTemplateColumnAside(string header, int index, ref System.Windows.Controls.DataGridTemplateColumn __result);
         partial void CreateTextColumnAside(string header, int index, string valuePath, string format, ref System.Windows.Controls.DataGridTemplateColumn __result);
@@ -207,7 +206,6 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.8.cs
 partial class CorridorAnalysisWindow {
-        partial void AddZoneToCorridorAside1();
         partial void HighlightZoneAside1();
         partial void HighlightZoneAside2();
         partial void UpdateZoneValueCacheAside(IEnumerable<NetworkElement> zones);
