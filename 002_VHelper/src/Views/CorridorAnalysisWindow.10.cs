@@ -242,7 +242,7 @@ namespace Views
             NotifyPropertyChanged(LocalizedStrings.GetString(1924438232));
             alee = null;
             alef = null;
-            LoadVHelperFileAside1();
+            arrowVisual = null;
             // Switching to CorridorStage.None before the matrices are cleared keeps any view from
             // showing data from the previous file.
             ApplyViewModeWithOptions(CorridorStage.None, null, false, false);

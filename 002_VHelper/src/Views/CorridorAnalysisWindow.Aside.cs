@@ -75,13 +75,6 @@ partial class CorridorAnalysisWindow
 
 // ==== CorridorAnalysisWindow.10.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.10.cs, a statement of LoadVHelperFile: moved aside unchanged because
-        //   CS0103: The name 'aldi' does not exist in the current context
-        partial void LoadVHelperFileAside1()
-        {
-            aldi = null;
-        }
-
         // From CorridorAnalysisWindow.10.cs, a statement of OnSettingsPropertyChanged: moved aside unchanged because
         //   CS1061: 'AnalysisContext' does not contain a definition for '__n5340b81367db3dd06047ed82'
         partial void OnSettingsPropertyChangedAside1()

@@ -58,7 +58,6 @@ partial class CorridorAnalysisWindow {
         partial void AddVehicleClassesAside(VHelper.VISSIMNetwork vissimNetwork);
         partial void NormalizeCorridorAside(VHelper.FreewayCorridorDefinition corridor, ref bool changed);
         partial void ApplyCorridorSequencesAside(VHelper.FreewayCorridorDefinition corridor, ref bool changed);
-        partial void LoadVHelperFileAside1();
         partial void OnSettingsPropertyChangedAside1();
 }
 // ==== CorridorAnalysisWindow.11.cs
