@@ -236,7 +236,40 @@ namespace Views
         /// matrix once. With no snapshot the lists end up empty and both selections become null.
         /// </summary>
         public void LoadStreetLightOdData()
-        { LoadStreetLightOdDataAside(); }
+        {
+            Snapshot streetLightOdData = VHelperFile?.StreetLightODData;
+            System.Collections.Generic.List<ReportRow> detectors = streetLightOdData == null
+                ? new System.Collections.Generic.List<ReportRow>()
+                : streetLightOdData.GetLanes().Where(DelegateCache.PredicateHost.IsUsableRow).ToList();
+            // While this flag is set, the day setters do not rebuild the matrix. Otherwise each
+            // list change or selection change below would trigger its own rebuild. The finally
+            // block clears the flag even if filling the lists throws.
+            isRefreshingDayOptions = true;
+            try
+            {
+                ReplaceItems(this.AvailableStreetLightODDayTypes, GetDistinctValues(detectors.Select(DelegateCache.PredicateHost.SelectDayType)));
+                ReplaceItems(this.AvailableStreetLightODDayParts, GetDistinctValues(detectors.Select(DelegateCache.PredicateHost.SelectDayPart)));
+
+                // The selection check is ordinal and case-sensitive, while GetDistinctValues
+                // de-duplicates without regard to case. A saved value that differs from the kept
+                // entry only in case is therefore replaced by the first option.
+                if (string.IsNullOrWhiteSpace(SelectedStreetLightODDayType) || !ContainsOption(this.AvailableStreetLightODDayTypes, SelectedStreetLightODDayType))
+                {
+                    SelectedStreetLightODDayType = this.AvailableStreetLightODDayTypes.FirstOrDefault();
+                }
+
+                if (string.IsNullOrWhiteSpace(SelectedStreetLightODDayPart) || !ContainsOption(this.AvailableStreetLightODDayParts, SelectedStreetLightODDayPart))
+                {
+                    SelectedStreetLightODDayPart = this.AvailableStreetLightODDayParts.FirstOrDefault();
+                }
+            }
+            finally
+            {
+                isRefreshingDayOptions = false;
+            }
+
+            RebuildStreetLightOdMatrix();
+        }
 
         /// <summary>
         /// For freeway corridors, builds the O-D matrix from the snapshot for the selected day type
@@ -244,7 +277,63 @@ namespace Views
         /// matrix, only their zones loaded and a status message.
         /// </summary>
         private void RebuildStreetLightOdMatrix()
-        { RebuildStreetLightOdMatrixAside(); }
+        {
+            if (IsArterialCorridor)
+            {
+                ClearOdMatrix();
+                ODMatrixStatus = LocalizedStrings.GetString(1924454118);
+                LoadCorridorZones(false);
+                return;
+            }
+
+            // When zone loading fails, an empty list is used, so the matrix is cleared and the
+            // empty-zones status is set.
+            bool zonesLoaded = LoadCorridorZones(false);
+            System.Collections.Generic.List<NetworkElement> zones = zonesLoaded ? GetDisplayZones(false) : new System.Collections.Generic.List<NetworkElement>();
+            if (zones.Count == 0)
+            {
+                ClearOdMatrix();
+                ODMatrixStatus = LocalizedStrings.GetString(1924453933);
+                return;
+            }
+
+            DistanceMatrix matrix = DistanceMatrix.Build(zones, VHelperFile?.StreetLightODData, SelectedStreetLightODDayType, SelectedStreetLightODDayPart);
+            // The matrix is loaded into the view before its status is inspected, so even the
+            // NoData and NoMatchingZones outcomes replace what was shown before.
+            LoadOdMatrix(matrix.GetZoneNames(), matrix.GetMatrix(), null, matrix.GetDurations(), matrix.GetDistances(), true);
+            switch (matrix.GetStatus())
+            {
+                case MatrixStatus.NoData:
+                    ODMatrixStatus = LocalizedStrings.GetString(1924454333);
+                    break;
+                case MatrixStatus.NoMatchingZones:
+                    ODMatrixStatus = LocalizedStrings.GetString(1924454193);
+                    break;
+                default:
+                    // The default status is formatted from six values: day type, day part, matrix
+                    // zone-name count, corridor-zone count, link count and the matrix total. Extra
+                    // sentences for recovered zones and for the matrix zone count are appended
+                    // only when those counts are above zero.
+                    ODMatrixStatus = string.Format(LocalizedStrings.GetString(1924454219), SelectedStreetLightODDayType, SelectedStreetLightODDayPart, matrix.GetZoneNames().Count, zones.Count(DelegateCache.PredicateHost.IsCorridorZone), matrix.GetLinkCount(), SumMatrix(matrix.GetMatrix()));
+                    System.Collections.Generic.List<NetworkElement> odmeRecoveredZones = GetSortedDisplayZones();
+                    if (odmeRecoveredZones.Count > 0)
+                    {
+                        ODMatrixStatus += string.Format(LocalizedStrings.GetString(1924454466), odmeRecoveredZones.Count);
+                    }
+
+                    if (matrix.GetZoneCount() > 0)
+                    {
+                        ODMatrixStatus += string.Format(LocalizedStrings.GetString(1924454781), matrix.GetZoneCount());
+                    }
+
+                    break;
+            }
+
+            // Demand is recalculated after every matrix outcome, including NoData and
+            // NoMatchingZones.
+            RecalculateCorridorOdZones();
+            OdZoneGrid?.Items.Refresh();
+        }
 
         // 摘要:
         //     Normalizes and de-duplicates detector identifiers, keeping their first-seen order.

@@ -5,6 +5,11 @@
  * ClearStaticRoutings, in the buttons' order) and name it in the confirmation prompt. Vehicle
  * inputs are counted by input number, since the network keeps one entry per input and time
  * interval. A demand path is eligible for the HOT demand class when it is an express-lane path.
+ * The O-D snapshot's day lists read the rows that are not null, their unit (day type) and
+ * description (day part), and a zone counts for the matrix status when it has an O-D zone id, as
+ * the other version's RefreshDayOptions and RebuildODMatrix read them (src/CorridorEditor,
+ * Freeways_Editor_Window.xaml.cs, CorridorDemandWindow.2.xaml.cs); DistanceMatrix.Build filters
+ * on the same unit and description.
  */
 using System.Linq;
 using VHelper;
@@ -34,6 +39,14 @@ namespace Views
             /// corridor the window asks this of every corridor (HasEligibleDemandPaths).
             /// </summary>
             internal bool IsEligibleCorridor(FreewayCorridorDefinition corridor) => corridor?.Paths != null && corridor.Paths.Any(IsEligiblePath);
+
+            internal bool IsUsableRow(ReportRow row) => row != null;
+
+            internal string SelectDayType(ReportRow row) => row.Unit();
+
+            internal string SelectDayPart(ReportRow row) => row.Description();
+
+            internal bool IsCorridorZone(NetworkElement zone) => !string.IsNullOrWhiteSpace(zone.StreetLightZoneId);
         }
     }
 }

@@ -222,8 +222,6 @@ partial class CorridorAnalysisWindow {
         partial void SetSelectedCorridorAside1();
         partial void SetSelectedCorridorAside2();
         partial void SetSelectedCorridorAside3();
-        partial void LoadStreetLightOdDataAside();
-        partial void RebuildStreetLightOdMatrixAside();
         partial void GetSelectedCountTargetTypeAside(ref VehicleClass __result);
 }
 // ==== CorridorAnalysisWindow.xaml.cs
