@@ -630,8 +630,8 @@ namespace Views
                 if (!suppressVehicleClassRefresh && SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT)
                 {
                     // HOT optimization can change ODME targets when the selected HOT class changes.
-                    SetSelectedVehicleClassAside1();
-                    SetSelectedVehicleClassAside2();
+                    aldu = null;
+                    aldv = null;
                     ClearZoneCache();
                 }
 
@@ -748,7 +748,10 @@ namespace Views
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924455198));
                 // Feasibility is recomputed only once the window is loaded and a result already
                 // exists. Before that, the flag is simply stored for the next computation.
-                SetShowEligibleFeasibilityZonesOnlyAside1();
+                if (IsLoaded && aldp != null)
+                {
+                    ComputeFeasibility();
+                }
             }
         }
 
@@ -797,13 +800,13 @@ namespace Views
                     // Preserve each corridor's demand class independently.
                     demandClassByCorridor[selectedCorridor] = selectedCorridorDemandClass;
                 }
-                SetSelectedCorridorAside1();
+                alee = null;
                 CorridorODZones?.Clear();
                 // The assignment happens only after the zone list is cleared, so nothing tied to
                 // the old corridor's zones survives into the new one.
                 selectedCorridor = value;
-                SetSelectedCorridorAside2();
-                SetSelectedCorridorAside3();
+                aldu = null;
+                aldv = null;
                 ClearZoneCache();
                 SelectedPath = null;
                 SelectedPathConnection = null;

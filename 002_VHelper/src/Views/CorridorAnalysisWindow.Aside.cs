@@ -2126,56 +2126,11 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.9.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedVehicleClass: moved aside unchanged because
-        //   CS0103: The name 'odmeResults' does not exist in the current context
-        partial void SetSelectedVehicleClassAside1()
-        {
-            odmeResults = null;
-        }
-
-        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedVehicleClass: moved aside unchanged because
-        //   CS0103: The name 'odmeResultZones' does not exist in the current context
-        partial void SetSelectedVehicleClassAside2()
-        {
-            odmeResultZones = null;
-        }
-
         // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedCorridorDemandClass: moved aside unchanged because
         //   CS0103: The name 'RefreshDemandClassOutputs' does not exist in the current context
         partial void SetSelectedCorridorDemandClassAside1()
         {
             RefreshDemandClassOutputs(false);
-        }
-
-        // From CorridorAnalysisWindow.9.cs, a statement of SetShowEligibleFeasibilityZonesOnly: moved aside unchanged because
-        //   CS0103: The name 'feasibilityResult' does not exist in the current context
-        partial void SetShowEligibleFeasibilityZonesOnlyAside1()
-        {
-            if (IsLoaded && feasibilityResult != null)
-                {
-                    ComputeFeasibility();
-                }
-        }
-
-        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedCorridor: moved aside unchanged because
-        //   CS0103: The name 'corridorCache' does not exist in the current context
-        partial void SetSelectedCorridorAside1()
-        {
-            corridorCache = null;
-        }
-
-        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedCorridor: moved aside unchanged because
-        //   CS0103: The name 'odmeResults' does not exist in the current context
-        partial void SetSelectedCorridorAside2()
-        {
-            odmeResults = null;
-        }
-
-        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedCorridor: moved aside unchanged because
-        //   CS0103: The name 'odmeResultZones' does not exist in the current context
-        partial void SetSelectedCorridorAside3()
-        {
-            odmeResultZones = null;
         }
 
 

@@ -215,13 +215,7 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.9.cs
 partial class CorridorAnalysisWindow {
-        partial void SetSelectedVehicleClassAside1();
-        partial void SetSelectedVehicleClassAside2();
         partial void SetSelectedCorridorDemandClassAside1();
-        partial void SetShowEligibleFeasibilityZonesOnlyAside1();
-        partial void SetSelectedCorridorAside1();
-        partial void SetSelectedCorridorAside2();
-        partial void SetSelectedCorridorAside3();
         partial void GetSelectedCountTargetTypeAside(ref VehicleClass __result);
 }
 // ==== CorridorAnalysisWindow.xaml.cs
