@@ -75,13 +75,6 @@ partial class CorridorAnalysisWindow
 
 // ==== CorridorAnalysisWindow.10.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.10.cs, a statement of LoadVHelperFile: moved aside unchanged because
-        //   CS0103: The name 'aldi' does not exist in the current context
-        partial void LoadVHelperFileAside1()
-        {
-            aldi = null;
-        }
-
         // From CorridorAnalysisWindow.10.cs, a statement of OnSettingsPropertyChanged: moved aside unchanged because
         //   CS1061: 'AnalysisContext' does not contain a definition for '__n5340b81367db3dd06047ed82'
         partial void OnSettingsPropertyChangedAside1()
@@ -1449,13 +1442,6 @@ partial class CorridorAnalysisWindow {
             GetAnalysisContext()?.__na306bf8805f1d273fddc2330();
         }
 
-        // From CorridorAnalysisWindow.6.cs, a statement of OnCorridorSelected: moved aside unchanged because
-        //   CS1061: 'AnalysisContext' does not contain a definition for '__n00a3b1e79256a6fb87324742'
-        partial void OnCorridorSelectedAside1()
-        {
-            GetAnalysisContext().__n00a3b1e79256a6fb87324742();
-        }
-
         // From CorridorAnalysisWindow.6.cs, a statement of RefreshAllCorridors: moved aside unchanged because
         //   CS0103: The name 'alll' does not exist in the current context
         partial void RefreshAllCorridorsAside1()
@@ -1757,13 +1743,6 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.8.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.8.cs, a statement of AddZoneToCorridor: moved aside unchanged because
-        //   CS1061: 'AnalysisContext' does not contain a definition for '__n00a3b1e79256a6fb87324742'
-        partial void AddZoneToCorridorAside1()
-        {
-            this.GetAnalysisContext().__n00a3b1e79256a6fb87324742();
-        }
-
         // From CorridorAnalysisWindow.8.cs, a statement of HighlightZone: moved aside unchanged because
         //   CS1061: 'AnalysisContext' does not contain a definition for '__nc72510b94307cb70d1f8a8ac'
         partial void HighlightZoneAside1()
@@ -2147,20 +2126,6 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.9.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedVehicleClass: moved aside unchanged because
-        //   CS0103: The name 'odmeResults' does not exist in the current context
-        partial void SetSelectedVehicleClassAside1()
-        {
-            odmeResults = null;
-        }
-
-        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedVehicleClass: moved aside unchanged because
-        //   CS0103: The name 'odmeResultZones' does not exist in the current context
-        partial void SetSelectedVehicleClassAside2()
-        {
-            odmeResultZones = null;
-        }
-
         // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedCorridorDemandClass: moved aside unchanged because
         //   CS0103: The name 'RefreshDemandClassOutputs' does not exist in the current context
         partial void SetSelectedCorridorDemandClassAside1()
@@ -2168,143 +2133,7 @@ partial class CorridorAnalysisWindow {
             RefreshDemandClassOutputs(false);
         }
 
-        // From CorridorAnalysisWindow.9.cs, a statement of SetShowEligibleFeasibilityZonesOnly: moved aside unchanged because
-        //   CS0103: The name 'feasibilityResult' does not exist in the current context
-        partial void SetShowEligibleFeasibilityZonesOnlyAside1()
-        {
-            if (IsLoaded && feasibilityResult != null)
-                {
-                    ComputeFeasibility();
-                }
-        }
 
-        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedCorridor: moved aside unchanged because
-        //   CS0103: The name 'corridorCache' does not exist in the current context
-        partial void SetSelectedCorridorAside1()
-        {
-            corridorCache = null;
-        }
-
-        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedCorridor: moved aside unchanged because
-        //   CS0103: The name 'odmeResults' does not exist in the current context
-        partial void SetSelectedCorridorAside2()
-        {
-            odmeResults = null;
-        }
-
-        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedCorridor: moved aside unchanged because
-        //   CS0103: The name 'odmeResultZones' does not exist in the current context
-        partial void SetSelectedCorridorAside3()
-        {
-            odmeResultZones = null;
-        }
-
-        // From CorridorAnalysisWindow.9.cs, LoadStreetLightOdData: moved aside unchanged because
-        //   CS1061: 'CorridorAnalysisWindow.DelegateCache' does not contain a definition for 'IsUsableRow'
-        //   CS1061: 'CorridorAnalysisWindow.DelegateCache' does not contain a definition for 'SelectDayType'
-        //   CS1061: 'CorridorAnalysisWindow.DelegateCache' does not contain a definition for 'SelectDayPart'
-        partial void LoadStreetLightOdDataAside()
-        {
-            LoadStreetLightOdData();
-            void LoadStreetLightOdData()          {
-            Snapshot streetLightOdData = VHelperFile?.StreetLightODData;
-            System.Collections.Generic.List<ReportRow> detectors = streetLightOdData == null
-                ? new System.Collections.Generic.List<ReportRow>()
-                : streetLightOdData.GetLanes().Where(DelegateCache.PredicateHost.IsUsableRow).ToList();
-            // While this flag is set, the day setters do not rebuild the matrix. Otherwise each
-            // list change or selection change below would trigger its own rebuild. The finally
-            // block clears the flag even if filling the lists throws.
-            isRefreshingDayOptions = true;
-            try
-            {
-                ReplaceItems(this.AvailableStreetLightODDayTypes, GetDistinctValues(detectors.Select(DelegateCache.PredicateHost.SelectDayType)));
-                ReplaceItems(this.AvailableStreetLightODDayParts, GetDistinctValues(detectors.Select(DelegateCache.PredicateHost.SelectDayPart)));
-
-                // The selection check is ordinal and case-sensitive, while GetDistinctValues
-                // de-duplicates without regard to case. A saved value that differs from the kept
-                // entry only in case is therefore replaced by the first option.
-                if (string.IsNullOrWhiteSpace(SelectedStreetLightODDayType) || !ContainsOption(this.AvailableStreetLightODDayTypes, SelectedStreetLightODDayType))
-                {
-                    SelectedStreetLightODDayType = this.AvailableStreetLightODDayTypes.FirstOrDefault();
-                }
-
-                if (string.IsNullOrWhiteSpace(SelectedStreetLightODDayPart) || !ContainsOption(this.AvailableStreetLightODDayParts, SelectedStreetLightODDayPart))
-                {
-                    SelectedStreetLightODDayPart = this.AvailableStreetLightODDayParts.FirstOrDefault();
-                }
-            }
-            finally
-            {
-                isRefreshingDayOptions = false;
-            }
-
-            RebuildStreetLightOdMatrix();
-        }
-        }
-
-        // From CorridorAnalysisWindow.9.cs, RebuildStreetLightOdMatrix: moved aside unchanged because
-        //   CS1061: 'CorridorAnalysisWindow.DelegateCache' does not contain a definition for 'IsCorridorZone'
-        partial void RebuildStreetLightOdMatrixAside()
-        {
-            RebuildStreetLightOdMatrix();
-            void RebuildStreetLightOdMatrix()          {
-            if (IsArterialCorridor)
-            {
-                ClearOdMatrix();
-                ODMatrixStatus = LocalizedStrings.GetString(1924454118);
-                LoadCorridorZones(false);
-                return;
-            }
-
-            // When zone loading fails, an empty list is used, so the matrix is cleared and the
-            // empty-zones status is set.
-            bool zonesLoaded = LoadCorridorZones(false);
-            System.Collections.Generic.List<NetworkElement> zones = zonesLoaded ? GetDisplayZones(false) : new System.Collections.Generic.List<NetworkElement>();
-            if (zones.Count == 0)
-            {
-                ClearOdMatrix();
-                ODMatrixStatus = LocalizedStrings.GetString(1924453933);
-                return;
-            }
-
-            DistanceMatrix matrix = DistanceMatrix.Build(zones, VHelperFile?.StreetLightODData, SelectedStreetLightODDayType, SelectedStreetLightODDayPart);
-            // The matrix is loaded into the view before its status is inspected, so even the
-            // NoData and NoMatchingZones outcomes replace what was shown before.
-            LoadOdMatrix(matrix.GetZoneNames(), matrix.GetMatrix(), null, matrix.GetDurations(), matrix.GetDistances(), true);
-            switch (matrix.GetStatus())
-            {
-                case MatrixStatus.NoData:
-                    ODMatrixStatus = LocalizedStrings.GetString(1924454333);
-                    break;
-                case MatrixStatus.NoMatchingZones:
-                    ODMatrixStatus = LocalizedStrings.GetString(1924454193);
-                    break;
-                default:
-                    // The default status is formatted from six values: day type, day part, matrix
-                    // zone-name count, corridor-zone count, link count and the matrix total. Extra
-                    // sentences for recovered zones and for the matrix zone count are appended
-                    // only when those counts are above zero.
-                    ODMatrixStatus = string.Format(LocalizedStrings.GetString(1924454219), SelectedStreetLightODDayType, SelectedStreetLightODDayPart, matrix.GetZoneNames().Count, zones.Count(DelegateCache.PredicateHost.IsCorridorZone), matrix.GetLinkCount(), SumMatrix(matrix.GetMatrix()));
-                    System.Collections.Generic.List<NetworkElement> odmeRecoveredZones = GetSortedDisplayZones();
-                    if (odmeRecoveredZones.Count > 0)
-                    {
-                        ODMatrixStatus += string.Format(LocalizedStrings.GetString(1924454466), odmeRecoveredZones.Count);
-                    }
-
-                    if (matrix.GetZoneCount() > 0)
-                    {
-                        ODMatrixStatus += string.Format(LocalizedStrings.GetString(1924454781), matrix.GetZoneCount());
-                    }
-
-                    break;
-            }
-
-            // Demand is recalculated after every matrix outcome, including NoData and
-            // NoMatchingZones.
-            RecalculateCorridorOdZones();
-            OdZoneGrid?.Items.Refresh();
-        }
-        }
 
         // From CorridorAnalysisWindow.9.cs, get_SelectedCountTargetType: moved aside unchanged because
         //   CS0117: 'VehicleClass' does not contain a definition for 'ToLane'

@@ -58,7 +58,6 @@ partial class CorridorAnalysisWindow {
         partial void AddVehicleClassesAside(VHelper.VISSIMNetwork vissimNetwork);
         partial void NormalizeCorridorAside(VHelper.FreewayCorridorDefinition corridor, ref bool changed);
         partial void ApplyCorridorSequencesAside(VHelper.FreewayCorridorDefinition corridor, ref bool changed);
-        partial void LoadVHelperFileAside1();
         partial void OnSettingsPropertyChangedAside1();
 }
 // ==== CorridorAnalysisWindow.11.cs
@@ -190,7 +189,6 @@ partial class CorridorAnalysisWindow {
 // ==== CorridorAnalysisWindow.6.cs
 partial class CorridorAnalysisWindow {
         partial void SetODMECountDifferenceThresholdPercentAside1();
-        partial void OnCorridorSelectedAside1();
         partial void RefreshAllCorridorsAside1();
         partial void CreateTemplateColumnAside(string header, int index, ref System.Windows.Controls.DataGridTemplateColumn __result);
         partial void CreateTextColumnAside(string header, int index, string valuePath, string format, ref System.Windows.Controls.DataGridTemplateColumn __result);
@@ -207,7 +205,6 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.8.cs
 partial class CorridorAnalysisWindow {
-        partial void AddZoneToCorridorAside1();
         partial void HighlightZoneAside1();
         partial void HighlightZoneAside2();
         partial void UpdateZoneValueCacheAside(IEnumerable<NetworkElement> zones);
@@ -218,15 +215,7 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.9.cs
 partial class CorridorAnalysisWindow {
-        partial void SetSelectedVehicleClassAside1();
-        partial void SetSelectedVehicleClassAside2();
         partial void SetSelectedCorridorDemandClassAside1();
-        partial void SetShowEligibleFeasibilityZonesOnlyAside1();
-        partial void SetSelectedCorridorAside1();
-        partial void SetSelectedCorridorAside2();
-        partial void SetSelectedCorridorAside3();
-        partial void LoadStreetLightOdDataAside();
-        partial void RebuildStreetLightOdMatrixAside();
         partial void GetSelectedCountTargetTypeAside(ref VehicleClass __result);
 }
 // ==== CorridorAnalysisWindow.xaml.cs
