@@ -597,8 +597,6 @@ namespace Views
 
         private string lastOdSetLabel;
 
-        private string selectedCellKey;
-
         private int? hotVehicleClassId;
 
         private int? baseVehicleClassId;
