@@ -6,17 +6,26 @@ namespace VHelper.Tests;
 // holds WPF points).
 public class ToolWindowTests
 {
-    // The detector window's "create detectors" edit: the planned rows go into the network as one
-    // undoable edit, and a row whose number is taken or whose place is off the lane refuses the
-    // whole edit.
+    // The detector window's "create detectors" edit: one detector per space of the typed lots, on
+    // the controller typed as the multiplier, with ports counted on across the lots from the start
+    // index; the planned rows go into the network as one undoable edit, and a row whose number is
+    // taken or whose place is off the lane refuses the whole edit.
     [WindowsFact]
     public void DetectorWindowAddsPlannedDetectorsAsOneUndoableEdit()
     {
         VISSIMNetwork network = NetworkEditorEditingTests.Load();
+        network.ParkingLots = new System.Collections.Generic.Dictionary<long, VISSIMParkingLot>
+        {
+            [1] = new VISSIMParkingLot { ID = 1, Name = "A", LinkID = 1, LaneID = 2, Position = 10, Length = 12, LengthPerSpace = 6 },
+            [2] = new VISSIMParkingLot { ID = 2, Name = "B", LinkID = 2, LaneID = 1, Position = 0, Length = 6, LengthPerSpace = 6 }
+        };
         var editor = new NetworkEditor(network);
-        NetworkEditor.DetectorData first = editor.CreateDetector(1, 1, 10, 2);
-        NetworkEditor.DetectorData second = editor.CreateDetector(1, 2, 20, 2);
-        second.id = first.id + 1;
+        var planned = ParkingDetectorPlanner.BuildParkingDetectors(network, new long[] { 1, 9, 2 }, null, 3, 4);
+        Assert.Equal(new[] { "A_4", "A_5", "B_6" }, planned.ConvertAll(r => r.name));
+        Assert.Equal(new[] { 4, 5, 6 }, planned.ConvertAll(r => r.portNumber));
+        Assert.All(planned, r => Assert.Equal(3, r.controllerNumber));
+        NetworkEditor.DetectorData first = planned[0];
+        NetworkEditor.DetectorData second = planned[1];
 
         Assert.True(editor.AddDetectors(new[] { first, second }).IsValid());
         Assert.True(network.Detectors.ContainsKey(first.id));

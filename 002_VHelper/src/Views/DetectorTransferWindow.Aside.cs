@@ -9,23 +9,6 @@ namespace Views
 {
     public sealed partial class DetectorTransferWindow
     {
-        // CreateActuatedDetectors: the parking detector rows. ParkingDetectorPlanner.BuildParkingDetectors
-        // stands aside itself (winSimulationNetworkExtraction.Parking.Aside.cs: its rows fill
-        // ServingRoute/RelativeOrder, which the current DetectorData holds under two int fields
-        // that each could take either). QueryOptions holds no Offset: the parsed start index is
-        // QueryOptions.Step (ParseDetectorInput's rawStartIndex).
-        // In use: "create detectors" plans one detector per parking space of the typed lots; while
-        // aside it plans none and the click ends silently.
-        partial void CreateActuatedDetectorsAside1(VISSIMNetwork network, QueryOptions config, ref List<NetworkEditor.DetectorData> added)
-        {
-            added = ParkingDetectorPlanner.BuildParkingDetectors(
-                network,
-                config.Ids,
-                config.Threshold,
-                config.Multiplier,
-                config.Offset);
-        }
-
         // CreateExtendDetectors: NetworkEditor.ExtendDetectors stands nowhere, and what "extend"
         // changes on the lots' existing detectors (length, type, position) nothing tells.
         // In use: the second detector button changes the detectors found on the typed lots; while

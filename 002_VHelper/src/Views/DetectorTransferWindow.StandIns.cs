@@ -1,8 +1,7 @@
 /*
  * Stand-ins for the detector window's pieces moved aside unchanged (DetectorTransferWindow.Aside.cs,
- * out of the build). Until a piece is written its call does nothing: the actuated path plans no
- * detectors and ends silently, the extend path reports no edit, and the file dialog lists every
- * file.
+ * out of the build). Until a piece is written its call does nothing: the extend path reports no
+ * edit, and the file dialog lists every file.
  */
 using System.Collections.Generic;
 using VHelper;
@@ -11,7 +10,6 @@ namespace Views
 {
     public sealed partial class DetectorTransferWindow
     {
-        partial void CreateActuatedDetectorsAside1(VISSIMNetwork network, QueryOptions config, ref List<NetworkEditor.DetectorData> added);
         partial void CreateExtendDetectorsAside1(List<long> added, ref bool updated);
         partial void ButtonBrowseAside1(Microsoft.Win32.OpenFileDialog ofd);
     }

@@ -60,7 +60,12 @@ namespace Views
             }
 
             var added = new List<NetworkEditor.DetectorData>();
-            CreateActuatedDetectorsAside1(network, config, ref added);
+            added = ParkingDetectorPlanner.BuildParkingDetectors(
+                network,
+                config.Ids,
+                config.Threshold,
+                config.Multiplier,
+                config.Step);
 
             if (added.Count <= 0)
             {
