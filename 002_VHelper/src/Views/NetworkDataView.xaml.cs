@@ -361,7 +361,7 @@ public sealed partial class NetworkDataView : UserControl
         LinkDetailGrid(model2D3DGrid, model2D3DDetailGrid, (object e) => ((DataUsageRecord)e).GetItems());
         LinkDetailGrid(modelsGrid, modelsDetailGrid, (object e) => ((NetworkLink)e).Distrib);
         LinkDetailGrid(vehicleClassGrid, vehicleClassDetailGrid, (object e) => ((VehicleTypeItem)e).VehicleTypeIds);
-        LinkDetailGrid(linkBehaviorGrid, linkBehaviorDetailGrid, (object e) => ((SegmentGroup)e).BehaviorDescription);
+        LinkDetailGrid(linkBehaviorGrid, linkBehaviorDetailGrid, (object e) => ((SegmentGroup)e).GetRouteLinks());
     }
 
     /// <summary>
@@ -1221,7 +1221,7 @@ public sealed partial class NetworkDataView : UserControl
         {
             rows = network.LinkBehaviorTypes.OrderBy((KeyValuePair<int, VehicleTypeMix> a) => a.Key).Select((KeyValuePair<int, VehicleTypeMix> a, int i) => SegmentGroup.Create(i + 1, a.Value, network)).ToList();
         }
-        ShowRows(linkBehaviorGrid, linkBehaviorDetailGrid, rows, LocalizedStrings.GetString(1924547974), (SegmentGroup r) => r.BehaviorDescription);
+        ShowRows(linkBehaviorGrid, linkBehaviorDetailGrid, rows, LocalizedStrings.GetString(1924547974), (SegmentGroup r) => r.GetRouteLinks());
     }
 
     private void CreateDisplayTypeColumns()
