@@ -2151,49 +2151,6 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.xaml.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.xaml.cs, UpdateNetworkSummary: moved aside unchanged because
-        //   CS1061: 'VehicleInput2' does not contain a definition for 'RelativeFlows'
-        partial void UpdateNetworkSummaryAside()
-        {
-            UpdateNetworkSummary();
-            void UpdateNetworkSummary()          {
-            if ((object)alie == null || (object)alig == null || (object)alii == null)
-            {
-                return;
-            }
-            if (GetNetworkSession()?.GetLookupTable().ContainsState(TaskKind.TrafficLoading) ?? false)
-            {
-                return;
-            }
-            VISSIMNetwork vissimNetwork = GetNetwork();
-            // Without a network, all three texts show the same placeholder and all three buttons
-            // are disabled.
-            if (vissimNetwork == null)
-            {
-                alie.Text = "No network loaded";
-                alig.Text = "No network loaded";
-                alii.Text = "No network loaded";
-                alid.IsEnabled = false;
-                alif.IsEnabled = false;
-                alih.IsEnabled = false;
-                return;
-            }
-            int compositionCount = vissimNetwork.VehicleCompositions.Count;
-            int vehicleInputCount = vissimNetwork.GetVehicleInputCount();
-            int decisionCount = vissimNetwork.StaticRoutingDecisions.Count;
-            // Relative flows are summed over all static decisions. Two decisions holding 3 and 1
-            // flows give "2 static decisions, 4 relative flows".
-            int relativeFlowCount = vissimNetwork.StaticRoutingDecisions.Values.Sum((VehicleInput2 decision) => decision.RelativeFlows.Count);
-            alie.Text = FormatCount(compositionCount, " composition is loaded.", " compositions are loaded.");
-            alig.Text = FormatCount(vehicleInputCount, " vehicle input is loaded.", " vehicle inputs are loaded.");
-            alii.Text = decisionCount.ToString("N0", CultureInfo.CurrentCulture) + ((decisionCount == 1) ? " static decision" : " static decisions") + ", " + relativeFlowCount.ToString("N0", CultureInfo.CurrentCulture) + ((relativeFlowCount == 1) ? " relative flow" : " relative flows");
-            // Each button is enabled only when its count is above zero.
-            alid.IsEnabled = compositionCount > 0;
-            alif.IsEnabled = vehicleInputCount > 0;
-            alih.IsEnabled = decisionCount > 0;
-        }
-        }
-
         // From CorridorAnalysisWindow.xaml.cs, DeleteSelectedPath: moved aside unchanged because
         //   CS0117: 'FreewayPathType' does not contain a definition for 'Auxiliary'
         partial void DeleteSelectedPathAside(object sender, RoutedEventArgs e)

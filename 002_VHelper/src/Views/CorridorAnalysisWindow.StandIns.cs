@@ -220,7 +220,6 @@ partial class CorridorAnalysisWindow {
 }
 // ==== CorridorAnalysisWindow.xaml.cs
 partial class CorridorAnalysisWindow {
-        partial void UpdateNetworkSummaryAside();
         partial void DeleteSelectedPathAside(object sender, RoutedEventArgs e);
         partial void RebuildArterialIntersectionsAside();
         static partial void JoinZoneNamesAside(IEnumerable<NetworkElement> zones, ref string __result);

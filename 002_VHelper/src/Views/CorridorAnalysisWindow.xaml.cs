@@ -453,7 +453,42 @@ namespace Views
         /// in that case the earlier text stays.
         /// </summary>
         private void UpdateNetworkSummary()
-        { UpdateNetworkSummaryAside(); }
+        {
+            if ((object)alie == null || (object)alig == null || (object)alii == null)
+            {
+                return;
+            }
+            if (GetNetworkSession()?.GetLookupTable().ContainsState(TaskKind.TrafficLoading) ?? false)
+            {
+                return;
+            }
+            VISSIMNetwork vissimNetwork = GetNetwork();
+            // Without a network, all three texts show the same placeholder and all three buttons
+            // are disabled.
+            if (vissimNetwork == null)
+            {
+                alie.Text = "No network loaded";
+                alig.Text = "No network loaded";
+                alii.Text = "No network loaded";
+                alid.IsEnabled = false;
+                alif.IsEnabled = false;
+                alih.IsEnabled = false;
+                return;
+            }
+            int compositionCount = vissimNetwork.VehicleCompositions.Count;
+            int vehicleInputCount = vissimNetwork.GetVehicleInputCount();
+            int decisionCount = vissimNetwork.StaticRoutingDecisions.Count;
+            // Relative flows are summed over all static decisions. Two decisions holding 3 and 1
+            // flows give "2 static decisions, 4 relative flows".
+            int relativeFlowCount = vissimNetwork.StaticRoutingDecisions.Values.Sum((VehicleInput2 decision) => decision.Routes.Count);
+            alie.Text = FormatCount(compositionCount, " composition is loaded.", " compositions are loaded.");
+            alig.Text = FormatCount(vehicleInputCount, " vehicle input is loaded.", " vehicle inputs are loaded.");
+            alii.Text = decisionCount.ToString("N0", CultureInfo.CurrentCulture) + ((decisionCount == 1) ? " static decision" : " static decisions") + ", " + relativeFlowCount.ToString("N0", CultureInfo.CurrentCulture) + ((relativeFlowCount == 1) ? " relative flow" : " relative flows");
+            // Each button is enabled only when its count is above zero.
+            alid.IsEnabled = compositionCount > 0;
+            alif.IsEnabled = vehicleInputCount > 0;
+            alih.IsEnabled = decisionCount > 0;
+        }
 
         /// <summary>
         /// Formats the count with group separators for the current culture, then a line feed, the
