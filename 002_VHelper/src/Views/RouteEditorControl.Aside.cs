@@ -1052,21 +1052,6 @@ public sealed partial class RouteEditorControl
         legendBorder.Visibility = lgItems.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
     }
 
-    // Moved aside: MercatorViewport.ScreenCoords2WorldCoords: a member of another version of the type, with several members that fit and nothing telling which
-    partial void CenterAtPointAside(Point mapPoint)
-    {
-        if (GetNetwork2() != null)
-        {
-            // The point is in model coordinates and is turned into world coordinates, whose Y
-            // is used as latitude and X as longitude.
-            Point networkPoint = GetNetwork2().Frame.ScreenCoords2WorldCoords(mapPoint.X, mapPoint.Y);
-            // Zoom only increases here: with a maximum of 20, level 15 becomes 18, while level
-            // 19 stays 19.
-            map.ZoomLevel = Math.Max(map.ZoomLevel, map.MaxZoomLevel - 2);
-            map.TargetCenter = new Location(networkPoint.Y, networkPoint.X);
-        }
-    }
-
     // Moved aside: VHelper.Properties.Resources (its KeyAuthenticationDescription text) stands nowhere
     partial void SetTileLayerDescription()
     {

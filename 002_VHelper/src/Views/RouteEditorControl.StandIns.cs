@@ -82,8 +82,21 @@ public sealed partial class RouteEditorControl
     // RunRecord.Status and BehaviorChangeLegendVisualHelper stand nowhere
     partial void UpdateLegendAside(VISSIMNetwork network);
 
-    // MercatorViewport.ScreenCoords2WorldCoords: a member of another version of the type, with several members that fit and nothing telling which
-    partial void CenterAtPointAside(Point mapPoint);
+    // the model point's world coordinates: VISSIMNetwork.PointToLongLat, as the other version of the control
+    // (NetworkMapView.ZoomToPoint) converts its point before the same zoom and centring
+    private void CenterAtPointAside(Point mapPoint)
+    {
+        if (GetNetwork2() != null)
+        {
+            // The point is in model coordinates and is turned into world coordinates, whose Y
+            // is used as latitude and X as longitude.
+            Point networkPoint = GetNetwork2().PointToLongLat(mapPoint);
+            // Zoom only increases here: with a maximum of 20, level 15 becomes 18, while level
+            // 19 stays 19.
+            map.ZoomLevel = System.Math.Max(map.ZoomLevel, map.MaxZoomLevel - 2);
+            map.TargetCenter = new Location(networkPoint.Y, networkPoint.X);
+        }
+    }
 
     // VHelper.Properties.Resources (its KeyAuthenticationDescription text) stands nowhere
     partial void SetTileLayerDescription();
