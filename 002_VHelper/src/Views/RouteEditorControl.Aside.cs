@@ -1114,20 +1114,6 @@ public sealed partial class RouteEditorControl
                     supportsBehaviorColors ? new Func<LinkModel, RouteIdentifier>(source.GetBehaviorForLink) : null);
             }
 
-    // Moved aside: MercatorViewport.WorldCoords2ScreenCoords: a member of another version of the type, with several members that fit and nothing telling which
-    partial void AppendModelCoordinates(Location geo, ref string posAsText)
-    {
-                if (GetNetwork2() != null)
-                {
-                    // The inverse projection maps the normalized pointer location to model
-                    // coordinates, which are appended with two decimals.
-                    Point screenPoint = GetNetwork2().Frame.WorldCoords2ScreenCoords(
-                        geo.Latitude,
-                        Location.NormalizeLongitude(geo.Longitude));
-                    posAsText += string.Format(CultureInfo.InvariantCulture, "  -  VISSIM: {0:0.00}, {1:0.00}", screenPoint.X, screenPoint.Y);
-                }
-    }
-
     // Moved aside: NetworkEditor.FindRoute (eight arguments) stands nowhere; nothing calls it
     /// <summary>Tries every insert position of the new via point and returns the cheapest valid route.</summary>
     private PathSearchResult BuildRouteCandidate(RoutingDecision decision, Route route, LaneLayer layer, RouteConnector connector, out List<RouteConnector> bestVias, out double distance)

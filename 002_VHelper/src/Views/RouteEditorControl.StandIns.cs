@@ -107,8 +107,20 @@ public sealed partial class RouteEditorControl
     // ElementDescriptionExporter is passed where NetworkSource is held (two versions), and LinkColorMode and NetworkSource.GetBehaviorForLink stand nowhere
     partial void BuildLinkVisualAside(double thickness, ref DrawingVisual result);
 
-    // MercatorViewport.WorldCoords2ScreenCoords: a member of another version of the type, with several members that fit and nothing telling which
-    partial void AppendModelCoordinates(Location geo, ref string posAsText);
+    // the pointer's model coordinates: VISSIMNetwork.LatLongToVissimXY, as the other version of the control
+    // (NetworkMapView.OnMapMouseMove) converts the same latitude and normalized longitude before appending them
+    private void AppendModelCoordinates(Location geo, ref string posAsText)
+    {
+                if (GetNetwork2() != null)
+                {
+                    // The inverse projection maps the normalized pointer location to model
+                    // coordinates, which are appended with two decimals.
+                    Point screenPoint = GetNetwork2().LatLongToVissimXY(
+                        geo.Latitude,
+                        Location.NormalizeLongitude(geo.Longitude));
+                    posAsText += string.Format(System.Globalization.CultureInfo.InvariantCulture, "  -  VISSIM: {0:0.00}, {1:0.00}", screenPoint.X, screenPoint.Y);
+                }
+    }
 
     // the address search: its state machine awaits LoadDataAsync (a look-up against an outside service), which is lost
     partial void StartSearchOnKey(object sender, KeyEventArgs e);
