@@ -301,8 +301,7 @@ namespace Views
         }
         private string FormatDistance(double a)
         {
-            string result = default(string);
-            FormatDistanceAside(a, ref result);
+            string result = this.GetRouteNetwork()?.FormatDistance(a);
             return result ?? (a.ToString(ResourceStrings.hpl(752311845), System.Globalization.CultureInfo.CurrentCulture) + ResourceStrings.hpl(752128433));
         }
 

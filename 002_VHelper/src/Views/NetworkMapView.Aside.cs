@@ -695,12 +695,6 @@ namespace Views
             else { var z = (this.routeState.lea - a.GetPolyline()[b]).Length; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037706), j, a.ID, b + 1, x.Count, this.FormatDistance(z), this.FormatDistance(d), this.FormatDistance(a.Length)); }
         }
 
-        // FormatDistance (NetworkMapView.2.cs): its distance text; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void FormatDistanceAside(double a, ref string result)
-        {
-            result = this.GetRouteNetwork()?.mqh(a);
-        }
-
         // ActivateInputAt (NetworkMapView.2.cs:524): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void ActivateInputAtAside(System.Windows.Point a)
         {

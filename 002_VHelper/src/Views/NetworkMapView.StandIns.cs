@@ -196,9 +196,6 @@ namespace Views
         // UpdateStatusInfo: moved aside (NetworkMapView.Aside.cs): GeometryHelper2 stands nowhere
         partial void UpdateStatusInfoAside();
 
-        // FormatDistance: its NetworkEditor.mqh distance text moved aside (NetworkMapView.Aside.cs): an obfuscated member of another version of the type, several members could be it and nothing tells which; until built, the plain distance and unit
-        partial void FormatDistanceAside(double a, ref string result);
-
         // ActivateInputAt: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void ActivateInputAtAside(System.Windows.Point a);
 
