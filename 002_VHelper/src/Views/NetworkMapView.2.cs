@@ -49,8 +49,7 @@ namespace Views
         private string DescribeNearestLink(LinkLocation a)
         {
             var lxl = DescribeConnectorId(a.GetLink(), 0L) + ResourceStrings.hpl(752037385);
-            string result = default(string);
-            DescribeNearestLinkAside(a, ref result);
+            string result = this.GetRouteNetwork()?.FormatDistance(a.Distance);
             return lxl + (result ?? a.Distance.ToString(ResourceStrings.hpl(752311845), System.Globalization.CultureInfo.CurrentCulture));
         }
         private static string DescribeConnectorId(VISSIMLinkConnector a, long b)

@@ -589,12 +589,6 @@ namespace Views
 
     public sealed partial class NetworkMapView
     {
-        // DescribeNearestLink (NetworkMapView.2.cs:49): its distance text; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void DescribeNearestLinkAside(LinkLocation a, ref string result)
-        {
-            result = this.GetRouteNetwork()?.mqh(a.Distance);
-        }
-
         // FindNearestCenterPoint (NetworkMapView.2.cs:146): GeometryHelper2 stands nowhere
         partial void FindNearestCenterPointAside(System.Windows.Point a, ref int result)
         {

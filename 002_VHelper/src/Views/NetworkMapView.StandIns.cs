@@ -169,9 +169,6 @@ namespace Views
 
     public sealed partial class NetworkMapView
     {
-        // DescribeNearestLink: its NetworkEditor.mqh distance text moved aside (NetworkMapView.Aside.cs): an obfuscated member of another version of the type, several members could be it and nothing tells which; until built, the plain distance
-        partial void DescribeNearestLinkAside(LinkLocation a, ref string result);
-
         // FindNearestCenterPoint: moved aside (NetworkMapView.Aside.cs): GeometryHelper2 stands nowhere
         partial void FindNearestCenterPointAside(System.Windows.Point a, ref int result);
 
