@@ -85,13 +85,6 @@ namespace Views
 				text = (path.GetIsValid() ? ($"route from {decision.ID} to {route.ID} via {DescribeNearestLink(new LinkLocation(location.GetLink(), viaDistance, 0.0))} ({network.mqi(network.mqh(decision.ID, path.Path, location.GetLink().ID, viaDistance))}) ") : "route (no path found) ");
         }
 
-        // UpdateInfoPanel4 (NetworkMapView.xaml.cs): the position text; NetworkEditor.mqh(double): an obfuscated member of
-        // another version of the type, several members could be it and nothing tells which
-        partial void ShowPositionText(EditedItemsProvider network, LinkLocation location)
-        {
-			distanceText.Text = network.mqh(location.Distance);
-        }
-
         // UpdateInfoPanel4 (NetworkMapView.xaml.cs): the path length text; NetworkEditor.mqh/mqi: obfuscated members of
         // another version of the type, several members could be each and nothing tells which
         partial void ShowPathLengthText(EditedItemsProvider network, RoutingDecision decision)

@@ -105,10 +105,8 @@ namespace Views
         // UpdateHoverInfo: the text of a dragged route end marker's path (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi: obfuscated members of another version of the type, several members could be each and nothing tells which); until built, no text
         partial void DescribeEndMarkerPath(EditedItemsProvider network, RoutingDecision decision, LinkEnd route, LinkLocation location, PathResult path, double viaDistance, ref string text);
 
-        // UpdateInfoPanel4: its position and path length texts (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi, several
-        // members fit each); until built, the two texts stay as they were
-        partial void ShowPositionText(EditedItemsProvider network, LinkLocation location);
-
+        // UpdateInfoPanel4: its path length text (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi, several
+        // members fit each); until built, the text stays as it was
         partial void ShowPathLengthText(EditedItemsProvider network, RoutingDecision decision);
 
         // HandleMouseMove(Point): the path description from the selected decision to the link under the mouse

@@ -633,7 +633,7 @@ namespace Views
 			typeText.Text = ((location.GetLink() is VISSIMConnector) ? "Node: " : "Mark point: ");
 			idText.Text = ((!string.IsNullOrWhiteSpace(location.GetLink().Name)) ? (location.GetLink().ID.ToString(CultureInfo.CurrentCulture) + " - " + location.GetLink().Name) : location.GetLink().ID.ToString(CultureInfo.CurrentCulture));
 			DetailsLabelText.Text = "Position: ";
-			ShowPositionText(network, location);
+			distanceText.Text = network.FormatDistance(location.Distance);
 			DetailsNoteText.Text = "\n\nPath: ";
 			Visibility pathVisibility = showPath ? Visibility.Visible : Visibility.Collapsed;
 			DetailsNoteText.Visibility = pathVisibility;
