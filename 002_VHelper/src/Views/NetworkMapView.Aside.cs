@@ -356,32 +356,6 @@ namespace Views
             }
         }
 
-        // ShowResultPanel (MapPage.xaml.cs:321): NetworkEditor.ValidationReport.ome: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.ValidationReport.aeuc: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.ValidationReport.aeud: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void ShowResultPanelAside(NetworkEditor.ValidationReport overlay, Func<ActionResult> action)
-        {
-            ShowResultPanelMoved(overlay, action);
-        }
-
-        private void ShowResultPanelMoved(NetworkEditor.ValidationReport overlay, Func<ActionResult> action)
-        {
-            activeOverlay = overlay;
-            currentResultProvider = action;
-            TooltipTitle.Text = overlay.Title;
-            ActionButton.Content = ((overlay.ome != null && overlay.ome.StartsWith(ResourceStrings.hpl(752234195), StringComparison.Ordinal)) ? ResourceStrings.hpl(752234195) : ResourceStrings.hpl(752214226));
-            List<string> list = overlay.aeuc();
-            TooltipItems.ItemsSource = list;
-            TooltipListLabel.Visibility = (TooltipItems.Visibility = ((list.Count > 0) ? Visibility.Visible : Visibility.Collapsed));
-            TooltipDescription.Text = overlay.aeud() ?? string.Empty;
-            TooltipDescription.Visibility = ((overlay.aeud() == null) ? Visibility.Collapsed : Visibility.Visible);
-            string warning = overlay.Warning;
-            WarningText.Text = warning ?? string.Empty;
-            WarningBorder.Visibility = ((warning == null) ? Visibility.Collapsed : Visibility.Visible);
-            TooltipBorder.Visibility = Visibility.Visible;
-            PositionTooltip(overlay);
-            RefreshOverlay();
-            Focus();
-        }
-
         // PositionTooltip (MapPage.xaml.cs:407): NetworkEditor.ValidationReport.aeub: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void PositionTooltipAside(NetworkEditor.ValidationReport overlay)
         {

@@ -143,8 +143,33 @@ namespace Views
         // ApplyMarkerSelections: moved aside (NetworkMapView.Aside.cs): DictionaryContext stands nowhere; NetworkEditor.BulkPriorityResult stands nowhere
         partial void ApplyMarkerSelectionsAside(IDictionary<long, IList<int>> markers);
 
-        // ShowResultPanel: moved aside (NetworkMapView.Aside.cs): NetworkEditor.ValidationReport.ome: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.ValidationReport.aeuc: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.ValidationReport.aeud: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void ShowResultPanelAside(NetworkEditor.ValidationReport overlay, Func<ActionResult> action);
+        // ShowResultPanel: the report's title override, issue lines and summary (ValidationReport.ome, aeuc, aeud of
+        // another version) are titleOverride, BuildIssueLines and BuildSummary, which the sibling control's same
+        // panel (RouteEditorControl.ShowDetails) reads at the same places
+        private void ShowResultPanelAside(NetworkEditor.ValidationReport overlay, Func<ActionResult> action)
+        {
+            ShowResultPanelMoved(overlay, action);
+        }
+
+        private void ShowResultPanelMoved(NetworkEditor.ValidationReport overlay, Func<ActionResult> action)
+        {
+            activeOverlay = overlay;
+            currentResultProvider = action;
+            TooltipTitle.Text = overlay.Title;
+            ActionButton.Content = ((overlay.titleOverride != null && overlay.titleOverride.StartsWith(ResourceStrings.hpl(752234195), StringComparison.Ordinal)) ? ResourceStrings.hpl(752234195) : ResourceStrings.hpl(752214226));
+            List<string> list = overlay.BuildIssueLines();
+            TooltipItems.ItemsSource = list;
+            TooltipListLabel.Visibility = (TooltipItems.Visibility = ((list.Count > 0) ? Visibility.Visible : Visibility.Collapsed));
+            TooltipDescription.Text = overlay.BuildSummary() ?? string.Empty;
+            TooltipDescription.Visibility = ((overlay.BuildSummary() == null) ? Visibility.Collapsed : Visibility.Visible);
+            string warning = overlay.Warning;
+            WarningText.Text = warning ?? string.Empty;
+            WarningBorder.Visibility = ((warning == null) ? Visibility.Collapsed : Visibility.Visible);
+            TooltipBorder.Visibility = Visibility.Visible;
+            PositionTooltip(overlay);
+            RefreshOverlay();
+            Focus();
+        }
 
         // PositionTooltip: moved aside (NetworkMapView.Aside.cs): NetworkEditor.ValidationReport.aeub: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void PositionTooltipAside(NetworkEditor.ValidationReport overlay);
