@@ -171,8 +171,42 @@ namespace Views
             Focus();
         }
 
-        // PositionTooltip: moved aside (NetworkMapView.Aside.cs): NetworkEditor.ValidationReport.aeub: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void PositionTooltipAside(NetworkEditor.ValidationReport overlay);
+        // PositionTooltip: the report's anchor link (ValidationReport.aeub of another version) is FirstLinkId, which the
+        // sibling control's same placement (RouteEditorControl.PositionDetailsPopup) reads at the same place
+        private void PositionTooltipAside(NetworkEditor.ValidationReport overlay)
+        {
+            PositionTooltipMoved(overlay);
+        }
+
+        private void PositionTooltipMoved(NetworkEditor.ValidationReport overlay)
+        {
+            TooltipBorder.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            Size desiredSize = TooltipBorder.DesiredSize;
+            double actualWidth = OverlayCanvas2.ActualWidth;
+            double actualHeight = OverlayCanvas2.ActualHeight;
+            double num = 16.0;
+            double num2 = 60.0;
+            VISSIMLinkConnector linkConnector = CurrentNetwork().GetRoad(overlay.FirstLinkId());
+            if (linkConnector != null && OverlayLayer.TryTransformToAncestor(linkConnector.GetPointAtDistance(linkConnector.Length / 2.0), out var anchor))
+            {
+                System.Windows.Point point = OverlayLayer.TranslatePoint(anchor, OverlayCanvas2);
+                if (point.X >= 0.0 && point.Y >= 0.0 && point.X <= actualWidth && point.Y <= actualHeight)
+                {
+                    num = point.X + 24.0;
+                    num2 = point.Y + 24.0;
+                    if (num + desiredSize.Width > actualWidth)
+                    {
+                        num = point.X - 24.0 - desiredSize.Width;
+                    }
+                    if (num2 + desiredSize.Height > actualHeight)
+                    {
+                        num2 = point.Y - 24.0 - desiredSize.Height;
+                    }
+                }
+            }
+            Canvas.SetLeft(TooltipBorder, Math.Max(8.0, Math.Min(num, actualWidth - desiredSize.Width - 8.0)));
+            Canvas.SetTop(TooltipBorder, Math.Max(8.0, Math.Min(num2, actualHeight - desiredSize.Height - 8.0)));
+        }
 
         // CompleteRoute: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.RoadSegmentData.nrx: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void CompleteRouteAside(List<System.Windows.Point> points, LanePosition start, LanePosition end, System.Windows.Point endPoint);
