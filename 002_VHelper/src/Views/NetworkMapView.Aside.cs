@@ -117,37 +117,6 @@ namespace Views
             json = PlaceSearchHelper.ExecuteQuery(url);
         }
 
-        // BuildPreviewPoints (BackgroundEditing.xaml.cs:211): NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void BuildPreviewPointsAside(Point point, ref List<Point> result)
-        {
-            result = BuildPreviewPointsMoved(point);
-        }
-
-        private List<Point> BuildPreviewPointsMoved(Point point)
-        {
-            if (!dragStart2.HasValue)
-            {
-                return null;
-            }
-            Point start = dragStart2.Value;
-            if (activeNetwork == DrawMode.Circle)
-            {
-                return EditedItemsProvider.mqi(start, (point - start).Length);
-            }
-            if (!dragPivot.HasValue)
-            {
-                return new List<Point> { start, point };
-            }
-            Vector side = dragPivot.Value - start;
-            if (side.Length < 1E-09)
-            {
-                return new List<Point> { start, dragPivot.Value };
-            }
-            Vector normal = new Vector(0.0 - side.Y, side.X);
-            normal.Normalize();
-            return EditedItemsProvider.mqh(start, dragPivot.Value, Vector.Multiply(point - start, normal));
-        }
-
         // SubmitPoints (BackgroundEditing.xaml.cs:348): PointsContext stands nowhere
         partial void SubmitPointsAside(IList<Point> points)
         {

@@ -113,8 +113,37 @@ namespace Views
         // (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi, several members fit each); until built, no path text
         partial void DescribeRoutePathAt(EditedItemsProvider network, RoutingDecision decision, LinkLocation location, ref string text);
 
-        // BuildPreviewPoints: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void BuildPreviewPointsAside(Point point, ref List<Point> result);
+        // BuildPreviewPoints: the circle and the arc outline (NetworkEditor.mqi, mqh of another version) are NetworkEditor.ifx
+        // and ifw(start, end, offset), which the sibling control's same preview (RouteEditorControl.BuildPreviewPath) calls at the same places
+        private void BuildPreviewPointsAside(Point point, ref List<Point> result)
+        {
+            result = BuildPreviewPointsMoved(point);
+        }
+
+        private List<Point> BuildPreviewPointsMoved(Point point)
+        {
+            if (!dragStart2.HasValue)
+            {
+                return null;
+            }
+            Point start = dragStart2.Value;
+            if (activeNetwork == DrawMode.Circle)
+            {
+                return EditedItemsProvider.ifx(start, (point - start).Length);
+            }
+            if (!dragPivot.HasValue)
+            {
+                return new List<Point> { start, point };
+            }
+            Vector side = dragPivot.Value - start;
+            if (side.Length < 1E-09)
+            {
+                return new List<Point> { start, dragPivot.Value };
+            }
+            Vector normal = new Vector(0.0 - side.Y, side.X);
+            normal.Normalize();
+            return EditedItemsProvider.ifw(start, dragPivot.Value, Vector.Multiply(point - start, normal));
+        }
 
         // SubmitPoints: moved aside (NetworkMapView.Aside.cs): PointsContext stands nowhere
         partial void SubmitPointsAside(IList<Point> points);
