@@ -176,32 +176,6 @@ namespace Views
             }
         }
 
-        // HandleCanvasClick (BackgroundEditing.xaml.cs:395): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void HandleCanvasClickAside(Point point)
-        {
-            HandleCanvasClickMoved(point);
-        }
-
-        internal void HandleCanvasClickMoved(Point point)
-        {
-            if (!OverlayLayer.TryTransformToLocal(point, out var world))
-            {
-                return;
-            }
-            if (IsSectionMode())
-            {
-                CommitRoute(EditedItemsProvider.mqh(world, 30.0));
-            }
-            else if (IsObstacleMode())
-            {
-                CommitPoints(EditedItemsProvider.mqh(world, 10.0));
-            }
-            else
-            {
-                SubmitPoints(EditedItemsProvider.mqh(world, 30.0));
-            }
-        }
-
         // RemovePreviousNode (BackgroundEditing.xaml.cs:715): NetworkEditor.mqn: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void RemovePreviousNodeAside()
         {

@@ -151,8 +151,32 @@ namespace Views
         // CommitRoute: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void CommitRouteAside(IList<Point> points);
 
-        // HandleCanvasClick: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void HandleCanvasClickAside(Point point);
+        // HandleCanvasClick: the square around the click (NetworkEditor.mqh(point, size) of another version) is NetworkEditor.ifw(point, size),
+        // which the sibling control's same click (RouteEditorControl.OnMapClicked) calls with the same sizes for the same three kinds
+        private void HandleCanvasClickAside(Point point)
+        {
+            HandleCanvasClickMoved(point);
+        }
+
+        internal void HandleCanvasClickMoved(Point point)
+        {
+            if (!OverlayLayer.TryTransformToLocal(point, out var world))
+            {
+                return;
+            }
+            if (IsSectionMode())
+            {
+                CommitRoute(EditedItemsProvider.ifw(world, 30.0));
+            }
+            else if (IsObstacleMode())
+            {
+                CommitPoints(EditedItemsProvider.ifw(world, 10.0));
+            }
+            else
+            {
+                SubmitPoints(EditedItemsProvider.ifw(world, 30.0));
+            }
+        }
 
         // RemovePreviousNode: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqn: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void RemovePreviousNodeAside();
