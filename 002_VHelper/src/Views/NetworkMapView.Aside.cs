@@ -85,13 +85,6 @@ namespace Views
 				text = (path.GetIsValid() ? ($"route from {decision.ID} to {route.ID} via {DescribeNearestLink(new LinkLocation(location.GetLink(), viaDistance, 0.0))} ({network.mqi(network.mqh(decision.ID, path.Path, location.GetLink().ID, viaDistance))}) ") : "route (no path found) ");
         }
 
-        // UpdateInfoPanel4 (NetworkMapView.xaml.cs): the position text; NetworkEditor.mqh(double): an obfuscated member of
-        // another version of the type, several members could be it and nothing tells which
-        partial void ShowPositionText(EditedItemsProvider network, LinkLocation location)
-        {
-			distanceText.Text = network.mqh(location.Distance);
-        }
-
         // UpdateInfoPanel4 (NetworkMapView.xaml.cs): the path length text; NetworkEditor.mqh/mqi: obfuscated members of
         // another version of the type, several members could be each and nothing tells which
         partial void ShowPathLengthText(EditedItemsProvider network, RoutingDecision decision)
@@ -122,37 +115,6 @@ namespace Views
         static partial void QueryPlaceSearchAside(string url, ref string json)
         {
             json = PlaceSearchHelper.ExecuteQuery(url);
-        }
-
-        // BuildPreviewPoints (BackgroundEditing.xaml.cs:211): NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void BuildPreviewPointsAside(Point point, ref List<Point> result)
-        {
-            result = BuildPreviewPointsMoved(point);
-        }
-
-        private List<Point> BuildPreviewPointsMoved(Point point)
-        {
-            if (!dragStart2.HasValue)
-            {
-                return null;
-            }
-            Point start = dragStart2.Value;
-            if (activeNetwork == DrawMode.Circle)
-            {
-                return EditedItemsProvider.mqi(start, (point - start).Length);
-            }
-            if (!dragPivot.HasValue)
-            {
-                return new List<Point> { start, point };
-            }
-            Vector side = dragPivot.Value - start;
-            if (side.Length < 1E-09)
-            {
-                return new List<Point> { start, dragPivot.Value };
-            }
-            Vector normal = new Vector(0.0 - side.Y, side.X);
-            normal.Normalize();
-            return EditedItemsProvider.mqh(start, dragPivot.Value, Vector.Multiply(point - start, normal));
         }
 
         // SubmitPoints (BackgroundEditing.xaml.cs:348): PointsContext stands nowhere
@@ -211,32 +173,6 @@ namespace Views
             else
             {
                 PublishMessage(result.aedi());
-            }
-        }
-
-        // HandleCanvasClick (BackgroundEditing.xaml.cs:395): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void HandleCanvasClickAside(Point point)
-        {
-            HandleCanvasClickMoved(point);
-        }
-
-        internal void HandleCanvasClickMoved(Point point)
-        {
-            if (!OverlayLayer.TryTransformToLocal(point, out var world))
-            {
-                return;
-            }
-            if (IsSectionMode())
-            {
-                CommitRoute(EditedItemsProvider.mqh(world, 30.0));
-            }
-            else if (IsObstacleMode())
-            {
-                CommitPoints(EditedItemsProvider.mqh(world, 10.0));
-            }
-            else
-            {
-                SubmitPoints(EditedItemsProvider.mqh(world, 30.0));
             }
         }
 
@@ -361,68 +297,6 @@ namespace Views
             {
                 ShowResultPanel(bulkResult.owy, compute);
             }
-        }
-
-        // ShowResultPanel (MapPage.xaml.cs:321): NetworkEditor.ValidationReport.ome: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.ValidationReport.aeuc: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.ValidationReport.aeud: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void ShowResultPanelAside(NetworkEditor.ValidationReport overlay, Func<ActionResult> action)
-        {
-            ShowResultPanelMoved(overlay, action);
-        }
-
-        private void ShowResultPanelMoved(NetworkEditor.ValidationReport overlay, Func<ActionResult> action)
-        {
-            activeOverlay = overlay;
-            currentResultProvider = action;
-            TooltipTitle.Text = overlay.Title;
-            ActionButton.Content = ((overlay.ome != null && overlay.ome.StartsWith(ResourceStrings.hpl(752234195), StringComparison.Ordinal)) ? ResourceStrings.hpl(752234195) : ResourceStrings.hpl(752214226));
-            List<string> list = overlay.aeuc();
-            TooltipItems.ItemsSource = list;
-            TooltipListLabel.Visibility = (TooltipItems.Visibility = ((list.Count > 0) ? Visibility.Visible : Visibility.Collapsed));
-            TooltipDescription.Text = overlay.aeud() ?? string.Empty;
-            TooltipDescription.Visibility = ((overlay.aeud() == null) ? Visibility.Collapsed : Visibility.Visible);
-            string warning = overlay.Warning;
-            WarningText.Text = warning ?? string.Empty;
-            WarningBorder.Visibility = ((warning == null) ? Visibility.Collapsed : Visibility.Visible);
-            TooltipBorder.Visibility = Visibility.Visible;
-            PositionTooltip(overlay);
-            RefreshOverlay();
-            Focus();
-        }
-
-        // PositionTooltip (MapPage.xaml.cs:407): NetworkEditor.ValidationReport.aeub: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void PositionTooltipAside(NetworkEditor.ValidationReport overlay)
-        {
-            PositionTooltipMoved(overlay);
-        }
-
-        private void PositionTooltipMoved(NetworkEditor.ValidationReport overlay)
-        {
-            TooltipBorder.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-            Size desiredSize = TooltipBorder.DesiredSize;
-            double actualWidth = OverlayCanvas2.ActualWidth;
-            double actualHeight = OverlayCanvas2.ActualHeight;
-            double num = 16.0;
-            double num2 = 60.0;
-            VISSIMLinkConnector linkConnector = CurrentNetwork().GetRoad(overlay.aeub());
-            if (linkConnector != null && OverlayLayer.TryTransformToAncestor(linkConnector.GetPointAtDistance(linkConnector.Length / 2.0), out var anchor))
-            {
-                System.Windows.Point point = OverlayLayer.TranslatePoint(anchor, OverlayCanvas2);
-                if (point.X >= 0.0 && point.Y >= 0.0 && point.X <= actualWidth && point.Y <= actualHeight)
-                {
-                    num = point.X + 24.0;
-                    num2 = point.Y + 24.0;
-                    if (num + desiredSize.Width > actualWidth)
-                    {
-                        num = point.X - 24.0 - desiredSize.Width;
-                    }
-                    if (num2 + desiredSize.Height > actualHeight)
-                    {
-                        num2 = point.Y - 24.0 - desiredSize.Height;
-                    }
-                }
-            }
-            Canvas.SetLeft(TooltipBorder, Math.Max(8.0, Math.Min(num, actualWidth - desiredSize.Width - 8.0)));
-            Canvas.SetTop(TooltipBorder, Math.Max(8.0, Math.Min(num2, actualHeight - desiredSize.Height - 8.0)));
         }
 
         // CompleteRoute (MapPage.xaml.cs:631): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.RoadSegmentData.nrx: an obfuscated member of another version of the type, several members could be it and nothing tells which
@@ -589,12 +463,6 @@ namespace Views
 
     public sealed partial class NetworkMapView
     {
-        // DescribeNearestLink (NetworkMapView.2.cs:49): its distance text; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void DescribeNearestLinkAside(LinkLocation a, ref string result)
-        {
-            result = this.GetRouteNetwork()?.mqh(a.Distance);
-        }
-
         // FindNearestCenterPoint (NetworkMapView.2.cs:146): GeometryHelper2 stands nowhere
         partial void FindNearestCenterPointAside(System.Windows.Point a, ref int result)
         {
@@ -693,12 +561,6 @@ namespace Views
 
             if (n >= 0) { var y = a.GetPolyline().Count - x.Count; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037832), j, a.ID, b + 1, n + 1, y > 1 ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752116475), y) : string.Empty, this.FormatDistance(d), this.FormatDistance(a.Length)); }
             else { var z = (this.routeState.lea - a.GetPolyline()[b]).Length; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037706), j, a.ID, b + 1, x.Count, this.FormatDistance(z), this.FormatDistance(d), this.FormatDistance(a.Length)); }
-        }
-
-        // FormatDistance (NetworkMapView.2.cs): its distance text; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void FormatDistanceAside(double a, ref string result)
-        {
-            result = this.GetRouteNetwork()?.mqh(a);
         }
 
         // ActivateInputAt (NetworkMapView.2.cs:524): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which

@@ -105,18 +105,45 @@ namespace Views
         // UpdateHoverInfo: the text of a dragged route end marker's path (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi: obfuscated members of another version of the type, several members could be each and nothing tells which); until built, no text
         partial void DescribeEndMarkerPath(EditedItemsProvider network, RoutingDecision decision, LinkEnd route, LinkLocation location, PathResult path, double viaDistance, ref string text);
 
-        // UpdateInfoPanel4: its position and path length texts (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi, several
-        // members fit each); until built, the two texts stay as they were
-        partial void ShowPositionText(EditedItemsProvider network, LinkLocation location);
-
+        // UpdateInfoPanel4: its path length text (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi, several
+        // members fit each); until built, the text stays as it was
         partial void ShowPathLengthText(EditedItemsProvider network, RoutingDecision decision);
 
         // HandleMouseMove(Point): the path description from the selected decision to the link under the mouse
         // (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi, several members fit each); until built, no path text
         partial void DescribeRoutePathAt(EditedItemsProvider network, RoutingDecision decision, LinkLocation location, ref string text);
 
-        // BuildPreviewPoints: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void BuildPreviewPointsAside(Point point, ref List<Point> result);
+        // BuildPreviewPoints: the circle and the arc outline (NetworkEditor.mqi, mqh of another version) are NetworkEditor.ifx
+        // and ifw(start, end, offset), which the sibling control's same preview (RouteEditorControl.BuildPreviewPath) calls at the same places
+        private void BuildPreviewPointsAside(Point point, ref List<Point> result)
+        {
+            result = BuildPreviewPointsMoved(point);
+        }
+
+        private List<Point> BuildPreviewPointsMoved(Point point)
+        {
+            if (!dragStart2.HasValue)
+            {
+                return null;
+            }
+            Point start = dragStart2.Value;
+            if (activeNetwork == DrawMode.Circle)
+            {
+                return EditedItemsProvider.ifx(start, (point - start).Length);
+            }
+            if (!dragPivot.HasValue)
+            {
+                return new List<Point> { start, point };
+            }
+            Vector side = dragPivot.Value - start;
+            if (side.Length < 1E-09)
+            {
+                return new List<Point> { start, dragPivot.Value };
+            }
+            Vector normal = new Vector(0.0 - side.Y, side.X);
+            normal.Normalize();
+            return EditedItemsProvider.ifw(start, dragPivot.Value, Vector.Multiply(point - start, normal));
+        }
 
         // SubmitPoints: moved aside (NetworkMapView.Aside.cs): PointsContext stands nowhere
         partial void SubmitPointsAside(IList<Point> points);
@@ -124,8 +151,32 @@ namespace Views
         // CommitRoute: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void CommitRouteAside(IList<Point> points);
 
-        // HandleCanvasClick: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void HandleCanvasClickAside(Point point);
+        // HandleCanvasClick: the square around the click (NetworkEditor.mqh(point, size) of another version) is NetworkEditor.ifw(point, size),
+        // which the sibling control's same click (RouteEditorControl.OnMapClicked) calls with the same sizes for the same three kinds
+        private void HandleCanvasClickAside(Point point)
+        {
+            HandleCanvasClickMoved(point);
+        }
+
+        internal void HandleCanvasClickMoved(Point point)
+        {
+            if (!OverlayLayer.TryTransformToLocal(point, out var world))
+            {
+                return;
+            }
+            if (IsSectionMode())
+            {
+                CommitRoute(EditedItemsProvider.ifw(world, 30.0));
+            }
+            else if (IsObstacleMode())
+            {
+                CommitPoints(EditedItemsProvider.ifw(world, 10.0));
+            }
+            else
+            {
+                SubmitPoints(EditedItemsProvider.ifw(world, 30.0));
+            }
+        }
 
         // RemovePreviousNode: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqn: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void RemovePreviousNodeAside();
@@ -145,11 +196,70 @@ namespace Views
         // ApplyMarkerSelections: moved aside (NetworkMapView.Aside.cs): DictionaryContext stands nowhere; NetworkEditor.BulkPriorityResult stands nowhere
         partial void ApplyMarkerSelectionsAside(IDictionary<long, IList<int>> markers);
 
-        // ShowResultPanel: moved aside (NetworkMapView.Aside.cs): NetworkEditor.ValidationReport.ome: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.ValidationReport.aeuc: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.ValidationReport.aeud: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void ShowResultPanelAside(NetworkEditor.ValidationReport overlay, Func<ActionResult> action);
+        // ShowResultPanel: the report's title override, issue lines and summary (ValidationReport.ome, aeuc, aeud of
+        // another version) are titleOverride, BuildIssueLines and BuildSummary, which the sibling control's same
+        // panel (RouteEditorControl.ShowDetails) reads at the same places
+        private void ShowResultPanelAside(NetworkEditor.ValidationReport overlay, Func<ActionResult> action)
+        {
+            ShowResultPanelMoved(overlay, action);
+        }
 
-        // PositionTooltip: moved aside (NetworkMapView.Aside.cs): NetworkEditor.ValidationReport.aeub: an obfuscated member of another version of the type, several members could be it and nothing tells which
-        partial void PositionTooltipAside(NetworkEditor.ValidationReport overlay);
+        private void ShowResultPanelMoved(NetworkEditor.ValidationReport overlay, Func<ActionResult> action)
+        {
+            activeOverlay = overlay;
+            currentResultProvider = action;
+            TooltipTitle.Text = overlay.Title;
+            ActionButton.Content = ((overlay.titleOverride != null && overlay.titleOverride.StartsWith(ResourceStrings.hpl(752234195), StringComparison.Ordinal)) ? ResourceStrings.hpl(752234195) : ResourceStrings.hpl(752214226));
+            List<string> list = overlay.BuildIssueLines();
+            TooltipItems.ItemsSource = list;
+            TooltipListLabel.Visibility = (TooltipItems.Visibility = ((list.Count > 0) ? Visibility.Visible : Visibility.Collapsed));
+            TooltipDescription.Text = overlay.BuildSummary() ?? string.Empty;
+            TooltipDescription.Visibility = ((overlay.BuildSummary() == null) ? Visibility.Collapsed : Visibility.Visible);
+            string warning = overlay.Warning;
+            WarningText.Text = warning ?? string.Empty;
+            WarningBorder.Visibility = ((warning == null) ? Visibility.Collapsed : Visibility.Visible);
+            TooltipBorder.Visibility = Visibility.Visible;
+            PositionTooltip(overlay);
+            RefreshOverlay();
+            Focus();
+        }
+
+        // PositionTooltip: the report's anchor link (ValidationReport.aeub of another version) is FirstLinkId, which the
+        // sibling control's same placement (RouteEditorControl.PositionDetailsPopup) reads at the same place
+        private void PositionTooltipAside(NetworkEditor.ValidationReport overlay)
+        {
+            PositionTooltipMoved(overlay);
+        }
+
+        private void PositionTooltipMoved(NetworkEditor.ValidationReport overlay)
+        {
+            TooltipBorder.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            Size desiredSize = TooltipBorder.DesiredSize;
+            double actualWidth = OverlayCanvas2.ActualWidth;
+            double actualHeight = OverlayCanvas2.ActualHeight;
+            double num = 16.0;
+            double num2 = 60.0;
+            VISSIMLinkConnector linkConnector = CurrentNetwork().GetRoad(overlay.FirstLinkId());
+            if (linkConnector != null && OverlayLayer.TryTransformToAncestor(linkConnector.GetPointAtDistance(linkConnector.Length / 2.0), out var anchor))
+            {
+                System.Windows.Point point = OverlayLayer.TranslatePoint(anchor, OverlayCanvas2);
+                if (point.X >= 0.0 && point.Y >= 0.0 && point.X <= actualWidth && point.Y <= actualHeight)
+                {
+                    num = point.X + 24.0;
+                    num2 = point.Y + 24.0;
+                    if (num + desiredSize.Width > actualWidth)
+                    {
+                        num = point.X - 24.0 - desiredSize.Width;
+                    }
+                    if (num2 + desiredSize.Height > actualHeight)
+                    {
+                        num2 = point.Y - 24.0 - desiredSize.Height;
+                    }
+                }
+            }
+            Canvas.SetLeft(TooltipBorder, Math.Max(8.0, Math.Min(num, actualWidth - desiredSize.Width - 8.0)));
+            Canvas.SetTop(TooltipBorder, Math.Max(8.0, Math.Min(num2, actualHeight - desiredSize.Height - 8.0)));
+        }
 
         // CompleteRoute: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.RoadSegmentData.nrx: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void CompleteRouteAside(List<System.Windows.Point> points, LanePosition start, LanePosition end, System.Windows.Point endPoint);
@@ -169,9 +279,6 @@ namespace Views
 
     public sealed partial class NetworkMapView
     {
-        // DescribeNearestLink: its NetworkEditor.mqh distance text moved aside (NetworkMapView.Aside.cs): an obfuscated member of another version of the type, several members could be it and nothing tells which; until built, the plain distance
-        partial void DescribeNearestLinkAside(LinkLocation a, ref string result);
-
         // FindNearestCenterPoint: moved aside (NetworkMapView.Aside.cs): GeometryHelper2 stands nowhere
         partial void FindNearestCenterPointAside(System.Windows.Point a, ref int result);
 
@@ -195,9 +302,6 @@ namespace Views
 
         // UpdateStatusInfo: moved aside (NetworkMapView.Aside.cs): GeometryHelper2 stands nowhere
         partial void UpdateStatusInfoAside();
-
-        // FormatDistance: its NetworkEditor.mqh distance text moved aside (NetworkMapView.Aside.cs): an obfuscated member of another version of the type, several members could be it and nothing tells which; until built, the plain distance and unit
-        partial void FormatDistanceAside(double a, ref string result);
 
         // ActivateInputAt: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void ActivateInputAtAside(System.Windows.Point a);
