@@ -208,11 +208,31 @@ namespace Views
             return true;
         }
 
+        // BuildPreviewPoints: the circle and the arc outline (NetworkEditor.mqi, mqh of another version) are NetworkEditor.ifx
+        // and ifw(start, end, offset), which the sibling control's same preview (RouteEditorControl.BuildPreviewPath) calls at the same places
         private List<Point> BuildPreviewPoints(Point point)
         {
-            List<Point> result = default(List<Point>);
-            BuildPreviewPointsAside(point, ref result);
-            return result;
+            if (!dragStart2.HasValue)
+            {
+                return null;
+            }
+            Point start = dragStart2.Value;
+            if (activeNetwork == DrawMode.Circle)
+            {
+                return EditedItemsProvider.ifx(start, (point - start).Length);
+            }
+            if (!dragPivot.HasValue)
+            {
+                return new List<Point> { start, point };
+            }
+            Vector side = dragPivot.Value - start;
+            if (side.Length < 1E-09)
+            {
+                return new List<Point> { start, dragPivot.Value };
+            }
+            Vector normal = new Vector(0.0 - side.Y, side.X);
+            normal.Normalize();
+            return EditedItemsProvider.ifw(start, dragPivot.Value, Vector.Multiply(point - start, normal));
         }
 
         private void CommitPreview(Point point)
@@ -337,9 +357,26 @@ namespace Views
             CommitRouteAside(points);
         }
 
+        // HandleCanvasClick: the square around the click (NetworkEditor.mqh(point, size) of another version) is NetworkEditor.ifw(point, size),
+        // which the sibling control's same click (RouteEditorControl.OnMapClicked) calls with the same sizes for the same three kinds
         internal void HandleCanvasClick(Point point)
         {
-            HandleCanvasClickAside(point);
+            if (!OverlayLayer.TryTransformToLocal(point, out var world))
+            {
+                return;
+            }
+            if (IsSectionMode())
+            {
+                CommitRoute(EditedItemsProvider.ifw(world, 30.0));
+            }
+            else if (IsObstacleMode())
+            {
+                CommitPoints(EditedItemsProvider.ifw(world, 10.0));
+            }
+            else
+            {
+                SubmitPoints(EditedItemsProvider.ifw(world, 30.0));
+            }
         }
 
         private void ShowResult(ActionResult result)

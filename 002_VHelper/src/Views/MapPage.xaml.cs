@@ -280,9 +280,27 @@ namespace Views
             ApplyMarkerSelectionsAside(markers);
         }
 
+        // ShowResultPanel: the report's title override, issue lines and summary (ValidationReport.ome, aeuc, aeud of
+        // another version) are titleOverride, BuildIssueLines and BuildSummary, which the sibling control's same
+        // panel (RouteEditorControl.ShowDetails) reads at the same places
         private void ShowResultPanel(NetworkEditor.ValidationReport overlay, Func<ActionResult> action)
         {
-            ShowResultPanelAside(overlay, action);
+            activeOverlay = overlay;
+            currentResultProvider = action;
+            TooltipTitle.Text = overlay.Title;
+            ActionButton.Content = ((overlay.titleOverride != null && overlay.titleOverride.StartsWith(ResourceStrings.hpl(752234195), StringComparison.Ordinal)) ? ResourceStrings.hpl(752234195) : ResourceStrings.hpl(752214226));
+            List<string> list = overlay.BuildIssueLines();
+            TooltipItems.ItemsSource = list;
+            TooltipListLabel.Visibility = (TooltipItems.Visibility = ((list.Count > 0) ? Visibility.Visible : Visibility.Collapsed));
+            TooltipDescription.Text = overlay.BuildSummary() ?? string.Empty;
+            TooltipDescription.Visibility = ((overlay.BuildSummary() == null) ? Visibility.Collapsed : Visibility.Visible);
+            string warning = overlay.Warning;
+            WarningText.Text = warning ?? string.Empty;
+            WarningBorder.Visibility = ((warning == null) ? Visibility.Collapsed : Visibility.Visible);
+            TooltipBorder.Visibility = Visibility.Visible;
+            PositionTooltip(overlay);
+            RefreshOverlay();
+            Focus();
         }
 
         private void ConfirmResult()
@@ -351,9 +369,36 @@ namespace Views
             ClearResult();
         }
 
+        // PositionTooltip: the report's anchor link (ValidationReport.aeub of another version) is FirstLinkId, which the
+        // sibling control's same placement (RouteEditorControl.PositionDetailsPopup) reads at the same place
         private void PositionTooltip(NetworkEditor.ValidationReport overlay)
         {
-            PositionTooltipAside(overlay);
+            TooltipBorder.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            Size desiredSize = TooltipBorder.DesiredSize;
+            double actualWidth = OverlayCanvas2.ActualWidth;
+            double actualHeight = OverlayCanvas2.ActualHeight;
+            double num = 16.0;
+            double num2 = 60.0;
+            VISSIMLinkConnector linkConnector = CurrentNetwork().GetRoad(overlay.FirstLinkId());
+            if (linkConnector != null && OverlayLayer.TryTransformToAncestor(linkConnector.GetPointAtDistance(linkConnector.Length / 2.0), out var anchor))
+            {
+                System.Windows.Point point = OverlayLayer.TranslatePoint(anchor, OverlayCanvas2);
+                if (point.X >= 0.0 && point.Y >= 0.0 && point.X <= actualWidth && point.Y <= actualHeight)
+                {
+                    num = point.X + 24.0;
+                    num2 = point.Y + 24.0;
+                    if (num + desiredSize.Width > actualWidth)
+                    {
+                        num = point.X - 24.0 - desiredSize.Width;
+                    }
+                    if (num2 + desiredSize.Height > actualHeight)
+                    {
+                        num2 = point.Y - 24.0 - desiredSize.Height;
+                    }
+                }
+            }
+            Canvas.SetLeft(TooltipBorder, Math.Max(8.0, Math.Min(num, actualWidth - desiredSize.Width - 8.0)));
+            Canvas.SetTop(TooltipBorder, Math.Max(8.0, Math.Min(num2, actualHeight - desiredSize.Height - 8.0)));
         }
 
         internal bool HasRouteStart()

@@ -14,8 +14,30 @@ namespace Views {
             ShowSectionInfoAtDistance(kind, position, lane, position.IsEmpty() ? 0d : position.Distance);
         }
 
+        // ShowSectionInfoAtDistance: its kind label (GetKindLabel, standing nowhere) is GetKindTitle, the only
+        // kind text beside GetKindName, as the sibling control's GetKindLabel stands beside its GetKindName
         internal void ShowSectionInfoAtDistance(EditKind kind, LanePosition position, int lane, double distance) {
-            ShowSectionInfoAtDistanceAside(kind, position, lane, distance);
+            LinkSelectionContext context = new LinkSelectionContext();
+            context.Owner = this;
+            context.Item = kind;
+            if (GetRouteNetwork() == null || position.IsEmpty() || context.Item == EditKind.None) {
+                return;
+            }
+            if (!CurrentNetwork().IsNewXMLFormat) {
+                PublishMessage(char.ToUpperInvariant(GetKindTitle(context.Item)[0]).ToString() + GetKindTitle(context.Item).Substring(1) + ResourceStrings.Get(752037926));
+                return;
+            }
+            BeginEditKind(context.Item);
+            context.Closure = GetKindDescriptor(context.Item).Resolve(position.GetLink(), lane, position.Distance, distance);
+            if (context.Closure.FallbackFactory == null) {
+                ShowObjectInfo(context.Item, context.Closure.ShapeFactory());
+            } else {
+                routeState.HoverPosition = new LanePosition(position.GetLink(), context.Closure.OffsetX, 0d);
+                routeState.HoverLane = lane;
+                routeState.HoverLength = context.Closure.OffsetY;
+                RefreshOverlay();
+                Dispatcher.BeginInvoke(new Action(context.Run));
+            }
         }
 
         private void ShowObjectInfo(EditKind kind, ActionResult result) {
@@ -230,10 +252,28 @@ namespace Views {
             return true;
         }
 
+        // ShowSelectionHeader: the same kind label (GetKindTitle)
         private bool ShowSelectionHeader() {
-            bool result = default(bool);
-            ShowSelectionHeaderAside(ref result);
-            return result;
+            if (!HasEditKind()) {
+                return false;
+            }
+            infoBorder.Visibility = Visibility.Visible;
+            string kindName = GetKindName(GetEditKind());
+            ConnectionInfo? entry = activeLinkId != GetEditKind() || activeConnectionId == 0L ? null : FindConnectionInfo(GetEditKind(), activeConnectionId);
+            if (entry.HasValue) {
+                StatusTitle.Text = string.Format(CultureInfo.CurrentCulture, ResourceStrings.Get(752039574),
+                    char.ToUpperInvariant(kindName[0]),
+                    kindName.Substring(1),
+                    entry.Value.Id,
+                    entry.Value.Start,
+                    entry.Value.Lane >= 1 ? ResourceStrings.Get(752228610) + entry.Value.Lane.ToString(CultureInfo.CurrentCulture) : string.Empty);
+            } else {
+                StatusTitle.Text = char.ToUpperInvariant(GetKindTitle(GetEditKind())[0]).ToString() + GetKindTitle(GetEditKind()).Substring(1);
+            }
+            DetailText.Text = statusText ?? (entry.HasValue
+                ? ResourceStrings.Get(752039561)
+                : (RequiresLane(GetEditKind()) ? ResourceStrings.Get(752037899) + kindName + ResourceStrings.Get(752039460) : ResourceStrings.Get(752038031) + kindName + ResourceStrings.Get(752039460)) + ResourceStrings.Get(752039431));
+            return true;
         }
 
         internal EditMode GetEditMode() {

@@ -113,70 +113,11 @@ namespace Views
         // (NetworkMapView.Aside.cs: NetworkEditor.mqh/mqi, several members fit each); until built, no path text
         partial void DescribeRoutePathAt(EditedItemsProvider network, RoutingDecision decision, LinkLocation location, ref string text);
 
-        // BuildPreviewPoints: the circle and the arc outline (NetworkEditor.mqi, mqh of another version) are NetworkEditor.ifx
-        // and ifw(start, end, offset), which the sibling control's same preview (RouteEditorControl.BuildPreviewPath) calls at the same places
-        private void BuildPreviewPointsAside(Point point, ref List<Point> result)
-        {
-            result = BuildPreviewPointsMoved(point);
-        }
-
-        private List<Point> BuildPreviewPointsMoved(Point point)
-        {
-            if (!dragStart2.HasValue)
-            {
-                return null;
-            }
-            Point start = dragStart2.Value;
-            if (activeNetwork == DrawMode.Circle)
-            {
-                return EditedItemsProvider.ifx(start, (point - start).Length);
-            }
-            if (!dragPivot.HasValue)
-            {
-                return new List<Point> { start, point };
-            }
-            Vector side = dragPivot.Value - start;
-            if (side.Length < 1E-09)
-            {
-                return new List<Point> { start, dragPivot.Value };
-            }
-            Vector normal = new Vector(0.0 - side.Y, side.X);
-            normal.Normalize();
-            return EditedItemsProvider.ifw(start, dragPivot.Value, Vector.Multiply(point - start, normal));
-        }
-
         // SubmitPoints: moved aside (NetworkMapView.Aside.cs): PointsContext stands nowhere
         partial void SubmitPointsAside(IList<Point> points);
 
         // CommitRoute: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void CommitRouteAside(IList<Point> points);
-
-        // HandleCanvasClick: the square around the click (NetworkEditor.mqh(point, size) of another version) is NetworkEditor.ifw(point, size),
-        // which the sibling control's same click (RouteEditorControl.OnMapClicked) calls with the same sizes for the same three kinds
-        private void HandleCanvasClickAside(Point point)
-        {
-            HandleCanvasClickMoved(point);
-        }
-
-        internal void HandleCanvasClickMoved(Point point)
-        {
-            if (!OverlayLayer.TryTransformToLocal(point, out var world))
-            {
-                return;
-            }
-            if (IsSectionMode())
-            {
-                CommitRoute(EditedItemsProvider.ifw(world, 30.0));
-            }
-            else if (IsObstacleMode())
-            {
-                CommitPoints(EditedItemsProvider.ifw(world, 10.0));
-            }
-            else
-            {
-                SubmitPoints(EditedItemsProvider.ifw(world, 30.0));
-            }
-        }
 
         // RemovePreviousNode: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqn: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void RemovePreviousNodeAside();
@@ -195,71 +136,6 @@ namespace Views
 
         // ApplyMarkerSelections: moved aside (NetworkMapView.Aside.cs): DictionaryContext stands nowhere; NetworkEditor.BulkPriorityResult stands nowhere
         partial void ApplyMarkerSelectionsAside(IDictionary<long, IList<int>> markers);
-
-        // ShowResultPanel: the report's title override, issue lines and summary (ValidationReport.ome, aeuc, aeud of
-        // another version) are titleOverride, BuildIssueLines and BuildSummary, which the sibling control's same
-        // panel (RouteEditorControl.ShowDetails) reads at the same places
-        private void ShowResultPanelAside(NetworkEditor.ValidationReport overlay, Func<ActionResult> action)
-        {
-            ShowResultPanelMoved(overlay, action);
-        }
-
-        private void ShowResultPanelMoved(NetworkEditor.ValidationReport overlay, Func<ActionResult> action)
-        {
-            activeOverlay = overlay;
-            currentResultProvider = action;
-            TooltipTitle.Text = overlay.Title;
-            ActionButton.Content = ((overlay.titleOverride != null && overlay.titleOverride.StartsWith(ResourceStrings.hpl(752234195), StringComparison.Ordinal)) ? ResourceStrings.hpl(752234195) : ResourceStrings.hpl(752214226));
-            List<string> list = overlay.BuildIssueLines();
-            TooltipItems.ItemsSource = list;
-            TooltipListLabel.Visibility = (TooltipItems.Visibility = ((list.Count > 0) ? Visibility.Visible : Visibility.Collapsed));
-            TooltipDescription.Text = overlay.BuildSummary() ?? string.Empty;
-            TooltipDescription.Visibility = ((overlay.BuildSummary() == null) ? Visibility.Collapsed : Visibility.Visible);
-            string warning = overlay.Warning;
-            WarningText.Text = warning ?? string.Empty;
-            WarningBorder.Visibility = ((warning == null) ? Visibility.Collapsed : Visibility.Visible);
-            TooltipBorder.Visibility = Visibility.Visible;
-            PositionTooltip(overlay);
-            RefreshOverlay();
-            Focus();
-        }
-
-        // PositionTooltip: the report's anchor link (ValidationReport.aeub of another version) is FirstLinkId, which the
-        // sibling control's same placement (RouteEditorControl.PositionDetailsPopup) reads at the same place
-        private void PositionTooltipAside(NetworkEditor.ValidationReport overlay)
-        {
-            PositionTooltipMoved(overlay);
-        }
-
-        private void PositionTooltipMoved(NetworkEditor.ValidationReport overlay)
-        {
-            TooltipBorder.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-            Size desiredSize = TooltipBorder.DesiredSize;
-            double actualWidth = OverlayCanvas2.ActualWidth;
-            double actualHeight = OverlayCanvas2.ActualHeight;
-            double num = 16.0;
-            double num2 = 60.0;
-            VISSIMLinkConnector linkConnector = CurrentNetwork().GetRoad(overlay.FirstLinkId());
-            if (linkConnector != null && OverlayLayer.TryTransformToAncestor(linkConnector.GetPointAtDistance(linkConnector.Length / 2.0), out var anchor))
-            {
-                System.Windows.Point point = OverlayLayer.TranslatePoint(anchor, OverlayCanvas2);
-                if (point.X >= 0.0 && point.Y >= 0.0 && point.X <= actualWidth && point.Y <= actualHeight)
-                {
-                    num = point.X + 24.0;
-                    num2 = point.Y + 24.0;
-                    if (num + desiredSize.Width > actualWidth)
-                    {
-                        num = point.X - 24.0 - desiredSize.Width;
-                    }
-                    if (num2 + desiredSize.Height > actualHeight)
-                    {
-                        num2 = point.Y - 24.0 - desiredSize.Height;
-                    }
-                }
-            }
-            Canvas.SetLeft(TooltipBorder, Math.Max(8.0, Math.Min(num, actualWidth - desiredSize.Width - 8.0)));
-            Canvas.SetTop(TooltipBorder, Math.Max(8.0, Math.Min(num2, actualHeight - desiredSize.Height - 8.0)));
-        }
 
         // CompleteRoute: moved aside (NetworkMapView.Aside.cs): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.RoadSegmentData.nrx: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void CompleteRouteAside(List<System.Windows.Point> points, LanePosition start, LanePosition end, System.Windows.Point endPoint);
@@ -398,66 +274,6 @@ namespace Views
 
         // RebuildLegend: moved aside (NetworkMapView.Aside.cs): VISSIMVisualBuilder.LinkLegendItem stands nowhere; AppState.fae: an obfuscated member of another version of the type, several members could be it and nothing tells which; Resources stands nowhere; VISSIMVisualBuilder.abyw: an obfuscated member of another version of the type, several members could be it and nothing tells which; RunRecord.ProblemClass stands nowhere; ResourceExtensions stands nowhere; tx stands nowhere; VISSIMVisualBuilder.acsh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void RebuildLegendAside(VHelper.VISSIMNetwork network);
-
-        // ShowSectionInfoAtDistance: its kind label (GetKindLabel, standing nowhere) is GetKindTitle, the only
-        // kind text beside GetKindName, as the sibling control's GetKindLabel stands beside its GetKindName
-        private void ShowSectionInfoAtDistanceAside(EditKind kind, LanePosition position, int lane, double distance)
-        {
-            ShowSectionInfoAtDistanceMoved(kind, position, lane, distance);
-        }
-
-        internal void ShowSectionInfoAtDistanceMoved(EditKind kind, LanePosition position, int lane, double distance) {
-            LinkSelectionContext context = new LinkSelectionContext();
-            context.Owner = this;
-            context.Item = kind;
-            if (GetRouteNetwork() == null || position.IsEmpty() || context.Item == EditKind.None) {
-                return;
-            }
-            if (!CurrentNetwork().IsNewXMLFormat) {
-                PublishMessage(char.ToUpperInvariant(GetKindTitle(context.Item)[0]).ToString() + GetKindTitle(context.Item).Substring(1) + ResourceStrings.Get(752037926));
-                return;
-            }
-            BeginEditKind(context.Item);
-            context.Closure = GetKindDescriptor(context.Item).Resolve(position.GetLink(), lane, position.Distance, distance);
-            if (context.Closure.FallbackFactory == null) {
-                ShowObjectInfo(context.Item, context.Closure.ShapeFactory());
-            } else {
-                routeState.HoverPosition = new LanePosition(position.GetLink(), context.Closure.OffsetX, 0d);
-                routeState.HoverLane = lane;
-                routeState.HoverLength = context.Closure.OffsetY;
-                RefreshOverlay();
-                Dispatcher.BeginInvoke(new Action(context.Run));
-            }
-        }
-
-        // ShowSelectionHeader: the same kind label (GetKindTitle)
-        private void ShowSelectionHeaderAside(ref bool result)
-        {
-            result = ShowSelectionHeaderMoved();
-        }
-
-        private bool ShowSelectionHeaderMoved() {
-            if (!HasEditKind()) {
-                return false;
-            }
-            infoBorder.Visibility = Visibility.Visible;
-            string kindName = GetKindName(GetEditKind());
-            ConnectionInfo? entry = activeLinkId != GetEditKind() || activeConnectionId == 0L ? null : FindConnectionInfo(GetEditKind(), activeConnectionId);
-            if (entry.HasValue) {
-                StatusTitle.Text = string.Format(CultureInfo.CurrentCulture, ResourceStrings.Get(752039574),
-                    char.ToUpperInvariant(kindName[0]),
-                    kindName.Substring(1),
-                    entry.Value.Id,
-                    entry.Value.Start,
-                    entry.Value.Lane >= 1 ? ResourceStrings.Get(752228610) + entry.Value.Lane.ToString(CultureInfo.CurrentCulture) : string.Empty);
-            } else {
-                StatusTitle.Text = char.ToUpperInvariant(GetKindTitle(GetEditKind())[0]).ToString() + GetKindTitle(GetEditKind()).Substring(1);
-            }
-            DetailText.Text = statusText ?? (entry.HasValue
-                ? ResourceStrings.Get(752039561)
-                : (RequiresLane(GetEditKind()) ? ResourceStrings.Get(752037899) + kindName + ResourceStrings.Get(752039460) : ResourceStrings.Get(752038031) + kindName + ResourceStrings.Get(752039460)) + ResourceStrings.Get(752039431));
-            return true;
-        }
     }
 
     public sealed partial class NetworkMapView

@@ -82,22 +82,6 @@ public sealed partial class RouteEditorControl
     // RunRecord.Status and BehaviorChangeLegendVisualHelper stand nowhere
     partial void UpdateLegendAside(VISSIMNetwork network);
 
-    // the model point's world coordinates: VISSIMNetwork.PointToLongLat, as the other version of the control
-    // (NetworkMapView.ZoomToPoint) converts its point before the same zoom and centring
-    private void CenterAtPointAside(Point mapPoint)
-    {
-        if (GetNetwork2() != null)
-        {
-            // The point is in model coordinates and is turned into world coordinates, whose Y
-            // is used as latitude and X as longitude.
-            Point networkPoint = GetNetwork2().PointToLongLat(mapPoint);
-            // Zoom only increases here: with a maximum of 20, level 15 becomes 18, while level
-            // 19 stays 19.
-            map.ZoomLevel = System.Math.Max(map.ZoomLevel, map.MaxZoomLevel - 2);
-            map.TargetCenter = new Location(networkPoint.Y, networkPoint.X);
-        }
-    }
-
     // VHelper.Properties.Resources (its KeyAuthenticationDescription text) stands nowhere
     partial void SetTileLayerDescription();
 
@@ -106,21 +90,6 @@ public sealed partial class RouteEditorControl
 
     // ElementDescriptionExporter is passed where NetworkSource is held (two versions), and LinkColorMode and NetworkSource.GetBehaviorForLink stand nowhere
     partial void BuildLinkVisualAside(double thickness, ref DrawingVisual result);
-
-    // the pointer's model coordinates: VISSIMNetwork.LatLongToVissimXY, as the other version of the control
-    // (NetworkMapView.OnMapMouseMove) converts the same latitude and normalized longitude before appending them
-    private void AppendModelCoordinates(Location geo, ref string posAsText)
-    {
-                if (GetNetwork2() != null)
-                {
-                    // The inverse projection maps the normalized pointer location to model
-                    // coordinates, which are appended with two decimals.
-                    Point screenPoint = GetNetwork2().LatLongToVissimXY(
-                        geo.Latitude,
-                        Location.NormalizeLongitude(geo.Longitude));
-                    posAsText += string.Format(System.Globalization.CultureInfo.InvariantCulture, "  -  VISSIM: {0:0.00}, {1:0.00}", screenPoint.X, screenPoint.Y);
-                }
-    }
 
     // the address search: its state machine awaits LoadDataAsync (a look-up against an outside service), which is lost
     partial void StartSearchOnKey(object sender, KeyEventArgs e);

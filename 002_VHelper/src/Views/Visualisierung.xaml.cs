@@ -264,9 +264,20 @@ namespace Views
                 Math.Max(0, Math.Min(point.Y, viewportCanvas.ActualHeight)));
         }
         //---------------------------------------------------------------------------
+        // the model point's world coordinates: VISSIMNetwork.PointToLongLat, as the other version of the control
+        // (NetworkMapView.ZoomToPoint) converts its point before the same zoom and centring
         public void CenterAtPoint(Point mapPoint)
         {
-            this.CenterAtPointAside(mapPoint);
+            if (GetNetwork2() != null)
+            {
+                // The point is in model coordinates and is turned into world coordinates, whose Y
+                // is used as latitude and X as longitude.
+                Point networkPoint = GetNetwork2().PointToLongLat(mapPoint);
+                // Zoom only increases here: with a maximum of 20, level 15 becomes 18, while level
+                // 19 stays 19.
+                map.ZoomLevel = Math.Max(map.ZoomLevel, map.MaxZoomLevel - 2);
+                map.TargetCenter = new Location(networkPoint.Y, networkPoint.X);
+            }
         }
         //---------------------------------------------------------------------------
         private void OnSearchTextChanged(object sender, TextChangedEventArgs e)
@@ -654,7 +665,17 @@ namespace Views
                 northSouth, latitude / 60000, latitude % 60000 / 1000d,
                 eastWest, longitude / 60000, longitude % 60000 / 1000d);
 
-            this.AppendModelCoordinates(geo, ref posAsText);
+            // the pointer's model coordinates: VISSIMNetwork.LatLongToVissimXY, as the other version of the control
+            // (NetworkMapView.OnMapMouseMove) converts the same latitude and normalized longitude before appending them
+            if (GetNetwork2() != null)
+            {
+                // The inverse projection maps the normalized pointer location to model
+                // coordinates, which are appended with two decimals.
+                Point screenPoint = GetNetwork2().LatLongToVissimXY(
+                    geo.Latitude,
+                    Location.NormalizeLongitude(geo.Longitude));
+                posAsText += string.Format(CultureInfo.InvariantCulture, "  -  VISSIM: {0:0.00}, {1:0.00}", screenPoint.X, screenPoint.Y);
+            }
 
             coordinateText.Text = posAsText;
         }
