@@ -60,9 +60,9 @@ internal static class AssignmentRunner
         CountingOptions calculationRequest = new CountingOptions();
         calculationRequest.SetUseBestRoute(snapshot.ConsiderPartialRoute);
         calculationRequest.SetSplit(snapshot.CalculateParkingDemand);
-        // With discarding enabled, undecided pairs are skipped; otherwise the solver is asked to
-        // treat them as errors.
-        calculationRequest.SetUnroutedChoice(snapshot.DiscardUndecidedVolumes ? UnroutedChoicePolicy.DiscardAmbiguous : UnroutedChoicePolicy.RequireUnambiguous);
+        // With discarding enabled, undecided pairs are skipped; otherwise they follow the first
+        // connector.
+        calculationRequest.SetUnroutedChoice(snapshot.DiscardUndecidedVolumes ? UnroutedChoicePolicy.DiscardAmbiguous : UnroutedChoicePolicy.FirstConnector);
         // The export flag switches several settings in opposite directions. With export on, labels
         // and one-way links are on and whole-link counting uses internal flows. With export off,
         // warnings, link validation and temporary data are on and raw inputs are counted.

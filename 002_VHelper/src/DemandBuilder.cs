@@ -114,6 +114,9 @@ internal static class DemandBuilder
             // An input's volume is per hour; the vehicles it lets in are those of its interval's part
             // inside the period.
             InputVehicles = Round(network.VehicleInputs.Values.Sum(input => input.Volume * Math.Max(0, Math.Min(input.EndTime, period.GetMaxGreen()) - Math.Max(input.StartTime, period.GetMinGreen())) / 3600.0)),
+            // The solver's messages stand on the network's issue list (AssignmentRunner.RunAssignmentCore),
+            // each with its type as the kind.
+            Diagnostics = network.ErrorMessages.Select(issue => new DemandDiagnostic { Item = issue.Item, Message = issue.Description, Kind = issue.ActionOrOutcome, RelatedLinkIds = issue.GetLinkIds()?.ToList() ?? new List<long>() }).ToList(),
             Warnings = warnings
         };
         // Vehicle type IDs become invariant-culture strings, so the keys do not depend on the
@@ -122,10 +125,11 @@ internal static class DemandBuilder
             result.VehicleTypes[type.ID.ToString(CultureInfo.InvariantCulture)] = type.Name ?? string.Empty;
 
         // Links are ordered by ID. Links with no demand data use an empty VehicleVolumes object
-        // instead of failing.
+        // instead of failing. Calculated by segment, a link's demand is its busiest segment's, as
+        // the window reads it (DemandBuilder2.GetLinkDemandVolume).
         foreach (var link in network.LinkConnectorsDict.Values.OrderBy(link => link.ID))
         {
-            var volume = link.DemandVolumeByVehicleType ?? new VehicleVolumes();
+            var volume = (network.DemandVolumeCalculatedBySegment ? link.GetVolumeByKey().Values.OrderByDescending(segment => segment.TotalVolume).FirstOrDefault() : link.DemandVolumeByVehicleType) ?? new VehicleVolumes();
             result.Links.Add(new LinkDemand
             {
                 Id = link.ID,
