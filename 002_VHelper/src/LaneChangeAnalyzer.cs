@@ -363,7 +363,7 @@ internal sealed partial class LaneChangeAnalyzer
             // The count covers every failing connector, but at most the first ten IDs are listed;
             // the marker is placed at the first connector's midpoint.
             string id = string.Join(", ", invalidConnectors.Take(10).Select((SegmentProfile connector) => connector.ID));
-            AppUtilities.AddIssueRecord(network, "Simulation Duration", string.Format(CultureInfo.InvariantCulture, "{0} connector(s) with missing VEHICLE INPUT. First connector IDs: {1}", invalidConnectors.Count, id), "Add VEHICLE INPUT values for the matching Connector/LaneID, or delete the connector if intentional.", invalidConnectors[0].GetMidpoint(), null, null, null, null, null, false, issues, IssueSeverity.Error, null);
+            AppUtilities.AddIssueRecord(network, "Simulation Duration", string.Format(CultureInfo.InvariantCulture, "{0} connector(s) with missing VEHICLE INPUT. First connector IDs: {1}", invalidConnectors.Count, id), "Add VEHICLE INPUT values for the matching Connector/LaneID, or delete the connector if intentional.", invalidConnectors[0].GetMidpoint(), null, null, null, null, null, false, issues, IssueSeverity.Speed, null);
         }
         // Each slice is checked at its midpoint, where the set of active decisions and inputs is
         // constant. Example: breakpoints {0, 600, 900, 3600} give checks at 300, 750 and 2250.
@@ -382,7 +382,7 @@ internal sealed partial class LaneChangeAnalyzer
             string arg = ((record.Decision == null || record.IsDownstream) ? string.Format(CultureInfo.InvariantCulture, "{0} {1}, lane {2}", text, record.Connector.EndTick(), record.Lane, distance) : string.Format(CultureInfo.InvariantCulture, "{0} {1}, lane {2} upstream of {3} lane {4}", text, record.Connector.EndTick(), record.Lane, record.Decision.ID, record.Distance, distance));
             // A review record is built only when a decision was found; the connector is passed
             // along only when the decision lies on the from side.
-            AppUtilities.AddIssueRecord(network, "Infeasible Speed Decisions", arg, (record.Decision == null) ? string.Format(CultureInfo.InvariantCulture, "{0} m prep distance exceeded", distance) : string.Format(CultureInfo.InvariantCulture, "Shorten Speed Decision {0} by at least {1} meters", record.Decision.ID, distance), record.Connector.GetMidpoint(), null, null, null, null, (record.Decision != null) ? ReviewRecord.CreateReviewRecord(record.Decision, record.IsDownstream ? record.Connector : null) : null, false, issues, IssueSeverity.Error, record.LinkIds);
+            AppUtilities.AddIssueRecord(network, "Infeasible Speed Decisions", arg, (record.Decision == null) ? string.Format(CultureInfo.InvariantCulture, "{0} m prep distance exceeded", distance) : string.Format(CultureInfo.InvariantCulture, "Shorten Speed Decision {0} by at least {1} meters", record.Decision.ID, distance), record.Connector.GetMidpoint(), null, null, null, null, (record.Decision != null) ? ReviewRecord.CreateReviewRecord(record.Decision, record.IsDownstream ? record.Connector : null) : null, false, issues, IssueSeverity.Speed, record.LinkIds);
         }
         return issues;
     }
@@ -421,7 +421,7 @@ internal sealed partial class LaneChangeAnalyzer
                 {
                     continue;
                 }
-                AppUtilities.AddIssueRecord(network, "Input Vehicle Compositions", string.Format("Input {0} for link {1} at {2} s splits composition {3} into {4}", group.Key.InputID, current.LinkID, current.StartTime, previous.Composition, current.Composition, string.Join(", ", changes)), "Align shared compositions or remove the guard link if the split is intentional.", link.GetMidpoint(), null, null, null, null, null, false, issues, IssueSeverity.Error, new long[1] { link.ID });
+                AppUtilities.AddIssueRecord(network, "Input Vehicle Compositions", string.Format("Input {0} for link {1} at {2} s splits composition {3} into {4}: {5}", group.Key.InputID, current.LinkID, current.StartTime, previous.Composition, current.Composition, string.Join(", ", changes)), "Align shared compositions or remove the guard link if the split is intentional.", link.GetMidpoint(), null, null, null, null, null, false, issues, IssueSeverity.Speed, new long[1] { link.ID });
             }
         }
     }

@@ -440,10 +440,10 @@ public sealed class VehicleInput2 : IComparable
         System.Collections.Generic.List<int> list = new System.Collections.Generic.List<int>();
         foreach (int i in orderedEnumerable)
         {
-            // Adds the whole Fractions sum of each route whose Fractions keys hold the id. For example, route
-            // A with ids {3,5} and fractions {0.4} and route B with ids {5,7} and fractions {0} give ids 3 and
-            // 5 a total of 0.4 and id 7 a total of 0, so only 7 is returned.
-            double num = this.Routes.Values.Sum((RouteChoice route) => route.Fractions.Keys.Contains(i) ? route.Fractions.Values.Sum() : 0.0);
+            // Adds each route's fraction under the id. For example, route A with fractions {3: 0.4, 5: 0}
+            // and route B with fractions {5: 0, 7: 0} give id 3 a total of 0.4 and ids 5 and 7 a total of
+            // 0, so 5 and 7 are returned.
+            double num = this.Routes.Values.Sum((RouteChoice route) => route.GetPeriodVolume(i));
             // Using <= keeps ids whose total is negative as well as zero.
             bool flag = num <= 0.0;
             if (flag)

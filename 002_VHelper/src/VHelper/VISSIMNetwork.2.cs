@@ -277,7 +277,7 @@ namespace VHelper
                             if (!isTurnOnEdgeLane)
                             {
                                 double offset = signalHead.Distance - connector.StartDistance();
-                                AppUtilities.AddIssueRecord(this, string.Format("{0} is located too close after end of connector", $"Signal Head {signalHead.ID}"), string.Format("{0} is only {1:0.###} m after the start of the connector {2}", $"Lane {signalHead.LaneID} on link {link.ID}", offset, connector.ID) + ". " + string.Format("Connector ends at {0:0.###} m.  SH is at {1:0.###} m.", signalHead.Distance, connector.StartDistance()), $"Adapt SignalHead longitudinal positioning", link.GetPointAtDistance(signalHead.Distance), null,null,null,null,null,false, issues);
+                                AppUtilities.AddIssueRecord(this, string.Format("{0} is located too close after end of connector", $"Signal Head {signalHead.ID}"), string.Format("{0} is only {1:0.###} m after the start of the connector {2}", $"Lane {signalHead.LaneID} on link {link.ID}", offset, connector.ID) + ". " + string.Format("Connector ends at {0:0.###} m.  SH is at {1:0.###} m.", connector.StartDistance(), signalHead.Distance), $"Adapt SignalHead longitudinal positioning", link.GetPointAtDistance(signalHead.Distance), null,null,null,null,null,false, issues);
                             }
                         }
                         bool notYetReported = !reportedLinks.ContainsKey(link.ID);

@@ -164,12 +164,12 @@ namespace VHelper
 
     /// <summary>
     /// Warns when a link or connector turns by at least CheckRsaAngle degrees between its first and
-    /// last segment. Roads whose ID is also a reduced speed area ID are skipped. Links are skipped
+    /// last segment. Roads that hold a reduced speed area are skipped. Links are skipped
     /// when longer than CheckRsaLinkLength or pedestrian; connectors are checked at any length.
     /// </summary>
     private void CheckSharpCurves(VISSIMDiagnosticIssues issues, CheckSettingsSnapshot options)
     {
-      var decisions = new HashSet<long>(RSAs.Values.Select(r => (long)r.ID));
+      var decisions = new HashSet<long>(RSAs.Values.Select(r => r.LinkID));
       foreach (var road in LinkConnectorsDict.Values)
       {
         var isConnector = road is SegmentProfile;
@@ -196,7 +196,7 @@ namespace VHelper
             string.Format(ResourceStrings.Lookup(1924144313),
               isConnector ? ResourceStrings.Lookup(1924603628) : ResourceStrings.Lookup(1924540278),
               road.ID),
-            string.Empty, road.GetMidpoint(), null, null, null, null, null, false, issues, IssueSeverity.Warning, null);
+            string.Empty, road.GetMidpoint(), null, null, null, null, null, false, issues, IssueSeverity.Speed, null);
         }
       }
     }

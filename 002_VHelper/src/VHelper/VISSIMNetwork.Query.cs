@@ -23,7 +23,7 @@ namespace VHelper
         /// <summary>
         /// Each stop sign, in ID order, leads to one of three outcomes. It gets an issue if its
         /// positive controller or its group is unknown. It gets a suggestion if its controller is 0
-        /// and heads are nearby. It gets an issue if the heads' Number values do not include its
+        /// and heads are nearby. It gets an issue if the heads' controllers do not include its
         /// controller ID. Stop signs with no nearby heads produce no record.
         /// </summary>
         public void CheckCoding_StopSigns(VISSIMDiagnosticIssues issues = null)
@@ -72,10 +72,10 @@ namespace VHelper
                         // own link, depending on where the heads were found.
                         AppUtilities.AddIssueRecord(this, issueID, $"{sLocFormatted}, ? {sigHeadLocs} along {(Connectors.ContainsKey(linkID) ? "Connector" : "Link")} {linkID}", "Assume this check is correct:\nPotential Signal Controller ID bsed on signal heads = " + string.Join(",", sigGroups) + ResourceStrings.Lookup(1924165295), sLoc, errordiagnoses: issues);
                     }
-                    else if (!sigHeadLocIDs.Contains(stopSign.SignalControllerID))
+                    else if (!sigHeads.Any(h => h.ControllerID == stopSign.SignalControllerID))
                     {
                         // Reached only when the controller and group exist but no nearby head
-                        // Number equals the controller ID.
+                        // belongs to that controller.
                         var sigHeadsFound = sigHeadLocIDs.Count == 1 ? string.Format(ResourceStrings.Lookup(1924395520), sigHeadLocIDs[0]) : ResourceStrings.Lookup(1924165144) + string.Join(", ", sigHeadLocIDs);
                         AppUtilities.AddIssueRecord(this, issueID, $"{sLocFormatted}, Signal Controller={stopSign.SignalControllerID}, Signal Group={stopSign.SignalGroupID} ? {sigHeadsFound}", ResourceStrings.Lookup(1924165245), sLoc, errordiagnoses: issues);
                     }
