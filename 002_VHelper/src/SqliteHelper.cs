@@ -1,9 +1,9 @@
 /*
- * Finds where a network's speed cache lives, opens that SQLite file read-only and maps query rows
- * onto objects by column name. BuildOutputPath yields the path for OpenReadOnly, whose connection
- * the caller then owns, disposes, and passes to TableExists or QueryMany. QueryMany fills the
- * writable public property named after each column, ignoring case, and ConvertValue bridges SQLite
- * storage types and property types.
+ * Finds a network's results folder, opens its SQLite databases read-only and maps query rows
+ * onto objects by column name. BuildOutputPath yields the folder whose files go to OpenReadOnly,
+ * whose connection the caller then owns, disposes, and passes to TableExists or QueryMany.
+ * QueryMany fills the writable public property named after each column, ignoring case, and
+ * ConvertValue bridges SQLite storage types and property types.
  */
 using System;
 using System.Collections.Generic;
@@ -16,9 +16,9 @@ using System.Reflection;
 internal static class SqliteHelper
 {
     /// <summary>
-    /// Returns an empty string for a blank network path. Without an override the cache sits beside
-    /// the network file, so C:\nets\city.inpx gives C:\nets\city.vhelper.sqlite. A rooted override
-    /// replaces the directory, and a relative one is combined with the network's directory.
+    /// Returns an empty string for a blank network path. Without an override the results folder
+    /// sits beside the network file and is named after it. A rooted override replaces the
+    /// directory, and a relative one is combined with the network's directory.
     /// </summary>
     internal static string BuildOutputPath(string networkPath, string? overridePath)
     {
@@ -40,7 +40,7 @@ internal static class SqliteHelper
         }
         return Path.Combine(
             Path.GetFullPath(cacheDir),
-            Path.GetFileNameWithoutExtension(networkPath) + ".vhelper.sqlite");
+            Path.GetFileNameWithoutExtension(networkPath) + StringTable.Lookup(114550523));
     }
 
     public static SQLiteConnection OpenReadOnly(string path)
