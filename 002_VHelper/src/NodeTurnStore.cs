@@ -17,11 +17,12 @@ public sealed class NodeTurnStore : FilteredRowList<QueueCounterRecord>
     private Dictionary<long, Dictionary<string, QueueCounterRecord>> turnsByNode =
         new Dictionary<long, Dictionary<string, QueueCounterRecord>>();
     /// <summary>
-    /// The row key is the node ID followed by the turn key. For example, node 7 with start 900,
-    /// from link 12 to link 34, gives "7#900#12#34".
+    /// The row key is the run, the node ID and the turn key, as the other result tables key their
+    /// rows by run. For example, run 2, node 7 with start 900, from link 12 to link 34, gives
+    /// "2#7#900#12#34".
     /// </summary>
     internal NodeTurnStore( NetworkData parent ) : base( parent,
-        record => record.NodeID + "#" + BuildTurnKey( record.StartTime, record.FromLink, record.ToLink ),
+        record => record.SimRun + "#" + record.NodeID + "#" + BuildTurnKey( record.StartTime, record.FromLink, record.ToLink ),
         LinkEvalIterators.SaveNetwork )
     {
     }

@@ -8,7 +8,8 @@ namespace VHelper.Tests;
 
 // The link stage reads link segment rows from the results databases in the network's results
 // folder: a table whose columns carry the lane record's keys is found by its columns, whatever its
-// name, and a table of another kind in the same database is left alone.
+// name, and a table of another kind in the same database is left alone. The node stage keeps each
+// run's row of the same turn and interval.
 public class ResultStageTests
 {
     [WindowsFact]
@@ -31,7 +32,10 @@ public class ResultStageTests
                     "INSERT INTO segments VALUES ('1', 7, 1, 0, 50.0, 0, 900, 1200.0, 48.5, 24.7);" +
                     "INSERT INTO segments VALUES ('2', 7, 1, 0, 50.0, 0, 900, 1000.0, NULL, 20.0);" +
                     "CREATE TABLE counters (SimRun TEXT, QCID INTEGER, StartTime INTEGER);" +
-                    "INSERT INTO counters VALUES ('1', 3, 0);";
+                    "INSERT INTO counters VALUES ('1', 3, 0);" +
+                    "CREATE TABLE turns (SimRun TEXT, NodeID INTEGER, FromLink INTEGER, ToLink INTEGER, StartTime INTEGER, EndTime INTEGER, Volume INTEGER);" +
+                    "INSERT INTO turns VALUES ('1', 4, 7, 8, 0, 900, 300);" +
+                    "INSERT INTO turns VALUES ('2', 4, 7, 8, 0, 900, 280);";
                 command.ExecuteNonQuery();
             }
 
@@ -47,6 +51,9 @@ public class ResultStageTests
             Assert.Equal(1200.0, first.Volume);
             Assert.Equal(48.5, first.Speed);
             Assert.Null(data.Links.Rows[1].Speed);
+
+            Assert.Null(ResultProcessor.LoadNodeResults(settings.network, folder).Describe());
+            Assert.Equal(new[] { 300L, 280L }, settings.network.Results.GetNodes().Rows.Select(row => row.Volume).ToArray());
         }
         finally
         {
