@@ -5,7 +5,8 @@
  * and each row handler turns that table into ResultRows with the object number as the object id.
  * A results database table belongs to a stage when its columns carry the key properties of the
  * stage's record type; its columns are matched to the record's properties by name, ignoring case,
- * through SqliteHelper's property map and value conversion.
+ * through SqliteHelper's property map and value conversion. ReadRuns reads the run log the same
+ * way.
  */
 using System;
 using System.Collections.Generic;
@@ -36,6 +37,11 @@ internal static partial class ResultProcessor
     private static readonly string[] NetworkPerformanceColumns = ["SimRun", "StartTime", "TotalTravelTime"];
 
     /// <summary>
+    /// The columns of the run log, one row per simulation run.
+    /// </summary>
+    private static readonly string[] SimulationRunColumns = ["NO", "TIMESTAMP", "RANDSEED"];
+
+    /// <summary>
     /// Reads the records of one stage from every results database in the folder, in file name
     /// order, and hands them to load. A failure to open or read a database is returned as an
     /// error naming the folder, and load is not called.
@@ -54,6 +60,17 @@ internal static partial class ResultProcessor
 
         load(records);
         return new ErrorResult(code, null, null, null);
+    }
+
+    /// <summary>
+    /// The simulation runs of the run log in the folder's results databases, as the simulator
+    /// recorded them; a failure to read them is added to messages and gives no runs.
+    /// </summary>
+    internal static List<SimulationRun> ReadRuns(string folder, List<string> messages)
+    {
+        var runs = new List<SimulationRun>();
+        CollectResultMessage(LoadStage<SIMULATIONRUN>(ResultCode.None, "simulation run", folder, SimulationRunColumns, rows => runs.AddRange(rows.Select(row => new SimulationRun { Run = FormatNumber(row.NO), RandomSeed = row.RANDSEED, Timestamp = row.TIMESTAMP, VissimVersion = row.VISSIMVER, Comment = row.COMMENT }))), messages);
+        return runs;
     }
 
     private static List<T> ReadResultTables<T>(string folder, string[] keyColumns) where T : new()

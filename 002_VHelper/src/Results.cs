@@ -116,8 +116,9 @@ internal static partial class ResultProcessor
     }
 
     /// <summary>
-    /// Opens the network with its project read-only and summarises every result type found in its
-    /// results folder: rows, objects and interval starts, in the network's display units.
+    /// Opens the network with its project read-only and summarises its results folder: the runs of
+    /// its run log and, for every result type, rows, objects and interval starts, in the network's
+    /// display units.
     /// </summary>
     internal static ResultsOverview Overview(NetworkRequest request, Action<string> progress, CancellationToken cancellation)
     {
@@ -133,6 +134,7 @@ internal static partial class ResultProcessor
             return overview;
         }
 
+        overview.Runs = ReadRuns(overview.ResultsFolder, overview.Warnings);
         var data = new NetworkData(settings.network, false);
         foreach (var stage in stages)
         {

@@ -9,7 +9,7 @@ namespace VHelper.Tests;
 // The link stage reads link segment rows from the results databases in the network's results
 // folder: a table whose columns carry the lane record's keys is found by its columns, whatever its
 // name, and a table of another kind in the same database is left alone. The node stage keeps each
-// run's row of the same turn and interval.
+// run's row of the same turn and interval, and the overview's runs come from the run log.
 public class ResultStageTests
 {
     [WindowsFact]
@@ -35,7 +35,10 @@ public class ResultStageTests
                     "INSERT INTO counters VALUES ('1', 3, 0);" +
                     "CREATE TABLE turns (SimRun TEXT, NodeID INTEGER, FromLink INTEGER, ToLink INTEGER, StartTime INTEGER, EndTime INTEGER, Volume INTEGER);" +
                     "INSERT INTO turns VALUES ('1', 4, 7, 8, 0, 900, 300);" +
-                    "INSERT INTO turns VALUES ('2', 4, 7, 8, 0, 900, 280);";
+                    "INSERT INTO turns VALUES ('2', 4, 7, 8, 0, 900, 280);" +
+                    "CREATE TABLE SIMULATIONRUN (NO INTEGER, TIMESTAMP TEXT, RANDSEED INTEGER, VISSIMVER TEXT, COMMENT TEXT);" +
+                    "INSERT INTO SIMULATIONRUN VALUES (1, '2024-05-02 10:00', 42, '2024.00-01', NULL);" +
+                    "INSERT INTO SIMULATIONRUN VALUES (2, '2024-05-02 10:05', 43, '2024.00-01', 'second');";
                 command.ExecuteNonQuery();
             }
 
@@ -54,6 +57,12 @@ public class ResultStageTests
 
             Assert.Null(ResultProcessor.LoadNodeResults(settings.network, folder).Describe());
             Assert.Equal(new[] { 300L, 280L }, settings.network.Results.GetNodes().Rows.Select(row => row.Volume).ToArray());
+
+            List<VHelper.Api.SimulationRun> runs = ResultProcessor.ReadRuns(folder, messages);
+            Assert.Empty(messages);
+            Assert.Equal(new[] { "1", "2" }, runs.Select(run => run.Run).ToArray());
+            Assert.Equal(43, runs[1].RandomSeed);
+            Assert.Equal("second", runs[1].Comment);
         }
         finally
         {
