@@ -75,13 +75,13 @@ internal static class CountFitCalculator
             return;
         }
 
-        // Every interval is treated as one hour long, so a start of 3600 maps to an end of 7200.
-        var hours = evaluations.Select(row => row.StartTime).Distinct().OrderBy(start => start).ToDictionary(start => start, start => start + 3600);
+        // Each interval start maps to its end, so a quarter hour from 3600 maps to 4500.
+        var hours = evaluations.GroupBy(row => row.StartTime).OrderBy(group => group.Key).ToDictionary(group => group.Key, group => group.First().EndTime);
         var hourGroups = new List<List<int>>();
         for (int start = result.StartTime; start < result.EndTime; start += 3600)
         {
             // An interval counts for the hour only if it lies wholly inside it. For a window from
-            // 3600 to 10800, the hours need intervals starting at 3600 and 7200, or the loop stops
+            // 3600 to 10800, the intervals must fill 3600-7200 and 7200-10800, or the loop stops
             // with a warning.
             var boundaries = hours.Where(pair => pair.Key >= start && pair.Value <= start + 3600).Select(pair => pair.Key).ToList();
             if (!boundaries.All(value => hours.ContainsKey(value)) || boundaries.Sum(key => hours[key] - key) != 3600)
@@ -121,8 +121,9 @@ internal static class CountFitCalculator
             var fit = new LinkCountFit { Id = connector.ID, Kind = connector is SegmentProfile ? RuntimeGuard.Lookup(1924545808) : RuntimeGuard.Lookup(1924545839), Name = connector.Name ?? string.Empty };
             for (int i = 0; i < fittedHours; i++)
             {
-                // countValues is indexed by hour, matching the order of hourGroups.
-                double simulated = hourGroups[i].Sum(key => values[key]) / 3600.0;
+                // countValues is indexed by hour, matching the order of hourGroups. The volumes are
+                // per hour, so each interval adds its share of the hour.
+                double simulated = hourGroups[i].Sum(key => values[key] * (hours[key] - key)) / 3600.0;
                 double geh = TrafficStatistics.SymmetricDivergence(simulated, countValues[i]);
                 fit.Count += countValues[i];
                 fit.Simulated += simulated;

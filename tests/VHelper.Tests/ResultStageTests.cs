@@ -70,4 +70,26 @@ public class ResultStageTests
             Directory.Delete(root, true);
         }
     }
+
+    // compare-counts: link evaluation volumes are per hour, so the quarter hours of an hour are
+    // weighted by their length (800, 1000, 1200 and 1400 veh/h give 1100 veh/h).
+    [WindowsFact]
+    public void QuarterHourVolumesMakeTheHourComparedWithTheCount()
+    {
+        var network = new VISSIMNetwork();
+        var link = new LinkModel { ID = 7 };
+        var count = new CapacityByVehicleType();
+        count.SetDefaultCapacity(1100);
+        link.GetMapItems()[0] = count;
+        network.LinkConnectorsDict.AddEntry(link);
+        var data = new NetworkData(network, false);
+        data.Links.LoadRows(Enumerable.Range(0, 8).Select(i => new LaneSampleRecord { SimRun = "1", LinkID = 7, LaneID = 1 + i % 2, SegLength = 100, StartTime = i / 2 * 900, EndTime = i / 2 * 900 + 900, Volume = 400 + i / 2 * 100 }));
+        var result = new VHelper.Api.SimulationCountComparison { Run = "1", StartTime = 0, EndTime = 3600 };
+
+        CountFitCalculator.ComputeCountFit(data, result);
+
+        var fit = Assert.Single(result.Links);
+        Assert.Equal(1100d, fit.Simulated);
+        Assert.Equal(0d, fit.Geh);
+    }
 }
