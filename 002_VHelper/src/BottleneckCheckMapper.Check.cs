@@ -8,7 +8,9 @@
  * flow (the queue model's k(v) on each lane segment, as QueueAnalyzer.SumWeightedLength weighs
  * them); its reach; and the bottleneck's discharge per lane. Five criteria then compare the run
  * with the field within the RenderSettings2 tolerances, and queues the run has away from every
- * saved bottleneck become extra queues. FillResult maps the data set onto the result.
+ * saved bottleneck become extra queues. SetBehaviors adds each bottleneck's driving behavior, its
+ * CC1 and, when the discharge is outside, a CC1 to try; FillResult maps the data set onto the
+ * result.
  */
 using System;
 using System.Collections.Generic;
@@ -53,6 +55,7 @@ internal static partial class BottleneckCheckMapper
         double milesPerUnit = network.ShortDistanceUnit == 1 ? 1d / 5280d : 1d / 1609.344;
         double mphPerUnit = network.SpeedUnit == 1 ? 1d : 1d / 1.609344;
         NetworkDataSet data = Analyze(file, ClockTimeHelper.ResolveClockAtZero(network, file), rows, milesPerUnit, mphPerUnit, request.CorridorId, cancellation);
+        SetBehaviors(network, data);
         FillResult(data, result);
         return result;
     }
@@ -96,6 +99,35 @@ internal static partial class BottleneckCheckMapper
         }
 
         return data;
+    }
+
+    /// <summary>
+    /// Each bottleneck's driving behavior (through its link's behavior type, as the network keys
+    /// them) and that behavior's CC1. When the run discharges outside the field rate while queued,
+    /// the proposed CC1 moves the run's headway a lane (3600 / rate) to the field's: CC1 is the
+    /// time part of the following headway, so a larger CC1 lengthens each headway by as much.
+    /// </summary>
+    internal static void SetBehaviors(VISSIMNetwork network, NetworkDataSet data)
+    {
+        foreach (LinkRecord record in data.FlattenEntries())
+        {
+            VehicleTypeMix type;
+            VISSIMDrivingBehavior behavior;
+            if (!network.LinkConnectorsDict.TryGetValue(record.Ticks(), out LinkModel link) || network.LinkBehaviorTypes == null || !network.LinkBehaviorTypes.TryGetValue(link.LinkBehaviorTypeID, out type)
+                || network.DrivingBehaviorTypes == null || !network.DrivingBehaviorTypes.TryGetValue(type.GetPosition(), out behavior) || behavior == null)
+            {
+                continue;
+            }
+
+            double cc1 = DrivingBehaviorHelper.GetDistributionValue(network, behavior);
+            record.SetTitle(DrivingBehaviorHelper.DescribeBehavior(behavior));
+            record.SetLimit((double?)cc1);
+            // The first criterion is the discharge while queued.
+            if (record.Conflicts()[0].Owner == PassFailState.Fail && record.DensityPerLane().HasValue)
+            {
+                record.SetHeadway((double?)Math.Round(cc1 + 3600d / record.Offset().Value - 3600d / record.DensityPerLane().Value, 2));
+            }
+        }
     }
 
     private static RecordBatch CheckCorridor(FreewayCorridorDefinition corridor, VHelperFile file, int clockAtZero, Dictionary<long, List<LaneSampleRecord>> rowsByLink,
@@ -198,7 +230,7 @@ internal static partial class BottleneckCheckMapper
             row.SetIsHidden(stretch.Count > 0);
             row.SetMaxSpeed(interval.Stored(stretch));
             row.SetMaxDistance(interval.Miles(stretch));
-            row.SetSpacingRatio(interval.Speed(index));
+            row.SetSpacingRatio(interval.Flow(index));
             record.Records().Add(row);
 
             double? flow = interval.Flow(index);

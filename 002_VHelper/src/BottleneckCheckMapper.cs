@@ -119,7 +119,8 @@ internal static partial class BottleneckCheckMapper
 
     /// <summary>
     /// One interval row: its minutes as clock times, the field queue (set only where a field queue
-    /// overlaps the interval) and the simulated queue, stored vehicles, reach and speed.
+    /// overlaps the interval) and the simulated queue, stored vehicles, reach and the bottleneck
+    /// link's flow.
     /// </summary>
     private static BottleneckCheckIntervalRow IntervalMap(ConnectorRecord row)
     {

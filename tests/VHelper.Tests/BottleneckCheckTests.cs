@@ -44,6 +44,14 @@ public class BottleneckCheckTests
         }
 
         var data = BottleneckCheckMapper.Analyze(file, 420, rows, 1d / 5280d, 1d, null, CancellationToken.None);
+        // Link 3 drives by behavior 2 (CC1 1.1 s) through its link behavior type 1.
+        var network = new VISSIMNetwork();
+        var behaviorType = new VehicleTypeMix { ID = 1 };
+        behaviorType.SetPosition(2);
+        network.LinkBehaviorTypes = new Dictionary<int, VehicleTypeMix> { [1] = behaviorType };
+        network.DrivingBehaviorTypes[2] = new VISSIMDrivingBehavior { ID = 2, Name = "Freeway", w99cc1 = 1.1 };
+        network.LinkConnectorsDict.AddEntry(new LinkModel { ID = 3, LinkBehaviorTypeID = 1 });
+        BottleneckCheckMapper.SetBehaviors(network, data);
         var result = new BottleneckCheckResult();
         BottleneckCheckMapper.FillResult(data, result);
 
@@ -60,6 +68,11 @@ public class BottleneckCheckTests
         Assert.True(bottleneck.Intervals[1].SimulatedQueued);
         Assert.True(bottleneck.Intervals[1].FieldQueued);
         Assert.Equal(0.5, bottleneck.Intervals[1].SimulatedReachMiles);
+        Assert.Equal(3000d, bottleneck.Intervals[1].SimulatedFlow);
+        Assert.Equal(DrivingBehaviorHelper.DescribeBehavior(network.DrivingBehaviorTypes[2]), bottleneck.Behavior);
+        Assert.Equal(1.1, bottleneck.Cc1Seconds);
+        // 1500 veh/h a lane against the field's 1800: each headway must shrink from 2.4 s to 2 s.
+        Assert.Equal(0.7, bottleneck.ProposedCc1Seconds);
         Assert.Equal(5, bottleneck.Criteria.Count);
         string pass = BottleneckCheckMapper.DescribeMode(PassFailState.Pass);
         string fail = BottleneckCheckMapper.DescribeMode(PassFailState.Fail);
