@@ -1,20 +1,22 @@
 /*
  * The XML network reader (.inpx). LoadNetworkFile reads the file into a new network: its version,
- * simulation and evaluation settings, the base data (vehicle types and classes, driving and link
- * behaviour types, display types, desired speed distributions, vehicle compositions), the links
- * and connectors with their lanes and points, and the objects placed on them (vehicle inputs,
- * static routing decisions with their routes, signal controllers, groups and heads, data
- * collection points and measurements, travel time measurements, queue counters, nodes, conflict
- * areas, reduced speed areas and desired speed decisions). Points are flipped in y as the text
- * reader does, through a frame built from the extent of all link points. Time interval keys in the
- * file end with the start time in milliseconds. The caller then joins links and connectors and
- * builds the geometry.
+ * display units, simulation and evaluation settings, the base data (vehicle types and classes,
+ * driving behaviours with their parameters, link behaviour types, display types, desired speed
+ * distributions, vehicle compositions), the links and connectors with their lanes and points, and
+ * the objects placed on them (vehicle inputs, static and partial routing decisions with their
+ * routes, signal controllers, groups and heads, detectors, stop signs, priority rules, parking
+ * lots, data collection points and measurements, travel time measurements, queue counters, nodes,
+ * conflict areas, reduced speed areas and desired speed decisions). Points are flipped in y as the
+ * text reader does, through a frame built from the extent of all link points. Time interval keys
+ * in the file end with the start time in milliseconds. The caller then joins links and connectors
+ * and builds the geometry.
  */
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Media;
 using System.Xml;
@@ -54,6 +56,13 @@ internal static partial class NetworkLoader
             network.SourceFolder = Path.GetDirectoryName(Path.GetFullPath(filePath));
             network.VissimVersion = root.GetAttribute("version");
             network.NetworkVersion = XmlValueParser.GetAttributeOrDefault(root, "vissimCompatVers", 0);
+            XmlElement networkParameters = root["netPara"];
+            if (networkParameters != null)
+            {
+                network.ShortDistanceUnit = ReadUnit(networkParameters, "unitLenShort");
+                network.LongDistanceUnit = ReadUnit(networkParameters, "unitLenLong");
+                network.SpeedUnit = ReadUnit(networkParameters, "unitSpeed");
+            }
 
             int step = 0;
             CountAndLog(ref step, "Reading settings", null, progress);
@@ -77,11 +86,15 @@ internal static partial class NetworkLoader
             CountAndLog(ref step, "Reading vehicle inputs", null, progress);
             ReadVehicleInputs(root, network);
 
-            CountAndLog(ref step, "Reading static routing decisions", null, progress);
-            ReadStaticRoutingDecisions(root, network);
+            CountAndLog(ref step, "Reading static and partial routing decisions", null, progress);
+            ReadRoutingDecisions(root, network, "vehicleRoutingDecisionsStatic", "vehicleRoutingDecisionStatic", "vehRoutSta", "vehicleRouteStatic", Views.ZoneType.Static, network.StaticRoutingDecisions, network.StaticRoutingStartTimes);
+            ReadRoutingDecisions(root, network, "vehicleRoutingDecisionsPartial", "vehicleRoutingDecisionPartial", "vehRoutPart", "vehicleRoutePartial", Views.ZoneType.Partial, network.PartialRoutingDecisions, network.PartialRoutingStartTimes);
 
             CountAndLog(ref step, "Reading signal controllers", null, progress);
             ReadSignalControl(root, network);
+
+            CountAndLog(ref step, "Reading detectors, stop signs, priority rules and parking lots", null, progress);
+            ReadLaneObjects(root, network);
 
             CountAndLog(ref step, "Reading measurements", null, progress);
             ReadMeasurements(root, network);
@@ -179,13 +192,25 @@ internal static partial class NetworkLoader
     }
 
     /// <summary>
-    /// A lane is written as "link lane", e.g. "12 2".
+    /// A lane is written as "link lane", e.g. "12 2", and a signal group as "controller group";
+    /// a missing reference gives 0 and 1.
     /// </summary>
     private static void ReadLaneReference(XmlElement element, string attributeName, out long linkId, out int laneId)
     {
         string[] parts = element.GetAttribute(attributeName).Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         linkId = parts.Length > 0 ? XmlValueParser.ParseOrThrow<long>(parts[0]) : 0L;
         laneId = parts.Length > 1 ? XmlValueParser.ParseOrThrow<int>(parts[1]) : 1;
+    }
+
+    /// <summary>
+    /// Places an object on the lane and at the position its element names.
+    /// </summary>
+    private static void ReadLanePosition(XmlElement element, ILaneReference item)
+    {
+        ReadLaneReference(element, "lane", out long linkId, out int laneId);
+        item.LinkID = linkId;
+        item.LaneID = laneId;
+        item.Position = XmlValueParser.GetAttributeOrDefault(element, "pos", 0d);
     }
 
     /// <summary>
@@ -197,6 +222,26 @@ internal static partial class NetworkLoader
         string text = (key ?? string.Empty).Trim();
         return (int)(XmlValueParser.ParseOrThrow<double>(text.Substring(text.LastIndexOf(' ') + 1)) / 1000d);
     }
+
+    /// <summary>
+    /// Display units are written as METRIC or IMPERIAL; the model keeps 0 for metric and 1 for
+    /// imperial, as the text reader does.
+    /// </summary>
+    private static int ReadUnit(XmlElement element, string attributeName)
+    {
+        return string.Equals(element.GetAttribute(attributeName), "IMPERIAL", StringComparison.OrdinalIgnoreCase) ? 1 : 0;
+    }
+
+    /// <summary>
+    /// The driving behaviour parameters that the coding check and the behaviour copies read, each
+    /// written under the name of the member that takes it.
+    /// </summary>
+    private static readonly string[] DrivingBehaviorParameters =
+    {
+        "maxDecelOwn", "maxDecelTrail", "accDecelOwn", "accDecelTrail", "decelRedDistOwn", "decelRedDistTrail",
+        "minHdwy", "safDistFactLnChg", "coopDecel", "w74ax", "w74bxAdd", "w74bxMult",
+        "w99cc0", "w99cc1", "w99cc2", "w99cc3", "w99cc4", "w99cc5", "w99cc6", "w99cc7", "w99cc8", "w99cc9"
+    };
 
     /// <summary>
     /// Colours are written as hexadecimal ARGB, e.g. "FFBEBEBE".
@@ -239,6 +284,12 @@ internal static partial class NetworkLoader
             // ReadDrivingBehavior is not called: the class-following path it selects is a hidden
             // string, which is no node-set path here, so selecting it would fail the whole load.
             ReadZipperSettings(element, behavior);
+            foreach (string parameter in DrivingBehaviorParameters)
+            {
+                PropertyInfo property = typeof(VISSIMDrivingBehavior).GetProperty(parameter);
+                property.SetValue(behavior, XmlValueParser.GetAttributeOrDefault(element, parameter, (double)property.GetValue(behavior)));
+            }
+            behavior.w99cc1Distr = XmlValueParser.GetAttributeOrDefault(element, "w99cc1Distr", behavior.w99cc1Distr);
             AddUniqueEntry(network.DrivingBehaviorTypes, behavior.ID, behavior, "drivingBehaviors", null);
         }
 
@@ -463,13 +514,18 @@ internal static partial class NetworkLoader
         network.VehicleInputTimeIntervals.Sort();
     }
 
-    private static void ReadStaticRoutingDecisions(XmlElement root, VISSIMNetwork network)
+    /// <summary>
+    /// Static and partial routing decisions are written alike; each kind keeps its decisions and
+    /// the start times of its relative flows.
+    /// </summary>
+    private static void ReadRoutingDecisions(XmlElement root, VISSIMNetwork network, string containerName, string elementName, string routesName, string routeName, Views.ZoneType routingType, Dictionary<long, VehicleInput2> decisions, List<int> startTimes)
     {
-        foreach (XmlElement element in ChildElements(root, "vehicleRoutingDecisionsStatic", "vehicleRoutingDecisionStatic"))
+        foreach (XmlElement element in ChildElements(root, containerName, elementName))
         {
             VehicleInput2 routingDecision = new VehicleInput2();
             routingDecision.ID = XmlValueParser.ParseOrThrow<long>(element.GetAttribute("no"));
             routingDecision.Name = element.GetAttribute("name");
+            routingDecision.RoutingType = routingType;
             routingDecision.StartLinkID = XmlValueParser.ParseOrThrow<long>(element.GetAttribute("link"));
             routingDecision.StartDistance = XmlValueParser.GetAttributeOrDefault(element, "pos", 0d);
             if (XmlValueParser.GetAttributeOrDefault(element, "allVehTypes", false))
@@ -480,9 +536,9 @@ internal static partial class NetworkLoader
             {
                 routingDecision.VehicleClass.Add(vehicleClassId.ToString(CultureInfo.InvariantCulture));
             }
-            AddUniqueEntry(network.StaticRoutingDecisions, routingDecision.ID, routingDecision, "vehicleRoutingDecisionsStatic", null);
+            AddUniqueEntry(decisions, routingDecision.ID, routingDecision, containerName, null);
 
-            foreach (XmlElement routeElement in ChildElements(element, "vehRoutSta", "vehicleRouteStatic"))
+            foreach (XmlElement routeElement in ChildElements(element, routesName, routeName))
             {
                 RouteChoice route = new RouteChoice();
                 route.ID = XmlValueParser.ParseOrThrow<long>(routeElement.GetAttribute("no"));
@@ -510,18 +566,18 @@ internal static partial class NetworkLoader
                     {
                         routingDecision.GetRouteIds().Add(startTime);
                     }
-                    if (!network.StaticRoutingStartTimes.Contains(startTime))
+                    if (!startTimes.Contains(startTime))
                     {
-                        network.StaticRoutingStartTimes.Add(startTime);
+                        startTimes.Add(startTime);
                     }
                 }
-                AddUniqueEntry(routingDecision.Routes, route.ID, route, "vehRoutSta", null);
+                AddUniqueEntry(routingDecision.Routes, route.ID, route, routesName, null);
 
                 AddRouteEndMarker(network, route);
             }
             routingDecision.GetRouteIds().Sort();
         }
-        network.StaticRoutingStartTimes.Sort();
+        startTimes.Sort();
     }
 
     /// <summary>
@@ -541,6 +597,8 @@ internal static partial class NetworkLoader
             }
             controller.SupplyFile1 = element.GetAttribute("supplyFile1");
             controller.SupplyFile2 = element.GetAttribute("supplyFile2");
+            controller.CycleLength = XmlValueParser.GetAttributeOrDefault(element, "cycTm", controller.CycleLength);
+            controller.OffSet = XmlValueParser.GetAttributeOrDefault(element, "offset", controller.OffSet);
             foreach (XmlElement groupElement in ChildElements(element, "sgs", "signalGroup"))
             {
                 VISSIMSignalGroup signalGroup = new VISSIMSignalGroup();
@@ -585,6 +643,64 @@ internal static partial class NetworkLoader
             {
                 network.UngroupedSignalHeads.Add(signalHead);
             }
+        }
+    }
+
+    /// <summary>
+    /// A detector names its controller by number ("sc"); a stop sign names the signal group of its
+    /// right turn on red as "controller group" ("sg"), as a signal head does.
+    /// </summary>
+    private static void ReadLaneObjects(XmlElement root, VISSIMNetwork network)
+    {
+        foreach (XmlElement element in ChildElements(root, "detectors", "detector"))
+        {
+            Detector detector = new Detector();
+            detector.ID = XmlValueParser.ParseOrThrow<long>(element.GetAttribute("no"));
+            detector.Name = element.GetAttribute("name");
+            ReadLanePosition(element, detector);
+            detector.Length = XmlValueParser.GetAttributeOrDefault(element, "length", 0d);
+            detector.PortNumber = XmlValueParser.GetAttributeOrDefault(element, "portNo", 0);
+            detector.SCID = XmlValueParser.GetAttributeOrDefault(element, "sc", 0);
+            if (Enum.TryParse(element.GetAttribute("type"), true, out DetectorType detectorType))
+            {
+                detector.DetectorType = detectorType;
+            }
+            AddUniqueEntry(network.Detectors, detector.ID, detector, "detectors", null);
+        }
+
+        foreach (XmlElement element in ChildElements(root, "stopSigns", "stopSign"))
+        {
+            VISSIMStopSign stopSign = new VISSIMStopSign();
+            stopSign.ID = XmlValueParser.ParseOrThrow<long>(element.GetAttribute("no"));
+            stopSign.Name = element.GetAttribute("name");
+            ReadLanePosition(element, stopSign);
+            ReadLaneReference(element, "sg", out long controllerId, out int groupId);
+            stopSign.SignalControllerID = controllerId;
+            stopSign.SignalGroupID = groupId;
+            AddUniqueEntry(network.StopSigns, stopSign.ID, stopSign, "stopSigns", null);
+        }
+
+        foreach (XmlElement element in ChildElements(root, "priorityRules", "priorityRule"))
+        {
+            VISSIMPriorityRule priorityRule = new VISSIMPriorityRule();
+            priorityRule.ID = XmlValueParser.ParseOrThrow<long>(element.GetAttribute("no"));
+            priorityRule.Name = element.GetAttribute("name");
+            ReadLanePosition(element, priorityRule);
+            AddUniqueEntry(network.PriorityRules, priorityRule.ID, priorityRule, "priorityRules", null);
+        }
+
+        foreach (XmlElement element in ChildElements(root, "parkingLots", "parkingLot"))
+        {
+            VISSIMParkingLot parkingLot = new VISSIMParkingLot();
+            parkingLot.ID = XmlValueParser.ParseOrThrow<long>(element.GetAttribute("no"));
+            parkingLot.Name = element.GetAttribute("name");
+            if (Enum.TryParse(element.GetAttribute("type"), true, out ParkingLotType lotType))
+            {
+                parkingLot.LotType = lotType;
+            }
+            ReadLanePosition(element, parkingLot);
+            parkingLot.Length = XmlValueParser.GetAttributeOrDefault(element, "length", 0d);
+            AddUniqueEntry(network.ParkingLots, parkingLot.ID, parkingLot, "parkingLots", null);
         }
     }
 
@@ -668,6 +784,8 @@ internal static partial class NetworkLoader
             conflictArea.Link1 = XmlValueParser.ParseOrThrow<long>(element.GetAttribute("link1"));
             conflictArea.Link2 = XmlValueParser.ParseOrThrow<long>(element.GetAttribute("link2"));
             conflictArea.Status = element.GetAttribute("status");
+            conflictArea.ConflTypDetmAuto = XmlValueParser.GetAttributeOrDefault(element, "conflTypDetmAuto", conflictArea.ConflTypDetmAuto);
+            conflictArea.ConflTypMan = XmlValueParser.GetAttributeOrDefault(element, "conflTypMan", conflictArea.ConflTypMan);
             AddUniqueEntry(network.ConflictAreas, conflictArea.ID, conflictArea, "conflictAreas", null);
         }
     }

@@ -15,12 +15,16 @@ public sealed class WindowsFactAttribute : FactAttribute
 }
 
 // A network file is read through the program's own loading path: links and connectors with their
-// lanes and points, a vehicle input over two intervals, a static route and a data collection point
-// (without the brushes, which only the window path makes).
+// lanes and points, a vehicle input over two intervals, a static and a partial route, a data
+// collection point, and the objects and values the jobs read (display units, behaviour parameters,
+// controller timing, detector, stop sign, priority rule, parking lot, conflict area type), without
+// the brushes, which only the window path makes.
 public class NetworkReaderTests
 {
     private const string Network = @"<?xml version='1.0' encoding='UTF-8'?>
 <network version='2024.00-01' vissimCompatVers='1300'>
+  <netPara unitLenShort='IMPERIAL' unitLenLong='IMPERIAL' unitSpeed='IMPERIAL'/>
+  <drivingBehaviors><drivingBehavior no='1' name='Urban' w99cc0='2.5' w99cc1Distr='2'/></drivingBehaviors>
   <displayTypes><displayType no='1' name='Road' fillColor='FFBEBEBE'/></displayTypes>
   <vehicleCompositions>
     <vehicleComposition no='1' name='Cars'>
@@ -60,6 +64,23 @@ public class NetworkReaderTests
       </vehRoutSta>
     </vehicleRoutingDecisionStatic>
   </vehicleRoutingDecisionsStatic>
+  <vehicleRoutingDecisionsPartial>
+    <vehicleRoutingDecisionPartial no='3' name='' link='1' pos='20' allVehTypes='true'>
+      <vehRoutPart>
+        <vehicleRoutePartial no='1' name='' destLink='2' destPos='20' relFlow='2 900000:1'>
+          <linkSeq><intObjectRef key='10000'/></linkSeq>
+        </vehicleRoutePartial>
+      </vehRoutPart>
+    </vehicleRoutingDecisionPartial>
+  </vehicleRoutingDecisionsPartial>
+  <signalControllers>
+    <signalController no='1' name='SC' type='FIXEDTIME' cycTm='90' offset='15'><sgs><signalGroup no='2' name=''/></sgs></signalController>
+  </signalControllers>
+  <detectors><detector no='7' name='D' lane='2 1' pos='30' length='1.5' portNo='4' sc='1' type='PULS'/></detectors>
+  <stopSigns><stopSign no='2' name='' lane='2 1' pos='45' sg='1 2'/></stopSigns>
+  <priorityRules><priorityRule no='4' name='' lane='1 1' pos='90'/></priorityRules>
+  <parkingLots><parkingLot no='6' name='P' type='REALPARKINGSPACE' lane='2 1' pos='60' length='20'/></parkingLots>
+  <conflictAreas><conflictArea no='8' link1='1' link2='2' status='PASSIVE' conflTypDetmAuto='true' conflTypMan='CROSSING'/></conflictAreas>
   <dataCollectionPoints><dataCollectionPoint no='5' name='Count' lane='2 1' pos='40'/></dataCollectionPoints>
 </network>";
 
@@ -99,6 +120,26 @@ public class NetworkReaderTests
             Assert.Equal(new[] { 0 }, network.StaticRoutingStartTimes);
 
             Assert.Equal(2L, network.DCPsDictionary[5].LinkID);
+
+            Assert.Equal(new[] { 1, 1, 1 }, new[] { network.ShortDistanceUnit, network.LongDistanceUnit, network.SpeedUnit });
+            Assert.Equal(2.5d, network.DrivingBehaviorTypes[1].w99cc0);
+            Assert.Equal(2, network.DrivingBehaviorTypes[1].w99cc1Distr);
+            Assert.Single(network.StaticRoutingDecisions);
+            RouteChoice partialRoute = network.PartialRoutingDecisions[3].Routes[1];
+            Assert.Equal(Views.ZoneType.Partial, network.PartialRoutingDecisions[3].RoutingType);
+            Assert.Equal(1d, partialRoute.Fractions[900]);
+            Assert.Equal(new[] { 900 }, network.PartialRoutingStartTimes);
+            Assert.Equal(90d, network.SignalControllers[1].CycleLength);
+            Assert.Equal(15d, network.SignalControllers[1].OffSet);
+            Detector detector = network.Detectors[7];
+            Assert.Equal((2L, 1.5d, 4, 1, DetectorType.PULS), (detector.LinkID, detector.Length, detector.PortNumber, detector.SCID, detector.DetectorType));
+            VISSIMStopSign stopSign = network.StopSigns[2];
+            Assert.Equal((2L, 45d, 1L, 2L), (stopSign.LinkID, stopSign.Distance, stopSign.SignalControllerID, stopSign.SignalGroupID));
+            Assert.Equal(90d, network.PriorityRules[4].Position);
+            VISSIMParkingLot parkingLot = network.ParkingLots[6];
+            Assert.Equal((ParkingLotType.REALPARKINGSPACE, 2L, 60d, 20d), (parkingLot.LotType, parkingLot.LinkID, parkingLot.Position, parkingLot.Length));
+            Assert.True(network.ConflictAreas[8].ConflTypDetmAuto);
+            Assert.Equal("CROSSING", network.ConflictAreas[8].ConflTypMan);
         }
         finally
         {
