@@ -45,6 +45,7 @@ internal sealed partial class NetworkEditor
             List<int> previous = set.GetClosures(number)?.ToList();
             command.AddStep(() => SetLaneClasses(set, number, wanted), () => SetLaneClasses(set, number, previous));
         }
+        command.GetLinkSet().ExcludeIds(lanes.Select(lane => lane.Item1).Distinct().ToList());
         return CommitWithResult(command, null);
     }
 
@@ -69,6 +70,7 @@ internal sealed partial class NetworkEditor
                 return ValidationResult.Invalid("Link " + FormatId(id) + " does not exist.");
             command.AddValueChange(value => road.Name = value, road.Name, wanted);
         }
+        command.GetLinkSet().ExcludeIds(roadIds.ToList());
         return CommitWithResult(command, null);
     }
 
@@ -85,6 +87,7 @@ internal sealed partial class NetworkEditor
                 return ValidationResult.Invalid("Link " + FormatId(id) + " does not exist.");
             command.AddValueChange(value => road.DisplayTypeID = value, road.DisplayTypeID, displayTypeId);
         }
+        command.GetLinkSet().ExcludeIds(roadIds.ToList());
         return CommitWithResult(command, null);
     }
 
@@ -111,6 +114,7 @@ internal sealed partial class NetworkEditor
                     attributes.Remove(attributeName);
             });
         }
+        command.GetLinkSet().ExcludeIds(roadIds.ToList());
         return CommitWithResult(command, null);
     }
 
@@ -124,6 +128,7 @@ internal sealed partial class NetworkEditor
             return ValidationResult.Invalid("Static routing decision " + FormatId(decisionId) + " does not exist.");
         var command = new ChangeCommand("Rename static routing decision " + FormatId(decisionId));
         command.AddValueChange(value => decision.Name = value, decision.Name, (name ?? string.Empty).Trim());
+        command.GetLinkSet().AddObject(NetworkFeature.StaticRouting);
         return CommitWithResult(command, null);
     }
 
@@ -141,6 +146,7 @@ internal sealed partial class NetworkEditor
             : classes.Distinct().OrderBy(value => value).Select(value => value.ToString(CultureInfo.InvariantCulture)).ToList();
         var command = new ChangeCommand("Set vehicle classes of static routing decision " + FormatId(decisionId));
         command.AddValueChange(value => decision.VehicleClass = value, decision.VehicleClass, wanted);
+        command.GetLinkSet().AddObject(NetworkFeature.StaticRouting);
         return CommitWithResult(command, null);
     }
 
@@ -157,6 +163,7 @@ internal sealed partial class NetworkEditor
                 return ValidationResult.Invalid("Link " + FormatId(id) + " does not exist.");
             command.AddValueChange(value => road.LinkBehaviorTypeID = value, road.LinkBehaviorTypeID, behaviorTypeId);
         }
+        command.GetLinkSet().ExcludeIds(roadIds.ToList());
         return CommitWithResult(command, null);
     }
 
@@ -261,6 +268,7 @@ internal sealed partial class NetworkEditor
             if (failure != null)
                 return failure;
             addChanges(command, item, data);
+            TrackObjects(command, new object[] { item });
         }
         return null;
     }
@@ -277,6 +285,7 @@ internal sealed partial class NetworkEditor
             if (items == null || !items.TryGetValue(id, out item))
                 return ValidationResult.Invalid(kind + " " + FormatId(id) + " does not exist.");
             command.AddValueChange(value => setName(item, value), getName(item), name ?? string.Empty);
+            TrackObjects(command, new object[] { item });
         }
         return CommitWithResult(command, null);
     }

@@ -25,6 +25,7 @@ internal sealed partial class NetworkEditor
             if (failure != null)
                 return failure;
             command.AddValueChange(value => item.Position = value, item.Position, position);
+            TrackObjects(command, new object[] { item });
         }
         return CommitWithResult(command, null);
     }
@@ -46,6 +47,7 @@ internal sealed partial class NetworkEditor
             if (failure != null)
                 return failure;
             command.AddValueChange(value => item.Length = value, item.Length, length);
+            TrackObjects(command, new object[] { item });
         }
         return CommitWithResult(command, null);
     }
@@ -76,6 +78,7 @@ internal sealed partial class NetworkEditor
                 return ValidationResult.Invalid("Connector " + FormatId(id) + " does not exist.");
             command.AddValueChange(value => connector.LaneChangeDistanceDistributionID = value, connector.LaneChangeDistanceDistributionID, distributionId);
         }
+        command.GetLinkSet().ExcludeIds(ids.Distinct().ToList());
         return CommitWithResult(command, null);
     }
 
@@ -92,6 +95,7 @@ internal sealed partial class NetworkEditor
                 return ValidationResult.Invalid("Link " + FormatId(id) + " does not exist.");
             command.AddValueChange(value => road.Level = value, road.Level, level);
         }
+        command.GetLinkSet().ExcludeIds(roadIds.Distinct().ToList());
         return CommitWithResult(command, null);
     }
 
@@ -108,6 +112,7 @@ internal sealed partial class NetworkEditor
         string wanted = (name ?? string.Empty).Trim();
         foreach (VehicleInput input in inputs)
             command.AddValueChange(value => input.Name = value, input.Name, wanted);
+        command.GetLinkSet().AddObject(NetworkFeature.VehicleInputs);
         return CommitWithResult(command, null);
     }
 

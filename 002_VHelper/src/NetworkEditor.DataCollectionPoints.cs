@@ -20,6 +20,7 @@ internal sealed partial class NetworkEditor
             if (pointsById.ContainsKey(point.ID))
                 return ValidationResult.Invalid("Data collection point " + FormatId(point.ID) + " already exists.");
             command.AddStep(() => pointsById[point.ID] = point, () => pointsById.Remove(point.ID));
+            TrackObjects(command, new object[] { point });
         }
         foreach (DataCollectionMeasurement measurement in measurements)
         {
@@ -27,6 +28,8 @@ internal sealed partial class NetworkEditor
                 return ValidationResult.Invalid("Data collection measurement " + FormatId(measurement.ID) + " already exists.");
             command.AddStep(() => measurementsById[measurement.ID] = measurement, () => measurementsById.Remove(measurement.ID));
         }
+        if (measurements.Any())
+            TrackMeasurements(command);
         return CommitWithResult(command, null);
     }
 
@@ -39,8 +42,19 @@ internal sealed partial class NetworkEditor
             if (network.DCPsDictionary == null || !network.DCPsDictionary.TryGetValue(name.Key, out point))
                 return ValidationResult.Invalid("Data collection point " + FormatId(name.Key) + " does not exist.");
             command.AddValueChange(value => point.Name = value, point.Name, name.Value);
+            TrackObjects(command, new object[] { point });
         }
         return CommitWithResult(command, null);
+    }
+
+    /// <summary>
+    /// The file writer rewrites the measurements only when the data collection points' change
+    /// cache is marked whole (NetworkXmlWriter.WriteDetectorRecords), so a measurement change
+    /// marks it, as the network transformer does for the kinds it rewrites.
+    /// </summary>
+    private static void TrackMeasurements(ChangeCommand command)
+    {
+        command.GetLinkSet().AddAction(network => network.GetEditTracker().FlushNode(ConflictMarkerRules.Sections));
     }
 
     /// <summary>
@@ -53,13 +67,19 @@ internal sealed partial class NetworkEditor
         if (pointsById != null)
         {
             foreach (LanePosition point in pointsById.Values.Where(p => ids.Contains(p.ID)).ToList())
+            {
                 command.AddStep(() => pointsById.Remove(point.ID), () => pointsById[point.ID] = point);
+                TrackObjects(command, new object[] { point });
+            }
         }
         Dictionary<long, DataCollectionMeasurement> measurementsById = network.DCMsDictionary;
         if (measurementsById != null)
         {
-            foreach (DataCollectionMeasurement measurement in measurementsById.Values.Where(m => m.DCPIDsList.Any(ids.Contains)).ToList())
+            List<DataCollectionMeasurement> removed = measurementsById.Values.Where(m => m.DCPIDsList.Any(ids.Contains)).ToList();
+            foreach (DataCollectionMeasurement measurement in removed)
                 command.AddStep(() => measurementsById.Remove(measurement.ID), () => measurementsById[measurement.ID] = measurement);
+            if (removed.Count > 0)
+                TrackMeasurements(command);
         }
         return CommitWithResult(command, null);
     }

@@ -23,6 +23,7 @@ internal sealed partial class NetworkEditor
                 return failure;
             var item = new Detector { ID = data.id, Name = data.name, PortNumber = data.portNumber, SCID = data.controllerNumber, DetectorType = data.type, LinkID = data.linkId, LaneID = data.laneNumber, Position = data.position, Length = data.length };
             command.AddStep(() => items[item.ID] = item, () => items.Remove(item.ID));
+            TrackObjects(command, new object[] { item });
         }
         return CommitWithResult(command, null);
     }

@@ -194,6 +194,7 @@ internal sealed partial class NetworkEditor
         var command = new ChangeCommand("Move vehicle input " + FormatId(id));
         foreach (VehicleInput input in entries)
             command.AddValueChange(value => input.LinkID = value, input.LinkID, linkId);
+        command.GetLinkSet().AddObject(NetworkFeature.VehicleInputs);
         return CommitWithResult(command, entries);
     }
 
@@ -228,6 +229,7 @@ internal sealed partial class NetworkEditor
         var command = new ChangeCommand(wanted.Count == 1 ? "Delete vehicle input " + FormatId(wanted[0]) : "Delete vehicle inputs");
         foreach (Position2 key in keys)
             command.RemoveEntry(inputs, key);
+        command.GetLinkSet().AddObject(NetworkFeature.VehicleInputs);
         return CommitWithResult(command, null);
     }
 
@@ -238,6 +240,7 @@ internal sealed partial class NetworkEditor
             return ValidationResult.Invalid("Static routing decision " + FormatId(decisionId) + " does not exist.");
         var command = new ChangeCommand("Delete static routing decision " + FormatId(decisionId));
         command.RemoveEntry(network.StaticRoutingDecisions, decisionId);
+        command.GetLinkSet().AddObject(NetworkFeature.StaticRouting);
         return CommitWithResult(command, decision);
     }
 
@@ -250,6 +253,7 @@ internal sealed partial class NetworkEditor
             return ValidationResult.Invalid("Routing decision " + FormatId(decisionId) + " has no route " + FormatId(routeId) + ".");
         var command = new ChangeCommand("Delete route " + FormatId(decisionId) + "-" + FormatId(routeId));
         command.RemoveEntry(decision.Routes, routeId);
+        command.GetLinkSet().AddObject(NetworkFeature.StaticRouting);
         return CommitWithResult(command, decision);
     }
 
@@ -400,6 +404,7 @@ internal sealed partial class NetworkEditor
         var command = new ChangeCommand(wanted.Count == 1 ? "Delete pavement marking " + FormatId(wanted[0]) : "Delete pavement markings");
         foreach (long id in wanted)
             command.RemoveEntry(items, (int)id);
+        TrackObjects(command, wanted.Select(id => (object)items[(int)id]));
         return CommitWithResult(command, null);
     }
 
@@ -422,6 +427,7 @@ internal sealed partial class NetworkEditor
         var command = new ChangeCommand(wanted.Count == 1 ? "Delete signal head " + FormatId(wanted[0]) : "Delete signal heads");
         foreach (Tuple<List<VISSIMSignalHead>, VISSIMSignalHead> owner in owners)
             command.RemoveItem(owner.Item1, owner.Item2);
+        TrackObjects(command, owners.Select(owner => (object)owner.Item2));
         return CommitWithResult(command, null);
     }
 
@@ -878,6 +884,7 @@ internal sealed partial class NetworkEditor
             added.Fractions[time] = 1d;
         var command = new ChangeCommand("Add route " + FormatId(decisionId) + "-" + FormatId(id));
         command.AddStep(() => routes[id] = added, () => routes.Remove(id));
+        command.GetLinkSet().AddObject(NetworkFeature.StaticRouting);
         return CommitWithResult(command, added);
     }
 
@@ -1058,6 +1065,7 @@ internal sealed partial class NetworkEditor
         List<VISSIMConflictMarker> markers = rule.ConflictMarkers;
         var command = new ChangeCommand("Add conflict marker to priority rule " + FormatId(ruleId));
         command.AddStep(() => markers.Add(marker), () => markers.Remove(marker));
+        TrackObjects(command, new object[] { rule });
         return CommitWithResult(command, marker);
     }
 
@@ -1079,6 +1087,7 @@ internal sealed partial class NetworkEditor
         command.AddValueChange(value => marker.LinkID = value, marker.LinkID, linkId);
         command.AddValueChange(value => marker.LaneID = value, marker.LaneID, lane);
         command.AddValueChange(value => marker.Position = value, marker.Position, distance);
+        TrackObjects(command, new object[] { rule });
         return CommitWithResult(command, marker);
     }
 
@@ -1336,6 +1345,9 @@ internal sealed partial class NetworkEditor
     {
         if (newId == id)
             return;
+        // The old number is tracked with the edited object; the new one is tracked here.
+        if (item is INumberedItem numbered && ConflictMarkerRules.FindByIdentity(numbered) is RuleBase rule)
+            command.GetLinkSet().AddVehicleTypeFilter(rule, new[] { newId });
         command.AddStep(() => { items.Remove(id); setId(newId); items[newId] = item; }, () => { items.Remove(newId); setId(id); items[id] = item; });
     }
 
@@ -1354,14 +1366,17 @@ internal sealed partial class NetworkEditor
         var command = new ChangeCommand(wanted.Count == 1 ? "Delete " + kind + " " + FormatId(wanted[0]) : "Delete " + kind + "s");
         foreach (long id in wanted)
             command.RemoveEntry(items, id);
+        TrackObjects(command, wanted.Select(id => (object)items[id]));
         return CommitWithResult(command, null);
     }
 
     /// <summary>
-    /// Commits the command and answers valid with its description and the edited object.
+    /// Commits the command, with the edited object queued for the edit tracker, and answers valid
+    /// with its description and the edited object.
     /// </summary>
     private ValidationResult CommitWithResult(ChangeCommand command, object payload)
     {
+        TrackObjects(command, new[] { payload });
         Commit(command);
         return ValidationResult.Valid(command.Description, payload);
     }

@@ -2,8 +2,9 @@
  * The edits the API's edit_network applies: move a desired speed decision or a signal head,
  * change detectors, set connectors' lane change distance, add a reduced speed area, set routes'
  * relative flows and the queue evaluation settings. Each one checks what it addresses, records its
- * changes as one ChangeCommand in the editor's history and applies it. A null result means the
- * edit was applied; otherwise the Invalid result says why nothing was changed.
+ * changes as one ChangeCommand in the editor's history, with what it touches queued on the
+ * command's link set for the network's edit tracker (so that a save writes it), and applies it. A
+ * null result means the edit was applied; otherwise the Invalid result says why nothing was changed.
  */
 using System;
 using System.Collections.Generic;
@@ -38,6 +39,7 @@ internal sealed partial class NetworkEditor
         command.AddValueChange(value => decision.LinkID = value, decision.LinkID, linkId);
         command.AddValueChange(value => decision.LaneID = value, decision.LaneID, lane);
         command.AddValueChange(value => decision.Distance = value, decision.Distance, (float)position);
+        TrackObjects(command, new object[] { decision });
         return Commit(command);
     }
 
@@ -53,6 +55,7 @@ internal sealed partial class NetworkEditor
         command.AddValueChange(value => head.LinkConnectorID = value, head.LinkConnectorID, linkId);
         command.AddValueChange(value => head.LaneID = value, head.LaneID, lane);
         command.AddValueChange(value => head.Distance = value, head.Distance, position);
+        TrackObjects(command, new object[] { head });
         return Commit(command);
     }
 
@@ -96,6 +99,7 @@ internal sealed partial class NetworkEditor
                 return ValidationResult.Invalid("Connector " + FormatId(id) + " does not exist.");
             command.AddValueChange(value => connector.LaneChangeDistance = value, connector.LaneChangeDistance, distance);
         }
+        command.GetLinkSet().ExcludeIds(ids.ToList());
         return Commit(command);
     }
 
@@ -139,6 +143,7 @@ internal sealed partial class NetworkEditor
         area.SetClassValues(sample.laneSettings.ToDictionary(setting => setting.lane, setting => setting.width));
         var command = new ChangeCommand("Add reduced speed area " + FormatId(id));
         command.AddStep(() => areas[id] = area, () => areas.Remove(id));
+        TrackObjects(command, new object[] { area });
         return Commit(command);
     }
 
@@ -170,6 +175,7 @@ internal sealed partial class NetworkEditor
                     fractions.Remove(start);
             });
         }
+        command.GetLinkSet().AddObject(NetworkFeature.StaticRouting);
         return Commit(command);
     }
 
@@ -187,6 +193,7 @@ internal sealed partial class NetworkEditor
             command.AddValueChange(value => evaluation.QueueMaxLengthMeters = value, evaluation.QueueMaxLengthMeters, queueMaxLength);
         if (nodeDelaySegmentStart.HasValue)
             command.AddValueChange(value => evaluation.NodeDelaySegmentStartMeters = value, evaluation.NodeDelaySegmentStartMeters, nodeDelaySegmentStart);
+        command.GetLinkSet().AddObject(NetworkFeature.EvaluationConfiguration);
         return Commit(command);
     }
 
@@ -205,6 +212,17 @@ internal sealed partial class NetworkEditor
         if (position < 0d || length < 0d || position + length > road.Length)
             return ValidationResult.Invalid("Position " + position.ToString(CultureInfo.InvariantCulture) + " with length " + length.ToString(CultureInfo.InvariantCulture) + " is not on link or connector " + FormatId(linkId) + " (length " + road.Length.ToString(CultureInfo.InvariantCulture) + ").");
         return null;
+    }
+
+    /// <summary>
+    /// Queues the numbered objects an edit touches on the command's link set, under the rule that
+    /// accepts each (ConflictMarkerRules.FindByIdentity); applying the command then hands their
+    /// numbers to the network's edit tracker, whose caches the network file writer reads.
+    /// </summary>
+    private static void TrackObjects(ChangeCommand command, IEnumerable<object> items)
+    {
+        foreach (IGrouping<RuleBase, INumberedItem> kind in items.OfType<INumberedItem>().GroupBy(ConflictMarkerRules.FindByIdentity).Where(group => group.Key != null))
+            command.GetLinkSet().AddVehicleTypeFilter(kind.Key, kind.Select(item => item.Number).ToList());
     }
 
     /// <summary>

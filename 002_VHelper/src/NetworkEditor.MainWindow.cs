@@ -135,6 +135,7 @@ internal sealed partial class NetworkEditor
         VISSIMSimulationSetting before = network.VISSIMSimuSetting;
         var command = new ChangeCommand("Edit simulation settings");
         command.AddStep(() => network.VISSIMSimuSetting = setting, () => network.VISSIMSimuSetting = before);
+        command.GetLinkSet().AddObject(NetworkFeature.SimulationParameters);
         return CommitWithResult(command, setting);
     }
 

@@ -29,6 +29,7 @@ internal sealed partial class NetworkEditor
                 EndLinkPos = item.endPosition
             };
             command.AddStep(() => measurementsById[measurement.ID] = measurement, () => measurementsById.Remove(measurement.ID));
+            TrackObjects(command, new object[] { measurement });
         }
         return Commit(command);
     }

@@ -53,10 +53,10 @@ internal static partial class NetworkXmlWriter {
             new[] { RuntimeGuard.Lookup(1924532354), RuntimeGuard.Lookup(1924468913) },
         });
 
-        // The callback writes no attributes of its own and always returns true. The three nulls
+        // The callback writes the detector's lane, name, position and length. The three nulls
         // leave the optional SyncItems arguments unused.
         var changed = SyncItems<Detector>(network, document, ConflictMarkerRules.Detectors,
-            attributes.ToArray(), (detector, element) => true, null, null, null);
+            attributes.ToArray(), DelegateCache.HsMatches ??= new Func<Detector, XmlElement, bool>(DelegateCache.Shared.WriteDetector), null, null, null);
         return changed;
     }
 

@@ -467,6 +467,19 @@ static partial class NetworkXmlWriter
             return changed;
         }
 
+        /// <summary>
+        /// Writes a detector's lane, name, position and length under the attributes the other lane
+        /// objects and its column table use for them; true when any attribute changed.
+        /// </summary>
+        internal bool WriteDetector(Detector detector, System.Xml.XmlElement element)
+        {
+            bool changed = NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924531688), NetworkXmlWriter.LaneXmlWriter.FormatLaneKey(detector.LinkID, detector.LaneID), false);
+            changed |= NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924553860), detector.Name ?? string.Empty, false);
+            changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479941), detector.Position);
+            changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924531885), detector.Length);
+            return changed;
+        }
+
         internal long GetSignalHeadId(VHelper.VISSIMSignalHead head) => head.ID;
 
         internal long GetSignalHeadGroupKey(System.Linq.IGrouping<long, VHelper.VISSIMSignalHead> group) => group.Key;

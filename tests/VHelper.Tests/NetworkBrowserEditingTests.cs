@@ -18,6 +18,7 @@ public class NetworkBrowserEditingTests
 
         Assert.True(editor.ApplyNamedChanges(new List<long> { 1 }, "  North  ").IsValid());
         Assert.Equal("North", link.Name);
+        Assert.Contains(1L, network.GetEditTracker().GetPendingIds());
         Assert.True(editor.Undo().IsValid());
         Assert.Equal("West", link.Name);
 

@@ -47,6 +47,9 @@ public class NetworkEditorEditingTests
         NetworkEditor.TimeIntervalData record = editor.CreateStopSign(1, 2, 40);
         Assert.True(editor.Apply(record).IsValid());
         Assert.Equal(40d, network.StopSigns[record.id].Distance);
+        // The committed edit reaches the edit tracker, which the network file writer reads.
+        Assert.True(network.GetEditTracker().GetNodeCache(ConflictMarkerRules.StopSigns).IsAddedOrChanged(record.id));
+        Assert.True(network.HasEditsToPatch);
 
         Assert.False(editor.MoveStopSign(record.id, 2, 2, 30).IsValid()); // link 2 has one lane
         Assert.True(editor.MoveStopSign(record.id, 2, 1, 30).IsValid());
@@ -61,6 +64,19 @@ public class NetworkEditorEditingTests
         Assert.True(editor.DeleteStopSigns(new[] { record.id }).IsValid());
         Assert.False(network.StopSigns.ContainsKey(record.id));
         Assert.False(editor.DeleteStopSigns(new[] { record.id }).IsValid());
+    }
+
+    [WindowsFact]
+    public void EditNetworkOpsReachTheEditTracker()
+    {
+        VISSIMNetwork network = Load();
+        var editor = new NetworkEditor(network);
+
+        Assert.Null(editor.SetLaneChangeDistance(new[] { 10000L }, 150));
+        Assert.Contains(10000L, network.GetEditTracker().GetPendingIds());
+        Assert.Null(editor.SetQueueEvaluation(2000, null));
+        Assert.Equal(2000d, network.VISSIMEval.QueueMaxLengthMeters.Value);
+        Assert.True(network.GetEditTracker().ContainsItem(NetworkFeature.EvaluationConfiguration));
     }
 
     [WindowsFact]
