@@ -4,7 +4,8 @@
  * one edit at a time by its op: it checks the required fields in a fixed order and passes the
  * values to NetworkEditor, and a null ValidationResult means nothing is wrong. SaveEditedNetwork
  * runs next. It either writes over the input file or saves under a new path together with the
- * project's side files. The driving behaviour edits are then made in the saved file.
+ * project's side files. The driving behaviour edits are then made in the saved file, after they
+ * were made in a copy of the network file first, so that one that fails leaves nothing saved.
  */
 using System;
 using System.Collections.Generic;
@@ -52,18 +53,56 @@ internal static partial class NetworkEditHelpers
             ValidationResult failure = ApplyEdit(editor, settings.network, edit);
             result.Edits.Add(new EditOutcome { Index = index, Op = edit.Op, Succeeded = failure == null, Message = failure?.GetMessage() });
         }
+        if (result.Edits.All((EditOutcome outcome) => outcome.Succeeded) && request.Edits.Any(IsBehaviorEdit))
+        {
+            TryBehaviorEdits(paths.Item1, request, result);
+        }
         if (result.Edits.All((EditOutcome outcome) => outcome.Succeeded))
         {
             SaveEditedNetwork(settings, paths.Item1, paths.Item2, result);
             // The driving behaviour edits are made in the saved file: its roads get copies of
             // their behaviour types with the new values.
             List<MeasurementRecord> behaviors = request.Edits
-                .Where((NetworkEdit edit) => edit.Op?.Trim().ToLowerInvariant() == RuntimeGuard.Lookup(1924530223))
+                .Where(IsBehaviorEdit)
                 .Select(BuildEditSpec)
                 .ToList();
             VissimXmlEditor.UpdateNetworkFile(result.OutputPath, behaviors);
         }
         return result;
+    }
+
+    private static bool IsBehaviorEdit(NetworkEdit edit) => edit.Op?.Trim().ToLowerInvariant() == RuntimeGuard.Lookup(1924530223);
+
+    /// <summary>
+    /// Makes the driving behaviour edits, in their order, in a copy of the network file: the first
+    /// one the file refuses fails with the refusal's message, so Edit saves nothing.
+    /// </summary>
+    private static void TryBehaviorEdits(string networkPath, EditNetworkRequest request, EditNetworkResult result)
+    {
+        string copy = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + Path.GetExtension(networkPath));
+        File.Copy(networkPath, copy);
+        try
+        {
+            for (int index = 0; index < request.Edits.Count; index++)
+            {
+                if (!IsBehaviorEdit(request.Edits[index]))
+                    continue;
+                try
+                {
+                    VissimXmlEditor.UpdateNetworkFile(copy, new[] { BuildEditSpec(request.Edits[index]) });
+                }
+                catch (InvalidOperationException ex)
+                {
+                    result.Edits[index].Succeeded = false;
+                    result.Edits[index].Message = ex.Message;
+                    return;
+                }
+            }
+        }
+        finally
+        {
+            File.Delete(copy);
+        }
     }
 
     /// <summary>

@@ -62,7 +62,9 @@ internal static partial class NetworkLoader
             {
                 network.VISSIMSimuSetting = ReadSimulationSetting(simulationNode);
             }
-            XmlElement evaluationNode = root["evaluation"];
+            // The evaluation settings are read from the element the network writer updates
+            // (NetworkXmlWriter.SyncEvalSettings), so an edited value is read back.
+            XmlElement evaluationNode = document.SelectSingleNode("//EvaluationConfiguration") as XmlElement;
             if (evaluationNode != null)
             {
                 ReadQueueSettings(evaluationNode, network.VISSIMEval);

@@ -2,7 +2,7 @@
  * Validates measurement records and applies their three driving-behaviour values to a network XML
  * file by cloning behaviour definitions with adjusted parameters. FindBehaviorError checks a
  * record's ranges and, given a loaded network, confirms that every referenced link resolves to
- * behaviour types whose car-following type is "MesoC". UpdateNetworkFile loads the XML once and,
+ * behaviour types whose car-following type is Wiedemann 99. UpdateNetworkFile loads the XML once and,
  * for each record, re-points its links to cloned link behaviour types through
  * CloneLinkBehaviorType. That method clones the referenced driving behaviours through
  * CloneDrivingBehavior, which reuses or creates speed distributions via
@@ -89,8 +89,9 @@ internal static partial class VissimXmlEditor
                 return RuntimeGuard.Lookup(1924553356) + currentRoad.LinkBehaviorTypeID.ToString() + RuntimeGuard.Lookup(1924530603) + DescribeLink(currentRoad) + RuntimeGuard.Lookup(1924553446);
             }
 
-            // Every driving behaviour the link type uses must exist and use the "MesoC"
-            // car-following type, compared case-insensitively. The first mismatch ends validation.
+            // Every driving behaviour the link type uses must exist and use the Wiedemann 99
+            // car-following type (as DrivingBehaviorComparer names it), compared
+            // case-insensitively. The first mismatch ends validation.
             foreach (int drivingBehaviorTypeId in getRoadBehaviorTypesDrivingBehaviorTypeIds(linkBehaviorType))
             {
                 VISSIMDrivingBehavior drivingBehavior;
@@ -99,7 +100,7 @@ internal static partial class VissimXmlEditor
                     return RuntimeGuard.Lookup(1924553413) + drivingBehaviorTypeId.ToString() + RuntimeGuard.Lookup(1924553277) + linkBehaviorType.ID.ToString() + RuntimeGuard.Lookup(1924553446);
                 }
 
-                if (!string.Equals(drivingBehavior.carFollowModType, "MesoC", StringComparison.OrdinalIgnoreCase))
+                if (!string.Equals(drivingBehavior.carFollowModType, RuntimeGuard.Lookup(1924562609), StringComparison.OrdinalIgnoreCase))
                 {
                     return DescribeLink(currentRoad)
                         + RuntimeGuard.Lookup(1924553235)
@@ -156,7 +157,7 @@ internal static partial class VissimXmlEditor
         // first element is used, and a missing container gives an empty index, so every id below
         // then throws.
         var linkBehaviorTypesByNumericId = (linkElementsRoot?.ChildNodes.OfType<XmlElement>() ?? Enumerable.Empty<XmlElement>())
-            .Where(element => element.LocalName == "linkBehaviorType")
+            .Where(element => element.LocalName == RuntimeGuard.Lookup(1924545839))
             .GroupBy(element => element.GetAttribute("no"))
             .ToDictionary(group => group.Key, group => group.First());
 
@@ -186,9 +187,9 @@ internal static partial class VissimXmlEditor
                 string baseLinkBehaviorTypeNo = linkBehaviorType.GetAttribute(RuntimeGuard.Lookup(1924549365));
                 if (!linkMap.TryGetValue(baseLinkBehaviorTypeNo, out var newLinkBehaviorTypeNo))
                 {
-                    var baseDrivingBehaviorType = FindChild(drivingBehaviorTypesElement, RuntimeGuard.Lookup(1924553520), baseLinkBehaviorTypeNo)
+                    var baseDrivingBehaviorType = FindChild(linkBehaviorTypesElement, RuntimeGuard.Lookup(1924553520), baseLinkBehaviorTypeNo)
                         ?? throw new InvalidOperationException("驾驶行为类型不存在: " + baseLinkBehaviorTypeNo + "]");
-                    newLinkBehaviorTypeNo = CloneLinkBehaviorType(baseDrivingBehaviorType, drivingBehaviorTypesElement, linkBehaviorTypesElement, roadsElement, candidate, note, roadNoMap, results);
+                    newLinkBehaviorTypeNo = CloneLinkBehaviorType(baseDrivingBehaviorType, linkBehaviorTypesElement, drivingBehaviorTypesElement, roadsElement, candidate, note, roadNoMap, results);
                     linkMap.Add(baseLinkBehaviorTypeNo, newLinkBehaviorTypeNo);
                 }
 
@@ -218,8 +219,8 @@ internal static partial class VissimXmlEditor
     /// </summary>
     private static string CloneLinkBehaviorType(
         XmlElement sourceBehaviorType,
-        XmlElement drivingBehaviorTypesElement,
         XmlElement linkBehaviorTypesElement,
+        XmlElement drivingBehaviorTypesElement,
         XmlElement roadsElement,
         MeasurementRecord candidate,
         string note,
@@ -227,11 +228,11 @@ internal static partial class VissimXmlEditor
         List<string> results)
     {
         var newBehaviorType = (XmlElement)sourceBehaviorType.CloneNode(true);
-        string newNo = NextNumber(drivingBehaviorTypesElement, RuntimeGuard.Lookup(1924553520));
+        string newNo = NextNumber(linkBehaviorTypesElement, RuntimeGuard.Lookup(1924553520));
         newBehaviorType.SetAttribute("no", newNo);
         newBehaviorType.SetAttribute("name", note + "@" + sourceBehaviorType.GetAttribute("name").Trim() + "_DBR参数应用");
 
-        var sourceDrivingBehaviorType = FindMesoDrivingBehavior(linkBehaviorTypesElement, newBehaviorType.GetAttribute("idDrivingBehavior"));
+        var sourceDrivingBehaviorType = FindMesoDrivingBehavior(drivingBehaviorTypesElement, newBehaviorType.GetAttribute("idDrivingBehavior"));
         var dbrValues = new OffsetSet();
         // Each offset is the candidate value minus the source's base value. Lifted nullable
         // arithmetic gives null when the candidate lacks that value. For example, a primary of 2.0
@@ -241,30 +242,30 @@ internal static partial class VissimXmlEditor
         dbrValues.SecondOffset = candidate.GetSecondaryValue() - ReadDesiredSpeed(sourceDrivingBehaviorType, roadsElement, 0.9);
         dbrValues.ThirdOffset = candidate.GetTertiaryValue() - ReadDouble(sourceDrivingBehaviorType, "dbrEnd", 4);
 
-        newBehaviorType.SetAttribute("idDrivingBehavior", CloneDrivingBehavior(newBehaviorType.GetAttribute("idDrivingBehavior"), linkBehaviorTypesElement, roadsElement, dbrValues, note, roadNoMap, results));
+        newBehaviorType.SetAttribute("idDrivingBehavior", CloneDrivingBehavior(newBehaviorType.GetAttribute("idDrivingBehavior"), drivingBehaviorTypesElement, roadsElement, dbrValues, note, roadNoMap, results));
         // Besides the main idDrivingBehavior reference, every effect of type DAVIS_DRIVINGBEHAVIOR
         // is re-pointed to an adjusted clone. Identical references resolve to the same clone
         // through roadNoMap.
         foreach (var effect in newBehaviorType.GetElementsByTagName("effects").OfType<XmlElement>().Where(effect => effect.GetAttribute("type") == "DAVIS_DRIVINGBEHAVIOR").ToList())
         {
-            effect.SetAttribute("strDrivingBehaviorType", CloneDrivingBehavior(effect.GetAttribute("strDrivingBehaviorType"), linkBehaviorTypesElement, roadsElement, dbrValues, note, roadNoMap, results));
+            effect.SetAttribute("strDrivingBehaviorType", CloneDrivingBehavior(effect.GetAttribute("strDrivingBehaviorType"), drivingBehaviorTypesElement, roadsElement, dbrValues, note, roadNoMap, results));
         }
 
-        AppendWithIndent(drivingBehaviorTypesElement, newBehaviorType);
+        AppendWithIndent(linkBehaviorTypesElement, newBehaviorType);
         results.Add("驾驶行为类型[" + newNo + RuntimeGuard.Lookup(1924553951) + newBehaviorType.GetAttribute("name") + RuntimeGuard.Lookup(1924553926) + sourceBehaviorType.GetAttribute("no") + "]");
         return newNo;
     }
 
     /// <summary>
     /// Finds the driving behaviour with the given number and requires its car-following attribute
-    /// to equal "MesoC", ignoring case. A missing or non-MesoC behaviour throws rather than
+    /// to name Wiedemann 99, ignoring case. A missing or other behaviour throws rather than
     /// returning null.
     /// </summary>
     private static XmlElement FindMesoDrivingBehavior(XmlElement parent, string no)
     {
         XmlElement drivingBehavior = FindChild(parent, "drivingBehaviorType", no)
             ?? throw new InvalidOperationException(RuntimeGuard.Lookup(1924553778) + no + "]");
-        if (!string.Equals(drivingBehavior.GetAttribute(RuntimeGuard.Lookup(1924562169)), "MesoC", StringComparison.OrdinalIgnoreCase))
+        if (!string.Equals(drivingBehavior.GetAttribute(RuntimeGuard.Lookup(1924562169)), RuntimeGuard.Lookup(1924562609), StringComparison.OrdinalIgnoreCase))
         {
             throw new InvalidOperationException(RuntimeGuard.Lookup(1924553413) + no + RuntimeGuard.Lookup(1924553741) + drivingBehavior.GetAttribute(RuntimeGuard.Lookup(1924562169)) + RuntimeGuard.Lookup(1924553339));
         }
@@ -273,7 +274,7 @@ internal static partial class VissimXmlEditor
     }
 
     /// <summary>
-    /// Clones a MesoC driving behaviour with the offsets applied and returns the clone's number.
+    /// Clones a Wiedemann 99 driving behaviour with the offsets applied and returns the clone's number.
     /// The cache key combines the source number with the offset key, so a repeated pair within one
     /// candidate returns the earlier clone instead of creating a duplicate.
     /// </summary>
@@ -299,7 +300,7 @@ internal static partial class VissimXmlEditor
 
         // The clone root and each nested "car" element are shifted by the same offset, each
         // starting from its own value. For example, a car dbrStart of 1.8 with an offset of -0.5
-        // becomes 1.3, while 0.3 would clamp to 0. Desired speed never drops below 0.1.
+        // becomes 1.3, while 0.3 would clamp to 0. The headway time never drops below 0.1.
         foreach (var node in new[] { root }.Concat(root.GetElementsByTagName("car").OfType<XmlElement>()))
         {
             if (dbrValues.FirstOffset != null)
@@ -314,7 +315,7 @@ internal static partial class VissimXmlEditor
 
             if (dbrValues.SecondOffset != null)
             {
-                node.SetAttribute("desiredVelocity", GetOrCreateSpeedDistribution(roadsElement, Math.Max(0.1, ReadDesiredSpeed(node, roadsElement, sourceDbrDv) + dbrValues.SecondOffset.Value), results));
+                node.SetAttribute(StringTable.Lookup(114314296), GetOrCreateSpeedDistribution(roadsElement, Math.Max(0.1, ReadDesiredSpeed(node, roadsElement, sourceDbrDv) + dbrValues.SecondOffset.Value), results));
             }
         }
 
@@ -343,14 +344,15 @@ internal static partial class VissimXmlEditor
     }
 
     /// <summary>
-    /// Resolves the desired speed in order: first the dbrTemplate of the distribution named by
-    /// desiredVelocity, then a direct attribute on the element, then the fallback. An unknown
+    /// Resolves the headway time (cc1) in order: first the dbrTemplate of the distribution named by
+    /// the cc1 distribution attribute (the one NetworkLoader.ReadDrivingBehavior reads into
+    /// w99cc1Distr), then a direct attribute on the element, then the fallback. An unknown
     /// distribution number falls through to the direct attribute.
     /// </summary>
     private static double ReadDesiredSpeed(XmlElement element, XmlElement speedDistributions, double fallback)
     {
-        XmlElement distribution = element.HasAttribute("desiredVelocity")
-            ? FindChild(speedDistributions, "dbrMvAcc", element.GetAttribute("desiredVelocity"))
+        XmlElement distribution = element.HasAttribute(StringTable.Lookup(114314296))
+            ? FindChild(speedDistributions, "dbrMvAcc", element.GetAttribute(StringTable.Lookup(114314296)))
             : null;
         if (distribution == null)
         {
