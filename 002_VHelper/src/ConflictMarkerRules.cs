@@ -48,7 +48,7 @@ internal static class ConflictMarkerRules
             (command, network, item) => command.RemoveItem(FindSignalHeadGroup(network, item), item)).UseSingleLink();
         Detectors = CreateNetworkSet(RuntimeGuard.Lookup(1924402967), RuntimeGuard.Lookup(1924466640), RuntimeGuard.Lookup(1924544534), RuntimeGuard.Lookup(1924279263), network => network.Detectors).UseSingleLink();
         Sections = CreateNetworkSet(RuntimeGuard.Lookup(1924529492), RuntimeGuard.Lookup(1924610764), RuntimeGuard.Lookup(1924468819), RuntimeGuard.Lookup(1924466709), network => network.DCPsDictionary).UseScalarLink().WithFlag();
-        StopSigns = CreateNetworkSet(RuntimeGuard.Lookup(1924525825), RuntimeGuard.Lookup(1924466620), null, null, network => network.StopSigns).UseSingleLink();
+        StopSigns = CreateNetworkSet(RuntimeGuard.Lookup(1924525825), RuntimeGuard.Lookup(1924466620), "stopSigns", "stopSign", network => network.StopSigns).UseSingleLink();
         VehicleTypes = CreateNetworkSet(RuntimeGuard.Lookup(1924524246), RuntimeGuard.Lookup(1924466674), "desiredSpeedDecisions", "desiredSpeedDecision", network => network.DesiredSpeedDecisions).UseSingleLink();
         VehicleAttributeDecisions = CreateNetworkSet(RuntimeGuard.Lookup(1924527821), RuntimeGuard.Lookup(1924466867), null, null, network => network.VehicleAttributeDecisions).UseSingleLink();
         Zones = CreateNetworkSet(RuntimeGuard.Lookup(1924524675), RuntimeGuard.Lookup(1924466584), "reducedSpeedAreas", "reducedSpeedArea", network => network.RSAs).UseSingleLink();
@@ -61,7 +61,7 @@ internal static class ConflictMarkerRules
         Links = CreateNetworkSet(RuntimeGuard.Lookup(1924484385), RuntimeGuard.Lookup(1924610595), "queueCounters", "queueCounter", network => network.QueueCounters).UseScalarLink();
         TravelTimeMeasurements = CreateNetworkSet(RuntimeGuard.Lookup(1924530067), RuntimeGuard.Lookup(1924530067), "vehicleTravelTimeMeasurements", "vehicleTravelTimeMeasurement", network => network.TravelTimeMeasurements);
         Connectors = CreateNetworkSet(RuntimeGuard.Lookup(1924466500), RuntimeGuard.Lookup(1924466500), "conflictAreas", "conflictArea", network => network.ConflictAreas);
-        PriorityRules = CreateNetworkSet(RuntimeGuard.Lookup(1924466845), RuntimeGuard.Lookup(1924466845), null, null, network => network.PriorityRules).UseSingleLink();
+        PriorityRules = CreateNetworkSet(RuntimeGuard.Lookup(1924466845), RuntimeGuard.Lookup(1924466845), "priorityRules", "priorityRule", network => network.PriorityRules).UseSingleLink();
         DrivingBehaviors = CreateNetworkSet(RuntimeGuard.Lookup(1924528510), RuntimeGuard.Lookup(1924528510), RuntimeGuard.Lookup(1924330414), RuntimeGuard.Lookup(1924466703), network => network.BusLineDictionary).WithFlag();
         Streets = CreateNetworkSet(RuntimeGuard.Lookup(1924543303), RuntimeGuard.Lookup(1924543303), "nodes", "node", network => network.Nodes);
         Lanes = CreateNetworkSet(RuntimeGuard.Lookup(1924466535), RuntimeGuard.Lookup(1924466535), null, null, network => network.Sections);

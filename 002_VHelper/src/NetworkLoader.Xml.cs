@@ -236,12 +236,13 @@ internal static partial class NetworkLoader
 
     /// <summary>
     /// The driving behaviour parameters that the coding check and the behaviour copies read, each
-    /// written under the name of the member that takes it.
+    /// written under the name of the member that takes it; the minimum headway and the CC1
+    /// distribution are read under the names the text reader's ReadDrivingBehavior gives them.
     /// </summary>
     private static readonly string[] DrivingBehaviorParameters =
     {
         "maxDecelOwn", "maxDecelTrail", "accDecelOwn", "accDecelTrail", "decelRedDistOwn", "decelRedDistTrail",
-        "minHdwy", "safDistFactLnChg", "coopDecel", "w74ax", "w74bxAdd", "w74bxMult",
+        "safDistFactLnChg", "coopDecel", "w74ax", "w74bxAdd", "w74bxMult",
         "w99cc0", "w99cc1", "w99cc2", "w99cc3", "w99cc4", "w99cc5", "w99cc6", "w99cc7", "w99cc8", "w99cc9"
     };
 
@@ -291,7 +292,8 @@ internal static partial class NetworkLoader
                 PropertyInfo property = typeof(VISSIMDrivingBehavior).GetProperty(parameter);
                 property.SetValue(behavior, XmlValueParser.GetAttributeOrDefault(element, parameter, (double)property.GetValue(behavior)));
             }
-            behavior.w99cc1Distr = XmlValueParser.GetAttributeOrDefault(element, "w99cc1Distr", behavior.w99cc1Distr);
+            behavior.minHdwy = XmlValueParser.GetAttributeOrDefault(element, StringTable.Lookup(114504418), behavior.minHdwy);
+            behavior.w99cc1Distr = XmlValueParser.GetAttributeOrDefault(element, StringTable.Lookup(114314296), behavior.w99cc1Distr);
             AddUniqueEntry(network.DrivingBehaviorTypes, behavior.ID, behavior, "drivingBehaviors", null);
         }
 

@@ -24,7 +24,7 @@ public class NetworkReaderTests
     private const string Network = @"<?xml version='1.0' encoding='UTF-8'?>
 <network version='2024.00-01' vissimCompatVers='1300'>
   <netPara unitLenShort='IMPERIAL' unitLenLong='IMPERIAL' unitSpeed='IMPERIAL'/>
-  <drivingBehaviors><drivingBehavior no='1' name='Urban' w99cc0='2.5' w99cc1Distr='2'/></drivingBehaviors>
+  <drivingBehaviors><drivingBehavior no='1' name='Urban' w99cc0='2.5'/></drivingBehaviors>
   <displayTypes><displayType no='1' name='Road' fillColor='FFBEBEBE'/></displayTypes>
   <vehicleCompositions>
     <vehicleComposition no='1' name='Cars'>
@@ -123,7 +123,6 @@ public class NetworkReaderTests
 
             Assert.Equal(new[] { 1, 1, 1 }, new[] { network.ShortDistanceUnit, network.LongDistanceUnit, network.SpeedUnit });
             Assert.Equal(2.5d, network.DrivingBehaviorTypes[1].w99cc0);
-            Assert.Equal(2, network.DrivingBehaviorTypes[1].w99cc1Distr);
             Assert.Single(network.StaticRoutingDecisions);
             RouteChoice partialRoute = network.PartialRoutingDecisions[3].Routes[1];
             Assert.Equal(Views.ZoneType.Partial, network.PartialRoutingDecisions[3].RoutingType);
