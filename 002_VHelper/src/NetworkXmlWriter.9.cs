@@ -461,9 +461,18 @@ static partial class NetworkXmlWriter
         /// <summary>Writes a stop sign's lane, name and position; true when any attribute changed.</summary>
         internal bool WriteStopSign(VHelper.VISSIMStopSign sign, System.Xml.XmlElement element)
         {
-            bool changed = NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924531688), NetworkXmlWriter.LaneXmlWriter.FormatLaneKey(sign.LinkID, sign.LaneID), false);
-            changed |= NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924553860), sign.Name ?? string.Empty, false);
-            changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479941), sign.Distance);
+            return WriteLanePlace(element, sign.LinkID, sign.LaneID, sign.Name, sign.Distance);
+        }
+
+        /// <summary>
+        /// Writes the lane, name and position that the lane objects share, in that order; true when
+        /// any attribute changed.
+        /// </summary>
+        private static bool WriteLanePlace(System.Xml.XmlElement element, long linkId, int laneId, string name, double position)
+        {
+            bool changed = NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924531688), NetworkXmlWriter.LaneXmlWriter.FormatLaneKey(linkId, laneId), false);
+            changed |= NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924553860), name ?? string.Empty, false);
+            changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479941), position);
             return changed;
         }
 
@@ -473,9 +482,7 @@ static partial class NetworkXmlWriter
         /// </summary>
         internal bool WriteDetector(Detector detector, System.Xml.XmlElement element)
         {
-            bool changed = NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924531688), NetworkXmlWriter.LaneXmlWriter.FormatLaneKey(detector.LinkID, detector.LaneID), false);
-            changed |= NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924553860), detector.Name ?? string.Empty, false);
-            changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479941), detector.Position);
+            bool changed = WriteLanePlace(element, detector.LinkID, detector.LaneID, detector.Name, detector.Position);
             changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924531885), detector.Length);
             return changed;
         }
@@ -520,9 +527,7 @@ static partial class NetworkXmlWriter
         /// <summary>Writes a speed record's lane, name, position and time range.</summary>
         internal bool WriteSpeedRecord(LaneSpeedRecord record, System.Xml.XmlElement element)
         {
-            bool changed = NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924531688), NetworkXmlWriter.LaneXmlWriter.FormatLaneKey(record.LinkID, record.LaneID), false);
-            changed |= NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924553860), record.Name ?? string.Empty, false);
-            changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479941), record.Distance);
+            bool changed = WriteLanePlace(element, record.LinkID, record.LaneID, record.Name, record.Distance);
             changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479798), record.StartTime);
             changed |= NetworkXmlWriter.SetDoubleAttribute(element, RuntimeGuard.Lookup(1924479783), record.EndTime);
             return changed;
