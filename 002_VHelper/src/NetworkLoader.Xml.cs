@@ -2,11 +2,12 @@
  * The XML network reader (.inpx). LoadNetworkFile reads the file into a new network: its version,
  * display units, simulation and evaluation settings, the base data (vehicle types and classes,
  * driving behaviours with their parameters, link behaviour types, display types, desired speed
- * distributions, vehicle compositions), the links and connectors with their lanes and points, and
- * the objects placed on them (vehicle inputs, static and partial routing decisions with their
- * routes, signal controllers, groups and heads, detectors, stop signs, priority rules, parking
- * lots, data collection points and measurements, travel time measurements, queue counters, nodes,
- * conflict areas, reduced speed areas and desired speed decisions). Points are flipped in y as the
+ * and time distributions, vehicle compositions), the links and connectors with their lanes and
+ * points, and the objects placed on them (vehicle inputs, static, partial and parking routing
+ * decisions with their routes, signal controllers, groups and heads, detectors, stop signs,
+ * priority rules with their conflict markers, parking lots, data collection points and
+ * measurements, travel time measurements, queue counters, nodes, conflict areas, reduced speed
+ * areas and desired speed decisions). Points are flipped in y as the
  * text reader does, through a frame built from the extent of all link points. Time interval keys
  * in the file end with the start time in milliseconds. The caller then joins links and connectors
  * and builds the geometry.
@@ -88,9 +89,10 @@ internal static partial class NetworkLoader
             CountAndLog(ref step, "Reading vehicle inputs", null, progress);
             ReadVehicleInputs(root, network);
 
-            CountAndLog(ref step, "Reading static and partial routing decisions", null, progress);
+            CountAndLog(ref step, "Reading static, partial and parking routing decisions", null, progress);
             ReadRoutingDecisions(root, network, "vehicleRoutingDecisionsStatic", "vehicleRoutingDecisionStatic", "vehRoutSta", "vehicleRouteStatic", Views.ZoneType.Static, network.StaticRoutingDecisions, network.StaticRoutingStartTimes);
             ReadRoutingDecisions(root, network, "vehicleRoutingDecisionsPartial", "vehicleRoutingDecisionPartial", "vehRoutPart", "vehicleRoutePartial", Views.ZoneType.Partial, network.PartialRoutingDecisions, network.PartialRoutingStartTimes);
+            ReadRoutingDecisions(root, network, "vehicleRoutingDecisionsParking", "vehicleRoutingDecisionParking", "vehRoutParking", "vehicleRouteParking", Views.ZoneType.Parking, network.ParkingRoutingDecisions, network.ParkingRoutingStartTimes);
 
             CountAndLog(ref step, "Reading signal controllers", null, progress);
             ReadSignalControl(root, network);
@@ -341,6 +343,30 @@ internal static partial class NetworkLoader
             AddUniqueEntry(network.SpeedDistributions, speedProfile.ID, speedProfile, "desSpeedDistributions", null);
         }
 
+        // A time distribution is either normal, with a mean and a standard deviation, or given by
+        // its data points; its type is kept as written.
+        foreach (XmlElement element in ChildElements(root, "timeDistributions", "timeDistribution"))
+        {
+            TimeDistribution timeDistribution = new TimeDistribution();
+            timeDistribution.ID = XmlValueParser.GetAttributeOrDefault(element, "no", 0);
+            timeDistribution.Name = element.GetAttribute("name");
+            if (element.HasAttribute("type"))
+            {
+                timeDistribution.Type = element.GetAttribute("type");
+            }
+            timeDistribution.Mean = XmlValueParser.GetAttributeOrDefault(element, "mean", 0d);
+            timeDistribution.StdDev = XmlValueParser.GetAttributeOrDefault(element, "stdDev", 0d);
+            foreach (XmlElement point in ChildElements(element, "timeDistrDatPts", "timeDistributionDataPoint"))
+            {
+                double value = XmlValueParser.GetAttributeOrDefault(point, "x", 0d);
+                if (!timeDistribution.GetValues().ContainsKey(value))
+                {
+                    timeDistribution.GetValues().Add(value, XmlValueParser.GetAttributeOrDefault(point, "fx", 0d));
+                }
+            }
+            AddUniqueEntry(network.TimeDistributions, timeDistribution.ID, timeDistribution, "timeDistributions", null);
+        }
+
         foreach (XmlElement element in ChildElements(root, "vehicleCompositions", "vehicleComposition"))
         {
             ItemInfo composition = new ItemInfo();
@@ -519,8 +545,10 @@ internal static partial class NetworkLoader
     }
 
     /// <summary>
-    /// Static and partial routing decisions are written alike; each kind keeps its decisions and
-    /// the start times of its relative flows.
+    /// Static, partial and parking routing decisions are written alike; each kind keeps its
+    /// decisions and the start times of its relative flows. A parking decision also gives each
+    /// start time the share of vehicles that park and the time distribution of their parking
+    /// duration, and its routes end in a parking lot instead of on a link.
     /// </summary>
     private static void ReadRoutingDecisions(XmlElement root, VISSIMNetwork network, string containerName, string elementName, string routesName, string routeName, Views.ZoneType routingType, Dictionary<long, VehicleInput2> decisions, List<int> startTimes)
     {
@@ -542,6 +570,18 @@ internal static partial class NetworkLoader
             }
             AddUniqueEntry(decisions, routingDecision.ID, routingDecision, containerName, null);
 
+            foreach (XmlElement rate in ChildElements(element, "timeIntParkRates", "timeIntervalParkRate"))
+            {
+                int startTime = ReadIntervalStart(rate.GetAttribute("timeInt"));
+                routingDecision.GetLaneIds().Add(startTime);
+                routingDecision.GetWeights()[startTime] = XmlValueParser.GetAttributeOrDefault(rate, "parkRate", 0d);
+                routingDecision.GetCounts()[startTime] = XmlValueParser.GetAttributeOrDefault(rate, "parkDur", 0);
+                if (!startTimes.Contains(startTime))
+                {
+                    startTimes.Add(startTime);
+                }
+            }
+
             foreach (XmlElement routeElement in ChildElements(element, routesName, routeName))
             {
                 RouteChoice route = new RouteChoice();
@@ -551,8 +591,17 @@ internal static partial class NetworkLoader
                 route.RouteDecisionID = routingDecision.ID;
                 route.StartLinkID = routingDecision.StartLinkID;
                 route.StartDistance = routingDecision.StartDistance;
-                route.EndLinkID = XmlValueParser.ParseOrThrow<long>(routeElement.GetAttribute("destLink"));
-                route.EndDistance = XmlValueParser.GetAttributeOrDefault(routeElement, "destPos", 0d);
+                if (routingType == Views.ZoneType.Parking)
+                {
+                    // The lot is read under the attribute name the network writer gives it
+                    // (NetworkXmlWriter.UpdateParkingLotRefs).
+                    route.EndParkingLot = XmlValueParser.GetAttributeOrDefault(routeElement, RuntimeGuard.Lookup(1924467311), 0L);
+                }
+                else
+                {
+                    route.EndLinkID = XmlValueParser.ParseOrThrow<long>(routeElement.GetAttribute("destLink"));
+                    route.EndDistance = XmlValueParser.GetAttributeOrDefault(routeElement, "destPos", 0d);
+                }
                 route.VehicleClass = routingDecision.VehicleClassString;
                 route.ComponentLinkConnector.AddRange(ReadReferenceKeys(routeElement, "linkSeq"));
 
@@ -652,7 +701,8 @@ internal static partial class NetworkLoader
 
     /// <summary>
     /// A detector names its controller by number ("sc"); a stop sign names the signal group of its
-    /// right turn on red as "controller group" ("sg"), as a signal head does.
+    /// right turn on red, and a priority rule the signal group of its condition, as "controller
+    /// group" ("sg"), as a signal head does.
     /// </summary>
     private static void ReadLaneObjects(XmlElement root, VISSIMNetwork network)
     {
@@ -690,6 +740,20 @@ internal static partial class NetworkLoader
             priorityRule.ID = XmlValueParser.ParseOrThrow<long>(element.GetAttribute("no"));
             priorityRule.Name = element.GetAttribute("name");
             ReadLanePosition(element, priorityRule);
+            priorityRule.AllVehicleTypes = XmlValueParser.GetAttributeOrDefault(element, "allVehTypes", priorityRule.AllVehicleTypes);
+            priorityRule.VehicleClasses.AddRange(ReadReferenceKeys(element, "vehClasses").Select(key => (int)key));
+            ReadLaneReference(element, "sg", out long controllerId, out int groupId);
+            priorityRule.SignalControllerID = controllerId;
+            priorityRule.SignalGroupID = groupId;
+            foreach (XmlElement markerElement in ChildElements(element, "conflMarkers", "conflictMarker"))
+            {
+                VISSIMConflictMarker marker = new VISSIMConflictMarker();
+                marker.PriorityRuleID = priorityRule.ID;
+                ReadLanePosition(markerElement, marker);
+                marker.AllVehicleTypes = XmlValueParser.GetAttributeOrDefault(markerElement, "allVehTypes", marker.AllVehicleTypes);
+                marker.VehicleClasses.AddRange(ReadReferenceKeys(markerElement, "vehClasses").Select(key => (int)key));
+                priorityRule.ConflictMarkers.Add(marker);
+            }
             AddUniqueEntry(network.PriorityRules, priorityRule.ID, priorityRule, "priorityRules", null);
         }
 
@@ -704,6 +768,8 @@ internal static partial class NetworkLoader
             }
             ReadLanePosition(element, parkingLot);
             parkingLot.Length = XmlValueParser.GetAttributeOrDefault(element, "length", 0d);
+            parkingLot.ZoneID = XmlValueParser.GetAttributeOrDefault(element, "zone", 0L);
+            parkingLot.Capacity = XmlValueParser.GetAttributeOrDefault(element, "capacity", 0);
             AddUniqueEntry(network.ParkingLots, parkingLot.ID, parkingLot, "parkingLots", null);
         }
     }
@@ -790,6 +856,8 @@ internal static partial class NetworkLoader
             conflictArea.Status = element.GetAttribute("status");
             conflictArea.ConflTypDetmAuto = XmlValueParser.GetAttributeOrDefault(element, "conflTypDetmAuto", conflictArea.ConflTypDetmAuto);
             conflictArea.ConflTypMan = XmlValueParser.GetAttributeOrDefault(element, "conflTypMan", conflictArea.ConflTypMan);
+            conflictArea.VisibLink1 = XmlValueParser.GetAttributeOrDefault(element, "visibLink1", conflictArea.VisibLink1);
+            conflictArea.VisibLink2 = XmlValueParser.GetAttributeOrDefault(element, "visibLink2", conflictArea.VisibLink2);
             AddUniqueEntry(network.ConflictAreas, conflictArea.ID, conflictArea, "conflictAreas", null);
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace VHelper.Tests;
@@ -17,14 +18,20 @@ public sealed class WindowsFactAttribute : FactAttribute
 // A network file is read through the program's own loading path: links and connectors with their
 // lanes and points, a vehicle input over two intervals, a static and a partial route, a data
 // collection point, and the objects and values the jobs read (display units, behaviour parameters,
-// controller timing, detector, stop sign, priority rule, parking lot, conflict area type), without
-// the brushes, which only the window path makes.
+// time distribution, parking routing, controller timing, detector, stop sign, priority rule with
+// its condition and conflict marker, parking lot with zone and capacity, conflict area type and
+// visibility), without the brushes, which only the window path makes.
 public class NetworkReaderTests
 {
     private const string Network = @"<?xml version='1.0' encoding='UTF-8'?>
 <network version='2024.00-01' vissimCompatVers='1300'>
   <netPara unitLenShort='IMPERIAL' unitLenLong='IMPERIAL' unitSpeed='IMPERIAL'/>
   <drivingBehaviors><drivingBehavior no='1' name='Urban' w99cc0='2.5'/></drivingBehaviors>
+  <timeDistributions>
+    <timeDistribution no='2' name='Dwell' type='EMPIRICAL'>
+      <timeDistrDatPts><timeDistributionDataPoint x='60' fx='0'/><timeDistributionDataPoint x='120' fx='1'/></timeDistrDatPts>
+    </timeDistribution>
+  </timeDistributions>
   <displayTypes><displayType no='1' name='Road' fillColor='FFBEBEBE'/></displayTypes>
   <vehicleCompositions>
     <vehicleComposition no='1' name='Cars'>
@@ -73,14 +80,27 @@ public class NetworkReaderTests
       </vehRoutPart>
     </vehicleRoutingDecisionPartial>
   </vehicleRoutingDecisionsPartial>
+  <vehicleRoutingDecisionsParking>
+    <vehicleRoutingDecisionParking no='9' name='' link='2' pos='5' allVehTypes='true'>
+      <timeIntParkRates><timeIntervalParkRate timeInt='1 0' parkRate='0.25' parkDur='2'/></timeIntParkRates>
+      <vehRoutParking>
+        <vehicleRouteParking no='1' name='' relFlow='2 0:1'/>
+      </vehRoutParking>
+    </vehicleRoutingDecisionParking>
+  </vehicleRoutingDecisionsParking>
   <signalControllers>
     <signalController no='1' name='SC' type='FIXEDTIME' cycTm='90' offset='15'><sgs><signalGroup no='2' name=''/></sgs></signalController>
   </signalControllers>
   <detectors><detector no='7' name='D' lane='2 1' pos='30' length='1.5' portNo='4' sc='1' type='PULS'/></detectors>
   <stopSigns><stopSign no='2' name='' lane='2 1' pos='45' sg='1 2'/></stopSigns>
-  <priorityRules><priorityRule no='4' name='' lane='1 1' pos='90'/></priorityRules>
-  <parkingLots><parkingLot no='6' name='P' type='REALPARKINGSPACE' lane='2 1' pos='60' length='20'/></parkingLots>
-  <conflictAreas><conflictArea no='8' link1='1' link2='2' status='PASSIVE' conflTypDetmAuto='true' conflTypMan='CROSSING'/></conflictAreas>
+  <priorityRules>
+    <priorityRule no='4' name='' lane='1 1' pos='90' allVehTypes='false' sg='1 2'>
+      <vehClasses><intObjectRef key='20'/></vehClasses>
+      <conflMarkers><conflictMarker lane='2 1' pos='5' allVehTypes='false'><vehClasses><intObjectRef key='30'/></vehClasses></conflictMarker></conflMarkers>
+    </priorityRule>
+  </priorityRules>
+  <parkingLots><parkingLot no='6' name='P' type='REALPARKINGSPACE' lane='2 1' pos='60' length='20' zone='3' capacity='12'/></parkingLots>
+  <conflictAreas><conflictArea no='8' link1='1' link2='2' status='PASSIVE' conflTypDetmAuto='true' conflTypMan='CROSSING' visibLink1='50' visibLink2='40'/></conflictAreas>
   <dataCollectionPoints><dataCollectionPoint no='5' name='Count' lane='2 1' pos='40'/></dataCollectionPoints>
 </network>";
 
@@ -123,22 +143,29 @@ public class NetworkReaderTests
 
             Assert.Equal(new[] { 1, 1, 1 }, new[] { network.ShortDistanceUnit, network.LongDistanceUnit, network.SpeedUnit });
             Assert.Equal(2.5d, network.DrivingBehaviorTypes[1].w99cc0);
+            Assert.Equal(90d, network.TimeDistributions[2].GetCentralValue());
             Assert.Single(network.StaticRoutingDecisions);
             RouteChoice partialRoute = network.PartialRoutingDecisions[3].Routes[1];
             Assert.Equal(Views.ZoneType.Partial, network.PartialRoutingDecisions[3].RoutingType);
             Assert.Equal(1d, partialRoute.Fractions[900]);
             Assert.Equal(new[] { 900 }, network.PartialRoutingStartTimes);
+            VehicleInput2 parking = network.ParkingRoutingDecisions[9];
+            Assert.Equal((0.25d, 2, 1d), (parking.GetWeights()[0], parking.GetCounts()[0], parking.Routes[1].Fractions[0]));
+            Assert.Equal(new[] { 0 }, network.ParkingRoutingStartTimes);
             Assert.Equal(90d, network.SignalControllers[1].CycleLength);
             Assert.Equal(15d, network.SignalControllers[1].OffSet);
             Detector detector = network.Detectors[7];
             Assert.Equal((2L, 1.5d, 4, 1, DetectorType.PULS), (detector.LinkID, detector.Length, detector.PortNumber, detector.SCID, detector.DetectorType));
             VISSIMStopSign stopSign = network.StopSigns[2];
             Assert.Equal((2L, 45d, 1L, 2L), (stopSign.LinkID, stopSign.Distance, stopSign.SignalControllerID, stopSign.SignalGroupID));
-            Assert.Equal(90d, network.PriorityRules[4].Position);
+            VISSIMPriorityRule priorityRule = network.PriorityRules[4];
+            Assert.Equal((90d, 20, 1L, 2L), (priorityRule.Position, priorityRule.VehicleClasses.Single(), priorityRule.SignalControllerID, priorityRule.SignalGroupID));
+            VISSIMConflictMarker marker = priorityRule.ConflictMarkers.Single();
+            Assert.Equal((2L, 5d, 30), (marker.LinkID, marker.Position, marker.VehicleClasses.Single()));
             VISSIMParkingLot parkingLot = network.ParkingLots[6];
-            Assert.Equal((ParkingLotType.REALPARKINGSPACE, 2L, 60d, 20d), (parkingLot.LotType, parkingLot.LinkID, parkingLot.Position, parkingLot.Length));
+            Assert.Equal((ParkingLotType.REALPARKINGSPACE, 2L, 60d, 20d, 3L, 12), (parkingLot.LotType, parkingLot.LinkID, parkingLot.Position, parkingLot.Length, parkingLot.ZoneID, parkingLot.Capacity));
             Assert.True(network.ConflictAreas[8].ConflTypDetmAuto);
-            Assert.Equal("CROSSING", network.ConflictAreas[8].ConflTypMan);
+            Assert.Equal(("CROSSING", 50f, 40f), (network.ConflictAreas[8].ConflTypMan, network.ConflictAreas[8].VisibLink1, network.ConflictAreas[8].VisibLink2));
         }
         finally
         {

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 
 namespace VHelper
 {
-    public class VISSIMConflictMarker : ILinkPosition
+    public class VISSIMConflictMarker : ILaneReference, ILinkPosition
     {
         public int LaneID { get; set; } = 1;
         public bool AllVehicleTypes { get; set; } = true;
