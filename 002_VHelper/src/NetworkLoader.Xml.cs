@@ -218,6 +218,22 @@ internal static partial class NetworkLoader
     }
 
     /// <summary>
+    /// The data points of a distribution, each value x with its share fx; the first point of a
+    /// value is kept.
+    /// </summary>
+    private static void ReadDataPoints(XmlElement element, string containerName, string elementName, Dictionary<double, double> points)
+    {
+        foreach (XmlElement point in ChildElements(element, containerName, elementName))
+        {
+            double value = XmlValueParser.GetAttributeOrDefault(point, "x", 0d);
+            if (!points.ContainsKey(value))
+            {
+                points.Add(value, XmlValueParser.GetAttributeOrDefault(point, "fx", 0d));
+            }
+        }
+    }
+
+    /// <summary>
     /// The start time in seconds of a time interval key, whose last token is the start in
     /// milliseconds, e.g. "1 900000" gives 900.
     /// </summary>
@@ -332,14 +348,7 @@ internal static partial class NetworkLoader
             SpeedProfile speedProfile = new SpeedProfile(network);
             speedProfile.ID = XmlValueParser.GetAttributeOrDefault(element, "no", 0);
             speedProfile.Name = element.GetAttribute("name");
-            foreach (XmlElement point in ChildElements(element, "speedDistrDatPts", "speedDistributionDataPoint"))
-            {
-                double speed = XmlValueParser.GetAttributeOrDefault(point, "x", 0d);
-                if (!speedProfile.GetSamples().ContainsKey(speed))
-                {
-                    speedProfile.GetSamples().Add(speed, XmlValueParser.GetAttributeOrDefault(point, "fx", 0d));
-                }
-            }
+            ReadDataPoints(element, "speedDistrDatPts", "speedDistributionDataPoint", speedProfile.GetSamples());
             AddUniqueEntry(network.SpeedDistributions, speedProfile.ID, speedProfile, "desSpeedDistributions", null);
         }
 
@@ -356,14 +365,7 @@ internal static partial class NetworkLoader
             }
             timeDistribution.Mean = XmlValueParser.GetAttributeOrDefault(element, "mean", 0d);
             timeDistribution.StdDev = XmlValueParser.GetAttributeOrDefault(element, "stdDev", 0d);
-            foreach (XmlElement point in ChildElements(element, "timeDistrDatPts", "timeDistributionDataPoint"))
-            {
-                double value = XmlValueParser.GetAttributeOrDefault(point, "x", 0d);
-                if (!timeDistribution.GetValues().ContainsKey(value))
-                {
-                    timeDistribution.GetValues().Add(value, XmlValueParser.GetAttributeOrDefault(point, "fx", 0d));
-                }
-            }
+            ReadDataPoints(element, "timeDistrDatPts", "timeDistributionDataPoint", timeDistribution.GetValues());
             AddUniqueEntry(network.TimeDistributions, timeDistribution.ID, timeDistribution, "timeDistributions", null);
         }
 
