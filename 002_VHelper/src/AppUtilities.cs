@@ -126,13 +126,15 @@ internal static partial class AppUtilities
             {
                 // a redirected response is not accepted
 
-                StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
+                using (response)
+                using (StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                {
+                    // The body is decoded as UTF-8 whatever charset the response declares.
+                    string Out = sr.ReadToEnd();
+                    sr.Close();
 
-                // The body is decoded as UTF-8 whatever charset the response declares.
-                string Out = sr.ReadToEnd();
-                sr.Close();
-
-                return Out;
+                    return Out;
+                }
             }
             else
             {
