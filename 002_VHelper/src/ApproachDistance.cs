@@ -78,6 +78,6 @@ public sealed class ApproachDistance
 
     public bool HasValidRoute()
     {
-        return GetRouteSlots().AllZero();
+        return !GetRouteSlots().AllZero();
     }
 }
