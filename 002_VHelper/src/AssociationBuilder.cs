@@ -186,7 +186,7 @@ internal static partial class AssociationBuilder
         else if (!conversion.Links.ContainsKey(association.VissimLinkId.Value))
         {
             status = conversion.Connectors.ContainsKey(association.VissimLinkId.Value) ?
-                "Vissim connector is missing" :
+                "Vissim connector is present" :
                 "Vissim network object is missing";
         }
         else if (allAssociations.Count(x => x != null && x.VissimLinkId == association.VissimLinkId) > 1)
@@ -195,7 +195,7 @@ internal static partial class AssociationBuilder
         }
         else
         {
-            status = "Vissim link is missing";
+            status = "Vissim link is present";
         }
 
         return status;
@@ -209,7 +209,7 @@ internal static partial class AssociationBuilder
     public static Dictionary<string, double> ComputeFlows(NetworkScenario source, NetworkODMEResult result)
     {
         Dictionary<string, double> flows;
-        if (source == null || source.IsVissim || result == null ||
+        if (source == null || source.IsVissim || source.Original == null || result == null ||
             result.Problem == null || result.Problem.Paths == null || result.Fit == null || result.Fit.Values == null)
         {
             flows = new Dictionary<string, double>();

@@ -183,7 +183,7 @@ internal static partial class BoundaryAssociations
         Dictionary<string, double> flowByKey = new Dictionary<string, double>();
         // Returns an empty dictionary when the session is missing or has IsVissim set, or when the
         // result has no paths or fit values.
-        if ((session?.IsVissim ?? true) || result?.Problem?.Paths == null || result.Fit?.Values == null)
+        if ((session?.IsVissim ?? true) || session.Original == null || result?.Problem?.Paths == null || result.Fit?.Values == null)
         {
             return flowByKey;
         }
