@@ -425,7 +425,7 @@ internal sealed class BinaryTableReader : IDisposable
 				_stream.Position = recordOffset + 10;
 				buffers.GetOccupancies()[i] = _reader.ReadByte();
 				_stream.Position = recordOffset + 21;
-				buffers.GetRates()[i] = _reader.ReadByte() / 10;
+				buffers.GetRates()[i] = _reader.ReadByte();
 			}
 			// Eight flag words come from absolute block 2 at the listed offsets, and the masks
 			// come from base-relative block 5 at offset 146.
