@@ -122,7 +122,7 @@ internal static partial class BottleneckHelper {
         List<DetectorReading> list = infos.Where(item => item.GetValidity() != null).ToList();
         List<DetectorReading> deletable = infos.Where(item => item.GetValidity() == true).ToList();
         int blockedCount = list.Count(item => item.GetValidity() == false);
-        int unknownCount = list.Count(item => item.GetValidity() == null);
+        int unknownCount = infos.Count(item => item.GetValidity() == null);
         int deletableDemand = deletable.Count(item => item.GetSource() == DemandKind.Demand);
         int blockedMixed = infos.Count(item => item.GetSource() == DemandKind.Mixed);
         List<DetectorReading> demandNonZero = deletable.Where(item => item.GetSource() == DemandKind.Demand && item.GetExcess() != 0).ToList();
@@ -135,7 +135,7 @@ internal static partial class BottleneckHelper {
                ", 未知: " + unknownCount.ToString(culture) +
                "个, 可删除: " + deletable.Count.ToString(culture) +
                "个(需求搭载点=" + deletableDemand.ToString(culture) + "个)" +
-               (demandNonZero.Count > 0 ? " (" + demandNonZero.Count.ToString(culture) + "个非0需求区段, 范围: " + FormatRange(demandNonZero.Select(item => item.GetCapacity()), culture) + ")" : string.Empty) +
+               (demandNonZero.Count > 0 ? " (" + demandNonZero.Count.ToString(culture) + "个非0需求区段, 范围: " + FormatRange(demandNonZero.Select(item => item.GetExcess()), culture) + ")" : string.Empty) +
                (closureMainline.Count > 0 ? " (" + closureMainline.Count.ToString(culture) + "个封路区段主线流量>=0, 范围: " + FormatRange(closureMainline.Select(item => item.GetExcess()), culture) + ")" : string.Empty) +
                ", 其中混合封路匝道=" + blockedMixed.ToString(culture) + "个" +
                ", 判定条件: 零容差=max(" + 100d.ToString("0.0", culture) + "m, 总里程×" + 0.02.ToString("P0", culture) + ")";
