@@ -142,7 +142,7 @@ internal sealed partial class BottleneckRecord
 
   internal long? GetStartTime() => startTime;
 
-  internal void SetLimit(long? a) => startTime = a;
+  internal void SetStartTime(long? a) => startTime = a;
 
   internal long? GetEndTime() => endTime;
 
@@ -175,7 +175,7 @@ internal sealed partial class BottleneckRecord
 
   internal double? GetThreshold() => threshold;
 
-  internal void SetEndTime(double? a) => threshold = a;
+  internal void SetThreshold(double? a) => threshold = a;
 
   internal int GetStep() => step;
 
@@ -199,11 +199,11 @@ internal sealed partial class BottleneckRecord
 
   internal long? GetTimeout() => timeout;
 
-  internal void SetMinimum(long? a) => timeout = a;
+  internal void SetTimeout(long? a) => timeout = a;
 
   internal double? GetWeight() => weight;
 
-  internal void SetDelay(double? a) => weight = a;
+  internal void SetWeight(double? a) => weight = a;
 
   internal int GetIndex() => index;
 
