@@ -48,7 +48,8 @@ public static class BoundaryGeometry
         {
             foreach (var edgeVector in EnumerateEdgeVectors(node, byId[id]))
             {
-                var cross = Vector.CrossProduct(direction, edgeVector);
+                var unit = edgeVector.LengthSquared < 1e-12 ? edgeVector : edgeVector / edgeVector.Length;
+                var cross = Vector.CrossProduct(direction, unit);
                 if (Math.Abs(cross) > 0.35)
                 {
                     signs.Add(Math.Sign(cross));
