@@ -174,14 +174,15 @@ internal static partial class LabelPageBuilder
     }
 
     /// <summary>
-    /// Joins only the assigned labels, ordered by link id. Unassigned approaches add nothing to the
-    /// signature.
+    /// Joins each assigned approach's link id with its label, ordered by link id. Unassigned
+    /// approaches add nothing to the signature.
     /// </summary>
     private static string GetSignature(Dictionary<Approach, string> assignments)
     {
         return string.Join(
             RuntimeGuard.Lookup(1924536965),
-            assignments.OrderBy(pair => pair.Key.LinkId).Select(pair => pair.Value));
+            assignments.OrderBy(pair => pair.Key.LinkId)
+                .Select(pair => pair.Key.LinkId.ToString(CultureInfo.InvariantCulture) + "=" + pair.Value));
     }
 
     /// <summary>
