@@ -423,7 +423,7 @@ public sealed partial class ChartBuilder
                 // the whole plot width.
                 DrawText(
                     dc,
-                    $"BARRIER {row.Key + 1}",
+                    $"RING {row.Key + 1}",
                     new Point(0, row.Value + 6),
                     11,
                     Brushes.DimGray);
