@@ -75,6 +75,7 @@ internal sealed class CompositionParseResult
         int lineNumber = 0;
         string line;
         string[] header = null;
+        int headerLine = 0;
         while ((line = reader.ReadLine()) != null)
         {
             lineNumber++;
@@ -88,6 +89,7 @@ internal sealed class CompositionParseResult
             if (header == null)
             {
                 header = fields;
+                headerLine = lineNumber;
                 continue;
             }
             // The reported column is the first one that is missing.
@@ -116,17 +118,17 @@ internal sealed class CompositionParseResult
                 }
                 if (column >= header.Length)
                 {
-                    return result.Fail(1, column + 1, null, RuntimeGuard.Lookup(1924175899));
+                    return result.Fail(headerLine, column + 1, null, RuntimeGuard.Lookup(1924175899));
                 }
                 if (!int.TryParse(header[column], out typeId))
                 {
-                    return result.Fail(1, column + 1, header[column], RuntimeGuard.Lookup(1924175943));
+                    return result.Fail(headerLine, column + 1, header[column], RuntimeGuard.Lookup(1924175943));
                 }
                 // An empty vehicle type list in the network disables this check, so any integer
                 // type ID is accepted.
                 if (network.VehicleTypes.Count > 0 && !network.VehicleTypes.Any(type => type.ID == typeId))
                 {
-                    return result.Fail(1, column + 1, header[column], string.Format(RuntimeGuard.Lookup(1924176283), typeId));
+                    return result.Fail(headerLine, column + 1, header[column], string.Format(RuntimeGuard.Lookup(1924176283), typeId));
                 }
                 // Duplicates are detected by header text, not by parsed ID, so 100 and 0100 both
                 // count as first occurrences; the ContainsKey check below then keeps only the
