@@ -82,7 +82,7 @@ internal sealed class ConflictCrossingWindow : Window
         // a closed window would stay referenced and keep refreshing. Refresh runs once here so the
         // grids are filled before the window is first shown.
         proj.PropertyChanged+=changed;Closed+=(s,e)=>proj.PropertyChanged-=changed;Refresh();
-        btnCheck.Click+=CheckAsync;btnImport.Click+=Import;goTo.Click+=Remove;btnGo.Click+=Rerun;btnRemove.Click+=RerunAll;close.Click+=(s,e)=>Close();gridCross.MouseDoubleClick+=Go;
+        btnCheck.Click+=CheckAsync;btnImport.Click+=Import;goTo.Click+=(s,e)=>Go(s,null);btnGo.Click+=Rerun;btnRemove.Click+=Remove;close.Click+=(s,e)=>Close();gridCross.MouseDoubleClick+=Go;
     }
     /// <summary>
     /// This disables the check, import, remove and rerun buttons and the checkbox while
