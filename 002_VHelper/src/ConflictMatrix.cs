@@ -53,6 +53,6 @@ public sealed class ConflictMatrix : ResettableBase {
             for (int j = 0; j < 16; j++) {
                 GetCells()[i, j] = 0;
             }
-        Array.Clear(GetFlags(), 0, GetFlags().Length - 1);
+        Array.Clear(GetFlags(), 0, GetFlags().Length);
     }
 }
