@@ -463,7 +463,7 @@ internal sealed partial class CorridorDemandBuilder
 
             var candidates = new System.Collections.Generic.List<DisplayOptions>();
 
-            foreach (SelectionCriteria criterion in criteria.Where(item => item.IsEnabled()))
+            foreach (SelectionCriteria criterion in criteria.Where(item => item.IsEnabled() && item.GetMinimum() >= 0))
             {
                 // The route goes from the zone to the criterion's paired zone, stored as its
                 // minimum. An empty link list means the pair is unreachable.
@@ -545,7 +545,7 @@ internal sealed partial class CorridorDemandBuilder
 
             var candidates = new System.Collections.Generic.List<DisplayOptions>();
 
-            foreach (SelectionCriteria criterion in criteria.Where(item => !item.IsEnabled()))
+            foreach (SelectionCriteria criterion in criteria.Where(item => !item.IsEnabled() && item.GetMinimum() >= 0))
             {
                 // Route direction is reversed compared with the origin builder: paired zone first,
                 // then the destination zone.
@@ -884,8 +884,8 @@ internal sealed partial class CorridorDemandBuilder
     }
 
     /// <summary>
-    /// Adds one row per ranked allocation, with the limit set by DistributeThresholds as its
-    /// target. Origin rows cover the states that start at the allocation's zone through that
+    /// Adds one row per ranked allocation that has a limit, with the limit set by
+    /// DistributeThresholds as its target. Origin rows cover the states that start at the allocation's zone through that
     /// criterion; destination rows cover the states that end there. Placeholders, with rank -1, get
     /// no row. Criterion lookups are keyed by criterion index, which is unique because one counter
     /// numbered all criteria.
@@ -896,7 +896,7 @@ internal sealed partial class CorridorDemandBuilder
         System.Collections.Generic.Dictionary<int, SelectionCriteria> destinationByIndex;
         int originState, destinationState;
 
-        foreach (DisplayOptions allocation in originAllocations.Where(item => item.GetRank() >= 0))
+        foreach (DisplayOptions allocation in originAllocations.Where(item => item.GetRank() >= 0 && item.GetLimit().HasValue))
         {
             SelectionCriteria criterion = originByIndex[allocation.GetCount()];
             // The name joins both zone ids, the allocation label and its weight with up to three
@@ -923,7 +923,7 @@ internal sealed partial class CorridorDemandBuilder
 
         destinationByIndex = destinationCriteria.ToDictionary(item => item.GetIndex());
 
-        foreach (DisplayOptions allocation in destinationAllocations.Where(item => item.GetRank() >= 0))
+        foreach (DisplayOptions allocation in destinationAllocations.Where(item => item.GetRank() >= 0 && item.GetLimit().HasValue))
         {
             SelectionCriteria criterion = destinationByIndex[allocation.GetCount()];
             var row = new LinkInfo("DZ" + zoneList[criterion.GetMinimum()].ZoneId + "-RW-DZ-" + zoneList[allocation.GetRank()].ZoneId + ":" + allocation.GetLabel() + " " + allocation.GetWeight().ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + " demand", ConstraintKind.DepartureAllocation, allocation.GetLimit().Value, 0L, false);
