@@ -114,7 +114,7 @@ namespace CorridorEditor
             if (!n && !i.IsOrigin())
                 throw new InvalidOperationException("Freeway Zone 缺少 Origin Entry。");
 
-            if (!e.Paths.Any(p => p.PathId <= 0L))
+            if (!e.Paths.Any(p => p.PathId > 0L))
                 return 0d;
 
             string b2 = CaptureObservedFlowSnapshot((j ?? Enumerable.Empty<RouteNode>()).Where(p => p.Phase().HasValue).Select(ZoneKeyOf));
@@ -323,7 +323,7 @@ namespace CorridorEditor
             {
                 try
                 {
-                    return -FindMatchedZonePairs(p, j, b).Select(o => (double) e[o.OriginCandidateZoneIndex, o.DestinationCandidateZoneIndex]).DefaultIfEmpty().Sum();
+                    return FindMatchedZonePairs(p, j, b).Select(o => (double) e[o.OriginCandidateZoneIndex, o.DestinationCandidateZoneIndex]).DefaultIfEmpty().Sum();
                 }
                 catch
                 {
