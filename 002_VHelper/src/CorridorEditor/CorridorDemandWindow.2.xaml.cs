@@ -469,7 +469,7 @@ namespace CorridorEditor
 
                 if (invalidId)
                 {
-                    path.Id = usedPathIds.Count == 0 ? 1 : usedPathIds.Max() + 1;
+                    path.Id = Math.Max(0, paths.Max(itemX => itemX.Id)) + 1;
                     anyChanges = true;
                 }
 
@@ -612,7 +612,7 @@ namespace CorridorEditor
                     bool invalidId = connection.Id <= 0 || seenConnectionIds.Contains(connection.Id);
                     if (invalidId)
                     {
-                        connection.Id = seenConnectionIds.Count == 0 ? 1 : seenConnectionIds.Max() + 1;
+                        connection.Id = NextConnectionId(corridor);
                         changed = true;
                     }
 
@@ -663,7 +663,7 @@ namespace CorridorEditor
                 bool invalidId = observedFlow.Id <= 0 || seenObservedFlowIds.Contains(observedFlow.Id);
                 if (invalidId)
                 {
-                    observedFlow.Id = seenObservedFlowIds.Count == 0 ? 1 : seenObservedFlowIds.Max() + 1;
+                    observedFlow.Id = Math.Max(0, corridor.ArterialObservedFlows.Max(itemX => itemX.Id)) + 1;
                     changed = true;
                 }
 
