@@ -186,7 +186,7 @@ namespace CorridorEditor
                                 continue;
                             }
 
-                            var actualPathLinks = routeFinder.GetOriginDestinationShortestPath(zoneDemands[originIndex], zoneDemands[destinationIndex], CorridorDemandClass.GeneralPurpose).Item1;
+                            var actualPathLinks = routeFinder.GetOriginDestinationShortestPath(zoneDemands[originIndex], zoneDemands[destinationIndex], demandClass).Item1;
                             if (actualPathLinks.Count == 0)
                             {
                                 throw new InvalidOperationException("Execute Demand Calibration failed: No valid shortest path found for O-D zone pair.");
