@@ -142,7 +142,7 @@ namespace CorridorEditor
 		private static IEnumerable<object> CollectLinkElements(VHelper.VISSIMNetwork network, long linkId)
 		{
 			List<object> elements = new List<object>();
-			LinkConnector connector;
+			LinkConnector connector = null;
 			bool hasConnector = network.LinkConnectorsDict != null && network.LinkConnectorsDict.TryGetValue(linkId, out connector) && connector != null;
 			if (hasConnector)
 			{
@@ -392,7 +392,7 @@ namespace CorridorEditor
 			bool hasClass = entry.Key.HasValue;
 			if (hasClass)
 			{
-				VehicleType vehicleClass;
+				VehicleType vehicleClass = null;
 				bool known = network != null && network.VehicleClasses != null && network.VehicleClasses.TryGetValue(entry.Key.Value, out vehicleClass) && vehicleClass != null;
 				if (known)
 				{
