@@ -313,7 +313,7 @@ namespace CorridorEditor
 		}
 		private bool HasArterialApproachOnLink(long linkId)
 		{
-			if (CanRefresh())
+			if (!CanRefresh())
 			{
 				return false;
 			}
