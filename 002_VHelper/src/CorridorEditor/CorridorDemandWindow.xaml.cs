@@ -504,7 +504,7 @@ namespace CorridorEditor
 
             demandByZone =
                 zones
-                .Where(zone => zone != null && zone.IsInternalTransfer() && zone.Selected)
+                .Where(zone => zone != null && !zone.IsInternalTransfer() && zone.Selected)
                 .GroupBy(zone => ZoneKeyOf(zone), StringComparer.Ordinal)
                 .ToDictionary(group => group.Key, group => group.Sum(zone => System.Math.Max(0d, zone.EstimatedHourlyODDemand)));
 
