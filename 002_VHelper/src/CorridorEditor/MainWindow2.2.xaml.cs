@@ -19,6 +19,8 @@ namespace CorridorEditor
     {
         #region Private methods and event handlers
 
+        private int importedRunFileCount;
+
         private void OnItemMouseDown(object sender, MouseButtonEventArgs e)
         {
             try
@@ -341,6 +343,7 @@ namespace CorridorEditor
                 "Failed file reads = {1}",
                 successCount, failureCount), VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
 
+            importedRunFileCount = fileIndex;
             AggregateRunErrors();
             RefreshRunErrorMessages();
         }
@@ -475,7 +478,7 @@ namespace CorridorEditor
                     .OrderBy(error => error.ErrorType)
                     .ThenBy(error => error.Location);
 
-                var fileCount = network.RunErrorMessages.Select(message => message.Key).Distinct().Count();
+                var fileCount = importedRunFileCount;
 
                 foreach (var error in groupedErrors)
                 {
@@ -615,9 +618,9 @@ namespace CorridorEditor
                 var dialog = new SaveFileDialog();
                 dialog.RestoreDirectory = true;
                 dialog.Title = "Save Screenshot As";
-                dialog.Filter = "Shape files|*.shp";
+                dialog.Filter = "PNG files|*.png";
                 dialog.FilterIndex = 0;
-                dialog.DefaultExt = ".shp";
+                dialog.DefaultExt = ".png";
 
                 if (!string.IsNullOrEmpty(CurrentFilePath))
                 {
