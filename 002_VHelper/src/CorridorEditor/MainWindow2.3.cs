@@ -102,7 +102,7 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
                 iviss.AddLink(nearLinkNo2, nearLinkCoords2, link1Att);
                 // Set the driving behavior for above links to the calibration driving behavior
                 iviss.ChangeLinkBehaviorType(nearLinkNo2, drivBeh.Key);
-                iviss.SetLinkAttValue(nearLinkNo2, "NumLanes", 99999);
+                iviss.SetLinkAttValue(nearLinkNo2, "DisplayClass", 99999);
 
                 long nearConLinkNo = nearLinkNo2 + 1;
                 iviss.AddConnector(nearConLinkNo, nearLinkNo, 2, connLength, nearLinkNo1, 1, 0.1, 3, "0.0,0.0,0.0");
@@ -241,6 +241,8 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
 
             if (vissimCom != null && vissimCom.IsSuccess)
             {
+                try
+                {
                 vissimCom.LoadNet(visFileName);
 
                 // Configure time distributions
@@ -349,8 +351,12 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
                     }
                 }
 
-                // Clear memory
-                vissimCom.Exit();
+                }
+                finally
+                {
+                    // Clear memory
+                    vissimCom.Exit();
+                }
                 // try to delete the configuration file
                 System.IO.File.Delete(configPath);
             }
@@ -627,10 +633,12 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
                 switch (attType)
                 {
                     case "Link behavior type": // Link behavior type
-                        link.LinkBehaviorTypeID = Convert.ToInt32(ValueTextBox.Text.Trim());
+                        if (int.TryParse(ValueTextBox.Text.Trim(), out var behaviorTypeId))
+                            link.LinkBehaviorTypeID = behaviorTypeId;
                         break;
                     case "Display type": // Display type
-                        link.DisplayTypeID = Convert.ToInt32(ValueTextBox.Text.Trim());
+                        if (int.TryParse(ValueTextBox.Text.Trim(), out var displayTypeId))
+                            link.DisplayTypeID = displayTypeId;
                         break;
                     case "Speed": // Speed - Desired speed
                         link.SetDesiredSpeed(this.ValueTextBox.Text.Trim());
