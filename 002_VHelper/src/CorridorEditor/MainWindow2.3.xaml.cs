@@ -173,7 +173,7 @@ namespace CorridorEditor
             ProjectTrafficDataSummary = hasNetwork
                 ? string.Format(
                     CultureInfo.CurrentCulture,
-                    "{1:N0}/{0:N0} existing turn/link speeds; StreetLight: {3:N0}/{2:N0}",
+                    "{1:N0}/{0:N0} existing turn/link speeds; StreetLight: {5:N0}/{4:N0}",
                     vissimLinkDistinct,
                     vissimLinkCount,
                     vissimTurnDistinct,
@@ -214,8 +214,8 @@ namespace CorridorEditor
                 ? string.Format(
                     CultureInfo.CurrentCulture,
                     "{0:N0}/{1:N0} turn/link speeds; StreetLight: {3:N0}/{2:N0}; ODME results: {4:N0}",
-                    vissimLinkCount,
                     vissimTurnCount,
+                    vissimLinkCount,
                     streetLightLinkCount,
                     streetLightRecordCount,
                     odmeResultCount)
