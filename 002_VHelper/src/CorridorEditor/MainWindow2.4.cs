@@ -116,7 +116,11 @@ namespace CorridorEditor
             List<long> ids = this.GetSelectedLinkIds();
             foreach (string closedLaneText in closedLaneTexts)
             {
-                int closedLane = Convert.ToInt32(closedLaneText);
+                int closedLane;
+                if (!int.TryParse(closedLaneText, out closedLane))
+                {
+                    continue;
+                }
                 foreach (long id in ids)
                 {
                     LinkModel connector = this.networkProvider.CurrentNetwork().LinkConnectorsDict[id];
@@ -124,12 +128,16 @@ namespace CorridorEditor
                     {
                         foreach (string laneText in laneTexts)
                         {
-                            int lane = Convert.ToInt32(laneText);
+                            int lane;
+                            if (!int.TryParse(laneText, out lane))
+                            {
+                                continue;
+                            }
                             if (lane < 0)
                             {
                                 lane += connector.NumofLanes + 1; //正负数关系转换
                             }
-                            if (lane <= connector.NumofLanes)
+                            if (lane > 0 && lane <= connector.NumofLanes)
                             {
                                 if (connector.LaneClosuresClass.HasLane(lane))
                                 {
@@ -211,7 +219,11 @@ namespace CorridorEditor
             List<long> ids = this.GetSelectedLinkIds();
             foreach (string closedLaneText in closedLaneTexts)
             {
-                int closedLane = Convert.ToInt32(closedLaneText);
+                int closedLane;
+                if (!int.TryParse(closedLaneText, out closedLane))
+                {
+                    continue;
+                }
                 using (List<long>.Enumerator enumerator = ids.GetEnumerator())
                 {
                     while (enumerator.MoveNext())
@@ -223,7 +235,11 @@ namespace CorridorEditor
                             HashSet<int> emptiedLanes = new HashSet<int>();
                             foreach (string laneText in laneTexts)
                             {
-                                int lane = Convert.ToInt32(laneText);
+                                int lane;
+                                if (!int.TryParse(laneText, out lane))
+                                {
+                                    continue;
+                                }
                                 if (lane < 0)
                                 {
                                     lane += connector.NumofLanes + 1; //正负数关系转换
