@@ -434,7 +434,11 @@ namespace CorridorEditor
 			{
 				num = -1;
 			}
-			int num2 = a.IndexOf(StringTable.Lookup(114315568), num + 1);
+			int num2 = a.LastIndexOf(StringTable.Lookup(114315568));
+			if (num2 <= num)
+			{
+				num2 = a.Length;
+			}
 			string value = a.Substring(num + 1, num2 - num - 1);
 			string value2 = b.Replace(StringTable.Lookup(114420410), value);
 			return a.Substring(0, num + 1) + value2 + a.Substring(num2);
@@ -447,11 +451,19 @@ namespace CorridorEditor
 			bool flag = !string.IsNullOrEmpty(text);
 			if (flag)
 			{
-				controllers = (from s in text.Split(new string[]
-					{
-						StringTable.Lookup(114327192)
-					}, StringSplitOptions.RemoveEmptyEntries)
-					select Convert.ToInt64(s)).ToArray<long>();
+				try
+				{
+					controllers = (from s in text.Split(new string[]
+						{
+							StringTable.Lookup(114327192)
+						}, StringSplitOptions.RemoveEmptyEntries)
+						select Convert.ToInt64(s)).ToArray<long>();
+				}
+				catch (Exception ex)
+				{
+					MessageBox.Show(ex.Message, VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+					return;
+				}
 			}
 			else
 			{
@@ -488,9 +500,9 @@ namespace CorridorEditor
 								if (flag8)
 								{
 									string b2 = this.pathWatermarkBox.Text.Trim();
+									this.CopyWithReplacementName(text3, b2);
 									vhelperVISSIMSignalController.SupplyFile1 = this.BuildReplacementPath(text2, b2);
 									vhelperVISSIMSignalController.SupplyFile2 = string.Empty;
-									this.CopyWithReplacementName(text3, b2);
 								}
 								this.VHelperFile.HasUnsavedVISSIMChanges = true;
 								this.networkProvider.CurrentNetwork().RBCChanged = true;
