@@ -240,7 +240,7 @@ namespace CorridorEditor
                 bool notDownloadedOsm = !Owner.VHelperFile.AutomaticallyDownloadCrossingOsm && travelTimeResults.Count == 0;
                 if (notDownloadedOsm)
                 {
-                    StatusText.Text = "For the first time, OpenStreetMap data download may take a long time (see log file for progress and error). ";
+                    StatusText.Text += "For the first time, OpenStreetMap data download may take a long time (see log file for progress and error). ";
                 }
                 CrossingsGrid.ItemsSource = Network.ConflictAreas2.ToList<ConflictAreaSource>();
                 OverridesGrid.ItemsSource = (Owner.VHelperFile.GradeSeparatedCrossings ?? new List<VHelper.ConflictCrossingOverride>())
