@@ -28,6 +28,7 @@ namespace CorridorEditor
 		{
 			try
 			{
+				BingMapsTileLayer.ApiKey = VHelper.Properties.Settings.Default.BingMapsKey.Trim();
 				ImageLoader.HttpClient.DefaultRequestHeaders.Add(StringTable.Lookup(114367620), StringTable.Lookup(114367635));
 				TileImageLoader.DefaultCacheExpiration = TimeSpan.FromDays(90.0);
 				if (!Directory.Exists(TileImageLoader.DefaultCacheFolder))
@@ -35,10 +36,10 @@ namespace CorridorEditor
 					Directory.CreateDirectory(TileImageLoader.DefaultCacheFolder);
 				}
 				TileImageLoader.Cache = new MapControl.Caching.SQLiteCache(TileImageLoader.DefaultCacheFolder);
-				BingMapsTileLayer.ApiKey = VHelper.Properties.Settings.Default.BingMapsKey.Trim();
 			}
-			catch
+			catch (Exception ex)
 			{
+				Trace.TraceError(ex.ToString());
 			}
 		}
 
