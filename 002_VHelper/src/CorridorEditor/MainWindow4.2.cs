@@ -24,12 +24,21 @@ namespace CorridorEditor
           string text = string.Empty;
           string text2 = string.Empty;
           VISSIMNetwork vISSIMNetwork = document.NetworkHost.GetNetwork2();
-          double num = UnitConverter.gmm(Convert.ToDouble(((TextBox)ParameterSecondBox).Text.Trim()));
+          double num;
+          if (!double.TryParse(((TextBox)ParameterSecondBox).Text.Trim(), out num))
+          {
+            return;
+          }
+          num = UnitConverter.gmm(num);
           string[] array = ((TextBox)ParameterFirstBox).Text
             .Split(new string[1] { "," }, StringSplitOptions.RemoveEmptyEntries);
           foreach (string text3 in array)
           {
-            long num2 = Convert.ToInt64(text3);
+            long num2;
+            if (!long.TryParse(text3, out num2))
+            {
+              continue;
+            }
             RoutingDecision decision = (vISSIMNetwork.StaticRoutingDecisions.ContainsKey(num2) ? vISSIMNetwork.StaticRoutingDecisions[num2] : null);
             if (decision == null)
             {
@@ -162,7 +171,7 @@ namespace CorridorEditor
               {
                 num5 = i;
               }
-              else if (array[i] == "FROM_ID")
+              else if (array[i].Trim() == "FROM_ID")
               {
                 num6 = i;
               }
@@ -199,7 +208,10 @@ namespace CorridorEditor
               {
                 string[] array3 = text10.Split(new char[1] { '-' }, StringSplitOptions.None);
                 num = Convert.ToInt32(array3[0]);
-                num2 = Convert.ToInt32(array3[1]);
+                if (array3.Length > 1)
+                {
+                  num2 = Convert.ToInt32(array3[1]);
+                }
               }
             }
             if (num7 > -1 && num7 < array2.Length)
@@ -512,6 +524,11 @@ namespace CorridorEditor
       if (hasEditedValue)
       {
         MessageBoxResult messageBoxResult = MessageBox.Show("If you DO NOT want to save the text from the text box please use the clear button in the section before proceeding. ", Title, MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
+        if (messageBoxResult == MessageBoxResult.Cancel)
+        {
+          e.Cancel = true;
+          return;
+        }
         if (messageBoxResult == MessageBoxResult.OK && !SaveRules())
         {
           e.Cancel = true;
@@ -621,13 +638,13 @@ namespace CorridorEditor
             {
               array2[3] = array2[3].Trim();
             }
-            if (string.IsNullOrEmpty(array2[0]) || string.IsNullOrEmpty(array2[1]))
+            if (array2.Length < 2 || string.IsNullOrEmpty(array2[0]) || string.IsNullOrEmpty(array2[1]))
             {
               continue;
             }
             string text3 = global::System.Text.RegularExpressions.Regex.Replace(array2[1], ",Cl:", ";");
             text3 = global::System.Text.RegularExpressions.Regex.Replace(text3, "%Cl:", "%");
-            string[] array3 = text3.Split(new string[1] { "," }, StringSplitOptions.RemoveEmptyEntries);
+            string[] array3 = array2[1].Split(new string[1] { "," }, StringSplitOptions.RemoveEmptyEntries);
             if (array3.Any((string x) => x.Contains(";")))
             {
               MessageBox.Show("Please do not seperate class specific fractions with a semicolon. Use a 'Cl:' to indicate class specific allocation. There is a row of CSV data with errors in the CSV data. Please match CSV data to VISSIM Data. Error at row: " + Environment.NewLine + text2, VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -704,7 +721,7 @@ namespace CorridorEditor
             {
               array2[2] = array2[2].Trim();
             }
-            if (!string.IsNullOrEmpty(array2[0]) && !string.IsNullOrEmpty(array2[1]) && !string.IsNullOrEmpty(array2[2]))
+            if (array2.Length > 2 && !string.IsNullOrEmpty(array2[0]) && !string.IsNullOrEmpty(array2[1]) && !string.IsNullOrEmpty(array2[2]))
             {
               string empty = string.Empty;
               string empty2 = string.Empty;
