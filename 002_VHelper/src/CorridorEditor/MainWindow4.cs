@@ -435,7 +435,8 @@ namespace CorridorEditor
                                 // Second entry in the line is the "replaceWith" text
                                 // Third entry in the line is the "vehicleClass" text
                                 // Fourth entry in the line is "comments" 
-                                AddRule(fields[0].Trim(), fields[1].Trim(), fields[2].Trim(), fields.Length > 3 ? fields[3].Trim() : string.Empty);
+                                if (fields.Length >= 3)
+                                    AddRule(fields[0].Trim(), fields[1].Trim(), fields[2].Trim(), fields.Length > 3 ? fields[3].Trim() : string.Empty);
                             }
                         }
                     }
