@@ -145,7 +145,10 @@ namespace CorridorEditor
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message, VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+            }
            
         }
 
@@ -175,7 +178,7 @@ namespace CorridorEditor
                         if (key.EndsWith(".0"))
                         {
                             var decimalIndex = key.IndexOf(".");
-                            key = key.Substring(decimalIndex + 1, key.Length - decimalIndex - 2);
+                            key = key.Substring(0, key.Length - 2);
 
                         }
                         var ODLinks = key.Split(new[] { StringTable.Lookup(114327293) }, StringSplitOptions.RemoveEmptyEntries);
