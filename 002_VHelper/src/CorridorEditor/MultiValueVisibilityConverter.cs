@@ -19,7 +19,7 @@ namespace CorridorEditor
 
 
             // values[0] is the condition, values[1] is compared with the parameter.
-            if ((bool)values[0] && System.Convert.ToString(values[1]) == System.Convert.ToString(parameter))
+            if (values[0] is bool condition && condition && System.Convert.ToString(values[1]) == System.Convert.ToString(parameter))
                 return Visibility.Visible;
 
             return Visibility.Collapsed;
