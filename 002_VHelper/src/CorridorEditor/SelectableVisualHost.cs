@@ -363,6 +363,12 @@ namespace CorridorEditor
             }
             else
             {
+                foreach (DrawingVisual drawingVisual2 in HighlightedVisuals)
+                {
+                    drawingVisual2.Effect = null;
+                }
+                HighlightedVisuals.Clear();
+                HighlightedVisual = null;
                 DrawingVisual a2 = visualHitTester.HitTest(this, a, null);
                 result = (TrySelectByHelper(a2) || TrySelectTaggedVisual(a2));
             }
