@@ -147,7 +147,7 @@ namespace CorridorEditor
             if (!string.IsNullOrEmpty(linkNames))
             {
                 List<string> linkNameList = new List<string>(linkNames.Split(new string[] { StringTable.Lookup(114327192) }, StringSplitOptions.RemoveEmptyEntries));
-                nodeIDs = nodeIDs.Where(candidate => linkNameList.Contains(candidate.ToString())).ToList();
+                nodeIDs = nodeIDs.Where(candidate => !linkNameList.Contains(candidate.ToString())).ToList();
             }
 
             List<LinkRecord4> pathNodes = new List<LinkRecord4>();
@@ -248,7 +248,7 @@ namespace CorridorEditor
             string[] split = linkList.Split(new string[] { StringTable.Lookup(114327192) }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string token in split)
             {
-                ordered.AddRange(buildList.Where(b => b.Name.Split(new string[] { StringTable.Lookup(114327192) }, StringSplitOptions.RemoveEmptyEntries).Contains(token)).OrderBy(b => b.StartLinkPos));
+                ordered.AddRange(buildList.Where(b => !ordered.Contains(b) && b.Name.Split(new string[] { StringTable.Lookup(114327192) }, StringSplitOptions.RemoveEmptyEntries).Contains(token)).OrderBy(b => b.StartLinkPos).ToList());
             }
 
             for (int i = 0; i < ordered.Count; ++i)
