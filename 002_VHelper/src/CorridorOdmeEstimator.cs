@@ -289,13 +289,13 @@ internal static partial class CorridorOdmeEstimator
                         // The selected entries fix row and column order for this slice's matrices
                         // and for every per-entry array set below.
                         List<NetworkElement> list5 = DemandFlowHelper.SelectCorridorPaths((IEnumerable<NetworkElement>)i.Run.Context.Profile().GetZoneEntries(), CorridorDemandClass.GeneralPurpose, true);
-                        // The first slice's selection is passed to SetEntries. Later slices must
+                        // The first slice's selection is passed to SetRoutes. Later slices must
                         // equal Routes() element by element, because all slice matrices are read
                         // with one shared zone order; any difference fails the run.
                         bool flag12 = i.Run.Context.Routes() == null;
                         if (flag12)
                         {
-                            i.Run.Context.SetEntries(list5);
+                            i.Run.Context.SetRoutes(list5);
                         }
                         else
                         {
