@@ -109,7 +109,7 @@ public sealed partial class CorridorRenderer {
         }
 
         BuildCorridor(corridor, true, routeNodes);
-        if (pathSegments == null || routeNodePoints.Count == 0) {
+        if (pathSegments == null) {
             return;
         }
 
