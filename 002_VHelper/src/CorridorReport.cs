@@ -112,9 +112,9 @@ internal static partial class CorridorReport {
         // The residual is the third net minus netDifference, so it is zero when the third pair
         // exactly covers the gap between the first two.
         sb.AppendLine(RuntimeGuard.Lookup(1924654907) + Format(tertiaryNet - netDifference));
-        // The balance verdict tests only the third net, against zero with a tolerance of 1e-06, so
+        // The balance verdict tests the residual, against zero with a tolerance of 1e-06, so
         // rounding noise such as 3e-07 still counts as balanced.
-        sb.AppendLine(RuntimeGuard.Lookup(1924654972) + (FloatingPointExtensions.IsNear(tertiaryNet, 0d, 1e-06) ? RuntimeGuard.Lookup(1924654912) : RuntimeGuard.Lookup(1924654935)));
+        sb.AppendLine(RuntimeGuard.Lookup(1924654972) + (FloatingPointExtensions.IsNear(tertiaryNet - netDifference, 0d, 1e-06) ? RuntimeGuard.Lookup(1924654912) : RuntimeGuard.Lookup(1924654935)));
         sb.AppendLine(
             RuntimeGuard.Lookup(1924655281) + forwardConnectors.Count.ToString(CultureInfo.InvariantCulture) +
             RuntimeGuard.Lookup(1924655262) + reverseConnectors.Count.ToString(CultureInfo.InvariantCulture) +
