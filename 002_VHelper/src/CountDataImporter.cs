@@ -518,8 +518,8 @@ internal static class CountDataImporter
             }
         }
         // When HasLinkConnectors is true for the network but no link connector holds any
-        // GetValuesByKey entry, every link row gets the same warning.
-        if (LinkConnectorQueries.HasLinkConnectors(a) && !a.LinkConnectorsDict.Values.Any((LinkModel x) => x.GetValuesByKey().Count > 0))
+        // GetMapItems entry, every link row gets the same warning.
+        if (LinkConnectorQueries.HasLinkConnectors(a) && !a.LinkConnectorsDict.Values.Any((LinkModel x) => x.GetMapItems().Count > 0))
         {
             foreach (ImportSettingsModel item in d)
             {
