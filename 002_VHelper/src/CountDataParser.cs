@@ -24,7 +24,7 @@ internal static partial class CountDataParser
     /// used to strip that text from the unit name.
     /// </summary>
     private static readonly Regex DigitsPattern = new Regex(
-        @"(?<![A-Za-z0-9_])(?:station|site|stn|count\s*loc|link)\s*#?\s*0?(?:\d+)(?![A-Za-z0-9_])",
+        @"(?i)(?<![A-Za-z0-9_])(?:station|site|stn|count\s*loc|link)\s*#?\s*0?(?:\d+)(?![A-Za-z0-9_])",
         RegexOptions.Compiled);
 
     /// <summary>
@@ -95,7 +95,7 @@ internal static partial class CountDataParser
             series.GetTags().Add(tagMatch.Value.TrimStart('0'));
         var directionMatch = FileNamePattern.Match(fileName);
         if (directionMatch.Success) series.SetLabel(directionMatch.Groups[1].Value.ToUpperInvariant());
-        series.SetUnit(Regex.Replace(Regex.Replace(fileName, DigitsPattern.ToString(), string.Empty), DirectionKeywords + @"[-_:]?", string.Empty, RegexOptions.IgnoreCase).Trim());
+        series.SetUnit(Regex.Replace(Regex.Replace(fileName, DigitsPattern.ToString(), string.Empty), FileNamePattern.ToString() + @"[-_:]?", string.Empty, RegexOptions.IgnoreCase).Trim());
         var rows = lines.Select(SplitCsvLine).ToList();
         // The header is the first row whose first cell is "Date/Time". At least a date row and one
         // data row must follow it, or there is no series.
@@ -106,7 +106,7 @@ internal static partial class CountDataParser
             // Rows above the header can override the unit with the Name value. A Description that
             // starts with a direction sets the label only when the file name gave none.
             if (row.Length > 1 && row[0].Trim().StartsWith(@"Name", StringComparison.OrdinalIgnoreCase) && row[1].Trim().Length > 0) series.SetUnit(Regex.Replace(row[1].Trim(), DigitsPattern.ToString(), string.Empty));
-            if (row.Length > 1 && row[0].Trim().StartsWith(@"Description", StringComparison.OrdinalIgnoreCase) && series.GetLabel().Length == 0 && Regex.IsMatch(row[1].Trim(), @"^(NB|SB|EB|WB)\b", RegexOptions.IgnoreCase)) series.SetLabel(row[1].Trim().ToUpperInvariant());
+            if (row.Length > 1 && row[0].Trim().StartsWith(@"Description", StringComparison.OrdinalIgnoreCase) && series.GetLabel().Length == 0 && Regex.IsMatch(row[1].Trim(), @"^(NB|SB|EB|WB)\b", RegexOptions.IgnoreCase)) series.SetLabel(Regex.Match(row[1].Trim(), @"^(NB|SB|EB|WB)\b", RegexOptions.IgnoreCase).Groups[1].Value.ToUpperInvariant());
         }
         // The row right after the header holds the dates of the day columns.
         var dayColumns = new Dictionary<int, DateTime>(); string[] headerRow = rows[headerIndex], dateRow = rows[headerIndex + 1];
