@@ -54,6 +54,9 @@ internal static partial class CsvRouteReader
 	internal static void WriteRecords(string path, IEnumerable<ReplacementRule> rules)
 	{
 		using TextWriter textWriter = new StreamWriter(path, append: false, new UTF8Encoding(encoderShouldEmitUTF8Identifier: true));
+		// Two leading lines stand in for the header lines that ReadRecords skips.
+		textWriter.WriteLine();
+		textWriter.WriteLine();
 		foreach (ReplacementRule rule in rules)
 		{
 			if (rule != null)
