@@ -126,7 +126,7 @@ internal sealed class DynamicUserEquilibrium : IProgressWorker
 		int j;
 		VertexPredecessorRecorderObserver<NetworkNode, TaggedEdge<NetworkNode, Link2>> vertexPredecessorRecorderObserver;
 		Func<TaggedEdge<NetworkNode, Link2>, double> linkCostCalculation     //Cost Function
-			= o => o.Tag.Speed;
+			= o => o.Tag.ComputeCost(CostFunctionKind.Default, false);
 
 		var tree = new FilteredDijkstraShortestPathAlgorithm
 			<NetworkNode, TaggedEdge<NetworkNode, Link2>>(GetBuilder().GetGraph(), linkCostCalculation, p => p.Tag.Speed > 0);
@@ -196,7 +196,7 @@ internal sealed class DynamicUserEquilibrium : IProgressWorker
 				progress?.Report((number * 100) / GetMaxNumber());
 			}
 
-			shortestTime = sw.ElapsedMilliseconds / 1000; 
+			shortestTime = sw.ElapsedMilliseconds / 1000.0; 
 
 			double gap = GetBuilder().ComputeGap(Method);
 
