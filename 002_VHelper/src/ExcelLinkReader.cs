@@ -158,7 +158,7 @@ public sealed partial class ExcelLinkReader : ReaderBase
 								// A repeat with the same count is ignored. The later row's own map
 								// still keeps its value either way, and only the report depends on
 								// this check.
-								bool conflict = previous.Item2 != count && (settings.GetNetwork() == null || settings.GetNetwork().TryGetRoad(linkId, out LinkModel road));
+								bool conflict = previous.Item2 != count;
 								if (conflict)
 								{
 									ExcelLinkReader.ReportConflict(settings, linkId, vehicleClass, previous.Item1, previous.Item2, rowNumber, count);
