@@ -345,6 +345,12 @@ public sealed class ExcelTripImporter
 
     private bool TryReadDouble(IXLCell cell, out double value)
     {
+        // A numeric cell gives its stored number directly, without going through its rendered text.
+        if (cell != null && cell.CachedValue.IsNumber)
+        {
+            value = cell.CachedValue.GetNumber();
+            return true;
+        }
         string text = this.GetCellText(cell);
         // Invariant culture is tried first, so text that both cultures accept is read the
         // invariant way, and the current culture is used only when that fails. Thousands

@@ -179,6 +179,10 @@ public sealed class ZoneMatrixLoader {
     }
 
     private static bool TryGetNumber(IXLCell cell, out double value) {
+        if (cell != null && cell.CachedValue.IsNumber) {
+            value = cell.CachedValue.GetNumber();
+            return true;
+        }
         string text = GetCellText(cell);
         NumberStyles styles = NumberStyles.Float | NumberStyles.AllowThousands;
         return double.TryParse(text, styles, CultureInfo.InvariantCulture, out value)
