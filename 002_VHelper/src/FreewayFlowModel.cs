@@ -2148,6 +2148,15 @@ double outputLimit)
             if
             (
                 index > 0
+                &&
+                GetOutflowRatio
+                (
+                    preparations[
+                        index - 1
+                    ]
+                )
+                >
+                1e-06
             )
             {
                 ResolveSegmentOutflow
