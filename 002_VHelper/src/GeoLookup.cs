@@ -43,7 +43,7 @@ internal static class GeoLookup
     /// </summary>
     internal static string ValidateQuery(string query)
     {
-        var isCoordinate = IsCoordinate(query);
+        var isCoordinate = query != null && IsCoordinate(query);
 
         if (string.IsNullOrEmpty(query))
             return RuntimeGuard.Lookup(1924482387);
@@ -220,7 +220,7 @@ internal static class GeoLookup
     /// </summary>
     private static bool TryReadInRange(JToken token, double min, double max, out double value)
         => double.TryParse(
-                token?.ToString(),
+                (token as IFormattable)?.ToString(null, CultureInfo.InvariantCulture),
                 NumberStyles.Float,
                 CultureInfo.InvariantCulture,
                 out value) &&

@@ -387,7 +387,7 @@ namespace Views
         private static bool TryParseCoordinate(JToken token, double minimum, double maximum, out double value)
         {
             return double.TryParse(
-                       token?.ToString(),
+                       (token as IFormattable)?.ToString(null, System.Globalization.CultureInfo.InvariantCulture),
                        System.Globalization.NumberStyles.Float,
                        System.Globalization.CultureInfo.InvariantCulture,
                        out value) &&
