@@ -40,7 +40,7 @@ public sealed class LaneClosureSet : ObservableObject {
             }
             string outputstr;
             if (!string.IsNullOrEmpty(str)) {
-                outputstr = str.Substring(1);
+                outputstr = str;
             }
             else {
                 outputstr = str;
