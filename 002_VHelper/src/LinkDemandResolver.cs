@@ -63,7 +63,10 @@ internal sealed class LinkDemandResolver
       {
         foreach (RouteNode lc2 in affectedLanes)
         {
-          lc2.Name = "OK";
+          if (laneClosureToDetectors[lc2].Count <= 1)
+          {
+            lc2.Name = "OK";
+          }
         }
         corridor.Status = "WARNING";
         continue;
