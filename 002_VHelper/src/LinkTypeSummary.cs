@@ -93,7 +93,7 @@ public sealed class LinkTypeSummary
                 lines.AddRange(GetNotes());
                 lines.Add(GetTotalCount() == 0
                     ? "Results: no explicit links/connectors; config-file row only"
-                    : string.Format("Results: {0} link/connector rows, {1} connectors", LinkCount, GetConnectorCount()));
+                    : string.Format("Results: {0} link/connector rows, {1} connectors", GetTotalCount(), GetConnectorCount()));
             }
 
             if (GetSourceCounts().Count > 0)
