@@ -60,6 +60,8 @@ internal static partial class NetworkEditHelpers
         if (result.Edits.All((EditOutcome outcome) => outcome.Succeeded))
         {
             SaveEditedNetwork(settings, paths.Item1, paths.Item2, result);
+            if (!result.Saved)
+                return result;
             // The driving behaviour edits are made in the saved file: its roads get copies of
             // their behaviour types with the new values.
             List<MeasurementRecord> behaviors = request.Edits
@@ -107,7 +109,8 @@ internal static partial class NetworkEditHelpers
 
     /// <summary>
     /// Saves under a new path when outputPath differs from networkPath, ignoring case, and
-    /// otherwise writes the input file in place; both ways end by setting OutputPath and Saved.
+    /// otherwise writes the input file in place; both ways end by setting OutputPath and Saved once
+    /// the network file is written.
     /// </summary>
     private static void SaveEditedNetwork(NetworkImportSettings settings, string networkPath, string outputPath, EditNetworkResult result)
     {
@@ -123,9 +126,10 @@ internal static partial class NetworkEditHelpers
             }
             catch (HelperException ex)
             {
-                // A HelperException from the network save becomes a warning, so the project files
-                // are still written and the result still reports saved.
+                // A HelperException from the network save becomes a warning and ends the save, so no
+                // project files are written and the result does not report saved.
                 result.Warnings.Add(ex.Message);
+                return;
             }
             List<OptionEntry> entries = new List<OptionEntry>();
             ProjectSaver.SaveProjectFiles(settings, networkPath, outputPath, entries);
