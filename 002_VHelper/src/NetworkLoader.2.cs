@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using CorridorEditor;
@@ -12,8 +14,10 @@ internal static partial class NetworkLoader
     private static VISSIMNetwork LoadNetwork2(string path, Action<string> errorSink)
     {
         VISSIMNetwork result;
+        CultureInfo previousCulture = Thread.CurrentThread.CurrentCulture;
         try
         {
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             if (Settings.Default.Logging)
             {
                 DiagnosticReporter.AppLog.Info(StringTable.Lookup(114517499) + path);
@@ -1163,10 +1167,12 @@ internal static partial class NetworkLoader
                 }
             }
 
+            Thread.CurrentThread.CurrentCulture = previousCulture;
             result = network;
         }
         catch (Exception ex)
         {
+            Thread.CurrentThread.CurrentCulture = previousCulture;
             if (errorSink != null)
             {
                 throw new InvalidDataException(StringTable.Lookup(114514689) + ex.Message, ex);
