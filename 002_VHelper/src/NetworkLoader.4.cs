@@ -90,7 +90,8 @@ internal static partial class NetworkLoader
         {
             foreach (KeyValuePair<string, string> customprop in link.gvs)
             {
-                writer.WriteLine(StringTable.Lookup(114498512) + customprop.Key + StringTable.Lookup(114498348) + customprop.Value +
+                writer.WriteLine(StringTable.Lookup(114498512) + customprop.Key + StringTable.Lookup(114498348) +
+                    (string.IsNullOrEmpty(customprop.Value) ? string.Empty : FormatHelper.buu(customprop.Value)) +
                     StringTable.Lookup(114498364));
             }
         }
@@ -332,7 +333,7 @@ internal static partial class NetworkLoader
 
             writer.WriteLine(StringTable.Lookup(114498584) + common +
                 ((networkversion >= 1000 && item.GetHeading() > 0d) ?
-                    StringTable.Lookup(114498667) + item.GetHeading().ToString(StringTable.Lookup(114305826)) + StringTable.Lookup(114320374) : string.Empty) +
+                    StringTable.Lookup(114498667) + item.GetHeading().ToString(StringTable.Lookup(114305826), CultureInfo.InvariantCulture) + StringTable.Lookup(114320374) : string.Empty) +
                 (networkversion >= 1000 ? StringTable.Lookup(114498686) + item.GetStartTag() + StringTable.Lookup(114320374) : string.Empty) +
                 (networkversion >= 1000 ? StringTable.Lookup(114498632) + item.GetEndTag() + StringTable.Lookup(114320374) : string.Empty) +
                 StringTable.Lookup(114498981) + FormatHelper.bus(networkdata.NetworkVersion, string.Empty, pt.X, 0, true) + StringTable.Lookup(114498986) +
@@ -470,7 +471,7 @@ internal static partial class NetworkLoader
             string output = StringTable.Lookup(114495754) + info.Value.EndLinkID.ToString() +
                 (networkdata.NetworkVersion >= 101 ? StringTable.Lookup(114495827) : StringTable.Lookup(114495857)) +
                 FormatHelper.bus(networkdata.NetworkVersion, string.Empty, info.Value.EndDistance, 0, true) +
-                (networkdata.NetworkVersion >= 600 ? StringTable.Lookup(114496161) + info.Value.Formula + StringTable.Lookup(114500078) : string.Empty) +
+                (networkdata.NetworkVersion >= 600 ? StringTable.Lookup(114496161) + (string.IsNullOrEmpty(info.Value.Formula) ? string.Empty : FormatHelper.buu(info.Value.Formula)) + StringTable.Lookup(114500078) : string.Empty) +
                 StringTable.Lookup(114498290) + (string.IsNullOrEmpty(info.Value.Name) ? string.Empty : FormatHelper.buu(info.Value.Name)) +
                 StringTable.Lookup(114495906) + info.Value.ID.ToString() + StringTable.Lookup(114496177) + output_fractions +
                 StringTable.Lookup(114320374);
