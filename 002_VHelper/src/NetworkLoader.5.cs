@@ -57,7 +57,7 @@ internal static partial class NetworkLoader
                     {
                         if (ausgelesen.Trim().StartsWith("SIMRUN;", StringComparison.CurrentCultureIgnoreCase))
                         {
-                            section = ausgelesen.Substring(20).Trim().Split([";"], StringSplitOptions.RemoveEmptyEntries);
+                            section = ausgelesen.Trim().Split([";"], StringSplitOptions.RemoveEmptyEntries);
                             for (int i = 0; i < section.Length; i++)
                             {
                                 if (section[i] == "SIMRUN")
@@ -130,7 +130,7 @@ internal static partial class NetworkLoader
                                 nodeNumber = moveIsTimeGap ? Convert.ToInt64(fromNode) : Convert.ToInt64(fromNode.Substring(0, firstHyphen));
                                 if (!moveIsTimeGap)
                                 {
-                                    string[] split2 = fromNode.Split(["-"], StringSplitOptions.RemoveEmptyEntries);
+                                    string[] split2 = fromNode.Split(["@"], StringSplitOptions.RemoveEmptyEntries);
                                     int secondHyphen = split2[0].IndexOf("->", firstHyphen);
                                     if (secondHyphen < 0)
                                     {
@@ -248,7 +248,7 @@ internal static partial class NetworkLoader
                 List<QueueCounterRecord> combineList = network.NodeResultsList
                     .GroupBy(y => new { y.NodeID, y.FromLink, y.FromPosition, y.ToLink, y.ToPosition, y.StartTime, y.EndTime })
                     .Select(y => y.First()).ToList();
-                network.NodeResultsList.AddRange(combineList);
+                network.NodeResultsList = combineList;
             }
             List<QueueCounterRecord> toDict = network.NodeResultsList.Where(y => y.HasData()).ToList();
 
@@ -323,7 +323,7 @@ internal static partial class NetworkLoader
                     {
                         if (ausgelesen.Trim().StartsWith("SIMRUN;"))
                         {
-                            section = ausgelesen.Substring(24).Trim().Split([";"], StringSplitOptions.RemoveEmptyEntries);
+                            section = ausgelesen.Trim().Split([";"], StringSplitOptions.RemoveEmptyEntries);
                             for (int i = 0; i < section.Length; i++)
                             {
                                 if (section[i] == "SIMRUN")
@@ -390,7 +390,7 @@ internal static partial class NetworkLoader
                 List<RunSummary> combineList = network.QueueCounterResultsList
                         .GroupBy(y => new { y.QCID, y.StartTime, y.EndTime })
                         .Select(y => y.First()).ToList();
-                network.QueueCounterResultsList.AddRange(combineList);
+                network.QueueCounterResultsList = combineList;
             }
 
             List<RunSummary> toDict = network.QueueCounterResultsList.Where(y => y.HasData()).ToList();
