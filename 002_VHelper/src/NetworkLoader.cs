@@ -78,7 +78,7 @@ internal static partial class NetworkLoader
     {
         VHelper.VISSIMNetwork result;
         VHelper.VISSIMNetwork network;
-        if (filePath.EndsWith(StringTable.Lookup(114517236)))
+        if (filePath.EndsWith(StringTable.Lookup(114517236), StringComparison.OrdinalIgnoreCase))
         {
             if (progress != null)
             {
