@@ -292,7 +292,7 @@ internal sealed class NetworkRenderer
                 {
                     var vector2 = GeometryHelper.uxk(lai, point4, point5, lanP, 0.95);
                     var point6 = lanP - vector2 * 12.0;
-                    VisualFactory.AppendArrowTip(streamContext2, point6, vector, true, 2.5);
+                    VisualFactory.AppendArrowTip(streamContext2, point6, vector2, true, 2.5);
                 }
                 streamContext2.Close();
                 streamGeometry2.Freeze();
@@ -342,7 +342,7 @@ internal sealed class NetworkRenderer
                 var streamGeometry = new StreamGeometry();
                 var context = streamGeometry.Open();
                 context.BeginFigure(GetNetwork().Nodes[link.SourceNodeID].Point, isFilled: false, isClosed: false);
-                context.BezierTo(link.CurvePoint1, GetNetwork().GetLink(link.TargetNodeID, link.SourceNodeID).CurvePoint1, GetNetwork().Nodes[link.TargetNodeID].Point, isStroked: true, isSmoothJoin: true);
+                context.BezierTo(link.CurvePoint1, link.CurvePoint2, GetNetwork().Nodes[link.TargetNodeID].Point, isStroked: true, isSmoothJoin: true);
                 context.Close();
                 streamGeometry.Freeze();
                 rc.DrawGeometry(HighlightPen.Brush, HighlightPen, streamGeometry);
