@@ -678,7 +678,7 @@ internal static partial class NetworkRenderer
         CountLabelContext context = new CountLabelContext();
         context.target = target;
         ODMERoad road = session.Roads.FirstOrDefault(context.Matches);
-        if (road?.Points?.Count < 2)
+        if (!(road?.Points?.Count >= 2))
         {
             return;
         }
