@@ -115,7 +115,7 @@ internal static partial class NetworkXmlWriter
             return TryParseLinkId(linkValue, out id) ? id : 0L;
         }
 
-        if (element.HasAttribute(RuntimeGuard.Lookup(1924545839)))
+        if (!string.IsNullOrEmpty(element.GetAttribute(RuntimeGuard.Lookup(1924545839))))
         {
             return XmlValueParser.TryParseValue<long>(element.GetAttribute(RuntimeGuard.Lookup(1924545839)), out id) ? id : 0L;
         }
