@@ -21,8 +21,8 @@ internal static partial class NetworkXmlWriter
     /// Makes the child element called name agree with the availability flag for startTime and with
     /// the sorted closure list from decisionPoint, and returns true when it removed or rebuilt that
     /// element. The element is needed when the flag is true or any closures exist. An existing
-    /// element is kept only when its available attribute and the sorted priority attributes of its
-    /// Decision children already match. Otherwise it is deleted and, if still needed, rebuilt with
+    /// element is kept only when its available attribute and the sorted id attributes of the
+    /// entries in its VehicleClasses list already match. Otherwise it is deleted and, if still needed, rebuilt with
     /// a VehicleClasses list. For example, a false flag with closures {3,1} gives available false
     /// and entries 1 then 3.
     /// </summary>
@@ -43,7 +43,7 @@ internal static partial class NetworkXmlWriter
             dirty = false;
         else if (node != null && isNeeded
             && string.Equals(node.GetAttribute("available"), RuntimeGuard.Lookup(1924481005), StringComparison.OrdinalIgnoreCase) == (desiredAvailability & hasNode)
-            && node.SelectNodes("Decision").OfType<XmlElement>().Select(v => int.Parse(v.GetAttribute("priority"), CultureInfo.InvariantCulture)).OrderBy(v => v).ToList().SequenceEqual(desiredDecisions))
+            && node.SelectNodes("VehicleClasses/RouteTmrElement").OfType<XmlElement>().Select(v => int.Parse(v.GetAttribute(RuntimeGuard.Lookup(1924551991)), CultureInfo.InvariantCulture)).OrderBy(v => v).ToList().SequenceEqual(desiredDecisions))
             dirty = false;
         else
         {
