@@ -383,7 +383,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
     /// </summary>
     void DrawSingleNode(System.Windows.Media.DrawingVisual target, Intersection node, Nullable<NodeFlowScale> scale, ref int counter) {
         var turns = node.GetLinksFrom(GetEvalStartTime());
-        ApplyTurnTables(node, false);
+        ApplyTurnTables(node, scale.HasValue);
         bool valid = System.Linq.Enumerable.Count(turns) > 0;
         if (valid) {
             // Incremented before positioning, so the first drawn node goes to grid index 1.
