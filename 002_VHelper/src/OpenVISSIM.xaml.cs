@@ -94,7 +94,7 @@ internal static partial class VHelperFileLoader
             // message.
             string unreadableFilePath = File.Exists(vhelperFilePath) ? vhelperFilePath : File.Exists(backupFilePath) ? backupFilePath : null;
             if (unreadableFilePath != null) {
-                vhelperFile.UnreadableVHelperFilePath = vhelperFilePath;
+                vhelperFile.UnreadableVHelperFilePath = unreadableFilePath;
                 messages.Add(new OptionEntry(FormatUnreadableFileMessage(unreadableFilePath, unreadableFilePath == vhelperFilePath ? readError : backupError), true));
             }
         }
