@@ -96,6 +96,11 @@ internal sealed partial class OsmFileSource
             }
         }
 
+        if (rect.IsEmpty)
+        {
+            throw new InvalidDataException("Cannot load local OpenStreetMap Data: No potential connector link connections found.");
+        }
+
         // Grows the box by 100 units on each side, so a 50 by 20 box becomes 250 by 220 and nodes
         // up to 100 units beyond any connector point are still kept.
         rect.Inflate(100, 100);
