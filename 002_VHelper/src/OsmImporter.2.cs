@@ -56,11 +56,12 @@ internal sealed class OsmImporter
 						return !excludedService.Contains(item2);
 					})
 					select way;
-					IEnumerable<Way> obstacleWays = from Way way in osmStreamSource.Where((OsmGeo geo) => geo.Type == OsmGeoType.Way)
+					IEnumerable<Way> obstacleWays = from Way way in osmStreamSource.Where((OsmGeo geo) => geo.Type == OsmGeoType.Way && geo.Tags != null && geo.Tags.ContainsKey("building"))
 					select way;
 					List<VissimLaneBuilder.LinkCandidate> candidates = VissimLaneBuilder.BuildLinkCandidates(network, source.ToList<Way>(), nodeMap, typeMap, attributeMap, messages);
 					if (importObstacles)
 					{
+						Random random = new Random();
 						foreach (Way current in obstacleWays)
 						{
 							List<Point> list = new List<Point>();
@@ -103,17 +104,21 @@ internal sealed class OsmImporter
 							{
 								text = text + StringTable.Lookup(114327192) + current.Tags[StringTable.Lookup(114456219)];
 							}
-							Random random = new Random();
 							double num2 = (double)random.Next((int)minHeight, (int)maxHeight);
 							if (current.Tags.ContainsKey(StringTable.Lookup(114456297)))
 							{
-								num2 = Convert.ToDouble(current.Tags[StringTable.Lookup(114456297)]);
+								double parsedHeight;
+								if (double.TryParse(current.Tags[StringTable.Lookup(114456297)], NumberStyles.Float, CultureInfo.InvariantCulture, out parsedHeight))
+								{
+									num2 = parsedHeight;
+								}
 							}
 							else
 							{
-								if (current.Tags.ContainsKey(StringTable.Lookup(114456316)))
+								double parsedLevels;
+								if (current.Tags.ContainsKey(StringTable.Lookup(114456316)) && double.TryParse(current.Tags[StringTable.Lookup(114456316)], NumberStyles.Float, CultureInfo.InvariantCulture, out parsedLevels))
 								{
-									num2 = 4.0 * Convert.ToDouble(current.Tags[StringTable.Lookup(114456316)]);
+									num2 = 4.0 * parsedLevels;
 								}
 							}
 							Obstacle obstacle = new Obstacle();
