@@ -107,7 +107,11 @@ public static class PathUtilities
 
         for (int i = 0; i < parts.Length; i++)
         {
-            long id = Convert.ToInt64(parts[i]);
+            if (!long.TryParse(parts[i], out long id))
+            {
+                MessageBox.Show("发生错误, 中间线号" + parts[i], VHelper.Properties.Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                return string.Empty;
+            }
             if (network.IsLink(id))
             {
                 var link = network.Links[id];
@@ -236,7 +240,7 @@ public static class PathUtilities
         for (int i = 0; i < paths.Length; i++)
         {
             // 输出当前路径还有前一个路径作为参数
-            long nowPath = Convert.ToInt64(paths[i]);
+            if (!long.TryParse(paths[i], out long nowPath)) return (false, paths[i]);
             if (!network.IsLink(nowPath) && !network.IsConnector(nowPath))
             {
                 return (false, paths[i]);
@@ -601,7 +605,7 @@ public static class PathUtilities
         else
         {
             var sortedIndices = Enumerable.Range(0, rampCount)
-                .OrderBy(i => Math.Abs(segment.RampPositions[i] - segment.StartPosition))
+                .OrderBy(i => segment.RampPositions[i])
                 .ThenBy(i => i)
                 .ToList();
 
