@@ -475,6 +475,10 @@ public sealed class PatternLayout : ComponentBase
 							column++;
 						}
 					}
+					if (block.Count == 0)
+					{
+						column++;
+					}
 				}
 				column = 1;
 			}
@@ -515,7 +519,7 @@ public sealed class PatternLayout : ComponentBase
 			for (int g = 0; g < groups.Count; g++) {
 				if (groups[g][c].Count > 0)
 				{
-					ends[g] = table.GetArrivalPlusDeparture(groups[g][c].Count - 1);
+					ends[g] = table.GetArrivalPlusDeparture(groups[g][c][groups[g][c].Count - 1] - 1);
 					found = true;
 				}
 			}
