@@ -259,11 +259,11 @@ public sealed class PhaseTimeline
     private void Render(int barrier)
     {
         double cursor = 0;
-        int rings = segments.Count == 0 ? 0 : segments.Max(p => p.laneIndex) + 1;
+        int rings = segments.Count == 0 ? 0 : segments.Max(p => p.vehicleCount) + 1;
         for (int ring = 0; ring < rings; ring++)
         {
             double maxRingLength = 0;
-            foreach (var group in segments.Where(p => p.laneIndex == ring).GroupBy(p => p.vehicleCount))
+            foreach (var group in segments.Where(p => p.vehicleCount == ring).GroupBy(p => p.laneIndex))
             {
                 double cyclePosition = cursor;
                 foreach (var block in group)
