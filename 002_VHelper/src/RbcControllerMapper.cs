@@ -41,7 +41,7 @@ public static partial class RbcControllerMapper
         }
         catch (Exception ex)
         {
-            AppUtilities.Log.Error(ex, LocalizationHelper.GetLocalizedString("ApplyLegacyTiming.ErrorMajor") + Path.Combine(simFileFolder, resolvedVapPath));
+            AppUtilities.Log.Error(ex, LocalizationHelper.GetLocalizedString("ApplyLegacyTiming.ErrorMajor") + Path.Combine(simFileFolder ?? string.Empty, resolvedVapPath));
             return null;
         }
     }
