@@ -355,6 +355,10 @@ public static partial class LineDiffer
                     {
                         parts.Add(from + StringTable.Lookup(114327192) + to + StringTable.Lookup(114352750) + factor);
                     }
+                    else
+                    {
+                        parts.Add(from + StringTable.Lookup(114327192) + to);
+                    }
                 }
             }
         }

@@ -191,7 +191,7 @@ public static partial class SequenceDiffer
 
 	/// <summary>
 	/// Splits on commas. A part matching TriplePattern whose three named groups all parse is
-	/// rebuilt from the three formatted numbers. Such a part is dropped completely when its third
+	/// rebuilt from the three formatted numbers, or from the first two alone when its third
 	/// number is exactly one. Parts that do not match, or do not parse, fall back to token
 	/// normalisation of the trimmed text.
 	/// </summary>
@@ -218,6 +218,7 @@ public static partial class SequenceDiffer
 			}
 			if (IsUnitStep(third, tolerance))
 			{
+				parts.Add(FormatNumber(first, tolerance, numbers) + RuntimeGuard.Lookup(1924540373) + FormatNumber(second, tolerance, numbers));
 				continue;
 			}
 			parts.Add(FormatNumber(first, tolerance, numbers) + RuntimeGuard.Lookup(1924540373) + FormatNumber(second, tolerance, numbers) + RuntimeGuard.Lookup(1924536365) + FormatNumber(third, tolerance, numbers));
