@@ -55,7 +55,7 @@ internal static class ReportFormatter
 		{
 			for (int x = j - 2; x >= 0; x--)
 			{
-				string or = i[x].Substring(z + 1).Trim();
+				string or = i[x].Length > z + 1 ? i[x].Substring(z + 1).Trim() : string.Empty;
 				bool @int = !string.IsNullOrEmpty(or);
 				if (@int)
 				{
@@ -119,7 +119,7 @@ internal static class ReportFormatter
 				id = @out1;
 				// Only lines from the seventh onward are split, and the built header line is
 				// written just before the first data row.
-				bool @out = !string.IsNullOrEmpty(@out1) && !(@do < 6);
+				bool @out = !string.IsNullOrEmpty(@out1) && !(@do < 6) && @out1.Length > z;
 				if (@out)
 				{
 					int @add = z + 1;
