@@ -147,7 +147,7 @@ public static class ReportParser
                 {
                     ErrorType = "OutputDirectoryNotWritable",
                     Location = $"Path: {path.Trim()}",
-                    Number = long.Parse(directoryMatch.Groups["num"].Value, CultureInfo.InvariantCulture)
+                    Number = 1d
                 });
                 continue;
             }
@@ -159,7 +159,9 @@ public static class ReportParser
             if (connectorLocationMatch.Success)
             {
                 var connId = long.Parse(connectorLocationMatch.Groups["conn"].Value, CultureInfo.InvariantCulture);
-                var linkId = long.Parse(connectorLocationMatch.Groups["from"].Value, CultureInfo.InvariantCulture);
+                var linkId = connectorLocationMatch.Groups["from"].Success
+                    ? long.Parse(connectorLocationMatch.Groups["from"].Value, CultureInfo.InvariantCulture)
+                    : 0L;
                 if (!connectorLocationGroups.TryGetValue((connId, linkId), out var group))
                 {
                     group = (BuildPrefix(connectorLocationMatch), new List<double>());
