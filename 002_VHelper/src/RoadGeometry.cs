@@ -190,11 +190,11 @@ public static class RoadGeometry
         return result;
     }
     /// <summary>
-    /// Moves the point against direction.GetForward() by factor*distance.
+    /// Moves the point along direction.Right by factor*distance.
     /// </summary>
     internal static Point ShiftPointRight(Point point, TravelDirection direction, double distance, double factor)
     {
-        var result = point - direction.GetForward() * (factor * distance);
+        var result = point + direction.Right * (factor * distance);
         return result;
     }
     /// <summary>
