@@ -42,6 +42,10 @@ internal sealed partial class RoadNetworkBuilder
                 englobing.Union(point);
             }
         }
+        if (englobing.IsEmpty)
+        {
+            throw new InvalidDataException(StringTable.Lookup(114446423));
+        }
         englobing.Inflate(100, 100);
 
         var signature = string.Concat(info.FullName, StringTable.Lookup(114325337),
