@@ -523,7 +523,7 @@ internal static partial class RouteRenderer
             dc.DrawGeometry(null, CreateRoundPen(AccentBrush, 2 * px, new DashStyle(new double[] { 3, 2 }, 0)), geometry);
         }
 
-        List<int> indices = FilterVertexIndices(state);
+        List<int> indices = state.dragOffset.HasValue ? Enumerable.Range(0, points.Count).ToList() : FilterVertexIndices(state);
         // Each drawn point is paired with its original vertex index by position. The emphasis and
         // visibility tests therefore work with real polyline indices, not positions in the
         // filtered list.
