@@ -369,7 +369,7 @@ public sealed class RouteSegment
             {
                 fractionsString += pair.Key.ToString() + "; " + pair.Value.ToString() + ", ";
             }
-            string shortend = fractionsString.Length > 0 ? fractionsString.Substring(0, fractionsString.Length - 1) : string.Empty;
+            string shortend = fractionsString.Length > 0 ? fractionsString.Substring(0, fractionsString.Length - 2) : string.Empty;
             return shortend;
         }
     }
