@@ -592,7 +592,7 @@ public sealed partial class RouteXmlRewriter
         };
 
         foreach (XmlNode container in networkElement.ChildNodes.Cast<XmlNode>()
-                     .Where(node => IsNamedElement(node, ignoredNames)))
+                     .Where(node => !IsNamedElement(node, ignoredNames)))
         {
             foreach (XmlNode linkElement in container.ChildNodes.Cast<XmlNode>().Where(ElementFilter).ToList())
             {
