@@ -30,7 +30,8 @@ internal sealed partial class SignalControllerValidator
 
     internal void Validate()
     {
-        issues.RemoveAll(issue => issue.Title == "Detector SC association not compatible with PRBC/RBC ring count");
+        issues.RemoveAll(issue => issue.Item == "Detector SC association not compatible with PRBC/RBC ring count" ||
+                                  (issue.Item?.StartsWith("SuncheckDataNotProperlyConfigure: ", StringComparison.Ordinal) ?? false));
 
         // Detectors with a negative SCID are left out; grouping means a controller with ten
         // detectors loads its file once, not ten times.
@@ -166,7 +167,8 @@ internal sealed partial class SignalControllerValidator
 
         string resolvedPath = supplyFile;
 
-        if (resolvedPath.StartsWith("@", StringComparison.OrdinalIgnoreCase))
+        if (resolvedPath.StartsWith("@", StringComparison.OrdinalIgnoreCase) &&
+            !resolvedPath.StartsWith("@FOLDER\\", StringComparison.OrdinalIgnoreCase))
         {
             resolvedPath = resolvedPath.Substring(6).TrimStart('\\', '/');
         }
