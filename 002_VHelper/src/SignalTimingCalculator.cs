@@ -351,9 +351,9 @@ public sealed class SignalTimingCalculator : ResettableBase
             {
                 if (PhaseSequences[ringIndex][j].Count > 0)
                 {
-                    // A ring with phases in play j gets ComputeRange at the play's phase count
-                    // minus one; a ring without phases keeps 0.
-                    MaxPlay[ringIndex]                      = timingModel.ComputeRange(PhaseSequences[ringIndex][j].Count-1);
+                    // A ring with phases in play j gets ComputeRange of the play's last phase;
+                    // a ring without phases keeps 0.
+                    MaxPlay[ringIndex]                      = timingModel.ComputeRange(PhaseSequences[ringIndex][j][PhaseSequences[ringIndex][j].Count-1] - 1);
                     bExtendSequence                         = true;
                 }
             }
