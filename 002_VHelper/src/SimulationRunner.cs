@@ -248,11 +248,11 @@ internal static class SimulationRunner
 
                         // An unparsable value leaves any earlier value in place instead of
                         // clearing it.
-                        randSeed = parsed.HasValue ? parsed : randSeed;
+                        numRuns = parsed.HasValue ? parsed : numRuns;
                     }
                     else if (foundSeed && words[0] == "RANDOM_SEED_I")
                     {
-                        numRuns = ConvertElementValue(words[1]);
+                        randSeed = ConvertElementValue(words[1]);
                     }
                 }
             }
