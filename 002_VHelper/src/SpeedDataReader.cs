@@ -659,8 +659,6 @@ public static partial class SpeedDataReader
             CsvColumnMap map = new CsvColumnMap();
             map.SpeedColumnIndex = FindColumn(fields, "segment_id", "xd_id", "tmc_code", "tmc", "xd");
             map.TimestampColumnIndex = FindColumn(fields, "measurement_tstamp", "timestamp", "date_time", "datetime");
-            // SpeedFor hands this column's value out as the reading's speed for the Speed field,
-            // so it is the speed column too.
             map.SampleCountColumn = FindColumn(fields, "speed");
             map.HistoricalAverageColumn = FindColumn(fields, "historical_average_speed", "average_speed");
             map.ReferenceSpeedColumn = FindColumn(fields, "reference_speed");
@@ -707,7 +705,7 @@ public static partial class SpeedDataReader
             case InrixSpeedField.ReferenceSpeed:
                 return ReferenceSpeed;
             default:
-                return SampleCount;
+                return Speed;
             }
         }
     }
