@@ -1459,9 +1459,9 @@ public static partial class StaticAssignmentSolver
                     double increment = node.Group == null
                         ? Math.Max(0d, node.Volume - alreadyCounted)
                         : Math.Max(0d, node.PreviousVolume - alreadyCounted) + node.CarriedVolume;
-                    if (node.IsCounted && increment > 0d)
+                    if (node.IsCounted && increment > 0d && linkVolumes.TryGetValue(node.Path.LinkId, out Dictionary<int, double> linkTotals))
                     {
-                        AddVolume(linkVolumes[node.Path.LinkId], vehicleType, increment);
+                        AddVolume(linkTotals, vehicleType, increment);
                         if (options.GetValidateLinks())
                         {
                             if (!linkVolumesByLabel.TryGetValue(node.Path.LinkId, out Dictionary<string, Dictionary<int, double>> byLabel))
