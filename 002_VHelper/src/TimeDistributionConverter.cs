@@ -33,7 +33,7 @@ internal sealed class TimeDistributionConverter : IValueConverter
         string text;
         if (distribution.Type == "STANDARD")
         {
-            text = "m=" + distribution.Mean.ToString("0.000", culture) + " / s=" + distribution.StdDev.ToString("0.000", culture) + ")";
+            text = "m=" + distribution.Mean.ToString("0.000", culture) + " / s=" + distribution.StdDev.ToString("0.000", culture);
         }
         else
         {
@@ -45,7 +45,7 @@ internal sealed class TimeDistributionConverter : IValueConverter
             }
             else
             {
-                text = distribution.GetMinKey().ToString("0.000", culture) + ", " + distribution.GetMaxKey().ToString("0.000", culture) + ")";
+                text = distribution.GetMinKey().ToString("0.000", culture) + ", " + distribution.GetMaxKey().ToString("0.000", culture);
             }
         }
 
