@@ -186,7 +186,7 @@ public sealed class TimeSpaceDiagramRenderer : DiagramRendererBase
     {
         // The axis sits 30 units below the bottom of the distance range and runs 30 units past the
         // last mapped time.
-        var maxValue = VISSIMNetwork.VehicleRecordPath1Distance;
+        var maxValue = Math.Max(VISSIMNetwork.VehicleRecordPath1Distance, VISSIMNetwork.VehicleRecordPath2Distance);
         var scaleDistance = Setting.VehicleRecordDistanceScale*maxValue;
         var startTime = VHelperFile.VehicleRecordStartTime;
         var endTime = VHelperFile.VehicleRecordEndTime;
@@ -222,7 +222,7 @@ public sealed class TimeSpaceDiagramRenderer : DiagramRendererBase
     /// </summary>
     private void DrawTimeSpaceSignalGroups()
     {
-        var maxValue = VISSIMNetwork.VehicleRecordPath1Distance;
+        var maxValue = Math.Max(VISSIMNetwork.VehicleRecordPath1Distance, VISSIMNetwork.VehicleRecordPath2Distance);
         var scaleDistance = Setting.VehicleRecordDistanceScale*maxValue;
         var startTime = VHelperFile.VehicleRecordStartTime;
         var endTime = VHelperFile.VehicleRecordEndTime;
@@ -269,6 +269,10 @@ public sealed class TimeSpaceDiagramRenderer : DiagramRendererBase
                 {
                     pen = SettingDA.GetGrayPen();
                 }
+                else if (status.Contains("red"))
+                {
+                    pen = SettingDA.GetRedPen();
+                }
 
                 var drawingVisual = new System.Windows.Media.DrawingVisual();
                 var drawingContext = drawingVisual.RenderOpen();
@@ -299,14 +303,14 @@ public sealed class TimeSpaceDiagramRenderer : DiagramRendererBase
                     var ide = ids.Substring(0, ids.IndexOf("-"));
                     var id = System.Convert.ToInt64(ide);
                     // Known controllers are labelled like "[12]Name"; unknown ones only like
-                    // "[12".
+                    // "[12]".
                     if (VISSIMNetwork.SignalControllers.ContainsKey(id))
                     {
                         ide = "[" + ide + "]" + VISSIMNetwork.SignalControllers[id].Name;
                     }
                     else
                     {
-                        ide = "[" + ide;
+                        ide = "[" + ide + "]";
                     }
                     DrawingHelper.AddText(DrawCanvas, ide,locate,
                         Setting.TSLabelTimeFontSize,System.Windows.Media.Brushes.Black ,

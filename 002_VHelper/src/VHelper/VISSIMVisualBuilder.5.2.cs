@@ -163,7 +163,7 @@ namespace VHelper {
         /// Build time-space diagram axis
         /// </summary>
         public void BuildTimeSpaceAxisDV() {
-            double pathLength_real = Network.VehicleRecordPath1Distance;
+            double pathLength_real = Math.Max(Network.VehicleRecordPath1Distance, Network.VehicleRecordPath2Distance);
             double pathLength_draw = Settings.Default.VehicleRecordDistanceScale * pathLength_real;
             int timeStart = helperFile.VehicleRecordStartTime;
             int timeEnd = helperFile.VehicleRecordEndTime;
@@ -189,7 +189,7 @@ namespace VHelper {
         public void BuildTimeSpaceSignalsDV() {
 
             // Limit only first lane
-            double pathLength_real = Network.VehicleRecordPath1Distance;
+            double pathLength_real = Math.Max(Network.VehicleRecordPath1Distance, Network.VehicleRecordPath2Distance);
             double pathLength_draw = Settings.Default.VehicleRecordDistanceScale * pathLength_real;
 
             int timeStart = helperFile.VehicleRecordStartTime;
