@@ -321,7 +321,7 @@ internal sealed class TrafficAssignment
         double total = 0;
         for (int i = 1; i <= this.GetZoneCount(); i++)
         {
-            Func<TaggedEdge<NetworkNode, Link2>, double> edgeWeights = (x) => x.Tag.FreeFlowTime;
+            Func<TaggedEdge<NetworkNode, Link2>, double> edgeWeights = (x) => x.Tag.Cost;
             DijkstraSearch<NetworkNode, TaggedEdge<NetworkNode, Link2>> dijkstraSearch = new DijkstraSearch<NetworkNode, TaggedEdge<NetworkNode, Link2>>(this.GetGraph(), edgeWeights, ((TaggedEdge<NetworkNode, Link2> x) => x.Tag.HasLink));
             VertexDistanceRecorderObserver<NetworkNode, TaggedEdge<NetworkNode, Link2>> vertexDistanceRecorderObserver = new VertexDistanceRecorderObserver<NetworkNode, TaggedEdge<NetworkNode, Link2>>(edgeWeights);
             using (vertexDistanceRecorderObserver.Attach(dijkstraSearch))
@@ -355,7 +355,7 @@ internal sealed class TrafficAssignment
                 break;
             case ObjectiveKind.LowerBoundGap:
                 this.SetBudgetCurrent(this.ComputeTotalCost());
-                this.SetBudgetLimit(Math.Min(this.GetBudgetLimit(), this.GetBudgetCurrent() + shortestPathTime - totalTime));
+                this.SetBudgetLimit(Math.Max(this.GetBudgetLimit(), this.GetBudgetCurrent() + shortestPathTime - totalTime));
                 result = this.GetBudgetCurrent() / this.GetBudgetLimit() - 1;
                 break;
             case ObjectiveKind.AverageExcessCost:
