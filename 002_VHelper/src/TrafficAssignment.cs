@@ -381,10 +381,10 @@ internal sealed class TrafficAssignment
             case EvaluationMode.DualityGap:
                 {
                     SetTotalCost(TotalDelay());
-                    // CapacityLimit can only fall across calls, since it is the minimum of its old
-                    // value and TotalDelay + 100 - 110; its starting value therefore caps every
-                    // later duality-gap result.
-                    SetCapacityLimit(Math.Min(GetCapacityLimit(), GetTotalCost() + tT - num));
+                    // CapacityLimit can only rise across calls, since it is the maximum of its old
+                    // value and TotalDelay + 100 - 110; its starting value therefore floors every
+                    // later bound.
+                    SetCapacityLimit(Math.Max(GetCapacityLimit(), GetTotalCost() + tT - num));
                     return GetTotalCost() / GetCapacityLimit() - 1.0;
                 }
             case EvaluationMode.AverageExcessCost:
