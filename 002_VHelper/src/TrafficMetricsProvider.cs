@@ -72,7 +72,7 @@ internal sealed class TrafficMetricsProvider
                 var weight = samples.Sum(sample => sample.Speed.HasValue && sample.Speed.Value > 0 ? sample.Volume / sample.Speed.Value : 0d);
                 var weighted = samples.Sum(sample => sample.Speed.HasValue ? sample.Volume : 0d);
                 if (weight > 0)
-                    return weighted / weight;
+                    return samples.Sum(sample => sample.Speed.HasValue && sample.Speed.Value > 0 ? sample.Volume : 0d) / weight;
                 // When no sample has a positive speed, a volume-weighted arithmetic mean of the
                 // speeds is used instead.
                 if (weighted > 0 && withSpeed.Count > 0)
