@@ -82,7 +82,7 @@ public sealed partial class TravelTimeRenderer : DiagramRendererBase
     {
         // The total corridor length is converted once per call, though only the last section draws
         // it.
-        string dist = UnitConverter.ConvertMetersToUnit(networkLength, UnitConverter.ToLongDistanceUnit(vissimNetwork.LongDistanceUnit)).ToString(pattern);
+        string dist = UnitConverter.ConvertMetersToUnit(networkLength, UnitConverter.ToLongDistanceUnit(vissimNetwork.LongDistanceUnit)).ToString("0.0") + " " + UnitConverter.LongDistanceLabel(vissimNetwork.LongDistanceUnit);
 
         double xOffset;
         double timeOffset;
