@@ -545,8 +545,8 @@ internal sealed class ErrorReport
             // fatal text appended.
             return fileName + RuntimeGuard.Lookup(1924198559);
         }
-        // Without warnings there is no summary, even when the error count is above zero.
-        if (GetWarningCount() <= 0)
+        // Without warnings or errors there is no summary.
+        if (GetWarningCount() <= 0 && GetErrorCount() <= 0)
         {
             return null;
         }
