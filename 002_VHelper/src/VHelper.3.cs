@@ -160,7 +160,7 @@ internal sealed class FilterOptions
         return _minLanes;
     }
 
-    internal void SetMinDensity(int? value)
+    internal void SetMinLanes(int? value)
     {
         _minLanes = value;
     }
@@ -180,7 +180,7 @@ internal sealed class FilterOptions
         return _minSpeed;
     }
 
-    internal void SetMaxLength(int? value)
+    internal void SetMinSpeed(int? value)
     {
         _minSpeed = value;
     }
@@ -200,7 +200,7 @@ internal sealed class FilterOptions
         return _minVolume;
     }
 
-    internal void SetMaxWidth(int? value)
+    internal void SetMinVolume(int? value)
     {
         _minVolume = value;
     }
@@ -230,7 +230,7 @@ internal sealed class FilterOptions
         return _minGap;
     }
 
-    internal void SetMaxHeight(int? value)
+    internal void SetMinGap(int? value)
     {
         _minGap = value;
     }
@@ -250,7 +250,7 @@ internal sealed class FilterOptions
         return _minLength;
     }
 
-    internal void SetMaxLanes(double? value)
+    internal void SetMinLength(double? value)
     {
         _minLength = value;
     }
@@ -270,7 +270,7 @@ internal sealed class FilterOptions
         return _minWidth;
     }
 
-    internal void SetMaxSpeed(double? value)
+    internal void SetMinWidth(double? value)
     {
         _minWidth = value;
     }
@@ -290,7 +290,7 @@ internal sealed class FilterOptions
         return _minHeight;
     }
 
-    internal void SetMaxVolume(double? value)
+    internal void SetMinHeight(double? value)
     {
         _minHeight = value;
     }
@@ -310,7 +310,7 @@ internal sealed class FilterOptions
         return _minWeight;
     }
 
-    internal void SetMaxGap(double? value)
+    internal void SetMinWeight(double? value)
     {
         _minWeight = value;
     }
