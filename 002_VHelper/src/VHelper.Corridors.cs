@@ -31,10 +31,10 @@ internal static partial class ApproachSectorFinder
         {
             foreach (Vector v in GetEdgeVectors(a, c[pt]))
             {
-                double z = Vector.CrossProduct(e, v);
-                // v is not normalized, so z is its length times the sine of the angle: e=(1,0) and
-                // v=(0,2) give z=2 and side +1, while short or near-parallel edges stay under
-                // 0.35.
+                double z = Vector.CrossProduct(e, v) / v.Length;
+                // z is divided by the length of v, so it is the sine of the angle: e=(1,0) and
+                // v=(0,2) give z=1 and side +1, while near-parallel edges stay under 0.35
+                // whatever their length.
                 if (Math.Abs(z) > 0.35) o.Add(Math.Sign(z));
             }
         }
