@@ -42,7 +42,7 @@ internal static class CountFitSolver2
 		int num = historicalValues.Length;
 		double[] array = new double[num];
 		bool[] mask = new bool[num];
-		foreach (CountFitControl item in controls.Where((CountFitControl control) => true))
+		foreach (CountFitControl item in controls.Where((CountFitControl control) => control.IsUpperBound && control.Target <= 0.0))
 		{
 			foreach (int variableIndex in item.VariableIndices)
 			{
