@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Xceed.Wpf.Toolkit;
 using System.Net.Http;
+using System.Globalization;
 
 namespace VHelper
 {
@@ -30,8 +31,8 @@ namespace VHelper
         public override string ToString()
         {
             string output = (SimRun + "," + ID.ToString() + ","
-                    + StartTime.ToString() + "," + EndTime.ToString() + "," + Vehicles.ToString() + "," + SpeedArithmetic.ToString() + ","
-                    + SpeedHarmonic.ToString() + "," + OccupanyRate.ToString() + "," + QueueDelay.ToString() + "," + DCPIDsOutputString);
+                    + StartTime.ToString() + "," + EndTime.ToString() + "," + Vehicles.ToString() + "," + SpeedArithmetic.ToString(CultureInfo.InvariantCulture) + ","
+                    + SpeedHarmonic.ToString(CultureInfo.InvariantCulture) + "," + OccupanyRate.ToString(CultureInfo.InvariantCulture) + "," + QueueDelay.ToString(CultureInfo.InvariantCulture) + "," + DCPIDsOutputString);
 
             return output;
         }
