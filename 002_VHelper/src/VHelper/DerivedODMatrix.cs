@@ -75,9 +75,10 @@ namespace VHelper
                     foreach (int removedOriginIdx in originIndicesToRemove)
                     {
                         double rowSum = RowSum(matrix, removedOriginIdx);
-                        if (rowSum > 0)
+                        int? removedDestCol = destinationZoneMap.Where(kvp => kvp.Value == originZoneMap[removedOriginIdx]).Select(kvp => (int?)kvp.Key).FirstOrDefault();
+                        if (rowSum > 0 && removedDestCol.HasValue)
                         {
-                            newMatrix[newRow, newCol] += (matrix[i, removedOriginIdx] * (matrix[removedOriginIdx, j] / rowSum));
+                            newMatrix[newRow, newCol] += (matrix[i, removedDestCol.Value] * (matrix[removedOriginIdx, j] / rowSum));
                         }
                     }
                     newCol++;
