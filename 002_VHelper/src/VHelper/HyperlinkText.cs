@@ -55,6 +55,13 @@ namespace VHelper
               continue;
             }
 
+            if( lLinkmatch.Success )
+            {
+              lInlines.Add( new Run() { Text = text.Substring( 0 , lLinkmatch.Index + 1 ) });
+              text = text.Substring( lLinkmatch.Index + 1 );
+              continue;
+            }
+
             lInlines.Add( new Run( ) { Text = text } );
             text = null;
           }
