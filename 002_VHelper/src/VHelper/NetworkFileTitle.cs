@@ -127,11 +127,13 @@ namespace VHelper
         {
             var baseTitle = window.Title;
             var pending = false;
+            string shownTitle = null;
 
             void UpdateTitle()
             {
                 pending = false;
-                window.Title = BuildTitle(baseTitle, networkFile());
+                shownTitle = BuildTitle(baseTitle, networkFile());
+                window.Title = shownTitle;
             }
 
             void QueueUpdate()
@@ -149,7 +151,7 @@ namespace VHelper
             }
 
             var titleWatch = DependencyPropertyDescriptor.FromProperty(Window.TitleProperty, typeof(Window));
-            EventHandler titleChanged = (_, __) => { if (!ReferenceEquals(baseTitle, window.Title)) { baseTitle = window.Title; UpdateTitle(); } };
+            EventHandler titleChanged = (_, __) => { if (!ReferenceEquals(baseTitle, window.Title) && !ReferenceEquals(shownTitle, window.Title)) { baseTitle = window.Title; UpdateTitle(); } };
             // Only changes to CurrentFilePath queue an update; other property notifications are
             // ignored.
             PropertyChangedEventHandler networkChanged = (_, e) => { if (e.PropertyName == nameof(Views.MainWindow2.CurrentFilePath)) QueueUpdate(); };
