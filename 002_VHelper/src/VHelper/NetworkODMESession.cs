@@ -302,7 +302,8 @@ namespace VHelper
         {
             if(!visited.Add(LinkKey(link)))
                 return null;
-            var node = Original.Nodes[origin ? link.TargetNodeID : link.SourceNodeID];
+            if(!Original.Nodes.TryGetValue(origin ? link.TargetNodeID : link.SourceNodeID, out var node))
+                return null;
             if(node.IsRegularIntersection)
             {
                 var turns = node.TurnLabel.Keys.Union(node.TurnVolume.Keys)
