@@ -296,7 +296,7 @@ namespace VHelper
             RowAddScope scope = new RowAddScope { owner = this, row = row };
             // A null row, or one whose ID already has a slot, is skipped without calling Mutate.
             // Repeated adds therefore neither overwrite the slot nor count as updates.
-            if (scope.row != null && !this.rowSlots.ContainsKey(scope.row.ID))
+            lock (this.gate) if (scope.row != null && !this.rowSlots.ContainsKey(scope.row.ID))
             {
                 this.Mutate(scope.Apply);
             }
@@ -304,7 +304,7 @@ namespace VHelper
 
         public void AddExtraRow(LinkModel row)
         {
-            if (row != null && !this.extraRowSlots.ContainsKey(row.ID))
+            lock (this.gate) if (row != null && !this.extraRowSlots.ContainsKey(row.ID))
             {
                 // Stores the row's 3D points, boxed as objects, keyed by row ID.
                 this.Mutate(() => this.extraRowSlots[row.ID] = row.GetPoints3D().Select(point =>
