@@ -211,6 +211,7 @@ namespace VHelper
                             startCol = col;
                         }
                         endCol = col;
+                        lastNode = node;
                         if (col == colCount - 1)
                         {
                             DrawConnection(row, startCol, row, col, rowCount, colCount, startNode, node, columnGaps, rowGaps, totalSize, layoutWidth, aak.MinorLane);
@@ -263,6 +264,7 @@ namespace VHelper
                             startRow = row;
                         }
                         endRow = row;
+                        colLastNode = node;
                         if (row == rowCount - 1)
                         {
                             DrawConnection(startRow, col, row, col, rowCount, colCount, colStartNode, node, columnGaps, rowGaps, totalSize, layoutWidth, aak.MinorCol);
