@@ -77,6 +77,7 @@ namespace VHelper
             // sum of row and column are added.
             Demand = new double[num_zones + 1, num_zones + 1];
             FixDemand = new bool[num_zones + 1, num_zones + 1];
+            Cost = new double[num_zones + 1, num_zones + 1];
 
             RowSum_Mutable = new double[num_zones + 1];
             ColSum_Mutable = new double[num_zones + 1];
@@ -981,9 +982,12 @@ namespace VHelper
         {
             this.UpdateSum();
 
-            if (RowTargetSum != ColumnTargetSum && !ReportedInOutNoMatch)
+            if (!RowSumMatchColSum && !ReportedInOutNoMatch)
             {
-                System.Windows.MessageBox.Show(string.Format(StringTable.Lookup(114397495), RowTargetSum, ColumnTargetSum) + Environment.NewLine + StringTable.Lookup(114397549),VHelper.Properties.Settings.Default.Title,System.Windows.MessageBoxButton.OKCancel, System.Windows.MessageBoxImage.Hand);
+                if (System.Windows.MessageBox.Show(string.Format(StringTable.Lookup(114397495), RowTargetSum, ColumnTargetSum) + Environment.NewLine + StringTable.Lookup(114397549),VHelper.Properties.Settings.Default.Title,System.Windows.MessageBoxButton.OKCancel, System.Windows.MessageBoxImage.Hand) == System.Windows.MessageBoxResult.Cancel)
+                {
+                    return;
+                }
                 ReportedInOutNoMatch = true;
             }
 

@@ -201,8 +201,7 @@ namespace VHelper
             // so the total equals the zone targets as long as that slot stays zero.
             RowTargetSum = RowTarget.Sum();
             ColumnTargetSum = ColumnTarget.Sum();
-            // Records whether the two target totals agree within 1e-10; Fratar itself compares the
-            // two sums exactly instead of reading this flag.
+            // Records whether the two target totals agree within 1e-10; Fratar reads this flag.
             RowSumMatchColSum = FloatingPointExtensions.IsNearInclusive(RowTargetSum, ColumnTargetSum, 1e-10, false);
         }
         /// <summary>
@@ -1173,11 +1172,11 @@ namespace VHelper
             // Refreshes the sums first so that RowTargetSum and ColumnTargetSum reflect the
             // current targets before they are compared.
             UpdateSum();
-            // Uses exact inequality, unlike the tolerant RowSumMatchColSum flag, so any
-            // floating-point difference triggers the warning. ReportedInOutNoMatch limits the
+            // Reads the tolerant RowSumMatchColSum flag, so only a difference beyond 1e-10
+            // triggers the warning. ReportedInOutNoMatch limits the
             // warning to once per instance until Init resets it, and balancing still proceeds
             // afterwards.
-            if (RowTargetSum != ColumnTargetSum && !ReportedInOutNoMatch)
+            if (!RowSumMatchColSum && !ReportedInOutNoMatch)
             {
                 // notifier may be null; the warning goes to whatever
                 // ServiceLocator.ResolveOrDefault returns for it.
