@@ -148,12 +148,13 @@ namespace VHelper
                 string[] lines = new string[0];
 
                 long line_index = 0;
+                bool hasFeature = false;
                 using (TextWriter writer = new StreamWriter(geojson_path, false, Encoding.Default))
                 {
                     writer.WriteLine("{\"type\": \"FeatureCollection\", \"name\": \"" + "PointOfInteraction"
                         + "\",\"features\":[");
                     writer.WriteLine("{\"type\":\"Feature\",");
-                    writer.WriteLine("\"properties\":{\"GlobId\":\"aaaaaa\"}},");
+                    writer.WriteLine("\"properties\":{\"GlobId\":\"aaaaaa\"}}");
                     using (TextReader reader = new StreamReader(ssam_result_csv_file))
                     {
                         while (reader.Peek() >= 0)
@@ -164,18 +165,18 @@ namespace VHelper
                                 line_index++;
                                 continue;
                             }
-                            string[] items = line.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                            string[] items = line.Split(new string[] { "," }, StringSplitOptions.None);
 
                             if (line_index == 0)
                             {
-                                lines = line.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                                lines = line.Split(new string[] { "," }, StringSplitOptions.None);
                             }
                             else
                             {
 
                                 Point p = network.VissimXYToLongLat(Convert.ToDouble(items[2].Trim()), Convert.ToDouble(items[3].Trim()));
-                                if (line_index > 1)
-                                    writer.WriteLine("},");
+                                writer.WriteLine(hasFeature ? "}," : ",");
+                                hasFeature = true;
                                 writer.WriteLine("{\"type\":\"Feature\",");
                                 writer.WriteLine("\"geometry\":{");
                                 writer.WriteLine("\"type\":\"Point\",");
@@ -194,7 +195,8 @@ namespace VHelper
                             line_index++;
                         }
                     }
-                    writer.WriteLine("}");
+                    if (hasFeature)
+                        writer.WriteLine("}");
                     writer.WriteLine("]}");
                 }
 
@@ -322,7 +324,7 @@ namespace VHelper
 
                             if (s.Trim().StartsWith("#northup", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                if (s.Trim().EndsWith("true", StringComparison.CurrentCultureIgnoreCase))
+                                if (s.Trim().EndsWith("false", StringComparison.CurrentCultureIgnoreCase))
                                 {
                                     lpen = "EastUp";
                                 }
@@ -557,11 +559,11 @@ namespace VHelper
                                     vehSpeed = Convert.ToSingle(dataCols[speedPos]);
                                     vehAccel = Convert.ToSingle(dataCols[accPos]);
 
-                                    if (ly == "M")
+                                    if (lxy == "M")
                                     {
                                         vehLength = (float)UnitConverter.MetersToFeet(vehLength);
                                     }
-                                    if (lx == "M")
+                                    if (lxy == "M")
                                     {
                                         vehWidth = (float)UnitConverter.MetersToFeet(vehWidth);
                                     }
