@@ -180,7 +180,7 @@ namespace VHelper
                                 writer.WriteLine("{\"type\":\"Feature\",");
                                 writer.WriteLine("\"geometry\":{");
                                 writer.WriteLine("\"type\":\"Point\",");
-                                writer.WriteLine(String.Format("\"coordinates\":[{0:F8},{1:F8}]}},",
+                                writer.WriteLine(String.Format(System.Globalization.CultureInfo.InvariantCulture, "\"coordinates\":[{0:F8},{1:F8}]}},",
                                     p.X, p.Y));           
                                 writer.WriteLine("\"properties\":{\"iPOI\":");
                                 writer.WriteLine("{\"type\": \"FeatureCollection\", \"name\": \"" + "iPOI" + "\",");

@@ -9,6 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading;
@@ -139,7 +140,7 @@ namespace VHelper
                                 textWriter.WriteLine("{");
                                 textWriter.WriteLine("\"type\": \"Feature\",");
                                 textWriter.WriteLine("\"geometry\": {");
-                                textWriter.WriteLine(string.Format("\"type\": \"Point\", \"coordinates\": [{0}, {1}]", point.X, point.Y));
+                                textWriter.WriteLine(string.Format(CultureInfo.InvariantCulture, "\"type\": \"Point\", \"coordinates\": [{0}, {1}]", point.X, point.Y));
                                 textWriter.WriteLine("},");
                                 textWriter.WriteLine("\"properties\": {");
                                 textWriter.WriteLine("\"ConflictType\":" + AppUtilities.BuildKeyValueList(header, fields, new List<string>
