@@ -150,6 +150,7 @@ namespace VHelper
         {
             if (!(d is TextBox tb) || !(bool)e.NewValue) { return; }
             tb.Loaded += (_, __) => RegisterPrimaryTextBox(tb);
+            if (tb.IsLoaded) { RegisterPrimaryTextBox(tb); }
         }
 
         private static void OnWindowPreviewKeyDown(object sender, KeyEventArgs e)

@@ -178,7 +178,8 @@ namespace VHelper
             // in place.
             if (!(d is TextBox tb) || !(bool)e.NewValue) { return; }
             // Window.GetWindow needs the box inside a window's tree, so registration waits for
-            // Loaded, and the handler removes itself so it runs once per set.
+            // Loaded unless the box is already loaded, and the handler removes itself so it runs
+            // once per set.
             void onLoaded(object _, RoutedEventArgs __)
             {
                 tb.Loaded -= onLoaded;
@@ -188,6 +189,7 @@ namespace VHelper
                 {
                     list = new System.Collections.Generic.List<WeakReference<TextBox>>();
                     s_primaryBoxesByWindow[window] = list;
+                    window.Closed += OnWindowClosed;
                 }
                 // Drops dead references and any earlier entry for this same box, so re-registering
                 // moves the box to the end instead of listing it twice.
@@ -196,6 +198,15 @@ namespace VHelper
                 window.PreviewKeyDown += OnWindowPreviewKeyDown;
             }
             tb.Loaded += onLoaded;
+            if (tb.IsLoaded) { onLoaded(tb, null); }
+        }
+
+        private static void OnWindowClosed(object sender, EventArgs e)
+        {
+            var window = (Window)sender;
+            window.Closed -= OnWindowClosed;
+            window.PreviewKeyDown -= OnWindowPreviewKeyDown;
+            s_primaryBoxesByWindow.Remove(window);
         }
 
         private static void OnWindowPreviewKeyDown(object sender, KeyEventArgs args)
