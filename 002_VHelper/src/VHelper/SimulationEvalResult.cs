@@ -84,7 +84,7 @@ namespace VHelper
         {
             string retstr = SimRun + "," + TIMESTAMP + "," +
                 RandomSeed.ToString() + "," +
-                StartTime.ToString() + "," +
+                StartTime + "," +
                 EndTime.ToString() + "," +
                 VISSIMVER + "," +
                 FILENAME + "," +
