@@ -221,9 +221,9 @@ partial class SynchroNetwork
                     // link 20>30 and 150 to DFlow of link 10>20. The middle part is not read;
                     // node.ID is used instead.
                     var turn = pair.Key.Split('>');
-                    var node_1 = Convert.ToInt32(turn[0]);
+                    var node_1 = Convert.ToInt64(turn[0]);
                     var node_2 = node.ID;
-                    var node_3 = Convert.ToInt32(turn[2]);
+                    var node_3 = Convert.ToInt64(turn[2]);
 
                     // A link missing from the network loses only its own share of the turn; the
                     // link on the other side is still credited.
