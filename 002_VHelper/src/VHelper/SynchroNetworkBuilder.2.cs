@@ -48,7 +48,7 @@ namespace VHelper
                 {
                     while (reader.Peek() >= 0)
                     {
-                        var line = reader.ReadLine().Trim();
+                        var line = reader.ReadLine().Trim(' ');
 
                         if (!string.IsNullOrEmpty(line))
                         {
@@ -76,8 +76,8 @@ namespace VHelper
                                         {
                                             //Node
                                             network.AddNode(new SynchroNode(Convert.ToInt32(tokens[0]),
-                                                                    new Point(Convert.ToDouble(tokens[2]),
-                                                                    -Convert.ToDouble(tokens[3])),
+                                                                    new Point(Convert.ToDouble(tokens[2], CultureInfo.InvariantCulture),
+                                                                    -Convert.ToDouble(tokens[3], CultureInfo.InvariantCulture)),
                                                                     Convert.ToInt32(tokens[1]),
                                                                     tokens[5],
                                                                     string.IsNullOrEmpty(tokens[6]) ? 0 : Convert.ToInt32(tokens[6])));
@@ -115,20 +115,20 @@ namespace VHelper
                                                         int targetID = Convert.ToInt32(id);
 
                                                         var numerator = rixList[i].Replace("#", string.Empty);
-                                                        double speed = Convert.ToDouble(numerator);
+                                                        double speed = Convert.ToDouble(numerator, CultureInfo.InvariantCulture);
 
                                                         var denominator = tixList[i].Replace("#", string.Empty);
-                                                        double length = Convert.ToDouble(denominator);
+                                                        double length = Convert.ToDouble(denominator, CultureInfo.InvariantCulture);
 
                                                         var link = new SynchroLink(Convert.ToInt32(idList[i]),
                                                                                     numLinks, targetID, speed,
-                                                                                    Convert.ToDouble(cixposList[i]), length,
+                                                                                    Convert.ToDouble(cixposList[i], CultureInfo.InvariantCulture), length,
                                                                                     cixlabelList[i].Trim());
                                                         if (!string.IsNullOrEmpty(plonList[i]) &&
                                                             !string.IsNullOrEmpty(tokens[i]))
                                                         {
-                                                            link.CurvePoint1 = new Point(Convert.ToDouble(plonList[i]),
-                                                                                        -Convert.ToDouble(tokens[i]));
+                                                            link.CurvePoint1 = new Point(Convert.ToDouble(plonList[i], CultureInfo.InvariantCulture),
+                                                                                        -Convert.ToDouble(tokens[i], CultureInfo.InvariantCulture));
                                                             link.IsCurve = true;
                                                         }
                                                         network.AddLink(link);
@@ -175,7 +175,7 @@ namespace VHelper
                                                 var turnVolumeList = turnVolume.Split(["\t"], StringSplitOptions.None);
                                                 var cixposList2 = cixpos.Split(["\t"], StringSplitOptions.None);
                                                 var turnSpeedList = turnSpeed.Split(["\t"], StringSplitOptions.None);
-                                                var laneConfig = cix.Split(',');
+                                                var laneConfig = cix.Split(["\t"], StringSplitOptions.None);
                                                 for (int i = 2; i < curr_nixList.Length; ++i)
                                                 {
                                                     if (i >= curr_latList.Length ||
@@ -286,26 +286,26 @@ namespace VHelper
                                 bphase.BRP = tokens[i];
                                 break;
                             case "NG":
-                                bphase.MinGreen = Convert.ToDouble(tokens[i]);
+                                bphase.MinGreen = Convert.ToDouble(tokens[i], CultureInfo.InvariantCulture);
                                 break;
                             case "XG":
-                                bphase.MaxGreen = Convert.ToDouble(tokens[i]);
+                                bphase.MaxGreen = Convert.ToDouble(tokens[i], CultureInfo.InvariantCulture);
                                 break;
                             case "VExt":
-                                bphase.VehExtension = Convert.ToDouble(tokens[i]);
+                                bphase.VehExtension = Convert.ToDouble(tokens[i], CultureInfo.InvariantCulture);
                                 break;
                             case "Yel":
-                                bphase.Yellow = Convert.ToDouble(tokens[i]);
+                                bphase.Yellow = Convert.ToDouble(tokens[i], CultureInfo.InvariantCulture);
                                 break;
                             case "Red":
-                                bphase.RedClearance = Convert.ToDouble(tokens[i]);
+                                bphase.RedClearance = Convert.ToDouble(tokens[i], CultureInfo.InvariantCulture);
                                 break;
                             case "Recall":
                                 bphase.Recall = Convert.ToInt32(tokens[i]);
                                 break;
                             case "WalkTime":
                                 {
-                                    bphase.Walk = Convert.ToDouble(tokens[i]);
+                                    bphase.Walk = Convert.ToDouble(tokens[i], CultureInfo.InvariantCulture);
                                     if (bphase.Walk > 0)
                                     {
                                         bphase.HasPedPhase = true;
@@ -315,7 +315,7 @@ namespace VHelper
                                 }
                             case "FlashDWalk":
                                 {
-                                    bphase.FDW = Convert.ToDouble(tokens[i]);
+                                    bphase.FDW = Convert.ToDouble(tokens[i], CultureInfo.InvariantCulture);
                                     if (bphase.FDW > 0)
                                     {
                                         bphase.HasPedPhase = true;

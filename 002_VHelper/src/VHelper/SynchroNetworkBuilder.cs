@@ -75,7 +75,7 @@ namespace VHelper
                     {
                         // The line is trimmed so that blank lines can be detected and marker lines
                         // can match their constants exactly.
-                        string text = reader.ReadLine().Trim();
+                        string text = reader.ReadLine().Trim(' ');
                         if (!string.IsNullOrEmpty(text)) // file's line is not blank
                         {
                             arr = text.Split(separator, StringSplitOptions.None);
@@ -135,7 +135,7 @@ namespace VHelper
                                             if (char.IsDigit(text, 0))
                                             {
                                                 network.AddNode(new SynchroNode(Convert.ToInt32(arr[0]), 
-                                                    new Point(Convert.ToDouble(arr[2]), -Convert.ToDouble(arr[3])), 
+                                                    new Point(Convert.ToDouble(arr[2], CultureInfo.InvariantCulture), -Convert.ToDouble(arr[3], CultureInfo.InvariantCulture)), 
                                                     Convert.ToInt32(arr[1]), 
                                                     arr[5], 
                                                     string.IsNullOrEmpty(arr[6]) ? 0 : Convert.ToInt32(arr[6])));
@@ -214,18 +214,18 @@ namespace VHelper
                                                                 string taT1 = tT1[j].Replace(VissimLikeSUMO_utils.CHINESE_COMMA_SEPARATOR, string.Empty);
                                                                 int ta = Convert.ToInt32(taT1);
                                                                 string distA = phaseT1[j].Replace(VissimLikeSUMO_utils.CHINESE_COMMA_SEPARATOR, string.Empty);
-                                                                double dist = Convert.ToDouble(distA);
+                                                                double dist = Convert.ToDouble(distA, CultureInfo.InvariantCulture);
                                                                 string speedA = speedT1[j].Replace(VissimLikeSUMO_utils.CHINESE_COMMA_SEPARATOR, string.Empty);
-                                                                double speed = Convert.ToDouble(speedA);
+                                                                double speed = Convert.ToDouble(speedA, CultureInfo.InvariantCulture);
                                                                 var bLink = new SynchroLink(Convert.ToInt32(idT1[j]),
-                                                                    currentNode, ta, dist, Convert.ToDouble(volumeT1[j]), speed, labelT1[j].Trim());
+                                                                    currentNode, ta, dist, Convert.ToDouble(volumeT1[j], CultureInfo.InvariantCulture), speed, labelT1[j].Trim());
                                                                 // A curve point is set only when both the lane row
                                                                 // and the current movement-phase row have a value in
                                                                 // column j. X comes from the lane row and y is the
                                                                 // negated value from the current row.
                                                                 if (!string.IsNullOrEmpty(laneT1[j]) && !string.IsNullOrEmpty(arr[j]))
                                                                 {
-                                                                    bLink.CurvePoint1 = new Point(Convert.ToDouble(laneT1[j]), -Convert.ToDouble(arr[j]));
+                                                                    bLink.CurvePoint1 = new Point(Convert.ToDouble(laneT1[j], CultureInfo.InvariantCulture), -Convert.ToDouble(arr[j], CultureInfo.InvariantCulture));
                                                                     bLink.IsCurve = true;
                                                                 }
                                                                 network.AddLink(bLink);
@@ -261,7 +261,7 @@ namespace VHelper
                                                     }
                                                 // The angle-marker row is buffered into the same
                                                 // field the link block uses. Below it is split on
-                                                // ',' and read as lane counts.
+                                                // the separator and read as lane counts.
                                                 case VissimLikeSUMO_utils.LINK_ANGLE_BLOCK_MARKER:
                                                     {
                                                         curLinkAngles = text;
@@ -315,9 +315,9 @@ namespace VHelper
                                                         string[] tPhase5 = curTurnGreenTime.Split(separator, StringSplitOptions.None);
                                                         string[] tPhase6 = curTurnVolumes.Split(separator, StringSplitOptions.None);
                                                         string[] tPhase7 = curPhaseLine.Split(separator, StringSplitOptions.None);
-                                                        // Unlike the other buffers, the angle row is split
-                                                        // on ',' and not on the separator.
-                                                        string[] tPhaseLanes = curLinkAngles.Split(',');
+                                                        // Like the other buffers, the angle row is split on
+                                                        // the separator.
+                                                        string[] tPhaseLanes = curLinkAngles.Split(separator, StringSplitOptions.None);
 
                                                         // Walks the columns of the movement-label row from
                                                         // index 2. Column i of each buffered row gives one
