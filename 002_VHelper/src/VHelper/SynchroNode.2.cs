@@ -132,7 +132,7 @@ namespace VHelper
             {
                 if (label.EndsWith("L+T"))
                 {
-                    string leftSequence = GetTurnSequenceFromLabel(label.Substring(0, label.Length - 1) + "L");
+                    string leftSequence = GetTurnSequenceFromLabel(label.Substring(0, label.Length - 3) + "L");
                     if (!string.IsNullOrEmpty(leftSequence) && 
                         TurnSharedLane.ContainsKey(leftSequence) && 
                         (TurnSharedLane[leftSequence] == 1 || TurnSharedLane[leftSequence] == 3))
@@ -140,7 +140,7 @@ namespace VHelper
                         return true;
                     }
                     
-                    string throughSequence = GetTurnSequenceFromLabel(label.Substring(0, label.Length - 1) + "T");
+                    string throughSequence = GetTurnSequenceFromLabel(label.Substring(0, label.Length - 3) + "T");
                     if (!string.IsNullOrEmpty(throughSequence) && 
                         TurnSharedLane.ContainsKey(throughSequence) && 
                         (TurnSharedLane[throughSequence] == 1 || TurnSharedLane[throughSequence] == 3))
@@ -160,7 +160,7 @@ namespace VHelper
                 }
                 else if (label.EndsWith("T+R"))
                 {
-                    string throughSequence = GetTurnSequenceFromLabel(label.Substring(0, label.Length - 1) + "T");
+                    string throughSequence = GetTurnSequenceFromLabel(label.Substring(0, label.Length - 3) + "T");
                     if (!string.IsNullOrEmpty(throughSequence) && 
                         TurnSharedLane.ContainsKey(throughSequence) && 
                         (TurnSharedLane[throughSequence] == 2 || TurnSharedLane[throughSequence] == 3))
@@ -168,7 +168,7 @@ namespace VHelper
                         return true;
                     }
                     
-                    string leftSequence = GetTurnSequenceFromLabel(label.Substring(0, label.Length - 1) + "L");
+                    string leftSequence = GetTurnSequenceFromLabel(label.Substring(0, label.Length - 3) + "L");
                     if (!string.IsNullOrEmpty(leftSequence) && 
                         TurnSharedLane.ContainsKey(leftSequence) && 
                         (TurnSharedLane[leftSequence] == 2 || TurnSharedLane[leftSequence] == 3))
