@@ -721,9 +721,9 @@ namespace VHelper
 
                     
                     var d3 = lers.Sum(a => a.Density);
-                    if (d1 > 0)
+                    if (d1 > 0 && d3 > 0 && ler0.Count > 0)
                     {
-                        d = d3 / d1;
+                        d = v1 / d3;
                         return d;
                     }
                     else if (d3> 0 && ler0.Count>0)
@@ -1383,8 +1383,8 @@ namespace VHelper
 
                     for (int i = 1; i < NumofLanes; i++)
                     {
-                        bool b1 = NoLeftLaneChangeVehicleClassbyLane.ContainLane(i) || NoLeftLaneChangeForALLVehTypes.ContainsKey(i);
-                        bool b2 = NoRightLaneChangeVehicleClassbyLane.ContainLane(i + 1) || NoRightLaneChangeForALLVehTypes.ContainsKey(i + 1);
+                        bool b1 = NoLeftLaneChangeVehicleClassbyLane.ContainLane(i) || NoLeftLaneChangeForALLVehTypes.TryGetValue(i, out bool noLeft) && noLeft;
+                        bool b2 = NoRightLaneChangeVehicleClassbyLane.ContainLane(i + 1) || NoRightLaneChangeForALLVehTypes.TryGetValue(i + 1, out bool noRight) && noRight;
 
                         var pointsList = new List<Point>();
 
