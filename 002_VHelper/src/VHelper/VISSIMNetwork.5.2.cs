@@ -242,7 +242,7 @@ public partial class VISSIMNetwork
                             Connectors[nextConnectorID].GetPassbyVolumeComponents()[decisionID + "-" + routeID] =
                                 inputVolume * splitRatio;
 
-                            var decisions = GetStaticDecisionsClosestOnLinkAfterDistance(nextConnector.ID, startDistance, peakPeriod);
+                            var decisions = GetStaticDecisionsClosestOnLinkAfterDistance(nextConnector.ID, 0, peakPeriod);
 
 
                             if (decisions != null)
@@ -295,7 +295,7 @@ public partial class VISSIMNetwork
                     }
 
                     foreach (var decision in GetSortedDecisionsOnLinkAfterDistance(Connectors[linkID].GetSourceId(),
-                                 startDistance, peakPeriod, ParkingKind.Static))
+                                 Connectors[linkID].GetSpeed(), peakPeriod, ParkingKind.Static))
                     {
                         if (decision != null && !nextStatics.Contains(decision))
                             nextStatics.Push(decision);
@@ -473,17 +473,19 @@ public partial class VISSIMNetwork
 
                 if (forParkingLotVolume.TotalVolume > 0)
                 {
+                    var routeFractionSum = dec.Routes.Values.Sum(r => r.GetFractionFor(period));
                     foreach (var route2 in dec.Routes)
                     {
                         var id = route2.Value.EndParkingLot;
 
 
-                        if (ParkingLots.ContainsKey(id))
+                        if (ParkingLots.ContainsKey(id) && totalVol > 0 && routeFractionSum > 0)
                         {
                             foreach (var vtype in vtypes)
                             {
                                 ParkingLots[id].DemandVolumeByVehicleType[vtype] +=
-                                    forParkingLotVolume.VolumebyVehicleType[vtype] * (dec.GetThroughputVolume(period.GetStartSeconds()) / totalVol);
+                                    forParkingLotVolume.VolumebyVehicleType[vtype] * (dec.GetThroughputVolume(period.GetStartSeconds()) / totalVol)
+                                    * (route2.Value.GetFractionFor(period) / routeFractionSum);
 
 
                             }
