@@ -18,7 +18,7 @@ namespace VHelper
                 foreach (var type in VehicleTypes) {
                     names = names + type.Name + ",";
                 }
-                return names.Substring(0, names.Length - 1);
+                return names.Length == 0 ? names : names.Substring(0, names.Length - 1);
             }
         }
 
