@@ -285,7 +285,7 @@ namespace VHelper
             if (additionalClosedElementIds != null && additionalClosedElementIds.Contains(elementID))
                 return false;
 
-            if (ProjectSettings.RoutingGenerationSettings.IsLinkClosed(originElementID, elementID))
+            if (ProjectSettings?.RoutingGenerationSettings?.IsLinkClosed(originElementID, elementID) == true)
                 return false;
 
             return !Properties.Settings.Default.ConsiderLaneClosures || string.IsNullOrEmpty(vehicleClass) || !element.IsLaneClosedForClass(vehicleClass);
@@ -394,8 +394,8 @@ namespace VHelper
             double viaCostAdjustment;
             if (viaElement is Link3 viaLink)
             {
-                pathToVia = FindPathBetweenElements(originElementID, preferredTypeIDs, discouragedTypeIDs, viaElementID, false, vehicleClass, originElementID, null);
-                pathFromVia = FindPathBetweenElements(viaElementID, preferredTypeIDs, discouragedTypeIDs, destinationElementID, false, vehicleClass, originElementID, null);
+                pathToVia = FindPathBetweenElements(originElementID, preferredTypeIDs, discouragedTypeIDs, viaElementID, true, vehicleClass, originElementID, null);
+                pathFromVia = FindPathBetweenElements(viaElementID, preferredTypeIDs, discouragedTypeIDs, destinationElementID, true, vehicleClass, originElementID, null);
                 viaDistanceAdjustment = -viaLink.Length;
                 viaCostAdjustment = -ApplyPathBuildAdjustment(viaLink, viaLink.Length, preferredTypeIDs, discouragedTypeIDs);
             }
