@@ -205,7 +205,7 @@ namespace VHelper
                     var boundsWithMargin = onerecord.DescendantBounds;
                     if (!boundsWithMargin.IsEmpty) boundsWithMargin.Inflate(options.LabelPadding(), options.LabelPadding());
 
-                    bool place = boundsWithMargin.IsEmpty || !cumulativeRects.Any(r => r.Contains(boundsWithMargin)) || stackIndex == 4;
+                    bool place = boundsWithMargin.IsEmpty || !cumulativeRects.Any(r => r.IntersectsWith(boundsWithMargin)) || stackIndex == 4;
                     if (place)
                     {
                         if (!boundsWithMargin.IsEmpty) cumulativeRects.Add(boundsWithMargin);
@@ -246,8 +246,8 @@ namespace VHelper
                 if (tt != null)
                 {
                     cumuTraveTime += tt.TravelTime;
-                    cumuTraveTime_List.Add(cumuTraveTime);
                 }
+                cumuTraveTime_List.Add(cumuTraveTime);
             }
 
             string pathSequence = helperFile.GetSelectedGeneralPurposePathSequence();
