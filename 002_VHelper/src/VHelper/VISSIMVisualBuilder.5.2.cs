@@ -204,7 +204,7 @@ namespace VHelper {
                 for (int i = 0; i < sls.Count; ++i) {
                     string status = sls.Values[i];
                     float ptIn = sls.Keys[i];
-                    float ptOut = timeEnd;
+                    float ptOut = Math.Max(timeEnd, ptIn);
                     if (i < (sls.Count - 1)) {
                         ptOut = sls.Keys[i + 1];
                     }
