@@ -231,6 +231,7 @@ namespace VHelper
             // Grouping makes the error type keys unique, so the following Add calls do not meet a
             // duplicate key.
             var groupMinMaxes = from message in Network.RunErrorMessages
+                where message.ErrorType != null
                 group message by new { message.ErrorType }
                 into errorGroup
                 select new
