@@ -1,8 +1,8 @@
 /*
  * Holds a volume for each vehicle type ID and supports element-wise sum, difference and scaling.
  * Each operator returns a new instance, so the operands stay unchanged. The key set comes from
- * ResetToVehicleTypes or from direct indexer writes, and the binary operators take their keys from
- * the left operand only.
+ * ResetToVehicleTypes or from direct indexer writes; the difference takes its keys from the left
+ * operand only, the sum from both.
  */
 using System.Collections.Generic;
 using VHelper;
@@ -93,7 +93,16 @@ public sealed class VehicleVolumes
         VehicleVolumes result = new VehicleVolumes();
         foreach (KeyValuePair<int, double> item in left.VolumebyVehicleType)
         {
-            result.VolumebyVehicleType[item.Key] = left.VolumebyVehicleType[item.Key] + right.VolumebyVehicleType[item.Key];
+            right.VolumebyVehicleType.TryGetValue(item.Key, out double other);
+            result.VolumebyVehicleType[item.Key] = left.VolumebyVehicleType[item.Key] + other;
+        }
+
+        foreach (KeyValuePair<int, double> item in right.VolumebyVehicleType)
+        {
+            if (!left.VolumebyVehicleType.ContainsKey(item.Key))
+            {
+                result.VolumebyVehicleType[item.Key] = item.Value;
+            }
         }
 
         return result;

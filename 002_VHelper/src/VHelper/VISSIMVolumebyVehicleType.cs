@@ -70,7 +70,14 @@ namespace VHelper
             VISSIMVolumebyVehicleType result = new VISSIMVolumebyVehicleType();
             foreach (var item in v1.VolumebyVehicleType)
             {
-                result.VolumebyVehicleType[item.Key] = v1.VolumebyVehicleType[item.Key] + v2.VolumebyVehicleType[item.Key];
+                double other;
+                v2.VolumebyVehicleType.TryGetValue(item.Key, out other);
+                result.VolumebyVehicleType[item.Key] = v1.VolumebyVehicleType[item.Key] + other;
+            }
+            foreach (var item in v2.VolumebyVehicleType)
+            {
+                if (!v1.VolumebyVehicleType.ContainsKey(item.Key))
+                    result.VolumebyVehicleType[item.Key] = item.Value;
             }
             return result;
         }
