@@ -148,7 +148,7 @@ using Properties = VHelper.Properties;
                             }
 
                         #region Combine results based on inverted time periods
-                        if (!vissimNetwork.DCMResultsList.Any(n => n.EndTime < n.StartTime))
+                        if (vissimNetwork.DCMResultsList.Any(n => n.EndTime < n.StartTime))
                             {
                             var invertedTimePeriodResults = vissimNetwork.DCMResultsList
                                                                          .GroupBy(r => new { r.ID, r.StartTime, r.EndTime })
@@ -323,7 +323,7 @@ using Properties = VHelper.Properties;
                             }
 
                         #region Combine results based on inverted time periods
-                        if (!vissimNetwork.LinkEvalResultsList.Any(n => n.EndTime < n.StartTime))
+                        if (vissimNetwork.LinkEvalResultsList.Any(n => n.EndTime < n.StartTime))
                             {
                             var invertedTimePeriodResults = vissimNetwork.LinkEvalResultsList
                                                                          .GroupBy(r => new { r.LinkID, r.StartTime, r.LaneID, r.SegStartDistance })
@@ -477,7 +477,7 @@ using Properties = VHelper.Properties;
                             }
 
                         #region Combine results based on inverted time periods
-                        if (!vissimNetwork.TravelTimeResultsList.Any(n => n.EndTime < n.StartTime))
+                        if (vissimNetwork.TravelTimeResultsList.Any(n => n.EndTime < n.StartTime))
                             {
                             var invertedTimePeriodResults = vissimNetwork.TravelTimeResultsList
                                                                          .GroupBy(r => new { r.ID, r.StartTime, r.EndTime })
