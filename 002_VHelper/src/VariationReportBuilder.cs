@@ -350,12 +350,12 @@ internal static class VariationReportBuilder
                             Times = dailyTimes[day].ToList()
                         }).ToList();
                         // The threshold is the mean, over every kept day except the representative
-                        // one, of that day's mean relative deviation from the representative
-                        // times. With at least three days there are always two or more days to
-                        // average.
+                        // one, of that day's mean absolute deviation, in seconds, from the
+                        // representative times. With at least three days there are always two or
+                        // more days to average.
                         path.BdaeThreshold = report.Days.Where(day => day != representativeDate).
                             Average(day => Enumerable.Range(0, numberOfIntervals).
-                            Average(interval => Math.Abs(dailyTimes[day][interval] - representative[interval]) / representative[interval]));
+                            Average(interval => Math.Abs(dailyTimes[day][interval] - representative[interval])));
                         // Critical intervals are chosen from the representative day's times, not
                         // from the mean.
                         path.CriticalIntervals = SelectCriticalIntervals(representative);
