@@ -89,7 +89,7 @@ internal sealed class VehicleInputReader
 
                     if (string.IsNullOrEmpty(time)) break;
 
-                    string startTime = "0", endTime = float.MaxValue.ToString();
+                    string startTime = time, endTime = float.MaxValue.ToString();
                     if (time.Contains("-"))
                     {
                         string[] tparts = time.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
