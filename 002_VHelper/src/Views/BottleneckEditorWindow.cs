@@ -580,8 +580,8 @@ namespace Views
                 ProfileCanvas.Children.Add(CreatePolyline(list, (MeasurementSample r) => r.GetRatio(), x, y, Brushes.Crimson));
             }
 
-            DrawLegend(72.0, 8.0, Brushes.SteelBlue, "AM 15-min period " + _analysis.GetEndTime() + RuntimeGuard.Lookup(1924566854));
-            DrawLegend(72.0 + Math.Max(260.0, scale.PlotWidth / 2.0), 8.0, Brushes.DarkOrange, "PM 15-min period " + _analysis.GetStartTime());
+            DrawLegend(72.0, 8.0, Brushes.SteelBlue, "AM 15-min period " + _analysis.GetStartTime() + RuntimeGuard.Lookup(1924566854));
+            DrawLegend(72.0 + Math.Max(260.0, scale.PlotWidth / 2.0), 8.0, Brushes.DarkOrange, "PM 15-min period " + _analysis.GetEndTime());
             if (list.Count > 1)
             {
                 DrawLegend(72.0, 26.0, Brushes.Crimson, "INRIX q' (veh/h)");
@@ -714,8 +714,8 @@ namespace Views
             {
                 return "Not analyzed — the input file defines no count stations, so no segment can be matched to a station's 5-minute counts.";
             }
-            // Applies only when every station's Direction is exactly a single space.
-            if (countStations.All((CountStation s) => s.Direction == " "))
+            // Applies only when every station's Direction is missing, empty or blank.
+            if (countStations.All((CountStation s) => string.IsNullOrWhiteSpace(s.Direction)))
             {
                 return "Ramp/direction unknown — no count station includes direction information, so all stations are treated as on-ramps.";
             }
