@@ -636,15 +636,16 @@ namespace Views
         }
 
         /// <summary>
-        /// Writes the nine columns in a fixed order; the category is written as its enum name.
+        /// Writes the ten columns in a fixed order; the category is written as its enum name.
         /// </summary>
         private static void WriteDetailRow(IXLWorksheet sheet, int row, NetworkChangeRecord change, string links, string path, string oldValue, string newValue, SettingsCategory category)
         {
-            sheet.Cell(row, 1).Value = ChangeDescriptor.KindToLabel(change.Kind);
-            sheet.Cell(row, 2).Value = change.TypeName;
-            sheet.Cell(row, 3).Value = change.Number;
-            sheet.Cell(row, 4).Value = change.Name;
-            sheet.Cell(row, 5).Value = links;
+            sheet.Cell(row, 1).Value = row - 1;
+            sheet.Cell(row, 2).Value = ChangeDescriptor.KindToLabel(change.Kind);
+            sheet.Cell(row, 3).Value = change.TypeName;
+            sheet.Cell(row, 4).Value = change.Number;
+            sheet.Cell(row, 5).Value = change.Name;
+            sheet.Cell(row, 10).Value = links;
             sheet.Cell(row, 6).Value = path;
             sheet.Cell(row, 7).Value = oldValue;
             sheet.Cell(row, 8).Value = newValue;
