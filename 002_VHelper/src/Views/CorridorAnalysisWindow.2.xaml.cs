@@ -402,6 +402,9 @@ namespace Views{
             {
                 alip.SelectedItem = alje;
             }
+            ClearZoneCache();
+            ClearFeasibilityMatrix();
+            ClearResultMatrix();
             this.ReapplyOdmeResults();
             this.RefreshViews(true, false, true);
         }
