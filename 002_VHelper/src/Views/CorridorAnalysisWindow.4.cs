@@ -305,7 +305,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 			{
 				VHelperFile.ODArcMinimumFlow = num;
 				GetAnalysisContext()?.MarkFileDirty();
-				NotifyPropertyChanged("Freeway corridor OD arc minimum flow changed.");
+				NotifyPropertyChanged(nameof(ODArcMinimumFlow));
 				VHelper.VISSIMNetwork vISSIMNetwork = GetNetwork();
 				Visual visual = GetNetworkView()?.zoomableCanvas?.GetVisual();
 				// Reapplies the arcs only while the diagram ApplyOdArcs drew is still the
