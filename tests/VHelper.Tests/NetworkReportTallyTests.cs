@@ -63,6 +63,20 @@ public class ReferenceTallyAndSaveDataTests
         Assert.Equal(12345, table.Matrix()[1, 2]);
         Assert.Equal(0, table.Matrix()[0, 1]);
     }
+
+    [Fact]
+    public void TheControllerDatabaseReaderReadsTheSdRatesUnscaledInBothHalves()
+    {
+        var data = new byte[8192];
+        using var reader = new BinaryTableReader(data);
+        data[reader.GetBlockOffset(1) + 21] = 25;   // slot 0
+        data[reader.GetBlockOffset(0) + 21] = 25;   // slot 8
+        var buffers = new SimulationBuffers();
+        reader.ReadSdTable(buffers);
+
+        Assert.Equal(25, buffers.GetRates()[0]);
+        Assert.Equal(25, buffers.GetRates()[8]);
+    }
 }
 
 // The network view's tooltips come from NetworkReport.BuildElementReport (its signature names the network model, which

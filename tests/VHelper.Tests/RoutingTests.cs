@@ -21,4 +21,19 @@ public class RoutingTests
         Assert.Equal(0.9, route.GetFractionFor(period));
         Assert.Equal(1.0, new RouteSegment().GetFractionFor(period));
     }
+
+    [Fact]
+    public void SavedReplacementRulesAreAllReadBack()
+    {
+        string path = System.IO.Path.GetTempFileName();
+        try
+        {
+            CsvRouteReader.WriteRecords(path, new[] { new ReplacementRule("1", "2", "Car", "a"), new ReplacementRule("3", "4", "Bus", "b"), new ReplacementRule("5", "6", "HGV", "c") });
+            Assert.Equal(new[] { "1", "3", "5" }, System.Linq.Enumerable.Select(CsvRouteReader.ReadRecords(path), rule => rule.Find));
+        }
+        finally
+        {
+            System.IO.File.Delete(path);
+        }
+    }
 }
