@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml.Serialization;
 using ClosedXML.Excel;
@@ -86,6 +87,48 @@ public class CountImportJobTests
         finally
         {
             File.Delete(path);
+        }
+    }
+
+    // A trips cell holding a number gives that number, also where the comma is the decimal
+    // separator: 12.5 trips must not come back as 125.
+    [Fact]
+    public void TripCountsKeepTheirDecimalsUnderACommaCulture()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "vh-trips-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        try
+        {
+            string workbook = Path.Combine(dir, "od.xlsx");
+            using (var book = new XLWorkbook())
+            {
+                IXLWorksheet map = book.AddWorksheet("Map");
+                map.Cell(1, 1).Value = "Link";
+                map.Cell(1, 2).Value = "Zone";
+                map.Cell(2, 1).Value = 1001;
+                map.Cell(2, 2).Value = "A";
+                IXLWorksheet trips = book.AddWorksheet("Trips");
+                trips.Cell(1, 1).Value = "Origin";
+                trips.Cell(1, 2).Value = "Destination";
+                trips.Cell(1, 3).Value = "Trips";
+                trips.Cell(2, 1).Value = "A";
+                trips.Cell(2, 2).Value = "B";
+                trips.Cell(2, 3).Value = 12.5;
+                book.SaveAs(workbook);
+            }
+
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            var settings = new ImportSettingsModel { CountType = CountImportType.StreetLightOD, FilePath = workbook, WorksheetName = "Trips", RangeAddress = "A1:C2" };
+            var mapping = new MappingSettings { MappingWorksheetName = "Map", MappingRangeAddress = "A2:B2", LinkIDColumn = "Link", StreetLightZoneColumn = "Zone", OriginZoneColumn = "Origin", DestinationZoneColumn = "Destination", TripsColumn = "Trips" };
+            DataSourceHolder holder = new ExcelTripImporter().ImportFile(settings, mapping);
+
+            Assert.Equal(12.5, Assert.Single(holder.GetItems()).Amount());
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+            Directory.Delete(dir, true);
         }
     }
 }
