@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Threading;
 using Xunit;
 
@@ -93,5 +94,54 @@ public class NetworkReportTests
         Assert.EndsWith(Environment.NewLine + "- Link 7", report);
         Assert.Null(NetworkReport.BuildElementReport(null, new object(), file));
         Assert.Throws<ArgumentNullException>(() => NetworkReport.BuildElementReport(null, point, null));
+    }
+}
+
+// The run error import (job A27) reads the simulator's log rows through ReportParser; the detector
+// transfer window rewrites a fixed-width count report through ReportFormatter.
+public class RunLogAndCountReportTests
+{
+    [Fact]
+    public void ADirectoryRowAndAConnectorRowWithoutItsFromLinkEachGiveAnEntry()
+    {
+        var entries = ReportParser.ParseReport(new[]
+        {
+            "检查输出目录 'out' 是否可写",
+            "(在 Connector 10001 上的位置 12.5 Meter)"
+        });
+
+        Assert.Equal(2, entries.Count);
+        Assert.Equal("OutputDirectoryNotWritable", entries[0].ErrorType);
+        Assert.Equal("Path: out", entries[0].Location);
+        Assert.Equal("ConnectorLocationOutOfRange", entries[1].ErrorType);
+        Assert.Equal(12.5, entries[1].Distance);
+    }
+
+    [Fact]
+    public void ACountReportWithABlankLineAboveTheDataAndAShortLastLineIsRewritten()
+    {
+        string dir = Directory.CreateTempSubdirectory("vhelper-countreport-").FullName;
+        try
+        {
+            string source = Path.Combine(dir, "counts.txt"), target = Path.Combine(dir, "counts.out");
+            var lines = new List<string> { "Report", "Site", "", "", "x 42;a", "", "", "Time  AB", "    1111", "    1234", "", "" };
+            for (int n = 0; n < 11; n++)
+                lines.Add("08" + n.ToString("00") + "abcd");
+            lines.Add("--");
+            File.WriteAllLines(source, lines);
+
+            var columns = new List<int>();
+            ReportFormatter.WriteFormattedFile(source, target, (total, column) => { columns.Add(column); return "D" + column; });
+
+            string[] written = File.ReadAllLines(target);
+            Assert.Equal(new[] { 11, 12, 13, 14 }, columns);
+            Assert.Equal(lines.Count + 1, written.Length);
+            Assert.Equal("Report", written[0]);
+            Assert.Equal("--", written[written.Length - 1]);
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
     }
 }
