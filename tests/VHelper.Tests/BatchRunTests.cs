@@ -22,10 +22,11 @@ public class BatchRunTests
             Assert.Equal(42, fromNetwork.GetMaxSize());
 
             string snapshot = Path.Combine(dir, "model.snp");
-            File.WriteAllText(snapshot, "  BASE_SEED 1 snapdoc\nSNAPSHOT 1\nRANDOM_SEED_I 3\nSNAPSHOT 2\nRANDOM_SEED_I 9\n");
+            File.WriteAllText(snapshot, "  BASE_SEED 1 snapdoc\nNUMBER_RUNS 5\nSNAPSHOT 1\nRANDOM_SEED_I 3\nSNAPSHOT 2\nRANDOM_SEED_I 9\n");
             TextStyleSpec fromSnapshot = SimulationRunner.ToRunRequest(new RunSettings(snapshot, null, false));
             Assert.Equal("snapdoc", fromSnapshot.GetSecondary());
-            Assert.Equal(3, fromSnapshot.GetMinSize());
+            Assert.Equal(5, fromSnapshot.GetMinSize());
+            Assert.Equal(3, fromSnapshot.GetMaxSize());
         }
         finally
         {
