@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Xunit;
 
 namespace VHelper.Tests;
@@ -37,5 +38,26 @@ public class SignalTableTests
         Assert.Equal(5, table.GetHighest());
         table.Reset();
         Assert.Empty(table.GetFlagRows());
+    }
+
+    [Fact]
+    public void ShiftedOffsetsTakeEachPlaysYellowEndFromItsLastPhase()
+    {
+        // One ring, phase 2 then phase 4; a play's yellow end is Closes + Volumes of its last phase.
+        var timing = new PriceSeries();
+        timing.Closes()[1] = 20; timing.Volumes()[1] = 4;
+        timing.Closes()[3] = 30; timing.Volumes()[3] = 5;
+        var calculator = new SignalTimingCalculator();
+        calculator.Pattern.cyLen = 100;
+        calculator.Pattern.ExplicitForceOffs = ForceOffKind.Shifted;
+        calculator.ForceOffFlags[0] = true;
+        calculator.StopLineDistances[1] = 10;
+        calculator.StopLineDistances[3] = 60;
+        calculator.ComputeDelays(new List<List<List<int>>>
+        {
+            new() { new() { 2 }, new() { 4 } }
+        }, timing);
+        Assert.Equal(39, calculator.ArrivalTimes[1]);
+        Assert.Equal(61, calculator.ArrivalTimes[3]);
     }
 }
