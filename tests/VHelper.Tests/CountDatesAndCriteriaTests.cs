@@ -42,4 +42,19 @@ public class CountDatesAndCriteriaTests
         Assert.Null(CriteriaCatalog.FindCriteria("txdot"));
         Assert.Null(CriteriaCatalog.FindCriteria("No such criteria"));
     }
+
+    // The report builder clones the criteria it is given and then counts their bands, so a set
+    // without a band list must clone to an empty one, as a set without rules already does.
+    [Fact]
+    public void CriteriaWithoutBandListsCloneToEmptyBandAndRuleLists()
+    {
+        var criteria = VHelper.Calibration.CalibrationCriteria.Vdot();
+        criteria.VolumeBands = null;
+        criteria.LocationRules = null;
+
+        var clone = criteria.Clone();
+
+        Assert.Empty(clone.VolumeBands);
+        Assert.Empty(clone.LocationRules);
+    }
 }
