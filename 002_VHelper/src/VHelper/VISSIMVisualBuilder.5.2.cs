@@ -163,7 +163,7 @@ namespace VHelper {
         /// Build time-space diagram axis
         /// </summary>
         public void BuildTimeSpaceAxisDV() {
-            double pathLength_real = Network.VehicleRecordPath1Distance;
+            double pathLength_real = Math.Max(Network.VehicleRecordPath1Distance, Network.VehicleRecordPath2Distance);
             double pathLength_draw = Settings.Default.VehicleRecordDistanceScale * pathLength_real;
             int timeStart = helperFile.VehicleRecordStartTime;
             int timeEnd = helperFile.VehicleRecordEndTime;
@@ -189,7 +189,7 @@ namespace VHelper {
         public void BuildTimeSpaceSignalsDV() {
 
             // Limit only first lane
-            double pathLength_real = Network.VehicleRecordPath1Distance;
+            double pathLength_real = Math.Max(Network.VehicleRecordPath1Distance, Network.VehicleRecordPath2Distance);
             double pathLength_draw = Settings.Default.VehicleRecordDistanceScale * pathLength_real;
 
             int timeStart = helperFile.VehicleRecordStartTime;
@@ -204,7 +204,7 @@ namespace VHelper {
                 for (int i = 0; i < sls.Count; ++i) {
                     string status = sls.Values[i];
                     float ptIn = sls.Keys[i];
-                    float ptOut = timeEnd;
+                    float ptOut = Math.Max(timeEnd, ptIn);
                     if (i < (sls.Count - 1)) {
                         ptOut = sls.Keys[i + 1];
                     }
