@@ -263,11 +263,11 @@ namespace Views
 
         /// <summary>
         /// Passes the corridor, the zone order and both positions to
-        /// CorridorRuleLookup.IsPairExcluded and returns its answer unchanged.
+        /// CorridorRuleLookup.IsPairExcluded and returns the negation of its answer.
         /// </summary>
         private bool IsPairAllowed(IList<NetworkElement> corridorZonesOrder, int originIndex, int destinationIndex, CorridorDemandClass demandClass)
         {
-            return CorridorRuleLookup.IsPairExcluded(
+            return !CorridorRuleLookup.IsPairExcluded(
                 SelectedCorridor,
                 corridorZonesOrder,
                 originIndex,
