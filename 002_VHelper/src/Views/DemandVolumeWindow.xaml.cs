@@ -208,8 +208,8 @@ public sealed partial class DemandVolumeWindow : Window
         if (calcVolBySegment)
         {
             dt.Columns.Add("NumofCuts", typeof(int));
-            dt.Columns.Add("StartPoint" + distUnits + "(m)", typeof(double));
-            dt.Columns.Add("EndPoint" + distUnits + "(m)", typeof(double));
+            dt.Columns.Add("StartPoint" + distUnits, typeof(double));
+            dt.Columns.Add("EndPoint" + distUnits, typeof(double));
             dt.Columns.Add("xSplit", typeof(string));
             dt.Columns.Add("ySplit", typeof(string));
         }
@@ -240,9 +240,9 @@ public sealed partial class DemandVolumeWindow : Window
                 row["NumofCuts"] = link.VehicleClass!.Value;
 
                 if (link.Start is not null)
-                    row["StartPoint" + distUnits + "(m)"] = link.Start.Value;
+                    row["StartPoint" + distUnits] = UnitConverter.FromMetersIfImperial(link.Start.Value, vn.ShortDistanceUnit);
                 if (link.End is not null)
-                    row["EndPoint" + distUnits + "(m)"] = link.End.Value;
+                    row["EndPoint" + distUnits] = UnitConverter.FromMetersIfImperial(link.End.Value, vn.ShortDistanceUnit);
 
                 row["xSplit"] = link.GetConnectorsValue();
 
