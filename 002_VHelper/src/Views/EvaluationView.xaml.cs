@@ -1159,7 +1159,7 @@ namespace Views
                     if (flag3)
                     {
                         bool flag4 = context.Section.TableSelector(this.network.Results).Count > 0;
-                        context.Section.TableSelector(this.network.Results).GetRows();
+                        context.Section.TableSelector(this.network.Results).ResetRows();
                         bool flag5 = flag4;
                         if (flag5)
                         {
@@ -1949,13 +1949,13 @@ namespace Views
         }
 
         /// <summary>
-        /// Reads the section's table rows from targetNetwork. For the lane sample section, and only
+        /// Empties the section's table rows in targetNetwork. For the lane sample section, and only
         /// while LabelVisibility.IsLinkLabelShown is true for the current settings, it also asks
         /// the host to refresh the map.
         /// </summary>
         private void ClearSectionResults(ViewSection section, VISSIMNetwork targetNetwork)
         {
-            section.TableSelector(targetNetwork.Results).GetRows();
+            section.TableSelector(targetNetwork.Results).ResetRows();
             bool flag = section.Kind == SimulationAsset.centicsEvaluation属性 && LabelVisibility.IsLinkLabelShown(MapDisplayOptions.FromSettings(Settings.Default));
             if (flag)
             {
