@@ -153,7 +153,7 @@ namespace Views
             // Both the existing paths and the paths in this batch are matched ignoring case.
             // Example: with "C:\a.inpx" listed, adding "c:\A.INPX", "b" and "b" adds one entry and
             // skips two.
-            HashSet<string> knownFiles = new HashSet<string>(AppState.GetDefaults().Select(entry => entry.VISSIMFile), StringComparer.OrdinalIgnoreCase);
+            HashSet<string> knownFiles = new HashSet<string>(AppState.GetDefaults().Select(entry => NormalizePath(entry.VISSIMFile)), StringComparer.OrdinalIgnoreCase);
 
             skipped = 0;
             added = 0;
