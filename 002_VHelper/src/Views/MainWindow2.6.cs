@@ -613,15 +613,15 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 			hour + 3600
 		}) : string.Empty);
 		UpdateFileStatuses();
-		ProjectDatabaseContentsSummary = (hasProject ? string.Format(CultureInfo.CurrentCulture, "{0:N0} link records; {1:N0} road stations; {2:N0} distribution activities; {3:N0} turning-count locations; {4:N0} ODME results.", countedLinks, countedNodes, odZoneCount, odActivityCount, odmeResultCount) : "Open a project to see saved data contents.");
-		RaisePropertyChanged("Project:");
-		RaisePropertyChanged("Version:");
-		RaisePropertyChanged("Traffic data:");
-		RaisePropertyChanged("Routing:");
-		RaisePropertyChanged("Corridors:");
-		RaisePropertyChanged("ODME:");
-		RaisePropertyChanged("Data file:");
-		RaisePropertyChanged("Contains:");
+		ProjectDatabaseContentsSummary = (hasProject ? string.Format(CultureInfo.CurrentCulture, "{0:N0} link records; {1:N0} road stations; {2:N0} distribution activities; {3:N0} turning-count locations; {4:N0} ODME results.", linkCountKeys, countedLinks, odActivityCount, countedNodes, odmeResultCount) : "Open a project to see saved data contents.");
+		RaisePropertyChanged(nameof(ProjectNameSummary));
+		RaisePropertyChanged(nameof(ProjectVersionSummary));
+		RaisePropertyChanged(nameof(ProjectTrafficDataSummary));
+		RaisePropertyChanged(nameof(ProjectRoutingSummary));
+		RaisePropertyChanged(nameof(ProjectCorridorSummary));
+		RaisePropertyChanged(nameof(ProjectODMESummary));
+		RaisePropertyChanged(nameof(ProjectDatabaseFileStatus));
+		RaisePropertyChanged(nameof(ProjectDatabaseContentsSummary));
 	}
 
 	/// <summary>
@@ -636,9 +636,9 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		ProjectVissimFileStatus = DescribeFileStatus(CurrentFilePath);
 		ProjectSettingsFileStatus = DescribeFileStatus(path);
 		ProjectDatabaseFileStatus = DescribeFileStatus(text);
-		RaisePropertyChanged("VISSIM file:");
-		RaisePropertyChanged("Settings file:");
-		RaisePropertyChanged("SQLite DB:");
+		RaisePropertyChanged(nameof(ProjectVissimFileStatus));
+		RaisePropertyChanged(nameof(ProjectSettingsFileStatus));
+		RaisePropertyChanged(nameof(ProjectDatabaseFileStatus));
 	}
 
 	/// <summary>
