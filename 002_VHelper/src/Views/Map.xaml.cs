@@ -170,7 +170,7 @@ namespace Views
                     case System.Windows.Input.Key.Next:
                     case System.Windows.Input.Key.Subtract:
                     case System.Windows.Input.Key.OemMinus:
-                        MapView.TargetZoomLevel = Math.Floor(MapView.ZoomLevel - 1.5);
+                        MapView.TargetZoomLevel = Math.Ceiling(MapView.ZoomLevel - 1.5);
                         break;
                     case System.Windows.Input.Key.Home:
                         ZoomToCurrentNetwork();

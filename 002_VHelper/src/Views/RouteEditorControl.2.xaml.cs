@@ -144,7 +144,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		case Key.PageDown:
 		case Key.Subtract:
 		case Key.OemMinus:
-			map.TargetZoomLevel = Math.Floor(map.ZoomLevel - 1.5);
+			map.TargetZoomLevel = Math.Ceiling(map.ZoomLevel - 1.5);
 			break;
 		case Key.Home:
 			ZoomToNetwork();
