@@ -78,8 +78,12 @@ namespace Views
         public static MessageBoxResult ShowWithResult(string text, string title, MessageBoxButton button, MessageBoxImage icon, MessageBoxResult defaultResult)
         {
             bool? flag = ShowWithIcon(text, title, button, icon);
-            // true becomes OK and false becomes Cancel even for YesNo, so Yes returns OK and No
-            // returns Cancel. A null result gives None.
+            // true becomes OK and false becomes Cancel, or Yes and No for YesNo. A null result
+            // gives None.
+            if (flag.HasValue && button == MessageBoxButton.YesNo)
+            {
+                return flag.Value ? MessageBoxResult.Yes : MessageBoxResult.No;
+            }
             return flag.HasValue ? (flag.Value ? MessageBoxResult.OK : MessageBoxResult.Cancel) : MessageBoxResult.None;
         }
         #endregion
