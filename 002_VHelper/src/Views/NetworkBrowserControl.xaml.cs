@@ -413,9 +413,9 @@ namespace Views
 
         private DataGridTextColumn BuildReadOnlyColumn(ColumnSpec spec)
         {
-            // spec.Path is passed in the alignment position of CreateTextColumn, and the cell
+            // spec.Alignment is passed in the alignment position of CreateTextColumn, and the cell
             // style built below draws on spec.StringFormat.
-            DataGridTextColumn column = GridColumnFactory2.CreateTextColumn(spec.Header, spec.Path, spec.Width, null, spec.Path, DataGridLengthUnitType.Pixel);
+            DataGridTextColumn column = GridColumnFactory2.CreateTextColumn(spec.Header, spec.Path, spec.Width, null, spec.Alignment, DataGridLengthUnitType.Pixel);
             column.IsReadOnly = true;
             column.CellStyle = GridColumnFactory2.CreateRowStyle(new Binding(spec.Path), null, spec.StringFormat, GetCellStyle(), false);
             return column;
