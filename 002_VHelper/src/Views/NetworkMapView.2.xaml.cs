@@ -441,6 +441,7 @@ namespace Views
 
         private void ApplyLinkSelection(IEnumerable<SearchResult> results)
         {
+            ResultsPanel.Children.Clear();
             ResultsPanel.Children.Add(new TextBlock
             {
                 Text = "address",
