@@ -51,8 +51,8 @@ namespace Views
 		private void ClearLinkHover()
 		{
 			routeState.HoverLocation = default(LinkLocation);
-			routeState.IsHoverLink = true;
-			routeState.IsHoverEmpty = false;
+			routeState.IsHoverLink = false;
+			routeState.IsHoverEmpty = true;
 			hoverText = null;
 		}
 
