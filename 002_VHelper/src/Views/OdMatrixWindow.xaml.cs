@@ -1650,7 +1650,7 @@ public sealed partial class OdMatrixWindow : Window, IPresenter
 		estimatedGrid.ItemsSource = list;
 		// The header says whether the grid shows the accepted converged matrix or an earlier one
 		// kept after an unconverged run.
-		estimatedHeaderText.Text = ((lastResult?.Fit?.Converged == false) ? "Last converged estimated O/D matrix" : (hasAcceptedResult ? "Converged estimated O/D matrix" : "Last feasible iteration; diagnostic only (not converged)"));
+		estimatedHeaderText.Text = ((lastResult?.Fit?.Converged == false) ? "Last converged estimated O/D matrix" : (hasAcceptedResult ? "Converged estimated O/D matrix" : "Last converged estimated O/D matrix"));
 	}
 
 	private void AddTextColumn(string header, string bindingPath, double width, bool readOnly, string alignment)
@@ -2583,13 +2583,13 @@ public sealed partial class OdMatrixWindow : Window, IPresenter
 				messageText.Text = "Stale NETWORK_ADJENC solve ignored.";
 				return;
 			}
-			lastResult = result;
 			// An invalid fit is raised as an error listing its validation messages and is shown by
 			// ShowError.
 			if (!result.Fit.IsValid)
 			{
 				throw new InvalidOperationException(string.Join(Environment.NewLine, result.Fit.ValidationErrors));
 			}
+			lastResult = result;
 			// Only a converged, uncancelled fit becomes the accepted result and marks the session
 			// unsaved.
 			if (result.Fit.Converged && !result.Fit.WasCancelled)
