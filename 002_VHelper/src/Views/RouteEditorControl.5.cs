@@ -111,9 +111,9 @@ namespace Views
 		{
 			// The handlers are tried in order and the chain stops at the first one that returns
 			// true; only when all three decline is the release passed on as a vertex candidate.
-			// OnMouseMoveEdit returns true whenever rule mode is active with a network, so no
-			// vertex is added in that mode.
-			if (!OnMouseMoveEdit(b) && !(activeModeHandler?.OnMouseUpButton(b) == true) && !EndSelectionDrag(b))
+			// In rule mode the mode handler's release (EndDragConflict) returns true whenever there
+			// is a network, so no vertex is added in that mode.
+			if (!TryEndLinkDrawing(b) && !(activeModeHandler?.OnMouseUpButton(b) == true) && !EndSelectionDrag(b))
 			{
 				this.AddPolygonVertex(b.GetPosition(map));
 			}
