@@ -1456,7 +1456,7 @@ namespace Views
 
         /// <summary>
         /// Closing is cancelled while a route calculation runs. With unsaved rules the user is
-        /// asked; on OK the validating save runs, and a failed validation or a dismissed save
+        /// asked; on Cancel the validating save runs, and a failed validation or a dismissed save
         /// dialog cancels the close. When closing goes ahead, view state and picker settings are
         /// saved.
         /// </summary>
@@ -1473,7 +1473,7 @@ namespace Views
             {
                 var answer = MessageBox.Show(this, "You have unsaved Substitution Rules; cancel to save them. " +
                                              "Exit without saving Substitution Rules?", this.Title, MessageBoxButton.OKCancel, MessageBoxImage.Information);
-                if (answer == MessageBoxResult.OK)
+                if (answer == MessageBoxResult.Cancel)
                 {
                     bool saveCancelled = !this.SaveSubstitutionsToFile();
                     if (saveCancelled)
