@@ -51,7 +51,7 @@ namespace Views
                     Name = "matrixSub" + j,
                     Resources = new ResourceDictionary
                     {
-                        Source = new Uri("DataTemplate.xaml", UriKind.Absolute)
+                        Source = new Uri("DataTemplate.xaml", UriKind.Relative)
                     }
                 };
                 matrixViewModel.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("Data"));
