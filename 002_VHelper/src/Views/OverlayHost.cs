@@ -102,7 +102,7 @@ namespace Views
                 {
                     Matrix matrix = default(Matrix);
                     matrix.Translate(-bounds.Left, -bounds.Top);
-                    double zoom = (finalSize.Width / bounds.Width + finalSize.Height / bounds.Height) / 2.0;
+                    double zoom = Math.Min(finalSize.Width / bounds.Width, finalSize.Height / bounds.Height);
                     matrix.Scale(zoom, zoom);
                     contentVisual.Transform = new MatrixTransform(matrix);
                     if (highlightedItems != null && Math.Abs(zoom - highlightZoom) > 1e-6)

@@ -191,9 +191,9 @@ namespace Views
                 matrix.Translate(-bounds.Left, -bounds.Top);
                 double scaleY = finalSize.Height / (bounds.Bottom - bounds.Top);
                 double scaleX = finalSize.Width / (bounds.Right - bounds.Left);
-                // A single uniform zoom is the mean of the two axis scales; in the example it is
-                // 2.5, so the width overflows to 500 while the height reaches only 250.
-                double zoom = (scaleX + scaleY) / 2.0;
+                // A single uniform zoom is the smaller of the two axis scales; in the example it is
+                // 2, so the width reaches 400 and the height 200, and nothing overflows.
+                double zoom = Math.Min(scaleX, scaleY);
                 matrix.Scale(zoom, zoom);
                 GetContentVisual().Transform = new MatrixTransform(matrix);
                 // Each layer is rebuilt only when its stored zoom differs by more than 1e-6, so
