@@ -23,14 +23,14 @@ internal static class VissimLaneBuilder
         value = value.Trim();
         double unitMultiplier = 1.0;
 
-        if (value.EndsWith("mph"))
+        if (value.EndsWith("ft"))
         {
             unitMultiplier = 0.3048;
-            value = value.Substring(0, value.Length - 3);
-        }
-        else if (value.EndsWith("km"))
-        {
             value = value.Substring(0, value.Length - 2);
+        }
+        else if (value.EndsWith("m"))
+        {
+            value = value.Substring(0, value.Length - 1);
         }
 
         return double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double result) && !double.IsNaN(result) && !double.IsInfinity(result) && result > 0
@@ -221,9 +221,9 @@ internal static class VissimLaneBuilder
     {
         var nodeIDs = (isFwd ? w.Nodes.Reverse() : w.Nodes).ToList();//arrange input node sequence
         var nodeCoords = nodeIDs.Select(p => new Point(allNodes[p].Latitude.GetValueOrDefault(), allNodes[p].Longitude.GetValueOrDefault())).ToList();
-        var numofLanes = GetNumofLanes(w, isFwd, isOnewy);//get the number of lanes
-        var laneWidths = GetLaneWidths(w, isFwd, isOnewy, numofLanes);//get the width of every lane of the way
-        string direction = isFwd ? ":forward" : ":backward";
+        var numofLanes = GetNumofLanes(w, !isFwd, isOnewy);//get the number of lanes
+        var laneWidths = GetLaneWidths(w, !isFwd, isOnewy, numofLanes);//get the width of every lane of the way
+        string direction = isFwd ? ":backward" : ":forward";
         var middleBiaslimit = StringTable.Lookup(114446209) + (isOnewy ? string.Empty : direction);
         double middleCoord = isOnewy ? 0 : (laneWidths.Sum(p => (double)p) / 2) + (TryParseInt(GetTagValue(w, "centre_turn_lane")) * 3.5 / 2);//the x coordinate of the middle of the road
         double laneMinXCoord = GetLaneXCoord(GetTagValue(w, middleBiaslimit), laneWidths, middleCoord);
@@ -355,8 +355,8 @@ internal static class VissimLaneBuilder
         if (nearbystraightLaneLink.Count >= 2 && nearbystraightLaneLink.Contains(toLink))
         {
             nearbystraightLaneLink = sideEndOfFromLink ? nearbystraightLaneLink.OrderBy(p => AngleBetweenTwoLinks(fromLink, p)).ThenBy(p => p.Link.ID).ToList() : nearbystraightLaneLink.OrderBy(p => AngleBetweenTwoLinks(p, toLink)).ThenBy(p => p.Link.ID).ToList();//sort the nearby links by their angle
-            var leftmostLanes = nearbystraightLaneLink.TakeWhile(p => p == toLink).Sum(p => p.Link.NumofLanes);
-            var rightmostLanes = nearbystraightLaneLink.SkipWhile(p => p == toLink).Skip(1).Sum(p => p.Link.NumofLanes);
+            var leftmostLanes = nearbystraightLaneLink.TakeWhile(p => p != toLink).Sum(p => p.Link.NumofLanes);
+            var rightmostLanes = nearbystraightLaneLink.SkipWhile(p => p != toLink).Skip(1).Sum(p => p.Link.NumofLanes);
             var totalLanes = nearbystraightLaneLink.Sum(p => p.Link.NumofLanes);
             if (totalLanes <= fromLink.Link.NumofLanes)
             {
