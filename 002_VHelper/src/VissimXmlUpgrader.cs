@@ -294,7 +294,7 @@ internal static partial class VissimXmlUpgrader
 	internal static string DescribeVersion(int n)
 	{
 		string label = VissimXmlUpgrader.VersionLabel(n);
-		string condition = (label.Length > 0) ? ("v" + label + "+") : "";
+		string condition = (label.Length > 0) ? (label + "+") : "";
 		return condition + "\r\n" + string.Concat(from r in VissimXmlUpgrader.VersionsMatching(n)
 		select VissimXmlUpgrader.DescribeEntry(r));
 	}
