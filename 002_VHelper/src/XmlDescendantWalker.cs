@@ -275,8 +275,8 @@ public sealed partial class XmlDescendantWalker
     {
         long fromId;
         long toId;
-        if ((XmlValueParser.TryParseValue<long>(node.Attributes?["FromLinkNo"]?.Value, out fromId) || XmlValueParser.TryParseValue<long>(node.Attributes?["ToLinkNo"]?.Value, out fromId))
-            && (XmlValueParser.TryParseValue<long>(node.Attributes?["From_Link_No"]?.Value, out toId) || XmlValueParser.TryParseValue<long>(node.Attributes?["To_Link_No"]?.Value, out toId))
+        if ((XmlValueParser.TryParseValue<long>(node.Attributes?["FromLinkNo"]?.Value, out fromId) || XmlValueParser.TryParseValue<long>(node.Attributes?["From_Link_No"]?.Value, out fromId))
+            && (XmlValueParser.TryParseValue<long>(node.Attributes?["ToLinkNo"]?.Value, out toId) || XmlValueParser.TryParseValue<long>(node.Attributes?["To_Link_No"]?.Value, out toId))
             && validIds.Contains(fromId))
         {
             return validIds.Contains(toId);
