@@ -247,10 +247,12 @@ public static partial class XmlDiffer
     /// </summary>
     private static bool IsLeafElement(
         XElement element
-    ) => element.Name.LocalName.EndsWith(
+    ) => (element.Name.LocalName.EndsWith(
         "List",
         StringComparison.Ordinal
-    ) || (element.Name.LocalName.EndsWith(
+    ) && !element.Name.LocalName.EndsWith(
+        "SList",
+        StringComparison.Ordinal)) || (element.Name.LocalName.EndsWith(
         "SList",
         StringComparison.Ordinal
     ) && !element.Elements().Any(
@@ -574,7 +576,8 @@ public static partial class XmlDiffer
             SettingsCategory category =
                 fallbackCategory;
 
-            // Leaf elements are always filed as Geometry: names ending in List, the names
+            // Leaf elements are always filed as Geometry: names ending in List (an SList only when
+            // it holds no nested SList), the names
             // ErrorRedist and TimeVector, or elements whose children all lack both attributes and
             // children. Other children inherit the parent's category, which switches to Display
             // only when it is still Unknown and the name is in DisplayOnlyElements.
