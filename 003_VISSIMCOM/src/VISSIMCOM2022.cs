@@ -96,6 +96,10 @@ namespace VISSIMCOM
         public void SaveNetAs(string filePath = "")
         {
             Vissim_instance.SaveNetAs(filePath);
+            if (!string.IsNullOrEmpty(filePath))
+            {
+                FilePath = filePath;
+            }
         }
         public void Exit()
         {

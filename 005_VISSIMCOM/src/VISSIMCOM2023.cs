@@ -131,6 +131,10 @@ namespace VISSIMCOM
         public void SaveNetAs(string filePath="")
         {
             Vissim_instance.SaveNetAs(filePath, false);
+            if (!string.IsNullOrEmpty(filePath))
+            {
+                FilePath = filePath;
+            }
         }
 
         public void Exit() 

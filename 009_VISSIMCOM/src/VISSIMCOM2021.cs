@@ -118,6 +118,10 @@ namespace VISSIMCOM
         public void SaveNetAs(string filePath = "")
         {
             this.Vissim_instance.SaveNetAs(filePath, false);
+            if (!string.IsNullOrEmpty(filePath))
+            {
+                this.FilePath = filePath;
+            }
         }
         public void Exit()
         {

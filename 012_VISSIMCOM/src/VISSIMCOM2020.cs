@@ -109,6 +109,10 @@ namespace VISSIMCOM
         {
 
             Vissim_instance.SaveNetAs(filePath);
+            if (!string.IsNullOrEmpty(filePath))
+            {
+                this.FilePath = filePath;
+            }
         }
 
         public void Exit()

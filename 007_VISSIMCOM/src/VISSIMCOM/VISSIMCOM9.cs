@@ -108,6 +108,10 @@ namespace VISSIMCOM
         public void SaveNetAs(string filePath = "")
         {
             Vissim_instance.SaveNetAs(filePath);
+            if (!string.IsNullOrEmpty(filePath))
+            {
+                this.FilePath = filePath;
+            }
         }
 
         public void Exit()

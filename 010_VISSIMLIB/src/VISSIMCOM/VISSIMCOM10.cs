@@ -116,6 +116,10 @@ namespace VISSIMCOM
         public void SaveNetAs(string filePath = "")
         {
             this.Vissim_instance.SaveNetAs(filePath);
+            if (!string.IsNullOrEmpty(filePath))
+            {
+                this.FilePath = filePath;
+            }
         }
 
         /// <summary>

@@ -196,6 +196,10 @@ namespace VISSIMCOM
         public void SaveNetAs(string filePath= "")
         {
             Vissim_instance.SaveNetAs(filePath, false);
+            if (!String.IsNullOrEmpty(filePath))
+            {
+                FilePath = filePath;
+            }
         }
 
         /// <summary>

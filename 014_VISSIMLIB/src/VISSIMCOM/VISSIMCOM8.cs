@@ -115,6 +115,10 @@ namespace VISSIMCOM
         public void SaveNetAs(string filePath = "")
         {
             this.Vissim_instance.SaveNetAs(filePath);
+            if (!string.IsNullOrEmpty(filePath))
+            {
+                FilePath = filePath;
+            }
         }
         public void Exit()
         {
