@@ -204,9 +204,9 @@ namespace VISSIMCOM
         {
             object[,] ContainerData;
             ContainerData = (object[,])Vissim_instance.Net.Links.GetMultiAttValues("Name");
-            ContainerData[0, 1] = "New Link Name of Link #1";
-            ContainerData[1, 1] = "New Link Name of Link #2";
-            ContainerData[3, 1] = "New Link Name of Link #4";
+            if (ContainerData.GetLength(0) > 0) ContainerData[0, 1] = "New Link Name of Link #1";
+            if (ContainerData.GetLength(0) > 1) ContainerData[1, 1] = "New Link Name of Link #2";
+            if (ContainerData.GetLength(0) > 3) ContainerData[3, 1] = "New Link Name of Link #4";
 
             Vissim_instance.Net.Links.SetMultiAttValues("Name", ContainerData, false);
         }
