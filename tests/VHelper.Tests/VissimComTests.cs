@@ -30,6 +30,7 @@ public class VissimComTests : IDisposable
 
         com.SaveNetAs(copyPath);
         Assert.Equal(File.ReadAllText(netPath), File.ReadAllText(copyPath));
+        Assert.Equal("corridor_copy.inpx", com.FileName);
 
         Assert.Equal(0, com.NumPreviousResults);
         com.RunContinuous();
