@@ -1650,7 +1650,7 @@ public sealed partial class OdMatrixWindow : Window, IPresenter
 		estimatedGrid.ItemsSource = list;
 		// The header says whether the grid shows the accepted converged matrix or an earlier one
 		// kept after an unconverged run.
-		estimatedHeaderText.Text = ((lastResult?.Fit?.Converged == false) ? "Last converged estimated O/D matrix" : (hasAcceptedResult ? "Converged estimated O/D matrix" : "Last converged estimated O/D matrix"));
+		estimatedHeaderText.Text = ((hasAcceptedResult && lastResult?.Fit?.Converged != false) ? "Converged estimated O/D matrix" : "Last converged estimated O/D matrix");
 	}
 
 	private void AddTextColumn(string header, string bindingPath, double width, bool readOnly, string alignment)
