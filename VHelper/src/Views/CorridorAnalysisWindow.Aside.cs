@@ -44,7 +44,7 @@ partial class CorridorAnalysisWindow
         private global::CorridorBuilder3 corridorBuilder;
         private global::CorridorBuilder3 albs { get => this.corridorBuilder; set => this.corridorBuilder = value; }
 
-        // Moved aside from CorridorAnalysisWindow.2.cs: CreateReportWindow builds a BottleneckEditorWindow2 (out of the build)
+        // Moved aside from CorridorAnalysisWindow.OdmeSetup.cs: CreateReportWindow builds a BottleneckEditorWindow2 (out of the build)
 		/// <summary>
 		/// The report context holds this window and the arterial-demand flag, and its methods are
 		/// passed to the report window as callbacks. FitCountHoursToEstimate defaults to true when
@@ -58,31 +58,31 @@ partial class CorridorAnalysisWindow
 			return new BottleneckEditorWindow2(SelectedCorridor, context, section, FreewayAnalysis.ffh(GetNetwork(), VHelperFile), reportContext.GetNameFromRow, reportContext.GetLabelFromRow, reportContext.IsInRange, reportContext.LoadSelectedRow, SelectedCorridor?.Bottleneck?.FitCountHoursToEstimate ?? true, ApplyFitCountHours, reportContext.BuildSegmentSelection, ApplyFitRawCounts, reportContext.ApplyRecord);
 		}
 
-        // Moved aside from CorridorAnalysisWindow.3.cs: GetCorridorModel builds and caches the CorridorBuilder3 model (out of the build; its xoc stands nowhere)
+        // Moved aside from CorridorAnalysisWindow.CorridorList.cs: GetCorridorModel builds and caches the CorridorBuilder3 model (out of the build; its xoc stands nowhere)
         /// <summary>
         /// Builds the model lazily and caches it until albs is cleared. If building throws, the
         /// error is logged and an empty CorridorBuilder3 is cached instead.
         /// </summary>
         private CorridorBuilder3 GetCorridorModel() { if (albs == null) { try { albs = CorridorBuilder3.xoc(GetNetwork(), VHelperFile, Corridors.ToList()); } catch (System.Exception g) { DiagnosticLog.Warn(g, "Unable to aggregate the current VISSIM network data"); albs = new CorridorBuilder3(); } } return albs; }
 
-        // Moved aside from CorridorAnalysisWindow.3.cs: SelectedCorridorDescription reads the corridor model (CorridorBuilder3, out of the build)
+        // Moved aside from CorridorAnalysisWindow.CorridorList.cs: SelectedCorridorDescription reads the corridor model (CorridorBuilder3, out of the build)
         partial void DescribeSelectedCorridorAside(ref string __result) { __result = SelectedCorridor == null ? "No selected corridor" : GetCorridorModel().DescribeLinks(SelectedCorridor, Corridors.ToList()); }
 
-        // Moved aside from CorridorAnalysisWindow.3.cs: SelectedCorridorHandoffs reads the corridor model (CorridorBuilder3, out of the build)
+        // Moved aside from CorridorAnalysisWindow.CorridorList.cs: SelectedCorridorHandoffs reads the corridor model (CorridorBuilder3, out of the build)
         partial void BuildSelectedCorridorHandoffsAside(ref System.Collections.Generic.List<VHelper.CorridorHandoffRow> __result) { __result = GetCorridorModel().BuildHandoffRows(SelectedCorridor, Corridors.ToList()); }
 
 }
 
-// ==== CorridorAnalysisWindow.10.cs
+// ==== CorridorAnalysisWindow.FileLoading.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.10.cs, a statement of OnSettingsPropertyChanged: moved aside unchanged because
+        // From CorridorAnalysisWindow.FileLoading.cs, a statement of OnSettingsPropertyChanged: moved aside unchanged because
         //   CS1061: 'AnalysisContext' does not contain a definition for '__n5340b81367db3dd06047ed82'
         partial void OnSettingsPropertyChangedAside1()
         {
             GetAnalysisContext().__n5340b81367db3dd06047ed82();
         }
 
-        // From CorridorAnalysisWindow.10.cs, a statement of LoadCorridors: moved aside unchanged because
+        // From CorridorAnalysisWindow.FileLoading.cs, a statement of LoadCorridors: moved aside unchanged because
         //   CS0103: The name 'FreewayCorridorValidator' does not exist in the current context
         partial void NormalizeCorridorAside(VHelper.FreewayCorridorDefinition corridor, ref bool changed)
         {
@@ -92,7 +92,7 @@ partial class CorridorAnalysisWindow {
                     }
         }
 
-        // From CorridorAnalysisWindow.10.cs, a statement of LoadCorridors: moved aside unchanged because
+        // From CorridorAnalysisWindow.FileLoading.cs, a statement of LoadCorridors: moved aside unchanged because
         //   CS0103: The name 'FreewayConnectorSequences' does not exist in the current context
         partial void ApplyCorridorSequencesAside(VHelper.FreewayCorridorDefinition corridor, ref bool changed)
         {
@@ -102,7 +102,7 @@ partial class CorridorAnalysisWindow {
                     }
         }
 
-        // From CorridorAnalysisWindow.10.cs, a statement of LoadVehicleClasses: moved aside unchanged because
+        // From CorridorAnalysisWindow.FileLoading.cs, a statement of LoadVehicleClasses: moved aside unchanged because
         //   CS1061: 'SignalSettings' does not contain a definition for 'CalculateTransitShare'
         partial void AddVehicleClassesAside(VHelper.VISSIMNetwork vissimNetwork)
         {
@@ -117,9 +117,9 @@ partial class CorridorAnalysisWindow {
 
 
 }
-// ==== CorridorAnalysisWindow.11.cs
+// ==== CorridorAnalysisWindow.ClearingAndPredicates.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.11.cs, a statement of RefreshAfterApply: moved aside unchanged because
+        // From CorridorAnalysisWindow.ClearingAndPredicates.cs, a statement of RefreshAfterApply: moved aside unchanged because
         //   CS1061: 'NetworkSession' does not contain a definition for 'GetController'
         partial void RefreshAfterApplyAside1()
         {
@@ -127,17 +127,17 @@ partial class CorridorAnalysisWindow {
         }
 
 }
-// ==== CorridorAnalysisWindow.12.cs
+// ==== CorridorAnalysisWindow.OdmeRun.cs
 partial class CorridorAnalysisWindow {
 partial class CalibrationRequest {
-        // From CorridorAnalysisWindow.12.cs, a statement of RefreshRouting: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdmeRun.cs, a statement of RefreshRouting: moved aside unchanged because
         //   CS1061: 'AnalysisContext' does not contain a definition for '__n1315a5926771000d2b7bd9f1'
         partial void RefreshRoutingAside1()
         {
             Owner.GetAnalysisContext().__n1315a5926771000d2b7bd9f1();
         }
 
-        // From CorridorAnalysisWindow.12.cs, a statement of RefreshRouting: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdmeRun.cs, a statement of RefreshRouting: moved aside unchanged because
         //   CS1061: 'AnalysisContext' does not contain a definition for '__n5340b81367db3dd06047ed82'
         partial void RefreshRoutingAside2()
         {
@@ -146,9 +146,9 @@ partial class CalibrationRequest {
 
 }
 }
-// ==== CorridorAnalysisWindow.12.cs
+// ==== CorridorAnalysisWindow.OdmeRun.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.12.cs, OnAnalyzeClick: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdmeRun.cs, OnAnalyzeClick: moved aside unchanged because
         //   CS0246: The type or namespace name 'CorridorAssignmentContext' could not be found
         //   CS1061: 'CorridorAnalysisWindow.DelegateCache' does not contain a definition for 'amfx'
         //   CS0117: 'CorridorAnalysisWindow.DelegateCache' does not contain a definition for 'amah'
@@ -244,10 +244,10 @@ partial class CorridorAnalysisWindow {
         }
 
 }
-// ==== CorridorAnalysisWindow.13.cs
+// ==== CorridorAnalysisWindow.AsyncWorkflows.cs
 partial class CorridorAnalysisWindow {
 partial class AsyncLoadState {
-        // From CorridorAnalysisWindow.13.cs, ExecuteRun: moved aside unchanged because
+        // From CorridorAnalysisWindow.AsyncWorkflows.cs, ExecuteRun: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'RunOptimizationAsync'
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'CheckFeasibilityAsync'
         partial void ExecuteRunAside(int currentState, ref bool result, ref bool __result)
@@ -365,7 +365,7 @@ partial class AsyncLoadState {
     }
         }
 
-        // From CorridorAnalysisWindow.13.cs, CompleteFratar: moved aside unchanged because
+        // From CorridorAnalysisWindow.AsyncWorkflows.cs, CompleteFratar: moved aside unchanged because
         //   CS1061: 'CorridorMatrices' does not contain a definition for 'GetCalibrationResult'
         // (only ExecuteRun, aside above, calls it)
     /// <summary>
@@ -414,10 +414,10 @@ partial class AsyncLoadState {
 
 }
 }
-// ==== CorridorAnalysisWindow.13.cs
+// ==== CorridorAnalysisWindow.AsyncWorkflows.cs
 partial class CorridorAnalysisWindow {
 partial class PathApplyContext {
-        // From CorridorAnalysisWindow.13.cs, a statement of ApplyNetworkResults: moved aside unchanged because
+        // From CorridorAnalysisWindow.AsyncWorkflows.cs, a statement of ApplyNetworkResults: moved aside unchanged because
         //   CS1061: 'NetworkViewControl' does not contain a definition for 'Refresh'
         partial void ApplyNetworkResultsAside1()
         {
@@ -426,24 +426,24 @@ partial class PathApplyContext {
 
 }
 }
-// ==== CorridorAnalysisWindow.13.cs
+// ==== CorridorAnalysisWindow.AsyncWorkflows.cs
 partial class CorridorAnalysisWindow {
 partial class ApplyStateMachine {
-        // From CorridorAnalysisWindow.13.cs, a statement of RunAnalysis: moved aside unchanged because
+        // From CorridorAnalysisWindow.AsyncWorkflows.cs, a statement of RunAnalysis: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'BuildCongestionSection'
         partial void RunAnalysisAside1()
         {
             this.owner.GetNetworkSession().GetCache().SetSettings(this.owner.BuildCongestionSection(this.network, this.splitInput.Segments, (IList<CorridorSegmentInfo>) this.segmentList, this.splitResult.Item2, (IReadOnlyDictionary<int, FactorSet>) this.splitInput.Factors));
         }
 
-        // From CorridorAnalysisWindow.13.cs, a statement of RunAnalysis: moved aside unchanged because
+        // From CorridorAnalysisWindow.AsyncWorkflows.cs, a statement of RunAnalysis: moved aside unchanged because
         //   CS1061: 'LookupState' does not contain a definition for 'WithSettings'
         partial void RunAnalysisAside2()
         {
             this.owner.GetNetworkView().TryCreateMainVisual(this.network, ImportMode.CongestionDiagram, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, this.owner.GetNetworkSession().GetCache().GetReadOnlyItems(), (IReadOnlyList<CorridorSegmentInfo>) this.segmentList, (ItemCollection2) null, true, this.owner.CreateSelectionState().WithSettings(this.owner.GetNetworkSession().GetCache().GetSettings()));
         }
 
-        // From CorridorAnalysisWindow.13.cs, a statement of RunAnalysis: moved aside unchanged because
+        // From CorridorAnalysisWindow.AsyncWorkflows.cs, a statement of RunAnalysis: moved aside unchanged because
         //   CS1061: 'NetworkViewControl' does not contain a definition for 'Refresh'
         partial void RunAnalysisAside3()
         {
@@ -452,10 +452,10 @@ partial class ApplyStateMachine {
 
 }
 }
-// ==== CorridorAnalysisWindow.13.cs
+// ==== CorridorAnalysisWindow.AsyncWorkflows.cs
 partial class CorridorAnalysisWindow {
 partial class AssignSegmentsStateMachine {
-        // From CorridorAnalysisWindow.13.cs, Begin: moved aside unchanged because
+        // From CorridorAnalysisWindow.AsyncWorkflows.cs, Begin: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'odmeSettings'
         //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'PrepareZones'
         //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'AdjustVolumes'
@@ -481,7 +481,7 @@ partial class AssignSegmentsStateMachine {
             }
         }
 
-        // From CorridorAnalysisWindow.13.cs, a statement of Advance: moved aside unchanged because
+        // From CorridorAnalysisWindow.AsyncWorkflows.cs, a statement of Advance: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'odmeSettings'
         //   CS1061: 'CorridorAnalyzer' does not contain a definition for 'BuildScenario'
         partial void AdvanceAside1()
@@ -489,14 +489,14 @@ partial class AssignSegmentsStateMachine {
             this.scenario = this.owner.CreateOdmeRunner().BuildScenario(this.zones, this.providerContext.ViewMode.isHot, this.owner.HasEligibleDemandPaths(), (IDictionary<int, double>) this.zoneVolumes, this.matchers, this.owner.odmeSettings, new Func<MatrixResult>(this.owner.BuildHotDemandSnapshot), this.importContext);
         }
 
-        // From CorridorAnalysisWindow.13.cs, a statement of Advance: moved aside unchanged because
+        // From CorridorAnalysisWindow.AsyncWorkflows.cs, a statement of Advance: moved aside unchanged because
         //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'FindMissingNames'
         partial void AdvanceAside2()
         {
             this.missingNames = this.importContext == null ? new List<string>() : CorridorAnalyzer.FindMissingNames(this.scenario, this.importContext.Lanes, (IList<NetworkElement>) this.zones);
         }
 
-        // From CorridorAnalysisWindow.13.cs, a statement of Advance: moved aside unchanged because
+        // From CorridorAnalysisWindow.AsyncWorkflows.cs, a statement of Advance: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'odmeSettings'
         //   CS1061: 'CorridorAnalyzer' does not contain a definition for 'BuildScenario'
         partial void AdvanceAside3()
@@ -504,21 +504,21 @@ partial class AssignSegmentsStateMachine {
             this.runContext.path = this.owner.CreateOdmeRunner().BuildScenario(this.zones, this.runContext.runner.ViewMode.isHot, this.owner.HasEligibleDemandPaths(), (IDictionary<int, double>) this.zoneVolumes, this.owner.GetOdmeResultsForDisplay(), this.owner.odmeSettings, new Func<MatrixResult>(this.owner.BuildHotDemandSnapshot), this.retryContext);
         }
 
-        // From CorridorAnalysisWindow.13.cs, a statement of Advance: moved aside unchanged because
+        // From CorridorAnalysisWindow.AsyncWorkflows.cs, a statement of Advance: moved aside unchanged because
         //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'SelectExclusion'
         partial void AdvanceAside4()
         {
             this.importContext.SeenNames.Add(CorridorAnalyzer.SelectExclusion(this.scenario, this.importContext.Lanes).Name);
         }
 
-        // From CorridorAnalysisWindow.13.cs, a statement of Finish: moved aside unchanged because
+        // From CorridorAnalysisWindow.AsyncWorkflows.cs, a statement of Finish: moved aside unchanged because
         //   CS0117: 'CorridorAnalyzer' does not contain a definition for 'ApplyResult'
         partial void FinishAside1()
         {
             CorridorAnalyzer.ApplyResult(this.scenario, this.result, this.flag.isHot, (IList<NetworkElement>) this.zones, (IEnumerable<SequenceMatcher>) this.matchers);
         }
 
-        // From CorridorAnalysisWindow.13.cs, a statement of Finish: moved aside unchanged because
+        // From CorridorAnalysisWindow.AsyncWorkflows.cs, a statement of Finish: moved aside unchanged because
         //   CS1503: Argument 1: cannot convert from 'System.Collections.Generic.List<string>' to 'System.Collections.Generic.IList<NetworkElement>'
         partial void FinishAside2()
         {
@@ -527,10 +527,10 @@ partial class AssignSegmentsStateMachine {
 
 }
 }
-// ==== CorridorAnalysisWindow.14.cs
+// ==== CorridorAnalysisWindow.BackgroundRuns.cs
 partial class CorridorAnalysisWindow {
 partial class OdmeRunContext {
-        // From CorridorAnalysisWindow.14.cs, ApplyAnalysis: moved aside unchanged because
+        // From CorridorAnalysisWindow.BackgroundRuns.cs, ApplyAnalysis: moved aside unchanged because
         //   CS0117: 'CorridorBuilder' does not contain a definition for 'BuildSegments'
         partial void ApplyAnalysisAside(Tuple<List<List<SegmentLaneSet>>, FlowAssignment> analysis)
         {
@@ -561,10 +561,10 @@ partial class OdmeRunContext {
 
 }
 }
-// ==== CorridorAnalysisWindow.14.cs
+// ==== CorridorAnalysisWindow.BackgroundRuns.cs
 partial class CorridorAnalysisWindow {
 partial class ReportWindowContext {
-        // From CorridorAnalysisWindow.14.cs, LoadSelectedRow: moved aside unchanged because
+        // From CorridorAnalysisWindow.BackgroundRuns.cs, LoadSelectedRow: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'TryBuildRoutingContext'
         partial void LoadSelectedRowAside(ref Tuple<RoutingContext, CorridorSection> __result)
         {
@@ -582,10 +582,10 @@ partial class ReportWindowContext {
 
 }
 }
-// ==== CorridorAnalysisWindow.14.cs
+// ==== CorridorAnalysisWindow.BackgroundRuns.cs
 partial class CorridorAnalysisWindow {
 partial class MatrixInputContext {
-        // From CorridorAnalysisWindow.14.cs, Validate: moved aside unchanged because
+        // From CorridorAnalysisWindow.BackgroundRuns.cs, Validate: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'streetLightOdMatrix'
         partial void ValidateAside(ref bool __result)
         {
@@ -610,7 +610,7 @@ partial class MatrixInputContext {
             }
         }
 
-        // From CorridorAnalysisWindow.14.cs, BuildMatrixData: moved aside unchanged because
+        // From CorridorAnalysisWindow.BackgroundRuns.cs, BuildMatrixData: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'streetLightOdMatrix'
         partial void BuildMatrixDataAside(ref Tuple<IList<string>, double[,]> __result)
         {
@@ -622,10 +622,10 @@ partial class MatrixInputContext {
 
 }
 }
-// ==== CorridorAnalysisWindow.15.cs
+// ==== CorridorAnalysisWindow.CompareAll.cs
 partial class CorridorAnalysisWindow {
 partial class CellEditContext {
-        // From CorridorAnalysisWindow.15.cs, RemoveCorridorPaths: moved aside unchanged because
+        // From CorridorAnalysisWindow.CompareAll.cs, RemoveCorridorPaths: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow.DelegateCache' does not contain a definition for 'FilterPath'
         partial void RemoveCorridorPathsAside()
         {
@@ -659,10 +659,10 @@ partial class CellEditContext {
 
 }
 }
-// ==== CorridorAnalysisWindow.15.cs
+// ==== CorridorAnalysisWindow.CompareAll.cs
 partial class CorridorAnalysisWindow {
 partial class TurnMovementContext {
-        // From CorridorAnalysisWindow.15.cs, MatchesMovement: moved aside unchanged because
+        // From CorridorAnalysisWindow.CompareAll.cs, MatchesMovement: moved aside unchanged because
         //   CS1061: 'RoadLink' does not contain a definition for 'GetFromElementId'
         //   CS1061: 'RoadLink' does not contain a definition for 'GetToElementId'
         partial void MatchesMovementAside(ArterialTurnMovementCode code, ref bool __result)
@@ -677,30 +677,30 @@ partial class TurnMovementContext {
 
 }
 }
-// ==== CorridorAnalysisWindow.2.cs
+// ==== CorridorAnalysisWindow.OdmeSetup.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.2.cs, a statement of RefreshZoneResults: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdmeSetup.cs, a statement of RefreshZoneResults: moved aside unchanged because
         //   CS1501: No overload for method 'rpa' takes 4 arguments
         partial void RefreshZoneResultsAside1()
         {
             CreateOdmeRunner().rpa(CorridorODZones, HasEligibleDemandPaths(), albg, ComputeZoneVolumes);
         }
 
-        // From CorridorAnalysisWindow.2.cs, a statement of ReapplyOdmeResults: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdmeSetup.cs, a statement of ReapplyOdmeResults: moved aside unchanged because
         //   CS7036: There is no argument given that corresponds to the required parameter 'file' of 'CorridorAnalyzer.rpa(VISSIMNetwork, IEnumerable<FreewayCorridorDefinition>, VHelperFile)'
         partial void ReapplyOdmeResultsAside1()
         {
             CreateOdmeRunner().rpa(CorridorODZones, alee);
         }
 
-        // From CorridorAnalysisWindow.2.cs, a statement of OnTurnMovementRowClick: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdmeSetup.cs, a statement of OnTurnMovementRowClick: moved aside unchanged because
         //   CS1061: 'AnalysisContext' does not contain a definition for 'ꓸ'
         partial void OnTurnMovementRowClickAside1()
         {
             GetAnalysisContext().ꓸ();
         }
 
-        // From CorridorAnalysisWindow.2.cs, PrepareNetworkData: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdmeSetup.cs, PrepareNetworkData: moved aside unchanged because
         //   CS1061: 'ImportBuffer' does not contain a definition for 'snv'
         //   CS1061: 'ImportBuffer' does not contain a definition for 'snw'
         //   CS7036: There is no argument given that corresponds to the required parameter 'corridors' of 'CorridorAnalyzer.rpa(VISSIMNetwork, IEnumerable<FreewayCorridorDefinition>, VHelperFile)'
@@ -727,7 +727,7 @@ partial class CorridorAnalysisWindow {
 		}
         }
 
-        // From CorridorAnalysisWindow.2.cs, ComputeZoneVolumes: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdmeSetup.cs, ComputeZoneVolumes: moved aside unchanged because
         //   CS1503: Argument 1: cannot convert from 'System.Collections.ObjectModel.ObservableCollection<NetworkElement>' to 'VHelper.VISSIMNetwork'
         //   CS1503: Argument 2: cannot convert from 'System.Collections.Generic.Dictionary<int, string>' to 'System.Collections.Generic.IEnumerable<VHelper.FreewayCorridorDefinition>'
         //   CS1615: Argument 3 may not be passed with the 'out' keyword
@@ -743,7 +743,7 @@ partial class CorridorAnalysisWindow {
 		}
         }
 
-        // From CorridorAnalysisWindow.2.cs, GetOdmeResultsForDisplay: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdmeSetup.cs, GetOdmeResultsForDisplay: moved aside unchanged because
         //   CS1061: 'CorridorAnalyzer' does not contain a definition for 'ObservedFlowRows'
         partial void GetOdmeResultsForDisplayAside(ref List<SequenceMatcher> __result)
         {
@@ -761,7 +761,7 @@ partial class CorridorAnalysisWindow {
 		}
         }
 
-        // From CorridorAnalysisWindow.2.cs, RefreshTurnMovementRows: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdmeSetup.cs, RefreshTurnMovementRows: moved aside unchanged because
         //   CS1061: 'CorridorAnalyzer' does not contain a definition for 'ArterialTurnRows'
         //   CS1061: 'ArterialTurnMovementRow' does not contain a definition for 'HasObservedCount'
         //   CS1061: 'ArterialTurnMovementRow' does not contain a definition for 'HasEffectiveCount'
@@ -823,7 +823,7 @@ partial class CorridorAnalysisWindow {
 		}
         }
 
-        // From CorridorAnalysisWindow.2.cs, OnTurnMovementPropertyChanged: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdmeSetup.cs, OnTurnMovementPropertyChanged: moved aside unchanged because
         //   CS1061: 'RoadLink' does not contain a definition for 'kwx'
         //   CS1061: 'RoadLink' does not contain a definition for 'kxh'
         //   CS1061: 'RoadLink' does not contain a definition for 'kxi'
@@ -858,7 +858,7 @@ partial class CorridorAnalysisWindow {
 		}
         }
 
-        // From CorridorAnalysisWindow.2.cs, UpdateObservedFlowSummary: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdmeSetup.cs, UpdateObservedFlowSummary: moved aside unchanged because
         //   CS1061: 'ArterialObservedFlowDefinition' does not contain a definition for 'HasEnteredTarget'
         //   CS1061: 'ArterialObservedFlowDefinition' does not contain a definition for 'IsTargetEstimated'
         //   CS1061: 'ArterialObservedFlowDefinition' does not contain a definition for 'IsTargetMissing'
@@ -884,7 +884,7 @@ partial class CorridorAnalysisWindow {
 		}
         }
 
-        // From CorridorAnalysisWindow.2.cs, BuildOdmeResults: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdmeSetup.cs, BuildOdmeResults: moved aside unchanged because
         //   CS1061: 'CorridorAnalyzer' does not contain a definition for 'BuildArterialSeed'
         //   CS1501: No overload for method 'rpa' takes 4 arguments
         //   CS1501: No overload for method 'rpa' takes 5 arguments
@@ -928,7 +928,7 @@ partial class CorridorAnalysisWindow {
 		}
         }
 
-        // From CorridorAnalysisWindow.2.cs, BuildReportText: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdmeSetup.cs, BuildReportText: moved aside unchanged because
         //   CS0103: The name 'CorridorReport' does not exist in the current context
         partial void BuildReportTextAside(ref string __result)
         {
@@ -941,7 +941,7 @@ partial class CorridorAnalysisWindow {
 		}
         }
 
-        // From CorridorAnalysisWindow.2.cs, OnOpenReportClick: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdmeSetup.cs, OnOpenReportClick: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow' does not contain a definition for 'alli'
         //   CS0103: The name 'CreateReportWindow' does not exist in the current context
         //   CS0246: The type or namespace name 'BottleneckEditorWindow2' could not be found
@@ -969,23 +969,23 @@ partial class CorridorAnalysisWindow {
         }
 
 }
-// ==== CorridorAnalysisWindow.2.xaml.cs
+// ==== CorridorAnalysisWindow.CorridorEditing.xaml.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.2.xaml.cs, a statement of OnCorridorChanged: moved aside unchanged because
+        // From CorridorAnalysisWindow.CorridorEditing.xaml.cs, a statement of OnCorridorChanged: moved aside unchanged because
         //   CS0103: The name 'FreewayCorridorValidator' does not exist in the current context
         partial void OnCorridorChangedAside1()
         {
             FreewayCorridorValidator.NormalizeCorridor(SelectedCorridor);
         }
 
-        // From CorridorAnalysisWindow.2.xaml.cs, a statement of OnCorridorChanged: moved aside unchanged because
+        // From CorridorAnalysisWindow.CorridorEditing.xaml.cs, a statement of OnCorridorChanged: moved aside unchanged because
         //   CS0103: The name 'FreewayConnectorSequences' does not exist in the current context
         partial void OnCorridorChangedAside2()
         {
             FreewayConnectorSequences.ApplyCorridorSequences(SelectedCorridor);
         }
 
-        // From CorridorAnalysisWindow.2.xaml.cs, ValidatePath: moved aside unchanged because
+        // From CorridorAnalysisWindow.CorridorEditing.xaml.cs, ValidatePath: moved aside unchanged because
         //   CS0103: The name 'FreewayCorridorValidator' does not exist in the current context
         partial void ValidatePathAside(VHelper.FreewayPathDefinition path, ref bool __result)
         {
@@ -998,7 +998,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.2.xaml.cs, OnPathChanged: moved aside unchanged because
+        // From CorridorAnalysisWindow.CorridorEditing.xaml.cs, OnPathChanged: moved aside unchanged because
         //   CS0103: The name 'FreewayConnectorSequences' does not exist in the current context
         partial void OnPathChangedAside(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
@@ -1062,7 +1062,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.2.xaml.cs, ValidatePathConnection: moved aside unchanged because
+        // From CorridorAnalysisWindow.CorridorEditing.xaml.cs, ValidatePathConnection: moved aside unchanged because
         //   CS0103: The name 'FreewayCorridorValidator' does not exist in the current context
         partial void ValidatePathConnectionAside(VHelper.FreewayPathConnectionDefinition connection, ref bool __result)
         {
@@ -1075,7 +1075,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.2.xaml.cs, ValidatePathForCorridor: moved aside unchanged because
+        // From CorridorAnalysisWindow.CorridorEditing.xaml.cs, ValidatePathForCorridor: moved aside unchanged because
         //   CS0103: The name 'FreewayCorridorValidator' does not exist in the current context
         partial void ValidatePathForCorridorAside(VHelper.FreewayPathDefinition path, ref bool __result)
         {
@@ -1089,44 +1089,44 @@ partial class CorridorAnalysisWindow {
         }
 
 }
-// ==== CorridorAnalysisWindow.3.cs
+// ==== CorridorAnalysisWindow.CorridorList.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.3.cs, a statement of ResetAndRestartTimer: moved aside unchanged because
+        // From CorridorAnalysisWindow.CorridorList.cs, a statement of ResetAndRestartTimer: moved aside unchanged because
         //   CS0103: The name 'albs' does not exist in the current context
         partial void ResetAndRestartTimerAside1()
         {
             albs = null;
         }
 
-        // From CorridorAnalysisWindow.3.cs, a statement of OnRefreshTimerTick: moved aside unchanged because
+        // From CorridorAnalysisWindow.CorridorList.cs, a statement of OnRefreshTimerTick: moved aside unchanged because
         //   CS1061: 'AnalysisContext' does not contain a definition for '__nb36fc6911590081097fda7fe'
         partial void OnRefreshTimerTickAside1()
         {
             GetAnalysisContext()?.__nb36fc6911590081097fda7fe();
         }
 
-        // From CorridorAnalysisWindow.3.cs, a statement of RebuildCorridorSummaries: moved aside unchanged because
+        // From CorridorAnalysisWindow.CorridorList.cs, a statement of RebuildCorridorSummaries: moved aside unchanged because
         //   CS1061: 'CountComparison2' does not contain a definition for 'avoz'
         partial void RebuildCorridorSummariesAside1()
         {
             foreach (var a in Corridors) { var b = ResultRecords.Where(c => c.avoz == null || c.avoz == a).ToList(); if (b.Count > 0) corridorNames[a] = JoinZoneNames(b); }
         }
 
-        // From CorridorAnalysisWindow.3.cs, a statement of RebuildCorridorSummaries: moved aside unchanged because
+        // From CorridorAnalysisWindow.CorridorList.cs, a statement of RebuildCorridorSummaries: moved aside unchanged because
         //   CS1503: Argument 1: cannot convert from 'System.Collections.Generic.List<CountComparison2>' to 'System.Collections.Generic.IEnumerable<string>'
         partial void RebuildCorridorSummariesAside2()
         {
             corridorNames[SelectedCorridor] = JoinZoneNames(ResultRecords);
         }
 
-        // From CorridorAnalysisWindow.3.cs, a statement of OnResetClicked: moved aside unchanged because
+        // From CorridorAnalysisWindow.CorridorList.cs, a statement of OnResetClicked: moved aside unchanged because
         //   CS0103: The name 'albs' does not exist in the current context
         partial void OnResetClickedAside1()
         {
             albs = null;
         }
 
-        // From CorridorAnalysisWindow.3.cs, ApplyOdmeResults: moved aside unchanged because
+        // From CorridorAnalysisWindow.CorridorList.cs, ApplyOdmeResults: moved aside unchanged because
         //   CS0117: 'NetworkStore' does not contain a definition for 'SaveNetwork'
         //   CS1061: 'SignalParameters' does not contain a definition for 'DisplayName'
         //   CS0103: The name 'CorridorOdmeEstimator' does not exist in the current context
@@ -1176,7 +1176,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.3.cs, OnCorridorItemsChanged: moved aside unchanged because
+        // From CorridorAnalysisWindow.CorridorList.cs, OnCorridorItemsChanged: moved aside unchanged because
         //   CS0103: The name 'GetCorridorModel' does not exist in the current context
         //   CS1061: 'NetworkElement' does not contain a definition for 'aaln'
         //   CS1061: 'NetworkElement' does not contain a definition for 'aalm'
@@ -1203,7 +1203,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.3.cs, a statement of RefreshNetworkRows: moved aside unchanged because
+        // From CorridorAnalysisWindow.CorridorList.cs, a statement of RefreshNetworkRows: moved aside unchanged because
         //   CS0103: The name 'GetCorridorModel' does not exist in the current context
         //   (the corridor model, CorridorBuilder3, is out of the build)
         partial void RefreshNetworkRowsAside(System.Collections.Generic.List<VHelper.FreewayCorridorDefinition> d)
@@ -1211,7 +1211,7 @@ partial class CorridorAnalysisWindow {
             albu = GetCorridorModel().BuildNetworkRows(d, g => corridorNames.TryGetValue(g, out string h) ? h : string.Empty, e => corridorNameFilter).ToList();
         }
 
-        // From CorridorAnalysisWindow.3.cs, BuildDemandLabel: moved aside unchanged because
+        // From CorridorAnalysisWindow.CorridorList.cs, BuildDemandLabel: moved aside unchanged because
         //   CS1061: 'VHelperFile' does not contain a definition for 'GetOptionalODMERun'
         partial void BuildDemandLabelAside(VHelper.FreewayCorridorDefinition a, int b, int c, ref string __result)
         {
@@ -1219,7 +1219,7 @@ partial class CorridorAnalysisWindow {
             string BuildDemandLabel(VHelper.FreewayCorridorDefinition a, int b, int c)  { if (VHelperFile == null) return string.Empty; Func<VHelper.CorridorDemandClass, string, string> d = (e, n) => (VHelperFile.GetOptionalODMERun(a.Id, string.Empty, b, c, e)?.Enabled ?? true) ? n : null; var f = d(VHelper.CorridorDemandClass.GeneralPurpose, "GP"); var g = d(VHelper.CorridorDemandClass.HOT, "HOT"); bool h = a.CorridorType != VHelper.CorridorType.Arterial && a.Paths.Any(p => p.PathType == VHelper.FreewayPathType.ExpressLanes); var i = new System.Collections.Generic.List<string> { f ?? "GP skipped" }; if (g != null) i.Add(g); else if (h) i.Add("HOT disabled"); return string.Join(" + ", i); }
         }
 
-        // From CorridorAnalysisWindow.3.cs, ApplyFitRawCounts: moved aside unchanged because
+        // From CorridorAnalysisWindow.CorridorList.cs, ApplyFitRawCounts: moved aside unchanged because
         //   CS0103: The name 'albr' does not exist in the current context
         //   CS0117: 'FreewayAnalysis' does not contain a definition for 'ffh'
         partial void ApplyFitRawCountsAside(bool a, ref bool __result)
@@ -1256,23 +1256,23 @@ partial class CorridorAnalysisWindow {
         }
 
 }
-// ==== CorridorAnalysisWindow.4.cs
+// ==== CorridorAnalysisWindow.Diagram.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.4.cs, a statement of RefreshDiagram: moved aside unchanged because
+        // From CorridorAnalysisWindow.Diagram.cs, a statement of RefreshDiagram: moved aside unchanged because
         //   CS1061: 'NetworkSession' does not contain a definition for 'GetSelection'
         partial void RefreshDiagramAside1()
         {
             GetNetworkSession().GetSelection().Clear();
         }
 
-        // From CorridorAnalysisWindow.4.cs, a statement of EnsureDiagramRendered: moved aside unchanged because
+        // From CorridorAnalysisWindow.Diagram.cs, a statement of EnsureDiagramRendered: moved aside unchanged because
         //   CS1061: 'NetworkSession' does not contain a definition for 'GetSelection'
         partial void EnsureDiagramRenderedAside1()
         {
             GetNetworkSession().GetSelection().Clear();
         }
 
-        // From CorridorAnalysisWindow.4.cs, GetZoneLookup: moved aside unchanged because
+        // From CorridorAnalysisWindow.Diagram.cs, GetZoneLookup: moved aside unchanged because
         //   CS0246: The type or namespace name 'CorridorPredicate' could not be found
         //   CS1061: 'CorridorAnalysisWindow.DelegateCache' does not contain a definition for 'GetSortOrder'
         partial void GetZoneLookupAside(bool a, ref Dictionary<string, NetworkElement> __result)
@@ -1299,9 +1299,9 @@ partial class CorridorAnalysisWindow {
         }
 
 }
-// ==== CorridorAnalysisWindow.5.cs
+// ==== CorridorAnalysisWindow.OdMatrices.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.5.cs, TryBuildCorridorRows: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdMatrices.cs, TryBuildCorridorRows: moved aside unchanged because
         //   CS0103: The name 'avbb' does not exist in the current context
         //   CS0103: The name 'CData' does not exist in the current context
         partial void TryBuildCorridorRowsAside(VHelper.VISSIMNetwork network, CorridorODMEResultRecord a, ISet<int> b, ISet<string> c, ref List<CorridorOdGroup> d, ref string e, ref bool __result)
@@ -1409,7 +1409,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.5.cs, AccumulateLinkDemand: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdMatrices.cs, AccumulateLinkDemand: moved aside unchanged because
         //   CS1061: 'CorridorAnalysisWindow.CorridorOdGroup' does not contain a definition for 'avfo'
         static partial void AccumulateLinkDemandAside(List<LinkRecord3> a, IEnumerable<CorridorOdGroup> b)
         {
@@ -1433,23 +1433,23 @@ partial class CorridorAnalysisWindow {
         }
 
 }
-// ==== CorridorAnalysisWindow.6.cs
+// ==== CorridorAnalysisWindow.MatrixGrids.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.6.cs, a statement of SetODMECountDifferenceThresholdPercent: moved aside unchanged because
+        // From CorridorAnalysisWindow.MatrixGrids.cs, a statement of SetODMECountDifferenceThresholdPercent: moved aside unchanged because
         //   CS1061: 'AnalysisContext' does not contain a definition for '__na306bf8805f1d273fddc2330'
         partial void SetODMECountDifferenceThresholdPercentAside1()
         {
             GetAnalysisContext()?.__na306bf8805f1d273fddc2330();
         }
 
-        // From CorridorAnalysisWindow.6.cs, a statement of RefreshAllCorridors: moved aside unchanged because
+        // From CorridorAnalysisWindow.MatrixGrids.cs, a statement of RefreshAllCorridors: moved aside unchanged because
         //   CS0103: The name 'alll' does not exist in the current context
         partial void RefreshAllCorridorsAside1()
         {
             alll(false);
         }
 
-        // From CorridorAnalysisWindow.6.cs, CreateTemplateColumn: moved aside unchanged because
+        // From CorridorAnalysisWindow.MatrixGrids.cs, CreateTemplateColumn: moved aside unchanged because
         //   CS0117: 'GridColumnFactory' does not contain a definition for 'ror'
         partial void CreateTemplateColumnAside(string header, int index, ref System.Windows.Controls.DataGridTemplateColumn __result)
         {
@@ -1500,7 +1500,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.6.cs, CreateTextColumn: moved aside unchanged because
+        // From CorridorAnalysisWindow.MatrixGrids.cs, CreateTextColumn: moved aside unchanged because
         //   CS0117: 'GridColumnFactory' does not contain a definition for 'ror'
         partial void CreateTextColumnAside(string header, int index, string valuePath, string format, ref System.Windows.Controls.DataGridTemplateColumn __result)
         {
@@ -1511,7 +1511,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.6.cs, FindCorridorZone: moved aside unchanged because
+        // From CorridorAnalysisWindow.MatrixGrids.cs, FindCorridorZone: moved aside unchanged because
         //   CS0426: The type name 'ZoneFilter' does not exist in the type 'CorridorAnalysisWindow'
         partial void FindCorridorZoneAside(string label, bool exactMatch, bool excludeClosed, ref NetworkElement zone, ref bool __result)
         {
@@ -1534,7 +1534,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.6.cs, ApplyCountDifferences: moved aside unchanged because
+        // From CorridorAnalysisWindow.MatrixGrids.cs, ApplyCountDifferences: moved aside unchanged because
         //   (alce: the result list window field, now in CorridorAnalysisWindow.cs)
         //   CS1061: 'CountComparison2' does not contain a definition for 'lnd'
         partial void ApplyCountDifferencesAside()
@@ -1577,7 +1577,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.6.cs, BuildStatusText: moved aside unchanged because
+        // From CorridorAnalysisWindow.MatrixGrids.cs, BuildStatusText: moved aside unchanged because
         //   CS1061: 'CountComparison2' does not contain a definition for 'lnd'
         partial void BuildStatusTextAside(ref string __result)
         {
@@ -1620,7 +1620,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.6.cs, BuildSummaryText: moved aside unchanged because
+        // From CorridorAnalysisWindow.MatrixGrids.cs, BuildSummaryText: moved aside unchanged because
         //   CS1061: 'CountComparison2' does not contain a definition for 'lne'
         partial void BuildSummaryTextAside(ref string __result)
         {
@@ -1648,7 +1648,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.6.cs, BuildSelectedCorridorsText: moved aside unchanged because
+        // From CorridorAnalysisWindow.MatrixGrids.cs, BuildSelectedCorridorsText: moved aside unchanged because
         //   CS1061: 'CountComparison2' does not contain a definition for 'lng'
         //   CS1061: 'CountComparison2' does not contain a definition for 'qhn'
         partial void BuildSelectedCorridorsTextAside(ref string __result)
@@ -1672,9 +1672,9 @@ partial class CorridorAnalysisWindow {
         }
 
 }
-// ==== CorridorAnalysisWindow.7.cs
+// ==== CorridorAnalysisWindow.DemandRolesAndResults.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.7.cs, StoreOdmeResult: moved aside unchanged because
+        // From CorridorAnalysisWindow.DemandRolesAndResults.cs, StoreOdmeResult: moved aside unchanged because
         //   CS0117: 'NetworkStore' does not contain a definition for 'SaveCorridorOdmeResult'
         //   CS1061: 'NetworkSession' does not contain a definition for 'GetDatabasePath'
         partial void StoreOdmeResultAside(IList<string> zoneIds, double[,] values, double[] rowTargets, double[] columnTargets, bool converged, int iterations, double maximumRowError, double maximumColumnError, double maximumRelativeError, string status)
@@ -1728,7 +1728,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorAnalysisWindow.7.cs, TryPersistStartTime: moved aside unchanged because
+        // From CorridorAnalysisWindow.DemandRolesAndResults.cs, TryPersistStartTime: moved aside unchanged because
         //   CS0117: 'NetworkStore' does not contain a definition for 'SaveStartTime'
         //   CS1061: 'NetworkSession' does not contain a definition for 'GetDatabasePath'
         partial void TryPersistStartTimeAside(int? startTime, string title, ref bool __result)
@@ -1741,23 +1741,23 @@ partial class CorridorAnalysisWindow {
         }
 
 }
-// ==== CorridorAnalysisWindow.8.cs
+// ==== CorridorAnalysisWindow.OdZones.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.8.cs, a statement of HighlightZone: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdZones.cs, a statement of HighlightZone: moved aside unchanged because
         //   CS1061: 'AnalysisContext' does not contain a definition for '__nc72510b94307cb70d1f8a8ac'
         partial void HighlightZoneAside1()
         {
             this.GetAnalysisContext().__nc72510b94307cb70d1f8a8ac();
         }
 
-        // From CorridorAnalysisWindow.8.cs, a statement of HighlightZone: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdZones.cs, a statement of HighlightZone: moved aside unchanged because
         //   CS1061: 'AnalysisContext' does not contain a definition for '__nc72510b94307cb70d1f8a8ac'
         partial void HighlightZoneAside2()
         {
             this.GetAnalysisContext().__nc72510b94307cb70d1f8a8ac();
         }
 
-        // From CorridorAnalysisWindow.8.cs, UpdateZoneValueCache: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdZones.cs, UpdateZoneValueCache: moved aside unchanged because
         //   CS1061: 'NetworkElement' does not contain a definition for 'atbj'
         partial void UpdateZoneValueCacheAside(IEnumerable<NetworkElement> zones)
         {
@@ -1793,7 +1793,7 @@ partial class CorridorAnalysisWindow {
 		}
         }
 
-        // From CorridorAnalysisWindow.8.cs, LoadCorridorZones: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdZones.cs, LoadCorridorZones: moved aside unchanged because
         //   CS1061: 'CorridorAnalyzer' does not contain a definition for 'ArterialNodeIds'
         //   CS1503: Argument 1: cannot convert from 'System.Collections.Generic.List<NetworkElement>' to 'VHelper.VISSIMNetwork'
         //   CS1503: Argument 2: cannot convert from 'System.Collections.Generic.HashSet<long>' to 'System.Collections.Generic.IEnumerable<VHelper.FreewayCorridorDefinition>'
@@ -1985,7 +1985,7 @@ partial class CorridorAnalysisWindow {
 		}
         }
 
-        // From CorridorAnalysisWindow.8.cs, UpdateZoneStatus: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdZones.cs, UpdateZoneStatus: moved aside unchanged because
         //   CS1061: 'NetworkElement' does not contain a definition for 'atbj'
         partial void UpdateZoneStatusAside()
         {
@@ -2045,7 +2045,7 @@ partial class CorridorAnalysisWindow {
 		}
         }
 
-        // From CorridorAnalysisWindow.8.cs, UpdateSummaryText: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdZones.cs, UpdateSummaryText: moved aside unchanged because
         //   CS0103: The name 'CorridorReport' does not exist in the current context
         //   CS1061: 'NetworkElement' does not contain a definition for 'atbj'
         partial void UpdateSummaryTextAside()
@@ -2097,7 +2097,7 @@ partial class CorridorAnalysisWindow {
 		}
         }
 
-        // From CorridorAnalysisWindow.8.cs, OnZoneActionClicked: moved aside unchanged because
+        // From CorridorAnalysisWindow.OdZones.cs, OnZoneActionClicked: moved aside unchanged because
         //   CS1061: 'AnalysisContext' does not contain a definition for '__nc72510b94307cb70d1f8a8ac'
         partial void OnZoneActionClickedAside(object sender, RoutedEventArgs e)
         {
@@ -2124,9 +2124,9 @@ partial class CorridorAnalysisWindow {
         }
 
 }
-// ==== CorridorAnalysisWindow.9.cs
+// ==== CorridorAnalysisWindow.BoundProperties.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorAnalysisWindow.9.cs, a statement of SetSelectedCorridorDemandClass: moved aside unchanged because
+        // From CorridorAnalysisWindow.BoundProperties.cs, a statement of SetSelectedCorridorDemandClass: moved aside unchanged because
         //   CS0103: The name 'RefreshDemandClassOutputs' does not exist in the current context
         partial void SetSelectedCorridorDemandClassAside1()
         {
@@ -2135,7 +2135,7 @@ partial class CorridorAnalysisWindow {
 
 
 
-        // From CorridorAnalysisWindow.9.cs, get_SelectedCountTargetType: moved aside unchanged because
+        // From CorridorAnalysisWindow.BoundProperties.cs, get_SelectedCountTargetType: moved aside unchanged because
         //   CS0117: 'VehicleClass' does not contain a definition for 'ToLane'
         //   CS0117: 'VehicleClass' does not contain a definition for 'General'
         partial void GetSelectedCountTargetTypeAside(ref VehicleClass __result)

@@ -40,7 +40,7 @@ partial class CorridorAnalysisWindow
         partial void DescribeSelectedCorridorAside(ref string __result);
         partial void BuildSelectedCorridorHandoffsAside(ref System.Collections.Generic.List<VHelper.CorridorHandoffRow> __result);
 }
-// ==== CorridorAnalysisWindow.14.cs
+// ==== CorridorAnalysisWindow.BackgroundRuns.cs
 partial class CorridorAnalysisWindow {
 private sealed partial class DelegateCache {
         // The corridor run's selection predicate and secondary sort key: their bodies are lost and
@@ -53,41 +53,41 @@ private sealed partial class DelegateCache {
         partial void GetCorridorSecondaryKeyAside(FreewayCorridorDefinition corridor, ref int __result);
 }
 }
-// ==== CorridorAnalysisWindow.10.cs
+// ==== CorridorAnalysisWindow.FileLoading.cs
 partial class CorridorAnalysisWindow {
         partial void AddVehicleClassesAside(VHelper.VISSIMNetwork vissimNetwork);
         partial void NormalizeCorridorAside(VHelper.FreewayCorridorDefinition corridor, ref bool changed);
         partial void ApplyCorridorSequencesAside(VHelper.FreewayCorridorDefinition corridor, ref bool changed);
         partial void OnSettingsPropertyChangedAside1();
 }
-// ==== CorridorAnalysisWindow.11.cs
+// ==== CorridorAnalysisWindow.ClearingAndPredicates.cs
 partial class CorridorAnalysisWindow {
         partial void RefreshAfterApplyAside1();
 }
-// ==== CorridorAnalysisWindow.12.cs
+// ==== CorridorAnalysisWindow.OdmeRun.cs
 partial class CorridorAnalysisWindow {
 partial class CalibrationRequest {
         partial void RefreshRoutingAside1();
         partial void RefreshRoutingAside2();
 }
 }
-// ==== CorridorAnalysisWindow.12.cs
+// ==== CorridorAnalysisWindow.OdmeRun.cs
 partial class CorridorAnalysisWindow {
         partial void OnAnalyzeClickAside(object sender, RoutedEventArgs e);
 }
-// ==== CorridorAnalysisWindow.13.cs
+// ==== CorridorAnalysisWindow.AsyncWorkflows.cs
 partial class CorridorAnalysisWindow {
 partial class AsyncLoadState {
         partial void ExecuteRunAside(int currentState, ref bool result, ref bool __result);
 }
 }
-// ==== CorridorAnalysisWindow.13.cs
+// ==== CorridorAnalysisWindow.AsyncWorkflows.cs
 partial class CorridorAnalysisWindow {
 partial class PathApplyContext {
         partial void ApplyNetworkResultsAside1();
 }
 }
-// ==== CorridorAnalysisWindow.13.cs
+// ==== CorridorAnalysisWindow.AsyncWorkflows.cs
 partial class CorridorAnalysisWindow {
 partial class ApplyStateMachine {
         partial void RunAnalysisAside1();
@@ -95,7 +95,7 @@ partial class ApplyStateMachine {
         partial void RunAnalysisAside3();
 }
 }
-// ==== CorridorAnalysisWindow.13.cs
+// ==== CorridorAnalysisWindow.AsyncWorkflows.cs
 partial class CorridorAnalysisWindow {
 partial class AssignSegmentsStateMachine {
         partial void BeginAside(ref bool __result);
@@ -107,38 +107,38 @@ partial class AssignSegmentsStateMachine {
         partial void FinishAside2();
 }
 }
-// ==== CorridorAnalysisWindow.14.cs
+// ==== CorridorAnalysisWindow.BackgroundRuns.cs
 partial class CorridorAnalysisWindow {
 partial class OdmeRunContext {
         partial void ApplyAnalysisAside(Tuple<List<List<SegmentLaneSet>>, FlowAssignment> analysis);
 }
 }
-// ==== CorridorAnalysisWindow.14.cs
+// ==== CorridorAnalysisWindow.BackgroundRuns.cs
 partial class CorridorAnalysisWindow {
 partial class ReportWindowContext {
         partial void LoadSelectedRowAside(ref Tuple<RoutingContext, CorridorSection> __result);
 }
 }
-// ==== CorridorAnalysisWindow.14.cs
+// ==== CorridorAnalysisWindow.BackgroundRuns.cs
 partial class CorridorAnalysisWindow {
 partial class MatrixInputContext {
         partial void ValidateAside(ref bool __result);
         partial void BuildMatrixDataAside(ref Tuple<IList<string>, double[,]> __result);
 }
 }
-// ==== CorridorAnalysisWindow.15.cs
+// ==== CorridorAnalysisWindow.CompareAll.cs
 partial class CorridorAnalysisWindow {
 partial class CellEditContext {
         partial void RemoveCorridorPathsAside();
 }
 }
-// ==== CorridorAnalysisWindow.15.cs
+// ==== CorridorAnalysisWindow.CompareAll.cs
 partial class CorridorAnalysisWindow {
 partial class TurnMovementContext {
         partial void MatchesMovementAside(ArterialTurnMovementCode code, ref bool __result);
 }
 }
-// ==== CorridorAnalysisWindow.2.cs
+// ==== CorridorAnalysisWindow.OdmeSetup.cs
 partial class CorridorAnalysisWindow {
         partial void RefreshZoneResultsAside1();
         partial void ReapplyOdmeResultsAside1();
@@ -153,7 +153,7 @@ partial class CorridorAnalysisWindow {
         partial void BuildReportTextAside(ref string __result);
         partial void OnOpenReportClickAside(object sender, RoutedEventArgs e);
 }
-// ==== CorridorAnalysisWindow.2.xaml.cs
+// ==== CorridorAnalysisWindow.CorridorEditing.xaml.cs
 partial class CorridorAnalysisWindow {
         partial void OnCorridorChangedAside1();
         partial void OnCorridorChangedAside2();
@@ -162,7 +162,7 @@ partial class CorridorAnalysisWindow {
         partial void ValidatePathConnectionAside(VHelper.FreewayPathConnectionDefinition connection, ref bool __result);
         partial void ValidatePathForCorridorAside(VHelper.FreewayPathDefinition path, ref bool __result);
 }
-// ==== CorridorAnalysisWindow.3.cs
+// ==== CorridorAnalysisWindow.CorridorList.cs
 partial class CorridorAnalysisWindow {
         partial void ResetAndRestartTimerAside1();
         partial void OnRefreshTimerTickAside1();
@@ -175,18 +175,18 @@ partial class CorridorAnalysisWindow {
         partial void BuildDemandLabelAside(VHelper.FreewayCorridorDefinition a, int b, int c, ref string __result);
         partial void ApplyFitRawCountsAside(bool a, ref bool __result);
 }
-// ==== CorridorAnalysisWindow.4.cs
+// ==== CorridorAnalysisWindow.Diagram.cs
 partial class CorridorAnalysisWindow {
         partial void RefreshDiagramAside1();
         partial void EnsureDiagramRenderedAside1();
         partial void GetZoneLookupAside(bool a, ref Dictionary<string, NetworkElement> __result);
 }
-// ==== CorridorAnalysisWindow.5.cs
+// ==== CorridorAnalysisWindow.OdMatrices.cs
 partial class CorridorAnalysisWindow {
         partial void TryBuildCorridorRowsAside(VHelper.VISSIMNetwork network, CorridorODMEResultRecord a, ISet<int> b, ISet<string> c, ref List<CorridorOdGroup> d, ref string e, ref bool __result);
         static partial void AccumulateLinkDemandAside(List<LinkRecord3> a, IEnumerable<CorridorOdGroup> b);
 }
-// ==== CorridorAnalysisWindow.6.cs
+// ==== CorridorAnalysisWindow.MatrixGrids.cs
 partial class CorridorAnalysisWindow {
         partial void SetODMECountDifferenceThresholdPercentAside1();
         partial void RefreshAllCorridorsAside1();
@@ -198,12 +198,12 @@ partial class CorridorAnalysisWindow {
         partial void BuildSummaryTextAside(ref string __result);
         partial void BuildSelectedCorridorsTextAside(ref string __result);
 }
-// ==== CorridorAnalysisWindow.7.cs
+// ==== CorridorAnalysisWindow.DemandRolesAndResults.cs
 partial class CorridorAnalysisWindow {
         partial void StoreOdmeResultAside(IList<string> zoneIds, double[,] values, double[] rowTargets, double[] columnTargets, bool converged, int iterations, double maximumRowError, double maximumColumnError, double maximumRelativeError, string status);
         partial void TryPersistStartTimeAside(int? startTime, string title, ref bool __result);
 }
-// ==== CorridorAnalysisWindow.8.cs
+// ==== CorridorAnalysisWindow.OdZones.cs
 partial class CorridorAnalysisWindow {
         partial void HighlightZoneAside1();
         partial void HighlightZoneAside2();
@@ -213,7 +213,7 @@ partial class CorridorAnalysisWindow {
         partial void UpdateSummaryTextAside();
         partial void OnZoneActionClickedAside(object sender, RoutedEventArgs e);
 }
-// ==== CorridorAnalysisWindow.9.cs
+// ==== CorridorAnalysisWindow.BoundProperties.cs
 partial class CorridorAnalysisWindow {
         partial void SetSelectedCorridorDemandClassAside1();
         partial void GetSelectedCountTargetTypeAside(ref VehicleClass __result);
