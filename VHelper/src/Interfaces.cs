@@ -93,7 +93,7 @@ internal interface INumberedItem
 
 // The main window as host of its tool windows and panels (IViewHost in the window's other parts
 // and in the tool windows is this one, see TypeAliases.w13.MainWindow2.cs). Its members carry the
-// names MainWindow2 implements (MainWindow.3.xaml.cs); the earlier Apply overloads were these
+// names MainWindow2 implements (MainWindow.SaveRoutesSignals.xaml.cs); the earlier Apply overloads were these
 // under one name, in the same order. The last members are the ones IViewHost's callers use that
 // have no counterpart here.
 internal partial interface AnalysisContext

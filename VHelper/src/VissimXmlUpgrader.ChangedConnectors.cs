@@ -1,7 +1,7 @@
 /*
  * VissimXmlUpgrader.ListChangedConnectors, moved aside unchanged from VissimXmlUpgrader.cs: it reads a
  * lane grid (SegmentProfile.matrix) that no type holds and no loader fills, and its only caller
- * (Views/MainWindow.3.xaml.cs) is not built. Left out of the build (see README).
+ * (Views/MainWindow.SaveRoutesSignals.xaml.cs) is not built. Left out of the build (see README).
  */
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 /*
- * What the main window's project summary reads of a corridor definition (MainWindow2.6.cs,
+ * What the main window's project summary reads of a corridor definition (MainWindow2.ProjectFile.cs,
  * BuildSummaries: "N corridors ready (M freeway corridor definitions)").
  */
 namespace VHelper

@@ -130,7 +130,7 @@ namespace Views
 			}
 		}
 
-		// (MainWindow2.6.cs, OnShowOptionsClick): StudyDataWindow stands nowhere
+		// (MainWindow2.ProjectFile.cs, OnShowOptionsClick): StudyDataWindow stands nowhere
 		partial void ShowStudyDataWindowAside()
 		{
 			new StudyDataWindow(changeTracker, this)
@@ -139,20 +139,20 @@ namespace Views
 			}.ShowDialog();
 		}
 
-		// (MainWindow.3.xaml.cs, OnSyncSynchroSignals): SynchroSignalImporter (src/VeloPLUS.NET.cs) is out of the build
+		// (MainWindow.SaveRoutesSignals.xaml.cs, OnSyncSynchroSignals): SynchroSignalImporter (src/VeloPLUS.NET.cs) is out of the build
 		partial void SynchronizeSynchroSignalsAside()
 		{
 			SynchroSignalImporter.SynchronizeNetwork(NetworkHost.GetNetwork2(), afic.GetSynchroNetwork(), System.IO.Path.GetDirectoryName(CurrentFilePath), ((VHelperFile != null) ? VHelperFile.WorkingPeriodStartTime : 0), null, string.IsNullOrWhiteSpace(VHelperFile?.SynchroFile) ? null : System.IO.Path.GetFileName(VHelperFile.SynchroFile));
 		}
 	
 
-		// (MainWindow2.4.cs, OnContextMenuOpening): RouteEditorControl.auib stands nowhere
+		// (MainWindow2.MapMenus.cs, OnContextMenuOpening): RouteEditorControl.auib stands nowhere
 		partial void ContextMenuBlockedAside(ref bool blocked)
 		{
 			blocked = NetworkHost.auib();
 		}
 
-		// (MainWindow2.4.cs, the context menu's headers): ImportRequest.apuv stands nowhere
+		// (MainWindow2.MapMenus.cs, the context menu's headers): ImportRequest.apuv stands nowhere
 		partial void LinkKindNameAside(ref string h)
 		{
 			h = LayerCatalog.FindLayerByLinkKind(afds)?.apuv() ?? LayerCatalog.FindLayerByLinkKind(SignalTargetKind.StopSigns).apuv();
@@ -163,13 +163,13 @@ namespace Views
 			kindName = LayerCatalog.FindLayerByNodeKind(NetworkHost.GetKind())?.apuv() ?? LayerCatalog.FindLayerByNodeKind(SelectableKind.Nodes).apuv();
 		}
 
-		// (MainWindow2.4.cs, OnSetEndClicked): RouteEditorControl.UpdateRouteStatus stands nowhere
+		// (MainWindow2.MapMenus.cs, OnSetEndClicked): RouteEditorControl.UpdateRouteStatus stands nowhere
 		partial void SetRouteEndAside()
 		{
 			NetworkHost.UpdateRouteStatus(contextPoint);
 		}
 
-		// (MainWindow2.4.cs, the copy-coordinates handler): MercatorViewport.knh stands nowhere
+		// (MainWindow2.MapMenus.cs, the copy-coordinates handler): MercatorViewport.knh stands nowhere
 		partial void AppendNetworkPointAside(double latitude, double longitude, ref string text)
 		{
 			var point = NetworkHost.GetNetwork2().Frame.knh(latitude, longitude);
@@ -177,64 +177,64 @@ namespace Views
 				+= string.Format(System.Globalization.CultureInfo.InvariantCulture, RuntimeGuard.Lookup(1924509295), point.X, point.Y);
 		}
 
-		// (MainWindow2.4.cs, SubscribeRoutingFuncs): the two afla overloads stand nowhere
+		// (MainWindow2.MapMenus.cs, SubscribeRoutingFuncs): the two afla overloads stand nowhere
 		partial void SubscribeLostEditorsAside(RouteEditorControl host)
 		{
 			host.SetBusLineResolver(new Func<NetworkEditor.RoadSegmentData, Action<IList<float>>, NetworkEditor.RoadSegmentData>(afla));
 			host.SetBusLineResolver(new Func<NetworkEditor.ConnectorData, LaneSpeedRecord, NetworkEditor.ConnectorData>(afla));
 		}
 
-		// (MainWindow2.4.cs, OnRouteDecisionRequested): NetworkBrowserControl.aivv stands nowhere
+		// (MainWindow2.MapMenus.cs, OnRouteDecisionRequested): NetworkBrowserControl.aivv stands nowhere
 		partial void RestoreSelectionAside(RouteBundle selectionKey)
 		{
 			afig.aivv(selectionKey);
 		}
 
-		// (MainWindow2.5.cs, ResetNetworkSelection): NetworkBrowserControl.SetItems stands nowhere
+		// (MainWindow2.Overlays.cs, ResetNetworkSelection): NetworkBrowserControl.SetItems stands nowhere
 		partial void SetBrowserKindsAside()
 		{
 			afig.SetItems(managedKinds);
 		}
 
-		// (MainWindow2.5.cs, UpdateToolTips): RouteEditorControl.GetStartLabel/GetEndLabel stand nowhere
+		// (MainWindow2.Overlays.cs, UpdateToolTips): RouteEditorControl.GetStartLabel/GetEndLabel stand nowhere
 		partial void ToolTipLabelsAside(ref string startLabel, ref string endLabel)
 		{
 			startLabel = NetworkHost.GetStartLabel();
 			endLabel = NetworkHost.GetEndLabel();
 		}
 
-		// (MainWindow2.5.cs, BuildActionTable): the lost lambdas of DelegateCache
+		// (MainWindow2.Overlays.cs, BuildActionTable): the lost lambdas of DelegateCache
 		static partial void LostActionEntriesAside(ref Action<MainWindow2> linkConnectorsReset, ref Action<MainWindow2> routingDecisionsReset)
 		{
 			linkConnectorsReset = new Action<MainWindow2>(DelegateCache.Instance.HandleLinkConnectors);
 			routingDecisionsReset = new Action<MainWindow2>(DelegateCache.Instance.IsAnySelected);
 		}
 
-		// (MainWindow2.5.cs, the check's error count): the issue filter is a lost lambda
+		// (MainWindow2.Overlays.cs, the check's error count): the issue filter is a lost lambda
 		partial void ErrorCountAside(VHelper.VISSIMNetwork network, ref int errorCount)
 		{
 			errorCount = network?.ErrorMessages.Count<ReviewIssue>(DelegateCache.Instance.IsAnySelected) ?? 0;
 		}
 
-		// (MainWindow2.6.cs, RefreshProjectViews): VHelper.Properties.Resources stands nowhere
+		// (MainWindow2.ProjectFile.cs, RefreshProjectViews): VHelper.Properties.Resources stands nowhere
 		partial void OdmeLabelsShownAside(ref bool shown)
 		{
 			shown = Settings.Default.ShowLinkLabel && Settings.Default.LinkConnectorLabelMode == VHelper.Properties.Resources.strCorridorODMEAdjustedSegments || Settings.Default.ShowNodeResultLabelsOnMap && DiagramDrawing.GetCurrentLabel() == VHelper.Properties.Resources.strCorridorODMEAdjustedSegments;
 		}
 
-		// (MainWindow2.6.cs, the count panel's target): LinkModel.ReliableLinkCountCount stands nowhere
+		// (MainWindow2.ProjectFile.cs, the count panel's target): LinkModel.ReliableLinkCountCount stands nowhere
 		partial void ReliableLinkCountAside(LinkModel link, ref int count)
 		{
 			count = link.ReliableLinkCountCount;
 		}
 
-		// (MainWindow2.6.cs, BuildSummaries): VehicleInput2.RelativeFlow stands nowhere
+		// (MainWindow2.ProjectFile.cs, BuildSummaries): VehicleInput2.RelativeFlow stands nowhere
 		partial void TotalRelativeFlowAside(VHelper.VISSIMNetwork vISSIMNetwork, ref long totalVehicles)
 		{
 			totalVehicles = vISSIMNetwork.StaticRoutingDecisions.Values.Sum((VehicleInput2 decision) => decision.RelativeFlow) + vISSIMNetwork.PartialRoutingDecisions.Values.Sum((VehicleInput2 decision) => decision.RelativeFlow) + vISSIMNetwork.ParkingRoutingDecisions.Values.Sum((VehicleInput2 decision) => decision.RelativeFlow);
 		}
 
-		// (MainWindow2.6.cs, BuildSummaries): FreewayCorridorDefinition.Reliable and IsReadyForODMEAt stand nowhere
+		// (MainWindow2.ProjectFile.cs, BuildSummaries): FreewayCorridorDefinition.Reliable and IsReadyForODMEAt stand nowhere
 		partial void ReadyCorridorCountAside(List<FreewayCorridorDefinition> list, ref int readyCorridors)
 		{
 			readyCorridors = list.Count((FreewayCorridorDefinition corridor) => corridor.Reliable);
@@ -245,19 +245,19 @@ namespace Views
 			odmeReadyCount = list.Count((FreewayCorridorDefinition corridor) => corridor.IsReadyForODMEAt(hour));
 		}
 
-		// (MainWindow2.6.cs, SaveProjectAs): LinkEvalIterators.apjk stands nowhere
+		// (MainWindow2.ProjectFile.cs, SaveProjectAs): LinkEvalIterators.apjk stands nowhere
 		partial void LayoutOnlyFileAside(ref bool layoutOnly)
 		{
 			layoutOnly = LinkEvalIterators.apjk(CurrentFilePath);
 		}
 
-		// (MainWindow2.8.cs, the session's events): OnDocumentItemChanged stands nowhere
+		// (MainWindow2.Lifecycle.cs, the session's events): OnDocumentItemChanged stands nowhere
 		partial void SubscribeDocumentItemChangedAside()
 		{
 			changeTracker.AddItemChangedHandler(this.OnDocumentItemChanged);
 		}
 
-		// (MainWindow2.9.cs, OnGroupingChanged/OnLinksSelected): RouteEditorControl.HighlightGroups
+		// (MainWindow2.ToolWindows.cs, OnGroupingChanged/OnLinksSelected): RouteEditorControl.HighlightGroups
 		// and HighlightLinks stand nowhere
 		partial void HighlightGroupsAside(GroupingEventArgs e)
 		{
@@ -269,7 +269,7 @@ namespace Views
 			NetworkHost.HighlightLinks((IEnumerable<long>)e.GetLinkIds());
 		}
 
-		// (MainWindow2.10.cs, ImportContext.ImportFile): AppInfo.CheckFileIntegrity stands nowhere
+		// (MainWindow2.CommandsAndClosures.cs, ImportContext.ImportFile): AppInfo.CheckFileIntegrity stands nowhere
 		private sealed partial class ImportContext
 		{
 			partial void CheckFileIntegrityAside()
@@ -278,7 +278,7 @@ namespace Views
 			}
 		}
 
-		// (MainWindow2.10.cs, CrossingFactory.CreateCrossing): NetworkEditor.BuildSegments and
+		// (MainWindow2.CommandsAndClosures.cs, CrossingFactory.CreateCrossing): NetworkEditor.BuildSegments and
 		// TravelRouteData.Options/Parameters stand nowhere
 		private sealed partial class CrossingFactory
 		{
@@ -288,7 +288,7 @@ namespace Views
 			}
 		}
 
-		// (MainWindow2.10.cs, DialogContext.LoadNetworkAsync): MapOverlay, NetworkBrowserControl
+		// (MainWindow2.CommandsAndClosures.cs, DialogContext.LoadNetworkAsync): MapOverlay, NetworkBrowserControl
 		// .SetLegacyMode and NetworkSession.EndLoad stand nowhere
 		private sealed partial class DialogContext
 		{
@@ -308,7 +308,7 @@ namespace Views
 			}
 		}
 
-		// (MainWindow2.10.cs, ExportJob.ExportOutput): OutputPanel stands nowhere
+		// (MainWindow2.CommandsAndClosures.cs, ExportJob.ExportOutput): OutputPanel stands nowhere
 		private sealed partial class ExportJob
 		{
 			partial void ReloadOutputPanelAside()
@@ -317,7 +317,7 @@ namespace Views
 			}
 		}
 
-		// (MainWindow2.10.cs): NetworkEditor.FindByDcpIds stands nowhere (the closure is unused)
+		// (MainWindow2.CommandsAndClosures.cs): NetworkEditor.FindByDcpIds stands nowhere (the closure is unused)
 		private sealed partial class DcpFilter
 		{
 			internal RoutePlanResult FilterByDcps(NetworkEditor a)
@@ -326,7 +326,7 @@ namespace Views
 			}
 		}
 
-		// (MainWindow2.11.cs, NetworkCheckClosure.IsNetworkReady): NetworkSession.lvp and
+		// (MainWindow2.AsyncWorkflows.cs, NetworkCheckClosure.IsNetworkReady): NetworkSession.lvp and
 		// LinkEvalIterators.apjf stand nowhere
 		private sealed partial class NetworkCheckClosure
 		{
@@ -336,7 +336,7 @@ namespace Views
 			}
 		}
 
-		// (MainWindow2.11.cs): used only by ConnectorBuilderClosure.Create above; the one-argument
+		// (MainWindow2.AsyncWorkflows.cs): used only by ConnectorBuilderClosure.Create above; the one-argument
 		// NetworkEditor.Resolve stands nowhere
 		private sealed class SegmentLabelClosure
 		{

@@ -49,7 +49,7 @@ namespace Views
 
         // The other version's njr (its body is lost there too) stands at the call sites of three
         // members here: where this window calls MarkNetworkChanged (the crossing data stored and
-        // reloaded: MainWindow.4.xaml.cs ↔ the other version's MainWindow2.6.cs and MainWindow2.7.cs,
+        // reloaded: MainWindow.ConflictPackages.xaml.cs ↔ the other version's MainWindow2.6.cs and MainWindow2.7.cs,
         // statement for statement), where it calls UpdateProjectState (the corridor window and the
         // routing window closing: OnCorridorWindowClosed/OnRoutingSettingsWindowClosed ↔
         // OnSignalWindowClosed/OnInfoWindowClosed, MainWindow2.4.cs) and where it calls

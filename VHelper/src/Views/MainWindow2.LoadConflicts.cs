@@ -1,4 +1,4 @@
-// Moved aside unchanged from MainWindow2.10.cs: the state machine of a lost async method (it awaited a
+// Moved aside unchanged from MainWindow2.CommandsAndClosures.cs: the state machine of a lost async method (it awaited a
 // tuple of compressed packages and their OSM file source). Only its fields stand: MoveNext is lost,
 // nothing starts it, and its closure type LoadConflictFileFunc is declared nowhere. Out of the build.
 using System;

@@ -10,7 +10,7 @@ namespace Views
 {
 	public sealed partial class MainWindow2
 	{
-		/// <summary>The text behind StatusAlertMessage (MainWindow2.7.cs).</summary>
+		/// <summary>The text behind StatusAlertMessage (MainWindow2.ToolsAndStatus.cs).</summary>
 		private string statusAlertMessage;
 
 		/// <summary>
@@ -271,7 +271,7 @@ namespace Views
 		}
 
 		// The map editor's selection events (SubscribeViewEvents), each hooked in the order of the
-		// Requested handlers of MainWindow2.9.cs: the conflict area (selectionChanged, raised by
+		// Requested handlers of MainWindow2.ToolWindows.cs: the conflict area (selectionChanged, raised by
 		// SetSelectedId), the priority rule (PriorityRulesChanged, SelectRule), the transit line,
 		// the obstacle, the travel-time measurement (ViewChanged, raised by SetTravelTimeId), the
 		// section and the node.
@@ -380,7 +380,7 @@ namespace Views
 		}
 		// The browser's and map editor's selection events (SubscribeSelectionEvents,
 		// SubscribeRouteEvents), each hooked through the afla overload of its argument type: the
-		// handler of MainWindow2.9.cs with that argument type, the only one each. (The
+		// handler of MainWindow2.ToolWindows.cs with that argument type, the only one each. (The
 		// EventHandler<object> one, OnNetworkObjectSelected, is hooked by its own name.)
 		private void afla(object sender, VISSIMConflictMarker marker)
 		{
@@ -404,7 +404,7 @@ namespace Views
 
 		/// <summary>
 		/// Fetches the conflict crossing map cells and loads the project's packages again: the
-		/// body is the async state machine OsmCheckStateMachine (MainWindow2.10.cs), whose fields
+		/// body is the async state machine OsmCheckStateMachine (MainWindow2.CommandsAndClosures.cs), whose fields
 		/// are this method's arguments; this starts it as the compiler's stub does. The third
 		/// argument goes to its Automatic field (a check the auto-download setting does not stop).
 		/// </summary>

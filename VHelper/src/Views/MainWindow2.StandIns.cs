@@ -34,7 +34,7 @@ namespace Views
         // SaveWindowPlacement, so it names neither certainly
         partial void afpt();
 
-        // the project view's two resets (MainWindow.2.xaml.cs): ResetProjectView and RefreshProjectViews
+        // the project view's two resets (MainWindow.ProjectOpening.xaml.cs): ResetProjectView and RefreshProjectViews
         partial void afqc();
 
         partial void afqf();
@@ -148,7 +148,7 @@ namespace Views
 		partial void SynchronizeSynchroSignalsAside();
     
 
-		// MainWindow2.4.cs: pieces moved aside (MainWindow2.Aside.cs) behind these stand-ins.
+		// MainWindow2.MapMenus.cs: pieces moved aside (MainWindow2.Aside.cs) behind these stand-ins.
 		// the map's refusal of the context menu (RouteEditorControl.auib: its bool members
 		// IsLoading, IsRoutingEditing, HasSelectedObject and others each fit); until written the
 		// menu always opens
@@ -171,7 +171,7 @@ namespace Views
 		// (NetworkBrowserControl.aivv(RouteBundle) stands nowhere)
 		partial void RestoreSelectionAside(RouteBundle selectionKey);
 
-		// MainWindow2.5.cs: pieces moved aside (MainWindow2.Aside.cs) behind these stand-ins.
+		// MainWindow2.Overlays.cs: pieces moved aside (MainWindow2.Aside.cs) behind these stand-ins.
 		// the browser's object kinds (NetworkBrowserControl takes no list of kinds: SetItems stands
 		// nowhere)
 		partial void SetBrowserKindsAside();
@@ -186,7 +186,7 @@ namespace Views
 		// written no error is counted, so the issue panel refreshes only when errors were shown
 		partial void ErrorCountAside(VHelper.VISSIMNetwork network, ref int errorCount);
 
-		// MainWindow2.6.cs: pieces moved aside (MainWindow2.Aside.cs) behind these stand-ins.
+		// MainWindow2.ProjectFile.cs: pieces moved aside (MainWindow2.Aside.cs) behind these stand-ins.
 		// whether the map shows the ODME-adjusted-segments labels: VHelper.Properties.Resources
 		// stands nowhere (the same test elsewhere reads a hidden string); until written the map
 		// is not redrawn for them
@@ -207,7 +207,7 @@ namespace Views
 		// the network's versions are offered
 		partial void LayoutOnlyFileAside(ref bool layoutOnly);
 
-		// MainWindow2.8.cs and MainWindow2.9.cs: pieces moved aside (MainWindow2.Aside.cs) behind
+		// MainWindow2.Lifecycle.cs and MainWindow2.ToolWindows.cs: pieces moved aside (MainWindow2.Aside.cs) behind
 		// these stand-ins.
 		// the session's item-changed subscription (OnDocumentItemChanged stands nowhere; the session
 		// has three AddItemChangedHandler overloads)
@@ -217,7 +217,7 @@ namespace Views
 		partial void HighlightGroupsAside(GroupingEventArgs e);
 		partial void HighlightLinksAside(LinkIdsEventArgs e);
 
-		// MainWindow2.10.cs: pieces moved aside (MainWindow2.Aside.cs) behind these stand-ins.
+		// MainWindow2.CommandsAndClosures.cs: pieces moved aside (MainWindow2.Aside.cs) behind these stand-ins.
 		private sealed partial class ImportContext
 		{
 			// the integrity check of the project-file kind before its package is read:
@@ -251,7 +251,7 @@ namespace Views
 			partial void ReloadOutputPanelAside();
 		}
 
-		// MainWindow2.11.cs: pieces moved aside (MainWindow2.Aside.cs) behind these stand-ins.
+		// MainWindow2.AsyncWorkflows.cs: pieces moved aside (MainWindow2.Aside.cs) behind these stand-ins.
 		private sealed partial class NetworkCheckClosure
 		{
 			// whether the session and the network's result files leave the network free

@@ -24,47 +24,47 @@ namespace Views
             result = LayerCatalog.Layers.Where(DelegateCache.Instance.IsAnySelected).Select(DelegateCache.Instance.GetKind).ToArray();
         }
 
-        // MainWindow2.3.cs, EnsureCommandsBound: the log handler (EventHandler<MessageEventArgs>) is lost
+        // MainWindow2.MapViewAndExport.cs, EnsureCommandsBound: the log handler (EventHandler<MessageEventArgs>) is lost
         static partial void LogHandlerAside()
         {
             LogBroker.AddHandler(new EventHandler<MessageEventArgs>(DelegateCache.Instance.ReturnArgument));
         }
 
-        // MainWindow.2.xaml.cs, HighlightSelectedItem: VISSIMVisualBuilder.apcf and VisualHost.aedn stand nowhere
+        // MainWindow.ProjectOpening.xaml.cs, HighlightSelectedItem: VISSIMVisualBuilder.apcf and VisualHost.aedn stand nowhere
         partial void HighlightRoadAside(RoadRef roadRef)
         {
             NetworkHost.hitTester.aedn(NetworkHost.GetVisualBuilder()?.apcf(roadRef));
         }
 
-        // MainWindow.2.xaml.cs, ClassifyDrop: FileOperations.GetDroppedFile stands nowhere
+        // MainWindow.ProjectOpening.xaml.cs, ClassifyDrop: FileOperations.GetDroppedFile stands nowhere
         partial void GetDroppedFileAside(DragEventArgs e, ref string result)
         {
             string path = FileOperations.GetDroppedFile(e);
             result = path;
         }
 
-        // MainWindow2.2.cs, UpdateEnabledState: JobCollection.ShouldDisableWindow (HasJobs, HasPendingJob or a kind test)
+        // MainWindow2.VolumesAndIssues.cs, UpdateEnabledState: JobCollection.ShouldDisableWindow (HasJobs, HasPendingJob or a kind test)
         partial void ShouldDisableWindowAside(ref bool result)
         {
             bool shouldDisable = changeTracker.GetLookupTable().ShouldDisableWindow();
             result = shouldDisable;
         }
 
-        // MainWindow.3.xaml.cs, SaveNetworkInPlace: LinkEvalIterators.HasResultFiles stands nowhere
+        // MainWindow.SaveRoutesSignals.xaml.cs, SaveNetworkInPlace: LinkEvalIterators.HasResultFiles stands nowhere
         partial void HasResultFilesAside(VISSIMNetwork network, string path, ref bool result)
         {
             bool flag4 = LinkEvalIterators.HasResultFiles(network, path);
             result = flag4;
         }
 
-        // MainWindow.3.xaml.cs, CopyConfigurationFrom: VissimXmlUpgrader.ListChangedConnectors is out of the build
+        // MainWindow.SaveRoutesSignals.xaml.cs, CopyConfigurationFrom: VissimXmlUpgrader.ListChangedConnectors is out of the build
         partial void ListChangedConnectorsAside(VISSIMNetwork network, ref List<string> result)
         {
             List<string> list = VissimXmlUpgrader.ListChangedConnectors(network);
             result = list;
         }
 
-        // MainWindow.3.xaml.cs, OnSelectedRoutesCommand: the RouteChoice filter is lost, NetworkEditor.ApplyToRoutes stands nowhere
+        // MainWindow.SaveRoutesSignals.xaml.cs, OnSelectedRoutesCommand: the RouteChoice filter is lost, NetworkEditor.ApplyToRoutes stands nowhere
         partial void SelectedRoutesAside(NetworkEditor editor)
         {
             List<RouteChoice> list = afig.GetSelectedRoutes().Where(new Func<RouteChoice, bool>(DelegateCache.Instance.ReturnArgument)).ToList<RouteChoice>();
@@ -75,7 +75,7 @@ namespace Views
             }
         }
 
-        // MainWindow.3.xaml.cs, OnAllRoutesCommand: the RouteChoice filter is lost, NetworkEditor.ApplyToRoutes stands nowhere
+        // MainWindow.SaveRoutesSignals.xaml.cs, OnAllRoutesCommand: the RouteChoice filter is lost, NetworkEditor.ApplyToRoutes stands nowhere
         partial void AllRoutesAside(NetworkEditor editor)
         {
             List<RouteChoice> list = afig.GetAllRoutes().Where(new Func<RouteChoice, bool>(DelegateCache.Instance.IsAnySelected)).ToList<RouteChoice>();
@@ -93,7 +93,7 @@ namespace Views
             }
         }
 
-        // MainWindow.3.xaml.cs, OnVehicleInputsCommand: NetworkBrowserControl.GetVehicleInputs and NetworkEditor.ApplyToVehicleInputs stand nowhere
+        // MainWindow.SaveRoutesSignals.xaml.cs, OnVehicleInputsCommand: NetworkBrowserControl.GetVehicleInputs and NetworkEditor.ApplyToVehicleInputs stand nowhere
         partial void VehicleInputsAside(NetworkEditor editor)
         {
             List<long> list = afig.GetVehicleInputs()
@@ -107,13 +107,13 @@ namespace Views
             }
         }
 
-        // MainWindow.3.xaml.cs, LoadControllerTiming: RbcControllerMapper.LoadLegacyController is out of the build (src/RbcControllerMapper.cs)
+        // MainWindow.SaveRoutesSignals.xaml.cs, LoadControllerTiming: RbcControllerMapper.LoadLegacyController is out of the build (src/RbcControllerMapper.cs)
         partial void LoadLegacyControllerAside(VISSIMSignalController controller, string text, ref object result)
         {
             result = RbcControllerMapper.LoadLegacyController(controller, text);
         }
 
-        // MainWindow.4.xaml.cs, LoadNetworkAsync: AppInfo.PrepareFile stands nowhere
+        // MainWindow.ConflictPackages.xaml.cs, LoadNetworkAsync: AppInfo.PrepareFile stands nowhere
         partial void PrepareFileAside(string text)
         {
             AppInfo.PrepareFile(text);
@@ -133,7 +133,7 @@ namespace Views
             return ShowDialogResult<DetectorEditor, NetworkEditor.DetectorData>(factory.Create, dialog => dialog.Result);
         }
 
-        // MainWindow.4.xaml.cs, PhaseLabelFactory.Create (only aflaMoved above calls it)
+        // MainWindow.ConflictPackages.xaml.cs, PhaseLabelFactory.Create (only aflaMoved above calls it)
         private sealed partial class PhaseLabelFactory
         {
             internal DetectorEditor Create(NetworkEditor editor, VISSIMNetwork network)
@@ -147,7 +147,7 @@ namespace Views
             }
         }
 
-        // MainWindow.4.xaml.cs: the closure nothing calls; NetworkEditor.ValidateMeasurements stands nowhere
+        // MainWindow.ConflictPackages.xaml.cs: the closure nothing calls; NetworkEditor.ValidateMeasurements stands nowhere
         private sealed class TravelTimeIdSelector
         {
             public IList<TravelTimeMeasurement> TravelTimes;
@@ -160,7 +160,7 @@ namespace Views
             }
         }
 
-        // MainWindow2.3.cs, OnTravelTimePathSelected: the SimulationRecord filter is lost
+        // MainWindow2.MapViewAndExport.cs, OnTravelTimePathSelected: the SimulationRecord filter is lost
         partial void TravelTimePathIdsAside(VISSIMNetwork network, ItemsEventArgs e)
         {
             foreach (long id in e.GetItems()
@@ -172,14 +172,14 @@ namespace Views
             }
         }
 
-        // MainWindow2.3.cs, OnExportNetworkExecuted: the three-argument LinkEvalIterators.SaveNetwork stands nowhere
+        // MainWindow2.MapViewAndExport.cs, OnExportNetworkExecuted: the three-argument LinkEvalIterators.SaveNetwork stands nowhere
         partial void SaveSpaceTimeDiagramAside(SaveFileDialog dialog)
         {
             LinkEvalIterators.SaveNetwork(NetworkHost.GetNetwork2(), dialog.FileName, VHelper.Properties.Settings.Default.LinkDisplayMode);
             MessageDialogs.ShowInfo(this, Path.GetFileName(dialog.FileName) + Strings.VHelperUI_SaveSpaceTimeDiagramDataStatus);
         }
 
-        // MainWindow.4.xaml.cs, SignalHeadLabelFactory.Create: NetworkEditor.GetHeadSettings stands nowhere
+        // MainWindow.ConflictPackages.xaml.cs, SignalHeadLabelFactory.Create: NetworkEditor.GetHeadSettings stands nowhere
         private sealed partial class SignalHeadLabelFactory
         {
             partial void GetHeadSettingsAside(NetworkEditor editor, ref bool result)

@@ -1,5 +1,5 @@
 /*
- * What the main window reads of the map editor's state that it is handed (MainWindow2.5.cs,
+ * What the main window reads of the map editor's state that it is handed (MainWindow2.Overlays.cs,
  * ApplyActionItem: the selection-changed event passes the editing mode as a RouteState).
  */
 namespace Views
