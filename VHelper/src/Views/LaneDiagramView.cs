@@ -1,5 +1,5 @@
 /*
- * The lane diagram element, moved here from NetworkBrowserControl.8.cs so that the network view
+ * The lane diagram element, moved here from NetworkBrowserControl.RowsAndAssigners.cs so that the network view
  * control builds apart from the browser control; SetHighlightedVisual was written from its caller
  * and the hit-test result is read as a PointHitTestResult.
  */

@@ -80,7 +80,7 @@ namespace Views
 			panel.SetObjectColorAccessors((NetworkBrowserControl.DelegateCache.GetColorA != null) ? NetworkBrowserControl.DelegateCache.GetColorA : (NetworkBrowserControl.DelegateCache.GetColorA = new Func<Color>(NetworkBrowserControl.DelegateCache.Instance.autm)), null, "CornerRadius");
 		}
 
-		// From WireGridEvents (NetworkBrowserControl.2.cs): the interval grid's edit handler aivy is
+		// From WireGridEvents (NetworkBrowserControl.GridSetup.cs): the interval grid's edit handler aivy is
 		// lost, and its paste reads the current column against a column field that is lost.
 		partial void WireIntervalEdits(NetworkBrowserControl.GridEventWirer wirer)
 		{
@@ -102,7 +102,7 @@ namespace Views
 				this.CompositionGrid.ContextMenu.Opened += new RoutedEventHandler(wirer.UpdateSecondaryMenu);
 		}
 
-		// From NetworkBrowserControl.2.cs
+		// From NetworkBrowserControl.GridSetup.cs
 		/// <summary>
 		/// Returns a lazily enumerated sequence bound to this control; nothing is produced until it
 		/// is enumerated.
@@ -118,7 +118,7 @@ namespace Views
 			}
 		}
 
-		// From NetworkBrowserControl.2.cs
+		// From NetworkBrowserControl.GridSetup.cs
 		private IEnumerable<ColumnSpec> GetLinkRowSources()
 		{
 			checked
@@ -130,7 +130,7 @@ namespace Views
 			}
 		}
 
-		// From NetworkBrowserControl.2.cs
+		// From NetworkBrowserControl.GridSetup.cs
 		/// <summary>
 		/// The text is parsed as an integer in the current culture, and an unparsable value only
 		/// shows a status message. A single-row edit equal to the current lane count is a no-op.
@@ -173,7 +173,7 @@ namespace Views
 			}
 		}
 
-		// From NetworkBrowserControl.3.cs
+		// From NetworkBrowserControl.EditsAndFilters.cs
 		/// <summary>
 		/// Both branches defer the work, so the caller returns before the counts are applied.
 		/// Without an editSession the closure goes through RunOnDispatcher as a builder step; with
@@ -194,7 +194,7 @@ namespace Views
 			}
 		}
 
-		// From NetworkBrowserControl.6.cs (nothing creates it)
+		// From NetworkBrowserControl.FiltersAndBinders.cs (nothing creates it)
         /// <summary>
         /// Holds the link IDs that BuildLinkSelection passes to RouteBuilder.SelectLinks.
         /// </summary>
@@ -207,7 +207,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.6.cs (nothing creates it)
+		// From NetworkBrowserControl.FiltersAndBinders.cs (nothing creates it)
         private sealed class ExpectedFlowUpdater {
             public double FlowValue;
             public ExpectedFlowUpdater() {
@@ -222,7 +222,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.6.cs (nothing creates it)
+		// From NetworkBrowserControl.FiltersAndBinders.cs (nothing creates it)
         private sealed class SpeedUpdater {
             public double SpeedValue;
             public SpeedUpdater() {
@@ -236,7 +236,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.6.cs (nothing creates it)
+		// From NetworkBrowserControl.FiltersAndBinders.cs (nothing creates it)
         private sealed class LaneRoadMatcher {
             public LaneBrowserRow Reference;
             public long RoadId;
@@ -255,7 +255,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.6.cs (nothing creates it)
+		// From NetworkBrowserControl.FiltersAndBinders.cs (nothing creates it)
         private sealed class NotesUpdater {
             public string NotesValue;
             public NotesUpdater() {
@@ -269,7 +269,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.6.cs (nothing creates it)
+		// From NetworkBrowserControl.FiltersAndBinders.cs (nothing creates it)
         private sealed class ParkingCapacityUpdater {
             public double CapacityValue;
             public ParkingCapacityUpdater() {
@@ -281,7 +281,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.6.cs (nothing creates it)
+		// From NetworkBrowserControl.FiltersAndBinders.cs (nothing creates it)
         private sealed class CorridorRowFactory {
             public FreewayCorridorDefinition Definition;
             public CorridorRowFactory() {
@@ -310,7 +310,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.6.cs (nothing creates it)
+		// From NetworkBrowserControl.FiltersAndBinders.cs (nothing creates it)
         private sealed class ImportNameUpdater {
             public string NameValue;
             public ImportNameUpdater() {
@@ -322,7 +322,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class ItemListScope
         {
             public List<KeyedValue> items;
@@ -336,7 +336,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class TypeFilterScope
         {
             public string typeName;
@@ -348,7 +348,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class LongKeysScope
         {
             public List<long> keys;
@@ -361,7 +361,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class DoubleValueScope
         {
             public double value;
@@ -373,7 +373,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class SignalValueScope
         {
             public double value;
@@ -385,7 +385,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class VehicleAttributeScope
         {
             public string text;
@@ -397,7 +397,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class ODRowScope
         {
             public string sourceFile;
@@ -422,7 +422,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class ReferenceScope
         {
             public string reference;
@@ -434,7 +434,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class TextValueScope
         {
             public string text;
@@ -446,7 +446,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class DoubleFilterScope
         {
             public double value;
@@ -458,7 +458,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class DoubleSetScope
         {
             public double value;
@@ -470,7 +470,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         /// <summary>
         /// Shared state for a lane ban edit. banBlocked selects the blocked-lane mode, and
         /// otherwise leftSide chooses between the left and right vehicle-class bans. lanes holds
@@ -529,7 +529,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class LaneKeyScope
         {
             public List<int> classes;
@@ -541,7 +541,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class LaneKeyStep
         {
             public NetworkEditor.VehicleClassMode mode;
@@ -555,7 +555,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.8.cs (nothing creates it)
+		// From NetworkBrowserControl.RowsAndAssigners.cs (nothing creates it)
     /// <summary>
     /// Captures a lane list and a mode so that ResolveLaneFilter matches Func&lt;NetworkEditor,
     /// ValidationResult&gt;. Both fields must be assigned before the delegate runs, because they
@@ -573,7 +573,7 @@ namespace Views
       public int Mode;
     }
 
-		// From NetworkBrowserControl.8.cs (nothing creates it)
+		// From NetworkBrowserControl.RowsAndAssigners.cs (nothing creates it)
     /// <summary>
     /// The two methods differ only in the editor method they call. Settings.Value is read at
     /// invocation, so a change made to the holder after capture is still seen.
@@ -595,7 +595,7 @@ namespace Views
       public NetworkBrowserControl.IntHolder Settings;
     }
 
-		// From NetworkBrowserControl.8.cs (nothing creates it)
+		// From NetworkBrowserControl.RowsAndAssigners.cs (nothing creates it)
     /// <summary>
     /// Always returns true after storing the captured rate in the detector record.
     /// </summary>
@@ -610,7 +610,7 @@ namespace Views
       public double FlowRate;
     }
 
-		// From NetworkBrowserControl.8.cs (nothing creates it)
+		// From NetworkBrowserControl.RowsAndAssigners.cs (nothing creates it)
     private sealed class WidthAssigner
     {
       /// <summary>
@@ -625,7 +625,7 @@ namespace Views
       public double Width2;
     }
 
-		// From NetworkBrowserControl.8.cs (nothing creates it)
+		// From NetworkBrowserControl.RowsAndAssigners.cs (nothing creates it)
     private sealed class ObjectCallState
     {
       /// <summary>
@@ -643,7 +643,7 @@ namespace Views
       public ActionContext Scope;
     }
 
-		// From NetworkBrowserControl.8.cs (nothing creates it)
+		// From NetworkBrowserControl.RowsAndAssigners.cs (nothing creates it)
     private sealed class SignalHeadNameAssigner
     {
       internal bool AssignName(VISSIMSignalHead a, NetworkEditor.SignalHeadSettings b)
@@ -655,7 +655,7 @@ namespace Views
       public string Name;
     }
 
-		// From NetworkBrowserControl.3.xaml.cs: Edit(keys, 1) has several candidates
+		// From NetworkBrowserControl.EditScopes.xaml.cs: Edit(keys, 1) has several candidates
         private sealed class ConflictSelection
         {
             public List<long> keys;
@@ -678,7 +678,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.6.cs: the interval grid's paste (ExecuteColumnCommand and editableColumn are
+		// From NetworkBrowserControl.FiltersAndBinders.cs: the interval grid's paste (ExecuteColumnCommand and editableColumn are
 		// lost) and the composition menu item's update (IsCountedRoute is lost).
 		private sealed partial class GridEventWirer
 		{
@@ -706,7 +706,7 @@ namespace Views
             }
 		}
 
-		// From NetworkBrowserControl.3.cs
+		// From NetworkBrowserControl.EditsAndFilters.cs
 		/// <summary>
 		/// Group options include labels already on signal heads. Type options are the static Types
 		/// list followed by the labels in use, passed through the cached filter and with duplicates
@@ -744,7 +744,7 @@ namespace Views
 			};
 		}
 
-		// From NetworkBrowserControl.3.xaml.cs
+		// From NetworkBrowserControl.EditScopes.xaml.cs
         /// <summary>
         /// Same flow as ApplyStopSignEdit, but the parsed range goes into the selector's StartValue
         /// and EndValue, and BuildSignalSelection produces the step.
@@ -762,7 +762,7 @@ namespace Views
             RunOnDispatcher(selector.BuildSignalSelection);
         }
 
-		// From NetworkBrowserControl.3.xaml.cs
+		// From NetworkBrowserControl.EditScopes.xaml.cs
         private void ApplySignalHeadTypeEdit(VISSIMSignalHead signalHead, List<long> ids, DataGridCellEditEndingEventArgs e)
         {
             // The type text is taken as it is, with no range parsing. Only a null selection or an
@@ -777,7 +777,7 @@ namespace Views
             RunOnDispatcher(filter.BuildUpFilter);
         }
 
-		// From NetworkBrowserControl.6.cs
+		// From NetworkBrowserControl.FiltersAndBinders.cs
         private sealed class SignalHeadSelector {
             public List<long> LinkIds;
             public long StartValue;
@@ -806,7 +806,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.2.xaml.cs (nothing calls it)
+		// From NetworkBrowserControl.EditorModes.xaml.cs (nothing calls it)
         private DataGridColumn CreateValueColumn()
         {
             // The total combines the row item with two properties of this control through
@@ -1028,7 +1028,7 @@ namespace Views
 		return obj;
 	}
 
-		// From NetworkBrowserControl.3.xaml.cs
+		// From NetworkBrowserControl.EditScopes.xaml.cs
         private sealed class MenuItemState
         {
             public bool flagA;
@@ -1043,7 +1043,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs
+		// From NetworkBrowserControl.EditScopes.xaml.cs
         private sealed class LaneSelector
         {
             public HashSet<Tuple<long, int>> ajfe;
@@ -1188,7 +1188,7 @@ namespace Views
 		// From DataViewer.xaml.cs
         private bool HasLinkCountsForType(int a, VehicleClass b) => network.LinkConnectorsDict.Values.Any(p => p != null && p.atsz.Any(t => t.StartTime == a && t.CountType == b));
 
-		// From NetworkBrowserControl.2.xaml.cs
+		// From NetworkBrowserControl.EditorModes.xaml.cs
         private IEnumerable<ColumnSpec> SelectColumnItems()
         {
             // Select is deferred, so the column specs are produced only when the caller enumerates
@@ -1196,7 +1196,7 @@ namespace Views
             return BuildCountColumns().Select(DelegateCache.Instance.ToCountColumnSpec);
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class DistanceScope
         {
             public double distance;
