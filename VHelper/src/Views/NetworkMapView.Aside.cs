@@ -23,7 +23,7 @@ namespace Views
 {
     public sealed partial class NetworkMapView
     {
-        // RebuildEditResult (NetworkMapView.5.cs): NetworkEditor.FindRoute(link, link, distance, out message) stands nowhere (only FindRoute(TravelTimeData, out length, out message))
+        // RebuildEditResult (NetworkMapView.ConflictsAndPriorityRules.cs): NetworkEditor.FindRoute(link, link, distance, out message) stands nowhere (only FindRoute(TravelTimeData, out length, out message))
         partial void FindBusRoute(long link, long end_link, double end_dist, ref List<long> result)
         {
             string msg;
@@ -31,13 +31,13 @@ namespace Views
             result = points;
         }
 
-        // RebuildEditResult (NetworkMapView.5.cs): VehicleRoute.GetColorText stands nowhere
+        // RebuildEditResult (NetworkMapView.ConflictsAndPriorityRules.cs): VehicleRoute.GetColorText stands nowhere
         partial void ReadBusLineColor(VehicleRoute traj, ref string offsetPropName)
         {
                 offsetPropName = traj.GetColorText();
         }
 
-        // RebuildEditResult (NetworkMapView.5.cs): NetworkEditor.TravelRouteData.ColorText stands nowhere
+        // RebuildEditResult (NetworkMapView.ConflictsAndPriorityRules.cs): NetworkEditor.TravelRouteData.ColorText stands nowhere
         partial void ReadTravelRouteColor(NetworkEditor.TravelRouteData pendingBusRoute, ref string offsetPropName)
         {
                 offsetPropName = pendingBusRoute.ColorText;
@@ -111,7 +111,7 @@ namespace Views
 						}
         }
 
-        // RunInitializationAsync (NetworkMapView.2.xaml.cs): the place search's query; PlaceSearchHelper stands nowhere
+        // RunInitializationAsync (NetworkMapView.LoadingAndSearch.xaml.cs): the place search's query; PlaceSearchHelper stands nowhere
         static partial void QueryPlaceSearchAside(string url, ref string json)
         {
             json = PlaceSearchHelper.ExecuteQuery(url);
@@ -402,7 +402,7 @@ namespace Views
             return true;
         }
 
-        // FindBestInsertion (NetworkMapView.6.cs:212): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; RoutePlan.eus: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // FindBestInsertion (NetworkMapView.ToolTipsAndRouteConnectors.cs:212): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; RoutePlan.eus: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void FindBestInsertionAside(RoutingDecision a, LinkEnd b, NetworkMapView.ConnectorSelection d, ConnectorItem i, ref List<ConnectorItem> j, ref double n, ref PathResult result)
         {
             result = FindBestInsertionMoved(a, b, d, i, out j, out n);
@@ -429,7 +429,7 @@ namespace Views
             return best;
         }
 
-        // ApplyLinkSelection (NetworkMapView.6.cs:496): ObjectPanel.agds: an obfuscated member of another version of the type, several members could be it and nothing tells which; Cannot implicitly convert type System.Collections.Generic.List<OptionViewModel> to System.Collections.Generic.List<ItemInfo>; Argument 1: cannot convert from System.Collections.Generic.List<ItemInfo> to System.Collections.Generic.List<OptionViewModel>
+        // ApplyLinkSelection (NetworkMapView.ToolTipsAndRouteConnectors.cs:496): ObjectPanel.agds: an obfuscated member of another version of the type, several members could be it and nothing tells which; Cannot implicitly convert type System.Collections.Generic.List<OptionViewModel> to System.Collections.Generic.List<ItemInfo>; Argument 1: cannot convert from System.Collections.Generic.List<ItemInfo> to System.Collections.Generic.List<OptionViewModel>
         partial void ApplyLinkSelectionAside(IEnumerable<ItemDescriptor> a)
         {
             ApplyLinkSelectionMoved(a);
@@ -463,7 +463,7 @@ namespace Views
 
     public sealed partial class NetworkMapView
     {
-        // FindNearestCenterPoint (NetworkMapView.2.cs:146): GeometryHelper2 stands nowhere
+        // FindNearestCenterPoint (NetworkMapView.ConnectorAndInputModes.cs:146): GeometryHelper2 stands nowhere
         partial void FindNearestCenterPointAside(System.Windows.Point a, ref int result)
         {
             result = FindNearestCenterPointMoved(a);
@@ -487,25 +487,25 @@ namespace Views
             return b;
         }
 
-        // HandleMouseMove (NetworkMapView.2.cs): its snap of the dragged point: GeometryHelper2 stands nowhere
+        // HandleMouseMove (NetworkMapView.ConnectorAndInputModes.cs): its snap of the dragged point: GeometryHelper2 stands nowhere
         partial void SnapDraggedPointAside(System.Windows.Point b, System.Windows.Point x)
         {
                     this.routeState.leb = GeometryHelper2.hlq(this.GetSelectedConnector(), this.routeState.ldy, b, 7.0, this.TryGetMapPoint); this.routeState.lea = this.routeState.leb >= 0 ? this.GetSelectedConnector().GetPolyline()[this.routeState.leb] : x;
         }
 
-        // HandleMouseUp (NetworkMapView.2.cs): its apply of the moved point: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // HandleMouseUp (NetworkMapView.ConnectorAndInputModes.cs): its apply of the moved point: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void PublishPointMoveAside(bool b, VISSIMLinkConnector x, int d, int i, System.Windows.Point j)
         {
             if (b && x != null && this.GetRouteNetwork() != null) { this.PublishMessage((i >= 0 ? this.GetRouteNetwork().mqh(x.ID, d, i) : this.GetRouteNetwork().mqh(x.ID, d, j)).aedi()); }
         }
 
-        // CompleteConnectorDrag (NetworkMapView.2.cs): its apply of the move: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // CompleteConnectorDrag (NetworkMapView.ConnectorAndInputModes.cs): its apply of the move: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void PublishConnectorMoveAside(bool x, VISSIMLinkConnector b, System.Windows.Vector d)
         {
             if (x && b != null && this.GetRouteNetwork() != null) { var xlx = this.GetRouteNetwork().mqh(b.ID, d); this.PublishMessage(xlx.kqr() ? (xlx.aedi() + ResourceStrings.hpl(752337108)) : xlx.aedi()); }
         }
 
-        // ShowLinkDialog (NetworkMapView.2.cs:286): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; LinkEditDialog stands nowhere
+        // ShowLinkDialog (NetworkMapView.ConnectorAndInputModes.cs:286): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; LinkEditDialog stands nowhere
         partial void ShowLinkDialogAside(LinkGeometry a, System.Windows.Point b)
         {
             ShowLinkDialogMoved(a, b);
@@ -524,7 +524,7 @@ namespace Views
             this.PublishMessage(y.aedi());
         }
 
-        // ReportConnectorAt (NetworkMapView.2.cs:303): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // ReportConnectorAt (NetworkMapView.ConnectorAndInputModes.cs:303): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void ReportConnectorAtAside(VISSIMLinkConnector a, System.Windows.Point b)
         {
             ReportConnectorAtMoved(a, b);
@@ -537,13 +537,13 @@ namespace Views
             this.PublishMessage(this.GetRouteNetwork().mqh(a.ID, b).aedi());
         }
 
-        // ShowLinkIdAsync (NetworkMapView.2.cs:309): AppState.xiw: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // ShowLinkIdAsync (NetworkMapView.ConnectorAndInputModes.cs:309): AppState.xiw: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void ShowLinkIdAsyncAside(long a)
         {
                 AppState.xiw(a);
         }
 
-        // UpdateStatusInfo (NetworkMapView.2.cs:317): GeometryHelper2 stands nowhere
+        // UpdateStatusInfo (NetworkMapView.ConnectorAndInputModes.cs:317): GeometryHelper2 stands nowhere
         partial void UpdateStatusInfoAside()
         {
             UpdateStatusInfoMoved();
@@ -563,7 +563,7 @@ namespace Views
             else { var z = (this.routeState.lea - a.GetPolyline()[b]).Length; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037706), j, a.ID, b + 1, x.Count, this.FormatDistance(z), this.FormatDistance(d), this.FormatDistance(a.Length)); }
         }
 
-        // ActivateInputAt (NetworkMapView.2.cs:524): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // ActivateInputAt (NetworkMapView.ConnectorAndInputModes.cs:524): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void ActivateInputAtAside(System.Windows.Point a)
         {
             ActivateInputAtMoved(a);
@@ -585,7 +585,7 @@ namespace Views
             this.PublishMessage(this.GetRouteNetwork().mqi(b, d.GetLink().ID).aedi());
         }
 
-        // DeleteSelectedInput (NetworkMapView.2.cs:566): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // DeleteSelectedInput (NetworkMapView.ConnectorAndInputModes.cs:566): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void DeleteSelectedInputAside()
         {
             DeleteSelectedInputMoved();
@@ -599,7 +599,7 @@ namespace Views
             this.PublishMessage(a.kqr() ? (a.aedi() + ResourceStrings.hpl(752337108)) : a.aedi());
         }
 
-        // HandleViewDoubleClick (NetworkMapView.2.cs:577): NetworkEditor.mqj: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // HandleViewDoubleClick (NetworkMapView.ConnectorAndInputModes.cs:577): NetworkEditor.mqj: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void HandleViewDoubleClickAside(System.Windows.Point a)
         {
             HandleViewDoubleClickMoved(a);
@@ -627,7 +627,7 @@ namespace Views
     {
          partial class RsaScope
         {
-        // ToRoutePoint (NetworkMapView.3.xaml.cs:141): Argument 2: cannot convert from NetworkEditor.TravelTimeSample to NetworkEditor.TimeIntervalData
+        // ToRoutePoint (NetworkMapView.PointKindLoaders.xaml.cs:141): Argument 2: cannot convert from NetworkEditor.TravelTimeSample to NetworkEditor.TimeIntervalData
         partial void ToRoutePointAside(NetworkEditor.TravelTimeSample record, ref ActionResult result)
         {
             result = ToRoutePointMoved(record);
@@ -644,7 +644,7 @@ namespace Views
     {
          partial class RouteComputation
         {
-        // Run (NetworkMapView.3.xaml.cs:212): No overload for method Apply takes 3 arguments
+        // Run (NetworkMapView.PointKindLoaders.xaml.cs:212): No overload for method Apply takes 3 arguments
         partial void RunAside()
         {
             RunMoved();
@@ -678,7 +678,7 @@ namespace Views
     {
          partial class DescriptorContext
         {
-        // BuildSignalHeadConnector (NetworkMapView.3.xaml.cs:529): NetworkEditor.CreateSignalHead stands nowhere; No overload for Apply matches delegate Func<NetworkEditor.SignalHeadSettings, ValidationResult>
+        // BuildSignalHeadConnector (NetworkMapView.PointKindLoaders.xaml.cs:529): NetworkEditor.CreateSignalHead stands nowhere; No overload for Apply matches delegate Func<NetworkEditor.SignalHeadSettings, ValidationResult>
         partial void BuildSignalHeadConnectorAside(VISSIMLinkConnector connector, int lane, double position, double length, ref ConnectorBundle result)
         {
             result = BuildSignalHeadConnectorMoved(connector, lane, position, length);
@@ -694,7 +694,7 @@ namespace Views
 				return NetworkMapView.CreateConnectorBundle(arg, arg2, record, arg3, arg4);
 			}
 
-        // CreateSignalHeadLoader (NetworkMapView.3.xaml.cs:544): SignalHeadClosure stands nowhere; NetworkEditor.FindSignalHead stands nowhere
+        // CreateSignalHeadLoader (NetworkMapView.PointKindLoaders.xaml.cs:544): SignalHeadClosure stands nowhere; NetworkEditor.FindSignalHead stands nowhere
         partial void CreateSignalHeadLoaderAside(long id, ref Func<Tuple<ActionResult, long>> result)
         {
             result = CreateSignalHeadLoaderMoved(id);
@@ -718,7 +718,7 @@ namespace Views
 				return result;
 			}
 
-        // BuildSpeedDecisionConnector (NetworkMapView.3.xaml.cs:572): NetworkEditor.CreateSpeedDecision stands nowhere; NetworkEditor.ApplySpeedDecision stands nowhere
+        // BuildSpeedDecisionConnector (NetworkMapView.PointKindLoaders.xaml.cs:572): NetworkEditor.CreateSpeedDecision stands nowhere; NetworkEditor.ApplySpeedDecision stands nowhere
         partial void BuildSpeedDecisionConnectorAside(VISSIMLinkConnector connector, int lane, double position, double length, ref ConnectorBundle result)
         {
             result = BuildSpeedDecisionConnectorMoved(connector, lane, position, length);
@@ -734,7 +734,7 @@ namespace Views
 				return NetworkMapView.CreateConnectorBundle(arg, arg2, record, arg3, arg4);
 			}
 
-        // CreateSpeedDecisionLoader (NetworkMapView.3.xaml.cs:587): DetectorContext stands nowhere
+        // CreateSpeedDecisionLoader (NetworkMapView.PointKindLoaders.xaml.cs:587): DetectorContext stands nowhere
         partial void CreateSpeedDecisionLoaderAside(long id, ref Func<Tuple<ActionResult, long>> result)
         {
             result = CreateSpeedDecisionLoaderMoved(id);
@@ -752,7 +752,7 @@ namespace Views
 				return null;
 			}
 
-        // BuildReducedSpeedAreaConnector (NetworkMapView.3.xaml.cs:609): No overload for Apply matches delegate Func<NetworkEditor.TravelTimeSample, ValidationResult>
+        // BuildReducedSpeedAreaConnector (NetworkMapView.PointKindLoaders.xaml.cs:609): No overload for Apply matches delegate Func<NetworkEditor.TravelTimeSample, ValidationResult>
         partial void BuildReducedSpeedAreaConnectorAside(VISSIMLinkConnector connector, int lane, double position, double length, ref ConnectorBundle result)
         {
             result = BuildReducedSpeedAreaConnectorMoved(connector, lane, position, length);
@@ -769,7 +769,7 @@ namespace Views
 				return NetworkMapView.CreateConnectorBundle(arg, arg2, arg3, arg4, arg5);
 			}
 
-        // CreateReducedSpeedAreaLoader (NetworkMapView.3.xaml.cs:625): No overload for Map matches delegate Func<NetworkEditor.TravelTimeSample, long>; Argument 1: cannot convert from LaneSegment to VHelper.VISSIMStopSign
+        // CreateReducedSpeedAreaLoader (NetworkMapView.PointKindLoaders.xaml.cs:625): No overload for Map matches delegate Func<NetworkEditor.TravelTimeSample, long>; Argument 1: cannot convert from LaneSegment to VHelper.VISSIMStopSign
         partial void CreateReducedSpeedAreaLoaderAside(long id, ref Func<Tuple<ActionResult, long>> result)
         {
             result = CreateReducedSpeedAreaLoaderMoved(id);
@@ -787,7 +787,7 @@ namespace Views
 				return null;
 			}
 
-        // BuildVehicleAttributeConnector (NetworkMapView.3.xaml.cs:647): NetworkEditor.CreateVehicleAttribute stands nowhere; No overload for Apply matches delegate Func<NetworkEditor.VehicleAttributeData, ValidationResult>
+        // BuildVehicleAttributeConnector (NetworkMapView.PointKindLoaders.xaml.cs:647): NetworkEditor.CreateVehicleAttribute stands nowhere; No overload for Apply matches delegate Func<NetworkEditor.VehicleAttributeData, ValidationResult>
         partial void BuildVehicleAttributeConnectorAside(VISSIMLinkConnector connector, int lane, double position, double length, ref ConnectorBundle result)
         {
             result = BuildVehicleAttributeConnectorMoved(connector, lane, position, length);
@@ -803,7 +803,7 @@ namespace Views
 				return NetworkMapView.CreateConnectorBundle(arg, arg2, record, arg3, arg4);
 			}
 
-        // CreateVehicleAttributeLoader (NetworkMapView.3.xaml.cs:662): Argument 1: cannot convert from VHelper.VISSIMVehicleAttributeDecision to VHelper.VISSIMStopSign
+        // CreateVehicleAttributeLoader (NetworkMapView.PointKindLoaders.xaml.cs:662): Argument 1: cannot convert from VHelper.VISSIMVehicleAttributeDecision to VHelper.VISSIMStopSign
         partial void CreateVehicleAttributeLoaderAside(long id, ref Func<Tuple<ActionResult, long>> result)
         {
             result = CreateVehicleAttributeLoaderMoved(id);
@@ -821,7 +821,7 @@ namespace Views
 				return null;
 			}
 
-        // BuildPavementConnector (NetworkMapView.3.xaml.cs:684): NetworkEditor.CreatePavementMarking stands nowhere; NetworkEditor.SignalHeadData.Length stands nowhere; No overload for Apply matches delegate Func<NetworkEditor.SignalHeadData, ValidationResult>
+        // BuildPavementConnector (NetworkMapView.PointKindLoaders.xaml.cs:684): NetworkEditor.CreatePavementMarking stands nowhere; NetworkEditor.SignalHeadData.Length stands nowhere; No overload for Apply matches delegate Func<NetworkEditor.SignalHeadData, ValidationResult>
         partial void BuildPavementConnectorAside(VISSIMLinkConnector connector, int lane, double position, double length, ref ConnectorBundle result)
         {
             result = BuildPavementConnectorMoved(connector, lane, position, length);
@@ -838,7 +838,7 @@ namespace Views
 				return NetworkMapView.CreateConnectorBundle(arg, arg2, arg3, arg4, arg5);
 			}
 
-        // CreatePavementLoader (NetworkMapView.3.xaml.cs:700): Argument 1: cannot convert from LaneInfo to VHelper.VISSIMStopSign
+        // CreatePavementLoader (NetworkMapView.PointKindLoaders.xaml.cs:700): Argument 1: cannot convert from LaneInfo to VHelper.VISSIMStopSign
         partial void CreatePavementLoaderAside(long id, ref Func<Tuple<ActionResult, long>> result)
         {
             result = CreatePavementLoaderMoved(id);
@@ -860,7 +860,7 @@ namespace Views
 
     public sealed partial class NetworkMapView
     {
-        // ShowEditedRoads (NetworkMapView.5.cs:206): VISSIMNetwork.GetNewRoadIDs stands nowhere; VISSIMNetwork.StructureEditedRoadIDs stands nowhere; VISSIMNetwork.GeometryEditedRoadIDs stands nowhere; NetworkEditor.UpdateConflictAreas stands nowhere
+        // ShowEditedRoads (NetworkMapView.ConflictsAndPriorityRules.cs:206): VISSIMNetwork.GetNewRoadIDs stands nowhere; VISSIMNetwork.StructureEditedRoadIDs stands nowhere; VISSIMNetwork.GeometryEditedRoadIDs stands nowhere; NetworkEditor.UpdateConflictAreas stands nowhere
         partial void ShowEditedRoadsAside()
         {
             ShowEditedRoadsMoved();
@@ -877,7 +877,7 @@ namespace Views
                 PublishMessage(errs.IsSuccess() ? (errs.GetMessage() + ResourceStrings.GetString(752337108)) : errs.GetMessage());
         }
 
-        // GetConflictAreaInfo (NetworkMapView.5.cs:222): RoadGeometry.ComputeConflictSegments stands nowhere
+        // GetConflictAreaInfo (NetworkMapView.ConflictsAndPriorityRules.cs:222): RoadGeometry.ComputeConflictSegments stands nowhere
         partial void GetConflictAreaInfoAside(aky area, ref ConflictAreaInfo result)
         {
             result = GetConflictAreaInfoMoved(area);
@@ -911,7 +911,7 @@ namespace Views
             return val;
         }
 
-        // HandleConflictClick (NetworkMapView.5.cs:275): NetworkEditor.EditConflictArea stands nowhere
+        // HandleConflictClick (NetworkMapView.ConflictsAndPriorityRules.cs:275): NetworkEditor.EditConflictArea stands nowhere
         partial void HandleConflictClickAside(System.Windows.Input.MouseButtonEventArgs e)
         {
             HandleConflictClickMoved(e);
@@ -931,7 +931,7 @@ namespace Views
             }
         }
 
-        // HandleConflictKeyDown (NetworkMapView.5.cs:344): NetworkEditor.RemoveMode stands nowhere; NetworkEditor.RemoveConflictAreas stands nowhere
+        // HandleConflictKeyDown (NetworkMapView.ConflictsAndPriorityRules.cs:344): NetworkEditor.RemoveMode stands nowhere; NetworkEditor.RemoveConflictAreas stands nowhere
         partial void HandleConflictKeyDownAside(System.Windows.Input.KeyEventArgs e, ref bool result)
         {
             result = HandleConflictKeyDownMoved(e);
@@ -961,7 +961,7 @@ namespace Views
             return true;
         }
 
-        // BuildHighlightData (NetworkMapView.5.cs:368): NetworkEditor.GetAngle stands nowhere
+        // BuildHighlightData (NetworkMapView.ConflictsAndPriorityRules.cs:368): NetworkEditor.GetAngle stands nowhere
         partial void BuildHighlightDataAside()
         {
             BuildHighlightDataMoved();
@@ -984,7 +984,7 @@ namespace Views
 
     public sealed partial class NetworkMapView
     {
-        // GetBehaviorValue (NetworkMapView.7.cs:493): BehaviorHelper stands nowhere
+        // GetBehaviorValue (NetworkMapView.LayoutAndLayers.cs:493): BehaviorHelper stands nowhere
         partial void GetBehaviorValueAside(object attribute, ref object result)
         {
             result = GetBehaviorValueMoved(attribute);
@@ -994,7 +994,7 @@ namespace Views
             return BehaviorHelper.hau(CurrentNetwork(), attribute, loadedFile);
         }
 
-        // BuildBehaviorVisual (NetworkMapView.7.cs:496): VISSIMNetwork.acdg: an obfuscated member of another version of the type, several members could be it and nothing tells which; xpo stands nowhere; OverlayHost.xcs: an obfuscated member of another version of the type, several members could be it and nothing tells which; BehaviorBuilder stands nowhere; LinkColor stands nowhere; VISSIMVisualBuilder.acsh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // BuildBehaviorVisual (NetworkMapView.LayoutAndLayers.cs:496): VISSIMNetwork.acdg: an obfuscated member of another version of the type, several members could be it and nothing tells which; xpo stands nowhere; OverlayHost.xcs: an obfuscated member of another version of the type, several members could be it and nothing tells which; BehaviorBuilder stands nowhere; LinkColor stands nowhere; VISSIMVisualBuilder.acsh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void BuildBehaviorVisualAside(double renderResolution, ref System.Windows.Media.DrawingVisual result)
         {
             result = BuildBehaviorVisualMoved(renderResolution);
@@ -1026,7 +1026,7 @@ namespace Views
             return VHelper.VISSIMVisualBuilder.acsh(linkConnectors, renderResolution, isCongestionMode ? new Func<VISSIMLinkConnector, LinkColor>(applyToBase.fsg) : null);
         }
 
-        // BuildMainVisual (NetworkMapView.7.cs:529): Argument 2: cannot convert from DiagramType to ImportMode
+        // BuildMainVisual (NetworkMapView.LayoutAndLayers.cs:529): Argument 2: cannot convert from DiagramType to ImportMode
         partial void BuildMainVisualAside(VHelper.VISSIMNetwork network, ViewOptions options, VHelper.VHelperFile file, bool suppressSelectionPathHighlights, ref System.Windows.Media.DrawingVisual result)
         {
             result = BuildMainVisualMoved(network, options, file, suppressSelectionPathHighlights);
@@ -1047,7 +1047,7 @@ namespace Views
             return Builder().MainVisual;
         }
 
-        // RebuildLegend (NetworkMapView.7.cs:544): VISSIMVisualBuilder.LinkLegendItem stands nowhere; AppState.fae: an obfuscated member of another version of the type, several members could be it and nothing tells which; Resources stands nowhere; VISSIMVisualBuilder.abyw: an obfuscated member of another version of the type, several members could be it and nothing tells which; RunRecord.ProblemClass stands nowhere; ResourceExtensions stands nowhere; tx stands nowhere; VISSIMVisualBuilder.acsh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // RebuildLegend (NetworkMapView.LayoutAndLayers.cs:544): VISSIMVisualBuilder.LinkLegendItem stands nowhere; AppState.fae: an obfuscated member of another version of the type, several members could be it and nothing tells which; Resources stands nowhere; VISSIMVisualBuilder.abyw: an obfuscated member of another version of the type, several members could be it and nothing tells which; RunRecord.ProblemClass stands nowhere; ResourceExtensions stands nowhere; tx stands nowhere; VISSIMVisualBuilder.acsh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void RebuildLegendAside(VHelper.VISSIMNetwork network)
         {
             RebuildLegendMoved(network);
@@ -1087,7 +1087,7 @@ namespace Views
     {
          partial class DescriptorContext
         {
-        // ParkingLotRoute (NetworkMapView.8.cs:33): NetworkEditor.aenw: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.aeon: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // ParkingLotRoute (NetworkMapView.ParkingAndCounterLoaders.cs:33): NetworkEditor.aenw: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.aeon: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void ParkingLotRouteAside(VISSIMLinkConnector connector, int lane, double position, double offset, ref ConnectorBundle result)
         {
             result = ParkingLotRouteMoved(connector, lane, position, offset);
@@ -1116,7 +1116,7 @@ namespace Views
                 }
             }
 
-        // CreateParkingLotLoader (NetworkMapView.8.cs:61): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // CreateParkingLotLoader (NetworkMapView.ParkingAndCounterLoaders.cs:61): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void CreateParkingLotLoaderAside(long id, ref Func<System.Tuple<LayerData, long>> result)
         {
             result = CreateParkingLotLoaderMoved(id);
@@ -1136,7 +1136,7 @@ namespace Views
     {
          partial class VehicleAttributeBinder
         {
-        // Commit (NetworkMapView.8.cs:181): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // Commit (NetworkMapView.ParkingAndCounterLoaders.cs:181): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void CommitAside(NetworkEditor.VehicleAttributeData record, ref LayerData result)
         {
             result = CommitMoved(record);
@@ -1153,7 +1153,7 @@ namespace Views
     {
          partial class ControlBinder
         {
-        // Commit (NetworkMapView.8.cs:302): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // Commit (NetworkMapView.ParkingAndCounterLoaders.cs:302): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void CommitAside(NetworkEditor.SignalHeadData record, ref LayerData result)
         {
             result = CommitMoved(record);
@@ -1170,7 +1170,7 @@ namespace Views
     {
          partial class EditNodeState
         {
-        // UpdateSelection (NetworkMapView.8.cs:332): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.RouteOptions.nxm: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // UpdateSelection (NetworkMapView.ParkingAndCounterLoaders.cs:332): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.RouteOptions.nxm: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void UpdateSelectionAside()
         {
             UpdateSelectionMoved();
@@ -1199,7 +1199,7 @@ namespace Views
     {
          partial class ParkingLotCaptureScope
         {
-        // Commit (NetworkMapView.8.cs:520): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // Commit (NetworkMapView.ParkingAndCounterLoaders.cs:520): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void CommitAside(SimulationService.ParkingLotData record, ref LayerData result)
         {
             result = CommitMoved(record);
