@@ -1,6 +1,7 @@
 /*
  * Partial-method stand-ins of the main window's project, map and file parts (MainWindow.xaml.cs,
- * MainWindow.2/.3/.4.xaml.cs, MainWindow2.cs/.2/.3, MainWindow2.Members.cs): each stands where a
+ * MainWindow.ProjectOpening/.SaveRoutesSignals/.ConflictPackages.xaml.cs, MainWindow2.cs,
+ * MainWindow2.VolumesAndIssues/.MapViewAndExport.cs, MainWindow2.Members.cs): each stands where a
  * piece was moved aside unchanged into MainWindow2.Views.Aside.cs (out of the build), because it
  * calls a member that stands nowhere, one of several equally fitting members, or a class still out
  * of the build. Results come back through ref parameters; the caller sets the value the rest works

@@ -2,7 +2,7 @@
  * Parts of the network browser moved aside unchanged (out of the build): each needs members that
  * stand nowhere under any name, or has several equally fitting candidates. Where the rest of the
  * control calls a piece, a partial-method stand-in stands in NetworkBrowserControl.Handlers.cs or
- * .3.cs / DataViewer.xaml.cs, so the call does nothing until the piece is written.
+ * .EditsAndFilters.cs / DataViewer.xaml.cs, so the call does nothing until the piece is written.
  * - ApplyLinkObjectColor (from ApplyColorRules): the links' object colour getter autm is lost and
  *   no colour of the links stands anywhere; the links' entry has no object colour.
  * - WireIntervalEdits, WireSecondaryMenu (from WireGridEvents) with GridEventWirer's
