@@ -2362,9 +2362,9 @@ partial class CorridorAnalysisWindow {
         }
 
 }
-// ==== CorridorPairsWindow.xaml.cs
+// ==== CorridorAnalysisWindow.PairRulesAndSummary.xaml.cs
 partial class CorridorAnalysisWindow {
-        // From CorridorPairsWindow.xaml.cs, BuildCorridorReport: moved aside unchanged because
+        // From CorridorAnalysisWindow.PairRulesAndSummary.xaml.cs, BuildCorridorReport: moved aside unchanged because
         //   CS0103: The name 'CorridorReport' does not exist in the current context
         //   CS1061: 'CorridorResultAssigner' does not contain a definition for 'Calculate'
         //   CS0117: 'CountFitBridge' does not contain a definition for 'BuildReport'
@@ -2453,7 +2453,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorPairsWindow.xaml.cs, IsZonePairReachable: moved aside unchanged because
+        // From CorridorAnalysisWindow.PairRulesAndSummary.xaml.cs, IsZonePairReachable: moved aside unchanged because
         //   CS0103: The name 'ArterialRules' does not exist in the current context
         partial void IsZonePairReachableAside(NetworkElement origin, NetworkElement destination, ref bool __result)
         {
@@ -2485,7 +2485,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorPairsWindow.xaml.cs, DescribeTypedTargets: moved aside unchanged because
+        // From CorridorAnalysisWindow.PairRulesAndSummary.xaml.cs, DescribeTypedTargets: moved aside unchanged because
         //   CS1061: 'CorridorTypedZoneTarget' does not contain a definition for 'OriginZoneKey'
         partial void DescribeTypedTargetsAside(CorridorDemandClass demandClass, int startTime, ref string __result)
         {
@@ -2506,7 +2506,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From CorridorPairsWindow.xaml.cs, UpdateZoneLabels: moved aside unchanged because
+        // From CorridorAnalysisWindow.PairRulesAndSummary.xaml.cs, UpdateZoneLabels: moved aside unchanged because
         //   CS0103: The name 'ArterialRules' does not exist in the current context
         partial void UpdateZoneLabelsAside()
         {
@@ -2564,16 +2564,16 @@ partial class CorridorAnalysisWindow {
         }
 
 }
-// ==== FreewayAnalysisWindow.xaml.cs
+// ==== CorridorAnalysisWindow.Toolbar.xaml.cs
 partial class CorridorAnalysisWindow {
-        // From FreewayAnalysisWindow.xaml.cs, a statement of OnAdjustBottleneckClick: moved aside unchanged because
+        // From CorridorAnalysisWindow.Toolbar.xaml.cs, a statement of OnAdjustBottleneckClick: moved aside unchanged because
         //   CS1061: 'FilterState' does not contain a definition for 'ClearBottleneckStartTime'
         partial void OnAdjustBottleneckClickAside1()
         {
             GetNetworkSession().GetCache().ClearBottleneckStartTime();
         }
 
-        // From FreewayAnalysisWindow.xaml.cs, BuildCorridorResult: moved aside unchanged because
+        // From CorridorAnalysisWindow.Toolbar.xaml.cs, BuildCorridorResult: moved aside unchanged because
         //   CS1061: 'FreewayPathDefinition' does not contain a definition for 'IsArterialGeneralPurposeFlow'
         static partial void BuildCorridorResultAside(VISSIMNetwork visNet, FreewayCorridorDefinition corridor, ref CorridorPathSet __result)
         {
@@ -2592,7 +2592,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From FreewayAnalysisWindow.xaml.cs, CalculatePathSegments: moved aside unchanged because
+        // From CorridorAnalysisWindow.Toolbar.xaml.cs, CalculatePathSegments: moved aside unchanged because
         //   CS1061: 'FreewayPathRecord' does not contain a definition for 'IsArterialGeneralPurposeFlow'
         partial void CalculatePathSegmentsAside(VISSIMNetwork visNet, CorridorPathSet experiment, ref int expectedPathCount, ref bool returnedAllPaths, ref List<SegmentLaneSet> __result)
         {
@@ -2616,7 +2616,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From FreewayAnalysisWindow.xaml.cs, OnRunClick: moved aside unchanged because
+        // From CorridorAnalysisWindow.Toolbar.xaml.cs, OnRunClick: moved aside unchanged because
         //   CS0117: 'ImportMode' does not contain a definition for 'CorridorFlow'
         //   CS1061: 'NetworkViewControl' does not contain a definition for 'FinishTask'
         partial void OnRunClickAside(object sender, RoutedEventArgs e)
@@ -2682,7 +2682,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From FreewayAnalysisWindow.xaml.cs, UpdateStatusText: moved aside unchanged because
+        // From CorridorAnalysisWindow.Toolbar.xaml.cs, UpdateStatusText: moved aside unchanged because
         //   CS1061: 'NetworkSession' does not contain a definition for 'GetRunState'
         //   CS0103: The name 'OnRefreshClick' does not exist in the current context
         partial void UpdateStatusTextAside(object sender, RoutedEventArgs e)
@@ -2705,7 +2705,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From FreewayAnalysisWindow.xaml.cs, OnEditCorridorClick: moved aside unchanged because
+        // From CorridorAnalysisWindow.Toolbar.xaml.cs, OnEditCorridorClick: moved aside unchanged because
         //   CS0246: The type or namespace name 'BottleneckEditorWindow' could not be found
         //   CS1061: 'NetworkSession' does not contain a definition for 'GetDocument'
         partial void OnEditCorridorClickAside(object sender, RoutedEventArgs e)
@@ -2739,7 +2739,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From FreewayAnalysisWindow.xaml.cs, OnSchematicClick: moved aside unchanged because
+        // From CorridorAnalysisWindow.Toolbar.xaml.cs, OnSchematicClick: moved aside unchanged because
         //   CS1061: 'FilterState' does not contain a definition for 'GetSectionSource'
         //   CS0117: 'ImportMode' does not contain a definition for 'CorridorFlow'
         //   CS1061: 'NetworkViewControl' does not contain a definition for 'FinishTask'
@@ -2799,7 +2799,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From FreewayAnalysisWindow.xaml.cs, OnApplyDiagramClick: moved aside unchanged because
+        // From CorridorAnalysisWindow.Toolbar.xaml.cs, OnApplyDiagramClick: moved aside unchanged because
         //   CS0023: Operator '!' cannot be applied to operand of type 'void'
         partial void OnApplyDiagramClickAside(object sender, RoutedEventArgs e)
         {
@@ -2875,7 +2875,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From FreewayAnalysisWindow.xaml.cs, OnPostProcessClick: moved aside unchanged because
+        // From CorridorAnalysisWindow.Toolbar.xaml.cs, OnPostProcessClick: moved aside unchanged because
         //   CS0246: The type or namespace name 'SpeedHeatmapWindow' could not be found
         //   CS1061: 'NetworkSession' does not contain a definition for 'GetDocument'
         partial void OnPostProcessClickAside(object sender, RoutedEventArgs e)
@@ -2921,7 +2921,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From FreewayAnalysisWindow.xaml.cs, GroupOdZonesByCorridor: moved aside unchanged because
+        // From CorridorAnalysisWindow.Toolbar.xaml.cs, GroupOdZonesByCorridor: moved aside unchanged because
         //   CS1061: 'NetworkElement' does not contain a definition for 'CorridorId'
         static partial void GroupOdZonesByCorridorAside(IEnumerable<NetworkElement> zones, Func<NetworkElement, double> demandSelector, ref List<CorridorOdGroup> __result)
         {
@@ -2945,7 +2945,7 @@ partial class CorridorAnalysisWindow {
         }
         }
 
-        // From FreewayAnalysisWindow.xaml.cs, FilterArterialOdZones: moved aside unchanged because
+        // From CorridorAnalysisWindow.Toolbar.xaml.cs, FilterArterialOdZones: moved aside unchanged because
         //   CS1061: 'NetworkElement' does not contain a definition for 'Id'
         partial void FilterArterialOdZonesAside(ISet<int> allowedIds, ref List<NetworkElement> __result)
         {

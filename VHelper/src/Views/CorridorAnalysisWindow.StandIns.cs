@@ -224,14 +224,14 @@ partial class CorridorAnalysisWindow {
         partial void RebuildArterialIntersectionsAside();
         static partial void JoinZoneNamesAside(IEnumerable<NetworkElement> zones, ref string __result);
 }
-// ==== CorridorPairsWindow.xaml.cs
+// ==== CorridorAnalysisWindow.PairRulesAndSummary.xaml.cs
 partial class CorridorAnalysisWindow {
         partial void BuildCorridorReportAside(ref string __result);
         partial void IsZonePairReachableAside(NetworkElement origin, NetworkElement destination, ref bool __result);
         partial void DescribeTypedTargetsAside(CorridorDemandClass demandClass, int startTime, ref string __result);
         partial void UpdateZoneLabelsAside();
 }
-// ==== FreewayAnalysisWindow.xaml.cs
+// ==== CorridorAnalysisWindow.Toolbar.xaml.cs
 partial class CorridorAnalysisWindow {
         partial void OnAdjustBottleneckClickAside1();
         static partial void BuildCorridorResultAside(VISSIMNetwork visNet, FreewayCorridorDefinition corridor, ref CorridorPathSet __result);

@@ -2,14 +2,14 @@
  * Parts of the network browser moved aside unchanged (out of the build): each needs members that
  * stand nowhere under any name, or has several equally fitting candidates. Where the rest of the
  * control calls a piece, a partial-method stand-in stands in NetworkBrowserControl.Handlers.cs or
- * .EditsAndFilters.cs / DataViewer.xaml.cs, so the call does nothing until the piece is written.
+ * .EditsAndFilters.cs / NetworkBrowserControl.RouteFilterAndRows.xaml.cs, so the call does nothing until the piece is written.
  * - ApplyLinkObjectColor (from ApplyColorRules): the links' object colour getter autm is lost and
  *   no colour of the links stands anywhere; the links' entry has no object colour.
  * - WireIntervalEdits, WireSecondaryMenu (from WireGridEvents) with GridEventWirer's
  *   OnCommandExecuted, OnCommandCanExecute and UpdateSecondaryMenu: the interval grid's edit
  *   handler aivy, its paste (ExecuteColumnCommand, editableColumn) and the composition menu item's
  *   click ajin and route test IsCountedRoute are lost.
- * - WireLaneEdits (from LaneBrowser.g.cs BindColumns): the lane grid's edit handler aivw is lost.
+ * - WireLaneEdits (from NetworkBrowserControl.LaneGrid.g.cs BindColumns): the lane grid's edit handler aivw is lost.
  * - ApplyVehicleTypeMap (lane removal: its closure LinkCountClosure and the edit session are lost;
  *   deleting lanes in the lane grid does nothing) and ApplyLaneCountEdit (its closure's four
  *   members ajbj/ajbk/ajbl/ausu are lost; the links' lanes column is not offered).
@@ -29,7 +29,7 @@
  * - GetBrowserRows, ComputeCacheKey: the corridor OD zone rows' generator GenerateRows and the
  *   signatures NetworkStateTracker.GetSignature / Snapshot.GetDataSignature stand nowhere; the
  *   corridor OD zone section lists no rows.
- * - From DataViewer.xaml.cs (another version's builders): OnVehicleInputsLoaded(IList<RouteChoice>)
+ * - From NetworkBrowserControl.RouteFilterAndRows.xaml.cs (another version's builders): OnVehicleInputsLoaded(IList<RouteChoice>)
  *   (which routes and decisions count as added is lost), BuildTrafficCompositionRows (replaced by
  *   this version's CompositionRowScope, in Handlers), BuildLinkCountRows, BuildCountColumns,
  *   HasLinkCountsForType and SelectColumnItems (the links' count members stand nowhere),
@@ -668,7 +668,7 @@ namespace Views
             }
         }
 
-		// From LaneBrowser.g.cs (the page's handler OnRequestConflicts calls it through this stand-in)
+		// From NetworkBrowserControl.LaneGrid.g.cs (the page's handler OnRequestConflicts calls it through this stand-in)
         partial void OnRequestConflictsAside(object a, global::System.Windows.RoutedEventArgs b) {
             global::Views.NetworkBrowserControl.ConflictSelection d = new global::Views.NetworkBrowserControl.ConflictSelection();
             d.keys = this.ItemsGrid.SelectedItems.OfType<global::LinkModel>().Select(global::Views.NetworkBrowserControl.DelegateCache.ajor ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajuk).ToList();
@@ -946,13 +946,13 @@ namespace Views
             }
         }
 
-		// From LaneBrowser.g.cs (BindColumns): the lane grid's edit handler aivw is lost.
+		// From NetworkBrowserControl.LaneGrid.g.cs (BindColumns): the lane grid's edit handler aivw is lost.
 		partial void WireLaneEdits()
 		{
             this.PriorityGrid.CellEditEnding += new global::System.EventHandler<global::System.Windows.Controls.DataGridCellEditEndingEventArgs>(this.aivw);
 		}
 
-		// From LaneBrowser.g.cs (the page's handler OnContextMenuOpened calls it through this stand-in)
+		// From NetworkBrowserControl.LaneGrid.g.cs (the page's handler OnContextMenuOpened calls it through this stand-in)
         partial void OnContextMenuOpenedAside(object a, global::System.Windows.RoutedEventArgs b) {
             global::System.Windows.Controls.ContextMenu i = new global::System.Windows.Controls.ContextMenu() {PlacementTarget = this.ContextMenuButton, Placement = global::System.Windows.Controls.Primitives.PlacementMode.Bottom};
             global::System.Func<string, bool, int, int, string, global::System.Windows.Controls.MenuItem> n = this.CreateMenuItem;
@@ -976,12 +976,12 @@ namespace Views
             i.IsOpen = true;
         }
 
-		// From LaneBrowser.g.cs
+		// From NetworkBrowserControl.LaneGrid.g.cs
         internal global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow> GetLaneRows(bool a, int b) {
             return this.GetLaneRowsInRange(a, 1, b);
         }
 
-		// From LaneBrowser.g.cs
+		// From NetworkBrowserControl.LaneGrid.g.cs
         internal global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow> GetLaneRowsInRange(bool a, int b, int d) {
             global::Views.NetworkBrowserControl.LaneSelector e = new global::Views.NetworkBrowserControl.LaneSelector();
             e.owner = this;
@@ -1062,7 +1062,7 @@ namespace Views
             }
         }
 
-		// From DataViewer.xaml.cs
+		// From NetworkBrowserControl.RouteFilterAndRows.xaml.cs
         partial void OnVehicleInputsLoaded(IList<RouteChoice> a)
         {
             // Named controls can still be null before the XAML has loaded, so the method does
@@ -1097,7 +1097,7 @@ namespace Views
             if (!n) RoutingDecisionsText.Text = "Type a preselected value so values from a selected route can be picked without overwriting the original route"; else if (e) RoutingDecisionsText.Text = d ? string.Format("{0} route(s) selected. Update the route field directly, or enter one route value for Set Selected", a.Count) : "Choose routes that match the preselected route field, or change the field to update one route"; else if (!d) RoutingDecisionsText.Text = "Set Selected writes the typed value. Select the source route when also copying another selected field"; else if (del && !string.IsNullOrWhiteSpace(y)) RoutingDecisionsText.Text = "Copy-and-Set can change delimited IDs only. Replace the preselected route ID first"; else if (normal > 0) RoutingDecisionsText.Text = string.Format("Set Selected updates {0} selected route(s). Select routes with '{1}' to set their original routes", a.Count, a.Count == 1 ? "route" : "routes", set.Count, normal); else RoutingDecisionsText.Text = string.Format("Set Selected updates {0} selected route(s)", a.Count, a.Count == 1 ? "route" : "routes");
         }
 
-		// From DataViewer.xaml.cs
+		// From NetworkBrowserControl.RouteFilterAndRows.xaml.cs
         private IList<TrafficCompositionBrowserRow> BuildTrafficCompositionRows()
         {
             if (network == null || network.VehicleTypes == null || network.VehicleCompositions == null) return new List<TrafficCompositionBrowserRow>();
@@ -1107,7 +1107,7 @@ namespace Views
             return network.VehicleCompositions.Values.Where(p => p != null).OrderBy(p => p.ID).Select(composition => new TrafficCompositionBrowserRow { ID = composition.ID, Name = composition.Name, VehicleTypeCount = composition.aujw(), VehicleTypeFlowRelativeTotal = composition.auuf(), Route = composition.aujd() }).ToList();
         }
 
-		// From DataViewer.xaml.cs
+		// From NetworkBrowserControl.RouteFilterAndRows.xaml.cs
         // (its returns now set result)
         partial void BuildLinkCountRowsAside(ref IList<ImportedLinkCountBrowserRow> result)
         {
@@ -1118,7 +1118,7 @@ namespace Views
             { result = network.LinkConnectorsDict.Values.Where(p => p != null).OrderBy(p => p.Number).Select(p => new ImportedLinkCountBrowserRow(p, columns)).ToList(); return; }
         }
 
-		// From DataViewer.xaml.cs
+		// From NetworkBrowserControl.RouteFilterAndRows.xaml.cs
         private List<CounterRequest> BuildCountColumns()
         {
             List<CounterRequest> a = new List<CounterRequest>();
@@ -1154,7 +1154,7 @@ namespace Views
             return a;
         }
 
-		// From DataViewer.xaml.cs
+		// From NetworkBrowserControl.RouteFilterAndRows.xaml.cs
         private IList<ImportedTurningCountBrowserRow> BuildTurningCountRows()
         {
             if (network == null) return new List<ImportedTurningCountBrowserRow>();
@@ -1164,7 +1164,7 @@ namespace Views
             return network.Nodes.Values.Where(p => p != null).OrderBy(p => p.ID).SelectMany(node => node.asid.Values.Where(p => p != null).Select(turning => afmt(turning, columns))).ToList();
         }
 
-		// From DataViewer.xaml.cs
+		// From NetworkBrowserControl.RouteFilterAndRows.xaml.cs
         // (its returns now set result)
         partial void BuildStreetLightRowsAside(ref IList<ImportedStreetLightODBrowserRow> result)
         {
@@ -1175,7 +1175,7 @@ namespace Views
             result = odData.GetEntries().Where(p => p != null).SelectMany(period => period.ThZoneODData.Values.Where(p => p != null).Select(row => new ImportedStreetLightODBrowserRow { PeriodID = period.atch(), PeriodName = period.PeriodName, OriginZone = row.OZoneId, OriginZoneName = period.atco(row.OZoneId), DestinationZone = row.DZoneId, DestinationZoneName = period.atco(row.DZoneId), Total = row.TTotal, Truck = row.IsTruck, Car = row.IsCar, Transit = row.IsTransit, GeneralPurpose = row.IsGeneralPurpose, Bike = row.IsBike, Pedestrian = row.IsPedestrian, Express = row.IsExpress, Unknown = row.IsUnknown })).ToList();
         }
 
-		// From DataViewer.xaml.cs
+		// From NetworkBrowserControl.RouteFilterAndRows.xaml.cs
         private IList<string> GetDistinctNodeNames()
         {
             if (network == null) return new List<string>();
@@ -1185,7 +1185,7 @@ namespace Views
             return network.Nodes.Values.Where(p => p != null).SelectMany(p => p.asid.Values).Where(p => p != null).SelectMany(p => p.auzx.Values.Where(q => q != null).SelectMany(q => q.auzj.Values).Where(q => q != null).Select(q => q.atjm())).Where(p => !string.IsNullOrWhiteSpace(p)).Distinct(StringComparer.OrdinalIgnoreCase).OrderBy(BuildSortKey).ThenBy(p => p).ToList();
         }
 
-		// From DataViewer.xaml.cs
+		// From NetworkBrowserControl.RouteFilterAndRows.xaml.cs
         private bool HasLinkCountsForType(int a, VehicleClass b) => network.LinkConnectorsDict.Values.Any(p => p != null && p.atsz.Any(t => t.StartTime == a && t.CountType == b));
 
 		// From NetworkBrowserControl.EditorModes.xaml.cs

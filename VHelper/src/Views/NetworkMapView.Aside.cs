@@ -117,7 +117,7 @@ namespace Views
             json = PlaceSearchHelper.ExecuteQuery(url);
         }
 
-        // SubmitPoints (BackgroundEditing.xaml.cs:348): PointsContext stands nowhere
+        // SubmitPoints (NetworkMapView.SectionAndObstacleDrawing.xaml.cs:348): PointsContext stands nowhere
         partial void SubmitPointsAside(IList<Point> points)
         {
             SubmitPointsMoved(points);
@@ -150,7 +150,7 @@ namespace Views
             Dispatcher.BeginInvoke(new Action(context.Run));
         }
 
-        // CommitRoute (BackgroundEditing.xaml.cs:375): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // CommitRoute (NetworkMapView.SectionAndObstacleDrawing.xaml.cs:375): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void CommitRouteAside(IList<Point> points)
         {
             CommitRouteMoved(points);
@@ -176,7 +176,7 @@ namespace Views
             }
         }
 
-        // RemovePreviousNode (BackgroundEditing.xaml.cs:715): NetworkEditor.mqn: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // RemovePreviousNode (NetworkMapView.SectionAndObstacleDrawing.xaml.cs:715): NetworkEditor.mqn: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void RemovePreviousNodeAside()
         {
             RemovePreviousNodeMoved();
@@ -196,7 +196,7 @@ namespace Views
             PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
         }
 
-        // RemoveNextNode (BackgroundEditing.xaml.cs:729): NetworkEditor.mqx: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // RemoveNextNode (NetworkMapView.SectionAndObstacleDrawing.xaml.cs:729): NetworkEditor.mqx: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void RemoveNextNodeAside()
         {
             RemoveNextNodeMoved();
@@ -216,7 +216,7 @@ namespace Views
             PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
         }
 
-        // EditNodeById (BackgroundEditing.xaml.cs:752): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // EditNodeById (NetworkMapView.SectionAndObstacleDrawing.xaml.cs:752): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void EditNodeByIdAside(long id)
         {
             EditNodeByIdMoved(id);
@@ -239,7 +239,7 @@ namespace Views
 
     public sealed partial class NetworkMapView
     {
-        // ApplyLinkSelection (MapPage.xaml.cs:273): SelectionContext stands nowhere; NetworkEditor.ValidationReport.olv: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.ValidationReport.omi: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // ApplyLinkSelection (NetworkMapView.PriorityDragsAndRouteDraft.xaml.cs:273): SelectionContext stands nowhere; NetworkEditor.ValidationReport.olv: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.ValidationReport.omi: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void ApplyLinkSelectionAside(IEnumerable<long> ids)
         {
             ApplyLinkSelectionMoved(ids);
@@ -269,7 +269,7 @@ namespace Views
             }
         }
 
-        // ApplyMarkerSelections (MapPage.xaml.cs:297): DictionaryContext stands nowhere; NetworkEditor.BulkPriorityResult stands nowhere
+        // ApplyMarkerSelections (NetworkMapView.PriorityDragsAndRouteDraft.xaml.cs:297): DictionaryContext stands nowhere; NetworkEditor.BulkPriorityResult stands nowhere
         partial void ApplyMarkerSelectionsAside(IDictionary<long, IList<int>> markers)
         {
             ApplyMarkerSelectionsMoved(markers);
@@ -299,7 +299,7 @@ namespace Views
             }
         }
 
-        // CompleteRoute (MapPage.xaml.cs:631): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.RoadSegmentData.nrx: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // CompleteRoute (NetworkMapView.PriorityDragsAndRouteDraft.xaml.cs:631): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.RoadSegmentData.nrx: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void CompleteRouteAside(List<System.Windows.Point> points, LanePosition start, LanePosition end, System.Windows.Point endPoint)
         {
             CompleteRouteMoved(points, start, end, endPoint);
@@ -333,7 +333,7 @@ namespace Views
             base.Dispatcher.BeginInvoke(new Action(computation.Run));
         }
 
-        // UpdateRoutePreview (MapPage.xaml.cs:753): NetworkEditor.aemr: an obfuscated member of another version of the type, several members could be it and nothing tells which
+        // UpdateRoutePreview (NetworkMapView.PriorityDragsAndRouteDraft.xaml.cs:753): NetworkEditor.aemr: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void UpdateRoutePreviewAside()
         {
             UpdateRoutePreviewMoved();
@@ -369,7 +369,7 @@ namespace Views
             RefreshOverlay();
         }
 
-        // UpdateDetailsPanel (MapPage.xaml.cs:783): NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which; ArrayHelpers stands nowhere
+        // UpdateDetailsPanel (NetworkMapView.PriorityDragsAndRouteDraft.xaml.cs:783): NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which; ArrayHelpers stands nowhere
         partial void UpdateDetailsPanelAside(ref bool result)
         {
             result = UpdateDetailsPanelMoved();
@@ -1236,7 +1236,7 @@ namespace Views
 			return IsUndoEnabled() ? mapEngine.aelx().adqm() : null;
 		}
 
-        // IsSaveEnabled (UserControl.NetworkMapView.cs:471): NetworkEditor.GetHistory stands nowhere
+        // IsSaveEnabled (NetworkMapView.PolygonsAndRouteDecisions.cs:471): NetworkEditor.GetHistory stands nowhere
         partial void IsSaveEnabledAside(ref bool result)
         {
             result = IsSaveEnabledMoved();
@@ -1251,7 +1251,7 @@ namespace Views
 			return false;
 		}
 
-        // RemoveLastLink (UserControl.NetworkMapView.cs:795): NetworkEditor.ReplaceRoute stands nowhere
+        // RemoveLastLink (NetworkMapView.PolygonsAndRouteDecisions.cs:795): NetworkEditor.ReplaceRoute stands nowhere
         partial void RemoveLastLinkAside()
         {
             RemoveLastLinkMoved();
@@ -1284,7 +1284,7 @@ namespace Views
 			RefreshOverlay();
 		}
 
-        // AddDecisionAt (UserControl.NetworkMapView.cs:870): NetworkEditor.AddDecision stands nowhere
+        // AddDecisionAt (NetworkMapView.PolygonsAndRouteDecisions.cs:870): NetworkEditor.AddDecision stands nowhere
         partial void AddDecisionAtAside(Point point)
         {
             AddDecisionAtMoved(point);
@@ -1312,7 +1312,7 @@ namespace Views
 			}
 		}
 
-        // ShowRouteInfo (UserControl.NetworkMapView.cs:903): NetworkEditor.DescribeRoutes stands nowhere
+        // ShowRouteInfo (NetworkMapView.PolygonsAndRouteDecisions.cs:903): NetworkEditor.DescribeRoutes stands nowhere
         partial void ShowRouteInfoAside()
         {
             ShowRouteInfoMoved();
@@ -1326,7 +1326,7 @@ namespace Views
 			}
 		}
 
-        // ShowRouteDecisionInfo (UserControl.NetworkMapView.cs:911): NetworkEditor.DescribeDecisions stands nowhere
+        // ShowRouteDecisionInfo (NetworkMapView.PolygonsAndRouteDecisions.cs:911): NetworkEditor.DescribeDecisions stands nowhere
         partial void ShowRouteDecisionInfoAside()
         {
             ShowRouteDecisionInfoMoved();

@@ -3,7 +3,7 @@
  * (from NetworkMapView.xaml.cs) hands the route state to GeometryHelper2.hlq, the lost renderer that
  * draws it, and its emptiness test reads route-state fields (lef, lej, lem, lew, lfc, lfi) that no
  * code writes, so neither their types nor what they hold can be told. DrawRouteVisuals (from
- * UserControl.NetworkMapView.cs, where a partial stand-in remains) registers it with the overlay.
+ * NetworkMapView.PolygonsAndRouteDecisions.cs, where a partial stand-in remains) registers it with the overlay.
  */
 using System;
 using System.Collections.Generic;
