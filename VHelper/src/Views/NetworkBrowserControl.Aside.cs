@@ -2,14 +2,14 @@
  * Parts of the network browser moved aside unchanged (out of the build): each needs members that
  * stand nowhere under any name, or has several equally fitting candidates. Where the rest of the
  * control calls a piece, a partial-method stand-in stands in NetworkBrowserControl.Handlers.cs or
- * .3.cs / DataViewer.xaml.cs, so the call does nothing until the piece is written.
+ * .EditsAndFilters.cs / NetworkBrowserControl.RouteFilterAndRows.xaml.cs, so the call does nothing until the piece is written.
  * - ApplyLinkObjectColor (from ApplyColorRules): the links' object colour getter autm is lost and
  *   no colour of the links stands anywhere; the links' entry has no object colour.
  * - WireIntervalEdits, WireSecondaryMenu (from WireGridEvents) with GridEventWirer's
  *   OnCommandExecuted, OnCommandCanExecute and UpdateSecondaryMenu: the interval grid's edit
  *   handler aivy, its paste (ExecuteColumnCommand, editableColumn) and the composition menu item's
  *   click ajin and route test IsCountedRoute are lost.
- * - WireLaneEdits (from LaneBrowser.g.cs BindColumns): the lane grid's edit handler aivw is lost.
+ * - WireLaneEdits (from NetworkBrowserControl.LaneGrid.g.cs BindColumns): the lane grid's edit handler aivw is lost.
  * - ApplyVehicleTypeMap (lane removal: its closure LinkCountClosure and the edit session are lost;
  *   deleting lanes in the lane grid does nothing) and ApplyLaneCountEdit (its closure's four
  *   members ajbj/ajbk/ajbl/ausu are lost; the links' lanes column is not offered).
@@ -29,7 +29,7 @@
  * - GetBrowserRows, ComputeCacheKey: the corridor OD zone rows' generator GenerateRows and the
  *   signatures NetworkStateTracker.GetSignature / Snapshot.GetDataSignature stand nowhere; the
  *   corridor OD zone section lists no rows.
- * - From DataViewer.xaml.cs (another version's builders): OnVehicleInputsLoaded(IList<RouteChoice>)
+ * - From NetworkBrowserControl.RouteFilterAndRows.xaml.cs (another version's builders): OnVehicleInputsLoaded(IList<RouteChoice>)
  *   (which routes and decisions count as added is lost), BuildTrafficCompositionRows (replaced by
  *   this version's CompositionRowScope, in Handlers), BuildLinkCountRows, BuildCountColumns,
  *   HasLinkCountsForType and SelectColumnItems (the links' count members stand nowhere),
@@ -80,7 +80,7 @@ namespace Views
 			panel.SetObjectColorAccessors((NetworkBrowserControl.DelegateCache.GetColorA != null) ? NetworkBrowserControl.DelegateCache.GetColorA : (NetworkBrowserControl.DelegateCache.GetColorA = new Func<Color>(NetworkBrowserControl.DelegateCache.Instance.autm)), null, "CornerRadius");
 		}
 
-		// From WireGridEvents (NetworkBrowserControl.2.cs): the interval grid's edit handler aivy is
+		// From WireGridEvents (NetworkBrowserControl.GridSetup.cs): the interval grid's edit handler aivy is
 		// lost, and its paste reads the current column against a column field that is lost.
 		partial void WireIntervalEdits(NetworkBrowserControl.GridEventWirer wirer)
 		{
@@ -102,7 +102,7 @@ namespace Views
 				this.CompositionGrid.ContextMenu.Opened += new RoutedEventHandler(wirer.UpdateSecondaryMenu);
 		}
 
-		// From NetworkBrowserControl.2.cs
+		// From NetworkBrowserControl.GridSetup.cs
 		/// <summary>
 		/// Returns a lazily enumerated sequence bound to this control; nothing is produced until it
 		/// is enumerated.
@@ -118,7 +118,7 @@ namespace Views
 			}
 		}
 
-		// From NetworkBrowserControl.2.cs
+		// From NetworkBrowserControl.GridSetup.cs
 		private IEnumerable<ColumnSpec> GetLinkRowSources()
 		{
 			checked
@@ -130,7 +130,7 @@ namespace Views
 			}
 		}
 
-		// From NetworkBrowserControl.2.cs
+		// From NetworkBrowserControl.GridSetup.cs
 		/// <summary>
 		/// The text is parsed as an integer in the current culture, and an unparsable value only
 		/// shows a status message. A single-row edit equal to the current lane count is a no-op.
@@ -173,7 +173,7 @@ namespace Views
 			}
 		}
 
-		// From NetworkBrowserControl.3.cs
+		// From NetworkBrowserControl.EditsAndFilters.cs
 		/// <summary>
 		/// Both branches defer the work, so the caller returns before the counts are applied.
 		/// Without an editSession the closure goes through RunOnDispatcher as a builder step; with
@@ -194,7 +194,7 @@ namespace Views
 			}
 		}
 
-		// From NetworkBrowserControl.6.cs (nothing creates it)
+		// From NetworkBrowserControl.FiltersAndBinders.cs (nothing creates it)
         /// <summary>
         /// Holds the link IDs that BuildLinkSelection passes to RouteBuilder.SelectLinks.
         /// </summary>
@@ -207,7 +207,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.6.cs (nothing creates it)
+		// From NetworkBrowserControl.FiltersAndBinders.cs (nothing creates it)
         private sealed class ExpectedFlowUpdater {
             public double FlowValue;
             public ExpectedFlowUpdater() {
@@ -222,7 +222,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.6.cs (nothing creates it)
+		// From NetworkBrowserControl.FiltersAndBinders.cs (nothing creates it)
         private sealed class SpeedUpdater {
             public double SpeedValue;
             public SpeedUpdater() {
@@ -236,7 +236,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.6.cs (nothing creates it)
+		// From NetworkBrowserControl.FiltersAndBinders.cs (nothing creates it)
         private sealed class LaneRoadMatcher {
             public LaneBrowserRow Reference;
             public long RoadId;
@@ -255,7 +255,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.6.cs (nothing creates it)
+		// From NetworkBrowserControl.FiltersAndBinders.cs (nothing creates it)
         private sealed class NotesUpdater {
             public string NotesValue;
             public NotesUpdater() {
@@ -269,7 +269,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.6.cs (nothing creates it)
+		// From NetworkBrowserControl.FiltersAndBinders.cs (nothing creates it)
         private sealed class ParkingCapacityUpdater {
             public double CapacityValue;
             public ParkingCapacityUpdater() {
@@ -281,7 +281,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.6.cs (nothing creates it)
+		// From NetworkBrowserControl.FiltersAndBinders.cs (nothing creates it)
         private sealed class CorridorRowFactory {
             public FreewayCorridorDefinition Definition;
             public CorridorRowFactory() {
@@ -310,7 +310,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.6.cs (nothing creates it)
+		// From NetworkBrowserControl.FiltersAndBinders.cs (nothing creates it)
         private sealed class ImportNameUpdater {
             public string NameValue;
             public ImportNameUpdater() {
@@ -322,7 +322,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class ItemListScope
         {
             public List<KeyedValue> items;
@@ -336,7 +336,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class TypeFilterScope
         {
             public string typeName;
@@ -348,7 +348,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class LongKeysScope
         {
             public List<long> keys;
@@ -361,7 +361,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class DoubleValueScope
         {
             public double value;
@@ -373,7 +373,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class SignalValueScope
         {
             public double value;
@@ -385,7 +385,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class VehicleAttributeScope
         {
             public string text;
@@ -397,7 +397,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class ODRowScope
         {
             public string sourceFile;
@@ -422,7 +422,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class ReferenceScope
         {
             public string reference;
@@ -434,7 +434,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class TextValueScope
         {
             public string text;
@@ -446,7 +446,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class DoubleFilterScope
         {
             public double value;
@@ -458,7 +458,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class DoubleSetScope
         {
             public double value;
@@ -470,7 +470,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         /// <summary>
         /// Shared state for a lane ban edit. banBlocked selects the blocked-lane mode, and
         /// otherwise leftSide chooses between the left and right vehicle-class bans. lanes holds
@@ -529,7 +529,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class LaneKeyScope
         {
             public List<int> classes;
@@ -541,7 +541,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class LaneKeyStep
         {
             public NetworkEditor.VehicleClassMode mode;
@@ -555,7 +555,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.8.cs (nothing creates it)
+		// From NetworkBrowserControl.RowsAndAssigners.cs (nothing creates it)
     /// <summary>
     /// Captures a lane list and a mode so that ResolveLaneFilter matches Func&lt;NetworkEditor,
     /// ValidationResult&gt;. Both fields must be assigned before the delegate runs, because they
@@ -573,7 +573,7 @@ namespace Views
       public int Mode;
     }
 
-		// From NetworkBrowserControl.8.cs (nothing creates it)
+		// From NetworkBrowserControl.RowsAndAssigners.cs (nothing creates it)
     /// <summary>
     /// The two methods differ only in the editor method they call. Settings.Value is read at
     /// invocation, so a change made to the holder after capture is still seen.
@@ -595,7 +595,7 @@ namespace Views
       public NetworkBrowserControl.IntHolder Settings;
     }
 
-		// From NetworkBrowserControl.8.cs (nothing creates it)
+		// From NetworkBrowserControl.RowsAndAssigners.cs (nothing creates it)
     /// <summary>
     /// Always returns true after storing the captured rate in the detector record.
     /// </summary>
@@ -610,7 +610,7 @@ namespace Views
       public double FlowRate;
     }
 
-		// From NetworkBrowserControl.8.cs (nothing creates it)
+		// From NetworkBrowserControl.RowsAndAssigners.cs (nothing creates it)
     private sealed class WidthAssigner
     {
       /// <summary>
@@ -625,7 +625,7 @@ namespace Views
       public double Width2;
     }
 
-		// From NetworkBrowserControl.8.cs (nothing creates it)
+		// From NetworkBrowserControl.RowsAndAssigners.cs (nothing creates it)
     private sealed class ObjectCallState
     {
       /// <summary>
@@ -643,7 +643,7 @@ namespace Views
       public ActionContext Scope;
     }
 
-		// From NetworkBrowserControl.8.cs (nothing creates it)
+		// From NetworkBrowserControl.RowsAndAssigners.cs (nothing creates it)
     private sealed class SignalHeadNameAssigner
     {
       internal bool AssignName(VISSIMSignalHead a, NetworkEditor.SignalHeadSettings b)
@@ -655,7 +655,7 @@ namespace Views
       public string Name;
     }
 
-		// From NetworkBrowserControl.3.xaml.cs: Edit(keys, 1) has several candidates
+		// From NetworkBrowserControl.EditScopes.xaml.cs: Edit(keys, 1) has several candidates
         private sealed class ConflictSelection
         {
             public List<long> keys;
@@ -668,7 +668,7 @@ namespace Views
             }
         }
 
-		// From LaneBrowser.g.cs (the page's handler OnRequestConflicts calls it through this stand-in)
+		// From NetworkBrowserControl.LaneGrid.g.cs (the page's handler OnRequestConflicts calls it through this stand-in)
         partial void OnRequestConflictsAside(object a, global::System.Windows.RoutedEventArgs b) {
             global::Views.NetworkBrowserControl.ConflictSelection d = new global::Views.NetworkBrowserControl.ConflictSelection();
             d.keys = this.ItemsGrid.SelectedItems.OfType<global::LinkModel>().Select(global::Views.NetworkBrowserControl.DelegateCache.ajor ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajuk).ToList();
@@ -678,7 +678,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.6.cs: the interval grid's paste (ExecuteColumnCommand and editableColumn are
+		// From NetworkBrowserControl.FiltersAndBinders.cs: the interval grid's paste (ExecuteColumnCommand and editableColumn are
 		// lost) and the composition menu item's update (IsCountedRoute is lost).
 		private sealed partial class GridEventWirer
 		{
@@ -706,7 +706,7 @@ namespace Views
             }
 		}
 
-		// From NetworkBrowserControl.3.cs
+		// From NetworkBrowserControl.EditsAndFilters.cs
 		/// <summary>
 		/// Group options include labels already on signal heads. Type options are the static Types
 		/// list followed by the labels in use, passed through the cached filter and with duplicates
@@ -744,7 +744,7 @@ namespace Views
 			};
 		}
 
-		// From NetworkBrowserControl.3.xaml.cs
+		// From NetworkBrowserControl.EditScopes.xaml.cs
         /// <summary>
         /// Same flow as ApplyStopSignEdit, but the parsed range goes into the selector's StartValue
         /// and EndValue, and BuildSignalSelection produces the step.
@@ -762,7 +762,7 @@ namespace Views
             RunOnDispatcher(selector.BuildSignalSelection);
         }
 
-		// From NetworkBrowserControl.3.xaml.cs
+		// From NetworkBrowserControl.EditScopes.xaml.cs
         private void ApplySignalHeadTypeEdit(VISSIMSignalHead signalHead, List<long> ids, DataGridCellEditEndingEventArgs e)
         {
             // The type text is taken as it is, with no range parsing. Only a null selection or an
@@ -777,7 +777,7 @@ namespace Views
             RunOnDispatcher(filter.BuildUpFilter);
         }
 
-		// From NetworkBrowserControl.6.cs
+		// From NetworkBrowserControl.FiltersAndBinders.cs
         private sealed class SignalHeadSelector {
             public List<long> LinkIds;
             public long StartValue;
@@ -806,7 +806,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.2.xaml.cs (nothing calls it)
+		// From NetworkBrowserControl.EditorModes.xaml.cs (nothing calls it)
         private DataGridColumn CreateValueColumn()
         {
             // The total combines the row item with two properties of this control through
@@ -946,13 +946,13 @@ namespace Views
             }
         }
 
-		// From LaneBrowser.g.cs (BindColumns): the lane grid's edit handler aivw is lost.
+		// From NetworkBrowserControl.LaneGrid.g.cs (BindColumns): the lane grid's edit handler aivw is lost.
 		partial void WireLaneEdits()
 		{
             this.PriorityGrid.CellEditEnding += new global::System.EventHandler<global::System.Windows.Controls.DataGridCellEditEndingEventArgs>(this.aivw);
 		}
 
-		// From LaneBrowser.g.cs (the page's handler OnContextMenuOpened calls it through this stand-in)
+		// From NetworkBrowserControl.LaneGrid.g.cs (the page's handler OnContextMenuOpened calls it through this stand-in)
         partial void OnContextMenuOpenedAside(object a, global::System.Windows.RoutedEventArgs b) {
             global::System.Windows.Controls.ContextMenu i = new global::System.Windows.Controls.ContextMenu() {PlacementTarget = this.ContextMenuButton, Placement = global::System.Windows.Controls.Primitives.PlacementMode.Bottom};
             global::System.Func<string, bool, int, int, string, global::System.Windows.Controls.MenuItem> n = this.CreateMenuItem;
@@ -976,12 +976,12 @@ namespace Views
             i.IsOpen = true;
         }
 
-		// From LaneBrowser.g.cs
+		// From NetworkBrowserControl.LaneGrid.g.cs
         internal global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow> GetLaneRows(bool a, int b) {
             return this.GetLaneRowsInRange(a, 1, b);
         }
 
-		// From LaneBrowser.g.cs
+		// From NetworkBrowserControl.LaneGrid.g.cs
         internal global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow> GetLaneRowsInRange(bool a, int b, int d) {
             global::Views.NetworkBrowserControl.LaneSelector e = new global::Views.NetworkBrowserControl.LaneSelector();
             e.owner = this;
@@ -1028,7 +1028,7 @@ namespace Views
 		return obj;
 	}
 
-		// From NetworkBrowserControl.3.xaml.cs
+		// From NetworkBrowserControl.EditScopes.xaml.cs
         private sealed class MenuItemState
         {
             public bool flagA;
@@ -1043,7 +1043,7 @@ namespace Views
             }
         }
 
-		// From NetworkBrowserControl.3.xaml.cs
+		// From NetworkBrowserControl.EditScopes.xaml.cs
         private sealed class LaneSelector
         {
             public HashSet<Tuple<long, int>> ajfe;
@@ -1062,7 +1062,7 @@ namespace Views
             }
         }
 
-		// From DataViewer.xaml.cs
+		// From NetworkBrowserControl.RouteFilterAndRows.xaml.cs
         partial void OnVehicleInputsLoaded(IList<RouteChoice> a)
         {
             // Named controls can still be null before the XAML has loaded, so the method does
@@ -1097,7 +1097,7 @@ namespace Views
             if (!n) RoutingDecisionsText.Text = "Type a preselected value so values from a selected route can be picked without overwriting the original route"; else if (e) RoutingDecisionsText.Text = d ? string.Format("{0} route(s) selected. Update the route field directly, or enter one route value for Set Selected", a.Count) : "Choose routes that match the preselected route field, or change the field to update one route"; else if (!d) RoutingDecisionsText.Text = "Set Selected writes the typed value. Select the source route when also copying another selected field"; else if (del && !string.IsNullOrWhiteSpace(y)) RoutingDecisionsText.Text = "Copy-and-Set can change delimited IDs only. Replace the preselected route ID first"; else if (normal > 0) RoutingDecisionsText.Text = string.Format("Set Selected updates {0} selected route(s). Select routes with '{1}' to set their original routes", a.Count, a.Count == 1 ? "route" : "routes", set.Count, normal); else RoutingDecisionsText.Text = string.Format("Set Selected updates {0} selected route(s)", a.Count, a.Count == 1 ? "route" : "routes");
         }
 
-		// From DataViewer.xaml.cs
+		// From NetworkBrowserControl.RouteFilterAndRows.xaml.cs
         private IList<TrafficCompositionBrowserRow> BuildTrafficCompositionRows()
         {
             if (network == null || network.VehicleTypes == null || network.VehicleCompositions == null) return new List<TrafficCompositionBrowserRow>();
@@ -1107,7 +1107,7 @@ namespace Views
             return network.VehicleCompositions.Values.Where(p => p != null).OrderBy(p => p.ID).Select(composition => new TrafficCompositionBrowserRow { ID = composition.ID, Name = composition.Name, VehicleTypeCount = composition.aujw(), VehicleTypeFlowRelativeTotal = composition.auuf(), Route = composition.aujd() }).ToList();
         }
 
-		// From DataViewer.xaml.cs
+		// From NetworkBrowserControl.RouteFilterAndRows.xaml.cs
         // (its returns now set result)
         partial void BuildLinkCountRowsAside(ref IList<ImportedLinkCountBrowserRow> result)
         {
@@ -1118,7 +1118,7 @@ namespace Views
             { result = network.LinkConnectorsDict.Values.Where(p => p != null).OrderBy(p => p.Number).Select(p => new ImportedLinkCountBrowserRow(p, columns)).ToList(); return; }
         }
 
-		// From DataViewer.xaml.cs
+		// From NetworkBrowserControl.RouteFilterAndRows.xaml.cs
         private List<CounterRequest> BuildCountColumns()
         {
             List<CounterRequest> a = new List<CounterRequest>();
@@ -1154,7 +1154,7 @@ namespace Views
             return a;
         }
 
-		// From DataViewer.xaml.cs
+		// From NetworkBrowserControl.RouteFilterAndRows.xaml.cs
         private IList<ImportedTurningCountBrowserRow> BuildTurningCountRows()
         {
             if (network == null) return new List<ImportedTurningCountBrowserRow>();
@@ -1164,7 +1164,7 @@ namespace Views
             return network.Nodes.Values.Where(p => p != null).OrderBy(p => p.ID).SelectMany(node => node.asid.Values.Where(p => p != null).Select(turning => afmt(turning, columns))).ToList();
         }
 
-		// From DataViewer.xaml.cs
+		// From NetworkBrowserControl.RouteFilterAndRows.xaml.cs
         // (its returns now set result)
         partial void BuildStreetLightRowsAside(ref IList<ImportedStreetLightODBrowserRow> result)
         {
@@ -1175,7 +1175,7 @@ namespace Views
             result = odData.GetEntries().Where(p => p != null).SelectMany(period => period.ThZoneODData.Values.Where(p => p != null).Select(row => new ImportedStreetLightODBrowserRow { PeriodID = period.atch(), PeriodName = period.PeriodName, OriginZone = row.OZoneId, OriginZoneName = period.atco(row.OZoneId), DestinationZone = row.DZoneId, DestinationZoneName = period.atco(row.DZoneId), Total = row.TTotal, Truck = row.IsTruck, Car = row.IsCar, Transit = row.IsTransit, GeneralPurpose = row.IsGeneralPurpose, Bike = row.IsBike, Pedestrian = row.IsPedestrian, Express = row.IsExpress, Unknown = row.IsUnknown })).ToList();
         }
 
-		// From DataViewer.xaml.cs
+		// From NetworkBrowserControl.RouteFilterAndRows.xaml.cs
         private IList<string> GetDistinctNodeNames()
         {
             if (network == null) return new List<string>();
@@ -1185,10 +1185,10 @@ namespace Views
             return network.Nodes.Values.Where(p => p != null).SelectMany(p => p.asid.Values).Where(p => p != null).SelectMany(p => p.auzx.Values.Where(q => q != null).SelectMany(q => q.auzj.Values).Where(q => q != null).Select(q => q.atjm())).Where(p => !string.IsNullOrWhiteSpace(p)).Distinct(StringComparer.OrdinalIgnoreCase).OrderBy(BuildSortKey).ThenBy(p => p).ToList();
         }
 
-		// From DataViewer.xaml.cs
+		// From NetworkBrowserControl.RouteFilterAndRows.xaml.cs
         private bool HasLinkCountsForType(int a, VehicleClass b) => network.LinkConnectorsDict.Values.Any(p => p != null && p.atsz.Any(t => t.StartTime == a && t.CountType == b));
 
-		// From NetworkBrowserControl.2.xaml.cs
+		// From NetworkBrowserControl.EditorModes.xaml.cs
         private IEnumerable<ColumnSpec> SelectColumnItems()
         {
             // Select is deferred, so the column specs are produced only when the caller enumerates
@@ -1196,7 +1196,7 @@ namespace Views
             return BuildCountColumns().Select(DelegateCache.Instance.ToCountColumnSpec);
         }
 
-		// From NetworkBrowserControl.3.xaml.cs (nothing creates it)
+		// From NetworkBrowserControl.EditScopes.xaml.cs (nothing creates it)
         private sealed class DistanceScope
         {
             public double distance;
