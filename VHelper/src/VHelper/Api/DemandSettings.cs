@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 
 namespace VHelper.Api;
 
-/// <summary>Scalar demand settings carried by an <see cref="UpdateDemandRequest"/>.</summary>
+/// <summary>Scalar demand settings carried by an <see cref="DemandRequest"/>.</summary>
 public sealed class DemandSettings {
     /// <summary>Gets or sets whether partial routed-demand rows are considered.</summary>
     [JsonProperty("consider_partial_routes")]

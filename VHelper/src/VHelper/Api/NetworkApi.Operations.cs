@@ -22,8 +22,7 @@ public static class NetworkApi
 		// reaches the path check instead of throwing here.
 		InputHelpers.ValidateFilePath(request?.NetworkPath);
 		AppInfo2.Report(0.1);
-		var summary = NetworkFilterCatalog.Summarize(request, progress, cancellation);
-		return summary;
+		return NetworkFilterCatalog.Summarize(request, progress, cancellation);
 	}
 
 	/// <summary>Lists network objects, optionally narrowed by type or id.</summary>
@@ -32,8 +31,7 @@ public static class NetworkApi
 	{
 		InputHelpers.ValidateFilePath(request?.NetworkPath);
 		AppInfo2.Report(0.1);
-		var result = NetworkFilterCatalog.List(request, progress, cancellation);
-		return result;
+		return NetworkFilterCatalog.List(request, progress, cancellation);
 	}
 
 	/// <summary>Applies a batch of edits to a network and optionally saves the result.</summary>
@@ -44,7 +42,6 @@ public static class NetworkApi
 		// network path as the read-only calls do.
 		NetworkEditHelpers.ValidateRequest(request);
 		AppInfo2.Report(0.1);
-		var result = NetworkEditHelpers.Edit(request, progress, cancellation);
-		return result;
+		return NetworkEditHelpers.Edit(request, progress, cancellation);
 	}
 }

@@ -22,8 +22,7 @@ public static class ResultsApi
 		// BottleneckCheckMapper as given.
 		InputHelpers.ValidateFilePath(request?.NetworkPath);
 		AppInfo2.Report(0.1);
-		var result = BottleneckCheckMapper.Check(request, progress, cancellation);
-		return result;
+		return BottleneckCheckMapper.Check(request, progress, cancellation);
 	}
 
 	/// <summary>Summarizes the result tables present in a network's results folder.</summary>
@@ -32,8 +31,7 @@ public static class ResultsApi
 	{
 		InputHelpers.ValidateFilePath(request?.NetworkPath);
 		AppInfo2.Report(0.1);
-		var overview = ResultProcessor.Overview(request, progress, cancellation);
-		return overview;
+		return ResultProcessor.Overview(request, progress, cancellation);
 	}
 
 	/// <summary>Reads rows of one result type, optionally narrowed by run, object, or time.</summary>
@@ -43,8 +41,7 @@ public static class ResultsApi
 		// Limit and Offset are not checked here, so ResultProcessor receives them exactly as sent.
 		InputHelpers.ValidateFilePath(request?.NetworkPath);
 		AppInfo2.Report(0.1);
-		var table = ResultProcessor.Read(request, progress, cancellation);
-		return table;
+		return ResultProcessor.Read(request, progress, cancellation);
 	}
 
 	/// <summary>Fits the simulated link volumes against a network's recorded counts.</summary>
@@ -55,7 +52,6 @@ public static class ResultsApi
 		// before CountFitCalculator ever sees it.
 		InputHelpers.ValidateFilePath(request?.NetworkPath);
 		AppInfo2.Report(0.1);
-		var comparison = CountFitCalculator.Compare(request, progress, cancellation);
-		return comparison;
+		return CountFitCalculator.Compare(request, progress, cancellation);
 	}
 }
