@@ -309,7 +309,7 @@ Exit codes:
         {
             // With --quiet the services receive null instead of a callback. Otherwise each status
             // line goes to the error writer, never to stdout.
-            return args.Flags.Contains("--quiet") ? (Action<string>)null : status => _error.WriteLine(status);
+            return args.Flags.Contains("--quiet") ? null : status => _error.WriteLine(status);
         }
 
         // Runs a call, turning a failure into an exit code and writing its warnings.
