@@ -433,7 +433,7 @@ Exit codes:
                 // null and a usage error. A switch that is left out keeps its nullable setting
                 // null.
                 bool? value = text.ToLowerInvariant() == "yes" || text.ToLowerInvariant() == "true" ? true
-                    : text.ToLowerInvariant() == "no" || text.ToLowerInvariant() == "false" ? false : (bool?)null;
+                    : text.ToLowerInvariant() == "no" || text.ToLowerInvariant() == "false" ? false : null;
                 if (value == null)
                     return UsageError(option + " needs yes or no.", args.Json);
                 if (option == "--partial-routes") request.Options.ConsiderPartialRoutes = value;
