@@ -309,7 +309,7 @@ Exit codes:
         {
             // With --quiet the services receive null instead of a callback. Otherwise each status
             // line goes to the error writer, never to stdout.
-            return args.Flags.Contains("--quiet") ? (Action<string>)null : status => _error.WriteLine(status);
+            return args.Flags.Contains("--quiet") ? null : status => _error.WriteLine(status);
         }
 
         // Runs a call, turning a failure into an exit code and writing its warnings.
@@ -433,7 +433,7 @@ Exit codes:
                 // null and a usage error. A switch that is left out keeps its nullable setting
                 // null.
                 bool? value = text.ToLowerInvariant() == "yes" || text.ToLowerInvariant() == "true" ? true
-                    : text.ToLowerInvariant() == "no" || text.ToLowerInvariant() == "false" ? false : (bool?)null;
+                    : text.ToLowerInvariant() == "no" || text.ToLowerInvariant() == "false" ? false : null;
                 if (value == null)
                     return UsageError(option + " needs yes or no.", args.Json);
                 if (option == "--partial-routes") request.Options.ConsiderPartialRoutes = value;
