@@ -1,6 +1,6 @@
 namespace VHelper
 {
-    // Moved aside unchanged from VISSIMNetwork.11.cs: builds together with src/RoadNetworkBuilder.cs (ConnectorGraph2).
+    // Moved aside unchanged from VISSIMNetwork.ChangeFlags.cs: builds together with src/RoadNetworkBuilder.cs (ConnectorGraph2).
     public partial class VISSIMNetwork
     {
         internal ConnectorGraph2 ConnectorGraph;

@@ -9,7 +9,7 @@ using VHelper.Properties;
 
 namespace VHelper
 {
-    // Moved aside unchanged from VISSIMNetwork.9.2.cs: the corridor editor's diagnostics (CorridorEditor.MainWindow2, ConnectorConflictChecker,
+    // Moved aside unchanged from VISSIMNetwork.LinkEvalThroughput.cs: the corridor editor's diagnostics (CorridorEditor.MainWindow2, ConnectorConflictChecker,
     // PhaseBuilder, BuildSpeedDiagnostics and CorridorResult's lists stand nowhere in the build) and the connector builder (lane members the
     // built link and connector types lack).
     public partial class VISSIMNetwork

@@ -1,6 +1,6 @@
 namespace VHelper
 {
-    // Moved aside unchanged from VISSIMNetwork.11.cs: the built model computes these properties from Demand (VISSIMNetwork.3.cs), so they have no setter to call.
+    // Moved aside unchanged from VISSIMNetwork.ChangeFlags.cs: the built model computes these properties from Demand (VISSIMNetwork.Import.cs), so they have no setter to call.
     public partial class VISSIMNetwork
     {
         private void SetDemandVolumeStartTime(int? value)

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace VHelper
 {
-    // Moved aside from VISSIMNetwork.6.2.cs (only Route read as RouteChoice): builds together with src/ReadEntityData.cs (LinkEndState).
+    // Moved aside from VISSIMNetwork.RouteLookups.cs (only Route read as RouteChoice): builds together with src/ReadEntityData.cs (LinkEndState).
     public partial class VISSIMNetwork
     {
         internal bool TryRebuildPathRoute(RouteChoice currentRoute, string[] rebuilt, string[] fullLegacy, VHelperFile VFile, out LinkEndState pending)

@@ -13,8 +13,8 @@ using NLog;
 using QuickGraph;
 namespace VHelper
 {
-	// Moved aside unchanged from VISSIMNetwork.4.2.cs: the other version's volume calculation by period. It writes the demand
-	// through setters the built model lacks (its demand is the Demand object, VISSIMNetwork.4.cs ApplyDemand/ResetDemand) and
+	// Moved aside unchanged from VISSIMNetwork.GeoCoordinates.cs: the other version's volume calculation by period. It writes the demand
+	// through setters the built model lacks (its demand is the Demand object, VISSIMNetwork.VolumesAndSpeeds.cs ApplyDemand/ResetDemand) and
 	// calls members absent from the built link, connector, decision and input types.
 	public partial class VISSIMNetwork
 	{

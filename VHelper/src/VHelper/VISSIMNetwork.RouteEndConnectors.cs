@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace VHelper
 {
-    // Moved aside from VISSIMNetwork.6.2.cs (only Route read as RouteChoice): GetVISSIMRouteby_DecisionID_RouteID_EndLinkID stands in VISSIMNetwork_Related_Objects.cs; its one caller is VISSIMNetwork.5.2.cs.
+    // Moved aside from VISSIMNetwork.RouteLookups.cs (only Route read as RouteChoice): GetVISSIMRouteby_DecisionID_RouteID_EndLinkID stands in VISSIMNetwork_Related_Objects.cs; its one caller is VISSIMNetwork.VolumePropagation.cs.
     public partial class VISSIMNetwork
     {
         public List<SegmentProfile> Get_OutConnectors_onLink_AfterDistance_Greenmarker(LinkGeometry link, string decisionID, string routeID, double distance)

@@ -1,7 +1,7 @@
 /*
- * The two signal checks of VISSIMNetwork.3.cs, as partial methods: the Synchro signal comparison
+ * The two signal checks of VISSIMNetwork.Import.cs, as partial methods: the Synchro signal comparison
  * (SynchroSignalImporter, VeloPLUS.NET.cs) and the detector-port check (SignalControllerValidator).
- * This file builds once those two classes do; until then the calls in VISSIMNetwork.3.cs do nothing.
+ * This file builds once those two classes do; until then the calls in VISSIMNetwork.Import.cs do nothing.
  */
 namespace VHelper
 {

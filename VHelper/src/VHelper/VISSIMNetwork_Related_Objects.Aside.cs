@@ -5,7 +5,7 @@
 // VehicleInput.CalcDemand_OnlyDuring, TimePeriod.StartTime/Length, DiagnosticIssue.GetFixDetail, IssueLevel,
 // SpeedDecisionDiagnostics, CheckConnectorAngles, LinkModel.RouteEndMarkers(), GeometryHelper.getVector,
 // getLocation_Geometric) or compare the routing zone type with ParkingKind/IssueCategory. Their callers are the
-// moved-aside VISSIMNetwork.PeriodVolumes.cs, VISSIMNetwork.5.2.cs and out-of-build windows; nothing built calls them.
+// moved-aside VISSIMNetwork.PeriodVolumes.cs, VISSIMNetwork.VolumePropagation.cs and out-of-build windows; nothing built calls them.
 using System;
 using System.Collections.Generic;
 using System.Linq;

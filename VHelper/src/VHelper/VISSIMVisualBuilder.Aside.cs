@@ -156,7 +156,7 @@ namespace VHelper
             })
             .ToList();
 
-        // Moved aside unchanged out of VISSIMVisualBuilder.2.cs: it reads the network's
+        // Moved aside unchanged out of VISSIMVisualBuilder.LinkLabels.cs: it reads the network's
         // CurrentVersionProceedingData.ProceedingNodeNo, which exists nowhere.
         /// <summary>
         /// Adds a marker only for a LinkGeometry whose start or end connector IDs include the
@@ -179,7 +179,7 @@ namespace VHelper
             }
         }
 
-        // Moved aside unchanged out of VISSIMVisualBuilder.6.cs (only the two entry points became
+        // Moved aside unchanged out of VISSIMVisualBuilder.ConflictsAndRunErrors.cs (only the two entry points became
         // the partial methods the built part calls: BuildQueueLengthDV lost its default argument,
         // BuildLaneChangeDV is BuildLaneChangeOverlay here). They read a segment set whose entry
         // flags, keys and widths exist nowhere: the network's reachable segments come as a PathPlan,

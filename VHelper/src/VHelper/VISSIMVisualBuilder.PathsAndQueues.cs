@@ -689,7 +689,7 @@ namespace VHelper
         }
 
         /// <summary>
-        /// Stand-in: the node queue zones wait in VISSIMVisualBuilder_1.Aside.cs (they read node
+        /// Stand-in: the node queue zones wait in VISSIMVisualBuilder.NodeQueues.Aside.cs (they read node
         /// turn results through obfuscated members); until they build, no node queue is drawn.
         /// </summary>
         public void BuildNode_QueueDVInMap() => this.BuildNodeQueueZones();
@@ -697,7 +697,7 @@ namespace VHelper
         partial void BuildNodeQueueZones();
 
         /// <summary>
-        /// Stand-in: the node result labels wait in VISSIMVisualBuilder_1.Aside.cs for the same
+        /// Stand-in: the node result labels wait in VISSIMVisualBuilder.NodeQueues.Aside.cs for the same
         /// reason; until they build, no node result is drawn on the map.
         /// </summary>
         public void BuildNodesTurnVisualsInMap(DrawingVisual mainVisual) => this.BuildNodeTurnVisuals(mainVisual);
