@@ -107,13 +107,13 @@ namespace VHelper
             }
         }
 
-        public void DrawConnection(int fromRow, int fromCol, int toRow, int toCol, int rowCount, int colCount, long fromNodeId, long toNodeId, double[] columnGaps, double[] rowGaps, double totalSize, double layoutWidth, aak direction)
+        public void DrawConnection(int fromRow, int fromCol, int toRow, int toCol, int rowCount, int colCount, long fromNodeId, long toNodeId, double[] columnGaps, double[] rowGaps, double totalSize, double layoutWidth, ConnectionDirection direction)
         {
             LayoutState state = new LayoutState();
             state.PrimaryLabel = StringTable.Lookup(114319184);
             state.SecondaryLabel = StringTable.Lookup(114315396);
             state.EvalStartTime = renderContext.VHelperFile.NodeEvalStartTime;
-            if (direction == aak.MinorCol)
+            if (direction == ConnectionDirection.MinorCol)
             {
                 state.PrimaryLabel = StringTable.Lookup(114315403);
                 state.SecondaryLabel = StringTable.Lookup(114315410);
@@ -125,7 +125,7 @@ namespace VHelper
             double startRowOffset = 0d;
             if (fromHasFirst | fromHasSecond)
             {
-                if (direction == aak.MinorLane)
+                if (direction == ConnectionDirection.MinorLane)
                 {
                     if (fromCol == 0)
                     {
@@ -136,7 +136,7 @@ namespace VHelper
                         startColumnOffset = -columnGaps[fromCol - 1] / 3d;
                     }
                 }
-                if (direction == aak.MinorCol)
+                if (direction == ConnectionDirection.MinorCol)
                 {
                     if (fromRow == 0)
                     {
@@ -156,7 +156,7 @@ namespace VHelper
             double endRowOffset = 0d;
             if (toHasFirst | toHasSecond)
             {
-                if (direction == aak.MinorLane)
+                if (direction == ConnectionDirection.MinorLane)
                 {
                     if (toCol == colCount - 1)
                     {
@@ -167,7 +167,7 @@ namespace VHelper
                         endColumnOffset = columnGaps[toCol] / 3d;
                     }
                 }
-                if (direction == aak.MinorCol)
+                if (direction == ConnectionDirection.MinorCol)
                 {
                     if (toRow == rowCount - 1)
                     {
@@ -214,7 +214,7 @@ namespace VHelper
                         lastNode = node;
                         if (col == colCount - 1)
                         {
-                            DrawConnection(row, startCol, row, col, rowCount, colCount, startNode, node, columnGaps, rowGaps, totalSize, layoutWidth, aak.MinorLane);
+                            DrawConnection(row, startCol, row, col, rowCount, colCount, startNode, node, columnGaps, rowGaps, totalSize, layoutWidth, ConnectionDirection.MinorLane);
                             startNode = 0L;
                         }
                         else
@@ -231,7 +231,7 @@ namespace VHelper
                                     }
                                     if (!connected)
                                     {
-                                        DrawConnection(row, startCol, row, endCol, rowCount, colCount, startNode, node, columnGaps, rowGaps, totalSize, layoutWidth, aak.MinorLane);
+                                        DrawConnection(row, startCol, row, endCol, rowCount, colCount, startNode, node, columnGaps, rowGaps, totalSize, layoutWidth, ConnectionDirection.MinorLane);
                                         startNode = 0L;
                                         col = next - 1;
                                     }
@@ -246,7 +246,7 @@ namespace VHelper
 
                 if (startNode > 0L)
                 {
-                    DrawConnection(row, startCol, row, endCol, rowCount, colCount, startNode, lastNode, columnGaps, rowGaps, totalSize, layoutWidth, aak.MinorLane);
+                    DrawConnection(row, startCol, row, endCol, rowCount, colCount, startNode, lastNode, columnGaps, rowGaps, totalSize, layoutWidth, ConnectionDirection.MinorLane);
                     startNode = 0L;
                 }
             }
@@ -267,7 +267,7 @@ namespace VHelper
                         colLastNode = node;
                         if (row == rowCount - 1)
                         {
-                            DrawConnection(startRow, col, row, col, rowCount, colCount, colStartNode, node, columnGaps, rowGaps, totalSize, layoutWidth, aak.MinorCol);
+                            DrawConnection(startRow, col, row, col, rowCount, colCount, colStartNode, node, columnGaps, rowGaps, totalSize, layoutWidth, ConnectionDirection.MinorCol);
                             colStartNode = 0L;
                         }
                         else
@@ -284,7 +284,7 @@ namespace VHelper
                                     }
                                     if (!connected)
                                     {
-                                        DrawConnection(startRow, col, endRow, col, rowCount, colCount, colStartNode, node, columnGaps, rowGaps, totalSize, layoutWidth, aak.MinorCol);
+                                        DrawConnection(startRow, col, endRow, col, rowCount, colCount, colStartNode, node, columnGaps, rowGaps, totalSize, layoutWidth, ConnectionDirection.MinorCol);
                                         colStartNode = 0L;
                                         row = next - 1;
                                     }
@@ -299,7 +299,7 @@ namespace VHelper
 
                 if (colStartNode > 0L)
                 {
-                    DrawConnection(startRow, col, endRow, col, rowCount, colCount, colStartNode, colLastNode, columnGaps, rowGaps, totalSize, layoutWidth, aak.MinorCol);
+                    DrawConnection(startRow, col, endRow, col, rowCount, colCount, colStartNode, colLastNode, columnGaps, rowGaps, totalSize, layoutWidth, ConnectionDirection.MinorCol);
                     colStartNode = 0L;
                 }
             }

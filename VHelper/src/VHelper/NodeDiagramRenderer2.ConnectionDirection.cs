@@ -6,7 +6,7 @@ namespace VHelper
         /// Which way a node-diagram connection runs: along a row (between columns) or along a
         /// column (between rows).
         /// </summary>
-        public enum aak
+        public enum ConnectionDirection
         {
             MinorLane,
             MinorCol
