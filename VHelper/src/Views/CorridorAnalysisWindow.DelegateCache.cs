@@ -8,7 +8,7 @@
  * The O-D snapshot's day lists read the rows that are not null, their unit (day type) and
  * description (day part), and a zone counts for the matrix status when it has an O-D zone id, as
  * the other version's RefreshDayOptions and RebuildODMatrix read them (src/CorridorEditor,
- * Freeways_Editor_Window.xaml.cs, CorridorDemandWindow.2.xaml.cs); DistanceMatrix.Build filters
+ * Freeways_Editor_Window.xaml.cs, CorridorDemandWindow.CorridorsAndPaths.xaml.cs); DistanceMatrix.Build filters
  * on the same unit and description.
  */
 using System.Linq;
