@@ -8,7 +8,7 @@ namespace CorridorEditor
 {
     public sealed partial class MainWindow2
     {
-        // The lambda bodies of the window's delegate cache (the cached fields stand in MainWindow2.6.cs).
+        // The lambda bodies of the window's delegate cache (the cached fields stand in MainWindow2.CrossingEditor.cs).
         private sealed partial class CachedDelegates
         {
             // A batch item failed when it holds an exception; the batch logs and lists those.

@@ -14,7 +14,7 @@ namespace Views
     public sealed partial class MainWindow2
     {
         // The other version's ShowResultsWindow(bool isCalibration, bool isSceneUpdate)
-        // (src/CorridorEditor/MainWindow2.3.cs): the issue panel is rebound, its summary or detail
+        // (src/CorridorEditor/MainWindow2.SimulationInputs.cs): the issue panel is rebound, its summary or detail
         // tab selected, and the window hosting the panel shown. Its calls there stand where this
         // window calls the three stand-ins below, with the same arguments:
         // ShowBusy (the crossing fetch, MainWindow2.4.xaml.cs ReloadNetworkAsync), audf (the
