@@ -1,7 +1,7 @@
 /*
  * Moved aside unchanged from NodeDiagramRenderer.cs:
  * - ApplyTurnTables: it hands the node and the settings to TurnTables.nlz, the step that fills each
- *   node's turns and timing slots; nlz stands nowhere (its callers in VISSIMVisualBuilder_1 are
+ *   node's turns and timing slots; nlz stands nowhere (its callers in VISSIMVisualBuilder.PathsAndQueues are
  *   aside too) and what it computes shows nowhere, so it is not written. Without it the diagram
  *   draws the node's turns as loaded, and the Sankey bands read the timing slots as they stand.
  * - The Sankey fallback test in DrawSankeyNode: it asks whether any turn matches the cached

@@ -1,2 +1,2 @@
 // An alias of helper t1 (its own file, so it builds once its target does).
-global using IdNamePair = NamedOption; // VISSIMNetwork.4 types OccupancyDistributions with it; VISSIMNetwork.2.2 declares the same property as Dictionary<int, NamedOption>
+global using IdNamePair = NamedOption; // VISSIMNetwork.VolumesAndSpeeds types OccupancyDistributions with it; VISSIMNetwork.GraphAndLaneChange declares the same property as Dictionary<int, NamedOption>

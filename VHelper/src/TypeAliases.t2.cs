@@ -19,17 +19,17 @@ global using SignalGrid = VHelper.SignalGrid;
 global using IssueCategory = CorridorEditor.ParkingKind;
 // One link-evaluation row (SimRun, LinkID, LaneID, SegStartDistance, SegLength, StartTime, Density, Volume, Speed?): the same fields LaneSampleRecord holds.
 global using LinkEvalResult = LaneSampleRecord;
-// A badge tone (Neutral, Good, Warning, Problem, Muted): BadgeColumn.2's ToneOf returns the members of Views.StatusLevel.
+// A badge tone (Neutral, Good, Warning, Problem, Muted): BadgeColumn.RegexTones's ToneOf returns the members of Views.StatusLevel.
 global using StatusTone = Views.StatusLevel;
 // The eight block-52 channel records (times, durations, masks, IDs): BinaryTableReader.ReadAbnTable fills SignalPlanData from the same offsets SaveDataReader.ReadChannelSets reads into SignalTimingBuffers.
 global using SignalPlanData = SignalTimingBuffers;
 // The diagram kind VISSIMVisualBuilder.cs switches on: the same ten members as DiagramType.
 global using DiagramKind = DiagramType;
-// A VISSIM display type: DisplayTypeRow.2 builds a row from aq (ID, Name, IsVisible …) as DisplayTypeRow does from LegendStyle.
+// A VISSIM display type: DisplayTypeRow.GridColumns builds a row from aq (ID, Name, IsVisible …) as DisplayTypeRow does from LegendStyle.
 global using aq = LegendStyle;
 // A route search outcome: VISSIMNetwork.Navigation returns RouteResult.CreateInvalidRoute(message), which RoutePlan provides.
 global using RouteResult = RoutePlan;
 // A found route with its cost and validity: RouteEditorControl compares candidates by GetIsValid/GetCost, as RoutePlan holds them.
 global using PathSearchResult = RoutePlan;
-// A data collection point row: DataBrowserControl lists DcpRecord items for NetworkObjectKind.DataCollectionPoints, whose values VISSIMNetwork.2.2 keeps as VISSIMDataCollectionPoint.
+// A data collection point row: DataBrowserControl lists DcpRecord items for NetworkObjectKind.DataCollectionPoints, whose values VISSIMNetwork.GraphAndLaneChange keeps as VISSIMDataCollectionPoint.
 global using DcpRecord = VHelper.VISSIMDataCollectionPoint;

@@ -18,7 +18,7 @@ global using PointRecord = VHelper.PointRecord;
 global using PathDescriptor = CorridorEditor.ImportProgress;
 // Routing decision type (Static, Partial, Parking): VISSIMRouteDecisionStatic.RoutingType is RoutingEnums.ZoneType = Views.ZoneType.
 global using VISSIMRoutingType = Views.ZoneType;
-// Time distribution (ID, Name, Mean, StdDev, Type, values): VISSIMNetwork.4 keeps TimeDistributions as Dictionary<int, DistributionStatistics>.
+// Time distribution (ID, Name, Mean, StdDev, Type, values): VISSIMNetwork.VolumesAndSpeeds keeps TimeDistributions as Dictionary<int, DistributionStatistics>.
 global using TimeDistribution = DistributionStatistics;
 // Editor style/destination of a browser section or map layer (None, Links, Inputs, ..., Routings): ImportRequest.Destination is AlignmentMode, same members.
 global using ShowMode = AlignmentMode;

@@ -17,9 +17,9 @@ namespace Views
         // (src/CorridorEditor/MainWindow2.SimulationInputs.cs): the issue panel is rebound, its summary or detail
         // tab selected, and the window hosting the panel shown. Its calls there stand where this
         // window calls the three stand-ins below, with the same arguments:
-        // ShowBusy (the crossing fetch, MainWindow2.4.xaml.cs ReloadNetworkAsync), audf (the
-        // check's error display, MainWindow2.7.cs) and RefreshPanels (the Synchro signal check,
-        // MainWindow2.5.cs ValidateSignalTiming).
+        // ShowBusy (the crossing fetch, MainWindow2.CrossingReload.xaml.cs ReloadNetworkAsync), audf (the
+        // check's error display, MainWindow2.AsyncContexts.cs) and RefreshPanels (the Synchro signal check,
+        // MainWindow2.SignalSupplyFiles.cs ValidateSignalTiming).
         private void ShowResultsWindow(bool isCalibration, bool isSceneUpdate)
         {
             RefreshIssuePanel();
@@ -44,16 +44,16 @@ namespace Views
 
         // OnRefreshClick's one statement, RefreshProject(false, false), stands as the one statement
         // of the other version's OnShowResultsClick: ShowResultsWindow(false, false), its only
-        // call of a two-flag member with (false, false) (src/CorridorEditor/MainWindow2.3.cs).
+        // call of a two-flag member with (false, false) (src/CorridorEditor/MainWindow2.SimulationInputs.cs).
         partial void RefreshProject(bool a, bool b) => ShowResultsWindow(a, b);
 
         // The other version's njr (its body is lost there too) stands at the call sites of three
         // members here: where this window calls MarkNetworkChanged (the crossing data stored and
-        // reloaded: MainWindow.4.xaml.cs ↔ the other version's MainWindow2.6.cs and MainWindow2.7.cs,
+        // reloaded: MainWindow.4.xaml.cs ↔ the other version's MainWindow2.CrossingEditor.cs and MainWindow2.AsyncContexts.cs,
         // statement for statement), where it calls UpdateProjectState (the corridor window and the
         // routing window closing: OnCorridorWindowClosed/OnRoutingSettingsWindowClosed ↔
-        // OnSignalWindowClosed/OnInfoWindowClosed, MainWindow2.4.cs) and where it calls
-        // ClearConflictCrossingOverlay (ResetNetwork ↔ the crossing file reset in MainWindow2.6.cs:
+        // OnSignalWindowClosed/OnInfoWindowClosed, MainWindow2.LanesRoutesAndSignals.cs) and where it calls
+        // ClearConflictCrossingOverlay (ResetNetwork ↔ the crossing file reset in MainWindow2.CrossingEditor.cs:
         // the file name cleared, njr, the interfaces cleared, the packages cleared, the recheck,
         // the status cleared). One member under three names: the two stand-ins run MarkNetworkChanged.
         partial void UpdateProjectState() => MarkNetworkChanged();
@@ -67,7 +67,7 @@ namespace Views
         // AppendNodeOverrideTurn, MainWindow2.xaml.cs). One member: the stand-in runs SaveProjectState.
         partial void RefreshNodeDiagrams() => SaveProjectState();
 
-        // The other version's ShowSignalWindow(int? tabIndex) (src/CorridorEditor/MainWindow2.4.cs):
+        // The other version's ShowSignalWindow(int? tabIndex) (src/CorridorEditor/MainWindow2.LanesRoutesAndSignals.cs):
         // its corridor window (CorridorDemandWindow, this version's CorridorAnalysisWindow; its
         // close handler runs the member this window calls UpdateProjectState, as
         // OnCorridorWindowClosed does) is shown and, for 0 or 1, turned to its first or second
@@ -90,7 +90,7 @@ namespace Views
         }
 
         // The third button between them (OnRunCheckClicked there, OnExportClick here): the other
-        // version's OnOpenInfoWindow(sender, e) (src/CorridorEditor/MainWindow2.4.cs) shows its
+        // version's OnOpenInfoWindow(sender, e) (src/CorridorEditor/MainWindow2.LanesRoutesAndSignals.cs) shows its
         // MainWindow4, this version's RoutingSettingsWindow (its close handler runs the same member
         // as OnRoutingSettingsWindowClosed does). IsBusy there is _IsCalcVolumeBusy here (the
         // settings dialog: RunEvaluation ↔ ShowSettingsDialog). Its title (a hidden string of the
