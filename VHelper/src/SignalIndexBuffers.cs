@@ -1,6 +1,6 @@
 /*
- * Moved unchanged out of VHelper.4.cs, which stays out of the build, so that
- * InternalSolverOptions can use it; VHelper.4.cs keeps a second copy to drop when it comes in.
+ * Moved unchanged out of VHelper.PolygonDrawerNames.cs, which stays out of the build, so that
+ * InternalSolverOptions can use it; VHelper.PolygonDrawerNames.cs keeps a second copy to drop when it comes in.
  */
 using System;
 

@@ -1,5 +1,5 @@
 /*
- * Keeps (beside the slot arrays of SlotTable.2.cs) sixteen rows of sixteen flags and a running highest value.
+ * Keeps (beside the slot arrays of SlotTable.SlotArrays.cs) sixteen rows of sixteen flags and a running highest value.
  */
 using System.Collections.Generic;
 

@@ -20,7 +20,7 @@ namespace Views
             __result = (a.Source.NodeCategory == NodeCategory.VhKihonZaimoku) && (a.Target.NodeCategory == NodeCategory.VhKihonMidashi);
         }
 
-        // OpenClick: TrafficAssignment.Load(lnk, csv, csv3) stands nowhere. (TrafficAssignment.2.cs,
+        // OpenClick: TrafficAssignment.Load(lnk, csv, csv3) stands nowhere. (TrafficAssignment.TaggedGraph.cs,
         // another version left out, holds a three-file LoadNetwork(networkFile, demandFile,
         // nodeFile) over that version's members; it sets no node category.)
         // In use: reads the LNK network and the two CSV inputs into a new assignment; while aside

@@ -253,7 +253,7 @@ internal static partial class NetworkXmlWriter {
     }
 
     /// <summary>
-    /// The parking-lot group (NetworkXmlWriter.4.ParkingLots.cs) is out of the build: the version rules
+    /// The parking-lot group (NetworkXmlWriter.ParkingLots.cs) is out of the build: the version rules
     /// it asks of NetworkEditor exist nowhere. Until it builds, parking lots stay as the file has them.
     /// </summary>
     private static bool WriteParkingLotRecords(VISSIMNetwork network, XmlDocument document) {

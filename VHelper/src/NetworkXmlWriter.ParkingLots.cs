@@ -1,8 +1,8 @@
 /*
- * NetworkXmlWriter's parking-lot group, moved aside unchanged from NetworkXmlWriter.4.cs: the two
+ * NetworkXmlWriter's parking-lot group, moved aside unchanged from NetworkXmlWriter.RecordGroups.cs: the two
  * version rules it asks of NetworkEditor (IsMajorFlowVersion, GetFlowVersionValue) exist nowhere.
  * Left out of the build (see README); when it comes in, the stand-in WriteParkingLotRecords in
- * NetworkXmlWriter.4.cs goes.
+ * NetworkXmlWriter.RecordGroups.cs goes.
  */
 using System;
 using System.Collections.Generic;
