@@ -99,7 +99,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
     /// (endRow,endCol). An end is pushed past its node when that node has links matching the
     /// context predicates, so the line visibly leaves the outer nodes of the run.
     /// </summary>
-    public void DrawLinkSegment(int startRow, int startCol, int endRow, int endCol, int rows, int cols, long startNodeId, long endNodeId, double[] distJunctions, double[] distLinks, double maxWidth, double maxHeight, pe orientation) {
+    public void DrawLinkSegment(int startRow, int startCol, int endRow, int endCol, int rows, int cols, long startNodeId, long endNodeId, double[] distJunctions, double[] distLinks, double maxWidth, double maxHeight, SegmentAxis orientation) {
         LinkSearchContext context = new LinkSearchContext();
         // The default direction pair serves horizontal runs; these codes are also stored in the
         // context that the predicates aakx, aaky, aakz and aala read.
@@ -108,9 +108,9 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
         context.evalStartTime = renderContext.VHelperFile.NodeEvalStartTime;
         double tx = 0;
         double ty = 0;
-        // An orientation of pe.Links selects the vertical direction pair and the row-based offsets
+        // An orientation of SegmentAxis.Links selects the vertical direction pair and the row-based offsets
         // below.
-        bool vertical = orientation == pe.Links;
+        bool vertical = orientation == SegmentAxis.Links;
         if (vertical) {
             context.fromDirection = RuntimeGuard.Lookup(1924536643);
             context.toDirection = RuntimeGuard.Lookup(1924536657);
@@ -124,7 +124,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
         // otherwise the line starts exactly at the node.
         bool needHOffset = hasHIn || hasHOut;
         if (needHOffset) {
-            bool horizontal = orientation == pe.Junctions;
+            bool horizontal = orientation == SegmentAxis.Junctions;
             if (horizontal) {
                 // The first column gets a fixed pull-back of 40; any other column gets a third of
                 // the gap to the previous column, e.g. distJunctions[startCol-1] = 90 gives tx =
@@ -136,7 +136,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
                     tx = -distJunctions[startCol - 1] / 3;
                 }
             }
-            bool vertLink = orientation == pe.Links;
+            bool vertLink = orientation == SegmentAxis.Links;
             if (vertLink) {
                 // Same rule on rows: row 0 pulls up by 40, otherwise a third of the gap to the
                 // previous row.
@@ -158,7 +158,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
         double ty2 = 0;
         bool needHOffset2 = hasHOut2 || hasHIn2;
         if (needHOffset2) {
-            bool horizontal = orientation == pe.Junctions;
+            bool horizontal = orientation == SegmentAxis.Junctions;
             if (horizontal) {
                 // The last column extends 40 past the node; otherwise a third of the gap to the
                 // next column, which is distJunctions[endCol]; e.g. a gap of 120 gives tx2 = 40.
@@ -169,7 +169,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
                     tx2 = distJunctions[endCol] / 3;
                 }
             }
-            bool vertLink = orientation == pe.Links;
+            bool vertLink = orientation == SegmentAxis.Links;
             if (vertLink) {
                 // Vertical counterpart: the last row extends by 40, otherwise by distLinks[endRow]
                 // / 3.
@@ -220,7 +220,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
                     // still gets a segment from col to col, stretched only by the end offsets.
                     bool last = col == (cols - 1);
                     if (last) {
-                        DrawLinkSegment(row, currentHStart, row, col, rows, cols, currentHLink, current, distJunctions, distLinks, maxWidth, maxHeight, pe.Junctions);
+                        DrawLinkSegment(row, currentHStart, row, col, rows, cols, currentHLink, current, distJunctions, distLinks, maxWidth, maxHeight, SegmentAxis.Junctions);
                         currentHLink = 0;
                     } else {
                         // Search to the right for the next node; the run ends when it is not connected
@@ -239,7 +239,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
                                 // cell as its end node, closes it, and moves col so that the outer
                                 // loop's increment lands on nextCol.
                                 if (!connected) {
-                                    DrawLinkSegment(row, currentHStart, row, currentHEnd, rows, cols, currentHLink, current, distJunctions, distLinks, maxWidth, maxHeight, pe.Junctions);
+                                    DrawLinkSegment(row, currentHStart, row, currentHEnd, rows, cols, currentHLink, current, distJunctions, distLinks, maxWidth, maxHeight, SegmentAxis.Junctions);
                                     currentHLink = 0;
                                     col = nextCol - 1;
                                 }
@@ -257,7 +257,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
             // closed using the node at currentHEnd as the end node.
             bool p3 = currentHLink > 0;
             if (p3) {
-                DrawLinkSegment(row, currentHStart, row, currentHEnd, rows, cols, currentHLink, links[row, currentHEnd], distJunctions, distLinks, maxWidth, maxHeight, pe.Junctions);
+                DrawLinkSegment(row, currentHStart, row, currentHEnd, rows, cols, currentHLink, links[row, currentHEnd], distJunctions, distLinks, maxWidth, maxHeight, SegmentAxis.Junctions);
                 currentHLink = 0;
             }
         }
@@ -275,7 +275,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
                     currentVEnd = row;
                     bool last = row == (rows - 1);
                     if (last) {
-                        DrawLinkSegment(currentVStart, col, row, col, rows, cols, currentVLink, current, distJunctions, distLinks, maxWidth, maxHeight, pe.Links);
+                        DrawLinkSegment(currentVStart, col, row, col, rows, cols, currentVLink, current, distJunctions, distLinks, maxWidth, maxHeight, SegmentAxis.Links);
                         currentVLink = 0;
                     } else {
                         // Search down for the next node; the run ends when it is not connected
@@ -292,7 +292,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
                                 if (!connected) {
                                     // A break closes the vertical run at currentVEnd and
                                     // repositions row so the outer loop resumes at nextRow.
-                                    DrawLinkSegment(currentVStart, col, currentVEnd, col, rows, cols, currentVLink, current, distJunctions, distLinks, maxWidth, maxHeight, pe.Links);
+                                    DrawLinkSegment(currentVStart, col, currentVEnd, col, rows, cols, currentVLink, current, distJunctions, distLinks, maxWidth, maxHeight, SegmentAxis.Links);
                                     currentVLink = 0;
                                     row = nextRow - 1;
                                 }
@@ -306,7 +306,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
             // Closes a vertical run left open because no valid cell followed it in the column.
             bool p11 = currentVLink > 0;
             if (p11) {
-                DrawLinkSegment(currentVStart, col, currentVEnd, col, rows, cols, currentVLink, links[currentVEnd, col], distJunctions, distLinks, maxWidth, maxHeight, pe.Links);
+                DrawLinkSegment(currentVStart, col, currentVEnd, col, rows, cols, currentVLink, links[currentVEnd, col], distJunctions, distLinks, maxWidth, maxHeight, SegmentAxis.Links);
                 currentVLink = 0;
             }
         }

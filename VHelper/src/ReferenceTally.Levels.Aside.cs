@@ -1,4 +1,4 @@
-// Moved aside unchanged from src/ReferenceTally-VHelper.cs (AttributeCategory.Levels): LinkModel has no
+// Moved aside unchanged from src/ReferenceTally.cs (AttributeCategory.Levels): LinkModel has no
 // CongestionPeriodLevel flag under any name, so which links count their level can't be told from the code.
 // Out of the build; ReferenceTally.AddFlaggedLinkLevels stands in for it.
                 // Only links and connectors whose CongestionPeriodLevel flag is set contribute

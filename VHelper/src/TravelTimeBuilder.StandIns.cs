@@ -1,8 +1,8 @@
 /*
- * Stand-in for the route-record builder that is moved aside in td.abu.cue.Aside.cs (its record
+ * Stand-in for the route-record builder that is moved aside in TravelTimeBuilder.Aside.cs (its record
  * reader and its model-to-screen conversions stand nowhere under a certain name). Until its body is
  * supplied, CollectRouteMeasurements gives an empty list and the report keeps only what the caller
- * adds. When td.abu.cue.Aside.cs builds, this file goes.
+ * adds. When TravelTimeBuilder.Aside.cs builds, this file goes.
  */
 using System.Collections.Generic;
 using VHelper;

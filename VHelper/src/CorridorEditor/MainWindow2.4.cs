@@ -621,7 +621,7 @@ namespace CorridorEditor
                     return;
                 }
                 int decisionCount = (from result in results
-                            select result.ugk().DecisionCodeName).Distinct().ToArray<du<ParkingKind, long>>().Length;
+                            select result.ugk().DecisionCodeName).Distinct().ToArray<PairKey<ParkingKind, long>>().Length;
 
                 MessageBoxResult messageBoxResult = MessageBox.Show(string.Format(StringTable.Lookup(114422063), new object[]
 				{

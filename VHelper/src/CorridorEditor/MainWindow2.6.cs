@@ -55,7 +55,7 @@ namespace CorridorEditor
 
             public static Func<RouteSegment, bool> AexEnabledFilter;
 
-            public static Func<LinkEndState, du<ParkingKind, long>> LinkEndStateKeySelector;
+            public static Func<LinkEndState, PairKey<ParkingKind, long>> LinkEndStateKeySelector;
 
             public static Func<VHelper.VISSIMSignalController, long> ControllerTicksSelector;
 

@@ -1,5 +1,5 @@
 /*
- * RouteLink, moved unchanged out of uar.cs. Its MinNumber and MaxNumber read each record's first
+ * RouteLink, moved unchanged out of RouteGeometry.cs. Its MinNumber and MaxNumber read each record's first
  * and last number (RunOptions.GetFromNumber/GetToNumber, in RunOptions.FromTo.cs).
  */
 using System;

@@ -1,4 +1,4 @@
-// Moved aside unchanged from VHelper-02-SUMO.cs: ZoneMatrixLoader is an older copy of ExcelTripImporter
+// Moved aside unchanged from ImportContext.Sources.cs: ZoneMatrixLoader is an older copy of ExcelTripImporter
 // (which builds): it reads the settings as CountImportViewModel and the workbook through WorkbookHandle,
 // where the built copy takes ImportSettingsModel and WorkbookReader. Nothing calls it.
 using System;

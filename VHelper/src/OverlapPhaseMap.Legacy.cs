@@ -1,5 +1,5 @@
 /*
- * The parts of OverlapPhaseMap that can't build yet (moved unchanged from FrmVisualVissim.xaml.aslk.cs):
+ * The parts of OverlapPhaseMap that can't build yet (moved unchanged from OverlapPhaseMap.cs):
  * the inactive-overlap marking of the JSON configuration, whose marker test IsInactiveMarker exists
  * nowhere, and FromControllerData (nothing calls it), which reads the legacy controller tables through
  * members that exist nowhere and RbcControllerMapper.ApplyLegacyOverlap from the part left out.

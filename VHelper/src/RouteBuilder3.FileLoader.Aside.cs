@@ -1,5 +1,5 @@
 /*
- * Moved aside unchanged from CH11_TruckVisualizationPanel.cs: FileLoader calls RouteBuilder3's
+ * Moved aside unchanged from RouteBuilder3.cs: FileLoader calls RouteBuilder3's
  * LoadPrimaryFile and LoadSecondaryFile, whose bodies (reading the imported route files) stand
  * nowhere. Nothing in the build calls FileLoader.
  */

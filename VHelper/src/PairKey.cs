@@ -4,13 +4,13 @@
  */
 using System.Collections.Generic;
 
-internal sealed class du<T0, T1>
+internal sealed class PairKey<T0, T1>
 {
     private readonly T0 first;
 
     private readonly T1 second;
 
-    public du(T0 first, T1 second)
+    public PairKey(T0 first, T1 second)
     {
         this.first = first;
         this.second = second;
@@ -22,7 +22,7 @@ internal sealed class du<T0, T1>
 
     public override bool Equals(object obj)
     {
-        du<T0, T1> other = obj as du<T0, T1>;
+        PairKey<T0, T1> other = obj as PairKey<T0, T1>;
         return other != null && EqualityComparer<T0>.Default.Equals(first, other.first) && EqualityComparer<T1>.Default.Equals(second, other.second);
     }
 

@@ -44,7 +44,7 @@ internal sealed partial class OverlapPhaseMap
     {
         var result = FromController(h);
         // The overlaps marked inactive in the raw JSON go to the inactive set, which makes Analysis
-        // fail for that phase (FrmVisualVissim.xaml.aslk.Legacy.cs; its marker test is not known).
+        // fail for that phase (OverlapPhaseMap.Legacy.cs; its marker test is not known).
         MarkInactiveOverlaps(raw, result);
         return result;
     }

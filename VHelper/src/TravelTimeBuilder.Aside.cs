@@ -1,5 +1,5 @@
 /*
- * Moved aside unchanged from td.abu.cue.cs: the route-record builder. It reads its records through
+ * Moved aside unchanged from TravelTimeBuilder.cs: the route-record builder. It reads its records through
  * ParseHelpers.ReadRecords and turns model points into screen points through
  * MercatorViewport.ConvertModelPointToScreenUnit(IgnoreBound); none of these stands in the project
  * under a certain other name. Out of the build; TravelTimeBuilder.StandIns.cs holds its stand-in.
