@@ -34,7 +34,7 @@ internal interface IStateMachine
 public delegate object TooltipProvider(object item);
 
 // The main window's host interface (IAppHost in the window's other parts is this one, see
-// TypeAliases.w13.MainWindow2.cs). Its members carry the names MainWindow2 implements; the earlier
+// TypeAliases.MainWindow2.cs). Its members carry the names MainWindow2 implements; the earlier
 // Open overloads were these under one name: Open(network, path) = IsCurrentNetwork, Open(network) =
 // ResetNetwork, Open(force) = ToggleAnalysisAsync, Open(issue) = HighlightIssue, the Task<bool>
 // Open(network, path, name) = ImportAndReplaceAsync; RefreshView/ClearView were two of the three
@@ -92,7 +92,7 @@ internal interface INumberedItem
 }
 
 // The main window as host of its tool windows and panels (IViewHost in the window's other parts
-// and in the tool windows is this one, see TypeAliases.w13.MainWindow2.cs). Its members carry the
+// and in the tool windows is this one, see TypeAliases.MainWindow2.cs). Its members carry the
 // names MainWindow2 implements (MainWindow.3.xaml.cs); the earlier Apply overloads were these
 // under one name, in the same order. The last members are the ones IViewHost's callers use that
 // have no counterpart here.

@@ -4,7 +4,7 @@
  * several argument-less members stand there). Map() is GetEditor() (the one member that hands out
  * the NetworkEditor whose DeleteStaticRoutingDecisions the window calls) and Map(FitMetrics) is
  * ShowArea; RefreshDisplay, OnCompositionsChanged and OnVehicleInputsChanged are RefreshView,
- * ShowTrafficCompositions and ShowVehicleInputs (TypeAliases.w13.MainWindow2.cs); the window calls
+ * ShowTrafficCompositions and ShowVehicleInputs (TypeAliases.MainWindow2.cs); the window calls
  * those directly.
  */
 internal partial interface AnalysisContext
