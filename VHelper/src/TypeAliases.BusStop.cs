@@ -1,3 +1,3 @@
-// Global alias from helper t3 (its target is not in the build yet; this file builds once it is).
+// Global alias (its target is not in the build yet; this file builds once it is).
 // Bus stop (ID, Name, LinkID, LaneID, Position, Length): VISSIMNetwork.3 keeps BusStopDictionary as Dictionary<long, LaneRecord> (Models.cs class).
 global using BusStop = LaneRecord;

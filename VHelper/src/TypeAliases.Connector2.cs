@@ -1,3 +1,3 @@
-// Global alias from helper t3 (its target is not in the build yet; this file builds once it is).
+// Global alias (its target is not in the build yet; this file builds once it is).
 // Connector road in VISSIMNetwork.6.2/Navigation: GetPosition, GetSourceId, GetLinkId, GetSpeed, Length, ID = RoadSegment's members (RoadSegment is an alias of SegmentProfile).
 global using Connector2 = SegmentProfile;

@@ -1,3 +1,3 @@
-// Global alias from helper t3 (its target is not in the build yet; this file builds once it is).
+// Global alias (its target is not in the build yet; this file builds once it is).
 // Route via point in the other map-view version: new ConnectorItem(linkId, distance), .Distance.
 global using ConnectorItem = SegmentPoint;

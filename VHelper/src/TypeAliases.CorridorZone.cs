@@ -1,3 +1,3 @@
-// Global alias (helper t2), in a file of its own until its target type is in the build.
+// Global alias, in a file of its own until its target type is in the build.
 // A corridor OD zone: CorridorDemandWindow.4 reads CorridorODZones (ObservableCollection<RouteNode>) into CorridorZone dictionaries (ZoneId, Description).
 global using CorridorZone = RouteNode;

@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using DesiredSpeedDecision = LaneSpeedRecord; // NetworkObjectExporter reads it from network.DesiredSpeedDecisions (Dictionary<long, LaneSpeedRecord>)

@@ -1,3 +1,3 @@
-// Global alias from helper t3 (its target is not in the build yet; this file builds once it is).
+// Global alias (its target is not in the build yet; this file builds once it is).
 // NetworkMapView's Func<DetectorUpdate, DesiredSpeedDecision (= LaneSpeedRecord), …> is RouteEditorControl's Func<NetworkEditor.ConnectorData, LaneSpeedRecord, …>.
 global using DetectorUpdate = NetworkEditor.ConnectorData;

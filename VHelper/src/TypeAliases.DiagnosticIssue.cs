@@ -1,3 +1,3 @@
-// Global alias from helper t3 (its target is not in the build yet; this file builds once it is).
+// Global alias (its target is not in the build yet; this file builds once it is).
 // Item of VISSIMNetwork.ErrorMessages (Item text, category) = ReviewIssue, the list's element type.
 global using DiagnosticIssue = ReviewIssue;

@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using DistributionRowBase = UsageRowBase; // the base-data row interface (ID, UsedBy, Usage): DistanceDistributionRow and DisplayTypeRow implement it where their siblings SpeedDistributionRow and TimeDistributionRow implement UsageRowBase

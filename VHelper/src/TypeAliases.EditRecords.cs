@@ -1,4 +1,4 @@
-// Global alias (helper t2), in a file of its own until its target type is in the build.
+// Global alias, in a file of its own until its target type is in the build.
 // The map view's edit records: NetworkMapView.cs lists its record factories in the same order as RouteEditorControl.cs lists NetworkEditor's
 // (pavement ↔ connectorMapper SignalHeadData/LaneInfo, bus stop ↔ queueCounterMapper LinkData/LaneRecord, obstacle ↔ nodeBuilder SignalData/ElevatedObstacle,
 // route ↔ timeCombiner TravelTimeData/TravelTimeMeasurement); t1 joins EditedItemsProvider and SimulationService to NetworkEditor.

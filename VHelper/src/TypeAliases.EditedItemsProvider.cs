@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using EditedItemsProvider = NetworkEditor; // the map's editing engine: built from the VISSIMNetwork (new EditedItemsProvider(network), as VHelper.Support builds NetworkEditor) and held by the map view

@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using LaneMarkingRecord = DetectorRecord; // the lane marking type: VISSIMNetwork.cs types LaneMarkingTypes with it; VISSIMNetwork.11 declares the same field as Dictionary<int, DetectorRecord>

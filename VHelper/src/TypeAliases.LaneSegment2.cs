@@ -1,3 +1,3 @@
-// Global alias (helper t2), in a file of its own until its target type is in the build.
+// Global alias, in a file of its own until its target type is in the build.
 // A freeway segment with its list of time windows: same ctor(FreewaySegment), GetSegment, lane list (GetLanes = GetLaneItems/GetFlows/GetOfferedUsages).
 global using LaneSegment2 = SegmentLaneSet;

@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using LayerInfo = ImportRequest; // RouteEditorControl walks LayerCatalog.Layers (IReadOnlyList<ImportRequest>) as LayerInfo and reads Origin/Destination/Target/Profile/IsReady

@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using LinkBehaviorType = VehicleTypeMix; // VISSIMNetwork.11 types LinkBehaviorTypes with it; VISSIMNetwork.3 declares the same property as Dictionary<int, VehicleTypeMix> (ID, Name)

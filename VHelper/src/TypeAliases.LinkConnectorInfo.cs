@@ -1,3 +1,3 @@
-// Global alias from helper t3 (its target is not in the build yet; this file builds once it is).
+// Global alias (its target is not in the build yet; this file builds once it is).
 // Link or connector in VISSIMNetwork.6.2 (GetLinkConnector returns a link or a Connector2 = RoadSegment): their base LinkConnector.
 global using LinkConnectorInfo = LinkConnector;

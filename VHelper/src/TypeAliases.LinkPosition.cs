@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using LinkPosition = PolylinePosition; // RouteEditorControl builds it as new LinkPosition(road, distance, 0d) and calls GetPolyline()/PointAtDistance, as PolylinePosition has them

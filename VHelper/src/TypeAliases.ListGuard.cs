@@ -1,3 +1,3 @@
-// Global alias (helper t2), in a file of its own until its target type is in the build.
+// Global alias, in a file of its own until its target type is in the build.
 // The OSM download polygon editor of the map view: NetworkMapView loads its polygons and cancels drawing, UserControl.NetworkMapView validates rings (ListGuard.Validate = PolygonDrawer.ValidateRing; gio = LoadPolygons, gip = CancelDrawing, gin = AddChangedHandler).
 global using ListGuard = PolygonDrawer;

@@ -1,3 +1,3 @@
-// Global alias from helper w10.
+// Global alias.
 // NumberComparer.IsFinite (NetworkODMESession's snapshot and input checks) = FloatingPointExtensions.IsFinite.
 global using NumberComparer = FloatingPointExtensions;

@@ -1,4 +1,4 @@
-// Global aliases from helper t3: names the callers use -> the type that stands for them.
+// Global aliases: names the callers use -> the type that stands for them.
 
 // Data collection point (ID, LinkID, LaneID, PositionDistance; DCPsDictionary values). NetworkMapView's own
 // link position struct is NetworkMapView.LanePosition.

@@ -1,3 +1,3 @@
-// Global alias from helper t3 (its target is not in the build yet; this file builds once it is).
+// Global alias (its target is not in the build yet; this file builds once it is).
 // The map's edit result shown in a tooltip (Title, action) and positioned: BaseMapView's ShowDetails/PositionDetailsPopup take NetworkEditor.ValidationReport.
 global using OverlayStyle = NetworkEditor.ValidationReport;

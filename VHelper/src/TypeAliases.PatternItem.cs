@@ -1,3 +1,3 @@
-// Global alias from helper t3 (its target is not in the build yet; this file builds once it is).
+// Global alias (its target is not in the build yet; this file builds once it is).
 // StreetLight O-D import entry (Source, mapping settings, link->zone names, List<ReportRow>) = DataSourceHolder.
 global using PatternItem = DataSourceHolder;

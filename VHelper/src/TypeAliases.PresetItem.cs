@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using PresetItem = VHelper.TravelTimeMeasurement; // NetworkMapView reads it from VISSIMNetwork.TravelTimeMeasurements (Dictionary<long, TravelTimeMeasurement>)

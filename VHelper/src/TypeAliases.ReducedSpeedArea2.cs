@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using ReducedSpeedArea2 = LaneSegment; // NetworkObjectExporter reads it from network.RSAs, which VISSIMNetwork.3 declares as Dictionary<long, LaneSegment>

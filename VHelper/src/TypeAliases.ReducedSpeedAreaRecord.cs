@@ -1,3 +1,3 @@
-// Global alias from helper t3 (its target is not in the build yet; this file builds once it is).
+// Global alias (its target is not in the build yet; this file builds once it is).
 // NetworkMapView's Func<ReducedSpeedAreaRecord, ReducedSpeedArea2 (= LaneSegment), …> is RouteEditorControl's Func<NetworkEditor.TravelTimeSample, LaneSegment, …>.
 global using ReducedSpeedAreaRecord = NetworkEditor.TravelTimeSample;

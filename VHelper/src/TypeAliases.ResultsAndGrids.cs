@@ -1,4 +1,4 @@
-// Global aliases (helper t2): a type callers name, joined to the type that holds it under another name.
+// Global aliases: a type callers name, joined to the type that holds it under another name.
 // Edit results: callers test success, read the message and switch on the payload (object ID), as RouteEditorControl.3 does on ValidationResult.
 global using ActionResult = ValidationResult;
 global using RoutePlanResult = ValidationResult;

@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using RoadPosition = LaneRecord; // the bus stop: NetworkBrowserControl builds its BusStops section as CreateSection<RoadPosition> over ConflictMarkerRules.Routes (NetworkElementProvider<LaneRecord>); VISSIMNetwork.3 types BusStopDictionary with LaneRecord

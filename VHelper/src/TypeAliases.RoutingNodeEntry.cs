@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using RoutingNodeEntry = VehicleInput; // NetworkBrowserControl filters network.VehicleInputs.Values (Dictionary<Position2, VehicleInput> in VISSIMNetwork.3) as RoutingNodeEntry; RouteEditorControl reads its LinkID

@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using RuleCollection = SegmentCollection; // the routing rule list: RoutingTool sets it as its rules tab's DataContext as RoutingSettingsWindow does with its SegmentCollection _cfg

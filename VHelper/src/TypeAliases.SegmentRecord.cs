@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using SegmentRecord = LaneSegment; // a reduced speed area: NetworkLoader.InpReader adds it to network.RSAs (Dictionary<long, LaneSegment> in VISSIMNetwork.3) with ID/Name/LinkID/LaneID/Position/Length/StartTime/EndTime

@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using SimulationService = NetworkEditor; // the same engine in NetworkMapView: GetRouteNetwork() (an EditedItemsProvider) takes SimulationService.RemoveMode; static GetLanePoint/GetLaneAt as NetworkEditor's in RouteRenderer

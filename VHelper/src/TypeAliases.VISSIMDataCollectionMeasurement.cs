@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using VISSIMDataCollectionMeasurement = LaneChangeDecision; // VISSIMNetwork.11 types DCMsDictionary with it; VISSIMNetwork.3 declares the same property as Dictionary<long, LaneChangeDecision>

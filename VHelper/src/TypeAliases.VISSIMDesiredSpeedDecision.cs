@@ -1,3 +1,3 @@
-// Global alias from helper t3 (its target is not in the build yet; this file builds once it is).
+// Global alias (its target is not in the build yet; this file builds once it is).
 // Desired speed decision: VISSIMNetwork.3 keeps DesiredSpeedDecisions as Dictionary<long, LaneSpeedRecord>.
 global using VISSIMDesiredSpeedDecision = LaneSpeedRecord;

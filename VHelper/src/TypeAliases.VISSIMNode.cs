@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using VISSIMNode = Intersection; // VISSIMNetwork.11's Nodes value type; VISSIMNetwork.3 declares Nodes as Dictionary<long, Intersection>

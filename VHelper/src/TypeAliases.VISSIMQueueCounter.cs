@@ -1,3 +1,3 @@
-// Global alias (helper t2), in a file of its own until its target type is in the build.
+// Global alias, in a file of its own until its target type is in the build.
 // A queue counter: VISSIMNetwork.3 and MainWindow2.3 hold QueueCounters as Dictionary<long, LinkConnector>; VISSIMNetwork.2.2/.11 name the value VISSIMQueueCounter.
 global using VISSIMQueueCounter = LinkConnector;

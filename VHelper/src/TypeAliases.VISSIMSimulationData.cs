@@ -1,3 +1,3 @@
-// Global alias from helper t3 (its target is not in the build yet; this file builds once it is).
+// Global alias (its target is not in the build yet; this file builds once it is).
 // Network whose ShortDistanceUnit formats a link connector's volume segments (VolumeSegmentFactory) = VHelper.VISSIMNetwork.
 global using VISSIMSimulationData = VHelper.VISSIMNetwork;

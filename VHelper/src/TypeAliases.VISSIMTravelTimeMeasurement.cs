@@ -1,3 +1,3 @@
-// Global alias from helper t3 (its target is not in the build yet; this file builds once it is).
+// Global alias (its target is not in the build yet; this file builds once it is).
 // Travel time measurement (ID, Start/EndLinkID, Start/EndLinkPos, Cumulative*LinkPos) = VHelper.TravelTimeMeasurement.
 global using VISSIMTravelTimeMeasurement = VHelper.TravelTimeMeasurement;

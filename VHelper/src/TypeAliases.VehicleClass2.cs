@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using VehicleClass2 = SignalSettings; // the vehicle class: network.VehicleClasses values (Dictionary<int, SignalSettings> in VISSIMNetwork.3; SignalSettings holds ID, Name, AllowedIds, UseVehicleTypeColor)

@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using VehicleClassRow = VehicleTypeItem; // the vehicle-class row of the base-data view: DrivingBehaviorWindows builds it from (index, class, network) as NetworkDataView builds VehicleTypeItem.CreateFromComposition(i + 1, class, network)

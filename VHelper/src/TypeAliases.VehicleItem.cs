@@ -1,3 +1,3 @@
-// Global alias (helper t2), in a file of its own until its target type is in the build.
+// Global alias, in a file of its own until its target type is in the build.
 // A travel-time measurement: NetworkMapView.4 looks the route resolver's second argument up in VISSIMNetwork.TravelTimeMeasurements (TravelTimeMeasurement in VISSIMNetwork.3); NetworkMapView.8 passes it as VehicleItem.
 global using VehicleItem = VHelper.TravelTimeMeasurement;

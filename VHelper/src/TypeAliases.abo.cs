@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using abo = LinkStyle; // DisplaySettings keeps one per legend item (GetLegendEntry); its callers read GetPen()/ObjectColor/LabelColor from that entry, as LinkStyle has them

@@ -1,3 +1,3 @@
-// Global alias (helper t2), in a file of its own until its target type is in the build.
+// Global alias, in a file of its own until its target type is in the build.
 // A conflict area: NetworkMapView.5 takes aky from VISSIMNetwork.ConflictAreas (Dictionary<long, LinkSettings>).
 global using aky = LinkSettings;

@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using bju = DiagramDataSource; // AppState.GetProvider/SetProvider hold it; FreewayAnalysisWindow sets the same provider as DiagramDataSource

@@ -1,2 +1,2 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
+// An alias in its own file, so it builds once its target does.
 global using dan = LinkGeometry; // SignalPhaseExporter walks network.Links.Values (MutableEntityMap<LinkGeometry> in VISSIMNetwork.8) as dan and calls GetStartConnectorIds/GetPolyline/GetPointAtDistance, which LinkGeometry (a LinkModel) has

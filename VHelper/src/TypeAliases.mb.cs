@@ -1,3 +1,3 @@
-// Global alias from helper t3 (its target is not in the build yet; this file builds once it is).
+// Global alias (its target is not in the build yet; this file builds once it is).
 // Base of ExcelRangeReader (reads NameCodeMap rows from a path and a WorksheetRange) = NameCodeReaderBase.
 global using mb = NameCodeReaderBase;
