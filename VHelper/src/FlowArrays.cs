@@ -1,6 +1,6 @@
 /*
- * Moved unchanged out of Scratch.cs, which stays out of the build, so that InternalSolverOptions
- * can use it; Scratch.cs keeps a second copy to drop when it comes in.
+ * Moved unchanged out of DemandReportBuilder.cs, which stays out of the build, so that InternalSolverOptions
+ * can use it; DemandReportBuilder.cs keeps a second copy to drop when it comes in.
  */
 using System;
 

@@ -1,6 +1,6 @@
 /*
  * One table of the network database as the table preview lists it: its name in the database (Label),
- * the name shown for it and its row count. Moved out of Scratch.cs, which is not built, since the
+ * the name shown for it and its row count. Moved out of DemandReportBuilder.cs, which is not built, since the
  * network database builds on it.
  */
 internal sealed class TableSummary

@@ -1,8 +1,8 @@
 /*
  * Moved aside unchanged from VolumeDetailsWindow.cs (BuildTable): the rows of the vehicle-input table.
  * They come from DemandReportBuilder.LinkRows, which stands only in the moved-aside
- * src/Scratch.DemandRows.cs (its row sequence stands nowhere and its columns tell no one reading).
- * Out of the build; VolumeDetailsWindow.StandIns.cs holds its stand-in. When Scratch.DemandRows.cs
+ * src/DemandReportBuilder.DemandRows.cs (its row sequence stands nowhere and its columns tell no one reading).
+ * Out of the build; VolumeDetailsWindow.StandIns.cs holds its stand-in. When DemandReportBuilder.DemandRows.cs
  * builds, this file comes in and the stand-in file goes.
  */
 using System.Collections.Generic;

@@ -2,7 +2,7 @@
  * Parts of the signal-controller detail view moved aside unchanged, out of the build
  * (SignalControllerDetailView.xaml.cs calls them through partial-method stand-ins):
  * - the tables whose grids stand out of the build: RbcPhaseTable2, RbcPreemptSheet and
- *   TransitSignalGroupGrid stand nowhere; RbcTransitSgMap (VehicleContainer.RbcTransitSgMap.cs)
+ *   TransitSignalGroupGrid stand nowhere; RbcTransitSgMap (RbcTransitSgMap.cs)
  *   reads members no record holds; PhaseCellValueProvider, RbcDetectorColumns,
  *   QueueDetectorColumns, RbcPreemptColumnMap and RBCTransitDetectorGrid call column readers whose
  *   bodies are lost, and their column counts (26, 12, 6, 9, 17) match no record's member count, so

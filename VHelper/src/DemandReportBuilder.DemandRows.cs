@@ -1,5 +1,5 @@
 /*
- * Moved unchanged out of Scratch.cs, which builds without them: the demand-row sequence they rest on
+ * Moved unchanged out of DemandReportBuilder.cs, which builds without them: the demand-row sequence they rest on
  * (CreateRowSequence, ReportRow.GetIDs/GetUnit/GetLength/GetGaugingSpeed/GetSeparatorType/GetNames/
  * GetVolumebyVehicleType/FromLaneID/ToLaneID/Total/Order, LinkConnector.GetVolumePerLane) exists nowhere,
  * and the TSV/summary columns do not tell one reading of those names. Out of the build.

@@ -1,5 +1,5 @@
 /*
- * RbcTransitSgMap, moved unchanged out of VehicleContainer.cs: its grid columns read four members
+ * RbcTransitSgMap, moved unchanged out of VehicleTypeMix.cs: its grid columns read four members
  * (RouteSetting, StartHour, Volume, Duration) that no type holds, so it stays out of the build.
  */
 using System.Collections.Generic;

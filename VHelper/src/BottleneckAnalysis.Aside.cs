@@ -1,6 +1,6 @@
 /*
  * Part of the bottleneck discharge report moved aside unchanged, out of the build
- * (TSPCalibrationControl.Presentation.cs calls it through a partial-method stand-in): scaling the
+ * (BottleneckAnalysis.cs calls it through a partial-method stand-in): scaling the
  * chosen rate by the count-station series. It reads CountStationSeries.GetAverageOccupancy, which
  * stands nowhere, and nothing shows which of the days' values (flow, peak, median, top-hours
  * weight) that average is taken over.

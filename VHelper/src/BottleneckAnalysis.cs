@@ -152,7 +152,7 @@ internal static partial class BottleneckAnalysis
 
     /// <summary>
     /// Scales the chosen rate by the count-station series (moved aside in
-    /// TSPCalibrationControl.Presentation.Aside.cs: it reads the series' average occupancy, and
+    /// BottleneckAnalysis.Aside.cs: it reads the series' average occupancy, and
     /// nothing shows which of the days' values that average is); without it the chosen rate stays
     /// unscaled.
     /// </summary>
