@@ -1,5 +1,5 @@
 /*
- * Moved unchanged out of DemandReportBuilder.cs, which stays out of the build, so that InternalSolverOptions
+ * Moved unchanged out of DemandReportBuilder.cs, which stays out of the build, so that ProjectModel
  * can use it; DemandReportBuilder.cs keeps a second copy to drop when it comes in.
  */
 using System;

@@ -1,6 +1,6 @@
 /*
  * Moved unchanged out of VHelper.PolygonDrawerNames.cs, which stays out of the build, so that
- * InternalSolverOptions can use it; VHelper.PolygonDrawerNames.cs keeps a second copy to drop when it comes in.
+ * ProjectModel can use it; VHelper.PolygonDrawerNames.cs keeps a second copy to drop when it comes in.
  */
 using System;
 

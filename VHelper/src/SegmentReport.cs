@@ -1,5 +1,5 @@
 // ============================================================
-// FILE: FreewayAssignment.cs
+// FILE: SegmentReport.cs
 // ============================================================
 using System;
 using System.Globalization;
