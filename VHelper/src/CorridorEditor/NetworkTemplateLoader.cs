@@ -1,7 +1,7 @@
 /*
  * The network import window's template step (OSMDownloadSettingsDialog.xaml.cs): with no network
  * loaded, the OSM roads go into a fresh copy of a registered simulator network template. The
- * templates themselves are read, checked and copied by TemplateFiles (src/IVolumeSource.cs).
+ * templates themselves are read, checked and copied by TemplateFiles (src/TemplateFiles.cs).
  */
 using System.IO;
 using VHelper;
