@@ -1,2 +1,0 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
-global using QueueCounterEvalResult = RunSummary; // VISSIMNetwork.GraphAndLaneChange types QueueCounterResultsList with it; VISSIMNetwork.VolumesAndSpeeds declares the same property as List<RunSummary>, which NetworkLoader.5 fills

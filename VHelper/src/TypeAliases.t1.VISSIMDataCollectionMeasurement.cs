@@ -1,2 +1,0 @@
-// An alias of helper t1 (its own file, so it builds once its target does).
-global using VISSIMDataCollectionMeasurement = LaneChangeDecision; // VISSIMNetwork.ChangeFlags types DCMsDictionary with it; VISSIMNetwork.Import declares the same property as Dictionary<long, LaneChangeDecision>
