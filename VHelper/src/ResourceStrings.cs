@@ -20,9 +20,4 @@ internal static class ResourceStrings
     {
         return id.ToString(CultureInfo.InvariantCulture);
     }
-
-    internal static string hpl(long id)
-    {
-        return Lookup(id);
-    }
 }

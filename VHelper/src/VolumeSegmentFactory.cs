@@ -33,9 +33,9 @@ internal static partial class VolumeSegmentFactory
             {
                 if (throwOnInvalidSegment)
                 {
-                    throw new InvalidOperationException(ResourceStrings.hpl(752266479) + connector.ID.ToString() + ResourceStrings.hpl(752266272));
+                    throw new InvalidOperationException(ResourceStrings.GetString(752266479) + connector.ID.ToString() + ResourceStrings.GetString(752266272));
                 }
-                yield return new VolumeSegment(connector, keyValuePair.Value, new int?(keyValuePair.Key + 1), null, null, ResourceStrings.hpl(752266244), ResourceStrings.hpl(752266244));
+                yield return new VolumeSegment(connector, keyValuePair.Value, new int?(keyValuePair.Key + 1), null, null, ResourceStrings.GetString(752266244), ResourceStrings.GetString(752266244));
             }
             else
             {

@@ -44,7 +44,7 @@ namespace VHelper {
     }
 
     private static string FormatColor(System.Windows.Media.Color color) {
-      string returns = string.Format(ResourceStrings.hpl(752243339), color.A, color.R, color.G, color.B);
+      string returns = string.Format(ResourceStrings.GetString(752243339), color.A, color.R, color.G, color.B);
       return returns;
     }
 
@@ -54,15 +54,15 @@ namespace VHelper {
 
       if (string.IsNullOrWhiteSpace(value)) { returns = string.Empty; } else {
         string sentenceCase = value.ToUpperInvariant();
-        if (sentenceCase == ResourceStrings.hpl(752255493)) { returns = ResourceStrings.hpl(752255559); }
-        else if (sentenceCase == ResourceStrings.hpl(752255605)) { returns = ResourceStrings.hpl(752255920); }
-        else if (sentenceCase == ResourceStrings.hpl(752255589)) { returns = ResourceStrings.hpl(752255905); }
-        else if (sentenceCase == ResourceStrings.hpl(752255574)) { returns = ResourceStrings.hpl(752255891); }
+        if (sentenceCase == ResourceStrings.GetString(752255493)) { returns = ResourceStrings.GetString(752255559); }
+        else if (sentenceCase == ResourceStrings.GetString(752255605)) { returns = ResourceStrings.GetString(752255920); }
+        else if (sentenceCase == ResourceStrings.GetString(752255589)) { returns = ResourceStrings.GetString(752255905); }
+        else if (sentenceCase == ResourceStrings.GetString(752255574)) { returns = ResourceStrings.GetString(752255891); }
         else {
           source = value.ToLowerInvariant();
           parts = source.Split(new char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
 
-          if (parts.Length == 1) { returns = string.Concat(char.ToUpper(parts[0][0]).ToString(), parts[0].Substring(1)); } else { returns = string.Join(ResourceStrings.hpl(752231562), parts.Select(part => string.Concat(char.ToUpper(part[0]).ToString(), part.Substring(1)))); }
+          if (parts.Length == 1) { returns = string.Concat(char.ToUpper(parts[0][0]).ToString(), parts[0].Substring(1)); } else { returns = string.Join(ResourceStrings.GetString(752231562), parts.Select(part => string.Concat(char.ToUpper(part[0]).ToString(), part.Substring(1)))); }
         }
       }
       return returns;

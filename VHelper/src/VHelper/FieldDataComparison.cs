@@ -26,7 +26,7 @@ namespace VHelper {
     public FieldDataStudySettings Settings { get; set; }
     public string Kind { get { return this.Study.jrl(); } }
     public string Site { get { return this.Study.jrg(); } }
-    public string Date { get { return this.Study.adzf(this.Study.adyq()).ToString(ResourceStrings.hpl(752233455), System.Globalization.CultureInfo.CurrentCulture); } }
+    public string Date { get { return this.Study.adzf(this.Study.adyq()).ToString(ResourceStrings.GetString(752233455), System.Globalization.CultureInfo.CurrentCulture); } }
     public string Analyst { get { return this.Study.jrh(); } }
     public string FileName { get { return System.IO.Path.GetFileName(this.Study.FilePath); } }
   }
@@ -58,7 +58,7 @@ namespace VHelper {
     public double P95Length { get; set; }
     public long QueueCounterId {
       get { long returns; returns = _queueCounterId; return returns; }
-      set { bool unchanged; unchanged = _queueCounterId == value; if (unchanged) { } else { _queueCounterId = value; Changed(ResourceStrings.hpl(752280096)); } }
+      set { bool unchanged; unchanged = _queueCounterId == value; if (unchanged) { } else { _queueCounterId = value; Changed(ResourceStrings.GetString(752280096)); } }
     }
     public double? SimulatedAverage { get; private set; }
     public double? SimulatedMax { get; private set; }
@@ -70,11 +70,11 @@ namespace VHelper {
       SimulatedAverage = average;
       SimulatedMax = max;
       Status = pl.fwi(QueueCounterId, max, MaxLength);
-      Changed(ResourceStrings.hpl(752283015));
-      Changed(ResourceStrings.hpl(752282668));
-      Changed(ResourceStrings.hpl(752286069));
-      Changed(ResourceStrings.hpl(752282655));
-      Changed(ResourceStrings.hpl(752230021));
+      Changed(ResourceStrings.GetString(752283015));
+      Changed(ResourceStrings.GetString(752282668));
+      Changed(ResourceStrings.GetString(752286069));
+      Changed(ResourceStrings.GetString(752282655));
+      Changed(ResourceStrings.GetString(752230021));
     }
 
     private void Changed(string name) {

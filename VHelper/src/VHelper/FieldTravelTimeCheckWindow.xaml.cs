@@ -25,7 +25,7 @@ namespace VHelper {
     public double? FromLon { get; set; }
     public double? ToLat { get; set; }
     public double? ToLon { get; set; }
-    public long TravelTimeMeasurementId { get { long returns; returns = _measurementId; return returns; } set { bool unchanged; unchanged = _measurementId == value; if (unchanged) { } else { _measurementId = value; Changed(ResourceStrings.hpl(752280258)); } } }
+    public long TravelTimeMeasurementId { get { long returns; returns = _measurementId; return returns; } set { bool unchanged; unchanged = _measurementId == value; if (unchanged) { } else { _measurementId = value; Changed(ResourceStrings.GetString(752280258)); } } }
     public double? SimulatedMean { get; private set; }
     public double? Difference { get { double? returns; returns = SimulatedMean.HasValue ? (double?)(SimulatedMean.GetValueOrDefault() - ObservedMean) : null; return returns; } }
     public double? DifferencePercent { get { double? returns; returns = !SimulatedMean.HasValue || !(ObservedMean > 0d) ? null : (double?)((SimulatedMean.GetValueOrDefault() - ObservedMean) / ObservedMean * 100.0); return returns; } }
@@ -34,10 +34,10 @@ namespace VHelper {
     internal void SetSimulated(double? simulated) {
       SimulatedMean = simulated;
       Status = pl.fwi(TravelTimeMeasurementId, simulated, ObservedMean);
-      Changed(ResourceStrings.hpl(752281952));
-      Changed(ResourceStrings.hpl(752281929));
-      Changed(ResourceStrings.hpl(752283285));
-      Changed(ResourceStrings.hpl(752230021));
+      Changed(ResourceStrings.GetString(752281952));
+      Changed(ResourceStrings.GetString(752281929));
+      Changed(ResourceStrings.GetString(752283285));
+      Changed(ResourceStrings.GetString(752230021));
     }
 
     private void Changed(string name) {

@@ -708,7 +708,7 @@ namespace VHelper
                     if (lers != null && lers.Count() > 0)
                         return lers.Select(a => a.Density).Sum();
 
-                    AppLogging.lam(Network, ResourceStrings.hpl(751985052), $"Start_time:\t{startTime}", ResourceStrings.hpl(751985147), default(Point), null, null, null, null, null, false, null, default(DiagnosticLevel), null);
+                    AppLogging.lam(Network, ResourceStrings.GetString(751985052), $"Start_time:\t{startTime}", ResourceStrings.GetString(751985147), default(Point), null, null, null, null, null, false, null, default(DiagnosticLevel), null);
                     
                     
                     return 0;
@@ -736,13 +736,13 @@ namespace VHelper
                         d = StatisticsHelper.lvk(lers.Select(a => a.Speed)) ?? double.NaN;
                         return d;
                     }
-                    AppLogging.lam(Network, ResourceStrings.hpl(751985052), $"Start_time:\t{startTime}", ResourceStrings.hpl(751985147), default(Point), null, null, null, null, null, false, null, default(DiagnosticLevel), null);
+                    AppLogging.lam(Network, ResourceStrings.GetString(751985052), $"Start_time:\t{startTime}", ResourceStrings.GetString(751985147), default(Point), null, null, null, null, null, false, null, default(DiagnosticLevel), null);
                     return 0;
                     
                 case MoeType.Volume:
                     if (lers != null && lers.Count() > 0)
                         return lers.Select(a=>a.Volume).Sum();
-                    AppLogging.lam(Network, ResourceStrings.hpl(751985052), $"Start_time:\t{startTime}", ResourceStrings.hpl(751985147), default(Point), null, null, null, null, null, false, null, default(DiagnosticLevel), null);
+                    AppLogging.lam(Network, ResourceStrings.GetString(751985052), $"Start_time:\t{startTime}", ResourceStrings.GetString(751985147), default(Point), null, null, null, null, null, false, null, default(DiagnosticLevel), null);
                     return 0;    
                     
             }
@@ -918,22 +918,22 @@ namespace VHelper
                         {
                             string idText = item.Substring(0, separator);
                             bool isPartial = false;
-                            if (idText.StartsWith(ResourceStrings.hpl(752271849)))
+                            if (idText.StartsWith(ResourceStrings.GetString(752271849)))
                             {
                                 isPartial = true;
                                 idText = idText.Substring(1);
                             }
-                            long decisionID = Convert.ToInt64(string.IsNullOrEmpty(idText) ? ResourceStrings.hpl(752240802) : idText);
-                            if (item.EndsWith(ResourceStrings.hpl(752223452)))
+                            long decisionID = Convert.ToInt64(string.IsNullOrEmpty(idText) ? ResourceStrings.GetString(752240802) : idText);
+                            if (item.EndsWith(ResourceStrings.GetString(752223452)))
                             {
                                 isPartial = true;
-                                idText = item.Substring(separator + 1, item.IndexOf(ResourceStrings.hpl(752223428)) - separator - 1);
+                                idText = item.Substring(separator + 1, item.IndexOf(ResourceStrings.GetString(752223428)) - separator - 1);
                             }
                             else
                             {
                                 idText = item.Substring(separator + 1);
                             }
-                            long routeID = Convert.ToInt64(string.IsNullOrEmpty(idText) ? ResourceStrings.hpl(752240802) : idText);
+                            long routeID = Convert.ToInt64(string.IsNullOrEmpty(idText) ? ResourceStrings.GetString(752240802) : idText);
                             tpv = this.Network.GetRouteName(decisionID, routeID, isPartial);
                         }
                         VolumeTraces.Add(new VolumeSource(item, Network.PassByComboVolumeDict[item].TotalVolume, tpv));

@@ -21,10 +21,10 @@ namespace VHelper
                 string result = string.Empty;
                 foreach (var item in LaneClosures)
                 {
-                    result += ResourceStrings.hpl(752222873) + item.Key.ToString() + ResourceStrings.hpl(752239428);
+                    result += ResourceStrings.GetString(752222873) + item.Key.ToString() + ResourceStrings.GetString(752239428);
                     foreach (var item1 in item.Value)
                     {
-                        result += item1.ToString() + ResourceStrings.hpl(752231661);
+                        result += item1.ToString() + ResourceStrings.GetString(752231661);
                     }
                     result = result.Substring(0, result.Length - 1);
                 }
@@ -36,7 +36,7 @@ namespace VHelper
             if (!ContainLane(lane))
             {
                 LaneClosures.Add(lane, closures);
-                NotifyPropertyChanged(ResourceStrings.hpl(751986197));
+                NotifyPropertyChanged(ResourceStrings.GetString(751986197));
             }
         }
         public void Add(int lane, int vClass)
@@ -44,13 +44,13 @@ namespace VHelper
             if (ContainLane(lane) && !LaneClosures[lane].Contains(vClass))
             {
                 LaneClosures[lane].Add(vClass);
-                NotifyPropertyChanged(ResourceStrings.hpl(751986197));
+                NotifyPropertyChanged(ResourceStrings.GetString(751986197));
             }
         }
         public void Clear()
         {
             LaneClosures.Clear();
-            NotifyPropertyChanged(ResourceStrings.hpl(751986197));
+            NotifyPropertyChanged(ResourceStrings.GetString(751986197));
         }
         public bool ContainLane(int lane)
         {
@@ -61,7 +61,7 @@ namespace VHelper
             if (ContainLane(lane) && LaneClosures[lane].Contains(vClass))
             {
                 LaneClosures[lane].Remove(vClass);
-                NotifyPropertyChanged(ResourceStrings.hpl(751986197));
+                NotifyPropertyChanged(ResourceStrings.GetString(751986197));
             }
         }
         public void Remove(int lane)
@@ -69,7 +69,7 @@ namespace VHelper
             if (ContainLane(lane))
             {
                 LaneClosures.Remove(lane);
-                NotifyPropertyChanged(ResourceStrings.hpl(751986197));
+                NotifyPropertyChanged(ResourceStrings.GetString(751986197));
             }
         }
         public List<int> VehicleClassesonLane(int lane)

@@ -27,8 +27,8 @@ namespace VHelper
             this.X = x;
             this.Y = y;
             this.Z = z;
-            this.RadiusEffect = ResourceStrings.hpl(751986190);
-            this.RadiusSource = ResourceStrings.hpl(751986290);
+            this.RadiusEffect = ResourceStrings.GetString(751986190);
+            this.RadiusSource = ResourceStrings.GetString(751986290);
         }
         public double X
         {

@@ -23,11 +23,11 @@ namespace VHelper
         public long SignalGroupID { get; set; }
 
         public string LaneDisplay => LinkID.ToString(CultureInfo.CurrentCulture)
-            + (AllLanes ? ResourceStrings.hpl(752137265) : ResourceStrings.hpl(752228610) + LaneID.ToString(CultureInfo.CurrentCulture));
-        public string VehicleClassesDisplay => string.Join(ResourceStrings.hpl(752226830), VehicleClasses.OrderBy(i => i));
+            + (AllLanes ? ResourceStrings.GetString(752137265) : ResourceStrings.GetString(752228610) + LaneID.ToString(CultureInfo.CurrentCulture));
+        public string VehicleClassesDisplay => string.Join(ResourceStrings.GetString(752226830), VehicleClasses.OrderBy(i => i));
         public string SignalConditionDisplay => SignalControllerID == 0 ? string.Empty
-            : SignalControllerID.ToString(CultureInfo.CurrentCulture) + ResourceStrings.hpl(752228610) + SignalGroupID.ToString(CultureInfo.CurrentCulture)
-            + ResourceStrings.hpl(752235934) + Direction(SignalState);
+            : SignalControllerID.ToString(CultureInfo.CurrentCulture) + ResourceStrings.GetString(752228610) + SignalGroupID.ToString(CultureInfo.CurrentCulture)
+            + ResourceStrings.GetString(752235934) + Direction(SignalState);
         public int ConflictMarkerCount => ConflictMarkers.Count;
         public string AffectDrivingDirectionDisplay => Direction(AffectDrivingDirection);
 

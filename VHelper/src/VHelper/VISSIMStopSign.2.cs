@@ -14,9 +14,9 @@ namespace VHelper
         public long SignalGroupID { get; set; }
         public bool UsesDwellTimeDistributions { get; set; }
 
-        public string LaneDisplay => LinkID.ToString(CultureInfo.CurrentCulture) + ResourceStrings.hpl(752228610) + LaneID.ToString(CultureInfo.CurrentCulture);
+        public string LaneDisplay => LinkID.ToString(CultureInfo.CurrentCulture) + ResourceStrings.GetString(752228610) + LaneID.ToString(CultureInfo.CurrentCulture);
         public string SignalGroupDisplay => SignalControllerID == 0 ? string.Empty
-            : SignalControllerID.ToString(CultureInfo.CurrentCulture) + ResourceStrings.hpl(752228610) + SignalGroupID.ToString(CultureInfo.CurrentCulture);
+            : SignalControllerID.ToString(CultureInfo.CurrentCulture) + ResourceStrings.GetString(752228610) + SignalGroupID.ToString(CultureInfo.CurrentCulture);
         public string SignalGroupKey
         {
             get { return SignalGroupDisplay; }

@@ -25,10 +25,10 @@ namespace VHelper
         public long LinkID { get; set; }
         public double Position { get; set; }
 
-        public string LaneDisplay => LinkID.ToString(CultureInfo.CurrentCulture) + ResourceStrings.hpl(752228610) + LaneID.ToString(CultureInfo.CurrentCulture);
-        public string VehicleClassesDisplay => string.Join(ResourceStrings.hpl(752226830), VehicleClasses.OrderBy(i => i));
+        public string LaneDisplay => LinkID.ToString(CultureInfo.CurrentCulture) + ResourceStrings.GetString(752228610) + LaneID.ToString(CultureInfo.CurrentCulture);
+        public string VehicleClassesDisplay => string.Join(ResourceStrings.GetString(752226830), VehicleClasses.OrderBy(i => i));
         public string DistributionDisplay => Distribution == 0 ? string.Empty : Distribution.ToString(CultureInfo.CurrentCulture);
-        public string ToTimeDisplay => ReducedSpeedArea2.mcs(ToTime) ? ResourceStrings.hpl(752134273) : ToTime.ToString(ResourceStrings.hpl(752250264), CultureInfo.CurrentCulture);
+        public string ToTimeDisplay => ReducedSpeedArea2.mcs(ToTime) ? ResourceStrings.GetString(752134273) : ToTime.ToString(ResourceStrings.GetString(752250264), CultureInfo.CurrentCulture);
         public string ValueAssignTypeDisplay => string.IsNullOrEmpty(ValueAssignType) ? string.Empty
             : ValueAssignType.Substring(0, 1) + ValueAssignType.Substring(1).ToLowerInvariant();
     }

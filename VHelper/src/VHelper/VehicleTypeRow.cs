@@ -59,12 +59,12 @@ namespace VHelper
                 return id.Value.ToString();
             }
             string name = GetName(item);
-            return string.IsNullOrWhiteSpace(name) ? id.Value.ToString() : string.Format(ResourceStrings.hpl(752328667), id.Value, name);
+            return string.IsNullOrWhiteSpace(name) ? id.Value.ToString() : string.Format(ResourceStrings.GetString(752328667), id.Value, name);
         }
 
         private static string GetName<T>(T item)
         {
-            PropertyInfo property = typeof(T).GetProperty(ResourceStrings.hpl(752229052));
+            PropertyInfo property = typeof(T).GetProperty(ResourceStrings.GetString(752229052));
             return property == null ? null : property.GetValue(item) as string;
         }
     }

@@ -11,7 +11,7 @@ namespace VHelper
     public static class WindowPlacement
     {
         public static readonly DependencyProperty RememberProperty =
-            DependencyProperty.RegisterAttached(ResourceStrings.hpl(752054146), typeof(bool), typeof(WindowPlacement),
+            DependencyProperty.RegisterAttached(ResourceStrings.GetString(752054146), typeof(bool), typeof(WindowPlacement),
                 new PropertyMetadata(false, OnRememberChanged));
 
         public static bool GetRemember(DependencyObject d) { return (bool)d.GetValue(RememberProperty); }
@@ -58,17 +58,17 @@ namespace VHelper
             WindowState state = window.WindowState == WindowState.Maximized ? WindowState.Maximized : WindowState.Normal;
             try
             {
-                using (RegistryKey target = Registry.CurrentUser.CreateSubKey(ResourceStrings.hpl(752054257)))
+                using (RegistryKey target = Registry.CurrentUser.CreateSubKey(ResourceStrings.GetString(752054257)))
                 {
                     if (target != null)
                         target.SetValue(key,
-                            string.Format(System.Globalization.CultureInfo.InvariantCulture, ResourceStrings.hpl(752054220),
+                            string.Format(System.Globalization.CultureInfo.InvariantCulture, ResourceStrings.GetString(752054220),
                                 Math.Round(placement.Left), Math.Round(placement.Top), Math.Round(placement.Width), Math.Round(placement.Height), state));
                 }
             }
             catch (Exception ex)
             {
-                AppLogging.laj.Error(ex, ResourceStrings.hpl(752054054) + key);
+                AppLogging.laj.Error(ex, ResourceStrings.GetString(752054054) + key);
             }
         }
 
@@ -79,7 +79,7 @@ namespace VHelper
         {
             try
             {
-                using (RegistryKey owner = Registry.CurrentUser.OpenSubKey(ResourceStrings.hpl(752054257)))
+                using (RegistryKey owner = Registry.CurrentUser.OpenSubKey(ResourceStrings.GetString(752054257)))
                     return owner?.GetValue(key) as string;
             }
             catch (Exception) { return null; }
@@ -92,7 +92,7 @@ namespace VHelper
         {
             try
             {
-                using (RegistryKey owner = Registry.CurrentUser.CreateSubKey(ResourceStrings.hpl(752054257)))
+                using (RegistryKey owner = Registry.CurrentUser.CreateSubKey(ResourceStrings.GetString(752054257)))
                 {
                     if (owner != null)
                         owner.SetValue(key, value ?? string.Empty);
@@ -100,7 +100,7 @@ namespace VHelper
             }
             catch (Exception ex)
             {
-                AppLogging.laj.Error(ex, ResourceStrings.hpl(752054132) + key);
+                AppLogging.laj.Error(ex, ResourceStrings.GetString(752054132) + key);
             }
         }
 
@@ -110,7 +110,7 @@ namespace VHelper
             state = WindowState.Normal;
             try
             {
-                using (RegistryKey owner = Registry.CurrentUser.OpenSubKey(ResourceStrings.hpl(752054257)))
+                using (RegistryKey owner = Registry.CurrentUser.OpenSubKey(ResourceStrings.GetString(752054257)))
                 {
                     string[] parts = (owner?.GetValue(key) as string)?.Split(',');
                     if (parts == null || parts.Length != 5) return false;

@@ -69,9 +69,9 @@ namespace Views
                 SetSelectedId(target.Item1);
                 List<Point> points = item.Item2.ToList();
                 points.Insert(target.Item2 + 1, target.Item3);
-                ActionResult result = CreateModeItem(target.Item1, points, ResourceStrings.hpl(752039518));
+                ActionResult result = CreateModeItem(target.Item1, points, ResourceStrings.GetString(752039518));
                 highlightPoint = null;
-                PublishMessage(result.kqr() ? result.aedi() + ResourceStrings.hpl(752039497) + GetModeLabel() + ResourceStrings.hpl(752039848) : result.aedi());
+                PublishMessage(result.kqr() ? result.aedi() + ResourceStrings.GetString(752039497) + GetModeLabel() + ResourceStrings.GetString(752039848) : result.aedi());
                 RefreshOverlay();
             }
         }
@@ -135,7 +135,7 @@ namespace Views
 
         private void UpdateStatusText()
         {
-            hoverMessage = ((drawnPoints.Count < 3) ? string.Format((IFormatProvider)CultureInfo.CurrentCulture, ResourceStrings.hpl(752039686), drawnPoints.Count) : string.Format((IFormatProvider)CultureInfo.CurrentCulture, ResourceStrings.hpl(752039810), drawnPoints.Count, GetModeLabel()));
+            hoverMessage = ((drawnPoints.Count < 3) ? string.Format((IFormatProvider)CultureInfo.CurrentCulture, ResourceStrings.GetString(752039686), drawnPoints.Count) : string.Format((IFormatProvider)CultureInfo.CurrentCulture, ResourceStrings.GetString(752039810), drawnPoints.Count, GetModeLabel()));
         }
 
         private void FinishDrawing()
@@ -168,7 +168,7 @@ namespace Views
             dragCurrent = point;
             isDragging2 = true;
             MapView.CaptureMouse();
-            hoverMessage = ((activeNetwork == DrawMode.Rectangle) ? ResourceStrings.hpl(752039087) : ResourceStrings.hpl(752039772));
+            hoverMessage = ((activeNetwork == DrawMode.Rectangle) ? ResourceStrings.GetString(752039087) : ResourceStrings.GetString(752039772));
             RefreshOverlay();
             Focus();
         }
@@ -193,7 +193,7 @@ namespace Views
             if (!OverlayLayer.TryTransformToAncestor(dragStart2.Value, out var screenStart) || !OverlayLayer.TryTransformToAncestor(dragCurrent, out var screenEnd) || !((screenEnd - screenStart).Length >= 5.0))
             {
                 CancelDrag2();
-                PublishMessage((activeNetwork == DrawMode.Rectangle) ? ResourceStrings.hpl(752038933) : ResourceStrings.hpl(752039137));
+                PublishMessage((activeNetwork == DrawMode.Rectangle) ? ResourceStrings.GetString(752038933) : ResourceStrings.GetString(752039137));
                 return true;
             }
             if (activeNetwork == DrawMode.Circle)
@@ -202,7 +202,7 @@ namespace Views
                 return true;
             }
             dragPivot = dragCurrent;
-            hoverMessage = ResourceStrings.hpl(752039004);
+            hoverMessage = ResourceStrings.GetString(752039004);
             RefreshOverlay();
             RefreshInfoPanel();
             return true;
@@ -274,7 +274,7 @@ namespace Views
             }
             if (!CurrentNetwork().IsNewXMLFormat)
             {
-                PublishMessage(ResourceStrings.hpl(752135918));
+                PublishMessage(ResourceStrings.GetString(752135918));
                 return;
             }
             BeginObstacleEdit();
@@ -294,7 +294,7 @@ namespace Views
             if (result.kqr() && result.aedj() is NodeInfo info)
             {
                 SetSelectedObstacleId(info.ID);
-                PublishMessage(result.aedi() + ResourceStrings.hpl(752337108));
+                PublishMessage(result.aedi() + ResourceStrings.GetString(752337108));
             }
             else
             {
@@ -327,7 +327,7 @@ namespace Views
             {
                 SetSelectedObstacleId(0L);
             }
-            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
+            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.GetString(752337108)) : result.aedi());
         }
 
         private void UpdateToolButtons()
@@ -384,7 +384,7 @@ namespace Views
             if (result.kqr() && result.aedj() is Intersection record)
             {
                 SetSelectedNodeId(record.ID);
-                PublishMessage(result.aedi() + ResourceStrings.hpl(752337108));
+                PublishMessage(result.aedi() + ResourceStrings.GetString(752337108));
             }
             else
             {
@@ -504,7 +504,7 @@ namespace Views
                     drag.Offset = state.Anchor - vertexDragOrigin;
                     vertexDragPoints = ((draggedVertexIndex >= 0) ? selected.Item2.Select(state.SelectPoint).ToList() : selected.Item2.Select(drag.Translate).ToList());
                     MapView.Cursor = Cursors.SizeAll;
-                    hoverMessage = ((draggedVertexIndex >= 0) ? (ResourceStrings.hpl(752039393) + GetModeLabel() + ResourceStrings.hpl(752231562) + selected.Item1 + ResourceStrings.hpl(752237291)) : (ResourceStrings.hpl(752038236) + GetModeLabel() + ResourceStrings.hpl(752231562) + selected.Item1 + ResourceStrings.hpl(752237291)));
+                    hoverMessage = ((draggedVertexIndex >= 0) ? (ResourceStrings.GetString(752039393) + GetModeLabel() + ResourceStrings.GetString(752231562) + selected.Item1 + ResourceStrings.GetString(752237291)) : (ResourceStrings.GetString(752038236) + GetModeLabel() + ResourceStrings.GetString(752231562) + selected.Item1 + ResourceStrings.GetString(752237291)));
                     RefreshOverlay();
                 }
                 return true;
@@ -518,13 +518,13 @@ namespace Views
             if (FindVertexIndexNear(position) >= 0)
             {
                 MapView.Cursor = Cursors.SizeAll;
-                hoverMessage = ResourceStrings.hpl(752039375) + GetModeLabel() + ResourceStrings.hpl(752237291);
+                hoverMessage = ResourceStrings.GetString(752039375) + GetModeLabel() + ResourceStrings.GetString(752237291);
             }
             else if (FindClosestSegmentPoint(position) is Tuple<long, int, Point> segmentPoint)
             {
                 MapView.Cursor = Cursors.Cross;
                 highlightPoint = segmentPoint.Item3;
-                hoverMessage = ResourceStrings.hpl(752039189) + GetModeLabel() + ResourceStrings.hpl(752231562) + segmentPoint.Item1.ToString(CultureInfo.CurrentCulture) + ResourceStrings.hpl(752038193);
+                hoverMessage = ResourceStrings.GetString(752039189) + GetModeLabel() + ResourceStrings.GetString(752231562) + segmentPoint.Item1.ToString(CultureInfo.CurrentCulture) + ResourceStrings.GetString(752038193);
             }
             else
             {
@@ -532,7 +532,7 @@ namespace Views
                 if (id != 0L)
                 {
                     MapView.Cursor = Cursors.Hand;
-                    hoverMessage = ResourceStrings.hpl(752038319) + GetModeLabel() + ResourceStrings.hpl(752231562) + id.ToString(CultureInfo.CurrentCulture) + ResourceStrings.hpl(752039283) + (IsSectionMode() ? ResourceStrings.hpl(752237291) : ResourceStrings.hpl(752039254));
+                    hoverMessage = ResourceStrings.GetString(752038319) + GetModeLabel() + ResourceStrings.GetString(752231562) + id.ToString(CultureInfo.CurrentCulture) + ResourceStrings.GetString(752039283) + (IsSectionMode() ? ResourceStrings.GetString(752237291) : ResourceStrings.GetString(752039254));
                 }
                 else
                 {
@@ -570,8 +570,8 @@ namespace Views
                 e.Handled = true;
                 if (!flag && item != null)
                 {
-                    ActionResult result = CreateModeItem(GetSelectedId2(), item, (index >= 0) ? ResourceStrings.hpl(752040631) : ResourceStrings.hpl(752113814));
-                    PublishMessage(result.kqr() ? result.aedi() + ResourceStrings.hpl(752337108) : result.aedi());
+                    ActionResult result = CreateModeItem(GetSelectedId2(), item, (index >= 0) ? ResourceStrings.GetString(752040631) : ResourceStrings.GetString(752113814));
+                    PublishMessage(result.kqr() ? result.aedi() + ResourceStrings.GetString(752337108) : result.aedi());
                 }
             }
             else if (flag)
@@ -748,9 +748,9 @@ namespace Views
             infoBorder.Visibility = Visibility.Visible;
             Tuple<long, List<Point>, string> selected = GetSelectedItem();
             string hint = GetModeHint();
-            StatusTitle.Text = ((!HasSelection()) ? ((selected == null) ? (hint + ResourceStrings.hpl(752266922)) : (string.IsNullOrWhiteSpace(selected.Item3) ? (hint + ResourceStrings.hpl(752231562) + selected.Item1.ToString((IFormatProvider)CultureInfo.CurrentCulture)) : (hint + ResourceStrings.hpl(752231562) + selected.Item1.ToString((IFormatProvider)CultureInfo.CurrentCulture) + ResourceStrings.hpl(752235934) + selected.Item3))) : (ResourceStrings.hpl(752040611) + GetModeLabel()));
-            string prompt = ((!IsObstacleMode() || activeNetwork == DrawMode.Polygon) ? (ResourceStrings.hpl(752040472) + GetModeLabel() + ResourceStrings.hpl(752040548)) : ((activeNetwork == DrawMode.Rectangle) ? ResourceStrings.hpl(752040674) : ResourceStrings.hpl(752040598)));
-            DetailText.Text = hoverMessage ?? ((selected == null) ? (prompt + ResourceStrings.hpl(752040789)) : (IsSectionMode() ? ResourceStrings.hpl(752040924) : ResourceStrings.hpl(752040514)));
+            StatusTitle.Text = ((!HasSelection()) ? ((selected == null) ? (hint + ResourceStrings.GetString(752266922)) : (string.IsNullOrWhiteSpace(selected.Item3) ? (hint + ResourceStrings.GetString(752231562) + selected.Item1.ToString((IFormatProvider)CultureInfo.CurrentCulture)) : (hint + ResourceStrings.GetString(752231562) + selected.Item1.ToString((IFormatProvider)CultureInfo.CurrentCulture) + ResourceStrings.GetString(752235934) + selected.Item3))) : (ResourceStrings.GetString(752040611) + GetModeLabel()));
+            string prompt = ((!IsObstacleMode() || activeNetwork == DrawMode.Polygon) ? (ResourceStrings.GetString(752040472) + GetModeLabel() + ResourceStrings.GetString(752040548)) : ((activeNetwork == DrawMode.Rectangle) ? ResourceStrings.GetString(752040674) : ResourceStrings.GetString(752040598)));
+            DetailText.Text = hoverMessage ?? ((selected == null) ? (prompt + ResourceStrings.GetString(752040789)) : (IsSectionMode() ? ResourceStrings.GetString(752040924) : ResourceStrings.GetString(752040514)));
             return true;
         }
 

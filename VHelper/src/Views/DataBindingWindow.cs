@@ -51,7 +51,7 @@ namespace Views
                         object item2 = enumerator2.Current;
                         if (item2 != null)
                         {
-                            PropertyInfo headerProp = item2.GetType().GetProperty(ResourceStrings.hpl(752239062), BindingFlags.Instance | BindingFlags.Public);
+                            PropertyInfo headerProp = item2.GetType().GetProperty(ResourceStrings.GetString(752239062), BindingFlags.Instance | BindingFlags.Public);
                             object content = (headerProp != null) ? DataBindingWindow.vep(item2, headerProp) : item2;
                             yield return content;
                         }

@@ -96,7 +96,7 @@ namespace Views
         public static System.Windows.Media.Pen OrangePen = GetCachedPen(System.Windows.Media.Colors.Orange,
             VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
         public static System.Windows.Media.Pen NamedColorPen = GetCachedPen((System.Windows.Media.Color)
-            System.Windows.Media.ColorConverter.ConvertFromString(ResourceStrings.hpl(752341881)), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+            System.Windows.Media.ColorConverter.ConvertFromString(ResourceStrings.GetString(752341881)), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
 
         public static System.Windows.Media.Brush CyanBrush = GetCachedPenBrush(CyanColor, 0.5);
         public static System.Windows.Media.Pen DarkSlatePen = GetCachedPen(DarkSlateColor, 0.5);
@@ -137,25 +137,25 @@ namespace Views
 
         public static System.Windows.Media.Pen WhitePen = GetCachedPen(System.Windows.Media.Colors.White, VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
         public static readonly Brush DarkSlateBrush = GetCachedPenBrush(DarkSlateColor, 0.5);
-        public static System.Windows.Media.Pen MaroonPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752141700), MaroonColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-        public static System.Windows.Media.Pen NavyPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752104567), NavyColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-        public static System.Windows.Media.Pen YellowNamedPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752141621), BrightYellowColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-        public static System.Windows.Media.Pen WhiteNamedPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752141741), WhiteColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-        public static System.Windows.Media.Pen NavyBluePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752141707), DarkNavyColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+        public static System.Windows.Media.Pen MaroonPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752141700), MaroonColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+        public static System.Windows.Media.Pen NavyPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752104567), NavyColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+        public static System.Windows.Media.Pen YellowNamedPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752141621), BrightYellowColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+        public static System.Windows.Media.Pen WhiteNamedPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752141741), WhiteColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+        public static System.Windows.Media.Pen NavyBluePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752141707), DarkNavyColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
         public static System.Windows.Media.Pen VioletPen = GetCachedPen(VioletColor, VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
         public static System.Windows.Media.Pen TealPen = GetCachedPen(TealColor, VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-        public static System.Windows.Media.Pen OrangeLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752341865), OrangeColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-        public static System.Windows.Media.Pen RedLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752341849), RedColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+        public static System.Windows.Media.Pen OrangeLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752341865), OrangeColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+        public static System.Windows.Media.Pen RedLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752341849), RedColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
         public static System.Windows.Media.Pen GreenPen = GetCachedPen(GreenColor,  VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-        public static System.Windows.Media.Pen MagentaPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752341173), MagentaColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-        public static System.Windows.Media.Pen DarkRedPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752141613), DarkRedColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-        public static System.Windows.Media.Pen BrownPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752141432), BrownColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-        public static System.Windows.Media.Pen YellowLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752141777), YellowColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-        public static System.Windows.Media.Pen GrayLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752235657), GrayColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-        public static System.Windows.Media.Pen BlackLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752231526), BlackColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-        public static System.Windows.Media.Pen PurpleLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752141797), SecondaryPurpleColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+        public static System.Windows.Media.Pen MagentaPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752341173), MagentaColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+        public static System.Windows.Media.Pen DarkRedPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752141613), DarkRedColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+        public static System.Windows.Media.Pen BrownPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752141432), BrownColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+        public static System.Windows.Media.Pen YellowLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752141777), YellowColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+        public static System.Windows.Media.Pen GrayLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752235657), GrayColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+        public static System.Windows.Media.Pen BlackLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752231526), BlackColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+        public static System.Windows.Media.Pen PurpleLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752141797), SecondaryPurpleColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
         public static System.Windows.Media.Pen PinkPen = GetCachedPen(PinkColor, VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-        public static System.Windows.Media.Pen NamedColorAltPen = GetCachedPen((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(ResourceStrings.hpl(752341125)), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+        public static System.Windows.Media.Pen NamedColorAltPen = GetCachedPen((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(ResourceStrings.GetString(752341125)), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
 
         public static System.Windows.Media.Pen FullRedPen = GetCachedPen(System.Windows.Media.Color.FromRgb(191, 0, 0),
             VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
@@ -173,7 +173,7 @@ namespace Views
             VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
         public static System.Windows.Media.Pen GoldPen = GetCachedPen(System.Windows.Media.Color.FromRgb(255, 215, 0),
             VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-        public static System.Windows.Media.Pen NamedColorPen3 = GetCachedPen((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(ResourceStrings.hpl(752341769)), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+        public static System.Windows.Media.Pen NamedColorPen3 = GetCachedPen((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(ResourceStrings.GetString(752341769)), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
 
         public static Pen GhostWhitePen = GetCachedPen(System.Windows.Media.Colors.GhostWhite, VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
         public static Pen DimGrayPen = GetCachedPen(System.Windows.Media.Colors.DimGray, VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
@@ -229,21 +229,21 @@ namespace Views
 
         public static void ReloadLinkPens()
         {
-            MaroonPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752141700), MaroonColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-            NavyPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752104567), NavyColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-            YellowNamedPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752141621), BrightYellowColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-            WhiteNamedPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752141741), WhiteColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-            NavyBluePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752141707), DarkNavyColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-            DarkRedPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752141613), DarkRedColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-            OrangeLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752341865), OrangeColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-            RedLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752341849), RedColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+            MaroonPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752141700), MaroonColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+            NavyPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752104567), NavyColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+            YellowNamedPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752141621), BrightYellowColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+            WhiteNamedPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752141741), WhiteColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+            NavyBluePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752141707), DarkNavyColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+            DarkRedPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752141613), DarkRedColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+            OrangeLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752341865), OrangeColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+            RedLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752341849), RedColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
             GreenPen = GetCachedPen(GreenColor, VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-            MagentaPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752341173), MagentaColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-            BrownPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752141432), BrownColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-            YellowLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752141777), YellowColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-            GrayLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752235657), GrayColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-            BlackLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752231526), BlackColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
-            PurpleLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.hpl(752141797), SecondaryPurpleColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+            MagentaPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752341173), MagentaColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+            BrownPen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752141432), BrownColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+            YellowLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752141777), YellowColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+            GrayLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752235657), GrayColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+            BlackLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752231526), BlackColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+            PurpleLinePen = GetCachedPen(GetNetworkObjectColor(ResourceStrings.GetString(752141797), SecondaryPurpleColor), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
         }
 
         public static void ConfigureLaneMarkingPen()
@@ -284,7 +284,7 @@ namespace Views
             LaneMarkingPens.Clear();
             foreach (var markingType in network.LaneMarkingTypes)
             {
-                var pen = new Pen(new SolidColorBrush((Color)(ColorConverter.ConvertFromString(ResourceStrings.hpl(752266898) + markingType.Value.GetNote()))), markingType.Value.GetWidth());
+                var pen = new Pen(new SolidColorBrush((Color)(ColorConverter.ConvertFromString(ResourceStrings.GetString(752266898) + markingType.Value.GetNote()))), markingType.Value.GetWidth());
                 if (markingType.Value.GetDepth() > 0)
                 {
                     pen.DashStyle = new DashStyle(new double[] { markingType.Value.GetHeight() / markingType.Value.GetWidth(), markingType.Value.GetDepth() / markingType.Value.GetWidth() }, 0);
@@ -296,23 +296,23 @@ namespace Views
 
         public static string GetSpeedBandName(double speed)
         {
-            if (speed <= 10) return ResourceStrings.hpl(752244065);
-            if (speed <= 20) return ResourceStrings.hpl(752244073);
-            if (speed <= 35) return ResourceStrings.hpl(752262152);
-            if (speed <= 55) return ResourceStrings.hpl(752263785);
-            if (speed <= 80) return ResourceStrings.hpl(752144632);
-            return ResourceStrings.hpl(752326674);
+            if (speed <= 10) return ResourceStrings.GetString(752244065);
+            if (speed <= 20) return ResourceStrings.GetString(752244073);
+            if (speed <= 35) return ResourceStrings.GetString(752262152);
+            if (speed <= 55) return ResourceStrings.GetString(752263785);
+            if (speed <= 80) return ResourceStrings.GetString(752144632);
+            return ResourceStrings.GetString(752326674);
         }
 
         public static SolidColorBrush SpeedLabelBrush(double speed) => GetLevelOfServiceBrush(GetSpeedBandName(speed));
         public static SolidColorBrush GetLevelOfServiceBrush(string level)
         {
-            if (level == ResourceStrings.hpl(752244065)) return LevelOfServiceABrush;
-            if (level == ResourceStrings.hpl(752244073)) return LevelOfServiceBBrush;
-            if (level == ResourceStrings.hpl(752262152)) return LevelOfServiceCBrush;
-            if (level == ResourceStrings.hpl(752263785)) return LevelOfServiceDBrush;
-            if (level == ResourceStrings.hpl(752144632)) return LevelOfServiceEBrush;
-            if (level == ResourceStrings.hpl(752326674)) return LevelOfServiceFBrush;
+            if (level == ResourceStrings.GetString(752244065)) return LevelOfServiceABrush;
+            if (level == ResourceStrings.GetString(752244073)) return LevelOfServiceBBrush;
+            if (level == ResourceStrings.GetString(752262152)) return LevelOfServiceCBrush;
+            if (level == ResourceStrings.GetString(752263785)) return LevelOfServiceDBrush;
+            if (level == ResourceStrings.GetString(752144632)) return LevelOfServiceEBrush;
+            if (level == ResourceStrings.GetString(752326674)) return LevelOfServiceFBrush;
 
             return Brushes.Gray;
         }
@@ -371,7 +371,7 @@ namespace Views
         public static System.Windows.Media.LinearGradientBrush CreateEvenStopGradientBrush(System.Windows.Media.Color[] colors)
         {
             bool isNullOrEmpty = colors == null || colors.Length == 0;
-            if (isNullOrEmpty) throw new System.ArgumentException(ResourceStrings.hpl(752015637), ResourceStrings.hpl(752015731));
+            if (isNullOrEmpty) throw new System.ArgumentException(ResourceStrings.GetString(752015637), ResourceStrings.GetString(752015731));
 
             var stops = new System.Windows.Media.GradientStopCollection(colors.Length * 2);
             for (int index = 0; index < colors.Length; index++)
@@ -538,14 +538,14 @@ namespace Views
         public static System.Windows.Media.Brush GetContrastBrush(System.Windows.Media.Color background, string mode)
         {
             System.Windows.Media.Brush brush;
-            bool isLight = string.Equals(mode, ResourceStrings.hpl(752015718), StringComparison.OrdinalIgnoreCase);
+            bool isLight = string.Equals(mode, ResourceStrings.GetString(752015718), StringComparison.OrdinalIgnoreCase);
             if (isLight)
             {
                 brush = System.Windows.Media.Brushes.White;
             }
             else
             {
-                bool isDark = string.Equals(mode, ResourceStrings.hpl(752015722), StringComparison.OrdinalIgnoreCase);
+                bool isDark = string.Equals(mode, ResourceStrings.GetString(752015722), StringComparison.OrdinalIgnoreCase);
                 if (isDark)
                 {
                     brush = DarkSlateBrush;
@@ -707,7 +707,7 @@ namespace Views
             {
                 types.Remove(objectType);
             }
-            VHelper.Properties.Settings.Default.CustomNetworkObjectLabelColorTypes = string.Join(ResourceStrings.hpl(752222873), types.OrderBy(type => type));
+            VHelper.Properties.Settings.Default.CustomNetworkObjectLabelColorTypes = string.Join(ResourceStrings.GetString(752222873), types.OrderBy(type => type));
             customLabelTypesText = null;
         }
 
@@ -763,7 +763,7 @@ namespace Views
         {
             Dictionary<string, System.Windows.Media.Color> entries = ParseColorOverrides(overrides);
             entries[key] = color;
-            string result = string.Join(ResourceStrings.hpl(752222873), entries.OrderBy(entry => entry.Key).Select(entry => entry.Key + "=" + entry.Value));
+            string result = string.Join(ResourceStrings.GetString(752222873), entries.OrderBy(entry => entry.Key).Select(entry => entry.Key + "=" + entry.Value));
             return result;
         }
 

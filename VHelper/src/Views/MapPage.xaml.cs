@@ -29,7 +29,7 @@ namespace Views
                 {
                     pendingConflict = item;
                     pendingLane = laneIndex;
-                    ruleTooltip = ResourceStrings.hpl(752025943) + DescribeConnectorId(item.GetLink(), 0L) + ResourceStrings.hpl(752114805) + laneIndex.ToString(CultureInfo.CurrentCulture) + ResourceStrings.hpl(752027296);
+                    ruleTooltip = ResourceStrings.GetString(752025943) + DescribeConnectorId(item.GetLink(), 0L) + ResourceStrings.GetString(752114805) + laneIndex.ToString(CultureInfo.CurrentCulture) + ResourceStrings.GetString(752027296);
                     RefreshOverlay();
                     RefreshInfoPanel();
                 }
@@ -45,8 +45,8 @@ namespace Views
                 {
                     dragPosition = FindLanePosition(position, out draggedLane);
                     MapView.Cursor = (dragPosition.IsEmpty() ? GetDefaultCursor() : Cursors.SizeAll);
-                    string text = ((conflictMarkerIndex < 0) ? ResourceStrings.hpl(752136542) : ResourceStrings.hpl(752136526));
-                    ruleTooltip = (dragPosition.IsEmpty() ? ResourceStrings.hpl(752027293) : (ResourceStrings.hpl(752040352) + text + ResourceStrings.hpl(752257559) + DescribeConnectorId(dragPosition.GetLink(), 0L) + FormatLaneText(draggedLane) + ResourceStrings.hpl(752237291)));
+                    string text = ((conflictMarkerIndex < 0) ? ResourceStrings.GetString(752136542) : ResourceStrings.GetString(752136526));
+                    ruleTooltip = (dragPosition.IsEmpty() ? ResourceStrings.GetString(752027293) : (ResourceStrings.GetString(752040352) + text + ResourceStrings.GetString(752257559) + DescribeConnectorId(dragPosition.GetLink(), 0L) + FormatLaneText(draggedLane) + ResourceStrings.GetString(752237291)));
                     RefreshOverlay();
                 }
                 return true;
@@ -57,7 +57,7 @@ namespace Views
             }
             long num = FindPriorityRuleAt(position, out var markerIndex);
             MapView.Cursor = ((num != 0) ? Cursors.Hand : (FindLinkConnector(position, false).IsEmpty() ? Cursors.Arrow : Cursors.Cross));
-            ruleTooltip = ((num != 0L) ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.hpl(752027382), (markerIndex < 0) ? ResourceStrings.hpl(752136542) : ResourceStrings.hpl(752136526), num) : null);
+            ruleTooltip = ((num != 0L) ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.GetString(752027382), (markerIndex < 0) ? ResourceStrings.GetString(752136542) : ResourceStrings.GetString(752136526), num) : null);
             RefreshInfoPanel();
             return true;
         }
@@ -83,7 +83,7 @@ namespace Views
                 if (!flag && !source.IsEmpty())
                 {
                     ActionResult result = GetRouteNetwork().MoveConflictMarker(focusedMarkerId, conflictMarkerIndex, source.GetLink().ID, laneIndex, source.Distance);
-                    PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
+                    PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.GetString(752337108)) : result.aedi());
                 }
             }
             else if (flag)
@@ -167,7 +167,7 @@ namespace Views
                 {
                     SelectPriorityRule(flag ? rule.ID : 0L, -1);
                 }
-                PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
+                PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.GetString(752337108)) : result.aedi());
             }
         }
 
@@ -260,8 +260,8 @@ namespace Views
             }
             infoBorder.Visibility = Visibility.Visible;
             VISSIMPriorityRule rule = GetSelectedRule();
-            StatusTitle.Text = ((!HasFirstPosition()) ? ((rule == null) ? ResourceStrings.hpl(752027259) : (ResourceStrings.hpl(752137656) + rule.ID.ToString(CultureInfo.CurrentCulture) + ((conflictMarkerIndex >= 0) ? (ResourceStrings.hpl(752027138) + (conflictMarkerIndex + 1).ToString(CultureInfo.CurrentCulture)) : ResourceStrings.hpl(752027152)))) : ResourceStrings.hpl(752027216));
-            DetailText.Text = ruleTooltip ?? ((rule != null) ? ResourceStrings.hpl(752027208) : ResourceStrings.hpl(752027437));
+            StatusTitle.Text = ((!HasFirstPosition()) ? ((rule == null) ? ResourceStrings.GetString(752027259) : (ResourceStrings.GetString(752137656) + rule.ID.ToString(CultureInfo.CurrentCulture) + ((conflictMarkerIndex >= 0) ? (ResourceStrings.GetString(752027138) + (conflictMarkerIndex + 1).ToString(CultureInfo.CurrentCulture)) : ResourceStrings.GetString(752027152)))) : ResourceStrings.GetString(752027216));
+            DetailText.Text = ruleTooltip ?? ((rule != null) ? ResourceStrings.GetString(752027208) : ResourceStrings.GetString(752027437));
             return true;
         }
 
@@ -288,7 +288,7 @@ namespace Views
             activeOverlay = overlay;
             currentResultProvider = action;
             TooltipTitle.Text = overlay.Title;
-            ActionButton.Content = ((overlay.titleOverride != null && overlay.titleOverride.StartsWith(ResourceStrings.hpl(752234195), StringComparison.Ordinal)) ? ResourceStrings.hpl(752234195) : ResourceStrings.hpl(752214226));
+            ActionButton.Content = ((overlay.titleOverride != null && overlay.titleOverride.StartsWith(ResourceStrings.GetString(752234195), StringComparison.Ordinal)) ? ResourceStrings.GetString(752234195) : ResourceStrings.GetString(752214226));
             List<string> list = overlay.BuildIssueLines();
             TooltipItems.ItemsSource = list;
             TooltipListLabel.Visibility = (TooltipItems.Visibility = ((list.Count > 0) ? Visibility.Visible : Visibility.Collapsed));
@@ -333,7 +333,7 @@ namespace Views
                 ClearHighlights((DrawingVisual)null);
                 AppState.SetTick(0L);
             }
-            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
+            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.GetString(752337108)) : result.aedi());
         }
 
         private bool HandleResultKey(KeyEventArgs e)
@@ -581,7 +581,7 @@ namespace Views
             }
             else
             {
-                PublishMessage(ResourceStrings.hpl(752026798));
+                PublishMessage(ResourceStrings.GetString(752026798));
             }
         }
 
@@ -604,7 +604,7 @@ namespace Views
         {
             if (result.kqr() && result.aedj() is VISSIMLinkConnector connector)
             {
-                PublishMessage(result.aedi() + ResourceStrings.hpl(752337108));
+                PublishMessage(result.aedi() + ResourceStrings.GetString(752337108));
                 this.connectorSelected?.Invoke(this, connector.ID);
             }
             else
@@ -668,7 +668,7 @@ namespace Views
                 return false;
             }
             ResetRouteDraft();
-            PublishMessage(ResourceStrings.hpl(752026663));
+            PublishMessage(ResourceStrings.GetString(752026663));
             e.Handled = true;
             return true;
         }

@@ -18,7 +18,7 @@ namespace Views
             if (this.HasSelectedPoint())
             {
                 this.infoBorder.Visibility = System.Windows.Visibility.Visible;
-                this.StatusTitle.Text = ResourceStrings.hpl(752036753);
+                this.StatusTitle.Text = ResourceStrings.GetString(752036753);
                 this.DetailText.Text = this.pendingNote ?? string.Empty;
                 return;
             }
@@ -30,31 +30,31 @@ namespace Views
             {
                 var x = this.GetSelectedConnector();
                 this.infoBorder.Visibility = System.Windows.Visibility.Visible;
-                this.StatusTitle.Text = x == null ? ResourceStrings.hpl(752235653) : ((x is VISSIMConnector ? ResourceStrings.hpl(752285956) : ResourceStrings.hpl(752228448)) + x.ID.ToString(System.Globalization.CultureInfo.CurrentCulture));
-                this.DetailText.Text = (this.defaultText ?? (x == null ? ResourceStrings.hpl(752036616) : ResourceStrings.hpl(752036750)));
+                this.StatusTitle.Text = x == null ? ResourceStrings.GetString(752235653) : ((x is VISSIMConnector ? ResourceStrings.GetString(752285956) : ResourceStrings.GetString(752228448)) + x.ID.ToString(System.Globalization.CultureInfo.CurrentCulture));
+                this.DetailText.Text = (this.defaultText ?? (x == null ? ResourceStrings.GetString(752036616) : ResourceStrings.GetString(752036750)));
             }
             else
             {
                 var z = this.IsRouteModeActive() || (a != null);
                 this.infoBorder.Visibility = z ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
                 if (!z) { return; }
-                this.StatusTitle.Text = b != null ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752035848), a.ID, b.ID, DescribeConnectorId(this.CurrentNetwork().GetRoad(b.EndLinkID), b.EndLinkID)) : a != null ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752035894), a.ID, a.StartLinkID, a.Routes.Count == 1 ? ResourceStrings.hpl(752035866) : (a.Routes.Count.ToString() + ResourceStrings.hpl(752313940))) : ResourceStrings.hpl(752036050);
+                this.StatusTitle.Text = b != null ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752035848), a.ID, b.ID, DescribeConnectorId(this.CurrentNetwork().GetRoad(b.EndLinkID), b.EndLinkID)) : a != null ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752035894), a.ID, a.StartLinkID, a.Routes.Count == 1 ? ResourceStrings.GetString(752035866) : (a.Routes.Count.ToString() + ResourceStrings.GetString(752313940))) : ResourceStrings.GetString(752036050);
                 this.DetailText.Text = (this.pendingNote ?? this.DescribeLinkState(a, b));
             }
         }
         private string DescribeLinkState(RoutingDecision a, LinkEnd b)
         {
-            return this.IsRouteModeActive() ? (b != null ? ResourceStrings.hpl(752035939) : (a != null ? ResourceStrings.hpl(752036330) : ResourceStrings.hpl(752036217))) : ResourceStrings.hpl(752037605);
+            return this.IsRouteModeActive() ? (b != null ? ResourceStrings.GetString(752035939) : (a != null ? ResourceStrings.GetString(752036330) : ResourceStrings.GetString(752036217))) : ResourceStrings.GetString(752037605);
         }
         private string DescribeNearestLink(LinkLocation a)
         {
-            var lxl = DescribeConnectorId(a.GetLink(), 0L) + ResourceStrings.hpl(752037385);
+            var lxl = DescribeConnectorId(a.GetLink(), 0L) + ResourceStrings.GetString(752037385);
             string result = this.GetRouteNetwork()?.FormatDistance(a.Distance);
-            return lxl + (result ?? a.Distance.ToString(ResourceStrings.hpl(752311845), System.Globalization.CultureInfo.CurrentCulture));
+            return lxl + (result ?? a.Distance.ToString(ResourceStrings.GetString(752311845), System.Globalization.CultureInfo.CurrentCulture));
         }
         private static string DescribeConnectorId(VISSIMLinkConnector a, long b)
         {
-            return (a is VISSIMConnector ? ResourceStrings.hpl(752117425) : ResourceStrings.hpl(752116045)) + (a?.ID ?? b).ToString(System.Globalization.CultureInfo.CurrentCulture);
+            return (a is VISSIMConnector ? ResourceStrings.GetString(752117425) : ResourceStrings.GetString(752116045)) + (a?.ID ?? b).ToString(System.Globalization.CultureInfo.CurrentCulture);
         }
 
         private void PublishMessage(string a)
@@ -219,7 +219,7 @@ namespace Views
             this.routeState.ldz = d;
             this.MapView.Cursor = System.Windows.Input.Cursors.SizeAll;
 
-            this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037500), this.draggedConnector.ID, this.FormatDistance(d.Length));
+            this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752037500), this.draggedConnector.ID, this.FormatDistance(d.Length));
             this.RefreshOverlay(); this.RefreshInfoPanel();
         }
         private void CompleteConnectorDrag(System.Windows.Input.MouseButtonEventArgs a)
@@ -270,7 +270,7 @@ namespace Views
         }
         internal void DeleteSelectedConnector()
         {
-            var a = AppState.GetTick(); if (a == 0L || this.GetRouteNetwork() == null) { this.PublishMessage(ResourceStrings.hpl(752037775)); return; }
+            var a = AppState.GetTick(); if (a == 0L || this.GetRouteNetwork() == null) { this.PublishMessage(ResourceStrings.GetString(752037775)); return; }
             this.ApplyLinkSelection(new[] { a });
         }
         internal void ShowLinkDialog(LinkGeometry a, System.Windows.Point b)
@@ -301,7 +301,7 @@ namespace Views
         private string FormatDistance(double a)
         {
             string result = this.GetRouteNetwork()?.FormatDistance(a);
-            return result ?? (a.ToString(ResourceStrings.hpl(752311845), System.Globalization.CultureInfo.CurrentCulture) + ResourceStrings.hpl(752128433));
+            return result ?? (a.ToString(ResourceStrings.GetString(752311845), System.Globalization.CultureInfo.CurrentCulture) + ResourceStrings.GetString(752128433));
         }
 
         internal bool IsViewMode()
@@ -488,7 +488,7 @@ namespace Views
             else
             {
                 this.SetSelectedInputId(0L);
-                this.PublishMessage(ResourceStrings.hpl(752037057));
+                this.PublishMessage(ResourceStrings.GetString(752037057));
             }
             this.UpdateViewCursor(x);
             return true;
@@ -544,7 +544,7 @@ namespace Views
             if (b != 0L)
             {
                 this.MapView.Cursor = System.Windows.Input.Cursors.Hand;
-                this.hoverText = ResourceStrings.hpl(752037295) + b.ToString() + ResourceStrings.hpl(752037364);
+                this.hoverText = ResourceStrings.GetString(752037295) + b.ToString() + ResourceStrings.GetString(752037364);
             }
             else
             {
@@ -557,7 +557,7 @@ namespace Views
                 else if (!(d.GetLink() is LinkGeometry))
                 {
                     this.MapView.Cursor = GetDefaultCursor();
-                    this.hoverText = ResourceStrings.hpl(752124032);
+                    this.hoverText = ResourceStrings.GetString(752124032);
                 }
                 else
                 {
@@ -565,13 +565,13 @@ namespace Views
                     if (i != 0L)
                     {
                         this.MapView.Cursor = System.Windows.Input.Cursors.Hand;
-                        this.hoverText = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037336), d.GetLink().ID, i);
+                        this.hoverText = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752037336), d.GetLink().ID, i);
                     }
                     else
                     {
                         this.MapView.Cursor = System.Windows.Input.Cursors.Cross;
                         this.routeState.leg = new LinkLocation(d.GetLink(), 0.0, 0.0);
-                        this.hoverText = DescribeConnectorId(d.GetLink(), 0L) + ResourceStrings.hpl(752037138);
+                        this.hoverText = DescribeConnectorId(d.GetLink(), 0L) + ResourceStrings.GetString(752037138);
                     }
                 }
             }

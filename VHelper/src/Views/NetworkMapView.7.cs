@@ -298,9 +298,9 @@ namespace Views {
                 valueHDL = toolTipSummaries[choice].Value;
                 image = (choice.Content as Image)?.Source;
             } else if (IsBusy()) {
-                text = ResourceStrings.hpl(752051516);
-                valueHDL = ResourceStrings.hpl(752051503);
-                image = TryFindResource(ResourceStrings.hpl(752051561)) as System.Windows.Media.ImageSource;
+                text = ResourceStrings.GetString(752051516);
+                valueHDL = ResourceStrings.GetString(752051503);
+                image = TryFindResource(ResourceStrings.GetString(752051561)) as System.Windows.Media.ImageSource;
             }
 
             InfoCard.Visibility = text == null ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
@@ -312,7 +312,7 @@ namespace Views {
             InfoCardImage.Source = image;
             InfoCardTitle.Inlines.Clear();
             InfoCardTitle.Inlines.Add(new System.Windows.Documents.Run(text) { FontWeight = System.Windows.FontWeights.SemiBold });
-            InfoCardTitle.Inlines.Add(new System.Windows.Documents.Run(ResourceStrings.hpl(752349556) + valueHDL.Replace(ResourceStrings.hpl(752247415), ResourceStrings.hpl(752051524))) { Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(91, 107, 125)) });
+            InfoCardTitle.Inlines.Add(new System.Windows.Documents.Run(ResourceStrings.GetString(752349556) + valueHDL.Replace(ResourceStrings.GetString(752247415), ResourceStrings.GetString(752051524))) { Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(91, 107, 125)) });
         }
         private void RefreshLayerItems() {
             if (layerEntries == null) {
@@ -425,7 +425,7 @@ namespace Views {
             ApplyMapLayer(null);
         }
         internal void ApplyMapLayer(string mapLayer) {
-            if (mapLayer == ResourceStrings.hpl(752051529) && !HasGeoapifyKey()) {
+            if (mapLayer == ResourceStrings.GetString(752051529) && !HasGeoapifyKey()) {
                 mapLayer = null;
             }
             MapView.MapLayer = string.IsNullOrEmpty(mapLayer) ? null : System.Linq.Enumerable.First(LayersMenu.MapLayers, layer => mapLayer == layer.Text).Layer;

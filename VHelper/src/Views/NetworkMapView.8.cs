@@ -345,7 +345,7 @@ namespace Views
 
                 if (rule == null)
                 {
-                    Owner.PublishMessage(ResourceStrings.hpl(752016576));
+                    Owner.PublishMessage(ResourceStrings.GetString(752016576));
                 }
                 else
                 {
@@ -396,7 +396,7 @@ namespace Views
 
             public override async Task<System.Windows.Media.ImageSource> LoadImageAsync(int x, int y, int zoomLevel)
             {
-                string key = string.Format(ResourceStrings.hpl(752034785), zoomLevel, x, y);
+                string key = string.Format(ResourceStrings.GetString(752034785), zoomLevel, x, y);
                 Microsoft.Extensions.Caching.Distributed.IDistributedCache cache = MapControl.TileImageLoader.Cache;
                 byte[] buffer = ((cache == null) ? null : (await cache.GetAsync(key).ConfigureAwait(false)));
                 if (buffer != null)
@@ -525,7 +525,7 @@ namespace Views
 
                 if (rule == null)
                 {
-                    Owner.PublishMessage(ResourceStrings.hpl(752017248));
+                    Owner.PublishMessage(ResourceStrings.GetString(752017248));
                 }
                 else
                 {
@@ -555,9 +555,9 @@ namespace Views
                 if (result.kqr())
                 {
                     Owner.SetSelectedTravelTime(route.id);
-                    Owner.PublishMessage(result.aedi() + ResourceStrings.hpl(752337108));
+                    Owner.PublishMessage(result.aedi() + ResourceStrings.GetString(752337108));
                 }
-                else if (result.aedi() != ResourceStrings.hpl(752343727))
+                else if (result.aedi() != ResourceStrings.GetString(752343727))
                 {
                     Owner.PublishMessage(result.aedi());
                 }

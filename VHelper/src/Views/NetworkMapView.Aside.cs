@@ -135,7 +135,7 @@ namespace Views
             }
             if (!CurrentNetwork().IsNewXMLFormat)
             {
-                PublishMessage(ResourceStrings.hpl(752113140));
+                PublishMessage(ResourceStrings.GetString(752113140));
                 return;
             }
             BeginNodeEdit();
@@ -168,7 +168,7 @@ namespace Views
             if (result.kqr() && result.aedj() is MapElement edge)
             {
                 SetSelectedSectionId(edge.ID);
-                PublishMessage(result.aedi() + ResourceStrings.hpl(752039338));
+                PublishMessage(result.aedi() + ResourceStrings.GetString(752039338));
             }
             else
             {
@@ -193,7 +193,7 @@ namespace Views
             {
                 SetSelectedNodeId(0L);
             }
-            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
+            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.GetString(752337108)) : result.aedi());
         }
 
         // RemoveNextNode (BackgroundEditing.xaml.cs:729): NetworkEditor.mqx: an obfuscated member of another version of the type, several members could be it and nothing tells which
@@ -213,7 +213,7 @@ namespace Views
             {
                 SetSelectedSectionId(0L);
             }
-            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.hpl(752337108)) : result.aedi());
+            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.GetString(752337108)) : result.aedi());
         }
 
         // EditNodeById (BackgroundEditing.xaml.cs:752): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
@@ -365,7 +365,7 @@ namespace Views
             routeState.lfp = connected ? routeStartConflict : default(LanePosition);
             routeState.lfq = connected ? item : default(LanePosition);
             MapView.Cursor = Cursors.Pen;
-            defaultText = ResourceStrings.hpl(752026648) + (connected ? ResourceStrings.hpl(752027112) : (routeStartConflict.IsEmpty() ? ResourceStrings.hpl(752027051) : ResourceStrings.hpl(752026700))) + ResourceStrings.hpl(752027296);
+            defaultText = ResourceStrings.GetString(752026648) + (connected ? ResourceStrings.GetString(752027112) : (routeStartConflict.IsEmpty() ? ResourceStrings.GetString(752027051) : ResourceStrings.GetString(752026700))) + ResourceStrings.GetString(752027296);
             RefreshOverlay();
         }
 
@@ -387,13 +387,13 @@ namespace Views
                 return true;
             }
             bool connected = !routeState.lfp.IsEmpty();
-            DetailsConflictText.Text = (connected ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.hpl(752026932), routeState.lfp.GetLink().ID, routeState.lfq.GetLink().ID) : ResourceStrings.hpl(752027077));
+            DetailsConflictText.Text = (connected ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.GetString(752026932), routeState.lfp.GetLink().ID, routeState.lfq.GetLink().ID) : ResourceStrings.GetString(752027077));
             int num2 = routeState.lfo?.Count ?? 1;
-            typeText.Text = ResourceStrings.hpl(752038605);
+            typeText.Text = ResourceStrings.GetString(752038605);
             idText.Text = num2.ToString(CultureInfo.CurrentCulture);
-            DetailsLabelText.Text = ResourceStrings.hpl(752026906);
+            DetailsLabelText.Text = ResourceStrings.GetString(752026906);
             distanceText.Text = routeState.lfn.Count.ToString(CultureInfo.CurrentCulture);
-            DetailsNoteText.Text = ResourceStrings.hpl(752269437);
+            DetailsNoteText.Text = ResourceStrings.GetString(752269437);
             DetailsNoteText.Visibility = Visibility.Visible;
             DetailsDistanceText.Visibility = Visibility.Visible;
             DetailsDistanceText.Text = GetRouteNetwork().mqi(ArrayHelpers.eiu(routeState.lfn).Last());
@@ -502,7 +502,7 @@ namespace Views
         // CompleteConnectorDrag (NetworkMapView.2.cs): its apply of the move: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void PublishConnectorMoveAside(bool x, VISSIMLinkConnector b, System.Windows.Vector d)
         {
-            if (x && b != null && this.GetRouteNetwork() != null) { var xlx = this.GetRouteNetwork().mqh(b.ID, d); this.PublishMessage(xlx.kqr() ? (xlx.aedi() + ResourceStrings.hpl(752337108)) : xlx.aedi()); }
+            if (x && b != null && this.GetRouteNetwork() != null) { var xlx = this.GetRouteNetwork().mqh(b.ID, d); this.PublishMessage(xlx.kqr() ? (xlx.aedi() + ResourceStrings.GetString(752337108)) : xlx.aedi()); }
         }
 
         // ShowLinkDialog (NetworkMapView.2.cs:286): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; LinkEditDialog stands nowhere
@@ -556,11 +556,11 @@ namespace Views
             var x = GeometryHelper2.hlq(this.routeState);
             var d = 0.0;
             for (int i = 1; i < x.Count; i++) { d += (x[i] - x[i - 1]).Length; }
-            var j = (a is VISSIMConnector ? ResourceStrings.hpl(752266253) : ResourceStrings.hpl(752231461));
+            var j = (a is VISSIMConnector ? ResourceStrings.GetString(752266253) : ResourceStrings.GetString(752231461));
             var n = this.routeState.leb;
 
-            if (n >= 0) { var y = a.GetPolyline().Count - x.Count; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037832), j, a.ID, b + 1, n + 1, y > 1 ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752116475), y) : string.Empty, this.FormatDistance(d), this.FormatDistance(a.Length)); }
-            else { var z = (this.routeState.lea - a.GetPolyline()[b]).Length; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037706), j, a.ID, b + 1, x.Count, this.FormatDistance(z), this.FormatDistance(d), this.FormatDistance(a.Length)); }
+            if (n >= 0) { var y = a.GetPolyline().Count - x.Count; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752037832), j, a.ID, b + 1, n + 1, y > 1 ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752116475), y) : string.Empty, this.FormatDistance(d), this.FormatDistance(a.Length)); }
+            else { var z = (this.routeState.lea - a.GetPolyline()[b]).Length; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752037706), j, a.ID, b + 1, x.Count, this.FormatDistance(z), this.FormatDistance(d), this.FormatDistance(a.Length)); }
         }
 
         // ActivateInputAt (NetworkMapView.2.cs:524): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
@@ -577,10 +577,10 @@ namespace Views
             {
                 var x = this.GetRouteNetwork().mrb(new[] { b });
                 if (x.kqr()) { this.SetSelectedInputId(0L); }
-                this.PublishMessage(x.kqr() ? (x.aedi() + ResourceStrings.hpl(752337108)) : x.aedi());
+                this.PublishMessage(x.kqr() ? (x.aedi() + ResourceStrings.GetString(752337108)) : x.aedi());
                 return;
             }
-            if (!(d.GetLink() is LinkGeometry)) { this.PublishMessage(ResourceStrings.hpl(752124032)); return; }
+            if (!(d.GetLink() is LinkGeometry)) { this.PublishMessage(ResourceStrings.GetString(752124032)); return; }
             if (this.FindVehicleInputLink(b, out _)?.ID == d.GetLink().ID) { return; }
             this.PublishMessage(this.GetRouteNetwork().mqi(b, d.GetLink().ID).aedi());
         }
@@ -596,7 +596,7 @@ namespace Views
             if (this.focusedDecisionId == 0L || this.GetRouteNetwork() == null) { return; }
             var a = this.GetRouteNetwork().mrb(new[] { this.focusedDecisionId });
             if (a.kqr()) { this.SetSelectedInputId(0L); }
-            this.PublishMessage(a.kqr() ? (a.aedi() + ResourceStrings.hpl(752337108)) : a.aedi());
+            this.PublishMessage(a.kqr() ? (a.aedi() + ResourceStrings.GetString(752337108)) : a.aedi());
         }
 
         // HandleViewDoubleClick (NetworkMapView.2.cs:577): NetworkEditor.mqj: an obfuscated member of another version of the type, several members could be it and nothing tells which
@@ -608,13 +608,13 @@ namespace Views
         internal void HandleViewDoubleClickMoved(System.Windows.Point a)
         {
             var x = this.FindLinkConnector(a, true);
-            if (this.GetRouteNetwork() == null || x.IsEmpty()) { this.PublishMessage(ResourceStrings.hpl(752036888)); return; }
+            if (this.GetRouteNetwork() == null || x.IsEmpty()) { this.PublishMessage(ResourceStrings.GetString(752036888)); return; }
             this.StartViewMode();
             var b = this.FindFirstInputForLink(x.GetLink().ID);
             if (b != 0L)
             {
                 this.SetSelectedInputId(b);
-                this.PublishMessage(string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752036946), x.GetLink().ID, b));
+                this.PublishMessage(string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752036946), x.GetLink().ID, b));
                 return;
             }
             var d = this.GetRouteNetwork().mqj(x.GetLink().ID);
@@ -1021,8 +1021,8 @@ namespace Views
             }
 
             var applyToBase = network.acdg();
-            bool isCongestionMode = VHelper.Properties.Settings.Default.LinkColorMode == ResourceStrings.hpl(752227811) ||
-                                    VHelper.Properties.Settings.Default.LinkColorMode == ResourceStrings.hpl(752227798);
+            bool isCongestionMode = VHelper.Properties.Settings.Default.LinkColorMode == ResourceStrings.GetString(752227811) ||
+                                    VHelper.Properties.Settings.Default.LinkColorMode == ResourceStrings.GetString(752227798);
             return VHelper.VISSIMVisualBuilder.acsh(linkConnectors, renderResolution, isCongestionMode ? new Func<VISSIMLinkConnector, LinkColor>(applyToBase.fsg) : null);
         }
 
@@ -1034,7 +1034,7 @@ namespace Views
 
         public System.Windows.Media.DrawingVisual BuildMainVisualMoved(VHelper.VISSIMNetwork network, ViewOptions options, VHelper.VHelperFile file, bool suppressSelectionPathHighlights) {
             if (file == null) {
-                throw new System.InvalidOperationException(ResourceStrings.hpl(752052897));
+                throw new System.InvalidOperationException(ResourceStrings.GetString(752052897));
             }
 
             if (Builder() == null) {
@@ -1185,9 +1185,9 @@ namespace Views
                 if (result.kqr())
                 {
                     Owner.SetSelectedNodeId(shape.nxm);
-                    Owner.PublishMessage(result.aedi() + ResourceStrings.hpl(752337108));
+                    Owner.PublishMessage(result.aedi() + ResourceStrings.GetString(752337108));
                 }
-                else if (result.aedi() != ResourceStrings.hpl(752343727))
+                else if (result.aedi() != ResourceStrings.GetString(752343727))
                 {
                     Owner.PublishMessage(result.aedi());
                 }

@@ -220,7 +220,7 @@ namespace Views
             MapView.MouseWheelZoomDelta = 0.125;
             MapView.Background = mapBackground;
             InitializeLayers();
-            PropertyChangedEventManager.AddHandler(VHelper.Properties.Settings.Default, OnLayerPropertyChanged, ResourceStrings.hpl(752243588));
+            PropertyChangedEventManager.AddHandler(VHelper.Properties.Settings.Default, OnLayerPropertyChanged, ResourceStrings.GetString(752243588));
             OverlayLayer.HoverTarget = new HoverTarget(GetBehaviorValue);
             OverlayLayer.SetMarkerFactory(BuildBehaviorVisual);
             LayersMenu.ToggleMapOverlay(ScaleBar);
@@ -356,8 +356,8 @@ namespace Views
             var distance = UnitConverter.FormatDistance(measuredDistance, displayMode, displayMode == DistanceUnit.Feet || displayMode == DistanceUnit.Meters ? 0 : 2);
 
             MeasureText.Inlines.Clear();
-            MeasureText.Inlines.Add(new Run(ResourceStrings.hpl(751970538) + distance) { FontWeight = FontWeights.SemiBold });
-            MeasureText.Inlines.Add(new Run(ResourceStrings.hpl(752034608)) { Foreground = Brushes.DimGray });
+            MeasureText.Inlines.Add(new Run(ResourceStrings.GetString(751970538) + distance) { FontWeight = FontWeights.SemiBold });
+            MeasureText.Inlines.Add(new Run(ResourceStrings.GetString(752034608)) { Foreground = Brushes.DimGray });
         }
 
         private void DrawMeasurement()

@@ -442,7 +442,7 @@ namespace Views
         {
             try
             {
-                currentFile = d ?? throw new ArgumentNullException(ResourceStrings.hpl(752010001));
+                currentFile = d ?? throw new ArgumentNullException(ResourceStrings.GetString(752010001));
                 if (GetVisualBuilder() == null)
                 {
                     SetVisualBuilder(new VISSIMVisualBuilder());
@@ -452,7 +452,7 @@ namespace Views
                 Network.ReplaceContentVisual(GetVisualBuilder().MainVisual);
                 if (VHelper.Properties.Settings.Default.Logging)
                 {
-                    AppLogging.laj.Info(Name + ResourceStrings.hpl(752009988) + RenderSize);
+                    AppLogging.laj.Info(Name + ResourceStrings.GetString(752009988) + RenderSize);
                 }
 
                 Network.FitToSize(RenderSize.IsEmpty ? Network.GetCurrentContentVisual().DescendantBounds.Size : RenderSize);
@@ -467,7 +467,7 @@ namespace Views
             {
                 if (y)
                 {
-                    ErrorReporter.ebm(Window.GetWindow(this), ResourceStrings.hpl(752010098), exception);
+                    ErrorReporter.ebm(Window.GetWindow(this), ResourceStrings.GetString(752010098), exception);
                 }
 
                 return false;
@@ -487,7 +487,7 @@ namespace Views
                 Network.ReplaceContentVisual(GetSynchroSession().ezm());
                 if (VHelper.Properties.Settings.Default.Logging)
                 {
-                    AppLogging.laj.Info(Name + ResourceStrings.hpl(752009988) + RenderSize);
+                    AppLogging.laj.Info(Name + ResourceStrings.GetString(752009988) + RenderSize);
                 }
 
                 Network.FitToSize(RenderSize.IsEmpty ? Network.GetCurrentContentVisual().DescendantBounds.Size : RenderSize);
@@ -500,7 +500,7 @@ namespace Views
             }
             catch (Exception exception)
             {
-                ErrorReporter.ebm(Window.GetWindow(this), ResourceStrings.hpl(752010055), exception);
+                ErrorReporter.ebm(Window.GetWindow(this), ResourceStrings.GetString(752010055), exception);
                 return false;
             }
         }
@@ -543,7 +543,7 @@ namespace Views
                 Network.ReplaceContentVisual(networkModel.fcj());
                 if (VHelper.Properties.Settings.Default.Logging)
                 {
-                    AppLogging.laj.Info(Name + ResourceStrings.hpl(752009988) + base.RenderSize.ToString());
+                    AppLogging.laj.Info(Name + ResourceStrings.GetString(752009988) + base.RenderSize.ToString());
                 }
 
                 UpdateLayout();
@@ -554,7 +554,7 @@ namespace Views
             }
             catch (Exception exception)
             {
-                ErrorReporter.ebm(Window.GetWindow(this), ResourceStrings.hpl(752009385), exception);
+                ErrorReporter.ebm(Window.GetWindow(this), ResourceStrings.GetString(752009385), exception);
                 return false;
             }
         }
