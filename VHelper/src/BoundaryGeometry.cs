@@ -74,7 +74,7 @@ public static class BoundaryGeometry
 
     private static bool IsInsideOrOnBoundary(Point p, IList<Point> polygon)
     {
-        if (GeometryHelper.hwd(p, polygon.ToList()))
+        if (GeometryHelper.IsPointInPolygon(p, polygon.ToList()))
         {
             return true;
         }
@@ -115,7 +115,7 @@ public static class BoundaryGeometry
 
             var lane = connector.FromLane == null ? connector.Link.Lanes.First() : connector.FromLane;
             var middle = connector.Link.GetMiddle(lane.INDEX);
-            if (!double.IsNaN(middle.X) && GeometryHelper.hwd(middle, node.GetPoints().ToList()))
+            if (!double.IsNaN(middle.X) && GeometryHelper.IsPointInPolygon(middle, node.GetPoints().ToList()))
             {
                 yield return Vector.Subtract(connector.Link.Position.Last(), connector.Link.Position.First());
             }

@@ -129,7 +129,7 @@ public sealed partial class CorridorRenderer {
 
         Vector axis = GeometryHelper.hwe(direction);
         Vector span = item.bji().GetPosition() - item.bjh().GetPosition();
-        return Vector.Multiply(span, axis) >= 0d ? direction : GeometryHelper.hwd(direction);
+        return Vector.Multiply(span, axis) >= 0d ? direction : GeometryHelper.FlipY(direction);
     }
 
     private void DrawRouteNodeLabels(FreewayCorridorDefinition corridor, IReadOnlyList<RouteNode> routeNodes, IList<PathSegment> segments, IList<MovementEntry> movements, double length, double diagramLen, string pathOrientation) {

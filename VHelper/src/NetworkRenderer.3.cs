@@ -137,8 +137,8 @@ internal sealed class NetworkRenderer
                 {
                     continue;
                 }
-                var vector = GeometryHelper.hwd(node.Point - GetNetwork().Nodes[Convert.ToInt32(items[0])].Point);
-                var vector2 = GeometryHelper.hwd(GetNetwork().Nodes[Convert.ToInt32(items[2])].Point - node.Point);
+                var vector = GeometryHelper.FlipY(node.Point - GetNetwork().Nodes[Convert.ToInt32(items[0])].Point);
+                var vector2 = GeometryHelper.FlipY(GetNetwork().Nodes[Convert.ToInt32(items[2])].Point - node.Point);
                 if (vector.LengthSquared < 1E-06 || vector2.LengthSquared < 1E-06)
                 {
                     continue;
@@ -170,7 +170,7 @@ internal sealed class NetworkRenderer
                 for (; j < 5; j++)
                 {
                     drawingVisual = new DrawingVisual();
-                    var origin = NodeDiagramRenderer.OffsetPoint(node.Point, GeometryHelper.hwd(list3[0].Dvector),
+                    var origin = NodeDiagramRenderer.OffsetPoint(node.Point, GeometryHelper.FlipY(list3[0].Dvector),
                         NodeDiagramRenderer.LabelOffset(parameters, 9.0) + j * num,
                         (parameters.ScaledLabelFontSize / 2.0 + parameters.LabelMargin) * NodeDiagramRenderer.DirectionSign(parameters.NodeResultsVisible));
                     NodeDiagramRenderer.DrawTurns(drawingVisual, origin, list3, num, NodeDiagramRenderer.DirectionSign(parameters.NodeResultsVisible), LabelPen, 1.0, tf, false, parameters);
@@ -264,8 +264,8 @@ internal sealed class NetworkRenderer
             var vector = point2 - point;
             vector.Normalize();
 
-            var lai = GeometryHelper.hwd(point, vector, length, default(ConnectorSide2));
-            var lanP = GeometryHelper.hwd(point2, vector, length, default(ConnectorSide2));
+            var lai = GeometryHelper.OffsetPointByMode(point, vector, length, default(ConnectorSide2));
+            var lanP = GeometryHelper.OffsetPointByMode(point2, vector, length, default(ConnectorSide2));
             if (!link.IsCurve)
             {
                 context.DrawLine(pen, lai, lanP);
@@ -284,8 +284,8 @@ internal sealed class NetworkRenderer
             {
                 var streamGeometry2 = new StreamGeometry();
                 var streamContext2 = streamGeometry2.Open();
-                var point4 = GeometryHelper.hwd(link.CurvePoint1, vector, length, default(ConnectorSide2));
-                var point5 = GeometryHelper.hwd(link.CurvePoint2, vector, length, default(ConnectorSide2));
+                var point4 = GeometryHelper.OffsetPointByMode(link.CurvePoint1, vector, length, default(ConnectorSide2));
+                var point5 = GeometryHelper.OffsetPointByMode(link.CurvePoint2, vector, length, default(ConnectorSide2));
                 streamContext2.BeginFigure(lai, isFilled: false, isClosed: false);
                 streamContext2.BezierTo(point4, point5, lanP, isStroked: true, isSmoothJoin: true);
                 if (VHelper.Properties.Settings.Default.ShowLinkDirectionArrows)
@@ -308,8 +308,8 @@ internal sealed class NetworkRenderer
                 Point point8 = GeometryHelper.hwe(lai, lanP, 0.67);
                 if (link.IsCurve)
                 {
-                    var control1 = GeometryHelper.hwd(link.CurvePoint1, vector, length, default(ConnectorSide2));
-                    var control2 = GeometryHelper.hwd(link.CurvePoint2, vector, length, default(ConnectorSide2));
+                    var control1 = GeometryHelper.OffsetPointByMode(link.CurvePoint1, vector, length, default(ConnectorSide2));
+                    var control2 = GeometryHelper.OffsetPointByMode(link.CurvePoint2, vector, length, default(ConnectorSide2));
                     point7 = GeometryHelper.uxj(lai, control1, control2, lanP, 0.33);
                     point8 = GeometryHelper.uxj(lai, control1, control2, lanP, 0.67);
                 }

@@ -1362,16 +1362,4 @@ public static class RoadGeometry
         result = Math.Sqrt(dx * dx + dy * dy);
         return result;
     }
-
-    // The names callers use for the members above (GeometryHelper.hwd and uxg), one per parameter list.
-    public static Point hwd(Point point, double dx, double dy) => OffsetPoint(point, dx, dy);
-    public static Point hwd(int index, int columns, int cellSize) => GridToPoint(index, columns, cellSize);
-    public static bool hwd(Point point, IEnumerable<Point> polygon) => IsPointInPolygon(point, polygon);
-    public static Vector hwd(Vector vector) => FlipY(vector);
-    public static Vector hwd(double value, bool useHalfRange, double min, double max) => RotateUnitVector(value, useHalfRange, min, max);
-    public static Point hwd(double x, double y, double sourceSize, double targetSize) => CreatePoint(x, y, sourceSize, targetSize);
-    public static Point hwd(Point point, Vector direction, double distance, OffsetSide side) => OffsetPointByMode(point, direction, distance, side);
-    public static double hwd(double value, double fromMin, double fromMax, double toMin, double toMax, bool clamp) => InterpolateClamped(value, fromMin, fromMax, toMin, toMax, clamp);
-    public static Point hwd(int rowIndex, int columnIndex, double[] columnWidths, double[] rowHeights, double sourceSize, double targetSize, double offsetX, double offsetY) => GetCumulativeOffsetPoint(rowIndex, columnIndex, columnWidths, rowHeights, sourceSize, targetSize, offsetX, offsetY);
-    public static Point uxg(Point first, Point second) => GetMidpoint(first, second);
 }

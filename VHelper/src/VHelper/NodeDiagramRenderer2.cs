@@ -62,7 +62,7 @@ namespace VHelper
 
         private Vector GaugeDirection(double value)
         {
-            Vector direction = GeometryHelper.hwd(value,
+            Vector direction = GeometryHelper.RotateUnitVector(value,
                 VHelper.Properties.Settings.Default.GaugeHalfCircle,
                 (double)VHelper.Properties.Settings.Default.GaugeMinValue,
                 (double)VHelper.Properties.Settings.Default.GaugeMaxValue);
@@ -96,14 +96,14 @@ namespace VHelper
 
         public void DrawNodeIdLabel(Point center, int halfSize, NodeTurnData node)
         {
-            Point topLeft = GeometryHelper.hwd(center, (double)(-halfSize), (double)(-halfSize));
-            Point bottomRight = GeometryHelper.hwd(center, (double)halfSize, (double)halfSize);
+            Point topLeft = GeometryHelper.OffsetPoint(center, (double)(-halfSize), (double)(-halfSize));
+            Point bottomRight = GeometryHelper.OffsetPoint(center, (double)halfSize, (double)halfSize);
             VisualFactory.AddLineWithBrush(Canvas(), topLeft, bottomRight, ConnectorEnums.BrushFactory.pal, Brushes.Transparent);
             DrawLabelBox(topLeft, node.NodeId.ToString(), node.Name, false, true);
             bool showDelay = VHelper.Properties.Settings.Default.NodeDiagramLabel == StringTable.Lookup(114399362);
             if (showDelay)
             {
-                DrawLabelBox(GeometryHelper.hwd(center, (double)(-halfSize), (double)halfSize), DiagnosticReporter.eso(node.FindNodeDelay(EvalStartTime()), VHelper.Properties.Settings.Default.NodeLabelPrecision), string.Empty, true, node.GetIsReady());
+                DrawLabelBox(GeometryHelper.OffsetPoint(center, (double)(-halfSize), (double)halfSize), DiagnosticReporter.eso(node.FindNodeDelay(EvalStartTime()), VHelper.Properties.Settings.Default.NodeLabelPrecision), string.Empty, true, node.GetIsReady());
             }
         }
 
@@ -148,7 +148,7 @@ namespace VHelper
                     }
                 }
             }
-            Point start = GeometryHelper.hwd(fromRow, fromCol, columnGaps, rowGaps, totalSize, layoutWidth, startColumnOffset, startRowOffset);
+            Point start = GeometryHelper.GetCumulativeOffsetPoint(fromRow, fromCol, columnGaps, rowGaps, totalSize, layoutWidth, startColumnOffset, startRowOffset);
             NodeTurnData toNode = Network().Nodes[toNodeId];
             bool toHasFirst = toNode.GetEvalResults().Values.Any(new Func<QueueCounterRecord, bool>(state.fgy));
             bool toHasSecond = toNode.GetEvalResults().Values.Any(new Func<QueueCounterRecord, bool>(state.fgz));
@@ -179,7 +179,7 @@ namespace VHelper
                     }
                 }
             }
-            Point end = GeometryHelper.hwd(toRow, toCol, columnGaps, rowGaps, totalSize, layoutWidth, endColumnOffset, endRowOffset);
+            Point end = GeometryHelper.GetCumulativeOffsetPoint(toRow, toCol, columnGaps, rowGaps, totalSize, layoutWidth, endColumnOffset, endRowOffset);
             VisualFactory.AddLine(Canvas(), start, end, ConnectorEnums.BrushFactory.pal);
         }
 
@@ -365,7 +365,7 @@ namespace VHelper
             if (results.Count<QueueCounterRecord>() > 0)
             {
                 position++;
-                Point center = GeometryHelper.hwd(position, VHelper.Properties.Settings.Default.NodeDiagramNodesPerRow, VHelper.Properties.Settings.Default.NodeDiagramSquareSize);
+                Point center = GeometryHelper.GridToPoint(position, VHelper.Properties.Settings.Default.NodeDiagramNodesPerRow, VHelper.Properties.Settings.Default.NodeDiagramSquareSize);
                 if (useSankey)
                 {
                     bool sharedScale = VHelper.Properties.Settings.Default.UseSharedNodeSankeyScale;
@@ -388,7 +388,7 @@ namespace VHelper
                 if (showGauge)
                 {
                     int offset = (VHelper.Properties.Settings.Default.NodeDiagramSquareSize - VHelper.Properties.Settings.Default.GaugeSize) / 2;
-                    DrawGauge(GeometryHelper.hwd(center, (double)offset, (double)(-offset)), node.FindNodeDelay(EvalStartTime()));
+                    DrawGauge(GeometryHelper.OffsetPoint(center, (double)offset, (double)(-offset)), node.FindNodeDelay(EvalStartTime()));
                 }
             }
         }
@@ -405,46 +405,46 @@ namespace VHelper
             origin = new Point(
                 (double)(VHelper.Properties.Settings.Default.NodeDiagramSquareSize * (columns + 1) + 20),
                 10.0);
-            VisualFactory.AddLineWithBrush(Canvas(), origin, GeometryHelper.hwd(origin, (double)width, (double)height), ConnectorEnums.BrushFactory.pal, Brushes.Transparent);
-            VisualFactory.AddText(Canvas(), StringTable.Lookup(114399382), GeometryHelper.hwd(origin, 2.0, 2.0), 20.0, (Brush)Brushes.Black, TextAlignment.Left);
-            divider = GeometryHelper.hwd(origin, 0.0, 30.0);
-            VisualFactory.AddLine(Canvas(), divider, GeometryHelper.hwd(divider, (double)width, 0.0), ConnectorEnums.BrushFactory.pal);
+            VisualFactory.AddLineWithBrush(Canvas(), origin, GeometryHelper.OffsetPoint(origin, (double)width, (double)height), ConnectorEnums.BrushFactory.pal, Brushes.Transparent);
+            VisualFactory.AddText(Canvas(), StringTable.Lookup(114399382), GeometryHelper.OffsetPoint(origin, 2.0, 2.0), 20.0, (Brush)Brushes.Black, TextAlignment.Left);
+            divider = GeometryHelper.OffsetPoint(origin, 0.0, 30.0);
+            VisualFactory.AddLine(Canvas(), divider, GeometryHelper.OffsetPoint(divider, (double)width, 0.0), ConnectorEnums.BrushFactory.pal);
             boxSize = VHelper.Properties.Settings.Default.NodeDiagramIDSquareSize;
-            box = GeometryHelper.hwd(divider, 10.0, 15.0);
-            boxEnd = GeometryHelper.hwd(box, (double)boxSize, (double)boxSize);
+            box = GeometryHelper.OffsetPoint(divider, 10.0, 15.0);
+            boxEnd = GeometryHelper.OffsetPoint(box, (double)boxSize, (double)boxSize);
             VisualFactory.AddLineWithBrush(Canvas(), box, boxEnd, ConnectorEnums.BrushFactory.pal, Brushes.DarkBlue);
-            textPoint = GeometryHelper.uxg(box, boxEnd);
+            textPoint = GeometryHelper.GetMidpoint(box, boxEnd);
             VisualFactory.AddText(Canvas(), StringTable.Lookup(114399384), textPoint, 10.0, (Brush)Brushes.White, TextAlignment.Center);
-            textPoint = GeometryHelper.hwd(textPoint, (double)(boxSize + 5), -6.0);
+            textPoint = GeometryHelper.OffsetPoint(textPoint, (double)(boxSize + 5), -6.0);
             VisualFactory.AddText(Canvas(), StringTable.Lookup(114399456), textPoint, 10.0, (Brush)Brushes.Black, TextAlignment.Left);
             string caption;
             bool showDelay = VHelper.Properties.Settings.Default.NodeDiagramLabel == StringTable.Lookup(114399362);
             if (showDelay)
             {
-                box = GeometryHelper.hwd(box, 0.0, (double)(boxSize + 10));
-                boxEnd = GeometryHelper.hwd(box, (double)boxSize, (double)boxSize);
+                box = GeometryHelper.OffsetPoint(box, 0.0, (double)(boxSize + 10));
+                boxEnd = GeometryHelper.OffsetPoint(box, (double)boxSize, (double)boxSize);
                 VisualFactory.AddLineWithBrush(Canvas(), box, boxEnd, ConnectorEnums.BrushFactory.pal, Brushes.Green);
-                textPoint = GeometryHelper.uxg(box, boxEnd);
+                textPoint = GeometryHelper.GetMidpoint(box, boxEnd);
                 VisualFactory.AddText(Canvas(), StringTable.Lookup(114313562), textPoint, 10.0, (Brush)Brushes.White, TextAlignment.Center);
-                textPoint = GeometryHelper.hwd(textPoint, (double)(boxSize + 5), -6.0);
+                textPoint = GeometryHelper.OffsetPoint(textPoint, (double)(boxSize + 5), -6.0);
                 VisualFactory.AddText(Canvas(), StringTable.Lookup(114399429), textPoint, 10.0, (Brush)Brushes.Black, TextAlignment.Left);
-                box = GeometryHelper.hwd(box, 0.0, (double)(boxSize + 10));
-                boxEnd = GeometryHelper.hwd(box, (double)boxSize, (double)boxSize);
-                textPoint = GeometryHelper.uxg(box, boxEnd);
+                box = GeometryHelper.OffsetPoint(box, 0.0, (double)(boxSize + 10));
+                boxEnd = GeometryHelper.OffsetPoint(box, (double)boxSize, (double)boxSize);
+                textPoint = GeometryHelper.GetMidpoint(box, boxEnd);
                 VisualFactory.AddEllipse(Canvas(), textPoint, (double)(boxSize / 2 + 1), (double)(boxSize / 2 + 1), ConnectorEnums.BrushFactory.pal, (Brush)Brushes.Green, false);
                 VisualFactory.AddText(Canvas(), StringTable.Lookup(114305144), textPoint, 10.0, (Brush)Brushes.White, TextAlignment.Center);
-                textPoint = GeometryHelper.hwd(textPoint, (double)(boxSize + 5), -6.0);
+                textPoint = GeometryHelper.OffsetPoint(textPoint, (double)(boxSize + 5), -6.0);
                 VisualFactory.AddText(Canvas(), StringTable.Lookup(114399274), textPoint, 10.0, (Brush)Brushes.Black, TextAlignment.Left);
             }
-            box = GeometryHelper.hwd(box, 0.0, (double)(boxSize + 10));
-            boxEnd = GeometryHelper.hwd(box, (double)boxSize, (double)boxSize);
-            textPoint = GeometryHelper.uxg(box, boxEnd);
+            box = GeometryHelper.OffsetPoint(box, 0.0, (double)(boxSize + 10));
+            boxEnd = GeometryHelper.OffsetPoint(box, (double)boxSize, (double)boxSize);
+            textPoint = GeometryHelper.GetMidpoint(box, boxEnd);
             VisualFactory.AddText(Canvas(), StringTable.Lookup(114376632), textPoint, 10.0, (Brush)Brushes.Black, TextAlignment.Center);
-            arrowStart = GeometryHelper.hwd(textPoint, 5.0, 0.0);
-            arrowEnd = GeometryHelper.hwd(arrowStart, 12.0, 0.0);
+            arrowStart = GeometryHelper.OffsetPoint(textPoint, 5.0, 0.0);
+            arrowEnd = GeometryHelper.OffsetPoint(arrowStart, 12.0, 0.0);
             VisualFactory.AddLine(Canvas(), arrowStart, arrowEnd, ConnectorEnums.BrushFactory.pal);
             VisualFactory.AddTick(Canvas(), arrowEnd, new Vector(1.0, 0.0), ConnectorEnums.BrushFactory.pal, 2.5);
-            textPoint = GeometryHelper.hwd(textPoint, (double)(boxSize + 5), -6.0);
+            textPoint = GeometryHelper.OffsetPoint(textPoint, (double)(boxSize + 5), -6.0);
             caption = StringTable.Lookup(114399235) + VHelper.Properties.Settings.Default.NodeDiagramLabel + StringTable.Lookup(114399251);
             VisualFactory.AddText(Canvas(), caption, textPoint, 10.0, (Brush)Brushes.Black, TextAlignment.Left);
         }
@@ -468,19 +468,19 @@ namespace VHelper
             int line = 0;
             int headerOffset = line * 18 - 30;
             double headerX = columnTotal + 100.0;
-            Point header = GeometryHelper.hwd(headerX, (double)headerOffset, totalSize, layoutWidth);
+            Point header = GeometryHelper.CreatePoint(headerX, (double)headerOffset, totalSize, layoutWidth);
             VisualFactory.AddText(Canvas(), StringTable.Lookup(114319286), header, (double)(fontSize + 1), (Brush)Brushes.Black, TextAlignment.Center);
-            Point column = GeometryHelper.hwd(header, 65.0, 0.0);
+            Point column = GeometryHelper.OffsetPoint(header, 65.0, 0.0);
             VisualFactory.AddText(Canvas(), StringTable.Lookup(114315841), column, (double)(fontSize + 1), (Brush)Brushes.Black, TextAlignment.Center);
             bool showDelay = VHelper.Properties.Settings.Default.NodeDiagramLabel == StringTable.Lookup(114399362);
             if (showDelay)
             {
-                column = GeometryHelper.hwd(column, 35.0, 0.0);
+                column = GeometryHelper.OffsetPoint(column, 35.0, 0.0);
                 VisualFactory.AddText(Canvas(), StringTable.Lookup(114399362), column, (double)(fontSize + 1), (Brush)Brushes.Black, TextAlignment.Center);
-                column = GeometryHelper.hwd(column, 35.0, 0.0);
+                column = GeometryHelper.OffsetPoint(column, 35.0, 0.0);
                 VisualFactory.AddText(Canvas(), StringTable.Lookup(114399342), column, (double)(fontSize + 1), (Brush)Brushes.Black, TextAlignment.Center);
             }
-            VisualFactory.AddLine(Canvas(), GeometryHelper.hwd(header, -5.0, 10.0), GeometryHelper.hwd(column, 10.0, 10.0), ConnectorEnums.BrushFactory.pal);
+            VisualFactory.AddLine(Canvas(), GeometryHelper.OffsetPoint(header, -5.0, 10.0), GeometryHelper.OffsetPoint(column, 10.0, 10.0), ConnectorEnums.BrushFactory.pal);
             line = 1;
             foreach (long nodeId in nodeIds)
             {
@@ -491,9 +491,9 @@ namespace VHelper
                 }
                 int lineOffset = line * 18 - 30;
                 double lineX = columnTotal + 100.0;
-                Point cell = GeometryHelper.hwd(lineX, (double)lineOffset, totalSize, layoutWidth);
+                Point cell = GeometryHelper.CreatePoint(lineX, (double)lineOffset, totalSize, layoutWidth);
                 VisualFactory.AddText(Canvas(), nodeId.ToString(), cell, (double)fontSize, (Brush)Brushes.Black, TextAlignment.Center);
-                cell = GeometryHelper.hwd(cell, 65.0, 0.0);
+                cell = GeometryHelper.OffsetPoint(cell, 65.0, 0.0);
                 VisualFactory.AddText(Canvas(), node.Name, cell, (double)fontSize, (Brush)Brushes.Black, TextAlignment.Center);
                 if (VHelper.Properties.Settings.Default.NodeDiagramLabel == StringTable.Lookup(114399362))
                 {
@@ -504,7 +504,7 @@ namespace VHelper
                         double textHeight;
 
                         delay = node.FindNodeDelay(EvalStartTime());
-                        cell = GeometryHelper.hwd(cell, 35.0, 0.0);
+                        cell = GeometryHelper.OffsetPoint(cell, 35.0, 0.0);
                         VisualFactory.AddText(
                             Canvas(),
                             DiagnosticReporter.eso(delay, VHelper.Properties.Settings.Default.NodeLabelPrecision) + StringTable.Lookup(114295839),
@@ -522,11 +522,11 @@ namespace VHelper
 
                         if (node.GetIsReady())
                         {
-                            cell = GeometryHelper.hwd(cell, 35.0, 0.0);
+                            cell = GeometryHelper.OffsetPoint(cell, 35.0, 0.0);
                             VisualFactory.AddText(Canvas(), ConnectorEnums.BrushFactory.pcx(delay), cell, (double)fontSize,
                                 (Brush)Brushes.Black,
                                 TextAlignment.Center);
-                            cell = GeometryHelper.hwd(cell, 35.0, -textHeight / 2.0);
+                            cell = GeometryHelper.OffsetPoint(cell, 35.0, -textHeight / 2.0);
                             DrawLeaderLine(cell, textHeight, delay);
                         }
                     }
@@ -537,8 +537,8 @@ namespace VHelper
 
         public void DrawLeaderLine(Point origin, double height, double delay)
         {
-            double width = GeometryHelper.hwd(delay, 0.0, 120.0, 0.0, 200.0, true);
-            Point end = GeometryHelper.hwd(origin, width, height);
+            double width = GeometryHelper.InterpolateClamped(delay, 0.0, 120.0, 0.0, 200.0, true);
+            Point end = GeometryHelper.OffsetPoint(origin, width, height);
             VisualFactory.AddLineWithBrush(Canvas(), origin, end, ConnectorEnums.BrushFactory.pal, ConnectorEnums.BrushFactory.vvk(delay));
         }
 
@@ -641,7 +641,7 @@ namespace VHelper
                             }
                             else
                             {
-                                center = GeometryHelper.hwd(row, col, columnGaps, rowGaps, totalSize, layoutWidth, 0.0, 0.0);
+                                center = GeometryHelper.GetCumulativeOffsetPoint(row, col, columnGaps, rowGaps, totalSize, layoutWidth, 0.0, 0.0);
                             }
                             IEnumerable<QueueCounterRecord> results = node.GetTurnsForNode(EvalStartTime());
                             if (results.Count<QueueCounterRecord>() > 0)
@@ -663,7 +663,7 @@ namespace VHelper
                                     if (VHelper.Properties.Settings.Default.ShowGauge && node.GetIsReady())
                                     {
                                         int offset = (VHelper.Properties.Settings.Default.NodeDiagramSquareSize - VHelper.Properties.Settings.Default.GaugeSize) / 2;
-                                        DrawGauge(GeometryHelper.hwd(center, (double)offset, (double)(-offset)), node.FindNodeDelay(EvalStartTime()));
+                                        DrawGauge(GeometryHelper.OffsetPoint(center, (double)offset, (double)(-offset)), node.FindNodeDelay(EvalStartTime()));
                                     }
                                 }
                             }
@@ -722,18 +722,18 @@ namespace VHelper
             if (drawFrame)
             {
                 DrawNodeIdLabel(center, half, node);
-                Point corner = GeometryHelper.hwd(center, (double)(-quarter), (double)(-quarter));
-                VisualFactory.AddLine(Canvas(), corner, GeometryHelper.hwd(corner, 0.0, (double)(-armLength / 2)), outline);
-                VisualFactory.AddLine(Canvas(), corner, GeometryHelper.hwd(corner, (double)(-armLength), 0.0), outline);
-                corner = GeometryHelper.hwd(center, (double)quarter, (double)(-quarter));
-                VisualFactory.AddLine(Canvas(), corner, GeometryHelper.hwd(corner, 0.0, (double)(-armLength)), outline);
-                VisualFactory.AddLine(Canvas(), corner, GeometryHelper.hwd(corner, (double)armLength, 0.0), outline);
-                corner = GeometryHelper.hwd(center, (double)(-quarter), (double)quarter);
-                VisualFactory.AddLine(Canvas(), corner, GeometryHelper.hwd(corner, 0.0, (double)armLength), outline);
-                VisualFactory.AddLine(Canvas(), corner, GeometryHelper.hwd(corner, (double)(-armLength), 0.0), outline);
-                corner = GeometryHelper.hwd(center, (double)quarter, (double)quarter);
-                VisualFactory.AddLine(Canvas(), corner, GeometryHelper.hwd(corner, 0.0, (double)armLength), outline);
-                VisualFactory.AddLine(Canvas(), corner, GeometryHelper.hwd(corner, (double)armLength, 0.0), outline);
+                Point corner = GeometryHelper.OffsetPoint(center, (double)(-quarter), (double)(-quarter));
+                VisualFactory.AddLine(Canvas(), corner, GeometryHelper.OffsetPoint(corner, 0.0, (double)(-armLength / 2)), outline);
+                VisualFactory.AddLine(Canvas(), corner, GeometryHelper.OffsetPoint(corner, (double)(-armLength), 0.0), outline);
+                corner = GeometryHelper.OffsetPoint(center, (double)quarter, (double)(-quarter));
+                VisualFactory.AddLine(Canvas(), corner, GeometryHelper.OffsetPoint(corner, 0.0, (double)(-armLength)), outline);
+                VisualFactory.AddLine(Canvas(), corner, GeometryHelper.OffsetPoint(corner, (double)armLength, 0.0), outline);
+                corner = GeometryHelper.OffsetPoint(center, (double)(-quarter), (double)quarter);
+                VisualFactory.AddLine(Canvas(), corner, GeometryHelper.OffsetPoint(corner, 0.0, (double)armLength), outline);
+                VisualFactory.AddLine(Canvas(), corner, GeometryHelper.OffsetPoint(corner, (double)(-armLength), 0.0), outline);
+                corner = GeometryHelper.OffsetPoint(center, (double)quarter, (double)quarter);
+                VisualFactory.AddLine(Canvas(), corner, GeometryHelper.OffsetPoint(corner, 0.0, (double)armLength), outline);
+                VisualFactory.AddLine(Canvas(), corner, GeometryHelper.OffsetPoint(corner, (double)armLength, 0.0), outline);
             }
             int maxWidth = (int)((double)quarter * 0.5);
             if (!VHelper.Properties.Settings.Default.UseSharedNodeSankeyScale)
@@ -742,53 +742,53 @@ namespace VHelper
                 outerVolume = node.GetMaxVolumeThree();
                 innerVolume = node.GetMaxVolumeTwo();
             }
-            Point southEast = GeometryHelper.hwd(center, (double)(quarter / 2), (double)(quarter + armLength));
-            Point northEast = GeometryHelper.hwd(center, (double)(quarter / 2), (double)(-quarter - armLength));
-            Point northWest = GeometryHelper.hwd(center, (double)(-quarter / 2), (double)(-quarter - armLength));
-            Point southWest = GeometryHelper.hwd(center, (double)(-quarter / 2), (double)(quarter + armLength));
-            Point eastNorth = GeometryHelper.hwd(center, (double)(quarter + armLength), (double)(-quarter / 2));
-            Point westNorth = GeometryHelper.hwd(center, (double)(-quarter - armLength), (double)(-quarter / 2));
-            Point westSouth = GeometryHelper.hwd(center, (double)(-quarter - armLength), (double)(quarter / 2));
-            Point eastSouth = GeometryHelper.hwd(center, (double)(quarter + armLength), (double)(quarter / 2));
-            double innerWidth = GeometryHelper.hwd((double)innerVolume, 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
-            double outerWidth = GeometryHelper.hwd((double)outerVolume, 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false) * 2.0;
-            double throughWidth = GeometryHelper.hwd((double)(node.GetThroughVolume() / 2L), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
-            double lateWidth = GeometryHelper.hwd((double)node.GetLateVolume(), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
-            double sideOneWidth = GeometryHelper.hwd((double)node.GetSideVolumeOne(), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
-            double rightTwoWidth = GeometryHelper.hwd((double)(node.GetRightVolumeTwo() / 2L), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
-            double leftOneWidth = GeometryHelper.hwd((double)node.GetLeftVolumeOne(), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
-            double rightOneWidth = GeometryHelper.hwd((double)node.GetRightVolumeOne(), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
-            double approachTwoWidth = GeometryHelper.hwd((double)(node.GetApproachVolumeTwo() / 2L), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
-            double approachThreeWidth = GeometryHelper.hwd((double)node.GetApproachVolumeThree(), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
-            double approachOneWidth = GeometryHelper.hwd((double)node.GetApproachVolumeOne(), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
-            double uturnOneWidth = GeometryHelper.hwd((double)(node.GetUturnVolumeOne() / 2L), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
-            double uturnTwoWidth = GeometryHelper.hwd((double)node.GetUturnVolumeTwo(), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
-            double leftTwoWidth = GeometryHelper.hwd((double)node.GetLeftVolumeTwo(), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
-            Point southEastA = GeometryHelper.hwd(southEast, -throughWidth, 0.0);
-            Point southEastB = GeometryHelper.hwd(southEast, throughWidth, 0.0);
-            Point northEastA = GeometryHelper.hwd(northEast, -throughWidth, throughWidth);
-            Point northEastB = GeometryHelper.hwd(northEast, throughWidth, throughWidth);
-            Point northWestA = GeometryHelper.hwd(northWest, rightTwoWidth, 0.0);
-            Point northWestB = GeometryHelper.hwd(northWest, -rightTwoWidth, 0.0);
-            Point southWestA = GeometryHelper.hwd(southWest, rightTwoWidth, -rightTwoWidth);
-            Point southWestB = GeometryHelper.hwd(southWest, -rightTwoWidth, -rightTwoWidth);
-            Point westSouthA = GeometryHelper.hwd(westSouth, 0.0, -approachTwoWidth);
-            Point westSouthB = GeometryHelper.hwd(westSouth, 0.0, approachTwoWidth);
-            Point eastSouthA = GeometryHelper.hwd(eastSouth, -approachTwoWidth, -approachTwoWidth);
-            Point eastSouthB = GeometryHelper.hwd(eastSouth, -approachTwoWidth, approachTwoWidth);
-            Point eastNorthA = GeometryHelper.hwd(eastNorth, 0.0, uturnOneWidth);
-            Point eastNorthB = GeometryHelper.hwd(eastNorth, 0.0, -uturnOneWidth);
-            Point westNorthA = GeometryHelper.hwd(westNorth, uturnOneWidth, uturnOneWidth);
-            Point westNorthB = GeometryHelper.hwd(westNorth, uturnOneWidth, -uturnOneWidth);
+            Point southEast = GeometryHelper.OffsetPoint(center, (double)(quarter / 2), (double)(quarter + armLength));
+            Point northEast = GeometryHelper.OffsetPoint(center, (double)(quarter / 2), (double)(-quarter - armLength));
+            Point northWest = GeometryHelper.OffsetPoint(center, (double)(-quarter / 2), (double)(-quarter - armLength));
+            Point southWest = GeometryHelper.OffsetPoint(center, (double)(-quarter / 2), (double)(quarter + armLength));
+            Point eastNorth = GeometryHelper.OffsetPoint(center, (double)(quarter + armLength), (double)(-quarter / 2));
+            Point westNorth = GeometryHelper.OffsetPoint(center, (double)(-quarter - armLength), (double)(-quarter / 2));
+            Point westSouth = GeometryHelper.OffsetPoint(center, (double)(-quarter - armLength), (double)(quarter / 2));
+            Point eastSouth = GeometryHelper.OffsetPoint(center, (double)(quarter + armLength), (double)(quarter / 2));
+            double innerWidth = GeometryHelper.InterpolateClamped((double)innerVolume, 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
+            double outerWidth = GeometryHelper.InterpolateClamped((double)outerVolume, 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false) * 2.0;
+            double throughWidth = GeometryHelper.InterpolateClamped((double)(node.GetThroughVolume() / 2L), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
+            double lateWidth = GeometryHelper.InterpolateClamped((double)node.GetLateVolume(), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
+            double sideOneWidth = GeometryHelper.InterpolateClamped((double)node.GetSideVolumeOne(), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
+            double rightTwoWidth = GeometryHelper.InterpolateClamped((double)(node.GetRightVolumeTwo() / 2L), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
+            double leftOneWidth = GeometryHelper.InterpolateClamped((double)node.GetLeftVolumeOne(), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
+            double rightOneWidth = GeometryHelper.InterpolateClamped((double)node.GetRightVolumeOne(), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
+            double approachTwoWidth = GeometryHelper.InterpolateClamped((double)(node.GetApproachVolumeTwo() / 2L), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
+            double approachThreeWidth = GeometryHelper.InterpolateClamped((double)node.GetApproachVolumeThree(), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
+            double approachOneWidth = GeometryHelper.InterpolateClamped((double)node.GetApproachVolumeOne(), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
+            double uturnOneWidth = GeometryHelper.InterpolateClamped((double)(node.GetUturnVolumeOne() / 2L), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
+            double uturnTwoWidth = GeometryHelper.InterpolateClamped((double)node.GetUturnVolumeTwo(), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
+            double leftTwoWidth = GeometryHelper.InterpolateClamped((double)node.GetLeftVolumeTwo(), 0.0, (double)scaleVolume, 0.0, (double)maxWidth, false);
+            Point southEastA = GeometryHelper.OffsetPoint(southEast, -throughWidth, 0.0);
+            Point southEastB = GeometryHelper.OffsetPoint(southEast, throughWidth, 0.0);
+            Point northEastA = GeometryHelper.OffsetPoint(northEast, -throughWidth, throughWidth);
+            Point northEastB = GeometryHelper.OffsetPoint(northEast, throughWidth, throughWidth);
+            Point northWestA = GeometryHelper.OffsetPoint(northWest, rightTwoWidth, 0.0);
+            Point northWestB = GeometryHelper.OffsetPoint(northWest, -rightTwoWidth, 0.0);
+            Point southWestA = GeometryHelper.OffsetPoint(southWest, rightTwoWidth, -rightTwoWidth);
+            Point southWestB = GeometryHelper.OffsetPoint(southWest, -rightTwoWidth, -rightTwoWidth);
+            Point westSouthA = GeometryHelper.OffsetPoint(westSouth, 0.0, -approachTwoWidth);
+            Point westSouthB = GeometryHelper.OffsetPoint(westSouth, 0.0, approachTwoWidth);
+            Point eastSouthA = GeometryHelper.OffsetPoint(eastSouth, -approachTwoWidth, -approachTwoWidth);
+            Point eastSouthB = GeometryHelper.OffsetPoint(eastSouth, -approachTwoWidth, approachTwoWidth);
+            Point eastNorthA = GeometryHelper.OffsetPoint(eastNorth, 0.0, uturnOneWidth);
+            Point eastNorthB = GeometryHelper.OffsetPoint(eastNorth, 0.0, -uturnOneWidth);
+            Point westNorthA = GeometryHelper.OffsetPoint(westNorth, uturnOneWidth, uturnOneWidth);
+            Point westNorthB = GeometryHelper.OffsetPoint(westNorth, uturnOneWidth, -uturnOneWidth);
 
             if (node.GetApproachVolumeOne() > 0L)
             {
                 Point outerArcStart = new Point(northEastA.X - approachOneWidth - outerWidth, westSouthA.Y);
-                Point outerArcEnd = GeometryHelper.hwd(outerArcStart, approachOneWidth + outerWidth, -approachOneWidth - outerWidth);
-                Point innerLineEnd = GeometryHelper.hwd(northEastA, -approachOneWidth, approachOneWidth);
+                Point outerArcEnd = GeometryHelper.OffsetPoint(outerArcStart, approachOneWidth + outerWidth, -approachOneWidth - outerWidth);
+                Point innerLineEnd = GeometryHelper.OffsetPoint(northEastA, -approachOneWidth, approachOneWidth);
                 Point innerArcStart = new Point(innerLineEnd.X, outerArcEnd.Y);
                 Point innerArcEnd = new Point(outerArcStart.X, westSouthA.Y - approachOneWidth);
-                Point closing = GeometryHelper.hwd(westSouthA, 0.0, -approachOneWidth);
+                Point closing = GeometryHelper.OffsetPoint(westSouthA, 0.0, -approachOneWidth);
                 DrawInvertedCornerPath(new List<Point>
                     {
                         westSouthA, outerArcStart, outerArcEnd, northEastA, innerLineEnd, innerArcStart, innerArcEnd, closing
@@ -805,10 +805,10 @@ namespace VHelper
             {
                 Point outerArcStart = new Point(southWestB.X - approachThreeWidth - innerWidth, westSouthB.Y);
                 Point outerArcEnd = new Point(southWestB.X, outerArcStart.Y + approachThreeWidth + innerWidth);
-                Point innerLineEnd = GeometryHelper.hwd(southWestB, -approachThreeWidth, -approachThreeWidth);
+                Point innerLineEnd = GeometryHelper.OffsetPoint(southWestB, -approachThreeWidth, -approachThreeWidth);
                 Point innerArcStart = new Point(innerLineEnd.X, outerArcEnd.Y);
-                Point innerArcEnd = GeometryHelper.hwd(innerArcStart, -innerWidth, -innerWidth);
-                Point closing = GeometryHelper.hwd(westSouthB, 0.0, approachThreeWidth);
+                Point innerArcEnd = GeometryHelper.OffsetPoint(innerArcStart, -innerWidth, -innerWidth);
+                Point closing = GeometryHelper.OffsetPoint(westSouthB, 0.0, approachThreeWidth);
                 DrawRoundedCornerPath(new List<Point>
                     {
                         westSouthB, outerArcStart, outerArcEnd, southWestB, innerLineEnd, innerArcStart, innerArcEnd, closing
@@ -818,10 +818,10 @@ namespace VHelper
             {
                 Point outerArcStart = new Point(southWestA.X, eastNorthA.Y + leftTwoWidth + outerWidth);
                 Point outerArcEnd = new Point(outerArcStart.X + leftTwoWidth + outerWidth, eastNorthA.Y);
-                Point innerLineEnd = GeometryHelper.hwd(eastNorthA, 0.0, leftTwoWidth);
+                Point innerLineEnd = GeometryHelper.OffsetPoint(eastNorthA, 0.0, leftTwoWidth);
                 Point innerArcStart = new Point(outerArcEnd.X, innerLineEnd.Y);
                 Point innerArcEnd = new Point(southWestA.X + leftTwoWidth, outerArcStart.Y);
-                Point closing = GeometryHelper.hwd(southWestA, leftTwoWidth, -leftTwoWidth);
+                Point closing = GeometryHelper.OffsetPoint(southWestA, leftTwoWidth, -leftTwoWidth);
                 DrawRoundedCornerPath(new List<Point>
                     {
                         southWestA, outerArcStart, outerArcEnd, eastNorthA, innerLineEnd, innerArcStart, innerArcEnd, closing
@@ -837,11 +837,11 @@ namespace VHelper
             if (node.GetUturnVolumeTwo() > 0L)
             {
                 Point outerArcStart = new Point(northEastB.X + uturnTwoWidth + innerWidth, eastNorthB.Y);
-                Point outerArcEnd = GeometryHelper.hwd(outerArcStart, -uturnTwoWidth - innerWidth, -uturnTwoWidth - innerWidth);
-                Point innerLineEnd = GeometryHelper.hwd(northEastB, uturnTwoWidth, -uturnTwoWidth);
+                Point outerArcEnd = GeometryHelper.OffsetPoint(outerArcStart, -uturnTwoWidth - innerWidth, -uturnTwoWidth - innerWidth);
+                Point innerLineEnd = GeometryHelper.OffsetPoint(northEastB, uturnTwoWidth, -uturnTwoWidth);
                 Point innerArcStart = new Point(innerLineEnd.X, outerArcEnd.Y);
                 Point innerArcEnd = new Point(outerArcStart.X, eastNorthB.Y - uturnTwoWidth);
-                Point closing = GeometryHelper.hwd(eastNorthB, 0.0, -uturnTwoWidth);
+                Point closing = GeometryHelper.OffsetPoint(eastNorthB, 0.0, -uturnTwoWidth);
                 DrawRoundedCornerPath(new List<Point>
                     {
                         eastNorthB, outerArcStart, outerArcEnd, northEastB, innerLineEnd, innerArcStart, innerArcEnd, closing
@@ -851,10 +851,10 @@ namespace VHelper
             {
                 Point outerArcStart = new Point(southEastA.X - sideOneWidth - outerWidth, westNorthA.Y);
                 Point outerArcEnd = new Point(southEastA.X, outerArcStart.Y + sideOneWidth + outerWidth);
-                Point innerLineEnd = GeometryHelper.hwd(southEastA, -sideOneWidth, 0.0);
+                Point innerLineEnd = GeometryHelper.OffsetPoint(southEastA, -sideOneWidth, 0.0);
                 Point innerArcStart = new Point(innerLineEnd.X, outerArcEnd.Y);
-                Point innerArcEnd = GeometryHelper.hwd(innerArcStart, -outerWidth, -outerWidth);
-                Point closing = GeometryHelper.hwd(westNorthA, sideOneWidth, sideOneWidth);
+                Point innerArcEnd = GeometryHelper.OffsetPoint(innerArcStart, -outerWidth, -outerWidth);
+                Point closing = GeometryHelper.OffsetPoint(westNorthA, sideOneWidth, sideOneWidth);
                 DrawRoundedCornerPath(new List<Point>
                     {
                         westNorthA, outerArcStart, outerArcEnd, southEastA, innerLineEnd, innerArcStart, innerArcEnd, closing
@@ -871,10 +871,10 @@ namespace VHelper
             {
                 Point outerArcStart = new Point(southEastB.X, eastSouthB.Y + lateWidth + innerWidth);
                 Point outerArcEnd = new Point(outerArcStart.X + lateWidth + innerWidth, eastSouthB.Y);
-                Point innerLineEnd = GeometryHelper.hwd(eastSouthB, -lateWidth, lateWidth);
+                Point innerLineEnd = GeometryHelper.OffsetPoint(eastSouthB, -lateWidth, lateWidth);
                 Point innerArcStart = new Point(outerArcEnd.X, innerLineEnd.Y);
                 Point innerArcEnd = new Point(southEastB.X + lateWidth, outerArcStart.Y);
-                Point closing = GeometryHelper.hwd(southEastB, lateWidth, 0.0);
+                Point closing = GeometryHelper.OffsetPoint(southEastB, lateWidth, 0.0);
                 DrawRoundedCornerPath(new List<Point>
                     {
                         southEastB, outerArcStart, outerArcEnd, eastSouthB, innerLineEnd, innerArcStart, innerArcEnd, closing
@@ -883,11 +883,11 @@ namespace VHelper
             if (node.GetRightVolumeOne() > 0L)
             {
                 Point outerArcStart = new Point(northWestA.X, eastSouthA.Y - rightOneWidth - outerWidth);
-                Point outerArcEnd = GeometryHelper.hwd(outerArcStart, rightOneWidth + outerWidth, rightOneWidth + outerWidth);
-                Point innerLineEnd = GeometryHelper.hwd(eastSouthA, -rightOneWidth, -rightOneWidth);
+                Point outerArcEnd = GeometryHelper.OffsetPoint(outerArcStart, rightOneWidth + outerWidth, rightOneWidth + outerWidth);
+                Point innerLineEnd = GeometryHelper.OffsetPoint(eastSouthA, -rightOneWidth, -rightOneWidth);
                 Point innerArcStart = new Point(outerArcEnd.X, innerLineEnd.Y);
                 Point innerArcEnd = new Point(innerArcStart.X - outerWidth, outerArcStart.Y);
-                Point closing = GeometryHelper.hwd(northWestA, rightOneWidth, 0.0);
+                Point closing = GeometryHelper.OffsetPoint(northWestA, rightOneWidth, 0.0);
                 DrawInvertedCornerPath(new List<Point>
                 {
                     northWestA, outerArcStart, outerArcEnd, eastSouthA, innerLineEnd, innerArcStart, innerArcEnd, closing
@@ -903,11 +903,11 @@ namespace VHelper
             if (node.GetLeftVolumeOne() > 0L)
             {
                 Point outerArcStart = new Point(northWestB.X, westNorthB.Y - leftOneWidth - innerWidth);
-                Point outerArcEnd = GeometryHelper.hwd(outerArcStart, -leftOneWidth - innerWidth, leftOneWidth + innerWidth);
-                Point innerLineEnd = GeometryHelper.hwd(westNorthB, leftOneWidth, -leftOneWidth);
+                Point outerArcEnd = GeometryHelper.OffsetPoint(outerArcStart, -leftOneWidth - innerWidth, leftOneWidth + innerWidth);
+                Point innerLineEnd = GeometryHelper.OffsetPoint(westNorthB, leftOneWidth, -leftOneWidth);
                 Point innerArcStart = new Point(outerArcEnd.X, innerLineEnd.Y);
-                Point innerArcEnd = GeometryHelper.hwd(outerArcStart, -leftOneWidth, 0.0);
-                Point closing = GeometryHelper.hwd(northWestB, -leftOneWidth, 0.0);
+                Point innerArcEnd = GeometryHelper.OffsetPoint(outerArcStart, -leftOneWidth, 0.0);
+                Point closing = GeometryHelper.OffsetPoint(northWestB, -leftOneWidth, 0.0);
                 DrawRoundedCornerPath(new List<Point>
                         {
                             northWestB, outerArcStart, outerArcEnd, westNorthB, innerLineEnd, innerArcStart, innerArcEnd, closing
@@ -969,17 +969,17 @@ namespace VHelper
             DrawingContext context = visual.RenderOpen();
             FormattedText text = new FormattedText(firstLine, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, labelTypeface, (double)VHelper.Properties.Settings.Default.NodeLabelFontSize, (Brush)Brushes.Black, PixelsPerDip());
             text.TextAlignment = TextAlignment.Center;
-            Point position = GeometryHelper.hwd(anchor, 0.0, -text.Height);
+            Point position = GeometryHelper.OffsetPoint(anchor, 0.0, -text.Height);
             context.DrawText(text, position);
             text = new FormattedText(secondLine, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, labelTypeface, (double)VHelper.Properties.Settings.Default.NodeLabelFontSize, (Brush)Brushes.Black, PixelsPerDip());
             text.TextAlignment = TextAlignment.Center;
             double lineHeight = text.Height;
-            position = GeometryHelper.hwd(position, 0.0, -lineHeight - 2.0);
+            position = GeometryHelper.OffsetPoint(position, 0.0, -lineHeight - 2.0);
             context.DrawText(text, position);
             text = new FormattedText(thirdLine, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, labelTypeface, (double)VHelper.Properties.Settings.Default.NodeLabelFontSize, (Brush)Brushes.Black, PixelsPerDip());
             text.TextAlignment = TextAlignment.Center;
             lineHeight = text.Height;
-            position = GeometryHelper.hwd(position, 0.0, -lineHeight - 2.0);
+            position = GeometryHelper.OffsetPoint(position, 0.0, -lineHeight - 2.0);
             context.DrawText(text, position);
             context.Close();
             visual.Drawing.Freeze();
@@ -1140,7 +1140,7 @@ namespace VHelper
             }
             for (int index = 0; index < node.GetDirectionLabels().Count; index++)
             {
-                string label = GeometryHelper.hwd(node.GetDirectionLabels()[index]);
+                string label = GeometryHelper.FlipY(node.GetDirectionLabels()[index]);
                 if (node.GetLabelList().Contains(label))
                 {
                     continue;
@@ -1181,7 +1181,7 @@ namespace VHelper
 
             formatted.TextAlignment = TextAlignment.Center;
             double size = Math.Max((double)VHelper.Properties.Settings.Default.NodeDiagramIDSquareSize, Math.Max(formatted.Width, formatted.Height) + 5.0);
-            Point corner = GeometryHelper.hwd(origin, size, size);
+            Point corner = GeometryHelper.OffsetPoint(origin, size, size);
             if (!isDelay && !string.IsNullOrEmpty(caption))
             {
                 FormattedText captionText = new FormattedText(
@@ -1194,14 +1194,14 @@ namespace VHelper
                     PixelsPerDip());
 
                 captionText.TextAlignment = TextAlignment.Center;
-                Point captionPoint = GeometryHelper.hwd(origin, size * 1.2 + captionText.Width / 2.0, (size - captionText.Height) / 2.0);
+                Point captionPoint = GeometryHelper.OffsetPoint(origin, size * 1.2 + captionText.Width / 2.0, (size - captionText.Height) / 2.0);
                 context.DrawText(captionText, captionPoint);
             }
             Point textPoint;
             if (isDelay)
             {
                 Point start = origin;
-                Point end = GeometryHelper.hwd(start, size, -size);
+                Point end = GeometryHelper.OffsetPoint(start, size, -size);
                 if (isReady)
                 {
                     VisualFactory.AddLineWithBrush(Canvas(), start, end, ConnectorEnums.BrushFactory.pal, ConnectorEnums.BrushFactory.vvk(Convert.ToDouble(text)));
@@ -1215,10 +1215,10 @@ namespace VHelper
             {
                 VisualFactory.AddLineWithBrush(Canvas(), origin, corner, ConnectorEnums.BrushFactory.pal, Brushes.DarkBlue);
             }
-            textPoint = GeometryHelper.hwd(origin, size / 2.0, (size - formatted.Height) / 2.0);
+            textPoint = GeometryHelper.OffsetPoint(origin, size / 2.0, (size - formatted.Height) / 2.0);
             if (isDelay)
             {
-                textPoint = GeometryHelper.hwd(origin, size / 2.0, (size - formatted.Height) / 2.0 - size);
+                textPoint = GeometryHelper.OffsetPoint(origin, size / 2.0, (size - formatted.Height) / 2.0 - size);
             }
             context.DrawText(formatted, textPoint);
             context.Close();
@@ -1230,34 +1230,34 @@ namespace VHelper
         {
             if (VHelper.Properties.Settings.Default.NodeOrthogonalize)
             {
-                Point end = GeometryHelper.hwd(center, 0.0, (double)length);
+                Point end = GeometryHelper.OffsetPoint(center, 0.0, (double)length);
                 if (label == StringTable.Lookup(114315403))
                 {
-                    end = GeometryHelper.hwd(center, 0.0, (double)(-length));
+                    end = GeometryHelper.OffsetPoint(center, 0.0, (double)(-length));
                 }
                 else if (label == StringTable.Lookup(114315396))
                 {
-                    end = GeometryHelper.hwd(center, (double)length, 0.0);
+                    end = GeometryHelper.OffsetPoint(center, (double)length, 0.0);
                 }
                 else if (label == StringTable.Lookup(114319184))
                 {
-                    end = GeometryHelper.hwd(center, (double)(-length), 0.0);
+                    end = GeometryHelper.OffsetPoint(center, (double)(-length), 0.0);
                 }
                 else if (label == StringTable.Lookup(114315915))
                 {
-                    end = GeometryHelper.hwd(center, (double)(-length), (double)length);
+                    end = GeometryHelper.OffsetPoint(center, (double)(-length), (double)length);
                 }
                 else if (label == StringTable.Lookup(114315921))
                 {
-                    end = GeometryHelper.hwd(center, (double)length, (double)length);
+                    end = GeometryHelper.OffsetPoint(center, (double)length, (double)length);
                 }
                 else if (label == StringTable.Lookup(114316007))
                 {
-                    end = GeometryHelper.hwd(center, (double)(-length), (double)(-length));
+                    end = GeometryHelper.OffsetPoint(center, (double)(-length), (double)(-length));
                 }
                 else if (label == StringTable.Lookup(114377092))
                 {
-                    end = GeometryHelper.hwd(center, (double)length, (double)(-length));
+                    end = GeometryHelper.OffsetPoint(center, (double)length, (double)(-length));
                 }
                 VisualFactory.AddLine(Canvas(), center, end, ConnectorEnums.BrushFactory.pal);
             }
@@ -1265,7 +1265,7 @@ namespace VHelper
             {
                 direction.Normalize();
                 direction.Negate();
-                direction = GeometryHelper.hwd(direction);
+                direction = GeometryHelper.FlipY(direction);
                 Point end = center + direction * (double)length;
                 VisualFactory.AddLine(Canvas(), center, end, ConnectorEnums.BrushFactory.pal);
             }
@@ -1306,9 +1306,9 @@ namespace VHelper
             DrawGaugeNeedle(center, delay, (Brush)Application.Current.MainWindow.FindResource(StringTable.Lookup(114399587)), null);
             VisualFactory.AddEllipse(Canvas(), center, capRadius, capRadius, ConnectorEnums.BrushFactory.pcv, (Brush)Application.Current.MainWindow.FindResource(StringTable.Lookup(114399614)), true);
             VisualFactory.AddEllipse(Canvas(), center, hubRadius, hubRadius, ConnectorEnums.BrushFactory.pcs, (Brush)Application.Current.MainWindow.FindResource(StringTable.Lookup(114399564)), false);
-            yellowAngle = GeometryHelper.hwd(35.0, (double)VHelper.Properties.Settings.Default.GaugeMinValue, (double)VHelper.Properties.Settings.Default.GaugeMaxValue, (double)startAngle, (double)endAngle, false);
-            orangeAngle = GeometryHelper.hwd(55.0, (double)VHelper.Properties.Settings.Default.GaugeMinValue, (double)VHelper.Properties.Settings.Default.GaugeMaxValue, (double)startAngle, (double)endAngle, false);
-            redAngle = GeometryHelper.hwd(80.0, (double)VHelper.Properties.Settings.Default.GaugeMinValue, (double)VHelper.Properties.Settings.Default.GaugeMaxValue, (double)startAngle, (double)endAngle, false);
+            yellowAngle = GeometryHelper.InterpolateClamped(35.0, (double)VHelper.Properties.Settings.Default.GaugeMinValue, (double)VHelper.Properties.Settings.Default.GaugeMaxValue, (double)startAngle, (double)endAngle, false);
+            orangeAngle = GeometryHelper.InterpolateClamped(55.0, (double)VHelper.Properties.Settings.Default.GaugeMinValue, (double)VHelper.Properties.Settings.Default.GaugeMaxValue, (double)startAngle, (double)endAngle, false);
+            redAngle = GeometryHelper.InterpolateClamped(80.0, (double)VHelper.Properties.Settings.Default.GaugeMinValue, (double)VHelper.Properties.Settings.Default.GaugeMaxValue, (double)startAngle, (double)endAngle, false);
             DrawGaugeSegment(center, outerBand, innerBand, (double)startAngle, yellowAngle - (double)startAngle, (Brush)Brushes.Green, null, false);
             direction = GaugeDirection(10.0);
             VisualFactory.AddLine(Canvas(), center + direction * innerBand, center + direction * outerBand, ConnectorEnums.BrushFactory.pal);
@@ -1328,7 +1328,7 @@ namespace VHelper
             DrawGaugeTicks(center, innerBand, false);
             DrawGaugeTicks(center, innerBand, true);
             DrawGaugeText(DiagnosticReporter.eso(delay, VHelper.Properties.Settings.Default.NodeLabelPrecision).ToString() +
-                StringTable.Lookup(114295839), GeometryHelper.hwd(center, 0.0, valueOffset), (double)(VHelper.Properties.Settings.Default.GaugeFontSize + 3),
+                StringTable.Lookup(114295839), GeometryHelper.OffsetPoint(center, 0.0, valueOffset), (double)(VHelper.Properties.Settings.Default.GaugeFontSize + 3),
                 (Brush)Brushes.Black,
                 TextAlignment.Center);
         }
