@@ -46,8 +46,6 @@ internal sealed class FilterExpression
         return ranges.Count == 0 ? null : new FilterExpression(ranges);
     }
 
-    public static FilterExpression rgk(string text) => Parse(text);
-
     /// <summary>Whether the number is one the filter names.</summary>
     public bool Matches(long number)
     {
@@ -58,6 +56,4 @@ internal sealed class FilterExpression
         }
         return false;
     }
-
-    public bool rgk(long number) => Matches(number);
 }

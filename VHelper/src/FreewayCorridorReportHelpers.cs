@@ -615,10 +615,10 @@ public sealed class RbcTransitGlobalGrid : GridBase<RBCTransitGlobal>
     {
         // Each call pairs a header text, with its unit in brackets, with a lambda that reads the
         // matching row property.
-        zhz("Minimum Green (s)", row => row.MinimumGreen);
-        zhz("Maximum Green (s)", row => row.MaximumGreen);
-        zhz("Yellow/Red (s)", row => row.YellowRed);
-        zhz("Demand distance (Check-In) (ft)", row => row.DemandDistanceCheckIn);
+        AddCellValueProvider("Minimum Green (s)", row => row.MinimumGreen);
+        AddCellValueProvider("Maximum Green (s)", row => row.MaximumGreen);
+        AddCellValueProvider("Yellow/Red (s)", row => row.YellowRed);
+        AddCellValueProvider("Demand distance (Check-In) (ft)", row => row.DemandDistanceCheckIn);
     }
 }
 

@@ -33,8 +33,6 @@ public abstract class GridBase<T>
 
     protected void Map(string key, Func<T, object> provider) => AddCellValueProvider(key, provider);
 
-    protected void zhz(string key, Func<T, object> provider) => AddCellValueProvider(key, provider);
-
     protected void Register(string key, Func<T, object> provider) => AddCellValueProvider(key, provider);
 
     protected void WriteColumnFunc<TKey>(TKey column, Func<T, object> provider) => AddCellValueProvider(column.ToString(), provider);

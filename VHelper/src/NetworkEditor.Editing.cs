@@ -295,7 +295,7 @@ internal sealed partial class NetworkEditor
     /// <summary>
     /// The outline of a circle drawn from its centre: 32 points on the circle.
     /// </summary>
-    internal static List<Point> ifx(Point center, double radius)
+    internal static List<Point> BuildCircleOutline(Point center, double radius)
     {
         const int count = 32;
         var points = new List<Point>(count);
@@ -311,7 +311,7 @@ internal sealed partial class NetworkEditor
     /// The outline of a rectangle drawn from its first edge (start to end) and the signed
     /// distance across it, along the edge's normal (-y, x).
     /// </summary>
-    internal static List<Point> ifw(Point start, Point end, double distance)
+    internal static List<Point> BuildRectangleOutline(Point start, Point end, double distance)
     {
         Vector edge = end - start;
         Vector offset = new Vector(-edge.Y, edge.X);

@@ -27,7 +27,7 @@ internal sealed partial class NetworkEditor
     /// The lane widths of the link with this id, as a new list, so the link preview can change it
     /// freely; null when the id is no link (0 included), and the caller then uses its default.
     /// </summary>
-    internal List<float> apzb(long linkId)
+    internal List<float> GetLinkLaneWidths(long linkId)
     {
         LinkGeometry link;
         if (network == null || !network.Links.TryGetValue(linkId, out link) || link == null)
@@ -42,9 +42,9 @@ internal sealed partial class NetworkEditor
     /// The outline put around a single clicked point: a square of the given side centred on it,
     /// built as the rectangle drawn from its lower edge.
     /// </summary>
-    internal static List<Point> ifw(Point center, double size)
+    internal static List<Point> BuildSquareOutline(Point center, double size)
     {
         double half = size / 2d;
-        return ifw(new Point(center.X - half, center.Y - half), new Point(center.X + half, center.Y - half), size);
+        return BuildRectangleOutline(new Point(center.X - half, center.Y - half), new Point(center.X + half, center.Y - half), size);
     }
 }

@@ -139,8 +139,5 @@ internal struct PolylinePosition
     public bool IsEmpty() => IsNull();
     public double GetLateralOffset() => GetOffset();
     public static PolylinePosition FromPoint(LinkModel link, Point point) => Project(link, point);
-    public static PolylinePosition rce(LinkModel link, Point point) => Project(link, point);
     public static Point GetPoint(LinkModel link, double distance, out Vector direction) => PointAtDistance(link, distance, out direction);
-    public static Point rce(LinkModel link, double distance) => PointAtDistance(link, distance);
-    public static Point rce(LinkModel link, double distance, out Vector direction) => PointAtDistance(link, distance, out direction);
 }

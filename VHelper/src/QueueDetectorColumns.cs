@@ -6,15 +6,15 @@ public sealed partial class QueueDetectorColumns : GridBase<VHelper.RBCQueueDete
 
     /// <summary>
     /// Pairs each column key, Column1 through Column6, with the method that supplies that column's
-    /// cell value, passing each pair to zhz.
+    /// cell value, passing each pair to AddCellValueProvider.
     /// </summary>
     protected override void PopulateCellValueProviderMap()
     {
-        zhz("Column1", GetFirstValue);
-        zhz("Column2", GetSecondValue);
-        zhz("Column3", GetThirdValue);
-        zhz("Column4", GetFourthValue);
-        zhz("Column5", GetFifthValue);
-        zhz("Column6", GetSixthValue);
+        AddCellValueProvider("Column1", GetFirstValue);
+        AddCellValueProvider("Column2", GetSecondValue);
+        AddCellValueProvider("Column3", GetThirdValue);
+        AddCellValueProvider("Column4", GetFourthValue);
+        AddCellValueProvider("Column5", GetFifthValue);
+        AddCellValueProvider("Column6", GetSixthValue);
     }
 }

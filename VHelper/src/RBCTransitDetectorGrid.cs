@@ -1,6 +1,6 @@
 /*
  * Builds the value-provider table for a grid of RBCTransitDetector rows, passing the CSV path on
- * to GridBase. PopulateCellValueProviderMap registers seventeen pairs by passing them to zhz; each
+ * to GridBase. PopulateCellValueProviderMap registers seventeen pairs by passing them to AddCellValueProvider; each
  * pair is a key from RuntimeGuard.Lookup and a delegate that takes a detector and returns an
  * object. The delegates live in static fields of the nested ColumnAccessors class, so all grid
  * instances share them. Each delegate is built the first time the map is populated and reused
@@ -21,7 +21,7 @@ public sealed partial class RBCTransitDetectorGrid : GridBase<RBCTransitDetector
 	/// <summary>
 	/// Every line follows the same pattern. It reads the static field and, only if it is null,
 	/// creates a Func bound to a method of the shared Instance and stores it; then it passes the
-	/// key and the delegate to zhz. Example: on the first call ValueProvider01 is null, so a Func
+	/// key and the delegate to AddCellValueProvider. Example: on the first call ValueProvider01 is null, so a Func
 	/// over Instance.zur is created and stored; a later call from another grid finds it set and
 	/// passes that same delegate.
 	/// </summary>
@@ -29,25 +29,25 @@ public sealed partial class RBCTransitDetectorGrid : GridBase<RBCTransitDetector
 	{
 		// Each of the seventeen Lookup calls passes a different integer argument, and each is
 		// paired with its own ValueProvider field and accessor method.
-		this.zhz(RuntimeGuard.Lookup(1924356007), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider01 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider01 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zur)));
-		this.zhz(RuntimeGuard.Lookup(1924356008), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider02 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider02 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zus)));
-		this.zhz(RuntimeGuard.Lookup(1924355969), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider03 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider03 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zut)));
-		this.zhz(RuntimeGuard.Lookup(1924356088), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider04 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider04 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zuu)));
-		this.zhz(RuntimeGuard.Lookup(1924356075), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider05 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider05 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zuv)));
-		this.zhz(RuntimeGuard.Lookup(1924356037), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider06 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider06 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zuw)));
-		this.zhz(RuntimeGuard.Lookup(1924355895), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider07 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider07 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zux)));
-		this.zhz(RuntimeGuard.Lookup(1924355887), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider08 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider08 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zuy)));
-		this.zhz(RuntimeGuard.Lookup(1924355865), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider09 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider09 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zuz)));
-		this.zhz(RuntimeGuard.Lookup(1924355848), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider10 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider10 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zva)));
-		this.zhz(RuntimeGuard.Lookup(1924354376), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider11 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider11 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zvb)));
-		this.zhz(RuntimeGuard.Lookup(1924355949), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider12 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider12 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zvc)));
-		this.zhz(RuntimeGuard.Lookup(1924355931), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider13 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider13 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zvd)));
-		this.zhz(RuntimeGuard.Lookup(1924354328), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider14 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider14 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zve)));
-		this.zhz(RuntimeGuard.Lookup(1924403042), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider15 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider15 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zvf)));
-		this.zhz(RuntimeGuard.Lookup(1924354420), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider16 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider16 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zvg)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924356007), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider01 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider01 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zur)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924356008), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider02 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider02 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zus)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924355969), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider03 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider03 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zut)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924356088), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider04 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider04 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zuu)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924356075), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider05 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider05 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zuv)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924356037), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider06 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider06 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zuw)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924355895), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider07 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider07 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zux)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924355887), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider08 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider08 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zuy)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924355865), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider09 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider09 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zuz)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924355848), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider10 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider10 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zva)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924354376), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider11 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider11 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zvb)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924355949), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider12 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider12 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zvc)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924355931), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider13 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider13 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zvd)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924354328), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider14 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider14 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zve)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924403042), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider15 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider15 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zvf)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924354420), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider16 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider16 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zvg)));
 		// This is the last pairing, ValueProvider17 with zvh. A new entry needs another static
 		// field in ColumnAccessors and one more line in this same pattern.
-		this.zhz(RuntimeGuard.Lookup(1924354405), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider17 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider17 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zvh)));
+		this.AddCellValueProvider(RuntimeGuard.Lookup(1924354405), RBCTransitDetectorGrid.ColumnAccessors.ValueProvider17 ?? (RBCTransitDetectorGrid.ColumnAccessors.ValueProvider17 = new Func<RBCTransitDetector, object>(RBCTransitDetectorGrid.ColumnAccessors.Instance.zvh)));
 	}
 
 	[Serializable]
@@ -97,7 +97,7 @@ public sealed partial class RBCTransitDetectorGrid : GridBase<RBCTransitDetector
 
 		/// <summary>
 		/// Like the sixteen fields before it, this one is public and static, so code in the
-		/// enclosing class can replace it before population; zhz receives whatever it holds at that
+		/// enclosing class can replace it before population; AddCellValueProvider receives whatever it holds at that
 		/// moment.
 		/// </summary>
 		public static Func<RBCTransitDetector, object> ValueProvider17;

@@ -1,6 +1,6 @@
 /*
  * Maps four column titles to RBCSCCommunication properties (primary ID, secondary ID, comment and
- * data) by passing each title and a lambda that reads the property to zhz.
+ * data) by passing each title and a lambda that reads the property to AddCellValueProvider.
  */
 using VHelper;
 
@@ -12,9 +12,9 @@ public sealed class RbcscCommunicationCellMap : GridBase<RBCSCCommunication>
 
     protected override void PopulateCellValueProviderMap()
     {
-        zhz("ID primary", (RBCSCCommunication item) => item.Number);
-        zhz("ID secondary", (RBCSCCommunication item) => item.SecondaryID);
-        zhz("Description", (RBCSCCommunication item) => item.Comment);
-        zhz("RBCSC Data", (RBCSCCommunication item) => item.Data);
+        AddCellValueProvider("ID primary", (RBCSCCommunication item) => item.Number);
+        AddCellValueProvider("ID secondary", (RBCSCCommunication item) => item.SecondaryID);
+        AddCellValueProvider("Description", (RBCSCCommunication item) => item.Comment);
+        AddCellValueProvider("RBCSC Data", (RBCSCCommunication item) => item.Data);
     }
 }

@@ -41,17 +41,11 @@ public sealed partial class ValidationResult
 
     public bool Succeeded() => IsValid();
 
-    public bool kqr() => IsValid();
-
     public object GetItem() => GetPayload();
 
     public object GetResult() => GetPayload();
 
     public object GetValue() => GetPayload();
-
-    public object aedj() => GetPayload();
-
-    public string aedi() => GetMessage();
 
     internal static ValidationResult Valid(string message, object payload)
     {

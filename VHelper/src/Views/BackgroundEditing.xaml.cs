@@ -71,7 +71,7 @@ namespace Views
                 points.Insert(target.Item2 + 1, target.Item3);
                 ActionResult result = CreateModeItem(target.Item1, points, ResourceStrings.GetString(752039518));
                 highlightPoint = null;
-                PublishMessage(result.kqr() ? result.aedi() + ResourceStrings.GetString(752039497) + GetModeLabel() + ResourceStrings.GetString(752039848) : result.aedi());
+                PublishMessage(result.IsValid() ? result.GetMessage() + ResourceStrings.GetString(752039497) + GetModeLabel() + ResourceStrings.GetString(752039848) : result.GetMessage());
                 RefreshOverlay();
             }
         }
@@ -208,8 +208,8 @@ namespace Views
             return true;
         }
 
-        // BuildPreviewPoints: the circle and the arc outline (NetworkEditor.mqi, mqh of another version) are NetworkEditor.ifx
-        // and ifw(start, end, offset), which the sibling control's same preview (RouteEditorControl.BuildPreviewPath) calls at the same places
+        // BuildPreviewPoints: the circle and the arc outline (NetworkEditor.mqi, mqh of another version) are NetworkEditor.BuildCircleOutline
+        // and BuildRectangleOutline(start, end, offset), which the sibling control's same preview (RouteEditorControl.BuildPreviewPath) calls at the same places
         private List<Point> BuildPreviewPoints(Point point)
         {
             if (!dragStart2.HasValue)
@@ -219,7 +219,7 @@ namespace Views
             Point start = dragStart2.Value;
             if (activeNetwork == DrawMode.Circle)
             {
-                return EditedItemsProvider.ifx(start, (point - start).Length);
+                return EditedItemsProvider.BuildCircleOutline(start, (point - start).Length);
             }
             if (!dragPivot.HasValue)
             {
@@ -232,7 +232,7 @@ namespace Views
             }
             Vector normal = new Vector(0.0 - side.Y, side.X);
             normal.Normalize();
-            return EditedItemsProvider.ifw(start, dragPivot.Value, Vector.Multiply(point - start, normal));
+            return EditedItemsProvider.BuildRectangleOutline(start, dragPivot.Value, Vector.Multiply(point - start, normal));
         }
 
         private void CommitPreview(Point point)
@@ -291,14 +291,14 @@ namespace Views
 
         private void ApplyResult(ActionResult result)
         {
-            if (result.kqr() && result.aedj() is NodeInfo info)
+            if (result.IsValid() && result.GetPayload() is NodeInfo info)
             {
                 SetSelectedObstacleId(info.ID);
-                PublishMessage(result.aedi() + ResourceStrings.GetString(752337108));
+                PublishMessage(result.GetMessage() + ResourceStrings.GetString(752337108));
             }
             else
             {
-                PublishMessage(result.aedi());
+                PublishMessage(result.GetMessage());
             }
         }
 
@@ -323,11 +323,11 @@ namespace Views
                 return;
             }
             ActionResult result = GetRouteNetwork().DeleteObstacles(new long[] { endRouteId });
-            if (result.kqr())
+            if (result.IsValid())
             {
                 SetSelectedObstacleId(0L);
             }
-            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.GetString(752337108)) : result.aedi());
+            PublishMessage(result.IsValid() ? (result.GetMessage() + ResourceStrings.GetString(752337108)) : result.GetMessage());
         }
 
         private void UpdateToolButtons()
@@ -357,7 +357,7 @@ namespace Views
             CommitRouteAside(points);
         }
 
-        // HandleCanvasClick: the square around the click (NetworkEditor.mqh(point, size) of another version) is NetworkEditor.ifw(point, size),
+        // HandleCanvasClick: the square around the click (NetworkEditor.mqh(point, size) of another version) is NetworkEditor.BuildSquareOutline(point, size),
         // which the sibling control's same click (RouteEditorControl.OnMapClicked) calls with the same sizes for the same three kinds
         internal void HandleCanvasClick(Point point)
         {
@@ -367,28 +367,28 @@ namespace Views
             }
             if (IsSectionMode())
             {
-                CommitRoute(EditedItemsProvider.ifw(world, 30.0));
+                CommitRoute(EditedItemsProvider.BuildSquareOutline(world, 30.0));
             }
             else if (IsObstacleMode())
             {
-                CommitPoints(EditedItemsProvider.ifw(world, 10.0));
+                CommitPoints(EditedItemsProvider.BuildSquareOutline(world, 10.0));
             }
             else
             {
-                SubmitPoints(EditedItemsProvider.ifw(world, 30.0));
+                SubmitPoints(EditedItemsProvider.BuildSquareOutline(world, 30.0));
             }
         }
 
         private void ShowResult(ActionResult result)
         {
-            if (result.kqr() && result.aedj() is Intersection record)
+            if (result.IsValid() && result.GetPayload() is Intersection record)
             {
                 SetSelectedNodeId(record.ID);
-                PublishMessage(result.aedi() + ResourceStrings.GetString(752337108));
+                PublishMessage(result.GetMessage() + ResourceStrings.GetString(752337108));
             }
             else
             {
-                PublishMessage(result.aedi());
+                PublishMessage(result.GetMessage());
             }
         }
 
@@ -571,7 +571,7 @@ namespace Views
                 if (!flag && item != null)
                 {
                     ActionResult result = CreateModeItem(GetSelectedId2(), item, (index >= 0) ? ResourceStrings.GetString(752040631) : ResourceStrings.GetString(752113814));
-                    PublishMessage(result.kqr() ? result.aedi() + ResourceStrings.GetString(752337108) : result.aedi());
+                    PublishMessage(result.IsValid() ? result.GetMessage() + ResourceStrings.GetString(752337108) : result.GetMessage());
                 }
             }
             else if (flag)

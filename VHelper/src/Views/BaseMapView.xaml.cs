@@ -978,7 +978,7 @@ namespace Views
         /// When both ends lie on links, the lane count is the smaller of the two links' NumofLanes,
         /// at least 1, and every lane gets the average of the start link's lane widths (GetLanewidths()), or 3.5
         /// when those are empty. Example: start widths [3.5, 3.5, 3.0] average to 3.333, and an end
-        /// link with 2 lanes gives [3.333, 3.333]. Otherwise the widths come from apzb, falling
+        /// link with 2 lanes gives [3.333, 3.333]. Otherwise the widths come from GetLinkLaneWidths, falling
         /// back to [3.5].
         /// </summary>
         private void UpdateLinkPreview()
@@ -993,7 +993,7 @@ namespace Views
                 collection = Enumerable.ToList<float>(Enumerable.Repeat<float>(num4, Math.Max(1, num3)));
             }
             else
-                collection = this.GetNetwork()?.apzb(this.GetNetwork2().IsLink(this.hitTester.GetTicks()) ? this.hitTester.GetTicks() : 0L) ?? new System.Collections.Generic.List<float>() { 3.5f };
+                collection = this.GetNetwork()?.GetLinkLaneWidths(this.GetNetwork2().IsLink(this.hitTester.GetTicks()) ? this.hitTester.GetTicks() : 0L) ?? new System.Collections.Generic.List<float>() { 3.5f };
             // The preview path is the placed vertices plus the current drag point, which is never
             // stored in aglg itself.
             var source = new System.Collections.Generic.List<System.Windows.Point>((System.Collections.Generic.IEnumerable<System.Windows.Point>)this.aglg)

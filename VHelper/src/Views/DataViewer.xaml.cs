@@ -56,16 +56,16 @@ namespace Views
         private bool MatchesDecision(VehicleInput2 a) { if (a == null) return false; string s = FilterBox.Text.Trim(); bool textMatches = string.IsNullOrEmpty(s) || MatchesSearch(a, s); return textMatches && !routeFilter.HasActiveFilter() || a.Routes.Values.Any(r => MatchesRoute(r, a)); }
         /// <summary>
         /// A route must first pass routeFilter's filter, and an empty search then accepts it. If the
-        /// owning decision matches the search, the route does too. When FilterExpression.rgk
+        /// owning decision matches the search, the route does too. When FilterExpression.Parse
         /// returns an object for the text, the decision result alone decides. Otherwise every
         /// search term must appear in the joined route fields.
         /// </summary>
-        private bool MatchesRoute(RouteChoice a, VehicleInput2 b) { if (a == null || !routeFilter.PassesFilter(a)) return false; string s = FilterBox.Text.Trim(); if (string.IsNullOrEmpty(s)) return true; bool dec = b != null && MatchesSearch(b, s); if (dec || FilterExpression.rgk(s) != null) return dec; return ContainsAllTerms(string.Join(" | ", a.ID, a.Name, a.RouteDecisionID, a.RoutingType, a.VehicleClass, a.FractionsString, a.StartLinkID, a.EndLinkID, a.StartDistance, a.EndDistance, a.EndParkingLot, a.Formula, string.Join(" | ", a.FullComponentList)), s); }
+        private bool MatchesRoute(RouteChoice a, VehicleInput2 b) { if (a == null || !routeFilter.PassesFilter(a)) return false; string s = FilterBox.Text.Trim(); if (string.IsNullOrEmpty(s)) return true; bool dec = b != null && MatchesSearch(b, s); if (dec || FilterExpression.Parse(s) != null) return dec; return ContainsAllTerms(string.Join(" | ", a.ID, a.Name, a.RouteDecisionID, a.RoutingType, a.VehicleClass, a.FractionsString, a.StartLinkID, a.EndLinkID, a.StartDistance, a.EndDistance, a.EndParkingLot, a.Formula, string.Join(" | ", a.FullComponentList)), s); }
         /// <summary>
-        /// When FilterExpression.rgk returns an object, only the decision ID is tested against it;
+        /// When FilterExpression.Parse returns an object, only the decision ID is tested against it;
         /// otherwise every term must appear in the joined decision fields.
         /// </summary>
-        private static bool MatchesSearch(VehicleInput2 a, string b) { FilterExpression f = FilterExpression.rgk(b); return f != null ? f.rgk(a.ID) : ContainsAllTerms(string.Join(" | ", a.ID, a.Name, a.RoutingType, a.StartLinkID, a.StartDistance, a.VehicleClassString, a.Notes, a.GetLabel()), b); }
+        private static bool MatchesSearch(VehicleInput2 a, string b) { FilterExpression f = FilterExpression.Parse(b); return f != null ? f.Matches(a.ID) : ContainsAllTerms(string.Join(" | ", a.ID, a.Name, a.RoutingType, a.StartLinkID, a.StartDistance, a.VehicleClassString, a.Notes, a.GetLabel()), b); }
         private IEnumerable<RouteChoice> GetMatchingRoutes(VehicleInput2 a) { return a.Routes.Values.Where(r => MatchesRoute(r, a)); }
         /// <summary>
         /// Splits the search on spaces and requires every term to occur case-insensitively, in any
@@ -200,12 +200,12 @@ namespace Views
 
         private bool MatchesFilterValue(object a, string b)
         {
-            FilterExpression c = FilterExpression.rgk(b);
+            FilterExpression c = FilterExpression.Parse(b);
             // When the text yields an expression, the number to test comes from the editor's IdSelector
             // delegate, or else from INumberedItem.Number; if neither exists, the code falls back
             // to term matching against DescribeRow.
             long? t = c != null ? GetCurrentEditor().IdSelector?.Invoke(a) ?? (a as INumberedItem)?.Number : null;
-            return t.HasValue ? c.rgk(t.Value) : ContainsAllTerms(DescribeRow(a), b);
+            return t.HasValue ? c.Matches(t.Value) : ContainsAllTerms(DescribeRow(a), b);
         }
 
         private void OnReset(object a, RoutedEventArgs b)

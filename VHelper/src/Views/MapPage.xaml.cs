@@ -83,7 +83,7 @@ namespace Views
                 if (!flag && !source.IsEmpty())
                 {
                     ActionResult result = GetRouteNetwork().MoveConflictMarker(focusedMarkerId, conflictMarkerIndex, source.GetLink().ID, laneIndex, source.Distance);
-                    PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.GetString(752337108)) : result.aedi());
+                    PublishMessage(result.IsValid() ? (result.GetMessage() + ResourceStrings.GetString(752337108)) : result.GetMessage());
                 }
             }
             else if (flag)
@@ -163,11 +163,11 @@ namespace Views
             {
                 bool flag = conflictMarkerIndex >= 0 && rule.ConflictMarkers.Count > 1;
                 ActionResult result = ((!flag) ? GetRouteNetwork().DeletePriorityRules(new long[1] { rule.ID }) : GetRouteNetwork().DeleteConflictMarker(rule.ID, conflictMarkerIndex));
-                if (result.kqr())
+                if (result.IsValid())
                 {
                     SelectPriorityRule(flag ? rule.ID : 0L, -1);
                 }
-                PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.GetString(752337108)) : result.aedi());
+                PublishMessage(result.IsValid() ? (result.GetMessage() + ResourceStrings.GetString(752337108)) : result.GetMessage());
             }
         }
 
@@ -328,12 +328,12 @@ namespace Views
         private void ApplyResultAction(Func<ActionResult> action)
         {
             ActionResult result = action();
-            if (result.kqr() && AppState.GetTick() != 0L && CurrentNetwork().GetRoad(AppState.GetTick()) == null)
+            if (result.IsValid() && AppState.GetTick() != 0L && CurrentNetwork().GetRoad(AppState.GetTick()) == null)
             {
                 ClearHighlights((DrawingVisual)null);
                 AppState.SetTick(0L);
             }
-            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.GetString(752337108)) : result.aedi());
+            PublishMessage(result.IsValid() ? (result.GetMessage() + ResourceStrings.GetString(752337108)) : result.GetMessage());
         }
 
         private bool HandleResultKey(KeyEventArgs e)
@@ -602,14 +602,14 @@ namespace Views
 
         private void ApplyActionResult(ActionResult result)
         {
-            if (result.kqr() && result.aedj() is VISSIMLinkConnector connector)
+            if (result.IsValid() && result.GetPayload() is VISSIMLinkConnector connector)
             {
-                PublishMessage(result.aedi() + ResourceStrings.GetString(752337108));
+                PublishMessage(result.GetMessage() + ResourceStrings.GetString(752337108));
                 this.connectorSelected?.Invoke(this, connector.ID);
             }
             else
             {
-                PublishMessage(result.aedi());
+                PublishMessage(result.GetMessage());
             }
         }
 

@@ -415,7 +415,7 @@ namespace Views
             {
                 var i = this.CurrentNetwork().GetRoad(x.First().LinkID);
                 if (i?.GetDistancePoints() == null || i.GetDistancePoints().Count < 2) { continue; }
-                var j = LinkLocation.rce(i, 0.0, out var n);
+                var j = LinkLocation.GetPoint(i, 0.0, out var n);
                 var y = new System.Windows.Vector(-n.Y, n.X) * (i.GetTotalLaneWidth() / 2f);
                 if (!this.OverlayLayer.TryTransformToAncestor(j - y, out var z) || !this.OverlayLayer.TryTransformToAncestor(j + y, out var w)) { continue; }
                 var k = GeometryHelper.GetDistanceToSegment(a, z, w, out _);

@@ -366,7 +366,7 @@ namespace Views
             {
                 VISSIMLinkConnector connector = Owner.CurrentNetwork().GetRoad(item.GetSegmentId());
                 Vector offset;
-                return connector != null && (offset = LinkLocation.rce(connector, item.Distance) - Location).Length <= Tolerance;
+                return connector != null && (offset = LinkLocation.PointAtDistance(connector, item.Distance) - Location).Length <= Tolerance;
             }
         }
 
@@ -552,14 +552,14 @@ namespace Views
                 LayerData result;
                 if (route == null) return;
                 result = Provider.Apply(Id, route);
-                if (result.kqr())
+                if (result.IsValid())
                 {
                     Owner.SetSelectedTravelTime(route.id);
-                    Owner.PublishMessage(result.aedi() + ResourceStrings.GetString(752337108));
+                    Owner.PublishMessage(result.GetMessage() + ResourceStrings.GetString(752337108));
                 }
-                else if (result.aedi() != ResourceStrings.GetString(752343727))
+                else if (result.GetMessage() != ResourceStrings.GetString(752343727))
                 {
-                    Owner.PublishMessage(result.aedi());
+                    Owner.PublishMessage(result.GetMessage());
                 }
             }
         }

@@ -47,24 +47,24 @@ namespace Views
         partial void CommitRouteInsertion(EditedItemsProvider network, long decisionId, long routeId, ConnectorSelection selection, List<ConnectorItem> candidates, LinkEnd selectedRoute)
         {
 					var result = network.mqh(decisionId, routeId, selection.First, selection.Second, candidates, selectedRoute.EndLinkID, selectedRoute.EndDistance, null);
-					if (result.kqr())
+					if (result.IsValid())
 					{
 						cachedPaths[Tuple.Create(decisionId, routeId)] = selection.Combine(candidates);
 					}
-					PublishMessage(result.aedi());
+					PublishMessage(result.GetMessage());
         }
 
         // TryCommitRoute (NetworkMapView.xaml.cs): moving a route end marker; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void CommitEndMarkerMove(EditedItemsProvider network, VHelper.VISSIMRouteEndMarker marker, ConnectorSelection selection, List<ConnectorItem> routeCandidates, LinkLocation location)
         {
 					var result = network.mqh(marker.RouteDecisionID, marker.RouteID, selection?.First, null, routeCandidates, location.GetLink().ID, location.Distance, $"route from {marker.RouteDecisionID} to {marker.RouteID} (drag to route)");
-					PublishMessage(result.aedi());
+					PublishMessage(result.GetMessage());
         }
 
         // TryCommitRoute (NetworkMapView.xaml.cs): moving a routing decision to the link under the mouse; NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void CommitDecisionMove(EditedItemsProvider network, RoutingDecision decision, LinkLocation location)
         {
-					PublishMessage(network.mqh(decision.ID, location.GetLink().ID, location.Distance).aedi());
+					PublishMessage(network.mqh(decision.ID, location.GetLink().ID, location.Distance).GetMessage());
         }
 
         // UpdateHoverInfo (NetworkMapView.xaml.cs): the text of a route merging into a link; NetworkEditor.mqh/mqi: obfuscated members of another version of the type, several members could be each and nothing tells which
@@ -165,14 +165,14 @@ namespace Views
             }
             BeginSectionEdit();
             ActionResult result = provider.mqh(points);
-            if (result.kqr() && result.aedj() is MapElement edge)
+            if (result.IsValid() && result.GetPayload() is MapElement edge)
             {
                 SetSelectedSectionId(edge.ID);
-                PublishMessage(result.aedi() + ResourceStrings.GetString(752039338));
+                PublishMessage(result.GetMessage() + ResourceStrings.GetString(752039338));
             }
             else
             {
-                PublishMessage(result.aedi());
+                PublishMessage(result.GetMessage());
             }
         }
 
@@ -189,11 +189,11 @@ namespace Views
                 return;
             }
             ActionResult result = GetRouteNetwork().mqn(new long[] { focusedNodeId });
-            if (result.kqr())
+            if (result.IsValid())
             {
                 SetSelectedNodeId(0L);
             }
-            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.GetString(752337108)) : result.aedi());
+            PublishMessage(result.IsValid() ? (result.GetMessage() + ResourceStrings.GetString(752337108)) : result.GetMessage());
         }
 
         // RemoveNextNode (BackgroundEditing.xaml.cs:729): NetworkEditor.mqx: an obfuscated member of another version of the type, several members could be it and nothing tells which
@@ -209,11 +209,11 @@ namespace Views
                 return;
             }
             ActionResult result = GetRouteNetwork().mqx(new long[] { endDecisionId });
-            if (result.kqr())
+            if (result.IsValid())
             {
                 SetSelectedSectionId(0L);
             }
-            PublishMessage(result.kqr() ? (result.aedi() + ResourceStrings.GetString(752337108)) : result.aedi());
+            PublishMessage(result.IsValid() ? (result.GetMessage() + ResourceStrings.GetString(752337108)) : result.GetMessage());
         }
 
         // EditNodeById (BackgroundEditing.xaml.cs:752): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
@@ -496,13 +496,13 @@ namespace Views
         // HandleMouseUp (NetworkMapView.2.cs): its apply of the moved point: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void PublishPointMoveAside(bool b, VISSIMLinkConnector x, int d, int i, System.Windows.Point j)
         {
-            if (b && x != null && this.GetRouteNetwork() != null) { this.PublishMessage((i >= 0 ? this.GetRouteNetwork().mqh(x.ID, d, i) : this.GetRouteNetwork().mqh(x.ID, d, j)).aedi()); }
+            if (b && x != null && this.GetRouteNetwork() != null) { this.PublishMessage((i >= 0 ? this.GetRouteNetwork().mqh(x.ID, d, i) : this.GetRouteNetwork().mqh(x.ID, d, j)).GetMessage()); }
         }
 
         // CompleteConnectorDrag (NetworkMapView.2.cs): its apply of the move: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
         partial void PublishConnectorMoveAside(bool x, VISSIMLinkConnector b, System.Windows.Vector d)
         {
-            if (x && b != null && this.GetRouteNetwork() != null) { var xlx = this.GetRouteNetwork().mqh(b.ID, d); this.PublishMessage(xlx.kqr() ? (xlx.aedi() + ResourceStrings.GetString(752337108)) : xlx.aedi()); }
+            if (x && b != null && this.GetRouteNetwork() != null) { var xlx = this.GetRouteNetwork().mqh(b.ID, d); this.PublishMessage(xlx.IsValid() ? (xlx.GetMessage() + ResourceStrings.GetString(752337108)) : xlx.GetMessage()); }
         }
 
         // ShowLinkDialog (NetworkMapView.2.cs:286): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which; LinkEditDialog stands nowhere
@@ -514,14 +514,14 @@ namespace Views
         internal void ShowLinkDialogMoved(LinkGeometry a, System.Windows.Point b)
         {
             if (a == null || this.GetRouteNetwork() == null || this.CurrentNetwork() == null) { return; }
-            var d = this.OverlayLayer.TryTransformToLocal(b, out var x) ? LinkLocation.rce(a, x).Distance : (a.Length / 2.0);
+            var d = this.OverlayLayer.TryTransformToLocal(b, out var x) ? LinkLocation.FromPoint(a, x).Distance : (a.Length / 2.0);
             var i = this.GetRouteNetwork().mqh(a.ID, d, out var j);
             if (i == null) { this.PublishMessage(j); return; }
             var n = new LinkEditDialog(i, this.CurrentNetwork().ShortDistanceUnit == 1 ? 1 : 0, this.CurrentNetwork().LinkConnectorsDict.ContainsKey) { Owner = System.Windows.Window.GetWindow(this) };
             if (!n.ShowDialog().GetValueOrDefault()) { return; }
             var y = this.GetRouteNetwork().mqh(a.ID, n.ynn(), n.agfz(), n.agga());
-            if (y.kqr()) { this.ShowLinkIdAsync(a.ID); }
-            this.PublishMessage(y.aedi());
+            if (y.IsValid()) { this.ShowLinkIdAsync(a.ID); }
+            this.PublishMessage(y.GetMessage());
         }
 
         // ReportConnectorAt (NetworkMapView.2.cs:303): NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
@@ -534,7 +534,7 @@ namespace Views
         {
             if (a == null || this.GetRouteNetwork() == null) { return; }
             this.ShowLinkIdAsync(a.ID);
-            this.PublishMessage(this.GetRouteNetwork().mqh(a.ID, b).aedi());
+            this.PublishMessage(this.GetRouteNetwork().mqh(a.ID, b).GetMessage());
         }
 
         // ShowLinkIdAsync (NetworkMapView.2.cs:309): AppState.xiw: an obfuscated member of another version of the type, several members could be it and nothing tells which
@@ -576,13 +576,13 @@ namespace Views
             if (d.IsEmpty())
             {
                 var x = this.GetRouteNetwork().mrb(new[] { b });
-                if (x.kqr()) { this.SetSelectedInputId(0L); }
-                this.PublishMessage(x.kqr() ? (x.aedi() + ResourceStrings.GetString(752337108)) : x.aedi());
+                if (x.IsValid()) { this.SetSelectedInputId(0L); }
+                this.PublishMessage(x.IsValid() ? (x.GetMessage() + ResourceStrings.GetString(752337108)) : x.GetMessage());
                 return;
             }
             if (!(d.GetLink() is LinkGeometry)) { this.PublishMessage(ResourceStrings.GetString(752124032)); return; }
             if (this.FindVehicleInputLink(b, out _)?.ID == d.GetLink().ID) { return; }
-            this.PublishMessage(this.GetRouteNetwork().mqi(b, d.GetLink().ID).aedi());
+            this.PublishMessage(this.GetRouteNetwork().mqi(b, d.GetLink().ID).GetMessage());
         }
 
         // DeleteSelectedInput (NetworkMapView.2.cs:566): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which
@@ -595,8 +595,8 @@ namespace Views
         {
             if (this.focusedDecisionId == 0L || this.GetRouteNetwork() == null) { return; }
             var a = this.GetRouteNetwork().mrb(new[] { this.focusedDecisionId });
-            if (a.kqr()) { this.SetSelectedInputId(0L); }
-            this.PublishMessage(a.kqr() ? (a.aedi() + ResourceStrings.GetString(752337108)) : a.aedi());
+            if (a.IsValid()) { this.SetSelectedInputId(0L); }
+            this.PublishMessage(a.IsValid() ? (a.GetMessage() + ResourceStrings.GetString(752337108)) : a.GetMessage());
         }
 
         // HandleViewDoubleClick (NetworkMapView.2.cs:577): NetworkEditor.mqj: an obfuscated member of another version of the type, several members could be it and nothing tells which
@@ -618,8 +618,8 @@ namespace Views
                 return;
             }
             var d = this.GetRouteNetwork().mqj(x.GetLink().ID);
-            if (d.kqr()) { this.SetSelectedInputId((long)d.aedj()); }
-            this.PublishMessage(d.aedi());
+            if (d.IsValid()) { this.SetSelectedInputId((long)d.GetPayload()); }
+            this.PublishMessage(d.GetMessage());
         }
     }
 
@@ -1182,14 +1182,14 @@ namespace Views
                 LayerData result;
                 if (shape == null) return;
                 result = Service.mqh(Id, shape);
-                if (result.kqr())
+                if (result.IsValid())
                 {
                     Owner.SetSelectedNodeId(shape.nxm);
-                    Owner.PublishMessage(result.aedi() + ResourceStrings.GetString(752337108));
+                    Owner.PublishMessage(result.GetMessage() + ResourceStrings.GetString(752337108));
                 }
-                else if (result.aedi() != ResourceStrings.GetString(752343727))
+                else if (result.GetMessage() != ResourceStrings.GetString(752343727))
                 {
-                    Owner.PublishMessage(result.aedi());
+                    Owner.PublishMessage(result.GetMessage());
                 }
             }
         }

@@ -385,7 +385,7 @@ namespace Views
 				{
 					continue;
 				}
-				LinkLocation candidate = LinkLocation.rce(link, local);
+				LinkLocation candidate = LinkLocation.FromPoint(link, local);
 				if (!candidate.IsEmpty() && (best.IsEmpty() || candidate.GetLateralOffset() < best.GetLateralOffset()))
 				{
 					best = candidate;
@@ -445,7 +445,7 @@ namespace Views
 				{
 					continue;
 				}
-				LinkLocation candidate = LinkLocation.rce(link, local);
+				LinkLocation candidate = LinkLocation.FromPoint(link, local);
 				if ((link.ID == decision.StartLinkID && linkIds.IndexOf(link.ID) == 0 && linkIds.LastIndexOf(link.ID) == 0 && candidate.Distance < decision.StartDistance) || (link.ID == route.EndLinkID && linkIds.IndexOf(link.ID) == linkIds.Count - 1 && candidate.Distance > route.EndDistance))
 				{
 					continue;

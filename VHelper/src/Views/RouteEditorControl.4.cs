@@ -266,7 +266,7 @@ namespace Views
         return (List<Point>) null;
       Point p1 = this.sectionStartPoint.Value;
       if (this.drawMode == DrawMode.Circle)
-        return NetworkEditor.ifx(p1, (a - p1).Length);
+        return NetworkEditor.BuildCircleOutline(p1, (a - p1).Length);
       if (!this.sectionEndPoint.HasValue)
         return new List<Point>()
         {
@@ -282,7 +282,7 @@ namespace Views
       // (0,1), and a=(5,4) gives a dot product, and so an offset, of 4.
       Vector normal = new Vector(-p2.Y, p2.X);
       normal.Normalize();
-      return NetworkEditor.ifw(p1, this.sectionEndPoint.Value, Vector.Multiply(a - p1, normal));
+      return NetworkEditor.BuildRectangleOutline(p1, this.sectionEndPoint.Value, Vector.Multiply(a - p1, normal));
     }
 
     /// <summary>
@@ -456,7 +456,7 @@ namespace Views
     }
 
     /// <summary>
-    /// Turns a single content point into an outline with NetworkEditor.ifw. The second argument is
+    /// Turns a single content point into an outline with NetworkEditor.BuildSquareOutline. The second argument is
     /// 30.0 for sections and other kinds and 10.0 for obstacles, and the outline goes to the submit
     /// method for the current kind. Points that cannot be mapped are ignored.
     /// </summary>
@@ -466,11 +466,11 @@ namespace Views
       if (!this.hitTester.TryMapToContent(a, out point))
         return;
       if (this.IsSectionsKind())
-        this.SubmitSection((IList<Point>) NetworkEditor.ifw(point, 30.0));
+        this.SubmitSection((IList<Point>) NetworkEditor.BuildSquareOutline(point, 30.0));
       else if (this.IsObstaclesKind())
-        this.SubmitShape((IList<Point>) NetworkEditor.ifw(point, 10.0));
+        this.SubmitShape((IList<Point>) NetworkEditor.BuildSquareOutline(point, 10.0));
       else
-        this.SubmitPath((IList<Point>) NetworkEditor.ifw(point, 30.0));
+        this.SubmitPath((IList<Point>) NetworkEditor.BuildSquareOutline(point, 30.0));
     }
 
     /// <summary>
