@@ -9,7 +9,7 @@ internal sealed class ConflictAreaSource
     private string shape;
 
     /// <summary>The conflict area's ID, under the name the editor's callers use.</summary>
-    internal long joc() => id;
+    internal long GetId() => id;
 
     internal void SetId(long value) => id = value;
 

@@ -16,9 +16,9 @@ public sealed class CountDataSet
 
     internal CountDataSet(TimePeriod params_, Dictionary<long, Dictionary<int, double>> turningCounts, Dictionary<long, Dictionary<int, double>> adjustedDemands, Dictionary<long, Dictionary<int, double>> reportedMetrics, Dictionary<long, string> nodeNames)
     {
-        this.countA = params_.cdb();
-        this.countB = params_.cdc();
-        this.countC = params_.cdf();
+        this.countA = params_.GetWorkingStart();
+        this.countB = params_.GetInputEnd();
+        this.countC = params_.GetParkingRoutingStart();
         this.firstTable = ToReadOnly(turningCounts);
         this.secondTable = ToReadOnly(adjustedDemands);
         this.thirdTable = ToReadOnly(reportedMetrics);

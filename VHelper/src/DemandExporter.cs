@@ -38,7 +38,7 @@ internal static partial class DemandExporter
         foreach (SourceDescriptor descriptor in context.volumes.tra().Where(DelegateCache.Instance.hds))
         {
             LinkConnector connector = descriptor.GetCodes().Select<long, LinkConnector>(context.hea).FirstOrDefault(DelegateCache.Instance.hds);
-            DiagnosticReporter.eso(
+            DiagnosticReporter.Report(
                 context.network,
                 StringTable.Lookup(114482474) + descriptor.Source,
                 descriptor.GetPath(),
@@ -287,7 +287,7 @@ internal static partial class DemandExporter
             return volume;
         }
 
-        double overlap = Math.Max(0f, Math.Min((float)period.cdc(), input.EndTime) - Math.Max((float)period.cdb(), input.StartTime));
+        double overlap = Math.Max(0f, Math.Min((float)period.GetInputEnd(), input.EndTime) - Math.Max((float)period.GetWorkingStart(), input.StartTime));
         foreach (KeyValuePair<int, float> share in composition.FloatValues())
         {
             volume[share.Key] = input.Volume * overlap / 3600d * share.Value / totalShare;

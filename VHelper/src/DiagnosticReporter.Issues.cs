@@ -29,11 +29,6 @@ internal static partial class DiagnosticReporter
 		AppUtilities.AddIssueRecord(network, oldobject, newobject, type, coord, zonetype, linkid, lanenumber, linkindex, record, copiedobject, issues, severity, relatedids);
 	}
 
-	internal static void eso(VISSIMNetwork network, string oldobject, string newobject, string type, Point coord = default(Point), ZoneType? zonetype = null, long? linkid = null, long? lanenumber = null, long? linkindex = null, ReviewRecord record = null, bool copiedobject = false, VISSIMDiagnosticIssues issues = null, IssueSeverity severity = default(IssueSeverity), IEnumerable<long> relatedids = null)
-	{
-		AppUtilities.AddIssueRecord(network, oldobject, newobject, type, coord, zonetype, linkid, lanenumber, linkindex, record, copiedobject, issues, severity, relatedids);
-	}
-
 	internal static void EventCenterMessageBox(VISSIMNetwork network, string title, string message, string type)
 	{
 		AppUtilities.AddIssueRecord(network, title, message, type, default(Point), null, null, null, null, null, false, null, default(IssueSeverity), null);

@@ -19,19 +19,15 @@ internal static partial class DiagnosticReporter
 
 	internal static string FormatDouble(double value, string precision) => AppUtilities.FormatWithUnit(value, precision);
 
-	internal static string eso(double value, string precision) => AppUtilities.FormatWithUnit(value, precision);
-
 	/// <summary>
 	/// The number of decimal places the value carries.
 	/// </summary>
-	internal static int eso(double value) => AppUtilities.GetDecimalPlaces(value);
+	internal static int GetDecimalPlaces(double value) => AppUtilities.GetDecimalPlaces(value);
 
 	/// <summary>
 	/// Whether this machine is online (the cached check).
 	/// </summary>
-	internal static bool eso() => AppUtilities.RefreshConnectivity(false);
-
-	internal static bool eso(string text) => AppUtilities.IsNumeric(text);
+	internal static bool IsOnline() => AppUtilities.RefreshConnectivity(false);
 
 	internal static bool IsNumberAtStart(string text) => AppUtilities.IsNumeric(text);
 
@@ -40,28 +36,26 @@ internal static partial class DiagnosticReporter
 	/// </summary>
 	internal static bool IsValidIdList(string text) => AppUtilities.IsDigitText(text);
 
-	internal static bool esr(string text) => AppUtilities.IsDigitText(text);
-
 	/// <summary>
 	/// A name cleaned of the characters AppUtilities.RemoveMatches removes.
 	/// </summary>
-	internal static string ufl(string text) => AppUtilities.RemoveMatches(text);
+	internal static string RemoveMatches(string text) => AppUtilities.RemoveMatches(text);
 
 	/// <summary>
 	/// The longest part the path shares with the base path, which the caller cuts off.
 	/// </summary>
-	internal static string ufm(string path, string basePath) => AppUtilities.LongestCommonSubstring(path, basePath);
+	internal static string LongestCommonSubstring(string path, string basePath) => AppUtilities.LongestCommonSubstring(path, basePath);
 
 	/// <summary>
 	/// The distance along the path: the path distance at the link plus the distance on the link,
 	/// less the link's offset (-1 when the link is in neither).
 	/// </summary>
-	internal static double eso(Dictionary<long, double> pathDistances, Dictionary<long, double> linkOffsets, double distance, long linkId) => AppUtilities.ComputeDelta(pathDistances, linkOffsets, distance, linkId);
+	internal static double GetDistanceAlongPath(Dictionary<long, double> pathDistances, Dictionary<long, double> linkOffsets, double distance, long linkId) => AppUtilities.ComputeDelta(pathDistances, linkOffsets, distance, linkId);
 
 	/// <summary>
 	/// True when both dictionaries hold the same keys with equal values.
 	/// </summary>
-	internal static bool eso<TKey, TValue>(Dictionary<TKey, TValue> first, Dictionary<TKey, TValue> second)
+	internal static bool HaveSameEntries<TKey, TValue>(Dictionary<TKey, TValue> first, Dictionary<TKey, TValue> second)
 	{
 		return first.Count == second.Count && first.All(item => second.TryGetValue(item.Key, out TValue value) && EqualityComparer<TValue>.Default.Equals(item.Value, value));
 	}

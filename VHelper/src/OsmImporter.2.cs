@@ -126,7 +126,7 @@ internal sealed class OsmImporter
 							obstacle.SetIsVisible(true);
 							obstacle.SetPolygon(list);
 							obstacle.SetHeight(num2);
-							obstacle.Name = DiagnosticReporter.ufl(text.Trim());
+							obstacle.Name = DiagnosticReporter.RemoveMatches(text.Trim());
 							network.Obstacles.Add(obstacle.ID, obstacle);
 						}
 					}

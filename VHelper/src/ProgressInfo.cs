@@ -1,7 +1,6 @@
 /*
  * One progress report of the count-fit solver: the iteration reached, the iteration limit and the
- * largest absolute and relative residuals so far. The solver sets them through han and hao, one
- * overload for the counters and one for the residuals.
+ * largest absolute and relative residuals so far. The solver sets them through one setter each.
  */
 internal sealed class ProgressInfo
 {
@@ -19,22 +18,22 @@ internal sealed class ProgressInfo
 
     public double RelativeResidual { get; private set; }
 
-    internal void han(int value)
+    internal void SetIteration(int value)
     {
         Iteration = value;
     }
 
-    internal void hao(int value)
+    internal void SetMaximumIterations(int value)
     {
         MaximumIterations = value;
     }
 
-    internal void han(double value)
+    internal void SetAbsoluteResidual(double value)
     {
         AbsoluteResidual = value;
     }
 
-    internal void hao(double value)
+    internal void SetRelativeResidual(double value)
     {
         RelativeResidual = value;
     }

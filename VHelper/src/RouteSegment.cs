@@ -276,7 +276,7 @@ public sealed class RouteSegment
     #region methods
     internal double GetFractionFor(TimePeriod reader)
     {
-        double fraction = GetFractionByType(reader.cdd(), reader.cde(), reader.cdf());
+        double fraction = GetFractionByType(reader.GetRoutingStart(), reader.GetPartialRoutingStart(), reader.GetParkingRoutingStart());
 
         return fraction;
     }

@@ -48,7 +48,7 @@ internal sealed partial class SignalPortValidator
           string topic = StringTable.Lookup(114300488);
           Point point = this.GetDetectorPoint(source.First<Detector>());
           VISSIMDiagnosticIssues errors = this.errors;
-          DiagnosticReporter.eso(network, str1, str2, topic, point, null, null, null, null, null, false, errors, default(IssueSeverity), null);
+          DiagnosticReporter.Report(network, str1, str2, topic, point, null, null, null, null, null, false, errors, default(IssueSeverity), null);
           continue;
         }
         foreach (Detector detector in source)
@@ -74,7 +74,7 @@ internal sealed partial class SignalPortValidator
     string topic1 = topic;
     Point point = this.GetDetectorPoint(detector);
     VISSIMDiagnosticIssues errors = this.errors;
-    DiagnosticReporter.eso(network, str1, str2, topic1, point, null, null, null, null, null, false, errors, default(IssueSeverity), null);
+    DiagnosticReporter.Report(network, str1, str2, topic1, point, null, null, null, null, null, false, errors, default(IssueSeverity), null);
   }
 
   private Point GetDetectorPoint(Detector det)
@@ -106,7 +106,7 @@ internal sealed partial class SignalPortValidator
         throw new InvalidDataException(StringTable.Lookup(114296932));
       string str1 = tscFileName.Substring(10);
       string str2 = str1;
-      string str3 = DiagnosticReporter.ufm(str2, this.basePath);
+      string str3 = DiagnosticReporter.LongestCommonSubstring(str2, this.basePath);
       if (!string.IsNullOrEmpty(str3))
         str1 = str1.Replace(str3, string.Empty);
       path = str1.TrimStart('\\', '/');

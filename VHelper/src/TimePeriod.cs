@@ -1,7 +1,7 @@
 /*
- * The timings of one volume calculation, in simulation seconds: the working-period start (cdb),
- * the input end (cdc), the routing start (cdd), the partial-routing start (cde) and the
- * parking-routing start (cdf). Each is set and read through its paired methods.
+ * The timings of one volume calculation, in simulation seconds: the working-period start, the
+ * input end, the routing start, the partial-routing start and the parking-routing start. Each is
+ * set and read through its paired Get and Set methods.
  */
 public sealed class TimePeriod
 {
@@ -11,52 +11,52 @@ public sealed class TimePeriod
     private int partialRoutingStart;
     private int parkingRoutingStart;
 
-    internal int cdb()
+    internal int GetWorkingStart()
     {
         return workingStart;
     }
 
-    internal void cdb(int value)
+    internal void SetWorkingStart(int value)
     {
         workingStart = value;
     }
 
-    internal int cdc()
+    internal int GetInputEnd()
     {
         return inputEnd;
     }
 
-    internal void cdc(int value)
+    internal void SetInputEnd(int value)
     {
         inputEnd = value;
     }
 
-    internal int cdd()
+    internal int GetRoutingStart()
     {
         return routingStart;
     }
 
-    internal void cdd(int value)
+    internal void SetRoutingStart(int value)
     {
         routingStart = value;
     }
 
-    internal int cde()
+    internal int GetPartialRoutingStart()
     {
         return partialRoutingStart;
     }
 
-    internal void cde(int value)
+    internal void SetPartialRoutingStart(int value)
     {
         partialRoutingStart = value;
     }
 
-    internal int cdf()
+    internal int GetParkingRoutingStart()
     {
         return parkingRoutingStart;
     }
 
-    internal void cdf(int value)
+    internal void SetParkingRoutingStart(int value)
     {
         parkingRoutingStart = value;
     }

@@ -131,10 +131,10 @@ internal static class CountFitSolver2
 			if (progress != null && (k == 1 || k % Math.Max(1, options.ContextLines()) == 0))
 			{
 				ProgressInfo progressInfo = new ProgressInfo();
-				progressInfo.han(k);
-				progressInfo.hao(options.MaxLines());
-				progressInfo.han(maximumAbsoluteResidual);
-				progressInfo.hao(maximumRelativeResidual);
+				progressInfo.SetIteration(k);
+				progressInfo.SetMaximumIterations(options.MaxLines());
+				progressInfo.SetAbsoluteResidual(maximumAbsoluteResidual);
+				progressInfo.SetRelativeResidual(maximumRelativeResidual);
 				progress.Report(progressInfo);
 			}
 			if (maximumAbsoluteResidual <= options.Tolerance() || maximumRelativeResidual <= options.MinWeight())

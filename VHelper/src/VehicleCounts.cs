@@ -98,7 +98,7 @@ public sealed class VehicleCounts : IEquatable<VehicleCounts>
 		{
 			return true;
 		}
-		return DiagnosticReporter.eso<int, int>(GetCounts(), other.GetCounts());
+		return DiagnosticReporter.HaveSameEntries<int, int>(GetCounts(), other.GetCounts());
 	}
 
 	public override int GetHashCode()

@@ -9,9 +9,9 @@ public class RoutingTests
     public void ARouteTakesItsFractionAtTheStartOfItsRoutingKind()
     {
         var period = new TimePeriod();
-        period.cdd(0);
-        period.cde(3700);
-        period.cdf(7200);
+        period.SetRoutingStart(0);
+        period.SetPartialRoutingStart(3700);
+        period.SetParkingRoutingStart(7200);
         var route = new RouteSegment { Fractions = new SortedDictionary<int, double> { [0] = 0.2, [3600] = 0.5, [7200] = 0.9 } };
 
         Assert.Equal(0.2, route.GetFractionFor(period));

@@ -359,7 +359,7 @@ namespace CorridorEditor
 					vehicleType.Name,
 					vehicleType.ID
 				});
-				DiagnosticReporter.eso(network, location, string.Format(CultureInfo.InvariantCulture, StringTable.Lookup(114385926), new object[]
+				DiagnosticReporter.Report(network, location, string.Format(CultureInfo.InvariantCulture, StringTable.Lookup(114385926), new object[]
 				{
 					vehicleTypeText,
 					DescribeVehicleClassEntry(network, chosen),
@@ -373,7 +373,7 @@ namespace CorridorEditor
 			bool invalid = network == null || segment == null || vehicleType == null;
 			if (!invalid)
 			{
-				DiagnosticReporter.eso(network, string.Format(CultureInfo.InvariantCulture, StringTable.Lookup(114386331), new object[]
+				DiagnosticReporter.Report(network, string.Format(CultureInfo.InvariantCulture, StringTable.Lookup(114386331), new object[]
 				{
 					segment.ID,
 					segment.LinkID

@@ -412,7 +412,7 @@ namespace CorridorEditor
 			if (classesNeedingCompositions.Count > 0)
 			{
 				var issuesToDisplay = string.Join(Environment.NewLine, classesNeedingCompositions);
-				DiagnosticReporter.eso(network, StringTable.Lookup(114387114), StringTable.Lookup(114387172) + Environment.NewLine + issuesToDisplay, StringTable.Lookup(114387161));
+				DiagnosticReporter.Report(network, StringTable.Lookup(114387114), StringTable.Lookup(114387172) + Environment.NewLine + issuesToDisplay, StringTable.Lookup(114387161));
                 networkHost.RefreshErrorMessages();
 				generateMessage = FormatMessageList(classesNeedingCompositions);
 				if (showPrompts)

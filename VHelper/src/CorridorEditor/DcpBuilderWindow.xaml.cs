@@ -346,7 +346,7 @@ namespace CorridorEditor
 
         private void LinkIdsTextBox_Pasting(object sender, System.Windows.DataObjectPastingEventArgs e)
         {
-            if (!e.DataObject.GetDataPresent(typeof(string)) || !DiagnosticReporter.esr((string)e.DataObject.GetData(typeof(string))))
+            if (!e.DataObject.GetDataPresent(typeof(string)) || !DiagnosticReporter.IsValidIdList((string)e.DataObject.GetData(typeof(string))))
             {
                 e.CancelCommand();
             }

@@ -252,8 +252,8 @@ namespace CorridorEditor
                 ConflictArea overriddenArea;
                 bool isValid = !string.IsNullOrEmpty(crossing.GeometrySignature) && Network.ConflictAreas.TryGetValue(crossing.ConflictAreaID, out overriddenArea) && crossing.GeometrySignature == ConnectionAnalyzer.jld(Network, overriddenArea);
                 ConflictAreaSource row = new ConflictAreaSource();
-                row.joc(crossing.ConflictAreaID);
-                row.joc(string.Format("{0}(conflict link)->{1}(conflict link)", crossing.LinkA, crossing.LinkB));
+                row.SetId(crossing.ConflictAreaID);
+                row.SetName(string.Format("{0}(conflict link)->{1}(conflict link)", crossing.LinkA, crossing.LinkB));
                 row.jod(isValid ? "Valid" : "Invalid (network changed)");
                 return row;
             }
@@ -431,7 +431,7 @@ namespace CorridorEditor
             {
                 ConflictArea selectedConflict = null;
                 var selectedCrossing = CrossingsGrid.SelectedItem as ConflictAreaSource;
-                bool noSelection = selectedCrossing == null || !Network.ConflictAreas.TryGetValue(selectedCrossing.joc(), out selectedConflict);
+                bool noSelection = selectedCrossing == null || !Network.ConflictAreas.TryGetValue(selectedCrossing.GetId(), out selectedConflict);
                 if (noSelection)
                 {
                     return;
@@ -515,11 +515,11 @@ namespace CorridorEditor
                 var calculation = new VolumeCalculation();
                 calculation.Job = reporter;
                 TimePeriod period = new TimePeriod();
-                period.cdb(VHelperFile.WorkingPeriodStartTime);
-                period.cdc(VHelperFile.InputEndTime);
-                period.cdd(VHelperFile.RoutingStartTime);
-                period.cde(VHelperFile.PartialRoutingStartTime);
-                period.cdf(VHelperFile.ParkingRoutingStartTime);
+                period.SetWorkingStart(VHelperFile.WorkingPeriodStartTime);
+                period.SetInputEnd(VHelperFile.InputEndTime);
+                period.SetRoutingStart(VHelperFile.RoutingStartTime);
+                period.SetPartialRoutingStart(VHelperFile.PartialRoutingStartTime);
+                period.SetParkingRoutingStart(VHelperFile.ParkingRoutingStartTime);
                 calculation.VolumeData = period;
                 await Task.Run(new Action(calculation.CalculateVolumes), calculation.Job.cancellation);
                 completed = true;

@@ -583,7 +583,7 @@ namespace CorridorEditor
             {
             }
             internal bool MatchesConflictArea(VHelper.ConflictCrossingOverride crossingOverride) {
-                return crossingOverride.ConflictAreaID == this.areaSource.joc();
+                return crossingOverride.ConflictAreaID == this.areaSource.GetId();
             }
         }
     }

@@ -267,13 +267,13 @@ namespace CorridorEditor
           }
           if (list2.Count == 0)
           {
-            DiagnosticReporter.eso(document.NetworkHost.GetNetwork2(), "Shortest Path - " + label, $"Could not find a path from node {num} to {num2}. VHelper has decided to remove the transition option between {num} and {num2}.", $"Could not find a path from node {num}.");
+            DiagnosticReporter.Report(document.NetworkHost.GetNetwork2(), "Shortest Path - " + label, $"Could not find a path from node {num} to {num2}. VHelper has decided to remove the transition option between {num} and {num2}.", $"Could not find a path from node {num}.");
           }
           else
           {
             if (list.Count > 0 && !JoinRouteSegments(list, list2))
             {
-              DiagnosticReporter.eso(document.NetworkHost.GetNetwork2(), "Shortest Path - " + label, $"Could not find a path from previously determined node or connected destination to node {num2}. VHelper has decided to remove the transition option between {num} and {num2}.", $"Could not find a path from node {num}.");
+              DiagnosticReporter.Report(document.NetworkHost.GetNetwork2(), "Shortest Path - " + label, $"Could not find a path from previously determined node or connected destination to node {num2}. VHelper has decided to remove the transition option between {num} and {num2}.", $"Could not find a path from node {num}.");
             }
             list.AddRange(list2);
           }
@@ -555,7 +555,7 @@ namespace CorridorEditor
 
     private void ApplyRoutingDecision(string decisionId, string sourceList, string routeOptions, string fullComponents)
     {
-      if (!DiagnosticReporter.eso(decisionId))
+      if (!DiagnosticReporter.IsNumberAtStart(decisionId))
       {
         return;
       }

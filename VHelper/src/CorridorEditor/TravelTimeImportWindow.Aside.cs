@@ -135,7 +135,7 @@ namespace CorridorEditor
                                 errParse++;
                                 string pendingHeaderError = StringTable.Lookup(114462904) + string.Join(StringTable.Lookup(114315561), missingHeaders) + StringTable.Lookup(114315568);
                                 messages.Add(StringTable.Lookup(114462953) + pendingHeaderError);
-                                DiagnosticReporter.eso(network, StringTable.Lookup(114462925), pendingHeaderError, StringTable.Lookup(114462767));
+                                DiagnosticReporter.Report(network, StringTable.Lookup(114462925), pendingHeaderError, StringTable.Lookup(114462767));
                                 break;
                             }
 
@@ -232,7 +232,7 @@ namespace CorridorEditor
                 {
                     errParse++;
                     messages.Add(StringTable.Lookup(114463365));
-                    DiagnosticReporter.eso(network, StringTable.Lookup(114462925), StringTable.Lookup(114463434), StringTable.Lookup(114463234));
+                    DiagnosticReporter.Report(network, StringTable.Lookup(114462925), StringTable.Lookup(114463434), StringTable.Lookup(114463234));
                 }
 
                 if (errParse == 0 && buildList.Count > 0)

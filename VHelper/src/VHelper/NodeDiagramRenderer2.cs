@@ -103,7 +103,7 @@ namespace VHelper
             bool showDelay = VHelper.Properties.Settings.Default.NodeDiagramLabel == StringTable.Lookup(114399362);
             if (showDelay)
             {
-                DrawLabelBox(GeometryHelper.OffsetPoint(center, (double)(-halfSize), (double)halfSize), DiagnosticReporter.eso(node.FindNodeDelay(EvalStartTime()), VHelper.Properties.Settings.Default.NodeLabelPrecision), string.Empty, true, node.GetIsReady());
+                DrawLabelBox(GeometryHelper.OffsetPoint(center, (double)(-halfSize), (double)halfSize), DiagnosticReporter.FormatValue(node.FindNodeDelay(EvalStartTime()), VHelper.Properties.Settings.Default.NodeLabelPrecision), string.Empty, true, node.GetIsReady());
             }
         }
 
@@ -507,13 +507,13 @@ namespace VHelper
                         cell = GeometryHelper.OffsetPoint(cell, 35.0, 0.0);
                         VisualFactory.AddText(
                             Canvas(),
-                            DiagnosticReporter.eso(delay, VHelper.Properties.Settings.Default.NodeLabelPrecision) + StringTable.Lookup(114295839),
+                            DiagnosticReporter.FormatValue(delay, VHelper.Properties.Settings.Default.NodeLabelPrecision) + StringTable.Lookup(114295839),
                             cell,
                             (double)fontSize,
                             (Brush)Brushes.Black,
                             TextAlignment.Center);
                         textSize = VisualFactory.MeasureTextString(
-                            DiagnosticReporter.eso(delay, VHelper.Properties.Settings.Default.NodeLabelPrecision) + StringTable.Lookup(114295839),
+                            DiagnosticReporter.FormatValue(delay, VHelper.Properties.Settings.Default.NodeLabelPrecision) + StringTable.Lookup(114295839),
                             (double)fontSize,
                             (Brush)Brushes.Black,
                             TextAlignment.Center,
@@ -1327,7 +1327,7 @@ namespace VHelper
                 (double)((80 + VHelper.Properties.Settings.Default.GaugeMaxValue) / 2), captionRadius);
             DrawGaugeTicks(center, innerBand, false);
             DrawGaugeTicks(center, innerBand, true);
-            DrawGaugeText(DiagnosticReporter.eso(delay, VHelper.Properties.Settings.Default.NodeLabelPrecision).ToString() +
+            DrawGaugeText(DiagnosticReporter.FormatValue(delay, VHelper.Properties.Settings.Default.NodeLabelPrecision).ToString() +
                 StringTable.Lookup(114295839), GeometryHelper.OffsetPoint(center, 0.0, valueOffset), (double)(VHelper.Properties.Settings.Default.GaugeFontSize + 3),
                 (Brush)Brushes.Black,
                 TextAlignment.Center);
