@@ -22,7 +22,7 @@ internal static partial class CorridorZoneUtils
     /// </summary>
     internal static bool AreZoneKeysValid(CorridorODMEResultRecord record, bool checkKeys)
     {
-        bool valid = record?.ZoneKeys != null && record.ZoneIds != null && record.ZoneKeys.Count == record.ZoneIds.Count && (!checkKeys || Enumerable.All<string>(record.ZoneKeys, DelegateCache.KeyPredicate ?? (DelegateCache.KeyPredicate = new Func<string, bool>(DelegateCache.Instance.abcn))));
+        bool valid = record?.ZoneKeys != null && record.ZoneIds != null && record.ZoneKeys.Count == record.ZoneIds.Count && (!checkKeys || Enumerable.All<string>(record.ZoneKeys, DelegateCache.KeyPredicate ?? (DelegateCache.KeyPredicate = new Func<string, bool>(DelegateCache.Instance.IsUsableKey))));
         return valid;
     }
 
@@ -64,8 +64,8 @@ internal static partial class CorridorZoneUtils
     {
         ZoneBuildState state = new ZoneBuildState();
         state.useZoneKeys = AreZoneKeysValid(record, false);
-        state.zoneLookup = Enumerable.ToDictionary<NetworkElement, string>(elements, new Func<NetworkElement, string>(state.abcr), StringComparer.OrdinalIgnoreCase);
-        List<NetworkElement> zones = Enumerable.ToList<NetworkElement>(Enumerable.Select<string, NetworkElement>(SelectZoneList(record, state.useZoneKeys), new Func<string, NetworkElement>(state.abcr)));
+        state.zoneLookup = Enumerable.ToDictionary<NetworkElement, string>(elements, new Func<NetworkElement, string>(state.GetLookupKey), StringComparer.OrdinalIgnoreCase);
+        List<NetworkElement> zones = Enumerable.ToList<NetworkElement>(Enumerable.Select<string, NetworkElement>(SelectZoneList(record, state.useZoneKeys), new Func<string, NetworkElement>(state.LookUpZone)));
         return zones;
     }
 
@@ -86,7 +86,7 @@ internal static partial class CorridorZoneUtils
         // Grouping before building the dictionary means duplicate element keys collapse into one
         // entry instead of throwing. A null element sequence gives an empty lookup, so every zone
         // is then reported missing.
-        Dictionary<string, NetworkElement> lookup = Enumerable.ToDictionary<IGrouping<string, NetworkElement>, string, NetworkElement>(Enumerable.GroupBy<NetworkElement, string>(elements ?? Enumerable.Empty<NetworkElement>(), new Func<NetworkElement, string>(state.abcg), StringComparer.OrdinalIgnoreCase), DelegateCache.GroupKeySelector ?? (DelegateCache.GroupKeySelector = new Func<IGrouping<string, NetworkElement>, string>(DelegateCache.Instance.abcn)), DelegateCache.GroupValueSelector ?? (DelegateCache.GroupValueSelector = new Func<IGrouping<string, NetworkElement>, NetworkElement>(DelegateCache.Instance.atoh)), StringComparer.OrdinalIgnoreCase);
+        Dictionary<string, NetworkElement> lookup = Enumerable.ToDictionary<IGrouping<string, NetworkElement>, string, NetworkElement>(Enumerable.GroupBy<NetworkElement, string>(elements ?? Enumerable.Empty<NetworkElement>(), new Func<NetworkElement, string>(state.GetGroupKey), StringComparer.OrdinalIgnoreCase), DelegateCache.GroupKeySelector ?? (DelegateCache.GroupKeySelector = new Func<IGrouping<string, NetworkElement>, string>(DelegateCache.Instance.GetKey)), DelegateCache.GroupValueSelector ?? (DelegateCache.GroupValueSelector = new Func<IGrouping<string, NetworkElement>, NetworkElement>(DelegateCache.Instance.GetFirst)), StringComparer.OrdinalIgnoreCase);
         IList<string> keys = SelectZoneList(record, state.useZoneKeys);
         for (int index = 0; index < keys.Count; index++)
         {
@@ -112,7 +112,7 @@ internal static partial class CorridorZoneUtils
     /// </summary>
     internal static string JoinSortedKeys(IEnumerable<string> keys)
     {
-        string joined = string.Join(RuntimeGuard.Lookup(1924552366), Enumerable.OrderBy<string, string>(Enumerable.Where<string>(keys ?? Enumerable.Empty<string>(), DelegateCache.NonEmptyPredicate ?? (DelegateCache.NonEmptyPredicate = new Func<string, bool>(DelegateCache.Instance.abco))), DelegateCache.TrimSelector ?? (DelegateCache.TrimSelector = new Func<string, string>(DelegateCache.Instance.atog)), StringComparer.Ordinal));
+        string joined = string.Join(RuntimeGuard.Lookup(1924552366), Enumerable.OrderBy<string, string>(Enumerable.Where<string>(keys ?? Enumerable.Empty<string>(), DelegateCache.NonEmptyPredicate ?? (DelegateCache.NonEmptyPredicate = new Func<string, bool>(DelegateCache.Instance.IsNonEmpty))), DelegateCache.TrimSelector ?? (DelegateCache.TrimSelector = new Func<string, string>(DelegateCache.Instance.TrimKey)), StringComparer.Ordinal));
         return joined;
     }
 
@@ -140,7 +140,7 @@ internal static partial class CorridorZoneUtils
         /// <summary>
         /// The grouping key: the element's zone key or its zone id, as FormatZoneName shows it.
         /// </summary>
-        internal string abcg(NetworkElement element) => FormatZoneName(element, useZoneKeys);
+        internal string GetGroupKey(NetworkElement element) => FormatZoneName(element, useZoneKeys);
     }
 
     [Serializable]
@@ -162,18 +162,18 @@ internal static partial class CorridorZoneUtils
         /// <summary>
         /// A zone key is usable when it holds more than white space.
         /// </summary>
-        internal bool abcn(string key) => !string.IsNullOrWhiteSpace(key);
+        internal bool IsUsableKey(string key) => !string.IsNullOrWhiteSpace(key);
 
-        internal string abcn(IGrouping<string, NetworkElement> group) => group.Key;
+        internal string GetKey(IGrouping<string, NetworkElement> group) => group.Key;
 
         /// <summary>
         /// The first element of a group stands for all elements that share its key.
         /// </summary>
-        internal NetworkElement atoh(IGrouping<string, NetworkElement> group) => group.First();
+        internal NetworkElement GetFirst(IGrouping<string, NetworkElement> group) => group.First();
 
-        internal bool abco(string key) => !string.IsNullOrWhiteSpace(key);
+        internal bool IsNonEmpty(string key) => !string.IsNullOrWhiteSpace(key);
 
-        internal string atog(string key) => key.Trim();
+        internal string TrimKey(string key) => key.Trim();
     }
 
     private sealed partial class ZoneBuildState
@@ -188,11 +188,11 @@ internal static partial class CorridorZoneUtils
         /// <summary>
         /// The dictionary key: the element's zone key or its zone id, as FormatZoneName shows it.
         /// </summary>
-        internal string abcr(NetworkElement element) => FormatZoneName(element, useZoneKeys);
+        internal string GetLookupKey(NetworkElement element) => FormatZoneName(element, useZoneKeys);
 
         /// <summary>
         /// A key with no element in the lookup throws KeyNotFoundException.
         /// </summary>
-        internal NetworkElement abcr(string key) => zoneLookup[key];
+        internal NetworkElement LookUpZone(string key) => zoneLookup[key];
     }
 }

@@ -27,13 +27,13 @@ internal sealed partial class DisplaySettings
 	}
 
 	/// <summary>
-	/// Set once in Create by passing the LinkDisplayMode string through asvp.
+	/// Set once in Create by passing the LinkDisplayMode string through ToLaneCategory.
 	/// </summary>
 	public LaneCategory LinkDisplay { get; private set; }
 
 	/// <summary>
-	/// Create sets this from asvq applied to the LinkColorMode setting, and Clone replaces it with
-	/// asvq applied to the string Clone receives.
+	/// Create sets this from ToConnectorDisplayMode applied to the LinkColorMode setting, and Clone replaces it with
+	/// ToConnectorDisplayMode applied to the string Clone receives.
 	/// </summary>
 	public ConnectorDisplayMode GetLinkColorMode()
 	{
@@ -334,7 +334,7 @@ internal sealed partial class DisplaySettings
 	public Color ConflictTTC3Color { get; private set; }
 
 	/// <summary>
-	/// Set by passing the NodeDiagramLabel setting through asvr, while GetNodeDiagramLabelText
+	/// Set by passing the NodeDiagramLabel setting through ToMetricKind, while GetNodeDiagramLabelText
 	/// returns the same setting as raw text.
 	/// </summary>
 	public MetricKind NodeDiagramLabel { get; private set; }
@@ -639,7 +639,7 @@ internal sealed partial class DisplaySettings
 	public DisplaySettings Clone(string linkColorMode)
 	{
 		DisplaySettings displaySettings = (DisplaySettings)base.MemberwiseClone();
-		displaySettings.SetLinkColorMode(asvq(linkColorMode));
+		displaySettings.SetLinkColorMode(ToConnectorDisplayMode(linkColorMode));
 		displaySettings.SetLinkColorMeasure(OutputMeasure.FindByName(linkColorMode));
 		displaySettings.SetLinkLabelsVisible(LabelVisibility.IsLinkLabelShown(displaySettings.ShowLinkLabel, displaySettings.GetLinkLabelMeasure(), displaySettings.GetLinkColorMeasure()));
 		return displaySettings;
@@ -658,9 +658,9 @@ internal sealed partial class DisplaySettings
 		}
 		DisplaySettings result = new DisplaySettings
 		{
-			LinkDisplay = asvp(settings.LinkDisplayMode)
+			LinkDisplay = ToLaneCategory(settings.LinkDisplayMode)
 		};
-		result.SetLinkColorMode(asvq(settings.LinkColorMode));
+		result.SetLinkColorMode(ToConnectorDisplayMode(settings.LinkColorMode));
 		result.SetLinkColorMeasure(OutputMeasure.FindByName(settings.LinkColorMode));
 		result.SetLinkLabelMeasure(OutputMeasure.FindByName(settings.LinkConnectorLabelMode));
 		result.ShowLinkConnectors = settings.ShowLinkConnectors;
@@ -736,7 +736,7 @@ internal sealed partial class DisplaySettings
 		result.ConflictTTC1Color = settings.ConflictTTC1Color;
 		result.ConflictTTC2Color = settings.ConflictTTC2Color;
 		result.ConflictTTC3Color = settings.ConflictTTC3Color;
-		result.NodeDiagramLabel = asvr(settings.NodeDiagramLabel);
+		result.NodeDiagramLabel = ToMetricKind(settings.NodeDiagramLabel);
 		result.SetNodeDiagramLabelText(settings.NodeDiagramLabel);
 		result.SetMapTurnLabel(DiagramDrawing.ResolveLabelText(settings.MapTurnSource, settings.MapTurnEvaluationMetric, settings.NodeDiagramLabel));
 		result.ShowNodeResultLabelsOnMap = settings.ShowNodeResultLabelsOnMap;
@@ -786,7 +786,7 @@ internal sealed partial class DisplaySettings
 		result.objectColorOverrides = NetworkPalette.ParseColorOverrides(settings.NetworkObjectColorOverrides);
 		result.objectLabelColorOverrides = NetworkPalette.ParseColorOverrides(settings.NetworkObjectLabelColorOverrides);
 		result.customLabelColorTypes = NetworkPalette.ParseTypeSet(settings.CustomNetworkObjectLabelColorTypes);
-		// Bundles the settings and the new instance so that the callback xha, passed on the next
+		// Bundles the settings and the new instance so that the callback BuildLegendEntry, passed on the next
 		// line, receives both for each legend item.
 		SettingsLoadContext context = new SettingsLoadContext
 		{
@@ -795,7 +795,7 @@ internal sealed partial class DisplaySettings
 		};
 		// One entry per item of VisualStyles.All. A repeated item would make ToDictionary throw,
 		// and Create would then fail.
-		result.legendEntries = VisualStyles.All.ToDictionary((LegendItem item) => item, new Func<LegendItem, abo>(context.xha));
+		result.legendEntries = VisualStyles.All.ToDictionary((LegendItem item) => item, new Func<LegendItem, abo>(context.BuildLegendEntry));
 		return result;
 	}
 
@@ -928,7 +928,7 @@ internal sealed partial class DisplaySettings
 	/// <summary>
 	/// Reads the link display setting by name; an unknown name gives LaneCategory.Other.
 	/// </summary>
-	private static LaneCategory asvp(string value)
+	private static LaneCategory ToLaneCategory(string value)
 	{
 		return GetValueOrDefault(laneCategoryByName, value, LaneCategory.Other);
 	}
@@ -937,12 +937,12 @@ internal sealed partial class DisplaySettings
 	/// Reads a link colour mode by name; a name that is no measure (the default "Class") colours
 	/// by dataset item.
 	/// </summary>
-	private static ConnectorDisplayMode asvq(string value)
+	private static ConnectorDisplayMode ToConnectorDisplayMode(string value)
 	{
 		return GetValueOrDefault(connectorDisplayModeByName, value, ConnectorDisplayMode.DatasetItem);
 	}
 
-	private static MetricKind asvr(string value)
+	private static MetricKind ToMetricKind(string value)
 	{
 		return GetValueOrDefault(metricKindByName, value, MetricKind.Other);
 	}
@@ -1171,7 +1171,7 @@ internal sealed partial class DisplaySettings
 		/// text names the setting that shows its labels; an item with no such setting keeps the
 		/// visibility it was built with.
 		/// </summary>
-		public abo xha(LegendItem item)
+		public abo BuildLegendEntry(LegendItem item)
 		{
 			Color objectColor = result.GetObjectColor(item.Key, item.GetLineColor());
 			Color labelColor = result.GetObjectLabelColor(item.Key, item.LabelColor);

@@ -10,7 +10,7 @@ internal static partial class GridCellHelper
 {
     private sealed partial class GridDelegateCache
     {
-        internal bool abdx(ReviewIssue issue) { bool __result = false; abdxAside(issue, ref __result); return __result; }
-        partial void abdxAside(ReviewIssue issue, ref bool __result);
+        internal bool IsIncrementalIssue(ReviewIssue issue) { bool __result = false; IsIncrementalIssueAside(issue, ref __result); return __result; }
+        partial void IsIncrementalIssueAside(ReviewIssue issue, ref bool __result);
     }
 }

@@ -38,7 +38,7 @@ internal static partial class GridCellHelper
             double south, west;
             // Each key is split on commas and must hold at least two integer parts, with the first
             // part giving south.
-            indices = Enumerable.ToArray<int>(Enumerable.Select<string, int>(cellKey.Split(new char[] { ',' }), GridDelegateCache.ParseCellIndex ?? (GridDelegateCache.ParseCellIndex = new Func<string, int>(GridDelegateCache.Instance.abdw))));
+            indices = Enumerable.ToArray<int>(Enumerable.Select<string, int>(cellKey.Split(new char[] { ',' }), GridDelegateCache.ParseCellIndex ?? (GridDelegateCache.ParseCellIndex = new Func<string, int>(GridDelegateCache.Instance.ParseIndex))));
             south = indices[0] * 0.005;
             west = indices[1] * 0.005;
             // The cell is widened by 0.001 on every side and clamped to the valid ranges. Row
@@ -68,11 +68,11 @@ internal static partial class GridCellHelper
         string cellKey;
         // A full scan starts with no known cells. Otherwise the cell keys of every existing
         // package are loaded, and packages is enumerated only in that case.
-        HashSet<string> existing = new HashSet<string>(fullScan ? Enumerable.Empty<string>() : Enumerable.SelectMany<CompressedPackage, string>(packages, GridDelegateCache.SelectLinkIds ?? (GridDelegateCache.SelectLinkIds = new Func<CompressedPackage, IEnumerable<string>>(GridDelegateCache.Instance.abdw))));
+        HashSet<string> existing = new HashSet<string>(fullScan ? Enumerable.Empty<string>() : Enumerable.SelectMany<CompressedPackage, string>(packages, GridDelegateCache.SelectLinkIds ?? (GridDelegateCache.SelectLinkIds = new Func<CompressedPackage, IEnumerable<string>>(GridDelegateCache.Instance.GetPackageCellKeys))));
         cellKeys = new HashSet<string>();
         // A full scan takes ids from grade-separated findings and from error messages that pass
         // one filter. An incremental run takes only error messages passing a different filter.
-        IEnumerable<long> conflictIds = fullScan ? Enumerable.Concat<long>(Enumerable.Select<GradeSeparatedConflictFinding, long>(network.GradeSeparatedFindings, GridDelegateCache.FindingIdSelector ?? (GridDelegateCache.FindingIdSelector = new Func<GradeSeparatedConflictFinding, long>(GridDelegateCache.Instance.abdw))), Enumerable.Select<ReviewIssue, long>(Enumerable.Where<ReviewIssue>(network.ErrorMessages, GridDelegateCache.HasLongIdFilter ?? (GridDelegateCache.HasLongIdFilter = new Func<ReviewIssue, bool>(GridDelegateCache.Instance.abdw))), GridDelegateCache.ErrorIdSelector ?? (GridDelegateCache.ErrorIdSelector = new Func<ReviewIssue, long>(GridDelegateCache.Instance.atop)))) : Enumerable.Select<ReviewIssue, long>(Enumerable.Where<ReviewIssue>(network.ErrorMessages, GridDelegateCache.ReviewIssueFilter ?? (GridDelegateCache.ReviewIssueFilter = new Func<ReviewIssue, bool>(GridDelegateCache.Instance.abdx))), GridDelegateCache.ReviewIssueIdSelector ?? (GridDelegateCache.ReviewIssueIdSelector = new Func<ReviewIssue, long>(GridDelegateCache.Instance.atoq)));
+        IEnumerable<long> conflictIds = fullScan ? Enumerable.Concat<long>(Enumerable.Select<GradeSeparatedConflictFinding, long>(network.GradeSeparatedFindings, GridDelegateCache.FindingIdSelector ?? (GridDelegateCache.FindingIdSelector = new Func<GradeSeparatedConflictFinding, long>(GridDelegateCache.Instance.GetFindingConflictAreaId))), Enumerable.Select<ReviewIssue, long>(Enumerable.Where<ReviewIssue>(network.ErrorMessages, GridDelegateCache.HasLongIdFilter ?? (GridDelegateCache.HasLongIdFilter = new Func<ReviewIssue, bool>(GridDelegateCache.Instance.HasConflictAreaId))), GridDelegateCache.ErrorIdSelector ?? (GridDelegateCache.ErrorIdSelector = new Func<ReviewIssue, long>(GridDelegateCache.Instance.GetScanConflictAreaId)))) : Enumerable.Select<ReviewIssue, long>(Enumerable.Where<ReviewIssue>(network.ErrorMessages, GridDelegateCache.ReviewIssueFilter ?? (GridDelegateCache.ReviewIssueFilter = new Func<ReviewIssue, bool>(GridDelegateCache.Instance.IsIncrementalIssue))), GridDelegateCache.ReviewIssueIdSelector ?? (GridDelegateCache.ReviewIssueIdSelector = new Func<ReviewIssue, long>(GridDelegateCache.Instance.GetIncrementalConflictAreaId)));
         foreach (long conflictId in Enumerable.Distinct<long>(conflictIds))
         {
             // Ids with no conflict area, or whose area status differs from one fixed value, add no
@@ -120,7 +120,7 @@ internal static partial class GridCellHelper
         }
 
         // Ordinal ordering makes the result the same on every run for the same cells.
-        List<string> result = Enumerable.ToList<string>(Enumerable.OrderBy<string, string>(cellKeys, GridDelegateCache.SortKeySelector ?? (GridDelegateCache.SortKeySelector = new Func<string, string>(GridDelegateCache.Instance.atoo)), StringComparer.Ordinal));
+        List<string> result = Enumerable.ToList<string>(Enumerable.OrderBy<string, string>(cellKeys, GridDelegateCache.SortKeySelector ?? (GridDelegateCache.SortKeySelector = new Func<string, string>(GridDelegateCache.Instance.GetSortKey)), StringComparer.Ordinal));
         return result;
     }
 
@@ -128,7 +128,7 @@ internal static partial class GridCellHelper
     {
         // Keys are deduped and ordered ordinally before joining, so the same key set always gives
         // the same text and checksum.
-        string keyList = string.Join(RuntimeGuard.Lookup(1924536341), Enumerable.OrderBy<string, string>(Enumerable.Distinct<string>(cellKeys), GridDelegateCache.NormalizeKey ?? (GridDelegateCache.NormalizeKey = new Func<string, string>(GridDelegateCache.Instance.abdx)), StringComparer.Ordinal));
+        string keyList = string.Join(RuntimeGuard.Lookup(1924536341), Enumerable.OrderBy<string, string>(Enumerable.Distinct<string>(cellKeys), GridDelegateCache.NormalizeKey ?? (GridDelegateCache.NormalizeKey = new Func<string, string>(GridDelegateCache.Instance.GetKeyAsIs)), StringComparer.Ordinal));
         // The joined text is split on ';' again to rebuild the key list for the geometry.
         string geometry = BuildCellGeometry(keyList.Split(new char[] { ';' }));
         // A new Guid in the name keeps concurrent saves from writing the same temporary file.
@@ -138,7 +138,7 @@ internal static partial class GridCellHelper
             // When writeFile is null, the cached default writer is used. Its arguments are the
             // content first and the path second. ConfigureAwait(false) lets the rest run off the
             // captured WPF context.
-            await (writeFile ?? GridDelegateCache.WriteFileDelegate ?? (GridDelegateCache.WriteFileDelegate = new Func<string, string, Task>(GridDelegateCache.Instance.abdw))).Invoke(geometry, tempPath).ConfigureAwait(continueOnCapturedContext: false);
+            await (writeFile ?? GridDelegateCache.WriteFileDelegate ?? (GridDelegateCache.WriteFileDelegate = new Func<string, string, Task>(GridDelegateCache.Instance.WriteFileAsync))).Invoke(geometry, tempPath).ConfigureAwait(continueOnCapturedContext: false);
             NetworkGeoService.CheckXmlResponse(tempPath);
             // The package is created from the file before the finally block removes it. Its name
             // carries the checksum of the UTF-8 bytes of the key list.
@@ -178,7 +178,7 @@ internal static partial class GridCellHelper
         /// <summary>
         /// One part of a cell key, written by GridCellKey with the invariant culture.
         /// </summary>
-        internal int abdw(string part)
+        internal int ParseIndex(string part)
         {
             return int.Parse(part, NumberStyles.Integer, CultureInfo.InvariantCulture);
         }
@@ -187,12 +187,12 @@ internal static partial class GridCellHelper
         /// The cell keys a package covers: SaveCellsToFileAsync stores its key list as the
         /// package's offsets.
         /// </summary>
-        internal IEnumerable<string> abdw(CompressedPackage package)
+        internal IEnumerable<string> GetPackageCellKeys(CompressedPackage package)
         {
             return package.GetOffsetEntries();
         }
 
-        internal long abdw(GradeSeparatedConflictFinding finding)
+        internal long GetFindingConflictAreaId(GradeSeparatedConflictFinding finding)
         {
             return finding.ConflictAreaID;
         }
@@ -200,7 +200,7 @@ internal static partial class GridCellHelper
         /// <summary>
         /// A full scan takes the error messages that carry a conflict-area id.
         /// </summary>
-        internal bool abdw(ReviewIssue issue)
+        internal bool HasConflictAreaId(ReviewIssue issue)
         {
             return issue.GetConflictAreaId().HasValue;
         }
@@ -209,7 +209,7 @@ internal static partial class GridCellHelper
         /// The conflict-area id of a full-scan error message (the filter before it keeps only those
         /// that have one); it is looked up in the network's conflict areas.
         /// </summary>
-        internal long atop(ReviewIssue issue)
+        internal long GetScanConflictAreaId(ReviewIssue issue)
         {
             return issue.GetConflictAreaId().Value;
         }
@@ -217,7 +217,7 @@ internal static partial class GridCellHelper
         /// <summary>
         /// The conflict-area id of an error message that the incremental filter keeps.
         /// </summary>
-        internal long atoq(ReviewIssue issue)
+        internal long GetIncrementalConflictAreaId(ReviewIssue issue)
         {
             return issue.GetConflictAreaId().Value;
         }
@@ -225,12 +225,12 @@ internal static partial class GridCellHelper
         /// <summary>
         /// The keys are ordered by themselves (ordinally, by the caller's comparer).
         /// </summary>
-        internal string atoo(string key)
+        internal string GetSortKey(string key)
         {
             return key;
         }
 
-        internal string abdx(string key)
+        internal string GetKeyAsIs(string key)
         {
             return key;
         }
@@ -240,7 +240,7 @@ internal static partial class GridCellHelper
         /// service and its answer is saved at the path, which is then checked as map XML before
         /// it is packed.
         /// </summary>
-        internal Task abdw(string content, string path)
+        internal Task WriteFileAsync(string content, string path)
         {
             return NetworkGeoService.PostFormAsync(content, path, null);
         }

@@ -39,7 +39,7 @@ public static partial class HighOccupancyClassifier
 			else
 			{
 				bool hasCar = types.Any(new Func<VISSIMVehicleType, bool>(HighOccupancyClassifier.HasKnownTypeSuffix));
-				bool hasHgv = types.Any(HighOccupancyClassifier.ClassifierCache.VehicleTypePredicate ?? (HighOccupancyClassifier.ClassifierCache.VehicleTypePredicate = new Func<VISSIMVehicleType, bool>(HighOccupancyClassifier.ClassifierCache.Instance.zwp)));
+				bool hasHgv = types.Any(HighOccupancyClassifier.ClassifierCache.VehicleTypePredicate ?? (HighOccupancyClassifier.ClassifierCache.VehicleTypePredicate = new Func<VISSIMVehicleType, bool>(HighOccupancyClassifier.ClassifierCache.Instance.IsTruckType)));
 				// Different types may meet the two conditions; no single type has to meet both.
 				result = (hasCar && hasHgv);
 			}
@@ -74,12 +74,12 @@ public static partial class HighOccupancyClassifier
 			// AllowedTypeIds is filled before the Where query is enumerated, and the HashSet drops
 			// duplicate IDs.
 			filter.AllowedTypeIds = new HashSet<int>(v.AllowedIds);
-			// GroupBy keys each type with atiw and the Select keeps one element per group through
-			// zwp, so types that share a key appear only once in the list.
+			// GroupBy keys each type with GetTypeId and the Select keeps one element per group through
+			// GetFirstType, so types that share a key appear only once in the list.
 			result = n.VehicleTypes
-				.Where(new Func<VISSIMVehicleType, bool>(filter.zwr))
-				.GroupBy(HighOccupancyClassifier.ClassifierCache.VehicleTypeKeySelector ?? (HighOccupancyClassifier.ClassifierCache.VehicleTypeKeySelector = new Func<VISSIMVehicleType, int>(HighOccupancyClassifier.ClassifierCache.Instance.atiw)))
-				.Select(HighOccupancyClassifier.ClassifierCache.GroupSelector ?? (HighOccupancyClassifier.ClassifierCache.GroupSelector = new Func<IGrouping<int, VISSIMVehicleType>, VISSIMVehicleType>(HighOccupancyClassifier.ClassifierCache.Instance.zwp)))
+				.Where(new Func<VISSIMVehicleType, bool>(filter.IsAllowedType))
+				.GroupBy(HighOccupancyClassifier.ClassifierCache.VehicleTypeKeySelector ?? (HighOccupancyClassifier.ClassifierCache.VehicleTypeKeySelector = new Func<VISSIMVehicleType, int>(HighOccupancyClassifier.ClassifierCache.Instance.GetTypeId)))
+				.Select(HighOccupancyClassifier.ClassifierCache.GroupSelector ?? (HighOccupancyClassifier.ClassifierCache.GroupSelector = new Func<IGrouping<int, VISSIMVehicleType>, VISSIMVehicleType>(HighOccupancyClassifier.ClassifierCache.Instance.GetFirstType)))
 				.ToList<VISSIMVehicleType>();
 		}
 		return result;
@@ -104,17 +104,17 @@ public static partial class HighOccupancyClassifier
 
 		// A type counts when its category is the truck (HGV) category, compared as CorridorOdmeApplier
 		// finds the truck type.
-		internal bool zwp(VISSIMVehicleType vt) => string.Equals(vt?.Category?.Trim(), RuntimeGuard.Lookup(1924639874), StringComparison.OrdinalIgnoreCase);
+		internal bool IsTruckType(VISSIMVehicleType vt) => string.Equals(vt?.Category?.Trim(), RuntimeGuard.Lookup(1924639874), StringComparison.OrdinalIgnoreCase);
 
-		internal int atiw(VISSIMVehicleType vt) => vt.ID;
+		internal int GetTypeId(VISSIMVehicleType vt) => vt.ID;
 
-		internal VISSIMVehicleType zwp(IGrouping<int, VISSIMVehicleType> group) => group.First();
+		internal VISSIMVehicleType GetFirstType(IGrouping<int, VISSIMVehicleType> group) => group.First();
 	}
 
 	private sealed partial class TypeIdFilter
 	{
 		public HashSet<int> AllowedTypeIds;
 
-		internal bool zwr(VISSIMVehicleType vt) => AllowedTypeIds.Contains(vt.ID);
+		internal bool IsAllowedType(VISSIMVehicleType vt) => AllowedTypeIds.Contains(vt.ID);
 	}
 }

@@ -210,7 +210,7 @@ public sealed partial class NetworkData2
 	/// </summary>
 	public int CountUniqueLinkIds()
 	{
-	    int count = Links.Select(PredicateCache.LinkIdSelector ?? (PredicateCache.LinkIdSelector = PredicateCache.Instance.ktr)).Distinct().Count();
+	    int count = Links.Select(PredicateCache.LinkIdSelector ?? (PredicateCache.LinkIdSelector = PredicateCache.Instance.GetLinkId)).Distinct().Count();
 		return count;
 	}
 	/// <summary>
@@ -218,7 +218,7 @@ public sealed partial class NetworkData2
 	/// </summary>
 	public int CountFlaggedLinks()
 	{
-	    int n = Links.Count(PredicateCache.LinkFlagPredicate ?? (PredicateCache.LinkFlagPredicate = PredicateCache.Instance.vhw));
+	    int n = Links.Count(PredicateCache.LinkFlagPredicate ?? (PredicateCache.LinkFlagPredicate = PredicateCache.Instance.IsEntering));
 		return n;
 	}
 	/// <summary>
@@ -226,7 +226,7 @@ public sealed partial class NetworkData2
 	/// </summary>
 	public int CountSelectedLinks()
 	{
-	    int n = Links.Count(PredicateCache.LinkSelectedPredicate ?? (PredicateCache.LinkSelectedPredicate = PredicateCache.Instance.kts));
+	    int n = Links.Count(PredicateCache.LinkSelectedPredicate ?? (PredicateCache.LinkSelectedPredicate = PredicateCache.Instance.IsExiting));
 		return n;
 	}
 	/// <summary>
@@ -236,10 +236,10 @@ public sealed partial class NetworkData2
 	public int CountDistinctDetectorNames()
 	{
 		ClosureScope scope = new ClosureScope();
-		scope.LinkIds = new HashSet<long>(Links.Select(PredicateCache.LinkIdKeySelector ?? (PredicateCache.LinkIdKeySelector = PredicateCache.Instance.vhx)));
+		scope.LinkIds = new HashSet<long>(Links.Select(PredicateCache.LinkIdKeySelector ?? (PredicateCache.LinkIdKeySelector = PredicateCache.Instance.GetLinkKey)));
 	    int count = Detectors
-	        .Where(new Func<DetectorItem, bool>(scope.ktw))
-	        .Select(PredicateCache.DetectorNameSelector ?? (PredicateCache.DetectorNameSelector = PredicateCache.Instance.ktr))
+	        .Where(new Func<DetectorItem, bool>(scope.IsOnScopeLink))
+	        .Select(PredicateCache.DetectorNameSelector ?? (PredicateCache.DetectorNameSelector = PredicateCache.Instance.GetDetectorName))
 	        .Distinct(StringComparer.Ordinal)
 	        .Count();
 		return count;
@@ -249,7 +249,7 @@ public sealed partial class NetworkData2
 	/// </summary>
 	public int CountEnabledDetectors()
 	{
-	    int n = Detectors.Count(PredicateCache.DetectorFlagPredicate ?? (PredicateCache.DetectorFlagPredicate = PredicateCache.Instance.vhy));
+	    int n = Detectors.Count(PredicateCache.DetectorFlagPredicate ?? (PredicateCache.DetectorFlagPredicate = PredicateCache.Instance.IsDetectorEnabled));
 		return n;
 	}
 	/// <summary>
@@ -257,7 +257,7 @@ public sealed partial class NetworkData2
 	/// </summary>
 	public int CountSelectedDetectors()
 	{
-	    int n = Detectors.Count(PredicateCache.DetectorSelectedPredicate ?? (PredicateCache.DetectorSelectedPredicate = PredicateCache.Instance.kts));
+	    int n = Detectors.Count(PredicateCache.DetectorSelectedPredicate ?? (PredicateCache.DetectorSelectedPredicate = PredicateCache.Instance.IsPresenceDetector));
 		return n;
 	}
 	/// <summary>
@@ -265,7 +265,7 @@ public sealed partial class NetworkData2
 	/// </summary>
 	public int CountUnavailableDetectors()
 	{
-	    int n = Detectors.Count(PredicateCache.DetectorUnavailablePredicate ?? (PredicateCache.DetectorUnavailablePredicate = PredicateCache.Instance.ktt));
+	    int n = Detectors.Count(PredicateCache.DetectorUnavailablePredicate ?? (PredicateCache.DetectorUnavailablePredicate = PredicateCache.Instance.IsNotOccupancyDetector));
 		return n;
 	}
 	/// <summary>
@@ -273,7 +273,7 @@ public sealed partial class NetworkData2
 	/// </summary>
 	public int CountDetectorsInState()
 	{
-	    int n = Detectors.Count(PredicateCache.DetectorStatePredicate ?? (PredicateCache.DetectorStatePredicate = PredicateCache.Instance.ktu));
+	    int n = Detectors.Count(PredicateCache.DetectorStatePredicate ?? (PredicateCache.DetectorStatePredicate = PredicateCache.Instance.IsPulseDetector));
 		return n;
 	}
 	/// <summary>
@@ -305,7 +305,7 @@ public sealed partial class NetworkData2
 		public static Func<DetectorItem, bool> DetectorStatePredicate;
 		public static readonly PredicateCache Instance = new PredicateCache();
 
-		internal long ktr(LinkPlacement link)
+		internal long GetLinkId(LinkPlacement link)
 		{
 			return link.LinkID;
 		}
@@ -313,7 +313,7 @@ public sealed partial class NetworkData2
 		/// <summary>
 		/// Flagged links are the ones where vehicles enter the network.
 		/// </summary>
-		internal bool vhw(LinkPlacement link)
+		internal bool IsEntering(LinkPlacement link)
 		{
 			return link.GetVehicle() == BoundaryDirection.Entering;
 		}
@@ -321,37 +321,37 @@ public sealed partial class NetworkData2
 		/// <summary>
 		/// Selected links are the ones where vehicles leave the network.
 		/// </summary>
-		internal bool kts(LinkPlacement link)
+		internal bool IsExiting(LinkPlacement link)
 		{
 			return link.GetVehicle() == BoundaryDirection.Exiting;
 		}
 
-		internal long vhx(LinkPlacement link)
+		internal long GetLinkKey(LinkPlacement link)
 		{
 			return link.LinkID;
 		}
 
-		internal string ktr(DetectorItem detector)
+		internal string GetDetectorName(DetectorItem detector)
 		{
 			return detector.Name;
 		}
 
-		internal bool vhy(DetectorItem detector)
+		internal bool IsDetectorEnabled(DetectorItem detector)
 		{
 			return detector.IsEnabled;
 		}
 
-		internal bool kts(DetectorItem detector)
+		internal bool IsPresenceDetector(DetectorItem detector)
 		{
 			return detector.IsPresenceDetector;
 		}
 
-		internal bool ktt(DetectorItem detector)
+		internal bool IsNotOccupancyDetector(DetectorItem detector)
 		{
 			return !detector.IsOccupancyDetector;
 		}
 
-		internal bool ktu(DetectorItem detector)
+		internal bool IsPulseDetector(DetectorItem detector)
 		{
 			return detector.DetectorType == VHelper.DetectorType.PULS;
 		}
@@ -361,7 +361,7 @@ public sealed partial class NetworkData2
 	{
 		public HashSet<long> LinkIds;
 
-		internal bool ktw(DetectorItem detector)
+		internal bool IsOnScopeLink(DetectorItem detector)
 		{
 			return LinkIds.Contains(detector.LinkID);
 		}

@@ -59,19 +59,19 @@ internal sealed partial class NetworkDataSet
     /// </summary>
     internal IEnumerable<LinkRecord> FlattenEntries()
     {
-        return Enumerable.SelectMany<RecordBatch, LinkRecord>(GetLinks(), NetworkDelegateCache.EntriesSelector ?? (NetworkDelegateCache.EntriesSelector = new Func<RecordBatch, IEnumerable<LinkRecord>>(NetworkDelegateCache.Instance.abeq)));
+        return Enumerable.SelectMany<RecordBatch, LinkRecord>(GetLinks(), NetworkDelegateCache.EntriesSelector ?? (NetworkDelegateCache.EntriesSelector = new Func<RecordBatch, IEnumerable<LinkRecord>>(NetworkDelegateCache.Instance.GetRecords)));
     }
 
     internal int SumEntryQuantities()
     {
         // An empty set of batches gives 0. A total past int.MaxValue throws OverflowException
         // because Enumerable.Sum checks int overflow.
-        return Enumerable.Sum<LinkRecord>(FlattenEntries(), NetworkDelegateCache.QuantitySelector ?? (NetworkDelegateCache.QuantitySelector = new Func<LinkRecord, int>(NetworkDelegateCache.Instance.abeq)));
+        return Enumerable.Sum<LinkRecord>(FlattenEntries(), NetworkDelegateCache.QuantitySelector ?? (NetworkDelegateCache.QuantitySelector = new Func<LinkRecord, int>(NetworkDelegateCache.Instance.CountPrimaryConflicts)));
     }
 
     internal int SumEntryCapacities()
     {
-        return Enumerable.Sum<LinkRecord>(FlattenEntries(), NetworkDelegateCache.CapacitySelector ?? (NetworkDelegateCache.CapacitySelector = new Func<LinkRecord, int>(NetworkDelegateCache.Instance.aber)));
+        return Enumerable.Sum<LinkRecord>(FlattenEntries(), NetworkDelegateCache.CapacitySelector ?? (NetworkDelegateCache.CapacitySelector = new Func<LinkRecord, int>(NetworkDelegateCache.Instance.CountSecondaryConflicts)));
     }
 
     [Serializable]
@@ -87,10 +87,10 @@ internal sealed partial class NetworkDataSet
 
         public NetworkDelegateCache() { }
 
-        internal IEnumerable<LinkRecord> abeq(RecordBatch batch) => batch.Records;
+        internal IEnumerable<LinkRecord> GetRecords(RecordBatch batch) => batch.Records;
 
-        internal int abeq(LinkRecord record) => record.CountPrimaryConflicts();
+        internal int CountPrimaryConflicts(LinkRecord record) => record.CountPrimaryConflicts();
 
-        internal int aber(LinkRecord record) => record.CountSecondaryConflicts();
+        internal int CountSecondaryConflicts(LinkRecord record) => record.CountSecondaryConflicts();
     }
 }

@@ -2,14 +2,15 @@
  * The node diagram renderer's lost lambda bodies, written from their call sites in
  * NodeDiagramRenderer.cs:
  * - LinkSearchContext: the four tests DrawLinkSegment runs over a run's end nodes, whether the node
- *   has a turn at the evaluated start time coming in from (aakx at the start node, aala at the end
- *   node) or leaving towards (aaky, aakz) the run's outer direction.
- * - LabelBounds.aajy: whether an already placed rectangle overlaps the label block.
- * - ScaleContext.aakb: a flow amount as a band width, the scale's largest approach flow filling
+ *   has a turn at the evaluated start time coming in from (IsFromFromDirection at the start node, IsFromToDirection at the end
+ *   node) or leaving towards (IsToFromDirection, IsToToDirection) the run's outer direction.
+ * - LabelBounds.Overlaps: whether an already placed rectangle overlaps the label block.
+ * - ScaleContext.ToBandWidth: a flow amount as a band width, the scale's largest approach flow filling
  *   Offset.
- * - NodeFlowScale.aakt: the Sankey scale of one node or of several (the largest approach flow, left
+ * - NodeFlowScale.ForNode, ForNodes: the Sankey scale of one node or of several (the largest approach flow, left
  *   and right turn), from the timing slots the Sankey bands are drawn from.
- * - DelegateCache.aakp: the group test (a group with turns) and the band key (its direction).
+ * - DelegateCache.HasItems, GetDirection: the group test (a group with turns) and the band key (its
+ *   direction).
  */
 using System;
 using System.Collections.Generic;
@@ -20,22 +21,22 @@ public sealed partial class NodeDiagramRenderer
 {
     private sealed partial class LinkSearchContext
     {
-        internal bool aakx(QueueCounterRecord record)
+        internal bool IsFromFromDirection(QueueCounterRecord record)
         {
             return record != null && record.StartTime == evalStartTime && record.FromDirectionLabel == fromDirection;
         }
 
-        internal bool aaky(QueueCounterRecord record)
+        internal bool IsToFromDirection(QueueCounterRecord record)
         {
             return record != null && record.StartTime == evalStartTime && record.ToDirectionLabel == fromDirection;
         }
 
-        internal bool aakz(QueueCounterRecord record)
+        internal bool IsToToDirection(QueueCounterRecord record)
         {
             return record != null && record.StartTime == evalStartTime && record.ToDirectionLabel == toDirection;
         }
 
-        internal bool aala(QueueCounterRecord record)
+        internal bool IsFromToDirection(QueueCounterRecord record)
         {
             return record != null && record.StartTime == evalStartTime && record.FromDirectionLabel == toDirection;
         }
@@ -43,7 +44,7 @@ public sealed partial class NodeDiagramRenderer
 
     private sealed partial class LabelBounds
     {
-        internal bool aajy(Rect placedBounds)
+        internal bool Overlaps(Rect placedBounds)
         {
             return placedBounds.IntersectsWith(Bounds);
         }
@@ -51,7 +52,7 @@ public sealed partial class NodeDiagramRenderer
 
     private sealed partial class ScaleContext
     {
-        internal double aakb(long amount)
+        internal double ToBandWidth(long amount)
         {
             return Scale.EntryExit <= 0 ? 0d : Offset * (double)amount / Scale.EntryExit;
         }
@@ -59,7 +60,7 @@ public sealed partial class NodeDiagramRenderer
 
     private readonly partial struct NodeFlowScale
     {
-        internal static NodeFlowScale aakt(Intersection node)
+        internal static NodeFlowScale ForNode(Intersection node)
         {
             // Slots per approach as DrawSankeyNode reads them: left turn, through, right turn.
             var bands = new[]
@@ -74,9 +75,9 @@ public sealed partial class NodeDiagramRenderer
                                      bands.Max(band => Math.Max(0L, band[2])));
         }
 
-        internal static NodeFlowScale aakt(IEnumerable<Intersection> nodes)
+        internal static NodeFlowScale ForNodes(IEnumerable<Intersection> nodes)
         {
-            List<NodeFlowScale> scales = (nodes ?? Enumerable.Empty<Intersection>()).Where(node => node != null).Select(node => aakt(node)).ToList();
+            List<NodeFlowScale> scales = (nodes ?? Enumerable.Empty<Intersection>()).Where(node => node != null).Select(node => ForNode(node)).ToList();
             return scales.Count == 0
                 ? new NodeFlowScale(0, 0, 0)
                 : new NodeFlowScale(scales.Max(scale => scale.EntryExit), scales.Max(scale => scale.Left), scales.Max(scale => scale.Right));
@@ -85,12 +86,12 @@ public sealed partial class NodeDiagramRenderer
 
     private sealed partial class DelegateCache
     {
-        internal bool aakp(ItemGroup group)
+        internal bool HasItems(ItemGroup group)
         {
             return group != null && group.HasItems();
         }
 
-        internal Vector aakp(FlowBand band)
+        internal Vector GetDirection(FlowBand band)
         {
             return band.Direction;
         }

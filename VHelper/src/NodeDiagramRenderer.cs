@@ -102,7 +102,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
     public void DrawLinkSegment(int startRow, int startCol, int endRow, int endCol, int rows, int cols, long startNodeId, long endNodeId, double[] distJunctions, double[] distLinks, double maxWidth, double maxHeight, pe orientation) {
         LinkSearchContext context = new LinkSearchContext();
         // The default direction pair serves horizontal runs; these codes are also stored in the
-        // context that the predicates aakx, aaky, aakz and aala read.
+        // context that the predicates IsFromFromDirection, IsToFromDirection, IsToToDirection and IsFromToDirection read.
         context.fromDirection = RuntimeGuard.Lookup(1924536664);
         context.toDirection = RuntimeGuard.Lookup(1924536650);
         context.evalStartTime = renderContext.VHelperFile.NodeEvalStartTime;
@@ -118,8 +118,8 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
         // The Nodes indexer is reached only with IDs that DrawLinks has already checked with
         // ContainsKey.
         Intersection startNode = GetNetwork().Nodes[startNodeId];
-        bool hasHIn = System.Linq.Enumerable.Any(startNode.GetLinks().Values, context.aakx);
-        bool hasHOut = System.Linq.Enumerable.Any(startNode.GetLinks().Values, context.aaky);
+        bool hasHIn = System.Linq.Enumerable.Any(startNode.GetLinks().Values, context.IsFromFromDirection);
+        bool hasHOut = System.Linq.Enumerable.Any(startNode.GetLinks().Values, context.IsToFromDirection);
         // Offset is applied only when the start node has a link matching either predicate;
         // otherwise the line starts exactly at the node.
         bool needHOffset = hasHIn || hasHOut;
@@ -152,8 +152,8 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
         // line meets node centres exactly when the offsets are zero.
         global::System.Windows.Point p1 = RoadGeometry.GetCumulativeOffsetPoint(startRow, startCol, distJunctions, distLinks, maxWidth, maxHeight, tx, ty);
         Intersection endNode = GetNetwork().Nodes[endNodeId];
-        bool hasHOut2 = System.Linq.Enumerable.Any(endNode.GetLinks().Values, context.aakz);
-        bool hasHIn2 = System.Linq.Enumerable.Any(endNode.GetLinks().Values, context.aala);
+        bool hasHOut2 = System.Linq.Enumerable.Any(endNode.GetLinks().Values, context.IsToToDirection);
+        bool hasHIn2 = System.Linq.Enumerable.Any(endNode.GetLinks().Values, context.IsFromToDirection);
         double tx2 = 0;
         double ty2 = 0;
         bool needHOffset2 = hasHOut2 || hasHIn2;
@@ -335,8 +335,8 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
                 nodeColorScale = default(NodeFlowScale?);
             } else {
                 // A shared scale takes precedence; otherwise each node is scaled on its own via
-                // NodeFlowScale.aakt(node).
-                nodeColorScale = colorScale ?? NodeFlowScale.aakt(node);
+                // NodeFlowScale.ForNode(node).
+                nodeColorScale = colorScale ?? NodeFlowScale.ForNode(node);
             }
             // count is passed by reference and grows only for nodes that have turns, so skipped
             // nodes leave no gaps in the layout.
@@ -662,7 +662,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
                     if (sankey) {
                         // Grid nodes draw without the frame, badge or arrows, because the circular
                         // grid badge below marks the node.
-                        DrawSankeyNode(target, node, position, turns, sharedScale ?? NodeFlowScale.aakt(node), false);
+                        DrawSankeyNode(target, node, position, turns, sharedScale ?? NodeFlowScale.ForNode(node), false);
                     } else {
                         DrawNodeBody(target, node, position, turns, false, false);
                     }
@@ -745,7 +745,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
     /// Places each direction group's label series greedily without overlap. The ID square is
     /// reserved first, then each group is rendered up to five times, each attempt pushed one extent
     /// further out along its flow direction. The first result whose inflated bounds miss every
-    /// placed rectangle (tested with bounds.aajy) is kept. E.g. offset 20 and extent 30 try 20, 50,
+    /// placed rectangle (tested with bounds.Overlaps) is kept. E.g. offset 20 and extent 30 try 20, 50,
     /// 80, 110, 140.
     /// </summary>
     private void DrawGroupLabels(System.Windows.Media.DrawingVisual target, global::System.Windows.Point center, Dictionary<string, ItemGroup> groups, double labelOffset, int sign, NodeDisplaySettings display) {
@@ -776,7 +776,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
                 }
                 // Empty output is always accepted, and the fifth attempt is accepted even if it
                 // still overlaps.
-                bool accepted = bounds.Bounds.IsEmpty || !System.Linq.Enumerable.Any(placed, new Func<Rect, bool>(bounds.aajy)) || attempt == 4;
+                bool accepted = bounds.Bounds.IsEmpty || !System.Linq.Enumerable.Any(placed, new Func<Rect, bool>(bounds.Overlaps)) || attempt == 4;
                 if (accepted) {
                     if (!bounds.Bounds.IsEmpty) {
                         placed.Add(bounds.Bounds);
@@ -849,7 +849,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
     /// drawn. GetGroupNames and GetVectors are read by the same index, so they must stay aligned.
     /// </summary>
     private void DrawMissingApproachArrows(Intersection node, global::System.Windows.Point center, Dictionary<string, ItemGroup> groups, int arrowLength) {
-        int groupCount = System.Linq.Enumerable.Count(groups.Values, DelegateCache.LinkGroupPredicate ?? (DelegateCache.LinkGroupPredicate = DelegateCache.Instance.aakp));
+        int groupCount = System.Linq.Enumerable.Count(groups.Values, DelegateCache.LinkGroupPredicate ?? (DelegateCache.LinkGroupPredicate = DelegateCache.Instance.HasItems));
         if (groupCount >= 4) {
             return;
         }
@@ -1193,12 +1193,12 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
             || IsSankeyEnabled();
     }
     /// <summary>
-    /// Null unless shared scaling is enabled; callers then fall back to NodeFlowScale.aakt(node)
+    /// Null unless shared scaling is enabled; callers then fall back to NodeFlowScale.ForNode(node)
     /// per node.
     /// </summary>
     Nullable<NodeFlowScale> GetSharedScale(IEnumerable<Intersection> nodes) {
         return GetSettings().UseSharedNodeSankeyScale
-            ? (Nullable<NodeFlowScale>)NodeFlowScale.aakt(nodes)
+            ? (Nullable<NodeFlowScale>)NodeFlowScale.ForNodes(nodes)
             : null;
     }
     /// <summary>
@@ -1232,12 +1232,12 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
             DrawSankeyFrame(center, sizeOuter, size, spanOuter, node);
         }
         bool guiLeftToRight = GetSettings().GetLaneMarkingsEnabled();
-        // Offset is set on the context before any aakb call below reads it.
+        // Offset is set on the context before any ToBandWidth call below reads it.
         context.Offset = (int)(size * 0.5);
         // Turn arc inner radii: the lane-markings flag doubles the right-side radius and keeps the
         // left one, or the reverse.
-        double scaleRight = context.aakb(context.Scale.Right) * (guiLeftToRight ? 2 : 1);
-        double scaleLeft = context.aakb(context.Scale.Left) * (guiLeftToRight ? 1 : 2);
+        double scaleRight = context.ToBandWidth(context.Scale.Right) * (guiLeftToRight ? 2 : 1);
+        double scaleLeft = context.ToBandWidth(context.Scale.Left) * (guiLeftToRight ? 1 : 2);
         FlowBand[] vectors = new[] {
             new FlowBand(new System.Windows.Vector(1, 0), GetStyles().GetGoldPen().Brush, node.GetTimingSlot10(), node.GetTimingSlot11(), node.GetTimingSlot12()),
             new FlowBand(new System.Windows.Vector(-1, 0), GetStyles().GetLimeGreenPen().Brush, node.GetTimingSlot07(), node.GetTimingSlot08(), node.GetTimingSlot09()),
@@ -1255,21 +1255,21 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
         }
         // Keyed by BandCenterSelector and looked up below with a band's Left or Right vector; each
         // lookup must hit a key, or the indexer throws.
-        var byId = System.Linq.Enumerable.ToDictionary(vectors, DelegateCache.BandCenterSelector ?? (DelegateCache.BandCenterSelector = DelegateCache.Instance.aakp));
+        var byId = System.Linq.Enumerable.ToDictionary(vectors, DelegateCache.BandCenterSelector ?? (DelegateCache.BandCenterSelector = DelegateCache.Instance.GetDirection));
         foreach (var sector in vectors) {
             bool hasEnter = sector.LeftTurn > 0;
             if (hasEnter) {
-                DrawTurnBand(sector, byId[sector.Left], true, context.aakb(sector.LeftTurn), scaleLeft, context.aakb);
+                DrawTurnBand(sector, byId[sector.Left], true, context.ToBandWidth(sector.LeftTurn), scaleLeft, context.ToBandWidth);
             }
             bool hasThrough = sector.Through > 0;
             if (hasThrough) {
                 // Through width uses half the through amount with integer division, e.g. 7 becomes
                 // 3 before scaling.
-                DrawThroughBand(sector, context.aakb(sector.Through / 2));
+                DrawThroughBand(sector, context.ToBandWidth(sector.Through / 2));
             }
             bool hasExit = sector.RightTurn > 0;
             if (hasExit) {
-                DrawTurnBand(sector, byId[sector.Right], false, context.aakb(sector.RightTurn), scaleRight, context.aakb);
+                DrawTurnBand(sector, byId[sector.Right], false, context.ToBandWidth(sector.RightTurn), scaleRight, context.ToBandWidth);
             }
         }
     }

@@ -87,8 +87,8 @@ internal static partial class LayerCatalog
             title: RuntimeGuard.Lookup(1924466674),
             note: RuntimeGuard.Lookup(1924524085),
 
-            condition: () => DelegateCache.Instance.lsv(),
-            callback: () => DelegateCache.Instance.aqpg(),
+            condition: () => DelegateCache.Instance.GetShowDesiredSpeedDecisions(),
+            callback: () => DelegateCache.Instance.SetShowDesiredSpeedDecisions(),
             tags: new[]
             {
                 RuntimeGuard.Lookup(1924524438), RuntimeGuard.Lookup(1924524425), RuntimeGuard.Lookup(1924524493),
@@ -108,8 +108,8 @@ internal static partial class LayerCatalog
             title: RuntimeGuard.Lookup(1924466584),
             note: RuntimeGuard.Lookup(1924524794),
 
-            condition: () => DelegateCache.Instance.lsw(),
-            callback: () => DelegateCache.Instance.aqph(),
+            condition: () => DelegateCache.Instance.GetShowReducedSpeedAreas(),
+            callback: () => DelegateCache.Instance.SetShowReducedSpeedAreas(),
             tags: new[]
             {
                 RuntimeGuard.Lookup(1924524617), RuntimeGuard.Lookup(1924524975), RuntimeGuard.Lookup(1924524493),
@@ -143,10 +143,10 @@ internal static partial class LayerCatalog
             RuntimeGuard.Lookup(1924524273),
             RuntimeGuard.Lookup(1924525125),
         };
-        // Stored as lambdas, so lsx and aqpi on the shared DelegateCache instance run only when
+        // Stored as lambdas, so GetShowConflictArea and SetShowConflictArea on the shared DelegateCache instance run only when
         // the layer invokes them, never while the catalog is being built.
-        conflictAreas.Condition = () => DelegateCache.Instance.lsx();
-        conflictAreas.Callback = () => DelegateCache.Instance.aqpi();
+        conflictAreas.Condition = () => DelegateCache.Instance.GetShowConflictArea();
+        conflictAreas.Callback = () => DelegateCache.Instance.SetShowConflictArea();
         // The hint is a fixed looked-up string. It is not the capitalised rule category plus
         // suffix that the CreateLayer overloads produce.
         conflictAreas.Hint = RuntimeGuard.Lookup(1924525473);
@@ -155,7 +155,7 @@ internal static partial class LayerCatalog
         // Priority Rule
         var priorityRules = new ImportRequest();
         // Priority rules follow the conflict-area pattern: object kind and alignment only, an
-        // explicit rule, and deferred lsy and aqpj calls.
+        // explicit rule, and deferred GetShowPriorityRules and SetShowPriorityRules calls.
         priorityRules.Origin = NetworkObjectKind.PriorityRules;
         priorityRules.Destination = AlignmentMode.PriorityRules;
         priorityRules.Kind = ConflictMarkerRules.PriorityRules;
@@ -182,8 +182,8 @@ internal static partial class LayerCatalog
             RuntimeGuard.Lookup(1924524273),
             RuntimeGuard.Lookup(1924526038),
         };
-        priorityRules.Condition = () => DelegateCache.Instance.lsy();
-        priorityRules.Callback = () => DelegateCache.Instance.aqpj();
+        priorityRules.Condition = () => DelegateCache.Instance.GetShowPriorityRules();
+        priorityRules.Callback = () => DelegateCache.Instance.SetShowPriorityRules();
         // Like the other hand-built layers, the hint comes straight from a lookup key rather than
         // from the rule.
         priorityRules.Hint = RuntimeGuard.Lookup(1924525872);
@@ -199,8 +199,8 @@ internal static partial class LayerCatalog
             title: RuntimeGuard.Lookup(1924466620),
             note: RuntimeGuard.Lookup(1924525937),
 
-            condition: () => DelegateCache.Instance.lsz(),
-            callback: () => DelegateCache.Instance.aqpk(),
+            condition: () => DelegateCache.Instance.GetShowStopSigns(),
+            callback: () => DelegateCache.Instance.SetShowStopSigns(),
             tags: new[]
             {
                 RuntimeGuard.Lookup(1924524438), RuntimeGuard.Lookup(1924526272), RuntimeGuard.Lookup(1924526097),
@@ -220,8 +220,8 @@ internal static partial class LayerCatalog
             title: RuntimeGuard.Lookup(1924466607),
             note: RuntimeGuard.Lookup(1924526524),
 
-            condition: () => DelegateCache.Instance.lta(),
-            callback: () => DelegateCache.Instance.aqpl(),
+            condition: () => DelegateCache.Instance.GetShowSignalHead(),
+            callback: () => DelegateCache.Instance.SetShowSignalHead(),
             tags: new[]
             {
                 RuntimeGuard.Lookup(1924524438), RuntimeGuard.Lookup(1924526455), RuntimeGuard.Lookup(1924526406),
@@ -241,8 +241,8 @@ internal static partial class LayerCatalog
             title: RuntimeGuard.Lookup(1924466640),
             note: RuntimeGuard.Lookup(1924526841),
 
-            condition: () => DelegateCache.Instance.ltb(),
-            callback: () => DelegateCache.Instance.aqpm(),
+            condition: () => DelegateCache.Instance.GetShowDetector(),
+            callback: () => DelegateCache.Instance.SetShowDetector(),
             tags: new[]
             {
                 RuntimeGuard.Lookup(1924524617), RuntimeGuard.Lookup(1924526662), RuntimeGuard.Lookup(1924524493),
@@ -275,10 +275,10 @@ internal static partial class LayerCatalog
             RuntimeGuard.Lookup(1924524273),
             RuntimeGuard.Lookup(1924524283),
         };
-        // ltc and aqpn are wrapped in lambdas, so they are only reached when the layer's condition
+        // GetShowVehicleInputs and SetShowVehicleInputs are wrapped in lambdas, so they are only reached when the layer's condition
         // or callback is used.
-        vehicleInputs.Condition = () => DelegateCache.Instance.ltc();
-        vehicleInputs.Callback = () => DelegateCache.Instance.aqpn();
+        vehicleInputs.Condition = () => DelegateCache.Instance.GetShowVehicleInputs();
+        vehicleInputs.Callback = () => DelegateCache.Instance.SetShowVehicleInputs();
         vehicleInputs.Hint = RuntimeGuard.Lookup(1924527328);
         layers.Add(vehicleInputs);
 
@@ -309,8 +309,8 @@ internal static partial class LayerCatalog
             RuntimeGuard.Lookup(1924524273),
             RuntimeGuard.Lookup(1924524283),
         };
-        routingDecisions.Condition = () => DelegateCache.Instance.ltd();
-        routingDecisions.Callback = () => DelegateCache.Instance.aqpo();
+        routingDecisions.Condition = () => DelegateCache.Instance.GetShowRouting();
+        routingDecisions.Callback = () => DelegateCache.Instance.SetShowRouting();
         routingDecisions.Hint = RuntimeGuard.Lookup(1924527859);
         layers.Add(routingDecisions);
 
@@ -324,8 +324,8 @@ internal static partial class LayerCatalog
             title: RuntimeGuard.Lookup(1924466867),
             note: RuntimeGuard.Lookup(1924527660),
 
-            condition: () => DelegateCache.Instance.lte(),
-            callback: () => DelegateCache.Instance.aqpp(),
+            condition: () => DelegateCache.Instance.GetShowVehicleAttributeDecisions(),
+            callback: () => DelegateCache.Instance.SetShowVehicleAttributeDecisions(),
             tags: new[]
             {
                 RuntimeGuard.Lookup(1924524438), RuntimeGuard.Lookup(1924528113), RuntimeGuard.Lookup(1924524493),
@@ -345,8 +345,8 @@ internal static partial class LayerCatalog
             title: RuntimeGuard.Lookup(1924466477),
             note: RuntimeGuard.Lookup(1924527918),
 
-            condition: () => DelegateCache.Instance.ltf(),
-            callback: () => DelegateCache.Instance.aqpq(),
+            condition: () => DelegateCache.Instance.GetShowParkingLot(),
+            callback: () => DelegateCache.Instance.SetShowParkingLot(),
             tags: new[]
             {
                 RuntimeGuard.Lookup(1924524617), RuntimeGuard.Lookup(1924528271), RuntimeGuard.Lookup(1924524493),
@@ -366,8 +366,8 @@ internal static partial class LayerCatalog
             title: RuntimeGuard.Lookup(1924528175),
             note: RuntimeGuard.Lookup(1924528130),
 
-            condition: () => DelegateCache.Instance.ltg(),
-            callback: () => DelegateCache.Instance.aqpr(),
+            condition: () => DelegateCache.Instance.GetShowBusStop(),
+            callback: () => DelegateCache.Instance.SetShowBusStop(),
             tags: new[]
             {
                 RuntimeGuard.Lookup(1924524617), RuntimeGuard.Lookup(1924528607), RuntimeGuard.Lookup(1924524493),
@@ -405,9 +405,9 @@ internal static partial class LayerCatalog
             RuntimeGuard.Lookup(1924524273),
             RuntimeGuard.Lookup(1924526038),
         };
-        // Deferred calls to lth and aqps on the shared DelegateCache instance.
-        transitLines.Condition = () => DelegateCache.Instance.lth();
-        transitLines.Callback = () => DelegateCache.Instance.aqps();
+        // Deferred calls to GetShowTransitLines and SetShowTransitLines on the shared DelegateCache instance.
+        transitLines.Condition = () => DelegateCache.Instance.GetShowTransitLines();
+        transitLines.Callback = () => DelegateCache.Instance.SetShowTransitLines();
         transitLines.Hint = RuntimeGuard.Lookup(1924529095);
         // Appended after the PT stop layer, so FirstOrDefault reaches it later in the scan.
         layers.Add(transitLines);
@@ -420,8 +420,8 @@ internal static partial class LayerCatalog
             rule: (RuleBase)ConflictMarkerRules.Streets,
             note: RuntimeGuard.Lookup(1924528902),
 
-            condition: () => DelegateCache.Instance.lti(),
-            callback: () => DelegateCache.Instance.aqpt(),
+            condition: () => DelegateCache.Instance.GetShowNode(),
+            callback: () => DelegateCache.Instance.SetShowNode(),
             tags: new[]
             {
                 RuntimeGuard.Lookup(1924529393),
@@ -454,8 +454,8 @@ internal static partial class LayerCatalog
             title: RuntimeGuard.Lookup(1924610764),
             note: RuntimeGuard.Lookup(1924529480),
 
-            condition: () => DelegateCache.Instance.ltj(),
-            callback: () => DelegateCache.Instance.aqpu(),
+            condition: () => DelegateCache.Instance.GetShowDataCollectionPoints(),
+            callback: () => DelegateCache.Instance.SetShowDataCollectionPoints(),
             tags: new[]
             {
                 RuntimeGuard.Lookup(1924524438), RuntimeGuard.Lookup(1924529787), RuntimeGuard.Lookup(1924524493),
@@ -468,7 +468,7 @@ internal static partial class LayerCatalog
         // Travel Time Measurement
         var travelTimes = new ImportRequest();
         // Travel time measurements are the last hand-built layer: explicit rule, fixed looked-up
-        // hint and deferred ltk and aqpv calls.
+        // hint and deferred GetShowTravelTimeMeasurements and SetShowTravelTimeMeasurements calls.
         travelTimes.Origin = NetworkObjectKind.TravelTimeMeasurements;
         travelTimes.Destination = AlignmentMode.TravelTimes;
         travelTimes.Kind = ConflictMarkerRules.TravelTimeMeasurements;
@@ -493,8 +493,8 @@ internal static partial class LayerCatalog
         };
         // As with the other layers, the condition runs only when it is evaluated, not at catalog
         // construction.
-        travelTimes.Condition = () => DelegateCache.Instance.ltk();
-        travelTimes.Callback = () => DelegateCache.Instance.aqpv();
+        travelTimes.Condition = () => DelegateCache.Instance.GetShowTravelTimeMeasurements();
+        travelTimes.Callback = () => DelegateCache.Instance.SetShowTravelTimeMeasurements();
         travelTimes.Hint = RuntimeGuard.Lookup(1924513854);
         layers.Add(travelTimes);
 
@@ -508,8 +508,8 @@ internal static partial class LayerCatalog
             title: RuntimeGuard.Lookup(1924610595),
             note: RuntimeGuard.Lookup(1924513913),
 
-            condition: () => DelegateCache.Instance.ltl(),
-            callback: () => DelegateCache.Instance.aqpw(),
+            condition: () => DelegateCache.Instance.GetShowQueueCounter(),
+            callback: () => DelegateCache.Instance.SetShowQueueCounter(),
             tags: new[]
             {
                 RuntimeGuard.Lookup(1924523574), RuntimeGuard.Lookup(1924514104), RuntimeGuard.Lookup(1924524493),
@@ -527,8 +527,8 @@ internal static partial class LayerCatalog
             rule: (RuleBase)ConflictMarkerRules.Lanes,
             note: RuntimeGuard.Lookup(1924514131),
 
-            condition: () => DelegateCache.Instance.ltm(),
-            callback: () => DelegateCache.Instance.aqpx(),
+            condition: () => DelegateCache.Instance.GetShowSection(),
+            callback: () => DelegateCache.Instance.SetShowSection(),
             tags: new[]
             {
                 RuntimeGuard.Lookup(1924529393), RuntimeGuard.Lookup(1924514340), RuntimeGuard.Lookup(1924514306),
@@ -549,8 +549,8 @@ internal static partial class LayerCatalog
             title: RuntimeGuard.Lookup(1924466447),
             note: RuntimeGuard.Lookup(1924514565),
 
-            condition: () => DelegateCache.Instance.ltn(),
-            callback: () => DelegateCache.Instance.aqpy(),
+            condition: () => DelegateCache.Instance.GetShowPavementMarking(),
+            callback: () => DelegateCache.Instance.SetShowPavementMarking(),
             tags: new[]
             {
                 RuntimeGuard.Lookup(1924524438), RuntimeGuard.Lookup(1924514846), RuntimeGuard.Lookup(1924524493),
@@ -568,8 +568,8 @@ internal static partial class LayerCatalog
             rule: (RuleBase)ConflictMarkerRules.VehicleCompositions,
             note: RuntimeGuard.Lookup(1924514895),
 
-            condition: () => DelegateCache.Instance.lto(),
-            callback: () => DelegateCache.Instance.aqpz(),
+            condition: () => DelegateCache.Instance.GetShowObstacle(),
+            callback: () => DelegateCache.Instance.SetShowObstacle(),
             tags: new[]
             {
                 RuntimeGuard.Lookup(1924515492),
@@ -600,19 +600,19 @@ internal static partial class LayerCatalog
     }
 
     /// <summary>
-    /// Returns the first layer, in catalog order, that the filter's ltq method accepts for the
+    /// Returns the first layer, in catalog order, that the filter's MatchesOrigin method accepts for the
     /// given object kind, or null when none does. Unlike the two lookups below, it has no early
     /// return for a None value.
     /// </summary>
     public static ImportRequest FindLayerByType(NetworkObjectKind kind)
     {
         var filter = new LayerTypeFilter { Kind = kind };
-        return Layers.FirstOrDefault(filter.ltq);
+        return Layers.FirstOrDefault(filter.MatchesOrigin);
     }
 
     /// <summary>
     /// A None kind returns null without scanning. Otherwise it returns the first layer accepted by
-    /// the filter's lsr method, or null. Only layers created through the link-kind CreateLayer
+    /// the filter's MatchesTarget method, or null. Only layers created through the link-kind CreateLayer
     /// overload had a SignalTargetKind set (Target).
     /// </summary>
     public static ImportRequest FindLayerByLinkKind(SignalTargetKind kind)
@@ -620,17 +620,17 @@ internal static partial class LayerCatalog
         var filter = new LinkKindFilter { Kind = kind };
         // filter.Kind holds the same value as kind, so this test is the None check on the
         // argument.
-        return filter.Kind == SignalTargetKind.None ? null : Layers.FirstOrDefault(filter.lsr);
+        return filter.Kind == SignalTargetKind.None ? null : Layers.FirstOrDefault(filter.MatchesTarget);
     }
 
     /// <summary>
     /// A None kind returns null without scanning. Otherwise it returns the first layer accepted by
-    /// lst. Only the node, section and obstacle layers were built through the node-kind overload.
+    /// MatchesProfile. Only the node, section and obstacle layers were built through the node-kind overload.
     /// </summary>
     public static ImportRequest FindLayerByNodeKind(SelectableKind kind)
     {
         var filter = new NodeKindFilter { Kind = kind };
-        return filter.Kind == SelectableKind.None ? null : Layers.FirstOrDefault(filter.lst);
+        return filter.Kind == SelectableKind.None ? null : Layers.FirstOrDefault(filter.MatchesProfile);
     }
 
     // local helpers
@@ -863,99 +863,99 @@ internal static partial class LayerCatalog
 {
     private sealed partial class DelegateCache
     {
-        internal bool lsv() => VHelper.Properties.Settings.Default.ShowDesiredSpeedDecisions;
+        internal bool GetShowDesiredSpeedDecisions() => VHelper.Properties.Settings.Default.ShowDesiredSpeedDecisions;
 
-        internal void aqpg() => VHelper.Properties.Settings.Default.ShowDesiredSpeedDecisions = true;
+        internal void SetShowDesiredSpeedDecisions() => VHelper.Properties.Settings.Default.ShowDesiredSpeedDecisions = true;
 
-        internal bool lsw() => VHelper.Properties.Settings.Default.ShowReducedSpeedAreas;
+        internal bool GetShowReducedSpeedAreas() => VHelper.Properties.Settings.Default.ShowReducedSpeedAreas;
 
-        internal void aqph() => VHelper.Properties.Settings.Default.ShowReducedSpeedAreas = true;
+        internal void SetShowReducedSpeedAreas() => VHelper.Properties.Settings.Default.ShowReducedSpeedAreas = true;
 
-        internal bool lsx() => VHelper.Properties.Settings.Default.ShowConflictArea;
+        internal bool GetShowConflictArea() => VHelper.Properties.Settings.Default.ShowConflictArea;
 
-        internal void aqpi() => VHelper.Properties.Settings.Default.ShowConflictArea = true;
+        internal void SetShowConflictArea() => VHelper.Properties.Settings.Default.ShowConflictArea = true;
 
-        internal bool lsy() => VHelper.Properties.Settings.Default.ShowPriorityRules;
+        internal bool GetShowPriorityRules() => VHelper.Properties.Settings.Default.ShowPriorityRules;
 
-        internal void aqpj() => VHelper.Properties.Settings.Default.ShowPriorityRules = true;
+        internal void SetShowPriorityRules() => VHelper.Properties.Settings.Default.ShowPriorityRules = true;
 
-        internal bool lsz() => VHelper.Properties.Settings.Default.ShowStopSigns;
+        internal bool GetShowStopSigns() => VHelper.Properties.Settings.Default.ShowStopSigns;
 
-        internal void aqpk() => VHelper.Properties.Settings.Default.ShowStopSigns = true;
+        internal void SetShowStopSigns() => VHelper.Properties.Settings.Default.ShowStopSigns = true;
 
-        internal bool lta() => VHelper.Properties.Settings.Default.ShowSignalHead;
+        internal bool GetShowSignalHead() => VHelper.Properties.Settings.Default.ShowSignalHead;
 
-        internal void aqpl() => VHelper.Properties.Settings.Default.ShowSignalHead = true;
+        internal void SetShowSignalHead() => VHelper.Properties.Settings.Default.ShowSignalHead = true;
 
-        internal bool ltb() => VHelper.Properties.Settings.Default.ShowDetector;
+        internal bool GetShowDetector() => VHelper.Properties.Settings.Default.ShowDetector;
 
-        internal void aqpm() => VHelper.Properties.Settings.Default.ShowDetector = true;
+        internal void SetShowDetector() => VHelper.Properties.Settings.Default.ShowDetector = true;
 
-        internal bool ltc() => VHelper.Properties.Settings.Default.ShowVehicleInputs;
+        internal bool GetShowVehicleInputs() => VHelper.Properties.Settings.Default.ShowVehicleInputs;
 
-        internal void aqpn() => VHelper.Properties.Settings.Default.ShowVehicleInputs = true;
+        internal void SetShowVehicleInputs() => VHelper.Properties.Settings.Default.ShowVehicleInputs = true;
 
-        internal bool ltd() => VHelper.Properties.Settings.Default.ShowRouting;
+        internal bool GetShowRouting() => VHelper.Properties.Settings.Default.ShowRouting;
 
-        internal void aqpo() => VHelper.Properties.Settings.Default.ShowRouting = true;
+        internal void SetShowRouting() => VHelper.Properties.Settings.Default.ShowRouting = true;
 
-        internal bool lte() => VHelper.Properties.Settings.Default.ShowVehicleAttributeDecisions;
+        internal bool GetShowVehicleAttributeDecisions() => VHelper.Properties.Settings.Default.ShowVehicleAttributeDecisions;
 
-        internal void aqpp() => VHelper.Properties.Settings.Default.ShowVehicleAttributeDecisions = true;
+        internal void SetShowVehicleAttributeDecisions() => VHelper.Properties.Settings.Default.ShowVehicleAttributeDecisions = true;
 
-        internal bool ltf() => VHelper.Properties.Settings.Default.ShowParkingLot;
+        internal bool GetShowParkingLot() => VHelper.Properties.Settings.Default.ShowParkingLot;
 
-        internal void aqpq() => VHelper.Properties.Settings.Default.ShowParkingLot = true;
+        internal void SetShowParkingLot() => VHelper.Properties.Settings.Default.ShowParkingLot = true;
 
-        internal bool ltg() => VHelper.Properties.Settings.Default.ShowBusStop;
+        internal bool GetShowBusStop() => VHelper.Properties.Settings.Default.ShowBusStop;
 
-        internal void aqpr() => VHelper.Properties.Settings.Default.ShowBusStop = true;
+        internal void SetShowBusStop() => VHelper.Properties.Settings.Default.ShowBusStop = true;
 
-        internal bool lth() => VHelper.Properties.Settings.Default.ShowTransitLines;
+        internal bool GetShowTransitLines() => VHelper.Properties.Settings.Default.ShowTransitLines;
 
-        internal void aqps() => VHelper.Properties.Settings.Default.ShowTransitLines = true;
+        internal void SetShowTransitLines() => VHelper.Properties.Settings.Default.ShowTransitLines = true;
 
-        internal bool lti() => VHelper.Properties.Settings.Default.ShowNode;
+        internal bool GetShowNode() => VHelper.Properties.Settings.Default.ShowNode;
 
-        internal void aqpt() => VHelper.Properties.Settings.Default.ShowNode = true;
+        internal void SetShowNode() => VHelper.Properties.Settings.Default.ShowNode = true;
 
-        internal bool ltj() => VHelper.Properties.Settings.Default.ShowDataCollectionPoints;
+        internal bool GetShowDataCollectionPoints() => VHelper.Properties.Settings.Default.ShowDataCollectionPoints;
 
-        internal void aqpu() => VHelper.Properties.Settings.Default.ShowDataCollectionPoints = true;
+        internal void SetShowDataCollectionPoints() => VHelper.Properties.Settings.Default.ShowDataCollectionPoints = true;
 
-        internal bool ltk() => VHelper.Properties.Settings.Default.ShowTravelTimeMeasurements;
+        internal bool GetShowTravelTimeMeasurements() => VHelper.Properties.Settings.Default.ShowTravelTimeMeasurements;
 
-        internal void aqpv() => VHelper.Properties.Settings.Default.ShowTravelTimeMeasurements = true;
+        internal void SetShowTravelTimeMeasurements() => VHelper.Properties.Settings.Default.ShowTravelTimeMeasurements = true;
 
-        internal bool ltl() => VHelper.Properties.Settings.Default.ShowQueueCounter;
+        internal bool GetShowQueueCounter() => VHelper.Properties.Settings.Default.ShowQueueCounter;
 
-        internal void aqpw() => VHelper.Properties.Settings.Default.ShowQueueCounter = true;
+        internal void SetShowQueueCounter() => VHelper.Properties.Settings.Default.ShowQueueCounter = true;
 
-        internal bool ltm() => VHelper.Properties.Settings.Default.ShowSection;
+        internal bool GetShowSection() => VHelper.Properties.Settings.Default.ShowSection;
 
-        internal void aqpx() => VHelper.Properties.Settings.Default.ShowSection = true;
+        internal void SetShowSection() => VHelper.Properties.Settings.Default.ShowSection = true;
 
-        internal bool ltn() => VHelper.Properties.Settings.Default.ShowPavementMarking;
+        internal bool GetShowPavementMarking() => VHelper.Properties.Settings.Default.ShowPavementMarking;
 
-        internal void aqpy() => VHelper.Properties.Settings.Default.ShowPavementMarking = true;
+        internal void SetShowPavementMarking() => VHelper.Properties.Settings.Default.ShowPavementMarking = true;
 
-        internal bool lto() => VHelper.Properties.Settings.Default.ShowObstacle;
+        internal bool GetShowObstacle() => VHelper.Properties.Settings.Default.ShowObstacle;
 
-        internal void aqpz() => VHelper.Properties.Settings.Default.ShowObstacle = true;
+        internal void SetShowObstacle() => VHelper.Properties.Settings.Default.ShowObstacle = true;
     }
 
     private sealed partial class LinkKindFilter
     {
-        internal bool lsr(ImportRequest layer) => layer.Target == this.Kind;
+        internal bool MatchesTarget(ImportRequest layer) => layer.Target == this.Kind;
     }
 
     private sealed partial class NodeKindFilter
     {
-        internal bool lst(ImportRequest layer) => layer.Profile == this.Kind;
+        internal bool MatchesProfile(ImportRequest layer) => layer.Profile == this.Kind;
     }
 
     private sealed partial class LayerTypeFilter
     {
-        internal bool ltq(ImportRequest layer) => layer.Origin == this.Kind;
+        internal bool MatchesOrigin(ImportRequest layer) => layer.Origin == this.Kind;
     }
 }

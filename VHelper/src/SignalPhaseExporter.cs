@@ -29,7 +29,7 @@ internal static partial class SignalPhaseExporter
         state.signalController = controller;
         // Flattens the heads of every signal group into one list. Each DelegateCache field is
         // created on first use and reused on later calls.
-        state.signalHeads = state.signalController.SignalGroups.Values.SelectMany(DelegateCache.GroupHeadsSelector ?? (DelegateCache.GroupHeadsSelector = new Func<VISSIMSignalGroup, IEnumerable<VISSIMSignalHead>>(DelegateCache.Instance.yfv))).ToList<VISSIMSignalHead>();
+        state.signalHeads = state.signalController.SignalGroups.Values.SelectMany(DelegateCache.GroupHeadsSelector ?? (DelegateCache.GroupHeadsSelector = new Func<VISSIMSignalGroup, IEnumerable<VISSIMSignalHead>>(DelegateCache.Instance.GetGroupHeads))).ToList<VISSIMSignalHead>();
         // With no heads or no movements there is nothing to match, so the method returns without
         // calling the callback.
         bool flag = state.signalHeads.Count == 0 || node.MovementPhases.Count == 0;
@@ -37,7 +37,7 @@ internal static partial class SignalPhaseExporter
         {
             // Holds the value HeadLinkIdSelector takes from each head. CollectConnectors tests
             // connector IDs and EndTick values against this set.
-            state.activeHeadIds = new HashSet<long>(state.signalHeads.Select(DelegateCache.HeadLinkIdSelector ?? (DelegateCache.HeadLinkIdSelector = new Func<VISSIMSignalHead, long>(DelegateCache.Instance.yfv))));
+            state.activeHeadIds = new HashSet<long>(state.signalHeads.Select(DelegateCache.HeadLinkIdSelector ?? (DelegateCache.HeadLinkIdSelector = new Func<VISSIMSignalHead, long>(DelegateCache.Instance.GetHeadLinkId))));
             // Maps a link key to the distances of the heads on it. A head whose LinkConnectorID is
             // a link uses that ID and its Distance. A head on a connector is keyed by the
             // connector's StartTick and uses its StartDistance. A head on neither is skipped. For
@@ -75,7 +75,7 @@ internal static partial class SignalPhaseExporter
             }
             // The distinct approach names taken from the movement keys, which FindClosestApproach
             // chooses among.
-            List<string> day = node.MovementPhases.Keys.Select(DelegateCache.PhaseNameSelector ?? (DelegateCache.PhaseNameSelector = new Func<string, string>(DelegateCache.Instance.yfv))).Distinct<string>().ToList<string>();
+            List<string> day = node.MovementPhases.Keys.Select(DelegateCache.PhaseNameSelector ?? (DelegateCache.PhaseNameSelector = new Func<string, string>(DelegateCache.Instance.GetApproachCode))).Distinct<string>().ToList<string>();
             state.records = new List<SignalPhaseExporter.MovementRecord>();
             state.processedConnectors = new HashSet<long>();
             // Keys that are not links in the network, or whose links have fewer than two polyline
@@ -99,8 +99,8 @@ internal static partial class SignalPhaseExporter
                         // heads at 80 and 95 that is 30 to 155, and a through connector must start
                         // at 75 (80 minus 5) or later to count.
                         SignalPhaseExporter.CollectConnectors(linkRef.Link, keyValuePair.Value.Min<double>() - 50.0, keyValuePair.Value.Max<double>() + 60.0, keyValuePair.Value.Min<double>(), text, ref state);
-                        // One point per head distance, each made by linkRef.yff.
-                        List<Point> let = keyValuePair.Value.Select(new Func<double, Point>(linkRef.yff)).ToList<Point>();
+                        // One point per head distance, each made by linkRef.GetPointAtDistance.
+                        List<Point> let = keyValuePair.Value.Select(new Func<double, Point>(linkRef.GetPointAtDistance)).ToList<Point>();
                         double num3 = SignalPhaseExporter.GetHeadingAt(linkRef.Link, num2);
                         // A second pass over every link that carries no heads looks for more
                         // connectors under the same approach name.
@@ -113,10 +113,10 @@ internal static partial class SignalPhaseExporter
                             if (!flag3)
                             {
                                 pointHolder.Position = link2.GetPointAtDistance(link2.Length);
-                                // A link is kept only when the smallest yfh value over the head
+                                // A link is kept only when the smallest DistanceToPosition value over the head
                                 // points is 15 or less and its heading at its end is within 30
                                 // degrees of num3.
-                                bool flag4 = let.Min(new Func<Point, double>(pointHolder.yfh)) > 15.0 || SignalPhaseExporter.AngleDifference(SignalPhaseExporter.GetHeadingAt(link2, link2.Length), num3) > 30.0;
+                                bool flag4 = let.Min(new Func<Point, double>(pointHolder.DistanceToPosition)) > 15.0 || SignalPhaseExporter.AngleDifference(SignalPhaseExporter.GetHeadingAt(link2, link2.Length), num3) > 30.0;
                                 if (!flag4)
                                 {
                                     // Only connectors starting in the last 50 units of this link,
@@ -134,7 +134,7 @@ internal static partial class SignalPhaseExporter
             SegmentProfile firstUnmatched = null;
             // Movements are sorted by MovementKeySelector with StringComparer.Ordinal, so the
             // report order depends neither on culture nor on dictionary order.
-            foreach (cei movementGroup in node.MovementPhases.Values.OrderBy(DelegateCache.MovementKeySelector ?? (DelegateCache.MovementKeySelector = new Func<cei, string>(DelegateCache.Instance.yfv)), StringComparer.Ordinal))
+            foreach (cei movementGroup in node.MovementPhases.Values.OrderBy(DelegateCache.MovementKeySelector ?? (DelegateCache.MovementKeySelector = new Func<cei, string>(DelegateCache.Instance.GetMovementKey)), StringComparer.Ordinal))
             {
                 SignalPhaseExporter.MovementDescriptor descriptor = new SignalPhaseExporter.MovementDescriptor();
                 // The protected and permitted phases are merged without repeats. A movement with
@@ -148,8 +148,8 @@ internal static partial class SignalPhaseExporter
                     descriptor.approachCode = movementGroup.Movement.Substring(0, 2);
                     // Any third character other than R or T is treated as L.
                     descriptor.turnType = SignalPhaseExporter.ParseTurnChar(movementGroup.Movement[2]);
-                    // descriptor.yfz picks this movement's records from all the collected ones.
-                    List<SignalPhaseExporter.MovementRecord> list6 = state.records.Where(new Func<SignalPhaseExporter.MovementRecord, bool>(descriptor.yfz)).ToList<SignalPhaseExporter.MovementRecord>();
+                    // descriptor.Matches picks this movement's records from all the collected ones.
+                    List<SignalPhaseExporter.MovementRecord> list6 = state.records.Where(new Func<SignalPhaseExporter.MovementRecord, bool>(descriptor.Matches)).ToList<SignalPhaseExporter.MovementRecord>();
                     List<SignalPhaseExporter.MovementRecord> list7 = list6.Where(DelegateCache.NonEmptyFilter ?? (DelegateCache.NonEmptyFilter = new Func<SignalPhaseExporter.MovementRecord, bool>(DelegateCache.Instance.yfv))).ToList<SignalPhaseExporter.MovementRecord>();
                     // When any record passes NonEmptyFilter, one message lists the movement, its
                     // phases and the IDs of those connectors, and it points at the start of the
@@ -162,7 +162,7 @@ internal static partial class SignalPhaseExporter
                         {
                             movementGroup.Movement,
                             string.Join<int>(RuntimeGuard.Lookup(1924542309), list5),
-                            string.Join<long>(RuntimeGuard.Lookup(1924542309), list7.Select(DelegateCache.ConnectorIdSelector ?? (DelegateCache.ConnectorIdSelector = new Func<SignalPhaseExporter.MovementRecord, long>(DelegateCache.Instance.atao)))),
+                            string.Join<long>(RuntimeGuard.Lookup(1924542309), list7.Select(DelegateCache.ConnectorIdSelector ?? (DelegateCache.ConnectorIdSelector = new Func<SignalPhaseExporter.MovementRecord, long>(DelegateCache.Instance.GetConnectorId)))),
                             connector2.StartTick()
                         }), RuntimeGuard.Lookup(1924373314) + movementGroup.Movement + RuntimeGuard.Lookup(1924373665), connector2.GetPointAtDistance(0.0), connector2.ID);
                     }
@@ -216,7 +216,7 @@ internal static partial class SignalPhaseExporter
                 // from run to run when several stop signs qualify.
                 VISSIMStopSign stopSign = network.StopSigns.Values
                     .Where(new Func<VISSIMStopSign, bool>(context.ygd))
-                    .OrderBy(DelegateCache.StopSignIdSelector ?? (DelegateCache.StopSignIdSelector = new Func<VISSIMStopSign, long>(DelegateCache.Instance.yfv)))
+                    .OrderBy(DelegateCache.StopSignIdSelector ?? (DelegateCache.StopSignIdSelector = new Func<VISSIMStopSign, long>(DelegateCache.Instance.GetStopSignId)))
                     .FirstOrDefault<VISSIMStopSign>();
                 text = ((stopSign != null) ? string.Format(RuntimeGuard.Lookup(1924373970), stopSign.ID, stopSign.SignalControllerID, stopSign.SignalGroupID) : null);
             }
@@ -445,7 +445,7 @@ internal static partial class SignalPhaseExporter
         /// <summary>
         /// The heads of one signal group, flattened into the controller's head list.
         /// </summary>
-        internal IEnumerable<VISSIMSignalHead> yfv(VISSIMSignalGroup group)
+        internal IEnumerable<VISSIMSignalHead> GetGroupHeads(VISSIMSignalGroup group)
         {
             return group.SignalHeads;
         }
@@ -454,7 +454,7 @@ internal static partial class SignalPhaseExporter
         /// The link or connector a head sits on; CollectConnectors tests connector IDs and their
         /// EndTick links against these.
         /// </summary>
-        internal long yfv(VISSIMSignalHead head)
+        internal long GetHeadLinkId(VISSIMSignalHead head)
         {
             return head.LinkConnectorID;
         }
@@ -463,22 +463,22 @@ internal static partial class SignalPhaseExporter
         /// The approach code of a movement key: its first two characters, as the movement loop
         /// takes them for MovementDescriptor.approachCode.
         /// </summary>
-        internal string yfv(string movementKey)
+        internal string GetApproachCode(string movementKey)
         {
             return movementKey.Substring(0, 2);
         }
 
-        internal string yfv(cei movementGroup)
+        internal string GetMovementKey(cei movementGroup)
         {
             return movementGroup.Movement;
         }
 
-        internal long atao(SignalPhaseExporter.MovementRecord record)
+        internal long GetConnectorId(SignalPhaseExporter.MovementRecord record)
         {
             return record.connector.ID;
         }
 
-        internal long yfv(VISSIMStopSign stopSign)
+        internal long GetStopSignId(VISSIMStopSign stopSign)
         {
             return stopSign.ID;
         }
@@ -516,14 +516,14 @@ internal static partial class SignalPhaseExporter
     private sealed partial class LinkRef
     {
         /// <summary>
-        /// Filled through TryGetValue's out parameter in ExportMovementPhases before yff is used.
+        /// Filled through TryGetValue's out parameter in ExportMovementPhases before GetPointAtDistance is used.
         /// </summary>
         public dan Link;
 
         /// <summary>
         /// The point of the link at a head's distance.
         /// </summary>
-        internal Point yff(double distance)
+        internal Point GetPointAtDistance(double distance)
         {
             return Link.GetPointAtDistance(distance);
         }
@@ -532,14 +532,14 @@ internal static partial class SignalPhaseExporter
     private sealed partial class PointHolder
     {
         /// <summary>
-        /// Set to the end point of the candidate link before yfh is applied in the 15 test.
+        /// Set to the end point of the candidate link before DistanceToPosition is applied in the 15 test.
         /// </summary>
         public Point Position;
 
         /// <summary>
         /// The distance from a head point to the candidate link's end point.
         /// </summary>
-        internal double yfh(Point point)
+        internal double DistanceToPosition(Point point)
         {
             return (point - Position).Length;
         }
@@ -581,7 +581,7 @@ internal static partial class SignalPhaseExporter
         /// A record belongs to this movement when it was collected under the movement's approach
         /// and its connector turns the movement's way.
         /// </summary>
-        internal bool yfz(SignalPhaseExporter.MovementRecord record)
+        internal bool Matches(SignalPhaseExporter.MovementRecord record)
         {
             return record.phaseName == approachCode && record.turn == turnType;
         }

@@ -9,42 +9,42 @@ internal sealed partial class SummaryReport
 {
     private sealed partial class SummaryDelegateCache
     {
-        internal bool abdg(SolverStatus status)
+        internal bool IsActive(SolverStatus status)
         {
             return status.Succeeded();
         }
 
-        internal bool abdh(SolverStatus status)
+        internal bool IsIdle(SolverStatus status)
         {
             return !status.Succeeded();
         }
 
-        internal int atol(SolverStatus status)
+        internal int GetAttempt(SolverStatus status)
         {
             return status.Attempt();
         }
 
-        internal int aton(SolverStatus status)
+        internal int GetMaxAttempts(SolverStatus status)
         {
             return status.MaxAttempts();
         }
 
-        internal bool abdi(SolverStatus status)
+        internal bool HasNoError(SolverStatus status)
         {
             return status.Error() == null;
         }
 
-        internal bool abdj(SolverStatus status)
+        internal bool IsFailedWithMessage(SolverStatus status)
         {
             return !status.Succeeded() && !string.IsNullOrEmpty(status.Message());
         }
 
-        internal string atom(SolverStatus status)
+        internal string GetMessage(SolverStatus status)
         {
             return status.Message();
         }
 
-        internal string abdg(string line)
+        internal string IndentLine(string line)
         {
             return "  " + line;
         }

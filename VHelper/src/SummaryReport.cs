@@ -31,12 +31,12 @@ internal sealed partial class SummaryReport
     /// </summary>
     public int CountActiveItems()
     {
-        return Enumerable.Count<SolverStatus>(GetItems(), SummaryDelegateCache.FirstCountPredicate ?? (SummaryDelegateCache.FirstCountPredicate = new Func<SolverStatus, bool>(SummaryDelegateCache.Instance.abdg)));
+        return Enumerable.Count<SolverStatus>(GetItems(), SummaryDelegateCache.FirstCountPredicate ?? (SummaryDelegateCache.FirstCountPredicate = new Func<SolverStatus, bool>(SummaryDelegateCache.Instance.IsActive)));
     }
 
     public int CountIdleItems()
     {
-        return Enumerable.Count<SolverStatus>(GetItems(), SummaryDelegateCache.SecondCountPredicate ?? (SummaryDelegateCache.SecondCountPredicate = new Func<SolverStatus, bool>(SummaryDelegateCache.Instance.abdh)));
+        return Enumerable.Count<SolverStatus>(GetItems(), SummaryDelegateCache.SecondCountPredicate ?? (SummaryDelegateCache.SecondCountPredicate = new Func<SolverStatus, bool>(SummaryDelegateCache.Instance.IsIdle)));
     }
 
     /// <summary>
@@ -45,12 +45,12 @@ internal sealed partial class SummaryReport
     /// </summary>
     public int SumFirstValues()
     {
-        return Enumerable.Sum<SolverStatus>(GetItems(), SummaryDelegateCache.FirstSumSelector ?? (SummaryDelegateCache.FirstSumSelector = new Func<SolverStatus, int>(SummaryDelegateCache.Instance.atol)));
+        return Enumerable.Sum<SolverStatus>(GetItems(), SummaryDelegateCache.FirstSumSelector ?? (SummaryDelegateCache.FirstSumSelector = new Func<SolverStatus, int>(SummaryDelegateCache.Instance.GetAttempt)));
     }
 
     public int SumSecondValues()
     {
-        return Enumerable.Sum<SolverStatus>(GetItems(), SummaryDelegateCache.SecondSumSelector ?? (SummaryDelegateCache.SecondSumSelector = new Func<SolverStatus, int>(SummaryDelegateCache.Instance.aton)));
+        return Enumerable.Sum<SolverStatus>(GetItems(), SummaryDelegateCache.SecondSumSelector ?? (SummaryDelegateCache.SecondSumSelector = new Func<SolverStatus, int>(SummaryDelegateCache.Instance.GetMaxAttempts)));
     }
 
     internal string BuildReport(string details)
@@ -59,7 +59,7 @@ internal sealed partial class SummaryReport
         List<string> lines;
         string report;
         // An empty list makes this false, so an empty report always takes the short form.
-        bool allMatch = GetItems().Count > 0 && Enumerable.All<SolverStatus>(GetItems(), SummaryDelegateCache.AllPredicate ?? (SummaryDelegateCache.AllPredicate = new Func<SolverStatus, bool>(SummaryDelegateCache.Instance.abdi)));
+        bool allMatch = GetItems().Count > 0 && Enumerable.All<SolverStatus>(GetItems(), SummaryDelegateCache.AllPredicate ?? (SummaryDelegateCache.AllPredicate = new Func<SolverStatus, bool>(SummaryDelegateCache.Instance.HasNoError)));
         bool useShortForm = !allMatch;
         if (useShortForm)
         {
@@ -75,7 +75,7 @@ internal sealed partial class SummaryReport
             builder.Append(details);
             // Only items passing the filter add a message, and the list is built once so its count
             // can decide whether the section appears.
-            lines = Enumerable.ToList<string>(Enumerable.Select<SolverStatus, string>(Enumerable.Where<SolverStatus>(GetItems(), SummaryDelegateCache.FilterPredicate ?? (SummaryDelegateCache.FilterPredicate = new Func<SolverStatus, bool>(SummaryDelegateCache.Instance.abdj))), SummaryDelegateCache.MessageSelector ?? (SummaryDelegateCache.MessageSelector = new Func<SolverStatus, string>(SummaryDelegateCache.Instance.atom))));
+            lines = Enumerable.ToList<string>(Enumerable.Select<SolverStatus, string>(Enumerable.Where<SolverStatus>(GetItems(), SummaryDelegateCache.FilterPredicate ?? (SummaryDelegateCache.FilterPredicate = new Func<SolverStatus, bool>(SummaryDelegateCache.Instance.IsFailedWithMessage))), SummaryDelegateCache.MessageSelector ?? (SummaryDelegateCache.MessageSelector = new Func<SolverStatus, string>(SummaryDelegateCache.Instance.GetMessage))));
             bool hasLines = lines.Count > 0;
             if (hasLines)
             {
@@ -84,7 +84,7 @@ internal sealed partial class SummaryReport
                 builder.AppendLine(RuntimeGuard.Lookup(1924384626));
                 // The lines are joined with Environment.NewLine, so no newline follows the last
                 // one.
-                builder.Append(string.Join(Environment.NewLine, Enumerable.Select<string, string>(lines, SummaryDelegateCache.LineSelector ?? (SummaryDelegateCache.LineSelector = new Func<string, string>(SummaryDelegateCache.Instance.abdg)))));
+                builder.Append(string.Join(Environment.NewLine, Enumerable.Select<string, string>(lines, SummaryDelegateCache.LineSelector ?? (SummaryDelegateCache.LineSelector = new Func<string, string>(SummaryDelegateCache.Instance.IndentLine)))));
             }
 
             report = builder.ToString();
