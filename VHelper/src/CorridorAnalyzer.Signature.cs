@@ -19,7 +19,7 @@ internal sealed partial class CorridorAnalyzer
     /// Empty when there is no network. The vehicle class part of the network signature is the
     /// ODME session's default, every class.
     /// </summary>
-    internal static string rpa(VHelper.VISSIMNetwork network, IEnumerable<VHelper.FreewayCorridorDefinition> corridors, VHelper.VHelperFile file)
+    internal static string BuildNetworkSignature(VHelper.VISSIMNetwork network, IEnumerable<VHelper.FreewayCorridorDefinition> corridors, VHelper.VHelperFile file)
     {
         if (network == null)
         {

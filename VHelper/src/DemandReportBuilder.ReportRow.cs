@@ -9,27 +9,27 @@ internal static partial class DemandReportBuilder
 {
     internal sealed partial class ReportRow
     {
-        public double tuy()
+        public double GetTotal()
         {
             return volumesByType.Values.Sum();
         }
 
-        public IReadOnlyDictionary<int, double> tux()
+        public IReadOnlyDictionary<int, double> GetVolumesByType()
         {
             return volumesByType;
         }
 
-        public int? tuw()
+        public int? GetOrder()
         {
             return order;
         }
 
-        public string cij()
+        public string GetStartLabel()
         {
             return startLabel;
         }
 
-        public string cik()
+        public string GetEndLabel()
         {
             return endLabel;
         }

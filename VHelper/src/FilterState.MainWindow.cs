@@ -5,7 +5,7 @@
  */
 internal sealed partial class FilterState
 {
-    internal void atpf()
+    internal void ClearAfterReload()
     {
         items = null;
         readOnlyItems = null;

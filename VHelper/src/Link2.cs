@@ -663,7 +663,7 @@ internal sealed class Link2
         /// <summary>
         /// One measurement row: the label docked left and the value filling the rest.
         /// </summary>
-        private static DockPanel abmg(string label, string value)
+        private static DockPanel CreateMeasurementRow(string label, string value)
         {
             DockPanel panel = new DockPanel();
             TextBlock text = new TextBlock { Text = label, Margin = new Thickness(0.0, 0.0, 8.0, 0.0) };
@@ -731,7 +731,7 @@ internal sealed class Link2
             // add calls below is the display order.
             Action<string, string> add = delegate(string label, string value)
             {
-                DockPanel dockPanel = abmg(label, value);
+                DockPanel dockPanel = CreateMeasurementRow(label, value);
                 dockPanel.Margin = new Thickness(0.0, 4.0, 0.0, 0.0);
                 host.Children.Add(dockPanel);
             };

@@ -77,7 +77,7 @@ internal sealed partial class NetworkEditor
     /// <summary>
     /// Gives each link or connector the display type.
     /// </summary>
-    internal ValidationResult ify(List<long> roadIds, int displayTypeId)
+    internal ValidationResult SetLinkDisplayType(List<long> roadIds, int displayTypeId)
     {
         var command = new ChangeCommand("Set display type");
         foreach (long id in roadIds)

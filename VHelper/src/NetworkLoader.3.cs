@@ -234,7 +234,7 @@ internal static partial class NetworkLoader
 			counter += 1;
 			if (progress != null)
 			{
-				progress.fra(message, LookupDisplayName(message));
+				progress.Report(message, LookupDisplayName(message));
 			}
 
 			onStep?.Invoke(message.Trim());

@@ -12,7 +12,7 @@ internal sealed class ProgressReporter
         this.report = report;
     }
 
-    internal void fra(string message, string displayName)
+    internal void Report(string message, string displayName)
     {
         report?.Invoke(message, displayName);
     }

@@ -56,9 +56,9 @@ public sealed class RouteFinder
 
     /// <summary>
     /// The link and connector IDs general-purpose traffic may use (all but the express lanes); a new
-    /// set that callers widen before routing with dfi.
+    /// set that callers widen before routing with FindRouteWithin.
     /// </summary>
-    public HashSet<long> dfk()
+    public HashSet<long> GetGeneralPurposeIds()
     {
         HashSet<long> allowed = new HashSet<long>(linkIds);
         allowed.UnionWith(connectorIds);
@@ -99,15 +99,10 @@ public sealed class RouteFinder
         return FindRoute(origin, destination, demandClass);
     }
 
-    public Tuple<List<long>, double> tyv(NetworkElement origin, NetworkElement destination, CorridorDemandClass demandClass)
-    {
-        return FindRoute(origin, destination, demandClass);
-    }
-
     /// <summary>
     /// Route between two zones that uses only the given link and connector IDs.
     /// </summary>
-    public Tuple<List<long>, double> dfi(NetworkElement origin, NetworkElement destination, ISet<long> allowedIds)
+    public Tuple<List<long>, double> FindRouteWithin(NetworkElement origin, NetworkElement destination, ISet<long> allowedIds)
     {
         return Route(OriginOf(origin), DestinationOf(destination), id => allowedIds != null && allowedIds.Contains(id));
     }

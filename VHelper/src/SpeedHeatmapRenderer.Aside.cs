@@ -15,7 +15,7 @@ public sealed partial class SpeedHeatmapRenderer
 {
   partial void RenderAllMovedAside()
   {
-    this.__DrawingVisuals.aqxe();
+    this.diagram.aqxe();
 
     int numOfSegments = GetNetwork().FreewaySegments.Count;
 

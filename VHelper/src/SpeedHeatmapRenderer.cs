@@ -22,14 +22,14 @@ public sealed partial class SpeedHeatmapRenderer : DiagramRendererBase
   /// Supplies the network, the target visual, the scale and the file settings; every getter below
   /// reads through it again on each call.
   /// </summary>
-  private readonly NetworkRenderContext WpfMapControl;
+  private readonly NetworkRenderContext renderContext;
 
-  private readonly CorridorDiagram __DrawingVisuals;
+  private readonly CorridorDiagram diagram;
   /// <summary>
   /// Built lazily from the settings by GetColorScale and then kept for the life of this renderer,
   /// so later settings changes do not reach it.
   /// </summary>
-  private ColorScale _mapDisplayStyle;
+  private ColorScale colorScale;
   /// <summary>
   /// Exit-sign label size, set only by RenderAll when ShowExitSign is on; DrawHeatmapRows reads it
   /// under the same setting to push the grid down.
@@ -42,30 +42,30 @@ public sealed partial class SpeedHeatmapRenderer : DiagramRendererBase
   /// </summary>
   private int speedHeatMapMaxCellCount = 0;
 
-  public SpeedHeatmapRenderer(NetworkRenderContext winUserInputS, CorridorDiagram winStackPanelS)
+  public SpeedHeatmapRenderer(NetworkRenderContext renderContext, CorridorDiagram diagram)
   {
-    WpfMapControl = winUserInputS;
-    __DrawingVisuals = winStackPanelS;
+    this.renderContext = renderContext;
+    this.diagram = diagram;
   }
 
   private VHelper.VISSIMNetwork GetNetwork()
   {
-    return WpfMapControl.GetNetwork();
+    return renderContext.GetNetwork();
   }
 
   private DrawingVisual GetVisual()
   {
-    return WpfMapControl.GetVisual();
+    return renderContext.GetVisual();
   }
 
   private double GetScale()
   {
-    return WpfMapControl.GetScale();
+    return renderContext.GetScale();
   }
 
   private VHelper.VHelperFile GetVHelperFile()
   {
-    return WpfMapControl.VHelperFile;
+    return renderContext.VHelperFile;
   }
 
   private HashSet<int> GetExcludedTimePeriods()
@@ -80,7 +80,7 @@ public sealed partial class SpeedHeatmapRenderer : DiagramRendererBase
 
   private ColorScale GetColorScale()
   {
-    return _mapDisplayStyle ?? (_mapDisplayStyle = ColorScale.FromSpeedSettings(VHelper.Properties.Settings.Default));
+    return colorScale ?? (colorScale = ColorScale.FromSpeedSettings(VHelper.Properties.Settings.Default));
   }
 
   /// <summary>

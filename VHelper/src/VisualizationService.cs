@@ -83,7 +83,7 @@ internal sealed partial class VehicleDecisionEditor : ValidatedDialogBase<Networ
     /// <summary>
     /// The attribute name as shown in the box, trimmed; empty when nothing is chosen or typed.
     /// </summary>
-    private string atwf()
+    private string GetAttributeName()
     {
         return (usageCombo.SelectedItem is VHelper.ComboOption option ? OptionValue(option) : usageCombo.Text ?? string.Empty).Trim();
     }
@@ -107,7 +107,7 @@ internal sealed partial class VehicleDecisionEditor : ValidatedDialogBase<Networ
     }
     private void RefreshPreview()
     {
-        string selected = atwf();
+        string selected = GetAttributeName();
         // Matching ignores case on the option value, and match is null when no option matches.
         ComboOption match = System.Linq.Enumerable.FirstOrDefault(attributeOptions, (ComboOption c) => string.Equals(OptionValue(c), selected, StringComparison.OrdinalIgnoreCase));
         // An empty selection shows one of two messages, chosen by whether any options exist. A
@@ -164,7 +164,7 @@ internal sealed partial class VehicleDecisionEditor : ValidatedDialogBase<Networ
         result.allVehicleTypes = activeCheck.IsChecked == true;
         // Only the lanes checked in laneList are stored.
         result.vehicleClasses = ValidatedDialogBase<NetworkEditor.VehicleAttributeData>.GetCheckedLanes(laneList);
-        result.attribute = atwf();
+        result.attribute = GetAttributeName();
         result.value = noteBox.Text.Trim();
         result.isActive = useSeed;
         result.referenceId = seed;

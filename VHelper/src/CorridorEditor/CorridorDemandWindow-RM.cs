@@ -230,13 +230,13 @@ namespace CorridorEditor
 
         private Tuple<List<long>, double> BuildRouteSequence(RouteNode fromZone, RouteNode toZone, CorridorDemandClass demandClass)
         {
-            if (demandClass != CorridorDemandClass.HOT || fromZone.PathType != FreewayPathType.ExpressLanes || toZone.PathType != FreewayPathType.ExpressLanes) return routeFinder.tyv(fromZone, toZone, CorridorDemandClass.GeneralPurpose);
+            if (demandClass != CorridorDemandClass.HOT || fromZone.PathType != FreewayPathType.ExpressLanes || toZone.PathType != FreewayPathType.ExpressLanes) return routeFinder.FindRoute(fromZone, toZone, CorridorDemandClass.GeneralPurpose);
 
-            var compoundAllowedConnectorIDs = routeFinder.dfk();
+            var compoundAllowedConnectorIDs = routeFinder.GetGeneralPurposeIds();
             compoundAllowedConnectorIDs.UnionWith(GetExpressLaneLinkIds());
             AddLinkConnectorIds(compoundAllowedConnectorIDs, fromZone);
             AddLinkConnectorIds(compoundAllowedConnectorIDs, toZone);
-            return routeFinder.dfi(fromZone, toZone, compoundAllowedConnectorIDs);
+            return routeFinder.FindRouteWithin(fromZone, toZone, compoundAllowedConnectorIDs);
         }
 
         private void AddLinkConnectorIds(ISet<long> connectorIDs, RouteNode zone)

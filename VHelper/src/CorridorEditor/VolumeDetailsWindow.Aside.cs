@@ -20,16 +20,16 @@ namespace CorridorEditor
                 var row = table.NewRow();
                 row[StringTable.Lookup( 114319286 )] = v.ID;
                 row[StringTable.Lookup( 114315841 )] = v.Name;
-                row[StringTable.Lookup( 114299389 )] = v.tuy();
+                row[StringTable.Lookup( 114299389 )] = v.GetTotal();
                 foreach( var t in vehTypes )
-                    row[ VehicleTypeColumnName( t ) ] = v.tux().TryGetValue( t.ID, out var val ) ? val : 0;
+                    row[ VehicleTypeColumnName( t ) ] = v.GetVolumesByType().TryGetValue( t.ID, out var val ) ? val : 0;
 
                 if( isBySegment ) {
-                    row[StringTable.Lookup( 114302550 )] = v.tuw()!.Value;
+                    row[StringTable.Lookup( 114302550 )] = v.GetOrder()!.Value;
                     if( v.Start != null ) row[StringTable.Lookup( 114299367 ) + unitD + StringTable.Lookup( 114318631 )] = v.Start.Value;
                     if( v.End != null ) row[StringTable.Lookup( 114299369 ) + unitD + StringTable.Lookup( 114318631 )] = v.End.Value;
-                    row[StringTable.Lookup( 114302898 )] = v.cij();
-                    row[StringTable.Lookup( 114302859 )] = v.cik();
+                    row[StringTable.Lookup( 114302898 )] = v.GetStartLabel();
+                    row[StringTable.Lookup( 114302859 )] = v.GetEndLabel();
                 }
 
                 table.Rows.Add( row );

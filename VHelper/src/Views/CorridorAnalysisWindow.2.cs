@@ -245,7 +245,7 @@ namespace Views
 
 		private string BuildCorridorKey()
 		{
-			return CorridorAnalyzer.rpa(GetNetwork(), Corridors, VHelperFile);
+			return CorridorAnalyzer.BuildNetworkSignature(GetNetwork(), Corridors, VHelperFile);
 		}
 
 		/// <summary>

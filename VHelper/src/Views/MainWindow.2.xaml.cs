@@ -383,7 +383,7 @@ namespace Views
 
         private void FlushSession()
         {
-            this.changeTracker.GetCache().atpf();
+            this.changeTracker.GetCache().ClearAfterReload();
         }
 
         internal void OpenNetworkFile(string path)

@@ -284,7 +284,7 @@ namespace Views
     {
       internal ValidationResult ResolveIdList(NetworkEditor a)
       {
-        return a.ify(this.Ids, this.TypeId);
+        return a.SetLinkDisplayType(this.Ids, this.TypeId);
       }
 
       public List<long> Ids;
