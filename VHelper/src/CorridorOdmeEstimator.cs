@@ -259,16 +259,16 @@ internal static partial class CorridorOdmeEstimator
                                 // A second, temporary connector view (argument true) exists only
                                 // while base demands are collected and is disposed straight
                                 // afterwards.
-                                LinkCountOverride rkm = LinkConnectorQueries.CreateConnectorView(i.Run.Network, true);
+                                LinkCountOverride connectorView = LinkConnectorQueries.CreateConnectorView(i.Run.Network, true);
                                 try
                                 {
                                     val3.BaseDemands = CollectZoneDemands(i.Run.Network, i.Run.Context, corridor, list4, i.StartTime, val2);
                                 }
                                 finally
                                 {
-                                    if (rkm != null)
+                                    if (connectorView != null)
                                     {
-                                        ((IDisposable)rkm).Dispose();
+                                        ((IDisposable)connectorView).Dispose();
                                     }
                                 }
 
@@ -982,13 +982,13 @@ internal static partial class CorridorOdmeEstimator
         }
 
         bool flag = a.GetIsActive();
-        RoutingContext axq;
+        RoutingContext rerunContext;
         try
         {
             // IsActive is restored in the finally block, so the caller's setting survives even
             // when the rerun throws.
             a.SetIsActive(false);
-            axq = EstimateCorridor(a);
+            rerunContext = EstimateCorridor(a);
         }
         finally
         {
@@ -996,12 +996,12 @@ internal static partial class CorridorOdmeEstimator
         }
 
         // A failed rerun ends the check silently; BuildCorridorResult would throw on it.
-        bool flag2 = axq.Name() != null;
+        bool flag2 = rerunContext.Name() != null;
         if (!flag2)
         {
             List<SegmentLaneSet> segments;
             IList<CorridorSegmentInfo> operatingPoints;
-            CorridorSection val2 = BuildCorridorResult(a.GetNetwork(), a.GetCorridor(), axq, out segments, out operatingPoints);
+            CorridorSection val2 = BuildCorridorResult(a.GetNetwork(), a.GetCorridor(), rerunContext, out segments, out operatingPoints);
 
             Func<int, string> intIdToVehicleName = a.GetFormatter() ?? new Func<int, string>(CorridorSection.FormatTimeRange);
             CultureInfo currentCulture = CultureInfo.CurrentCulture;

@@ -537,8 +537,8 @@ public sealed partial class CorridorDiagram
 				}
 			}
 			int num2 = s.Count - num;
-			bool som = num2 > 0;
-			if (som)
+			bool hasRemaining = num2 > 0;
+			if (hasRemaining)
 			{
 				legendEntries.Add(new KeyValuePair<string, Color>("From " + num2.ToString() + " more sources", overflowColor));
 			}
@@ -1219,7 +1219,7 @@ public sealed partial class CorridorDiagram
 			LinkEndpoint item = b ? a[0].startEndpoint : a[0].endEndpoint;
 			NodeRecord node = b ? a[0].nodes[0] : a[0].nodes[a[0].nodes.Count - 1];
 			a.Sort((x, y) => node.linkOffsets[y].CompareTo(node.linkOffsets[x]));
-			KeyedSetting cxo = new KeyedSetting
+			KeyedSetting setting = new KeyedSetting
 			{
 				Key = "Connectors(" + node.GetLabel() + (item.isOutbound ? "D-In" : "D-Out") + (item.isRight ? "R" : "L")
 			};
@@ -1234,13 +1234,13 @@ public sealed partial class CorridorDiagram
 			{
 				list.Add((item.isRight ? "Total inside:" : "Total outside:") + FormatVolume(a.Sum(l => l.volume)));
 			}
-			cxo.SetName(string.Join(Environment.NewLine, list));
+			setting.SetName(string.Join(Environment.NewLine, list));
 			// Each link records the stub key so that its tooltips name the stub.
 			foreach (LinkRecord link in a)
 			{
-				link.labels.Add(cxo.Key);
+				link.labels.Add(setting.Key);
 			}
-			return (a, item, node, cxo);
+			return (a, item, node, setting);
 		}
 
 		private void DrawStubGroup(List<LinkRecord> a, LinkEndpoint b, NodeRecord d, KeyedSetting e)
@@ -1287,12 +1287,12 @@ public sealed partial class CorridorDiagram
 				Point point = GetOffsetPoint(node.node, node.position, node.topEdge);
 				Point point2 = GetOffsetPoint(node.node, node.position, node.bottomEdge);
 				Color c = node.node.color;
-				KeyedSetting cxo = new KeyedSetting
+				KeyedSetting setting = new KeyedSetting
 				{
 					Key = node.GetLabel()
 				};
-				cxo.SetName(GetNodeTooltip(node));
-				DrawNodeBar(point, point2, c, cxo);
+				setting.SetName(GetNodeTooltip(node));
+				DrawNodeBar(point, point2, c, setting);
 			}
 			foreach ((LinkEndpoint, Point, double, KeyedSetting) items in markers)
 			{

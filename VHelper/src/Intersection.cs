@@ -182,9 +182,9 @@ public sealed class Intersection : INumberedItem
     public IReadOnlyDictionary<string, QueueCounterRecord> GetLinks()
     {
         IReadOnlyDictionary<string, QueueCounterRecord> result;
-        IReadOnlyDictionary<string, QueueCounterRecord> nwn;
-        if ((nwn = this.GetNetwork()?.GetNodes().GetTurnsForNode(this.ID)) != null)
-            result = nwn;
+        IReadOnlyDictionary<string, QueueCounterRecord> nodeTurns;
+        if ((nodeTurns = this.GetNetwork()?.GetNodes().GetTurnsForNode(this.ID)) != null)
+            result = nodeTurns;
         else
             result = Intersection.EmptyLinks;
         return result;

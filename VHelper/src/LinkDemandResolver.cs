@@ -175,12 +175,12 @@ internal sealed class LinkDemandResolver
 
   internal static void ApplyConnectorNotes(IEnumerable<RouteNode> laneClosures, VHelper.VISSIMNetwork net, int lane)
   {
-    List<RouteNode> alc = laneClosures.ToList();
-    foreach (RouteNode item in alc)
+    List<RouteNode> closureList = laneClosures.ToList();
+    foreach (RouteNode item in closureList)
     {
       item.Address = null;
     }
-    foreach (IGrouping<long, RouteNode> group in from utf in alc
+    foreach (IGrouping<long, RouteNode> group in from utf in closureList
                                                  where utf.LaneCount == 2
                                                  group utf by utf.LinkId)
     {

@@ -264,14 +264,14 @@ internal sealed class NetworkRenderer
             var vector = point2 - point;
             vector.Normalize();
 
-            var lai = GeometryHelper.OffsetPointByMode(point, vector, length, default(ConnectorSide2));
-            var lanP = GeometryHelper.OffsetPointByMode(point2, vector, length, default(ConnectorSide2));
+            var laneStart = GeometryHelper.OffsetPointByMode(point, vector, length, default(ConnectorSide2));
+            var laneEnd = GeometryHelper.OffsetPointByMode(point2, vector, length, default(ConnectorSide2));
             if (!link.IsCurve)
             {
-                context.DrawLine(pen, lai, lanP);
+                context.DrawLine(pen, laneStart, laneEnd);
                 if (VHelper.Properties.Settings.Default.ShowLinkDirectionArrows)
                 {
-                    var point3 = lanP - vector * 12.0;
+                    var point3 = laneEnd - vector * 12.0;
                     var streamGeometry = new StreamGeometry();
                     var streamContext = streamGeometry.Open();
                     VisualFactory.AppendArrowTip(streamContext, point3, vector, true, 2.5);
@@ -286,12 +286,12 @@ internal sealed class NetworkRenderer
                 var streamContext2 = streamGeometry2.Open();
                 var point4 = GeometryHelper.OffsetPointByMode(link.CurvePoint1, vector, length, default(ConnectorSide2));
                 var point5 = GeometryHelper.OffsetPointByMode(link.CurvePoint2, vector, length, default(ConnectorSide2));
-                streamContext2.BeginFigure(lai, isFilled: false, isClosed: false);
-                streamContext2.BezierTo(point4, point5, lanP, isStroked: true, isSmoothJoin: true);
+                streamContext2.BeginFigure(laneStart, isFilled: false, isClosed: false);
+                streamContext2.BezierTo(point4, point5, laneEnd, isStroked: true, isSmoothJoin: true);
                 if (VHelper.Properties.Settings.Default.ShowLinkDirectionArrows)
                 {
-                    var vector2 = GeometryHelper.uxk(lai, point4, point5, lanP, 0.95);
-                    var point6 = lanP - vector2 * 12.0;
+                    var vector2 = GeometryHelper.uxk(laneStart, point4, point5, laneEnd, 0.95);
+                    var point6 = laneEnd - vector2 * 12.0;
                     VisualFactory.AppendArrowTip(streamContext2, point6, vector2, true, 2.5);
                 }
                 streamContext2.Close();
@@ -304,14 +304,14 @@ internal sealed class NetworkRenderer
             if (VHelper.Properties.Settings.Default.ShowLinkLabel)
             {
                 string text = link.UFlow.ToString();
-                Point point7 = GeometryHelper.hwe(lai, lanP, 0.33);
-                Point point8 = GeometryHelper.hwe(lai, lanP, 0.67);
+                Point point7 = GeometryHelper.hwe(laneStart, laneEnd, 0.33);
+                Point point8 = GeometryHelper.hwe(laneStart, laneEnd, 0.67);
                 if (link.IsCurve)
                 {
                     var control1 = GeometryHelper.OffsetPointByMode(link.CurvePoint1, vector, length, default(ConnectorSide2));
                     var control2 = GeometryHelper.OffsetPointByMode(link.CurvePoint2, vector, length, default(ConnectorSide2));
-                    point7 = GeometryHelper.uxj(lai, control1, control2, lanP, 0.33);
-                    point8 = GeometryHelper.uxj(lai, control1, control2, lanP, 0.67);
+                    point7 = GeometryHelper.uxj(laneStart, control1, control2, laneEnd, 0.33);
+                    point8 = GeometryHelper.uxj(laneStart, control1, control2, laneEnd, 0.67);
                 }
                 DrawingVisual visC = VisualFactory.CreateTextVisual(text, point7, VHelper.Properties.Settings.Default.NetworkObjectLabelFontSize, LabelPen.Brush, TextAlignment.Center, false, false, 0, null, 2.5);
                 Tuple<double, double> orig = VisualFactory.MeasureTextVisual(visC, text, VHelper.Properties.Settings.Default.NetworkObjectLabelFontSize, LabelPen.Brush, TextAlignment.Center);

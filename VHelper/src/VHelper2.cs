@@ -44,9 +44,9 @@ internal sealed class LinkCountOverride : IDisposable
         }
 
         _applied = true;
-        foreach (LinkModel ltl in _network.LinkConnectorsDict.Values)
+        foreach (LinkModel linkModel in _network.LinkConnectorsDict.Values)
         {
-            if (ltl == null)
+            if (linkModel == null)
             {
                 continue;
             }
@@ -56,18 +56,18 @@ internal sealed class LinkCountOverride : IDisposable
             // the loop below.
             if (_addDynamicPassbyLink)
             {
-                foreach (KeyValuePair<int, CapacityByVehicleType> oldLine in ltl.GetMapItems())
+                foreach (KeyValuePair<int, CapacityByVehicleType> oldLine in linkModel.GetMapItems())
                 {
                     if (oldLine.Value == null
                         || !oldLine.Value.GetDefaultCapacity().HasValue
-                        || ltl.GetTypeIdsByKey().ContainsKey(oldLine.Key))
+                        || linkModel.GetTypeIdsByKey().ContainsKey(oldLine.Key))
                     {
                         continue;
                     }
 
                     _changes.Add(new SavedLinkState
                     {
-                        link = ltl,
+                        link = linkModel,
                         key = oldLine.Key,
                         hadEntry = true,
                         connector = oldLine.Value,
@@ -79,13 +79,13 @@ internal sealed class LinkCountOverride : IDisposable
 
             // Continuing the example, key 3 saves 25 and is set to 40. If key 3 had no map entry,
             // a new entry holding 40 is created instead, and the record says no entry existed.
-            foreach (KeyValuePair<int, int> ltg in ltl.GetTypeIdsByKey())
+            foreach (KeyValuePair<int, int> typeIdEntry in linkModel.GetTypeIdsByKey())
             {
-                bool hadOriginal = ltl.GetMapItems().TryGetValue(ltg.Key, out CapacityByVehicleType originalLine);
+                bool hadOriginal = linkModel.GetMapItems().TryGetValue(typeIdEntry.Key, out CapacityByVehicleType originalLine);
                 _changes.Add(new SavedLinkState
                 {
-                    link = ltl,
-                    key = ltg.Key,
+                    link = linkModel,
+                    key = typeIdEntry.Key,
                     hadEntry = hadOriginal,
                     connector = originalLine,
                     previousCount = originalLine?.GetDefaultCapacity()
@@ -93,9 +93,9 @@ internal sealed class LinkCountOverride : IDisposable
                 if (originalLine == null)
                 {
                     originalLine = new CapacityByVehicleType();
-                    ltl.GetMapItems()[ltg.Key] = originalLine;
+                    linkModel.GetMapItems()[typeIdEntry.Key] = originalLine;
                 }
-                originalLine.SetDefaultCapacity(ltg.Value);
+                originalLine.SetDefaultCapacity(typeIdEntry.Value);
             }
         }
     }

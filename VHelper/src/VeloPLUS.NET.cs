@@ -541,13 +541,13 @@ static partial class SynchroSignalImporter
     /// Maps a coordination type to the node offset-reference code it must equal: absolut to 3,
     /// daily to 1, vlschw to 0. Any other type never matches.
     /// </summary>
-    internal static bool MatchesRecallMode(CoordinationType type, int zef)
+    internal static bool MatchesRecallMode(CoordinationType type, int offsetReference)
     {
         switch (type)
         {
-            case CoordinationType.absolut: return zef == 3;
-            case CoordinationType.daily: return zef == 1;
-            case CoordinationType.vlschw: return zef == 0;
+            case CoordinationType.absolut: return offsetReference == 3;
+            case CoordinationType.daily: return offsetReference == 1;
+            case CoordinationType.vlschw: return offsetReference == 0;
             default: return false;
         }
     }

@@ -344,8 +344,8 @@ public sealed partial class DataUsageRecord : UsageRowBase
         BuildContext context = new BuildContext();
         context.detectors = detectors;
         // The detector map is placed on the context before the entries are projected through its
-        // adam member, and ToList runs that projection once, here.
-        List<VehicleShare> list = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(group.GetEntries(), context.adam));
+        // CreateShare member, and ToList runs that projection once, here.
+        List<VehicleShare> list = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(group.GetEntries(), context.CreateShare));
         DataUsageRecord record = new DataUsageRecord();
         // Number comes from the caller, while ID and Name are taken from group.
         record.Number = number;
@@ -362,7 +362,7 @@ public sealed partial class DataUsageRecord : UsageRowBase
         /// <summary>
         /// Numbers the entries from 1 in their order and labels each by its detector group.
         /// </summary>
-        public VehicleShare adam(ShareItem item, int index)
+        public VehicleShare CreateShare(ShareItem item, int index)
         {
             return VehicleShare.CreateShare(index + 1, item, detectors);
         }
