@@ -35,12 +35,12 @@ public sealed class PhaseTimeline
 
     #region Construction
 
-    public PhaseTimeline(ProjectModel jb, int barrier, double canvasWidth = 640.0, double pixelsPerIntersectionCycle = 1.0)
+    public PhaseTimeline(ProjectModel project, int barrier, double canvasWidth = 640.0, double pixelsPerIntersectionCycle = 1.0)
     {
         this.canvasWidth = NormalizeWidth(canvasWidth);
         pixelsPerDip = pixelsPerIntersectionCycle > 0.0 ? pixelsPerIntersectionCycle : 1.0;
-        if (jb != null)
-            LoadPhases(jb, barrier);
+        if (project != null)
+            LoadPhases(project, barrier);
         Render(barrier);
     }
 
@@ -155,39 +155,39 @@ public sealed class PhaseTimeline
         return value > 0.0 && !double.IsInfinity(value) ? value : 0.0;
     }
 
-    private void LoadPhases(ProjectModel jb, int barrier)
+    private void LoadPhases(ProjectModel project, int barrier)
     {
         for (int ringIndex = 0; ringIndex < 4; ringIndex++)
         {
             int row = 0;
             for (int groupIndex = 0; groupIndex < 16; groupIndex++)
             {
-                int phaseIndex = jb.GetConfiguration()[ringIndex, groupIndex] - 1;
-                if (phaseIndex >= 0 && phaseIndex < 16 && jb.GetNodeList().jza()[phaseIndex] > 0)
+                int phaseIndex = project.GetConfiguration()[ringIndex, groupIndex] - 1;
+                if (phaseIndex >= 0 && phaseIndex < 16 && project.GetNodeList().jza()[phaseIndex] > 0)
                 {
                     var phase = new VHelper.RBCPhase();
-                    PhaseBuilder.hrt(phase, jb, phaseIndex);
-                    double cycle = barrier == 0 ? phase.Max1 + phase.Yellow + phase.RedClearance : GetSplit(jb, barrier, phaseIndex);
+                    PhaseBuilder.hrt(phase, project, phaseIndex);
+                    double cycle = barrier == 0 ? phase.Max1 + phase.Yellow + phase.RedClearance : GetSplit(project, barrier, phaseIndex);
                     AddBlock(ringIndex, row, phase, cycle);
                 }
-                if (jb.GetConfiguration()[groupIndex])
+                if (project.GetConfiguration()[groupIndex])
                     row++;
             }
         }
     }
 
-    private static double GetSplit(ProjectModel jb, int barrier, int phaseIndex)
+    private static double GetSplit(ProjectModel project, int barrier, int phaseIndex)
     {
         switch (barrier)
         {
-            case 1: return jb.GetPatternSlot1()[phaseIndex];
-            case 2: return jb.GetPatternSlot2()[phaseIndex];
-            case 3: return jb.GetPatternSlot3()[phaseIndex];
-            case 4: return jb.GetPatternSlot4()[phaseIndex];
-            case 5: return jb.GetPatternSlot5()[phaseIndex];
-            case 6: return jb.GetPatternSlot6()[phaseIndex];
-            case 7: return jb.GetPatternSlot7()[phaseIndex];
-            case 8: return jb.GetPatternSlot8()[phaseIndex];
+            case 1: return project.GetPatternSlot1()[phaseIndex];
+            case 2: return project.GetPatternSlot2()[phaseIndex];
+            case 3: return project.GetPatternSlot3()[phaseIndex];
+            case 4: return project.GetPatternSlot4()[phaseIndex];
+            case 5: return project.GetPatternSlot5()[phaseIndex];
+            case 6: return project.GetPatternSlot6()[phaseIndex];
+            case 7: return project.GetPatternSlot7()[phaseIndex];
+            case 8: return project.GetPatternSlot8()[phaseIndex];
             default: return 0.0;
         }
     }

@@ -266,32 +266,32 @@ public static partial class RbcControllerMapper
     /// Signal-group lists become comma-separated text, such as "2,6". string.Join throws on a null
     /// list, so CalledSGs and ExtendedSGs must be present.
     /// </summary>
-    public static void ApplyVehicleDetector(RBCVehDetector item, VehicleDetector ws)
+    public static void ApplyVehicleDetector(RBCVehDetector item, VehicleDetector detector)
     {
-        item.Number = ws.ID;
-        item.Call = string.Join(",", ws.CalledSGs);
-        item.ExtendPhases = string.Join(",", ws.ExtendedSGs);
+        item.Number = detector.ID;
+        item.Call = string.Join(",", detector.CalledSGs);
+        item.ExtendPhases = string.Join(",", detector.ExtendedSGs);
     }
 
     /// <summary>
     /// The JSON path joins lists with commas, while the legacy overlap path below uses
     /// JoinActiveIndices and gets space-separated lists.
     /// </summary>
-    public static void ApplyOverlapSignalGroup(RBCOverlapPhase item, VehicleOverlapSignalGroup ws)
+    public static void ApplyOverlapSignalGroup(RBCOverlapPhase item, VehicleOverlapSignalGroup overlap)
     {
-        item.DelayEnable = string.Join(",", ws.DelayEnable);
-        item.DelayGreen = (double)ws.DelayGreen / 10.0;
-        item.Number = ws.ID;
-        item.ParentPhase = string.Join(",", ws.Parents);
-        item.RedClr = (double)ws.RedClearance / 10.0;
-        item.TrailEnable = string.Join(",", ws.TrailEnable);
-        item.TrailGreen = (double)ws.TrailGreen / 10.0;
-        item.YellowClr = (double)ws.Yellow / 10.0;
+        item.DelayEnable = string.Join(",", overlap.DelayEnable);
+        item.DelayGreen = (double)overlap.DelayGreen / 10.0;
+        item.Number = overlap.ID;
+        item.ParentPhase = string.Join(",", overlap.Parents);
+        item.RedClr = (double)overlap.RedClearance / 10.0;
+        item.TrailEnable = string.Join(",", overlap.TrailEnable);
+        item.TrailGreen = (double)overlap.TrailGreen / 10.0;
+        item.YellowClr = (double)overlap.Yellow / 10.0;
     }
 
-    public static void ApplyPedDetector(RBCPedDetector item, PedestrianDetector ws)
+    public static void ApplyPedDetector(RBCPedDetector item, PedestrianDetector detector)
     {
-        item.Number = ws.ID;
-        item.Call = string.Join(",", ws.CalledSGs);
+        item.Number = detector.ID;
+        item.Call = string.Join(",", detector.CalledSGs);
     }
 }
