@@ -498,7 +498,7 @@ internal static partial class CorridorOdmeEstimator
                         bool flag25 = val11.GetPhaseCount() >= 3600;
                         if (flag25)
                         {
-                            RoutingContext axq3 = run.Context;
+                            RoutingContext runContext = run.Context;
                             SignalParameters obj11 = new SignalParameters();
                             obj11.SetPhaseCount(val11.GetPhaseCount() - 3600);
                             obj11.SetIsActive(true);
@@ -514,7 +514,7 @@ internal static partial class CorridorOdmeEstimator
                             obj11.SetMaximum(val11.GetMinimum());
                             obj11.SetSampleValues(value3?.BaseSpeeds);
                             obj11.SetEntries(flag4 ? CollectMinuteReadings(a, list, val11.GetPhaseCount() - 3600) : null);
-                            axq3.SetPrimaryZone(obj11);
+                            runContext.SetPrimaryZone(obj11);
                             // The primary slice is evaluated against the first slice's base flows
                             // rather than against flow deltas.
                             EvaluateSlice(run.Context, run.Context.PrimaryZone(), marginalWeights);
