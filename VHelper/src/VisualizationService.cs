@@ -83,7 +83,7 @@ internal sealed partial class VehicleDecisionEditor : ValidatedDialogBase<Networ
     /// <summary>
     /// The attribute name as shown in the box, trimmed; empty when nothing is chosen or typed.
     /// </summary>
-    private string atwf()
+    private string GetAttributeName()
     {
         return (usageCombo.SelectedItem is VHelper.ComboOption option ? OptionValue(option) : usageCombo.Text ?? string.Empty).Trim();
     }
@@ -107,7 +107,7 @@ internal sealed partial class VehicleDecisionEditor : ValidatedDialogBase<Networ
     }
     private void RefreshPreview()
     {
-        string selected = atwf();
+        string selected = GetAttributeName();
         // Matching ignores case on the option value, and match is null when no option matches.
         ComboOption match = System.Linq.Enumerable.FirstOrDefault(attributeOptions, (ComboOption c) => string.Equals(OptionValue(c), selected, StringComparison.OrdinalIgnoreCase));
         // An empty selection shows one of two messages, chosen by whether any options exist. A
@@ -164,7 +164,7 @@ internal sealed partial class VehicleDecisionEditor : ValidatedDialogBase<Networ
         result.allVehicleTypes = activeCheck.IsChecked == true;
         // Only the lanes checked in laneList are stored.
         result.vehicleClasses = ValidatedDialogBase<NetworkEditor.VehicleAttributeData>.GetCheckedLanes(laneList);
-        result.attribute = atwf();
+        result.attribute = GetAttributeName();
         result.value = noteBox.Text.Trim();
         result.isActive = useSeed;
         result.referenceId = seed;
@@ -344,8 +344,8 @@ public sealed partial class DataUsageRecord : UsageRowBase
         BuildContext context = new BuildContext();
         context.detectors = detectors;
         // The detector map is placed on the context before the entries are projected through its
-        // adam member, and ToList runs that projection once, here.
-        List<VehicleShare> list = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(group.GetEntries(), context.adam));
+        // CreateShare member, and ToList runs that projection once, here.
+        List<VehicleShare> list = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(group.GetEntries(), context.CreateShare));
         DataUsageRecord record = new DataUsageRecord();
         // Number comes from the caller, while ID and Name are taken from group.
         record.Number = number;
@@ -362,7 +362,7 @@ public sealed partial class DataUsageRecord : UsageRowBase
         /// <summary>
         /// Numbers the entries from 1 in their order and labels each by its detector group.
         /// </summary>
-        public VehicleShare adam(ShareItem item, int index)
+        public VehicleShare CreateShare(ShareItem item, int index)
         {
             return VehicleShare.CreateShare(index + 1, item, detectors);
         }
