@@ -6,7 +6,6 @@ using CorridorEditor;
 using RBush;
 using VHelper;
 using VHelper.Properties;
-using str = System.String;
 
 public sealed class NodeTurnData
 {
@@ -1371,7 +1370,7 @@ public sealed class NodeTurnData
         }
     }
 
-    public void ApplyNodeFilters(int timeInterval, str ignoreLinks, VHelperFile export, string diagramLabel, VISSIMNetwork network)
+    public void ApplyNodeFilters(int timeInterval, string ignoreLinks, VHelperFile export, string diagramLabel, VISSIMNetwork network)
     {
         try
         {
@@ -1600,7 +1599,7 @@ public sealed class NodeTurnData
         }
     }
 
-    public void RenameFromLabel(int timeInterval, str oldLabel, str newLabel)
+    public void RenameFromLabel(int timeInterval, string oldLabel, string newLabel)
     {
         var results = GetTurnsForNode(timeInterval);
 
@@ -1644,12 +1643,12 @@ public sealed class NodeTurnData
         }
     }
 
-    public void RenameToLabel(int timeInterval, str oldLabel, str newLabel)
+    public void RenameToLabel(int timeInterval, string oldLabel, string newLabel)
     {
         var results = GetTurnsForNode(timeInterval);
 
         var wn = oldLabel.GetOppositeDirectionCode();
-        str wn2 = string.Empty;
+        string wn2 = string.Empty;
 
         if (!string.IsNullOrEmpty(newLabel))
         {

@@ -10,7 +10,7 @@ namespace CorridorEditor {
     using System.Xml.Serialization;
     using VHelper;
     using Path = System.IO.Path;
-    using point = System.Windows.Point;
+    using Point = System.Windows.Point;
 
     public partial class MainWindow2 : Window, INotifyPropertyChanged {
         #region crossing map data
@@ -19,7 +19,7 @@ namespace CorridorEditor {
             if (skipDownload)
                 return;
             // if the offline crossing file has not been set yet
-            bool noOsmFile = (string.IsNullOrWhiteSpace(osmPath) || network.RefPointMap == default(point));
+            bool noOsmFile = (string.IsNullOrWhiteSpace(osmPath) || network.RefPointMap == default(Point));
             if (noOsmFile) {
                 // set offline file first
                 SetPendingOsmPath(StringTable.Lookup(114367169));
