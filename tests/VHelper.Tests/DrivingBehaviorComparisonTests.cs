@@ -43,7 +43,7 @@ public class DrivingBehaviorComparisonTests
     }
 }
 
-// The link values file of the import/export buttons (job A54): one "behaviour,capacity" line per
+// The link values file of the import/export buttons: one "behaviour,capacity" line per
 // behaviour; the import sets the capacity of each behaviour the network holds and skips the rest.
 public class LinkValuesFileTests
 {

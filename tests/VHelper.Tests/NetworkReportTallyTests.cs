@@ -97,7 +97,7 @@ public class NetworkReportTests
     }
 }
 
-// The run error import (job A27) reads the simulator's log rows through ReportParser; the detector
+// The run error import reads the simulator's log rows through ReportParser; the detector
 // transfer window rewrites a fixed-width count report through ReportFormatter.
 public class RunLogAndCountReportTests
 {
