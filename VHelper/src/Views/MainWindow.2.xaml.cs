@@ -110,9 +110,9 @@ namespace Views
                 // Highlights belong to the dictionary that was just replaced, so they are cleared.
                 model.HighlightDTAPathIDs.Clear();
                 // When the click came from a browser control, that control switches mode.
-                // Otherwise the first non-null of afik and afig does.
+                // Otherwise the first non-null of SignalBrowser and NetworkBrowser does.
                 var browser = sender as NetworkBrowserControl;
-                (browser ?? afik ?? afig).SwitchMode(NetworkObjectKind.DTAPaths);
+                (browser ?? SignalBrowser ?? NetworkBrowser).SwitchMode(NetworkObjectKind.DTAPaths);
                 ShowStatusMessage(string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924511542), text.Paths.Count, text.Paths.Count == 1 ? string.Empty : LocalizedStrings.GetString(1924535211)), 4);
             }
             catch (Exception err)
@@ -131,8 +131,8 @@ namespace Views
             NetworkCheckClosure context = new NetworkCheckClosure();
             context.Owner = this;
             context.Network = NetworkHost.GetNetwork2();
-            var mapElement = afig.GetApplyTarget();
-            // Building needs both the network and afig's element. When either is missing, an info
+            var mapElement = NetworkBrowser.GetApplyTarget();
+            // Building needs both the network and NetworkBrowser's element. When either is missing, an info
             // message is shown and nothing else happens.
             if (context.Network == null || mapElement == null)
             {
@@ -164,7 +164,7 @@ namespace Views
                 // so the old window cannot clear the new results.
                 affl = executable.Build(context.Network, mapElement, new RouteOptions
                 {
-                    RouteValuesAreVolumes = afig.IsFirstFilterChecked()
+                    RouteValuesAreVolumes = NetworkBrowser.IsFirstFilterChecked()
                 });
                 RefreshNetworkView();
                 // Closing the old window raises Closed, which unhooks its handlers and sets
@@ -237,9 +237,9 @@ namespace Views
             {
                 return;
             }
-            // affa may be null, in which case no corridor is selected.
+            // corridorAnalysisWindow may be null, in which case no corridor is selected.
             afla((int?)null);
-            affa?.SelectCorridorById(corridorOdZoneBrowserRow.CorridorID, corridorOdZoneBrowserRow.ZoneID);
+            corridorAnalysisWindow?.SelectCorridorById(corridorOdZoneBrowserRow.CorridorID, corridorOdZoneBrowserRow.ZoneID);
         }
 
         private void OnRoadItemSelected(object sender, ItemEventArgs3 e)
@@ -468,7 +468,7 @@ namespace Views
                 {
                     // Routes, cursor and busy indicator are reset on every path, successful or
                     // not.
-                    this.afig.ClearRoutes();
+                    this.NetworkBrowser.ClearRoutes();
                     Mouse.OverrideCursor = null;
                     this.LoadingIndicator.IsBusy = false;
                 }
@@ -623,22 +623,22 @@ namespace Views
         {
             this.NetworkHost.GetUiScheduler().CancelDrawing();
             this.afqc();
-            this.afic.SetSynchroNetwork(null);
-            this.affg.SetPrimaryData(null);
-            this.affg.SetSecondaryData(null);
-            this.affg.UpdateActionButtons(false, false, false, false, false);
+            this.NetworkView.SetSynchroNetwork(null);
+            this.resultsPanel.SetPrimaryData(null);
+            this.resultsPanel.SetSecondaryData(null);
+            this.resultsPanel.UpdateActionButtons(false, false, false, false, false);
             this.DetailsGrid.DataContext = null;
             this.RefreshNetworkSummary();
-            this.afig.GetInfoPanel().ClearSelection();
-            this.afix.DataContext = null;
+            this.NetworkBrowser.GetInfoPanel().ClearSelection();
+            this.RouteGrid.DataContext = null;
             this.DetailText.Text = string.Empty;
-            this.afiv.IsEnabled = false;
+            this.detailsButton.IsEnabled = false;
             AppState.SetTick(0L);
             AppState.SetCount(0);
-            this.afig.LoadNetwork(null, null);
-            this.afik.LoadNetwork(null, null);
-            this.afim.LoadProject(null, null, null);
-            this.afii.SetNetwork(null);
+            this.NetworkBrowser.LoadNetwork(null, null);
+            this.SignalBrowser.LoadNetwork(null, null);
+            this.evaluationView.LoadProject(null, null, null);
+            this.TrafficHost.SetNetwork(null);
             this.lastCrossingOsmPath = null;
             this.ResetNetworkSelection();
         }
@@ -654,10 +654,10 @@ namespace Views
             this.RefreshIssuePanel();
             this.DetailsGrid.DataContext = network.VISSIMSimuSetting;
             this.RefreshNetworkSummary();
-            this.afig.LoadNetwork(network, null);
-            this.afik.LoadNetwork(network, this.VHelperFile);
-            this.afim.LoadProject(network, this.CurrentFilePath, this.VHelperFile);
-            this.afii.SetNetwork(network);
+            this.NetworkBrowser.LoadNetwork(network, null);
+            this.SignalBrowser.LoadNetwork(network, this.VHelperFile);
+            this.evaluationView.LoadProject(network, this.CurrentFilePath, this.VHelperFile);
+            this.TrafficHost.SetNetwork(network);
             this.lastCrossingOsmPath = null;
             this.RefreshNodePane();
             this.SaveNetworkAndRefresh();
@@ -669,7 +669,7 @@ namespace Views
             // Both flags are turned off together before the host and drawings are cleared.
             AppState.DebugMode = AppState.Verbose = false;
             this.NetworkHost.ResetAll();
-            this.affm.ClearAll();
+            this.networkSelection.ClearAll();
             this.ClearVolumeDrawings();
             this.ClearQueueZones();
             this.RaisePropertyChanged(LocalizedStrings.GetString(1924510638));
@@ -829,11 +829,11 @@ namespace Views
                     // first recognized file.
                     if (!flag)
                     {
-                        this.afie.SelectedItem = this.afil;
+                        this.PanelTabs.SelectedItem = this.evaluationTab;
                         this.SetPanesExpanded(false);
                         flag = true;
                     }
-                    this.afim.OpenFile(file, assetKind.Value);
+                    this.evaluationView.OpenFile(file, assetKind.Value);
                 }
             }
             if (stringList.Count <= 0)

@@ -5,8 +5,8 @@
  * ProjectSaver and then call SaveProjectSettings to write the VHelperFile settings.
  * StoreViewSettings is the callback that copies the current view state into VHelperFile during
  * that save. Signal timing uses a debounce: selection changes restart signalTimer, and the tick
- * handler loads the timing and records the shown controller in affs. ClearControllerTimings resets
- * affs so a reload is not skipped. The Synchro path is stored relative to the project file, so
+ * handler loads the timing and records the shown controller in pendingObjectId. ClearControllerTimings resets
+ * pendingObjectId so a reload is not skipped. The Synchro path is stored relative to the project file, so
  * ReloadSynchroNetwork needs CurrentFilePath set before it can resolve it.
  */
 using System;
@@ -181,7 +181,7 @@ namespace Views
 
         /// <summary>
         /// Skips silently without a path or settings object. Each warning below is shown at most
-        /// once per VHelperFile instance. afft and affu hold the instance that was last warned
+        /// once per VHelperFile instance. baseHelperFile and previousHelperFile hold the instance that was last warned
         /// about, so repeated saves of the same project do not repeat the dialog.
         /// </summary>
         private void SaveProjectSettings(string path, VISSIMNetwork network)
@@ -200,12 +200,12 @@ namespace Views
                                 // A reference comparison rather than equality is used, so opening
                                 // a different project, which gives a new instance, shows the
                                 // warning again.
-                                bool flag2 = object.ReferenceEquals(this.afft, VHelperFile);
+                                bool flag2 = object.ReferenceEquals(this.baseHelperFile, VHelperFile);
                                 if (flag2)
                                 {
                                     return;
                                 }
-                                this.afft = VHelperFile;
+                                this.baseHelperFile = VHelperFile;
                                 MessageDialogs.ShowWarning(this, string.Concat(new string[]
                                 {
                                     RuntimeGuard.Lookup(1924501264),
@@ -219,12 +219,12 @@ namespace Views
                             }
                         case LoadResult.InvalidVersion:
                             {
-                                bool flag3 = object.ReferenceEquals(this.affu, VHelperFile);
+                                bool flag3 = object.ReferenceEquals(this.previousHelperFile, VHelperFile);
                                 if (flag3)
                                 {
                                     return;
                                 }
-                                this.affu = VHelperFile;
+                                this.previousHelperFile = VHelperFile;
                                 MessageDialogs.ShowWarning(this, RuntimeGuard.Lookup(1924501566));
                                 return;
                             }
@@ -399,7 +399,7 @@ namespace Views
 
         private List<RouteKey> GetSelectedRouteKeys()
         {
-            List<RouteKey> result = afig.GetSelectedRoutes().Select(new Func<RouteChoice, RouteKey>(RouteKey.Of)).ToList<RouteKey>();
+            List<RouteKey> result = NetworkBrowser.GetSelectedRoutes().Select(new Func<RouteChoice, RouteKey>(RouteKey.Of)).ToList<RouteKey>();
             return result;
         }
 
@@ -411,7 +411,7 @@ namespace Views
         private void UpdateHighlightedRoutes(bool refresh)
         {
             VISSIMNetwork network = NetworkHost.GetNetwork2();
-            bool flag = network == null || afig.GetMode() != NetworkObjectKind.RoutingDecisions;
+            bool flag = network == null || NetworkBrowser.GetMode() != NetworkObjectKind.RoutingDecisions;
             if (!flag)
             {
                 List<RouteKey> routeKeys = this.GetSelectedRouteKeys();
@@ -436,8 +436,8 @@ namespace Views
         private void OnShowOdaPreview(object sender, RoutedEventArgs e)
         {
             string v = string.Empty;
-            string filterText = afig.GetFilterText();
-            string searchText = afig.GetSearchText();
+            string filterText = NetworkBrowser.GetFilterText();
+            string searchText = NetworkBrowser.GetSearchText();
             bool flag = this._IsCalcVolumeBusy;
             if (!flag)
             {
@@ -493,7 +493,7 @@ namespace Views
                     if (flag1)
                     {
                         FilterContext filter = new FilterContext();
-                        filter.Text2 = afig.GetFilterText();
+                        filter.Text2 = NetworkBrowser.GetFilterText();
                         bool flag2 = filter.Text2.Contains(RuntimeGuard.Lookup(1924536965));
                         if (flag2)
                         {
@@ -504,8 +504,8 @@ namespace Views
                             ExcludeFilter exclude = new ExcludeFilter();
                             exclude.Filter = filter;
                             exclude.Network = NetworkHost.GetNetwork2();
-                            List<RouteChoice> allRoutes = afig.GetAllRoutes().ToList<RouteChoice>();
-                            List<RouteChoice> filteredRoutes = afig.GetFilteredRoutes().ToList<RouteChoice>();
+                            List<RouteChoice> allRoutes = NetworkBrowser.GetAllRoutes().ToList<RouteChoice>();
+                            List<RouteChoice> filteredRoutes = NetworkBrowser.GetFilteredRoutes().ToList<RouteChoice>();
                             // missingOdaCount counts routes across all routes that the exclude
                             // filter matches. It is reported separately and takes no part in the
                             // loop below.
@@ -519,7 +519,7 @@ namespace Views
                             // makes repeated spaces harmless and turns an empty text into an empty
                             // array.
                             string[] array = exclude.Filter.Text2.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                            string[] array2 = afig.GetSearchText().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                            string[] array2 = NetworkBrowser.GetSearchText().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                             List<RouteChoice2> list5 = new List<RouteChoice2>();
                             int num = 0;
 
@@ -593,7 +593,7 @@ namespace Views
                                     }
                                     changeTracker.ApplyState(new NetworkFeature?(NetworkFeature.Routing));
                                     exclude.Network.ResetDemand();
-                                    afig.ShowRoutingDecisions();
+                                    NetworkBrowser.ShowRoutingDecisions();
                                     bool showRouting = VHelper.Properties.Settings.Default.ShowRouting;
                                     if (showRouting)
                                     {
@@ -630,7 +630,7 @@ namespace Views
 
         NetworkViewControl AnalysisContext.GetResultsView()
         {
-            return afic;
+            return NetworkView;
         }
 
         void AnalysisContext.AddStateChangedHandler(EventHandler handler)
@@ -769,7 +769,7 @@ namespace Views
 
         void AnalysisContext.ResetBrowser()
         {
-            afik.ResetBrowserRows();
+            SignalBrowser.ResetBrowserRows();
         }
 
         /// <summary>
@@ -779,13 +779,13 @@ namespace Views
         void AnalysisContext.ShowImportedNetwork(VISSIMNetwork network, ImportMode mode)
         {
             this.ShowResultsView();
-            afic.TryCreateMainVisual(network, mode, VHelperFile, null, null, null, null, true, null);
+            NetworkView.TryCreateMainVisual(network, mode, VHelperFile, null, null, null, null, true, null);
         }
 
         void AnalysisContext.ShowAssignment(TrafficAssignment assignment)
         {
             this.ShowResultsView();
-            afic.TrySetNetworkSource(assignment, null);
+            NetworkView.TrySetNetworkSource(assignment, null);
         }
 
         void AnalysisContext.OpenNetwork(string path)
@@ -796,7 +796,7 @@ namespace Views
         void IPresenter.ClearScale()
         {
             NetworkHost.ClearStatusText();
-            afic.ClearScaleLabel();
+            NetworkView.ClearScaleLabel();
         }
 
         void AnalysisContext.ShowVehicleInputs()
@@ -879,7 +879,7 @@ namespace Views
             }
             else
             {
-                List<DrawingVisual> drawingVisuals = this.IsResultsViewSelected() ? afic.zoomableCanvas.GetVisuals() : NetworkHost.hitTester.GetVisuals();
+                List<DrawingVisual> drawingVisuals = this.IsResultsViewSelected() ? NetworkView.zoomableCanvas.GetVisuals() : NetworkHost.hitTester.GetVisuals();
                 result = Enumerable.LastOrDefault<Intersection>(Enumerable.OfType<Intersection>(Enumerable.Select<DrawingVisual, object>(drawingVisuals, new Func<DrawingVisual, object>(DelegateCache.Instance.ReturnArgument))), new Func<Intersection, bool>(filter.ContainsNode));
             }
             return result;
@@ -946,28 +946,28 @@ namespace Views
                 {
                     this.LoadControllerTiming(vissimsignalController);
                 }
-                afig.SwitchMode(NetworkObjectKind.SignalControllers);
-                this.OnSignalControllerSelectionChanged(afig, EventArgs.Empty);
+                NetworkBrowser.SwitchMode(NetworkObjectKind.SignalControllers);
+                this.OnSignalControllerSelectionChanged(NetworkBrowser, EventArgs.Empty);
             }
         }
         /// <summary>
         /// Debounces timing display. Each selection change stops the timer, and a later tick does
-        /// the load. Selecting the controller already shown in affs does not restart the timer, and
-        /// an invalid selection clears the panel and affs.
+        /// the load. Selecting the controller already shown in pendingObjectId does not restart the timer, and
+        /// an invalid selection clears the panel and pendingObjectId.
         /// </summary>
         private void OnSignalControllerSelectionChanged(object sender, EventArgs e)
         {
             signalTimer.Stop();
-            VISSIMSignalController controller = afig.GetSelectedSignalController();
+            VISSIMSignalController controller = NetworkBrowser.GetSelectedSignalController();
             bool flag = controller == null || NetworkHost.GetNetwork2() == null || !CanLoadTiming(controller);
             if (flag)
             {
-                afig.GetInfoPanel().ClearSelection();
-                this.affs = default(long?);
+                NetworkBrowser.GetInfoPanel().ClearSelection();
+                this.pendingObjectId = default(long?);
             }
             else
             {
-                bool flag2 = this.affs == controller.ID;
+                bool flag2 = this.pendingObjectId == controller.ID;
                 if (!flag2)
                 {
                     signalTimer.Start();
@@ -983,8 +983,8 @@ namespace Views
         private void OnSignalTimerTick(object sender, EventArgs e)
         {
             signalTimer.Stop();
-            VISSIMSignalController controller = afig.GetSelectedSignalController();
-            bool flag = !(afig.GetMode() == NetworkObjectKind.SignalControllers && controller != null && NetworkHost.GetNetwork2() != null && CanLoadTiming(controller)) || this.affs == controller.ID;
+            VISSIMSignalController controller = NetworkBrowser.GetSelectedSignalController();
+            bool flag = !(NetworkBrowser.GetMode() == NetworkObjectKind.SignalControllers && controller != null && NetworkHost.GetNetwork2() != null && CanLoadTiming(controller)) || this.pendingObjectId == controller.ID;
             if (!flag)
             {
                 object timing = this.LoadControllerTiming(controller);
@@ -995,25 +995,25 @@ namespace Views
                     // project directory, or null when no file name is known.
                     string directoryName = System.IO.Path.GetDirectoryName(CurrentFilePath);
                     string text = RbcControllerMapper.GetControllerFilePath(controller, directoryName);
-                    afig.ShowMessage(string.IsNullOrWhiteSpace(text) ? null : System.IO.Path.Combine(directoryName, text), null);
+                    NetworkBrowser.ShowMessage(string.IsNullOrWhiteSpace(text) ? null : System.IO.Path.Combine(directoryName, text), null);
                 }
                 else
                 {
                     try
                     {
-                        afig.GetInfoPanel().ShowController(controller, timing);
+                        NetworkBrowser.GetInfoPanel().ShowController(controller, timing);
                     }
                     catch (Exception exception)
                     {
                         AppUtilities.Log.Error(exception, RuntimeGuard.Lookup(1924503422) + controller.ID.ToString());
                         string directoryName2 = System.IO.Path.GetDirectoryName(CurrentFilePath);
                         string text2 = RbcControllerMapper.GetControllerFilePath(controller, directoryName2);
-                        afig.ShowMessage(string.IsNullOrWhiteSpace(text2) ? null : System.IO.Path.Combine(directoryName2, text2), RuntimeGuard.Lookup(1924503361) + exception.Message);
+                        NetworkBrowser.ShowMessage(string.IsNullOrWhiteSpace(text2) ? null : System.IO.Path.Combine(directoryName2, text2), RuntimeGuard.Lookup(1924503361) + exception.Message);
                     }
                 }
-                // affs is set even after a failed load or display, so the same controller is not
+                // pendingObjectId is set even after a failed load or display, so the same controller is not
                 // retried until the selection changes or ClearControllerTimings resets it.
-                this.affs = new long?(controller.ID);
+                this.pendingObjectId = new long?(controller.ID);
             }
         }
 
@@ -1060,7 +1060,7 @@ namespace Views
         }
         /// <summary>
         /// The timer is stopped with a null-conditional, so this can run before signalTimer exists.
-        /// Resetting affs makes the next tick load again instead of treating the controller as
+        /// Resetting pendingObjectId makes the next tick load again instead of treating the controller as
         /// already shown.
         /// </summary>
         private void ClearControllerTimings()
@@ -1074,7 +1074,7 @@ namespace Views
                     RbcControllerMapper.ClearLoadedTiming(signalController);
                 }
             }
-            this.affs = default(long?);
+            this.pendingObjectId = default(long?);
         }
         private void OnLoadSynchroClick(object sender, RoutedEventArgs e)
         {
@@ -1101,8 +1101,8 @@ namespace Views
                 try
                 {
                     SynchroNetwork network = SynchroNetworkBuilder.LoadForProject(openFileDialog.FileName);
-                    afic.TrySetSynchroNetwork(network, false);
-                    afic.ApplyRenderSize();
+                    NetworkView.TrySetSynchroNetwork(network, false);
+                    NetworkView.ApplyRenderSize();
                     bool flag2 = VHelperFile != null && !string.IsNullOrEmpty(CurrentFilePath);
                     if (flag2)
                     {
@@ -1124,7 +1124,7 @@ namespace Views
         /// </summary>
         private void ReloadSynchroNetwork()
         {
-            afic.SetSynchroNetwork(null);
+            NetworkView.SetSynchroNetwork(null);
             string synchroFile = VHelperFile == null ? null : VHelperFile.SynchroFile;
             bool flag = string.IsNullOrWhiteSpace(synchroFile) || string.IsNullOrEmpty(CurrentFilePath);
             if (!flag)
@@ -1136,7 +1136,7 @@ namespace Views
                     if (exists)
                     {
                         SynchroNetwork synchroNetwork = SynchroNetworkBuilder.LoadForProject(text);
-                        afic.SetSynchroNetwork(synchroNetwork);
+                        NetworkView.SetSynchroNetwork(synchroNetwork);
                     }
                     else
                     {
@@ -1156,13 +1156,13 @@ namespace Views
         /// </summary>
         private void OnSyncSynchroSignals(object sender, RoutedEventArgs e)
         {
-            bool flag = NetworkHost.GetNetwork2() != null && afic.GetSynchroNetwork() != null;
+            bool flag = NetworkHost.GetNetwork2() != null && NetworkView.GetSynchroNetwork() != null;
             if (flag)
             {
                 this.ClearIssuePanel();
                 SynchronizeSynchroSignalsAside();
                 this.RefreshIssuePanel();
-                afig.SwitchMode(NetworkObjectKind.SignalControllers);
+                NetworkBrowser.SwitchMode(NetworkObjectKind.SignalControllers);
                 this.RefreshPanels(true, false);
             }
             else

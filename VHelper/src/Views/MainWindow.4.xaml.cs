@@ -133,7 +133,7 @@ namespace Views
             VISSIMNetwork network = NetworkHost.GetNetwork2();
             string filePath = CurrentFilePath;
             BeginProgress();
-            affg.SetBusy(true);
+            resultsPanel.SetBusy(true);
             try
             {
                 await LoadNetworkAsync(network, filePath);
@@ -160,7 +160,7 @@ namespace Views
                 // Also runs on the early return after a project change, so progress and the busy
                 // state are always cleared and the issue summary refreshed.
                 EndProgress();
-                affg.SetBusy(false);
+                resultsPanel.SetBusy(false);
                 UpdateIssueSummary();
             }
         }

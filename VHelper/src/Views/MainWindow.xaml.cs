@@ -140,7 +140,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
 
     private int lastErrorCount;
 
-    private bool issuesShown;
+    private bool isVolumeThumbDragging;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private string projectHeaderText;

@@ -171,7 +171,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
                   // BeginProgress and SetBusy(true) are paired with EndProgress and SetBusy(false) in
                   // the outer finally.
                   this.Owner.BeginProgress();
-                  this.Owner.affg.SetBusy(true);
+                  this.Owner.resultsPanel.SetBusy(true);
                   this.PendingError = null;
                }
             }
@@ -329,7 +329,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
                   if (num < 0)
                   {
                      this.Owner.EndProgress();
-                     this.Owner.affg.SetBusy(false);
+                     this.Owner.resultsPanel.SetBusy(false);
                      this.Owner.UpdateIssueSummary();
                   }
                }
@@ -428,11 +428,11 @@ public sealed partial class MainWindow2 : System.Windows.Window
                   this.Context.Sources = RoutingBuilder.BuildRoutings(this.Owner.NetworkHost.augq(), this.Context.Source, FileOptions2.FromFile(this.Owner.VHelperFile));
                   this.ErrorCount = this.Owner.NetworkHost.augq().ErrorMessages.Count;
                   this.Owner.BusyProgressBar.Value = 0.0;
-                  // afdi comes from changeTracker.GetLookupTable().AddJob for the volume task, and its GetCancellationToken()
+                  // busyOperation comes from changeTracker.GetLookupTable().AddJob for the volume task, and its GetCancellationToken()
                   // supplies the cancellation token. The finally block disposes it and sets it to
                   // null.
-                  this.Owner.afdi = this.Owner.changeTracker.GetLookupTable().AddJob(TaskKind.VolumeCalculation, RuntimeGuard.Lookup(1924487398), true);
-                  this.Context.Token = this.Owner.afdi.GetCancellationToken();
+                  this.Owner.busyOperation = this.Owner.changeTracker.GetLookupTable().AddJob(TaskKind.VolumeCalculation, RuntimeGuard.Lookup(1924487398), true);
+                  this.Context.Token = this.Owner.busyOperation.GetCancellationToken();
                   this.Owner.ClearIssuePanel();
                   // The Progress<int> is created on the UI thread, so the worker's reports reach
                   // ReportValue through the captured synchronization context.
@@ -494,8 +494,8 @@ public sealed partial class MainWindow2 : System.Windows.Window
                   {
                      // Runs after the worker ends by any path. It releases the task handle,
                      // refreshes issues and passes the earlier error count to aflc.
-                     this.Owner.afdi.Dispose();
-                     this.Owner.afdi = null;
+                     this.Owner.busyOperation.Dispose();
+                     this.Owner.busyOperation = null;
                      this.Owner.RefreshIssuePanel();
                      this.Owner.aflc(RuntimeGuard.Lookup(1924487385), this.ErrorCount);
                   }
@@ -653,14 +653,14 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public void ApplyNetworkObjects()
       {
          this.Owner.SelectPanelTab(MainWindow2.DataLoadMode.NetworkObjects);
-         this.Owner.afig.ActiveScope = ScopeKind.NetworkObjects;
+         this.Owner.NetworkBrowser.ActiveScope = ScopeKind.NetworkObjects;
          long linkId = this.Owner.NetworkHost.GetRouteEndId();
          if (linkId != 0L)
          {
-            this.Owner.afig.SelectRoute(this.Entity.ID, linkId, ZoneType.Static, true);
+            this.Owner.NetworkBrowser.SelectRoute(this.Entity.ID, linkId, ZoneType.Static, true);
             return;
          }
-         this.Owner.afig.SelectItem(this.Entity);
+         this.Owner.NetworkBrowser.SelectItem(this.Entity);
       }
    }
    private sealed class NavigationPageClosure
@@ -744,7 +744,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public void ResetById()
       {
          // Selects the browser's vehicle input group whose number is the map's selected id.
-         this.Owner.afig.SelectGroupByNumber(this.Id);
+         this.Owner.NetworkBrowser.SelectGroupByNumber(this.Id);
       }
    }
    private sealed class UpdateOptions
@@ -802,15 +802,15 @@ public sealed partial class MainWindow2 : System.Windows.Window
             {
                this.Options = new MainWindow2.UpdateOptions();
                this.Options.Silent = this.Silent;
-               // afdf marks a check in flight: a second call while one is running returns at once.
+               // isPendingUpdate marks a check in flight: a second call while one is running returns at once.
                // The finally clears it once the method is not suspended.
-               if (this.Owner.afdf)
+               if (this.Owner.isPendingUpdate)
                {
                   run = false;
                }
                else
                {
-                  this.Owner.afdf = true;
+                  this.Owner.isPendingUpdate = true;
                }
             }
             if (run)
@@ -863,7 +863,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
                {
                   if (num < 0)
                   {
-                     this.Owner.afdf = false;
+                     this.Owner.isPendingUpdate = false;
                   }
                }
                // If the window has been unloaded meanwhile, no prompt is shown.

@@ -183,7 +183,7 @@ namespace Views
         /// </summary>
         private void OnRefreshTimerTick(object sender, EventArgs e)
         {
-            affr.Stop();
+            refreshTimer.Stop();
             if (VHelper.Properties.Settings.Default.LinkColorMode == "2" && NetworkHost?.GetNetwork2() != null)
             {
                 RefreshNetworkView();
@@ -237,7 +237,7 @@ namespace Views
                 {
                     // Starting a long task unbinds the demand list and blanks the detail text, so
                     // old volumes are not shown while data may change.
-                    afix.DataContext = null;
+                    RouteGrid.DataContext = null;
                     DetailText.Text = string.Empty;
                 }
                 SetBusyVisuals(isBusy);
@@ -273,12 +273,12 @@ namespace Views
 
         private void SetBusyVisuals(bool isBusy)
         {
-            // All four elements follow the same flag: the progress bar and afhe appear while busy,
-            // and MainToolBar and afin are disabled.
+            // All four elements follow the same flag: the progress bar and cancelBusyButton appear while busy,
+            // and MainToolBar and navigationBar are disabled.
             BusyProgressBar.Visibility = isBusy ? Visibility.Visible : Visibility.Collapsed;
-            afhe.Visibility = isBusy ? Visibility.Visible : Visibility.Collapsed;
+            cancelBusyButton.Visibility = isBusy ? Visibility.Visible : Visibility.Collapsed;
             MainToolBar.IsEnabled = !isBusy;
-            afin.IsEnabled = !isBusy;
+            navigationBar.IsEnabled = !isBusy;
         }
 
         private void OnCalcVolumeCommand(object sender, ExecutedRoutedEventArgs e)
@@ -371,20 +371,20 @@ namespace Views
         /// </summary>
         private void RefreshVehicleTypeFilter()
         {
-            afip.Items.Clear();
-            afip.Items.Add(LocalizedStrings.GetString(1924627199));
+            VehicleTypeSelector.Items.Clear();
+            VehicleTypeSelector.Items.Add(LocalizedStrings.GetString(1924627199));
             if (NetworkHost.GetNetwork2() != null)
             {
                 foreach (VISSIMVehicleType vehicleType in NetworkHost.GetNetwork2().VehicleTypes)
                 {
-                    afip.Items.Add(vehicleType.ID.ToString() + " " + vehicleType.Name);
+                    VehicleTypeSelector.Items.Add(vehicleType.ID.ToString() + " " + vehicleType.Name);
                 }
             }
             if (string.IsNullOrEmpty(VHelperFile.VolumeVehicleTypes))
             {
                 VHelperFile.VolumeVehicleTypes = LocalizedStrings.GetString(1924627199);
             }
-            afip.SelectedValue = VHelperFile.VolumeVehicleTypes;
+            VehicleTypeSelector.SelectedValue = VHelperFile.VolumeVehicleTypes;
         }
 
         private void OnVehicleTypeSelectionChanged(object sender, Xceed.Wpf.Toolkit.Primitives.ItemSelectionChangedEventArgs e)
@@ -396,7 +396,7 @@ namespace Views
             }
 
             string selection = string.Empty;
-            foreach (object item in afip.SelectedItems)
+            foreach (object item in VehicleTypeSelector.SelectedItems)
             {
                 // Each selected item is appended with a ";" separator. If an item is not a string,
                 // as yields null, which concatenates as empty text.
@@ -412,7 +412,7 @@ namespace Views
             if (string.IsNullOrEmpty(selection))
             {
                 selection = LocalizedStrings.GetString(1924627199);
-                afip.SelectedValue = LocalizedStrings.GetString(1924627199);
+                VehicleTypeSelector.SelectedValue = LocalizedStrings.GetString(1924627199);
             }
             // The title and map refresh only when the joined string differs from the stored value,
             // so re-selecting the same set causes no redraw.
@@ -427,17 +427,17 @@ namespace Views
         /// <summary>
         /// When HighlightRoute is on and a network is loaded, rebuilds the highlighted routes from
         /// the selected rows. Previous highlights are cleared, each VolumeSource.Source is parsed
-        /// into a RouteKey, and each route is added and selected in afig. Rows whose source does
+        /// into a RouteKey, and each route is added and selected in NetworkBrowser. Rows whose source does
         /// not parse are skipped.
         /// </summary>
         private void OnRouteSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (afix.SelectedItems != null && NetworkHost.GetNetwork2() != null)
+            if (RouteGrid.SelectedItems != null && NetworkHost.GetNetwork2() != null)
             {
                 if (VHelper.Properties.Settings.Default.HighlightRoute)
                 {
                     ClearHighlightedPaths();
-                    foreach (object item in afix.SelectedItems)
+                    foreach (object item in RouteGrid.SelectedItems)
                     {
                         global::VolumeSource volumeSource = item as global::VolumeSource;
                         RouteKey routeKey;
@@ -449,7 +449,7 @@ namespace Views
                             {
                                 NetworkHost.GetNetwork2().HighlightRoutes.Add(routeKey);
                             }
-                            afig.SelectRoute(routeKey.Decision, routeKey.Route, routeKey.Type, false);
+                            NetworkBrowser.SelectRoute(routeKey.Decision, routeKey.Route, routeKey.Type, false);
                         }
                     }
                 }
@@ -509,14 +509,14 @@ namespace Views
         {
             // Pushes the current network and busy flag to three views. Because of ?. any view not
             // yet created is skipped.
-            afig?.UpdateVolumeHeader(_IsCalcVolumeBusy);
-            affi?.Populate(NetworkHost.GetNetwork2(), VHelperFile.CalcVolumeBySegment, _IsCalcVolumeBusy);
+            NetworkBrowser?.UpdateVolumeHeader(_IsCalcVolumeBusy);
+            demandVolumeWindow?.Populate(NetworkHost.GetNetwork2(), VHelperFile.CalcVolumeBySegment, _IsCalcVolumeBusy);
             volumeOverlay?.ShowDemand(NetworkHost.GetNetwork2(), _IsCalcVolumeBusy);
         }
 
         /// <summary>
         /// Unknown link IDs return silently. Otherwise the ID is stored through AppState.SetTick
-        /// and selected in afig, and the map is shown and zoomed to the link's extent before
+        /// and selected in NetworkBrowser, and the map is shown and zoomed to the link's extent before
         /// highlighting.
         /// </summary>
         private void FocusLink(long linkId)
@@ -527,7 +527,7 @@ namespace Views
                 return;
             }
             AppState.SetTick(link.ID);
-            afig.SelectRoadById(link.ID);
+            NetworkBrowser.SelectRoadById(link.ID);
             ShowNetworkView();
             ShowBoundingBoxArea(link.GetExtent());
             HighlightSelectedItem(link);
@@ -587,7 +587,7 @@ namespace Views
         }
 
         /// <summary>
-        /// Chooses the element whose details are shown. It starts from AppState.GetTick(). If afig
+        /// Chooses the element whose details are shown. It starts from AppState.GetTick(). If NetworkBrowser
         /// has a selection that does not include that ID, the first selected ID wins. For example,
         /// tick 12 with selection [7, 9] gives 7, and selection [9, 12] keeps 12. A result that is
         /// neither a link nor a connector becomes 0, which callers treat as no selection.
@@ -600,7 +600,7 @@ namespace Views
                 return 0L;
             }
             long selectedId = AppState.GetTick();
-            IList<long> selectedIds = afig?.GetSelectedIds();
+            IList<long> selectedIds = NetworkBrowser?.GetSelectedIds();
             if (selectedIds != null && selectedIds.Count > 0 && !selectedIds.Contains(selectedId))
             {
                 selectedId = selectedIds[0];
@@ -612,7 +612,7 @@ namespace Views
         {
             // refreshPending blocks further scheduling, so a burst of events queues at most one
             // call while the flag is set.
-            if (afiv == null || refreshPending)
+            if (detailsButton == null || refreshPending)
             {
                 return;
             }
@@ -624,19 +624,19 @@ namespace Views
 
         private void UpdateSelectButton()
         {
-            if (afiv == null)
+            if (detailsButton == null)
             {
                 return;
             }
             // The button is enabled only for a valid link or connector, and its tooltip is
             // switched to match.
             bool hasSelection = GetSelectedElementId() > 0L;
-            afiv.IsEnabled = hasSelection;
-            afiv.ToolTip = hasSelection ? "计算流量，路网编号 graph.setOneToOnePaths();" : "当前未选中有效路段或连接器";
+            detailsButton.IsEnabled = hasSelection;
+            detailsButton.ToolTip = hasSelection ? "计算流量，路网编号 graph.setOneToOnePaths();" : "当前未选中有效路段或连接器";
         }
 
         /// <summary>
-        /// Fills DetailText and binds afix to the selected element's demand entries. With
+        /// Fills DetailText and binds RouteGrid to the selected element's demand entries. With
         /// segment-based results it uses entries for one decision-point key. Otherwise it uses
         /// whole-element totals rebuilt from the project times. With no selection only the button
         /// state is refreshed.
@@ -657,19 +657,19 @@ namespace Views
                 // comes from AppState.GetCount(). The text shows key+1, so key 0 reads as decision
                 // point 1.
                 int key = selectedId == AppState.GetTick() ? AppState.GetCount() : 0;
-                afix.DataContext = null;
+                RouteGrid.DataContext = null;
                 if (network.IsLink(selectedId))
                 {
                     LinkGeometry link = network.Links[selectedId];
                     DetailText.Text = "  当前选中连杆 " + selectedId.ToString() + " 车辆路径决策点 " + (key + 1).ToString() + " 结果为  " + FormatLinkVolume(link, key);
-                    afix.DataContext = link.GetDemandEntriesForKey(key);
+                    RouteGrid.DataContext = link.GetDemandEntriesForKey(key);
                 }
                 else if (network.IsConnector(selectedId))
                 {
                     // Connectors always use key 0, so their text omits the decision-point number.
                     SegmentProfile connector = network.Connectors[selectedId];
                     DetailText.Text = "  当前选中连接器 " + selectedId.ToString() + " 结果为  " + FormatLinkVolume(connector, 0);
-                    afix.DataContext = connector.GetDemandEntriesForKey(0);
+                    RouteGrid.DataContext = connector.GetDemandEntriesForKey(0);
                 }
                 else
                 {
@@ -686,7 +686,7 @@ namespace Views
                 timings.SetExtension(VHelperFile.RoutingStartTime);
                 timings.SetYieldTime(VHelperFile.PartialRoutingStartTime);
                 timings.SetRedClearance(VHelperFile.ParkingRoutingStartTime);
-                afix.DataContext = null;
+                RouteGrid.DataContext = null;
                 if (network.IsLink(selectedId))
                 {
                     LinkGeometry link = NetworkHost.GetNetwork2().Links[selectedId];
@@ -697,7 +697,7 @@ namespace Views
                     // Entries are rebuilt from the timings before binding, so the list matches the
                     // current project times.
                     link.RebuildDemandEntries(timings);
-                    afix.DataContext = link.GetDemandEntries();
+                    RouteGrid.DataContext = link.GetDemandEntries();
                 }
                 else if (network.IsConnector(selectedId))
                 {
@@ -705,7 +705,7 @@ namespace Views
                     double totalVolume = Math.Round(connector.DemandVolumeByVehicleType.TotalVolume);
                     DetailText.Text = "  当前选中连接器 " + selectedId.ToString() + " 结果为  " + totalVolume.ToString();
                     connector.RebuildDemandEntries(timings);
-                    afix.DataContext = connector.GetDemandEntries();
+                    RouteGrid.DataContext = connector.GetDemandEntries();
                 }
                 else
                 {
@@ -725,48 +725,48 @@ namespace Views
         }
 
         /// <summary>
-        /// Creates affg and subscribes window handlers to its requests. It must run before any
-        /// method that touches affg. The pairing here decides which handler each panel action
+        /// Creates resultsPanel and subscribes window handlers to its requests. It must run before any
+        /// method that touches resultsPanel. The pairing here decides which handler each panel action
         /// triggers, for example the revert request opens the run-warning file picker.
         /// </summary>
         private void InitializeIssueHandlers()
         {
-            affg = new ResultsPanel();
-            affg.AddPrimaryActionRequested(new RoutedEventHandler(OnRefreshCommand));
-            affg.AddSecondaryActionRequested(new RoutedEventHandler(ShowNetworkDialog));
-            affg.AddReloadRequested(new RoutedEventHandler(ApplyCrossingOverride));
-            affg.AddFilesDropped(new Action<ReviewIssue>(ApplyProposedFix));
-            affg.AddApplyRequested(new RoutedEventHandler(OnClearErrors));
-            affg.AddRevertRequested(new RoutedEventHandler(OnAddFilesClick));
-            affg.AddClearRequested(new RoutedEventHandler(OnClearRunErrorsClick));
-            affg.AddCheckedRequested(new RoutedEventHandler(OnShowRunErrorsClick));
-            affg.AddUncheckedRequested(new RoutedEventHandler(OnHideRunErrorsClick));
-            affg.AddFilesDropped(new Action<string[]>(AddDroppedFiles));
-            affg.AddRowDoubleClicked(new MouseButtonEventHandler(OnIssueDoubleClick));
-            affg.AddSecondaryRowDoubleClicked(new MouseButtonEventHandler(OnTreeMouseDoubleClick));
+            resultsPanel = new ResultsPanel();
+            resultsPanel.AddPrimaryActionRequested(new RoutedEventHandler(OnRefreshCommand));
+            resultsPanel.AddSecondaryActionRequested(new RoutedEventHandler(ShowNetworkDialog));
+            resultsPanel.AddReloadRequested(new RoutedEventHandler(ApplyCrossingOverride));
+            resultsPanel.AddFilesDropped(new Action<ReviewIssue>(ApplyProposedFix));
+            resultsPanel.AddApplyRequested(new RoutedEventHandler(OnClearErrors));
+            resultsPanel.AddRevertRequested(new RoutedEventHandler(OnAddFilesClick));
+            resultsPanel.AddClearRequested(new RoutedEventHandler(OnClearRunErrorsClick));
+            resultsPanel.AddCheckedRequested(new RoutedEventHandler(OnShowRunErrorsClick));
+            resultsPanel.AddUncheckedRequested(new RoutedEventHandler(OnHideRunErrorsClick));
+            resultsPanel.AddFilesDropped(new Action<string[]>(AddDroppedFiles));
+            resultsPanel.AddRowDoubleClicked(new MouseButtonEventHandler(OnIssueDoubleClick));
+            resultsPanel.AddSecondaryRowDoubleClicked(new MouseButtonEventHandler(OnTreeMouseDoubleClick));
             UpdateIssueSummary();
         }
 
         public void ClearIssuePanel()
         {
             // Unbinding leaves the grid empty without touching ErrorMessages.
-            affg.SetPrimaryData(null);
+            resultsPanel.SetPrimaryData(null);
         }
 
         public void RefreshIssuePanel()
         {
             // Binding null first forces a rebind even when the same ErrorMessages collection is
             // passed again, so in-place changes show up.
-            affg.SetPrimaryData(null);
-            affg.SetPrimaryData(NetworkHost.GetNetwork2()?.ErrorMessages);
+            resultsPanel.SetPrimaryData(null);
+            resultsPanel.SetPrimaryData(NetworkHost.GetNetwork2()?.ErrorMessages);
             UpdateIssueSummary();
         }
 
         private void RefreshRunErrorPanel()
         {
             // The same null-then-set rebind is used for the run-error grid.
-            affg.SetSecondaryData(null);
-            affg.SetSecondaryData(NetworkHost.GetNetwork2()?.RunErrorMessages);
+            resultsPanel.SetSecondaryData(null);
+            resultsPanel.SetSecondaryData(NetworkHost.GetNetwork2()?.RunErrorMessages);
             UpdateIssueSummary();
         }
 
@@ -779,8 +779,8 @@ namespace Views
             bool hasErrors = hasNetwork && network.ErrorMessages.Count > 0;
             UpdateIssueBadge(hasNetwork ? network.ErrorMessages.Count : 0);
             bool hasRunErrors = hasNetwork && network.RunErrorMessages.Count > 0;
-            affg.UpdateActionButtons(hasNetwork, hasErrors, hasRunErrors, AppState.DebugMode, HasOpenProject);
-            affg.SetSummaryText(VHelperFile?.AutomaticallyDownloadCrossingOsm ?? true, lastCrossingOsmPath);
+            resultsPanel.UpdateActionButtons(hasNetwork, hasErrors, hasRunErrors, AppState.DebugMode, HasOpenProject);
+            resultsPanel.SetSummaryText(VHelperFile?.AutomaticallyDownloadCrossingOsm ?? true, lastCrossingOsmPath);
         }
 
         private void UpdateIssueBadge(int count)
@@ -853,7 +853,7 @@ namespace Views
             // Centers on the point at the decision's distance along its road, then selects and
             // highlights the decision.
             CenterViewAt(road.GetPointAtDistance((double)decision.Distance));
-            afig.SelectItem(decision);
+            NetworkBrowser.SelectItem(decision);
             HighlightSelectedItem(decision);
         }
 
@@ -867,7 +867,7 @@ namespace Views
         {
             try
             {
-                ReviewIssue issue = affg.GetPrimaryGrid().SelectedItem as ReviewIssue;
+                ReviewIssue issue = resultsPanel.GetPrimaryGrid().SelectedItem as ReviewIssue;
                 if (issue == null || NetworkHost.GetNetwork2() == null)
                 {
                     return;
@@ -928,7 +928,7 @@ namespace Views
                 ShowBoundingBoxArea(RoadGeometry.ComputeBounds(roads.SelectMany(DelegateCache.GetPoints ?? (DelegateCache.GetPoints = new Func<LinkModel, IEnumerable<Point>>(DelegateCache.Instance.ReturnArgument)))));
             }
             SelectPanelTab(default(DataLoadMode));
-            afig.SelectRoadIds(roads.Select(DelegateCache.GetLongId ?? (DelegateCache.GetLongId = new Func<LinkModel, long>(DelegateCache.Instance.GetLinkId))));
+            NetworkBrowser.SelectRoadIds(roads.Select(DelegateCache.GetLongId ?? (DelegateCache.GetLongId = new Func<LinkModel, long>(DelegateCache.Instance.GetLinkId))));
             NetworkHost.SetOverlayVisual(null);
             NetworkHost.hitTester.SetSelectedItems(roads);
             return true;
@@ -945,7 +945,7 @@ namespace Views
             }
             ShowNetworkView();
             CenterViewAt(issue.GetLocation());
-            afig.SelectItem(conflictArea);
+            NetworkBrowser.SelectItem(conflictArea);
             HighlightSelectedItem(conflictArea);
             return true;
         }
@@ -981,7 +981,7 @@ namespace Views
                 return false;
             }
 
-            afig.SelectRoute(decision.ID, route.ID, issue.RoutingType.Value, true);
+            NetworkBrowser.SelectRoute(decision.ID, route.ID, issue.RoutingType.Value, true);
             ShowNetworkView();
             ShowBoundingBoxArea(NetworkHost.GetNetwork2().GetBounds(route));
             return true;

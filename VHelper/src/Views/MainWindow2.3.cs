@@ -120,7 +120,7 @@ namespace Views
         {
             try
             {
-                if (affg.GetSecondaryGrid().SelectedItem is RunRecord selectedMessage
+                if (resultsPanel.GetSecondaryGrid().SelectedItem is RunRecord selectedMessage
                     && NetworkHost.GetNetwork2() != null)
                 {
                     // Get the location to display
@@ -240,24 +240,24 @@ namespace Views
         {
             if (NetworkHost.GetNetwork2() != null)
             {
-                afig.ApplyTargets();
+                NetworkBrowser.ApplyTargets();
                 NetworkHost.ResetOptions();
                 VISSIMNetwork network = NetworkHost.GetNetwork2();
                 // Overlay visibility is captured before SelectNetwork, so a change caused by
                 // selecting the network can be detected and its stale drawings cleared.
                 bool _isVolumeBandwidthOverlayVisible = IsVolumeBandwidthOverlayVisible,
                     _isQueueZonesOverlayVisible = IsQueueZonesOverlayVisible;
-                // This must be computed before SelectNetwork, because after that call affm holds
+                // This must be computed before SelectNetwork, because after that call networkSelection holds
                 // the same reference and the test would always be false.
-                bool newNetwork = !ReferenceEquals(affm.GetNetwork(), network);
+                bool newNetwork = !ReferenceEquals(networkSelection.GetNetwork(), network);
 
-                affm.SelectNetwork(network);
+                networkSelection.SelectNetwork(network);
 
                 // Signals are selected only when the network object itself changed, not on every
                 // redraw.
                 if (newNetwork && UseQueueCounterResults())
                 {
-                    affm.SelectSignals(network);
+                    networkSelection.SelectSignals(network);
                 }
 
                 if (_isVolumeBandwidthOverlayVisible != IsVolumeBandwidthOverlayVisible)
@@ -279,16 +279,16 @@ namespace Views
                             network,
                             ImportMode.Network,
                             VHelperFile,
-                            affm.HasKind(CalcResult.None)));
+                            networkSelection.HasKind(CalcResult.None)));
                     AddSectionVisual();
-                    new VisualUpdater(NetworkHost.GetVisualBuilder(), affm).UpdateVisuals();
+                    new VisualUpdater(NetworkHost.GetVisualBuilder(), networkSelection).UpdateVisuals();
                 }
                 // A selected conflict area takes priority. Otherwise a road is reselected by the
                 // AppState tick only when the tick is non-zero, the count is zero and the network
                 // has a road with that id.
-                if (afig.GetSelectedConflictArea() != null)
+                if (NetworkBrowser.GetSelectedConflictArea() != null)
                 {
-                    HighlightSelectedItem(afig.GetSelectedConflictArea());
+                    HighlightSelectedItem(NetworkBrowser.GetSelectedConflictArea());
                 }
                 else if (AppState.GetTick() != 0L && AppState.GetCount() == 0 && network.GetRoad(AppState.GetTick()) != null)
                 {
@@ -351,8 +351,8 @@ namespace Views
                 }
                 else if (IsResultsViewSelected())
                 {
-                    afic.ExitFitMode();
-                    afic.ApplyRenderSize();
+                    NetworkView.ExitFitMode();
+                    NetworkView.ApplyRenderSize();
                 }
             }
         }
@@ -363,7 +363,7 @@ namespace Views
             // a canvas with content; on any other tab it is disabled.
             e.CanExecute = IsNetworkViewSelected()
                 ? NetworkHost.GetNetwork2() != null
-                : IsResultsViewSelected() && !afic.zoomableCanvas.IsContentEmpty();
+                : IsResultsViewSelected() && !NetworkView.zoomableCanvas.IsContentEmpty();
         }
 
         /// <summary>
@@ -385,13 +385,13 @@ namespace Views
             }
             else if (IsResultsViewSelected())
             {
-                if (afic.IsFitToWindow())
+                if (NetworkView.IsFitToWindow())
                 {
-                    afic.ExitFitMode();
+                    NetworkView.ExitFitMode();
                 }
                 else
                 {
-                    afic.FitToWindow();
+                    NetworkView.FitToWindow();
                 }
             }
             // Keeps the toggle button's checked state in step with whichever state the command
@@ -401,7 +401,7 @@ namespace Views
 
         private void UpdateViewToggleState()
         {
-            runModeToggle.IsChecked = IsNetworkViewSelected() ? NetworkHost.IsPlaying() : IsResultsViewSelected() && afic.IsFitToWindow();
+            runModeToggle.IsChecked = IsNetworkViewSelected() ? NetworkHost.IsPlaying() : IsResultsViewSelected() && NetworkView.IsFitToWindow();
         }
 
         private void ApplyBaseLineWidth()
@@ -516,7 +516,7 @@ namespace Views
                 // The results tab is shown before the node-diagram visual is built into the
                 // results canvas.
                 ShowResultsView();
-                afic.TryCreateMainVisual(network, ImportMode.NodeDiagram, VHelperFile, null, null, null, null, true, null);
+                NetworkView.TryCreateMainVisual(network, ImportMode.NodeDiagram, VHelperFile, null, null, null, null, true, null);
             }
         }
 
@@ -565,19 +565,19 @@ namespace Views
                 PrintDialog printDlg = new PrintDialog();
                 // The printer and ticket from the last confirmed print are preselected, and both
                 // are kept again after this dialog is confirmed.
-                if (affy != null)
-                    printDlg.PrintQueue = affy;
+                if (printQueue != null)
+                    printDlg.PrintQueue = printQueue;
                 if (printTicket != null)
                     printDlg.PrintTicket = printTicket;
                 if (printDlg.ShowDialog() == true)
                 {
 
-                    affy = printDlg.PrintQueue;
+                    printQueue = printDlg.PrintQueue;
                     printTicket = printDlg.PrintTicket;
 
                     var drawingVisual = IsNetworkViewSelected()
                         ? NetworkHost.hitTester.GetContentVisual()
-                        : afic.zoomableCanvas.GetVisual();
+                        : NetworkView.zoomableCanvas.GetVisual();
 
                     // The fit below needs the visual's transform, so a missing visual or transform
                     // ends with an error message.
@@ -593,7 +593,7 @@ namespace Views
                     Size netSize = new Size(NetworkHost.hitTester.ActualWidth, NetworkHost.hitTester.ActualHeight);
                     if (IsResultsViewSelected())
                     {
-                        netSize = new Size(afic.zoomableCanvas.ActualWidth, afic.zoomableCanvas.ActualHeight);
+                        netSize = new Size(NetworkView.zoomableCanvas.ActualWidth, NetworkView.zoomableCanvas.ActualHeight);
                     }
                     Size printSize = new Size(printDlg.PrintableAreaWidth, printDlg.PrintableAreaHeight);
                     // The visual's current transform is combined into a matrix that maps the
@@ -665,7 +665,7 @@ namespace Views
 
             // An empty results canvas cannot be exported, so the user is told before any dialog
             // opens.
-            if (IsResultsViewSelected() && afic.zoomableCanvas.IsContentEmpty())
+            if (IsResultsViewSelected() && NetworkView.zoomableCanvas.IsContentEmpty())
             {
                 MessageDialogs.ShowInfo(this, LocalizedStrings.GetString(1924508239));
                 return;
@@ -698,12 +698,12 @@ namespace Views
             }
             else
             {
-                target = afic.zoomableCanvas;
+                target = NetworkView.zoomableCanvas;
             }
 
             // The content is checked again before rendering; here an empty canvas ends the export
             // without a message.
-            if (!isNetworkView && afic.zoomableCanvas.IsContentEmpty())
+            if (!isNetworkView && NetworkView.zoomableCanvas.IsContentEmpty())
             {
                 return;
             }
@@ -811,16 +811,16 @@ namespace Views
         private void OnVolumePaneToggled(object sender, EventArgs e)
         {
             NetworkBrowserControl browser = sender as NetworkBrowserControl;
-            // When the sender is a NetworkBrowserControl its own state is used; otherwise afig's
+            // When the sender is a NetworkBrowserControl its own state is used; otherwise NetworkBrowser's
             // state is used. All panes then follow that state.
-            SetPanesExpanded(browser?.IsUpdating() ?? afig.IsUpdating());
+            SetPanesExpanded(browser?.IsUpdating() ?? NetworkBrowser.IsUpdating());
         }
 
         private void OnNodePaneToggled(object sender, EventArgs e)
         {
             // The node pane's detailed mode drives every pane, and its active section is refreshed
             // afterwards.
-            SetPanesExpanded(afim.IsDetailedMode());
+            SetPanesExpanded(evaluationView.IsDetailedMode());
             RefreshNodePane();
         }
 
@@ -831,7 +831,7 @@ namespace Views
 
         private IEnumerable<NavigationPane> GetNavigationPanes()
         {
-            return new NavigationPane[] { afio, queueNavigationPane, primaryPane };
+            return new NavigationPane[] { navigationPane, queueNavigationPane, primaryPane };
         }
 
         /// <summary>
@@ -850,17 +850,17 @@ namespace Views
                 {
                     // The stored height is clamped to 120–1600, so a corrupt value cannot hide or
                     // overgrow the bottom row.
-                    affo = Math.Max(120, Math.Min(rHeight, 1600));
+                    paneWidth = Math.Max(120, Math.Min(rHeight, 1600));
                 }
                 // The tab is looked up by name first; a number is then tried as an index into the
                 // four known tabs, and an index out of range selects nothing.
                 TabItem _foundTab_ = GetPanelTabItems().FirstOrDefault(_x => _x.Name == _tabs_[2]);
                 if (_foundTab_ == null && int.TryParse(_tabs_[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out int _index_))
                 {
-                    _foundTab_ = new[] { afif, signalTab, afil, simulationTab }.ElementAtOrDefault(_index_);
+                    _foundTab_ = new[] { browserTab, signalTab, evaluationTab, simulationTab }.ElementAtOrDefault(_index_);
                 }
                 if (_foundTab_ != null)
-                    afie.SelectedItem = _foundTab_;
+                    PanelTabs.SelectedItem = _foundTab_;
 
             }
             SetPanesExpanded(return_value);
@@ -873,16 +873,16 @@ namespace Views
             }
         }
 
-        private IEnumerable<TabItem> GetPanelTabItems() => afie.Items.OfType<TabItem>();
+        private IEnumerable<TabItem> GetPanelTabItems() => PanelTabs.Items.OfType<TabItem>();
 
         private void SaveWindowPlacement()
         {
-            var shouldCollapse = afig.IsUpdating();
+            var shouldCollapse = NetworkBrowser.IsUpdating();
             // While collapsed, the remembered expanded height is saved instead of the small
             // collapsed row height, so a restore reopens at the old size.
-            var expandedHeight = shouldCollapse ? affo : bottomPaneRow.ActualHeight;
+            var expandedHeight = shouldCollapse ? paneWidth : bottomPaneRow.ActualHeight;
             WindowPlacement.SaveRegistryValue("ToolPanState", string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}",
-                shouldCollapse ? 1 : 0, expandedHeight, (afie.SelectedItem as TabItem)?.Name ?? afif.Name));
+                shouldCollapse ? 1 : 0, expandedHeight, (PanelTabs.SelectedItem as TabItem)?.Name ?? browserTab.Name));
             // The ratio is saved only when both columns have a width, which avoids dividing by
             // zero; three decimals in invariant culture match how it is parsed back.
             if (navigationColumn.ActualWidth > 0 && contentColumn.ActualWidth > 0)
@@ -890,7 +890,7 @@ namespace Views
                 WindowPlacement.SaveRegistryValue("GridSplitterRatio",
                     (contentColumn.ActualWidth / navigationColumn.ActualWidth).ToString("F3", CultureInfo.InvariantCulture));
             }
-            // Always the first element of the pane array, so the name of afio is stored.
+            // Always the first element of the pane array, so the name of navigationPane is stored.
             var _firstUntabPane_ = GetNavigationPanes().FirstOrDefault(_x => true);
             if (_firstUntabPane_ != null)
                 WindowPlacement.SaveRegistryValue("ToolPanelExpandedName", _firstUntabPane_.Name);
@@ -910,9 +910,9 @@ namespace Views
             try
             {
                 // Despite the parameter's name, true collapses the panes and false expands them.
-                afig?.SetExpanded(collapse);
-                afik?.SetExpanded(collapse);
-                afim?.ChangeDetailedMode(collapse);
+                NetworkBrowser?.SetExpanded(collapse);
+                SignalBrowser?.SetExpanded(collapse);
+                evaluationView?.ChangeDetailedMode(collapse);
                 TrafficHost?.SetExpanded(collapse);
             }
             finally
@@ -923,47 +923,47 @@ namespace Views
             if (collapse)
             {
                 // Collapse
-                if (bottomPaneRow.ActualHeight > 120) affo = bottomPaneRow.ActualHeight;
+                if (bottomPaneRow.ActualHeight > 120) paneWidth = bottomPaneRow.ActualHeight;
                 bottomPaneRow.MinHeight = 58;
                 bottomPaneRow.Height = new GridLength(58);
                 splitterRow.Height = new GridLength(0);
-                afid.Visibility = Visibility.Collapsed;
+                mainSplitter.Visibility = Visibility.Collapsed;
             }
             else
             {
                 // Expand
                 bottomPaneRow.MinHeight = 120;
                 // Expanding restores the remembered height, shows the 5-unit splitter row and
-                // makes afid visible.
-                bottomPaneRow.Height = new GridLength(affo);
+                // makes mainSplitter visible.
+                bottomPaneRow.Height = new GridLength(paneWidth);
                 splitterRow.Height = new GridLength(5);
-                afid.Visibility = Visibility.Visible;
+                mainSplitter.Visibility = Visibility.Visible;
             }
         }
 
         private void OnPanelTabChanged(object sender, SelectionChangedEventArgs e)
         {
             // Ignore events that do not come from the tab control
-            if (e.Source != afie || afim == null) return;
+            if (e.Source != PanelTabs || evaluationView == null) return;
             RefreshNodePane();
         }
 
         private void OnPanelTabMouseDown(object sender, MouseButtonEventArgs e)
         {
-            // The tree walk runs only while afig reports IsUpdating.
-            if (afig == null || !afig.IsUpdating()) return;
+            // The tree walk runs only while NetworkBrowser reports IsUpdating.
+            if (NetworkBrowser == null || !NetworkBrowser.IsUpdating()) return;
 
             DependencyObject element = e.OriginalSource as DependencyObject;
             // Walks up from the clicked element to the tab control. A click inside the named
-            // ContentPresenter is ignored; a click on one of afie's own tab headers queues
+            // ContentPresenter is ignored; a click on one of PanelTabs's own tab headers queues
             // RefreshDisplayState.
-            while (element != null && element != afie)
+            while (element != null && element != PanelTabs)
             {
                 if (element is ContentPresenter presenter && presenter.Name == LocalizedStrings.GetString(1924508682))
                 {
                     return;
                 }
-                if (element is TabItem tab && ItemsControl.ItemsControlFromItemContainer(tab) == afie)
+                if (element is TabItem tab && ItemsControl.ItemsControlFromItemContainer(tab) == PanelTabs)
                 {
                     // Queued at Input priority, so it runs after the current mouse input has been
                     // processed.
@@ -982,9 +982,9 @@ namespace Views
         {
             // The node pane's active section is refreshed only when its tab is selected and it is
             // not in detailed mode.
-            if (afil != null && afil.IsSelected && afim != null && !afim.IsDetailedMode())
+            if (evaluationTab != null && evaluationTab.IsSelected && evaluationView != null && !evaluationView.IsDetailedMode())
             {
-                afim.RefreshActiveSection();
+                evaluationView.RefreshActiveSection();
             }
         }
         #endregion
@@ -1006,7 +1006,7 @@ namespace Views
         /// The enum value is used directly as the tab index, so DataLoadMode values must follow the
         /// tab order.
         /// </summary>
-        internal void SelectPanelTab(DataLoadMode tab) => afie.SelectedIndex = (int)tab;
+        internal void SelectPanelTab(DataLoadMode tab) => PanelTabs.SelectedIndex = (int)tab;
 
         private string GetLocalizedText(string text)
         {

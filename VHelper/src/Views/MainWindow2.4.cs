@@ -160,18 +160,18 @@ namespace Views {
         }
 
         /// <summary>
-        /// afge is the per-link label toggle. It appears only when the hit target is a LinkModel
+        /// toggleLabelItem is the per-link label toggle. It appears only when the hit target is a LinkModel
         /// and a project file is open. Its header joins a show or hide prefix, chosen from
         /// IsLabelShown, with the same type word DescribeTargetType uses for SegmentProfile or
         /// LinkGeometry.
         /// </summary>
         private void UpdateLabelMenuItem(LinkModel a) {
-            afge.Visibility = a != null && VHelperFile != null ? Visibility.Visible : Visibility.Collapsed;
-            if (afge.Visibility != Visibility.Visible)
+            toggleLabelItem.Visibility = a != null && VHelperFile != null ? Visibility.Visible : Visibility.Collapsed;
+            if (toggleLabelItem.Visibility != Visibility.Visible)
                 return;
 
             string b = a is SegmentProfile ? RuntimeGuard.Lookup(1924603628) : RuntimeGuard.Lookup(1924540278);
-            afge.Header = (IsLabelShown(a.ID) ? RuntimeGuard.Lookup(1924509108) : RuntimeGuard.Lookup(1924508736)) + b + RuntimeGuard.Lookup(1924509112);
+            toggleLabelItem.Header = (IsLabelShown(a.ID) ? RuntimeGuard.Lookup(1924509108) : RuntimeGuard.Lookup(1924508736)) + b + RuntimeGuard.Lookup(1924509112);
         }
         /// <summary>
         /// The default comes from the connector or link label setting, depending on whether the
@@ -258,9 +258,9 @@ namespace Views {
             selectLinkItem.Visibility = b && hoverLinkId == 0L && NetworkHost.HasLinkAtPoint(contextPoint)
                 ? Visibility.Visible : Visibility.Collapsed;
 
-            afds = a ? NetworkHost.GetSelectedKind() : default(SignalTargetKind);
+            signalTargetKind = a ? NetworkHost.GetSelectedKind() : default(SignalTargetKind);
             hoverNodeId = a ? NetworkHost.HitTestItemAt(contextPoint) : 0L;
-            bool g = afds != 0;
+            bool g = signalTargetKind != 0;
             // h is the layer name for the selected kind. When no layer matches, for example with
             // the default kind, the StopSigns layer name is used so the headers always get a name.
             string h = null;
@@ -277,17 +277,17 @@ namespace Views {
             hoverNodeInfoItem.Header = RuntimeGuard.Lookup(1924542103) + h + RuntimeGuard.Lookup(1924540373) + hoverNodeId.ToString(CultureInfo.CurrentCulture);
 
             hoverConnectorId = a ? NetworkHost.GetNodeIdAt(contextPoint) : 0L;
-            // The connector group needs a kind and no pending selection. afgr is also hidden for
-            // the sections kind, while afgs shows for any kind.
+            // The connector group needs a kind and no pending selection. connectorToggleItem is also hidden for
+            // the sections kind, while connectorCycleItem shows for any kind.
             bool l = a && NetworkHost.HasKind() && !NetworkHost.HasPendingSelection();
             string kindName = null;
             NodeKindNameAside(ref kindName);
             connectorItem.Visibility = l && hoverConnectorId == 0L ? Visibility.Visible : Visibility.Collapsed;
             connectorItem.Header = RuntimeGuard.Lookup(1924509239) + kindName + RuntimeGuard.Lookup(1924509240);
-            afgr.Visibility = l && hoverConnectorId != 0L && !NetworkHost.IsSectionsKind() ? Visibility.Visible : Visibility.Collapsed;
-            afgr.Header = kindName + RuntimeGuard.Lookup(1924540373) + hoverConnectorId.ToString(CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924485628);
-            afgs.Visibility = l && hoverConnectorId != 0L ? Visibility.Visible : Visibility.Collapsed;
-            afgs.Header = RuntimeGuard.Lookup(1924542103) + kindName + RuntimeGuard.Lookup(1924540373) + hoverConnectorId.ToString(CultureInfo.CurrentCulture);
+            connectorToggleItem.Visibility = l && hoverConnectorId != 0L && !NetworkHost.IsSectionsKind() ? Visibility.Visible : Visibility.Collapsed;
+            connectorToggleItem.Header = kindName + RuntimeGuard.Lookup(1924540373) + hoverConnectorId.ToString(CultureInfo.CurrentCulture) + RuntimeGuard.Lookup(1924485628);
+            connectorCycleItem.Visibility = l && hoverConnectorId != 0L ? Visibility.Visible : Visibility.Collapsed;
+            connectorCycleItem.Header = RuntimeGuard.Lookup(1924542103) + kindName + RuntimeGuard.Lookup(1924540373) + hoverConnectorId.ToString(CultureInfo.CurrentCulture);
 
             // This block only ever turns the separator on. The collapsed state comes from
             // UpdateRouteMenuVisibility, which runs first.
@@ -339,17 +339,17 @@ namespace Views {
                 return;
             }
 
-            // afds and hoverNodeId were both captured when the menu opened. The active object is
+            // signalTargetKind and hoverNodeId were both captured when the menu opened. The active object is
             // set before the selection is requested.
-            NetworkHost.SetActiveObject(afds, hoverNodeId);
-            NetworkHost.RequestSelection(afds, hoverNodeId);
+            NetworkHost.SetActiveObject(signalTargetKind, hoverNodeId);
+            NetworkHost.RequestSelection(signalTargetKind, hoverNodeId);
         }
         private void OnNodeCycleClicked(object a, RoutedEventArgs b) {
             if (hoverNodeId == 0L) {
                 return;
             }
 
-            NetworkHost.SetActiveObject(afds, hoverNodeId);
+            NetworkHost.SetActiveObject(signalTargetKind, hoverNodeId);
             NetworkHost.DeleteSelected();
         }
         private void OnLinkActionClicked(object a, RoutedEventArgs b) => NetworkHost.SelectRoadAt(contextTarget as LinkModel, contextPoint);
@@ -397,7 +397,7 @@ namespace Views {
             bool showAdd = a && b && decision == null && endMarker == null && NetworkHost.HasLinkAtPoint(contextPoint);
 
             addRouteItem.Visibility = showAdd ? Visibility.Visible : Visibility.Collapsed;
-            afgg.Visibility = decision != null ? Visibility.Visible : Visibility.Collapsed;
+            removeConnectorItem.Visibility = decision != null ? Visibility.Visible : Visibility.Collapsed;
             routeEndMarkerItem.Visibility = decision != null || endMarker != null ? Visibility.Visible : Visibility.Collapsed;
 
             // The same item gets one header for a routing decision and another for an end marker.
@@ -662,7 +662,7 @@ namespace Views {
         }
 
         private void SubscribeSelectionEvents() {
-            afig.AddConflictMarkersChanged(new EventHandler<VHelper.VISSIMConflictMarker>(afla));
+            NetworkBrowser.AddConflictMarkersChanged(new EventHandler<VHelper.VISSIMConflictMarker>(afla));
             NetworkHost.AddChangedHandler(new EventHandler(OnRefreshRequested));
             NetworkHost.AddSelectionChangedHandler(new EventHandler<object>(OnNetworkObjectSelected));
             NetworkHost.AddSelectionChangedHandler(new EventHandler<long>(afla));
@@ -672,12 +672,12 @@ namespace Views {
         }
         private void SubscribeRouteEvents() {
             NetworkHost.AddRouteChanged(new EventHandler(OnNetworkDecisionChanged));
-            afig.AddConflictMarkersChanged(new EventHandler<SelectorEventArgs>(OnRouteDecisionRequested));
-            afig.AddConflictMarkersChanged(new EventHandler<GroupingEventArgs>(afla));
-            afig.AddConflictMarkersChanged(new EventHandler<LinkIdsEventArgs>(afla));
+            NetworkBrowser.AddConflictMarkersChanged(new EventHandler<SelectorEventArgs>(OnRouteDecisionRequested));
+            NetworkBrowser.AddConflictMarkersChanged(new EventHandler<GroupingEventArgs>(afla));
+            NetworkBrowser.AddConflictMarkersChanged(new EventHandler<LinkIdsEventArgs>(afla));
             // A browser row activated: its object is shown on the map, a corridor OD zone row opens
             // the corridor window on that zone.
-            foreach (NetworkBrowserControl browser in new[] { afig, afik }) {
+            foreach (NetworkBrowserControl browser in new[] { NetworkBrowser, SignalBrowser }) {
                 browser.RowActivated += new EventHandler<ItemEventArgs3>(OnRoadItemSelected);
                 browser.RowActivated += new EventHandler<ItemEventArgs3>(OnCorridorZoneSelected);
             }
@@ -760,20 +760,20 @@ namespace Views {
                 return;
             }
 
-            // While busy, the request is dropped and afig's view is redrawn, so the list does not
+            // While busy, the request is dropped and NetworkBrowser's view is redrawn, so the list does not
             // show an edit that never happened.
             if (IsCalcBusy()) {
-                if (afig.GetMode() == NetworkObjectKind.RoutingDecisions) {
-                    afig.ShowRoutingDecisions();
+                if (NetworkBrowser.GetMode() == NetworkObjectKind.RoutingDecisions) {
+                    NetworkBrowser.ShowRoutingDecisions();
                 } else {
-                    afig.RefreshSelection();
+                    NetworkBrowser.RefreshSelection();
                 }
                 return;
             }
 
             // The selection key is taken before the selector changes anything. isRefreshDeferred
             // is true only while the selector runs and is reset even if it throws.
-            RouteBundle selectionKey = afig.BuildSelectionKey();
+            RouteBundle selectionKey = NetworkBrowser.BuildSelectionKey();
             ValidationResult result;
             isRefreshDeferred = true;
             try {
@@ -782,14 +782,14 @@ namespace Views {
                 isRefreshDeferred = false;
             }
 
-            // On success afig gets the captured key. On failure the list is redrawn in the same
+            // On success NetworkBrowser gets the captured key. On failure the list is redrawn in the same
             // way as the busy case.
             if (result.IsValid()) {
                 RestoreSelectionAside(selectionKey);
-            } else if (afig.GetMode() == NetworkObjectKind.RoutingDecisions) {
-                afig.ShowRoutingDecisions();
+            } else if (NetworkBrowser.GetMode() == NetworkObjectKind.RoutingDecisions) {
+                NetworkBrowser.ShowRoutingDecisions();
             } else {
-                afig.RefreshSelection();
+                NetworkBrowser.RefreshSelection();
             }
 
             ShowStatusMessage(result.IsValid() ? result.GetMessage() + RuntimeGuard.Lookup(1924430770) : result.GetMessage(), 6);
@@ -805,12 +805,12 @@ namespace Views {
             }
 
             // This detects a cleared start decision. Example: the previous ID is 7, the current is
-            // 0, and afig still selects decision 7, so afig's selection is cleared. The clear runs
+            // 0, and NetworkBrowser still selects decision 7, so NetworkBrowser's selection is cleared. The clear runs
             // under the guard so the events it raises return early here.
             bool cleared = NetworkHost.GetRouteStartId() == 0L && previousId != 0L
-                && afig.GetSelectedRoutingDecision()?.ID == previousId;
+                && NetworkBrowser.GetSelectedRoutingDecision()?.ID == previousId;
             if (cleared) {
-                RunGuarded(ref isRoutingUpdatePending, afig.ClearRouteSelection);
+                RunGuarded(ref isRoutingUpdatePending, NetworkBrowser.ClearRouteSelection);
             }
 
             ScheduleRefresh();

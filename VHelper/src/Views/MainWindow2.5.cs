@@ -1,9 +1,9 @@
 /*
  * Drives the main window's map overlays and keeps the object selection, the map and the network
- * host in step. Selection and mode changes flow from afig into NetworkHost through guarded
+ * host in step. Selection and mode changes flow from NetworkBrowser into NetworkHost through guarded
  * updates. Each update is tied to one of three busy flags (isRoutingUpdatePending,
  * isVehicleInputBusy, isLinkBusy), and the timer handlers and the action table check the same
- * flags. Overlay kinds live in affm. Every toggle or clear is followed by property-change
+ * flags. Overlay kinds live in networkSelection. Every toggle or clear is followed by property-change
  * notifications, a command requery and usually a map redraw, so bound buttons and command states
  * re-read the overlay state. After a network refresh, OnNetworkRefreshed re-syncs selection, error
  * state and status text.
@@ -33,13 +33,13 @@ namespace Views
             context.Owner = this;
             // Nothing is pushed while a routing update is already running or when the object mode
             // is not routing decisions.
-            bool skip = isRoutingUpdatePending || !(afig.GetMode() == NetworkObjectKind.RoutingDecisions);
+            bool skip = isRoutingUpdatePending || !(NetworkBrowser.GetMode() == NetworkObjectKind.RoutingDecisions);
             if (skip)
             {
                 return;
             }
 
-            context.Decision = afig.GetSelectedRoutingDecision();
+            context.Decision = NetworkBrowser.GetSelectedRoutingDecision();
             // Only a static routing decision continues; a null decision and any other routing type
             // both return here.
             bool notStatic = context.Decision == null || context.Decision.RoutingType != ZoneType.Static;
@@ -48,7 +48,7 @@ namespace Views
                 return;
             }
 
-            IList<RouteChoice> routes = afig.GetSelectedRoutes();
+            IList<RouteChoice> routes = NetworkBrowser.GetSelectedRoutes();
             // The route ID is used only when exactly one route is selected and it belongs to this
             // decision, otherwise 0. For example, two selected routes, or one route of decision 7
             // while decision 5 is selected, both give 0.
@@ -68,11 +68,11 @@ namespace Views
 
         private void SaveRoutingChanges()
         {
-            // afig can be null here, so the reset is done only when it exists.
-            bool hasBrowser = afig != null;
+            // NetworkBrowser can be null here, so the reset is done only when it exists.
+            bool hasBrowser = NetworkBrowser != null;
             if (hasBrowser)
             {
-                afig.ResetRouteSelection();
+                NetworkBrowser.ResetRouteSelection();
             }
         }
 
@@ -85,18 +85,18 @@ namespace Views
                 return;
             }
 
-            // A positive ID selects that road in afig and the link in affi. Zero or a negative ID
-            // clears the selection in both instead. affi is optional and is skipped when null.
+            // A positive ID selects that road in NetworkBrowser and the link in demandVolumeWindow. Zero or a negative ID
+            // clears the selection in both instead. demandVolumeWindow is optional and is skipped when null.
             bool hasLink = e.SelectedId() > 0;
             if (hasLink)
             {
-                afig.SelectRoadById(e.SelectedId());
-                affi?.SelectLink(e.SelectedId());
+                NetworkBrowser.SelectRoadById(e.SelectedId());
+                demandVolumeWindow?.SelectLink(e.SelectedId());
             }
             else
             {
-                afig.ClearModeSelection();
-                affi?.ClearSelection();
+                NetworkBrowser.ClearModeSelection();
+                demandVolumeWindow?.ClearSelection();
             }
         }
 
@@ -129,10 +129,10 @@ namespace Views
                 return;
             }
 
-            // Any other payload switches the panel to the default tab before selecting it in afig,
+            // Any other payload switches the panel to the default tab before selecting it in NetworkBrowser,
             // and then highlights it on the map.
             SelectPanelTab(DataLoadMode.Default);
-            afig.SelectItem(e.Payload());
+            NetworkBrowser.SelectItem(e.Payload());
             HighlightSelectedItem(e.Payload());
         }
 
@@ -143,7 +143,7 @@ namespace Views
                 return;
             }
 
-            RoadElement road = afig.GetSingleSelectedRoad();
+            RoadElement road = NetworkBrowser.GetSingleSelectedRoad();
             // The button is enabled only when exactly one road is selected, a network is loaded
             // and that road's ID is a connector in that network.
             connectorButton.IsEnabled = road != null && NetworkHost.GetNetwork2() != null && NetworkHost.GetNetwork2().IsConnector(road.ID);
@@ -159,9 +159,9 @@ namespace Views
         private void ResetNetworkSelection()
         {
             SetBrowserKindsAside();
-            // When no network is loaded, or afig is null, the host gets null instead of a list of
+            // When no network is loaded, or NetworkBrowser is null, the host gets null instead of a list of
             // objects.
-            NetworkHost.SetItems(NetworkHost.GetNetwork2() == null || afig == null ? null : afig.GetNetworkObjects());
+            NetworkHost.SetItems(NetworkHost.GetNetwork2() == null || NetworkBrowser == null ? null : NetworkBrowser.GetNetworkObjects());
         }
 
         private void OnOverlayButtonClick(object sender, RoutedEventArgs e)
@@ -173,14 +173,14 @@ namespace Views
                 return;
             }
 
-            ShowMode mode = GetDisplayStyle(afig.GetMode());
+            ShowMode mode = GetDisplayStyle(NetworkBrowser.GetMode());
             if (mode == ShowMode.None)
             {
                 return;
             }
 
             ShowNetworkView();
-            ImportRequest layer = LayerCatalog.FindLayerByType(afig.GetMode());
+            ImportRequest layer = LayerCatalog.FindLayerByType(NetworkBrowser.GetMode());
             // If a visible layer exists for the current mode, that layer is selected. Otherwise
             // the host switches its editor to the mode's display style.
             if (layer != null && layer.IsVisible)
@@ -366,7 +366,7 @@ namespace Views
             holder.Owner = this;
             // TryGetValue writes holder.Accessors even when it returns false. The update runs only
             // when not busy, the mode has an entry gated by loadRun, and a network is loaded.
-            bool skip = isLinkBusy || !actionTable.TryGetValue(afig.GetMode(), out holder.Accessors) || holder.Accessors.Gate != ActionGate.loadRun || NetworkHost.GetNetwork2() == null;
+            bool skip = isLinkBusy || !actionTable.TryGetValue(NetworkBrowser.GetMode(), out holder.Accessors) || holder.Accessors.Gate != ActionGate.loadRun || NetworkHost.GetNetwork2() == null;
             if (!skip)
             {
                 RunGuarded(ref isLinkBusy, new Action(holder.ApplyValue));
@@ -389,7 +389,7 @@ namespace Views
         {
             // Only the vehicle-input mode pushes its selection to the model, and not while a
             // previous push is still running.
-            bool skip = isVehicleInputBusy || afig.GetMode() != NetworkObjectKind.VehicleInputs;
+            bool skip = isVehicleInputBusy || NetworkBrowser.GetMode() != NetworkObjectKind.VehicleInputs;
             if (!skip)
             {
                 RunGuarded(ref isVehicleInputBusy, new Action(ApplySelectionToModel));
@@ -400,7 +400,7 @@ namespace Views
         {
             // The selection is re-synced and the traffic side asked to refresh before the routing
             // changes are saved under the routing guard.
-            afig.RefreshSelection();
+            NetworkBrowser.RefreshSelection();
             TrafficHost.RequestRefresh();
             RunGuarded(ref isRoutingUpdatePending, new Action(SaveNetworkAndRefresh));
             UpdateFilterState(false);
@@ -412,7 +412,7 @@ namespace Views
                 bool isVolumeBandwidthOverlayVisible = IsVolumeBandwidthOverlayVisible;
                 if (isVolumeBandwidthOverlayVisible)
                 {
-                    affm.TryClearKind(CalcResult.VolumeBandwidth);
+                    networkSelection.TryClearKind(CalcResult.VolumeBandwidth);
                     ClearVolumeDrawings();
                 }
 
@@ -429,7 +429,7 @@ namespace Views
 
             if (e.GetPayload().ContainsVehicleType(ConflictMarkerRules.Sections))
             {
-                afim?.RefreshDcmGrid();
+                evaluationView?.RefreshDcmGrid();
             }
 
             VHelper.VISSIMNetwork network = NetworkHost.GetNetwork2();
@@ -453,11 +453,11 @@ namespace Views
             CommandManager.InvalidateRequerySuggested();
         }
 
-        public bool IsVolumeBandwidthOverlayVisible => affm.HasKind(CalcResult.VolumeBandwidth);
+        public bool IsVolumeBandwidthOverlayVisible => networkSelection.HasKind(CalcResult.VolumeBandwidth);
 
-        public bool IsLaneChangeOverlayVisible => affm.HasKind(CalcResult.LaneChange);
+        public bool IsLaneChangeOverlayVisible => networkSelection.HasKind(CalcResult.LaneChange);
 
-        public bool IsCountStationsOverlayVisible => affm.HasKind(CalcResult.CountStations);
+        public bool IsCountStationsOverlayVisible => networkSelection.HasKind(CalcResult.CountStations);
 
         internal void SetCountStationsOverlay(bool show)
         {
@@ -481,11 +481,11 @@ namespace Views
                 // The binding gets the working-period start time as a delegate, so the value is
                 // read when the binding calls it and not at this point.
                 binding.SetCountProvider(new Func<int>(GetWorkingPeriodStartTime));
-                affm.SelectSegments(binding);
+                networkSelection.SelectSegments(binding);
             }
             else
             {
-                affm.TryClearKind(CalcResult.CountStations);
+                networkSelection.TryClearKind(CalcResult.CountStations);
             }
 
             RaisePropertyChanged(LocalizedStrings.GetString(1924509779));
@@ -503,7 +503,7 @@ namespace Views
             SetCountStationsOverlay(!IsCountStationsOverlayVisible);
         }
 
-        public bool IsQueueZonesOverlayVisible => affm.HasKind(CalcResult.QueueZones);
+        public bool IsQueueZonesOverlayVisible => networkSelection.HasKind(CalcResult.QueueZones);
 
         public string VolumeBandwidthStatusText
         {
@@ -540,14 +540,14 @@ namespace Views
 
         internal void ApplyOverlayConfig(NetworkSource source)
         {
-            affm.SelectConnectors(source);
+            networkSelection.SelectConnectors(source);
             CommandManager.InvalidateRequerySuggested();
             RefreshNetworkView();
         }
 
         internal void ShowOdmeDifference()
         {
-            // SetOverlayState removes the given kind from affm, so this clears the ODME difference
+            // SetOverlayState removes the given kind from networkSelection, so this clears the ODME difference
             // overlay and redraws.
             this.SetOverlayState(CalcResult.OdmeDifference, true);
         }
@@ -561,7 +561,7 @@ namespace Views
                 return;
             }
 
-            affm.SelectDetectors(selection);
+            networkSelection.SelectDetectors(selection);
             CommandManager.InvalidateRequerySuggested();
             RefreshNetworkView();
         }
@@ -570,13 +570,13 @@ namespace Views
         {
             VHelper.VISSIMNetwork network = this.NetworkHost?.GetNetwork2();
             // Each overlay setter below does nothing without a loaded network; otherwise it passes
-            // the network to affm, requeries commands and redraws.
+            // the network to networkSelection, requeries commands and redraws.
             if (network == null)
             {
                 return;
             }
 
-            affm.SelectRoutes(network, ids);
+            networkSelection.SelectRoutes(network, ids);
             CommandManager.InvalidateRequerySuggested();
             RefreshNetworkView();
         }
@@ -594,7 +594,7 @@ namespace Views
                 return;
             }
 
-            affm.SelectLanes(network, fromIds, toIds);
+            networkSelection.SelectLanes(network, fromIds, toIds);
             CommandManager.InvalidateRequerySuggested();
             RefreshNetworkView();
         }
@@ -618,7 +618,7 @@ namespace Views
                 return;
             }
 
-            affm.SelectZones(network, ids);
+            networkSelection.SelectZones(network, ids);
             CommandManager.InvalidateRequerySuggested();
             // Callers batching several changes can pass false and redraw once later.
             if (refresh)
@@ -635,7 +635,7 @@ namespace Views
                 return;
             }
 
-            affm.SelectLink(network, linkId);
+            networkSelection.SelectLink(network, linkId);
             // Notifies the lane-change binding, the same one SetOverlayState raises for
             // CalcResult.LaneChange.
             RaisePropertyChanged(LocalizedStrings.GetString(1924510638));
@@ -678,11 +678,11 @@ namespace Views
 
             if (show)
             {
-                affm.SelectNodes(network);
+                networkSelection.SelectNodes(network);
             }
             else
             {
-                affm.TryClearKind(CalcResult.VolumeBandwidth);
+                networkSelection.TryClearKind(CalcResult.VolumeBandwidth);
             }
 
             // Runs for both show and hide, so bindings always re-read the overlay state before the
@@ -762,11 +762,11 @@ namespace Views
 
             if (show)
             {
-                affm.SelectSignals(vISSIMNetwork);
+                networkSelection.SelectSignals(vISSIMNetwork);
             }
             else
             {
-                affm.TryClearKind(CalcResult.QueueZones);
+                networkSelection.TryClearKind(CalcResult.QueueZones);
             }
 
             ClearQueueZones();
@@ -780,13 +780,13 @@ namespace Views
         }
 
         /// <summary>
-        /// Removes the given overlay kind. If affm reports nothing was removed it returns false and
+        /// Removes the given overlay kind. If networkSelection reports nothing was removed it returns false and
         /// sends no notifications. Otherwise it raises the notification for that kind's bindings,
         /// requeries commands and redraws when asked and a network exists.
         /// </summary>
         private bool SetOverlayState(CalcResult kind, bool refresh)
         {
-            if (!affm.TryClearKind(kind))
+            if (!networkSelection.TryClearKind(kind))
             {
                 return false;
             }
@@ -823,18 +823,18 @@ namespace Views
         private void OnClearAllExecuted(object sender, ExecutedRoutedEventArgs e)
         {
             // The ODME state must be read before ClearAll, because afterwards HasKind would report
-            // it gone and the count differences in affa would not be cleared.
-            bool isOdmeDifferenceVisible = affm.HasKind(CalcResult.OdmeDifference);
+            // it gone and the count differences in corridorAnalysisWindow would not be cleared.
+            bool isOdmeDifferenceVisible = networkSelection.HasKind(CalcResult.OdmeDifference);
             // When ClearAll reports nothing was cleared, no notifications, redraw or message
             // follow.
-            if (!affm.ClearAll())
+            if (!networkSelection.ClearAll())
             {
                 return;
             }
 
             if (isOdmeDifferenceVisible)
             {
-                affa?.ClearCountDifferences();
+                corridorAnalysisWindow?.ClearCountDifferences();
             }
 
             ClearVolumeDrawings();
@@ -854,7 +854,7 @@ namespace Views
                 // Count differences are cleared before the ODME difference overlay is removed.
                 if (kind.Value == CalcResult.OdmeDifference)
                 {
-                    affa?.ClearCountDifferences();
+                    corridorAnalysisWindow?.ClearCountDifferences();
                 }
 
                 this.SetOverlayState(kind.Value, true);
@@ -864,14 +864,14 @@ namespace Views
         private void OnCanClearAll(object sender, CanExecuteRoutedEventArgs e)
         {
             // Clearing all is offered only with a loaded network and at least one overlay present.
-            e.CanExecute = NetworkHost?.GetNetwork2() != null && affm.HasSelection();
+            e.CanExecute = NetworkHost?.GetNetwork2() != null && networkSelection.HasSelection();
         }
 
         private void OnCanExecuteOverlayCommand(object sender, CanExecuteRoutedEventArgs e)
         {
             CalcResult? kind = MapCommandToOverlay(e.Command);
             // A clear command is enabled only if it maps to a kind that is currently shown.
-            e.CanExecute = NetworkHost?.GetNetwork2() != null && kind.HasValue && affm.HasKind(kind.Value);
+            e.CanExecute = NetworkHost?.GetNetwork2() != null && kind.HasValue && networkSelection.HasKind(kind.Value);
         }
 
         /// <summary>
@@ -965,9 +965,9 @@ namespace Views
 
         private void OnVolumeModeChanged(object sender, RoutedEventArgs e)
         {
-            // A checked afis selects bandwidth-only; unchecked or null (GetValueOrDefault gives
+            // A checked volumeDisplayCheck selects bandwidth-only; unchecked or null (GetValueOrDefault gives
             // false) selects volume and bandwidth.
-            VHelper.Properties.Settings.Default.VolumeBandwidthMode = ((afis.IsChecked.GetValueOrDefault() ? VHelper.VolumeBandwidthMode.BandwidthOnly : VHelper.VolumeBandwidthMode.VolumeBandwidth));
+            VHelper.Properties.Settings.Default.VolumeBandwidthMode = ((volumeDisplayCheck.IsChecked.GetValueOrDefault() ? VHelper.VolumeBandwidthMode.BandwidthOnly : VHelper.VolumeBandwidthMode.VolumeBandwidth));
             ClearVolumeDrawings();
             if (IsVolumeBandwidthOverlayVisible)
             {
@@ -977,14 +977,14 @@ namespace Views
 
         private void OnVolumeDragStarted(object sender, DragStartedEventArgs e)
         {
-            // afec is true while the slider thumb is dragged, so OnVolumeSliderChanged skips
+            // isVolumeThumbDragging is true while the slider thumb is dragged, so OnVolumeSliderChanged skips
             // redraws during the drag and one redraw happens on completion.
-            afec = true;
+            isVolumeThumbDragging = true;
         }
 
         private void OnVolumeDragCompleted(object sender, DragCompletedEventArgs e)
         {
-            afec = false;
+            isVolumeThumbDragging = false;
             if (IsVolumeBandwidthOverlayVisible)
             {
                 RefreshNetworkView();
@@ -993,7 +993,7 @@ namespace Views
 
         private void OnVolumeSliderChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (IsVolumeBandwidthOverlayVisible && !afec)
+            if (IsVolumeBandwidthOverlayVisible && !isVolumeThumbDragging)
             {
                 RefreshNetworkView();
             }
@@ -1012,7 +1012,7 @@ namespace Views
                 return;
             }
 
-            RoadElement road = afig.GetSingleSelectedRoad();
+            RoadElement road = NetworkBrowser.GetSingleSelectedRoad();
             // With no single selected road the ID is 0, which fails the check below and shows the
             // info message.
             long linkId = ((road == null) ? 0 : road.ID);
@@ -1032,17 +1032,17 @@ namespace Views
         {
             if (NetworkHost.GetNetwork2() != null)
             {
-                afig.ShowRoutingDecisions();
+                NetworkBrowser.ShowRoutingDecisions();
                 SaveRoutingChanges();
             }
         }
 
         private void ApplyCategoryChange(NetworkObjectKind kind)
         {
-            (NetworkBrowserControl.GetEditor(kind).Mode == ScopeKind.Traffic ? afik : afig).SwitchMode(kind);
+            (NetworkBrowserControl.GetEditor(kind).Mode == ScopeKind.Traffic ? SignalBrowser : NetworkBrowser).SwitchMode(kind);
             if (kind == NetworkObjectKind.DataCollectionPoints)
             {
-                afim.RefreshDcmGrid();
+                evaluationView.RefreshDcmGrid();
             }
 
             TrafficHost?.RequestRefresh();
@@ -1056,7 +1056,7 @@ namespace Views
             UpdateVehicleInputs();
             UpdateLinkSelection();
             // In link mode with nothing selected, AppState's tick and count are reset to zero.
-            if (afig.GetMode() == NetworkObjectKind.LinkConnectors && afig.GetSelectedIdCount() == 0)
+            if (NetworkBrowser.GetMode() == NetworkObjectKind.LinkConnectors && NetworkBrowser.GetSelectedIdCount() == 0)
             {
                 AppState.SetTick(0L);
                 AppState.SetCount(0);
@@ -1073,11 +1073,11 @@ namespace Views
 
             // A selected conflict area is highlighted. With no selected IDs any highlight is
             // removed; otherwise the current highlight is left as it is.
-            if (afig.GetSelectedConflictArea() != null)
+            if (NetworkBrowser.GetSelectedConflictArea() != null)
             {
-                HighlightSelectedItem(afig.GetSelectedConflictArea());
+                HighlightSelectedItem(NetworkBrowser.GetSelectedConflictArea());
             }
-            else if (afig.GetSelectedIdCount() == 0)
+            else if (NetworkBrowser.GetSelectedIdCount() == 0)
             {
                 NetworkHost.hitTester.ClearSelection();
             }
@@ -1090,7 +1090,7 @@ namespace Views
             if (!isRoutingUpdatePending)
             {
                 UpdateRoutingDecision();
-                if (afig.GetMode() == NetworkObjectKind.RoutingDecisions)
+                if (NetworkBrowser.GetMode() == NetworkObjectKind.RoutingDecisions)
                 {
                     UpdateRouteDisplay();
                 }
@@ -1109,10 +1109,10 @@ namespace Views
 
         private void OnApplyClick(object sender, RoutedEventArgs e)
         {
-            // Commits changes before afig applies its targets, and the host options are reset
+            // Commits changes before NetworkBrowser applies its targets, and the host options are reset
             // last.
             this.CommitChanges(true);
-            afig.ApplyTargets();
+            NetworkBrowser.ApplyTargets();
             NetworkHost.ResetOptions();
         }
 

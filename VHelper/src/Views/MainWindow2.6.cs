@@ -96,10 +96,10 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		ReloadOutputSettings();
 		NetworkHost.GetNetwork2().ReadFromVHelperFile(VHelperFile);
 		NetworkHost.GetNetwork2().Results.Links.UpdateAll(VHelperFile.LinkEvalStartTime, null);
-		afim.LoadProject(NetworkHost.GetNetwork2(), CurrentFilePath, VHelperFile);
+		evaluationView.LoadProject(NetworkHost.GetNetwork2(), CurrentFilePath, VHelperFile);
 		TrafficHost.SetNetwork(NetworkHost.GetNetwork2());
-		afik.LoadFile(VHelperFile);
-		afig.IncrementDataVersion();
+		SignalBrowser.LoadFile(VHelperFile);
+		NetworkBrowser.IncrementDataVersion();
 		RefreshSummaries();
 		RefreshNodePane();
 		// isRefreshingFilter is held true only while the vehicle-type filter is rebuilt. The finally block
@@ -114,7 +114,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 			isRefreshingFilter = false;
 		}
 		FlushSession();
-		afic.zoomableCanvas.SetVisual(new DrawingVisual());
+		NetworkView.zoomableCanvas.SetVisual(new DrawingVisual());
 		RefreshNetworkView();
 		changeTracker.RaiseCommitted();
 		return true;
@@ -207,16 +207,16 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	}
 
 	/// <summary>
-	/// Rebuilds the summaries, bumps afig's data version and reloads afik with null. The map is
+	/// Rebuilds the summaries, bumps NetworkBrowser's data version and reloads SignalBrowser with null. The map is
 	/// redrawn only when link labels or node result labels currently show the
 	/// ODME-adjusted-segments mode.
 	/// </summary>
 	internal void RefreshProjectViews()
 	{
 		RefreshSummaries();
-		afig.IncrementDataVersion();
-		afik.LoadFile(null);
-		affa?.RefreshAll();
+		NetworkBrowser.IncrementDataVersion();
+		SignalBrowser.LoadFile(null);
+		corridorAnalysisWindow?.RefreshAll();
 		bool odmeLabelsShown = false;
 		OdmeLabelsShownAside(ref odmeLabelsShown);
 		if (odmeLabelsShown)
@@ -276,11 +276,11 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		{
 			targetKind = ((!vISSIMNetwork.Nodes.Values.Any((Intersection node) => node.GetDetectors().Count > 0)) ? NetworkObjectKind.ImportedLinkCounts : NetworkObjectKind.ImportedTurningCounts);
 		}
-		// afik is reloaded with the current file before the target is selected, so the selection
+		// SignalBrowser is reloaded with the current file before the target is selected, so the selection
 		// applies to fresh data.
-		afik.LoadFile(VHelperFile);
-		afik.SelectTargetByMode(targetKind);
-		afie.SelectedItem = signalTab;
+		SignalBrowser.LoadFile(VHelperFile);
+		SignalBrowser.SelectTargetByMode(targetKind);
+		PanelTabs.SelectedItem = signalTab;
 		SetPanesExpanded(false);
 	}
 
@@ -500,7 +500,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 		}
 		if ((kinds & SavedDataKinds.ODMEResults) == SavedDataKinds.ODMEResults)
 		{
-			affa?.ResetIfIdle();
+			corridorAnalysisWindow?.ResetIfIdle();
 		}
 		if ((kinds & SavedDataKinds.CrossingEvidence) == SavedDataKinds.CrossingEvidence)
 		{
@@ -830,7 +830,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	}
 
 	/// <summary>
-	/// The project path, afim and the recent-files list are updated only after afla reports
+	/// The project path, evaluationView and the recent-files list are updated only after afla reports
 	/// success. Both a false result and an exception leave CurrentFilePath unchanged.
 	/// </summary>
 	private bool SaveNetworkToFile(string path, VissimXmlUpgrader.VersionEntry versionEntry)
@@ -842,7 +842,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 				return false;
 			}
 			CurrentFilePath = path;
-			afim.SetProjectPath(path);
+			evaluationView.SetProjectPath(path);
 			RecentFilesStore.MarkPathValid(path);
 			return true;
 		}

@@ -55,9 +55,9 @@ namespace Views
         #region 通用命令
         private void OnSplitButtonClick(object a, RoutedEventArgs b)
         {
-            // If afes holds a callback, the split button runs that action directly and does not
+            // If activeMenuEntry holds a callback, the split button runs that action directly and does not
             // open the menu.
-            var execute = afes?.Callback;
+            var execute = activeMenuEntry?.Callback;
             if (execute != null)
             {
                 execute();
@@ -73,7 +73,7 @@ namespace Views
 
         private void ShowContextMenu(FrameworkElement a)
         {
-            // A new menu is built on every call, so it always shows the current contents of afer,
+            // A new menu is built on every call, so it always shows the current contents of menuEntries,
             // newest state included.
             var f = new ContextMenu
             {
@@ -82,12 +82,12 @@ namespace Views
             };
             // With no entries, a single disabled placeholder item is shown so the menu never opens
             // empty.
-            if (afer.Count == 0)
+            if (menuEntries.Count == 0)
             {
                 f.Items.Add(new MenuItem { Header = LocalizedStrings.GetString(1924522574), IsEnabled = false });
             }
 
-            foreach (var e in afer)
+            foreach (var e in menuEntries)
             {
                 // Each item gets its own forwarder holding that entry's callback, so a click runs
                 // the matching action and not the last one the loop saw.
@@ -200,8 +200,8 @@ namespace Views
             this.RaisePropertyChanged(LocalizedStrings.GetString(1924499750));
 
             this.BuildSummaries();
-            // The issue summary is refreshed only once affg exists.
-            if (affg != null)
+            // The issue summary is refreshed only once resultsPanel exists.
+            if (resultsPanel != null)
             {
                 this.UpdateIssueSummary();
             }
@@ -220,15 +220,15 @@ namespace Views
             }
             else if (b.PropertyName == LocalizedStrings.GetString(1924456401))
             {
-                afik.ResetBrowserRows();
+                SignalBrowser.ResetBrowserRows();
                 this.UpdateStartTimeMinimum();
                 changeTracker.RefreshRoutingStartTimes();
                 if (VHelper.Properties.Settings.Default.LinkColorMode == LocalizedStrings.GetString(1924535357) && NetworkHost?.GetNetwork2() != null)
                 {
-                    // Stop followed by Start restarts affr, and only in the one link colour mode
+                    // Stop followed by Start restarts refreshTimer, and only in the one link colour mode
                     // and only when a network is loaded.
-                    affr.Stop();
-                    affr.Start();
+                    refreshTimer.Stop();
+                    refreshTimer.Start();
                 }
             }
         }
@@ -241,7 +241,7 @@ namespace Views
             // The network provider and host are set before the handlers below are attached, so no
             // handler can fire against an unset provider.
             NetworkHost.SetNetworkProvider(changeTracker);
-            afim.SetHost(this);
+            evaluationView.SetHost(this);
 
             // Events.
             changeTracker.AddPathChangedHandler(OnDocumentLoaded);
@@ -264,7 +264,7 @@ namespace Views
             MainTabs.SelectionChanged += this.HandleTabSelectionChanged;
 
             NetworkHost.AddStateChanged(HandleRefreshTick);
-            afic.AddViewChangedHandler(OnWindowClosed);
+            NetworkView.AddViewChangedHandler(OnWindowClosed);
             // SaveProjectState runs whenever the polygon drawer's finished polygons (the helper
             // file's list, loaded below) change, rather than here.
             NetworkHost.GetUiScheduler().AddPolygonsChangedHandler(this.SaveProjectState);
@@ -279,7 +279,7 @@ namespace Views
 
         private void InitializeLayout()
         {
-            afic.zoomableCanvas.AddStateChanged(this.HandleRouteSelection);
+            NetworkView.zoomableCanvas.AddStateChanged(this.HandleRouteSelection);
 
             AppState.AddChangedHandler(this.OnScheduleUpdate);
             Closed += OnIdleRequested;
@@ -388,7 +388,7 @@ namespace Views
             }
 
             context.PaneName = VHelper.WindowPlacement.LoadRegistryValue(LocalizedStrings.GetString(1924508695));
-            // Two stored values are mapped to the names of primaryPane and afio. Any name that
+            // Two stored values are mapped to the names of primaryPane and navigationPane. Any name that
             // matches no pane falls back to queueNavigationPane.
             if (context.PaneName == LocalizedStrings.GetString(1924523260))
             {
@@ -396,13 +396,13 @@ namespace Views
             }
             if (context.PaneName == LocalizedStrings.GetString(1924523246))
             {
-                context.PaneName = afio.Name;
+                context.PaneName = navigationPane.Name;
             }
             var i = this.GetNavigationPanes().FirstOrDefault(context.MatchesPane) ?? queueNavigationPane;
             i.IsExpanded = true;
             this.BuildSummaries();
 
-            afir.ValueChanged += this.OnVolumeSliderChanged;
+            VolumeSlider.ValueChanged += this.OnVolumeSliderChanged;
 
             if (VHelper.Properties.Settings.Default.CheckUpdateStartUp)
             {

@@ -21,96 +21,9 @@ namespace Views
 {
 	public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresenter, INotifyPropertyChanged, IComponentConnector, IStyleConnector
 	{
-		// The other parts name some XAML elements by their obfuscated field names; each maps to the
-		// element its type, wiring and connection id make certain: afic the results view (the one
-		// NetworkViewControl, id 80), afid the splitter shown with splitterRow (81), afie the panel
-		// tabs whose SelectionChanged handler checks it as the source (82), afim the evaluation view
-		// (the one EvaluationView, 90), afii the traffic data view (the one NetworkDataView, whose
-		// SetNetwork it calls, 86), afig the network browser (switched to the network-objects scope
-		// right after SelectPanelTab(NetworkObjects), as NetworkBrowser is, 84) and afik the other
-		// NetworkBrowserControl (88).
-		private NetworkViewControl afic => NetworkView;
-
-		private NetworkDataView afii => TrafficHost;
-
-		private NetworkBrowserControl afig => NetworkBrowser;
-
-		private NetworkBrowserControl afik => SignalBrowser;
-
-		// afif and afil are the two panel tabs not named beside them (new[] { afif, signalTab, afil,
-		// simulationTab }): afil is shown with the evaluation view, afif is the default tab. afio is
-		// the navigation pane not named beside queueNavigationPane and primaryPane; afip the one
-		// CheckComboBox (vehicle types); afir the one Slider (its ValueChanged is the volume
-		// slider's handler).
-		private TabItem afif => browserTab;
-
-		private TabItem afil => evaluationTab;
-
-		private ActiproSoftware.Windows.Controls.Navigation.NavigationPane afio => navigationPane;
-
-		private Xceed.Wpf.Toolkit.CheckComboBox afip => VehicleTypeSelector;
-
-		private Slider afir => VolumeSlider;
-
-		// Fields the other parts name obfuscated and MainWindow.xaml.cs declares under a name, the one
-		// field of each type: affm the map overlay selection, affy the print queue kept between print
-		// dialogs, afds the object kind captured when the map menu opens.
-		private NetworkSelection2 affm => networkSelection;
-
-		private System.Printing.PrintQueue affy { get => printQueue; set => printQueue = value; }
-
-		private SignalTargetKind afds { get => signalTargetKind; set => signalTargetKind = value; }
-
-		// afdi, the volume calculation's operation, is the one CancellableOperation field not used
-		// under its name (progressScope is BeginProgress's).
-		private CancellableOperation afdi { get => busyOperation; set => busyOperation = value; }
-
-		// affr is refreshTimer: OnRefreshTimerTick, its Tick handler, stops it first.
-		private System.Windows.Threading.DispatcherTimer affr => refreshTimer;
-
-		// Held true while RefreshVehicleTypeFilter rebuilds the vehicle-type list (afew in the other
-		// parts), so OnVehicleTypeSelectionChanged leaves the stored selection alone.
+		// Held true while RefreshVehicleTypeFilter rebuilds the vehicle-type list, so
+		// OnVehicleTypeSelectionChanged leaves the stored selection alone.
 		private bool isRefreshingFilter;
-
-		// The map menu items the other parts name obfuscated, each the item whose Click handler does
-		// its job: afge the per-link label toggle (OnToggleLabelClicked), afgg the routing-decision
-		// item (OnRemoveConnectorClicked acts on the decision), afgr and afgs the select and delete
-		// items of the hovered object (OnConnectorToggleClicked has no sections branch, as afgr is
-		// hidden for sections; OnConnectorCycleClicked deletes for any kind).
-		private MenuItem afge => toggleLabelItem;
-
-		private MenuItem afgg => removeConnectorItem;
-
-		private MenuItem afgr => connectorToggleItem;
-
-		private MenuItem afgs => connectorCycleItem;
-
-		// More fields the other parts name obfuscated, each the one field of its type in
-		// MainWindow.xaml.cs: affa the corridor analysis window (SelectCorridorById, RefreshAll),
-		// affi the demand volume window (Populate), affs the shown signal controller id (long?),
-		// affo the remembered bottom-pane size (double).
-		private CorridorAnalysisWindow affa => corridorAnalysisWindow;
-
-		private DemandVolumeWindow affi => demandVolumeWindow;
-
-		private long? affs { get => pendingObjectId; set => pendingObjectId = value; }
-
-		private double affo { get => paneWidth; set => paneWidth = value; }
-
-		// afer and afes are the status history: the one List<MenuEntry> and MenuEntry fields.
-		private List<MenuEntry> afer => menuEntries;
-
-		private MenuEntry afes { get => activeMenuEntry; set => activeMenuEntry = value; }
-
-		// affg is the issue panel the window creates (InitializeIssueHandlers): the one ResultsPanel
-		// field, resultsPanel.
-		private ResultsPanel affg { get => resultsPanel; set => resultsPanel = value; }
-
-		private GridSplitter afid => mainSplitter;
-
-		private TabControl afie => PanelTabs;
-
-		private EvaluationView afim => evaluationView;
 
 		/// <summary>
 		/// Click handler that ignores its arguments and runs DisableBehaviorChanges.
@@ -312,10 +225,10 @@ namespace Views
 			ImportRunErrorFiles((IList<string>)files);
 		}
 
-		// The hosted content is the window's one ResultsPanel (affg).
+		// The hosted content is the window's one ResultsPanel (resultsPanel).
 		private ContentHostWindow CreateContentHostWindow()
 		{
-			return new ContentHostWindow(affg);
+			return new ContentHostWindow(resultsPanel);
 		}
 
 		/// <summary>

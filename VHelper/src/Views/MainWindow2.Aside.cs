@@ -142,7 +142,7 @@ namespace Views
 		// (MainWindow.3.xaml.cs, OnSyncSynchroSignals): SynchroSignalImporter (src/VeloPLUS.NET.cs) is out of the build
 		partial void SynchronizeSynchroSignalsAside()
 		{
-			SynchroSignalImporter.SynchronizeNetwork(NetworkHost.GetNetwork2(), afic.GetSynchroNetwork(), System.IO.Path.GetDirectoryName(CurrentFilePath), ((VHelperFile != null) ? VHelperFile.WorkingPeriodStartTime : 0), null, string.IsNullOrWhiteSpace(VHelperFile?.SynchroFile) ? null : System.IO.Path.GetFileName(VHelperFile.SynchroFile));
+			SynchroSignalImporter.SynchronizeNetwork(NetworkHost.GetNetwork2(), NetworkView.GetSynchroNetwork(), System.IO.Path.GetDirectoryName(CurrentFilePath), ((VHelperFile != null) ? VHelperFile.WorkingPeriodStartTime : 0), null, string.IsNullOrWhiteSpace(VHelperFile?.SynchroFile) ? null : System.IO.Path.GetFileName(VHelperFile.SynchroFile));
 		}
 	
 
@@ -155,7 +155,7 @@ namespace Views
 		// (MainWindow2.4.cs, the context menu's headers): ImportRequest.apuv stands nowhere
 		partial void LinkKindNameAside(ref string h)
 		{
-			h = LayerCatalog.FindLayerByLinkKind(afds)?.apuv() ?? LayerCatalog.FindLayerByLinkKind(SignalTargetKind.StopSigns).apuv();
+			h = LayerCatalog.FindLayerByLinkKind(signalTargetKind)?.apuv() ?? LayerCatalog.FindLayerByLinkKind(SignalTargetKind.StopSigns).apuv();
 		}
 
 		partial void NodeKindNameAside(ref string kindName)
@@ -187,13 +187,13 @@ namespace Views
 		// (MainWindow2.4.cs, OnRouteDecisionRequested): NetworkBrowserControl.aivv stands nowhere
 		partial void RestoreSelectionAside(RouteBundle selectionKey)
 		{
-			afig.aivv(selectionKey);
+			NetworkBrowser.aivv(selectionKey);
 		}
 
 		// (MainWindow2.5.cs, ResetNetworkSelection): NetworkBrowserControl.SetItems stands nowhere
 		partial void SetBrowserKindsAside()
 		{
-			afig.SetItems(managedKinds);
+			NetworkBrowser.SetItems(managedKinds);
 		}
 
 		// (MainWindow2.5.cs, UpdateToolTips): RouteEditorControl.GetStartLabel/GetEndLabel stand nowhere

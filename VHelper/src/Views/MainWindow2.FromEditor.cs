@@ -2,7 +2,7 @@
  * Lost bodies of the main window joined from the other version of it (the corridor editor's
  * CorridorEditor.MainWindow2, src/CorridorEditor, out of the build). Each body is the other
  * version's, its names pointed at this window's members where one fits certainly:
- * errorMessageList -> affg (the ResultsPanel), RefreshErrorMessages -> RefreshIssuePanel,
+ * errorMessageList -> resultsPanel (the ResultsPanel), RefreshErrorMessages -> RefreshIssuePanel,
  * SelectSummaryTab/SelectDetailTab -> ShowPrimaryTab/ShowSecondaryTab, the BackgroundTask
  * window on the panel -> ContentHostWindow (CreateContentHostWindow), OnBackgroundTaskClosed ->
  * OnContentHostClosed.
@@ -26,11 +26,11 @@ namespace Views
 
             if (isCalibration)
             {
-                affg.ShowPrimaryTab();
+                resultsPanel.ShowPrimaryTab();
             }
             else if (isSceneUpdate)
             {
-                affg.ShowSecondaryTab();
+                resultsPanel.ShowSecondaryTab();
             }
 
             ShowToolWindow(ref ownerWindow, CreateContentHostWindow, OnContentHostClosed, null);

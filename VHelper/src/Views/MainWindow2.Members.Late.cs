@@ -29,7 +29,7 @@ namespace Views
 		// that stood aside behind this stand-in is back, unchanged.
 		partial void ShowConflictCrossingWindowAside(VHelper.VISSIMNetwork network, Window owner)
 		{
-			new ConflictCrossingWindow(this, network, VHelperFile, owner, Icon, new RequestNavigateEventHandler(affg.OnLinkNavigate)).ShowDialog();
+			new ConflictCrossingWindow(this, network, VHelperFile, owner, Icon, new RequestNavigateEventHandler(resultsPanel.OnLinkNavigate)).ShowDialog();
 		}
 
 		/// <summary>
@@ -53,7 +53,7 @@ namespace Views
 		{
 			internal long? GetVehicleInputId(MainWindow2 window)
 			{
-				return window.afig.GetSelectedGroupNumber();
+				return window.NetworkBrowser.GetSelectedGroupNumber();
 			}
 
 			internal void ReturnArgument(MainWindow2 window, long id)

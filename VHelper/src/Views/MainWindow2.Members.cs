@@ -19,37 +19,6 @@ namespace Views
 		/// </summary>
 		private int statusDuration;
 
-		// The elements the other parts name obfuscated, each by its place in the decompiled field
-		// list: the names run in the Connect's field order (afge toggleLabelItem, afgg
-		// removeConnectorItem, afgr/afgs the connector items, afic NetworkView, afig NetworkBrowser,
-		// afio navigationPane, afip VehicleTypeSelector and afir VolumeSlider all fall on their
-		// places), so afhe is the cancel button shown beside the busy bar, afin the navigation bar
-		// disabled with the toolbar, afis the volume display check whose Click is OnVolumeModeChanged,
-		// afiv the details button (ShowSelectedElementDetails) and afix the route grid.
-		private Button afhe => cancelBusyButton;
-
-		private ActiproSoftware.Windows.Controls.Navigation.NavigationBar afin => navigationBar;
-
-		private CheckBox afis => volumeDisplayCheck;
-
-		private Button afiv => detailsButton;
-
-		private DataGrid afix => RouteGrid;
-
-		// Fields the other parts name obfuscated, by their place in the field list of
-		// MainWindow.xaml.cs (whose order runs with the names: afdi busyOperation, afds
-		// signalTargetKind, afea actionTable, afed the first project text, affr refreshTimer, affs
-		// pendingObjectId): afdf, the update check in flight, is isPendingUpdate; afec, held while the
-		// volume slider's thumb is dragged, is the bool after lastErrorCount; afft and affu, the helper
-		// files last warned about, are the two after pendingObjectId.
-		private bool afdf { get => isPendingUpdate; set => isPendingUpdate = value; }
-
-		private bool afec { get => issuesShown; set => issuesShown = value; }
-
-		private VHelperFile afft { get => baseHelperFile; set => baseHelperFile = value; }
-
-		private VHelperFile affu { get => previousHelperFile; set => previousHelperFile = value; }
-
 		/// <summary>
 		/// The route set built for the measurements window (MeasurementsWindow.GetResults); the
 		/// window's closing clears it only while it still holds that window's set.
@@ -192,7 +161,7 @@ namespace Views
 			/// </summary>
 			internal object ReturnArgument(MainWindow2 window)
 			{
-				return window.afig.GetSingleSelectedItem();
+				return window.NetworkBrowser.GetSingleSelectedItem();
 			}
 
 			/// <summary>
@@ -238,7 +207,7 @@ namespace Views
 			/// </summary>
 			internal long? GetConflictAreaId(MainWindow2 window)
 			{
-				return window.afig.GetSelectedConflictArea()?.ID;
+				return window.NetworkBrowser.GetSelectedConflictArea()?.ID;
 			}
 
 			/// <summary>

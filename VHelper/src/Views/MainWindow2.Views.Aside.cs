@@ -67,7 +67,7 @@ namespace Views
         // MainWindow.3.xaml.cs, OnSelectedRoutesCommand: the RouteChoice filter is lost, NetworkEditor.ApplyToRoutes stands nowhere
         partial void SelectedRoutesAside(NetworkEditor editor)
         {
-            List<RouteChoice> list = afig.GetSelectedRoutes().Where(new Func<RouteChoice, bool>(DelegateCache.Instance.ReturnArgument)).ToList<RouteChoice>();
+            List<RouteChoice> list = NetworkBrowser.GetSelectedRoutes().Where(new Func<RouteChoice, bool>(DelegateCache.Instance.ReturnArgument)).ToList<RouteChoice>();
             bool flag3 = list.Count == 0;
             if (!flag3)
             {
@@ -78,7 +78,7 @@ namespace Views
         // MainWindow.3.xaml.cs, OnAllRoutesCommand: the RouteChoice filter is lost, NetworkEditor.ApplyToRoutes stands nowhere
         partial void AllRoutesAside(NetworkEditor editor)
         {
-            List<RouteChoice> list = afig.GetAllRoutes().Where(new Func<RouteChoice, bool>(DelegateCache.Instance.IsAnySelected)).ToList<RouteChoice>();
+            List<RouteChoice> list = NetworkBrowser.GetAllRoutes().Where(new Func<RouteChoice, bool>(DelegateCache.Instance.IsAnySelected)).ToList<RouteChoice>();
             bool flag3 = list.Count == 0;
             if (!flag3)
             {
@@ -96,7 +96,7 @@ namespace Views
         // MainWindow.3.xaml.cs, OnVehicleInputsCommand: NetworkBrowserControl.GetVehicleInputs and NetworkEditor.ApplyToVehicleInputs stand nowhere
         partial void VehicleInputsAside(NetworkEditor editor)
         {
-            List<long> list = afig.GetVehicleInputs()
+            List<long> list = NetworkBrowser.GetVehicleInputs()
                 .Where(new Func<VehicleInput2, bool>(DelegateCache.Instance.HasIdentifier))
                 .Select(new Func<VehicleInput2, long>(DelegateCache.Instance.ToIdentifier))
                 .ToList<long>();

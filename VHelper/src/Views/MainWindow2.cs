@@ -30,13 +30,13 @@ namespace Views
 		}
 
 		/// <summary>
-		/// Opens the progress task, then marks affg busy. Repeated calls keep one task, because
+		/// Opens the progress task, then marks resultsPanel busy. Repeated calls keep one task, because
 		/// BeginProgress does nothing while one is open.
 		/// </summary>
 		void IMainView.BeginBusy()
 		{
 			BeginProgress();
-			affg.SetBusy(true);
+			resultsPanel.SetBusy(true);
 		}
 
 		/// <summary>
@@ -46,7 +46,7 @@ namespace Views
 		void IMainView.EndBusy()
 		{
 			EndProgress();
-			affg.SetBusy(false);
+			resultsPanel.SetBusy(false);
 			UpdateIssueSummary();
 		}
 
@@ -277,10 +277,10 @@ namespace Views
 
 		private void LoadCrossingOsm(string path)
 		{
-			// lastCrossingOsmPath is kept for later use. The flag sent to affg falls back to true
+			// lastCrossingOsmPath is kept for later use. The flag sent to resultsPanel falls back to true
 			// when VHelperFile is null.
 			lastCrossingOsmPath = path;
-			affg.SetSummaryText(VHelperFile?.AutomaticallyDownloadCrossingOsm ?? true, path);
+			resultsPanel.SetSummaryText(VHelperFile?.AutomaticallyDownloadCrossingOsm ?? true, path);
 		}
 
 		/// <summary>
@@ -340,7 +340,7 @@ namespace Views
 			VHelper.VISSIMNetwork network = NetworkHost.GetNetwork2();
 			// Returns when nothing is selected, the selection is not a ReviewIssue, or no conflict
 			// area is found for it in this network.
-			closure.Area = (affg.GetPrimaryGrid().SelectedItem as ReviewIssue)?.FindConflictArea(network);
+			closure.Area = (resultsPanel.GetPrimaryGrid().SelectedItem as ReviewIssue)?.FindConflictArea(network);
 			if (closure.Area == null)
 			{
 				return;
@@ -410,7 +410,7 @@ namespace Views
 				owner = this;
 			}
 			// The dialog is modal. It gets the window, the network, the VHelperFile settings
-			// object and a link handler from affg. The owner falls back to this window when
+			// object and a link handler from resultsPanel. The owner falls back to this window when
 			// ownerWindow is null.
 			ShowConflictCrossingWindowAside(network, owner);
 		}
