@@ -88,7 +88,7 @@ namespace Views
         }
         /// <summary>
         /// A release counts as a click only when it lands less than 5 units from lastClickPoint,
-        /// measured relative to agsa. For example, a press at (100,100) and a release at (103,103)
+        /// measured relative to map. For example, a press at (100,100) and a release at (103,103)
         /// are about 4.24 apart, so that is a click. A release at (103,104) is exactly 5.0 away, so
         /// it is not. A click on empty map, where no conflict area is found, clears the selection.
         /// </summary>
@@ -759,7 +759,7 @@ namespace Views
                 else
                 {
                     this.ClearAllDrags();
-                    // The press position relative to agsa is kept for the 6-unit drag threshold in
+                    // The press position relative to map is kept for the 6-unit drag threshold in
                     // UpdateLinkDrawing. agli holds the link position, if any, that the start
                     // point lies on.
                     this.pendingStartPoint = new System.Windows.Point?(e.GetPosition((System.Windows.IInputElement)this.map));

@@ -93,18 +93,18 @@ namespace Views
         }
 
         /// <summary>
-        /// Custom accessors keep the handlers in the algs delegate field, which
+        /// Custom accessors keep the handlers in the propertyChangedHandler delegate field, which
         /// NotifyPropertyChanged invokes directly.
         /// </summary>
         public event PropertyChangedEventHandler PropertyChanged
         {
             add
             {
-                algs += value;
+                propertyChangedHandler += value;
             }
             remove
             {
-                algs -= value;
+                propertyChangedHandler -= value;
             }
         }
 
@@ -256,7 +256,7 @@ namespace Views
             IsODMERunning = false;
             aley = null;
             alez = null;
-            alex.Clear();
+            demandClassByCorridor.Clear();
             lastErrorMessage = null;
             LoadVehicleClasses();
             LoadCorridors();
@@ -359,8 +359,8 @@ namespace Views
             // this window.
             refreshTimer.Stop();
             refreshTimer.Tick -= OnRenderTimerElapsed;
-            alfr.Stop();
-            alfr.Tick -= OnRefreshTimerTick;
+            statusTimer.Stop();
+            statusTimer.Tick -= OnRefreshTimerTick;
             if (GetAnalysisContext() != null)
             {
                 GetAnalysisContext().RemoveStateChangedHandler(new EventHandler(OnRefreshRequested));
@@ -523,7 +523,7 @@ namespace Views
         private void NotifyPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             // The null check lets this run safely before any handler has subscribed.
-            algs?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            propertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
         public ObservableCollection<KeyValuePair<VHelper.FreewayPathType, string>> PathTypeOptions

@@ -4,7 +4,7 @@
  * runs the same guards first: no ODME run in progress, a corridor and VHelperFile selected, and a
  * network present. Each then needs a matching result record that is current, or converged, before
  * it reads a demand matrix. Fields shared between methods link the steps. ComputeZoneVolumes
- * refills albg and stores a signature in albm, which BuildHotDemandSnapshot later checks.
+ * refills zoneNamesById and stores a signature in albm, which BuildHotDemandSnapshot later checks.
  * RefreshTurnMovementRows owns turnMovementRows and its event subscriptions. Edits write straight
  * into SelectedCorridor, then RefreshAfterEdit clears the caches and refreshes the views.
  */
@@ -256,13 +256,13 @@ namespace Views
 		{ List<NetworkElement> __result = default; PrepareNetworkDataAside(ref __result); return __result; }
 
 		/// <summary>
-		/// albg gets a fresh dictionary, and ComputeZoneVolumes is handed to the runner as a
+		/// zoneNamesById gets a fresh dictionary, and ComputeZoneVolumes is handed to the runner as a
 		/// callback that refills that same instance. The grid, zone status and summary are
 		/// refreshed after the runner returns.
 		/// </summary>
 		internal void RefreshZoneResults()
 		{
-			albg = new Dictionary<int, string>();
+			zoneNamesById = new Dictionary<int, string>();
 			RefreshZoneResultsAside1();
 			aliv?.Items.Refresh();
 			UpdateZoneStatus();
@@ -270,7 +270,7 @@ namespace Views
 		}
 
 		/// <summary>
-		/// Clears albg in place rather than replacing it, so the runner keeps writing into the
+		/// Clears zoneNamesById in place rather than replacing it, so the runner keeps writing into the
 		/// dictionary created in RefreshZoneResults. The signature saved in albm is what
 		/// BuildHotDemandSnapshot compares against the HOT record.
 		/// </summary>
@@ -285,7 +285,7 @@ namespace Views
 		{ List<SequenceMatcher> __result = default; GetOdmeResultsForDisplayAside(ref __result); return __result; }
 
 		/// <summary>
-		/// A null flow is ignored. alip switches to alje only when both exist, and the grid scrolls
+		/// A null flow is ignored. VolumeTabs switches to alje only when both exist, and the grid scrolls
 		/// to the flow if the grid is present.
 		/// </summary>
 		private void SelectObservedFlow(VHelper.ArterialObservedFlowDefinition flow)
@@ -295,9 +295,9 @@ namespace Views
 				return;
 			}
 			SelectedArterialObservedFlow = flow;
-			if (alip != null && alje != null)
+			if (VolumeTabs != null && alje != null)
 			{
-				alip.SelectedItem = alje;
+				VolumeTabs.SelectedItem = alje;
 			}
 			if (observedFlowGrid != null)
 			{

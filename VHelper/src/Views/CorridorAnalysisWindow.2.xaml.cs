@@ -5,7 +5,7 @@
  * results that the change affects, rebuild the path option lists, then end in RefreshViews. While
  * aleb is set, all of this follow-up work is skipped, and while alec is set, re-sequencing is not
  * started again. The handlers also highlight or zoom to the parsed link and connector ids in the
- * analysis context. A per-visual snapshot of view settings is saved in alfu and restored from it.
+ * analysis context. A per-visual snapshot of view settings is saved in visualOptions and restored from it.
  */
 using System.Windows;
 using System.Printing;
@@ -373,9 +373,9 @@ namespace Views{
             if(existing != null)
             {
                 SelectedArterialObservedFlow = existing;
-                if(alip != null && alje != null)
+                if(VolumeTabs != null && alje != null)
                 {
-                    alip.SelectedItem = alje;
+                    VolumeTabs.SelectedItem = alje;
                 }
                 if(observedFlowGrid != null)
                 {
@@ -398,9 +398,9 @@ namespace Views{
             added.PropertyChanged += OnObservedFlowChanged;
             SelectedCorridor.ArterialObservedFlows.Add(added);
             SelectedArterialObservedFlow = added;
-            if(alip != null && alje != null)
+            if(VolumeTabs != null && alje != null)
             {
-                alip.SelectedItem = alje;
+                VolumeTabs.SelectedItem = alje;
             }
             ClearZoneCache();
             ClearFeasibilityMatrix();
@@ -764,8 +764,8 @@ namespace Views{
                 return;
             }
 
-            alfu.Remove(alfm);
-            alfu.Add(alfm, new ExecutionOptions
+            visualOptions.Remove(alfm);
+            visualOptions.Add(alfm, new ExecutionOptions
             {
                 file = VHelperFile,
                 mode = alfl,
@@ -780,14 +780,14 @@ namespace Views{
         
         /// <summary>
         /// Restores the snapshot saved for visual into the view fields. It does nothing when visual
-        /// is null, already current, unknown to alfu, or saved for a different VHelperFile. The
+        /// is null, already current, unknown to visualOptions, or saved for a different VHelperFile. The
         /// stored isRefresh and isInitial values are also pushed into the two stick-diagram
         /// visibility properties.
         /// </summary>
         private void RestoreVisualState(System.Windows.Media.Visual visual)
         {
             ExecutionOptions options;
-            if(visual == null || visual == alfm || !alfu.TryGetValue(visual, out options) || options.file != VHelperFile)
+            if(visual == null || visual == alfm || !visualOptions.TryGetValue(visual, out options) || options.file != VHelperFile)
             {
                 return;
             }

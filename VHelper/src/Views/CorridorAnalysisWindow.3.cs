@@ -3,7 +3,7 @@
  * grid, and applies origin-destination estimation results for each time window. Edits change the
  * selected corridor and then call RefreshViews, which refreshes the sorted and grouped selector
  * view and raises change notices for the bound text properties. Corridor-wide data comes from a
- * cached CorridorBuilder3 held in albs; clearing albs makes the next GetCorridorModel call rebuild
+ * cached CorridorBuilder3 held in corridorBuilder; clearing corridorBuilder makes the next GetCorridorModel call rebuild
  * it from the loaded network. RunAllPeriods first applies the estimation results, then runs
  * calibration, optimization and network steps window by window, and restores the working period
  * start time afterwards.
@@ -101,12 +101,12 @@ namespace Views {
             get {
                 // The view is rebuilt only when the Corridors collection instance has been
                 // replaced; otherwise the cached view is reused and only refreshed.
-                if (albt == null || !ReferenceEquals(albt.SourceCollection, Corridors)) {
-                    albt = new ListCollectionView(Corridors) { CustomSort = new CorridorComparer(Corridors) };
-                    albt.GroupDescriptions.Add(new CorridorGroupDescription()); }
-                return albt; }
+                if (networkRowsView == null || !ReferenceEquals(networkRowsView.SourceCollection, Corridors)) {
+                    networkRowsView = new ListCollectionView(Corridors) { CustomSort = new CorridorComparer(Corridors) };
+                    networkRowsView.GroupDescriptions.Add(new CorridorGroupDescription()); }
+                return networkRowsView; }
         }
-        public System.Collections.Generic.List<VHelper.CorridorNetworkRow> CorridorNetworkRows { get { return albu; } }
+        public System.Collections.Generic.List<VHelper.CorridorNetworkRow> CorridorNetworkRows { get { return networkRows; } }
         /// <summary>
         /// This property and the handoff rows below are rebuilt from the corridor model on every
         /// read.
@@ -120,21 +120,21 @@ namespace Views {
         public string SelectedCorridorHandoffsHelp { get { return SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial ? "VISSIM zones whose selected direction(s) or cross-street vehicles arrive at the selected arterial, including raw origin counts outside the corridor boundary." : "VISSIM zones whose direction or cross-street vehicles arrive at the selected freeway corridor. These are separate from the selected corridor link geometry rows."; } }
         private void OnCorridorItemsChanged(object a, System.Collections.Specialized.NotifyCollectionChangedEventArgs b) { OnCorridorItemsChangedAside(a, b); }
         /// <summary>
-        /// Clearing albs forces a rebuild. With a true argument the timer is restarted so several
+        /// Clearing corridorBuilder forces a rebuild. With a true argument the timer is restarted so several
         /// quick changes end in one tick; otherwise the views refresh at once.
         /// </summary>
-        private void ResetAndRestartTimer(bool a) { ResetAndRestartTimerAside1(); alfr.Stop(); if (a) alfr.Start(); else RefreshViews(); }
+        private void ResetAndRestartTimer(bool a) { ResetAndRestartTimerAside1(); statusTimer.Stop(); if (a) statusTimer.Start(); else RefreshViews(); }
         /// <summary>
         /// The timer is stopped first so each start yields one tick, and alft suppresses the
         /// refresh. alby is a one-shot flag: it is cleared before the arterial intersections are
         /// rebuilt.
         /// </summary>
-        private void OnRefreshTimerTick(object a, System.EventArgs b) { alfr.Stop(); if (alft) return; RefreshViews(); OnRefreshTimerTickAside1(); if (alby) { alby = false; if (IsArterialCorridor) RebuildArterialIntersections(); } }
+        private void OnRefreshTimerTick(object a, System.EventArgs b) { statusTimer.Stop(); if (alft) return; RefreshViews(); OnRefreshTimerTickAside1(); if (alby) { alby = false; if (IsArterialCorridor) RebuildArterialIntersections(); } }
         /// <summary>
         /// Network rows are rebuilt only while the network tab is showing, because building them
         /// walks every corridor.
         /// </summary>
-        private void RefreshViews() { albt?.Refresh(); UpdateStatusTexts(); if (ReferenceEquals(MainTabs?.SelectedItem, NetworkTab)) RefreshNetworkRows(); }
+        private void RefreshViews() { networkRowsView?.Refresh(); UpdateStatusTexts(); if (ReferenceEquals(MainTabs?.SelectedItem, NetworkTab)) RefreshNetworkRows(); }
 
         private void UpdateStatusTexts() {
             NotifyPropertyChanged("CorridorSelectorView");
@@ -177,10 +177,10 @@ namespace Views {
         /// corridor's first row as the fallback. isLoading stops OnNetworkRowSelected from treating
         /// this programmatic selection as a user click.
         /// </summary>
-        private void SelectNetworkRow() { if (CorridorGrid == null) return; var a = lastNetworkRow != null && ReferenceEquals(lastNetworkRow.Corridor, SelectedCorridor) ? lastNetworkRow.UnderFreeway : null; isLoading = true; try { CorridorGrid.SelectedItem = albu.FirstOrDefault(r => ReferenceEquals(r.Corridor, SelectedCorridor) && r.UnderFreeway == a) ?? albu.FirstOrDefault(r => ReferenceEquals(r.Corridor, SelectedCorridor)); } finally { isLoading = false; } } private void OnNetworkRowSelected(object a, System.Windows.Controls.SelectionChangedEventArgs b) { if (isLoading || !(CorridorGrid.SelectedItem is VHelper.CorridorNetworkRow c)) return; lastNetworkRow = c; SelectedCorridor = c.Corridor; WindowStatus = "Selected corridor segment: " + c.Corridor.Name; } private void OnNetworkGridMouseDown(object a, System.Windows.Input.MouseButtonEventArgs b) { if (CorridorGrid.SelectedItem is VHelper.CorridorNetworkRow) MainTabs.SelectedItem = DefinitionTab; }
+        private void SelectNetworkRow() { if (CorridorGrid == null) return; var a = lastNetworkRow != null && ReferenceEquals(lastNetworkRow.Corridor, SelectedCorridor) ? lastNetworkRow.UnderFreeway : null; isLoading = true; try { CorridorGrid.SelectedItem = networkRows.FirstOrDefault(r => ReferenceEquals(r.Corridor, SelectedCorridor) && r.UnderFreeway == a) ?? networkRows.FirstOrDefault(r => ReferenceEquals(r.Corridor, SelectedCorridor)); } finally { isLoading = false; } } private void OnNetworkRowSelected(object a, System.Windows.Controls.SelectionChangedEventArgs b) { if (isLoading || !(CorridorGrid.SelectedItem is VHelper.CorridorNetworkRow c)) return; lastNetworkRow = c; SelectedCorridor = c.Corridor; WindowStatus = "Selected corridor segment: " + c.Corridor.Name; } private void OnNetworkGridMouseDown(object a, System.Windows.Input.MouseButtonEventArgs b) { if (CorridorGrid.SelectedItem is VHelper.CorridorNetworkRow) MainTabs.SelectedItem = DefinitionTab; }
 
         /// <summary>
-        /// Clearing albs makes the row rebuild read the current VISSIM network data.
+        /// Clearing corridorBuilder makes the row rebuild read the current VISSIM network data.
         /// </summary>
         private void OnResetClicked(object a, System.Windows.RoutedEventArgs b) { OnResetClickedAside1(); RefreshNetworkRows(); UpdateStatusTexts(); WindowStatus = "Corridor network results were refreshed from the loaded VISSIM network."; } private void OnAddFreewayClicked(object a, System.Windows.RoutedEventArgs b) => AddCorridor(VHelper.CorridorType.Freeway); private void OnAddArterialClicked(object a, System.Windows.RoutedEventArgs b) => AddCorridor(VHelper.CorridorType.Arterial);
         internal void AddCorridor(VHelper.CorridorType a) {

@@ -367,8 +367,8 @@ namespace Views
             aldr = null;
             demandGrid.Columns.Clear();
             demandGrid.ItemsSource = null;
-            alda.Clear();
-            aldd.Clear();
+            odMatrixRows.Clear();
+            columnIndexes.Clear();
             aldk = null;
             aldl = null;
             alef = null;
@@ -385,7 +385,7 @@ namespace Views
             aldm = null;
             FeasibilityMatrixGrid.Columns.Clear();
             FeasibilityMatrixGrid.ItemsSource = null;
-            aldb.Clear();
+            feasibilityRows.Clear();
         }
 
         /// <summary>
@@ -400,7 +400,7 @@ namespace Views
             aldo = null;
             ResultGrid.Columns.Clear();
             ResultGrid.ItemsSource = null;
-            aldc.Clear();
+            resultMatrixRows.Clear();
         }
 
         /// <summary>
@@ -796,8 +796,8 @@ namespace Views
             demandGrid.Columns.Clear();
             demandGrid.ItemsSource = null;
             demandGrid.ClipboardCopyMode = DataGridClipboardCopyMode.IncludeHeader;
-            alda.Clear();
-            aldd.Clear();
+            odMatrixRows.Clear();
+            columnIndexes.Clear();
             aldk = null;
             aldl = null;
             alef = null;
@@ -811,7 +811,7 @@ namespace Views
 
             var next = new GridBinder();
             next.SetGrid(demandGrid);
-            next.Rows = alda;
+            next.Rows = odMatrixRows;
             next.SetColumnHeaders(portion.GetNames());
             // The explicit delegate types choose which overload of the matrix method group is bound.
             next.SetValueGetter(new Func<int, int, double>(portion.GetDistance));
@@ -838,7 +838,7 @@ namespace Views
             FeasibilityMatrixGrid.Columns.Clear();
             FeasibilityMatrixGrid.ItemsSource = null;
             FeasibilityMatrixGrid.ClipboardCopyMode = DataGridClipboardCopyMode.IncludeHeader;
-            aldb.Clear();
+            feasibilityRows.Clear();
             aldm = null;
             if (aldp == null || feasibilityMatrix == null)
             {
@@ -849,7 +849,7 @@ namespace Views
             var values = feasibilityMatrix;
             var next = new GridBinder();
             next.SetGrid(FeasibilityMatrixGrid);
-            next.Rows = aldb;
+            next.Rows = feasibilityRows;
             next.SetColumnHeaders(aldp);
             next.SetValueGetter(new Func<int, int, double>((row, column) => values[row, column]));
             next.SetColumnFactory(new Func<string, int, DataGridColumn>(CreateTemplateColumn));
@@ -870,7 +870,7 @@ namespace Views
             ResultGrid.Columns.Clear();
             ResultGrid.ItemsSource = null;
             ResultGrid.ClipboardCopyMode = DataGridClipboardCopyMode.IncludeHeader;
-            aldc.Clear();
+            resultMatrixRows.Clear();
             aldn = null;
             aldo = null;
             var portion = alds;
@@ -882,7 +882,7 @@ namespace Views
 
             var next = new GridBinder();
             next.SetGrid(ResultGrid);
-            next.Rows = aldc;
+            next.Rows = resultMatrixRows;
             next.SetColumnHeaders(portion.GetNames());
             next.SetValueGetter(new Func<int, int, double>(portion.GetDistance));
             next.SetColumnFactory(new Func<string, int, DataGridColumn>(FindColumnByHeader));

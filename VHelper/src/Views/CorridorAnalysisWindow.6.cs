@@ -5,7 +5,7 @@
  * OnMatrixPropertyChanged into aldr, and RefreshMatrixTotals then recomputes every sum. The
  * isLoading2 flag is raised around programmatic writes so that those writes are not sent back into
  * aldr. Route plans are matched against the session's corridor. Count comparisons in ResultRecords
- * feed the status text, the result list window held in alce, and the map overlay.
+ * feed the status text, the result list window held in itemListWindow, and the map overlay.
  */
 using System;
 using System.Collections.Generic;
@@ -68,7 +68,7 @@ namespace Views
             for (int row = 0; row < count; row++)
             {
                 // The row index equals the header index, which is what lets RefreshMatrixTotals
-                // address alda[row] directly.
+                // address odMatrixRows[row] directly.
                 VHelper.ODMatrixRowViewModel demandRow = new VHelper.ODMatrixRowViewModel(row, headers[row], true);
                 if (binder.GetRowTotalGetter() != null)
                 {
@@ -225,9 +225,9 @@ namespace Views
                         rowSum = rowSum + value;
                         maxValue = Math.Max(maxValue, value);
                     }
-                    // This assumes alda holds the demand rows first and in matrix order, which is
+                    // This assumes odMatrixRows holds the demand rows first and in matrix order, which is
                     // the order BuildMatrixGrid adds them in.
-                    alda[row].Sum = (double?)rowSum;
+                    odMatrixRows[row].Sum = (double?)rowSum;
                     total = total + rowSum;
                 }
                 for (int column = 0; column < size; column++)
@@ -257,7 +257,7 @@ namespace Views
                 {
                     aldl.Sum = (double?)calibration.SumUpperBounds();
                 }
-                foreach (VHelper.ODMatrixRowViewModel demandRow in System.Linq.Enumerable.Where(alda, cb => cb.IsDemandRow))
+                foreach (VHelper.ODMatrixRowViewModel demandRow in System.Linq.Enumerable.Where(odMatrixRows, cb => cb.IsDemandRow))
                 {
                     foreach (VHelper.ODMatrixCellViewModel cell in demandRow.Cells)
                     {
@@ -275,12 +275,12 @@ namespace Views
 
         /// <summary>
         /// Cancels an edit when aldr.IsFrozen() is true, when the row is not a demand row, or when the
-        /// column is not a key in aldd.
+        /// column is not a key in columnIndexes.
         /// </summary>
         private void OnBeginningEdit(object sender, System.Windows.Controls.DataGridBeginningEditEventArgs e)
         {
             VHelper.ODMatrixRowViewModel row = e.Row.Item as VHelper.ODMatrixRowViewModel;
-            bool cancel = aldr != null && aldr.IsFrozen() || row == null || !row.IsDemandRow || !aldd.ContainsKey(e.Column);
+            bool cancel = aldr != null && aldr.IsFrozen() || row == null || !row.IsDemandRow || !columnIndexes.ContainsKey(e.Column);
             if (cancel)
             {
                 e.Cancel = true;
@@ -356,7 +356,7 @@ namespace Views
             isLoading2 = true;
             try
             {
-                foreach (VHelper.ODMatrixRowViewModel demandRow in System.Linq.Enumerable.Where(alda, cb => cb.IsDemandRow))
+                foreach (VHelper.ODMatrixRowViewModel demandRow in System.Linq.Enumerable.Where(odMatrixRows, cb => cb.IsDemandRow))
                 {
                     foreach (VHelper.ODMatrixCellViewModel cell in demandRow.Cells)
                     {
@@ -589,7 +589,7 @@ namespace Views
 
         internal System.Windows.Window GetResultWindow()
         {
-            return alce;
+            return itemListWindow;
         }
 
         /// <summary>
@@ -656,42 +656,42 @@ namespace Views
             // single-corridor title; the all-corridors title is fixed.
             string title = allCorridors ? LocalizedStrings.GetString(1924462031) : LocalizedStrings.GetString(1924462071) + SelectedCorridor?.Name + (detailed ? LocalizedStrings.GetString(1924462062) : string.Empty);
             string header = BuildStatusText();
-            if (alce == null)
+            if (itemListWindow == null)
             {
-                alce = new ItemListWindow(ResultRecords, detailed, title, header, allCorridors)
+                itemListWindow = new ItemListWindow(ResultRecords, detailed, title, header, allCorridors)
                 {
                     Owner = this
                 };
-                alce.Closed += new EventHandler(OnResultWindowClosed);
-                alce.AddActivatedHandler(OnCorridorSelected);
+                itemListWindow.Closed += new EventHandler(OnResultWindowClosed);
+                itemListWindow.AddActivatedHandler(OnCorridorSelected);
             }
             else
             {
-                alce.Populate(ResultRecords, detailed, title, header, allCorridors);
+                itemListWindow.Populate(ResultRecords, detailed, title, header, allCorridors);
             }
-            if (!alce.IsVisible)
+            if (!itemListWindow.IsVisible)
             {
-                alce.Show();
+                itemListWindow.Show();
             }
-            if (alce.WindowState == System.Windows.WindowState.Minimized)
+            if (itemListWindow.WindowState == System.Windows.WindowState.Minimized)
             {
-                alce.WindowState = System.Windows.WindowState.Normal;
+                itemListWindow.WindowState = System.Windows.WindowState.Normal;
             }
-            alce.Activate();
+            itemListWindow.Activate();
         }
 
         /// <summary>
-        /// Detaching both handlers and clearing alce means the next ShowResultWindow call builds a
+        /// Detaching both handlers and clearing itemListWindow means the next ShowResultWindow call builds a
         /// fresh window.
         /// </summary>
         private void OnResultWindowClosed(object sender, System.EventArgs e)
         {
-            if (alce != null)
+            if (itemListWindow != null)
             {
-                alce.Closed -= new EventHandler(OnResultWindowClosed);
-                alce.RemoveActivatedHandler(OnCorridorSelected);
+                itemListWindow.Closed -= new EventHandler(OnResultWindowClosed);
+                itemListWindow.RemoveActivatedHandler(OnCorridorSelected);
             }
-            alce = null;
+            itemListWindow = null;
         }
 
         /// <summary>
@@ -824,7 +824,7 @@ namespace Views
 
         /// <summary>
         /// Clears all result state, starts a new alck list and removes the map overlay. Closing the
-        /// result window fires OnResultWindowClosed, which detaches its handlers and clears alce.
+        /// result window fires OnResultWindowClosed, which detaches its handlers and clears itemListWindow.
         /// </summary>
         private void ResetResults()
         {
@@ -833,9 +833,9 @@ namespace Views
             alck = new System.Collections.Generic.List<string>();
             customStatus = null;
             GetAnalysisContext()?.ShowSource((NetworkSource)null);
-            if (alce != null)
+            if (itemListWindow != null)
             {
-                alce.Close();
+                itemListWindow.Close();
             }
         }
 

@@ -21,13 +21,13 @@ namespace Views
     {
         /// <summary>
         /// Rebuilds the demand-role choices for the selected corridor and restores the class last
-        /// remembered for it in alex. The HOT entry is offered only when eligible demand paths
+        /// remembered for it in demandClassByCorridor. The HOT entry is offered only when eligible demand paths
         /// exist, and GeneralPurpose is always the first entry.
         /// </summary>
         private void ApplyDemandRoles()
         {
             var arterial = HasEligibleDemandPaths();
-            var demandClass = SelectedCorridor != null && alex.TryGetValue(SelectedCorridor, out var remembered)
+            var demandClass = SelectedCorridor != null && demandClassByCorridor.TryGetValue(SelectedCorridor, out var remembered)
                 ? remembered
                 : CorridorDemandClass.GeneralPurpose;
             if (!arterial) demandClass = CorridorDemandClass.GeneralPurpose;
@@ -43,7 +43,7 @@ namespace Views
                 // SelectedCorridorDemandClass, and the two notifications below then announce the
                 // new list and selection.
                 ales = demandClass;
-                if (SelectedCorridor != null) alex[SelectedCorridor] = demandClass;
+                if (SelectedCorridor != null) demandClassByCorridor[SelectedCorridor] = demandClass;
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924462484));
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924462582));
             }

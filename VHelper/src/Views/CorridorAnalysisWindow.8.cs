@@ -494,14 +494,14 @@ namespace Views
 
 		/// <summary>
 		/// The selection is cleared first so that no hidden row stays selected. The trimmed text is
-		/// kept in aleo, and an empty search removes the view filter instead of applying a
+		/// kept in zoneSearchText, and an empty search removes the view filter instead of applying a
 		/// predicate that would match everything.
 		/// </summary>
 		private void ApplySearchFilter()
 		{
 			this.OdZoneGrid.UnselectAll();
-			this.aleo = this.SearchTextBox.Text.Trim();
-			this.alen.View.Filter = (string.IsNullOrEmpty(this.aleo) ? null : new Predicate<object>(this.FilterZone));
+			this.zoneSearchText = this.SearchTextBox.Text.Trim();
+			this.corridorZonesViewSource.View.Filter = (string.IsNullOrEmpty(this.zoneSearchText) ? null : new Predicate<object>(this.FilterZone));
 			this.UpdateSummaryText();
 		}
 

@@ -40,9 +40,8 @@ namespace Views
 {
 partial class CorridorAnalysisWindow
 {
-        // Moved aside from CorridorAnalysisWindow.cs: the corridor model (CorridorBuilder3, whose file is out of the build) and its second name
+        // Moved aside from CorridorAnalysisWindow.cs: the corridor model (CorridorBuilder3, whose file is out of the build)
         private global::CorridorBuilder3 corridorBuilder;
-        private global::CorridorBuilder3 albs { get => this.corridorBuilder; set => this.corridorBuilder = value; }
 
         // Moved aside from CorridorAnalysisWindow.2.cs: CreateReportWindow builds a BottleneckEditorWindow2 (out of the build)
 		/// <summary>
@@ -60,10 +59,10 @@ partial class CorridorAnalysisWindow
 
         // Moved aside from CorridorAnalysisWindow.3.cs: GetCorridorModel builds and caches the CorridorBuilder3 model (out of the build; its xoc stands nowhere)
         /// <summary>
-        /// Builds the model lazily and caches it until albs is cleared. If building throws, the
+        /// Builds the model lazily and caches it until corridorBuilder is cleared. If building throws, the
         /// error is logged and an empty CorridorBuilder3 is cached instead.
         /// </summary>
-        private CorridorBuilder3 GetCorridorModel() { if (albs == null) { try { albs = CorridorBuilder3.xoc(GetNetwork(), VHelperFile, Corridors.ToList()); } catch (System.Exception g) { DiagnosticLog.Warn(g, "Unable to aggregate the current VISSIM network data"); albs = new CorridorBuilder3(); } } return albs; }
+        private CorridorBuilder3 GetCorridorModel() { if (corridorBuilder == null) { try { corridorBuilder = CorridorBuilder3.xoc(GetNetwork(), VHelperFile, Corridors.ToList()); } catch (System.Exception g) { DiagnosticLog.Warn(g, "Unable to aggregate the current VISSIM network data"); corridorBuilder = new CorridorBuilder3(); } } return corridorBuilder; }
 
         // Moved aside from CorridorAnalysisWindow.3.cs: SelectedCorridorDescription reads the corridor model (CorridorBuilder3, out of the build)
         partial void DescribeSelectedCorridorAside(ref string __result) { __result = SelectedCorridor == null ? "No selected corridor" : GetCorridorModel().DescribeLinks(SelectedCorridor, Corridors.ToList()); }
@@ -683,7 +682,7 @@ partial class CorridorAnalysisWindow {
         //   CS1501: No overload for method 'rpa' takes 4 arguments
         partial void RefreshZoneResultsAside1()
         {
-            CreateOdmeRunner().rpa(CorridorODZones, HasEligibleDemandPaths(), albg, ComputeZoneVolumes);
+            CreateOdmeRunner().rpa(CorridorODZones, HasEligibleDemandPaths(), zoneNamesById, ComputeZoneVolumes);
         }
 
         // From CorridorAnalysisWindow.2.cs, a statement of ReapplyOdmeResults: moved aside unchanged because
@@ -710,14 +709,14 @@ partial class CorridorAnalysisWindow {
             List<NetworkElement> PrepareNetworkData()  		{
 			// These empties are overwritten below; they matter only if building the plan throws,
 			// in which case the fields end up empty rather than holding earlier values.
-			albi = new List<ExportEntry>();
-			albj = new List<SearchCriteria>();
+			exportEntries = new List<ExportEntry>();
+			searchCriteria = new List<SearchCriteria>();
 			connectorRecords = new List<ResultBuffer>();
 			albl = new HashSet<long>();
 			VISSIMNetwork network = GetNetwork();
 			ImportBuffer o = CorridorBuilder2.BuildCorridorPlan(network, VHelperFile, SelectedCorridor, Corridors, null);
-			albi = o.GetExportEntries();
-			albj = o.GetSearchCriteria();
+			exportEntries = o.GetExportEntries();
+			searchCriteria = o.GetSearchCriteria();
 			connectorRecords = o.GetResultBuffers();
 			albl = o.snv();
 			albh = o.snw();
@@ -736,8 +735,8 @@ partial class CorridorAnalysisWindow {
         {
             __result = ComputeZoneVolumes();
             Dictionary<int, double> ComputeZoneVolumes()  		{
-			albg.Clear();
-			Dictionary<int, double> result = CreateOdmeRunner().rpa(CorridorODZones, albg, out var signature);
+			zoneNamesById.Clear();
+			Dictionary<int, double> result = CreateOdmeRunner().rpa(CorridorODZones, zoneNamesById, out var signature);
 			albm = signature;
 			return result;
 		}
@@ -936,7 +935,7 @@ partial class CorridorAnalysisWindow {
             string BuildReportText()  		{
 			List<NetworkElement> odZones = GetDisplayZones(false);
 			ReapplyOdmeResults();
-			string result = CorridorReport.BuildFullReport(odZones, alee, HasEligibleDemandPaths, albg, albl, GetNetwork(), Corridors, albi, albj, connectorRecords, SelectedCorridor?.ArterialObservedFlows, ArterialTurnMovementRows);
+			string result = CorridorReport.BuildFullReport(odZones, alee, HasEligibleDemandPaths, zoneNamesById, albl, GetNetwork(), Corridors, exportEntries, searchCriteria, connectorRecords, SelectedCorridor?.ArterialObservedFlows, ArterialTurnMovementRows);
 			return result;
 		}
         }
@@ -1092,10 +1091,10 @@ partial class CorridorAnalysisWindow {
 // ==== CorridorAnalysisWindow.3.cs
 partial class CorridorAnalysisWindow {
         // From CorridorAnalysisWindow.3.cs, a statement of ResetAndRestartTimer: moved aside unchanged because
-        //   CS0103: The name 'albs' does not exist in the current context
+        //   CS0103: The name 'corridorBuilder' does not exist in the current context
         partial void ResetAndRestartTimerAside1()
         {
-            albs = null;
+            corridorBuilder = null;
         }
 
         // From CorridorAnalysisWindow.3.cs, a statement of OnRefreshTimerTick: moved aside unchanged because
@@ -1120,10 +1119,10 @@ partial class CorridorAnalysisWindow {
         }
 
         // From CorridorAnalysisWindow.3.cs, a statement of OnResetClicked: moved aside unchanged because
-        //   CS0103: The name 'albs' does not exist in the current context
+        //   CS0103: The name 'corridorBuilder' does not exist in the current context
         partial void OnResetClickedAside1()
         {
-            albs = null;
+            corridorBuilder = null;
         }
 
         // From CorridorAnalysisWindow.3.cs, ApplyOdmeResults: moved aside unchanged because
@@ -1208,7 +1207,7 @@ partial class CorridorAnalysisWindow {
         //   (the corridor model, CorridorBuilder3, is out of the build)
         partial void RefreshNetworkRowsAside(System.Collections.Generic.List<VHelper.FreewayCorridorDefinition> d)
         {
-            albu = GetCorridorModel().BuildNetworkRows(d, g => corridorNames.TryGetValue(g, out string h) ? h : string.Empty, e => corridorNameFilter).ToList();
+            networkRows = GetCorridorModel().BuildNetworkRows(d, g => corridorNames.TryGetValue(g, out string h) ? h : string.Empty, e => corridorNameFilter).ToList();
         }
 
         // From CorridorAnalysisWindow.3.cs, BuildDemandLabel: moved aside unchanged because
@@ -1535,7 +1534,7 @@ partial class CorridorAnalysisWindow {
         }
 
         // From CorridorAnalysisWindow.6.cs, ApplyCountDifferences: moved aside unchanged because
-        //   (alce: the result list window field, now in CorridorAnalysisWindow.cs)
+        //   (itemListWindow: the result list window field, now in CorridorAnalysisWindow.cs)
         //   CS1061: 'CountComparison2' does not contain a definition for 'lnd'
         partial void ApplyCountDifferencesAside()
         {
@@ -1554,7 +1553,7 @@ partial class CorridorAnalysisWindow {
                 comparison.RefreshThreshold(ODMECountDifferenceThresholdPercent);
             }
             RebuildCorridorSummaries();
-            alce?.SetHeaderText(BuildStatusText());
+            itemListWindow?.SetHeaderText(BuildStatusText());
             // Only comparisons for which lnd() is true go onto the map. This requires the display
             // flag, a selected corridor, a loaded file and a network; otherwise the overlay is
             // cleared by passing null, except when the network is missing, which simply returns.
@@ -2063,7 +2062,7 @@ partial class CorridorAnalysisWindow {
 					// total with a singular or plural word.
 					int num = Enumerable.Count<object>(Enumerable.Cast<object>(this.CorridorODZonesView));
 					int num2 = this.CorridorODZones.Count;
-					this.alir.Text = (string.IsNullOrEmpty(this.aleo) ? string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924547729), num2, (num2 == 1) ? RuntimeGuard.Lookup(1924653802) : RuntimeGuard.Lookup(1924453592)) : string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924453605), num, num2));
+					this.alir.Text = (string.IsNullOrEmpty(this.zoneSearchText) ? string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924547729), num2, (num2 == 1) ? RuntimeGuard.Lookup(1924653802) : RuntimeGuard.Lookup(1924453592)) : string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924453605), num, num2));
 				}
 				bool flag3 = this.alit == null;
 				if (!flag3)

@@ -383,41 +383,6 @@ namespace Views
         // the name is a second name for that field; every other name is a field of its own,
         // typed from how the parts use it.
 
-        private global::Views.ItemListWindow alce { get => this.itemListWindow; set => this.itemListWindow = value; }
-
-        private global::System.Windows.Data.ListCollectionView albt { get => this.networkRowsView; set => this.networkRowsView = value; }
-
-        private global::System.Collections.Generic.List<global::VHelper.CorridorNetworkRow> albu { get => this.networkRows; set => this.networkRows = value; }
-
-        private global::System.Collections.Generic.List<global::ExportEntry> albi { get => this.exportEntries; set => this.exportEntries = value; }
-
-        private global::System.Collections.Generic.List<global::SearchCriteria> albj { get => this.searchCriteria; set => this.searchCriteria = value; }
-
-        private global::System.Collections.Generic.Dictionary<int, string> albg { get => this.zoneNamesById; set => this.zoneNamesById = value; }
-
-        private global::System.Windows.Threading.DispatcherTimer alfr => this.statusTimer;
-
-        private global::System.Runtime.CompilerServices.ConditionalWeakTable<global::System.Windows.Media.Visual, ExecutionOptions> alfu => CorridorAnalysisWindow.visualOptions;
-
-        private global::System.Collections.Generic.Dictionary<global::VHelper.FreewayCorridorDefinition, global::VHelper.CorridorDemandClass> alex => this.demandClassByCorridor;
-
-        private global::System.ComponentModel.PropertyChangedEventHandler algs { get => this.propertyChangedHandler; set => this.propertyChangedHandler = value; }
-
-        private global::System.Collections.ObjectModel.ObservableCollection<global::VHelper.ODMatrixRowViewModel> alda => this.odMatrixRows;
-
-        private global::System.Collections.ObjectModel.ObservableCollection<global::VHelper.ODMatrixRowViewModel> aldb => this.feasibilityRows;
-
-        private global::System.Collections.ObjectModel.ObservableCollection<global::VHelper.ODMatrixRowViewModel> aldc => this.resultMatrixRows;
-
-        private global::System.Collections.Generic.Dictionary<global::System.Windows.Controls.DataGridColumn, int> aldd => this.columnIndexes;
-
-        private global::System.Windows.Data.CollectionViewSource alen => this.corridorZonesViewSource;
-
-        // The tab control that holds GeneralTab, and the one that holds ArterialIntersectionsTab.
-        private global::System.Windows.Controls.TabControl alhe => this.PathTabs;
-
-        private global::System.Windows.Controls.TabControl alip => this.VolumeTabs;
-
         private global::System.Collections.ObjectModel.ObservableCollection<global::VHelper.FreewayCorridorDefinition> corridors { get => this.corridorItems; set => this.corridorItems = value; }
 
         private global::IAnalysisCommand analysisCommand { get => this.currentCommand; set => this.currentCommand = value; }
@@ -493,9 +458,6 @@ namespace Views
         private global::CorridorRouter alee;
 
         private string alef;
-
-        // The trimmed zone search text: ApplySearchFilter writes it here and FilterZone reads it as zoneSearchText.
-        private string aleo { get => this.zoneSearchText; set => this.zoneSearchText = value; }
 
         private global::VHelper.CorridorDemandClass ales;
 

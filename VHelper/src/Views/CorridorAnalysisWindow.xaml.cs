@@ -396,9 +396,9 @@ namespace Views
             {
                 ArterialTypeColumn.Visibility = (isArterialCorridor ? Visibility.Visible : Visibility.Collapsed);
             }
-            if ((object)ArterialIntersectionsTab != null && isArterialCorridor && alip.SelectedItem == ArterialIntersectionsTab)
+            if ((object)ArterialIntersectionsTab != null && isArterialCorridor && VolumeTabs.SelectedItem == ArterialIntersectionsTab)
             {
-                alip.SelectedItem = aliq;
+                VolumeTabs.SelectedItem = aliq;
             }
             if ((object)AddPathButton != null)
             {
@@ -428,16 +428,16 @@ namespace Views
                 PathRoleColumn.IsReadOnly = isArterialCorridor;
                 PathRoleColumn.Visibility = (isArterialCorridor ? Visibility.Collapsed : Visibility.Visible);
             }
-            // If the selected tab in alhe does not exist in the current mode (alho in arterial
+            // If the selected tab in PathTabs does not exist in the current mode (alho in arterial
             // mode, alhs in freeway mode), the selection falls back to GeneralTab.
-            if ((object)alhe != null && (object)GeneralTab != null && ((isArterialCorridor && alhe.SelectedItem == alho) || (!isArterialCorridor && alhe.SelectedItem == alhs)))
+            if ((object)PathTabs != null && (object)GeneralTab != null && ((isArterialCorridor && PathTabs.SelectedItem == alho) || (!isArterialCorridor && PathTabs.SelectedItem == alhs)))
             {
-                alhe.SelectedItem = GeneralTab;
+                PathTabs.SelectedItem = GeneralTab;
             }
-            // In freeway mode, a selection of alje or aljk in alip falls back to aliq.
-            if (!isArterialCorridor && (alip?.SelectedItem == alje || alip?.SelectedItem == aljk))
+            // In freeway mode, a selection of alje or aljk in VolumeTabs falls back to aliq.
+            if (!isArterialCorridor && (VolumeTabs?.SelectedItem == alje || VolumeTabs?.SelectedItem == aljk))
             {
-                alip.SelectedItem = aliq;
+                VolumeTabs.SelectedItem = aliq;
             }
             if ((object)CorridorTypeLabel != null)
             {

@@ -114,7 +114,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       {
          bool free = true;
          this.IsSessionFreeAside(ref free);
-         return this.Owner.NetworkHost.augq() == this.Network && free;
+         return this.Owner.NetworkHost.GetNetwork2() == this.Network && free;
       }
    }
    /// <summary>
@@ -158,13 +158,13 @@ public sealed partial class MainWindow2 : System.Windows.Window
                this.Context.Owner = this.Owner;
                // When any guard trips, run stays false and the method ends without calling
                // BeginProgress, so no cleanup is owed.
-               if (this.Owner._IsCalcVolumeBusy || this.Owner.IsImportBusy() || this.Owner.HasActiveProgress() || AppInfo2.zzi(0.1) || !MessageDialogs.EnsureNetworkLoaded(this.Owner, this.Owner.NetworkHost.augq()))
+               if (this.Owner._IsCalcVolumeBusy || this.Owner.IsImportBusy() || this.Owner.HasActiveProgress() || AppInfo2.zzi(0.1) || !MessageDialogs.EnsureNetworkLoaded(this.Owner, this.Owner.NetworkHost.GetNetwork2()))
                {
                   run = false;
                }
                else
                {
-                  this.Context.Network = this.Owner.NetworkHost.augq();
+                  this.Context.Network = this.Owner.NetworkHost.GetNetwork2();
                   this.Context.FilePath = this.Owner.CurrentFilePath;
                   this.Context.Folder = string.IsNullOrWhiteSpace(this.Context.FilePath) ? null : Path.GetDirectoryName(this.Context.FilePath);
                   this.Context.ProjectFile = this.Owner.VHelperFile;
@@ -410,7 +410,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
             {
                this.Context = new MainWindow2.CalcContext();
                this.Context.Owner = this.Owner;
-               if (this.Owner._IsCalcVolumeBusy || this.Owner.IsImportBusy() || AppInfo2.zzi(0.1) || this.Owner.NetworkHost.augq() == null)
+               if (this.Owner._IsCalcVolumeBusy || this.Owner.IsImportBusy() || AppInfo2.zzi(0.1) || this.Owner.NetworkHost.GetNetwork2() == null)
                {
                   run = false;
                }
@@ -424,9 +424,9 @@ public sealed partial class MainWindow2 : System.Windows.Window
                   this.Owner.changeTracker.RefreshRoutingStartTimes();
                   // Builds one routing for the working period up to the input end time, then
                   // derives the routing set from it and the file's options.
-                  this.Context.Source = RoutingBuilder.BuildRouting(this.Owner.NetworkHost.augq(), this.Owner.VHelperFile.WorkingPeriodStartTime, this.Owner.VHelperFile.InputEndTime);
-                  this.Context.Sources = RoutingBuilder.BuildRoutings(this.Owner.NetworkHost.augq(), this.Context.Source, FileOptions2.FromFile(this.Owner.VHelperFile));
-                  this.ErrorCount = this.Owner.NetworkHost.augq().ErrorMessages.Count;
+                  this.Context.Source = RoutingBuilder.BuildRouting(this.Owner.NetworkHost.GetNetwork2(), this.Owner.VHelperFile.WorkingPeriodStartTime, this.Owner.VHelperFile.InputEndTime);
+                  this.Context.Sources = RoutingBuilder.BuildRoutings(this.Owner.NetworkHost.GetNetwork2(), this.Context.Source, FileOptions2.FromFile(this.Owner.VHelperFile));
+                  this.ErrorCount = this.Owner.NetworkHost.GetNetwork2().ErrorMessages.Count;
                   this.Owner.BusyProgressBar.Value = 0.0;
                   // busyOperation comes from changeTracker.GetLookupTable().AddJob for the volume task, and its GetCancellationToken()
                   // supplies the cancellation token. The finally block disposes it and sets it to
@@ -454,7 +454,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
                      {
                         if (this.Context.Incremental)
                         {
-                           this.Owner.NetworkHost.augq().EnsureNavigationGraphBuilt();
+                           this.Owner.NetworkHost.GetNetwork2().EnsureNavigationGraphBuilt();
                         }
                         // If the token is already cancelled before the task starts, the task ends
                         // cancelled and GetResult throws OperationCanceledException.
@@ -505,7 +505,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
                   this.Owner.RefreshNetworkView();
                   // The network may be gone by now; a null network or a null warning shows
                   // nothing.
-                  this.Warning = this.Owner.NetworkHost.augq()?.DemandVolumeWarning;
+                  this.Warning = this.Owner.NetworkHost.GetNetwork2()?.DemandVolumeWarning;
                   if (this.Warning != null)
                   {
                      MessageDialogs.ShowWarning(this.Owner, this.Warning);
@@ -714,7 +714,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       {
          // Only Path is captured. The current file path and network are read when Log runs, not
          // when the closure was created.
-         this.Owner.LoadNetworkInVissim(this.Owner.CurrentFilePath, this.Owner.NetworkHost.augq(), this.Path);
+         this.Owner.LoadNetworkInVissim(this.Owner.CurrentFilePath, this.Owner.NetworkHost.GetNetwork2(), this.Path);
       }
    }
    private sealed class ZoneLabelClosure

@@ -105,7 +105,7 @@ namespace Views {
         /// nothing while it is still null.
         /// </summary>
         private void OnLocationCaptureClicked(object a, RoutedEventArgs b) {
-            var map = NetworkHost.agsa;
+            var map = NetworkHost.Map;
             clickedLocation = map.ViewToLocation(Mouse.GetPosition(map));
         }
 
@@ -121,8 +121,8 @@ namespace Views {
 
             // c is true only when the map is visible and the right-click started inside it.
             // IsAncestorOf walks up from the original source to check this.
-            bool c = NetworkHost?.agsa != null && NetworkHost.agsa.IsVisible
-                && IsAncestorOf(b.OriginalSource as DependencyObject, NetworkHost.agsa);
+            bool c = NetworkHost?.Map != null && NetworkHost.Map.IsVisible
+                && IsAncestorOf(b.OriginalSource as DependencyObject, NetworkHost.Map);
             var d = NetworkHost?.hitTester;
 
             // The target is reset on every opening, so a hit from an earlier right-click is never

@@ -39,12 +39,8 @@ namespace Views
 		private readonly HashSet<NetworkObjectKind> expandableTypes = new HashSet<NetworkObjectKind>();
 		private bool _deactivatedBecauseOfNoKeyInDefaultLayer;
 
-		/// <summary>The map element; the main window reads it as Map (centre and zoom) and, under the
-		/// other version's name agsa (first element in the connect order), for hit tests.</summary>
+		/// <summary>The map element; the main window reads it as Map (centre and zoom, and for hit tests).</summary>
 		internal MapControl.Map Map => map;
-		internal MapControl.Map agsa => map;
-		/// <summary>The main window's name for GetNetwork2(), the control's only network getter.</summary>
-		internal VHelper.VISSIMNetwork augq() => GetNetwork2();
 		private string _geoapifyKeyLoaded;
 		private DrawingVisual _cachedBehaviorChangeVisual;
 		private List<LinkModel> _cachedBehaviorChangeLinks;
