@@ -1,5 +1,5 @@
 /*
- * The stop sign dialog the map editor opens (MainWindow2.afla for NetworkEditor.TimeIntervalData):
+ * The stop sign dialog the map editor opens (MainWindow2.EditRecord for NetworkEditor.TimeIntervalData):
  * number, name, lane and position of the sign, and the signal group it is tied to (the record's
  * startTime and endTime hold the signal controller and signal group, 0 for none). The validate
  * callback is the editor's check of the record; whether the sign uses dwell time distributions is

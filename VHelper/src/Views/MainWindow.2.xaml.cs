@@ -238,7 +238,7 @@ namespace Views
                 return;
             }
             // corridorAnalysisWindow may be null, in which case no corridor is selected.
-            afla((int?)null);
+            ShowCorridorWindowOnPanel(null);
             corridorAnalysisWindow?.SelectCorridorById(corridorOdZoneBrowserRow.CorridorID, corridorOdZoneBrowserRow.ZoneID);
         }
 

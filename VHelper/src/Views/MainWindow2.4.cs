@@ -586,22 +586,22 @@ namespace Views {
         }
         private void SubscribeRoutingFuncs() {
             RouteEditorControl host = NetworkHost;
-            // Each line registers one overload of afla with SetBusLineResolver. The explicit Func type picks
-            // which afla overload binds, pairing an editor data type with its network object type.
+            // Each line registers one overload of EditRecord with SetBusLineResolver. The explicit Func type picks
+            // which EditRecord overload binds, pairing an editor data type with its network object type.
             SubscribeLostEditorsAside(host);
-            host.SetBusLineResolver(new Func<NetworkEditor.TimeIntervalData, VHelper.VISSIMStopSign, NetworkEditor.TimeIntervalData>(afla));
-            host.SetBusLineResolver(new Func<NetworkEditor.SignalHeadSettings, VHelper.VISSIMSignalHead, NetworkEditor.SignalHeadSettings>(afla));
-            host.SetBusLineResolver(new Func<NetworkEditor.TravelTimeSample, LaneSegment, NetworkEditor.TravelTimeSample>(afla));
-            host.SetBusLineResolver(new Func<NetworkEditor.PriorityRuleData, VHelper.VISSIMPriorityRule, NetworkEditor.PriorityRuleData>(afla));
-            host.SetBusLineResolver(new Func<NetworkEditor.TravelRouteData, VehicleRoute, NetworkEditor.TravelRouteData>(afla));
-            host.SetBusLineResolver(new Func<NetworkEditor.VehicleAttributeData, VHelper.VISSIMVehicleAttributeDecision, NetworkEditor.VehicleAttributeData>(afla));
-            host.SetBusLineResolver(new Func<NetworkEditor.SignalHeadData, LaneInfo, NetworkEditor.SignalHeadData>(afla));
-            host.SetBusLineResolver(new Func<NetworkEditor.LinkData, LaneRecord, NetworkEditor.LinkData>(afla));
-            host.SetBusLineResolver(new Func<NetworkEditor.ParkingLotData, VHelper.VISSIMParkingLot, NetworkEditor.ParkingLotData>(afla));
-            host.SetBusLineResolver(new Func<NetworkEditor.DetectorData, Detector, NetworkEditor.DetectorData>(afla));
-            host.SetBusLineResolver(new Func<NetworkEditor.RouteOptions, Intersection, NetworkEditor.RouteOptions>(afla));
-            host.SetBusLineResolver(new Func<NetworkEditor.SignalData, ElevatedObstacle, IList<Point>, NetworkEditor.SignalData>(afla));
-            host.SetBusLineResolver(new Func<NetworkEditor.TravelTimeData, VHelper.TravelTimeMeasurement, NetworkEditor.TravelTimeData>(afla));
+            host.SetBusLineResolver(new Func<NetworkEditor.TimeIntervalData, VHelper.VISSIMStopSign, NetworkEditor.TimeIntervalData>(EditRecord));
+            host.SetBusLineResolver(new Func<NetworkEditor.SignalHeadSettings, VHelper.VISSIMSignalHead, NetworkEditor.SignalHeadSettings>(EditRecord));
+            host.SetBusLineResolver(new Func<NetworkEditor.TravelTimeSample, LaneSegment, NetworkEditor.TravelTimeSample>(EditRecord));
+            host.SetBusLineResolver(new Func<NetworkEditor.PriorityRuleData, VHelper.VISSIMPriorityRule, NetworkEditor.PriorityRuleData>(EditRecord));
+            host.SetBusLineResolver(new Func<NetworkEditor.TravelRouteData, VehicleRoute, NetworkEditor.TravelRouteData>(EditRecord));
+            host.SetBusLineResolver(new Func<NetworkEditor.VehicleAttributeData, VHelper.VISSIMVehicleAttributeDecision, NetworkEditor.VehicleAttributeData>(EditRecord));
+            host.SetBusLineResolver(new Func<NetworkEditor.SignalHeadData, LaneInfo, NetworkEditor.SignalHeadData>(EditRecord));
+            host.SetBusLineResolver(new Func<NetworkEditor.LinkData, LaneRecord, NetworkEditor.LinkData>(EditRecord));
+            host.SetBusLineResolver(new Func<NetworkEditor.ParkingLotData, VHelper.VISSIMParkingLot, NetworkEditor.ParkingLotData>(EditRecord));
+            host.SetBusLineResolver(new Func<NetworkEditor.DetectorData, Detector, NetworkEditor.DetectorData>(EditRecord));
+            host.SetBusLineResolver(new Func<NetworkEditor.RouteOptions, Intersection, NetworkEditor.RouteOptions>(EditRecord));
+            host.SetBusLineResolver(new Func<NetworkEditor.SignalData, ElevatedObstacle, IList<Point>, NetworkEditor.SignalData>(EditRecord));
+            host.SetBusLineResolver(new Func<NetworkEditor.TravelTimeData, VHelper.TravelTimeMeasurement, NetworkEditor.TravelTimeData>(EditRecord));
         }
 
         /// <summary>
@@ -662,10 +662,10 @@ namespace Views {
         }
 
         private void SubscribeSelectionEvents() {
-            NetworkBrowser.AddConflictMarkersChanged(new EventHandler<VHelper.VISSIMConflictMarker>(afla));
+            NetworkBrowser.AddConflictMarkersChanged(new EventHandler<VHelper.VISSIMConflictMarker>(OnConflictMarkerSelected));
             NetworkHost.AddChangedHandler(new EventHandler(OnRefreshRequested));
             NetworkHost.AddSelectionChangedHandler(new EventHandler<object>(OnNetworkObjectSelected));
-            NetworkHost.AddSelectionChangedHandler(new EventHandler<long>(afla));
+            NetworkHost.AddSelectionChangedHandler(new EventHandler<long>(OnFeatureSelected));
             NetworkHost.AddSelectionChanged3(new EventHandler(OnVehicleInputsTick));
             NetworkHost.AddModelChanged(new EventHandler(HandleOpenCommand));
             NetworkHost.AddSelectionChanged2(new EventHandler(HandleCommandsChanged));
@@ -673,8 +673,8 @@ namespace Views {
         private void SubscribeRouteEvents() {
             NetworkHost.AddRouteChanged(new EventHandler(OnNetworkDecisionChanged));
             NetworkBrowser.AddConflictMarkersChanged(new EventHandler<SelectorEventArgs>(OnRouteDecisionRequested));
-            NetworkBrowser.AddConflictMarkersChanged(new EventHandler<GroupingEventArgs>(afla));
-            NetworkBrowser.AddConflictMarkersChanged(new EventHandler<LinkIdsEventArgs>(afla));
+            NetworkBrowser.AddConflictMarkersChanged(new EventHandler<GroupingEventArgs>(OnGroupingChanged));
+            NetworkBrowser.AddConflictMarkersChanged(new EventHandler<LinkIdsEventArgs>(OnLinksSelected));
             // A browser row activated: its object is shown on the map, a corridor OD zone row opens
             // the corridor window on that zone.
             foreach (NetworkBrowserControl browser in new[] { NetworkBrowser, SignalBrowser }) {

@@ -288,7 +288,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		if (HasOpenProject)
 		{
-			afla(0);
+			ShowCorridorWindowOnPanel(0);
 		}
 	}
 
@@ -304,7 +304,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		if (HasOpenProject)
 		{
-			afla(1);
+			ShowCorridorWindowOnPanel(1);
 		}
 	}
 
@@ -811,9 +811,9 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 			// - 2], so index 3 selects versionEntries[1]. Indexes past the end of the list also
 			// give null.
 			versionEntry = ((saveFileDialog.FilterIndex >= 2 && saveFileDialog.FilterIndex - 2 < versionEntries.Count) ? versionEntries[saveFileDialog.FilterIndex - 2] : null);
-			// The dialog is shown again only when a version entry is chosen and auea rejects the
+			// The dialog is shown again only when a version entry is chosen and NetworkSession.IsSamePath rejects the
 			// pair of paths. A choice with no version entry always leaves the loop.
-			if (versionEntry == null || !auea(CurrentFilePath, saveFileDialog.FileName))
+			if (versionEntry == null || !NetworkSession.IsSamePath(CurrentFilePath, saveFileDialog.FileName))
 			{
 				break;
 			}
@@ -830,14 +830,14 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	}
 
 	/// <summary>
-	/// The project path, evaluationView and the recent-files list are updated only after afla reports
+	/// The project path, evaluationView and the recent-files list are updated only after SaveProjectAs reports
 	/// success. Both a false result and an exception leave CurrentFilePath unchanged.
 	/// </summary>
 	private bool SaveNetworkToFile(string path, VissimXmlUpgrader.VersionEntry versionEntry)
 	{
 		try
 		{
-			if (!afla(NetworkHost.GetNetwork2(), CurrentFilePath, path, versionEntry))
+			if (!SaveProjectAs(NetworkHost.GetNetwork2(), CurrentFilePath, path, versionEntry))
 			{
 				return false;
 			}

@@ -4,7 +4,7 @@
  * members that stand nowhere (the ReductionEditorWindow and RoadMarkingEditor dialogs build, but the
  * editor members their factories pass stand nowhere). Their callers call the partial-method
  * stand-ins declared in MainWindow2.StandIns.cs; until this file builds those calls do nothing.
- * Back in place (their classes build now): the priority rule dialog (afla, NodeContext.Create), the
+ * Back in place (their classes build now): the priority rule dialog (EditRecord, NodeContext.Create), the
  * detector transfer, calibration report and routing settings windows' fields, creators and clear
  * handlers, and the reload after the import check (ReloadNetworkAsync).
  */
@@ -20,8 +20,8 @@ namespace Views
 {
 	public sealed partial class MainWindow2
 	{
-		// afla (MainWindow2.Members.cs): the ReductionEditorWindow dialog builds; its factory's NetworkEditor.GetAccessLevel stands nowhere
-		partial void aflaAside(NetworkEditor.TravelTimeSample a, LaneSegment b, ref NetworkEditor.TravelTimeSample result)
+		// EditRecord (MainWindow2.Members.cs): the ReductionEditorWindow dialog builds; its factory's NetworkEditor.GetAccessLevel stands nowhere
+		partial void EditRecordAside(NetworkEditor.TravelTimeSample a, LaneSegment b, ref NetworkEditor.TravelTimeSample result)
 		{
 			result = aflaMoved(a, b);
 		}
@@ -34,8 +34,8 @@ namespace Views
 			return ShowDialogResult<ReductionEditorWindow, NetworkEditor.TravelTimeSample>(factory.CreateSection, dialog => dialog.Result);
 		}
 
-		// afla (MainWindow2.Members.cs): the RoadMarkingEditor dialog builds; its value callback's NetworkEditor.GetSignalValue and SignalHeadData.HeadId stand nowhere
-		partial void aflaAside(NetworkEditor.SignalHeadData a, LaneInfo b, ref NetworkEditor.SignalHeadData result)
+		// EditRecord (MainWindow2.Members.cs): the RoadMarkingEditor dialog builds; its value callback's NetworkEditor.GetSignalValue and SignalHeadData.HeadId stand nowhere
+		partial void EditRecordAside(NetworkEditor.SignalHeadData a, LaneInfo b, ref NetworkEditor.SignalHeadData result)
 		{
 			result = aflaMoved(a, b);
 		}
@@ -48,8 +48,8 @@ namespace Views
 			return ShowDialogResult<RoadMarkingEditor, NetworkEditor.SignalHeadData>(factory.Create, dialog => dialog.Result);
 		}
 
-		// afla (MainWindow2.Members.cs): ParkingLotEditor is out of the build (another version of the record dialog: its constructor and Result)
-		partial void aflaAside(NetworkEditor.ParkingLotData a, VISSIMParkingLot b, ref NetworkEditor.ParkingLotData result)
+		// EditRecord (MainWindow2.Members.cs): ParkingLotEditor is out of the build (another version of the record dialog: its constructor and Result)
+		partial void EditRecordAside(NetworkEditor.ParkingLotData a, VISSIMParkingLot b, ref NetworkEditor.ParkingLotData result)
 		{
 			result = aflaMoved(a, b);
 		}
@@ -177,11 +177,11 @@ namespace Views
 				+= string.Format(System.Globalization.CultureInfo.InvariantCulture, RuntimeGuard.Lookup(1924509295), point.X, point.Y);
 		}
 
-		// (MainWindow2.4.cs, SubscribeRoutingFuncs): the two afla overloads stand nowhere
+		// (MainWindow2.4.cs, SubscribeRoutingFuncs): the two EditRecord overloads stand nowhere
 		partial void SubscribeLostEditorsAside(RouteEditorControl host)
 		{
-			host.SetBusLineResolver(new Func<NetworkEditor.RoadSegmentData, Action<IList<float>>, NetworkEditor.RoadSegmentData>(afla));
-			host.SetBusLineResolver(new Func<NetworkEditor.ConnectorData, LaneSpeedRecord, NetworkEditor.ConnectorData>(afla));
+			host.SetBusLineResolver(new Func<NetworkEditor.RoadSegmentData, Action<IList<float>>, NetworkEditor.RoadSegmentData>(EditRecord));
+			host.SetBusLineResolver(new Func<NetworkEditor.ConnectorData, LaneSpeedRecord, NetworkEditor.ConnectorData>(EditRecord));
 		}
 
 		// (MainWindow2.4.cs, OnRouteDecisionRequested): NetworkBrowserControl.aivv stands nowhere

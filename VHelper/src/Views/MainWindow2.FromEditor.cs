@@ -75,8 +75,8 @@ namespace Views
         // window's OnCorridorVolumeClick/OnCorridorExportClick do after the show). The project
         // panel's two buttons beside the third (OnRefreshClick3 and OnRefreshClicked there,
         // OnSaveProjectClick and OnSaveProjectAsClick here, each behind HasOpenProject) pass 0
-        // and 1; a corridor zone row passes null. This window's afla(int?).
-        private void afla(int? tabIndex)
+        // and 1; a corridor zone row passes null.
+        private void ShowCorridorWindowOnPanel(int? tabIndex)
         {
             ShowCorridorAnalysisWindow(null);
             if (tabIndex == 0)

@@ -36,10 +36,10 @@ namespace Views
 		}
 
 		// The map editor's edit requests (registered with NetworkHost.agwf in SubscribeRoutingFuncs):
-		// each afla overload puts the record and its network object into the factory closure of that
+		// each EditRecord overload puts the record and its network object into the factory closure of that
 		// kind and shows the closure's dialog through ShowDialogResult; the edited record comes
 		// back, or null when the dialog is cancelled.
-		private NetworkEditor.TimeIntervalData afla(NetworkEditor.TimeIntervalData a, VISSIMStopSign b)
+		private NetworkEditor.TimeIntervalData EditRecord(NetworkEditor.TimeIntervalData a, VISSIMStopSign b)
 		{
 			StopSignFactory factory = new StopSignFactory();
 			factory.Source = a;
@@ -47,7 +47,7 @@ namespace Views
 			return ShowDialogResult<RecordFormReader, NetworkEditor.TimeIntervalData>(factory.Create, dialog => dialog.Result);
 		}
 
-		private NetworkEditor.SignalHeadSettings afla(NetworkEditor.SignalHeadSettings a, VISSIMSignalHead b)
+		private NetworkEditor.SignalHeadSettings EditRecord(NetworkEditor.SignalHeadSettings a, VISSIMSignalHead b)
 		{
 			SignalHeadLabelFactory factory = new SignalHeadLabelFactory();
 			factory.Source = a;
@@ -55,13 +55,13 @@ namespace Views
 			return ShowDialogResult<DetectorInputPanel, NetworkEditor.SignalHeadSettings>(factory.Create, dialog => dialog.Result);
 		}
 
-		private NetworkEditor.TravelTimeSample afla(NetworkEditor.TravelTimeSample a, LaneSegment b)
+		private NetworkEditor.TravelTimeSample EditRecord(NetworkEditor.TravelTimeSample a, LaneSegment b)
 		{
 			NetworkEditor.TravelTimeSample result = default(NetworkEditor.TravelTimeSample);
-			aflaAside(a, b, ref result);
+			EditRecordAside(a, b, ref result);
 			return result;
 		}
-		private NetworkEditor.PriorityRuleData afla(NetworkEditor.PriorityRuleData a, VISSIMPriorityRule b)
+		private NetworkEditor.PriorityRuleData EditRecord(NetworkEditor.PriorityRuleData a, VISSIMPriorityRule b)
 		{
 			NodeContext factory = new NodeContext();
 			factory.Source = a;
@@ -69,7 +69,7 @@ namespace Views
 			return ShowDialogResult<RoadSectionDialog, NetworkEditor.PriorityRuleData>(factory.Create, dialog => dialog.Result);
 		}
 
-		private NetworkEditor.TravelRouteData afla(NetworkEditor.TravelRouteData a, VehicleRoute b)
+		private NetworkEditor.TravelRouteData EditRecord(NetworkEditor.TravelRouteData a, VehicleRoute b)
 		{
 			CrossingFactory factory = new CrossingFactory();
 			factory.Route = a;
@@ -77,7 +77,7 @@ namespace Views
 			return ShowDialogResult<VehicleInputEditor, NetworkEditor.TravelRouteData>(factory.CreateCrossing, dialog => dialog.Result);
 		}
 
-		private NetworkEditor.VehicleAttributeData afla(NetworkEditor.VehicleAttributeData a, VISSIMVehicleAttributeDecision b)
+		private NetworkEditor.VehicleAttributeData EditRecord(NetworkEditor.VehicleAttributeData a, VISSIMVehicleAttributeDecision b)
 		{
 			LinkContext factory = new LinkContext();
 			factory.Source = a;
@@ -85,14 +85,14 @@ namespace Views
 			return ShowDialogResult<VehicleDecisionEditor, NetworkEditor.VehicleAttributeData>(factory.Create, dialog => dialog.Result);
 		}
 
-		private NetworkEditor.SignalHeadData afla(NetworkEditor.SignalHeadData a, LaneInfo b)
+		private NetworkEditor.SignalHeadData EditRecord(NetworkEditor.SignalHeadData a, LaneInfo b)
 		{
 			NetworkEditor.SignalHeadData result = default(NetworkEditor.SignalHeadData);
-			aflaAside(a, b, ref result);
+			EditRecordAside(a, b, ref result);
 			return result;
 		}
 
-		private NetworkEditor.LinkData afla(NetworkEditor.LinkData a, LaneRecord b)
+		private NetworkEditor.LinkData EditRecord(NetworkEditor.LinkData a, LaneRecord b)
 		{
 			RuleLabelClosure factory = new RuleLabelClosure();
 			factory.Rule = a;
@@ -100,21 +100,21 @@ namespace Views
 			return ShowDialogResult<RoadEditor, NetworkEditor.LinkData>(factory.CreateLabelProvider, dialog => dialog.Result);
 		}
 
-		private NetworkEditor.ParkingLotData afla(NetworkEditor.ParkingLotData a, VISSIMParkingLot b)
+		private NetworkEditor.ParkingLotData EditRecord(NetworkEditor.ParkingLotData a, VISSIMParkingLot b)
 		{
 			NetworkEditor.ParkingLotData result = default(NetworkEditor.ParkingLotData);
-			aflaAside(a, b, ref result);
+			EditRecordAside(a, b, ref result);
 			return result;
 		}
 
-		private NetworkEditor.DetectorData afla(NetworkEditor.DetectorData a, Detector b)
+		private NetworkEditor.DetectorData EditRecord(NetworkEditor.DetectorData a, Detector b)
 		{
 			NetworkEditor.DetectorData result = default(NetworkEditor.DetectorData);
-			aflaAside(a, b, ref result);
+			EditRecordAside(a, b, ref result);
 			return result;
 		}
 
-		private NetworkEditor.RouteOptions afla(NetworkEditor.RouteOptions a, Intersection b)
+		private NetworkEditor.RouteOptions EditRecord(NetworkEditor.RouteOptions a, Intersection b)
 		{
 			RuleViewClosure factory = new RuleViewClosure();
 			factory.Rule = a;
@@ -122,7 +122,7 @@ namespace Views
 			return ShowDialogResult<RouteOptionsDialog, NetworkEditor.RouteOptions>(factory.CreateRuleView, dialog => dialog.Result);
 		}
 
-		private NetworkEditor.TravelTimeData afla(NetworkEditor.TravelTimeData a, TravelTimeMeasurement b)
+		private NetworkEditor.TravelTimeData EditRecord(NetworkEditor.TravelTimeData a, TravelTimeMeasurement b)
 		{
 			TravelTimeViewClosure factory = new TravelTimeViewClosure();
 			factory.Data = a;
@@ -130,7 +130,7 @@ namespace Views
 			return ShowDialogResult<SegmentEditDialog, NetworkEditor.TravelTimeData>(factory.CreateTravelTimeView, dialog => dialog.Result);
 		}
 
-		private NetworkEditor.SignalData afla(NetworkEditor.SignalData a, ElevatedObstacle b, System.Collections.Generic.IList<Point> c)
+		private NetworkEditor.SignalData EditRecord(NetworkEditor.SignalData a, ElevatedObstacle b, System.Collections.Generic.IList<Point> c)
 		{
 			PolygonFactory factory = new PolygonFactory();
 			factory.Definition = a;
@@ -280,23 +280,6 @@ namespace Views
 		}
 
 		/// <summary>
-		/// Whether a network saved in another file version would land on the open network's own
-		/// path (the save-as dialog then asks for another path).
-		/// </summary>
-		private static bool auea(string currentPath, string targetPath)
-		{
-			return NetworkSession.IsSamePath(currentPath, targetPath);
-		}
-		/// <summary>
-		/// The save-as step SaveNetworkToFile runs: SaveProjectAs, the one (network, source path,
-		/// target path, version) save that answers whether it ran.
-		/// </summary>
-		private bool afla(VISSIMNetwork network, string sourcePath, string targetPath, VissimXmlUpgrader.VersionEntry version)
-		{
-			return SaveProjectAs(network, sourcePath, targetPath, version);
-		}
-
-		/// <summary>
 		/// The save prompt's Yes: the network is written to the open file's own path
 		/// (SaveNetworkInPlace).
 		/// </summary>
@@ -347,30 +330,6 @@ namespace Views
 		{
 			ShowToolWindow(ref treePanel, CreateTreePanel, null, UpdateTreePanel);
 		}
-		// The browser's and map editor's selection events (SubscribeSelectionEvents,
-		// SubscribeRouteEvents), each hooked through the afla overload of its argument type: the
-		// handler of MainWindow2.9.cs with that argument type, the only one each. (The
-		// EventHandler<object> one, OnNetworkObjectSelected, is hooked by its own name.)
-		private void afla(object sender, VISSIMConflictMarker marker)
-		{
-			OnConflictMarkerSelected(sender, marker);
-		}
-
-		private void afla(object sender, long id)
-		{
-			OnFeatureSelected(sender, id);
-		}
-
-		private void afla(object sender, GroupingEventArgs e)
-		{
-			OnGroupingChanged(sender, e);
-		}
-
-		private void afla(object sender, LinkIdsEventArgs e)
-		{
-			OnLinksSelected(sender, e);
-		}
-
 		/// <summary>
 		/// Fetches the conflict crossing map cells and loads the project's packages again: the
 		/// body is the async state machine OsmCheckStateMachine (MainWindow2.10.cs), whose fields

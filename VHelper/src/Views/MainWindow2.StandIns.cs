@@ -134,11 +134,11 @@ namespace Views
         partial void ShowHostWarnings();
 
 		// the ReductionEditorWindow dialog (NetworkEditor.GetAccessLevel stands nowhere): MainWindow2.Aside.cs
-		partial void aflaAside(NetworkEditor.TravelTimeSample a, LaneSegment b, ref NetworkEditor.TravelTimeSample result);
+		partial void EditRecordAside(NetworkEditor.TravelTimeSample a, LaneSegment b, ref NetworkEditor.TravelTimeSample result);
 		// the RoadMarkingEditor dialog (NetworkEditor.GetSignalValue, SignalHeadData.HeadId stand nowhere): MainWindow2.Aside.cs
-		partial void aflaAside(NetworkEditor.SignalHeadData a, LaneInfo b, ref NetworkEditor.SignalHeadData result);
+		partial void EditRecordAside(NetworkEditor.SignalHeadData a, LaneInfo b, ref NetworkEditor.SignalHeadData result);
 		// the ParkingLotEditor dialog (src/ParkingLotEditor.cs is still out of the build): MainWindow2.Aside.cs
-		partial void aflaAside(NetworkEditor.ParkingLotData a, VISSIMParkingLot b, ref NetworkEditor.ParkingLotData result);
+		partial void EditRecordAside(NetworkEditor.ParkingLotData a, VISSIMParkingLot b, ref NetworkEditor.ParkingLotData result);
 		// the study data window (stands nowhere): MainWindow2.Aside.cs
 		partial void ShowStudyDataWindowAside();
 		// the crossing window: its body stands in MainWindow2.Members.Late.cs and builds with the window
@@ -164,7 +164,7 @@ namespace Views
 		// ToGeoPointView each take latitude and longitude); until written only the latitude and
 		// longitude are copied
 		partial void AppendNetworkPointAside(double latitude, double longitude, ref string text);
-		// the map editor's road-segment and connector edit dialogs: their afla overloads stand
+		// the map editor's road-segment and connector edit dialogs: their EditRecord overloads stand
 		// nowhere (and RouteEditorControl takes no road-segment resolver)
 		partial void SubscribeLostEditorsAside(RouteEditorControl host);
 		// the browser's selection restored from its key after a routing edit
@@ -194,7 +194,7 @@ namespace Views
 		// a link's reliable count total (LinkModel.ReliableLinkCountCount stands nowhere); until
 		// written a link counts by its counts alone
 		partial void ReliableLinkCountAside(LinkModel link, ref int count);
-		// the project panel's save and save-as buttons: afla(int?) is the other version's
+		// the project panel's save and save-as buttons: ShowCorridorWindowOnPanel(int?) is the other version's
 		// ShowSignalWindow (the corridor window on its first or second part); the pieces are built
 		// in MainWindow2.FromEditor.cs
 		// the summary's vehicle total (VehicleInput2.RelativeFlow stands nowhere); until written 0

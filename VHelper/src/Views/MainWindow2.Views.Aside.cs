@@ -119,8 +119,8 @@ namespace Views
             AppInfo.PrepareFile(text);
         }
 
-        // MainWindow2.Members.cs, afla(DetectorData, Detector): DetectorEditor takes no number mapping here, NetworkEditor.Resolve(int) stands nowhere
-        partial void aflaAside(NetworkEditor.DetectorData a, Detector b, ref NetworkEditor.DetectorData result)
+        // MainWindow2.Members.cs, EditRecord(DetectorData, Detector): DetectorEditor takes no number mapping here, NetworkEditor.Resolve(int) stands nowhere
+        partial void EditRecordAside(NetworkEditor.DetectorData a, Detector b, ref NetworkEditor.DetectorData result)
         {
             result = aflaMoved(a, b);
         }

@@ -24,7 +24,7 @@ namespace Views
         // written to the log by LogBroker.PublishError)
         static partial void LogHandlerAside();
 
-        // a corridor zone row selected: afla(int?) is the other version's ShowSignalWindow (the
+        // a corridor zone row selected: ShowCorridorWindowOnPanel(int?) is the other version's ShowSignalWindow (the
         // corridor window shown); the piece is built in MainWindow2.FromEditor.cs
 
         // a road item highlighted: VISSIMVisualBuilder.apcf is BuildConflictAreaVisual(LinkSettings)
@@ -70,7 +70,7 @@ namespace Views
 
         // the detector dialog: DetectorEditor here takes three arguments (no number mapping) and
         // NetworkEditor.Resolve(int) stands nowhere; until built, no dialog (as if cancelled)
-        partial void aflaAside(NetworkEditor.DetectorData a, Detector b, ref NetworkEditor.DetectorData result);
+        partial void EditRecordAside(NetworkEditor.DetectorData a, Detector b, ref NetworkEditor.DetectorData result);
 
         // the travel-time paths to highlight: the SimulationRecord filter is lost (several fit);
         // until built, no path id is added (the old highlights are still cleared)
