@@ -45,7 +45,7 @@ namespace Views
                 .Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(new Func<string, long?>(DelegateCache.Instance.ReturnArgument))
                 .Where(new Func<long?, bool>(DelegateCache.Instance.ReturnArgument))
-                .Select(new Func<long?, long>(DelegateCache.Instance.aufc))
+                .Select(new Func<long?, long>(DelegateCache.Instance.ToId))
                 .ToList();
 
             if (selectedInputIndices.Count == 0)
@@ -58,7 +58,7 @@ namespace Views
             // order, and each measurement is then reduced to one long value.
             var contributionTimes = selectedInputIndices
                 .SelectMany(new Func<long, IEnumerable<VHelper.TravelTimeMeasurement>>(context.GetTravelTimes))
-                .Select(new Func<VHelper.TravelTimeMeasurement, long>(DelegateCache.Instance.agfg))
+                .Select(new Func<VHelper.TravelTimeMeasurement, long>(DelegateCache.Instance.GetNumber))
                 .ToList();
 
             if (contributionTimes.Count == 0)
@@ -159,10 +159,10 @@ namespace Views
             try
             {
                 var executable = new RouteBuilder();
-                // affl receives the new results before any old window is closed. OnRunWindowClosed
-                // clears affl only when affl is the same object as the closing window's results,
+                // measurementRoutes receives the new results before any old window is closed. OnRunWindowClosed
+                // clears measurementRoutes only when measurementRoutes is the same object as the closing window's results,
                 // so the old window cannot clear the new results.
-                affl = executable.Build(context.Network, mapElement, new RouteOptions
+                measurementRoutes = executable.Build(context.Network, mapElement, new RouteOptions
                 {
                     RouteValuesAreVolumes = NetworkBrowser.IsFirstFilterChecked()
                 });
@@ -175,7 +175,7 @@ namespace Views
                 }
                 // The context's IsNetworkReady delegate lets the window query the tracker later
                 // through this closure.
-                runWindow = new MeasurementsWindow(affl, context.FilePath, new Func<bool>(context.IsNetworkReady)) { Owner = this };
+                runWindow = new MeasurementsWindow(measurementRoutes, context.FilePath, new Func<bool>(context.IsNetworkReady)) { Owner = this };
                 runWindow.AddItemSelectedHandler(OnRunProgress);
                 runWindow.Closed += OnRunWindowClosed;
                 runWindow.Show();
@@ -217,13 +217,13 @@ namespace Views
             {
                 runWindow = null;
             }
-            // affl is released, and the view refreshed, only when affl still holds this window's
+            // measurementRoutes is released, and the view refreshed, only when measurementRoutes still holds this window's
             // results.
-            if (measurementsWindow == null || !ReferenceEquals(affl, measurementsWindow.GetResults()))
+            if (measurementsWindow == null || !ReferenceEquals(measurementRoutes, measurementsWindow.GetResults()))
             {
                 return;
             }
-            affl = null;
+            measurementRoutes = null;
             if (NetworkHost.GetNetwork2() != null)
             {
                 RefreshNetworkView();
@@ -325,7 +325,7 @@ namespace Views
 
         private void OnClearCommandExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            StartBusyOperation(LocalizedStrings.GetString(1924511766), DelegateCache.Instance.auen, false, null);
+            StartBusyOperation(LocalizedStrings.GetString(1924511766), DelegateCache.Instance.PickNetworkFile, false, null);
         }
 
         /// <summary>
@@ -558,7 +558,7 @@ namespace Views
             MenuItem menuItem2 = new MenuItem()
             {
                 Header = LocalizedStrings.GetString(1924512647),
-                IsEnabled = source.Any(new Func<SourceFile, bool>(DelegateCache.Instance.agfg))
+                IsEnabled = source.Any(new Func<SourceFile, bool>(DelegateCache.Instance.IsClearable))
             };
             menuItem2.Click += new RoutedEventHandler(this.OnClearRecentClick);
             menuItem.Items.Add(menuItem2);
@@ -706,11 +706,11 @@ namespace Views
             }
             // Every file is reduced to one key. After Distinct, a single key means all dropped
             // files share a type.
-            List<string> list = files.Select(new Func<string, string>(DelegateCache.Instance.auez)).Distinct().ToList();
+            List<string> list = files.Select(new Func<string, string>(DelegateCache.Instance.GetExtensionKey)).Distinct().ToList();
             var displayName = files.Length != 1 ? files.Length.ToString() + LocalizedStrings.GetString(1924410683) : Path.GetFileName(files[0]);
             DropKind kind;
             // Mixed keys, or a single key that is neither recognized one, end as Unsupported. The
-            // message depends on whether every key passes aufa.
+            // message depends on whether every key passes IsAcceptedDropKey.
             if (list.Count == 1 && Equals(list[0], LocalizedStrings.GetString(1924543710)))
             {
                 kind = DropKind.Network;
@@ -725,7 +725,7 @@ namespace Views
             }
             else
             {
-                message = list.All(new Func<string, bool>(DelegateCache.Instance.aufa)) ? LocalizedStrings.GetString(1924513057) : LocalizedStrings.GetString(1924513257) + (files.Length == 1 ? displayName : LocalizedStrings.GetString(1924513219)) + LocalizedStrings.GetString(1924513085);
+                message = list.All(new Func<string, bool>(DelegateCache.Instance.IsAcceptedDropKey)) ? LocalizedStrings.GetString(1924513057) : LocalizedStrings.GetString(1924513257) + (files.Length == 1 ? displayName : LocalizedStrings.GetString(1924513219)) + LocalizedStrings.GetString(1924513085);
                 title = LocalizedStrings.GetString(1924513033);
                 return DropKind.Unsupported;
             }

@@ -230,10 +230,10 @@ public sealed partial class MainWindow2 : System.Windows.Window
                            {
                               try
                               {
-                                 // One agiy overload turns a string-reporting callback into an
-                                 // AnalysisState; the other runs a Task on that state with the
+                                 // ImportNetwork turns a string-reporting callback into an
+                                 // AnalysisState; ApplyImportResult runs a Task on that state with the
                                  // same callback. The dialog drives both.
-                                 ProgressDialog.ShowTaskProgress<AnalysisState>(this.Owner, RuntimeGuard.Lookup(1924487216), Path.GetFileName(this.Context.FilePath), RuntimeGuard.Lookup(1924487190), new Func<Action<string>, AnalysisState>(this.Context.agiy), new Func<AnalysisState, Action<string>, Task>(this.Context.agiy));
+                                 ProgressDialog.ShowTaskProgress<AnalysisState>(this.Owner, RuntimeGuard.Lookup(1924487216), Path.GetFileName(this.Context.FilePath), RuntimeGuard.Lookup(1924487190), new Func<Action<string>, AnalysisState>(this.Context.ImportNetwork), new Func<AnalysisState, Action<string>, Task>(this.Context.ApplyImportResult));
                               }
                               catch (Exception ex)
                               {
@@ -263,12 +263,12 @@ public sealed partial class MainWindow2 : System.Windows.Window
                         }
                         if (proceed && this.Owner.IsCurrentNetwork(this.Context.Network, this.Context.FilePath))
                         {
-                           // Networks with error messages go to audf(true, false); otherwise a
+                           // Networks with error messages go to ShowCheckResults(true, false); otherwise a
                            // status message naming the file is shown, with 4 passed to
                            // ShowStatusMessage.
                            if (this.Context.Network.ErrorMessages.Count > 0)
                            {
-                              this.Owner.audf(true, false);
+                              this.Owner.ShowCheckResults(true, false);
                            }
                            else
                            {
@@ -388,7 +388,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public MainWindow2 Owner;
       private MainWindow2.CalcContext Context;
       /// <summary>
-      /// ErrorMessages.Count taken before the calculation and passed to aflc afterwards together
+      /// ErrorMessages.Count taken before the calculation and passed to ShowRemainingErrors afterwards together
       /// with a label.
       /// </summary>
       private int ErrorCount;
@@ -493,11 +493,11 @@ public sealed partial class MainWindow2 : System.Windows.Window
                   if (num < 0)
                   {
                      // Runs after the worker ends by any path. It releases the task handle,
-                     // refreshes issues and passes the earlier error count to aflc.
+                     // refreshes issues and passes the earlier error count to ShowRemainingErrors.
                      this.Owner.busyOperation.Dispose();
                      this.Owner.busyOperation = null;
                      this.Owner.RefreshIssuePanel();
-                     this.Owner.aflc(RuntimeGuard.Lookup(1924487385), this.ErrorCount);
+                     this.Owner.ShowRemainingErrors(RuntimeGuard.Lookup(1924487385), this.ErrorCount);
                   }
                }
                if (this.Completed)
@@ -579,7 +579,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
    {
       public VHelper.VISSIMNetwork Network;
       /// <summary>
-      /// Keeps measurements whose start link matches a, ordered ascending by DelegateCache.auey.
+      /// Keeps measurements whose start link matches a, ordered ascending by DelegateCache.GetStartLinkPos.
       /// The key delegate is stored in a static field on first use and reused afterwards. The query
       /// is lazy and reads TravelTimeMeasurements.Values when enumerated.
       /// </summary>
@@ -587,7 +587,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       {
          MainWindow2.StartLinkFilter filter = new MainWindow2.StartLinkFilter();
          filter.LinkId = a;
-         return Enumerable.OrderBy<VHelper.TravelTimeMeasurement, double>(Enumerable.Where<VHelper.TravelTimeMeasurement>(this.Network.TravelTimeMeasurements.Values, new Func<VHelper.TravelTimeMeasurement, bool>(filter.Matches)), MainWindow2.DelegateCache.agdr ?? (MainWindow2.DelegateCache.agdr = new Func<VHelper.TravelTimeMeasurement, double>(MainWindow2.DelegateCache.Instance.auey)));
+         return Enumerable.OrderBy<VHelper.TravelTimeMeasurement, double>(Enumerable.Where<VHelper.TravelTimeMeasurement>(this.Network.TravelTimeMeasurements.Values, new Func<VHelper.TravelTimeMeasurement, bool>(filter.Matches)), MainWindow2.DelegateCache.agdr ?? (MainWindow2.DelegateCache.agdr = new Func<VHelper.TravelTimeMeasurement, double>(MainWindow2.DelegateCache.Instance.GetStartLinkPos)));
       }
    }
    private sealed class SavedDataKindsClosure

@@ -576,13 +576,13 @@ namespace Views {
         }
         private void SubscribeViewEvents() {
             SubscribeRoutingFuncs();
-            NetworkHost.AddSelectionChangedHandler(new EventHandler(afry));
-            NetworkHost.AddSelectionChanged(new EventHandler(afrz));
-            NetworkHost.AddBusLineChanged(new EventHandler(afsa));
-            NetworkHost.AddObstaclesChanged(new EventHandler(afsb));
-            NetworkHost.AddViewChangedHandler(new EventHandler(afsc));
-            NetworkHost.AddSectionsChanged(new EventHandler(afsd));
-            NetworkHost.AddNodesChanged(new EventHandler(afse));
+            NetworkHost.AddSelectionChangedHandler(new EventHandler(OnConflictAreaRequested));
+            NetworkHost.AddSelectionChanged(new EventHandler(OnPriorityRuleRequested));
+            NetworkHost.AddBusLineChanged(new EventHandler(OnBusLineRequested));
+            NetworkHost.AddObstaclesChanged(new EventHandler(OnObstacleRequested));
+            NetworkHost.AddViewChangedHandler(new EventHandler(OnTravelTimeRequested));
+            NetworkHost.AddSectionsChanged(new EventHandler(OnSectionRequested));
+            NetworkHost.AddNodesChanged(new EventHandler(OnNodeRequested));
         }
         private void SubscribeRoutingFuncs() {
             RouteEditorControl host = NetworkHost;

@@ -920,13 +920,13 @@ namespace Views
 
         private void AddSectionVisual()
         {
-            // The visual is added only when affl belongs to the network currently loaded.
-            if (affl == null || affl.GetNetwork() != NetworkHost.GetNetwork2())
+            // The visual is added only when measurementRoutes belongs to the network currently loaded.
+            if (measurementRoutes == null || measurementRoutes.GetNetwork() != NetworkHost.GetNetwork2())
             {
                 return;
             }
 
-            DrawingVisual drawingVisual = ZoneVisualFactory.CreateZoneVisual(affl, VHelper.Properties.Settings.Default.SectionColor);
+            DrawingVisual drawingVisual = ZoneVisualFactory.CreateZoneVisual(measurementRoutes, VHelper.Properties.Settings.Default.SectionColor);
             // The factory may return null, in which case nothing is added.
             if (drawingVisual != null)
             {

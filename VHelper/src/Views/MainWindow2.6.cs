@@ -296,7 +296,7 @@ public sealed partial class MainWindow2 : Window, IMainView, AnalysisContext, IF
 	{
 		if (HasOpenProject)
 		{
-			afld(sender, e);
+			ShowRoutingSettingsWindow(sender, e);
 		}
 	}
 

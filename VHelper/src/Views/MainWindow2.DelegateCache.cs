@@ -28,7 +28,7 @@ namespace Views
             /// The open command's file choice: a network (.inpx) file, as the network loader reads
             /// it, or null when the dialog is cancelled.
             /// </summary>
-            internal string auen()
+            internal string PickNetworkFile()
             {
                 return FileDialogs.PickFile("打开仿真网", "VISSIM 仿真网 (*.inpx)|*.inpx");
             }
@@ -47,7 +47,7 @@ namespace Views
                 return value.HasValue;
             }
 
-            internal long aufc(long? value)
+            internal long ToId(long? value)
             {
                 return value.Value;
             }
@@ -55,7 +55,7 @@ namespace Views
             /// <summary>
             /// The measurement's number (INumberedItem), the value the travel-time ids are copied as.
             /// </summary>
-            internal long agfg(TravelTimeMeasurement measurement)
+            internal long GetNumber(TravelTimeMeasurement measurement)
             {
                 return ((INumberedItem)measurement).Number;
             }
@@ -63,7 +63,7 @@ namespace Views
             /// <summary>
             /// Measurements sharing a start link are ordered by where they start on it.
             /// </summary>
-            internal double auey(TravelTimeMeasurement measurement)
+            internal double GetStartLinkPos(TravelTimeMeasurement measurement)
             {
                 return measurement.StartLinkPos;
             }
@@ -89,7 +89,7 @@ namespace Views
             /// Whether an entry is one the clear command removes: clearing empties the not pinned
             /// list only (RecentFilesStore.ClearCaches).
             /// </summary>
-            internal bool agfg(SourceFile entry)
+            internal bool IsClearable(SourceFile entry)
             {
                 return !entry.IsLocked();
             }
@@ -235,7 +235,7 @@ namespace Views
             /// A dropped file's kind key: its extension in lower case, so that files of one kind
             /// give one key.
             /// </summary>
-            internal string auez(string path)
+            internal string GetExtensionKey(string path)
             {
                 return (Path.GetExtension(path) ?? string.Empty).ToLowerInvariant();
             }
@@ -244,7 +244,7 @@ namespace Views
             /// Whether a drop key is one of the two kinds the drop accepts (network and
             /// evaluation files), as ClassifyDrop compares them.
             /// </summary>
-            internal bool aufa(string key)
+            internal bool IsAcceptedDropKey(string key)
             {
                 return Equals(key, LocalizedStrings.GetString(1924543710)) || Equals(key, LocalizedStrings.GetString(1924403501));
             }

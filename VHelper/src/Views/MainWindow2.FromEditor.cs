@@ -17,7 +17,7 @@ namespace Views
         // (src/CorridorEditor/MainWindow2.3.cs): the issue panel is rebound, its summary or detail
         // tab selected, and the window hosting the panel shown. Its calls there stand where this
         // window calls the three stand-ins below, with the same arguments:
-        // ShowBusy (the crossing fetch, MainWindow2.4.xaml.cs ReloadNetworkAsync), audf (the
+        // ShowBusy (the crossing fetch, MainWindow2.4.xaml.cs ReloadNetworkAsync), ShowCheckResults (the
         // check's error display, MainWindow2.7.cs) and RefreshPanels (the Synchro signal check,
         // MainWindow2.5.cs ValidateSignalTiming).
         private void ShowResultsWindow(bool isCalibration, bool isSceneUpdate)
@@ -38,7 +38,7 @@ namespace Views
 
         partial void ShowBusy(bool a, bool b) => ShowResultsWindow(a, b);
 
-        partial void audf(bool a, bool b) => ShowResultsWindow(a, b);
+        partial void ShowCheckResults(bool a, bool b) => ShowResultsWindow(a, b);
 
         partial void RefreshPanels(bool a, bool b) => ShowResultsWindow(a, b);
 
@@ -95,7 +95,7 @@ namespace Views
         // as OnRoutingSettingsWindowClosed does). IsBusy there is _IsCalcVolumeBusy here (the
         // settings dialog: RunEvaluation ↔ ShowSettingsDialog). Its title (a hidden string of the
         // other version's table and the file name) is not set here.
-        partial void afld(object sender, RoutedEventArgs e)
+        partial void ShowRoutingSettingsWindow(object sender, RoutedEventArgs e)
         {
             if (_IsCalcVolumeBusy)
             {

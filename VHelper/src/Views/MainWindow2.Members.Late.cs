@@ -2,7 +2,7 @@
  * Members of the main window written in the last round for its parts MainWindow2.4 to .11: the
  * fields of tool windows whose showing code is lost (only their close handlers and the target-window
  * pick read them), the action table's vehicle-input getter and setter, the import check's two steps
- * (FileContext2.agiy) and the count total the count panel's target pick reads.
+ * (FileContext2.ImportNetwork) and the count total the count panel's target pick reads.
  */
 using System;
 using System.Threading;
@@ -71,13 +71,13 @@ namespace Views
 		/// </summary>
 		private sealed partial class FileContext2
 		{
-			internal AnalysisState agiy(Action<string> log)
+			internal AnalysisState ImportNetwork(Action<string> log)
 			{
 				// No options: ImportNetwork then takes them from the network's project settings.
 				return this.Network.ImportNetwork(this.Folder, this.ProjectFile, log, null, CancellationToken.None);
 			}
 
-			internal Task agiy(AnalysisState state, Action<string> log)
+			internal Task ApplyImportResult(AnalysisState state, Action<string> log)
 			{
 				this.Network.ApplyImportResult(state);
 				return Task.CompletedTask;

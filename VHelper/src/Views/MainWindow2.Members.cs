@@ -23,7 +23,7 @@ namespace Views
 		/// The route set built for the measurements window (MeasurementsWindow.GetResults); the
 		/// window's closing clears it only while it still holds that window's set.
 		/// </summary>
-		private RouteSet affl;
+		private RouteSet measurementRoutes;
 
 		/// <summary>
 		/// The folder the signal controllers' supply paths are relative to: the open file's folder,
@@ -232,51 +232,6 @@ namespace Views
 		private void ReportDiagnosticsResult(string label, int previousErrorCount)
 		{
 			ShowRemainingErrors(label, previousErrorCount);
-		}
-
-		private void aflc(string label, int previousErrorCount)
-		{
-			ShowRemainingErrors(label, previousErrorCount);
-		}
-
-		// The map editor's selection events (SubscribeViewEvents), each hooked in the order of the
-		// Requested handlers of MainWindow2.9.cs: the conflict area (selectionChanged, raised by
-		// SetSelectedId), the priority rule (PriorityRulesChanged, SelectRule), the transit line,
-		// the obstacle, the travel-time measurement (ViewChanged, raised by SetTravelTimeId), the
-		// section and the node.
-		private void afry(object sender, EventArgs e)
-		{
-			OnConflictAreaRequested(sender, e);
-		}
-
-		private void afrz(object sender, EventArgs e)
-		{
-			OnPriorityRuleRequested(sender, e);
-		}
-
-		private void afsa(object sender, EventArgs e)
-		{
-			OnBusLineRequested(sender, e);
-		}
-
-		private void afsb(object sender, EventArgs e)
-		{
-			OnObstacleRequested(sender, e);
-		}
-
-		private void afsc(object sender, EventArgs e)
-		{
-			OnTravelTimeRequested(sender, e);
-		}
-
-		private void afsd(object sender, EventArgs e)
-		{
-			OnSectionRequested(sender, e);
-		}
-
-		private void afse(object sender, EventArgs e)
-		{
-			OnNodeRequested(sender, e);
 		}
 
 		/// <summary>

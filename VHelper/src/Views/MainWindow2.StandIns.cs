@@ -47,7 +47,7 @@ namespace Views
         // MainWindow2.FromEditor.cs
         partial void ShowBusy(bool a, bool b);
 
-        partial void audf(bool a, bool b);
+        partial void ShowCheckResults(bool a, bool b);
 
         // after importing run error files, with (false, true): the run error panel's refreshes; the
         // other version's ShowResultsWindow (MainWindow2.FromEditor.cs) takes the same two flags,
@@ -90,7 +90,7 @@ namespace Views
 
         // the toolbar's export (job A15): the other version's OnOpenInfoWindow stands at the same
         // call site (the routing settings window); joined in MainWindow2.FromEditor.cs
-        partial void afld(object sender, RoutedEventArgs e);
+        partial void ShowRoutingSettingsWindow(object sender, RoutedEventArgs e);
     
         // The corridor analysis window's host calls (MainWindow2.AnalysisContext.cs) whose step the
         // window holds under several fitting members or none:
