@@ -118,9 +118,9 @@ namespace Views
                 VHelperFile.FreewayCorridors = new List<VHelper.FreewayCorridorDefinition>();
             }
             changed = false;
-            // aleb stays true for the whole rebuild and is cleared in the finally block, so it
+            // isRebuildingCorridors stays true for the whole rebuild and is cleared in the finally block, so it
             // resets even when normalization or subscription throws.
-            aleb = true;
+            isRebuildingCorridors = true;
             try
             {
                 // Handlers are detached from the previous corridors before the collection is
@@ -145,7 +145,7 @@ namespace Views
             }
             finally
             {
-                aleb = false;
+                isRebuildingCorridors = false;
             }
             if (changed)
             {
@@ -240,7 +240,7 @@ namespace Views
             NotifyPropertyChanged(LocalizedStrings.GetString(1924399329));
             NotifyPropertyChanged(LocalizedStrings.GetString(1924461997));
             NotifyPropertyChanged(LocalizedStrings.GetString(1924438232));
-            alee = null;
+            odPairFilter = null;
             alef = null;
             arrowVisual = null;
             // Switching to CorridorStage.None before the matrices are cleared keeps any view from
@@ -511,9 +511,9 @@ namespace Views
                 return;
             }
             LoadCorridorZones(false);
-            // The StreetLight OD data is reloaded when aldr is null or its aqjq call returns true;
+            // The StreetLight OD data is reloaded when odMatrixData is null or its aqjq call returns true;
             // otherwise the data already loaded is kept.
-            if (aldr == null || aldr.IsFrozen())
+            if (odMatrixData == null || odMatrixData.IsFrozen())
             {
                 LoadStreetLightOdData();
             }

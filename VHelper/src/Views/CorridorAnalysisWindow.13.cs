@@ -1069,7 +1069,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
         window.suppressResultReset = false;
       }
       window.ResultRecords = records;
-      window.alci = true;
+      window.resultsCoverAllCorridors = true;
       window.corridorCount = this.alpj.Count;
       window.customStatus = (string) null;
       window.ShowResultWindow(true);

@@ -4,7 +4,7 @@
  * runs the same guards first: no ODME run in progress, a corridor and VHelperFile selected, and a
  * network present. Each then needs a matching result record that is current, or converged, before
  * it reads a demand matrix. Fields shared between methods link the steps. ComputeZoneVolumes
- * refills zoneNamesById and stores a signature in albm, which BuildHotDemandSnapshot later checks.
+ * refills zoneNamesById and stores a signature in arterialSourceSignature, which BuildHotDemandSnapshot later checks.
  * RefreshTurnMovementRows owns turnMovementRows and its event subscriptions. Edits write straight
  * into SelectedCorridor, then RefreshAfterEdit clears the caches and refreshes the views.
  */
@@ -119,9 +119,9 @@ namespace Views
 				error = string.Format(CultureInfo.InvariantCulture, RuntimeGuard.Lookup(1924447464), (object)GetDemandClassName(demandClass), (object)VHelperFile.WorkingPeriodStartTime, (object)GetEndTime());
 				return false;
 			}
-			// Zones must load before the currency check and zone resolution below; alee is
+			// Zones must load before the currency check and zone resolution below; odPairFilter is
 			// required because it becomes the data's settings.
-			if (!LoadCorridorZones(showMessageWhenFail: false) || alee == null)
+			if (!LoadCorridorZones(showMessageWhenFail: false) || odPairFilter == null)
 			{
 				error = RuntimeGuard.Lookup(1924447269);
 				return false;
@@ -142,13 +142,13 @@ namespace Views
 				return false;
 			}
 			// The data object is filled only once the record, matrix values, zones, vehicle class
-			// and alee are all known.
+			// and odPairFilter are all known.
 			data = new CorridorOdmeData();
 			data.SetCorridorResult(record);
 			data.SetRecords(list);
 			data.Values = values;
 			data.VehicleClass = vehicleClass;
-			data.SetSettings(alee);
+			data.SetSettings(odPairFilter);
 			return true;
 		}
 
@@ -249,7 +249,7 @@ namespace Views
 		}
 
 		/// <summary>
-		/// Resets the shared collections, then replaces them, along with albh and albf, with what
+		/// Resets the shared collections, then replaces them, along with albh and arterialMappingStatus, with what
 		/// the corridor plan provides. Returns the plan's element list.
 		/// </summary>
 		private List<NetworkElement> PrepareNetworkData()
@@ -271,7 +271,7 @@ namespace Views
 
 		/// <summary>
 		/// Clears zoneNamesById in place rather than replacing it, so the runner keeps writing into the
-		/// dictionary created in RefreshZoneResults. The signature saved in albm is what
+		/// dictionary created in RefreshZoneResults. The signature saved in arterialSourceSignature is what
 		/// BuildHotDemandSnapshot compares against the HOT record.
 		/// </summary>
 		private Dictionary<int, double> ComputeZoneVolumes()
@@ -344,7 +344,7 @@ namespace Views
 		}
 
 		/// <summary>
-		/// Re-applies results to the zones with alee, then refreshes the summary and turn rows that
+		/// Re-applies results to the zones with odPairFilter, then refreshes the summary and turn rows that
 		/// depend on them.
 		/// </summary>
 		private void ReapplyOdmeResults()
@@ -358,7 +358,7 @@ namespace Views
 
 		/// <summary>
 		/// Unsubscribes the old rows before replacing the list, so discarded rows no longer trigger
-		/// edits. Rows load only for an arterial corridor with a selection, alee and a network.
+		/// edits. Rows load only for an arterial corridor with a selection, odPairFilter and a network.
 		/// Otherwise, or after a logged InvalidOperationException, the list is empty. The new rows
 		/// are then subscribed and the title and hint updated.
 		/// </summary>
@@ -376,17 +376,17 @@ namespace Views
 		{ OnTurnMovementPropertyChangedAside(sender, e); }
 
 		/// <summary>
-		/// Unless aleb is set, aldu and aldv are cleared along with the zone, feasibility and
+		/// Unless isRebuildingCorridors is set, cachedScenarioData and cachedAnalysisResult are cleared along with the zone, feasibility and
 		/// result caches. The turn-row rebuild is posted at Background priority, so a row raising
 		/// PropertyChanged is not unsubscribed and replaced while its own notification is still
 		/// running.
 		/// </summary>
 		private void RefreshAfterEdit()
 		{
-			if (!aleb)
+			if (!isRebuildingCorridors)
 			{
-				aldu = null;
-				aldv = null;
+				cachedScenarioData = null;
+				cachedAnalysisResult = null;
 				ClearZoneCache();
 				ClearFeasibilityMatrix();
 				ClearResultMatrix();
@@ -452,7 +452,7 @@ namespace Views
 			try
 			{
 				ResultRecords = BuildOdmeResults(null);
-				alci = false;
+				resultsCoverAllCorridors = false;
 				customStatus = null;
 				ShowResultWindow(true);
 				ApplyCountDifferences();
@@ -528,14 +528,14 @@ namespace Views
 		{ string __result = default; BuildReportTextAside(ref __result); return __result; }
 
 		/// <summary>
-		/// Throws unless a converged HOT record exists whose ArterialSourceSignature equals albm,
+		/// Throws unless a converged HOT record exists whose ArterialSourceSignature equals arterialSourceSignature,
 		/// and which is valid and has a readable matrix. It therefore depends on ComputeZoneVolumes
-		/// having set albm for the current inputs.
+		/// having set arterialSourceSignature for the current inputs.
 		/// </summary>
 		private MatrixResult BuildHotDemandSnapshot()
 		{
 			CorridorODMEResultRecord corridorODMEResultRecord = FindMatchingResult(CorridorDemandClass.HOT, true, true);
-			if (corridorODMEResultRecord == null || corridorODMEResultRecord.ArterialSourceSignature != albm || !IsResultValidFor(corridorODMEResultRecord, true) || !CorridorOdmeApplier.TryReadDemandMatrix(corridorODMEResultRecord, out var values, out _))
+			if (corridorODMEResultRecord == null || corridorODMEResultRecord.ArterialSourceSignature != arterialSourceSignature || !IsResultValidFor(corridorODMEResultRecord, true) || !CorridorOdmeApplier.TryReadDemandMatrix(corridorODMEResultRecord, out var values, out _))
 			{
 				throw new InvalidOperationException(RuntimeGuard.Lookup(1924432173));
 			}

@@ -3,7 +3,7 @@
  * and writes each edit back to VHelperFile. SubscribeCorridor attaches the four change handlers,
  * and each handler follows the same pattern: repair or re-sequence the edited object, drop cached
  * results that the change affects, rebuild the path option lists, then end in RefreshViews. While
- * aleb is set, all of this follow-up work is skipped, and while alec is set, re-sequencing is not
+ * isRebuildingCorridors is set, all of this follow-up work is skipped, and while alec is set, re-sequencing is not
  * started again. The handlers also highlight or zoom to the parsed link and connector ids in the
  * analysis context. A per-visual snapshot of view settings is saved in visualOptions and restored from it.
  */
@@ -150,13 +150,13 @@ namespace Views{
         }
         
         /// <summary>
-        /// Common tail of every change handler. While aleb is set, it returns before touching
+        /// Common tail of every change handler. While isRebuildingCorridors is set, it returns before touching
         /// results, VHelperFile or the diagram. Otherwise results are reset first, then the view is
         /// refreshed either through the timer or right away.
         /// </summary>
         private void RefreshViews(bool restartTimer, bool isPathChange, bool redrawDiagram)
         {
-            if(aleb)
+            if(isRebuildingCorridors)
             {
                 return;
             }
@@ -199,7 +199,7 @@ namespace Views{
             bool isVisibilityChange;
             // alfo is set only when a freeway corridor is selected and the raising corridor is an
             // arterial, for the same property key that is later treated as the visibility change.
-            arterialVisibilityChanged = !aleb && e.PropertyName == LocalizedStrings.GetString(1924436594)
+            arterialVisibilityChanged = !isRebuildingCorridors && e.PropertyName == LocalizedStrings.GetString(1924436594)
                 && SelectedCorridor?.CorridorType == VHelper.CorridorType.Freeway
                 && corridor?.CorridorType == VHelper.CorridorType.Arterial;
             if(arterialVisibilityChanged)
@@ -208,7 +208,7 @@ namespace Views{
             }
             // For the selected corridor, this visibility key either clears the highlight or
             // re-highlights. The selected path connection takes precedence over the selected path.
-            if(!aleb && sender == SelectedCorridor && e.PropertyName == LocalizedStrings.GetString(1924436594))
+            if(!isRebuildingCorridors && sender == SelectedCorridor && e.PropertyName == LocalizedStrings.GetString(1924436594))
             {
                 if(!SelectedCorridor.IsVisible)
                 {
@@ -223,7 +223,7 @@ namespace Views{
                     SelectPathLinks();
                 }
             }
-            if(!aleb && sender == SelectedCorridor && e.PropertyName == LocalizedStrings.GetString(1924436578))
+            if(!isRebuildingCorridors && sender == SelectedCorridor && e.PropertyName == LocalizedStrings.GetString(1924436578))
             {
                 if(SelectedCorridor.CorridorType == VHelper.CorridorType.Freeway)
                 {
@@ -260,25 +260,25 @@ namespace Views{
         { OnPathChangedAside(sender, e); }
         /// <summary>
         /// Every change to a connection runs RepairConnection against the selected corridor, unless
-        /// aleb is set. Its messages reach WindowStatus.
+        /// isRebuildingCorridors is set. Its messages reach WindowStatus.
         /// </summary>
         private void OnPathConnectionChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             var connection = sender as VHelper.FreewayPathConnectionDefinition;
             bool affectsResults;
-            if(!aleb)
+            if(!isRebuildingCorridors)
             {
                 this.ValidatePathConnection(connection);
             }
             affectsResults = e.PropertyName == LocalizedStrings.GetString(1924558696) || e.PropertyName == LocalizedStrings.GetString(1924436957) || e.PropertyName == LocalizedStrings.GetString(1924436940) || e.PropertyName == LocalizedStrings.GetString(1924436985);
-            if(!aleb && affectsResults)
+            if(!isRebuildingCorridors && affectsResults)
             {
-                aldu = null;
-                aldv = null;
+                cachedScenarioData = null;
+                cachedAnalysisResult = null;
                 ClearZoneCache();
             }
             // The link highlight is refreshed only when the edited connection is the selected one.
-            if(!aleb && sender == SelectedPathConnection && (e.PropertyName == LocalizedStrings.GetString(1924436797) || e.PropertyName == LocalizedStrings.GetString(1924436985)))
+            if(!isRebuildingCorridors && sender == SelectedPathConnection && (e.PropertyName == LocalizedStrings.GetString(1924436797) || e.PropertyName == LocalizedStrings.GetString(1924436985)))
             {
                 SelectPathConnectionLinks();
             }
@@ -303,12 +303,12 @@ namespace Views{
                 this.RefreshViews(false, false, false);
                 return;
             }
-            // While aleb is set, the cache clearing is skipped, but RefreshViews is still called;
+            // While isRebuildingCorridors is set, the cache clearing is skipped, but RefreshViews is still called;
             // it then returns at once for the same flag.
-            if(!aleb)
+            if(!isRebuildingCorridors)
             {
-                aldu = null;
-                aldv = null;
+                cachedScenarioData = null;
+                cachedAnalysisResult = null;
                 ClearZoneCache();
                 ClearFeasibilityMatrix();
                 ClearResultMatrix();
@@ -428,7 +428,7 @@ namespace Views{
             SelectedArterialObservedFlow = SelectedCorridor.ArterialObservedFlows.Count == 0 ?
                 null :
                 SelectedCorridor.ArterialObservedFlows[System.Math.Min(index, SelectedCorridor.ArterialObservedFlows.Count - 1)];
-            // The caches are cleared without checking aleb, unlike in the change handlers.
+            // The caches are cleared without checking isRebuildingCorridors, unlike in the change handlers.
             ClearZoneCache();
             ClearFeasibilityMatrix();
             ClearResultMatrix();

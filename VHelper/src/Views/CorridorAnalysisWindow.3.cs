@@ -167,11 +167,11 @@ namespace Views {
         /// </summary>
         private string BuildDemandLabel(VHelper.FreewayCorridorDefinition a, int b, int c) { string __result = default; BuildDemandLabelAside(a, b, c, ref __result); return __result; }
         /// <summary>
-        /// When alci is set, each corridor gets the records whose avoz is null or equals that
+        /// When resultsCoverAllCorridors is set, each corridor gets the records whose avoz is null or equals that
         /// corridor, and only when there is at least one such record. Otherwise the selected
         /// corridor gets all records.
         /// </summary>
-        private void RebuildCorridorSummaries() { if (ResultRecords == null) return; if (alci) RebuildCorridorSummariesAside1(); else if (SelectedCorridor != null) RebuildCorridorSummariesAside2(); if (ReferenceEquals(MainTabs?.SelectedItem, NetworkTab)) RefreshNetworkRows(); }
+        private void RebuildCorridorSummaries() { if (ResultRecords == null) return; if (resultsCoverAllCorridors) RebuildCorridorSummariesAside1(); else if (SelectedCorridor != null) RebuildCorridorSummariesAside2(); if (ReferenceEquals(MainTabs?.SelectedItem, NetworkTab)) RefreshNetworkRows(); }
         /// <summary>
         /// The row with the same UnderFreeway as the last clicked row is preferred, with the
         /// corridor's first row as the fallback. isLoading stops OnNetworkRowSelected from treating
@@ -218,10 +218,10 @@ namespace Views {
             RefreshViews(true, false, true);
             RebuildParentPathOptions();
             RebuildPathConnectionOptions();
-            // aldu, aldv and the zone cache are cleared after the path list changes, so the
+            // cachedScenarioData, cachedAnalysisResult and the zone cache are cleared after the path list changes, so the
             // corridor and intersection rebuilds that follow start from fresh data.
-            aldu = null;
-            aldv = null;
+            cachedScenarioData = null;
+            cachedAnalysisResult = null;
             ClearZoneCache();
             RefreshAllCorridors();
             RebuildArterialIntersections();

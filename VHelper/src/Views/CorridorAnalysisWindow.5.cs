@@ -177,7 +177,7 @@ namespace Views
 
         /// <summary>
         /// Order matters: the street-light OD matrix is rebuilt before the zones load, and zones
-        /// are read only after loading succeeds. Zones, network and alee must all be present. A
+        /// are read only after loading succeeds. Zones, network and odPairFilter must all be present. A
         /// null VHelperFile makes the start time 0, and the scenario comes from
         /// CorridorDemandBuilder.TryBuild.
         /// </summary>
@@ -195,14 +195,14 @@ namespace Views
 
             zones = GetDisplayZones(true);
             var network = GetNetwork();
-            if (zones.Count == 0 || network == null || alee == null)
+            if (zones.Count == 0 || network == null || odPairFilter == null)
             {
                 errorMessage = LocalizeString.Create("feasibilitymatrix.missinginput");
                 return false;
             }
 
             var startTime = VHelperFile != null ? VHelperFile.WorkingPeriodStartTime : 0;
-            return new CorridorDemandBuilder(network, SelectedCorridor, alee, startTime, aldr, this.GetZonesForDemandClass(VHelper.CorridorDemandClass.HOT, true))
+            return new CorridorDemandBuilder(network, SelectedCorridor, odPairFilter, startTime, odMatrixData, this.GetZonesForDemandClass(VHelper.CorridorDemandClass.HOT, true))
                 .TryBuild(zones, out scenario, out errorMessage);
         }
 
@@ -236,7 +236,7 @@ namespace Views
             isLoading2 = true;
             try
             {
-                aldr = new CalibrationResult(rowLabels, values, locked, rowExpansion, columnExpansion, isReadOnly);
+                odMatrixData = new CalibrationResult(rowLabels, values, locked, rowExpansion, columnExpansion, isReadOnly);
                 RefreshOdMatrixGrid();
                 RefreshMatrixTotals();
                 UpdateZoneLabels();
@@ -253,8 +253,8 @@ namespace Views
         /// </summary>
         public void LoadResultMatrix(IList<string> rowLabels, double[,] values, double[] rowExpansion, double[] columnExpansion)
         {
-            alds = new CalibrationResult(rowLabels, values, null, ToNullableArray(rowExpansion), ToNullableArray(columnExpansion), true);
-            aldt = BuildResultCacheKey();
+            resultMatrixData = new CalibrationResult(rowLabels, values, null, ToNullableArray(rowExpansion), ToNullableArray(columnExpansion), true);
+            resultCacheKey = BuildResultCacheKey();
             RefreshResultGrid();
         }
 
@@ -304,7 +304,7 @@ namespace Views
                 return;
             }
 
-            if (alee == null)
+            if (odPairFilter == null)
             {
                 ClearFeasibilityMatrix();
                 FeasibilityMatrixStatus = LocalizeString.Create("feasibilitymatrix.noroute");
@@ -364,7 +364,7 @@ namespace Views
         private void ClearOdMatrix()
         {
             DataGridEdits.CancelEdits(demandGrid);
-            aldr = null;
+            odMatrixData = null;
             demandGrid.Columns.Clear();
             demandGrid.ItemsSource = null;
             odMatrixRows.Clear();
@@ -394,8 +394,8 @@ namespace Views
         /// </summary>
         private void ClearResultMatrix()
         {
-            alds = null;
-            aldt = null;
+            resultMatrixData = null;
+            resultCacheKey = null;
             aldn = null;
             aldo = null;
             ResultGrid.Columns.Clear();
@@ -445,7 +445,7 @@ namespace Views
         /// </summary>
         public bool[,] GetExcludedPairs()
         {
-            return aldr != null ? aldr.CloneAdjacency() : null;
+            return odMatrixData != null ? odMatrixData.CloneAdjacency() : null;
         }
 
         private void OnComputeClick(object a, RoutedEventArgs b)
@@ -511,8 +511,8 @@ namespace Views
 
         /// <summary>
         /// Tabs aliq, alje, aljk and alke have nothing to export. The aljr tab exports a copy of
-        /// the feasibility matrix with no expansions. ResultMatrixTab exports alds, and every other
-        /// tab, including no selection, exports aldr.
+        /// the feasibility matrix with no expansions. ResultMatrixTab exports resultMatrixData, and every other
+        /// tab, including no selection, exports odMatrixData.
         /// </summary>
         private bool TryGetExportData(
             out string suggestedName,
@@ -554,12 +554,12 @@ namespace Views
             if (ReferenceEquals(selectedTab, ResultMatrixTab))
             {
                 suggestedName = LocalizeString.Create("corridorodmematrixcoverage.csvportion");
-                source = alds;
+                source = resultMatrixData;
             }
             else
             {
                 suggestedName = LocalizeString.Create("odmematrixcoverage.odcutportion");
-                source = aldr;
+                source = odMatrixData;
             }
 
             if (source == null)
@@ -802,7 +802,7 @@ namespace Views
             aldl = null;
             alef = null;
 
-            var portion = aldr;
+            var portion = odMatrixData;
             if (portion == null)
             {
                 ODMatrixStatus = LocalizeString.Create("odmematrixcoverage.notfound");
@@ -873,7 +873,7 @@ namespace Views
             resultMatrixRows.Clear();
             aldn = null;
             aldo = null;
-            var portion = alds;
+            var portion = resultMatrixData;
             if (portion == null)
             {
                 ODMEResultMatrixStatus = LocalizeString.Create("odmeresultmatrixstatusnotfound");

@@ -1,10 +1,10 @@
 /*
  * Builds the window's origin-destination matrix grids and keeps their row, column and grand totals
- * in step with the calibration object held in aldr. It also tracks which demand cell is current so
+ * in step with the calibration object held in odMatrixData. It also tracks which demand cell is current so
  * the map highlight can follow it. Edits travel from a cell view model through
- * OnMatrixPropertyChanged into aldr, and RefreshMatrixTotals then recomputes every sum. The
+ * OnMatrixPropertyChanged into odMatrixData, and RefreshMatrixTotals then recomputes every sum. The
  * isLoading2 flag is raised around programmatic writes so that those writes are not sent back into
- * aldr. Route plans are matched against the session's corridor. Count comparisons in ResultRecords
+ * odMatrixData. Route plans are matched against the session's corridor. Count comparisons in ResultRecords
  * feed the status text, the result list window held in itemListWindow, and the map overlay.
  */
 using System;
@@ -162,7 +162,7 @@ namespace Views
         /// <summary>
         /// Builds a matrix column whose display template comes from GridColumnFactory and whose
         /// editing template is a horizontal panel with a number box and a lock check box, both
-        /// bound through paths formatted with index. The display template's string depends on aldr
+        /// bound through paths formatted with index. The display template's string depends on odMatrixData
         /// existing and aqjq() returning true, the same test that cancels edits in OnBeginningEdit
         /// and blocks lock toggling.
         /// </summary>
@@ -173,10 +173,10 @@ namespace Views
         { System.Windows.Controls.DataGridTemplateColumn __result = default; CreateTextColumnAside(header, index, valuePath, format, ref __result); return __result; }
 
         /// <summary>
-        /// Forwards a demand cell's edited value and lock state into aldr, then recomputes the
+        /// Forwards a demand cell's edited value and lock state into odMatrixData, then recomputes the
         /// totals. It reacts only to the two property names compared here, and never while
         /// isLoading2 is set. Without that guard, the writes made by ReloadMatrixValues would be
-        /// sent straight back into aldr.
+        /// sent straight back into odMatrixData.
         /// </summary>
         private void OnMatrixPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
@@ -186,24 +186,24 @@ namespace Views
                 return;
             }
             VHelper.ODMatrixCellViewModel cell = sender as VHelper.ODMatrixCellViewModel;
-            if (cell == null || cell.Kind != VolumeSource.Demand || aldr == null)
+            if (cell == null || cell.Kind != VolumeSource.Demand || odMatrixData == null)
             {
                 return;
             }
             // A null Value is passed on as 0 through GetValueOrDefault.
-            aldr.SetEntry(cell.MatrixRow, cell.MatrixColumn, cell.Value.GetValueOrDefault(), cell.IsLocked);
+            odMatrixData.SetEntry(cell.MatrixRow, cell.MatrixColumn, cell.Value.GetValueOrDefault(), cell.IsLocked);
             RefreshMatrixTotals();
         }
 
         /// <summary>
         /// Recomputes every row sum, column sum, the grand total and the shared maximum from
-        /// aldr.GetDistance, counting negative values as 0. For example, rows (5, -2) and (1, 3) give row
+        /// odMatrixData.GetDistance, counting negative values as 0. For example, rows (5, -2) and (1, 3) give row
         /// sums 5 and 4, column sums 6 and 3, a total of 9 and a maximum of 5. The matrix size
         /// comes from aqjp().
         /// </summary>
         private void RefreshMatrixTotals()
         {
-            CalibrationResult calibration = aldr;
+            CalibrationResult calibration = odMatrixData;
             if (calibration == null)
             {
                 return;
@@ -274,13 +274,13 @@ namespace Views
         }
 
         /// <summary>
-        /// Cancels an edit when aldr.IsFrozen() is true, when the row is not a demand row, or when the
+        /// Cancels an edit when odMatrixData.IsFrozen() is true, when the row is not a demand row, or when the
         /// column is not a key in columnIndexes.
         /// </summary>
         private void OnBeginningEdit(object sender, System.Windows.Controls.DataGridBeginningEditEventArgs e)
         {
             VHelper.ODMatrixRowViewModel row = e.Row.Item as VHelper.ODMatrixRowViewModel;
-            bool cancel = aldr != null && aldr.IsFrozen() || row == null || !row.IsDemandRow || !columnIndexes.ContainsKey(e.Column);
+            bool cancel = odMatrixData != null && odMatrixData.IsFrozen() || row == null || !row.IsDemandRow || !columnIndexes.ContainsKey(e.Column);
             if (cancel)
             {
                 e.Cancel = true;
@@ -310,11 +310,11 @@ namespace Views
         private bool ToggleCellLock()
         {
             VHelper.ODMatrixCellViewModel cell;
-            if (aldr == null || !TryGetSelectedDemandCell(demandGrid, out cell))
+            if (odMatrixData == null || !TryGetSelectedDemandCell(demandGrid, out cell))
             {
                 return false;
             }
-            if (aldr.IsFrozen())
+            if (odMatrixData.IsFrozen())
             {
                 ODMatrixStatus = LocalizedStrings.GetString(1924461021);
                 return true;
@@ -325,7 +325,7 @@ namespace Views
 
         /// <summary>
         /// Both paths are queued at Background priority, so they run after the grid has finished
-        /// ending the edit. A cancelled edit reloads every value from aldr; a committed edit only
+        /// ending the edit. A cancelled edit reloads every value from odMatrixData; a committed edit only
         /// recomputes totals.
         /// </summary>
         private void OnCellEditEnding2(object sender, System.Windows.Controls.DataGridCellEditEndingEventArgs e)
@@ -341,17 +341,17 @@ namespace Views
         }
 
         /// <summary>
-        /// Overwrites every demand cell's value and lock flag with what aldr reports, undoing any
+        /// Overwrites every demand cell's value and lock flag with what odMatrixData reports, undoing any
         /// view-model changes that were never forwarded.
         /// </summary>
         private void ReloadMatrixValues()
         {
-            CalibrationResult calibration = aldr;
+            CalibrationResult calibration = odMatrixData;
             if (calibration == null)
             {
                 return;
             }
-            // The flag keeps these bulk writes from being echoed back into aldr through
+            // The flag keeps these bulk writes from being echoed back into odMatrixData through
             // OnMatrixPropertyChanged.
             isLoading2 = true;
             try
@@ -651,7 +651,7 @@ namespace Views
             {
                 return;
             }
-            bool allCorridors = alci;
+            bool allCorridors = resultsCoverAllCorridors;
             // Because of operator precedence, the detailed suffix is appended only to the
             // single-corridor title; the all-corridors title is fixed.
             string title = allCorridors ? LocalizedStrings.GetString(1924462031) : LocalizedStrings.GetString(1924462071) + SelectedCorridor?.Name + (detailed ? LocalizedStrings.GetString(1924462062) : string.Empty);
@@ -735,7 +735,7 @@ namespace Views
         /// <summary>
         /// Builds the multi-line status text: the record count, the count for which lnd() is true,
         /// a corridor label, the working period and the threshold, formatted in the current
-        /// culture. Extra lines are added depending on whether results cover all corridors (alci).
+        /// culture. Extra lines are added depending on whether results cover all corridors (resultsCoverAllCorridors).
         /// </summary>
         private string BuildStatusText()
         { string __result = default; BuildStatusTextAside(ref __result); return __result; }
@@ -829,7 +829,7 @@ namespace Views
         private void ResetResults()
         {
             ResultRecords = null;
-            alci = false;
+            resultsCoverAllCorridors = false;
             alck = new System.Collections.Generic.List<string>();
             customStatus = null;
             GetAnalysisContext()?.ShowSource((NetworkSource)null);

@@ -131,9 +131,9 @@ namespace Views
 
         private void RefreshDemandOutputs()
         {
-            // Does nothing until alee is set.
-            if (alee == null) return;
-            var scenarioData = aldu; var analysisResult = aldv;
+            // Does nothing until odPairFilter is set.
+            if (odPairFilter == null) return;
+            var scenarioData = cachedScenarioData; var analysisResult = cachedAnalysisResult;
             ClearFeasibilityMatrix(); ClearResultMatrix(); ClearOdCellVisuals();
             var demandClassText = SelectedCorridorDemandClass == CorridorDemandClass.HOT ? LocalizedStrings.GetString(1924554388) : LocalizedStrings.GetString(1924554413);
             FeasibilityMatrixStatus = LocalizedStrings.GetString(1924463838) + demandClassText + LocalizedStrings.GetString(1924545334);
@@ -143,7 +143,7 @@ namespace Views
             // zone cache; UpdateZoneStatus still runs in every case.
             if (SelectedCorridorDemandClass == CorridorDemandClass.GeneralPurpose && IsZoneCacheValid())
             {
-                if (analysisResult != null) { aldu = scenarioData; aldv = analysisResult; }
+                if (analysisResult != null) { cachedScenarioData = scenarioData; cachedAnalysisResult = analysisResult; }
                 RefreshZoneGrid(); ExportZoneReport();
             }
             UpdateZoneStatus();
@@ -216,8 +216,8 @@ namespace Views
             // class, window and zone fingerprint.
             var strict = FindMatchingResult(SelectedCorridorDemandClass, true, true); var broad = FindMatchingResult(SelectedCorridorDemandClass, true, false);
             // When a result exists but its pair rules changed, the shown matrix is cleared only if
-            // aldt no longer equals the current key, and a stale-result status is shown.
-            if (strict == null && broad != null) { if (aldt != BuildResultCacheKey()) ClearResultMatrix(); ODMEResultMatrixStatus = LocalizedStrings.GetString(1924464284); return; }
+            // resultCacheKey no longer equals the current key, and a stale-result status is shown.
+            if (strict == null && broad != null) { if (resultCacheKey != BuildResultCacheKey()) ClearResultMatrix(); ODMEResultMatrixStatus = LocalizedStrings.GetString(1924464284); return; }
             if (strict == null)
             {
                 ClearResultMatrix();
@@ -312,7 +312,7 @@ namespace Views
                     // InvalidOperationException anywhere in this block is logged and makes the
                     // record invalid.
                     ComputeZoneVolumes();
-                    if (record.NetworkDefinitionSignature != BuildCorridorKey() || record.ArterialSourceSignature != albm) return false;
+                    if (record.NetworkDefinitionSignature != BuildCorridorKey() || record.ArterialSourceSignature != arterialSourceSignature) return false;
                     // On corridors with eligible paths, a general-purpose result also needs a
                     // valid HOT result estimated no later than itself, built from the same
                     // arterial source.
@@ -415,9 +415,9 @@ namespace Views
             ODMEProgress = 100;
             IsODMERunning = false;
             ODMEStatus = status ?? LocalizedStrings.GetString(1924448346);
-            // The result status is replaced only when alds is null; otherwise it is left as it
+            // The result status is replaced only when resultMatrixData is null; otherwise it is left as it
             // was.
-            if (alds == null) ODMEResultMatrixStatus = LocalizedStrings.GetString(1924448688);
+            if (resultMatrixData == null) ODMEResultMatrixStatus = LocalizedStrings.GetString(1924448688);
             WindowStatus = ODMEStatus;
             UpdateRunButtonState();
         }
@@ -500,7 +500,7 @@ namespace Views
             VHelperFile.ResetAllGeneratedZonesAndODMEData();
             GetAnalysisContext()?.ResetDefaults();
             ResetResults(); ClearOdCellVisuals(); ClearOdMatrix(); ClearFeasibilityMatrix(); ClearResultMatrix(); ResetCorridorZones();
-            albo = null; albn = null; vissimNetwork = null; lastErrorMessage = null;
+            arterialSubgraph = null; arterialSubgraphKey = null; vissimNetwork = null; lastErrorMessage = null;
             FeasibilityMatrixStatus = initializingMessage;
             ODMEResultMatrixStatus = generatingLabel;
             ODMEStatus = idleProgressMessage;

@@ -1,7 +1,7 @@
 /*
  * Manages a corridor's origin–destination zones inside the analysis window: it loads them, keeps
  * per-pair rules and per-zone targets, filters and summarises the grid, and finds zones on the
- * diagram. LoadCorridorZones fills CorridorODZones and sets alee. It takes one of two routes: the
+ * diagram. LoadCorridorZones fills CorridorODZones and sets odPairFilter. It takes one of two routes: the
  * arterial route builds and caches a subgraph, and the freeway route reads a snapshot from
  * FratarRunner. Rule edits go through EnsureCorridorsEditable and then RefreshAfterRuleChange,
  * which clears or keeps results and rebuilds the views. The aldw/aldx/aldy fields form a
@@ -215,16 +215,16 @@ namespace Views
 		{ bool __result = default; LoadCorridorZonesAside(showMessageWhenFail, ref __result); return __result; }
 
 		/// <summary>
-		/// Clears the zones together with everything derived from them: the pair filter, aldu/aldv
+		/// Clears the zones together with everything derived from them: the pair filter, cachedScenarioData/cachedAnalysisResult
 		/// and the value cache. Status and run-button state are then updated to match the empty
 		/// list.
 		/// </summary>
 		private void ResetCorridorZones()
 		{
 			this.CorridorODZones.Clear();
-			this.alee = null;
-			this.aldu = null;
-			this.aldv = null;
+			this.odPairFilter = null;
+			this.cachedScenarioData = null;
+			this.cachedAnalysisResult = null;
 			this.ClearZoneCache();
 			this.UpdateZoneStatus();
 			this.UpdateRunButtonState();
@@ -271,13 +271,13 @@ namespace Views
 			}
 			else
 			{
-				// aldu/aldv are dropped unless the class is GeneralPurpose and the value cache is
+				// cachedScenarioData/cachedAnalysisResult are dropped unless the class is GeneralPurpose and the value cache is
 				// still valid for this corridor and period.
 				bool flag = this.SelectedCorridorDemandClass != CorridorDemandClass.GeneralPurpose || !this.IsZoneCacheValid();
 				if (flag)
 				{
-					this.aldu = null;
-					this.aldv = null;
+					this.cachedScenarioData = null;
+					this.cachedAnalysisResult = null;
 				}
 				DemandFlowHelper.ApplyCorridorDemand(this.GetNetwork(), this.CorridorODZones, this.SelectedCorridor, this.Corridors, (this.VHelperFile != null) ? this.VHelperFile.WorkingPeriodStartTime : 0, this.SelectedCorridorDemandClass, this.SelectedCountTargetType, this.HasEligibleDemandPaths(), this.GetDemandFactors());
 				bool flag2 = this.OdZoneGrid != null;
@@ -463,12 +463,12 @@ namespace Views
 		}
 
 		/// <summary>
-		/// Decided by CorridorMatrices using the current alee filter and demand class. When no
-		/// zones are loaded, alee is null.
+		/// Decided by CorridorMatrices using the current odPairFilter filter and demand class. When no
+		/// zones are loaded, odPairFilter is null.
 		/// </summary>
 		private bool IsOdPairAllowed(NetworkElement origin, NetworkElement destination)
 		{
-			return CorridorMatrices.EvaluateCorridorPair(this.alee, origin, destination, this.SelectedCorridorDemandClass);
+			return CorridorMatrices.EvaluateCorridorPair(this.odPairFilter, origin, destination, this.SelectedCorridorDemandClass);
 		}
 
 		private void OnSearchKeyDown(object sender, KeyEventArgs e)

@@ -630,8 +630,8 @@ namespace Views
                 if (!suppressVehicleClassRefresh && SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT)
                 {
                     // HOT optimization can change ODME targets when the selected HOT class changes.
-                    aldu = null;
-                    aldv = null;
+                    cachedScenarioData = null;
+                    cachedAnalysisResult = null;
                     ClearZoneCache();
                 }
 
@@ -800,13 +800,13 @@ namespace Views
                     // Preserve each corridor's demand class independently.
                     demandClassByCorridor[selectedCorridor] = selectedCorridorDemandClass;
                 }
-                alee = null;
+                odPairFilter = null;
                 CorridorODZones?.Clear();
                 // The assignment happens only after the zone list is cleared, so nothing tied to
                 // the old corridor's zones survives into the new one.
                 selectedCorridor = value;
-                aldu = null;
-                aldv = null;
+                cachedScenarioData = null;
+                cachedAnalysisResult = null;
                 ClearZoneCache();
                 SelectedPath = null;
                 SelectedPathConnection = null;

@@ -689,7 +689,7 @@ partial class CorridorAnalysisWindow {
         //   CS7036: There is no argument given that corresponds to the required parameter 'file' of 'CorridorAnalyzer.rpa(VISSIMNetwork, IEnumerable<FreewayCorridorDefinition>, VHelperFile)'
         partial void ReapplyOdmeResultsAside1()
         {
-            CreateOdmeRunner().rpa(CorridorODZones, alee);
+            CreateOdmeRunner().rpa(CorridorODZones, odPairFilter);
         }
 
         // From CorridorAnalysisWindow.2.cs, a statement of OnTurnMovementRowClick: moved aside unchanged because
@@ -720,7 +720,7 @@ partial class CorridorAnalysisWindow {
 			connectorRecords = o.GetResultBuffers();
 			albl = o.snv();
 			albh = o.snw();
-			albf = CorridorAnalyzer.rpa(o);
+			arterialMappingStatus = CorridorAnalyzer.rpa(o);
 			List<NetworkElement> result = o.GetElements();
 			return result;
 		}
@@ -737,7 +737,7 @@ partial class CorridorAnalysisWindow {
             Dictionary<int, double> ComputeZoneVolumes()  		{
 			zoneNamesById.Clear();
 			Dictionary<int, double> result = CreateOdmeRunner().rpa(CorridorODZones, zoneNamesById, out var signature);
-			albm = signature;
+			arterialSourceSignature = signature;
 			return result;
 		}
         }
@@ -774,11 +774,11 @@ partial class CorridorAnalysisWindow {
 				item.PropertyChanged -= OnTurnMovementPropertyChanged;
 			}
 			List<VHelper.ArterialTurnMovementRow> list = new List<VHelper.ArterialTurnMovementRow>();
-			if (IsArterialCorridor && SelectedCorridor != null && alee != null && GetNetwork() != null)
+			if (IsArterialCorridor && SelectedCorridor != null && odPairFilter != null && GetNetwork() != null)
 			{
 				try
 				{
-					list = CreateOdmeRunner().ArterialTurnRows(GetZonesForDemandClass(CorridorDemandClass.GeneralPurpose, true), alee);
+					list = CreateOdmeRunner().ArterialTurnRows(GetZonesForDemandClass(CorridorDemandClass.GeneralPurpose, true), odPairFilter);
 				}
 				catch (InvalidOperationException ex)
 				{
@@ -896,7 +896,7 @@ partial class CorridorAnalysisWindow {
 				throw new InvalidOperationException(RuntimeGuard.Lookup(1924432309));
 			}
 			List<SequenceMatcher> list = GetOdmeResultsForDisplay();
-			list.AddRange(CreateOdmeRunner().BuildArterialSeed(GetZonesForDemandClass(CorridorDemandClass.GeneralPurpose, true), alee).goa);
+			list.AddRange(CreateOdmeRunner().BuildArterialSeed(GetZonesForDemandClass(CorridorDemandClass.GeneralPurpose, true), odPairFilter).goa);
 			Dictionary<CorridorDemandClass, double[]> dictionary = new Dictionary<CorridorDemandClass, double[]>();
 			Dictionary<CorridorDemandClass, MatrixResult> dictionary2 = new Dictionary<CorridorDemandClass, MatrixResult>();
 			CorridorDemandClass[] array = new CorridorDemandClass[2]
@@ -920,7 +920,7 @@ partial class CorridorAnalysisWindow {
 				}
 				List<NetworkElement> list2 = GetDemandZoneRecords(corridorODMEResultRecord);
 				dictionary2[corridorDemandClass] = new MatrixResult(values, list2);
-				dictionary[corridorDemandClass] = CorridorAnalyzer.rpa(list, list2, values, alee);
+				dictionary[corridorDemandClass] = CorridorAnalyzer.rpa(list, list2, values, odPairFilter);
 			}
 			List<CountComparison2> result = CorridorAnalyzer.rpa(CorridorODZones, dictionary2, list, dictionary, assignment);
 			return result;
@@ -935,7 +935,7 @@ partial class CorridorAnalysisWindow {
             string BuildReportText()  		{
 			List<NetworkElement> odZones = GetDisplayZones(false);
 			ReapplyOdmeResults();
-			string result = CorridorReport.BuildFullReport(odZones, alee, HasEligibleDemandPaths, zoneNamesById, albl, GetNetwork(), Corridors, exportEntries, searchCriteria, connectorRecords, SelectedCorridor?.ArterialObservedFlows, ArterialTurnMovementRows);
+			string result = CorridorReport.BuildFullReport(odZones, odPairFilter, HasEligibleDemandPaths, zoneNamesById, albl, GetNetwork(), Corridors, exportEntries, searchCriteria, connectorRecords, SelectedCorridor?.ArterialObservedFlows, ArterialTurnMovementRows);
 			return result;
 		}
         }
@@ -1009,7 +1009,7 @@ partial class CorridorAnalysisWindow {
             // Only two path properties trigger re-sequencing of the owning corridor, and this is
             // skipped while alec is already set. That prevents this handler from re-entering
             // itself through the changes ApplyCorridorSequences makes.
-            if(!aleb && !alec && path != null && (e.PropertyName == LocalizedStrings.GetString(1924436575) || e.PropertyName == LocalizedStrings.GetString(1924436900)))
+            if(!isRebuildingCorridors && !alec && path != null && (e.PropertyName == LocalizedStrings.GetString(1924436575) || e.PropertyName == LocalizedStrings.GetString(1924436900)))
             {
                 corridor = FindCorridorForPath(path);
                 if(corridor != null)
@@ -1028,32 +1028,32 @@ partial class CorridorAnalysisWindow {
             // RefreshViews runs before the cache clearing below. It is told this is a path change,
             // so the analysis context is not invalidated.
             this.RefreshViews(e.PropertyName != LocalizedStrings.GetString(1924535721) && e.PropertyName != LocalizedStrings.GetString(1924436885), true, true);
-            // Changes to these keys make the cached aldu and aldv values and the zone cache stale,
+            // Changes to these keys make the cached cachedScenarioData and cachedAnalysisResult values and the zone cache stale,
             // so all three are cleared.
             affectsResults = e.PropertyName == LocalizedStrings.GetString(1924558696) || e.PropertyName == LocalizedStrings.GetString(1924436900) || e.PropertyName == LocalizedStrings.GetString(1924436876) || e.PropertyName == LocalizedStrings.GetString(1924436985) || e.PropertyName == LocalizedStrings.GetString(1924436575);
-            if(!aleb && affectsResults)
+            if(!isRebuildingCorridors && affectsResults)
             {
-                aldu = null;
-                aldv = null;
+                cachedScenarioData = null;
+                cachedAnalysisResult = null;
                 ClearZoneCache();
             }
             // alby is set only for paths that belong to the selected arterial corridor. The path
             // is matched by reference, so an equal but distinct instance does not count.
-            if(!aleb && SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial && SelectedCorridor.Paths.Any(candidate => candidate == sender) && (e.PropertyName == LocalizedStrings.GetString(1924558696) || e.PropertyName == LocalizedStrings.GetString(1924436985)))
+            if(!isRebuildingCorridors && SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial && SelectedCorridor.Paths.Any(candidate => candidate == sender) && (e.PropertyName == LocalizedStrings.GetString(1924558696) || e.PropertyName == LocalizedStrings.GetString(1924436985)))
             {
                 alby = true;
             }
-            if(!aleb && e.PropertyName == LocalizedStrings.GetString(1924436900))
+            if(!isRebuildingCorridors && e.PropertyName == LocalizedStrings.GetString(1924436900))
             {
                 RefreshAllCorridors();
             }
-            if(!aleb && IsArterialCorridor && e.PropertyName == LocalizedStrings.GetString(1924436885))
+            if(!isRebuildingCorridors && IsArterialCorridor && e.PropertyName == LocalizedStrings.GetString(1924436885))
             {
                 RefreshTurnMovementRows();
             }
             // Name changes and changes to one other key both rebuild the two option lists, so
             // displayed names stay in sync.
-            if(!aleb && (e.PropertyName == LocalizedStrings.GetString(1924535721) || e.PropertyName == LocalizedStrings.GetString(1924558696)))
+            if(!isRebuildingCorridors && (e.PropertyName == LocalizedStrings.GetString(1924535721) || e.PropertyName == LocalizedStrings.GetString(1924558696)))
             {
                 RebuildParentPathOptions();
                 RebuildPathConnectionOptions();
@@ -1454,7 +1454,7 @@ partial class CorridorAnalysisWindow {
         {
             __result = CreateTemplateColumn(header, index);
             System.Windows.Controls.DataGridTemplateColumn CreateTemplateColumn(string header, int index)          {
-            System.Windows.DataTemplate displayTemplate = GridColumnFactory.ror(index, LocalizedStrings.GetString(1924566194), aldr != null && aldr.IsFrozen() ? LocalizedStrings.GetString(1924460310) : LocalizedStrings.GetString(1924460505), (System.Windows.Data.BindingBase)null);
+            System.Windows.DataTemplate displayTemplate = GridColumnFactory.ror(index, LocalizedStrings.GetString(1924566194), odMatrixData != null && odMatrixData.IsFrozen() ? LocalizedStrings.GetString(1924460310) : LocalizedStrings.GetString(1924460505), (System.Windows.Data.BindingBase)null);
             System.Windows.FrameworkElementFactory panel = new System.Windows.FrameworkElementFactory(typeof(System.Windows.Controls.StackPanel));
             panel.SetValue(System.Windows.Controls.StackPanel.OrientationProperty, System.Windows.Controls.Orientation.Horizontal);
             panel.SetValue(System.Windows.FrameworkElement.HorizontalAlignmentProperty, System.Windows.HorizontalAlignment.Center);
@@ -1585,7 +1585,7 @@ partial class CorridorAnalysisWindow {
             int total = ResultRecords != null ? ResultRecords.Count : 0;
             int flagged = ResultRecords != null ? System.Linq.Enumerable.Count(ResultRecords, cb => cb.lnd()) : 0;
             string corridorText;
-            if (!alci)
+            if (!resultsCoverAllCorridors)
             {
                 corridorText = SelectedCorridor?.Name ?? string.Empty;
             }
@@ -1599,7 +1599,7 @@ partial class CorridorAnalysisWindow {
             int startTime = VHelperFile?.WorkingPeriodStartTime ?? 0;
             int endTime = VHelperFile != null ? GetEndTime() : 0;
             string text = string.Format(System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924461943), corridorText, startTime, endTime, total, flagged, ODMECountDifferenceThresholdPercent);
-            if (alci)
+            if (resultsCoverAllCorridors)
             {
                 string selection = BuildSelectedCorridorsText();
                 if (selection.Length > 0)
@@ -1607,11 +1607,11 @@ partial class CorridorAnalysisWindow {
                     text = text + System.Environment.NewLine + selection;
                 }
             }
-            if (alci && alck.Count > 0)
+            if (resultsCoverAllCorridors && alck.Count > 0)
             {
                 text = text + System.Environment.NewLine + LocalizedStrings.GetString(1924461891) + string.Join(LocalizedStrings.GetString(1924560001), alck);
             }
-            if (!alci && !string.IsNullOrEmpty(customStatus))
+            if (!resultsCoverAllCorridors && !string.IsNullOrEmpty(customStatus))
             {
                 text = text + System.Environment.NewLine + customStatus;
             }
@@ -1625,7 +1625,7 @@ partial class CorridorAnalysisWindow {
         {
             __result = BuildSummaryText();
             string BuildSummaryText()          {
-            if (!alci || ResultRecords == null)
+            if (!resultsCoverAllCorridors || ResultRecords == null)
             {
                 return string.Empty;
             }
@@ -1697,7 +1697,7 @@ partial class CorridorAnalysisWindow {
                 CorridorId = SelectedCorridor.Id, CorridorName = SelectedCorridor.Name ?? string.Empty,
                 DemandClass = SelectedCorridorDemandClass, StartTime = VHelperFile.WorkingPeriodStartTime, EndTime = GetEndTime(),
                 VehicleClassId = SelectedVehicleClass?.ID ?? 0, VehicleClassName = SelectedVehicleClass?.Name ?? string.Empty,
-                EstimatedAtUtc = DateTime.UtcNow, NetworkDefinitionSignature = BuildCorridorKey(), ArterialSourceSignature = IsArterialCorridor ? albm : null,
+                EstimatedAtUtc = DateTime.UtcNow, NetworkDefinitionSignature = BuildCorridorKey(), ArterialSourceSignature = IsArterialCorridor ? arterialSourceSignature : null,
                 ODPairRuleSignature = DescribeTypedTargets(SelectedCorridorDemandClass, VHelperFile.WorkingPeriodStartTime),
                 Converged = converged, Iterations = iterations,
                 MaximumRowError = maximumRowError, MaximumColumnError = maximumColumnError, MaximumRelativeError = maximumRelativeError,
@@ -1852,19 +1852,19 @@ partial class CorridorAnalysisWindow {
 							CorridorAnalyzer networkManager = this.CreateOdmeRunner();
 							HashSet<long> hashSet = networkManager.ArterialNodeIds();
 							// The string returned by rpa serves as a key for the cached subgraph
-							// in albo. That subgraph is rebuilt only when there is none yet, when
-							// the key differs from albn, or when the network object has changed.
+							// in arterialSubgraph. That subgraph is rebuilt only when there is none yet, when
+							// the key differs from arterialSubgraphKey, or when the network object has changed.
 							string text = networkManager.rpa(list, this.albh, hashSet);
-							bool flag5 = this.albo == null || this.albn != text || this.vissimNetwork != vissimnetwork;
+							bool flag5 = this.arterialSubgraph == null || this.arterialSubgraphKey != text || this.vissimNetwork != vissimnetwork;
 							if (flag5)
 							{
-								this.albo = new NetworkGraphBuilder(vissimnetwork).BuildSubgraph(list, this.GetCorridorRoadIds(), this.albh, hashSet);
-								this.albn = text;
+								this.arterialSubgraph = new NetworkGraphBuilder(vissimnetwork).BuildSubgraph(list, this.GetCorridorRoadIds(), this.albh, hashSet);
+								this.arterialSubgraphKey = text;
 								this.vissimNetwork = vissimnetwork;
 							}
 							// Arterial corridors use the cached subgraph as the pair filter that
 							// IsOdPairAllowed passes on.
-							this.alee = this.albo;
+							this.odPairFilter = this.arterialSubgraph;
 							this.RefreshZoneResults();
 							this.ReapplyOdmeResults();
 							// Saved results are not restored while an ODME run is active, so a
@@ -1881,7 +1881,7 @@ partial class CorridorAnalysisWindow {
 						{
 							AppUtilities.Log.Warn(ex, RuntimeGuard.Lookup(1924451917));
 							this.ResetCorridorZones();
-							this.alee = null;
+							this.odPairFilter = null;
 							this.WindowStatus = ex.Message;
 							bool flag7 = showMessageWhenFail;
 							if (flag7)
@@ -1929,7 +1929,7 @@ partial class CorridorAnalysisWindow {
 								InvalidOperationException ex2 = freewayODZoneRulebook.GetInvalidError();
 								AppUtilities.Log.Warn(ex2, RuntimeGuard.Lookup(1924452184));
 								this.ResetCorridorZones();
-								this.alee = null;
+								this.odPairFilter = null;
 								// The invalid-error dialog appears when showMessageWhenFail is set or
 								// when the message differs from the last one. Silent reloads
 								// therefore do not repeat the same dialog.
@@ -1952,7 +1952,7 @@ partial class CorridorAnalysisWindow {
 								{
 									this.CorridorODZones.Add(item2);
 								}
-								this.alee = freewayODZoneRulebook.GetFilter();
+								this.odPairFilter = freewayODZoneRulebook.GetFilter();
 								// A pending error only warns. The zones and filter just loaded are
 								// kept and processing continues.
 								bool flag14 = freewayODZoneRulebook.GetPendingError() != null;
@@ -1995,9 +1995,9 @@ partial class CorridorAnalysisWindow {
 			bool flag = this.IsArterialCorridor && this.CorridorODZones.Count > 0;
 			if (flag)
 			{
-				// Arterial corridors with zones show albf when it is set, and a default message
+				// Arterial corridors with zones show arterialMappingStatus when it is set, and a default message
 				// otherwise.
-				this.CorridorODZoneMappingStatus = this.albf ?? RuntimeGuard.Lookup(1924452415);
+				this.CorridorODZoneMappingStatus = this.arterialMappingStatus ?? RuntimeGuard.Lookup(1924452415);
 			}
 			else
 			{
@@ -2200,10 +2200,10 @@ partial class CorridorAnalysisWindow {
             RefreshViews(true, false, true);
             RebuildParentPathOptions();
             RebuildPathConnectionOptions();
-            // aldu and aldv are reset together with the zone cache, as in every handler here that
+            // cachedScenarioData and cachedAnalysisResult are reset together with the zone cache, as in every handler here that
             // changes the path or connector set.
-            aldu = null;
-            aldv = null;
+            cachedScenarioData = null;
+            cachedAnalysisResult = null;
             ClearZoneCache();
             RefreshAllCorridors();
             RebuildArterialIntersections();

@@ -397,23 +397,23 @@ namespace Views
 
         private global::System.Collections.Generic.IReadOnlyDictionary<string, double> demandFactors;
 
-        private string albf;
+        private string arterialMappingStatus;
 
         private global::System.Collections.Generic.HashSet<long> albh = new global::System.Collections.Generic.HashSet<long>();
 
         private global::System.Collections.Generic.HashSet<long> albl = new global::System.Collections.Generic.HashSet<long>();
 
-        private string albm;
+        private string arterialSourceSignature;
 
-        private string albn;
+        private string arterialSubgraphKey;
 
-        private global::CorridorRouter albo;
+        private global::CorridorRouter arterialSubgraph;
 
         private bool alby;
 
         private bool alch;
 
-        private bool alci;
+        private bool resultsCoverAllCorridors;
 
         private global::System.Collections.Generic.List<string> alck = new global::System.Collections.Generic.List<string>();
 
@@ -433,15 +433,15 @@ namespace Views
 
         private global::System.Collections.Generic.List<string> aldp;
 
-        private CalibrationResult aldr;
+        private CalibrationResult odMatrixData;
 
-        private CalibrationResult alds;
+        private CalibrationResult resultMatrixData;
 
-        private string aldt;
+        private string resultCacheKey;
 
-        private global::ScenarioData aldu;
+        private global::ScenarioData cachedScenarioData;
 
-        private global::AnalysisResult aldv;
+        private global::AnalysisResult cachedAnalysisResult;
 
         private global::System.Collections.Generic.Dictionary<string, double> aldw;
 
@@ -449,13 +449,13 @@ namespace Views
 
         private int? aldy;
 
-        private bool aleb;
+        private bool isRebuildingCorridors;
 
         private bool alec;
 
         private bool aled;
 
-        private global::CorridorRouter alee;
+        private global::CorridorRouter odPairFilter;
 
         private string alef;
 

@@ -2,7 +2,7 @@
  * Handles the corridor editor's lane-path and connector grids, their validation checks, the
  * network count summary and the arterial intersection list for the selected corridor. Add, delete
  * and move handlers change SelectedCorridor.Paths or PathConnections, then run a shared refresh
- * sequence: RefreshViews, the option-list rebuilds, resetting aldu and aldv, ClearZoneCache and
+ * sequence: RefreshViews, the option-list rebuilds, resetting cachedScenarioData and cachedAnalysisResult, ClearZoneCache and
  * RebuildArterialIntersections. The validation handlers first commit pending grid edits, then
  * check each sequence against GetNetwork() with NetworkHelpers.BuildRouteSummary and show every
  * finding in one message box. RebuildArterialIntersections builds ArterialIntersectionRows from
@@ -200,8 +200,8 @@ namespace Views
             freewayPathConnectionDefinition.PropertyChanged += OnPathConnectionChanged;
             SelectedPathConnection = freewayPathConnectionDefinition;
             pathGrid.ScrollIntoView(freewayPathConnectionDefinition);
-            aldu = null;
-            aldv = null;
+            cachedScenarioData = null;
+            cachedAnalysisResult = null;
             ClearZoneCache();
             RefreshViews(true, false, true);
         }
@@ -220,8 +220,8 @@ namespace Views
             SelectedPathConnection.PropertyChanged -= OnPathConnectionChanged;
             SelectedCorridor.PathConnections.Remove(SelectedPathConnection);
             SelectedPathConnection = ((SelectedCorridor.PathConnections.Count != 0) ? SelectedCorridor.PathConnections[Math.Min(index, SelectedCorridor.PathConnections.Count - 1)] : null);
-            aldu = null;
-            aldv = null;
+            cachedScenarioData = null;
+            cachedAnalysisResult = null;
             ClearZoneCache();
             RefreshViews(true, false, true);
         }
