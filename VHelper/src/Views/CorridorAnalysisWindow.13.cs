@@ -32,12 +32,12 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
   private sealed partial class AsyncLoadState : IAsyncStateMachine
   {
     // The routine's state, builder and arguments, set by RunCalibrationAsync before Start.
-    public int alug;
+    public int state;
     public AsyncTaskMethodBuilder<bool> builder;
-    public CorridorAnalysisWindow alul;
-    public int alui;
+    public CorridorAnalysisWindow window;
+    public int simulationId;
     public int runNumber;
-    public bool aluk;
+    public bool showMessage;
 
     // Values the routine keeps across its awaits.
     private CorridorAnalysisWindow.DemandContext alum;
@@ -62,7 +62,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     private string alux;
 
     /// <summary>
-    /// Called once to start and again after each awaited task completes; alug tells which of the
+    /// Called once to start and again after each awaited task completes; state tells which of the
     /// two it is.
     /// </summary>
     void IAsyncStateMachine.MoveNext()
@@ -70,7 +70,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       bool result;
       // Values 0 to 2 mean an await is resuming, so PrepareRun must be skipped; any other value is
       // a fresh start.
-      int currentState = alug;
+      int currentState = state;
       try
       {
         // If PrepareRun returns false, a validation step has already set result and control falls
@@ -87,7 +87,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       {
         // The failure path marks the routine finished and drops its references before faulting the
         // task, mirroring the success path below.
-        alug = -2;
+        state = -2;
         alum = null;
         alun = null;
         aluo = null;
@@ -96,7 +96,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       }
       // On the success path, result holds the bool from whichever step finished: a validation
       // failure, a branch result or CompleteFratar.
-      alug = -2;
+      state = -2;
       alum = null;
       alun = null;
       aluo = null;
@@ -114,40 +114,40 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       // DemandContext carries the owner, simulation id and run number so that alum.ReportProgress
       // can be handed to Progress<T> without a reference to this routine.
       alum = new CorridorAnalysisWindow.DemandContext();
-      alum.owner = alul;
-      alum.simulationId = alui;
+      alum.owner = window;
+      alum.simulationId = simulationId;
       alum.runNumber = runNumber;
       // Results are reset before validation, so a rejected run still leaves no stale results
       // behind.
-      alul.ResetResults();
-      if (!alul.TryValidateVehicleClass(out alun))
+      window.ResetResults();
+      if (!window.TryValidateVehicleClass(out alun))
       {
-        result = alul.FailWithMessage(alun, aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
+        result = window.FailWithMessage(alun, showMessage, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
         return false;
       }
-      if (!alul.ValidateRules(out alun))
+      if (!window.ValidateRules(out alun))
       {
-        result = alul.FailWithMessage(alun, aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
+        result = window.FailWithMessage(alun, showMessage, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
         return false;
       }
       // This check applies only when the selected demand class is the enum's default value,
       // eligible demand paths exist and the zone cache is not valid. It uses the information icon
       // rather than the exclamation used for the other two checks.
-      if (alul.SelectedCorridorDemandClass == default(VHelper.CorridorDemandClass) && alul.HasEligibleDemandPaths() && !alul.IsZoneCacheValid())
+      if (window.SelectedCorridorDemandClass == default(VHelper.CorridorDemandClass) && window.HasEligibleDemandPaths() && !window.IsZoneCacheValid())
       {
         alup = RuntimeGuard.Lookup(1924445474);
-        result = alul.FailWithMessage(alup, aluk, RuntimeGuard.Lookup(1924445948), MessageBoxImage.Asterisk, null);
+        result = window.FailWithMessage(alup, showMessage, RuntimeGuard.Lookup(1924445948), MessageBoxImage.Asterisk, null);
         return false;
       }
       // aluo is one of two labels, picked by whether the class is HOT; it prefixes the progress
       // text, the status text and the warning log below.
-      aluo = alul.SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413);
+      aluo = window.SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413);
       // Progress 0 marks the start of the run; CompleteFratar reports 100 on success.
-      alul.ReportStepProgress(alum.simulationId, alum.runNumber, 0, RuntimeGuard.Lookup(1924445934) + aluo + RuntimeGuard.Lookup(1924445918));
+      window.ReportStepProgress(alum.simulationId, alum.runNumber, 0, RuntimeGuard.Lookup(1924445934) + aluo + RuntimeGuard.Lookup(1924445918));
       // The matrix is cleared and the status set before any branch runs, so a run that fails
       // part-way shows the new status rather than the old matrix.
-      alul.ClearResultMatrix();
-      alul.ODMEResultMatrixStatus = aluo + RuntimeGuard.Lookup(1924445899);
+      window.ClearResultMatrix();
+      window.ODMEResultMatrixStatus = aluo + RuntimeGuard.Lookup(1924445899);
       return true;
     }
 
@@ -997,23 +997,22 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
   /// <summary>
   /// Body of ProcessCorridorsAsync. Each given corridor is selected in turn with its results kept
   /// (suppressResultReset), its count comparisons are built and stamped with its name, and a
-  /// corridor whose comparisons cannot be built adds its name and reason to alck while the run
+  /// corridor whose comparisons cannot be built adds its name and reason to corridorFailures while the run
   /// goes on. The first selection comes back afterwards, the combined list becomes the
   /// all-corridor ResultRecords and the result window shows it. The task's result tells whether
-  /// any corridor gave comparisons. alpg is the state, alph the builder, alpi and alpj the
-  /// arguments and alpk the window.
+  /// any corridor gave comparisons. network and corridors are the arguments and owner the window.
   /// </summary>
   private sealed class CorridorLoadStateMachine : IAsyncStateMachine
   {
-    public int alpg;
+    public int state;
 
-    public AsyncTaskMethodBuilder<bool> alph;
+    public AsyncTaskMethodBuilder<bool> builder;
 
-    public VISSIMNetwork alpi;
+    public VISSIMNetwork network;
 
-    public List<FreewayCorridorDefinition> alpj;
+    public List<FreewayCorridorDefinition> corridors;
 
-    public CorridorAnalysisWindow alpk;
+    public CorridorAnalysisWindow owner;
 
     void IAsyncStateMachine.MoveNext()
     {
@@ -1024,31 +1023,31 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       }
       catch (Exception ex)
       {
-        this.alpg = -2;
-        this.alpi = (VISSIMNetwork) null;
-        this.alpj = (List<FreewayCorridorDefinition>) null;
-        this.alph.SetException(ex);
+        this.state = -2;
+        this.network = (VISSIMNetwork) null;
+        this.corridors = (List<FreewayCorridorDefinition>) null;
+        this.builder.SetException(ex);
         return;
       }
-      this.alpg = -2;
-      this.alpi = (VISSIMNetwork) null;
-      this.alpj = (List<FreewayCorridorDefinition>) null;
-      this.alph.SetResult(result);
+      this.state = -2;
+      this.network = (VISSIMNetwork) null;
+      this.corridors = (List<FreewayCorridorDefinition>) null;
+      this.builder.SetResult(result);
     }
 
     private bool ProcessCorridors()
     {
-      CorridorAnalysisWindow window = this.alpk;
+      CorridorAnalysisWindow window = this.owner;
       FreewayCorridorDefinition firstSelection = window.SelectedCorridor;
       List<CountComparison2> records = new List<CountComparison2>();
       int built = 0;
       window.suppressResultReset = true;
       try
       {
-        foreach (FreewayCorridorDefinition corridor in this.alpj)
+        foreach (FreewayCorridorDefinition corridor in this.corridors)
         {
           // The network the run was prepared for must still be the loaded one.
-          if (window.GetNetwork() != this.alpi)
+          if (window.GetNetwork() != this.network)
             break;
           window.SelectedCorridor = corridor;
           try
@@ -1059,7 +1058,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
           catch (Exception ex)
           {
             AppUtilities.Log.Warn(ex, "Corridor comparison failed for " + corridor.Name);
-            window.alck.Add((string.IsNullOrWhiteSpace(corridor.Name) ? corridor.Id.ToString((IFormatProvider) CultureInfo.InvariantCulture) : corridor.Name) + ": " + ex.Message);
+            window.corridorFailures.Add((string.IsNullOrWhiteSpace(corridor.Name) ? corridor.Id.ToString((IFormatProvider) CultureInfo.InvariantCulture) : corridor.Name) + ": " + ex.Message);
           }
         }
       }
@@ -1070,7 +1069,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       }
       window.ResultRecords = records;
       window.resultsCoverAllCorridors = true;
-      window.corridorCount = this.alpj.Count;
+      window.corridorCount = this.corridors.Count;
       window.customStatus = (string) null;
       window.ShowResultWindow(true);
       window.ApplyCountDifferences();
@@ -1170,11 +1169,11 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
   {
     CorridorAnalysisWindow.AsyncLoadState stateMachine = new CorridorAnalysisWindow.AsyncLoadState();
     stateMachine.builder = AsyncTaskMethodBuilder<bool>.Create();
-    stateMachine.alul = this;
-    stateMachine.alui = simulationId;
+    stateMachine.window = this;
+    stateMachine.simulationId = simulationId;
     stateMachine.runNumber = runNumber;
-    stateMachine.aluk = showMessage;
-    stateMachine.alug = -1;
+    stateMachine.showMessage = showMessage;
+    stateMachine.state = -1;
     stateMachine.builder.Start<CorridorAnalysisWindow.AsyncLoadState>(ref stateMachine);
     return stateMachine.builder.Task;
   }

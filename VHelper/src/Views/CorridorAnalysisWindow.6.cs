@@ -766,13 +766,13 @@ namespace Views
         private Task<bool> ProcessCorridorsAsync(VHelper.VISSIMNetwork network, System.Collections.Generic.List<VHelper.FreewayCorridorDefinition> corridors)
         {
             CorridorAnalysisWindow.CorridorLoadStateMachine stateMachine = new CorridorAnalysisWindow.CorridorLoadStateMachine();
-            stateMachine.alph = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<bool>.Create();
-            stateMachine.alpk = this;
-            stateMachine.alpi = network;
-            stateMachine.alpj = corridors;
-            stateMachine.alpg = -1;
-            stateMachine.alph.Start(ref stateMachine);
-            return stateMachine.alph.Task;
+            stateMachine.builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<bool>.Create();
+            stateMachine.owner = this;
+            stateMachine.network = network;
+            stateMachine.corridors = corridors;
+            stateMachine.state = -1;
+            stateMachine.builder.Start(ref stateMachine);
+            return stateMachine.builder.Task;
         }
 
         /// <summary>
@@ -823,14 +823,14 @@ namespace Views
         }
 
         /// <summary>
-        /// Clears all result state, starts a new alck list and removes the map overlay. Closing the
+        /// Clears all result state, starts a new corridorFailures list and removes the map overlay. Closing the
         /// result window fires OnResultWindowClosed, which detaches its handlers and clears itemListWindow.
         /// </summary>
         private void ResetResults()
         {
             ResultRecords = null;
             resultsCoverAllCorridors = false;
-            alck = new System.Collections.Generic.List<string>();
+            corridorFailures = new System.Collections.Generic.List<string>();
             customStatus = null;
             GetAnalysisContext()?.ShowSource((NetworkSource)null);
             if (itemListWindow != null)

@@ -264,7 +264,7 @@ partial class AsyncLoadState {
         {
           awaiter = alve;
           alve = default(TaskAwaiter<bool>);
-          alug = -1;
+          state = -1;
           aluy = awaiter.GetResult();
           result = aluy;
           return true;
@@ -273,7 +273,7 @@ partial class AsyncLoadState {
         {
           awaiter = alve;
           alve = default(TaskAwaiter<bool>);
-          alug = -1;
+          state = -1;
           aluz = awaiter.GetResult();
           result = aluz;
           return true;
@@ -284,7 +284,7 @@ partial class AsyncLoadState {
         {
           TaskAwaiter<FratarResult> pending = itemAwaiter;
           itemAwaiter = default(TaskAwaiter<FratarResult>);
-          alug = -1;
+          state = -1;
           result = CompleteFratar(pending);
           return true;
         }
@@ -293,14 +293,14 @@ partial class AsyncLoadState {
         executionData = new CorridorAnalysisWindow.ProgressRunner();
         // Arterial corridors always take the optimization path, even when HOT demand could be
         // used.
-        if (alul.IsArterialCorridor)
+        if (window.IsArterialCorridor)
         {
-          awaiter = alul.RunOptimizationAsync(alum.simulationId, alum.runNumber).GetAwaiter();
+          awaiter = window.RunOptimizationAsync(alum.simulationId, alum.runNumber).GetAwaiter();
           if (!awaiter.IsCompleted)
           {
             // The state and awaiter are stored before the continuation is registered so the
             // resumed MoveNext can find them. An already completed task is read at once instead.
-            alug = 0;
+            state = 0;
             alve = awaiter;
             machine = this;
             builder.AwaitUnsafeOnCompleted(ref awaiter, ref machine);
@@ -310,12 +310,12 @@ partial class AsyncLoadState {
           result = aluy;
           return true;
         }
-        if (alul.CanUseHotDemand())
+        if (window.CanUseHotDemand())
         {
-          awaiter = alul.CheckFeasibilityAsync(alum.simulationId, alum.runNumber, aluk).GetAwaiter();
+          awaiter = window.CheckFeasibilityAsync(alum.simulationId, alum.runNumber, showMessage).GetAwaiter();
           if (!awaiter.IsCompleted)
           {
-            alug = 1;
+            state = 1;
             alve = awaiter;
             machine = this;
             builder.AwaitUnsafeOnCompleted(ref awaiter, ref machine);
@@ -327,9 +327,9 @@ partial class AsyncLoadState {
         }
         // On success, alur and executionData.settings hold the export and its settings, and both
         // are needed later by EvaluateResult; on failure alus holds the message shown.
-        if (!alul.TryExportDemand(out alur, out executionData.settings, out alus))
+        if (!window.TryExportDemand(out alur, out executionData.settings, out alus))
         {
-          result = alul.FailWithMessage(alus, aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
+          result = window.FailWithMessage(alus, showMessage, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
           return true;
         }
         // Progress<T> captures the current synchronization context here, so progress reported by
@@ -339,7 +339,7 @@ partial class AsyncLoadState {
         TaskAwaiter<FratarResult> fratarAwaiter = Task.Run<FratarResult>(new Func<FratarResult>(executionData.RunJob)).GetAwaiter();
         if (!fratarAwaiter.IsCompleted)
         {
-          alug = 2;
+          state = 2;
           itemAwaiter = fratarAwaiter;
           machine = this;
           builder.AwaitUnsafeOnCompleted(ref fratarAwaiter, ref machine);
@@ -357,8 +357,8 @@ partial class AsyncLoadState {
         // alvd is true only for arterial corridors whose exception message contains a fixed marker
         // text (ordinal, case-sensitive match). It switches both the caption and the icon from
         // error to exclamation.
-        alvd = alul.IsArterialCorridor && caughtException.Message.IndexOf(RuntimeGuard.Lookup(1924445767), StringComparison.Ordinal) >= 0;
-        result = alul.FailWithMessage(RuntimeGuard.Lookup(1924445494) + caughtException.Message, aluk, alvd ? RuntimeGuard.Lookup(1924446120) : RuntimeGuard.Lookup(1924445010), alvd ? MessageBoxImage.Exclamation : MessageBoxImage.Hand, caughtException.Message);
+        alvd = window.IsArterialCorridor && caughtException.Message.IndexOf(RuntimeGuard.Lookup(1924445767), StringComparison.Ordinal) >= 0;
+        result = window.FailWithMessage(RuntimeGuard.Lookup(1924445494) + caughtException.Message, showMessage, alvd ? RuntimeGuard.Lookup(1924446120) : RuntimeGuard.Lookup(1924445010), alvd ? MessageBoxImage.Exclamation : MessageBoxImage.Hand, caughtException.Message);
         return true;
       }
     }
@@ -383,29 +383,29 @@ partial class AsyncLoadState {
       {
         // Failed passes the output name as the message detail and builds its caption around aluo.
         case ModeKind.Failed:
-          return alul.FailWithMessage(processResult.GetSettingsName(), aluk, string.Concat(RuntimeGuard.Lookup(1924607911), aluo, RuntimeGuard.Lookup(1924445705)), MessageBoxImage.Exclamation, processResult.GetOutputName());
+          return window.FailWithMessage(processResult.GetSettingsName(), showMessage, string.Concat(RuntimeGuard.Lookup(1924607911), aluo, RuntimeGuard.Lookup(1924445705)), MessageBoxImage.Exclamation, processResult.GetOutputName());
         // Aborted shows no message box here and makes the task result false.
         case ModeKind.Aborted:
-          alul.FailOdmeRun(processResult.GetSettingsName());
+          window.FailOdmeRun(processResult.GetSettingsName());
           return false;
         case ModeKind.Invalid:
-          return alul.FailWithMessage(processResult.GetSettingsName(), aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
+          return window.FailWithMessage(processResult.GetSettingsName(), showMessage, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
         default:
           aluv = processResult.GetImportOptions();
           // Zone names come from the calibration result of the export settings, while values and
           // targets come from the evaluated import options.
           resultBuilder = executionData.settings.GetCalibrationResult();
-          alul.LoadResultMatrix(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets());
+          window.LoadResultMatrix(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets());
           // The tab switch is skipped when there is no VolumeTabs control.
-          if (alul.VolumeTabs != null)
-            alul.VolumeTabs.SelectedItem = alul.ResultMatrixTab;
+          if (window.VolumeTabs != null)
+            window.VolumeTabs.SelectedItem = window.ResultMatrixTab;
           alux = processResult.GetSettingsName();
           // The stored record keeps the convergence flag, the iteration count and the largest row,
           // column and relative differences; the settings name serves as both the stored note and
           // the status text.
-          alul.StoreOdmeResult(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets(), aluv.Converged(), aluv.Iterations(), aluv.MaxRowDifference(), aluv.MaxColumnDifference(), aluv.MaxRelativeDifference(), alux);
-          alul.ODMEResultMatrixStatus = alux;
-          alul.ReportStepProgress(alum.simulationId, alum.runNumber, 100, aluo + RuntimeGuard.Lookup(1924445821));
+          window.StoreOdmeResult(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets(), aluv.Converged(), aluv.Iterations(), aluv.MaxRowDifference(), aluv.MaxColumnDifference(), aluv.MaxRelativeDifference(), alux);
+          window.ODMEResultMatrixStatus = alux;
+          window.ReportStepProgress(alum.simulationId, alum.runNumber, 100, aluo + RuntimeGuard.Lookup(1924445821));
           return true;
       }
     }
@@ -1607,9 +1607,9 @@ partial class CorridorAnalysisWindow {
                     text = text + System.Environment.NewLine + selection;
                 }
             }
-            if (resultsCoverAllCorridors && alck.Count > 0)
+            if (resultsCoverAllCorridors && corridorFailures.Count > 0)
             {
-                text = text + System.Environment.NewLine + LocalizedStrings.GetString(1924461891) + string.Join(LocalizedStrings.GetString(1924560001), alck);
+                text = text + System.Environment.NewLine + LocalizedStrings.GetString(1924461891) + string.Join(LocalizedStrings.GetString(1924560001), corridorFailures);
             }
             if (!resultsCoverAllCorridors && !string.IsNullOrEmpty(customStatus))
             {
@@ -1637,11 +1637,11 @@ partial class CorridorAnalysisWindow {
             {
                 text = text + LocalizedStrings.GetString(1924540373) + selection;
             }
-            if (alck.Count > 0)
+            if (corridorFailures.Count > 0)
             {
-                // Trailing periods are trimmed from the joined alck entries before the closing
+                // Trailing periods are trimmed from the joined corridorFailures entries before the closing
                 // string is added.
-                text = text + LocalizedStrings.GetString(1924462304) + string.Join(LocalizedStrings.GetString(1924560001), alck).TrimEnd('.') + LocalizedStrings.GetString(1924545334);
+                text = text + LocalizedStrings.GetString(1924462304) + string.Join(LocalizedStrings.GetString(1924560001), corridorFailures).TrimEnd('.') + LocalizedStrings.GetString(1924545334);
             }
             return text;
         }

@@ -415,7 +415,7 @@ namespace Views
 
         private bool resultsCoverAllCorridors;
 
-        private global::System.Collections.Generic.List<string> alck = new global::System.Collections.Generic.List<string>();
+        private global::System.Collections.Generic.List<string> corridorFailures = new global::System.Collections.Generic.List<string>();
 
         private bool alcl;
 
