@@ -715,12 +715,12 @@ namespace Views
             {
                 highlight = highlightPoint;
             }
-            state.lfd = highlight;
-            routeState.lfe = vertexDragPoints ?? ((!IsEditing2()) ? ((focusedNodeId == 0L || CurrentNetwork() == null || !CurrentNetwork().Nodes.TryGetValue(focusedNodeId, out var node)) ? null : node.Points) : GetSelectedItem()?.Item2);
+            state.HighlightedVertex = highlight;
+            routeState.EditedPolygon = vertexDragPoints ?? ((!IsEditing2()) ? ((focusedNodeId == 0L || CurrentNetwork() == null || !CurrentNetwork().Nodes.TryGetValue(focusedNodeId, out var node)) ? null : node.Points) : GetSelectedItem()?.Item2);
             if (dragStart2.HasValue)
             {
-                routeState.lff = BuildPreviewPoints(dragCurrent);
-                routeState.lfg = activeNetwork == DrawMode.Circle || dragPivot.HasValue;
+                routeState.DrawnPolygon = BuildPreviewPoints(dragCurrent);
+                routeState.IsPolygonClosed = activeNetwork == DrawMode.Circle || dragPivot.HasValue;
             }
             else if (drawnPoints.Count > 0)
             {
@@ -729,13 +729,13 @@ namespace Views
                 {
                     list.Add(hoverPoint.Value);
                 }
-                routeState.lff = list;
-                routeState.lfg = false;
+                routeState.DrawnPolygon = list;
+                routeState.IsPolygonClosed = false;
             }
             else
             {
-                routeState.lff = committedPoints;
-                routeState.lfg = true;
+                routeState.DrawnPolygon = committedPoints;
+                routeState.IsPolygonClosed = true;
             }
         }
 

@@ -192,8 +192,8 @@ namespace Views
             {
                 Owner = this
             };
-            routeState.leq = default(LanePosition);
-            routeState.les = null;
+            routeState.StopLinePosition = default(LanePosition);
+            routeState.ConflictMarkers = null;
             routeState.lev = -2;
             if (CurrentNetwork() == null)
             {
@@ -202,8 +202,8 @@ namespace Views
             locator.LocateFunc = new Func<long, double, LanePosition>(locator.Locate);
             if (HasFirstPosition())
             {
-                routeState.leq = firstPosition;
-                routeState.ler = firstLaneIndex;
+                routeState.StopLinePosition = firstPosition;
+                routeState.StopLineLane = firstLaneIndex;
                 RouteState state = routeState;
                 List<Tuple<LanePosition, int>> markers;
                 if (!pendingConflict.IsEmpty())
@@ -215,38 +215,38 @@ namespace Views
                 {
                     markers = null;
                 }
-                state.les = markers;
+                state.ConflictMarkers = markers;
                 routeState.leu = true;
                 return;
             }
             routeState.leu = false;
             if (pendingLinkRef != null)
             {
-                routeState.leq = locator.LocateFunc(pendingLinkRef.linkId, pendingLinkRef.position);
-                routeState.ler = pendingLinkRef.laneNumber;
-                routeState.les = new List<Tuple<LanePosition, int>> { Tuple.Create(locator.LocateFunc(pendingLinkRef.toLinkId, pendingLinkRef.toPosition), pendingLinkRef.toLaneNumber) };
+                routeState.StopLinePosition = locator.LocateFunc(pendingLinkRef.linkId, pendingLinkRef.position);
+                routeState.StopLineLane = pendingLinkRef.laneNumber;
+                routeState.ConflictMarkers = new List<Tuple<LanePosition, int>> { Tuple.Create(locator.LocateFunc(pendingLinkRef.toLinkId, pendingLinkRef.toPosition), pendingLinkRef.toLaneNumber) };
                 return;
             }
             VISSIMPriorityRule rule = GetSelectedRule();
             if (rule != null)
             {
-                routeState.leq = locator.LocateFunc(rule.LinkID, rule.Position);
-                routeState.ler = (rule.AllLanes ? 0 : rule.LaneID);
-                routeState.les = rule.ConflictMarkers.Select(new Func<VISSIMConflictMarker, Tuple<LanePosition, int>>(locator.Locate)).ToList();
+                routeState.StopLinePosition = locator.LocateFunc(rule.LinkID, rule.Position);
+                routeState.StopLineLane = (rule.AllLanes ? 0 : rule.LaneID);
+                routeState.ConflictMarkers = rule.ConflictMarkers.Select(new Func<VISSIMConflictMarker, Tuple<LanePosition, int>>(locator.Locate)).ToList();
                 routeState.lev = conflictMarkerIndex;
                 if (isMarkerDragging && !dragPosition.IsEmpty())
                 {
                     if (conflictMarkerIndex < 0)
                     {
-                        routeState.leq = dragPosition;
+                        routeState.StopLinePosition = dragPosition;
                         if (!rule.AllLanes)
                         {
-                            routeState.ler = draggedLane;
+                            routeState.StopLineLane = draggedLane;
                         }
                     }
                     else if (conflictMarkerIndex < rule.ConflictMarkers.Count)
                     {
-                        routeState.les[conflictMarkerIndex] = Tuple.Create(dragPosition, rule.ConflictMarkers[conflictMarkerIndex].AllLanes ? 0 : draggedLane);
+                        routeState.ConflictMarkers[conflictMarkerIndex] = Tuple.Create(dragPosition, rule.ConflictMarkers[conflictMarkerIndex].AllLanes ? 0 : draggedLane);
                     }
                 }
             }
@@ -683,9 +683,9 @@ namespace Views
             routePoints.Clear();
             routeStartConflict = default(LanePosition);
             defaultText = null;
-            routeState.lfn = null;
-            routeState.lfp = default(LanePosition);
-            routeState.lfq = default(LanePosition);
+            routeState.DrawnLinkPoints = null;
+            routeState.DrawnLinkStart = default(LanePosition);
+            routeState.DrawnLinkEnd = default(LanePosition);
             if (MapView.IsMouseCaptured)
             {
                 MapView.ReleaseMouseCapture();

@@ -142,7 +142,7 @@ namespace Views
         }
         private bool HasSelectedPoint()
         {
-            return this.routeState.ldy >= 0;
+            return this.routeState.DraggedVertexIndex >= 0;
         }
         private int FindNearestCenterPoint(System.Windows.Point a)
         {
@@ -154,7 +154,7 @@ namespace Views
         {
             var x = this.FindNearestCenterPoint(a.GetPosition(this.OverlayLayer)); if (x < 0) { return this.TrySelectConnector(a); }
             this.Focus();
-            this.routeState.ldy = x; this.routeState.lea = this.GetSelectedConnector().GetPolyline()[x];
+            this.routeState.DraggedVertexIndex = x; this.routeState.lea = this.GetSelectedConnector().GetPolyline()[x];
             this.dragStart = a.GetPosition(this.MapView); this.hasDragged = false;
             this.MapView.CaptureMouse();
             a.Handled = true;
@@ -187,7 +187,7 @@ namespace Views
             if (!this.HasSelectedPoint()) { return false; }
             var b = this.hasDragged;
             var x = this.GetSelectedConnector();
-            var d = this.routeState.ldy;
+            var d = this.routeState.DraggedVertexIndex;
             var i = this.routeState.leb;
             var j = this.routeState.lea;
             this.ResetSelection2();
@@ -248,7 +248,7 @@ namespace Views
         {
             this.CancelConnectorDrag();
             if (!this.HasSelectedPoint()) { return; }
-            this.routeState.ldy = -1;
+            this.routeState.DraggedVertexIndex = -1;
             this.routeState.leb = -1;
             this.dragStart = null;
             this.hasDragged = false;

@@ -89,7 +89,7 @@ namespace Views
         // another version of the type, several members could be each and nothing tells which
         partial void ShowPathLengthText(EditedItemsProvider network, RoutingDecision decision)
         {
-			DetailsDistanceText.Text = network.mqi(network.mqh(decision.ID, routeState.ldo, routeState.ldp.GetLink().ID, routeState.ldq));
+			DetailsDistanceText.Text = network.mqi(network.mqh(decision.ID, routeState.CursorPath, routeState.CursorPathEnd.GetLink().ID, routeState.CursorPathDistance));
         }
 
         // HandleMouseMove(Point) (NetworkMapView.xaml.cs): the path from the selected decision to the link under the
@@ -98,7 +98,7 @@ namespace Views
         partial void DescribeRoutePathAt(EditedItemsProvider network, RoutingDecision decision, LinkLocation location, ref string text)
         {
 						PathResult path = network.mqh(decision.ID, location.GetLink().ID, location.Distance, null, out double viaDistance);
-						routeState.led = path.GetIsValid();
+						routeState.CanRouteToCursor = path.GetIsValid();
 						bool found = path.GetIsValid();
 						if (found)
 						{
@@ -327,8 +327,8 @@ namespace Views
                 return;
             }
             computation.Request = computation.Model.mqh(computation.Points, computation.Key);
-            routeState.lfn = computation.Points;
-            routeState.lfo = computation.Request.nrx;
+            routeState.DrawnLinkPoints = computation.Points;
+            routeState.DrawnLaneWidths = computation.Request.nrx;
             RefreshOverlay();
             base.Dispatcher.BeginInvoke(new Action(computation.Run));
         }
@@ -360,10 +360,10 @@ namespace Views
                 }
                 list = list2;
             }
-            routeState.lfn = new List<System.Windows.Point>(routePoints) { lastRoutePoint };
-            routeState.lfo = list;
-            routeState.lfp = connected ? routeStartConflict : default(LanePosition);
-            routeState.lfq = connected ? item : default(LanePosition);
+            routeState.DrawnLinkPoints = new List<System.Windows.Point>(routePoints) { lastRoutePoint };
+            routeState.DrawnLaneWidths = list;
+            routeState.DrawnLinkStart = connected ? routeStartConflict : default(LanePosition);
+            routeState.DrawnLinkEnd = connected ? item : default(LanePosition);
             MapView.Cursor = Cursors.Pen;
             defaultText = ResourceStrings.hpl(752026648) + (connected ? ResourceStrings.hpl(752027112) : (routeStartConflict.IsEmpty() ? ResourceStrings.hpl(752027051) : ResourceStrings.hpl(752026700))) + ResourceStrings.hpl(752027296);
             RefreshOverlay();
@@ -381,22 +381,22 @@ namespace Views
             {
                 return false;
             }
-            if (routeState.lfn == null || GetRouteNetwork() == null)
+            if (routeState.DrawnLinkPoints == null || GetRouteNetwork() == null)
             {
                 DetailsPanel.Visibility = Visibility.Hidden;
                 return true;
             }
-            bool connected = !routeState.lfp.IsEmpty();
-            DetailsConflictText.Text = (connected ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.hpl(752026932), routeState.lfp.GetLink().ID, routeState.lfq.GetLink().ID) : ResourceStrings.hpl(752027077));
-            int num2 = routeState.lfo?.Count ?? 1;
+            bool connected = !routeState.DrawnLinkStart.IsEmpty();
+            DetailsConflictText.Text = (connected ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.hpl(752026932), routeState.DrawnLinkStart.GetLink().ID, routeState.DrawnLinkEnd.GetLink().ID) : ResourceStrings.hpl(752027077));
+            int num2 = routeState.DrawnLaneWidths?.Count ?? 1;
             typeText.Text = ResourceStrings.hpl(752038605);
             idText.Text = num2.ToString(CultureInfo.CurrentCulture);
             DetailsLabelText.Text = ResourceStrings.hpl(752026906);
-            distanceText.Text = routeState.lfn.Count.ToString(CultureInfo.CurrentCulture);
+            distanceText.Text = routeState.DrawnLinkPoints.Count.ToString(CultureInfo.CurrentCulture);
             DetailsNoteText.Text = ResourceStrings.hpl(752269437);
             DetailsNoteText.Visibility = Visibility.Visible;
             DetailsDistanceText.Visibility = Visibility.Visible;
-            DetailsDistanceText.Text = GetRouteNetwork().mqi(ArrayHelpers.eiu(routeState.lfn).Last());
+            DetailsDistanceText.Text = GetRouteNetwork().mqi(ArrayHelpers.eiu(routeState.DrawnLinkPoints).Last());
             DetailsPanel.Visibility = Visibility.Visible;
             PositionInfoPanel();
             return true;
@@ -490,7 +490,7 @@ namespace Views
         // HandleMouseMove (NetworkMapView.2.cs): its snap of the dragged point: GeometryHelper2 stands nowhere
         partial void SnapDraggedPointAside(System.Windows.Point b, System.Windows.Point x)
         {
-                    this.routeState.leb = GeometryHelper2.hlq(this.GetSelectedConnector(), this.routeState.ldy, b, 7.0, this.TryGetMapPoint); this.routeState.lea = this.routeState.leb >= 0 ? this.GetSelectedConnector().GetPolyline()[this.routeState.leb] : x;
+                    this.routeState.leb = GeometryHelper2.hlq(this.GetSelectedConnector(), this.routeState.DraggedVertexIndex, b, 7.0, this.TryGetMapPoint); this.routeState.lea = this.routeState.leb >= 0 ? this.GetSelectedConnector().GetPolyline()[this.routeState.leb] : x;
         }
 
         // HandleMouseUp (NetworkMapView.2.cs): its apply of the moved point: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
@@ -552,7 +552,7 @@ namespace Views
         private void UpdateStatusInfoMoved()
         {
             var a = this.GetSelectedConnector(); if (a == null || !this.HasSelectedPoint()) { return; }
-            var b = this.routeState.ldy;
+            var b = this.routeState.DraggedVertexIndex;
             var x = GeometryHelper2.hlq(this.routeState);
             var d = 0.0;
             for (int i = 1; i < x.Count; i++) { d += (x[i] - x[i - 1]).Length; }

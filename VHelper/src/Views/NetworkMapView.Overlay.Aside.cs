@@ -26,7 +26,7 @@ namespace Views
 				return null;
 			}
 			TryGetSelectedDecision(out RoutingDecision decision, out LinkEnd route);
-			routeState.ldx = GetSelectedConnector();
+			routeState.SelectedConnector = GetSelectedConnector();
 			RefreshInputConnector();
 			RefreshConnectorSelection();
 			UpdateRenderState();
@@ -35,15 +35,15 @@ namespace Views
 			BuildHighlightData();
 			RebuildEditResult();
 			routeState.lfm = activeOverlay;
-			if (decision == null && routeState.ldr.IsEmpty() && routeState.ldw.IsEmpty() && routeState.ldo == null && routeState.ldx == null && routeState.lef == null && routeState.leg.IsEmpty() && routeState.lfm == null && routeState.lej.IsEmpty() && routeState.lfi.IsEmpty() && routeState.lfe == null && routeState.lff == null && !routeState.lfd.HasValue && routeState.lem.IsEmpty() && routeState.leq.IsEmpty() && routeState.lfc == null && routeState.lew.IsEmpty() && routeState.lfn == null)
+			if (decision == null && routeState.CursorLocation.IsEmpty() && routeState.SnapRouteEnd.IsEmpty() && routeState.CursorPath == null && routeState.SelectedConnector == null && routeState.lef == null && routeState.leg.IsEmpty() && routeState.lfm == null && routeState.lej.IsEmpty() && routeState.lfi.IsEmpty() && routeState.EditedPolygon == null && routeState.DrawnPolygon == null && !routeState.HighlightedVertex.HasValue && routeState.lem.IsEmpty() && routeState.StopLinePosition.IsEmpty() && routeState.lfc == null && routeState.lew.IsEmpty() && routeState.DrawnLinkPoints == null)
 			{
 				return null;
 			}
-			routeState.ldl = decision;
+			routeState.SelectedDecision = decision;
 			routeState.ldm = route;
 			routeState.ldn = ((decision != null && route != null) ? GetCachedPaths(decision.ID, route.ID) : null);
 			routeState.ldv = GetConnectorsOnRoute(decision, route);
-			routeState.ldu = (decision != null && route != null && VHelper.Properties.Settings.Default.HighlightRoute && CurrentNetwork().HighlightRouteIDs.Contains(decision.ID + "," + route.ID + " Direct"));
+			routeState.IsRouteHighlighted = (decision != null && route != null && VHelper.Properties.Settings.Default.HighlightRoute && CurrentNetwork().HighlightRouteIDs.Contains(decision.ID + "," + route.ID + " Direct"));
 			return GeometryHelper2.hlq(CurrentNetwork(), routeState, scale);
 		}
 	}

@@ -17,51 +17,51 @@ namespace Views
         private sealed class RouteState
         {
             /// <summary>The selected routing decision and route, their cached via paths and the route's positions.</summary>
-            public RoutingDecision ldl;
+            public RoutingDecision SelectedDecision;
             public LinkEnd ldm;
             public List<ConnectorItem> ldn;
             /// <summary>The link path found to the position under the cursor, where it ends and at which distance.</summary>
-            public IList<long> ldo;
-            public LinkLocation ldp;
-            public double ldq;
+            public IList<long> CursorPath;
+            public LinkLocation CursorPathEnd;
+            public double CursorPathDistance;
             /// <summary>The link position under the cursor.</summary>
-            public LinkLocation ldr;
+            public LinkLocation CursorLocation;
             public bool lds;
             public bool ldt;
             /// <summary>Whether the selected route is highlighted.</summary>
-            public bool ldu;
+            public bool IsRouteHighlighted;
             public List<LinkLocation> ldv;
             /// <summary>The route end the cursor snaps to.</summary>
-            public LinkLocation ldw;
+            public LinkLocation SnapRouteEnd;
             /// <summary>The selected link connector, its dragged vertex index, position and drag target.</summary>
-            public VISSIMLinkConnector ldx;
-            public int ldy = -1;
+            public VISSIMLinkConnector SelectedConnector;
+            public int DraggedVertexIndex = -1;
             public Vector? ldz;
             public Point lea;
             public int leb = -1;
             public int lec = -1;
             /// <summary>Whether the position under the cursor can be routed to, and whether a decision is dragged.</summary>
-            public bool led;
-            public bool lee;
+            public bool CanRouteToCursor;
+            public bool IsDecisionDragged;
             public LinkLocation leg;
             public bool leh;
             /// <summary>The priority rule's stop line position and lane, its conflict markers and the selected one.</summary>
-            public LanePosition leq;
-            public int ler;
-            public List<Tuple<LanePosition, int>> les;
+            public LanePosition StopLinePosition;
+            public int StopLineLane;
+            public List<Tuple<LanePosition, int>> ConflictMarkers;
             public bool leu;
             public int lev = -2;
             /// <summary>The highlighted vertex, the edited polygon, the polygon being drawn and whether it is closed.</summary>
-            public Point? lfd;
-            public List<Point> lfe;
-            public List<Point> lff;
-            public bool lfg;
+            public Point? HighlightedVertex;
+            public List<Point> EditedPolygon;
+            public List<Point> DrawnPolygon;
+            public bool IsPolygonClosed;
             public OverlayStyle lfm;
             /// <summary>The link being drawn: its points, lane widths and the connectors at its ends.</summary>
-            public List<Point> lfn;
-            public List<float> lfo;
-            public LanePosition lfp;
-            public LanePosition lfq;
+            public List<Point> DrawnLinkPoints;
+            public List<float> DrawnLaneWidths;
+            public LanePosition DrawnLinkStart;
+            public LanePosition DrawnLinkEnd;
             /// <summary>The link under the cursor while a vehicle input or routing decision is placed.</summary>
             public bool IsHoverEmpty;
             public bool IsHoverLink;

@@ -23,25 +23,25 @@ namespace Views
 			TryGetSelectedDecision(out decision, out route);
 			bool dragsDecision = dragItem is RoutingDecision;
 			LinkLocation location = FindLinkConnector(point, dragsDecision);
-			routeState.ldw = default;
-			routeState.ldr = location;
-			routeState.led = !location.IsEmpty();
-			routeState.lee = dragsDecision;
-			routeState.ldo = null;
+			routeState.SnapRouteEnd = default;
+			routeState.CursorLocation = location;
+			routeState.CanRouteToCursor = !location.IsEmpty();
+			routeState.IsDecisionDragged = dragsDecision;
+			routeState.CursorPath = null;
 			routeState.lds = false;
 			routeState.ldt = false;
 			dragCandidates = null;
 			string text;
 			if (location.IsEmpty() && dragsDecision && decision != null && HasLinkAt(point))
 			{
-				routeState.ldr = default;
+				routeState.CursorLocation = default;
 				routeState.lds = true;
 				int routeCount = decision.Routes.Count;
 				text = "traffic stream" + decision.ID + ((routeCount == 0) ? "" : ((routeCount == 1) ? " with 1 route" : (" with " + routeCount + " routes"))) + " ";
 			}
 			else if (location.IsEmpty() && dragItem is VHelper.VISSIMRouteEndMarker && decision != null && route != null)
 			{
-				routeState.ldr = default;
+				routeState.CursorLocation = default;
 				routeState.ldt = true;
 				text = $"route {decision.ID} to {route.ID} ";
 			}
@@ -59,7 +59,7 @@ namespace Views
 				PathResult path = new PathResult();
 				double viaDistance = 0.0;
 				FindEndMarkerPath(network, decision, route, selection, location, ref path, ref viaDistance);
-				routeState.led = path.GetIsValid();
+				routeState.CanRouteToCursor = path.GetIsValid();
 				if (path.GetIsValid())
 				{
 					SetPathState(path.Path, location, viaDistance);
@@ -69,13 +69,13 @@ namespace Views
 			}
 			else if (decision != null && route != null)
 			{
-				routeState.ldr = default;
-				routeState.ldw = location;
+				routeState.CursorLocation = default;
+				routeState.SnapRouteEnd = location;
 				ConnectorSelection selection = cachedRouteSearch ?? ClassifyConnectors(decision, route, 0.0);
 				PathResult path = FindBestInsertion(decision, route, selection, new ConnectorItem(location.GetLink().ID, location.Distance), out List<ConnectorItem> candidates, out double endDistance);
 				VISSIMLinkConnector endLink = CurrentNetwork().GetRoad(route.EndLinkID);
-				routeState.led = (path != null && path.GetIsValid() && endLink != null);
-				bool found = routeState.led;
+				routeState.CanRouteToCursor = (path != null && path.GetIsValid() && endLink != null);
+				bool found = routeState.CanRouteToCursor;
 				if (found)
 				{
 					dragCandidates = candidates;
@@ -93,15 +93,15 @@ namespace Views
 				text = null;
 			}
 			SetStatusText(text);
-			MapView.Cursor = ((routeState.led || routeState.lds || routeState.ldt) ? Cursors.Hand : GetDefaultCursor());
+			MapView.Cursor = ((routeState.CanRouteToCursor || routeState.lds || routeState.ldt) ? Cursors.Hand : GetDefaultCursor());
 			RefreshOverlay();
 		}
 
 		private void SetPathState(IList<long> path, LinkLocation end, double endDistance)
 		{
-			routeState.ldo = path;
-			routeState.ldp = end;
-			routeState.ldq = endDistance;
+			routeState.CursorPath = path;
+			routeState.CursorPathEnd = end;
+			routeState.CursorPathDistance = endDistance;
 		}
 
 		private void TryCommitRoute(object target, Point point, List<ConnectorItem> candidates, ConnectorSelection selection)
@@ -177,12 +177,12 @@ namespace Views
 			bool inactive = !IsRouteModeActive();
 			if (inactive)
 			{
-				bool hasState = !routeState.ldw.IsEmpty() || pendingNote != null || !routeState.ldr.IsEmpty();
+				bool hasState = !routeState.SnapRouteEnd.IsEmpty() || pendingNote != null || !routeState.CursorLocation.IsEmpty();
 				if (hasState)
 				{
-					routeState.ldw = default;
-					routeState.ldr = default;
-					routeState.ldo = null;
+					routeState.SnapRouteEnd = default;
+					routeState.CursorLocation = default;
+					routeState.CursorPath = null;
 					pendingNote = null;
 					RefreshOverlay();
 				}
@@ -196,9 +196,9 @@ namespace Views
 			{
 				MapView.Cursor = Cursors.Hand;
 				lastInfoKey = null;
-				routeState.ldr = default;
-				routeState.ldo = null;
-				routeState.ldw = snap;
+				routeState.CursorLocation = default;
+				routeState.CursorPath = null;
+				routeState.SnapRouteEnd = snap;
 				string routeText;
 				if (HasConnectorAt(point))
 				{
@@ -219,8 +219,8 @@ namespace Views
 			else
 			{
 				MapView.Cursor = (IsRouteModeActive() ? Cursors.Cross : null);
-				bool hadSnap = !routeState.ldw.IsEmpty();
-				routeState.ldw = default;
+				bool hadSnap = !routeState.SnapRouteEnd.IsEmpty();
+				routeState.SnapRouteEnd = default;
 				bool stillInactive = !IsRouteModeActive();
 				if (stillInactive)
 				{
@@ -237,17 +237,17 @@ namespace Views
 				bool unchanged = key == lastInfoKey && !hadSnap;
 				if (unchanged)
 				{
-					routeState.ldr = location;
+					routeState.CursorLocation = location;
 					RefreshCursor();
 					UpdateInfoPanel4();
 				}
 				else
 				{
 					lastInfoKey = key;
-					routeState.ldr = location;
-					routeState.led = !location.IsEmpty();
-					routeState.lee = (decision == null);
-					routeState.ldo = null;
+					routeState.CursorLocation = location;
+					routeState.CanRouteToCursor = !location.IsEmpty();
+					routeState.IsDecisionDragged = (decision == null);
+					routeState.CursorPath = null;
 					string text = null;
 					if (!location.IsEmpty() && decision == null)
 					{
@@ -269,7 +269,7 @@ namespace Views
 			bool active = IsRouteModeActive();
 			if (active)
 			{
-				MapView.Cursor = (routeState.led ? Cursors.Cross : GetDefaultCursor());
+				MapView.Cursor = (routeState.CanRouteToCursor ? Cursors.Cross : GetDefaultCursor());
 			}
 		}
 
@@ -353,10 +353,10 @@ namespace Views
 			lastInfoKey = null;
 			routeState.lds = false;
 			routeState.ldt = false;
-			routeState.ldr = default;
-			routeState.ldw = default;
-			routeState.ldo = null;
-			routeState.ldp = default;
+			routeState.CursorLocation = default;
+			routeState.SnapRouteEnd = default;
+			routeState.CursorPath = null;
+			routeState.CursorPathEnd = default;
 			pendingNote = null;
 			RefreshInfoPanel();
 		}
@@ -529,7 +529,7 @@ namespace Views
 				AppState.SetTick(0L);
 			}
 			lastInfoKey = null;
-			routeState.ldo = null;
+			routeState.CursorPath = null;
 			networkChanged?.Invoke(this, e);
 			RefreshOverlay();
 		}
@@ -596,7 +596,7 @@ namespace Views
 			TryGetSelectedDecision(out RoutingDecision decision, out LinkEnd route);
 			var network = GetRouteNetwork();
 			string title = null;
-			LinkLocation location = routeState.ldr;
+			LinkLocation location = routeState.CursorLocation;
 			if (dragItem is RoutingDecision && decision != null)
 			{
 				title = "traffic stream " + decision.ID;
@@ -608,7 +608,7 @@ namespace Views
 			else if (dragItem is ConnectorTarget && decision != null && route != null)
 			{
 				title = "route " + decision.ID + " to " + route.ID + DescribeRouteState(cachedRouteSearch);
-				location = routeState.ldw;
+				location = routeState.SnapRouteEnd;
 			}
 			else if (dragItem == null && IsRouteModeActive())
 			{
@@ -620,13 +620,13 @@ namespace Views
 				DetailsPanel.Visibility = Visibility.Collapsed;
 				return;
 			}
-			bool showPath = !routeState.lee && routeState.ldo != null && !routeState.ldp.IsEmpty() && decision != null;
+			bool showPath = !routeState.IsDecisionDragged && routeState.CursorPath != null && !routeState.CursorPathEnd.IsEmpty() && decision != null;
 			if (showPath)
 			{
 				bool draggingConnector = dragItem is ConnectorTarget;
 				if (!draggingConnector)
 				{
-					location = new LinkLocation(routeState.ldp.GetLink(), routeState.ldq, 0.0);
+					location = new LinkLocation(routeState.CursorPathEnd.GetLink(), routeState.CursorPathDistance, 0.0);
 				}
 			}
 			DetailsConflictText.Text = title;
