@@ -5,8 +5,8 @@
  * return a bool that tells their caller whether they consumed the event, and most of them also set
  * e.Handled. Edits either run at once through RunOperation or go through ShowDetails, which stores
  * a report and its apply delegate until ConfirmDetails or CloseDetails. Link drawing is in
- * progress while agle has a value; its vertices live in aglg and its preview in editState.
- * Measuring keeps its points in agla, the cursor point in aglb and the total in aglc.
+ * progress while agle has a value; its vertices live in drawnLinkVertices and its preview in editState.
+ * Measuring keeps its points in measuredPoints, the cursor point in aglb and the total in aglc.
  */
 using System;
 using System.Collections.Generic;
@@ -411,7 +411,7 @@ namespace Views
             this.StopSimulation();
             this.GetUiScheduler().CancelDrawing();
             this.DeactivateCurrent();
-            this.agla.Clear();
+            this.measuredPoints.Clear();
             this.pendingValue = 0.0;
             this.SetMeasuring(true);
             this.drawingCanvas.Visibility = System.Windows.Visibility.Visible;
@@ -432,7 +432,7 @@ namespace Views
             if (flag)
                 return;
             this.SetMeasuring(false);
-            this.agla.Clear();
+            this.measuredPoints.Clear();
             this.pendingEndPoint = new System.Windows.Point?();
             this.pendingValue = 0.0;
             this.drawingCanvas.Visibility = System.Windows.Visibility.Collapsed;
@@ -455,9 +455,9 @@ namespace Views
             if (location == null)
                 return;
             var point = new System.Windows.Point(Location.NormalizeLongitude(location.Longitude), location.Latitude);
-            if (this.agla.Count > 0)
-                this.pendingValue += RouteEditorControl.GetGreatCircleDistance(this.agla[this.agla.Count - 1], point);
-            this.agla.Add(point);
+            if (this.measuredPoints.Count > 0)
+                this.pendingValue += RouteEditorControl.GetGreatCircleDistance(this.measuredPoints[this.measuredPoints.Count - 1], point);
+            this.measuredPoints.Add(point);
             this.pendingEndPoint = new System.Windows.Point?();
             this.UpdateMeasureText();
             this.DrawMeasurePath();
@@ -540,9 +540,9 @@ namespace Views
             if (this.networkCanvas == null)
                 return;
             this.networkCanvas.Children.Clear();
-            if (!this.IsMeasuring() || this.agla.Count == 0)
+            if (!this.IsMeasuring() || this.measuredPoints.Count == 0)
                 return;
-            var pointCollection = new System.Windows.Media.PointCollection((IEnumerable<System.Windows.Point>)Enumerable.Select<System.Windows.Point, System.Windows.Point>((IEnumerable<System.Windows.Point>)this.agla, new Func<System.Windows.Point, System.Windows.Point>(this.ToViewPoint)));
+            var pointCollection = new System.Windows.Media.PointCollection((IEnumerable<System.Windows.Point>)Enumerable.Select<System.Windows.Point, System.Windows.Point>((IEnumerable<System.Windows.Point>)this.measuredPoints, new Func<System.Windows.Point, System.Windows.Point>(this.ToViewPoint)));
             // If any converted point satisfies the cached predicate, nothing is drawn at all,
             // because the canvas has already been cleared. The delegate is created once and then
             // reused from DelegateCache.
@@ -764,8 +764,8 @@ namespace Views
                     // point lies on.
                     this.pendingStartPoint = new System.Windows.Point?(e.GetPosition((System.Windows.IInputElement)this.map));
                     this.isPending = false;
-                    this.aglg.Clear();
-                    this.aglg.Add(viewPoint);
+                    this.drawnLinkVertices.Clear();
+                    this.drawnLinkVertices.Add(viewPoint);
                     this.lastDragPoint = viewPoint;
                     this.hoverPosition = this.FindNearestLinkPosition(position, true);
                     ((System.Windows.UIElement)this.map).CaptureMouse();
@@ -792,10 +792,10 @@ namespace Views
             {
                 // A press counts as a drawn link once the drag threshold was crossed or a second
                 // vertex was clicked. Otherwise it is a plain click.
-                bool disionResults = this.isPending || this.aglg.Count > 1;
+                bool disionResults = this.isPending || this.drawnLinkVertices.Count > 1;
                 var position = e.GetPosition((System.Windows.IInputElement)this.hitTester);
                 // The vertices and the start hit are copied before CancelLinkDrawing clears them.
-                var points = new System.Collections.Generic.List<System.Windows.Point>((System.Collections.Generic.IEnumerable<System.Windows.Point>)this.aglg);
+                var points = new System.Collections.Generic.List<System.Windows.Point>((System.Collections.Generic.IEnumerable<System.Windows.Point>)this.drawnLinkVertices);
                 var hitSource = this.hoverPosition;
                 double num = this.hitTester.TryMapToContent(position, out var viewPoint) ? 1 : 0;
                 this.CancelLinkDrawing();
@@ -872,10 +872,10 @@ namespace Views
             }
             else
             {
-                double num = this.hitTester.TryMapToContent(e.GetPosition((System.Windows.IInputElement)this.hitTester), out var viewPoint) && (viewPoint - this.aglg[this.aglg.Count - 1]).Length >= 1.0 ? 1 : 0;
+                double num = this.hitTester.TryMapToContent(e.GetPosition((System.Windows.IInputElement)this.hitTester), out var viewPoint) && (viewPoint - this.drawnLinkVertices[this.drawnLinkVertices.Count - 1]).Length >= 1.0 ? 1 : 0;
                 if (num != 0)
                 {
-                    this.aglg.Add(viewPoint);
+                    this.drawnLinkVertices.Add(viewPoint);
                     this.isPending = true;
                     this.UpdateLinkPreview();
                 }
@@ -963,7 +963,7 @@ namespace Views
             if (!this.IsDrawingLink())
                 return;
             this.pendingStartPoint = new System.Windows.Point?();
-            this.aglg.Clear();
+            this.drawnLinkVertices.Clear();
             this.hoverPosition = new PolylinePosition();
             this.defaultHint = (string?)null;
             this.editState.vertices = (System.Collections.Generic.List<System.Windows.Point>?)null;
@@ -995,8 +995,8 @@ namespace Views
             else
                 collection = this.GetNetwork()?.apzb(this.GetNetwork2().IsLink(this.hitTester.GetTicks()) ? this.hitTester.GetTicks() : 0L) ?? new System.Collections.Generic.List<float>() { 3.5f };
             // The preview path is the placed vertices plus the current drag point, which is never
-            // stored in aglg itself.
-            var source = new System.Collections.Generic.List<System.Windows.Point>((System.Collections.Generic.IEnumerable<System.Windows.Point>)this.aglg)
+            // stored in drawnLinkVertices itself.
+            var source = new System.Collections.Generic.List<System.Windows.Point>((System.Collections.Generic.IEnumerable<System.Windows.Point>)this.drawnLinkVertices)
             {
                 this.lastDragPoint
             };

@@ -298,12 +298,12 @@ namespace Views
 		}
 
 		/// <summary>
-		/// The busy indicator is requested only when showBusy is true and aipe is set; the reload
+		/// The busy indicator is requested only when showBusy is true and selectingFromCode is set; the reload
 		/// methods below all pass false.
 		/// </summary>
 		private NetworkBrowserControl.BusyScope CreateBusyScope(bool showBusy)
 		{
-			return new NetworkBrowserControl.BusyScope(this, showBusy && this.aipe);
+			return new NetworkBrowserControl.BusyScope(this, showBusy && this.selectingFromCode);
 		}
 
 		/// <summary>

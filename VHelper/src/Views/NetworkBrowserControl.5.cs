@@ -2,7 +2,7 @@
  * Code-behind for a browser panel that filters and lists network objects, shows the elements of
  * the chosen section, and turns toolbar clicks, key presses and row clicks into events for the
  * hosting window. Search results live in the ResultList list, and the main object list is ItemsGrid. The
- * isSelecting, aipe and suppressRoutingChange flags are raised while the code changes a selection itself, so the matching
+ * isSelecting, selectingFromCode and suppressRoutingChange flags are raised while the code changes a selection itself, so the matching
  * selection handlers do nothing during that change. The flag read by IsUpdating() drives the
  * expand toggle: while it is set, no section is current and every section element is collapsed.
  * Imported count rows are resolved to a road or node before rowActivated is raised.
@@ -37,12 +37,12 @@ private void OnClearFilterClicked(object a,System.Windows.RoutedEventArgs b){Fil
 /// <summary>
 /// A call that matches the current state returns at once, so the event and the scrolling below run
 /// only on a real change. After the flag is cleared, the grid is rebuilt only if refreshPending is set,
-/// before visibility is recomputed. Once the toggle button's text and tooltip are updated, aipu is
+/// before visibility is recomputed. Once the toggle button's text and tooltip are updated, expandedChanged is
 /// raised. The current section's selected rows are then scrolled into view; for the main list the
 /// scroll is queued at Loaded priority so it runs after the newly shown elements have been laid
 /// out.
 /// </summary>
-public void SetExpanded(bool a){System.EventHandler b;bool c=IsUpdating()==a;if(c){}else{this.SetUpdating(a);bool d=!IsUpdating()&&refreshPending;if(d){RebuildGridIfNeeded();}UpdateElementVisibility();ExpandButton.Content=IsUpdating()?LocalizedStrings.GetString(1924561271):LocalizedStrings.GetString(1924561164);ExpandButton.ToolTip=IsUpdating()?LocalizedStrings.GetString(1924313575):LocalizedStrings.GetString(1924313501);b=aipu;bool f=b!=null;if(f){b(this,System.EventArgs.Empty);}bool g=!IsUpdating()&&currentEditorKey==NetworkObjectKind.RoutingDecisions;if(g){bool h=RoutingDecisionsGrid.SelectedItem!=null;if(h){RoutingDecisionsGrid.ScrollIntoView(RoutingDecisionsGrid.SelectedItem);}bool i=CompositionGrid.SelectedItem!=null;if(i){CompositionGrid.ScrollIntoView(CompositionGrid.SelectedItem);}}else{bool j=!IsUpdating()&&currentEditorKey==NetworkObjectKind.VehicleInputs;if(j){bool k=VehicleInputsGrid.SelectedItem!=null;if(k){VehicleInputsGrid.ScrollIntoView(VehicleInputsGrid.SelectedItem);}}else{bool l=!IsUpdating()&&ItemsGrid.SelectedItem!=null;if(l){this.Dispatcher.BeginInvoke(new System.Action(ScrollSelectedStopIntoView),System.Windows.Threading.DispatcherPriority.Loaded,System.Array.Empty<object>());}}}}}
+public void SetExpanded(bool a){System.EventHandler b;bool c=IsUpdating()==a;if(c){}else{this.SetUpdating(a);bool d=!IsUpdating()&&refreshPending;if(d){RebuildGridIfNeeded();}UpdateElementVisibility();ExpandButton.Content=IsUpdating()?LocalizedStrings.GetString(1924561271):LocalizedStrings.GetString(1924561164);ExpandButton.ToolTip=IsUpdating()?LocalizedStrings.GetString(1924313575):LocalizedStrings.GetString(1924313501);b=expandedChanged;bool f=b!=null;if(f){b(this,System.EventArgs.Empty);}bool g=!IsUpdating()&&currentEditorKey==NetworkObjectKind.RoutingDecisions;if(g){bool h=RoutingDecisionsGrid.SelectedItem!=null;if(h){RoutingDecisionsGrid.ScrollIntoView(RoutingDecisionsGrid.SelectedItem);}bool i=CompositionGrid.SelectedItem!=null;if(i){CompositionGrid.ScrollIntoView(CompositionGrid.SelectedItem);}}else{bool j=!IsUpdating()&&currentEditorKey==NetworkObjectKind.VehicleInputs;if(j){bool k=VehicleInputsGrid.SelectedItem!=null;if(k){VehicleInputsGrid.ScrollIntoView(VehicleInputsGrid.SelectedItem);}}else{bool l=!IsUpdating()&&ItemsGrid.SelectedItem!=null;if(l){this.Dispatcher.BeginInvoke(new System.Action(ScrollSelectedStopIntoView),System.Windows.Threading.DispatcherPriority.Loaded,System.Array.Empty<object>());}}}}}
 /// <summary>
 /// Every element of every section in Sections is visited once, and Distinct covers elements shared by
 /// several Sections: an element stays visible only if the current section owns it. With no current
@@ -61,11 +61,11 @@ private void UpdateElementVisibility(){BrowserSection a=IsUpdating()?null:GetCur
 private void UpdateEmptyState(){bool a=ItemsGrid.Visibility==System.Windows.Visibility.Visible&&ItemsGrid.Items.Count==0&&ConflictText.Visibility!=System.Windows.Visibility.Visible;ConflictPanel.Visibility=a?System.Windows.Visibility.Visible:System.Windows.Visibility.Collapsed;if(!a){}else{string b=FilterBox.Text.Trim();bool d=network!=null&&b.Length>0;System.Collections.Generic.IList<RoadEntry> asw=sourceItems;string name;if(asw==null){name=null;}else{name=System.Linq.Enumerable.FirstOrDefault(asw,IsDetectorOfSelectedType)?.DisplayName;}if(name==null){name=LocalizedStrings.GetString(1924286027);}var e=name;ConflictHintText.Text=network==null?LocalizedStrings.GetString(1924313369):d?LocalizedStrings.GetString(1924556386)+e.ToLowerInvariant()+LocalizedStrings.GetString(1924313376)+b+LocalizedStrings.GetString(1924516463):LocalizedStrings.GetString(1924313551)+e.ToLowerInvariant()+LocalizedStrings.GetString(1924545334);ConflictLinkText.Visibility=d?System.Windows.Visibility.Visible:System.Windows.Visibility.Collapsed;}}
 private void OnToggleExpandClicked(object a,System.Windows.RoutedEventArgs b){SetExpanded(!IsUpdating());}
 /// <summary>
-/// Skipped while aipe is set. In link connector mode, selectedLinkIds is rebuilt from the selected
+/// Skipped while selectingFromCode is set. In link connector mode, selectedLinkIds is rebuilt from the selected
 /// RoadElement items so it always matches the grid, and other item types are ignored. The per-kind
 /// requests fire before selectionCommitted, which is always raised last.
 /// </summary>
-private void OnScopeSelectionChanged(object a,System.Windows.Controls.SelectionChangedEventArgs b){bool c=aipe;if(c){}else{bool d=currentEditorKey==NetworkObjectKind.LinkConnectors;if(d){selectedLinkIds.Clear();selectedLinkIds.AddRange(System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<RoadElement>(ItemsGrid.SelectedItems),DelegateCache.Instance.GetLinkId));}UpdateSelectionInfo();UpdateSelectionCommands();UpdateSectionButtons();bool e=currentEditorKey==NetworkObjectKind.TravelTimeMeasurements&&IsSecondFilterChecked();if(e){RaiseTravelTimeRequested();}bool f=currentEditorKey==NetworkObjectKind.TransitLines;if(f){RaiseTransitLinesRequested();}bool g=currentEditorKey==NetworkObjectKind.DTAPaths;if(g){RaiseDtaPathsRequested();}RaiseSelectionCommitted();}}
+private void OnScopeSelectionChanged(object a,System.Windows.Controls.SelectionChangedEventArgs b){bool c=selectingFromCode;if(c){}else{bool d=currentEditorKey==NetworkObjectKind.LinkConnectors;if(d){selectedLinkIds.Clear();selectedLinkIds.AddRange(System.Linq.Enumerable.Select(System.Linq.Enumerable.OfType<RoadElement>(ItemsGrid.SelectedItems),DelegateCache.Instance.GetLinkId));}UpdateSelectionInfo();UpdateSelectionCommands();UpdateSectionButtons();bool e=currentEditorKey==NetworkObjectKind.TravelTimeMeasurements&&IsSecondFilterChecked();if(e){RaiseTravelTimeRequested();}bool f=currentEditorKey==NetworkObjectKind.TransitLines;if(f){RaiseTransitLinesRequested();}bool g=currentEditorKey==NetworkObjectKind.DTAPaths;if(g){RaiseDtaPathsRequested();}RaiseSelectionCommitted();}}
 /// <summary>
 /// The edit button is enabled only in Sections mode with exactly one MapElement selected; two
 /// selected, or any other mode, count as disabled. The hint text follows the same rule.
@@ -96,7 +96,7 @@ private void RaiseTransitLinesRequested(){transitLinesRequested?.Invoke(this,Sys
 private void RaiseDtaPathsRequested(){aiqu?.Invoke(this,System.EventArgs.Empty);}
 private void RaiseSelectionCommitted(){System.EventHandler a=selectionCommitted;bool b=a!=null;if(b){a(this,System.EventArgs.Empty);}}
 private void RaiseRoutingSelectionChanged(){System.EventHandler a=routingSelectionChanged;bool b=a!=null;if(b){a(this,System.EventArgs.Empty);}}
-private void OnResetClicked(object a,System.Windows.RoutedEventArgs b){System.EventHandler c=aipy;bool d=c!=null;if(d){c(this,System.EventArgs.Empty);}}
+private void OnResetClicked(object a,System.Windows.RoutedEventArgs b){System.EventHandler c=resetToggled;bool d=c!=null;if(d){c(this,System.EventArgs.Empty);}}
 /// <summary>
 /// An edit of either route value box (ValueBox, SecondValueBox) refreshes the route buttons' state
 /// for all routes (the route-list overload, passing null).
@@ -128,7 +128,7 @@ private void OnExportClicked(object a,System.Windows.RoutedEventArgs b){RaiseRou
 /// Signal groups are refreshed before routingChanged, so listeners see current groups, and
 /// selectionCommitted comes last.
 /// </summary>
-private void OnSectionsSelectionChanged(object a,System.Windows.Controls.SelectionChangedEventArgs b){bool c=aipe;if(c){}else{RefreshSignalGroups();RaiseRoutingChanged();RaiseSelectionCommitted();}}
+private void OnSectionsSelectionChanged(object a,System.Windows.Controls.SelectionChangedEventArgs b){bool c=selectingFromCode;if(c){}else{RefreshSignalGroups();RaiseRoutingChanged();RaiseSelectionCommitted();}}
 private void RaiseRoutingChanged(){System.EventHandler a=routingChanged;bool b=a!=null;if(b){a(this,System.EventArgs.Empty);}}
 /// <summary>
 /// The routing type counts as changed when exactly one of the old and new ZoneType values is null,
@@ -137,7 +137,7 @@ private void RaiseRoutingChanged(){System.EventHandler a=routingChanged;bool b=a
 /// decisions handler rebuilds selectedRoutes from the Route items selected in CompositionGrid, then updates
 /// the routes, reloads vehicle inputs, and raises the two events in order.
 /// </summary>
-private void OnRoutingTypeChanged(object a,System.Windows.Controls.SelectionChangedEventArgs b){bool c=suppressRoutingChange;if(c){}else{RoutingOption d=RoutingTypeSelector.SelectedItem as RoutingOption;bool t;if(d!=null){ZoneType? z=d.RoutingType,zz=lastRoutingType;t=z.GetValueOrDefault()==zz.GetValueOrDefault()&z.HasValue==zz.HasValue;}else{t=true;}bool i=t;if(!i){lastRoutingType=d.RoutingType;selectedRoutes.Clear();this.ReloadRoutingDecisions(false,null,null);}}}private void OnDecisionsSelectionChanged(object a,System.Windows.Controls.SelectionChangedEventArgs b){bool c=aipe;if(c){}else{selectedRoutes.Clear();selectedRoutes.AddRange(System.Linq.Enumerable.OfType<RouteChoice>(CompositionGrid.SelectedItems));UpdateRouteSelection();this.OnVehicleInputsLoaded((System.Collections.Generic.IList<RouteChoice>)null);RaiseRoutingSelectionChanged();RaiseSelectionCommitted();}}private void OnRoutingDecisionsMouseDown(object a,System.Windows.Input.MouseButtonEventArgs b){this.RaiseRowActivated(RoutingDecisionsGrid,b,NetworkObjectKind.RoutingDecisions,RoutingDecisionsGrid.SelectedItem);}
+private void OnRoutingTypeChanged(object a,System.Windows.Controls.SelectionChangedEventArgs b){bool c=suppressRoutingChange;if(c){}else{RoutingOption d=RoutingTypeSelector.SelectedItem as RoutingOption;bool t;if(d!=null){ZoneType? z=d.RoutingType,zz=lastRoutingType;t=z.GetValueOrDefault()==zz.GetValueOrDefault()&z.HasValue==zz.HasValue;}else{t=true;}bool i=t;if(!i){lastRoutingType=d.RoutingType;selectedRoutes.Clear();this.ReloadRoutingDecisions(false,null,null);}}}private void OnDecisionsSelectionChanged(object a,System.Windows.Controls.SelectionChangedEventArgs b){bool c=selectingFromCode;if(c){}else{selectedRoutes.Clear();selectedRoutes.AddRange(System.Linq.Enumerable.OfType<RouteChoice>(CompositionGrid.SelectedItems));UpdateRouteSelection();this.OnVehicleInputsLoaded((System.Collections.Generic.IList<RouteChoice>)null);RaiseRoutingSelectionChanged();RaiseSelectionCommitted();}}private void OnRoutingDecisionsMouseDown(object a,System.Windows.Input.MouseButtonEventArgs b){this.RaiseRowActivated(RoutingDecisionsGrid,b,NetworkObjectKind.RoutingDecisions,RoutingDecisionsGrid.SelectedItem);}
 private void OnRoutingTurnsMouseDown(object a,System.Windows.Input.MouseButtonEventArgs b){this.RaiseRowActivated(CompositionGrid,b,NetworkObjectKind.RoutingDecisions,CompositionGrid.SelectedItem);}
 /// <summary>
 /// A group row reports its RepresentativeInput, and no selected group gives null, so nothing is

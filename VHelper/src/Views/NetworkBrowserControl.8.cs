@@ -155,7 +155,7 @@ namespace Views
     }
 
     /// <summary>
-    /// Sets owner.aipe to true on construction and writes back the supplied previous value on
+    /// Sets owner.selectingFromCode to true on construction and writes back the supplied previous value on
     /// Dispose. The caller must pass the flag's current value as b, or a nested scope will restore
     /// the wrong state when it is disposed.
     /// </summary>
@@ -165,12 +165,12 @@ namespace Views
       {
         this.owner = a;
         this.previousFlag = b;
-        this.owner.aipe = true;
+        this.owner.selectingFromCode = true;
       }
 
       public void Dispose()
       {
-        this.owner.aipe = this.previousFlag;
+        this.owner.selectingFromCode = this.previousFlag;
       }
 
       private readonly NetworkBrowserControl owner;

@@ -33,7 +33,7 @@ namespace Views
         private bool hideVolumes;
 
         /// <summary>Raised while the code itself sets a selection; busy scopes show the indicator only then.</summary>
-        private bool aipe;
+        private bool selectingFromCode;
 
         /// <summary>The sum of the shown matrix cells.</summary>
         private double matrixTotal;
@@ -52,10 +52,10 @@ namespace Views
         private int displayMode;
 
         /// <summary>Raised when the expanded state has changed.</summary>
-        private EventHandler aipu;
+        private EventHandler expandedChanged;
 
         /// <summary>Raised when the reset switch is toggled.</summary>
-        private EventHandler aipy;
+        private EventHandler resetToggled;
 
         /// <summary>Raised when the DTA paths are asked for.</summary>
         private EventHandler aiqu;

@@ -97,7 +97,7 @@ namespace Views
             List<RouteChoice> keep = routes.Where(selectedRoutes.Contains).ToList();
             DataGridEdits.CancelEdits(CompositionGrid);
             // The grid's own selection events are not handled while it is rebuilt.
-            aipe = true;
+            selectingFromCode = true;
             try
             {
                 routesViewSource = new CollectionViewSource { Source = routes };
@@ -108,13 +108,13 @@ namespace Views
             }
             finally
             {
-                aipe = false;
+                selectingFromCode = false;
             }
         }
 
         private void OnRoutingDecisionSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (aipe)
+            if (selectingFromCode)
                 return;
             RefreshRouteGrid();
             UpdateToolbarState();
@@ -125,7 +125,7 @@ namespace Views
         /// <summary>The interval grid follows the selected input groups (all shown groups when none is selected).</summary>
         private void OnVehicleInputSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (aipe)
+            if (selectingFromCode)
                 return;
             List<VehicleInputBrowserGroup> groups = VehicleInputsGrid.SelectedItems.OfType<VehicleInputBrowserGroup>().ToList();
             vehicleIntervalBinder.UpdateItems(groups.Count > 0 ? groups : VehicleInputsGrid.Items.OfType<VehicleInputBrowserGroup>().ToList());
@@ -136,7 +136,7 @@ namespace Views
         /// <summary>The relative flow grid follows the selected compositions (all shown ones when none is selected).</summary>
         private void OnCompositionSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (aipe)
+            if (selectingFromCode)
                 return;
             List<TrafficCompositionBrowserRow> rows = TrafficCompositionsGrid.SelectedItems.OfType<TrafficCompositionBrowserRow>().ToList();
             compositionFlowBinder.UpdateItems(rows.Count > 0 ? rows : TrafficCompositionsGrid.Items.OfType<TrafficCompositionBrowserRow>().ToList());

@@ -10,11 +10,11 @@ namespace Views {
     using OptionItem = global::OptionViewModel;
     public sealed partial class NetworkMapView : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
         private void RelayoutPanels() {
-            if (layerEntries == null || xoy || !this.IsLoaded) {
+            if (layerEntries == null || isLayingOutPanels || !this.IsLoaded) {
                 return;
             }
 
-            xoy = true;
+            isLayingOutPanels = true;
             try {
                 double leftWidth = infoPanel.ActualWidth + infoPanel.Margin.Left + infoPanel.Margin.Right;
                 double rightMargin = legendPanel.Margin.Right;
@@ -27,7 +27,7 @@ namespace Views {
                     groupPopup.IsOpen = false;
                 }
             } finally {
-                xoy = false;
+                isLayingOutPanels = false;
             }
         }
         private void LayoutDropdown() {
@@ -104,7 +104,7 @@ namespace Views {
                 return;
             }
 
-            RadioButton choice = System.Linq.Enumerable.FirstOrDefault(xou, item => ReferenceEquals(item.Value, tool)).Key;
+            RadioButton choice = System.Linq.Enumerable.FirstOrDefault(toolRadios, item => ReferenceEquals(item.Value, tool)).Key;
             if (choice == null) {
                 return;
             }
@@ -335,7 +335,7 @@ namespace Views {
             }
 
             foreach (OptionItem item in optionItems) {
-                item.IsToolActive = System.Linq.Enumerable.Any(xou, option => ReferenceEquals(option.Value, item));
+                item.IsToolActive = System.Linq.Enumerable.Any(toolRadios, option => ReferenceEquals(option.Value, item));
             }
         }
         private EditKind GetModeForButton(object sender) {

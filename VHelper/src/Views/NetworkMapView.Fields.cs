@@ -43,9 +43,9 @@ namespace Views
         /// <summary>Set while an address search runs, so that a second one does not start.</summary>
         private bool isSearching;
         /// <summary>The radio of each tool and the option item it stands for in the tools list.</summary>
-        private readonly Dictionary<RadioButton, OptionItem> xou = new Dictionary<RadioButton, OptionItem>();
+        private readonly Dictionary<RadioButton, OptionItem> toolRadios = new Dictionary<RadioButton, OptionItem>();
         /// <summary>Set while the panels are laid out, so that the size changes this causes do not lay them out again.</summary>
-        private bool xoy;
+        private bool isLayingOutPanels;
         private EventHandler xor;
         private EventHandler xos;
         private EventHandler xpk;

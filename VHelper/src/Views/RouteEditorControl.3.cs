@@ -820,7 +820,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 Vector offset = contentPoint - movingLinkOffset;
                 editState.dragOffset = offset;
                 map.Cursor = global::System.Windows.Input.Cursors.SizeAll;
-                agps = string.Format(global::System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924186629), movingLink.ID, FormatDistance2(offset.Length));
+                linkEditStatus = string.Format(global::System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924186629), movingLink.ID, FormatDistance2(offset.Length));
                 RefreshView();
                 RefreshTooltip();
             }
@@ -861,7 +861,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                 }
 
                 map.Cursor = null;
-                agps = null;
+                linkEditStatus = null;
                 RefreshView();
             }
 
@@ -886,7 +886,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                     map.ReleaseMouseCapture();
                 }
 
-                agps = null;
+                linkEditStatus = null;
                 RefreshView();
             }
 
@@ -1018,7 +1018,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                     // point count, how far the anchor is from the vertex's original point, the
                     // preview length and the current link length.
                     string moveDistance = FormatDistance2((editState.anchorPoint - link.GetPolyline()[selectedIndex]).Length);
-                    agps = string.Format(global::System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924186963), text, link.ID, selectedIndex + 1, list.Count, moveDistance, FormatDistance2(totalLength), FormatDistance2(link.Length));
+                    linkEditStatus = string.Format(global::System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924186963), text, link.ID, selectedIndex + 1, list.Count, moveDistance, FormatDistance2(totalLength), FormatDistance2(link.Length));
                 }
                 else
                 {
@@ -1026,7 +1026,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
                     // is shown only when it is above 1. For example, 8 vertices previewed as 5
                     // shows 3.
                     int removed = link.GetPolyline().Count - list.Count;
-                    agps = string.Format(global::System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924187089), text, link.ID, selectedIndex + 1, hoverIndex + 1, (removed > 1) ? string.Format(global::System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924517800), removed) : string.Empty, FormatDistance2(totalLength), FormatDistance2(link.Length));
+                    linkEditStatus = string.Format(global::System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924187089), text, link.ID, selectedIndex + 1, hoverIndex + 1, (removed > 1) ? string.Format(global::System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924517800), removed) : string.Empty, FormatDistance2(totalLength), FormatDistance2(link.Length));
                 }
             }
 

@@ -3,7 +3,7 @@
  * vertices and edges, inserting and dragging vertices, drawing polygons click by click, and
  * drawing rectangles or circles by dragging. Input handlers such as OnMapMouseDown,
  * OnMapMouseMove, OnMapMouseUp, OnPrimaryButtonDown and OnKeyDown change shared fields
- * (pendingPoints, agne, agnf, agng, agnm, agnn, agnp, agnt, agns), and RefreshOverlay and
+ * (pendingPoints, agne, agnf, agng, agnm, draggedPolygonVertex, agnp, agnt, agns), and RefreshOverlay and
  * UpdateInfoPanel2 turn those fields into the overlay and status text. Finished geometry goes
  * through SubmitSection, SubmitShape or SubmitPath, which call the NetworkEditor and report its
  * ValidationResult through RaiseMessage. Some submissions run right away; others show the points
@@ -562,8 +562,8 @@ namespace Views
           // offsets are measured from it.
           this.hitTester.TryMapToContent(position, out contentPoint);
           this.isPolygonClosed = true;
-          // agnn is the vertex being dragged, or -1 when the whole outline moves.
-          this.agnn = index;
+          // draggedPolygonVertex is the vertex being dragged, or -1 when the whole outline moves.
+          this.draggedPolygonVertex = index;
           this.vertexDragStart = contentPoint;
           this.pathPoints = (List<Point>) null;
           this.map.CaptureMouse();
@@ -616,12 +616,12 @@ namespace Views
             // The offset is measured from the press point agno, so each move redraws from the
             // stored entry points and errors do not build up across moves.
             drag.Offset = context.Point - this.vertexDragStart;
-            if (this.agnn >= 0)
+            if (this.draggedPolygonVertex >= 0)
               this.pathPoints = tuple.Item2.Select<Point, Point>(new Func<Point, int, Point>(context.AdjustPoint)).ToList<Point>();
             else
               this.pathPoints = tuple.Item2.Select<Point, Point>(new Func<Point, Point>(drag.Translate)).ToList<Point>();
             this.map.Cursor = Cursors.SizeAll;
-            this.pathHint = this.agnn >= 0 ? LocalizedStrings.GetString(1924188207) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString() + LocalizedStrings.GetString(1924545334) : LocalizedStrings.GetString(1924186585) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString() + LocalizedStrings.GetString(1924545334);
+            this.pathHint = this.draggedPolygonVertex >= 0 ? LocalizedStrings.GetString(1924188207) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString() + LocalizedStrings.GetString(1924545334) : LocalizedStrings.GetString(1924186585) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString() + LocalizedStrings.GetString(1924545334);
             this.RefreshView();
           }
         }
@@ -687,9 +687,9 @@ namespace Views
       this.mouseDownPoint2 = new Point?();
       if (this.isPolygonClosed)
       {
-        // agnp and agnn are copied because EndVertexEdit resets them.
+        // agnp and draggedPolygonVertex are copied because EndVertexEdit resets them.
         List<Point> points = this.pathPoints;
-        int index = this.agnn;
+        int index = this.draggedPolygonVertex;
         this.EndVertexEdit();
         a.Handled = true;
         // A plain click on an item, or a drag that never produced points, saves nothing.
@@ -714,7 +714,7 @@ namespace Views
         return;
       this.isPolygonClosed = false;
       this.pathPoints = (List<Point>) null;
-      this.agnn = -1;
+      this.draggedPolygonVertex = -1;
       if (this.map.IsMouseCaptured)
         this.map.ReleaseMouseCapture();
       this.map.Cursor = Cursors.Arrow;

@@ -4,7 +4,7 @@
  * press records agoa and movement of 5 px or more sets agoc. A release that stayed within 5 px
  * becomes a vertex through the scheduler from GetUiScheduler, and RedrawOverlay repaints backgroundCanvas from
  * that scheduler's polygons and vertices. In rule mode, press, move and release share agoo and
- * agop to tell clicks from drags, while conflictMarkerId, agoi and selectedLane hold the selection
+ * agop to tell clicks from drags, while conflictMarkerId, selectedMarkerIndex and selectedLane hold the selection
  * that UpdateViewState and UpdateStatusPanel turn into drawing state and text. Bus line selection
  * follows the same pattern through agow and busLineChanged.
  */
@@ -420,11 +420,11 @@ namespace Views
 		/// </summary>
 		internal void SelectRule(long a, int b)
 		{
-			if (a != conflictMarkerId || b != agoi)
+			if (a != conflictMarkerId || b != selectedMarkerIndex)
 			{
 				bool num = a != conflictMarkerId;
 				conflictMarkerId = a;
-				agoi = (a == 0L) ? (-1) : b;
+				selectedMarkerIndex = (a == 0L) ? (-1) : b;
 				RefreshView();
 				if (num)
 				{
@@ -711,9 +711,9 @@ namespace Views
 				{
 					conflictPosition = this.FindLaneAt(point, out conflictLaneIndex);
 					map.Cursor = conflictPosition.IsNull() ? GetDefaultCursor() : Cursors.SizeAll;
-					// The text depends on whether the rule's own position (agoi < 0) or one of its
+					// The text depends on whether the rule's own position (selectedMarkerIndex < 0) or one of its
 					// markers is being dragged.
-					string kind = agoi < 0 ? RuntimeGuard.Lookup(1924269606) : RuntimeGuard.Lookup(1924269590);
+					string kind = selectedMarkerIndex < 0 ? RuntimeGuard.Lookup(1924269606) : RuntimeGuard.Lookup(1924269590);
 					conflictHint = conflictPosition.IsNull() ? RuntimeGuard.Lookup(1924189321) : RuntimeGuard.Lookup(1924189332) + kind + RuntimeGuard.Lookup(1924554000) + GetLinkLabel(conflictPosition.GetPolyline(), 0L) + FormatLaneNumber(conflictLaneIndex) + RuntimeGuard.Lookup(1924545334);
 					RefreshView();
 				}
@@ -758,7 +758,7 @@ namespace Views
 				a.Handled = true;
 				if (!isClick && !target.IsNull())
 				{
-					ValidationResult result = GetNetwork().MoveConflictMarker(conflictMarkerId, agoi, target.GetPolyline().ID, lane, target.Distance);
+					ValidationResult result = GetNetwork().MoveConflictMarker(conflictMarkerId, selectedMarkerIndex, target.GetPolyline().ID, lane, target.Distance);
 					RaiseMessage(result.IsValid() ? result.GetMessage() + RuntimeGuard.Lookup(1924430770) : result.GetMessage());
 				}
 				return true;
@@ -843,9 +843,9 @@ namespace Views
 			}
 			// Only the selected marker is removed when one is selected and more markers remain,
 			// and the rule stays selected. Otherwise the whole rule is deleted and the selection
-			// cleared; for example, agoi = 0 with a single marker deletes the rule.
-			bool markerOnly = agoi >= 0 && rule.ConflictMarkers.Count > 1;
-			ValidationResult result = markerOnly ? GetNetwork().DeleteConflictMarker(rule.ID, agoi) : GetNetwork().DeletePriorityRules(new long[] { rule.ID });
+			// cleared; for example, selectedMarkerIndex = 0 with a single marker deletes the rule.
+			bool markerOnly = selectedMarkerIndex >= 0 && rule.ConflictMarkers.Count > 1;
+			ValidationResult result = markerOnly ? GetNetwork().DeleteConflictMarker(rule.ID, selectedMarkerIndex) : GetNetwork().DeletePriorityRules(new long[] { rule.ID });
 			if (result.IsValid())
 			{
 				SelectRule(markerOnly ? rule.ID : 0L, -1);
@@ -875,7 +875,7 @@ namespace Views
 		/// <summary>
 		/// Fills editState for drawing, choosing from the pending lane pick first, then the pending
 		/// request agon, then the selected rule. lastRevision stays -2 unless a rule is selected,
-		/// in which case it holds agoi. During a drag, the drop target replaces the rule position
+		/// in which case it holds selectedMarkerIndex. During a drag, the drop target replaces the rule position
 		/// or the dragged marker for a live preview.
 		/// </summary>
 		private void UpdateViewState()
@@ -915,10 +915,10 @@ namespace Views
 			// Lane 0 stands for all lanes.
 			editState.clickCount = rule.AllLanes ? 0 : rule.LaneID;
 			editState.indexedElements = rule.ConflictMarkers.Select<VHelper.VISSIMConflictMarker, Tuple<PolylinePosition, int>>(resolver.ToMarkerPosition).ToList();
-			editState.lastRevision = agoi;
+			editState.lastRevision = selectedMarkerIndex;
 			if (isDraggingConflict && !conflictPosition.IsNull())
 			{
-				if (agoi < 0)
+				if (selectedMarkerIndex < 0)
 				{
 					editState.pivotElement = conflictPosition;
 					// For all-lanes rules the lane stays 0 while the rule position is dragged.
@@ -927,16 +927,16 @@ namespace Views
 						editState.clickCount = conflictLaneIndex;
 					}
 				}
-				else if (agoi < rule.ConflictMarkers.Count)
+				else if (selectedMarkerIndex < rule.ConflictMarkers.Count)
 				{
-					editState.indexedElements[agoi] = Tuple.Create(conflictPosition, rule.ConflictMarkers[agoi].AllLanes ? 0 : conflictLaneIndex);
+					editState.indexedElements[selectedMarkerIndex] = Tuple.Create(conflictPosition, rule.ConflictMarkers[selectedMarkerIndex].AllLanes ? 0 : conflictLaneIndex);
 				}
 			}
 		}
 
 		/// <summary>
 		/// Returns false outside rule mode. Otherwise it shows the status panel with a title that
-		/// reflects a lane pick, no rule, or a rule with its 1-based marker number (agoi + 1) or
+		/// reflects a lane pick, no rule, or a rule with its 1-based marker number (selectedMarkerIndex + 1) or
 		/// its own position. The subtitle is the current hint agot, or a default text when no hint
 		/// is set.
 		/// </summary>
@@ -948,7 +948,7 @@ namespace Views
 			}
 			statusBorder.Visibility = Visibility.Visible;
 			VHelper.VISSIMPriorityRule rule = GetSelectedRule();
-			tooltipTitle.Text = HasSelectedLane() ? RuntimeGuard.Lookup(1924189250) : (rule == null ? RuntimeGuard.Lookup(1924466845) : RuntimeGuard.Lookup(1924189186) + rule.ID.ToString(CultureInfo.CurrentCulture) + (agoi >= 0 ? RuntimeGuard.Lookup(1924189291) + (agoi + 1).ToString(CultureInfo.CurrentCulture) : RuntimeGuard.Lookup(1924189305)));
+			tooltipTitle.Text = HasSelectedLane() ? RuntimeGuard.Lookup(1924189250) : (rule == null ? RuntimeGuard.Lookup(1924466845) : RuntimeGuard.Lookup(1924189186) + rule.ID.ToString(CultureInfo.CurrentCulture) + (selectedMarkerIndex >= 0 ? RuntimeGuard.Lookup(1924189291) + (selectedMarkerIndex + 1).ToString(CultureInfo.CurrentCulture) : RuntimeGuard.Lookup(1924189305)));
 			NodeSubtitleText.Text = conflictHint ?? (rule == null ? RuntimeGuard.Lookup(1924189465) : RuntimeGuard.Lookup(1924189626));
 			return true;
 		}

@@ -13,16 +13,16 @@ namespace Views
 	public sealed partial class RouteEditorControl
 	{
 		/// <summary>Measured points (longitude, latitude) of the measuring tool, in click order.</summary>
-		private readonly List<Point> agla = new List<Point>();
+		private readonly List<Point> measuredPoints = new List<Point>();
 		/// <summary>Vertices of the link being drawn, in view coordinates.</summary>
-		private readonly List<Point> aglg = new List<Point>();
+		private readonly List<Point> drawnLinkVertices = new List<Point>();
 		/// <summary>Index of the dragged vertex of the polygon being edited, -1 when none.</summary>
-		private int agnn = -1;
+		private int draggedPolygonVertex = -1;
 		private bool agog;
 		/// <summary>Index of the selected conflict marker of the priority rule; -1 is the rule's own position.</summary>
-		private int agoi = -1;
+		private int selectedMarkerIndex = -1;
 		/// <summary>Status line of the link edit mode (link move and vertex drag).</summary>
-		private string agps;
+		private string linkEditStatus;
 		private Point? middleDragStart;
 		private EventHandler<object> itemActivated;
 		private EventHandler viewportChanged;
