@@ -51,13 +51,13 @@ internal static partial class NetworkXmlWriter
 			// A split is skipped when its source link element is absent, when an element with the
 			// new id already exists (so a repeated run does not clone twice), or when the road cache
 			// reports the source link removed.
-			if (!linkElements.TryGetValue(split.abfo, out sourceLink) || linkElements.ContainsKey(split.successCount) || network.GetEditTracker().GetRoadCache().IsRemoved(split.abfo))
+			if (!linkElements.TryGetValue(split.SourceLinkId, out sourceLink) || linkElements.ContainsKey(split.successCount) || network.GetEditTracker().GetRoadCache().IsRemoved(split.SourceLinkId))
 			{
 				continue;
 			}
-			// The first UpdateLinkPoints call edits the source link with abfu, abft and the extra
+			// The first UpdateLinkPoints call edits the source link with SourcePointKeys, SourcePointsBefore and the extra
 			// state, and its ConflictResult is checked before any cloning.
-			var conflict = NetworkXmlWriter.UpdateLinkPoints(sourceLink, linkPath, split.abfo, split.abfu, (System.Collections.Generic.IList<Coordinate>)split.abft, NetworkXmlWriter.GetConnectorPoints(network, (System.Collections.Generic.IEnumerable<Coordinate>)split.abft), network.GetExtraState(), ref changed);
+			var conflict = NetworkXmlWriter.UpdateLinkPoints(sourceLink, linkPath, split.SourceLinkId, split.SourcePointKeys, (System.Collections.Generic.IList<Coordinate>)split.SourcePointsBefore, NetworkXmlWriter.GetConnectorPoints(network, (System.Collections.Generic.IEnumerable<Coordinate>)split.SourcePointsBefore), network.GetExtraState(), ref changed);
 			// When points moved, every element with the looked-up tag name goes to
 			// UpdatePositionReferences together with a one-entry map from the source id to this
 			// conflict.
@@ -65,7 +65,7 @@ internal static partial class NetworkXmlWriter
 			{
 				var conflicts = new System.Collections.Generic.Dictionary<long, ConflictResult>
 				{
-					{ split.abfo, conflict }
+					{ split.SourceLinkId, conflict }
 				};
 				foreach (var element in document.GetElementsByTagName(RuntimeGuard.Lookup(1924541870)).OfType<System.Xml.XmlElement>().ToList())
 				{
@@ -84,11 +84,11 @@ internal static partial class NetworkXmlWriter
 				index = new NetworkXmlWriter.ElementIndex((System.Xml.XmlElement)sourceLink.ParentNode, linkElements);
 			}
 			NetworkXmlWriter.InsertOrdered((System.Xml.XmlElement)sourceLink.ParentNode, copiedLink, split.successCount, index);
-			// abft's points are boxed into one object list that is passed to both following calls;
+			// SourcePointsBefore's points are boxed into one object list that is passed to both following calls;
 			// the source link then gets groups and the copy gets history, each with its own
 			// connector points.
-			var points = ((System.Collections.Generic.IEnumerable<Coordinate>)split.abft).Select((Coordinate point) => (object)point).ToList();
-			NetworkXmlWriter.UpdateLinkPoints(sourceLink, linkPath, split.abfo, points, (System.Collections.Generic.IList<Coordinate>)split.groups, NetworkXmlWriter.GetConnectorPoints(network, (System.Collections.Generic.IEnumerable<Coordinate>)split.groups), null, ref changed);
+			var points = ((System.Collections.Generic.IEnumerable<Coordinate>)split.SourcePointsBefore).Select((Coordinate point) => (object)point).ToList();
+			NetworkXmlWriter.UpdateLinkPoints(sourceLink, linkPath, split.SourceLinkId, points, (System.Collections.Generic.IList<Coordinate>)split.groups, NetworkXmlWriter.GetConnectorPoints(network, (System.Collections.Generic.IEnumerable<Coordinate>)split.groups), null, ref changed);
 			NetworkXmlWriter.UpdateLinkPoints(copiedLink, linkPath, split.successCount, points, (System.Collections.Generic.IList<Coordinate>)split.history, NetworkXmlWriter.GetConnectorPoints(network, (System.Collections.Generic.IEnumerable<Coordinate>)split.history), null, ref changed);
 			// Every ancestor of either link element goes into Visited, so no candidate that is
 			// such an ancestor lands in pending.
@@ -147,13 +147,13 @@ internal static partial class NetworkXmlWriter
 				}
 				// Elements whose range ends and link sequence mention neither the source id nor
 				// the new id are left untouched.
-				if (startId != split.abfo && startId != split.successCount && endId != split.abfo && endId != split.successCount && !linkIds.Contains(split.abfo) && !linkIds.Contains(split.successCount))
+				if (startId != split.SourceLinkId && startId != split.successCount && endId != split.SourceLinkId && endId != split.successCount && !linkIds.Contains(split.SourceLinkId) && !linkIds.Contains(split.successCount))
 				{
 					continue;
 				}
 				// BuildPath gets the range ends, the old sequence, both link ids, failureCount and
 				// the start/end membership tests; its out value is discarded.
-				System.Collections.Generic.List<long> path = GeometryMath.BuildPath(startId, (System.Collections.Generic.IList<long>)linkIds, endId, split.abfo, split.successCount, split.failureCount, startLinks.Contains, endLinks.Contains, out _);
+				System.Collections.Generic.List<long> path = GeometryMath.BuildPath(startId, (System.Collections.Generic.IList<long>)linkIds, endId, split.SourceLinkId, split.successCount, split.failureCount, startLinks.Contains, endLinks.Contains, out _);
 				var differs = GeometryMath.SequenceDiffers((System.Collections.Generic.IList<long>)linkIds, (System.Collections.Generic.IList<long>)path);
 				// Only a changed sequence is written back, into the list GetChildLinkIds reads, and
 				// the cache is replaced so later splits compare against this path.
@@ -201,7 +201,7 @@ internal static partial class NetworkXmlWriter
 	private static bool MoveToSplitPart(System.Xml.XmlElement element, Statistics split)
 	{
 		double position;
-		if (NetworkXmlWriter.ReadLinkId(element) != split.abfo || !XmlValueParser.TryParseValue<double>(element.GetAttribute(RuntimeGuard.Lookup(1924479941)), out position))
+		if (NetworkXmlWriter.ReadLinkId(element) != split.SourceLinkId || !XmlValueParser.TryParseValue<double>(element.GetAttribute(RuntimeGuard.Lookup(1924479941)), out position))
 		{
 			return false;
 		}
@@ -233,7 +233,7 @@ internal static partial class NetworkXmlWriter
 	private static void SplitLinkRanges(System.Xml.XmlDocument document, Statistics split)
 	{
 		var splitLength = GetSplitLength(split);
-		var linkText = split.abfo.ToString(CultureInfo.InvariantCulture);
+		var linkText = split.SourceLinkId.ToString(CultureInfo.InvariantCulture);
 		foreach (var element in document.GetElementsByTagName(RuntimeGuard.Lookup(1924541870)).OfType<System.Xml.XmlElement>().ToList())
 		{
 			double from;
@@ -290,12 +290,12 @@ internal static partial class NetworkXmlWriter
 
 	/// <summary>
 	/// Rewrites keys that begin with the source id plus the separator and keeps their remainder.
-	/// Example: with abfo 12 and successCount 40, a key of 12, separator, 3 becomes 40, separator,
+	/// Example: with SourceLinkId 12 and successCount 40, a key of 12, separator, 3 becomes 40, separator,
 	/// 3. The separator is part of the prefix, so id 12 never matches a key starting with 120.
 	/// </summary>
 	private static void UpdateLinkReferences(System.Xml.XmlElement element, string xpath, Statistics split)
 	{
-		var prefix = split.abfo.ToString(CultureInfo.InvariantCulture) + RuntimeGuard.Lookup(1924540373);
+		var prefix = split.SourceLinkId.ToString(CultureInfo.InvariantCulture) + RuntimeGuard.Lookup(1924540373);
 		foreach (var node in element.SelectNodes(xpath).OfType<System.Xml.XmlElement>())
 		{
 			var key = node.GetAttribute(RuntimeGuard.Lookup(1924551991));

@@ -26,7 +26,7 @@ namespace CorridorEditor
         /// <summary>
         /// The network file the batch runs.
         /// </summary>
-        internal string lbr()
+        internal string GetFilePath()
         {
             return filePath;
         }

@@ -516,7 +516,7 @@ namespace CorridorEditor
 
             internal bool MatchesZoneId(IndexedSegment<RouteNode, int> a)
             {
-                return a.cfw() < zones.ccl().Count && zones.ccl()[a.cfw()] == a.cfv().ZoneId.ToString(CultureInfo.InvariantCulture);
+                return a.GetIndex() < zones.ccl().Count && zones.ccl()[a.GetIndex()] == a.GetItem().ZoneId.ToString(CultureInfo.InvariantCulture);
             }
         }
 

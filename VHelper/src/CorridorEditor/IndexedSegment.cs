@@ -1,6 +1,6 @@
 /*
  * An item paired with its position in a sequence (what Select((item, index) => ...) yields for the
- * corridor window's zone lookups): cfv() is the item, cfw() its index.
+ * corridor window's zone lookups): GetItem() is the item, GetIndex() its index.
  */
 namespace CorridorEditor
 {
@@ -15,8 +15,8 @@ namespace CorridorEditor
             this.index = index;
         }
 
-        internal TItem cfv() => item;
+        internal TItem GetItem() => item;
 
-        internal TIndex cfw() => index;
+        internal TIndex GetIndex() => index;
     }
 }

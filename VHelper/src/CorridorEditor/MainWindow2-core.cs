@@ -374,7 +374,7 @@ namespace CorridorEditor {
             job.Source = new BatchJob(this.CurrentFilePath, this.networkProvider.CurrentNetwork().VissimVersion, value.NumRuns,
                                       value.RandSeed, this.optionCheckBox.IsChecked == true, this.filePathBox.Text);
 
-            this.RunBatch(StringTable.Lookup(114360378), Path.GetFileName(job.Source.lbr()), job.CreateConnectors);
+            this.RunBatch(StringTable.Lookup(114360378), Path.GetFileName(job.Source.GetFilePath()), job.CreateConnectors);
         }
 
         private void RunBatch(string text, string text2, Func<Action<string>, List<CorridorItem>> act) {

@@ -11,7 +11,7 @@ namespace VHelper
     public class Statistics
     {
         /// <summary>The id of the link that was split.</summary>
-        public long abfo;
+        public long SourceLinkId;
 
         /// <summary>The id of the new link holding the second part.</summary>
         public long successCount;
@@ -20,10 +20,10 @@ namespace VHelper
         public long failureCount;
 
         /// <summary>The source link's point keys before the split.</summary>
-        public List<object> abfu = new List<object>();
+        public List<object> SourcePointKeys = new List<object>();
 
         /// <summary>The source link's points before the split.</summary>
-        public List<Coordinate> abft = new List<Coordinate>();
+        public List<Coordinate> SourcePointsBefore = new List<Coordinate>();
 
         /// <summary>The source link's points after the split.</summary>
         public List<Coordinate> groups = new List<Coordinate>();

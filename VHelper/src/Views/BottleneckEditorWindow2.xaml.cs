@@ -280,11 +280,11 @@ namespace Views
                     editStyle.Triggers.Add(editTrigger);
                     editCol.ElementStyle = editStyle;
                     // When not complete, the raw column is informational and always grey.
-                    if (rawCol != null && !state.IsComplete) { rawCol.ElementStyle = off(null); }
+                    if (rawCol != null && !state.IsComplete) { rawCol.ElementStyle = CreateGrayTextStyle(null); }
 
                     // When complete, the other column turns grey only where its per-index flag is
                     // true.
-                    if (state.IsComplete) { otherCol.ElementStyle = off(LocalizedStrings.GetString(1924572467) + suffix); }
+                    if (state.IsComplete) { otherCol.ElementStyle = CreateGrayTextStyle(LocalizedStrings.GetString(1924572467) + suffix); }
 
                     if (rawCol != null) { ZoneGrid.Columns.Add(rawCol); }
 
@@ -332,7 +332,7 @@ namespace Views
                     if (isMp)
                     {
                         var rawCol = colDouble(prefix + Environment.NewLine + LocalizedStrings.GetString(1924572652), LocalizedStrings.GetString(1924572630), i, false, state.IsComplete ? LocalizedStrings.GetString(1924573016) : LocalizedStrings.GetString(1924573152));
-                        if (!state.IsComplete) { rawCol.ElementStyle = off(null); }
+                        if (!state.IsComplete) { rawCol.ElementStyle = CreateGrayTextStyle(null); }
 
                         TableGlobalSegments.Columns.Add(rawCol);
                     }
@@ -342,7 +342,7 @@ namespace Views
                     {
                         // Same greying rule as the zone grid's other column, using its own flag
                         // property.
-                        otherCol.ElementStyle = off(LocalizedStrings.GetString(1924573579) + i.ToString(CultureInfo.InvariantCulture) + LocalizedStrings.GetString(1924562061));
+                        otherCol.ElementStyle = CreateGrayTextStyle(LocalizedStrings.GetString(1924573579) + i.ToString(CultureInfo.InvariantCulture) + LocalizedStrings.GetString(1924562061));
                     }
 
                     TableGlobalSegments.Columns.Add(otherCol);
@@ -590,7 +590,7 @@ namespace Views
         /// With a null path the style is always grey. Otherwise it turns grey only while the bound
         /// value is true.
         /// </summary>
-        private static Style off(string binding)
+        private static Style CreateGrayTextStyle(string binding)
         {
             Style ageSec = new Style(typeof(TextBlock), DataGridTextColumn.DefaultElementStyle);
             if (binding == null)

@@ -52,7 +52,7 @@ namespace Views
                         if (item2 != null)
                         {
                             PropertyInfo headerProp = item2.GetType().GetProperty(ResourceStrings.hpl(752239062), BindingFlags.Instance | BindingFlags.Public);
-                            object content = (headerProp != null) ? DataBindingWindow.vep(item2, headerProp) : item2;
+                            object content = (headerProp != null) ? headerProp.GetValue(item2) : item2;
                             yield return content;
                         }
                     }
@@ -76,11 +76,5 @@ namespace Views
         // and nothing calls it.
 
         public event PropertyChangedEventHandler PropertyChanged;
-
-        /// <summary>The value of the element's header property.</summary>
-        private static object vep(object item, PropertyInfo property)
-        {
-            return property.GetValue(item);
-        }
     }
 }

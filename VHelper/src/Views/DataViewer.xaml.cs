@@ -179,14 +179,14 @@ namespace Views
 
             if (currentEditorKey == NetworkObjectKind.TransitLines)
             {
-                itemsViewSource.View.Filter = p => aujt(p, w);
+                itemsViewSource.View.Filter = p => PassesTransitLineFilter(p, w);
                 RefreshTransitLineCount();
                 ReselectFirstMatch();
                 return;
             }
             if (currentEditorKey == NetworkObjectKind.DTAPaths)
             {
-                itemsViewSource.View.Filter = p => auzy(p, w);
+                itemsViewSource.View.Filter = p => PassesDtaPathFilter(p, w);
                 RefreshDtaPathCount();
                 ReselectFirstMatch();
                 return;

@@ -426,7 +426,7 @@ namespace Views
 		{
 			using (NetworkBrowserControl.BusyScope busyScope = this.CreateBusyScope(false))
 			{
-				this.signalControllerBinder.ajht(reload, this.FilterBox.Text.Trim(), null);
+				this.signalControllerBinder.Refresh(reload, this.FilterBox.Text.Trim(), null);
 			}
 			this.RefreshSignalGroups();
 			this.signalControllerBinder.UpdateCountText(this.CountText);
@@ -448,7 +448,7 @@ namespace Views
 			DataGridEdits.CommitEdits(this.VehicleIntervalsGrid);
 			using (NetworkBrowserControl.BusyScope busyScope = this.CreateBusyScope(false))
 			{
-				this.vehicleInputBinder.ajht(reload, this.FilterBox.Text.Trim(), new Action<IList<VehicleInputBrowserGroup>>(this.OnVehicleInputsLoaded));
+				this.vehicleInputBinder.Refresh(reload, this.FilterBox.Text.Trim(), new Action<IList<VehicleInputBrowserGroup>>(this.OnVehicleInputsLoaded));
 			}
 			this.vehicleInputBinder.UpdateCountText(this.CountText);
 			this.UpdateElementVisibility();
@@ -474,7 +474,7 @@ namespace Views
 		{
 			using (NetworkBrowserControl.BusyScope busyScope = this.CreateBusyScope(false))
 			{
-				this.compositionBinder.ajht(reload, this.FilterBox.Text.Trim(), new Action<IList<TrafficCompositionBrowserRow>>(this.OnVehicleInputsLoaded));
+				this.compositionBinder.Refresh(reload, this.FilterBox.Text.Trim(), new Action<IList<TrafficCompositionBrowserRow>>(this.OnVehicleInputsLoaded));
 			}
 			this.compositionBinder.UpdateCountText(this.CountText);
 			this.UpdateElementVisibility();
@@ -618,7 +618,7 @@ namespace Views
 			selector.clickedItems = null;
 			selector.cell = null;
 			selector.selectAction = new Action<List<object>>(selector.SyncSelection);
-			selector.grid.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(selector.ajap);
+			selector.grid.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(selector.OnGridPreviewMouseDown);
 			selector.grid.AddHandler(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(selector.FlushPendingSelection), true);
 		}
 
@@ -650,7 +650,7 @@ namespace Views
 			scope.editAction = editAction;
 			scope.owner = this;
 			scope.keySelector = keySelector;
-			return new Action<DataGridCellEditEndingEventArgs>(scope.aiyo);
+			return new Action<DataGridCellEditEndingEventArgs>(scope.ApplyEdit);
 		}
 
 		private Action<DataGridCellEditEndingEventArgs> CreateRoadCellEditHandler(Action<LinkModel, List<long>, DataGridCellEditEndingEventArgs> editAction)
@@ -669,10 +669,10 @@ namespace Views
 			{
 				double result;
 				NetworkBrowserControl.TextWidthMeasurer measurer = new NetworkBrowserControl.TextWidthMeasurer();
-				measurer.ajer = this;
+				measurer.owner = this;
 				measurer.typeface = new Typeface(this.ItemsGrid.FontFamily, this.ItemsGrid.FontStyle, this.ItemsGrid.FontWeight, this.ItemsGrid.FontStretch);
-				measurer.ajes = VisualTreeHelper.GetDpi(this.ItemsGrid).PixelsPerDip;
-				result = Enumerable.Max(Enumerable.DefaultIfEmpty<double>(Enumerable.Select<string, double>(Enumerable.Where<string>(texts, NetworkBrowserControl.DelegateCache.TextFilterA ?? (NetworkBrowserControl.DelegateCache.TextFilterA = new Func<string, bool>(NetworkBrowserControl.DelegateCache.Instance.ajug))), new Func<string, double>(measurer.ajet)), 0.0));
+				measurer.pixelsPerDip = VisualTreeHelper.GetDpi(this.ItemsGrid).PixelsPerDip;
+				result = Enumerable.Max(Enumerable.DefaultIfEmpty<double>(Enumerable.Select<string, double>(Enumerable.Where<string>(texts, NetworkBrowserControl.DelegateCache.TextFilterA ?? (NetworkBrowserControl.DelegateCache.TextFilterA = new Func<string, bool>(NetworkBrowserControl.DelegateCache.Instance.ajug))), new Func<string, double>(measurer.MeasureWidth)), 0.0));
 				return result;
 			}
 		}

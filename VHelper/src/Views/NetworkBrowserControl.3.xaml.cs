@@ -174,7 +174,7 @@ namespace Views
             /// Runs the edit for the edited row with the keys of every selected row of its type
             /// when the edited row is selected, otherwise with its own key alone.
             /// </summary>
-            internal void aiyo(DataGridCellEditEndingEventArgs e)
+            internal void ApplyEdit(DataGridCellEditEndingEventArgs e)
             {
                 T item = e.Row.Item as T;
                 if (item == null)
@@ -457,7 +457,7 @@ namespace Views
             /// the selected items are held as pending, and FlushPendingSelection puts back what the
             /// grid's own handling of the press drops.
             /// </summary>
-            internal void ajap(object sender, MouseButtonEventArgs e)
+            internal void OnGridPreviewMouseDown(object sender, MouseButtonEventArgs e)
             {
                 pendingItems = null;
                 cell = FindVisualAncestor<DataGridCell>(e.OriginalSource as DependencyObject, grid);
@@ -815,16 +815,16 @@ namespace Views
         private sealed class TextWidthMeasurer
         {
             public Typeface typeface;
-            public NetworkBrowserControl ajer;
-            public double ajes;
+            public NetworkBrowserControl owner;
+            public double pixelsPerDip;
 
             /// <summary>
             /// The width of the text in the main grid's font: its typeface and size at the
-            /// grid's DPI scale (ajes pixels per DIP).
+            /// grid's DPI scale (pixelsPerDip pixels per DIP).
             /// </summary>
-            internal double ajet(string text)
+            internal double MeasureWidth(string text)
             {
-                return new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, ajer.ItemsGrid.FontSize, Brushes.Black, ajes).Width;
+                return new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, owner.ItemsGrid.FontSize, Brushes.Black, pixelsPerDip).Width;
             }
         }
 

@@ -172,7 +172,7 @@ namespace Views
             /// exists yet, and otherwise only refilters the view it has. The rows that were
             /// selected before stay selected, and onLoaded then gets the rows the view shows.
             /// </summary>
-            internal void ajht(bool reload, string filterText, Action<IList<T0>> onLoaded) {
+            internal void Refresh(bool reload, string filterText, Action<IList<T0>> onLoaded) {
                 var setup = new BindingSetup();
                 setup.Owner = this;
                 setup.FilterText = filterText;

@@ -301,10 +301,10 @@ namespace Views
         }
 
         /// <summary>A transit line row passes the line filter and, when text is typed, the search.</summary>
-        private bool aujt(object item, string text) => item is VehicleRoute line && transitLineFilter.PassesFilter(line) && (string.IsNullOrEmpty(text) || MatchesFilterValue(item, text));
+        private bool PassesTransitLineFilter(object item, string text) => item is VehicleRoute line && transitLineFilter.PassesFilter(line) && (string.IsNullOrEmpty(text) || MatchesFilterValue(item, text));
 
         /// <summary>A DTA path row passes the path filter and, when text is typed, the search.</summary>
-        private bool auzy(object item, string text) => item is global::Route path && dtaPathFilter.PassesFilter(path) && (string.IsNullOrEmpty(text) || MatchesFilterValue(item, text));
+        private bool PassesDtaPathFilter(object item, string text) => item is global::Route path && dtaPathFilter.PassesFilter(path) && (string.IsNullOrEmpty(text) || MatchesFilterValue(item, text));
 
         /// <summary>The object kind search box (the main window focuses it, as FocusSearchBox does).</summary>
         internal TextBox SearchTextBox => SearchBox;

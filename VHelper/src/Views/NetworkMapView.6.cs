@@ -249,11 +249,11 @@ namespace Views
         {
             NetworkMapView.ConnectorHitTester c = new NetworkMapView.ConnectorHitTester();
             c.Owner = this;
-            if (!this.OverlayLayer.xcr(b, out c.Location))
+            if (!this.OverlayLayer.TryScreenToWorld(b, out c.Location))
             {
                 return null;
             }
-            c.Tolerance = 8.0 / Math.Max(this.OverlayLayer.afye(), 1E-09);
+            c.Tolerance = 8.0 / Math.Max(this.OverlayLayer.GetContentScale(), 1E-09);
             return a.FirstOrDefault(new Func<ConnectorItem, bool>(c.IsNearConnector));
         }
 

@@ -127,7 +127,7 @@ namespace Views
         }
 
         /// <summary>The scale of the content (element units per network unit), 1 before the first arrange.</summary>
-        internal double afye()
+        internal double GetContentScale()
         {
             return contentVisual?.Transform?.Value.M11 ?? 1.0;
         }
@@ -161,11 +161,6 @@ namespace Views
         internal bool TryWorldToScreen(Point world, out Point point)
         {
             return TryTransformToAncestor(world, out point);
-        }
-
-        internal bool xcr(Point point, out Point world)
-        {
-            return TryTransformToLocal(point, out world);
         }
 
         private static bool IsFinite(Point point)
@@ -251,7 +246,7 @@ namespace Views
             {
                 return;
             }
-            markerZoom = afye();
+            markerZoom = GetContentScale();
             markerVisual = markerFactory(markerZoom);
             if (markerVisual != null)
             {
@@ -273,7 +268,7 @@ namespace Views
             {
                 return;
             }
-            labelZoom = afye();
+            labelZoom = GetContentScale();
             labelVisual = labelFactory(labelZoom);
             if (labelVisual != null)
             {
@@ -386,12 +381,12 @@ namespace Views
             if (tag is LinkModel || tag is LaneAssignment)
             {
                 visual.Effect = null;
-                ShowHighlight(new[] { tag }, afye());
+                ShowHighlight(new[] { tag }, GetContentScale());
             }
             else
             {
                 visual.Effect = null;
-                ShowOutline(visual, afye());
+                ShowOutline(visual, GetContentScale());
             }
         }
 
