@@ -377,14 +377,14 @@ namespace VHelper
             /// <summary>
             /// Within one node, link and time group the entry with the lowest to-link comes first.
             /// </summary>
-            internal long avod(QueueCounterRecord a) => a.ToLink;
+            internal long GetToLink(QueueCounterRecord a) => a.ToLink;
 
             /// <summary>
             /// The interval of an entry is its simulation run; its value is the maximum queue length.
             /// </summary>
-            internal string avog(QueueCounterRecord a) => a.SimRun;
+            internal string GetSimRun(QueueCounterRecord a) => a.SimRun;
 
-            internal double avoh(QueueCounterRecord a) => a.QueueLengthMax;
+            internal double GetQueueLengthMax(QueueCounterRecord a) => a.QueueLengthMax;
 
             /// <summary>
             /// The LinkWidthSelector callback: a link's width is the sum of its lane widths, and
@@ -468,7 +468,7 @@ namespace VHelper
             /// </summary>
             internal QueueCounterRecord PickBest(IGrouping<NodeLinkTimeKey<long, long, int>, QueueCounterRecord> a) =>
                 a.OrderByDescending(Score)
-                 .ThenBy(DelegateCache.EntryOrderSelector ?? (DelegateCache.EntryOrderSelector = DelegateCache.Callbacks.avod))
+                 .ThenBy(DelegateCache.EntryOrderSelector ?? (DelegateCache.EntryOrderSelector = DelegateCache.Callbacks.GetToLink))
                  .First();
         }
 
@@ -608,8 +608,8 @@ namespace VHelper
             internal double GetGroupAverage(QueueCounterRecord a) =>
                 ResultsByLink.TryGetValue(Tuple.Create(a.NodeID, a.FromLink, a.ToLink), out var r)
                     ? FindValueOrAverage(r,
-                        DelegateCache.EntryIntervalSelector ?? (DelegateCache.EntryIntervalSelector = DelegateCache.Callbacks.avog),
-                        DelegateCache.EntryValueSelector ?? (DelegateCache.EntryValueSelector = DelegateCache.Callbacks.avoh))
+                        DelegateCache.EntryIntervalSelector ?? (DelegateCache.EntryIntervalSelector = DelegateCache.Callbacks.GetSimRun),
+                        DelegateCache.EntryValueSelector ?? (DelegateCache.EntryValueSelector = DelegateCache.Callbacks.GetQueueLengthMax))
                     : 0.0;
         }
 

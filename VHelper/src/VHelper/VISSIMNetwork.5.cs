@@ -6,7 +6,7 @@
  * TryCreateRouteDecision works out new components and a checked end distance in a RouteChoice2
  * without changing the route, and ApplyRouteDecision later writes them back and moves the static
  * end marker if needed. Node lookups along a path use ConnectedLinkIds, an index that
- * EnsureNodePathElementEntryIndexBuilt fills once from the spatial tree; the aonp flag marks it as
+ * EnsureNodePathElementEntryIndexBuilt fills once from the spatial tree; the nodePathIndexBuilt flag marks it as
  * built.
  */
 using Newtonsoft.Json;
@@ -791,10 +791,10 @@ namespace VHelper
         #region Partial Route Editing
         public void EnsureNodePathElementEntryIndexBuilt()
         {
-            // aonp is set only after a full build, so a build that throws is retried on the next
+            // nodePathIndexBuilt is set only after a full build, so a build that throws is retried on the next
             // call. Nothing in this method resets it, so later network edits are not picked up
             // here.
-            if (this.aonp)
+            if (this.nodePathIndexBuilt)
             {
                 return;
             }
@@ -847,7 +847,7 @@ namespace VHelper
                 });
             }
 
-            this.aonp = true;
+            this.nodePathIndexBuilt = true;
         }
 
         public List<SegmentProfile> Get_OutConnectors_onLink_AfterDistance(LinkGeometry link, double distance, bool skipInternalConnector = false)

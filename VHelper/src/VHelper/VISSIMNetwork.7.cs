@@ -581,13 +581,13 @@ namespace VHelper
         /// <summary>
         /// Also clears the navigation graph, because node point groups feed the link sections and
         /// crossings. Connected link IDs and each node's point groups and link delays are reset,
-        /// and aono and aonp are set to false.
+        /// and nodeBoundaryGroupsBuilt and nodePathIndexBuilt are set to false.
         /// </summary>
         public void InvalidateNodeCaches()
         {
             InvalidateNavigationGraph();
-            aono = false;
-            aonp = false;
+            nodeBoundaryGroupsBuilt = false;
+            nodePathIndexBuilt = false;
             ConnectedLinkIds = new Dictionary<long, List<long>>();
             foreach (var node in Nodes.Values)
             {

@@ -271,9 +271,9 @@ namespace VHelper
         /// </summary>
         public void EnsureNodeBoundaryPointsBuilt()
         {
-            // aono records that the groups have been built. It is set only after the loop, so the
+            // nodeBoundaryGroupsBuilt records that the groups have been built. It is set only after the loop, so the
             // full pass runs once and later calls return immediately.
-            if (aono)
+            if (nodeBoundaryGroupsBuilt)
                 return;
             // The spatial index must exist before the R-tree search below.
             EnsureSpatialIndexBuilt();
@@ -306,7 +306,7 @@ namespace VHelper
                     }
                 }
             }
-            aono = true;
+            nodeBoundaryGroupsBuilt = true;
         }
 
         /// <summary>

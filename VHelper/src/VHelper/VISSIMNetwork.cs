@@ -75,8 +75,8 @@ public partial class VISSIMNetwork
 	/// Set once EnsureNodeBoundaryPointsBuilt has grouped every node's boundary points, and once
 	/// EnsureNodePathElementEntryIndexBuilt has filled its index; InvalidateNodeCaches clears both.
 	/// </summary>
-	private bool aono;
-	private bool aonp;
+	private bool nodeBoundaryGroupsBuilt;
+	private bool nodePathIndexBuilt;
 	private VHelperFile ProjectFile = new VHelperFile();
 	/// <summary>
 	/// One full turn of the map's x axis in projected units; RoundToScale moves an x by whole turns.

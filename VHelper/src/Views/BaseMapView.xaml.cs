@@ -546,7 +546,7 @@ namespace Views
             // If any converted point satisfies the cached predicate, nothing is drawn at all,
             // because the canvas has already been cleared. The delegate is created once and then
             // reused from DelegateCache.
-            if (Enumerable.Any<System.Windows.Point>((IEnumerable<System.Windows.Point>)pointCollection, DelegateCache.IsPointInside ?? (DelegateCache.IsPointInside = new Func<System.Windows.Point, bool>(DelegateCache.Instance.ahjf))))
+            if (Enumerable.Any<System.Windows.Point>((IEnumerable<System.Windows.Point>)pointCollection, DelegateCache.IsPointInside ?? (DelegateCache.IsPointInside = new Func<System.Windows.Point, bool>(DelegateCache.Instance.IsNotFinite))))
                 return;
             // A solid line needs at least two points; a single point shows only its marker.
             if (pointCollection.Count > 1)

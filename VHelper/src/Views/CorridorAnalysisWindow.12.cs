@@ -223,14 +223,14 @@ namespace Views
             /// <summary>
             /// Destination entries come before origin entries, so in the grouping (which keeps
             /// first-seen order) keys seen only on the destination side lead the list. Each group
-            /// becomes one pair through DelegateCache.Instance.alrc.
+            /// becomes one pair through DelegateCache.Instance.SumGroup.
             /// </summary>
             internal List<KeyValuePair<long, double>> MergeDemandsByZone()
             {
                 return ((IEnumerable<KeyValuePair<long, double>>)DestinationDemand)
                     .Concat(OriginDemand)
-                    .GroupBy(DelegateCache.KeySelector ?? (DelegateCache.KeySelector = new Func<KeyValuePair<long, double>, long>(DelegateCache.Instance.alrc)))
-                    .Select(DelegateCache.GroupSelector ?? (DelegateCache.GroupSelector = new Func<IGrouping<long, KeyValuePair<long, double>>, KeyValuePair<long, double>>(DelegateCache.Instance.alrc)))
+                    .GroupBy(DelegateCache.KeySelector ?? (DelegateCache.KeySelector = new Func<KeyValuePair<long, double>, long>(DelegateCache.Instance.GetKey)))
+                    .Select(DelegateCache.GroupSelector ?? (DelegateCache.GroupSelector = new Func<IGrouping<long, KeyValuePair<long, double>>, KeyValuePair<long, double>>(DelegateCache.Instance.SumGroup)))
                     .ToList();
             }
 
@@ -249,12 +249,12 @@ namespace Views
                 /// <summary>
                 /// Groups a zone's demand entries by the zone's link key.
                 /// </summary>
-                internal long alrc(KeyValuePair<long, double> entry) => entry.Key;
+                internal long GetKey(KeyValuePair<long, double> entry) => entry.Key;
 
                 /// <summary>
                 /// One pair per zone: its demand from both sides added up.
                 /// </summary>
-                internal KeyValuePair<long, double> alrc(IGrouping<long, KeyValuePair<long, double>> group) => new KeyValuePair<long, double>(group.Key, group.Sum(entry => entry.Value));
+                internal KeyValuePair<long, double> SumGroup(IGrouping<long, KeyValuePair<long, double>> group) => new KeyValuePair<long, double>(group.Key, group.Sum(entry => entry.Value));
             }
         }
 

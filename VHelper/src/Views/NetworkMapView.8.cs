@@ -22,7 +22,7 @@ namespace Views
         {
             internal IEnumerable<ConnectionInfo> BuildParkingLotItems()
             {
-                return Enumerable.Select(Network.ParkingLots.Values, DelegateCache.ParkingLotSelector ?? (DelegateCache.ParkingLotSelector = new Func<VHelper.VISSIMParkingLot, ConnectionInfo>(DelegateCache.Instance.xzx)));
+                return Enumerable.Select(Network.ParkingLots.Values, DelegateCache.ParkingLotSelector ?? (DelegateCache.ParkingLotSelector = new Func<VHelper.VISSIMParkingLot, ConnectionInfo>(DelegateCache.Instance.Map)));
             }
 
             internal LayerData ParkingLotLayer(long id)
@@ -51,7 +51,7 @@ namespace Views
 
             internal IEnumerable<ConnectionInfo> BuildDcpItems()
             {
-                return Enumerable.Select(Network.DCPsDictionary.Values, DelegateCache.LaneSelector ?? (DelegateCache.LaneSelector = new Func<DecisionPoint, ConnectionInfo>(DelegateCache.Instance.xzx)));
+                return Enumerable.Select(Network.DCPsDictionary.Values, DelegateCache.LaneSelector ?? (DelegateCache.LaneSelector = new Func<DecisionPoint, ConnectionInfo>(DelegateCache.Instance.Map)));
             }
 
             internal LayerData DcpLayer(long id)
@@ -75,7 +75,7 @@ namespace Views
 
             internal IEnumerable<ConnectionInfo> BuildQueueCounterItems()
             {
-                return Enumerable.Select(Network.QueueCounters.Values, DelegateCache.SignalGroupSelector ?? (DelegateCache.SignalGroupSelector = new Func<VISSIMQueueCounter, ConnectionInfo>(DelegateCache.Instance.xzx)));
+                return Enumerable.Select(Network.QueueCounters.Values, DelegateCache.SignalGroupSelector ?? (DelegateCache.SignalGroupSelector = new Func<VISSIMQueueCounter, ConnectionInfo>(DelegateCache.Instance.Map)));
             }
 
             internal LayerData QueueCounterLayer(long id)
@@ -103,7 +103,7 @@ namespace Views
 
             internal IEnumerable<ConnectionInfo> BuildDetectorItems()
             {
-                return Enumerable.Select(Network.Detectors.Values, DelegateCache.ParkingRecordSelector ?? (DelegateCache.ParkingRecordSelector = new Func<DetectorItem, ConnectionInfo>(DelegateCache.Instance.xzx)));
+                return Enumerable.Select(Network.Detectors.Values, DelegateCache.ParkingRecordSelector ?? (DelegateCache.ParkingRecordSelector = new Func<DetectorItem, ConnectionInfo>(DelegateCache.Instance.Map)));
             }
 
             internal LayerData DetectorLayer(long id)
@@ -144,7 +144,7 @@ namespace Views
                 DetectorCaptureScope scope = new DetectorCaptureScope();
                 scope.Context = this;
                 scope.Id = id;
-                return ((Owner.GetDetectorMapper() == null || !Network.Detectors.TryGetValue(scope.Id, out scope.Detector)) ? null : CreateProjection(Engine.ToRecord(scope.Detector), new Func<SimulationService.DetectorData, SimulationService.DetectorData>(scope.MapRecord), new Func<SimulationService.DetectorData, LayerData>(scope.Commit), DelegateCache.DecisionKey ?? (DelegateCache.DecisionKey = new Func<SimulationService.DetectorData, long>(DelegateCache.Instance.xzx))));
+                return ((Owner.GetDetectorMapper() == null || !Network.Detectors.TryGetValue(scope.Id, out scope.Detector)) ? null : CreateProjection(Engine.ToRecord(scope.Detector), new Func<SimulationService.DetectorData, SimulationService.DetectorData>(scope.MapRecord), new Func<SimulationService.DetectorData, LayerData>(scope.Commit), DelegateCache.DecisionKey ?? (DelegateCache.DecisionKey = new Func<SimulationService.DetectorData, long>(DelegateCache.Instance.Map))));
             }
         }
 

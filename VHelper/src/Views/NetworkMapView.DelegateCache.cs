@@ -49,22 +49,22 @@ namespace Views
                 return new ConnectionInfo { Id = item.ID, Start = item.LinkID, Lane = item.LaneID, Offset = item.Position, Length = item.Length };
             }
 
-            internal ConnectionInfo xzx(VISSIMParkingLot item)
+            internal ConnectionInfo Map(VISSIMParkingLot item)
             {
                 return new ConnectionInfo { Id = item.ID, Start = item.LinkID, Lane = item.LaneID, Offset = item.Position, Length = item.Length };
             }
 
-            internal ConnectionInfo xzx(DecisionPoint item)
+            internal ConnectionInfo Map(DecisionPoint item)
             {
                 return new ConnectionInfo { Id = item.ID, Start = item.LinkID, Lane = item.LaneID, Offset = item.Distance };
             }
 
-            internal ConnectionInfo xzx(VISSIMQueueCounter item)
+            internal ConnectionInfo Map(VISSIMQueueCounter item)
             {
                 return new ConnectionInfo { Id = item.ID, Start = item.LinkConnectorID, Lane = 0, Offset = item.Distance };
             }
 
-            internal ConnectionInfo xzx(DetectorItem item)
+            internal ConnectionInfo Map(DetectorItem item)
             {
                 return new ConnectionInfo { Id = item.ID, Start = item.LinkID, Lane = item.LaneID, Offset = item.Position, Length = item.Length };
             }
@@ -81,9 +81,9 @@ namespace Views
 
             internal long Map(NetworkEditor.LinkData record) => record.id;
 
-            internal long xzx(NetworkEditor.ParkingLotData record) => record.parkingLotId;
+            internal long Map(NetworkEditor.ParkingLotData record) => record.parkingLotId;
 
-            internal long xzx(NetworkEditor.DetectorData record) => record.id;
+            internal long Map(NetworkEditor.DetectorData record) => record.id;
 
             // The data collection point and queue counter kinds take their properties loader from this
             // capture-free cache, not from the layer context as the other kinds do: such a loader reaches

@@ -595,7 +595,7 @@ namespace Views
 			/// A measure point that maps to no finite view position; the measure path is not drawn
 			/// while any point is such (as the map view does).
 			/// </summary>
-			internal bool ahjf(Point p)
+			internal bool IsNotFinite(Point p)
 			{
 				return double.IsNaN(p.X) || double.IsNaN(p.Y) || double.IsInfinity(p.X) || double.IsInfinity(p.Y);
 			}
