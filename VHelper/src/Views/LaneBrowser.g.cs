@@ -15,7 +15,7 @@ namespace Views {
                 }
             }
 
-            global::System.Collections.Generic.IList<global::Views.NetworkBrowserControl.TypeOption> t = global::System.Linq.Enumerable.ToList(global::System.Linq.Enumerable.Select(d, global::Views.NetworkBrowserControl.DelegateCache.KeyedTypeOption ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajug));
+            global::System.Collections.Generic.IList<global::Views.NetworkBrowserControl.TypeOption> t = global::System.Linq.Enumerable.ToList(global::System.Linq.Enumerable.Select(d, global::Views.NetworkBrowserControl.DelegateCache.KeyedTypeOption ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ToTypeOption));
             return t;
         }
 
@@ -170,7 +170,7 @@ namespace Views {
 
             var a = this.ItemsGrid.SelectedItems.OfType<global::VHelper.VISSIMPriorityRule>().ToList();
             var j = a.Count <= 0 ? this.network?.PriorityRules.Values.ToList() ?? new global::System.Collections.Generic.List<global::VHelper.VISSIMPriorityRule>() : a;
-            var b = j.OrderBy(global::Views.NetworkBrowserControl.DelegateCache.PriorityRuleKey ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajug).SelectMany(global::Views.NetworkBrowserControl.DelegateCache.ajok ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auur).ToList();
+            var b = j.OrderBy(global::Views.NetworkBrowserControl.DelegateCache.PriorityRuleKey ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.GetRuleId).SelectMany(global::Views.NetworkBrowserControl.DelegateCache.RuleConflictMarkers ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.GetConflictMarkers).ToList();
             this.ConflictMarkersGrid.ItemsSource = b;
             this.PriorityText.Text = (a.Count == 1 ? string.Format(global::System.Globalization.CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924290375), a[0].ID, b.Count) : string.Format(global::System.Globalization.CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924290407), b.Count));
         }
@@ -183,8 +183,8 @@ namespace Views {
                 return;
             }
 
-            b.LaneKeys = new global::System.Collections.Generic.HashSet<global::System.Tuple<long, int>>(this.PriorityGrid.SelectedItems.OfType<global::Views.NetworkBrowserControl.LaneBrowserRow>().Select(global::Views.NetworkBrowserControl.DelegateCache.ajol ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajug));
-            global::System.Collections.Generic.List<global::LinkModel> i = this.ItemsGrid.SelectedItems.OfType<global::LinkModel>().Where(b.HasConnector).OrderBy(global::Views.NetworkBrowserControl.DelegateCache.ajom ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajuj).ToList();
+            b.LaneKeys = new global::System.Collections.Generic.HashSet<global::System.Tuple<long, int>>(this.PriorityGrid.SelectedItems.OfType<global::Views.NetworkBrowserControl.LaneBrowserRow>().Select(global::Views.NetworkBrowserControl.DelegateCache.LaneRowKey ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.GetLaneKey));
+            global::System.Collections.Generic.List<global::LinkModel> i = this.ItemsGrid.SelectedItems.OfType<global::LinkModel>().Where(b.HasConnector).OrderBy(global::Views.NetworkBrowserControl.DelegateCache.LinkKeyC ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.GetLinkId).ToList();
             global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow> n = new global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow>();
             foreach (global::LinkModel d in i) {
                 global::SegmentProfile e = d as global::SegmentProfile;
@@ -218,12 +218,12 @@ namespace Views {
             this.PriorityValueColumn.Header = RuntimeGuard.Lookup(1924290706) + this.GetDistanceUnitLabel() + RuntimeGuard.Lookup(1924536465);
             global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.TypeOption> t = new global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.TypeOption>() { global::Views.NetworkBrowserControl.TypeOption.Shown(0, RuntimeGuard.Lookup(1924290688)) };
             b.AllTypes = this.GetLinkBehaviorTypeOptions().ToList();
-            t.AddRange(b.AllTypes.Concat(i.SelectMany(global::Views.NetworkBrowserControl.DelegateCache.ajon ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auty).Where(b.AllTypesMatch).Distinct().Select(global::Views.NetworkBrowserControl.DelegateCache.ajoo ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auum)));
+            t.AddRange(b.AllTypes.Concat(i.SelectMany(global::Views.NetworkBrowserControl.DelegateCache.LaneBehaviorTypes ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.GetLaneBehaviorTypes).Where(b.AllTypesMatch).Distinct().Select(global::Views.NetworkBrowserControl.DelegateCache.IntToTypeOptionA ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ToUnnamedTypeOption)));
             this.PriorityFromColumn.ItemsSource = t;
             this.PriorityFromColumn.Visibility = this.network != null && this.network.NetworkVersion >= 700 ? global::System.Windows.Visibility.Visible : global::System.Windows.Visibility.Collapsed;
             global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.TypeOption> x = new global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.TypeOption>() { global::Views.NetworkBrowserControl.TypeOption.Shown(0, RuntimeGuard.Lookup(1924290688)) };
             b.SelectedTypes = this.GetDisplayTypeOptions().ToList();
-            x.AddRange(b.SelectedTypes.Concat(i.SelectMany(global::Views.NetworkBrowserControl.DelegateCache.ajop ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auuc).Where(b.AllSelectedMatch).Distinct().Select(global::Views.NetworkBrowserControl.DelegateCache.IntToTypeOptionB ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajuh)));
+            x.AddRange(b.SelectedTypes.Concat(i.SelectMany(global::Views.NetworkBrowserControl.DelegateCache.LaneDisplayTypes ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.GetLaneDisplayTypes).Where(b.AllSelectedMatch).Distinct().Select(global::Views.NetworkBrowserControl.DelegateCache.IntToTypeOptionB ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ToUnnamedTypeOption)));
             this.PriorityToColumn.ItemsSource = x;
             this.PriorityToColumn.Visibility = this.network != null && this.network.NetworkVersion >= 600 ? global::System.Windows.Visibility.Visible : global::System.Windows.Visibility.Collapsed;
             global::DataGridEdits.CancelEdits(this.PriorityGrid);
@@ -257,7 +257,7 @@ namespace Views {
 
 
         private void ApplyLaneSelection() {
-            var a = this.PriorityGrid.SelectedItems.OfType<global::Views.NetworkBrowserControl.LaneBrowserRow>().GroupBy(global::Views.NetworkBrowserControl.DelegateCache.LaneRoadKey ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auuu).ToDictionary(global::Views.NetworkBrowserControl.DelegateCache.LaneGroupKey ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajug, global::Views.NetworkBrowserControl.DelegateCache.LaneGroupNumbers ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auuz);
+            var a = this.PriorityGrid.SelectedItems.OfType<global::Views.NetworkBrowserControl.LaneBrowserRow>().GroupBy(global::Views.NetworkBrowserControl.DelegateCache.LaneRoadKey ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.GetRoadId).ToDictionary(global::Views.NetworkBrowserControl.DelegateCache.LaneGroupKey ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.GetGroupKey, global::Views.NetworkBrowserControl.DelegateCache.LaneGroupNumbers ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.GetLaneNumbers);
             bool b = a.Count > 0;
             if (b) {
                 this.ApplyVehicleTypeMap(a);

@@ -207,9 +207,9 @@ namespace Views
 		/// </summary>
 		private static void ApplyColorRules(ObjectPanel panel)
 		{
-			panel.SetShowObjectsAccessors((NetworkBrowserControl.DelegateCache.GetBoolA != null) ? NetworkBrowserControl.DelegateCache.GetBoolA : (NetworkBrowserControl.DelegateCache.GetBoolA = new Func<bool>(NetworkBrowserControl.DelegateCache.Instance.autl)), (NetworkBrowserControl.DelegateCache.SetBoolA != null) ? NetworkBrowserControl.DelegateCache.SetBoolA : (NetworkBrowserControl.DelegateCache.SetBoolA = new Action<bool>(NetworkBrowserControl.DelegateCache.Instance.ajug)));
+			panel.SetShowObjectsAccessors((NetworkBrowserControl.DelegateCache.GetBoolA != null) ? NetworkBrowserControl.DelegateCache.GetBoolA : (NetworkBrowserControl.DelegateCache.GetBoolA = new Func<bool>(NetworkBrowserControl.DelegateCache.Instance.GetShowLinkConnectors)), (NetworkBrowserControl.DelegateCache.SetBoolA != null) ? NetworkBrowserControl.DelegateCache.SetBoolA : (NetworkBrowserControl.DelegateCache.SetBoolA = new Action<bool>(NetworkBrowserControl.DelegateCache.Instance.SetShowLinkConnectors)));
 			ApplyLinkObjectColor(panel);
-			panel.SetLabelAccessors((NetworkBrowserControl.DelegateCache.ajnd != null) ? NetworkBrowserControl.DelegateCache.ajnd : (NetworkBrowserControl.DelegateCache.ajnd = new Func<bool>(NetworkBrowserControl.DelegateCache.Instance.ajuh)), (NetworkBrowserControl.DelegateCache.SetBoolB != null) ? NetworkBrowserControl.DelegateCache.SetBoolB : (NetworkBrowserControl.DelegateCache.SetBoolB = new Action<bool>(NetworkBrowserControl.DelegateCache.Instance.ajuh)), (NetworkBrowserControl.DelegateCache.GetBoolC != null) ? NetworkBrowserControl.DelegateCache.GetBoolC : (NetworkBrowserControl.DelegateCache.GetBoolC = new Func<bool>(NetworkBrowserControl.DelegateCache.Instance.ajui)), (NetworkBrowserControl.DelegateCache.ajng != null) ? NetworkBrowserControl.DelegateCache.ajng : (NetworkBrowserControl.DelegateCache.ajng = new Action<bool>(NetworkBrowserControl.DelegateCache.Instance.ajui)), (NetworkBrowserControl.DelegateCache.GetColorB != null) ? NetworkBrowserControl.DelegateCache.GetColorB : (NetworkBrowserControl.DelegateCache.GetColorB = new Func<Color>(NetworkBrowserControl.DelegateCache.Instance.auto)), (NetworkBrowserControl.DelegateCache.SetColorA != null) ? NetworkBrowserControl.DelegateCache.SetColorA : (NetworkBrowserControl.DelegateCache.SetColorA = new Action<Color>(NetworkBrowserControl.DelegateCache.Instance.ajug)));
+			panel.SetLabelAccessors((NetworkBrowserControl.DelegateCache.GetBoolB != null) ? NetworkBrowserControl.DelegateCache.GetBoolB : (NetworkBrowserControl.DelegateCache.GetBoolB = new Func<bool>(NetworkBrowserControl.DelegateCache.Instance.GetShowLinkLabel)), (NetworkBrowserControl.DelegateCache.SetBoolB != null) ? NetworkBrowserControl.DelegateCache.SetBoolB : (NetworkBrowserControl.DelegateCache.SetBoolB = new Action<bool>(NetworkBrowserControl.DelegateCache.Instance.SetShowLinkLabel)), (NetworkBrowserControl.DelegateCache.GetBoolC != null) ? NetworkBrowserControl.DelegateCache.GetBoolC : (NetworkBrowserControl.DelegateCache.GetBoolC = new Func<bool>(NetworkBrowserControl.DelegateCache.Instance.GetUseDefaultLabelColor)), (NetworkBrowserControl.DelegateCache.SetBoolC != null) ? NetworkBrowserControl.DelegateCache.SetBoolC : (NetworkBrowserControl.DelegateCache.SetBoolC = new Action<bool>(NetworkBrowserControl.DelegateCache.Instance.SetUseDefaultLabelColor)), (NetworkBrowserControl.DelegateCache.GetColorB != null) ? NetworkBrowserControl.DelegateCache.GetColorB : (NetworkBrowserControl.DelegateCache.GetColorB = new Func<Color>(NetworkBrowserControl.DelegateCache.Instance.GetLinkLabelColor)), (NetworkBrowserControl.DelegateCache.SetColorA != null) ? NetworkBrowserControl.DelegateCache.SetColorA : (NetworkBrowserControl.DelegateCache.SetColorA = new Action<Color>(NetworkBrowserControl.DelegateCache.Instance.SetLinkLabelColor)));
 		}
 
 		/// <summary>
@@ -330,7 +330,7 @@ namespace Views
 			// The key selector is taken from the shared cache and created only on the first call.
 			if ((signalKeySelector = NetworkBrowserControl.DelegateCache.SignalControllerKeyB) == null)
 			{
-				signalKeySelector = (NetworkBrowserControl.DelegateCache.SignalControllerKeyB = new Func<VISSIMSignalController, long>(NetworkBrowserControl.DelegateCache.Instance.ajuh));
+				signalKeySelector = (NetworkBrowserControl.DelegateCache.SignalControllerKeyB = new Func<VISSIMSignalController, long>(NetworkBrowserControl.DelegateCache.Instance.GetNumber));
 			}
 			signalBinder.KeySelector = signalKeySelector;
 			control.signalControllerBinder = signalBinder;
@@ -351,7 +351,7 @@ namespace Views
 			Func<VehicleInputBrowserGroup, string> inputKeySelector;
 			if ((inputKeySelector = NetworkBrowserControl.DelegateCache.InputGroupLabel) == null)
 			{
-				inputKeySelector = (NetworkBrowserControl.DelegateCache.InputGroupLabel = new Func<VehicleInputBrowserGroup, string>(NetworkBrowserControl.DelegateCache.Instance.ajug));
+				inputKeySelector = (NetworkBrowserControl.DelegateCache.InputGroupLabel = new Func<VehicleInputBrowserGroup, string>(NetworkBrowserControl.DelegateCache.Instance.GetGroupId));
 			}
 			inputBinder.KeySelector = inputKeySelector;
 			control2.vehicleInputBinder = inputBinder;
@@ -360,7 +360,7 @@ namespace Views
 			// to the groups passed in OnVehicleInputsLoaded.
 			NetworkBrowserControl.FilteredListBinder<VehicleInputBrowserGroup, VehicleInputIntervalBrowserRow> intervalBinder = new NetworkBrowserControl.FilteredListBinder<VehicleInputBrowserGroup, VehicleInputIntervalBrowserRow>();
 			intervalBinder.Grid = this.VehicleIntervalsGrid;
-			intervalBinder.ChildSelector = (NetworkBrowserControl.DelegateCache.InputGroupIntervals ?? (NetworkBrowserControl.DelegateCache.InputGroupIntervals = new Func<VehicleInputBrowserGroup, IEnumerable<VehicleInputIntervalBrowserRow>>(NetworkBrowserControl.DelegateCache.Instance.autr)));
+			intervalBinder.ChildSelector = (NetworkBrowserControl.DelegateCache.InputGroupIntervals ?? (NetworkBrowserControl.DelegateCache.InputGroupIntervals = new Func<VehicleInputBrowserGroup, IEnumerable<VehicleInputIntervalBrowserRow>>(NetworkBrowserControl.DelegateCache.Instance.GetIntervals)));
 			intervalBinder.SortPropertyNames = new string[]
 			{
 				"IntervalBrowserName",
@@ -371,7 +371,7 @@ namespace Views
 			intervalBinder.EmptyLabel = "IntervalCell-Time";
 			// SingleItemLabel gives the caption text for a lone parent group, and CountFormat is
 			// the label key used for the count.
-			intervalBinder.SingleItemLabel = (NetworkBrowserControl.DelegateCache.InputGroupName ?? (NetworkBrowserControl.DelegateCache.InputGroupName = new Func<VehicleInputBrowserGroup, string>(NetworkBrowserControl.DelegateCache.Instance.ajuh)));
+			intervalBinder.SingleItemLabel = (NetworkBrowserControl.DelegateCache.InputGroupName ?? (NetworkBrowserControl.DelegateCache.InputGroupName = new Func<VehicleInputBrowserGroup, string>(NetworkBrowserControl.DelegateCache.Instance.GetGroupName)));
 			intervalBinder.CountFormat = "IntervalCell-MaxOfAllStr";
 			intervalBinder.VisibleCountLabel = this.vehicleIntervalCountLabel;
 			intervalBinder.SingularLabel = "CellEditLineEditBox";
@@ -392,7 +392,7 @@ namespace Views
 			Func<TrafficCompositionBrowserRow, int> compositionKeySelector;
 			if ((compositionKeySelector = NetworkBrowserControl.DelegateCache.CompositionRowOrder) == null)
 			{
-				compositionKeySelector = (NetworkBrowserControl.DelegateCache.CompositionRowOrder = new Func<TrafficCompositionBrowserRow, int>(NetworkBrowserControl.DelegateCache.Instance.ajug));
+				compositionKeySelector = (NetworkBrowserControl.DelegateCache.CompositionRowOrder = new Func<TrafficCompositionBrowserRow, int>(NetworkBrowserControl.DelegateCache.Instance.GetCompositionId));
 			}
 			compositionBinder.KeySelector = compositionKeySelector;
 			control4.compositionBinder = compositionBinder;
@@ -401,7 +401,7 @@ namespace Views
 			// rows.
 			NetworkBrowserControl.FilteredListBinder<TrafficCompositionBrowserRow, TrafficCompositionRelativeFlowBrowserRow> flowBinder = new NetworkBrowserControl.FilteredListBinder<TrafficCompositionBrowserRow, TrafficCompositionRelativeFlowBrowserRow>();
 			flowBinder.Grid = this.compositionFlowGrid;
-			flowBinder.ChildSelector = (NetworkBrowserControl.DelegateCache.CompositionRelativeRows ?? (NetworkBrowserControl.DelegateCache.CompositionRelativeRows = new Func<TrafficCompositionBrowserRow, IEnumerable<TrafficCompositionRelativeFlowBrowserRow>>(NetworkBrowserControl.DelegateCache.Instance.autu)));
+			flowBinder.ChildSelector = (NetworkBrowserControl.DelegateCache.CompositionRelativeRows ?? (NetworkBrowserControl.DelegateCache.CompositionRelativeRows = new Func<TrafficCompositionBrowserRow, IEnumerable<TrafficCompositionRelativeFlowBrowserRow>>(NetworkBrowserControl.DelegateCache.Instance.GetRelativeFlows)));
 			flowBinder.SortPropertyNames = new string[]
 			{
 				"RFlowBrowserName",
@@ -409,7 +409,7 @@ namespace Views
 			};
 			flowBinder.CountLabel = this.compositionFlowLabel;
 			flowBinder.EmptyLabel = "PerInterval-Cell";
-			flowBinder.SingleItemLabel = (NetworkBrowserControl.DelegateCache.CompositionRowLabel ?? (NetworkBrowserControl.DelegateCache.CompositionRowLabel = new Func<TrafficCompositionBrowserRow, string>(NetworkBrowserControl.DelegateCache.Instance.autv)));
+			flowBinder.SingleItemLabel = (NetworkBrowserControl.DelegateCache.CompositionRowLabel ?? (NetworkBrowserControl.DelegateCache.CompositionRowLabel = new Func<TrafficCompositionBrowserRow, string>(NetworkBrowserControl.DelegateCache.Instance.GetCompositionName)));
 			flowBinder.CountFormat = "PerInterval-MaxOfAllStr";
 			flowBinder.VisibleCountLabel = this.compositionFlowText;
 			flowBinder.SingularLabel = "CellEditLineEditBox";
@@ -655,7 +655,7 @@ namespace Views
 
 		private Action<DataGridCellEditEndingEventArgs> CreateRoadCellEditHandler(Action<LinkModel, List<long>, DataGridCellEditEndingEventArgs> editAction)
 		{
-			return this.CreateCellEditHandler<LinkModel>((NetworkBrowserControl.DelegateCache.LinkKeyA ?? (NetworkBrowserControl.DelegateCache.LinkKeyA = new Func<LinkModel, long>(NetworkBrowserControl.DelegateCache.Instance.ajug))), editAction);
+			return this.CreateCellEditHandler<LinkModel>((NetworkBrowserControl.DelegateCache.LinkKeyA ?? (NetworkBrowserControl.DelegateCache.LinkKeyA = new Func<LinkModel, long>(NetworkBrowserControl.DelegateCache.Instance.GetLinkId))), editAction);
 		}
 
 
@@ -672,7 +672,7 @@ namespace Views
 				measurer.owner = this;
 				measurer.typeface = new Typeface(this.ItemsGrid.FontFamily, this.ItemsGrid.FontStyle, this.ItemsGrid.FontWeight, this.ItemsGrid.FontStretch);
 				measurer.pixelsPerDip = VisualTreeHelper.GetDpi(this.ItemsGrid).PixelsPerDip;
-				result = Enumerable.Max(Enumerable.DefaultIfEmpty<double>(Enumerable.Select<string, double>(Enumerable.Where<string>(texts, NetworkBrowserControl.DelegateCache.TextFilterA ?? (NetworkBrowserControl.DelegateCache.TextFilterA = new Func<string, bool>(NetworkBrowserControl.DelegateCache.Instance.ajug))), new Func<string, double>(measurer.MeasureWidth)), 0.0));
+				result = Enumerable.Max(Enumerable.DefaultIfEmpty<double>(Enumerable.Select<string, double>(Enumerable.Where<string>(texts, NetworkBrowserControl.DelegateCache.TextFilterA ?? (NetworkBrowserControl.DelegateCache.TextFilterA = new Func<string, bool>(NetworkBrowserControl.DelegateCache.Instance.IsNotEmpty))), new Func<string, double>(measurer.MeasureWidth)), 0.0));
 				return result;
 			}
 		}
@@ -738,9 +738,9 @@ namespace Views
 		private IList<NetworkBrowserControl.TypeOption> GetLinkBehaviorTypeOptions()
 		{
 			VHelper.VISSIMNetwork network = this.network;
-			Dictionary<int, string> optionDict = (network != null) ? Enumerable.ToDictionary<KeyValuePair<int, VehicleTypeMix>, int, string>(network.LinkBehaviorTypes, ((NetworkBrowserControl.DelegateCache.ajoc != null) ? NetworkBrowserControl.DelegateCache.ajoc : (NetworkBrowserControl.DelegateCache.ajoc = new Func<KeyValuePair<int, VehicleTypeMix>, int>(NetworkBrowserControl.DelegateCache.Instance.ajug))), ((NetworkBrowserControl.DelegateCache.ajod != null) ? NetworkBrowserControl.DelegateCache.ajod : (NetworkBrowserControl.DelegateCache.ajod = new Func<KeyValuePair<int, VehicleTypeMix>, string>(NetworkBrowserControl.DelegateCache.Instance.auup)))) : null;
+			Dictionary<int, string> optionDict = (network != null) ? Enumerable.ToDictionary<KeyValuePair<int, VehicleTypeMix>, int, string>(network.LinkBehaviorTypes, ((NetworkBrowserControl.DelegateCache.KeyedOrderA != null) ? NetworkBrowserControl.DelegateCache.KeyedOrderA : (NetworkBrowserControl.DelegateCache.KeyedOrderA = new Func<KeyValuePair<int, VehicleTypeMix>, int>(NetworkBrowserControl.DelegateCache.Instance.GetKey))), ((NetworkBrowserControl.DelegateCache.KeyedLabelA != null) ? NetworkBrowserControl.DelegateCache.KeyedLabelA : (NetworkBrowserControl.DelegateCache.KeyedLabelA = new Func<KeyValuePair<int, VehicleTypeMix>, string>(NetworkBrowserControl.DelegateCache.Instance.GetName)))) : null;
 			VHelper.VISSIMNetwork network2 = this.network;
-			IEnumerable<int> optionTypes = (network2 != null) ? Enumerable.Select<LinkModel, int>(network2.LinkConnectorsDict.Values, ((NetworkBrowserControl.DelegateCache.LinkOrderA != null) ? NetworkBrowserControl.DelegateCache.LinkOrderA : (NetworkBrowserControl.DelegateCache.LinkOrderA = new Func<LinkModel, int>(NetworkBrowserControl.DelegateCache.Instance.autx)))) : null;
+			IEnumerable<int> optionTypes = (network2 != null) ? Enumerable.Select<LinkModel, int>(network2.LinkConnectorsDict.Values, ((NetworkBrowserControl.DelegateCache.LinkOrderA != null) ? NetworkBrowserControl.DelegateCache.LinkOrderA : (NetworkBrowserControl.DelegateCache.LinkOrderA = new Func<LinkModel, int>(NetworkBrowserControl.DelegateCache.Instance.GetBehaviorTypeId)))) : null;
 			return MergeTypeOptions(optionDict, optionTypes);
 		}
 
@@ -750,9 +750,9 @@ namespace Views
 		private IList<NetworkBrowserControl.TypeOption> GetDisplayTypeOptions()
 		{
 			VHelper.VISSIMNetwork network = this.network;
-			Dictionary<int, string> optionDict = (network != null) ? Enumerable.ToDictionary<KeyValuePair<int, DisplayStyle>, int, string>(network.DisplayTypes, ((NetworkBrowserControl.DelegateCache.KeyedOrderB != null) ? NetworkBrowserControl.DelegateCache.KeyedOrderB : (NetworkBrowserControl.DelegateCache.KeyedOrderB = new Func<KeyValuePair<int, DisplayStyle>, int>(NetworkBrowserControl.DelegateCache.Instance.ajug))), ((NetworkBrowserControl.DelegateCache.ajog != null) ? NetworkBrowserControl.DelegateCache.ajog : (NetworkBrowserControl.DelegateCache.ajog = new Func<KeyValuePair<int, DisplayStyle>, string>(NetworkBrowserControl.DelegateCache.Instance.auuq)))) : null;
+			Dictionary<int, string> optionDict = (network != null) ? Enumerable.ToDictionary<KeyValuePair<int, DisplayStyle>, int, string>(network.DisplayTypes, ((NetworkBrowserControl.DelegateCache.KeyedOrderB != null) ? NetworkBrowserControl.DelegateCache.KeyedOrderB : (NetworkBrowserControl.DelegateCache.KeyedOrderB = new Func<KeyValuePair<int, DisplayStyle>, int>(NetworkBrowserControl.DelegateCache.Instance.GetKey))), ((NetworkBrowserControl.DelegateCache.KeyedLabelB != null) ? NetworkBrowserControl.DelegateCache.KeyedLabelB : (NetworkBrowserControl.DelegateCache.KeyedLabelB = new Func<KeyValuePair<int, DisplayStyle>, string>(NetworkBrowserControl.DelegateCache.Instance.GetName)))) : null;
 			VHelper.VISSIMNetwork network2 = this.network;
-			IEnumerable<int> optionTypes = (network2 != null) ? Enumerable.Select<LinkModel, int>(network2.LinkConnectorsDict.Values, ((NetworkBrowserControl.DelegateCache.LinkOrderB != null) ? NetworkBrowserControl.DelegateCache.LinkOrderB : (NetworkBrowserControl.DelegateCache.LinkOrderB = new Func<LinkModel, int>(NetworkBrowserControl.DelegateCache.Instance.auub)))) : null;
+			IEnumerable<int> optionTypes = (network2 != null) ? Enumerable.Select<LinkModel, int>(network2.LinkConnectorsDict.Values, ((NetworkBrowserControl.DelegateCache.LinkOrderB != null) ? NetworkBrowserControl.DelegateCache.LinkOrderB : (NetworkBrowserControl.DelegateCache.LinkOrderB = new Func<LinkModel, int>(NetworkBrowserControl.DelegateCache.Instance.GetDisplayTypeId)))) : null;
 			return MergeTypeOptions(optionDict, optionTypes);
 		}
 	}

@@ -256,8 +256,8 @@ namespace Views
         scope.projector = this;
         scope.node = a;
         return scope.node.GetDetectors().Values
-          .Where(DelegateCache.OdFilter ?? (DelegateCache.OdFilter = new Func<Segment2, bool>(DelegateCache.Instance.ajug)))
-          .OrderBy(DelegateCache.OdOrder ?? (DelegateCache.OdOrder = new Func<Segment2, int>(DelegateCache.Instance.auwb)))
+          .Where(DelegateCache.OdFilter ?? (DelegateCache.OdFilter = new Func<Segment2, bool>(DelegateCache.Instance.IsSegmentPresent)))
+          .OrderBy(DelegateCache.OdOrder ?? (DelegateCache.OdOrder = new Func<Segment2, int>(DelegateCache.Instance.GetStartTime)))
           .Select(new Func<Segment2, ImportedTurningCountBrowserRow>(scope.CreateTurningCountRow));
       }
 

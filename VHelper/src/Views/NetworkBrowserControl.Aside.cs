@@ -156,13 +156,13 @@ namespace Views
 					bool flag2 = handler.keys.Count == 1 && handler.index == road.NumofLanes;
 					if (!flag2)
 					{
-						List<LinkModel> list = Enumerable.ToList<LinkModel>(Enumerable.Where<LinkModel>(Enumerable.Select<long, LinkModel>(handler.keys, new Func<long, LinkModel>(handler.ajbj)), NetworkBrowserControl.DelegateCache.LinkFilterA ?? (NetworkBrowserControl.DelegateCache.LinkFilterA = new Func<LinkModel, bool>(NetworkBrowserControl.DelegateCache.Instance.autw))));
+						List<LinkModel> list = Enumerable.ToList<LinkModel>(Enumerable.Where<LinkModel>(Enumerable.Select<long, LinkModel>(handler.keys, new Func<long, LinkModel>(handler.ajbj)), NetworkBrowserControl.DelegateCache.LinkFilterA ?? (NetworkBrowserControl.DelegateCache.LinkFilterA = new Func<LinkModel, bool>(NetworkBrowserControl.DelegateCache.Instance.IsLinkFound))));
 						bool flag3 = handler.index >= 1 && Enumerable.Any<LinkModel>(list, new Func<LinkModel, bool>(handler.ajbj)) && Enumerable.All<LinkModel>(list, new Func<LinkModel, bool>(handler.ajbk));
 						if (flag3)
 						{
 							// Only links passing ajbl enter the map, and each link id must be
 							// unique or ToDictionary throws.
-							this.ApplyVehicleTypeMap(Enumerable.ToDictionary<LinkModel, long, IList<int>>(Enumerable.Where<LinkModel>(list, new Func<LinkModel, bool>(handler.ajbl)), (NetworkBrowserControl.DelegateCache.LinkKeyB ?? (NetworkBrowserControl.DelegateCache.LinkKeyB = new Func<LinkModel, long>(NetworkBrowserControl.DelegateCache.Instance.ajuh))), new Func<LinkModel, IList<int>>(handler.ausu)));
+							this.ApplyVehicleTypeMap(Enumerable.ToDictionary<LinkModel, long, IList<int>>(Enumerable.Where<LinkModel>(list, new Func<LinkModel, bool>(handler.ajbl)), (NetworkBrowserControl.DelegateCache.LinkKeyB ?? (NetworkBrowserControl.DelegateCache.LinkKeyB = new Func<LinkModel, long>(NetworkBrowserControl.DelegateCache.Instance.GetLinkId))), new Func<LinkModel, IList<int>>(handler.ausu)));
 						}
 						else
 						{
@@ -671,7 +671,7 @@ namespace Views
 		// From LaneBrowser.g.cs (the page's handler OnRequestConflicts calls it through this stand-in)
         partial void OnRequestConflictsAside(object a, global::System.Windows.RoutedEventArgs b) {
             global::Views.NetworkBrowserControl.ConflictSelection d = new global::Views.NetworkBrowserControl.ConflictSelection();
-            d.keys = this.ItemsGrid.SelectedItems.OfType<global::LinkModel>().Select(global::Views.NetworkBrowserControl.DelegateCache.ajor ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajuk).ToList();
+            d.keys = this.ItemsGrid.SelectedItems.OfType<global::LinkModel>().Select(global::Views.NetworkBrowserControl.DelegateCache.LinkKeyD ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.GetLinkId).ToList();
             bool e = d.keys.Count > 0;
             if (e) {
                 this.RunOnDispatcher(d.BuildKeysStep);
@@ -986,7 +986,7 @@ namespace Views
             global::Views.NetworkBrowserControl.LaneSelector e = new global::Views.NetworkBrowserControl.LaneSelector();
             e.owner = this;
             global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow> n = this.PriorityGrid.Items.OfType<global::Views.NetworkBrowserControl.LaneBrowserRow>().ToList();
-            global::System.Collections.Generic.List<global::LinkModel> j = n.Select(global::Views.NetworkBrowserControl.DelegateCache.ajos ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.auut).Distinct().OrderBy(global::Views.NetworkBrowserControl.DelegateCache.ajot ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ajul).ToList();
+            global::System.Collections.Generic.List<global::LinkModel> j = n.Select(global::Views.NetworkBrowserControl.DelegateCache.LaneRoad ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.GetRoad).Distinct().OrderBy(global::Views.NetworkBrowserControl.DelegateCache.LinkKeyE ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.GetLinkId).ToList();
             bool y = j.Count == 0 || this.network == null;
             if (y) {
                 this.RaiseStatusMessage(RuntimeGuard.Lookup(1924291134));

@@ -28,16 +28,16 @@ namespace Views
             // Cached delegates, each set by its caller on first use.
             public static Func<KeyValuePair<int, string>, TypeOption> KeyedTypeOption;
             public static Func<VISSIMPriorityRule, long> PriorityRuleKey;
-            public static Func<VISSIMPriorityRule, IEnumerable<VISSIMConflictMarker>> ajok;
-            public static Func<LaneBrowserRow, Tuple<long, int>> ajol;
-            public static Func<LinkModel, long> ajom;
-            public static Func<LinkModel, IEnumerable<int>> ajon;
-            public static Func<int, TypeOption> ajoo;
-            public static Func<LinkModel, IEnumerable<int>> ajop;
+            public static Func<VISSIMPriorityRule, IEnumerable<VISSIMConflictMarker>> RuleConflictMarkers;
+            public static Func<LaneBrowserRow, Tuple<long, int>> LaneRowKey;
+            public static Func<LinkModel, long> LinkKeyC;
+            public static Func<LinkModel, IEnumerable<int>> LaneBehaviorTypes;
+            public static Func<int, TypeOption> IntToTypeOptionA;
+            public static Func<LinkModel, IEnumerable<int>> LaneDisplayTypes;
             public static Func<int, TypeOption> IntToTypeOptionB;
-            public static Func<LinkModel, long> ajor;
-            public static Func<LaneBrowserRow, LinkModel> ajos;
-            public static Func<LinkModel, long> ajot;
+            public static Func<LinkModel, long> LinkKeyD;
+            public static Func<LaneBrowserRow, LinkModel> LaneRoad;
+            public static Func<LinkModel, long> LinkKeyE;
             public static Func<LaneBrowserRow, long> LaneRoadKey;
             public static Func<IGrouping<long, LaneBrowserRow>, long> LaneGroupKey;
             public static Func<IGrouping<long, LaneBrowserRow>, IList<int>> LaneGroupNumbers;
@@ -54,11 +54,11 @@ namespace Views
             public static Func<LinkModel, bool> LinkFilterA;
             public static Func<LinkModel, long> LinkKeyB;
             public static Func<string, bool> TextFilterA;
-            public static Func<KeyValuePair<int, VehicleTypeMix>, int> ajoc;
-            public static Func<KeyValuePair<int, VehicleTypeMix>, string> ajod;
+            public static Func<KeyValuePair<int, VehicleTypeMix>, int> KeyedOrderA;
+            public static Func<KeyValuePair<int, VehicleTypeMix>, string> KeyedLabelA;
             public static Func<LinkModel, int> LinkOrderA;
             public static Func<KeyValuePair<int, DisplayStyle>, int> KeyedOrderB;
-            public static Func<KeyValuePair<int, DisplayStyle>, string> ajog;
+            public static Func<KeyValuePair<int, DisplayStyle>, string> KeyedLabelB;
             public static Func<LinkModel, int> LinkOrderB;
             public static Func<int, int> IntIdentityB;
             public static Func<int, int> IntIdentityC;
@@ -86,10 +86,10 @@ namespace Views
             public static Func<string, Predicate<global::Route>> NodePredicateB;
             public static Func<bool> GetBoolA;
             public static Action<bool> SetBoolA;
-            public static Func<bool> ajnd;
+            public static Func<bool> GetBoolB;
             public static Action<bool> SetBoolB;
             public static Func<bool> GetBoolC;
-            public static Action<bool> ajng;
+            public static Action<bool> SetBoolC;
             public static Func<Color> GetColorB;
             public static Action<Color> SetColorA;
 
@@ -99,67 +99,55 @@ namespace Views
             /// A merged type id and its name (null for a type the network doesn't define) as an
             /// option; the option shows the bare id when the name is blank.
             /// </summary>
-            internal TypeOption ajug(KeyValuePair<int, string> a) => new TypeOption(a.Key, a.Value);
+            internal TypeOption ToTypeOption(KeyValuePair<int, string> a) => new TypeOption(a.Key, a.Value);
 
             /// <summary>A type id a lane uses but the type list lacks, shown by its id.</summary>
-            internal TypeOption auum(int a) => new TypeOption(a, null);
-
-            internal TypeOption ajuh(int a) => new TypeOption(a, null);
+            internal TypeOption ToUnnamedTypeOption(int a) => new TypeOption(a, null);
 
             // ---- Priority rules and lanes ----
 
-            internal long ajug(VISSIMPriorityRule a) => a.ID;
+            internal long GetRuleId(VISSIMPriorityRule a) => a.ID;
 
             /// <summary>The rows of the priority grid are the rules' conflict markers.</summary>
-            internal IEnumerable<VISSIMConflictMarker> auur(VISSIMPriorityRule a) => a.ConflictMarkers;
+            internal IEnumerable<VISSIMConflictMarker> GetConflictMarkers(VISSIMPriorityRule a) => a.ConflictMarkers;
 
-            internal Tuple<long, int> ajug(LaneBrowserRow a) => Tuple.Create(a.RoadID, a.Number);
+            internal Tuple<long, int> GetLaneKey(LaneBrowserRow a) => Tuple.Create(a.RoadID, a.Number);
 
-            internal LinkModel auut(LaneBrowserRow a) => a.Road;
+            internal LinkModel GetRoad(LaneBrowserRow a) => a.Road;
 
-            internal long auuu(LaneBrowserRow a) => a.RoadID;
+            internal long GetRoadId(LaneBrowserRow a) => a.RoadID;
 
-            internal long ajug(IGrouping<long, LaneBrowserRow> a) => a.Key;
+            internal long GetGroupKey(IGrouping<long, LaneBrowserRow> a) => a.Key;
 
-            internal IList<int> auuz(IGrouping<long, LaneBrowserRow> a) => a.Select(r => r.Number).ToList();
+            internal IList<int> GetLaneNumbers(IGrouping<long, LaneBrowserRow> a) => a.Select(r => r.Number).ToList();
 
             // ---- Links ----
 
-            internal long ajug(LinkModel a) => a.ID;
-
-            internal long ajuh(LinkModel a) => a.ID;
-
-            internal long ajuj(LinkModel a) => a.ID;
-
-            internal long ajuk(LinkModel a) => a.ID;
-
-            internal long ajul(LinkModel a) => a.ID;
-
             /// <summary>Ids whose link is missing from the network give no link.</summary>
-            internal bool autw(LinkModel a) => a != null;
+            internal bool IsLinkFound(LinkModel a) => a != null;
 
-            internal int autx(LinkModel a) => a.LinkBehaviorTypeID;
+            internal int GetBehaviorTypeId(LinkModel a) => a.LinkBehaviorTypeID;
 
-            internal int auub(LinkModel a) => a.DisplayTypeID;
+            internal int GetDisplayTypeId(LinkModel a) => a.DisplayTypeID;
 
             /// <summary>The behaviour types set on the link's single lanes.</summary>
-            internal IEnumerable<int> auty(LinkModel a) => a.GetLaneTypeMap().Values;
+            internal IEnumerable<int> GetLaneBehaviorTypes(LinkModel a) => a.GetLaneTypeMap().Values;
 
             /// <summary>The display types set on the link's single lanes.</summary>
-            internal IEnumerable<int> auuc(LinkModel a) => a.GetTypeIdMap().Values;
+            internal IEnumerable<int> GetLaneDisplayTypes(LinkModel a) => a.GetTypeIdMap().Values;
 
-            internal int ajug(KeyValuePair<int, VehicleTypeMix> a) => a.Key;
+            internal int GetKey(KeyValuePair<int, VehicleTypeMix> a) => a.Key;
 
-            internal string auup(KeyValuePair<int, VehicleTypeMix> a) => a.Value?.Name;
+            internal string GetName(KeyValuePair<int, VehicleTypeMix> a) => a.Value?.Name;
 
-            internal int ajug(KeyValuePair<int, DisplayStyle> a) => a.Key;
+            internal int GetKey(KeyValuePair<int, DisplayStyle> a) => a.Key;
 
-            internal string auuq(KeyValuePair<int, DisplayStyle> a) => a.Value?.Name;
+            internal string GetName(KeyValuePair<int, DisplayStyle> a) => a.Value?.Name;
 
             // ---- Text ----
 
             /// <summary>Only texts with something in them are measured.</summary>
-            internal bool ajug(string a) => !string.IsNullOrEmpty(a);
+            internal bool IsNotEmpty(string a) => !string.IsNullOrEmpty(a);
 
             internal bool InvokeTextFilterC(string a) => !string.IsNullOrWhiteSpace(a);
 
@@ -174,8 +162,6 @@ namespace Views
             // ---- Signal controllers, groups, heads, stop signs ----
 
             internal long GetNumber(VISSIMSignalController a) => a.ID;
-
-            internal long ajuh(VISSIMSignalController a) => a.ID;
 
             internal long InvokeSignalControllerKeyC(VISSIMSignalController a) => a.ID;
 
@@ -198,11 +184,9 @@ namespace Views
 
             // ---- Vehicle inputs and compositions ----
 
-            internal string ajug(VehicleInputBrowserGroup a) => a.ID;
+            internal string GetGroupName(VehicleInputBrowserGroup a) => a.Name;
 
-            internal string ajuh(VehicleInputBrowserGroup a) => a.Name;
-
-            internal IEnumerable<VehicleInputIntervalBrowserRow> autr(VehicleInputBrowserGroup a) => a.Intervals;
+            internal IEnumerable<VehicleInputIntervalBrowserRow> GetIntervals(VehicleInputBrowserGroup a) => a.Intervals;
 
             internal int GetSortNumber(VehicleInputBrowserGroup a) => a.SortNumber;
 
@@ -221,11 +205,11 @@ namespace Views
             /// <summary>The interval's shown texts, for the free-text filter.</summary>
             internal string DescribeInterval(VehicleInputIntervalBrowserRow a) => string.Join(" | ", a.TimeInterval, a.Volume.ToString(CultureInfo.InvariantCulture), a.VolType, a.CompositionDisplay);
 
-            internal int ajug(TrafficCompositionBrowserRow a) => a.ID;
+            internal int GetCompositionId(TrafficCompositionBrowserRow a) => a.ID;
 
-            internal IEnumerable<TrafficCompositionRelativeFlowBrowserRow> autu(TrafficCompositionBrowserRow a) => a.RelativeFlows;
+            internal IEnumerable<TrafficCompositionRelativeFlowBrowserRow> GetRelativeFlows(TrafficCompositionBrowserRow a) => a.RelativeFlows;
 
-            internal string autv(TrafficCompositionBrowserRow a) => a.Name;
+            internal string GetCompositionName(TrafficCompositionBrowserRow a) => a.Name;
 
             /// <summary>The relative flow's shown texts, for the free-text filter.</summary>
             internal string DescribeRelativeFlow(TrafficCompositionRelativeFlowBrowserRow a) => string.Join(" | ", a.VehicleTypeDisplay, a.DesiredSpeedDistributionDisplay, a.RelativeFlow?.ToString(CultureInfo.InvariantCulture));
@@ -283,22 +267,22 @@ namespace Views
 
             // ---- Link display settings (the links and connectors section) ----
 
-            internal bool autl() => Settings.Default.ShowLinkConnectors;
+            internal bool GetShowLinkConnectors() => Settings.Default.ShowLinkConnectors;
 
-            internal void ajug(bool a) => Settings.Default.ShowLinkConnectors = a;
+            internal void SetShowLinkConnectors(bool a) => Settings.Default.ShowLinkConnectors = a;
 
-            internal bool ajuh() => Settings.Default.ShowLinkLabel;
+            internal bool GetShowLinkLabel() => Settings.Default.ShowLinkLabel;
 
-            internal void ajuh(bool a) => Settings.Default.ShowLinkLabel = a;
+            internal void SetShowLinkLabel(bool a) => Settings.Default.ShowLinkLabel = a;
 
             /// <summary>The label colour is automatic while no custom link label colour is used.</summary>
-            internal bool ajui() => !Settings.Default.UseCustomLinkLabelColor;
+            internal bool GetUseDefaultLabelColor() => !Settings.Default.UseCustomLinkLabelColor;
 
-            internal void ajui(bool a) => Settings.Default.UseCustomLinkLabelColor = !a;
+            internal void SetUseDefaultLabelColor(bool a) => Settings.Default.UseCustomLinkLabelColor = !a;
 
-            internal Color auto() => Settings.Default.LinkLabelColor;
+            internal Color GetLinkLabelColor() => Settings.Default.LinkLabelColor;
 
-            internal void ajug(Color a) => Settings.Default.LinkLabelColor = a;
+            internal void SetLinkLabelColor(Color a) => Settings.Default.LinkLabelColor = a;
 
             // ---- Label colours of the sections (the colour rule's second, label colour) ----
 
@@ -396,9 +380,9 @@ namespace Views
 
             // ---- Turning counts ----
 
-            internal bool ajug(Segment2 a) => a != null;
+            internal bool IsSegmentPresent(Segment2 a) => a != null;
 
-            internal int auwb(Segment2 a) => a.StartTime;
+            internal int GetStartTime(Segment2 a) => a.StartTime;
 
             // ---- Columns and copy ----
 
