@@ -5,7 +5,7 @@
  * feasibility and result matrices and ODME state, then reloads vehicle classes, corridors, period
  * summaries and zone data in a fixed order. Once loaded, the file's own PropertyChanged events
  * drive partial or full refreshes according to the property name. Refreshes that touch the visual
- * tree are deferred through the Dispatcher, and the alft flag set on unload makes those queued
+ * tree are deferred through the Dispatcher, and the isUnloaded flag set on unload makes those queued
  * refreshes do nothing.
  */
 using System;
@@ -170,9 +170,9 @@ namespace Views
 
         private void ApplyDeferredUpdates()
         {
-            // alft is set in OnWindowUnloaded, so an update queued before unload returns here
+            // isUnloaded is set in OnWindowUnloaded, so an update queued before unload returns here
             // without touching the closed window.
-            if (alft)
+            if (isUnloaded)
             {
                 return;
             }
@@ -189,10 +189,10 @@ namespace Views
             // arterial.
             bool flag = alfl == CorridorStage.StickDiagram || (SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial && (alfl == CorridorStage.Paths || alfl == CorridorStage.Connections || alfl == CorridorStage.Intersections));
             // The state is saved only when the network view's current visual is the same instance
-            // as alfm; alfo is set first.
-            if (visual != null && visual == alfm && flag)
+            // as activeVisual; isResultShown is set first.
+            if (visual != null && visual == activeVisual && flag)
             {
-                alfo = true;
+                isResultShown = true;
                 SaveVisualState();
             }
             RefreshDiagram(true);
@@ -241,7 +241,7 @@ namespace Views
             NotifyPropertyChanged(LocalizedStrings.GetString(1924461997));
             NotifyPropertyChanged(LocalizedStrings.GetString(1924438232));
             odPairFilter = null;
-            alef = null;
+            lastCellVisualKey = null;
             arrowVisual = null;
             // Switching to CorridorStage.None before the matrices are cleared keeps any view from
             // showing data from the previous file.
@@ -353,7 +353,7 @@ namespace Views
         {
             // The flag is set first so that any ApplyDeferredUpdates already queued on the
             // Dispatcher returns immediately.
-            alft = true;
+            isUnloaded = true;
             ResetResults();
             // Each timer is stopped before its Tick handler is removed, so no further tick reaches
             // this window.

@@ -3,7 +3,7 @@
  * and writes each edit back to VHelperFile. SubscribeCorridor attaches the four change handlers,
  * and each handler follows the same pattern: repair or re-sequence the edited object, drop cached
  * results that the change affects, rebuild the path option lists, then end in RefreshViews. While
- * isRebuildingCorridors is set, all of this follow-up work is skipped, and while alec is set, re-sequencing is not
+ * isRebuildingCorridors is set, all of this follow-up work is skipped, and while isApplyingSequences is set, re-sequencing is not
  * started again. The handlers also highlight or zoom to the parsed link and connector ids in the
  * analysis context. A per-visual snapshot of view settings is saved in visualOptions and restored from it.
  */
@@ -197,14 +197,14 @@ namespace Views{
             bool arterialVisibilityChanged;
             bool isNameChange;
             bool isVisibilityChange;
-            // alfo is set only when a freeway corridor is selected and the raising corridor is an
+            // isResultShown is set only when a freeway corridor is selected and the raising corridor is an
             // arterial, for the same property key that is later treated as the visibility change.
             arterialVisibilityChanged = !isRebuildingCorridors && e.PropertyName == LocalizedStrings.GetString(1924436594)
                 && SelectedCorridor?.CorridorType == VHelper.CorridorType.Freeway
                 && corridor?.CorridorType == VHelper.CorridorType.Arterial;
             if(arterialVisibilityChanged)
             {
-                alfo = true;
+                isResultShown = true;
             }
             // For the selected corridor, this visibility key either clears the highlight or
             // re-highlights. The selected path connection takes precedence over the selected path.
@@ -229,17 +229,17 @@ namespace Views{
                 {
                     OnCorridorChangedAside1();
                 }
-                // alec is raised around ApplyCorridorSequences so that path changes fired during
+                // isApplyingSequences is raised around ApplyCorridorSequences so that path changes fired during
                 // re-sequencing do not start another ApplyCorridorSequences in OnPathChanged. The
                 // finally block clears the flag even if the call throws.
                 try
                 {
-                    alec = true;
+                    isApplyingSequences = true;
                     OnCorridorChangedAside2();
                 }
                 finally
                 {
-                    alec = false;
+                    isApplyingSequences = false;
                 }
                 // After re-sequencing, the connection selection is dropped and both option lists
                 // are rebuilt, because paths may have been reshaped.
@@ -754,23 +754,23 @@ namespace Views{
         }
         
         /// <summary>
-        /// Stores the current view fields under the active visual alfm. Removing first replaces any
-        /// earlier entry for that visual. When alfm is null, nothing is stored.
+        /// Stores the current view fields under the active visual activeVisual. Removing first replaces any
+        /// earlier entry for that visual. When activeVisual is null, nothing is stored.
         /// </summary>
         private void SaveVisualState()
         {
-            if(alfm == null)
+            if(activeVisual == null)
             {
                 return;
             }
 
-            visualOptions.Remove(alfm);
-            visualOptions.Add(alfm, new ExecutionOptions
+            visualOptions.Remove(activeVisual);
+            visualOptions.Add(activeVisual, new ExecutionOptions
             {
                 file = VHelperFile,
                 mode = alfl,
                 label = activeLabel,
-                showResult = alfo,
+                showResult = isResultShown,
                 corridorId = savedStartTime,
                 parentId = alff,
                 isRefresh = alfg,
@@ -787,14 +787,14 @@ namespace Views{
         private void RestoreVisualState(System.Windows.Media.Visual visual)
         {
             ExecutionOptions options;
-            if(visual == null || visual == alfm || !visualOptions.TryGetValue(visual, out options) || options.file != VHelperFile)
+            if(visual == null || visual == activeVisual || !visualOptions.TryGetValue(visual, out options) || options.file != VHelperFile)
             {
                 return;
             }
-            alfm = visual;
+            activeVisual = visual;
             alfl = options.mode;
             activeLabel = options.label;
-            alfo = options.showResult;
+            isResultShown = options.showResult;
             savedStartTime = options.corridorId;
             alff = options.parentId;
             alfg = options.isRefresh;
@@ -808,16 +808,16 @@ namespace Views{
             return alfl;
         }
         /// <summary>
-        /// Records the stage and rebinds alfm to the active canvas visual. For the default stage
-        /// alfm becomes null, so the following SaveVisualState stores nothing. alfo is reset and
+        /// Records the stage and rebinds activeVisual to the active canvas visual. For the default stage
+        /// activeVisual becomes null, so the following SaveVisualState stores nothing. isResultShown is reset and
         /// savedStartTime is taken from VHelperFile.
         /// </summary>
         private void ApplyViewMode(CorridorStage mode)
         {
             alfl = mode;
-            alfm = mode == default(CorridorStage) ? null : GetNetworkView()?.zoomableCanvas?.GetVisual();
+            activeVisual = mode == default(CorridorStage) ? null : GetNetworkView()?.zoomableCanvas?.GetVisual();
             activeLabel = CorridorStateKey();
-            alfo = false;
+            isResultShown = false;
             savedStartTime = VHelperFile?.WorkingPeriodStartTime;
             SaveVisualState();
         }

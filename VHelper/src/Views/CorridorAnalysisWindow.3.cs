@@ -125,11 +125,11 @@ namespace Views {
         /// </summary>
         private void ResetAndRestartTimer(bool a) { ResetAndRestartTimerAside1(); statusTimer.Stop(); if (a) statusTimer.Start(); else RefreshViews(); }
         /// <summary>
-        /// The timer is stopped first so each start yields one tick, and alft suppresses the
+        /// The timer is stopped first so each start yields one tick, and isUnloaded suppresses the
         /// refresh. alby is a one-shot flag: it is cleared before the arterial intersections are
         /// rebuilt.
         /// </summary>
-        private void OnRefreshTimerTick(object a, System.EventArgs b) { statusTimer.Stop(); if (alft) return; RefreshViews(); OnRefreshTimerTickAside1(); if (alby) { alby = false; if (IsArterialCorridor) RebuildArterialIntersections(); } }
+        private void OnRefreshTimerTick(object a, System.EventArgs b) { statusTimer.Stop(); if (isUnloaded) return; RefreshViews(); OnRefreshTimerTickAside1(); if (alby) { alby = false; if (IsArterialCorridor) RebuildArterialIntersections(); } }
         /// <summary>
         /// Network rows are rebuilt only while the network tab is showing, because building them
         /// walks every corridor.

@@ -337,7 +337,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 			{
 				// The stored cell key is reset so that DrawOdCell draws the cell again on the new
 				// root.
-				alef = null;
+				lastCellVisualKey = null;
 				DrawOdCell(cell, isInternal);
 			}
 			WindowStatus = (flag ? "Traffic diagram restored with freeway/arterial connection display." : "Traffic diagram restored with VISSIM freeway connector arrows.");

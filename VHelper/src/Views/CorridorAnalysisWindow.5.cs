@@ -282,7 +282,7 @@ namespace Views
                 throw new ArgumentException(LocalizeString.Create("feasibilitymatrix.shapemessage"), nameof(values));
             }
 
-            aldp = rowLabels.ToList();
+            feasibilityRowLabels = rowLabels.ToList();
             feasibilityMatrix = (double[,])values.Clone();
             RefreshFeasibilityGrid();
         }
@@ -369,9 +369,9 @@ namespace Views
             demandGrid.ItemsSource = null;
             odMatrixRows.Clear();
             columnIndexes.Clear();
-            aldk = null;
+            columnSumsRow = null;
             aldl = null;
-            alef = null;
+            lastCellVisualKey = null;
         }
 
         /// <summary>
@@ -380,7 +380,7 @@ namespace Views
         /// </summary>
         private void ClearFeasibilityMatrix()
         {
-            aldp = null;
+            feasibilityRowLabels = null;
             feasibilityMatrix = null;
             aldm = null;
             FeasibilityMatrixGrid.Columns.Clear();
@@ -538,14 +538,14 @@ namespace Views
 
             if (ReferenceEquals(selectedTab, aljr))
             {
-                if (aldp == null ||
+                if (feasibilityRowLabels == null ||
                     feasibilityMatrix == null)
                 {
                     return false;
                 }
 
                 suggestedName = LocalizeString.Create("odmematrixcoverage.feasibilityportion");
-                rowLabels = aldp.ToList();
+                rowLabels = feasibilityRowLabels.ToList();
                 values = (double[,])feasibilityMatrix.Clone();
                 return true;
             }
@@ -798,9 +798,9 @@ namespace Views
             demandGrid.ClipboardCopyMode = DataGridClipboardCopyMode.IncludeHeader;
             odMatrixRows.Clear();
             columnIndexes.Clear();
-            aldk = null;
+            columnSumsRow = null;
             aldl = null;
-            alef = null;
+            lastCellVisualKey = null;
 
             var portion = odMatrixData;
             if (portion == null)
@@ -824,9 +824,9 @@ namespace Views
             // null is passed, so no expansion is bound.
             next.SetRowTotalGetter(portion.HasLowerBounds() ? new Func<int, double?>(portion.GetLowerBound) : null);
             next.SetColumnTotalGetter(portion.HasUpperBounds() ? new Func<int, double?>(portion.GetUpperBound) : null);
-            // BuildMatrixGrid fills aldk and aldl. ClearOdMatrix and the start of this method null
+            // BuildMatrixGrid fills columnSumsRow and aldl. ClearOdMatrix and the start of this method null
             // them again.
-            BuildMatrixGrid(next, out aldk, out aldl);
+            BuildMatrixGrid(next, out columnSumsRow, out aldl);
         }
 
         /// <summary>
@@ -840,7 +840,7 @@ namespace Views
             FeasibilityMatrixGrid.ClipboardCopyMode = DataGridClipboardCopyMode.IncludeHeader;
             feasibilityRows.Clear();
             aldm = null;
-            if (aldp == null || feasibilityMatrix == null)
+            if (feasibilityRowLabels == null || feasibilityMatrix == null)
             {
                 FeasibilityMatrixStatus = LocalizeString.Create("noeligiblecorridorzone");
                 return;
@@ -850,7 +850,7 @@ namespace Views
             var next = new GridBinder();
             next.SetGrid(FeasibilityMatrixGrid);
             next.Rows = feasibilityRows;
-            next.SetColumnHeaders(aldp);
+            next.SetColumnHeaders(feasibilityRowLabels);
             next.SetValueGetter(new Func<int, int, double>((row, column) => values[row, column]));
             next.SetColumnFactory(new Func<string, int, DataGridColumn>(CreateTemplateColumn));
             next.SetTitle(LocalizeString.Create("odspecification"));

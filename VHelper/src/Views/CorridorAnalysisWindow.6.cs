@@ -237,20 +237,20 @@ namespace Views
                     {
                         columnSum = columnSum + Math.Max(0d, calibration.GetDistance(row, column));
                     }
-                    // Column sums are written into aldk's cells by position, so aldk must hold one
+                    // Column sums are written into columnSumsRow's cells by position, so columnSumsRow must hold one
                     // cell per matrix column.
-                    if (aldk != null)
+                    if (columnSumsRow != null)
                     {
-                        aldk.Cells[column].Value = (double?)columnSum;
+                        columnSumsRow.Cells[column].Value = (double?)columnSum;
                     }
                 }
-                if (aldk != null)
+                if (columnSumsRow != null)
                 {
-                    aldk.Sum = (double?)total;
+                    columnSumsRow.Sum = (double?)total;
                     // When kpz() is false, the previous Target is kept unchanged.
                     if (calibration.HasLowerBounds())
                     {
-                        aldk.Target = (double?)calibration.SumLowerBounds();
+                        columnSumsRow.Target = (double?)calibration.SumLowerBounds();
                     }
                 }
                 if (aldl != null)
@@ -400,7 +400,7 @@ namespace Views
 
         /// <summary>
         /// Redraws the map highlight for the grid's current demand cell only when the
-        /// grid-plus-origin-plus-destination key differs from the last one stored in alef. Because
+        /// grid-plus-origin-plus-destination key differs from the last one stored in lastCellVisualKey. Because
         /// the grid name is part of the key, the same OD pair selected in another grid still
         /// redraws.
         /// </summary>
@@ -412,11 +412,11 @@ namespace Views
                 return;
             }
             string key = grid.Name + LocalizedStrings.GetString(1924536365) + cell.OriginZone + LocalizedStrings.GetString(1924544803) + cell.DestinationZone;
-            if (string.Equals(alef, key, System.StringComparison.Ordinal))
+            if (string.Equals(lastCellVisualKey, key, System.StringComparison.Ordinal))
             {
                 return;
             }
-            alef = key;
+            lastCellVisualKey = key;
             DrawOdCell(cell, zoom);
         }
 
@@ -642,12 +642,12 @@ namespace Views
 
         /// <summary>
         /// Shows the shared result list window, creating it once with its owner and handlers and
-        /// repopulating it on later calls. It returns immediately when alft is set. It is then made
+        /// repopulating it on later calls. It returns immediately when isUnloaded is set. It is then made
         /// visible, restored from minimized and brought to front.
         /// </summary>
         private void ShowResultWindow(bool detailed)
         {
-            if (alft)
+            if (isUnloaded)
             {
                 return;
             }

@@ -276,7 +276,7 @@ namespace Views
                 targets[GetZoneKey(zone)] = target;
             }
             // The totals are stored with the corridor ID and start time they were computed for.
-            aldw = targets; aldx = SelectedCorridor.Id; aldy = VHelperFile.WorkingPeriodStartTime;
+            zoneValueCache = targets; zoneValueCorridorId = SelectedCorridor.Id; zoneValueStartTime = VHelperFile.WorkingPeriodStartTime;
             RefreshZoneGrid();
             // Exports the zone report for general-purpose demand and the corridor zones for HOT.
             if (SelectedCorridorDemandClass == CorridorDemandClass.GeneralPurpose) ExportZoneReport();

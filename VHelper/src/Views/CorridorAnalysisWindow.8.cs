@@ -4,7 +4,7 @@
  * diagram. LoadCorridorZones fills CorridorODZones and sets odPairFilter. It takes one of two routes: the
  * arterial route builds and caches a subgraph, and the freeway route reads a snapshot from
  * FratarRunner. Rule edits go through EnsureCorridorsEditable and then RefreshAfterRuleChange,
- * which clears or keeps results and rebuilds the views. The aldw/aldx/aldy fields form a
+ * which clears or keeps results and rebuilds the views. The zoneValueCache/zoneValueCorridorId/zoneValueStartTime fields form a
  * zone-value cache. It counts as valid only for the corridor Id and working-period start time it
  * was built for, and ResetCorridorZones or ClearZoneCache drop it.
  */
@@ -128,7 +128,7 @@ namespace Views
 		/// <summary>
 		/// Shared tail for every rule change. It first clears the result matrix unless keepResults
 		/// is set, then marks the result status and redraws the views. Feasibility is recomputed
-		/// only when aldp already exists. Saved results for the corridor are restored and the rule
+		/// only when feasibilityRowLabels already exists. Saved results for the corridor are restored and the rule
 		/// list is rebuilt last, so the list reflects the final state.
 		/// </summary>
 		private void RefreshAfterRuleChange(bool keepResults)
@@ -140,7 +140,7 @@ namespace Views
 			}
 			this.ODMEResultMatrixStatus = RuntimeGuard.Lookup(1924464284);
 			this.RefreshViews(true, false, true);
-			bool flag2 = this.aldp != null;
+			bool flag2 = this.feasibilityRowLabels != null;
 			if (flag2)
 			{
 				this.ComputeFeasibility();
@@ -174,7 +174,7 @@ namespace Views
 			// The cache is trusted only if it was built for the currently selected corridor Id and
 			// the file's current WorkingPeriodStartTime. Changing either makes it stale without
 			// clearing it.
-			bool flag = this.aldw != null && this.aldx != null && this.SelectedCorridor != null && this.aldx.Value == this.SelectedCorridor.Id && this.aldy != null && this.VHelperFile != null && this.aldy.Value == this.VHelperFile.WorkingPeriodStartTime;
+			bool flag = this.zoneValueCache != null && this.zoneValueCorridorId != null && this.SelectedCorridor != null && this.zoneValueCorridorId.Value == this.SelectedCorridor.Id && this.zoneValueStartTime != null && this.VHelperFile != null && this.zoneValueStartTime.Value == this.VHelperFile.WorkingPeriodStartTime;
 			return flag;
 		}
 
@@ -188,7 +188,7 @@ namespace Views
 			bool flag = !this.IsZoneCacheValid();
 			if (!flag)
 			{
-				DemandFlowHelper.ApplyMeasuredFlows(this.CorridorODZones, this.aldw, this.HasEligibleDemandPaths(), this.GetCorridorLinkIds());
+				DemandFlowHelper.ApplyMeasuredFlows(this.CorridorODZones, this.zoneValueCache, this.HasEligibleDemandPaths(), this.GetCorridorLinkIds());
 				bool flag2 = this.OdZoneGrid != null;
 				if (flag2)
 				{
@@ -200,9 +200,9 @@ namespace Views
 
 		private void ClearZoneCache()
 		{
-			this.aldw = null;
-			this.aldx = null;
-			this.aldy = null;
+			this.zoneValueCache = null;
+			this.zoneValueCorridorId = null;
+			this.zoneValueStartTime = null;
 		}
 
 		/// <summary>

@@ -748,7 +748,7 @@ namespace Views
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924455198));
                 // Feasibility is recomputed only once the window is loaded and a result already
                 // exists. Before that, the flag is simply stored for the next computation.
-                if (IsLoaded && aldp != null)
+                if (IsLoaded && feasibilityRowLabels != null)
                 {
                     ComputeFeasibility();
                 }

@@ -1007,21 +1007,21 @@ partial class CorridorAnalysisWindow {
             VHelper.FreewayCorridorDefinition corridor;
             bool affectsResults;
             // Only two path properties trigger re-sequencing of the owning corridor, and this is
-            // skipped while alec is already set. That prevents this handler from re-entering
+            // skipped while isApplyingSequences is already set. That prevents this handler from re-entering
             // itself through the changes ApplyCorridorSequences makes.
-            if(!isRebuildingCorridors && !alec && path != null && (e.PropertyName == LocalizedStrings.GetString(1924436575) || e.PropertyName == LocalizedStrings.GetString(1924436900)))
+            if(!isRebuildingCorridors && !isApplyingSequences && path != null && (e.PropertyName == LocalizedStrings.GetString(1924436575) || e.PropertyName == LocalizedStrings.GetString(1924436900)))
             {
                 corridor = FindCorridorForPath(path);
                 if(corridor != null)
                 {
                     try
                     {
-                        alec = true;
+                        isApplyingSequences = true;
                         FreewayConnectorSequences.ApplyCorridorSequences(corridor);
                     }
                     finally
                     {
-                        alec = false;
+                        isApplyingSequences = false;
                     }
                 }
             }
@@ -1776,7 +1776,7 @@ partial class CorridorAnalysisWindow {
 				// is the GetStartIndex of the first internal-transfer zone in its group, with null
 				// read as 0. A group with no internal-transfer zone gets 0, because FirstOrDefault
 				// of double yields 0.
-				this.aldw = Enumerable.ToDictionary<IGrouping<string, NetworkElement>, string, double>(Enumerable.GroupBy<NetworkElement, string>(Enumerable.Where<NetworkElement>(zones, (NetworkElement zone) => zone.atbj()), new Func<NetworkElement, string>(CorridorAnalysisWindow.GetZoneKey), StringComparer.Ordinal), (IGrouping<string, NetworkElement> group) => group.Key, delegate(IGrouping<string, NetworkElement> group)
+				this.zoneValueCache = Enumerable.ToDictionary<IGrouping<string, NetworkElement>, string, double>(Enumerable.GroupBy<NetworkElement, string>(Enumerable.Where<NetworkElement>(zones, (NetworkElement zone) => zone.atbj()), new Func<NetworkElement, string>(CorridorAnalysisWindow.GetZoneKey), StringComparer.Ordinal), (IGrouping<string, NetworkElement> group) => group.Key, delegate(IGrouping<string, NetworkElement> group)
 				{
 					IEnumerable<NetworkElement> source = from zone in @group
 					where zone.IsInternalTransfer()
@@ -1786,8 +1786,8 @@ partial class CorridorAnalysisWindow {
 				});
 				// The corridor Id and period are recorded after the dictionary is built.
 				// IsZoneCacheValid checks these two values against the current state.
-				this.aldx = new int?(this.SelectedCorridor.Id);
-				this.aldy = new int?(this.VHelperFile.WorkingPeriodStartTime);
+				this.zoneValueCorridorId = new int?(this.SelectedCorridor.Id);
+				this.zoneValueStartTime = new int?(this.VHelperFile.WorkingPeriodStartTime);
 			}
 		}
         }
@@ -2221,10 +2221,10 @@ partial class CorridorAnalysisWindow {
             {
                 return;
             }
-            // aled stays true while rows are cleared and created, so OnIntersectionPropertyChanged
+            // isRebuildingIntersections stays true while rows are cleared and created, so OnIntersectionPropertyChanged
             // does not write overrides during the rebuild. The finally block resets it after early
             // returns and exceptions too.
-            aled = true;
+            isRebuildingIntersections = true;
             try
             {
                 // Old rows are unsubscribed before Clear so they stop reaching the handler.
@@ -2343,7 +2343,7 @@ partial class CorridorAnalysisWindow {
             }
             finally
             {
-                aled = false;
+                isRebuildingIntersections = false;
             }
         }
         }

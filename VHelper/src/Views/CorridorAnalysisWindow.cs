@@ -421,7 +421,7 @@ namespace Views
 
         private string alco;
 
-        private global::VHelper.ODMatrixRowViewModel aldk;
+        private global::VHelper.ODMatrixRowViewModel columnSumsRow;
 
         private global::VHelper.ODMatrixRowViewModel aldl;
 
@@ -431,7 +431,7 @@ namespace Views
 
         private global::VHelper.ODMatrixRowViewModel aldo;
 
-        private global::System.Collections.Generic.List<string> aldp;
+        private global::System.Collections.Generic.List<string> feasibilityRowLabels;
 
         private CalibrationResult odMatrixData;
 
@@ -443,21 +443,21 @@ namespace Views
 
         private global::AnalysisResult cachedAnalysisResult;
 
-        private global::System.Collections.Generic.Dictionary<string, double> aldw;
+        private global::System.Collections.Generic.Dictionary<string, double> zoneValueCache;
 
-        private int? aldx;
+        private int? zoneValueCorridorId;
 
-        private int? aldy;
+        private int? zoneValueStartTime;
 
         private bool isRebuildingCorridors;
 
-        private bool alec;
+        private bool isApplyingSequences;
 
-        private bool aled;
+        private bool isRebuildingIntersections;
 
         private global::CorridorRouter odPairFilter;
 
-        private string alef;
+        private string lastCellVisualKey;
 
         private global::VHelper.CorridorDemandClass ales;
 
@@ -475,11 +475,11 @@ namespace Views
 
         private CorridorStage alfl;
 
-        private global::System.Windows.Media.Visual alfm;
+        private global::System.Windows.Media.Visual activeVisual;
 
-        private bool alfo;
+        private bool isResultShown;
 
-        private bool alft;
+        private bool isUnloaded;
 
         private string alfx;
 

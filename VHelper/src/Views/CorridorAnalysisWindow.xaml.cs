@@ -6,9 +6,9 @@
  * RebuildArterialIntersections. The validation handlers first commit pending grid edits, then
  * check each sequence against GetNetwork() with NetworkHelpers.BuildRouteSummary and show every
  * finding in one message box. RebuildArterialIntersections builds ArterialIntersectionRows from
- * the corridor's path nodes and generated zones while the aled flag is set.
+ * the corridor's path nodes and generated zones while the isRebuildingIntersections flag is set.
  * OnIntersectionPropertyChanged writes the user's show/hide toggles back as display overrides, and
- * the aled flag stops the rebuild from triggering those writes.
+ * the isRebuildingIntersections flag stops the rebuild from triggering those writes.
  */
 using System;
 using System.Collections.Generic;
@@ -514,7 +514,7 @@ namespace Views
         /// </summary>
         private void OnIntersectionPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (!(aled || !(e.PropertyName == "IsIncluded")))
+            if (!(isRebuildingIntersections || !(e.PropertyName == "IsIncluded")))
             {
                 JunctionDetails junctionDetails = sender as JunctionDetails;
                 FreewayCorridorDefinition selectedCorridor = SelectedCorridor;
