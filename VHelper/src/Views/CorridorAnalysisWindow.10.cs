@@ -30,14 +30,14 @@ namespace Views
             // Only the setter of this property skips notification when the value is unchanged; the
             // status setters below always raise PropertyChanged, even when they are given the same
             // text.
-            get => alfe;
+            get => showInternalCorridorODZonesOnStickDiagram;
             set
             {
-                if (alfe == value)
+                if (showInternalCorridorODZonesOnStickDiagram == value)
                 {
                     return;
                 }
-                alfe = value;
+                showInternalCorridorODZonesOnStickDiagram = value;
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924456145));
             }
         }
@@ -64,20 +64,20 @@ namespace Views
 
         public string WorkingHourDemandSummary
         {
-            get => alfx;
+            get => workingHourDemandSummary;
             private set
             {
-                alfx = value;
+                workingHourDemandSummary = value;
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924456051));
             }
         }
 
         public string CongestionStatus
         {
-            get => alfy;
+            get => congestionStatus;
             private set
             {
-                alfy = value;
+                congestionStatus = value;
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924456016));
             }
         }
@@ -187,7 +187,7 @@ namespace Views
             // The visual state is saved for the stick diagram stage in any corridor, and for the
             // paths, connections or intersections stages only when the selected corridor is
             // arterial.
-            bool flag = alfl == CorridorStage.StickDiagram || (SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial && (alfl == CorridorStage.Paths || alfl == CorridorStage.Connections || alfl == CorridorStage.Intersections));
+            bool flag = viewMode == CorridorStage.StickDiagram || (SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial && (viewMode == CorridorStage.Paths || viewMode == CorridorStage.Connections || viewMode == CorridorStage.Intersections));
             // The state is saved only when the network view's current visual is the same instance
             // as activeVisual; isResultShown is set first.
             if (visual != null && visual == activeVisual && flag)

@@ -768,7 +768,7 @@ namespace Views{
             visualOptions.Add(activeVisual, new ExecutionOptions
             {
                 file = VHelperFile,
-                mode = alfl,
+                mode = viewMode,
                 label = activeLabel,
                 showResult = isResultShown,
                 corridorId = savedStartTime,
@@ -792,7 +792,7 @@ namespace Views{
                 return;
             }
             activeVisual = visual;
-            alfl = options.mode;
+            viewMode = options.mode;
             activeLabel = options.label;
             isResultShown = options.showResult;
             savedStartTime = options.corridorId;
@@ -805,7 +805,7 @@ namespace Views{
         
         private CorridorStage GetViewMode()
         {
-            return alfl;
+            return viewMode;
         }
         /// <summary>
         /// Records the stage and rebinds activeVisual to the active canvas visual. For the default stage
@@ -814,7 +814,7 @@ namespace Views{
         /// </summary>
         private void ApplyViewMode(CorridorStage mode)
         {
-            alfl = mode;
+            viewMode = mode;
             activeVisual = mode == default(CorridorStage) ? null : GetNetworkView()?.zoomableCanvas?.GetVisual();
             activeLabel = CorridorStateKey();
             isResultShown = false;

@@ -534,15 +534,15 @@ namespace Views
         {
             get
             {
-                return alch;
+                return compareAllCorridors;
             }
             set
             {
-                if (alch == value)
+                if (compareAllCorridors == value)
                 {
                     return;
                 }
-                alch = value;
+                compareAllCorridors = value;
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924461124));
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924461502));
                 UpdateCompareTooltip();

@@ -4,7 +4,7 @@
  * corridor, demand class and time window. RestoreResultsForCorridor loads a result only after
  * FindMatchingResult and IsResultValidFor confirm that its pair-rule signature and zone set still
  * match; on arterial corridors the network and source signatures must match too. FailOdmeRun
- * writes cachedResultKey and alco, and CompleteOdmeRun clears them, so a failure message is
+ * writes cachedResultKey and cachedFailureStatus, and CompleteOdmeRun clears them, so a failure message is
  * replayed only while the key is unchanged. The reset handler persists a cleared start time before
  * wiping generated data and regenerating zones.
  */
@@ -31,9 +31,9 @@ namespace Views
                 ? remembered
                 : CorridorDemandClass.GeneralPurpose;
             if (!arterial) demandClass = CorridorDemandClass.GeneralPurpose;
-            // alew is held true while the list and selection are rebuilt, and the finally block
+            // isRebuildingDemandRoles is held true while the list and selection are rebuilt, and the finally block
             // resets it even if a notification throws.
-            alew = true;
+            isRebuildingDemandRoles = true;
             try
             {
                 ODMEDemandRoles.Clear();
@@ -47,7 +47,7 @@ namespace Views
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924462484));
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924462582));
             }
-            finally { alew = false; }
+            finally { isRebuildingDemandRoles = false; }
         }
 
         /// <summary>
@@ -223,7 +223,7 @@ namespace Views
                 ClearResultMatrix();
                 // With no result at all, a failure text from FailOdmeRun is replayed only when it
                 // was recorded for the same key; otherwise the status names the class and window.
-                ODMEResultMatrixStatus = alco != null && cachedResultKey == BuildResultCacheKey() ? alco
+                ODMEResultMatrixStatus = cachedFailureStatus != null && cachedResultKey == BuildResultCacheKey() ? cachedFailureStatus
                     : string.Format(LocalizedStrings.GetString(1924464348), GetDemandClassName(SelectedCorridorDemandClass), VHelperFile.WorkingPeriodStartTime, GetEndTime());
                 return;
             }
@@ -404,7 +404,7 @@ namespace Views
         private void ClearCachedResultKeys()
         {
             cachedResultKey = null;
-            alco = null;
+            cachedFailureStatus = null;
         }
 
         public void CompleteOdmeRun(string status)
@@ -429,7 +429,7 @@ namespace Views
             // The failure text is cached with the current key so that RestoreResultsForCorridor
             // can show it again while the selection is unchanged.
             cachedResultKey = BuildResultCacheKey();
-            alco = ODMEStatus;
+            cachedFailureStatus = ODMEStatus;
             ODMEResultMatrixStatus = ODMEStatus;
             WindowStatus = ODMEStatus;
             UpdateRunButtonState();

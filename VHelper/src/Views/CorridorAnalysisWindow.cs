@@ -411,7 +411,7 @@ namespace Views
 
         private bool alby;
 
-        private bool alch;
+        private bool compareAllCorridors;
 
         private bool resultsCoverAllCorridors;
 
@@ -419,7 +419,7 @@ namespace Views
 
         private bool alcl;
 
-        private string alco;
+        private string cachedFailureStatus;
 
         private global::VHelper.ODMatrixRowViewModel columnSumsRow;
 
@@ -461,19 +461,19 @@ namespace Views
 
         private global::VHelper.CorridorDemandClass ales;
 
-        private bool alew;
+        private bool isRebuildingDemandRoles;
 
         private int? aley;
 
         private int? alez;
 
-        private bool alfe;
+        private bool showInternalCorridorODZonesOnStickDiagram;
 
         private int? alff;
 
         private bool alfg;
 
-        private CorridorStage alfl;
+        private CorridorStage viewMode;
 
         private global::System.Windows.Media.Visual activeVisual;
 
@@ -481,9 +481,9 @@ namespace Views
 
         private bool isUnloaded;
 
-        private string alfx;
+        private string workingHourDemandSummary;
 
-        private string alfy;
+        private string congestionStatus;
 
         private global::AnalysisResult _analysisResult;
 
