@@ -40,11 +40,11 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     public bool showMessage;
 
     // Values the routine keeps across its awaits.
-    private CorridorAnalysisWindow.DemandContext alum;
-    private string alun;
-    private string alup;
-    private string aluo;
-    private TaskAwaiter<bool> alve;
+    private CorridorAnalysisWindow.DemandContext demandContext;
+    private string validationMessage;
+    private string zoneCacheMessage;
+    private string classLabel;
+    private TaskAwaiter<bool> boolAwaiter;
     private bool aluy;
     private bool aluz;
     private TaskAwaiter<FratarResult> itemAwaiter;
@@ -88,18 +88,18 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
         // The failure path marks the routine finished and drops its references before faulting the
         // task, mirroring the success path below.
         state = -2;
-        alum = null;
-        alun = null;
-        aluo = null;
+        demandContext = null;
+        validationMessage = null;
+        classLabel = null;
         builder.SetException(ex);
         return;
       }
       // On the success path, result holds the bool from whichever step finished: a validation
       // failure, a branch result or CompleteFratar.
       state = -2;
-      alum = null;
-      alun = null;
-      aluo = null;
+      demandContext = null;
+      validationMessage = null;
+      classLabel = null;
       builder.SetResult(result);
     }
 
@@ -111,23 +111,23 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     private bool PrepareRun(out bool result)
     {
       result = false;
-      // DemandContext carries the owner, simulation id and run number so that alum.ReportProgress
+      // DemandContext carries the owner, simulation id and run number so that demandContext.ReportProgress
       // can be handed to Progress<T> without a reference to this routine.
-      alum = new CorridorAnalysisWindow.DemandContext();
-      alum.owner = window;
-      alum.simulationId = simulationId;
-      alum.runNumber = runNumber;
+      demandContext = new CorridorAnalysisWindow.DemandContext();
+      demandContext.owner = window;
+      demandContext.simulationId = simulationId;
+      demandContext.runNumber = runNumber;
       // Results are reset before validation, so a rejected run still leaves no stale results
       // behind.
       window.ResetResults();
-      if (!window.TryValidateVehicleClass(out alun))
+      if (!window.TryValidateVehicleClass(out validationMessage))
       {
-        result = window.FailWithMessage(alun, showMessage, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
+        result = window.FailWithMessage(validationMessage, showMessage, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
         return false;
       }
-      if (!window.ValidateRules(out alun))
+      if (!window.ValidateRules(out validationMessage))
       {
-        result = window.FailWithMessage(alun, showMessage, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
+        result = window.FailWithMessage(validationMessage, showMessage, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
         return false;
       }
       // This check applies only when the selected demand class is the enum's default value,
@@ -135,19 +135,19 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       // rather than the exclamation used for the other two checks.
       if (window.SelectedCorridorDemandClass == default(VHelper.CorridorDemandClass) && window.HasEligibleDemandPaths() && !window.IsZoneCacheValid())
       {
-        alup = RuntimeGuard.Lookup(1924445474);
-        result = window.FailWithMessage(alup, showMessage, RuntimeGuard.Lookup(1924445948), MessageBoxImage.Asterisk, null);
+        zoneCacheMessage = RuntimeGuard.Lookup(1924445474);
+        result = window.FailWithMessage(zoneCacheMessage, showMessage, RuntimeGuard.Lookup(1924445948), MessageBoxImage.Asterisk, null);
         return false;
       }
-      // aluo is one of two labels, picked by whether the class is HOT; it prefixes the progress
+      // classLabel is one of two labels, picked by whether the class is HOT; it prefixes the progress
       // text, the status text and the warning log below.
-      aluo = window.SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413);
+      classLabel = window.SelectedCorridorDemandClass == VHelper.CorridorDemandClass.HOT ? RuntimeGuard.Lookup(1924554388) : RuntimeGuard.Lookup(1924554413);
       // Progress 0 marks the start of the run; CompleteFratar reports 100 on success.
-      window.ReportStepProgress(alum.simulationId, alum.runNumber, 0, RuntimeGuard.Lookup(1924445934) + aluo + RuntimeGuard.Lookup(1924445918));
+      window.ReportStepProgress(demandContext.simulationId, demandContext.runNumber, 0, RuntimeGuard.Lookup(1924445934) + classLabel + RuntimeGuard.Lookup(1924445918));
       // The matrix is cleared and the status set before any branch runs, so a run that fails
       // part-way shows the new status rather than the old matrix.
       window.ClearResultMatrix();
-      window.ODMEResultMatrixStatus = aluo + RuntimeGuard.Lookup(1924445899);
+      window.ODMEResultMatrixStatus = classLabel + RuntimeGuard.Lookup(1924445899);
       return true;
     }
 

@@ -262,8 +262,8 @@ partial class AsyncLoadState {
         // is set to running before its result is read.
         if (currentState == 0)
         {
-          awaiter = alve;
-          alve = default(TaskAwaiter<bool>);
+          awaiter = boolAwaiter;
+          boolAwaiter = default(TaskAwaiter<bool>);
           state = -1;
           aluy = awaiter.GetResult();
           result = aluy;
@@ -271,8 +271,8 @@ partial class AsyncLoadState {
         }
         if (currentState == 1)
         {
-          awaiter = alve;
-          alve = default(TaskAwaiter<bool>);
+          awaiter = boolAwaiter;
+          boolAwaiter = default(TaskAwaiter<bool>);
           state = -1;
           aluz = awaiter.GetResult();
           result = aluz;
@@ -295,13 +295,13 @@ partial class AsyncLoadState {
         // used.
         if (window.IsArterialCorridor)
         {
-          awaiter = window.RunOptimizationAsync(alum.simulationId, alum.runNumber).GetAwaiter();
+          awaiter = window.RunOptimizationAsync(demandContext.simulationId, demandContext.runNumber).GetAwaiter();
           if (!awaiter.IsCompleted)
           {
             // The state and awaiter are stored before the continuation is registered so the
             // resumed MoveNext can find them. An already completed task is read at once instead.
             state = 0;
-            alve = awaiter;
+            boolAwaiter = awaiter;
             machine = this;
             builder.AwaitUnsafeOnCompleted(ref awaiter, ref machine);
             return false;
@@ -312,11 +312,11 @@ partial class AsyncLoadState {
         }
         if (window.CanUseHotDemand())
         {
-          awaiter = window.CheckFeasibilityAsync(alum.simulationId, alum.runNumber, showMessage).GetAwaiter();
+          awaiter = window.CheckFeasibilityAsync(demandContext.simulationId, demandContext.runNumber, showMessage).GetAwaiter();
           if (!awaiter.IsCompleted)
           {
             state = 1;
-            alve = awaiter;
+            boolAwaiter = awaiter;
             machine = this;
             builder.AwaitUnsafeOnCompleted(ref awaiter, ref machine);
             return false;
@@ -333,8 +333,8 @@ partial class AsyncLoadState {
           return true;
         }
         // Progress<T> captures the current synchronization context here, so progress reported by
-        // the background job reaches alum.ReportProgress through that context.
-        executionData.progress = new Progress<Dimensions>(new Action<Dimensions>(alum.ReportProgress));
+        // the background job reaches demandContext.ReportProgress through that context.
+        executionData.progress = new Progress<Dimensions>(new Action<Dimensions>(demandContext.ReportProgress));
         // RunJob runs on a thread-pool thread via Task.Run.
         TaskAwaiter<FratarResult> fratarAwaiter = Task.Run<FratarResult>(new Func<FratarResult>(executionData.RunJob)).GetAwaiter();
         if (!fratarAwaiter.IsCompleted)
@@ -350,10 +350,10 @@ partial class AsyncLoadState {
       }
       catch (Exception ex)
       {
-        // Every failure is logged as a warning with the aluo prefix, then shown; the task result
+        // Every failure is logged as a warning with the classLabel prefix, then shown; the task result
         // is whatever FailWithMessage returns.
         caughtException = ex;
-        AppUtilities.Log.Warn(caughtException, aluo + RuntimeGuard.Lookup(1924445802));
+        AppUtilities.Log.Warn(caughtException, classLabel + RuntimeGuard.Lookup(1924445802));
         // alvd is true only for arterial corridors whose exception message contains a fixed marker
         // text (ordinal, case-sensitive match). It switches both the caption and the icon from
         // error to exclamation.
@@ -381,9 +381,9 @@ partial class AsyncLoadState {
       item = processResult.GetModeKind();
       switch (item)
       {
-        // Failed passes the output name as the message detail and builds its caption around aluo.
+        // Failed passes the output name as the message detail and builds its caption around classLabel.
         case ModeKind.Failed:
-          return window.FailWithMessage(processResult.GetSettingsName(), showMessage, string.Concat(RuntimeGuard.Lookup(1924607911), aluo, RuntimeGuard.Lookup(1924445705)), MessageBoxImage.Exclamation, processResult.GetOutputName());
+          return window.FailWithMessage(processResult.GetSettingsName(), showMessage, string.Concat(RuntimeGuard.Lookup(1924607911), classLabel, RuntimeGuard.Lookup(1924445705)), MessageBoxImage.Exclamation, processResult.GetOutputName());
         // Aborted shows no message box here and makes the task result false.
         case ModeKind.Aborted:
           window.FailOdmeRun(processResult.GetSettingsName());
@@ -405,7 +405,7 @@ partial class AsyncLoadState {
           // the status text.
           window.StoreOdmeResult(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets(), aluv.Converged(), aluv.Iterations(), aluv.MaxRowDifference(), aluv.MaxColumnDifference(), aluv.MaxRelativeDifference(), alux);
           window.ODMEResultMatrixStatus = alux;
-          window.ReportStepProgress(alum.simulationId, alum.runNumber, 100, aluo + RuntimeGuard.Lookup(1924445821));
+          window.ReportStepProgress(demandContext.simulationId, demandContext.runNumber, 100, classLabel + RuntimeGuard.Lookup(1924445821));
           return true;
       }
     }
