@@ -20,11 +20,11 @@ namespace VHelper
     public class VISSIMZone
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string apij;
+        private string name;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private int apik;
-        public string Name { get => apij; set => apij = value; }
-        public int ID { get => apik; set => apik = value; }
+        private int id;
+        public string Name { get => name; set => name = value; }
+        public int ID { get => id; set => id = value; }
     }
     /// <summary>
     /// One network performance result row, keyed by time interval and object ID and carrying latent

@@ -610,7 +610,7 @@ namespace Views
         /// </summary>
         private sealed class CorridorDemandState
         {
-            public NetworkElement chd;
+            public NetworkElement definition;
 
             internal bool MatchesCorridor(FreewayCorridorDefinition corridor)
             {
@@ -619,9 +619,9 @@ namespace Views
                 {
                     return false;
                 }
-                // The value compared with the corridor id comes from chd.GetLaneCount(), which
+                // The value compared with the corridor id comes from definition.GetLaneCount(), which
                 // returns a nullable int.
-                int? corridorId = chd.GetLaneCount();
+                int? corridorId = definition.GetLaneCount();
                 // Both parts are needed. GetValueOrDefault turns a missing value into 0, which
                 // would equal a corridor with Id 0, and the HasValue check rejects that case. A
                 // null value with Id 0 gives false, while a value of 4 with Id 4 gives true.
@@ -630,8 +630,8 @@ namespace Views
 
             internal bool MatchesChd(NetworkElement zone)
             {
-                // Ordinal, case-sensitive comparison of the zone's name with chd's end label.
-                return zone.GetName() == chd.GetEndLabel();
+                // Ordinal, case-sensitive comparison of the zone's name with definition's end label.
+                return zone.GetName() == definition.GetEndLabel();
             }
         }
 

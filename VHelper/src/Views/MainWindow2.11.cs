@@ -587,7 +587,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       {
          MainWindow2.StartLinkFilter filter = new MainWindow2.StartLinkFilter();
          filter.LinkId = a;
-         return Enumerable.OrderBy<VHelper.TravelTimeMeasurement, double>(Enumerable.Where<VHelper.TravelTimeMeasurement>(this.Network.TravelTimeMeasurements.Values, new Func<VHelper.TravelTimeMeasurement, bool>(filter.Matches)), MainWindow2.DelegateCache.agdr ?? (MainWindow2.DelegateCache.agdr = new Func<VHelper.TravelTimeMeasurement, double>(MainWindow2.DelegateCache.Instance.GetStartLinkPos)));
+         return Enumerable.OrderBy<VHelper.TravelTimeMeasurement, double>(Enumerable.Where<VHelper.TravelTimeMeasurement>(this.Network.TravelTimeMeasurements.Values, new Func<VHelper.TravelTimeMeasurement, bool>(filter.Matches)), MainWindow2.DelegateCache.StartLinkPosSelector ?? (MainWindow2.DelegateCache.StartLinkPosSelector = new Func<VHelper.TravelTimeMeasurement, double>(MainWindow2.DelegateCache.Instance.GetStartLinkPos)));
       }
    }
    private sealed class SavedDataKindsClosure

@@ -20,7 +20,7 @@ namespace Views
             public static readonly DelegateCache Instance = new DelegateCache();
 
             // Cached delegates, each set by its caller on first use.
-            public static Func<TravelTimeMeasurement, double> agdr;
+            public static Func<TravelTimeMeasurement, double> StartLinkPosSelector;
             public static Func<LinkModel, IEnumerable<Point>> GetPoints;
             public static Func<LinkModel, long> GetLongId;
 
