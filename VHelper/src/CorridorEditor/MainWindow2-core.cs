@@ -393,7 +393,7 @@ namespace CorridorEditor {
                 this.isBusy = false;
             }
 
-            var list = context.corridors.Where(CachedDelegates.Instance.nqb).ToList();
+            var list = context.corridors.Where(CachedDelegates.Instance.HasError).ToList();
             foreach (CorridorItem item in list) {
                 if (Properties.Settings.Default.Logging) {
                     DiagnosticReporter.AppLog.Error(item.GetError(), StringTable.Lookup(114360387) + item.GetPath());
@@ -405,7 +405,7 @@ namespace CorridorEditor {
             if (list.Count > 0) {
                 summary = summary + Environment.NewLine + Environment.NewLine + string.Join(Environment.NewLine,
                     list.Take(5)
-                        .Select(CachedDelegates.Instance.vtd)) + (list.Count > 5
+                        .Select(CachedDelegates.Instance.GetFileName)) + (list.Count > 5
                     ? Environment.NewLine + StringTable.Lookup(114360704)
                     : string.Empty);
             }
@@ -673,8 +673,8 @@ namespace CorridorEditor {
                 job.sourcePath = this.CurrentFilePath;
                 job.network = this.networkProvider.CurrentNetwork();
                 job.indices = job.network.DrivingBehaviorTypes
-                                 .Where(CachedDelegates.Instance.nqb)
-                                 .Select(CachedDelegates.Instance.vte)
+                                 .Where(CachedDelegates.Instance.HasError)
+                                 .Select(CachedDelegates.Instance.GetBehaviorNumber)
                                  .ToArray();
                 job.options = this.retryPolicy;
 

@@ -12,19 +12,19 @@ namespace CorridorEditor
         private sealed partial class CachedDelegates
         {
             // A batch item failed when it holds an exception; the batch logs and lists those.
-            internal bool nqb(CorridorItem item)
+            internal bool HasError(CorridorItem item)
             {
                 return item.GetError() != null;
             }
 
             // A failed batch item is listed by its file name.
-            internal string vtd(CorridorItem item)
+            internal string GetFileName(CorridorItem item)
             {
                 return Path.GetFileName(item.GetPath());
             }
 
             // The capacity run takes the driving behaviours by their number.
-            internal int vte(KeyValuePair<int, VHelper.VISSIMDrivingBehavior> behavior)
+            internal int GetBehaviorNumber(KeyValuePair<int, VHelper.VISSIMDrivingBehavior> behavior)
             {
                 return behavior.Key;
             }
