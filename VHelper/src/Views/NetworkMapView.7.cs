@@ -142,11 +142,11 @@ namespace Views {
         }
         private void OnFilterPopupClosed(object sender, System.Windows.RoutedEventArgs e) {
             itemsPopup.IsOpen = false;
-            xos?.Invoke(this, System.EventArgs.Empty);
+            filterPopupClosed?.Invoke(this, System.EventArgs.Empty);
         }
         private void OnMapPopupClosed(object sender, System.Windows.RoutedEventArgs e) {
             itemsPopup.IsOpen = false;
-            xor?.Invoke(this, System.EventArgs.Empty);
+            mapPopupClosed?.Invoke(this, System.EventArgs.Empty);
         }
         private void OnToolSelected(object sender, System.Windows.RoutedEventArgs e) {
             if (ReferenceEquals(sender, routingDecisionsRadio)) {
@@ -397,21 +397,21 @@ namespace Views {
             infoVisible = value;
         }
         internal void AddRefreshRequested(System.EventHandler handler) {
-            System.EventHandler handler2 = xpk;
+            System.EventHandler handler2 = refreshRequested;
             System.EventHandler handler3;
             do {
                 handler3 = handler2;
                 System.EventHandler value = (System.EventHandler)System.Delegate.Combine(handler3, handler);
-                handler2 = System.Threading.Interlocked.CompareExchange(ref xpk, value, handler3);
+                handler2 = System.Threading.Interlocked.CompareExchange(ref refreshRequested, value, handler3);
             } while (handler2 != handler3);
         }
         internal void RemoveRefreshRequested(System.EventHandler handler) {
-            System.EventHandler handler2 = xpk;
+            System.EventHandler handler2 = refreshRequested;
             System.EventHandler handler3;
             do {
                 handler3 = handler2;
                 System.EventHandler value = (System.EventHandler)System.Delegate.Remove(handler3, handler);
-                handler2 = System.Threading.Interlocked.CompareExchange(ref xpk, value, handler3);
+                handler2 = System.Threading.Interlocked.CompareExchange(ref refreshRequested, value, handler3);
             }
             while (handler2 != handler3);
         }
@@ -453,10 +453,10 @@ namespace Views {
             }
         }
         public bool IsBusy() {
-            return xpl;
+            return isBusy;
         }
         private void SetBusyFlag(bool value) {
-            xpl = value;
+            isBusy = value;
         }
         public void AddStateChanged2(System.EventHandler handler) {
             System.EventHandler handler2 = visibilityChanged;

@@ -46,9 +46,9 @@ namespace Views
         private readonly Dictionary<RadioButton, OptionItem> toolRadios = new Dictionary<RadioButton, OptionItem>();
         /// <summary>Set while the panels are laid out, so that the size changes this causes do not lay them out again.</summary>
         private bool isLayingOutPanels;
-        private EventHandler xor;
-        private EventHandler xos;
-        private EventHandler xpk;
-        private bool xpl;
+        private EventHandler mapPopupClosed;
+        private EventHandler filterPopupClosed;
+        private EventHandler refreshRequested;
+        private bool isBusy;
     }
 }

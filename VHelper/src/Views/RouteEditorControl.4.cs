@@ -886,14 +886,14 @@ namespace Views
 
     internal PolygonDrawer GetUiScheduler() => this.uiScheduler;
 
-    internal bool IsLoading() => this.agog;
+    internal bool IsLoading() => this.isLoading;
 
     /// <summary>
     /// Stores the flag that IsLoading returns and redraws the overlay right away.
     /// </summary>
     internal void SetRefreshPaused(bool a)
     {
-      this.agog = a;
+      this.isLoading = a;
       this.RedrawOverlay();
     }
 

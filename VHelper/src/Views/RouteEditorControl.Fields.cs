@@ -18,7 +18,7 @@ namespace Views
 		private readonly List<Point> drawnLinkVertices = new List<Point>();
 		/// <summary>Index of the dragged vertex of the polygon being edited, -1 when none.</summary>
 		private int draggedPolygonVertex = -1;
-		private bool agog;
+		private bool isLoading;
 		/// <summary>Index of the selected conflict marker of the priority rule; -1 is the rule's own position.</summary>
 		private int selectedMarkerIndex = -1;
 		/// <summary>Status line of the link edit mode (link move and vertex drag).</summary>
