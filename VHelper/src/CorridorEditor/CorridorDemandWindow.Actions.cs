@@ -161,7 +161,7 @@ namespace CorridorEditor
             return builder.ToString();
 		}
 
-        private void OnExportClick(object lpo, RoutedEventArgs lpp)
+        private void OnExportClick(object sender, RoutedEventArgs args)
         {
 			if (!TryGetSelectedMatrix(out var reportName, out var segmentNames, out var demandVolumes, out var reportScaling, out var reportOffsets))
 			{
@@ -198,12 +198,12 @@ namespace CorridorEditor
 			}
         }
 
-        private void OnResetClick2(object lpo, RoutedEventArgs lpp)
+        private void OnResetClick2(object sender, RoutedEventArgs args)
         {
             DisplayReport(null, true);
 		}
 
-        private void OnRemoveResultsClick(object lpo, RoutedEventArgs lpp)
+        private void OnRemoveResultsClick(object sender, RoutedEventArgs args)
         {
 			if (IsODMERunning)
 			{
@@ -257,7 +257,7 @@ namespace CorridorEditor
             WindowStatus = string.Format(CultureInfo.InvariantCulture, StringTable.Lookup(114390567), corridorName, removedCount);
         }
 
-		private void OnApplyRoutingsClick(object lpo, RoutedEventArgs lpp)
+		private void OnApplyRoutingsClick(object sender, RoutedEventArgs args)
 		{
 			if (!TryApplyRoutings(true, out _))
 				return;
@@ -348,7 +348,7 @@ namespace CorridorEditor
 			}
 		}
 
-		private void OnApplyCompositionsClick(object lpo, RoutedEventArgs lpp)
+		private void OnApplyCompositionsClick(object sender, RoutedEventArgs args)
 		{
 			if (!TryApplyCompositions(true, null, null, out _))
 				return;
@@ -492,7 +492,7 @@ namespace CorridorEditor
 			}
 		}
 
-		private void OnApplyInputsClick(object lpo, RoutedEventArgs lpp)
+		private void OnApplyInputsClick(object sender, RoutedEventArgs args)
 		{
 			if (!TryApplyVehicleInputs(true, null, null, out _))
 				return;

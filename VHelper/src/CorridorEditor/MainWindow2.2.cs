@@ -29,7 +29,7 @@ namespace CorridorEditor
             dialogWindow.Activate();
             return true;
         }
-        private void OpenHelp(object tgt, ExecutedRoutedEventArgs toe)
+        private void OpenHelp(object sender, ExecutedRoutedEventArgs e)
         {
             if (IsBusy) return;
             if (AppInfo.IsBlocked(0.1)) return;
@@ -44,7 +44,7 @@ namespace CorridorEditor
             if (auxWindow.WindowState == WindowState.Minimized) auxWindow.WindowState = WindowState.Normal;
             auxWindow.Activate();
         }
-        private void OnEvaluateClick(object tgt, ExecutedRoutedEventArgs toe)
+        private void OnEvaluateClick(object sender, ExecutedRoutedEventArgs e)
         {
             RunEvaluation(false);
         }

@@ -13,13 +13,13 @@ namespace CorridorEditor
         /// <summary>
         /// 改变DataGrid
         /// </summary>
-        private void OnSelectionChanged(DisplayItem lmi)
+        private void OnSelectionChanged(DisplayItem item)
         {
-            if (lmi == null) return;
+            if (item == null) return;
 
             var oldType = currentKind;
-            var typeChanged = currentKind != lmi.Type;
-            currentKind = lmi.Type;
+            var typeChanged = currentKind != item.Type;
+            currentKind = item.Type;
 
             // 清空搜索和关闭popup
             SearchBox.Clear();
@@ -335,58 +335,58 @@ namespace CorridorEditor
         /// <summary>
         /// 添加DataGridColumn
         /// </summary>
-        private void AddColumn(string lmg, string lmh,
-            double lmi, System.Windows.Controls.DataGridLengthUnitType lmj,
-            string lmm = null, string lmn = null)
+        private void AddColumn(string header, string bindingPath,
+            double width, System.Windows.Controls.DataGridLengthUnitType widthUnit,
+            string stringFormat = null, string sortMemberPath = null)
         {
-            var bn = new System.Windows.Data.Binding(lmh)
+            var bn = new System.Windows.Data.Binding(bindingPath)
             {
                 Mode = System.Windows.Data.BindingMode.OneWay
             };
-            if (!string.IsNullOrEmpty(lmm))
+            if (!string.IsNullOrEmpty(stringFormat))
             {
-                bn.StringFormat = lmm;
+                bn.StringFormat = stringFormat;
             }
 
             var column = new System.Windows.Controls.DataGridTextColumn
             {
-                Header = lmg,
+                Header = header,
                 Binding = bn,
-                Width = new System.Windows.Controls.DataGridLength(lmi, lmj)
+                Width = new System.Windows.Controls.DataGridLength(width, widthUnit)
             };
 
-            if (!string.IsNullOrEmpty(lmn))
+            if (!string.IsNullOrEmpty(sortMemberPath))
             {
-                column.SortMemberPath = lmn;
+                column.SortMemberPath = sortMemberPath;
             }
 
             DataGrid.Columns.Add(column);
         }
 
-        public void RefreshVolumeColumn(bool lkq)
+        public void RefreshVolumeColumn(bool aggregated)
         {
-            isAggregated = lkq;
+            isAggregated = aggregated;
 
             if (nameColumn == null) return;
 
-            string lkr
+            string volumeIssue
                 = DemandReportBuilder.DemandVolumeIssue(network,
                     VHelper.Properties.Settings.Default.CalcVolumeBySegment,
-                    lkq);
+                    aggregated);
 
-            string lks = VHelper.Properties.Settings.Default.CalcVolumeBySegment ? StringTable.Lookup(114299519) : StringTable.Lookup(114406884);
+            string headerText = VHelper.Properties.Settings.Default.CalcVolumeBySegment ? StringTable.Lookup(114299519) : StringTable.Lookup(114406884);
             nameColumn.Header = new System.Windows.Controls.TextBlock()
             {
-                Text = lks
-                       + (lkr == null
+                Text = headerText
+                       + (volumeIssue == null
                           ? string.Format(StringTable.Lookup(114406857), network.DemandVolumeStartTime, network.DemandVolumeEndTime)
                           : StringTable.Lookup(114406908)),
-                ToolTip = lkr
+                ToolTip = volumeIssue
                           ?? (VHelper.Properties.Settings.Default.CalcVolumeBySegment
                               ? StringTable.Lookup(114406753)
                               : StringTable.Lookup(114406702))
             };
-            nameColumn.Binding = lkq
+            nameColumn.Binding = aggregated
                 ? (System.Windows.Data.BindingBase)new System.Windows.Data.Binding
                 {
                     Source = string.Empty
@@ -402,18 +402,18 @@ namespace CorridorEditor
         /// <summary>
         /// 添加转换值的Column
         /// </summary>
-        private void AddConvertedColumn(string lmg, string lmh, double lmi, System.Windows.Controls.DataGridLengthUnitType lmj, string lmk)
+        private void AddConvertedColumn(string header, string bindingPath, double width, System.Windows.Controls.DataGridLengthUnitType widthUnit, string converterKey)
         {
             this.DataGrid.Columns.Add(new System.Windows.Controls.DataGridTextColumn
             {
-                Header = lmg,
-                Binding = new System.Windows.Data.Binding(lmh)
+                Header = header,
+                Binding = new System.Windows.Data.Binding(bindingPath)
                 {
                     Mode = System.Windows.Data.BindingMode.OneWay,
                     Converter =
-                        System.Windows.Application.Current.FindResource(lmk) as System.Windows.Data.IValueConverter
+                        System.Windows.Application.Current.FindResource(converterKey) as System.Windows.Data.IValueConverter
                 },
-                Width = new System.Windows.Controls.DataGridLength(lmi, lmj)
+                Width = new System.Windows.Controls.DataGridLength(width, widthUnit)
             });
         }
 
