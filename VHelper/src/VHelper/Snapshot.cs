@@ -51,18 +51,18 @@ namespace VHelper
                     select key).Distinct<long>().Count<long>();
         }
 
-        public static Snapshot Create(IEnumerable<PatternItem> dvs)
+        public static Snapshot Create(IEnumerable<PatternItem> items)
         {
-            return Snapshot.Create(dvs, DateTime.Now);
+            return Snapshot.Create(items, DateTime.Now);
         }
 
-        public static Snapshot Create(IEnumerable<PatternItem> dvs, DateTime timeSource)
+        public static Snapshot Create(IEnumerable<PatternItem> items, DateTime timeSource)
         {
             Snapshot snapshot = new Snapshot();
             snapshot.Timestamp(timeSource);
-            if (dvs != null)
+            if (items != null)
             {
-                snapshot.Items().AddRange(dvs);
+                snapshot.Items().AddRange(items);
             }
             return snapshot;
         }

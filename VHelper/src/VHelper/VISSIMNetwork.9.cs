@@ -27,16 +27,16 @@ namespace VHelper
         /// connector's end distance, so a connector end that doesn't coincide with a section key
         /// gives null, as does an unknown ID.
         /// </summary>
-        private LocationDistance FindOutgoingPosition(SegmentPoint lep) => Links.TryGetValue(lep.GetSegmentId(), out var link) ? FindFirstAtOrAfter(link, lep.Distance) :
-                                                                           (Connectors.TryGetValue(lep.GetSegmentId(), out var connector) && Links.TryGetValue(connector.EndTick(), out link)) ? (link.GetSections().TryGetValue(connector.EndDistance(), out var point) ? point : null) : null;
+        private LocationDistance FindOutgoingPosition(SegmentPoint segmentPoint) => Links.TryGetValue(segmentPoint.GetSegmentId(), out var link) ? FindFirstAtOrAfter(link, segmentPoint.Distance) :
+                                                                           (Connectors.TryGetValue(segmentPoint.GetSegmentId(), out var connector) && Links.TryGetValue(connector.EndTick(), out link)) ? (link.GetSections().TryGetValue(connector.EndDistance(), out var point) ? point : null) : null;
 
         /// <summary>
         /// Mirror of FindOutgoingPosition: on a link it takes the last section at or before the
         /// point, and on a connector the section on its start link keyed exactly at the connector's
         /// start distance.
         /// </summary>
-        private LocationDistance FindIncomingPosition(SegmentPoint lep) => Links.TryGetValue(lep.GetSegmentId(), out var link) ? FindLastAtOrBefore(link, lep.Distance) :
-                                                                           (Connectors.TryGetValue(lep.GetSegmentId(), out var connector) && Links.TryGetValue(connector.StartTick(), out link)) ? (link.GetSections().TryGetValue(connector.StartDistance(), out var point) ? point : null) : null;
+        private LocationDistance FindIncomingPosition(SegmentPoint segmentPoint) => Links.TryGetValue(segmentPoint.GetSegmentId(), out var link) ? FindLastAtOrBefore(link, segmentPoint.Distance) :
+                                                                           (Connectors.TryGetValue(segmentPoint.GetSegmentId(), out var connector) && Links.TryGetValue(connector.StartTick(), out link)) ? (link.GetSections().TryGetValue(connector.StartDistance(), out var point) ? point : null) : null;
 
         /// <summary>
         /// The scan treats section keys as ascending. With keys 0, 50 and 120, distance 60 gives
