@@ -194,7 +194,7 @@ namespace Views
             };
             routeState.StopLinePosition = default(LanePosition);
             routeState.ConflictMarkers = null;
-            routeState.lev = -2;
+            routeState.SelectedMarkerIndex = -2;
             if (CurrentNetwork() == null)
             {
                 return;
@@ -216,10 +216,10 @@ namespace Views
                     markers = null;
                 }
                 state.ConflictMarkers = markers;
-                routeState.leu = true;
+                routeState.HasPendingConflict = true;
                 return;
             }
-            routeState.leu = false;
+            routeState.HasPendingConflict = false;
             if (pendingLinkRef != null)
             {
                 routeState.StopLinePosition = locator.LocateFunc(pendingLinkRef.linkId, pendingLinkRef.position);
@@ -233,7 +233,7 @@ namespace Views
                 routeState.StopLinePosition = locator.LocateFunc(rule.LinkID, rule.Position);
                 routeState.StopLineLane = (rule.AllLanes ? 0 : rule.LaneID);
                 routeState.ConflictMarkers = rule.ConflictMarkers.Select(new Func<VISSIMConflictMarker, Tuple<LanePosition, int>>(locator.Locate)).ToList();
-                routeState.lev = conflictMarkerIndex;
+                routeState.SelectedMarkerIndex = conflictMarkerIndex;
                 if (isMarkerDragging && !dragPosition.IsEmpty())
                 {
                     if (conflictMarkerIndex < 0)

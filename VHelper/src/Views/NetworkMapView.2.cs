@@ -69,7 +69,7 @@ namespace Views
         private void OnHostReset(object a, System.EventArgs b)
         {
             this.ResetSelection2();
-            this.routeState.lec = -1;
+            this.routeState.HoveredVertexIndex = -1;
             this.RefreshOverlay();
         }
 
@@ -129,7 +129,7 @@ namespace Views
             this.ResetSelection2();
             this.ResetRouteDraft();
             this.SetEditing(false);
-            this.routeState.lec = -1;
+            this.routeState.HoveredVertexIndex = -1;
             this.MapView.Cursor = null;
             this.RefreshOverlay();
             this.RefreshToolChecks();
@@ -154,7 +154,7 @@ namespace Views
         {
             var x = this.FindNearestCenterPoint(a.GetPosition(this.OverlayLayer)); if (x < 0) { return this.TrySelectConnector(a); }
             this.Focus();
-            this.routeState.DraggedVertexIndex = x; this.routeState.lea = this.GetSelectedConnector().GetPolyline()[x];
+            this.routeState.DraggedVertexIndex = x; this.routeState.DraggedVertexPosition = this.GetSelectedConnector().GetPolyline()[x];
             this.dragStart = a.GetPosition(this.MapView); this.hasDragged = false;
             this.MapView.CaptureMouse();
             a.Handled = true;
@@ -176,7 +176,7 @@ namespace Views
             }
             if (a.LeftButton == System.Windows.Input.MouseButtonState.Pressed || this.GetSelectedConnector() == null) { return false; }
             var d = this.FindNearestCenterPoint(b);
-            if (d != this.routeState.lec) { this.routeState.lec = d; this.RefreshOverlay(); }
+            if (d != this.routeState.HoveredVertexIndex) { this.routeState.HoveredVertexIndex = d; this.RefreshOverlay(); }
             if (d < 0) { return false; }
             this.MapView.Cursor = System.Windows.Input.Cursors.SizeAll;
             return true;
@@ -188,8 +188,8 @@ namespace Views
             var b = this.hasDragged;
             var x = this.GetSelectedConnector();
             var d = this.routeState.DraggedVertexIndex;
-            var i = this.routeState.leb;
-            var j = this.routeState.lea;
+            var i = this.routeState.DragTargetIndex;
+            var j = this.routeState.DraggedVertexPosition;
             this.ResetSelection2();
             a.Handled = true;
             this.PublishPointMoveAside(b, x, d, i, j);
@@ -216,7 +216,7 @@ namespace Views
             if (this.dragStart.HasValue && (a.GetPosition(this.MapView) - this.dragStart.Value).Length >= 5) { this.hasDragged = true; }
             if (!this.hasDragged || !this.OverlayLayer.TryTransformToLocal(b, out var x)) { return; }
             var d = x - this.dragOffset;
-            this.routeState.ldz = d;
+            this.routeState.ConnectorDragOffset = d;
             this.MapView.Cursor = System.Windows.Input.Cursors.SizeAll;
 
             this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037500), this.draggedConnector.ID, this.FormatDistance(d.Length));
@@ -226,7 +226,7 @@ namespace Views
         {
             var b = this.draggedConnector;
             var x = this.hasDragged;
-            var d = this.routeState.ldz.GetValueOrDefault();
+            var d = this.routeState.ConnectorDragOffset.GetValueOrDefault();
             this.CancelConnectorDrag();
             a.Handled = true;
             this.PublishConnectorMoveAside(x, b, d);
@@ -235,7 +235,7 @@ namespace Views
         {
             if (this.draggedConnector == null) { return; }
             this.draggedConnector = null;
-            this.routeState.ldz = null;
+            this.routeState.ConnectorDragOffset = null;
             this.dragStart = null;
             this.hasDragged = false;
             if (this.MapView.IsMouseCaptured) { this.MapView.ReleaseMouseCapture(); }
@@ -249,7 +249,7 @@ namespace Views
             this.CancelConnectorDrag();
             if (!this.HasSelectedPoint()) { return; }
             this.routeState.DraggedVertexIndex = -1;
-            this.routeState.leb = -1;
+            this.routeState.DragTargetIndex = -1;
             this.dragStart = null;
             this.hasDragged = false;
             if (this.MapView.IsMouseCaptured) { this.MapView.ReleaseMouseCapture(); }

@@ -490,7 +490,7 @@ namespace Views
         // HandleMouseMove (NetworkMapView.2.cs): its snap of the dragged point: GeometryHelper2 stands nowhere
         partial void SnapDraggedPointAside(System.Windows.Point b, System.Windows.Point x)
         {
-                    this.routeState.leb = GeometryHelper2.hlq(this.GetSelectedConnector(), this.routeState.DraggedVertexIndex, b, 7.0, this.TryGetMapPoint); this.routeState.lea = this.routeState.leb >= 0 ? this.GetSelectedConnector().GetPolyline()[this.routeState.leb] : x;
+                    this.routeState.DragTargetIndex = GeometryHelper2.hlq(this.GetSelectedConnector(), this.routeState.DraggedVertexIndex, b, 7.0, this.TryGetMapPoint); this.routeState.DraggedVertexPosition = this.routeState.DragTargetIndex >= 0 ? this.GetSelectedConnector().GetPolyline()[this.routeState.DragTargetIndex] : x;
         }
 
         // HandleMouseUp (NetworkMapView.2.cs): its apply of the moved point: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
@@ -557,10 +557,10 @@ namespace Views
             var d = 0.0;
             for (int i = 1; i < x.Count; i++) { d += (x[i] - x[i - 1]).Length; }
             var j = (a is VISSIMConnector ? ResourceStrings.hpl(752266253) : ResourceStrings.hpl(752231461));
-            var n = this.routeState.leb;
+            var n = this.routeState.DragTargetIndex;
 
             if (n >= 0) { var y = a.GetPolyline().Count - x.Count; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037832), j, a.ID, b + 1, n + 1, y > 1 ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752116475), y) : string.Empty, this.FormatDistance(d), this.FormatDistance(a.Length)); }
-            else { var z = (this.routeState.lea - a.GetPolyline()[b]).Length; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037706), j, a.ID, b + 1, x.Count, this.FormatDistance(z), this.FormatDistance(d), this.FormatDistance(a.Length)); }
+            else { var z = (this.routeState.DraggedVertexPosition - a.GetPolyline()[b]).Length; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.hpl(752037706), j, a.ID, b + 1, x.Count, this.FormatDistance(z), this.FormatDistance(d), this.FormatDistance(a.Length)); }
         }
 
         // ActivateInputAt (NetworkMapView.2.cs:524): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which

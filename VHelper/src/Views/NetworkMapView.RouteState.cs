@@ -26,8 +26,8 @@ namespace Views
             public double CursorPathDistance;
             /// <summary>The link position under the cursor.</summary>
             public LinkLocation CursorLocation;
-            public bool lds;
-            public bool ldt;
+            public bool IsCursorOnDecision;
+            public bool IsCursorOnRouteEnd;
             /// <summary>Whether the selected route is highlighted.</summary>
             public bool IsRouteHighlighted;
             public List<LinkLocation> ldv;
@@ -36,10 +36,10 @@ namespace Views
             /// <summary>The selected link connector, its dragged vertex index, position and drag target.</summary>
             public VISSIMLinkConnector SelectedConnector;
             public int DraggedVertexIndex = -1;
-            public Vector? ldz;
-            public Point lea;
-            public int leb = -1;
-            public int lec = -1;
+            public Vector? ConnectorDragOffset;
+            public Point DraggedVertexPosition;
+            public int DragTargetIndex = -1;
+            public int HoveredVertexIndex = -1;
             /// <summary>Whether the position under the cursor can be routed to, and whether a decision is dragged.</summary>
             public bool CanRouteToCursor;
             public bool IsDecisionDragged;
@@ -49,8 +49,8 @@ namespace Views
             public LanePosition StopLinePosition;
             public int StopLineLane;
             public List<Tuple<LanePosition, int>> ConflictMarkers;
-            public bool leu;
-            public int lev = -2;
+            public bool HasPendingConflict;
+            public int SelectedMarkerIndex = -2;
             /// <summary>The highlighted vertex, the edited polygon, the polygon being drawn and whether it is closed.</summary>
             public Point? HighlightedVertex;
             public List<Point> EditedPolygon;

@@ -28,21 +28,21 @@ namespace Views
 			routeState.CanRouteToCursor = !location.IsEmpty();
 			routeState.IsDecisionDragged = dragsDecision;
 			routeState.CursorPath = null;
-			routeState.lds = false;
-			routeState.ldt = false;
+			routeState.IsCursorOnDecision = false;
+			routeState.IsCursorOnRouteEnd = false;
 			dragCandidates = null;
 			string text;
 			if (location.IsEmpty() && dragsDecision && decision != null && HasLinkAt(point))
 			{
 				routeState.CursorLocation = default;
-				routeState.lds = true;
+				routeState.IsCursorOnDecision = true;
 				int routeCount = decision.Routes.Count;
 				text = "traffic stream" + decision.ID + ((routeCount == 0) ? "" : ((routeCount == 1) ? " with 1 route" : (" with " + routeCount + " routes"))) + " ";
 			}
 			else if (location.IsEmpty() && dragItem is VHelper.VISSIMRouteEndMarker && decision != null && route != null)
 			{
 				routeState.CursorLocation = default;
-				routeState.ldt = true;
+				routeState.IsCursorOnRouteEnd = true;
 				text = $"route {decision.ID} to {route.ID} ";
 			}
 			else if (location.IsEmpty())
@@ -93,7 +93,7 @@ namespace Views
 				text = null;
 			}
 			SetStatusText(text);
-			MapView.Cursor = ((routeState.CanRouteToCursor || routeState.lds || routeState.ldt) ? Cursors.Hand : GetDefaultCursor());
+			MapView.Cursor = ((routeState.CanRouteToCursor || routeState.IsCursorOnDecision || routeState.IsCursorOnRouteEnd) ? Cursors.Hand : GetDefaultCursor());
 			RefreshOverlay();
 		}
 
@@ -351,8 +351,8 @@ namespace Views
 		private void ResetSelection()
 		{
 			lastInfoKey = null;
-			routeState.lds = false;
-			routeState.ldt = false;
+			routeState.IsCursorOnDecision = false;
+			routeState.IsCursorOnRouteEnd = false;
 			routeState.CursorLocation = default;
 			routeState.SnapRouteEnd = default;
 			routeState.CursorPath = null;
