@@ -34,15 +34,15 @@ namespace Views
 			RefreshRenderState();
 			BuildHighlightData();
 			RebuildEditResult();
-			routeState.lfm = activeOverlay;
-			if (decision == null && routeState.CursorLocation.IsEmpty() && routeState.SnapRouteEnd.IsEmpty() && routeState.CursorPath == null && routeState.SelectedConnector == null && routeState.lef == null && routeState.leg.IsEmpty() && routeState.lfm == null && routeState.lej.IsEmpty() && routeState.lfi.IsEmpty() && routeState.EditedPolygon == null && routeState.DrawnPolygon == null && !routeState.HighlightedVertex.HasValue && routeState.lem.IsEmpty() && routeState.StopLinePosition.IsEmpty() && routeState.lfc == null && routeState.lew.IsEmpty() && routeState.DrawnLinkPoints == null)
+			routeState.ActiveOverlay = activeOverlay;
+			if (decision == null && routeState.CursorLocation.IsEmpty() && routeState.SnapRouteEnd.IsEmpty() && routeState.CursorPath == null && routeState.SelectedConnector == null && routeState.lef == null && routeState.leg.IsEmpty() && routeState.ActiveOverlay == null && routeState.lej.IsEmpty() && routeState.lfi.IsEmpty() && routeState.EditedPolygon == null && routeState.DrawnPolygon == null && !routeState.HighlightedVertex.HasValue && routeState.lem.IsEmpty() && routeState.StopLinePosition.IsEmpty() && routeState.lfc == null && routeState.lew.IsEmpty() && routeState.DrawnLinkPoints == null)
 			{
 				return null;
 			}
 			routeState.SelectedDecision = decision;
-			routeState.ldm = route;
-			routeState.ldn = ((decision != null && route != null) ? GetCachedPaths(decision.ID, route.ID) : null);
-			routeState.ldv = GetConnectorsOnRoute(decision, route);
+			routeState.SelectedRoute = route;
+			routeState.CachedViaPaths = ((decision != null && route != null) ? GetCachedPaths(decision.ID, route.ID) : null);
+			routeState.RoutePositions = GetConnectorsOnRoute(decision, route);
 			routeState.IsRouteHighlighted = (decision != null && route != null && VHelper.Properties.Settings.Default.HighlightRoute && CurrentNetwork().HighlightRouteIDs.Contains(decision.ID + "," + route.ID + " Direct"));
 			return GeometryHelper2.hlq(CurrentNetwork(), routeState, scale);
 		}

@@ -18,8 +18,8 @@ namespace Views
         {
             /// <summary>The selected routing decision and route, their cached via paths and the route's positions.</summary>
             public RoutingDecision SelectedDecision;
-            public LinkEnd ldm;
-            public List<ConnectorItem> ldn;
+            public LinkEnd SelectedRoute;
+            public List<ConnectorItem> CachedViaPaths;
             /// <summary>The link path found to the position under the cursor, where it ends and at which distance.</summary>
             public IList<long> CursorPath;
             public LinkLocation CursorPathEnd;
@@ -30,7 +30,7 @@ namespace Views
             public bool IsCursorOnRouteEnd;
             /// <summary>Whether the selected route is highlighted.</summary>
             public bool IsRouteHighlighted;
-            public List<LinkLocation> ldv;
+            public List<LinkLocation> RoutePositions;
             /// <summary>The route end the cursor snaps to.</summary>
             public LinkLocation SnapRouteEnd;
             /// <summary>The selected link connector, its dragged vertex index, position and drag target.</summary>
@@ -56,7 +56,7 @@ namespace Views
             public List<Point> EditedPolygon;
             public List<Point> DrawnPolygon;
             public bool IsPolygonClosed;
-            public OverlayStyle lfm;
+            public OverlayStyle ActiveOverlay;
             /// <summary>The link being drawn: its points, lane widths and the connectors at its ends.</summary>
             public List<Point> DrawnLinkPoints;
             public List<float> DrawnLaneWidths;
