@@ -40,9 +40,8 @@ namespace Views
 {
 partial class CorridorAnalysisWindow
 {
-        // Moved aside from CorridorAnalysisWindow.cs: the corridor model (CorridorBuilder3, whose file is out of the build) and its second name
+        // Moved aside from CorridorAnalysisWindow.cs: the corridor model (CorridorBuilder3, whose file is out of the build)
         private global::CorridorBuilder3 corridorBuilder;
-        private global::CorridorBuilder3 albs { get => this.corridorBuilder; set => this.corridorBuilder = value; }
 
         // Moved aside from CorridorAnalysisWindow.OdmeSetup.cs: CreateReportWindow builds a BottleneckEditorWindow2 (out of the build)
 		/// <summary>
@@ -60,10 +59,10 @@ partial class CorridorAnalysisWindow
 
         // Moved aside from CorridorAnalysisWindow.CorridorList.cs: GetCorridorModel builds and caches the CorridorBuilder3 model (out of the build; its xoc stands nowhere)
         /// <summary>
-        /// Builds the model lazily and caches it until albs is cleared. If building throws, the
+        /// Builds the model lazily and caches it until corridorBuilder is cleared. If building throws, the
         /// error is logged and an empty CorridorBuilder3 is cached instead.
         /// </summary>
-        private CorridorBuilder3 GetCorridorModel() { if (albs == null) { try { albs = CorridorBuilder3.xoc(GetNetwork(), VHelperFile, Corridors.ToList()); } catch (System.Exception g) { DiagnosticLog.Warn(g, "Unable to aggregate the current VISSIM network data"); albs = new CorridorBuilder3(); } } return albs; }
+        private CorridorBuilder3 GetCorridorModel() { if (corridorBuilder == null) { try { corridorBuilder = CorridorBuilder3.xoc(GetNetwork(), VHelperFile, Corridors.ToList()); } catch (System.Exception g) { DiagnosticLog.Warn(g, "Unable to aggregate the current VISSIM network data"); corridorBuilder = new CorridorBuilder3(); } } return corridorBuilder; }
 
         // Moved aside from CorridorAnalysisWindow.CorridorList.cs: SelectedCorridorDescription reads the corridor model (CorridorBuilder3, out of the build)
         partial void DescribeSelectedCorridorAside(ref string __result) { __result = SelectedCorridor == null ? "No selected corridor" : GetCorridorModel().DescribeLinks(SelectedCorridor, Corridors.ToList()); }
@@ -263,18 +262,18 @@ partial class AsyncLoadState {
         // is set to running before its result is read.
         if (currentState == 0)
         {
-          awaiter = alve;
-          alve = default(TaskAwaiter<bool>);
-          alug = -1;
+          awaiter = boolAwaiter;
+          boolAwaiter = default(TaskAwaiter<bool>);
+          state = -1;
           aluy = awaiter.GetResult();
           result = aluy;
           return true;
         }
         if (currentState == 1)
         {
-          awaiter = alve;
-          alve = default(TaskAwaiter<bool>);
-          alug = -1;
+          awaiter = boolAwaiter;
+          boolAwaiter = default(TaskAwaiter<bool>);
+          state = -1;
           aluz = awaiter.GetResult();
           result = aluz;
           return true;
@@ -285,7 +284,7 @@ partial class AsyncLoadState {
         {
           TaskAwaiter<FratarResult> pending = itemAwaiter;
           itemAwaiter = default(TaskAwaiter<FratarResult>);
-          alug = -1;
+          state = -1;
           result = CompleteFratar(pending);
           return true;
         }
@@ -294,15 +293,15 @@ partial class AsyncLoadState {
         executionData = new CorridorAnalysisWindow.ProgressRunner();
         // Arterial corridors always take the optimization path, even when HOT demand could be
         // used.
-        if (alul.IsArterialCorridor)
+        if (window.IsArterialCorridor)
         {
-          awaiter = alul.RunOptimizationAsync(alum.simulationId, alum.runNumber).GetAwaiter();
+          awaiter = window.RunOptimizationAsync(demandContext.simulationId, demandContext.runNumber).GetAwaiter();
           if (!awaiter.IsCompleted)
           {
             // The state and awaiter are stored before the continuation is registered so the
             // resumed MoveNext can find them. An already completed task is read at once instead.
-            alug = 0;
-            alve = awaiter;
+            state = 0;
+            boolAwaiter = awaiter;
             machine = this;
             builder.AwaitUnsafeOnCompleted(ref awaiter, ref machine);
             return false;
@@ -311,13 +310,13 @@ partial class AsyncLoadState {
           result = aluy;
           return true;
         }
-        if (alul.CanUseHotDemand())
+        if (window.CanUseHotDemand())
         {
-          awaiter = alul.CheckFeasibilityAsync(alum.simulationId, alum.runNumber, aluk).GetAwaiter();
+          awaiter = window.CheckFeasibilityAsync(demandContext.simulationId, demandContext.runNumber, showMessage).GetAwaiter();
           if (!awaiter.IsCompleted)
           {
-            alug = 1;
-            alve = awaiter;
+            state = 1;
+            boolAwaiter = awaiter;
             machine = this;
             builder.AwaitUnsafeOnCompleted(ref awaiter, ref machine);
             return false;
@@ -328,19 +327,19 @@ partial class AsyncLoadState {
         }
         // On success, alur and executionData.settings hold the export and its settings, and both
         // are needed later by EvaluateResult; on failure alus holds the message shown.
-        if (!alul.TryExportDemand(out alur, out executionData.settings, out alus))
+        if (!window.TryExportDemand(out alur, out executionData.settings, out alus))
         {
-          result = alul.FailWithMessage(alus, aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
+          result = window.FailWithMessage(alus, showMessage, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
           return true;
         }
         // Progress<T> captures the current synchronization context here, so progress reported by
-        // the background job reaches alum.ReportProgress through that context.
-        executionData.progress = new Progress<Dimensions>(new Action<Dimensions>(alum.ReportProgress));
+        // the background job reaches demandContext.ReportProgress through that context.
+        executionData.progress = new Progress<Dimensions>(new Action<Dimensions>(demandContext.ReportProgress));
         // RunJob runs on a thread-pool thread via Task.Run.
         TaskAwaiter<FratarResult> fratarAwaiter = Task.Run<FratarResult>(new Func<FratarResult>(executionData.RunJob)).GetAwaiter();
         if (!fratarAwaiter.IsCompleted)
         {
-          alug = 2;
+          state = 2;
           itemAwaiter = fratarAwaiter;
           machine = this;
           builder.AwaitUnsafeOnCompleted(ref fratarAwaiter, ref machine);
@@ -351,15 +350,15 @@ partial class AsyncLoadState {
       }
       catch (Exception ex)
       {
-        // Every failure is logged as a warning with the aluo prefix, then shown; the task result
+        // Every failure is logged as a warning with the classLabel prefix, then shown; the task result
         // is whatever FailWithMessage returns.
         caughtException = ex;
-        AppUtilities.Log.Warn(caughtException, aluo + RuntimeGuard.Lookup(1924445802));
+        AppUtilities.Log.Warn(caughtException, classLabel + RuntimeGuard.Lookup(1924445802));
         // alvd is true only for arterial corridors whose exception message contains a fixed marker
         // text (ordinal, case-sensitive match). It switches both the caption and the icon from
         // error to exclamation.
-        alvd = alul.IsArterialCorridor && caughtException.Message.IndexOf(RuntimeGuard.Lookup(1924445767), StringComparison.Ordinal) >= 0;
-        result = alul.FailWithMessage(RuntimeGuard.Lookup(1924445494) + caughtException.Message, aluk, alvd ? RuntimeGuard.Lookup(1924446120) : RuntimeGuard.Lookup(1924445010), alvd ? MessageBoxImage.Exclamation : MessageBoxImage.Hand, caughtException.Message);
+        alvd = window.IsArterialCorridor && caughtException.Message.IndexOf(RuntimeGuard.Lookup(1924445767), StringComparison.Ordinal) >= 0;
+        result = window.FailWithMessage(RuntimeGuard.Lookup(1924445494) + caughtException.Message, showMessage, alvd ? RuntimeGuard.Lookup(1924446120) : RuntimeGuard.Lookup(1924445010), alvd ? MessageBoxImage.Exclamation : MessageBoxImage.Hand, caughtException.Message);
         return true;
       }
     }
@@ -382,31 +381,31 @@ partial class AsyncLoadState {
       item = processResult.GetModeKind();
       switch (item)
       {
-        // Failed passes the output name as the message detail and builds its caption around aluo.
+        // Failed passes the output name as the message detail and builds its caption around classLabel.
         case ModeKind.Failed:
-          return alul.FailWithMessage(processResult.GetSettingsName(), aluk, string.Concat(RuntimeGuard.Lookup(1924607911), aluo, RuntimeGuard.Lookup(1924445705)), MessageBoxImage.Exclamation, processResult.GetOutputName());
+          return window.FailWithMessage(processResult.GetSettingsName(), showMessage, string.Concat(RuntimeGuard.Lookup(1924607911), classLabel, RuntimeGuard.Lookup(1924445705)), MessageBoxImage.Exclamation, processResult.GetOutputName());
         // Aborted shows no message box here and makes the task result false.
         case ModeKind.Aborted:
-          alul.FailOdmeRun(processResult.GetSettingsName());
+          window.FailOdmeRun(processResult.GetSettingsName());
           return false;
         case ModeKind.Invalid:
-          return alul.FailWithMessage(processResult.GetSettingsName(), aluk, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
+          return window.FailWithMessage(processResult.GetSettingsName(), showMessage, RuntimeGuard.Lookup(1924445010), MessageBoxImage.Exclamation, null);
         default:
           aluv = processResult.GetImportOptions();
           // Zone names come from the calibration result of the export settings, while values and
           // targets come from the evaluated import options.
           resultBuilder = executionData.settings.GetCalibrationResult();
-          alul.LoadResultMatrix(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets());
+          window.LoadResultMatrix(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets());
           // The tab switch is skipped when there is no VolumeTabs control.
-          if (alul.VolumeTabs != null)
-            alul.VolumeTabs.SelectedItem = alul.ResultMatrixTab;
+          if (window.VolumeTabs != null)
+            window.VolumeTabs.SelectedItem = window.ResultMatrixTab;
           alux = processResult.GetSettingsName();
           // The stored record keeps the convergence flag, the iteration count and the largest row,
           // column and relative differences; the settings name serves as both the stored note and
           // the status text.
-          alul.StoreOdmeResult(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets(), aluv.Converged(), aluv.Iterations(), aluv.MaxRowDifference(), aluv.MaxColumnDifference(), aluv.MaxRelativeDifference(), alux);
-          alul.ODMEResultMatrixStatus = alux;
-          alul.ReportStepProgress(alum.simulationId, alum.runNumber, 100, aluo + RuntimeGuard.Lookup(1924445821));
+          window.StoreOdmeResult(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets(), aluv.Converged(), aluv.Iterations(), aluv.MaxRowDifference(), aluv.MaxColumnDifference(), aluv.MaxRelativeDifference(), alux);
+          window.ODMEResultMatrixStatus = alux;
+          window.ReportStepProgress(demandContext.simulationId, demandContext.runNumber, 100, classLabel + RuntimeGuard.Lookup(1924445821));
           return true;
       }
     }
@@ -683,14 +682,14 @@ partial class CorridorAnalysisWindow {
         //   CS1501: No overload for method 'rpa' takes 4 arguments
         partial void RefreshZoneResultsAside1()
         {
-            CreateOdmeRunner().rpa(CorridorODZones, HasEligibleDemandPaths(), albg, ComputeZoneVolumes);
+            CreateOdmeRunner().rpa(CorridorODZones, HasEligibleDemandPaths(), zoneNamesById, ComputeZoneVolumes);
         }
 
         // From CorridorAnalysisWindow.OdmeSetup.cs, a statement of ReapplyOdmeResults: moved aside unchanged because
         //   CS7036: There is no argument given that corresponds to the required parameter 'file' of 'CorridorAnalyzer.rpa(VISSIMNetwork, IEnumerable<FreewayCorridorDefinition>, VHelperFile)'
         partial void ReapplyOdmeResultsAside1()
         {
-            CreateOdmeRunner().rpa(CorridorODZones, alee);
+            CreateOdmeRunner().rpa(CorridorODZones, odPairFilter);
         }
 
         // From CorridorAnalysisWindow.OdmeSetup.cs, a statement of OnTurnMovementRowClick: moved aside unchanged because
@@ -710,18 +709,18 @@ partial class CorridorAnalysisWindow {
             List<NetworkElement> PrepareNetworkData()  		{
 			// These empties are overwritten below; they matter only if building the plan throws,
 			// in which case the fields end up empty rather than holding earlier values.
-			albi = new List<ExportEntry>();
-			albj = new List<SearchCriteria>();
+			exportEntries = new List<ExportEntry>();
+			searchCriteria = new List<SearchCriteria>();
 			connectorRecords = new List<ResultBuffer>();
 			albl = new HashSet<long>();
 			VISSIMNetwork network = GetNetwork();
 			ImportBuffer o = CorridorBuilder2.BuildCorridorPlan(network, VHelperFile, SelectedCorridor, Corridors, null);
-			albi = o.GetExportEntries();
-			albj = o.GetSearchCriteria();
+			exportEntries = o.GetExportEntries();
+			searchCriteria = o.GetSearchCriteria();
 			connectorRecords = o.GetResultBuffers();
 			albl = o.snv();
 			albh = o.snw();
-			albf = CorridorAnalyzer.rpa(o);
+			arterialMappingStatus = CorridorAnalyzer.rpa(o);
 			List<NetworkElement> result = o.GetElements();
 			return result;
 		}
@@ -736,9 +735,9 @@ partial class CorridorAnalysisWindow {
         {
             __result = ComputeZoneVolumes();
             Dictionary<int, double> ComputeZoneVolumes()  		{
-			albg.Clear();
-			Dictionary<int, double> result = CreateOdmeRunner().rpa(CorridorODZones, albg, out var signature);
-			albm = signature;
+			zoneNamesById.Clear();
+			Dictionary<int, double> result = CreateOdmeRunner().rpa(CorridorODZones, zoneNamesById, out var signature);
+			arterialSourceSignature = signature;
 			return result;
 		}
         }
@@ -775,11 +774,11 @@ partial class CorridorAnalysisWindow {
 				item.PropertyChanged -= OnTurnMovementPropertyChanged;
 			}
 			List<VHelper.ArterialTurnMovementRow> list = new List<VHelper.ArterialTurnMovementRow>();
-			if (IsArterialCorridor && SelectedCorridor != null && alee != null && GetNetwork() != null)
+			if (IsArterialCorridor && SelectedCorridor != null && odPairFilter != null && GetNetwork() != null)
 			{
 				try
 				{
-					list = CreateOdmeRunner().ArterialTurnRows(GetZonesForDemandClass(CorridorDemandClass.GeneralPurpose, true), alee);
+					list = CreateOdmeRunner().ArterialTurnRows(GetZonesForDemandClass(CorridorDemandClass.GeneralPurpose, true), odPairFilter);
 				}
 				catch (InvalidOperationException ex)
 				{
@@ -897,7 +896,7 @@ partial class CorridorAnalysisWindow {
 				throw new InvalidOperationException(RuntimeGuard.Lookup(1924432309));
 			}
 			List<SequenceMatcher> list = GetOdmeResultsForDisplay();
-			list.AddRange(CreateOdmeRunner().BuildArterialSeed(GetZonesForDemandClass(CorridorDemandClass.GeneralPurpose, true), alee).goa);
+			list.AddRange(CreateOdmeRunner().BuildArterialSeed(GetZonesForDemandClass(CorridorDemandClass.GeneralPurpose, true), odPairFilter).goa);
 			Dictionary<CorridorDemandClass, double[]> dictionary = new Dictionary<CorridorDemandClass, double[]>();
 			Dictionary<CorridorDemandClass, MatrixResult> dictionary2 = new Dictionary<CorridorDemandClass, MatrixResult>();
 			CorridorDemandClass[] array = new CorridorDemandClass[2]
@@ -921,7 +920,7 @@ partial class CorridorAnalysisWindow {
 				}
 				List<NetworkElement> list2 = GetDemandZoneRecords(corridorODMEResultRecord);
 				dictionary2[corridorDemandClass] = new MatrixResult(values, list2);
-				dictionary[corridorDemandClass] = CorridorAnalyzer.rpa(list, list2, values, alee);
+				dictionary[corridorDemandClass] = CorridorAnalyzer.rpa(list, list2, values, odPairFilter);
 			}
 			List<CountComparison2> result = CorridorAnalyzer.rpa(CorridorODZones, dictionary2, list, dictionary, assignment);
 			return result;
@@ -936,7 +935,7 @@ partial class CorridorAnalysisWindow {
             string BuildReportText()  		{
 			List<NetworkElement> odZones = GetDisplayZones(false);
 			ReapplyOdmeResults();
-			string result = CorridorReport.BuildFullReport(odZones, alee, HasEligibleDemandPaths, albg, albl, GetNetwork(), Corridors, albi, albj, connectorRecords, SelectedCorridor?.ArterialObservedFlows, ArterialTurnMovementRows);
+			string result = CorridorReport.BuildFullReport(odZones, odPairFilter, HasEligibleDemandPaths, zoneNamesById, albl, GetNetwork(), Corridors, exportEntries, searchCriteria, connectorRecords, SelectedCorridor?.ArterialObservedFlows, ArterialTurnMovementRows);
 			return result;
 		}
         }
@@ -1008,53 +1007,53 @@ partial class CorridorAnalysisWindow {
             VHelper.FreewayCorridorDefinition corridor;
             bool affectsResults;
             // Only two path properties trigger re-sequencing of the owning corridor, and this is
-            // skipped while alec is already set. That prevents this handler from re-entering
+            // skipped while isApplyingSequences is already set. That prevents this handler from re-entering
             // itself through the changes ApplyCorridorSequences makes.
-            if(!aleb && !alec && path != null && (e.PropertyName == LocalizedStrings.GetString(1924436575) || e.PropertyName == LocalizedStrings.GetString(1924436900)))
+            if(!isRebuildingCorridors && !isApplyingSequences && path != null && (e.PropertyName == LocalizedStrings.GetString(1924436575) || e.PropertyName == LocalizedStrings.GetString(1924436900)))
             {
                 corridor = FindCorridorForPath(path);
                 if(corridor != null)
                 {
                     try
                     {
-                        alec = true;
+                        isApplyingSequences = true;
                         FreewayConnectorSequences.ApplyCorridorSequences(corridor);
                     }
                     finally
                     {
-                        alec = false;
+                        isApplyingSequences = false;
                     }
                 }
             }
             // RefreshViews runs before the cache clearing below. It is told this is a path change,
             // so the analysis context is not invalidated.
             this.RefreshViews(e.PropertyName != LocalizedStrings.GetString(1924535721) && e.PropertyName != LocalizedStrings.GetString(1924436885), true, true);
-            // Changes to these keys make the cached aldu and aldv values and the zone cache stale,
+            // Changes to these keys make the cached cachedScenarioData and cachedAnalysisResult values and the zone cache stale,
             // so all three are cleared.
             affectsResults = e.PropertyName == LocalizedStrings.GetString(1924558696) || e.PropertyName == LocalizedStrings.GetString(1924436900) || e.PropertyName == LocalizedStrings.GetString(1924436876) || e.PropertyName == LocalizedStrings.GetString(1924436985) || e.PropertyName == LocalizedStrings.GetString(1924436575);
-            if(!aleb && affectsResults)
+            if(!isRebuildingCorridors && affectsResults)
             {
-                aldu = null;
-                aldv = null;
+                cachedScenarioData = null;
+                cachedAnalysisResult = null;
                 ClearZoneCache();
             }
             // alby is set only for paths that belong to the selected arterial corridor. The path
             // is matched by reference, so an equal but distinct instance does not count.
-            if(!aleb && SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial && SelectedCorridor.Paths.Any(candidate => candidate == sender) && (e.PropertyName == LocalizedStrings.GetString(1924558696) || e.PropertyName == LocalizedStrings.GetString(1924436985)))
+            if(!isRebuildingCorridors && SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial && SelectedCorridor.Paths.Any(candidate => candidate == sender) && (e.PropertyName == LocalizedStrings.GetString(1924558696) || e.PropertyName == LocalizedStrings.GetString(1924436985)))
             {
                 alby = true;
             }
-            if(!aleb && e.PropertyName == LocalizedStrings.GetString(1924436900))
+            if(!isRebuildingCorridors && e.PropertyName == LocalizedStrings.GetString(1924436900))
             {
                 RefreshAllCorridors();
             }
-            if(!aleb && IsArterialCorridor && e.PropertyName == LocalizedStrings.GetString(1924436885))
+            if(!isRebuildingCorridors && IsArterialCorridor && e.PropertyName == LocalizedStrings.GetString(1924436885))
             {
                 RefreshTurnMovementRows();
             }
             // Name changes and changes to one other key both rebuild the two option lists, so
             // displayed names stay in sync.
-            if(!aleb && (e.PropertyName == LocalizedStrings.GetString(1924535721) || e.PropertyName == LocalizedStrings.GetString(1924558696)))
+            if(!isRebuildingCorridors && (e.PropertyName == LocalizedStrings.GetString(1924535721) || e.PropertyName == LocalizedStrings.GetString(1924558696)))
             {
                 RebuildParentPathOptions();
                 RebuildPathConnectionOptions();
@@ -1092,10 +1091,10 @@ partial class CorridorAnalysisWindow {
 // ==== CorridorAnalysisWindow.CorridorList.cs
 partial class CorridorAnalysisWindow {
         // From CorridorAnalysisWindow.CorridorList.cs, a statement of ResetAndRestartTimer: moved aside unchanged because
-        //   CS0103: The name 'albs' does not exist in the current context
+        //   CS0103: The name 'corridorBuilder' does not exist in the current context
         partial void ResetAndRestartTimerAside1()
         {
-            albs = null;
+            corridorBuilder = null;
         }
 
         // From CorridorAnalysisWindow.CorridorList.cs, a statement of OnRefreshTimerTick: moved aside unchanged because
@@ -1120,10 +1119,10 @@ partial class CorridorAnalysisWindow {
         }
 
         // From CorridorAnalysisWindow.CorridorList.cs, a statement of OnResetClicked: moved aside unchanged because
-        //   CS0103: The name 'albs' does not exist in the current context
+        //   CS0103: The name 'corridorBuilder' does not exist in the current context
         partial void OnResetClickedAside1()
         {
-            albs = null;
+            corridorBuilder = null;
         }
 
         // From CorridorAnalysisWindow.CorridorList.cs, ApplyOdmeResults: moved aside unchanged because
@@ -1208,7 +1207,7 @@ partial class CorridorAnalysisWindow {
         //   (the corridor model, CorridorBuilder3, is out of the build)
         partial void RefreshNetworkRowsAside(System.Collections.Generic.List<VHelper.FreewayCorridorDefinition> d)
         {
-            albu = GetCorridorModel().BuildNetworkRows(d, g => corridorNames.TryGetValue(g, out string h) ? h : string.Empty, e => corridorNameFilter).ToList();
+            networkRows = GetCorridorModel().BuildNetworkRows(d, g => corridorNames.TryGetValue(g, out string h) ? h : string.Empty, e => corridorNameFilter).ToList();
         }
 
         // From CorridorAnalysisWindow.CorridorList.cs, BuildDemandLabel: moved aside unchanged because
@@ -1455,7 +1454,7 @@ partial class CorridorAnalysisWindow {
         {
             __result = CreateTemplateColumn(header, index);
             System.Windows.Controls.DataGridTemplateColumn CreateTemplateColumn(string header, int index)          {
-            System.Windows.DataTemplate displayTemplate = GridColumnFactory.ror(index, LocalizedStrings.GetString(1924566194), aldr != null && aldr.IsFrozen() ? LocalizedStrings.GetString(1924460310) : LocalizedStrings.GetString(1924460505), (System.Windows.Data.BindingBase)null);
+            System.Windows.DataTemplate displayTemplate = GridColumnFactory.ror(index, LocalizedStrings.GetString(1924566194), odMatrixData != null && odMatrixData.IsFrozen() ? LocalizedStrings.GetString(1924460310) : LocalizedStrings.GetString(1924460505), (System.Windows.Data.BindingBase)null);
             System.Windows.FrameworkElementFactory panel = new System.Windows.FrameworkElementFactory(typeof(System.Windows.Controls.StackPanel));
             panel.SetValue(System.Windows.Controls.StackPanel.OrientationProperty, System.Windows.Controls.Orientation.Horizontal);
             panel.SetValue(System.Windows.FrameworkElement.HorizontalAlignmentProperty, System.Windows.HorizontalAlignment.Center);
@@ -1535,7 +1534,7 @@ partial class CorridorAnalysisWindow {
         }
 
         // From CorridorAnalysisWindow.MatrixGrids.cs, ApplyCountDifferences: moved aside unchanged because
-        //   (alce: the result list window field, now in CorridorAnalysisWindow.cs)
+        //   (itemListWindow: the result list window field, now in CorridorAnalysisWindow.cs)
         //   CS1061: 'CountComparison2' does not contain a definition for 'lnd'
         partial void ApplyCountDifferencesAside()
         {
@@ -1554,7 +1553,7 @@ partial class CorridorAnalysisWindow {
                 comparison.RefreshThreshold(ODMECountDifferenceThresholdPercent);
             }
             RebuildCorridorSummaries();
-            alce?.SetHeaderText(BuildStatusText());
+            itemListWindow?.SetHeaderText(BuildStatusText());
             // Only comparisons for which lnd() is true go onto the map. This requires the display
             // flag, a selected corridor, a loaded file and a network; otherwise the overlay is
             // cleared by passing null, except when the network is missing, which simply returns.
@@ -1586,7 +1585,7 @@ partial class CorridorAnalysisWindow {
             int total = ResultRecords != null ? ResultRecords.Count : 0;
             int flagged = ResultRecords != null ? System.Linq.Enumerable.Count(ResultRecords, cb => cb.lnd()) : 0;
             string corridorText;
-            if (!alci)
+            if (!resultsCoverAllCorridors)
             {
                 corridorText = SelectedCorridor?.Name ?? string.Empty;
             }
@@ -1600,7 +1599,7 @@ partial class CorridorAnalysisWindow {
             int startTime = VHelperFile?.WorkingPeriodStartTime ?? 0;
             int endTime = VHelperFile != null ? GetEndTime() : 0;
             string text = string.Format(System.Globalization.CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924461943), corridorText, startTime, endTime, total, flagged, ODMECountDifferenceThresholdPercent);
-            if (alci)
+            if (resultsCoverAllCorridors)
             {
                 string selection = BuildSelectedCorridorsText();
                 if (selection.Length > 0)
@@ -1608,11 +1607,11 @@ partial class CorridorAnalysisWindow {
                     text = text + System.Environment.NewLine + selection;
                 }
             }
-            if (alci && alck.Count > 0)
+            if (resultsCoverAllCorridors && corridorFailures.Count > 0)
             {
-                text = text + System.Environment.NewLine + LocalizedStrings.GetString(1924461891) + string.Join(LocalizedStrings.GetString(1924560001), alck);
+                text = text + System.Environment.NewLine + LocalizedStrings.GetString(1924461891) + string.Join(LocalizedStrings.GetString(1924560001), corridorFailures);
             }
-            if (!alci && !string.IsNullOrEmpty(customStatus))
+            if (!resultsCoverAllCorridors && !string.IsNullOrEmpty(customStatus))
             {
                 text = text + System.Environment.NewLine + customStatus;
             }
@@ -1626,7 +1625,7 @@ partial class CorridorAnalysisWindow {
         {
             __result = BuildSummaryText();
             string BuildSummaryText()          {
-            if (!alci || ResultRecords == null)
+            if (!resultsCoverAllCorridors || ResultRecords == null)
             {
                 return string.Empty;
             }
@@ -1638,11 +1637,11 @@ partial class CorridorAnalysisWindow {
             {
                 text = text + LocalizedStrings.GetString(1924540373) + selection;
             }
-            if (alck.Count > 0)
+            if (corridorFailures.Count > 0)
             {
-                // Trailing periods are trimmed from the joined alck entries before the closing
+                // Trailing periods are trimmed from the joined corridorFailures entries before the closing
                 // string is added.
-                text = text + LocalizedStrings.GetString(1924462304) + string.Join(LocalizedStrings.GetString(1924560001), alck).TrimEnd('.') + LocalizedStrings.GetString(1924545334);
+                text = text + LocalizedStrings.GetString(1924462304) + string.Join(LocalizedStrings.GetString(1924560001), corridorFailures).TrimEnd('.') + LocalizedStrings.GetString(1924545334);
             }
             return text;
         }
@@ -1698,7 +1697,7 @@ partial class CorridorAnalysisWindow {
                 CorridorId = SelectedCorridor.Id, CorridorName = SelectedCorridor.Name ?? string.Empty,
                 DemandClass = SelectedCorridorDemandClass, StartTime = VHelperFile.WorkingPeriodStartTime, EndTime = GetEndTime(),
                 VehicleClassId = SelectedVehicleClass?.ID ?? 0, VehicleClassName = SelectedVehicleClass?.Name ?? string.Empty,
-                EstimatedAtUtc = DateTime.UtcNow, NetworkDefinitionSignature = BuildCorridorKey(), ArterialSourceSignature = IsArterialCorridor ? albm : null,
+                EstimatedAtUtc = DateTime.UtcNow, NetworkDefinitionSignature = BuildCorridorKey(), ArterialSourceSignature = IsArterialCorridor ? arterialSourceSignature : null,
                 ODPairRuleSignature = DescribeTypedTargets(SelectedCorridorDemandClass, VHelperFile.WorkingPeriodStartTime),
                 Converged = converged, Iterations = iterations,
                 MaximumRowError = maximumRowError, MaximumColumnError = maximumColumnError, MaximumRelativeError = maximumRelativeError,
@@ -1777,7 +1776,7 @@ partial class CorridorAnalysisWindow {
 				// is the GetStartIndex of the first internal-transfer zone in its group, with null
 				// read as 0. A group with no internal-transfer zone gets 0, because FirstOrDefault
 				// of double yields 0.
-				this.aldw = Enumerable.ToDictionary<IGrouping<string, NetworkElement>, string, double>(Enumerable.GroupBy<NetworkElement, string>(Enumerable.Where<NetworkElement>(zones, (NetworkElement zone) => zone.atbj()), new Func<NetworkElement, string>(CorridorAnalysisWindow.GetZoneKey), StringComparer.Ordinal), (IGrouping<string, NetworkElement> group) => group.Key, delegate(IGrouping<string, NetworkElement> group)
+				this.zoneValueCache = Enumerable.ToDictionary<IGrouping<string, NetworkElement>, string, double>(Enumerable.GroupBy<NetworkElement, string>(Enumerable.Where<NetworkElement>(zones, (NetworkElement zone) => zone.atbj()), new Func<NetworkElement, string>(CorridorAnalysisWindow.GetZoneKey), StringComparer.Ordinal), (IGrouping<string, NetworkElement> group) => group.Key, delegate(IGrouping<string, NetworkElement> group)
 				{
 					IEnumerable<NetworkElement> source = from zone in @group
 					where zone.IsInternalTransfer()
@@ -1787,8 +1786,8 @@ partial class CorridorAnalysisWindow {
 				});
 				// The corridor Id and period are recorded after the dictionary is built.
 				// IsZoneCacheValid checks these two values against the current state.
-				this.aldx = new int?(this.SelectedCorridor.Id);
-				this.aldy = new int?(this.VHelperFile.WorkingPeriodStartTime);
+				this.zoneValueCorridorId = new int?(this.SelectedCorridor.Id);
+				this.zoneValueStartTime = new int?(this.VHelperFile.WorkingPeriodStartTime);
 			}
 		}
         }
@@ -1853,19 +1852,19 @@ partial class CorridorAnalysisWindow {
 							CorridorAnalyzer networkManager = this.CreateOdmeRunner();
 							HashSet<long> hashSet = networkManager.ArterialNodeIds();
 							// The string returned by rpa serves as a key for the cached subgraph
-							// in albo. That subgraph is rebuilt only when there is none yet, when
-							// the key differs from albn, or when the network object has changed.
+							// in arterialSubgraph. That subgraph is rebuilt only when there is none yet, when
+							// the key differs from arterialSubgraphKey, or when the network object has changed.
 							string text = networkManager.rpa(list, this.albh, hashSet);
-							bool flag5 = this.albo == null || this.albn != text || this.vissimNetwork != vissimnetwork;
+							bool flag5 = this.arterialSubgraph == null || this.arterialSubgraphKey != text || this.vissimNetwork != vissimnetwork;
 							if (flag5)
 							{
-								this.albo = new NetworkGraphBuilder(vissimnetwork).BuildSubgraph(list, this.GetCorridorRoadIds(), this.albh, hashSet);
-								this.albn = text;
+								this.arterialSubgraph = new NetworkGraphBuilder(vissimnetwork).BuildSubgraph(list, this.GetCorridorRoadIds(), this.albh, hashSet);
+								this.arterialSubgraphKey = text;
 								this.vissimNetwork = vissimnetwork;
 							}
 							// Arterial corridors use the cached subgraph as the pair filter that
 							// IsOdPairAllowed passes on.
-							this.alee = this.albo;
+							this.odPairFilter = this.arterialSubgraph;
 							this.RefreshZoneResults();
 							this.ReapplyOdmeResults();
 							// Saved results are not restored while an ODME run is active, so a
@@ -1882,7 +1881,7 @@ partial class CorridorAnalysisWindow {
 						{
 							AppUtilities.Log.Warn(ex, RuntimeGuard.Lookup(1924451917));
 							this.ResetCorridorZones();
-							this.alee = null;
+							this.odPairFilter = null;
 							this.WindowStatus = ex.Message;
 							bool flag7 = showMessageWhenFail;
 							if (flag7)
@@ -1930,7 +1929,7 @@ partial class CorridorAnalysisWindow {
 								InvalidOperationException ex2 = freewayODZoneRulebook.GetInvalidError();
 								AppUtilities.Log.Warn(ex2, RuntimeGuard.Lookup(1924452184));
 								this.ResetCorridorZones();
-								this.alee = null;
+								this.odPairFilter = null;
 								// The invalid-error dialog appears when showMessageWhenFail is set or
 								// when the message differs from the last one. Silent reloads
 								// therefore do not repeat the same dialog.
@@ -1953,7 +1952,7 @@ partial class CorridorAnalysisWindow {
 								{
 									this.CorridorODZones.Add(item2);
 								}
-								this.alee = freewayODZoneRulebook.GetFilter();
+								this.odPairFilter = freewayODZoneRulebook.GetFilter();
 								// A pending error only warns. The zones and filter just loaded are
 								// kept and processing continues.
 								bool flag14 = freewayODZoneRulebook.GetPendingError() != null;
@@ -1996,9 +1995,9 @@ partial class CorridorAnalysisWindow {
 			bool flag = this.IsArterialCorridor && this.CorridorODZones.Count > 0;
 			if (flag)
 			{
-				// Arterial corridors with zones show albf when it is set, and a default message
+				// Arterial corridors with zones show arterialMappingStatus when it is set, and a default message
 				// otherwise.
-				this.CorridorODZoneMappingStatus = this.albf ?? RuntimeGuard.Lookup(1924452415);
+				this.CorridorODZoneMappingStatus = this.arterialMappingStatus ?? RuntimeGuard.Lookup(1924452415);
 			}
 			else
 			{
@@ -2063,7 +2062,7 @@ partial class CorridorAnalysisWindow {
 					// total with a singular or plural word.
 					int num = Enumerable.Count<object>(Enumerable.Cast<object>(this.CorridorODZonesView));
 					int num2 = this.CorridorODZones.Count;
-					this.alir.Text = (string.IsNullOrEmpty(this.aleo) ? string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924547729), num2, (num2 == 1) ? RuntimeGuard.Lookup(1924653802) : RuntimeGuard.Lookup(1924453592)) : string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924453605), num, num2));
+					this.alir.Text = (string.IsNullOrEmpty(this.zoneSearchText) ? string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924547729), num2, (num2 == 1) ? RuntimeGuard.Lookup(1924653802) : RuntimeGuard.Lookup(1924453592)) : string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924453605), num, num2));
 				}
 				bool flag3 = this.alit == null;
 				if (!flag3)
@@ -2201,10 +2200,10 @@ partial class CorridorAnalysisWindow {
             RefreshViews(true, false, true);
             RebuildParentPathOptions();
             RebuildPathConnectionOptions();
-            // aldu and aldv are reset together with the zone cache, as in every handler here that
+            // cachedScenarioData and cachedAnalysisResult are reset together with the zone cache, as in every handler here that
             // changes the path or connector set.
-            aldu = null;
-            aldv = null;
+            cachedScenarioData = null;
+            cachedAnalysisResult = null;
             ClearZoneCache();
             RefreshAllCorridors();
             RebuildArterialIntersections();
@@ -2222,10 +2221,10 @@ partial class CorridorAnalysisWindow {
             {
                 return;
             }
-            // aled stays true while rows are cleared and created, so OnIntersectionPropertyChanged
+            // isRebuildingIntersections stays true while rows are cleared and created, so OnIntersectionPropertyChanged
             // does not write overrides during the rebuild. The finally block resets it after early
             // returns and exceptions too.
-            aled = true;
+            isRebuildingIntersections = true;
             try
             {
                 // Old rows are unsubscribed before Clear so they stop reaching the handler.
@@ -2344,7 +2343,7 @@ partial class CorridorAnalysisWindow {
             }
             finally
             {
-                aled = false;
+                isRebuildingIntersections = false;
             }
         }
         }

@@ -3,9 +3,9 @@
  * and writes each edit back to VHelperFile. SubscribeCorridor attaches the four change handlers,
  * and each handler follows the same pattern: repair or re-sequence the edited object, drop cached
  * results that the change affects, rebuild the path option lists, then end in RefreshViews. While
- * aleb is set, all of this follow-up work is skipped, and while alec is set, re-sequencing is not
+ * isRebuildingCorridors is set, all of this follow-up work is skipped, and while isApplyingSequences is set, re-sequencing is not
  * started again. The handlers also highlight or zoom to the parsed link and connector ids in the
- * analysis context. A per-visual snapshot of view settings is saved in alfu and restored from it.
+ * analysis context. A per-visual snapshot of view settings is saved in visualOptions and restored from it.
  */
 using System.Windows;
 using System.Printing;
@@ -150,13 +150,13 @@ namespace Views{
         }
         
         /// <summary>
-        /// Common tail of every change handler. While aleb is set, it returns before touching
+        /// Common tail of every change handler. While isRebuildingCorridors is set, it returns before touching
         /// results, VHelperFile or the diagram. Otherwise results are reset first, then the view is
         /// refreshed either through the timer or right away.
         /// </summary>
         private void RefreshViews(bool restartTimer, bool isPathChange, bool redrawDiagram)
         {
-            if(aleb)
+            if(isRebuildingCorridors)
             {
                 return;
             }
@@ -197,18 +197,18 @@ namespace Views{
             bool arterialVisibilityChanged;
             bool isNameChange;
             bool isVisibilityChange;
-            // alfo is set only when a freeway corridor is selected and the raising corridor is an
+            // isResultShown is set only when a freeway corridor is selected and the raising corridor is an
             // arterial, for the same property key that is later treated as the visibility change.
-            arterialVisibilityChanged = !aleb && e.PropertyName == LocalizedStrings.GetString(1924436594)
+            arterialVisibilityChanged = !isRebuildingCorridors && e.PropertyName == LocalizedStrings.GetString(1924436594)
                 && SelectedCorridor?.CorridorType == VHelper.CorridorType.Freeway
                 && corridor?.CorridorType == VHelper.CorridorType.Arterial;
             if(arterialVisibilityChanged)
             {
-                alfo = true;
+                isResultShown = true;
             }
             // For the selected corridor, this visibility key either clears the highlight or
             // re-highlights. The selected path connection takes precedence over the selected path.
-            if(!aleb && sender == SelectedCorridor && e.PropertyName == LocalizedStrings.GetString(1924436594))
+            if(!isRebuildingCorridors && sender == SelectedCorridor && e.PropertyName == LocalizedStrings.GetString(1924436594))
             {
                 if(!SelectedCorridor.IsVisible)
                 {
@@ -223,23 +223,23 @@ namespace Views{
                     SelectPathLinks();
                 }
             }
-            if(!aleb && sender == SelectedCorridor && e.PropertyName == LocalizedStrings.GetString(1924436578))
+            if(!isRebuildingCorridors && sender == SelectedCorridor && e.PropertyName == LocalizedStrings.GetString(1924436578))
             {
                 if(SelectedCorridor.CorridorType == VHelper.CorridorType.Freeway)
                 {
                     OnCorridorChangedAside1();
                 }
-                // alec is raised around ApplyCorridorSequences so that path changes fired during
+                // isApplyingSequences is raised around ApplyCorridorSequences so that path changes fired during
                 // re-sequencing do not start another ApplyCorridorSequences in OnPathChanged. The
                 // finally block clears the flag even if the call throws.
                 try
                 {
-                    alec = true;
+                    isApplyingSequences = true;
                     OnCorridorChangedAside2();
                 }
                 finally
                 {
-                    alec = false;
+                    isApplyingSequences = false;
                 }
                 // After re-sequencing, the connection selection is dropped and both option lists
                 // are rebuilt, because paths may have been reshaped.
@@ -260,25 +260,25 @@ namespace Views{
         { OnPathChangedAside(sender, e); }
         /// <summary>
         /// Every change to a connection runs RepairConnection against the selected corridor, unless
-        /// aleb is set. Its messages reach WindowStatus.
+        /// isRebuildingCorridors is set. Its messages reach WindowStatus.
         /// </summary>
         private void OnPathConnectionChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             var connection = sender as VHelper.FreewayPathConnectionDefinition;
             bool affectsResults;
-            if(!aleb)
+            if(!isRebuildingCorridors)
             {
                 this.ValidatePathConnection(connection);
             }
             affectsResults = e.PropertyName == LocalizedStrings.GetString(1924558696) || e.PropertyName == LocalizedStrings.GetString(1924436957) || e.PropertyName == LocalizedStrings.GetString(1924436940) || e.PropertyName == LocalizedStrings.GetString(1924436985);
-            if(!aleb && affectsResults)
+            if(!isRebuildingCorridors && affectsResults)
             {
-                aldu = null;
-                aldv = null;
+                cachedScenarioData = null;
+                cachedAnalysisResult = null;
                 ClearZoneCache();
             }
             // The link highlight is refreshed only when the edited connection is the selected one.
-            if(!aleb && sender == SelectedPathConnection && (e.PropertyName == LocalizedStrings.GetString(1924436797) || e.PropertyName == LocalizedStrings.GetString(1924436985)))
+            if(!isRebuildingCorridors && sender == SelectedPathConnection && (e.PropertyName == LocalizedStrings.GetString(1924436797) || e.PropertyName == LocalizedStrings.GetString(1924436985)))
             {
                 SelectPathConnectionLinks();
             }
@@ -303,12 +303,12 @@ namespace Views{
                 this.RefreshViews(false, false, false);
                 return;
             }
-            // While aleb is set, the cache clearing is skipped, but RefreshViews is still called;
+            // While isRebuildingCorridors is set, the cache clearing is skipped, but RefreshViews is still called;
             // it then returns at once for the same flag.
-            if(!aleb)
+            if(!isRebuildingCorridors)
             {
-                aldu = null;
-                aldv = null;
+                cachedScenarioData = null;
+                cachedAnalysisResult = null;
                 ClearZoneCache();
                 ClearFeasibilityMatrix();
                 ClearResultMatrix();
@@ -373,9 +373,9 @@ namespace Views{
             if(existing != null)
             {
                 SelectedArterialObservedFlow = existing;
-                if(alip != null && alje != null)
+                if(VolumeTabs != null && alje != null)
                 {
-                    alip.SelectedItem = alje;
+                    VolumeTabs.SelectedItem = alje;
                 }
                 if(observedFlowGrid != null)
                 {
@@ -398,9 +398,9 @@ namespace Views{
             added.PropertyChanged += OnObservedFlowChanged;
             SelectedCorridor.ArterialObservedFlows.Add(added);
             SelectedArterialObservedFlow = added;
-            if(alip != null && alje != null)
+            if(VolumeTabs != null && alje != null)
             {
-                alip.SelectedItem = alje;
+                VolumeTabs.SelectedItem = alje;
             }
             ClearZoneCache();
             ClearFeasibilityMatrix();
@@ -428,7 +428,7 @@ namespace Views{
             SelectedArterialObservedFlow = SelectedCorridor.ArterialObservedFlows.Count == 0 ?
                 null :
                 SelectedCorridor.ArterialObservedFlows[System.Math.Min(index, SelectedCorridor.ArterialObservedFlows.Count - 1)];
-            // The caches are cleared without checking aleb, unlike in the change handlers.
+            // The caches are cleared without checking isRebuildingCorridors, unlike in the change handlers.
             ClearZoneCache();
             ClearFeasibilityMatrix();
             ClearResultMatrix();
@@ -754,23 +754,23 @@ namespace Views{
         }
         
         /// <summary>
-        /// Stores the current view fields under the active visual alfm. Removing first replaces any
-        /// earlier entry for that visual. When alfm is null, nothing is stored.
+        /// Stores the current view fields under the active visual activeVisual. Removing first replaces any
+        /// earlier entry for that visual. When activeVisual is null, nothing is stored.
         /// </summary>
         private void SaveVisualState()
         {
-            if(alfm == null)
+            if(activeVisual == null)
             {
                 return;
             }
 
-            alfu.Remove(alfm);
-            alfu.Add(alfm, new ExecutionOptions
+            visualOptions.Remove(activeVisual);
+            visualOptions.Add(activeVisual, new ExecutionOptions
             {
                 file = VHelperFile,
-                mode = alfl,
+                mode = viewMode,
                 label = activeLabel,
-                showResult = alfo,
+                showResult = isResultShown,
                 corridorId = savedStartTime,
                 parentId = alff,
                 isRefresh = alfg,
@@ -780,21 +780,21 @@ namespace Views{
         
         /// <summary>
         /// Restores the snapshot saved for visual into the view fields. It does nothing when visual
-        /// is null, already current, unknown to alfu, or saved for a different VHelperFile. The
+        /// is null, already current, unknown to visualOptions, or saved for a different VHelperFile. The
         /// stored isRefresh and isInitial values are also pushed into the two stick-diagram
         /// visibility properties.
         /// </summary>
         private void RestoreVisualState(System.Windows.Media.Visual visual)
         {
             ExecutionOptions options;
-            if(visual == null || visual == alfm || !alfu.TryGetValue(visual, out options) || options.file != VHelperFile)
+            if(visual == null || visual == activeVisual || !visualOptions.TryGetValue(visual, out options) || options.file != VHelperFile)
             {
                 return;
             }
-            alfm = visual;
-            alfl = options.mode;
+            activeVisual = visual;
+            viewMode = options.mode;
             activeLabel = options.label;
-            alfo = options.showResult;
+            isResultShown = options.showResult;
             savedStartTime = options.corridorId;
             alff = options.parentId;
             alfg = options.isRefresh;
@@ -805,19 +805,19 @@ namespace Views{
         
         private CorridorStage GetViewMode()
         {
-            return alfl;
+            return viewMode;
         }
         /// <summary>
-        /// Records the stage and rebinds alfm to the active canvas visual. For the default stage
-        /// alfm becomes null, so the following SaveVisualState stores nothing. alfo is reset and
+        /// Records the stage and rebinds activeVisual to the active canvas visual. For the default stage
+        /// activeVisual becomes null, so the following SaveVisualState stores nothing. isResultShown is reset and
         /// savedStartTime is taken from VHelperFile.
         /// </summary>
         private void ApplyViewMode(CorridorStage mode)
         {
-            alfl = mode;
-            alfm = mode == default(CorridorStage) ? null : GetNetworkView()?.zoomableCanvas?.GetVisual();
+            viewMode = mode;
+            activeVisual = mode == default(CorridorStage) ? null : GetNetworkView()?.zoomableCanvas?.GetVisual();
             activeLabel = CorridorStateKey();
-            alfo = false;
+            isResultShown = false;
             savedStartTime = VHelperFile?.WorkingPeriodStartTime;
             SaveVisualState();
         }

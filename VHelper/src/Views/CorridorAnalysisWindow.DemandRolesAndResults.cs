@@ -4,7 +4,7 @@
  * corridor, demand class and time window. RestoreResultsForCorridor loads a result only after
  * FindMatchingResult and IsResultValidFor confirm that its pair-rule signature and zone set still
  * match; on arterial corridors the network and source signatures must match too. FailOdmeRun
- * writes cachedResultKey and alco, and CompleteOdmeRun clears them, so a failure message is
+ * writes cachedResultKey and cachedFailureStatus, and CompleteOdmeRun clears them, so a failure message is
  * replayed only while the key is unchanged. The reset handler persists a cleared start time before
  * wiping generated data and regenerating zones.
  */
@@ -21,19 +21,19 @@ namespace Views
     {
         /// <summary>
         /// Rebuilds the demand-role choices for the selected corridor and restores the class last
-        /// remembered for it in alex. The HOT entry is offered only when eligible demand paths
+        /// remembered for it in demandClassByCorridor. The HOT entry is offered only when eligible demand paths
         /// exist, and GeneralPurpose is always the first entry.
         /// </summary>
         private void ApplyDemandRoles()
         {
             var arterial = HasEligibleDemandPaths();
-            var demandClass = SelectedCorridor != null && alex.TryGetValue(SelectedCorridor, out var remembered)
+            var demandClass = SelectedCorridor != null && demandClassByCorridor.TryGetValue(SelectedCorridor, out var remembered)
                 ? remembered
                 : CorridorDemandClass.GeneralPurpose;
             if (!arterial) demandClass = CorridorDemandClass.GeneralPurpose;
-            // alew is held true while the list and selection are rebuilt, and the finally block
+            // isRebuildingDemandRoles is held true while the list and selection are rebuilt, and the finally block
             // resets it even if a notification throws.
-            alew = true;
+            isRebuildingDemandRoles = true;
             try
             {
                 ODMEDemandRoles.Clear();
@@ -43,11 +43,11 @@ namespace Views
                 // SelectedCorridorDemandClass, and the two notifications below then announce the
                 // new list and selection.
                 ales = demandClass;
-                if (SelectedCorridor != null) alex[SelectedCorridor] = demandClass;
+                if (SelectedCorridor != null) demandClassByCorridor[SelectedCorridor] = demandClass;
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924462484));
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924462582));
             }
-            finally { alew = false; }
+            finally { isRebuildingDemandRoles = false; }
         }
 
         /// <summary>
@@ -131,9 +131,9 @@ namespace Views
 
         private void RefreshDemandOutputs()
         {
-            // Does nothing until alee is set.
-            if (alee == null) return;
-            var scenarioData = aldu; var analysisResult = aldv;
+            // Does nothing until odPairFilter is set.
+            if (odPairFilter == null) return;
+            var scenarioData = cachedScenarioData; var analysisResult = cachedAnalysisResult;
             ClearFeasibilityMatrix(); ClearResultMatrix(); ClearOdCellVisuals();
             var demandClassText = SelectedCorridorDemandClass == CorridorDemandClass.HOT ? LocalizedStrings.GetString(1924554388) : LocalizedStrings.GetString(1924554413);
             FeasibilityMatrixStatus = LocalizedStrings.GetString(1924463838) + demandClassText + LocalizedStrings.GetString(1924545334);
@@ -143,7 +143,7 @@ namespace Views
             // zone cache; UpdateZoneStatus still runs in every case.
             if (SelectedCorridorDemandClass == CorridorDemandClass.GeneralPurpose && IsZoneCacheValid())
             {
-                if (analysisResult != null) { aldu = scenarioData; aldv = analysisResult; }
+                if (analysisResult != null) { cachedScenarioData = scenarioData; cachedAnalysisResult = analysisResult; }
                 RefreshZoneGrid(); ExportZoneReport();
             }
             UpdateZoneStatus();
@@ -216,14 +216,14 @@ namespace Views
             // class, window and zone fingerprint.
             var strict = FindMatchingResult(SelectedCorridorDemandClass, true, true); var broad = FindMatchingResult(SelectedCorridorDemandClass, true, false);
             // When a result exists but its pair rules changed, the shown matrix is cleared only if
-            // aldt no longer equals the current key, and a stale-result status is shown.
-            if (strict == null && broad != null) { if (aldt != BuildResultCacheKey()) ClearResultMatrix(); ODMEResultMatrixStatus = LocalizedStrings.GetString(1924464284); return; }
+            // resultCacheKey no longer equals the current key, and a stale-result status is shown.
+            if (strict == null && broad != null) { if (resultCacheKey != BuildResultCacheKey()) ClearResultMatrix(); ODMEResultMatrixStatus = LocalizedStrings.GetString(1924464284); return; }
             if (strict == null)
             {
                 ClearResultMatrix();
                 // With no result at all, a failure text from FailOdmeRun is replayed only when it
                 // was recorded for the same key; otherwise the status names the class and window.
-                ODMEResultMatrixStatus = alco != null && cachedResultKey == BuildResultCacheKey() ? alco
+                ODMEResultMatrixStatus = cachedFailureStatus != null && cachedResultKey == BuildResultCacheKey() ? cachedFailureStatus
                     : string.Format(LocalizedStrings.GetString(1924464348), GetDemandClassName(SelectedCorridorDemandClass), VHelperFile.WorkingPeriodStartTime, GetEndTime());
                 return;
             }
@@ -276,7 +276,7 @@ namespace Views
                 targets[GetZoneKey(zone)] = target;
             }
             // The totals are stored with the corridor ID and start time they were computed for.
-            aldw = targets; aldx = SelectedCorridor.Id; aldy = VHelperFile.WorkingPeriodStartTime;
+            zoneValueCache = targets; zoneValueCorridorId = SelectedCorridor.Id; zoneValueStartTime = VHelperFile.WorkingPeriodStartTime;
             RefreshZoneGrid();
             // Exports the zone report for general-purpose demand and the corridor zones for HOT.
             if (SelectedCorridorDemandClass == CorridorDemandClass.GeneralPurpose) ExportZoneReport();
@@ -312,7 +312,7 @@ namespace Views
                     // InvalidOperationException anywhere in this block is logged and makes the
                     // record invalid.
                     ComputeZoneVolumes();
-                    if (record.NetworkDefinitionSignature != BuildCorridorKey() || record.ArterialSourceSignature != albm) return false;
+                    if (record.NetworkDefinitionSignature != BuildCorridorKey() || record.ArterialSourceSignature != arterialSourceSignature) return false;
                     // On corridors with eligible paths, a general-purpose result also needs a
                     // valid HOT result estimated no later than itself, built from the same
                     // arterial source.
@@ -404,7 +404,7 @@ namespace Views
         private void ClearCachedResultKeys()
         {
             cachedResultKey = null;
-            alco = null;
+            cachedFailureStatus = null;
         }
 
         public void CompleteOdmeRun(string status)
@@ -415,9 +415,9 @@ namespace Views
             ODMEProgress = 100;
             IsODMERunning = false;
             ODMEStatus = status ?? LocalizedStrings.GetString(1924448346);
-            // The result status is replaced only when alds is null; otherwise it is left as it
+            // The result status is replaced only when resultMatrixData is null; otherwise it is left as it
             // was.
-            if (alds == null) ODMEResultMatrixStatus = LocalizedStrings.GetString(1924448688);
+            if (resultMatrixData == null) ODMEResultMatrixStatus = LocalizedStrings.GetString(1924448688);
             WindowStatus = ODMEStatus;
             UpdateRunButtonState();
         }
@@ -429,7 +429,7 @@ namespace Views
             // The failure text is cached with the current key so that RestoreResultsForCorridor
             // can show it again while the selection is unchanged.
             cachedResultKey = BuildResultCacheKey();
-            alco = ODMEStatus;
+            cachedFailureStatus = ODMEStatus;
             ODMEResultMatrixStatus = ODMEStatus;
             WindowStatus = ODMEStatus;
             UpdateRunButtonState();
@@ -500,7 +500,7 @@ namespace Views
             VHelperFile.ResetAllGeneratedZonesAndODMEData();
             GetAnalysisContext()?.ResetDefaults();
             ResetResults(); ClearOdCellVisuals(); ClearOdMatrix(); ClearFeasibilityMatrix(); ClearResultMatrix(); ResetCorridorZones();
-            albo = null; albn = null; vissimNetwork = null; lastErrorMessage = null;
+            arterialSubgraph = null; arterialSubgraphKey = null; vissimNetwork = null; lastErrorMessage = null;
             FeasibilityMatrixStatus = initializingMessage;
             ODMEResultMatrixStatus = generatingLabel;
             ODMEStatus = idleProgressMessage;

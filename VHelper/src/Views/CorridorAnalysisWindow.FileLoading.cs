@@ -5,7 +5,7 @@
  * feasibility and result matrices and ODME state, then reloads vehicle classes, corridors, period
  * summaries and zone data in a fixed order. Once loaded, the file's own PropertyChanged events
  * drive partial or full refreshes according to the property name. Refreshes that touch the visual
- * tree are deferred through the Dispatcher, and the alft flag set on unload makes those queued
+ * tree are deferred through the Dispatcher, and the isUnloaded flag set on unload makes those queued
  * refreshes do nothing.
  */
 using System;
@@ -30,14 +30,14 @@ namespace Views
             // Only the setter of this property skips notification when the value is unchanged; the
             // status setters below always raise PropertyChanged, even when they are given the same
             // text.
-            get => alfe;
+            get => showInternalCorridorODZonesOnStickDiagram;
             set
             {
-                if (alfe == value)
+                if (showInternalCorridorODZonesOnStickDiagram == value)
                 {
                     return;
                 }
-                alfe = value;
+                showInternalCorridorODZonesOnStickDiagram = value;
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924456145));
             }
         }
@@ -64,20 +64,20 @@ namespace Views
 
         public string WorkingHourDemandSummary
         {
-            get => alfx;
+            get => workingHourDemandSummary;
             private set
             {
-                alfx = value;
+                workingHourDemandSummary = value;
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924456051));
             }
         }
 
         public string CongestionStatus
         {
-            get => alfy;
+            get => congestionStatus;
             private set
             {
-                alfy = value;
+                congestionStatus = value;
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924456016));
             }
         }
@@ -93,18 +93,18 @@ namespace Views
         }
 
         /// <summary>
-        /// Custom accessors keep the handlers in the algs delegate field, which
+        /// Custom accessors keep the handlers in the propertyChangedHandler delegate field, which
         /// NotifyPropertyChanged invokes directly.
         /// </summary>
         public event PropertyChangedEventHandler PropertyChanged
         {
             add
             {
-                algs += value;
+                propertyChangedHandler += value;
             }
             remove
             {
-                algs -= value;
+                propertyChangedHandler -= value;
             }
         }
 
@@ -118,9 +118,9 @@ namespace Views
                 VHelperFile.FreewayCorridors = new List<VHelper.FreewayCorridorDefinition>();
             }
             changed = false;
-            // aleb stays true for the whole rebuild and is cleared in the finally block, so it
+            // isRebuildingCorridors stays true for the whole rebuild and is cleared in the finally block, so it
             // resets even when normalization or subscription throws.
-            aleb = true;
+            isRebuildingCorridors = true;
             try
             {
                 // Handlers are detached from the previous corridors before the collection is
@@ -145,7 +145,7 @@ namespace Views
             }
             finally
             {
-                aleb = false;
+                isRebuildingCorridors = false;
             }
             if (changed)
             {
@@ -170,9 +170,9 @@ namespace Views
 
         private void ApplyDeferredUpdates()
         {
-            // alft is set in OnWindowUnloaded, so an update queued before unload returns here
+            // isUnloaded is set in OnWindowUnloaded, so an update queued before unload returns here
             // without touching the closed window.
-            if (alft)
+            if (isUnloaded)
             {
                 return;
             }
@@ -187,12 +187,12 @@ namespace Views
             // The visual state is saved for the stick diagram stage in any corridor, and for the
             // paths, connections or intersections stages only when the selected corridor is
             // arterial.
-            bool flag = alfl == CorridorStage.StickDiagram || (SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial && (alfl == CorridorStage.Paths || alfl == CorridorStage.Connections || alfl == CorridorStage.Intersections));
+            bool flag = viewMode == CorridorStage.StickDiagram || (SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial && (viewMode == CorridorStage.Paths || viewMode == CorridorStage.Connections || viewMode == CorridorStage.Intersections));
             // The state is saved only when the network view's current visual is the same instance
-            // as alfm; alfo is set first.
-            if (visual != null && visual == alfm && flag)
+            // as activeVisual; isResultShown is set first.
+            if (visual != null && visual == activeVisual && flag)
             {
-                alfo = true;
+                isResultShown = true;
                 SaveVisualState();
             }
             RefreshDiagram(true);
@@ -240,8 +240,8 @@ namespace Views
             NotifyPropertyChanged(LocalizedStrings.GetString(1924399329));
             NotifyPropertyChanged(LocalizedStrings.GetString(1924461997));
             NotifyPropertyChanged(LocalizedStrings.GetString(1924438232));
-            alee = null;
-            alef = null;
+            odPairFilter = null;
+            lastCellVisualKey = null;
             arrowVisual = null;
             // Switching to CorridorStage.None before the matrices are cleared keeps any view from
             // showing data from the previous file.
@@ -256,7 +256,7 @@ namespace Views
             IsODMERunning = false;
             aley = null;
             alez = null;
-            alex.Clear();
+            demandClassByCorridor.Clear();
             lastErrorMessage = null;
             LoadVehicleClasses();
             LoadCorridors();
@@ -353,14 +353,14 @@ namespace Views
         {
             // The flag is set first so that any ApplyDeferredUpdates already queued on the
             // Dispatcher returns immediately.
-            alft = true;
+            isUnloaded = true;
             ResetResults();
             // Each timer is stopped before its Tick handler is removed, so no further tick reaches
             // this window.
             refreshTimer.Stop();
             refreshTimer.Tick -= OnRenderTimerElapsed;
-            alfr.Stop();
-            alfr.Tick -= OnRefreshTimerTick;
+            statusTimer.Stop();
+            statusTimer.Tick -= OnRefreshTimerTick;
             if (GetAnalysisContext() != null)
             {
                 GetAnalysisContext().RemoveStateChangedHandler(new EventHandler(OnRefreshRequested));
@@ -511,9 +511,9 @@ namespace Views
                 return;
             }
             LoadCorridorZones(false);
-            // The StreetLight OD data is reloaded when aldr is null or its aqjq call returns true;
+            // The StreetLight OD data is reloaded when odMatrixData is null or its aqjq call returns true;
             // otherwise the data already loaded is kept.
-            if (aldr == null || aldr.IsFrozen())
+            if (odMatrixData == null || odMatrixData.IsFrozen())
             {
                 LoadStreetLightOdData();
             }
@@ -523,7 +523,7 @@ namespace Views
         private void NotifyPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             // The null check lets this run safely before any handler has subscribed.
-            algs?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            propertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
         public ObservableCollection<KeyValuePair<VHelper.FreewayPathType, string>> PathTypeOptions

@@ -1,11 +1,11 @@
 /*
  * Builds the window's origin-destination matrix grids and keeps their row, column and grand totals
- * in step with the calibration object held in aldr. It also tracks which demand cell is current so
+ * in step with the calibration object held in odMatrixData. It also tracks which demand cell is current so
  * the map highlight can follow it. Edits travel from a cell view model through
- * OnMatrixPropertyChanged into aldr, and RefreshMatrixTotals then recomputes every sum. The
+ * OnMatrixPropertyChanged into odMatrixData, and RefreshMatrixTotals then recomputes every sum. The
  * isLoading2 flag is raised around programmatic writes so that those writes are not sent back into
- * aldr. Route plans are matched against the session's corridor. Count comparisons in ResultRecords
- * feed the status text, the result list window held in alce, and the map overlay.
+ * odMatrixData. Route plans are matched against the session's corridor. Count comparisons in ResultRecords
+ * feed the status text, the result list window held in itemListWindow, and the map overlay.
  */
 using System;
 using System.Collections.Generic;
@@ -68,7 +68,7 @@ namespace Views
             for (int row = 0; row < count; row++)
             {
                 // The row index equals the header index, which is what lets RefreshMatrixTotals
-                // address alda[row] directly.
+                // address odMatrixRows[row] directly.
                 VHelper.ODMatrixRowViewModel demandRow = new VHelper.ODMatrixRowViewModel(row, headers[row], true);
                 if (binder.GetRowTotalGetter() != null)
                 {
@@ -162,7 +162,7 @@ namespace Views
         /// <summary>
         /// Builds a matrix column whose display template comes from GridColumnFactory and whose
         /// editing template is a horizontal panel with a number box and a lock check box, both
-        /// bound through paths formatted with index. The display template's string depends on aldr
+        /// bound through paths formatted with index. The display template's string depends on odMatrixData
         /// existing and aqjq() returning true, the same test that cancels edits in OnBeginningEdit
         /// and blocks lock toggling.
         /// </summary>
@@ -173,10 +173,10 @@ namespace Views
         { System.Windows.Controls.DataGridTemplateColumn __result = default; CreateTextColumnAside(header, index, valuePath, format, ref __result); return __result; }
 
         /// <summary>
-        /// Forwards a demand cell's edited value and lock state into aldr, then recomputes the
+        /// Forwards a demand cell's edited value and lock state into odMatrixData, then recomputes the
         /// totals. It reacts only to the two property names compared here, and never while
         /// isLoading2 is set. Without that guard, the writes made by ReloadMatrixValues would be
-        /// sent straight back into aldr.
+        /// sent straight back into odMatrixData.
         /// </summary>
         private void OnMatrixPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
@@ -186,24 +186,24 @@ namespace Views
                 return;
             }
             VHelper.ODMatrixCellViewModel cell = sender as VHelper.ODMatrixCellViewModel;
-            if (cell == null || cell.Kind != VolumeSource.Demand || aldr == null)
+            if (cell == null || cell.Kind != VolumeSource.Demand || odMatrixData == null)
             {
                 return;
             }
             // A null Value is passed on as 0 through GetValueOrDefault.
-            aldr.SetEntry(cell.MatrixRow, cell.MatrixColumn, cell.Value.GetValueOrDefault(), cell.IsLocked);
+            odMatrixData.SetEntry(cell.MatrixRow, cell.MatrixColumn, cell.Value.GetValueOrDefault(), cell.IsLocked);
             RefreshMatrixTotals();
         }
 
         /// <summary>
         /// Recomputes every row sum, column sum, the grand total and the shared maximum from
-        /// aldr.GetDistance, counting negative values as 0. For example, rows (5, -2) and (1, 3) give row
+        /// odMatrixData.GetDistance, counting negative values as 0. For example, rows (5, -2) and (1, 3) give row
         /// sums 5 and 4, column sums 6 and 3, a total of 9 and a maximum of 5. The matrix size
         /// comes from aqjp().
         /// </summary>
         private void RefreshMatrixTotals()
         {
-            CalibrationResult calibration = aldr;
+            CalibrationResult calibration = odMatrixData;
             if (calibration == null)
             {
                 return;
@@ -225,9 +225,9 @@ namespace Views
                         rowSum = rowSum + value;
                         maxValue = Math.Max(maxValue, value);
                     }
-                    // This assumes alda holds the demand rows first and in matrix order, which is
+                    // This assumes odMatrixRows holds the demand rows first and in matrix order, which is
                     // the order BuildMatrixGrid adds them in.
-                    alda[row].Sum = (double?)rowSum;
+                    odMatrixRows[row].Sum = (double?)rowSum;
                     total = total + rowSum;
                 }
                 for (int column = 0; column < size; column++)
@@ -237,27 +237,27 @@ namespace Views
                     {
                         columnSum = columnSum + Math.Max(0d, calibration.GetDistance(row, column));
                     }
-                    // Column sums are written into aldk's cells by position, so aldk must hold one
+                    // Column sums are written into columnSumsRow's cells by position, so columnSumsRow must hold one
                     // cell per matrix column.
-                    if (aldk != null)
+                    if (columnSumsRow != null)
                     {
-                        aldk.Cells[column].Value = (double?)columnSum;
+                        columnSumsRow.Cells[column].Value = (double?)columnSum;
                     }
                 }
-                if (aldk != null)
+                if (columnSumsRow != null)
                 {
-                    aldk.Sum = (double?)total;
+                    columnSumsRow.Sum = (double?)total;
                     // When kpz() is false, the previous Target is kept unchanged.
                     if (calibration.HasLowerBounds())
                     {
-                        aldk.Target = (double?)calibration.SumLowerBounds();
+                        columnSumsRow.Target = (double?)calibration.SumLowerBounds();
                     }
                 }
                 if (aldl != null)
                 {
                     aldl.Sum = (double?)calibration.SumUpperBounds();
                 }
-                foreach (VHelper.ODMatrixRowViewModel demandRow in System.Linq.Enumerable.Where(alda, cb => cb.IsDemandRow))
+                foreach (VHelper.ODMatrixRowViewModel demandRow in System.Linq.Enumerable.Where(odMatrixRows, cb => cb.IsDemandRow))
                 {
                     foreach (VHelper.ODMatrixCellViewModel cell in demandRow.Cells)
                     {
@@ -274,13 +274,13 @@ namespace Views
         }
 
         /// <summary>
-        /// Cancels an edit when aldr.IsFrozen() is true, when the row is not a demand row, or when the
-        /// column is not a key in aldd.
+        /// Cancels an edit when odMatrixData.IsFrozen() is true, when the row is not a demand row, or when the
+        /// column is not a key in columnIndexes.
         /// </summary>
         private void OnBeginningEdit(object sender, System.Windows.Controls.DataGridBeginningEditEventArgs e)
         {
             VHelper.ODMatrixRowViewModel row = e.Row.Item as VHelper.ODMatrixRowViewModel;
-            bool cancel = aldr != null && aldr.IsFrozen() || row == null || !row.IsDemandRow || !aldd.ContainsKey(e.Column);
+            bool cancel = odMatrixData != null && odMatrixData.IsFrozen() || row == null || !row.IsDemandRow || !columnIndexes.ContainsKey(e.Column);
             if (cancel)
             {
                 e.Cancel = true;
@@ -310,11 +310,11 @@ namespace Views
         private bool ToggleCellLock()
         {
             VHelper.ODMatrixCellViewModel cell;
-            if (aldr == null || !TryGetSelectedDemandCell(demandGrid, out cell))
+            if (odMatrixData == null || !TryGetSelectedDemandCell(demandGrid, out cell))
             {
                 return false;
             }
-            if (aldr.IsFrozen())
+            if (odMatrixData.IsFrozen())
             {
                 ODMatrixStatus = LocalizedStrings.GetString(1924461021);
                 return true;
@@ -325,7 +325,7 @@ namespace Views
 
         /// <summary>
         /// Both paths are queued at Background priority, so they run after the grid has finished
-        /// ending the edit. A cancelled edit reloads every value from aldr; a committed edit only
+        /// ending the edit. A cancelled edit reloads every value from odMatrixData; a committed edit only
         /// recomputes totals.
         /// </summary>
         private void OnCellEditEnding2(object sender, System.Windows.Controls.DataGridCellEditEndingEventArgs e)
@@ -341,22 +341,22 @@ namespace Views
         }
 
         /// <summary>
-        /// Overwrites every demand cell's value and lock flag with what aldr reports, undoing any
+        /// Overwrites every demand cell's value and lock flag with what odMatrixData reports, undoing any
         /// view-model changes that were never forwarded.
         /// </summary>
         private void ReloadMatrixValues()
         {
-            CalibrationResult calibration = aldr;
+            CalibrationResult calibration = odMatrixData;
             if (calibration == null)
             {
                 return;
             }
-            // The flag keeps these bulk writes from being echoed back into aldr through
+            // The flag keeps these bulk writes from being echoed back into odMatrixData through
             // OnMatrixPropertyChanged.
             isLoading2 = true;
             try
             {
-                foreach (VHelper.ODMatrixRowViewModel demandRow in System.Linq.Enumerable.Where(alda, cb => cb.IsDemandRow))
+                foreach (VHelper.ODMatrixRowViewModel demandRow in System.Linq.Enumerable.Where(odMatrixRows, cb => cb.IsDemandRow))
                 {
                     foreach (VHelper.ODMatrixCellViewModel cell in demandRow.Cells)
                     {
@@ -400,7 +400,7 @@ namespace Views
 
         /// <summary>
         /// Redraws the map highlight for the grid's current demand cell only when the
-        /// grid-plus-origin-plus-destination key differs from the last one stored in alef. Because
+        /// grid-plus-origin-plus-destination key differs from the last one stored in lastCellVisualKey. Because
         /// the grid name is part of the key, the same OD pair selected in another grid still
         /// redraws.
         /// </summary>
@@ -412,11 +412,11 @@ namespace Views
                 return;
             }
             string key = grid.Name + LocalizedStrings.GetString(1924536365) + cell.OriginZone + LocalizedStrings.GetString(1924544803) + cell.DestinationZone;
-            if (string.Equals(alef, key, System.StringComparison.Ordinal))
+            if (string.Equals(lastCellVisualKey, key, System.StringComparison.Ordinal))
             {
                 return;
             }
-            alef = key;
+            lastCellVisualKey = key;
             DrawOdCell(cell, zoom);
         }
 
@@ -534,15 +534,15 @@ namespace Views
         {
             get
             {
-                return alch;
+                return compareAllCorridors;
             }
             set
             {
-                if (alch == value)
+                if (compareAllCorridors == value)
                 {
                     return;
                 }
-                alch = value;
+                compareAllCorridors = value;
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924461124));
                 NotifyPropertyChanged(LocalizedStrings.GetString(1924461502));
                 UpdateCompareTooltip();
@@ -589,7 +589,7 @@ namespace Views
 
         internal System.Windows.Window GetResultWindow()
         {
-            return alce;
+            return itemListWindow;
         }
 
         /// <summary>
@@ -642,56 +642,56 @@ namespace Views
 
         /// <summary>
         /// Shows the shared result list window, creating it once with its owner and handlers and
-        /// repopulating it on later calls. It returns immediately when alft is set. It is then made
+        /// repopulating it on later calls. It returns immediately when isUnloaded is set. It is then made
         /// visible, restored from minimized and brought to front.
         /// </summary>
         private void ShowResultWindow(bool detailed)
         {
-            if (alft)
+            if (isUnloaded)
             {
                 return;
             }
-            bool allCorridors = alci;
+            bool allCorridors = resultsCoverAllCorridors;
             // Because of operator precedence, the detailed suffix is appended only to the
             // single-corridor title; the all-corridors title is fixed.
             string title = allCorridors ? LocalizedStrings.GetString(1924462031) : LocalizedStrings.GetString(1924462071) + SelectedCorridor?.Name + (detailed ? LocalizedStrings.GetString(1924462062) : string.Empty);
             string header = BuildStatusText();
-            if (alce == null)
+            if (itemListWindow == null)
             {
-                alce = new ItemListWindow(ResultRecords, detailed, title, header, allCorridors)
+                itemListWindow = new ItemListWindow(ResultRecords, detailed, title, header, allCorridors)
                 {
                     Owner = this
                 };
-                alce.Closed += new EventHandler(OnResultWindowClosed);
-                alce.AddActivatedHandler(OnCorridorSelected);
+                itemListWindow.Closed += new EventHandler(OnResultWindowClosed);
+                itemListWindow.AddActivatedHandler(OnCorridorSelected);
             }
             else
             {
-                alce.Populate(ResultRecords, detailed, title, header, allCorridors);
+                itemListWindow.Populate(ResultRecords, detailed, title, header, allCorridors);
             }
-            if (!alce.IsVisible)
+            if (!itemListWindow.IsVisible)
             {
-                alce.Show();
+                itemListWindow.Show();
             }
-            if (alce.WindowState == System.Windows.WindowState.Minimized)
+            if (itemListWindow.WindowState == System.Windows.WindowState.Minimized)
             {
-                alce.WindowState = System.Windows.WindowState.Normal;
+                itemListWindow.WindowState = System.Windows.WindowState.Normal;
             }
-            alce.Activate();
+            itemListWindow.Activate();
         }
 
         /// <summary>
-        /// Detaching both handlers and clearing alce means the next ShowResultWindow call builds a
+        /// Detaching both handlers and clearing itemListWindow means the next ShowResultWindow call builds a
         /// fresh window.
         /// </summary>
         private void OnResultWindowClosed(object sender, System.EventArgs e)
         {
-            if (alce != null)
+            if (itemListWindow != null)
             {
-                alce.Closed -= new EventHandler(OnResultWindowClosed);
-                alce.RemoveActivatedHandler(OnCorridorSelected);
+                itemListWindow.Closed -= new EventHandler(OnResultWindowClosed);
+                itemListWindow.RemoveActivatedHandler(OnCorridorSelected);
             }
-            alce = null;
+            itemListWindow = null;
         }
 
         /// <summary>
@@ -735,7 +735,7 @@ namespace Views
         /// <summary>
         /// Builds the multi-line status text: the record count, the count for which lnd() is true,
         /// a corridor label, the working period and the threshold, formatted in the current
-        /// culture. Extra lines are added depending on whether results cover all corridors (alci).
+        /// culture. Extra lines are added depending on whether results cover all corridors (resultsCoverAllCorridors).
         /// </summary>
         private string BuildStatusText()
         { string __result = default; BuildStatusTextAside(ref __result); return __result; }
@@ -766,13 +766,13 @@ namespace Views
         private Task<bool> ProcessCorridorsAsync(VHelper.VISSIMNetwork network, System.Collections.Generic.List<VHelper.FreewayCorridorDefinition> corridors)
         {
             CorridorAnalysisWindow.CorridorLoadStateMachine stateMachine = new CorridorAnalysisWindow.CorridorLoadStateMachine();
-            stateMachine.alph = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<bool>.Create();
-            stateMachine.alpk = this;
-            stateMachine.alpi = network;
-            stateMachine.alpj = corridors;
-            stateMachine.alpg = -1;
-            stateMachine.alph.Start(ref stateMachine);
-            return stateMachine.alph.Task;
+            stateMachine.builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder<bool>.Create();
+            stateMachine.owner = this;
+            stateMachine.network = network;
+            stateMachine.corridors = corridors;
+            stateMachine.state = -1;
+            stateMachine.builder.Start(ref stateMachine);
+            return stateMachine.builder.Task;
         }
 
         /// <summary>
@@ -823,19 +823,19 @@ namespace Views
         }
 
         /// <summary>
-        /// Clears all result state, starts a new alck list and removes the map overlay. Closing the
-        /// result window fires OnResultWindowClosed, which detaches its handlers and clears alce.
+        /// Clears all result state, starts a new corridorFailures list and removes the map overlay. Closing the
+        /// result window fires OnResultWindowClosed, which detaches its handlers and clears itemListWindow.
         /// </summary>
         private void ResetResults()
         {
             ResultRecords = null;
-            alci = false;
-            alck = new System.Collections.Generic.List<string>();
+            resultsCoverAllCorridors = false;
+            corridorFailures = new System.Collections.Generic.List<string>();
             customStatus = null;
             GetAnalysisContext()?.ShowSource((NetworkSource)null);
-            if (alce != null)
+            if (itemListWindow != null)
             {
-                alce.Close();
+                itemListWindow.Close();
             }
         }
 

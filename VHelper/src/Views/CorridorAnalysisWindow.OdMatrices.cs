@@ -177,7 +177,7 @@ namespace Views
 
         /// <summary>
         /// Order matters: the street-light OD matrix is rebuilt before the zones load, and zones
-        /// are read only after loading succeeds. Zones, network and alee must all be present. A
+        /// are read only after loading succeeds. Zones, network and odPairFilter must all be present. A
         /// null VHelperFile makes the start time 0, and the scenario comes from
         /// CorridorDemandBuilder.TryBuild.
         /// </summary>
@@ -195,14 +195,14 @@ namespace Views
 
             zones = GetDisplayZones(true);
             var network = GetNetwork();
-            if (zones.Count == 0 || network == null || alee == null)
+            if (zones.Count == 0 || network == null || odPairFilter == null)
             {
                 errorMessage = LocalizeString.Create("feasibilitymatrix.missinginput");
                 return false;
             }
 
             var startTime = VHelperFile != null ? VHelperFile.WorkingPeriodStartTime : 0;
-            return new CorridorDemandBuilder(network, SelectedCorridor, alee, startTime, aldr, this.GetZonesForDemandClass(VHelper.CorridorDemandClass.HOT, true))
+            return new CorridorDemandBuilder(network, SelectedCorridor, odPairFilter, startTime, odMatrixData, this.GetZonesForDemandClass(VHelper.CorridorDemandClass.HOT, true))
                 .TryBuild(zones, out scenario, out errorMessage);
         }
 
@@ -236,7 +236,7 @@ namespace Views
             isLoading2 = true;
             try
             {
-                aldr = new CalibrationResult(rowLabels, values, locked, rowExpansion, columnExpansion, isReadOnly);
+                odMatrixData = new CalibrationResult(rowLabels, values, locked, rowExpansion, columnExpansion, isReadOnly);
                 RefreshOdMatrixGrid();
                 RefreshMatrixTotals();
                 UpdateZoneLabels();
@@ -253,8 +253,8 @@ namespace Views
         /// </summary>
         public void LoadResultMatrix(IList<string> rowLabels, double[,] values, double[] rowExpansion, double[] columnExpansion)
         {
-            alds = new CalibrationResult(rowLabels, values, null, ToNullableArray(rowExpansion), ToNullableArray(columnExpansion), true);
-            aldt = BuildResultCacheKey();
+            resultMatrixData = new CalibrationResult(rowLabels, values, null, ToNullableArray(rowExpansion), ToNullableArray(columnExpansion), true);
+            resultCacheKey = BuildResultCacheKey();
             RefreshResultGrid();
         }
 
@@ -282,7 +282,7 @@ namespace Views
                 throw new ArgumentException(LocalizeString.Create("feasibilitymatrix.shapemessage"), nameof(values));
             }
 
-            aldp = rowLabels.ToList();
+            feasibilityRowLabels = rowLabels.ToList();
             feasibilityMatrix = (double[,])values.Clone();
             RefreshFeasibilityGrid();
         }
@@ -304,7 +304,7 @@ namespace Views
                 return;
             }
 
-            if (alee == null)
+            if (odPairFilter == null)
             {
                 ClearFeasibilityMatrix();
                 FeasibilityMatrixStatus = LocalizeString.Create("feasibilitymatrix.noroute");
@@ -364,14 +364,14 @@ namespace Views
         private void ClearOdMatrix()
         {
             DataGridEdits.CancelEdits(demandGrid);
-            aldr = null;
+            odMatrixData = null;
             demandGrid.Columns.Clear();
             demandGrid.ItemsSource = null;
-            alda.Clear();
-            aldd.Clear();
-            aldk = null;
+            odMatrixRows.Clear();
+            columnIndexes.Clear();
+            columnSumsRow = null;
             aldl = null;
-            alef = null;
+            lastCellVisualKey = null;
         }
 
         /// <summary>
@@ -380,12 +380,12 @@ namespace Views
         /// </summary>
         private void ClearFeasibilityMatrix()
         {
-            aldp = null;
+            feasibilityRowLabels = null;
             feasibilityMatrix = null;
             aldm = null;
             FeasibilityMatrixGrid.Columns.Clear();
             FeasibilityMatrixGrid.ItemsSource = null;
-            aldb.Clear();
+            feasibilityRows.Clear();
         }
 
         /// <summary>
@@ -394,13 +394,13 @@ namespace Views
         /// </summary>
         private void ClearResultMatrix()
         {
-            alds = null;
-            aldt = null;
+            resultMatrixData = null;
+            resultCacheKey = null;
             aldn = null;
             aldo = null;
             ResultGrid.Columns.Clear();
             ResultGrid.ItemsSource = null;
-            aldc.Clear();
+            resultMatrixRows.Clear();
         }
 
         /// <summary>
@@ -445,7 +445,7 @@ namespace Views
         /// </summary>
         public bool[,] GetExcludedPairs()
         {
-            return aldr != null ? aldr.CloneAdjacency() : null;
+            return odMatrixData != null ? odMatrixData.CloneAdjacency() : null;
         }
 
         private void OnComputeClick(object a, RoutedEventArgs b)
@@ -511,8 +511,8 @@ namespace Views
 
         /// <summary>
         /// Tabs aliq, alje, aljk and alke have nothing to export. The aljr tab exports a copy of
-        /// the feasibility matrix with no expansions. ResultMatrixTab exports alds, and every other
-        /// tab, including no selection, exports aldr.
+        /// the feasibility matrix with no expansions. ResultMatrixTab exports resultMatrixData, and every other
+        /// tab, including no selection, exports odMatrixData.
         /// </summary>
         private bool TryGetExportData(
             out string suggestedName,
@@ -538,14 +538,14 @@ namespace Views
 
             if (ReferenceEquals(selectedTab, aljr))
             {
-                if (aldp == null ||
+                if (feasibilityRowLabels == null ||
                     feasibilityMatrix == null)
                 {
                     return false;
                 }
 
                 suggestedName = LocalizeString.Create("odmematrixcoverage.feasibilityportion");
-                rowLabels = aldp.ToList();
+                rowLabels = feasibilityRowLabels.ToList();
                 values = (double[,])feasibilityMatrix.Clone();
                 return true;
             }
@@ -554,12 +554,12 @@ namespace Views
             if (ReferenceEquals(selectedTab, ResultMatrixTab))
             {
                 suggestedName = LocalizeString.Create("corridorodmematrixcoverage.csvportion");
-                source = alds;
+                source = resultMatrixData;
             }
             else
             {
                 suggestedName = LocalizeString.Create("odmematrixcoverage.odcutportion");
-                source = aldr;
+                source = odMatrixData;
             }
 
             if (source == null)
@@ -796,13 +796,13 @@ namespace Views
             demandGrid.Columns.Clear();
             demandGrid.ItemsSource = null;
             demandGrid.ClipboardCopyMode = DataGridClipboardCopyMode.IncludeHeader;
-            alda.Clear();
-            aldd.Clear();
-            aldk = null;
+            odMatrixRows.Clear();
+            columnIndexes.Clear();
+            columnSumsRow = null;
             aldl = null;
-            alef = null;
+            lastCellVisualKey = null;
 
-            var portion = aldr;
+            var portion = odMatrixData;
             if (portion == null)
             {
                 ODMatrixStatus = LocalizeString.Create("odmematrixcoverage.notfound");
@@ -811,7 +811,7 @@ namespace Views
 
             var next = new GridBinder();
             next.SetGrid(demandGrid);
-            next.Rows = alda;
+            next.Rows = odMatrixRows;
             next.SetColumnHeaders(portion.GetNames());
             // The explicit delegate types choose which overload of the matrix method group is bound.
             next.SetValueGetter(new Func<int, int, double>(portion.GetDistance));
@@ -824,9 +824,9 @@ namespace Views
             // null is passed, so no expansion is bound.
             next.SetRowTotalGetter(portion.HasLowerBounds() ? new Func<int, double?>(portion.GetLowerBound) : null);
             next.SetColumnTotalGetter(portion.HasUpperBounds() ? new Func<int, double?>(portion.GetUpperBound) : null);
-            // BuildMatrixGrid fills aldk and aldl. ClearOdMatrix and the start of this method null
+            // BuildMatrixGrid fills columnSumsRow and aldl. ClearOdMatrix and the start of this method null
             // them again.
-            BuildMatrixGrid(next, out aldk, out aldl);
+            BuildMatrixGrid(next, out columnSumsRow, out aldl);
         }
 
         /// <summary>
@@ -838,9 +838,9 @@ namespace Views
             FeasibilityMatrixGrid.Columns.Clear();
             FeasibilityMatrixGrid.ItemsSource = null;
             FeasibilityMatrixGrid.ClipboardCopyMode = DataGridClipboardCopyMode.IncludeHeader;
-            aldb.Clear();
+            feasibilityRows.Clear();
             aldm = null;
-            if (aldp == null || feasibilityMatrix == null)
+            if (feasibilityRowLabels == null || feasibilityMatrix == null)
             {
                 FeasibilityMatrixStatus = LocalizeString.Create("noeligiblecorridorzone");
                 return;
@@ -849,8 +849,8 @@ namespace Views
             var values = feasibilityMatrix;
             var next = new GridBinder();
             next.SetGrid(FeasibilityMatrixGrid);
-            next.Rows = aldb;
-            next.SetColumnHeaders(aldp);
+            next.Rows = feasibilityRows;
+            next.SetColumnHeaders(feasibilityRowLabels);
             next.SetValueGetter(new Func<int, int, double>((row, column) => values[row, column]));
             next.SetColumnFactory(new Func<string, int, DataGridColumn>(CreateTemplateColumn));
             next.SetTitle(LocalizeString.Create("odspecification"));
@@ -870,10 +870,10 @@ namespace Views
             ResultGrid.Columns.Clear();
             ResultGrid.ItemsSource = null;
             ResultGrid.ClipboardCopyMode = DataGridClipboardCopyMode.IncludeHeader;
-            aldc.Clear();
+            resultMatrixRows.Clear();
             aldn = null;
             aldo = null;
-            var portion = alds;
+            var portion = resultMatrixData;
             if (portion == null)
             {
                 ODMEResultMatrixStatus = LocalizeString.Create("odmeresultmatrixstatusnotfound");
@@ -882,7 +882,7 @@ namespace Views
 
             var next = new GridBinder();
             next.SetGrid(ResultGrid);
-            next.Rows = aldc;
+            next.Rows = resultMatrixRows;
             next.SetColumnHeaders(portion.GetNames());
             next.SetValueGetter(new Func<int, int, double>(portion.GetDistance));
             next.SetColumnFactory(new Func<string, int, DataGridColumn>(FindColumnByHeader));

@@ -1,10 +1,10 @@
 /*
  * Manages a corridor's origin–destination zones inside the analysis window: it loads them, keeps
  * per-pair rules and per-zone targets, filters and summarises the grid, and finds zones on the
- * diagram. LoadCorridorZones fills CorridorODZones and sets alee. It takes one of two routes: the
+ * diagram. LoadCorridorZones fills CorridorODZones and sets odPairFilter. It takes one of two routes: the
  * arterial route builds and caches a subgraph, and the freeway route reads a snapshot from
  * FratarRunner. Rule edits go through EnsureCorridorsEditable and then RefreshAfterRuleChange,
- * which clears or keeps results and rebuilds the views. The aldw/aldx/aldy fields form a
+ * which clears or keeps results and rebuilds the views. The zoneValueCache/zoneValueCorridorId/zoneValueStartTime fields form a
  * zone-value cache. It counts as valid only for the corridor Id and working-period start time it
  * was built for, and ResetCorridorZones or ClearZoneCache drop it.
  */
@@ -128,7 +128,7 @@ namespace Views
 		/// <summary>
 		/// Shared tail for every rule change. It first clears the result matrix unless keepResults
 		/// is set, then marks the result status and redraws the views. Feasibility is recomputed
-		/// only when aldp already exists. Saved results for the corridor are restored and the rule
+		/// only when feasibilityRowLabels already exists. Saved results for the corridor are restored and the rule
 		/// list is rebuilt last, so the list reflects the final state.
 		/// </summary>
 		private void RefreshAfterRuleChange(bool keepResults)
@@ -140,7 +140,7 @@ namespace Views
 			}
 			this.ODMEResultMatrixStatus = RuntimeGuard.Lookup(1924464284);
 			this.RefreshViews(true, false, true);
-			bool flag2 = this.aldp != null;
+			bool flag2 = this.feasibilityRowLabels != null;
 			if (flag2)
 			{
 				this.ComputeFeasibility();
@@ -174,7 +174,7 @@ namespace Views
 			// The cache is trusted only if it was built for the currently selected corridor Id and
 			// the file's current WorkingPeriodStartTime. Changing either makes it stale without
 			// clearing it.
-			bool flag = this.aldw != null && this.aldx != null && this.SelectedCorridor != null && this.aldx.Value == this.SelectedCorridor.Id && this.aldy != null && this.VHelperFile != null && this.aldy.Value == this.VHelperFile.WorkingPeriodStartTime;
+			bool flag = this.zoneValueCache != null && this.zoneValueCorridorId != null && this.SelectedCorridor != null && this.zoneValueCorridorId.Value == this.SelectedCorridor.Id && this.zoneValueStartTime != null && this.VHelperFile != null && this.zoneValueStartTime.Value == this.VHelperFile.WorkingPeriodStartTime;
 			return flag;
 		}
 
@@ -188,7 +188,7 @@ namespace Views
 			bool flag = !this.IsZoneCacheValid();
 			if (!flag)
 			{
-				DemandFlowHelper.ApplyMeasuredFlows(this.CorridorODZones, this.aldw, this.HasEligibleDemandPaths(), this.GetCorridorLinkIds());
+				DemandFlowHelper.ApplyMeasuredFlows(this.CorridorODZones, this.zoneValueCache, this.HasEligibleDemandPaths(), this.GetCorridorLinkIds());
 				bool flag2 = this.OdZoneGrid != null;
 				if (flag2)
 				{
@@ -200,9 +200,9 @@ namespace Views
 
 		private void ClearZoneCache()
 		{
-			this.aldw = null;
-			this.aldx = null;
-			this.aldy = null;
+			this.zoneValueCache = null;
+			this.zoneValueCorridorId = null;
+			this.zoneValueStartTime = null;
 		}
 
 		/// <summary>
@@ -215,16 +215,16 @@ namespace Views
 		{ bool __result = default; LoadCorridorZonesAside(showMessageWhenFail, ref __result); return __result; }
 
 		/// <summary>
-		/// Clears the zones together with everything derived from them: the pair filter, aldu/aldv
+		/// Clears the zones together with everything derived from them: the pair filter, cachedScenarioData/cachedAnalysisResult
 		/// and the value cache. Status and run-button state are then updated to match the empty
 		/// list.
 		/// </summary>
 		private void ResetCorridorZones()
 		{
 			this.CorridorODZones.Clear();
-			this.alee = null;
-			this.aldu = null;
-			this.aldv = null;
+			this.odPairFilter = null;
+			this.cachedScenarioData = null;
+			this.cachedAnalysisResult = null;
 			this.ClearZoneCache();
 			this.UpdateZoneStatus();
 			this.UpdateRunButtonState();
@@ -271,13 +271,13 @@ namespace Views
 			}
 			else
 			{
-				// aldu/aldv are dropped unless the class is GeneralPurpose and the value cache is
+				// cachedScenarioData/cachedAnalysisResult are dropped unless the class is GeneralPurpose and the value cache is
 				// still valid for this corridor and period.
 				bool flag = this.SelectedCorridorDemandClass != CorridorDemandClass.GeneralPurpose || !this.IsZoneCacheValid();
 				if (flag)
 				{
-					this.aldu = null;
-					this.aldv = null;
+					this.cachedScenarioData = null;
+					this.cachedAnalysisResult = null;
 				}
 				DemandFlowHelper.ApplyCorridorDemand(this.GetNetwork(), this.CorridorODZones, this.SelectedCorridor, this.Corridors, (this.VHelperFile != null) ? this.VHelperFile.WorkingPeriodStartTime : 0, this.SelectedCorridorDemandClass, this.SelectedCountTargetType, this.HasEligibleDemandPaths(), this.GetDemandFactors());
 				bool flag2 = this.OdZoneGrid != null;
@@ -463,12 +463,12 @@ namespace Views
 		}
 
 		/// <summary>
-		/// Decided by CorridorMatrices using the current alee filter and demand class. When no
-		/// zones are loaded, alee is null.
+		/// Decided by CorridorMatrices using the current odPairFilter filter and demand class. When no
+		/// zones are loaded, odPairFilter is null.
 		/// </summary>
 		private bool IsOdPairAllowed(NetworkElement origin, NetworkElement destination)
 		{
-			return CorridorMatrices.EvaluateCorridorPair(this.alee, origin, destination, this.SelectedCorridorDemandClass);
+			return CorridorMatrices.EvaluateCorridorPair(this.odPairFilter, origin, destination, this.SelectedCorridorDemandClass);
 		}
 
 		private void OnSearchKeyDown(object sender, KeyEventArgs e)
@@ -494,14 +494,14 @@ namespace Views
 
 		/// <summary>
 		/// The selection is cleared first so that no hidden row stays selected. The trimmed text is
-		/// kept in aleo, and an empty search removes the view filter instead of applying a
+		/// kept in zoneSearchText, and an empty search removes the view filter instead of applying a
 		/// predicate that would match everything.
 		/// </summary>
 		private void ApplySearchFilter()
 		{
 			this.OdZoneGrid.UnselectAll();
-			this.aleo = this.SearchTextBox.Text.Trim();
-			this.alen.View.Filter = (string.IsNullOrEmpty(this.aleo) ? null : new Predicate<object>(this.FilterZone));
+			this.zoneSearchText = this.SearchTextBox.Text.Trim();
+			this.corridorZonesViewSource.View.Filter = (string.IsNullOrEmpty(this.zoneSearchText) ? null : new Predicate<object>(this.FilterZone));
 			this.UpdateSummaryText();
 		}
 

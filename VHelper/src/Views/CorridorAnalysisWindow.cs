@@ -383,41 +383,6 @@ namespace Views
         // the name is a second name for that field; every other name is a field of its own,
         // typed from how the parts use it.
 
-        private global::Views.ItemListWindow alce { get => this.itemListWindow; set => this.itemListWindow = value; }
-
-        private global::System.Windows.Data.ListCollectionView albt { get => this.networkRowsView; set => this.networkRowsView = value; }
-
-        private global::System.Collections.Generic.List<global::VHelper.CorridorNetworkRow> albu { get => this.networkRows; set => this.networkRows = value; }
-
-        private global::System.Collections.Generic.List<global::ExportEntry> albi { get => this.exportEntries; set => this.exportEntries = value; }
-
-        private global::System.Collections.Generic.List<global::SearchCriteria> albj { get => this.searchCriteria; set => this.searchCriteria = value; }
-
-        private global::System.Collections.Generic.Dictionary<int, string> albg { get => this.zoneNamesById; set => this.zoneNamesById = value; }
-
-        private global::System.Windows.Threading.DispatcherTimer alfr => this.statusTimer;
-
-        private global::System.Runtime.CompilerServices.ConditionalWeakTable<global::System.Windows.Media.Visual, ExecutionOptions> alfu => CorridorAnalysisWindow.visualOptions;
-
-        private global::System.Collections.Generic.Dictionary<global::VHelper.FreewayCorridorDefinition, global::VHelper.CorridorDemandClass> alex => this.demandClassByCorridor;
-
-        private global::System.ComponentModel.PropertyChangedEventHandler algs { get => this.propertyChangedHandler; set => this.propertyChangedHandler = value; }
-
-        private global::System.Collections.ObjectModel.ObservableCollection<global::VHelper.ODMatrixRowViewModel> alda => this.odMatrixRows;
-
-        private global::System.Collections.ObjectModel.ObservableCollection<global::VHelper.ODMatrixRowViewModel> aldb => this.feasibilityRows;
-
-        private global::System.Collections.ObjectModel.ObservableCollection<global::VHelper.ODMatrixRowViewModel> aldc => this.resultMatrixRows;
-
-        private global::System.Collections.Generic.Dictionary<global::System.Windows.Controls.DataGridColumn, int> aldd => this.columnIndexes;
-
-        private global::System.Windows.Data.CollectionViewSource alen => this.corridorZonesViewSource;
-
-        // The tab control that holds GeneralTab, and the one that holds ArterialIntersectionsTab.
-        private global::System.Windows.Controls.TabControl alhe => this.PathTabs;
-
-        private global::System.Windows.Controls.TabControl alip => this.VolumeTabs;
-
         private global::System.Collections.ObjectModel.ObservableCollection<global::VHelper.FreewayCorridorDefinition> corridors { get => this.corridorItems; set => this.corridorItems = value; }
 
         private global::IAnalysisCommand analysisCommand { get => this.currentCommand; set => this.currentCommand = value; }
@@ -432,31 +397,31 @@ namespace Views
 
         private global::System.Collections.Generic.IReadOnlyDictionary<string, double> demandFactors;
 
-        private string albf;
+        private string arterialMappingStatus;
 
         private global::System.Collections.Generic.HashSet<long> albh = new global::System.Collections.Generic.HashSet<long>();
 
         private global::System.Collections.Generic.HashSet<long> albl = new global::System.Collections.Generic.HashSet<long>();
 
-        private string albm;
+        private string arterialSourceSignature;
 
-        private string albn;
+        private string arterialSubgraphKey;
 
-        private global::CorridorRouter albo;
+        private global::CorridorRouter arterialSubgraph;
 
         private bool alby;
 
-        private bool alch;
+        private bool compareAllCorridors;
 
-        private bool alci;
+        private bool resultsCoverAllCorridors;
 
-        private global::System.Collections.Generic.List<string> alck = new global::System.Collections.Generic.List<string>();
+        private global::System.Collections.Generic.List<string> corridorFailures = new global::System.Collections.Generic.List<string>();
 
         private bool alcl;
 
-        private string alco;
+        private string cachedFailureStatus;
 
-        private global::VHelper.ODMatrixRowViewModel aldk;
+        private global::VHelper.ODMatrixRowViewModel columnSumsRow;
 
         private global::VHelper.ODMatrixRowViewModel aldl;
 
@@ -466,62 +431,59 @@ namespace Views
 
         private global::VHelper.ODMatrixRowViewModel aldo;
 
-        private global::System.Collections.Generic.List<string> aldp;
+        private global::System.Collections.Generic.List<string> feasibilityRowLabels;
 
-        private CalibrationResult aldr;
+        private CalibrationResult odMatrixData;
 
-        private CalibrationResult alds;
+        private CalibrationResult resultMatrixData;
 
-        private string aldt;
+        private string resultCacheKey;
 
-        private global::ScenarioData aldu;
+        private global::ScenarioData cachedScenarioData;
 
-        private global::AnalysisResult aldv;
+        private global::AnalysisResult cachedAnalysisResult;
 
-        private global::System.Collections.Generic.Dictionary<string, double> aldw;
+        private global::System.Collections.Generic.Dictionary<string, double> zoneValueCache;
 
-        private int? aldx;
+        private int? zoneValueCorridorId;
 
-        private int? aldy;
+        private int? zoneValueStartTime;
 
-        private bool aleb;
+        private bool isRebuildingCorridors;
 
-        private bool alec;
+        private bool isApplyingSequences;
 
-        private bool aled;
+        private bool isRebuildingIntersections;
 
-        private global::CorridorRouter alee;
+        private global::CorridorRouter odPairFilter;
 
-        private string alef;
-
-        // The trimmed zone search text: ApplySearchFilter writes it here and FilterZone reads it as zoneSearchText.
-        private string aleo { get => this.zoneSearchText; set => this.zoneSearchText = value; }
+        private string lastCellVisualKey;
 
         private global::VHelper.CorridorDemandClass ales;
 
-        private bool alew;
+        private bool isRebuildingDemandRoles;
 
         private int? aley;
 
         private int? alez;
 
-        private bool alfe;
+        private bool showInternalCorridorODZonesOnStickDiagram;
 
         private int? alff;
 
         private bool alfg;
 
-        private CorridorStage alfl;
+        private CorridorStage viewMode;
 
-        private global::System.Windows.Media.Visual alfm;
+        private global::System.Windows.Media.Visual activeVisual;
 
-        private bool alfo;
+        private bool isResultShown;
 
-        private bool alft;
+        private bool isUnloaded;
 
-        private string alfx;
+        private string workingHourDemandSummary;
 
-        private string alfy;
+        private string congestionStatus;
 
         private global::AnalysisResult _analysisResult;
 

@@ -2,13 +2,13 @@
  * Handles the corridor editor's lane-path and connector grids, their validation checks, the
  * network count summary and the arterial intersection list for the selected corridor. Add, delete
  * and move handlers change SelectedCorridor.Paths or PathConnections, then run a shared refresh
- * sequence: RefreshViews, the option-list rebuilds, resetting aldu and aldv, ClearZoneCache and
+ * sequence: RefreshViews, the option-list rebuilds, resetting cachedScenarioData and cachedAnalysisResult, ClearZoneCache and
  * RebuildArterialIntersections. The validation handlers first commit pending grid edits, then
  * check each sequence against GetNetwork() with NetworkHelpers.BuildRouteSummary and show every
  * finding in one message box. RebuildArterialIntersections builds ArterialIntersectionRows from
- * the corridor's path nodes and generated zones while the aled flag is set.
+ * the corridor's path nodes and generated zones while the isRebuildingIntersections flag is set.
  * OnIntersectionPropertyChanged writes the user's show/hide toggles back as display overrides, and
- * the aled flag stops the rebuild from triggering those writes.
+ * the isRebuildingIntersections flag stops the rebuild from triggering those writes.
  */
 using System;
 using System.Collections.Generic;
@@ -200,8 +200,8 @@ namespace Views
             freewayPathConnectionDefinition.PropertyChanged += OnPathConnectionChanged;
             SelectedPathConnection = freewayPathConnectionDefinition;
             pathGrid.ScrollIntoView(freewayPathConnectionDefinition);
-            aldu = null;
-            aldv = null;
+            cachedScenarioData = null;
+            cachedAnalysisResult = null;
             ClearZoneCache();
             RefreshViews(true, false, true);
         }
@@ -220,8 +220,8 @@ namespace Views
             SelectedPathConnection.PropertyChanged -= OnPathConnectionChanged;
             SelectedCorridor.PathConnections.Remove(SelectedPathConnection);
             SelectedPathConnection = ((SelectedCorridor.PathConnections.Count != 0) ? SelectedCorridor.PathConnections[Math.Min(index, SelectedCorridor.PathConnections.Count - 1)] : null);
-            aldu = null;
-            aldv = null;
+            cachedScenarioData = null;
+            cachedAnalysisResult = null;
             ClearZoneCache();
             RefreshViews(true, false, true);
         }
@@ -396,9 +396,9 @@ namespace Views
             {
                 ArterialTypeColumn.Visibility = (isArterialCorridor ? Visibility.Visible : Visibility.Collapsed);
             }
-            if ((object)ArterialIntersectionsTab != null && isArterialCorridor && alip.SelectedItem == ArterialIntersectionsTab)
+            if ((object)ArterialIntersectionsTab != null && isArterialCorridor && VolumeTabs.SelectedItem == ArterialIntersectionsTab)
             {
-                alip.SelectedItem = aliq;
+                VolumeTabs.SelectedItem = aliq;
             }
             if ((object)AddPathButton != null)
             {
@@ -428,16 +428,16 @@ namespace Views
                 PathRoleColumn.IsReadOnly = isArterialCorridor;
                 PathRoleColumn.Visibility = (isArterialCorridor ? Visibility.Collapsed : Visibility.Visible);
             }
-            // If the selected tab in alhe does not exist in the current mode (alho in arterial
+            // If the selected tab in PathTabs does not exist in the current mode (alho in arterial
             // mode, alhs in freeway mode), the selection falls back to GeneralTab.
-            if ((object)alhe != null && (object)GeneralTab != null && ((isArterialCorridor && alhe.SelectedItem == alho) || (!isArterialCorridor && alhe.SelectedItem == alhs)))
+            if ((object)PathTabs != null && (object)GeneralTab != null && ((isArterialCorridor && PathTabs.SelectedItem == alho) || (!isArterialCorridor && PathTabs.SelectedItem == alhs)))
             {
-                alhe.SelectedItem = GeneralTab;
+                PathTabs.SelectedItem = GeneralTab;
             }
-            // In freeway mode, a selection of alje or aljk in alip falls back to aliq.
-            if (!isArterialCorridor && (alip?.SelectedItem == alje || alip?.SelectedItem == aljk))
+            // In freeway mode, a selection of alje or aljk in VolumeTabs falls back to aliq.
+            if (!isArterialCorridor && (VolumeTabs?.SelectedItem == alje || VolumeTabs?.SelectedItem == aljk))
             {
-                alip.SelectedItem = aliq;
+                VolumeTabs.SelectedItem = aliq;
             }
             if ((object)CorridorTypeLabel != null)
             {
@@ -514,7 +514,7 @@ namespace Views
         /// </summary>
         private void OnIntersectionPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (!(aled || !(e.PropertyName == "IsIncluded")))
+            if (!(isRebuildingIntersections || !(e.PropertyName == "IsIncluded")))
             {
                 JunctionDetails junctionDetails = sender as JunctionDetails;
                 FreewayCorridorDefinition selectedCorridor = SelectedCorridor;

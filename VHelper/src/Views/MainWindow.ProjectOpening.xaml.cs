@@ -45,7 +45,7 @@ namespace Views
                 .Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(new Func<string, long?>(DelegateCache.Instance.ReturnArgument))
                 .Where(new Func<long?, bool>(DelegateCache.Instance.ReturnArgument))
-                .Select(new Func<long?, long>(DelegateCache.Instance.aufc))
+                .Select(new Func<long?, long>(DelegateCache.Instance.ToId))
                 .ToList();
 
             if (selectedInputIndices.Count == 0)
@@ -58,7 +58,7 @@ namespace Views
             // order, and each measurement is then reduced to one long value.
             var contributionTimes = selectedInputIndices
                 .SelectMany(new Func<long, IEnumerable<VHelper.TravelTimeMeasurement>>(context.GetTravelTimes))
-                .Select(new Func<VHelper.TravelTimeMeasurement, long>(DelegateCache.Instance.agfg))
+                .Select(new Func<VHelper.TravelTimeMeasurement, long>(DelegateCache.Instance.GetNumber))
                 .ToList();
 
             if (contributionTimes.Count == 0)
@@ -110,9 +110,9 @@ namespace Views
                 // Highlights belong to the dictionary that was just replaced, so they are cleared.
                 model.HighlightDTAPathIDs.Clear();
                 // When the click came from a browser control, that control switches mode.
-                // Otherwise the first non-null of afik and afig does.
+                // Otherwise the first non-null of SignalBrowser and NetworkBrowser does.
                 var browser = sender as NetworkBrowserControl;
-                (browser ?? afik ?? afig).SwitchMode(NetworkObjectKind.DTAPaths);
+                (browser ?? SignalBrowser ?? NetworkBrowser).SwitchMode(NetworkObjectKind.DTAPaths);
                 ShowStatusMessage(string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924511542), text.Paths.Count, text.Paths.Count == 1 ? string.Empty : LocalizedStrings.GetString(1924535211)), 4);
             }
             catch (Exception err)
@@ -131,8 +131,8 @@ namespace Views
             NetworkCheckClosure context = new NetworkCheckClosure();
             context.Owner = this;
             context.Network = NetworkHost.GetNetwork2();
-            var mapElement = afig.GetApplyTarget();
-            // Building needs both the network and afig's element. When either is missing, an info
+            var mapElement = NetworkBrowser.GetApplyTarget();
+            // Building needs both the network and NetworkBrowser's element. When either is missing, an info
             // message is shown and nothing else happens.
             if (context.Network == null || mapElement == null)
             {
@@ -159,12 +159,12 @@ namespace Views
             try
             {
                 var executable = new RouteBuilder();
-                // affl receives the new results before any old window is closed. OnRunWindowClosed
-                // clears affl only when affl is the same object as the closing window's results,
+                // measurementRoutes receives the new results before any old window is closed. OnRunWindowClosed
+                // clears measurementRoutes only when measurementRoutes is the same object as the closing window's results,
                 // so the old window cannot clear the new results.
-                affl = executable.Build(context.Network, mapElement, new RouteOptions
+                measurementRoutes = executable.Build(context.Network, mapElement, new RouteOptions
                 {
-                    RouteValuesAreVolumes = afig.IsFirstFilterChecked()
+                    RouteValuesAreVolumes = NetworkBrowser.IsFirstFilterChecked()
                 });
                 RefreshNetworkView();
                 // Closing the old window raises Closed, which unhooks its handlers and sets
@@ -175,7 +175,7 @@ namespace Views
                 }
                 // The context's IsNetworkReady delegate lets the window query the tracker later
                 // through this closure.
-                runWindow = new MeasurementsWindow(affl, context.FilePath, new Func<bool>(context.IsNetworkReady)) { Owner = this };
+                runWindow = new MeasurementsWindow(measurementRoutes, context.FilePath, new Func<bool>(context.IsNetworkReady)) { Owner = this };
                 runWindow.AddItemSelectedHandler(OnRunProgress);
                 runWindow.Closed += OnRunWindowClosed;
                 runWindow.Show();
@@ -217,13 +217,13 @@ namespace Views
             {
                 runWindow = null;
             }
-            // affl is released, and the view refreshed, only when affl still holds this window's
+            // measurementRoutes is released, and the view refreshed, only when measurementRoutes still holds this window's
             // results.
-            if (measurementsWindow == null || !ReferenceEquals(affl, measurementsWindow.GetResults()))
+            if (measurementsWindow == null || !ReferenceEquals(measurementRoutes, measurementsWindow.GetResults()))
             {
                 return;
             }
-            affl = null;
+            measurementRoutes = null;
             if (NetworkHost.GetNetwork2() != null)
             {
                 RefreshNetworkView();
@@ -237,9 +237,9 @@ namespace Views
             {
                 return;
             }
-            // affa may be null, in which case no corridor is selected.
-            afla((int?)null);
-            affa?.SelectCorridorById(corridorOdZoneBrowserRow.CorridorID, corridorOdZoneBrowserRow.ZoneID);
+            // corridorAnalysisWindow may be null, in which case no corridor is selected.
+            ShowCorridorWindowOnPanel(null);
+            corridorAnalysisWindow?.SelectCorridorById(corridorOdZoneBrowserRow.CorridorID, corridorOdZoneBrowserRow.ZoneID);
         }
 
         private void OnRoadItemSelected(object sender, ItemEventArgs3 e)
@@ -325,7 +325,7 @@ namespace Views
 
         private void OnClearCommandExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            StartBusyOperation(LocalizedStrings.GetString(1924511766), DelegateCache.Instance.auen, false, null);
+            StartBusyOperation(LocalizedStrings.GetString(1924511766), DelegateCache.Instance.PickNetworkFile, false, null);
         }
 
         /// <summary>
@@ -468,7 +468,7 @@ namespace Views
                 {
                     // Routes, cursor and busy indicator are reset on every path, successful or
                     // not.
-                    this.afig.ClearRoutes();
+                    this.NetworkBrowser.ClearRoutes();
                     Mouse.OverrideCursor = null;
                     this.LoadingIndicator.IsBusy = false;
                 }
@@ -558,7 +558,7 @@ namespace Views
             MenuItem menuItem2 = new MenuItem()
             {
                 Header = LocalizedStrings.GetString(1924512647),
-                IsEnabled = source.Any(new Func<SourceFile, bool>(DelegateCache.Instance.agfg))
+                IsEnabled = source.Any(new Func<SourceFile, bool>(DelegateCache.Instance.IsClearable))
             };
             menuItem2.Click += new RoutedEventHandler(this.OnClearRecentClick);
             menuItem.Items.Add(menuItem2);
@@ -623,22 +623,22 @@ namespace Views
         {
             this.NetworkHost.GetUiScheduler().CancelDrawing();
             this.afqc();
-            this.afic.SetSynchroNetwork(null);
-            this.affg.SetPrimaryData(null);
-            this.affg.SetSecondaryData(null);
-            this.affg.UpdateActionButtons(false, false, false, false, false);
+            this.NetworkView.SetSynchroNetwork(null);
+            this.resultsPanel.SetPrimaryData(null);
+            this.resultsPanel.SetSecondaryData(null);
+            this.resultsPanel.UpdateActionButtons(false, false, false, false, false);
             this.DetailsGrid.DataContext = null;
             this.RefreshNetworkSummary();
-            this.afig.GetInfoPanel().ClearSelection();
-            this.afix.DataContext = null;
+            this.NetworkBrowser.GetInfoPanel().ClearSelection();
+            this.RouteGrid.DataContext = null;
             this.DetailText.Text = string.Empty;
-            this.afiv.IsEnabled = false;
+            this.detailsButton.IsEnabled = false;
             AppState.SetTick(0L);
             AppState.SetCount(0);
-            this.afig.LoadNetwork(null, null);
-            this.afik.LoadNetwork(null, null);
-            this.afim.LoadProject(null, null, null);
-            this.afii.SetNetwork(null);
+            this.NetworkBrowser.LoadNetwork(null, null);
+            this.SignalBrowser.LoadNetwork(null, null);
+            this.evaluationView.LoadProject(null, null, null);
+            this.TrafficHost.SetNetwork(null);
             this.lastCrossingOsmPath = null;
             this.ResetNetworkSelection();
         }
@@ -654,10 +654,10 @@ namespace Views
             this.RefreshIssuePanel();
             this.DetailsGrid.DataContext = network.VISSIMSimuSetting;
             this.RefreshNetworkSummary();
-            this.afig.LoadNetwork(network, null);
-            this.afik.LoadNetwork(network, this.VHelperFile);
-            this.afim.LoadProject(network, this.CurrentFilePath, this.VHelperFile);
-            this.afii.SetNetwork(network);
+            this.NetworkBrowser.LoadNetwork(network, null);
+            this.SignalBrowser.LoadNetwork(network, this.VHelperFile);
+            this.evaluationView.LoadProject(network, this.CurrentFilePath, this.VHelperFile);
+            this.TrafficHost.SetNetwork(network);
             this.lastCrossingOsmPath = null;
             this.RefreshNodePane();
             this.SaveNetworkAndRefresh();
@@ -669,7 +669,7 @@ namespace Views
             // Both flags are turned off together before the host and drawings are cleared.
             AppState.DebugMode = AppState.Verbose = false;
             this.NetworkHost.ResetAll();
-            this.affm.ClearAll();
+            this.networkSelection.ClearAll();
             this.ClearVolumeDrawings();
             this.ClearQueueZones();
             this.RaisePropertyChanged(LocalizedStrings.GetString(1924510638));
@@ -706,11 +706,11 @@ namespace Views
             }
             // Every file is reduced to one key. After Distinct, a single key means all dropped
             // files share a type.
-            List<string> list = files.Select(new Func<string, string>(DelegateCache.Instance.auez)).Distinct().ToList();
+            List<string> list = files.Select(new Func<string, string>(DelegateCache.Instance.GetExtensionKey)).Distinct().ToList();
             var displayName = files.Length != 1 ? files.Length.ToString() + LocalizedStrings.GetString(1924410683) : Path.GetFileName(files[0]);
             DropKind kind;
             // Mixed keys, or a single key that is neither recognized one, end as Unsupported. The
-            // message depends on whether every key passes aufa.
+            // message depends on whether every key passes IsAcceptedDropKey.
             if (list.Count == 1 && Equals(list[0], LocalizedStrings.GetString(1924543710)))
             {
                 kind = DropKind.Network;
@@ -725,7 +725,7 @@ namespace Views
             }
             else
             {
-                message = list.All(new Func<string, bool>(DelegateCache.Instance.aufa)) ? LocalizedStrings.GetString(1924513057) : LocalizedStrings.GetString(1924513257) + (files.Length == 1 ? displayName : LocalizedStrings.GetString(1924513219)) + LocalizedStrings.GetString(1924513085);
+                message = list.All(new Func<string, bool>(DelegateCache.Instance.IsAcceptedDropKey)) ? LocalizedStrings.GetString(1924513057) : LocalizedStrings.GetString(1924513257) + (files.Length == 1 ? displayName : LocalizedStrings.GetString(1924513219)) + LocalizedStrings.GetString(1924513085);
                 title = LocalizedStrings.GetString(1924513033);
                 return DropKind.Unsupported;
             }
@@ -829,11 +829,11 @@ namespace Views
                     // first recognized file.
                     if (!flag)
                     {
-                        this.afie.SelectedItem = this.afil;
+                        this.PanelTabs.SelectedItem = this.evaluationTab;
                         this.SetPanesExpanded(false);
                         flag = true;
                     }
-                    this.afim.OpenFile(file, assetKind.Value);
+                    this.evaluationView.OpenFile(file, assetKind.Value);
                 }
             }
             if (stringList.Count <= 0)

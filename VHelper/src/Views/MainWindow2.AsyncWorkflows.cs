@@ -114,7 +114,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       {
          bool free = true;
          this.IsSessionFreeAside(ref free);
-         return this.Owner.NetworkHost.augq() == this.Network && free;
+         return this.Owner.NetworkHost.GetNetwork2() == this.Network && free;
       }
    }
    /// <summary>
@@ -158,20 +158,20 @@ public sealed partial class MainWindow2 : System.Windows.Window
                this.Context.Owner = this.Owner;
                // When any guard trips, run stays false and the method ends without calling
                // BeginProgress, so no cleanup is owed.
-               if (this.Owner._IsCalcVolumeBusy || this.Owner.IsImportBusy() || this.Owner.HasActiveProgress() || AppInfo2.zzi(0.1) || !MessageDialogs.EnsureNetworkLoaded(this.Owner, this.Owner.NetworkHost.augq()))
+               if (this.Owner._IsCalcVolumeBusy || this.Owner.IsImportBusy() || this.Owner.HasActiveProgress() || AppInfo2.zzi(0.1) || !MessageDialogs.EnsureNetworkLoaded(this.Owner, this.Owner.NetworkHost.GetNetwork2()))
                {
                   run = false;
                }
                else
                {
-                  this.Context.Network = this.Owner.NetworkHost.augq();
+                  this.Context.Network = this.Owner.NetworkHost.GetNetwork2();
                   this.Context.FilePath = this.Owner.CurrentFilePath;
                   this.Context.Folder = string.IsNullOrWhiteSpace(this.Context.FilePath) ? null : Path.GetDirectoryName(this.Context.FilePath);
                   this.Context.ProjectFile = this.Owner.VHelperFile;
                   // BeginProgress and SetBusy(true) are paired with EndProgress and SetBusy(false) in
                   // the outer finally.
                   this.Owner.BeginProgress();
-                  this.Owner.affg.SetBusy(true);
+                  this.Owner.resultsPanel.SetBusy(true);
                   this.PendingError = null;
                }
             }
@@ -230,10 +230,10 @@ public sealed partial class MainWindow2 : System.Windows.Window
                            {
                               try
                               {
-                                 // One agiy overload turns a string-reporting callback into an
-                                 // AnalysisState; the other runs a Task on that state with the
+                                 // ImportNetwork turns a string-reporting callback into an
+                                 // AnalysisState; ApplyImportResult runs a Task on that state with the
                                  // same callback. The dialog drives both.
-                                 ProgressDialog.ShowTaskProgress<AnalysisState>(this.Owner, RuntimeGuard.Lookup(1924487216), Path.GetFileName(this.Context.FilePath), RuntimeGuard.Lookup(1924487190), new Func<Action<string>, AnalysisState>(this.Context.agiy), new Func<AnalysisState, Action<string>, Task>(this.Context.agiy));
+                                 ProgressDialog.ShowTaskProgress<AnalysisState>(this.Owner, RuntimeGuard.Lookup(1924487216), Path.GetFileName(this.Context.FilePath), RuntimeGuard.Lookup(1924487190), new Func<Action<string>, AnalysisState>(this.Context.ImportNetwork), new Func<AnalysisState, Action<string>, Task>(this.Context.ApplyImportResult));
                               }
                               catch (Exception ex)
                               {
@@ -263,12 +263,12 @@ public sealed partial class MainWindow2 : System.Windows.Window
                         }
                         if (proceed && this.Owner.IsCurrentNetwork(this.Context.Network, this.Context.FilePath))
                         {
-                           // Networks with error messages go to audf(true, false); otherwise a
+                           // Networks with error messages go to ShowCheckResults(true, false); otherwise a
                            // status message naming the file is shown, with 4 passed to
                            // ShowStatusMessage.
                            if (this.Context.Network.ErrorMessages.Count > 0)
                            {
-                              this.Owner.audf(true, false);
+                              this.Owner.ShowCheckResults(true, false);
                            }
                            else
                            {
@@ -329,7 +329,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
                   if (num < 0)
                   {
                      this.Owner.EndProgress();
-                     this.Owner.affg.SetBusy(false);
+                     this.Owner.resultsPanel.SetBusy(false);
                      this.Owner.UpdateIssueSummary();
                   }
                }
@@ -388,7 +388,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public MainWindow2 Owner;
       private MainWindow2.CalcContext Context;
       /// <summary>
-      /// ErrorMessages.Count taken before the calculation and passed to aflc afterwards together
+      /// ErrorMessages.Count taken before the calculation and passed to ShowRemainingErrors afterwards together
       /// with a label.
       /// </summary>
       private int ErrorCount;
@@ -410,7 +410,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
             {
                this.Context = new MainWindow2.CalcContext();
                this.Context.Owner = this.Owner;
-               if (this.Owner._IsCalcVolumeBusy || this.Owner.IsImportBusy() || AppInfo2.zzi(0.1) || this.Owner.NetworkHost.augq() == null)
+               if (this.Owner._IsCalcVolumeBusy || this.Owner.IsImportBusy() || AppInfo2.zzi(0.1) || this.Owner.NetworkHost.GetNetwork2() == null)
                {
                   run = false;
                }
@@ -424,15 +424,15 @@ public sealed partial class MainWindow2 : System.Windows.Window
                   this.Owner.changeTracker.RefreshRoutingStartTimes();
                   // Builds one routing for the working period up to the input end time, then
                   // derives the routing set from it and the file's options.
-                  this.Context.Source = RoutingBuilder.BuildRouting(this.Owner.NetworkHost.augq(), this.Owner.VHelperFile.WorkingPeriodStartTime, this.Owner.VHelperFile.InputEndTime);
-                  this.Context.Sources = RoutingBuilder.BuildRoutings(this.Owner.NetworkHost.augq(), this.Context.Source, FileOptions2.FromFile(this.Owner.VHelperFile));
-                  this.ErrorCount = this.Owner.NetworkHost.augq().ErrorMessages.Count;
+                  this.Context.Source = RoutingBuilder.BuildRouting(this.Owner.NetworkHost.GetNetwork2(), this.Owner.VHelperFile.WorkingPeriodStartTime, this.Owner.VHelperFile.InputEndTime);
+                  this.Context.Sources = RoutingBuilder.BuildRoutings(this.Owner.NetworkHost.GetNetwork2(), this.Context.Source, FileOptions2.FromFile(this.Owner.VHelperFile));
+                  this.ErrorCount = this.Owner.NetworkHost.GetNetwork2().ErrorMessages.Count;
                   this.Owner.BusyProgressBar.Value = 0.0;
-                  // afdi comes from changeTracker.GetLookupTable().AddJob for the volume task, and its GetCancellationToken()
+                  // busyOperation comes from changeTracker.GetLookupTable().AddJob for the volume task, and its GetCancellationToken()
                   // supplies the cancellation token. The finally block disposes it and sets it to
                   // null.
-                  this.Owner.afdi = this.Owner.changeTracker.GetLookupTable().AddJob(TaskKind.VolumeCalculation, RuntimeGuard.Lookup(1924487398), true);
-                  this.Context.Token = this.Owner.afdi.GetCancellationToken();
+                  this.Owner.busyOperation = this.Owner.changeTracker.GetLookupTable().AddJob(TaskKind.VolumeCalculation, RuntimeGuard.Lookup(1924487398), true);
+                  this.Context.Token = this.Owner.busyOperation.GetCancellationToken();
                   this.Owner.ClearIssuePanel();
                   // The Progress<int> is created on the UI thread, so the worker's reports reach
                   // ReportValue through the captured synchronization context.
@@ -454,7 +454,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
                      {
                         if (this.Context.Incremental)
                         {
-                           this.Owner.NetworkHost.augq().EnsureNavigationGraphBuilt();
+                           this.Owner.NetworkHost.GetNetwork2().EnsureNavigationGraphBuilt();
                         }
                         // If the token is already cancelled before the task starts, the task ends
                         // cancelled and GetResult throws OperationCanceledException.
@@ -493,11 +493,11 @@ public sealed partial class MainWindow2 : System.Windows.Window
                   if (num < 0)
                   {
                      // Runs after the worker ends by any path. It releases the task handle,
-                     // refreshes issues and passes the earlier error count to aflc.
-                     this.Owner.afdi.Dispose();
-                     this.Owner.afdi = null;
+                     // refreshes issues and passes the earlier error count to ShowRemainingErrors.
+                     this.Owner.busyOperation.Dispose();
+                     this.Owner.busyOperation = null;
                      this.Owner.RefreshIssuePanel();
-                     this.Owner.aflc(RuntimeGuard.Lookup(1924487385), this.ErrorCount);
+                     this.Owner.ShowRemainingErrors(RuntimeGuard.Lookup(1924487385), this.ErrorCount);
                   }
                }
                if (this.Completed)
@@ -505,7 +505,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
                   this.Owner.RefreshNetworkView();
                   // The network may be gone by now; a null network or a null warning shows
                   // nothing.
-                  this.Warning = this.Owner.NetworkHost.augq()?.DemandVolumeWarning;
+                  this.Warning = this.Owner.NetworkHost.GetNetwork2()?.DemandVolumeWarning;
                   if (this.Warning != null)
                   {
                      MessageDialogs.ShowWarning(this.Owner, this.Warning);
@@ -579,7 +579,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
    {
       public VHelper.VISSIMNetwork Network;
       /// <summary>
-      /// Keeps measurements whose start link matches a, ordered ascending by DelegateCache.auey.
+      /// Keeps measurements whose start link matches a, ordered ascending by DelegateCache.GetStartLinkPos.
       /// The key delegate is stored in a static field on first use and reused afterwards. The query
       /// is lazy and reads TravelTimeMeasurements.Values when enumerated.
       /// </summary>
@@ -587,7 +587,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       {
          MainWindow2.StartLinkFilter filter = new MainWindow2.StartLinkFilter();
          filter.LinkId = a;
-         return Enumerable.OrderBy<VHelper.TravelTimeMeasurement, double>(Enumerable.Where<VHelper.TravelTimeMeasurement>(this.Network.TravelTimeMeasurements.Values, new Func<VHelper.TravelTimeMeasurement, bool>(filter.Matches)), MainWindow2.DelegateCache.agdr ?? (MainWindow2.DelegateCache.agdr = new Func<VHelper.TravelTimeMeasurement, double>(MainWindow2.DelegateCache.Instance.auey)));
+         return Enumerable.OrderBy<VHelper.TravelTimeMeasurement, double>(Enumerable.Where<VHelper.TravelTimeMeasurement>(this.Network.TravelTimeMeasurements.Values, new Func<VHelper.TravelTimeMeasurement, bool>(filter.Matches)), MainWindow2.DelegateCache.StartLinkPosSelector ?? (MainWindow2.DelegateCache.StartLinkPosSelector = new Func<VHelper.TravelTimeMeasurement, double>(MainWindow2.DelegateCache.Instance.GetStartLinkPos)));
       }
    }
    private sealed class SavedDataKindsClosure
@@ -653,14 +653,14 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public void ApplyNetworkObjects()
       {
          this.Owner.SelectPanelTab(MainWindow2.DataLoadMode.NetworkObjects);
-         this.Owner.afig.ActiveScope = ScopeKind.NetworkObjects;
+         this.Owner.NetworkBrowser.ActiveScope = ScopeKind.NetworkObjects;
          long linkId = this.Owner.NetworkHost.GetRouteEndId();
          if (linkId != 0L)
          {
-            this.Owner.afig.SelectRoute(this.Entity.ID, linkId, ZoneType.Static, true);
+            this.Owner.NetworkBrowser.SelectRoute(this.Entity.ID, linkId, ZoneType.Static, true);
             return;
          }
-         this.Owner.afig.SelectItem(this.Entity);
+         this.Owner.NetworkBrowser.SelectItem(this.Entity);
       }
    }
    private sealed class NavigationPageClosure
@@ -714,7 +714,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       {
          // Only Path is captured. The current file path and network are read when Log runs, not
          // when the closure was created.
-         this.Owner.LoadNetworkInVissim(this.Owner.CurrentFilePath, this.Owner.NetworkHost.augq(), this.Path);
+         this.Owner.LoadNetworkInVissim(this.Owner.CurrentFilePath, this.Owner.NetworkHost.GetNetwork2(), this.Path);
       }
    }
    private sealed class ZoneLabelClosure
@@ -744,7 +744,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
       public void ResetById()
       {
          // Selects the browser's vehicle input group whose number is the map's selected id.
-         this.Owner.afig.SelectGroupByNumber(this.Id);
+         this.Owner.NetworkBrowser.SelectGroupByNumber(this.Id);
       }
    }
    private sealed class UpdateOptions
@@ -802,15 +802,15 @@ public sealed partial class MainWindow2 : System.Windows.Window
             {
                this.Options = new MainWindow2.UpdateOptions();
                this.Options.Silent = this.Silent;
-               // afdf marks a check in flight: a second call while one is running returns at once.
+               // isPendingUpdate marks a check in flight: a second call while one is running returns at once.
                // The finally clears it once the method is not suspended.
-               if (this.Owner.afdf)
+               if (this.Owner.isPendingUpdate)
                {
                   run = false;
                }
                else
                {
-                  this.Owner.afdf = true;
+                  this.Owner.isPendingUpdate = true;
                }
             }
             if (run)
@@ -863,7 +863,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
                {
                   if (num < 0)
                   {
-                     this.Owner.afdf = false;
+                     this.Owner.isPendingUpdate = false;
                   }
                }
                // If the window has been unloaded meanwhile, no prompt is shown.

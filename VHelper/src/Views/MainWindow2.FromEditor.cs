@@ -2,7 +2,7 @@
  * Lost bodies of the main window joined from the other version of it (the corridor editor's
  * CorridorEditor.MainWindow2, src/CorridorEditor, out of the build). Each body is the other
  * version's, its names pointed at this window's members where one fits certainly:
- * errorMessageList -> affg (the ResultsPanel), RefreshErrorMessages -> RefreshIssuePanel,
+ * errorMessageList -> resultsPanel (the ResultsPanel), RefreshErrorMessages -> RefreshIssuePanel,
  * SelectSummaryTab/SelectDetailTab -> ShowPrimaryTab/ShowSecondaryTab, the BackgroundTask
  * window on the panel -> ContentHostWindow (CreateContentHostWindow), OnBackgroundTaskClosed ->
  * OnContentHostClosed.
@@ -17,7 +17,7 @@ namespace Views
         // (src/CorridorEditor/MainWindow2.SimulationInputs.cs): the issue panel is rebound, its summary or detail
         // tab selected, and the window hosting the panel shown. Its calls there stand where this
         // window calls the three stand-ins below, with the same arguments:
-        // ShowBusy (the crossing fetch, MainWindow2.CrossingReload.xaml.cs ReloadNetworkAsync), audf (the
+        // ShowBusy (the crossing fetch, MainWindow2.CrossingReload.xaml.cs ReloadNetworkAsync), ShowCheckResults (the
         // check's error display, MainWindow2.AsyncContexts.cs) and RefreshPanels (the Synchro signal check,
         // MainWindow2.SignalSupplyFiles.cs ValidateSignalTiming).
         private void ShowResultsWindow(bool isCalibration, bool isSceneUpdate)
@@ -26,11 +26,11 @@ namespace Views
 
             if (isCalibration)
             {
-                affg.ShowPrimaryTab();
+                resultsPanel.ShowPrimaryTab();
             }
             else if (isSceneUpdate)
             {
-                affg.ShowSecondaryTab();
+                resultsPanel.ShowSecondaryTab();
             }
 
             ShowToolWindow(ref ownerWindow, CreateContentHostWindow, OnContentHostClosed, null);
@@ -38,7 +38,7 @@ namespace Views
 
         partial void ShowBusy(bool a, bool b) => ShowResultsWindow(a, b);
 
-        partial void audf(bool a, bool b) => ShowResultsWindow(a, b);
+        partial void ShowCheckResults(bool a, bool b) => ShowResultsWindow(a, b);
 
         partial void RefreshPanels(bool a, bool b) => ShowResultsWindow(a, b);
 
@@ -75,8 +75,8 @@ namespace Views
         // window's OnCorridorVolumeClick/OnCorridorExportClick do after the show). The project
         // panel's two buttons beside the third (OnRefreshClick3 and OnRefreshClicked there,
         // OnSaveProjectClick and OnSaveProjectAsClick here, each behind HasOpenProject) pass 0
-        // and 1; a corridor zone row passes null. This window's afla(int?).
-        private void afla(int? tabIndex)
+        // and 1; a corridor zone row passes null.
+        private void ShowCorridorWindowOnPanel(int? tabIndex)
         {
             ShowCorridorAnalysisWindow(null);
             if (tabIndex == 0)
@@ -95,7 +95,7 @@ namespace Views
         // as OnRoutingSettingsWindowClosed does). IsBusy there is _IsCalcVolumeBusy here (the
         // settings dialog: RunEvaluation ↔ ShowSettingsDialog). Its title (a hidden string of the
         // other version's table and the file name) is not set here.
-        partial void afld(object sender, RoutedEventArgs e)
+        partial void ShowRoutingSettingsWindow(object sender, RoutedEventArgs e)
         {
             if (_IsCalcVolumeBusy)
             {

@@ -19,42 +19,11 @@ namespace Views
 		/// </summary>
 		private int statusDuration;
 
-		// The elements the other parts name obfuscated, each by its place in the decompiled field
-		// list: the names run in the Connect's field order (afge toggleLabelItem, afgg
-		// removeConnectorItem, afgr/afgs the connector items, afic NetworkView, afig NetworkBrowser,
-		// afio navigationPane, afip VehicleTypeSelector and afir VolumeSlider all fall on their
-		// places), so afhe is the cancel button shown beside the busy bar, afin the navigation bar
-		// disabled with the toolbar, afis the volume display check whose Click is OnVolumeModeChanged,
-		// afiv the details button (ShowSelectedElementDetails) and afix the route grid.
-		private Button afhe => cancelBusyButton;
-
-		private ActiproSoftware.Windows.Controls.Navigation.NavigationBar afin => navigationBar;
-
-		private CheckBox afis => volumeDisplayCheck;
-
-		private Button afiv => detailsButton;
-
-		private DataGrid afix => RouteGrid;
-
-		// Fields the other parts name obfuscated, by their place in the field list of
-		// MainWindow.xaml.cs (whose order runs with the names: afdi busyOperation, afds
-		// signalTargetKind, afea actionTable, afed the first project text, affr refreshTimer, affs
-		// pendingObjectId): afdf, the update check in flight, is isPendingUpdate; afec, held while the
-		// volume slider's thumb is dragged, is the bool after lastErrorCount; afft and affu, the helper
-		// files last warned about, are the two after pendingObjectId.
-		private bool afdf { get => isPendingUpdate; set => isPendingUpdate = value; }
-
-		private bool afec { get => issuesShown; set => issuesShown = value; }
-
-		private VHelperFile afft { get => baseHelperFile; set => baseHelperFile = value; }
-
-		private VHelperFile affu { get => previousHelperFile; set => previousHelperFile = value; }
-
 		/// <summary>
 		/// The route set built for the measurements window (MeasurementsWindow.GetResults); the
 		/// window's closing clears it only while it still holds that window's set.
 		/// </summary>
-		private RouteSet affl;
+		private RouteSet measurementRoutes;
 
 		/// <summary>
 		/// The folder the signal controllers' supply paths are relative to: the open file's folder,
@@ -67,10 +36,10 @@ namespace Views
 		}
 
 		// The map editor's edit requests (registered with NetworkHost.agwf in SubscribeRoutingFuncs):
-		// each afla overload puts the record and its network object into the factory closure of that
+		// each EditRecord overload puts the record and its network object into the factory closure of that
 		// kind and shows the closure's dialog through ShowDialogResult; the edited record comes
 		// back, or null when the dialog is cancelled.
-		private NetworkEditor.TimeIntervalData afla(NetworkEditor.TimeIntervalData a, VISSIMStopSign b)
+		private NetworkEditor.TimeIntervalData EditRecord(NetworkEditor.TimeIntervalData a, VISSIMStopSign b)
 		{
 			StopSignFactory factory = new StopSignFactory();
 			factory.Source = a;
@@ -78,7 +47,7 @@ namespace Views
 			return ShowDialogResult<RecordFormReader, NetworkEditor.TimeIntervalData>(factory.Create, dialog => dialog.Result);
 		}
 
-		private NetworkEditor.SignalHeadSettings afla(NetworkEditor.SignalHeadSettings a, VISSIMSignalHead b)
+		private NetworkEditor.SignalHeadSettings EditRecord(NetworkEditor.SignalHeadSettings a, VISSIMSignalHead b)
 		{
 			SignalHeadLabelFactory factory = new SignalHeadLabelFactory();
 			factory.Source = a;
@@ -86,13 +55,13 @@ namespace Views
 			return ShowDialogResult<DetectorInputPanel, NetworkEditor.SignalHeadSettings>(factory.Create, dialog => dialog.Result);
 		}
 
-		private NetworkEditor.TravelTimeSample afla(NetworkEditor.TravelTimeSample a, LaneSegment b)
+		private NetworkEditor.TravelTimeSample EditRecord(NetworkEditor.TravelTimeSample a, LaneSegment b)
 		{
 			NetworkEditor.TravelTimeSample result = default(NetworkEditor.TravelTimeSample);
-			aflaAside(a, b, ref result);
+			EditRecordAside(a, b, ref result);
 			return result;
 		}
-		private NetworkEditor.PriorityRuleData afla(NetworkEditor.PriorityRuleData a, VISSIMPriorityRule b)
+		private NetworkEditor.PriorityRuleData EditRecord(NetworkEditor.PriorityRuleData a, VISSIMPriorityRule b)
 		{
 			NodeContext factory = new NodeContext();
 			factory.Source = a;
@@ -100,7 +69,7 @@ namespace Views
 			return ShowDialogResult<RoadSectionDialog, NetworkEditor.PriorityRuleData>(factory.Create, dialog => dialog.Result);
 		}
 
-		private NetworkEditor.TravelRouteData afla(NetworkEditor.TravelRouteData a, VehicleRoute b)
+		private NetworkEditor.TravelRouteData EditRecord(NetworkEditor.TravelRouteData a, VehicleRoute b)
 		{
 			CrossingFactory factory = new CrossingFactory();
 			factory.Route = a;
@@ -108,7 +77,7 @@ namespace Views
 			return ShowDialogResult<VehicleInputEditor, NetworkEditor.TravelRouteData>(factory.CreateCrossing, dialog => dialog.Result);
 		}
 
-		private NetworkEditor.VehicleAttributeData afla(NetworkEditor.VehicleAttributeData a, VISSIMVehicleAttributeDecision b)
+		private NetworkEditor.VehicleAttributeData EditRecord(NetworkEditor.VehicleAttributeData a, VISSIMVehicleAttributeDecision b)
 		{
 			LinkContext factory = new LinkContext();
 			factory.Source = a;
@@ -116,14 +85,14 @@ namespace Views
 			return ShowDialogResult<VehicleDecisionEditor, NetworkEditor.VehicleAttributeData>(factory.Create, dialog => dialog.Result);
 		}
 
-		private NetworkEditor.SignalHeadData afla(NetworkEditor.SignalHeadData a, LaneInfo b)
+		private NetworkEditor.SignalHeadData EditRecord(NetworkEditor.SignalHeadData a, LaneInfo b)
 		{
 			NetworkEditor.SignalHeadData result = default(NetworkEditor.SignalHeadData);
-			aflaAside(a, b, ref result);
+			EditRecordAside(a, b, ref result);
 			return result;
 		}
 
-		private NetworkEditor.LinkData afla(NetworkEditor.LinkData a, LaneRecord b)
+		private NetworkEditor.LinkData EditRecord(NetworkEditor.LinkData a, LaneRecord b)
 		{
 			RuleLabelClosure factory = new RuleLabelClosure();
 			factory.Rule = a;
@@ -131,21 +100,21 @@ namespace Views
 			return ShowDialogResult<RoadEditor, NetworkEditor.LinkData>(factory.CreateLabelProvider, dialog => dialog.Result);
 		}
 
-		private NetworkEditor.ParkingLotData afla(NetworkEditor.ParkingLotData a, VISSIMParkingLot b)
+		private NetworkEditor.ParkingLotData EditRecord(NetworkEditor.ParkingLotData a, VISSIMParkingLot b)
 		{
 			NetworkEditor.ParkingLotData result = default(NetworkEditor.ParkingLotData);
-			aflaAside(a, b, ref result);
+			EditRecordAside(a, b, ref result);
 			return result;
 		}
 
-		private NetworkEditor.DetectorData afla(NetworkEditor.DetectorData a, Detector b)
+		private NetworkEditor.DetectorData EditRecord(NetworkEditor.DetectorData a, Detector b)
 		{
 			NetworkEditor.DetectorData result = default(NetworkEditor.DetectorData);
-			aflaAside(a, b, ref result);
+			EditRecordAside(a, b, ref result);
 			return result;
 		}
 
-		private NetworkEditor.RouteOptions afla(NetworkEditor.RouteOptions a, Intersection b)
+		private NetworkEditor.RouteOptions EditRecord(NetworkEditor.RouteOptions a, Intersection b)
 		{
 			RuleViewClosure factory = new RuleViewClosure();
 			factory.Rule = a;
@@ -153,7 +122,7 @@ namespace Views
 			return ShowDialogResult<RouteOptionsDialog, NetworkEditor.RouteOptions>(factory.CreateRuleView, dialog => dialog.Result);
 		}
 
-		private NetworkEditor.TravelTimeData afla(NetworkEditor.TravelTimeData a, TravelTimeMeasurement b)
+		private NetworkEditor.TravelTimeData EditRecord(NetworkEditor.TravelTimeData a, TravelTimeMeasurement b)
 		{
 			TravelTimeViewClosure factory = new TravelTimeViewClosure();
 			factory.Data = a;
@@ -161,7 +130,7 @@ namespace Views
 			return ShowDialogResult<SegmentEditDialog, NetworkEditor.TravelTimeData>(factory.CreateTravelTimeView, dialog => dialog.Result);
 		}
 
-		private NetworkEditor.SignalData afla(NetworkEditor.SignalData a, ElevatedObstacle b, System.Collections.Generic.IList<Point> c)
+		private NetworkEditor.SignalData EditRecord(NetworkEditor.SignalData a, ElevatedObstacle b, System.Collections.Generic.IList<Point> c)
 		{
 			PolygonFactory factory = new PolygonFactory();
 			factory.Definition = a;
@@ -192,7 +161,7 @@ namespace Views
 			/// </summary>
 			internal object ReturnArgument(MainWindow2 window)
 			{
-				return window.afig.GetSingleSelectedItem();
+				return window.NetworkBrowser.GetSingleSelectedItem();
 			}
 
 			/// <summary>
@@ -238,7 +207,7 @@ namespace Views
 			/// </summary>
 			internal long? GetConflictAreaId(MainWindow2 window)
 			{
-				return window.afig.GetSelectedConflictArea()?.ID;
+				return window.NetworkBrowser.GetSelectedConflictArea()?.ID;
 			}
 
 			/// <summary>
@@ -263,68 +232,6 @@ namespace Views
 		private void ReportDiagnosticsResult(string label, int previousErrorCount)
 		{
 			ShowRemainingErrors(label, previousErrorCount);
-		}
-
-		private void aflc(string label, int previousErrorCount)
-		{
-			ShowRemainingErrors(label, previousErrorCount);
-		}
-
-		// The map editor's selection events (SubscribeViewEvents), each hooked in the order of the
-		// Requested handlers of MainWindow2.ToolWindows.cs: the conflict area (selectionChanged, raised by
-		// SetSelectedId), the priority rule (PriorityRulesChanged, SelectRule), the transit line,
-		// the obstacle, the travel-time measurement (ViewChanged, raised by SetTravelTimeId), the
-		// section and the node.
-		private void afry(object sender, EventArgs e)
-		{
-			OnConflictAreaRequested(sender, e);
-		}
-
-		private void afrz(object sender, EventArgs e)
-		{
-			OnPriorityRuleRequested(sender, e);
-		}
-
-		private void afsa(object sender, EventArgs e)
-		{
-			OnBusLineRequested(sender, e);
-		}
-
-		private void afsb(object sender, EventArgs e)
-		{
-			OnObstacleRequested(sender, e);
-		}
-
-		private void afsc(object sender, EventArgs e)
-		{
-			OnTravelTimeRequested(sender, e);
-		}
-
-		private void afsd(object sender, EventArgs e)
-		{
-			OnSectionRequested(sender, e);
-		}
-
-		private void afse(object sender, EventArgs e)
-		{
-			OnNodeRequested(sender, e);
-		}
-
-		/// <summary>
-		/// Whether a network saved in another file version would land on the open network's own
-		/// path (the save-as dialog then asks for another path).
-		/// </summary>
-		private static bool auea(string currentPath, string targetPath)
-		{
-			return NetworkSession.IsSamePath(currentPath, targetPath);
-		}
-		/// <summary>
-		/// The save-as step SaveNetworkToFile runs: SaveProjectAs, the one (network, source path,
-		/// target path, version) save that answers whether it ran.
-		/// </summary>
-		private bool afla(VISSIMNetwork network, string sourcePath, string targetPath, VissimXmlUpgrader.VersionEntry version)
-		{
-			return SaveProjectAs(network, sourcePath, targetPath, version);
 		}
 
 		/// <summary>
@@ -378,30 +285,6 @@ namespace Views
 		{
 			ShowToolWindow(ref treePanel, CreateTreePanel, null, UpdateTreePanel);
 		}
-		// The browser's and map editor's selection events (SubscribeSelectionEvents,
-		// SubscribeRouteEvents), each hooked through the afla overload of its argument type: the
-		// handler of MainWindow2.ToolWindows.cs with that argument type, the only one each. (The
-		// EventHandler<object> one, OnNetworkObjectSelected, is hooked by its own name.)
-		private void afla(object sender, VISSIMConflictMarker marker)
-		{
-			OnConflictMarkerSelected(sender, marker);
-		}
-
-		private void afla(object sender, long id)
-		{
-			OnFeatureSelected(sender, id);
-		}
-
-		private void afla(object sender, GroupingEventArgs e)
-		{
-			OnGroupingChanged(sender, e);
-		}
-
-		private void afla(object sender, LinkIdsEventArgs e)
-		{
-			OnLinksSelected(sender, e);
-		}
-
 		/// <summary>
 		/// Fetches the conflict crossing map cells and loads the project's packages again: the
 		/// body is the async state machine OsmCheckStateMachine (MainWindow2.CommandsAndClosures.cs), whose fields

@@ -89,7 +89,7 @@ namespace Views
         // another version of the type, several members could be each and nothing tells which
         partial void ShowPathLengthText(EditedItemsProvider network, RoutingDecision decision)
         {
-			DetailsDistanceText.Text = network.mqi(network.mqh(decision.ID, routeState.ldo, routeState.ldp.GetLink().ID, routeState.ldq));
+			DetailsDistanceText.Text = network.mqi(network.mqh(decision.ID, routeState.CursorPath, routeState.CursorPathEnd.GetLink().ID, routeState.CursorPathDistance));
         }
 
         // HandleMouseMove(Point) (NetworkMapView.xaml.cs): the path from the selected decision to the link under the
@@ -98,7 +98,7 @@ namespace Views
         partial void DescribeRoutePathAt(EditedItemsProvider network, RoutingDecision decision, LinkLocation location, ref string text)
         {
 						PathResult path = network.mqh(decision.ID, location.GetLink().ID, location.Distance, null, out double viaDistance);
-						routeState.led = path.GetIsValid();
+						routeState.CanRouteToCursor = path.GetIsValid();
 						bool found = path.GetIsValid();
 						if (found)
 						{
@@ -327,8 +327,8 @@ namespace Views
                 return;
             }
             computation.Request = computation.Model.mqh(computation.Points, computation.Key);
-            routeState.lfn = computation.Points;
-            routeState.lfo = computation.Request.nrx;
+            routeState.DrawnLinkPoints = computation.Points;
+            routeState.DrawnLaneWidths = computation.Request.nrx;
             RefreshOverlay();
             base.Dispatcher.BeginInvoke(new Action(computation.Run));
         }
@@ -360,10 +360,10 @@ namespace Views
                 }
                 list = list2;
             }
-            routeState.lfn = new List<System.Windows.Point>(routePoints) { lastRoutePoint };
-            routeState.lfo = list;
-            routeState.lfp = connected ? routeStartConflict : default(LanePosition);
-            routeState.lfq = connected ? item : default(LanePosition);
+            routeState.DrawnLinkPoints = new List<System.Windows.Point>(routePoints) { lastRoutePoint };
+            routeState.DrawnLaneWidths = list;
+            routeState.DrawnLinkStart = connected ? routeStartConflict : default(LanePosition);
+            routeState.DrawnLinkEnd = connected ? item : default(LanePosition);
             MapView.Cursor = Cursors.Pen;
             defaultText = ResourceStrings.GetString(752026648) + (connected ? ResourceStrings.GetString(752027112) : (routeStartConflict.IsEmpty() ? ResourceStrings.GetString(752027051) : ResourceStrings.GetString(752026700))) + ResourceStrings.GetString(752027296);
             RefreshOverlay();
@@ -381,22 +381,22 @@ namespace Views
             {
                 return false;
             }
-            if (routeState.lfn == null || GetRouteNetwork() == null)
+            if (routeState.DrawnLinkPoints == null || GetRouteNetwork() == null)
             {
                 DetailsPanel.Visibility = Visibility.Hidden;
                 return true;
             }
-            bool connected = !routeState.lfp.IsEmpty();
-            DetailsConflictText.Text = (connected ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.GetString(752026932), routeState.lfp.GetLink().ID, routeState.lfq.GetLink().ID) : ResourceStrings.GetString(752027077));
-            int num2 = routeState.lfo?.Count ?? 1;
+            bool connected = !routeState.DrawnLinkStart.IsEmpty();
+            DetailsConflictText.Text = (connected ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.GetString(752026932), routeState.DrawnLinkStart.GetLink().ID, routeState.DrawnLinkEnd.GetLink().ID) : ResourceStrings.GetString(752027077));
+            int num2 = routeState.DrawnLaneWidths?.Count ?? 1;
             typeText.Text = ResourceStrings.GetString(752038605);
             idText.Text = num2.ToString(CultureInfo.CurrentCulture);
             DetailsLabelText.Text = ResourceStrings.GetString(752026906);
-            distanceText.Text = routeState.lfn.Count.ToString(CultureInfo.CurrentCulture);
+            distanceText.Text = routeState.DrawnLinkPoints.Count.ToString(CultureInfo.CurrentCulture);
             DetailsNoteText.Text = ResourceStrings.GetString(752269437);
             DetailsNoteText.Visibility = Visibility.Visible;
             DetailsDistanceText.Visibility = Visibility.Visible;
-            DetailsDistanceText.Text = GetRouteNetwork().mqi(ArrayHelpers.eiu(routeState.lfn).Last());
+            DetailsDistanceText.Text = GetRouteNetwork().mqi(ArrayHelpers.eiu(routeState.DrawnLinkPoints).Last());
             DetailsPanel.Visibility = Visibility.Visible;
             PositionInfoPanel();
             return true;
@@ -490,7 +490,7 @@ namespace Views
         // HandleMouseMove (NetworkMapView.ConnectorAndInputModes.cs): its snap of the dragged point: GeometryHelper2 stands nowhere
         partial void SnapDraggedPointAside(System.Windows.Point b, System.Windows.Point x)
         {
-                    this.routeState.leb = GeometryHelper2.hlq(this.GetSelectedConnector(), this.routeState.ldy, b, 7.0, this.TryGetMapPoint); this.routeState.lea = this.routeState.leb >= 0 ? this.GetSelectedConnector().GetPolyline()[this.routeState.leb] : x;
+                    this.routeState.DragTargetIndex = GeometryHelper2.hlq(this.GetSelectedConnector(), this.routeState.DraggedVertexIndex, b, 7.0, this.TryGetMapPoint); this.routeState.DraggedVertexPosition = this.routeState.DragTargetIndex >= 0 ? this.GetSelectedConnector().GetPolyline()[this.routeState.DragTargetIndex] : x;
         }
 
         // HandleMouseUp (NetworkMapView.ConnectorAndInputModes.cs): its apply of the moved point: NetworkEditor.mqh: an obfuscated member of another version of the type, several members could be it and nothing tells which
@@ -552,15 +552,15 @@ namespace Views
         private void UpdateStatusInfoMoved()
         {
             var a = this.GetSelectedConnector(); if (a == null || !this.HasSelectedPoint()) { return; }
-            var b = this.routeState.ldy;
+            var b = this.routeState.DraggedVertexIndex;
             var x = GeometryHelper2.hlq(this.routeState);
             var d = 0.0;
             for (int i = 1; i < x.Count; i++) { d += (x[i] - x[i - 1]).Length; }
             var j = (a is VISSIMConnector ? ResourceStrings.GetString(752266253) : ResourceStrings.GetString(752231461));
-            var n = this.routeState.leb;
+            var n = this.routeState.DragTargetIndex;
 
             if (n >= 0) { var y = a.GetPolyline().Count - x.Count; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752037832), j, a.ID, b + 1, n + 1, y > 1 ? string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752116475), y) : string.Empty, this.FormatDistance(d), this.FormatDistance(a.Length)); }
-            else { var z = (this.routeState.lea - a.GetPolyline()[b]).Length; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752037706), j, a.ID, b + 1, x.Count, this.FormatDistance(z), this.FormatDistance(d), this.FormatDistance(a.Length)); }
+            else { var z = (this.routeState.DraggedVertexPosition - a.GetPolyline()[b]).Length; this.pendingNote = string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752037706), j, a.ID, b + 1, x.Count, this.FormatDistance(z), this.FormatDistance(d), this.FormatDistance(a.Length)); }
         }
 
         // ActivateInputAt (NetworkMapView.ConnectorAndInputModes.cs:524): NetworkEditor.mrb: an obfuscated member of another version of the type, several members could be it and nothing tells which; NetworkEditor.mqi: an obfuscated member of another version of the type, several members could be it and nothing tells which
@@ -1127,7 +1127,7 @@ namespace Views
                 ParkingLotCaptureScope scope = new ParkingLotCaptureScope();
                 scope.Context = this;
                 scope.Id = id;
-                return ((Owner.GetParkingLotMapper() == null || !Network.ParkingLots.TryGetValue(scope.Id, out scope.ParkingLot)) ? null : CreateProjection(Engine.mqh(scope.ParkingLot), new Func<SimulationService.ParkingLotData, SimulationService.ParkingLotData>(scope.MapRecord), new Func<SimulationService.ParkingLotData, LayerData>(scope.Commit), DelegateCache.ParkingLotKey ?? (DelegateCache.ParkingLotKey = new Func<SimulationService.ParkingLotData, long>(DelegateCache.Instance.xzx))));
+                return ((Owner.GetParkingLotMapper() == null || !Network.ParkingLots.TryGetValue(scope.Id, out scope.ParkingLot)) ? null : CreateProjection(Engine.mqh(scope.ParkingLot), new Func<SimulationService.ParkingLotData, SimulationService.ParkingLotData>(scope.MapRecord), new Func<SimulationService.ParkingLotData, LayerData>(scope.Commit), DelegateCache.ParkingLotKey ?? (DelegateCache.ParkingLotKey = new Func<SimulationService.ParkingLotData, long>(DelegateCache.Instance.Map))));
             }
         }
     }

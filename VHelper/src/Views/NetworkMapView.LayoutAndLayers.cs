@@ -10,11 +10,11 @@ namespace Views {
     using OptionItem = global::OptionViewModel;
     public sealed partial class NetworkMapView : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
         private void RelayoutPanels() {
-            if (layerEntries == null || xoy || !this.IsLoaded) {
+            if (layerEntries == null || isLayingOutPanels || !this.IsLoaded) {
                 return;
             }
 
-            xoy = true;
+            isLayingOutPanels = true;
             try {
                 double leftWidth = infoPanel.ActualWidth + infoPanel.Margin.Left + infoPanel.Margin.Right;
                 double rightMargin = legendPanel.Margin.Right;
@@ -27,7 +27,7 @@ namespace Views {
                     groupPopup.IsOpen = false;
                 }
             } finally {
-                xoy = false;
+                isLayingOutPanels = false;
             }
         }
         private void LayoutDropdown() {
@@ -104,7 +104,7 @@ namespace Views {
                 return;
             }
 
-            RadioButton choice = System.Linq.Enumerable.FirstOrDefault(xou, item => ReferenceEquals(item.Value, tool)).Key;
+            RadioButton choice = System.Linq.Enumerable.FirstOrDefault(toolRadios, item => ReferenceEquals(item.Value, tool)).Key;
             if (choice == null) {
                 return;
             }
@@ -142,11 +142,11 @@ namespace Views {
         }
         private void OnFilterPopupClosed(object sender, System.Windows.RoutedEventArgs e) {
             itemsPopup.IsOpen = false;
-            xos?.Invoke(this, System.EventArgs.Empty);
+            filterPopupClosed?.Invoke(this, System.EventArgs.Empty);
         }
         private void OnMapPopupClosed(object sender, System.Windows.RoutedEventArgs e) {
             itemsPopup.IsOpen = false;
-            xor?.Invoke(this, System.EventArgs.Empty);
+            mapPopupClosed?.Invoke(this, System.EventArgs.Empty);
         }
         private void OnToolSelected(object sender, System.Windows.RoutedEventArgs e) {
             if (ReferenceEquals(sender, routingDecisionsRadio)) {
@@ -335,7 +335,7 @@ namespace Views {
             }
 
             foreach (OptionItem item in optionItems) {
-                item.IsToolActive = System.Linq.Enumerable.Any(xou, option => ReferenceEquals(option.Value, item));
+                item.IsToolActive = System.Linq.Enumerable.Any(toolRadios, option => ReferenceEquals(option.Value, item));
             }
         }
         private EditKind GetModeForButton(object sender) {
@@ -397,21 +397,21 @@ namespace Views {
             infoVisible = value;
         }
         internal void AddRefreshRequested(System.EventHandler handler) {
-            System.EventHandler handler2 = xpk;
+            System.EventHandler handler2 = refreshRequested;
             System.EventHandler handler3;
             do {
                 handler3 = handler2;
                 System.EventHandler value = (System.EventHandler)System.Delegate.Combine(handler3, handler);
-                handler2 = System.Threading.Interlocked.CompareExchange(ref xpk, value, handler3);
+                handler2 = System.Threading.Interlocked.CompareExchange(ref refreshRequested, value, handler3);
             } while (handler2 != handler3);
         }
         internal void RemoveRefreshRequested(System.EventHandler handler) {
-            System.EventHandler handler2 = xpk;
+            System.EventHandler handler2 = refreshRequested;
             System.EventHandler handler3;
             do {
                 handler3 = handler2;
                 System.EventHandler value = (System.EventHandler)System.Delegate.Remove(handler3, handler);
-                handler2 = System.Threading.Interlocked.CompareExchange(ref xpk, value, handler3);
+                handler2 = System.Threading.Interlocked.CompareExchange(ref refreshRequested, value, handler3);
             }
             while (handler2 != handler3);
         }
@@ -453,10 +453,10 @@ namespace Views {
             }
         }
         public bool IsBusy() {
-            return xpl;
+            return isBusy;
         }
         private void SetBusyFlag(bool value) {
-            xpl = value;
+            isBusy = value;
         }
         public void AddStateChanged2(System.EventHandler handler) {
             System.EventHandler handler2 = visibilityChanged;
