@@ -16,9 +16,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
-using por = System.Windows.Point;
-using str = System.String;
-using vec = System.Windows.Vector;
 
 namespace Views
 {
@@ -624,7 +621,7 @@ namespace Views
 			return null;
 		}
 
-		private static str GetKindName(EditKind kind)
+		private static string GetKindName(EditKind kind)
 		{
 			return kind switch
 			{
@@ -642,7 +639,7 @@ namespace Views
 			};
 		}
 
-		private static str GetKindTitle(EditKind kind)
+		private static string GetKindTitle(EditKind kind)
 		{
 			return GetKindName(kind) + ResourceStrings.Get(752266922);
 		}
@@ -662,12 +659,12 @@ namespace Views
 			return GetKindDescriptor(kind).Compute(id, linkId, lane, distance);
 		}
 
-		private long HitTestObject(por screenPoint)
+		private long HitTestObject(Point screenPoint)
 		{
-			por endPoint = default(por);
+			Point endPoint = default(Point);
 			long hitId = 0L;
 			double bestDistance = 8.0;
-			por worldPoint;
+			Point worldPoint;
 			bool hasWorldPoint = OverlayLayer.TryScreenToWorld(screenPoint, out worldPoint);
 			foreach (ConnectionInfo info in GetConnectionInfos(GetEditKind()))
 			{
@@ -689,14 +686,14 @@ namespace Views
 				{
 					continue;
 				}
-				por centerPoint = LinkLocation.GetPoint(link, info.Offset, out vec direction);
-				por lanePoint = (info.Lane < 1) ? centerPoint : SimulationService.GetLanePoint(link, info.Offset, new int[] { info.Lane });
-				vec offset = new vec(-direction.Y, direction.X) * ((info.Lane < 1) ? (link.GetTotalLaneWidth() / 2f) : (link.GetLanewidths()[info.Lane - 1] / 2.0));
-				if (!OverlayLayer.TryWorldToScreen(lanePoint - offset, out por startPoint) || !OverlayLayer.TryWorldToScreen(lanePoint + offset, out endPoint))
+				Point centerPoint = LinkLocation.GetPoint(link, info.Offset, out Vector direction);
+				Point lanePoint = (info.Lane < 1) ? centerPoint : SimulationService.GetLanePoint(link, info.Offset, new int[] { info.Lane });
+				Vector offset = new Vector(-direction.Y, direction.X) * ((info.Lane < 1) ? (link.GetTotalLaneWidth() / 2f) : (link.GetLanewidths()[info.Lane - 1] / 2.0));
+				if (!OverlayLayer.TryWorldToScreen(lanePoint - offset, out Point startPoint) || !OverlayLayer.TryWorldToScreen(lanePoint + offset, out endPoint))
 				{
 					continue;
 				}
-				double distance = GeometryHelper.GetDistanceToSegment(screenPoint, startPoint, endPoint, out por _);
+				double distance = GeometryHelper.GetDistanceToSegment(screenPoint, startPoint, endPoint, out Point _);
 				if (distance <= bestDistance)
 				{
 					bestDistance = distance;
@@ -706,11 +703,11 @@ namespace Views
 			return hitId;
 		}
 
-		private LinkLocation FindLaneLocation(por point, out int lane)
+		private LinkLocation FindLaneLocation(Point point, out int lane)
 		{
 			lane = 0;
 			LinkLocation location = FindLinkConnector(point, false);
-			por worldPoint = default(por);
+			Point worldPoint = default(Point);
 			if (location.IsEmpty() || !OverlayLayer.TryScreenToWorld(point, out worldPoint))
 			{
 				return default(LinkLocation);
@@ -756,7 +753,7 @@ namespace Views
 			{
 				return false;
 			}
-			por position = e.GetPosition(OverlayLayer);
+			Point position = e.GetPosition(OverlayLayer);
 			lastPointer = position;
 			if (pressedPoint.HasValue)
 			{
@@ -795,7 +792,7 @@ namespace Views
 			}
 			bool isClick = dragStart3.HasValue && !hasDragged2;
 			dragStart3 = null;
-			por position = e.GetPosition(OverlayLayer);
+			Point position = e.GetPosition(OverlayLayer);
 			if (showObjectIds)
 			{
 				StopObjectDragging();
@@ -819,7 +816,7 @@ namespace Views
 			return true;
 		}
 
-		private void CommitMove(por point)
+		private void CommitMove(Point point)
 		{
 			EditKind kind = GetEditKind();
 			long id = activeConnectionId;
@@ -910,7 +907,7 @@ namespace Views
 			}
 		}
 
-		internal long HitTest(por point)
+		internal long HitTest(Point point)
 		{
 			if (!HasEditKind())
 			{
@@ -919,7 +916,7 @@ namespace Views
 			return HitTestObject(point);
 		}
 
-		internal void SelectAt(por point)
+		internal void SelectAt(Point point)
 		{
 			int lane;
 			LinkLocation location = FindLaneLocation(point, out lane);
