@@ -1,5 +1,5 @@
 // Global aliases: a type callers name, joined to the type that holds it under another name.
-// Edit results: callers test success, read the message and switch on the payload (object ID), as RouteEditorControl.3 does on ValidationResult.
+// Edit results: callers test success, read the message and switch on the payload (object ID), as RouteEditorControl.LinkDragging does on ValidationResult.
 global using ActionResult = ValidationResult;
 global using RoutePlanResult = ValidationResult;
 global using LayerData = ValidationResult;
@@ -11,7 +11,7 @@ global using LaneItem = TimeWindowSettings;
 global using PassByComboVolume = VehicleVolumes;
 // The 4x16 slot matrix owned by a SlotTable; InternalSolverOptions, SaveDataReader and PatternLayout read its Slots and Owner.
 global using SlotGrid = VHelper.SlotGrid;
-// The diagram kind the map builds: NetworkMapView.7 and NetworkView pass it straight to VISSIMVisualBuilder.CreateMainVisual's DiagramType parameter.
+// The diagram kind the map builds: NetworkMapView.LayoutAndLayers and NetworkView pass it straight to VISSIMVisualBuilder.CreateMainVisual's DiagramType parameter.
 global using ViewOptions = DiagramType;
 // The 8-entry occupancy/reservation/limit table: SaveDataReader.ReadRelayRecords fills its Occupancy and Reservations lists, as VHelper.SignalGrid holds them.
 global using SignalGrid = VHelper.SignalGrid;

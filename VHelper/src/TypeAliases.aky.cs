@@ -1,3 +1,3 @@
 // Global alias, in a file of its own until its target type is in the build.
-// A conflict area: NetworkMapView.5 takes aky from VISSIMNetwork.ConflictAreas (Dictionary<long, LinkSettings>).
+// A conflict area: NetworkMapView.ConflictsAndPriorityRules takes aky from VISSIMNetwork.ConflictAreas (Dictionary<long, LinkSettings>).
 global using aky = LinkSettings;

@@ -1,5 +1,5 @@
 /*
- * Members of the main window written in the last round for its parts MainWindow2.4 to .11: the
+ * Members of the main window that its other parts call: the
  * fields of tool windows whose showing code is lost (only their close handlers and the target-window
  * pick read them), the action table's vehicle-input getter and setter, the import check's two steps
  * (FileContext2.ImportNetwork) and the count total the count panel's target pick reads.

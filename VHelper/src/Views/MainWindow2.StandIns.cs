@@ -39,7 +39,7 @@ namespace Views
 
         partial void afqf();
 
-        // the close-project command (job A7): nothing shows how the session is closed
+        // the close-project command: nothing shows how the session is closed
         partial void CloseProject();
 
         // the crossing fetch's busy state and the check's error display, each (true, false): the
@@ -88,7 +88,7 @@ namespace Views
         // MainWindow2.FromEditor.cs
         partial void ClearConflictCrossingOverlay();
 
-        // the toolbar's export (job A15): the other version's OnOpenInfoWindow stands at the same
+        // the toolbar's export: the other version's OnOpenInfoWindow stands at the same
         // call site (the routing settings window); joined in MainWindow2.FromEditor.cs
         partial void ShowRoutingSettingsWindow(object sender, RoutedEventArgs e);
     

@@ -1,5 +1,5 @@
 /*
- * The tool panel's per-group filter: NetworkMapView.6 fills Types with the object kinds of a layer
+ * The tool panel's per-group filter: NetworkMapView.ToolTipsAndRouteConnectors fills Types with the object kinds of a layer
  * entry's radio buttons and keeps the panel items whose kind is one of them.
  */
 using System.Collections.Generic;
