@@ -601,14 +601,14 @@ internal sealed partial class DisplaySettings
 	/// The dictionary holds exactly the items of VisualStyles.All, so an item outside that
 	/// sequence throws KeyNotFoundException.
 	/// </summary>
-	public abo GetLegendEntry(LegendItem item)
+	public LinkStyle GetLegendEntry(LegendItem item)
 	{
 		return this.legendEntries[item];
 	}
 
-	public abo GetStyleSettings(LegendItem item) => GetLegendEntry(item);
+	public LinkStyle GetStyleSettings(LegendItem item) => GetLegendEntry(item);
 
-	public abo GetLegendSettings(LegendItem item) => GetLegendEntry(item);
+	public LinkStyle GetLegendSettings(LegendItem item) => GetLegendEntry(item);
 
 	/// <summary>
 	/// Copies the node-related values into a new NodeDisplaySettings and takes the label from the
@@ -795,7 +795,7 @@ internal sealed partial class DisplaySettings
 		};
 		// One entry per item of VisualStyles.All. A repeated item would make ToDictionary throw,
 		// and Create would then fail.
-		result.legendEntries = VisualStyles.All.ToDictionary((LegendItem item) => item, new Func<LegendItem, abo>(context.BuildLegendEntry));
+		result.legendEntries = VisualStyles.All.ToDictionary((LegendItem item) => item, new Func<LegendItem, LinkStyle>(context.BuildLegendEntry));
 		return result;
 	}
 
@@ -1083,7 +1083,7 @@ internal sealed partial class DisplaySettings
 	/// <summary>
 	/// Filled at the end of Create with one entry per legend item, and shared with clones.
 	/// </summary>
-	private Dictionary<LegendItem, abo> legendEntries;
+	private Dictionary<LegendItem, LinkStyle> legendEntries;
 
 	/// <summary>
 	/// Null until GetLegendBuilder is first called.
@@ -1171,13 +1171,13 @@ internal sealed partial class DisplaySettings
 		/// text names the setting that shows its labels; an item with no such setting keeps the
 		/// visibility it was built with.
 		/// </summary>
-		public abo BuildLegendEntry(LegendItem item)
+		public LinkStyle BuildLegendEntry(LegendItem item)
 		{
 			Color objectColor = result.GetObjectColor(item.Key, item.GetLineColor());
 			Color labelColor = result.GetObjectLabelColor(item.Key, item.LabelColor);
 			string visibilityName = item.GetYAxisLabel();
 			bool isVisible = (visibilityName != null && settings.Properties[visibilityName] != null ? settings[visibilityName] as bool? : null) ?? item.IsShownAsCurrent();
-			return new abo(isVisible, false, objectColor, labelColor, NetworkPalette.GetCachedPen(objectColor, result.BaseDrawingLineWidth));
+			return new LinkStyle(isVisible, false, objectColor, labelColor, NetworkPalette.GetCachedPen(objectColor, result.BaseDrawingLineWidth));
 		}
 	}
 }

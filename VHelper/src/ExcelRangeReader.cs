@@ -18,7 +18,7 @@ using ClosedXML.Excel;
 /// <summary>
 /// Excel input reader for turning-movement counts.
 /// </summary>
-public sealed partial class ExcelRangeReader : mb
+public sealed partial class ExcelRangeReader : NameCodeReaderBase
 {
 	#region Ctor.
 

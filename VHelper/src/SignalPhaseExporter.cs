@@ -104,7 +104,7 @@ internal static partial class SignalPhaseExporter
                         double num3 = SignalPhaseExporter.GetHeadingAt(linkRef.Link, num2);
                         // A second pass over every link that carries no heads looks for more
                         // connectors under the same approach name.
-                        foreach (dan link2 in state.network.Links.Values)
+                        foreach (LinkGeometry link2 in state.network.Links.Values)
                         {
                             SignalPhaseExporter.PointHolder pointHolder = new SignalPhaseExporter.PointHolder();
                             // Links with heads were already handled by the outer loop, and links
@@ -134,7 +134,7 @@ internal static partial class SignalPhaseExporter
             SegmentProfile firstUnmatched = null;
             // Movements are sorted by MovementKeySelector with StringComparer.Ordinal, so the
             // report order depends neither on culture nor on dictionary order.
-            foreach (cei movementGroup in node.MovementPhases.Values.OrderBy(DelegateCache.MovementKeySelector ?? (DelegateCache.MovementKeySelector = new Func<cei, string>(DelegateCache.Instance.GetMovementKey)), StringComparer.Ordinal))
+            foreach (MovementGroup movementGroup in node.MovementPhases.Values.OrderBy(DelegateCache.MovementKeySelector ?? (DelegateCache.MovementKeySelector = new Func<MovementGroup, string>(DelegateCache.Instance.GetMovementKey)), StringComparer.Ordinal))
             {
                 SignalPhaseExporter.MovementDescriptor descriptor = new SignalPhaseExporter.MovementDescriptor();
                 // The protected and permitted phases are merged without repeats. A movement with
@@ -191,7 +191,7 @@ internal static partial class SignalPhaseExporter
     /// is only tried when no head passes ygd. Failing both, it formats the lowest-ID stop sign that
     /// passes ygd, and it returns null when there is none.
     /// </summary>
-    private static string GetHeadLabel(VISSIMNetwork network, VISSIMSignalController controller, List<VISSIMSignalHead> heads, dan link, SegmentProfile connector)
+    private static string GetHeadLabel(VISSIMNetwork network, VISSIMSignalController controller, List<VISSIMSignalHead> heads, LinkGeometry link, SegmentProfile connector)
     {
         SignalPhaseExporter.DetectorContext context = new SignalPhaseExporter.DetectorContext();
         context.connector = connector;
@@ -379,7 +379,7 @@ internal static partial class SignalPhaseExporter
     /// recorded before and passes the head-ID test, except a through connector starting more than 5
     /// before stopDistance.
     /// </summary>
-    private static void CollectConnectors(dan link, double minDistance, double maxDistance, double stopDistance, string approach, ref SignalPhaseExporter.ExportState state)
+    private static void CollectConnectors(LinkGeometry link, double minDistance, double maxDistance, double stopDistance, string approach, ref SignalPhaseExporter.ExportState state)
     {
         foreach (long num in link.GetStartConnectorIds())
         {
@@ -432,7 +432,7 @@ internal static partial class SignalPhaseExporter
 
         public static Func<string, string> PhaseNameSelector;
 
-        public static Func<cei, string> MovementKeySelector;
+        public static Func<MovementGroup, string> MovementKeySelector;
 
         public static Func<SignalPhaseExporter.MovementRecord, bool> NonEmptyFilter;
 
@@ -468,7 +468,7 @@ internal static partial class SignalPhaseExporter
             return movementKey.Substring(0, 2);
         }
 
-        internal string GetMovementKey(cei movementGroup)
+        internal string GetMovementKey(MovementGroup movementGroup)
         {
             return movementGroup.Movement;
         }
@@ -518,7 +518,7 @@ internal static partial class SignalPhaseExporter
         /// <summary>
         /// Filled through TryGetValue's out parameter in ExportMovementPhases before GetPointAtDistance is used.
         /// </summary>
-        public dan Link;
+        public LinkGeometry Link;
 
         /// <summary>
         /// The point of the link at a head's distance.
@@ -591,7 +591,7 @@ internal static partial class SignalPhaseExporter
     {
         public SegmentProfile connector;
 
-        public dan link;
+        public LinkGeometry link;
 
         public VISSIMSignalController signalController;
     }

@@ -40,13 +40,13 @@ public sealed partial class SpeedHeatmapRenderer
 
     // Only one provider is drawn per call; Inrix is drawn only when its heatmap data exists, and
     // otherwise nothing is drawn.
-    if (AppState.GetProvider() == bju.DataCollection)
+    if (AppState.GetProvider() == DiagramDataSource.DataCollection)
     {
 
       DrawHeatmapRows(BuildDataCollectionSegments(), GetNetwork().SegmentMaxNumLanes, TimeLabelMethod, null);
 
     }
-    else if (AppState.GetProvider() == bju.LinkEvaluation)
+    else if (AppState.GetProvider() == DiagramDataSource.LinkEvaluation)
     {
 
       // Link evaluation offsets the grid by the largest lane count along the selected path, while
@@ -54,13 +54,13 @@ public sealed partial class SpeedHeatmapRenderer
       DrawHeatmapRows(BuildLinkEvalSegments(lanePathSeq), NetworkHelpers.GetMaxLaneCount(GetNetwork(), lanePathSeq), TimeLabelMethod, null);
 
     }
-    else if (AppState.GetProvider() == bju.TravelTime)
+    else if (AppState.GetProvider() == DiagramDataSource.TravelTime)
     {
 
       DrawHeatmapRows(BuildTravelTimeSegments(), GetNetwork().SegmentMaxNumLanes, TimeLabelMethod, null);
 
     }
-    else if (AppState.GetProvider() == bju.Inrix && GetNetwork().InrixSpeedHeatmap != null)
+    else if (AppState.GetProvider() == DiagramDataSource.Inrix && GetNetwork().InrixSpeedHeatmap != null)
     {
 
       // Only the Inrix source passes caption lines, which end up below the legend.

@@ -381,7 +381,7 @@ public static class AppState
 {
     private static long tick;
     private static EventHandler changed;
-    private static bju provider;
+    private static DiagramDataSource provider;
     private static int count = 0;
     public static bool DebugMode = false;
     public static bool Verbose = false;
@@ -452,12 +452,12 @@ public static class AppState
         count = value;
     }
 
-    public static bju GetProvider()
+    public static DiagramDataSource GetProvider()
     {
         return provider;
     }
 
-    public static void SetProvider(bju value)
+    public static void SetProvider(DiagramDataSource value)
     {
         provider = value;
     }

@@ -22,7 +22,7 @@ namespace VHelper {
     public long SignalControllerId { get; set; }
   }
   internal sealed class FieldDataStudyItem {
-    public aef Study { get; set; }
+    public ServiceRecord Study { get; set; }
     public FieldDataStudySettings Settings { get; set; }
     public string Kind { get { return this.Study.jrl(); } }
     public string Site { get { return this.Study.jrg(); } }

@@ -878,12 +878,12 @@ namespace Views
         }
 
         // GetConflictAreaInfo (NetworkMapView.ConflictsAndPriorityRules.cs:222): RoadGeometry.ComputeConflictSegments stands nowhere
-        partial void GetConflictAreaInfoAside(aky area, ref ConflictAreaInfo result)
+        partial void GetConflictAreaInfoAside(LinkSettings area, ref ConflictAreaInfo result)
         {
             result = GetConflictAreaInfoMoved(area);
         }
 
-        private ConflictAreaInfo GetConflictAreaInfoMoved(aky area)
+        private ConflictAreaInfo GetConflictAreaInfoMoved(LinkSettings area)
         {
             if (conflictAreaCache == null) conflictAreaCache = new System.Collections.Generic.Dictionary<long, ConflictAreaInfo>();
             ConflictAreaInfo val;

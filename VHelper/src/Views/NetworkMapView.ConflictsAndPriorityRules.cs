@@ -213,7 +213,7 @@ namespace Views
             conflictAreaCache = null;
         }
 
-        private ConflictAreaInfo GetConflictAreaInfo(aky area)
+        private ConflictAreaInfo GetConflictAreaInfo(LinkSettings area)
         {
             ConflictAreaInfo result = new ConflictAreaInfo();
             GetConflictAreaInfoAside(area, ref result);
@@ -322,7 +322,7 @@ namespace Views
             if (!this.IsEditing3()) return false;
 
             this.infoBorder.Visibility = System.Windows.Visibility.Visible;
-            aky selectedArea = this.focusedConflictAreaId != 0 && CurrentNetwork() != null && CurrentNetwork().ConflictAreas.TryGetValue(focusedConflictAreaId, out var ca) ? ca : null;
+            LinkSettings selectedArea = this.focusedConflictAreaId != 0 && CurrentNetwork() != null && CurrentNetwork().ConflictAreas.TryGetValue(focusedConflictAreaId, out var ca) ? ca : null;
             this.StatusTitle.Text = selectedArea == null ? ResourceStrings.GetString(752025657) : (string.Format(System.Globalization.CultureInfo.CurrentCulture, ResourceStrings.GetString(752025796), selectedArea.ID, selectedArea.StatusDisplayName));
             this.DetailText.Text = conflictTooltip ?? ResourceStrings.GetString(752025622);
             return true;

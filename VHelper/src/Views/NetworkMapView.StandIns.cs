@@ -249,7 +249,7 @@ namespace Views
         partial void ShowEditedRoadsAside();
 
         // GetConflictAreaInfo: moved aside (NetworkMapView.Aside.cs): RoadGeometry.ComputeConflictSegments stands nowhere
-        partial void GetConflictAreaInfoAside(aky area, ref ConflictAreaInfo result);
+        partial void GetConflictAreaInfoAside(LinkSettings area, ref ConflictAreaInfo result);
 
         // HandleConflictClick: moved aside (NetworkMapView.Aside.cs): NetworkEditor.EditConflictArea stands nowhere
         partial void HandleConflictClickAside(System.Windows.Input.MouseButtonEventArgs e);
