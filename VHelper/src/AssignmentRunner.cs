@@ -245,7 +245,7 @@ internal static class AssignmentRunner
         }
 
         // 叠加后统一做一致性检查：不平衡时生成说明文本
-        string balanceFailureMessage = fullyBalanced ? (string)null : BuildBalanceFailureMessage(isExport, solvedInflow, solvedOutflow, allSolvedCounts, referencedSegmentIds.Count);
+        string balanceFailureMessage = fullyBalanced ? null : BuildBalanceFailureMessage(isExport, solvedInflow, solvedOutflow, allSolvedCounts, referencedSegmentIds.Count);
         progress?.Report(85);
         // Each connector's movement vectors are copied into the diagnostics cache; equal vectors
         // for the same movement name end up sharing one instance.

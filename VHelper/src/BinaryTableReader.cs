@@ -304,13 +304,13 @@ internal sealed class BinaryTableReader : IDisposable
 				_stream.Position = recordOffset + 2;
 				series.Opens()[i + 8] = _reader.ReadByte();
 				_stream.Position = recordOffset + 5;
-				series.Highs()[i + 8] = (double)_reader.ReadByte() / 10.0;
+				series.Highs()[i + 8] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset + 13;
 				series.Lows()[i + 8] = _reader.ReadByte();
 				_stream.Position = recordOffset + 16;
-				series.Closes()[i + 8] = (double)_reader.ReadByte() / 10.0;
+				series.Closes()[i + 8] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset + 17;
-				series.Volumes()[i + 8] = (double)_reader.ReadByte() / 10.0;
+				series.Volumes()[i + 8] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset;
 				series.Spreads()[i + 8] = _reader.ReadByte();
 				_stream.Position = recordOffset + 1;
@@ -328,13 +328,13 @@ internal sealed class BinaryTableReader : IDisposable
 				_stream.Position = recordOffset + 2;
 				series.Opens()[i] = _reader.ReadByte();
 				_stream.Position = recordOffset + 5;
-				series.Highs()[i] = (double)_reader.ReadByte() / 10.0;
+				series.Highs()[i] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset + 13;
 				series.Lows()[i] = _reader.ReadByte();
 				_stream.Position = recordOffset + 16;
-				series.Closes()[i] = (double)_reader.ReadByte() / 10.0;
+				series.Closes()[i] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset + 17;
-				series.Volumes()[i] = (double)_reader.ReadByte() / 10.0;
+				series.Volumes()[i] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset;
 				series.Spreads()[i] = _reader.ReadByte();
 				_stream.Position = recordOffset + 1;
@@ -387,13 +387,13 @@ internal sealed class BinaryTableReader : IDisposable
 				_stream.Position = recordOffset + 23;
 				buffers.GetOffsets()[i + 8] = _reader.ReadByte();
 				_stream.Position = recordOffset + 18;
-				buffers.GetWeights()[i + 8] = (double)_reader.ReadByte() / 10.0;
+				buffers.GetWeights()[i + 8] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset + 3;
-				buffers.GetDelays()[i + 8] = (double)_reader.ReadByte() / 10.0;
+				buffers.GetDelays()[i + 8] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset + 4;
 				buffers.GetGaps()[i + 8] = _reader.ReadByte();
 				_stream.Position = recordOffset + 7;
-				buffers.GetHeadways()[i + 8] = (double)_reader.ReadByte() / 10.0;
+				buffers.GetHeadways()[i + 8] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset + 9;
 				buffers.GetQueues()[i + 8] = _reader.ReadByte();
 				_stream.Position = recordOffset + 10;
@@ -413,13 +413,13 @@ internal sealed class BinaryTableReader : IDisposable
 				_stream.Position = recordOffset + 23;
 				buffers.GetOffsets()[i] = _reader.ReadByte();
 				_stream.Position = recordOffset + 18;
-				buffers.GetWeights()[i] = (double)_reader.ReadByte() / 10.0;
+				buffers.GetWeights()[i] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset + 3;
-				buffers.GetDelays()[i] = (double)_reader.ReadByte() / 10.0;
+				buffers.GetDelays()[i] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset + 4;
 				buffers.GetGaps()[i] = _reader.ReadByte();
 				_stream.Position = recordOffset + 7;
-				buffers.GetHeadways()[i] = (double)_reader.ReadByte() / 10.0;
+				buffers.GetHeadways()[i] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset + 9;
 				buffers.GetQueues()[i] = _reader.ReadByte();
 				_stream.Position = recordOffset + 10;
@@ -465,13 +465,13 @@ internal sealed class BinaryTableReader : IDisposable
 				buffers.GetCounts()[i] = _reader.ReadByte();
 				int recordOffset = GetBlockOffset(21) + i * 30;
 				_stream.Position = recordOffset + 23;
-				buffers.GetFirstDoubles()[i] = (double)_reader.ReadByte() / 10.0;
+				buffers.GetFirstDoubles()[i] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset + 24;
-				buffers.GetSecondDoubles()[i] = (double)_reader.ReadByte() / 10.0;
+				buffers.GetSecondDoubles()[i] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset + 25;
-				buffers.GetThirdDoubles()[i] = (double)_reader.ReadByte() / 10.0;
+				buffers.GetThirdDoubles()[i] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset + 26;
-				buffers.GetFourthDoubles()[i] = (double)_reader.ReadByte() / 10.0;
+				buffers.GetFourthDoubles()[i] = _reader.ReadByte() / 10.0;
 			}
 			for (int i = 0; i < 8; i++)
 			{
@@ -479,13 +479,13 @@ internal sealed class BinaryTableReader : IDisposable
 				buffers.GetCounts()[i + 8] = _reader.ReadByte();
 				int recordOffset = GetBlockOffset(22) + i * 30;
 				_stream.Position = recordOffset + 23;
-				buffers.GetFirstDoubles()[i + 8] = (double)_reader.ReadByte() / 10.0;
+				buffers.GetFirstDoubles()[i + 8] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset + 24;
-				buffers.GetSecondDoubles()[i + 8] = (double)_reader.ReadByte() / 10.0;
+				buffers.GetSecondDoubles()[i + 8] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset + 25;
-				buffers.GetThirdDoubles()[i + 8] = (double)_reader.ReadByte() / 10.0;
+				buffers.GetThirdDoubles()[i + 8] = _reader.ReadByte() / 10.0;
 				_stream.Position = recordOffset + 26;
-				buffers.GetFourthDoubles()[i + 8] = (double)_reader.ReadByte() / 10.0;
+				buffers.GetFourthDoubles()[i + 8] = _reader.ReadByte() / 10.0;
 			}
 			// AddFlagRows appends eight rows per block, so each list gets 16 rows from blocks 21
 			// and 22. The lists are appended to, so the caller must pass empty lists to get
@@ -629,7 +629,7 @@ internal sealed class BinaryTableReader : IDisposable
 				_stream.Position = detectorOffset + 4;
 				timing.GreenTimes[i] = _reader.ReadByte();
 				_stream.Position = detectorOffset + 6;
-				timing.ExtensionTimes[i] = (double)_reader.ReadByte() / 10.0;
+				timing.ExtensionTimes[i] = _reader.ReadByte() / 10.0;
 				_stream.Position = detectorOffset + 5;
 				timing.QueueLengths[i] = _reader.ReadByte();
 			}
@@ -777,19 +777,19 @@ internal sealed class BinaryTableReader : IDisposable
 				}
 				int recordOffset = GetBlockOffset(45 + i / 10) + i % 10 * 22;
 				_stream.Position = recordOffset + 14;
-				buffers.Delay[i] = (double)_reader.ReadByte() / 10.0;
+				buffers.Delay[i] = _reader.ReadByte() / 10.0;
 				if (buffers.Delay[i] > 0.0)
 				{
 					buffers.UpdateHighWaterMark(i);
 				}
 				_stream.Position = recordOffset + 15;
-				buffers.GetGreenTimes()[i] = (double)_reader.ReadByte() / 10.0;
+				buffers.GetGreenTimes()[i] = _reader.ReadByte() / 10.0;
 				if (buffers.GetGreenTimes()[i] > 0.0)
 				{
 					buffers.UpdateHighWaterMark(i);
 				}
 				_stream.Position = recordOffset + 16;
-				buffers.GetTrailTimes()[i] = (double)_reader.ReadByte() / 10.0;
+				buffers.GetTrailTimes()[i] = _reader.ReadByte() / 10.0;
 				if (buffers.GetTrailTimes()[i] > 0.0)
 				{
 					buffers.UpdateHighWaterMark(i);
@@ -1127,11 +1127,11 @@ internal sealed class BinaryTableReader : IDisposable
 				_stream.Position = GetBlockOffset(1) - _blockBase + 101 + 2 * i;
 				plan.SignalIndices()[i] = _reader.ReadInt16();
 				_stream.Position = GetBlockOffset(52 + i / 4) + 52 * (i % 4) + 22;
-				plan.StartTimes()[i] = (double)_reader.ReadByte() / 10.0;
+				plan.StartTimes()[i] = _reader.ReadByte() / 10.0;
 				_stream.Position = GetBlockOffset(52 + i / 4) + 52 * (i % 4) + 23;
-				plan.EndTimes()[i] = (double)_reader.ReadByte() / 10.0;
+				plan.EndTimes()[i] = _reader.ReadByte() / 10.0;
 				_stream.Position = GetBlockOffset(52 + i / 4) + 52 * (i % 4) + 24;
-				plan.Durations()[i] = (double)_reader.ReadByte() / 10.0;
+				plan.Durations()[i] = _reader.ReadByte() / 10.0;
 				_stream.Position = GetBlockOffset(52 + i / 4) + 52 * (i % 4) + 38;
 				plan.MinGreens()[i] = _reader.ReadByte();
 				_stream.Position = GetBlockOffset(52 + i / 4) + 52 * (i % 4) + 27;
@@ -1238,9 +1238,9 @@ internal sealed class BinaryTableReader : IDisposable
 				byte[] data2 = ReadExact(1, _reader);
 				timing.GetRedStates().Add(DecodeBitArray(data2, 1));
 				_stream.Position = GetBlockOffset(110) + 16 * i + 8;
-				timing.GetStartTimes()[i] = (double)_reader.ReadByte() / 10.0;
+				timing.GetStartTimes()[i] = _reader.ReadByte() / 10.0;
 				_stream.Position = GetBlockOffset(110) + 16 * i + 9;
-				timing.GetEndTimes()[i] = (double)_reader.ReadByte() / 10.0;
+				timing.GetEndTimes()[i] = _reader.ReadByte() / 10.0;
 				_stream.Position = GetBlockOffset(110) + 16 * i + 11;
 				timing.TravelTime[i] = _reader.ReadByte();
 				_stream.Position = GetBlockOffset(110) + 16 * i + 13;
@@ -1455,7 +1455,7 @@ internal sealed class BinaryTableReader : IDisposable
 	public double ReadScaledBits(ref byte current, ref int position, ref int bitOffset)
 	{
 		int value = ReadBitField(ref current, ref position, ref bitOffset);
-		return (double)value / 10.0;
+		return value / 10.0;
 	}
 
 	/// <summary>

@@ -121,11 +121,11 @@ internal static partial class BottleneckCheckMapper
 
             double cc1 = DrivingBehaviorHelper.GetDistributionValue(network, behavior);
             record.SetTitle(DrivingBehaviorHelper.DescribeBehavior(behavior));
-            record.SetLimit((double?)cc1);
+            record.SetLimit(cc1);
             // The first criterion is the discharge while queued.
             if (record.Conflicts()[0].Owner == PassFailState.Fail && record.DensityPerLane().HasValue)
             {
-                record.SetHeadway((double?)Math.Round(cc1 + 3600d / record.Offset().Value - 3600d / record.DensityPerLane().Value, 2));
+                record.SetHeadway(Math.Round(cc1 + 3600d / record.Offset().Value - 3600d / record.DensityPerLane().Value, 2));
             }
         }
     }
@@ -196,7 +196,7 @@ internal static partial class BottleneckCheckMapper
         record.SetTicks(bottleneck.LinkId);
         record.SetLanes(index);
         record.SetSegments(lanes);
-        record.SetFirstIndex((double?)fieldRate);
+        record.SetFirstIndex(fieldRate);
         record.SetDischarge(source);
         record.SetLabel(measured ? "Bottlenecks" : "project default");
         record.SetProfile(RateConfidence(source));
@@ -242,7 +242,7 @@ internal static partial class BottleneckCheckMapper
 
         if (queuedRates.Count > 0)
         {
-            record.SetDensity((double?)(queuedRates.Average() * lanes));
+            record.SetDensity(queuedRates.Average() * lanes);
             record.SetCycles(queuedRates.Count);
         }
 
@@ -295,7 +295,7 @@ internal static partial class BottleneckCheckMapper
             }
 
             int length = i + 1 < slots.Count ? slots[i + 1] - slots[i] : i > 0 ? slots[i] - slots[i - 1] : 900;
-            return second < slots[i] + Math.Max(1, length) ? slots[i] : (int?)null;
+            return second < slots[i] + Math.Max(1, length) ? slots[i] : null;
         }
 
         return null;
@@ -380,8 +380,8 @@ internal static partial class BottleneckCheckMapper
     {
         List<ConnectorRecord> field = rows.Where(row => row.GetIsEnabled()).ToList();
         List<ConnectorRecord> simulated = rows.Where(row => row.GetIsHidden()).ToList();
-        int? fieldMinute = field.Count == 0 ? (int?)null : forms ? field.First().GetRowIndex() : field.Last().GetColumnIndex();
-        int? simulatedMinute = simulated.Count == 0 ? (int?)null : forms ? simulated.First().GetRowIndex() : simulated.Last().GetColumnIndex();
+        int? fieldMinute = field.Count == 0 ? null : forms ? field.First().GetRowIndex() : field.Last().GetColumnIndex();
+        int? simulatedMinute = simulated.Count == 0 ? null : forms ? simulated.First().GetRowIndex() : simulated.Last().GetColumnIndex();
         ObjectMetadata measure = new ObjectMetadata
         {
             Name = name,
@@ -537,7 +537,7 @@ internal static partial class BottleneckCheckMapper
                 miles[i] = rows[i].GroupBy(row => row.SegStartDistance).Sum(segment => segment.First().SegLength) * milesPerUnit;
                 List<LaneSampleRecord> timed = rows[i].Where(row => row.Speed.HasValue).ToList();
                 double weight = timed.Sum(row => Math.Max(row.SegLength, 0d));
-                speeds[i] = timed.Count == 0 ? (double?)null
+                speeds[i] = timed.Count == 0 ? null
                     : (weight > 0d ? timed.Sum(row => row.Speed.Value * Math.Max(row.SegLength, 0d)) / weight : timed.Average(row => row.Speed.Value)) * mphPerUnit;
             }
         }

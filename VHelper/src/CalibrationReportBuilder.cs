@@ -240,7 +240,7 @@ internal static partial class CalibrationReportBuilder
             .Select(run =>
             {
                 int seed;
-                return new CalibrationRun { Run = run, Seed = seeds.TryGetValue(run, out seed) ? seed : (int?)null };
+                return new CalibrationRun { Run = run, Seed = seeds.TryGetValue(run, out seed) ? seed : null };
             })
             .ToList();
     }
@@ -752,7 +752,7 @@ internal static partial class CalibrationReportBuilder
             List<int?> counts = report.Hours.Select(hour =>
             {
                 CapacityByVehicleType capacity;
-                return link.GetMapItems().TryGetValue(hour, out capacity) ? capacity?.GetDefaultCapacity() : (int?)null;
+                return link.GetMapItems().TryGetValue(hour, out capacity) ? capacity?.GetDefaultCapacity() : null;
             }).ToList();
             if (counts.All(count => !count.HasValue))
                 continue;
@@ -838,7 +838,7 @@ internal static partial class CalibrationReportBuilder
                     .ToList();
                 // One failing rule makes MeetsRules false. Rules returning null are ignored, and
                 // if all of them do, the result is null rather than true.
-                fit.MeetsRules = results.Count > 0 ? results.All(result => result) : (bool?)null;
+                fit.MeetsRules = results.Count > 0 ? results.All(result => result) : null;
             }
         }
     }
@@ -932,7 +932,7 @@ internal static partial class CalibrationReportBuilder
             return fit;
         double value = simulated.Value;
         fit.Difference = value - count;
-        fit.PercentDifference = count > 0 ? (value - count) / count : (double?)null;
+        fit.PercentDifference = count > 0 ? (value - count) / count : null;
         // BandOf must not be negative, because SummarizeHour later uses fit.Band as an index into
         // its band tallies.
         if (count > 0 && !(criteria.BandOf(count) < 0))
@@ -1452,7 +1452,7 @@ internal static partial class CalibrationReportBuilder
     private static double? AverageOrNull(IEnumerable<double?> values)
     {
         List<double> list = values.Where(value => value.HasValue).Select(value => value.Value).ToList();
-        return list.Count != 0 ? list.Average() : (double?)null;
+        return list.Count != 0 ? list.Average() : null;
     }
 
     /// <summary>
@@ -1959,7 +1959,7 @@ internal static partial class CalibrationReportBuilder
                 data.QueueMax = hasQueue ? Math.Max(data.QueueMax.Value, queueMax) : queueMax;
                 hasQueue = true;
             }
-            data.Delay = weight > 0 ? weightedDelay / weight : (double?)null;
+            data.Delay = weight > 0 ? weightedDelay / weight : null;
             return data;
         }
 
@@ -2157,7 +2157,7 @@ internal static partial class CalibrationReportBuilder
                     total += value.Item2;
                 }
             }
-            return weight > 0 ? total / weight : (double?)null;
+            return weight > 0 ? total / weight : null;
         }
 
         /// <summary>
@@ -2426,7 +2426,7 @@ internal static partial class CalibrationReportBuilder
                 Facility = NormalizeFacility(input.Facility),
                 Measurement = input.Measurement,
                 FreeFlowSpeed = input.FreeFlowSpeed,
-                Miles = measured != null ? measured.Distance.Value * milesPerUnit : (double?)null
+                Miles = measured != null ? measured.Distance.Value * milesPerUnit : null
             };
             if (!index.HasObservedTravelTime(input.Measurement))
                 row.Note = "No simulated travel times for measurement " + input.Measurement.ToString(CultureInfo.InvariantCulture) + " in run " + report.Run + ".";

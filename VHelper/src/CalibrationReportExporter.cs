@@ -677,7 +677,7 @@ internal static class CalibrationReportExporter
             {
                 // A free-flow speed of zero or less is passed as null, which leaves the cell
                 // blank.
-                Number(sheet.Cell(row, 7), path.FreeFlowSpeed > 0 ? path.FreeFlowSpeed : (double?)null, "0");
+                Number(sheet.Cell(row, 7), path.FreeFlowSpeed > 0 ? path.FreeFlowSpeed : null, "0");
             }
 
             column = headings.Count + 1;
@@ -983,7 +983,7 @@ internal static class CalibrationReportExporter
             {
                 // Volume and LOS are shown only when the hour has a delay, so an hour without
                 // delay leaves Volume, Delay and LOS blank.
-                Number(sheet.Cell(row, column), hour.Delay.HasValue ? hour.Volume : (double?)null, "#,##0");
+                Number(sheet.Cell(row, column), hour.Delay.HasValue ? hour.Volume : null, "#,##0");
                 Number(sheet.Cell(row, column + 1), hour.Delay, "0.0");
 
                 sheet.Cell(row, column + 2).Value = hour.Delay.HasValue ? hour.Los : "";
@@ -1279,7 +1279,7 @@ internal static class CalibrationReportExporter
             Pass(sheet.Cell(row, 9), total.PercentMet);
             // The GEH value is shown when its pass/fail was decided, or, with no network GEH
             // threshold, whenever a percent difference exists. Otherwise it stays blank.
-            Number(sheet.Cell(row, 10), total.GehMet.HasValue || (criteria.NetworkGehThreshold <= 0 && total.PercentDifference.HasValue) ? total.Geh : (double?)null, "0.00");
+            Number(sheet.Cell(row, 10), total.GehMet.HasValue || (criteria.NetworkGehThreshold <= 0 && total.PercentDifference.HasValue) ? total.Geh : null, "0.00");
             Pass(sheet.Cell(row, 11), total.GehMet);
         }
 
@@ -1386,7 +1386,7 @@ internal static class CalibrationReportExporter
             Tuple.Create("Allowable Error", (object) sample.Tolerance, "0.0\\%"),
             Tuple.Create("Runs needed before you can check", (object) sample.MinimumRuns, "0"),
             Tuple.Create("Runs recorded in the comparison", (object) sample.RunsPerformed, "0"),
-            Tuple.Create("Runs needed by that comparison", (object) (sample.RequiredRuns.HasValue ? (object)sample.RequiredRuns.Value : ""), "0")
+            Tuple.Create("Runs needed by that comparison",  sample.RequiredRuns.HasValue ? (object)sample.RequiredRuns.Value : "", "0")
         })
         {
             sheet.Cell(row, 1).Value = entry.Item1;

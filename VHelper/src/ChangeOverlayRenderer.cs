@@ -27,7 +27,7 @@ internal sealed class ChangeOverlayRenderer
 
     internal static readonly System.Windows.Media.Color RemovedColor = Views.NetworkPalette.Crimson;
 
-    internal static readonly System.Windows.Media.Color ChangedColor = System.Windows.Media.Color.FromRgb((byte)230, (byte)150, (byte)0);
+    internal static readonly System.Windows.Media.Color ChangedColor = System.Windows.Media.Color.FromRgb(230, 150, 0);
 
     /// <summary>
     /// Any kind other than Added or Removed, including Changed, falls to the default branch and

@@ -43,8 +43,8 @@ public sealed partial class ChartSeries
             Number = number,
             ID = table.ID,
             Name = table.Name,
-            LowerBound = points.Count != 0 ? points.First().X : (double?)null,
-            UpperBound = points.Count != 0 ? points.Last().X : (double?)null,
+            LowerBound = points.Count != 0 ? points.First().X : null,
+            UpperBound = points.Count != 0 ? points.Last().X : null,
             DataPointCount = points.Count
         };
         series.SetDataPoints(points);

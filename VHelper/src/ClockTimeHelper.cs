@@ -210,7 +210,7 @@ internal static partial class ClockTimeHelper
         {
             // A valid but zero total such as "0:00" returns null here without trying the
             // plain-number parse.
-            return minutes * 60 + seconds > 0d ? minutes * 60 + seconds : (double?)null;
+            return minutes * 60 + seconds > 0d ? minutes * 60 + seconds : null;
         }
 
         // Text that failed the colon checks falls through here. The invariant culture is tried
@@ -221,7 +221,7 @@ internal static partial class ClockTimeHelper
         {
             // Zero, negative and infinite values return null, and so does NaN, because it fails
             // the > 0 test.
-            return raw > 0d && !double.IsInfinity(raw) ? raw : (double?)null;
+            return raw > 0d && !double.IsInfinity(raw) ? raw : null;
         }
 
         return null;

@@ -53,15 +53,15 @@ internal sealed class ColorScale {
     /// Lowest band of both signed scales, and also the NaN result of GetSignedColor, which differs
     /// from NoDataColor.
     /// </summary>
-    private static readonly Color NeutralGray = Color.FromRgb((byte)196, (byte)200, (byte)204);
+    private static readonly Color NeutralGray = Color.FromRgb(196, 200, 204);
     /// <summary>
     /// 暖色用于正值：灰 → 暖橙 → 赤橙 → 深红
     /// </summary>
-    public static readonly ColorScale WarmScale = new ColorScale(new double[4] { 1.0, 3.0, 5.0, 7.0 }, new Color[5] { NeutralGray, Color.FromRgb((byte)246, (byte)194, (byte)122), Color.FromRgb((byte)238, (byte)138, (byte)58), Color.FromRgb((byte)217, (byte)80, (byte)44), Color.FromRgb((byte)158, (byte)27, (byte)50) }, false, 0.0);
+    public static readonly ColorScale WarmScale = new ColorScale(new double[4] { 1.0, 3.0, 5.0, 7.0 }, new Color[5] { NeutralGray, Color.FromRgb(246, 194, 122), Color.FromRgb(238, 138, 58), Color.FromRgb(217, 80, 44), Color.FromRgb(158, 27, 50) }, false, 0.0);
     /// <summary>
     /// 冷蓝色用于负值：灰 → 浅蓝 → 天蓝 → 深蓝
     /// </summary>
-    public static readonly ColorScale CoolScale = new ColorScale(new double[4] { 1.0, 3.0, 5.0, 7.0 }, new Color[5] { NeutralGray, Color.FromRgb((byte)187, (byte)211, (byte)236), Color.FromRgb((byte)127, (byte)169, (byte)217), Color.FromRgb((byte)63, (byte)120, (byte)191), Color.FromRgb((byte)29, (byte)78, (byte)143) }, false, 0.0);
+    public static readonly ColorScale CoolScale = new ColorScale(new double[4] { 1.0, 3.0, 5.0, 7.0 }, new Color[5] { NeutralGray, Color.FromRgb(187, 211, 236), Color.FromRgb(127, 169, 217), Color.FromRgb(63, 120, 191), Color.FromRgb(29, 78, 143) }, false, 0.0);
 
     /// <summary> 分割点 只读 </summary>
     public IReadOnlyList<double> Thresholds2() => thresholds;
@@ -274,7 +274,7 @@ internal sealed class ColorScale {
         var b = index == 0 ? MinimumValue() : thresholds[index - 1];
         // The top band has no upper bound and gets null. For example, with 4 thresholds, index 4
         // spans thresholds[3] upward.
-        double? num = index >= thresholds.Length ? new double?() : (double?)thresholds[index];
+        double? num = index >= thresholds.Length ? new double?() : thresholds[index];
         return new LegendEntry2(result, b, num);
     }
 
@@ -288,7 +288,7 @@ internal sealed class ColorScale {
     /// Equal spacing for stepped legends. With 5 colours the offsets are 0, 0.2, 0.4, 0.6 and 0.8,
     /// so the last band starts below 1.
     /// </summary>
-    private double GetEvenOffset(int index) => (double)index / (double)colors.Length;
+    private double GetEvenOffset(int index) => index / (double)colors.Length;
 
     /// <summary>
     /// Same placement as GetNormalizedOffset. CreateGradientStops uses it whether or not the scale

@@ -26,7 +26,7 @@ internal static partial class CorridorBuilder2
         var output = new HashSet<long>();
         // A peer is excluded when it is the target object or has the same Id, so a distinct copy
         // of the target is also excluded.
-        foreach (var corr in (allPeerFreewayCorridors ?? Enumerable.Empty<VHelper.FreewayCorridorDefinition>()).Where(a => a != null && a.CorridorType == VHelper.CorridorType.Arterial && (object)a != (object)targetFreewayCorridor && (targetFreewayCorridor == null || a.Id != targetFreewayCorridor.Id)))
+        foreach (var corr in (allPeerFreewayCorridors ?? Enumerable.Empty<VHelper.FreewayCorridorDefinition>()).Where(a => a != null && a.CorridorType == VHelper.CorridorType.Arterial && a != targetFreewayCorridor && (targetFreewayCorridor == null || a.Id != targetFreewayCorridor.Id)))
         {
             foreach (var path in corr.Paths)
             {

@@ -256,7 +256,7 @@ internal sealed partial class CorridorDemandBuilder
 
             // A sum of 0 or less clears MaxSpeed to null, and the comment then marks the element
             // as having no row.
-            element.MaxSpeed = demand > 0d ? demand : (System.Nullable<double>)null;
+            element.MaxSpeed = demand > 0d ? demand : null;
             element.SetOrder(element.MaxSpeed);
             element.SetComment(element.MaxSpeed.HasValue ? "PHourCalculated" : "PHourMissingNoLiveEnforcementRow");
             DemandFlowHelper.SyncPathDemand(element, applyToNetwork, linkIds);
@@ -320,7 +320,7 @@ internal sealed partial class CorridorDemandBuilder
                     // A negative resolved value is clamped to 0. If resolving fails, the threshold
                     // stays null, and the criterion later gets no criterion row and distributes no
                     // limits.
-                    demand = (System.Nullable<double>)System.Math.Max(0, resolved);
+                    demand = System.Math.Max(0, resolved);
                 }
             }
 
@@ -362,7 +362,7 @@ internal sealed partial class CorridorDemandBuilder
 
         // No accepted value gives null. For example, MaxSpeed 300 with no speed on the zone, and
         // 250 and 400 on the paired zone, gives 250.
-        System.Nullable<double> demand = values.Count > 0 ? values.Min() : (System.Nullable<double>)null;
+        System.Nullable<double> demand = values.Count > 0 ? values.Min() : null;
         return demand;
     }
 
@@ -401,7 +401,7 @@ internal sealed partial class CorridorDemandBuilder
                 criterion.SetEnabled(true);
                 criterion.SetMaximum(index);
                 criterion.SetIdentifier(zone.GetLinkNumber());
-                criterion.SetThreshold(found ? (System.Nullable<double>)System.Math.Max(0, resolved) : (System.Nullable<double>)null);
+                criterion.SetThreshold(found ? System.Math.Max(0, resolved) : null);
                 criterion.Name = "DZ" + zone.ZoneId;
                 originCriteria.Add(criterion);
             }
@@ -415,7 +415,7 @@ internal sealed partial class CorridorDemandBuilder
                 criterion.SetEnabled(false);
                 criterion.SetMaximum(index);
                 criterion.SetIdentifier(zone.GetLinkNumber());
-                criterion.SetThreshold(found ? (System.Nullable<double>)System.Math.Max(0, resolved) : (System.Nullable<double>)null);
+                criterion.SetThreshold(found ? System.Math.Max(0, resolved) : null);
                 criterion.Name = "RW-DZ" + zone.ZoneId;
                 destinationCriteria.Add(criterion);
             }

@@ -115,7 +115,7 @@ public sealed class CorridorPathBuilder
             childLane.SetExitPath(parentPath);
             childLane.ParentPathId = parentPath.Id;
             // The mirror flag is true only when the parent lane is the general-purpose one.
-            ApplyRampEndpoints(childLane, (IDictionary<long, CorridorPathBuilder.RampConnector>)rampLookup, parentLane.IsGeneralPurpose());
+            ApplyRampEndpoints(childLane, rampLookup, parentLane.IsGeneralPurpose());
 
             // Example: if the counter is 3, this lane gets priority 12 and the next child visited
             // gets 16.

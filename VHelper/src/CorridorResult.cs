@@ -129,16 +129,16 @@ internal sealed class CorridorResult
             measurement.Volume((seg.StartPosition - baseMile) * MetersToMiles);
             measurement.Occupancy((seg.EndPosition - baseMile) * MetersToMiles);
             measurement.Lanes(seg.NumLanes);
-            measurement.AverageSpeed(bounds == null || i >= bounds.Length ? (double?)null : bounds[i]);
-            measurement.Quality(context.Network() == null || i >= context.Network().GetLinks().Count || parameters.GetIsActive() ? (DemandKind?)null : context.Network().GetLinks()[i].FindByIndex(startSec)?.State);
-            measurement.Density(parameters.GetUpperBounds() == null || i >= parameters.GetUpperBounds().Length ? (double?)null : parameters.GetUpperBounds()[i]);
+            measurement.AverageSpeed(bounds == null || i >= bounds.Length ? null : bounds[i]);
+            measurement.Quality(context.Network() == null || i >= context.Network().GetLinks().Count || parameters.GetIsActive() ? null : context.Network().GetLinks()[i].FindByIndex(startSec)?.State);
+            measurement.Density(parameters.GetUpperBounds() == null || i >= parameters.GetUpperBounds().Length ? null : parameters.GetUpperBounds()[i]);
             // Weights and offsets shorter than the segment list give 0 for the missing segments,
             // while the nullable fields get null.
             measurement.Headway(parameters.GetWeights() != null && i < parameters.GetWeights().Length ? parameters.GetWeights()[i] : 0d);
             measurement.Gap(parameters.GetOffsets() != null && i < parameters.GetOffsets().Length ? parameters.GetOffsets()[i] : 0d);
             // Speeds that are zero, negative or missing are stored as null rather than as a value.
-            measurement.Travel(demandEntry?.GetSpeeds() == null || i >= demandEntry.GetSpeeds().Length || !(demandEntry.GetSpeeds()[i] > 0d) ? (double?)null : demandEntry.GetSpeeds()[i]);
-            measurement.Delay(mergedSpeeds == null ? (double?)null : mergedSpeeds[i]);
+            measurement.Travel(demandEntry?.GetSpeeds() == null || i >= demandEntry.GetSpeeds().Length || !(demandEntry.GetSpeeds()[i] > 0d) ? null : demandEntry.GetSpeeds()[i]);
+            measurement.Delay(mergedSpeeds == null ? null : mergedSpeeds[i]);
             result.GetSegments().Add(measurement);
         }
 

@@ -289,7 +289,7 @@ internal sealed partial class CorridorSection
             .Select(r => SelectReachValue(r))
             .ToList();
 
-        return reaches.Count <= 0 ? (double?)null : reaches.Max();
+        return reaches.Count <= 0 ? null : reaches.Max();
     }
 
     /// <summary>
@@ -538,7 +538,7 @@ internal sealed partial class CorridorSection
 
             int? demandOffset = demand != null && demand.GetOffsets().TryGetValue(ramp.ID, out int value)
                 ? value
-                : (int?)null;
+                : null;
             if (demandOffset.HasValue)
             {
                 sb.Append(RuntimeGuard.Lookup(1924634290))
@@ -756,7 +756,7 @@ internal sealed partial class CorridorSection
             // The allowed gap is the larger of the tolerance and 0.5% of the larger magnitude.
             // With a tolerance of 2, 1000 and 1004 match because 4 is within 5, but 100 and 104 do
             // not because 4 exceeds 2.
-            return Math.Abs(x - y) <= Math.Max((double)tolerance, 0.005 * Math.Max(Math.Abs(x), Math.Abs(y)));
+            return Math.Abs(x - y) <= Math.Max(tolerance, 0.005 * Math.Max(Math.Abs(x), Math.Abs(y)));
         }
 
         if (first == null || second == null || first.Count != second.Count)

@@ -10,7 +10,7 @@ internal sealed partial class CorridorSegmentBuilder {
         List<CorridorBinding> bindings = new List<CorridorBinding>();
         IEnumerable<VHelper.FreewayCorridorDefinition> corridors = selectedOnly
             ? new[] { file.GetSelectedFreewayCorridor() }
-            : (IEnumerable<VHelper.FreewayCorridorDefinition>)(file.FreewayCorridors ?? new List<VHelper.FreewayCorridorDefinition>());
+            : file.FreewayCorridors ?? new List<VHelper.FreewayCorridorDefinition>();
         foreach (VHelper.FreewayCorridorDefinition corridor in corridors) {
             if (corridor == null) {
                 continue;

@@ -32,7 +32,7 @@ internal sealed partial class CorridorSegmentBuilder {
             System.Collections.Generic.List<long> ids;
             // A null path, a sequence IdParser cannot parse, or an id list that NetworkHelpers.CheckLinkAndConnectorExist
             // rejects stops the whole build with an exception before any path set is built.
-            bool invalid = path == null || !IdParser.TryParseIdList(path.LinkConnectorSequence, out ids) || !NetworkHelpers.CheckLinkAndConnectorExist(network, (System.Collections.Generic.IList<long>)ids);
+            bool invalid = path == null || !IdParser.TryParseIdList(path.LinkConnectorSequence, out ids) || !NetworkHelpers.CheckLinkAndConnectorExist(network, ids);
             if (invalid) {
                 throw new System.InvalidOperationException("Each freeway path must be an exact consecutive [Node] [Link or Connector] [Node]* Link? [Node] sequence.");
             }
@@ -41,7 +41,7 @@ internal sealed partial class CorridorSegmentBuilder {
     private System.Collections.Generic.List<NetworkElement> BuildArterialSegments(VHelper.FreewayCorridorDefinition corridor) {
         // All freeway corridors of the file are passed in with GetCorridorLinks as the loader, and
         // the result is sorted by ascending element Id.
-        System.Collections.Generic.List<NetworkElement> segments = System.Linq.Enumerable.ToList<NetworkElement>(System.Linq.Enumerable.OrderBy<NetworkElement, int>(CorridorBuilder2.BuildCorridorPlan(network, file, corridor, (System.Collections.Generic.IEnumerable<VHelper.FreewayCorridorDefinition>)file.FreewayCorridors, new System.Func<VHelper.FreewayCorridorDefinition, System.Collections.Generic.List<NetworkElement>>(GetCorridorLinks)).GetElements(), element => element.ZoneId));
+        System.Collections.Generic.List<NetworkElement> segments = System.Linq.Enumerable.ToList<NetworkElement>(System.Linq.Enumerable.OrderBy<NetworkElement, int>(CorridorBuilder2.BuildCorridorPlan(network, file, corridor, file.FreewayCorridors, new System.Func<VHelper.FreewayCorridorDefinition, System.Collections.Generic.List<NetworkElement>>(GetCorridorLinks)).GetElements(), element => element.ZoneId));
         return segments;
     }
     private System.Collections.Generic.List<NetworkElement> GetCorridorLinks(VHelper.FreewayCorridorDefinition corridor) {

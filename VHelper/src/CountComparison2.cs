@@ -116,7 +116,7 @@ internal static class ArrowLabelRenderer
             // This is a reference comparison. It is always true when reverseDirection is null, and
             // then the second label sits at the origin and points backwards. Any other instance
             // puts it at the end point, pointing forwards.
-            bool implicitContinuation = (object)other == (object)obj.Opposite();
+            bool implicitContinuation = other == obj.Opposite();
             DrawLabel(target, pixelsPerDip, other.Name, (implicitContinuation ? origin : point) + vector2 * reverseOffset, implicitContinuation ? (-vector) : vector);
         }
     }
@@ -477,9 +477,9 @@ internal sealed class CountComparison2 : System.ComponentModel.INotifyPropertyCh
     internal void RefreshThreshold(int threshold)
     {
         int num = Math.Max(0, threshold);
-        IsOverThreshold = ((!DifferencePercent.HasValue) ? (Math.Abs(Difference) > 1E-06) : (Math.Abs(DifferencePercent.Value) > (double)num));
+        IsOverThreshold = ((!DifferencePercent.HasValue) ? (Math.Abs(Difference) > 1E-06) : (Math.Abs(DifferencePercent.Value) > num));
         double? num2 = (ODME.HasValue ? ComputePercent(ODME.Value, Assigned) : 0.0);
-        IsODMEApart = ODME.HasValue && (num2.HasValue ? (Math.Abs(num2.Value) > (double)num) : (Math.Abs(Assigned - ODME.Value) >= 0.5));
+        IsODMEApart = ODME.HasValue && (num2.HasValue ? (Math.Abs(num2.Value) > num) : (Math.Abs(Assigned - ODME.Value) >= 0.5));
     }
 
     /// <summary>

@@ -147,7 +147,7 @@ internal static class CountFitCalculator
             fit.Simulated = Round(fit.Simulated / fittedHours);
             fit.Difference = Round(fit.Simulated - fit.Count);
             // The percentage stays null when the count is zero.
-            fit.PercentDifference = fit.Count > 0 ? Round(100 * fit.Difference / fit.Count) : (double?)null;
+            fit.PercentDifference = fit.Count > 0 ? Round(100 * fit.Difference / fit.Count) : null;
             fit.Geh = Round(TrafficStatistics.SymmetricDivergence(fit.Simulated, fit.Count));
             result.Links.Add(fit);
         }

@@ -139,7 +139,7 @@ public sealed class ConflictIssue
     internal ConflictArea FindConflictArea(VISSIMNetwork network)
     {
         ConflictArea area;
-        var r = !GetConflictAreaId().HasValue || network == null || !network.ConflictAreas.TryGetValue(GetConflictAreaId().Value, out area) ? (ConflictArea)null : area;
+        var r = !GetConflictAreaId().HasValue || network == null || !network.ConflictAreas.TryGetValue(GetConflictAreaId().Value, out area) ? null : area;
         return r;
     }
 

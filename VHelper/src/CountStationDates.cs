@@ -41,7 +41,7 @@ internal static partial class CountStationDates
             .Where(station => DateSelectorCache.Instance.IsActiveStation(station));
         foreach (CountStation station in stations)
         {
-            IEnumerable<DateTime> dates = ((IEnumerable<CountStationDay>)station.Days)
+            IEnumerable<DateTime> dates = station.Days
                 .Select(day => DateSelectorCache.Instance.GetCountDayDate(day))
                 .Where(date => date.HasValue)
                 .Select(date => date.Value)
@@ -97,7 +97,7 @@ internal static partial class CountStationDates
             }
             else
             {
-                List<DateTime> selected = ((IEnumerable<DateTime>)state.GetDates())
+                List<DateTime> selected = state.GetDates()
                     .Select(date => DateSelectorCache.Instance.SelectAvailableDate(date))
                     .ToList();
                 List<DateTime> matching = dates.Where(selected.Contains).ToList();

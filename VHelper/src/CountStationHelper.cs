@@ -95,7 +95,7 @@ internal static class CountStationHelper
         foreach (var day in station.Days.Where(d => d.Day.HasValue).OrderBy(d => d.Day.Value))
         {
             var volumes = day.Volumes() ?? new double[0];
-            Func<int, double?> volumeAt = time => time >= 0 && time < volumes.Length ? volumes[time] : (double?)null;
+            Func<int, double?> volumeAt = time => time >= 0 && time < volumes.Length ? volumes[time] : null;
             // Only active steps inside the day's array with non-negative volumes count, so
             // negative entries act as gaps.
             var counts = activeStepStarts.Where(time => time >= 0 && time < volumes.Length && volumes[time] >= 0).Select(time => Tuple.Create(time, volumes[time])).ToList();
@@ -120,7 +120,7 @@ internal static class CountStationHelper
             sample.SetSampleCount(peak.Item1);
             sample.SetElapsed(medianValue);
             sample.SetScaleY(median[median.Count - 1]);
-            sample.SetTarget(alignedCounts.Count <= 0 ? (double?)null : alignedCounts.Max());
+            sample.SetTarget(alignedCounts.Count <= 0 ? null : alignedCounts.Max());
             sample.SetActive(hasTopHours);
             // Uses the average of the values at or above the median, falling back to the daily
             // mean when that set is empty.

@@ -11,6 +11,6 @@ internal sealed partial class CountStationSeries
     /// </summary>
     internal double? GetAverageSpeed()
     {
-        return samples.Count == 0 ? (double?)null : samples.Average(s => s.GetOffsetY());
+        return samples.Count == 0 ? null : samples.Average(s => s.GetOffsetY());
     }
 }

@@ -433,7 +433,7 @@ internal static partial class DemandFlowHelper
         var expressValue = path.MaxSpeed.HasValue ? path.MaxSpeed.Value : 0d;
         path.MinSpeed = expressValue <= path.GetSpeed().Value
             ? path.GetSpeed().Value - expressValue
-            : (double?)null;
+            : null;
     }
 
     /// <summary>

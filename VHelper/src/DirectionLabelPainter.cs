@@ -136,10 +136,10 @@ public static class DirectionLabelPainter
 			// The reserved square keeps every group's first attempt off the junction centre; for
 			// example, clearRadius 15 at (100,100) reserves a 30 by 30 rectangle starting at
 			// (85,85).
-			bool hasClearArea = clearRadius > (double)0;
+			bool hasClearArea = clearRadius > 0;
 			if (hasClearArea)
 			{
-				occupied.Add(new Rect(origin.X - clearRadius, origin.Y - clearRadius, clearRadius * (double)2, clearRadius * (double)2));
+				occupied.Add(new Rect(origin.X - clearRadius, origin.Y - clearRadius, clearRadius * 2, clearRadius * 2));
 			}
 			// sign picks the side of the direction line on which labels stack. The same ShowLabels
 			// flag also picks the sort order in FilterAndSortItems.
@@ -162,7 +162,7 @@ public static class DirectionLabelPainter
 					direction = DiagramDrawing.ParseDirection(name);
 					// Each attempt moves out by at least 10. With baseOffset 20 and font size 12
 					// the step is 18, so the attempts sit at 20, 38, 56, 74 and 92.
-					distance = baseOffset + (double)attempt * Math.Max(10.0, settings.NodeLabelFontSize * 1.5);
+					distance = baseOffset + attempt * Math.Max(10.0, settings.NodeLabelFontSize * 1.5);
 					bool hasTarget = target != null;
 					double reach;
 					if (hasTarget)
@@ -177,8 +177,8 @@ public static class DirectionLabelPainter
 						// reach is the farthest obstacle projection onto the flipped direction,
 						// floored at zero, so the anchor starts beyond every obstacle on that
 						// side. With no obstacles it is zero.
-						reach = ((obstacles != null && obstacles.Count > (int)0) ? Math.Max((double)0, Enumerable.Max(obstacles, (Point point) => Vector.Multiply(Point.Subtract(point, origin), flipped))) : 0.0);
-						anchor = DiagramDrawing.OffsetPoint(origin, flipped, reach + distance, (double)0);
+						reach = ((obstacles != null && obstacles.Count > 0) ? Math.Max(0, Enumerable.Max(obstacles, (Point point) => Vector.Multiply(Point.Subtract(point, origin), flipped))) : 0.0);
+						anchor = DiagramDrawing.OffsetPoint(origin, flipped, reach + distance, 0);
 					}
 					foreach (ApproachGeometry groupItem in group) {
 						// Items are changed on every attempt, so afterwards they carry the
@@ -207,8 +207,8 @@ public static class DirectionLabelPainter
 						// Example with no target, large label size 4, clamped size 10, spacing 14
 						// and index 2: (0 + 4 + 5 + 28) times sign gives 37 or -37 across the
 						// direction line.
-						double offset = (Math.Max((double)0, (target != null) ? target.Priority / 2 : (double)0) + settings.GetLargeLabelSize() + settings.GetClampedLabelSize() / (double)2 + spacing * (double)index) * (double)sign;
-						Point position = DiagramDrawing.OffsetPoint(anchor, RoadGeometry.FlipY(direction), (double)0, offset);
+						double offset = (Math.Max(0, (target != null) ? target.Priority / 2 : 0) + settings.GetLargeLabelSize() + settings.GetClampedLabelSize() / 2 + spacing * index) * sign;
+						Point position = DiagramDrawing.OffsetPoint(anchor, RoadGeometry.FlipY(direction), 0, offset);
 						labelVisual = new DrawingVisual();
 						DiagramDrawing.DrawSegmentLabels(labelVisual, position, new ApproachGeometry[]
 						{

@@ -33,7 +33,7 @@ internal sealed class DirectionPair<T0, T1>
     {
         var rhsTmp = obj as DirectionPair<T0, T1>;
 
-        return (object)this == rhsTmp || (rhsTmp != null && EqualityComparer<T0>.Default.Equals(_direction, rhsTmp._direction) && EqualityComparer<T1>.Default.Equals(_routeId, rhsTmp._routeId));
+        return this == rhsTmp || (rhsTmp != null && EqualityComparer<T0>.Default.Equals(_direction, rhsTmp._direction) && EqualityComparer<T1>.Default.Equals(_routeId, rhsTmp._routeId));
     }
 
     public override int GetHashCode()

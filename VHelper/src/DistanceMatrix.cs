@@ -43,7 +43,7 @@ internal sealed class LabeledPair<T0, T1>(T0 label, T1 start)
 
     public override string ToString() =>
         string.Format(
-            (IFormatProvider)null,
+            null,
             RuntimeGuard.Lookup(1924538720),
             labelValue?.ToString(),
             startValue?.ToString());

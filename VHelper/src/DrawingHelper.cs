@@ -160,9 +160,9 @@ internal static partial class DrawingHelper
 		var geometryContext = geometry.Open();
 		// The size/2 halves use integer division. For size 5, left = center+(-2,2), right =
 		// center+(2,2) and top = center+(0,-2.8284).
-		var left = RoadGeometry.OffsetPoint(center, (double)(-size / 2), (double)(size / 2));
+		var left = RoadGeometry.OffsetPoint(center, -size / 2, size / 2);
 		var top = RoadGeometry.OffsetPoint(center, 0d, -size / 2 * 1.4142);
-		var right = RoadGeometry.OffsetPoint(center, (double)(size / 2), (double)(size / 2));
+		var right = RoadGeometry.OffsetPoint(center, size / 2, size / 2);
 		geometryContext.BeginFigure(left, true, true);
 		geometryContext.LineTo(top, true, true);
 		geometryContext.LineTo(right, true, true);

@@ -402,7 +402,7 @@ public sealed partial class ExcelRangeReader : NameCodeReaderBase
 
 	private static string CellText(IXLCell? a)
 	{
-		bool b = (object?)a == null;
+		bool b = a == null;
 		string d;
 		if (b)
 		{

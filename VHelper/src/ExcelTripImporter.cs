@@ -222,8 +222,8 @@ public sealed class ExcelTripImporter
         // Headers come from the worksheet row directly above the range and are stored with
         // range-relative column numbers so they match range.Cell. When the range starts on row 1
         // there is no row above it, so Math.Max makes row 1 itself the header row.
-        int headerRow = Math.Max(1, ((IXLRangeBase)range).FirstCell().Address.RowNumber - 1);
-        int firstColumn = ((IXLRangeBase)range).FirstCell().Address.ColumnNumber;
+        int headerRow = Math.Max(1, range.FirstCell().Address.RowNumber - 1);
+        int firstColumn = range.FirstCell().Address.ColumnNumber;
         for (int offset = 0; offset < range.ColumnCount(); offset++)
         {
             string header = this.GetCellText(worksheet.Cell(headerRow, firstColumn + offset));
@@ -298,7 +298,7 @@ public sealed class ExcelTripImporter
                 bool isLetters = this.TryParseColumnLetters(key, out int sheetColumn);
                 if (isLetters)
                 {
-                    int firstColumn = ((IXLRangeBase)range).FirstCell().Address.ColumnNumber;
+                    int firstColumn = range.FirstCell().Address.ColumnNumber;
                     int relative = sheetColumn - firstColumn + 1;
                     bool inRange = relative >= 1 && relative <= range.ColumnCount();
                     if (inRange)

@@ -534,7 +534,7 @@ public sealed partial class FreewayAnalyzer
     {
         if (period == null)
             throw new ArgumentNullException("period");
-        return period.GetOffsets().TryGetValue(rampId, out int volume) ? (double)(volume) : 0;
+        return period.GetOffsets().TryGetValue(rampId, out int volume) ? volume : 0;
     }
 
     /// <summary>
@@ -991,7 +991,7 @@ public sealed partial class FreewayAnalyzer
                     TrackEntry ramp = cases[t].GetSegment().FindRamp(key);
                     return ramp == null ? 1 : Math.Max(1, ramp.Index());
                 });
-                mainlineShare = (double)mainlineLanes / (double)(mainlineLanes + rampLanes);
+                mainlineShare = mainlineLanes / (double)(mainlineLanes + rampLanes);
             }
 
             AllocateCapacity(mainlineDemand, onRampTotal, available[t], upstreamStep, onRampStep, out double mainlineServed, out double rampServed, mainlineShare);

@@ -21,7 +21,7 @@ using NLog;
             /// <summary>
             /// The slot's offset for the link, or null when the slot has none for it.
             /// </summary>
-            internal static int? FindOffset(TimeWindowSettings slot, long linkId) { return slot.GetOffsets().TryGetValue(linkId, out int offset) ? offset : (int?)null; }
+            internal static int? FindOffset(TimeWindowSettings slot, long linkId) { return slot.GetOffsets().TryGetValue(linkId, out int offset) ? offset : null; }
             /// <summary>
             /// Gives the first lane of each lane set the routed values of the routed lane set on the
             /// same link: the routed mainline volume becomes its minimum and the routed ramp volumes

@@ -29,7 +29,7 @@ internal sealed class IdToDescriptionConverter : IValueConverter
 
         LinkTypeSummary summary = LinkTypeSummary.GetSummaryOrEmpty(summaries, (int)value);
         // The code is cast to object so both branches of the conditional share one type.
-        return showDescription ? summary.Description : (object)summary.GetSummaryCode();
+        return showDescription ? summary.Description : summary.GetSummaryCode();
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -163,7 +163,7 @@ internal sealed partial class LaneChangeAnalyzer
         HashSet<int> typeIds = new HashSet<int>(distributionsByDecision.Values.SelectMany((Dictionary<int, int> distributions) => distributions.Keys));
         foreach (ItemInfo composition in network.VehicleCompositions.Values)
         {
-            typeIds.UnionWith((IEnumerable<int>)composition.GetCounts().Keys);
+            typeIds.UnionWith(composition.GetCounts().Keys);
         }
         relevantVehicleTypes = network.VehicleTypes.Where((VISSIMVehicleType type) => typeIds.Contains(type.ID)).ToList();
     }
@@ -197,7 +197,7 @@ internal sealed partial class LaneChangeAnalyzer
     {
         if (cycleIds != null && cycleIds.Count > 0)
         {
-            (pendingDependencies ?? (pendingDependencies = new HashSet<int>())).UnionWith((IEnumerable<int>)cycleIds);
+            (pendingDependencies ?? (pendingDependencies = new HashSet<int>())).UnionWith(cycleIds);
         }
     }
 
@@ -211,7 +211,7 @@ internal sealed partial class LaneChangeAnalyzer
     {
         if (dependencies == null || dependencies.Count == 0)
         {
-            resolvedCache[key] = new HashSet<int>((IEnumerable<int>)result);
+            resolvedCache[key] = new HashSet<int>(result);
             conditionalCache.Remove(key);
             return;
         }
@@ -221,13 +221,13 @@ internal sealed partial class LaneChangeAnalyzer
         }
         // Drops existing entries whose dependency set is contained in the new one. Example: an
         // entry needing {1} is removed when one needing {1, 2} is stored.
-        entries.RemoveAll((KeyValuePair<HashSet<int>, HashSet<int>> entry) => entry.Key.IsSubsetOf((IEnumerable<int>)dependencies));
+        entries.RemoveAll((KeyValuePair<HashSet<int>, HashSet<int>> entry) => entry.Key.IsSubsetOf(dependencies));
         // Keeps at most 8 entries per key by dropping the oldest (index 0) before adding.
         if (entries.Count >= 8)
         {
             entries.RemoveAt(0);
         }
-        entries.Add(new KeyValuePair<HashSet<int>, HashSet<int>>(new HashSet<int>((IEnumerable<int>)dependencies), new HashSet<int>((IEnumerable<int>)result)));
+        entries.Add(new KeyValuePair<HashSet<int>, HashSet<int>>(new HashSet<int>(dependencies), new HashSet<int>(result)));
         foreach (int cycleId in dependencies)
         {
             RegisterCycleKey(cycleId, key);
@@ -253,17 +253,17 @@ internal sealed partial class LaneChangeAnalyzer
         }
         if (resolvedCache.TryGetValue(key, out result))
         {
-            result = new HashSet<int>((IEnumerable<int>)result);
+            result = new HashSet<int>(result);
             return true;
         }
         if (conditionalCache.TryGetValue(key, out var entries))
         {
             foreach (KeyValuePair<HashSet<int>, HashSet<int>> entry in entries)
             {
-                if (entry.Key.IsSubsetOf((IEnumerable<int>)activeCycleIds))
+                if (entry.Key.IsSubsetOf(activeCycleIds))
                 {
                     AddDependencies(entry.Key);
-                    result = new HashSet<int>((IEnumerable<int>)entry.Value);
+                    result = new HashSet<int>(entry.Value);
                     return true;
                 }
             }
@@ -310,7 +310,7 @@ internal sealed partial class LaneChangeAnalyzer
                     // be visited.
                     break;
                 }
-                dependencies.UnionWith((IEnumerable<int>)remaining);
+                dependencies.UnionWith(remaining);
                 foreach (int other in remaining)
                 {
                     RegisterCycleKey(other, key);
@@ -968,13 +968,13 @@ internal sealed partial class LaneChangeAnalyzer
                         laneSet = new HashSet<int>();
                         laneDistributions.Add(type.ID, laneSet);
                     }
-                    laneSet.UnionWith((IEnumerable<int>)distributions);
+                    laneSet.UnionWith(distributions);
                     if (!state.DistributionsByType.TryGetValue(type.ID, out var stateSet))
                     {
                         stateSet = new HashSet<int>();
                         state.DistributionsByType.Add(type.ID, stateSet);
                     }
-                    stateSet.UnionWith((IEnumerable<int>)distributions);
+                    stateSet.UnionWith(distributions);
                 }
                 List<double> speeds = new List<double>();
                 // For all types the section speed is the lowest mean among types with a nonzero
@@ -1015,7 +1015,7 @@ internal sealed partial class LaneChangeAnalyzer
     /// </summary>
     private static void AddBreakpoint(SortedSet<double> breakpoints, double time, int start, int end)
     {
-        if (time > (double)start && time < (double)end)
+        if (time > start && time < end)
         {
             breakpoints.Add(time);
         }
@@ -1071,7 +1071,7 @@ internal sealed partial class LaneChangeAnalyzer
         // same point in the same lane except this lane.
         HashSet<int> downstream = TraceLink(connector.EndTick(), toLane, connector.EndDistance(), vehicleType, new SearchState(), false, true, false);
         bool hasDownstream = downstream.Count > 0;
-        downstream.UnionWith((IEnumerable<int>)GetParallelConnectorDistributions(connector, toLane, vehicleType, lane, false));
+        downstream.UnionWith(GetParallelConnectorDistributions(connector, toLane, vehicleType, lane, false));
         // Carrying more than one ID is a conflict in itself.
         bool conflicting = distributions.Count > 1 || HasDifferentDistribution(distributions, downstream);
         List<int> conflictingNeighbours = new List<int>();
@@ -1090,7 +1090,7 @@ internal sealed partial class LaneChangeAnalyzer
                 if (neighbour > 0 && neighbour <= toLink.NumofLanes)
                 {
                     HashSet<int> neighbourDistributions = TraceLink(connector.EndTick(), neighbour, connector.EndDistance(), vehicleType, new SearchState(), false, true, false);
-                    neighbourDistributions.UnionWith((IEnumerable<int>)GetParallelConnectorDistributions(connector, neighbour, vehicleType, -1, true));
+                    neighbourDistributions.UnionWith(GetParallelConnectorDistributions(connector, neighbour, vehicleType, -1, true));
                     if (HasDifferentDistribution(distributions, neighbourDistributions))
                     {
                         conflictingNeighbours.Add(neighbour);
@@ -1153,7 +1153,7 @@ internal sealed partial class LaneChangeAnalyzer
                 {
                     continue;
                 }
-                distributions.UnionWith((IEnumerable<int>)TraceConnector(other, lane, vehicleType, new SearchState(), false));
+                distributions.UnionWith(TraceConnector(other, lane, vehicleType, new SearchState(), false));
             }
         }
         return distributions;
@@ -1275,7 +1275,7 @@ internal sealed partial class LaneChangeAnalyzer
             // from adjacent lanes allowed to change into this one.
             if (connector.GetFromLanes()[lane] > 0)
             {
-                result.UnionWith((IEnumerable<int>)TraceLink(connector.StartTick(), connector.GetFromLanes()[lane], connector.StartDistance() + 2E-06, vehicleType, state, outgoing, true, false));
+                result.UnionWith(TraceLink(connector.StartTick(), connector.GetFromLanes()[lane], connector.StartDistance() + 2E-06, vehicleType, state, outgoing, true, false));
             }
             int[] neighbours = new int[2]
             {
@@ -1286,7 +1286,7 @@ internal sealed partial class LaneChangeAnalyzer
             {
                 if (CanChangeConnectorLane(connector, neighbour, lane, vehicleType))
                 {
-                    result.UnionWith((IEnumerable<int>)TraceConnector(connector, neighbour, position, vehicleType, state, outgoing));
+                    result.UnionWith(TraceConnector(connector, neighbour, position, vehicleType, state, outgoing));
                 }
             }
         }, null);
@@ -1309,13 +1309,13 @@ internal sealed partial class LaneChangeAnalyzer
             if (state.Results.TryGetValue(stateKey, out var partialResult))
             {
                 state.LowLink = Math.Min(state.LowLink, index);
-                return new HashSet<int>((IEnumerable<int>)partialResult);
+                return new HashSet<int>(partialResult);
             }
             // Visited but no longer holding a partial result means its component finished earlier
             // in this search.
             KeyValuePair<HashSet<int>, HashSet<int>> completed = state.Completed[stateKey];
             AddDependencies(completed.Value);
-            return new HashSet<int>((IEnumerable<int>)completed.Key);
+            return new HashSet<int>(completed.Key);
         }
         index = state.Indices.Count;
         state.Indices.Add(stateKey, index);
@@ -1350,7 +1350,7 @@ internal sealed partial class LaneChangeAnalyzer
         // nothing is cached yet.
         if (lowLink < index)
         {
-            return new HashSet<int>((IEnumerable<int>)result);
+            return new HashSet<int>(result);
         }
         List<string> component = new List<string>();
         HashSet<int> componentResult = new HashSet<int>();
@@ -1359,7 +1359,7 @@ internal sealed partial class LaneChangeAnalyzer
         {
             member = state.Stack.Pop();
             component.Add(member);
-            componentResult.UnionWith((IEnumerable<int>)state.Results[member]);
+            componentResult.UnionWith(state.Results[member]);
         }
         while (member != stateKey);
         // Fallbacks run only when the whole component found nothing and at least one member has
@@ -1396,7 +1396,7 @@ internal sealed partial class LaneChangeAnalyzer
                     Func<HashSet<int>> func = state.Fallbacks[key];
                     if (func != null)
                     {
-                        fallbackResult.UnionWith((IEnumerable<int>)func());
+                        fallbackResult.UnionWith(func());
                     }
                 }
             }
@@ -1418,10 +1418,10 @@ internal sealed partial class LaneChangeAnalyzer
             {
                 componentResult = fallbackResult;
             }
-            HashSet<int> merged = ((dependencies == null) ? new HashSet<int>() : new HashSet<int>((IEnumerable<int>)dependencies));
+            HashSet<int> merged = ((dependencies == null) ? new HashSet<int>() : new HashSet<int>(dependencies));
             if (fallbackDependencies != null)
             {
-                merged.UnionWith((IEnumerable<int>)fallbackDependencies);
+                merged.UnionWith(fallbackDependencies);
             }
             // The component does not depend on itself. An empty fallback rewrites earlier entries
             // that depended on this cycle.
@@ -1441,7 +1441,7 @@ internal sealed partial class LaneChangeAnalyzer
         foreach (string key in component)
         {
             StoreResult(state.CacheKeys[key], componentResult, dependencies);
-            state.Completed[key] = new KeyValuePair<HashSet<int>, HashSet<int>>(new HashSet<int>((IEnumerable<int>)componentResult), dependencies);
+            state.Completed[key] = new KeyValuePair<HashSet<int>, HashSet<int>>(new HashSet<int>(componentResult), dependencies);
         }
         foreach (string key in component)
         {
@@ -1523,7 +1523,7 @@ internal sealed partial class LaneChangeAnalyzer
                 {
                     if (connector.GetToLanes()[i] == lane)
                     {
-                        result.UnionWith((IEnumerable<int>)TraceConnector(connector, i, vehicleType, state, outgoing));
+                        result.UnionWith(TraceConnector(connector, i, vehicleType, state, outgoing));
                     }
                 }
             }
@@ -1563,7 +1563,7 @@ internal sealed partial class LaneChangeAnalyzer
                     queue.Enqueue(neighbour);
                     continue;
                 }
-                distributions.UnionWith((IEnumerable<int>)found);
+                distributions.UnionWith(found);
                 if (distributions.Count > 1)
                 {
                     return new HashSet<int>();

@@ -418,7 +418,7 @@ public partial class LinkModel : ISpatialData
             {
                 // The empty set lists the network's vehicle types, or no types when no network is
                 // set.
-                volumes = VehicleInputData.CreateEmptyVolume((IEnumerable<VISSIMVehicleType>)(GetNetwork()?.VehicleTypes ?? new List<VISSIMVehicleType>()));
+                volumes = VehicleInputData.CreateEmptyVolume(GetNetwork()?.VehicleTypes ?? new List<VISSIMVehicleType>());
             }
 
             return volumes;
@@ -446,7 +446,7 @@ public partial class LinkModel : ISpatialData
 
     public FitMetrics GetExtent()
     {
-        var extent = RoadGeometry.ComputeBounds((IEnumerable<Point>)GetPolyline());
+        var extent = RoadGeometry.ComputeBounds(GetPolyline());
         return extent;
     }
 
@@ -688,7 +688,7 @@ public partial class LinkModel : ISpatialData
         // The outline is built only while it is empty, so the flags of the first build decide the
         // polygon tested by later calls.
         BuildOutlinePoints(isSegment && GetNetwork() != null && !GetNetwork().IsNewXMLFormat, isSegment);
-        return RoadGeometry.IsPointInPolygon(point, (IEnumerable<Point>)GetOutlinePoints());
+        return RoadGeometry.IsPointInPolygon(point, GetOutlinePoints());
     }
 
     public string DesiredDirection
@@ -1019,7 +1019,7 @@ public partial class LinkModel : ISpatialData
     {
         // Only SegmentProfile instances report a value. Assignments are ignored because the setter
         // is empty; the same holds for the two properties below.
-        get => this is SegmentProfile ? (double?)LaneChangeDistance : null;
+        get => this is SegmentProfile ? LaneChangeDistance : null;
         set { }
     }
 
@@ -1256,7 +1256,7 @@ public partial class LinkModel : ISpatialData
         // Segment starts are converted to metres when the network uses imperial short distances,
         // and duplicates are removed. The pieces follow the sample order.
         var distances = ordered
-            .Select(x => UnitConverter.ToMetersIfImperial((double)x.SegStartDistance, GetNetwork().ShortDistanceUnit))
+            .Select(x => UnitConverter.ToMetersIfImperial(x.SegStartDistance, GetNetwork().ShortDistanceUnit))
             .Distinct()
             .ToList();
         var count = distances.Count();
@@ -1473,7 +1473,7 @@ public partial class LinkModel : ISpatialData
                     // With no samples, an issue is recorded on the network and 0 is returned.
                     AppUtilities.AddIssueRecord(GetNetwork(), RuntimeGuard.Lookup(1924140092), string.Format(RuntimeGuard.Lookup(1924140070), startTime), RuntimeGuard.Lookup(1924140037),
                         default(Point), default(RoutingEnums.ZoneType?), default(long?), default(long?), default(long?),
-                        (ReviewRecord)null, false, (VISSIMDiagnosticIssues)null, default(IssueSeverity), (IEnumerable<long>)null);
+                        null, false, null, default(IssueSeverity), null);
                     return 0d;
                 }
             case EvalMetric.Speed:
@@ -1513,7 +1513,7 @@ public partial class LinkModel : ISpatialData
 
                     AppUtilities.AddIssueRecord(GetNetwork(), RuntimeGuard.Lookup(1924140092), string.Format(RuntimeGuard.Lookup(1924140149), startTime), RuntimeGuard.Lookup(1924140037),
                         default(Point), default(RoutingEnums.ZoneType?), default(long?), default(long?), default(long?),
-                        (ReviewRecord)null, false, (VISSIMDiagnosticIssues)null, default(IssueSeverity), (IEnumerable<long>)null);
+                        null, false, null, default(IssueSeverity), null);
                     return 0d;
                 }
         }
@@ -1974,7 +1974,7 @@ public partial class LinkModel : ISpatialData
             distances = GetLinkSamples().Values
                 .Where(x => x.StartTime == startTime && x.LaneID == 1)
                 .OrderBy(x => x.LaneID)
-                .Select(x => UnitConverter.ToMetersIfImperial((double)x.SegStartDistance, GetNetwork().ShortDistanceUnit))
+                .Select(x => UnitConverter.ToMetersIfImperial(x.SegStartDistance, GetNetwork().ShortDistanceUnit))
                 .ToList();
         }
         else if (GetLinkSamples().Values.Any(x => x.StartTime == startTime && x.LaneID == 0))
@@ -1982,7 +1982,7 @@ public partial class LinkModel : ISpatialData
             distances = GetLinkSamples().Values
                 .Where(x => x.StartTime == startTime && x.LaneID == 0)
                 .OrderBy(x => x.LaneID)
-                .Select(x => UnitConverter.ToMetersIfImperial((double)x.SegStartDistance, GetNetwork().ShortDistanceUnit))
+                .Select(x => UnitConverter.ToMetersIfImperial(x.SegStartDistance, GetNetwork().ShortDistanceUnit))
                 .ToList();
         }
 

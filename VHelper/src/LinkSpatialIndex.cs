@@ -108,7 +108,7 @@ internal sealed partial class LinkSpatialIndex
 	private static Vector DirectionVector(int position)
 	{
 		// Rounding makes axis directions exact: position 2 gives (0, 1), not a tiny nonzero X.
-		return new Vector(Math.Round(Math.Cos((double)position * Math.PI / 4.0), 6), Math.Round(Math.Sin((double)position * Math.PI / 4.0), 6));
+		return new Vector(Math.Round(Math.Cos(position * Math.PI / 4.0), 6), Math.Round(Math.Sin(position * Math.PI / 4.0), 6));
 	}
 
 	private static Rect LabelRectAt(GeometryState node, Size size, int position)

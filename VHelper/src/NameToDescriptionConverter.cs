@@ -23,7 +23,7 @@ internal sealed class NameToDescriptionConverter : IValueConverter
     {
         // The value is passed to LookupTally unchecked, so any type or null reaches that lookup.
         ReferenceTally tally = ReferenceTally.LookupTally(tallies, value);
-        return showDescription ? tally.Description : (object)tally.TotalCount();
+        return showDescription ? tally.Description : tally.TotalCount();
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -39,7 +39,7 @@ internal static class NearestLookup {
             } else {
                 int nearest;
                 // The dictionary is non-empty here, so nearest is always one of its keys.
-                TryFindNearest((System.Collections.Generic.IEnumerable<int>)values.Keys, key, out nearest);
+                TryFindNearest(values.Keys, key, out nearest);
                 result = values[nearest];
             }
         }

@@ -444,7 +444,7 @@ internal static partial class NetworkEditHelpers
         }
         else
         {
-            result = ValidationResult.Invalid(string.Concat(new string[] { RuntimeGuard.Lookup(1924532223), startTime.ToString(), RuntimeGuard.Lookup(1924532201), string.Join<int>(RuntimeGuard.Lookup(1924542309), (IEnumerable<int>)network.StaticRoutingStartTimes), RuntimeGuard.Lookup(1924545334) }));
+            result = ValidationResult.Invalid(string.Concat(new string[] { RuntimeGuard.Lookup(1924532223), startTime.ToString(), RuntimeGuard.Lookup(1924532201), string.Join<int>(RuntimeGuard.Lookup(1924542309), network.StaticRoutingStartTimes), RuntimeGuard.Lookup(1924545334) }));
         }
         return result;
     }

@@ -196,8 +196,8 @@ internal sealed class NetworkElementProvider<T> : RuleBase where T : class, INum
     {
         return new CallbackHolder2
         {
-            Key = ((ILinkPosition)lane).LinkID,
-            Weight = ((ILinkPosition)lane).Position,
+            Key = lane.LinkID,
+            Weight = lane.Position,
             Getter = () => lane.LaneID,
             Setter = value => lane.LaneID = value
         };

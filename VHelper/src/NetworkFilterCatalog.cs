@@ -225,8 +225,8 @@ internal static partial class NetworkFilterCatalog
         double[] coordinates = InputHelpers.ToRoundedCoordinates(network, point);
         var networkObject = new NetworkObject { Type = type, Id = id };
         networkObject.Name = name ?? string.Empty;
-        networkObject.X = coordinates == null ? (double?)null : coordinates[0];
-        networkObject.Y = coordinates == null ? (double?)null : coordinates[1];
+        networkObject.X = coordinates == null ? null : coordinates[0];
+        networkObject.Y = coordinates == null ? null : coordinates[1];
         return networkObject;
     }
 
@@ -308,16 +308,16 @@ internal static partial class NetworkFilterCatalog
                 network,
                 name,
                 provider,
-                item => GetPoint(network, ((ILinkPosition)item).LinkID, ((ILinkPosition)item).Position),
+                item => GetPoint(network, item.LinkID, item.Position),
                 (item, attributes) =>
                 {
                     // The shared keys are written before addAttributes runs, so a type-specific
                     // callback that uses the same key overwrites them.
-                    attributes[RuntimeGuard.Lookup(1924545839)] = ((ILinkPosition)item).LinkID;
+                    attributes[RuntimeGuard.Lookup(1924545839)] = item.LinkID;
                     attributes[RuntimeGuard.Lookup(1924531688)] = item.LaneID;
                     // The stored position is rounded, while GetPoint above uses the unrounded
                     // position.
-                    attributes[RuntimeGuard.Lookup(1924531677)] = RoundPosition(((ILinkPosition)item).Position);
+                    attributes[RuntimeGuard.Lookup(1924531677)] = RoundPosition(item.Position);
                     addAttributes(item, attributes);
                 })
         };

@@ -318,7 +318,7 @@ internal static partial class NetworkLoader
 		{
 			if (dictionary.ContainsKey(key))
 			{
-				throw new InvalidOperationException(string.Format(StringTable.Lookup(114501638), (object)dictionaryName, (object)key));
+				throw new InvalidOperationException(string.Format(StringTable.Lookup(114501638), dictionaryName, key));
 			}
 
 			dictionary.Add(key, value);
@@ -327,7 +327,7 @@ internal static partial class NetworkLoader
 		{
 			if (!dictionary.TryGetValue(key, out TValue value))
 			{
-				throw new KeyNotFoundException(string.Format(StringTable.Lookup(114501656), (object)dictionaryName, (object)key));
+				throw new KeyNotFoundException(string.Format(StringTable.Lookup(114501656), dictionaryName, key));
 			}
 
 			return value;

@@ -338,7 +338,7 @@ internal sealed class BehaviorParameter
         double minimum = (double)settings[GetSectionName() + "Min"];
         double? maximum = !hasOptionalMaximum || !(bool)settings[GetSectionName() + "MaxUnlimited"]
             ? (double)settings[GetSectionName() + "Max"]
-            : (double?)null;
+            : null;
         return FormatWithUnits(minimum, maximum, hasOptionalMaximum && (bool)settings[GetSectionName() + "Optional"]);
     }
 

@@ -155,7 +155,7 @@ internal static partial class NetworkRenderer
             // DarkOrange at 2, otherwise SlateGray at 1.2. Curve control points get the same
             // offset as the end points so the curve stays parallel. The label brush is DarkOrange
             // only on a mismatch; null lets DrawLinkSegment fall back to the line brush.
-            DrawLinkSegment(linkLayer, start + offset, end + offset, highlighted ? Brushes.Goldenrod : (mismatch ? Brushes.DarkOrange : Brushes.SlateGray), highlighted ? 3 : (mismatch ? 2 : 1.2), labelInfo, label, link.IsCurve ? (Point?)(link.CurvePoint1 + offset) : null, link.IsCurve ? (Point?)(link.CurvePoint2 + offset) : null, flipSide, mismatch ? Brushes.DarkOrange : null);
+            DrawLinkSegment(linkLayer, start + offset, end + offset, highlighted ? Brushes.Goldenrod : (mismatch ? Brushes.DarkOrange : Brushes.SlateGray), highlighted ? 3 : (mismatch ? 2 : 1.2), labelInfo, label, link.IsCurve ? link.CurvePoint1 + offset : null, link.IsCurve ? link.CurvePoint2 + offset : null, flipSide, mismatch ? Brushes.DarkOrange : null);
         }
 
         root.Children.Add(linkLayer);
@@ -915,7 +915,7 @@ internal static partial class NetworkRenderer
             targetsByKey.TryGetValue(KeyBuilder.FormatKey(matcher.linkKey), out matcher.target);
             // The fitted value exists only when the road has a target and the result has a row for
             // that target.
-            double? fitValue = (matcher.target != null && fitValues.TryGetValue(matcher.target.Key, out double value)) ? value : (double?)null;
+            double? fitValue = (matcher.target != null && fitValues.TryGetValue(matcher.target.Key, out double value)) ? value : null;
             string text = FormatTargetLabel(matcher.target, matcher.linkKey, showLabels, showVolumes, mode, fitValue);
             if (string.IsNullOrWhiteSpace(text))
             {
@@ -1539,7 +1539,7 @@ internal static partial class NetworkRenderer
     private static void DrawNodeMarker(DrawingVisual root, Point center, Brush brush, string label, long nodeId, string nodeLabel, bool isNode, bool isActualNode)
     {
         DrawingVisual drawingVisual = new DrawingVisual();
-        double num = (isNode ? Math.Max((double)(isActualNode ? 14 : 11), label.Length * 3.1 + 4.0) : 3.5);
+        double num = (isNode ? Math.Max(isActualNode ? 14 : 11, label.Length * 3.1 + 4.0) : 3.5);
         NodeLabel nodeLabelModel;
         using (DrawingContext drawingContext = drawingVisual.RenderOpen())
         {

@@ -220,8 +220,8 @@ internal sealed class NetworkRenderer2
             DrawingContext drawingContext = drawingVisual.RenderOpen();
             Vector vector = target.Location - source.Location;
             vector.Normalize();
-            Point point = RoadGeometry.OffsetPointByMode(source.Location, vector, (double)num, default(OffsetSide));
-            Point point2 = RoadGeometry.OffsetPointByMode(target.Location, vector, (double)num, default(OffsetSide));
+            Point point = RoadGeometry.OffsetPointByMode(source.Location, vector, num, default(OffsetSide));
+            Point point2 = RoadGeometry.OffsetPointByMode(target.Location, vector, num, default(OffsetSide));
             drawingContext.DrawLine(pen, point, point2);
             bool showLinkDirectionArrows = VHelper.Properties.Settings.Default.ShowLinkDirectionArrows;
             if (showLinkDirectionArrows)
@@ -243,7 +243,7 @@ internal sealed class NetworkRenderer2
                 string label = string.Format(StringTable.Lookup(114473024),
                     Math.Round(link.Flow, 0), Math.Round(link.Count, 0));
                 Point midpoint = RoadGeometry.GetMidpoint(source.Location, target.Location);
-                Point point4 = RoadGeometry.OffsetPointByMode(midpoint, vector, (double)num, default(OffsetSide));
+                Point point4 = RoadGeometry.OffsetPointByMode(midpoint, vector, num, default(OffsetSide));
                 DrawingVisual drawingVisual2 = VisualFactory.CreateTextVisual(label,
                     point4, VHelper.Properties.Settings.Default.NetworkObjectLabelFontSize,
                     LabelPen.Brush, TextAlignment.Center, false, false, 2, null, 2.5);

@@ -190,7 +190,7 @@ public static partial class NetworkReport
 	{
 		int idx = hoverInfo.IndexOf(HoverInfoMarker, StringComparison.Ordinal);
 		if (idx < 0 || string.IsNullOrWhiteSpace(detailedInfo))
-			return (object)hoverInfo.Replace(HoverInfoMarker, string.Empty);
+			return hoverInfo.Replace(HoverInfoMarker, string.Empty);
 
 		var header    = hoverInfo.Substring(0, idx).TrimEnd('\r', '\n');
 		var footer    = hoverInfo.Substring(idx + HoverInfoMarker.Length).TrimStart('\r', '\n');

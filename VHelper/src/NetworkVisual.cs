@@ -230,7 +230,7 @@ internal sealed class NetworkVisual
 
                 // The measured text size is passed to OrientLabel, which turns the label along the
                 // link direction.
-                Tuple<double, double> size = DrawingHelper.MeasureVisualText(label, text, (double)Settings.Default.NetworkObjectLabelFontSize, LabelPen.Brush, TextAlignment.Center);
+                Tuple<double, double> size = DrawingHelper.MeasureVisualText(label, text, Settings.Default.NetworkObjectLabelFontSize, LabelPen.Brush, TextAlignment.Center);
                 DrawingHelper.OrientLabel(label, labelPosition, direction, size, true);
                 linkVisual.Children.Add(label);
             }

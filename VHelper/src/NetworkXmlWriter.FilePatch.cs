@@ -117,7 +117,7 @@ internal static partial class NetworkXmlWriter
                 continue;
             List<object> originalKeys;
             network.GetEditTracker().GetExtraRowSlots().TryGetValue(roadId, out originalKeys);
-            ConflictResult result = UpdateLinkPoints(element, index.GetElementPrefix(), roadId, originalKeys, (IList<Coordinate>)road.GetPoints3D(), GetRoadPoints(network, road), network.GetExtraState(), ref changed);
+            ConflictResult result = UpdateLinkPoints(element, index.GetElementPrefix(), roadId, originalKeys, road.GetPoints3D(), GetRoadPoints(network, road), network.GetExtraState(), ref changed);
             // Only links whose points moved are stored, so an empty objects map later makes
             // RemoveOrphanElements do nothing.
             if (!result.IsUnchanged())
@@ -141,7 +141,7 @@ internal static partial class NetworkXmlWriter
             {
                 LinkModel road;
                 if (!index.GetElementSet().Contains(entry.Value) && !network.GetEditTracker().GetInvalidatedIds().Contains(entry.Key) && network.TryGetRoad(entry.Key, out road))
-                    UpdateLinkPoints(entry.Value, index.GetElementPrefix(), entry.Key, null, (IList<Coordinate>)road.GetPoints3D(), GetRoadPoints(network, road), null, ref changed);
+                    UpdateLinkPoints(entry.Value, index.GetElementPrefix(), entry.Key, null, road.GetPoints3D(), GetRoadPoints(network, road), null, ref changed);
             }
         }
         return changed;
@@ -498,7 +498,7 @@ internal static partial class NetworkXmlWriter
         PointClosure closure = new PointClosure();
         closure.Network = network;
         closure.Projection = road;
-        return Enumerable.Select<Coordinate, Point>((IEnumerable<Coordinate>)closure.Projection.GetPoints3D(), closure.ToFramePoint).ToList();
+        return Enumerable.Select<Coordinate, Point>(closure.Projection.GetPoints3D(), closure.ToFramePoint).ToList();
     }
 
     private static List<Point> GetConnectorPoints(VHelper.VISSIMNetwork network, IEnumerable<Coordinate> points)

@@ -57,7 +57,7 @@ internal static partial class NetworkXmlWriter
 			}
 			// The first UpdateLinkPoints call edits the source link with SourcePointKeys, SourcePointsBefore and the extra
 			// state, and its ConflictResult is checked before any cloning.
-			var conflict = NetworkXmlWriter.UpdateLinkPoints(sourceLink, linkPath, split.SourceLinkId, split.SourcePointKeys, (System.Collections.Generic.IList<Coordinate>)split.SourcePointsBefore, NetworkXmlWriter.GetConnectorPoints(network, (System.Collections.Generic.IEnumerable<Coordinate>)split.SourcePointsBefore), network.GetExtraState(), ref changed);
+			var conflict = NetworkXmlWriter.UpdateLinkPoints(sourceLink, linkPath, split.SourceLinkId, split.SourcePointKeys, split.SourcePointsBefore, NetworkXmlWriter.GetConnectorPoints(network, split.SourcePointsBefore), network.GetExtraState(), ref changed);
 			// When points moved, every element with the looked-up tag name goes to
 			// UpdatePositionReferences together with a one-entry map from the source id to this
 			// conflict.
@@ -87,9 +87,9 @@ internal static partial class NetworkXmlWriter
 			// SourcePointsBefore's points are boxed into one object list that is passed to both following calls;
 			// the source link then gets groups and the copy gets history, each with its own
 			// connector points.
-			var points = ((System.Collections.Generic.IEnumerable<Coordinate>)split.SourcePointsBefore).Select((Coordinate point) => (object)point).ToList();
-			NetworkXmlWriter.UpdateLinkPoints(sourceLink, linkPath, split.SourceLinkId, points, (System.Collections.Generic.IList<Coordinate>)split.groups, NetworkXmlWriter.GetConnectorPoints(network, (System.Collections.Generic.IEnumerable<Coordinate>)split.groups), null, ref changed);
-			NetworkXmlWriter.UpdateLinkPoints(copiedLink, linkPath, split.successCount, points, (System.Collections.Generic.IList<Coordinate>)split.history, NetworkXmlWriter.GetConnectorPoints(network, (System.Collections.Generic.IEnumerable<Coordinate>)split.history), null, ref changed);
+			var points = split.SourcePointsBefore.Select((Coordinate point) => (object)point).ToList();
+			NetworkXmlWriter.UpdateLinkPoints(sourceLink, linkPath, split.SourceLinkId, points, split.groups, NetworkXmlWriter.GetConnectorPoints(network, split.groups), null, ref changed);
+			NetworkXmlWriter.UpdateLinkPoints(copiedLink, linkPath, split.successCount, points, split.history, NetworkXmlWriter.GetConnectorPoints(network, split.history), null, ref changed);
 			// Every ancestor of either link element goes into Visited, so no candidate that is
 			// such an ancestor lands in pending.
 			visited.Visited = new System.Collections.Generic.HashSet<System.Xml.XmlElement>(new System.Xml.XmlElement[] { sourceLink, copiedLink }.SelectMany((System.Xml.XmlElement link) => GetAncestors(link)));
@@ -153,8 +153,8 @@ internal static partial class NetworkXmlWriter
 				}
 				// BuildPath gets the range ends, the old sequence, both link ids, failureCount and
 				// the start/end membership tests; its out value is discarded.
-				System.Collections.Generic.List<long> path = GeometryMath.BuildPath(startId, (System.Collections.Generic.IList<long>)linkIds, endId, split.SourceLinkId, split.successCount, split.failureCount, startLinks.Contains, endLinks.Contains, out _);
-				var differs = GeometryMath.SequenceDiffers((System.Collections.Generic.IList<long>)linkIds, (System.Collections.Generic.IList<long>)path);
+				System.Collections.Generic.List<long> path = GeometryMath.BuildPath(startId, linkIds, endId, split.SourceLinkId, split.successCount, split.failureCount, startLinks.Contains, endLinks.Contains, out _);
+				var differs = GeometryMath.SequenceDiffers(linkIds, path);
 				// Only a changed sequence is written back, into the list GetChildLinkIds reads, and
 				// the cache is replaced so later splits compare against this path.
 				if (differs)
@@ -451,7 +451,7 @@ internal static partial class NetworkXmlWriter
 			changed |= NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924548511), area.DisplayTypeID.ToString(CultureInfo.InvariantCulture), false);
 			changed |= NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924547831), area.Level.ToString(CultureInfo.InvariantCulture), false);
 			changed |= NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924553860), area.Name ?? string.Empty, false);
-			changed |= NetworkXmlWriter.SyncPolyline(Network, Document, element, (System.Collections.Generic.IList<System.Windows.Point>)area.Points, area.IsVisible());
+			changed |= NetworkXmlWriter.SyncPolyline(Network, Document, element, area.Points, area.IsVisible());
 			return changed;
 		}
 	}
@@ -475,7 +475,7 @@ internal static partial class NetworkXmlWriter
 			var changed = false;
 			changed |= NetworkXmlWriter.SetFlagAttribute(element, RuntimeGuard.Lookup(1924553860), measurement.Name ?? string.Empty, false);
 			System.Xml.XmlElement section;
-			var indent = NetworkXmlWriter.GetIndentOrDefault((System.Xml.XmlNode)element, RuntimeGuard.Lookup(1924480778));
+			var indent = NetworkXmlWriter.GetIndentOrDefault(element, RuntimeGuard.Lookup(1924480778));
 			foreach (var entry in new System.Tuple<string, long, double>[] { new System.Tuple<string, long, double>(RuntimeGuard.Lookup(1924422335), measurement.EndLinkID, measurement.EndLinkPos), new System.Tuple<string, long, double>(RuntimeGuard.Lookup(1924421901), measurement.StartLinkID, measurement.StartLinkPos) })
 			{
 				section = element[entry.Item1];

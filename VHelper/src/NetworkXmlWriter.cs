@@ -277,7 +277,7 @@ internal static partial class NetworkXmlWriter
     private static bool SyncItems<T>(VISSIMNetwork a, XmlDocument b, NetworkElementProvider<T> d, string[][] e, Func<T, XmlElement, bool> i, Func<long, T> j, IEnumerable<long> n, ElementCursor t) where T : class, INumberedItem
     {
         // When no cursor is passed in, a new one is built from the document, provider and network.
-        t = t ?? new ElementCursor(b, (RuleBase) d, a);
+        t = t ?? new ElementCursor(b, d, a);
         var writer = new MatchingElementWriter<T> { Cache = t, Source = d, Network = a, Document = b };
         // When no id list is given and the selection's vnj() check holds, the method returns false
         // without touching the document.

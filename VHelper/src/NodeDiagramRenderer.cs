@@ -1198,7 +1198,7 @@ public sealed partial class NodeDiagramRenderer : DiagramRendererBase {
     /// </summary>
     Nullable<NodeFlowScale> GetSharedScale(IEnumerable<Intersection> nodes) {
         return GetSettings().UseSharedNodeSankeyScale
-            ? (Nullable<NodeFlowScale>)NodeFlowScale.ForNodes(nodes)
+            ? NodeFlowScale.ForNodes(nodes)
             : null;
     }
     /// <summary>

@@ -42,8 +42,8 @@ internal sealed class OsmImporter
 				// Files ending in .pbf, in any letter case, are read as PBF; anything else is read
 				// as XML.
 				OsmStreamSource source = osmFilePath.ToLower().EndsWith(".pbf") 
-					? (OsmStreamSource)new PBFOsmStreamSource(filestream) 
-					: new XmlOsmStreamSource(filestream);
+					? new PBFOsmStreamSource(filestream)
+                    : new XmlOsmStreamSource(filestream);
 				
 				// ToDictionary throws on a duplicate node ID, and Id.Value throws when an ID is
 				// missing; either case ends in the rollback below.

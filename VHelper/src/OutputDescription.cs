@@ -113,7 +113,7 @@ internal sealed class FlowSeries
 		}
 		// Returns the mean of the per-key sums, so sums 40 and 60 give 50; null when no key had a
 		// full window.
-		return analyzed.Count == 0 ? (double?)null : analyzed.Average();
+		return analyzed.Count == 0 ? null : analyzed.Average();
 	}
 }
 

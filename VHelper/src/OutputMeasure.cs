@@ -180,7 +180,7 @@ internal sealed partial class OutputMeasure
         // settings object that picks the scale, the same one EvaluatePen uses.
         return colorScaleSelector == null || GetColorScale(context.GetResultReader()).IsMeasurable(value)
             ? value
-            : (double?)null;
+            : null;
     }
 
     public string FormatValue(double value)

@@ -29,7 +29,7 @@ using VHelper;
             /// which treat two nulls as equal.
             /// </summary>
             [System.Diagnostics.DebuggerHidden]
-            public override bool Equals(object obj) => this == (object)(obj as Pair<T0, T1>) || obj is Pair<T0, T1> && System.Collections.Generic.EqualityComparer<T0>.Default.Equals(first, ((Pair<T0, T1>)obj).first) && System.Collections.Generic.EqualityComparer<T1>.Default.Equals(second, ((Pair<T0, T1>)obj).second);
+            public override bool Equals(object obj) => this == obj as Pair<T0, T1> || obj is Pair<T0, T1> && System.Collections.Generic.EqualityComparer<T0>.Default.Equals(first, ((Pair<T0, T1>)obj).first) && System.Collections.Generic.EqualityComparer<T1>.Default.Equals(second, ((Pair<T0, T1>)obj).second);
             /// <summary>
             /// Mixes the two element hashes from the same default comparers Equals uses, so equal
             /// pairs always hash alike; element order matters, so swapped values usually hash
@@ -42,9 +42,9 @@ using VHelper;
             /// called on it.
             /// </summary>
             [System.Diagnostics.DebuggerHidden]
-            public override string ToString() => string.Format((IFormatProvider)null, RuntimeGuard.Lookup(1924538461), new object[2]
+            public override string ToString() => string.Format(null, RuntimeGuard.Lookup(1924538461), new object[2]
             {
-                (object) first != null ? first.ToString() : (string) null,
-                (object) second != null ? second.ToString() : (string) null
+                 first != null ? first.ToString() :  null,
+                 second != null ? second.ToString() :  null
             });
         }

@@ -38,7 +38,7 @@ internal static class PathBuilder {
         if (first == null || first.Count < 2 || second == null || second.Count < 2)
             return null;
         List<Point> intersections = GeometryHelper.ComputeMiteredOffsetPoints(first, second, false);
-        return intersections.Count != 0 ? intersections[0] : (Point?)null;
+        return intersections.Count != 0 ? intersections[0] : null;
     }
 
     public static double ProjectOntoPolyline(IList<Point> polyline, Point point) {
@@ -94,7 +94,7 @@ internal static class PathBuilder {
     }
 
     private static void AddPointIfNew(ICollection<Point> points, Point point) {
-        Point? last = points.Count != 0 ? points.Last() : (Point?)null;
+        Point? last = points.Count != 0 ? points.Last() : null;
         if (!last.HasValue || (last.Value - point).Length > 1e-06)
             points.Add(point);
     }

@@ -13,7 +13,7 @@ public sealed class PedDetectorGrid : GridBase<RBCPedDetector>
 
     protected override void PopulateCellValueProviderMap()
     {
-        AddCellValueProvider(RuntimeGuard.Lookup(1924354448), (Func<RBCPedDetector, object>)(detector => detector.PedCount));
-        AddCellValueProvider(RuntimeGuard.Lookup(1924354446), (Func<RBCPedDetector, object>)(detector => detector.PedState));
+        AddCellValueProvider(RuntimeGuard.Lookup(1924354448), detector => detector.PedCount);
+        AddCellValueProvider(RuntimeGuard.Lookup(1924354446), detector => detector.PedState);
     }
 }

@@ -242,7 +242,7 @@ public static partial class RbcControllerMapper
                 case VISSIMSignalControllerType.RINGBARRIERCONTROLLER:
                     // The raw JSON tree is kept alongside the typed model in the returned context.
                     loadedControllerData.JsonRoot = JObject.Parse(File.ReadAllText(text));
-                    loadedControllerData.ControllerConfig = ((JToken)loadedControllerData.JsonRoot).ToObject<VisualSource>();
+                    loadedControllerData.ControllerConfig = loadedControllerData.JsonRoot.ToObject<VisualSource>();
                     // A JSON file that parses but has no Controller section is rejected, so a
                     // later BuildRbcPhases call never sees a null Controller from this path.
                     if (loadedControllerData.ControllerConfig?.Controller == null)

@@ -224,8 +224,8 @@ public static partial class RbcControllerMapper
     /// </summary>
     public static void ApplyVehiclePatternTime0(RBCPhase p, VehicleSignalGroupsInPattern item)
     {
-        p.PatternTime0Splits = (double)item.Split / 10.0;
-        p.PatternTime0MinGreen = (double)item.OverridingMinGreen / 10.0;
+        p.PatternTime0Splits = item.Split / 10.0;
+        p.PatternTime0MinGreen = item.OverridingMinGreen / 10.0;
         p.PatternTime0Coordinated = item.Coordinated;
         p.PatternTime0MaxRecall = item.MaxRecall;
         p.PatternTime0MinRecall = item.MinRecall;
@@ -246,17 +246,17 @@ public static partial class RbcControllerMapper
         {
             RBCPhasePattern pattern = p.GetPattern(index);
             pattern.Coordinated = item.Coordinated;
-            pattern.ForceOff = (double)item.ForceOff / 10.0;
+            pattern.ForceOff = item.ForceOff / 10.0;
             pattern.MaxInhibit = item.InhibitMaxGreen;
             pattern.Lead = item.Lead;
             pattern.MaxRecall = item.MaxRecall;
             pattern.MinRecall = item.MinRecall;
-            pattern.AlternativeMax = (double)item.OverridingMaxGreen / 10.0;
-            pattern.MinGreen = (double)item.OverridingMinGreen / 10.0;
-            pattern.VehExt = (double)item.OverridingVehExtension / 10.0;
-            pattern.PermEnd = (double)item.PermissivePeriodEnd / 10.0;
-            pattern.PermStart = (double)item.PermissivePeriodStart / 10.0;
-            pattern.Splits = (double)item.Split / 10.0;
+            pattern.AlternativeMax = item.OverridingMaxGreen / 10.0;
+            pattern.MinGreen = item.OverridingMinGreen / 10.0;
+            pattern.VehExt = item.OverridingVehExtension / 10.0;
+            pattern.PermEnd = item.PermissivePeriodEnd / 10.0;
+            pattern.PermStart = item.PermissivePeriodStart / 10.0;
+            pattern.Splits = item.Split / 10.0;
             pattern.Max2 = item.UseMaxGreen2;
             pattern.Max3 = item.UseMaxGreen3;
         }
@@ -280,13 +280,13 @@ public static partial class RbcControllerMapper
     public static void ApplyOverlapSignalGroup(RBCOverlapPhase item, VehicleOverlapSignalGroup overlap)
     {
         item.DelayEnable = string.Join(",", overlap.DelayEnable);
-        item.DelayGreen = (double)overlap.DelayGreen / 10.0;
+        item.DelayGreen = overlap.DelayGreen / 10.0;
         item.Number = overlap.ID;
         item.ParentPhase = string.Join(",", overlap.Parents);
-        item.RedClr = (double)overlap.RedClearance / 10.0;
+        item.RedClr = overlap.RedClearance / 10.0;
         item.TrailEnable = string.Join(",", overlap.TrailEnable);
-        item.TrailGreen = (double)overlap.TrailGreen / 10.0;
-        item.YellowClr = (double)overlap.Yellow / 10.0;
+        item.TrailGreen = overlap.TrailGreen / 10.0;
+        item.YellowClr = overlap.Yellow / 10.0;
     }
 
     public static void ApplyPedDetector(RBCPedDetector item, PedestrianDetector detector)

@@ -14,25 +14,25 @@ public static partial class RbcControllerMapper
     {
         p.IsDualEntry = item.DualEntry;
         p.Number = item.ID;
-        p.Max1 = (double)item.MaxGreen1 / 10.0;
-        p.Max2 = (double)item.MaxGreen2 / 10.0;
-        p.Max3 = (double)item.MaxGreen3 / 10.0;
+        p.Max1 = item.MaxGreen1 / 10.0;
+        p.Max2 = item.MaxGreen2 / 10.0;
+        p.Max3 = item.MaxGreen3 / 10.0;
         p.IsMaxRecalls = item.MaxRecall;
-        p.MinGreen = (double)item.MinGreen / 10.0;
+        p.MinGreen = item.MinGreen / 10.0;
         p.IsMinRecalls = item.MinRecall;
         p.SGName = item.Name;
-        p.RedClearance = (double)item.RedClearance / 10.0;
+        p.RedClearance = item.RedClearance / 10.0;
         p.IsStartUp = item.StartUp;
-        p.VehExtension = (double)item.VehExtension / 10.0;
+        p.VehExtension = item.VehExtension / 10.0;
         if (item.Yellow > 0)
         {
-            p.Yellow = (double)item.Yellow / 10.0;
+            p.Yellow = item.Yellow / 10.0;
             return;
         }
 
         if (item.Amber > 0)
         {
-            p.Yellow = (double)item.Amber / 10.0;
+            p.Yellow = item.Amber / 10.0;
         }
     }
 
@@ -42,9 +42,9 @@ public static partial class RbcControllerMapper
     /// </summary>
     public static void ApplyPedSignalGroup(RBCPhase p, PedestrianSignalGroup item)
     {
-        p.FDW = (double)item.FlashingDontWalk / 10.0;
+        p.FDW = item.FlashingDontWalk / 10.0;
         p.PedSGNumber = item.ID;
         p.IsPedRecalls = item.PedRecall;
-        p.Walk = (double)item.Walk / 10.0;
+        p.Walk = item.Walk / 10.0;
     }
 }

@@ -1091,9 +1091,9 @@ internal static partial class ReportWriter
                 new TableLayout { Type = TableLayoutValues.Fixed },
                 new TableCellMarginDefault(
                     new TopMargin { Width = RuntimeGuard.Lookup(1924584552), Type = TableWidthUnitValues.Dxa },
-                    new TableCellLeftMargin { Width = (short)70, Type = TableWidthValues.Dxa },
+                    new TableCellLeftMargin { Width = 70, Type = TableWidthValues.Dxa },
                     new BottomMargin { Width = RuntimeGuard.Lookup(1924584552), Type = TableWidthUnitValues.Dxa },
-                    new TableCellRightMargin { Width = (short)70, Type = TableWidthValues.Dxa })));
+                    new TableCellRightMargin { Width = 70, Type = TableWidthValues.Dxa })));
             // The grid defines one column per width entry, and every row below follows it.
             table.AppendChild(new TableGrid(widths.Select(GridColumnSelector)));
 

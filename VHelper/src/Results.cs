@@ -405,7 +405,7 @@ internal static partial class ResultProcessor
     private static double? RoundValue(double? value)
     {
         // null passes through unchanged.
-        return value.HasValue ? Math.Round(value.Value, 3) : (double? )null;
+        return value.HasValue ? Math.Round(value.Value, 3) : null;
     }
 
     private sealed partial class StageContext

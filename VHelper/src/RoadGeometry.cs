@@ -1107,7 +1107,7 @@ public static class RoadGeometry
     /// </summary>
     internal static Point ComputeLaneOffsetPoint(double start, double end, double ratio, int lane, int laneCount, int totalLanes, int laneShift, TravelDirection direction, double laneWidth)
     {
-        double y = direction.IsRightPositive() ? ((double)(laneCount - lane - laneShift) * laneWidth) : ((double)(totalLanes - laneCount + lane + laneShift) * laneWidth);
+        double y = direction.IsRightPositive() ? ((laneCount - lane - laneShift) * laneWidth) : ((totalLanes - laneCount + lane + laneShift) * laneWidth);
         Point result = direction.ToPoint(direction.Interpolate(start, end, ratio), y);
         return result;
     }

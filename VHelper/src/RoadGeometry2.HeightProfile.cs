@@ -174,7 +174,7 @@ public static partial class RoadGeometry2
                         continue;
                     // Projection parameter of the point onto the segment, clamped to 0..1 so the
                     // nearest point stays on the segment.
-                    var t = Math.Max((double)0, Math.Min((double)1, ((path[i] - item.Points[s]) * segment) / (segmentLength * segmentLength)));
+                    var t = Math.Max(0, Math.Min(1, ((path[i] - item.Points[s]) * segment) / (segmentLength * segmentLength)));
                     // Perpendicular distance, or distance to the nearer end when the projection
                     // was clamped.
                     var distance = (path[i] - (item.Points[s] + t * segment)).Length;

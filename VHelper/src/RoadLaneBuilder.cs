@@ -60,7 +60,7 @@ internal static partial class RoadLaneBuilder
             }
         }
         double num3;
-        double num2 = ((double.TryParse(text, NumberStyles.Float, (IFormatProvider)CultureInfo.InvariantCulture, out num3) && !double.IsNaN(num3) && !double.IsInfinity(num3) && num3 > 0.0) ? (num3 * num) : 0.0);
+        double num2 = ((double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out num3) && !double.IsNaN(num3) && !double.IsInfinity(num3) && num3 > 0.0) ? (num3 * num) : 0.0);
         return num2;
     }
 
@@ -588,7 +588,7 @@ internal static partial class RoadLaneBuilder
                         var otherAngles = outgoing.Where(x => x != target).Select(x => GetTurnAngle(link, x)).ToList();
                         var forkLinks = outgoing.Where(x => Math.Abs(GetTurnAngle(link, x)) < 60).ToList();
                         var mainLinks = IsLinkRoad(link) ? new List<RoadLink>() : forkLinks.Where(x => !IsLinkRoad(x)).ToList();
-                        bool? targetIsMainLink = mainLinks.Count != 1 || forkLinks.Count <= 1 ? (bool?)null : target == mainLinks[0];
+                        bool? targetIsMainLink = mainLinks.Count != 1 || forkLinks.Count <= 1 ? null : target == mainLinks[0];
                         var otherFork = targetIsMainLink != false ? forkLinks.Where(x => x != target).OrderBy(x => Math.Abs(GetTurnAngle(link, x))).FirstOrDefault() : mainLinks[0];
                         var side = otherFork == null ? 0 : Math.Sign(GetHeadingToTarget(link, target) - GetHeadingToTarget(link, otherFork));
 

@@ -556,7 +556,7 @@ private void UpdateWidthFromImage() {
         var lane = laneCombo.SelectedValue is int selected ? selected : original.laneNumber;
         // The lookup is called only when it exists and the position parses; otherwise distance
         // stays null.
-        var distance = distanceLookup == null || !TryUpdateValue(positionBox, original.position, out var position, RuntimeGuard.Lookup(1924565114)) ? (double?) null : distanceLookup(lane, position);
+        var distance = distanceLookup == null || !TryUpdateValue(positionBox, original.position, out var position, RuntimeGuard.Lookup(1924565114)) ? null : distanceLookup(lane, position);
         // Without a lookup the note is empty; with a lookup but no distance, a fixed message
         // replaces the number.
         distanceInfo.Text = distanceLookup == null ? string.Empty : distance is double value ? RuntimeGuard.Lookup(1924346612) + FormatDistanceValue(value, RuntimeGuard.Lookup(1924584663)) + RuntimeGuard.Lookup(1924540373) + FormatShortDistance() : RuntimeGuard.Lookup(1924346553);

@@ -87,7 +87,7 @@ public sealed class RouteBuilder
 
             // Throws InvalidOperationException when the region's IsVisible() differs from the
             // link's IsFlagged(). This check aborts the whole Build.
-            ValidatePointBasis(region, (LinkModel)link);
+            ValidatePointBasis(region, link);
             var intersection = SynthesizeLine(link.GetPolyline(), polygon, link.ID);
             // Every part is stamped with the link id, because later lookups and markers identify
             // parts by LinkID.
@@ -136,7 +136,7 @@ public sealed class RouteBuilder
                 continue;
             }
 
-            ValidatePointBasis(region, (LinkModel)connector);
+            ValidatePointBasis(region, connector);
             var intersection = SynthesizeLine(connector.GetPolyline(), polygon, connector.ID);
             // A connector counts as crossing when any inside part starts after 0 or ends before
             // the full length. Example: a connector of length 20 clipped to the range 5 to 20
@@ -299,8 +299,8 @@ public sealed class RouteBuilder
                 row.SetEndDistance(exitMarker == null ? flow.Route.EndDistance : exitMarker.Position);
                 // Override start and end are set only for marker endpoints. SynthesizeInputs later
                 // uses the override start to group records by entry link.
-                row.SetOverrideStart(entryMarker == null ? (long?)null : entryMarker.LinkID);
-                row.SetOverrideEnd(exitMarker == null ? (long?)null : exitMarker.LinkID);
+                row.SetOverrideStart(entryMarker == null ? null : entryMarker.LinkID);
+                row.SetOverrideEnd(exitMarker == null ? null : exitMarker.LinkID);
                 row.SetRetainedPaths(flow.GetRetainedPath().ToList());
                 rows.Add(key, row);
             }

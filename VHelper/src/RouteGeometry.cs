@@ -46,7 +46,7 @@ internal static class RouteGeometry
         // Returns the first point that RoadGeometry.ComputeMiteredOffsetPoints gives for the two
         // paths, or null when it gives none.
         var r = RoadGeometry.ComputeMiteredOffsetPoints(first, second, false);
-        return r.Count == 0 ? (Point?)null : r[0];
+        return r.Count == 0 ? null : r[0];
     }
     public static double DistanceAlongRoute(IList<Point> p, Point q)
     {

@@ -41,7 +41,7 @@ internal sealed class RouteLink
     /// With no primary items this returns StartPosition itself.
     /// </summary>
     internal double MinPosition() => PrimaryItems().Count == 0 ? StartPosition() : PrimaryItems().Min(i => StartPosition() - i.GetThreshold());
-    internal bool AnyPrimary() => PrimaryItems().Any(i => i.GetSegmentIndex() != (int)startName[0] - 65);
+    internal bool AnyPrimary() => PrimaryItems().Any(i => i.GetSegmentIndex() != startName[0] - 65);
     /// <summary>
     /// Only null counts as missing, so an empty name does not.
     /// </summary>
@@ -50,7 +50,7 @@ internal sealed class RouteLink
     /// Falls back to an index taken from startName's first character only when no exact match
     /// exists. It returns null if neither lookup matches.
     /// </summary>
-    internal RunOptions FindPrimary(int number) => PrimaryItems().FirstOrDefault(i => i.GetSegmentIndex() == number) ?? PrimaryItems().FirstOrDefault(i => i.GetSegmentIndex() == (int)startName[0] - 64);
+    internal RunOptions FindPrimary(int number) => PrimaryItems().FirstOrDefault(i => i.GetSegmentIndex() == number) ?? PrimaryItems().FirstOrDefault(i => i.GetSegmentIndex() == startName[0] - 64);
 
     private double OffsetFromStart(RunOptions option) => StartPosition() - option.GetThreshold();
 }

@@ -151,7 +151,7 @@ internal static partial class RouteLinkLocator
         // Max over double? skips nulls and yields null when no connector passes IsSegmentConnector
         // or when every length is null. The selector delegate is created on first use and kept in
         // a static field for later calls.
-        double? longest = ((IEnumerable<SegmentProfile>)network.Connectors.Values)
+        double? longest = network.Connectors.Values
             .Where(state.IsSegmentConnector)
             .Select(ConnectorLengthCache.connectorLengthSelector ?? (ConnectorLengthCache.connectorLengthSelector = ConnectorLengthCache.Instance.GetConnectorLength))
             .Max();

@@ -760,12 +760,12 @@ internal static partial class RouteRenderer
         Point center = PolylinePosition.PointAtDistance(link, distance, out direction);
         double halfWidth = Math.Max((double)(link.GetTotalLaneWidth() / 2f), 6 * px);
         Vector normal = new Vector(-direction.Y, direction.X) * halfWidth;
-        Color? objectColor = colorSelector == null ? (Color?)null : colorSelector(link);
+        Color? objectColor = colorSelector == null ? null : colorSelector(link);
         SolidColorBrush solidBrush = brush as SolidColorBrush;
         // The halo colour comes from NetworkPalette.GetSimilarColorFallback, given the marker
         // colour and the link's own colour. Gradient or other non-solid brushes never get a halo.
         Color? haloColor = objectColor.HasValue && solidBrush != null
-            ? (Color?)NetworkPalette.GetSimilarColorFallback(solidBrush.Color, objectColor.Value)
+            ? NetworkPalette.GetSimilarColorFallback(solidBrush.Color, objectColor.Value)
             : null;
         if (haloColor.HasValue)
         {

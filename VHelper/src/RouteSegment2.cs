@@ -115,7 +115,7 @@ public sealed class RouteSegment2
   }
   public override string ToString()
   {
-    string str = string.Format("#{0} {1} from link {2} to {3}", (object) this.ID, (object) this.Name, (object) this.StartLinkID, (object) this.EndLinkID);
+    string str = string.Format("#{0} {1} from link {2} to {3}", ID, Name, StartLinkID, EndLinkID);
     return str;
   }
 }

@@ -142,9 +142,9 @@ internal static class SegmentGroupBuilder
             entry.SetIsExcluded(element.AcceptsOrigin());
             // Each per-index value is null when its array is missing or too short for i.
             entry.SetLowerBound(parameters.GetScaledValues() == null || i >= parameters.GetScaledValues().Length
-                ? (double?)null
+                ? null
                 : parameters.GetScaledValues()[i]);
-            entry.SetUpperBound(targets == null || i >= targets.Length ? (double?)null : targets[i]);
+            entry.SetUpperBound(targets == null || i >= targets.Length ? null : targets[i]);
             entry.SetMinimum(demandSum);
             entry.SetMaximum(capacitySum);
             entry.SetLabel(context.Network()?.FindLink(element)?.FindByIndex(parameters.GetPhaseCount())?.ModeLabel);

@@ -137,12 +137,12 @@ public sealed partial class SegmentProfile : LinkModel
                 System.Linq.Enumerable.DefaultIfEmpty(
                     System.Linq.Enumerable.Where(
                         GetFromLanes(),
-                        (System.Func<int, bool>)((int value) => value > 0)), 1)),
+                        (int value) => value > 0), 1)),
             System.Linq.Enumerable.First(
                 System.Linq.Enumerable.DefaultIfEmpty(
                     System.Linq.Enumerable.Where(
                         GetToLanes(),
-                        (System.Func<int, bool>)((int value) => value > 0)), 1)));
+                        (int value) => value > 0), 1)));
     }
 
     public override double Length

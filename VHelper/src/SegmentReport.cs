@@ -66,7 +66,7 @@ public sealed class SegmentReport
     {
         CultureInfo culture = CultureInfo.CurrentCulture;
         StringBuilder text = new StringBuilder(RuntimeGuard.Lookup(1924392627));
-        text.Append((object)GetSegment().SegmentType).AppendLine();
+        text.Append(GetSegment().SegmentType).AppendLine();
         text.Append(RuntimeGuard.Lookup(1924392580)).Append(GetSegment().LinkID);
 
         // With no volume settings the report ends after type and link, with no trailing newline.
@@ -132,7 +132,7 @@ public sealed class SegmentReport
             int minimum = Volume.GetOptionalMin().Value;
             text.AppendLine().Append(RuntimeGuard.Lookup(1924392504)).Append(
                 minimum.ToString(RuntimeGuard.Lookup(1924548024), culture)).Append(RuntimeGuard.Lookup(1924634350)).Append(
-                FreewayRouting.ComputeRatio(maximum, (double)minimum).ToString(RuntimeGuard.Lookup(1924566194), culture));
+                FreewayRouting.ComputeRatio(maximum, minimum).ToString(RuntimeGuard.Lookup(1924566194), culture));
 
             if (demand != null)
             {
@@ -178,10 +178,10 @@ public sealed class SegmentReport
                 if (Volume.GetLinkVolumes().TryGetValue(ramp.ID, out linkVolume))
                 {
                     text.Append(RuntimeGuard.Lookup(1924634366)).Append(linkVolume.ToString(RuntimeGuard.Lookup(1924548024), culture)).Append(RuntimeGuard.Lookup(1924634350)).Append(
-                        FreewayRouting.ComputeRatio((double)rampOffset, (double)linkVolume).ToString(RuntimeGuard.Lookup(1924566194), culture));
+                        FreewayRouting.ComputeRatio(rampOffset, linkVolume).ToString(RuntimeGuard.Lookup(1924566194), culture));
                     if (demandOffset.HasValue)
                     {
-                        AppendScaledFlow(text, (double)demandOffset.Value, linkVolume);
+                        AppendScaledFlow(text, demandOffset.Value, linkVolume);
                     }
                 }
                 continue;
@@ -202,7 +202,7 @@ public sealed class SegmentReport
     private static void AppendScaledFlow(StringBuilder text, double numerator, int denominator)
     {
         text.Append(RuntimeGuard.Lookup(1924634332)).Append(
-            FreewayRouting.ComputeRatio(numerator, (double)denominator).ToString(RuntimeGuard.Lookup(1924566194),
+            FreewayRouting.ComputeRatio(numerator, denominator).ToString(RuntimeGuard.Lookup(1924566194),
             CultureInfo.CurrentCulture)).Append(')');
     }
 }

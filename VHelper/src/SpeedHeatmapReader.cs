@@ -170,7 +170,7 @@ public static class SpeedHeatmapReader
 
         var timeline = new ModelSettings();
         // The period is the smallest gap found between header times across all header rows.
-        timeline.SetResolution((double)parsed.GetIntervalMinutes());
+        timeline.SetResolution(parsed.GetIntervalMinutes());
         timeline.Intervals.AddRange(parsed.Ranges);
 
         // There are 96 slots of 15 minutes, so slot n starts at minute n × 15 and the last one

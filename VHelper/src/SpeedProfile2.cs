@@ -177,7 +177,7 @@ internal sealed class SpeedProfile2
                         ? volumeSpeedSum / weightedVolumeSum
                         : speedCount > 0
                             ? speedSum / speedCount
-                            : (double?)null;
+                            : null;
             }
 
             // A segment counts as valid once any of its intervals had positive overlap.
@@ -285,7 +285,7 @@ internal sealed class SpeedProfile2
         }
 
         var timeMasks = GetSelectedIds().Where(time => time <= timeMask).ToList();
-        return timeMasks.Count <= 0 ? (int?)null : timeMasks[timeMasks.Count - 1];
+        return timeMasks.Count <= 0 ? null : timeMasks[timeMasks.Count - 1];
     }
 
     internal double? ComputeWeightedLength(int timeMask, QueueModel model)

@@ -27,7 +27,7 @@ internal sealed class TimeRangeKey<T0, T1, T2>
 
 	public override bool Equals(object obj)
 	{
-		return (object)this == obj || (obj is TimeRangeKey<T0, T1, T2> other && EqualityComparer<T0>.Default.Equals(qcid, other.qcid) && EqualityComparer<T1>.Default.Equals(startTime, other.startTime) && EqualityComparer<T2>.Default.Equals(endTime, other.endTime));
+		return this == obj || (obj is TimeRangeKey<T0, T1, T2> other && EqualityComparer<T0>.Default.Equals(qcid, other.qcid) && EqualityComparer<T1>.Default.Equals(startTime, other.startTime) && EqualityComparer<T2>.Default.Equals(endTime, other.endTime));
 	}
 
 	public override int GetHashCode()

@@ -419,10 +419,10 @@ internal sealed partial class TimelineChart : FrameworkElement
 
         // Draw order sets stacking: later lines paint over earlier ones, so the Lanes series ends
         // up on top.
-        dc.DrawGeometry(null, RaisePen, CreateSeriesGeometry((IList<TrafficMeasurement>)result.GetSegments(), s => (double?)s.Density(), toX, toY));
-        dc.DrawGeometry(null, DropPen, CreateSeriesGeometry((IList<TrafficMeasurement>)result.GetSegments(), s => (double?)s.AverageSpeed(), toX, toY));
-        dc.DrawGeometry(null, SecondaryLinePen, CreateSeriesGeometry((IList<TrafficMeasurement>)result.GetSegments(), s => (double?)s.Headway(), toX, toY));
-        dc.DrawGeometry(null, PrimaryLinePen, CreateSeriesGeometry((IList<TrafficMeasurement>)result.GetSegments(), s => (double?)s.Lanes(), toX, toY));
+        dc.DrawGeometry(null, RaisePen, CreateSeriesGeometry(result.GetSegments(), s => s.Density(), toX, toY));
+        dc.DrawGeometry(null, DropPen, CreateSeriesGeometry(result.GetSegments(), s => s.AverageSpeed(), toX, toY));
+        dc.DrawGeometry(null, SecondaryLinePen, CreateSeriesGeometry(result.GetSegments(), s => s.Headway(), toX, toY));
+        dc.DrawGeometry(null, PrimaryLinePen, CreateSeriesGeometry(result.GetSegments(), s => s.Lanes(), toX, toY));
         foreach (TrafficMeasurement segment in result.GetSegments().Where(s => s.Quality() != null))
         {
             // Relies on every segment with a Quality also having an AverageSpeed; Value would

@@ -41,7 +41,7 @@ internal static class TrafficStatistics
             {
                 return null;
             }
-            list.Add((double)capacity.GetDefaultCapacity().Value);
+            list.Add(capacity.GetDefaultCapacity().Value);
         }
         return list;
     }

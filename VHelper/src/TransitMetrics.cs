@@ -194,7 +194,7 @@ public static class TransitMetrics {
             peak.Slot = framesPerHour;
             peak.Start = series.GetTimeAt(bestStart);
             peak.Volume = bestTotal;
-            peak.Weight = (peakFrame == 0) ? 0.0 : (double)bestTotal / (double)(framesPerHour * peakFrame);
+            peak.Weight = (peakFrame == 0) ? 0.0 : bestTotal / (double)(framesPerHour * peakFrame);
             return peak;
         }
         return null;
@@ -446,8 +446,8 @@ public static class TransitMetrics {
 
                 TimedSample row = new TimedSample();
                 row.SetTimestamp(greenStart);
-                row.SetBaseValue(yellowStart.HasValue ? SecondsBetween(greenStart, yellowStart.Value) : (double?)null);
-                row.SetDelta(yellowStart.HasValue && redStart.HasValue ? SecondsBetween(yellowStart.Value, redStart.Value) : (double?)null);
+                row.SetBaseValue(yellowStart.HasValue ? SecondsBetween(greenStart, yellowStart.Value) : null);
+                row.SetDelta(yellowStart.HasValue && redStart.HasValue ? SecondsBetween(yellowStart.Value, redStart.Value) : null);
                 row.SetOffsetValue(redSeconds);
                 entry.Items.Add(row);
             }

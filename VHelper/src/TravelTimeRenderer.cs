@@ -108,19 +108,19 @@ public sealed partial class TravelTimeRenderer : DiagramRendererBase
                 timeOffset = canvasLength + 70;
                 break;
         }
-        DrawingHelper.AddText(drawingVisual, RuntimeGuard.Lookup(1924399819) + id, pathDir.ToPoint(xOffset, baseHeight + height1), (double)renderSettings.GetSpeedHeatmapDecimals(), Brushes.Black, TextAlignment.Center);
+        DrawingHelper.AddText(drawingVisual, RuntimeGuard.Lookup(1924399819) + id, pathDir.ToPoint(xOffset, baseHeight + height1), renderSettings.GetSpeedHeatmapDecimals(), Brushes.Black, TextAlignment.Center);
         // Cumulative seconds are divided by 60 so the label shows minutes, placed at the section's
         // start height.
-        DrawingHelper.AddText(drawingVisual, (cumulativeTravelTimes[n] / 60).ToString(pattern), pathDir.ToPoint(timeOffset, baseHeight + height1), (double)renderSettings.GetSpeedHeatmapDecimals(), Brushes.Black, TextAlignment.Center);
+        DrawingHelper.AddText(drawingVisual, (cumulativeTravelTimes[n] / 60).ToString(pattern), pathDir.ToPoint(timeOffset, baseHeight + height1), renderSettings.GetSpeedHeatmapDecimals(), Brushes.Black, TextAlignment.Center);
 
         // Only the last section also labels the path's final cumulative time and the total
         // distance. The distance sits 20 (horizontal) or 40 (vertical) below baseHeight at the
         // section end.
         if (n == vissimNetwork.Sorted_TTM_alongPath.Count - 1)
         {
-            DrawingHelper.AddText(drawingVisual, (cumulativeTravelTimes[n + 1] / 60).ToString(pattern), pathDir.ToPoint(timeOffset, baseHeight + height2), (double)renderSettings.GetSpeedHeatmapDecimals(), Brushes.Black, TextAlignment.Center);
+            DrawingHelper.AddText(drawingVisual, (cumulativeTravelTimes[n + 1] / 60).ToString(pattern), pathDir.ToPoint(timeOffset, baseHeight + height2), renderSettings.GetSpeedHeatmapDecimals(), Brushes.Black, TextAlignment.Center);
             // Plot the total distance.
-            DrawingHelper.AddText(drawingVisual, dist, pathDir.ToPoint(x2, baseHeight - (pathDir.IsHorizontal() ? 20 : 40)), (double)renderSettings.GetSpeedHeatmapDecimals(), Brushes.Black, TextAlignment.Center);
+            DrawingHelper.AddText(drawingVisual, dist, pathDir.ToPoint(x2, baseHeight - (pathDir.IsHorizontal() ? 20 : 40)), renderSettings.GetSpeedHeatmapDecimals(), Brushes.Black, TextAlignment.Center);
         }
     }
 

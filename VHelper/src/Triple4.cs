@@ -52,7 +52,7 @@ internal sealed class Triple4<T0, T1, T2> {
         // An object of another type, or null, makes the as-cast yield null, so the result is
         // false. Otherwise each component is compared with its type's default comparer, so a null
         // component equals only null.
-        return (object)this == (object)objTuple || (!(objTuple is null) && System.Collections.Generic.EqualityComparer<T0>.Default.Equals(this.m_item1, objTuple.m_item1) && System.Collections.Generic.EqualityComparer<T1>.Default.Equals(this.m_item2, objTuple.m_item2) && System.Collections.Generic.EqualityComparer<T2>.Default.Equals(this.m_item3, objTuple.m_item3));
+        return this == objTuple || (!(objTuple is null) && System.Collections.Generic.EqualityComparer<T0>.Default.Equals(this.m_item1, objTuple.m_item1) && System.Collections.Generic.EqualityComparer<T1>.Default.Equals(this.m_item2, objTuple.m_item2) && System.Collections.Generic.EqualityComparer<T2>.Default.Equals(this.m_item3, objTuple.m_item3));
     }
 
     /// <summary>

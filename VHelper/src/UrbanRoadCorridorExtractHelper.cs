@@ -860,7 +860,7 @@ internal sealed partial class LinkChainResolver
     private long? dominantCommonInput(IEnumerable<long> candidates)
     {
         var list = candidates.ToList();
-        return list.Count > 0 && list.All(isNotInputLink) ? (long?)list[0] : null;
+        return list.Count > 0 && list.All(isNotInputLink) ? list[0] : null;
     }
 
     private long endOf(long LinkID)

@@ -388,7 +388,7 @@ internal static partial class RecentFilesStore
     /// </summary>
     private static DateTime? GetLastOpened(Dictionary<string, long> usageCounts, string path)
     {
-        return usageCounts.TryGetValue(path, out long ticks) ? new DateTime(ticks) : (DateTime?)null;
+        return usageCounts.TryGetValue(path, out long ticks) ? new DateTime(ticks) : null;
     }
 
     private sealed partial class PathRemovalContext

@@ -28,8 +28,8 @@ internal static class Utils
         double[] bounds = item is LinkGeometry geometry ? geometry.GetSections().Keys.ToArray() : new[] { 0, item.Length };
         IReadOnlyDictionary<int, Dictionary<string, double>> routeDemands = item.GetRouteDemands();
         foreach (KeyValuePair<int, VehicleVolumes> segment in item.GetVolumeByKey().OrderBy(aSegment => aSegment.Key)) {
-            double? start = segment.Key < bounds.Length ? bounds[segment.Key] : (double?)null;
-            double? end = segment.Key + 1 < bounds.Length ? bounds[segment.Key + 1] : (double?)null;
+            double? start = segment.Key < bounds.Length ? bounds[segment.Key] : null;
+            double? end = segment.Key + 1 < bounds.Length ? bounds[segment.Key + 1] : null;
             string connectors = includeConnectors ? DemandBuilder2.DescribeConnectorMismatch(fromConnectors, toConnectors, end ?? item.Length) : "";
             yield return new DemandBuilder2.DemandEntry(item, segment.Value, segment.Key, start, end, connectors,
                 FormatFlowDistribution(routeDemands.TryGetValue(segment.Key, out Dictionary<string, double> flows) ? flows : null));

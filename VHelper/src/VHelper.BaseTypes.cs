@@ -205,7 +205,7 @@ internal sealed class LinkTimeKey<T0, T1, T2> {
     [DebuggerHidden]
     public override bool Equals(object obj) {
         LinkTimeKey<T0, T1, T2> other = obj as LinkTimeKey<T0, T1, T2>;
-        return (object)this == (object)other || other != null && EqualityComparer<T0>.Default.Equals(nodeId, other.nodeId) && 
+        return this == other || other != null && EqualityComparer<T0>.Default.Equals(nodeId, other.nodeId) && 
                                                      EqualityComparer<T1>.Default.Equals(fromLink, other.fromLink) && 
                                                      EqualityComparer<T2>.Default.Equals(startTime, other.startTime);
     }

@@ -99,7 +99,7 @@ internal static class CountFitSolver2
 					if (num7 <= options.Epsilon())
 					{
 						List<int> list = item3.VariableIndices.Where((int index) => index >= 0 && index < mask.Length).ToList();
-						double num8 = item3.Target / (double)list.Count;
+						double num8 = item3.Target / list.Count;
 						foreach (int listIndex in list)
 						{
 							array[listIndex] = num8;

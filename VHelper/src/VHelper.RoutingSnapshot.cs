@@ -472,7 +472,7 @@ public sealed class OptionViewModel : global::System.ComponentModel.INotifyPrope
 				global::System.ComponentModel.PropertyChangedEventHandler value2 = (global::System.ComponentModel.PropertyChangedEventHandler)global::System.Delegate.Combine(val2, value);
 				val = global::System.Threading.Interlocked.CompareExchange<global::System.ComponentModel.PropertyChangedEventHandler>(ref propertyChanged, value2, val2);
 			}
-			while ((object)val != (object)val2);
+			while (val != (object)val2);
 		}
 		remove
 		{
@@ -486,7 +486,7 @@ public sealed class OptionViewModel : global::System.ComponentModel.INotifyPrope
 				global::System.ComponentModel.PropertyChangedEventHandler value2 = (global::System.ComponentModel.PropertyChangedEventHandler)global::System.Delegate.Remove(val2, value);
 				val = global::System.Threading.Interlocked.CompareExchange<global::System.ComponentModel.PropertyChangedEventHandler>(ref propertyChanged, value2, val2);
 			}
-			while ((object)val != (object)val2);
+			while (val != (object)val2);
 		}
 	}
 
@@ -593,7 +593,7 @@ public sealed class OptionViewModel : global::System.ComponentModel.INotifyPrope
 			// to the internal expanded handler list.
 			val = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler>(ref expanded, value2, val2);
 		}
-		while ((object)val != (object)val2);
+		while (val != (object)val2);
 	}
 
 	internal void RemoveExpandedHandler(global::System.EventHandler value)
@@ -608,7 +608,7 @@ public sealed class OptionViewModel : global::System.ComponentModel.INotifyPrope
 			// thread has changed the field in between.
 			val = global::System.Threading.Interlocked.CompareExchange<global::System.EventHandler>(ref expanded, value2, val2);
 		}
-		while ((object)val != (object)val2);
+		while (val != (object)val2);
 	}
 
 	public global::System.Windows.Visibility DetailsVisibility
@@ -714,7 +714,7 @@ internal sealed class IdEntryPair<T0, T1>
 		// Reference equality settles the check early. A null or an object of another closed type
 		// compares unequal. EqualityComparer.Default compares the members and handles null members
 		// of either type.
-		return (object)this == (object)val || (val != null && global::System.Collections.Generic.EqualityComparer<T0>.Default.Equals(id, val.id) && global::System.Collections.Generic.EqualityComparer<T1>.Default.Equals(isEntry, val.isEntry));
+		return this == val || (val != null && global::System.Collections.Generic.EqualityComparer<T0>.Default.Equals(id, val.id) && global::System.Collections.Generic.EqualityComparer<T1>.Default.Equals(isEntry, val.isEntry));
 	}
 
 	[global::System.Diagnostics.DebuggerHidden]
@@ -734,7 +734,7 @@ internal sealed class IdEntryPair<T0, T1>
 		args[0] = id != null ? id.ToString() : null;
 		args[1] = isEntry != null ? isEntry.ToString() : null;
 		// A null format provider makes string.Format use the current culture.
-		return string.Format((global::System.IFormatProvider)null, format, args);
+		return string.Format(null, format, args);
 	}
 }
 

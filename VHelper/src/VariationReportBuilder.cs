@@ -505,7 +505,7 @@ internal static class VariationReportBuilder
 
                             var needs = paths.Where(item => item.Item1.RunsNeeded.HasValue).Select(item => item.Item1.RunsNeeded.Value).ToList();
 
-                            report.RunsNeeded = needs.Count > 0 ? needs.Max() : (int?)null;
+                            report.RunsNeeded = needs.Count > 0 ? needs.Max() : null;
                         }
 
                         report.Paths.AddRange(paths.Select(item => item.Item1));

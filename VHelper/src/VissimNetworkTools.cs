@@ -377,7 +377,7 @@ internal static partial class VissimNetworkTools
         }
         a.AddVehicleComposition(1, num4, num5, 1);
         // Relative flows split 100 between cars and heavy vehicles, so i = 10 gives 90 and 10.
-        a.ChangeVehicleCompositionRelativeFlow(1, (double)(100 - i), (double)i);
+        a.ChangeVehicleCompositionRelativeFlow(1, 100 - i, i);
         object[] array2 = new object[]
         {
             num2, num2, num2

@@ -121,7 +121,7 @@ internal sealed class ElementDifference : INotifyPropertyChanged
     {
         if (NumericExtensions.IsWithin(observed, 0d, 1e-06))
         {
-            return NumericExtensions.IsWithin(assigned, 0d, 1e-06) ? 0d : (double?)null;
+            return NumericExtensions.IsWithin(assigned, 0d, 1e-06) ? 0d : null;
         }
         return (assigned - observed) / Math.Abs(observed) * 100d;
     }

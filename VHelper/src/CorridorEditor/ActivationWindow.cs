@@ -51,7 +51,7 @@ namespace CorridorEditor
 		private void CopyToClipboard(string text)
         {
             if (!ClipboardHelper.TrySetClipboardText(text))
-                MessageBox.Show((Window)this, StringTable.Lookup(114368394), Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                MessageBox.Show(this, StringTable.Lookup(114368394), Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
 
         /// <summary>

@@ -400,7 +400,7 @@ namespace CorridorEditor
             // Read only while the type checkbox is ticked. For example, a selected value of "A, B"
             // gives ["A","B"] after trimming, and a null value gives no type filter.
             _typeFilters = TypeFilterCheck.IsChecked == true ?
-                ((string)TypeFilterBox.SelectedValue ?? string.Empty).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(t => t.Trim()).ToArray() :
+                (TypeFilterBox.SelectedValue ?? string.Empty).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(t => t.Trim()).ToArray() :
                 new string[] { };
             // Clears the selection before filtering, so no hidden row stays selected.
             ConflictGrid.UnselectAll();
@@ -411,7 +411,7 @@ namespace CorridorEditor
         {
             var v = ConflictGrid.DataContext as ICollectionView;
             if (v != null)
-                v.Filter = _searchTerms.Length == 0 && _typeFilters.Length == 0 ? (Predicate<object>)null : FilterConflict;
+                v.Filter = _searchTerms.Length == 0 && _typeFilters.Length == 0 ? null : FilterConflict;
 
             // Counts the items the view passes after filtering. For example, 3 matches out of 10
             // loaded records gives "显示3/10记录。".

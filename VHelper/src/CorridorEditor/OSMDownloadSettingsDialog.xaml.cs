@@ -733,7 +733,7 @@ namespace CorridorEditor
             openFileDialog.Title = "Select an OpenStreetMap import package";
             openFileDialog.RestoreDirectory = true;
             openFileDialog.Filter = "SQLite package (*.sqlite)|*.sqlite";
-            if (openFileDialog.ShowDialog((Window)this) == true)
+            if (openFileDialog.ShowDialog(this) == true)
             {
                 filePathTextBox.Text = openFileDialog.FileName;
             }

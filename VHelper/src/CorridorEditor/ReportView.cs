@@ -106,12 +106,12 @@ namespace CorridorEditor {
     public void BindItems(object items) {
       ItemsGrid.DataContext = items;
       ApplyDefaultSort(ItemsGrid, items, StringTable.Lookup(114297359));
-      SummaryText.Text = string.Format(StringTable.Lookup(114297362), (object)CountItems(items));
+      SummaryText.Text = string.Format(StringTable.Lookup(114297362), CountItems(items));
     }
     public void BindDetails(object items) {
       DetailGrid.DataContext = items;
       ApplyDefaultSort(DetailGrid, items, StringTable.Lookup(114297445));
-      DetailText.Text = string.Format(StringTable.Lookup(114297362), (object)CountItems(items));
+      DetailText.Text = string.Format(StringTable.Lookup(114297362), CountItems(items));
     }
     public void SelectSummaryTab() {
       MainTabs.SelectedItem = SummaryTab;

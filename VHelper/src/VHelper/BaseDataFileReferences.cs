@@ -194,7 +194,7 @@ namespace VHelper
             // level returns a new empty dictionary, never null; a hit returns the stored tally map
             // itself.
             return _sources.TryGetValue(kind, out var byId) && byId.TryGetValue(id, out var sources)
-                ? (IReadOnlyDictionary<string, int>)sources
+                ? sources
                 : new Dictionary<string, int>();
         }
 

@@ -84,9 +84,9 @@ namespace VHelper
                 var counts = countsOf(hour);
                 // A null array, or one too short to reach this zone, yields null instead of an
                 // index error.
-                Counts.Add(counts == null || zoneIndex >= counts.Length ? (double?)null : counts[zoneIndex]);
+                Counts.Add(counts == null || zoneIndex >= counts.Length ? null : counts[zoneIndex]);
                 var raws = rawOf != null ? rawOf(hour) : null;
-                double? raw = raws == null || zoneIndex >= raws.Length ? (double?)null : raws[zoneIndex];
+                double? raw = raws == null || zoneIndex >= raws.Length ? null : raws[zoneIndex];
                 Raw.Add(raw);
                 CountUnused.Add(onRaw && raw.HasValue);
                 var typedFlags = typedOf != null ? typedOf(hour) : null;
@@ -110,7 +110,7 @@ namespace VHelper
         internal static double?[] TakenFromRaw(SignalParameters hour)
         {
             return hour.GetTargetValues() == null ? null
-                : Enumerable.Range(0, hour.GetTargetValues().Length).Select(i => (double?)hour.GetTargetValues()[i]).ToArray();
+                : Enumerable.Range(0, hour.GetTargetValues().Length).Select(i => hour.GetTargetValues()[i]).ToArray();
         }
     }
 }

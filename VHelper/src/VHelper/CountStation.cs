@@ -94,7 +94,7 @@ namespace VHelper
             {
                 return DateTime.TryParseExact(Date, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var day)
                     ? day
-                    : (DateTime?)null;
+                    : null;
             }
         }
 

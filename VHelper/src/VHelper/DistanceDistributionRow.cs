@@ -44,8 +44,8 @@ namespace VHelper
             return new DistanceDistributionRow
             {
                 Number = number, ID = distribution.ID, Name = distribution.Name,
-                LowerBound = points.Count == 0 ? (double?)null : points.First().X,
-                UpperBound = points.Count == 0 ? (double?)null : points.Last().X,
+                LowerBound = points.Count == 0 ? null : points.First().X,
+                UpperBound = points.Count == 0 ? null : points.Last().X,
                 DataPointCount = points.Count, DataPoints = points
             };
         }

@@ -40,11 +40,11 @@ internal sealed class DrivingBehaviorComparer
 	public DrivingBehaviorComparer(VISSIMNetwork network)
 	{
 		this.network = network;
-		distanceUnit = UnitConverter.ShortDistanceLabel((int)(network?.ShortDistanceUnit ?? 0));
+		distanceUnit = UnitConverter.ShortDistanceLabel(network?.ShortDistanceUnit ?? 0);
 		// The acceleration label is the distance label followed by a fixed suffix, so it changes
 		// with the distance unit.
 		accelerationUnit = distanceUnit + RuntimeGuard.Lookup(1924562134);
-		speedUnit = UnitConverter.SpeedUnitLabel((int)(network?.SpeedUnit ?? 0));
+		speedUnit = UnitConverter.SpeedUnitLabel(network?.SpeedUnit ?? 0);
 	}
 
 	/// <summary>
@@ -277,7 +277,7 @@ internal sealed class DrivingBehaviorComparer
 		// Both the value and its explicit default go through the same speed conversion, so the
 		// default comparison and the tooltip stay in the displayed unit. Both cooperative entries
 		// are enabled only when coopLnChg is set.
-		cooperative.Left.Add(CreateParameter(behavior, true, RuntimeGuard.Lookup(1924406777), RuntimeGuard.Lookup(1924546929), UnitConverter.ToMilesIfRequested(behavior.coopLnChgSpeedDiff, (int)(network?.SpeedUnit ?? 0)), speedUnit, null, behavior.coopLnChg, UnitConverter.ToMilesIfRequested(behavior.coopLnChgSpeedDiff_Default, (int)(network?.SpeedUnit ?? 0))));
+		cooperative.Left.Add(CreateParameter(behavior, true, RuntimeGuard.Lookup(1924406777), RuntimeGuard.Lookup(1924546929), UnitConverter.ToMilesIfRequested(behavior.coopLnChgSpeedDiff, network?.SpeedUnit ?? 0), speedUnit, null, behavior.coopLnChg, UnitConverter.ToMilesIfRequested(behavior.coopLnChgSpeedDiff_Default, network?.SpeedUnit ?? 0)));
 		cooperative.Left.Add(CreateParameter(behavior, true, RuntimeGuard.Lookup(1924406750), RuntimeGuard.Lookup(1924546853), behavior.coopLnChgCollTm, RuntimeGuard.Lookup(1924535211), null, behavior.coopLnChg));
 		Playlist rearCorrection = AddSection(document, null);
 		rearCorrection.Left.Add(CreateCheckItem(RuntimeGuard.Lookup(1924406589), behavior.rearCorr));
@@ -463,13 +463,13 @@ internal sealed class DrivingBehaviorComparer
 	/// </summary>
 	private string FormatDistance(double value, int decimals)
 	{
-		double num = ((int)(network?.ShortDistanceUnit ?? 0) == 1) ? UnitConverter.MetersToFeet(value) : value;
+		double num = ((network?.ShortDistanceUnit ?? 0) == 1) ? UnitConverter.MetersToFeet(value) : value;
 		return num.ToString(RuntimeGuard.Lookup(1924406796) + decimals, culture) + RuntimeGuard.Lookup(1924540373) + distanceUnit;
 	}
 
 	private string FormatSpeed(double value)
 	{
-		return UnitConverter.ToMilesIfRequested(value, (int)(network?.SpeedUnit ?? 0)).ToString(RuntimeGuard.Lookup(1924553205), culture) + RuntimeGuard.Lookup(1924540373) + speedUnit;
+		return UnitConverter.ToMilesIfRequested(value, network?.SpeedUnit ?? 0).ToString(RuntimeGuard.Lookup(1924553205), culture) + RuntimeGuard.Lookup(1924540373) + speedUnit;
 	}
 
 	/// <summary>

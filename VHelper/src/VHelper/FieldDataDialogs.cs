@@ -106,7 +106,7 @@ namespace VHelper
         {
             // Null when the observed maximum is not positive. For example, simulated 60 against
             // observed 50 gives 20.
-            get { return SimulatedMax != null && MaxLength > 0 ? (SimulatedMax - MaxLength) / MaxLength * 100 : (double?)null; }
+            get { return SimulatedMax != null && MaxLength > 0 ? (SimulatedMax - MaxLength) / MaxLength * 100 : null; }
         }
         public string Status { get; private set; }
 
@@ -183,7 +183,7 @@ namespace VHelper
         {
             // Simulated 132 s against observed 120 s gives 10. A zero observed mean gives null
             // instead of dividing by zero.
-            get { return SimulatedMean != null && ObservedMean > 0 ? (SimulatedMean - ObservedMean) / ObservedMean * 100 : (double?)null; }
+            get { return SimulatedMean != null && ObservedMean > 0 ? (SimulatedMean - ObservedMean) / ObservedMean * 100 : null; }
         }
         public string Status { get; private set; }
 
@@ -250,7 +250,7 @@ namespace VHelper
         /// <summary>
         /// Positive when the field split exceeds the model split, and null unless both are known.
         /// </summary>
-        public double? SplitDifference { get { return ModelSplit != null && SplitMean != null ? SplitMean - ModelSplit : (double?)null; } }
+        public double? SplitDifference { get { return ModelSplit != null && SplitMean != null ? SplitMean - ModelSplit : null; } }
         public string Status { get; set; }
     }
 

@@ -180,7 +180,7 @@ namespace VHelper
         /// </summary>
         internal double? TypedZoneTargetFor(string zoneKey, int startTime)
         {
-            return string.IsNullOrEmpty(zoneKey) ? (double?)null
+            return string.IsNullOrEmpty(zoneKey) ? null
                 : TypedZoneTargets?.LastOrDefault(
                     t => t.ZoneKey == zoneKey && t.StartTime == startTime)?.Total;
         }

@@ -117,7 +117,7 @@ namespace VHelper
 			// therefore replaced right after with clones of each ramp; without that step, the copy
 			// would share the original list.
 			var copy = (FreewaySegment)this.MemberwiseClone();
-			copy.SetRamps(Ramps.Select(r => (TrackEntry)r.Clone()).ToList());
+			copy.SetRamps(Ramps.Select(r => r.Clone()).ToList());
 			return copy;
 		}
 	}

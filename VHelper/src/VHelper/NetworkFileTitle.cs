@@ -147,7 +147,7 @@ namespace VHelper
 
                 pending = true;
                 // Let the change notification finish before reading the new filename.
-                window.Dispatcher.BeginInvoke((Action)UpdateTitle);
+                window.Dispatcher.BeginInvoke(UpdateTitle);
             }
 
             var titleWatch = DependencyPropertyDescriptor.FromProperty(Window.TitleProperty, typeof(Window));

@@ -75,7 +75,7 @@ namespace VHelper
         /// The negated test also yields null for a zero, negative or NaN target. For example,
         /// target 200 and assigned 230 give 15.
         /// </summary>
-        public double? PercentDifference => !(Target > 0) ? (double?)null : 100 * Difference / Target;
+        public double? PercentDifference => !(Target > 0) ? null : 100 * Difference / Target;
     }
 
     internal sealed class NetworkODMEResult

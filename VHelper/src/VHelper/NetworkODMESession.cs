@@ -216,7 +216,7 @@ namespace VHelper
                         Source = "Synchro",
                         Name = "Intersection " + node.ID + ": " +
                             (node.TurnLabel.TryGetValue(turn, out var label) ? label : turn),
-                        ImportedTarget = node.TurnVolume.ContainsKey(turn) ? value : (double?) null,
+                        ImportedTarget = node.TurnVolume.ContainsKey(turn) ? value : null,
                         Included = positive || node.TurnVolume.ContainsKey(turn),
                         Status = positive ? string.Empty : "Missing turn movement"
                     };
@@ -312,7 +312,7 @@ namespace VHelper
                 // Turns with matching keys are summed, and a turn with neither a volume nor
                 // permission counts as 0. Volumes of 100 and 50 give 150, while an allowed turn
                 // without a volume makes the whole result null.
-                return turns.Count == 0 || turns.Any(t => !node.TurnVolume.ContainsKey(t) && node.TurnLabel.ContainsKey(t) && node.IsTurnAllowed(t)) ? (double?) null :
+                return turns.Count == 0 || turns.Any(t => !node.TurnVolume.ContainsKey(t) && node.TurnLabel.ContainsKey(t) && node.IsTurnAllowed(t)) ? null :
                     turns.Sum(t => node.TurnVolume.TryGetValue(t, out var v) ? v : 0);
             }
             if(node.NodeType != 2)
@@ -364,7 +364,7 @@ namespace VHelper
                     }
                     total += value.Value;
                 }
-                target.Target = ok ? total : (double?) null;
+                target.Target = ok ? total : null;
             }
         }
 
@@ -415,8 +415,8 @@ namespace VHelper
                     // Count sums the current Targets and Target sums the imported values. Either
                     // is null when no turn matches or any matching turn lacks a value, so values
                     // of 100 and null give null.
-                    double? count = links.Count > 0 && links.All(t => t.Target.HasValue) ? links.Sum(t => t.Target.Value) : (double?) null;
-                    double? imported = links.Count > 0 && links.All(t => t.ImportedTarget.HasValue) ? links.Sum(t => t.ImportedTarget.Value) : (double?) null;
+                    double? count = links.Count > 0 && links.All(t => t.Target.HasValue) ? links.Sum(t => t.Target.Value) : null;
+                    double? imported = links.Count > 0 && links.All(t => t.ImportedTarget.HasValue) ? links.Sum(t => t.ImportedTarget.Value) : null;
                     if(upstream)
                     {
                         item.UpstreamNode = node; item.UpstreamCount = count; item.UpstreamTarget = imported;
@@ -458,7 +458,7 @@ namespace VHelper
         /// </summary>
         public double? GetAssignedFlow(int edgeId, bool resultCurrent) =>
             resultCurrent && AcceptedResult != null
-                ? (AcceptedResult.EdgeFlows.TryGetValue(edgeId, out var v) ? v : 0) as double?
+                ? AcceptedResult.EdgeFlows.TryGetValue(edgeId, out var v) ? v : 0
                 : null;
 
         /// <summary>
@@ -1527,7 +1527,7 @@ namespace VHelper
                 var beforeEdge = EdgeById(entry) ?? throw new InvalidOperationException(observation.Key + " refers to a missing edge " + entry + ".");
                 var afterEdge = EdgeById(exit) ?? throw new InvalidOperationException(observation.Key + " refers to a missing edge " + exit + ".");
                 var middle = !ReferenceEquals(beforeEdge, afterEdge)
-                    ? ShortestVissim(beforeEdge.To, afterEdge.From, new HashSet<long> { beforeEdge.From, afterEdge.To }, token, observation.Kind != NetworkODMETargetKind.Turn ? null : (long?) observation.NodeId)
+                    ? ShortestVissim(beforeEdge.To, afterEdge.From, new HashSet<long> { beforeEdge.From, afterEdge.To }, token, observation.Kind != NetworkODMETargetKind.Turn ? null : observation.NodeId)
                     : new List<NetworkODMEEdge>();
                 if(middle == null || observation.Kind == NetworkODMETargetKind.Turn && middle.Any(e => e.InsideNodes.Contains(observation.NodeId))) continue;
                 var crossVertices = new List<NetworkODMEEdge> { beforeEdge };

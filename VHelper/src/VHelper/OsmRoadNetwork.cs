@@ -120,7 +120,7 @@ namespace VHelper
         /// REALPARKINGSPACE is tested first; any other value whose byte cast is 0 is named "Zone
         /// Connector" and everything else "Virtual".
         /// </summary>
-        public static string TypeName(ParkingLotType type) => type == ParkingLotType.REALPARKINGSPACE ? "Real Parking Space" : (byte)type == 0 ? "Zone Connector" : "Virtual";
+        public static string TypeName(ParkingLotType type) => type == ParkingLotType.REALPARKINGSPACE ? "Real Parking Space" : type == 0 ? "Zone Connector" : "Virtual";
 
         /// <summary>
         /// Floors length over per-space length, adding 1e-9 so a quotient such as 5.9999999999 from

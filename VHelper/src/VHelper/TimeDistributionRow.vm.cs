@@ -48,8 +48,8 @@ namespace VHelper
                 Type = distribution.Type,
                 Mean = distribution.Mean,
                 StdDev = distribution.StdDev,
-                LowerBound = points.Count > 0 ? points.First().X : (double?)null,
-                UpperBound = points.Count > 0 ? points.Last().X : (double?)null,
+                LowerBound = points.Count > 0 ? points.First().X : null,
+                UpperBound = points.Count > 0 ? points.Last().X : null,
                 DataPointCount = points.Count,
                 DataPoints = points,
             };

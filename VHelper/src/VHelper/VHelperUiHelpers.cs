@@ -20,9 +20,9 @@ namespace VHelper {
         /// The default value Any attaches no paste handler; only other values attach one, in
         /// OnPasteChanged.
         /// </summary>
-        public static readonly System.Windows.DependencyProperty PasteProperty = System.Windows.DependencyProperty.RegisterAttached("Paste", typeof(VHelper.LinkPathText), typeof(VHelper.LinkPathBox), new System.Windows.PropertyMetadata((object)VHelper.LinkPathText.Any, new System.Windows.PropertyChangedCallback(OnPasteChanged)));
-        public static readonly System.Windows.DependencyProperty FillsSelectedLinkProperty = System.Windows.DependencyProperty.RegisterAttached("FillsSelectedLink", typeof(bool), typeof(VHelper.LinkPathBox), new System.Windows.PropertyMetadata((object)false, new System.Windows.PropertyChangedCallback(OnFillsSelectedLinkChanged)));
-        public static readonly System.Windows.DependencyProperty ApplyButtonProperty = System.Windows.DependencyProperty.RegisterAttached("ApplyButton", typeof(System.Windows.Controls.Primitives.ButtonBase), typeof(VHelper.LinkPathBox), new System.Windows.PropertyMetadata((object)null, new System.Windows.PropertyChangedCallback(OnApplyButtonChanged)));
+        public static readonly System.Windows.DependencyProperty PasteProperty = System.Windows.DependencyProperty.RegisterAttached("Paste", typeof(VHelper.LinkPathText), typeof(VHelper.LinkPathBox), new System.Windows.PropertyMetadata(LinkPathText.Any, new System.Windows.PropertyChangedCallback(OnPasteChanged)));
+        public static readonly System.Windows.DependencyProperty FillsSelectedLinkProperty = System.Windows.DependencyProperty.RegisterAttached("FillsSelectedLink", typeof(bool), typeof(VHelper.LinkPathBox), new System.Windows.PropertyMetadata(false, new System.Windows.PropertyChangedCallback(OnFillsSelectedLinkChanged)));
+        public static readonly System.Windows.DependencyProperty ApplyButtonProperty = System.Windows.DependencyProperty.RegisterAttached("ApplyButton", typeof(System.Windows.Controls.Primitives.ButtonBase), typeof(VHelper.LinkPathBox), new System.Windows.PropertyMetadata(null, new System.Windows.PropertyChangedCallback(OnApplyButtonChanged)));
         public static VHelper.LinkPathText GetPaste(System.Windows.DependencyObject d) {
             return (LinkPathText)d.GetValue(PasteProperty);
         }
@@ -121,7 +121,7 @@ namespace VHelper {
     }
     public static class NeedsOpenNetwork {
         public const string Message = "Open a Vissim network first.";
-        public static readonly System.Windows.DependencyProperty IsRequiredProperty = System.Windows.DependencyProperty.RegisterAttached("IsRequired", typeof(bool), typeof(VHelper.NeedsOpenNetwork), new System.Windows.PropertyMetadata((object)false, new System.Windows.PropertyChangedCallback(OnIsRequiredChanged)));
+        public static readonly System.Windows.DependencyProperty IsRequiredProperty = System.Windows.DependencyProperty.RegisterAttached("IsRequired", typeof(bool), typeof(VHelper.NeedsOpenNetwork), new System.Windows.PropertyMetadata(false, new System.Windows.PropertyChangedCallback(OnIsRequiredChanged)));
         /// <summary>
         /// Holds the tooltip as it was before the first swap, so the disabled text is never
         /// mistaken for the original.

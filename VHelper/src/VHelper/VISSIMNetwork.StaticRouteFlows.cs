@@ -374,7 +374,7 @@ namespace VHelper
             AddVISSIMRunErrorRun(run);
             foreach (ReportParser.ReportEntry e in entries)
                 AddVISSIMRunError(e.ErrorType, run, e.Location, e.Number,
-                                  e.LinkID.HasValue ? PointOnLink(e.LinkID.Value, e.IsSegmentRange ? double.PositiveInfinity : e.Distance) : (Point?)null);
+                                  e.LinkID.HasValue ? PointOnLink(e.LinkID.Value, e.IsSegmentRange ? double.PositiveInfinity : e.Distance) : null);
         }
 
         /// <summary>
@@ -443,7 +443,7 @@ namespace VHelper
             // Default points are ignored, and when none are left the result is null, which
             // SetPosition receives as default(Point).
             var relevant = points.Where(p => p != default(Point)).ToList();
-            return relevant.Count == 0 ? (Point?)null : new Point(relevant.Average(p => p.X), relevant.Average(p => p.Y));
+            return relevant.Count == 0 ? null : new Point(relevant.Average(p => p.X), relevant.Average(p => p.Y));
         }
 
         /// <summary>

@@ -197,7 +197,7 @@ namespace VHelper
             switch (shape)
             {
                 case MarkerShape.Triangle:
-                    drawingVisual = DrawingHelper.CreateTriangle(point, (Pen)null,
+                    drawingVisual = DrawingHelper.CreateTriangle(point, null,
                         darkGray, size);
                     break;
                 case MarkerShape.Rectangle:
@@ -206,7 +206,7 @@ namespace VHelper
                     // and a 10-wide square centred on the point.
                     var point2 = RoadGeometry.OffsetPoint(point, -size / 2, -size / 2);
                     var point3 = RoadGeometry.OffsetPoint(point, size / 2, size / 2);
-                    drawingVisual = DrawingHelper.CreateRectangle(point2, point3, (Pen)null,
+                    drawingVisual = DrawingHelper.CreateRectangle(point2, point3, null,
                         darkGray);
                     break;
                 }
@@ -214,7 +214,7 @@ namespace VHelper
                 default:
                     // The ellipse radii also use integer halves, so odd sizes round down.
                     drawingVisual = DrawingHelper.CreateEllipse(point, size / 2, size / 2,
-                        (Pen)null, darkGray, false);
+                        null, darkGray, false);
                     break;
             }
 

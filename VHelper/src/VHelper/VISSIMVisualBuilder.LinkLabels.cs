@@ -298,7 +298,7 @@ namespace VHelper
 
             // Whole-link labels are tagged with the link itself. Segment and evaluation-segment
             // labels get a LaneAssignment.
-            object obj = ((lcSegmentType != ConnectorKind.Link) ? ((object)new LaneAssignment(lc, segmentIndex, lcSegmentType, laneID)) : ((object)lc));
+            object obj = ((lcSegmentType != ConnectorKind.Link) ? new LaneAssignment(lc, segmentIndex, lcSegmentType, laneID) : lc);
             drawingVisual.SetValue(FrameworkElement.TagProperty, obj);
             drawingVisual.SetValue(DrawingVisualProperty, dv);
             for (int i = 0; i < drawingVisual.Children.Count; i++)
@@ -602,7 +602,7 @@ namespace VHelper
             Point pt = labelTextPoint;
             if (flag)
             {
-                double legnthForShrink = ((laneID > 0) ? laneWidth : ((lc.NumofLanes > 0) ? (laneWidth / (double)lc.NumofLanes) : laneWidth));
+                double legnthForShrink = ((laneID > 0) ? laneWidth : ((lc.NumofLanes > 0) ? (laneWidth / lc.NumofLanes) : laneWidth));
                 pt = RoadGeometry.OffsetPointRight(labelTextPoint, linkDirection, legnthForShrink * 0.25);
             }
 
@@ -629,7 +629,7 @@ namespace VHelper
 
             Tuple<double, double> singleLineLabelSize = MeasureText(labelText, labelFontSize, textColorBrush, TextAlignment.Center);
             double laneWidth = GetLaneWidth(lc, 0, isConnectorLink);
-            double laneWidth2 = ((lc.NumofLanes > 0) ? (laneWidth / (double)lc.NumofLanes) : laneWidth);
+            double laneWidth2 = ((lc.NumofLanes > 0) ? (laneWidth / lc.NumofLanes) : laneWidth);
             if (laneWidth <= 0.0 || laneWidth2 <= 0.0)
             {
                 return;

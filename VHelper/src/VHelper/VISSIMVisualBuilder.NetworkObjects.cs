@@ -35,7 +35,7 @@ namespace VHelper
         private static DrawingVisual WrapInRoundedBackground(DrawingVisual content, SolidColorBrush brush, Rect bounds, double radius)
         {
             Color textColor = Views.NetworkPalette.GetContrastingTextColor(brush.Color);
-            Brush background = Views.NetworkPalette.GetCachedBrush(Color.FromArgb((byte)235, textColor.R, textColor.G, textColor.B), 0.5);
+            Brush background = Views.NetworkPalette.GetCachedBrush(Color.FromArgb(235, textColor.R, textColor.G, textColor.B), 0.5);
             var container = new DrawingVisual();
 
             using (DrawingContext context = container.RenderOpen())
@@ -568,10 +568,10 @@ namespace VHelper
             // GetSimilarColorFallback returns for the pen and link colours. When it is set, it is
             // drawn first at three times the pen thickness, as a wider underlay beneath the
             // stroke.
-            Color? color = helper != null ? GetLinkDisplayColor(linkConnector, lane) : (Color?)null;
+            Color? color = helper != null ? GetLinkDisplayColor(linkConnector, lane) : null;
             Color? forecolor = color.HasValue && pen.Brush is SolidColorBrush penBrush
                 ? Views.NetworkPalette.GetSimilarColorFallback(penBrush.Color, color.Value)
-                : (Color?)null;
+                : null;
 
             if (forecolor != null)
             {

@@ -264,7 +264,7 @@ namespace VHelper
             {
                 // Falls back to the global settings instance when no settings are passed. In
                 // CenterLine mode the lane outlines are not needed, so they are not built.
-                bool primaryLineDrawing = (mapQuality ?? DisplaySettings.GetSettingsInstance((VHelperFile)null)).LinkDisplay == LaneCategory.CenterLine;
+                bool primaryLineDrawing = (mapQuality ?? DisplaySettings.GetSettingsInstance(null)).LinkDisplay == LaneCategory.CenterLine;
                 for (int i = 0; i < lcIDs.Count; i++)
                 {
                     long lcID = lcIDs[i];
@@ -627,7 +627,7 @@ namespace VHelper
         /// </summary>
         internal static void DrawPathGeometry(DrawingContext dc, VISSIMNetwork network, IList<long> lcIDs, double startDistance, double endDistance, Brush centerlineColor, Pen drawingPen)
         {
-            DisplaySettings ccq = DisplaySettings.GetSettingsInstance((VHelperFile)null);
+            DisplaySettings ccq = DisplaySettings.GetSettingsInstance(null);
             bool primaryLineDrawing = ccq.LinkDisplay == LaneCategory.CenterLine;
             Pen primaryPen = null;
             Pen overlayPen = null;

@@ -237,11 +237,11 @@ namespace VHelper
             // segment or link level.
             if (calculatedBySegment)
             {
-                drawing.SetValue(FrameworkElement.TagProperty, (object)new LaneAssignment(link, segmentId, ConnectorKind.Split));
+                drawing.SetValue(FrameworkElement.TagProperty, new LaneAssignment(link, segmentId, ConnectorKind.Split));
             }
             else
             {
-                drawing.SetValue(FrameworkElement.TagProperty, (object)link);
+                drawing.SetValue(FrameworkElement.TagProperty, link);
             }
 
             visual.Children.Add(drawing);
@@ -758,7 +758,7 @@ namespace VHelper
             dc.Close();
             road.Drawing.Freeze();
             road.SetValue(FrameworkElement.TagProperty, alink);
-            road.SetValue(VisualHitTester.HitVisualProperty, (object)this.MainVisual);
+            road.SetValue(VisualHitTester.HitVisualProperty, MainVisual);
             this.AddLinkLabels(road, alink, !isConnector);
             this.MainVisual.Children.Add(road);
         }
@@ -843,7 +843,7 @@ namespace VHelper
             dc.Close();
             road_visual.Drawing.Freeze();
             road_visual.SetValue(FrameworkElement.TagProperty, road);
-            road_visual.SetValue(VisualHitTester.HitVisualProperty, (object)this.MainVisual);
+            road_visual.SetValue(VisualHitTester.HitVisualProperty, MainVisual);
             this.MainVisual.Children.Add(road_visual);
         }
 

@@ -616,7 +616,7 @@ namespace Views
         private static DataGridTextColumn colDouble(string header, string property, int index, bool isBold, string toolTip)
         {
             DataGridTextColumn column = new DataGridTextColumn();
-            column.Header = toolTip != null ? (object)new TextBlock { Text = header, ToolTip = toolTip } : header;
+            column.Header = toolTip != null ? new TextBlock { Text = header, ToolTip = toolTip } : header;
             column.Binding = new Binding(string.Concat(property, LocalizedStrings.GetString(1924572644), index.ToString(CultureInfo.InvariantCulture), LocalizedStrings.GetString(1924562061))) { StringFormat = LocalizedStrings.GetString(1924548024) };
             column.FontWeight = isBold ? FontWeights.SemiBold : FontWeights.Normal;
             return column;

@@ -1275,7 +1275,7 @@ namespace Views
         {
             // The cast picks the id-list overload, because a plain null would not resolve between
             // the overloads.
-            _map.HighlightLinks((IEnumerable<long>) null);
+            _map.HighlightLinks(null);
         }
 
         internal static bool TryParsePercent(TextBox box, string name, out double value)
@@ -1501,7 +1501,7 @@ namespace Views
                 Geh = fit.Geh;
                 LaneGeh = fit.LaneGeh;
                 // Zero or fewer lanes shows as a blank cell.
-                Lanes = row.Lanes > 0 ? row.Lanes : (int?) null;
+                Lanes = row.Lanes > 0 ? row.Lanes : null;
                 EntryExit = row.EntryExit ?? string.Empty;
                 ClassReason = row.ClassReason ?? string.Empty;
                 _classChanged = classChanged;
@@ -1652,7 +1652,7 @@ namespace Views
                 PercentDifference = total.PercentDifference;
                 PercentMetText = MetText(total.PercentMet);
                 // GEH is left blank whenever no GEH verdict exists.
-                Geh = total.GehMet.HasValue ? total.Geh : (double?) null;
+                Geh = total.GehMet.HasValue ? total.Geh : null;
                 GehMetText = MetText(total.GehMet);
             }
 

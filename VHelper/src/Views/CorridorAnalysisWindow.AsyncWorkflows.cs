@@ -207,7 +207,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     {
       // The segment results depend on the project's CalcVolumeBySegment setting; progress and the
       // token are passed straight through to the calculator.
-      return FreewayVolumeCalculator.BuildSegmentResults(this.network, (IReadOnlyList<VHelper.FreewaySegment>) this.pathRecord.GetSegments(), (IReadOnlyList<SignalTimings>) this.connectors, this.network.ProjectSettings.CalcVolumeBySegment, progress, cancellationToken);
+      return FreewayVolumeCalculator.BuildSegmentResults(this.network, this.pathRecord.GetSegments(), connectors, this.network.ProjectSettings.CalcVolumeBySegment, progress, cancellationToken);
     }
 
     /// <summary>
@@ -235,9 +235,9 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       this.owner.GetNetworkSession().GetCache().ClearColumnsAndSettings();
       // The layout reads back the items just stored, using the file's schematic target length
       // together with two fixed sizes.
-      List<SegmentLaneSet> segments = NetworkHelpers.LayoutFreewaySegments(this.owner.GetNetworkSession().GetCache().GetItems(), (double) this.owner.VHelperFile.SchematicSegmentTargetLength, 250.0, 150.0);
+      List<SegmentLaneSet> segments = NetworkHelpers.LayoutFreewaySegments(this.owner.GetNetworkSession().GetCache().GetItems(), owner.VHelperFile.SchematicSegmentTargetLength, 250.0, 150.0);
       this.owner.GetNetworkSession().GetCache().SetReadOnlyItems(segments);
-      this.owner.GetNetworkView().TryCreateMainVisual(this.network, ImportMode.FreewayDiagram, this.owner.VHelperFile, (IList<VHelper.FreewaySegment>) null, (IReadOnlyList<SegmentLaneSet>) segments, (IReadOnlyList<CorridorSegmentInfo>) null, (ItemCollection2) null, true, this.owner.CreateSelectionState());
+      this.owner.GetNetworkView().TryCreateMainVisual(this.network, ImportMode.FreewayDiagram, this.owner.VHelperFile, null, segments, null, null, true, this.owner.CreateSelectionState());
       this.owner.ApplyViewModeWithOptions(CorridorAnalysisWindow.CorridorStage.PathSegments, this.pathSet.Corridor?.Id, false, false);
       ApplyNetworkResultsAside1();
       // Connector labels are shown only when the user setting equals one fixed mode value.
@@ -303,20 +303,20 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       catch (Exception ex)
       {
         this.state = -2;
-        this.network = (VHelper.VISSIMNetwork) null;
-        this.previousStatus = (string) null;
-        this.busyScope = (CancellableOperation) null;
-        this.configPath = (string) null;
-        this.visual = (Visual) null;
+        this.network = null;
+        this.previousStatus = null;
+        this.busyScope = null;
+        this.configPath = null;
+        this.visual = null;
         this.builder.SetException(ex);
         return;
       }
       this.state = -2;
-      this.network = (VHelper.VISSIMNetwork) null;
-      this.previousStatus = (string) null;
-      this.busyScope = (CancellableOperation) null;
-      this.configPath = (string) null;
-      this.visual = (Visual) null;
+      this.network = null;
+      this.previousStatus = null;
+      this.busyScope = null;
+      this.configPath = null;
+      this.visual = null;
       this.builder.SetResult();
     }
 
@@ -411,7 +411,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
             return false;
           // Item1 becomes the cache columns; Item2 is used only to build the congestion section
           // settings.
-          this.owner.GetNetworkSession().GetCache().SetColumns((IList<CorridorSegmentInfo>) this.segmentList);
+          this.owner.GetNetworkSession().GetCache().SetColumns(segmentList);
           RunAnalysisAside1();
           RunAnalysisAside2();
           this.owner.ApplyViewModeWithOptions(CorridorAnalysisWindow.CorridorStage.Congestion, this.owner.SelectedCorridor?.Id, false, false);
@@ -480,7 +480,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// <summary>
     /// Compares by reference, so only the exact sender object matches, not an equal path.
     /// </summary>
-    internal bool IsSelectedPath(VHelper.FreewayPathDefinition path) => this.sender == (object) path;
+    internal bool IsSelectedPath(VHelper.FreewayPathDefinition path) => this.sender == path;
   }
 
   private sealed class ResultComparisonState
@@ -525,7 +525,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     internal string LookupCorridorLabel(VHelper.FreewayCorridorDefinition corridor)
     {
       string label;
-      return this.owner.corridorNames.TryGetValue(corridor, out label) ? label : (string) null;
+      return this.owner.corridorNames.TryGetValue(corridor, out label) ? label : null;
     }
   }
 
@@ -540,12 +540,12 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     /// </summary>
     internal bool MatchesFirstZone(NetworkElement element)
     {
-      return element.ZoneId.ToString((IFormatProvider) CultureInfo.InvariantCulture) == this.firstZoneId;
+      return element.ZoneId.ToString(CultureInfo.InvariantCulture) == this.firstZoneId;
     }
 
     internal bool MatchesSecondZone(NetworkElement element)
     {
-      return element.ZoneId.ToString((IFormatProvider) CultureInfo.InvariantCulture) == this.secondZoneId;
+      return element.ZoneId.ToString(CultureInfo.InvariantCulture) == this.secondZoneId;
     }
   }
 
@@ -637,7 +637,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     internal Tuple<IList<string>, double[,]> GetFeasibilityMatrix()
     {
       // Wraps the owner's current fields directly in the tuple.
-      return Tuple.Create<IList<string>, double[,]>((IList<string>) this.owner.feasibilityZoneNames, this.owner.feasibilityMatrix);
+      return Tuple.Create<IList<string>, double[,]>(owner.feasibilityZoneNames, this.owner.feasibilityMatrix);
     }
   }
 
@@ -724,26 +724,26 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       catch (Exception ex)
       {
         this.state = -2;
-        this.flag = (CorridorAnalysisWindow.DemandClassFlag) null;
-        this.zones = (List<NetworkElement>) null;
-        this.zoneVolumes = (Dictionary<int, double>) null;
-        this.importContext = (ImportContext) null;
-        this.matchers = (List<SequenceMatcher>) null;
-        this.scenario = (ScenarioData) null;
-        this.result = (AnalysisResult) null;
-        this.statusText = (string) null;
+        this.flag = null;
+        this.zones = null;
+        this.zoneVolumes = null;
+        this.importContext = null;
+        this.matchers = null;
+        this.scenario = null;
+        this.result = null;
+        this.statusText = null;
         this.builder.SetException(ex);
         return;
       }
       this.state = -2;
-      this.flag = (CorridorAnalysisWindow.DemandClassFlag) null;
-      this.zones = (List<NetworkElement>) null;
-      this.zoneVolumes = (Dictionary<int, double>) null;
-      this.importContext = (ImportContext) null;
-      this.matchers = (List<SequenceMatcher>) null;
-      this.scenario = (ScenarioData) null;
-      this.result = (AnalysisResult) null;
-      this.statusText = (string) null;
+      this.flag = null;
+      this.zones = null;
+      this.zoneVolumes = null;
+      this.importContext = null;
+      this.matchers = null;
+      this.scenario = null;
+      this.result = null;
+      this.statusText = null;
       this.builder.SetResult(true);
     }
 
@@ -799,7 +799,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
             {
               // Missing names are added to SeenNames and the scenario is rebuilt without running
               // the job; this repeats until none are found.
-              this.importContext.SeenNames.UnionWith((IEnumerable<string>) this.missingNames);
+              this.importContext.SeenNames.UnionWith(missingNames);
               continue;
             }
             this.providerContext.Source = this.scenario;
@@ -816,7 +816,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
           }
           this.firstResult = pending.GetResult();
           this.result = this.firstResult;
-          this.firstResult = (AnalysisResult) null;
+          this.firstResult = null;
           // Accepted as final when there is no import context, when the context has no lanes, or
           // when the result is both IsValid and GetHasErrors.
           if (this.importContext == null || this.importContext.Lanes.Count == 0 || this.result.IsValid && this.result.GetHasErrors())
@@ -827,7 +827,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
             this.runContext.runner = this.providerContext;
             this.hasReported = true;
             this.retryContext = new ImportContext();
-            this.retryContext.SeenNames.UnionWith((IEnumerable<string>) this.importContext.SeenNames);
+            this.retryContext.SeenNames.UnionWith(importContext.SeenNames);
             // The retry context excludes every name already seen plus the key of every lane from
             // the first attempt.
             this.retryContext.SeenNames.UnionWith(this.importContext.Lanes.Select<SequenceMatcher, string>(new Func<SequenceMatcher, string>(CorridorAnalysisWindow.DelegateCache.PredicateHost.GetMatcherKey)));
@@ -850,8 +850,8 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
         // Adds the single count chosen by SelectExclusion to SeenNames, then loops back to build a
         // new scenario.
         AdvanceAside4();
-        this.providerContext = (CorridorAnalysisWindow.ProviderContext) null;
-        this.missingNames = (List<string>) null;
+        this.providerContext = null;
+        this.missingNames = null;
       }
     }
 
@@ -864,12 +864,12 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     {
       this.pendingRetryResult = pending.GetResult();
       this.retryResult = this.pendingRetryResult;
-      this.pendingRetryResult = (AnalysisResult) null;
+      this.pendingRetryResult = null;
       if (!this.retryResult.IsValid || !this.retryResult.GetHasErrors())
         return true;
-      this.runContext = (CorridorAnalysisWindow.RunContext) null;
-      this.retryContext = (ImportContext) null;
-      this.retryResult = (AnalysisResult) null;
+      this.runContext = null;
+      this.retryContext = null;
+      this.retryResult = null;
       return false;
     }
 
@@ -882,8 +882,8 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       FinishAside1();
       if (this.flag.isHot)
       {
-        this.owner.ShowOdResults((IList<NetworkElement>) this.zones, this.result);
-        this.owner.UpdateZoneValueCache((IEnumerable<NetworkElement>) this.zones);
+        this.owner.ShowOdResults(zones, this.result);
+        this.owner.UpdateZoneValueCache(zones);
       }
       this.owner.LoadResultMatrix(this.scenario.GetNames(), this.result.Values, this.result.GetWeights(), this.result.GetOffsets());
       // The displayed result is trimmed to the zone count, while the loaded and stored matrix uses
@@ -905,7 +905,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
         showWarnings = false;
       if (showWarnings)
         this.owner.GetAnalysisContext()?.ShowWarnings();
-      this.owner.VolumeTabs.SelectedItem = (object) this.owner.ResultMatrixTab;
+      this.owner.VolumeTabs.SelectedItem = owner.ResultMatrixTab;
       // Progress 100 carries the same status text that was stored with the result.
       this.owner.ReportStepProgress(this.simulationId, this.runNumber, 100, this.statusText);
     }
@@ -1024,14 +1024,14 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       catch (Exception ex)
       {
         this.state = -2;
-        this.network = (VISSIMNetwork) null;
-        this.corridors = (List<FreewayCorridorDefinition>) null;
+        this.network = null;
+        this.corridors = null;
         this.builder.SetException(ex);
         return;
       }
       this.state = -2;
-      this.network = (VISSIMNetwork) null;
-      this.corridors = (List<FreewayCorridorDefinition>) null;
+      this.network = null;
+      this.corridors = null;
       this.builder.SetResult(result);
     }
 
@@ -1052,13 +1052,13 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
           window.SelectedCorridor = corridor;
           try
           {
-            CorridorAnalysisWindow.AssignCorridorName(records, corridor, (IEnumerable<CountComparison2>) window.BuildOdmeResults((FlowAssignment) null));
+            CorridorAnalysisWindow.AssignCorridorName(records, corridor, window.BuildOdmeResults(null));
             ++built;
           }
           catch (Exception ex)
           {
             AppUtilities.Log.Warn(ex, "Corridor comparison failed for " + corridor.Name);
-            window.corridorFailures.Add((string.IsNullOrWhiteSpace(corridor.Name) ? corridor.Id.ToString((IFormatProvider) CultureInfo.InvariantCulture) : corridor.Name) + ": " + ex.Message);
+            window.corridorFailures.Add((string.IsNullOrWhiteSpace(corridor.Name) ? corridor.Id.ToString(CultureInfo.InvariantCulture) : corridor.Name) + ": " + ex.Message);
           }
         }
       }
@@ -1070,7 +1070,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       window.ResultRecords = records;
       window.resultsCoverAllCorridors = true;
       window.corridorCount = this.corridors.Count;
-      window.customStatus = (string) null;
+      window.customStatus = null;
       window.ShowResultWindow(true);
       window.ApplyCountDifferences();
       return built > 0;
@@ -1103,7 +1103,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
       VISSIMNetwork network;
       CorridorODMEResultRecord record;
       List<LinkRecord3> links;
-      return !this.Owner.TryRunOdmeWithFilters(this.ZoneIds, this.ZoneNames, out network, out record, out links, out message) ? (ImportStatus) null : this.Owner.CreateRunContext(network).ApplyVehicleInputs(record, (IList<LinkRecord3>) links);
+      return !this.Owner.TryRunOdmeWithFilters(this.ZoneIds, this.ZoneNames, out network, out record, out links, out message) ? null : this.Owner.CreateRunContext(network).ApplyVehicleInputs(record, links);
     }
   }
 
@@ -1115,7 +1115,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
   {
     public override object GroupNameFromItem(object item, int level, CultureInfo culture)
     {
-      return (object) (item as FreewayCorridorDefinition)?.CorridorType;
+      return (item as FreewayCorridorDefinition)?.CorridorType;
     }
   }
 

@@ -183,7 +183,7 @@ namespace Views
         /// </summary>
         private void RecalculateCorridorOdZones()
         {
-            if (DemandFlowHelper.TryApplyCorridorDemand(GetNetwork(), (System.Collections.Generic.IList<NetworkElement>)CorridorODZones, SelectedCorridor, VHelperFile?.WorkingPeriodStartTime ?? 0, SelectedCorridorDemandClass, HasEligibleDemandPaths(), GetDemandFactors()))
+            if (DemandFlowHelper.TryApplyCorridorDemand(GetNetwork(), CorridorODZones, SelectedCorridor, VHelperFile?.WorkingPeriodStartTime ?? 0, SelectedCorridorDemandClass, HasEligibleDemandPaths(), GetDemandFactors()))
             {
                 OdZoneGrid?.Items.Refresh();
                 UpdateSummaryText();

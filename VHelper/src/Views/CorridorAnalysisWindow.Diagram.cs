@@ -52,7 +52,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 		}
 		if (!isLoading && !isClosing && !isRendering)
 		{
-			RestoreVisualState((Visual)GetNetworkView()?.zoomableCanvas?.GetVisual());
+			RestoreVisualState(GetNetworkView()?.zoomableCanvas?.GetVisual());
 			// Clears the network selection when the corridor key differs from activeLabel, so a
 			// selection made on another corridor state is not kept.
 			if (GetNetworkSession() != null && activeLabel != CorridorStateKey())
@@ -530,7 +530,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 			return;
 		}
 		DrawingVisual drawingVisual = GetDiagramRoot();
-		if ((object)drawingVisual == null)
+		if (drawingVisual == null)
 		{
 			return;
 		}
@@ -598,7 +598,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 	private DrawingVisual GetDiagramRoot()
 	{
 		// Returns null when there is no view or host, or when the root is not a DrawingVisual.
-		return ((GetNetworkView() != null && GetNetworkView().zoomableCanvas != null) ? GetNetworkView().zoomableCanvas.GetVisual() : null) as DrawingVisual;
+		return (GetNetworkView() != null && GetNetworkView().zoomableCanvas != null) ? GetNetworkView().zoomableCanvas.GetVisual() : null;
 	}
 
 	private bool TryGetVisualCenter(DrawingVisual a, out Point b)

@@ -46,7 +46,7 @@ namespace Views
             // Read-only grids read values through a ClampedValueReader that wraps binder; editable
             // grids use the binder's own value getter.
             System.Func<int, int, double> valueAt = binder.GetIsReadOnly() ? new System.Func<int, int, double>(reader.GetClampedValue) : binder.GetValueGetter();
-            GridColumnFactory.AddTextColumn(grid, LocalizedStrings.GetString(1924558316), LocalizedStrings.GetString(1924460517), 85d, true, (string)null);
+            GridColumnFactory.AddTextColumn(grid, LocalizedStrings.GetString(1924558316), LocalizedStrings.GetString(1924460517), 85d, true, null);
             // The label column added just above is the first column, so freezing one column keeps
             // the row labels in view while scrolling horizontally.
             grid.FrozenColumnCount = 1;
@@ -82,7 +82,7 @@ namespace Views
                     maxValue = Math.Max(maxValue, value);
                     // A cell is enabled only when a cell-enabled delegate exists and returns true
                     // for it; with no delegate, every cell is disabled.
-                    VHelper.ODMatrixCellViewModel cell = new VHelper.ODMatrixCellViewModel(row, column, headers[row], headers[column], VolumeSource.Demand, (double?)value, binder.GetCellEnabled() != null && binder.GetCellEnabled()(row, column));
+                    VHelper.ODMatrixCellViewModel cell = new VHelper.ODMatrixCellViewModel(row, column, headers[row], headers[column], VolumeSource.Demand, value, binder.GetCellEnabled() != null && binder.GetCellEnabled()(row, column));
                     binder.GetCellInitializer()?.Invoke(cell);
                     demandRow.Cells.Add(cell);
                 }
@@ -90,7 +90,7 @@ namespace Views
                 // leave Sum unset here and rely on RefreshMatrixTotals.
                 if (binder.GetIsReadOnly())
                 {
-                    demandRow.Sum = (double?)rowSum;
+                    demandRow.Sum = rowSum;
                     total = total + rowSum;
                 }
                 binder.Rows.Add(demandRow);
@@ -111,16 +111,16 @@ namespace Views
                 }
                 // Sum cells are of kind Sum and never enabled, so TryGetSelectedDemandCell and
                 // OnMatrixPropertyChanged both ignore them.
-                sumRow.Cells.Add(new VHelper.ODMatrixCellViewModel(-1, column, string.Empty, headers[column], VolumeSource.Sum, (double?)columnSum, false));
+                sumRow.Cells.Add(new VHelper.ODMatrixCellViewModel(-1, column, string.Empty, headers[column], VolumeSource.Sum, columnSum, false));
             }
             if (binder.GetIsReadOnly())
             {
-                sumRow.Sum = (double?)total;
+                sumRow.Sum = total;
                 // A grand target is set only when both a row-total getter and a grand-total getter
                 // are present.
                 if (binder.GetRowTotalGetter() != null && binder.GetGrandTotalGetter() != null)
                 {
-                    sumRow.Target = (double?)binder.GetGrandTotalGetter()();
+                    sumRow.Target = binder.GetGrandTotalGetter()();
                 }
             }
             binder.Rows.Add(sumRow);
@@ -135,7 +135,7 @@ namespace Views
                 }
                 if (binder.GetIsReadOnly() && binder.GetMaxValueGetter() != null)
                 {
-                    targetRow.Sum = (double?)binder.GetMaxValueGetter()();
+                    targetRow.Sum = binder.GetMaxValueGetter()();
                 }
                 binder.Rows.Add(targetRow);
             }
@@ -227,7 +227,7 @@ namespace Views
                     }
                     // This assumes odMatrixRows holds the demand rows first and in matrix order, which is
                     // the order BuildMatrixGrid adds them in.
-                    odMatrixRows[row].Sum = (double?)rowSum;
+                    odMatrixRows[row].Sum = rowSum;
                     total = total + rowSum;
                 }
                 for (int column = 0; column < size; column++)
@@ -241,21 +241,21 @@ namespace Views
                     // cell per matrix column.
                     if (columnSumsRow != null)
                     {
-                        columnSumsRow.Cells[column].Value = (double?)columnSum;
+                        columnSumsRow.Cells[column].Value = columnSum;
                     }
                 }
                 if (columnSumsRow != null)
                 {
-                    columnSumsRow.Sum = (double?)total;
+                    columnSumsRow.Sum = total;
                     // When kpz() is false, the previous Target is kept unchanged.
                     if (calibration.HasLowerBounds())
                     {
-                        columnSumsRow.Target = (double?)calibration.SumLowerBounds();
+                        columnSumsRow.Target = calibration.SumLowerBounds();
                     }
                 }
                 if (aldl != null)
                 {
-                    aldl.Sum = (double?)calibration.SumUpperBounds();
+                    aldl.Sum = calibration.SumUpperBounds();
                 }
                 foreach (VHelper.ODMatrixRowViewModel demandRow in System.Linq.Enumerable.Where(odMatrixRows, cb => cb.IsDemandRow))
                 {
@@ -360,7 +360,7 @@ namespace Views
                 {
                     foreach (VHelper.ODMatrixCellViewModel cell in demandRow.Cells)
                     {
-                        cell.Value = (double?)calibration.GetDistance(cell.MatrixRow, cell.MatrixColumn);
+                        cell.Value = calibration.GetDistance(cell.MatrixRow, cell.MatrixColumn);
                         cell.IsLocked = calibration.IsAdjacent(cell.MatrixRow, cell.MatrixColumn);
                     }
                 }
@@ -512,7 +512,7 @@ namespace Views
             }
             System.Collections.Generic.List<SegmentLaneSet> segments;
             string error;
-            if (!filter.section.TryGetSegmentVehicles(index, (System.Collections.Generic.IList<SegmentLaneSet>)match.GetChecks(), out segments, out error))
+            if (!filter.section.TryGetSegmentVehicles(index, match.GetChecks(), out segments, out error))
             {
                 message = LocalizedStrings.GetString(1924461207) + error + LocalizedStrings.GetString(1924461302);
                 return null;
@@ -576,7 +576,7 @@ namespace Views
             {
                 return;
             }
-            CloseButton.ToolTip = (object)(CompareAllCorridors ? LocalizedStrings.GetString(1924461725) : IsArterialCorridor ? LocalizedStrings.GetString(1924461338) : LocalizedStrings.GetString(1924461468));
+            CloseButton.ToolTip = CompareAllCorridors ? LocalizedStrings.GetString(1924461725) : IsArterialCorridor ? LocalizedStrings.GetString(1924461338) : LocalizedStrings.GetString(1924461468);
         }
 
         /// <summary>
@@ -832,7 +832,7 @@ namespace Views
             resultsCoverAllCorridors = false;
             corridorFailures = new System.Collections.Generic.List<string>();
             customStatus = null;
-            GetAnalysisContext()?.ShowSource((NetworkSource)null);
+            GetAnalysisContext()?.ShowSource(null);
             if (itemListWindow != null)
             {
                 itemListWindow.Close();

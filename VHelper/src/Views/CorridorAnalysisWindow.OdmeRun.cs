@@ -101,7 +101,7 @@ namespace Views
                 // The prefix depends on whether one pass or two ran, and the zone path summary of
                 // CorridorODZones is appended to it.
                 var summaryPrefix = hasHotDemand ? RuntimeGuard.Lookup(1924445282) : RuntimeGuard.Lookup(1924445406);
-                string summary = summaryPrefix + DemandFlowHelper.BuildPathSummary((IEnumerable<NetworkElement>)CorridorODZones);
+                string summary = summaryPrefix + DemandFlowHelper.BuildPathSummary(CorridorODZones);
                 CompleteOdmeRun(summary);
                 UpdateDemandMappingStatus();
                 return true;
@@ -146,7 +146,7 @@ namespace Views
                 // Because of the short-circuit, AddRouteAssignments runs only when the rows were
                 // built successfully.
                 if (!Owner.TryBuildCorridorRows(network, holder.GetOdmeResult(), IdFilter, CodeFilter, out List<CorridorOdGroup> groups, out error)
-                    || !Owner.AddRouteAssignments(network, holder, (IEnumerable<CorridorOdGroup>)groups, out error))
+                    || !Owner.AddRouteAssignments(network, holder, groups, out error))
                 {
                     return null;
                 }
@@ -167,7 +167,7 @@ namespace Views
                 // The holder list always has the general-purpose holder first and the HOT holder
                 // second when it is present. The run context is built from the general-purpose
                 // network.
-                return Owner.CreateRunContext(network).ApplyRoutingRecords((IList<OdmeResultHolder>)holders);
+                return Owner.CreateRunContext(network).ApplyRoutingRecords(holders);
             }
 
             /// <summary>
@@ -227,7 +227,7 @@ namespace Views
             /// </summary>
             internal List<KeyValuePair<long, double>> MergeDemandsByZone()
             {
-                return ((IEnumerable<KeyValuePair<long, double>>)DestinationDemand)
+                return DestinationDemand
                     .Concat(OriginDemand)
                     .GroupBy(DelegateCache.KeySelector ?? (DelegateCache.KeySelector = new Func<KeyValuePair<long, double>, long>(DelegateCache.Instance.GetKey)))
                     .Select(DelegateCache.GroupSelector ?? (DelegateCache.GroupSelector = new Func<IGrouping<long, KeyValuePair<long, double>>, KeyValuePair<long, double>>(DelegateCache.Instance.SumGroup)))
@@ -307,7 +307,7 @@ namespace Views
             /// </summary>
             internal bool MatchesPath(FreewayPathRecord record)
             {
-                return record?.GetEntryPath() != null && (object)record.GetEntryPath() == (object)Path;
+                return record?.GetEntryPath() != null && record.GetEntryPath() == Path;
             }
         }
 
@@ -326,7 +326,7 @@ namespace Views
             {
                 return Tuple.Create<IList<CorridorSegmentInfo>, IList<CorridorSegmentInfo>>(
                     Analyzer.AnalyzeFacility(Segments, 0),
-                    SegmentPathBuilder.ExpandPaths(Segments, (IReadOnlyDictionary<int, FactorSet>)Factors, Queue.DischargeHeadway()));
+                    SegmentPathBuilder.ExpandPaths(Segments, Factors, Queue.DischargeHeadway()));
             }
         }
 
@@ -368,7 +368,7 @@ namespace Views
             /// </summary>
             internal void ScrollToAnchor()
             {
-                if (Owner.MainTabs.SelectedItem != (object)Owner.alkg)
+                if (Owner.MainTabs.SelectedItem != Owner.alkg)
                 {
                     return;
                 }
@@ -393,14 +393,14 @@ namespace Views
             {
                 // The corridor is compared by reference, so only the exact object in
                 // SelectedCorridor matches.
-                return (object)record.Upstream() == (object)Owner.SelectedCorridor && record.Samples().Contains(Zone.ZoneId);
+                return record.Upstream() == Owner.SelectedCorridor && record.Samples().Contains(Zone.ZoneId);
             }
 
             internal bool InCorridorByName(CorridorRecord record)
             {
                 // The name comparison is ordinal and case-sensitive, so "Zone A" and "zone a" do
                 // not match.
-                return (object)record.Downstream() == (object)Owner.SelectedCorridor && string.Equals(record.Label(), Zone.GetName(), StringComparison.Ordinal);
+                return record.Downstream() == Owner.SelectedCorridor && string.Equals(record.Label(), Zone.GetName(), StringComparison.Ordinal);
             }
         }
 

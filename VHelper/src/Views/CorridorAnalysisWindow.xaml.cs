@@ -308,14 +308,14 @@ namespace Views
         private void OnPathGridBeginningEdit(object sender, DataGridBeginningEditEventArgs e)
         {
             // The casts to object make these reference comparisons against the column instances.
-            if (SelectedCorridor?.CorridorType == CorridorType.Arterial && ((object)e.Column == PathRoleColumn || (object)e.Column == alhi))
+            if (SelectedCorridor?.CorridorType == CorridorType.Arterial && (e.Column == PathRoleColumn || e.Column == alhi))
             {
                 e.Cancel = true;
                 WindowStatus = "Use selected-lane direction fields to change arterial lane direction.";
                 return;
             }
             FreewayPathDefinition freewayPathDefinition = e.Row.Item as FreewayPathDefinition;
-            if ((object)e.Column == PathRoleColumn)
+            if (e.Column == PathRoleColumn)
             {
                 if (freewayPathDefinition != null && freewayPathDefinition.PathType == FreewayPathType.GeneralPurpose)
                 {
@@ -323,7 +323,7 @@ namespace Views
                     WindowStatus = "General purpose lane direction is inherited from the exit and cannot be edited.";
                 }
             }
-            else if ((object)e.Column == alhi && freewayPathDefinition != null && freewayPathDefinition.PathType == FreewayPathType.GeneralPurpose)
+            else if (e.Column == alhi && freewayPathDefinition != null && freewayPathDefinition.PathType == FreewayPathType.GeneralPurpose)
             {
                 e.Cancel = true;
                 WindowStatus = "Rename General Purpose lanes by changing the selected corridor exit name.";
@@ -340,27 +340,27 @@ namespace Views
             if (e.EditAction == DataGridEditAction.Commit)
             {
                 FreewayPathDefinition path = e.Row.Item as FreewayPathDefinition;
-                if ((object)e.Column == PathNameColumn)
+                if (e.Column == PathNameColumn)
                 {
                     TextBox textBox = e.EditingElement as TextBox;
                     BindingExpression bindingExpression = textBox?.GetBindingExpression(TextBox.TextProperty);
-                    if ((object)bindingExpression != null)
+                    if (bindingExpression != null)
                     {
                         bindingExpression.UpdateSource();
                     }
                     Dispatcher.BeginInvoke(new Action(() => RebuildArterialIntersections()), DispatcherPriority.Background);
                 }
-                else if ((object)e.Column == PathRoleColumn)
+                else if (e.Column == PathRoleColumn)
                 {
                     ComboBox comboBox = e.EditingElement as ComboBox;
                     BindingExpression bindingExpression2 = comboBox?.GetBindingExpression(Selector.SelectedValueProperty);
-                    if ((object)bindingExpression2 != null)
+                    if (bindingExpression2 != null)
                     {
                         bindingExpression2.UpdateSource();
                     }
                     Dispatcher.BeginInvoke(new Action(() => RebuildArterialIntersections()), DispatcherPriority.Background);
                 }
-                else if ((object)e.Column == alhi && e.EditingElement is ComboBox comboBox2 && path != null && comboBox2.SelectedValue != null)
+                else if (e.Column == alhi && e.EditingElement is ComboBox comboBox2 && path != null && comboBox2.SelectedValue != null)
                 {
                     FreewayPathType freewayPathType = (FreewayPathType)comboBox2.SelectedValue;
                     // Choosing General Purpose cancels the commit before the binding updates, so
@@ -372,7 +372,7 @@ namespace Views
                         return;
                     }
                     BindingExpression bindingExpression3 = comboBox2.GetBindingExpression(Selector.SelectedValueProperty);
-                    if ((object)bindingExpression3 != null)
+                    if (bindingExpression3 != null)
                     {
                         bindingExpression3.UpdateSource();
                     }
@@ -392,22 +392,22 @@ namespace Views
             // corridor type are read again.
             NotifyPropertyChanged("FreewayTypeChange");
             bool isArterialCorridor = IsArterialCorridor;
-            if ((object)ArterialTypeColumn != null)
+            if (ArterialTypeColumn != null)
             {
                 ArterialTypeColumn.Visibility = (isArterialCorridor ? Visibility.Visible : Visibility.Collapsed);
             }
-            if ((object)ArterialIntersectionsTab != null && isArterialCorridor && VolumeTabs.SelectedItem == ArterialIntersectionsTab)
+            if (ArterialIntersectionsTab != null && isArterialCorridor && VolumeTabs.SelectedItem == ArterialIntersectionsTab)
             {
                 VolumeTabs.SelectedItem = aliq;
             }
-            if ((object)AddPathButton != null)
+            if (AddPathButton != null)
             {
                 // Adding paths is disabled while IsOdmeTaskRunning reports a running task.
                 AddPathButton.IsEnabled = !IsOdmeTaskRunning();
             }
             UpdateCompareTooltip();
             UpdateRunButtonState();
-            if ((object)aliv != null)
+            if (aliv != null)
             {
                 Visibility visibility = (isArterialCorridor ? Visibility.Visible : Visibility.Collapsed);
                 // aliy is shown in the opposite case to aliw and alix. LinkLengthColumn is visible
@@ -418,19 +418,19 @@ namespace Views
                 LinkLengthColumn.Visibility = Visibility.Visible;
                 LinkSpeedColumn.Visibility = visibility;
             }
-            if ((object)alhi != null)
+            if (alhi != null)
             {
                 alhi.IsReadOnly = isArterialCorridor;
                 alhi.Visibility = (isArterialCorridor ? Visibility.Collapsed : Visibility.Visible);
             }
-            if ((object)PathRoleColumn != null)
+            if (PathRoleColumn != null)
             {
                 PathRoleColumn.IsReadOnly = isArterialCorridor;
                 PathRoleColumn.Visibility = (isArterialCorridor ? Visibility.Collapsed : Visibility.Visible);
             }
             // If the selected tab in PathTabs does not exist in the current mode (alho in arterial
             // mode, alhs in freeway mode), the selection falls back to GeneralTab.
-            if ((object)PathTabs != null && (object)GeneralTab != null && ((isArterialCorridor && PathTabs.SelectedItem == alho) || (!isArterialCorridor && PathTabs.SelectedItem == alhs)))
+            if (PathTabs != null && GeneralTab != null && ((isArterialCorridor && PathTabs.SelectedItem == alho) || (!isArterialCorridor && PathTabs.SelectedItem == alhs)))
             {
                 PathTabs.SelectedItem = GeneralTab;
             }
@@ -439,7 +439,7 @@ namespace Views
             {
                 VolumeTabs.SelectedItem = aliq;
             }
-            if ((object)CorridorTypeLabel != null)
+            if (CorridorTypeLabel != null)
             {
                 CorridorTypeLabel.Text = (isArterialCorridor ? "Use the numbered click points to define the arterial lane segments, then join them at CP1/CP2 so each sequence is continuable." : "Lane entries are edited directly. Use the check button to validate each freeway path sequence and average displayed heading before generating.");
             }
@@ -454,7 +454,7 @@ namespace Views
         /// </summary>
         private void UpdateNetworkSummary()
         {
-            if ((object)alie == null || (object)alig == null || (object)alii == null)
+            if (alie == null || alig == null || alii == null)
             {
                 return;
             }

@@ -293,7 +293,7 @@ namespace Views
                     // When the previous link id is found among the connectors, the position is
                     // kept at least 1 past that connector's EndDistance. Convert.ToInt32 throws
                     // for ids outside the int range.
-                    bool flag10 = network.Connectors.TryGetValue((long)Convert.ToInt32(key), out SegmentProfile connector) && num4 < connector.EndDistance() + 1.0;
+                    bool flag10 = network.Connectors.TryGetValue(Convert.ToInt32(key), out SegmentProfile connector) && num4 < connector.EndDistance() + 1.0;
                     bool flag11 = flag10;
                     if (flag11)
                     {

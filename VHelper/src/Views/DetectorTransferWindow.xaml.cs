@@ -130,10 +130,10 @@ namespace Views
                 // cancels. For example, Multiplier 3 with no controller 3 asks the question, and
                 // Yes still creates the detectors.
                 var controllerId = config.Multiplier;
-                if (networkSession.GetNetwork().SignalControllers.ContainsKey((long)controllerId)
+                if (networkSession.GetNetwork().SignalControllers.ContainsKey(controllerId)
                     || MessageDialogs.ShowMessage(
                         this,
-                        string.Format(Resource_MainWindow.MessageShowSignalSgIdNotExsitInsertDetector, (object)controllerId),
+                        string.Format(Resource_MainWindow.MessageShowSignalSgIdNotExsitInsertDetector, controllerId),
                         MessageBoxButton.YesNo,
                         MessageBoxImage.Question,
                         MessageBoxResult.None) != MessageBoxResult.No)

@@ -21,17 +21,17 @@ namespace Views
         /// </summary>
         public static Color VolumeBandwidthColor => VHelper.Properties.Settings.Default.VolumeBandwidthColor;
 
-        public static readonly Color CrimsonColor = Color.FromRgb((byte)190, (byte)30, (byte)45);
-        public static readonly Color ForestGreenColor = Color.FromRgb((byte)34, (byte)139, (byte)34);
-        public static readonly Color BlueGrayColor = Color.FromRgb((byte)69, (byte)90, (byte)100);
-        public static readonly Color DarkSlateColor = Color.FromRgb((byte)38, (byte)50, (byte)56);
-        public static readonly Color CyanColor = Color.FromRgb((byte)0, (byte)188, (byte)212);
-        public static readonly Color PurpleColor = Color.FromRgb((byte)106, (byte)61, (byte)154);
-        public static readonly Color VioletColor = Color.FromRgb((byte)123, (byte)31, (byte)162);
-        public static readonly Color TealColor = Color.FromRgb((byte)0, (byte)124, (byte)131);
-        public static readonly Color BlueColor = Color.FromRgb((byte)21, (byte)101, (byte)192);
-        public static readonly Color MaroonColor = Color.FromRgb((byte)128, 0, 0);
-        public static readonly Color BrownColor = Color.FromRgb((byte)127, (byte)89, (byte)63);
+        public static readonly Color CrimsonColor = Color.FromRgb(190, 30, 45);
+        public static readonly Color ForestGreenColor = Color.FromRgb(34, 139, 34);
+        public static readonly Color BlueGrayColor = Color.FromRgb(69, 90, 100);
+        public static readonly Color DarkSlateColor = Color.FromRgb(38, 50, 56);
+        public static readonly Color CyanColor = Color.FromRgb(0, 188, 212);
+        public static readonly Color PurpleColor = Color.FromRgb(106, 61, 154);
+        public static readonly Color VioletColor = Color.FromRgb(123, 31, 162);
+        public static readonly Color TealColor = Color.FromRgb(0, 124, 131);
+        public static readonly Color BlueColor = Color.FromRgb(21, 101, 192);
+        public static readonly Color MaroonColor = Color.FromRgb(128, 0, 0);
+        public static readonly Color BrownColor = Color.FromRgb(127, 89, 63);
         public static readonly Color YellowColor = Colors.Yellow;
         public static readonly Color NavyColor = Color.FromRgb(0, 0, 128);
         public static readonly Color GrayColor = Colors.Gray;
@@ -40,16 +40,16 @@ namespace Views
         public static readonly Color SecondaryPurpleColor = PurpleColor;
         public static readonly Color BrightYellowColor = Colors.Yellow;
         public static readonly Color DarkRedColor = Color.FromRgb(128, 0, 0);
-        public static readonly Color OrangeColor = Color.FromRgb(255, (byte)140, 0);
-        public static readonly Color RedColor = Color.FromRgb((byte)220, (byte)30, (byte)30);
-        public static readonly Color MagentaColor = Color.FromRgb((byte)150, (byte)40, (byte)170);
-        public static readonly Color GreenColor = Color.FromRgb((byte)0, (byte)170, (byte)60);
+        public static readonly Color OrangeColor = Color.FromRgb(255, 140, 0);
+        public static readonly Color RedColor = Color.FromRgb(220, 30, 30);
+        public static readonly Color MagentaColor = Color.FromRgb(150, 40, 170);
+        public static readonly Color GreenColor = Color.FromRgb(0, 170, 60);
         public static readonly Color BlackColor = Colors.Black;
-        public static readonly Color PinkColor = Color.FromRgb((byte)255, (byte)192, (byte)192);
-        public static readonly Color RoseColor = Color.FromRgb((byte)178, (byte)24, (byte)43);
-        public static readonly Color GoldColor = Color.FromRgb((byte)214, (byte)181, (byte)0); // yellow
-        public static readonly Color LimeColor = Color.FromRgb((byte)102, (byte)166, (byte)30); // green
-        public static readonly Color AmberColor = Color.FromRgb((byte)230, (byte)126, (byte)34); // orange
+        public static readonly Color PinkColor = Color.FromRgb(255, 192, 192);
+        public static readonly Color RoseColor = Color.FromRgb(178, 24, 43);
+        public static readonly Color GoldColor = Color.FromRgb(214, 181, 0); // yellow
+        public static readonly Color LimeColor = Color.FromRgb(102, 166, 30); // green
+        public static readonly Color AmberColor = Color.FromRgb(230, 126, 34); // orange
 
         public static SolidColorBrush LinkLabelBrush = new SolidColorBrush(VHelper.Properties.Settings.Default.LinkLabelColor);
         public static SolidColorBrush ConnectorLabelBrush = new SolidColorBrush(VHelper.Properties.Settings.Default.ConnectorLabelColor);
@@ -115,25 +115,25 @@ namespace Views
         public static System.Windows.Media.Pen CrimsonPen = GetCachedPen(CrimsonColor, VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
         public static System.Windows.Media.Pen ForestGreenPen = GetCachedPen(ForestGreenColor, VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
 
-        public static readonly Brush CrimsonFadedBrush = GetCachedPenBrush(WithAlpha(CrimsonColor, (byte)82), 0.5);
+        public static readonly Brush CrimsonFadedBrush = GetCachedPenBrush(WithAlpha(CrimsonColor, 82), 0.5);
         public static readonly Pen CrimsonHairlinePen = GetCachedPen(CrimsonColor, 1.25);
-        public static readonly Brush CrimsonLightBrush = GetCachedPenBrush(WithAlpha(CrimsonColor, (byte)28), 0.5);
-        public static readonly Pen CrimsonLightPen = CreateDashedPen(WithAlpha(CrimsonColor, (byte)180), 1.1);
+        public static readonly Brush CrimsonLightBrush = GetCachedPenBrush(WithAlpha(CrimsonColor, 28), 0.5);
+        public static readonly Pen CrimsonLightPen = CreateDashedPen(WithAlpha(CrimsonColor, 180), 1.1);
 
-        public static readonly Brush BlueFadedBrush = GetCachedPenBrush(WithAlpha(BlueColor, (byte)69), 0.5);
-        public static readonly Pen BlueThickPen = GetCachedPen(WithAlpha(BlueColor, (byte)220), 1.25);
+        public static readonly Brush BlueFadedBrush = GetCachedPenBrush(WithAlpha(BlueColor, 69), 0.5);
+        public static readonly Pen BlueThickPen = GetCachedPen(WithAlpha(BlueColor, 220), 1.25);
 
-        public static readonly Brush CrimsonMidBrush = GetCachedPenBrush(WithAlpha(CrimsonColor, (byte)77), 0.5);
-        public static readonly Pen CrimsonMidPen = GetCachedPen(WithAlpha(CrimsonColor, (byte)225), 1.25);
+        public static readonly Brush CrimsonMidBrush = GetCachedPenBrush(WithAlpha(CrimsonColor, 77), 0.5);
+        public static readonly Pen CrimsonMidPen = GetCachedPen(WithAlpha(CrimsonColor, 225), 1.25);
 
-        public static readonly Pen BlueLightPen = CreateDashedPen(WithAlpha(BlueColor, (byte)235), 1.1);
-        public static readonly Pen BlueHeavyPen = GetCachedPen(WithAlpha(BlueColor, (byte)235), 1.6);
+        public static readonly Pen BlueLightPen = CreateDashedPen(WithAlpha(BlueColor, 235), 1.1);
+        public static readonly Pen BlueHeavyPen = GetCachedPen(WithAlpha(BlueColor, 235), 1.6);
 
-        public static readonly Brush ForestGreenFadedBrush = GetCachedPenBrush(WithAlpha(ForestGreenColor, (byte)92), 0.5);
-        public static readonly Pen ForestGreenLightPen = GetCachedPen(WithAlpha(ForestGreenColor, (byte)220), 0.8);
+        public static readonly Brush ForestGreenFadedBrush = GetCachedPenBrush(WithAlpha(ForestGreenColor, 92), 0.5);
+        public static readonly Pen ForestGreenLightPen = GetCachedPen(WithAlpha(ForestGreenColor, 220), 0.8);
 
-        public static readonly Brush CrimsonSoftBrush = GetCachedPenBrush(WithAlpha(CrimsonColor, (byte)92), 0.5);
-        public static readonly Pen CrimsonSoftPen = GetCachedPen(WithAlpha(CrimsonColor, (byte)220), 0.8);
+        public static readonly Brush CrimsonSoftBrush = GetCachedPenBrush(WithAlpha(CrimsonColor, 92), 0.5);
+        public static readonly Pen CrimsonSoftPen = GetCachedPen(WithAlpha(CrimsonColor, 220), 0.8);
 
         public static System.Windows.Media.Pen WhitePen = GetCachedPen(System.Windows.Media.Colors.White, VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
         public static readonly Brush DarkSlateBrush = GetCachedPenBrush(DarkSlateColor, 0.5);
@@ -164,7 +164,7 @@ namespace Views
         public static System.Windows.Media.Pen FullYellowPen = GetCachedPen(System.Windows.Media.Color.FromRgb(191, 191, 0),
             VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
         public static System.Windows.Media.Pen MossPen = GetCachedPen(
-            System.Windows.Media.Color.FromRgb((byte)108, (byte)159, (byte)67), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
+            System.Windows.Media.Color.FromRgb(108, 159, 67), VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
         public static System.Windows.Media.Pen BrightOrangePen = GetCachedPen(System.Windows.Media.Color.FromRgb(255, 102, 0),
             VHelper.Properties.Settings.Default.BaseDrawingLineWidth);
         public static System.Windows.Media.Pen LimeGreenPen = GetCachedPen(System.Windows.Media.Color.FromRgb(50, 205, 50),
@@ -198,7 +198,7 @@ namespace Views
             GetCachedPen(VHelper.Properties.Settings.Default.DensityRangeColor3, 1);
             GetCachedPen(VHelper.Properties.Settings.Default.DensityRangeColor4, 1);
             GetCachedPen(VHelper.Properties.Settings.Default.DensityRangeColor5, 1);
-            GetCachedPen(System.Windows.Media.Color.FromRgb((byte)108, (byte)159, (byte)67), 1);
+            GetCachedPen(System.Windows.Media.Color.FromRgb(108, 159, 67), 1);
             GetCachedPen(System.Windows.Media.Colors.Black, 1);
             GetCachedPen(System.Windows.Media.Colors.DarkBlue, 1);
             GetCachedPen(System.Windows.Media.Colors.Gray, 1);
@@ -224,8 +224,8 @@ namespace Views
 
         public static System.Windows.Media.Color VolumeBandwidthTint() => ToMutedColor(VolumeBandwidthColor);
 
-        public static System.Windows.Media.Brush VolumeBandwidthBrush() => GetCachedPenBrush(WithAlpha(VolumeBandwidthColor, (byte)120), 0.5);
-        public static System.Windows.Media.Pen VolumeBandwidthPen() => GetCachedPen(WithAlpha(VolumeBandwidthTint(), (byte)230), 0.8);
+        public static System.Windows.Media.Brush VolumeBandwidthBrush() => GetCachedPenBrush(WithAlpha(VolumeBandwidthColor, 120), 0.5);
+        public static System.Windows.Media.Pen VolumeBandwidthPen() => GetCachedPen(WithAlpha(VolumeBandwidthTint(), 230), 0.8);
 
         public static void ReloadLinkPens()
         {

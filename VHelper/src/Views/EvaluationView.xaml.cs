@@ -2668,7 +2668,7 @@ namespace Views
 
             internal bool MatchesAction(ViewSection section)
             {
-                return (object)section.ActionDescriptor?.Button == this.Sender;
+                return (section.ActionDescriptor?.Button) == this.Sender;
             }
         }
 

@@ -31,7 +31,7 @@ namespace Views
                 onboardingTopic = savedTopic;
             }
             tabControl.SelectedItem = onboardingTopic == HelpTab.GettingStarted
-                ? (TabItem)tabGettingStarted
+                ? tabGettingStarted
                 : onboardingTopic == HelpTab.Shortcuts
                     ? tabShortcuts
                     : onboardingTopic == HelpTab.AiAssistants

@@ -174,9 +174,9 @@ namespace Views
         {
             VHelperFile.OutputLayoutPath = this.OutputPathBox.Text;
             VHelperFile.RemoveRunResults = this.RemoveResultsCheck.IsChecked.GetValueOrDefault();
-            VHelperFile.ZoomLevel = ((MapControl.MapBase)NetworkHost.Map).ZoomLevel;
-            VHelperFile.CenterLat = ((MapControl.MapBase)NetworkHost.Map).Center.Latitude;
-            VHelperFile.CenterLng = ((MapControl.MapBase)NetworkHost.Map).Center.Longitude;
+            VHelperFile.ZoomLevel = NetworkHost.Map.ZoomLevel;
+            VHelperFile.CenterLat = NetworkHost.Map.Center.Latitude;
+            VHelperFile.CenterLng = NetworkHost.Map.Center.Longitude;
         }
 
         /// <summary>
@@ -668,7 +668,7 @@ namespace Views
             bool hasValue = value.HasValue;
             if (hasValue)
             {
-                BusyProgressBar.Value = (double)value.Value;
+                BusyProgressBar.Value = value.Value;
             }
         }
 
@@ -841,7 +841,7 @@ namespace Views
         private void OnLinkTypeBoxMouseDown(object sender, MouseButtonEventArgs e)
         {
             IntegerTextMatcher matcher = new IntegerTextMatcher();
-            NumTextBox.NumTextBox box = (sender == (object)this.endTextBox) ? this.endTextBox : this.startTextBox;
+            NumTextBox.NumTextBox box = (sender == endTextBox) ? this.endTextBox : this.startTextBox;
             VISSIMNetwork visNetwork = NetworkHost.GetNetwork2();
             LinkModel road = default(LinkModel);
             bool flag = visNetwork == null || !visNetwork.TryGetRoad(AppState.GetTick(), out road);

@@ -453,7 +453,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
     /// </summary>
     private T ShowToolWindow<T>(ref T a, Func<T> b, EventHandler d, Action<T> e) where T : Window
     {
-        if ((object)a == null)
+        if (a == null)
         {
             a = b();
             a.Owner = this;

@@ -570,7 +570,7 @@ namespace Views
 				{
 					// No conflict cells means nothing to fetch; the status message is cleared with
 					// null.
-					this.Owner.LoadCrossingOsm((string)null);
+					this.Owner.LoadCrossingOsm(null);
 					return;
 				}
 				this.Owner.LoadCrossingOsm(LocalizedStrings.GetString(1924488125));
@@ -643,7 +643,7 @@ namespace Views
 		{
 			internal void ReportValue(int a)
 			{
-				this.Owner.BusyProgressBar.Value = (double)a;
+				this.Owner.BusyProgressBar.Value = a;
 			}
 
 			/// <summary>

@@ -39,7 +39,7 @@ namespace Views
             /// </summary>
             internal long? ReturnArgument(string token)
             {
-                return IdParser.TryParseId(token, out long id) ? id : (long?)null;
+                return IdParser.TryParseId(token, out long id) ? id : null;
             }
 
             internal bool ReturnArgument(long? value)

@@ -232,7 +232,7 @@ namespace Views
             // numeric key.
             filterOptions = new System.Collections.Generic.List<RoutingOption>
             {
-                new RoutingOption(LocalizedStrings.GetString(1924286433), (ZoneType?)null),
+                new RoutingOption(LocalizedStrings.GetString(1924286433), null),
                 new RoutingOption(LocalizedStrings.GetString(1924535595), ZoneType.Static),
                 new RoutingOption(LocalizedStrings.GetString(1924535582), ZoneType.Partial),
                 new RoutingOption(LocalizedStrings.GetString(1924535564), ZoneType.Parking),

@@ -210,7 +210,7 @@ namespace Views
             {
                 // The cast to object makes this a reference comparison, so only the exact matrix
                 // instance matches, not an equal copy.
-                return (object)entry.GetMatrix() == matrix;
+                return entry.GetMatrix() == matrix;
             }
         }
 

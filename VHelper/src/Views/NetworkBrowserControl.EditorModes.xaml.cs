@@ -330,7 +330,7 @@ namespace Views
             var e = a.Demand.Cast<double>().Select(DelegateCache.Instance.Identity).DefaultIfEmpty(0).Max();
             for (var a1 = 0; a1 < n; a1++)
             {
-                var a2 = (int) network.Zones[a1].ID;
+                var a2 = network.Zones[a1].ID;
                 var a3 = CreateZoneColumn(a2.ToString(CultureInfo.CurrentCulture), a1);
                 MatrixGrid.Columns.Add(a3);
                 // Each zone column is mapped to its array index so OnMatrixCellChanged can find
@@ -345,7 +345,7 @@ namespace Views
             var a5 = new double[n];
             for (var a6 = 0; a6 < n; a6++)
             {
-                var a7 = (int) network.Zones[a6].ID;
+                var a7 = network.Zones[a6].ID;
                 var a8 = a7.ToString(CultureInfo.CurrentCulture);
                 var a9 = new DTAMatrixBrowserRow(a6, a8, true);
                 for (var a10 = 0; a10 < n; a10++)
@@ -355,7 +355,7 @@ namespace Views
                     // sums as 4 and 6, and matrixTotal as 10.
                     a4[a6] += a11;
                     a5[a10] += a11;
-                    var a12 = (int) network.Zones[a10].ID;
+                    var a12 = network.Zones[a10].ID;
                     var a13 = new DTAMatrixBrowserCell(a6, a10, a8, a12.ToString(CultureInfo.CurrentCulture), a11, e, false);
                     a9.Cells.Add(a13);
                 }
@@ -370,7 +370,7 @@ namespace Views
             var a14 = new DTAMatrixBrowserRow(-1, LocalizedStrings.GetString(1924460228), false) {Sum = matrixTotal};
             for (var a15 = 0; a15 < n; a15++)
             {
-                var a16 = (int) network.Zones[a15].ID;
+                var a16 = network.Zones[a15].ID;
                 a14.Cells.Add(new DTAMatrixBrowserCell(-1, a15, string.Empty, a16.ToString(CultureInfo.CurrentCulture),
                     a5[a15], e, true));
             }

@@ -149,7 +149,7 @@ namespace Views
             // A missing weight leaves RelativeFlow null rather than zero, so an absent flow can be
             // told apart from a zero one.
             bool hasFlow = parent.GetWeights().TryGetValue(vehicleTypeID, out float flow);
-            var row = new TrafficCompositionRelativeFlowBrowserRow { CompositionID = parent.ID, Number = number, VehicleTypeID = vehicleTypeID, VehicleTypeDisplay = GetVehicleTypeDisplay(vehicleTypeID, vehicleTypes), DesiredSpeedDistributionID = hasDrivingBehavior ? drivingBehaviorID : (int?)null, DesiredSpeedDistributionDisplay = hasDrivingBehavior ? GetSpeedDistributionDisplay(drivingBehaviorID) : string.Empty, RelativeFlow = hasFlow ? flow : (float?)null };
+            var row = new TrafficCompositionRelativeFlowBrowserRow { CompositionID = parent.ID, Number = number, VehicleTypeID = vehicleTypeID, VehicleTypeDisplay = GetVehicleTypeDisplay(vehicleTypeID, vehicleTypes), DesiredSpeedDistributionID = hasDrivingBehavior ? drivingBehaviorID : null, DesiredSpeedDistributionDisplay = hasDrivingBehavior ? GetSpeedDistributionDisplay(drivingBehaviorID) : string.Empty, RelativeFlow = hasFlow ? flow : null };
             return row;
         }
 
@@ -219,7 +219,7 @@ namespace Views
             isSelecting = false;
             // BeginInvoke at Input priority defers focusing the search box until work already
             // queued at higher priority has run.
-            Dispatcher.BeginInvoke((Action)(FocusSearchBox), System.Windows.Threading.DispatcherPriority.Input);
+            Dispatcher.BeginInvoke(FocusSearchBox, System.Windows.Threading.DispatcherPriority.Input);
         }
         #endregion
     }

@@ -195,7 +195,7 @@ namespace Views
 			// the scope has no such kind, FirstOrDefault gives null and that null goes to
 			// ApplyEditorMode.
 			LoadTargets();
-			ApplyEditorMode(sourceItems.FirstOrDefault((Func<ObjectPanel, bool>)filter.MatchesType));
+			ApplyEditorMode(sourceItems.FirstOrDefault(filter.MatchesType));
 		}
 
 		/// <summary>
@@ -229,7 +229,7 @@ namespace Views
 		/// <returns>A string.</returns>
 		public string GetFilterText()
 		{
-			return ((TextBox)ValueBox).Text.Trim();
+			return ValueBox.Text.Trim();
 		}
 
 		/// <summary>
@@ -238,7 +238,7 @@ namespace Views
 		/// <returns>A string.</returns>
 		public string GetSearchText()
 		{
-			return ((TextBox)SecondValueBox).Text.Trim();
+			return SecondValueBox.Text.Trim();
 		}
 
 		/// <summary>
@@ -365,7 +365,7 @@ namespace Views
 		{
 			// Flattens the routes of every routing decision of the current kind through
 			// GetDecisionRows; without a network it returns an empty list instead of throwing.
-			return (network != null) ? GetRoutingDecisionsByKind().SelectMany((Func<RoutingDecision, IEnumerable<Route>>)GetDecisionRows).ToList() : new List<Route>();
+			return (network != null) ? GetRoutingDecisionsByKind().SelectMany(GetDecisionRows).ToList() : new List<Route>();
 		}
 
 		/// <summary>
@@ -388,7 +388,7 @@ namespace Views
 			// token, or differs from the text last applied to routeFilter; the ordinal comparison
 			// is case-sensitive. Only when the typed text equals the applied text are all routes
 			// matched against it.
-			return (string.IsNullOrWhiteSpace(filter.Key) || filter.Key.Contains(LocalizedStrings.GetString(1924536965)) || !string.Equals(filter.Key, routeFilter.GetAppliedText(), StringComparison.Ordinal)) ? new List<Route>() : GetAllRoutes().Where((Func<Route, bool>)filter.Matches).ToList();
+			return (string.IsNullOrWhiteSpace(filter.Key) || filter.Key.Contains(LocalizedStrings.GetString(1924536965)) || !string.Equals(filter.Key, routeFilter.GetAppliedText(), StringComparison.Ordinal)) ? new List<Route>() : GetAllRoutes().Where(filter.Matches).ToList();
 		}
 
 		/// <summary>
@@ -461,7 +461,7 @@ namespace Views
 			}
 			// Duplicate ids are removed and unknown ids dropped; for example ids 4, 4 and 99 with
 			// no road 99 give one road, number 4.
-			context.Roads = roadIDs.Distinct().Select((Func<long, RoadElement>)context.FindRoad).Where((RoadElement road) => road != null).ToList();
+			context.Roads = roadIDs.Distinct().Select(context.FindRoad).Where((RoadElement road) => road != null).ToList();
 			bool none = context.Roads.Count == 0;
 			if (none)
 			{
@@ -535,7 +535,7 @@ namespace Views
 			{
 				// Finds the vehicle input's key in the network dictionary; a missing entry leaves
 				// a default pair with a null Value, which returns false.
-				KeyValuePair<Position2, VehicleInput> entry = network.VehicleInputs.FirstOrDefault((Func<KeyValuePair<Position2, VehicleInput>, bool>)context.MatchesEntry);
+				KeyValuePair<Position2, VehicleInput> entry = network.VehicleInputs.FirstOrDefault(context.MatchesEntry);
 				return entry.Value != null && SelectGroupByNumber(entry.Key.Number);
 			}
 			// Objects that no section claims can't be shown, so false is returned.
@@ -543,7 +543,7 @@ namespace Views
 			{
 				return false;
 			}
-			ObjectPanel panel = sourceItems.FirstOrDefault((Func<ObjectPanel, bool>)context.MatchesType);
+			ObjectPanel panel = sourceItems.FirstOrDefault(context.MatchesType);
 			if (panel == null)
 			{
 				return false;
@@ -585,7 +585,7 @@ namespace Views
 			matcher.Reference = item;
 			// Without a binder or view there is nothing to search, so null is returned; otherwise
 			// the first view item that ReferenceMatcher accepts for the given object is returned.
-			return (itemsViewSource != null && itemsViewSource.View != null) ? itemsViewSource.View.Cast<object>().FirstOrDefault((Func<object, bool>)matcher.MatchesReference) : null;
+			return (itemsViewSource != null && itemsViewSource.View != null) ? itemsViewSource.View.Cast<object>().FirstOrDefault(matcher.MatchesReference) : null;
 		}
 
 		/// <summary>
@@ -597,7 +597,7 @@ namespace Views
 		{
 			ConnectorLookup lookup = new ConnectorLookup();
 			lookup.target = item;
-			BrowserSection section = Sections.FirstOrDefault((Func<BrowserSection, bool>)lookup.MatchesTarget);
+			BrowserSection section = Sections.FirstOrDefault(lookup.MatchesTarget);
 			// When no section matches, mode is set to NetworkObjects only to fill the out
 			// parameter; the false return tells the caller to ignore it.
 			mode = ((section != null) ? section.Kind : NetworkObjectKind.LinkConnectors);
@@ -677,7 +677,7 @@ namespace Views
 			context.owner = this;
 			// The decision must match both the id and the routing type, since
 			// GetAllRoutingDecisions covers decisions of every type.
-			RoutingDecision decision = GetAllRoutingDecisions().FirstOrDefault((Func<RoutingDecision, bool>)context.MatchesDecision);
+			RoutingDecision decision = GetAllRoutingDecisions().FirstOrDefault(context.MatchesDecision);
 			Route route = null;
 			if (decision == null || !decision.Routes.TryGetValue(routeID, out route))
 			{
@@ -695,7 +695,7 @@ namespace Views
 			// this change comes from code. First throws InvalidOperationException if no option
 			// matches the routing type.
 			suppressRoutingChange = true;
-			RoutingTypeSelector.SelectedItem = filterOptions.First((Func<RoutingOption, bool>)context.MatchesRoutingType);
+			RoutingTypeSelector.SelectedItem = filterOptions.First(context.MatchesRoutingType);
 			suppressRoutingChange = false;
 			selectedRoutes.Clear();
 			selectedRoutes.Add(route);
@@ -732,7 +732,7 @@ namespace Views
 			{
 				// Sets the routing type box to the decision's type; the finally block resets the
 				// suppression flag even if First throws because no option matches.
-				RoutingTypeSelector.SelectedItem = filterOptions.First((Func<RoutingOption, bool>)scope.MatchesStopRoutingType);
+				RoutingTypeSelector.SelectedItem = filterOptions.First(scope.MatchesStopRoutingType);
 			}
 			finally
 			{
@@ -741,7 +741,7 @@ namespace Views
 			// An active route filter is cleared when it would hide the target: when no route is
 			// given, if none of the decision's routes satisfy MatchesDecisionNode; when a route is
 			// given, if routeFilter rejects it.
-			if (routeFilter.HasActiveFilter() && ((scope.decision == null) ? (!scope.stop.Routes.Values.Any((Func<Route, bool>)scope.MatchesDecisionNode)) : (!routeFilter.PassesFilter(scope.decision))))
+			if (routeFilter.HasActiveFilter() && ((scope.decision == null) ? (!scope.stop.Routes.Values.Any(scope.MatchesDecisionNode)) : (!routeFilter.PassesFilter(scope.decision))))
 			{
 				routeFilter.ClearFilter();
 			}
@@ -869,7 +869,7 @@ namespace Views
 			// True when the count differs from LinkConnectorsDict or any shown road's id is
 			// missing or maps to another instance; for example 10 shown against 11 in the network
 			// is true at once.
-			return collection != null && network != null && (collection.Count != network.LinkConnectorsDict.Count || collection.Any((RoadElement road) => { RoadElement current = null; return !network.TryGetRoad(road.ID, out current) || (object)road != current; }));
+			return collection != null && network != null && (collection.Count != network.LinkConnectorsDict.Count || collection.Any((RoadElement road) => { RoadElement current = null; return !network.TryGetRoad(road.ID, out current) || road != current; }));
 		}
 
 		/// <summary>
@@ -1059,7 +1059,7 @@ namespace Views
 			vehicleInputBinder.ItemsView = null;
 			compositionFlowBinder.ItemsView = null;
 			routeFilter.ClearFilter();
-			((TextBox)SecondValueBox).Clear();
+            SecondValueBox.Clear();
 			transitLineFilter.ClearFilter();
 			dtaPathFilter.ClearFilter();
 			lastMatrixKey = null;
@@ -1188,7 +1188,7 @@ namespace Views
 			matcher.Owner = this;
 			// Each section whose kind belongs to the scope becomes an ObjectPanel; the order of
 			// Sections is kept.
-			return Sections.Where((Func<BrowserSection, bool>)matcher.MatchesType).Select((Func<BrowserSection, ObjectPanel>)matcher.CreateRow).ToList();
+			return Sections.Where(matcher.MatchesType).Select(matcher.CreateRow).ToList();
 		}
 
 		/// <summary>

@@ -324,7 +324,7 @@ namespace Views
                         Binding = new Binding(spec.Path)
                         {
                             Mode = BindingMode.OneWay,
-                            Converter = (IValueConverter)GetContextMenuFactory(),
+                            Converter = GetContextMenuFactory(),
                             ConverterParameter = spec.Format
                         },
                         Width = new DataGridLength(spec.Width),
@@ -340,7 +340,7 @@ namespace Views
                         Binding = new Binding(spec.Path)
                         {
                             Mode = BindingMode.TwoWay,
-                            Converter = (IValueConverter)GetContextMenuFactory(),
+                            Converter = GetContextMenuFactory(),
                             ConverterParameter = spec.Format
                         },
                         Width = new DataGridLength(spec.Width),

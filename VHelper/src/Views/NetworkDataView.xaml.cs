@@ -879,7 +879,7 @@ public sealed partial class NetworkDataView : UserControl
         if (compareGrid.ItemsSource is ICollectionView collectionView)
         {
             bool? isChecked = differencesOnlyCheckBox.IsChecked;
-            collectionView.Filter = (isChecked.GetValueOrDefault() ? (Predicate<object>)((object row) => ((DrivingBehaviorCompareRow)row).Differs) : null);
+            collectionView.Filter = (isChecked.GetValueOrDefault() ? ((object row) => ((DrivingBehaviorCompareRow)row).Differs) : null);
         }
     }
 

@@ -27,7 +27,7 @@ namespace Views
 
             internal LayerData ParkingLotLayer(long id)
             {
-                return Engine.DeleteParkingLots((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
+                return Engine.DeleteParkingLots(new long[1] { id });
             }
 
             internal ConnectorBundle ParkingLotRoute(VISSIMLinkConnector connector, int lane, double position, double offset)
@@ -80,7 +80,7 @@ namespace Views
 
             internal LayerData QueueCounterLayer(long id)
             {
-                return Engine.DeleteQueueCounters((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
+                return Engine.DeleteQueueCounters(new long[1] { id });
             }
 
             internal LayerData MoveQueueCounter(long linkId, long itemId, int lane, double position)
@@ -108,7 +108,7 @@ namespace Views
 
             internal LayerData DetectorLayer(long id)
             {
-                return Engine.DeleteDetectors((System.Collections.Generic.IEnumerable<long>)new long[1] { id });
+                return Engine.DeleteDetectors(new long[1] { id });
             }
 
             internal ConnectorBundle DetectorRoute(VISSIMLinkConnector connector, int lane, double position, double offset)

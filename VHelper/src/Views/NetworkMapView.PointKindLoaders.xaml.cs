@@ -229,7 +229,7 @@ namespace Views
 
 			internal bool Matches(LayerEntry entry)
 			{
-				return (object)entry.SecondToggle == Source;
+				return entry.SecondToggle == Source;
 			}
 		}
 

@@ -73,13 +73,13 @@ namespace Views
 			}
 			DetailsConflictText.Text = isPanning ? (routeState.IsHoverLink ? ResourceStrings.Get(752124282) + focusedDecisionId.ToString() : ResourceStrings.Get(752038625)) : ResourceStrings.Get(752038537);
 			typeText.Text = location.GetLink() is VISSIMConnector ? ResourceStrings.Get(752036425) : ResourceStrings.Get(752036442);
-			idText.Text = !string.IsNullOrWhiteSpace(location.GetLink().Name) ? location.GetLink().ID.ToString((IFormatProvider)CultureInfo.CurrentCulture) + ResourceStrings.Get(752235934) + location.GetLink().Name : location.GetLink().ID.ToString((IFormatProvider)CultureInfo.CurrentCulture);
+			idText.Text = !string.IsNullOrWhiteSpace(location.GetLink().Name) ? location.GetLink().ID.ToString(CultureInfo.CurrentCulture) + ResourceStrings.Get(752235934) + location.GetLink().Name : location.GetLink().ID.ToString(CultureInfo.CurrentCulture);
 			DetailsLabelText.Text = ResourceStrings.Get(752269748);
 			distanceText.Text = ResourceStrings.Get(752271766);
 			DetailsNoteText.Visibility = System.Windows.Visibility.Visible;
 			DetailsDistanceText.Visibility = System.Windows.Visibility.Visible;
 			DetailsNoteText.Text = ResourceStrings.Get(752038605);
-			DetailsDistanceText.Text = location.GetLink().NumofLanes.ToString((IFormatProvider)CultureInfo.CurrentCulture);
+			DetailsDistanceText.Text = location.GetLink().NumofLanes.ToString(CultureInfo.CurrentCulture);
 			DetailsPanel.Visibility = System.Windows.Visibility.Visible;
 			PositionInfoPanel();
 			return true;
@@ -94,7 +94,7 @@ namespace Views
 			infoBorder.Visibility = System.Windows.Visibility.Visible;
 			VehicleInput input;
 			VISSIMLinkConnector link = FindVehicleInputLink(focusedDecisionId, out input);
-			StatusTitle.Text = ((input == null) ? ResourceStrings.Get(752038430) : string.Format((IFormatProvider)CultureInfo.CurrentCulture, ResourceStrings.Get(752038450), focusedDecisionId, link?.ID ?? input.LinkID));
+			StatusTitle.Text = ((input == null) ? ResourceStrings.Get(752038430) : string.Format(CultureInfo.CurrentCulture, ResourceStrings.Get(752038450), focusedDecisionId, link?.ID ?? input.LinkID));
 			DetailText.Text = hoverText ?? ((input == null) ? ResourceStrings.Get(752038670) : ResourceStrings.Get(752038411));
 			return true;
 		}
@@ -298,7 +298,7 @@ namespace Views
 				SetSelection(kind, 0L);
 			}
 			OverlayLayer.SetEditing(true);
-			ClearHighlights((System.Windows.Media.DrawingVisual)null);
+			ClearHighlights(null);
 			ClearHoverInfo();
 			RefreshOverlay();
 			RefreshToolChecks();

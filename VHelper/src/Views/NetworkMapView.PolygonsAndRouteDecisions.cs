@@ -153,7 +153,7 @@ namespace Views
 				dragged = true;
 			}
 			Location location = MapView.ViewToLocation(point);
-			cursorPoint = ((location != null) ? new Point?(new Point(global::MapControl.Location.NormalizeLongitude(location.Longitude), location.Latitude)) : ((Point?)null));
+			cursorPoint = ((location != null) ? new Point?(new Point(global::MapControl.Location.NormalizeLongitude(location.Longitude), location.Latitude)) : null);
 			RedrawOverlay();
 		}
 
@@ -823,7 +823,7 @@ namespace Views
 			{
 				return false;
 			}
-			ClearHighlights((DrawingVisual)null);
+			ClearHighlights(null);
 			DeleteMarker(tag);
 			e.Handled = true;
 			return true;

@@ -330,7 +330,7 @@ namespace Views
             ActionResult result = action();
             if (result.IsValid() && AppState.GetTick() != 0L && CurrentNetwork().GetRoad(AppState.GetTick()) == null)
             {
-                ClearHighlights((DrawingVisual)null);
+                ClearHighlights(null);
                 AppState.SetTick(0L);
             }
             PublishMessage(result.IsValid() ? (result.GetMessage() + ResourceStrings.GetString(752337108)) : result.GetMessage());

@@ -48,7 +48,7 @@ namespace Views
                     {
                         double fraction = ((!((screenEnd - screenStart).Length > 0.0)) ? 0.0 : ((projected - screenStart).Length / (screenEnd - screenStart).Length));
                         bestDistance = distance;
-                        best = Tuple.Create(item.Item1, index, (Point)(start + (end - start) * fraction));
+                        best = Tuple.Create(item.Item1, index, start + (end - start) * fraction);
                     }
                 }
                 if (best != null && item.Item1 == selectedId)
@@ -135,7 +135,7 @@ namespace Views
 
         private void UpdateStatusText()
         {
-            hoverMessage = ((drawnPoints.Count < 3) ? string.Format((IFormatProvider)CultureInfo.CurrentCulture, ResourceStrings.GetString(752039686), drawnPoints.Count) : string.Format((IFormatProvider)CultureInfo.CurrentCulture, ResourceStrings.GetString(752039810), drawnPoints.Count, GetModeLabel()));
+            hoverMessage = ((drawnPoints.Count < 3) ? string.Format(CultureInfo.CurrentCulture, ResourceStrings.GetString(752039686), drawnPoints.Count) : string.Format(CultureInfo.CurrentCulture, ResourceStrings.GetString(752039810), drawnPoints.Count, GetModeLabel()));
         }
 
         private void FinishDrawing()
@@ -748,7 +748,7 @@ namespace Views
             infoBorder.Visibility = Visibility.Visible;
             Tuple<long, List<Point>, string> selected = GetSelectedItem();
             string hint = GetModeHint();
-            StatusTitle.Text = ((!HasSelection()) ? ((selected == null) ? (hint + ResourceStrings.GetString(752266922)) : (string.IsNullOrWhiteSpace(selected.Item3) ? (hint + ResourceStrings.GetString(752231562) + selected.Item1.ToString((IFormatProvider)CultureInfo.CurrentCulture)) : (hint + ResourceStrings.GetString(752231562) + selected.Item1.ToString((IFormatProvider)CultureInfo.CurrentCulture) + ResourceStrings.GetString(752235934) + selected.Item3))) : (ResourceStrings.GetString(752040611) + GetModeLabel()));
+            StatusTitle.Text = ((!HasSelection()) ? ((selected == null) ? (hint + ResourceStrings.GetString(752266922)) : (string.IsNullOrWhiteSpace(selected.Item3) ? (hint + ResourceStrings.GetString(752231562) + selected.Item1.ToString(CultureInfo.CurrentCulture)) : (hint + ResourceStrings.GetString(752231562) + selected.Item1.ToString(CultureInfo.CurrentCulture) + ResourceStrings.GetString(752235934) + selected.Item3))) : (ResourceStrings.GetString(752040611) + GetModeLabel()));
             string prompt = ((!IsObstacleMode() || activeNetwork == DrawMode.Polygon) ? (ResourceStrings.GetString(752040472) + GetModeLabel() + ResourceStrings.GetString(752040548)) : ((activeNetwork == DrawMode.Rectangle) ? ResourceStrings.GetString(752040674) : ResourceStrings.GetString(752040598)));
             DetailText.Text = hoverMessage ?? ((selected == null) ? (prompt + ResourceStrings.GetString(752040789)) : (IsSectionMode() ? ResourceStrings.GetString(752040924) : ResourceStrings.GetString(752040514)));
             return true;

@@ -1160,7 +1160,7 @@ public sealed partial class OdMatrixWindow : Window, IPresenter
 		{
 			// Linear blend rounded to a byte; for start 245, end 0 and ratio 0.25 this gives 245 −
 			// 61.25 = 183.75, rounded to 184.
-			return (byte)Math.Round((double)(int)start + (double)(end - start) * ratio);
+			return (byte)Math.Round(start + (end - start) * ratio);
 		}
 
 		private void OnPropertyChanged(string propertyName)

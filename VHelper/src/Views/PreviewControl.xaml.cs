@@ -161,7 +161,7 @@ namespace Views
 
             drawHost.GetVisuals().Clear();
 
-            ((VisualOverlayBase)drawHost).SetRootVisual(null);
+            drawHost.SetRootVisual(null);
         }
 
         private void LPLBRedrawTimerTick(

@@ -159,7 +159,7 @@ public sealed partial class ResultsPanel {
     private void _SetCaption(DataGrid grid, string message) {
         // Picks the caption under the grid that was copied; any grid other than primaryGrid maps
         // to the secondary caption.
-        TextBlock caption = (object)grid == (object)primaryGrid ? primaryStatusText : secondaryStatusText;
+        TextBlock caption = grid == primaryGrid ? primaryStatusText : secondaryStatusText;
         // Example: copy on the primary grid, then on the secondary one within six seconds; the
         // primary caption gets its saved text back at once, and the secondary caption's text is
         // saved next.

@@ -39,7 +39,7 @@ namespace Views
             }
             else
             {
-                var mousePoint = e.GetPosition((System.Windows.IInputElement)this.hitTester);
+                var mousePoint = e.GetPosition(hitTester);
                 this.lastMousePosition = mousePoint;
                 if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed || e.RightButton == System.Windows.Input.MouseButtonState.Pressed)
                 {
@@ -70,18 +70,18 @@ namespace Views
             bool flag = roadId != 0L && this.GetNetwork2().ConflictAreas.TryGetValue(roadId, out conflictArea);
             if (flag)
             {
-                ((System.Windows.FrameworkElement)this.map).Cursor = System.Windows.Input.Cursors.Hand;
-                this.hoverText = string.Format((System.IFormatProvider)System.Globalization.CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924201668), new object[4]
+                map.Cursor = System.Windows.Input.Cursors.Hand;
+                this.hoverText = string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924201668), new object[4]
                 {
           roadId,
-          (object) GetLinkLabel(this.GetNetwork2().GetRoad(conflictArea!.Link1), 0L),
-          (object) GetLinkLabel(this.GetNetwork2().GetRoad(conflictArea.Link2), 0L),
+           GetLinkLabel(this.GetNetwork2().GetRoad(conflictArea!.Link1), 0L),
+           GetLinkLabel(this.GetNetwork2().GetRoad(conflictArea.Link2), 0L),
           conflictArea.StatusDisplayName.ToLowerInvariant()
                 });
             }
             else
             {
-                ((System.Windows.FrameworkElement)this.map).Cursor = System.Windows.Input.Cursors.Arrow;
+                map.Cursor = System.Windows.Input.Cursors.Arrow;
                 this.hoverText = null;
             }
             this.RefreshTooltip();
@@ -102,11 +102,11 @@ namespace Views
             }
             else
             {
-                bool flag2 = this.lastClickPoint.HasValue && (e.GetPosition((System.Windows.IInputElement)this.map) - this.lastClickPoint.Value).Length < 5.0;
+                bool flag2 = this.lastClickPoint.HasValue && (e.GetPosition(map) - this.lastClickPoint.Value).Length < 5.0;
                 // lastClickPoint is cleared on every release, so each recorded press is compared
                 // at most once.
                 this.lastClickPoint = new System.Windows.Point?();
-                if (flag2 && this.FindConflictAreaAt(e.GetPosition((System.Windows.IInputElement)this.hitTester)) == 0L)
+                if (flag2 && this.FindConflictAreaAt(e.GetPosition(hitTester)) == 0L)
                     this.SetSelectedId(0L);
                 flag = true;
             }
@@ -166,7 +166,7 @@ namespace Views
         private void UpdateConflictHighlight()
         {
             var highlighted = new CurveOffsetBuilder();
-            this.editState.weightedElements = (List<System.Tuple<PolylinePosition, int, double>>?)null;
+            this.editState.weightedElements = null;
             if (conflictAreaId == 0L || GetNetwork2() == null || !this.GetNetwork2().ConflictAreas.TryGetValue(this.conflictAreaId, out var conflictArea))
                 return;
             highlighted.Cache = this.GetConflictAreaState(conflictArea);
@@ -198,8 +198,8 @@ namespace Views
             else
             {
                 statusBorder.Visibility = System.Windows.Visibility.Visible;
-                LinkSettings? conflictArea = this.conflictAreaId != 0L && GetNetwork2() != null && this.GetNetwork2().ConflictAreas.TryGetValue(this.conflictAreaId, out var conflictArea3) && conflictArea3 != null ? conflictArea3 : (LinkSettings?)null;
-                tooltipTitle.Text = conflictArea == null ? RuntimeGuard.Lookup(1924466500) : string.Format((System.IFormatProvider)System.Globalization.CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924201950), (object?)conflictArea.ID, (object?)conflictArea.StatusDisplayName);
+                LinkSettings? conflictArea = this.conflictAreaId != 0L && GetNetwork2() != null && this.GetNetwork2().ConflictAreas.TryGetValue(this.conflictAreaId, out var conflictArea3) && conflictArea3 != null ? conflictArea3 : null;
+                tooltipTitle.Text = conflictArea == null ? RuntimeGuard.Lookup(1924466500) : string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924201950), (object?)conflictArea.ID, (object?)conflictArea.StatusDisplayName);
                 NodeSubtitleText.Text = this.hoverText ?? RuntimeGuard.Lookup(1924201789);
                 flag = true;
             }
@@ -237,9 +237,9 @@ namespace Views
             this.currentDetails = report;
             this.detailsSource = source;
             this.detailsTitle.Text = report.Title;
-            this.confirmButton.Content = (object)(report.titleOverride != null && report.titleOverride.StartsWith(RuntimeGuard.Lookup(1924428858), System.StringComparison.Ordinal) ? RuntimeGuard.Lookup(1924428858) : RuntimeGuard.Lookup(1924523786));
+            this.confirmButton.Content = report.titleOverride != null && report.titleOverride.StartsWith(RuntimeGuard.Lookup(1924428858), System.StringComparison.Ordinal) ? RuntimeGuard.Lookup(1924428858) : RuntimeGuard.Lookup(1924523786);
             var list = report.BuildIssueLines();
-            this.detailsList.ItemsSource = (System.Collections.IEnumerable)list;
+            this.detailsList.ItemsSource = list;
             this.conflictsLabel.Visibility = this.detailsList.Visibility = list.Count > 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
             this.detailsNote.Text = report.BuildSummary() ?? string.Empty;
             this.detailsNote.Visibility = report.BuildSummary() == null ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
@@ -275,7 +275,7 @@ namespace Views
         {
             if (currentDetails == null)
                 return;
-            this.currentDetails = (NetworkEditor.ValidationReport?)null;
+            this.currentDetails = null;
             this.detailsSource = (Func<ValidationResult>?)null;
             this.detailsPopup.Visibility = System.Windows.Visibility.Collapsed;
             this.RefreshView();
@@ -292,7 +292,7 @@ namespace Views
             bool flag = mwResult.IsValid() && this.hitTester.GetTicks() != 0L && this.GetNetwork2().GetRoad(this.hitTester.GetTicks()) == null;
             if (flag)
             {
-                this.SetOverlayVisual((System.Windows.Media.DrawingVisual?)null);
+                this.SetOverlayVisual(null);
                 this.hitTester.SetTicks(0L);
             }
             this.RaiseMessage(mwResult.IsValid() ? mwResult.GetMessage() + RuntimeGuard.Lookup(1924430770) : mwResult.GetMessage());
@@ -353,7 +353,7 @@ namespace Views
             System.Windows.Point result;
             if (road != null && this.hitTester.TryMapToContentRaw(road.GetPointAtDistance(road.Length / 2.0), out result))
             {
-                var po = this.hitTester.TranslatePoint(result, (System.Windows.UIElement)this.overlayCanvas);
+                var po = this.hitTester.TranslatePoint(result, overlayCanvas);
                 // Only anchor points that fall inside the canvas move the popup away from the
                 // default corner.
                 if (po.X >= 0.0 && po.Y >= 0.0 && po.X <= actualWidth && po.Y <= actualHeight)
@@ -369,8 +369,8 @@ namespace Views
             // The final clamp keeps an 8-unit margin. Math.Max is applied last, so a popup larger
             // than the canvas still starts at 8 rather than at a negative offset. For example,
             // with canvas height 150 and popup height 200, Min gives -58 and Max raises it to 8.
-            System.Windows.Controls.Canvas.SetLeft((System.Windows.UIElement)this.detailsPopup, Math.Max(8.0, Math.Min(num15, actualWidth - size.Width - 8.0)));
-            System.Windows.Controls.Canvas.SetTop((System.Windows.UIElement)this.detailsPopup, Math.Max(8.0, Math.Min(num16, actualHeight - size.Height - 8.0)));
+            System.Windows.Controls.Canvas.SetLeft(detailsPopup, Math.Max(8.0, Math.Min(num15, actualWidth - size.Width - 8.0)));
+            System.Windows.Controls.Canvas.SetTop(detailsPopup, Math.Max(8.0, Math.Min(num16, actualHeight - size.Height - 8.0)));
         }
         private bool IsMeasuring()
         {
@@ -387,7 +387,7 @@ namespace Views
         /// </summary>
         private void HookMeasureEvents()
         {
-            ((System.Windows.FrameworkElement)this.map).SizeChanged += new System.Windows.SizeChangedEventHandler(this.OnMapSizeChanged);
+            map.SizeChanged += new System.Windows.SizeChangedEventHandler(this.OnMapSizeChanged);
             this.Unloaded += new System.Windows.RoutedEventHandler(this.OnCloseClicked);
         }
         private void OnMeasureToggleClick(
@@ -451,7 +451,7 @@ namespace Views
           object? sender,
           System.Windows.Input.MouseButtonEventArgs e)
         {
-            Location location = ((MapBase)this.map).ViewToLocation(e.GetPosition((System.Windows.IInputElement)this.drawingCanvas));
+            Location location = map.ViewToLocation(e.GetPosition(drawingCanvas));
             if (location == null)
                 return;
             var point = new System.Windows.Point(Location.NormalizeLongitude(location.Longitude), location.Latitude);
@@ -472,7 +472,7 @@ namespace Views
         {
             if (!this.IsMeasuring())
                 return;
-            Location location = ((MapBase)this.map).ViewToLocation(e.GetPosition((System.Windows.IInputElement)this.drawingCanvas));
+            Location location = map.ViewToLocation(e.GetPosition(drawingCanvas));
             this.pendingEndPoint = location == null ? new System.Windows.Point?() : new System.Windows.Point?(new System.Windows.Point(Location.NormalizeLongitude(location.Longitude), location.Latitude));
             this.DrawMeasurePath();
         }
@@ -522,13 +522,13 @@ namespace Views
             this.detailsSubtitle.Inlines.Clear();
             // The readout has two runs: a semibold run with a fixed label and the value, then a
             // dim gray run with fixed text.
-            this.detailsSubtitle.Inlines.Add((System.Windows.Documents.Inline)new System.Windows.Documents.Run(RuntimeGuard.Lookup(1924387640) + text)
+            this.detailsSubtitle.Inlines.Add(new System.Windows.Documents.Run(RuntimeGuard.Lookup(1924387640) + text)
             {
                 FontWeight = System.Windows.FontWeights.SemiBold
             });
-            this.detailsSubtitle.Inlines.Add((System.Windows.Documents.Inline)new System.Windows.Documents.Run(RuntimeGuard.Lookup(1924202147))
+            this.detailsSubtitle.Inlines.Add(new System.Windows.Documents.Run(RuntimeGuard.Lookup(1924202147))
             {
-                Foreground = (System.Windows.Media.Brush)System.Windows.Media.Brushes.DimGray
+                Foreground = Brushes.DimGray
             });
         }
         /// <summary>
@@ -542,18 +542,18 @@ namespace Views
             this.networkCanvas.Children.Clear();
             if (!this.IsMeasuring() || this.measuredPoints.Count == 0)
                 return;
-            var pointCollection = new System.Windows.Media.PointCollection((IEnumerable<System.Windows.Point>)Enumerable.Select<System.Windows.Point, System.Windows.Point>((IEnumerable<System.Windows.Point>)this.measuredPoints, new Func<System.Windows.Point, System.Windows.Point>(this.ToViewPoint)));
+            var pointCollection = new System.Windows.Media.PointCollection(measuredPoints.Select<System.Windows.Point, System.Windows.Point>(new Func<System.Windows.Point, System.Windows.Point>(this.ToViewPoint)));
             // If any converted point satisfies the cached predicate, nothing is drawn at all,
             // because the canvas has already been cleared. The delegate is created once and then
             // reused from DelegateCache.
-            if (Enumerable.Any<System.Windows.Point>((IEnumerable<System.Windows.Point>)pointCollection, DelegateCache.IsPointInside ?? (DelegateCache.IsPointInside = new Func<System.Windows.Point, bool>(DelegateCache.Instance.IsNotFinite))))
+            if (Enumerable.Any<System.Windows.Point>(pointCollection, DelegateCache.IsPointInside ?? (DelegateCache.IsPointInside = new Func<System.Windows.Point, bool>(DelegateCache.Instance.IsNotFinite))))
                 return;
             // A solid line needs at least two points; a single point shows only its marker.
             if (pointCollection.Count > 1)
-                this.networkCanvas.Children.Add((System.Windows.UIElement)new System.Windows.Shapes.Polyline()
+                this.networkCanvas.Children.Add(new System.Windows.Shapes.Polyline()
                 {
                     Points = pointCollection,
-                    Stroke = (System.Windows.Media.Brush)System.Windows.Media.Brushes.DodgerBlue,
+                    Stroke = Brushes.DodgerBlue,
                     StrokeThickness = 3.0
                 });
             if (this.pendingEndPoint.HasValue)
@@ -562,14 +562,14 @@ namespace Views
                 // The dashed segment runs from the last placed point to the cursor, and is drawn
                 // only when the cursor converts to a finite view point.
                 if (IsFinitePoint(viewMousePoint))
-                    this.networkCanvas.Children.Add((System.Windows.UIElement)new System.Windows.Shapes.Polyline()
+                    this.networkCanvas.Children.Add(new System.Windows.Shapes.Polyline()
                     {
                         Points = new System.Windows.Media.PointCollection()
                         {
                             pointCollection[pointCollection.Count - 1],
                             viewMousePoint
                         },
-                        Stroke = (System.Windows.Media.Brush)System.Windows.Media.Brushes.DodgerBlue,
+                        Stroke = Brushes.DodgerBlue,
                         StrokeThickness = 2.0,
                         StrokeDashArray = new System.Windows.Media.DoubleCollection() { 4.0, 3.0 }
                     });
@@ -581,13 +581,13 @@ namespace Views
                 {
                     Width = 9.0,
                     Height = 9.0,
-                    Fill = (System.Windows.Media.Brush)System.Windows.Media.Brushes.White,
-                    Stroke = (System.Windows.Media.Brush)System.Windows.Media.Brushes.DodgerBlue,
+                    Fill = Brushes.White,
+                    Stroke = Brushes.DodgerBlue,
                     StrokeThickness = 2.0
                 };
-                System.Windows.Controls.Canvas.SetLeft((System.Windows.UIElement)ellipse, point.X - 4.5);
-                System.Windows.Controls.Canvas.SetTop((System.Windows.UIElement)ellipse, point.Y - 4.5);
-                this.networkCanvas.Children.Add((System.Windows.UIElement)ellipse);
+                System.Windows.Controls.Canvas.SetLeft(ellipse, point.X - 4.5);
+                System.Windows.Controls.Canvas.SetTop(ellipse, point.Y - 4.5);
+                this.networkCanvas.Children.Add(ellipse);
             }
         }
         /// <summary>
@@ -627,7 +627,7 @@ namespace Views
             do
             {
                 eventHandler2 = eventHandler1;
-                var value = (System.EventHandler<long>)System.Delegate.Combine((System.Delegate?)eventHandler2, (System.Delegate?)handler)!;
+                var value = (System.EventHandler<long>)System.Delegate.Combine((System.Delegate?)eventHandler2, handler)!;
                 eventHandler1 = System.Threading.Interlocked.CompareExchange<System.EventHandler<long>?>(ref this.idChanged, value, eventHandler2);
                 eventHandler3 = eventHandler1;
             }
@@ -645,7 +645,7 @@ namespace Views
             do
             {
                 eventHandler2 = eventHandler1;
-                var source = (System.EventHandler<long>?)System.Delegate.Remove((System.Delegate?)eventHandler2, (System.Delegate?)handler);
+                var source = (System.EventHandler<long>?)System.Delegate.Remove(eventHandler2, handler);
                 eventHandler1 = System.Threading.Interlocked.CompareExchange<System.EventHandler<long>?>(ref this.idChanged, source, eventHandler2);
                 eventHandler3 = eventHandler1;
             }
@@ -668,14 +668,14 @@ namespace Views
         /// </summary>
         internal void CreateReferencePointsAt(System.Windows.Point viewPoint)
         {
-            var location = ((MapBase)this.map).ViewToLocation(viewPoint);
+            var location = map.ViewToLocation(viewPoint);
             if (location == null || GetNetwork2() == null)
                 return;
             GetNetwork2().CreateRefPoints(location.Latitude, location.Longitude);
             var boundingBox = GetNetwork2().GetBoundingBox(null);
             if (boundingBox != null)
-                MapPanel.SetBoundingBox((System.Windows.FrameworkElement)this.hitTester, boundingBox);
-            ((System.Windows.UIElement)this.map).UpdateLayout();
+                MapPanel.SetBoundingBox(hitTester, boundingBox);
+            map.UpdateLayout();
         }
         /// <summary>
         /// The point remembered in aglm is consumed even when it does not map to a location, so a
@@ -686,14 +686,14 @@ namespace Views
         {
             if (!this.linkDragPoint.HasValue || GetNetwork2() == null)
                 return;
-            var location = ((MapBase)this.map).ViewToLocation(this.linkDragPoint.Value);
+            var location = map.ViewToLocation(this.linkDragPoint.Value);
             this.linkDragPoint = new System.Windows.Point?();
             if (location == null)
                 return;
             GetNetwork2().PlaceProvisionally(location.Latitude, location.Longitude);
             this.MarkStartPointSet();
             this.UpdateMapBounds();
-            ((System.Windows.UIElement)this.map).UpdateLayout();
+            map.UpdateLayout();
         }
         internal void UpdateMapBounds()
         {
@@ -705,7 +705,7 @@ namespace Views
             var boundingBox = GetNetwork2().GetBoundingBox(null);
             if (boundingBox == null)
                 return;
-            MapPanel.SetBoundingBox((System.Windows.FrameworkElement)this.hitTester, boundingBox);
+            MapPanel.SetBoundingBox(hitTester, boundingBox);
         }
         /// <summary>
         /// aglk is reset on every press, so ConsumeClickHandled reflects only this press.
@@ -726,8 +726,8 @@ namespace Views
                 // Reference points are created at the press position right away, and the same
                 // position is remembered in aglm so a later release or Escape can place it through
                 // PlacePendingReferencePoint.
-                this.CreateReferencePointsAt(e.GetPosition((System.Windows.IInputElement)this.map));
-                this.linkDragPoint = new System.Windows.Point?(e.GetPosition((System.Windows.IInputElement)this.map));
+                this.CreateReferencePointsAt(e.GetPosition(map));
+                this.linkDragPoint = new System.Windows.Point?(e.GetPosition(map));
             }
             // The press goes to the mode handler only when there is a network and no pending
             // report. A true answer from the handler marks the click as handled.
@@ -750,7 +750,7 @@ namespace Views
             }
             else
             {
-                var position = e.GetPosition((System.Windows.IInputElement)this.hitTester);
+                var position = e.GetPosition(hitTester);
                 double num = this.hitTester.TryMapToContent(position, out var viewPoint) ? 1 : 0;
                 if (num == 0)
                 {
@@ -762,13 +762,13 @@ namespace Views
                     // The press position relative to map is kept for the 6-unit drag threshold in
                     // UpdateLinkDrawing. agli holds the link position, if any, that the start
                     // point lies on.
-                    this.pendingStartPoint = new System.Windows.Point?(e.GetPosition((System.Windows.IInputElement)this.map));
+                    this.pendingStartPoint = new System.Windows.Point?(e.GetPosition(map));
                     this.isPending = false;
                     this.drawnLinkVertices.Clear();
                     this.drawnLinkVertices.Add(viewPoint);
                     this.lastDragPoint = viewPoint;
                     this.hoverPosition = this.FindNearestLinkPosition(position, true);
-                    ((System.Windows.UIElement)this.map).CaptureMouse();
+                    map.CaptureMouse();
                     this.Focus();
                     e.Handled = true;
                     flag = false;
@@ -793,9 +793,9 @@ namespace Views
                 // A press counts as a drawn link once the drag threshold was crossed or a second
                 // vertex was clicked. Otherwise it is a plain click.
                 bool disionResults = this.isPending || this.drawnLinkVertices.Count > 1;
-                var position = e.GetPosition((System.Windows.IInputElement)this.hitTester);
+                var position = e.GetPosition(hitTester);
                 // The vertices and the start hit are copied before CancelLinkDrawing clears them.
-                var points = new System.Collections.Generic.List<System.Windows.Point>((System.Collections.Generic.IEnumerable<System.Windows.Point>)this.drawnLinkVertices);
+                var points = new System.Collections.Generic.List<System.Windows.Point>(drawnLinkVertices);
                 var hitSource = this.hoverPosition;
                 double num = this.hitTester.TryMapToContent(position, out var viewPoint) ? 1 : 0;
                 this.CancelLinkDrawing();
@@ -853,7 +853,7 @@ namespace Views
                 System.EventHandler<long>? eventHandler = this.idChanged;
                 if (eventHandler == null)
                     return;
-                eventHandler((object)this, mwResult!.ID);
+                eventHandler(this, mwResult!.ID);
             }
             else
                 this.RaiseMessage(result.GetMessage());
@@ -872,7 +872,7 @@ namespace Views
             }
             else
             {
-                double num = this.hitTester.TryMapToContent(e.GetPosition((System.Windows.IInputElement)this.hitTester), out var viewPoint) && (viewPoint - this.drawnLinkVertices[this.drawnLinkVertices.Count - 1]).Length >= 1.0 ? 1 : 0;
+                double num = this.hitTester.TryMapToContent(e.GetPosition(hitTester), out var viewPoint) && (viewPoint - this.drawnLinkVertices[this.drawnLinkVertices.Count - 1]).Length >= 1.0 ? 1 : 0;
                 if (num != 0)
                 {
                     this.drawnLinkVertices.Add(viewPoint);
@@ -916,9 +916,9 @@ namespace Views
             }
             else
             {
-                var mousePoint = e.GetPosition((System.Windows.IInputElement)this.hitTester);
+                var mousePoint = e.GetPosition(hitTester);
                 this.lastMousePosition = mousePoint;
-                if ((e.GetPosition((System.Windows.IInputElement)this.map) - this.pendingStartPoint!.Value).Length >= 6.0)
+                if ((e.GetPosition(map) - this.pendingStartPoint!.Value).Length >= 6.0)
                     this.isPending = true;
                 // lastDragPoint changes only when the cursor maps into the content, so the preview
                 // keeps the last valid end point.
@@ -965,13 +965,13 @@ namespace Views
             this.pendingStartPoint = new System.Windows.Point?();
             this.drawnLinkVertices.Clear();
             this.hoverPosition = new PolylinePosition();
-            this.defaultHint = (string?)null;
-            this.editState.vertices = (System.Collections.Generic.List<System.Windows.Point>?)null;
+            this.defaultHint = null;
+            this.editState.vertices = null;
             this.editState.firstElement = new PolylinePosition();
             this.editState.secondElement = new PolylinePosition();
-            if (((System.Windows.UIElement)this.map).IsMouseCaptured)
-                ((System.Windows.UIElement)this.map).ReleaseMouseCapture();
-            ((System.Windows.FrameworkElement)this.map).Cursor = (System.Windows.Input.Cursor?)null;
+            if (map.IsMouseCaptured)
+                map.ReleaseMouseCapture();
+            map.Cursor = null;
             this.RefreshView();
         }
         /// <summary>
@@ -996,7 +996,7 @@ namespace Views
                 collection = this.GetNetwork()?.GetLinkLaneWidths(this.GetNetwork2().IsLink(this.hitTester.GetTicks()) ? this.hitTester.GetTicks() : 0L) ?? new System.Collections.Generic.List<float>() { 3.5f };
             // The preview path is the placed vertices plus the current drag point, which is never
             // stored in drawnLinkVertices itself.
-            var source = new System.Collections.Generic.List<System.Windows.Point>((System.Collections.Generic.IEnumerable<System.Windows.Point>)this.drawnLinkVertices)
+            var source = new System.Collections.Generic.List<System.Windows.Point>(drawnLinkVertices)
             {
                 this.lastDragPoint
             };
@@ -1004,7 +1004,7 @@ namespace Views
             this.editState.weights = collection;
             this.editState.firstElement = num2 ? this.hoverPosition : new PolylinePosition();
             this.editState.secondElement = num2 ? num1 : new PolylinePosition();
-            ((System.Windows.FrameworkElement)this.map).Cursor = System.Windows.Input.Cursors.Pen;
+            map.Cursor = System.Windows.Input.Cursors.Pen;
             // The hint combines fixed texts and picks its middle part from three cases: both ends
             // on links, no start link, or only a start link.
             this.defaultHint = RuntimeGuard.Lookup(1924201995) + (num2 ? RuntimeGuard.Lookup(1924202459) : (this.hoverPosition.IsNull() ? RuntimeGuard.Lookup(1924202372) : RuntimeGuard.Lookup(1924202431))) + RuntimeGuard.Lookup(1924202294);

@@ -228,7 +228,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	private Point? TryGetMapPoint(Point zLocation)
 	{
 		Point Result;
-		return hitTester.TryMapToContentRaw(zLocation, out Result) ? new Point?(Result) : ((Point?)null);
+		return hitTester.TryMapToContentRaw(zLocation, out Result) ? new Point?(Result) : null;
 	}
 
 	private void OnRefreshTick(object sender, EventArgs mouseEventArgs)

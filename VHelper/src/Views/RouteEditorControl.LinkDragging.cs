@@ -587,7 +587,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             /// </summary>
             internal void RunPrimaryCommand()
             {
-                ((ComponentBinder)rootConnector).Activate();
+            rootConnector.Activate();
             }
 
             /// <summary>
@@ -596,7 +596,7 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             /// </summary>
             internal void RunSecondaryCommand()
             {
-                ((ComponentBinder)rootConnector).Deactivate();
+            rootConnector.Deactivate();
             }
 
             /// <summary>

@@ -50,7 +50,7 @@ namespace Views
 				// -1 leaves no item active. Setting Cursor to null makes the surface fall back to
 				// its inherited cursor in WPF.
 				this.ClearActiveIndex();
-				((FrameworkElement)view.map).Cursor = null;
+                view.map.Cursor = null;
 			}
 
 			public override bool OnMouseDown(MouseButtonEventArgs a)
@@ -798,7 +798,7 @@ namespace Views
 				// are rejected before the polygon test runs.
 				if (a.Item2.Count >= 3)
 				{
-					return RoadGeometry.IsPointInPolygon(Point, (IEnumerable<Point>)a.Item2);
+					return RoadGeometry.IsPointInPolygon(Point, a.Item2);
 				}
 				return false;
 			}
@@ -867,7 +867,7 @@ namespace Views
 			{
 				// The click position is measured relative to hitTester, so SelectAt works in that
 				// element's coordinates.
-				view.SelectAt(a.GetPosition((IInputElement)view.hitTester));
+				view.SelectAt(a.GetPosition(view.hitTester));
 				return true;
 			}
 
@@ -1163,7 +1163,7 @@ namespace Views
 							}
 							else
 							{
-								Owner.SetItems((IEnumerable<ChartLabel>)result.GetItems());
+								Owner.SetItems(result.GetItems());
 							}
 							result = null;
 						}

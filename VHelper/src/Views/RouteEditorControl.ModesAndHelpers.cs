@@ -161,7 +161,7 @@ namespace Views
 				NetworkEditor.SignalData data;
 				try
 				{
-					data = owner.GetNodeBuilder().Invoke(request, null, (IList<Point>)points);
+					data = owner.GetNodeBuilder().Invoke(request, null, points);
 				}
 				finally
 				{
@@ -534,10 +534,10 @@ namespace Views
 						if (road == null || road.ID != linkId)
 						{
 							LaneAssignment assignment = tag as LaneAssignment;
-							if (assignment != (LaneAssignment)null)
+							if (assignment != null)
 							{
 								RoadElement link = assignment.GetLink();
-								if (link == (RoadElement)null)
+								if (link == null)
 								{
 									matches = false;
 								}
@@ -999,7 +999,7 @@ namespace Views
 			{
 				// A null cursor lets the container fall back to the cursor it would inherit.
 				this.view.hitTester.SetSuppressFocus(false);
-				((FrameworkElement)this.view.map).Cursor = null;
+                view.map.Cursor = null;
 			}
 		}
 

@@ -38,7 +38,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		// Starting at 8 makes anything farther than 8 screen units a miss.
 		double nearestDistance = 8.0;
 		// With no network the loop runs zero times and 0 is returned.
-		IEnumerable<VehicleRoute> lines = (GetNetwork2()?.BusLineDictionary.Values ?? ((IEnumerable<VehicleRoute>)Enumerable.Empty<VehicleRoute>()));
+		IEnumerable<VehicleRoute> lines = (GetNetwork2()?.BusLineDictionary.Values ?? Enumerable.Empty<VehicleRoute>());
 		foreach (VehicleRoute line in lines)
 		{
 			foreach (bool isStart in new bool[2] { true, false })
@@ -137,7 +137,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 		{
 			travelRoute = context.Request;
 			RefreshView();
-			Dispatcher.BeginInvoke((Delegate)new Action(context.RunTravelTimeQuery), Array.Empty<object>());
+			Dispatcher.BeginInvoke(new Action(context.RunTravelTimeQuery), Array.Empty<object>());
 		}
 		else
 		{
@@ -408,7 +408,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			return;
 		}
 		runner.Request = runner.Editor.CreateRequestFromLine(runner.Route);
-		Dispatcher.BeginInvoke((Delegate)new Action(runner.CheckConnection), Array.Empty<object>());
+		Dispatcher.BeginInvoke(new Action(runner.CheckConnection), Array.Empty<object>());
 	}
 
 	/// <summary>
@@ -727,7 +727,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	internal NetworkEditor GetNetwork()
 	{
 		VHelper.VISSIMNetwork network = GetNetwork2();
-		if (planner != null && ((object)planner.GetNetwork() != network || (GetNetworkProvider() != null && planner != GetNetworkProvider().GetNetworkWrapper())))
+		if (planner != null && (planner.GetNetwork() != network || (GetNetworkProvider() != null && planner != GetNetworkProvider().GetNetworkWrapper())))
 		{
 			DetachNetwork();
 		}
@@ -748,7 +748,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 	internal bool CanUndo()
 	{
 		// Never creates an editor; an editor built for another network reports false.
-		if (planner != null && (object)planner.GetNetwork() == GetNetwork2())
+		if (planner != null && planner.GetNetwork() == GetNetwork2())
 		{
 			return planner.GetEventLog().HasUndo();
 		}
@@ -757,7 +757,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 
 	internal bool CanRedo()
 	{
-		if (planner != null && (object)planner.GetNetwork() == GetNetwork2())
+		if (planner != null && planner.GetNetwork() == GetNetwork2())
 		{
 			return planner.GetEventLog().HasRedo();
 		}
@@ -838,7 +838,7 @@ public sealed partial class RouteEditorControl : UserControl, IComponentConnecto
 			this.EnableRoutingOverlay();
 			map.Cursor = Cursors.Cross;
 			editingChanged?.Invoke(this, EventArgs.Empty);
-			SelectionChanged?.Invoke(this, (RouteState)routingMode);
+			SelectionChanged?.Invoke(this, routingMode);
 		}
 		ResetEditState2();
 		RefreshView();

@@ -170,7 +170,7 @@ namespace Views
 				isObstacleDrag = true;
 			}
 			Location location = map.ViewToLocation(a);
-			obstacleEndPoint = ((location == null) ? ((Point?)null) : new Point(Location.NormalizeLongitude(location.Longitude), location.Latitude));
+			obstacleEndPoint = ((location == null) ? null : new Point(Location.NormalizeLongitude(location.Longitude), location.Latitude));
 			this.RedrawOverlay();
 		}
 
@@ -246,7 +246,7 @@ namespace Views
 				{
 					// Draws only rings for which ValidateRing returns null; a null item is passed
 					// as a null point list.
-					if (PolygonDrawer.ValidateRing((System.Collections.Generic.IList<Point>)item?.Points) == null)
+					if (PolygonDrawer.ValidateRing(item?.Points) == null)
 					{
 						PointCollection points = new PointCollection(item.Points.Select(this.ToViewPoint));
 						// A polygon with any corner that cannot be projected is skipped entirely
@@ -405,12 +405,12 @@ namespace Views
 
 		internal void BeginRuleEdit()
 		{
-			((ComponentBinder)rulesHandler).Activate();
+            rulesHandler.Activate();
 		}
 
 		internal void EndRuleEdit()
 		{
-			((ComponentBinder)rulesHandler).Deactivate();
+            rulesHandler.Deactivate();
 		}
 
 		/// <summary>
@@ -1013,12 +1013,12 @@ namespace Views
 
 		internal void BeginBusEdit()
 		{
-			((ComponentBinder)busHandler).Activate();
+            busHandler.Activate();
 		}
 
 		internal void EndBusEdit()
 		{
-			((ComponentBinder)busHandler).Deactivate();
+            busHandler.Deactivate();
 		}
 
 		/// <summary>

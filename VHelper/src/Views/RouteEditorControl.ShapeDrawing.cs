@@ -31,10 +31,10 @@ namespace Views
     private Tuple<long, int, Point> FindSegmentAt(Point a)
     {
       if (this.GetNetwork2() == null)
-        return (Tuple<long, int, Point>) null;
+        return null;
       GroupIndexSelector selector = new GroupIndexSelector();
       selector.linkId = this.GetCurrentId();
-      Tuple<long, int, Point> tuple = (Tuple<long, int, Point>) null;
+      Tuple<long, int, Point> tuple = null;
       // Best distance so far; it starts at the 7 pixel limit and carries across entries, so a
       // later edge wins only when it is at least as close (ties go to the later edge).
       double num1 = 7.0;
@@ -96,7 +96,7 @@ namespace Views
       // the closing edge of a 4-point ring (index 3), the point goes at index 4, between the last
       // vertex and the first.
       list.Insert(a.Item2 + 1, a.Item3);
-      ValidationResult result = this.CreateEntry(a.Item1, (IList<Point>) list, LocalizedStrings.GetString(1924187802));
+      ValidationResult result = this.CreateEntry(a.Item1, list, LocalizedStrings.GetString(1924187802));
       // Clears the hover marker that OnMapMouseMove set for this edge.
       this.pathHoverPoint = new Point?();
       this.RaiseMessage(result.IsValid() ? result.GetMessage() + LocalizedStrings.GetString(1924187895) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924187860) : result.GetMessage());
@@ -130,11 +130,11 @@ namespace Views
     private void OnPrimaryButtonDown(MouseButtonEventArgs a)
     {
       Point point;
-      if (!this.hitTester.TryMapToContent(a.GetPosition((IInputElement) this.hitTester), out point))
+      if (!this.hitTester.TryMapToContent(a.GetPosition(hitTester), out point))
         return;
       if (this.pendingPoints.Count == 0 && !this.sectionStartPoint.HasValue)
       {
-        Tuple<long, int, Point> tuple = this.FindSegmentAt(a.GetPosition((IInputElement) this.hitTester));
+        Tuple<long, int, Point> tuple = this.FindSegmentAt(a.GetPosition(hitTester));
         if (tuple != null)
         {
           this.InsertVertexOnSegment(tuple);
@@ -175,21 +175,21 @@ namespace Views
     {
       // Below three vertices the message has only the count; from three on, when the polygon can
       // be committed, it also names the current kind.
-      this.pathHint = this.pendingPoints.Count < 3 ? string.Format((IFormatProvider) CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924187714), (object) this.pendingPoints.Count) : string.Format((IFormatProvider) CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924187854), (object) this.pendingPoints.Count, (object) this.GetCurrentKindName());
+      this.pathHint = this.pendingPoints.Count < 3 ? string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924187714), pendingPoints.Count) : string.Format(CultureInfo.CurrentCulture, LocalizedStrings.GetString(1924187854), pendingPoints.Count, this.GetCurrentKindName());
     }
 
     private void CommitVertices()
     {
       // The points are copied before ClearVertices empties pendingPoints; the submit methods
       // receive this copy.
-      List<Point> list = new List<Point>((IEnumerable<Point>) this.pendingPoints);
+      List<Point> list = new List<Point>(pendingPoints);
       this.ClearVertices();
       if (this.GetKind() == SelectableKind.Sections)
-        this.SubmitSection((IList<Point>) list);
+        this.SubmitSection(list);
       else if (this.GetKind() == SelectableKind.Obstacles)
-        this.SubmitShape((IList<Point>) list);
+        this.SubmitShape(list);
       else
-        this.SubmitPath((IList<Point>) list);
+        this.SubmitPath(list);
     }
 
     /// <summary>
@@ -232,7 +232,7 @@ namespace Views
       this.isHintVisible = true;
       Point point;
       // When the release point cannot be mapped, the last point from mouse moves is kept in agnf.
-      if (this.hitTester.TryMapToContent(a.GetPosition((IInputElement) this.hitTester), out point))
+      if (this.hitTester.TryMapToContent(a.GetPosition(hitTester), out point))
         this.sectionAnchor = point;
       Point p1;
       Point p2;
@@ -263,7 +263,7 @@ namespace Views
     private List<Point> BuildPreviewPath(Point a)
     {
       if (!this.sectionStartPoint.HasValue)
-        return (List<Point>) null;
+        return null;
       Point p1 = this.sectionStartPoint.Value;
       if (this.drawMode == DrawMode.Circle)
         return NetworkEditor.BuildCircleOutline(p1, (a - p1).Length);
@@ -296,7 +296,7 @@ namespace Views
       // Results with fewer than three points are dropped without a message.
       if (point == null || point.Count < 3)
         return;
-      this.SubmitShape((IList<Point>) point);
+      this.SubmitShape(point);
     }
 
     /// <summary>
@@ -312,7 +312,7 @@ namespace Views
       if (this.isCapturingDrag && this.map.IsMouseCaptured)
         this.map.ReleaseMouseCapture();
       this.isCapturingDrag = false;
-      this.pathHint = (string) null;
+      this.pathHint = null;
       this.RefreshView();
     }
 
@@ -348,7 +348,7 @@ namespace Views
         {
           this.polygonPoints = operation.points.ToList<Point>();
           this.RefreshView();
-          this.Dispatcher.BeginInvoke((Delegate) new Action(operation.RunAndApply), Array.Empty<object>());
+          this.Dispatcher.BeginInvoke(new Action(operation.RunAndApply), Array.Empty<object>());
         }
       }
     }
@@ -384,7 +384,7 @@ namespace Views
       // The request is built now from the current polyline; only applying it is deferred to the
       // Dispatcher.
       applier.request = applier.selector.ToRecord(applier.polyline);
-      this.Dispatcher.BeginInvoke((Delegate) new Action(applier.ApplyPolyline), Array.Empty<object>());
+      this.Dispatcher.BeginInvoke(new Action(applier.ApplyPolyline), Array.Empty<object>());
     }
 
     /// <summary>
@@ -395,7 +395,7 @@ namespace Views
     {
       if (this.selectedObstacleId == 0L || this.GetNetwork() == null)
         return;
-      ValidationResult result = this.GetNetwork().DeleteObstacles((IEnumerable<long>) new long[1]
+      ValidationResult result = this.GetNetwork().DeleteObstacles(new long[1]
       {
         this.selectedObstacleId
       });
@@ -420,7 +420,7 @@ namespace Views
     private void OnModeToggleClick(object a, RoutedEventArgs b)
     {
       // Any sender other than gridToggle or areaModeToggle selects Polygon.
-      this.SetActiveWorkspace(a == (object) this.gridToggle ? DrawMode.Rectangle : (a == (object) this.areaModeToggle ? DrawMode.Circle : DrawMode.Polygon));
+      this.SetActiveWorkspace(a == gridToggle ? DrawMode.Rectangle : (a == areaModeToggle ? DrawMode.Circle : DrawMode.Polygon));
       this.Focus();
     }
 
@@ -466,11 +466,11 @@ namespace Views
       if (!this.hitTester.TryMapToContent(a, out point))
         return;
       if (this.IsSectionsKind())
-        this.SubmitSection((IList<Point>) NetworkEditor.BuildSquareOutline(point, 30.0));
+        this.SubmitSection(NetworkEditor.BuildSquareOutline(point, 30.0));
       else if (this.IsObstaclesKind())
-        this.SubmitShape((IList<Point>) NetworkEditor.BuildSquareOutline(point, 10.0));
+        this.SubmitShape(NetworkEditor.BuildSquareOutline(point, 10.0));
       else
-        this.SubmitPath((IList<Point>) NetworkEditor.BuildSquareOutline(point, 30.0));
+        this.SubmitPath(NetworkEditor.BuildSquareOutline(point, 30.0));
     }
 
     /// <summary>
@@ -498,7 +498,7 @@ namespace Views
         return;
       this.pendingPoints.Clear();
       this.polygonHoverPoint = new Point?();
-      this.pathHint = (string) null;
+      this.pathHint = null;
       this.RefreshView();
     }
 
@@ -513,7 +513,7 @@ namespace Views
       if (!this.HasKind() || this.GetNetwork() == null)
         return false;
       this.Focus();
-      Point position = a.GetPosition((IInputElement) this.hitTester);
+      Point position = a.GetPosition(hitTester);
       if (this.sectionEndPoint.HasValue)
       {
         Point point;
@@ -535,7 +535,7 @@ namespace Views
       {
         // The press point is stored in map coordinates, so OnMapMouseMove can tell a click from a
         // drag with its 5 pixel threshold.
-        this.mouseDownPoint2 = new Point?(a.GetPosition((IInputElement) this.map));
+        this.mouseDownPoint2 = new Point?(a.GetPosition(map));
         this.isPathActive = false;
         int index = this.FindVertexIndexAt(position);
         // A vertex hit keeps the current entry; otherwise the item under the pointer is looked up,
@@ -565,7 +565,7 @@ namespace Views
           // draggedPolygonVertex is the vertex being dragged, or -1 when the whole outline moves.
           this.draggedPolygonVertex = index;
           this.vertexDragStart = contentPoint;
-          this.pathPoints = (List<Point>) null;
+          this.pathPoints = null;
           this.map.CaptureMouse();
           this.UpdateSelectionHint();
         }
@@ -584,7 +584,7 @@ namespace Views
       context.Owner = this;
       if (!this.HasKind() || this.GetNetwork() == null)
         return false;
-      Point position = a.GetPosition((IInputElement) this.hitTester);
+      Point position = a.GetPosition(hitTester);
       this.lastMousePosition = position;
       bool flag1 = this.hitTester.TryMapToContent(position, out context.Point);
       if (this.sectionStartPoint.HasValue)
@@ -605,7 +605,7 @@ namespace Views
       }
       else
       {
-        if (this.mouseDownPoint2.HasValue && (a.GetPosition((IInputElement) this.map) - this.mouseDownPoint2.Value).Length >= 5.0)
+        if (this.mouseDownPoint2.HasValue && (a.GetPosition(map) - this.mouseDownPoint2.Value).Length >= 5.0)
           this.isPathActive = true;
         if (this.isPolygonClosed)
         {
@@ -643,7 +643,7 @@ namespace Views
             {
               this.map.Cursor = Cursors.Cross;
               this.pathHoverPoint = new Point?(tuple.Item3);
-              this.pathHint = LocalizedStrings.GetString(1924188243) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString((IFormatProvider) CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924186556);
+              this.pathHint = LocalizedStrings.GetString(1924188243) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString(CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924186556);
             }
             else
             {
@@ -651,12 +651,12 @@ namespace Views
               if (node != 0L)
               {
                 this.map.Cursor = Cursors.Hand;
-                this.pathHint = LocalizedStrings.GetString(1924186157) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + node.ToString((IFormatProvider) CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924186138) + (this.IsSectionsKind() ? LocalizedStrings.GetString(1924545334) : LocalizedStrings.GetString(1924186239));
+                this.pathHint = LocalizedStrings.GetString(1924186157) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924540373) + node.ToString(CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924186138) + (this.IsSectionsKind() ? LocalizedStrings.GetString(1924545334) : LocalizedStrings.GetString(1924186239));
               }
               else
               {
                 this.map.Cursor = Cursors.Cross;
-                this.pathHint = (string) null;
+                this.pathHint = null;
               }
             }
           }
@@ -695,7 +695,7 @@ namespace Views
         // A plain click on an item, or a drag that never produced points, saves nothing.
         if (!flag && points != null)
         {
-          ValidationResult result = this.CreateEntry(this.GetCurrentId(), (IList<Point>) points, index >= 0 ? LocalizedStrings.GetString(1924188601) : LocalizedStrings.GetString(1924277940));
+          ValidationResult result = this.CreateEntry(this.GetCurrentId(), points, index >= 0 ? LocalizedStrings.GetString(1924188601) : LocalizedStrings.GetString(1924277940));
           this.RaiseMessage(result.IsValid() ? result.GetMessage() + LocalizedStrings.GetString(1924430770) : result.GetMessage());
         }
       }
@@ -713,12 +713,12 @@ namespace Views
       if (!this.isPolygonClosed)
         return;
       this.isPolygonClosed = false;
-      this.pathPoints = (List<Point>) null;
+      this.pathPoints = null;
       this.draggedPolygonVertex = -1;
       if (this.map.IsMouseCaptured)
         this.map.ReleaseMouseCapture();
       this.map.Cursor = Cursors.Arrow;
-      this.pathHint = (string) null;
+      this.pathHint = null;
       this.RefreshView();
       this.UpdateSelectionHint();
     }
@@ -740,7 +740,7 @@ namespace Views
           if (this.HasPendingSelection())
             this.UpdateStatusText();
           else
-            this.pathHint = (string) null;
+            this.pathHint = null;
           this.RefreshView();
           break;
         case Key.Return:
@@ -789,7 +789,7 @@ namespace Views
     {
       if (this.selectedNodeId == 0L || this.GetNetwork() == null)
         return;
-      ValidationResult result = this.GetNetwork().DeleteNodes((IEnumerable<long>) new long[1]
+      ValidationResult result = this.GetNetwork().DeleteNodes(new long[1]
       {
         this.selectedNodeId
       });
@@ -806,7 +806,7 @@ namespace Views
     {
       if (this.selectedSectionId == 0L || this.GetNetwork() == null)
         return;
-      ValidationResult result = this.GetNetwork().DeleteSections((IEnumerable<long>) new long[1]
+      ValidationResult result = this.GetNetwork().DeleteSections(new long[1]
       {
         this.selectedSectionId
       });
@@ -840,13 +840,13 @@ namespace Views
       Intersection node;
       // With a kind active, the selected entry's points are used; otherwise the points of node
       // agnb are looked up, and null is used when it is missing.
-      List<Point> points = this.HasKind() ? this.GetCurrentEntry()?.Item2 : (this.selectedNodeId != 0L && this.GetNetwork2() != null && this.GetNetwork2().Nodes.TryGetValue(this.selectedNodeId, out node) ? node.Points : (List<Point>) null);
+      List<Point> points = this.HasKind() ? this.GetCurrentEntry()?.Item2 : (this.selectedNodeId != 0L && this.GetNetwork2() != null && this.GetNetwork2().Nodes.TryGetValue(this.selectedNodeId, out node) ? node.Points : null);
       // Points from a drag in progress replace the stored outline, so the preview follows the
       // pointer.
       this.editState.points = this.pathPoints ?? points;
       if (this.sectionStartPoint.HasValue)
       {
-        this.editState.controlPoints = (IList<Point>) this.BuildPreviewPath(this.sectionAnchor);
+        this.editState.controlPoints = this.BuildPreviewPath(this.sectionAnchor);
         this.editState.isClosed = this.drawMode == DrawMode.Circle || this.sectionEndPoint.HasValue;
       }
       else if (this.pendingPoints.Count > 0)
@@ -856,7 +856,7 @@ namespace Views
         // so no zero-length edge is drawn.
         if (this.polygonHoverPoint.HasValue && (this.polygonHoverPoint.Value - others[others.Count - 1]).Length > 0.01)
           others.Add(this.polygonHoverPoint.Value);
-        this.editState.controlPoints = (IList<Point>) others;
+        this.editState.controlPoints = others;
         this.editState.isClosed = false;
       }
       else
@@ -878,7 +878,7 @@ namespace Views
       this.statusBorder.Visibility = Visibility.Visible;
       Tuple<long, List<Point>, string> tuple = this.GetCurrentEntry();
       string objPath = this.GetCurrentKindLabel();
-      this.tooltipTitle.Text = this.HasPendingSelection() ? LocalizedStrings.GetString(1924188565) + this.GetCurrentKindName() : (tuple == null ? objPath + LocalizedStrings.GetString(1924535211) : (string.IsNullOrWhiteSpace(tuple.Item3) ? objPath + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString((IFormatProvider) CultureInfo.CurrentCulture) : objPath + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString((IFormatProvider) CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924562068) + tuple.Item3));
+      this.tooltipTitle.Text = this.HasPendingSelection() ? LocalizedStrings.GetString(1924188565) + this.GetCurrentKindName() : (tuple == null ? objPath + LocalizedStrings.GetString(1924535211) : (string.IsNullOrWhiteSpace(tuple.Item3) ? objPath + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString(CultureInfo.CurrentCulture) : objPath + LocalizedStrings.GetString(1924540373) + tuple.Item1.ToString(CultureInfo.CurrentCulture) + LocalizedStrings.GetString(1924562068) + tuple.Item3));
       string str = !this.IsObstaclesKind() || this.drawMode == DrawMode.Polygon ? LocalizedStrings.GetString(1924188416) + this.GetCurrentKindName() + LocalizedStrings.GetString(1924188524) : (this.drawMode == DrawMode.Rectangle ? LocalizedStrings.GetString(1924188650) : LocalizedStrings.GetString(1924188574));
       this.NodeSubtitleText.Text = this.pathHint ?? (tuple == null ? str + LocalizedStrings.GetString(1924188767) : (this.IsSectionsKind() ? LocalizedStrings.GetString(1924188868) : LocalizedStrings.GetString(1924188490)));
       return true;

@@ -74,7 +74,7 @@ namespace Views
                     RefreshView();
                     // BeginInvoke queues LoadPriorityRule behind the current input handling and
                     // the refresh, instead of running it inside this call.
-                    this.Dispatcher.BeginInvoke((Delegate)new System.Action(loader.LoadPriorityRule), Array.Empty<object>());
+                    this.Dispatcher.BeginInvoke(new System.Action(loader.LoadPriorityRule), Array.Empty<object>());
                 }
             }
         }
@@ -399,7 +399,7 @@ namespace Views
             // The measurement is turned into travel-time data before queuing, so the queued check
             // does not look it up again.
             runner.Request = runner.Editor.ToTravelTimeData(runner.Measurement);
-            this.Dispatcher.BeginInvoke((Delegate)new System.Action(runner.CheckTravelTime), Array.Empty<object>());
+            this.Dispatcher.BeginInvoke(new System.Action(runner.CheckTravelTime), Array.Empty<object>());
         }
 
         /// <summary>
@@ -563,12 +563,12 @@ namespace Views
 
         internal void PrepareAnalysis()
         {
-            (inputMode as ComponentBinder).Activate();
+            inputMode.Activate();
         }
 
         internal void ResetInteraction()
         {
-            (inputMode as ComponentBinder).Reset();
+            inputMode.Reset();
         }
 
         /// <summary>

@@ -400,7 +400,7 @@ namespace Views
             // until the details window closes.
             var detailsWindow = new Window
             {
-                Owner = (Window)this,
+                Owner = this,
                 Title = target.DetailsTitle,
                 Width = 720,
                 Height = 450,
@@ -1667,7 +1667,7 @@ namespace Views
             var edited = e.Row.Item as ReplacementRule;
             // Reference comparison: if a different row is ending its edit, currentSignature is
             // null and no change is recorded.
-            string currentSignature = (object)edited == (object)_inputBeforeEditing ? _inputBeforeEditingSignature : null;
+            string currentSignature = edited == _inputBeforeEditing ? _inputBeforeEditingSignature : null;
             _inputBeforeEditing = null;
             _inputBeforeEditingSignature = null;
 

@@ -647,7 +647,7 @@ public sealed class SettingEditor : Grid
 			int num = scaleLabels.Count - 1;
 			for (int j = 0; j <= num; j++)
 			{
-				PlaceLabel(scaleLabels[j], (j == 0) ? 0.0 : ((j == num) ? 1.0 : array2[j - 1]), (double)j / (double)num, (j == num && GetDescriptor().IsReversed()) ? LocalizedStrings.GetString(1924561271) : string.Empty);
+				PlaceLabel(scaleLabels[j], (j == 0) ? 0.0 : ((j == num) ? 1.0 : array2[j - 1]), j / (double)num, (j == num && GetDescriptor().IsReversed()) ? LocalizedStrings.GetString(1924561271) : string.Empty);
 			}
 			GetValueBorder().Background = NetworkPalette.CreateGradientBrush(array);
 			break;

@@ -27,7 +27,7 @@ namespace Views
             if (value != null && value.Length >= 2 && value[0] is bool isActive)
             {
                 active = isActive;
-                return active && System.Convert.ToString(value[1]) == System.Convert.ToString(parameter) ? (object)Visibility.Visible : Visibility.Collapsed;
+                return active && System.Convert.ToString(value[1]) == System.Convert.ToString(parameter) ? Visibility.Visible : Visibility.Collapsed;
             }
             return Visibility.Collapsed;
         }

@@ -109,7 +109,7 @@ namespace Views
                 EventHandler<SelectionEventArgs> desired = (EventHandler<SelectionEventArgs>)Delegate.Combine(original, value);
                 current = Interlocked.CompareExchange(ref _valueChanged, desired, original);
             }
-            while ((object)current != (object)original);
+            while (current != (object)original);
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace Views
                 EventHandler<SelectionEventArgs> desired = (EventHandler<SelectionEventArgs>)Delegate.Remove(original, value);
                 current = Interlocked.CompareExchange(ref _valueChanged, desired, original);
             }
-            while ((object)current != (object)original);
+            while (current != (object)original);
         }
         #endregion
 
@@ -624,7 +624,7 @@ namespace Views
             // cached selection, and null or other types give false.
             LinkModel link = item as LinkModel ?? (item as LaneAssignment)?.GetLink();
             return link != null && _highlightedCachedSelection != null
-                && _highlightedCachedSelection.Any(selected => selected == (object)link);
+                && _highlightedCachedSelection.Any(selected => selected == link);
         }
 
         private void ShowOutline(DrawingVisual visual, double zoom)

@@ -196,7 +196,7 @@ namespace VHelper.Calibration
             // default 0.1 share is allowed 4.5 mph.
             return IsFreeway(facility)
                 ? FreewaySpeedTolerance
-                : freeFlowSpeed > 0 ? ArterialFreeFlowShare * freeFlowSpeed : (double?)null;
+                : freeFlowSpeed > 0 ? ArterialFreeFlowShare * freeFlowSpeed : null;
         }
 
         /// <summary>
