@@ -20,29 +20,29 @@ using System.Windows.Input;
 using VHelper;
 namespace Views {
     public sealed partial class CorridorAnalysisWindow : Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
-        internal bool ApplyFitRawCounts(bool a) { bool __result = default; ApplyFitRawCountsAside(a, ref __result); return __result; }
-        internal bool ApplyFitCountHours(bool a) {
+        internal bool ApplyFitRawCounts(bool fitRawCounts) { bool __result = default; ApplyFitRawCountsAside(fitRawCounts, ref __result); return __result; }
+        internal bool ApplyFitCountHours(bool fitCountHoursToEstimate) {
             if (SelectedCorridor == null)
                 return false;
             if (SelectedCorridor.Bottleneck == null)
                 SelectedCorridor.Bottleneck = new VHelper.CorridorBottleneckSettings();
-            if (SelectedCorridor.Bottleneck.FitCountHoursToEstimate == a)
+            if (SelectedCorridor.Bottleneck.FitCountHoursToEstimate == fitCountHoursToEstimate)
                 return false;
             // Unlike ApplyFitRawCounts, this flag only triggers a view refresh and does not
             // recompute albr.
-            SelectedCorridor.Bottleneck.FitCountHoursToEstimate = a;
+            SelectedCorridor.Bottleneck.FitCountHoursToEstimate = fitCountHoursToEstimate;
             RefreshViews(false, false, false);
             return true;
         }
-        internal bool TrySetZoneTarget(NetworkElement a, int c, double? e) {
+        internal bool TrySetZoneTarget(NetworkElement zone, int startTime, double? total) {
             // A zone is rejected if it is an internal transfer, has no name, or accepts neither
             // origins nor destinations. SetTypedZoneTarget is the last test in the chain, so it
             // only runs once every other check has passed, and its false result also rejects the
             // change.
-            if (a == null || SelectedCorridor == null || IsArterialCorridor || a.IsInternalTransfer() ||
-                string.IsNullOrWhiteSpace(a.GetName()) ||
-                !a.AcceptsOrigin() && !a.AcceptsDestination() ||
-                !SelectedCorridor.SetTypedZoneTarget(a.GetName(), c, e))
+            if (zone == null || SelectedCorridor == null || IsArterialCorridor || zone.IsInternalTransfer() ||
+                string.IsNullOrWhiteSpace(zone.GetName()) ||
+                !zone.AcceptsOrigin() && !zone.AcceptsDestination() ||
+                !SelectedCorridor.SetTypedZoneTarget(zone.GetName(), startTime, total))
                 return false;
             RefreshAfterChange();
             return true;
@@ -55,47 +55,47 @@ namespace Views {
             RestoreResultsForCorridor();
             RefreshViews(false, false, false);
         }
-        internal string ApplyOdmeResults(RoutingContext a, bool b) { string __result = default; ApplyOdmeResultsAside(a, b, ref __result); return __result; }
-        internal string RunAllPeriods(RoutingContext a, bool b) {
-            if (a?.Routes() == null || a.Name() != null || VHelperFile == null || SelectedCorridor == null)
+        internal string ApplyOdmeResults(RoutingContext context, bool showMessage) { string __result = default; ApplyOdmeResultsAside(context, showMessage, ref __result); return __result; }
+        internal string RunAllPeriods(RoutingContext context, bool showMessage) {
+            if (context?.Routes() == null || context.Name() != null || VHelperFile == null || SelectedCorridor == null)
                 return "Open a corridor network database first.";
-            // A true result means the run must stop, and d carries the message to return.
-            if (ValidateOdmeAvailability(b, "Rebuilding ordinary links", out var d))
-                return d;
+            // A true result means the run must stop, and stopMessage carries the message to return.
+            if (ValidateOdmeAvailability(showMessage, "Rebuilding ordinary links", out var stopMessage))
+                return stopMessage;
             // The results are applied first, and their status text becomes the first line of the
             // returned report.
-            var e = new System.Collections.Generic.List<string> { ApplyOdmeResults(a, b) };
-            int f = 0;
+            var reportLines = new System.Collections.Generic.List<string> { ApplyOdmeResults(context, showMessage) };
+            int completedCount = 0;
             // The working period start is saved here because the loop overwrites it for each zone;
             // the finally block restores it even if a step throws.
-            var g = VHelperFile.WorkingPeriodStartTime;
+            var savedStartTime = VHelperFile.WorkingPeriodStartTime;
             try {
                 using (StartBackgroundTask("Step 3-4 Link Geometry")) {
-                    foreach (var h in a.AllZones()) {
-                        VHelperFile.WorkingPeriodStartTime = h.GetPhaseCount();
-                        string i = null;
+                    foreach (var zone in context.AllZones()) {
+                        VHelperFile.WorkingPeriodStartTime = zone.GetPhaseCount();
+                        string failureMessage = null;
                         // The steps short-circuit: optimization runs only after calibration
-                        // succeeds, and the network step only after both succeed. i holds the
-                        // message from whichever step failed.
-                        var j = TryRunCalibration(false, null, null, out i) && TryRunOptimization(false, null, null, out i) && TryRunNetwork(false, out i, null, null);
-                        if (j)
-                            f++;
-                        e.Add(CorridorSection.FormatTimeRange(h.GetPhaseCount()) + ": " + (j ? "complete" : "failed: " + i));
+                        // succeeds, and the network step only after both succeed. failureMessage
+                        // holds the message from whichever step failed.
+                        var succeeded = TryRunCalibration(false, null, null, out failureMessage) && TryRunOptimization(false, null, null, out failureMessage) && TryRunNetwork(false, out failureMessage, null, null);
+                        if (succeeded)
+                            completedCount++;
+                        reportLines.Add(CorridorSection.FormatTimeRange(zone.GetPhaseCount()) + ": " + (succeeded ? "complete" : "failed: " + failureMessage));
                         // The first failed window stops the loop, so later windows are never run.
-                        if (!j)
+                        if (!succeeded)
                             break;
                     }
                 }
             } finally {
-                VHelperFile.WorkingPeriodStartTime = g;
+                VHelperFile.WorkingPeriodStartTime = savedStartTime;
                 UpdateNetworkSummary();
             }
-            int k = a.AllZones().Count();
-            // This replaces the status text set by ApplyOdmeResults. For example, with k = 3 and f
-            // = 1 it reads "Stopped after 1 of 3 window(s); remaining windows were skipped."
-            WindowStatus = f == k ? "Step 3 assignment and Step 4 ODME complete for " + k + (k == 1 ? " window" : " windows") + "."
-                : "Stopped after " + f + " of " + k + " window(s); remaining windows were skipped.";
-            return string.Join(Environment.NewLine, e);
+            int windowCount = context.AllZones().Count();
+            // This replaces the status text set by ApplyOdmeResults. For example, with windowCount = 3
+            // and completedCount = 1 it reads "Stopped after 1 of 3 window(s); remaining windows were skipped."
+            WindowStatus = completedCount == windowCount ? "Step 3 assignment and Step 4 ODME complete for " + windowCount + (windowCount == 1 ? " window" : " windows") + "."
+                : "Stopped after " + completedCount + " of " + windowCount + " window(s); remaining windows were skipped.";
+            return string.Join(Environment.NewLine, reportLines);
         }
         public ICollectionView CorridorSelectorView {
             get {
@@ -118,18 +118,18 @@ namespace Views {
         /// </summary>
         public string SelectedCorridorHandoffsHeader { get { return SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial ? "Arterial Arrivals" : "Onramp Handoffs"; } }
         public string SelectedCorridorHandoffsHelp { get { return SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial ? "VISSIM zones whose selected direction(s) or cross-street vehicles arrive at the selected arterial, including raw origin counts outside the corridor boundary." : "VISSIM zones whose direction or cross-street vehicles arrive at the selected freeway corridor. These are separate from the selected corridor link geometry rows."; } }
-        private void OnCorridorItemsChanged(object a, System.Collections.Specialized.NotifyCollectionChangedEventArgs b) { OnCorridorItemsChangedAside(a, b); }
+        private void OnCorridorItemsChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) { OnCorridorItemsChangedAside(sender, e); }
         /// <summary>
         /// Clearing corridorBuilder forces a rebuild. With a true argument the timer is restarted so several
         /// quick changes end in one tick; otherwise the views refresh at once.
         /// </summary>
-        private void ResetAndRestartTimer(bool a) { ResetAndRestartTimerAside1(); statusTimer.Stop(); if (a) statusTimer.Start(); else RefreshViews(); }
+        private void ResetAndRestartTimer(bool deferRefresh) { ResetAndRestartTimerAside1(); statusTimer.Stop(); if (deferRefresh) statusTimer.Start(); else RefreshViews(); }
         /// <summary>
         /// The timer is stopped first so each start yields one tick, and isUnloaded suppresses the
         /// refresh. alby is a one-shot flag: it is cleared before the arterial intersections are
         /// rebuilt.
         /// </summary>
-        private void OnRefreshTimerTick(object a, System.EventArgs b) { statusTimer.Stop(); if (isUnloaded) return; RefreshViews(); OnRefreshTimerTickAside1(); if (alby) { alby = false; if (IsArterialCorridor) RebuildArterialIntersections(); } }
+        private void OnRefreshTimerTick(object sender, System.EventArgs e) { statusTimer.Stop(); if (isUnloaded) return; RefreshViews(); OnRefreshTimerTickAside1(); if (alby) { alby = false; if (IsArterialCorridor) RebuildArterialIntersections(); } }
         /// <summary>
         /// Network rows are rebuilt only while the network tab is showing, because building them
         /// walks every corridor.
@@ -144,15 +144,15 @@ namespace Views {
         }
         internal void RefreshNetworkRows() {
             // The window start falls back to 0 when no project file is open.
-            int b = VHelperFile?.WorkingPeriodStartTime ?? 00; int c = GetEndTime();
-            var d = Corridors.ToList();
+            int startTime = VHelperFile?.WorkingPeriodStartTime ?? 00; int endTime = GetEndTime();
+            var corridors = Corridors.ToList();
             // Corridors without a stored name string map to an empty string.
-            RefreshNetworkRowsAside(d);
+            RefreshNetworkRowsAside(corridors);
             NotifyPropertyChanged("CorridorNetworkRows");
             // The counts come from the corridor types. For example, 3 freeway and 2 arterial
             // corridors with start 420 and end 4020 give "3 segments (2 from freeway mainline).
             // Window 420, 4020."
-            SelectNetworkRow(); CorridorNetworkSummary = string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0} segments ({1} from freeway mainline). Window {2}, {3}.", d.Count(g => g.CorridorType == VHelper.CorridorType.Freeway), d.Count(g => g.CorridorType == VHelper.CorridorType.Arterial), b, c);
+            SelectNetworkRow(); CorridorNetworkSummary = string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0} segments ({1} from freeway mainline). Window {2}, {3}.", corridors.Count(corridor => corridor.CorridorType == VHelper.CorridorType.Freeway), corridors.Count(corridor => corridor.CorridorType == VHelper.CorridorType.Arterial), startTime, endTime);
         }
         /// <summary>
         /// The summary is stored in corridorNameFilter, the same field that RefreshNetworkRows
@@ -165,7 +165,7 @@ namespace Views {
         /// enabled. For example, a freeway with a HOT path whose HOT run is disabled gives "GP +
         /// HOT disabled"; with no project file the label is empty.
         /// </summary>
-        private string BuildDemandLabel(VHelper.FreewayCorridorDefinition a, int b, int c) { string __result = default; BuildDemandLabelAside(a, b, c, ref __result); return __result; }
+        private string BuildDemandLabel(VHelper.FreewayCorridorDefinition corridor, int originId, int destinationId) { string __result = default; BuildDemandLabelAside(corridor, originId, destinationId, ref __result); return __result; }
         /// <summary>
         /// When resultsCoverAllCorridors is set, each corridor gets the records whose avoz is null or equals that
         /// corridor, and only when there is at least one such record. Otherwise the selected
@@ -177,23 +177,23 @@ namespace Views {
         /// corridor's first row as the fallback. isLoading stops OnNetworkRowSelected from treating
         /// this programmatic selection as a user click.
         /// </summary>
-        private void SelectNetworkRow() { if (CorridorGrid == null) return; var a = lastNetworkRow != null && ReferenceEquals(lastNetworkRow.Corridor, SelectedCorridor) ? lastNetworkRow.UnderFreeway : null; isLoading = true; try { CorridorGrid.SelectedItem = networkRows.FirstOrDefault(r => ReferenceEquals(r.Corridor, SelectedCorridor) && r.UnderFreeway == a) ?? networkRows.FirstOrDefault(r => ReferenceEquals(r.Corridor, SelectedCorridor)); } finally { isLoading = false; } } private void OnNetworkRowSelected(object a, System.Windows.Controls.SelectionChangedEventArgs b) { if (isLoading || !(CorridorGrid.SelectedItem is VHelper.CorridorNetworkRow c)) return; lastNetworkRow = c; SelectedCorridor = c.Corridor; WindowStatus = "Selected corridor segment: " + c.Corridor.Name; } private void OnNetworkGridMouseDown(object a, System.Windows.Input.MouseButtonEventArgs b) { if (CorridorGrid.SelectedItem is VHelper.CorridorNetworkRow) MainTabs.SelectedItem = DefinitionTab; }
+        private void SelectNetworkRow() { if (CorridorGrid == null) return; var underFreeway = lastNetworkRow != null && ReferenceEquals(lastNetworkRow.Corridor, SelectedCorridor) ? lastNetworkRow.UnderFreeway : null; isLoading = true; try { CorridorGrid.SelectedItem = networkRows.FirstOrDefault(row => ReferenceEquals(row.Corridor, SelectedCorridor) && row.UnderFreeway == underFreeway) ?? networkRows.FirstOrDefault(row => ReferenceEquals(row.Corridor, SelectedCorridor)); } finally { isLoading = false; } } private void OnNetworkRowSelected(object sender, System.Windows.Controls.SelectionChangedEventArgs e) { if (isLoading || !(CorridorGrid.SelectedItem is VHelper.CorridorNetworkRow row)) return; lastNetworkRow = row; SelectedCorridor = row.Corridor; WindowStatus = "Selected corridor segment: " + row.Corridor.Name; } private void OnNetworkGridMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e) { if (CorridorGrid.SelectedItem is VHelper.CorridorNetworkRow) MainTabs.SelectedItem = DefinitionTab; }
 
         /// <summary>
         /// Clearing corridorBuilder makes the row rebuild read the current VISSIM network data.
         /// </summary>
-        private void OnResetClicked(object a, System.Windows.RoutedEventArgs b) { OnResetClickedAside1(); RefreshNetworkRows(); UpdateStatusTexts(); WindowStatus = "Corridor network results were refreshed from the loaded VISSIM network."; } private void OnAddFreewayClicked(object a, System.Windows.RoutedEventArgs b) => AddCorridor(VHelper.CorridorType.Freeway); private void OnAddArterialClicked(object a, System.Windows.RoutedEventArgs b) => AddCorridor(VHelper.CorridorType.Arterial);
-        internal void AddCorridor(VHelper.CorridorType a) {
-            string b = a == VHelper.CorridorType.Arterial ? "Arterial Corridor" : "Freeway Corridor"; int c = 1; string d;
+        private void OnResetClicked(object sender, System.Windows.RoutedEventArgs e) { OnResetClickedAside1(); RefreshNetworkRows(); UpdateStatusTexts(); WindowStatus = "Corridor network results were refreshed from the loaded VISSIM network."; } private void OnAddFreewayClicked(object sender, System.Windows.RoutedEventArgs e) => AddCorridor(VHelper.CorridorType.Freeway); private void OnAddArterialClicked(object sender, System.Windows.RoutedEventArgs e) => AddCorridor(VHelper.CorridorType.Arterial);
+        internal void AddCorridor(VHelper.CorridorType corridorType) {
+            string baseName = corridorType == VHelper.CorridorType.Arterial ? "Arterial Corridor" : "Freeway Corridor"; int number = 1; string name;
             // Numbers are tried from 1 with a case-insensitive name check. For example, if
             // "Freeway Corridor 1" exists, the new corridor is named "Freeway Corridor 2".
-            do { d = b + " " + c++; } while (Corridors.Any(e => string.Equals(e.Name, d, System.StringComparison.OrdinalIgnoreCase)));
+            do { name = baseName + " " + number++; } while (Corridors.Any(existing => string.Equals(existing.Name, name, System.StringComparison.OrdinalIgnoreCase)));
             // The corridor is subscribed before selection so its changes reach the window. Ids are
             // the current maximum plus one, or 1 when the list is empty, and path ids ignore
             // connection entries. Deletion stops if TryPersistStartTime fails, and selection then
             // moves to the clamped old index: removing index 2 of 3 selects index 1.
-            var f = CreateCorridor(d); f.CorridorType = a; Corridors.Add(f); SubscribeCorridor(f); SelectedCorridor = f; RefreshViews(true, false, true); MainTabs.SelectedItem = DefinitionTab; WindowStatus = "Added selected-link corridor " + d + "."; } private void OnToggleCorridorTypeClicked(object a, System.Windows.RoutedEventArgs b) { var c = SelectedCorridor; if (c == null) return; var d = c.CorridorType == VHelper.CorridorType.Arterial ? VHelper.CorridorType.Freeway : VHelper.CorridorType.Arterial; string e = d == VHelper.CorridorType.Arterial ? "arterial" : "freeway"; if (MessageBox.Show(this, "Change '" + c.Name + "' to a " + e + " corridor?\r\n\r\n" + "This changes only the type stored and used by this program. It does not edit the VISSIM network.\r\n\r\n" + "If you proceed, typed demand targets for small origins, crossing streets, closed-end turns, and all placement nodes will be stored for the new corridor type.", "Confirm corridor type", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) != MessageBoxResult.Yes) return; c.CorridorType = d; RefreshViews(true, false, true); WindowStatus = "Changed '" + c.Name + "' to a " + e + " corridor."; } private VHelper.FreewayCorridorDefinition CreateCorridor(string a) { int b = NextCorridorId(); var c = new VHelper.FreewayCorridorDefinition { Id = b, Name = a, DisplayOrientation = "LeftToRight" }; c.Paths.Add(new VHelper.FreewayPathDefinition { Id = 1, Name = "GP", PathType = VHelper.FreewayPathType.GeneralPurpose, ParentPathId = null, UserEnteredLinkConnectorSequence = string.Empty, LinkConnectorSequence = string.Empty }); return c; } private int NextCorridorId() => Corridors.Count == 0 ? 1 : Corridors.Max(b => b.Id) + 1; private static int NextPathId(VHelper.FreewayCorridorDefinition a) => a?.Paths == null || !a.Paths.Any(b => !(b is VHelper.FreewayPathConnectionDefinition)) ? 1 : a.Paths.Where(b => !(b is VHelper.FreewayPathConnectionDefinition)).Max(b => b.Id) + 1; private static int NextPathConnectionId(VHelper.FreewayCorridorDefinition a) => a?.PathConnections == null || !a.PathConnections.Any() ? 1 : a.PathConnections.Max(b => b.Id) + 1; private void OnDeleteCorridorClicked(object a, System.Windows.RoutedEventArgs b) { if (SelectedCorridor == null) return; if (MessageBox.Show(this, "Remove the selected corridor, its path definitions, and stored corridor ODME results from this project database?\r\n\r\nThe VISSIM network file is not changed until you explicitly use Save Source.", "Remove corridor", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes) return; int c = SelectedCorridor.Id; if (!TryPersistStartTime(c, "removing this corridor")) return; VHelperFile.RemoveCorridorODMEResults(c); int i = Corridors.IndexOf(SelectedCorridor); UnsubscribeCorridor(SelectedCorridor); Corridors.Remove(SelectedCorridor); SelectedCorridor = Corridors.Count == 0 ? null : Corridors[System.Math.Max(0, System.Math.Min(i, Corridors.Count - 1))]; RefreshViews(true, false, true); }
-        private void OnAddPathClicked(object a, System.Windows.RoutedEventArgs b) {
+            var corridor = CreateCorridor(name); corridor.CorridorType = corridorType; Corridors.Add(corridor); SubscribeCorridor(corridor); SelectedCorridor = corridor; RefreshViews(true, false, true); MainTabs.SelectedItem = DefinitionTab; WindowStatus = "Added selected-link corridor " + name + "."; } private void OnToggleCorridorTypeClicked(object sender, System.Windows.RoutedEventArgs e) { var corridor = SelectedCorridor; if (corridor == null) return; var newType = corridor.CorridorType == VHelper.CorridorType.Arterial ? VHelper.CorridorType.Freeway : VHelper.CorridorType.Arterial; string typeName = newType == VHelper.CorridorType.Arterial ? "arterial" : "freeway"; if (MessageBox.Show(this, "Change '" + corridor.Name + "' to a " + typeName + " corridor?\r\n\r\n" + "This changes only the type stored and used by this program. It does not edit the VISSIM network.\r\n\r\n" + "If you proceed, typed demand targets for small origins, crossing streets, closed-end turns, and all placement nodes will be stored for the new corridor type.", "Confirm corridor type", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) != MessageBoxResult.Yes) return; corridor.CorridorType = newType; RefreshViews(true, false, true); WindowStatus = "Changed '" + corridor.Name + "' to a " + typeName + " corridor."; } private VHelper.FreewayCorridorDefinition CreateCorridor(string name) { int id = NextCorridorId(); var corridor = new VHelper.FreewayCorridorDefinition { Id = id, Name = name, DisplayOrientation = "LeftToRight" }; corridor.Paths.Add(new VHelper.FreewayPathDefinition { Id = 1, Name = "GP", PathType = VHelper.FreewayPathType.GeneralPurpose, ParentPathId = null, UserEnteredLinkConnectorSequence = string.Empty, LinkConnectorSequence = string.Empty }); return corridor; } private int NextCorridorId() => Corridors.Count == 0 ? 1 : Corridors.Max(corridor => corridor.Id) + 1; private static int NextPathId(VHelper.FreewayCorridorDefinition corridor) => corridor?.Paths == null || !corridor.Paths.Any(path => !(path is VHelper.FreewayPathConnectionDefinition)) ? 1 : corridor.Paths.Where(path => !(path is VHelper.FreewayPathConnectionDefinition)).Max(path => path.Id) + 1; private static int NextPathConnectionId(VHelper.FreewayCorridorDefinition corridor) => corridor?.PathConnections == null || !corridor.PathConnections.Any() ? 1 : corridor.PathConnections.Max(connection => connection.Id) + 1; private void OnDeleteCorridorClicked(object sender, System.Windows.RoutedEventArgs e) { if (SelectedCorridor == null) return; if (MessageBox.Show(this, "Remove the selected corridor, its path definitions, and stored corridor ODME results from this project database?\r\n\r\nThe VISSIM network file is not changed until you explicitly use Save Source.", "Remove corridor", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes) return; int corridorId = SelectedCorridor.Id; if (!TryPersistStartTime(corridorId, "removing this corridor")) return; VHelperFile.RemoveCorridorODMEResults(corridorId); int index = Corridors.IndexOf(SelectedCorridor); UnsubscribeCorridor(SelectedCorridor); Corridors.Remove(SelectedCorridor); SelectedCorridor = Corridors.Count == 0 ? null : Corridors[System.Math.Max(0, System.Math.Min(index, Corridors.Count - 1))]; RefreshViews(true, false, true); }
+        private void OnAddPathClicked(object sender, System.Windows.RoutedEventArgs e) {
             if (SelectedCorridor == null)
                 return;
             // An arterial corridor is limited to two paths, matching its two generated directions.
@@ -202,7 +202,7 @@ namespace Views {
             }
             // Name and PathType are set separately. A freeway path is parented to the
             // general-purpose path, while an arterial path has no parent.
-            var d = new VHelper.FreewayPathDefinition {
+            var path = new VHelper.FreewayPathDefinition {
                 Id = NextPathId(SelectedCorridor),
                 Name = SelectedCorridor.CorridorType == VHelper.CorridorType.Arterial ? (SelectedCorridor.Paths.Count == 0 ? "Path 1" : "Path 2") : "HOV",
                 PathType = VHelper.FreewayPathType.CD,
@@ -210,11 +210,11 @@ namespace Views {
                 UserEnteredLinkConnectorSequence = string.Empty,
                 LinkConnectorSequence = string.Empty
             };
-            SelectedCorridor.Paths.Add(d);
+            SelectedCorridor.Paths.Add(path);
             // The handler is attached so later edits to this path reach OnPathChanged.
-            d.PropertyChanged += OnPathChanged;
-            SelectedPath = d;
-            PathGrid.ScrollIntoView(d);
+            path.PropertyChanged += OnPathChanged;
+            SelectedPath = path;
+            PathGrid.ScrollIntoView(path);
             RefreshViews(true, false, true);
             RebuildParentPathOptions();
             RebuildPathConnectionOptions();
