@@ -58,6 +58,6 @@ namespace Views
         private EventHandler resetToggled;
 
         /// <summary>Raised when the DTA paths are asked for.</summary>
-        private EventHandler aiqu;
+        private EventHandler dtaPathsRequested;
     }
 }

@@ -93,7 +93,7 @@ private void OnEditClicked(object sender,System.Windows.RoutedEventArgs e){edite
 private void OnDtaPathsClicked(object sender,System.Windows.RoutedEventArgs e){RaiseDtaPathsRequested();}
 private void RaiseTravelTimeRequested(){travelTimeRequested?.Invoke(this,System.EventArgs.Empty);}
 private void RaiseTransitLinesRequested(){transitLinesRequested?.Invoke(this,System.EventArgs.Empty);}
-private void RaiseDtaPathsRequested(){aiqu?.Invoke(this,System.EventArgs.Empty);}
+private void RaiseDtaPathsRequested(){dtaPathsRequested?.Invoke(this,System.EventArgs.Empty);}
 private void RaiseSelectionCommitted(){System.EventHandler handler=selectionCommitted;bool hasHandler=handler!=null;if(hasHandler){handler(this,System.EventArgs.Empty);}}
 private void RaiseRoutingSelectionChanged(){System.EventHandler handler=routingSelectionChanged;bool hasHandler=handler!=null;if(hasHandler){handler(this,System.EventArgs.Empty);}}
 private void OnResetClicked(object sender,System.Windows.RoutedEventArgs e){System.EventHandler handler=resetToggled;bool hasHandler=handler!=null;if(hasHandler){handler(this,System.EventArgs.Empty);}}
