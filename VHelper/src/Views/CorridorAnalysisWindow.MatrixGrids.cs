@@ -253,9 +253,9 @@ namespace Views
                         columnSumsRow.Target = calibration.SumLowerBounds();
                     }
                 }
-                if (aldl != null)
+                if (columnTargetsRow != null)
                 {
-                    aldl.Sum = calibration.SumUpperBounds();
+                    columnTargetsRow.Sum = calibration.SumUpperBounds();
                 }
                 foreach (VHelper.ODMatrixRowViewModel demandRow in System.Linq.Enumerable.Where(odMatrixRows, cb => cb.IsDemandRow))
                 {

@@ -370,7 +370,7 @@ namespace Views
             odMatrixRows.Clear();
             columnIndexes.Clear();
             columnSumsRow = null;
-            aldl = null;
+            columnTargetsRow = null;
             lastCellVisualKey = null;
         }
 
@@ -382,7 +382,7 @@ namespace Views
         {
             feasibilityRowLabels = null;
             feasibilityMatrix = null;
-            aldm = null;
+            feasibilitySumsRow = null;
             FeasibilityMatrixGrid.Columns.Clear();
             FeasibilityMatrixGrid.ItemsSource = null;
             feasibilityRows.Clear();
@@ -396,8 +396,8 @@ namespace Views
         {
             resultMatrixData = null;
             resultCacheKey = null;
-            aldn = null;
-            aldo = null;
+            resultSumsRow = null;
+            resultTargetsRow = null;
             ResultGrid.Columns.Clear();
             ResultGrid.ItemsSource = null;
             resultMatrixRows.Clear();
@@ -799,7 +799,7 @@ namespace Views
             odMatrixRows.Clear();
             columnIndexes.Clear();
             columnSumsRow = null;
-            aldl = null;
+            columnTargetsRow = null;
             lastCellVisualKey = null;
 
             var portion = odMatrixData;
@@ -824,9 +824,9 @@ namespace Views
             // null is passed, so no expansion is bound.
             next.SetRowTotalGetter(portion.HasLowerBounds() ? new Func<int, double?>(portion.GetLowerBound) : null);
             next.SetColumnTotalGetter(portion.HasUpperBounds() ? new Func<int, double?>(portion.GetUpperBound) : null);
-            // BuildMatrixGrid fills columnSumsRow and aldl. ClearOdMatrix and the start of this method null
+            // BuildMatrixGrid fills columnSumsRow and columnTargetsRow. ClearOdMatrix and the start of this method null
             // them again.
-            BuildMatrixGrid(next, out columnSumsRow, out aldl);
+            BuildMatrixGrid(next, out columnSumsRow, out columnTargetsRow);
         }
 
         /// <summary>
@@ -839,7 +839,7 @@ namespace Views
             FeasibilityMatrixGrid.ItemsSource = null;
             FeasibilityMatrixGrid.ClipboardCopyMode = DataGridClipboardCopyMode.IncludeHeader;
             feasibilityRows.Clear();
-            aldm = null;
+            feasibilitySumsRow = null;
             if (feasibilityRowLabels == null || feasibilityMatrix == null)
             {
                 FeasibilityMatrixStatus = LocalizeString.Create("noeligiblecorridorzone");
@@ -857,7 +857,7 @@ namespace Views
             // The feasibility grid is read-only, and no expansion or total getters are passed to
             // it.
             next.SetIsReadOnly(true);
-            BuildMatrixGrid(next, out aldm, out _);
+            BuildMatrixGrid(next, out feasibilitySumsRow, out _);
         }
 
         /// <summary>
@@ -871,8 +871,8 @@ namespace Views
             ResultGrid.ItemsSource = null;
             ResultGrid.ClipboardCopyMode = DataGridClipboardCopyMode.IncludeHeader;
             resultMatrixRows.Clear();
-            aldn = null;
-            aldo = null;
+            resultSumsRow = null;
+            resultTargetsRow = null;
             var portion = resultMatrixData;
             if (portion == null)
             {
@@ -892,7 +892,7 @@ namespace Views
             next.SetGrandTotalGetter(new Func<double>(portion.SumLowerBounds));
             next.SetMaxValueGetter(new Func<double>(portion.SumUpperBounds));
             next.SetIsReadOnly(true);
-            var total = BuildMatrixGrid(next, out aldn, out aldo);
+            var total = BuildMatrixGrid(next, out resultSumsRow, out resultTargetsRow);
             ODMEResultMatrixStatus = string.Format(
                 LocalizeString.Create("odmeresultmatrixstatus"),
                 portion.NameCount(),

@@ -423,13 +423,13 @@ namespace Views
 
         private global::VHelper.ODMatrixRowViewModel columnSumsRow;
 
-        private global::VHelper.ODMatrixRowViewModel aldl;
+        private global::VHelper.ODMatrixRowViewModel columnTargetsRow;
 
-        private global::VHelper.ODMatrixRowViewModel aldm;
+        private global::VHelper.ODMatrixRowViewModel feasibilitySumsRow;
 
-        private global::VHelper.ODMatrixRowViewModel aldn;
+        private global::VHelper.ODMatrixRowViewModel resultSumsRow;
 
-        private global::VHelper.ODMatrixRowViewModel aldo;
+        private global::VHelper.ODMatrixRowViewModel resultTargetsRow;
 
         private global::System.Collections.Generic.List<string> feasibilityRowLabels;
 
