@@ -354,11 +354,11 @@ partial class AsyncLoadState {
         // is whatever FailWithMessage returns.
         caughtException = ex;
         AppUtilities.Log.Warn(caughtException, classLabel + RuntimeGuard.Lookup(1924445802));
-        // alvd is true only for arterial corridors whose exception message contains a fixed marker
+        // showAsWarning is true only for arterial corridors whose exception message contains a fixed marker
         // text (ordinal, case-sensitive match). It switches both the caption and the icon from
         // error to exclamation.
-        alvd = window.IsArterialCorridor && caughtException.Message.IndexOf(RuntimeGuard.Lookup(1924445767), StringComparison.Ordinal) >= 0;
-        result = window.FailWithMessage(RuntimeGuard.Lookup(1924445494) + caughtException.Message, showMessage, alvd ? RuntimeGuard.Lookup(1924446120) : RuntimeGuard.Lookup(1924445010), alvd ? MessageBoxImage.Exclamation : MessageBoxImage.Hand, caughtException.Message);
+        showAsWarning = window.IsArterialCorridor && caughtException.Message.IndexOf(RuntimeGuard.Lookup(1924445767), StringComparison.Ordinal) >= 0;
+        result = window.FailWithMessage(RuntimeGuard.Lookup(1924445494) + caughtException.Message, showMessage, showAsWarning ? RuntimeGuard.Lookup(1924446120) : RuntimeGuard.Lookup(1924445010), showAsWarning ? MessageBoxImage.Exclamation : MessageBoxImage.Hand, caughtException.Message);
         return true;
       }
     }
@@ -399,12 +399,12 @@ partial class AsyncLoadState {
           // The tab switch is skipped when there is no VolumeTabs control.
           if (window.VolumeTabs != null)
             window.VolumeTabs.SelectedItem = window.ResultMatrixTab;
-          alux = processResult.GetSettingsName();
+          resultStatus = processResult.GetSettingsName();
           // The stored record keeps the convergence flag, the iteration count and the largest row,
           // column and relative differences; the settings name serves as both the stored note and
           // the status text.
-          window.StoreOdmeResult(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets(), aluv.Converged(), aluv.Iterations(), aluv.MaxRowDifference(), aluv.MaxColumnDifference(), aluv.MaxRelativeDifference(), alux);
-          window.ODMEResultMatrixStatus = alux;
+          window.StoreOdmeResult(resultBuilder.GetNames(), aluv.Values, aluv.RowTargets(), aluv.ColumnTargets(), aluv.Converged(), aluv.Iterations(), aluv.MaxRowDifference(), aluv.MaxColumnDifference(), aluv.MaxRelativeDifference(), resultStatus);
+          window.ODMEResultMatrixStatus = resultStatus;
           window.ReportStepProgress(demandContext.simulationId, demandContext.runNumber, 100, classLabel + RuntimeGuard.Lookup(1924445821));
           return true;
       }
@@ -712,13 +712,13 @@ partial class CorridorAnalysisWindow {
 			exportEntries = new List<ExportEntry>();
 			searchCriteria = new List<SearchCriteria>();
 			connectorRecords = new List<ResultBuffer>();
-			albl = new HashSet<long>();
+			planNodeIds = new HashSet<long>();
 			VISSIMNetwork network = GetNetwork();
 			ImportBuffer o = CorridorBuilder2.BuildCorridorPlan(network, VHelperFile, SelectedCorridor, Corridors, null);
 			exportEntries = o.GetExportEntries();
 			searchCriteria = o.GetSearchCriteria();
 			connectorRecords = o.GetResultBuffers();
-			albl = o.snv();
+			planNodeIds = o.snv();
 			albh = o.snw();
 			arterialMappingStatus = CorridorAnalyzer.rpa(o);
 			List<NetworkElement> result = o.GetElements();
@@ -935,7 +935,7 @@ partial class CorridorAnalysisWindow {
             string BuildReportText()  		{
 			List<NetworkElement> odZones = GetDisplayZones(false);
 			ReapplyOdmeResults();
-			string result = CorridorReport.BuildFullReport(odZones, odPairFilter, HasEligibleDemandPaths, zoneNamesById, albl, GetNetwork(), Corridors, exportEntries, searchCriteria, connectorRecords, SelectedCorridor?.ArterialObservedFlows, ArterialTurnMovementRows);
+			string result = CorridorReport.BuildFullReport(odZones, odPairFilter, HasEligibleDemandPaths, zoneNamesById, planNodeIds, GetNetwork(), Corridors, exportEntries, searchCriteria, connectorRecords, SelectedCorridor?.ArterialObservedFlows, ArterialTurnMovementRows);
 			return result;
 		}
         }
@@ -1037,11 +1037,11 @@ partial class CorridorAnalysisWindow {
                 cachedAnalysisResult = null;
                 ClearZoneCache();
             }
-            // alby is set only for paths that belong to the selected arterial corridor. The path
+            // arterialIntersectionsStale is set only for paths that belong to the selected arterial corridor. The path
             // is matched by reference, so an equal but distinct instance does not count.
             if(!isRebuildingCorridors && SelectedCorridor?.CorridorType == VHelper.CorridorType.Arterial && SelectedCorridor.Paths.Any(candidate => candidate == sender) && (e.PropertyName == LocalizedStrings.GetString(1924558696) || e.PropertyName == LocalizedStrings.GetString(1924436985)))
             {
-                alby = true;
+                arterialIntersectionsStale = true;
             }
             if(!isRebuildingCorridors && e.PropertyName == LocalizedStrings.GetString(1924436900))
             {

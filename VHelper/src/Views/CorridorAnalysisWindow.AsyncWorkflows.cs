@@ -52,14 +52,14 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
     private global::CorridorContext alur;
     private string alus;
     private Exception caughtException;
-    private bool alvd;
+    private bool showAsWarning;
     private FratarResult alva;
     private FratarResult alut;
     private ContextHolder processResult;
     private ModeKind item;
     private FratarResult aluv;
     private CalibrationResult resultBuilder;
-    private string alux;
+    private string resultStatus;
 
     /// <summary>
     /// Called once to start and again after each awaited task completes; state tells which of the

@@ -773,7 +773,7 @@ namespace Views{
                 showResult = isResultShown,
                 corridorId = savedStartTime,
                 parentId = alff,
-                isRefresh = alfg,
+                isRefresh = showCorridorODZones,
                 isInitial = isAssigning
             });
         }
@@ -797,7 +797,7 @@ namespace Views{
             isResultShown = options.showResult;
             savedStartTime = options.corridorId;
             alff = options.parentId;
-            alfg = options.isRefresh;
+            showCorridorODZones = options.isRefresh;
             isAssigning = options.isInitial;
             ShowCorridorODZonesOnStickDiagram = options.isRefresh;
             ShowInternalCorridorODZonesOnStickDiagram = options.isInitial;
@@ -829,7 +829,7 @@ namespace Views{
         private void ApplyViewModeWithOptions(CorridorStage mode, int? parentId, bool showOD, bool showInternalOD)
         {
             alff = parentId;
-            alfg = showOD;
+            showCorridorODZones = showOD;
             isAssigning = showInternalOD;
             this.ApplyViewMode(mode);
         }

@@ -126,10 +126,10 @@ namespace Views {
         private void ResetAndRestartTimer(bool deferRefresh) { ResetAndRestartTimerAside1(); statusTimer.Stop(); if (deferRefresh) statusTimer.Start(); else RefreshViews(); }
         /// <summary>
         /// The timer is stopped first so each start yields one tick, and isUnloaded suppresses the
-        /// refresh. alby is a one-shot flag: it is cleared before the arterial intersections are
+        /// refresh. arterialIntersectionsStale is a one-shot flag: it is cleared before the arterial intersections are
         /// rebuilt.
         /// </summary>
-        private void OnRefreshTimerTick(object sender, System.EventArgs e) { statusTimer.Stop(); if (isUnloaded) return; RefreshViews(); OnRefreshTimerTickAside1(); if (alby) { alby = false; if (IsArterialCorridor) RebuildArterialIntersections(); } }
+        private void OnRefreshTimerTick(object sender, System.EventArgs e) { statusTimer.Stop(); if (isUnloaded) return; RefreshViews(); OnRefreshTimerTickAside1(); if (arterialIntersectionsStale) { arterialIntersectionsStale = false; if (IsArterialCorridor) RebuildArterialIntersections(); } }
         /// <summary>
         /// Network rows are rebuilt only while the network tab is showing, because building them
         /// walks every corridor.

@@ -91,18 +91,18 @@ namespace Views
         {
             demandClass = null; feasibilityClass = null; message = string.Empty;
             var arterial = HasEligibleDemandPaths();
-            // Shared classes are offered with the stored preference aley and a rank that puts the
+            // Shared classes are offered with the stored preference preferredDemandClassId and a rank that puts the
             // first shared name (0) ahead of the other (1).
-            demandClass = SelectPreferredVehicleClass(VehicleClasses.Where(IsSharedVehicleClass), aley, v => ToDisplayName(v.Name) == LocalizedStrings.GetString(1924441653) ? 0 : 1);
+            demandClass = SelectPreferredVehicleClass(VehicleClasses.Where(IsSharedVehicleClass), preferredDemandClassId, v => ToDisplayName(v.Name) == LocalizedStrings.GetString(1924441653) ? 0 : 1);
             // The high-occupancy fallback is tried only when no eligible paths exist; with paths,
             // a missing shared class is a failure.
-            if (demandClass == null && !arterial) demandClass = SelectPreferredVehicleClass(VehicleClasses.Where(v => HighOccupancyClassifier.IsHighOccupancyName(v)), aley, v => 0);
+            if (demandClass == null && !arterial) demandClass = SelectPreferredVehicleClass(VehicleClasses.Where(v => HighOccupancyClassifier.IsHighOccupancyName(v)), preferredDemandClassId, v => 0);
             if (demandClass == null) { message = arterial ? LocalizedStrings.GetString(1924462753) : LocalizedStrings.GetString(1924462559); return false; }
             // Without eligible paths no feasibility class is needed, so success leaves
             // feasibilityClass null. UpdateDemandMappingStatus uses that null to pick the
             // one-class message.
             if (!arterial) return true;
-            feasibilityClass = SelectPreferredVehicleClass(VehicleClasses.Where(IsHotVehicleClass), alez, GetHotVehicleRank);
+            feasibilityClass = SelectPreferredVehicleClass(VehicleClasses.Where(IsHotVehicleClass), preferredFeasibilityClassId, GetHotVehicleRank);
             if (feasibilityClass == null) { message = LocalizedStrings.GetString(1924462667); return false; }
             return true;
         }

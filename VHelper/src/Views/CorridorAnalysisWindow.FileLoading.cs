@@ -254,8 +254,8 @@ namespace Views
             ODMEStatus = LocalizedStrings.GetString(1924441771);
             ODMEProgress = 0;
             IsODMERunning = false;
-            aley = null;
-            alez = null;
+            preferredDemandClassId = null;
+            preferredFeasibilityClassId = null;
             demandClassByCorridor.Clear();
             lastErrorMessage = null;
             LoadVehicleClasses();

@@ -401,7 +401,7 @@ namespace Views
 
         private global::System.Collections.Generic.HashSet<long> albh = new global::System.Collections.Generic.HashSet<long>();
 
-        private global::System.Collections.Generic.HashSet<long> albl = new global::System.Collections.Generic.HashSet<long>();
+        private global::System.Collections.Generic.HashSet<long> planNodeIds = new global::System.Collections.Generic.HashSet<long>();
 
         private string arterialSourceSignature;
 
@@ -409,7 +409,7 @@ namespace Views
 
         private global::CorridorRouter arterialSubgraph;
 
-        private bool alby;
+        private bool arterialIntersectionsStale;
 
         private bool compareAllCorridors;
 
@@ -463,15 +463,15 @@ namespace Views
 
         private bool isRebuildingDemandRoles;
 
-        private int? aley;
+        private int? preferredDemandClassId;
 
-        private int? alez;
+        private int? preferredFeasibilityClassId;
 
         private bool showInternalCorridorODZonesOnStickDiagram;
 
         private int? alff;
 
-        private bool alfg;
+        private bool showCorridorODZones;
 
         private CorridorStage viewMode;
 
