@@ -539,7 +539,7 @@ namespace Views
         private void UpdateViewCursor(System.Windows.Point a)
         {
             var b = this.FindInputAtPoint(a);
-            this.routeState.leg = default(LinkLocation);
+            this.routeState.NewInputLocation = default(LinkLocation);
             this.routeState.leh = true;
             if (b != 0L)
             {
@@ -570,7 +570,7 @@ namespace Views
                     else
                     {
                         this.MapView.Cursor = System.Windows.Input.Cursors.Cross;
-                        this.routeState.leg = new LinkLocation(d.GetLink(), 0.0, 0.0);
+                        this.routeState.NewInputLocation = new LinkLocation(d.GetLink(), 0.0, 0.0);
                         this.hoverText = DescribeConnectorId(d.GetLink(), 0L) + ResourceStrings.GetString(752037138);
                     }
                 }

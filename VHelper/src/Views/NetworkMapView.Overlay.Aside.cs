@@ -35,7 +35,7 @@ namespace Views
 			BuildHighlightData();
 			RebuildEditResult();
 			routeState.ActiveOverlay = activeOverlay;
-			if (decision == null && routeState.CursorLocation.IsEmpty() && routeState.SnapRouteEnd.IsEmpty() && routeState.CursorPath == null && routeState.SelectedConnector == null && routeState.lef == null && routeState.leg.IsEmpty() && routeState.ActiveOverlay == null && routeState.lej.IsEmpty() && routeState.lfi.IsEmpty() && routeState.EditedPolygon == null && routeState.DrawnPolygon == null && !routeState.HighlightedVertex.HasValue && routeState.lem.IsEmpty() && routeState.StopLinePosition.IsEmpty() && routeState.lfc == null && routeState.lew.IsEmpty() && routeState.DrawnLinkPoints == null)
+			if (decision == null && routeState.CursorLocation.IsEmpty() && routeState.SnapRouteEnd.IsEmpty() && routeState.CursorPath == null && routeState.SelectedConnector == null && routeState.lef == null && routeState.NewInputLocation.IsEmpty() && routeState.ActiveOverlay == null && routeState.lej.IsEmpty() && routeState.lfi.IsEmpty() && routeState.EditedPolygon == null && routeState.DrawnPolygon == null && !routeState.HighlightedVertex.HasValue && routeState.lem.IsEmpty() && routeState.StopLinePosition.IsEmpty() && routeState.lfc == null && routeState.lew.IsEmpty() && routeState.DrawnLinkPoints == null)
 			{
 				return null;
 			}

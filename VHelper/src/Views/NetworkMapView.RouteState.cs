@@ -43,7 +43,7 @@ namespace Views
             /// <summary>Whether the position under the cursor can be routed to, and whether a decision is dragged.</summary>
             public bool CanRouteToCursor;
             public bool IsDecisionDragged;
-            public LinkLocation leg;
+            public LinkLocation NewInputLocation;
             public bool leh;
             /// <summary>The priority rule's stop line position and lane, its conflict markers and the selected one.</summary>
             public LanePosition StopLinePosition;
