@@ -994,7 +994,7 @@ namespace Views
             }
 
             global::NetworkEditor.CollectionHolder t = global::NetworkEditor.OnNetworkChanged(this.network, j, a, b, d);
-            e.ajfe = new global::System.Collections.Generic.HashSet<global::System.Tuple<long, int>>(t.Lanes);
+            e.laneSet = new global::System.Collections.Generic.HashSet<global::System.Tuple<long, int>>(t.Lanes);
             global::System.Collections.Generic.List<global::Views.NetworkBrowserControl.LaneBrowserRow> i = n.Where(e.IsInLaneSet).ToList();
             this.PriorityGrid.SelectedItems.Clear();
             foreach (global::Views.NetworkBrowserControl.LaneBrowserRow row in i) {
@@ -1046,14 +1046,14 @@ namespace Views
 		// From NetworkBrowserControl.EditScopes.xaml.cs
         private sealed class LaneSelector
         {
-            public HashSet<Tuple<long, int>> ajfe;
+            public HashSet<Tuple<long, int>> laneSet;
             public NetworkBrowserControl owner;
 
             internal bool IsInLaneSet(LaneBrowserRow row)
             {
                 // Tuple equality compares components, so a newly created (RoadID, Number) tuple
                 // finds the lane stored in the set.
-                return ajfe.Contains(Tuple.Create(row.RoadID, row.Number));
+                return laneSet.Contains(Tuple.Create(row.RoadID, row.Number));
             }
 
             internal void FocusLaneGrid()
