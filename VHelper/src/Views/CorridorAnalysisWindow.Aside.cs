@@ -719,7 +719,7 @@ partial class CorridorAnalysisWindow {
 			searchCriteria = o.GetSearchCriteria();
 			connectorRecords = o.GetResultBuffers();
 			planNodeIds = o.snv();
-			albh = o.snw();
+			planLinkIds = o.snw();
 			arterialMappingStatus = CorridorAnalyzer.rpa(o);
 			List<NetworkElement> result = o.GetElements();
 			return result;
@@ -1854,11 +1854,11 @@ partial class CorridorAnalysisWindow {
 							// The string returned by rpa serves as a key for the cached subgraph
 							// in arterialSubgraph. That subgraph is rebuilt only when there is none yet, when
 							// the key differs from arterialSubgraphKey, or when the network object has changed.
-							string text = networkManager.rpa(list, this.albh, hashSet);
+							string text = networkManager.rpa(list, this.planLinkIds, hashSet);
 							bool flag5 = this.arterialSubgraph == null || this.arterialSubgraphKey != text || this.vissimNetwork != vissimnetwork;
 							if (flag5)
 							{
-								this.arterialSubgraph = new NetworkGraphBuilder(vissimnetwork).BuildSubgraph(list, this.GetCorridorRoadIds(), this.albh, hashSet);
+								this.arterialSubgraph = new NetworkGraphBuilder(vissimnetwork).BuildSubgraph(list, this.GetCorridorRoadIds(), this.planLinkIds, hashSet);
 								this.arterialSubgraphKey = text;
 								this.vissimNetwork = vissimnetwork;
 							}

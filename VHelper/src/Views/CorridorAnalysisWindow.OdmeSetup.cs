@@ -249,7 +249,7 @@ namespace Views
 		}
 
 		/// <summary>
-		/// Resets the shared collections, then replaces them, along with albh and arterialMappingStatus, with what
+		/// Resets the shared collections, then replaces them, along with planLinkIds and arterialMappingStatus, with what
 		/// the corridor plan provides. Returns the plan's element list.
 		/// </summary>
 		private List<NetworkElement> PrepareNetworkData()

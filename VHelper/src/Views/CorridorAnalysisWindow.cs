@@ -399,7 +399,7 @@ namespace Views
 
         private string arterialMappingStatus;
 
-        private global::System.Collections.Generic.HashSet<long> albh = new global::System.Collections.Generic.HashSet<long>();
+        private global::System.Collections.Generic.HashSet<long> planLinkIds = new global::System.Collections.Generic.HashSet<long>();
 
         private global::System.Collections.Generic.HashSet<long> planNodeIds = new global::System.Collections.Generic.HashSet<long>();
 
