@@ -28,8 +28,7 @@ internal static partial class AppUtilities
         decimal decValue = (decimal)value;
         // Element 3 of decimal.GetBits carries the scale in bits 16 to 23, which is byte 2 of its
         // little-endian bytes. For 1.25 the scale is 2, so the method returns 2.
-        int decPlaces = System.BitConverter.GetBytes(decimal.GetBits(decValue)[3])[2];
-        return decPlaces;
+        return System.BitConverter.GetBytes(decimal.GetBits(decValue)[3])[2];
     }
 
     /// <summary>
@@ -75,8 +74,7 @@ internal static partial class AppUtilities
         double parsed;
         // Parses with the current culture, so the accepted decimal separator follows user
         // settings. Null or empty input gives false.
-        bool isnumeric = double.TryParse(input, out parsed);
-        return isnumeric;
+        return double.TryParse(input, out parsed);
     }
 
     public static bool IsHostReachable(string hostaddress)
@@ -179,23 +177,20 @@ internal static partial class AppUtilities
             }
         }
         // Drops the last character of the joined text and leaves an empty result untouched.
-        string final = Out.Length > 0 ? Out.Remove(Out.Length - 1) : Out;
-        return final;
+        return Out.Length > 0 ? Out.Remove(Out.Length - 1) : Out;
     }
 
     public static bool IsLetterText(string input)
     {
         // TrueForAll is true for an empty array, so an empty string passes. Null input throws
         // before the test.
-        bool isvalid = Array.TrueForAll<char>(input.ToCharArray(), x => Char.IsLetter(x));
-        return isvalid;
+        return Array.TrueForAll<char>(input.ToCharArray(), x => Char.IsLetter(x));
     }
 
     public static bool IsDigitText(string input)
     {
         // Char.IsDigit accepts any Unicode decimal digit, not only 0 to 9.
-        bool isvalid = Array.TrueForAll<char>(input.ToCharArray(), p => Char.IsDigit(p));
-        return isvalid;
+        return Array.TrueForAll<char>(input.ToCharArray(), p => Char.IsDigit(p));
     }
 
 
@@ -241,8 +236,7 @@ internal static partial class AppUtilities
     public static string RemoveMatches(string input)
     {
         Regex regex = new Regex(RuntimeGuard.Lookup(1924152160));
-        string cleanString = regex.Replace(input, string.Empty);
-        return cleanString;
+        return regex.Replace(input, string.Empty);
     }
 
     public static string LongestCommonSubstring(string str1, string str2)
@@ -272,8 +266,7 @@ internal static partial class AppUtilities
                 }
             }
         }
-        string longestCommonSubstring = str1.Substring(endRow - num[endRow, endCol], num[endRow, endCol]);
-        return longestCommonSubstring;
+        return str1.Substring(endRow - num[endRow, endCol], num[endRow, endCol]);
     }
 
     public static T DeepCopy<T>(this T source)
@@ -313,8 +306,7 @@ internal static partial class AppUtilities
     {
         // Linear: slope 0 gives a and 1 gives b, and 0.25 between 10 and 20 gives 12.5. Slopes
         // outside 0 to 1 extrapolate.
-        double and = a + ((b - a) * slope);
-        return and;
+        return a + ((b - a) * slope);
     }
 
 }

@@ -119,8 +119,7 @@ internal static partial class ArterialMovementBuilder
             }
         }
 
-        List<RoadLink> result = movementsByKey.Values.OrderBy(c => c.baseId).ThenBy(c => c.originalText, StringComparer.Ordinal).ThenBy(c => c.nodeIds[0]).ThenBy(c => c.SecondNodeId()).ToList();
-        return result;
+        return movementsByKey.Values.OrderBy(c => c.baseId).ThenBy(c => c.originalText, StringComparer.Ordinal).ThenBy(c => c.nodeIds[0]).ThenBy(c => c.SecondNodeId()).ToList();
     }
 
     /// <summary>
@@ -527,8 +526,7 @@ internal static partial class ArterialMovementBuilder
             .Where(c => !string.IsNullOrWhiteSpace(c))
             .Distinct(StringComparer.Ordinal)
             .ToList();
-        List<string> result = matched.Count == 0 ? FallbackDirections.ToList() : matched;
-        return result;
+        return matched.Count == 0 ? FallbackDirections.ToList() : matched;
     }
 
     /// <summary>
@@ -617,8 +615,7 @@ internal static partial class ArterialMovementBuilder
             direction = polyline[polyline.Count - 1] - polyline[0];
         }
 
-        Vector flipped = RoadGeometry.FlipY(direction);
-        return flipped;
+        return RoadGeometry.FlipY(direction);
     }
 
     /// <summary>

@@ -284,7 +284,7 @@ internal static class AssignmentRunner
                                          select count.Code + " " + count.GetName()).Take(3).ToList();
         // The ratio is terminal over input vehicles, e.g. 90 out of 100 gives 0.9, and 0 when
         // there is no input. The segment part changes wording when no segment was referenced.
-        string text = (isExport
+        return (isExport
             ? RuntimeGuard.Lookup(1924584641)
             : RuntimeGuard.Lookup(1924368203))
             + RuntimeGuard.Lookup(1924368570) + terminalVehicles.ToString(RuntimeGuard.Lookup(1924584663), CultureInfo.CurrentCulture)
@@ -293,7 +293,6 @@ internal static class AssignmentRunner
             + RuntimeGuard.Lookup(1924368527) + (segmentCount > 0 ? RuntimeGuard.Lookup(1924540373) + segmentCount + RuntimeGuard.Lookup(1924368397) : RuntimeGuard.Lookup(1924368587))
             + Environment.NewLine + Environment.NewLine + string.Join(Environment.NewLine + Environment.NewLine, diagnosticLabels) + Environment.NewLine + Environment.NewLine
             + RuntimeGuard.Lookup(1924368788);
-        return text;
     }
 
     /// <summary>
@@ -444,8 +443,7 @@ internal static class AssignmentRunner
             dictionary[current.Key] = (dictionary.TryGetValue(current.Key, out double value) ? value : 0) + current.Value;
         }
 
-        IReadOnlyDictionary<int, double> merged = RoutingSnapshot.ToReadOnlyVolumes(dictionary);
-        return merged;
+        return RoutingSnapshot.ToReadOnlyVolumes(dictionary);
     }
 
     /// <summary>

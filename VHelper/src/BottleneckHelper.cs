@@ -130,7 +130,7 @@ internal static partial class BottleneckHelper {
 
         // The closing text restates the tolerance rule from WriteStatus, so changing the 100 floor
         // or the 2% factor there needs the same change here.
-        string text = "共" + infos.Count.ToString(culture) + "个区段, 主线疑似0需求区段: " + list.Count.ToString(culture) +
+        return "共" + infos.Count.ToString(culture) + "个区段, 主线疑似0需求区段: " + list.Count.ToString(culture) +
                "个, 仍受限: " + blockedCount.ToString(culture) + "个" +
                ", 未知: " + unknownCount.ToString(culture) +
                "个, 可删除: " + deletable.Count.ToString(culture) +
@@ -139,6 +139,5 @@ internal static partial class BottleneckHelper {
                (closureMainline.Count > 0 ? " (" + closureMainline.Count.ToString(culture) + "个封路区段主线流量>=0, 范围: " + FormatRange(closureMainline.Select(item => item.GetExcess()), culture) + ")" : string.Empty) +
                ", 其中混合封路匝道=" + blockedMixed.ToString(culture) + "个" +
                ", 判定条件: 零容差=max(" + 100d.ToString("0.0", culture) + "m, 总里程×" + 0.02.ToString("P0", culture) + ")";
-        return text;
     }
 }

@@ -35,8 +35,7 @@ internal sealed partial class BreadthFirstSearch<TVertex, TEdge> : AlgorithmBase
     /// </summary>
     public ICollection<TVertex> GetVisited()
     {
-        ICollection<TVertex> result = this.visited;
-        return result;
+        return this.visited;
     }
     /// <summary>
     /// Adds without a lock: the handler is combined with the value last read, and the loop retries

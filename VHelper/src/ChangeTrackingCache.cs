@@ -67,9 +67,7 @@ internal sealed partial class ChangeTrackingCache
     public bool IsAddedOrChanged(long vid)
     {
         EntryState state = GetState(vid);
-        bool result = (state == EntryState.Added || (state == EntryState.Changed));
-
-        return result;
+        return (state == EntryState.Added || (state == EntryState.Changed));
     }
 
     public bool IsChanged(long vid) => GetState(vid) == EntryState.Changed;

@@ -727,12 +727,10 @@ public sealed partial class ChartBuilder
 
         double fraction = rough / magnitude;
 
-        double nice =
+        return
             (fraction <= 1 ? 1 :
              fraction <= 2 ? 2 :
              fraction <= 5 ? 5 : 10) * magnitude;
-
-        return nice;
     }
 
     private static Brush ColorOf(string value)

@@ -81,7 +81,6 @@ public sealed class ColorEntry
         // Color read above, so the text always matches the brush.
         result.ColorText = string.Format(RuntimeGuard.Lookup(1924629994), color.A, color.R, color.G, color.B);
         result.Share = entry.Share;
-        ColorEntry created = result;
-        return created;
+        return result;
     }
 }

@@ -156,8 +156,7 @@ internal sealed class ColorScale {
         var d = thresholds.Length != 0 ? thresholds[thresholds.Length - 1] : 0.0;
         // A last threshold of 0 or less, or no thresholds at all, gives 0 for every value and
         // avoids dividing by it.
-        var i = d <= 0.0 ? 0.0 : Math.Max(0.0, Math.Min(1.0, value / d));
-        return i;
+        return d <= 0.0 ? 0.0 : Math.Max(0.0, Math.Min(1.0, value / d));
     }
     /// <summary>
     /// 各区间的图例位置

@@ -16,9 +16,7 @@ internal static partial class CorridorBuilder2
     internal static List<NetworkElement> LoadCorridorLinks(VHelper.VISSIMNetwork network, VHelper.VHelperFile file, VHelper.FreewayCorridorDefinition freewayCorridor)
     {
         var corridorPaths = new CorridorPathBuilder(network).BuildCorridor(freewayCorridor);
-        var connectorDefinitions = CorridorZoneBuilder.BuildCorridorConnectors(network, corridorPaths, file);
-
-        return connectorDefinitions;
+        return CorridorZoneBuilder.BuildCorridorConnectors(network, corridorPaths, file);
     }
 
     internal static HashSet<long> CollectArterialLinkIds(IEnumerable<VHelper.FreewayCorridorDefinition> allPeerFreewayCorridors, VHelper.FreewayCorridorDefinition targetFreewayCorridor)

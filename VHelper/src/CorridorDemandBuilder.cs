@@ -362,8 +362,7 @@ internal sealed partial class CorridorDemandBuilder
 
         // No accepted value gives null. For example, MaxSpeed 300 with no speed on the zone, and
         // 250 and 400 on the paired zone, gives 250.
-        System.Nullable<double> demand = values.Count > 0 ? values.Min() : null;
-        return demand;
+        return values.Count > 0 ? values.Min() : null;
     }
 
     /// <summary>
@@ -1084,11 +1083,9 @@ internal sealed partial class CorridorDemandBuilder
     {
         VHelper.CorridorODPairRule rule = origin >= 0 && destination >= 0 && origin < zoneList.Count && destination < zoneList.Count ? CorridorRuleLookup.FindPairRule(corridor, zoneList[origin], zoneList[destination], VHelper.CorridorDemandClass.HOT) : null;
 
-        double demand = rule?.Mode == VHelper.CorridorODPairRuleMode.FixedValue
+        return rule?.Mode == VHelper.CorridorODPairRuleMode.FixedValue
             ? rule.FixedValue
             : this.GetCalibratedDemand(origin, destination, calibrationIndices);
-
-        return demand;
     }
 
     /// <summary>
@@ -1099,9 +1096,7 @@ internal sealed partial class CorridorDemandBuilder
     {
         bool unavailable = calibration == null || calibrationIndices == null || origin < 0 || destination < 0 || origin >= calibrationIndices.Length || destination >= calibrationIndices.Length || !calibrationIndices[origin].HasValue || !calibrationIndices[destination].HasValue;
 
-        double demand = unavailable ? 0d : System.Math.Max(0d, calibration.GetDistance(calibrationIndices[origin].Value, calibrationIndices[destination].Value));
-
-        return demand;
+        return unavailable ? 0d : System.Math.Max(0d, calibration.GetDistance(calibrationIndices[origin].Value, calibrationIndices[destination].Value));
     }
 
     /// <summary>
@@ -1110,8 +1105,7 @@ internal sealed partial class CorridorDemandBuilder
     /// </summary>
     private bool IsCalibratedPair(int origin, int destination, System.Nullable<int>[] calibrationIndices)
     {
-        bool locked = calibration != null && calibrationIndices != null && origin >= 0 && destination >= 0 && origin < calibrationIndices.Length && destination < calibrationIndices.Length && calibrationIndices[origin].HasValue && calibrationIndices[destination].HasValue && calibration.IsAdjacent(calibrationIndices[origin].Value, calibrationIndices[destination].Value);
-        return locked;
+        return calibration != null && calibrationIndices != null && origin >= 0 && destination >= 0 && origin < calibrationIndices.Length && destination < calibrationIndices.Length && calibrationIndices[origin].HasValue && calibrationIndices[destination].HasValue && calibration.IsAdjacent(calibrationIndices[origin].Value, calibrationIndices[destination].Value);
     }
 
     /// <summary>
@@ -1122,15 +1116,13 @@ internal sealed partial class CorridorDemandBuilder
     {
         bool missingZone = zone == null;
 
-        double demand = missingZone
+        return missingZone
             ? 1d
             : zone.GetSpeed().HasValue && zone.GetSpeed().Value > 0d
                 ? zone.GetSpeed().Value
                 : zone.MinSpeed.HasValue && zone.MinSpeed.Value > 0d
                     ? zone.MinSpeed.Value
                     : 1d;
-
-        return demand;
     }
 
     /// <summary>

@@ -54,9 +54,8 @@ public sealed partial class CorridorDiagram
 		{
 			double mainlaneStart, mainlaneEnd;
 			GetMainlaneRange(a, null, out mainlaneStart, out mainlaneEnd);
-			SpanRange span = new SpanRange(a.StartPosition + shift, a.EndPosition + shift,
+			return new SpanRange(a.StartPosition + shift, a.EndPosition + shift,
 				mainlaneStart + shift, mainlaneEnd + shift, a.SegmentType == FreewaySegmentType.Basic, IsExplicitSegment(a, explicitMode), false);
-			return span;
 		}
 	}
 

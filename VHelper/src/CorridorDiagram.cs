@@ -1695,14 +1695,12 @@ public sealed partial class CorridorDiagram
 		/// </summary>
 		public double GetStartPosition()
 		{
-			double num = GetSegmentInfo().GetSegments()[0].StartPosition + GetOffset();
-			return num;
+			return GetSegmentInfo().GetSegments()[0].StartPosition + GetOffset();
 		}
 
 		public double GetEndPosition()
 		{
-			double num = GetSegmentInfo().GetSegments()[GetSegmentInfo().GetSegments().Count - 1].EndPosition + GetOffset();
-			return num;
+			return GetSegmentInfo().GetSegments()[GetSegmentInfo().GetSegments().Count - 1].EndPosition + GetOffset();
 		}
 	}
 

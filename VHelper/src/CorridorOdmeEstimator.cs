@@ -1287,8 +1287,7 @@ internal static partial class CorridorOdmeEstimator
             result = num - (a.GetSpeed().Value - a.GetDemand().Value);
         }
 
-        double num2 = result;
-        return num2;
+        return result;
     }
 
     /// <summary>
@@ -1519,8 +1518,7 @@ internal static partial class CorridorOdmeEstimator
             }
         }
 
-        double num3 = num;
-        return num3;
+        return num;
     }
 
 
@@ -1540,8 +1538,7 @@ internal static partial class CorridorOdmeEstimator
             }
         }
 
-        Dictionary<NetworkElement, double?> result = dictionary;
-        return result;
+        return dictionary;
     }
 
 
@@ -1570,8 +1567,7 @@ internal static partial class CorridorOdmeEstimator
             builder.Lines.Add(num2.ToString((IFormatProvider)currentCulture) + RuntimeGuard.Lookup(1924530603) + num.ToString((IFormatProvider)currentCulture));
         }
 
-        string result = ((Enumerable.Count<string>(Enumerable.Distinct<string>((IEnumerable<string>)builder.Lines)) == 1) ? (RuntimeGuard.Lookup(1924566005) + builder.Lines[0] + RuntimeGuard.Lookup(1924565972) + ((a.Zones().Count > 1) ? RuntimeGuard.Lookup(1924565814) : string.Empty)) : (RuntimeGuard.Lookup(1924565942) + string.Join(RuntimeGuard.Lookup(1924542309), Enumerable.Select<SignalParameters, string>((IEnumerable<SignalParameters>)a.Zones(), new Func<SignalParameters, int, string>(builder.FormatSummaryLine))))) + RuntimeGuard.Lookup(1924565805);
-        return result;
+        return ((Enumerable.Count<string>(Enumerable.Distinct<string>((IEnumerable<string>)builder.Lines)) == 1) ? (RuntimeGuard.Lookup(1924566005) + builder.Lines[0] + RuntimeGuard.Lookup(1924565972) + ((a.Zones().Count > 1) ? RuntimeGuard.Lookup(1924565814) : string.Empty)) : (RuntimeGuard.Lookup(1924565942) + string.Join(RuntimeGuard.Lookup(1924542309), Enumerable.Select<SignalParameters, string>((IEnumerable<SignalParameters>)a.Zones(), new Func<SignalParameters, int, string>(builder.FormatSummaryLine))))) + RuntimeGuard.Lookup(1924565805);
     }
 
     /// <summary>
@@ -1803,8 +1799,7 @@ internal static partial class CorridorOdmeEstimator
             AppendSliceDemandLanes(network, corridor, context, a, segments);
             List<CorridorSegmentInfo> counted = Enumerable.ToList<CorridorSegmentInfo>(Enumerable.Where<CorridorSegmentInfo>((IEnumerable<CorridorSegmentInfo>)new FreewayAnalyzer(context.Mode().CongestionCapacityPerLane(), context.Mode().DischargeHeadway(), capacities, adjustments, (ControlMode?)null).AnalyzeFacility((IList<SegmentLaneSet>)segments, 0), new Func<CorridorSegmentInfo, bool>(IsCountedSegment)));
             SetLastResidual(Enumerable.Sum<CorridorSegmentInfo>((IEnumerable<CorridorSegmentInfo>)counted, SelectorCache.AssignedFlowSelector ?? (SelectorCache.AssignedFlowSelector = new Func<CorridorSegmentInfo, double>(SelectorCache.Instance.AssignedFlowCore))));
-            double result = Enumerable.Sum<CorridorSegmentInfo>((IEnumerable<CorridorSegmentInfo>)counted, SelectorCache.AssignedErrorSelector ?? (SelectorCache.AssignedErrorSelector = new Func<CorridorSegmentInfo, double>(SelectorCache.Instance.AssignedErrorCore)));
-            return result;
+            return Enumerable.Sum<CorridorSegmentInfo>((IEnumerable<CorridorSegmentInfo>)counted, SelectorCache.AssignedErrorSelector ?? (SelectorCache.AssignedErrorSelector = new Func<CorridorSegmentInfo, double>(SelectorCache.Instance.AssignedErrorCore)));
         }
 
         internal double GetLastResidual()

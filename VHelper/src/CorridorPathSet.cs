@@ -54,14 +54,12 @@ public sealed class CorridorPathSet {
     }
     public FreewayPathRecord FindFirstPath() {
         // Returns null when no path is a general-purpose path.
-        FreewayPathRecord first = System.Linq.Enumerable.FirstOrDefault<FreewayPathRecord>(this.Paths, candidate => candidate.IsGeneralPurpose());
-        return first;
+        return System.Linq.Enumerable.FirstOrDefault<FreewayPathRecord>(this.Paths, candidate => candidate.IsGeneralPurpose());
     }
     public int GetLargestMatchingValue() {
         // Paths without an entry path are skipped. When none remain the result is 0, which avoids
         // the exception Max throws on an empty sequence. Example: entry ids 4 and 9 give 9.
         System.Collections.Generic.List<FreewayPathRecord> matching = System.Linq.Enumerable.ToList<FreewayPathRecord>(System.Linq.Enumerable.Where<FreewayPathRecord>(this.Paths, path => path.GetEntryPath() != null));
-        int largest = matching.Count == 0 ? 0 : System.Linq.Enumerable.Max<FreewayPathRecord>(matching, path => path.GetEntryPath().Id);
-        return largest;
+        return matching.Count == 0 ? 0 : System.Linq.Enumerable.Max<FreewayPathRecord>(matching, path => path.GetEntryPath().Id);
     }
 }

@@ -303,8 +303,7 @@ public sealed partial class CorridorRenderer {
     internal static Vector GetOffsetNormal(Vector direction, bool reversed, bool leftHand) {
         direction.Normalize();
         Vector oriented = reversed ? -direction : direction;
-        Vector normal = new Vector(-oriented.Y, oriented.X) * (leftHand ? -10 : 10);
-        return normal;
+        return new Vector(-oriented.Y, oriented.X) * (leftHand ? -10 : 10);
     }
 
     private HashSet<int> GetReversedPathIndexes(FreewayCorridorDefinition corridor, IEnumerable<PathSegment> segments) {

@@ -155,8 +155,7 @@ public sealed partial class CorridorRenderer
     {
         direction.Normalize();
         var oriented = reverse ? -direction : direction;
-        var offset = new System.Windows.Vector(-oriented.Y, oriented.X) * (laneMarkings ? -10 : 10);
-        return offset;
+        return new System.Windows.Vector(-oriented.Y, oriented.X) * (laneMarkings ? -10 : 10);
     }
 
     /// <summary>
@@ -1012,8 +1011,7 @@ public sealed partial class CorridorRenderer
     private static double GetSideOffset(TravelDirection direction, TravelDirection reference, bool laneMarkings)
     {
         double offset = laneMarkings ? -10 : 10;
-        double result = object.ReferenceEquals(direction, reference.Opposite()) ? -offset : offset;
-        return result;
+        return object.ReferenceEquals(direction, reference.Opposite()) ? -offset : offset;
     }
 
     /// <summary>

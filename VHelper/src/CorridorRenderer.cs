@@ -948,8 +948,7 @@ public sealed partial class CorridorDiagram
 		private Point GetPoint(CorridorNode a, double b)
 		{
 			double num = (positionMap != null) ? positionMap.Interpolate(b) : b;
-			Point result = owner.ToScreenPoint(num, a.source.GetOrder(), mappedLength, mappedPixelLength, scale);
-			return result;
+			return owner.ToScreenPoint(num, a.source.GetOrder(), mappedLength, mappedPixelLength, scale);
 		}
 
 		private Point GetOffsetPoint(CorridorNode a, double b, double d)
@@ -965,8 +964,7 @@ public sealed partial class CorridorDiagram
 		private double ToPosition(Point a)
 		{
 			double num = scale.GetMainCoordinate(a);
-			double num2 = (scale.IsPositive() ? num : pixelLength - num) * length / pixelLength;
-			return num2;
+			return (scale.IsPositive() ? num : pixelLength - num) * length / pixelLength;
 		}
 
 		private double GetUnitScale()

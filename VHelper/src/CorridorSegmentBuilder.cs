@@ -18,14 +18,12 @@ internal sealed partial class CorridorSegmentBuilder {
         if (missing) {
             throw new System.ArgumentNullException("corridor");
         }
-        System.Collections.Generic.List<NetworkElement> segments = corridor.CorridorType == VHelper.CorridorType.Arterial ? BuildArterialSegments(corridor) : BuildFreewaySegments(corridor);
-        return segments;
+        return corridor.CorridorType == VHelper.CorridorType.Arterial ? BuildArterialSegments(corridor) : BuildFreewaySegments(corridor);
     }
     private System.Collections.Generic.List<NetworkElement> BuildFreewaySegments(VHelper.FreewayCorridorDefinition corridor) {
         ValidatePaths(corridor);
         CorridorPathSet pathSet = new CorridorPathBuilder(network).BuildCorridor(corridor);
-        System.Collections.Generic.List<NetworkElement> segments = CorridorZoneBuilder.BuildCorridorConnectors(network, pathSet, file);
-        return segments;
+        return CorridorZoneBuilder.BuildCorridorConnectors(network, pathSet, file);
     }
     private void ValidatePaths(VHelper.FreewayCorridorDefinition corridor) {
         foreach (VHelper.FreewayPathDefinition path in corridor.Paths) {
@@ -41,8 +39,7 @@ internal sealed partial class CorridorSegmentBuilder {
     private System.Collections.Generic.List<NetworkElement> BuildArterialSegments(VHelper.FreewayCorridorDefinition corridor) {
         // All freeway corridors of the file are passed in with GetCorridorLinks as the loader, and
         // the result is sorted by ascending element Id.
-        System.Collections.Generic.List<NetworkElement> segments = System.Linq.Enumerable.ToList<NetworkElement>(System.Linq.Enumerable.OrderBy<NetworkElement, int>(CorridorBuilder2.BuildCorridorPlan(network, file, corridor, file.FreewayCorridors, new System.Func<VHelper.FreewayCorridorDefinition, System.Collections.Generic.List<NetworkElement>>(GetCorridorLinks)).GetElements(), element => element.ZoneId));
-        return segments;
+        return System.Linq.Enumerable.ToList<NetworkElement>(System.Linq.Enumerable.OrderBy<NetworkElement, int>(CorridorBuilder2.BuildCorridorPlan(network, file, corridor, file.FreewayCorridors, new System.Func<VHelper.FreewayCorridorDefinition, System.Collections.Generic.List<NetworkElement>>(GetCorridorLinks)).GetElements(), element => element.ZoneId));
     }
     private System.Collections.Generic.List<NetworkElement> GetCorridorLinks(VHelper.FreewayCorridorDefinition corridor) {
         System.Collections.Generic.List<NetworkElement> links;

@@ -137,8 +137,7 @@ internal static partial class CorridorZoneBuilder
     private static string GetCandidateSortDescription(NetworkElement candidate)
     {
         var typeText = candidate.Type == ConnectionEnd.Origin ? RuntimeGuard.Lookup(1924475825) : candidate.Type == ConnectionEnd.Destination ? RuntimeGuard.Lookup(1924475463) : RuntimeGuard.Lookup(1924475474);
-        var description = string.Format(CultureInfo.InvariantCulture, RuntimeGuard.Lookup(1924475812), candidate.Kind == TransferScope.InternalTransfer ? RuntimeGuard.Lookup(1924475887) : RuntimeGuard.Lookup(1924475902), typeText, candidate.LinkId, candidate.GetLinkNumber(), candidate.GetEndpoint());
-        return description;
+        return string.Format(CultureInfo.InvariantCulture, RuntimeGuard.Lookup(1924475812), candidate.Kind == TransferScope.InternalTransfer ? RuntimeGuard.Lookup(1924475887) : RuntimeGuard.Lookup(1924475902), typeText, candidate.LinkId, candidate.GetLinkNumber(), candidate.GetEndpoint());
     }
 
     /// <summary>

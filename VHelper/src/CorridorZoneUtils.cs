@@ -22,8 +22,7 @@ internal static partial class CorridorZoneUtils
     /// </summary>
     internal static bool AreZoneKeysValid(CorridorODMEResultRecord record, bool checkKeys)
     {
-        bool valid = record?.ZoneKeys != null && record.ZoneIds != null && record.ZoneKeys.Count == record.ZoneIds.Count && (!checkKeys || Enumerable.All<string>(record.ZoneKeys, DelegateCache.KeyPredicate ?? (DelegateCache.KeyPredicate = new Func<string, bool>(DelegateCache.Instance.IsUsableKey))));
-        return valid;
+        return record?.ZoneKeys != null && record.ZoneIds != null && record.ZoneKeys.Count == record.ZoneIds.Count && (!checkKeys || Enumerable.All<string>(record.ZoneKeys, DelegateCache.KeyPredicate ?? (DelegateCache.KeyPredicate = new Func<string, bool>(DelegateCache.Instance.IsUsableKey))));
     }
 
     /// <summary>
@@ -50,8 +49,7 @@ internal static partial class CorridorZoneUtils
     /// </summary>
     internal static string FormatZoneName(NetworkElement element, bool useKey)
     {
-        string name = useKey ? CorridorRuleLookup.ZoneKeyOf(element) : ZoneIdText(element);
-        return name;
+        return useKey ? CorridorRuleLookup.ZoneKeyOf(element) : ZoneIdText(element);
     }
 
     /// <summary>
@@ -65,8 +63,7 @@ internal static partial class CorridorZoneUtils
         ZoneBuildState state = new ZoneBuildState();
         state.useZoneKeys = AreZoneKeysValid(record, false);
         state.zoneLookup = Enumerable.ToDictionary<NetworkElement, string>(elements, new Func<NetworkElement, string>(state.GetLookupKey), StringComparer.OrdinalIgnoreCase);
-        List<NetworkElement> zones = Enumerable.ToList<NetworkElement>(Enumerable.Select<string, NetworkElement>(SelectZoneList(record, state.useZoneKeys), new Func<string, NetworkElement>(state.LookUpZone)));
-        return zones;
+        return Enumerable.ToList<NetworkElement>(Enumerable.Select<string, NetworkElement>(SelectZoneList(record, state.useZoneKeys), new Func<string, NetworkElement>(state.LookUpZone)));
     }
 
     /// <summary>
@@ -112,8 +109,7 @@ internal static partial class CorridorZoneUtils
     /// </summary>
     internal static string JoinSortedKeys(IEnumerable<string> keys)
     {
-        string joined = string.Join(RuntimeGuard.Lookup(1924552366), Enumerable.OrderBy<string, string>(Enumerable.Where<string>(keys ?? Enumerable.Empty<string>(), DelegateCache.NonEmptyPredicate ?? (DelegateCache.NonEmptyPredicate = new Func<string, bool>(DelegateCache.Instance.IsNonEmpty))), DelegateCache.TrimSelector ?? (DelegateCache.TrimSelector = new Func<string, string>(DelegateCache.Instance.TrimKey)), StringComparer.Ordinal));
-        return joined;
+        return string.Join(RuntimeGuard.Lookup(1924552366), Enumerable.OrderBy<string, string>(Enumerable.Where<string>(keys ?? Enumerable.Empty<string>(), DelegateCache.NonEmptyPredicate ?? (DelegateCache.NonEmptyPredicate = new Func<string, bool>(DelegateCache.Instance.IsNonEmpty))), DelegateCache.TrimSelector ?? (DelegateCache.TrimSelector = new Func<string, string>(DelegateCache.Instance.TrimKey)), StringComparer.Ordinal));
     }
 
     internal static string JoinZoneNames(IEnumerable<NetworkElement> elements, CorridorDemandClass demandClass)

@@ -363,8 +363,7 @@ internal sealed class CountComparison2 : System.ComponentModel.INotifyPropertyCh
         {
             // Shows the percentage with a suffix when one exists. With no percentage, the text
             // depends on whether the difference is near zero.
-            string result = ((!DifferencePercent.HasValue) ? ((FloatingPointExtensions.IsNear(Difference, 0.0, 1E-06)) ? RuntimeGuard.Lookup(1924625541) : RuntimeGuard.Lookup(1924303761)) : (DifferencePercent.Value.ToString(RuntimeGuard.Lookup(1924303771)) + RuntimeGuard.Lookup(1924581617)));
-            return result;
+            return ((!DifferencePercent.HasValue) ? ((FloatingPointExtensions.IsNear(Difference, 0.0, 1E-06)) ? RuntimeGuard.Lookup(1924625541) : RuntimeGuard.Lookup(1924303761)) : (DifferencePercent.Value.ToString(RuntimeGuard.Lookup(1924303771)) + RuntimeGuard.Lookup(1924581617)));
         }
     }
 
@@ -372,8 +371,7 @@ internal sealed class CountComparison2 : System.ComponentModel.INotifyPropertyCh
     {
         get
         {
-            bool result = isOverThreshold;
-            return result;
+            return isOverThreshold;
         }
         private set
         {
@@ -391,8 +389,7 @@ internal sealed class CountComparison2 : System.ComponentModel.INotifyPropertyCh
     {
         get
         {
-            bool result = isOdmeApart;
-            return result;
+            return isOdmeApart;
         }
         private set
         {
@@ -489,8 +486,7 @@ internal sealed class CountComparison2 : System.ComponentModel.INotifyPropertyCh
     /// </summary>
     internal static double? ComputePercent(double reference, double value)
     {
-        double? result = ((!FloatingPointExtensions.IsNear(reference, 0.0, 1E-06)) ? new double?((value - reference) / Math.Abs(reference) * 100.0) : ((!FloatingPointExtensions.IsNear(value, 0.0, 1E-06)) ? null : new double?(0.0)));
-        return result;
+        return ((!FloatingPointExtensions.IsNear(reference, 0.0, 1E-06)) ? new double?((value - reference) / Math.Abs(reference) * 100.0) : ((!FloatingPointExtensions.IsNear(value, 0.0, 1E-06)) ? null : new double?(0.0)));
     }
 }
 internal sealed class DisplayOptions

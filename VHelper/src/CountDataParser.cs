@@ -334,8 +334,7 @@ private static int CountSharedTokens(string first, string second)
         // Gives the smaller angle between two headings. For example, 350 and 10 give a difference
         // of 340, which becomes 360 - 340 = 20.
         double difference = Math.Abs(first - second) % 360;
-        double result = difference > 180 ? 360 - difference : difference;
-        return result;
+        return difference > 180 ? 360 - difference : difference;
     }
 
     internal static RunSummary2 BuildCountReport(VHelper.VISSIMNetwork network, VHelper.VHelperFile file, IList<CountStationEntry> entries, RunOptions2 options)

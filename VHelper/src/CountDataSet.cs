@@ -62,8 +62,6 @@ public sealed class CountDataSet
 
     private static IReadOnlyDictionary<long, IReadOnlyDictionary<int, double>> ToReadOnly(Dictionary<long, Dictionary<int, double>> source)
     {
-        IReadOnlyDictionary<long, IReadOnlyDictionary<int, double>> result = new ReadOnlyDictionary<long, IReadOnlyDictionary<int, double>>(source.ToDictionary(g => g.Key, g => (IReadOnlyDictionary<int, double>)g.Value));
-
-        return result;
+        return new ReadOnlyDictionary<long, IReadOnlyDictionary<int, double>>(source.ToDictionary(g => g.Key, g => (IReadOnlyDictionary<int, double>)g.Value));
     }
 }

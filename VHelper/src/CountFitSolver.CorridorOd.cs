@@ -216,7 +216,6 @@ internal static partial class CountFitSolver
 
     private static string GetZoneName(CorridorNetwork linkPathModel, int zoneIndex)
     {
-        var result = zoneIndex >= 0 && zoneIndex < linkPathModel.GetZones().Count ? linkPathModel.GetZones()[zoneIndex] : StringTable.Lookup(114377953);
-        return result;
+        return zoneIndex >= 0 && zoneIndex < linkPathModel.GetZones().Count ? linkPathModel.GetZones()[zoneIndex] : StringTable.Lookup(114377953);
     }
 }

@@ -87,8 +87,7 @@ public sealed class ConflictIssue
     {
         get
         {
-            bool r = ProposedFix != null;
-            return r;
+            return ProposedFix != null;
         }
     }
 
@@ -139,20 +138,17 @@ public sealed class ConflictIssue
     internal ConflictArea FindConflictArea(VISSIMNetwork network)
     {
         ConflictArea area;
-        var r = !GetConflictAreaId().HasValue || network == null || !network.ConflictAreas.TryGetValue(GetConflictAreaId().Value, out area) ? null : area;
-        return r;
+        return !GetConflictAreaId().HasValue || network == null || !network.ConflictAreas.TryGetValue(GetConflictAreaId().Value, out area) ? null : area;
     }
 
     public override string ToString()
     {
-        string r = Item + StringTable.Lookup(114325387) + Description + StringTable.Lookup(114325387) + ActionOrOutcome;
-        return r;
+        return Item + StringTable.Lookup(114325387) + Description + StringTable.Lookup(114325387) + ActionOrOutcome;
     }
 
     public string GetCategoryName()
     {
-        string r = StringTable.Lookup(114460144);
-        return r;
+        return StringTable.Lookup(114460144);
     }
 }
 
@@ -258,8 +254,7 @@ public sealed class CountImportViewModel : INotifyPropertyChanged
     {
         get
         {
-            var r = CountType == VHelper.CountImportType.Link || CountType == VHelper.CountImportType.FifteenMinuteDistribution;
-            return r;
+            return CountType == VHelper.CountImportType.Link || CountType == VHelper.CountImportType.FifteenMinuteDistribution;
         }
     }
 
@@ -267,8 +262,7 @@ public sealed class CountImportViewModel : INotifyPropertyChanged
     {
         get
         {
-            var r = UsesWorksheetTimeHeaders || CountType == VHelper.CountImportType.StreetLightOD;
-            return r;
+            return UsesWorksheetTimeHeaders || CountType == VHelper.CountImportType.StreetLightOD;
         }
     }
 
@@ -384,8 +378,7 @@ public sealed class CountImportViewModel : INotifyPropertyChanged
     {
         get
         {
-            bool r = IsEnabledValue;
-            return r;
+            return IsEnabledValue;
         }
         set
         {
@@ -404,8 +397,7 @@ public sealed class CountImportViewModel : INotifyPropertyChanged
     {
         get
         {
-            var r = HourLabelValue;
-            return r;
+            return HourLabelValue;
         }
         set
         {
@@ -426,8 +418,7 @@ public sealed class CountImportViewModel : INotifyPropertyChanged
     {
         get
         {
-            var r = SimulationTimeRangeValue;
-            return r;
+            return SimulationTimeRangeValue;
         }
         set
         {
@@ -485,8 +476,7 @@ public sealed class CountImportViewModel : INotifyPropertyChanged
     {
         get
         {
-            var r = WorksheetNameValue;
-            return r;
+            return WorksheetNameValue;
         }
         set
         {
@@ -506,8 +496,7 @@ public sealed class CountImportViewModel : INotifyPropertyChanged
     {
         get
         {
-            var r = RangeAddressValue;
-            return r;
+            return RangeAddressValue;
         }
         set
         {
@@ -527,8 +516,7 @@ public sealed class CountImportViewModel : INotifyPropertyChanged
     {
         get
         {
-            bool r = IsValidValue;
-            return r;
+            return IsValidValue;
         }
         set
         {
@@ -547,8 +535,7 @@ public sealed class CountImportViewModel : INotifyPropertyChanged
     {
         get
         {
-            var r = HasValidationErrorValue;
-            return r;
+            return HasValidationErrorValue;
         }
         set
         {
@@ -567,8 +554,7 @@ public sealed class CountImportViewModel : INotifyPropertyChanged
     {
         get
         {
-            var r = HasImportWarningValue;
-            return r;
+            return HasImportWarningValue;
         }
         set
         {
@@ -587,8 +573,7 @@ public sealed class CountImportViewModel : INotifyPropertyChanged
     {
         get
         {
-            var r = ValidationMessageValue;
-            return r;
+            return ValidationMessageValue;
         }
         set
         {
@@ -631,8 +616,7 @@ public sealed class CountImportViewModel : INotifyPropertyChanged
         if (!int.TryParse(parts[1].Trim(), out endTime))
             return false;
 
-        var r = startTime >= 0 && endTime > startTime;
-        return r;
+        return startTime >= 0 && endTime > startTime;
     }
 
     /// <summary>
@@ -699,7 +683,6 @@ internal sealed class FlowSummary
 
     internal bool HasIndexes()
     {
-        var r = GetIndexes().Count > 0;
-        return r;
+        return GetIndexes().Count > 0;
     }
 }

@@ -90,14 +90,12 @@ internal sealed class CountOverlayRenderer
             LineJoin = PenLineJoin.Round
         };
         pen.Freeze();
-        Pen result = pen;
-        return result;
+        return pen;
     }
 
     private static Color WithAlpha(Color color, byte alpha)
     {
-        Color result = Color.FromArgb(alpha, color.R, color.G, color.B);
-        return result;
+        return Color.FromArgb(alpha, color.R, color.G, color.B);
     }
 
     private bool TryDrawLink(DrawingContext context, CountComparison2 item, Pen outlinePen, Pen pen, out Point center)

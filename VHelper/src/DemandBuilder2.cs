@@ -429,8 +429,7 @@ public sealed class LinkGeometry : LinkModel
     {
         // Throws if the link has no 3D points.
         Coordinate aFirstCoordinate = GetPoints3D()[0];
-        Point3D aResult = aFirstCoordinate.ToPoint3D();
-        return aResult;
+        return aFirstCoordinate.ToPoint3D();
     }
 
     public SortedList<double, LocationDistance> GetSections()

@@ -88,20 +88,17 @@ public sealed class LookupTable
 
     public double MinPosition()
     {
-        double min = this.Volumes().Keys.Min();
-        return min;
+        return this.Volumes().Keys.Min();
     }
 
     public double MaxPosition()
     {
-        double max = this.Volumes().Keys.Max();
-        return max;
+        return this.Volumes().Keys.Max();
     }
 
     public double MidPosition()
     {
-        double center = (this.MinPosition() + this.MaxPosition()) / 2.0;
-        return center;
+        return (this.MinPosition() + this.MaxPosition()) / 2.0;
     }
 }
 

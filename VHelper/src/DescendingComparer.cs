@@ -8,7 +8,6 @@ public sealed class DescendingComparer<T> : IComparer<T> where T : IComparable<T
 {
 	public int Compare(T x, T y)
 	{
-		int result = y.CompareTo(x);
-		return result;
+		return y.CompareTo(x);
 	}
 }

@@ -149,8 +149,7 @@ public static class DiagramDrawing
     private static System.Windows.Vector GetRowOffset(System.Windows.Vector axis, double spacingMultiplier, int rowCount)
     {
         var perpendicular = GetPerpendicular(axis);
-        var offset = perpendicular * spacingMultiplier * rowCount;
-        return offset;
+        return perpendicular * spacingMultiplier * rowCount;
     }
 
     /// <summary>
@@ -232,8 +231,7 @@ public static class DiagramDrawing
     /// </summary>
     internal static double MeasureExtent(System.Collections.Generic.IEnumerable<QueueCounterRecord> turns, NodeDisplaySettings mapConfig, double laneWidth, Typeface typeface)
     {
-        var height = MeasureExtentCore(turns.Select(t => CreateApproach(t, mapConfig)), mapConfig, laneWidth, typeface);
-        return height;
+        return MeasureExtentCore(turns.Select(t => CreateApproach(t, mapConfig)), mapConfig, laneWidth, typeface);
     }
 
     /// <summary>
@@ -866,8 +864,7 @@ public static class DiagramDrawing
         transformGroup.Children.Add(new TranslateTransform(labelOrigin.X, labelOrigin.Y));
         labelVisual.Transform = transformGroup;
         labelVisual.Drawing?.Freeze();
-        var result = labelVisual;
-        return result;
+        return labelVisual;
     }
 
     /// <summary>

@@ -273,7 +273,6 @@ public static class DirectionLabelPainter
 	{
 		IEnumerable<ApproachGeometry> matching = System.Linq.Enumerable.Where(items, (ApproachGeometry candidate) => object.Equals(candidate.FromDirectionLabel, direction.Trim().ToLowerInvariant()));
 		Func<ApproachGeometry, double> sortKey = (ApproachGeometry candidate) => candidate.GetLaneWidth();
-		List<ApproachGeometry> result = System.Linq.Enumerable.ToList((ascending ? System.Linq.Enumerable.OrderBy<ApproachGeometry, double>(matching, sortKey) : System.Linq.Enumerable.OrderByDescending<ApproachGeometry, double>(matching, sortKey)));
-		return result;
+		return System.Linq.Enumerable.ToList((ascending ? System.Linq.Enumerable.OrderBy<ApproachGeometry, double>(matching, sortKey) : System.Linq.Enumerable.OrderByDescending<ApproachGeometry, double>(matching, sortKey)));
 	}
 }

@@ -22,8 +22,7 @@ internal sealed class DistanceEntry
     {
         get
         {
-            double value = distance;
-            return value;
+            return distance;
         }
         set
         {
@@ -33,8 +32,7 @@ internal sealed class DistanceEntry
 
     public long LinkId()
     {
-        long value = linkId;
-        return value;
+        return linkId;
     }
 
     public void SetLinkId(long value)

@@ -143,8 +143,7 @@ internal static partial class DrivingBehaviorCatalog
 
         // The preset-specific rows from CreateRows always follow the six fixed rows. The combined
         // array is wrapped read-only, so callers cannot replace entries.
-        var result = Array.AsReadOnly(parameters.Concat(CreateRows(preferencePrefix)).ToArray());
-        return result;
+        return Array.AsReadOnly(parameters.Concat(CreateRows(preferencePrefix)).ToArray());
     }
 
     /// <summary>

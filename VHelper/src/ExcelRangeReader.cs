@@ -53,14 +53,12 @@ public sealed partial class ExcelRangeReader : NameCodeReaderBase
 	internal static bool IsExcludedName(string? a)
 	{
 		// Null or blank input is never excluded.
-		bool b = !string.IsNullOrWhiteSpace(a) && ExcelRangeReader.ExcludedNames.Contains(a!.Trim());
-		return b;
+		return !string.IsNullOrWhiteSpace(a) && ExcelRangeReader.ExcludedNames.Contains(a!.Trim());
 	}
 
 	internal static bool IsExcludedKey(string? a)
 	{
-		bool b = !string.IsNullOrWhiteSpace(a) && ExcelRangeReader.ExcludedKeys.Contains(a!.Trim());
-		return b;
+		return !string.IsNullOrWhiteSpace(a) && ExcelRangeReader.ExcludedKeys.Contains(a!.Trim());
 	}
 
 	internal static string ToKey(string? a)
@@ -316,8 +314,7 @@ public sealed partial class ExcelRangeReader : NameCodeReaderBase
 			throw new InvalidOperationException(RuntimeGuard.Lookup(1924644459));
 		}
 
-		Dictionary<int, string> by = i;
-		return by;
+		return i;
 	}
 
 	/// <summary>

@@ -52,8 +52,7 @@ public sealed class ExcelTripImporter
         {
             throw new InvalidDataException(RuntimeGuard.Lookup(1924393442));
         }
-        DataSourceHolder result = this.ImportWorkbook(cache.Load(settings.FilePath), settings, mapping);
-        return result;
+        return this.ImportWorkbook(cache.Load(settings.FilePath), settings, mapping);
     }
 
     /// <summary>
@@ -70,8 +69,7 @@ public sealed class ExcelTripImporter
         DataSourceHolder target = holder;
         this.LoadLinkZoneMapping(reader, mapping, target);
         this.LoadTripRows(reader, settings, mapping, target);
-        DataSourceHolder result = target;
-        return result;
+        return target;
     }
 
     /// <summary>
@@ -212,8 +210,7 @@ public sealed class ExcelTripImporter
             }
             column++;
         }
-        Dictionary<string, int> result = headers;
-        return result;
+        return headers;
     }
 
     private Dictionary<string, int> BuildHeaderMapAboveRange(IXLWorksheet worksheet, IXLRange range)
@@ -233,8 +230,7 @@ public sealed class ExcelTripImporter
                 headers.Add(header, offset + 1);
             }
         }
-        Dictionary<string, int> result = headers;
-        return result;
+        return headers;
     }
 
     /// <summary>
@@ -355,8 +351,7 @@ public sealed class ExcelTripImporter
         // Invariant culture is tried first, so text that both cultures accept is read the
         // invariant way, and the current culture is used only when that fails. Thousands
         // separators, a sign and exponents are allowed, but currency symbols are not.
-        bool parsed = double.TryParse(text, NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out value) || double.TryParse(text, NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowExponent, CultureInfo.CurrentCulture, out value);
-        return parsed;
+        return double.TryParse(text, NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out value) || double.TryParse(text, NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowExponent, CultureInfo.CurrentCulture, out value);
     }
 
     /// <summary>
@@ -376,7 +371,6 @@ public sealed class ExcelTripImporter
         {
             text = string.Empty;
         }
-        string result = text;
-        return result;
+        return text;
     }
 }

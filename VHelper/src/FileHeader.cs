@@ -131,8 +131,7 @@ public sealed class FileHeader
         // same looked-up separator between each pair. A null string concatenates as empty, so the
         // line always has nine slots. For example, with only SimRun set, the seed and end slots
         // show 0, the flag shows False, and the other slots are empty.
-        string text = this.SimRun + RuntimeGuard.Lookup(1924639647) + this.TIMESTAMP + RuntimeGuard.Lookup(1924639647) + this.RandomSeed.ToString() + RuntimeGuard.Lookup(1924639647) + this.StartTime + RuntimeGuard.Lookup(1924639647) + this.EndTime.ToString() + RuntimeGuard.Lookup(1924639647) + this.VISSIMVER + RuntimeGuard.Lookup(1924639647) + this.FILENAME + RuntimeGuard.Lookup(1924639647) + this.DYNASSIGNCONV.ToString() + RuntimeGuard.Lookup(1924639647) + this.COMMENT;
-        return text;
+        return this.SimRun + RuntimeGuard.Lookup(1924639647) + this.TIMESTAMP + RuntimeGuard.Lookup(1924639647) + this.RandomSeed.ToString() + RuntimeGuard.Lookup(1924639647) + this.StartTime + RuntimeGuard.Lookup(1924639647) + this.EndTime.ToString() + RuntimeGuard.Lookup(1924639647) + this.VISSIMVER + RuntimeGuard.Lookup(1924639647) + this.FILENAME + RuntimeGuard.Lookup(1924639647) + this.DYNASSIGNCONV.ToString() + RuntimeGuard.Lookup(1924639647) + this.COMMENT;
     }
 
     /// <summary>

@@ -23,10 +23,9 @@ public static class FloatingPointExtensions
         var difference = Math.Abs(value - other);
         // With 2.0 and 2.5 at tolerance 0.5 the difference is 0.5, so inclusive gives true and
         // exclusive gives false. A NaN on either side fails both comparisons and gives false.
-        var result = inclusive
+        return inclusive
             ? difference <= tolerance
             : difference < tolerance;
-        return result;
     }
 
     public static bool IsNearSingle(this float value,
@@ -40,8 +39,7 @@ public static class FloatingPointExtensions
     /// </summary>
     public static bool IsFinite(double value)
     {
-        var result = !double.IsNaN(value) &&
+        return !double.IsNaN(value) &&
                      !double.IsInfinity(value);
-        return result;
     }
 }

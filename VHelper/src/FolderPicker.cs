@@ -64,8 +64,7 @@ public static partial class FolderPicker
                 item.GetDisplayName(SIGDN_FILESYSPATH, out IntPtr pFolderPath);
                 try
                 {
-                    string folderPath = Marshal.PtrToStringUni(pFolderPath);
-                    return folderPath;
+                    return Marshal.PtrToStringUni(pFolderPath);
                 }
                 finally
                 {

@@ -20,13 +20,12 @@ public static class FormatHelpers
         int num = seconds / 3600;
         int num2 = seconds % 3600 / 60;
         int num3 = seconds % 60;
-        string result = string.Format(CultureInfo.InvariantCulture, RuntimeGuard.Lookup(1924440277), new object[3]
+        return string.Format(CultureInfo.InvariantCulture, RuntimeGuard.Lookup(1924440277), new object[3]
         {
             num,
             num2,
             num3
         });
-        return result;
     }
 
     public static string FormatClock(int start, int offset)
@@ -40,16 +39,14 @@ public static class FormatHelpers
         // 1000 reaches 87000 seconds, which is 00:10:00 on the next day.
         DateTime date = DateTime.Today.AddSeconds(start);
         DateTime dateTime = date.AddSeconds(offset);
-        string result = dateTime.ToString(RuntimeGuard.Lookup(1924610982));
-        return result;
+        return dateTime.ToString(RuntimeGuard.Lookup(1924610982));
     }
 
     public static string FormatTime(int start, int offset, string mode)
     {
         // Outside clock mode the start is ignored and only the offset is printed, as an invariant
         // integer.
-        string result = ((mode == RuntimeGuard.Lookup(1924440073)) ? FormatClock(start, offset) : offset.ToString(CultureInfo.InvariantCulture));
-        return result;
+        return ((mode == RuntimeGuard.Lookup(1924440073)) ? FormatClock(start, offset) : offset.ToString(CultureInfo.InvariantCulture));
     }
 
     public static string FormatPlaceholders(object value, int count)
@@ -61,8 +58,7 @@ public static class FormatHelpers
         }
 
         string format = RuntimeGuard.Lookup(1924440187) + text + RuntimeGuard.Lookup(1924440175);
-        string result = string.Format(format, value);
-        return result;
+        return string.Format(format, value);
     }
 
     public static string Abbreviate(string path)
@@ -104,27 +100,23 @@ public static class FormatHelpers
     public static bool ContainsText(this string source, string text, StringComparison comparison)
     {
         // A null source gives false through the lifted comparison instead of throwing.
-        bool result = source?.IndexOf(text, comparison) >= 0;
-        return result;
+        return source?.IndexOf(text, comparison) >= 0;
     }
 
     public static string StripMarkers(this string source)
     {
         string text = source.Replace(RuntimeGuard.Lookup(1924602141), string.Empty).Replace(RuntimeGuard.Lookup(1924428917), string.Empty);
-        string result = text;
-        return result;
+        return text;
     }
 
     public static string EscapeXml(string value)
     {
-        string text = SecurityElement.Escape(value ?? string.Empty);
-        return text;
+        return SecurityElement.Escape(value ?? string.Empty);
     }
 
     public static string QuoteField(string value)
     {
-        string text = RuntimeGuard.Lookup(1924602141) + (value ?? string.Empty).Replace(RuntimeGuard.Lookup(1924602141), RuntimeGuard.Lookup(1924440128)) + RuntimeGuard.Lookup(1924602141);
-        return text;
+        return RuntimeGuard.Lookup(1924602141) + (value ?? string.Empty).Replace(RuntimeGuard.Lookup(1924602141), RuntimeGuard.Lookup(1924440128)) + RuntimeGuard.Lookup(1924602141);
     }
 
     public static string EscapeCsvField(string value)
@@ -132,13 +124,12 @@ public static class FormatHelpers
         string text = value ?? string.Empty;
         // Only values with a comma, double quote, CR or LF are quoted, so a,b goes through
         // QuoteField while ab is returned as is.
-        string result = (text.IndexOfAny(new char[4]
+        return (text.IndexOfAny(new char[4]
         {
             ',',
             '"',
             '\r',
             '\n'
         }) >= 0) ? QuoteField(text) : text;
-        return result;
     }
 }

@@ -64,8 +64,7 @@ public readonly struct Position2 : System.IEquatable<Position2>, System.ICompara
         var text = Number.ToString(System.Globalization.CultureInfo.InvariantCulture);
         // Start takes priority over the flag in the text form: (5, 3) gives "5/3", OpenEnded(5)
         // gives "5_" and Closed(5) gives "5", all formatted with invariant digits.
-        var result = Start.HasValue ? text + "/" + Start.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) : (this.IsOpenEnded() ? text + "_" : text);
-        return result;
+        return Start.HasValue ? text + "/" + Start.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) : (this.IsOpenEnded() ? text + "_" : text);
     }
 
     public bool Equals(Position2 other)
@@ -84,8 +83,7 @@ public readonly struct Position2 : System.IEquatable<Position2>, System.ICompara
         // A missing Start hashes as -1, so Closed(n) and a value with start -1 share a hash but
         // still differ under Equals. The multiplications by 397 can overflow int, which wraps in
         // the default unchecked context.
-        var hash = (((Number.GetHashCode() * 397) ^ Start.GetValueOrDefault(-1)) * 397) ^ (this.IsOpenEnded() ? 1 : 0);
-        return hash;
+        return (((Number.GetHashCode() * 397) ^ Start.GetValueOrDefault(-1)) * 397) ^ (this.IsOpenEnded() ? 1 : 0);
     }
 
     /// <summary>
@@ -325,8 +323,7 @@ public sealed class ServiceRecord
         value = System.DateTime.SpecifyKind(value, System.DateTimeKind.Utc);
         // With an offset of -300 minutes, 12:00 UTC becomes 07:00. Without an offset, the same
         // input follows the host time zone's rules, including daylight saving.
-        var local = GetUtcOffsetMinutes().HasValue ? System.DateTime.SpecifyKind(value.AddMinutes(GetUtcOffsetMinutes().Value), System.DateTimeKind.Unspecified) : System.DateTime.SpecifyKind(value.ToLocalTime(), System.DateTimeKind.Unspecified);
-        return local;
+        return GetUtcOffsetMinutes().HasValue ? System.DateTime.SpecifyKind(value.AddMinutes(GetUtcOffsetMinutes().Value), System.DateTimeKind.Unspecified) : System.DateTime.SpecifyKind(value.ToLocalTime(), System.DateTimeKind.Unspecified);
     }
 }
 
@@ -590,8 +587,7 @@ public struct Coordinate
 
     public System.Windows.Media.Media3D.Point3D ToPoint3D()
     {
-        var point = new System.Windows.Media.Media3D.Point3D(X, GetY(), GetZ());
-        return point;
+        return new System.Windows.Media.Media3D.Point3D(X, GetY(), GetZ());
     }
 
     /// <summary>
@@ -599,8 +595,7 @@ public struct Coordinate
     /// </summary>
     public System.Windows.Point ToPoint()
     {
-        var point = new System.Windows.Point(X, GetY());
-        return point;
+        return new System.Windows.Point(X, GetY());
     }
 }
 
@@ -682,8 +677,7 @@ internal static class CorridorLinkResolver
     {
         // Convenience form with no profiled names, no exclusions and no empty result allowed. With
         // profiledNames null, the freeway branch of IsSkippedZone never skips a zone.
-        var result = TryBuildLinkVolumesCore(network, corridor, zones, forwardVolumes, backwardVolumes, profiledLinkIds, null, false, minimumVolume, out records, out error, null);
-        return result;
+        return TryBuildLinkVolumesCore(network, corridor, zones, forwardVolumes, backwardVolumes, profiledLinkIds, null, false, minimumVolume, out records, out error, null);
     }
 
     /// <summary>
@@ -965,12 +959,11 @@ internal sealed class BadgeValueConverter : System.Windows.Data.IValueConverter
         // The value is formatted with the binding culture; the null fallback means ToneOf always
         // receives a string.
         var text = System.Convert.ToString(value, culture) ?? string.Empty;
-        var badge = new StatusBadgeValue
+        return new StatusBadgeValue
         {
             Text = text,
             Tone = column.ToneOf(text)
         };
-        return badge;
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -1024,7 +1017,6 @@ public sealed class ItemCollection2
     {
         // Each entry adds its volume times the straight-line distance between the anchors of its
         // two zones, for example 120 over 50 adds 6000. An empty list totals 0.
-        var total = GetItems().Sum(entry => entry.Volume * (entry.GetUpper().GetAnchor() - entry.GetLower().GetAnchor()).Length);
-        return total;
+        return GetItems().Sum(entry => entry.Volume * (entry.GetUpper().GetAnchor() - entry.GetLower().GetAnchor()).Length);
     }
 }

@@ -24,8 +24,7 @@ internal static partial class GridCellHelper
         // Y gives the first index and X the second. For X = 13.4012 and Y = 52.5201, Y / 0.005 =
         // 10504.02 and X / 0.005 = 2680.24, which floor to 10504 and 2680. Floor rounds negative
         // values down, so Y = -0.001 lands in cell -1.
-        string key = Math.Floor(point.Y / 0.005).ToString(CultureInfo.InvariantCulture) + RuntimeGuard.Lookup(1924536965) + Math.Floor(point.X / 0.005).ToString(CultureInfo.InvariantCulture);
-        return key;
+        return Math.Floor(point.Y / 0.005).ToString(CultureInfo.InvariantCulture) + RuntimeGuard.Lookup(1924536965) + Math.Floor(point.X / 0.005).ToString(CultureInfo.InvariantCulture);
     }
 
     internal static string BuildCellGeometry(IEnumerable<string> cellKeys)
@@ -55,8 +54,7 @@ internal static partial class GridCellHelper
             throw new ArgumentException(RuntimeGuard.Lookup(1924322422));
         }
 
-        string geometry = RuntimeGuard.Lookup(1924322369) + string.Join(string.Empty, cells) + RuntimeGuard.Lookup(1924322726);
-        return geometry;
+        return RuntimeGuard.Lookup(1924322369) + string.Join(string.Empty, cells) + RuntimeGuard.Lookup(1924322726);
     }
 
     internal static List<string> CollectConflictCellKeys(VISSIMNetwork network, IEnumerable<CompressedPackage> packages, bool fullScan)
@@ -120,8 +118,7 @@ internal static partial class GridCellHelper
         }
 
         // Ordinal ordering makes the result the same on every run for the same cells.
-        List<string> result = Enumerable.ToList<string>(Enumerable.OrderBy<string, string>(cellKeys, GridDelegateCache.SortKeySelector ?? (GridDelegateCache.SortKeySelector = new Func<string, string>(GridDelegateCache.Instance.GetSortKey)), StringComparer.Ordinal));
-        return result;
+        return Enumerable.ToList<string>(Enumerable.OrderBy<string, string>(cellKeys, GridDelegateCache.SortKeySelector ?? (GridDelegateCache.SortKeySelector = new Func<string, string>(GridDelegateCache.Instance.GetSortKey)), StringComparer.Ordinal));
     }
 
     internal static async Task<CompressedPackage> SaveCellsToFileAsync(IEnumerable<string> cellKeys, Func<string, string, Task> writeFile)

@@ -238,8 +238,7 @@ internal sealed class CompressedPayload
 
     internal System.IO.Stream OpenPayloadStream()
     {
-        System.IO.Stream stream = new System.IO.Compression.GZipStream(new System.IO.MemoryStream(payload, false), System.IO.Compression.CompressionMode.Decompress);
-        return stream;
+        return new System.IO.Compression.GZipStream(new System.IO.MemoryStream(payload, false), System.IO.Compression.CompressionMode.Decompress);
     }
 
     internal IEnumerable<string> GetZoneOffsetEntries()
@@ -304,14 +303,12 @@ internal static class FreewayCorridorHelper
             }
         }
 
-        List<long> result = orderedNodeIDs;
-        return result;
+        return orderedNodeIDs;
     }
 
     public static bool HasDisplayOverrides(NodeTurnData NodeData)
     {
-        bool hasNodes = NodeData?.GetNodesById() != null && NodeData.GetNodesById().Values.Any(Node => Node != null);
-        return hasNodes;
+        return NodeData?.GetNodesById() != null && NodeData.GetNodesById().Values.Any(Node => Node != null);
     }
 
     public static bool IsSegmentDisplayed(FreewayCorridorDefinition Corridor, NodeTurnData NodeData)
@@ -336,14 +333,12 @@ internal static class FreewayCorridorHelper
         }
 
         var displayOverride = Corridor?.ArterialIntersectionDisplayOverrides?.LastOrDefault(OverrideItem => string.Equals(OverrideItem.AccessPointKey, IntersectionKey, StringComparison.OrdinalIgnoreCase));
-        var nullIsTrueResult = displayOverride == null || displayOverride.IsDisplayed;
-        return nullIsTrueResult;
+        return displayOverride == null || displayOverride.IsDisplayed;
     }
 
     public static HashSet<long> GetCorridorNodeSet(VISSIMNetwork Network, FreewayCorridorDefinition Corridor)
     {
-        HashSet<long> nodeIDs = new HashSet<long>(GetCorridorNodeIds(Network, Corridor).Where(nodeID => Network.Nodes.ContainsKey(nodeID)));
-        return nodeIDs;
+        return new HashSet<long>(GetCorridorNodeIds(Network, Corridor).Where(nodeID => Network.Nodes.ContainsKey(nodeID)));
     }
 }
 

@@ -15,8 +15,7 @@ public static partial class HighOccupancyClassifier
 	public static bool IsHighOccupancyClass(this CorridorDemandClass a)
 	{
 		// Only HOV, HOT and Express return true; every other member returns false.
-		bool result = a == CorridorDemandClass.HOV || a == CorridorDemandClass.HOT || a == CorridorDemandClass.Express;
-		return result;
+		return a == CorridorDemandClass.HOV || a == CorridorDemandClass.HOT || a == CorridorDemandClass.Express;
 	}
 
 	public static bool IsHighOccupancyRoute(this VISSIMNetwork n, SignalSettings vc)
@@ -56,8 +55,7 @@ public static partial class HighOccupancyClassifier
 		string compact = new string((from x in n
 		where char.IsLetterOrDigit(x)
 		select x).ToArray<char>());
-		bool result = string.Equals(n, RuntimeGuard.Lookup(1924627199), StringComparison.OrdinalIgnoreCase) || string.Equals(n, RuntimeGuard.Lookup(1924635948), StringComparison.OrdinalIgnoreCase) || string.Equals(n, RuntimeGuard.Lookup(1924635929), StringComparison.OrdinalIgnoreCase) || compact.StartsWith(RuntimeGuard.Lookup(1924636017), StringComparison.OrdinalIgnoreCase);
-		return result;
+		return string.Equals(n, RuntimeGuard.Lookup(1924627199), StringComparison.OrdinalIgnoreCase) || string.Equals(n, RuntimeGuard.Lookup(1924635948), StringComparison.OrdinalIgnoreCase) || string.Equals(n, RuntimeGuard.Lookup(1924635929), StringComparison.OrdinalIgnoreCase) || compact.StartsWith(RuntimeGuard.Lookup(1924636017), StringComparison.OrdinalIgnoreCase);
 	}
 
 	private static List<VISSIMVehicleType> GetVehicleTypes(VISSIMNetwork n, SignalSettings v)
@@ -87,8 +85,7 @@ public static partial class HighOccupancyClassifier
 
 	private static bool HasKnownTypeSuffix(VISSIMVehicleType vt)
 	{
-		bool result = NameSplitter.HasKnownSuffix(vt?.Name);
-		return result;
+		return NameSplitter.HasKnownSuffix(vt?.Name);
 	}
 
 	[Serializable]

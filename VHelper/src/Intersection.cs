@@ -38,9 +38,8 @@ public sealed class Intersection : INumberedItem
     /// </summary>
     public int CountDistinctLinkNames(int a)
     {
-        int num = (from item in this.GetLinksFrom(a)
+        return (from item in this.GetLinksFrom(a)
                    select item.FromLink).Distinct().Count();
-        return num;
     }
 
     public List<string> GetLinkNames()
@@ -235,16 +234,14 @@ public sealed class Intersection : INumberedItem
     public FitMetrics ComputeBounds()
     {
         // Bounds come from the outline alone; X and Y take no part.
-        FitMetrics result = RoadGeometry.ComputeBounds(this.Points);
-        return result;
+        return RoadGeometry.ComputeBounds(this.Points);
     }
 
     public List<Point> ClipPoints(LinkModel a)
     {
         // Passes the outline and the link's polyline to RoadGeometry with the flag set to true,
         // and returns that list to callers unchanged.
-        List<Point> result = RoadGeometry.ComputeMiteredOffsetPoints(this.Points, a.GetPolyline(), true);
-        return result;
+        return RoadGeometry.ComputeMiteredOffsetPoints(this.Points, a.GetPolyline(), true);
     }
 
     public Dictionary<long, List<Point>> GetPointGroups()
@@ -328,10 +325,9 @@ public sealed class Intersection : INumberedItem
     /// </summary>
     public IEnumerable<QueueCounterRecord> GetLinksFrom(int a)
     {
-        IEnumerable<QueueCounterRecord> result = from item in this.GetLinks().Values
+        return from item in this.GetLinks().Values
                                                  where item.StartTime == a
                                                  select item;
-        return result;
     }
 
     /// <summary>
@@ -340,10 +336,9 @@ public sealed class Intersection : INumberedItem
     /// </summary>
     public IEnumerable<QueueCounterRecord> GetLinksTo(int a)
     {
-        IEnumerable<QueueCounterRecord> result = from item in this.GetLinks().Values
+        return from item in this.GetLinks().Values
                                                  where item.StartTime == a
                                                  select item;
-        return result;
     }
 
     public Dictionary<int, Segment2> GetDetectors()
@@ -691,8 +686,7 @@ public sealed class Intersection : INumberedItem
         }
         // OrderBy is stable, so records with equal Value keep the order of the input links.
         IOrderedEnumerable<LinkRecord4> source = list.OrderBy((LinkRecord4 entry) => entry.GetOffset());
-        LinkRecord4 result = source.FirstOrDefault<LinkRecord4>();
-        return result;
+        return source.FirstOrDefault<LinkRecord4>();
     }
 
     /// <summary>

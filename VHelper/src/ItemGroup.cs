@@ -41,20 +41,17 @@ public sealed class ItemGroup
 
     public bool HasItems()
     {
-        bool result = GetItems() != null && GetItems().Count > 0;
-        return result;
+        return GetItems() != null && GetItems().Count > 0;
     }
 
     public QueueCounterRecord GetFirstItem()
     {
-        QueueCounterRecord result = (HasItems() ? GetItems()[0] : null);
-        return result;
+        return (HasItems() ? GetItems()[0] : null);
     }
 
     public QueueCounterRecord GetLastItem()
     {
         // With a single item, the first and last records are the same.
-        QueueCounterRecord result = (HasItems() ? GetItems()[GetItems().Count - 1] : null);
-        return result;
+        return (HasItems() ? GetItems()[GetItems().Count - 1] : null);
     }
 }

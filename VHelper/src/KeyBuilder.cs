@@ -47,7 +47,6 @@ internal static class KeyBuilder
 		// Strips exactly two characters after the prefix check; a null key or one without the
 		// prefix yields false and a null value.
 		value = ((key != null && key.StartsWith(RuntimeGuard.Lookup(1924293715))) ? key.Substring(2) : null);
-		bool parsed = value != null;
-		return parsed;
+		return value != null;
 	}
 }

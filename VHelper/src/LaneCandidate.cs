@@ -110,8 +110,7 @@ internal sealed class LaneCandidate
     /// </summary>
     public int GetSegmentLaneCount()
     {
-        int numLanes = this.GetSegment().NumLanes;
-        return numLanes;
+        return this.GetSegment().NumLanes;
     }
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]

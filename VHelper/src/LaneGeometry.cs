@@ -227,24 +227,21 @@ internal sealed class LaneGeometry
         // along gets 0.
         double widthOffset = initialOffset + (finalOffset - initialOffset) * this._cumulativeDistance[i] / this._length;
         // A near-zero direction leaves the point unshifted.
-        Point ret = vector.LengthSquared > 1e-12 ? RoadGeometry.OffsetPointByMode(point, vector, widthOffset * ratio, OffsetSide.Left) : point;
-        return ret;
+        return vector.LengthSquared > 1e-12 ? RoadGeometry.OffsetPointByMode(point, vector, widthOffset * ratio, OffsetSide.Left) : point;
     }
 
     internal List<Point> GetLanePoints(int lane)
     {
         // lane is 0-based, and its center is the midpoint of its two edges, for example -1.75 for
         // lane 0 with edges -3.25 and -0.25.
-        var ret = this.GetPoints((this._laneCenterOffsets[lane] + this._laneCenterOffsets[lane + 1]) / 2, (this._reverseLaneOffsets[lane] + this._reverseLaneOffsets[lane + 1]) / 2);
-        return ret;
+        return this.GetPoints((this._laneCenterOffsets[lane] + this._laneCenterOffsets[lane + 1]) / 2, (this._reverseLaneOffsets[lane] + this._reverseLaneOffsets[lane + 1]) / 2);
     }
 
     internal List<Point> GetOffsetPoints(int lane, double widthRatio)
     {
         // widthRatio is added directly to the lane's first edge offset at both ends, so it acts as
         // a distance.
-        var ret = this.GetPoints(this._laneCenterOffsets[lane] + widthRatio, this._reverseLaneOffsets[lane] + widthRatio);
-        return ret;
+        return this.GetPoints(this._laneCenterOffsets[lane] + widthRatio, this._reverseLaneOffsets[lane] + widthRatio);
     }
 
     /// <summary>

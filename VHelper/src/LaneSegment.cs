@@ -85,9 +85,8 @@ public sealed class LaneSegment : INumberedItem, ILaneReference, ILinkPosition, 
         get
         {
             // Lists only the class IDs (keys) in ascending order; the counts are not shown.
-            string classesText = string.Join(RuntimeGuard.Lookup(1924542309),
+            return string.Join(RuntimeGuard.Lookup(1924542309),
                 GetVehicleClassCounts().Keys.OrderBy(classId => classId));
-            return classesText;
         }
     }
 
@@ -97,10 +96,9 @@ public sealed class LaneSegment : INumberedItem, ILaneReference, ILinkPosition, 
         {
             // An open end shows a fixed text from RuntimeGuard.Lookup; any other value uses a
             // Lookup format string in the current culture.
-            string endTimeText = IsInfiniteTime(EndTime)
+            return IsInfiniteTime(EndTime)
                 ? RuntimeGuard.Lookup(1924138536)
                 : EndTime.ToString(RuntimeGuard.Lookup(1924548024), CultureInfo.CurrentCulture);
-            return endTimeText;
         }
     }
 }

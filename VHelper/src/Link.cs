@@ -74,9 +74,7 @@ public sealed class RunErrorMessage
 
 	public override string ToString()
 	{
-		string s = ErrorType + "\t" + File + "\t" + Location + "\t" + Math.Round(Number, 1);
-
-		return s;
+		return ErrorType + "\t" + File + "\t" + Location + "\t" + Math.Round(Number, 1);
 	}
 
 	public string GetTitle()
@@ -92,7 +90,6 @@ public sealed class OrderComparer<T> : IComparer<T> where T : IComparable<T>
 
 	public int Compare(T x, T y)
 	{
-		int result = x.CompareTo(y);
-		return result;
+		return x.CompareTo(y);
 	}
 }

@@ -24,8 +24,7 @@ public sealed class LinkEndpoint
     {
         get
         {
-            LinkGeometry link = _link;
-            return link;
+            return _link;
         }
         set
         {
@@ -84,8 +83,7 @@ public sealed class LinkEndpoint
     {
         get
         {
-            long result = ((Link == null) ? 0 : Link.ID);
-            return result;
+            return ((Link == null) ? 0 : Link.ID);
         }
     }
 
@@ -93,8 +91,7 @@ public sealed class LinkEndpoint
     {
         get
         {
-            string result = ((Link != null) ? Link.Name : string.Empty);
-            return result;
+            return ((Link != null) ? Link.Name : string.Empty);
         }
     }
 
@@ -103,8 +100,7 @@ public sealed class LinkEndpoint
         get
         {
             ZoneCrossing direction = Direction;
-            string text = direction.ToString();
-            return text;
+            return direction.ToString();
         }
     }
 
@@ -114,8 +110,7 @@ public sealed class LinkEndpoint
         {
             // Formats X and Y with the current culture, so the decimal separator follows the
             // user's settings.
-            string text = string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924170443), GetLocation().X, GetLocation().Y);
-            return text;
+            return string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924170443), GetLocation().X, GetLocation().Y);
         }
     }
 
@@ -123,8 +118,7 @@ public sealed class LinkEndpoint
     {
         get
         {
-            string result = ((GetNode() == null) ? string.Empty : GetNode().Display);
-            return result;
+            return ((GetNode() == null) ? string.Empty : GetNode().Display);
         }
     }
 }
@@ -151,27 +145,23 @@ internal sealed class LabelVisibility
     {
         // Node labels are needed when they are shown on the map or when node results feed the
         // queue zones.
-        bool result = options.ShowNodeResultLabelsOnMap || options.UseNodeEvaluationResultsForQueueZones;
-        return result;
+        return options.ShowNodeResultLabelsOnMap || options.UseNodeEvaluationResultsForQueueZones;
     }
 
     public static bool HasEvaluationResults(MapDisplayOptions options)
     {
         // Either travel-time labels or travel-time measurements switch these results on.
-        bool result = options.GetShowTravelTimeLabels() || options.GetShowTravelTimeMeasurements();
-        return result;
+        return options.GetShowTravelTimeLabels() || options.GetShowTravelTimeMeasurements();
     }
 
     public static bool HasQueueCounterResults(MapDisplayOptions options)
     {
-        bool result = options.UseQueueCounterResultsForQueueZones;
-        return result;
+        return options.UseQueueCounterResultsForQueueZones;
     }
 
     public static bool HasDataCollectionLabels(MapDisplayOptions options)
     {
-        bool result = options.ShowDataCollectionResultLabelsOnMap;
-        return result;
+        return options.ShowDataCollectionResultLabelsOnMap;
     }
 
     /// <summary>

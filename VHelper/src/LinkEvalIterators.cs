@@ -477,8 +477,7 @@ internal static partial class LinkEvalIterators
             indexes.CountIndex = record.IndexOfField(RuntimeGuard.Lookup(1924165914), -1);
             // The delegate is bound to this TimingParams instance, so each header keeps its own
             // set of indexes.
-            System.Func<string[], DetectorSummary> parser = new System.Func<string[], DetectorSummary>(indexes.ParseRow);
-            return parser;
+            return new System.Func<string[], DetectorSummary>(indexes.ParseRow);
         }
     }
 
@@ -550,8 +549,7 @@ internal static partial class LinkEvalIterators
             LinkEvalIterators.FieldRecord.FieldNameMatcher matcher = new LinkEvalIterators.FieldRecord.FieldNameMatcher();
             matcher.Name = name;
             int index = System.Array.FindIndex<string>(this.Fields, new System.Predicate<string>(matcher.Matches));
-            int result = index < 0 ? fallback : index;
-            return result;
+            return index < 0 ? fallback : index;
         }
 
         [System.Serializable]
@@ -713,8 +711,7 @@ internal static partial class LinkEvalIterators
             // A missing lane column is only logged with the name that was looked for. The parser
             // is still returned, and LaneIndex stays -1.
             if (missing) {this.Log.Invoke(RuntimeGuard.Lookup(1924166377) + this.Name + RuntimeGuard.Lookup(1924536465));}
-            System.Func<string[], SimulationRecord> parser = new System.Func<string[], SimulationRecord>(indexes.ParseRow);
-            return parser;
+            return new System.Func<string[], SimulationRecord>(indexes.ParseRow);
         }
     }
 
@@ -1554,8 +1551,7 @@ internal static partial class LinkEvalIterators
             string directory = supply.Length == 0 || supply.StartsWith(RuntimeGuard.Lookup(1924399819), System.StringComparison.Ordinal) ? string.Empty : isFirst ? this.primaryFile : this.secondaryFile;
             // Example: with SupplyFile1 "a.txt" and primaryFile "D", the value becomes group 1,
             // fixed text, the XML-escaped "Da.txt", then the closing text.
-            string result = match.Groups[1].Value + RuntimeGuard.Lookup(1924470636) + FormatHelpers.EscapeXml(directory + supply) + RuntimeGuard.Lookup(1924602141);
-            return result;
+            return match.Groups[1].Value + RuntimeGuard.Lookup(1924470636) + FormatHelpers.EscapeXml(directory + supply) + RuntimeGuard.Lookup(1924602141);
         }
     }
 

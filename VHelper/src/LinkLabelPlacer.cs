@@ -204,14 +204,13 @@ internal sealed class LinkLabelPlacer
 
     private static int CountOverlaps(Rect bounds, IEnumerable<Rect> others)
     {
-        int count = others.Count(bounds.IntersectsWith);
-        return count;
+        return others.Count(bounds.IntersectsWith);
     }
 
     private FormattedText CreateZoneText(RouteNode node, double radius, Brush brush)
     {
         int zoneId = node.ZoneId;
-        FormattedText text = new FormattedText(
+        return new FormattedText(
             zoneId.ToString(CultureInfo.InvariantCulture),
             CultureInfo.InvariantCulture,
             FlowDirection.LeftToRight,
@@ -219,17 +218,15 @@ internal sealed class LinkLabelPlacer
             Math.Max(5.0, radius * 1.35),
             brush,
             context.GetScale());
-        return text;
     }
 
     private static Rect GetZoneTextBounds(FormattedText text, LeaderLine line)
     {
-        Rect bounds = new Rect(
+        return new Rect(
             line.dij().X + line.tzf() + 2.0,
             line.dij().Y - text.Height / 2.0 - 1.0,
             text.Width + 6.0,
             text.Height + 2.0);
-        return bounds;
     }
 
     private static void OffsetDuplicate(LeaderLine line, int index)

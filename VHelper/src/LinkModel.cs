@@ -446,8 +446,7 @@ public partial class LinkModel : ISpatialData
 
     public FitMetrics GetExtent()
     {
-        var extent = RoadGeometry.ComputeBounds(GetPolyline());
-        return extent;
+        return RoadGeometry.ComputeBounds(GetPolyline());
     }
 
     public void UpdateBoundingBox()

@@ -40,24 +40,20 @@ public sealed partial class LinkSpeedStore : FilteredRowList<DetectorSummary>
     {
         if (!_speedArithmeticDictionary.TryGetValue(dataCollectionId, out Dictionary<int, float> value))
         {
-            IReadOnlyDictionary<int, float> readOnlyDictionary = ReadOnlySpeedDictionary;
-            return readOnlyDictionary;
+            return ReadOnlySpeedDictionary;
         }
 
-        IReadOnlyDictionary<int, float> readOnlyDictionary2 = value;
-        return readOnlyDictionary2;
+        return value;
     }
 
     public IReadOnlyDictionary<int, long> GetVehicleCounts(long dataCollectionId)
     {
         if (!_vehiclesDictionary.TryGetValue(dataCollectionId, out Dictionary<int, long> value))
         {
-            IReadOnlyDictionary<int, long> readOnlyDictionary = ReadOnlyVehiclesDictionary;
-            return readOnlyDictionary;
+            return ReadOnlyVehiclesDictionary;
         }
 
-        IReadOnlyDictionary<int, long> readOnlyDictionary2 = value;
-        return readOnlyDictionary2;
+        return value;
     }
 
     /// <summary>

@@ -20,8 +20,7 @@ public sealed class LocatedDistance
     {
         get
         {
-            var location = _location;
-            return location;
+            return _location;
         }
         set => _location = value;
     }
@@ -30,8 +29,7 @@ public sealed class LocatedDistance
     {
         get
         {
-            var distance = _distance;
-            return distance;
+            return _distance;
         }
         set => _distance = value;
     }

@@ -52,13 +52,12 @@ internal static class MarkdownViewer
 
         // Exactly one key is true for any input: a folder inside temp sets only the third,
         // otherwise the first or second is true depending on the files.
-        Dictionary<string, bool> state = new Dictionary<string, bool>
+        return new Dictionary<string, bool>
         {
             { RuntimeGuard.Lookup(1924477220), hasRequiredFiles && !isInTempFolder },
             { RuntimeGuard.Lookup(1924477207), !hasRequiredFiles && !isInTempFolder },
             { RuntimeGuard.Lookup(1924477184), isInTempFolder }
         };
-        return state;
     }
 
     // Builds the document panel for an embedded wiki page. Placeholder tokens for the

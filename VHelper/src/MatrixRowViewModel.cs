@@ -96,8 +96,7 @@ internal sealed class MatrixRowViewModel : INotifyPropertyChanged
 	{
 		get
 		{
-			var current = target;
-			return current;
+			return target;
 		}
 		set
 		{

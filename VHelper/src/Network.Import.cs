@@ -184,8 +184,7 @@ internal static partial class NetworkXmlWriter
             b = b < 0 ? ~b : b + 1;
             // When no larger id exists, for example a=30 with the ids above, the index equals
             // Count and the result is null.
-            var c = b < sortedIds.Count ? elements[sortedIds[b]] : null;
-            return c;
+            return b < sortedIds.Count ? elements[sortedIds[b]] : null;
         }
 
         public void AddElement(long a, XmlElement b)

@@ -202,32 +202,28 @@ public sealed partial class NetworkData2
     /// </returns>
     public bool HasErrors()
 	{
-	    bool result = this.Errors.Count > 0;
-		return result;
+		return this.Errors.Count > 0;
 	}
 	/// <summary>
 	/// Returns the number of distinct link IDs.
 	/// </summary>
 	public int CountUniqueLinkIds()
 	{
-	    int count = Links.Select(PredicateCache.LinkIdSelector ?? (PredicateCache.LinkIdSelector = PredicateCache.Instance.GetLinkId)).Distinct().Count();
-		return count;
+		return Links.Select(PredicateCache.LinkIdSelector ?? (PredicateCache.LinkIdSelector = PredicateCache.Instance.GetLinkId)).Distinct().Count();
 	}
 	/// <summary>
 	/// Returns the number of flagged links.
 	/// </summary>
 	public int CountFlaggedLinks()
 	{
-	    int n = Links.Count(PredicateCache.LinkFlagPredicate ?? (PredicateCache.LinkFlagPredicate = PredicateCache.Instance.IsEntering));
-		return n;
+		return Links.Count(PredicateCache.LinkFlagPredicate ?? (PredicateCache.LinkFlagPredicate = PredicateCache.Instance.IsEntering));
 	}
 	/// <summary>
 	/// Returns the number of selected links.
 	/// </summary>
 	public int CountSelectedLinks()
 	{
-	    int n = Links.Count(PredicateCache.LinkSelectedPredicate ?? (PredicateCache.LinkSelectedPredicate = PredicateCache.Instance.IsExiting));
-		return n;
+		return Links.Count(PredicateCache.LinkSelectedPredicate ?? (PredicateCache.LinkSelectedPredicate = PredicateCache.Instance.IsExiting));
 	}
 	/// <summary>
 	/// Returns the number of distinct detector names (ordinal comparison) among
@@ -237,44 +233,39 @@ public sealed partial class NetworkData2
 	{
 		ClosureScope scope = new ClosureScope();
 		scope.LinkIds = new HashSet<long>(Links.Select(PredicateCache.LinkIdKeySelector ?? (PredicateCache.LinkIdKeySelector = PredicateCache.Instance.GetLinkKey)));
-	    int count = Detectors
+	    return Detectors
 	        .Where(new Func<DetectorItem, bool>(scope.IsOnScopeLink))
 	        .Select(PredicateCache.DetectorNameSelector ?? (PredicateCache.DetectorNameSelector = PredicateCache.Instance.GetDetectorName))
 	        .Distinct(StringComparer.Ordinal)
 	        .Count();
-		return count;
 	}
 	/// <summary>
 	/// Returns the number of enabled detectors.
 	/// </summary>
 	public int CountEnabledDetectors()
 	{
-	    int n = Detectors.Count(PredicateCache.DetectorFlagPredicate ?? (PredicateCache.DetectorFlagPredicate = PredicateCache.Instance.IsDetectorEnabled));
-		return n;
+		return Detectors.Count(PredicateCache.DetectorFlagPredicate ?? (PredicateCache.DetectorFlagPredicate = PredicateCache.Instance.IsDetectorEnabled));
 	}
 	/// <summary>
 	/// Returns the number of selected detectors.
 	/// </summary>
 	public int CountSelectedDetectors()
 	{
-	    int n = Detectors.Count(PredicateCache.DetectorSelectedPredicate ?? (PredicateCache.DetectorSelectedPredicate = PredicateCache.Instance.IsPresenceDetector));
-		return n;
+		return Detectors.Count(PredicateCache.DetectorSelectedPredicate ?? (PredicateCache.DetectorSelectedPredicate = PredicateCache.Instance.IsPresenceDetector));
 	}
 	/// <summary>
 	/// Returns the number of unavailable detectors.
 	/// </summary>
 	public int CountUnavailableDetectors()
 	{
-	    int n = Detectors.Count(PredicateCache.DetectorUnavailablePredicate ?? (PredicateCache.DetectorUnavailablePredicate = PredicateCache.Instance.IsNotOccupancyDetector));
-		return n;
+		return Detectors.Count(PredicateCache.DetectorUnavailablePredicate ?? (PredicateCache.DetectorUnavailablePredicate = PredicateCache.Instance.IsNotOccupancyDetector));
 	}
 	/// <summary>
 	/// Returns the number of detectors in the tested state.
 	/// </summary>
 	public int CountDetectorsInState()
 	{
-	    int n = Detectors.Count(PredicateCache.DetectorStatePredicate ?? (PredicateCache.DetectorStatePredicate = PredicateCache.Instance.IsPulseDetector));
-		return n;
+		return Detectors.Count(PredicateCache.DetectorStatePredicate ?? (PredicateCache.DetectorStatePredicate = PredicateCache.Instance.IsPulseDetector));
 	}
 	/// <summary>
 	/// Returns a short, human-readable summary of the data.
@@ -283,11 +274,10 @@ public sealed partial class NetworkData2
 	{
 		get
 		{
-			string result = string.Format(CultureInfo.CurrentCulture, 
+			return string.Format(CultureInfo.CurrentCulture, 
 			    StringTable.Lookup(114493181),
 			    (this.GetControl() == null) ? 0L : this.GetControl().ID, this.GetPrimaryDemands().Count, this.GetSecondaryDemands().Count,
 			    this.CountUniqueLinkIds(), this.CountFlaggedLinks(), this.CountSelectedLinks(), this.CountDistinctDetectorNames());
-			return result;
 		}
 	}
 

@@ -246,8 +246,7 @@ internal static partial class NetworkFilterCatalog
     internal static Point GetPoint(VISSIMNetwork network, long linkNumber, double position)
     {
         LinkModel link = network.GetRoad(linkNumber);
-        Point point = link != null ? link.GetPointAtDistance(position) : default(Point);
-        return point;
+        return link != null ? link.GetPointAtDistance(position) : default(Point);
     }
 
     /// <summary>

@@ -151,12 +151,11 @@ internal static class NetworkGeoService
         var lngScale = Math.Cos((minLat + maxLat) * Math.PI / 360.0);
         var lngExtension = latExtension / Math.Max(0.01, lngScale);
 
-        var simpleBBox = BuildBoxQuery(
+        return BuildBoxQuery(
             Math.Max(-90.0, minLat - latExtension),
             Math.Max(-180.0, minLong - lngExtension),
             Math.Min(90.0, maxLat + latExtension),
             Math.Min(180.0, maxLong + lngExtension));
-        return simpleBBox;
     }
 
     internal static string BuildSectionPolygon(VISSIMNetwork network, MapElement network_section)

@@ -448,12 +448,10 @@ public sealed class NetworkGraphBuilder
     /// </summary>
     private static HashSet<long> GetLinkAndConnectorIdentifiersForPathType(Dictionary<long, HashSet<FreewayPathType>> pathTypesByID, FreewayPathType requestedPathType)
     {
-        var identifiers = new HashSet<long>(
+        return new HashSet<long>(
             pathTypesByID
                 .Where(pair => pair.Value.Contains(requestedPathType))    // scope guidance to one lane-specific path type
                 .Select(pair => pair.Key));
-
-        return identifiers;
     }
 
     private void AddLinkGeometryEdges(AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>> graph, long linkID)
@@ -521,8 +519,7 @@ public sealed class NetworkGraphBuilder
     {
         // The connector edge weight is the connector's Length passed through ComputeEffectiveCost
         // together with the project's BuildPathAllowInternalConnectors setting.
-        double physicalLength = VISSIMNetwork.ComputeEffectiveCost(connector, connector.Length, VHelper.Properties.Settings.Default.BuildPathAllowInternalConnectors);
-        return physicalLength;
+        return VISSIMNetwork.ComputeEffectiveCost(connector, connector.Length, VHelper.Properties.Settings.Default.BuildPathAllowInternalConnectors);
     }
 
     private List<EndpointPair> CreateOdZoneConnectorInfos(AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, LinkSegment>> graph, IEnumerable<NetworkElement> odZoneConnectors)

@@ -223,9 +223,7 @@ public static class NetworkHelpers
 
         // OrderBy is stable, so connectors with equal EndDistance keep the order
         // GetStartConnectorIds gave.
-        var sortedConnList = connList.OrderBy(c => c.EndDistance()).ToList();
-
-        return sortedConnList;
+        return connList.OrderBy(c => c.EndDistance()).ToList();
     }
 
     /// <summary>
@@ -307,9 +305,7 @@ public static class NetworkHelpers
 
         // Both passes are merged and sorted by StartDistance, although the second pass was
         // windowed by EndDistance. OrderBy keeps first-pass entries ahead on ties.
-        var sortedConnectors = connectors.OrderBy(c => c.StartDistance()).ToList();
-
-        return sortedConnectors;
+        return connectors.OrderBy(c => c.StartDistance()).ToList();
     }
 
     /// <summary>
@@ -533,8 +529,7 @@ public static class NetworkHelpers
     public static double GetRouteLength(VISSIMNetwork vissimNetwork, string numbers)
     {
         // Parsing and summing are done by PathProfile; no validation happens here.
-        var length = PathProfile.Create(vissimNetwork, numbers).TotalLength();
-        return length;
+        return PathProfile.Create(vissimNetwork, numbers).TotalLength();
     }
 
     internal static Point OffsetPointLateral(Point coordinate, TurnDirection turnDirection, int laneOffset, TravelDirection direction, double laneWidth)
@@ -542,16 +537,14 @@ public static class NetworkHelpers
         // Moves the point sideways by laneOffset * laneWidth: to the travel direction's left when
         // IsRight is true, otherwise to its right. Example: laneOffset 2 and laneWidth 3.5 shift
         // it 7 units.
-        Point target = coordinate + (SignalStateChecks.IsRight(turnDirection) ? direction.Left : direction.Right) * (laneOffset * laneWidth);
-        return target;
+        return coordinate + (SignalStateChecks.IsRight(turnDirection) ? direction.Left : direction.Right) * (laneOffset * laneWidth);
     }
 
     internal static Point OffsetPointAlongDirection(Point coordinate, TurnDirection turnDirection, TravelDirection direction, double distance)
     {
         // Moves the point backward along the forward vector when IsOff is true, otherwise forward,
         // by distance.
-        Point target = SignalStateChecks.IsOff(turnDirection) ? coordinate - direction.GetForward() * distance : coordinate + direction.GetForward() * distance;
-        return target;
+        return SignalStateChecks.IsOff(turnDirection) ? coordinate - direction.GetForward() * distance : coordinate + direction.GetForward() * distance;
     }
 
     /// <summary>

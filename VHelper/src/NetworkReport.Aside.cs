@@ -271,7 +271,7 @@
 		double timeInterval = stats.EndTime - stats.StartTime;
 		double flow = timeInterval > 0 ? (stats.GetSpeed() / timeInterval * 3600) / segmentData.GetSegment().NumLanes : 0;
 		double density = timeInterval > 0 ? (stats.GetRatio() / timeInterval * 3600) / segmentData.GetSegment().NumLanes : 0;
-		string packetInfo = $"<html>Vehicle Type {vehicleType} <br>" +
+		return $"<html>Vehicle Type {vehicleType} <br>" +
 		                    $"Time: {timeLabel} = {timeInterval} seconds<br>" +
 		                    string.Format(StringTable.Lookup(114469545), segmentData.GetSegment().SegmentType) +
 		                    $"Link ID: {segmentData.GetSegment().LinkID}<br>" +
@@ -284,6 +284,4 @@
 		                    $"Max Speed = {speed}<br>" +
 		                    $"Hard Accelerations: {stats.GetCapacity()}<br>" +
 		                    $"Hard Decelerations: {stats.GetOccupancy()} </html>";
-
-		return packetInfo;
 	}

@@ -12,8 +12,7 @@ internal sealed class NetworkSnapshot
 
     internal VHelper.VISSIMNetwork Network()
     {
-        VHelper.VISSIMNetwork value = network;
-        return value;
+        return network;
     }
 
     internal void SetNetwork(VHelper.VISSIMNetwork value)
@@ -23,8 +22,7 @@ internal sealed class NetworkSnapshot
 
     internal List<long> FirstIds()
     {
-        List<long> value = firstIds;
-        return value;
+        return firstIds;
     }
 
     internal void SetFirstIds(List<long> value)
@@ -34,8 +32,7 @@ internal sealed class NetworkSnapshot
 
     internal List<long> SecondIds()
     {
-        List<long> value = secondIds;
-        return value;
+        return secondIds;
     }
 
     internal void SetSecondIds(List<long> value)

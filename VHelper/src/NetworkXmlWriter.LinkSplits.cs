@@ -275,8 +275,7 @@ internal static partial class NetworkXmlWriter
 	/// </summary>
 	private static System.Collections.Generic.IEnumerable<System.Xml.XmlElement> FilterValidElements(System.Collections.Generic.IEnumerable<System.Xml.XmlElement> elements)
 	{
-		var valid = elements.Where((System.Xml.XmlElement element) => !element.HasAttribute(RuntimeGuard.Lookup(1924554631)) && (element.ChildNodes.OfType<System.Xml.XmlElement>().Count((System.Xml.XmlElement child) => child.Name == RuntimeGuard.Lookup(1924465672)) == 0));
-		return valid;
+		return elements.Where((System.Xml.XmlElement element) => !element.HasAttribute(RuntimeGuard.Lookup(1924554631)) && (element.ChildNodes.OfType<System.Xml.XmlElement>().Count((System.Xml.XmlElement child) => child.Name == RuntimeGuard.Lookup(1924465672)) == 0));
 	}
 
 	/// <summary>

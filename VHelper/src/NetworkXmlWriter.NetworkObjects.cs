@@ -174,8 +174,7 @@ internal static partial class NetworkXmlWriter
     {
         string text = (element?.GetAttribute(RuntimeGuard.Lookup(1924468117)).Trim()) ?? string.Empty;
         int spaceIndex = text.IndexOf(' ');
-        string token = spaceIndex > 0 ? text.Substring(0, spaceIndex) : null;
-        return token;
+        return spaceIndex > 0 ? text.Substring(0, spaceIndex) : null;
     }
     /// <summary>
     /// Parses the token after the last space, or the whole text when there is no space because

@@ -88,9 +88,8 @@ internal static partial class NetworkXmlWriter {
 
         // The same cursor that found the template is passed in, and WriteParkingLot does the
         // per-lot writing.
-        var changed = SyncItems<VISSIMParkingLot>(network, document,
+        return SyncItems<VISSIMParkingLot>(network, document,
             ConflictMarkerRules.ParkingLots,
             columns, context.WriteParkingLot, null, null, cursor);
-        return changed;
     }
 }

@@ -55,9 +55,8 @@ internal static partial class NetworkXmlWriter {
 
         // The callback writes the detector's lane, name, position and length. The three nulls
         // leave the optional SyncItems arguments unused.
-        var changed = SyncItems<Detector>(network, document, ConflictMarkerRules.Detectors,
+        return SyncItems<Detector>(network, document, ConflictMarkerRules.Detectors,
             attributes.ToArray(), DelegateCache.HsMatches ??= new Func<Detector, XmlElement, bool>(DelegateCache.Shared.WriteDetector), null, null, null);
-        return changed;
     }
 
     /// <summary>
@@ -97,10 +96,9 @@ internal static partial class NetworkXmlWriter {
 
         // The column table is converted to an array here, after every conditional row has been
         // added.
-        var changed = SyncItems<Intersection>(writer.Network, writer.Document,
+        return SyncItems<Intersection>(writer.Network, writer.Document,
             ConflictMarkerRules.Streets, attributes.ToArray(),
             writer.WriteLink, null, null, null);
-        return changed;
     }
 
     /// <summary>
@@ -108,7 +106,7 @@ internal static partial class NetworkXmlWriter {
     /// version has no effect on this group.
     /// </summary>
     private static bool WriteConnectorRecords(VISSIMNetwork network, XmlDocument document) {
-        var changed = SyncItems<LinkConnector>(network, document,
+        return SyncItems<LinkConnector>(network, document,
             ConflictMarkerRules.Links,
             new[] {
                 new[] { RuntimeGuard.Lookup(1924545839), RuntimeGuard.Lookup(1924554142) },
@@ -116,7 +114,6 @@ internal static partial class NetworkXmlWriter {
                 new[] { RuntimeGuard.Lookup(1924553212), string.Empty },
                 new[] { RuntimeGuard.Lookup(1924479941), RuntimeGuard.Lookup(1924554142) }
             }, (connector, element) => true, null, null, null);
-        return changed;
     }
 
     /// <summary>
@@ -128,13 +125,12 @@ internal static partial class NetworkXmlWriter {
             Document = document,
         };
 
-        var changed = SyncItems<TravelTimeMeasurement>(network, context.Document,
+        return SyncItems<TravelTimeMeasurement>(network, context.Document,
             ConflictMarkerRules.TravelTimeMeasurements,
             new[] {
                 new[] { RuntimeGuard.Lookup(1924553860), string.Empty },
                 new[] { RuntimeGuard.Lookup(1924553212), string.Empty }
             }, context.WriteTravelTimeAttributes, null, null, null);
-        return changed;
     }
 
     /// <summary>
@@ -268,7 +264,7 @@ internal static partial class NetworkXmlWriter {
     /// Uses the Routes rule with a fixed six-row table and a callback that always returns true.
     /// </summary>
     private static bool WriteSignalControllerRecords(VISSIMNetwork network, XmlDocument document) {
-        var changed = SyncItems<LaneRecord>(network, document,
+        return SyncItems<LaneRecord>(network, document,
             ConflictMarkerRules.Routes,
             new[] {
                 new[] { RuntimeGuard.Lookup(1924469027), string.Empty },
@@ -277,7 +273,6 @@ internal static partial class NetworkXmlWriter {
                 new[] { RuntimeGuard.Lookup(1924553860), string.Empty },
                 new[] { RuntimeGuard.Lookup(1924553212), string.Empty },
                 new[] { RuntimeGuard.Lookup(1924479941), RuntimeGuard.Lookup(1924554142) } }, (record, element) => true, null, null, null);
-        return changed;
     }
 
     /// <summary>
@@ -346,10 +341,9 @@ internal static partial class NetworkXmlWriter {
         }
 
         // The explicit id set goes in as the sixth argument, alongside the cursor.
-        var changed = SyncItems<VehicleRoute>(network, context.Document,
+        return SyncItems<VehicleRoute>(network, context.Document,
             ConflictMarkerRules.DrivingBehaviors, columns,
             context.WriteConnection, null, ids, cursor);
-        return changed;
     }
 
     /// <summary>
@@ -381,10 +375,9 @@ internal static partial class NetworkXmlWriter {
 
         // The per-item callback always returns true, so FindMarking is the only extra behaviour
         // supplied for this group.
-        var changed = SyncItems<LaneInfo>(
+        return SyncItems<LaneInfo>(
             context.Network, document,
             ConflictMarkerRules.Nodes, columns, (lane, element) => true, context.FindMarking, null, cursor);
-        return changed;
     }
 
     /// <summary>
@@ -396,14 +389,13 @@ internal static partial class NetworkXmlWriter {
             Network = network, Document = document,
         };
 
-        var changed = SyncItems<MapElement>(writer.Network, writer.Document,
+        return SyncItems<MapElement>(writer.Network, writer.Document,
             ConflictMarkerRules.Lanes,
             new[] {
                 new[] { RuntimeGuard.Lookup(1924548511), RuntimeGuard.Lookup(1924610369) },
                 new[] { RuntimeGuard.Lookup(1924547831), RuntimeGuard.Lookup(1924610369) },
                 new[] { RuntimeGuard.Lookup(1924553860), string.Empty },
                 new[] { RuntimeGuard.Lookup(1924553212), string.Empty } }, writer.WriteAreaAttributes, null, null, null);
-        return changed;
     }
 
     /// <summary>
@@ -415,7 +407,7 @@ internal static partial class NetworkXmlWriter {
             network = network, document = document,
         };
 
-        var changed = SyncItems<ElevatedObstacle>(context.network, context.document,
+        return SyncItems<ElevatedObstacle>(context.network, context.document,
             ConflictMarkerRules.VehicleCompositions,
             new[] {
                 new[] { RuntimeGuard.Lookup(1924548511), RuntimeGuard.Lookup(1924469433) },
@@ -424,7 +416,6 @@ internal static partial class NetworkXmlWriter {
                 new[] { RuntimeGuard.Lookup(1924553860), string.Empty },
                 new[] { RuntimeGuard.Lookup(1924553212), string.Empty },
                 new[] { RuntimeGuard.Lookup(1924465257), RuntimeGuard.Lookup(1924554142) } }, context.WriteDisplayTypeAttributes, null, null, null);
-        return changed;
     }
 
     /// <summary>
@@ -470,16 +461,15 @@ internal static partial class NetworkXmlWriter {
 
         // The cursor that found the first element is passed on, so SyncItems works with the same
         // element set.
-        var changed = SyncItems<LinkSettings>(network, filter.document, ConflictMarkerRules.Connectors,
+        return SyncItems<LinkSettings>(network, filter.document, ConflictMarkerRules.Connectors,
             columns, filter.WriteLinkAttributes, null, null, cursor);
-        return changed;
     }
 
     /// <summary>
     /// Decisions are synced with a fixed eleven-row table and a callback that always returns true.
     /// </summary>
     private static bool WriteVehicleAttributeRecords(VISSIMNetwork network, XmlDocument document) {
-        var changed = SyncItems<VISSIMVehicleAttributeDecision>(network, document,
+        return SyncItems<VISSIMVehicleAttributeDecision>(network, document,
             ConflictMarkerRules.VehicleAttributeDecisions,
             new[] { new[] { RuntimeGuard.Lookup(1924480030), RuntimeGuard.Lookup(1924481005) }, new[] { RuntimeGuard.Lookup(1924480075), string.Empty },
                     new[] { RuntimeGuard.Lookup(1924480008), string.Empty }, new[] { RuntimeGuard.Lookup(1924480048), RuntimeGuard.Lookup(1924554142) },
@@ -489,7 +479,6 @@ internal static partial class NetworkXmlWriter {
                     new[] { RuntimeGuard.Lookup(1924480127), string.Empty },
                     new[] { RuntimeGuard.Lookup(1924480033), RuntimeGuard.Lookup(1924480020) },
                     new[] { RuntimeGuard.Lookup(1924480110), RuntimeGuard.Lookup(1924480069) }}, (decision, element) => true, null, null, null);
-        return changed;
     }
 
     /// <summary>
@@ -545,9 +534,8 @@ internal static partial class NetworkXmlWriter {
 
         // The marker columns reach WritePriorityRule through the context, not as an argument of
         // SyncItems.
-        var changed = SyncItems<VISSIMPriorityRule>(network, context.Document, ConflictMarkerRules.PriorityRules,
+        return SyncItems<VISSIMPriorityRule>(network, context.Document, ConflictMarkerRules.PriorityRules,
             columns, context.WritePriorityRule, null, null, cursor);
-        return changed;
     }
 
     /// <summary>

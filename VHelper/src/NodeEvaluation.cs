@@ -32,20 +32,17 @@ public sealed class NodeEvaluation
 
 		public Boolean HasResults()
 		{
-			Boolean result = this.GetResults() != null && this.GetResults().Count > 0;
-			return result;
+			return this.GetResults() != null && this.GetResults().Count > 0;
 		}
 
 		public QueueCounterRecord GetFirstResult()
 		{
-			QueueCounterRecord result = (this.HasResults()) ? this.GetResults()[0] : null;
-			return result;
+			return (this.HasResults()) ? this.GetResults()[0] : null;
 		}
 
 		public QueueCounterRecord GetLastResult()
 		{
-			QueueCounterRecord result = (this.HasResults()) ? this.GetResults()[this.GetResults().Count - 1] : null;
-			return result;
+			return (this.HasResults()) ? this.GetResults()[this.GetResults().Count - 1] : null;
 		}
 
 		public NodeEvaluation()

@@ -127,12 +127,11 @@ public sealed class NodeTurnData
 
     public int CountDistinctFromLabels(int timeInterval)
     {
-        int count = GetTurnsForNode(timeInterval).Select((QueueCounterRecord c) =>
+        return GetTurnsForNode(timeInterval).Select((QueueCounterRecord c) =>
         {
             string result = c.ToDirectionLabel;
             return result;
         }).Distinct().Count();
-        return count;
     }
 
     public double FindNodeDelay(int timeInterval)
@@ -254,8 +253,7 @@ public sealed class NodeTurnData
     public Bounds ComputeBounds()
     {
         FitMetrics extent = RoadGeometry.ComputeBounds(GetPoints());
-        Bounds bounds = new Bounds { MinX = extent.GetBias(), MinY = extent.GetMeanAbsoluteError(), MaxX = extent.GetRootMeanSquaredError(), MaxY = extent.GetCorrelation() };
-        return bounds;
+        return new Bounds { MinX = extent.GetBias(), MinY = extent.GetMeanAbsoluteError(), MaxX = extent.GetRootMeanSquaredError(), MaxY = extent.GetCorrelation() };
     }
 
     public void UpdateBounds()
@@ -265,9 +263,7 @@ public sealed class NodeTurnData
 
     public List<Point> GetLinkPoints(LinkModel link)
     {
-        var list = RoadGeometry.ComputeMiteredOffsetPoints(GetPoints(), link.GetPolyline(), true);
-
-        return list;
+        return RoadGeometry.ComputeMiteredOffsetPoints(GetPoints(), link.GetPolyline(), true);
     }
 
     public Dictionary<long, List<Point>> GetPointsByLink()
@@ -366,20 +362,14 @@ public sealed class NodeTurnData
 
     public IEnumerable<QueueCounterRecord> GetTurnsForNode(int timeInterval)
     {
-        var result = GetEvalResults().Values
+        return GetEvalResults().Values
             .Where(x => x.NodeID == NodeId && x.StartTime == timeInterval);
-
-
-        return result;
     }
 
     public IEnumerable<QueueCounterRecord> GetTurnsTo(int timeInterval)
     {
-        var result = GetEvalResults().Values
+        return GetEvalResults().Values
             .Where(x => x.NodeID == NodeId && x.FromLink == 0 && x.StartTime == timeInterval);
-
-
-        return result;
     }
 
     public Vector FindVectorForLabel(string label, int timeInterval)
@@ -1765,7 +1755,6 @@ public sealed class NodeTurnData
             }
         }
 
-        var result = list.OrderBy(x => x.GetLoS()).FirstOrDefault();
-        return result;
+        return list.OrderBy(x => x.GetLoS()).FirstOrDefault();
     }
 }

@@ -121,17 +121,13 @@ public sealed class SpeedProfile
     public double GetMinSpeed()
     {
         double minimum = Enumerable.Min(this.GetSamples().Keys);
-        double converted = UnitConverter.ToMilesIfRequested(minimum, this.GetNetwork().SpeedUnit);
-
-        return converted;
+        return UnitConverter.ToMilesIfRequested(minimum, this.GetNetwork().SpeedUnit);
     }
 
     public double GetMaxSpeed()
     {
         double maximum = Enumerable.Max(this.GetSamples().Keys);
-        double converted = UnitConverter.ToMilesIfRequested(maximum, this.GetNetwork().SpeedUnit);
-
-        return converted;
+        return UnitConverter.ToMilesIfRequested(maximum, this.GetNetwork().SpeedUnit);
     }
 
     /// <summary>
@@ -140,9 +136,7 @@ public sealed class SpeedProfile
     /// </summary>
     public double GetAverageSpeed()
     {
-        double converted = UnitConverter.ToMilesIfRequested(TimingProfile.ComputeWeightedMean(this.GetSamples()), this.GetNetwork().SpeedUnit);
-
-        return converted;
+        return UnitConverter.ToMilesIfRequested(TimingProfile.ComputeWeightedMean(this.GetSamples()), this.GetNetwork().SpeedUnit);
     }
 }
 

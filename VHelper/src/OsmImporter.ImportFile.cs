@@ -12,8 +12,7 @@ internal sealed class OsmImporter
 {
 		public static Task ImportFileAsync(string url, string filePath)
 		{
-			Task task = NetworkGeoService.GetAsync(url, filePath);
-			return task;
+			return NetworkGeoService.GetAsync(url, filePath);
 		}
 
 		public static List<string> ImportOsmIntoNetwork(VHelper.VISSIMNetwork network, string filePath, HashSet<string> excludedAccess, HashSet<string> excludedService, Dictionary<string, string> typeMap, Dictionary<string, string> attributeMap, Boolean importObstacles, double minHeight, double maxHeight)
@@ -203,14 +202,12 @@ internal sealed class OsmImporter
 			}
 			link.gvt(true);
 			network.Links.Add(link.ID, link);
-			long iD = link.ID;
-			return iD;
+			return link.ID;
 		}
 
 		public static Task DownloadAsync(string query, string filePath)
 		{
-			Task task = NetworkGeoService.PostFormAsync(query, filePath, null);
-			return task;
+			return NetworkGeoService.PostFormAsync(query, filePath, null);
 		}
 
 		public static async Task ImportAreaAsync(double minX, double minY, double maxX, double maxY, string filePath)
@@ -228,7 +225,6 @@ internal sealed class OsmImporter
 
 		public static Task DownloadAreaAsync(double minX, double minY, double maxX, double maxY, string filePath)
 		{
-			Task task = OsmImporter.DownloadAsync(NetworkGeoService.BuildBoxQuery(minX, minY, maxX, maxY), filePath);
-			return task;
+			return OsmImporter.DownloadAsync(NetworkGeoService.BuildBoxQuery(minX, minY, maxX, maxY), filePath);
 		}
 }

@@ -220,7 +220,6 @@ public sealed partial class RunSummary
 	{
 		// Joins the seven properties in declared order with one repeated separator; numbers use
 		// current-culture default formatting.
-		var result = SimRun + RuntimeGuard.Lookup(1924639647) + QCID + RuntimeGuard.Lookup(1924639647) + StartTime + RuntimeGuard.Lookup(1924639647) + EndTime + RuntimeGuard.Lookup(1924639647) + AverageLength + RuntimeGuard.Lookup(1924639647) + MaxLength + RuntimeGuard.Lookup(1924639647) + Stops;
-		return result;
+		return SimRun + RuntimeGuard.Lookup(1924639647) + QCID + RuntimeGuard.Lookup(1924639647) + StartTime + RuntimeGuard.Lookup(1924639647) + EndTime + RuntimeGuard.Lookup(1924639647) + AverageLength + RuntimeGuard.Lookup(1924639647) + MaxLength + RuntimeGuard.Lookup(1924639647) + Stops;
 	}
 }

@@ -326,11 +326,9 @@ public sealed partial class CorridorGraphBuilder
 
     private static HashSet<long> UsedLinks(Dictionary<long, HashSet<FreewayPathType>> pathTypes, FreewayPathType pathType)
     {
-        var result = new HashSet<long>(pathTypes
+        return new HashSet<long>(pathTypes
             .Where(e => e.Value.Contains(pathType))
             .Select(e => e.Key));
-
-        return result;
     }
 
     private void AddLinkShapeGraph(AdjacencyGraph<LocationDistance, TaggedEdge<LocationDistance, SpanSection>> graph, long linkId)

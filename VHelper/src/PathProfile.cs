@@ -131,19 +131,16 @@ internal sealed class PathProfile
             // the index-aligned totals, but no bounds are set for it.
             list.Add(item);
         }
-        var pathPositions = new PathProfile(list);
-        return pathPositions;
+        return new PathProfile(list);
     }
 
     internal static PathProfile Create(VISSIMNetwork network, IEnumerable<string> ids)
     {
-        var pathPositions = Create(network, IdParser.ParseIds(ids));
-        return pathPositions;
+        return Create(network, IdParser.ParseIds(ids));
     }
 
     internal static PathProfile Create(VISSIMNetwork network, string ids)
     {
-        var pathPositions = Create(network, IdParser.ParseIdList(ids));
-        return pathPositions;
+        return Create(network, IdParser.ParseIdList(ids));
     }
 }

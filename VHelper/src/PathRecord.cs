@@ -36,8 +36,7 @@ public sealed partial class PathRecord
 
     public List<string> Edges()
     {
-        List<string> value = edges;
-        return value;
+        return edges;
     }
 
     public void SetEdges(List<string> value)

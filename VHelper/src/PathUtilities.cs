@@ -54,8 +54,7 @@ public static class PathUtilities
         if (isWeave) return true;
         bool isIso = curP.SegmentType == VHelper.FreewaySegmentType.Diverge && idx > 0 && (segments[idx - 1].NumLanes == curP.NumLanes);
         if (isIso) return true;
-        bool isIso2 = curP.SegmentType == VHelper.FreewaySegmentType.Merge && idx < segments.Count - 1 && (segments[idx + 1].NumLanes == curP.NumLanes);
-        return isIso2;
+        return curP.SegmentType == VHelper.FreewaySegmentType.Merge && idx < segments.Count - 1 && (segments[idx + 1].NumLanes == curP.NumLanes);
     }
 
     /// <summary>
@@ -147,8 +146,7 @@ public static class PathUtilities
             list.Add(connector);
         }
 
-        List<RoadSegment> list3 = list.OrderBy((RoadSegment it) => it.GetPosition()).ToList();
-        return list3;
+        return list.OrderBy((RoadSegment it) => it.GetPosition()).ToList();
     }
 
     /// <summary>
@@ -191,10 +189,9 @@ public static class PathUtilities
             list.Add(connector);
         }
 
-        List<RoadSegment> normalizedList = list
+        return list
             .OrderBy(it => link.GetStartConnectorIds().Contains(it.ID) ? it.GetPosition() : it.GetSpeed())
             .ToList();
-        return normalizedList;
     }
 
     /// <summary>
@@ -362,8 +359,7 @@ public static class PathUtilities
     public static Dictionary<long, double> GetRangesForRanges(VHelper.VISSIMNetwork network, List<string> segmentIDs)
     {
         var _t = segmentIDs.Select(long.Parse).ToList();
-        Dictionary<long, double> positionLinks = BuildPositionMapFromIds(network, _t);
-        return positionLinks;
+        return BuildPositionMapFromIds(network, _t);
     }
 
     public static string BuildRouteDescription(VHelper.VISSIMNetwork network, string zlist, string text2, int maxLanes)

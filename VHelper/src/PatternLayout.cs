@@ -495,8 +495,7 @@ public sealed class PatternLayout : ComponentBase
 				end = limits[k];
 			}
 		}
-		var result = end;
-		return result;
+		return end;
 	}
 	int GetLastSlot(List<List<int>> group)
 	{
@@ -505,8 +504,7 @@ public sealed class PatternLayout : ComponentBase
 		{
 			last = group[group.Count - 1][group[group.Count - 1].Count - 1];
 		}
-		int result = last;
-		return result;
+		return last;
 	}
 	void CollectColumnLimits(List<List<List<int>>> groups, SlotTable table, ref int lastColumn, ref int column, ref Dictionary<int, List<double>> columnLimits, ref Dictionary<int, double> columnMaxima)
 	{

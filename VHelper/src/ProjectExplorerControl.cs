@@ -838,10 +838,9 @@ public sealed class JunctionDetails : ObservableObject
     {
         get
         {
-            string display = HasImportedTurningMovementCounts
+            return HasImportedTurningMovementCounts
                 ? RuntimeGuard.Lookup(1924536570)
                 : RuntimeGuard.Lookup(1924536563);
-            return display;
         }
     }
 

@@ -139,13 +139,11 @@ internal static partial class QueueAnalyzer
 
             // The filters run in this order, so spans outside the window are never measured
             // against the offsets. OrderBy is stable, so equal distances keep candidate order.
-            var chosen = candidates
+            return candidates
                 .Where(context.IsWithinBounds)
                 .Where(context.PrefersPrimaryOffset)
                 .OrderBy(context.PrimaryOffsetDistance)
                 .FirstOrDefault();
-
-            return chosen;
         }
 
         /// <summary>

@@ -400,8 +400,7 @@ internal sealed class QueueModel
 		e.SetJamDensity(a);
 		e.SetTimeGapSeconds(b);
 		e.SetFreeFlowDensity(d);
-		QueueModel i = e;
-		return i;
+		return e;
 	}
 	#endregion Public methods.
 

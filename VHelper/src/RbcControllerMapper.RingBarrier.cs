@@ -143,8 +143,7 @@ public static partial class RbcControllerMapper
     {
         List<RingGroupPresentation> ringGroupPresentations = barrierGroupPresentation?.RingGroupPresentations;
         List<int> list = ((ringGroupPresentations != null && ringGroupIndex < ringGroupPresentations.Count) ? ringGroupPresentations[ringGroupIndex]?.SignalGroupOffsets : null);
-        int result = ((list != null && signalGroupIndex < list.Count) ? Math.Max(0, list[signalGroupIndex]) : 0);
-        return result;
+        return ((list != null && signalGroupIndex < list.Count) ? Math.Max(0, list[signalGroupIndex]) : 0);
     }
 
     /// <summary>

@@ -120,9 +120,7 @@ public sealed partial class ReferenceTally {
         ReferenceTally resolvedUsage;
         // A missing key or a null dictionary yields a new empty tally, never null, so callers can
         // read Description directly.
-        ReferenceTally resolvedResult = keyIdText != null && usage != null && usage.TryGetValue(keyIdText, out resolvedUsage) ? resolvedUsage : new ReferenceTally();
-
-        return resolvedResult;
+        return keyIdText != null && usage != null && usage.TryGetValue(keyIdText, out resolvedUsage) ? resolvedUsage : new ReferenceTally();
     }
 
     /// <summary>

@@ -521,8 +521,7 @@ internal sealed partial class RenderStyles
                 cache.RemoveAt(cache.Count - 1);
             }
 
-            var result = created;
-            return result;
+            return created;
         }
     }
 
@@ -548,8 +547,7 @@ internal sealed partial class RenderStyles
             EndLineCap = PenLineCap.Flat
         };
         pen.Freeze();
-        var result = pen;
-        return result;
+        return pen;
     }
 
     /// <summary>
@@ -560,8 +558,7 @@ internal sealed partial class RenderStyles
     {
         var brush = new SolidColorBrush(color);
         brush.Freeze();
-        var result = brush;
-        return result;
+        return brush;
     }
 
     private sealed partial class LineWidthContext

@@ -228,8 +228,7 @@ public static class ReportParser
                                    NormalizeOutputPath);
         // The key is the display name and the value is the original row; the pairs follow
         // first-seen order.
-        var dict = orderedRows.Select((row, i) => new KeyValuePair<string, string>(headers[i], row)).ToList();
-        return dict;
+        return orderedRows.Select((row, i) => new KeyValuePair<string, string>(headers[i], row)).ToList();
     }
 
     private static void RestoreDuplicateIdentities(IList<string> sourceRows,

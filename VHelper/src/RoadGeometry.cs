@@ -106,8 +106,7 @@ public static class RoadGeometry
     /// </summary>
     public static Vector FlipY(this Vector vector)
     {
-        var res = new Vector(vector.X, -vector.Y);
-        return res;
+        return new Vector(vector.X, -vector.Y);
     }
     /// <summary>
     /// Maps value from [min, max] onto an angle and returns the unit X vector rotated by it. The
@@ -128,8 +127,7 @@ public static class RoadGeometry
         var matrix = System.Windows.Media.Matrix.Identity;
         tmp = InterpolateClamped(value, min, max, startAngle, endAngle, true);
         matrix.Rotate(tmp);
-        Vector fixedVector = matrix.Transform(UnitXVector);
-        return fixedVector;
+        return matrix.Transform(UnitXVector);
     }
     /// <summary>
     /// Angle is in degrees. Example: angle 90 and radius 2 give about (0, 2).
@@ -139,8 +137,7 @@ public static class RoadGeometry
         double angleRadians = angle.ToRadians();
         double x = radius * Math.Cos(angleRadians);
         double y = radius * Math.Sin(angleRadians);
-        Point p = new Point(x, y);
-        return p;
+        return new Point(x, y);
     }
     /// <summary>
     /// Atan2 returns (-pi, pi], and negative results get 2*pi added, so the result lies in [0,
@@ -153,13 +150,11 @@ public static class RoadGeometry
         {
             radians += 2 * Math.PI;
         }
-        double degrees = radians.ToDegrees();
-        return degrees;
+        return radians.ToDegrees();
     }
     public static Point OffsetPoint(Point point, double dx, double dy)
     {
-        var p = new Point(point.X + dx, point.Y + dy);
-        return p;
+        return new Point(point.X + dx, point.Y + dy);
     }
     /// <summary>
     /// The sign of the dot product with direction.Right picks the side. Points exactly on the line
@@ -167,8 +162,7 @@ public static class RoadGeometry
     /// </summary>
     internal static RoutingEnums.TurnDirection GetSideOfLane(Point point, Point origin, TravelDirection direction)
     {
-        var result = (point - origin) * direction.Right > 0 ? RoutingEnums.TurnDirection.Right_Off : RoutingEnums.TurnDirection.Left_Off;
-        return result;
+        return (point - origin) * direction.Right > 0 ? RoutingEnums.TurnDirection.Right_Off : RoutingEnums.TurnDirection.Left_Off;
     }
     /// <summary>
     /// Moves the point by factor*length along the sum of a forward or backward unit and a sideways
@@ -186,24 +180,21 @@ public static class RoadGeometry
             _ => -direction.GetForward()
         };
         var tmp3 = turn == RoutingEnums.TurnDirection.Right_Off || turn == RoutingEnums.TurnDirection.Right_On ? direction.Right : direction.Left;
-        var result = point + (tmp2 + tmp3) * tmp;
-        return result;
+        return point + (tmp2 + tmp3) * tmp;
     }
     /// <summary>
     /// Moves the point along direction.Right by factor*distance.
     /// </summary>
     internal static Point ShiftPointRight(Point point, TravelDirection direction, double distance, double factor)
     {
-        var result = point + direction.Right * (factor * distance);
-        return result;
+        return point + direction.Right * (factor * distance);
     }
     /// <summary>
     /// Moves the point along direction.Left by factor*distance.
     /// </summary>
     internal static Point ShiftPointLeft(Point point, TravelDirection direction, double distance, double factor)
     {
-        var result = point + direction.Left * (factor * distance);
-        return result;
+        return point + direction.Left * (factor * distance);
     }
     /// <summary>
     /// Snaps to a normalized axis or diagonal unit vector, using the same sectors as
@@ -277,8 +268,7 @@ public static class RoadGeometry
         }
         // Only the diagonal vectors change length here. The axis vectors are already unit length.
         vector.Normalize();
-        var result = vector;
-        return result;
+        return vector;
     }
     /// <summary>
     /// Returns the code whose GetDirectionVector matches what SnapDirection would give for the same
@@ -358,13 +348,11 @@ public static class RoadGeometry
     {
         int row = ((index - 1) / columns);
         int column = index - row * columns;
-        Point point = new Point(column * cellSize, row * cellSize);
-        return point;
+        return new Point(column * cellSize, row * cellSize);
     }
     public static double GetDistance(Point first, Point second)
     {
-        double distance = Math.Sqrt((first.X - second.X) * (first.X - second.X) + (first.Y - second.Y) * (first.Y - second.Y));
-        return distance;
+        return Math.Sqrt((first.X - second.X) * (first.X - second.X) + (first.Y - second.Y) * (first.Y - second.Y));
     }
     /// <summary>
     /// Sums consecutive segment lengths. Lists with fewer than two points give 0.
@@ -389,8 +377,7 @@ public static class RoadGeometry
         Vector v2 = (Vector)p2;
         Vector v3 = (Vector)p3;
         Vector sum = v0 * Math.Pow(1.0 - t, 3.0) + 3.0 * v1 * t * Math.Pow(1.0 - t, 2.0) + 3.0 * v2 * Math.Pow(t, 2.0) * (1.0 - t) + v3 * Math.Pow(t, 3.0);
-        Point point = (Point)sum;
-        return point;
+        return (Point)sum;
     }
     /// <summary>
     /// Derivative of the cubic Bézier with respect to t, expanded term by term, then normalized to
@@ -404,8 +391,7 @@ public static class RoadGeometry
         Vector v3 = (Vector)p3;
         Vector tangent = -3.0 * Math.Pow(1.0 - t, 2.0) * v0 + 3.0 * Math.Pow(1.0 - t, 2.0) * v1 - 6.0 * t * (1.0 - t) * v1 - 3.0 * t * t * v2 + 6.0 * t * (1.0 - t) * v2 + 3.0 * t * t * v3;
         tangent.Normalize();
-        Vector result = tangent;
-        return result;
+        return tangent;
     }
     /// <summary>
     /// Appends to paths one offset point per input point from start to end, moved perpendicular to
@@ -539,8 +525,7 @@ public static class RoadGeometry
     }
     public static Point GetMidpoint(Point first, Point second)
     {
-        Point point = new Point((first.X + second.X) / 2.0, (first.Y + second.Y) / 2.0);
-        return point;
+        return new Point((first.X + second.X) / 2.0, (first.Y + second.Y) / 2.0);
     }
     /// <summary>
     /// Moves back from end toward start by distance. A negative distance extends past end along the
@@ -565,8 +550,7 @@ public static class RoadGeometry
     /// </summary>
     public static Point InterpolatePoint(Point start, Point end, double t)
     {
-        Point point = new Point(start.X * (1.0 - t) + end.X * t, start.Y * (1.0 - t) + end.Y * t);
-        return point;
+        return new Point(start.X * (1.0 - t) + end.X * t, start.Y * (1.0 - t) + end.Y * t);
     }
     /// <summary>
     /// Walks the segments until the cumulative length reaches distance, then pulls back from that
@@ -626,8 +610,7 @@ public static class RoadGeometry
         {
             index = points.Count - 1;
         }
-        Point point = points[index];
-        return point;
+        return points[index];
     }
     /// <summary>
     /// Uses the segment leaving index, or the segment arriving at the last point when index is
@@ -681,8 +664,7 @@ public static class RoadGeometry
     public static Vector GetTangentAtDistance(List<Point> points, double distance)
     {
         int index = GetSegmentIndexAtDistance(points, distance, false);
-        Vector result = GetSegmentTangent(points, index);
-        return result;
+        return GetSegmentTangent(points, index);
     }
     /// <summary>
     /// Like GetCenterPoint, a negative distance means halfway, and two or fewer points use the
@@ -764,8 +746,7 @@ public static class RoadGeometry
             sum += (current.X - previous.X) * (current.Y + previous.Y);
             previous = current;
         }
-        bool result = sum > 0.0;
-        return result;
+        return sum > 0.0;
     }
     /// <summary>
     /// Plain average of the vertices, not the area centroid. An empty list divides 0 by 0 and gives
@@ -780,8 +761,7 @@ public static class RoadGeometry
             sumX += point.X;
             sumY += point.Y;
         }
-        Point result = new Point(sumX / points.Count, sumY / points.Count);
-        return result;
+        return new Point(sumX / points.Count, sumY / points.Count);
     }
     /// <summary>
     /// Right is the only value that selects the right side. Every other OffsetSide goes left.
@@ -827,8 +807,7 @@ public static class RoadGeometry
         direction.X = direction.Y;
         direction.Y = -x;
         direction = Vector.Multiply(direction, distance);
-        Point result = point + direction;
-        return result;
+        return point + direction;
     }
     /// <summary>
     /// Rotates the normalized direction (x, y) to (-y, x), so direction (1,0) with distance 2 moves
@@ -841,18 +820,15 @@ public static class RoadGeometry
         direction.X = -direction.Y;
         direction.Y = x;
         direction = Vector.Multiply(direction, distance);
-        Point result = point + direction;
-        return result;
+        return point + direction;
     }
     public static Point OffsetPointRightBy(Point point, Vector direction, double distance)
     {
-        Point result = OffsetPointRight(point, direction, distance);
-        return result;
+        return OffsetPointRight(point, direction, distance);
     }
     public static Point OffsetPointLeftBy(Point point, Vector direction, double distance)
     {
-        Point result = OffsetPointLeft(point, direction, distance);
-        return result;
+        return OffsetPointLeft(point, direction, distance);
     }
     /// <summary>
     /// Collects every crossing between the polygon's edges and the polyline's segments, in
@@ -1023,8 +999,7 @@ public static class RoadGeometry
                 }
             }
         }
-        var tuple = Tuple.Create(aList, bList, cList, dList);
-        return tuple;
+        return Tuple.Create(aList, bList, cList, dList);
     }
     /// <summary>
     /// Projects the point onto each link with GetDistanceToPoint and widens that lane's [min, max]
@@ -1079,8 +1054,7 @@ public static class RoadGeometry
                 mapped = toMin;
             }
         }
-        double result = mapped;
-        return result;
+        return mapped;
     }
     /// <summary>
     /// cross equals from.Y*to.X - from.X*to.Y, the negated 2D cross product. A negative value means
@@ -1108,16 +1082,14 @@ public static class RoadGeometry
     internal static Point ComputeLaneOffsetPoint(double start, double end, double ratio, int lane, int laneCount, int totalLanes, int laneShift, TravelDirection direction, double laneWidth)
     {
         double y = direction.IsRightPositive() ? ((laneCount - lane - laneShift) * laneWidth) : ((totalLanes - laneCount + lane + laneShift) * laneWidth);
-        Point result = direction.ToPoint(direction.Interpolate(start, end, ratio), y);
-        return result;
+        return direction.ToPoint(direction.Interpolate(start, end, ratio), y);
     }
     /// <summary>
     /// Same longitudinal position as ComputeLaneOffsetPoint, with lateral offset 0.
     /// </summary>
     internal static Point GetLaneOrigin(double start, double end, double ratio, TravelDirection direction)
     {
-        Point result = direction.ToPoint(direction.Interpolate(start, end, ratio), 0.0);
-        return result;
+        return direction.ToPoint(direction.Interpolate(start, end, ratio), 0.0);
     }
     /// <summary>
     /// Sums the sizes of all rows above and columns before the cell, adds the offsets, and scales
@@ -1136,8 +1108,7 @@ public static class RoadGeometry
         {
             sumX += columnWidths[l];
         }
-        Point result = CreatePoint(sumX + offsetX, sumY + offsetY, sourceSize, targetSize);
-        return result;
+        return CreatePoint(sumX + offsetX, sumY + offsetY, sourceSize, targetSize);
     }
     /// <summary>
     /// Scales each coordinate by targetSize / sourceSize without clamping.
@@ -1146,8 +1117,7 @@ public static class RoadGeometry
     {
         double scaledX = InterpolateClamped(x, 0.0, sourceSize, 0.0, targetSize, false);
         double scaledY = InterpolateClamped(y, 0.0, sourceSize, 0.0, targetSize, false);
-        Point result = new Point(scaledX, scaledY);
-        return result;
+        return new Point(scaledX, scaledY);
     }
     /// <summary>
     /// Swaps each code with the code pointing the other way. Any code not matched above, including

@@ -60,8 +60,7 @@ internal static partial class RoadLaneBuilder
             }
         }
         double num3;
-        double num2 = ((double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out num3) && !double.IsNaN(num3) && !double.IsInfinity(num3) && num3 > 0.0) ? (num3 * num) : 0.0);
-        return num2;
+        return ((double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out num3) && !double.IsNaN(num3) && !double.IsInfinity(num3) && num3 > 0.0) ? (num3 * num) : 0.0);
     }
 
     /// <summary>
@@ -487,8 +486,7 @@ internal static partial class RoadLaneBuilder
         // Measures the angle from the source's end direction to a point up to 100 m along the
         // target. This separates links that leave at similar angles but diverge further on.
         var targetStart = source.Link.GetPointAtDistance(source.Link.Length);
-        var angle = Vector.AngleBetween(GetEndDirection(source.Link, true), target.Link.GetPointAtDistance(Math.Min(100, target.Link.Length)) - targetStart);
-        return angle;
+        return Vector.AngleBetween(GetEndDirection(source.Link, true), target.Link.GetPointAtDistance(Math.Min(100, target.Link.Length)) - targetStart);
     }
 
     private static bool IsLinkRoad(RoadLink link)

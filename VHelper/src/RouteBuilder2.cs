@@ -25,8 +25,7 @@ internal static partial class RouteBuilder2
 	{
 		// Wraps the list as a one-element sequence of layers; problem comes straight from the
 		// forwarded call.
-		var result = BuildRoutes(candidate, new[] { subnetworkLinks }, clampMask, out problem);
-		return result;
+		return BuildRoutes(candidate, new[] { subnetworkLinks }, clampMask, out problem);
 	}
 
 	/// <summary>
@@ -40,8 +39,7 @@ internal static partial class RouteBuilder2
 	internal static List<NetworkElement> BuildRoutes(VHelper.VISSIMNetwork candidate, IEnumerable<IList<long>> layeredLinks, ISet<long> clampMask, out string problem)
 	{
 		// Forwards with alternativeMask null.
-		var result = BuildRoutes(candidate, layeredLinks, clampMask, null, out problem);
-		return result;
+		return BuildRoutes(candidate, layeredLinks, clampMask, null, out problem);
 	}
 
 	/// <summary>
@@ -55,8 +53,7 @@ internal static partial class RouteBuilder2
 	internal static List<NetworkElement> BuildRoutes(VHelper.VISSIMNetwork candidate, IEnumerable<IList<long>> layeredLinks, ISet<long> clampMask, ISet<long> alternativeMask, out string problem)
 	{
 		// Forwards with null as the added argument.
-		var result = BuildRoutes(candidate, layeredLinks, clampMask, alternativeMask, null, out problem);
-		return result;
+		return BuildRoutes(candidate, layeredLinks, clampMask, alternativeMask, null, out problem);
 	}
 
 	/// <summary>

@@ -234,8 +234,7 @@ internal static class RouteDrawing
 	internal static Vector GetSideVector(TravelDirection direction, bool leftSide)
 	{
 		double sign = leftSide ? (-1.0) : 1.0;
-		Vector vector = direction.Right * sign;
-		return vector;
+		return direction.Right * sign;
 	}
 
 	/// <summary>
@@ -247,7 +246,6 @@ internal static class RouteDrawing
 		double radians = degrees * 3.141592653589793 / 180.0;
 		double cos = Math.Cos(radians);
 		double sin = Math.Sin(radians);
-		Vector rotated = new Vector(vector.X * cos - vector.Y * sin, vector.X * sin + vector.Y * cos);
-		return rotated;
+		return new Vector(vector.X * cos - vector.Y * sin, vector.X * sin + vector.Y * cos);
 	}
 }

@@ -53,8 +53,7 @@ public sealed partial class RouteNode
     {
         get
         {
-            var val = !IsInternalTransfer() && !IsBlocked();
-            return val;
+            return !IsInternalTransfer() && !IsBlocked();
         }
     }
 

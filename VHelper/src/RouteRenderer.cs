@@ -430,8 +430,7 @@ internal static partial class RouteRenderer
         // per-index inclusion test.
         int count = state.hoverLink.GetPolyline().Count;
         Tuple<int, int> range = GetIndexRange(state.selectedIndex, state.hoverIndex);
-        List<int> indices = Enumerable.Range(0, count).Where(index => IsRouteVertexIncluded(state, range, index)).ToList();
-        return indices;
+        return Enumerable.Range(0, count).Where(index => IsRouteVertexIncluded(state, range, index)).ToList();
     }
 
     /// <summary>

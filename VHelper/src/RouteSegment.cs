@@ -276,9 +276,7 @@ public sealed class RouteSegment
     #region methods
     internal double GetFractionFor(TimePeriod reader)
     {
-        double fraction = GetFractionByType(reader.GetRoutingStart(), reader.GetPartialRoutingStart(), reader.GetParkingRoutingStart());
-
-        return fraction;
+        return GetFractionByType(reader.GetRoutingStart(), reader.GetPartialRoutingStart(), reader.GetParkingRoutingStart());
     }
 
     /// <summary>
@@ -369,8 +367,7 @@ public sealed class RouteSegment
             {
                 fractionsString += pair.Key.ToString() + "; " + pair.Value.ToString() + ", ";
             }
-            string shortend = fractionsString.Length > 0 ? fractionsString.Substring(0, fractionsString.Length - 2) : string.Empty;
-            return shortend;
+            return fractionsString.Length > 0 ? fractionsString.Substring(0, fractionsString.Length - 2) : string.Empty;
         }
     }
 
@@ -410,21 +407,18 @@ public sealed class RouteSegment
 
     internal bool ContainsComponentSequence(string[] decComponentLinks)
     {
-        bool contains = TokenMatcher.ContainsSequence(this.FullComponentList, decComponentLinks);
-        return contains;
+        return TokenMatcher.ContainsSequence(this.FullComponentList, decComponentLinks);
     }
 
     internal bool MatchesComponentSequence(string[] decComponentLinks)
     {
-        bool contains = this.FullComponentList.SequenceEqual(decComponentLinks);
-        return contains;
+        return this.FullComponentList.SequenceEqual(decComponentLinks);
     }
 
     public bool ContainsComponentString(string decSep)
     {
         string[] components = decSep.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-        bool contains = this.ContainsComponentSequence(components);
-        return contains;
+        return this.ContainsComponentSequence(components);
     }
 
     public bool ContainsSpacedComponents(string decSep)
@@ -508,8 +502,7 @@ public sealed class RouteSegment
 
     public bool ContainsComponent(string ID)
     {
-        bool contains = TokenMatcher.ContainsAllPhrases(new List<string>(this.FullComponentList), ID);
-        return contains;
+        return TokenMatcher.ContainsAllPhrases(new List<string>(this.FullComponentList), ID);
     }
 
     public bool IsOrderedBefore(string link0ID, string link1ID)
@@ -529,13 +522,12 @@ public sealed class RouteSegment
 
     public override string ToString()
     {
-        string s = this.RouteDecisionID.ToString() + "--"
+        return this.RouteDecisionID.ToString() + "--"
             + this.ID.ToString() + "--"
             + Fractions.FirstOrDefault().Value.ToString() + "--"
             + this.VehicleClass + "--"
             + this.StartLinkID.ToString()
             + "--" + this.EndLinkID.ToString();
-        return s;
     }
 
     public string GetTypeLabel()

@@ -115,7 +115,6 @@ public sealed class RouteSegment2
   }
   public override string ToString()
   {
-    string str = string.Format("#{0} {1} from link {2} to {3}", ID, Name, StartLinkID, EndLinkID);
-    return str;
+    return string.Format("#{0} {1} from link {2} to {3}", ID, Name, StartLinkID, EndLinkID);
   }
 }

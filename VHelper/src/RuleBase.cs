@@ -68,8 +68,7 @@ internal abstract class RuleBase
         var ids = GetLinkIds(network);
         var tracker = network.GetEditTracker().GetNodeCache(this);
 
-        var result = RoutingIdHelper.NextIdAfterMax(ids, tracker);
-        return result;
+        return RoutingIdHelper.NextIdAfterMax(ids, tracker);
     }
 
     public long SumLinkIdsWithin(VISSIMNetwork network,
@@ -80,11 +79,10 @@ internal abstract class RuleBase
 
         // The predicate rebuilds the id list for every candidate it checks, so each test sees the
         // items as they are at that moment.
-        var result = RoutingIdHelper.FindNextId(id => GetLinkIds(network).Contains(id),
+        return RoutingIdHelper.FindNextId(id => GetLinkIds(network).Contains(id),
                                                 tracker,
                                                 fromLink,
                                                 visited);
-        return result;
     }
 
     public virtual bool ContainsId(VISSIMNetwork network,
@@ -92,8 +90,7 @@ internal abstract class RuleBase
     {
         // Answers from the tracker that zpo returns for this rule, without consulting GetItems.
         var tracker = network.GetEditTracker().GetNodeCache(this);
-        var result = tracker.Contains(id);
-        return result;
+        return tracker.Contains(id);
     }
 
     public override string ToString() => Name;

@@ -38,8 +38,7 @@ public static class RuntimeState
     }
 
     public static long GetCurrentTime() {
-        var tmp = CurrentTimeValue;
-        return tmp;
+        return CurrentTimeValue;
     }
 
     public static void SetCurrentTime(long newValue) {

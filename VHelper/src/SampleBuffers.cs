@@ -162,8 +162,7 @@ internal sealed class ColorMapper
         var ratio = ComputeRatio(value, minimum, maximum);
         var green = System.Windows.Media.Color.FromArgb(_settings.GetCongestionGreenAlpha(), 68, 120, 194);
         var red = System.Windows.Media.Color.FromArgb(_settings.GetCongestionRedAlpha(), 215, 48, 39);
-        var result = new ColorStop(InterpolateColors(green, red, ratio), InterpolateLineWidth(ratio));
-        return result;
+        return new ColorStop(InterpolateColors(green, red, ratio), InterpolateLineWidth(ratio));
     }
 
     public ColorStop CreateBands(double value, double lower, double upper)
@@ -174,8 +173,7 @@ internal sealed class ColorMapper
             : ratio >= 0.33
                 ? System.Windows.Media.Color.FromArgb(180, 253, 174, 97)
                 : System.Windows.Media.Color.FromArgb(_settings.GetCongestionGreenAlpha(), 68, 120, 194);
-        var result = new ColorStop(color, InterpolateLineWidth(ratio));
-        return result;
+        return new ColorStop(color, InterpolateLineWidth(ratio));
     }
 
     private double InterpolateLineWidth(double ratio)

@@ -19,8 +19,7 @@ internal sealed class SaveDataReader : System.IDisposable {
         if (isShort) {
             throw new System.IO.EndOfStreamException(StringTable.Lookup(114377791));
         }
-        string text = new string(chars);
-        return text;
+        return new string(chars);
     }
     private static byte[] ReadExact(int count, System.IO.BinaryReader source) {
         byte[] bytes = source.ReadBytes(count);
@@ -28,8 +27,7 @@ internal sealed class SaveDataReader : System.IDisposable {
         if (isShort) {
             throw new System.IO.EndOfStreamException(StringTable.Lookup(114377757));
         }
-        byte[] result = bytes;
-        return result;
+        return bytes;
     }
     private void ApplyVersion(string version) {
         string[] parts = version.Split(new char[] {
@@ -988,12 +986,10 @@ internal sealed class SaveDataReader : System.IDisposable {
         }
     }
     public int ComputeSectionOffset(int section) {
-        int result = this.headerOffset + 1 + 256 + section * 256;
-        return result;
+        return this.headerOffset + 1 + 256 + section * 256;
     }
     public bool[] ToBoolArray(byte[] bytes) {
-        bool[] result = this.ToBoolArrayCounted(bytes, 2);
-        return result;
+        return this.ToBoolArrayCounted(bytes, 2);
     }
     public bool[,] ToBoolMatrix(byte[] bytes, int rows, int bytesPerRow) {
         bool[,] matrix = new bool[rows, bytesPerRow * 8];
@@ -1006,8 +1002,7 @@ internal sealed class SaveDataReader : System.IDisposable {
                 remaining--;
             }
         }
-        bool[,] result = matrix;
-        return result;
+        return matrix;
     }
     public bool[] ToBoolArrayCounted(byte[] bytes, int count) {
         bool[] flags = new bool[8 * count];
@@ -1016,8 +1011,7 @@ internal sealed class SaveDataReader : System.IDisposable {
                 flags[8 * (count - (i + 1)) + j] = ((bytes[i] & (byte)System.Math.Pow(2.0, j)) != 0);
             }
         }
-        bool[] result = flags;
-        return result;
+        return flags;
     }
     public double ReadPackedTenth(ref byte current, ref int position, ref int bit) {
         bool isFirst = bit == 0;
@@ -1124,7 +1118,6 @@ internal sealed class SaveDataReader : System.IDisposable {
                 value += (int)System.Math.Pow(2.0, j);
             }
         }
-        int result = value;
-        return result;
+        return value;
     }
 }

@@ -150,8 +150,7 @@ public sealed partial class SegmentProfile : LinkModel
         get
         {
             // The key of the last distance point is the length; assigned values are ignored.
-            double value = GetDistancePoints().Keys[GetDistancePoints().Count - 1];
-            return value;
+            return GetDistancePoints().Keys[GetDistancePoints().Count - 1];
         }
         set
         {

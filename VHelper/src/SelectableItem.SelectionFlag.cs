@@ -24,8 +24,7 @@ public sealed class SelectableItem : INotifyPropertyChanged
 		{
 			get
 			{
-				Boolean result = this.isSelected;
-				return result;
+				return this.isSelected;
 			}
 			set
 			{

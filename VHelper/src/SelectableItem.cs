@@ -20,8 +20,7 @@ public sealed class SelectableItem : INotifyPropertyChanged
     {
         get
         {
-            var isSelected = _isSelected;
-            return isSelected;
+            return _isSelected;
         }
         set
         {

@@ -43,8 +43,7 @@ public sealed class SignalHeadAdapter
 		{
 			get
 			{
-				long iD = this.GetSignalHead().ID;
-				return iD;
+				return this.GetSignalHead().ID;
 			}
 		}
 
@@ -52,23 +51,20 @@ public sealed class SignalHeadAdapter
 		{
 			get
 			{
-				string name = this.GetSignalHead().Name;
-				return name;
+				return this.GetSignalHead().Name;
 			}
 		}
 
 		public long GetLinkConnectorId()
 		{
-			long linkConnectorID = this.GetSignalHead().LinkConnectorID;
-			return linkConnectorID;
+			return this.GetSignalHead().LinkConnectorID;
 		}
 
 		public int LaneID
 		{
 			get
 			{
-				int laneID = this.GetSignalHead().LaneID;
-				return laneID;
+				return this.GetSignalHead().LaneID;
 			}
 		}
 
@@ -76,20 +72,17 @@ public sealed class SignalHeadAdapter
 		{
 			get
 			{
-				double distance = this.GetSignalHead().Distance;
-				return distance;
+				return this.GetSignalHead().Distance;
 			}
 		}
 
 		public string GetSignalGroup()
 		{
-			string signalGroup = this.GetSignalHead().SignalGroup;
-			return signalGroup;
+			return this.GetSignalHead().SignalGroup;
 		}
 
 		public string GetOrSignalGroup()
 		{
-			string orSignalGroup = this.GetSignalHead().OrSignalGroup;
-			return orSignalGroup;
+			return this.GetSignalHead().OrSignalGroup;
 		}
 }

@@ -291,8 +291,7 @@ internal static partial class SignalPhaseExporter
     {
         Vector vector = link.GetVectorAtDistance(SignalPhaseExporter.ClampDistance(link, distance));
         vector.Normalize();
-        double result = RoadGeometry.GetVectorAngle(RoadGeometry.FlipY(vector));
-        return result;
+        return RoadGeometry.GetVectorAngle(RoadGeometry.FlipY(vector));
     }
 
     /// <summary>

@@ -159,8 +159,7 @@ internal sealed partial class SignalPortValidator
         prbcDetectorInput.CheckInDetectorPort,
         prbcDetectorInput.CheckOutDetectorPort
       });
-    HashSet<int> hashSet = set;
-    return hashSet;
+    return set;
   }
 
   private static HashSet<int> CollectPorts(ProjectModel tscSettings)

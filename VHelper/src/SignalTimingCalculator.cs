@@ -315,8 +315,7 @@ public sealed class SignalTimingCalculator : ResettableBase
                 MaxEndVal                             = Math.Max(MaxEndVal, MaxYellowEndPhase[i]);
             }
         }
-        double iRes                                   = MaxEndVal;
-        return iRes; 
+        return MaxEndVal;
     }
 
     /// <summary>
@@ -422,8 +421,7 @@ public sealed class SignalTimingCalculator : ResettableBase
             aa                                                  = PhaseSequence[PhaseSequence.Count-1][PhaseSequence[PhaseSequence.Count - 1].Count-1];
         }
 
-        int actPhase                                            = aa;
-        return actPhase;
+        return aa;
     }
 
     /// <summary>

@@ -356,8 +356,7 @@ public sealed partial class SlotTable
 
     public double GetArrivalPlusDeparture(int num)
     {
-        var time = GetArrivals()[num] + GetDepartures()[num];
-        return time;
+        return GetArrivals()[num] + GetDepartures()[num];
     }
 
     /// <summary>

@@ -11,12 +11,11 @@ public sealed class Span
     public static System.Collections.Generic.List<Span> BuildSpans(System.Collections.Generic.IEnumerable<int> periods)
     {
         var distinctPeriods = (periods ?? System.Linq.Enumerable.Empty<int>()).Distinct().OrderBy(x => x).ToList();
-        var items = distinctPeriods.Select((period, index) => new Span
+        return distinctPeriods.Select((period, index) => new Span
         {
             Number = index + 1,
             Start = period.ToString(),
             End = (period + 1).ToString()
         }).ToList();
-        return items;
     }
 }

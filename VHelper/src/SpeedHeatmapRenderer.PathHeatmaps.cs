@@ -577,8 +577,7 @@ public sealed class SpeedHeatmapRenderer : IResettable
             }
         }
 
-        var dcmEndPos = new List<double> { dcmStart, dcmEnd };
-        return dcmEndPos;
+        return new List<double> { dcmStart, dcmEnd };
     }
 
     private List<double> CalculateSegmentPosition(int index, int count, double segmentStart, double segmentEnd,

@@ -56,21 +56,18 @@ public sealed class SpeedProfile
     public double MinSpeed()
     {
         double num = Queryable.Min(Queryable.AsQueryable<double>(this.GetSpeedMap().Keys));
-        double result = UnitConverter.ConvertSpeed(num, this.GetNetwork().SpeedUnit);
-        return result;
+        return UnitConverter.ConvertSpeed(num, this.GetNetwork().SpeedUnit);
     }
 
     public double MaxSpeed()
     {
         double num = Queryable.Max(Queryable.AsQueryable<double>(this.GetSpeedMap().Keys));
-        double result = UnitConverter.ConvertSpeed(num, this.GetNetwork().SpeedUnit);
-        return result;
+        return UnitConverter.ConvertSpeed(num, this.GetNetwork().SpeedUnit);
     }
 
     public double AverageSpeed()
     {
-        double result = (this.MinSpeed() + this.MaxSpeed()) / 2;
-        return result;
+        return (this.MinSpeed() + this.MaxSpeed()) / 2;
     }
 
     #endregion

@@ -18,14 +18,12 @@ internal sealed class StringCipher
 
     public string Encrypt(string text)
     {
-        string rsl = Convert.ToBase64String(EncryptBytes(encoding.GetBytes(text)));
-        return rsl;
+        return Convert.ToBase64String(EncryptBytes(encoding.GetBytes(text)));
     }
 
     public string Decrypt(string text)
     {
-        string value = encoding.GetString(DecryptBytes(Convert.FromBase64String(text)));
-        return value;
+        return encoding.GetString(DecryptBytes(Convert.FromBase64String(text)));
     }
 
     public byte[] EncryptBytes(byte[] data)

@@ -25,12 +25,10 @@ internal static partial class SupplyFileService
     /// </summary>
     internal static bool IsRingBarrierController(VISSIMSignalController controller)
     {
-        bool isSupported = controller != null &&
+        return controller != null &&
             (controller.SignalType == VISSIMSignalControllerType.RBC
             || controller.SignalType == VISSIMSignalControllerType.LEGACYRINGBARRIERCONTROLLER
             || controller.SignalType == VISSIMSignalControllerType.RINGBARRIERCONTROLLER);
-
-        return isSupported;
     }
 
     /// <summary>
@@ -280,12 +278,11 @@ internal static partial class SupplyFileService
             messageBuilder.Append("\n\n").Append(string.Join("\n", summaryEntries));
         }
 
-        RouteOption copyOutcome = new RouteOption
+        return new RouteOption
         {
             Name = messageBuilder.ToString(),
             IsSet = hasSkippedSources || hasDuplicateNames || hasFailedCopies,
         };
-        return copyOutcome;
     }
 
     /// <summary>
@@ -445,13 +442,12 @@ internal static partial class SupplyFileService
                 string.Join("\n", failedCopies.Take(10)));
         }
 
-        RouteOption redirectOutcome = new RouteOption
+        return new RouteOption
         {
             Name = messageBuilder.ToString(),
             IsSet = hasFailedCopies,
             Index = redirectedCount,
         };
-        return redirectOutcome;
     }
 
     /// <summary>

@@ -95,13 +95,11 @@ public struct SurveyPoint
 
 		public Point3D ToPoint3D()
 		{
-			Point3D point3D = new Point3D(this.X, this.GetY(), this.GetZ());
-			return point3D;
+			return new Point3D(this.X, this.GetY(), this.GetZ());
 		}
 
 		public Point ToPoint2D()
 		{
-			Point point = new Point(this.X, this.GetY());
-			return point;
+			return new Point(this.X, this.GetY());
 		}
 }

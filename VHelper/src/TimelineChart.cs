@@ -587,8 +587,7 @@ internal sealed partial class TimelineChart : FrameworkElement
         dc.DrawText(text, new Point(x + 28d, y));
         // Returns the start of the next entry: 22px of line, a 6px gap, the label and 20px
         // spacing. For example, x = 116 with a 40px label gives 204.
-        double next = x + 28d + text.Width + 20d;
-        return next;
+        return x + 28d + text.Width + 20d;
     }
 
     /// <summary>Draws the lane color legend on one line: a gradient for a continuous scale,

@@ -52,8 +52,7 @@ internal static class TrafficStatistics
         // sqrt(800/180) ≈ 2.11. A zero or negative sum returns 0, so the code never divides by
         // zero or takes the root of a negative.
         double sum = first + second;
-        double value = sum <= 0.0 ? 0.0 : Math.Sqrt(2.0 * (first - second) * (first - second) / sum);
-        return value;
+        return sum <= 0.0 ? 0.0 : Math.Sqrt(2.0 * (first - second) * (first - second) / sum);
     }
 
     /// <summary>
@@ -85,7 +84,6 @@ internal static class TrafficStatistics
                 }
             }
         }
-        ValueTuple<int, int, int> result = new ValueTuple<int, int, int>(lowCount, middleCount, highCount);
-        return result;
+        return new ValueTuple<int, int, int>(lowCount, middleCount, highCount);
     }
 }

@@ -48,8 +48,7 @@ public static class TransitMetrics {
         var deltaPhi = (lat2 - lat1) * Math.PI / 180;
         var deltaLambda = (lon2 - lon1) * Math.PI / 180;
         var h = Math.Sin(deltaPhi / 2) * Math.Sin(deltaPhi / 2) + Math.Cos(phi1) * Math.Cos(phi2) * Math.Sin(deltaLambda / 2) * Math.Sin(deltaLambda / 2);
-        var distance = earthDiameter * Math.Asin(Math.Min(1, Math.Sqrt(h)));
-        return distance;
+        return earthDiameter * Math.Asin(Math.Min(1, Math.Sqrt(h)));
     }
 
     /// <summary>
@@ -67,8 +66,7 @@ public static class TransitMetrics {
         for (int index = 1; index < points.Count; index++) {
             distances[index] = distances[index - 1] + DistanceBetween(points[index - 1], points[index]);
         }
-        var result = distances;
-        return result;
+        return distances;
     }
 
     /// <summary>
@@ -105,8 +103,7 @@ public static class TransitMetrics {
     static System.DateTime FloorToInterval(System.DateTime time, System.TimeSpan interval) {
         long intervalMilliseconds = (long)interval.TotalMilliseconds;
         long dayMilliseconds = (long)(time - time.Date).TotalMilliseconds;
-        System.DateTime date = time.Date.AddMilliseconds(dayMilliseconds - dayMilliseconds % intervalMilliseconds);
-        return date;
+        return time.Date.AddMilliseconds(dayMilliseconds - dayMilliseconds % intervalMilliseconds);
     }
 
     /// <summary>
@@ -320,8 +317,7 @@ public static class TransitMetrics {
                 stopped = false;
             }
         }
-        System.Collections.Generic.List<System.DateTime> list = stops;
-        return list;
+        return stops;
     }
 
     /// <summary>

@@ -87,8 +87,7 @@ internal static partial class TravelTimeBuilder
     private static string FormatPointProblem(string label, float modelX, float modelY, Point oldPoint, Point newPoint, LinkModel road)
     {
         var strType = road == null ? "NULL" : string.Format(CultureInfo.InvariantCulture, "LinkConnector: {0}:{1}", road is SegmentProfile ? "路段" : "车道连接器", road.ID);
-        var str = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5},{6},{7}", label, modelX, modelY, oldPoint.X, oldPoint.Y, newPoint.X, newPoint.Y, strType);
-        return str;
+        return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5},{6},{7}", label, modelX, modelY, oldPoint.X, oldPoint.Y, newPoint.X, newPoint.Y, strType);
     }
     internal static long NextMeasurementId(VISSIMNetwork network, long id)
     {
@@ -116,8 +115,7 @@ internal static partial class TravelTimeBuilder
 
         // Gives back one past the ID just used, so the caller's next call starts from a fresh
         // candidate.
-        var x = id + 1;
-        return x;
+        return id + 1;
     }
 
     private static long AddMeasurement(VISSIMNetwork network, long id, string name, LinkModel startRoad, Point startPoint, LinkModel endRoad, Point endPoint, List<TravelTimeMeasurement> measurements)
@@ -126,8 +124,7 @@ internal static partial class TravelTimeBuilder
         // overload.
         var x = startRoad.GetDistanceToPoint(startPoint);
         var y = endRoad.GetDistanceToPoint(endPoint);
-        var z = AddMeasurement(network, id, name, startRoad, x, endRoad, y, measurements);
-        return z;
+        return AddMeasurement(network, id, name, startRoad, x, endRoad, y, measurements);
     }
 
     /// <summary>
@@ -190,7 +187,6 @@ internal static partial class TravelTimeBuilder
         }
 
         // Only the measurements that were accepted are turned into the data form the editor uses.
-        var listDataColection = listMeasurement.Select(j => j.GetTravelTimeDataCollectionMeasurement()).ToList();
-        return listDataColection;
+        return listMeasurement.Select(j => j.GetTravelTimeDataCollectionMeasurement()).ToList();
     }
 }

@@ -218,8 +218,7 @@ public static partial class TravelTimeReports
 		List<T> list2 = list.Where((T r) => string.Equals(vehicleClass(r), "Car", StringComparison.OrdinalIgnoreCase)).ToList();
 		List<T> list3 = ((list2.Count > 0) ? list2 : list);
 		List<T> list4 = list3.Where((T r) => fieldRow(r) >= 0).ToList();
-		List<T> list5 = ((list4.Count > 0) ? list4 : list3);
-		return list5;
+		return ((list4.Count > 0) ? list4 : list3);
 	}
 
 	/// <summary>

@@ -193,8 +193,7 @@ public sealed class CapacityByVehicleType
         // An unset slot yields capacity 0 and a false result, so callers must check the result
         // before trusting the 0.
         capacity = nullable.GetValueOrDefault();
-        bool result = nullable.HasValue;
-        return result;
+        return nullable.HasValue;
     }
 }
 

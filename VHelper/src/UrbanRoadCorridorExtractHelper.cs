@@ -620,10 +620,9 @@ internal sealed partial class LinkChainResolver
         bool is_input = _flaggedInputIDs.Contains(LinkID);
         bool hasNoUncertainIncomingDP = isLinkGeometry(LinkID) && incomingLinks(LinkID).Count == 0;
 
-        string satisfied = is_input & hasNoUncertainIncomingDP ? RuntimeGuard.Lookup(1924596301) :
+        return is_input & hasNoUncertainIncomingDP ? RuntimeGuard.Lookup(1924596301) :
             is_input ? RuntimeGuard.Lookup(1924596313) :
             hasNoUncertainIncomingDP ? RuntimeGuard.Lookup(1924596308) : string.Empty;
-        return satisfied;
     }
 
     /// <summary>

@@ -20,13 +20,12 @@ internal sealed class CheckSettingsSnapshot
     internal static CheckSettingsSnapshot FromHelperFile(VHelperFile file)
     {
         file = (file ?? new VHelperFile());
-        CheckSettingsSnapshot result = new CheckSettingsSnapshot
+        return new CheckSettingsSnapshot
         {
             CheckRsaLinkLength = file.CheckRSALinkLength,
             CheckRsaAngle = file.CheckRSAAngle,
             SpeedConCriticalDistance = file.SpeedConCriticalDistance
         };
-        return result;
     }
 }
 

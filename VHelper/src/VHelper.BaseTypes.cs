@@ -387,19 +387,16 @@ public sealed class DisplayStyle {
 }
 public static class NumericExtensions {
     public static bool IsWithin(this double value, double other, double tolerance) {
-        bool result = value.IsWithinTolerance(other, tolerance, inclusive: true);
-        return result;
+        return value.IsWithinTolerance(other, tolerance, inclusive: true);
     }
 
     public static bool IsWithinTolerance(this double value, double other, double tolerance, bool inclusive) {
         double difference = Math.Abs(value - other);
-        bool result = inclusive ? difference <= tolerance : difference < tolerance;
-        return result;
+        return inclusive ? difference <= tolerance : difference < tolerance;
     }
 
     public static bool IsWithinSingle(this float value, float other, float tolerance) {
-        bool result = Math.Abs(value - other) <= tolerance;
-        return result;
+        return Math.Abs(value - other) <= tolerance;
     }
 }
 public sealed class PatternSettings {

@@ -242,8 +242,7 @@ public sealed partial class RoutingSnapshot
 		// A missing link and a missing interval both give 0.0, so callers cannot tell absence from
 		// a recorded zero. For example, if link 12 holds {1: 300.0}, then GetVolume(12, 1) is
 		// 300.0 and GetVolume(12, 2) is 0.0.
-		double val = GetLinkVolumes().TryGetValue(linkNumber, out value) && value.TryGetValue(timeIntervalNumber, out volume) ? volume : 0.0;
-		return val;
+		return GetLinkVolumes().TryGetValue(linkNumber, out value) && value.TryGetValue(timeIntervalNumber, out volume) ? volume : 0.0;
 	}
 
 	public double GetMaxVolume(long linkNumber, global::System.Collections.Generic.IEnumerable<int> timeIntervalNumbers)
@@ -527,8 +526,7 @@ public sealed class OptionViewModel : global::System.ComponentModel.INotifyPrope
 	{
 		get
 		{
-			bool result = isToolActive;
-			return result;
+			return isToolActive;
 		}
 		set
 		{
@@ -558,8 +556,7 @@ public sealed class OptionViewModel : global::System.ComponentModel.INotifyPrope
 	{
 		get
 		{
-			bool result = isExpanded;
-			return result;
+			return isExpanded;
 		}
 		set
 		{

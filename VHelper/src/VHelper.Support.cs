@@ -87,8 +87,7 @@ internal sealed partial class NetworkSession
             this.networkEditor = new NetworkEditor(this.GetNetwork());
             this.networkEditor.changeHandler += new EventHandler<NotificationArgs>(this.OnEditorNotification);
         }
-        NetworkEditor result = this.networkEditor;
-        return result;
+        return this.networkEditor;
     }
 
     /// <summary>

@@ -41,9 +41,7 @@ internal sealed class AnalysisResult
     {
         get
         {
-            bool valid = GetErrors().Count == 0;
-
-            return valid;
+            return GetErrors().Count == 0;
         }
     }
 

@@ -370,8 +370,7 @@ public sealed class VehicleInput2 : IComparable
         {
             // True only when the class list holds that particular RuntimeGuard.Lookup entry; the
             // other entries make no difference.
-            bool result = this.VehicleClass.Contains(RuntimeGuard.Lookup(1924407306));
-            return result;
+            return this.VehicleClass.Contains(RuntimeGuard.Lookup(1924407306));
         }
     }
 
@@ -388,8 +387,7 @@ public sealed class VehicleInput2 : IComparable
             }
             // Trim strips only whitespace at the two ends, so a separator that is not whitespace
             // stays after the last class.
-            string result = text.Trim();
-            return result;
+            return text.Trim();
         }
     }
 
@@ -429,8 +427,7 @@ public sealed class VehicleInput2 : IComparable
     {
         // True when at least one route's Fractions values holds a value whose CompareTo against 0.0 is not
         // zero. Negative zero counts as zero, NaN counts as nonzero, and no routes gives false.
-        bool result = this.Routes.Values.Any((RouteChoice route) => route.Fractions.Values.Any((double value) => value.CompareTo(0.0) != 0));
-        return result;
+        return this.Routes.Values.Any((RouteChoice route) => route.Fractions.Values.Any((double value) => value.CompareTo(0.0) != 0));
     }
 
     public System.Collections.Generic.List<int> GetZeroFlowLinkIds()

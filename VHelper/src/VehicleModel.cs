@@ -66,7 +66,7 @@ public sealed class VehicleModel {
     /// conversion or checks.
     /// </summary>
     public static VehicleModel CreateFrom(int index, PartGeometry VehFile) {
-        var acsVeh = new VehicleModel() {
+        return new VehicleModel() {
             Number = index,
             Index = index,
             File3D = GetFileNameOnly(VehFile.File3D),
@@ -85,7 +85,6 @@ public sealed class VehicleModel {
             Scale = VehFile.Scale,
             YawAngle = VehFile.YawAngle
         };
-        return acsVeh;
     }
 
     /// <summary>

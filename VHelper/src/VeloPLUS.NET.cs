@@ -409,13 +409,11 @@ static partial class SynchroSignalImporter
     /// </summary>
     static string FormatRings(List<List<List<int>>> rows)
     {
-        string v = string.Join(ResourceStrings.Lookup(1924635478), rows.Where(HasRingEntries).Select(FormatRingGroup));
-        return v;
+        return string.Join(ResourceStrings.Lookup(1924635478), rows.Where(HasRingEntries).Select(FormatRingGroup));
     }
     static string FormatRingsSorted(List<List<List<int>>> rows)
     {
-        string v = string.Join(ResourceStrings.Lookup(1924635478), rows.Where(HasRingEntries).Select(FormatRingGroupSorted));
-        return v;
+        return string.Join(ResourceStrings.Lookup(1924635478), rows.Where(HasRingEntries).Select(FormatRingGroupSorted));
     }
     /// <summary>
     /// Reported movements are grouped by their (phase, target phase) key. The signal group is
@@ -462,8 +460,7 @@ static partial class SynchroSignalImporter
     internal static (string approach, char segment)? ParseSignalCode(string sgName)
     {
         var m = SignalCodePattern.Match((sgName ?? string.Empty).Trim().ToUpperInvariant());
-        var output = !m.Success ? (ValueTuple<string, char>?)null : (m.Groups[1].Value, ((m.Groups[2].Value[0] == 'L' || m.Groups[2].Value[0] == 'U') ? 'L' : 'T'));
-        return output;
+        return !m.Success ? (ValueTuple<string, char>?)null : (m.Groups[1].Value, ((m.Groups[2].Value[0] == 'L' || m.Groups[2].Value[0] == 'U') ? 'L' : 'T'));
     }
     /// <summary>
     /// Turns the movement-to-protected-phases data into phase-to-movements. Distinct makes sure a
@@ -485,8 +482,7 @@ static partial class SynchroSignalImporter
     }
     static List<string> GetMovementsOfPhase(SynchroNode snode, int phaseNo)
     {
-        var v = snode.MovementPhases.Values.Where(x => x.Protected.Contains(phaseNo)).Select(x => x.Movement).ToList();
-        return v;
+        return snode.MovementPhases.Values.Where(x => x.Protected.Contains(phaseNo)).Select(x => x.Movement).ToList();
     }
     static string FormatMovements(Dictionary<int, List<string>> movementsByPhase, int key)
     {
@@ -496,8 +492,7 @@ static partial class SynchroSignalImporter
     static string GetPhaseOwner(VISSIMSignalController sc, RBCPhase p)
     {
         var name = (p.SGName ?? string.Empty).Trim();
-        var v = string.Format(ResourceStrings.Lookup(1924383274), sc.ID, p.Number) + (name.Length > 0 ? ResourceStrings.Lookup(1924536494) + name + ResourceStrings.Lookup(1924536465) : string.Empty);
-        return v;
+        return string.Format(ResourceStrings.Lookup(1924383274), sc.ID, p.Number) + (name.Length > 0 ? ResourceStrings.Lookup(1924536494) + name + ResourceStrings.Lookup(1924536465) : string.Empty);
     }
     /// <summary>
     /// Returns the last space-separated token as a number, for example "SG 12" gives 12. It returns
@@ -588,8 +583,7 @@ static partial class SynchroSignalImporter
     static string JoinNumbers(IEnumerable<int> xi)
     {
         string ident = string.Join(ResourceStrings.Lookup(1924542309), xi);
-        string v = ident.Length > 0 ? ident : ResourceStrings.Lookup(1924544722);
-        return v;
+        return ident.Length > 0 ? ident : ResourceStrings.Lookup(1924544722);
     }
     /// <summary>
     /// Values differ only when they are at least 0.05 s apart. For example, 4.0 against 4.04 counts
@@ -618,7 +612,6 @@ static partial class SynchroSignalImporter
     internal static Point AveragePoint(IEnumerable<(long sgID, long linkID, Point p)> objectIDs)
     {
         var tuples = objectIDs.ToList();
-        Point v = new Point(tuples.Average(x => x.p.X), tuples.Average(x => x.p.Y));
-        return v;
+        return new Point(tuples.Average(x => x.p.X), tuples.Average(x => x.p.Y));
     }
 }

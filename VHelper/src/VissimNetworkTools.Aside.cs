@@ -15,13 +15,12 @@ internal static partial class VissimNetworkTools
     /// </summary>
     internal static int[] GetDrivingBehaviorIds(VISSIMNetwork a)
     {
-        int[] array = (
+        return (
             (
                 from kvp in a.DrivingBehaviorTypes
                 where rj.rll(kvp.Value.AffectsLatDirection)
                 select kvp.Value.ID
             )
         ).ToArray();
-        return array;
     }
 }

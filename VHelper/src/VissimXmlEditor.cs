@@ -422,8 +422,7 @@ internal static partial class VissimXmlEditor
         // as 0, and adds one. Numbers 3, 7 and a non-numeric one give 8, an empty parent gives 1,
         // and gaps are never reused.
         int d = parent.ChildNodes.OfType<XmlElement>().Where(need => need.LocalName == name).Select(need => int.TryParse(need.GetAttribute("no"), NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) ? value : 0).DefaultIfEmpty(0).Max();
-        string result = (d + 1).ToString(CultureInfo.InvariantCulture);
-        return result;
+        return (d + 1).ToString(CultureInfo.InvariantCulture);
     }
 
     private static void AppendWithIndent(XmlElement parent, XmlElement element)

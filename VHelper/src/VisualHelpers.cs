@@ -11,8 +11,7 @@ internal static class VisualHelpers
 {
     public static bool IsNetworkObject(object item)
     {
-        bool result = item is NodeLabel || item is VehicleInput2 || item is VHelper.VISSIMRouteEndMarker || item is VHelper.VISSIMSignalHead || item is VHelper.VISSIMStopSign || item is VHelper.VISSIMPriorityRule || item is VHelper.VISSIMConflictMarker || item is Detector || item is LanePosition || item is LinkConnector || item is LaneSpeedRecord || item is LaneSegment || item is LinkSettings || item is LaneInfo || item is LaneRecord || item is VHelper.VISSIMParkingLot || item is Intersection || item is MapElement || item is ElevatedObstacle;
-        return result;
+        return item is NodeLabel || item is VehicleInput2 || item is VHelper.VISSIMRouteEndMarker || item is VHelper.VISSIMSignalHead || item is VHelper.VISSIMStopSign || item is VHelper.VISSIMPriorityRule || item is VHelper.VISSIMConflictMarker || item is Detector || item is LanePosition || item is LinkConnector || item is LaneSpeedRecord || item is LaneSegment || item is LinkSettings || item is LaneInfo || item is LaneRecord || item is VHelper.VISSIMParkingLot || item is Intersection || item is MapElement || item is ElevatedObstacle;
     }
 
     public static bool TryInvokeForVisual(DrawingVisual visual, System.Action<DrawingVisual> onVisual, System.Action onAfterVisual, System.Action<object> onObject)

@@ -59,14 +59,13 @@ public abstract class VisualOverlayBase : FrameworkElement
 	{
 		// The three callbacks let the helper release a target, zero the stored ids, or raise
 		// StateChanged with a payload.
-		bool handled = VisualHelpers.TryInvokeForVisual(visual, delegate(DrawingVisual target)
+		return VisualHelpers.TryInvokeForVisual(visual, delegate(DrawingVisual target)
 		{
 			ReleaseVisual(target);
 		}, new Action(this.ResetState), delegate(object payload)
 		{
 			this.RaiseStateChanged(payload);
 		});
-		return handled;
 	}
 
 	private protected virtual HitTestFilterCallback GetHitTestFilter()

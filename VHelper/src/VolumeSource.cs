@@ -47,8 +47,7 @@ public sealed class VolumeSource {
     /// current culture, so ("A", 1.5, "B") gives A|B|1.5 where the decimal mark is a dot.
     /// </summary>
     public override string ToString() {
-        string result = this.Source + "|" + this.Name + "|" + this.Volume.ToString();
-        return result;
+        return this.Source + "|" + this.Name + "|" + this.Volume.ToString();
     }
 
     /// <summary>

@@ -36,8 +36,7 @@ public sealed class WorkspaceBuffers : ComponentBase
 
 	public double[] GetScores()
 	{
-		double[] result = this.scores;
-		return result;
+		return this.scores;
 	}
 
 	internal void SetWeights(double[] d)
@@ -47,8 +46,7 @@ public sealed class WorkspaceBuffers : ComponentBase
 
 	public double[] GetWeights()
 	{
-		double[] result = this.weights;
-		return result;
+		return this.weights;
 	}
 
 	internal void SetThresholds(double[] d)
@@ -58,8 +56,7 @@ public sealed class WorkspaceBuffers : ComponentBase
 
 	public double[] GetThresholds()
 	{
-		double[] result = this.thresholds;
-		return result;
+		return this.thresholds;
 	}
 
 	internal void SetRates(double[] d)
@@ -69,8 +66,7 @@ public sealed class WorkspaceBuffers : ComponentBase
 
 	public double[] GetRates()
 	{
-		double[] result = this.rates;
-		return result;
+		return this.rates;
 	}
 
 	internal void SetCounts(int[] xd)
@@ -80,8 +76,7 @@ public sealed class WorkspaceBuffers : ComponentBase
 
 	public int[] GetCounts()
 	{
-		int[] result = this.counts;
-		return result;
+		return this.counts;
 	}
 
 	internal void SetActiveMasks(List<bool[]> list)
@@ -91,8 +86,7 @@ public sealed class WorkspaceBuffers : ComponentBase
 
 	public List<bool[]> GetActiveMasks()
 	{
-		List<bool[]> result = this.activeMasks;
-		return result;
+		return this.activeMasks;
 	}
 
 	internal void SetVisitedMasks(List<bool[]> list)
@@ -102,8 +96,7 @@ public sealed class WorkspaceBuffers : ComponentBase
 
 	public List<bool[]> GetVisitedMasks()
 	{
-		List<bool[]> result = this.visitedMasks;
-		return result;
+		return this.visitedMasks;
 	}
 
 	internal void SetFrontierMasks(List<bool[]> list)
@@ -113,8 +106,7 @@ public sealed class WorkspaceBuffers : ComponentBase
 
 	public List<bool[]> GetFrontierMasks()
 	{
-		List<bool[]> result = this.frontierMasks;
-		return result;
+		return this.frontierMasks;
 	}
 
 	internal void SetClosedMasks(List<bool[]> list)
@@ -124,8 +116,7 @@ public sealed class WorkspaceBuffers : ComponentBase
 
 	public List<bool[]> GetClosedMasks()
 	{
-		List<bool[]> result = this.closedMasks;
-		return result;
+		return this.closedMasks;
 	}
 
 	internal void SetBlockedMasks(List<bool[]> list)
@@ -135,8 +126,7 @@ public sealed class WorkspaceBuffers : ComponentBase
 
 	public List<bool[]> GetBlockedMasks()
 	{
-		List<bool[]> result = this.blockedMasks;
-		return result;
+		return this.blockedMasks;
 	}
 
 	internal void SetReachMasks(List<bool[]> list)
@@ -146,8 +136,7 @@ public sealed class WorkspaceBuffers : ComponentBase
 
 	public List<bool[]> GetReachMasks()
 	{
-		List<bool[]> result = this.reachMasks;
-		return result;
+		return this.reachMasks;
 	}
 
 	internal override void Initialize()

@@ -185,8 +185,7 @@ internal static partial class XmlValueParser
         // Only an exact match of the trimmed text with an infinity token gives a nonzero value;
         // anything else, including null, gives 0.
         returnValue = trimmed == LanguageManager.GetString("VB_CHAR_Infinity_Positive") ? double.PositiveInfinity : trimmed == LanguageManager.GetString("VB_CHAR_Infinity_Negative") ? double.NegativeInfinity : 0;
-        bool pass = returnValue != 0;
-        return pass;
+        return returnValue != 0;
     }
 
 
@@ -243,8 +242,7 @@ internal static partial class XmlValueParser
         returnValue = string.Equals(trimmed, LanguageManager.GetString("VB_CHAR_True"), StringComparison.OrdinalIgnoreCase) || trimmed == LanguageManager.GetString("VB_CHAR_Lower_True");
         // True for either token set (case-insensitive or exact lower-case); any other text,
         // including null, returns false with returnValue false.
-        bool converted = returnValue || string.Equals(trimmed, LanguageManager.GetString("VB_CHAR_False"), StringComparison.OrdinalIgnoreCase) || trimmed == LanguageManager.GetString("VB_CHAR_Lower_False");
-        return converted;
+        return returnValue || string.Equals(trimmed, LanguageManager.GetString("VB_CHAR_False"), StringComparison.OrdinalIgnoreCase) || trimmed == LanguageManager.GetString("VB_CHAR_Lower_False");
     }
 
     /// <summary>
