@@ -129,10 +129,9 @@ namespace VHelper
 
     public override string ToString()
     {
-      var displayText = string.IsNullOrWhiteSpace(Name)
+      return string.IsNullOrWhiteSpace(Name)
         ? $"{ElementType}:{ElementId}"
         : Name;
-      return displayText;
     }
 
     #endregion Public properties

@@ -25,16 +25,13 @@ namespace VHelper
 
         public string ToTitleString()
         {
-            string output = "SimRun, DataCollectionMeasurementNumber, StartTime, EndTime, Vehicles, SpeedArithmetic, SpeedHarmonic, OccupancyRate, QueueDelay, DCPIDs";
-            return output;
+            return "SimRun, DataCollectionMeasurementNumber, StartTime, EndTime, Vehicles, SpeedArithmetic, SpeedHarmonic, OccupancyRate, QueueDelay, DCPIDs";
         }
         public override string ToString()
         {
-            string output = (SimRun + "," + ID.ToString() + ","
+            return (SimRun + "," + ID.ToString() + ","
                     + StartTime.ToString() + "," + EndTime.ToString() + "," + Vehicles.ToString() + "," + SpeedArithmetic.ToString(CultureInfo.InvariantCulture) + ","
                     + SpeedHarmonic.ToString(CultureInfo.InvariantCulture) + "," + OccupanyRate.ToString(CultureInfo.InvariantCulture) + "," + QueueDelay.ToString(CultureInfo.InvariantCulture) + "," + DCPIDsOutputString);
-
-            return output;
         }
 
 

@@ -25,7 +25,7 @@ namespace VHelper {
     public System.Windows.Visibility TextureSwatchVisibility { get; set; }
 
     public static DisplayTypeRow FromDisplayType(int number, aq displayType) {
-      var row = new DisplayTypeRow {
+      return new DisplayTypeRow {
         Number = number,
         ID = displayType.ID,
         Name = displayType.Name,
@@ -40,12 +40,10 @@ namespace VHelper {
         TextureBrush = System.Windows.Media.Brushes.LightGray,
         TextureSwatchVisibility = string.IsNullOrWhiteSpace(displayType.crm()) ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible,
       };
-      return row;
     }
 
     private static string FormatColor(System.Windows.Media.Color color) {
-      string returns = string.Format(ResourceStrings.GetString(752243339), color.A, color.R, color.G, color.B);
-      return returns;
+      return string.Format(ResourceStrings.GetString(752243339), color.A, color.R, color.G, color.B);
     }
 
     private static string FormatIdentifier(string value) {

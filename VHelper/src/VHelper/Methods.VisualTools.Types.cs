@@ -99,7 +99,7 @@ namespace VHelper
         /// </summary>
         public static VehicleTypeRow FromVehicleType(int number, VISSIMVehicleType vehicleType, VISSIMNetwork network)
         {
-            var r = new VehicleTypeRow
+            return new VehicleTypeRow
             {
                 Number = number,
                 ID = vehicleType.ID,
@@ -110,7 +110,6 @@ namespace VHelper
                 OccupancyDistribution = FormatReference(vehicleType.OccupancyDistributionID, network.OccupancyDistributions, x => x.Name),
                 Capacity = vehicleType.Capacity
             };
-            return r;
         }
 
         /// <summary>

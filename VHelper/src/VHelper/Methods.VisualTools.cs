@@ -134,9 +134,7 @@ namespace VHelper
 
                 // Example: t = 0.5 with dirty size 20 gives √(49 + 0.5 × 351) = √224.5 ≈ 14.98,
                 // whereas the midpoint of the two radii would be 13.5.
-                var divSize = Math.Sqrt(cleanSize * cleanSize + t * (dirtySize * dirtySize - cleanSize * cleanSize));
-
-                return divSize;
+                return Math.Sqrt(cleanSize * cleanSize + t * (dirtySize * dirtySize - cleanSize * cleanSize));
             }
         }
 

@@ -56,17 +56,15 @@ namespace VHelper
             configuration.NodeLabelFontSize = VHelper.Properties.Settings.Default.NodeLabelFontSize;
             configuration.ShowNodeLabels(CurrentFile().HideZeroValueNodeTurns);
 
-            NodeDiagramOptions options = configuration;
-            return options;
+            return configuration;
         }
 
         private Vector GaugeDirection(double value)
         {
-            Vector direction = GeometryHelper.RotateUnitVector(value,
+            return GeometryHelper.RotateUnitVector(value,
                 VHelper.Properties.Settings.Default.GaugeHalfCircle,
                 (double)VHelper.Properties.Settings.Default.GaugeMinValue,
                 (double)VHelper.Properties.Settings.Default.GaugeMaxValue);
-            return direction;
         }
 
         public void Reset()

@@ -99,16 +99,14 @@ namespace VHelper
 
         public double GetDemand(int i, int j)
         {
-            var returnvalue = Demand[i, j];
-            return returnvalue;
+            return Demand[i, j];
         }
 
         public double this[int index1, int index2]
         {
             get
             {
-                var returnvalue = Demand[index1, index2];
-                return returnvalue;
+                return Demand[index1, index2];
             }
             set
             {
@@ -123,8 +121,7 @@ namespace VHelper
 
         public double GetCost(int i, int j)
         {
-            var returnvalue = Cost[i, j];
-            return returnvalue;
+            return Cost[i, j];
         }
 
         public void SetRowTarget(int i, double value)

@@ -157,8 +157,7 @@ namespace VHelper
             {
                 // Reads the same storage as SetDemand, so index 0 returns the stored totals rather
                 // than a zone cell.
-                double value = Demand[index1, index2];
-                return value;
+                return Demand[index1, index2];
             }
             set
             {
@@ -316,8 +315,7 @@ namespace VHelper
             // The four values are passed by position as cell values, row targets, column targets
             // and locked-cell flags to the array overload, which performs all the dimension
             // checks.
-            ODDemandMatrix matrix = CreateFromZeroBasedGrid(matrixData.CloneDistances(), matrixData.ToLowerBoundArray(), matrixData.ToUpperBoundArray(), matrixData.CloneAdjacency());
-            return matrix;
+            return CreateFromZeroBasedGrid(matrixData.CloneDistances(), matrixData.ToLowerBoundArray(), matrixData.ToUpperBoundArray(), matrixData.CloneAdjacency());
         }
 
         /// <summary>
@@ -635,8 +633,7 @@ namespace VHelper
         {
             // NaN would already fail value >= 0.0; the infinity test is needed because positive
             // infinity passes that comparison.
-            bool isValid = !double.IsNaN(value) && !double.IsInfinity(value) && value >= 0.0;
-            return isValid;
+            return !double.IsNaN(value) && !double.IsInfinity(value) && value >= 0.0;
         }
 
         /// <summary>
@@ -1142,8 +1139,7 @@ namespace VHelper
             // Takes the larger of the absolute floor GetStepSize() and the relative share
             // |target|·GetTolerance(). Example: with step 0.01 and tolerance 1e-4, a target of 500
             // allows 0.05, while a target of 50 allows 0.01 because the floor wins.
-            double allowedError = Math.Max(options.GetStepSize(), Math.Abs(target) * options.GetTolerance());
-            return allowedError;
+            return Math.Max(options.GetStepSize(), Math.Abs(target) * options.GetTolerance());
         }
 
         /// <summary>
@@ -1159,8 +1155,7 @@ namespace VHelper
             // never causes division by zero. Example: error 0.5, target 0 and step 0.01 give 50;
             // with step 0 the denominator is 1e-12.
             double denominator = Math.Max(Math.Abs(target), Math.Max(options.GetStepSize(), 1e-12));
-            double relativeError = absoluteError / denominator;
-            return relativeError;
+            return absoluteError / denominator;
         }
 
         /// <summary>

@@ -87,8 +87,7 @@ namespace VHelper
         }
         public string Phase_To_String(int i)
         {
-            var Phase_String = Phases[i] != 0 ? $"{Phases[i]}" : string.Empty;
-            return Phase_String;
+            return Phases[i] != 0 ? $"{Phases[i]}" : string.Empty;
         }
     }
 }

@@ -123,18 +123,16 @@ namespace VHelper
 
         public String ToTitleString()
         {
-            String str = "TTMin,POIx,POIy,TTC,PET,DeltaV,DeltaS,conflictAngle,conflictType,Veh1ID,link,lane,length,width,angle,Veh2ID,link,lane,length,width,angle";
-            return str;
+            return "TTMin,POIx,POIy,TTC,PET,DeltaV,DeltaS,conflictAngle,conflictType,Veh1ID,link,lane,length,width,angle,Veh2ID,link,lane,length,width,angle";
         }
 
         public override String ToString()
         {
-            String str = String.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},{12}",
+            return String.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8},{9},{10},{11},{12}",
                 tMinTTC, ConflictType,
                 TTC, PET, ConflictAngle,
                 FirstVID, FirstLink, FirstLane, FirstLength,
                 SecondVID, SecondLink, SecondLane, SecondLength);
-            return str;
         }
 
         public static void ConvertSSAM2GeoJSON(string ssam_result_csv_file, VISSIMNetwork network)

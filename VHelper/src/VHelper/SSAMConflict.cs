@@ -248,11 +248,10 @@ namespace VHelper
         /// </summary>
         internal static string[] SplitCsvLine(string line)
         {
-            string[] parts = line.Split(new char[]
+            return line.Split(new char[]
             {
                 ','
             });
-            return parts;
         }
 
         /// <summary>

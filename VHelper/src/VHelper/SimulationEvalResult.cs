@@ -82,14 +82,13 @@ namespace VHelper
 
         public override string ToString()
         {
-            string retstr = SimRun + "," + TIMESTAMP + "," +
+            return SimRun + "," + TIMESTAMP + "," +
                 RandomSeed.ToString() + "," +
                 StartTime + "," +
                 EndTime.ToString() + "," +
                 VISSIMVER + "," +
                 FILENAME + "," +
                 DYNASSIGNCONV.ToString() + "," + COMMENT;
-            return retstr;
         }
     }
 }

@@ -126,9 +126,7 @@ namespace VHelper
             string[] tokens = link_id.Split(["_"], StringSplitOptions.None);
             int source = Convert.ToInt32(tokens[0]);
             int target = Convert.ToInt32(tokens[1]);
-            SynchroLink Link = GetLink(source, target);
-
-            return Link;
+            return GetLink(source, target);
         }
 
         public SynchroLink GetImaginaryLink(long source, long target)

@@ -211,8 +211,7 @@ namespace VHelper
             {
                 Phases.Add(phaseNumber, new SignalPhase(phaseNumber));
             }
-            SignalPhase phase = Phases[phaseNumber];
-            return phase;
+            return Phases[phaseNumber];
         }
 
         public MovementGroup GetBuildMovementPhases(string movement)

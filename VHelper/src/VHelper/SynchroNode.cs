@@ -203,8 +203,7 @@ namespace VHelper
             {
                 Phases.Add(phaseNumber, new SignalPhase(phaseNumber));
             }
-            var r = Phases[phaseNumber];
-            return r;
+            return Phases[phaseNumber];
         }
         /// <summary>
         /// Unlike GetBuildPhase, returns null for an unknown number and creates nothing.

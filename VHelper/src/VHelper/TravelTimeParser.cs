@@ -25,8 +25,7 @@ namespace VHelper
 
         public override string ToString()
         {
-            string str = SimRun + ";" + ID.ToString() + ";" + StartTime.ToString() + ";" + EndTime.ToString() + ";" + Vehicles.ToString() + ";" + TravelTime.ToString() + ";" + Distance.ToString();
-            return str;
+            return SimRun + ";" + ID.ToString() + ";" + StartTime.ToString() + ";" + EndTime.ToString() + ";" + Vehicles.ToString() + ";" + TravelTime.ToString() + ";" + Distance.ToString();
         }
 
 

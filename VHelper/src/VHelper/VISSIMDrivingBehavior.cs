@@ -381,9 +381,7 @@ namespace VHelper
 
         public override string ToString()
         {
-            var str = string.Format(StringTable.Lookup(114522518), ID, Name, Capacity);
-
-            return str;
+            return string.Format(StringTable.Lookup(114522518), ID, Name, Capacity);
         }
     }
 }

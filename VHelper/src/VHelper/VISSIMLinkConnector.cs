@@ -72,14 +72,13 @@ namespace VHelper
         {
             get
             {
-                var estimate = VolumeSegmentFactory.qfz(this.Network, this, Properties.Settings.Default.CalcVolumeBySegment, false);
-                return estimate;
+                return VolumeSegmentFactory.qfz(this.Network, this, Properties.Settings.Default.CalcVolumeBySegment, false);
             }
         }
 
         public VISSIMVolumebyVehicleType UserDefinedVolumeByVehicleType { get; } = new VISSIMVolumebyVehicleType(); //// 用户定义的，而非网络编辑器中的
 
-        public Bounds Bounds { get { var b = GeometryHelper.cuo(this.CenterLinePoints); return b; } }
+        public Bounds Bounds { get { return GeometryHelper.cuo(this.CenterLinePoints); } }
 
         private Envelope envelope;
 
@@ -136,8 +135,7 @@ namespace VHelper
 
         public double GetHourlyDemandbyVehicletypes()
         {
-            double d = this.GetVolumebyVehicletypes() * Network.DemandHourlyFactor;  
-            return d;
+            return this.GetVolumebyVehicletypes() * Network.DemandHourlyFactor;  
         }
 
         public int GetCapacity()
@@ -236,8 +234,7 @@ namespace VHelper
             get
             {
                 var pt = this.CenterLine3DPoints[CenterLine3DPoints.Count - 1];
-                var pt3d = pt.ToPoint3D();
-                return pt3d;
+                return pt.ToPoint3D();
             }
         }
 
@@ -245,16 +242,14 @@ namespace VHelper
         {
             get
             {
-                var pt = this.CenterLinePoints[CenterLinePoints.Count - 1];
-                return pt;
+                return this.CenterLinePoints[CenterLinePoints.Count - 1];
             }
         }
 
         public bool ContainPoint(Point pt)
         {
             this.SetPerimeterPoints();
-            var c = GeometryHelper.cuo(pt, PerimeterPoints);
-            return c;
+            return GeometryHelper.cuo(pt, PerimeterPoints);
         }
 
         public string DesiredDirection { get; set; } = "*";
@@ -989,8 +984,7 @@ namespace VHelper
             var n = this.CenterLinePoints.Count;
             var v0 = this.GetPointFromIndex(1) - this.GetPointFromIndex(0);
             var v2 = this.GetPointFromIndex(n-1) - this.GetPointFromIndex(n - 2);
-            var angle = Vector.AngleBetween(v0, v2);
-            return angle;
+            return Vector.AngleBetween(v0, v2);
         }
         public void ClearVolumeByVehicleType(List<VISSIMVehicleType> vehicleTypes)
         {
@@ -1001,14 +995,12 @@ namespace VHelper
 
         public int GetIndexFromDistance(double distance, bool useFirst = true)
         {
-            var index = GeometryHelper.cuo(this.CenterLinePoints, distance, useFirst);
-            return index;
+            return GeometryHelper.cuo(this.CenterLinePoints, distance, useFirst);
         }
 
         public Point GetPointFromDistance(double distance)
         {
-            var p = GeometryHelper.cuo(this.CenterLinePoints, distance);
-            return p;
+            return GeometryHelper.cuo(this.CenterLinePoints, distance);
         }
 
         public double GetDistanceFromAnyPoint(Point pt)
@@ -1018,16 +1010,13 @@ namespace VHelper
             var segmentIndex = closestDetails.Item1;
             var closestPoint = closestDetails.Item2;
             
-            var d = this.GetDistanceFromCLPoint(segmentIndex, closestPoint);
-            return d;
+            return this.GetDistanceFromCLPoint(segmentIndex, closestPoint);
         }
 
         public double GetDistanceFromCLPoint(int segIndex, Point centerLinePoint)
         {
             var distance = this.GetDistanceFromIndex(segIndex);
-            var truedistance = distance + GeometryHelper.cuo(this.CenterLinePoints[segIndex], centerLinePoint);  
-
-            return truedistance;
+            return distance + GeometryHelper.cuo(this.CenterLinePoints[segIndex], centerLinePoint);  
         }
 
         public double GetDistanceFromIndex(int segIndex)  ////从起点处至指定节点的距离
@@ -1058,14 +1047,12 @@ namespace VHelper
                 }
             }
 
-            var returnTuple = Tuple.Create(segIndex, closestPoint, closestDist);
-            return returnTuple;
+            return Tuple.Create(segIndex, closestPoint, closestDist);
         }
         public Point GetPointFromDistanceAndLane(double distance, int laneID)
         {          
             var p = this.GetPointFromDistance(distance);
-            var pp = this.GetLaneCenterPointFrom_LinkCLPoint(p, distance, laneID);
-            return pp;
+            return this.GetLaneCenterPointFrom_LinkCLPoint(p, distance, laneID);
         }
 
         public Point GetPointFromIndex(int index)
@@ -1074,8 +1061,7 @@ namespace VHelper
                 index = 0;
             else if (index > this.CenterLinePoints.Count - 1)
                 index = this.CenterLinePoints.Count - 1;
-            var p = this.CenterLinePoints[index];
-            return p;
+            return this.CenterLinePoints[index];
         }
 
         public virtual int GetGraphSegmentIndexFromDistance(double distance, bool isExit = true)
@@ -1172,8 +1158,7 @@ namespace VHelper
         /// <returns></returns>
         public Vector GetVectorFromIndex(int i)
         {
-            var v = GeometryHelper.aczy(this.CenterLinePoints, i);
-            return v;
+            return GeometryHelper.aczy(this.CenterLinePoints, i);
         }
 
         /// <summary>
@@ -1183,8 +1168,7 @@ namespace VHelper
         /// <returns></returns>
         public Vector GetVectorFromDistance(double distance)
         {
-            var v = GeometryHelper.aczw(this.CenterLinePoints,distance);
-            return v;
+            return GeometryHelper.aczw(this.CenterLinePoints,distance);
         }
 
        
@@ -1202,8 +1186,7 @@ namespace VHelper
             
             if (lane >= 0 && lane < NumofLanes && LaneGeometry.geg(this, out var geometry)) // 20220116 增加 poc
             {
-                var pt_ln = geometry.adma(lane, distance);
-                return pt_ln;
+                return geometry.adma(lane, distance);
             }
           
             if (NumofLanes == 1) //// 单车道
@@ -1223,8 +1206,7 @@ namespace VHelper
                 width += LaneWidth[i];
             width += LaneWidth[lane] / 2.0f;
 
-            var lanePoint = GeometryHelper.cuo(center, vector0, width, BandwidthSide.Left); //// 为指定距离计算车道的中心线坐标
-            return lanePoint;
+            return GeometryHelper.cuo(center, vector0, width, BandwidthSide.Left); //// 为指定距离计算车道的中心线坐标
         }
 
         public void SetCenterLanePoints_onEachLane(bool ignoreFrontEnd = false, bool isConnector = false)

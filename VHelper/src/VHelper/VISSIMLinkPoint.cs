@@ -109,13 +109,11 @@ namespace VHelper
         }
         public Point3D ToPoint3D()
         {
-            Point3D result = new Point3D(this.X, this.Y, this.Z);
-            return result;
+            return new Point3D(this.X, this.Y, this.Z);
         }
         public Point To2DPoint()
         {
-            Point result = new Point(this.X, this.Y);
-            return result;
+            return new Point(this.X, this.Y);
         }
     }
 }

@@ -173,8 +173,7 @@ namespace VHelper
                 }
             }
             {
-                System.Collections.Generic.List<QueueCounterRecord> collected = results;
-                return collected;
+                return results;
             }
         }
         /// <summary>Every route of every routing decision (CombinedRoutingDecisions).</summary>
@@ -211,8 +210,7 @@ namespace VHelper
             mapX = RoundToScale(mapX, refPointMap.X);
             double netX = (mapX - refPointMap.X) / scaling + refPointNet.X;
             double netY = (mapY - refPointMap.Y) / scaling + refPointNet.Y;
-            System.Windows.Point result = new System.Windows.Point(netX, netY);
-            return result;
+            return new System.Windows.Point(netX, netY);
         }
         private static double RoundToScale(double value, double reference)
         {

@@ -166,8 +166,7 @@ namespace VHelper
             var normal = link.GetDirectionAt(vehiclePosition);
             normal.Normalize();
             var driveLeft = link.IsLeftHandTraffic() ? new Vector(normal.Y, -normal.X) : new Vector(-normal.Y, normal.X);
-            var point = link.GetPointAt(vehiclePosition) + driveLeft * leftOffset;
-            return point;
+            return link.GetPointAt(vehiclePosition) + driveLeft * leftOffset;
         }
     }
 }

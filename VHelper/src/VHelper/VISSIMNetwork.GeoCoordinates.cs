@@ -17,21 +17,18 @@ namespace VHelper
 	{
 		public Point LatLongToNormalizedVissimXYBeforeBoundsYFlip(double lat, double lng)
 		{
-			Point pt = LatLongToXY(lat, lng, RefPointMap, RefPointNet);
-			return pt;
+			return LatLongToXY(lat, lng, RefPointMap, RefPointNet);
 		}
 
 		public Point LatLongToVHelperXY(double lat, double lng)
 		{
 			Point pt = LatLongToNormalizedVissimXYBeforeBoundsYFlip(lat, lng);
-			Point result = new Point(pt.X, Frame.ToScreenY(pt.Y));
-			return result;
+			return new Point(pt.X, Frame.ToScreenY(pt.Y));
 		}
 
 		public Point LatLongToVissimXY(double lat, double lng)
 		{
-			Point pt = LatLongToXY(lat, lng, RefPointMap, OriginalVISSIMRefPointNet);
-			return pt;
+			return LatLongToXY(lat, lng, RefPointMap, OriginalVISSIMRefPointNet);
 		}
 
 		public static Point XYToLongLat(double ptx, double pty, Point refPointMap, Point refPointNet)
@@ -45,34 +42,29 @@ namespace VHelper
 				lng -= Math.Sign(lng) * 360.0;
 			}
 			double lat = (Math.Atan(Math.Exp(1.001120232 * pty2 / 6378137.0)) * 2.0 - Math.PI / 2.0) / 0.017453292519943295;
-			Point pt = new Point(lng, lat);
-			return pt;
+			return new Point(lng, lat);
 		}
 
 		public Point InternalXYToLongLat(double ptx, double pty)
 		{
-			Point pt = XYToLongLat(ptx, pty, RefPointMap, RefPointNet);
-			return pt;
+			return XYToLongLat(ptx, pty, RefPointMap, RefPointNet);
 		}
 
 		public Point VissimXYToLongLat(double ptx, double pty)
 		{
-			Point pt = XYToLongLat(ptx, pty, RefPointMap, OriginalVISSIMRefPointNet);
-			return pt;
+			return XYToLongLat(ptx, pty, RefPointMap, OriginalVISSIMRefPointNet);
 		}
 
 		public static Point LatLongToMercator(double lat, double lng)
 		{
 			double x = lng * 6378137.0 * 0.017453292519943295 / 1.001120232;
 			double y = Math.Log(Math.Tan((lat * Math.PI / 180.0 + Math.PI / 2.0) / 2.0)) * 6378137.0 / 1.001120232;
-			Point pt = new Point(x, y);
-			return pt;
+			return new Point(x, y);
 		}
 
 		public Point PointToLongLat(Point pt)
 		{
-			Point pt2 = InternalXYToLongLat(pt.X, pt.Y);
-			return pt2;
+			return InternalXYToLongLat(pt.X, pt.Y);
 		}
 
 		public void HandleMergeDivergeConnectors()

@@ -68,8 +68,7 @@ namespace VHelper
             double a = (2 * Math.Atan(Math.Exp(1.001120232
                     * refPointMap.Y / 6378137.0)) - 1.5707963267948966)
                     * 180 / Math.PI;
-            double b = 1 / Math.Cos(a / 180 * Math.PI);
-            return b;
+            return 1 / Math.Cos(a / 180 * Math.PI);
         }
         private void SetLinkConnectors(SortedDictionary<long, VISSIMLinkConnector> a)
         {

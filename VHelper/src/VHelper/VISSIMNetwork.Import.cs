@@ -408,8 +408,7 @@ namespace VHelper
     public int GetVehicleInputCount()
     {
       // Delegates to the static overload; no inputs yields 0.
-      var result = GetVehicleInputCount(VehicleInputs?.Values);
-      return result;
+      return GetVehicleInputCount(VehicleInputs?.Values);
     }
     /// <returns>Count of actual vehicle inputs.</returns>
     public static int GetVehicleInputCount(IEnumerable<VehicleInput>? vehicleInputs)

@@ -29,8 +29,7 @@ namespace VHelper
             // Keeps only inputs whose composition passes IsVehicleCompositionKnown, then removes
             // duplicate link IDs and sorts them ascending; two inputs on link 7 and one on link 3
             // give [3, 7].
-            var List = VehicleInputs.Values.Where(IsVehicleCompositionKnown).Select(x => x.LinkID).Distinct().OrderBy(x => x).ToList();
-            return List;
+            return VehicleInputs.Values.Where(IsVehicleCompositionKnown).Select(x => x.LinkID).Distinct().OrderBy(x => x).ToList();
         }
 
         public void DeleteAllVehicleCompositions()

@@ -355,8 +355,7 @@ namespace VHelper
         {
             // Building first means callers always receive edges for the current setting.
             EnsureNavigationGraphBuilt();
-            var edges = navigationGraph.Edges;
-            return edges;
+            return navigationGraph.Edges;
         }
 
         public void EnsureNavigationGraphBuilt()
@@ -655,8 +654,7 @@ namespace VHelper
             // The key is formatted with the invariant culture, so equal edges give equal strings
             // whatever the current locale. It combines link ID, start distance and end distance,
             // so edges that differ in any of these are told apart.
-            var str = string.Format(CultureInfo.InvariantCulture, ResourceStrings.Lookup(1924151832), edgeTag.GetLink().ID, edgeTag.StartDistance, edgeTag.GetEndDistance());
-            return str;
+            return string.Format(CultureInfo.InvariantCulture, ResourceStrings.Lookup(1924151832), edgeTag.GetLink().ID, edgeTag.StartDistance, edgeTag.GetEndDistance());
         }
 
         /// <summary>
@@ -722,8 +720,7 @@ namespace VHelper
             var costCalculator = new EdgeCostCalculator();
             costCalculator.Network = this;
             costCalculator.vehicleClassInfo = costMode;
-            Func<TaggedEdge<LocationDistance, LinkSegment>, double> res = costCalculator.GetEdgeCost;
-            return res;
+            return costCalculator.GetEdgeCost;
         }
     }
 }

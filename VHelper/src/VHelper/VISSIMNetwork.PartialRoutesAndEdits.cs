@@ -686,8 +686,7 @@ namespace VHelper
             // The perpendicular is rotated one way for normal links and the opposite way for
             // flagged links, so the side the lanes are counted from flips with the flag.
             Vector normal = link.IsFlagged() ? new Vector(direction.Y, -direction.X) : new Vector(-direction.Y, direction.X);
-            var result = link.GetPointAtDistance(distance) + (normal * offset);
-            return result;
+            return link.GetPointAtDistance(distance) + (normal * offset);
         }
 
         #region Collection
@@ -703,8 +702,7 @@ namespace VHelper
                 Interlocked.CompareExchange(ref PathFinderInstance, new NetworkStateTracker(this), null);
             }
 
-            NetworkStateTracker host = PathFinderInstance;
-            return host;
+            return PathFinderInstance;
         }
 
         /// <summary>

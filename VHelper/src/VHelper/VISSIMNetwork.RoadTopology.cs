@@ -116,8 +116,7 @@ namespace VHelper
                     
                 }
             }
-            List<Point> pts = new List<Point>() { basePt, leftPt };
-            return pts;
+            return new List<Point>() { basePt, leftPt };
         }
 
         /// <summary>

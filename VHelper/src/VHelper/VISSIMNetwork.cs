@@ -241,7 +241,7 @@ public partial class VISSIMNetwork
 		// Rows are built in a fixed order, and EvaluationConfigurationAsTable prints them in that
 		// order. A blank comment shows a placeholder text. A SimBreakAt of zero or less shows the
 		// same text used for a false RetroSync.
-		List<EvaluationItem> list = new List<EvaluationItem>
+		return new List<EvaluationItem>
 		{
 			BuildEvaluationItem(ResourceStrings.Lookup(1924141177), string.IsNullOrWhiteSpace(vISSIMSimulationSetting.Comment) ? ResourceStrings.Lookup(1924416239) : vISSIMSimulationSetting.Comment, null),
 			BuildEvaluationItem(ResourceStrings.Lookup(1924285111), vISSIMSimulationSetting.SimPeriod.ToString(ResourceStrings.Lookup(1924548024), currentCulture) + ResourceStrings.Lookup(1924544811), null),
@@ -256,7 +256,6 @@ public partial class VISSIMNetwork
 			BuildEvaluationItem(ResourceStrings.Lookup(1924141414), (vISSIMSimulationSetting.SimBreakAt > 0) ? (vISSIMSimulationSetting.SimBreakAt.ToString(ResourceStrings.Lookup(1924548024), currentCulture) + ResourceStrings.Lookup(1924544811)) : ResourceStrings.Lookup(1924554083), null),
 			BuildEvaluationItem(ResourceStrings.Lookup(1924141399), vISSIMSimulationSetting.UseAllCores ? ResourceStrings.Lookup(1924141389) : vISSIMSimulationSetting.NumCores.ToString(currentCulture), null)
 		};
-		return list;
 	}
 
 	/// <summary>
@@ -296,7 +295,7 @@ public partial class VISSIMNetwork
 		VISSIMEval obj = VISSIMEval ?? new VISSIMEval();
 		// Five evaluations in a fixed order. Only the link evaluation row can carry a starting
 		// note, shown when its results are per lane.
-		List<EvaluationSetting> list = new List<EvaluationSetting>
+		return new List<EvaluationSetting>
 		{
 			BuildEvaluationSetting(ResourceStrings.Lookup(1924540278), obj.LinkEvalEnabled, obj.LinkEvalStartTime, obj.LinkEvalEndTime, obj.LinkEvalInterval, obj.LinkEvalResultsIsPerLane ? ResourceStrings.Lookup(1924140338) : null),
 			BuildEvaluationSetting(ResourceStrings.Lookup(1924140323), obj.DataCollectionEnabled, obj.DataCollectionStartTime, obj.DataCollectionEndTime, obj.DataCollectionInterval, null),
@@ -304,7 +303,6 @@ public partial class VISSIMNetwork
 			BuildEvaluationSetting(ResourceStrings.Lookup(1924356037), obj.TravelTimeEnabled, obj.TravelTimeStartTime, obj.TravelTimeEndTime, obj.TravelTimeInterval, null),
 			BuildEvaluationSetting(ResourceStrings.Lookup(1924484474), obj.QueueEnabled, obj.QueueStartTime, obj.QueueEndTime, obj.QueueInterval, null)
 		};
-		return list;
 	}
 
 	/// <summary>

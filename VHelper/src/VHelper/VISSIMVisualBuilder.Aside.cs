@@ -254,11 +254,10 @@ namespace VHelper
         /// </summary>
         private static ItemFilterState SelectPrimaryQueue(IEnumerable<ItemFilterState> entries)
         {
-            var path = entries.OrderByDescending(e => e.HasVehicleTurningBay)
+            return entries.OrderByDescending(e => e.HasVehicleTurningBay)
                 .ThenByDescending(QueueLengthShare).ThenByDescending(QueueDurationShare).ThenBy(SumTurnAngles)
                 .ThenBy(e => e.Name)
                 .First();
-            return path;
         }
 
         /// <summary>
@@ -269,8 +268,7 @@ namespace VHelper
         private static double QueueLengthShare(ItemFilterState entry)
         {
             var num1 = entry.GetItems().Sum(segment => segment.Width);
-            var num2 = num1 <= 0.0 ? 0.0 : entry.GetItems().Sum(segment => segment.Width * segment.GetStart()) / num1;
-            return num2;
+            return num1 <= 0.0 ? 0.0 : entry.GetItems().Sum(segment => segment.Width * segment.GetStart()) / num1;
         }
 
         /// <summary>
@@ -280,8 +278,7 @@ namespace VHelper
         private static double QueueDurationShare(ItemFilterState entry)
         {
             var num1 = entry.GetItems().Sum(segment => segment.Width);
-            var num2 = num1 <= 0.0 ? 0.0 : entry.GetItems().Sum(segment => segment.Width * segment.GetEnd()) / num1;
-            return num2;
+            return num1 <= 0.0 ? 0.0 : entry.GetItems().Sum(segment => segment.Width * segment.GetEnd()) / num1;
         }
 
         /// <summary>
@@ -468,8 +465,7 @@ namespace VHelper
             num1.Add(segment.GetItem().GetPointAtDistance(segment.GetEnd()));
             // Consecutive equal points are dropped, for example when a vertex coincides with the
             // start. Repeated points would give zero-length offset directions.
-            var num2 = num1.Where((a, i) => i == 0 || num1[i - 1] != a).ToList();
-            return num2;
+            return num1.Where((a, i) => i == 0 || num1[i - 1] != a).ToList();
         }
 
         private static double GetConnectorWidth(LinkModel link, double distance)

@@ -129,8 +129,7 @@ namespace VHelper
         /// </summary>
         internal static DrawingVisual CreateHighlightVisual(object o, double opac, long startTimeMs)
         {
-            DrawingVisual drawingVisual = CreatePathVisual(o, opac, Brushes.Yellow, true, startTimeMs);
-            return drawingVisual;
+            return CreatePathVisual(o, opac, Brushes.Yellow, true, startTimeMs);
         }
         /// <summary>
         /// Merges the highlight drawings of several links into one visual that cannot be
@@ -170,8 +169,7 @@ namespace VHelper
         {
             SolidColorBrush solidColorBrush = new SolidColorBrush(Color.FromArgb(180, 0, 0, 0));
             solidColorBrush.Freeze();
-            DrawingVisual drawingVisual = CreatePathVisual(item, scale, solidColorBrush, false, 0L);
-            return drawingVisual;
+            return CreatePathVisual(item, scale, solidColorBrush, false, 0L);
         }
         /// <summary>
         /// Returns null for a null source. Otherwise it wraps a widened, stroke-only copy of the

@@ -131,8 +131,7 @@ public partial class VISSIMVisualBuilder
 
     internal static bool ResolveOverride(bool defaultValue, bool suppress, bool force)
     {
-        bool result = (force ? true : ((!suppress) ? defaultValue : false));
-        return result;
+        return (force ? true : ((!suppress) ? defaultValue : false));
     }
 
     private void DrawSpeedColoredLanes(DrawingContext context, LinkConnector link)

@@ -44,8 +44,7 @@ namespace VHelper
             }
 
             container.Children.Add(content);
-            DrawingVisual result = container;
-            return result;
+            return container;
         }
 
         /// <summary>
@@ -66,8 +65,7 @@ namespace VHelper
         private double MeasureLabelFontSize(string text, Brush brush, TextAlignment alignment, double laneWidth, double padding)
         {
             Tuple<double, double> size = this.MeasureText(text, 1, brush, alignment);
-            double fontSize = laneWidth * 0.7 / (size.Item2 + padding * 2);
-            return fontSize;
+            return laneWidth * 0.7 / (size.Item2 + padding * 2);
         }
 
         /// <summary>
@@ -349,8 +347,7 @@ namespace VHelper
         private LinkModel GetVisibleRoad(long linkId)
         {
             LinkModel road = Network.GetRoad(linkId);
-            LinkModel visible = road != null && Network.LCLevelVisible(road.ID, road.Level) ? road : null;
-            return visible;
+            return road != null && Network.LCLevelVisible(road.ID, road.Level) ? road : null;
         }
 
         /// <summary>
@@ -766,8 +763,7 @@ namespace VHelper
         /// </summary>
         private static Brush GetConflictBrush(ConflictDisplayType status)
         {
-            Brush brush = status == ConflictDisplayType.ConflictActive ? Brushes.Red : status == ConflictDisplayType.Yield ? Brushes.Lime : Brushes.Yellow;
-            return brush;
+            return status == ConflictDisplayType.ConflictActive ? Brushes.Red : status == ConflictDisplayType.Yield ? Brushes.Lime : Brushes.Yellow;
         }
 
         /// <summary>

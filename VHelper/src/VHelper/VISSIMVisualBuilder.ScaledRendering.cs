@@ -23,8 +23,7 @@ namespace VHelper
         /// <param name="selectedLCIDs"></param>
         internal static DrawingVisual RenderObjectVisual(object selectedLCIDs, double scale)
         {
-            var drawingVisual = RenderLinkConnector(selectedLCIDs, scale, Brushes.Yellow, true);
-            return drawingVisual;
+            return RenderLinkConnector(selectedLCIDs, scale, Brushes.Yellow, true);
         }
 
 
@@ -50,8 +49,7 @@ namespace VHelper
         {
             var underlayBrush = new SolidColorBrush(Color.FromArgb(180, 0, 0, 0));
             underlayBrush.Freeze();
-            var drawingVisual = RenderLinkConnector(selectedLCIDs, scale, underlayBrush, false);
-            return drawingVisual;
+            return RenderLinkConnector(selectedLCIDs, scale, underlayBrush, false);
         }
 
         /// <summary>
@@ -452,8 +450,7 @@ namespace VHelper
         static double ComputeQueueShare(QueueItem part)
         {
             var total = part.Vehicles.Sum(vehicle => vehicle.Length);
-            var share = total <= 0 ? 0 : part.Vehicles.Sum(vehicle => vehicle.QueueLength) / total;
-            return share;
+            return total <= 0 ? 0 : part.Vehicles.Sum(vehicle => vehicle.QueueLength) / total;
         }
     }
 }

@@ -218,8 +218,7 @@ namespace VHelper
 
         private static Brush ConflictBrush(ConflictDisplayType state)
         {
-            Brush brush = state == ConflictDisplayType.red ? System.Windows.Media.Brushes.Red : (state == ConflictDisplayType.green) ? System.Windows.Media.Brushes.Lime : System.Windows.Media.Brushes.Yellow;
-            return brush;
+            return state == ConflictDisplayType.red ? System.Windows.Media.Brushes.Red : (state == ConflictDisplayType.green) ? System.Windows.Media.Brushes.Lime : System.Windows.Media.Brushes.Yellow;
         }
 
         private static void ParseConflictStates(string status, out ConflictDisplayType brushStart, out ConflictDisplayType brushEnd)
@@ -393,8 +392,7 @@ namespace VHelper
         #region BuildVolumeNetwork
         internal static bool IsBandwidthCalculated(bool help, VolumeBandwidthMode mode)
         {
-            bool enable = help && mode == VolumeBandwidthMode.Calculated;
-            return enable;
+            return help && mode == VolumeBandwidthMode.Calculated;
         }
 
         internal void RefreshVolumeVisuals()

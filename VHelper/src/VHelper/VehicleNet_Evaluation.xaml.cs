@@ -40,9 +40,8 @@ namespace VHelper
         }
         public override string ToString()
         {
-            string str = this.SimRun + "\t" + this.StartTime.ToString() + "\t" + this.EndTime.ToString() + "\t" + this.AverageDelay.ToString() + "\t" + this.AverageStops.ToString() + "\t" + this.AverageSpeed.ToString() + "\t" + this.AverageDelayStop.ToString() + "\t" + this.TotalDistance.ToString() + "\t" + this.TotalTravelTime.ToString() + "\t" + this.TotalDelay.ToString() + "\t" +
+            return this.SimRun + "\t" + this.StartTime.ToString() + "\t" + this.EndTime.ToString() + "\t" + this.AverageDelay.ToString() + "\t" + this.AverageStops.ToString() + "\t" + this.AverageSpeed.ToString() + "\t" + this.AverageDelayStop.ToString() + "\t" + this.TotalDistance.ToString() + "\t" + this.TotalTravelTime.ToString() + "\t" + this.TotalDelay.ToString() + "\t" +
                 this.TotalStops.ToString() +"\t" + this.TotalDelayStop.ToString() + "\t" + this.VehicleActive.ToString() + "\t" + this.VehicleArrived.ToString() + "\t" + this.LatentDelay.ToString() + "\t" + this.LatentDemand.ToString();
-            return str;
         }
     }
 }
