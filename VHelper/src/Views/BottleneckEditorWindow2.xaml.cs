@@ -633,13 +633,12 @@ namespace Views
             DataTrigger h = new DataTrigger { Binding = new Binding(flagProperty + suffix), Value = true };
             h.Setters.Add(new Setter(TextBlock.FontWeightProperty, FontWeights.Bold));
             global.Triggers.Add(h);
-            DataGridTextColumn column = new DataGridTextColumn
+            return new DataGridTextColumn
             {
                 Header = new TextBlock { Text = header, ToolTip = toolTip },
                 Binding = new Binding(property + suffix),
                 ElementStyle = global
             };
-            return column;
         }
 
         internal void SelectZoneTab() => Tabs.SelectedItem = TabSegments;

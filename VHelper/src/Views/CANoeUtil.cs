@@ -83,8 +83,7 @@ public sealed class TrackEntry
 
     public TrackEntry Clone()
     {
-        TrackEntry trackEntry = (TrackEntry)this.MemberwiseClone();
-        return trackEntry;
+        return (TrackEntry)this.MemberwiseClone();
     }
 }
 

@@ -73,7 +73,7 @@ namespace Views
             fieldTimesGrid.CommitEdit(DataGridEditingUnit.Row, true);
             // Only rows with a free-flow speed above zero become inputs, so times typed for a row
             // without a speed are not collected. Observed times are ordered by start time.
-            var inputs = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(_lines, row => row.FreeFlowSpeed > 0), row => new VHelper.Calibration.CalibrationTravelTimeInput
+            return System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(_lines, row => row.FreeFlowSpeed > 0), row => new VHelper.Calibration.CalibrationTravelTimeInput
             {
                 Measurement = row.Measurement,
                 Name = row.Name,
@@ -86,7 +86,6 @@ namespace Views
                     Seconds = value.Value
                 }))
             }));
-            return inputs;
         }
 
         // Moved aside: RunReportAsync stands nowhere (where the run results, traffic data and

@@ -120,9 +120,7 @@ namespace Views
         private static string BuildCacheKey(string path) // Dùng (kích thước|thời điểm đổi) làm khóa cache song song với đường dẫn
         {
             var info = new FileInfo(path);
-            var res = info.FullName + "|" + info.Length + "|" + info.LastWriteTimeUtc.Ticks;
-
-            return res;
+            return info.FullName + "|" + info.Length + "|" + info.LastWriteTimeUtc.Ticks;
         }
 
         private static string BuildCacheKey(string left, string right, decimal value)

@@ -721,8 +721,7 @@ partial class CorridorAnalysisWindow {
 			albl = o.snv();
 			albh = o.snw();
 			arterialMappingStatus = CorridorAnalyzer.rpa(o);
-			List<NetworkElement> result = o.GetElements();
-			return result;
+			return o.GetElements();
 		}
         }
 
@@ -922,8 +921,7 @@ partial class CorridorAnalysisWindow {
 				dictionary2[corridorDemandClass] = new MatrixResult(values, list2);
 				dictionary[corridorDemandClass] = CorridorAnalyzer.rpa(list, list2, values, odPairFilter);
 			}
-			List<CountComparison2> result = CorridorAnalyzer.rpa(CorridorODZones, dictionary2, list, dictionary, assignment);
-			return result;
+			return CorridorAnalyzer.rpa(CorridorODZones, dictionary2, list, dictionary, assignment);
 		}
         }
 
@@ -935,8 +933,7 @@ partial class CorridorAnalysisWindow {
             string BuildReportText()  		{
 			List<NetworkElement> odZones = GetDisplayZones(false);
 			ReapplyOdmeResults();
-			string result = CorridorReport.BuildFullReport(odZones, odPairFilter, HasEligibleDemandPaths, zoneNamesById, albl, GetNetwork(), Corridors, exportEntries, searchCriteria, connectorRecords, SelectedCorridor?.ArterialObservedFlows, ArterialTurnMovementRows);
-			return result;
+			return CorridorReport.BuildFullReport(odZones, odPairFilter, HasEligibleDemandPaths, zoneNamesById, albl, GetNetwork(), Corridors, exportEntries, searchCriteria, connectorRecords, SelectedCorridor?.ArterialObservedFlows, ArterialTurnMovementRows);
 		}
         }
 
@@ -1486,7 +1483,7 @@ partial class CorridorAnalysisWindow {
             {
                 VisualTree = panel
             };
-            System.Windows.Controls.DataGridTemplateColumn column = new System.Windows.Controls.DataGridTemplateColumn
+            return new System.Windows.Controls.DataGridTemplateColumn
             {
                 Header = header,
                 Width = new System.Windows.Controls.DataGridLength(90d),
@@ -1495,7 +1492,6 @@ partial class CorridorAnalysisWindow {
                 CellEditingTemplate = editingTemplate,
                 ClipboardContentBinding = GridColumnFactory.ror(index)
             };
-            return column;
         }
         }
 
@@ -1505,8 +1501,7 @@ partial class CorridorAnalysisWindow {
         {
             __result = CreateTextColumn(header, index, valuePath, format);
             System.Windows.Controls.DataGridTemplateColumn CreateTextColumn(string header, int index, string valuePath, string format)          {
-            System.Windows.Controls.DataGridTemplateColumn column = GridColumnFactory.ror(header, index, valuePath, format);
-            return column;
+            return GridColumnFactory.ror(header, index, valuePath, format);
         }
         }
 
@@ -2354,9 +2349,8 @@ partial class CorridorAnalysisWindow {
         {
             __result = JoinZoneNames(zones);
             string JoinZoneNames(IEnumerable<NetworkElement> zones)          {
-            string summary = ((zones == null) ? string.Empty : string.Join(", ", from zone in zones.OrderBy((NetworkElement item) => item.Sequence)
+            return ((zones == null) ? string.Empty : string.Join(", ", from zone in zones.OrderBy((NetworkElement item) => item.Sequence)
                                                                               select zone.TargetLinkID.Value));
-            return summary;
         }
         }
 
@@ -2603,15 +2597,13 @@ partial class CorridorAnalysisWindow {
             out bool returnedAllPaths)  {
             var expectedPaths = experiment.Paths.Where(path => !path.IsArterialGeneralPurposeFlow).ToList();
             expectedPathCount = expectedPaths.Count;
-            List<SegmentLaneSet> odVolumes = FreewayRouting.BuildODVolumesFromCalculatedVolumes(
+            return FreewayRouting.BuildODVolumesFromCalculatedVolumes(
                 visNet,
                 expectedPaths,
                 CorridorBuilder.CollectLinkIds(experiment.Corridor),
                 VHelperFile.WorkingPeriodStartTime,
                 out returnedAllPaths,
                 CorridorLinkCollector.CollectAllLinks(experiment.Corridor));
-
-            return odVolumes;
         }
         }
 

@@ -173,8 +173,7 @@ namespace Views
         /// </summary>
         private CorridorResultAssigner CreateOdCalculator()
         {
-            CorridorResultAssigner result = new CorridorResultAssigner(GetNetwork(), SelectedCorridor, VHelperFile?.WorkingPeriodStartTime ?? 0);
-            return result;
+            return new CorridorResultAssigner(GetNetwork(), SelectedCorridor, VHelperFile?.WorkingPeriodStartTime ?? 0);
         }
 
         /// <summary>

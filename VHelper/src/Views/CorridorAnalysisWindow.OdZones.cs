@@ -174,8 +174,7 @@ namespace Views
 			// The cache is trusted only if it was built for the currently selected corridor Id and
 			// the file's current WorkingPeriodStartTime. Changing either makes it stale without
 			// clearing it.
-			bool flag = this.zoneValueCache != null && this.zoneValueCorridorId != null && this.SelectedCorridor != null && this.zoneValueCorridorId.Value == this.SelectedCorridor.Id && this.zoneValueStartTime != null && this.VHelperFile != null && this.zoneValueStartTime.Value == this.VHelperFile.WorkingPeriodStartTime;
-			return flag;
+			return this.zoneValueCache != null && this.zoneValueCorridorId != null && this.SelectedCorridor != null && this.zoneValueCorridorId.Value == this.SelectedCorridor.Id && this.zoneValueStartTime != null && this.VHelperFile != null && this.zoneValueStartTime.Value == this.VHelperFile.WorkingPeriodStartTime;
 		}
 
 		private void UpdateZoneValueCache(IEnumerable<NetworkElement> zones)
@@ -239,8 +238,7 @@ namespace Views
 		/// </summary>
 		private List<NetworkElement> GetSortedDisplayZones()
 		{
-			List<NetworkElement> result = Enumerable.ToList<NetworkElement>(Enumerable.OrderBy<NetworkElement, int>(Enumerable.Where<NetworkElement>(this.CorridorODZones, (NetworkElement zone) => !zone.IsInternalTransfer()), (NetworkElement zone) => zone.ZoneId));
-			return result;
+			return Enumerable.ToList<NetworkElement>(Enumerable.OrderBy<NetworkElement, int>(Enumerable.Where<NetworkElement>(this.CorridorODZones, (NetworkElement zone) => !zone.IsInternalTransfer()), (NetworkElement zone) => zone.ZoneId));
 		}
 
 		private string BuildZoneCountSummary()
@@ -453,8 +451,7 @@ namespace Views
 
 		internal List<NetworkElement> GetDisplayZones(bool includeAll)
 		{
-			List<NetworkElement> result = this.GetZonesForDemandClass(this.SelectedCorridorDemandClass, includeAll);
-			return result;
+			return this.GetZonesForDemandClass(this.SelectedCorridorDemandClass, includeAll);
 		}
 
 		internal List<NetworkElement> GetZonesForDemandClass(CorridorDemandClass demandClass, bool includeAll)
@@ -563,14 +560,13 @@ namespace Views
 		/// </summary>
 		private static string FormatSummaryLine(string label, double first, double second)
 		{
-			string result = string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924453580), new object[]
+			return string.Format(CultureInfo.CurrentCulture, RuntimeGuard.Lookup(1924453580), new object[]
 			{
 				label,
 				first,
 				second,
 				first - second
 			});
-			return result;
 		}
 
 		private void OnZoneActionClicked(object sender, RoutedEventArgs e)
@@ -696,8 +692,7 @@ namespace Views
 			{
 				this.ShowInternalCorridorODZonesOnStickDiagram = true;
 			}
-			bool result = this.RenderDiagram(true, true, true);
-			return result;
+			return this.RenderDiagram(true, true, true);
 		}
 
 		private bool FindZoneVisual(NetworkElement zone, out System.Windows.Media.DrawingVisual visual)

@@ -239,8 +239,7 @@ namespace Views
 
 		private HashSet<long> GetCorridorRoadIds()
 		{
-			HashSet<long> result = CorridorBuilder2.CollectCorridorLinkIds(Corridors);
-			return result;
+			return CorridorBuilder2.CollectCorridorLinkIds(Corridors);
 		}
 
 		private string BuildCorridorKey()

@@ -497,8 +497,7 @@ namespace Views
         /// </summary>
         private static string FormatCount(int count, string singularText, string pluralText)
         {
-            string text = count.ToString("N0", CultureInfo.CurrentCulture) + (char)10 + ((count == 1) ? singularText : pluralText) + (char)13;
-            return text;
+            return count.ToString("N0", CultureInfo.CurrentCulture) + (char)10 + ((count == 1) ? singularText : pluralText) + (char)13;
         }
 
         /// <summary>

@@ -325,8 +325,7 @@ namespace Views
             double red = remainder * from.R + weight * to.R;
             double green = remainder * from.G + weight * to.G;
             double blue = remainder * from.B + weight * to.B;
-            System.Windows.Media.Color result = System.Windows.Media.Color.FromArgb((byte)alpha, (byte)red, (byte)green, (byte)blue);
-            return result;
+            return System.Windows.Media.Color.FromArgb((byte)alpha, (byte)red, (byte)green, (byte)blue);
         }
 
         public static System.Windows.Media.GradientStopCollection BuildGradientStops(double threshold1, double threshold2, double threshold3, double threshold4, double maximum, System.Windows.Media.Color color1, System.Windows.Media.Color color2,
@@ -339,14 +338,12 @@ namespace Views
                 1.00)
             };
             stops.Freeze();
-            System.Windows.Media.GradientStopCollection result = stops;
-            return result;
+            return stops;
         }
 
         public static double ClampRatio(double value, double maximum)
         {
-            double ratio = maximum <= 0 ? 0 : Math.Max(0, Math.Min(1, value / maximum));
-            return ratio;
+            return maximum <= 0 ? 0 : Math.Max(0, Math.Min(1, value / maximum));
         }
 
         public static System.Windows.Media.LinearGradientBrush CreateGradientBrush(double threshold1, double threshold2, double threshold3, double threshold4, double maximum,
@@ -355,16 +352,14 @@ namespace Views
             System.Windows.Media.LinearGradientBrush brush = new System.Windows.Media.LinearGradientBrush(BuildGradientStops(
                 threshold1, threshold2, threshold3, threshold4, maximum, color1, color2, color3, color4, color5, color6), new System.Windows.Point(0, 0.5), new System.Windows.Point(1, 0.5));
             brush.Freeze();
-            System.Windows.Media.LinearGradientBrush result = brush;
-            return result;
+            return brush;
         }
 
         public static System.Windows.Media.LinearGradientBrush CreateSixStopBrush(System.Windows.Media.Color color1,
             System.Windows.Media.Color color2, System.Windows.Media.Color color3, System.Windows.Media.Color color4, System.Windows.Media.Color color5,
             System.Windows.Media.Color color6)
         {
-            var brush = CreateEvenStopGradientBrush(new System.Windows.Media.Color[] { color1, color2, color3, color4, color5, color6 });
-            return brush;
+            return CreateEvenStopGradientBrush(new System.Windows.Media.Color[] { color1, color2, color3, color4, color5, color6 });
         }
 
         // Multi-stop linear gradient with hard transitions at each quantile (no blending).
@@ -387,23 +382,20 @@ namespace Views
 
             var brush = new System.Windows.Media.LinearGradientBrush(stops, new System.Windows.Point(0, 0.5), new System.Windows.Point(1, 0.5));
             brush.Freeze();
-            System.Windows.Media.LinearGradientBrush result = brush;
-            return result;
+            return brush;
         }
 
         public static System.Windows.Media.LinearGradientBrush CreateGradientBrushWithStops(double threshold1, double threshold2, double threshold3, double threshold4, double maximum,
             Color color1, Color color2, Color color3, Color color4, Color color5, Color color6)
         {
-            var brush = CreateGradientBrush(threshold1, threshold2, threshold3, threshold4, maximum, color1, color2, color3, color4, color5, color6);
-            return brush;
+            return CreateGradientBrush(threshold1, threshold2, threshold3, threshold4, maximum, color1, color2, color3, color4, color5, color6);
         }
 
         public static System.Windows.Media.LinearGradientBrush CreateDefaultGradientBrush(System.Windows.Media.Color color1,
             System.Windows.Media.Color color2, System.Windows.Media.Color color3, System.Windows.Media.Color color4, System.Windows.Media.Color color5,
             System.Windows.Media.Color color6)
         {
-            var brush = CreateSixStopBrush(color1, color2, color3, color4, color5, color6);
-            return brush;
+            return CreateSixStopBrush(color1, color2, color3, color4, color5, color6);
         }
 
         public static System.Windows.Media.Color InterpolateThresholdColor(double value, double threshold1, double threshold2, double threshold3, double threshold4,
@@ -531,8 +523,7 @@ namespace Views
             {
                 pen = GetCachedPen(System.Windows.Media.Colors.Gray, 1);
             }
-            System.Windows.Media.Pen result = pen;
-            return result;
+            return pen;
         }
 
         public static System.Windows.Media.Brush GetContrastBrush(System.Windows.Media.Color background, string mode)
@@ -559,29 +550,25 @@ namespace Views
                     brush = whiteContrast >= darkContrast ? System.Windows.Media.Brushes.White : DarkSlateBrush;
                 }
             }
-            System.Windows.Media.Brush result = brush;
-            return result;
+            return brush;
         }
 
         private static double ContrastRatio(double first, double second)
         {
             double lighter = Math.Max(first, second);
             double darker = Math.Min(first, second);
-            double ratio = (lighter + 0.05) / (darker + 0.05);
-            return ratio;
+            return (lighter + 0.05) / (darker + 0.05);
         }
 
         private static double RelativeLuminance(System.Windows.Media.Color color)
         {
-            double luminance = 0.2126 * LinearizeChannel(color.R) + 0.7152 * LinearizeChannel(color.G) + 0.0722 * LinearizeChannel(color.B);
-            return luminance;
+            return 0.2126 * LinearizeChannel(color.R) + 0.7152 * LinearizeChannel(color.G) + 0.0722 * LinearizeChannel(color.B);
         }
 
         private static double LinearizeChannel(byte channel)
         {
             double value = channel / 255.0;
-            double linear = value <= 0.04045 ? value / 12.92 : Math.Pow((value + 0.055) / 1.055, 2.4);
-            return linear;
+            return value <= 0.04045 ? value / 12.92 : Math.Pow((value + 0.055) / 1.055, 2.4);
         }
 
         public static System.Windows.Media.Pen GetDensityPen(double density, bool useGradient)
@@ -643,8 +630,7 @@ namespace Views
             {
                 pen = GetCachedPen(System.Windows.Media.Colors.Gray, 1);
             }
-            System.Windows.Media.Pen result = pen;
-            return result;
+            return pen;
         }
 
         public static System.Windows.Media.Color GetNetworkObjectColor(string objectType, System.Windows.Media.Color defaultColor)
@@ -685,14 +671,12 @@ namespace Views
 
         public static bool IsCustomLabelType(string objectType)
         {
-            bool isCustom = GetCustomLabelTypes().Contains(objectType);
-            return isCustom;
+            return GetCustomLabelTypes().Contains(objectType);
         }
 
         internal static bool HasLabelType(string labelTypes, string objectType)
         {
-            bool contains = ParseLabelTypes(labelTypes).Contains(objectType);
-            return contains;
+            return ParseLabelTypes(labelTypes).Contains(objectType);
         }
 
         public static void SetCustomLabelType(string objectType, bool isCustom)
@@ -714,8 +698,7 @@ namespace Views
         public static System.Windows.Media.SolidColorBrush GetObjectLabelBrush(string objectType, System.Windows.Media.Color background, System.Windows.Media.Color defaultLabelColor)
         {
             var color = IsCustomLabelType(objectType) ? GetLabelColor(objectType, defaultLabelColor) : GetContrastingTextColor(background);
-            var brush = (System.Windows.Media.SolidColorBrush)GetCachedPenBrush(color, 0.5);
-            return brush;
+            return (System.Windows.Media.SolidColorBrush)GetCachedPenBrush(color, 0.5);
         }
 
         public static System.Windows.Media.Color GetContrastingTextColor(System.Windows.Media.Color background)
@@ -723,14 +706,12 @@ namespace Views
             double luminance = 0.2126 * ToLinearChannel(background.R) + 0.7152 * ToLinearChannel(background.G) + 0.0722 * ToLinearChannel(background.B);
             double blackContrast = (luminance + 0.05) / 0.05;
             double whiteContrast = 1.05 / (luminance + 0.05);
-            var color = whiteContrast > blackContrast ? System.Windows.Media.Colors.White : System.Windows.Media.Color.FromRgb(32, 32, 32);
-            return color;
+            return whiteContrast > blackContrast ? System.Windows.Media.Colors.White : System.Windows.Media.Color.FromRgb(32, 32, 32);
         }
         private static double ToLinearChannel(byte channel)
         {
             double value = channel / 255.0;
-            double linear = value <= 0.03928 ? value / 12.92 : Math.Pow((value + 0.055) / 1.055, 2.4);
-            return linear;
+            return value <= 0.03928 ? value / 12.92 : Math.Pow((value + 0.055) / 1.055, 2.4);
         }
 
         private static Dictionary<string, System.Windows.Media.Color> GetCachedOverrides(string source, ref string cachedSource, ref Dictionary<string, System.Windows.Media.Color> cache)
@@ -742,8 +723,7 @@ namespace Views
                 cache = ParseColorOverrides(text);
                 cachedSource = text;
             }
-            Dictionary<string, System.Windows.Media.Color> result = cache;
-            return result;
+            return cache;
         }
 
         private static HashSet<string> GetCustomLabelTypes()
@@ -755,16 +735,14 @@ namespace Views
                 customLabelTypes = ParseLabelTypes(text);
                 customLabelTypesText = text;
             }
-            HashSet<string> result = customLabelTypes;
-            return result;
+            return customLabelTypes;
         }
 
         private static string SetOverrideEntry(string overrides, string key, System.Windows.Media.Color color)
         {
             Dictionary<string, System.Windows.Media.Color> entries = ParseColorOverrides(overrides);
             entries[key] = color;
-            string result = string.Join(ResourceStrings.GetString(752222873), entries.OrderBy(entry => entry.Key).Select(entry => entry.Key + "=" + entry.Value));
-            return result;
+            return string.Join(ResourceStrings.GetString(752222873), entries.OrderBy(entry => entry.Key).Select(entry => entry.Key + "=" + entry.Value));
         }
 
         private static Dictionary<string, System.Windows.Media.Color> ParseColorOverrides(string overrides)
@@ -790,14 +768,12 @@ namespace Views
                 {
                 }
             }
-            Dictionary<string, System.Windows.Media.Color> parsed = result;
-            return parsed;
+            return result;
         }
 
         private static HashSet<string> ParseLabelTypes(string labelTypes)
         {
-            HashSet<string> result = new HashSet<string>((labelTypes ?? string.Empty).Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(type => type.Trim()), StringComparer.OrdinalIgnoreCase);
-            return result;
+            return new HashSet<string>((labelTypes ?? string.Empty).Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(type => type.Trim()), StringComparer.OrdinalIgnoreCase);
         }
         public static System.Windows.Media.Brush GetCachedPenBrush(System.Windows.Media.Color color, double thickness)
         {
@@ -873,15 +849,12 @@ namespace Views
             };
             pen = dashed;
             pen.Freeze();
-            System.Windows.Media.Pen result = pen;
-            return result;
+            return pen;
         }
 
         private static System.Windows.Media.Color WithAlpha(System.Windows.Media.Color color, byte alpha)
         {
-            System.Windows.Media.Color result = System.Windows.Media.Color.FromArgb(alpha, color.R, color.G, color.B);
-
-            return result;
+            return System.Windows.Media.Color.FromArgb(alpha, color.R, color.G, color.B);
         }
         public static System.Windows.Media.Color ToMutedColor(System.Windows.Media.Color color)
         {

@@ -3020,8 +3020,7 @@ namespace Views
                     }
                 }
 
-                ValueFilter result = ((filter.ranges.Count == 0 && filter.texts.Count == 0) ? null : filter);
-                return result;
+                return ((filter.ranges.Count == 0 && filter.texts.Count == 0) ? null : filter);
             }
 
             /// <summary>

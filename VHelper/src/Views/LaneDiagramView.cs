@@ -204,8 +204,7 @@ namespace Views
 
     protected override Size ArrangeOverride(Size a)
     {
-      Size result = base.ArrangeOverride(a);
-      return result;
+      return base.ArrangeOverride(a);
     }
 
     protected override Visual GetVisualChild(int a)

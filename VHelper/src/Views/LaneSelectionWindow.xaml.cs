@@ -56,11 +56,10 @@ namespace Views
         private string FormatOption(KeyNameEntry entry)
         {
             Size size = DrawingHelper.ScaleSizeToWidth(imageSize, entry.GetCode());
-            string text = string.Format(
+            return string.Format(
                 CultureInfo.CurrentCulture,
                 RuntimeGuard.Lookup(1924479617),
                 entry.Name, size.Width, size.Height);
-            return text;
         }
 
         private void OnManualChecked(object sender, RoutedEventArgs e) => UpdatePreview();

@@ -399,8 +399,7 @@ namespace Views
 
         private List<RouteKey> GetSelectedRouteKeys()
         {
-            List<RouteKey> result = NetworkBrowser.GetSelectedRoutes().Select(new Func<RouteChoice, RouteKey>(RouteKey.Of)).ToList<RouteKey>();
-            return result;
+            return NetworkBrowser.GetSelectedRoutes().Select(new Func<RouteChoice, RouteKey>(RouteKey.Of)).ToList<RouteKey>();
         }
 
         /// <summary>
@@ -1025,8 +1024,7 @@ namespace Views
         private string GetProjectDirectory()
         {
 
-            string result = string.IsNullOrEmpty(CurrentFilePath) ? null : System.IO.Path.GetDirectoryName(CurrentFilePath);
-            return result;
+            return string.IsNullOrEmpty(CurrentFilePath) ? null : System.IO.Path.GetDirectoryName(CurrentFilePath);
         }
         /// <summary>
         /// Returns null for controllers that are not loadable. Non-RBC types use the legacy loader.

@@ -831,12 +831,11 @@ namespace Views
             b.SetValue(TextBlock.TextAlignmentProperty, TextAlignment.Right);
             b.SetValue(MarginProperty, new Thickness(4, 0, 4, 0));
             b.SetBinding(TextBlock.TextProperty, a);
-            var d = new DataGridTemplateColumn
+            return new DataGridTemplateColumn
             {
                 Header = LocalizedStrings.GetString(1924572620), CellTemplate = new DataTemplate
                     {VisualTree = b}, ClipboardContentBinding = a, Width = new DataGridLength(80)
             };
-            return d;
         }
 
 		// From NetworkBrowserControl.g.cs (nothing calls it)

@@ -36,8 +36,7 @@ namespace Views
                 // Returns an empty string if the value is not the table, the parameter is not a
                 // boxed int, or the key is missing. For example, parameter 3 with table {3: 1.5}
                 // gives 1.5 formatted with the localized format string in the binding's culture.
-                object text = values != null && parameter is int && values.TryGetValue((int)parameter, out result) ? result.ToString(LocalizedStrings.GetString(1924478204), culture) : string.Empty;
-                return text;
+                return values != null && parameter is int && values.TryGetValue((int)parameter, out result) ? result.ToString(LocalizedStrings.GetString(1924478204), culture) : string.Empty;
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -389,8 +389,7 @@ namespace Views
         {
             // The column is tied to zone index b, so its cells read the entry at that position in
             // each row.
-            var d = GridColumnFactory.CreateCellColumn(a, b, LocalizedStrings.GetString(1924311021), LocalizedStrings.GetString(1924566194));
-            return d;
+            return GridColumnFactory.CreateCellColumn(a, b, LocalizedStrings.GetString(1924311021), LocalizedStrings.GetString(1924566194));
         }
 
         private string BuildMatrixSummary()
@@ -600,7 +599,7 @@ namespace Views
                 });
             }
 
-            var a3 = new VehicleInputBrowserGroup
+            return new VehicleInputBrowserGroup
             {
                 ID = id,
                 Number = a.Key,
@@ -611,7 +610,6 @@ namespace Views
                 RepresentativeInput = a1,
                 Intervals = intervals
             };
-            return a3;
         }
 
         private string FormatCompositionLabel(VehicleInput a)

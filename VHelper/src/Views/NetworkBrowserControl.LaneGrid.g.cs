@@ -15,8 +15,7 @@ namespace Views {
                 }
             }
 
-            global::System.Collections.Generic.IList<global::Views.NetworkBrowserControl.TypeOption> t = global::System.Linq.Enumerable.ToList(global::System.Linq.Enumerable.Select(d, global::Views.NetworkBrowserControl.DelegateCache.KeyedTypeOption ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ToTypeOption));
-            return t;
+            return global::System.Linq.Enumerable.ToList(global::System.Linq.Enumerable.Select(d, global::Views.NetworkBrowserControl.DelegateCache.KeyedTypeOption ??= global::Views.NetworkBrowserControl.DelegateCache.Instance.ToTypeOption));
         }
 
         private void OnBeginningEdit(object a, global::System.Windows.Controls.DataGridBeginningEditEventArgs b) {

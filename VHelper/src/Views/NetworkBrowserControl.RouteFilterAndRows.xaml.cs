@@ -149,8 +149,7 @@ namespace Views
             // A missing weight leaves RelativeFlow null rather than zero, so an absent flow can be
             // told apart from a zero one.
             bool hasFlow = parent.GetWeights().TryGetValue(vehicleTypeID, out float flow);
-            var row = new TrafficCompositionRelativeFlowBrowserRow { CompositionID = parent.ID, Number = number, VehicleTypeID = vehicleTypeID, VehicleTypeDisplay = GetVehicleTypeDisplay(vehicleTypeID, vehicleTypes), DesiredSpeedDistributionID = hasDrivingBehavior ? drivingBehaviorID : null, DesiredSpeedDistributionDisplay = hasDrivingBehavior ? GetSpeedDistributionDisplay(drivingBehaviorID) : string.Empty, RelativeFlow = hasFlow ? flow : null };
-            return row;
+            return new TrafficCompositionRelativeFlowBrowserRow { CompositionID = parent.ID, Number = number, VehicleTypeID = vehicleTypeID, VehicleTypeDisplay = GetVehicleTypeDisplay(vehicleTypeID, vehicleTypes), DesiredSpeedDistributionID = hasDrivingBehavior ? drivingBehaviorID : null, DesiredSpeedDistributionDisplay = hasDrivingBehavior ? GetSpeedDistributionDisplay(drivingBehaviorID) : string.Empty, RelativeFlow = hasFlow ? flow : null };
         }
 
         /// <summary>

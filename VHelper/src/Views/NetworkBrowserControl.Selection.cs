@@ -342,20 +342,17 @@ namespace Views
 
 		public bool IsFirstFilterChecked()
 		{
-			bool isChecked = FirstFilterCheckBox.IsChecked.GetValueOrDefault();
-			return isChecked;
+			return FirstFilterCheckBox.IsChecked.GetValueOrDefault();
 		}
 
 		public bool IsSecondFilterChecked()
 		{
-			bool isChecked = TravelTimeCheckBox.IsChecked.GetValueOrDefault();
-			return isChecked;
+			return TravelTimeCheckBox.IsChecked.GetValueOrDefault();
 		}
 
 		public bool IsThirdFilterChecked()
 		{
-			bool isChecked = ThirdFilterCheckBox.IsChecked.GetValueOrDefault();
-			return isChecked;
+			return ThirdFilterCheckBox.IsChecked.GetValueOrDefault();
 		}
 
 		/// <summary>

@@ -767,8 +767,7 @@ namespace Views
         /// </summary>
         private static string JoinPathPart(string prefix, string path)
         {
-            string joinedPath = path.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) ? path : prefix + LocalizedStrings.GetString(1924540373) + path;
-            return joinedPath;
+            return path.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) ? path : prefix + LocalizedStrings.GetString(1924540373) + path;
         }
 
         /// <summary>

@@ -1111,8 +1111,7 @@ namespace Views
                 }
 
                 {
-                    ConnectorBundle bundle = CreateConnectorBundle(x, y, item, commit, filter);
-                    return bundle;
+                    return CreateConnectorBundle(x, y, item, commit, filter);
                 }
             }
 

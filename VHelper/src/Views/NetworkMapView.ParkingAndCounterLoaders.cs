@@ -129,8 +129,7 @@ namespace Views
                 }
 
                 {
-                    ConnectorBundle bundle = CreateConnectorBundle(x, y, item, commit, filter);
-                    return bundle;
+                    return CreateConnectorBundle(x, y, item, commit, filter);
                 }
             }
 
@@ -585,8 +584,7 @@ namespace Views
                     result = empty;
                 }
 
-                LanePosition location = result;
-                return location;
+                return result;
             }
 
             internal Tuple<LanePosition, int> Locate(VHelper.VISSIMConflictMarker marker)

@@ -402,8 +402,7 @@ namespace Views
             var sinLat = Math.Sin(dLat / 2d);
             var sinLon = Math.Sin(dLon / 2d);
             var h = sinLat * sinLat + Math.Cos(lat1) * Math.Cos(lat2) * sinLon * sinLon;
-            var d = 12742017.6 * Math.Asin(Math.Min(1d, Math.Sqrt(Math.Max(0d, h))));
-            return d;
+            return 12742017.6 * Math.Asin(Math.Min(1d, Math.Sqrt(Math.Max(0d, h))));
         }
 
         internal ListGuard GetListGuard()

@@ -298,8 +298,7 @@ GetPensForNetwork(VISSIMNetwork m)
 {
 	// GetValue runs CreateNetworkPens only the first time a network object is seen, and later
 	// calls return the same dictionary. The entry is dropped when that object is collected.
-	var d = NetworkPens.GetValue(m, CreateNetworkPens);
-	return d;
+	return NetworkPens.GetValue(m, CreateNetworkPens);
 }
 
 /// <summary>
@@ -376,9 +375,7 @@ double	aValue)
 	var c = y*aTop.B + x*aBottom.B;
 
 	// The byte casts truncate rather than round, so a channel computed as 127.9 becomes 127.
-	var d = Color.FromArgb((byte)a, (byte)r, (byte)l, (byte)c);
-
-	return d;
+	return Color.FromArgb((byte)a, (byte)r, (byte)l, (byte)c);
 }
 
 public static LinearGradientBrush CreateGradientBrush(Color[] cc)
@@ -458,9 +455,7 @@ double b)
 
 	// This is the WCAG contrast ratio. Taking the max and min first makes the argument order
 	// irrelevant, and the result runs from 1 for equal luminances to 21 for black against white.
-	var r = (x + 0.05) / (y + 0.05);
-
-	return r;
+	return (x + 0.05) / (y + 0.05);
 }
 
 static double GetRelativeLuminance(
@@ -566,8 +561,7 @@ internal static bool HasCustomLabelColorType(string a, string b)
 {
 	// Membership ignores case because ParseTypeSet builds the set with an ordinal ignore-case
 	// comparer.
-	var x = ParseTypeSet(a).Contains(b);
-	return	x;
+	return ParseTypeSet(a).Contains(b);
 }
 
 public static void SetCustomLabelColorType(
@@ -610,12 +604,10 @@ public static Color GetContrastingTextColor(Color l)
 	var contrastBlack = (y + 0.05) / (0 + 0.05);
 	var contrastWhite = (1 + 0.05) / (y + 0.05);
 
-	var dd =
+	return
 	contrastWhite > contrastBlack
 	?  Colors.White
 	: Color.FromRgb(32, 32, 32);
-
-	return dd;
 }
 
 internal static
@@ -639,12 +631,10 @@ GetColorDistance(Color aColor, Color bColor)
 	double[] lab2 = LabColor(bColor);
 
 	// This is the Euclidean distance in L*a*b*, the CIE76 colour difference.
-	double deltaE= Math.Sqrt(
+	return Math.Sqrt(
 	(lab1[0] - lab2[0]) * (lab1[0] - lab2[0]) +
 	(lab1[1] - lab2[1]) * (lab1[1] - lab2[1]) +
 	(lab1[2] - lab2[2]) * (lab1[2] - lab2[2]));
-
-	return deltaE;
 }
 
 static double[] LabColor(Color color)
@@ -701,7 +691,7 @@ c)
 
 	// Color.ToString gives the #AARRGGBB form, which ColorConverter reads back in
 	// ParseColorOverrides. Sorting by key keeps the text stable.
-	string cu = string.Join(
+	return string.Join(
 	@";",
 	d
 	.OrderBy(p => p.Key)
@@ -709,7 +699,6 @@ c)
 	@"=" +
 	p.Value.ToString())
 	)	 ;
-	return	cu;
 }
 
 internal static
@@ -815,9 +804,7 @@ var p0 = new Pen(e, aThickness);
 
 		p0.Freeze();
 
-var p  = p0;
-
-	return p;
+	return p0;
 }
 
 internal static

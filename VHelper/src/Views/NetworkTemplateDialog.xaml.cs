@@ -252,8 +252,7 @@ namespace Views
                 text = baseName + " " + number.ToString(CultureInfo.InvariantCulture);
                 number++;
             }
-            string result = text;
-            return result;
+            return text;
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e)

@@ -351,8 +351,7 @@ namespace Views
         {
             // Each coordinate is limited to the range 0 to the viewport size. For example, (-5,
             // 900) in an 800 by 600 viewport becomes (0, 600).
-            Point result = new Point(Math.Max(0.0, Math.Min(point.X, scrollViewer.ViewportWidth)), Math.Max(0.0, Math.Min(point.Y, scrollViewer.ViewportHeight)));
-            return result;
+            return new Point(Math.Max(0.0, Math.Min(point.X, scrollViewer.ViewportWidth)), Math.Max(0.0, Math.Min(point.Y, scrollViewer.ViewportHeight)));
         }
 
         private void ZoomToRect(Rect area)

@@ -70,8 +70,7 @@ namespace Views
             visualSource = null;
             index = b;
 
-            var c = RenderLayout();
-            return c;
+            return RenderLayout();
         }
         
         public bool ShowVisualSource(VisualSource a, int b)
@@ -80,8 +79,7 @@ namespace Views
             visualSource = a;
             index = b;
 
-            var c = RenderLayout();
-            return c;
+            return RenderLayout();
         }
         
         internal bool RenderLayout()

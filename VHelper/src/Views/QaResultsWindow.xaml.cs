@@ -152,8 +152,7 @@ public sealed partial class ResultsPanel {
             LocalizedStrings.GetString(1924403986), rows.Count.ToString(CultureInfo.InvariantCulture) }));
         builder.AppendLine();
         builder.Append(DataGridExporter.ToTabTextStreamed(grid, rows));
-        string text = builder.ToString();
-        return text;
+        return builder.ToString();
     }
 
     private void _SetCaption(DataGrid grid, string message) {

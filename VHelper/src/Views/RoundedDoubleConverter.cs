@@ -14,9 +14,7 @@ namespace Views
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            object text = RuntimeGuard.Lookup(1924515643) + FormatHelpers.FormatPlaceholders(UnitConverter.MetersToFeet(System.Convert.ToDouble(value)), 2) + RuntimeGuard.Lookup(1924540373) + System.Convert.ToString(parameter) + RuntimeGuard.Lookup(1924536465);
-
-            return text;
+            return RuntimeGuard.Lookup(1924515643) + FormatHelpers.FormatPlaceholders(UnitConverter.MetersToFeet(System.Convert.ToDouble(value)), 2) + RuntimeGuard.Lookup(1924540373) + System.Convert.ToString(parameter) + RuntimeGuard.Lookup(1924536465);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

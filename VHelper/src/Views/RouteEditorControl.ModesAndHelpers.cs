@@ -734,8 +734,7 @@ namespace Views
 				// The transform is called with null as its second argument. A null result skips
 				// the resolver and yields null.
 				T transformed = this.transform(this.value, null);
-				RoutePlanResult result = (transformed != null) ? this.resolver(transformed) : null;
-				return result;
+				return (transformed != null) ? this.resolver(transformed) : null;
 			}
 		}
 
@@ -945,8 +944,7 @@ namespace Views
 				// Looks the road up in the network. An unknown id gives default(LinkPosition)
 				// instead of a position.
 				RoadElement road = this.view.GetNetwork2().GetRoad(linkId);
-				LinkPosition result = (road != null) ? new LinkPosition(road, offset, 0.0) : default(LinkPosition);
-				return result;
+				return (road != null) ? new LinkPosition(road, offset, 0.0) : default(LinkPosition);
 			}
 
 			internal Tuple<LinkPosition, int> ToMarkerPosition(VISSIMConflictMarker a)
@@ -969,8 +967,7 @@ namespace Views
 				// The clean delegate is created once and kept in cleanAction, so later calls reuse
 				// it. Task.Run moves the SQLite cleaning onto the thread pool instead of the
 				// calling thread.
-				Task result = Task.Run(this.cleanAction ?? (this.cleanAction = new Action(CleanCache)));
-				return result;
+				return Task.Run(this.cleanAction ?? (this.cleanAction = new Action(CleanCache)));
 			}
 
 			internal void CleanCache()

@@ -488,9 +488,8 @@ namespace Views
             // The meter value goes through FromMetersIfImperial with the chosen unit, is formatted
             // with a localized format string in the current culture, and gets a separator and the
             // short-distance unit label.
-            var str = UnitConverter.FromMetersIfImperial(distance, unit).ToString(LocalizedStrings.GetString(1924584663), CultureInfo.CurrentCulture) +
+            return UnitConverter.FromMetersIfImperial(distance, unit).ToString(LocalizedStrings.GetString(1924584663), CultureInfo.CurrentCulture) +
                       LocalizedStrings.GetString(1924540373) + UnitConverter.ShortDistanceLabel(unit);
-            return str;
         }
 
         /// <summary>
@@ -598,8 +597,7 @@ namespace Views
                 ? null
                 : GetNetwork2().VehicleInputs.Values.FirstOrDefault((VehicleInput x) => x.ID == id);
 
-            var road = input == null ? null : GetNetwork2().GetRoad(input.LinkID);
-            return road;
+            return input == null ? null : GetNetwork2().GetRoad(input.LinkID);
         }
 
         /// <summary>

@@ -216,8 +216,7 @@ namespace Views
         private static RoutingRuleDefinition GetRefreshTarget(object sender)
         {
             string tag = (sender as FrameworkElement)?.Tag as string;
-            RoutingRuleDefinition target = _routingGenerationRefreshTargets.FirstOrDefault(item => item.Kind.ToString() == tag);
-            return target;
+            return _routingGenerationRefreshTargets.FirstOrDefault(item => item.Kind.ToString() == tag);
         }
 
         /// <summary>
@@ -622,8 +621,7 @@ namespace Views
         /// </summary>
         private static string Inflect(int n, string singular, string plural)
         {
-            var info = string.Format("{0} ", n) + (n == 1 ? singular : plural) + ".";
-            return info;
+            return string.Format("{0} ", n) + (n == 1 ? singular : plural) + ".";
         }
 
         /// <summary>
@@ -1206,13 +1204,12 @@ namespace Views
             string label = kind == ImportKind.Decisions
                 ? LocalizedStrings.GetString(1924543303)
                 : LocalizedStrings.GetString(1924543315);
-            string[] files = FileDialogs.ShowOpenDialog(
+            return FileDialogs.ShowOpenDialog(
                 LocalizedStrings.GetString(1924543307) + label + LocalizedStrings.GetString(1924543643),
                 LocalizedStrings.GetString(1924543626),
                 LocalizedStrings.GetString(1924543710),
                 true,
                 this);
-            return files;
         }
 
         /// <summary>
