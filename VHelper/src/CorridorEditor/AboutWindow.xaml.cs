@@ -68,8 +68,7 @@ namespace CorridorEditor
 
         internal bool CommitPendingEdits()
         {
-            bool committed = this.fileGrid.CommitEdit(DataGridEditingUnit.Cell, true) && this.fileGrid.CommitEdit(DataGridEditingUnit.Row, true);
-            return committed;
+            return this.fileGrid.CommitEdit(DataGridEditingUnit.Cell, true) && this.fileGrid.CommitEdit(DataGridEditingUnit.Row, true);
         }
 
         private void DataGrid1_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
@@ -368,8 +367,7 @@ namespace CorridorEditor
         private RunSettings GetOwningRow(object sender)
         {
             RunSettings row = (sender as FrameworkElement)?.DataContext as RunSettings;
-            RunSettings owningRow = (row != null) && this.CommitPendingEdits() ? row : null;
-            return owningRow;
+            return (row != null) && this.CommitPendingEdits() ? row : null;
         }
 
         /// <summary>

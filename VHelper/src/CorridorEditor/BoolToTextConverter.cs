@@ -32,8 +32,7 @@ namespace CorridorEditor
                     falseText = parts[1];
                 }
             }
-            object text = System.Convert.ToBoolean(value) ? trueText : falseText;
-            return text;
+            return System.Convert.ToBoolean(value) ? trueText : falseText;
         }
 
         /// <summary>

@@ -40,8 +40,7 @@ namespace CorridorEditor
         private static string FileFingerprint(string path)
         {
             FileInfo file = new FileInfo(path);
-            string str = file.FullName + "|" + file.Length.ToString() + "|" + file.LastWriteTimeUtc.Ticks.ToString();
-            return str;
+            return file.FullName + "|" + file.Length.ToString() + "|" + file.LastWriteTimeUtc.Ticks.ToString();
         }
 
         private static string CompareFingerprint(string leftFile, string rightFile, decimal tolerance)

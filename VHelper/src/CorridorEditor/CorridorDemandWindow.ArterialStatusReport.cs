@@ -265,8 +265,7 @@ namespace CorridorEditor
                 zoneDemand => hasZoneKeys ? ZoneKeyOf(zoneDemand) : zoneDemand.ZoneId.ToString(CultureInfo.InvariantCulture),
                 StringComparer.OrdinalIgnoreCase);
             var keys = hasZoneKeys ? solved.ZoneKeys : solved.ZoneIds;
-            var zones = keys.Select(key => zoneByKey[key]).ToList();
-            return zones;
+            return keys.Select(key => zoneByKey[key]).ToList();
         }
 
         string BuildReport()

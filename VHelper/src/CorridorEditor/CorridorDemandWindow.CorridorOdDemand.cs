@@ -319,7 +319,7 @@ namespace CorridorEditor
             CorridorNetwork j = new CorridorNetwork(b.Select(p => LinkDemandResolver.GetZoneKey(p)).ToList());
             List<List<long>> n = new List<List<long>>();
             CollectPaths(b, true, i, j, n);
-            Dictionary<OdPair, double> k = a.ToDictionary(p => p, p =>
+            return a.ToDictionary(p => p, p =>
             {
                 try
                 {
@@ -330,7 +330,6 @@ namespace CorridorEditor
                     return 0.0;
                 }
             });
-            return k;
         }
         private static string DescribePairPaths(OdPair a, CorridorNetwork b, IList<RouteNode> e)
         {

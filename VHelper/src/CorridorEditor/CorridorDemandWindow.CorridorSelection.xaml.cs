@@ -181,10 +181,9 @@ namespace CorridorEditor
             double cos = Math.Cos(angleRadians);
             double sin = Math.Sin(angleRadians);
 
-            Vector rotated = new(
+            return new(
                 (source.X * cos) - (source.Y * sin),
                 (source.X * sin) + (source.Y * cos));
-            return rotated;
         }
 
         private void OnMainTabSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)

@@ -189,14 +189,12 @@ namespace CorridorEditor
 
         private static string FormatNullableBool(double? value)
         {
-            string text = value.HasValue ? FormatDouble(value.Value) : string.Empty;
-            return text;
+            return value.HasValue ? FormatDouble(value.Value) : string.Empty;
         }
 
         private static string FormatDouble(double value)
         {
-            string text = value.ToString(StringTable.Lookup(114353264), CultureInfo.InvariantCulture);
-            return text;
+            return value.ToString(StringTable.Lookup(114353264), CultureInfo.InvariantCulture);
         }
 
         private void AdjustCorridorDemand()
@@ -748,14 +746,12 @@ namespace CorridorEditor
 
         private List<int> SelectZonesForward(IList<RouteNode> zones, VISSIMNetwork network, HashSet<long> excludedLinkIds, Dictionary<long, int> pathIndexMap, int sequenceIndex, HashSet<int> usedZoneIndices)
         {
-            List<int> indices = this.SelectZonesByDirection(zones, network, excludedLinkIds, pathIndexMap, sequenceIndex, usedZoneIndices, true);
-            return indices;
+            return this.SelectZonesByDirection(zones, network, excludedLinkIds, pathIndexMap, sequenceIndex, usedZoneIndices, true);
         }
 
         private List<int> SelectZonesBackward(IList<RouteNode> zones, VISSIMNetwork network, HashSet<long> excludedLinkIds, Dictionary<long, int> pathIndexMap, int sequenceIndex, HashSet<int> usedZoneIndices)
         {
-            List<int> indices = this.SelectZonesByDirection(zones, network, excludedLinkIds, pathIndexMap, sequenceIndex, usedZoneIndices, false);
-            return indices;
+            return this.SelectZonesByDirection(zones, network, excludedLinkIds, pathIndexMap, sequenceIndex, usedZoneIndices, false);
         }
 
         private List<int> SelectZonesByDirection(IList<RouteNode> zones, VISSIMNetwork network, HashSet<long> excludedLinkIds, Dictionary<long, int> pathIndexMap, int sequenceIndex, HashSet<int> usedZoneIndices, bool forward)

@@ -296,8 +296,7 @@ namespace CorridorEditor
 
         private static string NormalizeId(string value)
         {
-            string normalized = value != null ? value.Trim() : string.Empty;
-            return normalized;
+            return value != null ? value.Trim() : string.Empty;
         }
 
         private static double?[] ToNullableArray(double[] values)
@@ -336,8 +335,7 @@ namespace CorridorEditor
 
         private static bool ContainsId(IEnumerable<string> values, string id)
         {
-            bool found = values.Any(itemX => string.Equals(itemX, id, StringComparison.OrdinalIgnoreCase));
-            return found;
+            return values.Any(itemX => string.Equals(itemX, id, StringComparison.OrdinalIgnoreCase));
         }
 
         private static double SumMatrix(double[,] value)
@@ -356,8 +354,7 @@ namespace CorridorEditor
 
         public bool[,] GetZoneMask()
         {
-            bool[,] mask = demandData != null ? demandData.CloneAdjacency() : null;
-            return mask;
+            return demandData != null ? demandData.CloneAdjacency() : null;
         }
 
         private void OnFilePropertyChanged(object sender, RoutedEventArgs e)
@@ -405,11 +402,9 @@ namespace CorridorEditor
 
         private int NextCorridorId()
         {
-            int nextId = Corridors.Count == 0
+            return Corridors.Count == 0
                 ? 1
                 : Corridors.Max(itemX => itemX.Id) + 1;
-
-            return nextId;
         }
 
         private static int NextPathId(FreewayCorridorDefinition corridor)

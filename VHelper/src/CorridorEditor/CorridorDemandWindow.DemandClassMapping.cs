@@ -717,8 +717,7 @@ namespace CorridorEditor
         private bool CanFilterByVehicleClass()
         {
             VISSIMNetwork net = networkHost?.networkProvider?.CurrentNetwork();
-            bool result = (IsSelectedClassRecognized() || VehicleClassRules2.ContainsVehicleClass(net, SelectedVehicleClass)) && CanUseHotDemand();
-            return result;
+            return (IsSelectedClassRecognized() || VehicleClassRules2.ContainsVehicleClass(net, SelectedVehicleClass)) && CanUseHotDemand();
         }
 
         private void ResetDemandClass()

@@ -363,7 +363,7 @@ namespace CorridorEditor
             panel.AppendChild(lockBox);
 
             var editingTemplate = new System.Windows.DataTemplate { VisualTree = panel };
-            var column = new System.Windows.Controls.DataGridTemplateColumn
+            return new System.Windows.Controls.DataGridTemplateColumn
             {
                 Header = header,
                 Width = new System.Windows.Controls.DataGridLength(90d),
@@ -372,14 +372,11 @@ namespace CorridorEditor
                 CellEditingTemplate = editingTemplate,
                 ClipboardContentBinding = ColumnFactory.CreateValueBinding(columnIndex)
             };
-
-            return column;
         }
 
         private System.Windows.Controls.DataGridTemplateColumn CreateColumn(string header, int columnIndex, string style, string alignment)
         {
-            var column = ColumnFactory.CreateTemplateColumn(header, columnIndex, style, alignment);
-            return column;
+            return ColumnFactory.CreateTemplateColumn(header, columnIndex, style, alignment);
         }
 
         private void OnCellPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

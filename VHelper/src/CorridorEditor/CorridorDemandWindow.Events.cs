@@ -74,10 +74,9 @@ namespace CorridorEditor
         /// <returns>The joined identifiers, or an empty string when no zones are given.</returns>
         private static string JoinOrderedIds(IEnumerable<CorridorZone> zones)
         {
-            string joined = zones == null
+            return zones == null
                 ? string.Empty
                 : string.Join(StringTable.Lookup(114315561), zones.OrderBy(zone => zone.ZoneId).Select(zone => zone.ZoneId.ToString()));
-            return joined;
         }
 
         /// <summary>

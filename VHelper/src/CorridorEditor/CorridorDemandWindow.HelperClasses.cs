@@ -687,8 +687,7 @@ namespace CorridorEditor
 
         internal NetworkData2 GetViewModel()
         {
-            NetworkData2 a = networkData;
-            return a;
+            return networkData;
         }
 
         private void OnResultsGridDoubleClick(object a, MouseButtonEventArgs b)

@@ -121,8 +121,7 @@ namespace CorridorEditor
         }
         private static int? ReadFirstIntProperty(object source, params string[] propertyNames)
         {
-            var value = ToNullableInt(FindFirstPropertyValue(source, propertyNames));
-            return value;
+            return ToNullableInt(FindFirstPropertyValue(source, propertyNames));
         }
         private static object FindFirstPropertyValue(object source, params string[] propertyNames)
         {
@@ -211,23 +210,19 @@ namespace CorridorEditor
         }
         private static string FormatSegmentKey(int first, int second, long linkId)
         {
-            var text = string.Format(CultureInfo.InvariantCulture, StringTable.Lookup(114383010), first, second, linkId);
-            return text;
+            return string.Format(CultureInfo.InvariantCulture, StringTable.Lookup(114383010), first, second, linkId);
         }
         private static string FormatLinkLabel(VISSIMNetwork network, long linkId)
         {
-            var text = string.Format(CultureInfo.InvariantCulture, StringTable.Lookup(114382978), GetConnectorName(network, linkId), linkId);
-            return text;
+            return string.Format(CultureInfo.InvariantCulture, StringTable.Lookup(114382978), GetConnectorName(network, linkId), linkId);
         }
         private static string FormatInputLabel(VISSIMNetwork network, string label, long linkId)
         {
-            var text = string.Format(CultureInfo.InvariantCulture, StringTable.Lookup(114383005), label, GetConnectorName(network, linkId), linkId);
-            return text;
+            return string.Format(CultureInfo.InvariantCulture, StringTable.Lookup(114383005), label, GetConnectorName(network, linkId), linkId);
         }
         private static string FormatConnectionLabel(VISSIMNetwork network, string label, long fromLinkId, long toLinkId)
         {
-            var text = string.Format(CultureInfo.InvariantCulture, StringTable.Lookup(114383090), label, GetConnectorName(network, fromLinkId), fromLinkId, GetConnectorName(network, toLinkId), toLinkId);
-            return text;
+            return string.Format(CultureInfo.InvariantCulture, StringTable.Lookup(114383090), label, GetConnectorName(network, fromLinkId), fromLinkId, GetConnectorName(network, toLinkId), toLinkId);
         }
         private static string GetConnectorName(VISSIMNetwork network, long linkId)
         {
@@ -241,13 +236,11 @@ namespace CorridorEditor
         }
         private static bool HasNamedComposition(VISSIMNetwork network, VehicleInput input)
         {
-            var result = HasNamedCompositionOptionalId(network, input, default);
-            return result;
+            return HasNamedCompositionOptionalId(network, input, default);
         }
         private static bool HasNamedCompositionWithId(VISSIMNetwork network, VehicleInput input, int id)
         {
-            var result = HasNamedCompositionOptionalId(network, input, new int?(id));
-            return result;
+            return HasNamedCompositionOptionalId(network, input, new int?(id));
         }
         private static bool HasNamedCompositionOptionalId(VISSIMNetwork network, VehicleInput input, int? id)
         {
@@ -262,8 +255,7 @@ namespace CorridorEditor
                 return false;
             }
             var prefix = id.HasValue ? StringTable.Lookup(114383071) + id.Value.ToString(CultureInfo.InvariantCulture) + StringTable.Lookup(114327192) : StringTable.Lookup(114383071);
-            var isNamed = composition.Name.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) && composition.Name.IndexOf(StringTable.Lookup(114382882), StringComparison.OrdinalIgnoreCase) >= 0;
-            return isNamed;
+            return composition.Name.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) && composition.Name.IndexOf(StringTable.Lookup(114382882), StringComparison.OrdinalIgnoreCase) >= 0;
         }
         private static int FindFreeInputId(VISSIMNetwork network)
         {
@@ -462,13 +454,11 @@ namespace CorridorEditor
         }
         private static string FormatNumber(double value)
         {
-            var text = value.ToString(StringTable.Lookup(114383538), CultureInfo.InvariantCulture);
-            return text;
+            return value.ToString(StringTable.Lookup(114383538), CultureInfo.InvariantCulture);
         }
         private static string FormatNullableNumber(double? value)
         {
-            var text = value.HasValue ? FormatNumber(value.Value) : string.Empty;
-            return text;
+            return value.HasValue ? FormatNumber(value.Value) : string.Empty;
         }
         private static void AppendCsvRow(StringBuilder builder, IEnumerable<string> fields)
         {

@@ -276,11 +276,10 @@ namespace CorridorEditor
 
         private List<RouteNode> GetSortedEligibleZones()
         {
-            List<RouteNode> zones = CorridorODZones
+            return CorridorODZones
                 .Where(zone => zone != null && zone.IsOrigin() && zone.IsDestination())
                 .OrderBy(zone => zone.Milepost)
                 .ToList();
-            return zones;
         }
 
         private string DescribeTargetCounts()
@@ -612,21 +611,19 @@ namespace CorridorEditor
 
         private List<RouteNode> GetZonesForSelectedClass(bool eligibleOnly)
         {
-            List<RouteNode> zones = this.GetZonesForDemandClass(SelectedCorridorDemandClass, eligibleOnly);
-            return zones;
+            return this.GetZonesForDemandClass(SelectedCorridorDemandClass, eligibleOnly);
         }
 
         private List<RouteNode> GetZonesForDemandClass(CorridorDemandClass demandClass, bool eligibleOnly)
         {
             bool includesExpressLanes = VehicleClassRules2.IncludesExpressLanes(demandClass);
-            List<RouteNode> zones = CorridorODZones
+            return CorridorODZones
                 .Where(zone =>
                     zone != null &&
                     (!eligibleOnly || zone.NetworkEligible) &&
                     (includesExpressLanes || (!zone.IsInternalTransfer() && zone.PathType != FreewayPathType.ExpressLanes)))
                 .OrderBy(zone => zone.Milepost)
                 .ToList();
-            return zones;
         }
 
         private static string DescribeZones(IList<RouteNode> zones, int limit)
@@ -739,7 +736,7 @@ namespace CorridorEditor
             string role = zone.Type == EndpointRole.Origin ? StringTable.Lookup(114337266) :
                 zone.Type == EndpointRole.Destination ? StringTable.Lookup(114337252) :
                 StringTable.Lookup(114337183);
-            string label = string.Format(
+            return string.Format(
                 CultureInfo.InvariantCulture,
                 StringTable.Lookup(114337221),
                 zone.Kind == ConnectionScope.InternalTransfer ? StringTable.Lookup(114337036) : StringTable.Lookup(114337083),
@@ -747,7 +744,6 @@ namespace CorridorEditor
                 zone.LinkId,
                 zone.Span(),
                 zone.Group());
-            return label;
         }
 
         private static HashSet<long> CollectLinkIds(VHelper.VISSIMNetwork network, CorridorPathSet pathSet, FreewayPathType? pathType)

@@ -155,15 +155,13 @@ namespace CorridorEditor
             internal bool IsOriginAllowed(long a)
             {
                 RoadSegment b;
-                bool e = Network.mqa.mtc.Connectors.TryGetValue(a, out b) && b != null && allowedOrigins.Contains(b.GetLinkId());
-                return e;
+                return Network.mqa.mtc.Connectors.TryGetValue(a, out b) && b != null && allowedOrigins.Contains(b.GetLinkId());
             }
 
             internal bool IsDestinationAllowed(long a)
             {
                 RoadSegment b;
-                bool e = Network.mqa.mtc.Connectors.TryGetValue(a, out b) && b != null && allowedDestinations.Contains(b.GetSourceId());
-                return e;
+                return Network.mqa.mtc.Connectors.TryGetValue(a, out b) && b != null && allowedDestinations.Contains(b.GetSourceId());
             }
         }
 

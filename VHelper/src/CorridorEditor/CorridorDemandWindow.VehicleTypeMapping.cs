@@ -410,12 +410,11 @@ namespace CorridorEditor
 					});
 				}
 			}
-			string result = string.Format(CultureInfo.InvariantCulture, StringTable.Lookup(114386465), new object[]
+			return string.Format(CultureInfo.InvariantCulture, StringTable.Lookup(114386465), new object[]
 			{
 				classText,
 				entry.Value
 			});
-			return result;
 		}
 
 		private static int? GetClassVehicleCount(VHelper.VISSIMNetwork network, int? classId, int vehicleTypeId)

@@ -55,8 +55,7 @@ namespace CorridorEditor
         {
             get
             {
-                ICollectionView view = OdZoneViewSource.View;
-                return view;
+                return OdZoneViewSource.View;
             }
         }
 
@@ -997,25 +996,21 @@ namespace CorridorEditor
 
         private static string ZoneKeyOf(RouteNode zone)
         {
-            string key =
+            return
                 string.IsNullOrWhiteSpace(zone?.Label())
                     ? "ZONE:" + (zone?.ZoneId ?? 0).ToString(CultureInfo.InvariantCulture)
                     : zone.Label();
-
-            return key;
         }
 
         private static string CaptureObservedFlowSnapshot(IEnumerable<string> keys)
         {
-            string fingerprint =
+            return
                 string.Join(
                     "\u001f"
                     , (keys ?? Enumerable.Empty<string>())
                         .Where(key => !string.IsNullOrWhiteSpace(key))
                         .OrderBy(key => key, StringComparer.Ordinal)
                     );
-
-            return fingerprint;
         }
 
         private static bool TryExpandValuesToMatrix(
@@ -1062,12 +1057,10 @@ namespace CorridorEditor
             CorridorDemandClass requestedClass
         )
         {
-            string label =
+            return
                 (requestedClass == CorridorDemandClass.HOT)
                     ? "HOT"
                     : "GP+HOT";
-
-            return label;
         }
     }
 }

@@ -200,8 +200,7 @@ namespace CorridorEditor
 
         private static DataGridTemplateColumn CreateZoneColumn(string header, int columnIndex)
         {
-            var zoneColumn = ColumnFactory.CreateColumn(header, columnIndex, StringTable.Lookup(114407356), StringTable.Lookup(114384500));
-            return zoneColumn;
+            return ColumnFactory.CreateColumn(header, columnIndex, StringTable.Lookup(114407356), StringTable.Lookup(114384500));
         }
 
         private string BuildMatrixInfo()

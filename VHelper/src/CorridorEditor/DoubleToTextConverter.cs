@@ -20,8 +20,7 @@ namespace CorridorEditor
         /// <returns>带单位的文本。</returns>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            object text = StringTable.Lookup(114318639) + FormatHelper.bus(UnitConverter.gml(System.Convert.ToDouble(value)), 2) + StringTable.Lookup(114327192) + System.Convert.ToString(parameter) + StringTable.Lookup(114318631);
-            return text;
+            return StringTable.Lookup(114318639) + FormatHelper.bus(UnitConverter.gml(System.Convert.ToDouble(value)), 2) + StringTable.Lookup(114327192) + System.Convert.ToString(parameter) + StringTable.Lookup(114318631);
         }
 
         /// <summary>

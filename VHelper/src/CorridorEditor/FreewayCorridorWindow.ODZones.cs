@@ -128,14 +128,13 @@ namespace CorridorEditor
 
         private static string FormatStatLine(string label, double first, double second)
         {
-            string line = string.Format(
+            return string.Format(
                 CultureInfo.CurrentCulture,
                 StringTable.Lookup(114330460),
                 label,
                 first,
                 second,
                 first - second);
-            return line;
         }
 
         private void OnZoneActivated(object sender, RoutedEventArgs e)
@@ -371,8 +370,7 @@ namespace CorridorEditor
             PathCorridorFilter filter = new PathCorridorFilter();
             filter.path = path;
             if (filter.path == null) return null;
-            VHelper.FreewayCorridorDefinition corridor = Corridors.FirstOrDefault(filter.Matches);
-            return corridor;
+            return Corridors.FirstOrDefault(filter.Matches);
         }
 
         private static bool TryParseLinkIds(string text, out List<long> linkIds)
@@ -404,8 +402,7 @@ namespace CorridorEditor
             ConnectorLinkFilter filter = new ConnectorLinkFilter();
             filter.destinationId = linkId;
             filter.originIds = parentLinks;
-            List<ConnectorRecord> connectors = network.Connectors.Values.Where(filter.Matches).ToList();
-            return connectors;
+            return network.Connectors.Values.Where(filter.Matches).ToList();
         }
 
         private static List<ConnectorRecord> FindExitConnectors(VHelper.VISSIMNetwork network, HashSet<long> parentLinks, long linkId)
@@ -413,8 +410,7 @@ namespace CorridorEditor
             ConnectorEndFilter filter = new ConnectorEndFilter();
             filter.originId = linkId;
             filter.linkIds = parentLinks;
-            List<ConnectorRecord> connectors = network.Connectors.Values.Where(filter.Matches).ToList();
-            return connectors;
+            return network.Connectors.Values.Where(filter.Matches).ToList();
         }
 
         private void SubscribeCorridorEvents(VHelper.FreewayCorridorDefinition corridor)

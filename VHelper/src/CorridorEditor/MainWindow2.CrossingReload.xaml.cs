@@ -134,8 +134,7 @@ namespace CorridorEditor {
 
             internal VISSIMDiagnosticIssues Diagnose(Action<string> log) {
                 Network.UpdateSpeedDisplay(StartTime, StartTime + 3600, true);
-                VISSIMDiagnosticIssues issues = Network.BuildSpeedDiagnostics(StartTime, StartTime + 3600);
-                return issues;
+                return Network.BuildSpeedDiagnostics(StartTime, StartTime + 3600);
             }
 
             internal async Task Diagnose(VISSIMDiagnosticIssues issues, Action<string> log) {

@@ -544,8 +544,7 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
 
     private List<long> GetSelectedLinkIds()
     {
-        var list = SelectionManager.GetSelectedLinkIds().ToList();
-        return list;
+        return SelectionManager.GetSelectedLinkIds().ToList();
     }
 
     private void OnOpenLinkWindowClick(object sender, RoutedEventArgs e)
@@ -610,8 +609,7 @@ public sealed partial class MainWindow2 : Window, INotifyPropertyChanged
     private List<long> GetLinkAndConnectorIds(VISSIMNetwork visNet)
     {
         var linksList = GetSelectedLinkIds();
-        var selectedLinks = linksList.Where(visNet.IsLink).Concat(linksList.Where(visNet.IsConnector)).ToList();
-        return selectedLinks;
+        return linksList.Where(visNet.IsLink).Concat(linksList.Where(visNet.IsConnector)).ToList();
     }
 
     private void OnApplyTypeClick(object sender, RoutedEventArgs e)

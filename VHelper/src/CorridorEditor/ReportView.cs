@@ -96,12 +96,10 @@ namespace CorridorEditor {
       DetailGridDoubleClicked -= handler;
     }
     public System.Windows.Controls.DataGrid GetItemsGrid() {
-      System.Windows.Controls.DataGrid grid = ItemsGrid;
-      return grid;
+      return ItemsGrid;
     }
     public System.Windows.Controls.DataGrid GetDetailGrid() {
-      System.Windows.Controls.DataGrid grid = DetailGrid;
-      return grid;
+      return DetailGrid;
     }
     public void BindItems(object items) {
       ItemsGrid.DataContext = items;

@@ -454,8 +454,7 @@ namespace CorridorEditor
 
         private static string FormatCount(int count, string singular, string plural)
         {
-            string summary = $"{count} " + (count == 1 ? singular : plural) + " saved";
-            return summary;
+            return $"{count} " + (count == 1 ? singular : plural) + " saved";
         }
 
         private void LoadExcelSources()

@@ -122,8 +122,7 @@ namespace CorridorEditor
 
         private static bool IsValidPercent( double v )
         {
-            var result = !double.IsNaN( v ) && !double.IsInfinity( v ) && v >= 0;
-            return result;
+            return !double.IsNaN( v ) && !double.IsInfinity( v ) && v >= 0;
         }
 
         #endregion 辅助方法

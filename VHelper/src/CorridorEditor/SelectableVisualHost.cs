@@ -159,8 +159,7 @@ namespace CorridorEditor
         {
             get
             {
-                DrawingVisual drawingVisual = contentVisual;
-                return drawingVisual;
+                return contentVisual;
             }
         }
 
@@ -168,8 +167,7 @@ namespace CorridorEditor
         {
             get
             {
-                double num = scale;
-                return num;
+                return scale;
             }
             set
             {
@@ -206,14 +204,12 @@ namespace CorridorEditor
 
         protected override Size ArrangeOverride(Size a)
         {
-            Size size = base.ArrangeOverride(a);
-            return size;
+            return base.ArrangeOverride(a);
         }
 
         protected override Visual GetVisualChild(int a)
         {
-            Visual visual = contentVisual;
-            return visual;
+            return contentVisual;
         }
 
         protected override Size MeasureOverride(Size a)
@@ -253,8 +249,7 @@ namespace CorridorEditor
         internal object HitTestPoint(Point a)
         {
             DrawingVisual hitResult = VisualTreeHelper.HitTest(this, a)?.VisualHit as DrawingVisual;
-            object obj = segmentHitTester.ResolveHitResult(hitResult, this, a);
-            return obj;
+            return segmentHitTester.ResolveHitResult(hitResult, this, a);
         }
 
         public HitTestResultBehavior FilterHitTest(HitTestResult a)
@@ -275,8 +270,7 @@ namespace CorridorEditor
 
         private bool TrySelectByHelper(DrawingVisual a)
         {
-            bool result = HitTestHelper.TrySelectVisual(a, HighlightVisual, RaiseSelectionChanged);
-            return result;
+            return HitTestHelper.TrySelectVisual(a, HighlightVisual, RaiseSelectionChanged);
         }
 
         public bool TrySelectTaggedVisual(DrawingVisual a)

@@ -223,16 +223,14 @@ namespace CorridorEditor
                 EndLinkPos = AppUtilities.Clamp(toPos, 0, toLink.Length - 0.05)
             });
 
-            long result = nextID + 1;
-            return result;
+            return nextID + 1;
         }
 
         private long AddMeasurement(VHelper.VISSIMNetwork network, long nextID, string key, VISSIMLinkConnector fromLink, System.Windows.Point fromPoint, VISSIMLinkConnector toLink, System.Windows.Point toPoint, List<TravelTimeMeasurement> buildList)
         {
             double fromPos = fromLink.GetDistanceToPoint(fromPoint);
             double toPos = toLink.GetDistanceToPoint(toPoint);
-            long result = AddMeasurement(network, nextID, key, fromLink, fromPos, toLink, toPos, buildList);
-            return result;
+            return AddMeasurement(network, nextID, key, fromLink, fromPos, toLink, toPos, buildList);
         }
 
         private List<TravelTimeMeasurement> OrderByLinks(List<TravelTimeMeasurement> buildList, string linkList)
