@@ -14,13 +14,13 @@ public sealed class LaneClosureSet : ObservableObject {
     /// Keys are link ids held in ascending order, so the property string lists links from lowest to
     /// highest id.
     /// </summary>
-    private SortedDictionary<int, List<int>> lcs = new SortedDictionary<int, List<int>>();
+    private SortedDictionary<int, List<int>> laneClosures = new SortedDictionary<int, List<int>>();
 
     public int Count => this.LaneClosures.Count;
 
     public SortedDictionary<int, List<int>> LaneClosures {
-        get => lcs;
-        set => lcs = value;
+        get => laneClosures;
+        set => laneClosures = value;
     }
 
     /// <summary>
