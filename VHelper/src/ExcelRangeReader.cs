@@ -202,14 +202,14 @@ public sealed partial class ExcelRangeReader : NameCodeReaderBase
 				}
 			}
 
-			foreach (System.Collections.Generic.KeyValuePair<string, int> cbd in y)
+			foreach (System.Collections.Generic.KeyValuePair<string, int> heldBack in y)
 			{
 				int day;
 				// A missing plain entry counts as 0. Example: a plain 120 and a held-back 30 leave
 				// Codes at 150 and IgnoreCaseCodes at 30.
-				d.Codes.TryGetValue(cbd.Key, out day);
-				d.Codes[cbd.Key] = day + cbd.Value;
-				d.IgnoreCaseCodes[cbd.Key] = cbd.Value;
+				d.Codes.TryGetValue(heldBack.Key, out day);
+				d.Codes[heldBack.Key] = day + heldBack.Value;
+				d.IgnoreCaseCodes[heldBack.Key] = heldBack.Value;
 			}
 
 			n.Add(d);

@@ -20,8 +20,8 @@ internal static class ReportFormatter
 		// The fifth line must hold ';'-separated fields whose first field, minus its two leading
 		// characters, is an integer; it is parsed even when d is null.
 		string[] @and = i[4].Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-		string cbd = @and[0].Substring(2).Trim();
-		int lc = Convert.ToInt32(cbd);
+		string firstField = @and[0].Substring(2).Trim();
+		int lc = Convert.ToInt32(firstField);
 		// Data start at the first index from 12 where that line and the next ten are non-blank and
 		// begin with a digit; if none qualifies, 12 is kept.
 		int j = 12;
@@ -111,7 +111,7 @@ internal static class ReportFormatter
 
 		e = e.Trim();
 
-		using (TextWriter lcb = new StreamWriter(b, false, Encoding.Default))
+		using (TextWriter writer = new StreamWriter(b, false, Encoding.Default))
 		{
 			int @do = 0;
 			foreach (string @out1 in i)
@@ -131,10 +131,10 @@ internal static class ReportFormatter
 				row = @do == j;
 				if (row)
 				{
-					lcb.WriteLine(e);
+					writer.WriteLine(e);
 				}
 
-				lcb.WriteLine(id);
+				writer.WriteLine(id);
 				@do++;
 			}
 		}

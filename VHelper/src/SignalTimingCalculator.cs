@@ -413,16 +413,16 @@ public sealed class SignalTimingCalculator : ResettableBase
     /// <returns></returns>
     private int GetLastPhase(List<List<int>> PhaseSequence)
     {
-        var aa                                                  = 0;
+        var lastPhase                                           = 0;
 
         // Returns the last phase of the last play, or 0 when there are no plays or the last play
         // is empty; earlier plays are not searched.
         if (PhaseSequence.Count > 0 && PhaseSequence[PhaseSequence.Count-1].Count > 0)
         {
-            aa                                                  = PhaseSequence[PhaseSequence.Count-1][PhaseSequence[PhaseSequence.Count - 1].Count-1];
+            lastPhase                                           = PhaseSequence[PhaseSequence.Count-1][PhaseSequence[PhaseSequence.Count - 1].Count-1];
         }
 
-        int actPhase                                            = aa;
+        int actPhase                                            = lastPhase;
         return actPhase;
     }
 

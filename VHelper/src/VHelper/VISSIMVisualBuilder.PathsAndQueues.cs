@@ -627,14 +627,14 @@ namespace VHelper
         /// </summary>
         internal static void DrawPathGeometry(DrawingContext dc, VISSIMNetwork network, IList<long> lcIDs, double startDistance, double endDistance, Brush centerlineColor, Pen drawingPen)
         {
-            DisplaySettings ccq = DisplaySettings.GetSettingsInstance(null);
-            bool primaryLineDrawing = ccq.LinkDisplay == LaneCategory.CenterLine;
+            DisplaySettings settings = DisplaySettings.GetSettingsInstance(null);
+            bool primaryLineDrawing = settings.LinkDisplay == LaneCategory.CenterLine;
             Pen primaryPen = null;
             Pen overlayPen = null;
             bool flag = primaryLineDrawing;
             if (flag)
             {
-                primaryPen = new Pen(centerlineColor, ccq.GetLegendBuilder().GetStaticRoutePen().Thickness)
+                primaryPen = new Pen(centerlineColor, settings.GetLegendBuilder().GetStaticRoutePen().Thickness)
                 { StartLineCap = PenLineCap.Round, EndLineCap = PenLineCap.Round, LineJoin = PenLineJoin.Round };
                 primaryPen.Freeze();
             }
@@ -649,7 +649,7 @@ namespace VHelper
                 }
             }
             Geometry combinedGeometry = null;
-            foreach (HighlightParameters linkConnectorPathInfo in VISSIMVisualBuilder.GetPathHighlightItems(network, lcIDs, startDistance, endDistance, ccq))
+            foreach (HighlightParameters linkConnectorPathInfo in VISSIMVisualBuilder.GetPathHighlightItems(network, lcIDs, startDistance, endDistance, settings))
             {
                 StreamGeometry streamGeometry = VISSIMVisualBuilder.CreatePathGeometry(linkConnectorPathInfo, primaryLineDrawing);
                 bool flag3 = primaryLineDrawing;
