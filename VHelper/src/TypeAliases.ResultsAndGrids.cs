@@ -25,8 +25,6 @@ global using StatusTone = Views.StatusLevel;
 global using SignalPlanData = SignalTimingBuffers;
 // The diagram kind VISSIMVisualBuilder.cs switches on: the same ten members as DiagramType.
 global using DiagramKind = DiagramType;
-// A VISSIM display type: DisplayTypeRow.GridColumns builds a row from aq (ID, Name, IsVisible …) as DisplayTypeRow does from LegendStyle.
-global using aq = LegendStyle;
 // A route search outcome: VISSIMNetwork.Navigation returns RouteResult.CreateInvalidRoute(message), which RoutePlan provides.
 global using RouteResult = RoutePlan;
 // A found route with its cost and validity: RouteEditorControl compares candidates by GetIsValid/GetCost, as RoutePlan holds them.

@@ -24,7 +24,7 @@ namespace VHelper {
     public System.Windows.Media.Brush TextureBrush { get; set; }
     public System.Windows.Visibility TextureSwatchVisibility { get; set; }
 
-    public static DisplayTypeRow FromDisplayType(int number, aq displayType) {
+    public static DisplayTypeRow FromDisplayType(int number, LegendStyle displayType) {
       var row = new DisplayTypeRow {
         Number = number,
         ID = displayType.ID,
