@@ -271,13 +271,13 @@ namespace VHelper
                     bool flag2 = network.IsLink(lcID);
                     if (flag2)
                     {
-                        LinkModel idra = network.Links[lcID];
+                        LinkModel link = network.Links[lcID];
                         bool flag3 = !primaryLineDrawing;
                         if (flag3)
                         {
                             // The outline must be built before the start and end points are
                             // computed, because outline mode later traces its edge points.
-                            idra.BuildOutlinePoints(false, false);
+                            link.BuildOutlinePoints(false, false);
                         }
                         int startDistIndex = 0;
                         int endDistIndex = 0;
@@ -289,14 +289,14 @@ namespace VHelper
 
                         // Index 0 of the returned pair is the point on the line, and index 1 is
                         // the side point used to close an outline.
-                        var startPts = network.GetLC_Path_StartPoints(i == 0, idra, startDistance, ref startDistIndex, prevID);
-                        var endPts = network.GetLC_Path_EndPoints(i == lcIDs.Count - 1, idra, endDistance, ref endDistIndex, nextID);
+                        var startPts = network.GetLC_Path_StartPoints(i == 0, link, startDistance, ref startDistIndex, prevID);
+                        var endPts = network.GetLC_Path_EndPoints(i == lcIDs.Count - 1, link, endDistance, ref endDistIndex, nextID);
 
                         // Count holds the end index, not a number of points. CreatePathGeometry
                         // uses it as an inclusive upper bound.
                         list.Add(new HighlightParameters
                         {
-                            Lane = idra,
+                            Lane = link,
                             StartIndex = startDistIndex,
                             Count = endDistIndex,
                             StartPoint = startPts[0],
@@ -478,19 +478,19 @@ namespace VHelper
                 bool flag = Network.BusLineDictionary.ContainsKey(num);
                 if (flag)
                 {
-                    VehicleRoute avo = Network.BusLineDictionary[num];
-                    bool flag2 = avo != null;
+                    VehicleRoute busLine = Network.BusLineDictionary[num];
+                    bool flag2 = busLine != null;
                     if (flag2)
                     {
                         // The full path is the start link, then the component links and
                         // connectors, then the end link. It is drawn from 0 to the line's
                         // EndDistance on the last element.
-                        List<long> list = new List<long>(avo.ComponentLinkConnector);
-                        list.Insert(0, avo.StartLinkID);
-                        list.Add(avo.EndLinkID);
-                        this.BuildPathDV(list, 0.0, avo.EndDistance, GetRenderPens().GetTransitLinePathPen(), 0.8, GetRenderPens().GetHighlightPen());
+                        List<long> list = new List<long>(busLine.ComponentLinkConnector);
+                        list.Insert(0, busLine.StartLinkID);
+                        list.Add(busLine.EndLinkID);
+                        this.BuildPathDV(list, 0.0, busLine.EndDistance, GetRenderPens().GetTransitLinePathPen(), 0.8, GetRenderPens().GetHighlightPen());
                         // Stops missing from the bus stop dictionary are skipped.
-                        foreach (long num2 in avo.ActiveStops)
+                        foreach (long num2 in busLine.ActiveStops)
                         {
                             bool flag3 = Network.BusStopDictionary.ContainsKey(num2);
                             if (flag3)
@@ -515,29 +515,29 @@ namespace VHelper
                 bool flag = Network.DTAPathDict.ContainsKey(num);
                 if (flag)
                 {
-                    Route bne = Network.DTAPathDict[num];
-                    bool flag2 = bne != null;
+                    Route route = Network.DTAPathDict[num];
+                    bool flag2 = route != null;
                     if (flag2)
                     {
                         try
                         {
                             // Link sequence IDs are stored as strings. A non-numeric one throws
                             // and is caught below.
-                            List<long> path_LCIDs = bne.LinkSequenceID.ConvertAll((string x) => Convert.ToInt64(x));
+                            List<long> path_LCIDs = route.LinkSequenceID.ConvertAll((string x) => Convert.ToInt64(x));
                             double num2 = 0.0;
                             double endDistance = 0.1;
                             // The path starts at the origin parking lot's position when that lot
                             // is known, else at 0. It ends at the destination lot's position, else
                             // at 0.1.
-                            bool flag3 = Network.ParkingLots.ContainsKey(bne.FromPNR);
+                            bool flag3 = Network.ParkingLots.ContainsKey(route.FromPNR);
                             if (flag3)
                             {
-                                num2 = Network.ParkingLots[bne.FromPNR].Position;
+                                num2 = Network.ParkingLots[route.FromPNR].Position;
                             }
-                            bool flag4 = Network.ParkingLots.ContainsKey(bne.ToPNR);
+                            bool flag4 = Network.ParkingLots.ContainsKey(route.ToPNR);
                             if (flag4)
                             {
-                                endDistance = Network.ParkingLots[bne.ToPNR].Position;
+                                endDistance = Network.ParkingLots[route.ToPNR].Position;
                             }
                             this.BuildPathDV(path_LCIDs, num2, endDistance, GetRenderPens().GetDtaPathPen(), 0.8, GetRenderPens().GetHighlightPen());
                         }
