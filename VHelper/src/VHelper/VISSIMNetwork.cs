@@ -404,7 +404,7 @@ public partial class VISSIMNetwork
 			// Adds the simulation start to the offset and wraps at 86400 seconds, one day.
 			// Example: start 86000, seconds 1000 gives 87000 % 86400 = 600, which is hours 0,
 			// minutes 10, seconds 0.
-			int num = (startTm + seconds) % 86400;
+			int num = (startTm + seconds) % VISSIMSimulationSetting.SecondsPerDay;
 			result = seconds.ToString(ResourceStrings.Lookup(1924548024), CultureInfo.CurrentCulture) + string.Format(CultureInfo.InvariantCulture, ResourceStrings.Lookup(1924141713), num / 3600, num % 3600 / 60, num % 60);
 		}
 		return result;
