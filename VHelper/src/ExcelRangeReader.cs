@@ -142,13 +142,13 @@ public sealed partial class ExcelRangeReader : NameCodeReaderBase
 		int x = a!.FirstColumn().ColumnNumber();
 		int by = x + 1;
 		int z = t + 1;
-		int @as = a!.LastRow().RowNumber();
-		int @do = a!.LastColumn().ColumnNumber();
+		int lastRow = a!.LastRow().RowNumber();
+		int lastColumn = a!.LastColumn().ColumnNumber();
 		// The map covers the columns right of the row-number column, and its labels are already
 		// trimmed and upper-case.
-		System.Collections.Generic.Dictionary<int, string> id = ExcelRangeReader.ReadHeaderMap(i, t, by, @do);
+		System.Collections.Generic.Dictionary<int, string> headerMap = ExcelRangeReader.ReadHeaderMap(i, t, by, lastColumn);
 		e = z;
-		for (; e <= @as; e++)
+		for (; e <= lastRow; e++)
 		{
 			bool @if, @in, @is, lc;
 			long pt;
@@ -164,18 +164,18 @@ public sealed partial class ExcelRangeReader : NameCodeReaderBase
 			fit.Version = pt;
 			d = fit;
 			System.Collections.Generic.Dictionary<string, int> y = new System.Collections.Generic.Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-			foreach (System.Collections.Generic.KeyValuePair<int, string> @add in id)
+			foreach (System.Collections.Generic.KeyValuePair<int, string> header in headerMap)
 			{
-				j = i!.Cell(e, @add.Key);
+				j = i!.Cell(e, header.Key);
 				int? end;
 				// The context text is built from the sheet name, cell address, row number and
 				// label.
 				@in = !ExcelRangeReader.TryParseCount(ExcelRangeReader.CellText(j), string.Format(RuntimeGuard.Lookup(1924643909), b.WorksheetName, j.Address) +
-					 string.Format(RuntimeGuard.Lookup(1924644277), d.Version, @add.Value), out end);
+					 string.Format(RuntimeGuard.Lookup(1924644277), d.Version, header.Value), out end);
 				if (@in)
 				{
 					// The cell is reported and skipped, but the row is still kept.
-					ExcelRangeReader.ReportUnrecognizedCell(b, j, d.Version, @add.Value);
+					ExcelRangeReader.ReportUnrecognizedCell(b, j, d.Version, header.Value);
 				}
 				else
 				{
@@ -188,16 +188,16 @@ public sealed partial class ExcelRangeReader : NameCodeReaderBase
 					// Values under a second-set label wait in y until every column of the row has
 					// been read, so the plain column's value is already in Codes when they are
 					// added, whatever the column order.
-					lc = ExcelRangeReader.IsExcludedKey(@add.Value);
+					lc = ExcelRangeReader.IsExcludedKey(header.Value);
 					if (lc)
 					{
 						// When two labels give the same ToKey result, the later column's value
 						// replaces the earlier one.
-						y[ExcelRangeReader.ToKey(@add.Value)] = end.Value;
+						y[ExcelRangeReader.ToKey(header.Value)] = end.Value;
 					}
 					else
 					{
-						d.Codes.Add(@add.Value, end.Value);
+						d.Codes.Add(header.Value, end.Value);
 					}
 				}
 			}

@@ -725,7 +725,7 @@ internal sealed class Link2
         /// </summary>
         private FrameworkElement BuildMeasurementPanel(IList<Point> a, string b)
         {
-            double @in = 0.0;
+            double radius = 0.0;
             StackPanel host = new StackPanel();
             // Each row gets a 4-unit top margin and is appended in call order, so the order of the
             // add calls below is the display order.
@@ -789,12 +789,12 @@ internal sealed class Link2
                 {
                     // The circle fit runs only on eight or more points, which also keeps
                     // TryFitCircle away from an empty list.
-                    bool flag4 = pts.Count >= 8 && PolygonMeasureControl.TryFitCircle(pts, out @in);
+                    bool flag4 = pts.Count >= 8 && PolygonMeasureControl.TryFitCircle(pts, out radius);
                     if (flag4)
                     {
                         add(RuntimeGuard.Lookup(1924330707), string.Empty);
                         // The diameter is twice the mean vertex distance from the centroid.
-                        add(RuntimeGuard.Lookup(1924330694), FormatDistanceValue(2.0 * @in, RuntimeGuard.Lookup(1924565114)) + RuntimeGuard.Lookup(1924540373) + b);
+                        add(RuntimeGuard.Lookup(1924330694), FormatDistanceValue(2.0 * radius, RuntimeGuard.Lookup(1924565114)) + RuntimeGuard.Lookup(1924540373) + b);
                     }
                     else
                     {

@@ -19,8 +19,8 @@ internal static class ReportFormatter
 		string[] i = File.ReadAllLines(a);
 		// The fifth line must hold ';'-separated fields whose first field, minus its two leading
 		// characters, is an integer; it is parsed even when d is null.
-		string[] @and = i[4].Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-		string firstField = @and[0].Substring(2).Trim();
+		string[] fields = i[4].Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+		string firstField = fields[0].Substring(2).Trim();
 		int lc = Convert.ToInt32(firstField);
 		// Data start at the first index from 12 where that line and the next ten are non-blank and
 		// begin with a digit; if none qualifies, 12 is kept.
@@ -36,12 +36,12 @@ internal static class ReportFormatter
 		}
 
 		int z = 7;
-		string @in = i[j];
+		string firstDataRow = i[j];
 		// z becomes the index of the last digit in the first data row, so columns up to z form the
 		// label and each later column holds one value.
-		for (int t = @in.Length - 1; t >= 0; t--)
+		for (int t = firstDataRow.Length - 1; t >= 0; t--)
 		{
-			bool fit = char.IsDigit(@in, t);
+			bool fit = char.IsDigit(firstDataRow, t);
 			if (fit)
 			{
 				z = t;
@@ -56,8 +56,8 @@ internal static class ReportFormatter
 			for (int x = j - 2; x >= 0; x--)
 			{
 				string or = i[x].Length > z + 1 ? i[x].Substring(z + 1).Trim() : string.Empty;
-				bool @int = !string.IsNullOrEmpty(or);
-				if (@int)
+				bool hasText = !string.IsNullOrEmpty(or);
+				if (hasText)
 				{
 					bool key = or.Any(c => !char.IsDigit(c));
 					bool let = key;
@@ -75,9 +75,9 @@ internal static class ReportFormatter
 		bool not;
 		string id;
 		bool off;
-		string pts, @ref;
+		string label, values;
 		bool row;
-		for (int @as = z + 1; @as < @in.Length; @as++)
+		for (int column = z + 1; column < firstDataRow.Length; column++)
 		{
 			by = string.Empty;
 			// Each column's header is read top to bottom, one character from each non-blank header
@@ -87,7 +87,7 @@ internal static class ReportFormatter
 				met = !string.IsNullOrEmpty(i[y]);
 				if (met)
 				{
-					by += i[y][@as].ToString();
+					by += i[y][column].ToString();
 				}
 			}
 
@@ -113,29 +113,29 @@ internal static class ReportFormatter
 
 		using (TextWriter writer = new StreamWriter(b, false, Encoding.Default))
 		{
-			int @do = 0;
-			foreach (string @out1 in i)
+			int lineIndex = 0;
+			foreach (string line in i)
 			{
-				id = @out1;
+				id = line;
 				// Only lines from the seventh onward are split, and the built header line is
 				// written just before the first data row.
-				bool @out = !string.IsNullOrEmpty(@out1) && !(@do < 6) && @out1.Length > z;
-				if (@out)
+				bool split = !string.IsNullOrEmpty(line) && !(lineIndex < 6) && line.Length > z;
+				if (split)
 				{
-					int @add = z + 1;
-					pts = @out1.Substring(0, @add);
-					@ref = @out1.Substring(@add);
-					id = pts + RuntimeGuard.Lookup(1924536965) + string.Join<char>(RuntimeGuard.Lookup(1924536965), @ref.ToCharArray());
+					int labelLength = z + 1;
+					label = line.Substring(0, labelLength);
+					values = line.Substring(labelLength);
+					id = label + RuntimeGuard.Lookup(1924536965) + string.Join<char>(RuntimeGuard.Lookup(1924536965), values.ToCharArray());
 				}
 
-				row = @do == j;
+				row = lineIndex == j;
 				if (row)
 				{
 					writer.WriteLine(e);
 				}
 
 				writer.WriteLine(id);
-				@do++;
+				lineIndex++;
 			}
 		}
 	}

@@ -169,19 +169,19 @@ internal static partial class VissimNetworkTools
     /// </summary>
     internal static HashSet<int> LoadCapacitiesFromFile(string a, VISSIMNetwork b)
     {
-        string @string;
+        string line;
         HashSet<int> hashSet = new HashSet<int>();
         using (StreamReader streamReader = new StreamReader(a))
         {
             while (streamReader.Peek() >= 0)
             {
-                @string = streamReader.ReadLine().Trim();
+                line = streamReader.ReadLine().Trim();
 
-                if (!string.IsNullOrEmpty(@string))
+                if (!string.IsNullOrEmpty(line))
                 {
-                    if (char.IsDigit(@string, 0))
+                    if (char.IsDigit(line, 0))
                     {
-                        string[] array = @string.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] array = line.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
                         int num2 = Convert.ToInt32(array[0].Trim());
                         int num3 = Convert.ToInt32(array[1].Trim());
                         bool flag = b.DrivingBehaviorTypes.ContainsKey(num2);
