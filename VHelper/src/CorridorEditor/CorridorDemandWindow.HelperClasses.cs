@@ -778,7 +778,7 @@ namespace CorridorEditor
             }
         }
 
-        private void OnCloseClick(object a, RoutedEventArgs b)
+        private void OnCloseClick(object sender, RoutedEventArgs e)
         {
             Close();
         }

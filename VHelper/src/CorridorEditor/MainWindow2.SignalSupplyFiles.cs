@@ -15,7 +15,7 @@ namespace CorridorEditor
 {
 	public sealed partial class MainWindow2 : Window, INotifyPropertyChanged, IComponentConnector
 	{
-		private void ValidateSignalTiming(object a, RoutedEventArgs b)
+		private void ValidateSignalTiming(object sender, RoutedEventArgs e)
 		{
 			bool flag = this.networkProvider.CurrentNetwork() != null && this.Paths.GetSynchroNetwork() != null;
 			if (flag)
@@ -222,7 +222,7 @@ namespace CorridorEditor
 			return result;
 		}
 
-		private void BrowseSourceFolder(object a, RoutedEventArgs b)
+		private void BrowseSourceFolder(object sender, RoutedEventArgs e)
 		{
 			string text = FolderPicker.ShowFolderPicker(this, StringTable.Lookup(114423601), this.noteWatermarkBox.Text.Trim());
 			bool flag = text != null;
@@ -396,7 +396,7 @@ namespace CorridorEditor
 			}
 		}
 
-		private void OnCopySupplyFilesClick(object a, RoutedEventArgs b)
+		private void OnCopySupplyFilesClick(object sender, RoutedEventArgs e)
 		{
 			this.CopySupplyFiles();
 		}
@@ -444,7 +444,7 @@ namespace CorridorEditor
 			return a.Substring(0, num + 1) + value2 + a.Substring(num2);
 		}
 
-		private void ApplyReplacementToControllers(object a, RoutedEventArgs b)
+		private void ApplyReplacementToControllers(object sender, RoutedEventArgs e)
 		{
 			string text = this.controllerIdBox.Text.Trim();
 			long[] controllers = null;
@@ -517,7 +517,7 @@ namespace CorridorEditor
 			}
 		}
 
-		private void OnVehicleTypesSelectionChanged(object a, Xceed.Wpf.Toolkit.Primitives.ItemSelectionChangedEventArgs b)
+		private void OnVehicleTypesSelectionChanged(object sender, Xceed.Wpf.Toolkit.Primitives.ItemSelectionChangedEventArgs e)
 		{
 			bool flag = this.isStarted;
 			if (!flag)
@@ -548,13 +548,13 @@ namespace CorridorEditor
 			}
 		}
 
-		private void CaptureMouseLocation(object a, RoutedEventArgs b)
+		private void CaptureMouseLocation(object sender, RoutedEventArgs e)
 		{
 			MapControl.Map map = this.networkProvider.MapView;
 			this.clickedLocation = map.ViewToLocation(Mouse.GetPosition(map));
 		}
 
-		private void OpenLocationInBrowser(object a, RoutedEventArgs b)
+		private void OpenLocationInBrowser(object sender, RoutedEventArgs e)
 		{
 			bool flag = this.clickedLocation != null;
 			if (flag)
@@ -569,7 +569,7 @@ namespace CorridorEditor
 			}
 		}
 
-		private void ToggleVolumeBandwidthOverlay(object a, RoutedEventArgs b)
+		private void ToggleVolumeBandwidthOverlay(object sender, RoutedEventArgs e)
 		{
 			bool flag = string.IsNullOrEmpty(this.VHelperFile.VolumeVehicleTypes);
 			if (flag)
@@ -579,12 +579,12 @@ namespace CorridorEditor
 			this.SetVolumeBandwidthOverlayVisible(!this.IsVolumeBandwidthOverlayVisible);
 		}
 
-		private void ToggleQueueZonesOverlay(object a, RoutedEventArgs b)
+		private void ToggleQueueZonesOverlay(object sender, RoutedEventArgs e)
 		{
 			this.SetQueueZonesOverlayVisible(!this.IsQueueZonesOverlayVisible);
 		}
 
-		private void OnVolumeBandwidthModeChanged(object a, RoutedEventArgs b)
+		private void OnVolumeBandwidthModeChanged(object sender, RoutedEventArgs e)
 		{
 			VHelper.Properties.Settings.Default.VolumeBandwidthMode = this.showGridCheckBox.IsChecked.GetValueOrDefault() ? VHelper.VolumeBandwidthMode.Grid : VHelper.VolumeBandwidthMode.Standard;
 			this.UpdateVolumeBandwidthLegend();

@@ -127,7 +127,7 @@ namespace CorridorEditor {
             }
         }
 
-        private void OnStatisticsClick(object a, ExecutedRoutedEventArgs b) {
+        private void OnStatisticsClick(object sender, ExecutedRoutedEventArgs e) {
             if (this.IsBusy) {
                 return;
             }
@@ -138,7 +138,7 @@ namespace CorridorEditor {
             }
         }
 
-        private void OnApplyColorClick(object a, RoutedEventArgs b) {
+        private void OnApplyColorClick(object sender, RoutedEventArgs e) {
             var id = RuntimeState.GetCurrentTime();
             if (this.networkProvider.CurrentNetwork() != null) {
                 if (this.networkProvider.CurrentNetwork().IsLink(id) || this.networkProvider.CurrentNetwork().IsConnector(id)) {
@@ -148,7 +148,7 @@ namespace CorridorEditor {
             }
         }
 
-        private void OnOpenOptionsClick(object a, ExecutedRoutedEventArgs b) {
+        private void OnOpenOptionsClick(object sender, ExecutedRoutedEventArgs e) {
             if (this.IsBusy) {
                 return;
             }
@@ -158,7 +158,7 @@ namespace CorridorEditor {
             resultProcessingSettingWindow.ShowDialog();
         }
 
-        private void OnClearLastUsedClick(object a, RoutedEventArgs b) {
+        private void OnClearLastUsedClick(object sender, RoutedEventArgs e) {
             Properties.Settings.Default.LU = string.Empty;
             Properties.Settings.Default.Save();
         }
@@ -324,7 +324,7 @@ namespace CorridorEditor {
             }
         }
 
-        private void OnBatchRunClick(object a, RoutedEventArgs b) {
+        private void OnBatchRunClick(object sender, RoutedEventArgs e) {
             if (string.IsNullOrEmpty(this.CurrentFilePath) || this.networkProvider.CurrentNetwork() == null) {
                 return;
             }
@@ -360,7 +360,7 @@ namespace CorridorEditor {
             }
         }
 
-        private void OnRunBatchClick(object a, RoutedEventArgs b) {
+        private void OnRunBatchClick(object sender, RoutedEventArgs e) {
             var job = new BatchRunJob();
             if (this.isBusy || string.IsNullOrEmpty(this.CurrentFilePath) || this.networkProvider.CurrentNetwork() == null) {
                 return;
@@ -417,7 +417,7 @@ namespace CorridorEditor {
                             list.Count <= 0 ? MessageBoxImage.Information : MessageBoxImage.Exclamation);
         }
 
-        private void OnRunQueueClick(object a, RoutedEventArgs b) {
+        private void OnRunQueueClick(object sender, RoutedEventArgs e) {
             var resolver = new FileResolver { window = this };
             if (this.isBusy) {
                 return;
@@ -444,7 +444,7 @@ namespace CorridorEditor {
                           resolver.ResolveFiles);
         }
 
-        private void OnBrowseFileClick(object a, RoutedEventArgs b) {
+        private void OnBrowseFileClick(object sender, RoutedEventArgs e) {
             var openFileDialog = new OpenFileDialog();
             if (!string.IsNullOrEmpty(this.filePathBox.Text)) {
                 openFileDialog.InitialDirectory = Path.GetDirectoryName(this.filePathBox.Text);
@@ -466,7 +466,7 @@ namespace CorridorEditor {
             simulationComparerWindow.Show();
         }
 
-        private void OnImportBehaviorClick(object a, RoutedEventArgs b) {
+        private void OnImportBehaviorClick(object sender, RoutedEventArgs e) {
             if (this.networkProvider.CurrentNetwork() == null) {
                 return;
             }
@@ -507,7 +507,7 @@ namespace CorridorEditor {
             }
         }
 
-        private void OnExportBehaviorClick(object a, RoutedEventArgs b) {
+        private void OnExportBehaviorClick(object sender, RoutedEventArgs e) {
             if (this.networkProvider.CurrentNetwork() == null) {
                 return;
             }
@@ -641,7 +641,7 @@ namespace CorridorEditor {
             textWriter.Close();
         }
 
-        private void OnApplyDrivingBehaviorsClick(object a, RoutedEventArgs b) {
+        private void OnApplyDrivingBehaviorsClick(object sender, RoutedEventArgs e) {
             if (this.networkProvider.CurrentNetwork() == null) {
                 return;
             }

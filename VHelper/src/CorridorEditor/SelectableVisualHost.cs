@@ -339,11 +339,11 @@ namespace CorridorEditor
             }
         }
 
-        private void OnMouseLeftButtonDownHandler(object a, MouseButtonEventArgs b)
+        private void OnMouseLeftButtonDownHandler(object sender, MouseButtonEventArgs e)
         {
-            base.OnMouseLeftButtonDown(b);
+            base.OnMouseLeftButtonDown(e);
             base.Focus();
-            SelectAtPoint(b.GetPosition(this));
+            SelectAtPoint(e.GetPosition(this));
         }
 
         internal bool SelectAtPoint(Point a)
