@@ -326,12 +326,12 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
     /// Rebuilds the behaviour-comparison submenu from the current network each time it opens, so
     /// the entries and check marks match the loaded behaviours and the stored baseline.
     /// </summary>
-    private void OnBehaviorMenuSubmenuOpened(object a, RoutedEventArgs b)
+    private void OnBehaviorMenuSubmenuOpened(object sender, RoutedEventArgs e)
     {
-        MenuItem menuItem = (MenuItem)a;
+        MenuItem menuItem = (MenuItem)sender;
         // SubmenuOpened bubbles up from nested submenus. Comparing OriginalSource with the sender
         // limits the rebuild to this menu opening.
-        if (b.OriginalSource != menuItem)
+        if (e.OriginalSource != menuItem)
         {
             return;
         }
@@ -494,7 +494,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         }
     }
 
-    private void OnSettingsExecuted(object a, ExecutedRoutedEventArgs b)
+    private void OnSettingsExecuted(object sender, ExecutedRoutedEventArgs e)
     {
         ShowSettingsDialog(isFromExtNetEditor: false);
     }
@@ -555,7 +555,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         }
     }
 
-    private void OnNetworkInfoExecuted(object a, ExecutedRoutedEventArgs b)
+    private void OnNetworkInfoExecuted(object sender, ExecutedRoutedEventArgs e)
     {
         // Shows the current file path on one line and the network statistics below it. Nothing
         // happens while volumes are being calculated or when no network is loaded.
@@ -565,7 +565,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         }
     }
 
-    private void OnHelpExecuted(object a, ExecutedRoutedEventArgs b)
+    private void OnHelpExecuted(object sender, ExecutedRoutedEventArgs e)
     {
         if (!_IsCalcVolumeBusy)
         {
@@ -584,7 +584,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         UpdateVersionText();
     }
 
-    private void OnCorridorVolumeClick(object a, RoutedEventArgs b)
+    private void OnCorridorVolumeClick(object sender, RoutedEventArgs e)
     {
         // The popup is closed before the project check, so it also closes when no project is open.
         exportPopupButton.IsPopupOpen = false;
@@ -598,7 +598,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         corridorAnalysisWindow.ScrollToFirstPanel();
     }
 
-    private void OnCorridorExportClick(object a, RoutedEventArgs b)
+    private void OnCorridorExportClick(object sender, RoutedEventArgs e)
     {
         exportPopupButton.IsPopupOpen = false;
         if (!HasOpenProject)
@@ -609,7 +609,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         corridorAnalysisWindow.ScrollToSecondPanel();
     }
 
-    private void OnLinkEvaluationClick(object a, RoutedEventArgs b)
+    private void OnLinkEvaluationClick(object sender, RoutedEventArgs e)
     {
         if (!HasOpenProject)
         {
@@ -637,7 +637,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         return new CorridorAnalysisWindow(changeTracker, this);
     }
 
-    private void OnCorridorWindowClosed(object a, EventArgs b)
+    private void OnCorridorWindowClosed(object sender, EventArgs e)
     {
         UpdateProjectState();
         // The field is set to null so the next request builds a new window, since a closed window
@@ -647,7 +647,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         BuildSummaries();
     }
 
-    private void OnRoutingSettingsWindowClosed(object a, EventArgs b)
+    private void OnRoutingSettingsWindowClosed(object sender, EventArgs e)
     {
         UpdateProjectState();
         routingSettingsWindow = null;
@@ -662,12 +662,12 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         changeTracker.AddCommittedHandler(OnTrackerCommitted);
     }
 
-    private void OnTrackerItemChanged(object a, ChangeEventArgs b)
+    private void OnTrackerItemChanged(object sender, ChangeEventArgs e)
     {
         // On Unloaded, the demand and report windows close and the conflict window and tree panel
         // are detached from the network. On Closed, those two are force-closed. Any other state is
         // ignored.
-        switch (b.GetItem())
+        switch (e.GetItem())
         {
             case CalcState.Unloaded:
                 demandVolumeWindow?.Close();
@@ -683,7 +683,7 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         }
     }
 
-    private void OnTrackerChanged(object a, EventArgs b)
+    private void OnTrackerChanged(object sender, EventArgs e)
     {
         // Hands the tracker's current network to the open conflict window and tree panel and
         // notifies the vehicle record window. Windows that are not open are skipped by the null
@@ -693,23 +693,23 @@ public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresente
         vehicleRecordWindow?.RaisePropertyChanged();
     }
 
-    private void OnTrackerCommitted(object a, EventArgs b)
+    private void OnTrackerCommitted(object sender, EventArgs e)
     {
         vehicleRecordWindow?.RaisePropertyChanged();
     }
 
-    private void OnContentHostClosed(object a, EventArgs b)
+    private void OnContentHostClosed(object sender, EventArgs e)
     {
-        (a as ContentHostWindow)?.ClearContent();
+        (sender as ContentHostWindow)?.ClearContent();
         ownerWindow = null;
     }
 
-    private void OnStartButtonClick(object a, RoutedEventArgs b)
+    private void OnStartButtonClick(object sender, RoutedEventArgs e)
     {
         RunStartAction();
     }
 
-    private void OnResetRequested(object a, EventArgs b)
+    private void OnResetRequested(object sender, EventArgs e)
     {
         // Only acts when a network is loaded. The tracker state is reset first, then the view,
         // browser selection and map are refreshed.

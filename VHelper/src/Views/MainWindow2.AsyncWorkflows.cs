@@ -81,7 +81,7 @@ public sealed partial class MainWindow2 : System.Windows.Window
    {
       public MainWindow2 Owner;
       public string PagePath;
-      public void OpenPage(object a, System.Windows.RoutedEventArgs b)
+      public void OpenPage(object sender, System.Windows.RoutedEventArgs e)
       {
          this.Owner.OpenRecentFile(this.PagePath);
       }

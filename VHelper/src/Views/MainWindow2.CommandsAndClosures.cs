@@ -30,7 +30,7 @@ namespace Views
 {
 	public sealed partial class MainWindow2 : Window, IAppHost, IViewHost, IPresenter, INotifyPropertyChanged, IComponentConnector, IStyleConnector
 	{
-		private void OnWindowClosed(object a, EventArgs b)
+		private void OnWindowClosed(object sender, EventArgs e)
 		{
 			this.UpdateViewToggleState();
 		}
@@ -39,7 +39,7 @@ namespace Views
 		/// Building a new delegate still removes the earlier subscription, because delegate removal
 		/// compares target and method rather than instance.
 		/// </summary>
-		private void OnIdleRequested(object a, EventArgs b)
+		private void OnIdleRequested(object sender, EventArgs e)
 		{
 			AppState.RemoveChangedHandler(new EventHandler(this.OnScheduleUpdate));
 		}
@@ -200,7 +200,7 @@ namespace Views
 			/// The refresh is queued on the window's dispatcher rather than run inline, and the
 			/// delegate is created once and cached in RefreshAction for later events.
 			/// </summary>
-			internal void DispatchRefresh(object a, EventArgs b)
+			internal void DispatchRefresh(object sender, EventArgs e)
 			{
 				this.Window.Dispatcher.BeginInvoke(this.RefreshAction ?? (this.RefreshAction = new Action(this.RefreshViews)), new object[0]);
 			}
@@ -214,7 +214,7 @@ namespace Views
 			/// <summary>
 			/// Removal matches only if Handler is the same delegate instance that was registered.
 			/// </summary>
-			internal void InvokeHandler(object a, EventArgs b)
+			internal void InvokeHandler(object sender, EventArgs e)
 			{
 				RecentFilesStore.RemoveChangeListener(this.Handler);
 			}
@@ -223,119 +223,119 @@ namespace Views
 			/// Opening, saving, editing, closing, printing, reports, logs and image export all need
 			/// only a non-empty CurrentFilePath.
 			/// </summary>
-			internal void CanOpenFile(object a, CanExecuteRoutedEventArgs b)
+			internal void CanOpenFile(object sender, CanExecuteRoutedEventArgs e)
 			{
-				b.CanExecute = !string.IsNullOrEmpty(this.Window.CurrentFilePath);
+				e.CanExecute = !string.IsNullOrEmpty(this.Window.CurrentFilePath);
 			}
 
-			internal void CanCalculate(object a, CanExecuteRoutedEventArgs b)
+			internal void CanCalculate(object sender, CanExecuteRoutedEventArgs e)
 			{
 				// A second volume calculation cannot start while _IsCalcVolumeBusy is set, and the
 				// network view must also be selected.
-				b.CanExecute = (!this.Window._IsCalcVolumeBusy && !string.IsNullOrEmpty(this.Window.CurrentFilePath) && this.Window.IsNetworkViewSelected());
+				e.CanExecute = (!this.Window._IsCalcVolumeBusy && !string.IsNullOrEmpty(this.Window.CurrentFilePath) && this.Window.IsNetworkViewSelected());
 			}
 
-			internal void CanSaveFile(object a, CanExecuteRoutedEventArgs b)
+			internal void CanSaveFile(object sender, CanExecuteRoutedEventArgs e)
 			{
-				b.CanExecute = !string.IsNullOrEmpty(this.Window.CurrentFilePath);
+				e.CanExecute = !string.IsNullOrEmpty(this.Window.CurrentFilePath);
 			}
 
-			internal void CanExportFile(object a, CanExecuteRoutedEventArgs b)
+			internal void CanExportFile(object sender, CanExecuteRoutedEventArgs e)
 			{
-				b.CanExecute = (!string.IsNullOrEmpty(this.Window.CurrentFilePath) && this.Window.IsNetworkViewSelected());
+				e.CanExecute = (!string.IsNullOrEmpty(this.Window.CurrentFilePath) && this.Window.IsNetworkViewSelected());
 			}
 
-			internal void CanRunAnalysis(object a, CanExecuteRoutedEventArgs b)
+			internal void CanRunAnalysis(object sender, CanExecuteRoutedEventArgs e)
 			{
 				// Analysis also needs at least one change recorded by the change tracker.
-				b.CanExecute = (!string.IsNullOrEmpty(this.Window.CurrentFilePath) && this.Window.changeTracker.IsNetworkReady());
+				e.CanExecute = (!string.IsNullOrEmpty(this.Window.CurrentFilePath) && this.Window.changeTracker.IsNetworkReady());
 			}
 
-			internal void ExecuteUndo(object a, ExecutedRoutedEventArgs b)
+			internal void ExecuteUndo(object sender, ExecutedRoutedEventArgs e)
 			{
 				this.Window.NetworkHost.Undo();
 			}
 
-			internal void CanUndo(object a, CanExecuteRoutedEventArgs b)
+			internal void CanUndo(object sender, CanExecuteRoutedEventArgs e)
 			{
 				// Undo and redo are disabled while a volume calculation is running, even when the
 				// host has history.
-				b.CanExecute = (this.Window.NetworkHost.CanUndo() && !this.Window._IsCalcVolumeBusy);
+				e.CanExecute = (this.Window.NetworkHost.CanUndo() && !this.Window._IsCalcVolumeBusy);
 			}
 
-			internal void ExecuteRedo(object a, ExecutedRoutedEventArgs b)
+			internal void ExecuteRedo(object sender, ExecutedRoutedEventArgs e)
 			{
 				this.Window.NetworkHost.Redo();
 			}
 
-			internal void CanRedo(object a, CanExecuteRoutedEventArgs b)
+			internal void CanRedo(object sender, CanExecuteRoutedEventArgs e)
 			{
-				b.CanExecute = (this.Window.NetworkHost.CanRedo() && !this.Window._IsCalcVolumeBusy);
+				e.CanExecute = (this.Window.NetworkHost.CanRedo() && !this.Window._IsCalcVolumeBusy);
 			}
 
-			internal void CanEditFile(object a, CanExecuteRoutedEventArgs b)
+			internal void CanEditFile(object sender, CanExecuteRoutedEventArgs e)
 			{
-				b.CanExecute = !string.IsNullOrEmpty(this.Window.CurrentFilePath);
+				e.CanExecute = !string.IsNullOrEmpty(this.Window.CurrentFilePath);
 			}
 
-			internal void CanCloseFile(object a, CanExecuteRoutedEventArgs b)
+			internal void CanCloseFile(object sender, CanExecuteRoutedEventArgs e)
 			{
-				b.CanExecute = !string.IsNullOrEmpty(this.Window.CurrentFilePath);
+				e.CanExecute = !string.IsNullOrEmpty(this.Window.CurrentFilePath);
 			}
 
-			internal void CanPrintFile(object a, CanExecuteRoutedEventArgs b)
+			internal void CanPrintFile(object sender, CanExecuteRoutedEventArgs e)
 			{
-				b.CanExecute = !string.IsNullOrEmpty(this.Window.CurrentFilePath);
+				e.CanExecute = !string.IsNullOrEmpty(this.Window.CurrentFilePath);
 			}
 
-			internal void CanShowReport(object a, CanExecuteRoutedEventArgs b)
+			internal void CanShowReport(object sender, CanExecuteRoutedEventArgs e)
 			{
-				b.CanExecute = !string.IsNullOrEmpty(this.Window.CurrentFilePath);
+				e.CanExecute = !string.IsNullOrEmpty(this.Window.CurrentFilePath);
 			}
 
-			internal void CanShowLog(object a, CanExecuteRoutedEventArgs b)
+			internal void CanShowLog(object sender, CanExecuteRoutedEventArgs e)
 			{
-				b.CanExecute = !string.IsNullOrEmpty(this.Window.CurrentFilePath);
+				e.CanExecute = !string.IsNullOrEmpty(this.Window.CurrentFilePath);
 			}
 
-			internal void CanEditLinks(object a, CanExecuteRoutedEventArgs b)
+			internal void CanEditLinks(object sender, CanExecuteRoutedEventArgs e)
 			{
 				// Link and network editing are additionally blocked while an import is in
 				// progress.
-				b.CanExecute = (!string.IsNullOrEmpty(this.Window.CurrentFilePath) && !this.Window._IsCalcVolumeBusy && !this.Window.IsImportBusy());
+				e.CanExecute = (!string.IsNullOrEmpty(this.Window.CurrentFilePath) && !this.Window._IsCalcVolumeBusy && !this.Window.IsImportBusy());
 			}
 
-			internal void CanEditNetwork(object a, CanExecuteRoutedEventArgs b)
+			internal void CanEditNetwork(object sender, CanExecuteRoutedEventArgs e)
 			{
-				b.CanExecute = (!string.IsNullOrEmpty(this.Window.CurrentFilePath) && !this.Window._IsCalcVolumeBusy && !this.Window.IsImportBusy());
+				e.CanExecute = (!string.IsNullOrEmpty(this.Window.CurrentFilePath) && !this.Window._IsCalcVolumeBusy && !this.Window.IsImportBusy());
 			}
 
-			internal void ExecuteSaveFile(object a, ExecutedRoutedEventArgs b)
+			internal void ExecuteSaveFile(object sender, ExecutedRoutedEventArgs e)
 			{
 				this.Window.NetworkHost.SyncFocusMode();
 			}
 
-			internal void HasNetwork(object a, CanExecuteRoutedEventArgs b)
+			internal void HasNetwork(object sender, CanExecuteRoutedEventArgs e)
 			{
 				// Unlike the other checks, this enables the command whenever NetworkHost exists,
 				// even with no file path.
-				b.CanExecute = (this.Window.NetworkHost != null);
+				e.CanExecute = (this.Window.NetworkHost != null);
 			}
 
-			internal void CanExportImage(object a, CanExecuteRoutedEventArgs b)
+			internal void CanExportImage(object sender, CanExecuteRoutedEventArgs e)
 			{
-				b.CanExecute = !string.IsNullOrEmpty(this.Window.CurrentFilePath);
+				e.CanExecute = !string.IsNullOrEmpty(this.Window.CurrentFilePath);
 			}
 
-			internal void HandleSearchShortcut(object a, KeyEventArgs b)
+			internal void HandleSearchShortcut(object sender, KeyEventArgs e)
 			{
 				// Modifiers are compared for equality, so only plain Ctrl+F matches; Ctrl+Shift+F
 				// is ignored.
-				if (b.Key != Key.F || Keyboard.Modifiers != ModifierKeys.Control)
+				if (e.Key != Key.F || Keyboard.Modifiers != ModifierKeys.Control)
 				{
 					return;
 				}
-				b.Handled = true;
+				e.Handled = true;
 				// The key is already marked handled here, so Ctrl+F is consumed even when nothing
 				// else happens; no reset occurs if a primary search box took focus or no project
 				// is open.

@@ -53,7 +53,7 @@ namespace Views
         }
 
         #region 通用命令
-        private void OnSplitButtonClick(object a, RoutedEventArgs b)
+        private void OnSplitButtonClick(object sender, RoutedEventArgs e)
         {
             // If activeMenuEntry holds a callback, the split button runs that action directly and does not
             // open the menu.
@@ -66,7 +66,7 @@ namespace Views
             this.ShowContextMenu(SplitButton);
         }
 
-        private void OnMenuButtonClick(object a, RoutedEventArgs b)
+        private void OnMenuButtonClick(object sender, RoutedEventArgs e)
         {
             this.ShowContextMenu(MenuButton);
         }
@@ -150,7 +150,7 @@ namespace Views
             private set => changeTracker.ChangeHelperFile(value);
         }
 
-        private void OnHelperFileChanged(object a, EventArgs b)
+        private void OnHelperFileChanged(object sender, EventArgs e)
         {
             var vHelperFile = changeTracker.GetHelperFile();
             // The PropertyChanged subscription moves from the previous helper file to the new one,
@@ -179,7 +179,7 @@ namespace Views
             }
         }
 
-        private void OnRefreshRequested2(object a, EventArgs b)
+        private void OnRefreshRequested2(object sender, EventArgs e)
         {
             // Availability changes can arrive off the UI thread; the title update is then queued
             // on the dispatcher rather than run directly.
@@ -193,7 +193,7 @@ namespace Views
             }
         }
 
-        private void OnDocumentLoaded(object a, EventArgs b)
+        private void OnDocumentLoaded(object sender, EventArgs e)
         {
             this.UpdateWindowTitle();
             this.RaisePropertyChanged(LocalizedStrings.GetString(1924522800));
@@ -207,9 +207,9 @@ namespace Views
             }
         }
 
-        private void OnViewModelPropertyChanged(object a, PropertyChangedEventArgs b)
+        private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (b.PropertyName == LocalizedStrings.GetString(1924413771))
+            if (e.PropertyName == LocalizedStrings.GetString(1924413771))
             {
                 this.LoadCrossingOsm(null);
                 if (HasOpenProject)
@@ -218,7 +218,7 @@ namespace Views
                     this.SaveProjectState();
                 }
             }
-            else if (b.PropertyName == LocalizedStrings.GetString(1924456401))
+            else if (e.PropertyName == LocalizedStrings.GetString(1924456401))
             {
                 SignalBrowser.ResetBrowserRows();
                 this.UpdateStartTimeMinimum();
@@ -327,11 +327,11 @@ namespace Views
             }
         }
 
-        private void OnWindowClosing(object a, CancelEventArgs b)
+        private void OnWindowClosing(object sender, CancelEventArgs e)
         {
             if (IsExportBusy())
             {
-                b.Cancel = true;
+                e.Cancel = true;
                 MessageDialogs.ShowInfo(this, LocalizedStrings.GetString(1924522849));
                 return;
             }
@@ -340,13 +340,13 @@ namespace Views
             // this method.
             if (this.CanStartOperation(LocalizedStrings.GetString(1924523152)))
             {
-                b.Cancel = true;
+                e.Cancel = true;
                 return;
             }
 
             if (!this.ConfirmSaveBeforeAction(LocalizedStrings.GetString(1924523150)))
             {
-                b.Cancel = true;
+                e.Cancel = true;
                 return;
             }
 
@@ -373,7 +373,7 @@ namespace Views
             }
         }
 
-        private void OnWindowLoaded(object a, RoutedEventArgs b)
+        private void OnWindowLoaded(object sender, RoutedEventArgs e)
         {
             var context = new NavigationPageClosure();
             context.Owner = this;
@@ -411,7 +411,7 @@ namespace Views
             }
         }
 
-        private void OnContentRendered(object a, EventArgs b)
+        private void OnContentRendered(object sender, EventArgs e)
         {
             // File statuses are updated once the content has first been rendered.
             this.UpdateFileStatuses();

@@ -27,15 +27,15 @@ namespace Views {
         /// OriginalSource with the sender fills the list only when this menu item itself opens;
         /// otherwise opening a child would rebuild the parent's items.
         /// </summary>
-        private void OnDisplayModeMenuOpenedColors(object a, RoutedEventArgs b) {
-            if (b.OriginalSource == a) {
-                UiHelpers.PopulateMenuItems((MenuItem)a, ChoiceLists.LinkColors, VHelper.Properties.Settings.Default.LinkColorMode,
+        private void OnDisplayModeMenuOpenedColors(object sender, RoutedEventArgs e) {
+            if (e.OriginalSource == sender) {
+                UiHelpers.PopulateMenuItems((MenuItem)sender, ChoiceLists.LinkColors, VHelper.Properties.Settings.Default.LinkColorMode,
                     GetLocalizedText, ApplyColorMode);
             }
         }
-        private void OnLabelModeMenuOpened(object a, RoutedEventArgs b) {
-            if (b.OriginalSource == a) {
-                UiHelpers.PopulateMenuItems((MenuItem)a, ChoiceLists.LinkLabelModes, VHelper.Properties.Settings.Default.LinkConnectorLabelMode,
+        private void OnLabelModeMenuOpened(object sender, RoutedEventArgs e) {
+            if (e.OriginalSource == sender) {
+                UiHelpers.PopulateMenuItems((MenuItem)sender, ChoiceLists.LinkLabelModes, VHelper.Properties.Settings.Default.LinkConnectorLabelMode,
                     GetLocalizedMessage, ApplyLabelMode);
             }
         }
@@ -44,11 +44,11 @@ namespace Views {
         /// display-mode list passes null instead of a text function, while the colour and label
         /// lists pass their own localizers.
         /// </summary>
-        private void OnDisplayModeMenuOpened(object a, RoutedEventArgs b) => UiHelpers.ShowContextMenu((FrameworkElement)a, ChoiceLists.LinkModes, VHelper.Properties.Settings.Default.LinkDisplayMode,
+        private void OnDisplayModeMenuOpened(object sender, RoutedEventArgs e) => UiHelpers.ShowContextMenu((FrameworkElement)sender, ChoiceLists.LinkModes, VHelper.Properties.Settings.Default.LinkDisplayMode,
             null, ApplyDisplayMode);
-        private void OnColorModeMenuOpened(object a, RoutedEventArgs b) => UiHelpers.ShowContextMenu((FrameworkElement)a, ChoiceLists.LinkColors, VHelper.Properties.Settings.Default.LinkColorMode,
+        private void OnColorModeMenuOpened(object sender, RoutedEventArgs e) => UiHelpers.ShowContextMenu((FrameworkElement)sender, ChoiceLists.LinkColors, VHelper.Properties.Settings.Default.LinkColorMode,
             GetLocalizedText, ApplyColorMode);
-        private void OnConnectorLabelMenuOpened(object a, RoutedEventArgs b) => UiHelpers.ShowContextMenu((FrameworkElement)a, ChoiceLists.LinkLabelModes, VHelper.Properties.Settings.Default.LinkConnectorLabelMode,
+        private void OnConnectorLabelMenuOpened(object sender, RoutedEventArgs e) => UiHelpers.ShowContextMenu((FrameworkElement)sender, ChoiceLists.LinkLabelModes, VHelper.Properties.Settings.Default.LinkConnectorLabelMode,
             GetLocalizedMessage, ApplyLabelMode);
 
         /// <summary>
@@ -56,10 +56,10 @@ namespace Views {
         /// current one. It then goes through the same Apply method as a menu pick, so saving and
         /// redrawing happen the same way.
         /// </summary>
-        private void ApplyDisplayModeCommand(object a, ExecutedRoutedEventArgs b) => ApplyDisplayMode(UiHelpers.NextValue(ChoiceLists.LinkModes, VHelper.Properties.Settings.Default.LinkDisplayMode, null));
-        private void ApplyColorModeCommand(object a, ExecutedRoutedEventArgs b) => ApplyColorMode(UiHelpers.NextValue(ChoiceLists.LinkColors, VHelper.Properties.Settings.Default.LinkColorMode,
+        private void ApplyDisplayModeCommand(object sender, ExecutedRoutedEventArgs e) => ApplyDisplayMode(UiHelpers.NextValue(ChoiceLists.LinkModes, VHelper.Properties.Settings.Default.LinkDisplayMode, null));
+        private void ApplyColorModeCommand(object sender, ExecutedRoutedEventArgs e) => ApplyColorMode(UiHelpers.NextValue(ChoiceLists.LinkColors, VHelper.Properties.Settings.Default.LinkColorMode,
             GetLocalizedText));
-        private void ApplyLabelModeCommand(object a, ExecutedRoutedEventArgs b) => ApplyLabelMode(UiHelpers.NextValue(ChoiceLists.LinkLabelModes, VHelper.Properties.Settings.Default.LinkConnectorLabelMode,
+        private void ApplyLabelModeCommand(object sender, ExecutedRoutedEventArgs e) => ApplyLabelMode(UiHelpers.NextValue(ChoiceLists.LinkLabelModes, VHelper.Properties.Settings.Default.LinkConnectorLabelMode,
             GetLocalizedMessage));
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace Views {
         /// clickedLocation. The copy-coordinates and open-in-maps handlers read it later and do
         /// nothing while it is still null.
         /// </summary>
-        private void OnLocationCaptureClicked(object a, RoutedEventArgs b) {
+        private void OnLocationCaptureClicked(object sender, RoutedEventArgs e) {
             var map = NetworkHost.Map;
             clickedLocation = map.ViewToLocation(Mouse.GetPosition(map));
         }
@@ -185,7 +185,7 @@ namespace Views {
                 VHelperFile.ProjectLinksHiddenLabel.Contains(a),
                 VHelperFile.ProjectLinksShownLabel.Contains(a));
         }
-        private void OnToggleLabelClicked(object a, RoutedEventArgs b) {
+        private void OnToggleLabelClicked(object sender, RoutedEventArgs e) {
             var link = contextTarget as LinkModel;
             if (link == null || VHelperFile == null || NetworkHost.GetNetwork2() == null) {
                 return;
@@ -209,7 +209,7 @@ namespace Views {
 
             RefreshNetworkView();
         }
-        private void OnClearLabelsClicked(object a, EventArgs b) {
+        private void OnClearLabelsClicked(object sender, EventArgs e) {
             // c counts every per-link override in both sets. With no project file open it is 0,
             // and the method stops at the status message.
             int c = (VHelperFile?.ProjectLinksHiddenLabel.Count ?? 0)
@@ -296,12 +296,12 @@ namespace Views {
             }
         }
 
-        private void OnAddRouteClicked(object a, RoutedEventArgs b) => NetworkHost.OnMapClicked(contextPoint);
+        private void OnAddRouteClicked(object sender, RoutedEventArgs e) => NetworkHost.OnMapClicked(contextPoint);
         /// <summary>
         /// Obstacles and other kinds use different setters, and each is followed by the matching
         /// refresh for the same ID.
         /// </summary>
-        private void OnConnectorToggleClicked(object a, RoutedEventArgs b) {
+        private void OnConnectorToggleClicked(object sender, RoutedEventArgs e) {
             if (hoverConnectorId == 0L) {
                 return;
             }
@@ -314,7 +314,7 @@ namespace Views {
                 NetworkHost.RefreshNode(hoverConnectorId);
             }
         }
-        private void OnConnectorCycleClicked(object a, RoutedEventArgs b) {
+        private void OnConnectorCycleClicked(object sender, RoutedEventArgs e) {
             if (hoverConnectorId == 0L) {
                 return;
             }
@@ -333,8 +333,8 @@ namespace Views {
                 NetworkHost.DeleteNode();
             }
         }
-        private void OnEditRoutingClicked(object a, RoutedEventArgs b) => NetworkHost.ShowLocationInfo(contextPoint);
-        private void OnNodeToggleClicked(object a, RoutedEventArgs b) {
+        private void OnEditRoutingClicked(object sender, RoutedEventArgs e) => NetworkHost.ShowLocationInfo(contextPoint);
+        private void OnNodeToggleClicked(object sender, RoutedEventArgs e) {
             if (hoverNodeId == 0L) {
                 return;
             }
@@ -344,7 +344,7 @@ namespace Views {
             NetworkHost.SetActiveObject(signalTargetKind, hoverNodeId);
             NetworkHost.RequestSelection(signalTargetKind, hoverNodeId);
         }
-        private void OnNodeCycleClicked(object a, RoutedEventArgs b) {
+        private void OnNodeCycleClicked(object sender, RoutedEventArgs e) {
             if (hoverNodeId == 0L) {
                 return;
             }
@@ -352,19 +352,19 @@ namespace Views {
             NetworkHost.SetActiveObject(signalTargetKind, hoverNodeId);
             NetworkHost.DeleteSelected();
         }
-        private void OnLinkActionClicked(object a, RoutedEventArgs b) => NetworkHost.SelectRoadAt(contextTarget as LinkModel, contextPoint);
-        private void OnSignalActionClicked(object a, RoutedEventArgs b) => NetworkHost.OpenLinkEditor(contextTarget as LinkGeometry, contextPoint);
+        private void OnLinkActionClicked(object sender, RoutedEventArgs e) => NetworkHost.SelectRoadAt(contextTarget as LinkModel, contextPoint);
+        private void OnSignalActionClicked(object sender, RoutedEventArgs e) => NetworkHost.OpenLinkEditor(contextTarget as LinkGeometry, contextPoint);
         /// <summary>
         /// SetItems gets a one-element array holding the hit link's ID. Nothing happens if the target
         /// is not a LinkModel.
         /// </summary>
-        private void OnSelectedLinkClicked(object a, RoutedEventArgs b) {
+        private void OnSelectedLinkClicked(object sender, RoutedEventArgs e) {
             if (contextTarget is LinkModel link) {
                 NetworkHost.SetItems(new long[] { link.ID });
             }
         }
-        private void OnSetStartClicked(object a, RoutedEventArgs b) => NetworkHost.SelectAt(contextPoint);
-        private void OnStopSignClicked(object a, RoutedEventArgs b) {
+        private void OnSetStartClicked(object sender, RoutedEventArgs e) => NetworkHost.SelectAt(contextPoint);
+        private void OnStopSignClicked(object sender, RoutedEventArgs e) {
             if (hoverLinkId == 0L) {
                 return;
             }
@@ -406,8 +406,8 @@ namespace Views {
                 ? Visibility.Visible
                 : Visibility.Collapsed;
         }
-        private void OnSetEndClicked(object a, RoutedEventArgs b) => SetRouteEndAside();
-        private void OnRemoveConnectorClicked(object a, RoutedEventArgs b) {
+        private void OnSetEndClicked(object sender, RoutedEventArgs e) => SetRouteEndAside();
+        private void OnRemoveConnectorClicked(object sender, RoutedEventArgs e) {
             // IsCalcBusy shows a status message itself when it refuses, so these handlers just
             // return.
             if (IsCalcBusy())
@@ -418,7 +418,7 @@ namespace Views {
 
             NetworkHost.ShowRoutingDecision(decision.ID);
         }
-        private void OnRemoveTargetClicked(object a, RoutedEventArgs b) {
+        private void OnRemoveTargetClicked(object sender, RoutedEventArgs e) {
             if (IsCalcBusy())
                 return;
 
@@ -442,9 +442,9 @@ namespace Views {
             return false;
         }
 
-        private void OnZoomToPointClicked(object a, RoutedEventArgs b) => NetworkHost.hitTester.HitTest(contextPoint);
+        private void OnZoomToPointClicked(object sender, RoutedEventArgs e) => NetworkHost.hitTester.HitTest(contextPoint);
 
-        private void OnCopyNameClicked(object a, RoutedEventArgs b) {
+        private void OnCopyNameClicked(object sender, RoutedEventArgs e) {
             // Copies the target's ID text from DescribeTargetId. A null or empty result copies
             // nothing and shows no message. Only a failed clipboard write reports an error.
             string text = DescribeTargetId(contextTarget);
@@ -452,7 +452,7 @@ namespace Views {
                 ShowStatusMessage(RuntimeGuard.Lookup(1924403461), 4);
             }
         }
-        private void OnCopyCoordinatesClicked(object a, RoutedEventArgs b) {
+        private void OnCopyCoordinatesClicked(object sender, RoutedEventArgs e) {
             if (clickedLocation == null)
                 return;
 
@@ -472,7 +472,7 @@ namespace Views {
                 ShowStatusMessage(RuntimeGuard.Lookup(1924403461), 4);
             }
         }
-        private void OnResetClicked(object a, RoutedEventArgs b) => NetworkHost.OpenGroupsPopup();
+        private void OnResetClicked(object sender, RoutedEventArgs e) => NetworkHost.OpenGroupsPopup();
 
         /// <summary>
         /// End markers and conflict markers have their own formats. Everything else becomes type
@@ -555,7 +555,7 @@ namespace Views {
             return RuntimeGuard.Lookup(1924587514);
         }
 
-        private void OnOpenInMapsClicked(object a, RoutedEventArgs b) {
+        private void OnOpenInMapsClicked(object sender, RoutedEventArgs e) {
             if (clickedLocation != null) {
                 var latitude = clickedLocation.Latitude.ToString(RuntimeGuard.Lookup(1924537021), CultureInfo.InvariantCulture);
                 var longitude = clickedLocation.Longitude.ToString(RuntimeGuard.Lookup(1924537021), CultureInfo.InvariantCulture);
@@ -754,7 +754,7 @@ namespace Views {
             UpdateHighlightedRoutes(true);
         }
 
-        private void OnRouteDecisionRequested(object a, SelectorEventArgs b) {
+        private void OnRouteDecisionRequested(object sender, SelectorEventArgs e) {
             NetworkEditor editor = NetworkHost.GetNetwork();
             if (editor == null) {
                 return;
@@ -777,7 +777,7 @@ namespace Views {
             ValidationResult result;
             isRefreshDeferred = true;
             try {
-                result = b.GetSelector()(editor);
+                result = e.GetSelector()(editor);
             } finally {
                 isRefreshDeferred = false;
             }
@@ -795,7 +795,7 @@ namespace Views {
             ShowStatusMessage(result.IsValid() ? result.GetMessage() + RuntimeGuard.Lookup(1924430770) : result.GetMessage(), 6);
         }
 
-        private void OnNetworkDecisionChanged(object a, EventArgs b) {
+        private void OnNetworkDecisionChanged(object sender, EventArgs e) {
             // lastDecisionId is updated even while an update is pending, so the next call compares
             // against the latest ID.
             long previousId = lastDecisionId;
