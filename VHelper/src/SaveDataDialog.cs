@@ -197,8 +197,8 @@ internal sealed partial class SaveDataDialog : Window
                    MessageBoxResult.No) == MessageBoxResult.Yes;
     }
 
-    private void OnSaveClick(object a, RoutedEventArgs b) { this.TrySave(); }
-    private void OnOptionChecked(object a, RoutedEventArgs b) { this.saveButton.IsEnabled = true; }
+    private void OnSaveClick(object sender, RoutedEventArgs e) { this.TrySave(); }
+    private void OnOptionChecked(object sender, RoutedEventArgs e) { this.saveButton.IsEnabled = true; }
 
     private void OnOptionUnchecked(object sender, RoutedEventArgs e)
     {

@@ -71,7 +71,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 		RefreshDiagram(a: false);
 	}
 
-	private void OnRenderTimerElapsed(object a, EventArgs b)
+	private void OnRenderTimerElapsed(object sender, EventArgs e)
 	{
 		// The timer is stopped first so that each restart gives only one tick.
 		refreshTimer.Stop();
@@ -647,7 +647,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 		return MainTabs != null && MainTabs.SelectedItem == diagramTab;
 	}
 
-	private void OnShowZonesChecked(object a, RoutedEventArgs b)
+	private void OnShowZonesChecked(object sender, RoutedEventArgs e)
 	{
 		odZonesVisible = ShowCorridorODZonesOnStickDiagram;
 		if (IsArterialCorridor)
@@ -665,7 +665,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 		WindowStatus = (ShowCorridorODZonesOnStickDiagram ? "Queued corridor OD zones on freeway diagram." : "Corridor OD zones hidden on freeway diagram.");
 	}
 
-	private void OnShowInternalZonesChecked(object a, RoutedEventArgs b)
+	private void OnShowInternalZonesChecked(object sender, RoutedEventArgs e)
 	{
 		// Showing internal zones forces outer zones on. Hiding them leaves the outer setting as it
 		// was.
@@ -678,7 +678,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 		WindowStatus = ((!ShowInternalCorridorODZonesOnStickDiagram) ? "All corridor OD zones will be placed beside freeway." : "Internal corridor OD zones will be placed beside freeway.");
 	}
 
-	private void OnDescribeNetworkClick(object a, RoutedEventArgs b)
+	private void OnDescribeNetworkClick(object sender, RoutedEventArgs e)
 	{
 		VISSIMNetwork vISSIMNetwork = GetNetwork();
 		if (vISSIMNetwork == null)
@@ -692,7 +692,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 		}
 	}
 
-	private void OnShowFreewayRouteClick(object a, RoutedEventArgs b)
+	private void OnShowFreewayRouteClick(object sender, RoutedEventArgs e)
 	{
 		if (ShutdownHelper.IsBusy(0.1))
 		{

@@ -448,7 +448,7 @@ namespace Views
             return odMatrixData != null ? odMatrixData.CloneAdjacency() : null;
         }
 
-        private void OnComputeClick(object a, RoutedEventArgs b)
+        private void OnComputeClick(object sender, RoutedEventArgs e)
         {
             ComputeFeasibility();
         }
@@ -460,7 +460,7 @@ namespace Views
         /// written as UTF-8 with a byte-order mark. Write errors are logged and shown, not
         /// rethrown.
         /// </summary>
-        private void OnExportClick(object a, RoutedEventArgs b)
+        private void OnExportClick(object sender, RoutedEventArgs e)
         {
             if (!TryGetExportData(out var suggestedName, out var rowLabels, out var values, out var rowExpansion, out var columnExpansion))
             {

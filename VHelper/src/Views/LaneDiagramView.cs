@@ -298,11 +298,11 @@ namespace Views
     /// Takes focus, which the constructor's Focusable setting allows, so keyboard input goes to
     /// this view after a click.
     /// </summary>
-    private void HandleMouseLeftButtonDown(object a, MouseButtonEventArgs b)
+    private void HandleMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
-      base.OnMouseLeftButtonDown(b);
+      base.OnMouseLeftButtonDown(e);
       this.Focus();
-      this.HitTest(b.GetPosition(this));
+      this.HitTest(e.GetPosition(this));
     }
   }
 

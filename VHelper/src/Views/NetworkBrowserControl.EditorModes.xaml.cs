@@ -32,7 +32,7 @@ namespace Views
         /// bound panels already show fresh values when listeners react. A null sourceItems skips
         /// only the notifications; the event still fires.
         /// </summary>
-        private void NotifyInputsChanged(object a, EventArgs b)
+        private void NotifyInputsChanged(object sender, EventArgs e)
         {
             if (sourceItems != null)
             {
@@ -272,7 +272,7 @@ namespace Views
             return GetDistinctNodeNames().Select(DelegateCache.Instance.ToNodeColumnSpec);
         }
 
-        private void OnMatrixSelectionChanged(object a, SelectionChangedEventArgs b)
+        private void OnMatrixSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Selection changes are ignored while suppressMatrixSelection is set, which leaves
             // matrix and the grid untouched.
@@ -400,7 +400,7 @@ namespace Views
                 network?.Zones?.Count ?? 0, matrix.FromTime, matrix.ToTime, matrixTotal);
         }
 
-        private void OnMatrixCellChanged(object a, EventArgs b)
+        private void OnMatrixCellChanged(object sender, EventArgs e)
         {
             // The status falls back to the plain summary when the current row is not a demand row,
             // when no column is current, or when the column is unmapped or its index is out of

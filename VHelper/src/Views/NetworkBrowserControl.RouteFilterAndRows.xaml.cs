@@ -207,7 +207,7 @@ namespace Views
             return t.HasValue ? c.Matches(t.Value) : ContainsAllTerms(DescribeRow(a), b);
         }
 
-        private void OnReset(object a, RoutedEventArgs b)
+        private void OnReset(object sender, RoutedEventArgs e)
         {
             // isSelecting stays true only while SearchBox is cleared and ResultList's source and selection are
             // reset.

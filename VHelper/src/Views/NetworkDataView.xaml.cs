@@ -436,19 +436,19 @@ public sealed partial class NetworkDataView : UserControl
     /// The three button handlers only forward the click with its original arguments; the view
     /// itself changes no data here.
     /// </summary>
-    private void OnApplyClick(object a, RoutedEventArgs b)
+    private void OnApplyClick(object sender, RoutedEventArgs e)
     {
-        ApplyRequested?.Invoke(this, b);
+        ApplyRequested?.Invoke(this, e);
     }
 
-    private void OnResetClick(object a, RoutedEventArgs b)
+    private void OnResetClick(object sender, RoutedEventArgs e)
     {
-        ResetRequested?.Invoke(this, b);
+        ResetRequested?.Invoke(this, e);
     }
 
-    private void OnCloseClick(object a, RoutedEventArgs b)
+    private void OnCloseClick(object sender, RoutedEventArgs e)
     {
-        CloseRequested?.Invoke(this, b);
+        CloseRequested?.Invoke(this, e);
     }
 
     public bool IsExpanded()
@@ -483,7 +483,7 @@ public sealed partial class NetworkDataView : UserControl
         }
     }
 
-    private void OnStartTimeSourceChanged(object a, SelectionChangedEventArgs b)
+    private void OnStartTimeSourceChanged(object sender, SelectionChangedEventArgs e)
     {
         // A selection that is not a ComboBoxItem keeps the previous source. A Tag that is not a
         // string gives null, which GetStartTimes treats like any unknown value.
@@ -701,7 +701,7 @@ public sealed partial class NetworkDataView : UserControl
     /// neither saves settings nor refreshes. The two flags written here are the inverse of the
     /// mapping the constructor reads.
     /// </summary>
-    private void OnBehaviorModeChanged(object a, SelectionChangedEventArgs b)
+    private void OnBehaviorModeChanged(object sender, SelectionChangedEventArgs e)
     {
         if (!isInitialized || currentView != ViewKind.DrivingBehavior)
         {
@@ -782,7 +782,7 @@ public sealed partial class NetworkDataView : UserControl
     /// In the overview and details modes the compare panel is hidden, so selection changes there
     /// are ignored.
     /// </summary>
-    private void OnBehaviorSelectionChanged(object a, SelectionChangedEventArgs b)
+    private void OnBehaviorSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         if (isInitialized && IsCompareMode())
         {
@@ -865,7 +865,7 @@ public sealed partial class NetworkDataView : UserControl
         ApplyDifferenceFilter();
     }
 
-    private void OnDifferencesOnlyChanged(object a, RoutedEventArgs b)
+    private void OnDifferencesOnlyChanged(object sender, RoutedEventArgs e)
     {
         ApplyDifferenceFilter();
     }
@@ -1308,9 +1308,9 @@ public sealed partial class NetworkDataView : UserControl
         });
     }
 
-    private void OnDisplayCheckBoxClick(object a, RoutedEventArgs b)
+    private void OnDisplayCheckBoxClick(object sender, RoutedEventArgs e)
     {
-        CheckBoxClicked?.Invoke(this, b);
+        CheckBoxClicked?.Invoke(this, e);
     }
 
     private void AddTemplateColumn(string header, string binding, string body, double width)
@@ -1416,7 +1416,7 @@ public sealed partial class NetworkDataView : UserControl
         });
     }
 
-    private void OnExpandClick(object a, RoutedEventArgs b)
+    private void OnExpandClick(object sender, RoutedEventArgs e)
     {
         SetExpanded(!IsExpanded());
     }
@@ -1425,7 +1425,7 @@ public sealed partial class NetworkDataView : UserControl
     /// Retries a deferred refresh when the control is shown; when it becomes hidden,
     /// ScheduleRefresh finds IsVisible false and queues nothing.
     /// </summary>
-    private void OnIsVisibleChanged(object a, DependencyPropertyChangedEventArgs b)
+    private void OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
         ScheduleRefresh();
     }

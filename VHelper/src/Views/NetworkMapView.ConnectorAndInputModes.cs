@@ -66,7 +66,7 @@ namespace Views
         {
             AppState.AddChangedHandler(new System.EventHandler(this.OnHostReset)); this.Loaded += new System.Windows.RoutedEventHandler(this.OnLoadedSubscribe); this.Unloaded += new System.Windows.RoutedEventHandler(this.OnUnloadedUnsubscribe);
         }
-        private void OnHostReset(object a, System.EventArgs b)
+        private void OnHostReset(object sender, System.EventArgs e)
         {
             this.ResetSelection2();
             this.routeState.HoveredVertexIndex = -1;

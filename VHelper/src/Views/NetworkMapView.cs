@@ -252,7 +252,7 @@ namespace Views
         /// <summary>
         /// Switches the distance measurement tool on or off to match its toggle button.
         /// </summary>
-        private void OnMeasureToolClick(object a, RoutedEventArgs b)
+        private void OnMeasureToolClick(object sender, RoutedEventArgs e)
         {
             if (MeasureToggle.IsChecked == true) DistanceMeasurementToolActivate();
             else DistanceMeasurementToolDeactivate();
@@ -299,9 +299,9 @@ namespace Views
             RefreshToolChecks();
         }
 
-        private void OnMeasureMouseDown(object a, MouseButtonEventArgs b)
+        private void OnMeasureMouseDown(object sender, MouseButtonEventArgs e)
         {
-            var location = MapView.ViewToLocation(b.GetPosition(MeasureInputCanvas));
+            var location = MapView.ViewToLocation(e.GetPosition(MeasureInputCanvas));
             if (location == null)
                 return;
 
@@ -314,20 +314,20 @@ namespace Views
             UpdateMeasureText();
             DrawMeasurement();
             MeasureInputCanvas.Focus();
-            b.Handled = true;
+            e.Handled = true;
         }
 
-        private void OnMeasureMouseMove(object a, MouseEventArgs b)
+        private void OnMeasureMouseMove(object sender, MouseEventArgs e)
         {
             if (!IsMeasuring)
                 return;
 
-            var location = MapView.ViewToLocation(b.GetPosition(MeasureInputCanvas));
+            var location = MapView.ViewToLocation(e.GetPosition(MeasureInputCanvas));
             measureHoverPoint = location != null ? new Point(Location.NormalizeLongitude(location.Longitude), location.Latitude) : default(Point?);
             DrawMeasurement();
         }
 
-        private void OnMeasureMouseLeave(object a, MouseEventArgs b)
+        private void OnMeasureMouseLeave(object sender, MouseEventArgs e)
         {
             if (!IsMeasuring)
                 return;
@@ -336,7 +336,7 @@ namespace Views
             DrawMeasurement();
         }
 
-        private void OnMeasureCancelClick(object a, MouseButtonEventArgs b)
+        private void OnMeasureCancelClick(object sender, MouseButtonEventArgs e)
         {
             if (!IsMeasuring)
                 return;
@@ -344,7 +344,7 @@ namespace Views
             DistanceMeasurementToolDeactivate();
 
             Focus();
-            b.Handled = true;
+            e.Handled = true;
         }
 
         private void UpdateMeasureText()

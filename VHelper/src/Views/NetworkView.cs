@@ -96,16 +96,16 @@ namespace Views
             networkModel = a;
         }
 
-        private void HandlePreviewKeyDown(object a, KeyEventArgs b)
+        private void HandlePreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (IsSelectionMode() && b.Key == Key.Escape)
+            if (IsSelectionMode() && e.Key == Key.Escape)
             {
                 CancelSelection();
-                b.Handled = true;
+                e.Handled = true;
             }
-            else if (b.Key == Key.Tab && Network.IsKeyboardFocusWithin && (Keyboard.Modifiers & ~ModifierKeys.Shift) == 0 && Network.ResetSelection((Keyboard.Modifiers & ModifierKeys.Shift) != 0))
+            else if (e.Key == Key.Tab && Network.IsKeyboardFocusWithin && (Keyboard.Modifiers & ~ModifierKeys.Shift) == 0 && Network.ResetSelection((Keyboard.Modifiers & ModifierKeys.Shift) != 0))
             {
-                b.Handled = true;
+                e.Handled = true;
             }
         }
 
@@ -149,14 +149,14 @@ namespace Views
             }
         }
 
-        private void HandlePreviewMouseDown(object a, MouseButtonEventArgs b)
+        private void HandlePreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (IsSelectionMode() && b.LeftButton == MouseButtonState.Pressed)
+            if (IsSelectionMode() && e.LeftButton == MouseButtonState.Pressed)
             {
                 return;
             }
 
-            if ((b.LeftButton == MouseButtonState.Pressed || b.MiddleButton == MouseButtonState.Pressed) && b.GetPosition(Scroller) is Point point && point.X < Scroller.ViewportWidth && point.Y < Scroller.ViewportHeight)
+            if ((e.LeftButton == MouseButtonState.Pressed || e.MiddleButton == MouseButtonState.Pressed) && e.GetPosition(Scroller) is Point point && point.X < Scroller.ViewportWidth && point.Y < Scroller.ViewportHeight)
             {
                 isPanPending = true;
                 panStartPoint = point;
@@ -164,9 +164,9 @@ namespace Views
             }
         }
 
-        private void HandleMouseMove(object a, MouseEventArgs b)
+        private void HandleMouseMove(object sender, MouseEventArgs e)
         {
-            if (isPanPending && (b.GetPosition(this) - panStartPoint).Length > 1.0)
+            if (isPanPending && (e.GetPosition(this) - panStartPoint).Length > 1.0)
             {
                 isPanPending = false;
                 isPanning = CaptureMouse();
@@ -177,22 +177,22 @@ namespace Views
                 return;
             }
 
-            b.Handled = true;
-            Vector vector = b.GetPosition(this) - panStartPoint;
+            e.Handled = true;
+            Vector vector = e.GetPosition(this) - panStartPoint;
             Point point = panStartOffset - vector;
             Scroller.ScrollToHorizontalOffset(point.X);
             Scroller.ScrollToVerticalOffset(point.Y);
             RaiseViewChanged();
         }
 
-        private void HandleMouseUp(object a, MouseButtonEventArgs b)
+        private void HandleMouseUp(object sender, MouseButtonEventArgs e)
         {
-            if (b.LeftButton == MouseButtonState.Released || b.MiddleButton == MouseButtonState.Released)
+            if (e.LeftButton == MouseButtonState.Released || e.MiddleButton == MouseButtonState.Released)
             {
                 isPanPending = false;
                 if (isPanning)
                 {
-                    b.Handled = true;
+                    e.Handled = true;
                     isPanning = false;
                     ReleaseMouseCapture();
                 }
@@ -273,9 +273,9 @@ namespace Views
             selectionChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        private void SelectionLayer_MouseLeftButtonDown(object a, MouseButtonEventArgs b)
+        private void SelectionLayer_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            selectionStart = ClampToViewport(b.GetPosition(SelectionLayer));
+            selectionStart = ClampToViewport(e.GetPosition(SelectionLayer));
             if (!SelectionLayer.CaptureMouse())
             {
                 selectionStart = null;
@@ -284,21 +284,21 @@ namespace Views
 
             UpdateSelectionRectangle(selectionStart.Value);
             SelectionRectangle.Visibility = Visibility.Visible;
-            b.Handled = true;
+            e.Handled = true;
         }
 
-        private void SelectionLayer_MouseMove(object a, MouseEventArgs b)
+        private void SelectionLayer_MouseMove(object sender, MouseEventArgs e)
         {
             if (!selectionStart.HasValue)
             {
                 return;
             }
 
-            UpdateSelectionRectangle(ClampToViewport(b.GetPosition(SelectionLayer)));
-            b.Handled = true;
+            UpdateSelectionRectangle(ClampToViewport(e.GetPosition(SelectionLayer)));
+            e.Handled = true;
         }
 
-        private void SelectionLayer_MouseLeftButtonUp(object a, MouseButtonEventArgs b)
+        private void SelectionLayer_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (!selectionStart.HasValue)
             {
@@ -306,7 +306,7 @@ namespace Views
             }
 
             Point startPoint = selectionStart.Value;
-            Point point = ClampToViewport(b.GetPosition(SelectionLayer));
+            Point point = ClampToViewport(e.GetPosition(SelectionLayer));
             selectionStart = null;
             SelectionRectangle.Visibility = Visibility.Collapsed;
             if (SelectionLayer.IsMouseCaptured)
@@ -314,7 +314,7 @@ namespace Views
                 SelectionLayer.ReleaseMouseCapture();
             }
 
-            b.Handled = true;
+            e.Handled = true;
             Rect rect = new Rect(startPoint, point);
             if (!(rect.Width < 6.0) && !(rect.Height < 6.0))
             {
@@ -324,14 +324,14 @@ namespace Views
             }
         }
 
-        private void SelectionLayer_MouseRightButtonDown(object a, MouseButtonEventArgs b)
+        private void SelectionLayer_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
             CancelSelection();
             Network.Focus();
-            b.Handled = true;
+            e.Handled = true;
         }
 
-        private void SelectionLayer_LostMouseCapture(object a, MouseEventArgs b)
+        private void SelectionLayer_LostMouseCapture(object sender, MouseEventArgs e)
         {
             if (selectionStart.HasValue)
             {
@@ -614,7 +614,7 @@ namespace Views
             return BehaviorHelper.hau(GetNetwork(), a, currentFile);
         }
 
-        private void Scroller_ScrollChanged(object a, ScrollChangedEventArgs b)
+        private void Scroller_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
             if (!isPanning)
             {
@@ -622,7 +622,7 @@ namespace Views
             }
         }
 
-        private void Scroller_PreviewMouseLeftButtonDown(object a, MouseButtonEventArgs b)
+        private void Scroller_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             Network.ResetHitTester();
             ClearVisual(null);

@@ -107,15 +107,15 @@ namespace Views
 			return false;
 		}
 
-		private void OnPreviewMouseDown(object a, MouseButtonEventArgs b)
+		private void OnPreviewMouseDown(object sender, MouseButtonEventArgs e)
 		{
 			// The handlers are tried in order and the chain stops at the first one that returns
 			// true; only when all three decline is the release passed on as a vertex candidate.
 			// In rule mode the mode handler's release (EndDragConflict) returns true whenever there
 			// is a network, so no vertex is added in that mode.
-			if (!TryEndLinkDrawing(b) && !(activeModeHandler?.OnMouseUpButton(b) == true) && !EndSelectionDrag(b))
+			if (!TryEndLinkDrawing(e) && !(activeModeHandler?.OnMouseUpButton(e) == true) && !EndSelectionDrag(e))
 			{
-				this.AddPolygonVertex(b.GetPosition(map));
+				this.AddPolygonVertex(e.GetPosition(map));
 			}
 		}
 

@@ -417,10 +417,10 @@ namespace Views
       this.areaModeToggle.IsChecked = new bool?(this.drawMode == DrawMode.Circle);
     }
 
-    private void OnModeToggleClick(object a, RoutedEventArgs b)
+    private void OnModeToggleClick(object sender, RoutedEventArgs e)
     {
       // Any sender other than gridToggle or areaModeToggle selects Polygon.
-      this.SetActiveWorkspace(a == gridToggle ? DrawMode.Rectangle : (a == areaModeToggle ? DrawMode.Circle : DrawMode.Polygon));
+      this.SetActiveWorkspace(sender == gridToggle ? DrawMode.Rectangle : (sender == areaModeToggle ? DrawMode.Circle : DrawMode.Polygon));
       this.Focus();
     }
 
