@@ -44,9 +44,9 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 	/// The flag only marks map overlays as pending for OnRenderTimerElapsed. While loading, closing
 	/// or rendering, the call records that flag and does nothing else.
 	/// </summary>
-	private void RefreshDiagram(bool a)
+	private void RefreshDiagram(bool refreshMap)
 	{
-		if (a)
+		if (refreshMap)
 		{
 			pendingMapRefresh = true;
 		}
@@ -66,9 +66,9 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 		}
 	}
 
-	private void OnRefreshRequested(object a, EventArgs b)
+	private void OnRefreshRequested(object sender, EventArgs e)
 	{
-		RefreshDiagram(a: false);
+		RefreshDiagram(refreshMap: false);
 	}
 
 	private void OnRenderTimerElapsed(object sender, EventArgs e)
@@ -228,7 +228,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 		if (isClosing || a != CorridorStateKey() || b != GetNetworkView().zoomableCanvas.GetVisual())
 		{
 			WindowStatus = "Freeway corridor diagram state changed while loading. Refresh skipped.";
-			RefreshDiagram(a: false);
+			RefreshDiagram(refreshMap: false);
 			return false;
 		}
 		return true;
@@ -625,7 +625,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 		}
 		if (IsNetworkReady())
 		{
-			RefreshDiagram(a: false);
+			RefreshDiagram(refreshMap: false);
 			WindowStatus = "Loading selected freeway corridor diagram before selecting an OD cell.";
 		}
 		else
