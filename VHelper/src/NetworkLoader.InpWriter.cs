@@ -144,7 +144,7 @@ internal static partial class NetworkLoader
             if (networkdata.IsLink(link.ID))
             {
                 int dec = link.upi().NetworkVersion >= 301 && link.upi().NetworkVersion < 600 ? 2 : 6;
-                dec = Math.Min(dec, DiagnosticReporter.GetDecimalPlaces((double)link.upf()[OuterCounter]));
+                dec = Math.Min(dec, AppUtilities.GetDecimalPlaces((double)link.upf()[OuterCounter]));
 
                 output_lane = output_lane + StringTable.Lookup(114499289) + FormatHelper.bus(link.upf()[OuterCounter], dec) +
                 StringTable.Lookup(114320374);

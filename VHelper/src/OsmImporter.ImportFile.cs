@@ -125,7 +125,7 @@ internal sealed class OsmImporter
 							obstacle.SetIsVisible(true);
 							obstacle.SetPolygon(list);
 							obstacle.SetHeight(num2);
-							obstacle.Name = DiagnosticReporter.RemoveMatches(text.Trim());
+							obstacle.Name = AppUtilities.RemoveMatches(text.Trim());
 							network.Obstacles.Add(obstacle.ID, obstacle);
 						}
 					}

@@ -106,7 +106,7 @@ internal sealed partial class SignalPortValidator
         throw new InvalidDataException(StringTable.Lookup(114296932));
       string str1 = tscFileName.Substring(10);
       string str2 = str1;
-      string str3 = DiagnosticReporter.LongestCommonSubstring(str2, this.basePath);
+      string str3 = AppUtilities.LongestCommonSubstring(str2, this.basePath);
       if (!string.IsNullOrEmpty(str3))
         str1 = str1.Replace(str3, string.Empty);
       path = str1.TrimStart('\\', '/');

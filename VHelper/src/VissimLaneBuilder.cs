@@ -274,7 +274,7 @@ internal static class VissimLaneBuilder
                     Link3 link = new Link3() { ID = Network.GetNextLinkConnectorID(1) };
                     link.gvu(StringTable.Lookup(114456116));
                     link.NumofLanes = numofLanes;
-                    link.Name = DiagnosticReporter.RemoveMatches((w.Tags.ContainsKey(StringTable.Lookup(114425282)) ? w.Tags[StringTable.Lookup(114425282)] : string.Empty) + StringTable.Lookup(114327192) + (w.Tags.ContainsKey(StringTable.Lookup(114455818)) ? w.Tags[StringTable.Lookup(114455818)] : string.Empty)) + "_at_" + w.Id.ToString();
+                    link.Name = AppUtilities.RemoveMatches((w.Tags.ContainsKey(StringTable.Lookup(114425282)) ? w.Tags[StringTable.Lookup(114425282)] : string.Empty) + StringTable.Lookup(114327192) + (w.Tags.ContainsKey(StringTable.Lookup(114455818)) ? w.Tags[StringTable.Lookup(114455818)] : string.Empty)) + "_at_" + w.Id.ToString();
                     link.gvt(nodeIDs.Skip(lastNodeId).Take(toNodeId - lastNodeId + 1).ToList());
                     link.gvt(true);
                     link.LinkBehaviorTypeID = osmToVissimLinkBehaviorTypeMapping.ContainsKey(roadType) ? int.Parse(osmToVissimLinkBehaviorTypeMapping[roadType]) : 1;

@@ -169,7 +169,7 @@ namespace CorridorEditor {
 
         public void CheckForUpdates(bool notGetLatestVersion) {
             try {
-                if (DiagnosticReporter.IsOnline()) {
+                if (AppUtilities.RefreshConnectivity(false)) {
                     Version latestVersion;
                     if (Properties.Settings.Default.FireBaseServer) {
                         latestVersion = RandomGate.ttj(StringTable.Lookup(114363733));
