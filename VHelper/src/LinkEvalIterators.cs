@@ -493,7 +493,7 @@ internal static partial class LinkEvalIterators
         /// Reads Network.Frame at every call instead of keeping a copy of the frame.
         /// </summary>
         internal System.Windows.Point MapPointForward(System.Windows.Point point) {return Network.Frame.ToScreenPoint(point);}
-        internal System.Windows.Point MapPointBackward(System.Windows.Point point) {return Network.Frame.ToScreenPoint(point);}
+        internal System.Windows.Point MapPointBackward(System.Windows.Point point) {return Network.Frame.ToGeoPointScreen(point.Y, point.X);}
     }
 
     /// <summary>
