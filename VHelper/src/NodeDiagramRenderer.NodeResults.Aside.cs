@@ -30,7 +30,7 @@ public sealed partial class NodeDiagramRenderer
             double delay = 0;
             if (totalVolume > 0)
             {
-                double totalDelay = list.Sum(x => x.Delay);
+                double totalDelay = list.Sum(x => x.Delay * x.Volume);
                 delay = totalDelay / totalVolume;
             }
             DrawLabel(drawingVisual, center, delay, result.FromDirectionLabel, iv, pixelsPerDip, labelFont, status);
