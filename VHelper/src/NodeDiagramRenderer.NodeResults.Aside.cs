@@ -1,5 +1,5 @@
 /*
- * Moved aside unchanged from NodeDiagramRenderer.KronaGeometry.cs (out of the build): the queue-counter result
+ * Moved aside from NodeDiagramRenderer.KronaGeometry.cs (out of the build): the queue-counter result
  * drawing and grouping, written for another version of QueueCounterRecord and of the turn geometry
  * behind ConnectorPath (FromVectorOrtho, ToVectorOrtho, FromPoint, TurnAngle, GetSortValue; the
  * ConnectorPath setters and getters SetFromVector, SetCenterPoint, SetTurnAngle, SetSortValue,
