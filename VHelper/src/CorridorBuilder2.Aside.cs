@@ -153,15 +153,14 @@ internal static partial class CorridorBuilder2
                 var isInbound = direction == ConnectionKind.Inbound;
 
                 // A direction that matches what the connector accepts produces a status record;
-                // its endTicks is the mainline side, the end link for outbound and the start link
-                // for inbound.
+                // its endTicks is the connector's end link, as in the later passes.
                 if ((isOutbound && innerConnector.AcceptsDestination()) ||
                     (isInbound && innerConnector.AcceptsOrigin()))
                 {
                     item.IncludeHidden = true;
                     item.IsPublic = isOutbound;
                     item.Owner = isOutbound ? "RefRdOut" : "RefRdInn";
-                    output.Add(new StatusRecord { index = outerCorridor.Id, zoneId = innerConnector.ZoneId, key = innerConnector.GetName(), startTicks = conn.ID, endTicks = isOutbound ? conn.EndTick() : conn.StartTick(), isClosed = isOutbound });
+                    output.Add(new StatusRecord { index = outerCorridor.Id, zoneId = innerConnector.ZoneId, key = innerConnector.GetName(), startTicks = conn.ID, endTicks = conn.EndTick(), isClosed = isOutbound });
                     continue;
                 }
                 else if (!isOutbound && !isInbound)
