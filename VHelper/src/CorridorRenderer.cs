@@ -80,7 +80,7 @@ public sealed partial class CorridorDiagram
 			network = d;
 			scale = b.Scale;
 			length = b.Length;
-			pixelLength = b.StartOffset;
+			pixelLength = a.GetFile().FreewayDiagramLengthPixels;
 			laneSpacing = a.GetSettings().GetLaneSpacing();
 			mappedLength = length;
 			mappedPixelLength = pixelLength;
