@@ -104,8 +104,8 @@ public sealed partial class CorridorDiagram
 	}
 
 	/// <summary>
-	/// CorridorRenderer reads Links, Corridor, Scale, Length, StartOffset (used as the pixel
-	/// length) and Margin from this; LayoutRunner passes LinkSpans on to LayoutCorridors.
+	/// CorridorRenderer reads Links, Corridor, Scale, Length and Margin from this; LayoutRunner
+	/// passes LinkSpans on to LayoutCorridors.
 	/// </summary>
 	private sealed class LayoutInput
 	{
