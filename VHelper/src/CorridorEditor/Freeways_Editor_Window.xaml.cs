@@ -247,7 +247,7 @@ private static HashSet<long> CollectPathLinkIds(VHelper.VISSIMNetwork network, C
                         continue;
 
                     ConnectionScope scope = isInternal ? ConnectionScope.InternalTransfer : ConnectionScope.External;
-                    if (RampClassifier.IsExitRamp(rampType))
+                    if (RampClassifier.IsEntranceRamp(rampType))
                     {
                         RouteNode originZone = GetOrCreateZone(
                             network,
@@ -255,7 +255,7 @@ private static HashSet<long> CollectPathLinkIds(VHelper.VISSIMNetwork network, C
                             isInternal ? rampId : connector.GetLinkId(),
                             rampId,
                             EndpointRole.Origin,
-                            isInternal ? "To internal subpath link" : "Exit ramp",
+                            isInternal ? "To internal subpath link" : "Entrance ramp",
                             scope,
                             streetLightNames,
                             zones,
@@ -266,7 +266,7 @@ private static HashSet<long> CollectPathLinkIds(VHelper.VISSIMNetwork network, C
                         if (originZone != null && !isInternal)
                             originZone.Ramp(rampType);
                     }
-                    else if (RampClassifier.IsEntranceRamp(rampType))
+                    else if (RampClassifier.IsExitRamp(rampType))
                     {
                         RouteNode destinationZone = GetOrCreateZone(
                             network,
@@ -274,7 +274,7 @@ private static HashSet<long> CollectPathLinkIds(VHelper.VISSIMNetwork network, C
                             isInternal ? rampId : connector.GetSourceId(),
                             rampId,
                             EndpointRole.Destination,
-                            isInternal ? "To internal subpath link" : "Entrance ramp",
+                            isInternal ? "To internal subpath link" : "Exit ramp",
                             scope,
                             streetLightNames,
                             zones,
