@@ -148,27 +148,34 @@ namespace CorridorEditor
 					bool flag3 = this.mainWindow.networkProvider.CurrentNetwork() != null;
 					if (flag3)
 					{
-						int num = 1;
-						string text = this.scidTextBox.Text.Trim();
-						bool flag4 = !string.IsNullOrEmpty(text);
-						if (flag4)
+						try
 						{
-							num = Convert.ToInt32(text);
-						}
-						bool flag5 = !this.mainWindow.networkProvider.CurrentNetwork().SignalControllers.ContainsKey(num);
-						if (flag5)
-						{
-							MessageBoxResult messageBoxResult = MessageBox.Show(string.Format(StringTable.Lookup(114297278), num), Settings.Default.Title, MessageBoxButton.YesNo, MessageBoxImage.Question);
-							bool flag6 = messageBoxResult == MessageBoxResult.No;
-							if (flag6)
+							int num = 1;
+							string text = this.scidTextBox.Text.Trim();
+							bool flag4 = !string.IsNullOrEmpty(text);
+							if (flag4)
 							{
-								return;
+								num = Convert.ToInt32(text);
+							}
+							bool flag5 = !this.mainWindow.networkProvider.CurrentNetwork().SignalControllers.ContainsKey(num);
+							if (flag5)
+							{
+								MessageBoxResult messageBoxResult = MessageBox.Show(string.Format(StringTable.Lookup(114297278), num), Settings.Default.Title, MessageBoxButton.YesNo, MessageBoxImage.Question);
+								bool flag6 = messageBoxResult == MessageBoxResult.No;
+								if (flag6)
+								{
+									return;
+								}
+							}
+							bool flag7 = this.GenerateDetectors();
+							if (flag7)
+							{
+								this.mainWindow.MarkDetectorsChanged(true);
 							}
 						}
-						bool flag7 = this.GenerateDetectors();
-						if (flag7)
+						catch (Exception ex) when (ex is FormatException || ex is OverflowException)
 						{
-							this.mainWindow.MarkDetectorsChanged(true);
+							MessageBox.Show(ex.Message, Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
 						}
 					}
 				}
