@@ -193,10 +193,17 @@ namespace CorridorEditor
 					bool flag3 = this.mainWindow.networkProvider.CurrentNetwork() != null;
 					if (flag3)
 					{
-						bool flag4 = this.RemoveDetectors();
-						if (flag4)
+						try
 						{
-							this.mainWindow.MarkDetectorsChanged(true);
+							bool flag4 = this.RemoveDetectors();
+							if (flag4)
+							{
+								this.mainWindow.MarkDetectorsChanged(true);
+							}
+						}
+						catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+						{
+							MessageBox.Show(ex.Message, Settings.Default.Title, MessageBoxButton.OK, MessageBoxImage.Hand);
 						}
 					}
 				}
