@@ -183,9 +183,9 @@ internal static List<CountStationEntry> MatchCountsToLinks(VHelper.VISSIMNetwork
 {
     if (network == null || options == null) throw new ArgumentNullException(network == null ? @"network" : "countNetworkMatching");
     var entries = new List<CountStationEntry>();
-    // Only placemarks named "VISSIM_Link" are used, looked up by their Description against the
-    // series tag. The comparison is exact and case-sensitive.
-    var recordsByName = (records ?? new List<LinkRecord2>()).Where(record => record.Name == "VISSIM_Link").ToLookup(record => record.Description, StringComparer.Ordinal);
+    // Placemarks with a name are looked up by their Description against the series tag. The
+    // comparison is exact and case-sensitive.
+    var recordsByName = (records ?? new List<LinkRecord2>()).Where(record => record.Name != null).ToLookup(record => record.Description, StringComparer.Ordinal);
     foreach (var series in seriesList ?? new List<FlowSeries>())
     {
         CountStationEntry entry = new CountStationEntry();

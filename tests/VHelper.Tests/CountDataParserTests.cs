@@ -34,4 +34,17 @@ public class CountDataParserTests
         // Eleven filled hours leave 13 of 24 slots empty, so the only day goes and no series is left.
         Assert.Null(CountDataParser.ParseCountFile("Station 0012345 NB.csv", Lines(11)));
     }
+
+    // A placemark whose name shares the series' unit and direction words is the station of the
+    // series with its identifier. The network model needs WPF, so this runs on Windows only.
+    [WindowsFact]
+    public void APlacemarkNamedWithTheSeriesWordsIsChosenAsItsStation()
+    {
+        var record = new LinkRecord2 { Name = "Main Street NB", Description = "12" };
+        var series = CountDataParser.ParseCountFile("Station 0012345 NB.csv", Lines(13));
+        var network = new VISSIMNetwork();
+        network.SetReferenceFrame(MercatorViewport.CreateLazy(() => new FitMetrics()));
+        var entry = Assert.Single(CountDataParser.MatchCountsToLinks(network, new[] { record }, new[] { series }, new RunOptions2()));
+        Assert.Same(record, entry.GetRecord());
+    }
 }
