@@ -95,7 +95,11 @@ public sealed class ExcelLinkReader2 : IRouteSource
 
                 if (!TryGetLong(linkCell, out long linkId))
                 {
-                    var mainWindow = Application.Current.MainWindow as MainWindow2;
+                    var mainWindow = Application.Current?.MainWindow as MainWindow2;
+                    if (mainWindow?.networkProvider?.CurrentNetwork() == null)
+                    {
+                        continue;
+                    }
                     DiagnosticReporter.Report(
                         mainWindow.networkProvider.CurrentNetwork(),
                         string.Format("Cell {0} in worksheet '{1}' does not contain a valid link number.", linkCell.Address, binding.WorksheetName),
