@@ -125,6 +125,11 @@ namespace VHelperMcp
             string reportPath = null;
             if (!string.IsNullOrWhiteSpace(outputPath))
             {
+                var refusal = ReportOutputPath.Refusal(outputPath, result.NetworkPath);
+                if (refusal != null)
+                {
+                    return Error(refusal);
+                }
                 reportPath = Path.GetFullPath(outputPath);
             }
             else if (total > maxIssues)
