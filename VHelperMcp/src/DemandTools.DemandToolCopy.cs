@@ -115,6 +115,11 @@ namespace VHelperMcp
             string reportPath = null;
             if (!string.IsNullOrWhiteSpace(outputPath))
             {
+                var refusal = ReportOutputPath.Refusal(outputPath, result.NetworkPath);
+                if (refusal != null)
+                {
+                    return ToolCall.Error(refusal);
+                }
                 reportPath = Path.GetFullPath(outputPath);
             }
             else if (totalLinks > maxLinks || result.StaticRoutes.Count > maxLinks)
