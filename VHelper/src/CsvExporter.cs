@@ -27,7 +27,7 @@ public static class CsvExporter
         }
         using (StreamWriter streamWriter = new StreamWriter(filePath, false, new UTF8Encoding(true)))
         {
-            streamWriter.WriteLine("NO	NodeNo	LinkNo	LinkID	CoordX	CoordY	Type	Lanes	LegLength3	LegLength	NumOutLinks	NumInLinks");
+            streamWriter.WriteLine("NO	NodeNo	LinkNo	LinkID	CoordX	CoordY	Type	Lanes	LegLength3	LegLength	NumOutLinks	NumInLinks	Length");
             foreach (FreewaySegment2 current in segments)
             {
                 streamWriter.WriteLine(string.Join("\t", new string[]

@@ -54,4 +54,14 @@ public class FreewayFlowTests
         Assert.Equal(2500, flows[0].GetFifthRate());
         Assert.Equal(500, flows[0].GetTimeSeriesA()[8]);
     }
+
+    [Fact]
+    public void LinkExportGivesEveryColumnAHeading()
+    {
+        string file = System.IO.Path.GetTempFileName();
+        CsvExporter.ExportLinks(file, new List<FreewaySegment2> { new FreewaySegment2 { LinkID = 5 } });
+        string[] lines = System.IO.File.ReadAllLines(file);
+        System.IO.File.Delete(file);
+        Assert.Equal(lines[0].Split('\t').Length, lines[1].Split('\t').Length);
+    }
 }
