@@ -464,7 +464,7 @@ namespace CorridorEditor
 
                 if (invalidId)
                 {
-                    path.Id = Math.Max(0, paths.Max(itemX => itemX.Id)) + 1;
+                    path.Id = NextPathId(corridor);
                     anyChanges = true;
                 }
 
