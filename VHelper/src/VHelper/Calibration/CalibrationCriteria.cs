@@ -317,13 +317,13 @@ namespace VHelper.Calibration
             // with new element objects, so editing the clone's bands or rules leaves the original
             // untouched.
             var clone = (CalibrationCriteria)MemberwiseClone();
+            // A null band list becomes an empty list in the clone.
             clone.VolumeBands = (VolumeBands ?? new List<CalibrationVolumeBand>()).Select(b => new CalibrationVolumeBand
             {
                 UpperBound = b.UpperBound,
                 Tolerance = b.Tolerance,
                 IsAbsolute = b.IsAbsolute,
             }).ToList();
-            // A null band list becomes an empty list in the clone.
             // A null rule list becomes an empty list in the clone.
             clone.LocationRules = (LocationRules ?? new List<CalibrationLocationRule>()).Select(r => r.Clone()).ToList();
             return clone;
