@@ -155,11 +155,10 @@ namespace Views {
             SelectNetworkRow(); CorridorNetworkSummary = string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0} segments ({1} from freeway mainline). Window {2}, {3}.", corridors.Count(corridor => corridor.CorridorType == VHelper.CorridorType.Freeway), corridors.Count(corridor => corridor.CorridorType == VHelper.CorridorType.Arterial), startTime, endTime);
         }
         /// <summary>
-        /// The summary is stored in corridorNameFilter, the same field that RefreshNetworkRows
-        /// passes to BuildNetworkRows. The next rebuild therefore receives the summary text set by
-        /// the previous one.
+        /// The summary has its own field, so it never reaches the corridorNameFilter that
+        /// RefreshNetworkRows passes to BuildNetworkRows.
         /// </summary>
-        public string CorridorNetworkSummary { get => corridorNameFilter; private set { corridorNameFilter = value; NotifyPropertyChanged(); } }
+        public string CorridorNetworkSummary { get => corridorNetworkSummary; private set { corridorNetworkSummary = value; NotifyPropertyChanged(); } }
         /// <summary>
         /// A demand class counts as enabled when no run is stored for it or its stored run is
         /// enabled. For example, a freeway with a HOT path whose HOT run is disabled gives "GP +

@@ -55,6 +55,8 @@ namespace Views
 
         private string corridorNameFilter = string.Empty;
 
+        private string corridorNetworkSummary = string.Empty;
+
         private bool isSyncing;
 
         private bool suppressSelectionEvents;
