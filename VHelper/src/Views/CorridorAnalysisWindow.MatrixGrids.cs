@@ -468,7 +468,7 @@ namespace Views
             }
             if (selectedTab == ResultMatrixTab)
             {
-                isResult = false;
+                isResult = true;
                 return TryGetSelectedDemandCell(ResultGrid, out cell);
             }
             if (selectedTab == aljr)
