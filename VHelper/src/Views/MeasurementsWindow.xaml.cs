@@ -107,7 +107,7 @@ namespace Views
             // out in the same order each time.
             foreach (LinkEndpoint boardPoint in m_ViewModel.Links.OrderBy(point => point.LinkID).ThenBy(point => point.DirectionText))
             {
-                reportText.AppendLine(string.Format(System.Globalization.CultureInfo.CurrentCulture, "Link {0} | Relative {1:F3} | Absolute {2:F1} | {3}", new object[] { boardPoint.LinkID, boardPoint.DirectionText, boardPoint.Position, boardPoint.LocationText }));
+                reportText.AppendLine(string.Format(System.Globalization.CultureInfo.CurrentCulture, "Link {0} | Relative {1:F3} | Absolute {2:F1} | {3}", new object[] { boardPoint.LinkID, boardPoint.Position / boardPoint.Link.Length, boardPoint.Position, boardPoint.LocationText }));
             }
 
             // The message and warning sections are added only when they have entries, so an empty
