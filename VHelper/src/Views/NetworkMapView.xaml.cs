@@ -207,7 +207,7 @@ namespace Views
 				else
 				{
 					ConnectorSelection selection = null;
-					if (decision != null && route != null && TryGetRouteDistance(decision, route, new ConnectorItem(snap.GetLink().ID, snap.Distance), out double distance))
+					if (!snap.IsEmpty() && decision != null && route != null && TryGetRouteDistance(decision, route, new ConnectorItem(snap.GetLink().ID, snap.Distance), out double distance))
 					{
 						selection = ClassifyConnectors(decision, route, distance);
 					}
