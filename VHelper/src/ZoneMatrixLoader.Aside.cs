@@ -185,8 +185,9 @@ public sealed class ZoneMatrixLoader {
         }
         string text = GetCellText(cell);
         NumberStyles styles = NumberStyles.Float | NumberStyles.AllowThousands;
-        return double.TryParse(text, styles, CultureInfo.InvariantCulture, out value)
-            || double.TryParse(text, styles, CultureInfo.CurrentCulture, out value);
+        return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value)
+            || double.TryParse(text, styles, CultureInfo.CurrentCulture, out value)
+            || double.TryParse(text, styles, CultureInfo.InvariantCulture, out value);
     }
 
     private static string GetCellText(IXLCell cell) {
