@@ -9,6 +9,7 @@
 using System;
 using System.Diagnostics;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -146,7 +147,7 @@ internal sealed class CompositionParseResult
                 {
                     if (!composition.GetWeights().ContainsKey(typeId))
                     {
-                        if (!float.TryParse(fields[column], out share))
+                        if (!float.TryParse(fields[column], NumberStyles.Float, CultureInfo.InvariantCulture, out share) && !float.TryParse(fields[column], out share))
                         {
                             return result.Fail(lineNumber, column + 1, fields[column], RuntimeGuard.Lookup(1924176350));
                         }
