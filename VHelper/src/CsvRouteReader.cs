@@ -31,8 +31,9 @@ internal static partial class CsvRouteReader
 			{
 				continue;
 			}
-			// The split is on plain commas, with no quoting.
-			string[] array = text.Split(new char[1] { ',' });
+			// The split is on commas outside double quotes, so a line without quotes splits on
+			// every comma.
+			string[] array = SplitFields(text);
 			// A row needs at least a find text and two more fields. A vehicle class outside
 			// KnownNames is stored as empty.
 			if (array.Length >= 3 && array[0] != null && array[0].Length > 0)
@@ -61,8 +62,62 @@ internal static partial class CsvRouteReader
 		{
 			if (rule != null)
 			{
-				textWriter.WriteLine(rule.Find + "," + rule.ReplaceWith + "," + rule.VehicleClass + "," + rule.Comments);
+				textWriter.WriteLine(QuoteField(rule.Find) + "," + QuoteField(rule.ReplaceWith) + "," + QuoteField(rule.VehicleClass) + "," + QuoteField(rule.Comments));
 			}
 		}
+	}
+
+	// A field holding a comma or a double quote is written in quotes, with each quote doubled.
+	private static string QuoteField(string field)
+	{
+		return field != null && (field.IndexOf(',') >= 0 || field.IndexOf('"') >= 0) ? "\"" + field.Replace("\"", "\"\"") + "\"" : field;
+	}
+
+	// A field that starts with a double quote runs to its closing quote, and "" inside it stands
+	// for one quote. A quote anywhere else is kept as text.
+	private static string[] SplitFields(string line)
+	{
+		List<string> fields = new List<string>();
+		StringBuilder field = new StringBuilder();
+		bool atStart = true;
+		bool quoted = false;
+		for (int i = 0; i < line.Length; i++)
+		{
+			char c = line[i];
+			if (quoted)
+			{
+				if (c != '"')
+				{
+					field.Append(c);
+				}
+				else if (i + 1 < line.Length && line[i + 1] == '"')
+				{
+					field.Append(c);
+					i++;
+				}
+				else
+				{
+					quoted = false;
+				}
+			}
+			else if (c == ',')
+			{
+				fields.Add(field.ToString());
+				field.Clear();
+				atStart = true;
+			}
+			else if (c == '"' && atStart)
+			{
+				quoted = true;
+				atStart = false;
+			}
+			else
+			{
+				field.Append(c);
+				atStart = false;
+			}
+		}
+		fields.Add(field.ToString());
+		return fields.ToArray();
 	}
 }
