@@ -440,9 +440,9 @@ public sealed class ReviewIssue
         }
         else if (item.StartsWith("Via of ", StringComparison.Ordinal) || item.StartsWith("Route decision ", StringComparison.Ordinal))
         {
-            // For these items the number after "route " is parsed, and it is then checked against
-            // the connector ids like every other branch.
-            found = TryParseNumberAfter(item, "route ", false, out number);
+            // For these items the number after "link " is parsed, not the route number, and it is
+            // then checked against the connector ids like every other branch.
+            found = TryParseNumberAfter(item, "link ", false, out number);
         }
         else if (description.IndexOf("ends at Link", StringComparison.OrdinalIgnoreCase) >= 0
             || description.IndexOf("from Link", StringComparison.OrdinalIgnoreCase) >= 0)
