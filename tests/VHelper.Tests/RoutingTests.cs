@@ -36,4 +36,30 @@ public class RoutingTests
             System.IO.File.Delete(path);
         }
     }
+
+    [Fact]
+    public void ASavedReplacementRuleKeepsTheCommasInItsText()
+    {
+        string path = System.IO.Path.GetTempFileName();
+        try
+        {
+            CsvRouteReader.WriteRecords(path, new[] { new ReplacementRule("1,2", "3", "Car", "a, b") });
+            var rule = Assert.Single(CsvRouteReader.ReadRecords(path));
+            Assert.Equal(new[] { "1,2", "3", "Car", "a, b" }, new[] { rule.Find, rule.ReplaceWith, rule.VehicleClass, rule.Comments });
+        }
+        finally
+        {
+            System.IO.File.Delete(path);
+        }
+    }
+
+    [WindowsFact]
+    public void AViaFindingPointsAtItsLinkNotItsRouteNumber()
+    {
+        var network = new VISSIMNetwork();
+        network.LinkConnectorsDict.AddEntry(new LinkModel { ID = 5 });
+        network.LinkConnectorsDict.AddEntry(new LinkModel { ID = 12 });
+
+        Assert.Equal(12L, new ReviewIssue { Item = "Via of route 5 on link 12" }.FindLinkConnector(network).Item1);
+    }
 }
