@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Xml.Serialization;
 using ClosedXML.Excel;
 using VHelper;
@@ -115,15 +116,18 @@ public class CountImportJobTests
                 trips.Cell(2, 1).Value = "A";
                 trips.Cell(2, 2).Value = "B";
                 trips.Cell(2, 3).Value = 12.5;
+                trips.Cell(3, 1).Value = "A";
+                trips.Cell(3, 2).Value = "C";
+                trips.Cell(3, 3).Value = "7,5";
                 book.SaveAs(workbook);
             }
 
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            var settings = new ImportSettingsModel { CountType = CountImportType.StreetLightOD, FilePath = workbook, WorksheetName = "Trips", RangeAddress = "A1:C2" };
+            var settings = new ImportSettingsModel { CountType = CountImportType.StreetLightOD, FilePath = workbook, WorksheetName = "Trips", RangeAddress = "A1:C3" };
             var mapping = new MappingSettings { MappingWorksheetName = "Map", MappingRangeAddress = "A2:B2", LinkIDColumn = "Link", StreetLightZoneColumn = "Zone", OriginZoneColumn = "Origin", DestinationZoneColumn = "Destination", TripsColumn = "Trips" };
             DataSourceHolder holder = new ExcelTripImporter().ImportFile(settings, mapping);
 
-            Assert.Equal(12.5, Assert.Single(holder.GetItems()).Amount());
+            Assert.Equal(new[] { 12.5, 7.5 }, holder.GetItems().Select(item => item.Amount()));
         }
         finally
         {

@@ -108,7 +108,7 @@ namespace CorridorEditor
                                             {
                                                 float fractionValue;
 
-                                                if (!Single.TryParse(fileLineFields[ig], out fractionValue))
+                                                if (!Single.TryParse(fileLineFields[ig], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fractionValue) && !Single.TryParse(fileLineFields[ig], out fractionValue))
                                                 {
                                                     ShowImportError(sourceName, source, fileLineNo, vcno, fileLineFields[ig], StringTable.Lookup(114319716));
                                                     return Tuple.Create(false, rowNumber);
