@@ -228,12 +228,12 @@ internal sealed class SpeedProfile2
         // by the caller show through.
         foreach (var pair in densityByTimeMask ?? new Dictionary<int, double?[]>())
         {
-            profile.averages[pair.Key] = pair.Value;
+            profile.speeds[pair.Key] = pair.Value;
         }
 
         foreach (var pair in speedByTimeMask ?? new Dictionary<int, double?[]>())
         {
-            profile.speeds[pair.Key] = pair.Value;
+            profile.averages[pair.Key] = pair.Value;
         }
 
         profile.SetSelectedIds(profile.averages.Keys.Union(profile.speeds.Keys).OrderBy(key => key).ToList());

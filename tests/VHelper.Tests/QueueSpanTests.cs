@@ -65,4 +65,14 @@ public class QueueSpanTests
         Assert.Equal(1109.344 / 1609.344 * 3 * model.ExcessPace(slow), stored, 9);
         Assert.Equal(0, QueueAnalyzer.SumWeightedLength(segs, null, 1500, 5000, model));
     }
+
+    [Fact]
+    public void AProfileFromDictionariesJudgesSlowLengthBySpeedNotDensity()
+    {
+        // Density 60 and speed 20 on one mile of three lanes: only the speed is below the threshold.
+        var profile = SpeedProfile2.FromDictionaries(Segments((0, 1609.344)),
+            new Dictionary<int, double?[]> { [0] = new double?[] { 60 } },
+            new Dictionary<int, double?[]> { [0] = new double?[] { 20 } });
+        Assert.Equal(3 * QueueModel.Default.ExcessPace(20), profile.ComputeWeightedLength(0, QueueModel.Default).Value, 3);
+    }
 }
