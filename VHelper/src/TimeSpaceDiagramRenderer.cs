@@ -89,10 +89,14 @@ public sealed class TimeSpaceDiagramRenderer : DiagramRendererBase
         {
             path2Color = Views.NetworkPalette.GetCachedPen(Setting.GetTimeSpacePath2Color(), 1);
         }                                 
-        // Each vehicle record of path 1 becomes its own DrawingVisual on the canvas.
+        // Each vehicle record of either path becomes its own DrawingVisual on the canvas.
         foreach (var p in VISSIMNetwork.VehicleRecordsPath1)
         {
-            DrawVehicleRecord(p, maxValue, scaleDistance, totalSeconds, scaleTime, path1Color);
+            DrawVehicleRecord(p, maxValue, scaleDistance, totalSeconds, scaleTime, path1Color, VISSIMNetwork.VehiclRecordIsStart_to_EndPath1);
+        }
+        foreach (var p in VISSIMNetwork.VehicleRecordsPath2)
+        {
+            DrawVehicleRecord(p, maxValue, scaleDistance, totalSeconds, scaleTime, path2Color, VISSIMNetwork.VehicleRecordIsStart_to_EndPath2);
         }
     }
 
@@ -105,8 +109,9 @@ public sealed class TimeSpaceDiagramRenderer : DiagramRendererBase
     /// <param name="totalSeconds"></param>
     /// <param name="scaleTime"></param>
     /// <param name="pathPen"></param>
+    /// <param name="traversed">The record's path's table of vehicles that ran it from begin to end.</param>
     private void DrawVehicleRecord(KeyValuePair<long, Dictionary<float, double>> record, double maxDistance,
-        double scaleDistance, double totalSeconds, double scaleTime, System.Windows.Media.Pen pathPen)
+        double scaleDistance, double totalSeconds, double scaleTime, System.Windows.Media.Pen pathPen, Dictionary<long, bool> traversed)
     {
         var path = record.Value;
         var startTime = VHelperFile.VehicleRecordStartTime;
@@ -114,10 +119,10 @@ public sealed class TimeSpaceDiagramRenderer : DiagramRendererBase
         // A record with fewer than two points cannot form a line segment, so it is skipped.
         if (path.Count < 2)
             return;
-        // With the begin-to-end option on, only vehicles whose key appears in
-        // VehiclRecordIsStart_to_EndPath1 are drawn.
+        // With the begin-to-end option on, only vehicles whose key appears in their path's
+        // traversed table are drawn.
         if (Setting.PlotVehicleRecordTraversedBegin2End &&
-            !VISSIMNetwork.VehiclRecordIsStart_to_EndPath1.ContainsKey(record.Key))
+            !traversed.ContainsKey(record.Key))
             return;                     
         // i counts accepted points, not all points, so the first point inside the window starts
         // the figure even when earlier points were skipped.
