@@ -267,8 +267,8 @@ internal sealed partial class SpeedHeatmapWindow : Window
             new Border{Width=12},
             CreateFormLabel("Interval:",IntervalComboBox),
             IntervalComboBox,
-            CreateButton("Full day", delegate{SetTimeRange(360,600);}),
-            CreateButton("AM peak", delegate{SetTimeRange(900,1140);}),CreateButton("Clear filter", delegate{SetTimeRange(0,1440);})
+            CreateButton("AM peak", delegate{SetTimeRange(360,600);}),
+            CreateButton("PM peak", delegate{SetTimeRange(900,1140);}),CreateButton("Clear filter", delegate{SetTimeRange(0,1440);})
         }));
         // Slot width comes from ActualWidth, so a resize must redraw. The three mouse handlers
         // implement drag-to-select on the strip.
