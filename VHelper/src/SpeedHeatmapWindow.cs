@@ -310,7 +310,7 @@ internal sealed partial class SpeedHeatmapWindow : Window
             buttonPanel.Children.Add(checkBox);
         }
 
-        buttonPanel.Children.Add(CreateButton("Mon-Fri", () => SetSelectedWeekdays(new[]
+        buttonPanel.Children.Add(CreateButton("Tue-Thu", () => SetSelectedWeekdays(new[]
         { DayOfWeek.Tuesday, DayOfWeek.Wednesday, DayOfWeek.Thursday })));
         buttonPanel.Children.Add(CreateButton("Weekdays", () => SetSelectedWeekdays(new[]
         { DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday, DayOfWeek.Thursday, DayOfWeek.Friday })));
