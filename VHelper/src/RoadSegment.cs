@@ -101,7 +101,7 @@ public sealed partial class SegmentProfile
             NumofLanes = System.Math.Min(NumofLanes, laneNumber - GetToLanes()[0] + 1);
         }
 
-        if (GetLanewidths().Count > NumofLanes)
+        while (GetLanewidths().Count > NumofLanes)
         {
             GetLanewidths().RemoveAt(GetLanewidths().Count - 1);
         }

@@ -172,4 +172,19 @@ public class NetworkReaderTests
             Directory.Delete(folder, true);
         }
     }
+
+    // Narrowing a four-lane connector to two lanes in one call drops both surplus lane widths.
+    [WindowsFact]
+    public void ConnectorNarrowedByTwoLanesKeepsOneWidthPerLane()
+    {
+        var connector = new SegmentProfile { NumofLanes = 4 };
+        connector.SetLanewidths(new System.Collections.Generic.List<float> { 3.5f, 3.5f, 3.5f, 3.5f });
+        connector.GetFromLanes().AddRange(new[] { 1, 2, 3, 4 });
+        connector.GetToLanes().AddRange(new[] { 1, 2, 3, 4 });
+
+        connector.UpdateLanes(2, ConnectorEnd.From);
+
+        Assert.Equal(2, connector.NumofLanes);
+        Assert.Equal(2, connector.GetLanewidths().Count);
+    }
 }
