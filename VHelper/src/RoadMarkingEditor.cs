@@ -146,7 +146,8 @@ internal sealed class RoadMarkingEditor : ValidatedDialogBase<NetworkEditor.Sign
         });
         var images = LaneMarkingRenderer.ListImageFiles();
         // The check ignores case. A stored image that is missing from the list is inserted first,
-        // so SelectedValue can still match it.
+        // and SelectedValue takes the listed path that matches it ignoring case, so a stored path
+        // that differs only in letter case still selects its file.
         var missing = !string.IsNullOrEmpty(data.note) && !images.Contains(data.note, System.StringComparer.OrdinalIgnoreCase);
         if (missing) {
             images.Insert(0, data.note);
@@ -157,7 +158,7 @@ internal sealed class RoadMarkingEditor : ValidatedDialogBase<NetworkEditor.Sign
             ItemsSource = images.Select(z => new KeyValuePair<string, string>(z, GetDisplayName(z))).ToList(),
             DisplayMemberPath = RuntimeGuard.Lookup(1924593443),
             SelectedValuePath = RuntimeGuard.Lookup(1924345714),
-            SelectedValue = data.note,
+            SelectedValue = images.FirstOrDefault(z => string.Equals(z, data.note, System.StringComparison.OrdinalIgnoreCase)),
             IsEditable = false
         };
         imageCombo.SelectionChanged += OnImageSelectionChanged;
