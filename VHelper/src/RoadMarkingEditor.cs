@@ -371,9 +371,10 @@ internal sealed class RoadMarkingEditor : ValidatedDialogBase<NetworkEditor.Sign
                 Spacing = data.markingSize,
                 StrokeWidth = lane
             };
-            // The callback places renderer coordinates: w shifts right by Offset, and h is flipped
-            // so it grows upward from 2.88 above the bottom edge.
-            LaneMarkingRenderer.DrawLane(context, spec, (w, h) => new Point(layout.Offset + w, layout.Height - 2.88d - h), 24d, System.Windows.Media.Brushes.White);
+            // The callback places renderer coordinates, which are in distance units, at 24 drawing
+            // units each: w shifts right by Offset, and h, measured from the lane centre, is
+            // flipped so it grows upward from the middle of the strip.
+            LaneMarkingRenderer.DrawLane(context, spec, (w, h) => new Point((layout.Offset + w) * 24d, layout.Height / 2d - h * 24d), 24d, System.Windows.Media.Brushes.White);
         }
         // Freezing both the drawing and the image makes them read-only and shareable.
         drawing.Freeze(); var image = new DrawingImage(drawing); image.Freeze(); return image;
