@@ -146,7 +146,8 @@ internal sealed class RoadMarkingEditor : ValidatedDialogBase<NetworkEditor.Sign
         });
         var images = LaneMarkingRenderer.ListImageFiles();
         // The check ignores case. A stored image that is missing from the list is inserted first,
-        // so SelectedValue can still match it.
+        // and SelectedValue takes the listed path that matches it ignoring case, so a stored path
+        // that differs only in letter case still selects its file.
         var missing = !string.IsNullOrEmpty(data.note) && !images.Contains(data.note, System.StringComparer.OrdinalIgnoreCase);
         if (missing) {
             images.Insert(0, data.note);
@@ -157,7 +158,7 @@ internal sealed class RoadMarkingEditor : ValidatedDialogBase<NetworkEditor.Sign
             ItemsSource = images.Select(z => new KeyValuePair<string, string>(z, GetDisplayName(z))).ToList(),
             DisplayMemberPath = RuntimeGuard.Lookup(1924593443),
             SelectedValuePath = RuntimeGuard.Lookup(1924345714),
-            SelectedValue = data.note,
+            SelectedValue = images.FirstOrDefault(z => string.Equals(z, data.note, System.StringComparison.OrdinalIgnoreCase)),
             IsEditable = false
         };
         imageCombo.SelectionChanged += OnImageSelectionChanged;
@@ -370,9 +371,10 @@ internal sealed class RoadMarkingEditor : ValidatedDialogBase<NetworkEditor.Sign
                 Spacing = data.markingSize,
                 StrokeWidth = lane
             };
-            // The callback places renderer coordinates: w shifts right by Offset, and h is flipped
-            // so it grows upward from 2.88 above the bottom edge.
-            LaneMarkingRenderer.DrawLane(context, spec, (w, h) => new Point(layout.Offset + w, layout.Height - 2.88d - h), 24d, System.Windows.Media.Brushes.White);
+            // The callback places renderer coordinates, which are in distance units, at 24 drawing
+            // units each: w shifts right by Offset, and h, measured from the lane centre, is
+            // flipped so it grows upward from the middle of the strip.
+            LaneMarkingRenderer.DrawLane(context, spec, (w, h) => new Point((layout.Offset + w) * 24d, layout.Height / 2d - h * 24d), 24d, System.Windows.Media.Brushes.White);
         }
         // Freezing both the drawing and the image makes them read-only and shareable.
         drawing.Freeze(); var image = new DrawingImage(drawing); image.Freeze(); return image;
