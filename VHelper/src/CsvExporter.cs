@@ -53,7 +53,7 @@ public static class CsvExporter
 
 
 
-    private static string EscapeField(string value)
+    internal static string EscapeField(string value)
     {
         bool needsQuoting;
         bool isEmpty = string.IsNullOrEmpty(value);

@@ -62,15 +62,9 @@ internal static partial class CsvRouteReader
 		{
 			if (rule != null)
 			{
-				textWriter.WriteLine(QuoteField(rule.Find) + "," + QuoteField(rule.ReplaceWith) + "," + QuoteField(rule.VehicleClass) + "," + QuoteField(rule.Comments));
+				textWriter.WriteLine(CsvExporter.EscapeField(rule.Find) + "," + CsvExporter.EscapeField(rule.ReplaceWith) + "," + CsvExporter.EscapeField(rule.VehicleClass) + "," + CsvExporter.EscapeField(rule.Comments));
 			}
 		}
-	}
-
-	// A field holding a comma or a double quote is written in quotes, with each quote doubled.
-	private static string QuoteField(string field)
-	{
-		return field != null && (field.IndexOf(',') >= 0 || field.IndexOf('"') >= 0) ? "\"" + field.Replace("\"", "\"\"") + "\"" : field;
 	}
 
 	// A field that starts with a double quote runs to its closing quote, and "" inside it stands
