@@ -866,6 +866,7 @@ internal sealed partial class SpeedHeatmapWindow : Window
 
     private void StatisticComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
+        PercentileTextBox.IsEnabled = GetSelectedTag<InrixSpeedStatistic>(StatisticComboBox) == InrixSpeedStatistic.Percentile;
         RenderHeatmap();
     }
 
@@ -916,8 +917,8 @@ internal sealed partial class SpeedHeatmapWindow : Window
     private bool IsSelectedDate(QuarterHourProfile profile)
     {
         // Compares calendar days via .Date, so time parts on either side don't matter. It is true
-        // when any grid row has that day.
-        return dateRows.Any(row => row.Date.Date == profile.Timestamp.Date);
+        // when a grid row has that day, its Use ticked and its weekday chosen.
+        return dateRows.Any(row => row.Use && row.WeekdayChosen && row.Date.Date == profile.Timestamp.Date);
     }
 
     private sealed partial class FileLoadContext
