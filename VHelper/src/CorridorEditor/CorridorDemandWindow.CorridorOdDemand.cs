@@ -282,7 +282,7 @@ namespace CorridorEditor
                     if (b && (e == null || (!e.ContainsKey(a[n].ZoneId) && !e.ContainsKey(a[x].ZoneId))))
                         continue;
 
-                    List<long> y = routeFinder.FindRoute(a[n], a[x], VHelper.CorridorDemandClass.GeneralPurpose).Item1;
+                    List<long> y = routeFinder.FindRoute(a[n], a[x], (b ? VHelper.CorridorDemandClass.HOT : VHelper.CorridorDemandClass.GeneralPurpose)).Item1;
                     if (y.Count == 0)
                         continue;
 

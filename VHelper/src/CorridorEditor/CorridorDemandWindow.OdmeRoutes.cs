@@ -333,7 +333,7 @@ namespace CorridorEditor
             var hotResult = FindStoredMatrixResult(CorridorDemandClass.HOT);
             if (!vld(false)) { errMsg = StringTable.Lookup(114385394); return false; }
 
-            var selectedZoneIDs = new HashSet<string>(CorridorODZones.Where(z => z.IsOrigin()).Select(z => z.ZoneId), StringComparer.OrdinalIgnoreCase);
+            var selectedZoneIDs = new HashSet<string>(CorridorODZones.Select(z => z.ZoneId), StringComparer.OrdinalIgnoreCase);
             if (IsArterialCorridorSelected() && (!IsStoredResultCurrent(generalPurposeResult, true) || (hotResult != null && !IsStoredResultCurrent(hotResult, true)))) { errMsg = StringTable.Lookup(114385186); return false; }
 
             if (!TryGetZoneDemandTotals(generalPurposeResult, selectedZoneIDs, out var generalPurpose, out errMsg)) return false;

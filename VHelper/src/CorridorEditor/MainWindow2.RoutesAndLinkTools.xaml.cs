@@ -291,7 +291,7 @@ namespace CorridorEditor
 				}
 				if (vissimnetwork.IsConnector(num))
 				{
-					this.coordinatesTextBlock.Text = StringTable.Lookup(114420868U) + num.ToString() + StringTable.Lookup(114420915U) + Math.Round(this.networkProvider.CurrentNetwork().Connectors[num].GetIntervalVolumes()[0].TotalVolume).ToString();
+					this.coordinatesTextBlock.Text = StringTable.Lookup(114420868U) + num.ToString() + StringTable.Lookup(114420915U) + Math.Round(this.networkProvider.CurrentNetwork().Connectors[num].GetIntervalVolumes()[num2].TotalVolume).ToString();
 					this.volumeGrid.DataContext = vissimnetwork.Connectors[num].GetVolumeRows(num2);
 					return;
 				}
