@@ -369,7 +369,7 @@ public sealed class NodeTurnData
     public IEnumerable<QueueCounterRecord> GetTurnsTo(int timeInterval)
     {
         return GetEvalResults().Values
-            .Where(x => x.NodeID == NodeId && x.FromLink == 0 && x.StartTime == timeInterval);
+            .Where(x => x.NodeID == NodeId && x.FromLink != 0 && x.StartTime == timeInterval);
     }
 
     public Vector FindVectorForLabel(string label, int timeInterval)

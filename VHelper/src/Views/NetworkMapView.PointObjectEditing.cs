@@ -56,7 +56,7 @@ namespace Views
 		private void RefreshInputConnector()
 		{
 			VehicleInput input;
-			routeState.InputConnector = IsViewMode() || focusedDecisionId != 0L ? FindVehicleInputLink(focusedDecisionId, out input) : null;
+			routeState.InputConnector = IsViewMode() && focusedDecisionId != 0L ? FindVehicleInputLink(focusedDecisionId, out input) : null;
 		}
 
 		private bool UpdateLinkDetails()
