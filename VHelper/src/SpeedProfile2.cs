@@ -263,22 +263,22 @@ internal sealed class SpeedProfile2
 
     internal double?[] GetMergedSpeeds(int timeMask)
     {
-        // Only the last matching interval's array is returned, copied element by element. Earlier
-        // intervals are not combined with it.
+        // Only the last matching interval's array is returned, copied element by element, with
+        // null past its end; null when that interval has no speeds array. Earlier intervals are
+        // not combined with it.
         var rows = GetSelectedIds().Where(time => time <= timeMask).Select(GetSpeeds).ToList();
-        return rows.Count == 0
+        return rows.Count == 0 || rows.Last() == null
             ? null
             : Enumerable.Range(0, segments.Count)
-                .Select(index => rows.Last()[index])
+                .Select(index => index < rows.Last().Length ? rows.Last()[index] : null)
                 .ToArray();
     }
 
     internal int? FindLatestId(int timeMask)
     {
-        // A key exactly one hour after timeMask in averages wins. For example, timeMask 7200
-        // returns 10800 when that key exists. Otherwise, with keys {0, 3600, 9000}, it returns
-        // 3600.
-        var period = timeMask + 3600;
+        // A key equal to timeMask in averages is returned as is. Otherwise the latest selected key
+        // at or before it wins: with keys {0, 3600, 9000}, timeMask 7200 returns 3600.
+        var period = timeMask;
         if (averages.ContainsKey(period))
         {
             return period;
@@ -300,7 +300,7 @@ internal sealed class SpeedProfile2
         var total = 0.0;
         for (var index = 0; index < segments.Count; index++)
         {
-            if (!values[index].HasValue || values[index].Value >= model.SlowSpeedMph())
+            if (index >= values.Length || !values[index].HasValue || values[index].Value >= model.SlowSpeedMph())
             {
                 continue;
             }

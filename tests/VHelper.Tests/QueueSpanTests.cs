@@ -75,4 +75,26 @@ public class QueueSpanTests
             new Dictionary<int, double?[]> { [0] = new double?[] { 20 } });
         Assert.Equal(3 * QueueModel.Default.ExcessPace(20), profile.ComputeWeightedLength(0, QueueModel.Default).Value, 3);
     }
+
+    [Fact]
+    public void TheWeightedLengthReadsTheIntervalAtTheTimeNotTheHourAfter()
+    {
+        // Speed 20 (slow) at 0 and 60 at 3600: the hour starting at 0 reads the slow interval.
+        var profile = SpeedProfile2.FromDictionaries(Segments((0, 1609.344)),
+            new Dictionary<int, double?[]> { [0] = new double?[] { 60 }, [3600] = new double?[] { 10 } },
+            new Dictionary<int, double?[]> { [0] = new double?[] { 20 }, [3600] = new double?[] { 60 } });
+        Assert.Equal(3 * QueueModel.Default.ExcessPace(20), profile.ComputeWeightedLength(0, QueueModel.Default).Value, 3);
+    }
+
+    [Fact]
+    public void MergedSpeedsAndWeightedLengthTakeShortOrMissingArraysAsNoValue()
+    {
+        // Two segments, arrays for one; the interval at 3600 has speeds but no densities.
+        var profile = SpeedProfile2.FromDictionaries(Segments((0, 1609.344), (1609.344, 3218.688)),
+            new Dictionary<int, double?[]> { [0] = new double?[] { 60 } },
+            new Dictionary<int, double?[]> { [0] = new double?[] { 20 }, [3600] = new double?[] { 20 } });
+        Assert.Equal(new double?[] { 60, null }, profile.GetMergedSpeeds(0));
+        Assert.Null(profile.GetMergedSpeeds(3600));
+        Assert.Equal(3 * QueueModel.Default.ExcessPace(20), profile.ComputeWeightedLength(0, QueueModel.Default).Value, 3);
+    }
 }
