@@ -42,4 +42,15 @@ public class ToolWindowTests
         Assert.True(editor.AddDetectors(new[] { first }).IsValid());
         Assert.False(editor.AddDetectors(new[] { first }).IsValid());
     }
+
+    // A link box that takes numbers lets a pasted list of link numbers through, and still stops
+    // letters.
+    [Fact]
+    public void LinkBoxPasteTakesListsOfLinkNumbers()
+    {
+        Assert.True(LinkPathBox.IsPasteAllowed(LinkPathText.NumbersAndSpaces, "12 13 14"));
+        Assert.True(LinkPathBox.IsPasteAllowed(LinkPathText.NumbersSpacesAndCommas, "12, 13,14"));
+        Assert.False(LinkPathBox.IsPasteAllowed(LinkPathText.NumbersAndSpaces, "12 abc"));
+        Assert.False(LinkPathBox.IsPasteAllowed(LinkPathText.NumbersAndSpaces, "12,13"));
+    }
 }

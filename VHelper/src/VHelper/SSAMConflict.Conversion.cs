@@ -565,11 +565,11 @@ namespace VHelper
                                     {
                                         vehWidth = (float)UnitConverter.MetersToFeet(vehWidth);
                                     }
-                                    if (lpen == "NorthUp")
+                                    if (lx == "M")
                                     {
                                         vehSpeed = (float)UnitConverter.KmhToMph(vehSpeed);
                                     }
-                                    else if (lpen == "EastUp")
+                                    else if (lx == "Degree")
                                     {
                                         vehSpeed = (float)UnitConverter.MpsToMph(vehSpeed);
                                     }

@@ -205,7 +205,7 @@ namespace VHelper
         {
             var e = Network.GetLinkConnector(stop.LinkID);
             var length = stop.Length;
-            if (length > 0 && Network.LCLevelVisible(e.ID, e.GetAttFromParent()))
+            if (e != null && length > 0 && Network.LCLevelVisible(e.ID, e.GetAttFromParent()))
             {
                 BuildNetworkObjectPolygonDVLink(e, stop, length, stop.Position + length, stop.LaneID, ObjectType.ACTIVE_BUSSTOP, ConflictDisplayType.red);
             }
