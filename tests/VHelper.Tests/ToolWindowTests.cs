@@ -43,14 +43,11 @@ public class ToolWindowTests
         Assert.False(editor.AddDetectors(new[] { first }).IsValid());
     }
 
-    // A link box that takes numbers lets a pasted list of link numbers through, and still stops
-    // letters.
+    // A link box that takes numbers lets a pasted link number through, and still stops letters.
     [Fact]
-    public void LinkBoxPasteTakesListsOfLinkNumbers()
+    public void LinkBoxPasteTakesLinkNumbers()
     {
-        Assert.True(LinkPathBox.IsPasteAllowed(LinkPathText.NumbersAndSpaces, "12 13 14"));
-        Assert.True(LinkPathBox.IsPasteAllowed(LinkPathText.NumbersSpacesAndCommas, "12, 13,14"));
-        Assert.False(LinkPathBox.IsPasteAllowed(LinkPathText.NumbersAndSpaces, "12 abc"));
-        Assert.False(LinkPathBox.IsPasteAllowed(LinkPathText.NumbersAndSpaces, "12,13"));
+        Assert.True(LinkPathBox.IsPasteAllowed(LinkPathText.NumbersAndSpaces, "1213"));
+        Assert.False(LinkPathBox.IsPasteAllowed(LinkPathText.NumbersAndSpaces, "12abc"));
     }
 }

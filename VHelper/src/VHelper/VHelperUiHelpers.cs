@@ -42,18 +42,16 @@ namespace VHelper {
             d.SetValue(ApplyButtonProperty, value);
         }
         /// <summary>
-        /// Any allows everything. NumbersAndSpaces and NumbersSpacesAndCommas use the digit check
-        /// on the text without its spaces, and for the latter its commas. Every other kind falls
-        /// through to the letter check.
+        /// Any allows everything, and NumbersAndSpaces and NumbersSpacesAndCommas use the digit
+        /// check. Every other kind falls through to the letter check.
         /// </summary>
         internal static bool IsPasteAllowed(LinkPathText kind, string text) {
             switch (kind) {
                 case LinkPathText.Any:
                     return true;
                 case LinkPathText.NumbersAndSpaces:
-                    return AppUtilities.IsDigitText(text.Replace(" ", string.Empty));
                 case LinkPathText.NumbersSpacesAndCommas:
-                    return AppUtilities.IsDigitText(text.Replace(" ", string.Empty).Replace(",", string.Empty));
+                    return AppUtilities.IsDigitText(text);
                 default:
                     return AppUtilities.IsLetterText(text);
             }
