@@ -20,7 +20,7 @@ public sealed class SpeedHeatmapRenderer : IResettable
     private DrawingVisual ActiveDrawingVisual => _context.GetActiveDrawingVisual();
     private double CurrentDpi => _context.GetCurrentDpi();
     private VHelperFile vHelperFile => _context.VHelperFile;
-    private IEnumerable<string> GetExcludedPeriodsText() => (vHelperFile?.SpeedHeatmapExcludedTimePeriods ?? string.Empty).Split(',').Select(p => int.TryParse(p.Trim(), out int start) ? start.ToString() : null);
+    private IEnumerable<string> GetExcludedPeriodsText() => (vHelperFile?.SpeedHeatmapExcludedTimePeriods ?? string.Empty).Split(',').Select(p => p.Trim());
 
     public SpeedHeatmapRenderer(NetworkRenderContext context, IViewController renderer)
     {
