@@ -276,14 +276,8 @@ internal sealed class SpeedProfile2
 
     internal int? FindLatestId(int timeMask)
     {
-        // A key equal to timeMask in averages is returned as is. Otherwise the latest selected key
-        // at or before it wins: with keys {0, 3600, 9000}, timeMask 7200 returns 3600.
-        var period = timeMask;
-        if (averages.ContainsKey(period))
-        {
-            return period;
-        }
-
+        // The latest selected key at or before timeMask wins: with keys {0, 3600, 9000}, timeMask
+        // 7200 returns 3600. Every averages key is a selected key, so an exact key is returned.
         var timeMasks = GetSelectedIds().Where(time => time <= timeMask).ToList();
         return timeMasks.Count <= 0 ? null : timeMasks[timeMasks.Count - 1];
     }
