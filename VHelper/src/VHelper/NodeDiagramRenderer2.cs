@@ -1138,7 +1138,7 @@ namespace VHelper
             }
             for (int index = 0; index < node.GetDirectionLabels().Count; index++)
             {
-                string label = GeometryHelper.FlipY(node.GetDirectionLabels()[index]);
+                string label = GeometryHelper.GetOppositeDirectionCode(node.GetDirectionLabels()[index]);
                 if (node.GetLabelList().Contains(label))
                 {
                     continue;
