@@ -28,7 +28,7 @@ internal sealed class IdToDescriptionConverter : IValueConverter
         }
 
         LinkTypeSummary summary = LinkTypeSummary.GetSummaryOrEmpty(summaries, (int)value);
-        // The code is cast to object so both branches of the conditional share one type.
+        // Both branches of the conditional convert to object, the return type.
         return showDescription ? summary.Description : summary.GetSummaryCode();
     }
 

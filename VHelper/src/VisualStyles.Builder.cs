@@ -27,8 +27,7 @@ internal static partial class VisualStyles
         {
             // The number is formatted with the invariant culture, so the label text does not
             // change with the user's locale. The distance comes from the element itself instead of
-            // from sample.Distance. The explicit cast throws InvalidCastException if a lane
-            // reference does not also implement ILinkPosition.
+            // from sample.Distance.
             builder.DrawLaneLabel(visual, numbered.Number.ToString(CultureInfo.InvariantCulture), item.Key, item.GetLineColor(), builder.GetCurrentContext().GetLegendEntry(item).LabelColor, sample.Position, sample.Link, lane.Position, lane.LaneID, false);
         }
     }

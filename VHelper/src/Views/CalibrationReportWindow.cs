@@ -1273,8 +1273,6 @@ namespace Views
 
         private void OnClosed(object sender, EventArgs e)
         {
-            // The cast picks the id-list overload, because a plain null would not resolve between
-            // the overloads.
             _map.HighlightLinks(null);
         }
 

@@ -597,7 +597,7 @@ public sealed partial class CorridorAnalysisWindow : Window, INotifyPropertyChan
 
 	private DrawingVisual GetDiagramRoot()
 	{
-		// Returns null when there is no view or host, or when the root is not a DrawingVisual.
+		// Returns null when there is no view or host.
 		return (GetNetworkView() != null && GetNetworkView().zoomableCanvas != null) ? GetNetworkView().zoomableCanvas.GetVisual() : null;
 	}
 

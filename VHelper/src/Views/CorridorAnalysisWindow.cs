@@ -380,8 +380,8 @@ namespace Views
 
         private bool ResourcesLoadedFlag;
 
-        // The fields below are the ones the other parts of this window reach under their
-        // obfuscated names. Where one field above has the same type and no other field does,
+        // The fields below are the ones the other parts of this window reach under names of
+        // their own. Where one field above has the same type and no other field does,
         // the name is a second name for that field; every other name is a field of its own,
         // typed from how the parts use it.
 

@@ -307,7 +307,7 @@ namespace Views
         /// </summary>
         private void OnPathGridBeginningEdit(object sender, DataGridBeginningEditEventArgs e)
         {
-            // The casts to object make these reference comparisons against the column instances.
+            // These are reference comparisons against the column instances.
             if (SelectedCorridor?.CorridorType == CorridorType.Arterial && (e.Column == PathRoleColumn || e.Column == alhi))
             {
                 e.Cancel = true;

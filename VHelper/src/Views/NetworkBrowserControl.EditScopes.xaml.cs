@@ -208,7 +208,7 @@ namespace Views
 
             internal bool MatchesMatrix(MatrixEntry entry)
             {
-                // The cast to object makes this a reference comparison, so only the exact matrix
+                // VISSIMMatrix defines no ==, so this is a reference comparison and only the exact matrix
                 // instance matches, not an equal copy.
                 return entry.GetMatrix() == matrix;
             }

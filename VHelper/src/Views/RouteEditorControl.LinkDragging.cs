@@ -583,20 +583,19 @@ public sealed partial class RouteEditorControl : System.Windows.Controls.UserCon
             }
 
             /// <summary>
-            /// Activates rootConnector's mode; rootConnector must be a ComponentBinder or the cast throws.
+            /// Activates rootConnector's mode.
             /// </summary>
             internal void RunPrimaryCommand()
             {
-            rootConnector.Activate();
+                rootConnector.Activate();
             }
 
             /// <summary>
-            /// Deactivates rootConnector's mode; it must be a ComponentBinder. Escape reaches this
-            /// when no drag is active.
+            /// Deactivates rootConnector's mode. Escape reaches this when no drag is active.
             /// </summary>
             internal void RunSecondaryCommand()
             {
-            rootConnector.Deactivate();
+                rootConnector.Deactivate();
             }
 
             /// <summary>
